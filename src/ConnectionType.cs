@@ -1,0 +1,9 @@
+/// <summary>
+/// The explicit values 0 to 2 make the integer mapping stable.
+/// </summary>
+public enum ConnectionType
+{
+	Value0 = 0,
+	Value1 = 1,
+	Value2 = 2
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using PCSWMM;
+using PCSWMM.LyrProp;
+using TatukGIS.NDK;
+
+/// <summary>
+/// Stores two values per node, IDN and ICH, in the layer of object group 3, creating the fields
+/// when they are missing.
+/// </summary>
+internal class CoordinateWriter
+{
+    private static FieldCatalog.FieldDefinition[] attributeDefinitions;
+
+    private const string IdnFieldName = "IDN";
+
+    private const string IchFieldName = "ICH";
+
+    private static readonly string categoryName;
+
+    private FormMain formMain;
+
+    static CoordinateWriter()
+    {
+        categoryName = Localizer2.GetLocalizedString("9540");
+        ResetAttributeDefinitions();
+    }
+
+    /// <summary>
+    /// Clearing the cache makes the next read rebuild the definitions, so their localized text is
+    /// fetched again.
+    /// </summary>
+    public static void ResetAttributeDefinitions()
+    {
+        attributeDefinitions = null;
+    }
+
+    public static FieldCatalog.FieldDefinition[] GetAttributeDefinitions()
+    {
+        if (attributeDefinitions == null)
+        {
+            CreateAttributeDefinitions();
+        }
+        return attributeDefinitions;
+    }
+
+    private static void CreateAttributeDefinitions()
+    {
+        attributeDefinitions = new FieldCatalog.FieldDefinition[] {
+            new FieldCatalog.FieldDefinition(IdnFieldName, IdnFieldName).method_9(Localizer2.GetLocalizedString("9557")),
+            new FieldCatalog.FieldDefinition(IchFieldName, IchFieldName).method_9(Localizer2.GetLocalizedString("9558"))
+        };
+    }
+
+    internal CoordinateWriter()
+    {
+        formMain = AppContext.MainForm;
+    }
+
+    internal void WriteCoordinates(Dictionary<string, Tuple<double, double>> values)
+    {
+        TGIS_LayerVector layer;
+        if (!TryGetLayer(out layer))
+        {
+            return;
+        }
+        List<TField> list = LayerFieldConfig.GetFieldsByNames(layer, new string[0]);
+        List<long> list2 = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < list2.Count; i++)
+        {
+            TGIS_Shape tGIS_Shape = layer.GetShape(list2[i]);
+            tGIS_Shape = tGIS_Shape.MakeEditable();
+            string text = ShapeExtensions.GetName(tGIS_Shape);
+            // Shapes whose name is not in the map get 0 in both fields rather than keeping their
+            // old values, so each call replaces every shape's values.
+            if (values.ContainsKey(text))
+            {
+                values.TryGetValue(text, out Tuple<double, double> tuple);
+                tGIS_Shape.SetField(IdnFieldName, tuple.Item1);
+                tGIS_Shape.SetField(IchFieldName, tuple.Item2);
+            }
+            else
+            {
+                tGIS_Shape.SetField(IdnFieldName, 0);
+                tGIS_Shape.SetField(IchFieldName, 0);
+            }
+            // Expression fields are reapplied after the two writes so they pick up the new values.
+            if (list != null && list.Count > 0)
+            {
+                ShapeExtensions.ApplyExpressionFields(tGIS_Shape, list);
+            }
+        }
+        formMain.RefreshStableView();
+        formMain.RefreshAttributesAsync();
+    }
+
+    private bool TryGetLayer(out TGIS_LayerVector layer)
+    {
+        // Returns false, so no values are written, when the layer is missing or is not a vector
+        // layer.
+        layer = formMain.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[3]) as TGIS_LayerVector;
+        if (layer != null)
+        {
+            EnsureFields(layer);
+            return true;
+        }
+        return false;
+    }
+
+    private void EnsureFields(TGIS_LayerVector layer)
+    {
+        Dictionary<string, int> fieldIndexMap = LayerUtils.GetFieldIndexMap(layer);
+        ChartFieldWriter.smethod_3(layer, fieldIndexMap, CoordinateWriter.GetAttributeDefinitions());
+    }
+
+    internal static void AddAttributeProperties(CustomProperty customProperty, TGIS_Shape shape, Dictionary<string, int> fieldIndexMap, LayerFieldConfig fieldConfig)
+    {
+        Type typeFromHandle = typeof(float);
+        string text = CoordinateWriter.categoryName;
+        fieldConfig.ResolveCategory(ref text);
+        for (int i = 0; i < CoordinateWriter.GetAttributeDefinitions().Length; i++)
+        {
+            FieldCatalog.FieldDefinition definition = CoordinateWriter.GetAttributeDefinitions()[i];
+            string item = definition.string_1;
+            // Each field found is removed from the map, so it is not shown again; the values are
+            // shown as float under the localized category.
+            if (fieldIndexMap.ContainsKey(item))
+            {
+                fieldIndexMap.Remove(item);
+                string sText = AppHelpers.GetShapeFieldString(shape, item);
+                CustomPropertyItem prop = new CustomPropertyItem(definition.string_0, item, typeFromHandle, text, definition.string_4, sText, true);
+                customProperty.Properties.Add(prop);
+            }
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+using PCSWMM;
+using TatukGIS.NDK;
+using FieldDefinition = FieldCatalog.FieldDefinition;
+
+/// <summary>
+/// Builds the property grid for EPANET layers. Heading definitions switch the category for the rows
+/// that follow them.
+/// </summary>
+internal class EpanetPropertyBuilder : ShapePropertyBuilder
+{
+    // Methods
+    internal EpanetPropertyBuilder(TGIS_Shape selectedShape)
+        : base(selectedShape)
+    {
+    }
+
+    internal override void AddProperties(CustomProperty customProperty)
+    {
+        var list = new List<CustomPropertyItem>();
+        double double_;
+        string versionNote = "\r\n" + string.Format(Localizer2.GetLocalizedString("9975"), "EPANET2.2");
+        if (MainForm.IsEpanetEngine() && MainForm.gclass1_0 != null)
+        {
+            double_ = EngineWrapper.GetVersionCode(MainForm.gclass1_0.vepanet_0);
+        }
+        else
+        {
+            double_ = EngineWrapper.GetVersionCode(PCSWMM.EPANET.VEPANET.EPANET2_2);
+        }
+        string category = AppConstants.DeepIndentText;
+        TGIS_LayerVector layerVector = shape.Layer;
+        var array = ProjectLayerSync.GetFieldDefinitions(LayerIndex);
+        if (array == null)
+        {
+            return;
+        }
+        bool flag = AppHelpers.HasMultipleSelectedShapes(layerVector);
+
+        LayerHelper.ResolveCategory(ref category);
+        for (var i = 0; i < array.Length; i++)
+        {
+            FieldDefinition definition = array[i];
+            definition.int_2 = i;
+            CustomPropertyItem item;
+            if (definition.teditStyle_0 == FieldCatalog.TEditStyle.esHeading)
+            {
+                category = definition.string_0;
+                LayerHelper.ResolveCategory(ref category);
+            }
+            else if (TryAddProperty(definition, category, out item))
+            {
+                // With several shapes selected, key fields are locked and blanked, so a bulk edit
+                // cannot give every shape the same name or endpoints.
+                if (flag && definition.teditStyle_0 == FieldCatalog.TEditStyle.esEdit && IsKeyField(definition.string_1))
+                {
+                    item.method_10(true);
+                    item.method_15(string.Empty);
+                }
+                if (item.type_1 != null && flag && array == ModelConstants.JunctionColumnList() && definition.int_2 == 8)
+                {
+                    item.type_1 = null;
+                    item.method_10(true);
+                }
+                // Below version code 20201, field 19 of layer 2 is locked and its tooltip points
+                // to EPANET 2.2.
+                if (LayerIndex == 2 && double_ < 20201 && i == 19)
+                {
+                    item.method_10(true);
+                    item.method_17(item.method_16() + versionNote);
+                }
+                string text2 = definition.string_5[UnitSystemIndex];
+                item.method_23(text2);
+                list.Add(item);
+            }
+        }
+        // Ordering is done before anything is added to the grid. It moves item 19 to position 12
+        // on layer 2, and any index error is ignored, which leaves the order as it was.
+        ReorderItems(list);
+        foreach (CustomPropertyItem propertyItem in list)
+        {
+            customProperty.Properties.Add(propertyItem);
+        }
+        if (MainForm.IsLayerTypeEnabled(LayerIndex))
+        {
+            AddMapProperties(MainForm.MapPanel.gclass38_8, customProperty, false);
+        }
+        else
+        {
+            AddMapProperties(MainForm.MapPanel.gclass38_9, customProperty, false);
+        }
+        AddRequiredProperties(ScenarioChart.gclass38_0, customProperty);
+        if (LayerIndex == 3)
+        {
+            CoordinateWriter.AddAttributeProperties(customProperty, shape, PropertyIndex, LayerHelper);
+        }
+        LayerAreaCalculator calculator = new LayerAreaCalculator();
+        calculator.AddCustomProperties(customProperty, shape, PropertyIndex, LayerHelper);
+        StoreCustomProperty(customProperty);
+    }
+
+    /// <summary>
+    /// This works on list positions, not field indices. Skipped fields shift the positions, so the
+    /// item moved may not be field 19.
+    /// </summary>
+    private void ReorderItems(List<CustomPropertyItem> items)
+    {
+        try
+        {
+            if (LayerIndex == 2)
+            {
+                CustomPropertyItem item = items[19];
+                items.RemoveAt(19);
+                items.Insert(12, item);
+            }
+        }
+        catch { }
+    }
+
+    private bool IsKeyField(string fieldName)
+    {
+        if (ModelConstants.IsNodeGroupIndex(ModelConstants.GetObjectGroupIndex(shape.Layer.Name)))
+        {
+            return this.IsNodeKeyField(fieldName);
+        }
+        return IsLinkKeyField(fieldName);
+    }
+
+    private bool IsNodeKeyField(string fieldName)
+    {
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Y"))
+        {
+            return true;
+        }
+        return false;
+    }
+
+    private bool IsLinkKeyField(string fieldName)
+    {
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "OutletNode") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletNode"))
+        {
+            return true;
+        }
+        return false;
+    }
+}

@@ -1,0 +1,828 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using PCSWMM;
+using TatukGIS.NDK;
+
+/// <summary>
+/// Generates flow lines and transects.
+/// </summary>
+internal class FlowLineBuilder2
+{
+    #region Field
+
+    internal const string FlowLinesLayerName = "Flow Lines";
+    internal const string LineTypeField = "LineType";
+    internal const string LeftBankLabel = "Left bank flow line";
+    internal const string RightBankLabel = "Right bank flow line";
+    internal const string ChannelCenterlineLabel = "Channel centerline";
+    internal const string SmoothedCenterlineLabel = "Smoothed channel centerline";
+    private TatukGIS.NDK.TGIS_LayerPixel demLayer;
+    private double cellSize;
+    private TatukGIS.NDK.TGIS_LayerVector transectLayer;
+    private TatukGIS.NDK.TGIS_LayerVector centerlineLayer;
+    private BorderStyle2 mode;
+    private FormMain formMain;
+    private TransectManager2 manager;
+
+    private bool useNetworkCenterline;
+
+    internal Dictionary<string, double> downstreamLengths;
+    private double maxStation;
+    private double minStation;
+    private double depthSlope;
+    internal Dictionary<string, double> upstreamLengths;
+    private double maxElevation;
+    private double minElevation;
+    #endregion
+
+    #region Property Getters/Setters
+    internal TatukGIS.NDK.TGIS_LayerVector GetFlowLinesLayer()
+    {
+        return transectLayer;
+    }
+
+    internal BorderStyle2 GetMode()
+    {
+        return mode;
+    }
+
+    private void SetMode(BorderStyle2 value)
+    {
+        mode = value;
+    }
+
+    #endregion
+    #region Constructor
+    /// <summary>
+    /// Constructor.
+    /// </summary>
+    internal FlowLineBuilder2()
+    {
+        formMain = AppContext.MainForm;
+        manager = formMain.method_7();
+        useNetworkCenterline = formMain.IsSwmmEngine() && formMain.GetLayerNameIndex(manager.CenterLineLayerName) == 5;
+    }
+    #endregion
+    #region gen Steady
+    private void SetupDepthReference()
+    {
+        SetMode(BorderStyle2.Value0);
+
+        // if the parameters are invalid, don't use a depth reference.
+        if (!useNetworkCenterline || manager.MinLengthValue <= 0 || manager.MinLengthValue >= manager.LengthValue)
+        {
+            return;
+        }
+
+        // When Lists[3] holds any entries, Value1 with downstream lengths is used; otherwise
+        // Value2 with upstream lengths.
+        if (formMain.GetProject().Lists[3].Count > 0)
+        {
+            SetMode(BorderStyle2.Value1);
+            BuildDownstreamLengths();
+
+
+            return;
+        }
+
+        SetMode(BorderStyle2.Value2);
+        BuildUpstreamLengths();
+    }
+
+    private void BuildUpstreamLengths()
+    {
+        // Keys are link IDs compared without regard to case. Add throws if two IDs differ only in
+        // case.
+        upstreamLengths = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+        formMain.GetProject().method_93();
+
+        foreach (TObject tobject in formMain.GetProject().Lists[8].Values)
+        {
+            upstreamLengths.Add(tobject.ID, tobject.UpLength);
+        }
+    }
+
+    private void BuildDownstreamLengths()
+    {
+        downstreamLengths = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+        var calculator = new LayerAreaCalculator();
+
+        // The area calculation runs before the loop, before method_12 reads each length.
+        calculator.RunAreaCalculation();
+        foreach (TObject tobject in formMain.GetProject().Lists[8].Values)
+        {
+            tobject.method_12(out var length, out var unusedValue);
+            downstreamLengths.Add(tobject.ID, length);
+        }
+    }
+
+    /// <summary>
+    /// Assumes at least one flow line, since flowLines[0] is read before the loop. The slope maps
+    /// the station range onto [MinLengthValue, LengthValue]. For example, stations 100..600 with
+    /// lengths 2..7 give a slope of 5/500 = 0.01.
+    /// </summary>
+    private void ComputeStationRange(List<FlowLine> flowLines)
+    {
+        maxStation = minStation = flowLines[0].method_10();
+        for (int i = 0; i < flowLines.Count; i++)
+        {
+            if (flowLines[i].method_10() > maxStation)
+            {
+                maxStation = flowLines[i].method_10();
+            }
+            if (flowLines[i].method_10() < minStation)
+            {
+                minStation = flowLines[i].method_10();
+            }
+        }
+
+        // When all stations are equal the slope is 0, so InterpolateStation falls back to
+        // LengthValue.
+        if (minStation < maxStation)
+        {
+            depthSlope = (manager.LengthValue - manager.MinLengthValue) / (maxStation - minStation);
+        }
+        else
+        {
+            depthSlope = 0.0;
+        }
+    }
+
+    /// <summary>
+    /// Stations outside [minStation, maxStation], or any mode other than Value1, get LengthValue.
+    /// With the example above, station 350 gives 2 + 0.01 * 250 = 4.5.
+    /// </summary>
+    internal double InterpolateStation(double station)
+    {
+        double result = manager.LengthValue;
+        if (GetMode() == BorderStyle2.Value1 && station >= minStation && maxStation >= station && depthSlope > 0.0)
+        {
+            result = manager.MinLengthValue + depthSlope * (station - minStation);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Same mapping as ComputeStationRange, but over elevation, and it shares the depthSlope field.
+    /// Only one of the two runs for a given mode.
+    /// </summary>
+    private void ComputeElevationRange(List<FlowLine> flowLines)
+    {
+        maxElevation = minElevation = flowLines[0].method_12();
+        for (int i = 0; i < flowLines.Count; i++)
+        {
+            if (flowLines[i].method_12() > maxElevation)
+            {
+                maxElevation = flowLines[i].method_12();
+            }
+            if (flowLines[i].method_12() < minElevation)
+            {
+                minElevation = flowLines[i].method_12();
+            }
+        }
+
+        if (minElevation < maxElevation)
+        {
+            depthSlope = (manager.LengthValue - manager.MinLengthValue) / (maxElevation - minElevation);
+        }
+        else
+        {
+            depthSlope = 0.0;
+        }
+    }
+
+    /// <summary>
+    /// Used only in Value2. Elevations outside the computed range get LengthValue.
+    /// </summary>
+    internal double InterpolateElevation(double elevation)
+    {
+        double result = manager.LengthValue;
+        if (GetMode() == BorderStyle2.Value2 && elevation >= minElevation && maxElevation >= elevation && depthSlope > 0.0)
+        {
+            result = manager.MinLengthValue + depthSlope * (elevation - minElevation);
+        }
+        return result;
+    }
+    #endregion
+
+    /// <summary>
+    /// Generates flow lines and transects.
+    /// </summary>
+    public void BuildFlowLines(bool selectedOnly)
+    {
+        StringBuilder stringBuilder = new StringBuilder();
+        bool reprojected = false;
+        // The viewer's coordinate system and extent are saved because ValidateLayers may
+        // reproject. The finally block restores them only when it did.
+        TGIS_CSCoordinateSystem originalCS = formMain.tgis_ViewerWnd_0.CS;
+        TGIS_Extent originalExtent = formMain.tgis_ViewerWnd_0.VisibleExtent;
+        try
+        {
+            FlowLineBuilder2.ShapeFieldApplier fieldApplier = new FlowLineBuilder2.ShapeFieldApplier();
+            AppHelpers.ShowWaitCursor();
+            if (!ValidateLayers(out reprojected))
+            {
+                return;
+            }
+            ComputeCellSize();
+            // Must run after ValidateLayers, and before the lines are collected, because
+            // collection reads the length dictionaries.
+            SetupDepthReference();
+
+            TransectManager transects = manager.GetTransectStateForLayer(manager.SwmmTransectLayerName);
+            ExpressionParser.tgis_LayerVector_0 = null;
+            // A full rebuild wipes every existing transect shape and record. A selected-only run
+            // keeps them and later removes only the ones that overlap.
+            if (!selectedOnly)
+            {
+                VectorLayerExtensions.DeleteAllShapes(transectLayer);
+                transects.ClearTransects();
+            }
+
+            transects.ResetNameCounter();
+            FlowLineIndex flowLineIndex = null;
+            List<FlowLine> list;
+            if (useNetworkCenterline)
+            {
+                list = CollectNetworkFlowLines(selectedOnly);
+            }
+            else
+            {
+                list = CollectFlowLines(selectedOnly, out flowLineIndex);
+            }
+            if (list.Count == 0)
+            {
+                FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2023"), MessageBoxIcon.Hand);
+                return;
+            }
+            // The field writer is taken from the transect layer before the Flow Lines layer is
+            // removed, and it is then applied to each output shape.
+            fieldApplier.fieldDefinitions = LayerFieldConfig.GetCachedFields(GetFlowLinesLayer());
+            fieldApplier.fieldWriter = VectorLayerExtensions.GetOrCreateLayerWrapper(GetFlowLinesLayer());
+            formMain.RemoveLayerIfPresent(FlowLinesLayerName);
+
+            if (manager.parameterSet.bool_2)
+            {
+                EnsureFlowLinesLayer();
+            }
+
+            // The depth offset is applied before OffsetFlowLines and method_0, which build the
+            // derived lines from the shifted centerlines.
+            ApplyDepthOffset(list);
+
+            if (useNetworkCenterline)
+            {
+                list = OffsetFlowLines(list);
+            }
+            else
+            {
+                // flowLineIndex is set only by CollectFlowLines, which is the only path taken when
+                // useNetworkCenterline is false.
+                list = flowLineIndex.method_0(list);
+            }
+
+            // Station or elevation ranges are computed on the final list, so the interpolation
+            // covers the lines that actually produce transects.
+            if (GetMode() == BorderStyle2.Value1)
+            {
+                ComputeStationRange(list);
+            }
+            else if (GetMode() == BorderStyle2.Value2)
+            {
+                ComputeElevationRange(list);
+            }
+
+            ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("10025") + "...", list.Count, true);
+            if (selectedOnly)
+            {
+                for (int i = 0; i < list.Count; i++)
+                {
+                    manager.RemoveOverlappingTransects(list[i].method_0(), transectLayer, transects);
+                }
+            }
+
+            for (int i = 0; i < list.Count; i++)
+            {
+                list[i].method_21(new Action<TatukGIS.NDK.TGIS_Shape>(fieldApplier.ApplyFields));
+                progress.Increment(1);
+            }
+
+            TransectSampler sampler = new TransectSampler();
+            sampler.RunSampling(selectedOnly, manager.SwmmTransectLayerName);
+            ConduitClusterer clusterer = new ConduitClusterer();
+            clusterer.Run();
+
+            if (manager.IsTransectLayer(transectLayer))
+            {
+                manager.RefreshAll();
+            }
+            formMain.method_7().ApplyTransectResults();
+            formMain.GIStable.bool_2 = true;
+            formMain.method_7().EnsureLayerParams(transectLayer);
+            formMain.layerCtrl.gclass283_0.method_9();
+            formMain.RefreshViewer();
+            formMain.gclass1_0.method_115(); // Refresh the map query tool
+
+            transects.MarkDirty();
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            if (reprojected)
+            {
+                formMain.SetCoordinateSystem(originalCS);
+                formMain.tgis_ViewerWnd_0.VisibleExtent = originalExtent;
+            }
+            AppHelpers.ResetCursor();
+            formMain.CloseBar();
+        }
+        string message = stringBuilder.ToString();
+        if (!string.IsNullOrEmpty(message))
+        {
+            formMain.WriteLogMessage(message, Localizer2.GetLocalizedString("2025"));
+        }
+    }
+
+    private void ComputeCellSize()
+    {
+        // Use the smaller cell dimension so that layers without a consistent aspect ratio are handled.
+        double cellWidth = (demLayer.Extent.XMax - demLayer.Extent.XMin) / (double)demLayer.BitWidth;
+        double cellHeight = (demLayer.Extent.YMax - demLayer.Extent.YMin) / (double)demLayer.BitHeight;
+        cellSize = Math.Min(cellWidth, cellHeight);
+    }
+
+    private List<FlowLine> OffsetFlowLines(List<FlowLine> flowLines)
+    {
+        TGIS_ShapeArc centerline = null;
+        List<FlowLine> list = new List<FlowLine>();
+        for (int i = 0; i < flowLines.Count; i++)
+        {
+            // smethod_0 runs once per flow line, before its derived lines are added.
+            FlowLine.smethod_0();
+            if (manager.parameterSet.bool_0)  // 'OffsetCenterline'
+            {
+                // centerline keeps the last value it was given. When bool_0 is off it stays null
+                // for every line.
+                centerline = flowLines[i].method_0().AsArc();
+            }
+            if (manager.parameterSet.bool_1)   // 'Smoothing Channel'
+            {
+                flowLines[i].method_28(list, centerline);
+            }
+            else
+            {
+                flowLines[i].method_33(list, centerline);
+            }
+        }
+        return list;
+    }
+
+    private void ApplyDepthOffset(List<FlowLine> flowLines)
+    {
+        if (manager.parameterSet.bool_0)
+        {
+            // The offset scales IntervalValue by the user factor, for example 10 * 0.5 = 5.
+            double offset = manager.IntervalValue * manager.parameterSet.double_0;
+            for (int i = 0; i < flowLines.Count; i++)
+            {
+                flowLines[i].method_20(offset);
+            }
+        }
+    }
+
+    private List<FlowLine> CollectFlowLines(bool selectedOnly, out FlowLineIndex flowLineIndex)
+    {
+        List<long> list;
+        if (selectedOnly)
+        {
+            list = AppHelpers.GetSelectedShapeIds(centerlineLayer);
+        }
+        else
+        {
+            list = AppHelpers.GetAllShapeIds(centerlineLayer);
+        }
+        List<FlowLine> flowLines = new List<FlowLine>();
+        for (int j = 0; j < list.Count; j++)
+        {
+            TGIS_Shape tgis_Shape = centerlineLayer.GetShape(list[j]);
+            tgis_Shape = tgis_Shape.MakeEditable();
+
+            AddFlowLine(tgis_Shape, flowLines, null, (double)0, (double)0);
+        }
+
+        flowLineIndex = new FlowLineIndex(flowLines, this);
+        // Merging is skipped for a single line. The index is built from the unmerged list.
+        if (flowLines.Count > 1)
+        {
+            FlowLineMerger merger = new FlowLineMerger(flowLines);
+            flowLines = merger.method_1();
+        }
+        return flowLines;
+    }
+
+    private FlowLine AddFlowLine(TGIS_Shape shape, List<FlowLine> flowLines, string lineName, double downstreamLength, double upstreamLength)
+    {
+        FlowLine flowLine;
+        // A multipart shape becomes one flow line per part, and null is returned. The caller then
+        // skips method_27 because no single line represents the shape.
+        if (shape.GetNumParts() > 1)
+        {
+            List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                TGIS_ShapeArc tgis_ShapeArc = new TGIS_ShapeArc();
+                AppHelpers.SetShapePoints(tgis_ShapeArc, parts[i].ToArray());
+                flowLine = new FlowLine(this, tgis_ShapeArc, lineName, downstreamLength, upstreamLength);
+                flowLines.Add(flowLine);
+            }
+            return null;
+        }
+        flowLine = new FlowLine(this, shape.AsArc(), lineName, downstreamLength, upstreamLength);
+        flowLines.Add(flowLine);
+        return flowLine;
+    }
+    #region gen Unstead
+    private List<FlowLine> CollectNetworkFlowLines(bool selectedOnly)
+    {
+        List<FlowLine> flowLines = new List<FlowLine>();
+
+        FlowPathBuilder builder = new FlowPathBuilder();
+        List<string> nameGroups = builder.Build();
+
+        if (selectedOnly)
+        {
+            nameGroups = GroupSelectedNames(nameGroups);
+        }
+        ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3358"), Localizer2.GetLocalizedString("7102")), nameGroups.Count, false);
+        foreach (string text in nameGroups)
+        {
+            AddFlowLineByNames(text, flowLines);
+            progress.Increment(0);
+        }
+
+        progress.Finish();
+        return flowLines;
+    }
+
+    /// <summary>
+    /// Returns the selected names grouped by consecutive order (each group joined by '\r').
+    /// </summary>
+    private List<string> GroupSelectedNames(List<string> nameGroups)
+    {
+        List<string> list = new List<string>();
+
+        List<string> transectNameList = GetSelectedNames();
+        for (int i = 0; i < nameGroups.Count; i++)
+        {
+            if (transectNameList.Count == 0)
+            {
+                break;
+            }
+
+            string[] names = SplitNames(nameGroups[i]);
+            if (names != null && names.Length != 0)
+            {
+                Dictionary<string, int> dictionary = TakeMatchingNames(names, transectNameList);
+                // Each run of consecutive names that are all selected becomes one group, so a gap
+                // in the selection splits a path into separate flow lines.
+                while (dictionary.Count > 0)
+                {
+                    for (int j = 0; j < names.Length; j++)
+                    {
+                        if (dictionary.ContainsKey(names[j]))
+                        {
+                            List<string> group = new List<string>();
+                            while (dictionary.ContainsKey(names[j]))
+                            {
+                                group.Add(names[j]);
+                                dictionary.Remove(names[j]);
+                                // The inner loop moves j past the run. The outer j++ then skips
+                                // the name that ended it, and that name is not in the dictionary
+                                // anyway.
+                                j++;
+                                if (j >= names.Length)
+                                {
+                                    break;
+                                }
+                            }
+                            list.Add(string.Join("\r", group));
+                        }
+                    }
+                }
+            }
+        }
+        return list;
+    }
+
+    private Dictionary<string, int> TakeMatchingNames(string[] names, List<string> remainingNames)
+    {
+        Dictionary<string, int> dictionary = new Dictionary<string, int>();
+        foreach (string key in names)
+        {
+            // Add throws if one path repeats a name.
+            dictionary.Add(key, 0);
+        }
+
+        Dictionary<string, int> result = new Dictionary<string, int>();
+        for (int i = remainingNames.Count - 1; i >= 0; i--)
+        {
+            if (dictionary.ContainsKey(remainingNames[i]))
+            {
+                // Removed from remainingNames, so later groups cannot claim the same name twice.
+                result.Add(remainingNames[i], 0);
+                remainingNames.RemoveAt(i);
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Several shape names are stored in one string separated by '\r'.
+    /// </summary>
+    private string[] SplitNames(string names)
+    {
+        return names?.Split(new char[]{'\r'}, StringSplitOptions.RemoveEmptyEntries);
+    }
+
+    private List<string> GetSelectedNames()
+    {
+        List<string> list = new List<string>();
+        List<long> ids = AppHelpers.GetSelectedShapeIds(centerlineLayer);
+        for (int i = 0; i < ids.Count; i++)
+        {
+            TGIS_Shape tgis_Shape = centerlineLayer.GetShape(ids[i]);
+            tgis_Shape = tgis_Shape.MakeEditable();
+            formMain.gclass27_0.method_7(tgis_Shape);
+
+            // The Name field is what the path groups from FlowPathBuilder are matched against.
+            string text = AppHelpers.GetShapeFieldString(tgis_Shape, "Name");
+
+            list.Add(text);
+        }
+        return list;
+    }
+    #endregion
+
+    /// <summary>
+    /// Looks up the shapes of all names in the group, joins them into one line and adds it as a flow line.
+    /// A single name that belongs to parallel links is ignored.
+    /// </summary>
+    private void AddFlowLineByNames(string names, List<FlowLine> flowLines)
+    {
+        string[] array = SplitNames(names);
+        if (array != null && array.Length != 0)
+        {
+            // A lone link that has parallel links is skipped. Links inside a multi-name group are
+            // not checked.
+            if (array.Length == 1 && IsParallelLink(array[0]))
+            {
+                return;
+            }
+            var tgis_Shape = formMain.gclass27_0.method_64(array[0]);
+            for (int i = 1; i < array.Length; i++)
+            {
+                TGIS_Shape otherShape = formMain.gclass27_0.method_64(array[i]);
+                // The whole group is dropped if its first name has no shape. Missing later names
+                // are just left out of the union.
+                if (tgis_Shape == null)
+                {
+                    return;
+                }
+                if (otherShape != null)
+                {
+                    tgis_Shape = tgis_Shape.Union(otherShape, true);
+                }
+            }
+            if (tgis_Shape == null)
+            {
+                return;
+            }
+            tgis_Shape = tgis_Shape.AsArc();
+            ShapeExtensions.JoinParts(tgis_Shape);
+            // A name is passed only for a single-link line. The depth lengths are the maximum over
+            // all links in the group.
+            FlowLine flowLine = AddFlowLine(tgis_Shape, flowLines, (array.Length != 1) ? null : array[0], GetDownstreamLength(array), GetUpstreamLength(array));
+            if (flowLine == null)
+            {
+                return;
+            }
+            flowLine.method_27(array);
+            return;
+        }
+    }
+
+    private bool IsParallelLink(string linkName)
+    {
+        TLink link = formMain.GetProject().vmethod_12(linkName);
+        return link != null && link.CountParallelLinks(formMain.GetProject()) > 1;
+    }
+
+    internal double GetDownstreamLength(string[] names)
+    {
+        return GetMaxLength(names, downstreamLengths);
+    }
+
+    /// <summary>
+    /// Names missing from the dictionary, or a null dictionary in the other mode, count as 0. The
+    /// result is never negative.
+    /// </summary>
+    private double GetMaxLength(string[] names, Dictionary<string, double> lengths)
+    {
+        double result = 0;
+        if (lengths != null)
+        {
+            foreach (string key in names)
+            {
+                if (lengths.ContainsKey(key))
+                {
+                    double num;
+                    lengths.TryGetValue(key, out num);
+                    if (num > result)
+                    {
+                        result = num;
+                    }
+                }
+            }
+        }
+        return result;
+    }
+
+    internal double GetUpstreamLength(string[] names)
+    {
+        return GetMaxLength(names, upstreamLengths);
+    }
+
+    internal TatukGIS.NDK.TGIS_LayerVector EnsureFlowLinesLayer()
+    {
+        TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("Flow Lines");
+        if (tgis_LayerVector == null)
+        {
+            tgis_LayerVector = new TatukGIS.NDK.TGIS_LayerVector();
+            tgis_LayerVector.Name = "Flow Lines";
+            tgis_LayerVector.CS = transectLayer.CS;
+
+            formMain.tgis_ViewerWnd_0.Add(tgis_LayerVector);
+            // The layer is added to the viewer and then unregistered. It is fetched again because
+            // later setup works on the instance the viewer holds.
+            formMain.UnregisterLayer(tgis_LayerVector);
+
+            tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("Flow Lines");
+            tgis_LayerVector.DefaultShapeType = TatukGIS.NDK.TGIS_ShapeType.Arc;
+            tgis_LayerVector.AddField("LineType", TatukGIS.NDK.TGIS_FieldType.String, 20, 0);
+
+            ApplyFlowLinesStyle(tgis_LayerVector);
+        }
+
+        return tgis_LayerVector;
+    }
+
+    private void ApplyFlowLinesStyle(TatukGIS.NDK.TGIS_LayerVector layer)
+    {
+        try
+        {
+            // Three sections are added next to the default one, giving indices 0 to 3 that the
+            // code below relies on.
+            layer.ParamsList.Add();
+            layer.ParamsList.Add();
+            layer.ParamsList.Add();
+            TatukGIS.NDK.TGIS_ParamsSectionVector firstSection = layer.ParamsList.get_Items(0) as TatukGIS.NDK.TGIS_ParamsSectionVector;
+            if (firstSection != null)
+            {
+                firstSection.Line.Color = TatukGIS.NDK.TGIS_Color.Black;
+            }
+            // The yellow section's query label must match the LineType value that is written,
+            // which depends on bool_0.
+            if (manager.parameterSet.bool_0)
+            {
+                VectorLayerExtensions.ApplyColorAndQuery(layer.ParamsList.get_Items(1), System.Drawing.Color.Yellow, "LineType", "Smoothed channel centerline");
+            }
+            else
+            {
+                VectorLayerExtensions.ApplyColorAndQuery(layer.ParamsList.get_Items(1), System.Drawing.Color.Yellow, "LineType", "Channel centerline");
+            }
+            VectorLayerExtensions.ApplyColorAndQuery(layer.ParamsList.get_Items(2), System.Drawing.Color.Blue, "LineType", "Left bank flow line");
+            VectorLayerExtensions.ApplyColorAndQuery(layer.ParamsList.get_Items(3), System.Drawing.Color.Red, "LineType", "Right bank flow line");
+        }
+        catch
+        {
+        }
+    }
+
+    private bool ValidateLayers(out bool reprojected)
+    {
+        reprojected = false;
+        if (!manager.TryGetVectorLayer(manager.CenterLineLayerName, out centerlineLayer))
+        {
+            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.smethod_5(), manager.CenterLineLayerName), MessageBoxIcon.Hand);
+            return false;
+        }
+        if (centerlineLayer.DefaultShapeType != TatukGIS.NDK.TGIS_ShapeType.Arc)
+        {
+            FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2022"), MessageBoxIcon.Hand);
+            return false;
+        }
+        if (!manager.TryGetGridLayer(manager.DemLayerName, out demLayer))
+        {
+            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetErrorPrefix(), manager.DemLayerName), MessageBoxIcon.Hand);
+            return false;
+        }
+        if (!manager.TryGetVectorLayer(manager.SwmmTransectLayerName, out transectLayer))
+        {
+            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.smethod_4(), manager.SwmmTransectLayerName), MessageBoxIcon.Hand);
+            return false;
+        }
+        // Both the centerline and the grid are checked against the transect layer. reprojected
+        // tells the caller to restore the view.
+        return formMain.CheckLayerCoordinateSystems(transectLayer, new List<TatukGIS.NDK.TGIS_Layer>
+        {
+            centerlineLayer,
+            demLayer
+        }, out reprojected);
+    }
+
+    internal void SnapToNeighbours(TGIS_Shape shape)
+    {
+        if (shape != null && demLayer != null)
+        {
+            try
+            {
+                List<long> list = VectorLayerExtensions.FindShapesWithProgress(transectLayer, shape, null);
+                // A count of 1 means only the shape itself was found, so there is nothing to snap
+                // to.
+                if (list.Count > 1)
+                {
+                    List<TGIS_Point> points = AppHelpers.GetShapePoints(shape);
+                    bool snapped = false;
+                    for (int i = list.Count - 1; i >= 0; i--)
+                    {
+                        // Only shapes whose Uid lies within 8 of this one count as neighbours.
+                        // This limits snapping to transects created close together.
+                        if (list[i] != shape.Uid && Math.Abs(list[i] - shape.Uid) <= 8L)
+                        {
+                            TGIS_Shape neighbour = transectLayer.GetShape(list[i]);
+                            neighbour = neighbour.MakeEditable();
+                            if (TransectSampler.IsArcSplitValid(shape, neighbour))
+                            {
+                                List<TGIS_Point> neighbourPoints = AppHelpers.GetShapePoints(neighbour);
+                                // An endpoint snaps onto the matching endpoint of the neighbour
+                                // when it is closer than one grid cell and the end segments pass
+                                // the split check. Snapping stops after the first neighbour that
+                                // changes something.
+                                if (TGIS_Utils.GisPoint2Point(points[0], neighbourPoints[0]) < cellSize && SegmentsSplitValid(points[0], points[1], neighbourPoints[0], neighbourPoints[1]))
+                                {
+                                    points[0] = neighbourPoints[0];
+                                    AppHelpers.SetShapePoints(shape, points.ToArray());
+                                    snapped = true;
+                                }
+                                if (TGIS_Utils.GisPoint2Point(points[points.Count - 1], neighbourPoints[neighbourPoints.Count - 1]) < cellSize && SegmentsSplitValid(points[points.Count - 2], points[points.Count - 1], neighbourPoints[neighbourPoints.Count - 2], neighbourPoints[neighbourPoints.Count - 1]))
+                                {
+                                    points[points.Count - 1] = neighbourPoints[neighbourPoints.Count - 1];
+                                    AppHelpers.SetShapePoints(shape, points.ToArray());
+                                    snapped = true;
+                                }
+                                if (snapped)
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// Each end segment is reduced to a two-point arc so that the same split test used for whole
+    /// shapes can be applied to it.
+    /// </summary>
+    private bool SegmentsSplitValid(TGIS_Point firstStart, TGIS_Point firstEnd, TGIS_Point secondStart, TGIS_Point secondEnd)
+    {
+        TGIS_ShapeArc shapeArc = new TGIS_ShapeArc();
+        AppHelpers.SetShapeLine(shapeArc, firstStart, firstEnd);
+        TGIS_ShapeArc shapeArc2 = new TGIS_ShapeArc();
+        AppHelpers.SetShapeLine(shapeArc2, secondStart, secondEnd);
+        return TransectSampler.IsArcSplitValid(shapeArc, shapeArc2);
+    }
+    #region Nested type: ShapeFieldApplier
+
+    private sealed class ShapeFieldApplier
+    {
+        public LayerFieldConfig fieldWriter;
+        public List<PCSWMM.LyrProp.TField> fieldDefinitions;
+        internal void ApplyFields(TatukGIS.NDK.TGIS_Shape shape)
+        {
+            fieldWriter?.RefreshShape(shape, fieldDefinitions);
+        }
+    }
+    #endregion
+}

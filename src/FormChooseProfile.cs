@@ -1,0 +1,375 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using System.Linq;
+
+public class FormChooseProfile : HelpAwareForm
+{
+    private ProfileView profileView;
+    private bool isLoading;
+    private FormMain formMain;
+    private IContainer components;
+    private NButton btnFind;
+    private NButton btnCancel;
+    private Label label1;
+    private Label lblNodes;
+    private CaptionTextBox txtList;
+    private ItemGridControl cmbNode;
+    private ItemGridControl cmbLink;
+    private Label label2;
+    private NButton btnOptions;
+
+    public FormChooseProfile(ProfileView view, FormMain mainForm)
+    {
+        HelpTopic = 173;
+        profileView = view;
+        formMain = mainForm;
+        InitializeComponent();
+        setText();
+        Owner = mainForm;
+        FormMain.smethod_37(this);
+        AlignComboBoxes();
+        FitWidthToLabel();
+        NUIManager.ApplyPalette(this);
+        BackColor = NUIManager.Palette.Control;
+        this.Shown += new EventHandler(this.FormChooseProfile_Shown);
+    }
+
+    private void FitWidthToLabel()
+    {
+        // Widens the dialog to fit a long localized caption with a 12 px margin, then moves Cancel
+        // and Find to the right edge, 6 px apart.
+        int num = label1.Bounds.Right + 12;
+        if (num > ClientSize.Width)
+        {
+            ClientSize = new Size(num, ClientSize.Height);
+            num = num - 12 - btnCancel.Width;
+            btnCancel.Location = new Point(num, btnCancel.Location.Y);
+            num = num - 6 - btnFind.Width;
+            btnFind.Location = new Point(num, btnFind.Location.Y);
+        }
+    }
+
+    private void AlignComboBoxes()
+    {
+        // If a localized "Available nodes" label runs into the node picker, both pickers shift
+        // right by the overlap and shrink by the same amount, so their right edges stay where they
+        // were.
+        int num2 = lblNodes.Location.X + lblNodes.Width + 6;
+        if (num2 > cmbNode.Location.X)
+        {
+            num2 -= cmbNode.Location.X;
+            int x = cmbNode.Location.X + num2;
+            int num3 = cmbNode.Width - num2;
+            cmbNode.Location = new Point(x, cmbNode.Location.Y);
+            cmbNode.Width = num3;
+            cmbLink.Location = new Point(x, cmbLink.Location.Y);
+            cmbLink.Width = num3;
+        }
+    }
+
+    protected override void setText()
+    {
+        btnFind.Text = Localizer2.GetLocalizedString("2052");
+        btnCancel.Text = Localizer2.GetLocalizedString("32");
+        label1.Text = Localizer2.GetLocalizedString("5906");
+        lblNodes.Text = Localizer2.GetLocalizedString("5907");
+        label2.Text = Localizer2.GetLocalizedString("5908");
+        btnOptions.Text = Localizer2.GetLocalizedString("215") + "...";
+        Text = Localizer2.GetLocalizedString("5909");
+    }
+
+    private void btnFind_Click(object sender, EventArgs e)
+    {
+        string text = txtList.Text;
+        // An empty result means the typed path could not be resolved; the dialog stays open and
+        // shows an error.
+        string text2 = profileView.BuildLinkStatusText(text);
+        if (string.IsNullOrEmpty(text2))
+        {
+            text2 = Localizer2.GetLocalizedString("5910");
+            FormMessage.ShowTextWithIcon(text2, MessageBoxIcon.Hand);
+            return;
+        }
+        // When loading fails, focus returns to the text box so the user can correct the path; the
+        // dialog only closes on success.
+        if (!profileView.mainForm.LoadInputFile(text, text2))
+        {
+            txtList.Focus();
+            return;
+        }
+        Close();
+    }
+
+    private void FormChooseProfile_Shown(object sender, EventArgs e)
+    {
+        try
+        {
+            // Paints the form before the lists are filled, so the dialog is not blank while the
+            // names load.
+            Refresh();
+            // Lines 148 and 161 set SelectedIndex while this flag is true; the finally block
+            // clears it even if filling throws.
+            isLoading = true;
+            FillNodes();
+            FillLinks();
+            FillProfileList();
+        }
+        catch (Exception exception)
+        {
+            AppHelpers.ShowErrorDialog(exception, null);
+        }
+        finally
+        {
+            isLoading = false;
+        }
+    }
+
+    private void FillProfileList()
+    {
+        // Joins the enabled profile names with commas, e.g. ["J1","C2","J3"] gives "J1,C2,J3".
+        // With no names the text box keeps its contents.
+        List<string> list2 = profileView.GetEnabledProfileNames();
+        if (list2.Count > 0)
+        {
+            string text = list2[0];
+            for (int i = 1; i < list2.Count; i++)
+            {
+                text = text + "," + list2[i];
+            }
+            txtList.Text = text;
+            txtList.SelectAll();
+            txtList.Focus();
+        }
+    }
+
+    private void FillLinks()
+    {
+        List<int> list = formMain.MapPanel.method_141();
+        List<string> list2 = GetElementNames(list);
+        if (list2.Count > 0)
+        {
+            list2.Sort();
+            cmbLink.items.method_7(list2.ToArray());
+            cmbLink.SelectedIndex = 0;
+            list2.Clear();
+        }
+    }
+
+    private void FillNodes()
+    {
+        List<int> list = formMain.MapPanel.method_138();
+        List<string> list2 = GetElementNames(list);
+        if (list2.Count > 0)
+        {
+            list2.Sort();
+            cmbNode.items.method_7(list2.ToArray());
+            cmbNode.SelectedIndex = 0;
+            list2.Clear();
+        }
+    }
+
+    /// <summary>
+    /// Gathers the key names of every project list that the given layer indices map to. Duplicates
+    /// across lists are kept.
+    /// </summary>
+    private List<string> GetElementNames(List<int> layerIndices)
+    {
+        PCSWMM.TBaseProject project = formMain.GetActiveProject();
+        List<string> list = new List<string>();
+        foreach (int num in layerIndices)
+        {
+            int num2 = formMain.AdjustTypeIndex(num);
+            foreach (string text in project.Lists[num2].Keys)
+            {
+                list.Add(text);
+            }
+        }
+        return list;
+    }
+
+    private void btnCancel_Click(object sender, EventArgs e)
+    {
+        Close();
+    }
+
+    private void cmbNode_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        string text = "";
+        string text2 = txtList.Text;
+        int selectionStart = txtList.SelectionStart;
+        int selectionLength = txtList.SelectionLength;
+        // Puts a comma before the name unless the caret is at the start or a comma already follows
+        // it; with no comma after the caret, the name is going onto the last entry.
+        if (selectionStart != 0 && text2.IndexOf(",", selectionStart) < 0)
+        {
+            text = ",";
+        }
+        text += cmbNode.Text;
+        // Adds a trailing comma when the insert runs to the end of the text or no later comma
+        // exists; line 202 strips it again if it ends up last.
+        if (text2.Length < selectionStart + 1 + selectionLength || text2.IndexOf(",", selectionStart + 1 + selectionLength) < 0)
+        {
+            text += ",";
+        }
+        // Replaces the selected text, so a name that was highlighted is overwritten rather than
+        // appended to.
+        text2 = text2.Substring(0, selectionStart) + text + text2.Substring(selectionStart + selectionLength);
+        if (text2.EndsWith(","))
+        {
+            text2 = text2.Substring(0, text2.Length - 1);
+        }
+        txtList.Text = text2;
+        // Moves the caret to the end: the sum is always past the end of the text, so the setter
+        // clamps it to the text length.
+        txtList.SelectionStart = text2.Length + text.Length;
+        txtList.Focus();
+    }
+
+    private void cmbLink_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        // Skips the insert while the lists are being filled, because setting SelectedIndex = 0 in
+        // FillLinks raises this event. cmbNode_SelectedIndexChanged has no such check.
+        if (isLoading)
+        {
+            return;
+        }
+        string text = "";
+        string text2 = txtList.Text;
+        int selectionStart = txtList.SelectionStart;
+        int selectionLength = txtList.SelectionLength;
+        if (selectionStart != 0 && text2.IndexOf(",", selectionStart) < 0)
+        {
+            text = ",";
+        }
+        text += cmbLink.Text;
+        if (text2.Length < selectionStart + 1 + selectionLength || text2.IndexOf(",", selectionStart + 1 + selectionLength) < 0)
+        {
+            text += ",";
+        }
+        text2 = text2.Substring(0, selectionStart) + text + text2.Substring(selectionStart + selectionLength);
+        if (text2.EndsWith(","))
+        {
+            text2 = text2.Substring(0, text2.Length - 1);
+        }
+        txtList.Text = text2;
+        txtList.SelectionStart = text2.Length + text.Length;
+        txtList.Focus();
+    }
+
+    private void btnOptions_Click(object sender, EventArgs e)
+    {
+        frmDHGLOptions value = new frmDHGLOptions(formMain);
+        value.ShowDialog();
+        value.Dispose();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && components != null)
+        {
+            components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+
+    private void InitializeComponent()
+    {
+        btnFind = new NButton();
+        btnCancel = new NButton();
+        label1 = new Label();
+        lblNodes = new Label();
+        txtList = new CaptionTextBox();
+        cmbNode = new ItemGridControl();
+        cmbLink = new ItemGridControl();
+        label2 = new Label();
+        btnOptions = new NButton();
+        SuspendLayout();
+        btnFind.Location = new Point(200, 144);
+        btnFind.Name = "btnFind";
+        btnFind.Size = new Size(75, 23);
+        btnFind.TabIndex = 5;
+        btnFind.Text = "Find";
+        btnFind.Click += new EventHandler(btnFind_Click);
+        btnCancel.DialogResult = DialogResult.Cancel;
+        btnCancel.Location = new Point(281, 144);
+        btnCancel.Name = "btnCancel";
+        btnCancel.Size = new Size(75, 23);
+        btnCancel.TabIndex = 6;
+        btnCancel.Text = "Cancel";
+        btnCancel.Click += new EventHandler(btnCancel_Click);
+        label1.AutoSize = true;
+        label1.Location = new Point(29, 22);
+        label1.Name = "label1";
+        label1.Size = new Size(243, 26);
+        label1.TabIndex = 1;
+        label1.Text = "Enter two or more defining entities (nodes or links),\r\nseparate by commas:";
+        lblNodes.AutoSize = true;
+        lblNodes.Location = new Point(29, 89);
+        lblNodes.Name = "lblNodes";
+        lblNodes.Size = new Size(85, 13);
+        lblNodes.TabIndex = 3;
+        lblNodes.Text = "Available nodes:";
+        txtList.Location = new Point(32, 51);
+        txtList.Name = "txtList";
+        txtList.Size = new Size(299, 18);
+        txtList.TabIndex = 1;
+        cmbNode.Caption = null;
+        cmbNode.PopupWidth = 188;
+        cmbNode.IsActive = true;
+        cmbNode.Location = new Point(143, 87);
+        cmbNode.Name = "cmbNode";
+        cmbNode.Size = new Size(188, 19);
+        cmbNode.TabIndex = 2;
+        cmbNode.SelectedIndexChanged += new EventHandler(cmbNode_SelectedIndexChanged);
+        cmbLink.Caption = null;
+        cmbLink.PopupWidth = 188;
+        cmbLink.IsActive = true;
+        cmbLink.Location = new Point(143, 115);
+        cmbLink.Name = "cmbLink";
+        cmbLink.Size = new Size(188, 19);
+        cmbLink.TabIndex = 3;
+        cmbLink.SelectedIndexChanged += new EventHandler(cmbLink_SelectedIndexChanged);
+        label2.AutoSize = true;
+        label2.Location = new Point(29, 117);
+        label2.Name = "label2";
+        label2.Size = new Size(77, 13);
+        label2.TabIndex = 7;
+        label2.Text = "Available links:";
+        btnOptions.Location = new Point(12, 144);
+        btnOptions.Name = "btnOptions";
+        btnOptions.Size = new Size(75, 23);
+        btnOptions.TabIndex = 4;
+        btnOptions.Text = "Options...";
+        btnOptions.Click += new EventHandler(btnOptions_Click);
+        AcceptButton = btnFind;
+        AutoScaleDimensions = new SizeF(6f, 13f);
+        AutoScaleMode = AutoScaleMode.Font;
+        CancelButton = btnCancel;
+        ClientSize = new Size(368, 179);
+        Controls.Add(btnOptions);
+        Controls.Add(cmbLink);
+        Controls.Add(label2);
+        Controls.Add(txtList);
+        Controls.Add(cmbNode);
+        Controls.Add(btnCancel);
+        Controls.Add(label1);
+        Controls.Add(lblNodes);
+        Controls.Add(btnFind);
+        FormBorderStyle = FormBorderStyle.Fixed3D;
+        MaximizeBox = false;
+        MinimizeBox = false;
+        Name = "FormChooseProfile";
+        ShowIcon = false;
+        ShowInTaskbar = false;
+        StartPosition = FormStartPosition.CenterScreen;
+        Text = "Choose Pathway/Profile";
+        ResumeLayout(false);
+        PerformLayout();
+    }
+}

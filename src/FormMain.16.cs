@@ -1,0 +1,1159 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Text;
+using System.Windows.Forms;
+
+using TatukGIS.NDK;
+
+using PCSWMM.Properties;
+
+using Nevron.UI.WinForm.Controls;
+using Nevron.GraphicsCore;
+using Nevron.UI;
+
+public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPanelHost, IProgressBar
+{
+
+    public bool CheckLayerCoordinateSystems(TatukGIS.NDK.TGIS_Layer layer, System.Collections.Generic.List<TatukGIS.NDK.TGIS_Layer> otherLayers, out bool projectionChanged)
+    {
+        string text = null;
+        System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+        projectionChanged = false;
+        if (layer == null && otherLayers == null)
+        {
+            return true;
+        }
+        if (layer == null)
+        {
+            return false;
+        }
+        TatukGIS.NDK.TGIS_CSCoordinateSystem layerCs;
+        if ((layerCs = layer.CS) == null)
+        {
+            layerCs = new TatukGIS.NDK.TGIS_CSUnknownCoordinateSystem();
+            layer.CS = layerCs;
+        }
+        if (otherLayers != null)
+        {
+            for (int i = 0; i < otherLayers.Count; i++)
+            {
+                if (otherLayers[i] != null && !layerCs.IsSame(otherLayers[i].CS))
+                {
+                    if (text == null)
+                    {
+                        text = Localizer2.GetLocalizedString("8990");
+                    }
+                    stringBuilder.AppendLine(string.Format(text, otherLayers[i].Name, FormatCsStatus(otherLayers[i].CS)));
+                }
+            }
+        }
+        if (stringBuilder.Length > 0)
+        {
+            text = string.Format(Localizer2.GetLocalizedString("2664"), layer.Name, FormatCsStatus(layerCs)) + "\r\n\r\n" + stringBuilder.ToString();
+            FormMessage.ShowTextWithIcon(text, System.Windows.Forms.MessageBoxIcon.Hand);
+            return false;
+        }
+        if (!layerCs.IsSame(tgis_ViewerWnd_0.CS))
+        {
+            SetCoordinateSystem(layerCs);
+            projectionChanged = true;
+        }
+        return true;
+    }
+
+    public bool ConfirmProjectionChange(System.Text.StringBuilder messages, bool applyDirectly, System.Windows.Forms.Form owner)
+    {
+        if (CoordinateHelper.smethod_0(tgis_ViewerWnd_0.CS))
+        {
+            return true;
+        }
+        string text = TransectManager2.smethod_8();
+        if (messages != null)
+        {
+            messages.AppendLine(text);
+            return false;
+        }
+        int choice;
+        if (applyDirectly)
+        {
+            SaveCurrentCoordinateSystem();
+            SetCoordinateSystem(TatukGIS.NDK.TGIS_CSFactory.ByEPSG(3785)); // Web Mercator
+            if (CoordinateHelper.smethod_0(tgis_ViewerWnd_0.CS))
+            {
+                return true;
+            }
+        }
+        else
+        {
+            TaskDialog dialog = new TaskDialog(owner);
+            dialog.method_8(1, Resources.world48, Localizer2.GetLocalizedString("782"), Localizer2.GetLocalizedString("783"));
+            dialog.method_8(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("784"));
+            text = text.Substring(0, text.Length - 1);
+            dialog.method_10(string.Empty, text, null, TaskDialogButtons.Yes, 2);
+            choice = dialog.method_11();
+            if (choice == 1)
+            {
+                MapPanel.method_90();
+                if (CoordinateHelper.smethod_0(tgis_ViewerWnd_0.CS))
+                {
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    internal bool RestoreSavedCoordinateSystem()
+    {
+        if (tgis_CSCoordinateSystem_1 == null)
+        {
+            return false;
+        }
+        SetCoordinateSystem(tgis_CSCoordinateSystem_1);
+        UpdateCsStatus();
+        return true;
+    }
+
+    internal TatukGIS.NDK.TGIS_CSCoordinateSystem GetActiveCoordinateSystem()
+    {
+        TatukGIS.NDK.TGIS_CSCoordinateSystem coordinateSystem = tgis_ViewerWnd_0.CS;
+        if (layerCtrl.method_26() != null && tgis_CSCoordinateSystem_1 != null)
+        {
+            coordinateSystem = tgis_CSCoordinateSystem_1;
+        }
+        return coordinateSystem;
+    }
+
+    private void SaveCurrentCoordinateSystem()
+    {
+        if (tgis_ViewerWnd_0.CS != null && tgis_ViewerWnd_0.CS.EPSG == 3785)
+        {
+            return;
+        }
+        tgis_CSCoordinateSystem_1 = tgis_ViewerWnd_0.CS;
+    }
+
+    internal void ApplyMercatorProjection()
+    {
+        SaveCurrentCoordinateSystem();
+        if (tgis_ViewerWnd_0.CS.EPSG != 3785)
+        {
+            SetCoordinateSystem(TatukGIS.NDK.TGIS_CSFactory.ByEPSG(3785));
+            RefreshViewer();
+            return;
+        }
+        UpdateCsStatus();
+    }
+
+    internal bool IsPanelHidden()
+    {
+        return !gclass280_3.Visible;
+    }
+
+    private void RegisterFileAssociations()
+    {
+        string executablePath = Application.ExecutablePath;
+        string progId = "PCSWMM";
+        string[] extensions = new string[]
+        {
+            ".inp",
+            ".pcz",
+            ".rap",
+            ".tsp"
+        };
+        if (!bool_17)
+        {
+            return;
+        }
+        try
+        {
+            Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.CurrentUser;
+            registryKey = registryKey.OpenSubKey("Software\\Classes", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+            if (registryKey == null)
+            {
+                return;
+            }
+            System.Security.AccessControl.RegistrySecurity accessControl = registryKey.GetAccessControl();
+            string name = Environment.UserDomainName + "\\" + Environment.UserName;
+            accessControl.AddAccessRule(new System.Security.AccessControl.RegistryAccessRule(name, System.Security.AccessControl.RegistryRights.FullControl, System.Security.AccessControl.InheritanceFlags.None, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow));
+            registryKey.SetAccessControl(accessControl);
+            string extension = ".chi";
+            Microsoft.Win32.RegistryKey extensionKey = registryKey.OpenSubKey(extension, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+            if (extensionKey != null)
+            {
+                registryKey.DeleteSubKey(extension);
+            }
+            for (int i = 0; i < extensions.Length; i++)
+            {
+                extension = extensions[i];
+                bool flag = false;
+                extensionKey = registryKey.OpenSubKey(extension, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (extensionKey == null)
+                {
+                    flag = true;
+                    registryKey.CreateSubKey(extension).SetValue("", progId);
+                }
+                else
+                {
+                    string text = extensionKey.GetValue("")?.ToString() ?? string.Empty;
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(text, string.Empty))
+                    {
+                        flag = true;
+                        extensionKey.SetValue("", progId);
+                    }
+                    else if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, progId))
+                    {
+                        if (AppHelpers.ReadRegistryBool(null, "General", AskAgain, true))
+                        {
+                            FormCheckDefault formCheckDefault = new FormCheckDefault(AppHelpers.EqualsIgnoreCaseTrimmed(extension, ""))
+                            {
+                                TopMost = true,
+                                ShowInTaskbar = true,
+                                ShowIcon = true,
+                                Icon = Resources.pcswmm
+                            };
+                            DialogResult dialogResult = formCheckDefault.ShowDialog();
+                            formCheckDefault.Dispose();
+                            if (dialogResult == DialogResult.No)
+                            {
+                                return;
+                            }
+                        }
+                        flag = true;
+                        extensionKey.SetValue("", progId);
+                    }
+                    else
+                    {
+                        try
+                        {
+                            Microsoft.Win32.RegistryKey commandKey = registryKey.OpenSubKey(progId);
+                            commandKey = commandKey.OpenSubKey("shell");
+                            commandKey = commandKey.OpenSubKey("Open");
+                            commandKey = commandKey.OpenSubKey("command");
+                            text = commandKey.GetValue("").ToString();
+                            if (!text.StartsWith(executablePath))
+                            {
+                                commandKey.SetValue("", executablePath + " %1");
+                            }
+                        }
+                        catch
+                        {
+                            flag = true;
+                        }
+                    }
+                }
+                if (flag)
+                {
+                    Microsoft.Win32.RegistryKey progIdKey = registryKey.CreateSubKey(progId);
+                    progIdKey.SetValue("", progId);
+                    Microsoft.Win32.RegistryKey openKey = progIdKey.CreateSubKey("shell").CreateSubKey("Open");
+                    openKey.SetValue("", "&Open Project");
+                    openKey.CreateSubKey("command").SetValue("", executablePath + " %1");
+                    progIdKey.CreateSubKey("DefaultIcon").SetValue("", executablePath + ",0");
+                }
+            }
+        }
+        catch
+        {
+            bool_17 = false;
+            AppHelpers.WriteRegistryObject(null, "General", CheckDefault, false);
+        }
+    }
+
+    private void FormMain_ResizeBegin(object sender, System.EventArgs e)
+    {
+        size_1 = new Size(Width, Height);
+    }
+
+    private void FormMain_Resize(object sender, System.EventArgs e)
+    {
+        try
+        {
+            if (BackstageView == null)
+            {
+                return;
+            }
+
+            if (class975_0 != null && class975_0.class976_0 != null && !class975_0.class976_0.method_2())
+            {
+                class975_0.class976_0.method_1(Bounds);
+                class975_0.class976_0.method_5(WindowState);
+            }
+
+            // adjust backstage size
+            int backstageWidth = ClientSize.Width + 2;
+            int backstageHeight = ClientSize.Height - BackstageView.Location.Y;
+            BackstageView.Size = new Size(backstageWidth, backstageHeight + 1);
+
+            // adjust height of pnlLeft
+            pnlLeft.Height = ClientSize.Height - pnlLeft.Location.Y;
+
+            // Adjust sizes
+            SplitterPanelHost.Width = pnlTop.Width;
+            LayoutPanels();
+
+            ReportSection section = GetEngine();
+
+            if (gclass1_0 != null && gclass1_0.bool_7)
+            {
+                UpdateItemSizes();
+                ApplyStatusMode(section);
+                gcontrol11_1.method_67();
+                if (gclass280_2.gcontrol11_0.genum4_0 == FormMain.ExportMode.Alternate)
+                {
+                    Graph.method_115();
+                }
+                size_1 = new Size(Width, Height);
+            }
+            else if (tgis_ViewerWnd_0 != null)
+            {
+                UpdateItemSizes();
+                bool_49 = true;
+                ApplyStatusMode(section);
+                if (section == default(ReportSection) || section == ReportSection.Value1)
+                {
+                    AdjustStatusBarWidth();
+                }
+                RefreshDockedControls();
+                size_1 = new Size(Width, Height);
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.Write(ex.ToString());
+        }
+        finally
+        {
+            if (gclass280_0 != null && MapPanel != null && MapPanel.TopLevelControl == this)
+            {
+                MapPanel.method_158();
+            }
+        }
+    }
+
+    private void RefreshDockedControls()
+    {
+        bool wasDeferred = bool_49;
+        try
+        {
+            bool_49 = false;
+            if (!wasDeferred)
+            {
+                gcontrol11_1.method_67();
+            }
+            ApplyLayoutMode(GetEngine());
+            if (gcontrol11_1.genum4_0 == FormMain.ExportMode.Alternate)
+            {
+                if (gclass280_0.gcontrol11_0 == gcontrol11_1)
+                {
+                    MapPanel.method_108(size_1.Width < Width);
+                }
+                if (gclass280_7.gcontrol11_0 == gcontrol11_1)
+                {
+                    scriptsForm.method_19(size_1.Width < Width);
+                }
+                if (gclass280_2.gcontrol11_0 == gcontrol11_1)
+                {
+                    Graph.method_115();
+                }
+                if (gclass280_3.gcontrol11_0 == gcontrol11_1)
+                {
+                    GIStable.method_271(size_1.Width < Width);
+                }
+            }
+        }
+        finally
+        {
+            bool_49 = wasDeferred;
+        }
+    }
+
+    private void UpdateItemSizes()
+    {
+        int padding = Height;
+        if (padding >= 980)
+        {
+            padding = 9;
+        }
+        else if (padding >= 900)
+        {
+            padding = 8;
+        }
+        else if (padding >= 850)
+        {
+            padding = 7;
+        }
+        else
+        {
+            padding = 6;
+        }
+        int_16 = Font.Height + AppHelpers.ScaleVertical(padding);
+        int width = DetailsPanel.galSections.ItemSize.Width;
+        DetailsPanel.galSections.ItemSize = new NSize(width, int_16);
+        width = RightStatus.galSections.ItemSize.Width;
+        RightStatus.galSections.ItemSize = new NSize(width, int_16);
+        width = Graph.editControl.lstItems.ItemSize.Width;
+        Graph.editControl.lstItems.ItemSize = new NSize(width, int_16);
+        width = layerCtrl.gclass283_0.ItemSize.Width;
+        layerCtrl.gclass283_0.ItemSize = new NSize(width, int_16);
+        width = Graph.method_19().lstItems.ItemSize.Width;
+        Graph.method_19().lstItems.ItemSize = new NSize(width, int_16);
+        GIStable.method_274();
+
+        if (IsSwmmEngine() && int_16 != ProjectCtrl.ngalleryPanel_0.ItemSize.Height)
+        {
+            width = ProjectCtrl.ngalleryPanel_0.ItemSize.Width;
+            ProjectCtrl.ngalleryPanel_0.ItemSize = new NSize(width, int_16);
+            ProjectCtrl.method_13();
+        }
+    }
+
+    private void ApplySplitterDistance()
+    {
+        ComputeSplitterLimits();
+        if (class975_0 != null)
+        {
+            if (class975_0.method_2() != splitOuter.SplitterDistance)
+            {
+                if (class975_0.method_2() > 0)
+                {
+                    splitOuter.SplitterDistance = class975_0.method_2();
+                }
+            }
+        }
+        AdjustInnerSplitter();
+    }
+
+    private void LayoutPanels()
+    {
+        ComputeSplitterLimits();
+        UpdateSplitterMinSizes();
+    }
+
+    private void ComputeSplitterLimits()
+    {
+        int panel1Min;
+        int size = AppHelpers.ScaleHorizontal(325);
+        if (gclass309_0 != null && gclass309_0.method_8())
+        {
+            panel1Min = size;
+            size = ProjectCtrl.method_50();
+            if (panel1Min < size)
+            {
+                panel1Min = size;
+            }
+        }
+        else
+        {
+            pnlRight.Width = attrCtrl.method_121();
+            if (!SplitterPanelHost.Visible)
+            {
+                panel1Min = 52;
+                pnlLeft.MinimumSize = new Size(38, 28);
+            }
+            else
+            {
+                panel1Min = 168;
+            }
+            size = ProjectCtrl.method_6();
+            if (panel1Min < size)
+            {
+                panel1Min = size;
+            }
+        }
+
+        // adjust left pane
+        int width = size * 2;
+        size = Width / 4 - 25;
+        if (width < size)
+        {
+            width = size;
+        }
+        int maxWidth = Screen.PrimaryScreen.WorkingArea.Width / 4;
+        if (width > maxWidth)
+        {
+            width = maxWidth;
+        }
+        splitOuter.Panel1MinSize = panel1Min;
+
+        int panel2Min = ClientSize.Width - width;
+        if (panel2Min > 88)
+        {
+            splitOuter.Panel2MinSize = panel2Min;
+        }
+        class975_0?.method_16(true, panel1Min, width);
+    }
+
+    internal void ApplyCurrentStatusMode()
+    {
+        ApplyStatusMode(GetEngine());
+    }
+
+    private void ApplyStatusMode(ReportSection section)
+    {
+        try
+        {
+            if (section == default(ReportSection))
+            {
+                ShowAllStatusPanels();
+            }
+            else if (section == ReportSection.Value1)
+            {
+                ShowRunStatusBar();
+            }
+            else if (section == ReportSection.Value3)
+            {
+                ShowMinimalStatusBar();
+            }
+            else
+            {
+                ShowProgressStatusBar();
+            }
+        }
+        catch (Exception ex)
+        {
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
+            Console.Write(ex.ToString());
+        }
+        finally
+        {
+            if (!bool_49)
+            {
+                statusBar.Palette.BlendStyle = BlendStyle.GradientRegularHighlight;
+                statusBar.Refresh();
+            }
+        }
+    }
+
+    private void ShowProgressStatusBar()
+    {
+        staAutoLength.Visible = false;
+        staOffset.Visible = false;
+        if (nstatusBarPanel_2 != null)
+        {
+            nstatusBarPanel_2.Visible = false;
+        }
+        staRunStatus.Visible = false;
+        if (staRealtime != null)
+        {
+            staRealtime.Visible = false;
+        }
+        staSWMMVersion.Visible = false;
+        if (projectStatusButton != null)
+        {
+            projectStatusButton.Visible = false;
+        }
+        if (StatusButton != null)
+        {
+            StatusButton.Visible = false;
+        }
+        if (statusButton_8 != null)
+        {
+            statusButton_8.Visible = false;
+        }
+        if (statusButton_7 != null)
+        {
+            statusButton_7.Visible = false;
+        }
+        if (nstatusBarPanel_1 != null)
+        {
+            nstatusBarPanel_1.Visible = true;
+        }
+        if (csStatusButton != null)
+        {
+            csStatusButton.Visible = true;
+        }
+        HideOptionalStatusPanels();
+        if (gclass309_0.method_8())
+        {
+            staRadarProgress.Visible = true;
+            staRadarWait.Visible = true;
+            int panelWidth = ClientSize.Width - 15 - nstatusBarPanel_1.Width;
+            panelWidth /= 3;
+            if (panelWidth >= staProgress.MinWidth)
+            {
+                staProgress.Width = panelWidth;
+                staRadarProgress.Width = panelWidth;
+                staRadarWait.Width = panelWidth;
+            }
+        }
+        else
+        {
+            staRadarWait.Visible = false;
+            staRadarProgress.Visible = false;
+            if (nstatusBarPanel_1 != null)
+            {
+                SetPanelWidth(nstatusBarPanel_1, int_6);
+                int panelWidth = statusBar.Width - nstatusBarPanel_1.Width - 15;
+                if (panelWidth >= staProgress.MinWidth)
+                {
+                    staProgress.Width = panelWidth;
+                }
+            }
+        }
+    }
+
+    private void ShowMinimalStatusBar()
+    {
+        staAutoLength.Visible = false;
+        staOffset.Visible = false;
+        nstatusBarPanel_2.Visible = false;
+        staSWMMVersion.Visible = false;
+        nstatusBarPanel_1.Visible = true;
+        staRunStatus.Visible = false;
+        if (staRealtime != null)
+        {
+            staRealtime.Visible = false;
+        }
+
+        if (projectStatusButton != null)
+        {
+            projectStatusButton.Visible = false;
+        }
+        if (StatusButton != null)
+        {
+            StatusButton.Visible = false;
+        }
+        if (statusButton_8 != null)
+        {
+            statusButton_8.Visible = false;
+        }
+        if (statusButton_7 != null)
+        {
+            statusButton_7.Visible = false;
+        }
+
+        if (csStatusButton != null)
+        {
+            csStatusButton.Visible = true;
+        }
+        HideOptionalStatusPanels();
+        staRadarWait.Visible = false;
+        staRadarProgress.Visible = false;
+        SetPanelWidth(nstatusBarPanel_1, int_6);
+        staProgress.Width = statusBar.Width - nstatusBarPanel_1.Width - 15;
+    }
+
+    private void HideOptionalStatusPanels()
+    {
+        staRunoff.Visible = false;
+        staRouting.Visible = false;
+        staGW.Visible = false;
+        StatusButtonPrimary.Visible = false;
+        StatusButtonSecondary.Visible = false;
+        StatusButtonTertiary.Visible = false;
+        nstatusBarPanel_0.Visible = false;
+        statusButton_3.Visible = false;
+    }
+
+    private void ShowRunStatusBar()
+    {
+        staAutoLength.Visible = true;
+        nstatusBarPanel_2.Visible = true;
+        staRunStatus.Visible = true;
+        staSWMMVersion.Visible = true;
+        nstatusBarPanel_1.Visible = true;
+
+        if (csStatusButton != null)
+        {
+            csStatusButton.Visible = true;
+        }
+
+        staOffset.Visible = false;
+
+        if (StatusButton != null)
+        {
+            StatusButton.Visible = false;
+        }
+        if (statusButton_8 != null)
+        {
+            statusButton_8.Visible = true;
+        }
+        if (projectStatusButton != null)
+        {
+            projectStatusButton.Visible = true;
+        }
+        if (statusButton_7 != null)
+        {
+            statusButton_7.Visible = true;
+        }
+
+        SetPanelWidth(staAutoLength, int_2);
+        SetPanelWidth(staOffset, 0);
+        SetPanelWidth(nstatusBarPanel_2, InstanceCount);
+        SetPanelWidth(staSWMMVersion, int_5);
+        SetPanelWidth(nstatusBarPanel_1, int_6);
+        ResetRealtimePanel();
+        HideOptionalStatusPanels();
+        staRadarWait.MinWidth = 0;
+        staRadarProgress.MinWidth = 0;
+        staRadarWait.Width = 0;
+        staRadarProgress.Width = 0;
+        staRadarWait.Visible = false;
+        staRadarProgress.Visible = false;
+    }
+
+    private void ResetRealtimePanel()
+    {
+        if (staRealtime != null)
+        {
+            staRealtime.Visible = false;
+        }
+        SetPanelWidth(staRealtime, 0);
+    }
+
+    private void UpdateRealtimeClock()
+    {
+        string timeText = method_6().method_27(DateTime.Now);
+        SetRealtimeStatus(timeText);
+    }
+
+    internal void SetRealtimeStatus(string timeText)
+    {
+        string label = Localizer2.GetLocalizedString("609");
+
+        string caption;
+
+        // if string not null
+        if (timeText != null)
+        {
+            caption = label + AppConstants.ColonSeparator() + timeText.ToLower();
+        }
+
+        else
+        {
+            caption = label;
+        }
+
+        // find the length for the string using font
+        int captionWidth = AppHelpers.MeasureTextWidth(caption, statusBar.Font) + 12;
+
+        // find width of progress bar space available
+        int available = GetAvailableStatusWidth();
+
+        int minProgress = Math.Max(staProgress.MinWidth, 120);
+
+        if (available - captionWidth > minProgress)
+        {
+            staRealtime.Text = caption;
+            staRealtime.Width = captionWidth;
+        }
+        else
+        {
+            if (string.IsNullOrEmpty(timeText))
+            {
+                staRealtime.Text = label;
+            }
+            else
+            {
+                staRealtime.Text = timeText;
+            }
+            staRealtime.Width = AppHelpers.MeasureTextWidth(staRealtime.Text, statusBar.Font) + 12;
+        }
+        UpdateProgressPanelWidth();
+    }
+
+    private int GetAvailableStatusWidth()
+    {
+        int width = Width - staAutoLength.Width - staOffset.Width - nstatusBarPanel_2.Width - staSWMMVersion.Width - nstatusBarPanel_1.Width - staRunStatus.Width;
+        if (staRunoff.Visible)
+        {
+            width -= staRunoff.Width;
+        }
+        if (staRouting.Visible)
+        {
+            width -= staRouting.Width;
+        }
+        if (staGW.Visible)
+        {
+            width -= staGW.Width;
+        }
+        if (nstatusBarPanel_0.Visible)
+        {
+            width -= nstatusBarPanel_0.Width;
+        }
+        return width;
+    }
+
+    private void ShowAllStatusPanels()
+    {
+        staAutoLength.Visible = true;
+        staOffset.Visible = true;
+        nstatusBarPanel_2.Visible = true;
+        staRunStatus.Visible = true;
+        staSWMMVersion.Visible = true;
+        nstatusBarPanel_1.Visible = true;
+        if (csStatusButton != null)
+        {
+            csStatusButton.Visible = true;
+        }
+        if (projectStatusButton != null)
+        {
+            projectStatusButton.Visible = true;
+        }
+        if (StatusButton != null)
+        {
+            StatusButton.Visible = true;
+        }
+        if (statusButton_8 != null)
+        {
+            statusButton_8.Visible = true;
+        }
+        if (statusButton_7 != null)
+        {
+            statusButton_7.Visible = true;
+        }
+        staRunoff.Visible = true;
+        staRouting.Visible = true;
+        staGW.Visible = true;
+        nstatusBarPanel_0.Visible = true;
+        SetPanelWidth(staAutoLength, int_2);
+        SetPanelWidth(staOffset, int_3);
+        SetPanelWidth(nstatusBarPanel_2, InstanceCount);
+        SetPanelWidth(staSWMMVersion, int_5);
+        SetPanelWidth(nstatusBarPanel_1, int_6);
+        ResetRealtimePanel();
+        LayoutStatusButtons();
+        staRadarWait.MinWidth = 0;
+        staRadarProgress.MinWidth = 0;
+        staRadarWait.Width = 0;
+        staRadarProgress.Width = 0;
+        staRadarWait.Visible = false;
+        staRadarProgress.Visible = false;
+    }
+
+    private void LayoutStatusButtons()
+    {
+        int reserve = 200;
+        int available = Width - staAutoLength.Width - staOffset.Width - nstatusBarPanel_2.Width - staSWMMVersion.Width - nstatusBarPanel_1.Width - staRunStatus.Width;
+        if (staRealtime.Visible)
+        {
+            available -= staRealtime.Width;
+        }
+
+        // check the user text and readjust for new available space
+        string text = string_41 + string_46 + "   " + string_42 + string_46 + string_43 + string_46;
+        int labelsWidth = AppHelpers.MeasureTextWidth(text, statusBar.Font) + 39;
+
+        if (labelsWidth < available - reserve)
+        {
+            IsEditingActive = false;
+        }
+        else
+        {
+            IsEditingActive = true;
+            if (available - reserve <= 90)
+            {
+                available /= 2;
+            }
+            else
+            {
+                available -= reserve;
+            }
+        }
+
+        available /= 3;
+        if (available < 0)
+        {
+            available = 0;
+        }
+        text = StatusButtonPrimary.Text;
+        if (string.IsNullOrEmpty(text))
+        {
+            text = string_41 + string_46;
+        }
+
+        int buttonWidth = AppHelpers.MeasureTextWidth(text, StatusButtonPrimary.Font) + 12;
+
+        if (buttonWidth > available)
+        {
+            buttonWidth = available;
+        }
+        if (staRunoff.MinWidth > buttonWidth)
+        {
+            staRunoff.MinWidth = buttonWidth;
+        }
+        staRunoff.Width = buttonWidth;
+
+        text = string_46;
+        if (StatusButtonPrimary.Tag is string t)
+        {
+            text = t;
+        }
+        if (buttonWidth < 7)
+        {
+            StatusButtonPrimary.Visible = false;
+        }
+        else
+        {
+            StatusButtonPrimary.Visible = text != string_46;
+        }
+        if (!StatusButtonPrimary.Visible)
+        {
+            staRunoff.MinWidth = 0;
+            staRunoff.Width = 0;
+        }
+        staRunoff.Visible = StatusButtonPrimary.Visible;
+
+        text = StatusButtonSecondary.Text;
+        if (string.IsNullOrEmpty(text))
+        {
+            text = string_42 + string_46;
+        }
+
+        buttonWidth = AppHelpers.MeasureTextWidth(text, statusBar.Font) + 12;
+
+        if (buttonWidth > available)
+        {
+            buttonWidth = available;
+        }
+        if (staRouting.MinWidth > buttonWidth)
+        {
+            staRouting.MinWidth = buttonWidth;
+        }
+        staRouting.Width = buttonWidth;
+
+        text = string_46;
+        if (StatusButtonSecondary.Tag is string t2)
+        {
+            text = t2;
+        }
+        if (buttonWidth < 7)
+        {
+            StatusButtonSecondary.Visible = false;
+        }
+        else
+        {
+            StatusButtonSecondary.Visible = text != string_46;
+        }
+        if (!StatusButtonSecondary.Visible)
+        {
+            staRouting.MinWidth = 0;
+            staRouting.Width = 0;
+        }
+        staRouting.Visible = StatusButtonSecondary.Visible;
+
+        text = StatusButtonTertiary.Text;
+        if (string.IsNullOrEmpty(text))
+        {
+            text = string_43 + string_46;
+        }
+
+        buttonWidth = AppHelpers.MeasureTextWidth(text, statusBar.Font) + 12;
+
+        if (buttonWidth > available)
+        {
+            buttonWidth = available;
+        }
+        if (staGW.MinWidth > buttonWidth)
+        {
+            staGW.MinWidth = buttonWidth;
+        }
+        staGW.Width = buttonWidth;
+
+        text = string_46;
+        if (StatusButtonTertiary.Tag is string t3)
+        {
+            text = t3;
+        }
+        if (buttonWidth < 7)
+        {
+            StatusButtonTertiary.Visible = false;
+        }
+        else
+        {
+            StatusButtonTertiary.Visible = text != string_46;
+        }
+        if (!StatusButtonTertiary.Visible)
+        {
+            staGW.MinWidth = 0;
+            staGW.Width = 0;
+        }
+        staGW.Visible = StatusButtonTertiary.Visible;
+        if (string.IsNullOrEmpty(statusButton_3.Text))
+        {
+            text = string_44;
+        }
+        else
+        {
+            text = statusButton_3.Text;
+        }
+        buttonWidth = AppHelpers.MeasureTextWidth(text, statusButton_3.Font) + 12;
+        if (nstatusBarPanel_0.MinWidth > buttonWidth)
+        {
+            nstatusBarPanel_0.MinWidth = buttonWidth;
+        }
+        nstatusBarPanel_0.Width = buttonWidth;
+
+        nstatusBarPanel_0.Visible = statusButton_3.Visible;
+
+        if (IsEditingActive)
+        {
+            if (!string.IsNullOrEmpty(StatusButtonPrimary.Text))
+            {
+                if (StatusButtonPrimary.Tag is string t4)
+                {
+                    StatusButtonPrimary.Text = t4;
+                }
+            }
+            if (!string.IsNullOrEmpty(StatusButtonSecondary.Text))
+            {
+                if (StatusButtonSecondary.Tag is string t5)
+                {
+                    StatusButtonSecondary.Text = t5;
+                }
+            }
+            if (!string.IsNullOrEmpty(StatusButtonTertiary.Text))
+            {
+                if (StatusButtonTertiary.Tag is string t6)
+                {
+                    StatusButtonTertiary.Text = t6;
+                }
+            }
+        }
+        else
+        {
+            if (!string.IsNullOrEmpty(StatusButtonPrimary.Text))
+            {
+                if (StatusButtonPrimary.Tag is string t7)
+                {
+                    StatusButtonPrimary.Text = string_41 + " " + t7;
+                }
+            }
+            if (!string.IsNullOrEmpty(StatusButtonSecondary.Text))
+            {
+                if (StatusButtonSecondary.Tag is string t8)
+                {
+                    StatusButtonSecondary.Text = string_42 + " " + t8;
+                }
+            }
+            if (!string.IsNullOrEmpty(StatusButtonTertiary.Text))
+            {
+                if (StatusButtonTertiary.Tag is string t9)
+                {
+                    StatusButtonTertiary.Text = string_43 + " " + t9;
+                }
+            }
+        }
+        if (staRealtime.Visible)
+        {
+            UpdateRealtimeClock();
+            return;
+        }
+        UpdateProgressPanelWidth();
+    }
+
+    private void UpdateProgressPanelWidth()
+    {
+        int width = GetAvailableStatusWidth();
+        if (staRealtime.Visible)
+        {
+            width -= staRealtime.Width;
+        }
+        if (width < 0)
+        {
+            width = 0;
+        }
+        if (width < staProgress.MinWidth)
+        {
+            staProgress.MinWidth = width;
+        }
+        staProgress.Width = width;
+        staProgress.Visible = (width > 6);
+    }
+
+    private void statusButton_2_MouseClick(object sender, MouseEventArgs e)
+    {
+        try
+        {
+            if (gclass1_0 == null)
+            {
+                return;
+            }
+            bool flag = false;
+            if (staRunoff.Visible && sender == StatusButtonPrimary)
+            {
+                flag = true;
+            }
+            else if (staRouting.Visible && sender == StatusButtonSecondary)
+            {
+                flag = true;
+            }
+            else if (staGW.Visible && sender == StatusButtonTertiary)
+            {
+                flag = true;
+            }
+            if (flag)
+            {
+                gclass280_6.method_7();
+                RightStatus.SelectContinuity();
+            }
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+    }
+
+    private void statusButton_3_MouseClick(object sender, MouseEventArgs e)
+    {
+        try
+        {
+            if (gclass1_0 == null)
+            {
+                return;
+            }
+            if (nstatusBarPanel_0.Visible)
+            {
+                gclass280_6.method_7();
+                if (statusButton_3.Text == AppDataFolder)
+                {
+                    RightStatus.SetSearchTerm(StatusDetail.reportSectionTitles[31]);
+                }
+                else if (statusButton_3.Text == string_44)
+                {
+                    RightStatus.SetSearchTerm(StatusDetail.reportSectionTitles[25]);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+    }
+
+    private void statusBar_MouseClick(object sender, MouseEventArgs e)
+    {
+        try
+        {
+            if (gclass1_0 == null)
+            {
+                return;
+            }
+            if (staRunStatus.Visible && staRunStatus.Bounds.Contains(e.Location))
+            {
+                gclass280_6.method_7();
+                RightStatus.SelectSummary();
+            }
+            else
+            {
+                if (staRealtime.Visible)
+                {
+                    if (staRealtime.Bounds.Contains(e.Location))
+                    {
+                        ResetIfBusy();
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+    }
+}

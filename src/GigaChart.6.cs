@@ -1,0 +1,923 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.Windows.Forms;
+using System.IO;
+using System.Drawing.Drawing2D;
+using Gigasoft.ProEssentials;
+using PCSWMM;
+
+public partial class GigaChart : System.Windows.Forms.UserControl
+{
+    private void LoadFunctionNodes(System.Windows.Forms.TreeNode treeNode_0, bool bool_21)
+    {
+        // Child nodes are built only once; a node that already has children is left as is.
+        if (treeNode_0.Nodes.Count > 0)
+        {
+            return;
+        }
+
+        try
+        {
+            treeNode_0.TreeView.Enabled = false;
+            FunctionType functionType = (FunctionType)treeNode_0.Tag;
+            int value = functionType.Locations.Count;
+            mainForm.SetProgressBar(string.Format(Localizer2.GetLocalizedString("5134"), functionType.Type), value);
+            // Progress is stepped about every hundredth of the locations. With 1000 locations
+            // value becomes 10, so Step runs on every 11th node; under 100 locations value is 0
+            // and it steps on every node.
+            value /= 100;
+            int num = 0;
+
+
+            //Sort The Location name views.
+            System.Data.DataTable tbl = new DataTable();
+            tbl.Columns.Add("name", typeof(string));
+            tbl.Columns.Add("index", typeof(int));
+            object[] vals = new object[2];
+            for (int i = 0; i < functionType.Locations.Count; i++)
+            {
+                var loc = functionType.Locations[i];
+                vals[0] = loc.ID;
+                vals[1] = i;
+                tbl.Rows.Add(vals);
+            }
+            tbl.DefaultView.Sort = "name ASC";
+
+            var sortedTbl = tbl.DefaultView.ToTable();
+            tbl.Dispose();
+            tbl = null;
+            tbl = sortedTbl;
+
+            TimeSeriesType timeSeriesType;
+            System.Windows.Forms.TreeNode treeNode;
+            System.Windows.Forms.TreeNode[] nodes = new TreeNode[tbl.Rows.Count];
+
+            for (int i = 0; i < tbl.Rows.Count; i++)
+            {
+                int index = (int)tbl.Rows[i].ItemArray[1];
+                timeSeriesType = functionType.Locations[index];
+                treeNode = new System.Windows.Forms.TreeNode(timeSeriesType.ID);
+                treeNode.Tag = timeSeriesType;
+                if (timeSeriesType.IsSelected)
+                {
+                    treeNode.ImageKey = "Selected";
+                    treeNode.SelectedImageKey = "Selected";
+                }
+                else
+                {
+                    treeNode.ImageKey = "Unselected";
+                    treeNode.SelectedImageKey = "Unselected";
+                }
+                nodes[i] = treeNode;
+                num++;
+                if (num > value)
+                {
+                    num = 0;
+                    mainForm.Step(i);
+                }
+            }
+
+            // All nodes are added in one AddRange call rather than one at a time.
+            treeNode_0.Nodes.AddRange(nodes);
+
+            mainForm.CloseBar();
+            tbl.Dispose();
+            tbl = null;
+            if (bool_21)
+            {
+                treeNode_0.Expand();
+                // Expanding the parent as well assumes this node is not a root node.
+                treeNode_0.Parent.Expand();
+            }
+        }
+        catch (Exception exception)
+        {
+            AppHelpers.ShowErrorDialog(exception, null);
+        }
+        finally
+        {
+            // The tree is re-enabled in finally so an error while loading does not leave it
+            // disabled.
+            treeNode_0.TreeView.Enabled = true;
+            treeNode_0.TreeView.Focus();
+        }
+    }
+
+    internal void RefreshOnUiThread()
+    {
+        // RefreshView touches controls, so calls from other threads are marshalled to the UI
+        // thread and block until done.
+        if(this.InvokeRequired == true)
+        {
+            Action<bool> a = new Action<bool>(RefreshView);
+            this.Invoke(a, new object[] { true });
+        }
+        else
+        {
+            RefreshView(true);
+        }
+    }
+    /// <summary>
+    /// Only one tab is refreshed: scatter, duration or IDF when selected, otherwise the time-series
+    /// chart.
+    /// </summary>
+    internal void RefreshView(bool bool_21)
+    {
+        try
+        {
+            AppHelpers.ShowWaitCursor();
+            RefreshSelectedLocations();
+            RefreshAfterSelection();
+            if (IsScatterTabSelected())
+            {
+                RefreshScatterPlot(true);
+            }
+            else if (IsDurationTabSelected())
+            {
+                exceedancePlot.RenderPlot();
+            }
+            else if (IsIdfTabSelected())
+            {
+                idfTab.method_33();
+            }
+            else
+            {
+                UpdateChart();
+                UpdateActiveTab(bool_21, true);
+            }
+            UpdateCommandStates();
+        }
+        catch (Exception ex)
+        {
+            Console.Write(ex.ToString());
+        }
+        finally
+        {
+            AppHelpers.ResetCursor();
+        }
+    }
+
+    internal void ReloadRealtimeDatabases()
+    {
+        // Only realtime databases whose file still exists are reloaded; both check and load dates
+        // take the file's last write time so the same change is not picked up again.
+        for (int i = 0; i < mainForm.GetContext().list_0.Count; i++)
+        {
+            if (File.Exists(mainForm.GetContext().list_0[i].FilePath) && mainForm.GetContext().list_0[i].IsRealtimeDB)
+            {
+                RefreshRealtimeFile(i, false);
+                FileInfo fileInfo = new FileInfo(mainForm.GetContext().list_0[i].FilePath);
+                mainForm.GetContext().list_0[i].LastCheckDate = fileInfo.LastWriteTime;
+                mainForm.GetContext().list_0[i].LastLoad = fileInfo.LastWriteTime;
+            }
+        }
+    }
+    private void ApplyTreeSelection(System.Windows.Forms.TreeNode treeNode_0)
+    {
+        // The location name is cleared first, so only a location leaf node leaves a value in it.
+        gclass69_0.gstruct2_0.string_11 = string.Empty;
+        if (treeNode_0 != null)
+        {
+            string imageKey;
+            imageKey = treeNode_0.ImageKey;
+            // Location leaves are recognised by their selection image key; their parent's text
+            // names the function.
+            if (imageKey == "Selected" || imageKey == "Unselected")
+            {
+                ApplyNodeText(treeNode_0.Parent.Text);
+                gclass69_0.gstruct2_0.string_11 = treeNode_0.Text;
+                return;
+            }
+            if (imageKey == "Expanded" || imageKey == "Collapsed")
+            {
+               // Category nodes, whose names start with "Cat", select no function.
+               if (treeNode_0.Name.StartsWith("Cat"))
+                {
+                    ApplyNodeText(string.Empty);
+                    return;
+                }
+               ApplyNodeText(treeNode_0.Text);
+               return;
+            }
+            ApplyNodeText(string.Empty);
+            return;
+        }
+    }
+    /// <summary>
+    /// Splits a trailing parenthesised part off a name. "Flow (Node1)" gives "Flow" and "Node1";
+    /// with no such part, or a "(" at position 0, the name is returned unchanged and the second
+    /// part is null.
+    /// </summary>
+    internal void SplitSelectionName(string string_76, out string string_77, out string string_78)
+    {
+        string_77 = string_76;
+        string_78 = null;
+        int num = string_77.LastIndexOf(')');
+        int num1 = string_77.LastIndexOf('(');
+        if (num1 > 0 && num > num1)
+        {
+            string_78 = string_77.Substring(num1 + 1, num - num1 - 1);
+            string_77 = string_77.Substring(0, num1).Trim();
+        }
+    }
+    private void ApplyNodeText(string string_76)
+    {
+        string string78;
+        SplitSelectionName(string_76, out string_76, out string78);
+        gclass69_0.GetGraphStyle(string_76, string78);
+        gclass69_0.gstruct2_0.string_8 = string_76;
+        gclass69_0.gstruct2_0.string_9 = string78;
+    }
+
+    public LocationStyle FindGraphItem(string string_76)
+    {
+        return gclass69_0.GetLocationStyle(string_76);
+    }
+
+    public void ReloadAll()
+    {
+        data.method_11();
+        objFn.method_5();
+        errFn.RefreshPalette();
+        storageFn.ApplyTheme();
+        EventsManager.RefreshPalette();
+        patternCreator.method_16();
+        ConfigureGrid(dgvEvents);
+        treatmentPanel.ReapplyPalette();
+
+        dgvEvents.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
+
+        idfTab.method_25();
+
+        if (control4_0.Visible && !mainForm.bool_49)
+        {
+            control4_0_SelectedTabChanged(null, null);
+        }
+    }
+
+    internal void ConfigureGrid(System.Windows.Forms.DataGridView dataGridView_0)
+    {
+        AppHelpers.ApplyPaletteToGrid(dataGridView_0);
+        // Only the first column is restyled and frozen so it stays in view while scrolling
+        // sideways; its existing number format is kept in the new style.
+        if (dataGridView_0.Columns.Count > 0)
+        {
+            DataGridViewCellStyle style = dataGridView_0.ColumnHeadersDefaultCellStyle.Clone();
+            style.Alignment = DataGridViewContentAlignment.MiddleLeft;
+            style.Format = dataGridView_0.Columns[0].DefaultCellStyle.Format;
+            dataGridView_0.Columns[0].DefaultCellStyle = style;
+            dataGridView_0.Columns[0].Frozen = true;
+        }
+        
+        dataGridView_0.ScrollBars = ScrollBars.Both;
+        dataGridView_0.DefaultCellStyle.BackColor = mainForm.color_3;
+    }
+
+    private void Graph_MouseMove(object sender, MouseEventArgs e)
+    {
+        try
+        {
+            if (this.IsIdfTabSelected())
+            {
+                this.ScrollFlag = (e.Button == MouseButtons.Left);
+            }
+            else if (this.GetProjectModel() != null && this.GetProjectModel().list_0.Count != 0)
+            {
+                if (e.Button == MouseButtons.Right)
+                {
+                    this.HandleRightDrag(e);
+                }
+                else if (e.Button == MouseButtons.Left)
+                {
+                    this.HandleLeftDrag();
+                }
+                else
+                {
+                    this.UpdateCursorForZoom(e);
+                }
+            }
+        }
+        catch (Exception exception)
+        {
+            AppHelpers.ShowErrorDialog(exception, null);
+            return;
+        }
+    }
+    private void UpdateCursorForZoom(MouseEventArgs mouseEventArgs_0)
+    {
+        Point lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
+        int y = lastMouseMove.Y;
+        int num = 0;
+        int x = mouseEventArgs_0.X;
+        // Converts points 5 pixels either side of the mouse into graph X, giving a 10-pixel band
+        // for hit-testing the marker line.
+        int num1 = x - 5;
+        double num2 = (double)0;
+        double num3 = (double)0;
+        double num4 = (double)0;
+        ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref num1, ref y, ref num2, ref num4, false, false, false);
+        num1 = x + 5;
+        ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref num1, ref y, ref num3, ref num4, false, false, false);
+        double num5 = this.MarkerX;
+        // Over the marker, zooming is turned off and a resize cursor is shown so a left drag moves
+        // the marker instead of drawing a zoom box.
+        if (num2 < num5 && num5 < num3)
+        {
+            this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.None;
+
+            this.Graph.Cursor = Cursors.SizeWE;
+            if (!this.Graph.Focused)
+            {
+                this.Graph.Focus();
+            }
+        }
+        else if (num2 >= scaleFactor || scaleFactor >= num3)
+        {
+            if (this.Graph.Cursor == Cursors.SizeWE)
+            {
+                this.Graph.Cursor = Cursors.Default;
+            }
+            // Away from the marker, zooming is restored according to the graph's zoom style
+            // setting.
+            if (this.gclass69_0.gstruct2_0.zoomStyleType_0 == FormGraphProperties.ZoomStyleType.FullZoom)
+            {
+                this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.HorzAndVert;
+            }
+            else if (this.gclass69_0.gstruct2_0.zoomStyleType_0 == FormGraphProperties.ZoomStyleType.XZoomOnly)
+            {
+                this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.Horizontal;
+            }
+            else
+            {
+                this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.None;
+            }
+        }
+        else
+        {
+            this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.None;
+            this.Graph.Cursor = Cursors.SizeWE;
+            if (!this.Graph.Focused)
+            {
+               // IsBusy is held true only while focus is taken, around the Focus call.
+               this.mainForm.IsBusy = true;
+               this.Graph.Focus();
+               this.mainForm.IsBusy = false;
+            }
+        }
+    }
+
+    private void HandleLeftDrag()
+    {
+        System.Drawing.Point lastMouseMove;
+        int num = 0;
+        double num1 = 0;
+        double num3 = 0;
+        // A left drag moves the hide/show marker only while a selection is pending and hide/show
+        // is on; otherwise in data-edit mode it moves the edit position.
+        if (hasPendingSelection && gclass69_0.gstruct2_0.hideShowType_1 == FormGraphProperties.HideShowType.Show)
+        {
+            lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
+            int x = lastMouseMove.X;
+            lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
+            int y = lastMouseMove.Y;
+            ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref x, ref y, ref num1, ref num3, false, false, false);
+            this.MarkerX = num1;
+            this.mainForm.SetTimeFromOleDate(num1);
+            int num2;
+            AddHideShowAnnotations(out num2);
+        }
+        else if (this.dataEditMode)
+        {
+            lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
+            int x1 = lastMouseMove.X;
+            lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
+            int y1 = lastMouseMove.Y;
+            // Positions outside the graph's width are ignored and leave ScrollFlag unchanged.
+            if (x1 >= 0 && x1 <= this.Graph.Width)
+            {
+                ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref x1, ref y1, ref num1, ref num3, false, false, false);
+                this.data.method_13(num1);
+                if (this.control4_0.SelectedTab as System.Windows.Forms.Control == this.dataTab)
+                {
+                    this.treatmentPanel.SyncRowToTime(num1);
+                }
+                this.Graph.Refresh();
+            }
+            else
+            {
+                return;
+            }
+        }
+       
+        this.ScrollFlag = true;
+    }
+
+    private void HandleRightDrag(MouseEventArgs mouseEventArgs_0)
+    {
+        int num;
+        int x = mouseEventArgs_0.Y;
+        int num1 = 0;
+        if (this.gclass65_0 == null)
+        {
+            this.gclass65_0 = new TimeRange();
+            this.ScrollFlag = false;
+        }
+        double num2 = (double)0;
+        double num3 = (double)0;
+        if (!this.ScrollFlag)
+        {
+            this.ScrollFlag = true;
+            // The start time is converted only once per drag, on the first move after ScrollFlag
+            // was cleared; later moves only update the end time.
+            if (((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num1, ref this.dividerX, ref x, ref num2, ref num3, false, false, false) > 0)
+            {
+                this.gclass65_0.StartTime = System.DateTime.FromOADate(num2);
+                this.gclass65_0.ClampStart(this.Graph);
+            }
+        }
+        this.gclass65_0.IsLocked = true;
+        // Repeated events at the same X are ignored so the range and annotations are not rebuilt
+        // for no change.
+        if (this.firstIndex == mouseEventArgs_0.X)
+        {
+            return;
+        }
+        this.firstIndex = mouseEventArgs_0.X;
+        num = mouseEventArgs_0.X;
+        x = mouseEventArgs_0.Y;
+        if (((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num1, ref num, ref x, ref num2, ref num3, false, false, false) > 0)
+        {
+            this.gclass65_0.EndTime = System.DateTime.FromOADate(num2);
+            this.gclass65_0.ClampEnd(this.Graph);
+            this.gclass65_0.UpdateValidity();
+            if (this.gclass65_0.IsValid)
+            {
+                // A valid range keeps its annotations by fixing annotationCount at the current
+                // selectionIndex; outside the data tab an invalid range rolls selectionIndex back
+                // to that count.
+                this.annotationCount = this.selectionIndex;
+                this.AddSeriesAnnotations(this.gclass65_0, this.GetPrimaryColor());
+            }
+            else if (this.control4_0.SelectedTab as System.Windows.Forms.Control != this.dataTab)
+            {
+                this.selectionIndex = this.annotationCount;
+            }
+            this.ResetGraphCursor();
+            this.Graph.Refresh();
+            this.SelectRowsForRange(this.data.method_0(), this.gclass65_0);
+        }
+    }
+
+    internal void SelectRowsForRange(SeriesGridView gclass102_0, TimeRange gclass65_1)
+    {
+        TimeSeriesType timeSeriesType = (TimeSeriesType)gclass102_0.GetSeries();
+        try
+        {
+            if (timeSeriesType == null)
+            {
+                return;
+            }
+            if (gclass65_1 == null)
+            {
+                gclass102_0.ClearSelection();
+                return;
+            }
+
+            DateTime c;
+            DateTime d;
+            // Start and end are put in time order here because a right drag to the left gives an
+            // end earlier than its start.
+            if (gclass65_1.StartTime <= gclass65_1.EndTime)
+            {
+                c = gclass65_1.StartTime;
+                d = gclass65_1.EndTime;
+            }
+            else
+            {
+                c = gclass65_1.EndTime;
+                d = gclass65_1.StartTime;
+            }
+            // A zero-length range or a series with no samples clears the selection instead of
+            // searching.
+            if (!(c >= d) && timeSeriesType.Time != null && timeSeriesType.Time.Length != 0)
+            {
+
+                int num = timeSeriesType.BinarySearchIndex(c, 0, timeSeriesType.Time.Length);
+                int num1;
+                if (num < (int)timeSeriesType.Time.Length)
+                {
+                    // After the swap the end index is searched from the start index onward; when
+                    // the start lands past the last sample the end is forced to 0 so the num1 >
+                    // num check below rejects the range.
+                    num1 = timeSeriesType.BinarySearchIndex(d, num, timeSeriesType.Time.Length);
+                }
+                else
+                {
+                    num1 = 0;
+                }
+                // An empty hit normally selects nothing, but a Missing-data storm event widens to
+                // one row on each side where possible, so a gap between two samples still
+                // highlights the rows around it.
+                if (num1 == num)
+                {
+                    DisaggregationEngine.StormEvent _gclass66 = gclass65_1 as DisaggregationEngine.StormEvent;
+                    if (_gclass66 != null && _gclass66.DataKind == PCSWMM.Enums.DataType.Missing)
+                    {
+                        num1++;
+                        if (num > 0)
+                        {
+                            num--;
+                        }
+                    }
+                }
+                if (num >= 0 && num1 > num)
+                {
+                    gclass102_0.SetUpdating(true);
+                    gclass102_0.ClearSelection();
+                    for (int i = num; i < num1; i++)
+                    {
+                        gclass102_0.Rows[i].Selected = true;
+                    }
+
+                    gclass102_0.SetUpdating(false);
+                    // Rows that fit in the grid; when the selection is shorter than that, the
+                    // first visible row is moved back by half the spare rows to centre it. With a
+                    // 10-row view, rows 40..44 give 40 - (10 - 4) / 2 = 37.
+                    int height = gclass102_0.Height / gclass102_0.Rows[0].Height;
+                    int fscri = num;
+                    if (num1 - fscri < height)
+                    {
+                        fscri = num - (height - (num1 - num)) / 2;
+                    }
+                    if (fscri < 0)
+                    {
+                        fscri = 0;
+                    }
+                    if (fscri >= gclass102_0.Rows.Count)
+                    {
+                        fscri = gclass102_0.Rows.Count - 1;
+                    }
+                    gclass102_0.FirstDisplayedScrollingRowIndex = fscri;
+                    if (gclass102_0 == data.method_0())
+                    {
+                        // With exactly one row selected the annotation is refreshed from the grid
+                        // while the range argument is set to null for the call, then restored.
+                        if (this.data.method_0().SelectedRows != null && this.data.method_0().SelectedRows.Count == 1)
+                        {
+                            TimeRange _gclass65 = gclass65_1;
+                            gclass65_1 = null;
+                            UpdateSelectionAnnotation(this.data.method_0(), false);
+                            gclass65_1 = _gclass65;
+                        }
+                        else
+                        {
+                            this.ResetGraphCursor();
+                        }
+
+                    }
+                }
+                else
+                {
+                    gclass102_0.ClearSelection();
+                }
+            }
+            else
+            {
+                gclass102_0.ClearSelection();
+            }
+        }
+        catch (Exception exception)
+        {
+            Console.Write(exception.ToString());
+        }
+    }
+
+    internal bool IsHideShowVisible()
+    {
+        return gclass69_0.gstruct2_0.hideShowType_1 == FormGraphProperties.HideShowType.Show;
+    }
+
+    internal void LayoutCommands()
+    {
+        if (this.Tab.IconSize != FormMain.ExportMode.Alternate)
+        {
+            return;
+        }
+        if (!this.gclass113_2.Visible)
+        {
+            return;
+        }
+        float num = AppHelpers.MeasureTextWidth(this.CommandZoomOut.Properties.Text, this.gclass113_2.Font);
+        float num1 = AppHelpers.MeasureTextWidth(this.CommandZoomIn.Properties.Text, this.gclass113_2.Font);
+        if (num1 > num)
+        {
+            num = num1;
+        }
+
+        // Space left for the zoom buttons: control width less 188, a 12-pixel margin and the width
+        // of gclass113_1.
+        num1 = 188;
+        num1 = (float)this.Width - num1 - 12f - (float)this.gclass113_1.Width;
+        if (this.CommandZoomIn.Properties.Style == Nevron.UI.WinForm.Controls.CommandStyle.IconAndText)
+        {
+            num = (float)this.gclass113_2.Width + num;
+        }
+        else
+        {
+            num = (float)this.gclass113_2.Width;
+        }
+        // When the toolbar fits in that space the zoom buttons become icon-only, otherwise icon
+        // and text.
+        if (num < num1)
+        {
+            this.CommandZoomOut.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.Icon;
+            this.CommandZoomIn.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.Icon;
+        }
+        else
+        {
+            this.CommandZoomIn.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.IconAndText;
+            this.CommandZoomOut.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.IconAndText;
+        }
+        int x = this.gclass113_1.Location.X + this.gclass113_1.Width + 6;
+        this.gcontrol7_0.Location = new System.Drawing.Point(x, this.gcontrol7_0.Location.Y);
+        if (this.gcontrol7_0.Bounds.Right > this.Width)
+        {
+            num = this.Width - 6 - x;
+            // The time-span box is shrunk to fit only when more than 10 pixels remain.
+            if (num > 10)
+            {
+                this.gcontrol7_0.Width = (int)num;
+            }
+        }
+    }
+
+    private void GigaChart_Resize(object sender, EventArgs e)
+    {
+        try
+        {
+            if (mainForm != null && mainForm.gclass280_2 != null && this.Tab != null)
+            {
+                // Stopping then restarting the timer means it fires only once the resize events
+                // stop arriving.
+                delayTimer.Stop();
+                this.Tab.RefreshHomeStrip();
+                LayoutPanels();
+                enum3_0 = ChartStatus.Idle;
+                delayTimer.Start();
+            }
+        }
+        catch (Exception exception)
+        {
+            Console.Write(exception.ToString());
+        }
+    }
+
+    private void LayoutPanels()
+    {
+        try
+        {
+            if (this.gclass113_2 != null && mainForm != null && this.Parent != null)
+            {
+                // The height runs one pixel past the client area, and the left panel starts at X =
+                // -1, to hide the controls' outer border.
+                int clientSize = this.ClientSize.Height + 1;
+                int y = this.gclass113_2.Height;
+                if (Math.Abs(this.headerPanel.Height - y) > 3)
+                {
+                    this.headerPanel.LayoutToolbars();
+                }
+                int width = -1;
+                int num = this.ClientSize.Width + 1;
+                // The left panel is shown and sized only while IsBusy is true.
+                if (this.IsBusy)
+                {
+                    this.pnlLeft.Location = new System.Drawing.Point(width, y);
+                    width = this.pnlLeft.Bounds.Right + mainForm.OuterSplitterWidth();
+                    this.pnlLeft.Height = clientSize - y + 1;
+                    this.pnlLeft.Visible = true;
+                    this.CurrentControl.Height = this.pnlLeft.Height + 2;
+                }
+                else
+                {
+                    this.pnlLeft.Visible = false;
+                }
+                if (GetHideFunctionPanel())
+                {
+                    if (this.functionsPanel.Height != GigaChart.FunctionsPanelHeight)
+                    {
+                        this.functionsPanel.Height = GigaChart.FunctionsPanelHeight;
+                    }
+                    // The functions panel is docked to the bottom; when it is hidden only its tab
+                    // strip height is kept visible.
+                    clientSize = clientSize - this.functionsPanel.Height;
+                    this.functionsPanel.Location = new System.Drawing.Point(width, clientSize);
+                    this.functionsPanel.Width = num - width;
+                    this.functionsPanel.Visible = true;
+                    this.gcontrol12_0.Height = this.functionsPanel.Height;
+                }
+                else
+                {
+                    clientSize = clientSize - this.control4_0.GetTabStripHeight();
+                    this.functionsPanel.Location = new System.Drawing.Point(width, clientSize);
+                    this.functionsPanel.Width = num - width;
+                }
+                this.btnHideFn.Location = new System.Drawing.Point(this.functionsPanel.Width - this.btnHideFn.Width - 4, 4);
+
+                this.control4_0.Size = new System.Drawing.Size(this.functionsPanel.Width - this.control4_0.Location.X, this.functionsPanel.Height - this.control4_0.Location.Y);
+
+                clientSize++;
+                lblCalibration.Location = new System.Drawing.Point(dgvEvents.Location.X, this.lblScatterType.Location.Y);
+
+                this.pnlMain.Location = new System.Drawing.Point(width, y);
+                this.pnlMain.Size = new System.Drawing.Size(num - width, clientSize - y);
+
+                LayoutScatterControls();
+
+                dgvEvents.Location = new System.Drawing.Point(dgvEvents.Location.X, gclass199_0.Bounds.Bottom + 6);
+                dgvEvents.Width = ntpScatter.ClientSize.Width - dgvEvents.Location.X - GigaChart.EventGridRightMargin;
+                dgvEvents.Height = ntpScatter.ClientSize.Height - dgvEvents.Location.Y - 3;
+
+                width = this.lblScatter.Bounds.Right + 6;
+                if (width > this.cmbScatter.Location.X)
+                {
+                    this.cmbScatter.Width = this.cmbScatter.Bounds.Right - width;
+                    this.cmbScatter.Location = new System.Drawing.Point(width, this.cmbScatter.Location.Y);
+                }
+
+                if (lblError.Visible)
+                {
+                    width = (this.pnlMain.Width - lblError.Width) / 2;
+                    y = (this.pnlMain.Height - lblError.Height) / 2;
+                    lblError.Location = new System.Drawing.Point(width, y);
+                }
+
+                this.LayoutTimeSpanBox();
+
+                if (!this.IsSelectionSuppressed && !this.control4_0.IsDisposed)
+                {
+                    // While the left button is held during a layout, any annotation on the visible
+                    // graph is hidden; the second graph's annotations are left while the idfTab2
+                    // tab is selected.
+                    if (MouseButtons == System.Windows.Forms.MouseButtons.Left)
+                    {
+                        if (this.graphScatter.Visible && this.graphScatter.PeAnnotation.Show)
+                        {
+                            this.graphScatter.PeAnnotation.Show = false;
+                            this.graphScatter.PeAnnotation.Graph.Show = false;
+                            this.graphScatter.Refresh();
+                        }
+                        else if (this.Graph.Visible && this.Graph.PeAnnotation.Show && this.control4_0.SelectedTab as System.Windows.Forms.Control != idfTab2)
+                        {
+                            this.Graph.PeAnnotation.Show = false;
+                            this.Graph.PeAnnotation.Graph.Show = false;
+                            this.Graph.Refresh();
+                        }
+                    }
+                }
+                return;
+            }
+        }
+        catch (Exception exception)
+        {
+            AppHelpers.ShowErrorDialog(exception, null);
+            return;
+        }
+    }
+
+    private void LayoutScatterControls()
+    {
+        this.barSRTC.Location = new System.Drawing.Point(this.pnlMain.Width - this.barSRTC.Width - this.control4_0.TabBorderPadding - this.control4_0.TabWidthPadding, 0);
+
+        // Scatter controls move to a second row, one group at a time, whenever the next group
+        // would run into barSRTC; 18 pixels cover the gaps between the items.
+        int width = this.cmbScatter.Bounds.Right + this.lblScatterType.Width + this.cmbScatterType.Width + 18;
+        if (this.barSRTC.Location.X < width)
+        {
+            this.lblScatterType.Location = new System.Drawing.Point(this.lblScatter.Location.X, this.cmbScatter.Bounds.Bottom + 8);
+            this.cmbScatterType.Location = new System.Drawing.Point(this.lblScatterType.Bounds.Right + 6, this.cmbScatter.Bounds.Bottom + 6);
+
+            this.lblDelta.Location = new System.Drawing.Point(this.cmbScatterType.Bounds.Right + 6, this.lblScatterType.Location.Y);
+            this.cmbDelta.Location = new System.Drawing.Point(this.lblDelta.Bounds.Right + 6, this.cmbScatterType.Location.Y);
+            this.deltaUnitsLabel.Location = new System.Drawing.Point(this.cmbDelta.Bounds.Right + 6, this.lblDelta.Location.Y);
+            this.gclass199_0.Location = new System.Drawing.Point(this.deltaUnitsLabel.Bounds.Right + 6, this.cmbDelta.Location.Y);
+            return;
+        }
+        this.lblScatterType.Location = new System.Drawing.Point(this.cmbScatter.Bounds.Right + 6, this.lblScatter.Location.Y);
+        this.cmbScatterType.Location = new System.Drawing.Point(this.lblScatterType.Bounds.Right + 6, this.cmbScatter.Location.Y);
+        width = this.cmbScatterType.Bounds.Right + this.lblDelta.Width + this.cmbDelta.Width + 18;
+        if (this.barSRTC.Location.X < width)
+        {
+            this.lblDelta.Location = new System.Drawing.Point(this.lblScatter.Location.X, this.cmbScatter.Bounds.Bottom + 8);
+            this.cmbDelta.Location = new System.Drawing.Point(this.lblDelta.Bounds.Right + 6, this.cmbScatter.Bounds.Bottom + 6);
+            this.deltaUnitsLabel.Location = new System.Drawing.Point(this.cmbDelta.Bounds.Right + 6, this.lblDelta.Location.Y);
+            this.gclass199_0.Location = new System.Drawing.Point(this.deltaUnitsLabel.Bounds.Right + 6, this.cmbDelta.Location.Y);
+            return;
+        }
+        this.lblDelta.Location = new System.Drawing.Point(this.cmbScatterType.Bounds.Right + 6, this.lblScatterType.Location.Y);
+        this.cmbDelta.Location = new System.Drawing.Point(this.lblDelta.Bounds.Right + 6, this.cmbScatterType.Location.Y);
+        width = this.cmbDelta.Bounds.Right + this.deltaUnitsLabel.Width + this.gclass199_0.Width + 18;
+        if (this.barSRTC.Location.X < width)
+        {
+            this.deltaUnitsLabel.Location = new System.Drawing.Point(this.lblScatter.Location.X, this.cmbScatter.Bounds.Bottom + 8);
+            this.gclass199_0.Location = new System.Drawing.Point(this.deltaUnitsLabel.Bounds.Right + 6, this.cmbScatter.Bounds.Bottom + 6);
+            return;
+        }
+        this.deltaUnitsLabel.Location = new System.Drawing.Point(this.cmbDelta.Bounds.Right + 6, this.lblScatter.Location.Y);
+        this.gclass199_0.Location = new System.Drawing.Point(this.deltaUnitsLabel.Bounds.Right + 6, this.cmbScatter.Location.Y);
+    }
+
+    private void LayoutTimeSpanBox()
+    {
+        if (mainForm == null)
+        {
+            return;
+        }
+        int width;
+        int height;
+        if (this.Tab.IconSize == FormMain.ExportMode.Alternate)
+        {
+            width = this.gclass113_1.Location.X + this.gclass113_1.Width + 6;
+            height = (this.headerPanel.Height - this.gcontrol7_0.Height - 6 - this.titleLabel.Height) / 2;
+        }
+        else
+        {
+            width = this.gclass113_2.Location.X + this.gclass113_2.Width + 6;
+            height = (this.headerPanel.Height - this.gcontrol7_0.Height) / 2;
+        }
+        this.gcontrol7_0.Location = new System.Drawing.Point(width, height);
+        if (this.gcontrol7_0.Bounds.Right > this.ClientSize.Width - 6 && mainForm.WindowState != FormWindowState.Minimized)
+        {
+            width = this.ClientSize.Width - 6 - this.gcontrol7_0.Location.X;
+            // The box is narrowed to fit only if more than 88 pixels remain, and never while the
+            // main form is minimized.
+            if (width > 88)
+            {
+                this.gcontrol7_0.Width = width;
+            }
+        }
+        else
+        {
+            width = this.ClientSize.Width - 6 - this.gcontrol7_0.Location.X;
+            // A positive value from method_26 caps the width; zero or less means no cap.
+            if (this.gcontrol7_0.method_26() > 0 && width > this.gcontrol7_0.method_26())
+            {
+                width = this.gcontrol7_0.method_26();
+            }
+            this.gcontrol7_0.Width = width;
+        }
+        this.gcontrol7_0.Invalidate();
+        if (this.Tab.IconSize == FormMain.ExportMode.Alternate)
+        {
+            width = this.gcontrol7_0.Location.X + (this.gcontrol7_0.Width - this.titleLabel.Width) / 2;
+            height = this.headerPanel.Height - 8 - this.titleLabel.Height;
+            this.titleLabel.Location = new System.Drawing.Point(width, height);
+        }
+    }
+
+    internal int GetSidebarWidth()
+    {
+        if (this.Parent == null)
+        {
+            // 32 is returned whenever the control has no parent, a zero-width parent or is hidden;
+            // 16 only when it is visible and narrower than narrowWidthThreshold.
+            return 32;
+        }
+        if (this.Parent.Width == 0)
+        {
+            return 32;
+        }
+        int width = this.Parent.Width;
+        if (!base.Visible)
+        {
+            return 32;
+        }
+        if (width >= this.narrowWidthThreshold)
+        {
+            return 32;
+        }
+        return 16;
+    }
+
+    internal void OnIconSizeChanged(FormMain.ExportMode genum4_0)
+    {
+        // Skips the relayout when the size matches the last stored size and method_69 returns
+        // true.
+        if (this.Width == this.gridDivisions && this.Height == this.bandCount && this.gclass280_0.gcontrol11_0.method_69(this.gclass113_2, genum4_0))
+        {
+            return;
+        }
+        this.bandCount = this.Height;
+        this.gridDivisions = this.Width;
+        if (genum4_0 == FormMain.ExportMode.Alternate)
+        {
+            this.ApplyLargeCommandLayout();
+        }
+        else
+        {
+            this.ApplySmallCommandLayout();
+        }
+        this.LayoutPanels();
+    }
+
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A mutable string identifier.
+/// </summary>
+internal interface IIdentified
+{
+	string ID { get; set; }
+}

@@ -1,0 +1,6 @@
+public interface INameProvider
+{
+	void Load(IAction action);
+
+	string[] GetNames();
+}

@@ -1,0 +1,4 @@
+public interface ITabHost
+{
+	DraggableTab Tab { get; set; }
+}

@@ -1,0 +1,969 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+
+using TatukGIS.NDK;
+using TatukGIS.NDK.WinForms;
+
+
+public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteStore, IMessageFilter, IGraphicsPainter, INamedLayer
+{
+    /// <summary>
+    /// Rotates every selected non-point shape by editState.Distance around the picked pivot. Does
+    /// nothing while the angle is zero or nothing is selected.
+    /// </summary>
+    private void ApplyPendingRotation()
+	{
+		if (editState.Distance != 0.0 && editState.SelectedUids != null)
+		{
+			ViewerLock viewerLock = new ViewerLock(GisViewer);
+			try
+			{
+				// The pivot is held in viewer coordinates. When the layer uses a different
+				// coordinate system, it is converted into the layer's system before rotating.
+				bool flag = VectorLayerExtensions.IsReprojectionNeeded(editState.tgis_LayerVector_0);
+				for (int i = 0; i < editState.SelectedUids.Count; i++)
+				{
+					TatukGIS.NDK.TGIS_Shape shape = editState.tgis_LayerVector_0.GetShape(editState.SelectedUids[i]);
+					
+					shape = shape.MakeEditable();
+					// Point shapes are left where they are; only lines and polygons are rotated.
+					if (!(shape is TatukGIS.NDK.TGIS_ShapePoint))
+					{
+						if (flag)
+						{
+							ShapeExtensions.RotateAround(shape, editState.Distance, ((TatukGIS.NDK.TGIS_Layer)editState.tgis_LayerVector_0).CS.FromCS(this.GisViewer.CS, editState.tgis_Point_5));
+						}
+						else
+						{
+							ShapeExtensions.RotateAround(shape, editState.Distance, editState.tgis_Point_5);
+						}
+						InfiltrationLayer infiltrationLayer = shape.Layer as InfiltrationLayer;
+						if (infiltrationLayer != null)
+						{
+							infiltrationLayer.SaveShapeToNode(shape);
+						}
+					}
+				}
+				((TatukGIS.NDK.TGIS_Layer)editState.tgis_LayerVector_0).RecalcExtent();
+				mainForm.RefreshStatusSafe(mainForm.IsKnownLayerName(
+                    ((TatukGIS.NDK.TGIS_Layer)editState.tgis_LayerVector_0).Name));
+				// Resetting the angle and the text box to zero makes a repeated call a no-op,
+				// because of the guard at the top.
+				editState.Distance = 0.0;
+				txtDeg.Text = "0";
+				if (editState.HasCandidates)
+				{
+					this.method_99();
+				}
+			}
+			catch (Exception ex)
+			{
+				AppHelpers.ShowErrorDialog(ex, null);
+			}
+			finally
+			{
+				// The lock is released and the viewer redrawn even when a rotation throws, so the
+				// map never stays frozen.
+				viewerLock.ReleaseLock();
+				mainForm.RefreshViewer();
+			}
+		}
+	}
+
+    /// <summary>
+    /// Handles a click as a two-step pick in Translate mode. The first click sets the base point
+    /// and arms the target pick; the second sets the target. In Rotate mode a click sets the pivot.
+    /// Both differences are always shown as target minus base.
+    /// </summary>
+    internal void HandleEditClick(TatukGIS.NDK.TGIS_Point tgis_Point_3)
+	{
+		try
+		{
+			isProcessingMouse = true;
+			double num;
+			if (pickOriginCommand.Checked && editMode == MapControl.EditModes.Translate)
+			{
+				tgis_Point_0 = GetSnappedPoint(tgis_Point_3, 10);
+				txtBaseX.Text = method_286(tgis_Point_0.X);
+				txtBaseY.Text = method_286(tgis_Point_0.Y);
+				num = tgis_Point_1.X - tgis_Point_0.X;
+				txtDifferenceX.Text = method_286(num);
+				num = tgis_Point_1.Y - tgis_Point_0.Y;
+				txtDifferenceY.Text = method_286(num);
+				// Hands the next click to the target pick.
+				pickOriginCommand.Checked = false;
+				lineSnapCommand.Checked = true;
+			}
+			else if (lineSnapCommand.Checked && editMode == MapControl.EditModes.Translate)
+			{
+				tgis_Point_1 = GetSnappedPoint(tgis_Point_3, 10);
+				txtTargetX.Text = method_286(tgis_Point_1.X);
+				txtTargetY.Text = method_286(tgis_Point_1.Y);
+				num = tgis_Point_1.X - tgis_Point_0.X;
+				txtDifferenceX.Text = method_286(num);
+				num = tgis_Point_1.Y - tgis_Point_0.Y;
+				txtDifferenceY.Text = method_286(num);
+				lineSnapCommand.Checked = false;
+				ViewerExtensions.ClearViewerTag(GisViewer);
+			}
+			else if (pickRotateCommand.Checked && editMode == MapControl.EditModes.Rotate)
+			{
+				editState.tgis_Point_5 = GetSnappedPoint(tgis_Point_3, 10);
+				txtX.Text = this.method_286(editState.tgis_Point_5.X);
+				txtY.Text = this.method_286(editState.tgis_Point_5.Y);
+				pickRotateCommand.Checked = false;
+				ViewerExtensions.ClearViewerTag(GisViewer);
+				GisViewer.Refresh();
+			}
+		}
+		finally
+		{
+			isProcessingMouse = false;
+		}
+	}
+
+    /// <summary>
+    /// Returns the nearest snap point within int_25 screen pixels. The current layer is tried
+    /// first, then every other vector layer from the last item to the first. Holding Shift alone
+    /// skips snapping and returns the raw point.
+    /// </summary>
+    private TatukGIS.NDK.TGIS_Point GetSnappedPoint(TatukGIS.NDK.TGIS_Point tgis_Point_3, int int_25)
+	{
+        TatukGIS.NDK.TGIS_Point tgis_Point = tgis_Point_3;
+		bool flag;
+		string layerName = null;
+		if (Control.ModifierKeys == Keys.Shift)
+		{
+			return tgis_Point_3;
+		}
+		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = mainForm.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector;
+		if (tgis_LayerVector != null)
+		{
+			layerName = tgis_LayerVector.Name;
+			tgis_Point = FindSnapPointOnLayer(tgis_LayerVector, tgis_Point_3, int_25, out flag);
+			if (flag)
+			{
+				// In Adjust mode a snap on the current layer is accepted only when it differs from
+				// tgis_Point_7 in both X and Y. Otherwise the search goes on to the other layers.
+				if (this.IsAdjustModeActive())
+				{
+					if (tgis_Point.X != editState.tgis_Point_7.X && tgis_Point.Y != editState.tgis_Point_7.Y)
+					{
+						return tgis_Point;
+					}
+				}
+				else
+				{
+					return tgis_Point;
+				}
+			}
+		}
+		for (int i = GisViewer.Items.Count - 1; i >= 0; i--)
+		{
+			TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector2 = GisViewer.Items[i] as TatukGIS.NDK.TGIS_LayerVector;
+			if (tgis_LayerVector2 != null)
+			{
+				// The current layer was already tried above, so it is skipped here by name.
+				if (layerName == null || tgis_LayerVector2.Name != layerName)
+				{
+					tgis_Point = FindSnapPointOnLayer(tgis_LayerVector2, tgis_Point_3, int_25, out flag);
+					if (flag)
+					{
+						return tgis_Point;
+					}
+				}
+			}
+		}
+		return tgis_Point;
+	}
+
+
+    /// <summary>
+    /// bool_12 is set only when a shape is found and its snap point differs from the input. In
+    /// every other case, including an exception, the input point is returned unchanged.
+    /// </summary>
+    internal TatukGIS.NDK.TGIS_Point FindSnapPointOnLayer(TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector_1, TatukGIS.NDK.TGIS_Point tgis_Point_3, int int_25, out bool bool_12)
+	{
+		bool_12 = false;
+        TatukGIS.NDK.TGIS_Point tgis_Point = tgis_Point_3;
+		try
+		{
+			if (tgis_LayerVector_1 != null)
+			{
+				// Converts the pixel tolerance to map units. At zoom 2, 10 px becomes 5 map units.
+				double num = (double)int_25 / this.GisViewer.Zoom;
+				TatukGIS.NDK.TGIS_Shape tgis_Shape = tgis_LayerVector_1.Locate(tgis_Point_3, num, true);
+				if (tgis_Shape != null)
+				{
+					tgis_Shape = tgis_Shape.MakeEditable();
+					double num2 = 0.0;
+					tgis_Point = tgis_Shape.GetSnapPoint(tgis_Point_3, num, ref num2);
+					if ((tgis_Point_3.X != tgis_Point.X) || (tgis_Point_3.Y != tgis_Point.Y))
+					{
+						bool_12 = true;
+					}
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.Message);
+		}
+
+		return tgis_Point;
+    }
+
+    internal void SnapPoint(ref TatukGIS.NDK.TGIS_Point tgis_Point_3)
+	{
+		this.snapControl.ApplySnapToPoint(ref tgis_Point_3);
+	}
+
+    internal void RegisterSnapShape(TatukGIS.NDK.TGIS_Shape tgis_Shape_1)
+	{
+		this.snapControl.HandleShapeEdited(tgis_Shape_1);
+	}
+
+    internal void UnregisterSnapShape(TatukGIS.NDK.TGIS_Shape tgis_Shape_1)
+	{
+		this.snapControl.HandleShapeRemoved(tgis_Shape_1);
+	}
+
+	internal void CommitTranslation()
+	{
+		try
+		{
+			TatukGIS.NDK.TGIS_Point tgis_Point;
+			if (!this.TryGetTranslationVector(out tgis_Point))
+			{
+				return;
+			}
+			ShapeDragBase shapeDrag = new ShapeDragBase();
+			shapeDrag.BeginDrag(tgis_Point);
+			editState.IsEditing = true;
+			this.isProcessingMouse = true;
+			this.method_98();
+			this.GisViewer.Refresh();
+			if (!this.mainForm.get_IsSplitEditActive())
+			{
+				this.mainForm.method_408();
+			}
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.ToString());
+		}
+		finally
+		{
+			this.isProcessingMouse = false;
+		}
+	}
+
+    /// <summary>
+    /// Produces the move vector from base to target, in the current layer's coordinate system.
+    /// Returns false when there is nothing to move. The current layer must be a vector layer, or
+    /// the cast throws.
+    /// </summary>
+    private bool TryGetTranslationVector(out TatukGIS.NDK.TGIS_Point tgis_Point_3)
+	{
+		double num = tgis_Point_1.X - tgis_Point_0.X;
+		double num2 = tgis_Point_1.Y - tgis_Point_0.Y;
+        tgis_Point_3 = default(TatukGIS.NDK.TGIS_Point);
+		if (num == 0.0 && num2 == 0.0)
+		{
+			return false;
+		}
+		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)mainForm.GetCurrentLayer();
+		if (!tgis_LayerVector.CS.Equals(this.GisViewer.CS))
+		{
+			// This overwrites the stored base and target with their layer-system coordinates, not
+			// just a local copy.
+			tgis_Point_0 = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_0);
+			tgis_Point_1 = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_1);
+			num = tgis_Point_1.X - tgis_Point_0.X;
+			num2 = tgis_Point_1.Y - tgis_Point_0.Y;
+		}
+		else
+		{
+			num = tgis_Point_1.X - tgis_Point_0.X;
+			num2 = tgis_Point_1.Y - tgis_Point_0.Y;
+		}
+		// The check is repeated because the difference is recomputed after the conversion.
+		if (num == 0.0 && num2 == 0.0)
+		{
+			return false;
+		}
+		tgis_Point_3.X = num;
+		tgis_Point_3.Y = num2;
+		return true;
+	}
+
+    /// <summary>
+    /// While a pick is armed, the cursor marker follows the snapped point. In Adjust mode a 5 px
+    /// hit test drives the handle. The viewer is redrawn only when the hit state flips, or while
+    /// the pointer stays on an active handle.
+    /// </summary>
+    internal void HandleMouseMove(TatukGIS.NDK.TGIS_Point tgis_Point_3, Point point_1)
+	{
+		if (this.editMode == MapControl.EditModes.Rotate)
+		{
+			if (this.pickRotateCommand.Checked)
+			{
+				this.tgis_Point_2 = this.GetSnappedPoint(tgis_Point_3, 10);
+				this.UpdateCursorOverlay();
+				return;
+			}
+		}
+		else if (this.editMode == MapControl.EditModes.Translate)
+		{
+			if (this.pickOriginCommand.Checked || this.lineSnapCommand.Checked)
+			{
+				this.tgis_Point_2 = this.GetSnappedPoint(tgis_Point_3, 10);
+                this.UpdateCursorOverlay();
+                return;
+			}
+		}
+		else if (this.editMode == MapControl.EditModes.Adjust)
+		{
+            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = editState.tgis_LayerVector_0;
+
+			bool flag2;
+			TatukGIS.NDK.TGIS_Point tgis_Point = this.FindSnapPointOnLayer(tgis_LayerVector, tgis_Point_3, 5, out flag2);
+			bool needsRefresh;
+			if (flag2)
+			{
+				needsRefresh = !editState.IsHitActive;
+				editState.tgis_Point_6 = tgis_Point;
+				editState.tgis_Point_7 = tgis_Point;
+				editState.IsHitActive = true;
+			}
+			else
+			{
+				needsRefresh = editState.IsHitActive;
+				editState.IsHitActive = false;
+			}
+			if (needsRefresh)
+			{
+				this.GisViewer.Refresh();
+			}
+			else if (editState.IsHitActive)
+			{
+				if (editState.IsHitAt(point_1))
+				{
+					this.GisViewer.Refresh();
+				}
+			}
+		}
+    }
+
+    private void UpdateCursorOverlay()
+	{
+		SelectionMarkerPainter.Instance.Location = GisViewer.MapToScreen(this.tgis_Point_2);
+		ViewerExtensions.SetViewerTag(this.GisViewer, SelectionMarkerPainter.Instance);
+		this.GisViewer.Refresh();
+    }
+
+    /// <summary>
+    /// Draws a 10 x 10 px half-transparent square centred on the handle point.
+    /// </summary>
+    private void DrawAdjustHandle(Graphics graphics_0)
+    {
+        if (editState.IsHitActive)
+        {
+            Pen pen = new Pen(Color.Black, 1f);
+            SolidBrush solidBrush = new SolidBrush(Color.FromArgb(200, Color.White.R, Color.White.G, Color.White.B));
+            Point point = GisViewer.MapToScreen(editState.tgis_Point_6);
+            Rectangle rect = new Rectangle(point.X - 5, point.Y - 5, 10, 10);
+            graphics_0.FillRectangle(solidBrush, rect);
+            graphics_0.DrawRectangle(pen, rect);
+            solidBrush.Dispose();
+            pen.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Draws the translate arrow from base to target in screen space. It runs only in Translate
+    /// mode.
+    /// </summary>
+    private void DrawTranslateVector(Graphics graphics_0)
+    {
+        if (!mainForm.get_IsSplitEditActive())
+        {
+            mainForm.method_408();
+        }
+        try
+        {
+            if (editMode != EditModes.Translate)
+            {
+                return;
+            }
+            if (GisViewer == null)
+            {
+                return;
+            }
+            Point startPoint;
+            Point endPoint;
+            // When either end is off screen, the segment is clipped to a polygon around the
+            // visible extent. If nothing of it remains, nothing is drawn.
+            if (TatukGIS.NDK.TGIS_Utils.GisIsPointInsideExtent(tgis_Point_0, GisViewer.VisibleExtent) && TatukGIS.NDK.TGIS_Utils.GisIsPointInsideExtent(tgis_Point_1, GisViewer.VisibleExtent))
+            {
+                startPoint = GisViewer.MapToScreen(tgis_Point_0);
+                endPoint = GisViewer.MapToScreen(tgis_Point_1);
+            }
+            else
+            {
+                double clipTolerance;
+                TatukGIS.NDK.TGIS_ShapePolygon clipPolygon = AppHelpers.CreateSurroundingPolygon(GisViewer.VisibleExtent, 36, out clipTolerance);
+                TatukGIS.NDK.TGIS_Point point5 = tgis_Point_0;
+                TatukGIS.NDK.TGIS_Point point6 = tgis_Point_1;
+                if (!AppHelpers.ClipSegmentToPolygon(ref point5, ref point6, clipPolygon))
+                {
+                    return;
+                }
+                startPoint = GisViewer.MapToScreen(point5);
+                endPoint = GisViewer.MapToScreen(point6);
+            }
+            Pen arrowPen = new Pen(Color.Black, 1f);
+            int screenDistance = 16;
+            int distance = (int)AppHelpers.GetPointDistance(startPoint, endPoint);
+            Point tailPoint;
+            if (distance == 0)
+            {
+                tailPoint = startPoint;
+            }
+            else
+            {
+                // The tail is 16 px behind the start, on the side away from the end. For start
+                // (0,0), end (100,0) and distance 100: X = 100 - 100*116/100 = -16. Integer
+                // division truncates, so it can be off by one pixel.
+                tailPoint = new Point(endPoint.X - (endPoint.X - startPoint.X) * (distance + screenDistance) / distance, endPoint.Y - (endPoint.Y - startPoint.Y) * (distance + screenDistance) / distance);
+            }
+            DrawPointMarker(graphics_0, startPoint);
+            // The shaft stops 25 px (16 + 9) short of the end to leave room for the head. Arrows
+            // of 25 px or less get only the stub from tail to start and no head.
+            if (distance > (screenDistance + 9))
+            {
+                Point lineEnd = new Point(endPoint.X - (endPoint.X - startPoint.X) * (screenDistance + 9) / distance, endPoint.Y - (endPoint.Y - startPoint.Y) * (screenDistance + 9) / distance);
+                graphics_0.DrawLine(arrowPen, tailPoint, lineEnd);
+            }
+            else
+            {
+                graphics_0.DrawLine(arrowPen, tailPoint, startPoint);
+            }
+            DrawPointMarker(graphics_0, endPoint);
+            method_283(tailPoint, endPoint, startPoint, graphics_0);
+            if (distance > (screenDistance + 9))
+            {
+                // The tip sits 8 px back from the end, on the rim of the 16 px end marker.
+                float tipX = endPoint.X - (endPoint.X - startPoint.X) * 8f / distance;
+                float tipY = endPoint.Y - (endPoint.Y - startPoint.Y) * 8f / distance;
+                PointF[] points = new PointF[3];
+                points[0] = new PointF(tipX, tipY);
+                // direction runs from tail to start, pointing toward the end. Its length is about
+                // 16 px.
+                Vector3 direction = new Vector3((float)(startPoint.X - tailPoint.X), (float)(startPoint.Y - tailPoint.Y));
+                Vector3 normal = new Vector3(-direction.GetComponent(1), direction.GetComponent(0));
+                // Scaling by 20 / (2 * length) makes halfWidth * normal 10 px long, so the head
+                // base is 20 px wide.
+                float halfWidth = 20f / (2f * direction.Length());
+                // 0.5235987755982988 is 30 degrees in radians. The head is therefore 10 / tan 30°
+                // ≈ 17.3 px long.
+                float headLength = 20f / (2f * (float)Math.Tan(0.5235987755982988) * direction.Length());
+                PointF basePoint = new PointF(points[0].X + (-headLength * direction.GetComponent(0)), points[0].Y + (-headLength * direction.GetComponent(1)));
+                points[1] = new PointF(basePoint.X + (halfWidth * normal.GetComponent(0)), basePoint.Y + (halfWidth * normal.GetComponent(1)));
+                points[2] = new PointF(basePoint.X + (-halfWidth * normal.GetComponent(0)), basePoint.Y + (-halfWidth * normal.GetComponent(1)));
+                GraphicsPath path = new GraphicsPath();
+                path.AddPolygon(points);
+                SolidBrush brush = new SolidBrush(Color.FromArgb(200, Color.White.R, Color.White.G, Color.White.B));
+                graphics_0.FillPath(brush, path);
+                graphics_0.DrawPath(arrowPen, path);
+                brush.Dispose();
+                arrowPen.Dispose();
+            }
+        }
+        catch (Exception exception)
+        {
+            Console.Write(exception.ToString());
+        }
+    }
+
+    /// <summary>
+    /// Draws a 16 px half-transparent circle centred on the point. Points outside the viewer's
+    /// client area are skipped.
+    /// </summary>
+    private void DrawPointMarker(Graphics graphics_0, Point point_1)
+    {
+        if (point_1.X < 0 || point_1.X > GisViewer.Width || point_1.Y < 0 || point_1.Y > GisViewer.Height)
+            return;
+        Pen pen = new Pen(Color.Black);
+        SolidBrush brush = new SolidBrush(Color.FromArgb(200, Color.White.R, Color.White.G, Color.White.B));
+        Rectangle rect = new Rectangle((point_1.X - 8), (point_1.Y - 8), 16, 16);
+        graphics_0.FillEllipse(brush, rect);
+        graphics_0.DrawEllipse(pen, rect);
+        brush.Dispose();
+        pen.Dispose();
+    }
+
+    /// <summary>
+    /// While dragging, IsSplit moves the target and IsChanged moves the base. Both refresh the text
+    /// boxes and the viewer.
+    /// </summary>
+    internal void HandleMouseDrag(TGIS_Point tgis_Point_3) {
+        if (editState.IsSplit) {
+            try {
+                isProcessingMouse = true;
+                tgis_Point_1 = GetSnappedPoint(tgis_Point_3, 10);
+                if (ModifierKeys != Keys.Shift) {
+                    TGIS_Point tgis_Point_4 = tgis_Point_0;
+                    // Angle snapping uses the distance from the base to the raw cursor, so the
+                    // target keeps the cursor's distance rather than the snapped point's.
+                    double gisPoint2Point = TGIS_Utils.GisPoint2Point(tgis_Point_4, tgis_Point_3);
+                    double num2 = Math.Sqrt(((tgis_Point_3.X - tgis_Point_4.X) * (tgis_Point_3.X - tgis_Point_4.X)) + ((tgis_Point_3.Y - tgis_Point_4.Y) * (tgis_Point_3.Y - tgis_Point_4.Y)));
+                    num2 = (tgis_Point_4.Y - tgis_Point_3.Y) / num2;
+                    // Gives the angle in degrees, counter-clockwise from +X, in the range -180 to
+                    // 180. Cursor at (1,1) from the base gives 45; at (-1,1) it gives 135.
+                    double angleBySine = Math.Asin(num2);
+                    angleBySine = Math.Round(((angleBySine * 180.0) / 3.1415926535897931), 3);
+                    if (tgis_Point_3.X < tgis_Point_4.X) {
+                        if (angleBySine < 0.0) {
+                            angleBySine = -(180.0 + angleBySine);
+                        }
+                        else {
+                            angleBySine = 180.0 - angleBySine;
+                        }
+                    }
+                    angleBySine = -angleBySine;
+                    // Rounds half away from zero to the nearest multiple of 45. For example, 47
+                    // becomes 1.04, then 1.54, truncates to 1, giving 45.
+                    num2 = angleBySine / 45.0;
+                    if (num2 > 0.0) {
+                        num2 += 0.5;
+                    }
+                    else {
+                        num2 -= 0.5;
+                    }
+                    num2 = ((int)num2) * 0x2d;
+                    // Within 3 degrees of a multiple of 45, the target is replaced by a point on
+                    // that exact bearing. This overrides any object snap found above.
+                    if (Math.Abs((num2 - angleBySine)) < 3.0) {
+                        if (num2 < 0.0) {
+                            num2 += 360.0;
+                        }
+                        num2 = (num2 * 3.1415926535897931) / 180.0;
+                        tgis_Point_1.Y = (tgis_Point_4.Y + (gisPoint2Point * Math.Sin(num2)));
+                        tgis_Point_1.X = (tgis_Point_4.X + (gisPoint2Point * Math.Cos(num2)));
+                    }
+                }
+                txtTargetX.Text = method_286(tgis_Point_1.X);
+                txtTargetY.Text = method_286(tgis_Point_1.Y);
+                double num3 = tgis_Point_1.X - tgis_Point_0.X;
+                txtDifferenceX.Text = method_286(num3);
+                num3 = tgis_Point_1.Y - tgis_Point_0.Y;
+                txtDifferenceY.Text = method_286(num3);
+                pnlTranslate.Refresh();
+                GisViewer.Refresh();
+            }
+            finally {
+                isProcessingMouse = false;
+            }
+        }
+        else if (editState.IsChanged) {
+            try {
+                isProcessingMouse = true;
+                tgis_Point_0 = GetSnappedPoint(tgis_Point_3, 10);
+                txtBaseX.Text = method_286(tgis_Point_0.X);
+                txtBaseY.Text = method_286(tgis_Point_0.Y);
+                double num = tgis_Point_1.X - tgis_Point_0.X;
+                txtDifferenceX.Text = method_286(num);
+                num = tgis_Point_1.Y - tgis_Point_0.Y;
+                txtDifferenceY.Text = method_286(num);
+                pnlTranslate.Refresh();
+                GisViewer.Refresh();
+            }
+            finally {
+                isProcessingMouse = false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The view snapshot is restored in finally, so it survives a failure in RestoreMapState. It is
+    /// cleared so it is applied only once.
+    /// </summary>
+    internal void ExitEditMode()
+    {
+        try
+        {
+            RestoreMapState();
+            mainForm.method_7().method_66(false);
+            Application.DoEvents();
+        }
+        finally
+        {
+            if (busyIndicator != null && busyIndicator.IsProjectionChanged())
+            {
+                busyIndicator.RestoreView();
+                busyIndicator = null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Undoes what StartEditSession set up. It removes the overlay control and sets the layer's
+    /// Active flag back to the stored isEnabled.
+    /// </summary>
+    private void RestoreMapState()
+    {
+        if (control11_0 != null)
+        {
+            GisViewer.Controls.Remove(control11_0);
+            control11_0.Dispose();
+            control11_0 = null;
+            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)GisViewer.Get(mainForm.method_7().string_28);
+            if (tgis_LayerVector != null)
+            {
+                ((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).Active = isEnabled;
+            }
+        }
+        UpdateAnimatedShapes();
+        method_112(true);
+        if (AllowEdit)
+        {
+            StopAnimation();
+        }
+        SyncLayers();
+        mainForm.layerCtrl.gclass283_0.method_9();
+        if (mainForm.ModelBridge.bool_1)
+        {
+            RestoreLayerVisibility();
+        }
+        EnableEditCommands();
+        RefreshLegend();
+        if (pnlOverview.Visible)
+        {
+            this.PositionOverview();
+        }
+    }
+
+    /// <summary>
+    /// Takes a view snapshot only when no redraw is needed and one of the bridge flags is set.
+    /// isEnabled is reset before anything else.
+    /// </summary>
+    internal void StartEditSession()
+    {
+        ViewerLock viewerLock = new ViewerLock(GisViewer);
+        try
+        {
+            busyIndicator = null;
+            isEnabled = false;
+            if (!ShouldRedrawMap() && (mainForm.ModelBridge.bool_2 || mainForm.ModelBridge.gclass313_3.bool_0))
+            {
+                busyIndicator = new ViewStateSnapshot();
+                busyIndicator.ActivateLayers(mainForm.method_7().string_26, new string[]
+                    {
+                        AppConstants.ObjectTypeNames[1]
+                    });
+            }
+            method_112(false);
+            CaptureLayers();
+            ApplyLayerFilters();
+            if (mainForm.ModelBridge.bool_1)
+            {
+                SaveAndHideLayers();
+            }
+            RefreshSelectedJunction();
+            // SendToBack moves the viewer to the end of the Controls collection. This check avoids
+            // a redundant reorder when it is already last.
+            if (pnlMain.Controls[pnlMain.Controls.Count - 1] != this.GisViewer)
+            {
+                this.GisViewer.SendToBack();
+            }
+            if (IsCommandEnabled())
+            {
+                SelectDate(mainForm.gclass1_0.method_104());
+                ApplyFrame();
+                DisableEditCommands();
+            }
+            RefreshLegend();
+            if (pnlOverview.Visible)
+            {
+                this.PositionOverview();
+            }
+        }
+        finally
+        {
+            viewerLock.ReleaseLock();
+        }
+    }
+
+    /// <summary>
+    /// Each filter is applied only when its own flag is set. The last one also requires the EPANET
+    /// engine.
+    /// </summary>
+    private void ApplyLayerFilters()
+    {
+        if (mainForm.ModelBridge.gclass313_0.bool_0)
+        {
+            ApplyLayerGroupFilter();
+        }
+        if (mainForm.ModelBridge.gclass313_1.bool_0)
+        {
+            ApplyAttributeFilters();
+        }
+        if (mainForm.ModelBridge.gclass313_2.bool_0)
+        {
+            ApplyStyleFilters();
+        }
+        if (mainForm.ModelBridge.gclass313_4.bool_0)
+        {
+            ApplyVectorLayerFilter();
+        }
+        if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.class988_0.bool_0)
+        {
+            mainForm.ModelBridge.class988_0.method_59();
+        }
+    }
+
+    private void ApplyVectorLayerFilter()
+    {
+        TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector;
+        if (mainForm.method_10().TryGetCellLayer(out tgis_LayerVector))
+        {
+            mainForm.ModelBridge.gclass313_4.method_17(tgis_LayerVector);
+        }
+   }
+
+    private void ApplyLayerGroupFilter()
+    {
+        if (mainForm.ModelBridge.gclass313_0 != null)
+        {
+            mainForm.ModelBridge.gclass313_0.method_16(AppConstants.ObjectTypeNames[0]);
+        }
+        mainForm.method_11().method_41(mainForm.ModelBridge.gclass313_0);
+    }
+
+    private void ApplyAttributeFilters()
+    {
+        string[] array = GetLayerNames();
+        foreach (string str in array)
+        {
+            if (mainForm.ModelBridge.gclass313_1 != null)
+            {
+                mainForm.ModelBridge.gclass313_1.method_16(str);
+            }
+        }
+    }
+
+    private void ApplyStyleFilters()
+    {
+        string[] array = GetChemicalLayerNames();
+        foreach (string str in array)
+        {
+            if (mainForm.ModelBridge.gclass313_2 != null)
+            {
+                mainForm.ModelBridge.gclass313_2.method_16(str);
+            }
+        }
+    }
+
+    private void DisableEditCommands()
+    {
+        saveCommand.Enabled = false;
+        discardCommand.Enabled = false;
+    }
+
+    private void EnableEditCommands()
+    {
+        exitEditCommand.Enabled = true;
+        saveCommand.Enabled = true;
+        discardCommand.Enabled = true;
+    }
+
+    /// <summary>
+    /// Writes the current animation frame onto the cell layer. It returns early for EPANET, for a
+    /// hidden animation overlay, when there is no cell layer, or when the depth series is not
+    /// loaded.
+    /// </summary>
+    internal void UpdateAnimatedShapes()
+    {
+        if (mainForm.IsEpanetEngine())
+        {
+            return;
+        }
+        if (!animateOverlay.Visible)
+        {
+            return;
+        }
+        TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector;
+        if (!mainForm.method_10().TryGetCellLayer(out tgis_LayerVector))
+        {
+            return;
+        }
+        if (animatedShapes != null && animatedShapes.Count != 0)
+        {
+            if (depthFunction != null && depthFunction.Loaded)
+            {
+                Dictionary<string, MeshBuilder.MeshCell> dictionary = mainForm.method_10().GetSubcatchmentMap();
+                for (int i = 0; i < animatedShapes.Count; i++)
+                {
+                    CellSource cellSource = animatedShapes[i];
+                    UpdateAnimatedShape(tgis_LayerVector, cellSource, dictionary);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A negative series index means the shape has no series of that kind, and its fields are left
+    /// alone.
+    /// </summary>
+    private void UpdateAnimatedShape(TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector_1, CellSource class1057_1, Dictionary<string, MeshBuilder.MeshCell> dictionary_6 = null)
+    {
+        TatukGIS.NDK.TGIS_Shape tgis_Shape = tgis_LayerVector_1.GetShape(class1057_1.Id);
+        tgis_Shape = tgis_Shape.MakeEditable();
+        PCSWMM.TimeSeriesType locationType;
+        if (class1057_1.UpstreamIndex >= 0)
+        {
+            locationType = depthFunction.Locations[class1057_1.UpstreamIndex];
+            float num = mainForm.method_10().method_236(class1057_1.Label, class1057_1.GetDepth(), locationType.Value[AnimateControl.GetCurrentValue()]);
+            tgis_Shape.SetField("Depth", Convert.ToDouble(Math.Round((double)num, 3)));
+            tgis_Shape.SetField("Time", locationType.Time[AnimateControl.GetCurrentValue()].ToString("yyyy/MM/dd h:mm tt"));
+			// Volume is the displayed depth times the shape's Elevation, rounded to 3 decimals.
+			tgis_Shape.SetField("Volume", Convert.ToDouble(Math.Round(num * class1057_1.Elevation, 3)));
+        }
+        // Velocity and Angle fall back to 0 when no mesh cell matches. Every frame therefore
+        // overwrites them, so values from an earlier frame never linger.
+        double num2 = 0.0;
+        double num3 = 0.0;
+        if (dictionary_6 != null && dictionary_6.Count > 0)
+        {
+            string text = ShapeExtensions.GetName(tgis_Shape);
+            if (dictionary_6.ContainsKey(text))
+            {
+                MeshBuilder.MeshCell cell = dictionary_6[text];
+                if (cell.XCoordinates != null)
+                {
+                    num2 = Math.Round((double)cell.XCoordinates[AnimateControl.GetCurrentValue()], 3);
+                }
+                if (cell.YCoordinates != null)
+                {
+                    // The stored direction is in radians and is written out in degrees.
+                    num3 = Math.Round(cell.YCoordinates[AnimateControl.GetCurrentValue()] * 180f / 3.1415926535897931, 3);
+                }
+            }
+        }
+        tgis_Shape.SetField("Velocity", num2);
+        tgis_Shape.SetField("Angle", num3);
+        if (class1057_1.DownstreamIndex >= 0 && outflowFunction != null)
+        {
+            locationType = outflowFunction.Locations[class1057_1.DownstreamIndex];
+            tgis_Shape.SetField("WSE", Math.Round((double)locationType.Value[AnimateControl.GetCurrentValue()], 3));
+        }
+        // The extra field is written only when more than two functions are loaded. Its name comes
+        // from the filter settings.
+        if (functionCount > 2)
+        {
+            locationType = activeFunction.Locations[class1057_1.OutletIndex];
+            tgis_Shape.SetField(mainForm.ModelBridge.gclass313_4.string_2, Math.Round((double)locationType.Value[AnimateControl.GetCurrentValue()], 3));
+        }
+    }
+
+    /// <summary>
+    /// Adds at most one property, for the first definition from index 3 onward whose field is still
+    /// in dictionary_6. The field is removed from the dictionary so it is not added again.
+    /// </summary>
+    internal void AddCustomProperties(PCSWMM.CustomProperty customProperty_0, TatukGIS.NDK.TGIS_Shape tgis_Shape_1, Dictionary<string, int> dictionary_6)
+    {
+        int i = 3;
+        while (i < gclass38_10.Length)
+        {
+            FieldCatalog.FieldDefinition definition = gclass38_10[i];
+            string fieldName = definition.string_1;
+            // When the selected quantity starts with "Mass ", only definitions whose name also
+            // starts with "Mass " qualify.
+            if (dictionary_6.ContainsKey(fieldName) && (!mainForm.ModelBridge.gclass313_4.string_1.StartsWith("Mass ") || definition.string_0.StartsWith("Mass ")))
+            {
+                dictionary_6.Remove(fieldName);
+                string text = AppHelpers.GetShapeFieldString(tgis_Shape_1, fieldName);
+                Type dataType = typeof(float);
+                string text2 = AppConstants.ListIndentText;
+                // Picks the unit suffix for the project's unit system.
+                string text3 = definition.string_5[(int)mainForm.GetProject().UnitSystem];
+                CustomPropertyItem property = new CustomPropertyItem(definition.string_0, fieldName, dataType, text2, definition.string_4 + text3, text, true);
+                customProperty_0.Properties.Add(property);
+                return;
+            }
+            i++;
+        }
+    }
+
+    /// <summary>
+    /// Clicks within 0.8 s of the last accepted click are ignored. Only accepted clicks move
+    /// lastClickTime forward.
+    /// </summary>
+    internal void HandleThrottledClick(Point point_1)
+    {
+        DateTime now = DateTime.Now;
+        if ((now - lastClickTime).TotalSeconds < 0.8)
+        {
+            return;
+        }
+        lastClickTime = now;
+        if (editState.Candidates != null)
+        {
+            editState.Candidates.Clear();
+        }
+        if (editState.IsHitAt(point_1) && editState.FindCandidates())
+        {
+            // The viewer switches to user-defined mode only when the click lands on the handle and
+            // candidates are found.
+            GisViewer.Mode = TatukGIS.NDK.TGIS_ViewerMode.UserDefined;
+        }
+	}
+
+	/// <summary>
+	/// Moves every drag candidate to the same point, snapped with a 5 px tolerance. Does nothing
+	/// outside Adjust mode or when there are no candidates.
+	/// </summary>
+	internal void MoveDragHandles(TGIS_Point tgis_Point_3)  {
+		int i;
+		bool flag5;
+		bool flag4 = false;
+		if (!IsAdjustModeActive())
+			return;
+		flag5 = mainForm.IsSwmmEngine() && mainForm.IsValidLayerType(editState.TargetLayerIndex);
+		if (mainForm.GetSettingsFlag())
+			flag4 = flag5 || mainForm.method_11().method_3(editState.tgis_LayerVector_0);
+		tgis_Point_3 = GetSnappedPoint(tgis_Point_3, 5);
+		if (editState.Candidates != null && editState.Candidates.Count > 0) {
+			for (i = 0; i < editState.Candidates.Count; i++) {
+				editState.Candidates[i].method_2(tgis_Point_3);
+				editState.Candidates[i].method_3();
+			}
+			editState.tgis_Point_6 = tgis_Point_3;
+			ViewerExtensions.InvalidateMapSafe(GisViewer);
+			if (flag4)
+				mainForm.RefreshAttributesAsync();
+			mainForm.RefreshStatusSafe(flag5);
+			// Apply is enabled only while at least one candidate group exists.
+			applyEditCommand.Enabled = editState.HasCandidateGroups();
+		}
+	}
+
+    /// <summary>
+    /// A click on the handle commits pending edits. A click anywhere else inserts a vertex there.
+    /// </summary>
+    internal void HandleAdjustClick(Point point_1)
+    {
+        TGIS_Point point = GisViewer.ScreenToMap(point_1);
+        if (editState.IsHitAt(point_1))
+        {
+            this.CommitPendingEdits();
+            return;
+        }
+        this.InsertVertexAtClick(point_1, point);
+    }
+}

@@ -1,0 +1,14 @@
+namespace PCSWMM.Enums
+{
+    /// <summary>
+    /// PIServer is 3; IXRARIX_SQL is 0 and the default value.
+    /// </summary>
+    public enum TSLType
+    {
+        IXRARIX_SQL,
+        CHI_SQL,
+        SQL,
+        PIServer,
+        DBF,
+    }
+}

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using PCSWMM.EPANET;
+
+namespace PCSWMM.Scripts
+{
+    /// <summary>
+    /// Script wrapper for an EPANET pattern; its multipliers are kept as strings.
+    /// </summary>
+    public class PyEPANETPattern:PyNonVisualObject
+    {
+        TPattern pattern;
+        internal override void SetObject(TObject tobject_0, TBaseProject project)
+        {
+            pattern = tobject_0 as TPattern;
+            base.SetObject(tobject_0, project);
+        }
+
+        public string Description
+        {
+            get { return pattern.Comment; }
+            set { pattern.Comment = value; }
+        }
+        public object Multipliers
+        {
+            get { return getData(); }
+            set { setData(value); }
+        }
+
+        object[] getData()
+        {
+            List<object> lstPairs = new List<object>();
+            for (int i = 0; i < pattern.Multipliers.Count; i++)
+            {
+                // Values that cannot be parsed read back as zero.
+                lstPairs.Add(AppHelpers.ParseFloatOrZero(pattern.Multipliers[i]));
+            }
+            return lstPairs.ToArray();
+        }
+        void setData(object data)
+        {
+            // The list is cleared before validating, so a non-number partway through leaves only
+            // the values added so far, and no change is flagged.
+            List<object> lstPairs = PCSWMMpy.GetArray<object>(data);
+            pattern.Multipliers.Clear();
+            for (int i = 0; i < lstPairs.Count; i++)
+            {
+                PyValidate.CheckNumber(lstPairs[i]);
+                pattern.Multipliers.Add(lstPairs[i].ToString());
+            }
+            Changed();
+        }
+    }
+}

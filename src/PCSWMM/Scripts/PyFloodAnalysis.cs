@@ -1,0 +1,227 @@
+using System;
+using System.Windows.Forms;
+using TatukGIS.NDK;
+
+namespace PCSWMM.Scripts
+{
+    /// <summary>
+    /// Scripting wrapper over the flood-analysis settings. Each setter skips work when the value is
+    /// unchanged, so the layer is not re-created or re-validated.
+    /// </summary>
+    public class PyFloodAnalysis
+    {
+        FormMain mainForm;
+        PyFloodVulnerableAssets pyFloodVulnerableAssets_0;
+
+        public string DEMLayer
+        {
+            get
+            {
+                return mainForm.ModelBridge.gclass323_0.DemLayerName;
+            }
+            set
+            {
+                if (mainForm.ModelBridge.gclass323_0.DemLayerName == value)
+                {
+                    return;
+                }
+                // The grid layer setter goes through the same SetDEMLayer helper as the DEM, but
+                // with the grid-name setter.
+                Py2DLayerSettings.SetDEMLayer(value, new Action<string>(mainForm.ModelBridge.gclass323_0.SetDemLayerName));
+            }
+        }
+
+        public string FloodGridLayer
+        {
+            get
+            {
+                return mainForm.ModelBridge.gclass323_0.GridLayerName;
+            }
+            set
+            {
+                if (mainForm.ModelBridge.gclass323_0.GridLayerName == value)
+                {
+                    return;
+                }
+                Py2DLayerSettings.SetDEMLayer(value, new Action<string>(mainForm.ModelBridge.gclass323_0.SetGridLayerName));
+            }
+        }
+
+        public string FloodTransectsLayer
+        {
+            get
+            {
+                return mainForm.ModelBridge.gclass323_0.TransectLayerName;
+            }
+            set
+            {
+                if (mainForm.ModelBridge.gclass323_0.TransectLayerName == value)
+                {
+                    return;
+                }
+                // This creates or validates an arc layer that has the transect fields, then
+                // applies the layer parameters.
+                Py2DLayerSettings.SetOneLayer(StringTable.LookupText("226"),
+                    value, TGIS_ShapeType.Arc,
+                    new Action<string>(mainForm.ModelBridge.gclass323_0.SetTransectLayerName),
+                    TransectManager2.TransectFields(),
+                    new Action<TGIS_LayerVector>(mainForm.ModelBridge.gclass323_0.EnsureLayerParams));
+            }
+        }
+
+        public string FloodPolygonLayer
+        {
+            get
+            {
+                return mainForm.ModelBridge.gclass323_0.FloodLayerName;
+            }
+            set
+            {
+                if (mainForm.ModelBridge.gclass323_0.FloodLayerName == value)
+                {
+                    return;
+                }
+
+                Py2DLayerSettings.SetOneLayer(StringTable.LookupText("230"),
+                    value, TGIS_ShapeType.Polygon,
+                    new Action<string>(mainForm.ModelBridge.gclass323_0.SetFloodLayerName),
+                    null,
+                    new Action<TGIS_LayerVector>(mainForm.ModelBridge.gclass323_0.SetDefaultAreaStyle));
+            }
+        }
+
+        public bool UseCrossPoint
+        {
+            get
+            {
+                return mainForm.ModelBridge.gclass323_0.UseCrossPt;
+            }
+            set
+            {
+                mainForm.ModelBridge.gclass323_0.SetUseCrossPt(value);
+            }
+        }
+
+        public PyFloodVulnerableAssets FloodVulnerableAssets
+        {
+            get
+            {
+                return pyFloodVulnerableAssets_0;
+            }
+        }
+
+        internal PyFloodAnalysis()
+        {
+            mainForm = AppContext.MainForm;
+            pyFloodVulnerableAssets_0 = new PyFloodVulnerableAssets();
+        }
+        /// <summary>
+        /// Enabling requires both a transect layer and a DEM layer. The message drops the last
+        /// character of the looked-up layer label before inserting it.
+        /// </summary>
+        public void enable()
+        {
+            if (mainForm.ModelBridge.gclass323_0.Enabled)
+            {
+                return;
+            }
+            string layerType;
+            if (string.IsNullOrEmpty(mainForm.ModelBridge.gclass323_0.TransectLayerName))
+            {
+                layerType = StringTable.LookupText("6648");
+                throw new Exception(string.Format(StringTable.LookupText("1719"),
+                    layerType.ToLower().Substring(0, layerType.Length - 1)));
+            }
+            if (string.IsNullOrEmpty(mainForm.ModelBridge.gclass323_0.DemLayerName))
+            {
+                layerType = StringTable.LookupText("6646");
+                throw new Exception(string.Format(StringTable.LookupText("1719"),
+                    layerType.ToLower().Substring(0, layerType.Length - 1)));
+            }
+            // If the vulnerable-assets layer cannot get its DEM fields, analysis stays disabled
+            // and nothing is reported.
+            if (!string.IsNullOrEmpty(mainForm.ModelBridge.gclass323_0.FvaLayerName) && !mainForm.method_7().EnsureDemFields(mainForm.method_7().FvaLayerName, true))
+            {
+                return;
+            }
+            mainForm.ModelBridge.gclass323_0.Enabled = true;
+            // Refreshes go through Invoke because scripts can run off the UI thread.
+            mainForm.Invoke((Action)(() =>
+            {
+                mainForm.method_7().RefreshTransectLayers(false);
+                mainForm.gclass1_0.method_115();
+                mainForm.RefreshAttributesAsync();
+            }));
+        }
+        public void disable()
+        {
+            if (!mainForm.ModelBridge.gclass323_0.Enabled)
+            {
+                return;
+            }
+            mainForm.ModelBridge.gclass323_0.Enabled = false;
+            mainForm.Invoke((Action)(() =>
+            {
+                mainForm.gclass1_0.method_115();
+                mainForm.RefreshAttributesAsync();
+            }));
+        }
+    }
+
+    public class PyFloodVulnerableAssets
+    {
+        FormMain mainForm;
+
+        public string Layer
+        {
+            get
+            {
+                return mainForm.ModelBridge.gclass323_0.FvaLayerName;
+            }
+            set
+            {
+                if (mainForm.ModelBridge.gclass323_0.FvaLayerName != value)
+                {
+                    Py2DLayerSettings.SetOneLayer(StringTable.LookupText("234"),
+                    value, TGIS_ShapeType.Complex,
+                    new Action<string>(mainForm.ModelBridge.gclass323_0.SetFvaLayerName),
+                    TransectManager2.DemFields(),
+                    new Action<TGIS_LayerVector>(mainForm.ModelBridge.gclass323_0.ApplyLayerParams));
+                }
+            }
+        }
+
+        public bool OverrideProperties
+        {
+            get
+            {
+                return mainForm.ModelBridge.gclass323_0.OverrideFva;
+            }
+            set
+            {
+                mainForm.ModelBridge.gclass323_0.SetOverrideFva(value);
+            }
+        }
+
+        /// <summary>
+        /// This property is write-only. Setting it snaps asset points to the nearest conduit within
+        /// the given distance, and the snap runs on the UI thread.
+        /// </summary>
+        public double closest_conduit
+        {
+            set
+            {
+                double conduit_distance_tolerance = value;
+                mainForm.Invoke((Action)(() =>
+                {
+                    mainForm.ModelBridge.gclass323_0.SnapPointsToLayer(conduit_distance_tolerance);
+                }));
+            }
+        }
+
+        internal PyFloodVulnerableAssets()
+        {
+            mainForm = AppContext.MainForm;
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+
+namespace PCSWMM
+{
+	[Serializable]
+	public class TMapDimension
+	{
+		public ModelConstants.ModelUnits Units
+		{
+			get
+			{
+				return this.units;
+			}
+		}
+
+		/// <summary>
+		/// Until HasDimension is set, the defaults describe a 10000 by 10000 extent with 3 display
+		/// digits.
+		/// </summary>
+		public TMapDimension()
+		{
+			this.LowerLeft = new Vertex(0.0, 0.0);
+			this.UpperRight = new Vertex(10000.0, 10000.0);
+			this.XperDeg = 111195.0;
+			this.YperDeg = 111195.0;
+			this.LengthUCF = 1.0;
+			this.AreaUCF = 2.29568E-05;
+			this.Digits = 3;
+			this.units = ModelConstants.ModelUnits.const_3;
+			this.HasDimension = false;
+		}
+
+		internal void SetUnits(ModelConstants.ModelUnits value)
+		{
+			this.units = value;
+		}
+
+		private ModelConstants.ModelUnits units;
+
+		public Vertex LowerLeft;
+
+		public Vertex UpperRight;
+
+		public double XperDeg;
+
+		public double YperDeg;
+
+		public double LengthUCF;
+
+		public double AreaUCF;
+
+		public int Digits;
+
+		public bool HasDimension;
+	}
+}

@@ -1,0 +1,35 @@
+using System;
+
+namespace PCSWMM
+{
+	[Serializable]
+	public class TNonpointSource : TObject
+	{
+		public TNonpointSource()
+		{
+			this.ID = "";
+			this.BuildupData = new string[5];
+			this.WashoffData = new string[5];
+			DataUtils.CopyStringArray(ModelConstants.string_96, this.BuildupData);
+			DataUtils.CopyStringArray(ModelConstants.string_97, this.WashoffData);
+		}
+
+		/// <summary>
+		/// Copies only the ID and the two data arrays. ObjType is not set in this class.
+		/// </summary>
+		public override TObject vmethod_0()
+		{
+			TNonpointSource tn = new TNonpointSource
+			{
+				ID = this.ID
+			};
+			DataUtils.CopyStringArray(this.BuildupData, tn.BuildupData);
+			DataUtils.CopyStringArray(this.WashoffData, tn.WashoffData);
+			return tn;
+		}
+
+		public string[] BuildupData;
+
+		public string[] WashoffData;
+	}
+}

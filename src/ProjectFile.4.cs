@@ -1,0 +1,1110 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using PCSWMM.Properties;
+using TatukGIS.NDK;
+using TatukGIS.NDK.WinForms;
+
+/// <summary>
+/// Project file.
+/// </summary>
+public partial class ProjectFile
+{
+    /// <summary>
+    /// Load layers that are stored in Layers.
+    /// </summary>
+    /// <param name="openLayers">Open the layers in the map viewer; otherwise only list their sources.</param>
+    /// <param name="iniFile">Project settings file.</param>
+    /// <param name="project">The project.</param>
+    /// <param name="gpkgFiles">Dictionary of gpkg files to potentially delete orphaned layers</param>
+    /// <param name="errors">Errors.</param>
+    /// <param name="hasFgdbLayers">If any layers are stored in a file geodatabase.</param>
+    internal static List<LayerSource> ReadLayerEntries(bool openLayers, IniFile iniFile, ProjectFile project, Dictionary<string, string> gpkgFiles, StringBuilder errors, out bool hasFgdbLayers)
+    {
+        ProjectFile.LayerLoadContext2 ext;
+        ext.dictionary_0 = gpkgFiles;
+        int separatorIndex;
+        string sourcePath;
+        List<LayerSource> sources = new List<LayerSource>();
+        char separator = '=';
+        FormMain form = AppContext.MainForm;
+        ext.tgis_ViewerWnd_0 = form.tgis_ViewerWnd_0;
+        Dictionary<string, int> added = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> gpkgByLayer = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        hasFgdbLayers = false;
+        ext.gclass158_0 = new ExternalLayerParser();
+        // This builds the reverse lookup from each value to its key. When several keys share a
+        // value, only the first key is kept, because Add would throw on a duplicate.
+        foreach (KeyValuePair<string, string> entry in ext.dictionary_0)
+        {
+            if (!gpkgByLayer.ContainsKey(entry.Value))
+            {
+                gpkgByLayer.Add(entry.Value, entry.Key);
+            }
+        }
+
+        List<string> entries = iniFile.method_0("Layers", 327670L);
+        if (entries == null || entries.Count == 0)
+        {
+            // With no saved layer list for a SWMM project, the default object layers are added in
+            // reverse index order, from 0 and then 9 down to 1.
+            if (form.IsSwmmEngine())
+            {
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[0]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[9]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[8]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[7]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[6]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[5]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[4]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[3]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[2]);
+                entries.Add("Layer=" + AppConstants.ObjectTypeNames[1]);
+            }
+            else if (project != null)
+            {
+                FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2580"), MessageBoxIcon.Hand);
+            }
+        }
+
+        if (openLayers)
+        {
+            form.SetProgressBar(Localizer2.GetLocalizedString("2228") + "...", entries.Count);
+        }
+
+        for (int i = 0; i < entries.Count; i++)
+        {
+            string str = entries[i];
+            try
+            {
+                // Entries are read as "key=value". Only the text after the first '=' is used, and
+                // when the '=' is the first character the whole entry is kept.
+                separatorIndex = str.IndexOf(separator);
+                if (separatorIndex > 0)
+                {
+                    str = str.Substring(separatorIndex + 1);
+                }
+
+                // Entries containing "<---->" are extended definitions and are parsed by
+                // ExternalLayerParser instead of being treated as file paths. Every such entry
+                // ends with continue, so it never reaches the plain-path handling below.
+                if (str.Contains("<---->"))
+                {
+                    if (openLayers)
+                    {
+                        string definition = str;
+                        str = null;
+                        if (ext.gclass158_0.method_3(definition))
+                        {
+                            // An extended definition that points into a geopackage is only checked
+                            // against open layers when there are geopackage files to track.
+                            if (ext.dictionary_0 != null && ext.dictionary_0.Count > 0 && ext.gclass158_0.string_7 == "GPKG")
+                            {
+                                TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(ext.tgis_ViewerWnd_0, ext.gclass158_0.string_5);
+                                if (layer != null || form.IsKnownLayerName(ext.gclass158_0.string_5))
+                                {
+                                    string prefix = ext.gclass158_0.method_5();
+                                    // When smethod_71 handles the layer already in the viewer, the
+                                    // entry is skipped. Otherwise the same name with the prefix
+                                    // from method_5 is tried next.
+                                    if (smethod_71(layer, ref ext))
+                                    {
+                                        continue;
+                                    }
+
+                                    if (!string.IsNullOrEmpty(prefix))
+                                    {
+                                        layer = VectorLayerExtensions.FindLayerByName(ext.tgis_ViewerWnd_0, prefix + ext.gclass158_0.string_5);
+                                        if (layer != null && smethod_71(layer, ref ext))
+                                        {
+                                            continue;
+                                        }
+                                    }
+                                }
+                            }
+
+                            if (ext.gclass158_0.method_4() != null)
+                            {
+                                str = ext.gclass158_0.string_6;
+                            }
+                        }
+
+                        if (str != null)
+                        {
+                            form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), str), i);
+                        }
+                    }
+                    else if (ext.gclass158_0.method_3(str) && ext.gclass158_0.string_7 == "GPKG" && !string.IsNullOrEmpty(ext.gclass158_0.string_4) && File.Exists(ext.gclass158_0.string_4))
+                    {
+                        // The dictionary compares keys ignoring case, so an entry repeated with
+                        // different letter case is listed once, and only its first position is
+                        // recorded.
+                        if (added.ContainsKey(str))
+                        {
+                            continue;
+                        }
+
+                        added.Add(str, i);
+                        sources.Add(new LayerSource(ext.gclass158_0.string_4, str));
+                    }
+
+                    continue;
+                }
+
+                if (str.StartsWith(FgdbPrefix))
+                {
+                    hasFgdbLayers = true;
+                    if (openLayers)
+                    {
+                        str = ResolveFgdbLayer(str, ext.dictionary_0);
+                        if (str != null)
+                        {
+                            form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), str), i);
+                        }
+                    }
+
+                    continue;
+                }
+
+                if (str.StartsWith(GpkgPrefix))
+                {
+                    string layerName;
+                    // Relative geopackage paths are resolved against the project's base directory.
+                    SplitGpkgPath(str, project.BaseDirectory, out sourcePath, out layerName);
+                    if (sourcePath != null)
+                    {
+                        if (openLayers)
+                        {
+                            GpkgLayerImporter.OpenGpkgLayer(sourcePath, layerName, null);
+                            if (str != null)
+                            {
+                                form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), str), i);
+                            }
+                        }
+                        else
+                        {
+                            if (added.ContainsKey(sourcePath))
+                            {
+                                continue;
+                            }
+
+                            // Keying on the geopackage file path means each geopackage file is
+                            // listed once, even when it holds several layers.
+                            added.Add(sourcePath, i);
+                            sources.Add(new LayerSource(sourcePath, str));
+                        }
+                    }
+
+                    continue;
+                }
+
+                if (added.ContainsKey(str))
+                {
+                    continue;
+                }
+
+                added.Add(str, i);
+                // A plain path that is already a key of the geopackage dictionary is removed from
+                // it, so that file is no longer handled as a candidate for orphaned layer
+                // deletion.
+                if (ext.dictionary_0.ContainsKey(str))
+                {
+                    ext.dictionary_0.Remove(str);
+                }
+                else if (!openLayers)
+                {
+                    sourcePath = PrepareLayerFile(null, str, errors, project, ext.dictionary_0, gpkgByLayer);
+                    sources.Add(new LayerSource(sourcePath, str));
+                }
+                else
+                {
+                    PrepareLayerFile(ext.tgis_ViewerWnd_0, str, errors, project, ext.dictionary_0, gpkgByLayer);
+                }
+
+                if (openLayers)
+                {
+                    // Progress is shown against i + 1 because this entry has now been fully
+                    // processed.
+                    form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), Path.GetFileNameWithoutExtension(str)), i + 1);
+                }
+            }
+            catch (Exception ex)
+            {
+                // An access error is passed up with the offending entry stored in Source, which
+                // stops the remaining entries. Any other error is added to errors and the loop
+                // moves on to the next entry.
+                if (ex is UnauthorizedAccessException)
+                {
+                    ex.Source = str;
+                    throw ex;
+                }
+
+                errors.AppendLine(str + "\r\n\t" + AppHelpers.GetExceptionDetails(ex) + " (Example.OpenLayers)");
+            }
+        }
+
+        return sources;
+    }
+
+    private static void RegisterMissingLayers(IGIS_Viewer viewer, FormMain form)
+    {
+        if (form.IsSwmmEngine() || form.IsEpanetEngine())
+        {
+            string[] layerNames = form.GetLayerNames();
+            for (int i = 0; i < layerNames.Length; i++)
+            {
+                // Each expected object layer that is missing from the viewer is registered again
+                // through the layer synchronizer that matches the engine in use.
+                if (((TGIS_LayerVector)viewer.Get(layerNames[i])) == null)
+                {
+                    if (form.IsEpanetEngine())
+                    {
+                        form.LayerSynchronizer.method_14(form.GetLayerNameIndex(layerNames[i]));
+                    }
+                    else if (form.IsSwmmEngine())
+                    {
+                        form.LayerSynchronizer.method_13(form.GetLayerNameIndex(layerNames[i]));
+                    }
+                }
+            }
+        }
+    }
+
+    private static void RestoreVisibleExtent(IGIS_Viewer viewer, Func<string, string, string> readValue)
+    {
+        TGIS_Extent extent = viewer.VisibleExtent;
+        extent.XMax = AppHelpers.ParseDoubleOrZero(readValue(ExtentXMaxKey, viewer.VisibleExtent.XMax.ToString() ?? ""));
+        extent.XMin = AppHelpers.ParseDoubleOrZero(readValue(ExtentXMinKey, viewer.VisibleExtent.XMin.ToString() ?? ""));
+        extent.YMax = AppHelpers.ParseDoubleOrZero(readValue(ExtentYMaxKey, viewer.VisibleExtent.YMax.ToString() ?? ""));
+        extent.YMin = AppHelpers.ParseDoubleOrZero(readValue(ExtentYMinKey, viewer.VisibleExtent.YMin.ToString() ?? ""));
+        // A saved extent is applied only when it has positive width and height. Missing or
+        // unparsable values become zero, and a zero-size extent falls back to the full extent.
+        if (extent.XMax > extent.XMin && extent.YMax > extent.YMin)
+        {
+            viewer.VisibleExtent = extent;
+        }
+        else
+        {
+            viewer.FullExtent();
+        }
+    }
+
+    private static void SaveVisibleExtent(IGIS_Viewer viewer, TGIS_CSCoordinateSystem coordinateSystem, Action<string, string> writeValue)
+    {
+        TGIS_Extent extent = viewer.VisibleExtent;
+        // The extent is converted into the given coordinate system before it is written, so the
+        // saved values stay in that system whatever the viewer is using at the time.
+        if (viewer.CS != null && !viewer.CS.IsSame(coordinateSystem))
+        {
+            extent = viewer.CS.ExtentToCS(coordinateSystem, extent);
+        }
+
+        writeValue(ExtentXMaxKey, extent.XMax.ToString() ?? "");
+        writeValue(ExtentXMinKey, extent.XMin.ToString() ?? "");
+        writeValue(ExtentYMaxKey, extent.YMax.ToString() ?? "");
+        writeValue(ExtentYMinKey, extent.YMin.ToString() ?? "");
+    }
+
+    private void LoadRecentLayers(IniFile iniFile)
+    {
+        char[] separator = new char[1] { '=' };
+        List<string> list = iniFile.method_0("RecentLayers", 327670L);
+        if (list != null)
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                string text = list[i];
+                string[] parts = text.Split(separator);
+                // Only entries with exactly one '=' are used. A value containing a second '=' is
+                // skipped.
+                if (parts.Length == 2)
+                {
+                    text = parts[1];
+                    // Extended definitions are kept without a file check because they are not
+                    // plain file paths.
+                    if (text.Contains("<---->"))
+                    {
+                        LayerPaths.Add(text);
+                        continue;
+                    }
+
+                    // A plain path is added to the recent list only when it can be confirmed on
+                    // disk.
+                    if (!string.IsNullOrEmpty(text) && IsValidLayerPath(text))
+                    {
+                        LayerPaths.Add(text);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Opens a file geodatabase layer from an extended layer path, reusing a layer already open from the same geodatabase.
+    /// </summary>
+    /// <param name="layerPath">The extended layer path.</param>
+    /// <param name="gpkgFiles">List of gpkg folders with deleted layers when populating layers</param>
+    /// <returns>The layer name, or null if the path names no layer.</returns>
+    private static string ResolveFgdbLayer(string layerPath, Dictionary<string, string> gpkgFiles)
+    {
+        // The layer name follows LyrPrefix and the geodatabase path sits between FgdbPrefix and
+        // LyrPrefix. An index of 0 or less means there is no layer part, so nothing is opened.
+        int index = layerPath.IndexOf(LyrPrefix);
+        if (index <= 0)
+        {
+            return null;
+        }
+
+        string layerName = layerPath.Substring(index + LyrPrefix.Length);
+        layerPath = layerPath.Substring(0, index);
+        layerPath = layerPath.Substring(FgdbPrefix.Length);
+        if (gpkgFiles != null && gpkgFiles.Count > 0)
+        {
+            TGIS_ViewerWnd viewer = AppContext.MainForm.tgis_ViewerWnd_0;
+            object layer = viewer.Get(layerName);
+            if (layer != null)
+            {
+                TGIS_LayerFGDB fgdbLayer = layer as TGIS_LayerFGDB;
+                if (fgdbLayer != null && gpkgFiles.ContainsKey(layerPath) && AppHelpers.EqualsIgnoreCaseTrimmed(fgdbLayer.Path, layerPath))
+                {
+                    // An empty value marks this geodatabase as still in use by a layer that stays
+                    // open, so the existing layer is reused rather than opened a second time.
+                    gpkgFiles[layerPath] = string.Empty;
+                    return layerName;
+                }
+
+                // A layer with this name that is not a file geodatabase layer from the same path
+                // is removed first, so the reopened layer does not clash with it by name.
+                viewer.Delete(layerName);
+            }
+        }
+
+        FileGdbLayerLoader.OpenLayer(layerPath, layerName);
+        return layerName;
+    }
+
+    /// <summary>
+    /// Takes a extended layer path and converts back into layer path.
+    /// </summary>
+    /// <param name="extendedPath">The extended layer path.</param>
+    /// <param name="baseDirectory">The directory that relative paths start from.</param>
+    /// <param name="layerPath">The layer path.</param>
+    /// <param name="layerName">The layer name.</param>
+    internal static void SplitGpkgPath(string extendedPath, string baseDirectory, out string layerPath, out string layerName)
+    {
+        layerPath = (layerName = null);
+        // For "<GPKG:>dir\a.gpkg<lyr:>roads" this gives "dir\a.gpkg" and "roads". When the marker
+        // is missing or comes first, both outputs stay null.
+        int index = extendedPath.IndexOf("<lyr:>");
+        if (index > 0)
+        {
+            layerName = extendedPath.Substring(index + "<lyr:>".Length);
+            extendedPath = extendedPath.Substring(0, index);
+            extendedPath = extendedPath.Substring("<GPKG:>".Length);
+
+            // When the directory part does not exist as written, the path is taken to be relative
+            // and is joined to baseDirectory; otherwise it is used as it stands.
+            if (!Directory.Exists(Path.GetDirectoryName(extendedPath)))
+            {
+                extendedPath = Path.Combine(baseDirectory, extendedPath);
+            }
+
+            layerPath = extendedPath;
+        }
+    }
+
+    internal static bool IsValidLayerPath(string path)
+    {
+        PathExistenceChecker checker = new PathExistenceChecker();
+        checker.string_0 = path;
+
+        if (string.IsNullOrEmpty(checker.string_0))
+        {
+            return false;
+        }
+
+        // For a path such as "C:\data\a.shp" the single drive letter "C" is looked up; when that
+        // drive is listed in FileIndexByPath, a direct File.Exists check is used instead of the
+        // timed task.
+        if (FileIndexByPath != null && checker.string_0.Length > 2 && checker.string_0[1] == ':')
+        {
+            string drive = checker.string_0.Substring(0, 1);
+            if (FileIndexByPath.ContainsKey(drive))
+            {
+                return File.Exists(checker.string_0);
+            }
+        }
+
+        Task<bool> task = new Task<bool>(checker.method_0);
+        task.Start();
+
+        // The path check runs on a separate task so that a slow or unreachable location cannot
+        // hold up the caller; an unfinished task counts as not valid, and the result is read only
+        // after Wait reports completion.
+        return task.Wait(MinValidYear) && task.Result;
+    }
+
+    /// <summary>
+    /// Opens the layers listed in the project settings file.
+    /// </summary>
+    private bool OpenSavedLayers()
+    {
+        int num;
+        string text;
+        IniFile iniFile = new IniFile(IniFilePath);
+        string section = "RecentLayers";
+        num = 0;
+        while (true)
+        {
+            num++;
+            // Recent layer keys are read in sequence from number 1, and reading stops at the first
+            // missing or empty key, so any keys after a gap are never loaded.
+            text = iniFile.method_4(section, LayerKeyPrefix + num.ToString());
+            if (text == null || text == "")
+            {
+                break;
+            }
+
+            LayerPaths.Add(text);
+        }
+
+        // When shapefile migration fails, no layers are opened.
+        if (!MigrateShapefiles())
+        {
+            return false;
+        }
+
+        TGIS_Layer layer;
+        List<string> missingFiles = new List<string>();
+        bool missing = false;
+        num = 0;
+        mainForm.SetProgressBar(Localizer2.GetLocalizedString("2228") + "...", 10);
+        while (true)
+        {
+            section = string.Format("Layer{0}", num + 1);
+            text = iniFile.method_5(section, "Path", "").Trim();
+            string name = Path.GetFileNameWithoutExtension(text);
+            for (int i = 0; i < AppConstants.ObjectTypeKeys.Length; i++)
+            {
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(name, AppConstants.ObjectTypeKeys[i]))
+                {
+                    // The first six characters are removed when the file name matches an object
+                    // type key, which leaves the path from that point on.
+                    text = text.Substring(6);
+                    break;
+                }
+            }
+
+            // Known object layer names are stored relative to the layer directory.
+            if (mainForm.IsKnownLayerName(Path.GetFileNameWithoutExtension(text)))
+            {
+                text = LayerDirectory + "\\" + text;
+            }
+
+            if (text != null && !(text == ""))
+            {
+                // A missing file is recorded for the message shown at the end and does not stop
+                // the remaining layers from loading.
+                if (!File.Exists(text))
+                {
+                    missing = true;
+                    missingFiles.Add(string.Format(Localizer2.GetLocalizedString("376") + "\r\n", text));
+                    num++;
+                    continue;
+                }
+
+                try
+                {
+                    layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(text), text);
+                    layer.ReadConfig();
+                    // The progress bar was set to 10 steps, so its value is capped at 10 once more
+                    // than ten layers have been loaded.
+                    if (num < 10)
+                    {
+                        mainForm.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), layer.Name), num);
+                    }
+                    else
+                    {
+                        mainForm.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), layer.Name), 10);
+                    }
+
+                    mainForm.AddLayerWithRefresh(layer, false);
+                    // Object layers are left out of the recent paths, and paths that are already
+                    // listed are not added again.
+                    if (!mainForm.IsKnownLayerName(layer.Name) && LayerPaths.IndexOf(layer.Path) < 0)
+                    {
+                        LayerPaths.Add(layer.Path);
+                    }
+
+                    if (layer is TGIS_LayerVector vectorLayer)
+                    {
+                        ApplyDefaultShapeType(vectorLayer);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    AppHelpers.ShowErrorDialog(ex, null);
+                }
+
+                num++;
+                continue;
+            }
+            else if (num <= 10)
+            {
+                num++;
+                continue;
+            }
+
+            break;
+        }
+
+        mainForm.CloseBar();
+        if (missing)
+        {
+            text = "";
+            for (num = 0; num < missingFiles.Count; num++)
+            {
+                text += missingFiles[num];
+            }
+
+            FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// Loads the project settings.
+    /// </summary>
+    private bool LoadSettings2()
+    {
+        SettingsLoader loader = new SettingsLoader();
+        loader.gclass33_0 = new IniFile(IniFilePath);
+        try
+        {
+            if (mainForm.GetProject() != null)
+            {
+                mainForm.ModelBridge.string_4 = loader.gclass33_0.method_5("Radar", "Radar Layer", "");
+                mainForm.ModelBridge.string_5 = loader.gclass33_0.method_5("Radar", "Raingage File", "");
+                loader.gclass33_0.method_9(mainForm.GetProject());
+            }
+            // The radar values and project options are read first, and only when a project exists;
+            // the remaining settings are then read from the same file.
+            ApplySettingValues(loader.method_0);
+            LoadTableLayers(loader.gclass33_0);
+            // The profile section is read only for EPANET, while saved profiles are read for every
+            // engine.
+            if (mainForm.IsEpanetEngine())
+            {
+                LoadProfileSection(this.IniFilePath, mainForm.GetActiveProject());
+            }
+            LoadSavedProfiles(this.IniFilePath, mainForm.GetActiveProject());
+            LoadSummaryItems();
+            LoadStatusTexts(loader.method_0);
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+
+        // Errors are shown to the user and the method still returns true, so the caller carries on
+        // with whatever settings did load.
+        return true;
+    }
+
+    /// <summary>
+    /// Load project settings.
+    /// </summary>
+    /// <param name="readValue">Get data method.</param>
+    private void ApplySettingValues(Func<string, string, string> readValue)
+    {
+        string autoLength = readValue("Auto-Length", "False");
+        mainForm.SetSettingsFlag(AppHelpers.ToBoolOrFalse(autoLength));
+        flowPathLabel = readValue("Flow Path", "");
+        SetPathwayPriority(readValue("Pathway Priority", "0"));
+        mainForm.ModelBridge.string_3 = readValue("Pathway Tag", "");
+        ReadLastImportDate(readValue("Animation Time", "0"));
+        // When "Save Count" is missing, 11 is used.
+        rowCount = AppHelpers.ToIntOrZero(readValue("Save Count", "11"));
+    }
+
+    /// <summary>
+    /// Sets the pathway priority, limited to 0 through 5.
+    /// </summary>
+    private void SetPathwayPriority(string value)
+    {
+        // Out-of-range values are clamped rather than rejected, so -3 becomes 0 and 8 becomes 5.
+        // Text that cannot be parsed becomes 0.
+        int priority = AppHelpers.ToIntOrZero(value);
+        if (priority < 0)
+        {
+            priority = 0;
+        }
+        else if (priority > 5)
+        {
+            priority = 5;
+        }
+
+        mainForm.ModelBridge.int_0 = priority;
+    }
+
+    private void ApplyScenarioFunctionType()
+    {
+        for (int i = 0; i < mainForm.GetContext().list_0.Count; i++)
+        {
+            // Only the first file matching ArmFilePath is looked at, and it is changed only when
+            // it holds exactly one function.
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.GetContext().list_0[i].FilePath, ArmFilePath))
+            {
+                if (mainForm.GetContext().list_0[i].Fns != null && mainForm.GetContext().list_0[i].Fns.Count == 1)
+                {
+                    PCSWMM.FunctionType function = mainForm.GetContext().list_0[i].Fns[0];
+                    function.Category = AppConstants.OpenMenuLabel;
+                    function.Type = GigaChart.RateLabel();
+                    mainForm.Graph.AddFileNode(mainForm.Graph.fileTree, mainForm.GetContext().list_0[i], true);
+                }
+
+                break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Returns the files that do not support scenarios, keyed by path without regard to case, and
+    /// clears the context's file list. When the list is missing or empty, an empty dictionary is
+    /// returned and nothing is cleared.
+    /// </summary>
+    private System.Collections.Generic.Dictionary<string, FileType> TakeNonScenarioFiles()
+    {
+        FormMain form = AppContext.MainForm;
+        if (form?.GetContext()?.list_0 is List<FileType> list && list.Count > 0)
+        {
+            var dictionary = new System.Collections.Generic.Dictionary<string, FileType>(System.StringComparer.InvariantCultureIgnoreCase);
+            for (int i = 0; i < form.GetContext().list_0.Count; i++)
+            {
+                FileType file = form.GetContext().list_0[i];
+                // Files of format const_14 are left out, and when the same path appears twice only
+                // the first file is kept.
+                if (!file.SupportScenario && file.Format != FileFormat.const_14 && !dictionary.ContainsKey(file.FilePath))
+                {
+                    dictionary.Add(file.FilePath, file);
+                }
+            }
+
+            form.GetContext().list_0.Clear();
+            return dictionary;
+        }
+
+        return new System.Collections.Generic.Dictionary<string, FileType>(System.StringComparer.InvariantCultureIgnoreCase);
+    }
+
+    private void OpenStartupLayers()
+    {
+        if (mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine())
+        {
+            // The output file is added to the tree only when it exists and the context opens it.
+            if (File.Exists(mainForm.gclass1_0.OutputFilePath) && mainForm.GetContext().method_12(mainForm.gclass1_0.OutputFilePath, false, false, out var outputFile))
+            {
+                mainForm.Graph.AddFileNode(mainForm.Graph.fileTree, outputFile, true);
+            }
+
+            if (mainForm.IsSwmmEngine() && mainForm.GetProject() != null)
+            {
+                // The report file is added only when project option 24 is "YES".
+                if (File.Exists(mainForm.gclass1_0.ReportFilePath) && AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.GetProject().Options.Data[24], "YES") && mainForm.GetContext().method_12(mainForm.gclass1_0.ReportFilePath, false, false, out var reportFile))
+                {
+                    mainForm.Graph.AddFileNode(mainForm.Graph.fileTree, reportFile, true);
+                }
+
+                // The file at ArmFilePath is skipped when dictionary_7 already holds that path.
+                if (File.Exists(ArmFilePath) && !mainForm.ModelBridge.dictionary_7.ContainsKey(ArmFilePath) && mainForm.GetContext().method_12(ArmFilePath, false, false, out var armFile))
+                {
+                    mainForm.Graph.AddFileNode(mainForm.Graph.fileTree, armFile, true);
+                }
+            }
+
+            if (mainForm.gclass1_0 != null && File.Exists(mainForm.gclass1_0.ExtraLayerPath) && mainForm.GetContext().method_12(mainForm.gclass1_0.ExtraLayerPath, false, false, out var extraFile))
+            {
+                mainForm.Graph.AddFileNode(mainForm.Graph.fileTree, extraFile, true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Add layer to recent layers
+    /// </summary>
+    internal void AddRecentLayer(string path)
+    {
+        if (LayerPaths == null)
+        {
+            return;
+        }
+
+        // The comparison ignores case and surrounding spaces, so paths differing only in those are
+        // treated as already present.
+        for (int i = 0; i < LayerPaths.Count; i++)
+        {
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(LayerPaths[i], path))
+            {
+                return;
+            }
+        }
+
+        LayerPaths.Add(path);
+    }
+
+    /// <summary>
+    /// Remove layer from recent layers
+    /// </summary>
+    internal void RemoveRecentLayer(string path)
+    {
+        // Only the first match is removed.
+        for (int i = 0; i < LayerPaths.Count; i++)
+        {
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(LayerPaths[i], path))
+            {
+                LayerPaths.RemoveAt(i);
+                break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Ask to save open network
+    /// </summary>
+    /// <param name="choice">Index of the chosen command, or 2 when nothing was asked.</param>
+    internal static void ShowSaveProjectDialog(out int choice)
+    {
+        // The value 2 is returned when the dialog is never shown, either because no network is
+        // open or because the temporary files are not kept.
+        choice = 2;
+        try
+        {
+            string str;
+            FormMain form = AppContext.MainForm;
+            string title = Localizer2.GetLocalizedString("2584");
+            if (form.gclass1_0 != null && (form.IsSwmmEngine() || form.IsEpanetEngine()))
+            {
+                str = form.gclass1_0.InputFilePath;
+            }
+            else if (form.gclass309_0 != null && form.gclass309_0.method_8())
+            {
+                str = form.gclass309_0.string_133;
+            }
+            else
+            {
+                if (form.gclass1_0 == null || !form.gclass1_0.KeepTempFiles)
+                {
+                    return;
+                }
+
+                str = form.gclass1_0.GetProjectFilePath();
+            }
+
+            Color controlText = NUIManager.Palette.ControlText;
+            string textColor = AppHelpers.ColorToHex(controlText);
+            // File and folder names are HTML encoded because they are placed into the dialog's
+            // markup text.
+            string message = HttpUtility.HtmlEncode(Path.GetFileName(str));
+            message = string.Format(TaskDialogDetailFormat, message, HttpUtility.HtmlEncode(Path.GetDirectoryName(str)), textColor, title);
+            TaskDialog dialog = new TaskDialog(form);
+            dialog.method_8(0, Resources.save48, Localizer2.GetLocalizedString("2555"), Localizer2.GetLocalizedString("2585"));
+            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2586"), Localizer2.GetLocalizedString("2587"));
+            dialog.method_9(Localizer2.GetLocalizedString("2555"), message, TaskDialogButtons.Cancel, 0);
+            choice = dialog.method_11();
+            form.Refresh();
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+    }
+
+    /// <summary>
+    /// Show task dialog asking to delete files from SWMM INP file
+    /// </summary>
+    /// <param name="choice">Index of the chosen command.</param>
+    internal static void ShowLayerConfirmDialog(out int choice, bool plural, List<FileType> files)
+    {
+        choice = 0;
+        try
+        {
+            string str = Localizer2.GetLocalizedString("2588");
+            string text = string.Empty;
+            // Each file is shown on its own line, and its name is used when it has no path.
+            for (int i = 0; i < files.Count; i++)
+            {
+                if (string.IsNullOrEmpty(files[i].FilePath))
+                {
+                    text = text + "<br/>" + files[i].Name;
+                }
+                else
+                {
+                    text = text + "<br/>" + files[i].FilePath;
+                }
+            }
+
+            TaskDialog dialog = new TaskDialog(null);
+            dialog.method_10(Localizer2.GetLocalizedString("2589"), str, text, TaskDialogButtons.Cancel, 0);
+            if (plural)
+            {
+                str = Localizer2.GetLocalizedString("2590");
+            }
+            else
+            {
+                str = Localizer2.GetLocalizedString("2591");
+            }
+
+            str = string.Format(Localizer2.GetLocalizedString("2592"), str);
+            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2589")), str);
+            if (plural)
+            {
+                str = Localizer2.GetLocalizedString("2593");
+            }
+            else
+            {
+                str = Localizer2.GetLocalizedString("2594");
+            }
+
+            str = string.Format(Localizer2.GetLocalizedString("2595"), str);
+            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), str);
+            choice = dialog.method_11();
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+    }
+
+    /// <summary>
+    /// Show task dialog asking to delete files from GIS file
+    /// </summary>
+    /// <param name="choice">Index of the chosen command.</param>
+    internal static void ShowRemoveLayersDialog(out int choice, bool plural)
+    {
+        choice = 0;
+        try
+        {
+            string str = Localizer2.GetLocalizedString("2597");
+            TaskDialog dialog = new TaskDialog(null);
+            dialog.method_10(Localizer2.GetLocalizedString("2598"), str, null, TaskDialogButtons.Cancel, 0);
+            if (plural)
+            {
+                str = Localizer2.GetLocalizedString("2590");
+            }
+            else
+            {
+                str = Localizer2.GetLocalizedString("2591");
+            }
+
+            str = string.Format(Localizer2.GetLocalizedString("2599"), str);
+            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2598")), str);
+            if (plural)
+            {
+                str = Localizer2.GetLocalizedString("2593");
+            }
+            else
+            {
+                str = Localizer2.GetLocalizedString("2594");
+            }
+
+            str = string.Format(Localizer2.GetLocalizedString("2600"), str);
+            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2601"), str);
+            choice = dialog.method_11();
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+    }
+
+    /// <summary>
+    /// Ask if want to open file
+    /// </summary>
+    /// <param name="choice">Index of the chosen command.</param>
+    internal static bool ConfirmOverwriteProject(ref int choice, string firstPath, string secondPath)
+    {
+        // The value -1 is kept when the dialog fails. Any choice other than 0 or 1 makes the
+        // method return false.
+        choice = -1;
+        try
+        {
+            TaskDialog dialog = new TaskDialog(null);
+            string str = Localizer2.GetLocalizedString("2602");
+            FileInfo fileInfo = new FileInfo(firstPath);
+            DateTime lastWriteTime = fileInfo.LastWriteTime;
+            FileInfo fileInfo2 = new FileInfo(secondPath);
+            DateTime lastWriteTime2 = fileInfo2.LastWriteTime;
+            string textColor = AppHelpers.ColorToHex(NUIManager.Palette.ControlText);
+            string fileName = HttpUtility.HtmlEncode(Path.GetFileName(firstPath));
+            str = string.Format(TaskDialogDetailFormat, fileName, HttpUtility.HtmlEncode(Path.GetDirectoryName(firstPath)), textColor, str);
+            dialog.method_9(Localizer2.GetLocalizedString("2603"), str, TaskDialogButtons.None, 0);
+            str = string.Format(Localizer2.GetLocalizedString("2604"), lastWriteTime, textColor);
+            // For ".rap" files one part of the text is replaced by a different label. A trailing
+            // space is added except in CJK languages, where words are not separated by spaces.
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(firstPath), ".rap"))
+            {
+                fileName = Localizer2.GetLocalizedString("5630");
+                if (!Localizer2.IsCjkLanguage())
+                {
+                    fileName += " ";
+                }
+
+                str = str.Replace(Localizer2.GetLocalizedString("2605"), fileName);
+            }
+
+            dialog.method_7(1, Resources.OpenProject, str);
+            str = string.Format(Localizer2.GetLocalizedString("2607"), lastWriteTime2, textColor);
+            dialog.method_7(0, Resources.CancelOpen, str);
+            choice = dialog.method_11();
+            if (choice != 0 && choice != 1)
+            {
+                return false;
+            }
+        }
+        catch (Exception ex)
+        {
+            FormMessage.ShowTextWithIcon(ex.Message + ex.StackTrace, MessageBoxIcon.Hand);
+            return false;
+        }
+
+        return true;
+    }
+
+    internal static void ApplyDefaultShapeType(TGIS_LayerVector layer)
+    {
+        try
+        {
+            int num = AppContext.MainForm.GetLayerTypeIndex(layer);
+            if (AppContext.MainForm.IsSwmmEngine())
+            {
+                // For SWMM, type index 0 uses PrimaryShapeType, indices 1 to 4 use arcs, and 5 to
+                // 9 use SecondaryShapeType. Any other index leaves the shape type unchanged.
+                if (num == 0)
+                {
+                    layer.DefaultShapeType = (TGIS_ShapeType)PrimaryShapeType;
+                }
+                else if (num >= 1 && num <= 4)
+                {
+                    layer.DefaultShapeType = TGIS_ShapeType.Arc;
+                }
+                else if (num >= 5 && num <= 9)
+                {
+                    layer.DefaultShapeType = (TGIS_ShapeType)SecondaryShapeType;
+                }
+
+                return;
+            }
+
+            if (AppContext.MainForm.IsEpanetEngine())
+            {
+                if (ModelConstants.IsNodeGroupIndex(num))
+                {
+                    layer.DefaultShapeType = TGIS_ShapeType.Arc;
+                }
+                else if (ModelConstants.IsLinkGroupIndex(num))
+                {
+                    layer.DefaultShapeType = (TGIS_ShapeType)SecondaryShapeType;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+    }
+
+    /// <summary>
+    /// Called by create new project. Ask for project name and scenario details. Then call new project.
+    /// </summary>
+    internal void CreateNewScenario(out string scenarioPath, bool openOnly, bool allowIncludeResults)
+    {
+        scenarioPath = null;
+        FormNewScenario dialog = new FormNewScenario(mainForm);
+        if (!allowIncludeResults)
+        {
+            dialog.DisableIncludeResults();
+        }
+
+        dialog.Owner = mainForm;
+        DialogResult result = dialog.ShowDialog();
+        // The dialog values are read before Dispose because the dialog cannot be used once it is
+        // disposed.
+        bool includeResults = dialog.IncludeResults;
+        string path = mainForm.NormalizePath(dialog.ScenarioPath);
+        string description = dialog.Description;
+        string abbreviation = dialog.Abbreviation;
+        dialog.Dispose();
+        if (result == DialogResult.OK)
+        {
+            // Nothing is set when the project fails to open, so scenarioPath stays null.
+            if (!mainForm.OpenProjectFile(path, null, 0.0, includeResults, true, description, null))
+            {
+                return;
+            }
+
+            scenarioPath = path;
+            if (openOnly)
+            {
+                return;
+            }
+
+            // A path that is already a scenario is reported to the user and is not added again.
+            for (int i = 0; i < mainForm.gclass1_0.Scenarios.Count; i++)
+            {
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(path, mainForm.gclass1_0.Scenarios[i].InputPath()))
+                {
+                    FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2616"), mainForm.gclass1_0.Scenarios[i].BaseName()), MessageBoxIcon.Hand);
+                    return;
+                }
+            }
+
+            ProjectScenario item = new ProjectScenario(path, true);
+            item.DisplayName(abbreviation);
+            mainForm.gclass1_0.Scenarios.Add(item);
+            mainForm.ResetStatusDetails();
+            if (File.Exists(item.gclass1_0.OutputFilePath))
+            {
+                // The output file is opened with a flag showing whether the scenario's input
+                // differs from the current input file.
+                bool isOtherInput = !AppHelpers.EqualsIgnoreCaseTrimmed(item.InputPath(), mainForm.gclass1_0.InputFilePath);
+                mainForm.GetContext().method_12(item.gclass1_0.OutputFilePath, false, isOtherInput, out _);
+            }
+
+            RefreshLinkedScenarios();
+        }
+    }
+
+    /// <summary>
+    /// Adds new layer.
+    /// </summary>
+    internal void AddLayerFiles()
+    {
+        OpenFileDialog ofd = new OpenFileDialog();
+        ofd.Filter = Localizer2.GetLocalizedString("2620");
+        ofd.Multiselect = true;
+        ofd.Title = Localizer2.GetLocalizedString("8141");
+        // The last folder used is reused as the starting directory when one is stored.
+        string text = mainForm.method_5().method_5(5);
+        if (!string.IsNullOrEmpty(text))
+        {
+            ofd.InitialDirectory = text;
+        }
+
+        if (ofd.ShowDialog() == DialogResult.Cancel)
+        {
+            return;
+        }
+
+        AddScenarioFiles(ofd.FileNames, false);
+        ofd.Dispose();
+    }
+}

@@ -1,0 +1,443 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using TatukGIS.NDK;
+
+/// <summary>
+/// Square radar grid centred on a station, with cells indexed row by row (latitude row times width
+/// plus longitude column) into values.
+/// </summary>
+internal class RadarStation
+{
+	public string Name;
+
+	public double CentreLatitude;
+
+	public double CentreLongitude;
+
+	public double LatitudeIncrement;
+
+	public double LongitudeIncrement;
+
+	public string SiteId;
+
+	private int height;
+
+	private int width;
+
+	private int cellCount;
+
+	private double[] latitudes;
+
+	private double[] longitudes;
+
+	internal TGIS_Extent extent;
+
+	internal float[] values;
+
+	private List<GridHelper.ShapeEntry> shapes;
+
+	public int GetHeight()
+	{
+		return height;
+	}
+
+	public void SetHeight(int value)
+	{
+		height = value;
+	}
+
+	public int GetWidth()
+	{
+		return width;
+	}
+
+	public void SetWidth(int value)
+	{
+		width = value;
+	}
+
+	public int GetCellCount()
+	{
+		return cellCount;
+	}
+
+	/// <summary>
+	/// Defaults give a 480 by 480 grid; cellCount is set only here, so later height or width
+	/// changes do not update it.
+	/// </summary>
+	public RadarStation()
+	{
+		Name = "Halifax";
+		SiteId = "XGO";
+		CentreLatitude = 45.0989;
+		CentreLongitude = -63.7033;
+		LatitudeIncrement = 0.008994;
+		LongitudeIncrement = 0.012741;
+		height = 480;
+		width = 480;
+		cellCount = height * width;
+		shapes = new List<GridHelper.ShapeEntry>();
+	}
+
+	internal void Clear()
+	{
+		shapes.Clear();
+	}
+
+	/// <summary>
+	/// Draws only entries that SelectShapes marked visible. Selected shapes go through the map
+	/// layer so the selection styling applies. Others are filled as screen polygons with at least
+	/// three points.
+	/// </summary>
+	internal void DrawShapes(TGIS_LayerVector layer, TGIS_ParamsSectionVector sectionParams, System.Runtime.InteropServices.HandleRef graphics)
+	{
+		int fillMode = 0;
+		layer.IgnoreShapeParams = false;
+		for (int i = 0; i < shapes.Count; i++)
+		{
+			if (!shapes[i].bool_0)
+			{
+				continue;
+			}
+			if (shapes[i].bool_1)
+			{
+				TGIS_Shape shape = layer.GetShape(shapes[i].long_0);
+				if (shape.Params == null)
+				{
+					shape.Params = sectionParams;
+				}
+				// Each visible entry's handle wraps a SolidBrush from BrushCache, and its colour
+				// is copied onto the shape's area params.
+				System.Drawing.SolidBrush brush = (System.Drawing.SolidBrush)shapes[i].handleRef_0.Wrapper;
+				shape.Params.Area.Color = ConversionExtensions.ToTatukColor(brush.Color);
+				shape.Draw();
+			}
+			else if (shapes[i].point_0 != null && shapes[i].point_0.Length > 2)
+			{
+				IntPtr intPtr = NativeMethods.smethod_0(shapes[i].point_0);
+				NativeMethods.GdipFillPolygonI(graphics, shapes[i].handleRef_0, intPtr, shapes[i].point_0.Length, fillMode);
+				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Recomputes visibility and brush for every entry from values, so it must run after values
+	/// change and before DrawShapes.
+	/// </summary>
+	internal void SelectShapes(TGIS_LayerVector layer, BrushCache brushes)
+	{
+		var selectedIndices = new Dictionary<long, int>();
+		{
+			for (int i = 0; i < layer.Items.Count; i++)
+			{
+				TGIS_Shape shape = layer.Items[i];
+				if (shape.IsSelected)
+				{
+					selectedIndices.Add(shape.Uid, i);
+				}
+			}
+		}
+		// Each parallel iteration writes only to its own entry; selectedIndices is only read here.
+		Parallel.For(0, shapes.Count, delegate(int index)
+		{
+			GridHelper.ShapeEntry entry = shapes[index];
+			entry.bool_0 = false;
+			entry.bool_1 = false;
+			// Cells below 0.01 are left hidden, so near-zero rainfall is not shaded.
+			if (values[entry.int_0] >= 0.01f)
+			{
+				int maxY = 0;
+				int minY = 0;
+				int minX = 0;
+				int maxX = 0;
+				for (int j = 0; j < entry.list_0.Count; j++)
+				{
+					entry.point_0[j] = AppContext.MainForm.tgis_ViewerWnd_0.MapToScreen(entry.list_0[j]);
+					if (j == 0)
+					{
+						minX = (maxX = entry.point_0[j].X);
+						minY = (maxY = entry.point_0[j].Y);
+					}
+					else
+					{
+						if (entry.point_0[j].X < minX)
+						{
+							minX = entry.point_0[j].X;
+						}
+						if (entry.point_0[j].X > maxX)
+						{
+							maxX = entry.point_0[j].X;
+						}
+						if (entry.point_0[j].Y < minY)
+						{
+							minY = entry.point_0[j].Y;
+						}
+						if (entry.point_0[j].Y > maxY)
+						{
+							maxY = entry.point_0[j].Y;
+						}
+					}
+				}
+				// Skips polygons that lie fully off the viewer or collapse to zero screen width or
+				// height.
+				if (maxY <= 0 || minY >= AppContext.MainForm.tgis_ViewerWnd_0.Height || maxX <= 0 || minX >= AppContext.MainForm.tgis_ViewerWnd_0.Width || minX == maxX || maxY == minY)
+				{
+					return;
+				}
+				if (selectedIndices.ContainsKey(entry.long_0))
+				{
+					entry.bool_1 = true;
+				}
+				float value = values[entry.int_0];
+				entry.handleRef_0 = brushes.GetBrush(value);
+				entry.bool_0 = true;
+			}
+		});
+	}
+
+	/// <summary>
+	/// Row from latitude, column from longitude. For example, row 2 and column 5 in a 480-wide grid
+	/// give 2*480+5 = 965.
+	/// </summary>
+	public int GetIndex(double latitude, double longitude)
+	{
+		if (latitudes == null || longitudes == null)
+		{
+			BuildAxes();
+		}
+		// Written as negated comparisons so NaN coordinates are rejected too.
+		if (!(latitude >= extent.YMin) || !(latitude <= extent.YMax) || !(longitude >= extent.XMin) || !(longitude <= extent.XMax))
+		{
+			throw new ArgumentOutOfRangeException("TStation.GetIndex()", string.Format("Cannot find radar cell index (lat={0}, lon={1}).", latitude, longitude));
+		}
+		int num = FindIndex(latitudes, 0, height, latitude);
+		int num2 = FindIndex(longitudes, 0, width, longitude);
+		return num * width + num2;
+	}
+
+	/// <summary>
+	/// Binary search over cell edges for the cell whose open interval holds value. A value exactly
+	/// on an edge matches neither end test, and can end in an exception.
+	/// </summary>
+	private int FindIndex(double[] axis, int low, int high, double value)
+	{
+		if (value > axis[low] && value < axis[low + 1])
+		{
+			return low;
+		}
+		if (value > axis[high - 1] && value < axis[high])
+		{
+			return high - 1;
+		}
+		if (low < high)
+		{
+			int num = (high + low) / 2;
+			if (value < axis[num])
+			{
+				return FindIndex(axis, low, num, value);
+			}
+			if (num <= low || num >= high)
+			{
+				throw new ArgumentOutOfRangeException("TStation.findIndex()", string.Format("Cannot find radar cell index (lat/lon={0}).", value));
+			}
+			return FindIndex(axis, num, high, value);
+		}
+		throw new ArgumentOutOfRangeException("TStation.findIndex()", string.Format("Cannot find radar cell index (lat/lon={0}).", value));
+	}
+
+	/// <summary>
+	/// Builds height+1 and width+1 cell edges, starting half a cell plus 240 cells before the
+	/// centre.
+	/// </summary>
+	private void BuildAxes()
+	{
+		latitudes = new double[height + 1];
+		longitudes = new double[width + 1];
+		extent = default(TGIS_Extent);
+		double num = CentreLatitude;
+		double num2 = CentreLongitude;
+		double num3 = LatitudeIncrement;
+		double num4 = LongitudeIncrement;
+		num2 -= num4 / 2.0;
+		num -= num3 / 2.0;
+		// The 240-cell offset matches the 480 default only. Other sizes keep the same start, so
+		// the centre is no longer in the middle.
+		num2 -= num4 * 240.0;
+		num -= num3 * 240.0;
+		extent.XMin = num2;
+		extent.YMin = num;
+		for (int i = 0; i < latitudes.Length; i++)
+		{
+			latitudes[i] = num;
+			num += num3;
+		}
+		for (int j = 0; j < longitudes.Length; j++)
+		{
+			longitudes[j] = num2;
+			num2 += num4;
+		}
+		extent.XMax = num2;
+		extent.YMax = num;
+	}
+
+	/// <summary>
+	/// Same origin as BuildAxes, but the max edges come from width and height without rebuilding
+	/// the axes.
+	/// </summary>
+	internal void UpdateExtent()
+	{
+		double num = CentreLatitude;
+		double num2 = CentreLongitude;
+		double num3 = LatitudeIncrement;
+		double num4 = LongitudeIncrement;
+		num2 -= num4 / 2.0;
+		num -= num3 / 2.0;
+		num2 -= num4 * 240.0;
+		num -= num3 * 240.0;
+		extent.XMin = num2;
+		extent.YMin = num;
+		extent.XMax = num2 + num4 * (double)width;
+		extent.YMax = num + num3 * (double)height;
+	}
+
+	/// <summary>
+	/// Reads "Key value" lines until a "Data " line. All eight keys must appear, or nothing is
+	/// applied. On success the new station replaces gclass309_0.class318_0, and this instance is
+	/// left unchanged.
+	/// </summary>
+	internal bool LoadFromFile(string path)
+	{
+		bool[] array = new bool[8];
+		for (int i = 0; i < array.Length; i++)
+		{
+			array[i] = false;
+		}
+		RadarStation station;
+		string text = "SiteID ";
+		string text2 = "SiteName ";
+		string text3 = "LatCentre ";
+		string text4 = "LonCentre ";
+		string text5 = "LatitudeIncrement ";
+		string text6 = "LongitudeIncrement ";
+		string text7 = "Height ";
+		string text8 = "Width ";
+		try
+		{
+			station = new RadarStation();
+			using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
+			{
+				using (StreamReader streamReader = new StreamReader(stream))
+				{
+					for (string text9 = streamReader.ReadLine(); text9 != null; text9 = streamReader.ReadLine())
+					{
+						if (text9.StartsWith(text))
+						{
+							station.SiteId = text9.Substring(text.Length);
+							array[0] = true;
+						}
+						else if (text9.StartsWith(text2))
+						{
+							station.Name = text9.Substring(text2.Length);
+							array[1] = true;
+						}
+						else if (text9.StartsWith(text3))
+						{
+							station.CentreLatitude = Convert.ToDouble(text9.Substring(text3.Length));
+							array[2] = true;
+						}
+						else if (text9.StartsWith(text4))
+						{
+							station.CentreLongitude = Convert.ToDouble(text9.Substring(text4.Length));
+							array[3] = true;
+						}
+						else if (text9.StartsWith(text5))
+						{
+							station.LatitudeIncrement = Convert.ToDouble(text9.Substring(text5.Length));
+							array[4] = true;
+						}
+						else if (text9.StartsWith(text6))
+						{
+							station.LongitudeIncrement = Convert.ToDouble(text9.Substring(text6.Length));
+							array[5] = true;
+						}
+						else if (text9.StartsWith(text7))
+						{
+							station.height = Convert.ToInt32(text9.Substring(text7.Length));
+							array[6] = true;
+						}
+						else if (text9.StartsWith(text8))
+						{
+							station.width = Convert.ToInt32(text9.Substring(text8.Length));
+							array[7] = true;
+						}
+						else if (text9.StartsWith("Data "))
+						{
+							break;
+						}
+					}
+				}
+			}
+			for (int i = 0; i < array.Length; i++)
+			{
+				if (!array[i])
+				{
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3413"), Path.GetFileName(path)), MessageBoxIcon.Hand);
+					return false;
+				}
+			}
+			AppContext.MainForm.gclass309_0.class318_0 = station;
+			return true;
+		}
+		catch (Exception ex)
+		{
+			AppHelpers.ShowErrorDialog(ex, null);
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// Stores the first part's vertices in map units; point_0 is sized to match so SelectShapes can
+	/// fill it in place.
+	/// </summary>
+	internal void AddShape(TGIS_Shape shape, int cellIndex)
+	{
+		GridHelper.ShapeEntry item = new GridHelper.ShapeEntry(shape.Uid, cellIndex);
+		{
+			int numPoints = shape.GetNumPoints();
+			for (int i = 0; i < numPoints; i++)
+			{
+				TGIS_Point tGIS_Point = shape.GetPoint(0, i);
+				item.list_0.Add(tGIS_Point);
+			}
+		}
+		item.point_0 = new System.Drawing.Point[item.list_0.Count];
+		shapes.Add(item);
+	}
+
+	/// <summary>
+	/// Adds one KML style per entry with a brush; a duplicate uid already in styles makes Add
+	/// throw.
+	/// </summary>
+	internal void FillBrushMap(Dictionary<long, KmlExporter.ShapeStyle> styles, TGIS_ParamsSectionVector sectionParams)
+	{
+		for (int i = 0; i < shapes.Count; i++)
+		{
+			if (shapes[i].handleRef_0.Wrapper == null)
+			{
+				continue;
+			}
+			System.Drawing.SolidBrush solidBrush = (System.Drawing.SolidBrush)shapes[i].handleRef_0.Wrapper;
+			KmlExporter.ShapeStyle style = new KmlExporter.ShapeStyle();
+			style.tgis_Color_0 = ConversionExtensions.ToTatukColor(solidBrush.Color);
+			style.OutlineWidth = sectionParams.Area.OutlineWidth;
+			style.tgis_BrushStyle_0 = sectionParams.Area.Pattern;
+			styles.Add(shapes[i].long_0, style);
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using PCSWMM;
+
+/// <summary>
+/// Computes rainfall statistics for a set of rainfall series, treating each series as one event.
+/// </summary>
+internal class RainfallEventLoader : ExceedanceEvaluator
+{
+  private List<TimeSeriesType> seriesList;
+
+  internal RainfallEventLoader(
+    DataGridView dataGridView,
+    TimeSeriesType timeSeries,
+    IDFTab idfTab,
+    List<TimeSeriesType> series)
+    : base(dataGridView, timeSeries, idfTab)
+  {
+
+    seriesList = series;
+    // One event per series, in the same order, so RunAsync can pair list_0[i] with seriesList[i].
+    list_0 = BuildEvents();
+  }
+
+  protected override async void RunAsync()
+  {
+    // Each parallel worker writes only its own slot, so the loops below need no locking.
+    float[][] ret = new float[list_0.Count][];
+
+    await System.Threading.Tasks.Task.Run(() =>
+    {
+      if (seriesList.Count == 1)
+      {
+        ret[0] = method_3(class450_0.list_4.Count);
+
+        if (seriesList[0].GetMinStepMinutes(out double minStep))
+        {
+
+          double scale = class450_0.method_94(seriesList[0]);
+
+          Parallel.For(0, class450_0.list_4.Count, index =>
+          {
+            // A duration is skipped if it is shorter than the series' smallest step or longer than
+            // the event span. It then keeps the value method_3 put there.
+            if (class450_0.list_4[index] >= minStep
+            && list_0[0].timeSpan_0.TotalMinutes >= class450_0.list_4[index]
+            && method_4(seriesList[0], list_0[0], class450_0.list_4[index], out double value))
+              ret[0][index] = (float)Math.Round(value * scale, 3);
+          }
+          );
+        }
+      }
+      else
+      {
+        double[] minSteps = new double[seriesList.Count];
+        for (int i = 0; i < minSteps.Length; i++)
+        {
+          // The boolean result is ignored; minSteps[i] takes whatever the out value holds.
+          seriesList[i].GetMinStepMinutes(out double minStep);
+          minSteps[i] = minStep;
+
+          _ = seriesList[i].IsDepthRainfall;
+        }
+
+        Parallel.For(0, list_0.Count, index =>
+        {
+          ret[index] = method_2(list_0[index], seriesList[index], minSteps[index]);
+        }
+        );
+      }
+    }
+    );
+
+    method_1(ret, true);
+  }
+
+  private List<DisaggregationEngine.StormEvent> BuildEvents()
+  {
+    DisaggregationEngine.StormEvent stormEvent;
+    List<DisaggregationEngine.StormEvent> tgroupList = new List<DisaggregationEngine.StormEvent>();
+    for (int item = 0; item < seriesList.Count; item++)
+    {
+      stormEvent = CreateEvent(seriesList[item]);
+      tgroupList.Add(stormEvent);
+    }
+    return tgroupList;
+  }
+
+  private DisaggregationEngine.StormEvent CreateEvent(TimeSeriesType timeSeries)
+  {
+    DisaggregationEngine.StormEvent stormEvent = new DisaggregationEngine.StormEvent
+    {
+      string_0 = timeSeries.ID,
+      dateTime_0 = timeSeries.Time[0],
+      dateTime_1 = timeSeries.Time[timeSeries.Time.Length - 1]
+    };
+    // Span from the first to the last time stamp, e.g. 00:00 to 06:30 gives 6.5 hours. A series
+    // with no time stamps throws on Time[0].
+    stormEvent.timeSpan_0 = stormEvent.dateTime_1 - stormEvent.dateTime_0;
+    return stormEvent;
+  }
+}

@@ -1,0 +1,432 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using System.Threading.Tasks;
+using PCSWMM;
+using PCSWMM.IXRARIX;
+
+internal class RemoteListener
+{
+	private const int DefaultPort = 5000;
+
+	private string hostAddress;
+
+	private static FormMain formMain;
+
+	private TcpListener listener;
+
+	private Thread renderThread;
+
+	private int port;
+
+	internal int connectionCount;
+
+	private static object syncRoot = new object();
+
+	internal RemoteListener(FormMain mainForm)
+	{
+		formMain = mainForm;
+		port = DefaultPort;
+		hostAddress = FormRunScenario.smethod_0();
+		Start2();
+	}
+
+	internal async void StopAsync()
+	{
+		await Task.Run(delegate
+		{
+			Stop();
+		});
+	}
+
+	private void ApplyDefaults()
+	{
+		while (true)
+		{
+			try
+			{
+				listener = new TcpListener(IPAddress.Parse(hostAddress), port);
+				listener.Start();
+			}
+			catch
+			{
+				port++;
+				continue;
+			}
+			break;
+		}
+		formMain.SetProgressStep(port);
+		while (true)
+		{
+			try
+			{
+				if (!formMain.IsDisposed && !formMain.Disposing && listener != null)
+				{
+					Socket socket = listener.AcceptSocket();
+					Thread thread = new Thread(HandleClient);
+					thread.Start(socket);
+					continue;
+				}
+			}
+			catch (Exception ex)
+			{
+				if (!(ex is ThreadAbortException) && !(ex is SocketException))
+				{
+					if (Debugger.IsAttached)
+					{
+						Debugger.Break();
+					}
+					Console.WriteLine(ex.ToString());
+				}
+				continue;
+			}
+			break;
+		}
+	}
+
+	private void SendMessage(Socket socket, string message)
+	{
+		try
+		{
+			byte[] bytes = AppHelpers.DefaultEncoding().GetBytes(message);
+			socket.Send(bytes, bytes.Length, SocketFlags.None);
+		}
+		catch
+		{
+		}
+	}
+
+	private string ReceiveMessage(Socket socket)
+	{
+		byte[] array = new byte[1024];
+		int length = 0;
+		string result = null;
+		try
+		{
+			length = socket.Receive(array, array.Length, SocketFlags.None);
+			result = AppHelpers.DefaultEncoding().GetString(array, 0, length);
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.ToString());
+		}
+		return result;
+	}
+
+	private static void ReceiveExactly(Socket socket, byte[] buffer)
+	{
+		int received = 0;
+		while (received < buffer.Length)
+		{
+			int read = socket.Receive(buffer, received, buffer.Length - received, SocketFlags.None);
+			if (read == 0)
+			{
+				break;
+			}
+			received += read;
+		}
+	}
+
+	private static string SanitizeArgument(string value)
+	{
+		return value == null ? null : value.Replace("\"", string.Empty);
+	}
+
+	private void HandleClient(object state)
+	{
+		Socket socket = (Socket)state;
+		int taskCount = formMain.int_11;
+		string message = ReceiveMessage(socket);
+		socket.ReceiveTimeout = 10000;
+		Monitor.Enter(syncRoot);
+		try
+		{
+			if (formMain.IsScenarioPending)
+			{
+				try
+				{
+					if (message == "STATUS")
+					{
+						if (formMain.bool_27)
+						{
+							SendMessage(socket, "NO");
+							return;
+						}
+						SendMessage(socket, "OK");
+						message = ReceiveMessage(socket);
+						SendMessage(socket, taskCount.ToString());
+					}
+					else if (message == "REQ" && !formMain.bool_27)
+					{
+						HandleRequest(socket);
+					}
+					else
+					{
+						if (formMain.bool_27)
+						{
+							if (message == "DONE")
+							{
+								formMain.bool_27 = false;
+								SendMessage(socket, "OK");
+								return;
+							}
+							if (message != formMain.SecondaryLockName)
+							{
+								SendMessage(socket, "HOLD");
+								return;
+							}
+							SendMessage(socket, "OK");
+							message = ReceiveMessage(socket);
+							if (FormMain.IsNetworkLoaded && message == "GRID")
+							{
+								ReceiveGridJobs(socket);
+							}
+							else if (FormMain.IsNetworkLoaded && message == "PropTS")
+							{
+								ReceivePropTSJobs(socket);
+							}
+							else
+							{
+								LaunchRunner(socket, message);
+							}
+							SendMessage(socket, "OK");
+							return;
+						}
+						SendMessage(socket, "NO");
+					}
+					return;
+				}
+				catch (Exception ex)
+				{
+					if (Debugger.IsAttached)
+					{
+						Debugger.Break();
+					}
+					Console.Write(ex.ToString());
+					SendMessage(socket, "NO");
+					return;
+				}
+			}
+			SendMessage(socket, "NO");
+		}
+		finally
+		{
+			Monitor.Exit(syncRoot);
+		}
+	}
+
+	private void HandleRequest(Socket socket)
+	{
+		formMain.bool_27 = true;
+		SendMessage(socket, "OK");
+		ReceiveMessage(socket);
+		SendMessage(socket, formMain.string_56);
+		if (ReceiveMessage(socket) == "OK")
+		{
+			SendMessage(socket, formMain.int_11.ToString() ?? "");
+			string lockName = ReceiveMessage(socket);
+			formMain.SecondaryLockName = lockName;
+			SendMessage(socket, "OK");
+			int jobCount = Convert.ToInt32(ReceiveMessage(socket));
+			formMain.int_12 = jobCount;
+			SendMessage(socket, "OK");
+		}
+		else
+		{
+			formMain.bool_27 = false;
+		}
+	}
+
+	private void ReceiveGridJobs(Socket socket)
+	{
+		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
+		MemoryStream memoryStream = new MemoryStream();
+		List<TMultiProcessing> list = new List<TMultiProcessing>();
+		formMain.gclass309_0.bool_11 = false;
+		formMain.gclass309_0.formCreateTS_1_0 = null;
+		SendMessage(socket, "OK");
+		string text;
+		for (text = ReceiveMessage(socket); text == "OK"; text = ReceiveMessage(socket))
+		{
+			SendMessage(socket, "OK");
+			text = ReceiveMessage(socket);
+			int length = Convert.ToInt32(text);
+			SendMessage(socket, "OK");
+			byte[] array = new byte[length];
+			ReceiveExactly(socket, array);
+			SendMessage(socket, "OK");
+			memoryStream = new MemoryStream(array);
+			TMultiProcessing item = (TMultiProcessing)binaryFormatter.Deserialize(memoryStream);
+			list.Add(item);
+		}
+		for (int i = 0; i < list.Count; i++)
+		{
+			Thread thread = new Thread(RunGridJob)
+			{
+				IsBackground = true
+			};
+			thread.Start(list[i]);
+		}
+	}
+
+	private void ReceivePropTSJobs(Socket socket)
+	{
+		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
+		MemoryStream memoryStream = new MemoryStream();
+		List<TMultiProcessingTS> list = new List<TMultiProcessingTS>();
+		formMain.gclass309_0.bool_11 = false;
+		formMain.gclass309_0.formCreateTS_1_0 = null;
+		SendMessage(socket, "OK");
+		string text;
+		for (text = ReceiveMessage(socket); text == "OK"; text = ReceiveMessage(socket))
+		{
+			SendMessage(socket, "OK");
+			text = ReceiveMessage(socket);
+			int length = Convert.ToInt32(text);
+			SendMessage(socket, "OK");
+			byte[] array = new byte[length];
+			ReceiveExactly(socket, array);
+			SendMessage(socket, "OK");
+			memoryStream = new MemoryStream(array);
+			TMultiProcessingTS item = (TMultiProcessingTS)binaryFormatter.Deserialize(memoryStream);
+			list.Add(item);
+		}
+		for (int i = 0; i < list.Count; i++)
+		{
+			Thread thread = new Thread(RunTimeSeriesJob)
+			{
+				IsBackground = true
+			};
+			thread.Start(list[i]);
+		}
+	}
+
+	private void LaunchRunner(Socket socket, string inputPath)
+	{
+		SendMessage(socket, "OK");
+		string text = ReceiveMessage(socket);
+		SwmmVersions.SwmmVersion version;
+		try
+		{
+			version = (SwmmVersions.SwmmVersion)Enum.Parse(typeof(SwmmVersions.SwmmVersion), text);
+		}
+		catch
+		{
+			version = SwmmVersions.SwmmVersion.SWMM5_2_4;
+		}
+		SendMessage(socket, "OK");
+		text = ReceiveMessage(socket);
+		int index = -1;
+		try
+		{
+			index = Convert.ToInt32(text);
+		}
+		catch
+		{
+		}
+		SendMessage(socket, "OK");
+		ReceiveMessage(socket);
+		if (!File.Exists(inputPath))
+		{
+			return;
+		}
+		GetSimulationPeriod(inputPath, out var startDate, out var durationSeconds);
+		string runnerPath = FormRunSWMM5.GetRunnerPath();
+		string arguments = string.Format(" -grid \"{0}\" \"{1}\" \"{2}\" \"{3}\" \"{4}\" \"{5}\" \"{6}\"", inputPath, SanitizeArgument(formMain.SecondaryLockName), formMain.int_12, index, version.ToString(), startDate, durationSeconds);
+		Process.Start(new ProcessStartInfo(runnerPath)
+		{
+			Arguments = arguments,
+			UseShellExecute = true,
+			WindowStyle = ProcessWindowStyle.Normal,
+			CreateNoWindow = false
+		});
+	}
+
+	private void GetSimulationPeriod(string inputPath, out double startDate, out double durationSeconds)
+	{
+		startDate = 0.0;
+		durationSeconds = 0.0;
+		if (string.IsNullOrEmpty(inputPath))
+		{
+			return;
+		}
+		if (!File.Exists(inputPath))
+		{
+			return;
+		}
+		ProjectInputReader reader = new ProjectInputReader(AppContext.MainForm);
+		reader.method_11(inputPath, 1, false);
+		TProject tProject = reader.Project();
+		DateTime dateTime = tProject.Options.method_23(true);
+		startDate = dateTime.ToOADate();
+		TimeSpan timeSpan = tProject.Options.method_25(true) - dateTime;
+		durationSeconds = timeSpan.TotalSeconds;
+	}
+
+	private void RunGridJob(object state)
+	{
+		TMultiProcessing multiProcessing = (TMultiProcessing)state;
+		new RainfallImporter(formMain, multiProcessing).Process();
+	}
+
+	private void RunTimeSeriesJob(object state)
+	{
+		TMultiProcessingTS multiProcessingTS = (TMultiProcessingTS)state;
+		new MultiProcessingTSWorker(formMain, multiProcessingTS).method_0();
+	}
+
+	internal void Start2()
+	{
+		if (renderThread != null)
+		{
+			return;
+		}
+		if (formMain.IsScenarioPending || !formMain.IsScenarioRunning)
+		{
+			renderThread = new Thread(ApplyDefaults);
+			renderThread.IsBackground = true;
+			renderThread.Name = "listerner";
+			renderThread.Start();
+		}
+	}
+
+	[SpecialName]
+	internal bool IsRunning()
+	{
+		return renderThread != null;
+	}
+
+	private void Stop()
+	{
+		if (listener != null)
+		{
+			listener.Stop();
+			listener = null;
+		}
+		if (renderThread != null && renderThread.IsAlive)
+		{
+			renderThread.Abort();
+			renderThread = null;
+		}
+	}
+
+	private sealed class TrustedTypesBinder : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName, false);
+			if (type == null || typeof(Delegate).IsAssignableFrom(type) || (type.Assembly != typeof(TMultiProcessing).Assembly && type.Assembly != typeof(object).Assembly))
+			{
+				throw new SerializationException("Type not allowed: " + typeName);
+			}
+			return type;
+		}
+	}
+}

@@ -1,0 +1,320 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Text;
+using System.Windows.Forms;
+using Nevron.UI;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using TatukGIS.NDK;
+
+/// <summary>
+/// Keeps a list of map shapes (one row per shape: name or Uid, then layer name, with the Uid in
+/// Tag) in step with the map and the hydraulics panel.
+/// </summary>
+internal class ShapeListController
+{
+	private const int NameColumnIndex = 0;
+
+	private const int LayerColumnIndex = 1;
+
+	private FormMain formMain;
+
+	private NListView listView;
+
+	private NCheckBox zoomCheckBox;
+
+	private NCheckBox showPropertiesCheckBox;
+
+	/// <summary>
+	/// Set by every selection change and cleared by ApplySelection, so a mouse or key release only
+	/// acts when the selection really changed.
+	/// </summary>
+	private bool selectionChanged;
+
+	private readonly string[] idColumnHeaders = new string[2]
+	{
+		Localizer2.GetLocalizedString("1282"),
+		Localizer2.GetLocalizedString("1072")
+	};
+
+	private readonly string[] nameColumnHeaders = new string[2]
+	{
+		Localizer2.GetLocalizedString("119"),
+		Localizer2.GetLocalizedString("1072")
+	};
+
+	internal ShapeListController(NListView shapeListView, NCheckBox zoomToSelectionCheckBox, NCheckBox showSelectedCheckBox)
+	{
+		formMain = AppContext.MainForm;
+		listView = shapeListView;
+		shapeListView.HeaderHeight = LayoutHelpers.RowHeight;
+		zoomCheckBox = zoomToSelectionCheckBox;
+		showPropertiesCheckBox = showSelectedCheckBox;
+		zoomCheckBox.CheckedChanged += zoomCheckBox_CheckedChanged;
+		showPropertiesCheckBox.CheckedChanged += showPropertiesCheckBox_CheckedChanged;
+		listView.SelectedIndexChanged += listView_SelectedIndexChanged;
+		listView.KeyUp += listView_KeyUp;
+		listView.MouseUp += listView_MouseUp;
+	}
+
+	internal void SelectAllItems()
+	{
+		// Selecting each row raises SelectedIndexChanged, which sets selectionChanged, so
+		// ApplySelection runs once afterwards; it does not run when the list is empty.
+		for (int i = 0; i < listView.Items.Count; i++)
+		{
+			listView.Items[i].Selected = true;
+		}
+		listView.Refresh();
+		if (selectionChanged)
+		{
+			ApplySelection();
+		}
+		listView.Focus();
+	}
+
+	internal void ShowReport(string title, System.Windows.Forms.Form owner)
+	{
+		try
+		{
+			BuildAndShowReport(title, owner);
+			listView.Focus();
+		}
+		catch (Exception ex)
+		{
+			AppHelpers.ShowErrorDialog(ex, null);
+		}
+	}
+
+	private void BuildAndShowReport(string title, System.Windows.Forms.Form owner)
+	{
+		StringBuilder stringBuilder = new StringBuilder();
+		// When this check passes, its own handling runs instead of the report and no dialog is
+		// shown.
+		if (formMain.method_6().method_0())
+		{
+			formMain.method_6().method_40();
+			return;
+		}
+		stringBuilder.AppendLine(title);
+		stringBuilder.AppendLine();
+		if (listView.Items.Count > 0)
+		{
+			// Header and rows are padded to 10 characters and tab-separated so the two columns
+			// line up in the plain-text report.
+			string value = AppHelpers.PadWithSpaces(10, listView.Columns[0].Text) + "\t" + listView.Columns[1].Text;
+			stringBuilder.AppendLine(value);
+			stringBuilder.AppendLine("------------------------------");
+			for (int i = 0; i < listView.Items.Count; i++)
+			{
+				value = AppHelpers.PadWithSpaces(10, listView.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, listView.Items[i].SubItems[1].Text);
+				stringBuilder.AppendLine(value);
+			}
+		}
+		string input = stringBuilder.ToString();
+		FormTextEditor formTextEditor = new FormTextEditor(owner, bool_0: true, Localizer2.GetLocalizedString("1312"))
+		{
+			bool_4 = false
+		};
+		formTextEditor.method_7(input);
+		formTextEditor.ShowDialog();
+		formTextEditor.Dispose();
+	}
+
+	private void listView_MouseUp(object sender, MouseEventArgs e)
+	{
+		try
+		{
+			if (!listView.Visible)
+			{
+				return;
+			}
+			if (selectionChanged)
+			{
+				ApplySelection();
+			}
+		}
+		catch (Exception value)
+		{
+			Console.Write(value);
+		}
+	}
+
+	private void listView_KeyUp(object sender, KeyEventArgs e)
+	{
+		if (selectionChanged)
+		{
+			ApplySelection();
+		}
+	}
+
+	private void listView_SelectedIndexChanged(object sender, EventArgs e)
+	{
+		selectionChanged = true;
+	}
+
+	private void ApplySelection()
+	{
+		// Cleared first so that a later event during processing does not reapply the same
+		// selection.
+		selectionChanged = false;
+		ShapeSelection selection = new ShapeSelection(listView, zoomCheckBox.Checked, showPropertiesCheckBox.Checked, ShowSelectedInPanel);
+		selection.ProcessSelectedShapes(GetShape, null, null);
+		listView.Focus();
+	}
+
+	private TGIS_Shape GetShape(ListViewItem item)
+	{
+		// Returns null when no layer in the viewer has the name in the row's layer column, and the
+		// caller gets no shape for that row.
+		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(item.SubItems[1].Text);
+		if (tGIS_LayerVector == null)
+		{
+			return null;
+		}
+		// Tag always holds the shape's Uid as a long, set in CreateListItem; the unboxing cast
+		// needs that exact type.
+		long num = (long)item.Tag;
+		return tGIS_LayerVector.GetShape(num);
+	}
+
+	private void zoomCheckBox_CheckedChanged(object sender, EventArgs e)
+	{
+		// Caches the last layer looked up, so consecutive rows from the same layer reuse it
+		// instead of calling Get again.
+		TGIS_LayerVector tGIS_LayerVector = null;
+		TGIS_Extent tGIS_Extent = formMain.tgis_ViewerWnd_0.Extent;
+		List<ListViewItem> list = ShapeSelection.GetSelectedItems(listView);
+		try
+		{
+			if (list.Count != 0 && zoomCheckBox.Checked)
+			{
+				int num = list.Count;
+				formMain.SetProgressBar(Localizer2.GetLocalizedString("1307"), num);
+				// Steps the bar about every 1% of rows; e.g. 250 rows gives 2, so a step is sent
+				// every third shape. Below 100 rows this is 0 and every shape steps.
+				num /= 100;
+				int num2 = 0;
+				for (int i = 0; i < list.Count; i++)
+				{
+					string text = list[i].SubItems[1].Text;
+					if (tGIS_LayerVector == null || tGIS_LayerVector.Name != text)
+					{
+						tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(text);
+					}
+					if (tGIS_LayerVector != null)
+					{
+						long num3 = (long)list[i].Tag;
+						TGIS_Shape tGIS_Shape = tGIS_LayerVector.GetShape(num3);
+						tGIS_Shape = tGIS_Shape.MakeEditable();
+						// Shapes on layers whose coordinate system differs from the viewer's use
+						// the projected extent, so all extents are in viewer coordinates before
+						// they are merged.
+						TGIS_Extent extent = (tGIS_LayerVector.CS.Equals(formMain.tgis_ViewerWnd_0.CS) ? tGIS_Shape.Extent : tGIS_Shape.ProjectedExtent);
+						// The first row (i == 0) replaces the viewer's current extent. If that
+						// row's layer is missing, the viewer extent stays in the union.
+						tGIS_Extent = ((i != 0) ? TGIS_Utils.GisMaxExtent(tGIS_Extent, extent) : extent);
+						num2++;
+						if (num2 > num)
+						{
+							num2 = 0;
+							formMain.Step(i + 1);
+						}
+					}
+				}
+				formMain.CloseBar();
+				formMain.RestoreExtent(!showPropertiesCheckBox.Checked, formMain.AddQuarterExtentPadding(tGIS_Extent));
+				listView.Focus();
+			}
+			else
+			{
+				listView.Focus();
+			}
+		}
+		catch (Exception ex)
+		{
+			AppHelpers.ShowErrorDialog(ex, null);
+		}
+	}
+
+	private void showPropertiesCheckBox_CheckedChanged(object sender, EventArgs e)
+	{
+		if (showPropertiesCheckBox.Checked)
+		{
+			ShowSelectedInPanel();
+		}
+		listView.Focus();
+	}
+
+	private void ShowSelectedInPanel()
+	{
+		// Only a single selected row can be shown in the panel; zero or several rows leave the
+		// panel as it is.
+		if (listView.SelectedItems.Count != 1)
+		{
+			return;
+		}
+		string text = listView.SelectedItems[0].SubItems[0].Text;
+		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(listView.SelectedItems[0].SubItems[1].Text);
+		int num = formMain.GetLayerNameIndex(tGIS_LayerVector.Name);
+		int key = formMain.AdjustTypeIndex(num);
+		// Extended layer types are opened as links and enabled types as nodes; other types leave
+		// the panel unchanged. With no active project, a null item is passed.
+		if (formMain.IsLayerTypeExtended(num))
+		{
+			TLink value = (formMain.GetActiveProject())?.vmethod_13(key, text);
+			formMain.HydraulicPanel.method_160(value);
+		}
+		else if (formMain.IsLayerTypeEnabled(num))
+		{
+			TBaseNode value2 = (formMain.GetActiveProject())?.vmethod_11(key, text);
+			formMain.HydraulicPanel.method_165(value2);
+		}
+	}
+
+	internal void SetColumnLayout(bool showNames)
+	{
+		string[] array = (showNames ? nameColumnHeaders : idColumnHeaders);
+		listView.Columns.Clear();
+		listView.ExtendedColumns.Clear();
+		for (int i = 0; i < array.Length; i++)
+		{
+			string text = array[i];
+			listView.Columns.Add("col" + i.ToString(), text);
+			// Only the Uid column sorts with SortMode.Both; the name column and the layer column
+			// use IntegerValue sorting.
+			if (i == 0 && !showNames)
+			{
+				listView.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(listView.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.ImageBeforeText, null, new NPadding(4, 2, 2, 4), cloneImage: true, SortMode.Both, wordWrap: true));
+			}
+			else
+			{
+				listView.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(listView.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.ImageBeforeText, null, new NPadding(4, 2, 2, 4), cloneImage: true, SortMode.IntegerValue, wordWrap: true));
+			}
+		}
+		// Splits the width left after 22 pixels evenly between the two columns; e.g. a width of
+		// 222 gives each column 100.
+		int num = (listView.Width - 22) / 2;
+		listView.Columns[0].Width = num;
+		listView.Columns[1].Width = num;
+	}
+
+	internal ListViewItem CreateListItem(TGIS_Shape shape, bool showNames)
+	{
+		ListViewItem listViewItem;
+		if (showNames)
+		{
+			listViewItem = new ListViewItem(ShapeExtensions.GetName(shape));
+			listViewItem.SubItems.Add(shape.Layer.Name);
+			listViewItem.Tag = shape.Uid;
+		}
+		else
+		{
+			listViewItem = new ListViewItem(shape.Uid.ToString());
+			listViewItem.SubItems.Add(shape.Layer.Name);
+			listViewItem.Tag = shape.Uid;
+		}
+		return listViewItem;
+	}
+}

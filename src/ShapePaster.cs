@@ -1,0 +1,715 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Linq;
+using System.Windows.Forms;
+using TatukGIS.NDK;
+using TatukGIS.NDK.WinForms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM.Utility;
+using PCSWMM.LyrProp;
+using System.Drawing;
+
+/// <summary>
+/// Pastes the copied features from the clipboard source layer into the current vector layer. It
+/// reprojects them, applies an offset when asked, and renames them to avoid duplicate or invalid
+/// names.
+/// </summary>
+internal class ShapePaster
+{
+    private FormMain formMain;
+
+    private PCSWMM.TBaseProject project;
+
+    private TGIS_LayerVector targetLayer;
+
+    private TGIS_LayerVector sourceLayer;
+
+    private List<long> sourceShapeIds;
+
+    private StringBuilder renameLog;
+
+    private List<PCSWMM.LyrProp.TField> fields;
+
+    private LayerFieldConfig fieldConfig;
+
+    private bool isModelLayer;
+
+    private bool isTypeEnabled;
+
+    private bool isTypeExtended;
+
+    private bool isFirstSwmmLayer;
+
+    private int layerIndex;
+
+    private int typeIndex;
+
+    private Dictionary<string, string> fieldMap;
+
+    /// <summary>
+    /// Sticky answers from the duplicate-name dialog. Once one of these is set, later shapes skip
+    /// the prompt.
+    /// </summary>
+    private bool yesToAll;
+
+    private bool noToAll;
+
+    private double offsetX;
+
+    private double offsetY;
+
+    private bool isOtherLayer;
+
+    private bool needsReprojection;
+
+    private List<long> pastedUids;
+
+    private bool useCentroids;
+
+    /// <summary>
+    /// The target layer stays null when the current layer is not a vector layer. Prepare then
+    /// refuses to paste.
+    /// </summary>
+    internal ShapePaster()
+    {
+        formMain = AppContext.MainForm;
+        project = formMain.GetActiveProject();
+        renameLog = new StringBuilder();
+        TGIS_LayerVector tgis_LayerVector = formMain.GetCurrentLayer() as TGIS_LayerVector;
+        if (tgis_LayerVector != null)
+        {
+            targetLayer = tgis_LayerVector;
+        }
+        sourceLayer = formMain.MapPanel.method_243();
+        sourceShapeIds = AppHelpers.GetAllShapeIds(sourceLayer);
+        isFirstSwmmLayer = false;
+        isTypeExtended = false;
+        isTypeEnabled = false;
+        yesToAll = false;
+        noToAll = false;
+        useCentroids = false;
+        offsetY = 0.0;
+        offsetX = 0.0;
+    }
+
+    internal void Paste()
+    {
+        int i;
+        TatukGIS.NDK.TGIS_Shape tgis_Shape;
+        bool flag2;
+
+        // flag is true when lines or polygons are to be pasted as points into a point layer.
+        if (!Prepare(out bool flag))
+        {
+            return;
+        }
+        // The empty state is captured before pasting, so the refresh can tell a layer that was
+        // empty beforehand.
+        flag2 = VectorLayerExtensions.IsEmptyLayer(targetLayer);
+        ProgressCounter progress = new ProgressCounter((Localizer2.GetLocalizedString("689") + "..."), sourceShapeIds.Count, false);
+        bool flag3 = false;
+        fields = LayerFieldConfig.GetCachedFields(targetLayer);
+        fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(targetLayer);
+        TGIS_CSCoordinateSystem cs = sourceLayer.CS;
+        // This is computed once for the whole paste. Every point is converted only when the source
+        // and target systems differ.
+        needsReprojection = !cs.IsSame(targetLayer.CS);
+        ViewerLock viewerLock = new ViewerLock(targetLayer.Viewer.Ref);
+        // The viewer lock is released in finally, so a failing shape cannot leave the viewer
+        // locked.
+        try
+        {
+            pastedUids = new List<long>();
+            for (i = 0; i < sourceShapeIds.Count; i++)
+            {
+                tgis_Shape = sourceLayer.GetShape(sourceShapeIds[i]);
+                if (tgis_Shape != null)
+                {
+                    if (flag)
+                    {
+                        if (!PasteAsPoints(tgis_Shape))
+                        {
+                            // A Cancel in the duplicate dialog stops the loop. Shapes already
+                            // pasted remain in the layer.
+                            break;
+                        }
+                    }
+                    else if (!PasteShape(tgis_Shape))
+                    {
+                        break;
+                    }
+                    flag3 = true;
+                    progress.Increment(0);
+                }
+            }
+        }
+        finally
+        {
+            viewerLock.ReleaseLock();
+        }
+        // The refresh runs only if at least one shape was pasted. Default names and the selection
+        // report run in every case.
+        if (flag3)
+        {
+            RefreshAfterPaste(flag2);
+        }
+        VectorLayerExtensions.AssignDefaultNames(targetLayer);
+        VectorLayerExtensions.ReportSelectionResult(targetLayer, pastedUids);
+        progress.Finish();
+    }
+
+    private bool PasteAsPoints(TatukGIS.NDK.TGIS_Shape sourceShape)
+    {
+        List<TGIS_Point> list2;
+        // When centroids are chosen, each source shape gives exactly one point. Otherwise it gives
+        // one point for each vertex.
+        if (useCentroids)
+        {
+            list2 = new List<TGIS_Point>
+            {
+                sourceShape.Centroid()
+            };
+        }
+        else
+        {
+            list2 = AppHelpers.GetShapePoints(sourceShape);
+        }
+        string string0 = ShapeExtensions.GetName(sourceShape);
+        string text = this.GetValidName(string0);
+        for (int i = 0; i < list2.Count; i++)
+        {
+            // The duplicate check runs once for each point, not once for each shape. With many
+            // points from a shape that has a duplicate name, the user can be asked several times
+            // unless they answer Yes to all or No to all.
+            PCSWMM.Utility.DlgResult dlgResult0 = this.ResolveDuplicateName(string0);
+            if (dlgResult0 == PCSWMM.Utility.DlgResult.Cancel)
+            {
+                return false;
+            }
+            TGIS_Point point = list2[i];
+            if (this.needsReprojection)
+            {
+                point = this.targetLayer.CS.FromCS(this.sourceLayer.CS, point);
+            }
+            TGIS_Shape tgis_Shape;
+            // Yes keeps the source name, corrected if it has separators. No or No to all gives the
+            // point a freshly generated name.
+            if (!this.noToAll && dlgResult0 != PCSWMM.Utility.DlgResult.No)
+            {
+                tgis_Shape = this.CreatePointCopy(sourceShape, point);
+                if (text != string0)
+                {
+                    this.formMain.SetShapeAttribute(tgis_Shape, "Name", text, false, null, false);
+                }
+            }
+            else
+            {
+                tgis_Shape = this.CreatePointCopy(sourceShape, point);
+                this.AssignNewName(tgis_Shape);
+            }
+            this.FixFieldValues(tgis_Shape);
+            if (this.isTypeEnabled)
+            {
+                this.formMain.gclass27_0.method_10(tgis_Shape, this.typeIndex, false, false);
+            }
+            ShapeExtensions.ApplyExpressionFields(tgis_Shape, this.fields);
+        }
+        return true;
+    }
+
+    private TatukGIS.NDK.TGIS_Shape CreatePointCopy(TatukGIS.NDK.TGIS_Shape sourceShape, TGIS_Point point)
+    {
+        TatukGIS.NDK.TGIS_Shape tgis_Shape = AppHelpers.CreatePointShape(targetLayer, point);
+        ShapeExtensions.Select(tgis_Shape);
+        fieldConfig?.RefreshShape(tgis_Shape, fields);
+        VectorLayerExtensions.CopyShapeAttributes(targetLayer, sourceShape, tgis_Shape);
+        return tgis_Shape;
+    }
+
+    private bool PasteShape(TatukGIS.NDK.TGIS_Shape sourceShape)
+    {
+        PCSWMM.Utility.DlgResult dlgResult;
+
+        string text = ShapeExtensions.GetName(sourceShape);
+        dlgResult = ResolveDuplicateName(text);
+        if (dlgResult == PCSWMM.Utility.DlgResult.Cancel)
+        {
+            return false;
+        }
+        TatukGIS.NDK.TGIS_Shape tgis_Shape;
+        if (!noToAll && dlgResult != PCSWMM.Utility.DlgResult.No)
+        {
+            tgis_Shape = CopyShape(targetLayer, sourceShape, 0.0, 0.0);
+            string text2 = GetValidName(text);
+            if (text2 != text)
+            {
+                formMain.SetShapeAttribute(tgis_Shape, "Name", text2, false, null, false);
+            }
+        }
+        else
+        {
+            tgis_Shape = CopyShape(targetLayer, sourceShape, offsetX, offsetY);
+            AssignNewName(tgis_Shape);
+        }
+        FixFieldValues(tgis_Shape);
+        if (isModelLayer)
+        {
+            if (isTypeExtended)
+            {
+                formMain.gclass27_0.method_6(tgis_Shape, typeIndex, false, renameLog, null);
+            }
+            else
+            {
+                formMain.gclass27_0.method_13(tgis_Shape, false, renameLog, null);
+            }
+        }
+        else if (isOtherLayer)
+        {
+            formMain.method_11().method_29(tgis_Shape, false, fields);
+        }
+        ShapeExtensions.ApplyExpressionFields(tgis_Shape, fields);
+        // Only shapes pasted through this method are recorded for the selection report.
+        // PasteAsPoints never adds to pastedUids.
+        pastedUids.Add(tgis_Shape.Uid);
+        return true;
+    }
+
+    /// <summary>
+    /// Returns Yes when there is no clash or no prompt is needed. When the user agrees to reuse the
+    /// name, the existing object with that name is handed to the removal or replace call below.
+    /// </summary>
+    private PCSWMM.Utility.DlgResult ResolveDuplicateName(string shapeName)
+    {
+        PCSWMM.Utility.DlgResult result = DlgResult.Yes;
+        bool flag = false;
+        string name = targetLayer.Name;
+        if (yesToAll)
+        {
+            // With Yes to all, the prompt is skipped, but an existing name still triggers the same
+            // handling as a Yes answer.
+            if (isModelLayer && formMain.gclass27_0.method_47(targetLayer, shapeName, out name))
+            {
+                flag = true;
+            }
+            else if (isOtherLayer && formMain.method_11().method_37(shapeName))
+            {
+                flag = true;
+            }
+        }
+        else if ((isModelLayer && formMain.gclass27_0.method_47(targetLayer, shapeName, out name) && !yesToAll && !noToAll) || (isOtherLayer && formMain.method_11().method_37(shapeName) && !yesToAll && !noToAll))
+        {
+            // Skipped under No to all. The caller then sees Yes, but because noToAll is set the
+            // shape is still renamed.
+            result = AskDuplicate(targetLayer, shapeName);
+            ApplyDialogChoice(result);
+            if (result == DlgResult.Yes || result == DlgResult.Yes2All)
+            {
+                flag = true;
+            }
+        }
+        if (flag)
+        {
+            if (isOtherLayer)
+            {
+                formMain.method_11().method_36(shapeName);
+            }
+            else
+            {
+                formMain.gclass27_0.method_51(name, shapeName, false);
+            }
+        }
+        return result;
+    }
+
+    private void RefreshAfterPaste(bool wasEmpty)
+    {
+        targetLayer.RecalcExtent();
+        if (formMain.method_10().method_270(targetLayer.Name))
+        {
+            formMain.method_10().method_271(targetLayer);
+        }
+        if (wasEmpty)
+        {
+            formMain.layerCtrl.gclass283_0.method_9();
+        }
+        formMain.RefreshAttributesAsync();
+        formMain.ApplyStableState();
+        formMain.tgis_ViewerWnd_0.RecalcExtent();
+        formMain.RefreshViewer();
+        formMain.RefreshStatusSafe(isModelLayer);
+        formMain.MapPanel.method_181();
+        if (renameLog.Length > 0)
+        {
+            formMain.WriteLogMessage(renameLog.ToString(), AppConstants.ApplicationTitle);
+        }
+    }
+
+    private void AssignNewName(TatukGIS.NDK.TGIS_Shape shape)
+    {
+        string text;
+        if (isTypeEnabled)
+        {
+            // Name sources are tried in order: type-enabled, then type-extended, then the first
+            // SWMM layer, then the other layer. A layer matching none of these keeps its copied
+            // name.
+            text = project.vmethod_16(typeIndex, false);
+        }
+        else if (isTypeExtended)
+        {
+            text = project.method_14(typeIndex, false);
+        }
+        else if (isFirstSwmmLayer)
+        {
+            text = project.vmethod_15(false);
+        }
+        else
+        {
+            if (!isOtherLayer)
+            {
+                return;
+            }
+            text = formMain.method_11().method_38();
+        }
+        formMain.SetShapeAttribute(shape, "Name", text, false, null, false);
+    }
+
+    private string GetValidName(string name)
+    {
+        if (isModelLayer || isOtherLayer)
+        {
+            // A name with separator characters is replaced by a generated one, and the change is
+            // written to the log shown after the paste.
+            if (AppHelpers.ContainsSeparatorChars(name))
+            {
+                string text = name;
+                if (isTypeEnabled)
+                {
+                    name = project.vmethod_16(typeIndex, false);
+                }
+                else if (isTypeExtended)
+                {
+                    name = project.method_14(typeIndex, false);
+                }
+                else if (isOtherLayer)
+                {
+                    name = formMain.method_11().method_38();
+                }
+                else
+                {
+                    name = project.vmethod_15(false);
+                }
+                renameLog.AppendLine(string.Format(Localizer2.GetLocalizedString("373"), new object[]
+                {
+                    "Name",
+                    text,
+                    "Name",
+                    name
+                }));
+            }
+        }
+        return name;
+    }
+
+    /// <summary>
+    /// Records the Yes-to-all or No-to-all choice. The return value, true only for Cancel, is
+    /// ignored by the caller.
+    /// </summary>
+    private bool ApplyDialogChoice(PCSWMM.Utility.DlgResult dlgResult)
+    {
+        if (dlgResult == DlgResult.Yes2All)
+        {
+            yesToAll = true;
+        }
+        else
+        {
+            if (dlgResult == DlgResult.No2All)
+            {
+                noToAll = true;
+                return false;
+            }
+            if (dlgResult == DlgResult.Cancel)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    private bool Prepare(out bool pasteAsPoints)
+    {
+        pasteAsPoints = false;
+        if (formMain.MapPanel.method_242() && targetLayer != null)
+        {
+            if (sourceShapeIds != null && sourceShapeIds.Count != 0)
+            {
+                ReadLayerInfo();
+                targetLayer.DeselectAll();
+                // The selection is cleared first so that only the pasted shapes end up selected.
+                return CheckShapeTypes(ref pasteAsPoints);
+            }
+            return false;
+        }
+        return false;
+    }
+
+    private bool CheckShapeTypes(ref bool pasteAsPoints)
+    {
+        // Only the first shape's type is checked. The whole paste is assumed to share that type.
+        TatukGIS.NDK.TGIS_Shape tgis_Shape = sourceLayer.GetShape(sourceShapeIds[0]);
+        TGIS_ShapeType shapeType = tgis_Shape.ShapeType;
+        if (VectorLayerExtensions.SupportsShapeType(targetLayer, shapeType))
+        {
+            return true;
+        }
+        TGIS_ShapeType shapeType2 = tgis_Shape.ShapeType;
+        TGIS_ShapeType defaultShapeType = targetLayer.DefaultShapeType;
+        if (shapeType2 == TGIS_ShapeType.Arc && defaultShapeType == TGIS_ShapeType.Polygon)
+        {
+            if (!ConfirmLinesAsPolygons())
+            {
+                return false;
+            }
+        }
+        else if (shapeType2 == TGIS_ShapeType.Polygon && defaultShapeType == TGIS_ShapeType.Arc)
+        {
+            if (!ConfirmPolygonsAsLines())
+            {
+                return false;
+            }
+        }
+        else if (shapeType2 == TGIS_ShapeType.Arc && defaultShapeType == TGIS_ShapeType.Point)
+        {
+            if (!ConfirmLinesAsPoints())
+            {
+                return false;
+            }
+            pasteAsPoints = true;
+        }
+        else if (shapeType2 == TGIS_ShapeType.Polygon && defaultShapeType == TGIS_ShapeType.Point)
+        {
+            if (!ConfirmPolygonsAsPoints())
+            {
+                return false;
+            }
+            pasteAsPoints = true;
+        }
+        else if (shapeType2 != defaultShapeType && defaultShapeType != TGIS_ShapeType.Point)
+        {
+            string text = "      • ";
+            string text2 = string.Format(Localizer2.GetLocalizedString("694"), GetShapeTypeText(tgis_Shape.ShapeType), GetShapeTypeText(targetLayer.DefaultShapeType).ToLower());
+            text2 = text2 + "\r\n\r\n" + Localizer2.GetLocalizedString("10029") + "\r\n" + text + Localizer2.GetLocalizedString("10030") + "\r\n" + text + Localizer2.GetLocalizedString("10031") + "\r\n" + text + Localizer2.GetLocalizedString("10032") + "\r\n" + text + Localizer2.GetLocalizedString("10033");
+            FormMessage.ShowTextWithKindCaption(text2, Localizer2.GetLocalizedString("695"), MessageButtons.const_0, MessageBoxIcon.Hand);
+            return false;
+        }
+        // A target without visible fields takes the source's field structure, so attributes can be
+        // copied.
+        if (!VectorLayerExtensions.HasVisibleFields(targetLayer))
+        {
+            targetLayer.ImportStructure(sourceLayer);
+        }
+        return true;
+    }
+
+    private string GetShapeTypeText(TGIS_ShapeType shapeType)
+    {
+        string result = Localizer2.GetLocalizedString("500");
+        List<string> list = new List<string>();
+        if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Point))
+        {
+            list.Add(Localizer2.GetLocalizedString("684"));
+        }
+        if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Arc))
+        {
+            list.Add(Localizer2.GetLocalizedString("683"));
+        }
+        if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Polygon))
+        {
+            list.Add(Localizer2.GetLocalizedString("685"));
+        }
+        // MultiPoint uses the same label as Point, so a mixed flag value can list it twice.
+        if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.MultiPoint))
+        {
+            list.Add(Localizer2.GetLocalizedString("684"));
+        }
+        if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.MultiPatch))
+        {
+            list.Add("MultiPatch");
+        }
+        if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Complex))
+        {
+            list.Add("Complex");
+        }
+        if (list.Count > 0)
+        {
+            result = string.Join(" | ", list);
+        }
+        return result;
+    }
+
+    private void ReadLayerInfo()
+    {
+        layerIndex = formMain.GetLayerNameIndex(targetLayer.Name);
+        isModelLayer = formMain.IsValidLayerType(layerIndex);
+        typeIndex = formMain.AdjustTypeIndex(layerIndex);
+        isOtherLayer = formMain.method_11().method_3(targetLayer);
+        if (isModelLayer)
+        {
+            isTypeEnabled = formMain.IsLayerTypeEnabled(layerIndex);
+            isTypeExtended = formMain.IsLayerTypeExtended(layerIndex);
+            // Layer index 0 counts as the first SWMM layer only under the SWMM engine.
+            isFirstSwmmLayer = (formMain.IsSwmmEngine() && layerIndex == 0);
+            fieldMap = FormImport.smethod_10(targetLayer);
+        }
+    }
+
+    private void FixFieldValues(TatukGIS.NDK.TGIS_Shape shape)
+    {
+        if (fieldMap != null)
+        {
+            foreach (KeyValuePair<string, string> keyValuePair in fieldMap)
+            {
+                string text = AppHelpers.GetShapeFieldString(shape, keyValuePair.Key);
+                // The value is checked for each mapped field. Separators are replaced with
+                // underscores and each change is logged.
+                if (AppHelpers.ContainsSeparatorChars(text))
+                {
+                    string text2 = AppHelpers.ReplaceSeparatorsWithUnderscore(text);
+                    formMain.SetShapeAttribute(shape, keyValuePair.Key, text2, false, null, false);
+                    renameLog.AppendLine(string.Format(Localizer2.GetLocalizedString("373"), new object[]
+                    {
+                        keyValuePair.Key,
+                        text,
+                        keyValuePair.Key,
+                        text2
+                    }));
+                }
+            }
+        }
+    }
+
+    private PCSWMM.Utility.DlgResult AskDuplicate(TGIS_LayerVector layer, string shapeName)
+    {
+        FormPasteSWMMShape formPasteSWMMShape = new FormPasteSWMMShape(layer, shapeName);
+        _ = formPasteSWMMShape.ShowDialog();
+        PCSWMM.Utility.DlgResult dlgResult = formPasteSWMMShape.dlgResult_0;
+        // The offsets are read from the dialog whatever button was pressed, and they replace any
+        // earlier offsets.
+        offsetX = PixelsToMapDistance(formPasteSWMMShape.txtOffsetX.Text);
+        offsetY = PixelsToMapDistance(formPasteSWMMShape.txtOffsetY.Text);
+        formPasteSWMMShape.Dispose();
+        return dlgResult;
+    }
+
+    /// <summary>
+    /// Turns a pixel count into a map distance in the target layer's units, using the X span only.
+    /// For example, if 10 px measure 25 map units, "10" gives 25 and "-10" gives -25. Text that is
+    /// not a number gives 0.
+    /// </summary>
+    private double PixelsToMapDistance(string pixelText)
+    {
+        double num = AppHelpers.ParseDoubleOrZero(pixelText);
+        bool flag = num < 0.0;
+        Point point = new Point(100, 100);
+        TGIS_Point tgis_Point = formMain.tgis_ViewerWnd_0.ScreenToMap(point);
+        // A positive entry moves the sample point up and to the left. The sign is therefore saved
+        // separately and put back after taking the absolute value.
+        point = new Point(100 - (int)num, 100 - (int)num);
+        TGIS_Point point2 = formMain.tgis_ViewerWnd_0.ScreenToMap(point);
+        if (!formMain.tgis_ViewerWnd_0.CS.IsSame(targetLayer.CS))
+        {
+            tgis_Point = targetLayer.CS.FromCS(formMain.tgis_ViewerWnd_0.CS, tgis_Point);
+            point2 = targetLayer.CS.FromCS(formMain.tgis_ViewerWnd_0.CS, point2);
+        }
+        num = Math.Abs(point2.X - tgis_Point.X);
+        if (flag)
+        {
+            return -num;
+        }
+        return num;
+    }
+
+    private TatukGIS.NDK.TGIS_Shape CopyShape(TGIS_LayerVector layer, TatukGIS.NDK.TGIS_Shape sourceShape, double dx, double dy)
+    {
+        // Both shapes are locked for the duration of the vertex copy and unlocked before
+        // attributes are copied.
+        sourceShape.Lock(TGIS_Lock.Extent);
+        TatukGIS.NDK.TGIS_Shape tgis_Shape;
+        // An unsupported source type is built as the layer's default type, for example lines
+        // become polygons after the user confirms.
+        if (VectorLayerExtensions.SupportsShapeType(layer, sourceShape.ShapeType))
+        {
+            tgis_Shape = layer.CreateShape(sourceShape.ShapeType, layer.DefaultDimension);
+        }
+        else
+        {
+            tgis_Shape = layer.CreateShape(layer.DefaultShapeType, layer.DefaultDimension);
+        }
+        tgis_Shape.Lock(TGIS_Lock.Extent);
+        int numParts = sourceShape.GetNumParts();
+        for (int num = 0; num < numParts; num++)
+        {
+            tgis_Shape.AddPart();
+            int partSize = sourceShape.GetPartSize(num);
+            for (int num2 = 0; num2 < partSize; num2++)
+            {
+                TGIS_Point point = sourceShape.GetPoint(num, num2);
+                if (needsReprojection)
+                {
+                    point = layer.CS.FromCS(sourceLayer.CS, point);
+                }
+                // The offset is applied after reprojection, so dx and dy are in target-layer
+                // units.
+                point = new TGIS_Point(point.X + dx, point.Y + dy);
+                tgis_Shape.AddPoint(point);
+            }
+        }
+        tgis_Shape.Unlock();
+        sourceShape.Unlock();
+        ShapeExtensions.Select(tgis_Shape);
+        fieldConfig?.RefreshShape(tgis_Shape, fields);
+        VectorLayerExtensions.CopyShapeAttributes(layer, sourceShape, tgis_Shape);
+        return tgis_Shape;
+    }
+
+    private bool ConfirmPolygonsAsLines()
+    {
+        TaskDialog dialog = new TaskDialog(formMain);
+        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("691"), Localizer2.GetLocalizedString("692"));
+        dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("693"), string.Empty, TaskDialogButtons.Cancel, 1);
+        return dialog.method_11() == 0;
+    }
+
+    private bool ConfirmLinesAsPolygons()
+    {
+        TaskDialog dialog = new TaskDialog(formMain);
+        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("686"), Localizer2.GetLocalizedString("687"));
+        dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("690"), string.Empty, TaskDialogButtons.Cancel, 1);
+        return dialog.method_11() == 0;
+    }
+
+    private bool ConfirmLinesAsPoints()
+    {
+        TaskDialog dialog = new TaskDialog(formMain);
+        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("9995"), Localizer2.GetLocalizedString("9996"));
+        dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("9997"), string.Empty, TaskDialogButtons.Cancel, 1);
+        return dialog.method_11() == 0;
+    }
+
+    private bool ConfirmPolygonsAsPoints()
+    {
+        TaskDialog dialog = new TaskDialog(formMain);
+        dialog.method_8(0, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("10340"), Localizer2.GetLocalizedString("9998"));
+        dialog.method_8(1, PCSWMM.Properties.Resources.paste48, Localizer2.GetLocalizedString("10341"), Localizer2.GetLocalizedString("10342"));
+        dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("688"));
+        // The dialog returns 0 for vertices and 1 for centroids; both continue the paste. 2 is
+        // Cancel and is also the default.
+        dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("9999"), string.Empty, TaskDialogButtons.Cancel, 2);
+        int num = dialog.method_11();
+        useCentroids = (num == 1);
+        return num == 0 || num == 1;
+    }
+}

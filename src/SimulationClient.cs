@@ -1,0 +1,416 @@
+using PCSWMM;
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+/// <summary>
+/// Runs one simulation and reports to a coordinating server over two sockets. The listener socket
+/// waits for a cancel message and the status socket carries numbered progress and result lines.
+/// </summary>
+internal class SimulationClient
+{
+	private bool connected;
+
+	private DateTime simulationStart;
+
+	private DateTime runStartTime;
+
+	private double durationSeconds;
+
+	private bool running;
+
+	private Socket statusSocket;
+
+	private bool cancelRequested;
+
+	private int progressCount;
+
+	private Thread listenerThread;
+
+	private Socket listenerSocket;
+
+	private string hostAddress;
+
+	private int port;
+
+	private string inputPath;
+
+	private int clientId;
+
+	private bool useLocalCopy;
+
+	private SwmmVersions.SwmmVersion swmmVersion;
+
+
+	internal SimulationClient(string inputFile, string host, int portNumber, int id)
+	{
+		inputPath = inputFile;
+		hostAddress = host;
+		port = portNumber;
+		useLocalCopy = false;
+		clientId = id;
+		cancelRequested = false;
+	}
+
+	public void Start(SwmmVersions.SwmmVersion version)
+	{
+		swmmVersion = version;
+		Run();
+	}
+
+	private void Run()
+	{
+		running = true;
+		// The listener connects before the status socket. Both calls set connected, so the loop
+		// runs only if the last connect succeeded.
+		ConnectListener();
+		ConnectStatus();
+		if (connected)
+		{
+			RunLoop();
+		}
+	}
+
+	private void RunLoop()
+	{
+		// Result codes: 0 success, -111 cancelled, -1111 input missing, -1 other failure.
+		long num = -1L;
+		// Every path through the body sets running to false, so this loop runs at most once.
+		while (running)
+		{
+			try
+			{
+				num = RunSimulation();
+				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(inputPath);
+				// Copying .out and .rpt onto themselves happens only when useLocalCopy is set,
+				// which the constructor clears.
+				if (num == 0L && useLocalCopy)
+				{
+					try
+					{
+						string value = Path.GetDirectoryName(inputPath) + "\\" + fileNameWithoutExtension;
+						string sourceFileName = value + ".out";
+						string destFileName = Path.GetDirectoryName(inputPath) + "\\" + fileNameWithoutExtension + ".out";
+						File.Copy(sourceFileName, destFileName, overwrite: true);
+						string sourceFileName2 = value + ".rpt";
+						destFileName = Path.GetDirectoryName(inputPath) + "\\" + fileNameWithoutExtension + ".rpt";
+						File.Copy(sourceFileName2, destFileName, overwrite: true);
+					}
+					catch (Exception ex2)
+					{
+						Send(statusSocket, "5," + Localizer2.GetLocalizedString("1273") + ex2.Message);
+					}
+				}
+				else if (num != 0L && num != -1111L && num != -111L)
+				{
+					string text = FormRunScenario.smethod_3(Path.ChangeExtension(inputPath, ".rpt"), "<br/>") + string.Format(Localizer2.GetLocalizedString("1215"), fileNameWithoutExtension + ".rpt", FormRunScenario.smethod_0(), Path.GetDirectoryName(inputPath) + "\\");
+					Send(statusSocket, "5," + text);
+				}
+				// Success already sent "4" inside RunSimulation, and a cancel sends none.
+				if (num != 0L && num != -111L)
+				{
+					statusSocket.ReceiveTimeout = 2000;
+					SendAndWait(statusSocket, "4");
+				}
+				statusSocket.Shutdown(SocketShutdown.Both);
+				statusSocket.Close();
+				running = false;
+				connected = false;
+			}
+			catch (Exception ex3)
+			{
+				Console.Write(Localizer2.GetLocalizedString("1274") + ex3.Message);
+				running = false;
+			}
+		}
+		// The listener thread may still be blocked in Receive with no timeout. Closing its socket
+		// unblocks it before the abort.
+		listenerSocket?.Close();
+		if (listenerThread != null && listenerThread.IsAlive)
+		{
+			listenerThread.Abort();
+		}
+	}
+
+	private long RunSimulation()
+	{
+		long num = 0L;
+		try
+		{
+			if (!File.Exists(inputPath))
+			{
+				string arg = inputPath;
+				Send(statusSocket, "5," + string.Format(Localizer2.GetLocalizedString("1231"), arg));
+				return -1111L;
+			}
+			ProjectInputReader reader = new ProjectInputReader(AppContext.MainForm);
+			reader.method_11(inputPath, 1, bool_4: false);
+			PCSWMM.TProject tProject = reader.Project();
+			simulationStart = tProject.Options.method_23(bool_4: true);
+			DateTime dateTime = tProject.Options.method_25(bool_4: true);
+			TimeSpan timeSpan = dateTime - simulationStart;
+			durationSeconds = timeSpan.TotalSeconds;
+			if (durationSeconds == 0.0)
+			{
+				Send(statusSocket, "5," + Localizer2.GetLocalizedString("1232"));
+				return -1L;
+			}
+			// Progress is reported at each twentieth of the simulated span. For example, a 1-day
+			// run (86400 s) gives steps of 4320 s.
+			double num2 = durationSeconds / 20.0;
+			ProjectFile projectFile = new ProjectFile(inputPath, bool_4: false);
+			string reportPath = projectFile.ReportFilePath;
+			string outputPath = projectFile.OutputFilePath;
+			double elapsedDays = 0.0;
+			float num3 = 0f;
+			float num4 = 0f;
+			float num5 = 0f;
+			num = -1L;
+			if (DeleteOutputFiles(projectFile))
+			{
+				DateTime time = DateTime.Now;
+				SwmmVersions engine = new SwmmVersions(swmmVersion);
+				num = engine.method_0(inputPath, reportPath, outputPath);
+				if (num == 0L)
+				{
+					num = engine.method_1(1);
+					if (num == 0L)
+					{
+						runStartTime = DateTime.Now;
+						do
+						{
+							num = engine.method_2(ref elapsedDays);
+							dateTime = DateTime.Now;
+							timeSpan = dateTime - time;
+							double num6 = num2 * (double)progressCount;
+							// The report also fires after 10 s of wall time, so slow models still
+							// show activity between steps.
+							if (elapsedDays * 86400.0 > num6 || timeSpan.TotalSeconds > 10.0)
+							{
+								time = dateTime;
+								ReportProgress(elapsedDays);
+							}
+						}
+						while (elapsedDays > 0.0 && num == 0L && !cancelRequested);
+					}
+					if (cancelRequested)
+					{
+						num = -111L;
+					}
+					// End and stats calls run only after a successful open, but close runs after
+					// any open attempt.
+					engine.method_3();
+					engine.method_4(ref num3, ref num4, ref num5);
+				}
+				engine.method_5();
+				if (num == 0L)
+				{
+					FormRunSWMM5Client.RunModel(projectFile);
+					string value = "0," + durationSeconds.ToString();
+					SendAndWait(statusSocket, value);
+					SendAndWait(statusSocket, "4");
+				}
+				else if (num == -111L)
+				{
+					// A cancelled run removes its partial .rpt and .out files.
+					DeleteOutputFiles(projectFile);
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			Send(statusSocket, "5," + ex.Message);
+			num = -1L;
+		}
+		return num;
+	}
+
+	private bool DeleteOutputFiles(ProjectFile projectFile)
+	{
+		try
+		{
+			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(inputPath);
+			string path2;
+			if (useLocalCopy)
+			{
+				path2 = Path.GetDirectoryName(inputPath) + "\\" + fileNameWithoutExtension + ".rpt";
+			}
+			else
+			{
+				path2 = projectFile.ReportFilePath;
+			}
+			File.Delete(path2);
+			if (useLocalCopy)
+			{
+				path2 = Path.GetDirectoryName(inputPath) + "\\" + fileNameWithoutExtension + ".out";
+			}
+			else
+			{
+				path2 = projectFile.OutputFilePath;
+			}
+			File.Delete(path2);
+		}
+		catch (Exception ex)
+		{
+			string arg = "5" + Localizer2.GetLocalizedString("1275") + ex.Message;
+			Send(statusSocket, arg);
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Sends lines "0,elapsed seconds", "1,simulated date", "2,wall seconds" and "3,estimated
+	/// seconds left". Remaining time scales wall time by remaining over elapsed days. For example,
+	/// 60 s over 0.5 of 2 days gives 180 s.
+	/// </summary>
+	private void ReportProgress(double elapsedDays)
+	{
+		double num = elapsedDays * 86400.0;
+		string text = ",";
+		progressCount++;
+		if (durationSeconds > 0.0)
+		{
+			int num2 = (int)num;
+			text = "0," + num2;
+		}
+		DateTime dateTime = simulationStart.AddDays(elapsedDays);
+		text = ((text != null) ? (text + "\r\n1," + dateTime.ToString()) : ("1," + dateTime));
+		TimeSpan timeSpan = DateTime.Now - runStartTime;
+		int num3 = (int)timeSpan.TotalSeconds;
+		text = text + "\r\n2," + num3;
+		double num4 = durationSeconds / 86400.0 - elapsedDays;
+		num3 = (int)(timeSpan.TotalSeconds / elapsedDays * num4);
+		text = text + "\r\n3," + num3;
+		SendAndWait(statusSocket, text);
+	}
+
+	private void ConnectStatus()
+	{
+		try
+		{
+			statusSocket = OpenSocket();
+			// A 10 s receive timeout keeps the handshake from hanging on a silent server.
+			statusSocket.ReceiveTimeout = 10000;
+			Receive(statusSocket);
+			SendAndWait(statusSocket, clientId.ToString());
+			SendAndWait(statusSocket, FormRunScenario.smethod_0());
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.Message);
+		}
+	}
+
+	internal void ConnectListener()
+	{
+		try
+		{
+			listenerSocket = OpenSocket();
+			Receive(listenerSocket);
+			SendAndWait(listenerSocket, clientId.ToString());
+			SendAndWait(listenerSocket, FormRunScenario.smethod_0());
+			// "REQ" is sent without waiting for a reply. The listener thread reads the next
+			// message itself.
+			Send(listenerSocket, "REQ");
+			listenerThread = new Thread(Listen);
+			listenerThread.Name = "listener";
+			listenerThread.IsBackground = true;
+			listenerThread.Start(listenerSocket);
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.Message);
+		}
+	}
+
+	private void Listen(object state)
+	{
+		Socket socket = (Socket)state;
+		// A timeout of -1 makes the receive block until the server sends a message or the socket
+		// is closed.
+		socket.ReceiveTimeout = -1;
+		if (!running)
+		{
+			return;
+		}
+		byte[] array = new byte[256];
+		int size;
+		string text = null;
+		try
+		{
+			size = socket.Receive(array, array.Length, SocketFlags.None);
+			text = AppHelpers.DefaultEncoding().GetString(array, 0, size);
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.ToString());
+		}
+		// Only one message is read, and an "OK" reply is what requests cancellation.
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "OK"))
+		{
+			cancelRequested = true;
+			Send(statusSocket, Localizer2.GetLocalizedString("1262"));
+		}
+	}
+
+	private Socket OpenSocket()
+	{
+		Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+		socket.Connect(global::System.Net.IPAddress.Parse(hostAddress), port);
+		connected = socket.Connected;
+		return socket;
+	}
+
+	/// <summary>
+	/// Any receive error or timeout returns null rather than throwing, so SendAndWait only notices
+	/// send errors.
+	/// </summary>
+	private string Receive(Socket socket)
+	{
+		byte[] array = new byte[256];
+		string result = null;
+		try
+		{
+			int size = socket.Receive(array, array.Length, SocketFlags.None);
+			result = Encoding.Default.GetString(array, 0, size);
+		}
+		catch
+		{
+		}
+		return result;
+	}
+
+	private bool SendAndWait(Socket socket, string message)
+	{
+		Send(socket, message);
+		try
+		{
+			Receive(socket);
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.ToString());
+			return false;
+		}
+		return true;
+	}
+
+	private void Send(Socket socket, string message)
+	{
+		try
+		{
+			byte[] bytes = AppHelpers.DefaultEncoding().GetBytes(message.ToCharArray());
+			socket.Send(bytes, bytes.Length, SocketFlags.None);
+		}
+		catch (Exception ex)
+		{
+			Console.Write(ex.ToString());
+			// A failed send stops the run loop.
+			running = false;
+		}
+	}
+}

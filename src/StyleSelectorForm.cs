@@ -1,0 +1,491 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM.Enums;
+using PCSWMM.Print;
+using PCSWMM.Profile;
+using PCSWMM.Utility;
+using TatukGIS.NDK;
+
+public class StyleSelectorForm : FormStyleSelector
+{
+    /// <summary>
+    /// Prefix for generated style names; numbering continues from the gallery count.
+    /// </summary>
+    internal const string StylePrefix = "Style";
+
+    private const int RowCount = 2;
+
+    private const int ColumnCount = 4;
+
+    /// <summary>
+    /// The first eight gallery items are built-in styles; edit, delete and custom-style collection
+    /// all skip indices below this.
+    /// </summary>
+    internal const int LabelStyleCount = 8;
+
+    private string selectedStyleName;
+
+    private StyledToolbar toolbar;
+
+    private NCommand importCommand;
+
+    private NCommand addCommand;
+
+    private NCommand editCommand;
+
+    private NCommand deleteCommand;
+
+    private NRadioButton styleRadioButton;
+
+    private NRadioButton fieldRadioButton;
+
+    private NComboBox fieldComboBox;
+
+    private bool isNodeLabel;
+
+    private ProfileProperties profileProperties;
+
+    private void importCommand_Click(object sender, CommandEventArgs e)
+    {
+        FormMain form = AppContext.MainForm;
+        try
+        {
+            // Styles are imported from another project's database; a missing database or an empty
+            // style list shows the same message.
+            if (FileDialogs.smethod_6(importCommand.Properties.TooltipText, null, ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("2094"), false), null, form, out string fileName, false))
+            {
+                ProjectFile projectFile = new ProjectFile(fileName, false);
+                if (System.IO.File.Exists(projectFile.DatabasePath))
+                {
+                    List<StyleInfo> list = projectFile.LoadReports();
+                    if (list != null && list.Count != 0)
+                    {
+                        FormImportCustomStyle importForm = new FormImportCustomStyle(list);
+                        importForm.Owner = form;
+                        if (importForm.ShowDialog() == DialogResult.OK && importForm.SelectedItems.Length != 0)
+                        {
+                            ProfileView profileView = form.HydraulicPanel;
+                            // The loaded list is reused: cleared, then refilled with current
+                            // styles followed by the selected imported ones, so imports are
+                            // appended after existing styles.
+                            list.Clear();
+                            list.AddRange(profileView.GetStyles());
+                            list.AddRange(importForm.SelectedItems);
+                            profileView.LoadStyles(list);
+                            method_4();
+                            form.gclass1_0.RequestRefresh();
+                        }
+                    }
+                    else
+                    {
+                        FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("10761"), projectFile.ProjectName), MessageBoxIcon.Hand);
+                        return;
+                    }
+                }
+                else
+                {
+                    FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("10761"), projectFile.ProjectName), MessageBoxIcon.Hand);
+                }
+            }
+        }
+        catch (Exception exception)
+        {
+            AppHelpers.ShowErrorDialog(exception, null);
+        }
+    }
+
+    private void addCommand_Click(object sender, CommandEventArgs e)
+    {
+        EditStyle editStyle = new EditStyle(null);
+        if (AppContext.MainForm.HydraulicPanel.TopLevelControl is Form owner)
+        {
+            editStyle.Owner = owner;
+        }
+        editStyle.ShowDialog();
+        if (editStyle.DialogResult == DialogResult.OK)
+        {
+            StyleInfo style = editStyle.GetLabelStyle();
+            // The name is derived from the item count, e.g. twelve items give "Style13"; after a
+            // deletion this can match a name already in use.
+            style.string_1 = "Style" + (lstIcons.Items.Count + 1);
+            NGalleryItem nGalleryItem = method_8(style, null);
+            method_6(nGalleryItem);
+            SaveCustomStyles();
+        }
+    }
+
+    private void SaveCustomStyles()
+    {
+        FormMain fm = AppContext.MainForm;
+        fm.gclass1_0.RequestRefresh();
+        List<StyleInfo> list = GetCustomStyles();
+        // When no custom styles remain, for example after deleting the last one, the panel's
+        // styles are not reloaded.
+        if (list.Count != 0)
+        {
+            // Built-in styles are always rebuilt first so custom styles stay at index eight and
+            // beyond.
+            List<StyleInfo> list2 = CreateDefaultStyles();
+            list2.AddRange(list);
+            fm.HydraulicPanel.LoadStyles(list2);
+            fm.HydraulicPanel.RefreshProfilePanel();
+        }
+    }
+
+    private List<StyleInfo> GetCustomStyles()
+    {
+        List<StyleInfo> list = new List<StyleInfo>();
+        for (int i = 8; i < lstIcons.Items.Count; i++)
+        {
+            NGalleryItem nGalleryItem = lstIcons.Items[i];
+            if (nGalleryItem != null && nGalleryItem.Label.Tag is StyleInfo item)
+            {
+                list.Add(item);
+            }
+        }
+        return list;
+    }
+
+    private void editCommand_Click(object sender, CommandEventArgs e)
+    {
+        NGalleryItem[] selectedItems = lstIcons.SelectedItems;
+        if (selectedItems.Length == 1)
+        {
+            NGalleryItem nGalleryItem = selectedItems[0];
+            // Built-in styles cannot be edited.
+            if (nGalleryItem.Index < 8) return;
+            StyleInfo style = nGalleryItem.Label.Tag as StyleInfo;
+            if (style != null)
+            {
+                EditStyle editStyle = new EditStyle(style);
+                if (AppContext.MainForm.HydraulicPanel.TopLevelControl is Form owner)
+                {
+                    editStyle.Owner = owner;
+                }
+                editStyle.ShowDialog();
+                if (editStyle.DialogResult == DialogResult.OK)
+                {
+                    method_7(nGalleryItem, style, null);
+                    SaveCustomStyles();
+                }
+            }
+        }
+    }
+
+    private void deleteCommand_Click(object sender, CommandEventArgs e)
+    {
+        NGalleryItem[] selectedItems = lstIcons.SelectedItems;
+        if (selectedItems.Length == 1)
+        {
+            NGalleryItem nGalleryItem = selectedItems[0];
+            if (nGalleryItem.Index >= 8)
+            {
+                StyleInfo style = nGalleryItem.Label.Tag as StyleInfo;
+                if (style != null && FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("1303"), style.string_1), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
+                {
+                    lstIcons.Items.Remove(nGalleryItem);
+                    SaveCustomStyles();
+                }
+            }
+        }
+    }
+
+    private void LoadLabelFields()
+    {
+        ProfileProperties properties = profileProperties;
+        if (properties == null)
+        {
+            return;
+        }
+        string text;
+        Dictionary<string, string> dictionary;
+        if (isNodeLabel)
+        {
+            text = properties.NodeLabelStyleField;
+            // Node fields come from different layers for the EPANET engine and for other engines;
+            // link fields likewise depend on whether the SWMM engine is active.
+            dictionary = ((!AppContext.MainForm.IsEpanetEngine()) ? GetStringFields(AppConstants.ObjectTypeNames[1]) : GetStringFields(ModelConstants.ObjectGroupNames[0]));
+        }
+        else
+        {
+            text = properties.LinkLabelStyleField;
+            dictionary = ((!AppContext.MainForm.IsSwmmEngine()) ? GetStringFields(ModelConstants.ObjectGroupNames[3]) : GetStringFields(AppConstants.ObjectTypeNames[5]));
+        }
+        foreach (string key in dictionary.Keys)
+        {
+            fieldComboBox.Items.Add(key);
+        }
+        // A stored field name selects field mode; if it is not among the listed fields the combo
+        // stays unselected while field mode is still checked.
+        if (!string.IsNullOrEmpty(text))
+        {
+            fieldRadioButton.Checked = true;
+            int i = 0;
+            while (i < fieldComboBox.Items.Count)
+            {
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldComboBox.Items[i].Text, text))
+                {
+                    fieldComboBox.SelectedIndex = i;
+                    break;
+                }
+                i++;
+            }
+        }
+        else
+        {
+            styleRadioButton.Checked = true;
+        }
+        method_5();
+    }
+
+    private Dictionary<string, string> GetStringFields(string layerName)
+    {
+        Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName);
+        if (tGIS_LayerVector == null)
+        {
+            return dictionary;
+        }
+        Dictionary<string, string> dictionary2 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        // Fields named in this catalog are collected by value so they can be excluded; only the
+        // remaining, undeleted string fields are offered.
+        FieldCatalog.smethod_74(tGIS_LayerVector, ref dictionary2, true);
+        foreach (KeyValuePair<string, string> item in dictionary2)
+        {
+            // Add throws if two catalog entries share a value.
+            dictionary3.Add(item.Value, item.Key);
+        }
+        for (int i = 0; i < tGIS_LayerVector.Fields.Count; i++)
+        {
+            TGIS_FieldInfo tGIS_FieldInfo = tGIS_LayerVector.FieldInfo(i);
+            if (!tGIS_FieldInfo.Deleted && tGIS_FieldInfo.FieldType == TGIS_FieldType.String && !dictionary3.ContainsKey(tGIS_FieldInfo.Name) && !dictionary.ContainsKey(tGIS_FieldInfo.Name))
+            {
+                dictionary.Add(tGIS_FieldInfo.Name, tGIS_FieldInfo.Name);
+            }
+        }
+        return dictionary;
+    }
+
+    private void SaveLabelField()
+    {
+        // With no field picked nothing is saved, so any earlier field setting stays.
+        if (fieldComboBox.SelectedIndex == -1)
+        {
+            return;
+        }
+        string text = fieldComboBox.SelectedItem.ToString();
+        ProfileProperties properties = profileProperties;
+        if (properties != null)
+        {
+            if (isNodeLabel)
+            {
+                properties.NodeLabelStyleField = text;
+            }
+            else
+            {
+                properties.LinkLabelStyleField = text;
+            }
+        }
+    }
+
+    private void fieldRadioButton_CheckedChanged(object sender, EventArgs e)
+    {
+        fieldComboBox.Enabled = fieldRadioButton.Checked;
+    }
+
+    private void styleRadioButton_CheckedChanged(object sender, EventArgs e)
+    {
+        fieldComboBox.Enabled = fieldRadioButton.Checked;
+    }
+
+    protected override bool IsSelected(StyleInfo style)
+    {
+        if (style == null)
+        {
+            return false;
+        }
+        return style.string_1 == selectedStyleName;
+    }
+
+    public override StyleInfo[] GetStyles()
+    {
+        return AppContext.MainForm.HydraulicPanel.GetStyles();
+    }
+
+    public static List<StyleInfo> CreateDefaultStyles()
+    {
+        int index = 0;
+        List<StyleInfo> list = new List<StyleInfo>();
+        // These parallel tables describe nine entries, but only the first eight are built because
+        // the loop runs over the eight-entry back colour table; the ninth entry is never used.
+        TShape[] array = new TShape[9]
+        {
+            TShape.None,
+            TShape.ProfileLabel,
+            TShape.CalloutA,
+            TShape.CalloutA,
+            TShape.CalloutA,
+            TShape.CalloutA,
+            TShape.Callout,
+            TShape.CalloutRounded,
+            TShape.CalloutRounded
+        };
+        bool[] array2 = new bool[9]
+        {
+            false,
+            false,
+            true,
+            true,
+            false,
+            false,
+            false,
+            false,
+            false
+        };
+        ArrowType[] array3 = new ArrowType[9]
+        {
+            ArrowType.None,
+            ArrowType.Equilateral,
+            ArrowType.None,
+            ArrowType.Equilateral,
+            ArrowType.None,
+            ArrowType.Equilateral,
+            ArrowType.Equilateral,
+            ArrowType.Equilateral,
+            ArrowType.Equilateral
+        };
+        string[] array4 = new string[9]
+        {
+            Localizer2.GetLocalizedString("202"),
+            Localizer2.GetLocalizedString("462"),
+            Localizer2.GetLocalizedString("10953"),
+            Localizer2.GetLocalizedString("10954"),
+            Localizer2.GetLocalizedString("10955"),
+            Localizer2.GetLocalizedString("10956"),
+            Localizer2.GetLocalizedString("10945"),
+            Localizer2.GetLocalizedString("10931"),
+            Localizer2.GetLocalizedString("10931")
+        };
+        TBorderStyle[] array5 = new TBorderStyle[9]
+        {
+            TBorderStyle.None,
+            TBorderStyle.None,
+            TBorderStyle.Solid,
+            TBorderStyle.Solid,
+            TBorderStyle.Solid,
+            TBorderStyle.Solid,
+            TBorderStyle.Solid,
+            TBorderStyle.Solid,
+            TBorderStyle.Solid
+        };
+        Color windowColor = NUIManager.Palette.Window;
+        Color[] array6 = new Color[8]
+        {
+            Color.Transparent,
+            Color.Transparent,
+            windowColor,
+            windowColor,
+            windowColor,
+            windowColor,
+            windowColor,
+            windowColor
+        };
+        Color[] array7 = new Color[9]
+        {
+            Color.Black,
+            Color.Black,
+            Color.Black,
+            Color.Black,
+            Color.Black,
+            Color.Black,
+            Color.Black,
+            Color.Black,
+            Color.White
+        };
+        // Built-in names run "Style1" to "Style8", matching LabelStyleCount.
+        for (index = 0; index < array6.Length; index++)
+        {
+            StyleInfo style = new StyleInfo();
+            style.string_1 = "Style" + (index + 1);
+            style.method_1(array4[index]);
+            style.color_2 = array7[index];
+            style.color_1 = Color.Black;
+            style.color_0 = array6[index];
+            style.bool_0 = false;
+            style.method_3(array[index]);
+            style.tborderStyle_0 = array5[index];
+            style.horizontalAlignment_0 = HorizontalAlignment.Center;
+            style.valign_0 = VAlign.Middle;
+            style.font_0 = new Font("Microsoft Sans Serif", 7f);
+            style.bool_1 = false;
+            style.bool_2 = true;
+            style.bool_3 = array2[index];
+            style.arrowType_0 = array3[index];
+            list.Add(style);
+        }
+        return list;
+    }
+
+    private sealed class StyleSelectorHandlers
+    {
+        public StyleSelectorForm form;
+
+        public NPopup popup;
+
+        internal void UpdateButtons(int index)
+        {
+            // Edit and delete are disabled for built-in styles.
+            if (index < 8)
+            {
+                form.editCommand.Enabled = false;
+                form.deleteCommand.Enabled = false;
+                return;
+            }
+            form.editCommand.Enabled = true;
+            form.deleteCommand.Enabled = true;
+        }
+
+        internal void OnSelectionChanged(object sender, NGalleryItemSelectionChangedEventArgs e)
+        {
+            UpdateButtons(e.Item.Index);
+        }
+
+        internal void OnCloseClick(object sender, EventArgs e)
+        {
+            form.Close();
+            popup?.Close();
+        }
+
+        /// <summary>
+        /// Field mode requires a chosen field; style mode requires a selected style, and each shows
+        /// a message and keeps the form open when missing.
+        /// </summary>
+        internal void OnOkClick(object sender, EventArgs e)
+        {
+            if (form.fieldRadioButton.Checked)
+            {
+                if (form.fieldComboBox.SelectedIndex == -1)
+                {
+                    FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(form.fieldRadioButton.Text), MessageBoxIcon.Hand);
+                    return;
+                }
+                form.SaveLabelField();
+                form.Close();
+                popup?.Close();
+                return;
+            }
+            StyleInfo style = form.method_11();
+            if (style == null)
+            {
+                FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(form.styleRadioButton.Text), MessageBoxIcon.Hand);
+                return;
+            }
+            form.method_12(style);
+            popup?.Close();
+        }
+    }
+}
