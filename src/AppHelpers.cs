@@ -23,6 +23,7 @@ using System.Windows.Forms;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
 using Path = System.IO.Path;
+using PCSWMM;
 
 public class AppHelpers
 {
@@ -2517,7 +2518,7 @@ public class AppHelpers
 
 	public static string CapitalizeFirstLetter(string value)
 	{
-		if (Localizer2.GetLanguage() == Languages.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			if (string.IsNullOrEmpty(value))
 			{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TatukGIS.NDK;
 using PCSWMM;
+using LyrProp = PCSWMM.LyrProp;
 
 internal class ArmSimulationRunner : ILayerPainter {
 	public const int FailedStatus = -999;

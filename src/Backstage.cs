@@ -1035,7 +1035,7 @@ public class Backstage : UserControl
     /// Controls are removed from the end so the indexes stay valid. They are not disposed, which
     /// lets the cached pages be added again later.
     /// </summary>
-    private void ShowPage(Control page)
+    internal void ShowPage(Control page)
     {
         this.pnlMain.SuspendLayout();
         for (int i = this.pnlMain.Controls.Count - 1; i >= 0; i--)

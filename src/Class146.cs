@@ -1,5 +1,6 @@
 using PCSWMM;
 using System;
+using LyrProp = PCSWMM.LyrProp;
 
 /// <summary>
 /// This class syncs imported objects into a user vector layer that is given directly. The base

@@ -11,7 +11,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 
-public class ColorRampManager : PCSWMM.MyPopup
+public class ColorRampManager : MyPopup
 {
     private int rampImageHeight;
 
@@ -109,22 +109,22 @@ public class ColorRampManager : PCSWMM.MyPopup
 
     protected override void OnPopupShown()
     {
-        string text = PCSWMM.Localizer2.GetLocalizedString("8566");
+        string text = Localizer2.GetLocalizedString("8566");
         addCommand.Properties.TooltipHeading = false;
-        addCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", PCSWMM.Localizer2.GetLocalizedString("37")) + PCSWMM.Localizer2.GetLocalizedString("8567");
+        addCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("37")) + Localizer2.GetLocalizedString("8567");
         openCommand.Properties.TooltipHeading = false;
-        openCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", PCSWMM.Localizer2.GetLocalizedString("218")) + PCSWMM.Localizer2.GetLocalizedString("8568") + "<br/><br/>" + text;
+        openCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("218")) + Localizer2.GetLocalizedString("8568") + "<br/><br/>" + text;
         copyCommand.Properties.TooltipHeading = false;
-        copyCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", PCSWMM.Localizer2.GetLocalizedString("451")) + PCSWMM.Localizer2.GetLocalizedString("8569");
+        copyCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("451")) + Localizer2.GetLocalizedString("8569");
         pasteCommand.Properties.TooltipHeading = false;
-        pasteCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", PCSWMM.Localizer2.GetLocalizedString("993")) + PCSWMM.Localizer2.GetLocalizedString("8570") + "<br/><br/>" + text;
+        pasteCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("993")) + Localizer2.GetLocalizedString("8570") + "<br/><br/>" + text;
         deleteCommand.Properties.TooltipHeading = false;
-        deleteCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", PCSWMM.Localizer2.GetLocalizedString("244")) + PCSWMM.Localizer2.GetLocalizedString("8571");
-        tooltipInfo.ContentText = PCSWMM.Localizer2.GetLocalizedString("8572");
-        btnClose.Text = PCSWMM.Localizer2.GetLocalizedString("199");
-        btnApply.Text = PCSWMM.Localizer2.GetLocalizedString("1285");
-        lblMore.Text = PCSWMM.Localizer2.GetLocalizedString("8573") + "...";
-        Title = PCSWMM.Localizer2.GetLocalizedString("9580");
+        deleteCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("244")) + Localizer2.GetLocalizedString("8571");
+        tooltipInfo.ContentText = Localizer2.GetLocalizedString("8572");
+        btnClose.Text = Localizer2.GetLocalizedString("199");
+        btnApply.Text = Localizer2.GetLocalizedString("1285");
+        lblMore.Text = Localizer2.GetLocalizedString("8573") + "...";
+        Title = Localizer2.GetLocalizedString("9580");
     }
 
     private void CreateToolbar()
@@ -212,7 +212,7 @@ public class ColorRampManager : PCSWMM.MyPopup
     {
         if (galleryPanel.Items.Count <= 0)
         {
-            if (FormMessage.ShowTextWithKindAndIcon(PCSWMM.Localizer2.GetLocalizedString("8574"), MessageButtons.const_1, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.OK)
+            if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("8574"), MessageButtons.const_1, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.OK)
             {
                 File.WriteAllText(rampFilePath, Resources.defColorRamp);
                 LoadRamps();
@@ -231,7 +231,7 @@ public class ColorRampManager : PCSWMM.MyPopup
 
     private void lblMore_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
-        PCSWMM.AppHelpers.OpenFileInBackground(HelpUrl);
+        AppHelpers.OpenFileInBackground(HelpUrl);
     }
 
     /// <summary>
@@ -298,12 +298,12 @@ public class ColorRampManager : PCSWMM.MyPopup
             Rectangle rectangle = new Rectangle(0, 0, lblMore.Width, lblMore.Height);
             if (!(lblMore.Cursor != Cursors.Hand) || rectangle.Contains(point))
             {
-                PCSWMM.AppHelpers.OpenFileInBackground(HelpUrl);
+                AppHelpers.OpenFileInBackground(HelpUrl);
             }
         }
         else
         {
-            PCSWMM.AppHelpers.OpenFileInBackground(HelpUrl);
+            AppHelpers.OpenFileInBackground(HelpUrl);
         }
     }
 
@@ -337,7 +337,7 @@ public class ColorRampManager : PCSWMM.MyPopup
         OpenFileDialog openFileDialog = new OpenFileDialog();
         try
         {
-            openFileDialog.Filter = PCSWMM.Localizer2.GetLocalizedString("8575");
+            openFileDialog.Filter = Localizer2.GetLocalizedString("8575");
             if (openFileDialog.ShowDialog(new Form
             {
                 TopMost = true
@@ -360,7 +360,7 @@ public class ColorRampManager : PCSWMM.MyPopup
         }
         catch (System.Exception ex)
         {
-            PCSWMM.AppHelpers.ShowErrorDialog(ex, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
         finally
         {
@@ -377,7 +377,7 @@ public class ColorRampManager : PCSWMM.MyPopup
         string text = Clipboard.GetText();
         if (string.IsNullOrEmpty(text))
         {
-            FormMessage.ShowTextWithIcon(PCSWMM.Localizer2.GetLocalizedString("3799"), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("3799"), MessageBoxIcon.Hand);
             return;
         }
         List<ColorRamp2> list = ParseColorRamps(text);
@@ -463,9 +463,9 @@ public class ColorRampManager : PCSWMM.MyPopup
                                     string[] array = text.Split(separator);
                                     if (array.Length == 3)
                                     {
-                                        r = PCSWMM.AppHelpers.ToIntOrZero(array[0]);
-                                        g = PCSWMM.AppHelpers.ToIntOrZero(array[1]);
-                                        b = PCSWMM.AppHelpers.ToIntOrZero(array[2]);
+                                        r = AppHelpers.ToIntOrZero(array[0]);
+                                        g = AppHelpers.ToIntOrZero(array[1]);
+                                        b = AppHelpers.ToIntOrZero(array[2]);
                                     }
                                 }
                                 else if (xmlReader.Name == "offset")
@@ -478,7 +478,7 @@ public class ColorRampManager : PCSWMM.MyPopup
                                     {
                                         text = text.Substring(0, num);
                                     }
-                                    pos2 = PCSWMM.AppHelpers.ParseFloatOrZero(text);
+                                    pos2 = AppHelpers.ParseFloatOrZero(text);
                                 }
                             }
                             // Color.FromArgb throws for a component outside 0 to 255. That ends
@@ -491,7 +491,7 @@ public class ColorRampManager : PCSWMM.MyPopup
         }
         catch (System.Exception ex)
         {
-            PCSWMM.AppHelpers.ShowErrorDialog(ex, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
         return list;
     }
@@ -508,11 +508,11 @@ public class ColorRampManager : PCSWMM.MyPopup
             string text;
             if (galleryPanel.SelectedItems.Length == 1)
             {
-                text = PCSWMM.Localizer2.GetLocalizedString("8576");
+                text = Localizer2.GetLocalizedString("8576");
             }
             else
             {
-                text = string.Format(PCSWMM.Localizer2.GetLocalizedString("8577"), galleryPanel.SelectedItems.Length);
+                text = string.Format(Localizer2.GetLocalizedString("8577"), galleryPanel.SelectedItems.Length);
             }
             if (FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.const_1, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.OK)
             {
@@ -714,11 +714,11 @@ public class ColorRampManager : PCSWMM.MyPopup
         }
         catch (System.Exception ex)
         {
-            PCSWMM.AppHelpers.ShowErrorDialog(ex, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
         finally
         {
-            PCSWMM.AppHelpers.ResetCursor();
+            AppHelpers.ResetCursor();
             if (writer != null)
             {
                 writer.Close();
@@ -743,7 +743,7 @@ public class ColorRampManager : PCSWMM.MyPopup
     private void LoadRamps()
     {
         deleteCommand.Enabled = false;
-        rampFilePath = PCSWMM.AppHelpers.GetAppDataDirectory();
+        rampFilePath = AppHelpers.GetAppDataDirectory();
         if (!rampFilePath.EndsWith("\\"))
         {
             rampFilePath = rampFilePath + "\\";
@@ -871,5 +871,5 @@ public class ColorRampManager : PCSWMM.MyPopup
         PerformLayout();
     }
 
-    private static string HelpUrl = "https://www.vendor.example/PCSWMMredirect.aspx?item=colorramp" + PCSWMM.Utility.Help.GetHashParameter();
+    private static string HelpUrl = "https://www.vendor.example/PCSWMMredirect.aspx?item=colorramp" + Help.GetHashParameter();
 }

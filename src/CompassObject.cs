@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using PCSWMM.Print;
+using PCSWMM;
 
 /// <summary>
 /// A single north arrow on the page (IsOnlyOne). It keeps a rotated copy of the chosen icon, and

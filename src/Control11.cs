@@ -1,5 +1,3 @@
-using PCSWMM.Comparison;
-using SWMM.Calibration;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

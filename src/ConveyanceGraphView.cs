@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using PCSWMM;
 
 /// <summary>
 /// Draws a conveyance-versus-depth chart under a cross-section graph, with accept and reject

@@ -6,6 +6,7 @@ using Nevron.GraphicsCore;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Utility;
+using PCSWMM;
 
 /// <summary>
 /// Tile panel for one group. A group-type panel mirrors its items into the ProjectFile scenario

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using PCSWMM;
 
 /// <summary>
 /// One tab on a TabStrip: it carries the content control, the strips it belongs to, and its drag

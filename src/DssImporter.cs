@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Hec.Dss;
 using PCSWMM;
 using System.Linq;
+using Utility = PCSWMM.Utility;
 
 /// <summary>
 /// Bridges a project's time series files and HEC-DSS: imports catalog paths and series data, and

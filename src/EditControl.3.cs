@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using PCSWMM;
 using PCSWMM.Properties;
+using Utility = PCSWMM.Utility;
 
 public partial class EditControl : UserControl {
 

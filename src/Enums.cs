@@ -32,7 +32,7 @@ internal enum StageKind
     Option2 = 2,
 }
 
-internal enum LayoutKind
+internal enum PipeLayoutKind
 {
     Option0 = 0,
     Option1 = 1,

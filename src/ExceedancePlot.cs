@@ -480,39 +480,39 @@ public class ExceedancePlot : UserControl
 		{
 			if (chkSwitchXY.Checked)
 			{
-				chart.PeGrid.Configure.YAxisScaleControl = ScaleControl.Log;
+				chart.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
 			}
 			else
 			{
-				chart.PeGrid.Configure.XAxisScaleControl = ScaleControl.Log;
+				chart.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
 			}
 		}
 		else if (chkSwitchXY.Checked)
 		{
-			chart.PeGrid.Configure.YAxisScaleControl = ScaleControl.Linear;
+			chart.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
 		}
 		else
 		{
-			chart.PeGrid.Configure.XAxisScaleControl = ScaleControl.Linear;
+			chart.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
 		}
 		if (chkLogFunction.Checked)
 		{
 			if (chkSwitchXY.Checked)
 			{
-				chart.PeGrid.Configure.XAxisScaleControl = ScaleControl.Log;
+				chart.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
 			}
 			else
 			{
-				chart.PeGrid.Configure.YAxisScaleControl = ScaleControl.Log;
+				chart.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
 			}
 		}
 		else if (chkSwitchXY.Checked)
 		{
-			chart.PeGrid.Configure.XAxisScaleControl = ScaleControl.Linear;
+			chart.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
 		}
 		else
 		{
-			chart.PeGrid.Configure.YAxisScaleControl = ScaleControl.Linear;
+			chart.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
 		}
 		if (chkSwitchXY.Checked)
 		{
@@ -1450,7 +1450,7 @@ public class ExceedancePlot : UserControl
 			}
 			AddTextAnnotation(ref state.AnnotationIndex, list[i].get_DisplayName(), nameX, textY);
 			AddTextAnnotation(ref state.AnnotationIndex, list[i].PercentText, percentX, textY);
-			if (chart.PeGrid.Configure.YAxisScaleControl == ScaleControl.Log)
+			if (chart.PeGrid.Configure.YAxisScaleControl == Gigasoft.ProEssentials.Enums.ScaleControl.Log)
 			{
 				int textPixelY = pixelY + 7;
 				chart.PeFunction.ConvPixelToGraph(ref axis, ref pixelX, ref textPixelY, ref graphX, ref textY, false, false, false);

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using PCSWMM;
 using TatukGIS.NDK;
+using Utility = PCSWMM.Utility;
 
 /// <summary>
 /// Registry of the time-series files open in the session. SelectedIndex follows the entry whose

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Nevron.GraphicsCore;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
+using PCSWMM;
 
 /// <summary>
 /// Message dialog that shows its text in a rich text label so that hyperlinks can be clicked. The

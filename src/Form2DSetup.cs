@@ -12,7 +12,7 @@ using PCSWMM;
 /// Dialog that switches 2D modelling on or off and assigns a map layer to each 2D role, then writes
 /// the choices to the main form's mesh builder on OK.
 /// </summary>
-public class Form2DSetup : PCSWMM.HelpAwareForm
+public class Form2DSetup : HelpAwareForm
 {
     private FormMain formMain;
     private NTooltip tooltip;
@@ -117,7 +117,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
 
         tooltip = new NTooltip();
 
-        PCSWMM.FormMain.ApplyUiFont(this);
+        FormMain.ApplyUiFont(this);
         // Labels are measured after ApplyUiFont, because their AutoSize width depends on the font.
         int num = AppHelpers.GetMaxRightEdge(new Control[] { lblBounding, lblPoints, lblBlock, lblEdge, lblDownstream, lblCenterline, lblDEM, lblElevation, lblHydro,lblBreakline,lblWSE,lblDownspouts,lblInflow,lblProfile});
         // The combos move only when the widest label's right edge, less 3 pixels, passes the
@@ -183,7 +183,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string cmdLoad = Localizer2.GetLocalizedString("218");
         string cmdNew = Localizer2.GetLocalizedString("220");
-        string cmdClear = PCSWMM.Localizer2.GetLocalizedString("1731");
+        string cmdClear = Localizer2.GetLocalizedString("1731");
  
         NUIManager.ApplyPalette(this);
         this.BackColor = NUIManager.Palette.Control;
@@ -373,7 +373,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
                 {
                     // Vector layers with no file path, and cell-type layers, are never offered in
                     // any row.
-                    if (!string.IsNullOrEmpty(layerVector.Path) && !PCSWMM.VectorLayerExtensions.IsCellLayerType(layerVector))
+                    if (!string.IsNullOrEmpty(layerVector.Path) && !VectorLayerExtensions.IsCellLayerType(layerVector))
                     {
                         if (layerVector.DefaultShapeType == TGIS_ShapeType.Point)
                         {
@@ -433,7 +433,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
             // unhooked. The resize below still runs because it sits outside the try.
             AppHelpers.ShowErrorDialog(exceptionLocal, null);
         } 
-        PCSWMM.AppHelpers.ResizeCheckAndRadioButtons(this);
+        AppHelpers.ResizeCheckAndRadioButtons(this);
     }
 
     private void openInflowCommand_Click(object sender, CommandEventArgs e)
@@ -565,7 +565,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string text = "Centerlines";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, PCSWMM.Localizer2.GetLocalizedString("1758"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("1758"), out layerVector, true))
         {
             MeshBuilder.ApplyGreenLineStyle(layerVector);
             cmbCenterline.AddItem(layerVector.Name);
@@ -644,7 +644,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
                 string fileName = openFileDialog1.FileName;
                 this.formMain.GetFolderSettings().SetFolder(2, Path.GetDirectoryName(fileName));
                 string layerName;
-                if (!PCSWMM.LayerUtils.TryLoadLayerOfShapeType(fileName, TGIS_ShapeType.Polygon, out layerName))
+                if (!LayerUtils.TryLoadLayerOfShapeType(fileName, TGIS_ShapeType.Polygon, out layerName))
                 {
                     FormMessage.ShowTextWithIcon(errorString, MessageBoxIcon.Hand);
                 }
@@ -666,7 +666,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
         }
         catch (Exception exceptionLocal)
         {
-            PCSWMM.AppHelpers.ShowErrorDialog(exceptionLocal, null);
+            AppHelpers.ShowErrorDialog(exceptionLocal, null);
         }
         finally
         {
@@ -693,8 +693,8 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     private void openObstructionCommand_Click(object sender, CommandEventArgs e)
     {
         OpenFileDialog openFileDialog1 = null;
-        string errorString = PCSWMM.Localizer2.GetLocalizedString("1761");
-        string value = PCSWMM.Localizer2.GetLocalizedString("1762");
+        string errorString = Localizer2.GetLocalizedString("1761");
+        string value = Localizer2.GetLocalizedString("1762");
         openFileDialog1 = new OpenFileDialog();
         try
         {
@@ -706,13 +706,13 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
                 string fileName = openFileDialog1.FileName;
                 this.formMain.GetFolderSettings().SetFolder(2, Path.GetDirectoryName(fileName));
                 string layerName;
-                if (!PCSWMM.LayerUtils.TryLoadLayerOfShapeType(fileName, TGIS_ShapeType.Polygon, out layerName))
+                if (!LayerUtils.TryLoadLayerOfShapeType(fileName, TGIS_ShapeType.Polygon, out layerName))
                 {
                     FormMessage.ShowTextWithIcon(errorString, MessageBoxIcon.Hand);
                 }
                 else if (formMain.MapViewer.Get(layerName) != null)
                 {
-                    FormMessage.ShowTextWithIcon(string.Format(PCSWMM.Localizer2.GetLocalizedString("228"), layerName), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("228"), layerName), MessageBoxIcon.Hand);
                 }
                 else
                 {
@@ -728,7 +728,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
         }
         catch (Exception exceptionLocal)
         {
-            PCSWMM.AppHelpers.ShowErrorDialog(exceptionLocal, null);
+            AppHelpers.ShowErrorDialog(exceptionLocal, null);
         }
         finally
         {
@@ -758,7 +758,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string text = "2D Nodes";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, PCSWMM.Localizer2.GetLocalizedString("1765"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, Localizer2.GetLocalizedString("1765"), out layerVector, true))
         {
             MeshBuilder.InitializeLayer(layerVector, Color.Red);
             cmbPoints.AddItem(layerVector.Name);
@@ -828,11 +828,11 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
         {
             if (settingFilter)
             {
-                mainForm.WriteLogMessage("Invalid filter:\r\n" + mainForm.LayerFileFilter, PCSWMM.AppConstants.ApplicationTitle);
+                mainForm.WriteLogMessage("Invalid filter:\r\n" + mainForm.LayerFileFilter, AppConstants.ApplicationTitle);
             }
             else
             {
-                PCSWMM.AppHelpers.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
             return null;
         }
@@ -846,7 +846,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string text = "Edge";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, PCSWMM.Localizer2.GetLocalizedString("1768"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("1768"), out layerVector, true))
         {
             MeshBuilder.ApplyDarkRedLineStyle(layerVector);
             cmbEdge.AddItem(layerVector.Name);
@@ -860,8 +860,8 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     private void openDownstreamCommand_Click(object sender, CommandEventArgs e)
     {
         OpenFileDialog openFileDialog1 = null;
-        string errorString = PCSWMM.Localizer2.GetLocalizedString("1769");
-        string value = PCSWMM.Localizer2.GetLocalizedString("1770");
+        string errorString = Localizer2.GetLocalizedString("1769");
+        string value = Localizer2.GetLocalizedString("1770");
         openFileDialog1 = new OpenFileDialog();
         try
         {
@@ -873,13 +873,13 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
                 string fileName = openFileDialog1.FileName;
                 this.formMain.GetFolderSettings().SetFolder(2, Path.GetDirectoryName(fileName));
                 string layerName;
-                if (!PCSWMM.LayerUtils.TryLoadLayerOfShapeType(fileName, TGIS_ShapeType.Arc, out layerName))
+                if (!LayerUtils.TryLoadLayerOfShapeType(fileName, TGIS_ShapeType.Arc, out layerName))
                 {
                     FormMessage.ShowTextWithIcon(errorString, MessageBoxIcon.Hand);
                 }
                 else if (formMain.MapViewer.Get(layerName) != null)
                 {
-                    FormMessage.ShowTextWithIcon(string.Format(PCSWMM.Localizer2.GetLocalizedString("228"), layerName), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("228"), layerName), MessageBoxIcon.Hand);
                 }
                 else
                 {
@@ -895,7 +895,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
         }
         catch (Exception exceptionLocal)
         {
-            PCSWMM.AppHelpers.ShowErrorDialog(exceptionLocal, null);
+            AppHelpers.ShowErrorDialog(exceptionLocal, null);
         }
         finally
         {
@@ -1304,7 +1304,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string text = "Elevations";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, PCSWMM.Localizer2.GetLocalizedString("1776"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, Localizer2.GetLocalizedString("1776"), out layerVector, true))
         {
             MeshBuilder.InitializeLayer(layerVector, Color.Blue);
             cmbElevation.AddItem(layerVector.Name);
@@ -1327,7 +1327,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string text = "Hydrographs";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, PCSWMM.Localizer2.GetLocalizedString("1779"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("1779"), out layerVector, true))
         {
             MeshBuilder.AddLayerFields(layerVector, TGIS_ShapeType.Arc, MeshBuilder.FlowFields());
             cmbHydrograph.AddItem(layerVector.Name);
@@ -1351,7 +1351,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string text = "Breaklines";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, PCSWMM.Localizer2.GetLocalizedString("3745"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("3745"), out layerVector, true))
         {
             cmbBreakline.AddItem(layerVector.Name);
         }
@@ -1372,7 +1372,7 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
     {
         string text = "Water surface elevations";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, PCSWMM.Localizer2.GetLocalizedString("5361"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, Localizer2.GetLocalizedString("5361"), out layerVector, true))
         {
             MeshBuilder.AddLayerFields(layerVector, TGIS_ShapeType.Point, MeshBuilder.HeadFields());
             cmbWSE.AddItem(layerVector.Name);
@@ -1400,84 +1400,84 @@ public class Form2DSetup : PCSWMM.HelpAwareForm
         this.lblPoints = new System.Windows.Forms.Label();
         this.btnOK = new Nevron.UI.WinForm.Controls.NButton();
         this.btnCancel = new Nevron.UI.WinForm.Controls.NButton();
-        this.barBlock = new PCSWMM.StyledToolbar();
+        this.barBlock = new StyledToolbar();
         this.openObstructionCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newObstructionCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearObstructionCommand = new Nevron.UI.WinForm.Controls.NCommand();
-        this.barBounding = new PCSWMM.StyledToolbar();
+        this.barBounding = new StyledToolbar();
         this.openBoundaryCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newBoundaryCommand = new Nevron.UI.WinForm.Controls.NCommand();
-        this.barPoint = new PCSWMM.StyledToolbar();
+        this.barPoint = new StyledToolbar();
         this.openPointsCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newPointsCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.chk2D = new Nevron.UI.WinForm.Controls.NCheckBox();
-        this.barEdge = new PCSWMM.StyledToolbar();
+        this.barEdge = new StyledToolbar();
         this.openEdgeCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newEdgeCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearEdgeCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.lblEdge = new System.Windows.Forms.Label();
-        this.barOut = new PCSWMM.StyledToolbar();
+        this.barOut = new StyledToolbar();
         this.openDownstreamCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newDownstreamCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearDownstreamCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.lblDownstream = new System.Windows.Forms.Label();
-        this.barCenterline = new PCSWMM.StyledToolbar();
+        this.barCenterline = new StyledToolbar();
         this.openCenterlineCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newCenterlineCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearCenterlineCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.lblCenterline = new System.Windows.Forms.Label();
-        this.barDEM = new PCSWMM.StyledToolbar();
+        this.barDEM = new StyledToolbar();
         this.openDemCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearDemCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.lblDEM = new System.Windows.Forms.Label();
-        this.barElevation = new PCSWMM.StyledToolbar();
+        this.barElevation = new StyledToolbar();
         this.openElevationCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newElevationCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearElevationCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.lblElevation = new System.Windows.Forms.Label();
-        this.barHydrograph = new PCSWMM.StyledToolbar();
+        this.barHydrograph = new StyledToolbar();
         this.openHydrographCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newHydrographCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearHydrographCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.lblHydro = new System.Windows.Forms.Label();
-        this.cmbHydrograph = new PCSWMM.ItemGridControl();
-        this.cmbElevation = new PCSWMM.ItemGridControl();
-        this.cmbDEM = new PCSWMM.ItemGridControl();
-        this.cmbCenterline = new PCSWMM.ItemGridControl();
-        this.cmbDownstream = new PCSWMM.ItemGridControl();
-        this.cmbEdge = new PCSWMM.ItemGridControl();
-        this.cmbPoints = new PCSWMM.ItemGridControl();
-        this.cmbBlock = new PCSWMM.ItemGridControl();
-        this.cmbBoundary = new PCSWMM.ItemGridControl();
-        this.barBreakline = new PCSWMM.StyledToolbar();
+        this.cmbHydrograph = new ItemGridControl();
+        this.cmbElevation = new ItemGridControl();
+        this.cmbDEM = new ItemGridControl();
+        this.cmbCenterline = new ItemGridControl();
+        this.cmbDownstream = new ItemGridControl();
+        this.cmbEdge = new ItemGridControl();
+        this.cmbPoints = new ItemGridControl();
+        this.cmbBlock = new ItemGridControl();
+        this.cmbBoundary = new ItemGridControl();
+        this.barBreakline = new StyledToolbar();
         this.openBreaklineCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newBreaklineCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearBreaklineCommand = new Nevron.UI.WinForm.Controls.NCommand();
-        this.cmbBreakline = new PCSWMM.ItemGridControl();
+        this.cmbBreakline = new ItemGridControl();
         this.lblBreakline = new System.Windows.Forms.Label();
-        this.barWSE = new PCSWMM.StyledToolbar();
+        this.barWSE = new StyledToolbar();
         this.openWseCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newWseCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearWseCommand = new Nevron.UI.WinForm.Controls.NCommand();
-        this.cmbWSE = new PCSWMM.ItemGridControl();
+        this.cmbWSE = new ItemGridControl();
         this.lblWSE = new System.Windows.Forms.Label();
-        this.barInflow = new PCSWMM.StyledToolbar();
+        this.barInflow = new StyledToolbar();
         this.openInflowCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newInflowCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearInflowCommand = new Nevron.UI.WinForm.Controls.NCommand();
-        this.cmbInflow = new PCSWMM.ItemGridControl();
+        this.cmbInflow = new ItemGridControl();
         this.lblInflow = new System.Windows.Forms.Label();
-        this.barDownspouts = new PCSWMM.StyledToolbar();
+        this.barDownspouts = new StyledToolbar();
         this.openDownspoutsCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newDownspoutsCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearDownspoutsCommand = new Nevron.UI.WinForm.Controls.NCommand();
-        this.cmbDownspouts = new PCSWMM.ItemGridControl();
+        this.cmbDownspouts = new ItemGridControl();
         this.lblDownspouts = new System.Windows.Forms.Label();
-        this.barProfile = new PCSWMM.StyledToolbar();
+        this.barProfile = new StyledToolbar();
         this.openProfileCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.newProfileCommand = new Nevron.UI.WinForm.Controls.NCommand();
         this.clearProfileCommand = new Nevron.UI.WinForm.Controls.NCommand();
-        this.cmbProfile = new PCSWMM.ItemGridControl();
+        this.cmbProfile = new ItemGridControl();
         this.lblProfile = new System.Windows.Forms.Label();
         this.SuspendLayout();
         // 

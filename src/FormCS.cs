@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
+using PCSWMM;
 
 public class FormCS : HelpAwareForm
 {

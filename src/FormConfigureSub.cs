@@ -3,6 +3,7 @@ using PCSWMM.Enums;
 using PCSWMM.Timeseries;
 using System;
 using System.Windows.Forms;
+using PCSWMM;
 
 public class FormConfigureSub : Form
 {

@@ -1,5 +1,4 @@
 using Nevron.UI.WinForm.Controls;
-using PCSWMM.Forms;
 using PCSWMM.Properties;
 using PCSWMM.Scripts;
 using PCSWMM.Utility;

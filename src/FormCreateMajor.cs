@@ -8,6 +8,7 @@ using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
+using Utility = PCSWMM.Utility;
 
 /// <summary>
 /// Dialog that builds a surface (major) drainage network over the pipe network. It copies nodes and

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using PCSWMM;
 
 public partial class FormDEM2Polygons : HelpAwareForm
 {

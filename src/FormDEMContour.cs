@@ -5,6 +5,7 @@ using PCSWMM.Properties;
 using Nevron.UI.WinForm.Controls;
 using Nevron.UI;
 using TatukGIS.NDK;
+using PCSWMM;
 
 public class FormDEMContour : HelpAwareForm
 {

@@ -358,7 +358,7 @@ public  class FormEnergyReport : HelpAwareForm
 		chart.PeGrid.Option.MultiAxisStyle = MultiAxisStyle.GroupAllAxes;
 		chart.PeGrid.Option.MultiAxesSeparators = MultiAxesSeparators.Medium;
 		chart.PeGrid.LineControl = GridLineControl.Both;
-		chart.PeGrid.Configure.YAxisScaleControl = ScaleControl.Normal;
+		chart.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Normal;
 		chart.PeLegend.SimplePoint = true;
 		chart.PeLegend.SimpleLine = true;
 		chart.PeLegend.Style = LegendStyle.OneLine;

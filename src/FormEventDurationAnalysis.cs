@@ -624,13 +624,13 @@ public class FormEventDurationAnalysis : HelpAwareForm
 				// it changes.
 				if (flagCommand.Checked)
 				{
-					graphLogIFD.PeGrid.Configure.XAxisScaleControl = ScaleControl.Log;
-					graphLogIFD.PeGrid.Configure.YAxisScaleControl = ScaleControl.Log;
+					graphLogIFD.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
+					graphLogIFD.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
 				}
 				else
 				{
-					graphLogIFD.PeGrid.Configure.XAxisScaleControl = ScaleControl.Linear;
-					graphLogIFD.PeGrid.Configure.YAxisScaleControl = ScaleControl.Linear;
+					graphLogIFD.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
+					graphLogIFD.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
 				}
 				graphLogIFD.PeGrid.WorkingAxis = 0;
 				graphLogIFD.PeString.XAxisLabel = Localizer2.GetLocalizedString("4742");
@@ -769,13 +769,13 @@ public class FormEventDurationAnalysis : HelpAwareForm
 		graph.PeFunction.ReinitializeResetImage();
 		if (logScale)
 		{
-			graph.PeGrid.Configure.XAxisScaleControl = ScaleControl.Log;
-			graph.PeGrid.Configure.YAxisScaleControl = ScaleControl.Log;
+			graph.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
+			graph.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Log;
 		}
 		else
 		{
-			graph.PeGrid.Configure.XAxisScaleControl = ScaleControl.Linear;
-			graph.PeGrid.Configure.YAxisScaleControl = ScaleControl.Linear;
+			graph.PeGrid.Configure.XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
+			graph.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Linear;
 		}
 		graph.Refresh();
 	}

@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using winforms;
 
 public class FormEventsAnalysis : HelpAwareForm
 {

@@ -10,6 +10,7 @@ using System.Text;
 using System.Windows.Forms;
 using TatukGIS.NDK;
 using TatukGIS.RTL;
+using PCSWMM;
 
 public class FormFloodTransect : HelpAwareForm
 {

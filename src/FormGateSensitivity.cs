@@ -10,6 +10,8 @@ using Nevron.UI.WinForm.Controls;
 using FENRALIA;
 using FENRALIA.EPANET;
 using TatukGIS.NDK;
+using PCSWMM;
+using PCSWMM.EPANET;
 
 /// <summary>
 /// Dialog that flips the open/closed status of each pipe carrying the chosen tag, simulates each

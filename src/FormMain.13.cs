@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using TatukGIS.NDK;
 using PCSWMM.Enums;
 using PCSWMM.LyrProp;
+using PCSWMM;
 
 public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using TatukGIS.NDK;
+using PCSWMM;
 
 public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 {

@@ -1,3 +1,4 @@
+using PCSWMM;
 public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgressBar, IProjectProvider {
     [System.Runtime.CompilerServices.SpecialName]
     public int ActiveTextLength() => !IsEpanetEngine() ? AppConstants.ObjectTypeNames.Length : ModelConstants.ObjectGroupNames.Length;

@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
+using PCSWMM;
 
 
 public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar

@@ -89,7 +89,7 @@ public partial class GigaChart : UserControl
             Graph.PeData.Y[0, 0] = 1;
             Graph.PeData.Y[0, 1] = 2;
             Graph.PeGrid.WorkingAxis = 0;
-            Graph.PeGrid.Configure.YAxisScaleControl = ScaleControl.Normal;
+            Graph.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Normal;
             Graph.PePlot.Method = SGraphPlottingMethod.Line;
             Graph.PeGrid.Configure.ManualScaleControlY = ManualScaleControl.MinMax;
             Graph.PeData.DateTimeMode = true;
@@ -574,7 +574,7 @@ public partial class GigaChart : UserControl
                 {
                     this.Graph.PeGrid.WorkingAxis = j;
                     this.Graph.PeString.YAxisLabel = this.functionTypes[j].Name;
-                    this.Graph.PeGrid.Configure.YAxisScaleControl = ScaleControl.Normal;
+                    this.Graph.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Normal;
                 }
                 bool hasRainfall = false;
                 for (int k = 0; k < this.functionTypes.Count; k++)

@@ -819,7 +819,7 @@ public partial class FormMain
 		this.DeleteShapes(layer, uids);
 	}
 
-	private void DeleteShapes(TGIS_LayerVector layer, List<long> uids)
+	internal void DeleteShapes(TGIS_LayerVector layer, List<long> uids)
 	{
 		if (layer == null || uids == null || uids.Count == 0)
 		{

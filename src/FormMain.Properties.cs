@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using TatukGIS.NDK;
+using PCSWMM;
 
 public partial class FormMain
 {

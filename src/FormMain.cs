@@ -216,7 +216,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	private bool IsDirty;
 
-	private ShapeEditHelper ShapeEditor;
+	internal ShapeEditHelper ShapeEditor;
 
 	private bool IsCreatingPart;
 
@@ -1021,7 +1021,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		return project;
 	}
 
-	private void SetProject(PCSWMM.TProject value)
+	internal void SetProject(PCSWMM.TProject value)
 	{
 		project = value;
 	}

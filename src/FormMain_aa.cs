@@ -12,6 +12,7 @@ using PCSWMM.Properties;
 using PCSWMM.Utility;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
+using LyrProp = PCSWMM.LyrProp;
 
 public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 {

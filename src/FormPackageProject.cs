@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Utility;
+using PCSWMM;
 
 public class FormPackageProject : HelpAwareForm
 {

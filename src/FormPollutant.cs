@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using PCSWMM;
+using Utility = PCSWMM.Utility;
 
 public class FormPollutant : HelpAwareForm
 {

@@ -9,7 +9,7 @@ using Nevron.UI;
 
 using TatukGIS.NDK;
 
-internal partial class FormReplace : HelpAwareForm
+public partial class FormReplace : HelpAwareForm
 {
 	#region Methods - Events
 

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using PCSWMM;
 
 public partial class FormReporting : HelpAwareForm, IFileManagerParent
 {

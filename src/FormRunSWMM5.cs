@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Utility = PCSWMM.Utility;
 
 public class FormRunSWMM5 : Form
 {

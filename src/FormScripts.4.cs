@@ -10,6 +10,7 @@ using Nevron.UI.WinForm.Controls;
 using PCSWMM.Properties;
 using PCSWMM.Scripts;
 using PCSWMM.Utility;
+using PCSWMM;
 
 public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanelOutputParent, IScriptHost, IListHost, ITabHost
 {

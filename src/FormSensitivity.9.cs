@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Nevron.UI.WinForm.Controls;
+using PCSWMM;
 
 #endregion
 

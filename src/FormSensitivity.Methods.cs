@@ -419,7 +419,7 @@ public partial class FormSensitivity
 						chart.PeString.YAxisLabel = string.Format(Localizer2.GetLocalizedString("5307"), quantityLabel, unitsLabel);
 						chart.PeString.XAxisLabel = string.Format(Localizer2.GetLocalizedString("5308"), quantityLabel, unitsLabel);
 						chart.PeString.SubTitle = string.Format(Localizer2.GetLocalizedString("6300"), quantityLabel, unitsLabel, eventLabel, SelectedNode?.Text);
-						chart.PeGrid.Configure.YAxisScaleControl = ScaleControl.Normal;
+						chart.PeGrid.Configure.YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Normal;
 						chart.PePlot.Method = SGraphPlottingMethod.Point;
 						chart.Tag = string.Format("{0} {1}", quantityLabel, unitsLabel);
 						// Pads the top by a tenth of the range. Example: min 2, max 12 gives

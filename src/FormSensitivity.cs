@@ -11,6 +11,7 @@ using PCSWMM;
 
 public partial class FormSensitivity : Form
 {
+#if REPEAT_HELD_OUT // repeat of FormSensitivity.PanelLayout in FormSensitivity.9.cs (built: it has Error, which FormSensitivity.2.cs and .8.cs use)
 	private enum PanelLayout
 	{
 		Observed,
@@ -20,6 +21,7 @@ public partial class FormSensitivity : Form
 		Residuals,
 		Ratio
 	}
+#endif
 
 	private static string CachedOutputFolder;
 	internal const string LogFileName = "SRTCLOG.txt";

@@ -13,6 +13,7 @@ using TatukGIS.NDK;
 
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
+using LyrProp = PCSWMM.LyrProp;
 
 #endregion
 

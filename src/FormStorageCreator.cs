@@ -4,6 +4,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using PCSWMM;
 
 public class FormStorageCreator : HelpAwareForm
 {

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
+using PCSWMM;
 
 public partial class FormTemplate : Form, INamedForm
 {

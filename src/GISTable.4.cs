@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using TatukGIS.NDK;
+using LyrProp = PCSWMM.LyrProp;
 
 public partial class GISTable : UserControl
 {

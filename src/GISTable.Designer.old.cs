@@ -12,10 +12,8 @@ using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using Nevron.UI.WinForm.Docking;
 using PCSWMM;
-using PCSWMM.EPA;
 using PCSWMM.Properties;
 using PCSWMM.Utility;
-using SWMM;
 using TatukGIS.NDK;
 
 public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore

@@ -4,6 +4,7 @@ using Nevron.UI.WinForm.Controls;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using PCSWMM;
 
 /// <summary>
 /// Group box in the item gallery: a header strip on top and a draggable item panel below, dragged

@@ -7,6 +7,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using Enums = PCSWMM.Enums;
 
 public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStore
 {

@@ -50,8 +50,8 @@ public partial class GigaChart
 		((FontItems)graphScatter.PeFont).Fixed = true;
 		((BaseGraphOptionGridItems)graphScatter.PeGrid.Option).MultiAxisStyle = MultiAxisStyle.GroupAllAxes;
 		((BaseGraphOptionGridItems)graphScatter.PeGrid.Option).MultiAxesSeparators = MultiAxesSeparators.Thin;
-		((ConfigureGridItems)graphScatter.PeGrid.Configure).XAxisScaleControl = ScaleControl.Normal;
-		((BaseGraphConfigureGridItems)graphScatter.PeGrid.Configure).YAxisScaleControl = ScaleControl.Normal;
+		((ConfigureGridItems)graphScatter.PeGrid.Configure).XAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Normal;
+		((BaseGraphConfigureGridItems)graphScatter.PeGrid.Configure).YAxisScaleControl = Gigasoft.ProEssentials.Enums.ScaleControl.Normal;
 		((ConfigureGridItems)graphScatter.PeGrid.Configure).ManualScaleControlX = ManualScaleControl.None;
 		((ConfigureGridItems)graphScatter.PeGrid.Configure).ManualScaleControlY = ManualScaleControl.None;
 		((LegendItems)graphScatter.PeLegend).SimplePoint = true;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using Gigasoft.ProEssentials.Enums;
 using Gigasoft.ProEssentials;
-using SWMM;
 using System.Drawing;
 using Nevron.GraphicsCore;
 using System.IO;
@@ -1115,7 +1114,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         return null;
     }
 
-    private Pesgo GetActiveGraph()
+    internal Pesgo GetActiveGraph()
     {
         if (this.IsScatterTabSelected())
         {

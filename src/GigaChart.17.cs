@@ -9,6 +9,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
+using Utility = PCSWMM.Utility;
 
 public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStore
 {

@@ -12,7 +12,6 @@ using Gigasoft.ProEssentials;
 using Gigasoft.ProEssentials.Enums;
 using PCSWMM;
 using PCSWMM.Enums;
-using PCSWMM.Numerics;
 using PCSWMM.Timeseries;
 
 public partial class GigaChart : UserControl

@@ -24,7 +24,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// </summary>
     private int lastSelectedIndex = -1;
 
+#if REPEAT_HELD_OUT // repeat of GigaChart.graphScatter in GigaChart.cs (built)
     internal Gigasoft.ProEssentials.Pesgo graphScatter;
+#endif
 
     public GigaChart()
     {

@@ -11,6 +11,7 @@ using Nevron.GraphicsCore;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using PCSWMM.Enums;
+using Utility = PCSWMM.Utility;
 
 public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStore
 {

@@ -16,7 +16,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     private DraggableTab tab;
     private Control CurrentControl;
     private Control hostControl;
-    private bool IsBusy;
+    internal bool IsBusy;
     private static string[] CachedNames;
     private static string CachedName;
     private static string FooterText;

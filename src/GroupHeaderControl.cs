@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using PCSWMM;
 
 /// <summary>
 /// Caption strip of a group: a painted label, a hidden text box for editing the name, a clear

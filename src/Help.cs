@@ -12,6 +12,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
+using PCSWMM;
 
 public class Help : UserControl, IFlushable
 {

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
+using PCSWMM;
 
 /// <summary>
 /// Mouse events are routed through HandleMouseEvent, and the return value tells whether the item

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Linq;
 using TatukGIS.NDK;
 using TatukGIS.RTL;
+using PCSWMM;
 
 internal class ImportFormatBase : IStorage
 {

@@ -1,15 +1,9 @@
 using Nevron.GraphicsCore;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
-using PCSWMM.Colors;
-using PCSWMM.DocumentItems;
 using PCSWMM.Enums;
-using PCSWMM.Model;
 using PCSWMM.Properties;
-using PCSWMM.ThreadWorks;
 using PCSWMM.Utility;
-using PCSWMM.Utility.ColorPalettes;
-using PCSWMM.Utility.Interface;
 using TatukGIS.NDK;
 
 public class ImportLayersControl : FavoriteControl

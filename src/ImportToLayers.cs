@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
-using PCSUserControls;
 using PCSWMM;
 using PCSWMM.Enums;
 using PCSWMM.LyrProp;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
+using PCSWMM;
 
 internal class ItemGrid : StyledGrid
 {

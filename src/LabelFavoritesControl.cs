@@ -7,7 +7,7 @@ using System.IO;
 using System.Xml;
 
 using Nevron.UI.WinForm.Controls;
-using PCSWMM.Maps;
+using PCSWMM;
 
 /// <summary>
 /// Popup list of saved label styles; the favourites are shared by all instances through a static

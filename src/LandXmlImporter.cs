@@ -1002,7 +1002,7 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = LayoutKind.Option0;
+            pipe.enum18_0 = PipeLayoutKind.Option0;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "diameter")
@@ -1021,7 +1021,7 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = LayoutKind.Option1;
+            pipe.enum18_0 = PipeLayoutKind.Option1;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "height")
@@ -1044,7 +1044,7 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = LayoutKind.Option2;
+            pipe.enum18_0 = PipeLayoutKind.Option2;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "height")
@@ -1067,7 +1067,7 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = LayoutKind.Option3;
+            pipe.enum18_0 = PipeLayoutKind.Option3;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "height")

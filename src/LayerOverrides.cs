@@ -1,5 +1,4 @@
 using PCSWMM;
-using PCSWMM.Layers;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,13 +1,13 @@
 using Nevron.GraphicsCore;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
-using PCSWMM.AddIns.Legends;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using Utility = PCSWMM.Utility;
 
 public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteStore, IMessageFilter, IGraphicsPainter, INamedLayer
 {

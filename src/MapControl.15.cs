@@ -1,3 +1,4 @@
+using PCSWMM;
 public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IListHost, IFavoriteStore, System.Windows.Forms.IMessageFilter, IGraphicsPainter, INamedLayer
 {
     private void InsertVertexAtClick(System.Drawing.Point screenPoint, TatukGIS.NDK.TGIS_Point mapPoint)

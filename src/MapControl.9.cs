@@ -1,6 +1,5 @@
 using PCSWMM;
 using PCSWMM.Animate;
-using PCSWMM.Data;
 using PCSWMM.LyrProp;
 using PCSWMM.Utility;
 using System;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using LyrProp = PCSWMM.LyrProp;
 
 internal partial class MeshBuilder
 {

@@ -204,7 +204,7 @@ public class MessageSender
 		// The service identifies the caller by licence details, passed encrypted in the query
 		// string.
 		LicenseRequest request = new LicenseRequest();
-		request.Email = LicenseManager.CurrentLicense.GetEmail();
+		request.Email = LicenseManager.CurrentLicense.GetUserName();
 		request.LicenseNumber = LicenseManager.CurrentLicense.GetLicenseNumber();
 		request.InstallationCode = LicenseManager.CurrentLicense.GetInstallationCode();
 		request.ServiceType = MessageType;

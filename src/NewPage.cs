@@ -1,12 +1,7 @@
-using DTDotNet;
-using ManagedPCSWMM7;
 using Nevron.GraphicsCore;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
-using PCSWMM.Dialogs;
-using PCSWMM.Dialogs.EntryDialogs;
-using PCSWMM.EnhancedDialog;
 using PCSWMM.Enums;
 using PCSWMM.Print;
 using PCSWMM.Properties;

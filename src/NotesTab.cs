@@ -2,7 +2,6 @@ using Nevron.GraphicsCore;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
-using PCSWMM.Charts;
 using PCSWMM.LyrProp;
 using PCSWMM.Properties;
 using PCSWMM.Utility;

@@ -6,6 +6,7 @@ using PCSWMM.LyrProp;
 
 using TatukGIS.NDK;
 using System.Windows.Forms;
+using PCSWMM;
 
 /// <summary>
 /// Builds the result field definitions for node and link layers and writes simulation summary

@@ -7,6 +7,7 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using PCSWMM;
 
 internal class PdfReportBuilder : IExporter
 {
@@ -222,7 +223,7 @@ internal class PdfReportBuilder : IExporter
         // The licence text and date are placed above a 100-point bottom margin. The reserved
         // height is taken from the file line's measured height.
         num = (double)pdfPage.Height - 100.0 - xFont.Height - 6.0 - MeasureTextHeight(xGraphics, fileStr_, xFont, layoutRectangle.Width);
-        string fileStr_2 = LicenseManager.gclass77_0?.method_13();
+        string fileStr_2 = LicenseManager.CurrentLicense?.method_13();
         if (!string.IsNullOrEmpty(fileStr_2))
         {
             DrawCoverLine(fileStr_2, xGraphics, xTextFormatter, xFont, layoutRectangle, ref num);

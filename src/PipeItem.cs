@@ -14,7 +14,7 @@ internal class PipeItem : ImportItem
 
 	internal string Description;
 
-	internal LayoutKind Layout;
+	internal PipeLayoutKind Layout;
 
 	internal double Height;
 
@@ -33,7 +33,7 @@ internal class PipeItem : ImportItem
 	internal PipeItem()
 	{
 		Vertices = new List<Vertex>();
-		Layout = LayoutKind.Option0;
+		Layout = PipeLayoutKind.Option0;
 	}
 
 	/// <summary>
@@ -93,13 +93,13 @@ internal class PipeItem : ImportItem
 		// Unknown layouts still get the height and depth written above, but no shape.
 		default:
 			return;
-		case LayoutKind.Option0:
+		case PipeLayoutKind.Option0:
 			link.Data[16] = FormXsect.GetShapeName(7);
 			return;
-		case LayoutKind.Option1:
+		case PipeLayoutKind.Option1:
 			link.Data[16] = FormXsect.GetShapeName(10);
 			return;
-		case LayoutKind.Option2:
+		case PipeLayoutKind.Option2:
 			// Equal depth and height fall to the second shape.
 			if (MaxDepth > Height)
 			{
@@ -110,7 +110,7 @@ internal class PipeItem : ImportItem
 				link.Data[16] = FormXsect.GetShapeName(12);
 			}
 			return;
-		case LayoutKind.Option3:
+		case PipeLayoutKind.Option3:
 			if (FullDepth > MaxDepth)
 			{
 				link.Data[16] = FormXsect.GetShapeName(1);

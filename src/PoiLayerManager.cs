@@ -6,6 +6,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using TatukGIS.NDK;
+using PCSWMM;
 
 public class PoiLayerManager
 {

@@ -1,7 +1,6 @@
 using System;
 using PCSWMM;
 using PCSWMM.Profile;
-using PCSWMM.Project;
 using PCSWMM.User_Controls;
 using System.Drawing;
 using System.Windows.Forms;

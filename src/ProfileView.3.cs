@@ -2,9 +2,6 @@ using Nevron.GraphicsCore;
 using Nevron.Presentation;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
-using PCSWMM.GIS;
-using PCSWMM.GraphPanel;
-using PCSWMM.Hydrology;
 using PCSWMM.Properties;
 using PCSWMM.User_Controls;
 using PCSWMM.Utility;
@@ -608,10 +605,12 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
         }
     }
 
+#if REPEAT_HELD_OUT // repeat of ProfileView.ResetViewCommand_Click in ProfileView.7.cs (built, fuller)
     private void ResetViewCommand_Click(object sender, CommandEventArgs e)
     {
         ResetAndRefresh();
     }
+#endif
 
     private void CommandInfo_Popup(object sender, CommandEventArgs e)
     {

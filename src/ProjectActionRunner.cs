@@ -1,8 +1,6 @@
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using PCSWMM.Properties;
-using Util;
-using Util.Utilities;
 
 /// <summary>
 /// Applies the main project's changes to the target and logs completion.

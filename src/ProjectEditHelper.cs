@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using PCSWMM.EPANET;
-using PCSWMM.SWMM;
 using TatukGIS.NDK;
 
 internal class ProjectEditHelper

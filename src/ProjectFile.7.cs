@@ -7,13 +7,10 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using CommonUtilities;
 
 using PCSWMM;
 using PCSWMM.LyrProp;
-using PCSWMM.Results;
 using PCSWMM.User_Controls;
-using PCSWMMX.Console.LeftSide;
 
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;

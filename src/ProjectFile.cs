@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using PCSWMM;
 
 public partial class ProjectFile
 {

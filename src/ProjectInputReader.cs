@@ -1,34 +1,5 @@
 using PCSWMM;
-using PCSWMM.Data.Helpers.DataSourceHelper.Data;
-using PCSWMM.DialogForms;
-using PCSWMM.FileHandlers;
-using PCSWMM.FileHandlers.SWMM;
-using PCSWMM.FormResources.Labels;
-using PCSWMM.Interfaces;
-using PCSWMM.Interfaces.Enums;
-using PCSWMM.Interfaces.EventArgs;
-using PCSWMM.Interfaces.Objects;
-using PCSWMM.Interfaces.Objects.Enums;
-using PCSWMM.Interfaces.PCSWMM;
-using PCSWMM.Interfaces.Project;
-using PCSWMM.Interfaces.Projects;
-using PCSWMM.Managers;
-using PCSWMM.Maps.Base;
-using PCSWMM.Maps.TMap.BackgroundTypes;
-using PCSWMM.Packages.Project;
-using PCSWMM.Packages.Project.Base;
-using PCSWMM.Packages.Project.Hydraulics.HydraulicsHelper;
-using PCSWMM.Packages.Project.Options;
-using PCSWMM.Packages.Project.Rainfall;
-using PCSWMM.Projects;
-using PCSWMM.Shared.Structs;
-using PCSWMM.Shared.Structures;
-using PCSWMM.Structures;
-using PCSWMM.TSWMM_File.Sections;
 using PCSWMM.User_Controls;
-using PCSWMM.User_Controls.Favorites;
-using PCSWMM.User_Controls.TreeViews.LayerTree.SimulationTreeView;
-using PCSWMM.User_Controls.TreeViews.LayerTree.SimulationTreeView.BaseNodes;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,8 +8,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using static PCSWMM.Hydraulics.TSWMM_File.Section_Reader;
-using static PCSWMM.TSWMM_File.Section_Reader.SectionReader;
 
 public class ProjectInputReader : InpReaderBase
 {

@@ -4,13 +4,11 @@ using System.Text;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using PCSWMM.EPANET;
-using PCSWMM.EPANET.WaterQuality;
 using TatukGIS.NDK;
 using PCSWMM.Properties;
 using PCSWMM.Utility;
 using System.Windows.Forms;
 using System.Linq;
-using PCSWMM.EPANET.Hydraulics;
 
 class ProjectMerger
 {

@@ -1,6 +1,5 @@
 using PCSWMM;
 using PCSWMM.LyrProp;
-using PCSWMM.ObjectProp;
 using PCSWMM.Utility;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using PCSWMM;
-using PCSWMM.Gage;
 using PCSWMM.Timeseries;
 using PCSWMM.Utility;
 using TatukGIS.NDK;

@@ -6,6 +6,7 @@ using ucar.nc2;
 using ucar.nc2.dt;
 using ucar.nc2.ft;
 using ucar.unidata.io;
+using PCSWMM;
 
 internal class RadarImporter : INameProvider
 {

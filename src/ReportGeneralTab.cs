@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Net.Mail;
 using System.Windows.Forms;
+using PCSWMM;
 
 #pragma warning disable 1591
 public class ReportGeneralTab : UserControl, IReportHost

@@ -8,6 +8,7 @@ using Nevron.UI.WinForm.Controls;
 using PCSWMM.Properties;
 using PCSWMM.Timeseries;
 using PCSWMM.Enums;
+using PCSWMM;
 
 public partial class ReportSummaryTab : UserControl, IReportHost
 {

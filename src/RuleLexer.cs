@@ -5,6 +5,7 @@ using System.Linq;
 using PCSWMM;
 using PCSWMM.Scripts;
 using ScintillaNET;
+using static PremiseRule;
 
 /// <summary>
 /// Container lexer: styling and completion are driven by the overrides below. Per-line state is

@@ -1,6 +1,5 @@
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
-using PCSWMM.Layers;
 using PCSWMM.Properties;
 using PCSWMM.Scripts;
 using PCSWMM.Utility;

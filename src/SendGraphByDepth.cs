@@ -7,12 +7,8 @@ using ProEssentialsNameSpace;
 using TatukGIS.NDK;
 using TatukGIS.VIEWER;
 using PCSWMM;
-using PCSWMM.Property;
-using PCSWMM.CustomProperty;
 using PCSWMM.LyrProp;
 using PCSWMM.EPANET;
-using PCSWMM.SWMM.LID;
-using SWMM;
 
 // ================================================
 // ShapePickTool.cs

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using PCSWMM.GUI.Components;
 
 public class SequenceMarker : TextBoxObject
 {

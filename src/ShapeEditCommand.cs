@@ -3,9 +3,7 @@ using System.Windows.Forms;
 using TatukGIS.NDK;
 using System.Collections.Generic;
 using TatukGIS.Viewer.Forms;
-using PCSWMM_GIS.Forms;
 using TatukGIS.Viewer.GUI;
-using PCSWMMTA.TA;
 using PCSWMM.Enums;
 
 class ShapeEditCommand

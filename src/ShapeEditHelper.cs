@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using SWMM;
-using PCSWMM.Reports;
-using PCSWMM.Layers;
 using TatukGIS.NDK;
 using System.Drawing.Imaging;
-using PCSWMM.FlowRoutingAnimationTool;
-using PCSWMM.Comparison;
-using SWMM.Calibration;
 using Utility = PCSWMM.Utility;
 
 /// <summary>

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
-using FENRALIA;
 using TatukGIS.NDK;
+using PCSWMM;
+using LyrProp = PCSWMM.LyrProp;
 
 internal class ShapeEvent
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using TatukGIS.NDK;
 using PCSWMM;
+using LyrProp = PCSWMM.LyrProp;
 
 /// <summary>
 /// Message texts are loaded on first use and kept; ResetCache clears them so the next call reads

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -7,6 +8,7 @@ using System.Text;
 using System.Web;
 using System.Xml;
 using Microsoft.Win32;
+using PCSWMM;
 
 internal class SoftwareActivator
 {
@@ -331,7 +333,7 @@ internal class SoftwareActivator
 
 	private void SendRequest(ref ActivationContext context)
 	{
-		context.ResponseValue = "https://activation.example/Activate/HandleOnlineActivation2.aspx";
+		context.ResponseValue = ConfigurationManager.AppSettings["ActivationUrl"] ?? "https://activation.example/Activate/HandleOnlineActivation2.aspx";
 		context.Request = (HttpWebRequest)WebRequest.Create(context.ResponseValue);
 		context.Request.MaximumAutomaticRedirections = 4;
 		// MaximumResponseHeadersLength is measured in kilobytes.

@@ -6,6 +6,7 @@ using System.Drawing;
 using PCSWMM;
 using PCSWMM.Properties;
 using TatukGIS.NDK;
+using PCSWMM.LyrProp;
 
 /// <summary>
 /// Fills depressions in the elevation grid, groups connected depression cells into regions, and

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
+using PCSWMM;
 
 public class StyledGrid : ScrollableDataGridView
 {

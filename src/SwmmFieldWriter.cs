@@ -2,6 +2,7 @@ using PCSWMM;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using LyrProp = PCSWMM.LyrProp;
 
 /// <summary>
 /// Applies one edited input-text value to a model object. Each setter takes the column of the

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Nevron.Interop.Win32;
+using PCSWMM;
 
 /// <summary>
 /// Drives one tab drag at a time: chooses between moving the host form itself and showing a

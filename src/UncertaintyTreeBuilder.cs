@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TatukGIS.NDK;
 using PCSWMM;
+using LyrProp = PCSWMM.LyrProp;
 
 internal class UncertaintyTreeBuilder
 {

@@ -1,7 +1,6 @@
 using Gigasoft.ProEssentials;
 using Gigasoft.ProEssentials.Enums;
 using PCSWMM;
-using PCSWMM.DLLCalls;
 using System;
 using System.Collections.Specialized;
 using System.IO;

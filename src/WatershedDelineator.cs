@@ -14,9 +14,7 @@ using Microsoft.Win32;
 using TatukGIS.NDK.WinForms;
 using PCSWMM.Properties;
 using PCSWMM.Utility;
-using PCSWMM.ResultUtility.HDF5;
 using wdt = Watershed_Delineation_Tool;
-using PCSWMM.VersionManagement;
 
 internal class WatershedDelineator
 {

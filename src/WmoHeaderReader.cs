@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using PCSWMM;
 
 /// <summary>
 /// Parses a radar product header from a file and keeps the positioned reader open for the importer;

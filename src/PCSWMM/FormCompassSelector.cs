@@ -67,7 +67,7 @@ namespace PCSWMM
     internal readonly static string[] CompassNames = {"compass","compass5","compass6","compass1","compass7","compass8","compass2","compass3"};
     
     private System.Windows.Forms.Design.IWindowsFormsEditorService wfe;
-    public PCSWMM.IconEntry compassSelected;
+    public IconEntry compassSelected;
     private Nevron.UI.WinForm.Controls.NPopup popup;
     public bool SelectionMade;
     int iIconPix;
@@ -76,7 +76,7 @@ namespace PCSWMM
     const int numItemsPerRow  = 4;
 
 
-    public FormCompassSelector(System.Windows.Forms.Design.IWindowsFormsEditorService wfe, Nevron.UI.WinForm.Controls.NPopup popup, PCSWMM.IconEntry thisCompassSelected)
+    public FormCompassSelector(System.Windows.Forms.Design.IWindowsFormsEditorService wfe, Nevron.UI.WinForm.Controls.NPopup popup, IconEntry thisCompassSelected)
     {
       this.popup = popup;
       this.compassSelected = thisCompassSelected;
@@ -86,7 +86,7 @@ namespace PCSWMM
 
       // Item edge is 96 pixels at 96 DPI, scaled to the current horizontal DPI so the images keep
       // their apparent size.
-      iIconPix = PCSWMM.AppHelpers.ScaleHorizontal(96);      
+      iIconPix = AppHelpers.ScaleHorizontal(96);      
 
       this.lstIcons.ItemSize = new Nevron.GraphicsCore.NSize(iIconPix, iIconPix);
       // The panel is sized to exactly four columns by two rows, with 2 pixels of slack per cell;
@@ -112,7 +112,7 @@ namespace PCSWMM
         SelName = null;
 
       System.Drawing.Image img;
-      PCSWMM.IconEntry     ci;
+      IconEntry     ci;
       Nevron.UI.WinForm.Controls.NGalleryItem Item;
       Nevron.UI.WinForm.Controls.NGalleryItem FoundItem = null;
       
@@ -142,7 +142,7 @@ namespace PCSWMM
         }
         catch {}
 
-        ci           = new PCSWMM.IconEntry(img);
+        ci           = new IconEntry(img);
         ci.IconKey   = CompassNames[n];
         ci.DisplayText = CompassNames[n];
 
@@ -199,10 +199,10 @@ namespace PCSWMM
       {
         if (GalItem.Label != null)
         {   
-          if (GalItem.Label.Tag is PCSWMM.IconEntry)
+          if (GalItem.Label.Tag is IconEntry)
           {
             this.SelectionMade  = true; 
-            compassSelected     = (PCSWMM.IconEntry)GalItem.Label.Tag;
+            compassSelected     = (IconEntry)GalItem.Label.Tag;
             Close();
           }
         }
@@ -214,7 +214,7 @@ namespace PCSWMM
     /// Never returns null; a missing or non-image resource gives an entry with a null image but the
     /// requested key and text.
     /// </summary>
-    public static PCSWMM.IconEntry CreateFromResource(string strIconName)
+    public static IconEntry CreateFromResource(string strIconName)
     {
       System.Resources.ResourceManager res = PCSWMM.Properties.Resources.ResourceManager;
       Image        img      = null;
@@ -227,15 +227,15 @@ namespace PCSWMM
       }
       catch {}
 
-      return new PCSWMM.IconEntry(img){IconKey = strIconName, DisplayText = strIconName};
+      return new IconEntry(img){IconKey = strIconName, DisplayText = strIconName};
     }
     
     /// <summary>
     /// Uses the compass resource directly, so its key must stay equal to CompassNames[0].
     /// </summary>
-    public static PCSWMM.IconEntry CreateDefault()
+    public static IconEntry CreateDefault()
     {
-      PCSWMM.IconEntry compassInfo     = new PCSWMM.IconEntry(PCSWMM.Properties.Resources.compass);
+      IconEntry compassInfo     = new IconEntry(PCSWMM.Properties.Resources.compass);
       
     
       compassInfo.IconKey = compassInfo.DisplayText = CompassNames[0];

@@ -731,23 +731,23 @@ public class FormDEM2Points : HelpAwareForm
     private void InitializeComponent()
     {
         lblElev = new System.Windows.Forms.Label();
-        barPoint = new PCSWMM.StyledToolbar();
+        barPoint = new StyledToolbar();
         optionsPopupCommand = new Nevron.UI.WinForm.Controls.NCommand();
         lblTitle = new System.Windows.Forms.Label();
         lblNote = new System.Windows.Forms.Label();
         lblDEMLayer = new System.Windows.Forms.Label();
-        barDEM = new PCSWMM.StyledToolbar();
+        barDEM = new StyledToolbar();
         pageCommandOne = new Nevron.UI.WinForm.Controls.NCommand();
         lblPoints = new System.Windows.Forms.Label();
         btnCancel = new Nevron.UI.WinForm.Controls.NButton();
         btnCreate = new Nevron.UI.WinForm.Controls.NButton();
         chkDeleteExistingPoints = new Nevron.UI.WinForm.Controls.NCheckBox();
-        cmbElev = new PCSWMM.ItemGridControl();
-        cmbDEM = new PCSWMM.ItemGridControl();
-        cmbPointsLyr = new PCSWMM.ItemGridControl();
+        cmbElev = new ItemGridControl();
+        cmbDEM = new ItemGridControl();
+        cmbPointsLyr = new ItemGridControl();
         lblSaveAs = new System.Windows.Forms.Label();
-        txtFilePath = new PCSWMM.CaptionTextBox();
-        barFilePath = new PCSWMM.StyledToolbar();
+        txtFilePath = new CaptionTextBox();
+        barFilePath = new StyledToolbar();
         pageCommandTwo = new Nevron.UI.WinForm.Controls.NCommand();
         lblNumPoints = new System.Windows.Forms.Label();
         SuspendLayout();

@@ -921,11 +921,11 @@ namespace PCSWMM
         private void InitializeComponent()
         {
             this.pnlMain = new System.Windows.Forms.Panel();
-            this.txtOffset = new PCSWMM.CaptionTextBox();
+            this.txtOffset = new CaptionTextBox();
             this.lblOffset = new System.Windows.Forms.Label();
             this.cmbPoints = new ItemGridControl();
             this.lblPoints = new System.Windows.Forms.Label();
-            this.barDEM = new PCSWMM.StyledToolbar();
+            this.barDEM = new StyledToolbar();
             this.optionsPopupCommand = new Nevron.UI.WinForm.Controls.NCommand();
             this.cmbElevAttr = new ItemGridControl();
             this.lblElevAttr = new System.Windows.Forms.Label();

@@ -436,7 +436,7 @@ namespace PCSWMM
         private void InitializeComponent()
         {
             this.lblThreshold = new System.Windows.Forms.Label();
-            this.barDEM = new PCSWMM.StyledToolbar();
+            this.barDEM = new StyledToolbar();
             this.pageCommandThree = new Nevron.UI.WinForm.Controls.NCommand();
             this.lblStream = new System.Windows.Forms.Label();
             this.lblTitle = new System.Windows.Forms.Label();
@@ -444,18 +444,18 @@ namespace PCSWMM
             this.lblDEM = new System.Windows.Forms.Label();
             this.btnCancel = new Nevron.UI.WinForm.Controls.NButton();
             this.btnDelineate = new Nevron.UI.WinForm.Controls.NButton();
-            this.barStream = new PCSWMM.StyledToolbar();
+            this.barStream = new StyledToolbar();
             this.editShapeCommand = new Nevron.UI.WinForm.Controls.NCommand();
             this.lblUnits = new System.Windows.Forms.Label();
             this.btnDelete = new Nevron.UI.WinForm.Controls.NButton();
             this.picBox = new System.Windows.Forms.PictureBox();
-            this.barPourLyr = new PCSWMM.StyledToolbar();
+            this.barPourLyr = new StyledToolbar();
             this.flagCommand = new Nevron.UI.WinForm.Controls.NCommand();
             this.lblPourLyr = new System.Windows.Forms.Label();
-            this.cmbPourLyr = new PCSWMM.ItemGridControl();
-            this.txtThreshold = new PCSWMM.CaptionTextBox();
-            this.cmbStream = new PCSWMM.ItemGridControl();
-            this.cmbDEM = new PCSWMM.ItemGridControl();
+            this.cmbPourLyr = new ItemGridControl();
+            this.txtThreshold = new CaptionTextBox();
+            this.cmbStream = new ItemGridControl();
+            this.cmbDEM = new ItemGridControl();
             ((System.ComponentModel.ISupportInitialize)(this.picBox)).BeginInit();
             this.SuspendLayout();
             // 

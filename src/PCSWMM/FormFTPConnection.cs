@@ -1,5 +1,4 @@
 using Nevron.UI.WinForm.Controls;
-using PCSWMM_GIS.Forms;
 using System;
 using System.ComponentModel;
 using System.Drawing;

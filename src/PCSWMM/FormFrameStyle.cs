@@ -101,7 +101,7 @@ namespace PCSWMM
       this.ControlBox    = false;
       this.ShowInTaskbar = false;
 
-      PCSWMM.DpiScale drawTransform;
+      DpiScale drawTransform;
       // Gallery order of the four styles; strArray below must list tooltips in the same order.
       PCSWMM.Enums.TFrameStyle[] myArray = new PCSWMM.Enums.TFrameStyle[4];
       myArray[0] = PCSWMM.Enums.TFrameStyle.None;
@@ -110,8 +110,8 @@ namespace PCSWMM
       myArray[3] = PCSWMM.Enums.TFrameStyle.Shadow;
       
       Bitmap[] bitmapArray = new Bitmap[4];
-      string[] strArray = new string[4] { PCSWMM.Localizer2.GetLocalizedString("202"), PCSWMM.Localizer2.GetLocalizedString("8391"),
-                                          PCSWMM.Localizer2.GetLocalizedString("8392"), PCSWMM.Localizer2.GetLocalizedString("8393")};
+      string[] strArray = new string[4] { Localizer2.GetLocalizedString("202"), Localizer2.GetLocalizedString("8391"),
+                                          Localizer2.GetLocalizedString("8392"), Localizer2.GetLocalizedString("8393")};
 
       Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
       this.lstIcons.Items.Clear();
@@ -126,7 +126,7 @@ namespace PCSWMM
 
       // Passed to the frame drawing and used to turn the pixel size into RealSize (size divided by
       // DPI).
-      drawTransform = new PCSWMM.DpiScale(98f, 98f);
+      drawTransform = new DpiScale(98f, 98f);
 
       System.Drawing.Image img;
       // With no image supplied, a built-in resource image is previewed instead.
@@ -168,7 +168,7 @@ namespace PCSWMM
       // it.
       dummyPO            = new PCSWMM.Print.TPrintObject();
       dummyPO.Size       = new Size((int)r12, (int)num);
-      dummyPO.RealSize   = new PCSWMM.FloatSize(dummyPO.Size.Width * 1.0f / drawTransform.DpiX(),
+      dummyPO.RealSize   = new FloatSize(dummyPO.Size.Width * 1.0f / drawTransform.DpiX(),
                                         dummyPO.Size.Height * 1.0f / drawTransform.DpiY());
 
       for (int index = 0; index < myArray.Length; ++index)

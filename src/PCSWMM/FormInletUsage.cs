@@ -6,9 +6,8 @@ using System.Linq;
 using System.Windows.Forms;
 using PCSWMM.Properties;
 
-namespace PCSWMM
-{
-    public class FormInletUsage : PCSWMM.HelpAwareForm
+using PCSWMM;
+    public class FormInletUsage : HelpAwareForm
     {
         /// <summary>
         /// These indexes match both the field order in GetInletProperties and the positions in the
@@ -118,8 +117,8 @@ namespace PCSWMM
             setText();
             AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, new Action<Form>(FormMain.ApplyFormTheme));
             customProperty = new CustomProperty();
-            customProperty.GetValue += new PCSWMM.LegendItemChangedHandler(this.CustomProperty_GetValue);
-            customProperty.SetValue += new PCSWMM.LegendItemChangedHandler(this.CustomProperty_SetValue);
+            customProperty.GetValue += new LegendItemChangedHandler(this.CustomProperty_GetValue);
+            customProperty.SetValue += new LegendItemChangedHandler(this.CustomProperty_SetValue);
             btnOK.Click += new System.EventHandler(this.btnOK_Click);
             btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             Load += new EventHandler(this.FormInletUsage_Load);
@@ -361,7 +360,7 @@ namespace PCSWMM
         }
         private void InitializeComponent()
         {
-            this.propGrid = new PCSWMM.ExtendedPropertyGrid();
+            this.propGrid = new ExtendedPropertyGrid();
             this.btnCancel = new Nevron.UI.WinForm.Controls.NButton();
             this.btnOK = new Nevron.UI.WinForm.Controls.NButton();
             this.pictureBox = new System.Windows.Forms.PictureBox();
@@ -407,7 +406,7 @@ namespace PCSWMM
             this.ResumeLayout(false);
         }
         private System.ComponentModel.IContainer components;
-        private PCSWMM.ExtendedPropertyGrid propGrid;
+        private ExtendedPropertyGrid propGrid;
         private Nevron.UI.WinForm.Controls.NButton btnCancel;
         private Nevron.UI.WinForm.Controls.NButton btnOK;
         private PCSWMM.TInletUsage inletUsage;
@@ -415,7 +414,6 @@ namespace PCSWMM
         private PCSWMM.TLink link;
         private List<TLink> links;
         private string[] inletIds;
-        private PCSWMM.FormMain formMain;
+        private FormMain formMain;
         private PictureBox pictureBox;
     }
-}

@@ -15,15 +15,10 @@ using Microsoft.Win32;
 using Nevron.UI.WinForm.Controls;
 using TatukGIS.NDK;
 using PCSWMM;
-using PCSWMM.Legacy;
-using PCSWMM.MapTools;
 using PCSWMM.Utility;
-using PCSWMM.SWMMResources;
 using PCSWMM.Properties;
 using ScintillaNET;
 
-namespace PCSWMM
-{
     public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         #region Methods
@@ -1184,4 +1179,3 @@ namespace PCSWMM
         #endregion
         #endregion
     }
-}

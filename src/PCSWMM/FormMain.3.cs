@@ -10,35 +10,14 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Media.Media3D;
 using Hec.Dss;
-using PCSWMM.Base;
-using PCSWMM.Clima;
-using PCSWMM.Dialogs;
-using PCSWMM.Dialogs.AGUtility;
-using PCSWMM.Dialogs.Drawing;
-using PCSWMM.Dialogs.Properties;
-using PCSWMM.Dialogs.Properties.AGUtility;
-using PCSWMM.Dialogs.Properties.AGUtility.Base;
-using PCSWMM.Dialogs.Properties.AGUtility.PolarWheelPicker;
-using PCSWMM.Dialogs.Properties.AGUtility.Secondary;
-using PCSWMM.Dialogs.Properties.AGUtility.ViewModels;
-using PCSWMM.Dialogs.Property.Options;
-using PCSWMM.Language;
-using PCSWMM.MapControl;
-using PCSWMM.MapControl.Base;
 using PCSWMM.Properties;
-using PCSWMM.Survey;
 using PCSWMM.Utility;
-using PCSWMM.Utility.Network;
-using PCSWMM.Utility.Network.Base;
-using PCSWMM.Utility.Network.Shared;
-using PCSWMM.Web;
-using PointAssetType = PCSWMM.Utility.PointAssetType;
 
-namespace PCSWMM;
+using PCSWMM;
 
 public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 {
-	private void RemoveLayer(TatukGIS.NDK.TGIS_Layer layer)
+	internal void RemoveLayer(TatukGIS.NDK.TGIS_Layer layer)
 	{
 		// Captured before anything is removed, because afterwards the current layer has already
 		// moved to a neighbour.

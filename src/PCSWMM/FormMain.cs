@@ -7,22 +7,12 @@ using System.Text;
 using System.Windows.Forms;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
-using PCSWMM.Controls;
-using PCSWMM.Controls.Special;
-using PCSWMM.Controls.Standard;
-using PCSWMM.Dialogs;
-using PCSWMM.Dialogs.General;
-using PCSWMM.Documentation;
-using PCSWMM.GeneralControls;
-using PCSWMM.GeneralControls.Controls;
-using PCSWMM.GeneralControls.Standard;
-using PCSWMM.HydroGeologic;
-using PCSWMM.HydroGeologic.Controls;
 using PCSWMM.LyrProp;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
 
-namespace PCSWMM;
+using PCSWMM;
+using LyrProp = PCSWMM.LyrProp;
 
 public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 {
@@ -931,7 +921,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		RefreshStableView();
 	}
 
-	private void ActivateProject(string projectPath)
+	internal void ActivateProject(string projectPath)
 	{
 		// The backup copy sits beside the project with a .~rap extension; when one exists the user
 		// has to choose option 1 or activation stops.

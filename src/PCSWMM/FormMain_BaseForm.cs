@@ -20,7 +20,8 @@ using System.Windows.Forms;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
 
-namespace PCSWMM;
+using PCSWMM;
+using LyrProp = PCSWMM.LyrProp;
 
 public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 {
@@ -131,7 +132,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		NCommand nCommand = new NCommand();
 		nCommand.Properties.Text = Localizer2.GetLocalizedString("799");
 		nCommand.Properties.BeginGroup = true;
-		if (Localizer2.GetLanguage() == Languages.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			nCommand.Properties.Text = AppHelpers.TitleCaseWords(nCommand.Properties.Text);
 		}

@@ -6,8 +6,8 @@ using System.Windows.Forms;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Utility;
+using Properties = PCSWMM.Properties;
 
-namespace PCSWMM {
 	/// <summary>
 	/// This is a message dialog with preset button sets. The chosen button's result is stored in
 	/// the static LastResult.
@@ -719,4 +719,3 @@ namespace PCSWMM {
 			this.PerformLayout();
 		}
 	}
-}

@@ -2,9 +2,6 @@ using Microsoft.Office.Interop.Excel;
 
 using Nevron.UI.WinForm.Controls;
 
-using PCSWMM.Database;
-using PCSWMM.Database.Objects;
-using PCSWMM.Scripting;
 using PCSWMM.Utility;
 
 using System;

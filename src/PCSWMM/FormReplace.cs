@@ -9,8 +9,7 @@ using System.Windows.Forms;
 using TatukGIS.NDK;
 using PCSWMM.Properties;
 
-namespace PCSWMM
-{
+using PCSWMM;
 	public partial class FormReplace: HelpAwareForm
 	{
 		private void FormReplace_FormClosing(object sender, FormClosingEventArgs e)
@@ -948,4 +947,3 @@ namespace PCSWMM
 
 
     }
-}

@@ -5,7 +5,8 @@ using System.Windows.Forms;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Scripts;
-namespace PCSWMM;
+using PCSWMM;
+using Properties = PCSWMM.Properties;
 public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanelOutputParent, IScriptHost, IListHost, ITabHost
 {
     private void BuildCommandBars()

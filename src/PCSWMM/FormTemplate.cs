@@ -1,12 +1,10 @@
-namespace PCSWMM
-{
+using PCSWMM;
 	using Nevron.GraphicsCore;
 	using Nevron.UI.WinForm.Controls;
 	using Nevron.UI.WinForm.Docking;
 	using PCSWMM.Print;
 	using PCSWMM.Properties;
 	using PCSWMM.Scripts;
-	using PCSWMM.Toolbar;
 	using System;
 	using System.Collections.Generic;
 	using System.Drawing;
@@ -1045,4 +1043,3 @@ namespace PCSWMM
 		}
 	}
 
-}

@@ -1,5 +1,4 @@
 using Nevron.UI.WinForm.Controls;
-using PCSWMM_GIS.Forms;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -131,7 +130,7 @@ namespace PCSWMM
 			DrawLabel(graphics, "EPANET" + AppConstants.WordSpacing() + label, labelFont, accentBrush, labelRect);
 			value = GetEpanetVersionText();
 			graphics.DrawString(value, valueFont, textBrush, new PointF(valueX, 285f));
-			LicenseInfo license = LicenseManager.gclass77_0;
+			LicenseInfo license = LicenseManager.CurrentLicense;
 			string licensee;
 			string licenseNumber;
 			string email;

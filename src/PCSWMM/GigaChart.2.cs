@@ -1,10 +1,6 @@
 using Gigasoft.ProEssentials;
 using Nevron.System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
-using PCSWMM.Components.EditableDataGridView;
-using PCSWMM.Data;
-using PCSWMM.Forms;
-using PCSWMM.Functions;
 using PCSWMM.Properties;
 using System;
 using System.Drawing;
@@ -12,8 +8,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 
-namespace PCSWMM
-{
+using PCSWMM;
   public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStore
   {
     private void InitializeComponent()
@@ -23,35 +18,35 @@ namespace PCSWMM
       DataGridViewCellStyle dataGridViewCellStyle3 = new DataGridViewCellStyle();
       this.pnlMain = new NUIPanel();
       this.lblError = new System.Windows.Forms.Label();
-      this.Graph = new PCSWMM.GraphImageCache();
+      this.Graph = new GraphImageCache();
       this.graphScatter = new Gigasoft.ProEssentials.Pesgo();
       this.functionsPanel = new NUIPanel();
       this.fnTabs = new PCSWMM.Control4();
       this.ntpObjective = new NTabPage();
       this.objFn = new PCSWMM.ObjFunction();
       this.ntpError = new NTabPage();
-      this.errFn = new PCSWMM.ErrFunction();
+      this.errFn = new ErrFunction();
       this.ntpStorage = new NTabPage();
-      this.storageFn = new PCSWMM.StorageFunction();
+      this.storageFn = new StorageFunction();
       this.ntpEdit = new NTabPage();
-      this.editControl = new PCSWMM.EditControl();
+      this.editControl = new EditControl();
       this.ntpEvents = new NTabPage();
-      this.EventsManager = new PCSWMM.EventsManager();
+      this.EventsManager = new EventsManager();
       this.ntpScatter = new NTabPage();
-      this.cmbDelta = new PCSWMM.ItemGridControl();
+      this.cmbDelta = new ItemGridControl();
       this.lblDelta = new System.Windows.Forms.Label();
-      this.dgvEvents = new PCSWMM.ScrollableDataGridView();
-      this.barSRTC = new PCSWMM.StyledToolbar();
+      this.dgvEvents = new ScrollableDataGridView();
+      this.barSRTC = new StyledToolbar();
       this.CommandSrtcRun = new NCommand();
       this.lblCalibration = new System.Windows.Forms.Label();
-      this.cmbScatter = new PCSWMM.ItemGridControl();
-      this.cmbScatterType = new PCSWMM.ItemGridControl();
+      this.cmbScatter = new ItemGridControl();
+      this.cmbScatterType = new ItemGridControl();
       this.lblScatter = new System.Windows.Forms.Label();
       this.lblScatterType = new System.Windows.Forms.Label();
       this.ntpPattern = new NTabPage();
       this.ntpDuration = new NTabPage();
       this.ntpData = new NTabPage();
-      this.data = new PCSWMM.DataTab();
+      this.data = new DataTab();
       this.CommandEventsRefresh = new NCommand();
       this.btnHideFn = new NButton();
       this.label22 = new System.Windows.Forms.Label();
@@ -555,4 +550,3 @@ namespace PCSWMM
       }
     }
   }
-}

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-namespace PCSWMM;
+using PCSWMM;
 
 public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStore
 {

@@ -14,19 +14,13 @@ using Nevron.GraphicsCore;
 using Nevron.ChartDataProvider;
 using Nevron.Diagram;
 using PCSWMM.Utility;
-using PCSWMM.Base;
 using Nevron.UI.WinForm.Menu;
 using System.Windows.Forms;
 using System.Runtime.ConstrainedExecution;
-using static PCSWMM.FormAnimationControl;
 using System.CodeDom.Compiler;
-using PCSWMM.TTN;
 using System.Text;
-using PCSWMM.UndoHistory;
 using Microsoft.WindowsAPICodePack.Dialogs;
 
-namespace PCSWMM
-{
     public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteStore, IMessageFilter, IGraphicsPainter, INamedLayer
     {
         private void ncommand_32_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
@@ -1034,4 +1028,3 @@ namespace PCSWMM
             }
         }
     }
-}

@@ -1,6 +1,6 @@
 #pragma warning disable
 
-namespace PCSWMM;
+using PCSWMM;
 
 partial class MapControl
 {

@@ -11,9 +11,8 @@ using Nevron.GraphicsCore;
 using TatukGIS.NDK;
 
 using Nevron.System;
+using Properties = PCSWMM.Properties;
 
-namespace PCSWMM
-{
 	public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteStore, IMessageFilter, IGraphicsPainter, INamedLayer
 	{
 		/// <summary>
@@ -719,4 +718,3 @@ namespace PCSWMM
 			}
 		}
 	}
-}

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 #endregion
 
 
-namespace vtiVM {
 
     /// <summary>
     /// The Edit Control.
@@ -32,4 +31,3 @@ namespace vtiVM {
             Convert=10
         }
     }
-}

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using PCSWMM.Animate;
-using PCSWMM.Image;
 using PCSWMM.Print;
 using Nevron.GraphicsCore;
 using Nevron.PropertyGrid;

@@ -1,4 +1,3 @@
-using PCSWMM.Image;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

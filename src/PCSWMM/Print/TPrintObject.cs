@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using PCSWMM.GUI.Components;
 
 namespace PCSWMM.Print
 {

@@ -7,6 +7,7 @@ using System.Xml;
 using System.ComponentModel;
 using TatukGIS.NDK;
 using TatukGIS.Runtime;
+using PCSWMM.GUI.Components;
 
 namespace PCSWMM.Print
 {

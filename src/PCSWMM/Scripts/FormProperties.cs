@@ -1,4 +1,3 @@
-using ICSharpCode.Scripting;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Properties;
 using System;

@@ -1,4 +1,3 @@
-using Helper;
 using Nevron.UI.WinForm.Controls;
 using System;
 using System.Collections.Generic;
@@ -7,10 +6,11 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
 
-namespace PCSWMM.Scripts
-{
+using PCSWMM;
+using PCSWMM.Scripts;
     public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanelOutputParent, IScriptHost, IListHost, ITabHost
     {
+#if REPEAT_HELD_OUT // repeats of the fields in FormScripts.cs (built)
         private IContainer components;
 
         private SplitContainer splitWatch;
@@ -93,6 +93,7 @@ namespace PCSWMM.Scripts
         private bool isLoading;
         private DateTime startupTime;
         private int cachedIconLimit;
+#endif
 
         /// <summary>
         /// Both editors' states are copied into the same strip, so editorB's state is the one that
@@ -998,7 +999,9 @@ namespace PCSWMM.Scripts
 
     
 
+#if REPEAT_HELD_OUT // repeat of FormScripts.LineOutputHandler in FormScripts.6.cs (built)
         private delegate void LineOutputHandler(string rtfText);
+#endif
 
         /// <summary>
         /// Restores a minimised main window before bringing it forward; does nothing until the
@@ -1069,4 +1072,3 @@ namespace PCSWMM.Scripts
             stopCommand.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.Image;
         }
     }
-}

@@ -1,4 +1,3 @@
-using CIPP.Model;
 using System;
 
 namespace PCSWMM.Scripts

@@ -1,5 +1,3 @@
-using ConduitsPlugin.Other;
-using ConduitsPlugin.Scripting;
 using IronPython.Runtime.Operations;
 
 namespace PCSWMM.Scripts

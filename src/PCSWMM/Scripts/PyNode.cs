@@ -1,4 +1,3 @@
-using CIPP.Model;
 using IronPython.Runtime;
 using System;
 using System.Collections.Generic;

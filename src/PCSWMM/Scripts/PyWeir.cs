@@ -1,8 +1,5 @@
 using System;
 using PCSWMM;
-using Dataweb.Nis;
-using Dataweb.Nis.Dialogs;
-using PyInterface;
 
 
 namespace PCSWMM.Scripts

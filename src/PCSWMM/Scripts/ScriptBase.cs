@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.IO;
 using TatukGIS.NDK;
 using PCSWMM.LyrProp;
-using PCSWMM.Menu;
 
 namespace PCSWMM.Scripts {
   /// <summary>

@@ -1,4 +1,4 @@
-using ScriptWatch;
+using static PCSWMM.Scripts.ScriptWatch;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,14 +11,10 @@ using TatukGIS.NDK;
 using PCSWMM;
 using PCSWMM.User_Controls;
 using PCSWMM.LyrProp;
-using PCSWMM.Map;
-using PCSWMM.Editor;
-using PCSWMM.H2OMap;
-using PCSWMM.Query;
 using Control4 = PCSWMM.Utility.Control4;
 using DlgResult = PCSWMM.Utility.DlgResult;
+using Properties = PCSWMM.Properties;
 
-namespace PCSWMM.TableUtility {
     public partial class FormReplace : HelpAwareForm {
 
         /// <summary>
@@ -719,4 +715,3 @@ namespace PCSWMM.TableUtility {
             txtExpression.Focus();
         }
     }
-}

@@ -1,9 +1,6 @@
 using System.Drawing;
 
-using PCSWMM.Structs;
 
-namespace PCSWMM.GUI.Components
-{
   /// <summary>
   /// Holds a horizontal and vertical DPI pair for converting between pixels and inches. The default
   /// is 96 by 96.
@@ -63,4 +60,3 @@ namespace PCSWMM.GUI.Components
       return new Font(font.Name, num, font.Style, GraphicsUnit.Pixel);
     }
   }
-}

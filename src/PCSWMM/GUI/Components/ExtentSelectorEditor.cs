@@ -11,8 +11,6 @@ using TatukGIS.NDK;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 
-namespace PCSWMM.GUI.Components
-{
   /// <summary>
   /// Drop-down editor for a map extent. One shared list box serves every property grid, so Populate
   /// must run before EditValue or the editor returns the value unchanged.
@@ -200,4 +198,3 @@ namespace PCSWMM.GUI.Components
       return value;
     }
   }
-}

@@ -1,0 +1,452 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+using TatukGIS.NDK;
+
+namespace PCSWMM
+{
+	/// <summary>
+	/// Base of every object kept in a project list (TBaseProject.Lists): its ID, its list index
+	/// (ObjType), its property values (Data) and its notes. It also carries the downstream
+	/// connections and the per-start visit marks that the network accumulations (upstream length,
+	/// conserved area) walk with method_16.
+	/// </summary>
+	[Serializable]
+	public class TObject : IIdentified
+	{
+		/// <summary>The object's name, also its key in the project list.</summary>
+		public string ID;
+
+		string IIdentified.ID
+		{
+			get { return ID; }
+			set { ID = value; }
+		}
+
+		/// <summary>The index of the project list the object belongs to.</summary>
+		public int ObjType;
+
+		/// <summary>Property values, one slot for each field of the object's kind.</summary>
+		public string[] Data;
+
+		/// <summary>User notes kept apart from the description.</summary>
+		public string UserNotes;
+
+		/// <summary>Set when the description changed and Data[3] is not yet refreshed from it.</summary>
+		public bool IsChanged;
+
+		/// <summary>Set while a network walk visits the object.</summary>
+		public bool Marked;
+
+		private string generalNotes;
+
+		[NonSerialized]
+		private List<TObject> downstream;
+
+		[NonSerialized]
+		private byte[] visitMarks;
+
+		[NonSerialized]
+		private double upLength;
+
+		[NonSerialized]
+		private double area;
+
+		[NonSerialized]
+		private double imperviousArea;
+
+		/// <summary>
+		/// The description. Setting a different text marks the object as changed, so method_3
+		/// copies it into Data[3] before the object is written.
+		/// </summary>
+		public string GeneralNotes
+		{
+			get { return generalNotes; }
+			set
+			{
+				if (generalNotes != value)
+				{
+					generalNotes = value;
+					IsChanged = true;
+				}
+			}
+		}
+
+		/// <summary>The length accumulated from upstream by method_14.</summary>
+		public double UpLength
+		{
+			get { return upLength; }
+		}
+
+		#region Set-up hooks
+
+		// Called by the constructors of the kinds that size their data from their ObjType.
+
+		/// <summary>Sizes and fills Data for the object's kind.</summary>
+		protected virtual void InitializeData()
+		{
+		}
+
+		/// <summary>Sizes and fills the arrays of the object's kind.</summary>
+		protected virtual void InitializeArrays()
+		{
+		}
+
+		/// <summary>Sets the object's initial state.</summary>
+		protected virtual void Initialize()
+		{
+		}
+
+		#endregion
+
+		#region Copies
+
+		// Subclasses name their copy method vmethod_0, Clone or CloneObject; each of the three
+		// reaches whichever one the object's class overrides.
+
+		/// <summary>Returns a copy of the object.</summary>
+		public virtual TObject vmethod_0()
+		{
+			if (Overrides(nameof(Clone))) return Clone();
+			if (Overrides(nameof(CloneObject))) return CloneObject();
+			return CopyFields();
+		}
+
+		/// <summary>Returns a copy of the object.</summary>
+		public virtual TObject Clone()
+		{
+			if (Overrides(nameof(vmethod_0))) return vmethod_0();
+			if (Overrides(nameof(CloneObject))) return CloneObject();
+			return CopyFields();
+		}
+
+		/// <summary>Returns a copy of the object.</summary>
+		public virtual TObject CloneObject()
+		{
+			if (Overrides(nameof(vmethod_0))) return vmethod_0();
+			if (Overrides(nameof(Clone))) return Clone();
+			return CopyFields();
+		}
+
+		/// <summary>Returns a copy of the object.</summary>
+		public TObject Copy()
+		{
+			return vmethod_0();
+		}
+
+		private bool Overrides(string methodName, params Type[] parameterTypes)
+		{
+			Type type = GetType();
+			if (type == typeof(TObject)) return false;
+			string key = type.FullName + "." + methodName + "/" + parameterTypes.Length.ToString();
+			return overrideCache.GetOrAdd(key, delegate
+			{
+				MethodInfo method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, parameterTypes, null);
+				return method != null && method.DeclaringType != typeof(TObject);
+			});
+		}
+
+		private static readonly ConcurrentDictionary<string, bool> overrideCache = new ConcurrentDictionary<string, bool>();
+
+		/// <summary>
+		/// A copy with the ID, kind, notes and its own copy of the data; the network state is not
+		/// copied.
+		/// </summary>
+		private TObject CopyFields()
+		{
+			TObject copy = (TObject)MemberwiseClone();
+			if (Data != null) copy.Data = (string[])Data.Clone();
+			copy.downstream = null;
+			copy.visitMarks = null;
+			return copy;
+		}
+
+		#endregion
+
+		#region Notes
+
+		/// <summary>Copies the description into Data[3] and clears IsChanged.</summary>
+		internal void method_3()
+		{
+			if (Data != null && Data.Length > 3) Data[3] = GeneralNotes;
+			IsChanged = false;
+		}
+
+		/// <summary>Refreshes Data[3] after the description was set.</summary>
+		internal void OnNotesChanged()
+		{
+			method_3();
+		}
+
+		/// <summary>Removes the description.</summary>
+		internal void method_9()
+		{
+			GeneralNotes = null;
+			method_3();
+		}
+
+		/// <summary>The name shown for the object in note lists.</summary>
+		internal virtual string GetDisplayName()
+		{
+			return ID;
+		}
+
+		#endregion
+
+		#region Map shape
+
+		/// <summary>The object's shape on the map, for objects that have one.</summary>
+		internal virtual TGIS_Shape GetShape()
+		{
+			if (Overrides(nameof(GetLinkShape))) return GetLinkShape();
+			return null;
+		}
+
+		/// <summary>The link's shape on the map.</summary>
+		internal virtual TGIS_Shape GetLinkShape()
+		{
+			if (Overrides(nameof(GetShape))) return GetShape();
+			return null;
+		}
+
+		/// <summary>The object's shape on the map, for objects that have one.</summary>
+		internal TGIS_Shape vmethod_2()
+		{
+			return GetShape();
+		}
+
+		/// <summary>Takes state from the same object of another project (see TEntity.CopyFrom).</summary>
+		internal void vmethod_3(TEntity source)
+		{
+			(this as TEntity)?.CopyFrom(source);
+		}
+
+		// Writing the object to its shape: links, nodes and subcatchments override the writing of
+		// the geometry and of the fields under different names; each name reaches the override.
+
+		/// <summary>Writes the object's geometry and drawing to its shape.</summary>
+		internal virtual void FillShape(TGIS_Shape shape)
+		{
+			if (Overrides(nameof(WriteToShape), typeof(TGIS_Shape))) WriteToShape(shape);
+		}
+
+		/// <summary>Writes the object's geometry and drawing to its shape.</summary>
+		internal virtual void WriteToShape(TGIS_Shape shape)
+		{
+			if (Overrides(nameof(FillShape), typeof(TGIS_Shape))) FillShape(shape);
+		}
+
+		/// <summary>Writes the object's values to the fields of its shape (all fields when null).</summary>
+		internal virtual void WriteToShape(TGIS_Shape shape, List<LyrProp.TField> fields)
+		{
+			if (Overrides(nameof(WriteShapeFields), typeof(TGIS_Shape), typeof(List<LyrProp.TField>))) WriteShapeFields(shape, fields);
+			else if (Overrides(nameof(ReadShape), typeof(TGIS_Shape), typeof(List<LyrProp.TField>))) ReadShape(shape, fields);
+		}
+
+		/// <summary>Writes the object's values to the fields of its shape (all fields when null).</summary>
+		internal virtual void WriteShapeFields(TGIS_Shape shape, List<LyrProp.TField> fields)
+		{
+			if (Overrides(nameof(WriteToShape), typeof(TGIS_Shape), typeof(List<LyrProp.TField>))) WriteToShape(shape, fields);
+			else if (Overrides(nameof(ReadShape), typeof(TGIS_Shape), typeof(List<LyrProp.TField>))) ReadShape(shape, fields);
+		}
+
+		/// <summary>Writes the object's values to the fields of its shape (all fields when null).</summary>
+		internal virtual void ReadShape(TGIS_Shape shape, List<LyrProp.TField> fields)
+		{
+			if (Overrides(nameof(WriteToShape), typeof(TGIS_Shape), typeof(List<LyrProp.TField>))) WriteToShape(shape, fields);
+			else if (Overrides(nameof(WriteShapeFields), typeof(TGIS_Shape), typeof(List<LyrProp.TField>))) WriteShapeFields(shape, fields);
+		}
+
+		// The vertex hooks of the map objects: nodes, links and subcatchments each override the
+		// ones they have.
+
+		/// <summary>A snapshot of the object's vertices, for RestoreVertices.</summary>
+		internal virtual object GetVertexState()
+		{
+			if (Overrides(nameof(GetShapePoints))) return GetShapePoints();
+			return null;
+		}
+
+		/// <summary>A snapshot of the object's shape points, for LoadGeometry.</summary>
+		internal virtual object GetShapePoints()
+		{
+			if (Overrides(nameof(GetVertexState))) return GetVertexState();
+			return null;
+		}
+
+		/// <summary>Puts back vertices taken with GetVertexState.</summary>
+		internal virtual void RestoreVertices(object state)
+		{
+		}
+
+		/// <summary>Puts back shape points taken with GetShapePoints.</summary>
+		internal virtual void LoadGeometry(object state)
+		{
+		}
+
+		/// <summary>Sets the object's vertices.</summary>
+		internal virtual void SetVertices(object value)
+		{
+		}
+
+		/// <summary>Realigns the object to what it is attached to.</summary>
+		internal virtual void Realign()
+		{
+		}
+
+		/// <summary>Writes the object's geometry to its shape.</summary>
+		internal virtual void SaveShape()
+		{
+		}
+
+		/// <summary>Reads the object's geometry back from its shape.</summary>
+		internal virtual void RefreshFromShape()
+		{
+		}
+
+		#endregion
+
+		#region Network walks
+
+		/// <summary>Adds a downstream connection that method_16 follows.</summary>
+		internal void ConnectTo(TObject target)
+		{
+			if (target == null) return;
+			if (downstream == null) downstream = new List<TObject>();
+			if (!downstream.Contains(target)) downstream.Add(target);
+		}
+
+		/// <summary>Adds a downstream connection that method_16 follows.</summary>
+		internal void method_15(TObject target)
+		{
+			ConnectTo(target);
+		}
+
+		/// <summary>Adds a downstream connection that method_16 follows.</summary>
+		internal void UpdateNode(TObject target)
+		{
+			ConnectTo(target);
+		}
+
+		/// <summary>
+		/// First pass before a walk: clears the connections, the marks and the accumulated
+		/// values.
+		/// </summary>
+		internal void method_10()
+		{
+			downstream?.Clear();
+			visitMarks = null;
+			upLength = 0;
+			area = 0;
+			imperviousArea = 0;
+		}
+
+		/// <summary>
+		/// Second pass before a walk, once every object had method_10: the object connects itself
+		/// to what lies downstream of it. Links, nodes and subcatchments override it under the
+		/// names ConnectToNodes, RemoveOutletLinks and RelinkNodes.
+		/// </summary>
+		internal virtual void vmethod_1()
+		{
+			if (Overrides(nameof(ConnectToNodes))) ConnectToNodes();
+			else if (Overrides(nameof(RemoveOutletLinks))) RemoveOutletLinks();
+			else if (Overrides(nameof(RelinkNodes))) RelinkNodes();
+		}
+
+		/// <summary>Connects a link to its downstream node.</summary>
+		internal virtual void ConnectToNodes()
+		{
+		}
+
+		/// <summary>Connects a node to the links that leave it.</summary>
+		internal virtual void RemoveOutletLinks()
+		{
+		}
+
+		/// <summary>Connects a subcatchment to its outlet.</summary>
+		internal virtual void RelinkNodes()
+		{
+		}
+
+		/// <summary>Releases the walk state once the results were read.</summary>
+		internal void method_13()
+		{
+			visitMarks = null;
+		}
+
+		/// <summary>Pushes the objects directly downstream on the stack.</summary>
+		internal void method_16(Stack<TObject> stack, bool includeMarked)
+		{
+			if (downstream == null) return;
+			foreach (TObject item in downstream)
+			{
+				if (includeMarked || !item.Marked) stack.Push(item);
+			}
+		}
+
+		/// <summary>Makes room for one visit bit for each start, in chunks of eight.</summary>
+		internal void method_4(int chunkCount)
+		{
+			lock (this)
+			{
+				if (visitMarks == null || visitMarks.Length < chunkCount)
+				{
+					byte[] marks = new byte[chunkCount];
+					visitMarks?.CopyTo(marks, 0);
+					visitMarks = marks;
+				}
+			}
+		}
+
+		/// <summary>True when the start with this chunk and bit already visited the object.</summary>
+		internal bool method_6(int chunk, int bit)
+		{
+			lock (this)
+			{
+				return visitMarks != null && chunk < visitMarks.Length && (visitMarks[chunk] & (1 << bit)) != 0;
+			}
+		}
+
+		/// <summary>Records the visit of the start with this chunk and bit.</summary>
+		internal void method_5(int chunk, int bit)
+		{
+			lock (this)
+			{
+				if (visitMarks == null || chunk >= visitMarks.Length) method_4(chunk + 1);
+				visitMarks[chunk] |= (byte)(1 << bit);
+			}
+		}
+
+		/// <summary>Adds a length that reaches the object from upstream.</summary>
+		internal void method_14(double length)
+		{
+			lock (this)
+			{
+				upLength += length;
+			}
+		}
+
+		/// <summary>Adds a subcatchment's area and impervious area that drain through the object.</summary>
+		internal void method_11(SubcatchmentArea subcatchment)
+		{
+			lock (this)
+			{
+				area += subcatchment.area;
+				imperviousArea += subcatchment.imperviousArea;
+			}
+		}
+
+		/// <summary>The area and impervious area accumulated by method_11.</summary>
+		internal void method_12(out double totalArea, out double totalImperviousArea)
+		{
+			lock (this)
+			{
+				totalArea = area;
+				totalImperviousArea = imperviousArea;
+			}
+		}
+
+		#endregion
+	}
+}
