@@ -92,7 +92,7 @@ public class FavoriteEditor : MyPopup
 		int top;
 		// A profile favorite's links are listed only when exactly one favorite is being edited;
 		// otherwise the list and its label are hidden and the buttons move up below the checkbox.
-		if (host.GetMode() == GClass150.profile && favoriteList.Count == 1)
+		if (host.GetMode() == ButtonStyle.profile && favoriteList.Count == 1)
 		{
 			string[] array = ((TProfileFavorite)(object)favoriteList[0]).method_6();
 			if (array != null)

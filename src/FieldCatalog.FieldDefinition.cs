@@ -136,6 +136,8 @@ public static partial class FieldCatalog
 			set { string_0 = value; }
 		}
 
+		public string caption => string_0;
+
 		public string Label => string_0;
 
 		public string Title => string_0;
@@ -160,7 +162,11 @@ public static partial class FieldCatalog
 			set { string_1 = value; string_2 = string.Empty; }
 		}
 
-		public string FieldName => method_7();
+		public string FieldName
+		{
+			get { return method_7(); }
+			set { string_1 = value; string_2 = string.Empty; }
+		}
 
 		public string Key => method_7();
 
@@ -179,6 +185,8 @@ public static partial class FieldCatalog
 		public string[] Units => string_5;
 
 		public string[] UnitSuffixes => string_5;
+
+		public string[] UnitLabels => string_5;
 
 		public string[] Formats => string_5;
 
@@ -359,6 +367,16 @@ public static partial class FieldCatalog
 			return method_12(usUnits, siUnits);
 		}
 
+		public FieldDefinition SetUnitOptions(string usUnits, string siUnits)
+		{
+			return method_12(usUnits, siUnits);
+		}
+
+		public FieldDefinition WithUnits(string usUnits, string siUnits)
+		{
+			return method_12(usUnits, siUnits);
+		}
+
 		/// <summary>Sets one unit suffix for both unit systems.</summary>
 		public FieldDefinition method_13(string units)
 		{
@@ -380,6 +398,18 @@ public static partial class FieldCatalog
 			return method_13(units);
 		}
 
+		public FieldDefinition WithUnit(string units)
+		{
+			return method_13(units);
+		}
+
+		/// <summary>Sets the digits shown for the value.</summary>
+		public FieldDefinition method_17(int digits)
+		{
+			int_3 = digits;
+			return this;
+		}
+
 		public string method_14(int unitSystem)
 		{
 			return string_5[unitSystem];
@@ -391,6 +421,11 @@ public static partial class FieldCatalog
 		}
 
 		public string GetUnits(TUnitSystem unitSystem)
+		{
+			return method_14((int)unitSystem);
+		}
+
+		public string GetUnitLabel(TUnitSystem unitSystem)
 		{
 			return method_14((int)unitSystem);
 		}

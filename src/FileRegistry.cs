@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using PCSWMM;
 using TatukGIS.NDK;
 using Utility = PCSWMM.Utility;
+using FunctionType = PCSWMM.FunctionType;
 
 /// <summary>
 /// Registry of the time-series files open in the session. SelectedIndex follows the entry whose

@@ -53,7 +53,7 @@ public class IniFile
 	}
 
 	/// <summary>The value of a key, or the default (see ReadString).</summary>
-	internal string ReadValue(string section, string key, string defaultValue)
+	internal string ReadValue(string section, string key, string defaultValue = "")
 	{
 		return ReadString(section, key, defaultValue);
 	}

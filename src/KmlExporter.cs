@@ -17,6 +17,7 @@ using System.Xml;
 using PCSWMM;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
+using FunctionType = PCSWMM.FunctionType;
 
 public class KmlExporter
 {

@@ -23,7 +23,7 @@ public static class PdfPageExtensions
 
     public static PdfSharp.Drawing.XRect GetMarginRect(this PdfPage page)
     {
-        if (page.Orientation == PageOrientation.Landscape)
+        if (page.Orientation == PdfSharp.PageOrientation.Landscape)
         {
             // Landscape puts the 62 margin on the left. For example, an 842 by 595 page gives a
             // rectangle of 730 by 495 starting at (62, 50).
@@ -43,7 +43,7 @@ public static class PdfPageExtensions
     /// <returns>The region.</returns>
     public static PdfSharp.Drawing.XRect GetRectAtOffset(this PdfPage page, double top, double height)
     {
-        if (page.Orientation == PageOrientation.Landscape)
+        if (page.Orientation == PdfSharp.PageOrientation.Landscape)
         {
             return new PdfSharp.Drawing.XRect(62.0, top, (double)page.Width - 62.0 - 50.0, height);
         }
@@ -120,7 +120,12 @@ public static class PdfPageExtensions
             // is drawn.
             if (rectangleF.Height > 0f)
             {
-                xGraphics.DrawImage(image, rectangleF, sourceRectangle, XGraphicsUnit.Point);
+                // The PDFsharp Core build takes no System.Drawing image, so the image goes in as PNG.
+                using (System.IO.MemoryStream imageStream = new System.IO.MemoryStream())
+                {
+                    image.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
+                    xGraphics.DrawImage(XImage.FromStream(imageStream), new XRect(rectangleF.X, rectangleF.Y, rectangleF.Width, rectangleF.Height), new XRect(sourceRectangle.X, sourceRectangle.Y, sourceRectangle.Width, sourceRectangle.Height), XGraphicsUnit.Point);
+                }
                 top = rectangleF.Bottom;
 
                 DrawCaption(xGraphics, caption, xFont, page.GetRectAtOffset(top, xFont.Height + 6), ref top);
@@ -161,7 +166,7 @@ public static class PdfPageExtensions
         requiresNewPage = false;
         double num;
         RectangleF rectangleF;
-        if (page.Orientation == PageOrientation.Landscape)
+        if (page.Orientation == PdfSharp.PageOrientation.Landscape)
         {
             rectangleF = new RectangleF(62f, top, image.Width, image.Height);
             // The usable height is clamped at 0 so that it never goes negative when top is already

@@ -52,6 +52,7 @@ internal class PdfReportBuilder : IExporter
     internal PdfReportBuilder(bool projectSwmmVersion = false)
     {
         useProjectSwmmVersion = projectSwmmVersion;
+        PdfFontResolver.Register();
         document = new PdfDocument();
         indexPrinter = new IndexPrinter(Localizer2.GetLocalizedString("9947"));
         LoadProjectName();
@@ -163,7 +164,7 @@ internal class PdfReportBuilder : IExporter
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             XPdfFontOptions options_ = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
-            return new XFont("KaiTi", size, XFontStyle.Regular, options_);
+            return new XFont("KaiTi", size, XFontStyleEx.Regular, options_);
         }
         return new XFont("Verdana", size);
     }
@@ -178,9 +179,9 @@ internal class PdfReportBuilder : IExporter
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
             XPdfFontOptions options_ = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
-            return new XFont(font.Name, font.Size, XFontStyle.Bold, options_);
+            return new XFont(font.Name2, font.Size, XFontStyleEx.Bold, options_);
         }
-        return new XFont(font.Name, font.Size, XFontStyle.Bold);
+        return new XFont(font.Name2, font.Size, XFontStyleEx.Bold);
     }
 
     internal static XFont CreateTitleFont(int size = 18)
@@ -349,7 +350,7 @@ internal class PdfReportBuilder : IExporter
         XGraphicsPath xGraphicsPath = new XGraphicsPath();
         // The text is centred using the unrotated measurement, and the rotation about the page
         // centre keeps it centred.
-        xGraphicsPath.AddString(text, xFont_.FontFamily, XFontStyle.BoldItalic, 128.0, new XPoint(((double)page.Width - xSize.Width) / 2.0, ((double)page.Height - xSize.Height) / 2.0), XStringFormats.TopLeft);
+        xGraphicsPath.AddString(text, xFont_.FontFamily, XFontStyleEx.BoldItalic, 128.0, new XPoint(((double)page.Width - xSize.Width) / 2.0, ((double)page.Height - xSize.Height) / 2.0), XStringFormats.TopLeft);
         Color gray = Color.Gray;
         // Only the outline is stroked, with alpha 64 of 255, so page content stays readable
         // underneath.

@@ -81,7 +81,7 @@ internal class PdfTableReport
 	{
 		this.table = dataTable;
 		this.CreateColumns();
-		this.gridPen = new XPen(XColor.FromArgb(global::System.Drawing.Color.Gray), 0.9);
+		this.gridPen = new XPen(XColor.FromArgb(global::System.Drawing.Color.Gray.ToArgb()), 0.9);
 	}
 
 	private void CreateColumns()
@@ -416,7 +416,7 @@ internal class PdfTableReport
 	{
 		if (PdfTableReport.headerBrush == null)
 		{
-			PdfTableReport.headerBrush = new XSolidBrush(XColor.FromArgb(global::System.Drawing.Color.FromArgb(153, 204, 255)));
+			PdfTableReport.headerBrush = new XSolidBrush(XColor.FromArgb(global::System.Drawing.Color.FromArgb(153, 204, 255).ToArgb()));
 		}
 	}
 

@@ -17,6 +17,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using FunctionType = PCSWMM.FunctionType;
 
 public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteStore, INamedLayer
 {

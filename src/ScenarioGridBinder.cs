@@ -62,7 +62,7 @@ internal class ScenarioGridBinder
 		ScenarioProperties.AddTextColumn(grid);
 		ScenarioProperties.AddButtonColumn(grid);
 		header = Localizer2.GetLocalizedString("5586");
-		if (Localizer2.GetLanguage() == LanguageID.ENGLISH)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			header += "s";
 		}

@@ -13,7 +13,7 @@ using TatukGIS.NDK;
 public class ScriptExpressionEvaluator
 {
 	// Token: 0x04000523 RID: 1315
-	private readonly ScriptEngine scriptEngine = Python.CreateEngine();
+	private readonly ScriptEngine scriptEngine = IronPython.Hosting.Python.CreateEngine();
 
 	// Token: 0x04000527 RID: 1319
 	internal SnapModes SnapMode = SnapModes.SnapOnly;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 
 /// <summary>
 /// The SWMM engine versions a model can be run with: their names ("5.2.4"), their version numbers
@@ -187,46 +188,61 @@ public class SwmmVersions
 
 	#region Engine run
 
-	// The engine itself is a stand-in yet to come (another issue): these members have the shapes
-	// the runners need (open, start, step, end, statistics, close, each returning the engine's
-	// error code), and will call the engine of the version through P/Invoke. Until then opening
-	// fails as it does when the engine's library is missing.
+	// One engine library serves every version (the engine stand-in, stubs/SwmmEngine); each
+	// member returns the engine's error code, 0 when all is well.
+
+	[DllImport("swmm5.dll", CallingConvention = CallingConvention.StdCall)]
+	private static extern int swmm_open(string inputFile, string reportFile, string outputFile);
+
+	[DllImport("swmm5.dll", CallingConvention = CallingConvention.StdCall)]
+	private static extern int swmm_start(int saveFlag);
+
+	[DllImport("swmm5.dll", CallingConvention = CallingConvention.StdCall)]
+	private static extern int swmm_step(ref double elapsedTime);
+
+	[DllImport("swmm5.dll", CallingConvention = CallingConvention.StdCall)]
+	private static extern int swmm_end();
+
+	[DllImport("swmm5.dll", CallingConvention = CallingConvention.StdCall)]
+	private static extern int swmm_getMassBalErr(ref float runoffError, ref float flowError, ref float qualityError);
+
+	[DllImport("swmm5.dll", CallingConvention = CallingConvention.StdCall)]
+	private static extern int swmm_close();
 
 	/// <summary>Opens the engine on an input file, with the report and output files to write.</summary>
 	internal int method_0(string inputFile, string reportFile, string outputFile)
 	{
-		throw new DllNotFoundException("The SWMM " + smethod_3(version) + " engine is not available.");
+		return swmm_open(inputFile, reportFile, outputFile);
 	}
 
 	/// <summary>Starts the simulation; saveResults is 1 to write the output file.</summary>
 	internal int method_1(int saveResults)
 	{
-		return 0;
+		return swmm_start(saveResults);
 	}
 
 	/// <summary>Runs one routing step; elapsedDays becomes 0 when the simulation is over.</summary>
 	internal int method_2(ref double elapsedDays)
 	{
-		elapsedDays = 0.0;
-		return 0;
+		return swmm_step(ref elapsedDays);
 	}
 
 	/// <summary>Ends the simulation.</summary>
 	internal int method_3()
 	{
-		return 0;
+		return swmm_end();
 	}
 
 	/// <summary>The runoff, flow routing and quality continuity errors, in percent.</summary>
 	internal int method_4(ref float runoffError, ref float flowError, ref float qualityError)
 	{
-		return 0;
+		return swmm_getMassBalErr(ref runoffError, ref flowError, ref qualityError);
 	}
 
 	/// <summary>Closes the engine.</summary>
 	internal int method_5()
 	{
-		return 0;
+		return swmm_close();
 	}
 
 	#endregion

@@ -58,8 +58,7 @@ namespace PCSWMM
 		/// <summary>The backdrop image of the map.</summary>
 		public TMapBackDrop Backdrop;
 
-		/// <summary>The map labels.</summary>
-		public List<TMapLabel> Labels;
+		private List<TMapLabel> labels;
 
 		/// <summary>The project notes.</summary>
 		internal TNotes NotesObj;
@@ -100,7 +99,6 @@ namespace PCSWMM
 		/// <summary>The rule keywords offered for the old rule syntax.</summary>
 		public static string[] OldRuleKeyWords = new string[] { "RULE", "IF", "AND", "OR", "THEN", "ELSE", "PRIORITY" };
 
-		[NonSerialized]
 		private static readonly ConcurrentDictionary<string, bool> overrideCache = new ConcurrentDictionary<string, bool>();
 
 		#endregion
@@ -112,7 +110,7 @@ namespace PCSWMM
 			Options = new TOptions();
 			MapDimension = new TMapDimension();
 			Backdrop = new TMapBackDrop();
-			Labels = new List<TMapLabel>();
+			labels = new List<TMapLabel>();
 			NotesObj = new TNotes();
 			Profiles = new Dictionary<string, TProfileFavorite>(StringComparer.InvariantCultureIgnoreCase);
 			ControlRules = new List<string>();
@@ -250,7 +248,7 @@ namespace PCSWMM
 			return GetUnitSystemText();
 		}
 
-		/// <summary>Sets the title, or the notes text when the title is taken from a description.</summary>
+		/// <summary>Sets the title of the model.</summary>
 		internal void method_31(string title)
 		{
 			Title = title;
@@ -413,11 +411,47 @@ namespace PCSWMM
 			return new List<string>(Profiles.Keys);
 		}
 
+		/// <summary>
+		/// The map labels, in order. A SWMM model keeps them as the objects of list 13, and this is
+		/// then a copy of that list; an EPANET model keeps them here.
+		/// </summary>
+		public List<TMapLabel> Labels
+		{
+			get
+			{
+				if (KeepsLabelsInList()) return Lists[13].Values.OfType<TMapLabel>().ToList();
+				return labels;
+			}
+		}
+
+		/// <summary>Adds a map label, with a new ID when it has none and the model keeps labels in list 13.</summary>
+		internal void AddLabel(TMapLabel label)
+		{
+			if (!KeepsLabelsInList())
+			{
+				labels.Add(label);
+				return;
+			}
+			label.ObjType = 13;
+			if (string.IsNullOrEmpty(label.ID) || Lists[13].ContainsKey(label.ID))
+			{
+				int number = Lists[13].Count + 1;
+				while (Lists[13].ContainsKey("Label" + number.ToString())) number++;
+				label.ID = "Label" + number.ToString();
+			}
+			Lists[13].Add(label.ID, label);
+		}
+
+		private bool KeepsLabelsInList()
+		{
+			return !IsEPANETProject && HasList(13);
+		}
+
 		/// <summary>The map label at a position of the label list.</summary>
 		internal TMapLabel method_29(int index)
 		{
-			if (HasList(13) && Lists[13].Count > 0 && !IsEPANETProject) return (TMapLabel)Lists[13].Values.ElementAt(index);
-			return Labels[index];
+			if (KeepsLabelsInList()) return (TMapLabel)Lists[13].Values.ElementAt(index);
+			return labels[index];
 		}
 
 		#endregion
@@ -430,6 +464,12 @@ namespace PCSWMM
 			if (string.IsNullOrEmpty(id) || !HasList(listIndex)) return null;
 			Lists[listIndex].TryGetValue(id, out TObject item);
 			return item;
+		}
+
+		/// <summary>The object of a list with this ID, or null.</summary>
+		internal TObject FindObject(int listIndex, string id)
+		{
+			return method_23(listIndex, id);
 		}
 
 		/// <summary>The node with this ID in any node list, or null; "*" means no node.</summary>
@@ -943,17 +983,19 @@ namespace PCSWMM
 			return index;
 		}
 
-		/// <summary>The IDs and the positions of the objects of a list.</summary>
-		internal void method_37(int listIndex, out Dictionary<string, int> positions, out Dictionary<string, string> names)
+		/// <summary>
+		/// The IDs of a list, each mapped to itself, twice: once to look them up, and once for an
+		/// editor to record the new name of each ID it renames.
+		/// </summary>
+		internal void method_37(int listIndex, out Dictionary<string, string> ids, out Dictionary<string, string> renames)
 		{
-			positions = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-			names = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+			ids = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+			renames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 			if (!HasList(listIndex)) return;
-			int position = 0;
 			foreach (string id in Lists[listIndex].Keys)
 			{
-				positions.Add(id, position++);
-				names.Add(id, id);
+				ids.Add(id, id);
+				renames.Add(id, id);
 			}
 		}
 
@@ -1212,34 +1254,70 @@ namespace PCSWMM
 		}
 
 		/// <summary>
-		/// Finds the links from one node to another with a depth-first search over the links
-		/// connected by PrepareForRun. The path found is left on the stack, the last link on top;
-		/// returns false and leaves the stack as it was when there is none.
+		/// Finds the path with the fewest links from a node to a node, or to and through a link,
+		/// over the links that PrepareForRun connected to the nodes. Links already marked (part of
+		/// the path so far) are not used. With the main form's downstream-only setting, links are
+		/// followed from their first to their second node only; with its avoid-outlets setting,
+		/// outlet links are not used; a material (given only for parallel links) keeps to the links
+		/// that have it as one of their values. The path is pushed on the stack with its first link
+		/// on top; the stack is left empty when there is no path.
 		/// </summary>
-		internal bool FindPath(TBaseNode fromNode, TBaseNode toNode, TLink toLink, Stack<TLink> path, bool followFlow)
+		internal void FindPath(TBaseNode fromNode, TBaseNode toNode, TLink toLink, System.Collections.Stack path, string material)
 		{
-			if (fromNode == null || toNode == null) return false;
-			HashSet<TBaseNode> visited = new HashSet<TBaseNode>();
-			return FindPathFrom(fromNode, toNode, toLink, path, followFlow, visited);
-		}
-
-		private bool FindPathFrom(TBaseNode node, TBaseNode toNode, TLink toLink, Stack<TLink> path, bool followFlow, HashSet<TBaseNode> visited)
-		{
-			if (node == toNode && (toLink == null || (path.Count > 0 && path.Peek() == toLink))) return true;
-			if (!visited.Add(node) || node.Links == null) return false;
-			foreach (TLink link in node.Links)
+			path.Clear();
+			if (fromNode == null || (toNode == null && toLink == null)) return;
+			FormMain mainForm = AppContext.MainForm;
+			bool downstreamOnly = mainForm != null && mainForm.IsDownstreamTraceOnly;
+			bool avoidOutlets = mainForm != null && mainForm.IsAvoidingOutlets;
+			ResetPathState();
+			Dictionary<TBaseNode, TLink> reachedBy = new Dictionary<TBaseNode, TLink>();
+			Queue<TBaseNode> queue = new Queue<TBaseNode>();
+			fromNode.PathLen = 0;
+			queue.Enqueue(fromNode);
+			TLink lastLink = null;
+			TBaseNode lastNode = null;
+			while (queue.Count > 0 && lastNode == null)
 			{
-				string nextId;
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, node.ID)) nextId = link.Node2;
-				else if (!followFlow) nextId = link.Node1;
-				else continue;
-				TBaseNode next = vmethod_10(nextId);
-				if (next == null) continue;
-				path.Push(link);
-				if (FindPathFrom(next, toNode, toLink, path, followFlow, visited)) return true;
-				path.Pop();
+				TBaseNode node = queue.Dequeue();
+				if (toLink == null && node == toNode)
+				{
+					lastNode = node;
+					break;
+				}
+				if (node.Links == null) continue;
+				foreach (TLink link in node.Links)
+				{
+					if (link.Marked && link != toLink) continue;
+					if (avoidOutlets && !IsEPANETProject && link.ObjType == 12 && link != toLink) continue;
+					if (!string.IsNullOrEmpty(material) && link != toLink && (link.Data == null || !link.Data.Any(value => AppHelpers.EqualsIgnoreCaseTrimmed(value, material)))) continue;
+					string nextId;
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, node.ID)) nextId = link.Node2;
+					else if (!downstreamOnly) nextId = link.Node1;
+					else continue;
+					TBaseNode next = vmethod_10(nextId);
+					if (link == toLink)
+					{
+						lastLink = link;
+						lastNode = node;
+						break;
+					}
+					if (next == null || next.PathLen <= node.PathLen + 1) continue;
+					next.PathLen = node.PathLen + 1;
+					reachedBy[next] = link;
+					queue.Enqueue(next);
+				}
 			}
-			return false;
+			if (lastNode == null) return;
+			// Walking back from the end gives the links last first, so pushing them in that order
+			// leaves the first link on top.
+			if (lastLink != null) path.Push(lastLink);
+			TBaseNode current = lastNode;
+			while (current != fromNode && reachedBy.TryGetValue(current, out TLink link))
+			{
+				path.Push(link);
+				current = vmethod_10(AppHelpers.EqualsIgnoreCaseTrimmed(link.Node2, current.ID) ? link.Node1 : link.Node2);
+				if (current == null) break;
+			}
 		}
 
 		#endregion
@@ -1396,6 +1474,13 @@ namespace PCSWMM
 			Lists[listIndex].Add(id, item);
 			method_20(false);
 			return item;
+		}
+
+		/// <summary>Adds an object to the list of its kind, under its ID.</summary>
+		internal void AddObject(TObject item)
+		{
+			Lists[item.ObjType].Add(item.ID, item);
+			method_20(false);
 		}
 
 		/// <summary>A new object of a kind with this ID, added to its list (see AddObject).</summary>

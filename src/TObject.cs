@@ -258,51 +258,134 @@ namespace PCSWMM
 			else if (Overrides(nameof(WriteShapeFields), typeof(TGIS_Shape), typeof(List<LyrProp.TField>))) WriteShapeFields(shape, fields);
 		}
 
-		// The vertex hooks of the map objects: nodes, links and subcatchments each override the
-		// ones they have.
+		// The vertex hooks of the map objects: nodes, links and subcatchments override them under
+		// different names (get the vertices, set them, save them to the shape); each name reaches
+		// whichever one the object's class overrides.
 
-		/// <summary>A snapshot of the object's vertices, for RestoreVertices.</summary>
+		/// <summary>The object's vertices, packed by method_26.</summary>
 		internal virtual object GetVertexState()
 		{
 			if (Overrides(nameof(GetShapePoints))) return GetShapePoints();
 			return null;
 		}
 
-		/// <summary>A snapshot of the object's shape points, for LoadGeometry.</summary>
+		/// <summary>The object's vertices, packed by method_26.</summary>
 		internal virtual object GetShapePoints()
 		{
 			if (Overrides(nameof(GetVertexState))) return GetVertexState();
 			return null;
 		}
 
-		/// <summary>Puts back vertices taken with GetVertexState.</summary>
+		/// <summary>Sets the object's vertices from a value packed as by method_26.</summary>
 		internal virtual void RestoreVertices(object state)
 		{
+			if (Overrides(nameof(SetVertices), typeof(object))) SetVertices(state);
+			else if (Overrides(nameof(LoadGeometry), typeof(object))) LoadGeometry(state);
 		}
 
-		/// <summary>Puts back shape points taken with GetShapePoints.</summary>
+		/// <summary>Sets the object's vertices from a value packed as by method_26.</summary>
 		internal virtual void LoadGeometry(object state)
 		{
+			if (Overrides(nameof(SetVertices), typeof(object))) SetVertices(state);
+			else if (Overrides(nameof(RestoreVertices), typeof(object))) RestoreVertices(state);
 		}
 
-		/// <summary>Sets the object's vertices.</summary>
+		/// <summary>Sets the object's vertices from a value packed as by method_26.</summary>
 		internal virtual void SetVertices(object value)
 		{
+			if (Overrides(nameof(LoadGeometry), typeof(object))) LoadGeometry(value);
+			else if (Overrides(nameof(RestoreVertices), typeof(object))) RestoreVertices(value);
 		}
 
-		/// <summary>Realigns the object to what it is attached to.</summary>
-		internal virtual void Realign()
-		{
-		}
-
-		/// <summary>Writes the object's geometry to its shape.</summary>
+		/// <summary>Brings the object's shape up to date with its vertices.</summary>
 		internal virtual void SaveShape()
 		{
+			if (Overrides(nameof(Realign))) Realign();
+			else if (Overrides(nameof(RefreshFromShape))) RefreshFromShape();
 		}
 
-		/// <summary>Reads the object's geometry back from its shape.</summary>
+		/// <summary>Brings the object's shape up to date with its vertices.</summary>
+		internal virtual void Realign()
+		{
+			if (Overrides(nameof(SaveShape))) SaveShape();
+			else if (Overrides(nameof(RefreshFromShape))) RefreshFromShape();
+		}
+
+		/// <summary>Brings the object's shape up to date with its vertices.</summary>
 		internal virtual void RefreshFromShape()
 		{
+			if (Overrides(nameof(SaveShape))) SaveShape();
+			else if (Overrides(nameof(Realign))) Realign();
+		}
+
+		/// <summary>
+		/// Packs rings of vertices as map points: one list of points for a single ring, a list of
+		/// such lists otherwise. The points are copies.
+		/// </summary>
+		internal object method_26(List<List<Vertex>> rings)
+		{
+			if (rings == null) return null;
+			List<List<TGIS_Point>> packed = new List<List<TGIS_Point>>();
+			foreach (List<Vertex> ring in rings)
+			{
+				List<TGIS_Point> points = new List<TGIS_Point>();
+				if (ring != null)
+				{
+					foreach (Vertex vertex in ring) points.Add(new TGIS_Point(vertex.X, vertex.Y));
+				}
+				packed.Add(points);
+			}
+			if (packed.Count == 1) return packed[0];
+			return packed;
+		}
+
+		/// <summary>Packs rings of vertices (see method_26).</summary>
+		internal object PackVertexLists(List<List<Vertex>> rings)
+		{
+			return method_26(rings);
+		}
+
+		/// <summary>Packs rings of vertices (see method_26).</summary>
+		internal object CloneVertices(List<List<Vertex>> rings)
+		{
+			return method_26(rings);
+		}
+
+		/// <summary>
+		/// Unpacks rings of vertices from map points or vertices, one list of them for a single
+		/// ring or a list of such lists; null for anything else.
+		/// </summary>
+		internal List<List<Vertex>> method_27(object state)
+		{
+			System.Collections.IEnumerable items = state as System.Collections.IEnumerable;
+			if (items == null || state is string) return null;
+			List<List<Vertex>> rings = new List<List<Vertex>>();
+			List<Vertex> single = new List<Vertex>();
+			foreach (object item in items)
+			{
+				if (item is TGIS_Point point) single.Add(new Vertex(point.X, point.Y));
+				else if (item is Vertex vertex) single.Add(vertex);
+				else
+				{
+					List<List<Vertex>> inner = method_27(item);
+					if (inner == null) return null;
+					rings.AddRange(inner);
+				}
+			}
+			if (single.Count > 0) rings.Insert(0, single);
+			return rings;
+		}
+
+		/// <summary>Unpacks rings of vertices (see method_27).</summary>
+		internal List<List<Vertex>> UnpackVertexLists(object state)
+		{
+			return method_27(state);
+		}
+
+		/// <summary>Unpacks rings of vertices (see method_27).</summary>
+		internal List<List<Vertex>> ToVertexList(object state)
+		{
+			return method_27(state);
 		}
 
 		#endregion

@@ -1394,7 +1394,7 @@ public class FormOpenDatabase : HelpAwareForm
                 // The instance is created from a CLSID and cast to the Excel Application
                 // interface. It stays invisible and does not show alerts, so a read never waits on
                 // an Excel prompt.
-                Microsoft.Office.Interop.Excel.Application excel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                Microsoft.Office.Interop.Excel.Application excel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
                 excel.Visible = false;
                 excel.DisplayAlerts = false;
                 application = excel;
@@ -1449,7 +1449,7 @@ public class FormOpenDatabase : HelpAwareForm
             Workbook workbook = null;
             try
             {
-                application = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                application = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
                 application.Visible = false;
                 application.DisplayAlerts = false;
                 workbook = application.Workbooks.Open(path, false, true);

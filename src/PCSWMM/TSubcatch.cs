@@ -85,7 +85,7 @@ namespace PCSWMM
             _InitProject(project);
         }
 
-        internal override object Clone()
+        internal override object GetVertexState()
         {
             return CloneVertices(Vertices);
         }

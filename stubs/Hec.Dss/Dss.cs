@@ -14,10 +14,11 @@ namespace Hec.Dss
 		Regular
 	}
 
-	/// <summary>A record path /A/B/C/D/E/F/.</summary>
+	/// <summary>A record path /A/B/C/D/E/F/. The record type, data type, units and ordinates given
+	/// with it are not kept: no record is written.</summary>
 	public class DssPath
 	{
-		public DssPath()
+		protected DssPath()
 		{
 		}
 
@@ -30,28 +31,19 @@ namespace Hec.Dss
 			Dpart = dpart;
 			Epart = epart;
 			Fpart = fpart;
-			RecordType = recordType;
-			DataType = dataType;
-			Units = units;
 		}
 
-		public string Apart { get; set; }
+		public string Apart { get; }
 
-		public string Bpart { get; set; }
+		public string Bpart { get; }
 
-		public string Cpart { get; set; }
+		public string Cpart { get; }
 
-		public string Dpart { get; set; }
+		public string Dpart { get; }
 
-		public string Epart { get; set; }
+		public string Epart { get; }
 
-		public string Fpart { get; set; }
-
-		public RecordType RecordType { get; set; }
-
-		public string DataType { get; set; }
-
-		public string Units { get; set; }
+		public string Fpart { get; }
 	}
 
 	/// <summary>One catalog row standing for a whole series across its blocks.</summary>
@@ -81,10 +73,7 @@ namespace Hec.Dss
 	{
 		public DssReader(string fileName)
 		{
-			FileName = fileName;
 		}
-
-		public string FileName { get; }
 
 		/// <summary>Lists no records.</summary>
 		public DssCatalog GetCatalog(bool includeRecordCounts)
@@ -110,10 +99,7 @@ namespace Hec.Dss
 
 		public DssWriter(string fileName)
 		{
-			FileName = fileName;
 		}
-
-		public string FileName { get; }
 
 		/// <summary>Writes nothing; returns a non-zero status.</summary>
 		public int Write(TimeSeries timeSeries, bool storeFlags)

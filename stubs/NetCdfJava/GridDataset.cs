@@ -2,8 +2,9 @@
 // CF conventions. A grid is a numeric variable of two or more dimensions whose last two are Y and X,
 // with a coordinate variable for each of them, or with two-dimensional latitude and longitude named
 // by its "coordinates" attribute; dimensions before Y are time (a coordinate with "units since") and
-// level. Latitude and longitude come from those coordinates; a grid in projected x and y with no
-// latitude and longitude variables throws NotSupportedException when asked for them.
+// level. Latitude and longitude come from those coordinates, or from projected x and y through the
+// grid's CF grid mapping (see Projection.cs); other grids throw NotSupportedException when asked for
+// them.
 using System;
 using System.Collections.Generic;
 using ucar.nc2;
@@ -256,6 +257,9 @@ namespace ucar.nc2.dt.grid
 		private readonly int width;
 		private ucar.ma2.Array xValues;
 		private ucar.ma2.Array yValues;
+		private Projection projection;
+		private double xScale;
+		private double yScale;
 
 		internal CoordSystem(Variable xAxis, Variable yAxis, string gridMapping)
 		{
@@ -287,14 +291,27 @@ namespace ucar.nc2.dt.grid
 				}
 				else
 				{
-					throw new NotSupportedException("Grid coordinates " + xAxis.ShortName + " and " + yAxis.ShortName
-						+ (gridMapping != null ? " (projection " + gridMapping + ")" : string.Empty) + " are not converted to latitude and longitude.");
+					Variable mapping = gridMapping != null ? xAxis.File.findVariable(gridMapping) : null;
+					projection = mapping != null ? Projection.Create(mapping) : null;
+					if (projection == null)
+					{
+						throw new NotSupportedException("Grid coordinates " + xAxis.ShortName + " and " + yAxis.ShortName
+							+ (gridMapping != null ? " (grid mapping " + gridMapping + ")" : string.Empty) + " are not converted to latitude and longitude.");
+					}
+					xValues = xAxis.read();
+					yValues = yAxis.read();
+					xScale = Projection.MetresPer(xAxis);
+					yScale = Projection.MetresPer(yAxis);
 				}
 			}
 			if (latitude != null)
 			{
 				int element = yindex * width + xindex;
 				return new LatLonPoint(yValues.getDouble(element), xValues.getDouble(element));
+			}
+			if (projection != null)
+			{
+				return projection.ToLatLon(xValues.getDouble(xindex) * xScale, yValues.getDouble(yindex) * yScale);
 			}
 			return new LatLonPoint(yValues.getDouble(yindex), xValues.getDouble(xindex));
 		}

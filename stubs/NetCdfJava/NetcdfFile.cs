@@ -14,30 +14,35 @@ namespace ucar.nc2
 
 		protected NetcdfFile(string location)
 		{
-			Location = location;
 			Id = NetCdfNative.Open(location);
-			var dimensions = new Dictionary<int, Dimension>();
-			int count = NetCdfNative.VariableCount(Id);
-			for (int varid = 0; varid < count; varid++)
+			try
 			{
-				int[] dimids = NetCdfNative.VariableDimensionIds(Id, varid);
-				var shape = new Dimension[dimids.Length];
-				for (int i = 0; i < dimids.Length; i++)
+				var dimensions = new Dictionary<int, Dimension>();
+				int count = NetCdfNative.VariableCount(Id);
+				for (int varid = 0; varid < count; varid++)
 				{
-					if (!dimensions.TryGetValue(dimids[i], out Dimension dimension))
+					int[] dimids = NetCdfNative.VariableDimensionIds(Id, varid);
+					var shape = new Dimension[dimids.Length];
+					for (int i = 0; i < dimids.Length; i++)
 					{
-						dimension = new Dimension(NetCdfNative.DimensionName(Id, dimids[i]), NetCdfNative.DimensionLength(Id, dimids[i]));
-						dimensions.Add(dimids[i], dimension);
+						if (!dimensions.TryGetValue(dimids[i], out Dimension dimension))
+						{
+							dimension = new Dimension(NetCdfNative.DimensionName(Id, dimids[i]), NetCdfNative.DimensionLength(Id, dimids[i]));
+							dimensions.Add(dimids[i], dimension);
+						}
+						shape[i] = dimension;
 					}
-					shape[i] = dimension;
+					variables.Add(CreateVariable(varid, NetCdfNative.VariableName(Id, varid), shape));
 				}
-				variables.Add(CreateVariable(varid, NetCdfNative.VariableName(Id, varid), shape));
+			}
+			catch
+			{
+				NetCdfNative.Close(Id);
+				throw;
 			}
 		}
 
 		internal int Id { get; }
-
-		internal string Location { get; }
 
 		internal IList<Variable> Variables
 		{
@@ -144,8 +149,14 @@ namespace ucar.nc2
 		/// <summary>The first number of a numeric attribute of the variable, or null.</summary>
 		internal double? NumericAttribute(string name)
 		{
-			double[] values = NetCdfNative.NumericAttribute(File.Id, VarId, name);
+			double[] values = NumericAttributeValues(name);
 			return values != null && values.Length > 0 ? values[0] : (double?)null;
+		}
+
+		/// <summary>The numbers of a numeric attribute of the variable, or null.</summary>
+		internal double[] NumericAttributeValues(string name)
+		{
+			return NetCdfNative.NumericAttribute(File.Id, VarId, name);
 		}
 
 		/// <summary>The name with the characters that need it escaped by a backslash.</summary>

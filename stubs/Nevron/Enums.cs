@@ -52,9 +52,11 @@ namespace Nevron.UI
 	[Flags]
 	public enum FontStyleEx
 	{
-		None = 0,
-		Italic = 1,
-		Regular = 2,
+		Regular = 0,
+		Bold = 1,
+		Italic = 2,
+		Underline = 4,
+		Strikeout = 8,
 	}
 
 	public enum GripperStyle
@@ -121,9 +123,28 @@ namespace Nevron.UI
 		Selected,
 	}
 
+	public enum ItemStyle
+	{
+		Button,
+		CheckBox,
+		Default,
+		Image,
+		ImageAndText,
+		ImageOnly,
+		NoCheckBoxProperty,
+		Separator,
+		TextOnImage,
+		TextOnly,
+	}
+
 	public enum LayoutOrientation
 	{
 		LeftToRight,
+	}
+
+	public enum NVisibility
+	{
+		Collapsed,
 	}
 
 	public enum PopupPlacement
@@ -153,6 +174,14 @@ namespace Nevron.UI
 		Never,
 		Visible,
 		VisibleIfNeeded,
+	}
+
+	public enum TextOrientation
+	{
+		Downward,
+		Horizontal,
+		Normal,
+		Upward,
 	}
 
 	public enum TextRenderMode
@@ -322,6 +351,11 @@ namespace Nevron.UI.WinForm.Controls
 		cs,
 	}
 
+	public enum FontDisplayStyle
+	{
+		FontType,
+	}
+
 	public enum GalleryItemSelectionChange
 	{
 		Deselected,
@@ -443,6 +477,11 @@ namespace Nevron.UI.WinForm.Controls
 		NoSelection,
 	}
 
+	public enum ItemTextProcessMode
+	{
+		None,
+	}
+
 	[Flags]
 	public enum ModifierKeys
 	{
@@ -462,6 +501,10 @@ namespace Nevron.UI.WinForm.Controls
 		Control,
 	}
 
+	public enum PenStyle
+	{
+	}
+
 	public enum PopupAnimation
 	{
 		None,
@@ -479,6 +522,14 @@ namespace Nevron.UI.WinForm.Controls
 		FlatHeavy,
 		OnePixel,
 		Rectangular,
+	}
+
+	public enum PopupCloseResult
+	{
+		Apply,
+		Cancel,
+		OK,
+		Ok,
 	}
 
 	public enum PredefinedPopupStyle
@@ -545,6 +596,11 @@ namespace Nevron.UI.WinForm.Controls
 		WhenNeeded,
 	}
 
+	public enum SkinResourceType
+	{
+		EmbeddedResource,
+	}
+
 	public enum SortMode
 	{
 		ASCII,
@@ -602,5 +658,41 @@ namespace Nevron.UI.WinForm.Controls
 	{
 		Numeric,
 		UnsignedInteger,
+	}
+
+	public enum TooltipTriggerEvent
+	{
+		MouseClick,
+		MouseDown,
+		MouseEnter,
+		MouseHover,
+		MouseMove,
+		MouseUp,
+	}
+
+	public enum TreeListGridLineHStyle
+	{
+		Default,
+		Dotted,
+		None,
+	}
+
+	public enum TreeListGridLineVStyle
+	{
+		Column,
+		None,
+		Solid,
+	}
+
+	public enum TreeListSortMode
+	{
+		Ascending,
+		Descending,
+	}
+
+	public enum TreeViewAdornerVisibility
+	{
+		Never,
+		None,
 	}
 }

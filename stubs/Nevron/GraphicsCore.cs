@@ -63,6 +63,8 @@ namespace Nevron.GraphicsCore
 
 		public NRectangle(double x, double y, double width, double height) : this((int)x, (int)y, (int)width, (int)height) { }
 
+		public NRectangle(Rectangle r) : this(r.X, r.Y, r.Width, r.Height) { }
+
 		public NRectangle(NPoint location, NSize size) : this(location.X, location.Y, size.Width, size.Height) { }
 
 		public int Left => X;

@@ -21,7 +21,16 @@ namespace Nevron.UI.WinForm.Controls
 
 		public static int ThreadID => Thread.CurrentThread.ManagedThreadId;
 
+		public static Rectangle VirtualScreen => SystemInformation.VirtualScreen;
+
 		public static void ApplyPalette(Control control) { }
+	}
+
+	public class NPaletteColorTable
+	{
+		public NPaletteColorTable(NPalette palette) { Control = new NColorInfo(palette.Control); }
+
+		public NColorInfo Control { get; }
 	}
 
 	/// <summary>A set of colours and a blend style; holds what is set.</summary>
@@ -75,6 +84,18 @@ namespace Nevron.UI.WinForm.Controls
 
 		public Color MenuText { get; set; } = SystemColors.MenuText;
 
+		public NColorInfo ControlCI => new NColorInfo(Control);
+
+		public NColorInfo ControlTextCI => new NColorInfo(ControlText);
+
+		public NColorInfo CaptionCI => new NColorInfo(Caption);
+
+		public NPaletteColorTable ColorTable => new NPaletteColorTable(this);
+
+		public bool ThemeEnabled { get; set; }
+
+		public bool IsWindowsClassicThemeEnabled => false;
+
 		public object Clone() => MemberwiseClone();
 
 		public void Copy(NPalette palette)
@@ -96,27 +117,73 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NUIRenderer
 	{
+		protected NPalette m_Palette = new NPalette();
+
+		protected SolidBrush m_Brush = new SolidBrush(SystemColors.ControlText);
+
+		protected Pen m_Pen = new Pen(SystemColors.ControlDark);
+
 		public NUIRenderer() { }
 
 		public NUIRenderer(object owner) { Owner = owner; }
 
 		public object Owner { get; }
 
-		public NPalette Palette { get; set; } = new NPalette();
+		public Control Parent => Owner as Control;
+
+		public NPalette Palette { get => m_Palette; set => m_Palette = value; }
+
+		public SolidBrush Brush => m_Brush;
 
 		public StringFormat StringFormat { get; set; } = new StringFormat();
 
 		public static void DrawArrow(Graphics graphics, Rectangle bounds, Direction direction, Color color, bool enabled) { }
 
 		public static void Fill(Graphics graphics, Rectangle bounds, float angle, Color begin, Color end, BlendStyle style, RoundingStyle rounding) { }
+
+		public static void Draw(Graphics graphics, Rectangle bounds, Color border, Color fill, RoundingStyle rounding, bool gammaCorrected) { }
+
+		public static void DrawBorder3D(Graphics graphics, Rectangle bounds, BorderStyle3D style, Color baseColor, Color borderColor) { }
+
+		public static void DrawCheckBox(Graphics graphics, NPalette palette, Rectangle bounds, ButtonState state, bool hot) { }
+
+		public static void DrawRadioButton(Graphics graphics, NPalette palette, Rectangle bounds, ButtonState state, bool hot) { }
+
+		public static void DrawCheckGlyph(Graphics graphics, Rectangle bounds, Color color) { }
+
+		public static void DrawImage(Graphics graphics, Image image, Rectangle bounds, bool disabled, bool shadow) { }
+
+		public static void DrawImage(Graphics graphics, NDrawImageInfo info) { }
+
+		public static void ToGrayScale(Bitmap bitmap, int amount) { }
 	}
 
-	/// <summary>What a button renderer is told of the button it draws.</summary>
-	public class NButtonBaseInfo
+	/// <summary>How to draw a command image; holds what is set.</summary>
+	public class NDrawImageInfo
 	{
-		public Rectangle Bounds { get; set; }
+		public Image Image { get; set; }
 
-		public InteractiveState State { get; set; }
+		public ImageDrawMode DrawMode { get; set; }
+
+		public bool Disabled { get; set; }
+
+		public float Alpha { get; set; } = 1f;
+
+		public bool Shadow { get; set; }
+
+		public Rectangle DestinationRect { get; set; }
+	}
+
+	/// <summary>A colour with derived shades.</summary>
+	public class NColorInfo
+	{
+		public NColorInfo(Color color) { Color = color; }
+
+		public Color Color { get; }
+
+		public Color LightLight => ControlPaint.LightLight(Color);
+
+		public Color GetGrayed(int amount) => NColorHelper.IncreaseBrightness(NColorHelper.ToGrayScale(Color), amount);
 	}
 
 	public class NButtonRenderer : NUIRenderer
@@ -140,11 +207,21 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NListBoxRenderer : NUIRenderer
 	{
+		protected NListBox m_List;
+
+		protected Rectangle m_FillRect;
+
+		protected Rectangle m_CheckRect;
+
+		protected Rectangle m_ImageRect;
+
+		protected Rectangle m_LeftRect;
+
+		protected Rectangle m_TextRect;
+
 		public NListBoxRenderer() { }
 
-		public NListBoxRenderer(NListBox listBox) : base(listBox) { }
-
-		public NListBoxRenderer(NComboBoxList list) : base(list) { }
+		public NListBoxRenderer(NListBox listBox) : base(listBox) { m_List = listBox; }
 
 		public virtual void DrawItem(Graphics graphics, NListBoxItem item) { }
 
@@ -202,9 +279,15 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NTabControlRenderer : NUIRenderer
 	{
+		protected NTab m_Tab;
+
+		protected Rectangle m_TabBounds;
+
+		protected float m_fBrushAngle = 90f;
+
 		public NTabControlRenderer(NTabControl owner) : base(owner) { }
 
-		public virtual void DrawTab(NTab tab, Graphics graphics) { }
+		public virtual void DrawTab(NTab tab, Graphics graphics) { m_Tab = tab; }
 
 		protected virtual Color GetTabTextColor() => SystemColors.ControlText;
 

@@ -1,7 +1,11 @@
 // Stand-in for the Nevron UI library: Nevron.UI (light-weight UI elements, paint context, padding,
-// colour helpers) and Nevron.UI.WinForm. Only what the program calls; nothing here draws.
+// styles, colour and layout helpers) and Nevron.UI.WinForm. Only what the program calls; nothing
+// here draws.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Text;
 using System.Windows.Forms;
 using Nevron.GraphicsCore;
 
@@ -45,6 +49,8 @@ namespace Nevron.UI
 
 	public class NThemeFontInfo
 	{
+		public static NThemeFontInfo Default { get; set; } = new NThemeFontInfo(SystemFonts.DefaultFont.Name, SystemFonts.DefaultFont.Size, FontStyleEx.Regular);
+
 		public NThemeFontInfo(string name, double size, FontStyleEx style) { Name = name; Size = size; Style = style; }
 
 		public string Name { get; set; }
@@ -52,20 +58,85 @@ namespace Nevron.UI
 		public double Size { get; set; }
 
 		public FontStyleEx Style { get; set; }
+
+		public Font ToFont() => new Font(Name, (float)Size, (FontStyle)(int)Style);
 	}
 
-	public class NGdiPlusTextFormat { }
+	public class NGdiPlusTextFormat
+	{
+		public StringFormatFlags FormatFlags { get; set; }
+
+		public void Apply(StringFormat format) { format.FormatFlags = FormatFlags; }
+	}
+
+	public class NGdiTextFormat
+	{
+		public static NGdiTextFormat Default => new NGdiTextFormat();
+
+		public int FormatMask { get; set; }
+	}
+
+	/// <summary>The style of a themable element; holds what is set.</summary>
+	public class NThemeStyle : ICloneable
+	{
+		public NFillStyle TextFillStyle { get; set; }
+
+		public NThemeFontInfo FontInfo { get; set; } = NThemeFontInfo.Default;
+
+		public NGdiPlusTextFormat GdiPlusTextFormat { get; set; } = new NGdiPlusTextFormat();
+
+		public TextRenderMode TextRenderMode { get; set; }
+
+		public TextRenderingHint TextRenderingHint { get; set; }
+
+		public NPoint TextOffset { get; set; }
+
+		public object Clone() => MemberwiseClone();
+	}
 
 	public class NPaintContext
 	{
 		public static NPaintContext Default => new NPaintContext(null);
 
-		public NPaintContext(Graphics graphics) { Graphics = graphics; }
+		public NPaintContext(Graphics graphics) { Initialize(graphics); }
 
 		public Graphics Graphics { get; set; }
+
+		public N2DDevice Device { get; set; }
+
+		public int Type { get; set; }
+
+		public NMatrix2DF RenderTransform { get; set; }
+
+		public Stack<object> Params { get; } = new Stack<object>();
+
+		public Stack<NThemeStyle> Styles { get; } = new Stack<NThemeStyle>();
+
+		public NThemeStyle Style => Styles.Count > 0 ? Styles.Peek() : null;
+
+		public void Initialize(Graphics graphics) { Graphics = graphics; }
+
+		public void Reset()
+		{
+			Params.Clear();
+			Styles.Clear();
+			RenderTransform = null;
+		}
 	}
 
-	public class NPopupAnimationInfo { }
+	public class NPopupAnimationInfo
+	{
+		public bool FadeIn { get; set; } = true;
+
+		public bool FadeOut { get; set; } = true;
+	}
+
+	public class NPopupPlacementInfo
+	{
+		public PopupPlacement Mode { get; set; }
+
+		public NPoint Offset { get; set; }
+	}
 
 	public class NHyperLinkEventArgs : EventArgs
 	{
@@ -74,17 +145,51 @@ namespace Nevron.UI
 		public string Url { get; }
 	}
 
+	public delegate void NHyperLinkEventHandler(object sender, NHyperLinkEventArgs e);
+
 	public class NDisposableObject : IDisposable
 	{
-		public virtual void Dispose() { }
+		public bool IsDisposed { get; private set; }
+
+		public virtual void Dispose() { IsDisposed = true; }
 	}
 
-	public class NUIElement : NDisposableObject
+	/// <summary>A node of the light-weight element tree; layout can be suspended and resumed.</summary>
+	public class NUINode : NDisposableObject
+	{
+		public int SuspendCount { get; private set; }
+
+		public void Suspend() { SuspendCount++; }
+
+		public void Resume() => Resume(true);
+
+		public void Resume(bool atomic)
+		{
+			if (SuspendCount > 0)
+				SuspendCount--;
+		}
+	}
+
+	public class NUIElement : NUINode
 	{
 		public NPadding Padding { get; set; }
+
+		public bool Visible { get; set; } = true;
+
+		public NVisibility Visibility { get; set; }
 	}
 
-	public class NVisualElement : NUIElement
+	public class NInputElement : NUIElement
+	{
+		public bool Enabled { get; set; } = true;
+	}
+
+	public class NMouseInputElement : NInputElement
+	{
+		public string TooltipText { get; set; }
+	}
+
+	public class NVisualElement : NMouseInputElement
 	{
 		public bool Animatable { get; set; }
 
@@ -95,9 +200,23 @@ namespace Nevron.UI
 
 	public class NBoundableElement : NVisualElement
 	{
-		public NRectangle DeviceBounds { get; set; }
+		private NRectangle bounds;
+
+		public NRectangle Bounds { get => bounds; set => bounds = value; }
+
+		public NRectangle DeviceBounds => bounds;
+
+		public int Width { get => bounds.Width; set => bounds.Width = value; }
+
+		public int Height { get => bounds.Height; set => bounds.Height = value; }
+
+		public int Bottom => bounds.Bottom;
+
+		public AutoSizeMask AutoSizeMask { get; set; }
 
 		public NSize PreferredSize { get; set; }
+
+		public NSize MinimumSize { get; set; }
 
 		public virtual NSize GetPreferredSize(NSize proposedSize) => PreferredSize;
 	}
@@ -107,18 +226,12 @@ namespace Nevron.UI
 		public object Tag { get; set; }
 	}
 
-	public class NElementStyle
-	{
-		public NFillStyle TextFillStyle { get; set; }
-
-		public NThemeFontInfo FontInfo { get; set; }
-	}
-
 	public class NThemableElement : NUIFrameworkElement
 	{
-		public NElementStyle Style { get; } = new NElementStyle();
+		public NThemeStyle Style { get; set; } = new NThemeStyle();
 	}
 
+	/// <summary>An element showing an image and a text; holds what is set.</summary>
 	public class NImageAndTextItem : NThemableElement
 	{
 		public NImageAndTextItem() { }
@@ -128,24 +241,81 @@ namespace Nevron.UI
 		public string Text { get; set; }
 
 		public Image Image { get; set; }
+
+		public Image CurrentImage => Image;
+
+		public NSize ImageSize { get; set; }
+
+		public ImageSizeMode ImageSizeMode { get; set; }
+
+		public ContentAlignment ContentAlign { get; set; } = ContentAlignment.MiddleLeft;
+
+		public ContentAlignment ImageAlign { get; set; } = ContentAlignment.MiddleLeft;
+
+		public ContentAlignment TextAlign { get; set; } = ContentAlignment.MiddleLeft;
+
+		public ImageTextRelation ImageTextRelation { get; set; }
+
+		public int ImageTextSpacing { get; set; }
+
+		public ItemStyle ItemStyle { get; set; }
+
+		public NSize MinimumTextSize { get; set; }
+
+		public RightToLeft RightToLeft { get; set; }
+
+		public NPadding TextMargins { get; set; }
+
+		public TextOrientation TextOrientation { get; set; }
+
+		public bool TreatAsOneEntity { get; set; } = true;
+
+		public bool ClipText { get; set; }
+
+		public event NHyperLinkEventHandler HyperLinkClick;
+
+		public NRectangle GetContentRectangle() => Bounds;
+
+		protected virtual void OnHyperLinkClick(NHyperLinkEventArgs e) => HyperLinkClick?.Invoke(this, e);
 	}
 
 	public class NLabelElement : NImageAndTextItem
 	{
-		public virtual void PaintText(NPaintContext context) { }
-
 		public NLabelElement() { }
 
 		public NLabelElement(string text) : base(text) { }
+
+		public virtual void PaintText(NPaintContext context) { }
 	}
 
 	public class NRangeElement : NThemableElement
 	{
-		public int Value { get; set; }
+		private int value;
+
+		public int Value
+		{
+			get => value;
+			set
+			{
+				if (this.value != value)
+				{
+					this.value = value;
+					ValueChanged?.Invoke(this, EventArgs.Empty);
+				}
+			}
+		}
 
 		public int Minimum { get; set; }
 
 		public int Maximum { get; set; } = 100;
+
+		public int SmallChange { get; set; } = 1;
+
+		public int LargeChange { get; set; } = 10;
+
+		public Orientation Orientation { get; set; }
+
+		public event EventHandler ValueChanged;
 	}
 
 	public static class NColorHelper
@@ -159,11 +329,84 @@ namespace Nevron.UI
 		public static Color Dark(Color color) => ControlPaint.Dark(color);
 
 		public static Color LightLight(Color color) => ControlPaint.LightLight(color);
+
+		public static Color IncreaseBrightness(Color color, int amount)
+		{
+			int Clamp(int v) => Math.Max(0, Math.Min(255, v));
+			return Color.FromArgb(color.A, Clamp(color.R + amount), Clamp(color.G + amount), Clamp(color.B + amount));
+		}
 	}
 
 	public static class NGripperRenderer
 	{
 		public static void DrawGripper(Graphics graphics, Rectangle bounds, Color color, GripperStyle style, Orientation orientation) { }
+	}
+
+	public static class NBrushHelper
+	{
+		public static void ApplyBlend(Brush brush, BlendStyle style) { }
+	}
+
+	public static class NTextRenderer
+	{
+		public static void DrawRichText(NPaintContext context, NRectangle bounds, string text, NThemeStyle style, TextOrientation orientation) { }
+
+		public static void DrawText(Graphics graphics, Font font, NRectangle bounds, string text, Color color, int formatMask, TextOrientation orientation)
+		{
+			TextRenderer.DrawText(graphics, text, font, bounds.ToRectangle(), color, (TextFormatFlags)formatMask);
+		}
+	}
+
+	/// <summary>Layout arithmetic for content inside a rectangle.</summary>
+	public static class NLayoutHelper
+	{
+		public static ContentAlignment RtlTranslateContent(RightToLeft rightToLeft, ContentAlignment alignment)
+		{
+			if (rightToLeft != RightToLeft.Yes)
+				return alignment;
+			switch (alignment)
+			{
+				case ContentAlignment.TopLeft: return ContentAlignment.TopRight;
+				case ContentAlignment.TopRight: return ContentAlignment.TopLeft;
+				case ContentAlignment.MiddleLeft: return ContentAlignment.MiddleRight;
+				case ContentAlignment.MiddleRight: return ContentAlignment.MiddleLeft;
+				case ContentAlignment.BottomLeft: return ContentAlignment.BottomRight;
+				case ContentAlignment.BottomRight: return ContentAlignment.BottomLeft;
+				default: return alignment;
+			}
+		}
+
+		public static NRectangle GetContentBounds(NRectangle area, NSize size, ContentAlignment alignment)
+		{
+			int x = area.X, y = area.Y;
+			if ((alignment & (ContentAlignment.TopCenter | ContentAlignment.MiddleCenter | ContentAlignment.BottomCenter)) != 0)
+				x += (area.Width - size.Width) / 2;
+			else if ((alignment & (ContentAlignment.TopRight | ContentAlignment.MiddleRight | ContentAlignment.BottomRight)) != 0)
+				x += area.Width - size.Width;
+			if ((alignment & (ContentAlignment.MiddleLeft | ContentAlignment.MiddleCenter | ContentAlignment.MiddleRight)) != 0)
+				y += (area.Height - size.Height) / 2;
+			else if ((alignment & (ContentAlignment.BottomLeft | ContentAlignment.BottomCenter | ContentAlignment.BottomRight)) != 0)
+				y += area.Height - size.Height;
+			return new NRectangle(x, y, size.Width, size.Height);
+		}
+
+		public static NRectangle ApplyPadding(NRectangle bounds, NPadding padding) =>
+			new NRectangle(bounds.X + padding.Left, bounds.Y + padding.Top, bounds.Width - padding.Horizontal, bounds.Height - padding.Vertical);
+	}
+
+	/// <summary>A text shape painted into a paint context.</summary>
+	public class NTextShape
+	{
+		public string Text { get; set; }
+
+		public TextOrientation Orientation { get; set; }
+
+		public void Paint(NPaintContext context, NRectangle bounds) { }
+	}
+
+	public static class NUISystem
+	{
+		public static bool ShouldSerializeObject(object value) => false;
 	}
 }
 
@@ -174,6 +417,7 @@ namespace Nevron.UI.WinForm
 	/// <summary>A control hosting light-weight UI elements.</summary>
 	public class NUIElementHost : Control
 	{
-		protected virtual NPaintContext CreatePaintContext(Graphics graphics, NRectangle paintRect, NRectangle clipRect) => new NPaintContext(graphics);
+		protected virtual NPaintContext CreatePaintContext(Graphics graphics, NRectangle paintRect, NRectangle clipRect) =>
+			new NPaintContext(graphics) { Device = new N2DDeviceGDI(graphics, new NResolution(graphics)) };
 	}
 }

@@ -723,7 +723,7 @@ namespace PCSWMM.Scripts
             try
             {
                 // On any translation failure the English text is returned, so this never raises.
-                if (StringTable.GetLanguage() == ELanguage.ENGLISH)
+                if (StringTable.GetLanguage() == StringTable.Languages.English)
                     return text_in_English;
                 return Localizer.Translate(text_in_English);
             }
@@ -854,7 +854,7 @@ namespace PCSWMM.Scripts
             bool isFloat = typeof(T) == typeof(float);
             List<T> items = new List<T>();
 
-            if (entities is IronPython.Runtime.List pythonList)
+            if (entities is IronPython.Runtime.PythonList pythonList)
             {
                 foreach (object item in pythonList)
                     addItem(item);

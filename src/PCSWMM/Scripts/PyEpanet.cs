@@ -12,7 +12,7 @@ namespace PCSWMM.Scripts
         /// returns the raw Data text and is checked against PipeStatusOptions. The constructor is
         /// internal, so scripts receive pipes from the host and cannot create them.
         /// </summary>
-        internal PyEPANETPipe(PCSWMM.GraphTable.TLink link, PCSWMM.GraphTable.TBaseProject project) : base(link, project) { }
+        internal PyEPANETPipe(PCSWMM.TLink link, PCSWMM.TBaseProject project) : base(link, project) { }
 
         /// <summary>
         /// Pipe length (ft or m)
@@ -57,7 +57,7 @@ namespace PCSWMM.Scripts
         /// OpenClosedValues rather than the pipe status options, so the two link types accept
         /// different status sets.
         /// </summary>
-        internal PyEPANETPump(PCSWMM.GraphTable.TLink link, PCSWMM.GraphTable.TBaseProject project) : base(link, project) { }
+        internal PyEPANETPump(PCSWMM.TLink link, PCSWMM.TBaseProject project) : base(link, project) { }
 
         /// <summary>
         /// Pump curve name

@@ -7,7 +7,7 @@ internal class PythonDictionaryExt : PythonDictionary, IEnumerable
 {
 	IEnumerator IEnumerable.GetEnumerator()
 	{
-		List keyList = keys();
+		DictionaryKeyView keyList = keys();
 		foreach (object key in keyList)
 		{
 			yield return key;

@@ -576,7 +576,7 @@ namespace PCSWMM.Scripts
 				}
 				return null;
 			}
-			if (!(value is OldInstance) && !(value is IPythonObject))
+			if (!(value is IPythonObject))
 			{
 				if (!(value is ISynchronizeInvoke synchronizeInvoke))
 				{
@@ -706,7 +706,7 @@ namespace PCSWMM.Scripts
 			Action<object> invoked = addReflectedMembers;
 			try
 			{
-				if (value is OldInstance || value is IPythonObject)
+				if (value is IPythonObject)
 				{
 					addScriptMembers(value);
 				}

@@ -1,0 +1,456 @@
+// Stand-in for the TatukGIS engine (TatukGIS.NDK): grid and surface tools (contours, grid to
+// polygons, interpolation, pixel filters, DEM operations), transformations, web service readers,
+// configuration and small utilities. The tools are plain: they report progress and leave their
+// targets as they are. Only what the program calls.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TatukGIS.RTL;
+
+namespace TatukGIS.NDK
+{
+	public class TGIS_ContourGenerator : TGIS_BaseObjectDisposable
+	{
+		public TGIS_ContourGeneratorMode Mode { get; set; } = TGIS_ContourGeneratorMode.Lines;
+		public bool Smoothen { get; set; } = true;
+		public double ContourInterval { get; set; }
+		private double[] fixedLevels = new double[0];
+
+		public double[] FixedLevels
+		{
+			get { return fixedLevels; }
+			set { fixedLevels = value ?? new double[0]; }
+		}
+
+		public int FixedLevelCount => fixedLevels.Length;
+
+		public event TGIS_BusyEvent BusyEvent;
+
+		public void Generate(TGIS_LayerPixel source, TGIS_LayerVector target, string field)
+		{
+			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
+		}
+	}
+
+	public class TGIS_GridToPolygon : TGIS_BaseObjectDisposable
+	{
+		public bool IgnoreNoData { get; set; }
+		public bool SplitShapes { get; set; }
+		public float Tolerance { get; set; }
+
+		public event TGIS_BusyEvent BusyEvent;
+
+		public void Generate(TGIS_LayerPixel source, TGIS_LayerVector target, string field)
+		{
+			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
+		}
+	}
+
+	public class TGIS_VectorToGridAbstract : TGIS_BaseObjectDisposable
+	{
+		public double Radius { get; set; }
+		public bool Windowed { get; set; }
+		public int MinPoints { get; set; }
+		public int MaxPoints { get; set; }
+		public double Exponent { get; set; } = 2.0;
+		public TGIS_VectorToGridCoordinate Coordinate { get; set; } = TGIS_VectorToGridCoordinate.None;
+
+		public event TGIS_BusyEvent BusyEvent;
+
+		public void Generate(TGIS_LayerVector source, TGIS_Extent extent, string field, TGIS_LayerPixel target, TGIS_Extent targetExtent)
+		{
+			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
+		}
+	}
+
+	public class TGIS_InterpolationIDW : TGIS_VectorToGridAbstract
+	{
+	}
+
+	public class TGIS_InterpolationKriging : TGIS_VectorToGridAbstract
+	{
+		public TGIS_SemivarianceAbstract Semivariance { get; set; }
+	}
+
+	public class TGIS_InterpolationSplines : TGIS_VectorToGridAbstract
+	{
+		public double Tension { get; set; }
+	}
+
+	public class TGIS_GaussianHeatmap : TGIS_VectorToGridAbstract
+	{
+	}
+
+	public class TGIS_PointCloudToGrid : TGIS_VectorToGridAbstract
+	{
+		public TGIS_PointCloudAssignment Assignment { get; set; }
+		public int WindowSize { get; set; }
+	}
+
+	public class TGIS_SemivarianceAbstract
+	{
+	}
+
+	public class TGIS_SemivarianceCircular : TGIS_SemivarianceAbstract { }
+	public class TGIS_SemivarianceExponential : TGIS_SemivarianceAbstract { }
+	public class TGIS_SemivarianceGaussian : TGIS_SemivarianceAbstract { }
+	public class TGIS_SemivarianceLinear : TGIS_SemivarianceAbstract { }
+	public class TGIS_SemivariancePowerLaw : TGIS_SemivarianceAbstract { }
+	public class TGIS_SemivarianceSpherical : TGIS_SemivarianceAbstract { }
+
+	/// <summary>A filter over a source pixel layer into a destination one; kept plain (copies cells).</summary>
+	public class TGIS_PixelFilterAbstract : TGIS_BaseObjectDisposable
+	{
+		public TGIS_LayerPixel SourceLayer { get; set; }
+		public TGIS_LayerPixel DestinationLayer { get; set; }
+
+		public void Execute()
+		{
+			if (SourceLayer != null && DestinationLayer != null)
+			{
+				DestinationLayer.ImportLayer(SourceLayer, ((TGIS_Layer)SourceLayer).Extent);
+			}
+		}
+	}
+
+	public class TGIS_PixelFilter : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterAlphaTrimmedMean : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterArithmeticMean : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterContraHarmonicMean : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterGeometricMean : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterHarmonicMean : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterMajority : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterMaximum : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterMedian : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterMinimum : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterMinority : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterSum : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterWeightedMean : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterWeightedMedian : TGIS_PixelFilterAbstract { }
+	public class TGIS_PixelFilterYpMean : TGIS_PixelFilterAbstract { }
+
+	public class TGIS_DemOperation : TGIS_BaseObjectDisposable
+	{
+	}
+
+	public class TGIS_DemOperationAspect : TGIS_DemOperation { }
+	public class TGIS_DemOperationRoughness : TGIS_DemOperation { }
+	public class TGIS_DemOperationTPI : TGIS_DemOperation { }
+
+	public class TGIS_DemGenerator : TGIS_BaseObjectDisposable
+	{
+		/// <summary>Kept plain: the output gets the source's cells.</summary>
+		public void Process(TGIS_LayerPixel source, TGIS_Extent extent, TGIS_LayerPixel output, TGIS_DemOperation operation, TGIS_BusyEvent busy)
+		{
+			if (source != null && output != null)
+			{
+				output.ImportLayer(source, extent);
+			}
+			busy?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
+		}
+	}
+
+	public class TGIS_Transform : TGIS_BaseObjectDisposable
+	{
+		public virtual TGIS_Point Transform(TGIS_Point point)
+		{
+			return point;
+		}
+	}
+
+	/// <summary>A first-order (affine) fit of the control points, by least squares.</summary>
+	public class TGIS_TransformPolynomial : TGIS_Transform
+	{
+		private readonly List<TGIS_Point> sources = new List<TGIS_Point>();
+		private readonly List<TGIS_Point> targets = new List<TGIS_Point>();
+		private double[] cx = { 0, 1, 0 };
+		private double[] cy = { 0, 0, 1 };
+
+		public int Error { get; private set; }
+
+		public void Clear()
+		{
+			sources.Clear();
+			targets.Clear();
+		}
+
+		public void AddPoint(TGIS_Point source, TGIS_Point target, int index)
+		{
+			sources.Add(source);
+			targets.Add(target);
+		}
+
+		public void Prepare(TGIS_PolynomialOrder order)
+		{
+			Error = 0;
+			double[] x = Fit(p => p.X);
+			double[] y = Fit(p => p.Y);
+			if (x == null || y == null)
+			{
+				Error = 1;
+				return;
+			}
+			cx = x;
+			cy = y;
+		}
+
+		private double[] Fit(Func<TGIS_Point, double> value)
+		{
+			if (sources.Count < 3)
+			{
+				return null;
+			}
+			double[,] m = new double[3, 4];
+			for (int i = 0; i < sources.Count; i++)
+			{
+				double[] row = { 1, sources[i].X, sources[i].Y };
+				for (int a = 0; a < 3; a++)
+				{
+					for (int b = 0; b < 3; b++)
+					{
+						m[a, b] += row[a] * row[b];
+					}
+					m[a, 3] += row[a] * value(targets[i]);
+				}
+			}
+			for (int c = 0; c < 3; c++)
+			{
+				int pivot = c;
+				for (int r = c + 1; r < 3; r++)
+				{
+					if (Math.Abs(m[r, c]) > Math.Abs(m[pivot, c])) pivot = r;
+				}
+				if (Math.Abs(m[pivot, c]) < 1e-12)
+				{
+					return null;
+				}
+				for (int k = 0; k < 4; k++)
+				{
+					double t = m[c, k]; m[c, k] = m[pivot, k]; m[pivot, k] = t;
+				}
+				for (int r = 0; r < 3; r++)
+				{
+					if (r == c) continue;
+					double f = m[r, c] / m[c, c];
+					for (int k = c; k < 4; k++) m[r, k] -= f * m[c, k];
+				}
+			}
+			return new[] { m[0, 3] / m[0, 0], m[1, 3] / m[1, 1], m[2, 3] / m[2, 2] };
+		}
+
+		public override TGIS_Point Transform(TGIS_Point point)
+		{
+			return new TGIS_Point(cx[0] + cx[1] * point.X + cx[2] * point.Y, cy[0] + cy[1] * point.X + cy[2] * point.Y);
+		}
+	}
+
+	/// <summary>Splits text at separator characters into Result.</summary>
+	public class TGIS_Tokenizer : TGIS_BaseObjectDisposable
+	{
+		public TStrings Result { get; } = new TStringList();
+
+		public void Execute(string text, char[] separators)
+		{
+			Result.Clear();
+			foreach (string part in (text ?? string.Empty).Split(separators))
+			{
+				Result.Add(part.Trim());
+			}
+		}
+
+		public void ExecuteEx(string text, char separator)
+		{
+			Execute(text, new[] { separator });
+		}
+	}
+
+	/// <summary>A memory stream with the engine's little-endian write helpers.</summary>
+	public class TGIS_MemoryStream : MemoryStream
+	{
+		public void WriteDouble(double value, int size)
+		{
+			byte[] bytes = BitConverter.GetBytes(value);
+			Write(bytes, 0, Math.Min(size, bytes.Length));
+		}
+
+		public void WriteInteger(int value)
+		{
+			Write(BitConverter.GetBytes(value), 0, 4);
+		}
+
+		public void Write(byte[] buffer, int count)
+		{
+			Write(buffer, 0, count);
+		}
+	}
+
+	/// <summary>Engine configuration text.</summary>
+	public class TGIS_Config : TGIS_BaseObjectDisposable
+	{
+		private readonly TStrings lines = new TStringList();
+		private TGIS_Layer layer;
+
+		public void SetStrings(TStrings source)
+		{
+			lines.Clear();
+			if (source != null)
+			{
+				lines.AddStrings(source);
+			}
+		}
+
+		public void GetStrings(TStrings target)
+		{
+			if (target != null)
+			{
+				target.Clear();
+				target.AddStrings(lines);
+			}
+		}
+
+		public void SetLayer(TGIS_Layer layer)
+		{
+			this.layer = layer;
+		}
+	}
+
+	public class TGIS_ConfigIni : TGIS_Config
+	{
+		public TGIS_ConfigIni(object owner, string path)
+		{
+		}
+	}
+
+	/// <summary>A pixel file being written.</summary>
+	public class TGIS_FilePixel : TGIS_BaseObjectDisposable
+	{
+		protected int FWidth;
+		protected int FHeight;
+
+		public int Width => FWidth;
+		public int Height => FHeight;
+	}
+
+	public class TGIS_WFSFeature
+	{
+		public string Name { get; set; } = string.Empty;
+		public string Title { get; set; } = string.Empty;
+		public string DefaultSRS { get; set; } = string.Empty;
+		public TGIS_Extent WGS84BBox { get; set; }
+	}
+
+	/// <summary>Readers of web service capabilities; no network access in this stand-in, so they
+	/// load nothing and report an error.</summary>
+	public class TGIS_FileWebService : TGIS_BaseObjectDisposable
+	{
+		public TGIS_FileWebService(IGIS_Viewer viewer, object owner)
+		{
+		}
+
+		public int TimeOut { get; set; }
+		public string Error { get; protected set; } = string.Empty;
+
+		public void Load(string path)
+		{
+			Load(path, null);
+		}
+
+		public void Load(string path, object headers)
+		{
+			Error = "Web services are not available.";
+		}
+	}
+
+	public class TGIS_FileWFS : TGIS_FileWebService
+	{
+		private readonly List<TGIS_WFSFeature> features = new List<TGIS_WFSFeature>();
+
+		public TGIS_FileWFS(IGIS_Viewer viewer, object owner) : base(viewer, owner)
+		{
+		}
+
+		public TStrings DataFormats { get; } = new TStringList();
+		public int FeaturesCount => features.Count;
+
+		public TGIS_WFSFeature get_Feature(int index)
+		{
+			return features[index];
+		}
+	}
+
+	public class TGIS_FileWCS : TGIS_FileWebService
+	{
+		public TGIS_FileWCS(IGIS_Viewer viewer, object owner) : base(viewer, owner)
+		{
+		}
+
+		public TStrings AllCRS { get; } = new TStringList();
+		public TStrings AllCoverages { get; } = new TStringList();
+		public TStrings ImageFormats { get; } = new TStringList();
+		public bool AxisOrderIgnored { get; set; }
+		public bool AxisOrderReversed { get; set; }
+	}
+
+	public class TGIS_FileWMS : TGIS_FileWebService
+	{
+		public TGIS_FileWMS(IGIS_Viewer viewer, object owner) : base(viewer, owner)
+		{
+		}
+
+		public TStrings AllLayers { get; } = new TStringList();
+	}
+
+	public class TGIS_FileFGDB : TGIS_BaseObjectDisposable
+	{
+		public TList<TGIS_LayerInfo> GetAvailableLayers(string path)
+		{
+			return new TList<TGIS_LayerInfo>();
+		}
+
+		public void CloseDatabase()
+		{
+		}
+	}
+
+	public class TGIS_HttpResponse
+	{
+		public int Status { get; internal set; }
+		public string Headers { get; internal set; } = string.Empty;
+		public Stream Stream { get; internal set; } = new MemoryStream();
+	}
+
+	public static class TGIS_WebUtils
+	{
+		/// <summary>No network access in this stand-in: answers with status 0.</summary>
+		public static TGIS_HttpResponse HttpFetch(string url, Stream stream, object onProgress, bool redirect, int timeout, string agent, string referer, string user, string password, bool useCache)
+		{
+			return new TGIS_HttpResponse { Status = 0, Headers = "Web access is not available." };
+		}
+	}
+
+	/// <summary>Keeps the licence text it is given; it unlocks nothing.</summary>
+	public static class TGIS_LicenseManager
+	{
+		private static string license = string.Empty;
+
+		public static void SetLicense(string text)
+		{
+			license = text ?? string.Empty;
+		}
+	}
+
+	/// <summary>The XML document of web capabilities.</summary>
+	public class TGIS_XMLDocument : TatukGIS.RTL.XML.IXMLDocument
+	{
+		private readonly System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+
+		public int ParseOptions { get; set; }
+
+		public TatukGIS.RTL.XML.IXMLNode DocumentElement => document.DocumentElement == null ? null : new TatukGIS.RTL.XML.TXMLNode(document.DocumentElement);
+
+		public void LoadFromStream(Stream stream, int encoding)
+		{
+			document.Load(stream);
+		}
+	}
+}

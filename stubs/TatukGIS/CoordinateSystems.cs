@@ -1,0 +1,377 @@
+// Stand-in for the TatukGIS engine (TatukGIS.NDK): coordinate systems and units. A system keeps its
+// EPSG code, name and WKT text; projection between systems is plain and returns the points and
+// extents unchanged. Only what the program calls.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+
+namespace TatukGIS.NDK
+{
+	public class TGIS_CSAbstract : TGIS_BaseObjectDisposable
+	{
+		public int EPSG { get; protected set; }
+		public string WKT { get; protected set; } = string.Empty;
+		public string Description { get; protected set; } = string.Empty;
+	}
+
+	public class TGIS_CSUnits : TGIS_CSAbstract
+	{
+		public double Factor { get; }
+		public string Symbol { get; }
+
+		public TGIS_CSUnits(int epsg, string name, string symbol, double factor)
+		{
+			EPSG = epsg;
+			WKT = name;
+			Description = name;
+			Symbol = symbol;
+			Factor = factor;
+		}
+
+		/// <summary>A length given in metres, written in these units.</summary>
+		public string AsLinear(double value, bool prefix)
+		{
+			return (Factor != 0 ? value / Factor : value).ToString("0.##") + " " + Symbol;
+		}
+
+		/// <summary>Picks metres or kilometres (feet or miles) for a length in metres.</summary>
+		public TGIS_CSUnits AutoSelect(bool small, ref double length)
+		{
+			TGIS_CSUnitsList list = new TGIS_CSUnitsList();
+			bool imperial = EPSG == 9002 || EPSG == 9003 || EPSG == 9093;
+			if (imperial)
+			{
+				return Math.Abs(length) >= 1609.344 ? list.ByEPSG(9093) : list.ByEPSG(9002);
+			}
+			return Math.Abs(length) >= 1000 ? list.ByEPSG(9036) : list.ByEPSG(9001);
+		}
+	}
+
+	public class TGIS_CSUnitsList
+	{
+		private static readonly TGIS_CSUnits[] units =
+		{
+			new TGIS_CSUnits(9001, "metre", "m", 1.0),
+			new TGIS_CSUnits(9036, "kilometre", "km", 1000.0),
+			new TGIS_CSUnits(9002, "foot", "ft", 0.3048),
+			new TGIS_CSUnits(9003, "US survey foot", "ftUS", 0.304800609601219),
+			new TGIS_CSUnits(9093, "Statute mile", "mi", 1609.344),
+			new TGIS_CSUnits(9102, "degree", "°", 1.0),
+			new TGIS_CSUnits(904201, "metre", "m", 1.0),
+			new TGIS_CSUnits(904202, "foot", "ft", 0.3048)
+		};
+
+		public int Count()
+		{
+			return units.Length;
+		}
+
+		public TGIS_CSUnits get_Units(int index)
+		{
+			return units[index];
+		}
+
+		public TGIS_CSUnits ByEPSG(int epsg)
+		{
+			return Array.Find(units, u => u.EPSG == epsg);
+		}
+
+		public TGIS_CSUnits ByWKT(string wkt)
+		{
+			return Array.Find(units, u => string.Equals(u.WKT, wkt, StringComparison.OrdinalIgnoreCase) || string.Equals(u.Symbol, wkt, StringComparison.OrdinalIgnoreCase));
+		}
+	}
+
+	public class TGIS_CSCoordinateSystem : TGIS_CSAbstract
+	{
+		public TGIS_CSCoordinateSystem()
+		{
+		}
+
+		internal TGIS_CSCoordinateSystem(int epsg, string wkt, string description)
+		{
+			EPSG = epsg;
+			WKT = wkt ?? string.Empty;
+			Description = description ?? string.Empty;
+		}
+
+		public string DescriptionEx
+		{
+			get { return Description; }
+			set { Description = value ?? string.Empty; }
+		}
+
+		public string FullWKT => WKT;
+		public string PrettyWKT => WKT;
+		public TGIS_Extent ValidityExtent => TGIS_Utils.GisWholeWorld();
+		public TGIS_Extent ValidityExtentWGS => new TGIS_Extent(-180, -90, 180, 90);
+
+		public bool IsSame(TGIS_CSCoordinateSystem other)
+		{
+			if (other == null)
+			{
+				return false;
+			}
+			if (EPSG != 0 || other.EPSG != 0)
+			{
+				return EPSG == other.EPSG;
+			}
+			return string.Equals(WKT, other.WKT, StringComparison.Ordinal);
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is TGIS_CSCoordinateSystem cs && IsSame(cs);
+		}
+
+		public override int GetHashCode()
+		{
+			return EPSG;
+		}
+
+		public bool CanConvert(TGIS_CSCoordinateSystem other)
+		{
+			return true;
+		}
+
+		public bool CanConvertEx(TGIS_CSCoordinateSystem other)
+		{
+			return true;
+		}
+
+		public TGIS_Point ToCS(TGIS_CSCoordinateSystem target, TGIS_Point point)
+		{
+			return point;
+		}
+
+		public TGIS_Point FromCS(TGIS_CSCoordinateSystem source, TGIS_Point point)
+		{
+			return point;
+		}
+
+		public TGIS_Extent ExtentToCS(TGIS_CSCoordinateSystem target, TGIS_Extent extent)
+		{
+			return extent;
+		}
+
+		public TGIS_Extent ExtentFromCS(TGIS_CSCoordinateSystem source, TGIS_Extent extent)
+		{
+			return extent;
+		}
+
+		public void SaveAsWKTFile(string path)
+		{
+			File.WriteAllText(path, WKT);
+		}
+	}
+
+	public class TGIS_CSUnknownCoordinateSystem : TGIS_CSCoordinateSystem
+	{
+		public TGIS_CSUnknownCoordinateSystem() : base(0, string.Empty, "Unknown")
+		{
+		}
+
+		public bool ReversedCoordinates { get; set; }
+	}
+
+	public class TGIS_CSGeographicCoordinateSystem : TGIS_CSCoordinateSystem
+	{
+		internal TGIS_CSGeographicCoordinateSystem(int epsg, string wkt, string description) : base(epsg, wkt, description)
+		{
+		}
+	}
+
+	public class TGIS_CSProjectedCoordinateSystem : TGIS_CSCoordinateSystem
+	{
+		internal TGIS_CSProjectedCoordinateSystem(int epsg, string wkt, string description) : base(epsg, wkt, description)
+		{
+		}
+
+		public TGIS_CSUnits Units
+		{
+			get
+			{
+				bool feet = WKT.IndexOf("foot", StringComparison.OrdinalIgnoreCase) >= 0 || WKT.IndexOf("feet", StringComparison.OrdinalIgnoreCase) >= 0;
+				return new TGIS_CSUnitsList().ByEPSG(feet ? 9002 : 9001);
+			}
+		}
+
+		public TGIS_Point ToGeocs(TGIS_Point point)
+		{
+			return point;
+		}
+
+		public TGIS_Point FromGeocs(TGIS_Point point)
+		{
+			return point;
+		}
+	}
+
+	/// <summary>Makes coordinate systems from EPSG codes and WKT text.</summary>
+	public static class TGIS_CSFactory
+	{
+		public static TGIS_CSCoordinateSystem ByEPSG(int epsg)
+		{
+			if (epsg <= 0)
+			{
+				return new TGIS_CSUnknownCoordinateSystem();
+			}
+			string name = "EPSG:" + epsg;
+			if (epsg >= 4000 && epsg < 5000)
+			{
+				return new TGIS_CSGeographicCoordinateSystem(epsg, "GEOGCS[\"" + name + "\",AUTHORITY[\"EPSG\",\"" + epsg + "\"]]", name);
+			}
+			return new TGIS_CSProjectedCoordinateSystem(epsg, "PROJCS[\"" + name + "\",AUTHORITY[\"EPSG\",\"" + epsg + "\"]]", name);
+		}
+
+		public static TGIS_CSCoordinateSystem ByWKT(string wkt)
+		{
+			if (string.IsNullOrWhiteSpace(wkt))
+			{
+				return new TGIS_CSUnknownCoordinateSystem();
+			}
+			string text = wkt.Trim();
+			int epsg = 0;
+			MatchCollection codes = Regex.Matches(text, "AUTHORITY\\[\"EPSG\",\\s*\"?(\\d+)\"?\\]", RegexOptions.IgnoreCase);
+			if (codes.Count > 0)
+			{
+				int.TryParse(codes[codes.Count - 1].Groups[1].Value, out epsg);
+			}
+			else
+			{
+				int.TryParse(text, out epsg);
+				if (epsg > 0)
+				{
+					return ByEPSG(epsg);
+				}
+			}
+			Match name = Regex.Match(text, "^\\w+\\[\"([^\"]*)\"");
+			string description = name.Success ? name.Groups[1].Value : text;
+			if (text.StartsWith("PROJCS", StringComparison.OrdinalIgnoreCase))
+			{
+				return new TGIS_CSProjectedCoordinateSystem(epsg, text, description);
+			}
+			if (text.StartsWith("GEOGCS", StringComparison.OrdinalIgnoreCase))
+			{
+				return new TGIS_CSGeographicCoordinateSystem(epsg, text, description);
+			}
+			return new TGIS_CSUnknownCoordinateSystem();
+		}
+
+		public static TGIS_CSCoordinateSystem ByWKTFile(string path)
+		{
+			return File.Exists(path) ? ByWKT(File.ReadAllText(path)) : new TGIS_CSUnknownCoordinateSystem();
+		}
+	}
+
+	/// <summary>The systems this stand-in knows by code (a short list).</summary>
+	public class TGIS_CSGeographicCoordinateSystemList
+	{
+		private static readonly int[] codes = { 4326, 4269, 4267, 4258 };
+
+		public int Count()
+		{
+			return codes.Length;
+		}
+
+		public TGIS_CSAbstract get_WKTObject(int index)
+		{
+			return TGIS_CSFactory.ByEPSG(codes[index]);
+		}
+
+		public TGIS_CSCoordinateSystem ByEPSG(int epsg)
+		{
+			return TGIS_CSFactory.ByEPSG(epsg);
+		}
+	}
+
+	public class TGIS_CSProjectedCoordinateSystemList
+	{
+		private static readonly int[] codes = { 3857, 32617, 32618, 26917, 26918, 2019, 2958 };
+
+		public int Count()
+		{
+			return codes.Length;
+		}
+
+		public TGIS_CSAbstract get_WKTObject(int index)
+		{
+			return TGIS_CSFactory.ByEPSG(codes[index]);
+		}
+
+		public TGIS_CSCoordinateSystem ByEPSG(int epsg)
+		{
+			return TGIS_CSFactory.ByEPSG(epsg);
+		}
+	}
+
+	/// <summary>Functions the engine offers outside its classes.</summary>
+	public static class __Global
+	{
+		public const int GIS_RS_BUSY_SAVE = 1;
+		public const int GIS_RS_ERR_SERVER_ERROR = 2;
+
+		public static TGIS_CSUnitsList CSUnitsList()
+		{
+			return new TGIS_CSUnitsList();
+		}
+
+		public static string _rsrc(int id)
+		{
+			switch (id)
+			{
+				case GIS_RS_BUSY_SAVE: return "Saving {0}";
+				default: return "Server error {0}";
+			}
+		}
+
+		public static TGIS_Extent GisExtent(double xmin, double ymin, double xmax, double ymax)
+		{
+			return new TGIS_Extent(xmin, ymin, xmax, ymax);
+		}
+
+		public static TGIS_Extent GisMaxExtent(TGIS_Extent a, TGIS_Extent b)
+		{
+			return TGIS_Utils.GisMaxExtent(a, b);
+		}
+
+		public static bool GisContainExtent(TGIS_Extent a, TGIS_Extent b)
+		{
+			return TGIS_Utils.GisContainExtent(a, b);
+		}
+
+		public static bool GisIsMetricSystem()
+		{
+			return System.Globalization.RegionInfo.CurrentRegion.IsMetric;
+		}
+
+		/// <summary>Replaces {field} names in a label text by the shape's values.</summary>
+		public static string GisExpandLabel(string text, TGIS_Shape shape)
+		{
+			if (text == null || shape == null)
+			{
+				return text;
+			}
+			return Regex.Replace(text, "\\{([^}]+)\\}", m => Convert.ToString(shape.GetField(m.Groups[1].Value), System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>A colour from text (name, #RRGGBB or R:G:B), or the default.</summary>
+		public static TGIS_Color ParamColor(string text, TGIS_Color defaultColor)
+		{
+			if (string.IsNullOrWhiteSpace(text))
+			{
+				return defaultColor;
+			}
+			try
+			{
+				System.Drawing.Color c = System.Drawing.ColorTranslator.FromHtml(text.Trim());
+				return TGIS_Color.FromARGB(c.A, c.R, c.G, c.B);
+			}
+			catch (Exception)
+			{
+				return defaultColor;
+			}
+		}
+	}
+}
