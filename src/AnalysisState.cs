@@ -10,7 +10,7 @@ using PCSWMM;
 /// Holds the project-level analysis settings for one main form: layer styles, favorites, graph
 /// source files, the plotting position and the managers created alongside them.
 /// </summary>
-internal class AnalysisState
+internal partial class AnalysisState
 {
     private FormMain formMain;
 

@@ -93,7 +93,7 @@ public class ArmLayerController
 			{
 				mainForm.tgis_ViewerWnd_0.Items[num3] = mainForm.tgis_ViewerWnd_0.Items[num3 - 1];
 			}
-			mainForm.tgis_ViewerWnd_0.Items[num2] = tGIS_LayerAbstract;
+			mainForm.tgis_ViewerWnd_0.Items[num2] = (TGIS_Layer)tGIS_LayerAbstract;
 			mainForm.layerCtrl.gclass283_0.method_9();
 		}
 	}

@@ -231,7 +231,7 @@ public class Backstage : UserControl
                         if (this.formMain.IsEpanetEngine())
                         {
                             this.formMain.ShowRightDock();
-                            this.formMain.GetEpanetProject()?.method_90();
+                            this.formMain.GetEpanetProject()?.ShowDefaultsDialog();
                             return;
                         }
                         if (this.EnsureProjectOpen(false))

@@ -21,7 +21,7 @@ internal class ClimatologySyncTask : ProjectSyncTask
 			if (tproject2 != null)
 			{
 				// Applied only when both projects are drainage projects.
-				tproject.Climatology.method_0(tproject2.Climatology);
+				tproject.Climatology.CopyFrom(tproject2.Climatology);
 				ProjectSyncTask.logger("\r\n" + Localizer2.GetLocalizedString("8080") + AppConstants.ColonSeparator() + ProjectSyncTask.completionMessage);
 			}
 		}

@@ -806,7 +806,7 @@ internal class NameMapTable
                     // value.
                     if (current.Key != current.Value)
                     {
-                        AppContext.MainForm.GetActiveProject().vmethod_48(getType(current.Value), current.Value, current.Key);
+                        AppContext.MainForm.GetActiveProject().RenameLayerItem(getType(current.Value), current.Value, current.Key);
                     }
                 }
             }

@@ -1596,7 +1596,7 @@ internal class ComparisonGroup
             if (num > 0)
             {
                 string text2 = line.GetText().Substring(0, num).Trim();
-                int num2 = tproject.Options.method_21(text2, line.GetText());
+                int num2 = tproject.Options.GetCodeIndex(text2, line.GetText());
                 if (num2 >= 0 && num2 < tproject.DefProp[1].Data.Length)
                 {
                     bool flag = tproject.DefProp[1].Data[num2] == tproject.Options.Data[num2];
@@ -1628,7 +1628,7 @@ internal class ComparisonGroup
             if (num > 0)
             {
                 string text2 = line.GetText().Substring(0, num).Trim();
-                int num2 = tbaseProject.Options.method_21(text2, line.GetText());
+                int num2 = tbaseProject.Options.GetCodeIndex(text2, line.GetText());
                 if (num2 >= 0 && num2 < tbaseProject.DefProp[8].Data.Length
                         && tbaseProject.DefProp[8].Data[num2] == tbaseProject.Options.Data[num2])
                 {

@@ -352,7 +352,7 @@ public class ConduitLink : LabelLayout
 	/// </summary>
 	private float ToModelUnits(float diameter)
 	{
-		if (AppContext.MainForm.GetEpanetProject().method_80())
+		if (AppContext.MainForm.GetEpanetProject().HasTimeBasedUnits())
 		{
 			diameter /= 12f;
 		}
@@ -369,7 +369,7 @@ public class ConduitLink : LabelLayout
 	/// </summary>
 	internal float GetDiameterInInputUnits()
 	{
-		if (AppContext.MainForm.GetEpanetProject().method_80())
+		if (AppContext.MainForm.GetEpanetProject().HasTimeBasedUnits())
 		{
 			return Depth * 12f;
 		}
@@ -429,7 +429,7 @@ public class ConduitLink : LabelLayout
 		else if (AppHelpers.EqualsIgnoreCaseTrimmed(xsectype, "STREET"))
 		{
 			IsStreet = true;
-			TStreet tStreet = formMain.GetProject().method_182(AppHelpers.GetShapeFieldString(shape, "STREET"));
+			TStreet tStreet = formMain.GetProject().FindStreet(AppHelpers.GetShapeFieldString(shape, "STREET"));
 			if (tStreet != null)
 			{
 				Depth = (float)tStreet.GetTransectMaxDepth();

@@ -542,7 +542,7 @@ internal class ConduitProfileBuilder
                 index = pathLinks.Count - 1;
                 TLink link = pathLinks[index];
                 text = (AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, node.ID) ? link.Node2 : link.Node1);
-                node = formMain.GetProject().FindNode(text);
+                node = formMain.GetProject().FindNodeById(text);
                 pathLinks.RemoveAt(index);
                 index = pathUids.Count - 1;
                 pathUids.RemoveAt(index);
@@ -605,7 +605,7 @@ internal class ConduitProfileBuilder
     private bool TryGetStartNode(out TNode node, string nodeId)
     {
         formMain.LinkSelector.ClearSelection();
-        node = formMain.GetProject().FindNode(nodeId);
+        node = formMain.GetProject().FindNodeById(nodeId);
         if (node == null)
         {
             return false;
@@ -673,7 +673,7 @@ internal class ConduitProfileBuilder
             if (cell.Intersect(shape))
             {
                 string nodeName = AppHelpers.GetShapeFieldString(cell, "JunName");
-                TNode node = formMain.GetProject().FindNode(nodeName);
+                TNode node = formMain.GetProject().FindNodeById(nodeName);
                 if (node != null)
                 {
                     node.Uid = cell.Uid;

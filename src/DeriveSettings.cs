@@ -71,8 +71,8 @@ internal class DeriveSettings : IDisposable
             }
             if (outputFile == null)
             {
-                outputFile = FileType.FromPath(project.ExtraLayerPath);
-                outputFile.Format = FileFormat.DerivedSeries;
+                outputFile = FileType.Create(project.ExtraLayerPath);
+                outputFile.Format = FileFormat.FileScenario;
             }
         }
         return outputFile;
@@ -98,7 +98,7 @@ internal class DeriveSettings : IDisposable
             }
             if (inputFile == null)
             {
-                inputFile = FileType.FromPath(project.OutputFilePath);
+                inputFile = FileType.Create(project.OutputFilePath);
                 inputFile.LoadContents(false);
             }
         }

@@ -292,7 +292,7 @@ public partial class EditControl : UserControl {
     changed = false;
     // Clones are gathered in a new file, grouped by category, type and units, and copied to the
     // clipboard. The sources stay unchanged, so changed stays false.
-    PCSWMM.FileType fileType = PCSWMM.FileType.CreateNew(null);
+    PCSWMM.FileType fileType = PCSWMM.FileType.Create(null);
     for (int i = 0; i < seriesList.Count; i++) {
       TimeSeriesType current = seriesList[i];
       PCSWMM.FunctionType functionType = current.Fn;
@@ -864,7 +864,7 @@ public partial class EditControl : UserControl {
         }
       }
       // The result is placed in a new file on the clipboard. Existing series are not modified.
-      PCSWMM.FileType fileType = PCSWMM.FileType.CreateNew(null);
+      PCSWMM.FileType fileType = PCSWMM.FileType.Create(null);
       fileType.GetOrAddFunction(functionType.Category, functionType.Type, functionType.DataUnits).AddLocation(timeSeriesType2);
       changed = true;
       this.CopyToClipboard(fileType);

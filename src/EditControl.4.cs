@@ -537,7 +537,7 @@ public partial class EditControl : UserControl
 		}
 		TimeSeriesType timeSeriesType = seriesList[0];
 		// The new ID must not already exist in the file; the same check guards the split ID.
-		if (timeSeriesType.Fn.method_3(text))
+		if (timeSeriesType.Fn.HasLocation(text))
 		{
 			FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("6825"), GetCaptionText(), MessageBoxIcon.Hand);
 			txtStitchName.Text = string.Empty;
@@ -557,7 +557,7 @@ public partial class EditControl : UserControl
 		{
 			stitchType = StitchTSType.UseAverage;
 		}
-		TimeSeriesType timeSeriesType2 = timeSeriesType.Fn.method_1(text);
+		TimeSeriesType timeSeriesType2 = timeSeriesType.Fn.GetOrAddLocation(text);
 		timeSeriesType2.IsLoaded = true;
 		timeSeriesType2.IsSelected = true;
 		if (timeSeriesType.Fn.TSFile != null)
@@ -671,14 +671,14 @@ public partial class EditControl : UserControl
 				return;
 			}
 			TimeSeriesType timeSeriesType = seriesList[0];
-			if (timeSeriesType.Fn.method_3(text))
+			if (timeSeriesType.Fn.HasLocation(text))
 			{
 				FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4686"), GetCaptionText(), MessageBoxIcon.Hand);
 				this.txtNewSplitID.Text = string.Empty;
 				this.txtNewSplitID.Focus();
 				return;
 			}
-			TimeSeriesType newSeries = timeSeriesType.Fn.method_1(text);
+			TimeSeriesType newSeries = timeSeriesType.Fn.GetOrAddLocation(text);
 			newSeries.IsLoaded = true;
             newSeries.IsSelected = true;
             // The new series is sized to the source's point count before values above the

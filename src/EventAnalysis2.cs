@@ -1682,7 +1682,7 @@ internal class EventAnalysis2
             }
             SwmmInputWriter writer = new SwmmInputWriter(this.mainForm.GetProject(), this.mainForm.CurrentProject.swmmVersion);
             writer.WriteAllSectionsWithProgress(false);
-            List<string> lines = writer.Lines;
+            List<string> lines = writer.lines;
             int[] dateLines;
             int optionLine;
             if (!this.FindDateLines(lines, out dateLines, out optionLine))

@@ -94,7 +94,7 @@ public class FavoriteEditor : MyPopup
 		// otherwise the list and its label are hidden and the buttons move up below the checkbox.
 		if (host.GetMode() == ButtonStyle.profile && favoriteList.Count == 1)
 		{
-			string[] array = ((TProfileFavorite)(object)favoriteList[0]).method_6();
+			string[] array = ((TProfileFavorite)(object)favoriteList[0]).GetLinks();
 			if (array != null)
 			{
 				ThemedListBox listBox = lstLinks;

@@ -91,8 +91,6 @@ public static partial class FieldCatalog
 	/// <summary>Flow units: the first three are US units, the rest SI.</summary>
 	public static readonly string[] string_65 = new string[6] { "CFS", "GPM", "MGD", "CMS", "LPS", "MLD" };
 
-	public static readonly string[] FlowUnitCodes = string_65;
-
 	public static readonly string[] FlowUnitKeywords = string_65;
 
 	/// <summary>Flow unit labels, index for index with string_65.</summary>
@@ -106,6 +104,9 @@ public static partial class FieldCatalog
 	public static readonly string[] INFILTRATION_METHODS = string_68;
 
 	public static readonly string[] InfiltrationModels = string_68;
+
+	/// <summary>The codes TOptions.TryParseUnit reads: the INFILTRATION option (Data[1]) and the subcatchment infiltration models.</summary>
+	public static readonly string[] FlowUnitCodes = string_68;
 
 	/// <summary>Keywords of the TEMPERATURE section.</summary>
 	public static readonly string[] string_70 = new string[5] { "TIMESERIES", "FILE", "WINDSPEED", "SNOWMELT", "ADC" };
@@ -149,14 +150,14 @@ public static partial class FieldCatalog
 	/// <summary>Weir types, as a weir's Data[5] holds them; ShapeNames gives each one's cross-section.</summary>
 	public static readonly string[] ShapeCodes = string_80;
 
-	/// <summary>Cross-section shape of each weir type, index for index with ShapeCodes.</summary>
-	public static readonly string[] ShapeNames = new string[5] { "RECT_OPEN", "RECT_OPEN", "TRIANGULAR", "TRAPEZOIDAL", "RECT_OPEN" };
-
 	/// <summary>
-	/// Short forms of the weir types, index for index with string_80. The first, "T", may mean
-	/// TRANSVERSE, TRAPEZOIDAL or (with the road fields) a roadway weir.
+	/// Cross-section shape of each weir type, index for index with string_80. RECT_OPEN stands for
+	/// three types (TRANSVERSE, SIDEFLOW, ROADWAY).
 	/// </summary>
-	public static readonly string[] string_81 = new string[5] { "T", "S", "V", "TR", "R" };
+	public static readonly string[] string_81 = new string[5] { "RECT_OPEN", "RECT_OPEN", "TRIANGULAR", "TRAPEZOIDAL", "RECT_OPEN" };
+
+	/// <summary>Cross-section shape of each weir type, index for index with ShapeCodes.</summary>
+	public static readonly string[] ShapeNames = string_81;
 
 	/// <summary>Time pattern types.</summary>
 	public static readonly string[] string_82 = new string[4] { "MONTHLY", "DAILY", "HOURLY", "WEEKEND" };
@@ -294,12 +295,18 @@ public static partial class FieldCatalog
 		return System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedMonthNames;
 	}
 
-	/// <summary>Default data of each object kind, one value per field (used for DefProp).</summary>
-	public static readonly string[] string_32 = new string[24]
+	/// <summary>
+	/// Subcatchment defaults, one per subcatchment field (52): the first 24 are the data of a new
+	/// subcatchment, then the LID list, infiltration (US units), groundwater and the flow length.
+	/// </summary>
+	public static readonly string[] string_32 = new string[52]
 	{
 		"", "", "", "", "", "*", "*", "5", "500", "0.5",
 		"25", "0.01", "0.1", "0.05", "0.05", "25", "OUTLET", "100", "0", "",
-		"", "", "", "0"
+		"", "", "", "0", "", "3.0", "0.5", "4", "7", "0",
+		"3.5", "0.5", "0.26", "75", "", "", "", "0", "0", "0",
+		"0", "0", "0", "0", "*", "*", "*", "*", "", "",
+		"NO", "0"
 	};
 
 	public static readonly string[] DefaultSubData = string_32;
@@ -326,7 +333,7 @@ public static partial class FieldCatalog
 	{
 		"", "", "", "", "", "400", "0.01", "0", "0", "0",
 		"0", "0", "0", "0", "0", "NO", "CIRCULAR", "1", "0", "0",
-		"0", "1", "", "", "", "", "", "", ""
+		"0", "1", "", "", "", "NO", "", "NO", ""
 	};
 
 	/// <summary>Pump defaults.</summary>
@@ -359,10 +366,10 @@ public static partial class FieldCatalog
 	public static readonly string[] TransectDefaults = string_59;
 
 	/// <summary>Infiltration defaults (nine values) in US units.</summary>
-	public static readonly string[] string_98 = new string[9] { "3.0", "0.5", "4", "7", "0", "3.5", "0.5", "0.26", "3" };
+	public static readonly string[] string_98 = new string[9] { "3.0", "0.5", "4", "7", "0", "3.5", "0.5", "0.26", "75" };
 
 	/// <summary>Infiltration defaults (nine values) in SI units.</summary>
-	public static readonly string[] string_99 = new string[9] { "76.2", "12.7", "4", "7", "0", "88.9", "12.7", "0.26", "3" };
+	public static readonly string[] string_99 = new string[9] { "76.2", "12.7", "4", "7", "0", "88.9", "12.7", "0.26", "75" };
 
 	public static readonly string[] DefaultInfilData = string_98;
 

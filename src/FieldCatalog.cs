@@ -241,12 +241,28 @@ public static partial class FieldCatalog
 		};
 	}
 
+	/// <summary>
+	/// Joins the common fields and the kind's own ones, numbers them, and gives the fields without
+	/// a description their caption as one (some callers format the description).
+	/// </summary>
 	private static FieldDefinition[] Build(FieldDefinition[] head, params FieldDefinition[] rest)
 	{
 		FieldDefinition[] fields = new FieldDefinition[head.Length + rest.Length];
 		head.CopyTo(fields, 0);
 		rest.CopyTo(fields, head.Length);
+		return Finish(fields);
+	}
+
+	private static FieldDefinition[] Finish(FieldDefinition[] fields)
+	{
 		smethod_10(fields);
+		foreach (FieldDefinition field in fields)
+		{
+			if (field.string_4 == null)
+			{
+				field.string_4 = field.string_0;
+			}
+		}
 		return fields;
 	}
 
@@ -424,14 +440,14 @@ public static partial class FieldCatalog
 				Text("Snow Pack", "SnowPack", TEditStyle.esComboEdit),
 				Field("LID Controls", "LIDs", TEditStyle.esReadOnly, TGIS_FieldType.Number),
 				new FieldDefinition("LID List", "LIDList", TEditStyle.esReadOnly, TGIS_FieldType.String, 254),
-				Real(L("9112"), "MaxRate").method_12(" (in/hr)", " (mm/hr)"),
-				Real(L("9114"), "MinRate").method_12(" (in/hr)", " (mm/hr)"),
-				Real(L("9116"), "Decay").method_12(" (1/hr)", " (1/hr)"),
+				Real("Max. Infil. Rate", "MaxRate").method_12(" (in/hr)", " (mm/hr)"),
+				Real("Min. Infil. Rate", "MinRate").method_12(" (in/hr)", " (mm/hr)"),
+				Real("Decay Constant", "Decay").method_12(" (1/hr)", " (1/hr)"),
 				Real("Drying Time", "DryTime").method_12(" (days)", " (days)"),
 				Real("Max. Infiltration Volume", "MaxInfil").method_12(" (in)", " (mm)"),
-				Real(L("1891"), "Suction").method_12(" (in)", " (mm)"),
-				Real(L("5218"), "Conductiv").method_12(" (in/hr)", " (mm/hr)"),
-				Real(L("809"), "InitDef"),
+				Real("Suction Head", "Suction").method_12(" (in)", " (mm)"),
+				Real("Conductivity", "Conductiv").method_12(" (in/hr)", " (mm/hr)"),
+				Real("Initial Deficit", "InitDef"),
 				Real("Curve Number", "CurveNum"),
 				Field("Infiltration Parameters", "InfilParam", TEditStyle.esReadOnly, TGIS_FieldType.String),
 				Text("Aquifer", "Aquifer", TEditStyle.esComboEdit),
@@ -619,7 +635,7 @@ public static partial class FieldCatalog
 				Real(captions[1], "Conduct").method_12(" (in/hr)", " (mm/hr)").method_9(GetSurchargeDescriptions()[1]),
 				Real(captions[2], "InitDefic").method_9(GetSurchargeDescriptions()[2])
 			};
-			smethod_10(storageInfilFields);
+			Finish(storageInfilFields);
 		}
 		return storageInfilFields;
 	}
@@ -642,13 +658,13 @@ public static partial class FieldCatalog
 	/// <summary>Captions of the seepage loss fields.</summary>
 	public static string[] smethod_45()
 	{
-		return new string[3] { L("1891"), L("5218"), L("809") };
+		return new string[3] { "Suction Head", "Conductivity", "Initial Deficit" };
 	}
 
 	/// <summary>Descriptions of the seepage loss fields; the second has a place for the units.</summary>
 	public static string[] GetSurchargeDescriptions()
 	{
-		return new string[3] { L("1196"), L("153") + " {0}", L("7074") };
+		return new string[3] { "Soil capillary suction head", "Soil saturated hydraulic conductivity {0}", "Initial soil moisture deficit (fraction)" };
 	}
 
 	public static string GetSurchargeHeading()
@@ -672,7 +688,7 @@ public static partial class FieldCatalog
 		{
 			inflowFields = new FieldDefinition[11]
 			{
-				Real(L("2967"), "BaseFlow").method_9(L("2976")),
+				Real(L("2967"), "BaseFlow"),
 				Text("Baseline Pattern", "BasePat", TEditStyle.esComboEdit),
 				Text(L("299"), "TimeSeries", TEditStyle.esComboEdit),
 				Real("Scale Factor", "SFactor"),
@@ -684,7 +700,7 @@ public static partial class FieldCatalog
 				Text("Unit Hydrograph", "UnitHyd", TEditStyle.esComboEdit),
 				Real("Sewershed Area", "IIArea").method_12(" (ac)", " (ha)")
 			};
-			smethod_10(inflowFields);
+			Finish(inflowFields);
 		}
 		return inflowFields;
 	}
@@ -745,7 +761,10 @@ public static partial class FieldCatalog
 	/// <summary>Ponded area of a node; its description has a place for the kind of node.</summary>
 	public static FieldDefinition PondedAreaField()
 	{
-		return smethod_35()[11];
+		FieldDefinition field = smethod_35()[11];
+		return new FieldDefinition(field.string_0, field.string_1, field.teditStyle_0, field.tgis_FieldType_0)
+			.method_12(field.string_5[0], field.string_5[1])
+			.method_9("Area subject to surface ponding once the water depth exceeds the maximum depth of the {0}");
 	}
 
 	/// <summary>Conduit fields, at the index of the link's Data (29 entries).</summary>
@@ -774,10 +793,12 @@ public static partial class FieldCatalog
 				Text("Transect", "Transect", TEditStyle.esComboEdit),
 				Button(smethod_24(), "ShapeCurve"),
 				Button("Culvert Code", "Culvert"),
-				Field("Slope", "Slope", TEditStyle.esReadOnly, TGIS_FieldType.Float),
+				Choice("Inlet", "Inlet"),
 				Text("Street", "Street", TEditStyle.esComboEdit),
-				Field("Full Flow", "FullFlow", TEditStyle.esReadOnly, TGIS_FieldType.Float),
-				Field("Full Depth", "FullDepth", TEditStyle.esReadOnly, TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption));
+				Choice("Dummy", "Dummy"),
+				Field("Full Flow", "FullFlow", TEditStyle.esReadOnly, TGIS_FieldType.Float));
+			conduitFields[9].method_9("Initial flow in the conduit ({0})");
+			conduitFields[10].method_9("Maximum flow allowed in the conduit ({0})");
 		}
 		return conduitFields;
 	}
@@ -932,7 +953,7 @@ public static partial class FieldCatalog
 				Text("Co-Pollutant", "CoPollut", TEditStyle.esComboEdit),
 				Real("Co-Fraction", "CoFrac")
 			};
-			smethod_10(pollutantFields);
+			Finish(pollutantFields);
 		}
 		return pollutantFields;
 	}

@@ -15,7 +15,7 @@ using FunctionType = PCSWMM.FunctionType;
 /// Registry of the time-series files open in the session. SelectedIndex follows the entry whose
 /// path matches the project's output file, or is -1 when none does.
 /// </summary>
-public sealed class FileRegistry
+public sealed partial class FileRegistry
 {
 	internal List<FileType> FileTypes;
 
@@ -1038,7 +1038,7 @@ public sealed class FileRegistry
 				FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("3649"), caption, MessageBoxIcon.Asterisk);
 			}
 			// After a successful write, the file is marked with the interface-file format.
-			fileType.Format = FileFormat.const_15;
+			fileType.Format = FileFormat.FileSwmmTimeseries;
 			return true;
 		}
 		catch (Exception ex)

@@ -1,7 +1,7 @@
 /// <summary>
 /// The explicit values 0 to 3 make the integer mapping stable.
 /// </summary>
-public enum FillStyle
+public enum ScenarioFillStyle
 {
 	Value0 = 0,
 	Value1 = 1,

@@ -97,7 +97,7 @@ internal class FlowLineBuilder2
         // Keys are link IDs compared without regard to case. Add throws if two IDs differ only in
         // case.
         upstreamLengths = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
-        formMain.GetProject().method_93();
+        formMain.GetProject().RunParallelUpdate();
 
         foreach (TObject tobject in formMain.GetProject().Lists[8].Values)
         {

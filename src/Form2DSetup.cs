@@ -784,7 +784,7 @@ public class Form2DSetup : HelpAwareForm
         // InitialDirectory is written to the log as an invalid filter and no dialog is shown.
         // Exceptions after that point get the error dialog.
         bool settingFilter = true;
-        FormMain mainForm = PCSWMM.AppContext.MainForm;
+        FormMain mainForm = AppContext.MainForm;
         OpenFileDialog openFileDialog = new OpenFileDialog();
         try
         {
@@ -945,7 +945,7 @@ public class Form2DSetup : HelpAwareForm
         {
             return true;
         }
-        TGIS_LayerVector layerVector = PCSWMM.AppContext.MainForm.MapViewer.Get(layerCombo.Text) as TGIS_LayerVector;
+        TGIS_LayerVector layerVector = AppContext.MainForm.MapViewer.Get(layerCombo.Text) as TGIS_LayerVector;
         if (layerVector != null && !MeshBuilder.EnsureLayerFields(layerVector, shapeType, fields, layerLabel))
         {
             layerCombo.Focus();
@@ -975,7 +975,7 @@ public class Form2DSetup : HelpAwareForm
             return false;
         }
 
-        var layer = (TGIS_LayerVector)PCSWMM.AppContext.MainForm.MapViewer.Get(layerCombo.Text);
+        var layer = (TGIS_LayerVector)AppContext.MainForm.MapViewer.Get(layerCombo.Text);
 
         bool cond;
         if (isPointLayer)

@@ -547,7 +547,7 @@ public class FormCheckOutlet : HelpAwareForm
                 {
                     // The outlet is looked up as a node first, and only if that fails as a
                     // subcatchment.
-                    TNode node = _formMain.GetProject().FindNode(node_subcatchment);
+                    TNode node = _formMain.GetProject().FindNodeById(node_subcatchment);
                     if (node != null)
                     {
                         subcatchment_shape = _formMain.ShapeIndex.FindShape(node.ID);

@@ -281,7 +281,7 @@ public class FormContours : HelpAwareForm
       // A new contour layer is drawn in sienna and is selected right away as the last item.
       newLayer.Params.Line.Color = ConversionExtensions.ToTatukColor(Color.Sienna);
       this.cmbContour.items.Add(newLayer.Name);
-      this.cmbContour.SelectedIndex(this.cmbContour.items.Count() - 1);
+      this.cmbContour.SelectedIndex(this.cmbContour.items.Count - 1);
     }
   }
 

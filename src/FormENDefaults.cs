@@ -293,12 +293,12 @@ public class FormENDefaults : Form {
         // Writes to the new-project defaults file only when the checkbox is ticked, independent of
         // whether anything was modified.
         if (chkDefaults.Checked) {
-            formMain.GetEpanetProject().method_85(ModelConstants.GetTsFilePath(), true);
+            formMain.GetEpanetProject().SaveSettings(ModelConstants.GetTsFilePath(), true);
         }
         if (modified) {
             project.method_20(false);
             formMain.DetailsPanel.method_7(true);
-            formMain.GetEpanetProject().method_85(formMain.gclass1_0.IniFilePath2, false);
+            formMain.GetEpanetProject().SaveSettings(formMain.gclass1_0.IniFilePath2, false);
         }
         // Compared trimmed and case-insensitively, so a change only in case or spacing does not
         // trigger the refresh.

@@ -256,7 +256,7 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 
 	private void ApplyChanges() {
 		foreach (JunctionDemands value in changedDemands.Values) {
-			TJunc junc = formMain.GetEpanetProject().method_95(value.GetJunctionId());
+			TJunc junc = formMain.GetEpanetProject().FindJunction(value.GetJunctionId());
 			value.ApplyToJunction(junc);
 		}
 	}

@@ -44,15 +44,15 @@ public class FormFloodAnalysis : HelpAwareForm
 
 	private NCheckBox chkFloodAnalysis;
 
-	private GControl4 cmbFVA;
+	private ItemGridControl cmbFVA;
 
 	private Label label17;
 
-	private GControl4 cmbFlood;
+	private ItemGridControl cmbFlood;
 
 	private Label lblPolygon;
 
-	private GControl4 cmbTransect;
+	private ItemGridControl cmbTransect;
 
 	private Label lblTransect;
 
@@ -88,7 +88,7 @@ public class FormFloodAnalysis : HelpAwareForm
 
 	private NCommand panLeftCommand;
 
-	private GControl4 cmbGrid;
+	private ItemGridControl cmbGrid;
 
 	private Label lblGrid;
 
@@ -96,7 +96,7 @@ public class FormFloodAnalysis : HelpAwareForm
 
 	private NCommand panRightCommand;
 
-	private GControl4 cmbDEM;
+	private ItemGridControl cmbDEM;
 
 	private Label lblDEM;
 
@@ -1048,11 +1048,11 @@ public class FormFloodAnalysis : HelpAwareForm
 	private void InitializeComponent()
 	{
 		chkFloodAnalysis = new NCheckBox();
-		cmbFVA = new GControl4();
+		cmbFVA = new ItemGridControl();
 		label17 = new Label();
-		cmbFlood = new GControl4();
+		cmbFlood = new ItemGridControl();
 		lblPolygon = new Label();
-		cmbTransect = new GControl4();
+		cmbTransect = new ItemGridControl();
 		lblTransect = new Label();
 		btnCancel = new NButton();
 		btnOK = new NButton();
@@ -1070,11 +1070,11 @@ public class FormFloodAnalysis : HelpAwareForm
 		barGrid = new StyledToolbar();
 		selectAllCommand = new NCommand();
 		panLeftCommand = new NCommand();
-		cmbGrid = new GControl4();
+		cmbGrid = new ItemGridControl();
 		lblGrid = new Label();
 		barDEM = new StyledToolbar();
 		panRightCommand = new NCommand();
-		cmbDEM = new GControl4();
+		cmbDEM = new ItemGridControl();
 		lblDEM = new Label();
 		barFVAProp = new StyledToolbar();
 		panUpCommand = new NCommand();

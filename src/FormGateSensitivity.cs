@@ -743,7 +743,7 @@ public class FormGateSensitivity : HelpAwareForm
 
 	private void WriteInputFile(TProject2 project, string path)
 	{
-		project.vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).vmethod_1(path);
+		project.vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(path);
 	}
 
 	/// <summary>

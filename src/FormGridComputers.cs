@@ -76,11 +76,11 @@ public class FormGridComputers : HelpAwareForm
 			// sort as text.
 			if (i != 1)
 			{
-				lstComputers.ExtendedColumns.Add(new Nevron.UI.WinForm.Controls.NHeaderColumnExtendedInfo(lstComputers.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, Nevron.UI.ImageTextRelation.TextBeforeImage, null, new Nevron.UI.NPadding(4, 2, 2, 4), ownerDraw: true, Nevron.UI.WinForm.Controls.SortMode.AlphaNumeric, visible: true));
+				lstComputers.ExtendedColumns.Add(new Nevron.UI.WinForm.Controls.NHeaderColumnExtendedInfo(lstComputers.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, Nevron.UI.ImageTextRelation.TextBeforeImage, null, new Nevron.UI.NPadding(4, 2, 2, 4), true, Nevron.UI.WinForm.Controls.SortMode.AlphaNumeric, true));
 			}
 			else
 			{
-				lstComputers.ExtendedColumns.Add(new Nevron.UI.WinForm.Controls.NHeaderColumnExtendedInfo(lstComputers.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, Nevron.UI.ImageTextRelation.TextBeforeImage, null, new Nevron.UI.NPadding(4, 2, 2, 4), ownerDraw: true, Nevron.UI.WinForm.Controls.SortMode.FormattedNumericValueFromString, visible: true));
+				lstComputers.ExtendedColumns.Add(new Nevron.UI.WinForm.Controls.NHeaderColumnExtendedInfo(lstComputers.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, Nevron.UI.ImageTextRelation.TextBeforeImage, null, new Nevron.UI.NPadding(4, 2, 2, 4), true, Nevron.UI.WinForm.Controls.SortMode.FormattedNumericValueFromString, true));
 			}
 		}
 		AppHelpers.StyleListView(lstComputers);

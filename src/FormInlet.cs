@@ -317,7 +317,7 @@ public class FormInlet : HelpAwareForm
         for (int j = 0; j < (int)FormInlet.InletTypeCodes.Length; j++)
         {
             tinlet0.InletType = j;
-            str = tinlet0.method_31(' ', out _);
+            str = tinlet0.FormatLine(' ', out _);
             // Only the grate and drop grate types show the grate type in their line, so the
             // placeholder is swapped for the first grate option there.
             if (j == FormInlet.DropGrateTypeIndex || j == FormInlet.GrateTypeIndex)

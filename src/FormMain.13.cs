@@ -356,7 +356,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             return true;
         }
-        return GetProject().HasConduitGeometry();
+        return GetProject().IsSpecialOptionSet();
     }
 
     private void ShowSetConduitOffset()

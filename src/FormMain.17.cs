@@ -558,7 +558,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
         TBaseProject project = this.GetActiveProject();
         try
         {
-            this.projectStatusButton.Text = this.ProjectPrefix;
+            this.projectStatusButton.Text = ProjectPrefix;
             // Degree-based map units cannot give lengths, so the setting is forced off and saved
             // before the label is chosen.
             if (project != null && project.MapDimension.Units == FieldCatalog.MapUnitKind.Degrees)
@@ -568,12 +568,12 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
             }
             if (flag)
             {
-                this.projectStatusButton.Text += this.ImperialLengthLabel;
+                this.projectStatusButton.Text += ImperialLengthLabel;
                 this.projectStatusButton.UseHoverColor = true;
             }
             else
             {
-                this.projectStatusButton.Text += this.ImperialAreaLabel;
+                this.projectStatusButton.Text += ImperialAreaLabel;
                 this.projectStatusButton.UseHoverColor = false;
             }
             this.projectStatusButton.Refresh();

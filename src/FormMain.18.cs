@@ -832,14 +832,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	private void WireViewerEvents()
 	{
 		MapPanel.Dock = DockStyle.Fill;
-		((Control)gisViewer).MouseDoubleClick += gisViewer_MouseDoubleClick;
-		((Control)gisViewer).MouseDown += gisViewer_MouseDown;
-		((Control)gisViewer).MouseUp += gisViewer_MouseUp;
+		((Control)gisViewer).MouseDoubleClick += tgis_ViewerWnd_0_MouseDoubleClick;
+		((Control)gisViewer).MouseDown += tgis_ViewerWnd_0_MouseDown;
+		((Control)gisViewer).MouseUp += tgis_ViewerWnd_0_MouseUp;
 		((Control)gisViewer).MouseMove += gisViewer_MouseMove;
 		gisViewer.ZoomChangeEvent += gisViewer_ZoomChangeEvent;
-		gisViewer.AfterPaintEvent += new TGIS_PaintEvent(OnAfterPaint);
-		gisViewer.PaintExtraEvent += new TGIS_RendererEvent(OnPaintExtra);
-		gisViewer.AfterPaintRendererEvent += new TGIS_RendererEvent(OnAfterPaintRenderer);
+		gisViewer.AfterPaintEvent += new TGIS_PaintEvent(OnViewerPaint);
+		gisViewer.PaintExtraEvent += new TGIS_RendererEvent(OnRenderOverlays);
+		gisViewer.AfterPaintRendererEvent += new TGIS_RendererEvent(OnViewerRender);
 		layerCtrl.LayerList.Viewer = gisViewer;
 		gisViewer.Editor.ShowDraggingTrack = false;
 	}

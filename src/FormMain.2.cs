@@ -34,9 +34,9 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
             MinimumSize = new System.Drawing.Size(888, 512);
             FormMessage.OwnerForm = this;
             AppContext.MainForm = this;
-            radarData = new RadarDataManager(this);
-            poiLayers = new PoiLayerManager(this);
-            layerSync = new ProjectLayerSync(this);
+            radarDataManager = new RadarDataManager(this);
+            poiLayerManager = new PoiLayerManager(this);
+            projectLayerSync = new ProjectLayerSync(this);
             LayerSynchronizer = new ChartFieldWriter(this);
             ModelBridge = new AnalysisState(this);
             profileTracer = new ProfileTracer(this);
@@ -49,7 +49,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
             HoverTimer = new System.Windows.Forms.Timer {
                 Interval = 1000
             };
-            HoverTimer.Tick += HoverTimer_Tick;
+            HoverTimer.Tick += timer_1_Tick;
             ResizeBegin += FormMain_ResizeBegin;
             ExtentHistory = new System.Collections.Generic.List<TatukGIS.NDK.TGIS_Extent>();
 
@@ -71,7 +71,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
                 splitInner.SplitterMoving += splitInner_SplitterMoving;
                 splitInner.SizeChanged += splitInner_SizeChanged;
                 InitializeControls();
-                mapViewer = MapPanel.GIS;
+                viewerWnd = MapPanel.GisViewer;
                 GIStable.SetMainForm(this);
                 layerCtrl.SetMainForm(this);
                 layerCtrl.SizeChanged += layerCtrl_SizeChanged;
@@ -88,10 +88,10 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
                 StatusButtonPrimary.Tooltip.InitialDelay = 200;
                 StatusButtonPrimary.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
                 StatusButtonPrimary.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
-                StatusButtonPrimary.MouseClick += StatusButton_MouseClick;
+                StatusButtonPrimary.MouseClick += statusButton_2_MouseClick;
                 staRunoff.Control = StatusButtonPrimary;
                 StatusButtonSecondary = new StatusButton();
-                StatusButtonSecondary.MouseClick += StatusButton_MouseClick;
+                StatusButtonSecondary.MouseClick += statusButton_2_MouseClick;
                 StatusButtonSecondary.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
                 StatusButtonSecondary.Tooltip.InitialDelay = 200;
                 StatusButtonSecondary.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
@@ -99,7 +99,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
                 StatusButtonTertiary = new StatusButton();
                 StatusButtonTertiary.Tooltip.InitialDelay = 200;
                 StatusButtonTertiary.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
-                StatusButtonTertiary.MouseClick += StatusButton_MouseClick;
+                StatusButtonTertiary.MouseClick += statusButton_2_MouseClick;
                 StatusButtonTertiary.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
                 staGW.Control = StatusButtonTertiary;
                 statusBar.MouseClick += statusBar_MouseClick;
@@ -107,7 +107,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
                 StatusButtonExtra.Tooltip.InitialDelay = 200;
                 StatusButtonExtra.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
                 StatusButtonExtra.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
-                StatusButtonExtra.MouseClick += StatusButtonExtra_MouseClick;
+                StatusButtonExtra.MouseClick += statusButton_3_MouseClick;
                 extraStatusPanel = new Nevron.UI.WinForm.Controls.NStatusBarPanel {
                     Control = StatusButtonExtra
                 };

@@ -60,7 +60,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			this.ApplyStatusMode(ReportSection.Value5);
 
 			this.AutoSaveTimer = new Timer();
-			AutoSaveTimer.Tick += new EventHandler(timer_0_Tick);
+			AutoSaveTimer.Tick += new EventHandler(AutoSaveTimer_Tick);
 			AutoSaveTimer.Enabled = false;
 
 			this.CloseWelcomeForm();
@@ -1305,7 +1305,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 		if (value != oldValue)
 		{
-			GetProject().method_120(value);
+			GetProject().SetUnitsOption(value);
 
 			// When asked, an undoable edit holding the old value is recorded so the change can be
 			// undone.

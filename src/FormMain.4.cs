@@ -1096,7 +1096,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			string text = Path.ChangeExtension(path, ".inp");
 			// Success is judged by the output file existing, not by a result from the writer.
-			converter.method_0().vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).vmethod_1(text);
+			converter.method_0().vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(text);
 			return File.Exists(text);
 		}
 		return false;

@@ -695,7 +695,7 @@ public partial class FormMain {
 			}
 			TBaseProject tbaseProject = this.GetActiveProject();
 			if (stormEvent != null && this.IsSwmmEngine()) {
-				this.GetProject().method_158(stormEvent, eventValue);
+				this.GetProject().ApplyDateRange(stormEvent, eventValue);
 			}
 			int num = -1;
 			string savedNotes = null;
@@ -708,7 +708,7 @@ public partial class FormMain {
 						// The old notes are captured before method_31 overwrites them. They are
 						// restored only when something was captured, so a project that had no
 						// NotesObj keeps the new notes.
-						savedNotes = tbaseProject.NotesObj.method_1(true);
+						savedNotes = tbaseProject.NotesObj.BuildText(true);
 					}
 					tbaseProject.method_31(notes);
 				}

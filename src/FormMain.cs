@@ -1089,22 +1089,22 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	internal GClass301 GetSourceSettings()
 	{
-		return ModelBridge.gclass301_0;
+		return ModelBridge.Options;
 	}
 
 	internal RealtimeRunManager GetRealtimeRunManager()
 	{
-		return ModelBridge.gclass136_0;
+		return ModelBridge.RealtimeRuns;
 	}
 
 	internal TransectManager2 GetTransectManager()
 	{
-		return ModelBridge.gclass323_0;
+		return ModelBridge.Transects;
 	}
 
 	internal ReportManager GetReportManager()
 	{
-		return ModelBridge.gclass190_0;
+		return ModelBridge.Reports;
 	}
 
 	internal KmlSettings GetKmlSettings()
@@ -1119,7 +1119,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	internal RunoffSettings GetRunoffSettings()
 	{
-		return ModelBridge.gclass184_0;
+		return ModelBridge.Runoff;
 	}
 
 	internal ErosionLabels GetErosionLabels()

@@ -455,11 +455,11 @@ public class FormPipeSizing : HelpAwareForm
             // Text columns sort as text, and value columns sort numerically.
             if (i == 0 || i == 10)
             {
-                gridConduits.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridConduits.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), useEllipsis: true, SortMode.Automatic, true));
+                gridConduits.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridConduits.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), true, SortMode.Automatic, true));
             }
             else
             {
-                gridConduits.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridConduits.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), useEllipsis: true, SortMode.Numeric, true));
+                gridConduits.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridConduits.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), true, SortMode.Numeric, true));
             }
         }
     }
@@ -499,11 +499,11 @@ public class FormPipeSizing : HelpAwareForm
             gridNodes.Columns.Add("col" + i, text);
             if (i == 0 || (!flag && i == 2))
             {
-                gridNodes.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridNodes.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), useEllipsis: true, SortMode.Automatic, false));
+                gridNodes.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridNodes.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), true, SortMode.Automatic, false));
             }
             else
             {
-                gridNodes.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridNodes.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), useEllipsis: true, SortMode.Numeric, false));
+                gridNodes.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(gridNodes.Columns[i], System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, System.Drawing.ContentAlignment.MiddleCenter, ImageTextRelation.Overlay, null, new NPadding(4, 2, 2, 4), true, SortMode.Numeric, false));
             }
         }
         // When rims are allowed to move, columns 3 and 4 show original and new rim elevations

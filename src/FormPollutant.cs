@@ -445,7 +445,7 @@ public class FormPollutant : HelpAwareForm
 			// saves.
 			foreach (string key in dictionary.Keys)
 			{
-				formMain.GetProject().method_74(key, string.Empty, true, false, pollutants);
+				formMain.GetProject().RenamePollutant(key, string.Empty, true, false, pollutants);
 			}
 		}
 		catch (Exception ex)
@@ -477,7 +477,7 @@ public class FormPollutant : HelpAwareForm
 			// the original ID as value.
 			if (item.Key != item.Value)
 			{
-				formMain.GetProject().method_74(item.Value, item.Key, true, false, pollutants);
+				formMain.GetProject().RenamePollutant(item.Value, item.Key, true, false, pollutants);
 				if (!dictionary.ContainsKey(key))
 				{
 					dictionary.Add(key, 0);

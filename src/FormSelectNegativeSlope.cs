@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using Nevron.UI;
 
 /// <summary>
 /// Two-stage dialog: pnlMain holds the slope criteria, pnlResults the matching conduits. btnSelect

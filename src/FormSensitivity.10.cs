@@ -70,7 +70,7 @@ public class Verification
 
             if (File.Exists(path))
             {
-                PCSWMM.FileType fileType = PCSWMM.FileType.FromFile(path);
+                PCSWMM.FileType fileType = PCSWMM.FileType.Create(path);
                 if (fileType.LoadContents(false))
                 {
                     this.LoadedFileType = fileType;

@@ -862,7 +862,7 @@ public partial class FormSensitivity : Form
 					File.Delete(text2);
 				}
 			}
-			FileType fileType = FileType.FromFile(runFile.OutputFilePath);
+			FileType fileType = FileType.Create(runFile.OutputFilePath);
 			if (fileType.LoadContents(false))
 			{
 				currentFileType = fileType;

@@ -812,7 +812,7 @@ public class FormSetSlope : HelpAwareForm
             // 
             // optionsPopupCommand
             // 
-            this.optionsPopupCommand.Properties.Shortcut = new Nevron.UI.WinForm.Controls.NShortcut(Nevron.UI.Keys.A, Nevron.UI.WinForm.Controls.ShortcutModifiers.Control);
+            this.optionsPopupCommand.Properties.Shortcut = new Nevron.UI.WinForm.Controls.NShortcut(System.Windows.Forms.Keys.A, Nevron.UI.WinForm.Controls.ShortcutModifiers.Control);
             this.optionsPopupCommand.Properties.Text = "Select All";
             this.optionsPopupCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.optionsPopupCommand_Click);
             // 

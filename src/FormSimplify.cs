@@ -1355,7 +1355,7 @@ public class FormSimplify : HelpAwareForm
 		}
 		else if (formMain.GetEpanetProject() != null)
 		{
-			list = formMain.GetEpanetProject().method_97();
+			list = formMain.GetEpanetProject().GetFlaggedNodes();
 		}
 		if (list.Count == 0)
 		{

@@ -1004,7 +1004,7 @@ public class FormSummary : Form
 		}
 		NPopup nPopup = this.formMain.CreatePopup(this);
 		nPopup.Owner = this;
-		ScenarioProperties scenarioProperties = new ScenarioProperties(nPopup, FillStyle.Value3, this);
+		ScenarioProperties scenarioProperties = new ScenarioProperties(nPopup, ScenarioFillStyle.Value3, this);
 		scenarioProperties.RefreshGrid();
 		scenarioProperties.UpdateScenarioButton(this.twoPanelCommand.Checked);
 		nPopup.PlacementTarget = this.barOptions;

@@ -50,7 +50,7 @@ public class FormVoronoi : HelpAwareForm
 
 	private Panel pnlMain;
 
-	private GControl4 cmbLayer;
+	private ItemGridControl cmbLayer;
 
 	private Label lblTitle;
 
@@ -58,7 +58,7 @@ public class FormVoronoi : HelpAwareForm
 
 	private DataGridView gridSub;
 
-	private GControl4 cmbStripSub;
+	private ItemGridControl cmbStripSub;
 
 	private Nevron.UI.WinForm.Controls.NCheckBox chkSelectedOnly;
 
@@ -82,11 +82,11 @@ public class FormVoronoi : HelpAwareForm
 
 	private Panel pnlNonSub;
 
-	private GControl4 cmbTextAttr;
+	private ItemGridControl cmbTextAttr;
 
 	private Label label3;
 
-	private GControl4 cmbNumAttr;
+	private ItemGridControl cmbNumAttr;
 
 	private Label label1;
 
@@ -1162,18 +1162,18 @@ public class FormVoronoi : HelpAwareForm
 	{
 		pnlMain = new Panel();
 		pnlNonSub = new Panel();
-		cmbTextAttr = new GControl4();
+		cmbTextAttr = new ItemGridControl();
 		label3 = new Label();
-		cmbNumAttr = new GControl4();
+		cmbNumAttr = new ItemGridControl();
 		label1 = new Label();
 		label2 = new Label();
 		lblLyr = new Label();
 		pnlSub = new Panel();
 		gridSub = new DataGridView();
 		chkRenameSub = new Nevron.UI.WinForm.Controls.NCheckBox();
-		cmbStripSub = new GControl4();
+		cmbStripSub = new ItemGridControl();
 		chkSetOutlet = new Nevron.UI.WinForm.Controls.NCheckBox();
-		cmbLayer = new GControl4();
+		cmbLayer = new ItemGridControl();
 		lblTitle = new Label();
 		timeLabel = new Label();
 		chkSelectedOnly = new Nevron.UI.WinForm.Controls.NCheckBox();

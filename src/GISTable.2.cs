@@ -253,7 +253,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		}
 		else
 		{
-			num2 = this.mainForm.GetProject().method_144();
+			num2 = this.mainForm.GetProject().CountLidUnits();
 		}
 		if (this.mainForm.IsSwmmEngine() && this.mainForm.GetProject() != null && this.hasPendingChanges)
 		{
@@ -289,7 +289,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 				// list.
 				if (array[i] == 14)
 				{
-					num = this.mainForm.GetProject().method_143();
+					num = this.mainForm.GetProject().CountCurveEntries();
 				}
 				else if (array[i] == 34)
 				{
@@ -1046,7 +1046,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 				if (typeof(TLink).IsInstanceOfType(current2))
 				{
 					TLink tlink = (TLink)current2;
-					if (tlink.Inlet != null && tlink.Inlet.method_29())
+					if (tlink.Inlet != null && tlink.Inlet.IsValid())
 					{
 						array[num2]++;
 						break;

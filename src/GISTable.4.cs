@@ -144,7 +144,7 @@ public partial class GISTable : UserControl
         return false;
       }
     }
-    else if (this.mainForm.GetProject() != null && !this.mainForm.GetProject().method_140(this.currentTableId) && this.tgis_Layer_0 == null)
+    else if (this.mainForm.GetProject() != null && !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId) && this.tgis_Layer_0 == null)
     {
       string error;
       if (!this.TryEditCell(rowIndex, columnIndex, ref text, true, out error))

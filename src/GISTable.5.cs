@@ -965,7 +965,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
             this.dataTable.Columns.Add(GetDialogTitle(), typeof(string));
             int num = this.dataTable.Columns.Count - 1;
-            Dictionary<string, int> dictionary = this.mainForm.GetProject().method_112();
+            Dictionary<string, int> dictionary = this.mainForm.GetProject().GetReferencedNames();
             DateTime dateTime = default(DateTime);
             AppHelpers.TryParseDateTimeWithFormat(this.mainForm.GetProject().Options.Data[3], this.mainForm.dateTimeFormatInfo_0, ref dateTime);
             string hoursFormat = Localizer2.GetLocalizedString("1246");

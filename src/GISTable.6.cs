@@ -344,7 +344,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             if (tdemand != null)
             {
                 // With no EPANET project the null-conditional gives null, and the row is skipped.
-                TJunc tjunc = mainForm.GetEpanetProject()?.method_95(tdemand.JunName);
+                TJunc tjunc = mainForm.GetEpanetProject()?.FindJunction(tdemand.JunName);
                 if (tjunc != null && !dictionary.ContainsKey(tjunc.ID))
                 {
                     dictionary.Add(tjunc.ID, i);
@@ -452,7 +452,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 case 20:
                 case 21:
                     // Tables 14 to 21 all share one project count instead of separate lists.
-                    result = mainForm.GetProject().method_143();
+                    result = mainForm.GetProject().CountCurveEntries();
                     break;
                 case 23:
                     result = mainForm.GetProject().Lists[23].Count;
@@ -466,7 +466,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 case 32:
                     if (IsLidTabSelected())
                     {
-                        result = mainForm.GetProject().method_144();
+                        result = mainForm.GetProject().CountLidUnits();
                     }
                     else
                     {
@@ -483,7 +483,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 case 36:
                     if (IsExtraTabSelected())
                     {
-                        result = mainForm.GetProject().method_145();
+                        result = mainForm.GetProject().CountValidInlets();
                     }
                     else
                     {

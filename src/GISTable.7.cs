@@ -127,7 +127,7 @@ public partial class GISTable : UserControl
 			{
 				// Returns when there is no project, or when method_140 reports true for the
 				// current table id.
-				if (this.mainForm.GetProject() == null || this.mainForm.GetProject().method_140(this.currentTableId))
+				if (this.mainForm.GetProject() == null || this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId))
 				{
 					return;
 				}

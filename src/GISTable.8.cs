@@ -194,7 +194,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             string projectUnit;
             if (definitions == FieldCatalog.smethod_32() || definitions == FieldCatalog.smethod_47())
             {
-                projectUnit = ((mainForm.GetProject() != null) ? mainForm.GetProject().method_6() : null);
+                projectUnit = ((mainForm.GetProject() != null) ? mainForm.GetProject().GetUnitSystemName() : null);
             }
             else
             {
@@ -678,7 +678,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     this.mainForm.class344_0.method_19(layerIndex, this.grid, rows, columns, colorIndex);
                     isLayer = true;
                 }
-                else if (this.mainForm.GetProject() != null && !this.mainForm.GetProject().method_140(this.currentTableId))
+                else if (this.mainForm.GetProject() != null && !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId))
                 {
                     // Table 27 stores colours per tab; tab tag 0 is stored with a null tab name.
                     if (this.currentTableId == 27)
@@ -899,7 +899,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
             // Model tables without a layer write through the grid; everything else writes to the
             // shapes.
-            if ((this.mainForm.IsEpanetEngine() && this.tgis_Layer_0 == null) || (this.mainForm.GetProject() != null && !this.mainForm.GetProject().method_140(this.currentTableId) && this.tgis_Layer_0 == null))
+            if ((this.mainForm.IsEpanetEngine() && this.tgis_Layer_0 == null) || (this.mainForm.GetProject() != null && !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId) && this.tgis_Layer_0 == null))
             {
                 this.WriteGridValues(values, column);
             }

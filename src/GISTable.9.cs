@@ -468,28 +468,28 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 				this.selectedTransect = this.mainForm.GetProject().GetTransect(objectName);
 				return;
 			case 25:
-				this.hydrograph = this.mainForm.GetProject().GetHydrograph(objectName);
+				this.hydrograph = this.mainForm.GetProject().FindHydrograph(objectName);
 				return;
 			case 26:
-				this.pollutant = this.mainForm.GetProject().GetPollutant(objectName);
+				this.pollutant = this.mainForm.GetProject().FindPollutant(objectName);
 				return;
 			case 27:
-				this.landuse = this.mainForm.GetProject().GetLanduse(objectName);
+				this.landuse = this.mainForm.GetProject().FindLanduse(objectName);
 				return;
 			case 28:
-				this.aquifer = this.mainForm.GetProject().GetAquifer(objectName);
+				this.aquifer = this.mainForm.GetProject().FindAquifer(objectName);
 				return;
 			case 31:
-				this.selectedSnowpack = this.mainForm.GetProject().GetSnowpack(objectName);
+				this.selectedSnowpack = this.mainForm.GetProject().FindSnowpack(objectName);
 				return;
 			case 32:
-				this.lid = this.mainForm.GetProject().GetLid(objectName);
+				this.lid = this.mainForm.GetProject().FindLidControl(objectName);
 				return;
 			case 35:
-				this.selectedStreet = this.mainForm.GetProject().GetStreet(objectName);
+				this.selectedStreet = this.mainForm.GetProject().FindStreet(objectName);
 				return;
 			case 36:
-				this.inlet = this.mainForm.GetProject().GetInlet(objectName);
+				this.inlet = this.mainForm.GetProject().FindInlet(objectName);
 				return;
 			}
 		}

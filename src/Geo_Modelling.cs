@@ -76,11 +76,11 @@ internal class ComboButtonPainter
         string value;
         // With DisplayText null, the fill depends only on focus; the hover and pressed looks are
         // not used.
-        if (this.owner.DisplayText == null)
+        if (this.owner.DisplayText() == null)
         {
             if (this.owner.ContainsFocus)
             {
-                if (this.owner != null && this.owner.IsHighlighted)
+                if (this.owner != null && this.owner.IsHighlighted())
                 {
                     this.PaintHighlight(graphics, rectangle);
                 }
@@ -100,7 +100,7 @@ internal class ComboButtonPainter
                 // Widened by one so the fill meets the button's left divider line without leaving
                 // a gap.
                 rectangle.Width++;
-                if (this.owner != null && this.owner.IsHighlighted)
+                if (this.owner != null && this.owner.IsHighlighted())
                 {
                     this.PaintHighlight(graphics, rectangle);
                 }
@@ -116,7 +116,7 @@ internal class ComboButtonPainter
             rectangle.Width++;
             if (this.owner.CurrentState == InteractiveState.Normal)
             {
-                if (this.owner != null && this.owner.IsHighlighted)
+                if (this.owner != null && this.owner.IsHighlighted())
                 {
                     this.PaintHighlight(graphics, rectangle);
                 }
@@ -126,7 +126,7 @@ internal class ComboButtonPainter
                     graphics.FillRectangle(solidBrush, rectangle);
                 }
             }
-            else if (this.owner != null && this.owner.IsHighlighted)
+            else if (this.owner != null && this.owner.IsHighlighted())
             {
                 this.PaintHighlight(graphics, rectangle);
             }
@@ -180,20 +180,20 @@ internal class ComboButtonPainter
         value = string.Empty;
         // The index is checked against the item count before the item is read, so an index of -1
         // or past the end reads nothing.
-        if (this.owner.SelectedIndex >= 0 && this.owner.SelectedIndex < this.owner.items.method_2())
+        if (this.owner.SelectedIndex() >= 0 && this.owner.SelectedIndex() < this.owner.items.method_2())
         {
-            value = this.owner.items.method_10(this.owner.SelectedIndex).method_0();
+            value = this.owner.items.method_10(this.owner.SelectedIndex()).method_0();
             solidBrush.Color = NUIManager.Palette.ControlText;
             if (!this.owner.Enabled)
             {
                 solidBrush.Color = NColorHelper.ToGrayScale(solidBrush.Color);
             }
         }
-        else if (this.owner.SelectedIndex < 0 && !string.IsNullOrWhiteSpace(this.owner.Caption) && this.owner.Width > 50)
+        else if (this.owner.SelectedIndex() < 0 && !string.IsNullOrWhiteSpace(this.owner.Caption()) && this.owner.Width > 50)
         {
-            value = this.owner.Caption;
+            value = this.owner.Caption();
             // An active control shows the caption greyed, so it reads as a placeholder.
-            if (this.owner.IsActive)
+            if (this.owner.IsActive())
             {
                 solidBrush.Color = NColorHelper.ToGrayScale(NUIManager.Palette.ControlText);
             }

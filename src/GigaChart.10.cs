@@ -175,7 +175,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				fileType = functionType.TSFile;
 			}
-			if (fileType != null && fileType.Format == FileFormat.Link && fileType.TSL.Type == Enums.TSLType.PIServer)
+			if (fileType != null && fileType.Format == FileFormat.FileTSL && fileType.TSL.Type == Enums.TSLType.PIServer)
 			{
 				flag = true;
 			}
@@ -591,7 +591,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			return;
 		}
 		FileType fileType = (FileType)node.Tag;
-		if (fileType.Format != FileFormat.Binary)
+		if (fileType.Format != FileFormat.FileTimeseries)
 		{
 			return;
 		}
@@ -664,7 +664,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		// Only binary files with no functions yet need loading. Every other file that passed the
 		// checks above reports true without work. A tree node that already has children also
 		// counts as loaded.
-		if (fileType.Format == FileFormat.Binary && fileType.Fns.Count == 0)
+		if (fileType.Format == FileFormat.FileTimeseries && fileType.Fns.Count == 0)
 		{
 			TreeNode treeNode = FindOrAddTreeNode(fileTree, fileType, false);
 			if (treeNode == null)
@@ -896,7 +896,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// scenario's display name after a space.
 			if (mainForm.Graph.IsAutoRefreshChecked() && mainForm.Project != null)
 			{
-				if (fn.TSFile.Format == FileFormat.Output)
+				if (fn.TSFile.Format == FileFormat.FileScenario)
 				{
 					target.ID = target.ID + mainForm.Project.GetScenarioSuffix(fn.TSFile.FilePath);
 				}

@@ -503,7 +503,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 // when method_15 accepts the stored units.
                 if (!string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_8) &&
                     gclass69_0.gstruct2_0.string_8.Equals(type, StringComparison.InvariantCultureIgnoreCase) &&
-                   (string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_9) && string.IsNullOrEmpty(functionTypes[index].DataUnits) || functionTypes[index].method_15(gclass69_0.gstruct2_0.string_9)))
+                   (string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_9) && string.IsNullOrEmpty(functionTypes[index].DataUnits) || functionTypes[index].UnitsAre(gclass69_0.gstruct2_0.string_9)))
                 {
                     break;
                 }

@@ -143,7 +143,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 									{
 										scenario.ShowFooter = true;
 									}
-									else if (mainForm.IsSwmmEngine() && mainForm.GetLayerManager().LinkScenarioLayers && fileType.Format == FileFormat.Layer)
+									else if (mainForm.IsSwmmEngine() && mainForm.GetLayerManager().LinkScenarioLayers && fileType.Format == FileFormat.FileScenario)
 									{
 										name = mainForm.ScenarioManager.GetScenarioPath(fileType.FilePath);
 										if (mainForm.ScenarioManager.TryGetScenarioByPath(name, out var scenario2))
@@ -192,7 +192,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				{
 					scenario3.ShowFooter = true;
 				}
-				else if (mainForm.IsSwmmEngine() && mainForm.GetLayerManager().LinkScenarioLayers && treeNode.Tag is FileType fileType2 && fileType2.Format == FileFormat.Layer)
+				else if (mainForm.IsSwmmEngine() && mainForm.GetLayerManager().LinkScenarioLayers && treeNode.Tag is FileType fileType2 && fileType2.Format == FileFormat.FileScenario)
 				{
 					string scenarioPath = mainForm.ScenarioManager.GetScenarioPath(fileType2.FilePath);
 					if (mainForm.ScenarioManager.TryGetScenarioByPath(scenarioPath, out var scenario4))
@@ -899,7 +899,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				return;
 			}
-			layerPath = tsFile.Layer.Path;
+			layerPath = tsFile.MapLayer.Path;
 		}
 		string category = fn.Category;
 		string type = fn.Type;
@@ -915,7 +915,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.ScenarioManager.Scenarios[j].InputPath(), mainForm.ScenarioManager.InputPath))
 			{
-				string text = ((format != FileFormat.Layer) ? mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForFormat(format) : mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForLayer(layerPath));
+				string text = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForFormat(format) : mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForLayer(layerPath));
 				if (text != null && dictionary.ContainsKey(text))
 				{
 					dictionary.TryGetValue(text, out var value);
@@ -957,7 +957,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				for (l = 0; l < GetProjectModel().Files.Count; l++)
 				{
 					tsFile = GetProjectModel().Files[l];
-					string path = ((format != FileFormat.Layer) ? mainForm.ScenarioManager.Scenarios[k].Paths.GetPathForFormat(format) : mainForm.ScenarioManager.Scenarios[k].Paths.GetPathForLayer(layerPath));
+					string path = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[k].Paths.GetPathForFormat(format) : mainForm.ScenarioManager.Scenarios[k].Paths.GetPathForLayer(layerPath));
 					if (path != null && AppHelpers.EqualsIgnoreCaseTrimmed(path, tsFile.FilePath))
 					{
 						break;

@@ -34,7 +34,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     {
                         fileType?.ClearSelection();
                     }
-                    else if (fileType.IsScenario && fileType.Format == FileFormat.Value0)
+                    else if (fileType.IsScenario && fileType.Format == FileFormat.const_0)
                     {
                         fileType.ClearSelection();
                     }
@@ -68,7 +68,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         this.ProcessSelectedNodes(ref context);
         context.Root = this.FindNodeForKind(FileFormat.Value25);
         this.ProcessSelectedNodes(ref context);
-        context.Root = this.FindNodeForKind(FileFormat.Value1);
+        context.Root = this.FindNodeForKind(FileFormat.const_1);
         this.ProcessSelectedNodes(ref context);
         if (this.mainForm.IsSwmmEngine() && this.mainForm.GetTwoDModel().IsEnabled)
         {
@@ -99,7 +99,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         if (form.CurrentProject != null && (fileType != null))
         {
-            if (fileType.Format == FileFormat.Value0)
+            if (fileType.Format == FileFormat.const_0)
             {
                 if (fileType.IsScenario)
                 {
@@ -143,11 +143,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     ScenarioProperties scenarioProperties = null;
                     if (this.IsScatterTabSelected())
                     {
-                        scenarioProperties = new ScenarioProperties(popUp, FillStyle.Value2, null);
+                        scenarioProperties = new ScenarioProperties(popUp, ScenarioFillStyle.Value2, null);
                     }
                     else
                     {
-                        scenarioProperties = new ScenarioProperties(popUp, FillStyle.Value0, null);
+                        scenarioProperties = new ScenarioProperties(popUp, ScenarioFillStyle.Value0, null);
                     }
                     scenarioProperties.RefreshGrid();
                     scenarioProperties.UpdateScenarioButton(this.IsAutoRefreshChecked());
@@ -451,7 +451,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 AccessTableExporter exporter = new AccessTableExporter(this.mainForm, false);
                 for (int i = 0; i < this.mainForm.GetContext().Files.Count; i++)
                 {
-                    if (this.mainForm.GetContext().Files[i].Format == FileFormat.Value5)
+                    if (this.mainForm.GetContext().Files[i].Format == FileFormat.const_5)
                     {
                         tsl = this.mainForm.GetContext().Files[i].TSL;
                         if (tsl != null)
@@ -522,7 +522,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             // A link that is not yet in the context is loaded as a new file. loadData stays false
             // on this path, so the view is not refreshed.
-            fileType = FileType.FromPath(timeseriesLink.FilePath);
+            fileType = FileType.Create(timeseriesLink.FilePath);
             if (timeseriesLink.LoadTimeseries(fileType))
             {
                 form.GetContext().AddFile(fileType);
@@ -580,7 +580,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             }
             if (!found)
             {
-                FileType fileType = FileType.FromPath(path);
+                FileType fileType = FileType.Create(path);
                 if (fileType.LoadContents(false))
                 {
                     fileType.LastCheckDate = DateTime.Now;

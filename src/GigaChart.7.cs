@@ -374,7 +374,7 @@ public partial class GigaChart : UserControl
 			}
 			string firstName;
 			string lastName;
-			exported = this.mainForm.GetEpanetProject().method_100(patterns, replace, this.CommandDisableAll.Properties.Text, out firstName, out lastName);
+			exported = this.mainForm.GetEpanetProject().UpdatePatterns(patterns, replace, this.CommandDisableAll.Properties.Text, out firstName, out lastName);
 			if (log.Length > 0)
 			{
 				this.mainForm.WriteLogMessage(log.ToString(), AppConstants.ApplicationTitle);
@@ -719,9 +719,9 @@ public partial class GigaChart : UserControl
 				}
 				destination.CopyDataFrom(series);
 			}
-			// A format is set only while the target still has the const_28 format, and it follows
+			// A format is set only while the target still has no known format, and it follows
 			// the chosen file kind.
-			if (target.Format == FileFormat.const_28)
+			if (target.Format == FileFormat.FileUnknown)
 			{
 				if (fileKind == 0)
 				{

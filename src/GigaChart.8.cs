@@ -140,7 +140,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             tGIS_Shape?.SetField("RainGage", iD);
         }
 
-        mainForm.GetProject().method_158(stormEvent, 0.0);
+        mainForm.GetProject().ApplyDateRange(stormEvent, 0.0);
         mainForm.ProjectCtrl.method_36();
         mainForm.RefreshStatusSafe(true);
     }

@@ -967,7 +967,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				}
 				else
 				{
-					if(fileType.HasChanged && (fileType.Format == FileFormat.Binary || fileType.Format == FileFormat.Text))
+					if(fileType.HasChanged && (fileType.Format == FileFormat.FileTimeseries || fileType.Format == FileFormat.FileTimeseriesData))
 					{
 						canSave=true;
 					}
@@ -1022,7 +1022,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 						}
 						else
 						{
-							if(fileType.Format == FileFormat.External && AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, mainForm.Project.ExternalPath))
+							if(fileType.Format == FileFormat.FileScenario && AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, mainForm.Project.ExternalPath))
 							{
 								fileLabel=Localizer2.GetLocalizedString("8496");
 							}
@@ -1139,9 +1139,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				}
 			}
 			FileFormat format=fileType.Format;
-			if(format != FileFormat.Binary)
+			if(format != FileFormat.FileTimeseries)
 			{
-				if(format != FileFormat.Text)
+				if(format != FileFormat.FileTimeseriesData)
 				{
 					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("5185"), MessageBoxIcon.Hand);
 					return;

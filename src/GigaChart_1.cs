@@ -436,7 +436,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 if (functionType1.Locations != null && functionType1.Locations.Count > 0)
                     timeSeriesType = functionType1.Locations[0];
             }
-            if (fileType == null || fileType.Format != FileFormat.OTS || fileType.TSL.Type != PCSWMM.Enums.TSLType.PIServer)
+            if (fileType == null || fileType.Format != FileFormat.FileTSL || fileType.TSL.Type != PCSWMM.Enums.TSLType.PIServer)
                 return;
             DateTime startTime;
             DateTime endTime;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using TatukGIS.NDK;
+using TatukGIS.NDK.WinForms;
 
 /// <summary>
 /// A class used to open and list feature layers in a SQLite GPKG database.

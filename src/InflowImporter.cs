@@ -305,7 +305,7 @@ internal class InflowImporter
         else
         {
             tnode = formMain.GetProject().method_57<PCSWMM.TNode>(4, AppConstants.DisplayLabels()[1], nodeName);
-            tnode.method_18(4);
+            tnode.SetObjType(4);
             formMain.GetProject().method_9(tnode);
             tnode.X = location.X;
             tnode.Y = location.Y;
@@ -360,7 +360,7 @@ internal class InflowImporter
         else
         {
             tlink = formMain.GetProject().method_57<PCSWMM.TLink>(8, AppConstants.DisplayLabels()[5], nodeName);
-            tlink.method_18(8);
+            tlink.SetObjType(8);
             formMain.GetProject().method_10(tlink);
             tlink.Node1 = nodeName;
             // The conduit runs from the inflow node to the junction, so flow enters the junction.

@@ -656,7 +656,7 @@ internal class InpFileLoader : InpReaderBase
             TCurve value = new TCurve();
             // The new curve gets a generated ID and is added to the curve list before the pump
             // refers to it.
-            string key = this.epanetProject.method_12(7);
+            string key = this.epanetProject.CreateNewId(7, false);
             value.ID = key;
             value.Comment = "Pump curve for Pump " + this.list_1[0];
             value.CurveType = "PUMP";
@@ -756,7 +756,7 @@ internal class InpFileLoader : InpReaderBase
     {
         // For valves that smethod_3 identifies, the setting field holds a name, stored in Data[8].
         // Otherwise it is a numeric setting in Data[7].
-        if (TLink2.smethod_3(valve.Data))
+        if (TLink2.HasStatusKeyword(valve.Data))
         {
             valve.Data[8] = setting;
             return;

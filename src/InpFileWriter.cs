@@ -374,7 +374,7 @@ internal class InpFileWriter : ProjectTextExporter {
     /// slots 7 and 8 is written.
     /// </summary>
     private static string GetValveSetting(string[] data) {
-        if (TLink2.smethod_3(data)) {
+        if (TLink2.HasStatusKeyword(data)) {
             return data[8];
         }
         return data[7];
@@ -404,7 +404,7 @@ internal class InpFileWriter : ProjectTextExporter {
                 junction.Demands[i].Demand = junction.Data[6];
                 junction.Demands[i].Pattern = junction.Data[7];
             }
-            string str = SwmmInputWriter.PadField(0x10, junction.ID, 0, 0) + this.ColumnSeparator().ToString() + junction.Demands[i].method_0(this.ColumnSeparator());
+            string str = SwmmInputWriter.PadField(0x10, junction.ID, 0, 0) + this.ColumnSeparator().ToString() + junction.Demands[i].ToLineString(this.ColumnSeparator());
             this.AddLine(str);
         }
     }
@@ -763,7 +763,7 @@ internal class InpFileWriter : ProjectTextExporter {
             this.project.method_15(ModelConstants.ObjectGroupNames[j], j, dictionary);
             foreach (TLink2 link2 in this.project.Lists[j].Values) {
                 for (int k = 0; k < link2.VCount; k++) {
-                    vertex = link2.method_51(k);
+                    vertex = link2.GetVertex(k);
                     this.AddLine(SwmmInputWriter.PadField(0x10, link2.ID, 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(0x10, vertex.X.ToString(), 0, 0) + this.ColumnSeparator().ToString() + vertex.Y.ToString());
                 }
             }

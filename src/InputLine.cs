@@ -950,7 +950,7 @@ internal class InputLine
 			TInlet inlet = project.FindInlet(fields[0]);
 			if (inlet != null)
 			{
-				changed = inlet.method_32(fields, span.method_2(), value);
+				changed = inlet.SetParameter(fields, span.method_2(), value);
 			}
 			break;
 		}
@@ -1377,7 +1377,7 @@ internal class InputLine
 
 	private bool ApplyOptionLine(TProject2 project, string key, string value)
 	{
-		int optionIndex = project.Options.method_21(key, GetText());
+		int optionIndex = project.Options.GetCodeIndex(key, GetText());
 		if (optionIndex >= 0)
 		{
 			if (optionIndex == 11)

@@ -2245,7 +2245,7 @@ internal class LayerFieldConfig
     int unitIndex = (int) formMain.GetProject().UnitSystem;
     int num = formMain.GetLayerNameIndex(this.layer.Name);
     string category = AppConstants.DeepIndentText;
-    string lengthUnits = formMain.GetProject().GetLengthUnitName();
+    string lengthUnits = formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI ? AppConstants.ApplyLabel : AppConstants.CancelLabel;
     FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(num);
     // Layers in a geographic coordinate system store degrees, so X and Y (entries 1 and 2) keep at
     // least 6 decimals.

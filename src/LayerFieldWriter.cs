@@ -362,7 +362,7 @@ public class DemandEditor : UITypeEditor
         if (selected.Count == 1)
         {
             var address = ShapeExtensions.GetName(getLand.GetShape(selected[0]).MakeEditable());
-            junction = fine.GetEpanetProject().method_95(address);
+            junction = fine.GetEpanetProject().FindJunction(address);
             return junction != null;
         }
         return false;

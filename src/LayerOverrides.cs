@@ -55,7 +55,7 @@ internal class LayerOverrides
 	{
 		if (this.SelectedCount() > 0)
 		{
-			report.AppendLine(string.Format(Localizer2.LookupText("2330"), this.selectedNames.Count, this.layerName));
+			report.AppendLine(string.Format(Localizer2.GetLocalizedString("2330"), this.selectedNames.Count, this.layerName));
 			for (int i = 0; i < this.selectedNames.Count; i++)
 			{
 				report.AppendLine("\t" + this.selectedNames[i]);

@@ -298,7 +298,7 @@ public class LayerStyle
                 {
                     if (!function.Locations[j].IsLoaded)
                     {
-                        function.Locations[j].method_18();
+                        function.Locations[j].EnsureLoaded();
                     }
                 }
                 return;

@@ -718,7 +718,7 @@ internal class LidSection
             int firstValue = hasDate ? 2 : 1;
             for (int i = 0; i < names.Length; i++)
             {
-                fileType.GetOrAddFunction(subcatchName, names[i], units[i + firstValue]).method_1(lidName);
+                fileType.GetOrAddFunction(subcatchName, names[i], units[i + firstValue]).GetOrAddLocation(lidName);
             }
 
             DataTable table = new DataTable();

@@ -962,7 +962,7 @@ public partial class MapControl
 				if (k > 0)
 				{
 					TNode tNode = mainForm.GetProject().FindNodeById(text);
-					if (tNode == null || tNode.list_2.Count > 0)
+					if (tNode == null || tNode.Links.Count > 0)
 					{
 						continue;
 					}

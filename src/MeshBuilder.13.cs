@@ -452,7 +452,7 @@ internal partial class MeshBuilder
 						options.Format.Fns.Clear();
 						options.Format.TimeArray = new DateTime[valueCount];
 						Array.Copy(source.Time, options.Format.TimeArray, valueCount);
-						options.Format.Layer = cellLayer;
+						options.Format.MapLayer = cellLayer;
 						FunctionType volumeFunction = null;
 						if (indexById.Count > 0)
 						{
@@ -623,7 +623,7 @@ internal partial class MeshBuilder
 						// one function was added.
 						if (options.Format.Fns.Count > 0)
 						{
-							options.Format.Format = FileFormat.Binary;
+							options.Format.Format = FileFormat.FileTimeseries;
 							BinaryFileStore.SaveFile(options.Format);
 							options.Format.HasChanged = false;
 							this.mainForm.Graph.LoadFile(this.mainForm.Graph.activePanel, options.Format, true);
@@ -895,7 +895,7 @@ internal partial class MeshBuilder
 		FileType fileType = this.mainForm.GetContext().FindFile(path);
 		if (fileType == null)
 		{
-			fileType = FileType.FromPath(path);
+			fileType = FileType.Create(path);
 			this.mainForm.GetContext().Files.Add(fileType);
 		}
 		return fileType;

@@ -102,7 +102,7 @@ internal partial class MeshBuilder
 			// array instance on each call.
 			if (fields == FlowSeriesFields() && i == 1)
 			{
-				unitsLabel = mainForm.GetProject().method_6();
+				unitsLabel = mainForm.GetProject().GetUnitSystemName();
 			}
 			else
 			{

@@ -73,7 +73,7 @@ internal partial class MeshBuilder
             PCSWMM.FileType fileType = mainForm.FindFileTypeByLayer(tGIS_LayerVector);
             if (fileType != null)
             {
-                fileType.Layer = null;
+                fileType.MapLayer = null;
                 mainForm.Graph.RemoveFile(fileType);
                 // Any failure while removing or deleting the file is silently ignored, so cleanup
                 // always continues to dropping the tables.

@@ -295,7 +295,7 @@ internal partial class MeshBuilder
 		TGIS_Point oldPoint = oldShape.GetPoint(0, 0);
 		double oldInvert = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(oldShape, "InvertElev"));
 		TGIS_Shape newShape = mainForm.LayerSync.FindShapeInAnyLayer(newNode);
-		PCSWMM.TNode newJunction = mainForm.GetProject().FindNode(newNode);
+		PCSWMM.TNode newJunction = mainForm.GetProject().FindNodeById(newNode);
 		if (newShape == null || newJunction == null)
 		{
 			log.AppendLine(string.Format(Localizer2.GetLocalizedString("1881"), newNode));
@@ -420,7 +420,7 @@ internal partial class MeshBuilder
 		// the total is the sum of Data[5] over ObjType 8 links with a valid curve type, rounded to
 		// 2 places.
 		double result = 10.0;
-		PCSWMM.TNode node = mainForm.GetProject().FindNode(nodeName);
+		PCSWMM.TNode node = mainForm.GetProject().FindNodeById(nodeName);
 		if (node != null)
 		{
 			double total = 0.0;

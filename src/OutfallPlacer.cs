@@ -235,13 +235,13 @@ internal class OutfallPlacer
                     fm.SetShapeAttribute(shape, "X", p2.X, false, xFields, false);
                     fm.SetShapeAttribute(shape, "Y", p2.Y, false, yFields, false);
                     string nodeName = ShapeExtensions.GetName(shape);
-                    TNode node = fm.GetProject().FindNode(nodeName);
+                    TNode node = fm.GetProject().FindNodeById(nodeName);
                     if (node != null)
                     {
                         // Redraws the connected links so their ends follow the moved node.
                         for (int j = 0; j < node.Links.Count; j++)
                         {
-                            node.Links[j]?.UpdateShape();
+                            node.Links[j]?.AlignToNodes();
                         }
                     }
                 }

@@ -365,7 +365,7 @@ internal class PcswmmResultUpdater
     }
 
     /// <summary>
-    /// Only locations whose method_49 succeeds are included. The others end up as 0 in
+    /// Only locations whose GetMinAbsValue succeeds are included. The others end up as 0 in
     /// ApplyToLayer. A repeated ID, ignoring case, makes Add throw.
     /// </summary>
     private Dictionary<string, double> GetLocationValues()
@@ -373,7 +373,7 @@ internal class PcswmmResultUpdater
         Dictionary<string, double> dictionary = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
         for (int i = 0; i < this.function.Locations.Count; i++)
         {
-            if (this.function.Locations[i].method_49(out double num))
+            if (this.function.Locations[i].GetMinAbsValue(out double num))
             {
                 dictionary.Add(this.function.Locations[i].ID, num);
             }

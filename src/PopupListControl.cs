@@ -39,7 +39,15 @@ public class PopupListControl : Control
 
 	private ComboButtonPainter painter;
 
-	public event EventHandler SelectedIndexChanged;
+	private EventHandler selectedIndexChanged;
+
+	/// <summary>
+	/// Adds a handler that runs when the selected index changes.
+	/// </summary>
+	public void SelectedIndexChanged(EventHandler handler)
+	{
+		selectedIndexChanged += handler;
+	}
 
 	public override string Text
 	{
@@ -48,9 +56,9 @@ public class PopupListControl : Control
 			string empty = string.Empty;
 			// Index -1 or out of range gives an empty string. Layer items report their layer name;
 			// other items report their own text.
-			if (selectedIndex >= 0 && selectedIndex < items.get_Count())
+			if (selectedIndex >= 0 && selectedIndex < items.Count)
 			{
-				LayerItem layerItem = items[SelectedIndex].Value as LayerItem;
+				LayerItem layerItem = items[SelectedIndex()].Value as LayerItem;
 				if (layerItem != null)
 				{
 					return layerItem.GetLayerName();
@@ -73,136 +81,120 @@ public class PopupListControl : Control
 		}
 	}
 
-	public int SelectedIndex
+	public int SelectedIndex()
 	{
-		get
+		return selectedIndex;
+	}
+
+	public void SelectedIndex(int value)
+	{
+		int num = value;
+		// Any out-of-range value is normalized to -1. The change event fires only when the
+		// index actually changes, after a repaint.
+		if (num < 0 || num >= items.Count)
 		{
-			return selectedIndex;
+			num = -1;
 		}
-		set
+		if (selectedIndex != num)
 		{
-			int num = value;
-			// Any out-of-range value is normalized to -1. The change event fires only when the
-			// index actually changes, after a repaint.
-			if (num < 0 || num >= items.get_Count())
+			selectedIndex = num;
+			Refresh();
+			if (selectedIndexChanged != null)
 			{
-				num = -1;
-			}
-			if (selectedIndex != num)
-			{
-				selectedIndex = num;
-				Refresh();
-				if (SelectedIndexChanged != null)
-				{
-					SelectedIndexChanged(this, null);
-				}
+				selectedIndexChanged(this, null);
 			}
 		}
 	}
 
-	internal string DisplayText
+	internal string DisplayText()
 	{
-		get
-		{
-			return Text;
-		}
-		set
-		{
-			ApplyText(value);
-		}
+		return Text;
 	}
 
-	public Control HostedControl
+	internal void DisplayText(string value)
 	{
-		get
+		ApplyText(value);
+	}
+
+	public Control HostedControl()
+	{
+		return hostedControl;
+	}
+
+	public void HostedControl(Control value)
+	{
+		hostedControl = value;
+		// Border and shadow settings are applied here too when the popup already exists;
+		// otherwise OnMouseDown applies them when it creates the popup.
+		if (popup != null)
 		{
-			return hostedControl;
-		}
-		set
-		{
-			hostedControl = value;
-			// Border and shadow settings are applied here too when the popup already exists;
-			// otherwise OnMouseDown applies them when it creates the popup.
-			if (popup != null)
+			popup.HostedControl = hostedControl;
+			if (hostedControl is ItemGrid)
 			{
-				popup.HostedControl = hostedControl;
-				if (hostedControl is ItemGrid)
-				{
-					popup.BorderStyle = PopupBorderStyle.Custom;
-					popup.HasShadow = false;
-				}
+				popup.BorderStyle = PopupBorderStyle.Custom;
+				popup.HasShadow = false;
 			}
 		}
 	}
 
-	public int PopupWidth
+	public int PopupWidth()
 	{
-		get
+		if (popup != null)
 		{
-			if (popup != null)
-			{
-				// Returns the control width until the popup exists, and the setter has no effect
-				// before then.
-				return (int)popup.Size.Width;
-			}
-			return base.Width;
+			// Returns the control width until the popup exists, and the setter has no effect
+			// before then.
+			return (int)popup.Size.Width;
 		}
-		set
+		return base.Width;
+	}
+
+	public void PopupWidth(int value)
+	{
+		if (popup != null)
 		{
-			if (popup != null)
-			{
-				popup.Size = new NSize(value, popup.Size.Height);
-			}
+			popup.Size = new NSize(value, popup.Size.Height);
 		}
 	}
 
-	public string Caption
+	public string Caption()
 	{
-		get
-		{
-			return caption;
-		}
-		set
-		{
-			caption = value;
-		}
+		return caption;
 	}
 
-	public bool IsActive
+	public void Caption(string value)
 	{
-		get
-		{
-			return isActive;
-		}
-		set
-		{
-			isActive = value;
-		}
+		caption = value;
 	}
 
-	public bool IsHighlighted
+	public bool IsActive()
 	{
-		get
-		{
-			return isHighlighted;
-		}
-		set
-		{
-			isHighlighted = value;
-			Invalidate();
-		}
+		return isActive;
 	}
 
-	public Color HighlightColor
+	public void IsActive(bool value)
 	{
-		get
-		{
-			return highlightColor;
-		}
-		set
-		{
-			highlightColor = value;
-		}
+		isActive = value;
+	}
+
+	public bool IsHighlighted()
+	{
+		return isHighlighted;
+	}
+
+	public void IsHighlighted(bool value)
+	{
+		isHighlighted = value;
+		Invalidate();
+	}
+
+	public Color HighlightColor()
+	{
+		return highlightColor;
+	}
+
+	public void HighlightColor(Color value)
+	{
+		highlightColor = value;
 	}
 
 	internal bool IsPopupDisplayed
@@ -241,7 +233,7 @@ public class PopupListControl : Control
 	internal void LoadLayer(TGIS_LayerVector layer)
 	{
 		// The count is read before adding so it serves as the index of the new item.
-		int num = items.get_Count();
+		int num = items.Count;
 		LayerItem layerItem = new LayerItem(layer);
 		items.AddItem(layerItem);
 		items[num].Value = layerItem;
@@ -322,16 +314,16 @@ public class PopupListControl : Control
 		base.OnMouseWheel(e);
 		// Wheel up selects the previous item and wheel down the next, clamped to the list. With
 		// nothing selected, wheel up gives index 0.
-		if (items.get_Count() == 0)
+		if (items.Count == 0)
 		{
 			return;
 		}
 		int num = selectedIndex;
 		num = ((e.Delta >= 0) ? (num - 1) : (num + 1));
-		num = Math.Min(Math.Max(0, num), items.get_Count() - 1);
+		num = Math.Min(Math.Max(0, num), items.Count - 1);
 		if (num != selectedIndex)
 		{
-			SelectedIndex = num;
+			SelectedIndex(num);
 		}
 	}
 
@@ -364,39 +356,39 @@ public class PopupListControl : Control
 		// Marking the key as an input key keeps navigation keys from moving focus to another
 		// control.
 		e.IsInputKey = true;
-		if (items.get_Count() > 0)
+		if (items.Count > 0)
 		{
-			SelectedIndex = 0;
+			SelectedIndex(0);
 		}
 	}
 
 	internal virtual void OnEnd(PreviewKeyDownEventArgs e)
 	{
 		e.IsInputKey = true;
-		int num = items.get_Count() - 1;
+		int num = items.Count - 1;
 		if (num >= 0)
 		{
-			SelectedIndex = num;
+			SelectedIndex(num);
 		}
 	}
 
 	internal virtual void OnUp(PreviewKeyDownEventArgs e)
 	{
 		e.IsInputKey = true;
-		int num = SelectedIndex - 1;
-		if (num >= 0 && num < items.get_Count())
+		int num = SelectedIndex() - 1;
+		if (num >= 0 && num < items.Count)
 		{
-			SelectedIndex = num;
+			SelectedIndex(num);
 		}
 	}
 
 	internal virtual void OnDown(PreviewKeyDownEventArgs e)
 	{
 		e.IsInputKey = true;
-		int num = SelectedIndex + 1;
-		if (num >= 0 && num < items.get_Count())
+		int num = SelectedIndex() + 1;
+		if (num >= 0 && num < items.Count)
 		{
-			SelectedIndex = num;
+			SelectedIndex(num);
 		}
 	}
 
@@ -466,7 +458,7 @@ public class PopupListControl : Control
 		}
 		bool flag = true;
 		// An item grid with no items counts as no content, and the click cycle is reset.
-		if (hostedControl is ItemGrid itemGrid && (itemGrid.Items == null || itemGrid.Items.get_Count() == 0))
+		if (hostedControl is ItemGrid itemGrid && (itemGrid.Items == null || itemGrid.Items.Count == 0))
 		{
 			flag = false;
 		}
@@ -598,6 +590,6 @@ public class PopupListControl : Control
 
 	internal virtual void ApplyText(string text)
 	{
-		SelectedIndex = ItemGridControl.FindItemIndex(items, text);
+		SelectedIndex(ItemGridControl.FindItemIndex(items, text));
 	}
 }

@@ -502,7 +502,7 @@ public class ProfileTracer
 			}
 			// A null link-ID array or an empty one both fall through to the profile-line branch.
 			tBaseProject.Profiles.TryGetValue(profileName, out var value);
-			string[] array = value.GetLinkIds();
+			string[] array = value.GetLinks();
 			if (array != null && array.Length >= 1)
 			{
 				bool num = LoadLinkIds(array, isBatch, profileObjects, value.Properties);

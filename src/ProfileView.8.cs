@@ -670,7 +670,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// </summary>
     private double ConvertDiameterUnits(double double_0)
     {
-        if (AppContext.MainForm.GetEpanetProject().method_80())
+        if (AppContext.MainForm.GetEpanetProject().HasTimeBasedUnits())
         {
             double_0 /= 12.0;
         }

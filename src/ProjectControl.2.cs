@@ -301,9 +301,9 @@ public partial class ProjectControl : UserControl, ITabHost
 						{
 							// Calibration uses a project-level total instead of a single list
 							// count, to match the compact filter in BuildGalleryEntries.
-							before = this.mainForm.GetProject().method_143();
+							before = this.mainForm.GetProject().CountCurveEntries();
 							this.mainForm.gclass27_0.method_29();
-							after = this.mainForm.GetProject().method_143();
+							after = this.mainForm.GetProject().CountCurveEntries();
 						}
 						else if (key == ProjectControl.KeyRainGages)
 						{
@@ -349,7 +349,7 @@ public partial class ProjectControl : UserControl, ITabHost
 		}
 		if (key == ProjectControl.KeySimpleControls)
 		{
-			this.mainForm.GetEpanetProject().method_87(onCompleted);
+			this.mainForm.GetEpanetProject().ShowSimpleControlsDialog(onCompleted);
 			return;
 		}
 		if (key == ProjectControl.DataFolderPath)
@@ -618,7 +618,7 @@ public partial class ProjectControl : UserControl, ITabHost
 					}
 					else if (entries[i].ListKind == 14)
 					{
-						if (this.mainForm.GetProject().method_143() > 0)
+						if (this.mainForm.GetProject().CountCurveEntries() > 0)
 						{
 							list.Add(entries[i]);
 						}

@@ -61,7 +61,7 @@ public partial class ProjectControl : UserControl, ITabHost
 			case 29:
 				return formMain.GetProject().ControlRules.Count;
 			case 14:
-				return formMain.GetProject().method_143();
+				return formMain.GetProject().CountCurveEntries();
 			default:
 				return formMain.GetProject().Lists[ListKind].Count;
 			}

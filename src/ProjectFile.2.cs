@@ -160,7 +160,7 @@ public partial class ProjectFile
 		{
 			foreach (TProfileFavorite profile in profiles)
 			{
-				string text = profile.method_0();
+				string text = profile.ToRecord();
 				if (text != null)
 				{
 					builder.AppendLine("Location" + index.ToString() + "=" + profile.Name + "=" + text);

@@ -1010,7 +1010,7 @@ public partial class ProjectFile
 				}
 			}
 			RegisterMissingLayers(viewer, formMain);
-			if (formMain.IsSwmmEngine() && formMain.GetProject() != null && formMain.GetProject().HasEmptySubcatchments())
+			if (formMain.IsSwmmEngine() && formMain.GetProject() != null && formMain.GetProject().HasSubcatchWithoutVertices())
 			{
 				var subcatchLayer = VectorLayerExtensions.FindLayerByName(viewer, AppConstants.ObjectTypeNames[0]) as SubcatchLayer;
 				if (subcatchLayer != null)

@@ -561,7 +561,7 @@ public partial class ProjectFile
 		{
 			foreach (PCSWMM.User_Controls.TProfileFavorite value in tbaseProject.Profiles.Values)
 			{
-				value.method_5(SelectedNames);
+				value.CollectGroups(SelectedNames);
 			}
 		}
 		else

@@ -1353,8 +1353,8 @@ public class ProjectInfo : UserControl
 
 
             // The flag passed is whether the project is a TProject.
-            DateTime startDate = gdProject.Options.GetStartDate(gdProject is PCSWMM.TProject);
-            DateTime endDate = gdProject.Options.GetEndDate(gdProject is PCSWMM.TProject);
+            DateTime startDate = gdProject.Options.GetStartDateTime(gdProject is PCSWMM.TProject);
+            DateTime endDate = gdProject.Options.GetTimeStamp(gdProject is PCSWMM.TProject);
             TimeSpan temp = endDate - startDate;
 
             gdFileHelper.Summary.StartDate = startDate.ToString(Localizer2.GetDateFormat());

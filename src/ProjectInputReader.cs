@@ -46,6 +46,47 @@ public class ProjectInputReader : InpReaderBase
         }
     }
 
+    /// <summary>
+    /// Reads one section of an input file (sectionIndex in AppConstants.SectionHeaders, e.g. 1
+    /// for the options, 44 for the profiles) into the project, through LoadSnippet. A missing
+    /// file is reported in a message only when showErrors is set.
+    /// </summary>
+    internal bool ReadFile(string fileName, int sectionIndex, bool showErrors)
+    {
+        if (!File.Exists(fileName))
+        {
+            if (showErrors)
+            {
+                FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2771") + "\r\n" + fileName, MessageBoxIcon.Hand);
+            }
+            return false;
+        }
+        string header = AppConstants.SectionHeaders[sectionIndex];
+        StringBuilder text = new StringBuilder();
+        bool inSection = false;
+        foreach (string line in File.ReadLines(fileName, AppHelpers.DefaultEncoding()))
+        {
+            string trimmed = line.Trim();
+            if (trimmed.StartsWith("["))
+            {
+                inSection = trimmed.ToUpperInvariant().StartsWith(header);
+            }
+            if (inSection)
+            {
+                text.Append(trimmed).Append("\r\n");
+            }
+        }
+        this.Project().FilePath = fileName;
+        this.method_1(Path.GetDirectoryName(fileName));
+        return this.LoadSnippet(text.ToString(), header);
+    }
+
+    /// <summary>Reads one section of an input file, see ReadFile.</summary>
+    internal bool method_11(string fileName, int sectionIndex, bool bool_4)
+    {
+        return this.ReadFile(fileName, sectionIndex, bool_4);
+    }
+
     public static string ReadTitleLines(string fileName, int maxLines)
     {
         FileStream fileStream = null;

@@ -286,7 +286,7 @@ class ProjectMerger
 		switch (num)
 		{
 		case 0:
-			mainForm.GetProject().NotesObj.method_2(sourceProject.NotesObj.Lines);
+			mainForm.GetProject().NotesObj.ParseLines(sourceProject.NotesObj.Lines);
 			hasChanges = true;
 			break;
 		case 1:
@@ -484,7 +484,7 @@ class ProjectMerger
 			}
 			break;
 		case 12:
-			targetProject.NotesObj.method_2(sourceProject.NotesObj.Lines);
+			targetProject.NotesObj.ParseLines(sourceProject.NotesObj.Lines);
 			hasChanges = true;
 			break;
 		case 13:

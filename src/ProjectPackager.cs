@@ -1904,7 +1904,7 @@ internal class ProjectPackager
       if (changed)
       {
         project.TryReadSwmmVersion();
-        model.CreateWriter(project.swmmVersion).vmethod_1(inputPath);
+        model.CreateWriter(project.swmmVersion).ShouldSkipLine(inputPath);
       }
       model = (TBaseProject) null;
     }

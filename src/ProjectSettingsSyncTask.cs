@@ -19,7 +19,7 @@ internal class ProjectSettingsSyncTask : ProjectSyncTask
 		{
 			// Options are copied for any project kind; the list-based settings below only apply
 			// between two drainage projects.
-			targetProject.Options.method_18(this.GetMainProject()?.Options);
+			targetProject.Options.CopyFrom(this.GetMainProject()?.Options);
 		}
 		TProject tproject = targetProject as TProject;
 		if (tproject != null)

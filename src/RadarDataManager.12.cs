@@ -523,7 +523,7 @@ public partial class RadarDataManager
 		{
 			for (int i = 0; i < fileTypes.Count; i++)
 			{
-				if (fileTypes[i].Format == FileFormat.Raster && fileTypes[i].TSL != null && fileTypes[i].FilePath == link.FilePath)
+				if (fileTypes[i].Format == FileFormat.FileTSL && fileTypes[i].TSL != null && fileTypes[i].FilePath == link.FilePath)
 				{
 					return true;
 				}

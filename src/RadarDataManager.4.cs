@@ -859,7 +859,7 @@ public partial class RadarDataManager
 					// one buffer.
 					Array.Copy(array, num, array2, 0, 30);
 				}
-				byte[] array3 = BinaryDataReader.smethod_0(binaryReader);
+				byte[] array3 = BinaryDataReader.ReadPayload(binaryReader);
 				byte[] array4 = new byte[array2.Length + array3.Length];
 				Array.Copy(array2, 0, array4, 0, array2.Length);
 				Array.Copy(array3, 0, array4, array2.Length, array3.Length);

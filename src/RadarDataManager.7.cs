@@ -417,7 +417,7 @@ public partial class RadarDataManager
                 }
                 values.Add((float)num);
             }
-            functionType.Locations[i].method_14(list, values, false);
+            functionType.Locations[i].SetData(list, values, false);
         }
     }
 

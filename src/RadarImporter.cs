@@ -708,7 +708,7 @@ internal class RadarImporter : INameProvider
 			}
 			AppContext.MainForm?.SetRange(2, 1);
 			@class.SetVariable(radialVariable);
-			@class.Write(onFinished, this);
+			@class.ProcessSweeps(onFinished, this);
 			radialDatasetSweep.close();
 			radialDatasetSweep = null;
 		}

@@ -309,7 +309,7 @@ internal class RainGridBuilder
             context.unitMode = 1;
             context.unitFactor = 25.4f;
         }
-        context.sourceSeries = formMain.GetProject().method_110(RainTimeseriesId);
+        context.sourceSeries = formMain.GetProject().FindTimeseries(RainTimeseriesId);
         AppHelpers.TryParseUsDateOut(formMain.GetProject().Options.Data[3], out DateTime startDate);
         context.seriesType = context.sourceSeries.BuildSeries(startDate);
         if (ConversionMode == 0)

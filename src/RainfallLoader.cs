@@ -57,7 +57,7 @@ internal class RainfallLoader
 		// otherwise from today's midnight.
 		if (formMain != null && formMain.IsSwmmEngine() && formMain.GetProject() != null)
 		{
-			baseDate = formMain.GetProject().Options.GetStartDate(true);
+			baseDate = formMain.GetProject().Options.GetStartDateTime(true);
 		}
 		else
 		{
@@ -153,7 +153,7 @@ internal class RainfallLoader
 
 	private void LoadEmbeddedCurves(int timeStep)
 	{
-		FileType file = FileType.CreateNew(null);
+		FileType file = FileType.Create(null);
 		using (MemoryStream stream = new MemoryStream(PCSWMM.Properties.Resources.VCRAIN_264))
 		{
 			using (StreamReader reader = new StreamReader(stream))

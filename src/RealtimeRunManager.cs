@@ -853,7 +853,7 @@ public class RealtimeRunManager
 				dateTime_0 = startTime,
 				dateTime_1 = endTime
 			};
-			mainForm.GetProject().method_158(stormEvent, 0.0);
+			mainForm.GetProject().ApplyDateRange(stormEvent, 0.0);
 			RemoveHotstartLines();
 			if (!isInitial)
 			{
@@ -1040,7 +1040,7 @@ public class RealtimeRunManager
 				dateTime_0 = startTime,
 				dateTime_1 = dateTime
 			};
-			mainForm.GetProject().method_158(stormEvent, 0.0);
+			mainForm.GetProject().ApplyDateRange(stormEvent, 0.0);
 			mainForm.RunSimulation(true, false, true, null);
 		}
 		else
@@ -1223,7 +1223,7 @@ public class RealtimeRunManager
 			{
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6071"), name));
 			}
-			else if (form.GetProject().method_110(name) == null)
+			else if (form.GetProject().FindTimeseries(name) == null)
 			{
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6072"), name));
 			}

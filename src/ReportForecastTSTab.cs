@@ -346,7 +346,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			FileType fileType = (FileType)obj.Tag;
 			for (int i = 0; i < fileType.Fns.Count; i++)
 			{
-				if (fileType.Fns[i].method_14(obj.Text))
+				if (fileType.Fns[i].CategoryIs(obj.Text))
 				{
 					variableCombo.items.method_5(fileType.Fns[i].Type);
 				}

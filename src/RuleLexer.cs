@@ -505,7 +505,7 @@ internal class RuleLexer : ScriptEditor2
 			}
 			break;
 		case ClauseRole.Then:
-			if (AppContext.MainForm.GetProject().FindTimeSeries(valueToken.Text()) != null)
+			if (AppContext.MainForm.GetProject().FindTimeseries(valueToken.Text()) != null)
 			{
 				StyleIdentifier(line, valueToken);
 			}
@@ -1234,7 +1234,7 @@ internal class RuleLexer : ScriptEditor2
 	{
 		bool includeAll = AppContext.MainForm.GetSettings().ShowAll;
 		Dictionary<string, int> names = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		AppContext.MainForm.GetProject().CollectObjectNames(8, names, includeAll);
+		AppContext.MainForm.GetProject().AddIndexEntries(8, names, !includeAll);
 		return names.Keys;
 	}
 

@@ -43,7 +43,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
 
   internal override void AddProperties(CustomProperty customProperty)
   {
-    MainForm.gclass27_0.string_19 = MainForm.imethod_0().method_130(false);
+    MainForm.gclass27_0.string_19 = MainForm.imethod_0().GetNodeIds(false);
     // Cleared so a list from a previous shape is not reused. Only the IDF, method 7 and method 8
     // paths set it again.
     MainForm.gclass27_0.string_20 = null;

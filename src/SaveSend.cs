@@ -109,41 +109,41 @@ public class SaveSend : UserControl, IFlushable
 	/// </summary>
 	internal void RefreshItems()
 	{
-		this.headerArchive.Text = Localizer2.LookupText("2529");
-		this.headerExport.Text = Localizer2.LookupText("2533");
-		this.headerImage.Text = Localizer2.LookupText("2541");
-		this.headerScript.Text = Localizer2.LookupText("10235");
+		this.headerArchive.Text = Localizer2.GetLocalizedString("2529");
+		this.headerExport.Text = Localizer2.GetLocalizedString("2533");
+		this.headerImage.Text = Localizer2.GetLocalizedString("2541");
+		this.headerScript.Text = Localizer2.GetLocalizedString("10235");
 		this.archiveGallery.Items.Clear();
-		string text = Localizer2.LookupText("980");
+		string text = Localizer2.GetLocalizedString("980");
 		// Title casing is applied only for English.
 		if (Localizer2.GetLanguage() == Language.English)
 		{
 			text = AppHelpers.TitleCaseWords(text);
 		}
-		text = TaskDialog.BuildHeadedText(text, Localizer2.LookupText("2530"));
+		text = TaskDialog.BuildHeadedText(text, Localizer2.GetLocalizedString("2530"));
 		Backstage.AddGalleryItem(this.archiveGallery, Resources.package48, text, SwitchKind.Option0);
-		text = TaskDialog.BuildHeadedText(Localizer2.LookupText("2531"), Localizer2.LookupText("2532"));
+		text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2531"), Localizer2.GetLocalizedString("2532"));
 		Backstage.AddGalleryItem(this.archiveGallery, Resources.packageBox48, text, SwitchKind.Option1);
 		this.exportGallery.Items.Clear();
-		text = Localizer2.LookupText("2084");
+		text = Localizer2.GetLocalizedString("2084");
 		if (Localizer2.GetLanguage() == Language.English)
 		{
 			text = AppHelpers.TitleCaseWords(text);
 		}
-		text = TaskDialog.BuildHeadedText(text, Localizer2.LookupText("2534"));
+		text = TaskDialog.BuildHeadedText(text, Localizer2.GetLocalizedString("2534"));
 		Backstage.AddGalleryItem(this.exportGallery, null, text, PriorityKind.Option0);
-		text = TaskDialog.BuildHeadedText(Localizer2.LookupText("2535"), Localizer2.LookupText("2536"));
+		text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2535"), Localizer2.GetLocalizedString("2536"));
 		Backstage.AddGalleryItem(this.exportGallery, null, text, PriorityKind.Option1);
-		text = TaskDialog.BuildHeadedText(Localizer2.LookupText("2537"), Localizer2.LookupText("2538"));
+		text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2537"), Localizer2.GetLocalizedString("2538"));
 		Backstage.AddGalleryItem(this.exportGallery, null, text, PriorityKind.Option2);
-		text = TaskDialog.BuildHeadedText(Localizer2.LookupText("2539"), Localizer2.LookupText("2540"));
+		text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2539"), Localizer2.GetLocalizedString("2540"));
 		Backstage.AddGalleryItem(this.exportGallery, null, text, PriorityKind.Option3);
-		text = TaskDialog.BuildHeadedText(Localizer2.LookupText("9626"), Localizer2.LookupText("9627"));
+		text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("9626"), Localizer2.GetLocalizedString("9627"));
 		Backstage.AddGalleryItem(this.exportGallery, null, text, PriorityKind.Option4);
 		this.imageGallery.Items.Clear();
-		text = TaskDialog.BuildHeadedText(Localizer2.LookupText("2542"), Localizer2.LookupText("2543"));
+		text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2542"), Localizer2.GetLocalizedString("2543"));
 		Backstage.AddGalleryItem(this.imageGallery, Resources.map48, text, PolarityKind.Option0);
-		text = TaskDialog.BuildHeadedText(Localizer2.LookupText("2544"), Localizer2.LookupText("2545"));
+		text = TaskDialog.BuildHeadedText(Localizer2.GetLocalizedString("2544"), Localizer2.GetLocalizedString("2545"));
 		Backstage.AddGalleryItem(this.imageGallery, Resources.graph48, text, PolarityKind.Option1);
 	}
 
@@ -343,7 +343,7 @@ public class SaveSend : UserControl, IFlushable
 		try
 		{
 			saveFileDialog.Filter = FormImport.LandXmlFilter();
-			saveFileDialog.Title = Localizer2.LookupText("9628");
+			saveFileDialog.Title = Localizer2.GetLocalizedString("9628");
 			saveFileDialog.OverwritePrompt = false;
 			if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
 			{

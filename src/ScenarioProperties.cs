@@ -31,7 +31,7 @@ public class ScenarioProperties : MyPopup
 
     private BackgroundWorker fileCheckWorker;
 
-    private FillStyle fillStyle;
+    private ScenarioFillStyle fillStyle;
 
     private FormSummary formSummary;
 
@@ -74,7 +74,7 @@ public class ScenarioProperties : MyPopup
     /// popupHost may be null. Column creation order here fixes the indexes that RefreshGrid, the
     /// click handlers and the point picker rely on.
     /// </summary>
-    public ScenarioProperties(NPopup popupHost, FillStyle style, FormSummary summary)
+    public ScenarioProperties(NPopup popupHost, ScenarioFillStyle style, FormSummary summary)
     {
         base.HelpIndex = 195;
         this.popup = popupHost;
@@ -107,12 +107,12 @@ public class ScenarioProperties : MyPopup
         this.btnScenario.Click += this.btnScenario_Click;
         this.CreateGrid();
         // Every style except Value3 has the colour column at index 0.
-        if (this.fillStyle != FillStyle.Value3)
+        if (this.fillStyle != ScenarioFillStyle.Value3)
         {
             ScenarioProperties.AddButtonColumn(this.grid);
         }
         // Only Value2 gets the marker column. It lands at index 1, right after the colour column.
-        if (this.fillStyle == FillStyle.Value2)
+        if (this.fillStyle == ScenarioFillStyle.Value2)
         {
             DataGridViewButtonColumn dataGridViewButtonColumn = new DataGridViewButtonColumn();
             dataGridViewButtonColumn.HeaderText = Localizer2.GetLocalizedString("869");
@@ -178,7 +178,7 @@ public class ScenarioProperties : MyPopup
             ProjectScenario scenario = (ProjectScenario)this.grid.Rows[num].Tag;
             // When unchecking in styles other than default and Value3, the scenario whose input
             // path matches string_108 stays checked and its flag is left untouched.
-            if (!isChecked && this.fillStyle != default(FillStyle) && this.fillStyle != FillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath()))
+            if (!isChecked && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath()))
             {
                 this.grid.Rows[num].Cells[this.checkColumnIndex].Value = true;
             }
@@ -186,15 +186,15 @@ public class ScenarioProperties : MyPopup
             {
                 // Default and Value2 store the choice in ShowFooter, Value1 in ShowHeader, and
                 // Value3 in IsDirty.
-                if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+                if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                 {
                     scenario.ShowFooter = isChecked;
                 }
-                else if (this.fillStyle == FillStyle.Value1)
+                else if (this.fillStyle == ScenarioFillStyle.Value1)
                 {
                     scenario.ShowHeader = isChecked;
                 }
-                else if (this.fillStyle == FillStyle.Value3)
+                else if (this.fillStyle == ScenarioFillStyle.Value3)
                 {
                     scenario.IsDirty = isChecked;
                 }
@@ -282,7 +282,7 @@ public class ScenarioProperties : MyPopup
                 // never shows a name the scenario does not have.
                 if (scenario.TryRenameScenario(text))
                 {
-                    if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+                    if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                     {
                         // In graph styles, a successful rename adds one subset when method_270
                         // reports true and subsets already exist, then redraws the graph.
@@ -340,9 +340,9 @@ public class ScenarioProperties : MyPopup
                             {
                                 scenario.ChangeTabColor(color);
                                 this.formMain.BackstageView.method_0(scenario);
-                                if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+                                if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                                 {
-                                    if (this.fillStyle == FillStyle.Value2)
+                                    if (this.fillStyle == ScenarioFillStyle.Value2)
                                     {
                                         // Clearing the marker cell's Tag and invalidating it,
                                         // presumably so the cached icon is redrawn in the new
@@ -352,7 +352,7 @@ public class ScenarioProperties : MyPopup
                                     }
                                     this.formMain.Graph.method_102(true);
                                 }
-                                else if (this.fillStyle == FillStyle.Value1)
+                                else if (this.fillStyle == ScenarioFillStyle.Value1)
                                 {
                                     this.formMain.HydraulicPanel.method_68();
                                     this.formMain.HydraulicPanel.method_55();
@@ -417,26 +417,26 @@ public class ScenarioProperties : MyPopup
                         int num2 = this.grid.Rows.Count;
                         this.grid.Rows.Add();
                         this.grid.Rows[num2].Tag = scenario;
-                        if (this.fillStyle != FillStyle.Value3)
+                        if (this.fillStyle != ScenarioFillStyle.Value3)
                         {
                             this.grid.Rows[num2].Cells[0].Value = this.formMain.gclass1_0.list_0[i].TabColor();
                         }
-                        if (this.fillStyle == FillStyle.Value2)
+                        if (this.fillStyle == ScenarioFillStyle.Value2)
                         {
                             this.grid.Rows[num2].Cells[1].Value = scenario.GraphPointType;
                         }
                         bool flag;
                         // In default, Value2 and Value1, a row is only checked when the scenario
                         // also has a model file.
-                        if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+                        if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                         {
                             flag = (scenario.HasModelFile() && scenario.ShowFooter);
                         }
-                        else if (this.fillStyle == FillStyle.Value1)
+                        else if (this.fillStyle == ScenarioFillStyle.Value1)
                         {
                             flag = (scenario.HasModelFile() && scenario.ShowHeader);
                         }
-                        else if (this.fillStyle == FillStyle.Value3)
+                        else if (this.fillStyle == ScenarioFillStyle.Value3)
                         {
                             flag = scenario.IsDirty;
                         }
@@ -473,12 +473,12 @@ public class ScenarioProperties : MyPopup
                 // The first column is sized to its header text plus 6 px, as is column 1 when
                 // there is a colour column.
                 this.grid.Columns[0].Width = AppHelpers.MeasureTextWidth(this.grid.Columns[0].HeaderText, this.grid.Font) + 6;
-                if (this.fillStyle != FillStyle.Value3)
+                if (this.fillStyle != ScenarioFillStyle.Value3)
                 {
                     this.grid.Columns[1].Width = AppHelpers.MeasureTextWidth(this.grid.Columns[1].HeaderText, this.grid.Font) + 6;
                 }
                 this.grid.ScrollBars = ScrollBars.Both;
-                if (this.fillStyle == FillStyle.Value1 && this.formMain.HydraulicPanel != null)
+                if (this.fillStyle == ScenarioFillStyle.Value1 && this.formMain.HydraulicPanel != null)
                 {
                     // A new check box is created on each Value1 refresh.
                     this.optionCheckBox = new NCheckBox();
@@ -694,7 +694,7 @@ public class ScenarioProperties : MyPopup
                 ((ProjectScenario)this.grid.Rows[index].Tag).SetGraphPointType(pointType);
                 this.grid.Rows[index].Cells[1].Tag = null;
                 this.grid.Rows[index].Cells[1].Value = pointType;
-                if (this.fillStyle == FillStyle.Value2)
+                if (this.fillStyle == ScenarioFillStyle.Value2)
                 {
                     this.formMain.Graph.method_102(true);
                 }
@@ -937,22 +937,22 @@ public class ScenarioProperties : MyPopup
         {
             bool flag = (bool)this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value;
             ProjectScenario scenario = (ProjectScenario)this.grid.Rows[rowIndex].Tag;
-            if (!flag && this.fillStyle != default(FillStyle) && this.fillStyle != FillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath()))
+            if (!flag && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath()))
             {
                 this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value = true;
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8155"), MessageBoxIcon.Hand);
             }
             else
             {
-                if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+                if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                 {
                     scenario.ShowFooter = flag;
                 }
-                else if (this.fillStyle == FillStyle.Value1)
+                else if (this.fillStyle == ScenarioFillStyle.Value1)
                 {
                     scenario.ShowHeader = flag;
                 }
-                else if (this.fillStyle == FillStyle.Value3)
+                else if (this.fillStyle == ScenarioFillStyle.Value3)
                 {
                     scenario.IsDirty = flag;
                 }
@@ -973,28 +973,28 @@ public class ScenarioProperties : MyPopup
     private void UpdateViews()
     {
         int num = 0;
-        if (this.fillStyle != FillStyle.Value3)
+        if (this.fillStyle != ScenarioFillStyle.Value3)
         {
             this.formMain.gclass1_0.method_115();
             for (int i = 0; i < this.formMain.gclass1_0.list_0.Count; i++)
             {
                 if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.formMain.gclass1_0.list_0[i].InputPath()))
                 {
-                    if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+                    if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                     {
                         if (this.formMain.gclass1_0.list_0[i].ShowFooter)
                         {
                             num++;
                         }
                     }
-                    else if (this.fillStyle == FillStyle.Value1 && this.formMain.gclass1_0.list_0[i].ShowHeader)
+                    else if (this.fillStyle == ScenarioFillStyle.Value1 && this.formMain.gclass1_0.list_0[i].ShowHeader)
                     {
                         num++;
                     }
                 }
             }
         }
-        if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+        if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
         {
             if (num > 0)
             {
@@ -1006,7 +1006,7 @@ public class ScenarioProperties : MyPopup
             }
             this.formMain.Graph.method_102(true);
         }
-        else if (this.fillStyle == FillStyle.Value1)
+        else if (this.fillStyle == ScenarioFillStyle.Value1)
         {
             this.formMain.HydraulicPanel.method_172();
             this.formMain.HydraulicPanel.method_68();
@@ -1078,7 +1078,7 @@ public class ScenarioProperties : MyPopup
     /// </summary>
     internal void UpdateScenarioButton(bool isActive)
     {
-        if (this.fillStyle == FillStyle.Value3)
+        if (this.fillStyle == ScenarioFillStyle.Value3)
         {
             this.btnScenario.Width = this.btnClose.Width;
             this.btnScenario.Location = new Point(this.btnClose.Location.X - 6 - this.btnScenario.Width, this.btnScenario.Location.Y);
@@ -1117,17 +1117,17 @@ public class ScenarioProperties : MyPopup
         }
         // The pop-up closes before the chosen action runs.
         this.ClosePopup();
-        if (this.fillStyle == default(FillStyle) || this.fillStyle == FillStyle.Value2)
+        if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
         {
             this.formMain.Graph.method_128();
             return;
         }
-        if (this.fillStyle == FillStyle.Value1)
+        if (this.fillStyle == ScenarioFillStyle.Value1)
         {
             this.formMain.HydraulicPanel.method_12();
             return;
         }
-        if (this.fillStyle == FillStyle.Value3)
+        if (this.fillStyle == ScenarioFillStyle.Value3)
         {
             this.formSummary.method_9();
         }

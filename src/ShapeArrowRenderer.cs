@@ -614,7 +614,7 @@ public class ShapeArrowRenderer
 		try
 		{
 			TInletUsage inletUsage = GetInletUsage(linkShape);
-			if (canvas == null || inletUsage == null || !inletUsage.method_29())
+			if (canvas == null || inletUsage == null || !inletUsage.IsValid())
 			{
 				return;
 			}
@@ -738,7 +738,7 @@ public class ShapeArrowRenderer
 		{
 			TatukGIS.NDK.TGIS_Shape linkShape = layer.GetShape(ids[i]);
 			TInletUsage inletUsage = GetInletUsage(linkShape);
-			if (inletUsage == null || !inletUsage.method_29() || !TryGetNodeCentroid(inletUsage.Data[1], out var nodePoint))
+			if (inletUsage == null || !inletUsage.IsValid() || !TryGetNodeCentroid(inletUsage.Data[1], out var nodePoint))
 			{
 				continue;
 			}

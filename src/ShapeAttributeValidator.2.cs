@@ -732,7 +732,7 @@ public partial class ShapeAttributeValidator
 		{
 			if (!project.GetInletIds(TLink.ParseShapeCode(key)).Contains(inletId))
 			{
-				string value = string.Format("Inlet '{0}' ({1}) cannot apply to {2} conduit.", inletId, tInlet.method_29(), key);
+				string value = string.Format("Inlet '{0}' ({1}) cannot apply to {2} conduit.", inletId, tInlet.GetTypeName(), key);
 				stringBuilder.AppendLine(value);
 			}
 		}

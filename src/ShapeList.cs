@@ -6,7 +6,7 @@ using System.Windows.Forms;
 /// Holds list items and mirrors them into column 0 of a grid when the owner is an ItemGrid; when
 /// only a popup owns it, no grid rows are kept.
 /// </summary>
-internal class ShapeList
+internal partial class ShapeList
 {
     internal ShapeList(object owner)
     {
@@ -22,19 +22,24 @@ internal class ShapeList
         this.sorted = false;
     }
 
-    internal PopupListControl get_Control()
+    internal PopupListControl Control
     {
-        return this.popup;
+        get
+        {
+            return this.popup;
+        }
+        set
+        {
+            this.popup = value;
+        }
     }
 
-    internal void set_Control(PopupListControl control)
+    internal int Count
     {
-        this.popup = control;
-    }
-
-    internal int get_Count()
-    {
-        return this.items.Count;
+        get
+        {
+            return this.items.Count;
+        }
     }
 
     internal void InsertTextAt(int index, string text)

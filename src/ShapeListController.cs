@@ -286,11 +286,11 @@ internal class ShapeListController
 			// use IntegerValue sorting.
 			if (i == 0 && !showNames)
 			{
-				listView.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(listView.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.ImageBeforeText, null, new NPadding(4, 2, 2, 4), cloneImage: true, SortMode.Both, wordWrap: true));
+				listView.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(listView.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.ImageBeforeText, null, new NPadding(4, 2, 2, 4), true, SortMode.Both, true));
 			}
 			else
 			{
-				listView.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(listView.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.ImageBeforeText, null, new NPadding(4, 2, 2, 4), cloneImage: true, SortMode.IntegerValue, wordWrap: true));
+				listView.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(listView.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.ImageBeforeText, null, new NPadding(4, 2, 2, 4), true, SortMode.IntegerValue, true));
 			}
 		}
 		// Splits the width left after 22 pixels evenly between the two columns; e.g. a width of

@@ -350,7 +350,7 @@ internal class ShapePropertyBuilder
                     {
                         if (i == 4)
                         {
-                            text = MainForm.GetProject().method_6();
+                            text = MainForm.GetProject().GetUnitSystemName();
                         }
                         if (!string.IsNullOrEmpty(text))
                         {

@@ -30,7 +30,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // engine version can change between selections.
     swmmVersion = SwmmVersions.smethod_4(MainForm.gclass1_0.tswmm_0);
     // Refreshes the choice list that AddPropertyRows later assigns to rows with field index 6.
-    MainForm.gclass27_0.string_19 = MainForm.imethod_0().method_130(true);
+    MainForm.gclass27_0.string_19 = MainForm.imethod_0().GetNodeIds(true);
     // Must run before the rows are built, so the shape is registered with the project when the
     // rows read from it.
     EnsureShapeRegistered(tgis_Shape_0);
@@ -224,7 +224,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // Versions below 51015 use the project-level index set. From 51015 on, each shape's own method
     // field decides.
     if (swmmVersion < 51015d)
-      indices = MainForm.imethod_0().method_171();
+      indices = MainForm.imethod_0().GetProcessIndexes();
     else
       indices = GetInfiltrationIndices();
     AddInfiltrationHeaderRows(list, indices);
@@ -438,7 +438,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
         item.method_23(unit);
         item.method_17(description);
         if (field.int_2 == 5)
-          item.string_5 = MainForm.imethod_0()?.method_172();
+          item.string_5 = MainForm.imethod_0()?.GetRaingageIds();
         else if (field.int_2 == 6)
           item.string_5 = MainForm.gclass27_0.string_19;
         customProperty.Properties.Add(item);

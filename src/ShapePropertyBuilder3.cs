@@ -20,7 +20,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		string typeValue = "";
 		int typeIndex = -1;
 		TProject project = MainForm.GetProject();
-		string flowUnits = project.GetFlowUnitsLabel();
+		string flowUnits = project.GetUnitSystemName();
 		TGIS_LayerVector layer = Shape.Layer;
 		double version;
 		// Without engine settings the version rules below are judged as if the 5.2.4 engine were

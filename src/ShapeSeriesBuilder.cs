@@ -160,10 +160,10 @@ internal class ShapeSeriesBuilder
 						bool hasFunctions = fileType.Fns.Count > 0;
 						if (hasFunctions)
 						{
-							fileType.Format = FileFormat.Binary;
+							fileType.Format = FileFormat.FileTimeseries;
 							BinaryFileStore.SaveFile(fileType);
 							fileType.HasChanged = false;
-							fileType.SourceLayer = sourceLayer;
+							fileType.MapLayer = sourceLayer;
 							this.formMain.Graph.AddFile(this.formMain.Graph.CurrentGroup, fileType, true);
 							this.formMain.Graph.RefreshView();
 						}

@@ -32,7 +32,7 @@ internal class ShapeValueEditor : UITypeEditor
 			TatukGIS.NDK.TGIS_LayerVector layer = formMain.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector;
 			if (layer != null)
 			{
-				FormSimpleControl formSimpleControl = formMain.GetEpanetProject().method_89();
+				FormSimpleControl formSimpleControl = formMain.GetEpanetProject().CreateSimpleControlsForm();
 				// Pre-fills the dialog with the name of the single selected shape, if exactly one
 				// is selected.
 				if (AppHelpers.TryGetSingleSelectedShape(layer, out var shape))
@@ -40,7 +40,7 @@ internal class ShapeValueEditor : UITypeEditor
 					shape = shape.MakeEditable();
 					formSimpleControl.method_7(ShapeExtensions.GetName(shape));
 				}
-				formMain.GetEpanetProject().method_88(formSimpleControl, out var accepted);
+				formMain.GetEpanetProject().EditSimpleControls(formSimpleControl, out var accepted);
 				formSimpleControl = null;
 				if (accepted)
 				{

@@ -52,7 +52,7 @@ internal class SimpleRuleManager
 	internal static void ApplyRule()
 	{
 		SimpleRuleManager manager = new SimpleRuleManager();
-		Dictionary<string, int> names = manager.formMain.GetEpanetProject().method_103();
+		Dictionary<string, int> names = manager.formMain.GetEpanetProject().MapNodeIds();
 		if (names.Count == 0)
 		{
 			return;

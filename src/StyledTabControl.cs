@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 /// <summary>
 /// Tab control that never closes tabs and uses the styled renderer.
 /// </summary>
-internal class StyledTabControl : NTabControl
+internal class Control4 : NTabControl
 {
 	private NTabStrip tabStrip;
 
@@ -33,7 +33,7 @@ internal class StyledTabControl : NTabControl
 		return tabStrip.Height;
 	}
 
-	public StyledTabControl()
+	public Control4()
 	{
 		// Every close request is cancelled, so tabs can be removed only from code.
 		base.ClosingTab += CancelClosingTab;

@@ -2950,7 +2950,7 @@ internal class SummaryTableBuilder
     {
         int num1 = 0;
         double num2 = SwmmVersions.smethod_4(project.SWMM5Version);
-        int[] numArray1 = project.method_4();
+        int[] numArray1 = project.GetProcessIndexes();
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[3])
         {
             TSubcatch tsubcatch = (TSubcatch) keyValuePair.Value;

@@ -918,7 +918,7 @@ public class SwmmInputWriter : ProjectTextExporter
             // The project-wide infiltration model picks the column header. Model numbers outside 0
             // to 4 write no header row.
             int modelID = this.project.Options.method_19();
-            int[] paramIndexes = this.project.method_4();
+            int[] paramIndexes = this.project.GetProcessIndexes();
             switch (modelID)
             {
                 case 0:
@@ -3586,7 +3586,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TInlet inlet = (PCSWMM.TInlet)obj;
                 string extraArgs;
                 // An inlet may return a second parameter line, which is written under the same ID.
-                item = PadField(0x10, obj.ID, 0, 0) + inlet.method_31(this.ColumnSeparator(), out extraArgs);
+                item = PadField(0x10, obj.ID, 0, 0) + inlet.FormatLine(this.ColumnSeparator(), out extraArgs);
                 this.lines.Add(item);
                 if (extraArgs != null)
                 {
@@ -3615,9 +3615,9 @@ public class SwmmInputWriter : ProjectTextExporter
             {
                 PCSWMM.TInletUsage inlet = ((PCSWMM.TLink)obj).Inlet;
                 // Only conduits with an inlet that passes its own check are listed.
-                if ((inlet != null) && inlet.method_29())
+                if ((inlet != null) && inlet.IsValid())
                 {
-                    item = PadField(0x10, obj.ID, 0, 0) + inlet.method_30(this.ColumnSeparator());
+                    item = PadField(0x10, obj.ID, 0, 0) + inlet.FormatRecord(this.ColumnSeparator());
                     this.lines.Add(item);
                 }
             }

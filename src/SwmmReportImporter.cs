@@ -953,7 +953,7 @@ public class SwmmReportImporter {
 		subcatchmentRecords.Clear();
 		outfallRecords.Clear();
 		conduitRecords.Clear();
-		startDate = formMain.GetProject().Options.method_24();
+		startDate = formMain.GetProject().Options.GetEndDateTime();
 		currentSection = 0;
 		string sectionMarker = "  **************";
 		string headerMarker = "  --------------------";

@@ -1852,6 +1852,39 @@ namespace PCSWMM
 			method_20(false);
 		}
 
+		/// <summary>
+		/// Brings the positions of the nodes of a list up to date with their map shapes, before
+		/// they are written. Used for the model shown by the main form, whose shapes carry the
+		/// positions; layerName is the map layer of the list.
+		/// </summary>
+		internal void method_16(string layerName, int listIndex)
+		{
+			if (!IsCurrentProject || !HasList(listIndex)) return;
+			foreach (TObject item in Lists[listIndex].Values)
+			{
+				if (item is TBaseNode node) node.SyncPositionFromShape(node.GetShape());
+			}
+		}
+
+		/// <summary>
+		/// Brings the vertices of the links of a list up to date with their map shapes, before
+		/// they are written. An end point of a shape is kept as a vertex only when the link's
+		/// node at that end is not in nodeIndex. Used for the model shown by the main form.
+		/// </summary>
+		internal void method_15(string layerName, int listIndex, Dictionary<string, int> nodeIndex)
+		{
+			if (!IsCurrentProject || !HasList(listIndex)) return;
+			foreach (TObject item in Lists[listIndex].Values)
+			{
+				if (!(item is TLink link)) continue;
+				TGIS_Shape shape = link.GetLinkShape();
+				if (shape == null) continue;
+				bool hasNode1 = !string.IsNullOrEmpty(link.Node1) && nodeIndex != null && nodeIndex.ContainsKey(link.Node1);
+				bool hasNode2 = !string.IsNullOrEmpty(link.Node2) && nodeIndex != null && nodeIndex.ContainsKey(link.Node2);
+				link.LoadVerticesFromShape(shape, !hasNode1, !hasNode2);
+			}
+		}
+
 		#endregion
 
 		#region Overrides under two names

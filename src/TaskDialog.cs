@@ -11,7 +11,7 @@ using Nevron.UI.WinForm.Controls;
 /// <summary>
 /// An instance of this class provides a decent and highly customizable view of a task dialog.
 /// </summary>
-public sealed class TaskDialog : IDisposable
+public sealed partial class TaskDialog : IDisposable
 {
   private Form owner;
   private GDialog0 dialog;

@@ -41,7 +41,7 @@ internal class TimeSeriesSplitter
         {
             string tsname = string.Format(nameFormat, this.nextIndex, range.StartTime.Year);
             this.nextIndex++;
-            TimeSeriesType newSeries = series.Fn.method_1(tsname);
+            TimeSeriesType newSeries = series.Fn.GetOrAddLocation(tsname);
             newSeries.IsLoaded = true;
             if (this.ClipToRange)
             {

@@ -677,7 +677,7 @@ internal class TimeseriesSqlStore
 		{
 			FileType fileType = FileType.smethod_0(null);
 			fileType.TSL = source.SrcSQL;
-			fileType.Format = FileFormat.AWKASQL;
+			fileType.Format = FileFormat.FileTSL;
 			fileType.Name = source.SrcSQL.Database + ":" + source.SrcSQL.TableName;
 			FunctionType functionType = new FunctionType();
 			series = new TimeSeriesType();

@@ -1243,7 +1243,7 @@ internal class UncertaintyTreeBuilder
 
 	private void AddLidLayerNodes(System.Windows.Forms.TreeNode parent, int lidType)
 	{
-		List<LidSection.TLID> list = formMain.GetProject().method_149(lidType);
+		List<LidSection.TLID> list = formMain.GetProject().GetLidsByProcessType(lidType);
 		if (list.Count == 0)
 		{
 			return;

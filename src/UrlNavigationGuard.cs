@@ -179,7 +179,7 @@ internal class UrlNavigationGuard
 			text += "PCSWMM Workbook.htm";
 			if (!File.Exists(text))
 			{
-				FormMessage.ShowTextWithIcon(Localizer2.LookupText("8798"), MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8798"), MessageBoxIcon.Hand);
 				return;
 			}
 			Help.NavigateControl(control, "file:///" + text);

@@ -213,7 +213,7 @@ internal class WmoHeaderReader : IBinaryRecord, IDisposable
 						// lands in the catch below.
 						Array.Copy(value, wmoStart, array, 0, 30);
 					}
-					byte[] value2 = BinaryDataReader.ReadRemainingBytes(binaryReader);
+					byte[] value2 = BinaryDataReader.ReadPayload(binaryReader);
 					byte[] array2 = new byte[array.Length + value2.Length];
 					Array.Copy(array, 0, array2, 0, array.Length);
 					Array.Copy(value2, 0, array2, array.Length, value2.Length);

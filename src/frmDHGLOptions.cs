@@ -90,7 +90,7 @@ public class frmDHGLOptions : HelpAwareForm
 		// Called directly as well, since selecting the same index as before may raise no change
 		// event.
 		UpdateTagState(null, null);
-		chkDownStreamOnly.Checked = formMain.DownstreamPathwayOnly;
+		chkDownStreamOnly.Checked = formMain.downstreamPathwayOnlyEnabled;
 		chkAvoidOutlets.Checked = formMain.AvoidOutlets;
 		btnOK.Click += btnOK_Click;
 		AppHelpers.ResizeCheckAndRadioButtons(this);
@@ -120,18 +120,18 @@ public class frmDHGLOptions : HelpAwareForm
 		AnalysisState state = formMain.ModelBridge;
 		// Any change to mode, tag (compared trimmed and case-insensitively), outlet or downstream
 		// setting drops the cached pathways; they were traced under the old options.
-		if (state.CurrentMode != cmbPriority.SelectedIndex() || !AppHelpers.EqualsIgnoreCaseTrimmed(state.ProfileName, txtTag.Text) || formMain.AvoidOutlets != chkAvoidOutlets.Checked || formMain.DownstreamPathwayOnly != chkDownStreamOnly.Checked)
+		if (state.CurrentMode != cmbPriority.SelectedIndex() || !AppHelpers.EqualsIgnoreCaseTrimmed(state.ProfileName, txtTag.Text) || formMain.AvoidOutlets != chkAvoidOutlets.Checked || formMain.downstreamPathwayOnlyEnabled != chkDownStreamOnly.Checked)
 		{
 			formMain.PathwayTracer.ClearCache();
 		}
 		state.CurrentMode = cmbPriority.SelectedIndex();
 		state.ProfileName = txtTag.Text;
 		formMain.AvoidOutlets = chkAvoidOutlets.Checked;
-		formMain.DownstreamPathwayOnly = chkDownStreamOnly.Checked;
+		formMain.downstreamPathwayOnlyEnabled = chkDownStreamOnly.Checked;
 		// Only the two checkbox options are written to the registry here; mode and tag live on the
 		// model state.
 		AppHelpers.WriteRegistryObject(null, "General", "Avoid Outlets", formMain.AvoidOutlets);
-		AppHelpers.WriteRegistryObject(null, "General", "Downstream Pathway Only", formMain.DownstreamPathwayOnly);
+		AppHelpers.WriteRegistryObject(null, "General", "Downstream Pathway Only", formMain.downstreamPathwayOnlyEnabled);
 		Close();
 	}
 

@@ -114,7 +114,7 @@ public class frmGraphSearch: MyPopup
                         fnType = this.selectedNode.Parent.Parent.Parent.Text;
                         break;
                 }
-                for (int num = 0; num < this.cmbFile.items.Count(); num++)
+                for (int num = 0; num < this.cmbFile.items.Count; num++)
                 {
                     if (this.cmbFile.items.GetItem(num).GetText() == fnType)
                     {
@@ -172,7 +172,7 @@ public class frmGraphSearch: MyPopup
                     }
                     if (text2 != "")
                     {
-                        for (int j = 0; j < this.cmbFunction.items.Count(); j++)
+                        for (int j = 0; j < this.cmbFunction.items.Count; j++)
                         {
                             // This is a prefix test in the reverse direction: the node text must
                             // start with the item text. It matches the StartsWith check used when

@@ -532,7 +532,7 @@ internal class ReadingsXmlFile : FileType
 		formMain = AppContext.MainForm;
 		readingTime = default(DateTime);
 		parseErrors = new StringBuilder();
-		base.Format = FileFormat.IbmWaterXml;
+		base.Format = FileFormat.FileXML;
 	}
 
 	public override bool LoadContents(bool reload)

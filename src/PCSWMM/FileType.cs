@@ -64,6 +64,13 @@ namespace PCSWMM
         private LocationFile auditFile;
         [NonSerialized]
         internal TGIS_LayerVector MapLayer;
+
+        /// <summary>The map layer of the file, see MapLayer.</summary>
+        internal TGIS_LayerVector tgis_LayerVector_0
+        {
+            get { return MapLayer; }
+            set { MapLayer = value; }
+        }
         #endregion
 
         //////////
@@ -323,6 +330,12 @@ namespace PCSWMM
             {
                 Name = Localizer2.GetLocalizedString("9763");
             }
+        }
+
+        /// <summary>A file of this path, see Create.</summary>
+        public static FileType smethod_0(string path)
+        {
+            return Create(path);
         }
 
         public static FileType Create(string path = null)
@@ -1592,7 +1605,7 @@ namespace PCSWMM
             CollectSeriesUnits(project, dictionary);
 
             RunFileNames names;
-            DateTime PORStart = project.Options.GetPORStart(true);
+            DateTime PORStart = project.Options.GetStartDateTime(true);
             if (project.Lists[22].Count > 0)
             {
                 FunctionType functionType;

@@ -174,9 +174,9 @@ namespace PCSWMM
                 this.formMain.Viewer.VisibleExtentChangeEvent -= new EventHandler(this.Viewer_VisibleExtentChanged);
                 // Restore the main form's own mouse handlers that the Load handler detached, so
                 // the viewer regains its normal mouse behaviour once the dialog closes.
-                this.formMain.Viewer.MouseUp += new System.Windows.Forms.MouseEventHandler(this.formMain.Viewer_MouseUp);
+                this.formMain.Viewer.MouseUp += new System.Windows.Forms.MouseEventHandler(this.formMain.tgis_ViewerWnd_0_MouseUp);
                 this.formMain.Viewer.MouseMove += new System.Windows.Forms.MouseEventHandler(this.formMain.Viewer_MouseMove);
-                this.formMain.Viewer.MouseDown += new System.Windows.Forms.MouseEventHandler(this.formMain.Viewer_MouseDown);
+                this.formMain.Viewer.MouseDown += new System.Windows.Forms.MouseEventHandler(this.formMain.tgis_ViewerWnd_0_MouseDown);
                 this.formMain.CustomMouseHandlersActive = false;
             }
             // Clears the rubber band and selection shapes left from dragging before the viewer
@@ -250,9 +250,9 @@ namespace PCSWMM
             this.BackColor = NUIManager.Palette.Control;
             // Main form handlers are swapped out while dragging defines an extent, so the two
             // handler sets do not both react to the same click.
-            this.formMain.Viewer.MouseUp -= new System.Windows.Forms.MouseEventHandler(this.formMain.Viewer_MouseUp);
+            this.formMain.Viewer.MouseUp -= new System.Windows.Forms.MouseEventHandler(this.formMain.tgis_ViewerWnd_0_MouseUp);
             this.formMain.Viewer.MouseMove -= new System.Windows.Forms.MouseEventHandler(this.formMain.Viewer_MouseMove);
-            this.formMain.Viewer.MouseDown -= new System.Windows.Forms.MouseEventHandler(this.formMain.Viewer_MouseDown);
+            this.formMain.Viewer.MouseDown -= new System.Windows.Forms.MouseEventHandler(this.formMain.tgis_ViewerWnd_0_MouseDown);
             this.formMain.CustomMouseHandlersActive = true;
             this.formMain.Viewer.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Viewer_MouseDown);
             this.formMain.Viewer.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Viewer_MouseMove);

@@ -96,7 +96,7 @@ public class FormDEM2Points : HelpAwareForm
         barPoint.Commands.Add(newLayerCommand);
         cmbDEM.SelectedIndexChanged(UpdatePointCount);
         Text = lblTitle.Text;
-        formMain = AppContext.MainForm;
+        formMain = global::AppContext.MainForm;
         base.Owner = formMain;
         LayoutHelpers.AlignRightOf(barDEM, cmbDEM);
         LayoutHelpers.AlignRightOf(barPoint, cmbPointsLyr);

@@ -81,7 +81,7 @@ using PCSWMM;
             // through to UnitSuffixes.
             if (index == 4 && fields == FormInletUsage.GetInletProperties())
             {
-                text = tProject?.GetFlowUnitText();
+                text = tProject?.GetUnitSystemName();
             }
             else
             {
@@ -99,7 +99,7 @@ using PCSWMM;
             {
                 TInletUsage tInletUsage = new TInletUsage();
                 // The defaults line is built once from a new inlet and then reused.
-                defaultsLine = new InputLine(tInletUsage.FormatLine(' '), DragState.Value0);
+                defaultsLine = new InputLine(tInletUsage.FormatRecord(' '), DragState.Value0);
             }
             return defaultsLine;
         }
@@ -169,7 +169,7 @@ using PCSWMM;
             string name = Localizer2.GetLocalizedString("477");
             this.customProperty.Properties.Clear();
             int num = (int)this.formMain.GetProject().UnitSystem;
-            string flowUnits = this.formMain.GetProject().GetFlowUnitText();
+            string flowUnits = this.formMain.GetProject().GetUnitSystemName();
             int i = 0;
             while (i < FormInletUsage.GetInletProperties().Length)
             {
@@ -199,7 +199,7 @@ using PCSWMM;
             {
                 foreach (TLink current in this.links)
                 {
-                    if (current.Inlet != null && current.Inlet.HasData())
+                    if (current.Inlet != null && current.Inlet.IsValid())
                     {
                         this.inletUsage = (TInletUsage)current.Inlet.Clone();
                         break;
@@ -283,7 +283,7 @@ using PCSWMM;
             {
                 // An inlet with no data counts as removed. Setting it to null here makes every
                 // target conduit lose its inlet and sets hasInlet to "NO".
-                if (!this.inletUsage.HasData())
+                if (!this.inletUsage.IsValid())
                 {
                     this.inletUsage = null;
                 }

@@ -983,7 +983,7 @@ namespace PCSWMM
 			{
 				foreach (string key in dictionary.Keys)
 				{
-					this.formMain.GetProject().method_77(key, string.Empty, true, false);
+					this.formMain.GetProject().RenameLanduse(key, string.Empty, true, false);
 				}
 			}
 			catch (System.Exception value)
@@ -1008,7 +1008,7 @@ namespace PCSWMM
 				{
 					if (!dictionary.ContainsKey(fieldKey))
 					{
-						this.formMain.GetProject().method_77(current.Value, current.Key, true, false);
+						this.formMain.GetProject().RenameLanduse(current.Value, current.Key, true, false);
 						dictionary.Add(fieldKey, 0);
 					}
 				}

@@ -187,13 +187,13 @@ using ScintillaNET;
                         {
                             if (this.GetContext().TryOpenFileType(text, false, false, out fileType))
                             {
-                                fileType.LinkedLayer = layerVector;
+                                fileType.MapLayer = layerVector;
                                 Graph.AddFileType(Graph.filesNode, fileType, true);
                             }
                         }
                         else
                         {
-                            fileType.LinkedLayer = layerVector;
+                            fileType.MapLayer = layerVector;
                         }
                     }
                 }
@@ -238,7 +238,7 @@ using ScintillaNET;
                 // that check, before the panels are shown.
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(text, ".tsp"))
                 {
-                    if (this.IsNetworkLoaded)
+                    if (IsNetworkLoaded)
                     {
                         this.LoadTspProject(fileName);
                     }
@@ -252,7 +252,7 @@ using ScintillaNET;
                 // Same for .rap, except the panels below are already made visible.
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(text, ".rap"))
                 {
-                    if (this.IsNetworkLoaded)
+                    if (IsNetworkLoaded)
                     {
                         this.ActivateProject(fileName);
                     }
@@ -338,7 +338,7 @@ using ScintillaNET;
                     this.InitializeProjectState();
                     // Only SWMM projects with results and 2D enabled are checked for the version
                     // update and cross-section geometry.
-                    if (this.HasResults && this.GetTwoDModule().IsEnabled && (this.IsSwmmEngine()))
+                    if (HasResults && this.GetTwoDModule().IsEnabled && (this.IsSwmmEngine()))
                     {
                         this.CheckSwmmVersionUpdate(true);
                         if (!SwmmVersionSwitcher.IsXSectionGeometryValid())
@@ -558,9 +558,9 @@ using ScintillaNET;
                 if (formMessage.CheckBox().CheckState == CheckState.Checked)
                 {
                     this.showHints = false;
-                    AppHelpers.WriteRegistryObject(null, "General", this.CheckNetwork, false);
+                    AppHelpers.WriteRegistryObject(null, "General", CheckNetwork, false);
                     DateTime now = DateTime.Now;
-                    AppHelpers.WriteRegistryDouble(null, "General", this.LastNetworkCheck, now.ToOADate());
+                    AppHelpers.WriteRegistryDouble(null, "General", LastNetworkCheck, now.ToOADate());
                 }
                 if (FormMessage.LastResult == DlgResult.Yes)
                 {

@@ -80,7 +80,7 @@ namespace PCSWMM
                 if (TSFile != null)
                 {
                     FileType tsFile = TSFile;
-                    bool isRealtimeFormat = tsFile.Format == FileFormat.Realtime;
+                    bool isRealtimeFormat = tsFile.Format == FileFormat.FileWaterdata;
                     // Realtime sources are marked as rain by sensor name, and the answer is cached
                     // in isRainfall.
                     if ((tsFile.IsRealtimeDB || isRealtimeFormat) && AppHelpers.EqualsIgnoreCaseTrimmed(SensorName, "PRECIP"))
@@ -302,7 +302,7 @@ namespace PCSWMM
                     return 1;
                 }
                 binaryReader = new BinaryReader(fileStream);
-                if (TSFile.Format == FileFormat.Binary)
+                if (TSFile.Format == FileFormat.FileEPANET)
                 {
                     return BinaryFileLoader.LoadFunctionValues(binaryReader, TSFile, functionIndex);
                 }

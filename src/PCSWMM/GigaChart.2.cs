@@ -21,7 +21,7 @@ using PCSWMM;
       this.Graph = new GraphImageCache();
       this.graphScatter = new Gigasoft.ProEssentials.Pesgo();
       this.functionsPanel = new NUIPanel();
-      this.fnTabs = new PCSWMM.Control4();
+      this.fnTabs = new Control4();
       this.ntpObjective = new NTabPage();
       this.objFn = new PCSWMM.ObjFunction();
       this.ntpError = new NTabPage();

@@ -497,8 +497,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 							continue;
 						}
 						// For the active scenario, with its footer off and a tab other than
-						// scatter showing, files that method_69 matches are skipped.
-						if (IsShowScenariosChecked() && scenario != null && !scenario.ShowFooter && !IsScatterTabSelected() && GetProjectModel().list_0[i].method_69(scenario.gclass1_0))
+						// scatter showing, files that IsReadOnlyFile matches (the scenario model's own files) are skipped.
+						if (IsShowScenariosChecked() && scenario != null && !scenario.ShowFooter && !IsScatterTabSelected() && GetProjectModel().list_0[i].IsReadOnlyFile(scenario.gclass1_0))
 						{
 							continue;
 						}

@@ -100,5 +100,17 @@ namespace PCSWMM
             this.NextID += step;
             return id;
         }
+
+        /// <summary>The next ID, see GenerateId.</summary>
+        public string method_1(int step)
+        {
+            return this.GenerateId(step);
+        }
+
+        /// <summary>The next ID, see GenerateId.</summary>
+        public string NextId(int step)
+        {
+            return this.GenerateId(step);
+        }
     }
 }

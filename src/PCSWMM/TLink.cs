@@ -25,6 +25,13 @@ namespace PCSWMM
 
         public TInletUsage Inlet { get; internal set; }
 
+        /// <summary>The ends of a link, as ShapeMeasures.ReconnectLink numbers them.</summary>
+        public enum TConstants
+        {
+            InletNode = 1,
+            OutletNode = 2
+        }
+
         public TLink()
         {
             VList = new List<Vertex>();
@@ -1244,7 +1251,7 @@ namespace PCSWMM
             string hasInlet;
             // An Inlet object that exists but is not assigned is written with the default values
             // and "NO", the same as having no inlet at all.
-            if (Inlet != null && Inlet.IsAssigned())
+            if (Inlet != null && Inlet.IsValid())
             {
                 array = Inlet.Data;
                 hasInlet = "YES";
@@ -1276,7 +1283,7 @@ namespace PCSWMM
         internal void UpdateInletShape(TGIS_Shape shape)
         {
             string text;
-            if (Inlet != null && Inlet.IsAssigned())
+            if (Inlet != null && Inlet.IsValid())
             {
                 text = "YES";
             }
@@ -1326,7 +1333,7 @@ namespace PCSWMM
             // (street, open-channel or other), so the inlet type matches the channel shape.
             if (!tProject.GetInletIds(GetCrossSectionCode()).Contains(inletId))
             {
-                message = string.Format("Inlet '{0}' ({1}) cannot apply to {2} conduit.", inletId, tInlet.GetTypeText(), Data[16]);
+                message = string.Format("Inlet '{0}' ({1}) cannot apply to {2} conduit.", inletId, tInlet.GetTypeName(), Data[16]);
                 return false;
             }
             return true;

@@ -5,7 +5,7 @@ namespace PCSWMM
 	[Serializable]
 	public class TMapDimension
 	{
-		public ModelConstants.ModelUnits Units
+		public FieldCatalog.MapUnitKind Units
 		{
 			get
 			{
@@ -26,16 +26,22 @@ namespace PCSWMM
 			this.LengthUCF = 1.0;
 			this.AreaUCF = 2.29568E-05;
 			this.Digits = 3;
-			this.units = ModelConstants.ModelUnits.const_3;
+			this.units = FieldCatalog.MapUnitKind.const_3;
 			this.HasDimension = false;
 		}
 
-		internal void SetUnits(ModelConstants.ModelUnits value)
+		internal void SetUnits(FieldCatalog.MapUnitKind value)
 		{
 			this.units = value;
 		}
 
-		private ModelConstants.ModelUnits units;
+		/// <summary>Sets the map units, see SetUnits.</summary>
+		internal void method_0(FieldCatalog.MapUnitKind value)
+		{
+			this.SetUnits(value);
+		}
+
+		private FieldCatalog.MapUnitKind units;
 
 		public Vertex LowerLeft;
 

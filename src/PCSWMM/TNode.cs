@@ -8,7 +8,7 @@ using TatukGIS.NDK;
 namespace PCSWMM
 {
     [Serializable]
-    public class TNode : TBaseNode, IVertexContainer
+    public class TNode : TBaseNode, IPositioned
     {
         public Dictionary<string, TInflow> DWInflow;
 
@@ -1192,6 +1192,17 @@ namespace PCSWMM
                 partIndex--;
             }
             this.Vertices[partIndex].Add(item);
+        }
+
+        string IPositioned.ID
+        {
+            get { return ID; }
+        }
+
+        /// <summary>A point of the polygon read from an input file: appended, see AddVertex.</summary>
+        void IPositioned.MoveTo(double x, double y)
+        {
+            AddVertex(x, y);
         }
 
         internal void AddEmptyVertexPart()

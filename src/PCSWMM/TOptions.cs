@@ -7,6 +7,57 @@ namespace PCSWMM
     [Serializable]
     public class TOptions : TObject
     {
+        /// <summary>
+        /// The Data slot of each EPANET option, in the order the input file writer reads them.
+        /// </summary>
+        public enum TConstants
+        {
+            FLOWUNITS = 0,
+            HEADLOSS = 1,
+            SPECGRAV = 2,
+            VISCOS = 3,
+            TRIALS = 4,
+            ACCURACY = 5,
+            UNBALANCED = 6,
+            PATTERN = 7,
+            DEMANDMULT = 8,
+            EMITEREXPON = 9,
+            STATUSREPORT = 10,
+            PARAMETER = 11,
+            MASS_UNITS = 12,
+            RELATIVE_DIFF = 13,
+            TRACE_NODE = 14,
+            QUAL_TOL = 15,
+            BULK_ORDER = 17,
+            WALL_ORDER = 18,
+            BULK_COEFF = 19,
+            WALL_COEFF = 20,
+            LIMIT_CONC = 21,
+            WALL_CORREL = 22,
+            DURATION = 23,
+            HYDSTEP = 24,
+            QUALSTEP = 25,
+            PATSTEP = 26,
+            PATSTART = 27,
+            RPTSTEP = 28,
+            RPTSTART = 29,
+            STARTTIME = 30,
+            STATISTIC = 31,
+            PUMP_EFFIC = 32,
+            PRICE = 33,
+            PRICEPATTERN = 34,
+            DEMANDCHARGE = 35,
+            CHECKFREQ = 36,
+            MAXCHKNUM = 37,
+            DAMPLIMIT = 38,
+            MAXHEADERR = 39,
+            MAXFLOWERR = 40,
+            DEMANDMODEL = 41,
+            MINPRESSURE = 42,
+            REQPRESSURE = 43,
+            PRESSURE_EXP = 44
+        }
+
         public List<string> Report;
 
         public TOptions()
@@ -72,7 +123,7 @@ namespace PCSWMM
         internal int GetCodeIndex(string keyword, string line)
         {
             keyword = keyword.ToUpper();
-            if (AppContext.MainForm.IsEpanetEngine())
+            if (global::AppContext.MainForm.IsEpanetEngine())
             {
                 return this.GetEpanetOptionIndex(keyword, line);
             }
@@ -172,6 +223,24 @@ namespace PCSWMM
                 now = new DateTime(now.Year, now.Month, now.Day);
             }
             return now;
+        }
+
+        /// <summary>The infiltration model index of the options, see GetUnitIndex.</summary>
+        internal int method_19()
+        {
+            return this.GetUnitIndex();
+        }
+
+        /// <summary>The start of the simulation, see GetStartDateTime.</summary>
+        internal DateTime method_23(bool bool_4)
+        {
+            return this.GetStartDateTime(bool_4);
+        }
+
+        /// <summary>The end of the simulation, see GetTimeStamp.</summary>
+        internal DateTime method_25(bool bool_4)
+        {
+            return this.GetTimeStamp(bool_4);
         }
 
         internal DateTime GetEndDateTime()

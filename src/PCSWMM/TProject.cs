@@ -448,7 +448,7 @@ namespace PCSWMM
                         if (field != null)
                         {
                             shape = mainForm.gclass27_0.method_55(subcatch.ID);
-                            subcatch.Loadings[loadingIndex].method_1(shape, field);
+                            subcatch.Loadings[loadingIndex].ApplyWith(shape, field);
                             ShapeExtensions.ApplyExpressionFields(shape, fields);
                         }
                     }
@@ -500,7 +500,7 @@ namespace PCSWMM
                             if (field != null)
                             {
                                 TatukGIS.NDK.TGIS_Shape shape = mainForm.gclass27_0.method_55(subcatch.ID);
-                                subcatch.LandUses[landUseIndex].method_1(shape, field);
+                                subcatch.LandUses[landUseIndex].ApplyWith(shape, field);
                                 ShapeExtensions.ApplyExpressionFields(shape, fields);
                             }
                         }
@@ -1271,7 +1271,7 @@ namespace PCSWMM
         internal override double GetDurationHours()
         {
             if (Options == null) return 0;
-            return Options.method_29(true);
+            return Options.GetDurationSeconds(true) / 3600.0;
         }
         internal override ProjectTextExporter CreateWriter(SwmmVersions.SwmmVersion version)
         {
@@ -1480,6 +1480,16 @@ namespace PCSWMM
             }
             return node;
 
+        }
+        /// <summary>The node with this ID, see FindNodeById.</summary>
+        public TNode method_105(string id)
+        {
+            return FindNodeById(id);
+        }
+        /// <summary>The node with this ID in one list, see FindNodeInList.</summary>
+        public TNode method_106(int listIndex, string id)
+        {
+            return FindNodeInList(listIndex, id);
         }
         public TNode FindNodeInList(int listIndex, string id)
         {
@@ -2171,7 +2181,7 @@ namespace PCSWMM
             int count = 0;
             foreach (TLink link in Lists[8].Values)
             {
-                if (link.Inlet != null && link.Inlet.method_29()) count++;
+                if (link.Inlet != null && link.Inlet.IsValid()) count++;
             }
             return count;
         }
@@ -3051,7 +3061,7 @@ namespace PCSWMM
             List<string> ids = new List<string>();
             foreach (TInlet inlet in Lists[36].Values)
             {
-                if (inlet.method_30(inletType)) ids.Add(inlet.ID);
+                if (inlet.MatchesGroup(inletType)) ids.Add(inlet.ID);
             }
             return ids;
         }

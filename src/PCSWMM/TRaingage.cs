@@ -64,7 +64,7 @@ namespace PCSWMM
 			TimeSeriesType timeSeriesType;
 			// Only the first entry of the file's Fns list is searched, for the station named in
 			// slot 13.
-			if (file.Fns[0].method_4(text, out timeSeriesType))
+			if (file.Fns[0].TryGetLocation(text, out timeSeriesType))
 			{
 				timeSeries = timeSeriesType;
 				return true;

@@ -10,7 +10,7 @@ namespace PCSWMM
 			// The default constructor uses US defaults only when an open project uses US units.
 			// With no project, it falls back to the other set.
 			TProject tproject = AppContext.MainForm?.imethod_0();
-			bool usUnits = tproject != null && tproject.UnitSystem == ModelConstants.TUnitSystem.usUS;
+			bool usUnits = tproject != null && tproject.UnitSystem == FieldCatalog.TUnitSystem.usUS;
 			this.Initialize(usUnits);
 		}
 

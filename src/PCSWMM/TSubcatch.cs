@@ -10,7 +10,7 @@ namespace PCSWMM
     ///  Represents a Subcatchment object.
     /// </summary>
     [Serializable]
-    public class TSubcatch : TEntity, IVertexContainer
+    public class TSubcatch : TEntity, IPositioned
     {
 
 #region " Members "
@@ -271,6 +271,17 @@ namespace PCSWMM
             else
                 i--;
             Vertices[i].Add(pt);
+        }
+
+        string IPositioned.ID
+        {
+            get { return ID; }
+        }
+
+        /// <summary>A point of the polygon read from an input file: appended, see AddVertex.</summary>
+        void IPositioned.MoveTo(double x, double y)
+        {
+            AddVertex(x, y);
         }
 
         internal void StartNewPart() {
@@ -1001,7 +1012,7 @@ namespace PCSWMM
         internal int[] GetInfilParams(TProject d)
         {
             var m = ResolveInfilModel(InfilModel, d);
-            return d.GetInfiltMethodFieldList(m);
+            return IndexSetHelper.smethod_0(m);
         }
 
         internal override void ReadShape(TGIS_Shape shape, List<LyrProp.TField> fields)

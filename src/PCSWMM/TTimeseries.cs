@@ -327,7 +327,7 @@ namespace PCSWMM
         /// </summary>
         internal void BuildArrays(DateTime startDate)
         {
-            FormMain mainForm = AppContext.MainForm;
+            FormMain mainForm = global::AppContext.MainForm;
             DateTime date = startDate;
             List<DateTime> times = new List<DateTime>();
             List<float> values = new List<float>();

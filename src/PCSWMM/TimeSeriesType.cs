@@ -342,7 +342,7 @@ namespace PCSWMM
 			{
 				// Series from these file formats cannot be resized, so an exception is thrown
 				// before anything is changed.
-				if (this.Fn.TSFile.Format == FileFormat.Apex)
+				if (this.Fn.TSFile.Format == FileFormat.FileRainfallRunoffModel)
 				{
 					throw new Exception(StringTable.GetLocalizedString("6321"));
 				}
@@ -511,47 +511,35 @@ namespace PCSWMM
 				{
 					switch (this.Fn.TSFile.Format)
 					{
-                    case FileFormat.Inp:
-                    case FileFormat.Apex:
-                    case FileFormat.TSSqlite:
+                    case FileFormat.FileScenario:
+                    case FileFormat.FileRainfallRunoffModel:
+                    case FileFormat.FileTimeseries:
                         BinaryFileStore.LoadSeriesData(this);
                         break;
-                    case FileFormat.RDII:
+                    case FileFormat.FileWaterdata:
                         MdbTimeSeriesStore.LoadTimeSeries(this);
                         break;
-                    case FileFormat.RSK:
+                    case FileFormat.FileDscData:
                         MdbTimeSeriesStore.LoadSensorData(this);
                         break;
                     case FileFormat.TimeseriesLink:
                         TimeseriesLink.RefreshSeries(this);
                         break;
-                    case FileFormat.SWMMOuthThreeAndFour:
-                    case FileFormat.SWMMOuthFive:
+                    case FileFormat.FileRiversData:
+                    case FileFormat.FileWaterdataWebCloud:
                         AccessDatabase.LoadSeries(this);
                         break;
-                    case FileFormat.DSS:
+                    case FileFormat.FileSWMM5:
                         LoadDSS(this);
                         break;
-                    case FileFormat.MIKEZero:
+                    case FileFormat.FileEPANET:
                         BinaryFileLoader.LoadTimeSeries(this);
                         break;
-                    case FileFormat.WEAP:
+                    case FileFormat.FileDssData:
                         DssImporter loader = new DssImporter(AppContext.MainForm);
                         loader.ImportSeriesFromDss(this, true);
                         break;
                     case FileFormat.Undefined:
-                        break;
-                    case FileFormat.Scenario:
-                        break;
-                    case FileFormat.TSR:
-                        break;
-                    case FileFormat.BIN:
-                        break;
-                    case FileFormat.Python:
-                        break;
-                    case FileFormat.DAT:
-                        break;
-                    case FileFormat.NOPP:
                         break;
 					}
 				}
@@ -2037,7 +2025,7 @@ namespace PCSWMM
                 {
                     if (formMain.CurrentModel != null && formMain.Graph.IsAutoRefreshChecked() && this.Fn != null && this.Fn.TSFile != null)
                     {
-                        if (this.Fn.TSFile.Format == FileFormat.Inp)
+                        if (this.Fn.TSFile.Format == FileFormat.FileScenario)
                         {
                             text += formMain.CurrentModel.GetScenarioSuffix(this.Fn.TSFile.FilePath);
                         }
@@ -2048,7 +2036,7 @@ namespace PCSWMM
                             {
                                 inputPath = formMain.CurrentModel.BaseScenarioPath;
                             }
-                            else if (this.Fn.TSFile.Format == FileFormat.TSSqlite && this.Fn.TSFile.IsScenario)
+                            else if (this.Fn.TSFile.Format == FileFormat.FileTimeseries && this.Fn.TSFile.IsScenario)
                             {
                                 inputPath = Path.ChangeExtension(this.Fn.TSFile.FilePath, ".inp");
                             }

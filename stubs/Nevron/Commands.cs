@@ -2,6 +2,7 @@
 // menus, menu windows and shortcuts. Only what the program calls.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -120,9 +121,21 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NCommandBase : NCommandItem
 	{
+		private bool enabled = true;
+
 		public NCommandProperties Properties { get; } = new NCommandProperties();
 
-		public bool Enabled { get; set; } = true;
+		public bool Enabled
+		{
+			get => enabled;
+			set
+			{
+				enabled = value;
+				OnStateChanged();
+			}
+		}
+
+		internal virtual void OnStateChanged() { }
 	}
 
 	/// <summary>A menu or toolbar command; raises Click when clicked and Popup before its sub-menu opens.</summary>
@@ -141,8 +154,29 @@ namespace Nevron.UI.WinForm.Controls
 		public bool Checked
 		{
 			get => isChecked;
-			set => isChecked = value;
+			set
+			{
+				isChecked = value;
+				OnStateChanged();
+			}
 		}
+
+		/// <summary>The menu and toolbar items currently showing this command.</summary>
+		internal List<ToolStripItem> Views { get; } = new List<ToolStripItem>();
+
+		internal override void OnStateChanged()
+		{
+			foreach (ToolStripItem view in Views)
+			{
+				view.Enabled = Enabled;
+				if (view is ToolStripMenuItem menuItem)
+					menuItem.Checked = Checked;
+				else if (view is ToolStripButton button)
+					button.Checked = Checked;
+			}
+		}
+
+		internal void RaisePopup() => OnPopup(new CommandEventArgs(this));
 
 		public bool OwnMeasure { get; set; }
 
@@ -156,7 +190,7 @@ namespace Nevron.UI.WinForm.Controls
 		/// <summary>The command whose sub-menu holds this one.</summary>
 		public NCommand ParentCommand { get; internal set; }
 
-		public object TopLevelParent => ParentCommand != null ? ParentCommand.TopLevelParent : Parent;
+		public NCommandParent TopLevelParent => ParentCommand != null ? ParentCommand.TopLevelParent : Parent;
 
 		public event CommandEventHandler Click;
 
@@ -213,15 +247,30 @@ namespace Nevron.UI.WinForm.Controls
 				command.Parent = Owner as NCommandParent;
 				command.ParentCommand = Owner as NCommand;
 			}
+			(Owner as NCommandParent)?.OnCommandsChanged();
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			base.OnRemoveComplete(index, value);
+			(Owner as NCommandParent)?.OnCommandsChanged();
+		}
+
+		protected override void OnClearComplete()
+		{
+			base.OnClearComplete();
+			(Owner as NCommandParent)?.OnCommandsChanged();
 		}
 	}
 
 	/// <summary>A control that holds commands (toolbar or context menu).</summary>
 	public class NCommandParent : Control
 	{
-		public NCommandParent() { Commands = CreateCommandsCore(); }
+		private readonly NCommandCollection m_Commands;
 
-		public NCommandCollection Commands { get; }
+		public NCommandParent() { m_Commands = CreateCommandsCore(); }
+
+		public NCommandCollection Commands => m_Commands;
 
 		public BackgroundType BackgroundType { get; set; }
 
@@ -237,42 +286,180 @@ namespace Nevron.UI.WinForm.Controls
 
 		public Size PrefferedSize => PreferredSize;
 
+		/// <summary>The outermost command parent this one opened from.</summary>
+		public NCommandParent TopLevelParent { get; set; }
+
 		protected virtual NCommandCollection CreateCommandsCore() => new NCommandCollection(this);
+
+		internal virtual void OnCommandsChanged() { }
+
+		/// <summary>Menu items for commands: text, image, state, groups and sub-menus; a click
+		/// raises the command's Click and then calls back.</summary>
+		internal static ToolStripItem[] BuildMenuItems(NCommandCollection commands, Action<NCommand, CommandEventArgs> clicked)
+		{
+			var items = new List<ToolStripItem>();
+			foreach (object entry in commands)
+			{
+				if (!(entry is NCommand command))
+					continue;
+				if (command.Properties.BeginGroup && items.Count > 0)
+					items.Add(new ToolStripSeparator());
+				var item = new ToolStripMenuItem(command.Properties.Text, command.Properties.ImageInfo.Image)
+				{
+					Enabled = command.Enabled,
+					Checked = command.Checked,
+					ToolTipText = command.Properties.TooltipText,
+				};
+				command.Views.Add(item);
+				if (command.Commands.Count > 0)
+				{
+					item.DropDownItems.Add(new ToolStripMenuItem());
+					item.DropDownOpening += (s, e) =>
+					{
+						command.RaisePopup();
+						item.DropDownItems.Clear();
+						item.DropDownItems.AddRange(BuildMenuItems(command.Commands, clicked));
+					};
+				}
+				else
+				{
+					item.Click += (s, e) =>
+					{
+						var args = new CommandEventArgs(command);
+						command.PerformClick();
+						clicked?.Invoke(command, args);
+					};
+				}
+				item.Disposed += (s, e) => command.Views.Remove(item);
+				items.Add(item);
+			}
+			return items.ToArray();
+		}
 	}
 
-	public class NMenuWindow : Form
+	/// <summary>The window of an open menu.</summary>
+	public class NMenuWindow : NCommandParent
 	{
+		public NMenuWindow() { Renderer = CreateRendererCore(); }
+
 		public NMenuOptions MenuOptions { get; } = new NMenuOptions();
+
+		public NCommandRenderer Renderer { get; set; }
+
+		protected virtual NCommandRenderer CreateRendererCore() => new NMenuRenderer(this);
+
+		protected virtual Rectangle GetArrowRect(NCommand command) => Rectangle.Empty;
+
+		protected virtual void FitWindowInScreen() { }
 	}
+
+	/// <summary>The library's context menu window (the program derives from it by this name).</summary>
+	public class l11Illl1 : NMenuWindow { }
 
 	public class NContextMenu : NCommandParent
 	{
+		public event CommandEventHandler CommandClick;
+
 		public NMenuOptions MenuOptions { get; } = new NMenuOptions();
 
 		public NMenuWindow MenuWindow { get; } = new NMenuWindow();
 
+		/// <summary>Opens the commands as a menu at a screen point.</summary>
 		public virtual void Show(Point screenLocation)
 		{
 			var e = new CancelEventArgs();
 			OnShowing(e);
+			if (e.Cancel)
+				return;
+			var strip = new ContextMenuStrip { ShowItemToolTips = MenuOptions.DisplayTooltips };
+			if (MenuOptions.Font != null)
+				strip.Font = MenuOptions.Font;
+			strip.Items.AddRange(BuildMenuItems(Commands, (command, args) => OnCommandClick(command, args)));
+			strip.Closed += (s, args) =>
+			{
+				OnMenuClosed(this, EventArgs.Empty);
+				strip.BeginInvoke(new Action(strip.Dispose));
+			};
+			strip.Show(screenLocation);
 		}
 
 		protected virtual void OnShowing(CancelEventArgs cancelEventArgs) { }
 
-		protected virtual void OnCommandClick(object sender, CommandEventArgs e) { }
+		protected virtual void OnCommandClick(object sender, CommandEventArgs e) => CommandClick?.Invoke(sender, e);
 
 		protected virtual void OnMenuClosed(object sender, EventArgs e) { }
 	}
 
+	/// <summary>A bar of command buttons (shown through a tool strip).</summary>
 	public class NToolbar : NCommandParent
 	{
-		public NToolbar() { Renderer = CreateRendererCore(); }
+		private readonly ToolStrip strip = new ToolStrip { Dock = DockStyle.Fill, GripStyle = ToolStripGripStyle.Hidden, CanOverflow = true };
+
+		public NToolbar()
+		{
+			Renderer = CreateRendererCore();
+			Controls.Add(strip);
+		}
+
+		internal override void OnCommandsChanged() => RebuildStrip();
+
+		private void RebuildStrip()
+		{
+			foreach (ToolStripItem item in strip.Items)
+			{
+				foreach (NCommand command in Commands)
+					command.Views.Remove(item);
+			}
+			strip.Items.Clear();
+			strip.ShowItemToolTips = ShowTooltips;
+			strip.ImageScalingSize = ImageSize;
+			foreach (object entry in Commands)
+			{
+				if (!(entry is NCommand command))
+					continue;
+				if (command.Properties.BeginGroup && strip.Items.Count > 0)
+					strip.Items.Add(new ToolStripSeparator());
+				ToolStripItem item;
+				if (command.Commands.Count > 0)
+				{
+					var dropDown = new ToolStripDropDownButton();
+					dropDown.DropDownItems.Add(new ToolStripMenuItem());
+					dropDown.DropDownOpening += (s, e) =>
+					{
+						command.RaisePopup();
+						dropDown.DropDownItems.Clear();
+						dropDown.DropDownItems.AddRange(BuildMenuItems(command.Commands, null));
+					};
+					item = dropDown;
+				}
+				else
+				{
+					var button = new ToolStripButton { Checked = command.Checked };
+					button.Click += (s, e) => command.PerformClick();
+					item = button;
+				}
+				item.Text = command.Properties.Text;
+				item.Image = command.Properties.ImageInfo.Image;
+				item.Enabled = command.Enabled;
+				item.ToolTipText = command.Properties.TooltipText ?? command.Properties.Text;
+				CommandStyle style = command.Properties.Style;
+				item.DisplayStyle = item.Image == null || style == CommandStyle.Text ? ToolStripItemDisplayStyle.Text
+					: style == CommandStyle.Image || style == CommandStyle.Icon ? ToolStripItemDisplayStyle.Image
+					: ToolStripItemDisplayStyle.ImageAndText;
+				command.Views.Add(item);
+				strip.Items.Add(item);
+			}
+		}
 
 		public NCommandRenderer Renderer { get; set; }
 
 		public bool CanFloat { get; set; } = true;
 
 		public bool HasPendantCommand { get; set; } = true;
+
+		public bool HasGripper { get; set; } = true;
+
+		public bool ShowTooltips { get; set; } = true;
 
 		public bool AllowDelete { get; set; } = true;
 
@@ -288,7 +475,7 @@ namespace Nevron.UI.WinForm.Controls
 
 		protected virtual void SetDropped(NCommand command) { }
 
-		public virtual void UpdateCommands(bool measure, bool refresh) { }
+		public virtual void UpdateCommands(bool measure, bool refresh) => RebuildStrip();
 	}
 
 	public class NToolbarCollection : CollectionBase
@@ -324,6 +511,17 @@ namespace Nevron.UI.WinForm.Controls
 	public class NShortcut
 	{
 		public NShortcut(Keys key, Keys modifiers) { Key = key; Modifiers = modifiers; }
+
+		public NShortcut(int key, int modifiers) : this((Keys)key, (Keys)modifiers) { }
+
+		public NShortcut(Keys key, ShortcutModifiers modifiers) : this(key, ToKeys((int)modifiers)) { }
+
+		public NShortcut(Keys key, ShortcutModifierKeys modifiers) : this(key, ToKeys((int)modifiers)) { }
+
+		public NShortcut(Keys key, ModifierKeys modifiers) : this(key, ToKeys((int)modifiers)) { }
+
+		// The modifier enumerations carry Control only, as their first flag.
+		private static Keys ToKeys(int modifiers) => (modifiers & 1) != 0 ? Keys.Control : Keys.None;
 
 		public Keys Key { get; set; }
 

@@ -6,6 +6,8 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Nevron.GraphicsCore;
 using Nevron.UI;
@@ -132,6 +134,8 @@ namespace Nevron.UI.WinForm.Controls
 	{
 		public NSkinResource(SkinResourceType type, string name) { Type = type; Name = name; }
 
+		public string AssemblyName { get; set; }
+
 		public SkinResourceType Type { get; }
 
 		public string Name { get; }
@@ -170,9 +174,11 @@ namespace Nevron.UI.WinForm.Controls
 	/// <summary>Settable properties of a button (also what its renderer is told).</summary>
 	public class NButtonBaseInfo
 	{
+		private InteractiveState m_State;
+
 		public Rectangle Bounds { get; set; }
 
-		public InteractiveState State { get; set; }
+		public InteractiveState State { get => m_State; set => m_State = value; }
 
 		public int BorderOffset { get; set; }
 
@@ -198,6 +204,14 @@ namespace Nevron.UI.WinForm.Controls
 		public NButtonBaseInfo ButtonProperties { get; } = new NButtonBaseInfo();
 
 		public InteractiveState State { get; protected set; }
+
+		public bool TransparentBackground { get; set; }
+
+		public bool Selectable
+		{
+			get => GetStyle(ControlStyles.Selectable);
+			set => SetStyle(ControlStyles.Selectable, value);
+		}
 
 		protected override void OnMouseEnter(EventArgs e) { State = InteractiveState.Hover; base.OnMouseEnter(e); }
 
@@ -228,7 +242,37 @@ namespace Nevron.UI.WinForm.Controls
 
 		public int ArrowWidth { get => m_nArrowWidth; set => m_nArrowWidth = value; }
 
-		public virtual void ShowOptions() { }
+		public OptionButtonMode Mode { get => m_Mode; set => m_Mode = value; }
+
+		/// <summary>Whether a click on the arrow opens the commands (otherwise it raises ArrowClick).</summary>
+		public bool ArrowClickOptions { get; set; } = true;
+
+		public event EventHandler ArrowClick;
+
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			base.OnMouseUp(e);
+			if (e.Button == MouseButtons.Left && e.X >= Width - m_nArrowWidth)
+			{
+				if (ArrowClickOptions && Commands.Count > 0)
+					ShowOptions();
+				else
+					ArrowClick?.Invoke(this, EventArgs.Empty);
+			}
+		}
+
+		/// <summary>Opens the commands as a menu under the button.</summary>
+		public virtual void ShowOptions()
+		{
+			var strip = new ContextMenuStrip();
+			if (MenuWindow.MenuOptions.Font != null)
+				strip.Font = MenuWindow.MenuOptions.Font;
+			strip.Items.AddRange(NCommandParent.BuildMenuItems(Commands, null));
+			strip.Closed += (s, e) => strip.BeginInvoke(new Action(strip.Dispose));
+			strip.Show(this, new Point(0, Height));
+		}
+
+		protected Rectangle GetArrowRect() => new Rectangle(Width - m_nArrowWidth, 0, m_nArrowWidth, Height);
 
 		protected virtual void DrawArrow(Graphics graphics) { }
 	}
@@ -249,8 +293,6 @@ namespace Nevron.UI.WinForm.Controls
 				}
 			}
 		}
-
-		public bool ArrowClickOptions { get; set; }
 
 		public event EventHandler ColorChanged;
 	}
@@ -284,6 +326,10 @@ namespace Nevron.UI.WinForm.Controls
 	public class NTextBox : TextBox, NRendererProviderControl
 	{
 		public NPalette Palette { get; set; } = new NPalette();
+
+		public TextBoxInputMode InputMode { get; set; }
+
+		public void UpdateScrollBars() { }
 
 		public PaletteInheritance PaletteInheritance { get; set; }
 
@@ -319,9 +365,39 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NComboBox : ComboBox, NRendererProviderControl
 	{
-		public NComboBox()
+		private NComboBoxList list;
+		private NComboBoxRenderer renderer;
+
+		private NComboBoxList List => list ?? (list = CreateListCore());
+
+		/// <summary>The items, kept by the drop-down list and copied to the combo box when they change.</summary>
+		public new NListBoxItemCollection Items => List.Items;
+
+		public override int SelectedIndex
 		{
-			Renderer = new NComboBoxRenderer(CreateListCore());
+			get => base.SelectedIndex;
+			set
+			{
+				SyncItems();
+				base.SelectedIndex = value;
+			}
+		}
+
+		internal void SyncItems()
+		{
+			bool same = base.Items.Count == List.Items.Count;
+			for (int i = 0; same && i < List.Items.Count; i++)
+				same = ReferenceEquals(base.Items[i], List.Items[i]);
+			if (same)
+				return;
+			object selected = base.SelectedItem;
+			BeginUpdate();
+			base.Items.Clear();
+			foreach (object item in List.Items)
+				base.Items.Add(item);
+			EndUpdate();
+			if (selected != null && base.Items.Contains(selected))
+				base.SelectedItem = selected;
 		}
 
 		public NPalette Palette { get; set; } = new NPalette();
@@ -330,7 +406,11 @@ namespace Nevron.UI.WinForm.Controls
 
 		public NControlBorder Border { get; } = new NControlBorder();
 
-		public NComboBoxRenderer Renderer { get; set; }
+		public NComboBoxRenderer Renderer
+		{
+			get => renderer ?? (renderer = new NComboBoxRenderer(List));
+			set => renderer = value;
+		}
 
 		public NListProperties ListProperties { get; } = new NListProperties();
 
@@ -341,6 +421,31 @@ namespace Nevron.UI.WinForm.Controls
 		public bool LoopEntered { get; protected set; }
 
 		public bool AutoSizeDropDown { get; set; }
+
+		public int DropDownItems { get => MaxDropDownItems; set => MaxDropDownItems = Math.Max(1, Math.Min(100, value)); }
+
+		public ImageList ImageList { get; set; }
+
+		public bool AcceptTextChangeOnReturnOnly { get; set; }
+
+		public NTooltipInfo TooltipInfo { get; } = new NTooltipInfo();
+
+		public event EventHandler BeforeDrop;
+
+		/// <summary>Fills the items with the names of an enumeration's values.</summary>
+		public void FillFromEnum(Type enumType)
+		{
+			Items.Clear();
+			foreach (string name in Enum.GetNames(enumType))
+				Items.Add(name);
+		}
+
+		protected override void OnDropDown(EventArgs e)
+		{
+			BeforeDrop?.Invoke(this, EventArgs.Empty);
+			SyncItems();
+			base.OnDropDown(e);
+		}
 
 		public Rectangle GetArrowRect() => new Rectangle(Width - 18, 0, 18, Height);
 
@@ -370,6 +475,8 @@ namespace Nevron.UI.WinForm.Controls
 		public NComboBox ComboBox { get; }
 
 		public int IndexFromPoint(int x, int y) => IndexFromPoint(new Point(x, y));
+
+		internal override void OnItemsChanged() => ComboBox?.SyncItems();
 	}
 
 	public class NListBoxItemCheckEventArgs : EventArgs
@@ -384,6 +491,25 @@ namespace Nevron.UI.WinForm.Controls
 	public class NListBox : ListBox, NRendererProviderControl
 	{
 		public NListBox() { Renderer = CreateRendererCore(); }
+
+		public new NListBoxItemCollection Items => (NListBoxItemCollection)base.Items;
+
+		public CheckStyle CheckStyle { get; set; }
+
+		public string CheckBoxDataMember { get; set; }
+
+		public bool ShowFocusRect { get; set; } = true;
+
+		public bool ColumnOnLeft { get; set; }
+
+		public void SelectAll()
+		{
+			if (SelectionMode == SelectionMode.MultiSimple || SelectionMode == SelectionMode.MultiExtended)
+			{
+				for (int i = 0; i < base.Items.Count; i++)
+					SetSelected(i, true);
+			}
+		}
 
 		public NListBoxRenderer Renderer { get; set; }
 
@@ -402,6 +528,10 @@ namespace Nevron.UI.WinForm.Controls
 		public event NListBoxItemCheckedEventHandler CheckedChanged;
 
 		protected virtual NListBoxRenderer CreateRendererCore() => new NListBoxRenderer(this);
+
+		protected override ObjectCollection CreateItemCollection() => new NListBoxItemCollection(this);
+
+		internal virtual void OnItemsChanged() { }
 
 		protected virtual void OnCheckedChanged(NListBoxItemCheckEventArgs e) => CheckedChanged?.Invoke(this, e);
 	}
@@ -422,6 +552,8 @@ namespace Nevron.UI.WinForm.Controls
 
 		public int Index { get; set; } = -1;
 
+		public int ImageIndex { get; set; } = -1;
+
 		public Size ImageSize { get; set; }
 
 		public Rectangle Bounds { get; set; }
@@ -429,16 +561,92 @@ namespace Nevron.UI.WinForm.Controls
 		public override string ToString() => Text ?? string.Empty;
 	}
 
-	public class NListBoxItemCollection : CollectionBase
+	/// <summary>The items of a list box (or of a combo box's list): each is an NListBoxItem; a
+	/// value that is not one is wrapped. Text look-ups match an item's text.</summary>
+	public class NListBoxItemCollection : ListBox.ObjectCollection
 	{
-		public NListBoxItem this[int index] => (NListBoxItem)List[index];
+		private readonly NListBox owner;
 
-		public int Add(object item) => List.Add(item as NListBoxItem ?? new NListBoxItem(item));
+		public NListBoxItemCollection(NListBox owner) : base(owner) { this.owner = owner; }
+
+		public new NListBoxItem this[int index]
+		{
+			get => (NListBoxItem)base[index];
+			set
+			{
+				base[index] = value;
+				Changed();
+			}
+		}
+
+		public new int Add(object item)
+		{
+			int index = base.Add(Wrap(item));
+			Changed();
+			return index;
+		}
 
 		public void AddRange(object[] items)
 		{
 			foreach (object item in items)
-				Add(item);
+				base.Add(Wrap(item));
+			Changed();
+		}
+
+		public new void Insert(int index, object item)
+		{
+			base.Insert(index, Wrap(item));
+			Changed();
+		}
+
+		public new void Remove(object value)
+		{
+			int index = IndexOf(value);
+			if (index >= 0)
+				RemoveAt(index);
+		}
+
+		public new void RemoveAt(int index)
+		{
+			base.RemoveAt(index);
+			Changed();
+		}
+
+		public new void Clear()
+		{
+			base.Clear();
+			Changed();
+		}
+
+		public new int IndexOf(object value)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				NListBoxItem item = this[i];
+				if (Equals(item, value) || (value is string text && item.Text == text) || (value != null && Equals(item.Item, value)))
+					return i;
+			}
+			return -1;
+		}
+
+		public new bool Contains(object value) => IndexOf(value) >= 0;
+
+		/// <summary>Moves an item to a new position.</summary>
+		public void SetIndex(int oldIndex, int newIndex)
+		{
+			NListBoxItem item = this[oldIndex];
+			base.RemoveAt(oldIndex);
+			base.Insert(newIndex, item);
+			Changed();
+		}
+
+		private static NListBoxItem Wrap(object item) => item as NListBoxItem ?? new NListBoxItem(item);
+
+		private void Changed()
+		{
+			for (int i = 0; i < Count; i++)
+				this[i].Index = i;
+			owner.OnItemsChanged();
 		}
 	}
 
@@ -461,6 +669,10 @@ namespace Nevron.UI.WinForm.Controls
 		public Color AlternateRowColorBackColor { get; set; }
 
 		public bool SortedColumnShading { get; set; }
+
+		public void UpdateHeader() { }
+
+		public void UpdateScrollBars() { }
 
 		public void BeginInit() { }
 
@@ -516,6 +728,12 @@ namespace Nevron.UI.WinForm.Controls
 
 		public int ImageIndex { get; set; } = -1;
 
+		protected Rectangle GetTextRect()
+		{
+			Size size = TextRenderer.MeasureText(Text ?? string.Empty, Font);
+			return new Rectangle(8, 0, size.Width, size.Height);
+		}
+
 		protected virtual void DrawBorder(Graphics graphics, Rectangle borderRect) { }
 
 		protected virtual void DrawText(Graphics graphics) { }
@@ -524,6 +742,20 @@ namespace Nevron.UI.WinForm.Controls
 	/// <summary>Settable properties of a progress bar.</summary>
 	public class NProgressBarProperties
 	{
+		private readonly ProgressBar owner;
+
+		public NProgressBarProperties(ProgressBar owner) { this.owner = owner; }
+
+		public int Minimum { get => owner.Minimum; set => owner.Minimum = value; }
+
+		public int Maximum { get => owner.Maximum; set => owner.Maximum = value; }
+
+		public int Value { get => owner.Value; set => owner.Value = value; }
+
+		public string Text { get => owner.Text; set => owner.Text = value; }
+
+		public bool ShowText { get; set; }
+
 		public bool Segments { get; set; }
 
 		public int SegmentStep { get; set; }
@@ -537,12 +769,37 @@ namespace Nevron.UI.WinForm.Controls
 
 		public PaletteInheritance PaletteInheritance { get; set; }
 
-		public NProgressBarProperties Properties { get; } = new NProgressBarProperties();
+		public NProgressBar() { Properties = new NProgressBarProperties(this); }
+
+		public NProgressBarProperties Properties { get; }
+	}
+
+	public class NWaitingBarProperties
+	{
+		public string Text { get; set; }
+
+		public ProgressBarStyle Style { get; set; }
 	}
 
 	public class NWaitingBar : Control
 	{
 		public NPalette Palette { get; set; } = new NPalette();
+
+		public NWaitingBarProperties Properties { get; } = new NWaitingBarProperties();
+
+		public bool Waiting { get; private set; }
+
+		public void BeginWait()
+		{
+			Waiting = true;
+			Invalidate();
+		}
+
+		public void EndWait()
+		{
+			Waiting = false;
+			Invalidate();
+		}
 	}
 
 	public class NUIPanel : Panel, NRendererProviderControl
@@ -561,6 +818,12 @@ namespace Nevron.UI.WinForm.Controls
 
 		public bool UseCustomScrollBars { get; set; }
 
+		public void ApplyPalette() => Invalidate();
+
+		public new NHScrollBar HScroll { get; } = new NHScrollBar();
+
+		public new NVScrollBar VScroll { get; } = new NVScrollBar();
+
 		protected override void OnHandleCreated(EventArgs e)
 		{
 			base.OnHandleCreated(e);
@@ -574,7 +837,8 @@ namespace Nevron.UI.WinForm.Controls
 		protected virtual void OnLoad(EventArgs e) { }
 	}
 
-	public class NDecorator : Panel, NRendererProviderControl, ISupportInitialize
+	/// <summary>A control with a fill, a stroke and a palette (which it keeps and does not draw).</summary>
+	public class NDecorator : NUIElementHost, NRendererProviderControl, ISupportInitialize
 	{
 		public NPalette Palette { get; set; } = new NPalette();
 
@@ -584,14 +848,17 @@ namespace Nevron.UI.WinForm.Controls
 
 		public NStrokeInfo StrokeInfo { get; } = new NStrokeInfo();
 
-		public NShadowInfo ShadowInfo { get; } = new NShadowInfo();
+		public void ApplyPalette() => Invalidate();
 
 		public void BeginInit() { }
 
 		public void EndInit() { }
 	}
 
-	public class NShadowDecorator : NDecorator { }
+	public class NShadowDecorator : NDecorator
+	{
+		public NShadowInfo ShadowInfo { get; } = new NShadowInfo();
+	}
 
 	/// <summary>A panel that expands and collapses under a header.</summary>
 	public class NExpander : Panel
@@ -620,9 +887,108 @@ namespace Nevron.UI.WinForm.Controls
 		public event EventHandler StateChanged;
 	}
 
+	/// <summary>The pages of a tab control, typed as the library's pages; kept in step with the
+	/// control's own pages.</summary>
+	public class NTabPageCollection : CollectionBase
+	{
+		private readonly NTabControl owner;
+
+		public NTabPageCollection(NTabControl owner) { this.owner = owner; }
+
+		public NTabPage this[int index] => List[index] as NTabPage;
+
+		public int Add(TabPage page) => List.Add(page);
+
+		public void AddRange(TabPage[] pages)
+		{
+			foreach (TabPage page in pages)
+				List.Add(page);
+		}
+
+		public void Insert(int index, TabPage page) => List.Insert(index, page);
+
+		public void Remove(TabPage page) => List.Remove(page);
+
+		public bool Contains(TabPage page) => List.Contains(page);
+
+		public int IndexOf(TabPage page) => List.IndexOf(page);
+
+		protected override void OnInsertComplete(int index, object value)
+		{
+			base.OnInsertComplete(index, value);
+			owner.Synchronizing = true;
+			try
+			{
+				((TabControl)owner).TabPages.Insert(index, (TabPage)value);
+			}
+			finally
+			{
+				owner.Synchronizing = false;
+			}
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			base.OnRemoveComplete(index, value);
+			owner.Synchronizing = true;
+			try
+			{
+				((TabControl)owner).TabPages.Remove((TabPage)value);
+			}
+			finally
+			{
+				owner.Synchronizing = false;
+			}
+		}
+
+		protected override void OnClearComplete()
+		{
+			base.OnClearComplete();
+			owner.Synchronizing = true;
+			try
+			{
+				((TabControl)owner).TabPages.Clear();
+			}
+			finally
+			{
+				owner.Synchronizing = false;
+			}
+		}
+
+		internal void Added(TabPage page)
+		{
+			if (!InnerList.Contains(page))
+				InnerList.Insert(Math.Min(((TabControl)owner).TabPages.IndexOf(page), InnerList.Count), page);
+		}
+
+		internal void Removed(TabPage page) => InnerList.Remove(page);
+	}
+
 	public class NTabControl : TabControl, NRendererProviderControl
 	{
-		public NTabControl() { Renderer = new NTabControlRenderer(this); }
+		public NTabControl()
+		{
+			TabPages = new NTabPageCollection(this);
+			Renderer = new NTabControlRenderer(this);
+		}
+
+		public new NTabPageCollection TabPages { get; }
+
+		internal bool Synchronizing { get; set; }
+
+		protected override void OnControlAdded(ControlEventArgs e)
+		{
+			base.OnControlAdded(e);
+			if (!Synchronizing && e.Control is TabPage page)
+				TabPages.Added(page);
+		}
+
+		protected override void OnControlRemoved(ControlEventArgs e)
+		{
+			base.OnControlRemoved(e);
+			if (!Synchronizing && e.Control is TabPage page)
+				TabPages.Removed(page);
+		}
 
 		public NPalette Palette { get; set; } = new NPalette();
 
@@ -638,6 +1004,33 @@ namespace Nevron.UI.WinForm.Controls
 
 		public int TabCurveWidth { get; set; }
 
+		/// <summary>The space around the pages (the system tab control's Padding is the tab text's).</summary>
+		public new Padding Padding { get; set; }
+
+		public bool Selectable
+		{
+			get => GetStyle(ControlStyles.Selectable);
+			set => SetStyle(ControlStyles.Selectable, value);
+		}
+
+		public event EventHandler SelectedTabChanged;
+
+		protected override void OnSelectedIndexChanged(EventArgs e)
+		{
+			base.OnSelectedIndexChanged(e);
+			SelectedTabChanged?.Invoke(this, e);
+		}
+
+		public TabFitMode TabFitMode { get; set; }
+
+		public TabAlign TabAlign { get; set; }
+
+		public new NTabPage SelectedTab
+		{
+			get => base.SelectedTab as NTabPage;
+			set => base.SelectedTab = value;
+		}
+
 		public event CancelEventHandler ClosingTab;
 	}
 
@@ -649,7 +1042,14 @@ namespace Nevron.UI.WinForm.Controls
 	}
 
 	/// <summary>One tab drawn by a tab control renderer.</summary>
-	public class NTab { }
+	public class NTab
+	{
+		private GraphicsPath m_Path;
+
+		public GraphicsPath Path { get => m_Path; set => m_Path = value; }
+
+		public bool Selected { get; set; }
+	}
 
 	public class NTabStrip : Control
 	{
@@ -658,25 +1058,45 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NLineControl : Control
 	{
+		public NPalette Palette { get; set; } = new NPalette();
+
 		public Orientation Orientation { get; set; }
 	}
 
-	/// <summary>A label showing rich (HTML-like) text.</summary>
-	public class NRichTextLabel : Label, ISupportInitialize
+	/// <summary>A label showing rich (HTML-like) text; shows the text without its mark-up.</summary>
+	public class NRichTextLabel : NShadowDecorator
 	{
+		public NRichTextLabel()
+		{
+			SetStyle(ControlStyles.SupportsTransparentBackColor | ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer, true);
+		}
+
 		public NImageAndTextItem Item { get; } = new NImageAndTextItem();
 
 		public NRectangle ElementBounds => new NRectangle(ClientRectangle);
 
-		public NFillInfo FillInfo { get; } = new NFillInfo();
+		public override string Text
+		{
+			get => Item.Text;
+			set
+			{
+				Item.Text = value;
+				base.Text = value;
+				Invalidate();
+			}
+		}
 
-		public NStrokeInfo StrokeInfo { get; } = new NStrokeInfo();
-
-		public NShadowInfo ShadowInfo { get; } = new NShadowInfo();
-
-		public void BeginInit() { }
-
-		public void EndInit() { }
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			base.OnPaint(e);
+			string text = Item.Text;
+			if (string.IsNullOrEmpty(text))
+				return;
+			text = Regex.Replace(text, @"<br\s*/?>", "\n", RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, "<[^>]*>", string.Empty);
+			text = WebUtility.HtmlDecode(text);
+			TextRenderer.DrawText(e.Graphics, text, Font, ClientRectangle, ForeColor, TextFormatFlags.WordBreak | TextFormatFlags.Left | TextFormatFlags.Top);
+		}
 	}
 
 	public class NStatusBar : StatusBar
@@ -695,6 +1115,8 @@ namespace Nevron.UI.WinForm.Controls
 		public Control Control { get; set; }
 
 		public Rectangle Bounds { get; set; }
+
+		public new BorderStyle3D BorderStyle { get; set; }
 	}
 
 	public class NSplitter : Splitter { }
@@ -710,18 +1132,46 @@ namespace Nevron.UI.WinForm.Controls
 
 	public delegate void ScrollBarEventHandler(object sender, ScrollBarEventArgs e);
 
-	public class NHScrollBar : HScrollBar, NScrollBar { }
+	public class NHScrollBar : HScrollBar, NScrollBar
+	{
+		private int oldValue;
+
+		public new event ScrollBarEventHandler ValueChanged;
+
+		protected override void OnValueChanged(EventArgs e)
+		{
+			base.OnValueChanged(e);
+			var args = new ScrollBarEventArgs(oldValue, Value);
+			oldValue = Value;
+			ValueChanged?.Invoke(this, args);
+		}
+	}
 
 	public class NVScrollBar : VScrollBar, NScrollBar
 	{
+		private int oldValue;
+
+		public new event ScrollBarEventHandler ValueChanged;
+
+		protected override void OnValueChanged(EventArgs e)
+		{
+			base.OnValueChanged(e);
+			var args = new ScrollBarEventArgs(oldValue, Value);
+			oldValue = Value;
+			ValueChanged?.Invoke(this, args);
+		}
+
 		protected virtual int GetThumbPixelSize() => 0;
 	}
 
-	public class NScrollBarButton { }
+	/// <summary>A button of a scroll bar (an arrow or the thumb).</summary>
+	public class NScrollBarButton
+	{
+		public bool IsThumb { get; set; }
 
-	public class NValueUpdateEventArgs : EventArgs { }
+		public Direction Direction { get; set; }
+	}
 
-	public delegate void NValueUpdateEventHandler(object sender, NValueUpdateEventArgs e);
 
 	/// <summary>The track bar element of a track bar: value, ticks and thumb.</summary>
 	public class NTrackBarElement : NRangeElement
@@ -732,7 +1182,12 @@ namespace Nevron.UI.WinForm.Controls
 
 		public NBoundableElement Thumb { get; } = new NBoundableElement();
 
-		public event NValueUpdateEventHandler ValueUpdateRequested;
+		/// <summary>The orientation as a layout direction (the range element keeps it as an Orientation).</summary>
+		public new LayoutOrientation Orientation
+		{
+			get => base.Orientation == global::System.Windows.Forms.Orientation.Horizontal ? LayoutOrientation.LeftToRight : (LayoutOrientation)1;
+			set => base.Orientation = value == LayoutOrientation.LeftToRight ? global::System.Windows.Forms.Orientation.Horizontal : global::System.Windows.Forms.Orientation.Vertical;
+		}
 
 		public NRectangle GetShaftBounds() => Bounds;
 	}
@@ -771,16 +1226,16 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NColorPicker : Control
 	{
-		private Color color;
+		private Color m_Color;
 
 		public Color Color
 		{
-			get => color;
+			get => m_Color;
 			set
 			{
-				if (color != value)
+				if (m_Color != value)
 				{
-					color = value;
+					m_Color = value;
 					ColorChanged?.Invoke(this, EventArgs.Empty);
 				}
 			}
@@ -795,6 +1250,14 @@ namespace Nevron.UI.WinForm.Controls
 		public Size CommandSize { get; set; } = new Size(16, 16);
 
 		protected virtual int DefaultColumns => 8;
+
+		protected void SetChecked(NCommand command)
+		{
+			if (command != null)
+				command.Checked = true;
+		}
+
+		protected void DrawCheckedEffect(Graphics graphics, Rectangle bounds, NCommand command) { }
 
 		protected virtual Color GetColor(NCommand command) => Color.Empty;
 
@@ -821,6 +1284,12 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NLayeredWindow : Form
 	{
+		public bool Moveable { get; set; } = true;
+
+		public bool Transparent { get; set; }
+
+		public void HideWindow() => Hide();
+
 		public virtual void ShowWindow(Point screenLocation)
 		{
 			Location = screenLocation;
@@ -828,9 +1297,99 @@ namespace Nevron.UI.WinForm.Controls
 		}
 	}
 
-	public class NTaskDialog : Form
+	/// <summary>A check box element (used for a task dialog's verification).</summary>
+	public class NCheckBoxElement : NImageAndTextItem
 	{
-		protected virtual int ShowCore(IWin32Window owner, NRectangle bounds) => (int)ShowDialog(owner);
+		public CheckState CheckState { get; set; }
+	}
+
+	/// <summary>A task dialog: a title, a content, predefined and user buttons, a verification
+	/// check box and a footer. Show returns the id of the button pressed.</summary>
+	public class NTaskDialog : NDisposableObject
+	{
+		public string Title { get; set; }
+
+		public NLabelElement Content { get; } = new NLabelElement();
+
+		public NLabelElement Footer { get; } = new NLabelElement();
+
+		public NCheckBoxElement Verification { get; } = new NCheckBoxElement();
+
+		public TaskDialogButtons PredefinedButtons { get; set; }
+
+		public NPushButtonElement[] LargeUserButtons { get; set; } = new NPushButtonElement[0];
+
+		public int DefaultButtonId { get; set; }
+
+		public int PreferredWidth { get; set; } = 400;
+
+		public TaskDialogDisplayPosition DisplayPosition { get; set; }
+
+		public int Show() => Show(null);
+
+		public int Show(IWin32Window owner) => ShowCore(owner, NRectangle.Empty);
+
+		protected virtual int ShowCore(IWin32Window owner, NRectangle bounds)
+		{
+			using (var form = new Form())
+			{
+				form.Text = Title;
+				form.FormBorderStyle = FormBorderStyle.FixedDialog;
+				form.MinimizeBox = false;
+				form.MaximizeBox = false;
+				form.ShowInTaskbar = false;
+				form.StartPosition = owner == null ? FormStartPosition.CenterScreen : FormStartPosition.CenterParent;
+				var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Padding = new Padding(6) };
+				var content = new Label { Dock = DockStyle.Fill, Padding = new Padding(10), Text = PlainText(Content.Text) };
+				int result = 2;
+				void AddButton(int id, string text)
+				{
+					var button = new Button { Text = text, AutoSize = true };
+					button.Click += (s, e) => { result = id; form.Close(); };
+					buttons.Controls.Add(button);
+					if (id == DefaultButtonId)
+						form.AcceptButton = button;
+				}
+				// Windows' ids of the common buttons: IDOK 1, IDCANCEL 2, IDRETRY 4, IDYES 6, IDNO 7, IDCLOSE 8.
+				if ((PredefinedButtons & TaskDialogButtons.Close) != 0) AddButton(8, "Close");
+				if ((PredefinedButtons & TaskDialogButtons.Cancel) != 0) AddButton(2, "Cancel");
+				if ((PredefinedButtons & TaskDialogButtons.Retry) != 0) AddButton(4, "Retry");
+				if ((PredefinedButtons & TaskDialogButtons.No) != 0) AddButton(7, "No");
+				if ((PredefinedButtons & TaskDialogButtons.Yes) != 0) AddButton(6, "Yes");
+				if ((PredefinedButtons & TaskDialogButtons.OK) != 0) AddButton(1, "OK");
+				var users = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(10, 0, 10, 0) };
+				foreach (NPushButtonElement element in LargeUserButtons ?? new NPushButtonElement[0])
+				{
+					int id = element.Id;
+					var button = new Button { Text = PlainText(element.Text), Image = element.Image, TextImageRelation = TextImageRelation.ImageBeforeText, AutoSize = true };
+					button.Click += (s, e) => { result = id; form.Close(); };
+					users.Controls.Add(button);
+				}
+				CheckBox verification = null;
+				if (!string.IsNullOrEmpty(Verification.Text))
+				{
+					verification = new CheckBox { Text = PlainText(Verification.Text), Dock = DockStyle.Bottom, AutoSize = true, Checked = Verification.CheckState == CheckState.Checked };
+					form.Controls.Add(verification);
+				}
+				form.Controls.Add(content);
+				form.Controls.Add(users);
+				form.Controls.Add(buttons);
+				form.ClientSize = new Size(PreferredWidth, 200);
+				form.ShowDialog(owner);
+				if (verification != null)
+					Verification.CheckState = verification.CheckState;
+				return result;
+			}
+		}
+
+		private static string PlainText(string text)
+		{
+			if (string.IsNullOrEmpty(text))
+				return string.Empty;
+			text = Regex.Replace(text, @"<br\s*/?>", "\n", RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, "<[^>]*>", string.Empty);
+			return WebUtility.HtmlDecode(text);
+		}
 	}
 
 	public class NFilterMessageEventArgs : EventArgs
@@ -857,7 +1416,7 @@ namespace Nevron.UI.WinForm.Controls
 
 		public NPopupPlacementInfo PlacementInfo { get; } = new NPopupPlacementInfo();
 
-		public NPopupAnimationInfo AnimationInfo { get; } = new NPopupAnimationInfo();
+		public NPopupAnimationInfo AnimationInfo { get; set; } = new NPopupAnimationInfo();
 
 		public NSize Size { get; set; }
 
@@ -995,12 +1554,20 @@ namespace Nevron.UI.WinForm.Controls
 
 		public PredefinedPopupStyle PredefinedStyle { get; set; }
 
+		public Rectangle PreferredBounds { get; set; }
+
 		public void Show() => Display();
 	}
 
 	public class NTooltipInfo : IDisposable
 	{
 		public string ContentText { get; set; }
+
+		public string CaptionText { get; set; }
+
+		public Image ContentImage { get; set; }
+
+		public TextRenderMode ContentTextRenderMode { get; set; }
 
 		public int InitialDelay { get; set; }
 
@@ -1053,6 +1620,10 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NScrollableElement : NThemableElement
 	{
+		protected void LayoutScrollbars() { }
+
+		protected void UpdateScrollbars() { }
+
 		public NRectangle LayoutRectangle { get; set; }
 
 		public NRectangle ViewBounds { get; set; }

@@ -30,7 +30,26 @@ namespace Nevron
 	}
 }
 
-namespace Nevron.Collections { public class NSequentialPropertyStorage { } }
+namespace Nevron.Collections
+{
+	using global::System.Collections.Generic;
+
+	/// <summary>Values kept by integer key.</summary>
+	public class NSequentialPropertyStorage
+	{
+		private readonly Dictionary<int, object> values = new Dictionary<int, object>();
+
+		public object GetValue(int key, out bool found)
+		{
+			found = values.TryGetValue(key, out object value);
+			return value;
+		}
+
+		public object GetValue(int key) => GetValue(key, out bool found);
+
+		public void SetValue(int key, object value) => values[key] = value;
+	}
+}
 namespace Nevron.Drawing { public struct NColor { } }
 namespace Nevron.Chart { internal class NamespacePlaceholder { } }
 namespace Nevron.ChartWinForm { internal class NamespacePlaceholder { } }
@@ -81,5 +100,3 @@ namespace Nevron.UI.WinForm.Menu.Theme { internal class NamespacePlaceholder { }
 namespace Nevron.UI.WinForm.Shortcuts { internal class NamespacePlaceholder { } }
 namespace Nevron.UI.WinForm.TaskDialog { internal class NamespacePlaceholder { } }
 namespace Nevron.UI.WinForm.Controls.Primitives { internal class NamespacePlaceholder { } }
-namespace Nevron.UI.WinForm.Docking.Themes { internal class NamespacePlaceholder { } }
-namespace Nevron.UI.WinForm.Docking.TabStrip { internal class NamespacePlaceholder { } }

@@ -23,13 +23,13 @@ namespace Nevron.UI
 
 	public enum BorderStyle3D
 	{
-		Bump,
+		None,
 		Default,
+		Bump,
 		Etched,
 		Flat,
 		Flat1,
 		Line,
-		None,
 		Office2007,
 		Raised,
 		Raised1,
@@ -40,10 +40,10 @@ namespace Nevron.UI
 
 	public enum Direction
 	{
+		None,
 		Down,
 		East,
 		Left,
-		None,
 		Right,
 		South,
 		Up,
@@ -72,14 +72,15 @@ namespace Nevron.UI
 
 	public enum ImageSizeMode
 	{
+		Normal,
 		CenterAlign,
 		FillAndClipKeepingAspect,
-		Normal,
 		SizeCustom,
 	}
 
 	public enum ImageTextRelation
 	{
+		None,
 		Beside,
 		ImageAboveText,
 		ImageAboveTextCenter,
@@ -92,7 +93,6 @@ namespace Nevron.UI
 		ImageOnTop,
 		ImageOnly,
 		ImageToRight,
-		None,
 		Overlay,
 		TextAboveImage,
 		TextAfterImage,
@@ -110,6 +110,7 @@ namespace Nevron.UI
 
 	public enum ItemState
 	{
+		Normal,
 		Checked,
 		HighlightDrop,
 		HighlightSelect,
@@ -117,7 +118,6 @@ namespace Nevron.UI
 		Hot,
 		Hovered,
 		MouseOver,
-		Normal,
 		Over,
 		Pressed,
 		Selected,
@@ -125,9 +125,9 @@ namespace Nevron.UI
 
 	public enum ItemStyle
 	{
+		Default,
 		Button,
 		CheckBox,
-		Default,
 		Image,
 		ImageAndText,
 		ImageOnly,
@@ -142,11 +142,6 @@ namespace Nevron.UI
 		LeftToRight,
 	}
 
-	public enum NVisibility
-	{
-		Collapsed,
-	}
-
 	public enum PopupPlacement
 	{
 		RightBottom,
@@ -155,8 +150,8 @@ namespace Nevron.UI
 
 	public enum PopupRounding
 	{
-		Bottom,
 		None,
+		Bottom,
 		Square,
 	}
 
@@ -178,9 +173,9 @@ namespace Nevron.UI
 
 	public enum TextOrientation
 	{
+		Normal,
 		Downward,
 		Horizontal,
-		Normal,
 		Upward,
 	}
 
@@ -196,6 +191,7 @@ namespace Nevron.UI.WinForm.Controls
 {
 	public enum BackgroundType
 	{
+		None,
 		ColorAndBorder,
 		Control,
 		ControlBackground,
@@ -209,7 +205,6 @@ namespace Nevron.UI.WinForm.Controls
 		ManualDoubleGradient,
 		Metal,
 		NoBackground,
-		None,
 		Office2007,
 		Office2010_Backstage_Tabs,
 		OfficeOptions,
@@ -223,11 +218,16 @@ namespace Nevron.UI.WinForm.Controls
 		Transparent,
 	}
 
+	public enum CheckStyle
+	{
+		CheckBox,
+	}
+
 	public enum ColorScheme
 	{
+		Normal,
 		Black,
 		Blue,
-		Normal,
 		Office2003,
 		SilverBlue,
 		Visual2005Professional,
@@ -245,8 +245,8 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum CommandState
 	{
-		Hot,
 		Normal,
+		Hot,
 		Pressed,
 		PressedDown,
 		Pushed,
@@ -285,6 +285,7 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum DropDownBehavior
 	{
+		Normal,
 		AlwaysDropDown,
 		AlwaysShowAll,
 		AsSiblingMenu,
@@ -303,7 +304,6 @@ namespace Nevron.UI.WinForm.Controls
 		JustArrow,
 		LeftRight,
 		MenuProperty,
-		Normal,
 		Open,
 		OpenDropDown,
 		OpenOnClick,
@@ -327,6 +327,7 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum FillStyle
 	{
+		None,
 		Color1,
 		ColorFill,
 		CustomPaint,
@@ -336,7 +337,6 @@ namespace Nevron.UI.WinForm.Controls
 		GradientRadial,
 		Horizontal,
 		LinearGradient,
-		None,
 		OfficeBackground,
 		PlainColor,
 		SimpleFilling,
@@ -344,10 +344,6 @@ namespace Nevron.UI.WinForm.Controls
 		Solid,
 		SolidColor,
 		SolidFill,
-		Value0,
-		Value1,
-		Value2,
-		Value3,
 		cs,
 	}
 
@@ -365,6 +361,7 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum GalleryPanelLayout
 	{
+		Normal,
 		Box,
 		Column,
 		Flow,
@@ -378,7 +375,6 @@ namespace Nevron.UI.WinForm.Controls
 		List,
 		ListText,
 		ListView,
-		Normal,
 		OneColumn,
 		OneRow,
 		ReuseArea,
@@ -397,6 +393,7 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum GalleryPanelSelectionMode
 	{
+		None,
 		ExactlyOneItemSelected,
 		MultiExtended,
 		MultiSimple,
@@ -406,7 +403,6 @@ namespace Nevron.UI.WinForm.Controls
 		MultipleFlat,
 		MultipleSelectionToggle,
 		NoSelection,
-		None,
 		One,
 		OnlyOneWithReselect,
 		RadioButton,
@@ -428,8 +424,8 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum GroupBoxStyle
 	{
-		Alternate,
 		Default,
+		Alternate,
 		Flat,
 		List,
 		Standard,
@@ -447,13 +443,13 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum InteractiveState
 	{
-		Active,
+		Normal,
 		Default,
+		Active,
 		Hot,
 		Hover,
 		Interactive,
 		MouseOver,
-		Normal,
 		Pressed,
 	}
 
@@ -489,11 +485,16 @@ namespace Nevron.UI.WinForm.Controls
 		Control = 1,
 	}
 
+	public enum NVisibility
+	{
+		Collapsed,
+	}
+
 	public enum OptionButtonMode
 	{
-		Menu,
 		None,
 		Normal,
+		Menu,
 	}
 
 	public enum PaletteInheritance
@@ -546,9 +547,9 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum RoundingStyle
 	{
+		None,
 		All,
 		Circle,
-		None,
 		Rectangle,
 		Straight,
 	}
@@ -636,22 +637,32 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum TabFitMode
 	{
+		None,
 		ByContent,
 		Center,
 		Compress,
 		FitContents,
 		Fixed,
-		None,
 		Scroll,
 		ScrollControls,
 		Shrink,
 	}
 
+	[Flags]
 	public enum TaskDialogButtons
 	{
-		Cancel,
-		None,
-		Yes,
+		None = 0,
+		OK = 1,
+		Yes = 2,
+		No = 4,
+		Cancel = 8,
+		Retry = 16,
+		Close = 32,
+	}
+
+	public enum TaskDialogDisplayPosition
+	{
+		ScreenCenter,
 	}
 
 	public enum TextBoxInputMode
@@ -670,17 +681,22 @@ namespace Nevron.UI.WinForm.Controls
 		MouseUp,
 	}
 
+	public enum TreeListColumnPinMode
+	{
+		Pinned,
+	}
+
 	public enum TreeListGridLineHStyle
 	{
+		None,
 		Default,
 		Dotted,
-		None,
 	}
 
 	public enum TreeListGridLineVStyle
 	{
-		Column,
 		None,
+		Column,
 		Solid,
 	}
 
@@ -692,7 +708,7 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum TreeViewAdornerVisibility
 	{
-		Never,
 		None,
+		Never,
 	}
 }

@@ -17,6 +17,10 @@ namespace Nevron.GraphicsCore
 
 		public NSize(double width, double height) : this((int)width, (int)height) { }
 
+		public NSize(Size size) : this(size.Width, size.Height) { }
+
+		public Size ToSize() => new Size(Width, Height);
+
 		public bool IsEmpty => Width == 0 && Height == 0;
 
 		public static bool operator ==(NSize a, NSize b) => a.Width == b.Width && a.Height == b.Height;

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Nevron.GraphicsCore;
 using Nevron.UI;
+using WinFormsApplication = System.Windows.Forms.Application;
 
 namespace Nevron.UI.WinForm.Controls
 {
@@ -23,14 +24,37 @@ namespace Nevron.UI.WinForm.Controls
 
 		public static Rectangle VirtualScreen => SystemInformation.VirtualScreen;
 
-		public static void ApplyPalette(Control control) { }
+		/// <summary>Hands the global palette to all open forms' controls.</summary>
+		public static void ApplyPalette()
+		{
+			foreach (Form form in WinFormsApplication.OpenForms)
+				ApplyPalette(form);
+		}
+
+		/// <summary>Hands the global palette to a control and the library controls inside it.</summary>
+		public static void ApplyPalette(Control control)
+		{
+			if (control == null)
+				return;
+			if (control is NRendererProviderControl provider && provider.PaletteInheritance == default(PaletteInheritance))
+				provider.Palette = Palette;
+			foreach (Control child in control.Controls)
+				ApplyPalette(child);
+			control.Invalidate();
+		}
 	}
 
 	public class NPaletteColorTable
 	{
-		public NPaletteColorTable(NPalette palette) { Control = new NColorInfo(palette.Control); }
+		public NPaletteColorTable(NPalette palette)
+		{
+			Control = new NColorInfo(palette.Control);
+			ControlText = new NColorInfo(palette.ControlText);
+		}
 
 		public NColorInfo Control { get; }
+
+		public NColorInfo ControlText { get; }
 	}
 
 	/// <summary>A set of colours and a blend style; holds what is set.</summary>
@@ -96,6 +120,8 @@ namespace Nevron.UI.WinForm.Controls
 
 		public bool IsWindowsClassicThemeEnabled => false;
 
+		public bool IsXPThemeEnabled => false;
+
 		public object Clone() => MemberwiseClone();
 
 		public void Copy(NPalette palette)
@@ -115,7 +141,7 @@ namespace Nevron.UI.WinForm.Controls
 		public void Reset() => Copy(new NPalette());
 	}
 
-	public class NUIRenderer
+	public class NUIRenderer : IDisposable
 	{
 		protected NPalette m_Palette = new NPalette();
 
@@ -127,15 +153,21 @@ namespace Nevron.UI.WinForm.Controls
 
 		public NUIRenderer(object owner) { Owner = owner; }
 
-		public object Owner { get; }
+		public object Owner { get; set; }
 
-		public Control Parent => Owner as Control;
+		public Control Parent { get => Owner as Control; set => Owner = value; }
 
 		public NPalette Palette { get => m_Palette; set => m_Palette = value; }
 
 		public SolidBrush Brush => m_Brush;
 
 		public StringFormat StringFormat { get; set; } = new StringFormat();
+
+		public virtual void Dispose()
+		{
+			m_Brush.Dispose();
+			m_Pen.Dispose();
+		}
 
 		public static void DrawArrow(Graphics graphics, Rectangle bounds, Direction direction, Color color, bool enabled) { }
 
@@ -159,8 +191,10 @@ namespace Nevron.UI.WinForm.Controls
 	}
 
 	/// <summary>How to draw a command image; holds what is set.</summary>
-	public class NDrawImageInfo
+	public class NDrawImageInfo : IDisposable
 	{
+		public void Dispose() { }
+
 		public Image Image { get; set; }
 
 		public ImageDrawMode DrawMode { get; set; }
@@ -262,7 +296,7 @@ namespace Nevron.UI.WinForm.Controls
 	{
 		public NToolbarRenderer() { }
 
-		public NToolbarRenderer(NToolbar toolbar) : base(toolbar) { }
+		public NToolbarRenderer(NCommandParent parent) : base(parent) { }
 	}
 
 	public class NMenuRenderer : NCommandRenderer
@@ -297,5 +331,8 @@ namespace Nevron.UI.WinForm.Controls
 	public class NUpDownRenderer : NUIRenderer
 	{
 		public NUpDownRenderer(UpDownBase owner) : base(owner) { }
+
+		protected void DrawArrow(Graphics graphics, Rectangle bounds, Direction direction) =>
+			DrawArrow(graphics, bounds, direction, SystemColors.ControlText, Parent == null || Parent.Enabled);
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Nevron UI library: Nevron.UI (light-weight UI elements, paint context, padding,
-// styles, colour and layout helpers) and Nevron.UI.WinForm. Only what the program calls; nothing
-// here draws.
+// styles, colour and layout helpers) and Nevron.UI.WinForm. Only what the program calls; the
+// renderers here draw nothing but the text they are asked to.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -50,6 +50,8 @@ namespace Nevron.UI
 	public class NThemeFontInfo
 	{
 		public static NThemeFontInfo Default { get; set; } = new NThemeFontInfo(SystemFonts.DefaultFont.Name, SystemFonts.DefaultFont.Size, FontStyleEx.Regular);
+
+		public NThemeFontInfo() { }
 
 		public NThemeFontInfo(string name, double size, FontStyleEx style) { Name = name; Size = size; Style = style; }
 
@@ -175,8 +177,6 @@ namespace Nevron.UI
 		public NPadding Padding { get; set; }
 
 		public bool Visible { get; set; } = true;
-
-		public NVisibility Visibility { get; set; }
 	}
 
 	public class NInputElement : NUIElement
@@ -234,10 +234,6 @@ namespace Nevron.UI
 	/// <summary>An element showing an image and a text; holds what is set.</summary>
 	public class NImageAndTextItem : NThemableElement
 	{
-		public NImageAndTextItem() { }
-
-		public NImageAndTextItem(string text) { Text = text; }
-
 		public string Text { get; set; }
 
 		public Image Image { get; set; }
@@ -281,10 +277,6 @@ namespace Nevron.UI
 
 	public class NLabelElement : NImageAndTextItem
 	{
-		public NLabelElement() { }
-
-		public NLabelElement(string text) : base(text) { }
-
 		public virtual void PaintText(NPaintContext context) { }
 	}
 
@@ -316,7 +308,15 @@ namespace Nevron.UI
 		public Orientation Orientation { get; set; }
 
 		public event EventHandler ValueChanged;
+
+		public event NValueUpdateEventHandler ValueUpdateRequested;
+
+		protected virtual void OnValueUpdateRequested(NValueUpdateEventArgs e) => ValueUpdateRequested?.Invoke(this, e);
 	}
+
+	public class NValueUpdateEventArgs : EventArgs { }
+
+	public delegate void NValueUpdateEventHandler(object sender, NValueUpdateEventArgs e);
 
 	public static class NColorHelper
 	{
@@ -324,6 +324,14 @@ namespace Nevron.UI
 		{
 			int gray = (int)(color.R * 0.3 + color.G * 0.59 + color.B * 0.11);
 			return Color.FromArgb(color.A, gray, gray, gray);
+		}
+
+		/// <summary>The grey of a colour, moved toward it by a fraction (0 gives the grey, 1 the colour).</summary>
+		public static Color ToGrayScale(Color color, float amount)
+		{
+			Color gray = ToGrayScale(color);
+			int Mix(int g, int c) => (int)(g + (c - g) * amount);
+			return Color.FromArgb(color.A, Mix(gray.R, color.R), Mix(gray.G, color.G), Mix(gray.B, color.B));
 		}
 
 		public static Color Dark(Color color) => ControlPaint.Dark(color);
@@ -415,7 +423,7 @@ namespace Nevron.UI.WinForm
 	using Graphics = global::System.Drawing.Graphics;
 
 	/// <summary>A control hosting light-weight UI elements.</summary>
-	public class NUIElementHost : Control
+	public class NUIElementHost : Panel
 	{
 		protected virtual NPaintContext CreatePaintContext(Graphics graphics, NRectangle paintRect, NRectangle clipRect) =>
 			new NPaintContext(graphics) { Device = new N2DDeviceGDI(graphics, new NResolution(graphics)) };

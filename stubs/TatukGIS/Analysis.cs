@@ -9,11 +9,10 @@ using TatukGIS.RTL;
 
 namespace TatukGIS.NDK
 {
-	public class TGIS_ContourGenerator : TGIS_BaseObjectDisposable
+	public class TGIS_ContourGenerator : TGIS_ObjectDisposable
 	{
 		public TGIS_ContourGeneratorMode Mode { get; set; } = TGIS_ContourGeneratorMode.Lines;
 		public bool Smoothen { get; set; } = true;
-		public double ContourInterval { get; set; }
 		private double[] fixedLevels = new double[0];
 
 		public double[] FixedLevels
@@ -32,7 +31,7 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_GridToPolygon : TGIS_BaseObjectDisposable
+	public class TGIS_GridToPolygon : TGIS_ObjectDisposable
 	{
 		public bool IgnoreNoData { get; set; }
 		public bool SplitShapes { get; set; }
@@ -46,7 +45,7 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_VectorToGridAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_VectorToGridAbstract : TGIS_ObjectDisposable
 	{
 		public double Radius { get; set; }
 		public bool Windowed { get; set; }
@@ -99,7 +98,7 @@ namespace TatukGIS.NDK
 	public class TGIS_SemivarianceSpherical : TGIS_SemivarianceAbstract { }
 
 	/// <summary>A filter over a source pixel layer into a destination one; kept plain (copies cells).</summary>
-	public class TGIS_PixelFilterAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_PixelFilterAbstract : TGIS_ObjectDisposable
 	{
 		public TGIS_LayerPixel SourceLayer { get; set; }
 		public TGIS_LayerPixel DestinationLayer { get; set; }
@@ -129,7 +128,7 @@ namespace TatukGIS.NDK
 	public class TGIS_PixelFilterWeightedMedian : TGIS_PixelFilterAbstract { }
 	public class TGIS_PixelFilterYpMean : TGIS_PixelFilterAbstract { }
 
-	public class TGIS_DemOperation : TGIS_BaseObjectDisposable
+	public class TGIS_DemOperation : TGIS_ObjectDisposable
 	{
 	}
 
@@ -137,7 +136,7 @@ namespace TatukGIS.NDK
 	public class TGIS_DemOperationRoughness : TGIS_DemOperation { }
 	public class TGIS_DemOperationTPI : TGIS_DemOperation { }
 
-	public class TGIS_DemGenerator : TGIS_BaseObjectDisposable
+	public class TGIS_DemGenerator : TGIS_ObjectDisposable
 	{
 		/// <summary>Kept plain: the output gets the source's cells.</summary>
 		public void Process(TGIS_LayerPixel source, TGIS_Extent extent, TGIS_LayerPixel output, TGIS_DemOperation operation, TGIS_BusyEvent busy)
@@ -150,7 +149,7 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_Transform : TGIS_BaseObjectDisposable
+	public class TGIS_Transform : TGIS_ObjectDisposable
 	{
 		public virtual TGIS_Point Transform(TGIS_Point point)
 		{
@@ -245,7 +244,7 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>Splits text at separator characters into Result.</summary>
-	public class TGIS_Tokenizer : TGIS_BaseObjectDisposable
+	public class TGIS_Tokenizer : TGIS_ObjectDisposable
 	{
 		public TStrings Result { get; } = new TStringList();
 
@@ -285,7 +284,7 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>Engine configuration text.</summary>
-	public class TGIS_Config : TGIS_BaseObjectDisposable
+	public class TGIS_Config : TGIS_ObjectDisposable
 	{
 		private readonly TStrings lines = new TStringList();
 		private TGIS_Layer layer;
@@ -295,7 +294,7 @@ namespace TatukGIS.NDK
 			lines.Clear();
 			if (source != null)
 			{
-				lines.AddStrings(source);
+				lines.AddRange(source);
 			}
 		}
 
@@ -304,7 +303,7 @@ namespace TatukGIS.NDK
 			if (target != null)
 			{
 				target.Clear();
-				target.AddStrings(lines);
+				target.AddRange(lines);
 			}
 		}
 
@@ -322,7 +321,7 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>A pixel file being written.</summary>
-	public class TGIS_FilePixel : TGIS_BaseObjectDisposable
+	public class TGIS_FilePixel : TGIS_ObjectDisposable
 	{
 		protected int FWidth;
 		protected int FHeight;
@@ -341,7 +340,7 @@ namespace TatukGIS.NDK
 
 	/// <summary>Readers of web service capabilities; no network access in this stand-in, so they
 	/// load nothing and report an error.</summary>
-	public class TGIS_FileWebService : TGIS_BaseObjectDisposable
+	public class TGIS_FileWebService : TGIS_ObjectDisposable
 	{
 		public TGIS_FileWebService(IGIS_Viewer viewer, object owner)
 		{
@@ -400,7 +399,7 @@ namespace TatukGIS.NDK
 		public TStrings AllLayers { get; } = new TStringList();
 	}
 
-	public class TGIS_FileFGDB : TGIS_BaseObjectDisposable
+	public class TGIS_FileFGDB : TGIS_ObjectDisposable
 	{
 		public TList<TGIS_LayerInfo> GetAvailableLayers(string path)
 		{

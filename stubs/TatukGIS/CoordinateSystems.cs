@@ -8,11 +8,17 @@ using System.Text.RegularExpressions;
 
 namespace TatukGIS.NDK
 {
-	public class TGIS_CSAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_CSAbstract : TGIS_ObjectDisposable
 	{
 		public int EPSG { get; protected set; }
 		public string WKT { get; protected set; } = string.Empty;
 		public string Description { get; protected set; } = string.Empty;
+
+		public string DescriptionEx
+		{
+			get { return Description; }
+			set { Description = value ?? string.Empty; }
+		}
 	}
 
 	public class TGIS_CSUnits : TGIS_CSAbstract
@@ -96,10 +102,16 @@ namespace TatukGIS.NDK
 			Description = description ?? string.Empty;
 		}
 
-		public string DescriptionEx
+		public bool ReversedCoordinates { get; set; }
+
+		public TGIS_Point ToGeocs(TGIS_Point point)
 		{
-			get { return Description; }
-			set { Description = value ?? string.Empty; }
+			return point;
+		}
+
+		public TGIS_Point FromGeocs(TGIS_Point point)
+		{
+			return point;
 		}
 
 		public string FullWKT => WKT;
@@ -171,8 +183,6 @@ namespace TatukGIS.NDK
 		public TGIS_CSUnknownCoordinateSystem() : base(0, string.Empty, "Unknown")
 		{
 		}
-
-		public bool ReversedCoordinates { get; set; }
 	}
 
 	public class TGIS_CSGeographicCoordinateSystem : TGIS_CSCoordinateSystem
@@ -197,15 +207,6 @@ namespace TatukGIS.NDK
 			}
 		}
 
-		public TGIS_Point ToGeocs(TGIS_Point point)
-		{
-			return point;
-		}
-
-		public TGIS_Point FromGeocs(TGIS_Point point)
-		{
-			return point;
-		}
 	}
 
 	/// <summary>Makes coordinate systems from EPSG codes and WKT text.</summary>
@@ -339,6 +340,16 @@ namespace TatukGIS.NDK
 		public static bool GisContainExtent(TGIS_Extent a, TGIS_Extent b)
 		{
 			return TGIS_Utils.GisContainExtent(a, b);
+		}
+
+		public static bool GisIsSameExtent(TGIS_Extent a, TGIS_Extent b)
+		{
+			return TGIS_Utils.GisIsSameExtent(a, b);
+		}
+
+		public static bool GisIsValidExtent(TGIS_Extent e)
+		{
+			return !TGIS_Utils.GisIsEmptyExtent(e) && !double.IsNaN(e.XMin) && !double.IsNaN(e.YMin) && !double.IsNaN(e.XMax) && !double.IsNaN(e.YMax) && !double.IsInfinity(e.XMin) && !double.IsInfinity(e.XMax);
 		}
 
 		public static bool GisIsMetricSystem()

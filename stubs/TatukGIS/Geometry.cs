@@ -1,5 +1,5 @@
-// Stand-in for the TatukGIS engine (TatukGIS.NDK): points, extents, colours, the enumerations and
-// the geometry helpers of TGIS_Utils and TGIS_Topology. Only what the program calls.
+// Stand-in for the TatukGIS engine (TatukGIS.NDK): points, extents, colours, point lists and the
+// enumerations. Only what the program calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -151,11 +151,17 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>A list of points, as returned by crossing searches.</summary>
-	public class TGIS_PointList : List<TGIS_Point>
+	public class TGIS_PointList : TatukGIS.RTL.TObjectList<object>
 	{
-		public TGIS_Point get_Items(int index)
+		public new TGIS_Point this[int index]
 		{
-			return this[index];
+			get { return (TGIS_Point)base[index]; }
+			set { base[index] = value; }
+		}
+
+		public new TGIS_Point get_Items(int index)
+		{
+			return (TGIS_Point)this[index];
 		}
 	}
 
@@ -382,5 +388,4 @@ namespace TatukGIS.NDK
 	{
 		None
 	}
-
 }

@@ -16,18 +16,15 @@ namespace TatukGIS.NDK
 	{
 	}
 
-	public class TGIS_ObjectDisposable : TGIS_Object, IDisposable
+	public class TGIS_BaseObjectDisposable : TGIS_Object, IDisposable
 	{
 		public virtual void Dispose()
 		{
 		}
 	}
 
-	public class TGIS_BaseObjectDisposable : IDisposable
+	public class TGIS_ObjectDisposable : TGIS_BaseObjectDisposable
 	{
-		public virtual void Dispose()
-		{
-		}
 	}
 
 	public class TGIS_FieldInfo
@@ -57,7 +54,7 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>A list of field values by field index.</summary>
-	public class TGIS_FieldList : TGIS_BaseObjectDisposable
+	public class TGIS_FieldList : TGIS_ObjectDisposable
 	{
 		private readonly Dictionary<int, object> items = new Dictionary<int, object>();
 
@@ -112,7 +109,7 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_LayerAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_LayerAbstract : TGIS_ObjectDisposable
 	{
 		public string Name { get; set; } = string.Empty;
 		private string caption;
@@ -151,10 +148,11 @@ namespace TatukGIS.NDK
 		protected bool FIsModified;
 		protected bool FIsReadOnly;
 		protected int FSubType;
+		protected bool FIsOpened;
 		public bool IsReadOnly => FIsReadOnly;
 		public TGIS_ParamsList ParamsList { get; }
 		public TGIS_LayerAbstract ParentLayer { get; internal set; }
-		public List<TGIS_Layer> SubLayers { get; } = new List<TGIS_Layer>();
+		public TList<TGIS_Layer> SubLayers { get; } = new TList<TGIS_Layer>();
 		public int TagInternal { get; set; }
 		public int Transparency { get; set; } = 100;
 		public object UserObject { get; set; }
@@ -185,12 +183,47 @@ namespace TatukGIS.NDK
 			set { Extent = value; }
 		}
 
+		public void Lock()
+		{
+		}
+
+		public void Unlock()
+		{
+		}
+
+		public void ClearModified()
+		{
+			FIsModified = false;
+		}
+
+		public virtual void ReOpen()
+		{
+			FIsOpened = false;
+			Open();
+		}
+
 		public virtual bool IsPixel()
 		{
 			return false;
 		}
 
-		public virtual void Open()
+		/// <summary>Opens the layer once (setUp); later calls do nothing until ReOpen.</summary>
+		public void Open()
+		{
+			if (FIsOpened)
+			{
+				return;
+			}
+			FIsOpened = true;
+			setUp();
+			AfterSetUp();
+		}
+
+		protected virtual void setUp()
+		{
+		}
+
+		internal virtual void AfterSetUp()
 		{
 		}
 
@@ -239,10 +272,9 @@ namespace TatukGIS.NDK
 		{
 		}
 
-		/// <summary>Removes the named sublayer.</summary>
-		public void Delete(string name)
+		/// <summary>Deletes a shape by uid (vector layers).</summary>
+		public virtual void Delete(long uid)
 		{
-			SubLayers.RemoveAll(l => string.Equals(l.Name, name, StringComparison.OrdinalIgnoreCase));
 		}
 	}
 
@@ -295,7 +327,7 @@ namespace TatukGIS.NDK
 
 	public class TGIS_LayerVector : TGIS_Layer
 	{
-		internal readonly TObjectList<TGIS_Shape> items = new TObjectList<TGIS_Shape>();
+		internal readonly TGIS_ShapeList items = new TGIS_ShapeList();
 		private readonly Dictionary<long, TGIS_Shape> byUid = new Dictionary<long, TGIS_Shape>();
 		internal readonly TGIS_SelectedShapeList selected = new TGIS_SelectedShapeList();
 		private readonly TGIS_FieldInfoList fields = new TGIS_FieldInfoList();
@@ -312,7 +344,7 @@ namespace TatukGIS.NDK
 		public bool UseRTree { get { return FUseRTree; } set { FUseRTree = value; } }
 		public bool IsTopmost { get; set; }
 		public TGIS_FieldInfoList Fields => fields;
-		public TObjectList<TGIS_Shape> Items => items;
+		public TGIS_ShapeList Items => items;
 		public TGIS_SelectedShapeList SelectedList => selected;
 
 		public new TGIS_ParamsSectionVector Params
@@ -486,10 +518,21 @@ namespace TatukGIS.NDK
 			return lastUid;
 		}
 
+		/// <summary>Adds a shape under a new uid: one past GetLastUid (an override of GetLastUid that
+		/// advances the counter itself keeps it; otherwise the counter moves to the new uid).</summary>
 		private TGIS_Shape Attach(TGIS_Shape shape)
 		{
-			lastUid++;
-			shape.uid = lastUid;
+			long before = lastUid;
+			long uid = GetLastUid() + 1;
+			while (byUid.ContainsKey(uid))
+			{
+				uid++;
+			}
+			if (lastUid == before)
+			{
+				lastUid = uid;
+			}
+			shape.uid = uid;
 			shape.layer = this;
 			items.Add(shape);
 			byUid[shape.uid] = shape;
@@ -540,7 +583,7 @@ namespace TatukGIS.NDK
 			return byUid.TryGetValue(uid, out shape) && !shape.IsDeleted ? shape : null;
 		}
 
-		public void Delete(long uid)
+		public override void Delete(long uid)
 		{
 			TGIS_Shape shape;
 			if (!byUid.TryGetValue(uid, out shape))
@@ -555,12 +598,21 @@ namespace TatukGIS.NDK
 			FIsModified = true;
 		}
 
+		public void InvalidateSelection()
+		{
+		}
+
 		public void DeselectAll()
 		{
-			foreach (TGIS_Shape shape in selected.ToArray())
+			foreach (long uid in selected.ToArray())
 			{
-				shape.IsSelected = false;
+				TGIS_Shape shape = GetShape(uid);
+				if (shape != null)
+				{
+					shape.IsSelected = false;
+				}
 			}
+			selected.Clear();
 		}
 
 		public void Clear()
@@ -936,18 +988,13 @@ namespace TatukGIS.NDK
 		protected TGIS_LayerVectorCursor[] cursorUdf = { new TGIS_LayerVectorCursor() };
 		public bool InMemory { get; set; } = true;
 
-		public override void Open()
+		internal override void AfterSetUp()
 		{
-			setUp();
 			setUp3();
 			Prepare();
 		}
 
 		public virtual void Prepare()
-		{
-		}
-
-		protected virtual void setUp()
 		{
 		}
 
@@ -958,17 +1005,11 @@ namespace TatukGIS.NDK
 
 	public class TGIS_LayerVectorSqlAbstract : TGIS_LayerVector
 	{
-		private readonly Dictionary<string, string> sqlParameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		protected TStrings FSQLParameters = new TStringList();
 
 		public void set_SQLParameter(string name, string value)
 		{
-			sqlParameters[name] = value;
-		}
-
-		public string get_SQLParameter(string name)
-		{
-			string value;
-			return sqlParameters.TryGetValue(name, out value) ? value : string.Empty;
+			FSQLParameters.set_Values(name, value);
 		}
 	}
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace TatukGIS.NDK
 {
-	public class TGIS_ParamsAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_ParamsAbstract : TGIS_ObjectDisposable
 	{
 		/// <summary>Copies the settable values of another parameter object of the same kind.</summary>
 		public virtual void Assign(object source)
@@ -47,38 +47,28 @@ namespace TatukGIS.NDK
 		public TGIS_Color OutlineColor { get; set; } = TGIS_Color.Black;
 		public int OutlineWidth { get; set; } = 1;
 		public TGIS_PenStyle OutlineStyle { get; set; } = TGIS_PenStyle.Solid;
-		public TGIS_BrushStyle OutlinePattern { get; set; } = TGIS_BrushStyle.Solid;
 		public int Size { get; set; } = 1;
 		public int Width { get; set; } = 1;
 		public bool ShowLegend { get; set; } = true;
 		public string Field { get; set; } = string.Empty;
-		public string ColorAsText { get; set; } = string.Empty;
-		public string OutlineColorAsText { get; set; } = string.Empty;
-		public string SizeAsText { get; set; } = string.Empty;
-		public string WidthAsText { get; set; } = string.Empty;
-		public string OutlineWidthAsText { get; set; } = string.Empty;
 		public double SmartSize { get; set; }
 		public TGIS_Bitmap Bitmap { get; set; }
 		public TGIS_SymbolAbstract Symbol { get; set; }
-		public double SymbolRotate { get; set; }
-		public int SymbolGap { get; set; }
+		public TGIS_BrushStyle Pattern { get; set; } = TGIS_BrushStyle.Solid;
 	}
 
 	public class TGIS_ParamsArea : TGIS_ParamsFeature
 	{
-		public TGIS_BrushStyle Pattern { get; set; } = TGIS_BrushStyle.Solid;
 	}
 
 	public class TGIS_ParamsLine : TGIS_ParamsFeature
 	{
 		public TGIS_PenStyle Style { get; set; } = TGIS_PenStyle.Solid;
-		public TGIS_BrushStyle Pattern { get; set; } = TGIS_BrushStyle.Solid;
 	}
 
 	public class TGIS_ParamsMarker : TGIS_ParamsFeature
 	{
 		public TGIS_MarkerStyle Style { get; set; } = TGIS_MarkerStyle.Box;
-		public TGIS_BrushStyle Pattern { get; set; } = TGIS_BrushStyle.Solid;
 	}
 
 	public class TGIS_ParamsLabel : TGIS_ParamsFeature
@@ -87,10 +77,9 @@ namespace TatukGIS.NDK
 		public TGIS_LabelAlignment Alignment { get; set; } = TGIS_LabelAlignment.Center;
 		public string Value { get; set; } = string.Empty;
 		public TGIS_Font Font { get; } = new TGIS_Font();
-		public TGIS_BrushStyle Pattern { get; set; } = TGIS_BrushStyle.Clear;
 		public bool Allocator { get; set; } = true;
 		public bool Duplicates { get; set; }
-		public int Rotate { get; set; }
+		public double Rotate { get; set; }
 		public bool Visible { get; set; } = true;
 		public int Height { get; set; }
 	}
@@ -110,6 +99,7 @@ namespace TatukGIS.NDK
 		public double MaxVal { get; set; }
 		public double MinValEx { get; set; }
 		public double MaxValEx { get; set; }
+		public int Round { get; set; }
 		public int Zones { get; set; }
 		public int ZonesEx { get; set; }
 		public TGIS_Color StartColor { get; set; } = TGIS_Color.White;
@@ -127,12 +117,11 @@ namespace TatukGIS.NDK
 
 	public class TGIS_ParamsPixel : TGIS_ParamsAbstract
 	{
-		public string AltitudeMapZones { get; set; } = string.Empty;
+		public TatukGIS.RTL.TStrings AltitudeMapZones { get; } = new TatukGIS.RTL.TStringList();
+		public TatukGIS.RTL.TStrings TransparentZones { get; } = new TatukGIS.RTL.TStringList();
 		public bool GridShadow { get; set; }
 		public string Antialias { get; set; } = string.Empty;
 		public TGIS_Color GridNoValue { get; set; } = TGIS_Color.None;
-		public int Contrast { get; set; }
-		public int Brightness { get; set; }
 		public bool GrayScale { get; set; }
 		public bool ShowLegend { get; set; } = true;
 		public string Legend { get; set; } = string.Empty;
@@ -234,6 +223,11 @@ namespace TatukGIS.NDK
 			selected = Math.Min(selected, sections.Count - 1);
 		}
 
+		public void ClearAndSetDefaults()
+		{
+			Clear();
+		}
+
 		/// <summary>Leaves one default section.</summary>
 		public void Clear()
 		{
@@ -269,7 +263,7 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_Font : TGIS_BaseObjectDisposable
+	public class TGIS_Font : TGIS_ObjectDisposable
 	{
 		public string Name { get; set; } = "Arial";
 		public int Size { get; set; } = 8;
@@ -301,9 +295,9 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_Pen : TGIS_BaseObjectDisposable
+	public class TGIS_Pen : TGIS_ObjectDisposable
 	{
-		public TGIS_Color Color { get; set; } = TGIS_Color.Black;
+		public TGIS_Color Color = TGIS_Color.Black;
 		public TGIS_PenStyle Style { get; set; } = TGIS_PenStyle.Solid;
 		public int Width { get; set; } = 1;
 		public TGIS_LineJoin LineJoin { get; set; } = TGIS_LineJoin.Round;
@@ -323,9 +317,9 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_Brush : TGIS_BaseObjectDisposable
+	public class TGIS_Brush : TGIS_ObjectDisposable
 	{
-		public TGIS_Color Color { get; set; } = TGIS_Color.White;
+		public TGIS_Color Color = TGIS_Color.White;
 		public TGIS_BrushStyle Style { get; set; } = TGIS_BrushStyle.Solid;
 
 		public void Assign(TGIS_Brush source)

@@ -20,14 +20,12 @@ namespace TatukGIS.NDK
 			GrayScale = grayScale;
 			Subformat = subformat;
 			Compression = compression;
-			CompressionLevel = compressionLevel;
 		}
 
 		public int PixelFormat { get; }
 		public bool GrayScale { get; }
 		public int Subformat { get; }
 		public int Compression { get; }
-		public int CompressionLevel { get; }
 	}
 
 	/// <summary>Cells of a pixel layer locked for reading or writing.</summary>
@@ -299,10 +297,6 @@ namespace TatukGIS.NDK
 			}
 		}
 
-		public void ReOpen()
-		{
-			Open();
-		}
 	}
 
 	public class TGIS_LayerFLT : TGIS_LayerPixel
@@ -341,7 +335,7 @@ namespace TatukGIS.NDK
 	{
 	}
 
-	public class TGIS_LayerWMTS : TGIS_LayerPixel
+	public class TGIS_LayerWMTS : TGIS_LayerWebTiles
 	{
 		public List<TGIS_LayerInfo> GetAvailableLayers()
 		{
@@ -369,7 +363,13 @@ namespace TatukGIS.NDK
 
 		public string Table { get; set; } = string.Empty;
 		public string TableGeometry { get; set; } = string.Empty;
-		public string ViewFeatures { get; set; } = string.Empty;
+		protected string FViewFeatures = string.Empty;
+
+		public string ViewFeatures
+		{
+			get { return FViewFeatures; }
+			set { FViewFeatures = value ?? string.Empty; }
+		}
 
 		public List<TGIS_LayerInfo> GetAvailableLayers()
 		{

@@ -12,6 +12,14 @@ namespace TatukGIS.RTL
 {
 	public class TList<T> : List<T>
 	{
+		public TList()
+		{
+		}
+
+		public TList(bool ownsObjects)
+		{
+		}
+
 		public T get_Items(int index)
 		{
 			return this[index];
@@ -30,6 +38,13 @@ namespace TatukGIS.RTL
 
 	public class TObjectList<T> : TList<T>
 	{
+		public TObjectList()
+		{
+		}
+
+		public TObjectList(bool ownsObjects) : base(ownsObjects)
+		{
+		}
 	}
 
 	/// <summary>A list of strings; "name=value" lines can be read and written by name.</summary>
@@ -40,19 +55,9 @@ namespace TatukGIS.RTL
 			return this[index];
 		}
 
-		public void set_Strings(int index, string value)
-		{
-			this[index] = value;
-		}
-
 		public void Delete(int index)
 		{
 			RemoveAt(index);
-		}
-
-		public void AddStrings(IEnumerable<string> lines)
-		{
-			AddRange(lines);
 		}
 
 		public string Text
@@ -262,6 +267,11 @@ namespace TatukGIS.RTL
 		public static string UpperCase(string text)
 		{
 			return text?.ToUpperInvariant();
+		}
+
+		public static int Max(int a, int b)
+		{
+			return Math.Max(a, b);
 		}
 
 		public static long Max(long a, long b)

@@ -6,8 +6,13 @@ using System.Collections.Generic;
 
 namespace TatukGIS.NDK
 {
-	public class TGIS_ShapeAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_ShapeAbstract : TGIS_ObjectDisposable
 	{
+		public TGIS_ShapePolygon AsPolygon()
+		{
+			TGIS_Shape shape = (TGIS_Shape)this;
+			return this as TGIS_ShapePolygon ?? (TGIS_ShapePolygon)shape.CloneAs(TGIS_ShapeType.Polygon);
+		}
 	}
 
 	public class TGIS_Shape : TGIS_ShapeAbstract
@@ -47,7 +52,7 @@ namespace TatukGIS.NDK
 		}
 
 		public long Uid => uid;
-		public TGIS_LayerVector Layer => layer;
+		public TGIS_LayerVector Layer { get { return layer; } set { layer = value; } }
 		public TGIS_ShapeType ShapeType => shapeType;
 		public TGIS_DimensionType Dimension { get; set; } = TGIS_DimensionType.XY;
 		public bool IsDeleted { get; internal set; }
@@ -71,11 +76,11 @@ namespace TatukGIS.NDK
 				{
 					if (value)
 					{
-						layer.selected.Add(this);
+						layer.selected.Add(uid);
 					}
 					else
 					{
-						layer.selected.Remove(this);
+						layer.selected.Remove(uid);
 					}
 				}
 			}
@@ -150,16 +155,25 @@ namespace TatukGIS.NDK
 
 		// ---- geometry building ----
 
+		private void Changed()
+		{
+			GeometryChanged = true;
+			if (layer != null)
+			{
+				layer.ShapeChanged(this);
+			}
+		}
+
 		public void Reset()
 		{
 			parts.Clear();
-			GeometryChanged = true;
+			Changed();
 		}
 
 		public void AddPart()
 		{
 			parts.Add(new List<TGIS_Point3D>());
-			GeometryChanged = true;
+			Changed();
 		}
 
 		public void AddPoint(TGIS_Point point)
@@ -174,7 +188,7 @@ namespace TatukGIS.NDK
 				parts.Add(new List<TGIS_Point3D>());
 			}
 			parts[parts.Count - 1].Add(point);
-			GeometryChanged = true;
+			Changed();
 		}
 
 		public void Lock(TGIS_Lock level)
@@ -217,11 +231,6 @@ namespace TatukGIS.NDK
 			return new TGIS_Point(p.X, p.Y);
 		}
 
-		public TGIS_Point3D GetPoint3D(int part, int index)
-		{
-			return parts[part][index];
-		}
-
 		public void CopyGeometry(TGIS_Shape source)
 		{
 			parts.Clear();
@@ -233,7 +242,7 @@ namespace TatukGIS.NDK
 			{
 				parts.Add(new List<TGIS_Point3D>(part));
 			}
-			GeometryChanged = true;
+			Changed();
 		}
 
 		public void CopyFields(TGIS_Shape source)
@@ -268,10 +277,6 @@ namespace TatukGIS.NDK
 			return this as TGIS_ShapeArc ?? (TGIS_ShapeArc)CloneAs(TGIS_ShapeType.Arc);
 		}
 
-		public TGIS_ShapePolygon AsPolygon()
-		{
-			return this as TGIS_ShapePolygon ?? (TGIS_ShapePolygon)CloneAs(TGIS_ShapeType.Polygon);
-		}
 
 		public TGIS_Shape CreateCopyCS(TGIS_CSCoordinateSystem cs)
 		{
@@ -302,8 +307,52 @@ namespace TatukGIS.NDK
 		{
 		}
 
-		public void Touch(TGIS_Shape other)
+		public bool Touch(TGIS_Shape other)
 		{
+			return new TGIS_Topology().Touch(this, other);
+		}
+
+		public bool Cross(TGIS_Shape other)
+		{
+			return new TGIS_Topology().Cross(this, other);
+		}
+
+		/// <summary>Whether the two shapes share any point.</summary>
+		public bool Intersect(TGIS_Shape other)
+		{
+			return other != null && !new TGIS_Topology().Disjoint(this, other);
+		}
+
+		public TGIS_Shape Union(TGIS_Shape other, bool fixShape)
+		{
+			return new TGIS_Topology().Combine(this, other, TGIS_TopologyCombineType.Union, fixShape);
+		}
+
+		/// <summary>Distance from a point to one part; the nearest point of that part is returned in projection.</summary>
+		public double Distance2Part(TGIS_Point point, double tolerance, int part, ref TGIS_Point projection)
+		{
+			double best = double.MaxValue;
+			if (part < 0 || part >= parts.Count)
+			{
+				return best;
+			}
+			List<TGIS_Point3D> line = parts[part];
+			if (line.Count == 1)
+			{
+				projection = new TGIS_Point(line[0].X, line[0].Y);
+				return TGIS_Utils.GisPoint2Point(point, projection);
+			}
+			for (int i = 1; i < line.Count; i++)
+			{
+				TGIS_Point q = TGIS_Utils.GisPointOnLine(new TGIS_Point(line[i - 1].X, line[i - 1].Y), new TGIS_Point(line[i].X, line[i].Y), point);
+				double d = TGIS_Utils.GisPoint2Point(q, point);
+				if (d < best)
+				{
+					best = d;
+					projection = q;
+				}
+			}
+			return best;
 		}
 
 		public void ExportToWKB(ref object wkb)
@@ -831,6 +880,13 @@ namespace TatukGIS.NDK
 		public TGIS_ShapePoint() : base(TGIS_ShapeType.Point)
 		{
 		}
+
+		public TGIS_ShapePoint(object source, object mapping, bool mapped, long uid, TGIS_LayerVector layer, TGIS_DimensionType dimension) : base(TGIS_ShapeType.Point)
+		{
+			this.uid = uid;
+			this.layer = layer;
+			Dimension = dimension;
+		}
 	}
 
 	public class TGIS_ShapeMultiPoint : TGIS_Shape
@@ -838,12 +894,26 @@ namespace TatukGIS.NDK
 		public TGIS_ShapeMultiPoint() : base(TGIS_ShapeType.MultiPoint)
 		{
 		}
+
+		public TGIS_ShapeMultiPoint(object source, object mapping, bool mapped, long uid, TGIS_LayerVector layer, TGIS_DimensionType dimension) : base(TGIS_ShapeType.MultiPoint)
+		{
+			this.uid = uid;
+			this.layer = layer;
+			Dimension = dimension;
+		}
 	}
 
 	public class TGIS_ShapeArc : TGIS_Shape
 	{
 		public TGIS_ShapeArc() : base(TGIS_ShapeType.Arc)
 		{
+		}
+
+		public TGIS_ShapeArc(object source, object mapping, bool mapped, long uid, TGIS_LayerVector layer, TGIS_DimensionType dimension) : base(TGIS_ShapeType.Arc)
+		{
+			this.uid = uid;
+			this.layer = layer;
+			Dimension = dimension;
 		}
 	}
 
@@ -866,6 +936,13 @@ namespace TatukGIS.NDK
 		public TGIS_ShapeMultiPatch() : base(TGIS_ShapeType.MultiPatch)
 		{
 		}
+
+		public TGIS_ShapeMultiPatch(object source, object mapping, bool mapped, long uid, TGIS_LayerVector layer, TGIS_DimensionType dimension) : base(TGIS_ShapeType.MultiPatch)
+		{
+			this.uid = uid;
+			this.layer = layer;
+			Dimension = dimension;
+		}
 	}
 
 	public class TGIS_ShapeComplex : TGIS_Shape
@@ -873,13 +950,21 @@ namespace TatukGIS.NDK
 		public TGIS_ShapeComplex() : base(TGIS_ShapeType.Complex)
 		{
 		}
+
+		public TGIS_ShapeComplex(object source, object mapping, bool mapped, long uid, TGIS_LayerVector layer, TGIS_DimensionType dimension) : base(TGIS_ShapeType.Complex)
+		{
+			this.uid = uid;
+			this.layer = layer;
+			Dimension = dimension;
+		}
 	}
 
-	public class TGIS_ShapeList : List<TGIS_Shape>
+	public class TGIS_ShapeList : TatukGIS.RTL.TObjectList<TGIS_Shape>
 	{
 	}
 
-	public class TGIS_SelectedShapeList : List<TGIS_Shape>
+	/// <summary>The uids of the selected shapes of a layer.</summary>
+	public class TGIS_SelectedShapeList : List<long>
 	{
 	}
 }

@@ -219,7 +219,7 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_Topology : TGIS_BaseObjectDisposable
+	public class TGIS_Topology : TGIS_ObjectDisposable
 	{
 		public double Tolerance { get; set; } = 1e-8;
 
@@ -379,6 +379,11 @@ namespace TatukGIS.NDK
 		public bool Contains(TGIS_Shape a, TGIS_Shape b)
 		{
 			return a != null && a.Contains(b);
+		}
+
+		public bool Intersect(TGIS_Shape a, TGIS_Shape b)
+		{
+			return Intersects(a, b);
 		}
 
 		public bool Within(TGIS_Shape a, TGIS_Shape b)

@@ -79,8 +79,10 @@ namespace TatukGIS.NDK
 		IGIS_ViewerParent ViewerParent { get; }
 		TGIS_LabelsArea LabelsReg { get; }
 		TGIS_RendererAbstract Renderer { get; set; }
+		double RotationAngle { get; set; }
+		double Zoom { get; set; }
 		void Add(TGIS_LayerAbstract layer);
-		TGIS_LayerAbstract Get(string name);
+		TGIS_Layer Get(string name);
 		void Delete(string name);
 		void FullExtent();
 		void InvalidateWholeMap();
@@ -103,14 +105,20 @@ namespace TatukGIS.NDK
 	/// <summary>A layer list of a viewer.</summary>
 	public class TGIS_LayerAbstractList : List<TGIS_LayerAbstract>
 	{
-		public TGIS_LayerAbstract get_Items(int index)
+		public new TGIS_Layer this[int index]
+		{
+			get { return base[index] as TGIS_Layer; }
+			set { base[index] = value; }
+		}
+
+		public TGIS_Layer get_Items(int index)
 		{
 			return this[index];
 		}
 
 		public void set_Items(int index, TGIS_LayerAbstract value)
 		{
-			this[index] = value;
+			base[index] = value;
 		}
 	}
 
@@ -156,6 +164,8 @@ namespace TatukGIS.NDK
 		public TGIS_Extent TemporaryVisibleExtent { get; set; }
 		public int OverlappedExtentMargin { get; set; }
 		public IGIS_ViewerParent ViewerParent { get; internal set; }
+		/// <summary>The control that shows this viewer, if any.</summary>
+		public object Parent => ViewerParent;
 		public TGIS_LabelsArea LabelsReg { get; } = new TGIS_LabelsArea();
 		public TGIS_RendererAbstract Renderer { get; set; } = new TGIS_RendererAbstract();
 		public double RotationAngle { get; set; }
@@ -232,11 +242,8 @@ namespace TatukGIS.NDK
 			Items.Add(layer);
 			if (layer is TGIS_Layer gisLayer)
 			{
-				gisLayer.viewer = owner;
-				if (gisLayer is TGIS_LayerVectorUDF udf)
-				{
-					udf.Open();
-				}
+				gisLayer.viewer = this;
+				gisLayer.Open();
 				if (Items.Count == 1 && !(gisLayer.CS is TGIS_CSUnknownCoordinateSystem))
 				{
 					CS = gisLayer.CS;
@@ -245,13 +252,13 @@ namespace TatukGIS.NDK
 			RecalcExtent();
 		}
 
-		public TGIS_LayerAbstract Get(string name)
+		public TGIS_Layer Get(string name)
 		{
 			foreach (TGIS_LayerAbstract layer in Items)
 			{
-				if (layer != null && string.Equals(layer.Name, name, StringComparison.OrdinalIgnoreCase))
+				if (layer is TGIS_Layer found && string.Equals(layer.Name, name, StringComparison.OrdinalIgnoreCase))
 				{
-					return layer;
+					return found;
 				}
 			}
 			return null;
@@ -355,7 +362,7 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_Bitmap : TGIS_BaseObjectDisposable
+	public class TGIS_Bitmap : TGIS_ObjectDisposable
 	{
 		private Bitmap bitmap;
 
@@ -395,7 +402,7 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>Where a renderer draws: a bitmap.</summary>
-	public class TGIS_RendererContext : TGIS_BaseObjectDisposable
+	public class TGIS_RendererContext : TGIS_ObjectDisposable
 	{
 		internal object baseMap;
 
@@ -406,7 +413,7 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>Draws on the bitmap of its context with GDI+.</summary>
-	public class TGIS_RendererAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_RendererAbstract : TGIS_ObjectDisposable
 	{
 		private Graphics graphics;
 		private TGIS_RendererContext context;
@@ -566,8 +573,9 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	public class TGIS_SymbolAbstract : TGIS_BaseObjectDisposable
+	public class TGIS_SymbolAbstract : TGIS_ObjectDisposable
 	{
+		public bool AutoCenter { get; set; }
 		public string Name { get; internal set; } = string.Empty;
 		public int Width { get; protected set; }
 		public int Height { get; protected set; }
@@ -604,21 +612,30 @@ namespace TatukGIS.NDK
 
 	public class TGIS_EditorStyle
 	{
+		public TGIS_BrushStyle BrushStyle { get; set; } = TGIS_BrushStyle.Solid;
 		public TGIS_Color BrushColor { get; set; } = TGIS_Color.White;
-		public TGIS_Color PenColor { get; set; } = TGIS_Color.Black;
+	}
+
+	/// <summary>How the editor shows the points of the edited shape.</summary>
+	public class TGIS_EditorPointsStyle
+	{
+		public TGIS_EditorStyle ActivePoints { get; } = new TGIS_EditorStyle();
+		public TGIS_EditorStyle SnappingPoints { get; } = new TGIS_EditorStyle();
 	}
 
 	/// <summary>The shape editor of a viewer.</summary>
 	public class TGIS_Editor
 	{
 		public TGIS_Shape CurrentShape { get; set; }
-		public TGIS_LayerVector SnapLayer { get; set; }
+		public TGIS_LayerAbstract SnapLayer { get; set; }
 		public TGIS_EditorSnapType SnapType { get; set; } = TGIS_EditorSnapType.None;
 		public TGIS_EditorMode Mode { get; set; } = TGIS_EditorMode.Edit;
 		public int SnapMargin { get; set; } = 8;
 		public int PointPos { get; set; }
 		public bool ShowPointsNumbers { get; set; }
-		public TGIS_EditorStyle EditingPointsStyle { get; } = new TGIS_EditorStyle();
+		public bool ShowPoints3D { get; set; }
+		public bool ShowDraggingTrack { get; set; } = true;
+		public TGIS_EditorPointsStyle EditingPointsStyle { get; } = new TGIS_EditorPointsStyle();
 		public bool CanUndo => false;
 		public int PointCount => CurrentShape?.GetNumPoints() ?? 0;
 
@@ -634,7 +651,7 @@ namespace TatukGIS.NDK
 					int size = CurrentShape.GetPartSize(p);
 					if (index < n + size)
 					{
-						return CurrentShape.GetPoint3D(p, index - n);
+						return CurrentShape.parts[p][index - n];
 					}
 					n += size;
 				}
@@ -651,6 +668,16 @@ namespace TatukGIS.NDK
 			CurrentShape = layer.CreateShape(type);
 			CurrentShape.AddPart();
 			CurrentShape.AddPoint(point);
+		}
+
+		/// <summary>Starts a new part of the edited shape at a point.</summary>
+		public void CreatePart(TGIS_Point3D point)
+		{
+			if (CurrentShape != null)
+			{
+				CurrentShape.AddPart();
+				CurrentShape.AddPoint3D(point);
+			}
 		}
 
 		public void EditShape(TGIS_Shape shape, int part)
@@ -679,10 +706,14 @@ namespace TatukGIS.NDK
 		public void Undo()
 		{
 		}
+
+		public void ChangeWinding()
+		{
+		}
 	}
 
 	/// <summary>Exports the map of a viewer into a pixel layer (kept plain).</summary>
-	public class TGIS_PixelExportManager : TGIS_BaseObjectDisposable
+	public class TGIS_PixelExportManager : TGIS_ObjectDisposable
 	{
 		private readonly TGIS_LayerPixel layer;
 
@@ -735,7 +766,7 @@ namespace TatukGIS.NDK.WinForms
 	}
 
 	/// <summary>The map control: keeps layers, extent and zoom; draws no map.</summary>
-	public class TGIS_ViewerWnd : UserControl, IGIS_Viewer, IGIS_ViewerParent
+	public class TGIS_ViewerWnd : Panel, IGIS_Viewer, IGIS_ViewerParent
 	{
 		private readonly TGIS_Viewer core;
 		private TGIS_ViewerWndHelper O73g;
@@ -762,11 +793,8 @@ namespace TatukGIS.NDK.WinForms
 		public event TGIS_PaintEvent AfterPaintEvent;
 		public event TGIS_RendererEvent PaintExtraEvent;
 		public event TGIS_RendererEvent AfterPaintRendererEvent;
-		public event TGIS_RendererEvent BeforePaintRendererEvent;
 		public event EventHandler VisibleExtentChangeEvent;
-		public event EventHandler ExtentChangeEvent;
 		public event EventHandler ZoomChangeEvent;
-		public event EventHandler ModeChangeEvent;
 		public event TGIS_BusyEvent BusyEvent;
 
 		protected override void OnPaint(PaintEventArgs e)
@@ -789,6 +817,7 @@ namespace TatukGIS.NDK.WinForms
 		public double TemporaryScaleInternal { get { return core.TemporaryScaleInternal; } set { core.TemporaryScaleInternal = value; } }
 		public TGIS_Extent TemporaryVisibleExtent { get { return core.TemporaryVisibleExtent; } set { core.TemporaryVisibleExtent = value; } }
 		public int OverlappedExtentMargin { get { return core.OverlappedExtentMargin; } set { core.OverlappedExtentMargin = value; } }
+		public int BigExtentMargin { get; set; }
 		public IGIS_ViewerParent ViewerParent => core.ViewerParent;
 		public TGIS_LabelsArea LabelsReg => core.LabelsReg;
 		public TGIS_RendererAbstract Renderer { get { return core.Renderer; } set { core.Renderer = value; } }
@@ -852,7 +881,7 @@ namespace TatukGIS.NDK.WinForms
 			Invalidate();
 		}
 
-		public TGIS_LayerAbstract Get(string name)
+		public TGIS_Layer Get(string name)
 		{
 			return core.Get(name);
 		}
@@ -881,6 +910,24 @@ namespace TatukGIS.NDK.WinForms
 		}
 
 		public void InvalidateWholeMap()
+		{
+			Invalidate();
+		}
+
+		public bool SelectionOutlineOnly { get; set; }
+		public bool IncrementalPaint { get; set; }
+
+		public void InvalidateSelection()
+		{
+			Invalidate();
+		}
+
+		public void ControlUpdateTopmost()
+		{
+			Invalidate();
+		}
+
+		public void InvalidateTopmost()
 		{
 			Invalidate();
 		}
@@ -955,44 +1002,20 @@ namespace TatukGIS.NDK.WinForms
 	}
 
 	/// <summary>An off-screen viewer of a given size.</summary>
-	public class TGIS_ViewerBmp : TGIS_Viewer
+	public class TGIS_ViewerBmp : TatukGIS.NDK.Common.TGIS_ViewerBmp
 	{
-		private TGIS_Bitmap bitmap;
-
 		public TGIS_ViewerBmp()
 		{
-			SetSize(100, 100);
 		}
 
 		public TGIS_ViewerBmp(int width, int height)
 		{
 			SetSize(width, height);
 		}
-
-		public TGIS_Bitmap GIS_Bitmap => bitmap;
-		public double ScaleAsFloat => Zoom * 0.0254 / 96;
-
-		public void SetSize(int width, int height)
-		{
-			size = new Size(Math.Max(width, 1), Math.Max(height, 1));
-			bitmap?.Dispose();
-			bitmap = new TGIS_Bitmap(size.Width, size.Height);
-		}
-
-		public void Draw()
-		{
-		}
-
-		public void Dispose()
-		{
-			Close();
-			bitmap?.Dispose();
-		}
 	}
 
 	public class TGIS_ControlLegend : UserControl
 	{
-		public IGIS_Viewer GIS_Viewer { get; set; }
 	}
 
 	public static class TGIS_ControlLegendForm
@@ -1044,6 +1067,12 @@ namespace TatukGIS.NDK.Common
 
 		public void Draw()
 		{
+		}
+
+		public void Dispose()
+		{
+			Close();
+			bitmap.Dispose();
 		}
 	}
 }

@@ -9,6 +9,19 @@ namespace PCSWMM.EPANET
     [Serializable]
     public class TJunc : TNode2
     {
+        /// <summary>The Data slot of each junction property, as the input file writer uses them.</summary>
+        public enum TConstants
+        {
+            Elev = 5,
+            Demand = 6,
+            Pattern = 7,
+            Emitter = 9,
+            Quality = 10,
+            SourceQuality = 11,
+            SourcePattern = 12,
+            SourceType = 13
+        }
+
         /// <summary>
         /// Data[6] and Data[7] mirror the demand and pattern of the first entry, and Data[8] holds
         /// the entry count. The methods below keep these in step.

@@ -469,7 +469,7 @@ namespace PCSWMM.EPANET
 
         internal override double GetDurationHours()
         {
-            return Options.method_29(false);
+            return Options.GetDurationSeconds(false) / 3600.0;
         }
         internal override ProjectTextExporter vmethod_1(SwmmVersions.SwmmVersion version)
         {
@@ -556,13 +556,13 @@ namespace PCSWMM.EPANET
         {
             try
             {
-                DefProp[0].method_0(ModelConstants.JunctionDefaults);
-                DefProp[1].method_0(ModelConstants.ReservoirDefaults);
-                DefProp[2].method_0(ModelConstants.TankDefaults);
-                DefProp[3].method_0(ModelConstants.PipeDefaults);
-                DefProp[4].method_0(ModelConstants.PumpDefaults);
-                DefProp[5].method_0(ModelConstants.ValveDefaults);
-                DefProp[8].method_0(ModelConstants.OptionDefaults);
+                DefProp[0].SetData(ModelConstants.JunctionDefaults);
+                DefProp[1].SetData(ModelConstants.ReservoirDefaults);
+                DefProp[2].SetData(ModelConstants.TankDefaults);
+                DefProp[3].SetData(ModelConstants.PipeDefaults);
+                DefProp[4].SetData(ModelConstants.PumpDefaults);
+                DefProp[5].SetData(ModelConstants.ValveDefaults);
+                DefProp[8].SetData(ModelConstants.OptionDefaults);
                 string settingsFile = ModelConstants.GetTsFilePath();
                 // The settings file is optional; without it the built-in defaults stay in place.
                 // Any load error is shown to the user instead of escaping the constructor.

@@ -10,5 +10,7 @@ namespace PCSWMM.Enums
         SQL,
         PIServer,
         DBF,
+        /// <summary>The name the time series link code gives CHI_SQL (the link read through TimeseriesSqlStore).</summary>
+        GALVEVIA_SQL = CHI_SQL,
     }
 }

@@ -499,7 +499,7 @@ namespace PCSWMM.Scripts
                 }
                 for (int i = 0; i < junction.Links.Count; i++)
                 {
-                    if (junction.Links[i].method_56())
+                    if (junction.Links[i].IsTwoDimensional())
                     {
                         if (DataUtils.StringEquals(name, junction.Links[i].Node1))
                         {
@@ -612,7 +612,7 @@ namespace PCSWMM.Scripts
                 }
                 for (int i = 0; i < junctionNode.Links.Count; i++)
                 {
-                    if (junctionNode.Links[i].method_56())
+                    if (junctionNode.Links[i].IsTwoDimensional())
                     {
                         if (DataUtils.StringEquals(name, junctionNode.Links[i].Node1))
                         {

@@ -155,7 +155,7 @@ namespace PCSWMM.Scripts
         internal void ExportInputFile(string input_file_path)
         {
             // Returns quietly when there is no active project.
-            ProjectTextExporter exporter = AppContext.MainForm.GetActiveProject()?.CreateExporter(AppContext.MainForm.CurrentProjectFile.swmmVersion);
+            ProjectTextExporter exporter = AppContext.MainForm.GetActiveProject()?.CreateInpWriter(AppContext.MainForm.CurrentProjectFile.swmmVersion);
             if (exporter==null){ return; }
             exporter.ShouldSkipLine(input_file_path);
         }

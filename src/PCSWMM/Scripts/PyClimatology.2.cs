@@ -111,7 +111,7 @@ namespace PCSWMM.Scripts
                 }
 
                 // The validated name is passed to SetTempUnitsType, which stores the units type.
-                climatology.Climatology.SetTempUnitsType(PyValidate.CheckList(FieldCatalog.TempUnitTypes, value));
+                climatology.Climatology.SetTempUnitsFromName(PyValidate.CheckList(FieldCatalog.TempUnitTypes, value));
 
                 climatology.Changed();
             }

@@ -13,7 +13,7 @@ namespace PCSWMM.Scripts {
     public class PyConduit : PyLink {
         /// <summary>
         /// Only code in this assembly can construct it. Each property uses the same index into
-        /// TheLink.Data as into ModelConstants.GetConduitFields(), so the two must stay aligned.
+        /// TheLink.Data as into FieldCatalog.GetConduitFields(), so the two must stay aligned.
         /// </summary>
         internal PyConduit(TLink aLink, TBaseProject project) : base(aLink, project) { }
 
@@ -23,20 +23,20 @@ namespace PCSWMM.Scripts {
                 // The redraw comes after the value is stored, so the shape is built from the new
                 // length. It runs only for the current project and is skipped when there is no
                 // main form.
-                SetValueField(ModelConstants.GetConduitFields(), 5, value);
+                SetValueField(FieldCatalog.GetConduitFields(), 5, value);
                 if (IsCurrentProject) AppContext.MainForm?.RefreshShape(TheLink.GetLinkShape(), null);
             }
         }
         public Object Roughness {
             get { return DataUtils.ConvertData(TheLink.Data[6]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 6, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 6, value); }
         }
         public Object InletOffset {
             get { return DataUtils.ConvertData(TheLink.Data[7]); }
             set {
                 // As with Length, the map is redrawn only after storing and only for the current
                 // project.
-                SetValueField(ModelConstants.GetConduitFields(), 7, value);
+                SetValueField(FieldCatalog.GetConduitFields(), 7, value);
                 if (IsCurrentProject) AppContext.MainForm?.RefreshShape(TheLink.GetLinkShape(), null);
             }
         }
@@ -44,37 +44,37 @@ namespace PCSWMM.Scripts {
             get { return DataUtils.ConvertData(TheLink.Data[8]); }
             set {
                 // Same redraw rule as InletOffset.
-                SetValueField(ModelConstants.GetConduitFields(), 8, value);
+                SetValueField(FieldCatalog.GetConduitFields(), 8, value);
                 if (IsCurrentProject) AppContext.MainForm?.RefreshShape(TheLink.GetLinkShape(), null);
             }
         }
         public Object InitialFlow {
             get { return DataUtils.ConvertData(TheLink.Data[9]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 9, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 9, value); }
         }
         public Object FlowLimit {
             get { return DataUtils.ConvertData(TheLink.Data[10]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 10, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 10, value); }
         }
         public Object EntryLossCoeff {
             get { return DataUtils.ConvertData(TheLink.Data[11]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 11, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 11, value); }
         }
         public Object ExitLossCoeff {
             get { return DataUtils.ConvertData(TheLink.Data[12]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 12, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 12, value); }
         }
         public Object AvgLossCoeff {
             get { return DataUtils.ConvertData(TheLink.Data[13]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 13, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 13, value); }
         }
         public Object SeepageRate {
             get { return DataUtils.ConvertData(TheLink.Data[14]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 14, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 14, value); }
         }
         public string FlapGate {
             get { return TheLink.Data[15]; }
-            set { SetListField(ModelConstants.GetConduitFields(), 15, ModelConstants.PollutantUnitValues, value); }
+            set { SetListField(FieldCatalog.GetConduitFields(), 15, FieldCatalog.PollutantUnitValues, value); }
         }
         public string XSection {
             get { return TheLink.Data[16]; }
@@ -84,30 +84,30 @@ namespace PCSWMM.Scripts {
                 var opt = FormXsect.GetOption(value);
                 if (opt == null) throw new Exception("Invalid cross section: " + value);
                 // The field is written with opt.values[0], not the script's string.
-                SetListField(ModelConstants.GetConduitFields(), 16, opt.values, opt.values[0]);
+                SetListField(FieldCatalog.GetConduitFields(), 16, opt.values, opt.values[0]);
             }
         }
         public Object Geom1 {
             get { return DataUtils.ConvertData(TheLink.Data[17]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 17, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 17, value); }
         }
         public Object Geom2 {
             get { return DataUtils.ConvertData(TheLink.Data[18]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 18, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 18, value); }
         }
         public Object Geom3 {
             get { return DataUtils.ConvertData(TheLink.Data[19]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 19, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 19, value); }
         }
         public Object Geom4 {
             get { return DataUtils.ConvertData(TheLink.Data[20]); }
-            set { SetValueField(ModelConstants.GetConduitFields(), 20, value); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 20, value); }
         }
         public Object Barrels {
             get { return DataUtils.ToIntOrZero(TheLink.Data[21]); }
             // checkBarrels runs before the value is stored, so a non-integer fails with an error
             // naming the field label and the link ID.
-            set { SetValueField(ModelConstants.GetConduitFields(), 21, checkBarrels(value, ModelConstants.GetConduitFields()[21].Label)); }
+            set { SetValueField(FieldCatalog.GetConduitFields(), 21, checkBarrels(value, FieldCatalog.GetConduitFields()[21].Label)); }
         }
         /// <summary>
         /// This accepts a Python int as is, or a boxed int. A boxed double such as 2.0, or null,
@@ -124,7 +124,7 @@ namespace PCSWMM.Scripts {
         }
         public string Transect {
             get { return TheLink.Data[22]; }
-            set { SetNameField(ModelConstants.GetConduitFields(), 22, value); }
+            set { SetNameField(FieldCatalog.GetConduitFields(), 22, value); }
         }
         public string Street {
             get {
@@ -137,18 +137,18 @@ namespace PCSWMM.Scripts {
                 // The check runs before anything is written, so an older engine leaves the field
                 // unchanged.
                 if (IsCurrentProject && !AppContext.MainForm.IsSwmm521OrLater()) throw new Exception("PyConduit.Street only applies to SWMM5.2.1 or later.");
-                SetNameField(ModelConstants.GetConduitFields(), 26, value);
+                SetNameField(FieldCatalog.GetConduitFields(), 26, value);
             }
         }
         public string ShapeCurve {
             get { return TheLink.Data[23]; }
-            set { SetNameField(ModelConstants.GetConduitFields(), 23, value); }
+            set { SetNameField(FieldCatalog.GetConduitFields(), 23, value); }
         }
         public Object CulvertCode {
             // The getter returns the stored text, while the setter stores an int or an empty
             // string.
             get { return TheLink.Data[24]; }
-            set { SetField(ModelConstants.GetConduitFields(), 24, checkCulvert(value)); }
+            set { SetField(FieldCatalog.GetConduitFields(), 24, checkCulvert(value)); }
         }
         /// <summary>
         /// Null or empty clears the code. Anything else must convert to Int32: "12" gives 12 and

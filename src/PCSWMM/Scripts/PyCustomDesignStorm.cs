@@ -157,7 +157,7 @@ namespace PCSWMM.Scripts
             }
             else
             {
-                dateTime = mainForm.GetProject().Options.GetStartDate(true);
+                dateTime = mainForm.GetProject().Options.GetStartDateTime(true);
             }
             DisaggregationEngine.StormEvent result = new DisaggregationEngine.StormEvent();
             result.StartTime = dateTime;

@@ -385,7 +385,7 @@ namespace PCSWMM.Scripts
             }
             else
             {
-                dateTime = mainForm.GetProject().Options.GetStartDate(true);
+                dateTime = mainForm.GetProject().Options.GetStartDateTime(true);
             }
 
             var result = new DisaggregationEngine.StormEvent();

@@ -22,7 +22,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return inlet?.method_29();
+                return inlet?.GetTypeName();
             }
         }
         #region Grate Inlet Properties

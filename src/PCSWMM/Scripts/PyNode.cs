@@ -306,7 +306,7 @@ namespace PCSWMM.Scripts
         /// Writes one inflow slot. For the open project, the stored text is the value SetField
         /// returns. Otherwise it is value.ToString(), and null stays null.
         /// </summary>
-        internal void SetInflow(ModelConstants.FieldDefinition prop, TInflow inflow, int attr_Index, object value)
+        internal void SetInflow(FieldCatalog.FieldDefinition prop, TInflow inflow, int attr_Index, object value)
         {
             string newValue;
             if (IsCurrentProject)

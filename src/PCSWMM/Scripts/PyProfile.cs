@@ -88,7 +88,7 @@ namespace PCSWMM.Scripts
             {
                 this.okFlag = false;
                 // With no profile or no link ids, okFlag stays false and errLog is left unchanged.
-                string[] strArray = this.profile?.GetLinkIds();
+                string[] strArray = this.profile?.GetLinks();
                 if (strArray != null)
                 {
                     // initLists must run first, since the later steps add to lists they assume are

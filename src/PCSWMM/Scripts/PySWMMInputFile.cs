@@ -18,7 +18,7 @@ namespace PCSWMM.Scripts
         // C# codes shall not depend on these interfaces because
         // they can be changed in the future.
 
-        internal SwmmVersions.SwmmVersion SWMM5Version => SwmmInputWriter.GetVersion(project);
+        internal SwmmVersions.SwmmVersion SWMM5Version => SwmmInputWriter.ResolveSwmmVersion(project);
         public string Version
         {
             get => FormMain.GetSwmmVersionText(SWMM5Version);

@@ -228,7 +228,7 @@ namespace PCSWMM.Scripts
                 string name = FieldCatalog.GetStorageInfilFields()[attr_Index].Name;
                 // Store the text SetField returns, not the caller's value, so the data and the map
                 // attribute hold the same text.
-                string text = PyValidate.SetField(this.TheNode.GetNodeShape(), name, value);
+                string text = PyValidate.SetField(this.TheNode.GetShape(), name, value);
                 this.TheNode.InfilData[attr_Index] = text;
                 this.Changed();
                 return;

@@ -681,7 +681,7 @@ namespace PCSWMM.Scripts
                 // The version is checked after the list check, so an unknown model name fails
                 // first, and nothing is written on older versions. For example, version 51014 is
                 // below 51015 and is refused.
-                if (SwmmVersions.ToVersionNumber(SwmmInputWriter.GetSwmmVersion(project)) < 51015.0)
+                if (SwmmVersions.ToVersionNumber(SwmmInputWriter.ResolveSwmmVersion(project)) < 51015.0)
                 {
                     throw new Exception("Cannot edit infiltration method: apply to SWMM5.1.015 or later.");
                 }

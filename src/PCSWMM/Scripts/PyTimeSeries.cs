@@ -226,7 +226,7 @@ namespace PCSWMM.Scripts
             if (string.IsNullOrEmpty(this.file.FilePath)) throw new Exception("Empty file path.");
            
             // An unset (default) format is accepted so that newly added files can also be saved.
-            if(this.file.Format != FileFormat.isTimeSeriesDataFile && this.file.Format != default(FileFormat))
+            if(this.file.Format != FileFormat.FileTimeseriesData && this.file.Format != default(FileFormat))
                 throw new Exception("Invalid file type: " + Path.GetFileName(this.file.FilePath));
 
             this.file.ImportData();
@@ -234,7 +234,7 @@ namespace PCSWMM.Scripts
 
         public void save_as(string newFilePath)
         {
-            if (this.file.Format == FileFormat.isExistingRunoffRdii || this.file.Format == FileFormat.isSwmmRainfallInterface)
+            if (this.file.Format == FileFormat.FileRainfallRunoffModel || this.file.Format == FileFormat.FileSwmmTimeseries)
                 throw new Exception("Output file is not supported.");
 
             var ext = Path.GetExtension(newFilePath)?.ToLower();

@@ -23,7 +23,7 @@ namespace PCSWMM.Scripts
                 {
                     // In the open project both the attribute column and the map shape are updated,
                     // so the table and the map agree.
-                    this.node.SetField(ModelConstants.JunctionColumnList(), 1, value);
+                    this.node.SetFieldValue(ModelConstants.JunctionColumnList(), 1, value);
                     ShapeMeasures.SetNodeCoordinate(this.node.GetShape(), this.node, 1, dvalue);                    
                 }
                 else
@@ -38,7 +38,7 @@ namespace PCSWMM.Scripts
                 var dvalue = PyValidate.CheckNumber(value);
                 if (IsCurrentProject)
                 {
-                    this.node.SetField(ModelConstants.JunctionColumnList(), 2, value);
+                    this.node.SetFieldValue(ModelConstants.JunctionColumnList(), 2, value);
                     ShapeMeasures.SetNodeCoordinate(this.node.GetShape(), this.node, 2, dvalue);
                 }
                 else
@@ -107,7 +107,7 @@ namespace PCSWMM.Scripts
         {
             if (IsCurrentProject)
             {
-                rx.SetField(props, attr_Index, value);
+                rx.SetFieldValue(props, attr_Index, value);
             }
             else
                 rx.Data[attr_Index] = value!=null? value.ToString():null;
@@ -216,7 +216,7 @@ namespace PCSWMM.Scripts
                     var val = PyValidate.SetField(getShape(), "Descript", value);
                     if (this.rx.GeneralNotes != val)
                         this.rx.GeneralNotes = val;
-                    this.rx.RefreshShape();
+                    this.rx.OnNotesChanged();
                 }
                 else
                     rx.Data[3] = value;
@@ -544,7 +544,7 @@ namespace PCSWMM.Scripts
         internal override void SaveInput(string inpPath)
         {
             // The writer is created with a SWMM version constant even though this is EPANET input.
-            project.CreateInpWriter(SwmmVersions.SwmmVersion.SWMM5_2_4).WriteFile(inpPath);
+            project.CreateInpWriter(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(inpPath);
         }
 
 

@@ -75,7 +75,7 @@ namespace PCSWMM.Scripts
                 string str3;
                 // UpdatePatterns is called with prompting on; its two string outputs are ignored.
                 this.PatternAdded = project.UpdatePatterns(patterns, doPrompt, null, out str2, out str3);
-                FormMain formMain = AppContext.MainForm;
+                FormMain formMain = global::AppContext.MainForm;
                 // The UI refreshes only when the project is the one open in the main form.
                 if (project == formMain?.GetEpanetProject())
                 {

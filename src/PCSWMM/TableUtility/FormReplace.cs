@@ -11,7 +11,6 @@ using TatukGIS.NDK;
 using PCSWMM;
 using PCSWMM.User_Controls;
 using PCSWMM.LyrProp;
-using Control4 = PCSWMM.Utility.Control4;
 using DlgResult = PCSWMM.Utility.DlgResult;
 using Properties = PCSWMM.Properties;
 

@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Text;
+using TatukGIS.NDK;
+
+/// <summary>
+/// Area-weighting tool. So far only its helpers: the statistics over the values a target shape
+/// collects from source shapes or grid cells (the aggregate kinds of FieldSpec and ShapeMetrics
+/// are 0 sum, 1 maximum, 2 minimum, 3 most frequent value and 4 mean), the decimals of the
+/// fields written, the table of class shares, and the overlay that finds which source shapes
+/// cover each target polygon and by what share.
+/// </summary>
+public class FormAreaWeighting
+{
+	/// <summary>Sum of the values.</summary>
+	internal static float smethod_5(List<float> values)
+	{
+		float sum = 0f;
+		foreach (float value in values)
+		{
+			sum += value;
+		}
+		return sum;
+	}
+
+	/// <summary>Mean of the values (0 for none).</summary>
+	internal static float smethod_6(List<float> values)
+	{
+		return values.Count == 0 ? 0f : smethod_5(values) / values.Count;
+	}
+
+	/// <summary>Smallest value (0 for none).</summary>
+	internal static float smethod_7(List<float> values)
+	{
+		if (values.Count == 0)
+		{
+			return 0f;
+		}
+		float min = values[0];
+		foreach (float value in values)
+		{
+			if (value < min)
+			{
+				min = value;
+			}
+		}
+		return min;
+	}
+
+	/// <summary>Largest value (0 for none).</summary>
+	internal static float smethod_8(List<float> values)
+	{
+		if (values.Count == 0)
+		{
+			return 0f;
+		}
+		float max = values[0];
+		foreach (float value in values)
+		{
+			if (value > max)
+			{
+				max = value;
+			}
+		}
+		return max;
+	}
+
+	/// <summary>Most frequent value; of equally frequent ones the first met (0 for none).</summary>
+	internal static float smethod_9(List<float> values)
+	{
+		Dictionary<float, int> counts = new Dictionary<float, int>();
+		foreach (float value in values)
+		{
+			counts.TryGetValue(value, out int count);
+			counts[value] = count + 1;
+		}
+		return values.Count == 0 ? 0f : smethod_10(counts, values[0]);
+	}
+
+	/// <summary>The value counted most often; defaultValue when there are no counts.</summary>
+	internal static float smethod_10(Dictionary<float, int> counts, float defaultValue)
+	{
+		float result = defaultValue;
+		int best = 0;
+		foreach (KeyValuePair<float, int> item in counts)
+		{
+			if (item.Value > best)
+			{
+				best = item.Value;
+				result = item.Key;
+			}
+		}
+		return result;
+	}
+
+	/// <summary>Decimals of each field, in the order given.</summary>
+	internal static int[] smethod_11(TGIS_LayerVector layer, List<string> fieldNames)
+	{
+		int[] decimals = new int[fieldNames.Count];
+		for (int i = 0; i < decimals.Length; i++)
+		{
+			decimals[i] = smethod_12(layer, fieldNames[i]);
+		}
+		return decimals;
+	}
+
+	/// <summary>Decimals a value of the field is rounded to.</summary>
+	internal static int smethod_12(TGIS_LayerVector layer, string fieldName)
+	{
+		return VectorLayerExtensions.GetFieldDecimals(layer, fieldName);
+	}
+
+	/// <summary>Name of the layer as the program shows it, for the log.</summary>
+	internal static string smethod_13(TGIS_LayerVector layer)
+	{
+		return AppContext.MainForm.GetLayerDisplayName(layer);
+	}
+
+	/// <summary>Table of class shares: a text column named after the layer for the shape label,
+	/// then one number column per class, in the order of the classes.</summary>
+	internal static DataTable smethod_17(Dictionary<string, float[]> classVectors, string layerLabel)
+	{
+		DataTable table = new DataTable();
+		table.Columns.Add(layerLabel, typeof(string));
+		foreach (string name in classVectors.Keys)
+		{
+			table.Columns.Add(name, typeof(double));
+		}
+		return table;
+	}
+
+	/// <summary>The polygons of the layer (all, or the selected ones) that have an area, each
+	/// named by the layer's name field.</summary>
+	internal static AreaBasedShape[] smethod_15(TGIS_LayerVector layer, bool selectedOnly)
+	{
+		AppHelpers.TryGetNameField(layer, out string nameField);
+		List<long> uids = selectedOnly ? AppHelpers.GetSelectedShapeIds(layer) : AppHelpers.GetAllShapeIds(layer);
+		List<AreaBasedShape> shapes = new List<AreaBasedShape>();
+		foreach (long uid in uids)
+		{
+			TGIS_Shape shape = layer.GetShape(uid);
+			if (shape == null)
+			{
+				continue;
+			}
+			AreaBasedShape item = new AreaBasedShape(shape.MakeEditable(), nameField);
+			if (item.IsValid())
+			{
+				shapes.Add(item);
+			}
+		}
+		return shapes.ToArray();
+	}
+
+	/// <summary>
+	/// Fills the parts of each target shape with the source shapes overlapping it and their shares;
+	/// with normalize the shares are rescaled to sum to 1 over the covered part. Problems go to log.
+	/// </summary>
+	internal static void smethod_16(ShapeSplit[] shapes, TGIS_LayerVector sourceLayer, TGIS_LayerVector targetLayer, string nameField, bool normalize, StringBuilder log)
+	{
+		foreach (ShapeSplit item in shapes)
+		{
+			TGIS_Shape shape = targetLayer.GetShape(item.Uid);
+			if (shape == null)
+			{
+				continue;
+			}
+			item.ValidateAgainstLayer(shape.MakeEditable(), sourceLayer, nameField, log);
+			if (normalize)
+			{
+				item.Normalize();
+			}
+		}
+	}
+}

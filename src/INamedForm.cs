@@ -1,0 +1,5 @@
+/// <summary>A form that reports its name (FormTemplate implements it explicitly).</summary>
+public interface INamedForm
+{
+	string Name { get; }
+}

@@ -1,0 +1,120 @@
+/// <summary>
+/// Other names under which callers reach the list's members.
+/// </summary>
+internal partial class ShapeList
+{
+    internal PopupListControl method_0()
+    {
+        return this.Control;
+    }
+
+    internal void method_1(PopupListControl control)
+    {
+        this.Control = control;
+    }
+
+    internal int method_2()
+    {
+        return this.Count;
+    }
+
+    internal int GetCount()
+    {
+        return this.Count;
+    }
+
+    internal void method_3(int index, string text)
+    {
+        this.InsertTextAt(index, text);
+    }
+
+    internal void method_4(int index, ListItem item)
+    {
+        this.InsertAt(index, item);
+    }
+
+    internal void method_5(string text)
+    {
+        this.AddText(text);
+    }
+
+    internal void Add(string text)
+    {
+        this.AddText(text);
+    }
+
+    internal void method_6(ListItem item)
+    {
+        this.AddItem(item);
+    }
+
+    internal void Add(ListItem item)
+    {
+        this.AddItem(item);
+    }
+
+    internal void method_7(string[] texts)
+    {
+        this.AddTexts(texts);
+    }
+
+    internal void AddRange(string[] texts)
+    {
+        this.AddTexts(texts);
+    }
+
+    internal void method_8(ListItem[] newItems)
+    {
+        this.AddItems(newItems);
+    }
+
+    internal void AddRange(ListItem[] newItems)
+    {
+        this.AddItems(newItems);
+    }
+
+    internal void method_9(int index)
+    {
+        this.RefreshRow(index);
+    }
+
+    internal void SetSelected(int index)
+    {
+        this.RefreshRow(index);
+    }
+
+    internal ListItem method_10(int index)
+    {
+        return this[index];
+    }
+
+    internal ListItem GetItem(int index)
+    {
+        return this[index];
+    }
+
+    internal void method_11()
+    {
+        this.Clear();
+    }
+
+    internal void method_12(int index)
+    {
+        this.RemoveAt(index);
+    }
+
+    internal void method_13(string text)
+    {
+        this.RemoveText(text);
+    }
+
+    internal bool method_14(string text)
+    {
+        return this.ContainsText(text);
+    }
+
+    internal bool Contains(string text)
+    {
+        return this.ContainsText(text);
+    }
+}
