@@ -1612,6 +1612,18 @@ public class AppHelpers
 		}
 	}
 
+	/// <summary>
+	/// A number when the text parses as one, else the text itself (blank, "*", a curve or series name).
+	/// </summary>
+	public static object ToNumberObject(string value)
+	{
+		if (TryParseDouble(value, out var result))
+		{
+			return result;
+		}
+		return value;
+	}
+
 	public static bool TryToDouble(object value, out double result)
 	{
 		try

@@ -14,7 +14,7 @@ internal class AreaWeightingFavoriteControl : FavoriteControl
 	internal override void InitializeManager()
 	{
 		this.favoriteManager = new FavoriteToolbar(this);
-		this.HostedControl = this.favoriteManager;
+		this.HostedControl(this.favoriteManager);
 		this.favoriteManager.SetRowHeight(36);
 	}
 

@@ -1367,7 +1367,7 @@ public class Backstage : UserControl
                         packageItem.ChangeEntry(new ProjectItem(newPath));
                     }
                 }
-                Control9 header = galleryPanel.Parent as Control9;
+                GalleryGroupControl header = galleryPanel.Parent as GalleryGroupControl;
                 if ((header != null) && (header.GetCaption() == path))
                 {
                     header.SetCaption(newPath);
@@ -1714,7 +1714,7 @@ public class Backstage : UserControl
                         packageItem.ChangeEntry(new ProjectItem(newPath));
                     }
                 }
-                Control9 header = galleryPanel.Parent as Control9;
+                GalleryGroupControl header = galleryPanel.Parent as GalleryGroupControl;
                 if ((header != null) && (header.GetCaption() == path))
                 {
                     header.SetCaption(newPath);

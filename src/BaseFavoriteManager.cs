@@ -353,11 +353,11 @@ internal class BaseFavoriteManager : MyPopup, IViewHost
 			}
 			// Clears the owner's selection, because any index it held may now point at a different
 			// favourite or past the end of the list.
-			favoriteControl.SelectedIndex = -1;
+			favoriteControl.SelectedIndex(-1);
 			// When the last favourite goes, the owner's caption falls back to its title.
 			if (favoriteControl.items.method_2() == 0)
 			{
-				favoriteControl.Caption = favoriteControl.GetTitle();
+				favoriteControl.Caption(favoriteControl.GetTitle());
 				favoriteControl.Refresh();
 			}
 			if (flag)
@@ -373,9 +373,9 @@ internal class BaseFavoriteManager : MyPopup, IViewHost
 
 	internal void SyncSelectionFromOwner()
 	{
-		if (favoriteControl != null && favoriteControl.SelectedIndex >= 0 && favoriteControl.SelectedIndex < galleryPanel.Items.Count)
+		if (favoriteControl != null && favoriteControl.SelectedIndex() >= 0 && favoriteControl.SelectedIndex() < galleryPanel.Items.Count)
 		{
-			galleryPanel.Items[favoriteControl.SelectedIndex].Selected = true;
+			galleryPanel.Items[favoriteControl.SelectedIndex()].Selected = true;
 		}
 		else
 		{
@@ -478,7 +478,7 @@ internal class BaseFavoriteManager : MyPopup, IViewHost
 			listItem.SetText(favorite.GetDisplayName());
 			favoriteControl.items.method_6(listItem);
 			item.Selected = true;
-			favoriteControl.Caption = favoriteControl.GetSubtitle();
+			favoriteControl.Caption(favoriteControl.GetSubtitle());
 			favoriteControl.Refresh();
 		}
 		else
@@ -497,7 +497,7 @@ internal class BaseFavoriteManager : MyPopup, IViewHost
 				BaseFavorite baseFavorite = (BaseFavorite)selectedItems[0].Label.Tag;
 				if (favoriteControl != null)
 				{
-					favoriteControl.DisplayText = baseFavorite.GetDisplayName();
+					favoriteControl.DisplayText(baseFavorite.GetDisplayName());
 					// The owner's text is set before its popup is closed; OnFavoriteSelected then
 					// runs even when there is no owner.
 					favoriteControl.CloseHostedPopup(true);

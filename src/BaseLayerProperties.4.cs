@@ -23,7 +23,7 @@ public partial class BaseLayerProperties : UserControl
 		{
 			if ((TGIS_MarkerStyle)this.cmbPointStyle.items.method_10(i).Value == section.Marker.Style)
 			{
-				this.cmbPointStyle.SelectedIndex = i;
+				this.cmbPointStyle.SelectedIndex(i);
 				break;
 			}
 		}
@@ -106,7 +106,7 @@ public partial class BaseLayerProperties : UserControl
 		{
 			if (this.cmbSubFillStyle.items.method_10(i).GetText() == text)
 			{
-				this.cmbSubFillStyle.SelectedIndex = i;
+				this.cmbSubFillStyle.SelectedIndex(i);
 				break;
 			}
 		}
@@ -115,7 +115,7 @@ public partial class BaseLayerProperties : UserControl
 		{
 			if (this.cmbSubOutlineStyle.items.method_10(i).GetText() == text)
 			{
-				this.cmbSubOutlineStyle.SelectedIndex = i;
+				this.cmbSubOutlineStyle.SelectedIndex(i);
 				break;
 			}
 		}
@@ -283,7 +283,7 @@ public partial class BaseLayerProperties : UserControl
 		{
 			size = 1;
 		}
-		this.cmbAlignment.SelectedIndex = size;
+		this.cmbAlignment.SelectedIndex(size);
 		// The error label shows whenever the label expression is empty.
 		this.lblError.Visible = string.IsNullOrEmpty(this.txtExpression.Text);
 		FavoriteEntry entry;
@@ -683,12 +683,12 @@ public partial class BaseLayerProperties : UserControl
 			// With no combo selection, sections get left justify and the centre bit is cleared.
 			TGIS_LabelAlignment alignment = TGIS_LabelAlignment.LeftJustify;
 			bool isCentered = false;
-			if (this.cmbAlignment.SelectedIndex >= 0)
+			if (this.cmbAlignment.SelectedIndex() >= 0)
 			{
-				alignment = (TGIS_LabelAlignment)this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex).Value;
+				alignment = (TGIS_LabelAlignment)this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex()).Value;
 				// Centred-follow is recognised by item identity with gclass118_2, not by its
 				// alignment value.
-				isCentered = (this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex) == this.gclass118_2);
+				isCentered = (this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex()) == this.gclass118_2);
 			}
 			for (int i = 0; i < list.Count; i++)
 			{

@@ -675,7 +675,7 @@ public partial class BaseLayerProperties : UserControl
             TGIS_PenStyle penStyle = (TGIS_PenStyle)this.cmbLineStyle.items.method_10(i).object_0;
             if (section.Line.Style == penStyle)
             {
-                this.cmbLineStyle.SelectedIndex = i;
+                this.cmbLineStyle.SelectedIndex(i);
                 break;
             }
         }

@@ -36,7 +36,7 @@ public class ChartFavoritesController : FavoriteControl
 	internal override void InitializeManager()
 	{
 		favoriteManager = new ChartFavoriteManager(this);
-		HostedControl = favoriteManager;
+		HostedControl(favoriteManager);
 		favoriteManager.SetRowHeight(36);
 	}
 

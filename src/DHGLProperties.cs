@@ -533,7 +533,7 @@ public class DHGLProperties : MyPopup
             LoadLinkSettings();
             // Attached only after LoadLinkSettings has set the position, so the initial selection
             // does not mirror and redraw.
-            cmbPosition.SelectedIndexChanged += cmbPosition_SelectedIndexChanged;
+            cmbPosition.SelectedIndexChanged(cmbPosition_SelectedIndexChanged);
             LoadNodeSettings();
             LoadGeneralSettings();
             // Cleared before the palette is applied. From here on, every handler writes to the
@@ -581,13 +581,13 @@ public class DHGLProperties : MyPopup
         FormMain formMain = AppContext.MainForm;
         cmbDEM.items.method_5(FormMain.InfoCaption());
         ViewerExtensions.RegisterFileLayerNames(cmbDEM, formMain.tgis_ViewerWnd_0);
-        cmbDEM.DisplayText = properties.DEMLayer;
-        if (cmbDEM.SelectedIndex < 0)
+        cmbDEM.DisplayText(properties.DEMLayer);
+        if (cmbDEM.SelectedIndex() < 0)
         {
-            cmbDEM.SelectedIndex = 0;
+            cmbDEM.SelectedIndex(0);
         }
         // Attached after the initial selection so that loading does not save the DEM layer.
-        cmbDEM.SelectedIndexChanged += cmbDEM_SelectedIndexChanged;
+        cmbDEM.SelectedIndexChanged(cmbDEM_SelectedIndexChanged);
     }
 
     /// <summary>
@@ -654,10 +654,10 @@ public class DHGLProperties : MyPopup
         cmbPosition.items.method_5(Localizer2.GetLocalizedString("1023"));
         if (properties.LinkLabelGround)
         {
-            cmbPosition.SelectedIndex = 1;
+            cmbPosition.SelectedIndex(1);
             return;
         }
-        cmbPosition.SelectedIndex = 0;
+        cmbPosition.SelectedIndex(0);
     }
 
     /// <summary>
@@ -791,7 +791,7 @@ public class DHGLProperties : MyPopup
     private void cmbPosition_SelectedIndexChanged(object sender, EventArgs e)
     {
         // Only index 1 means a ground position; any other index, including -1, clears it.
-        properties.LinkLabelGround = cmbPosition.SelectedIndex == 1;
+        properties.LinkLabelGround = cmbPosition.SelectedIndex() == 1;
         if (properties.Profile?.profileProperties_2 != null)
         {
             properties.Profile.profileProperties_2.LinkLabelGround = properties.LinkLabelGround;
@@ -860,7 +860,7 @@ public class DHGLProperties : MyPopup
     /// </summary>
     private void SaveDemLayer()
     {
-        if (chkGroundFill.Checked && cmbDEM.SelectedIndex > 0)
+        if (chkGroundFill.Checked && cmbDEM.SelectedIndex() > 0)
         {
             properties.DEMLayer = cmbDEM.Text;
             return;
@@ -908,7 +908,7 @@ public class DHGLProperties : MyPopup
         properties.ShowOverbanks = chkOverbank.Checked;
         // Written here as well as in cmbPosition's handler, so a full save matches the current
         // selection.
-        properties.LinkLabelGround = cmbPosition.SelectedIndex == 1;
+        properties.LinkLabelGround = cmbPosition.SelectedIndex() == 1;
     }
 
     /// <summary>
@@ -1069,13 +1069,13 @@ public class DHGLProperties : MyPopup
             {
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbLinkLabel.items.method_10(num).method_0(), properties.LinkLabelField))
                 {
-                    cmbLinkLabel.SelectedIndex = num;
+                    cmbLinkLabel.SelectedIndex(num);
                     break;
                 }
             }
             if (num >= cmbLinkLabel.items.method_2())
             {
-                cmbLinkLabel.SelectedIndex = 0;
+                cmbLinkLabel.SelectedIndex(0);
             }
         }
         catch
@@ -1120,7 +1120,7 @@ public class DHGLProperties : MyPopup
         }
         // Index 0 or no selection is stored as "NONE", and method_11 runs. Any other item stores
         // its text and runs method_12.
-        if (cmbLinkLabel.SelectedIndex <= 0)
+        if (cmbLinkLabel.SelectedIndex() <= 0)
         {
             properties.LinkLabelField = "NONE";
             properties.method_11();
@@ -1457,11 +1457,11 @@ public class DHGLProperties : MyPopup
         lblYMax.Size = new Size(61, 13);
         lblYMax.TabIndex = 44;
         lblYMax.Text = "Max Y axis:";
-        cmbDEM.IsHighlighted = false;
-        cmbDEM.HighlightColor = Color.White;
-        cmbDEM.Caption = null;
-        cmbDEM.PopupWidth = 118;
-        cmbDEM.IsActive = true;
+        cmbDEM.IsHighlighted(false);
+        cmbDEM.HighlightColor(Color.White);
+        cmbDEM.Caption(null);
+        cmbDEM.PopupWidth(118);
+        cmbDEM.IsActive(true);
         cmbDEM.Location = new Point(64, 195);
         cmbDEM.Name = "cmbDEM";
         cmbDEM.Size = new Size(118, 20);
@@ -1554,11 +1554,11 @@ public class DHGLProperties : MyPopup
         grpLink.TabIndex = 50;
         grpLink.TabStop = false;
         grpLink.Text = "Link";
-        cmbPosition.IsHighlighted = false;
-        cmbPosition.HighlightColor = Color.White;
-        cmbPosition.Caption = null;
-        cmbPosition.PopupWidth = 105;
-        cmbPosition.IsActive = true;
+        cmbPosition.IsHighlighted(false);
+        cmbPosition.HighlightColor(Color.White);
+        cmbPosition.Caption(null);
+        cmbPosition.PopupWidth(105);
+        cmbPosition.IsActive(true);
         cmbPosition.Location = new Point(56, 249);
         cmbPosition.Name = "cmbPosition";
         cmbPosition.Size = new Size(105, 20);
@@ -1569,16 +1569,16 @@ public class DHGLProperties : MyPopup
         lblLinkLabelPosition.Size = new Size(47, 13);
         lblLinkLabelPosition.TabIndex = 41;
         lblLinkLabelPosition.Text = "Position:";
-        cmbLinkLabel.IsHighlighted = false;
-        cmbLinkLabel.HighlightColor = Color.White;
-        cmbLinkLabel.Caption = null;
-        cmbLinkLabel.PopupWidth = 116;
-        cmbLinkLabel.IsActive = true;
+        cmbLinkLabel.IsHighlighted(false);
+        cmbLinkLabel.HighlightColor(Color.White);
+        cmbLinkLabel.Caption(null);
+        cmbLinkLabel.PopupWidth(116);
+        cmbLinkLabel.IsActive(true);
         cmbLinkLabel.Location = new Point(56, 223);
         cmbLinkLabel.Name = "cmbLinkLabel";
         cmbLinkLabel.Size = new Size(116, 20);
         cmbLinkLabel.TabIndex = 60;
-        cmbLinkLabel.SelectedIndexChanged += cmbLinkLabel_SelectedIndexChanged;
+        cmbLinkLabel.SelectedIndexChanged(cmbLinkLabel_SelectedIndexChanged);
         lblLinkLabel.AutoSize = true;
         lblLinkLabel.Location = new Point(3, 226);
         lblLinkLabel.Name = "lblLinkLabel";

@@ -67,9 +67,9 @@ public class DataTreatment : UserControl
         this.barCommand.Name = "barCommand";
         this.barCommand.Size = new Size(57, 26);
         this.barCommand.Text = "nToolbar1";
-        this.cmbType.Caption = null;
-        this.cmbType.PopupWidth = 152;
-        this.cmbType.IsActive = true;
+        this.cmbType.Caption(null);
+        this.cmbType.PopupWidth(152);
+        this.cmbType.IsActive(true);
         this.cmbType.Location = new Point(607, 2);
         this.cmbType.Name = "cmbType";
         this.cmbType.Size = new Size(152, 21);
@@ -81,9 +81,9 @@ public class DataTreatment : UserControl
         this.lblTitle.Size = new Size(94, 13);
         this.lblTitle.TabIndex = 32;
         this.lblTitle.Text = "Event summary for";
-        this.cmbItem.Caption = null;
-        this.cmbItem.PopupWidth = 152;
-        this.cmbItem.IsActive = true;
+        this.cmbItem.Caption(null);
+        this.cmbItem.PopupWidth(152);
+        this.cmbItem.IsActive(true);
         this.cmbItem.Location = new Point(413, 2);
         this.cmbItem.Name = "cmbItem";
         this.cmbItem.Size = new Size(152, 21);
@@ -102,9 +102,9 @@ public class DataTreatment : UserControl
         this.lblItem.Size = new Size(30, 13);
         this.lblItem.TabIndex = 43;
         this.lblItem.Text = "Item:";
-        this.cmbList.Caption = null;
-        this.cmbList.PopupWidth = 288;
-        this.cmbList.IsActive = true;
+        this.cmbList.Caption(null);
+        this.cmbList.PopupWidth(288);
+        this.cmbList.IsActive(true);
         this.cmbList.Location = new Point(105, 2);
         this.cmbList.Name = "cmbList";
         this.cmbList.Size = new Size(288, 21);
@@ -297,7 +297,7 @@ public class DataTreatment : UserControl
             this.cmbList.Width = this.cmbList.Bounds.Right - num;
             this.cmbList.Location = new System.Drawing.Point(num, this.cmbList.Location.Y);
         }
-        this.cmbItem.SelectedIndex = 0;
+        this.cmbItem.SelectedIndex(0);
         // The selection is set before the handler is attached, so building the panel does not
         // trigger a reload.
         this.cmbItem.SelectedIndexChanged(new EventHandler(this.OnItemChanged));
@@ -319,7 +319,7 @@ public class DataTreatment : UserControl
         e.SetText(DataTreatment.GetMissingLabel());
         this.cmbType.items.method_6(e);
 
-        this.cmbType.SelectedIndex = 0;
+        this.cmbType.SelectedIndex(0);
         this.cmbType.SelectedIndexChanged(new EventHandler(this.OnTypeChanged));
 
         // Set up event handlers for the summary table and time series list
@@ -578,7 +578,7 @@ public class DataTreatment : UserControl
         }
 
         value = this.cmbItem.Text + str + Localizer2.GetLocalizedString("1054").ToLower();
-        if (this.cmbType.SelectedIndex > 0)
+        if (this.cmbType.SelectedIndex() > 0)
         {
             value = value + str + string.Format(Localizer2.GetLocalizedString("5114"), this.cmbType.Text);
         }
@@ -644,9 +644,9 @@ public class DataTreatment : UserControl
             this.SelectGraphPoint(num);
             this.suppressEvents = false;
             
-            if (this.cmbList.SelectedIndex >= 0)
+            if (this.cmbList.SelectedIndex() >= 0)
             {
-                TimeSeriesType timeSeriesType = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex).Value;
+                TimeSeriesType timeSeriesType = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
                 this.formMain.Graph.ZoomToTimeIndex(timeSeriesType, num);
                 this.RefreshChart(null);
             }
@@ -738,7 +738,7 @@ public class DataTreatment : UserControl
     /// </summary>
     private int ToSeriesIndex(int index)
     {
-        if (this.cmbType.SelectedIndex > 0 && this.currentTreatment != null && this.currentTreatment.SelectedGroup != null)
+        if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.SelectedGroup != null)
         {
             int num = -1;
 
@@ -822,9 +822,9 @@ public class DataTreatment : UserControl
     {
         try
         {
-            if (this.cmbList.SelectedIndex >= 0 && this.cmbList.SelectedIndex < this.cmbList.items.method_2())
+            if (this.cmbList.SelectedIndex() >= 0 && this.cmbList.SelectedIndex() < this.cmbList.items.method_2())
             {
-                TimeSeriesType timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex).Value;
+                TimeSeriesType timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
 
                 if (timeSeries != null && timeSeries.Fn != null && timeSeries.Fn.TSFile != null)
                 {
@@ -890,9 +890,9 @@ public class DataTreatment : UserControl
                     return;
                 }
 
-                if (this.cmbList.SelectedIndex >= 0)
+                if (this.cmbList.SelectedIndex() >= 0)
                 {
-                    timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex).Value;
+                    timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
                 }
 
                 TreeNode node;
@@ -943,7 +943,7 @@ public class DataTreatment : UserControl
                     {
                         if (this.cmbList.items.method_10(i).GetText() == text)
                         {
-                            this.cmbList.SelectedIndex = i;
+                            this.cmbList.SelectedIndex(i);
                             break;
                         }
                     }
@@ -997,7 +997,7 @@ public class DataTreatment : UserControl
                         if (num < this.cmbList.items.method_2())
                         {
                             this.suppressEvents = true;
-                            this.cmbList.SelectedIndex = num;
+                            this.cmbList.SelectedIndex(num);
                             this.suppressEvents = false;
                         }
                         else
@@ -1008,11 +1008,11 @@ public class DataTreatment : UserControl
                             if (newItem != null)
                             {
                                 this.cmbList.items.method_6(newItem);
-                                this.cmbList.SelectedIndex = this.cmbList.items.method_2() - 1;
+                                this.cmbList.SelectedIndex(this.cmbList.items.method_2() - 1);
                             }
                             else
                             {
-                                this.cmbList.SelectedIndex = -1;
+                                this.cmbList.SelectedIndex(-1);
                             }
                             this.suppressEvents = false;
                         }
@@ -1161,7 +1161,7 @@ public class DataTreatment : UserControl
     /// </summary>
     private int ToRowIndex(int index)
     {
-        if (this.cmbType.SelectedIndex > 0 && this.currentTreatment != null && this.currentTreatment.SelectedGroup != null)
+        if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.SelectedGroup != null)
         {
             int num = -1;
             DataType dataType = this.currentTreatment.CurrentDataType;
@@ -1561,9 +1561,9 @@ public class DataTreatment : UserControl
         {
             TimeSeriesType timeSeries = null;
 
-            if (this.cmbList.SelectedIndex >= 0 && this.cmbList.SelectedIndex < this.cmbList.items.method_2())
+            if (this.cmbList.SelectedIndex() >= 0 && this.cmbList.SelectedIndex() < this.cmbList.items.method_2())
             {
-                timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex).Value;
+                timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
             }
 
             if (timeSeries != null && timeSeries.Fn != null && timeSeries.Fn.TSFile != null)
@@ -1580,7 +1580,7 @@ public class DataTreatment : UserControl
 
                 // With no series selected the label is blanked, and with a series that has no
                 // treatment it names that series.
-                if (this.cmbList.SelectedIndex < 0)
+                if (this.cmbList.SelectedIndex() < 0)
                 {
                     this.lblError.Text = string.Empty;
                 }
@@ -1630,7 +1630,7 @@ public class DataTreatment : UserControl
         if (treatment != null && treatment.Records != null)
         {
             int totalCount, whole, missing, pickedUp;
-            TreatmentType treatmentType = (TreatmentType)this.cmbItem.items.method_10(this.cmbItem.SelectedIndex).Value;
+            TreatmentType treatmentType = (TreatmentType)this.cmbItem.items.method_10(this.cmbItem.SelectedIndex()).Value;
             int num3 = 0;
             missing = 0;
             pickedUp = 0;
@@ -1683,8 +1683,8 @@ public class DataTreatment : UserControl
             this.summaryGrid.Visible = false;
             this.detailGrid.Visible = true;
 
-            TreatmentType treatmentType = (TreatmentType)this.cmbItem.items.method_10(this.cmbItem.SelectedIndex).Value;
-            DataType dataType = (DataType)this.cmbType.items.method_10(this.cmbType.SelectedIndex).Value;
+            TreatmentType treatmentType = (TreatmentType)this.cmbItem.items.method_10(this.cmbItem.SelectedIndex()).Value;
+            DataType dataType = (DataType)this.cmbType.items.method_10(this.cmbType.SelectedIndex()).Value;
             bool shouldUpdateTable = false;
 
             // The detail grid is forced to rebuild only when it already shows this treatment and
@@ -1717,12 +1717,12 @@ public class DataTreatment : UserControl
 
             int visibleColumnIndex;
 
-            if (this.cmbItem.SelectedIndex > 0)
+            if (this.cmbItem.SelectedIndex() > 0)
             {
                 // Columns 0 and 1 are always shown. cmbItem index k (k≥1, index 0 being Global)
                 // maps to grid column k+2, so check 1 shows column 3. This relies on the grid's
                 // column order matching FormDataTreatment.GetCheckLabels.
-                visibleColumnIndex = this.cmbItem.SelectedIndex + 2;
+                visibleColumnIndex = this.cmbItem.SelectedIndex() + 2;
                 for (int colIdx = 2; colIdx < this.detailGrid.Columns.Count; colIdx++)
                 {
                     if (colIdx == visibleColumnIndex)
@@ -1966,8 +1966,8 @@ public class DataTreatment : UserControl
 
     private List<DisaggregationEngine.StormEvent> GetFilteredEvents(TimeSeriesTreatment treatment)
     {
-        TreatmentType treatmentType = (TreatmentType)this.cmbItem.items.method_10(this.cmbItem.SelectedIndex).Value;
-        DataType dataType = (DataType)this.cmbType.items.method_10(this.cmbType.SelectedIndex).Value;
+        TreatmentType treatmentType = (TreatmentType)this.cmbItem.items.method_10(this.cmbItem.SelectedIndex()).Value;
+        DataType dataType = (DataType)this.cmbType.items.method_10(this.cmbType.SelectedIndex()).Value;
 
         return treatment.GetRecords(treatmentType, dataType);
     }
@@ -1996,9 +1996,9 @@ public class DataTreatment : UserControl
         try
         {
             // With no series on the graph or none selected, a message is shown instead.
-            if (this.formMain.Graph.timeSeriesTypes.Count != 0 && this.cmbList.SelectedIndex >= 0)
+            if (this.formMain.Graph.timeSeriesTypes.Count != 0 && this.cmbList.SelectedIndex() >= 0)
             {
-                timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex).Value;
+                timeSeries = (TimeSeriesType)this.cmbList.items.method_10(this.cmbList.SelectedIndex()).Value;
 
                 if (timeSeries != null && timeSeries.Fn != null && timeSeries.Fn.TSFile != null)
                 {

@@ -577,8 +577,8 @@ public class Derive : UserControl
 		lblUnits.Text = Localizer2.GetLocalizedString("3191") + AppConstants.ColonSeparator();
 		lblDstFn.Text = Localizer2.GetLocalizedString("4043") + AppConstants.ColonSeparator();
 		RefreshCategoryItems();
-		cmbCategory.SelectedIndex = lastCategoryIndex;
-		cmbCategory.SelectedIndexChanged += cmbCategory_SelectedIndexChanged;
+		cmbCategory.SelectedIndex(lastCategoryIndex);
+		cmbCategory.SelectedIndexChanged(cmbCategory_SelectedIndexChanged);
 		GetSettings().ApplyDefaults();
 		btnDel.Text = Localizer2.GetLocalizedString("3712");
 		btnAdd.Text = Localizer2.GetLocalizedString("1162");
@@ -617,7 +617,7 @@ public class Derive : UserControl
 	{
 		// The index is kept across the rebuild so the same slot stays selected; after an engine
 		// switch that slot may name a different category.
-		int num = cmbCategory.SelectedIndex;
+		int num = cmbCategory.SelectedIndex();
 		cmbCategory.items.method_11();
 		if (formMain.IsEpanetEngine())
 		{
@@ -630,7 +630,7 @@ public class Derive : UserControl
 			cmbCategory.items.method_5(AppConstants.SaveMenuLabel);
 			cmbCategory.items.method_5(AppConstants.PrintMenuTitle);
 		}
-		cmbCategory.SelectedIndex = num;
+		cmbCategory.SelectedIndex(num);
 	}
 
 	private void RefreshItemLabels()
@@ -813,25 +813,25 @@ public class Derive : UserControl
 						case EntityType.Nodes:
 							if (formMain.IsEpanetEngine())
 							{
-								cmbCategory.SelectedIndex = 0;
+								cmbCategory.SelectedIndex(0);
 							}
 							else
 							{
-								cmbCategory.SelectedIndex = 1;
+								cmbCategory.SelectedIndex(1);
 							}
 							break;
 						case EntityType.Links:
 							if (formMain.IsEpanetEngine())
 							{
-								cmbCategory.SelectedIndex = 1;
+								cmbCategory.SelectedIndex(1);
 							}
 							else
 							{
-								cmbCategory.SelectedIndex = 2;
+								cmbCategory.SelectedIndex(2);
 							}
 							break;
 						case EntityType.Subcatchments:
-							cmbCategory.SelectedIndex = 0;
+							cmbCategory.SelectedIndex(0);
 							break;
 						}
 						txtDstFn.Text = entity.OriginalLabel;
@@ -1123,7 +1123,7 @@ public class Derive : UserControl
 			// The category list differs by engine: EPANET shows Nodes, Links (0, 1), other engines
 			// show Subcatchments, Nodes, Links (0, 1, 2). Any index outside the first entries maps
 			// to Links.
-			EntityType entityKind = ((!formMain.IsEpanetEngine()) ? ((cmbCategory.SelectedIndex == 0) ? EntityType.Subcatchments : ((cmbCategory.SelectedIndex != 1) ? EntityType.Links : EntityType.Nodes)) : ((cmbCategory.SelectedIndex != 0) ? EntityType.Links : EntityType.Nodes));
+			EntityType entityKind = ((!formMain.IsEpanetEngine()) ? ((cmbCategory.SelectedIndex() == 0) ? EntityType.Subcatchments : ((cmbCategory.SelectedIndex() != 1) ? EntityType.Links : EntityType.Nodes)) : ((cmbCategory.SelectedIndex() != 0) ? EntityType.Links : EntityType.Nodes));
 			string text = txtDstFn.Text;
 			if (text != null)
 			{
@@ -1474,31 +1474,31 @@ public class Derive : UserControl
 		try
 		{
 			suppressEvents = true;
-			if (cmbCategory.SelectedIndex >= 0 && formMain != null)
+			if (cmbCategory.SelectedIndex() >= 0 && formMain != null)
 			{
-				lastCategoryIndex = cmbCategory.SelectedIndex;
+				lastCategoryIndex = cmbCategory.SelectedIndex();
 				if (!flag && TryGetSelectedEntity(out EntityDeriver entity))
 				{
 					if (formMain.IsEpanetEngine())
 					{
-						if (cmbCategory.SelectedIndex == 0)
+						if (cmbCategory.SelectedIndex() == 0)
 						{
 							entity.EntityKind = EntityType.Nodes;
 						}
-						else if (cmbCategory.SelectedIndex == 1)
+						else if (cmbCategory.SelectedIndex() == 1)
 						{
 							entity.EntityKind = EntityType.Links;
 						}
 					}
-					else if (cmbCategory.SelectedIndex == 0)
+					else if (cmbCategory.SelectedIndex() == 0)
 					{
 						entity.EntityKind = EntityType.Subcatchments;
 					}
-					else if (cmbCategory.SelectedIndex == 1)
+					else if (cmbCategory.SelectedIndex() == 1)
 					{
 						entity.EntityKind = EntityType.Nodes;
 					}
-					else if (cmbCategory.SelectedIndex == 2)
+					else if (cmbCategory.SelectedIndex() == 2)
 					{
 						entity.EntityKind = EntityType.Links;
 					}
@@ -1802,11 +1802,11 @@ public class Derive : UserControl
 		txtDstFn.Size = new System.Drawing.Size(180, 18);
 		txtDstFn.TabIndex = 8;
 		// cmbCategory
-		cmbCategory.IsHighlighted = false;
-		cmbCategory.HighlightColor = System.Drawing.Color.White;
-		cmbCategory.Caption = null;
-		cmbCategory.PopupWidth = 180;
-		cmbCategory.IsActive = true;
+		cmbCategory.IsHighlighted(false);
+		cmbCategory.HighlightColor(System.Drawing.Color.White);
+		cmbCategory.Caption(null);
+		cmbCategory.PopupWidth(180);
+		cmbCategory.IsActive(true);
 		cmbCategory.Location = new System.Drawing.Point(98, 1);
 		cmbCategory.Name = "cmbCategory";
 		cmbCategory.Size = new System.Drawing.Size(180, 21);

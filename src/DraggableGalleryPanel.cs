@@ -930,7 +930,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 			{
 				// A non-group panel drags its whole parent group, so the single tile is released
 				// from the drag straight away.
-				var group = (Control9)(this.Parent);
+				var group = (GalleryGroupControl)(this.Parent);
 				this.dragItem.suppressPaint = false;
 				this.dragItem = null;
 				this.ownerControl.method_44(group, image);

@@ -236,7 +236,7 @@ public partial class EditControl : UserControl
 	/// </summary>
 	private void OnSumComboChanged(object sender, EventArgs e)
 	{
-		if (!isUpdating && cmbSum.SelectedIndex >= 0)
+		if (!isUpdating && cmbSum.SelectedIndex() >= 0)
 		{
 			optAddSum.Checked = true;
 			chkExtendSum.Enabled = true;
@@ -409,7 +409,7 @@ public partial class EditControl : UserControl
 						// isUpdating is raised so that restoring the selection does not trigger
 						// the change handlers as if the user had picked it.
 						isUpdating = true;
-						cmbBaseLocation.SelectedIndex = k;
+						cmbBaseLocation.SelectedIndex(k);
 						isUpdating = false;
 					}
 				}
@@ -672,31 +672,31 @@ public partial class EditControl : UserControl
 	/// </summary>
 	private void FixEmptyComboSelections(bool restoreState)
 	{
-		if (cmbAdd.SelectedIndex < 0 && cmbAdd.items.Count > 0)
+		if (cmbAdd.SelectedIndex() < 0 && cmbAdd.items.Count > 0)
 		{
 			isUpdating = true;
-			cmbAdd.SelectedIndex = 0;
+			cmbAdd.SelectedIndex(0);
 			isUpdating = restoreState;
 		}
-		if (cmbSum.SelectedIndex < 0 && cmbSum.items.Count > 0)
+		if (cmbSum.SelectedIndex() < 0 && cmbSum.items.Count > 0)
 		{
 			isUpdating = true;
-			cmbSum.SelectedIndex = 0;
+			cmbSum.SelectedIndex(0);
 			isUpdating = restoreState;
 		}
-		if (cmbSubtract.SelectedIndex < 0 && cmbSubtract.items.Count > 0)
+		if (cmbSubtract.SelectedIndex() < 0 && cmbSubtract.items.Count > 0)
 		{
 			isUpdating = true;
-			cmbSubtract.SelectedIndex = 0;
+			cmbSubtract.SelectedIndex(0);
 			isUpdating = restoreState;
 		}
-		if (cmbDivide.SelectedIndex < 0 && cmbDivide.items.Count > 0)
+		if (cmbDivide.SelectedIndex() < 0 && cmbDivide.items.Count > 0)
 		{
-			cmbDivide.SelectedIndex = 0;
+			cmbDivide.SelectedIndex(0);
 		}
-		if (cmbMultiply.SelectedIndex < 0 && cmbMultiply.items.Count > 0)
+		if (cmbMultiply.SelectedIndex() < 0 && cmbMultiply.items.Count > 0)
 		{
-			cmbMultiply.SelectedIndex = 0;
+			cmbMultiply.SelectedIndex(0);
 		}
 	}
 
@@ -715,7 +715,7 @@ public partial class EditControl : UserControl
 			if (i < combo.items.Count)
 			{
 				isUpdating = true;
-				combo.SelectedIndex = i;
+				combo.SelectedIndex(i);
 				isUpdating = restoreState;
 			}
 		}

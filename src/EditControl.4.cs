@@ -22,9 +22,9 @@ public partial class EditControl : UserControl
 		TimeSeriesType addSeries = null;
 		// The combo box can hold text that matches no item, so the index is range-checked and the
 		// item's type tested before use.
-		if (this.cmbAdd.SelectedIndex >= 0 && this.cmbAdd.SelectedIndex < this.cmbAdd.items.method_2())
+		if (this.cmbAdd.SelectedIndex() >= 0 && this.cmbAdd.SelectedIndex() < this.cmbAdd.items.method_2())
 		{
-			object item = this.cmbAdd.items.method_10(this.cmbAdd.SelectedIndex).object_0;
+			object item = this.cmbAdd.items.method_10(this.cmbAdd.SelectedIndex()).object_0;
 			if (item is TimeSeriesType)
 			{
 				addSeries = (TimeSeriesType)item;
@@ -104,9 +104,9 @@ public partial class EditControl : UserControl
 		else
 		{
 			TimeSeriesType subtractSeries = null;
-			if (this.cmbSubtract.SelectedIndex >= 0 && this.cmbSubtract.SelectedIndex < this.cmbSubtract.items.method_2())
+			if (this.cmbSubtract.SelectedIndex() >= 0 && this.cmbSubtract.SelectedIndex() < this.cmbSubtract.items.method_2())
 			{
-				object item = this.cmbSubtract.items.method_10(this.cmbSubtract.SelectedIndex).object_0;
+				object item = this.cmbSubtract.items.method_10(this.cmbSubtract.SelectedIndex()).object_0;
 				if (item is TimeSeriesType)
 				{
 					subtractSeries = (TimeSeriesType)item;
@@ -205,9 +205,9 @@ public partial class EditControl : UserControl
 				return;
 			}
 			TimeSeriesType timeSeriesType2 = null;
-			if (this.cmbMultiply.SelectedIndex >= 0 && this.cmbMultiply.SelectedIndex < this.cmbMultiply.items.method_2())
+			if (this.cmbMultiply.SelectedIndex() >= 0 && this.cmbMultiply.SelectedIndex() < this.cmbMultiply.items.method_2())
 			{
-				object item = this.cmbMultiply.items.method_10(this.cmbMultiply.SelectedIndex).object_0;
+				object item = this.cmbMultiply.items.method_10(this.cmbMultiply.SelectedIndex()).object_0;
 				if (item is TimeSeriesType)
 				{
 					timeSeriesType2 = (TimeSeriesType)item;
@@ -337,9 +337,9 @@ public partial class EditControl : UserControl
 				return;
 			}
 			TimeSeriesType timeSeriesType2 = null;
-			if (this.cmbDivide.SelectedIndex >= 0 && this.cmbDivide.SelectedIndex < this.cmbDivide.items.method_2())
+			if (this.cmbDivide.SelectedIndex() >= 0 && this.cmbDivide.SelectedIndex() < this.cmbDivide.items.method_2())
 			{
-				object item = this.cmbDivide.items.method_10(this.cmbDivide.SelectedIndex).object_0;
+				object item = this.cmbDivide.items.method_10(this.cmbDivide.SelectedIndex()).object_0;
 				if (item is TimeSeriesType)
 				{
 					timeSeriesType2 = (TimeSeriesType)item;

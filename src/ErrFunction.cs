@@ -131,7 +131,7 @@ public class ErrFunction : UserControl
     {
         InitializeComponent();
 
-        cmbList.SelectedIndexChanged += new EventHandler(cmbList_SelectedIndexChanged);
+        cmbList.SelectedIndexChanged(new EventHandler(cmbList_SelectedIndexChanged));
         SizeChanged += new EventHandler(ErrFunction_SizeChanged);
 
         this.refreshCommand = new NCommand();
@@ -728,7 +728,7 @@ public class ErrFunction : UserControl
                             // bHandling blocks the combo change handler, so selecting the matching
                             // entry here does not re-select tree nodes or trigger another refresh.
                             this.bHandling = true;
-                            this.cmbList.SelectedIndex = ct;
+                            this.cmbList.SelectedIndex(ct);
                             this.bHandling = false;
                             break;
                         }
@@ -767,9 +767,9 @@ public class ErrFunction : UserControl
         ID2 = name;
         // Locations.Count is the "not found" result that callers test for.
         index = functionType.Locations.Count;
-        if (cmbList.SelectedIndex < 0)
+        if (cmbList.SelectedIndex() < 0)
             return;
-        object selected = cmbList.items.GetItem(cmbList.SelectedIndex).Value;
+        object selected = cmbList.items.GetItem(cmbList.SelectedIndex()).Value;
         if (selected is PCSWMM.TimeSeriesType)
         {
             TimeSeriesType selectedLoc = (TimeSeriesType)selected;
@@ -921,7 +921,7 @@ public class ErrFunction : UserControl
                     if (index < this.cmbList.items.Count)
                     {
                         this.bHandling = true;
-                        this.cmbList.SelectedIndex = index;
+                        this.cmbList.SelectedIndex(index);
                         this.bHandling = false;
                     }
                 }
@@ -978,7 +978,7 @@ public class ErrFunction : UserControl
                         }
                         if (ct < this.cmbList.items.Count)
                         {
-                            this.cmbList.SelectedIndex = ct;
+                            this.cmbList.SelectedIndex(ct);
                         }
                         // If the tree location is not in the list, a title item for the current
                         // graph is appended and selected. If none can be created, the selection is
@@ -989,11 +989,11 @@ public class ErrFunction : UserControl
                             if (currLoc != null)
                             {
                                 this.cmbList.items.Add(currLoc);
-                                this.cmbList.SelectedIndex = this.cmbList.items.Count - 1;
+                                this.cmbList.SelectedIndex(this.cmbList.items.Count - 1);
                             }
                             else
                             {
-                                this.cmbList.SelectedIndex = -1;
+                                this.cmbList.SelectedIndex(-1);
                             }
                         }
                     }
@@ -1018,7 +1018,7 @@ public class ErrFunction : UserControl
         this.lblFnDate.Text = string.Empty;
         // Clearing the selection here raises SelectedIndexChanged, but an index of -1 fails the
         // range check there, so nothing is re-selected.
-        this.cmbList.SelectedIndex = -1;
+        this.cmbList.SelectedIndex(-1);
     }
 
     /////////////////////////////////////////////////////////////////////////////
@@ -1029,13 +1029,13 @@ public class ErrFunction : UserControl
         {
             if (this.formMain != null && this.formMain.Graph != null)
             {
-                if (this.cmbList.SelectedIndex >= 0 && this.cmbList.SelectedIndex < this.cmbList.items.Count)
+                if (this.cmbList.SelectedIndex() >= 0 && this.cmbList.SelectedIndex() < this.cmbList.items.Count)
                 {
                     // This is checked after the range test so that programmatic selections made
                     // under bHandling are ignored.
                     if (this.bHandling) return;
                     TimeSeriesType objLoc = (TimeSeriesType)this.cmbList.items.GetItem(
-                        this.cmbList.SelectedIndex).Value;
+                        this.cmbList.SelectedIndex()).Value;
                     TreeNode search;
                     if (this.formMain.Graph.TrySelectTimeSeriesNode(this.formMain.Graph.fileTree, objLoc, true, out search))
                     {
@@ -1045,11 +1045,11 @@ public class ErrFunction : UserControl
                         }
                         else if (objLoc.Fn.TSFile.IsScenario)
                         {
-                            int selectedIndex = this.cmbList.SelectedIndex;
+                            int selectedIndex = this.cmbList.SelectedIndex();
                             bHandling = true;
                             this.formMain.Graph.UpdateChart();
                             bHandling = true;
-                            this.cmbList.SelectedIndex = selectedIndex;
+                            this.cmbList.SelectedIndex(selectedIndex);
                             this.formMain.Graph.RefreshErrorFunction();
                             this.formMain.Graph.Redraw(false);
                             bHandling = false;
@@ -1178,9 +1178,9 @@ public class ErrFunction : UserControl
         // 
         // cmbList
         // 
-        this.cmbList.Caption = null;
-        this.cmbList.PopupWidth = 292;
-        this.cmbList.IsActive = true;
+        this.cmbList.Caption(null);
+        this.cmbList.PopupWidth(292);
+        this.cmbList.IsActive(true);
         this.cmbList.Location = new System.Drawing.Point(101, 2);
         this.cmbList.Name = "cmbList";
         this.cmbList.Size = new System.Drawing.Size(292, 21);

@@ -656,9 +656,9 @@ public class EventsManager : UserControl
 	private TimeSeriesType GetSelectedSeries()
 	{
 		TimeSeriesType result = null;
-		if (cmbList.SelectedIndex >= 0)
+		if (cmbList.SelectedIndex() >= 0)
 		{
-			ListItem item = cmbList.items.method_10(cmbList.SelectedIndex);
+			ListItem item = cmbList.items.method_10(cmbList.SelectedIndex());
 			if (item != null && item.Value is TimeSeriesType)
 			{
 				TimeSeriesType timeSeriesType = (TimeSeriesType)item.Value;
@@ -1223,7 +1223,7 @@ public class EventsManager : UserControl
 			suppressSelection = flag;
 			// When events exist but nothing is selected and the grid is empty, the note tells the
 			// user to choose an item rather than to add events.
-			if (cmbList.SelectedIndex < 0 && EventCount() > 0 && dgvEvents.Rows.Count == 0)
+			if (cmbList.SelectedIndex() < 0 && EventCount() > 0 && dgvEvents.Rows.Count == 0)
 			{
 				lblItems.Visible = false;
 				lblNotes.Text = noEventsNote;
@@ -1247,9 +1247,9 @@ public class EventsManager : UserControl
 		{
 			return;
 		}
-		if (cmbList.SelectedIndex >= 0 && cmbList.SelectedIndex < cmbList.items.method_2())
+		if (cmbList.SelectedIndex() >= 0 && cmbList.SelectedIndex() < cmbList.items.method_2())
 		{
-			FunctionType functionType = cmbList.items.method_10(cmbList.SelectedIndex).Value as FunctionType;
+			FunctionType functionType = cmbList.items.method_10(cmbList.SelectedIndex()).Value as FunctionType;
 			if (functionType != null)
 			{
 				if (functionType != null && functionType.Locations != null && functionType.Locations.Count != 0)
@@ -1265,7 +1265,7 @@ public class EventsManager : UserControl
 				}
 				return;
 			}
-			TimeSeriesType timeSeriesType = cmbList.items.method_10(cmbList.SelectedIndex).Value as TimeSeriesType;
+			TimeSeriesType timeSeriesType = cmbList.items.method_10(cmbList.SelectedIndex()).Value as TimeSeriesType;
 			if (timeSeriesType != null)
 			{
 				LayoutControls();
@@ -1403,7 +1403,7 @@ public class EventsManager : UserControl
 			{
 				return;
 			}
-			if (cmbList.SelectedIndex < 0 || cmbList.SelectedIndex >= cmbList.items.method_2())
+			if (cmbList.SelectedIndex() < 0 || cmbList.SelectedIndex() >= cmbList.items.method_2())
 			{
 				return;
 			}
@@ -1411,7 +1411,7 @@ public class EventsManager : UserControl
 			{
 				return;
 			}
-			object selected = cmbList.items.method_10(cmbList.SelectedIndex).Value;
+			object selected = cmbList.items.method_10(cmbList.SelectedIndex()).Value;
 			if (selected is FunctionType)
 			{
 				functionType = (FunctionType)selected;
@@ -2097,7 +2097,7 @@ public class EventsManager : UserControl
 		List<string> seriesIds = new List<string>();
 		try
 		{
-			if (cmbList.SelectedIndex < 0)
+			if (cmbList.SelectedIndex() < 0)
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6025"), MessageBoxIcon.Hand);
 				return;
@@ -2112,7 +2112,7 @@ public class EventsManager : UserControl
 			// Calculate is called.
 			double[] array = new double[dgvEvents.Rows.Count];
 			ReturnPeriodCalculator calculator = new ReturnPeriodCalculator(formMain.ModelBridge.tplottingPositions_0);
-			object selected = cmbList.items.method_10(cmbList.SelectedIndex).Value;
+			object selected = cmbList.items.method_10(cmbList.SelectedIndex()).Value;
 			FunctionType functionType = selected as FunctionType;
 			if (functionType != null)
 			{
@@ -2286,7 +2286,7 @@ public class EventsManager : UserControl
 
 	private void RefreshIfFunctionSelected()
 	{
-		if (cmbList.SelectedIndex >= 0 && cmbList.SelectedIndex < cmbList.items.method_2() && cmbList.items.method_10(cmbList.SelectedIndex).Value is FunctionType)
+		if (cmbList.SelectedIndex() >= 0 && cmbList.SelectedIndex() < cmbList.items.method_2() && cmbList.items.method_10(cmbList.SelectedIndex()).Value is FunctionType)
 		{
 			RefreshEventGrid();
 		}
@@ -2498,9 +2498,9 @@ public class EventsManager : UserControl
 			return false;
 		}
 		ListItem item;
-		if (list.SelectedIndex >= 0 && list.SelectedIndex < list.items.method_2())
+		if (list.SelectedIndex() >= 0 && list.SelectedIndex() < list.items.method_2())
 		{
-			item = list.items.method_10(list.SelectedIndex);
+			item = list.items.method_10(list.SelectedIndex());
 		}
 		else
 		{
@@ -3064,7 +3064,7 @@ public class EventsManager : UserControl
 						if (cmbList.items.method_10(j).GetText() == text)
 						{
 							suppressSelection = true;
-							cmbList.SelectedIndex = j;
+							cmbList.SelectedIndex(j);
 							suppressSelection = false;
 							break;
 						}
@@ -3072,7 +3072,7 @@ public class EventsManager : UserControl
 				}
 				if (!isGraphMode)
 				{
-					cmbList.SelectedIndex = 0;
+					cmbList.SelectedIndex(0);
 				}
 				else
 				{
@@ -3113,7 +3113,7 @@ public class EventsManager : UserControl
 						if (candidate != null && (object)candidate == series)
 						{
 							suppressSelection = true;
-							cmbList.SelectedIndex = i;
+							cmbList.SelectedIndex(i);
 							suppressSelection = false;
 							break;
 						}
@@ -3126,11 +3126,11 @@ public class EventsManager : UserControl
 					if (titleItem != null)
 					{
 						cmbList.items.method_6(titleItem);
-						cmbList.SelectedIndex = cmbList.items.method_2() - 1;
+						cmbList.SelectedIndex(cmbList.items.method_2() - 1);
 					}
 					else
 					{
-						cmbList.SelectedIndex = -1;
+						cmbList.SelectedIndex(-1);
 					}
 					suppressSelection = false;
 				}
@@ -3143,7 +3143,7 @@ public class EventsManager : UserControl
 					if (functionType != null && functionType.Name == selectedNode.Text)
 					{
 						suppressSelection = true;
-						cmbList.SelectedIndex = j;
+						cmbList.SelectedIndex(j);
 						suppressSelection = false;
 						break;
 					}
@@ -3916,11 +3916,11 @@ public class EventsManager : UserControl
 		//
 		// cmbList
 		//
-		cmbList.IsHighlighted = false;
-		cmbList.HighlightColor = System.Drawing.Color.White;
-		cmbList.Caption = null;
-		cmbList.PopupWidth = 288;
-		cmbList.IsActive = true;
+		cmbList.IsHighlighted(false);
+		cmbList.HighlightColor(System.Drawing.Color.White);
+		cmbList.Caption(null);
+		cmbList.PopupWidth(288);
+		cmbList.IsActive(true);
 		cmbList.Location = new System.Drawing.Point(105, 2);
 		cmbList.Name = "cmbList";
 		cmbList.Size = new System.Drawing.Size(288, 21);

@@ -96,11 +96,11 @@ public class FavoriteControl : PopupListControl
 		}
 		if (this.items.method_2() == 0)
 		{
-			this.Caption = this.GetTitle();
+			this.Caption(this.GetTitle());
 		}
 		else
 		{
-			this.Caption = this.GetSubtitle();
+			this.Caption(this.GetSubtitle());
 		}
 		base.Invalidate();
 		this.SetIsRefreshed(true);
@@ -113,7 +113,7 @@ public class FavoriteControl : PopupListControl
 	{
 		if (favorite == null)
 		{
-			this.SelectedIndex = -1;
+			this.SelectedIndex(-1);
 			return;
 		}
 		int index = -1;
@@ -125,7 +125,7 @@ public class FavoriteControl : PopupListControl
 				break;
 			}
 		}
-		this.SelectedIndex = index;
+		this.SelectedIndex(index);
 	}
 
 	/// <summary>

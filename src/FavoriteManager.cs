@@ -857,11 +857,11 @@ public class FavoriteManager : MyPopup, IViewHost
                 // Stamps LastViewed before opening, which feeds the last-viewed sort.
                 baseFavorite.LastViewed = DateTime.Now;
                 profileSelector.CloseHostedPopup(true);
-                if (profileSelector.DisplayText == baseFavorite.Name && GetMode() == ButtonStyle.const_3 && profileSelector.SelectedIndex >= 0)
+                if (profileSelector.DisplayText() == baseFavorite.Name && GetMode() == ButtonStyle.const_3 && profileSelector.SelectedIndex() >= 0)
                 {
-                    profileSelector.SelectedIndex = -1;
+                    profileSelector.SelectedIndex(-1);
                 }
-                profileSelector.DisplayText = baseFavorite.Name;
+                profileSelector.DisplayText(baseFavorite.Name);
             }
             else
             {
@@ -900,7 +900,7 @@ public class FavoriteManager : MyPopup, IViewHost
             Width = (num = profileSelector.method_26());
             if (Width != num)
             {
-                profileSelector.PopupWidth = num;
+                profileSelector.PopupWidth(num);
             }
             if (mode == ButtonStyle.const_0)
             {

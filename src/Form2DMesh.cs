@@ -154,7 +154,7 @@ public class Form2DMesh : HelpAwareForm
 		{
 			pointsLayerIndex = 0;
 		}
-		cmbPoints.SelectedIndex = pointsLayerIndex;
+		cmbPoints.SelectedIndex(pointsLayerIndex);
 		// With no polygon layer there is nothing to bound the mesh. Close this dialog and send the
 		// user to the 2D setup dialog before any display text or handlers are set.
 		if (cmbBounding.items.Count == 0)
@@ -163,22 +163,22 @@ public class Form2DMesh : HelpAwareForm
 			formMain.Show2DSetupDialog();
 			return;
 		}
-		cmbBounding.DisplayText = formMain.Get2DSetup().BoundingLayerName;
-		cmbObstruction.DisplayText = formMain.Get2DSetup().GetObstructionLayerName();
-		cmb2DNodes.DisplayText = formMain.Get2DSetup().NodesLayerName;
-		cmbEdge.DisplayText = formMain.Get2DSetup().EdgeLayerName;
-		cmbDEM.DisplayText = formMain.Get2DSetup().DemLayerName;
-		cmbBreakline.DisplayText = formMain.Get2DSetup().BreaklineLayerName;
+		cmbBounding.DisplayText(formMain.Get2DSetup().BoundingLayerName);
+		cmbObstruction.DisplayText(formMain.Get2DSetup().GetObstructionLayerName());
+		cmb2DNodes.DisplayText(formMain.Get2DSetup().NodesLayerName);
+		cmbEdge.DisplayText(formMain.Get2DSetup().EdgeLayerName);
+		cmbDEM.DisplayText(formMain.Get2DSetup().DemLayerName);
+		cmbBreakline.DisplayText(formMain.Get2DSetup().BreaklineLayerName);
 		optAttribute.Checked = !useDemElevation;
 		optDEM.Checked = useDemElevation;
-		cmbDEM.DisplayText = formMain.Get2DSetup().DemLayerName;
+		cmbDEM.DisplayText(formMain.Get2DSetup().DemLayerName);
 		chkBreakline.Checked = useBreaklines;
 		chkBreakline.CheckedChanged += chkBreakline_CheckedChanged;
 		// Call the handler once so the breakline combo's enabled state matches the restored check
 		// state.
 		chkBreakline_CheckedChanged(null, null);
 		chkSelectedOnly.Text = Localizer2.GetLocalizedString("10852");
-		cmbBounding.SelectedIndexChanged += cmbBounding_SelectedIndexChanged;
+		cmbBounding.SelectedIndexChanged(cmbBounding_SelectedIndexChanged);
 		// Sets chkSelectedOnly's initial enabled state for the current bounding layer.
 		cmbBounding_SelectedIndexChanged(null, null);
 	}
@@ -186,7 +186,7 @@ public class Form2DMesh : HelpAwareForm
 	private void cmbBounding_SelectedIndexChanged(object sender, EventArgs e)
 	{
 		List<long> list = null;
-		if (cmbBounding.SelectedIndex >= 0)
+		if (cmbBounding.SelectedIndex() >= 0)
 		{
 			TGIS_LayerVector tGIS_LayerVector = formMain.GisViewer.Get(cmbBounding.Text) as TGIS_LayerVector;
 			if (tGIS_LayerVector != null)
@@ -208,7 +208,7 @@ public class Form2DMesh : HelpAwareForm
 		// FormClosing runs for OK, Cancel and the close box alike, so these choices are kept even
 		// when the dialog is cancelled.
 		useDemElevation = optDEM.Checked;
-		pointsLayerIndex = cmbPoints.SelectedIndex;
+		pointsLayerIndex = cmbPoints.SelectedIndex();
 		useBreaklines = chkBreakline.Checked;
 	}
 
@@ -227,7 +227,7 @@ public class Form2DMesh : HelpAwareForm
 				// from the points layer.
 				if (optDEM.Checked || chkBreakline.Checked)
 				{
-					if (cmbDEM.SelectedIndex < 0)
+					if (cmbDEM.SelectedIndex() < 0)
 					{
 						cmbDEM.Focus();
 						FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("1710"), MessageBoxIcon.Hand);
@@ -318,20 +318,20 @@ public class Form2DMesh : HelpAwareForm
 		btnCancel.Size = new System.Drawing.Size(75, 23);
 		btnCancel.TabIndex = 18;
 		btnCancel.Text = "&Cancel";
-		cmb2DNodes.IsHighlighted = false;
-		cmb2DNodes.HighlightColor = System.Drawing.Color.White;
-		cmb2DNodes.Caption = null;
-		cmb2DNodes.PopupWidth = 219;
-		cmb2DNodes.IsActive = true;
+		cmb2DNodes.IsHighlighted(false);
+		cmb2DNodes.HighlightColor(System.Drawing.Color.White);
+		cmb2DNodes.Caption(null);
+		cmb2DNodes.PopupWidth(219);
+		cmb2DNodes.IsActive(true);
 		cmb2DNodes.Location = new System.Drawing.Point(120, 78);
 		cmb2DNodes.Name = "cmb2DNodes";
 		cmb2DNodes.Size = new System.Drawing.Size(219, 20);
 		cmb2DNodes.TabIndex = 5;
-		cmbObstruction.IsHighlighted = false;
-		cmbObstruction.HighlightColor = System.Drawing.Color.White;
-		cmbObstruction.Caption = null;
-		cmbObstruction.PopupWidth = 219;
-		cmbObstruction.IsActive = true;
+		cmbObstruction.IsHighlighted(false);
+		cmbObstruction.HighlightColor(System.Drawing.Color.White);
+		cmbObstruction.Caption(null);
+		cmbObstruction.PopupWidth(219);
+		cmbObstruction.IsActive(true);
 		cmbObstruction.Location = new System.Drawing.Point(120, 52);
 		cmbObstruction.Name = "cmbObstruction";
 		cmbObstruction.Size = new System.Drawing.Size(219, 20);
@@ -342,11 +342,11 @@ public class Form2DMesh : HelpAwareForm
 		label1.Size = new System.Drawing.Size(89, 13);
 		label1.TabIndex = 56;
 		label1.Text = "Obstruction layer:";
-		cmbBounding.IsHighlighted = false;
-		cmbBounding.HighlightColor = System.Drawing.Color.White;
-		cmbBounding.Caption = null;
-		cmbBounding.PopupWidth = 219;
-		cmbBounding.IsActive = true;
+		cmbBounding.IsHighlighted(false);
+		cmbBounding.HighlightColor(System.Drawing.Color.White);
+		cmbBounding.Caption(null);
+		cmbBounding.PopupWidth(219);
+		cmbBounding.IsActive(true);
 		cmbBounding.Location = new System.Drawing.Point(120, 26);
 		cmbBounding.Name = "cmbBounding";
 		cmbBounding.Size = new System.Drawing.Size(219, 20);
@@ -363,11 +363,11 @@ public class Form2DMesh : HelpAwareForm
 		lblPoints.Size = new System.Drawing.Size(81, 13);
 		lblPoints.TabIndex = 57;
 		lblPoints.Text = "2D nodes layer:";
-		cmbEdge.IsHighlighted = false;
-		cmbEdge.HighlightColor = System.Drawing.Color.White;
-		cmbEdge.Caption = null;
-		cmbEdge.PopupWidth = 219;
-		cmbEdge.IsActive = true;
+		cmbEdge.IsHighlighted(false);
+		cmbEdge.HighlightColor(System.Drawing.Color.White);
+		cmbEdge.Caption(null);
+		cmbEdge.PopupWidth(219);
+		cmbEdge.IsActive(true);
 		cmbEdge.Location = new System.Drawing.Point(120, 104);
 		cmbEdge.Name = "cmbEdge";
 		cmbEdge.Size = new System.Drawing.Size(219, 20);
@@ -398,29 +398,29 @@ public class Form2DMesh : HelpAwareForm
 		optDEM.Size = new System.Drawing.Size(74, 17);
 		optDEM.TabIndex = 7;
 		optDEM.Text = "DEM layer";
-		cmbDEM.IsHighlighted = false;
-		cmbDEM.HighlightColor = System.Drawing.Color.White;
-		cmbDEM.Caption = null;
-		cmbDEM.PopupWidth = 219;
-		cmbDEM.IsActive = true;
+		cmbDEM.IsHighlighted(false);
+		cmbDEM.HighlightColor(System.Drawing.Color.White);
+		cmbDEM.Caption(null);
+		cmbDEM.PopupWidth(219);
+		cmbDEM.IsActive(true);
 		cmbDEM.Location = new System.Drawing.Point(120, 226);
 		cmbDEM.Name = "cmbDEM";
 		cmbDEM.Size = new System.Drawing.Size(219, 20);
 		cmbDEM.TabIndex = 9;
-		cmbPoints.IsHighlighted = false;
-		cmbPoints.HighlightColor = System.Drawing.Color.White;
-		cmbPoints.Caption = null;
-		cmbPoints.PopupWidth = 219;
-		cmbPoints.IsActive = true;
+		cmbPoints.IsHighlighted(false);
+		cmbPoints.HighlightColor(System.Drawing.Color.White);
+		cmbPoints.Caption(null);
+		cmbPoints.PopupWidth(219);
+		cmbPoints.IsActive(true);
 		cmbPoints.Location = new System.Drawing.Point(120, 176);
 		cmbPoints.Name = "cmbPoints";
 		cmbPoints.Size = new System.Drawing.Size(219, 20);
 		cmbPoints.TabIndex = 8;
-		cmbBreakline.IsHighlighted = false;
-		cmbBreakline.HighlightColor = System.Drawing.Color.White;
-		cmbBreakline.Caption = null;
-		cmbBreakline.PopupWidth = 219;
-		cmbBreakline.IsActive = true;
+		cmbBreakline.IsHighlighted(false);
+		cmbBreakline.HighlightColor(System.Drawing.Color.White);
+		cmbBreakline.Caption(null);
+		cmbBreakline.PopupWidth(219);
+		cmbBreakline.IsActive(true);
 		cmbBreakline.Location = new System.Drawing.Point(120, 276);
 		cmbBreakline.Name = "cmbBreakline";
 		cmbBreakline.Size = new System.Drawing.Size(219, 20);

@@ -259,11 +259,11 @@ public class FormAnimateProperties : MyPopup
 		cmbLayers.items.AddText(Localizer2.GetLocalizedString("202"));
 		cmbLayers.items.AddText(AppConstants.SaveMenuLabel);
 		cmbLayers.items.AddText(AppConstants.PrintMenuTitle);
-		cmbLayers.SelectedIndex = NoneIndex;
+		cmbLayers.SelectedIndex(NoneIndex);
 		// Index 1 maps to a bar chart. Any other index maps to a pie chart.
 		cmbChartStyle.items.AddText(Localizer2.GetLocalizedString("9283"));
 		cmbChartStyle.items.AddText(Localizer2.GetLocalizedString("6518"));
-		cmbChartStyle.SelectedIndex = NoneIndex;
+		cmbChartStyle.SelectedIndex(NoneIndex);
 		// Chart size is limited to 10–60 points, with 25 as the default until
 		// LoadSourceTracingSettings restores the saved value.
 		numChartSize.Minimum = new decimal(10);
@@ -697,7 +697,7 @@ public class FormAnimateProperties : MyPopup
         {
 			cmbSubAttribute.items.AddText(formMain.MapPanel.SubcatchmentFields[i].Name);
 		}
-		cmbSubAttribute.SelectedIndex = NoneIndex;
+		cmbSubAttribute.SelectedIndex(NoneIndex);
 		AdjustVisibleRows(cmbSubAttribute);
 		// Result series from the output file come after the field names. ApplySelectedFunction
 		// recognises these entries because their Value holds a FunctionType.
@@ -707,7 +707,7 @@ public class FormAnimateProperties : MyPopup
         {
 			cmb2DAttribute.items.AddText(formMain.MapPanel.MeshFields[i].Name);
 		}
-		cmb2DAttribute.SelectedIndex = NoneIndex;
+		cmb2DAttribute.SelectedIndex(NoneIndex);
 		// 2D depth and velocity can be chosen only when the animator finds a 2D layer.
 		cmb2DAttribute.Enabled = formMain.GetAnimator().TryGet2DLayer(out TGIS_LayerVector layer);
 		chkShowVelocity.Enabled = cmb2DAttribute.Enabled;
@@ -739,14 +739,14 @@ public class FormAnimateProperties : MyPopup
         {
 			cmbNodeAttribute.items.AddText(formMain.MapPanel.NodeFields[i].Name);
 		}
-		cmbNodeAttribute.SelectedIndex = NoneIndex;
+		cmbNodeAttribute.SelectedIndex(NoneIndex);
 		num = formMain.MapPanel.LinkFields.Length - 1;
 		cmbLinkAttribute.items.AddText(FormMain.InfoCaption);
 		for (int i = 0; i < num; i++)
         {
 			cmbLinkAttribute.items.AddText(formMain.MapPanel.LinkFields[i].Name);
 		}
-		cmbLinkAttribute.SelectedIndex = NoneIndex;
+		cmbLinkAttribute.SelectedIndex(NoneIndex);
 		AdjustVisibleRows(cmbLinkAttribute);
 		AddSeriesItems(cmbNodeAttribute, AppConstants.SaveMenuLabel);
 		AddSeriesItems(cmbLinkAttribute, AppConstants.PrintMenuTitle);
@@ -906,7 +906,7 @@ public class FormAnimateProperties : MyPopup
     {
 		// LowLabel is cleared first so that choosing "none" removes a previously saved attribute.
 		formMain.ModelBridge.NodeStyle.LowLabel = null;
-		if (cmbNodeAttribute.SelectedIndex > 0)
+		if (cmbNodeAttribute.SelectedIndex() > 0)
         {
 			changed = true;
 			formMain.ModelBridge.NodeStyle.LowLabel = cmbNodeAttribute.Text;
@@ -925,7 +925,7 @@ public class FormAnimateProperties : MyPopup
 	private void SaveLinkSettings(ref bool changed)
     {
 		formMain.ModelBridge.LinkStyle.LowLabel = null;
-		if (cmbLinkAttribute.SelectedIndex > 0)
+		if (cmbLinkAttribute.SelectedIndex() > 0)
         {
 			changed = true;
 			// Sets LowLabel and UseAbsoluteRange from the combo text, mapping the absolute-value
@@ -956,7 +956,7 @@ public class FormAnimateProperties : MyPopup
 			changed = true;
 		}
 		formMain.ModelBridge.DepthStyle.LowLabel = null;
-		formMain.ModelBridge.DepthStyle.IsEnabled = cmb2DAttribute.SelectedIndex > 0 && cmb2DAttribute.Enabled;
+		formMain.ModelBridge.DepthStyle.IsEnabled = cmb2DAttribute.SelectedIndex() > 0 && cmb2DAttribute.Enabled;
 		formMain.ModelBridge.VelocityStyle.IsEnabled = chkShowVelocity.Enabled && chkShowVelocity.Checked;
 		if (formMain.ModelBridge.DepthStyle.IsEnabled)
         {
@@ -987,7 +987,7 @@ public class FormAnimateProperties : MyPopup
 			return;
 		}
 		formMain.ModelBridge.SubcatchmentStyle.LowLabel = null;
-		if (cmbSubAttribute.SelectedIndex > 0)
+		if (cmbSubAttribute.SelectedIndex() > 0)
         {
 			changed = true;
 			formMain.ModelBridge.SubcatchmentStyle.LowLabel = cmbSubAttribute.Text;
@@ -1005,9 +1005,9 @@ public class FormAnimateProperties : MyPopup
 		// Unlocked unless the selected entry carries a FunctionType. Plain field names leave the
 		// style free to use its own series.
 		style.IsLocked = false;
-		if (combo.SelectedIndex > 0)
+		if (combo.SelectedIndex() > 0)
         {
-			ListItem item = combo.items.GetItem(combo.SelectedIndex);
+			ListItem item = combo.items.GetItem(combo.SelectedIndex());
 			if (item.Value is FunctionType)
             {
 				style.SelectedFunction = (FunctionType)item.Value;
@@ -1159,7 +1159,7 @@ public class FormAnimateProperties : MyPopup
             {
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmb2DAttribute.items.GetItem(i).GetText(), style.LowLabel))
                 {
-					cmb2DAttribute.SelectedIndex = i;
+					cmb2DAttribute.SelectedIndex(i);
 					// Entry 2 of the 2D combo takes its units from a fixed type name rather than
 					// its own text. Attribute_SelectedIndexChanged does the same.
 					if (i == 2)
@@ -1174,7 +1174,7 @@ public class FormAnimateProperties : MyPopup
 				}
 			}
 		}
-		zoomInCommand.Enabled = cmb2DAttribute.SelectedIndex > 0 && cmb2DAttribute.Enabled;
+		zoomInCommand.Enabled = cmb2DAttribute.SelectedIndex() > 0 && cmb2DAttribute.Enabled;
 		style = formMain.ModelBridge.VelocityStyle;
 		image = style.CreateLegendBitmap();
 		flagCommand.Properties.ImageInfo.Image = image;
@@ -1223,13 +1223,13 @@ public class FormAnimateProperties : MyPopup
             {
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbLinkAttribute.items.GetItem(i).GetText(), text))
                 {
-					cmbLinkAttribute.SelectedIndex = i;
+					cmbLinkAttribute.SelectedIndex(i);
 					ShowUnits(lblLinkUnits, AppConstants.PrintMenuTitle, style.LowLabel);
 					break;
 				}
 			}
 		}
-		editShapeCommand.Enabled = cmbLinkAttribute.SelectedIndex > 0;
+		editShapeCommand.Enabled = cmbLinkAttribute.SelectedIndex() > 0;
 		chkLinkSize.Enabled = editShapeCommand.Enabled;
 	}
 
@@ -1253,13 +1253,13 @@ public class FormAnimateProperties : MyPopup
             {
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbNodeAttribute.items.GetItem(i).GetText(), style.LowLabel))
                 {
-					cmbNodeAttribute.SelectedIndex = i;
+					cmbNodeAttribute.SelectedIndex(i);
 					ShowUnits(lblNodeUnits, AppConstants.SaveMenuLabel, style.LowLabel);
 					break;
 				}
 			}
 		}
-		pageCommandThree.Enabled = cmbNodeAttribute.SelectedIndex > 0;
+		pageCommandThree.Enabled = cmbNodeAttribute.SelectedIndex() > 0;
 		chkNodeSize.Enabled = pageCommandThree.Enabled;
 	}
 
@@ -1286,13 +1286,13 @@ public class FormAnimateProperties : MyPopup
             {
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbSubAttribute.items.GetItem(i).GetText(), style.LowLabel))
                 {
-					cmbSubAttribute.SelectedIndex = i;
+					cmbSubAttribute.SelectedIndex(i);
 					ShowUnits(lblSubUnits, AppConstants.OpenMenuLabel, style.LowLabel);
 					break;
 				}
 			}
 		}
-		pageCommandTwo.Enabled = cmbSubAttribute.SelectedIndex > 0;
+		pageCommandTwo.Enabled = cmbSubAttribute.SelectedIndex() > 0;
 	}
 
 	internal void ApplyPickedGradient(int index, NCommand zoomOutCommand, NPopup pickerPopup)
@@ -1338,7 +1338,7 @@ public class FormAnimateProperties : MyPopup
     {
 		formMain.ModelBridge.SubcatchmentStyle.CopyFrom(style, false);
 		pageCommandTwo.Properties.ImageInfo.Image = style.CreateLegendBitmap();
-		if (cmbSubAttribute.SelectedIndex == 0)
+		if (cmbSubAttribute.SelectedIndex() == 0)
         {
 			formMain.ModelBridge.SubcatchmentStyle.LowLabel = null;
 		}
@@ -1356,7 +1356,7 @@ public class FormAnimateProperties : MyPopup
     {
 		formMain.ModelBridge.NodeStyle.CopyFrom(style, false);
 		pageCommandThree.Properties.ImageInfo.Image = style.CreateLegendBitmap();
-		if (cmbNodeAttribute.SelectedIndex == 0)
+		if (cmbNodeAttribute.SelectedIndex() == 0)
         {
 			formMain.ModelBridge.NodeStyle.LowLabel = null;
 		}
@@ -1389,7 +1389,7 @@ public class FormAnimateProperties : MyPopup
 
 	private void UpdateLinkAttribute()
     {
-		if (cmbLinkAttribute.SelectedIndex == 0)
+		if (cmbLinkAttribute.SelectedIndex() == 0)
         {
 			formMain.ModelBridge.LinkStyle.LowLabel = null;
 			return;
@@ -1478,7 +1478,7 @@ public class FormAnimateProperties : MyPopup
 		}
 		settingsChanged = true;
 		ItemGridControl combo = (ItemGridControl)sender;
-		bool flag = combo.SelectedIndex > 0;
+		bool flag = combo.SelectedIndex() > 0;
 		if (combo == cmbSubAttribute)
         {
 			pageCommandTwo.Enabled = flag;
@@ -1487,7 +1487,7 @@ public class FormAnimateProperties : MyPopup
 			lblSubUnits.Enabled = txtSubThreshold.Enabled;
 			// Unit labels are cleared for "none" and otherwise looked up for the selected series
 			// in that section's category.
-			if (combo.SelectedIndex <= 0)
+			if (combo.SelectedIndex() <= 0)
             {
 				lblSubUnits.Text = null;
 			}
@@ -1504,7 +1504,7 @@ public class FormAnimateProperties : MyPopup
 			lblNodeThreshold.Enabled = txtNodeThreshold.Enabled;
 			lblNodeUnits.Enabled = txtNodeThreshold.Enabled;
 			chkNodeSize.Enabled = flag;
-			if (combo.SelectedIndex <= 0)
+			if (combo.SelectedIndex() <= 0)
             {
 				lblNodeUnits.Text = null;
 			}
@@ -1521,7 +1521,7 @@ public class FormAnimateProperties : MyPopup
 			lblLinkThreshold.Enabled = txtLinkThreshold.Enabled;
 			lblLinkUnits.Enabled = txtLinkThreshold.Enabled;
 			chkLinkSize.Enabled = flag;
-			if (combo.SelectedIndex <= 0)
+			if (combo.SelectedIndex() <= 0)
             {
 				lblLinkUnits.Text = null;
 			}
@@ -1539,12 +1539,12 @@ public class FormAnimateProperties : MyPopup
 			lblDepthThreshold.Enabled = flag && formMain.ModelBridge.DepthStyle.IsTwoRange;
 			txt2DThreshold.Enabled = flag && formMain.ModelBridge.DepthStyle.IsTwoRange;
 			lblDepthUnits.Enabled = flag && formMain.ModelBridge.DepthStyle.IsTwoRange;
-			if (combo.SelectedIndex <= 0)
+			if (combo.SelectedIndex() <= 0)
             {
 				lblDepthUnits.Text = null;
 				return;
 			}
-			if (combo.SelectedIndex == 2)
+			if (combo.SelectedIndex() == 2)
             {
 				ShowUnits(lblDepthUnits, AppConstants.SaveMenuLabel, AppConstants.MessageTitleText);
 				return;
@@ -1604,9 +1604,9 @@ public class FormAnimateProperties : MyPopup
 		}
 		ScenarioChart chart = formMain.ModelBridge.SourceTracingChart;
 		// Chart is on for any choice except index 0. Only index 1 uses visible layers.
-		chart.IsEnabled = cmbLayers.SelectedIndex > 0;
-		chart.SetUseVisibleLayers(cmbLayers.SelectedIndex == 1);
-		if (cmbChartStyle.SelectedIndex == 1)
+		chart.IsEnabled = cmbLayers.SelectedIndex() > 0;
+		chart.SetUseVisibleLayers(cmbLayers.SelectedIndex() == 1);
+		if (cmbChartStyle.SelectedIndex() == 1)
         {
 			chart.SetChartStyle(TGIS_ChartStyle.Bar);
 		}
@@ -1665,24 +1665,24 @@ public class FormAnimateProperties : MyPopup
         {
 			if (chart.GetUseVisibleLayers())
             {
-				cmbLayers.SelectedIndex = 1;
+				cmbLayers.SelectedIndex(1);
 			}
             else
             {
-				cmbLayers.SelectedIndex = 2;
+				cmbLayers.SelectedIndex(2);
 			}
 		}
         else
         {
-			cmbLayers.SelectedIndex = NoneIndex;
+			cmbLayers.SelectedIndex(NoneIndex);
 		}
 		if (chart.GetChartStyle() == TGIS_ChartStyle.Bar)
         {
-			cmbChartStyle.SelectedIndex = 1;
+			cmbChartStyle.SelectedIndex(1);
 		}
         else
         {
-			cmbChartStyle.SelectedIndex = NoneIndex;
+			cmbChartStyle.SelectedIndex(NoneIndex);
 		}
 		BaseLayerProperties.SetChartSizeValue(numChartSize, chart.GetChartSize());
 		AddReferenceRow();
@@ -1876,11 +1876,11 @@ public class FormAnimateProperties : MyPopup
 		lblSubTS.Size = new System.Drawing.Size(63, 13);
 		lblSubTS.TabIndex = 123;
 		lblSubTS.Text = "Time series:";
-		cmbSubAttribute.IsHighlighted = false;
-		cmbSubAttribute.HighlightColor = System.Drawing.Color.White;
-		cmbSubAttribute.Caption = null;
-		cmbSubAttribute.PopupWidth = 160;
-		cmbSubAttribute.IsActive = true;
+		cmbSubAttribute.IsHighlighted(false);
+		cmbSubAttribute.HighlightColor(System.Drawing.Color.White);
+		cmbSubAttribute.Caption(null);
+		cmbSubAttribute.PopupWidth(160);
+		cmbSubAttribute.IsActive(true);
 		cmbSubAttribute.Location = new System.Drawing.Point(93, 6);
 		cmbSubAttribute.Name = "cmbSubAttribute";
 		cmbSubAttribute.Size = new System.Drawing.Size(160, 21);
@@ -1900,11 +1900,11 @@ public class FormAnimateProperties : MyPopup
 		txtNodeThreshold.Size = new System.Drawing.Size(51, 18);
 		txtNodeThreshold.TabIndex = 7;
 		txtNodeThreshold.TextChanged += new System.EventHandler(txtLinkThreshold_TextChanged);
-		cmbNodeAttribute.IsHighlighted = false;
-		cmbNodeAttribute.HighlightColor = System.Drawing.Color.White;
-		cmbNodeAttribute.Caption = null;
-		cmbNodeAttribute.PopupWidth = 160;
-		cmbNodeAttribute.IsActive = true;
+		cmbNodeAttribute.IsHighlighted(false);
+		cmbNodeAttribute.HighlightColor(System.Drawing.Color.White);
+		cmbNodeAttribute.Caption(null);
+		cmbNodeAttribute.PopupWidth(160);
+		cmbNodeAttribute.IsActive(true);
 		cmbNodeAttribute.Location = new System.Drawing.Point(93, 6);
 		cmbNodeAttribute.Name = "cmbNodeAttribute";
 		cmbNodeAttribute.Size = new System.Drawing.Size(160, 21);
@@ -1951,11 +1951,11 @@ public class FormAnimateProperties : MyPopup
 		txtLinkThreshold.Size = new System.Drawing.Size(51, 18);
 		txtLinkThreshold.TabIndex = 11;
 		txtLinkThreshold.TextChanged += new System.EventHandler(txtLinkThreshold_TextChanged);
-		cmbLinkAttribute.IsHighlighted = false;
-		cmbLinkAttribute.HighlightColor = System.Drawing.Color.White;
-		cmbLinkAttribute.Caption = null;
-		cmbLinkAttribute.PopupWidth = 160;
-		cmbLinkAttribute.IsActive = true;
+		cmbLinkAttribute.IsHighlighted(false);
+		cmbLinkAttribute.HighlightColor(System.Drawing.Color.White);
+		cmbLinkAttribute.Caption(null);
+		cmbLinkAttribute.PopupWidth(160);
+		cmbLinkAttribute.IsActive(true);
 		cmbLinkAttribute.Location = new System.Drawing.Point(93, 6);
 		cmbLinkAttribute.Name = "cmbLinkAttribute";
 		cmbLinkAttribute.Size = new System.Drawing.Size(160, 21);
@@ -2170,11 +2170,11 @@ public class FormAnimateProperties : MyPopup
 		lblVelocityUnits.Size = new System.Drawing.Size(57, 13);
 		lblVelocityUnits.TabIndex = 152;
 		lblVelocityUnits.Text = "Threshold:";
-		cmb2DAttribute.IsHighlighted = false;
-		cmb2DAttribute.HighlightColor = System.Drawing.Color.White;
-		cmb2DAttribute.Caption = null;
-		cmb2DAttribute.PopupWidth = 160;
-		cmb2DAttribute.IsActive = true;
+		cmb2DAttribute.IsHighlighted(false);
+		cmb2DAttribute.HighlightColor(System.Drawing.Color.White);
+		cmb2DAttribute.Caption(null);
+		cmb2DAttribute.PopupWidth(160);
+		cmb2DAttribute.IsActive(true);
 		cmb2DAttribute.Location = new System.Drawing.Point(93, 6);
 		cmb2DAttribute.Name = "cmb2DAttribute";
 		cmb2DAttribute.Size = new System.Drawing.Size(160, 21);
@@ -2350,11 +2350,11 @@ public class FormAnimateProperties : MyPopup
 		lblLayers.Size = new System.Drawing.Size(38, 13);
 		lblLayers.TabIndex = 144;
 		lblLayers.Text = "Layers";
-		cmbLayers.IsHighlighted = false;
-		cmbLayers.HighlightColor = System.Drawing.Color.White;
-		cmbLayers.Caption = null;
-		cmbLayers.PopupWidth = 118;
-		cmbLayers.IsActive = true;
+		cmbLayers.IsHighlighted(false);
+		cmbLayers.HighlightColor(System.Drawing.Color.White);
+		cmbLayers.Caption(null);
+		cmbLayers.PopupWidth(118);
+		cmbLayers.IsActive(true);
 		cmbLayers.Location = new System.Drawing.Point(69, 6);
 		cmbLayers.Name = "cmbLayers";
 		cmbLayers.Size = new System.Drawing.Size(118, 21);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
@@ -7,8 +8,8 @@ using TatukGIS.NDK;
 /// Area-weighting tool. So far only its helpers: the statistics over the values a target shape
 /// collects from source shapes or grid cells (the aggregate kinds of FieldSpec and ShapeMetrics
 /// are 0 sum, 1 maximum, 2 minimum, 3 most frequent value and 4 mean), the decimals of the
-/// fields written, the table of class shares, and the overlay that finds which source shapes
-/// cover each target polygon and by what share.
+/// fields written, the table of class shares, the overlay that finds which source shapes cover
+/// each target polygon and by what share, and the transfer of area-weighted field values.
 /// </summary>
 public class FormAreaWeighting
 {
@@ -169,6 +170,42 @@ public class FormAreaWeighting
 			if (normalize)
 			{
 				item.Normalize();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Writes into each target shape the area-weighted value of each source field (over the parts
+	/// found by smethod_16), rounded to the target field's decimals; with normalize the weights are
+	/// taken over the covered part only. The log lists each shape and field (labelled by labels)
+	/// with the old and new value; count is the number of shapes written.
+	/// </summary>
+	internal static void smethod_14(ShapeSplit[] shapes, TGIS_LayerVector sourceLayer, TGIS_LayerVector targetLayer, List<string> sourceFields, List<string> targetFields, List<string> labels, string nameField, bool normalize, StringBuilder log, out int count)
+	{
+		count = 0;
+		string layerLabel = smethod_13(targetLayer);
+		int[] decimals = smethod_11(targetLayer, targetFields);
+		foreach (ShapeSplit item in shapes)
+		{
+			TGIS_Shape shape = targetLayer.GetShape(item.Uid);
+			if (shape == null || item.Parts.Count == 0)
+			{
+				continue;
+			}
+			shape = shape.MakeEditable();
+			double covered = 0.0;
+			foreach (AreaPart part in item.Parts)
+			{
+				covered += part.Share;
+			}
+			double scale = normalize && covered > 0.0 ? 1.0 / covered : 1.0;
+			count++;
+			log.Append(string.Format("\r\n\r\n{0}: \t{1}", layerLabel, AppHelpers.GetShapeLabel(shape, nameField)));
+			for (int i = 0; i < sourceFields.Count; i++)
+			{
+				double value = Math.Round(item.WeightedFieldSum(sourceFields[i]) * scale, decimals[i]);
+				log.Append("\r\n      " + AppHelpers.PadWithSpaces(16, labels[i]) + "\t" + AppHelpers.PadWithSpaces(12, AppHelpers.GetShapeFieldString(shape, targetFields[i])) + "\t" + value);
+				shape.SetField(targetFields[i], value);
 			}
 		}
 	}

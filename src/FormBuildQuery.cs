@@ -203,7 +203,7 @@ public class FormBuildQuery : HelpAwareForm
         }
 
         // Fill the values of the selected attribute
-        if (this.cmbFieldValues.SelectedIndex < 0 && this.cmbAttribute.SelectedIndex >= 0 && string.IsNullOrEmpty(this.cmbFieldValues.Text))
+        if (this.cmbFieldValues.SelectedIndex() < 0 && this.cmbAttribute.SelectedIndex() >= 0 && string.IsNullOrEmpty(this.cmbFieldValues.Text))
         {
             cmbAttribute_SelectedIndexChanged(null, null);
         }
@@ -321,7 +321,7 @@ public class FormBuildQuery : HelpAwareForm
         // The layer comes from the main form's current layer. The attribute list is taken from the
         // select form rather than read again.
         this.SetLayer((TGIS_LayerVector)this.formMain.GetCurrentLayer(), selectForm.attributeList);
-        this.cmbAttribute.SelectedIndex = attributeIndex;
+        this.cmbAttribute.SelectedIndex(attributeIndex);
 
         if (selectForm.cmbField.Items.Count > 0)
         {
@@ -355,7 +355,7 @@ public class FormBuildQuery : HelpAwareForm
         }
         // This assumes both forms list operators in the same order, including "like" for string
         // fields.
-        this.cmbOperator.SelectedIndex = selectForm.cmbOperator.SelectedIndex;
+        this.cmbOperator.SelectedIndex(selectForm.cmbOperator.SelectedIndex);
     }
 
     internal void SetLayer(TGIS_LayerVector vectorLayer, List<ColumnInfo2> layerColumns = null)
@@ -389,7 +389,7 @@ public class FormBuildQuery : HelpAwareForm
         this.columns = this.formMain.GIStable.method_63(vectorLayer, true, true);
         FormSelect.FillAttributeCombo(this.cmbAttribute, this.columns);
         // This assumes at least one column and one value entry exist.
-        this.cmbAttribute.SelectedIndex = 0;
+        this.cmbAttribute.SelectedIndex(0);
         this.cmbFieldValues.SelectedIndex = 0;
         this.layer = vectorLayer;
     }
@@ -603,7 +603,7 @@ public class FormBuildQuery : HelpAwareForm
                 {
                     this.cmbOperator.items.method_5("like");
                 }
-                this.cmbOperator.SelectedIndex = 0;
+                this.cmbOperator.SelectedIndex(0);
 
                 // The selected condition is rebuilt only when the attribute change comes from the
                 // user, not while a condition is being loaded into the editors.
@@ -635,13 +635,13 @@ public class FormBuildQuery : HelpAwareForm
             // This suppresses editor change handlers while the new item is built and selected. It
             // is cleared in finally even if an error occurs.
             this.updating = true;
-            if (this.cmbAttribute.SelectedIndex < 0)
+            if (this.cmbAttribute.SelectedIndex() < 0)
             {
-                this.cmbAttribute.SelectedIndex = 0;
+                this.cmbAttribute.SelectedIndex(0);
             }
-            if (this.cmbOperator.SelectedIndex < 0)
+            if (this.cmbOperator.SelectedIndex() < 0)
             {
-                this.cmbOperator.SelectedIndex = 0;
+                this.cmbOperator.SelectedIndex(0);
             }
             QueryCondition tag = this.CreateCondition();
             // A new condition defaults to AND with no NOT or brackets. It is added as last and
@@ -813,11 +813,11 @@ public class FormBuildQuery : HelpAwareForm
                 {
                     if (this.columns[i].name == attributeName)
                     {
-                        this.cmbAttribute.SelectedIndex = i;
+                        this.cmbAttribute.SelectedIndex(i);
                         break;
                     }
                 }
-                this.cmbOperator.DisplayText = condition.string_1;
+                this.cmbOperator.DisplayText(condition.string_1);
                 this.cmbFieldValues.Text = condition.string_2;
                 this.updating = false;
                 return;
@@ -1155,11 +1155,11 @@ public class FormBuildQuery : HelpAwareForm
         // 
         // cmbAttribute
         // 
-        this.cmbAttribute.IsHighlighted = false;
-        this.cmbAttribute.HighlightColor = System.Drawing.Color.White;
-        this.cmbAttribute.Caption = null;
-        this.cmbAttribute.PopupWidth = 141;
-        this.cmbAttribute.IsActive = true;
+        this.cmbAttribute.IsHighlighted(false);
+        this.cmbAttribute.HighlightColor(System.Drawing.Color.White);
+        this.cmbAttribute.Caption(null);
+        this.cmbAttribute.PopupWidth(141);
+        this.cmbAttribute.IsActive(true);
         this.cmbAttribute.Location = new System.Drawing.Point(22, 236);
         this.cmbAttribute.Name = "cmbAttribute";
         this.cmbAttribute.Size = new System.Drawing.Size(141, 22);
@@ -1168,11 +1168,11 @@ public class FormBuildQuery : HelpAwareForm
         // 
         // cmbOperator
         // 
-        this.cmbOperator.IsHighlighted = false;
-        this.cmbOperator.HighlightColor = System.Drawing.Color.White;
-        this.cmbOperator.Caption = null;
-        this.cmbOperator.PopupWidth = 55;
-        this.cmbOperator.IsActive = true;
+        this.cmbOperator.IsHighlighted(false);
+        this.cmbOperator.HighlightColor(System.Drawing.Color.White);
+        this.cmbOperator.Caption(null);
+        this.cmbOperator.PopupWidth(55);
+        this.cmbOperator.IsActive(true);
         this.cmbOperator.Location = new System.Drawing.Point(169, 236);
         this.cmbOperator.Name = "cmbOperator";
         this.cmbOperator.Size = new System.Drawing.Size(55, 22);

@@ -156,7 +156,7 @@ public class FormChooseProfile : HelpAwareForm
         {
             list2.Sort();
             cmbLink.items.method_7(list2.ToArray());
-            cmbLink.SelectedIndex = 0;
+            cmbLink.SelectedIndex(0);
             list2.Clear();
         }
     }
@@ -169,7 +169,7 @@ public class FormChooseProfile : HelpAwareForm
         {
             list2.Sort();
             cmbNode.items.method_7(list2.ToArray());
-            cmbNode.SelectedIndex = 0;
+            cmbNode.SelectedIndex(0);
             list2.Clear();
         }
     }
@@ -319,22 +319,22 @@ public class FormChooseProfile : HelpAwareForm
         txtList.Name = "txtList";
         txtList.Size = new Size(299, 18);
         txtList.TabIndex = 1;
-        cmbNode.Caption = null;
-        cmbNode.PopupWidth = 188;
-        cmbNode.IsActive = true;
+        cmbNode.Caption(null);
+        cmbNode.PopupWidth(188);
+        cmbNode.IsActive(true);
         cmbNode.Location = new Point(143, 87);
         cmbNode.Name = "cmbNode";
         cmbNode.Size = new Size(188, 19);
         cmbNode.TabIndex = 2;
-        cmbNode.SelectedIndexChanged += new EventHandler(cmbNode_SelectedIndexChanged);
-        cmbLink.Caption = null;
-        cmbLink.PopupWidth = 188;
-        cmbLink.IsActive = true;
+        cmbNode.SelectedIndexChanged(new EventHandler(cmbNode_SelectedIndexChanged));
+        cmbLink.Caption(null);
+        cmbLink.PopupWidth(188);
+        cmbLink.IsActive(true);
         cmbLink.Location = new Point(143, 115);
         cmbLink.Name = "cmbLink";
         cmbLink.Size = new Size(188, 19);
         cmbLink.TabIndex = 3;
-        cmbLink.SelectedIndexChanged += new EventHandler(cmbLink_SelectedIndexChanged);
+        cmbLink.SelectedIndexChanged(new EventHandler(cmbLink_SelectedIndexChanged));
         label2.AutoSize = true;
         label2.Location = new Point(29, 117);
         label2.Name = "label2";

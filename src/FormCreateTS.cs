@@ -144,7 +144,7 @@ public class FormCreateTS : HelpAwareForm
 		this.txtMinBias.KeyPress += AppHelpers.HandleDecimalKeyPress;
 		this.txtMaxBias.KeyPress += AppHelpers.HandleDecimalKeyPress;
 		this.cmbSrcLayer.SelectedIndexChanged += this.cmbSrcLayer_SelectedIndexChanged;
-		this.cmbSrcFn.SelectedIndexChanged += new EventHandler(this.cmbSrcFn_SelectedIndexChanged);
+		this.cmbSrcFn.SelectedIndexChanged(new EventHandler(this.cmbSrcFn_SelectedIndexChanged));
 		this.chkUseRange.CheckedChanged += this.chkUseRange_CheckedChanged;
 		this.btnBrowseGageLayer.Click += this.btnBrowseGageLayer_Click;
 		this.btnCancel.BringToFront();
@@ -485,8 +485,8 @@ public class FormCreateTS : HelpAwareForm
 	private bool IsRainfallSelected()
 	{
 		bool result = false;
-		int index = this.cmbSrcFn.SelectedIndex;
-		if (this.cmbSrcFn.SelectedIndex >= 0)
+		int index = this.cmbSrcFn.SelectedIndex();
+		if (this.cmbSrcFn.SelectedIndex() >= 0)
 		{
 			ListItem item = this.cmbSrcFn.items.method_10(index);
 			if (item != null)
@@ -544,7 +544,7 @@ public class FormCreateTS : HelpAwareForm
 					}
 				}
 			}
-			this.cmbSrcFn.SelectedIndex = 0;
+			this.cmbSrcFn.SelectedIndex(0);
 			int num = this.cmbSrcFn.items.method_2();
 			if (num > 18)
 			{
@@ -715,7 +715,7 @@ public class FormCreateTS : HelpAwareForm
 				{
 					FormCreateTS.settings.LayerName = this.cmbSrcLayer.Text;
 				}
-				if (this.cmbSrcFn.SelectedIndex < 0)
+				if (this.cmbSrcFn.SelectedIndex() < 0)
 				{
 					string text2 = Localizer2.GetLocalizedString("4517");
 					this.cmbSrcFn.Focus();
@@ -723,7 +723,7 @@ public class FormCreateTS : HelpAwareForm
 				}
 				else
 				{
-					ListItem item = this.cmbSrcFn.items.method_10(this.cmbSrcFn.SelectedIndex);
+					ListItem item = this.cmbSrcFn.items.method_10(this.cmbSrcFn.SelectedIndex());
 					FormCreateTS.settings.TargetFunction = (FunctionType)item.Value;
 					if (this.cmbDstLayer.SelectedIndex < 0)
 					{
@@ -1284,11 +1284,11 @@ public class FormCreateTS : HelpAwareForm
 		this.lblStart.Size = new Size(84, 13);
 		this.lblStart.TabIndex = 141;
 		this.lblStart.Text = "Start analysis on";
-		this.cmbSrcFn.IsHighlighted = false;
-		this.cmbSrcFn.HighlightColor = Color.White;
-		this.cmbSrcFn.Caption = null;
-		this.cmbSrcFn.PopupWidth = 353;
-		this.cmbSrcFn.IsActive = true;
+		this.cmbSrcFn.IsHighlighted(false);
+		this.cmbSrcFn.HighlightColor(Color.White);
+		this.cmbSrcFn.Caption(null);
+		this.cmbSrcFn.PopupWidth(353);
+		this.cmbSrcFn.IsActive(true);
 		this.cmbSrcFn.Location = new Point(76, 43);
 		this.cmbSrcFn.Name = "cmbSrcFn";
 		this.cmbSrcFn.Size = new Size(353, 21);

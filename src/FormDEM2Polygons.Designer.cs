@@ -69,11 +69,11 @@ partial class FormDEM2Polygons
         // 
         // cmbPolygonsLyr
         // 
-        this.cmbPolygonsLyr.IsHighlighted = false;
-        this.cmbPolygonsLyr.HighlightColor = System.Drawing.Color.White;
-        this.cmbPolygonsLyr.Caption = null;
-        this.cmbPolygonsLyr.PopupWidth = 308;
-        this.cmbPolygonsLyr.IsActive = true;
+        this.cmbPolygonsLyr.IsHighlighted(false);
+        this.cmbPolygonsLyr.HighlightColor(System.Drawing.Color.White);
+        this.cmbPolygonsLyr.Caption(null);
+        this.cmbPolygonsLyr.PopupWidth(308);
+        this.cmbPolygonsLyr.IsActive(true);
         this.cmbPolygonsLyr.Location = new System.Drawing.Point(172, 103);
         this.cmbPolygonsLyr.Name = "cmbPolygonsLyr";
         this.cmbPolygonsLyr.Size = new System.Drawing.Size(308, 21);
@@ -131,11 +131,11 @@ partial class FormDEM2Polygons
         // 
         // cmbElev
         // 
-        this.cmbElev.IsHighlighted = false;
-        this.cmbElev.HighlightColor = System.Drawing.Color.White;
-        this.cmbElev.Caption = null;
-        this.cmbElev.PopupWidth = 145;
-        this.cmbElev.IsActive = true;
+        this.cmbElev.IsHighlighted(false);
+        this.cmbElev.HighlightColor(System.Drawing.Color.White);
+        this.cmbElev.Caption(null);
+        this.cmbElev.PopupWidth(145);
+        this.cmbElev.IsActive(true);
         this.cmbElev.Location = new System.Drawing.Point(172, 133);
         this.cmbElev.Name = "cmbElev";
         this.cmbElev.Size = new System.Drawing.Size(145, 21);
@@ -161,11 +161,11 @@ partial class FormDEM2Polygons
         // 
         // cmbDEM
         // 
-        this.cmbDEM.IsHighlighted = false;
-        this.cmbDEM.HighlightColor = System.Drawing.Color.White;
-        this.cmbDEM.Caption = null;
-        this.cmbDEM.PopupWidth = 308;
-        this.cmbDEM.IsActive = true;
+        this.cmbDEM.IsHighlighted(false);
+        this.cmbDEM.HighlightColor(System.Drawing.Color.White);
+        this.cmbDEM.Caption(null);
+        this.cmbDEM.PopupWidth(308);
+        this.cmbDEM.IsActive(true);
         this.cmbDEM.Location = new System.Drawing.Point(172, 73);
         this.cmbDEM.Name = "cmbDEM";
         this.cmbDEM.Size = new System.Drawing.Size(308, 21);

@@ -77,7 +77,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
                     addDefaultAttributes(layerPolygons);
                     cmbPolygonsLyr.items.method_5(layerPolygons.Name);
                     // Selects the item just added, which is the last one in the list.
-                    cmbPolygonsLyr.SelectedIndex = cmbPolygonsLyr.items.method_2() - 1;
+                    cmbPolygonsLyr.SelectedIndex(cmbPolygonsLyr.items.method_2() - 1);
                 }
             }
             /// <summary>
@@ -135,8 +135,8 @@ public partial class FormDEM2Polygons : HelpAwareForm
                 optionsPopupCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(toolstripNewDEM_Click);
                 pageCommandOne.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(pageCommandOne_Click);
                 btnCreate.Click += new EventHandler(btnCreate_Click);
-                cmbPolygonsLyr.SelectedIndexChanged += new EventHandler(cmbPointsLyr_SelectedIndexChanged);
-                cmbDEM.SelectedIndexChanged += new EventHandler(cmbDEM_SelectedIndexChanged);
+                cmbPolygonsLyr.SelectedIndexChanged(new EventHandler(cmbPointsLyr_SelectedIndexChanged));
+                cmbDEM.SelectedIndexChanged(new EventHandler(cmbDEM_SelectedIndexChanged));
                 txtTolerance.KeyPress += AppHelpers.HandleDecimalKeyPress;
             }
 
@@ -174,7 +174,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
                 if (FormFloodTransect.smethod_2(out newDEM) == true)
                 {
                     cmbDEM.items.method_5(newDEM);
-                    cmbDEM.SelectedIndex = cmbDEM.items.method_2() - 1;
+                    cmbDEM.SelectedIndex(cmbDEM.items.method_2() - 1);
                 }
             }
             /// <summary>
@@ -197,7 +197,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
             {
                 lastDEM = cmbDEM.Text;
                 lastPolygonsLayer = cmbPolygonsLyr.Text;
-                lastElevIndex = cmbElev.SelectedIndex;
+                lastElevIndex = cmbElev.SelectedIndex();
                 lastDeleteExisting = chkDeleteExistingPolygons.Checked;
                 lastIgnoreNoData = chkIgoreNoData.Checked;
                 lastSplit = chkSplit.Checked;
@@ -254,10 +254,10 @@ public partial class FormDEM2Polygons : HelpAwareForm
             private void loadLastSavedSetting()
             {
                 FormDelineation.SelectLayer(cmbDEM, lastDEM);
-                cmbPolygonsLyr.DisplayText = lastPolygonsLayer;
+                cmbPolygonsLyr.DisplayText(lastPolygonsLayer);
                 // The remembered attribute index is restored before the field list is rebuilt for
                 // the chosen layer, so it may point at a different field than before.
-                cmbElev.SelectedIndex = lastElevIndex;
+                cmbElev.SelectedIndex(lastElevIndex);
                 chkDeleteExistingPolygons.Checked = lastDeleteExisting;
                 chkIgoreNoData.Checked = lastIgnoreNoData;
                 chkSplit.Checked = lastSplit;
@@ -265,9 +265,9 @@ public partial class FormDEM2Polygons : HelpAwareForm
 
                 // When the remembered output layer is not in the list, the first layer is picked.
                 // This assumes the list holds at least one item.
-                if (cmbPolygonsLyr.SelectedIndex < 0)
+                if (cmbPolygonsLyr.SelectedIndex() < 0)
                 {
-                    cmbPolygonsLyr.SelectedIndex = 0;
+                    cmbPolygonsLyr.SelectedIndex(0);
                 }
             }
             /// <summary>
@@ -279,7 +279,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
             {
                 // No selection, for example while the list is being reset, leaves the attribute
                 // list unchanged.
-                if (cmbPolygonsLyr.SelectedIndex < 0) return;
+                if (cmbPolygonsLyr.SelectedIndex() < 0) return;
                 FormDEMelev.FillAttributeCombo(cmbPolygonsLyr.Text, cmbElev, true, false);
             }
             #endregion Event handlers 
@@ -293,21 +293,21 @@ public partial class FormDEM2Polygons : HelpAwareForm
             private bool checkInput()
             {
 
-                if (cmbDEM.SelectedIndex < 0)
+                if (cmbDEM.SelectedIndex() < 0)
                 {
                     FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(lblDEMLayer.Text), MessageBoxIcon.Hand);
                     cmbDEM.Focus();
                     return false;
                 }
 
-                if (cmbPolygonsLyr.SelectedIndex < 0)
+                if (cmbPolygonsLyr.SelectedIndex() < 0)
                 {
                     FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(lblPolygons.Text), MessageBoxIcon.Hand);
                     cmbPolygonsLyr.Focus();
                     return false;
                 }
 
-                if (cmbElev.SelectedIndex < 0)
+                if (cmbElev.SelectedIndex() < 0)
                 {
                     FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(lblElev.Text), MessageBoxIcon.Hand);
                     cmbElev.Focus();
@@ -343,7 +343,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
                     correctLayerList.Add(rasterLayer);
 
                     TGIS_LayerVector polygonLayer = null;
-                    if (cmbPolygonsLyr.SelectedIndex >= 0)
+                    if (cmbPolygonsLyr.SelectedIndex() >= 0)
                     {
                         polygonLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(cmbPolygonsLyr.Text);
                         // check

@@ -174,9 +174,9 @@ public class FormDEMContour : HelpAwareForm
 		pageCommandOne.Click += pageCommandOne_Click;
 		pageCommandTwo.Click += pageCommandTwo_Click;
 		btnCreate.Click += btnCreate_Click;
-		cmbDEM.SelectedIndexChanged += cmbDEM_SelectedIndexChanged;
-		cmbMode.SelectedIndexChanged += cmbMode_SelectedIndexChanged;
-		cmbContourLyr.SelectedIndexChanged += cmbContourLyr_SelectedIndexChanged;
+		cmbDEM.SelectedIndexChanged(cmbDEM_SelectedIndexChanged);
+		cmbMode.SelectedIndexChanged(cmbMode_SelectedIndexChanged);
+		cmbContourLyr.SelectedIndexChanged(cmbContourLyr_SelectedIndexChanged);
 		barSmoothFactor.TrackBarElement.ValueChanged += barSmoothFactor_ValueChanged;
 		Shown += FormDEMContour_Shown;
     }
@@ -242,7 +242,7 @@ public class FormDEMContour : HelpAwareForm
 		FillContourLayers(IsLineMode());
 		// Only mode 2 (Polygons) disables the smoothing slider and its labels. Overlapping
 		// polygons keep it enabled.
-		lblSmoothValue.Enabled = (barSmoothFactor.Enabled = cmbMode.SelectedIndex != 2);
+		lblSmoothValue.Enabled = (barSmoothFactor.Enabled = cmbMode.SelectedIndex() != 2);
 		lblSmoothFactor.Enabled = lblSmoothValue.Enabled;
 	}
 
@@ -252,9 +252,9 @@ public class FormDEMContour : HelpAwareForm
 	/// </summary>
 	private bool IsLineMode()
 	{
-		if (cmbMode.SelectedIndex != 0)
+		if (cmbMode.SelectedIndex() != 0)
 		{
-			return cmbMode.SelectedIndex == 1;
+			return cmbMode.SelectedIndex() == 1;
 		}
 		return true;
 	}
@@ -294,14 +294,14 @@ public class FormDEMContour : HelpAwareForm
 	private void RestoreSettings()
 	{
 		FormDelineation.SelectLayer(cmbDEM, lastDemLayer);
-		cmbMode.SelectedIndex = lastMode;
+		cmbMode.SelectedIndex(lastMode);
 		FillContourLayers(IsLineMode());
 		// On the first opening lastContourLayer and lastAttribute are null.
-		cmbContourLyr.DisplayText = lastContourLayer;
+		cmbContourLyr.DisplayText(lastContourLayer);
 		// Called directly because setting DisplayText alone does not refill the attribute list
 		// here.
 		cmbContourLyr_SelectedIndexChanged(null, null);
-		cmbAttributes.DisplayText = lastAttribute;
+		cmbAttributes.DisplayText(lastAttribute);
 		((NRangeElement)barSmoothFactor.TrackBarElement).Minimum = 0;
 		((NRangeElement)barSmoothFactor.TrackBarElement).Maximum = 10;
 		((NRangeElement)barSmoothFactor.TrackBarElement).Value = lastSmoothFactor;
@@ -314,7 +314,7 @@ public class FormDEMContour : HelpAwareForm
 		lastDemLayer = cmbDEM.Text;
 		lastContourLayer = cmbContourLyr.Text;
 		lastAttribute = cmbAttributes.Text;
-		lastMode = cmbMode.SelectedIndex;
+		lastMode = cmbMode.SelectedIndex();
 		lastSmoothFactor = barSmoothFactor.TrackBarElement.Value;
 		intervalControl.method_2(GetSettings());
 	}
@@ -340,7 +340,7 @@ public class FormDEMContour : HelpAwareForm
 				cmbContourLyr.items.method_5(((TGIS_Layer)tGIS_LayerVector).Name);
 			}
 		}
-		cmbContourLyr.DisplayText = text;
+		cmbContourLyr.DisplayText(text);
 	}
 
 	private void pageCommandOne_Click(object sender, CommandEventArgs e)
@@ -349,7 +349,7 @@ public class FormDEMContour : HelpAwareForm
 		{
 			cmbDEM.items.method_5(layerName);
 			// Selects the item just appended, which is at the last index.
-			cmbDEM.SelectedIndex = cmbDEM.items.method_2() - 1;
+			cmbDEM.SelectedIndex(cmbDEM.items.method_2() - 1);
 		}
 	}
 
@@ -358,7 +358,7 @@ public class FormDEMContour : HelpAwareForm
 		demLayer = null;
 		// The combo must have a real selection. A layer name that is typed but not selected is
 		// rejected.
-		if (cmbDEM.SelectedIndex < 0)
+		if (cmbDEM.SelectedIndex() < 0)
 		{
 			if (showMessage)
 			{
@@ -374,17 +374,17 @@ public class FormDEMContour : HelpAwareForm
 
 	private bool ValidateInputs()
 	{
-		if (cmbMode.SelectedIndex < 0)
+		if (cmbMode.SelectedIndex() < 0)
 		{
-			cmbMode.SelectedIndex = 0;
+			cmbMode.SelectedIndex(0);
 		}
-		if (cmbContourLyr.SelectedIndex < 0)
+		if (cmbContourLyr.SelectedIndex() < 0)
 		{
 			FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(lblContour.Text), MessageBoxIcon.Hand);
 			cmbContourLyr.Focus();
 			return false;
 		}
-		if (cmbAttributes.SelectedIndex < 0)
+		if (cmbAttributes.SelectedIndex() < 0)
 		{
 			FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(lblField.Text), MessageBoxIcon.Hand);
 			cmbAttributes.Focus();
@@ -410,19 +410,19 @@ public class FormDEMContour : HelpAwareForm
 			pyRasterToContour.RasterLayer = cmbDEM.Text;
 			// The OutputShape strings map one to one onto the mode indices 0..3 in modeNames
 			// order. Any other index leaves OutputShape unset.
-			if (cmbMode.SelectedIndex == 0)
+			if (cmbMode.SelectedIndex() == 0)
 			{
 				pyRasterToContour.OutputShape = "Lines";
 			}
-			else if (cmbMode.SelectedIndex == 1)
+			else if (cmbMode.SelectedIndex() == 1)
 			{
 				pyRasterToContour.OutputShape = "ClosedLines";
 			}
-			else if (cmbMode.SelectedIndex == 2)
+			else if (cmbMode.SelectedIndex() == 2)
 			{
 				pyRasterToContour.OutputShape = "Polygons";
 			}
-			else if (cmbMode.SelectedIndex == 3)
+			else if (cmbMode.SelectedIndex() == 3)
 			{
 				pyRasterToContour.OutputShape = "OverlappingPolygons";
 			}
@@ -481,11 +481,11 @@ public class FormDEMContour : HelpAwareForm
 		// 
 		// cmbContourLyr
 		// 
-		this.cmbContourLyr.IsHighlighted = false;
-		this.cmbContourLyr.HighlightColor = System.Drawing.Color.White;
-		this.cmbContourLyr.Caption = null;
-		this.cmbContourLyr.PopupWidth = 308;
-		this.cmbContourLyr.IsActive = true;
+		this.cmbContourLyr.IsHighlighted(false);
+		this.cmbContourLyr.HighlightColor(System.Drawing.Color.White);
+		this.cmbContourLyr.Caption(null);
+		this.cmbContourLyr.PopupWidth(308);
+		this.cmbContourLyr.IsActive(true);
 		this.cmbContourLyr.Location = new System.Drawing.Point(218, 137);
 		this.cmbContourLyr.Name = "cmbContourLyr";
 		this.cmbContourLyr.Size = new System.Drawing.Size(308, 21);
@@ -567,11 +567,11 @@ public class FormDEMContour : HelpAwareForm
 		// 
 		// cmbDEM
 		// 
-		this.cmbDEM.IsHighlighted = false;
-		this.cmbDEM.HighlightColor = System.Drawing.Color.White;
-		this.cmbDEM.Caption = null;
-		this.cmbDEM.PopupWidth = 308;
-		this.cmbDEM.IsActive = true;
+		this.cmbDEM.IsHighlighted(false);
+		this.cmbDEM.HighlightColor(System.Drawing.Color.White);
+		this.cmbDEM.Caption(null);
+		this.cmbDEM.PopupWidth(308);
+		this.cmbDEM.IsActive(true);
 		this.cmbDEM.Location = new System.Drawing.Point(218, 77);
 		this.cmbDEM.Name = "cmbDEM";
 		this.cmbDEM.Size = new System.Drawing.Size(308, 21);
@@ -608,11 +608,11 @@ public class FormDEMContour : HelpAwareForm
 		// 
 		// cmbAttributes
 		// 
-		this.cmbAttributes.IsHighlighted = false;
-		this.cmbAttributes.HighlightColor = System.Drawing.Color.White;
-		this.cmbAttributes.Caption = null;
-		this.cmbAttributes.PopupWidth = 168;
-		this.cmbAttributes.IsActive = true;
+		this.cmbAttributes.IsHighlighted(false);
+		this.cmbAttributes.HighlightColor(System.Drawing.Color.White);
+		this.cmbAttributes.Caption(null);
+		this.cmbAttributes.PopupWidth(168);
+		this.cmbAttributes.IsActive(true);
 		this.cmbAttributes.Location = new System.Drawing.Point(218, 167);
 		this.cmbAttributes.Name = "cmbAttributes";
 		this.cmbAttributes.Size = new System.Drawing.Size(168, 21);
@@ -629,11 +629,11 @@ public class FormDEMContour : HelpAwareForm
 		// 
 		// cmbMode
 		// 
-		this.cmbMode.IsHighlighted = false;
-		this.cmbMode.HighlightColor = System.Drawing.Color.White;
-		this.cmbMode.Caption = null;
-		this.cmbMode.PopupWidth = 168;
-		this.cmbMode.IsActive = true;
+		this.cmbMode.IsHighlighted(false);
+		this.cmbMode.HighlightColor(System.Drawing.Color.White);
+		this.cmbMode.Caption(null);
+		this.cmbMode.PopupWidth(168);
+		this.cmbMode.IsActive(true);
 		this.cmbMode.Location = new System.Drawing.Point(218, 107);
 		this.cmbMode.Name = "cmbMode";
 		this.cmbMode.Size = new System.Drawing.Size(168, 21);

@@ -146,7 +146,7 @@ public class FormDisaggregation : HelpAwareForm
                 this.formMain.GetRunManager().ShowBusyWarning();
                 return;
             }
-            if (cmbTarget.SelectedIndex < 0)
+            if (cmbTarget.SelectedIndex() < 0)
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4855"), MessageBoxIcon.Hand);
                 cmbTarget.Focus();

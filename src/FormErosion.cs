@@ -147,7 +147,7 @@ public class FormErosion : HelpAwareForm
 	/// </summary>
 	private void FillCoverCombo()
 	{
-		int selected = cmbC.SelectedIndex;
+		int selected = cmbC.SelectedIndex();
 		int previousCount = cmbC.items.method_2();
 		if (previousCount > 0)
 		{
@@ -196,11 +196,11 @@ public class FormErosion : HelpAwareForm
 		// selected.
 		if (previousCount > 0 && previousCount < cmbC.items.method_2())
 		{
-			cmbC.SelectedIndex = cmbC.items.method_2() - 1;
+			cmbC.SelectedIndex(cmbC.items.method_2() - 1);
 		}
 		else
 		{
-			cmbC.SelectedIndex = selected;
+			cmbC.SelectedIndex(selected);
 		}
 	}
 
@@ -235,7 +235,7 @@ public class FormErosion : HelpAwareForm
 					return;
 				}
 			}
-			if (chkUseC.Checked && cmbC.SelectedIndex < 0)
+			if (chkUseC.Checked && cmbC.SelectedIndex() < 0)
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6165"), MessageBoxIcon.Hand);
 				cmbC.Focus();
@@ -308,7 +308,7 @@ public class FormErosion : HelpAwareForm
 				{
 					// The index is non-negative here because OK returns earlier when the cover
 					// option is checked with nothing selected.
-					string path = (string)cmbC.items.method_10(cmbC.SelectedIndex).Value;
+					string path = (string)cmbC.items.method_10(cmbC.SelectedIndex()).Value;
 					if (formMain.method_12().string_14 != path)
 					{
 						formMain.method_12().string_14 = path;
@@ -416,8 +416,8 @@ public class FormErosion : HelpAwareForm
 		numn.Size = new System.Drawing.Size(55, 20);
 		numn.TabIndex = 8;
 		numn.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-		cmbC.Caption = null;
-		cmbC.PopupWidth = 219;
+		cmbC.Caption(null);
+		cmbC.PopupWidth(219);
 		cmbC.Location = new System.Drawing.Point(86, 68);
 		cmbC.Name = "cmbC";
 		cmbC.Size = new System.Drawing.Size(219, 21);

@@ -241,17 +241,17 @@ public class FormEventScenario : HelpAwareForm
         // UI language falls through to the name lookup below.
         if (this.formMain.gclass1_0.string_137 == mainScenario)
         {
-            this.eventGroupSelector.SelectedIndex = 0;
+            this.eventGroupSelector.SelectedIndex(0);
         }
         else
         {
-            this.eventGroupSelector.DisplayText = this.formMain.gclass1_0.string_137;
+            this.eventGroupSelector.DisplayText(this.formMain.gclass1_0.string_137);
         }
 
         // If the saved group name no longer exists, the selection falls back to index 0.
-        if (this.eventGroupSelector.SelectedIndex < 0)
+        if (this.eventGroupSelector.SelectedIndex() < 0)
         {
-            this.eventGroupSelector.SelectedIndex = 0;
+            this.eventGroupSelector.SelectedIndex(0);
         }
 
         this.txtDays.Text = this.formMain.gclass1_0.double_1.ToString();
@@ -281,7 +281,7 @@ public class FormEventScenario : HelpAwareForm
 
         // The handler is attached only after the saved selection is restored, so restoring it does
         // not cause an extra refresh.
-        this.eventGroupSelector.SelectedIndexChanged += new EventHandler(this.EventGroup_SelectedIndexChanged);
+        this.eventGroupSelector.SelectedIndexChanged(new EventHandler(this.EventGroup_SelectedIndexChanged));
 
         this.RefreshGrid();
     }
@@ -571,7 +571,7 @@ public class FormEventScenario : HelpAwareForm
             Dictionary<string, SeriesStyle> dictionary = null;
             // Index 0 is the main entry and passes a null filter. Any other index filters by the
             // selected group's name.
-            if (this.eventGroupSelector.SelectedIndex > 0)
+            if (this.eventGroupSelector.SelectedIndex() > 0)
             {
                 dictionary = new Dictionary<string, SeriesStyle>(StringComparer.InvariantCultureIgnoreCase);
                 SeriesStyle style = new SeriesStyle(this.eventGroupSelector.Text);

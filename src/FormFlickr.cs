@@ -81,7 +81,7 @@ public class FormFlickr : HelpAwareForm
 
 		cmbService.items.Add(Localizer2.GetLocalizedString("202"));
 		cmbService.items.Add(Localizer2.GetLocalizedString("203"));
-		cmbService.SelectedIndexChanged += cmbService_TextChanged;
+		cmbService.SelectedIndexChanged(cmbService_TextChanged);
 
 		this.KeyPress += FormFlickr_KeyPress;
 		//
@@ -135,7 +135,7 @@ public class FormFlickr : HelpAwareForm
 	{
 		// Selecting the second index here does not clear anything, because only FirstServiceIndex
 		// triggers the reset in cmbService_TextChanged.
-		cmbService.SelectedIndex = SecondServiceIndex;
+		cmbService.SelectedIndex(SecondServiceIndex);
 		this.Refresh();
 		string[] arr;
 		PoiEntry tPOI;
@@ -554,7 +554,7 @@ public class FormFlickr : HelpAwareForm
 		// user's own choice of the first service clears the fields.
 		if (isUpdatingService)
 			return;
-		if (cmbService.SelectedIndex == FirstServiceIndex)
+		if (cmbService.SelectedIndex() == FirstServiceIndex)
 		{
 			cmbAccount.Text = null;
 			cmbTag.Text = null;
@@ -584,10 +584,10 @@ public class FormFlickr : HelpAwareForm
 		btnRefresh.Enabled = true;
 		if (btnOK.Enabled)
 		{
-			cmbService.SelectedIndex = FirstServiceIndex;
+			cmbService.SelectedIndex(FirstServiceIndex);
 		}else
 		{
-			cmbService.SelectedIndex = SecondServiceIndex;
+			cmbService.SelectedIndex(SecondServiceIndex);
 		}
 		isUpdatingService = false;
 	}
@@ -754,9 +754,9 @@ public class FormFlickr : HelpAwareForm
 		// 			
 		// cmbService
 		// 
-		this.cmbService.Caption = null;
-		this.cmbService.PopupWidth = 170;
-		this.cmbService.IsActive = true;
+		this.cmbService.Caption(null);
+		this.cmbService.PopupWidth(170);
+		this.cmbService.IsActive(true);
 		this.cmbService.Location = new System.Drawing.Point(82, 13);
 		this.cmbService.Name = "cmbService";
 		this.cmbService.Size = new System.Drawing.Size(170, 22);

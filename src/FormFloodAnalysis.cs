@@ -143,7 +143,7 @@ public class FormFloodAnalysis : HelpAwareForm
 	/// </summary>
 	private void pageCommandThree_Click(object sender, CommandEventArgs e)
 	{
-		cmbFlood.SelectedIndex = -1;
+		cmbFlood.SelectedIndex(-1);
 	}
 
 	private void AddGridRemoveCommand()
@@ -164,12 +164,12 @@ public class FormFloodAnalysis : HelpAwareForm
 
 	private void pageCommandTwo_Click(object sender, CommandEventArgs e)
 	{
-		cmbFVA.SelectedIndex = -1;
+		cmbFVA.SelectedIndex(-1);
 	}
 
 	private void pageCommandOne_Click(object sender, CommandEventArgs e)
 	{
-		cmbGrid.SelectedIndex = -1;
+		cmbGrid.SelectedIndex(-1);
 	}
 
 	protected override void setText()
@@ -239,7 +239,7 @@ public class FormFloodAnalysis : HelpAwareForm
 		if (FormFloodTransect.TrySelectDemLayer(out var demLayerName))
 		{
 			cmbDEM.items.AddItem(demLayerName);
-			cmbDEM.SelectedIndex = cmbDEM.items.GetCount() - 1;
+			cmbDEM.SelectedIndex(cmbDEM.items.GetCount() - 1);
 		}
 	}
 
@@ -278,9 +278,9 @@ public class FormFloodAnalysis : HelpAwareForm
 		{
 			chkFloodAnalysis.Checked = true;
 		}
-		cmbFlood.SelectedIndexChanged += LayerCombo_SelectedIndexChanged;
-		cmbFVA.SelectedIndexChanged += LayerCombo_SelectedIndexChanged;
-		cmbTransect.SelectedIndexChanged += LayerCombo_SelectedIndexChanged;
+		cmbFlood.SelectedIndexChanged(LayerCombo_SelectedIndexChanged);
+		cmbFVA.SelectedIndexChanged(LayerCombo_SelectedIndexChanged);
+		cmbTransect.SelectedIndexChanged(LayerCombo_SelectedIndexChanged);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		UpdateButtons();
 		optionsPopupCommand = new NCommand();
@@ -409,7 +409,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbDEM.items.GetItem(index).GetText(), formMain.GetTransectManager().DemLayerName))
 				{
-					cmbDEM.SelectedIndex = index;
+					cmbDEM.SelectedIndex(index);
 					break;
 				}
 			}
@@ -417,7 +417,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbTransect.items.GetItem(index).GetText(), formMain.GetTransectManager().TransectLayerName))
 				{
-					cmbTransect.SelectedIndex = index;
+					cmbTransect.SelectedIndex(index);
 					break;
 				}
 			}
@@ -425,7 +425,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbFlood.items.GetItem(index).GetText(), formMain.GetTransectManager().FloodLayerName))
 				{
-					cmbFlood.SelectedIndex = index;
+					cmbFlood.SelectedIndex(index);
 					break;
 				}
 			}
@@ -433,7 +433,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbGrid.items.GetItem(index).GetText(), formMain.GetTransectManager().GridLayerName))
 				{
-					cmbGrid.SelectedIndex = index;
+					cmbGrid.SelectedIndex(index);
 					break;
 				}
 			}
@@ -441,7 +441,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbFVA.items.GetItem(index).GetText(), formMain.GetTransectManager().FvaLayerName))
 				{
-					cmbFVA.SelectedIndex = index;
+					cmbFVA.SelectedIndex(index);
 					break;
 				}
 			}
@@ -526,7 +526,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			panUpCommand.Enabled = chkFloodAnalysis.Checked;
 			selectAllCommand.Enabled = (panLeftCommand.Enabled = (pageCommandOne.Enabled = chkFloodAnalysis.Checked));
 			// This value is overwritten by UpdateButtons a few lines later.
-			chkFAVProp.Enabled = cmbFVA.SelectedIndex >= 0;
+			chkFAVProp.Enabled = cmbFVA.SelectedIndex() >= 0;
 			chkFloodAnalysis.Enabled = true;
 			btnCancel.Enabled = true;
 			UpdateButtons();
@@ -719,7 +719,7 @@ public class FormFloodAnalysis : HelpAwareForm
 				// The new transect layer is ordered below the FVA layer in the viewer.
 				formMain.GetTransectManager().MoveLayerBeforeFva(layerName);
 				cmbTransect.items.AddItem(layerName);
-				cmbTransect.SelectedIndex = cmbTransect.items.GetCount() - 1;
+				cmbTransect.SelectedIndex(cmbTransect.items.GetCount() - 1);
 				formMain.RefreshViewer();
 			}
 		}
@@ -782,7 +782,7 @@ public class FormFloodAnalysis : HelpAwareForm
 				// Inundation polygons are moved to the top of the layer order.
 				formMain.GetTransectManager().MoveLayerToTop(layerName);
 				cmbFlood.items.AddItem(layerName);
-				cmbFlood.SelectedIndex = cmbFlood.items.GetCount() - 1;
+				cmbFlood.SelectedIndex(cmbFlood.items.GetCount() - 1);
 				formMain.RefreshViewer();
 			}
 		}
@@ -858,7 +858,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			{
 				formMain.GetTransectManager().MoveLayerBeforeTarget(text);
 				cmbFVA.items.AddItem(text);
-				cmbFVA.SelectedIndex = cmbFVA.items.GetCount() - 1;
+				cmbFVA.SelectedIndex(cmbFVA.items.GetCount() - 1);
 				formMain.RefreshViewer();
 			}
 		}
@@ -921,15 +921,15 @@ public class FormFloodAnalysis : HelpAwareForm
 	private void UpdateButtons()
 	{
 		bool canAccept = false;
-		if (cmbFVA.SelectedIndex >= 0)
+		if (cmbFVA.SelectedIndex() >= 0)
 		{
 			canAccept = true;
 		}
-		if (cmbTransect.SelectedIndex >= 0 && cmbFlood.SelectedIndex >= 0)
+		if (cmbTransect.SelectedIndex() >= 0 && cmbFlood.SelectedIndex() >= 0)
 		{
 			canAccept = true;
 		}
-		chkFAVProp.Enabled = (panUpCommand.Enabled = cmbFVA.SelectedIndex >= 0);
+		chkFAVProp.Enabled = (panUpCommand.Enabled = cmbFVA.SelectedIndex() >= 0);
 		if (!chkFloodAnalysis.Checked)
 		{
 			canAccept = true;
@@ -952,7 +952,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			if (calculator.ExportGrid(gridPath) && FormFloodTransect.TryAddGridLayer(gridPath, out var gridLayerName))
 			{
 				cmbGrid.items.AddItem(gridLayerName);
-				cmbGrid.SelectedIndex = cmbGrid.items.GetCount() - 1;
+				cmbGrid.SelectedIndex(cmbGrid.items.GetCount() - 1);
 				ApplyFloodRenderer(VectorLayerExtensions.FindLayerByName(formMain.GisViewer, gridLayerName), DefaultClassCount);
 			}
 		}
@@ -1007,7 +1007,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			if (PromptGridOpenPath(out var gridPath) && FormFloodTransect.TryAddGridLayer(gridPath, out var gridLayerName))
 			{
 				cmbGrid.items.AddItem(gridLayerName);
-				cmbGrid.SelectedIndex = cmbGrid.items.GetCount() - 1;
+				cmbGrid.SelectedIndex(cmbGrid.items.GetCount() - 1);
 			}
 		}
 		catch (Exception ex)
@@ -1085,11 +1085,11 @@ public class FormFloodAnalysis : HelpAwareForm
 		chkFloodAnalysis.Size = new Size(222, 17);
 		chkFloodAnalysis.TabIndex = 1;
 		chkFloodAnalysis.Text = "Enable flood inundation analysis";
-		cmbFVA.IsHighlighted = false;
-		cmbFVA.HighlightColor = Color.White;
-		cmbFVA.Caption = null;
-		cmbFVA.PopupWidth = 215;
-		cmbFVA.IsActive = true;
+		cmbFVA.IsHighlighted(false);
+		cmbFVA.HighlightColor(Color.White);
+		cmbFVA.Caption(null);
+		cmbFVA.PopupWidth(215);
+		cmbFVA.IsActive(true);
 		cmbFVA.Location = new Point(193, 213);
 		cmbFVA.Name = "cmbFVA";
 		cmbFVA.Size = new Size(215, 21);
@@ -1100,11 +1100,11 @@ public class FormFloodAnalysis : HelpAwareForm
 		label17.Size = new Size(146, 13);
 		label17.TabIndex = 64;
 		label17.Text = "Flood vulnerable assets layer:";
-		cmbFlood.IsHighlighted = false;
-		cmbFlood.HighlightColor = Color.White;
-		cmbFlood.Caption = null;
-		cmbFlood.PopupWidth = 215;
-		cmbFlood.IsActive = true;
+		cmbFlood.IsHighlighted(false);
+		cmbFlood.HighlightColor(Color.White);
+		cmbFlood.Caption(null);
+		cmbFlood.PopupWidth(215);
+		cmbFlood.IsActive(true);
 		cmbFlood.Location = new Point(193, 155);
 		cmbFlood.Name = "cmbFlood";
 		cmbFlood.Size = new Size(215, 21);
@@ -1115,11 +1115,11 @@ public class FormFloodAnalysis : HelpAwareForm
 		lblPolygon.Size = new Size(124, 13);
 		lblPolygon.TabIndex = 61;
 		lblPolygon.Text = "Flood inundation layer: **";
-		cmbTransect.IsHighlighted = false;
-		cmbTransect.HighlightColor = Color.White;
-		cmbTransect.Caption = null;
-		cmbTransect.PopupWidth = 215;
-		cmbTransect.IsActive = true;
+		cmbTransect.IsHighlighted(false);
+		cmbTransect.HighlightColor(Color.White);
+		cmbTransect.Caption(null);
+		cmbTransect.PopupWidth(215);
+		cmbTransect.IsActive(true);
 		cmbTransect.Location = new Point(193, 97);
 		cmbTransect.Name = "cmbTransect";
 		cmbTransect.Size = new Size(215, 21);
@@ -1187,11 +1187,11 @@ public class FormFloodAnalysis : HelpAwareForm
 		barGrid.Tag = "";
 		selectAllCommand.Properties.ImageInfo.Image = Resources._16_openProject;
 		panLeftCommand.Properties.ImageInfo.Image = Resources._16_newProject;
-		cmbGrid.IsHighlighted = false;
-		cmbGrid.HighlightColor = Color.White;
-		cmbGrid.Caption = null;
-		cmbGrid.PopupWidth = 215;
-		cmbGrid.IsActive = true;
+		cmbGrid.IsHighlighted(false);
+		cmbGrid.HighlightColor(Color.White);
+		cmbGrid.Caption(null);
+		cmbGrid.PopupWidth(215);
+		cmbGrid.IsActive(true);
 		cmbGrid.Location = new Point(193, 126);
 		cmbGrid.Name = "cmbGrid";
 		cmbGrid.Size = new Size(215, 21);
@@ -1209,11 +1209,11 @@ public class FormFloodAnalysis : HelpAwareForm
 		barDEM.Size = new Size(26, 26);
 		barDEM.Tag = "";
 		panRightCommand.Properties.ImageInfo.Image = Resources._16_openProject;
-		cmbDEM.IsHighlighted = false;
-		cmbDEM.HighlightColor = Color.White;
-		cmbDEM.Caption = null;
-		cmbDEM.PopupWidth = 215;
-		cmbDEM.IsActive = true;
+		cmbDEM.IsHighlighted(false);
+		cmbDEM.HighlightColor(Color.White);
+		cmbDEM.Caption(null);
+		cmbDEM.PopupWidth(215);
+		cmbDEM.IsActive(true);
 		cmbDEM.Location = new Point(193, 68);
 		cmbDEM.Name = "cmbDEM";
 		cmbDEM.Size = new Size(215, 21);

@@ -175,7 +175,7 @@ public class FormLineTimeseries : HelpAwareForm
     {
         functionName = cmbFn.Text;
 
-        if (cmbHydrograph.SelectedIndex < 0)
+        if (cmbHydrograph.SelectedIndex() < 0)
         {
             FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(lblLine.Text), MessageBoxIcon.Hand);
             cmbHydrograph.Focus();
@@ -184,7 +184,7 @@ public class FormLineTimeseries : HelpAwareForm
 
         // Both a non-empty text and a real list selection are needed; typed text that is not a
         // list entry fails.
-        if (!string.IsNullOrEmpty(functionName) && cmbFn.SelectedIndex >= 0)
+        if (!string.IsNullOrEmpty(functionName) && cmbFn.SelectedIndex() >= 0)
         {
             int num = functionName.IndexOf(' ');
             // Only a space after the first character cuts the name. For example "Depth (m)"
@@ -289,10 +289,10 @@ public class FormLineTimeseries : HelpAwareForm
         {
             lastHydrographLayer = formMain.method_10().ConduitLayerName;
         }
-        cmbHydrograph.DisplayText = lastHydrographLayer;
+        cmbHydrograph.DisplayText(lastHydrographLayer);
         // Restores by position, not by name, so a changed variable list can select a different
         // variable. The default 0 picks the first entry.
-        cmbFn.SelectedIndex = lastFunctionIndex;
+        cmbFn.SelectedIndex(lastFunctionIndex);
         chk2DOnly.Checked = last2DOnly;
         chkSelectedOnly.Checked = lastSelectedOnly;
     }
@@ -303,7 +303,7 @@ public class FormLineTimeseries : HelpAwareForm
         // Runs on every close, including Cancel, so choices are remembered even when nothing was
         // built.
         lastHydrographLayer = cmbHydrograph.Text;
-        lastFunctionIndex = cmbFn.SelectedIndex;
+        lastFunctionIndex = cmbFn.SelectedIndex();
         last2DOnly = chk2DOnly.Checked;
         lastSelectedOnly = chkSelectedOnly.Checked;
     }
@@ -344,11 +344,11 @@ public class FormLineTimeseries : HelpAwareForm
         // 
         // cmbFn
         // 
-        this.cmbFn.IsHighlighted = false;
-        this.cmbFn.HighlightColor = System.Drawing.Color.White;
-        this.cmbFn.Caption = null;
-        this.cmbFn.PopupWidth = 219;
-        this.cmbFn.IsActive = true;
+        this.cmbFn.IsHighlighted(false);
+        this.cmbFn.HighlightColor(System.Drawing.Color.White);
+        this.cmbFn.Caption(null);
+        this.cmbFn.PopupWidth(219);
+        this.cmbFn.IsActive(true);
         this.cmbFn.Location = new System.Drawing.Point(153, 96);
         this.cmbFn.Name = "cmbFn";
         this.cmbFn.Size = new System.Drawing.Size(219, 21);
@@ -386,11 +386,11 @@ public class FormLineTimeseries : HelpAwareForm
         // 
         // cmbHydrograph
         // 
-        this.cmbHydrograph.IsHighlighted = false;
-        this.cmbHydrograph.HighlightColor = System.Drawing.Color.White;
-        this.cmbHydrograph.Caption = null;
-        this.cmbHydrograph.PopupWidth = 219;
-        this.cmbHydrograph.IsActive = true;
+        this.cmbHydrograph.IsHighlighted(false);
+        this.cmbHydrograph.HighlightColor(System.Drawing.Color.White);
+        this.cmbHydrograph.Caption(null);
+        this.cmbHydrograph.PopupWidth(219);
+        this.cmbHydrograph.IsActive(true);
         this.cmbHydrograph.Location = new System.Drawing.Point(153, 66);
         this.cmbHydrograph.Name = "cmbHydrograph";
         this.cmbHydrograph.Size = new System.Drawing.Size(219, 21);

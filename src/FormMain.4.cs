@@ -548,7 +548,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		BackstageToggle.Click += BackstageToggle_Click;
 		pnlTop.Height = LayoutHelpers.RowHeight;
 		((Control)statusBar).Height = LayoutHelpers.RowHeight;
-		SplitterPanelHost = FormMain.CreateToolbarPanel(out gcontrol11_1);
+		SplitterPanelHost = FormMain.CreateToolbarPanel(out tabStrip2);
 		((Control)SplitterPanelHost).Location = new Point(0, 0);
 		((Control)SplitterPanelHost).Width = pnlTop.Width;
 		((Control)SplitterPanelHost).Height = LayoutHelpers.RowHeight + 1;

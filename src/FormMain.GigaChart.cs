@@ -295,7 +295,7 @@ public partial class GigaChart : UserControl
         context.Index = index;
         context.SeriesType = series;
         Gigasoft.ProEssentials.Pesgo Temp = this.Graph;
-        if (((file.IsOutput && AppHelpers.EqualsIgnoreCaseTrimmed(this.mainForm.gclass1_0.string_110, file.FilePath)) || (file.Format == FileFormat.const_25 && this.mainForm.gclass1_0.string_115 == file.FilePath)))
+        if (((file.IsOutput && AppHelpers.EqualsIgnoreCaseTrimmed(this.mainForm.gclass1_0.string_110, file.FilePath)) || (file.Format == FileFormat.FileScenario && this.mainForm.gclass1_0.string_115 == file.FilePath)))
         {
             Temp.PeString.SubsetLabels[index] = this.mainForm.gclass1_0.method_94();
         }
@@ -809,7 +809,7 @@ public partial class GigaChart : UserControl
                         if (this.cmbScatter.items.method_10(index).GetText() == text)
                         {
                             this.IsSelectionSuppressed = true;
-                            this.cmbScatter.SelectedIndex = index;
+                            this.cmbScatter.SelectedIndex(index);
                             this.IsSelectionSuppressed = false;
                             break;
                         }

@@ -9,8 +9,9 @@ using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
 
 /// <summary>
-/// The other names under which callers reach members of the main window. Each forwards to the one
-/// member that FormMain sets itself.
+/// Members of the main window that its callers and its other files use but no file declared: the
+/// fields set while the window builds itself and loads its settings, and the other names under
+/// which callers reach a member, each forwarding to the one member that FormMain sets.
 /// </summary>
 public partial class FormMain
 {
@@ -87,6 +88,12 @@ public partial class FormMain
 		set => profileTracer = value;
 	}
 
+	internal ProfileTracer Tracer
+	{
+		get => profileTracer;
+		set => profileTracer = value;
+	}
+
 	internal PoiLayerManager gclass35_0
 	{
 		get => poiLayerManager;
@@ -122,6 +129,8 @@ public partial class FormMain
 
 	internal LocationPaths GetFolderSettings() => locationPaths;
 
+	internal LocationPaths GetFolderHistory() => locationPaths;
+
 	internal RealtimeRunManager method_6() => GetRealtimeRunManager();
 
 	internal TransectManager2 method_7() => GetTransectManager();
@@ -146,6 +155,8 @@ public partial class FormMain
 
 	internal Dictionary<string, GraphFavorite> GetSavedGraphs() => GetGraphFavorites();
 
+	internal Dictionary<string, GraphFavorite> GetFavorites() => GetGraphFavorites();
+
 	internal Dictionary<string, bool> method_27() => GetFlagsByName();
 
 	internal Dictionary<string, bool> method_28() => GetVisibilityByName();
@@ -164,6 +175,29 @@ public partial class FormMain
 	internal int method_111() => ProgressMaximum2();
 
 	internal void RestoreExtent(bool animate, TGIS_Extent extent) => ZoomToExtent(extent, animate);
+
+	/// <summary>
+	/// Shows the extent on the map; ZoomToExtent calls it on the UI thread. The viewer sets the
+	/// extent at once, so animate changes nothing.
+	/// </summary>
+	private void SetVisibleExtent(TGIS_Extent extent, bool animate)
+	{
+		tgis_ViewerWnd_0.VisibleExtent = extent;
+	}
+
+	internal void SetProgressValue(int value) => Step(value);
+
+	internal void EndProgress() => CloseBar();
+
+	internal bool IsSwmmModel() => IsSwmmEngine();
+
+	internal bool IsEpanetModel() => IsEpanetEngine();
+
+	internal bool IsEpanetProject() => IsEpanetEngine();
+
+	internal TGIS_Layer method_19() => GetCurrentLayer();
+
+	internal TGIS_Layer GetSelectedLayer() => GetCurrentLayer();
 
 	// Dialogs take the main window's font and button look.
 	internal static void smethod_37(Form form) => ApplyButtonTheme(form);
@@ -197,6 +231,8 @@ public partial class FormMain
 
 	internal Color color_3 => windowColor;
 
+	internal Color PanelColor => windowColor;
+
 	internal Color color_4 => errorColor;
 
 	internal Color color_5 => warningColor;
@@ -213,6 +249,8 @@ public partial class FormMain
 
 	// The height of list rows, set when the settings load.
 	internal int rowHeight;
+
+	internal int ListItemHeight => rowHeight;
 
 	internal int int_16
 	{
@@ -322,7 +360,7 @@ public partial class FormMain
 		set => tabStrip1 = value;
 	}
 
-	internal ref TabStrip gcontrol11_1 => ref tabStrip2;
+	internal TabStrip gcontrol11_1 => tabStrip2;
 
 	internal TabStrip gcontrol11_2
 	{
@@ -536,6 +574,14 @@ public partial class FormMain
 		set => projectKind = value;
 	}
 
+	internal FieldCatalog.MapUnitKind MapUnits => mapUnitKind;
+
+	internal FieldCatalog.MapUnitKind mapUnits
+	{
+		get => mapUnitKind;
+		set => mapUnitKind = value;
+	}
+
 	internal FieldCatalog.MapUnitKind genum0_0
 	{
 		get => mapUnitKind;
@@ -569,6 +615,8 @@ public partial class FormMain
 	}
 
 	internal Process hostProcess => childProcess;
+
+	internal Process mainProcess => childProcess;
 
 	internal LayoutManager class975_0 => layoutManager;
 

@@ -114,8 +114,8 @@ public class FormOpenSQL : HelpAwareForm
         this.cmbType.items.method_5(Localizer2.GetLocalizedString("998"));
         // The handler is attached before the index is set, so the remembered type immediately
         // enables or disables the generic-SQL controls.
-        this.cmbType.SelectedIndexChanged += new EventHandler(this.cmbType_SelectedIndexChanged);
-        this.cmbType.SelectedIndex = lastTypeIndex;
+        this.cmbType.SelectedIndexChanged(new EventHandler(this.cmbType_SelectedIndexChanged));
+        this.cmbType.SelectedIndex(lastTypeIndex);
         Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette(this);
         this.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
         int rightEdge = AppHelpers.GetMaxRightEdge(new Control[] { this.label1, this.label2, this.label3, this.label4 });
@@ -145,21 +145,21 @@ public class FormOpenSQL : HelpAwareForm
             switch (this.currentLink.Type)
             {
                 case TSLType.CHI_SQL:
-                    this.cmbType.SelectedIndex = 0;
+                    this.cmbType.SelectedIndex(0);
                     break;
 
                 case TSLType.IXRARIX_SQL:
-                    this.cmbType.SelectedIndex = 1;
+                    this.cmbType.SelectedIndex(1);
                     break;
 
                 case TSLType.SQL:
-                    this.cmbType.SelectedIndex = 2;
+                    this.cmbType.SelectedIndex(2);
                     break;
 
                 // Unknown link types fall back to the first entry rather than leaving no type
                 // selected.
                 default:
-                    this.cmbType.SelectedIndex = 0;
+                    this.cmbType.SelectedIndex(0);
                     break;
             }
         }
@@ -182,9 +182,9 @@ public class FormOpenSQL : HelpAwareForm
         {
             this.txtName.Text = this.currentLink.FnName;
             this.txtUnits.Text = this.currentLink.FnUnits;
-            this.cmbID.DisplayText = this.currentLink.Field_ID;
-            this.cmbTime.DisplayText = this.currentLink.Field_Time;
-            this.cmbValue.DisplayText = this.currentLink.Field_Value;
+            this.cmbID.DisplayText(this.currentLink.Field_ID);
+            this.cmbTime.DisplayText(this.currentLink.Field_Time);
+            this.cmbValue.DisplayText(this.currentLink.Field_Value);
         }
     }
 
@@ -198,7 +198,7 @@ public class FormOpenSQL : HelpAwareForm
         lastDatabase = this.txtDatabase.Text;
         lastUserID = this.txtUserID.Text;
         lastPassword = this.txtPassword.Text;
-        lastTypeIndex = this.cmbType.SelectedIndex;
+        lastTypeIndex = this.cmbType.SelectedIndex();
         if (this.accepted)
         {
             this.DialogResult = DialogResult.OK;
@@ -221,8 +221,8 @@ public class FormOpenSQL : HelpAwareForm
     /// </summary>
     private void cmbType_SelectedIndexChanged(object sender, EventArgs e)
     {
-        this.grpField.Enabled = this.grpFunction.Enabled = this.cmbType.SelectedIndex == 2;
-        this.btnRefresh.Enabled = this.lstTables.Enabled = this.cmbType.SelectedIndex == 2;
+        this.grpField.Enabled = this.grpFunction.Enabled = this.cmbType.SelectedIndex() == 2;
+        this.btnRefresh.Enabled = this.lstTables.Enabled = this.cmbType.SelectedIndex() == 2;
     }
 
     /// <summary>
@@ -237,7 +237,7 @@ public class FormOpenSQL : HelpAwareForm
             return;
         }
         string text = null;
-        if (this.cmbType.SelectedIndex == 2)
+        if (this.cmbType.SelectedIndex() == 2)
         {
             // Safe to index here because ValidateInput(true) has already required a selection for
             // the generic type.
@@ -253,11 +253,11 @@ public class FormOpenSQL : HelpAwareForm
         this.currentLink.Password = this.txtPassword.Text;
         // null for the fixed formats; IXRARIX sets its own table below, and CHI leaves it null.
         this.currentLink.TableName = text;
-        if (this.cmbType.SelectedIndex == 1)
+        if (this.cmbType.SelectedIndex() == 1)
         {
             this.currentLink.Type = TSLType.IXRARIX_SQL;
         }
-        else if (this.cmbType.SelectedIndex == 0)
+        else if (this.cmbType.SelectedIndex() == 0)
         {
             this.currentLink.Type = TSLType.CHI_SQL;
         }
@@ -451,15 +451,15 @@ public class FormOpenSQL : HelpAwareForm
         }
         if (full)
         {
-            if (this.cmbType.SelectedIndex < 0)
+            if (this.cmbType.SelectedIndex() < 0)
             {
                 // A missing type is defaulted and rejected once, so the user sees the choice
                 // before pressing OK again.
-                this.cmbType.SelectedIndex = 0;
+                this.cmbType.SelectedIndex(0);
                 this.cmbType.Focus();
                 return false;
             }
-            if (this.cmbType.SelectedIndex != 2)
+            if (this.cmbType.SelectedIndex() != 2)
             {
                 return true;
             }
@@ -489,13 +489,13 @@ public class FormOpenSQL : HelpAwareForm
             }
             string format = Localizer2.GetLocalizedString("1719");
             string sameFormat = Localizer2.GetLocalizedString("4831");
-            if (this.cmbID.SelectedIndex < 0)
+            if (this.cmbID.SelectedIndex() < 0)
             {
                 this.cmbID.Focus();
                 FormMessage.ShowTextWithIcon(string.Format(format, this.lblID.Text.ToLower().Substring(0, this.lblID.Text.Length - 1)), MessageBoxIcon.Hand);
                 return false;
             }
-            if (this.cmbTime.SelectedIndex < 0)
+            if (this.cmbTime.SelectedIndex() < 0)
             {
                 this.cmbTime.Focus();
                 FormMessage.ShowTextWithIcon(string.Format(format, this.lblTime.Text.ToLower().Substring(0, this.lblTime.Text.Length - 1)), MessageBoxIcon.Hand);
@@ -503,25 +503,25 @@ public class FormOpenSQL : HelpAwareForm
             }
             // ID, time and value must be three different columns; comparing indexes works because
             // all three lists hold the same column array.
-            if (this.cmbTime.SelectedIndex == this.cmbID.SelectedIndex)
+            if (this.cmbTime.SelectedIndex() == this.cmbID.SelectedIndex())
             {
                 this.cmbTime.Focus();
                 FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblTime.Text.Substring(0, this.lblTime.Text.Length - 1), this.lblID.Text.ToLower().Substring(0, this.lblID.Text.Length - 1)), MessageBoxIcon.Hand);
                 return false;
             }
-            if (this.cmbValue.SelectedIndex < 0)
+            if (this.cmbValue.SelectedIndex() < 0)
             {
                 this.cmbValue.Focus();
                 FormMessage.ShowTextWithIcon(string.Format(format, this.lblValue.Text.ToLower().Substring(0, this.lblValue.Text.Length - 1)), MessageBoxIcon.Hand);
                 return false;
             }
-            if (this.cmbValue.SelectedIndex == this.cmbID.SelectedIndex)
+            if (this.cmbValue.SelectedIndex() == this.cmbID.SelectedIndex())
             {
                 this.cmbValue.Focus();
                 FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblValue.Text.Substring(0, this.lblValue.Text.Length - 1), this.lblID.Text.ToLower().Substring(0, this.lblID.Text.Length - 1)), MessageBoxIcon.Hand);
                 return false;
             }
-            if (this.cmbValue.SelectedIndex == this.cmbTime.SelectedIndex)
+            if (this.cmbValue.SelectedIndex() == this.cmbTime.SelectedIndex())
             {
                 this.cmbValue.Focus();
                 FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblValue.Text.Substring(0, this.lblValue.Text.Length - 1), this.lblTime.Text.ToLower().Substring(0, this.lblTime.Text.Length - 1)), MessageBoxIcon.Hand);
@@ -749,23 +749,23 @@ public class FormOpenSQL : HelpAwareForm
         this.grpField.TabIndex = 12;
         this.grpField.TabStop = false;
         this.grpField.Text = "groupBox1";
-        this.cmbValue.Caption = null;
-        this.cmbValue.PopupWidth = 138;
-        this.cmbValue.IsActive = true;
+        this.cmbValue.Caption(null);
+        this.cmbValue.PopupWidth(138);
+        this.cmbValue.IsActive(true);
         this.cmbValue.Location = new Point(170, 71);
         this.cmbValue.Name = "cmbValue";
         this.cmbValue.Size = new Size(138, 18);
         this.cmbValue.TabIndex = 17;
-        this.cmbTime.Caption = null;
-        this.cmbTime.PopupWidth = 138;
-        this.cmbTime.IsActive = true;
+        this.cmbTime.Caption(null);
+        this.cmbTime.PopupWidth(138);
+        this.cmbTime.IsActive(true);
         this.cmbTime.Location = new Point(170, 46);
         this.cmbTime.Name = "cmbTime";
         this.cmbTime.Size = new Size(138, 18);
         this.cmbTime.TabIndex = 16;
-        this.cmbID.Caption = null;
-        this.cmbID.PopupWidth = 138;
-        this.cmbID.IsActive = true;
+        this.cmbID.Caption(null);
+        this.cmbID.PopupWidth(138);
+        this.cmbID.IsActive(true);
         this.cmbID.Location = new Point(170, 21);
         this.cmbID.Name = "cmbID";
         this.cmbID.Size = new Size(138, 18);
@@ -776,9 +776,9 @@ public class FormOpenSQL : HelpAwareForm
         this.lblType.TabIndex = 151;
         this.lblType.Text = "ID";
         this.lblType.TextAlign = ContentAlignment.TopRight;
-        this.cmbType.Caption = null;
-        this.cmbType.PopupWidth = 119;
-        this.cmbType.IsActive = true;
+        this.cmbType.Caption(null);
+        this.cmbType.PopupWidth(119);
+        this.cmbType.IsActive(true);
         this.cmbType.Location = new Point(184, 10);
         this.cmbType.Name = "cmbType";
         this.cmbType.Size = new Size(119, 18);

@@ -243,7 +243,7 @@ public class FormRasterCalculator : HelpAwareForm
     /// </summary>
     private void cmbSnap_SelectedIndexChanged(object sender, EventArgs e)
     {
-        this.barSnap.SetCommandsEnabled(this.cmbSnap.SelectedIndex > 0);
+        this.barSnap.SetCommandsEnabled(this.cmbSnap.SelectedIndex() > 0);
     }
 
     /// <summary>
@@ -253,9 +253,9 @@ public class FormRasterCalculator : HelpAwareForm
     private void cmbMask_SelectedIndexChanged(object sender, EventArgs e)
     {
         FormMain formMain = AppContext.MainForm;
-        bool enabled = this.cmbMask.SelectedIndex > 0;
+        bool enabled = this.cmbMask.SelectedIndex() > 0;
         this.lblUnits.Enabled = this.chkSelectedMaskOnly.Enabled = this.txtDistance.Enabled = this.lblDistance.Enabled = enabled;
-        if (this.cmbMask.SelectedIndex > 0)
+        if (this.cmbMask.SelectedIndex() > 0)
         {
             TGIS_LayerVector maskLayer = formMain.Viewer.Get(this.cmbMask.Text) as TGIS_LayerVector;
             if (maskLayer != null)
@@ -414,8 +414,8 @@ public class FormRasterCalculator : HelpAwareForm
         FormMain formMain = this.Owner as FormMain;
         if (formMain != null)
         {
-            string text = this.cmbSnap.DisplayText;
-            string text2 = this.cmbMask.DisplayText;
+            string text = this.cmbSnap.DisplayText();
+            string text2 = this.cmbMask.DisplayText();
             if (string.IsNullOrEmpty(text2))
             {
                 text2 = FormMain.InfoCaption();
@@ -463,10 +463,10 @@ public class FormRasterCalculator : HelpAwareForm
     /// </summary>
     private void SelectComboBoxItem(ItemGridControl comboBox, string text)
     {
-        comboBox.DisplayText = text;
-        if (comboBox.SelectedIndex < 0)
+        comboBox.DisplayText(text);
+        if (comboBox.SelectedIndex() < 0)
         {
-            comboBox.SelectedIndex = 0;
+            comboBox.SelectedIndex(0);
         }
     }
 
@@ -982,7 +982,7 @@ public class FormRasterCalculator : HelpAwareForm
                 // layer; index 0 is the placeholder caption, and any other miss falls back to
                 // SnapModes.None.
                 TGIS_LayerPixel snapLayer = null;
-                if (this.cmbSnap.SelectedIndex > 0)
+                if (this.cmbSnap.SelectedIndex() > 0)
                 {
                     snapLayer = formMain.Viewer.Get(this.cmbSnap.Text) as TGIS_LayerPixel;
                 }
@@ -1008,7 +1008,7 @@ public class FormRasterCalculator : HelpAwareForm
                     selectionLayer = currentLayer;
                 }
                 TGIS_LayerVector maskLayer = null;
-                if (this.cmbMask.SelectedIndex > 0)
+                if (this.cmbMask.SelectedIndex() > 0)
                 {
                     maskLayer = formMain.Viewer.Get(this.cmbMask.Text) as TGIS_LayerVector;
                 }
@@ -1368,11 +1368,11 @@ public class FormRasterCalculator : HelpAwareForm
         // 
         // cmbSnap
         // 
-        this.cmbSnap.IsHighlighted = false;
-        this.cmbSnap.HighlightColor = Color.White;
-        this.cmbSnap.Caption = null;
-        this.cmbSnap.PopupWidth = 306;
-        this.cmbSnap.IsActive = true;
+        this.cmbSnap.IsHighlighted(false);
+        this.cmbSnap.HighlightColor(Color.White);
+        this.cmbSnap.Caption(null);
+        this.cmbSnap.PopupWidth(306);
+        this.cmbSnap.IsActive(true);
         this.cmbSnap.Location = new Point(170, 98);
         this.cmbSnap.Name = "cmbSnap";
         this.cmbSnap.Size = new Size(306, 21);
@@ -1433,11 +1433,11 @@ public class FormRasterCalculator : HelpAwareForm
         // 
         // cmbMask
         // 
-        this.cmbMask.IsHighlighted = false;
-        this.cmbMask.HighlightColor = Color.White;
-        this.cmbMask.Caption = null;
-        this.cmbMask.PopupWidth = 306;
-        this.cmbMask.IsActive = true;
+        this.cmbMask.IsHighlighted(false);
+        this.cmbMask.HighlightColor(Color.White);
+        this.cmbMask.Caption(null);
+        this.cmbMask.PopupWidth(306);
+        this.cmbMask.IsActive(true);
         this.cmbMask.Location = new Point(170, 128);
         this.cmbMask.Name = "cmbMask";
         this.cmbMask.Size = new Size(306, 21);

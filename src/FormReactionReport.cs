@@ -100,7 +100,7 @@ public class FormReactionReport : HelpAwareForm
         base.SizeChanged += FormReactionReport_SizeChanged;
         ((Control)btnCopy).Click += btnCopy_Click;
         ((Control)btnPrint).Click += btnPrint_Click;
-        cmbPie.SelectedIndexChanged += cmbPie_SelectedIndexChanged;
+        cmbPie.SelectedIndexChanged(cmbPie_SelectedIndexChanged);
     }
 
     private void cmbPie_SelectedIndexChanged(object sender, EventArgs e)
@@ -115,14 +115,14 @@ public class FormReactionReport : HelpAwareForm
         NUIManager.ApplyPalette(this);
         FormAttribute.InitPieTypeCombo(cmbPie);
         // Set before the first UpdateChart, so the selection-changed handler may also redraw here.
-        cmbPie.SelectedIndex = lastPieStyle;
+        cmbPie.SelectedIndex(lastPieStyle);
         LayoutControls();
         UpdateChart();
     }
 
     private void FormReactionReport_FormClosing(object sender, FormClosingEventArgs e)
     {
-        lastPieStyle = cmbPie.SelectedIndex;
+        lastPieStyle = cmbPie.SelectedIndex();
         if (printDialog != null)
         {
             printDialog.Dispose();
@@ -203,7 +203,7 @@ public class FormReactionReport : HelpAwareForm
             ((TextItems)pieChart.PeString).MainTitle = Localizer2.GetLocalizedString("9494");
             ((TextItems)pieChart.PeString).MultiBottomTitles[0] = text + "||" + Localizer2.GetLocalizedString("9495") + " = " + Math.Round((double)(prolog.OutputFactors[3] * num2)).ToString();
             // Index 0 of the style combo selects one pie style, every other index the alternative.
-            FormAttribute.ConfigurePieStyle(pieChart, cmbPie.SelectedIndex == 0);
+            FormAttribute.ConfigurePieStyle(pieChart, cmbPie.SelectedIndex() == 0);
             pieChart.PeLegend.ShowPieLegend = true;
             ((LegendItems)pieChart.PeLegend).Location = LegendLocation.Right;
             ((DataItems)pieChart.PeData).Precision = DataPrecision.TwoDecimals;
@@ -314,11 +314,11 @@ public class FormReactionReport : HelpAwareForm
         ((Control)btnClose).Size = new Size(75, 23);
         ((Control)btnClose).TabIndex = 14;
         ((Control)btnClose).Text = "&Close";
-        cmbPie.IsHighlighted = false;
-        cmbPie.HighlightColor = Color.White;
-        cmbPie.Caption = null;
-        cmbPie.PopupWidth = 88;
-        cmbPie.IsActive = true;
+        cmbPie.IsHighlighted(false);
+        cmbPie.HighlightColor(Color.White);
+        cmbPie.Caption(null);
+        cmbPie.PopupWidth(88);
+        cmbPie.IsActive(true);
         ((Control)cmbPie).Location = new Point(12, 429);
         ((Control)cmbPie).Name = "cmbPie";
         ((Control)cmbPie).Size = new Size(88, 23);

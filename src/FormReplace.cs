@@ -426,7 +426,7 @@ public partial class FormReplace : HelpAwareForm
 		this.btnAnalyze.Click += new EventHandler(btnAnalyze_Click);
 		this.btnBack.Click += new EventHandler(btnBack_Click);
 		this.btnAutoExpr.Click += new EventHandler(btnAutoExpr_Click);
-		this.cmbAttribute.HighlightColor = Color.Green;
+		this.cmbAttribute.HighlightColor(Color.Green);
 		this.lblWarning.Text = null;
 		this.txtExpression.TextChanged += new EventHandler(txtExpression_TextChanged);
 		this.txtExpression.MouseEnter += new EventHandler(txtExpression_MouseEnter);
@@ -478,7 +478,7 @@ public partial class FormReplace : HelpAwareForm
 			// Only the current layer is added and then selected at index 0. This assumes
 			// mainForm.GetCurrentLayer() is not null.
 			this.cmbLayers.items.method_5(this.mainForm.GetCurrentLayer().Name);
-			this.cmbLayers.SelectedIndex = 0;
+			this.cmbLayers.SelectedIndex(0);
 			this.lblFavorites.Text = Localizer2.GetLocalizedString("4407");
 			this.btnApply.SetHighlighted(true);
 			this.btnAutoExpr.Visible = false;

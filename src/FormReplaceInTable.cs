@@ -94,10 +94,10 @@ public class FormReplaceInTable : HelpAwareForm
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		// The form is resized to fit the summary group, replacing the designer's larger size.
 		ClientSize = new System.Drawing.Size(grpSummary.Bounds.Right + 12, grpSummary.Bounds.Bottom + 12);
-		cmbAttribute.SelectedIndexChanged += cmbAttribute_SelectedIndexChanged;
+		cmbAttribute.SelectedIndexChanged(cmbAttribute_SelectedIndexChanged);
 		txtValue.TextChanged += txtValue_TextChanged;
 		btnApply.Click += btnApply_Click;
-		cmbOperator.SelectedIndexChanged += cmbOperator_SelectedIndexChanged;
+		cmbOperator.SelectedIndexChanged(cmbOperator_SelectedIndexChanged);
 		base.FormClosing += FormReplaceInTable_FormClosing;
 	}
 
@@ -159,7 +159,7 @@ public class FormReplaceInTable : HelpAwareForm
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(text, cmbAttribute.items.method_10(num).method_0()))
 				{
-					cmbAttribute.SelectedIndex = num;
+					cmbAttribute.SelectedIndex(num);
 					break;
 				}
 			}
@@ -167,13 +167,13 @@ public class FormReplaceInTable : HelpAwareForm
 		// The flag is cleared before the defaults below are set, so those selections trigger the
 		// normal summary update.
 		isUpdating = false;
-		if (cmbAttribute.SelectedIndex < 0)
+		if (cmbAttribute.SelectedIndex() < 0)
 		{
-			cmbAttribute.SelectedIndex = 0;
+			cmbAttribute.SelectedIndex(0);
 		}
-		if (cmbOperator.SelectedIndex < 0)
+		if (cmbOperator.SelectedIndex() < 0)
 		{
-			cmbOperator.SelectedIndex = 0;
+			cmbOperator.SelectedIndex(0);
 		}
 	}
 
@@ -511,7 +511,7 @@ public class FormReplaceInTable : HelpAwareForm
 	{
 		try
 		{
-			if (cmbOperator.SelectedIndex < 0)
+			if (cmbOperator.SelectedIndex() < 0)
 			{
 				return;
 			}
@@ -560,7 +560,7 @@ public class FormReplaceInTable : HelpAwareForm
 					cmbOperator.items.method_5(opReplace);
 					cmbOperator.items.method_5(opFormat);
 				}
-				cmbOperator.SelectedIndex = 0;
+				cmbOperator.SelectedIndex(0);
 			}
 			else
 			{
@@ -571,7 +571,7 @@ public class FormReplaceInTable : HelpAwareForm
 				cmbOperator.items.method_5(opMultiply);
 				cmbOperator.items.method_5(opDivide);
 				cmbOperator.items.method_5(opRound);
-				cmbOperator.SelectedIndex = 0;
+				cmbOperator.SelectedIndex(0);
 			}
 			if (!string.IsNullOrEmpty(text))
 			{
@@ -579,14 +579,14 @@ public class FormReplaceInTable : HelpAwareForm
 				{
 					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, cmbOperator.items.method_10(num).method_0()))
 					{
-						cmbOperator.SelectedIndex = num;
+						cmbOperator.SelectedIndex(num);
 						break;
 					}
 				}
 			}
-			if (cmbOperator.SelectedIndex < 0)
+			if (cmbOperator.SelectedIndex() < 0)
 			{
-				cmbOperator.SelectedIndex = 0;
+				cmbOperator.SelectedIndex(0);
 			}
 			if (!flag)
 			{
@@ -861,20 +861,20 @@ public class FormReplaceInTable : HelpAwareForm
 		lblSrc.Size = new System.Drawing.Size(85, 13);
 		lblSrc.TabIndex = 51;
 		lblSrc.Text = "Source attribute:";
-		cmbOperator.IsHighlighted = false;
-		cmbOperator.HighlightColor = System.Drawing.Color.White;
-		cmbOperator.Caption = null;
-		cmbOperator.PopupWidth = 163;
-		cmbOperator.IsActive = true;
+		cmbOperator.IsHighlighted(false);
+		cmbOperator.HighlightColor(System.Drawing.Color.White);
+		cmbOperator.Caption(null);
+		cmbOperator.PopupWidth(163);
+		cmbOperator.IsActive(true);
 		cmbOperator.Location = new System.Drawing.Point(118, 82);
 		cmbOperator.Name = "cmbOperator";
 		cmbOperator.Size = new System.Drawing.Size(163, 21);
 		cmbOperator.TabIndex = 3;
-		cmbAttribute.IsHighlighted = false;
-		cmbAttribute.HighlightColor = System.Drawing.Color.White;
-		cmbAttribute.Caption = null;
-		cmbAttribute.PopupWidth = 224;
-		cmbAttribute.IsActive = true;
+		cmbAttribute.IsHighlighted(false);
+		cmbAttribute.HighlightColor(System.Drawing.Color.White);
+		cmbAttribute.Caption(null);
+		cmbAttribute.PopupWidth(224);
+		cmbAttribute.IsActive(true);
 		cmbAttribute.Location = new System.Drawing.Point(118, 17);
 		cmbAttribute.Name = "cmbAttribute";
 		cmbAttribute.Size = new System.Drawing.Size(224, 21);

@@ -164,7 +164,7 @@ public class FormSelect : HelpAwareForm
             btnBuild.Width = num;
             btnCancel.Width = num;
         }
-        cmbLayers.Caption = Localizer2.GetLocalizedString("1295");
+        cmbLayers.Caption(Localizer2.GetLocalizedString("1295"));
         AcceptButton = btnSelect;
         CancelButton = btnCancel;
         cmbField.Height = cmbOperator.Height;
@@ -229,7 +229,7 @@ public class FormSelect : HelpAwareForm
         }
         lblSummary.Text = null;
         PopulateLayerList(cmbLayers, false);
-        cmbLayers.SelectedIndexChanged += new System.EventHandler(cmbLayers_SelectedIndexChanged);
+        cmbLayers.SelectedIndexChanged(new System.EventHandler(cmbLayers_SelectedIndexChanged));
         ClientSize = new System.Drawing.Size(pnlFirst.Location.X + pnlFirst.Width, pnlFirst.Location.Y + pnlFirst.Height);
         pnlAnalyze.Location = new System.Drawing.Point(0, 6);
         pnlAnalyze.Visible = false;
@@ -294,7 +294,7 @@ public class FormSelect : HelpAwareForm
                 TGIS_LayerVector tGIS_LayerVector3 = mainForm.GetCurrentLayer() as TGIS_LayerVector;
                 if (tGIS_LayerVector3 != null)
                 {
-                    layerList.DisplayText = tGIS_LayerVector3.Name;
+                    layerList.DisplayText(tGIS_LayerVector3.Name);
                 }
             }
         }
@@ -313,9 +313,9 @@ public class FormSelect : HelpAwareForm
             // and the constructor cannot trigger them.
             saveQueryCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(saveQueryCommand_Click);
             deleteQueryCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(deleteQueryCommand_Click);
-            cmbSavedQuery.SelectedIndexChanged += new System.EventHandler(cmbSavedQuery_SelectedIndexChanged);
-            cmbAttribute.SelectedIndexChanged += new System.EventHandler(cmbAttribute_SelectedIndexChanged);
-            cmbOperator.SelectedIndexChanged += new System.EventHandler(cmbOperator_SelectedIndexChanged);
+            cmbSavedQuery.SelectedIndexChanged(new System.EventHandler(cmbSavedQuery_SelectedIndexChanged));
+            cmbAttribute.SelectedIndexChanged(new System.EventHandler(cmbAttribute_SelectedIndexChanged));
+            cmbOperator.SelectedIndexChanged(new System.EventHandler(cmbOperator_SelectedIndexChanged));
             txtQuery.TextChanged += new System.EventHandler(txtQuery_TextChanged);
             cmbField.SelectedIndexChanged += new System.EventHandler(cmbField_SelectedIndexChanged);
             cmbField.EditControl.TextChanged += new System.EventHandler(cmbField_TextChanged);
@@ -358,7 +358,7 @@ public class FormSelect : HelpAwareForm
         {
             return;
         }
-        if (cmbSavedQuery.SelectedIndex >= 0)
+        if (cmbSavedQuery.SelectedIndex() >= 0)
         {
             string key = cmbSavedQuery.Text;
             if (savedQueries.ContainsKey(key))
@@ -392,7 +392,7 @@ public class FormSelect : HelpAwareForm
                 {
                     cmbSavedQuery.items.method_5(key);
                 }
-                cmbSavedQuery.DisplayText = queryName;
+                cmbSavedQuery.DisplayText(queryName);
                 isUpdating = false;
             }
         }
@@ -442,7 +442,7 @@ public class FormSelect : HelpAwareForm
     /// </summary>
     private void deleteQueryCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
-        if (cmbSavedQuery.SelectedIndex >= 0)
+        if (cmbSavedQuery.SelectedIndex() >= 0)
         {
             string text = string.Format(Localizer2.GetLocalizedString("1303"), cmbSavedQuery.Text);
             if (FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
@@ -451,7 +451,7 @@ public class FormSelect : HelpAwareForm
                 if (savedQueries.ContainsKey(text))
                 {
                     savedQueries.Remove(text);
-                    cmbSavedQuery.SelectedIndex = -1;
+                    cmbSavedQuery.SelectedIndex(-1);
                     cmbSavedQuery.items.method_13(text);
                     IniFile iniFile = new IniFile(ProjectFile.GetIniFilePath());
                     iniFile.method_2("Saved Queries");
@@ -532,7 +532,7 @@ public class FormSelect : HelpAwareForm
     /// </summary>
     private void cmbAttribute_SelectedIndexChanged(object sender, System.EventArgs e)
     {
-        if (cmbAttribute.SelectedIndex < 0)
+        if (cmbAttribute.SelectedIndex() < 0)
         {
             return;
         }
@@ -618,7 +618,7 @@ public class FormSelect : HelpAwareForm
             {
                 cmbOperator.items.method_5("like");
             }
-            cmbOperator.SelectedIndex = 0;
+            cmbOperator.SelectedIndex(0);
             if (!isUpdating)
             {
                 UpdateQueryFromControls();
@@ -1052,9 +1052,9 @@ public class FormSelect : HelpAwareForm
             text3 = "";
         }
         text3 = text3.Trim();
-        if (cmbOperator.SelectedIndex < 0)
+        if (cmbOperator.SelectedIndex() < 0)
         {
-            cmbOperator.SelectedIndex = 0;
+            cmbOperator.SelectedIndex(0);
         }
         if (!IsStringField(text2) && !IsDateField(text2) && !IsBooleanField(text2))
         {
@@ -1086,11 +1086,11 @@ public class FormSelect : HelpAwareForm
         }
         if (i < cmbSavedQuery.items.method_2())
         {
-            cmbSavedQuery.SelectedIndex = i;
+            cmbSavedQuery.SelectedIndex(i);
         }
         else
         {
-            cmbSavedQuery.SelectedIndex = -1;
+            cmbSavedQuery.SelectedIndex(-1);
         }
         isUpdating = false;
     }
@@ -1178,7 +1178,7 @@ public class FormSelect : HelpAwareForm
             }
             else
             {
-                cmbAttribute.SelectedIndex = 0;
+                cmbAttribute.SelectedIndex(0);
                 chkAllSWMM5.Enabled = formMain.method_11().method_3(currentLayer);
                 PrintSettings value;
                 formMain.LayerLookup.TryGetValue(currentLayer.Name, out value);
@@ -1200,7 +1200,7 @@ public class FormSelect : HelpAwareForm
             txtQuery.Text = settings.Header;
             if (string.IsNullOrEmpty(txtQuery.Text))
             {
-                cmbAttribute.SelectedIndex = 0;
+                cmbAttribute.SelectedIndex(0);
             }
             chkCenterSelection.Checked = settings.ShowLineNumbers;
             chkAllSWMM5.Checked = settings.ShowHeader;
@@ -1220,9 +1220,9 @@ public class FormSelect : HelpAwareForm
 
     internal static string GetSelectedAttributeName(ItemGridControl combo)
     {
-        if (combo != null && combo.SelectedIndex >= 0)
+        if (combo != null && combo.SelectedIndex() >= 0)
         {
-            return ((ColumnInfo2)combo.items.method_10(combo.SelectedIndex).Value).name;
+            return ((ColumnInfo2)combo.items.method_10(combo.SelectedIndex()).Value).name;
         }
         return null;
     }
@@ -1296,7 +1296,7 @@ public class FormSelect : HelpAwareForm
             if (text == null)
             {
                 ClearQueryControls();
-                cmbSavedQuery.SelectedIndex = -1;
+                cmbSavedQuery.SelectedIndex(-1);
                 return;
             }
             text = text.Trim();
@@ -1330,11 +1330,11 @@ public class FormSelect : HelpAwareForm
                 }
                 if (i < cmbSavedQuery.items.method_2())
                 {
-                    cmbSavedQuery.SelectedIndex = i;
+                    cmbSavedQuery.SelectedIndex(i);
                 }
                 else
                 {
-                    cmbSavedQuery.SelectedIndex = -1;
+                    cmbSavedQuery.SelectedIndex(-1);
                 }
                 isUpdating = false;
             }
@@ -1366,7 +1366,7 @@ public class FormSelect : HelpAwareForm
             // From here on, the combo changes are made by code, so isUpdating stops their handlers
             // from rebuilding the query text from half-set controls.
             isUpdating = true;
-            cmbAttribute.SelectedIndex = -1;
+            cmbAttribute.SelectedIndex(-1);
             text = array[0];
             int j;
             for (j = 0; j < attributeList.Count; j++)
@@ -1378,19 +1378,19 @@ public class FormSelect : HelpAwareForm
             }
             if (j < attributeList.Count)
             {
-                cmbAttribute.SelectedIndex = j;
+                cmbAttribute.SelectedIndex(j);
             }
-            if (cmbAttribute.SelectedIndex < 0)
+            if (cmbAttribute.SelectedIndex() < 0)
             {
                 ClearQueryControls();
                 isUpdating = false;
                 return;
             }
-            cmbOperator.SelectedIndex = -1;
+            cmbOperator.SelectedIndex(-1);
             // The operator is matched by setting its display text, and a SelectedIndex that stays
             // negative means the token is not in the operator list.
-            cmbOperator.DisplayText = array[1];
-            if (cmbOperator.SelectedIndex < 0)
+            cmbOperator.DisplayText(array[1]);
+            if (cmbOperator.SelectedIndex() < 0)
             {
                 cmbField.SelectedIndex = -1;
                 cmbField.Text = "";
@@ -1436,8 +1436,8 @@ public class FormSelect : HelpAwareForm
 
     private void ClearQueryControls()
     {
-        cmbAttribute.SelectedIndex = -1;
-        cmbOperator.SelectedIndex = -1;
+        cmbAttribute.SelectedIndex(-1);
+        cmbOperator.SelectedIndex(-1);
         cmbField.SelectedIndex = -1;
         cmbField.Text = "";
         Refresh();
@@ -1653,7 +1653,7 @@ public class FormSelect : HelpAwareForm
     {
         try
         {
-            if (cmbLayers.SelectedIndex >= 0)
+            if (cmbLayers.SelectedIndex() >= 0)
             {
                 TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)(formMain.tgis_ViewerWnd_0.Get(cmbLayers.Text));
                 formMain.SetCurrentLayer(tGIS_LayerVector);
@@ -1956,10 +1956,10 @@ public class FormSelect : HelpAwareForm
         btnSelectIn.Size = new System.Drawing.Size(75, 23);
         btnSelectIn.TabIndex = 10;
         btnSelectIn.Text = "Select within";
-        cmbLayers.Caption = null;
+        cmbLayers.Caption(null);
         cmbLayers.Location = new System.Drawing.Point(68, 8);
         cmbLayers.Name = "cmbLayers";
-        cmbLayers.SelectedIndex = -1;
+        cmbLayers.SelectedIndex(-1);
         cmbLayers.Size = new System.Drawing.Size(237, 22);
         cmbLayers.TabIndex = 1;
         AcceptButton = btnSelect;

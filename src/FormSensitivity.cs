@@ -508,7 +508,7 @@ public partial class FormSensitivity : Form
 	private void InitializeRealizationCombo()
 	{
 		cmbRealization.items.AddRange(new string[] { "2", "4", "8" });
-		cmbRealization.SelectedIndex = 1;
+		cmbRealization.SelectedIndex(1);
 		// Keeps at least 6 px between the label and the combo. The combo only moves right, for
 		// example when localized label text is wider than the designer layout.
 		int left = lblRealization.Bounds.Right + 6;
@@ -519,7 +519,7 @@ public partial class FormSensitivity : Form
 		// The handler is attached after the default selection is set. Setting index 1 above
 		// therefore never reaches OnRealizationChanged, and the constructor calls UpdateSummary
 		// itself.
-		cmbRealization.SelectedIndexChanged += new EventHandler(OnRealizationChanged);
+		cmbRealization.SelectedIndexChanged(new EventHandler(OnRealizationChanged));
 	}
 
 	/// <summary>

@@ -187,8 +187,8 @@ public class FormSetConduitOffset : HelpAwareForm
             list.Add(this.noneText);
             this.cmbInlet.items.method_7(list.ToArray());
             this.cmbOutlet.items.method_7(list.ToArray());
-            this.cmbInlet.SelectedIndex = this.cmbInlet.items.method_2() - 1;
-            this.cmbOutlet.SelectedIndex = this.cmbOutlet.items.method_2() - 1;
+            this.cmbInlet.SelectedIndex(this.cmbInlet.items.method_2() - 1);
+            this.cmbOutlet.SelectedIndex(this.cmbOutlet.items.method_2() - 1);
             if (this.formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
             {
                 this.unitSuffix = "m";
@@ -781,20 +781,20 @@ public class FormSetConduitOffset : HelpAwareForm
         label1.Size = new Size(135, 13);
         label1.TabIndex = 12;
         label1.Text = "Outlet invert elevation field:";
-        cmbInlet.IsHighlighted = false;
-        cmbInlet.HighlightColor = Color.White;
-        cmbInlet.Caption = null;
-        cmbInlet.PopupWidth = 179;
-        cmbInlet.IsActive = true;
+        cmbInlet.IsHighlighted(false);
+        cmbInlet.HighlightColor(Color.White);
+        cmbInlet.Caption(null);
+        cmbInlet.PopupWidth(179);
+        cmbInlet.IsActive(true);
         cmbInlet.Location = new Point(166, 135);
         cmbInlet.Name = "cmbInlet";
         cmbInlet.Size = new Size(179, 22);
         cmbInlet.TabIndex = 1;
-        cmbOutlet.IsHighlighted = false;
-        cmbOutlet.HighlightColor = Color.White;
-        cmbOutlet.Caption = null;
-        cmbOutlet.PopupWidth = 179;
-        cmbOutlet.IsActive = true;
+        cmbOutlet.IsHighlighted(false);
+        cmbOutlet.HighlightColor(Color.White);
+        cmbOutlet.Caption(null);
+        cmbOutlet.PopupWidth(179);
+        cmbOutlet.IsActive(true);
         cmbOutlet.Location = new Point(166, 167);
         cmbOutlet.Name = "cmbOutlet";
         cmbOutlet.Size = new Size(179, 22);

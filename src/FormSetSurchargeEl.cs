@@ -175,13 +175,13 @@ public class FormSetSurchargeEl : HelpAwareForm
         {
             if (AppHelpers.EqualsIgnoreCaseTrimmed("SurchargeEl", FieldNames[i]))
             {
-                cmbSurchargeElField.SelectedIndex = i;
+                cmbSurchargeElField.SelectedIndex(i);
                 break;
             }
         }
-        if (cmbSurchargeElField.SelectedIndex < 0)
+        if (cmbSurchargeElField.SelectedIndex() < 0)
         {
-            cmbSurchargeElField.SelectedIndex = 0;
+            cmbSurchargeElField.SelectedIndex(0);
         }
         if (formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
         {

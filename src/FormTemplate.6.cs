@@ -31,7 +31,7 @@ public partial class FormTemplate : System.Windows.Forms.Form, INamedForm
         this.pnlToolbar = new NUIPanel();
         this.pnlLeft = new NUIPanel();
         this.pnlFilter = new NDecorator();
-        this.cmbFilter = new FilterComboBox();
+        this.cmbFilter = new ComboBoxWithDefaultText();
         this.lblFilter = new Label();
         this.pnlTplToolbar = new NUIPanel();
         this.titleTemplates = new PanelHeader();
@@ -40,13 +40,13 @@ public partial class FormTemplate : System.Windows.Forms.Form, INamedForm
         this.pnlPage = new Panel();
         this.pnlAttributes = new NUIPanel();
         this.titleAttributes = new PanelHeader();
-        this.propGrid = new AttributeGrid();
+        this.propGrid = new PropertyTabGrid();
         this.pnlObjects = new NUIPanel();
         this.pnlObjToolbar = new NUIPanel();
         this.titleObjects = new PanelHeader();
-        this.objectsSplitter = new ResizeSplitter();
-        this.spltRight = new ResizeSplitter();
-        this.spltLeft = new ResizeSplitter();
+        this.objectsSplitter = new SideSplitter();
+        this.spltRight = new SideSplitter();
+        this.spltLeft = new SideSplitter();
         this.pnlLeft.SuspendLayout();
         ((ISupportInitialize)this.pnlFilter).BeginInit();
         this.pnlFilter.SuspendLayout();

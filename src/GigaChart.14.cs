@@ -344,22 +344,22 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			switch (favorite.ScatterKind)
 			{
 			case ScatterType.Scatter:
-				cmbScatterType.SelectedIndex = 0;
+				cmbScatterType.SelectedIndex(0);
 				break;
 			case ScatterType.EventScatter:
-				cmbScatterType.SelectedIndex = 1;
+				cmbScatterType.SelectedIndex(1);
 				break;
 			case ScatterType.EventMax:
-				cmbScatterType.SelectedIndex = 2;
+				cmbScatterType.SelectedIndex(2);
 				break;
 			case ScatterType.EventMin:
-				cmbScatterType.SelectedIndex = 3;
+				cmbScatterType.SelectedIndex(3);
 				break;
 			case ScatterType.EventMean:
-				cmbScatterType.SelectedIndex = 4;
+				cmbScatterType.SelectedIndex(4);
 				break;
 			case ScatterType.EventTotal:
-				cmbScatterType.SelectedIndex = 5;
+				cmbScatterType.SelectedIndex(5);
 				break;
 			}
 			switch (favorite.Trendline)
@@ -402,7 +402,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				IsSelectionSuppressed = true;
 				// ShowRSquared maps to the last combo item, the entry whose value is an int (see
 				// CaptureScatterState).
-				cmbScatter.SelectedIndex = cmbScatter.items.GetCount() - 1;
+				cmbScatter.SelectedIndex(cmbScatter.items.GetCount() - 1);
 			}
 			else
 			{
@@ -410,15 +410,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			}
 			if (favorite.DeltaMode == DeltaMode.DeltaActual)
 			{
-				cmbDelta.SelectedIndex = 1;
+				cmbDelta.SelectedIndex(1);
 			}
 			else if (favorite.DeltaMode == DeltaMode.DeltaPercent)
 			{
-				cmbDelta.SelectedIndex = 2;
+				cmbDelta.SelectedIndex(2);
 			}
 			else if (favorite.DeltaMode == DeltaMode.None)
 			{
-				cmbDelta.SelectedIndex = 0;
+				cmbDelta.SelectedIndex(0);
 			}
 			RefreshScatterPlot(true);
 			// If the redrawn plot no longer matches the favourite by name, the user is offered its
@@ -487,9 +487,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			favorite.Comment = cmbScatter.Text;
 			favorite.DeltaMode = GetDeltaMode();
 			TimeSeriesType timeSeriesType = null;
-			if (cmbScatter.SelectedIndex >= 0)
+			if (cmbScatter.SelectedIndex() >= 0)
 			{
-				ListItem item = cmbScatter.items.GetItem(cmbScatter.SelectedIndex);
+				ListItem item = cmbScatter.items.GetItem(cmbScatter.SelectedIndex());
 				if (item.Value is TimeSeriesType selectedSeries)
 				{
 					timeSeriesType = selectedSeries;
@@ -808,11 +808,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		try
 		{
-			if (cmbScatter.SelectedIndex < 0 || !MyPopup.CanActivate())
+			if (cmbScatter.SelectedIndex() < 0 || !MyPopup.CanActivate())
 			{
 				return;
 			}
-			ListItem item = cmbScatter.items.GetItem(cmbScatter.SelectedIndex);
+			ListItem item = cmbScatter.items.GetItem(cmbScatter.SelectedIndex());
 			TimeSeriesType timeSeriesType = null;
 			List<LocationStyle> styles = new List<LocationStyle>();
 			// The all-series item lists every series. Otherwise the selected one is left out and

@@ -66,7 +66,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         context.FirstSelected = null;
       
         this.ProcessSelectedNodes(ref context);
-        context.Root = this.FindNodeForKind(FileFormat.Value25);
+        context.Root = this.FindNodeForKind(FileFormat.FileScenario);
         this.ProcessSelectedNodes(ref context);
         context.Root = this.FindNodeForKind(FileFormat.const_1);
         this.ProcessSelectedNodes(ref context);

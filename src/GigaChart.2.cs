@@ -145,7 +145,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // onward, which is Clear, Refresh and Run here, and leaves Import and Export always
             // enabled.
             ListBoxExtensions.AddCommands(barSRTC.Commands, new NCommand[] { CommandDataImport, CommandDataExport, CommandDataClear, CommandDataRefresh, CommandSrtcRun });
-            cmbDelta.SelectedIndexChanged += new EventHandler(RefreshEventsGrid);
+            cmbDelta.SelectedIndexChanged(new EventHandler(RefreshEventsGrid));
 
             pnlMain.FillInfo.Draw = true;
             pnlMain.FillInfo.FillStyle = FillStyle.Global;
@@ -155,8 +155,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             gclass49_0.SetContent(fileTree);
             gclass49_0.GetHeader().method_12(true);
             CurrentControl = gclass49_0;
-            cmbScatter.SelectedIndexChanged += new EventHandler(OnScatterSelectionChanged);
-            cmbScatterType.SelectedIndexChanged += new EventHandler(OnScatterTypeChanged);
+            cmbScatter.SelectedIndexChanged(new EventHandler(OnScatterSelectionChanged));
+            cmbScatterType.SelectedIndexChanged(new EventHandler(OnScatterTypeChanged));
             gclass199_0.Width = cmbScatter.Width;
             barSRTC.Location = new Point(ntpScatter.ClientSize.Width - barSRTC.Width, 0);
             barSRTC.Visible = true;
@@ -269,9 +269,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 // The index is checked against the item count so a stale or -1 index never reaches
                 // the item lookup.
-                if (cmbScatter.SelectedIndex >= 0 && cmbScatter.SelectedIndex < cmbScatter.items.method_2())
+                if (cmbScatter.SelectedIndex() >= 0 && cmbScatter.SelectedIndex() < cmbScatter.items.method_2())
                 {
-                    TimeSeriesType timeSeriesType = cmbScatter.items.method_10(cmbScatter.SelectedIndex).object_0 as TimeSeriesType;
+                    TimeSeriesType timeSeriesType = cmbScatter.items.method_10(cmbScatter.SelectedIndex()).object_0 as TimeSeriesType;
                     if (timeSeriesType != null)
                     {
                         // The delta controls are enabled only when the chosen item is a time
@@ -311,9 +311,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         // Same rule as in OnScatterSelectionChanged, used while selection handling is suppressed.
         bool enabled = false;
-        if (cmbScatter.SelectedIndex >= 0 && 
-            cmbScatter.SelectedIndex < cmbScatter.items.method_2() &&
-            cmbScatter.items.method_10(cmbScatter.SelectedIndex).object_0 is TimeSeriesType)
+        if (cmbScatter.SelectedIndex() >= 0 && 
+            cmbScatter.SelectedIndex() < cmbScatter.items.method_2() &&
+            cmbScatter.items.method_10(cmbScatter.SelectedIndex()).object_0 is TimeSeriesType)
         {
             enabled = true;
         }
@@ -326,7 +326,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             // Index 0 is the plain scatter type; any later type enables the delta-unit controls
             // and the data commands.
-            bool enabled = cmbScatterType.SelectedIndex > 0;
+            bool enabled = cmbScatterType.SelectedIndex() > 0;
             deltaUnitsLabel.Enabled = gclass199_0.Enabled = enabled;
             for (int i = 2; i < barSRTC.Commands.Count; i++)
             {

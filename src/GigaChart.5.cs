@@ -928,7 +928,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             treeNode.Text = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("8495"), false);
             return;
         }
-        if (fileType.Format == FileFormat.const_25 && AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, mainForm.gclass1_0.string_115))
+        if (fileType.Format == FileFormat.FileScenario && AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, mainForm.gclass1_0.string_115))
         {
             treeNode.Text = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("8496"), false);
             return;

@@ -21,7 +21,7 @@ public class ImportLayersControl : FavoriteControl
 	internal override void InitializeManager()
 	{
 		favoriteManager = new LayerImportFavoriteManager(this);
-		HostedControl = favoriteManager;
+		HostedControl(favoriteManager);
 		favoriteManager.SetRowHeight(36);
 	}
 

@@ -249,7 +249,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
                     this.formImport.method_6();
                     // Clear the favourite selection first, so the favourite about to be saved is
                     // not mistaken for an existing one.
-                    this.favoritesControl.SelectedIndex = -1;
+                    this.favoritesControl.SelectedIndex(-1);
                     this.SaveAsFavorite(info);
                 }
                 else if (FormMain.HasPendingMessages())
@@ -498,12 +498,12 @@ public class ImportToLayers : UserControl, IFavoriteStore
     {
         try
         {
-            if (this.favoritesControl.SelectedIndex < 0)
+            if (this.favoritesControl.SelectedIndex() < 0)
             {
                 return;
             }
 
-            ImportLayerSettings settings = (ImportLayerSettings)this.favoritesControl.items.method_10(this.favoritesControl.SelectedIndex).object_0;
+            ImportLayerSettings settings = (ImportLayerSettings)this.favoritesControl.items.method_10(this.favoritesControl.SelectedIndex()).object_0;
             settings.LoadSettings();
             this.LoadFavorite(settings);
         }
@@ -547,12 +547,12 @@ public class ImportToLayers : UserControl, IFavoriteStore
         {
             if (this.favoritesControl.items.method_10(i).method_0() == name)
             {
-                this.favoritesControl.SelectedIndex = i;
+                this.favoritesControl.SelectedIndex(i);
                 break;
             }
         }
 
-        return this.favoritesControl.SelectedIndex >= 0;
+        return this.favoritesControl.SelectedIndex() >= 0;
     }
 
     private bool HasImportableItems()
@@ -1226,9 +1226,9 @@ public class ImportToLayers : UserControl, IFavoriteStore
         if (this.cmbSourceLayer.SelectedIndex >= 0)
         {
             this.cmbSourceLayer.SelectedIndex = -1;
-            if (this.favoritesControl.SelectedIndex >= 0)
+            if (this.favoritesControl.SelectedIndex() >= 0)
             {
-                this.favoritesControl.SelectedIndex = -1;
+                this.favoritesControl.SelectedIndex(-1);
             }
         }
     }
@@ -2696,7 +2696,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             manager.selectedName = name;
         }
 
-        this.favoritesControl.DisplayText = name;
+        this.favoritesControl.DisplayText(name);
     }
 
     public void Delete(string name)

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 [System.ComponentModel.DefaultProperty("Items")]
 [System.ComponentModel.DefaultBindingProperty("Text")]
 [System.ComponentModel.DefaultEvent("SelectedIndexChanged")]
-public class ItemGridControl : PopupListControl
+public partial class ItemGridControl : PopupListControl
 {
 	private int maxVisibleRows;
 
@@ -77,7 +77,7 @@ public class ItemGridControl : PopupListControl
 		// The popup is sized to show at most maxVisibleRows rows, plus 3 scaled pixels for the
 		// border; e.g. 20 items at row height 18 with the default 8 gives 8*18+3 = 147 before
 		// scaling.
-		this.itemGrid.Size = new System.Drawing.Size(base.Width, this.itemGrid.GetRowHeight() * num + AppHelpers.ScaleVertical(3));
+		this.itemGrid.Size = new System.Drawing.Size(Math.Max(base.Width, this.dropDownWidth), this.itemGrid.GetRowHeight() * num + AppHelpers.ScaleVertical(3));
 		this.itemGrid.UpdateVerticalScrollRange();
 		// Sync the grid to the control's index only when they differ, because SetSelectedRow
 		// raises selectedIndexChanged.

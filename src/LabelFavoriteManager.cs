@@ -281,7 +281,7 @@ public class LabelFavoriteManager : MyPopup
 
             // Removed rows may include the one the control had selected, so the index is cleared
             // whether or not anything matched.
-            ctrl.SelectedIndex = -1; // Clear it in any case
+            ctrl.SelectedIndex(-1); // Clear it in any case
 
             if (anyModified)
             {
@@ -302,9 +302,9 @@ public class LabelFavoriteManager : MyPopup
     {
         // The index comes from the control and may be stale or -1. Anything outside the gallery's
         // range clears the selection.
-        if (ctrl.SelectedIndex >= 0 && ctrl.SelectedIndex < _Galley.Items.Count)
+        if (ctrl.SelectedIndex() >= 0 && ctrl.SelectedIndex() < _Galley.Items.Count)
         {
-            this._Galley.Items[ctrl.SelectedIndex].Selected = true;
+            this._Galley.Items[ctrl.SelectedIndex()].Selected = true;
         }
         else
         {
@@ -436,7 +436,7 @@ public class LabelFavoriteManager : MyPopup
                     // Applying a favourite needs exactly one selected row. The popup then closes
                     // with true; otherwise the Select button is disabled.
                     FavoriteEntry lf = (FavoriteEntry)_Galley.SelectedItems[0].Label.Tag;
-                    ctrl.DisplayText = lf.Name;
+                    ctrl.DisplayText(lf.Name);
 
                     ctrl.CloseHostedPopup(true);
                     return;

@@ -34,7 +34,7 @@ public class LabelFavoritesControl : PopupListControl
     {
         this.layerProperties = properties;
         this.favoriteManager = new LabelFavoriteManager(this);
-        this.HostedControl = this.favoriteManager;
+        this.HostedControl(this.favoriteManager);
         this.favoriteManager.SetRowHeight(AppHelpers.ScaleVertical(36));
         // Only the first instance reads the file; later instances reuse the static dictionary, so
         // edits made in memory are not overwritten by a reload.
@@ -69,7 +69,7 @@ public class LabelFavoritesControl : PopupListControl
     {
         if (favorite == null)
         {
-            this.SelectedIndex = -1;
+            this.SelectedIndex(-1);
             return;
         }
         int index = -1;
@@ -83,7 +83,7 @@ public class LabelFavoritesControl : PopupListControl
                 break;
             }
         }
-        this.SelectedIndex = index;
+        this.SelectedIndex(index);
     }
     internal void BuildFavoriteIndex(List<ColumnInfo2> columnList)
     {
@@ -142,11 +142,11 @@ public class LabelFavoritesControl : PopupListControl
         // The caption changes to tell the user whether any favourite applies to this layer.
         if (this.items.GetCount() == 0)
         {
-            this.Caption = Localizer2.GetLocalizedString("8582");
+            this.Caption(Localizer2.GetLocalizedString("8582"));
         }
         else
         {
-            this.Caption = Localizer2.GetLocalizedString("8583");
+            this.Caption(Localizer2.GetLocalizedString("8583"));
         }
         this.Invalidate();
     }

@@ -38,7 +38,7 @@ public class ProfileSelector : PopupListControl
 	{
 		this.formMain = AppContext.MainForm;
 		this.favoriteManager = new FavoriteManager(this);
-		this.HostedControl = this.favoriteManager;
+		this.HostedControl(this.favoriteManager);
 	}
 
 	public void ResetState()
@@ -147,7 +147,7 @@ public class ProfileSelector : PopupListControl
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(i).Value;
 				if (favorite.Group.method_2(filter))
 				{
-					this.SelectedIndex = i;
+					this.SelectedIndex(i);
 					return;
 				}
 			}
@@ -166,7 +166,7 @@ public class ProfileSelector : PopupListControl
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(index).Value;
 				if (favorite.Group.method_2(filter))
 				{
-					this.SelectedIndex = index;
+					this.SelectedIndex(index);
 					return;
 				}
 				index--;
@@ -177,7 +177,7 @@ public class ProfileSelector : PopupListControl
 	internal override void OnUp(PreviewKeyDownEventArgs e)
 	{
 		e.IsInputKey = true;
-		int index = this.SelectedIndex - 1;
+		int index = this.SelectedIndex() - 1;
 		// At the top item, or with no selection (-1), Up does nothing.
 		if (index >= 0 && index < this.items.method_2())
 		{
@@ -187,7 +187,7 @@ public class ProfileSelector : PopupListControl
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(index).Value;
 				if (favorite.Group.method_2(filter))
 				{
-					this.SelectedIndex = index;
+					this.SelectedIndex(index);
 					return;
 				}
 				index--;
@@ -199,7 +199,7 @@ public class ProfileSelector : PopupListControl
 	{
 		e.IsInputKey = true;
 		// With no selection (-1), Down starts searching at item 0.
-		int index = this.SelectedIndex + 1;
+		int index = this.SelectedIndex() + 1;
 		if (index >= 0 && index < this.items.method_2())
 		{
 			Dictionary<string, bool> filter = this.formMain.GetFilterDictionary(this.favoriteManager.GetMode());
@@ -208,7 +208,7 @@ public class ProfileSelector : PopupListControl
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(index).Value;
 				if (favorite.Group.method_2(filter))
 				{
-					this.SelectedIndex = index;
+					this.SelectedIndex(index);
 					return;
 				}
 				index++;

@@ -262,7 +262,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			});
 			panel.Controls.Add(typeCombo);
 			typeCombo.Location = new Point(panel.Width - 12 - typeCombo.Width, label.Location.Y - (typeCombo.Height - label.Height) / 2);
-			typeCombo.SelectedIndexChanged += typeCombo_SelectedIndexChanged;
+			typeCombo.SelectedIndexChanged(typeCombo_SelectedIndexChanged);
 			typeCombo.Tag = fileType;
 			int num = typeCombo.Bounds.Bottom + 6 + (typeCombo.Height - label.Height) / 2;
 			Label label2 = new Label();
@@ -311,7 +311,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			((CheckBox)nCheckBox).CheckedChanged += selectAll_CheckedChanged;
 			// Setting the index raises SelectedIndexChanged, which fills the variable and name
 			// lists, so the handler must be attached first (line 254).
-			typeCombo.SelectedIndex = 0;
+			typeCombo.SelectedIndex(0);
 			NPopup nPopup = formMain.CreatePopup(this);
 			nPopup.PlacementTarget = toolbar;
 			nPopup.PlacementInfo.Offset = new NPoint(optionsPopupCommand.VisualState.Bounds.Left, -2);
@@ -352,7 +352,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 				}
 			}
 			// Assumes at least one variable matched the type; with none, index 0 does not exist.
-			variableCombo.SelectedIndex = 0;
+			variableCombo.SelectedIndex(0);
 			// Object names are loaded on first use only; nodeNames being null stands for all name
 			// lists not yet loaded.
 			if (fileType.nodeNames == null)
@@ -446,7 +446,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		cmbDest.items.method_11();
 		cmbDest.items.method_5(Localizer2.GetLocalizedString("6149"));
 		cmbDest.items.method_5(Localizer2.GetLocalizedString("6091"));
-		cmbDest.SelectedIndex = 0;
+		cmbDest.SelectedIndex(0);
 	}
 
 	private void HookEvents()
@@ -454,7 +454,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		btnBrowseFTS.Click += btnBrowseFTS_Click;
 		btnOpenSQLF.Click += btnOpenSQLF_Click;
 		btnBrowseSQLF.Click += btnBrowseSQLF_Click;
-		cmbDest.SelectedIndexChanged += cmbDest_SelectedIndexChanged;
+		cmbDest.SelectedIndexChanged(cmbDest_SelectedIndexChanged);
 	}
 
 	private void btnBrowseSQLF_Click(object sender, EventArgs e)
@@ -570,7 +570,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 	{
 		// Index 1 is the SQL destination and 0 the database file, matching the order in
 		// FillDestinations and the TableFormat mapping in Show and Hide.
-		if (cmbDest.SelectedIndex == 1)
+		if (cmbDest.SelectedIndex() == 1)
 		{
 			((Control)txtSQLFTS).Visible = true;
 			NButton nButton = btnBrowseSQLF;
@@ -604,12 +604,12 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		}
 		if (item.TableFormat == TableFormat.MDB)
 		{
-			cmbDest.SelectedIndex = 0;
+			cmbDest.SelectedIndex(0);
 			txtFileFTS.Text = item.FtsDbPath;
 		}
 		else
 		{
-			cmbDest.SelectedIndex = 1;
+			cmbDest.SelectedIndex(1);
 			UpdateSqlText();
 		}
 		cmbDest_SelectedIndexChanged(null, null);
@@ -658,7 +658,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 	{
 		if (formMain.gclass1_0 != null && FormMain.IsCompactMode)
 		{
-			if (cmbDest.SelectedIndex == 1)
+			if (cmbDest.SelectedIndex() == 1)
 			{
 				// An SQL destination with no server set is accepted without checks on ranges or
 				// locations.
@@ -718,7 +718,7 @@ public class ReportForecastTSTab : UserControl, IReportHost
 	{
 		// The file path is saved even when SQL is selected, so switching back keeps it.
 		reportItem.FtsDbPath = txtFileFTS.Text;
-		if (cmbDest.SelectedIndex == 0)
+		if (cmbDest.SelectedIndex() == 0)
 		{
 			reportItem.TableFormat = TableFormat.MDB;
 		}

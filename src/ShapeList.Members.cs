@@ -93,6 +93,26 @@ internal partial class ShapeList
         return this[index];
     }
 
+    internal ListItem GetAt(int index)
+    {
+        return this[index];
+    }
+
+    /// <summary>
+    /// Whether added items are placed in sort order.
+    /// </summary>
+    internal bool Sorted
+    {
+        get
+        {
+            return this.sorted;
+        }
+        set
+        {
+            this.sorted = value;
+        }
+    }
+
     internal void method_11()
     {
         this.Clear();

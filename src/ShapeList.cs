@@ -237,7 +237,7 @@ internal partial class ShapeList
         }
         if (this.popup != null)
         {
-            this.popup.SelectedIndex = -1;
+            this.popup.SelectedIndex(-1);
         }
     }
 

@@ -255,7 +255,7 @@ public class LayerGalleryPanel2 : PopupListControl
         // -1 means no item is selected. It is also applied as the separator index.
         SelectedItemIndex = -1;
 
-        HostedControl = pnlExample;
+        HostedControl(pnlExample);
     }
 
     internal override void OnPopupOpening()
@@ -272,10 +272,10 @@ public class LayerGalleryPanel2 : PopupListControl
         int nH = (itmHeight * items.method_2()) + 6;
         if (nH < nMaxOut)
             nMaxOut = nH;
-        if (PopupWidth <= 0)
-            PopupWidth = Width;
+        if (PopupWidth() <= 0)
+            PopupWidth(Width);
 
-        pnlExample.Size = new Size(PopupWidth, nMaxOut);
+        pnlExample.Size = new Size(PopupWidth(), nMaxOut);
         pnlExample.ItemSize = new Nevron.GraphicsCore.NSize(pnlExample.Width - 27, itmHeight);
         pnlExample.Items.Clear();
         for (int i = 0; i < items.method_2(); i++)
@@ -290,12 +290,12 @@ public class LayerGalleryPanel2 : PopupListControl
             itm.Label.Text = sName;
             pnlExample.Items.Add(itm);
         }
-        if (SelectedIndex >= 0 && SelectedIndex < pnlExample.Items.Count)
+        if (SelectedIndex() >= 0 && SelectedIndex() < pnlExample.Items.Count)
         {
             for (int i = 0; i < pnlExample.Items.Count; i++)
             {
                 int idx = (int)(pnlExample.Items[i].Label.Tag);
-                if (idx == SelectedIndex)
+                if (idx == SelectedIndex())
                 {
                     Nevron.UI.WinForm.Controls.NGalleryItem itm = pnlExample.Items[i];
                     pnlExample.DeselectAllButOne(itm);
@@ -317,6 +317,6 @@ public class LayerGalleryPanel2 : PopupListControl
         // The popup is closed and focus returned before the new index is set.
         CloseHostedPopup(true);
         Focus();
-        SelectedIndex = idx;
+        SelectedIndex(idx);
     }
 }

@@ -72,7 +72,7 @@ class WmtsLayerOptions
   {
     // The earlier selection is kept across refills when it is still in range, and is 0 when
     // nothing was selected.
-    int num = control.SelectedIndex;
+    int num = control.SelectedIndex();
     control.items.method_11();
     foreach (string text in names)
     {
@@ -85,7 +85,7 @@ class WmtsLayerOptions
     // With an empty list no selection is set.
     if (num < control.items.method_2())
     {
-      control.SelectedIndex = num;
+      control.SelectedIndex(num);
     }
   }
 }

@@ -48,7 +48,7 @@ namespace PCSWMM
             // and 4 hold the left and right bank stations.
             Data = new string[8];
             Comment = string.Empty;
-            DataUtils.CopyStringArray(ModelConstants.DefaultTransectData, Data);
+            AppHelpers.CopyStringArray(ModelConstants.DefaultTransectData, Data);
             LeftOverbankHeight = 0.0;
             RightOverbankHeight = 0.0;
             LeftEncroach = 0.0;
@@ -246,9 +246,9 @@ namespace PCSWMM
                 List<int> removeIndices = new List<int>();
                 xValues.AddRange(Xdata);
                 yValues.AddRange(Ydata);
-                double leftBank = DataUtils.ParseDoubleOrZero(Data[3]);
+                double leftBank = AppHelpers.ParseDoubleOrZero(Data[3]);
                 bool hasLeftBank = leftBank > 0.0;
-                double rightBank = DataUtils.ParseDoubleOrZero(Data[4]);
+                double rightBank = AppHelpers.ParseDoubleOrZero(Data[4]);
                 bool hasRightBank = rightBank > 0.0;
                 int anchor = 0;
                 for (int i = 1; i < xValues.Count - 1; i++)
@@ -292,7 +292,7 @@ namespace PCSWMM
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
 
@@ -305,7 +305,7 @@ namespace PCSWMM
                 LeftEncroach = LeftEncroach,
                 RightEncroach = RightEncroach
             };
-            DataUtils.CopyStringArray(Data, copy.Data);
+            AppHelpers.CopyStringArray(Data, copy.Data);
             if (Xdata != null && Xdata.Count > 0)
             {
                 copy.Xdata.AddRange(Xdata);
@@ -407,8 +407,8 @@ namespace PCSWMM
             RightOverbankHeight = 0.0;
             // Banks and stations are both rounded to two decimals before they are compared, so
             // small floating-point differences still match. A bank of zero counts as unset.
-            double leftBank = Math.Round(DataUtils.ParseDoubleOrZero(Data[3]), 2);
-            double rightBank = Math.Round(DataUtils.ParseDoubleOrZero(Data[4]), 2);
+            double leftBank = Math.Round(AppHelpers.ParseDoubleOrZero(Data[3]), 2);
+            double rightBank = Math.Round(AppHelpers.ParseDoubleOrZero(Data[4]), 2);
             // These start values are the lowest float. They only mean "no point found at this
             // bank"; when a bank is never matched, its height stays 0.
             double leftStart = -3.4028234663852886E+38;
@@ -443,7 +443,7 @@ namespace PCSWMM
             double bank;
             // The bank has to be set to a positive value, the given station has to be at or to the
             // left of it, and it has to appear exactly in the station list.
-            if ((bank = DataUtils.ParseDoubleOrZero(Data[3])) <= 0.0)
+            if ((bank = AppHelpers.ParseDoubleOrZero(Data[3])) <= 0.0)
             {
                 if (showMessage)
                 {
@@ -492,7 +492,7 @@ namespace PCSWMM
             double bank;
             // This mirrors the left-bank check, except that the station has to be at or to the
             // right of the right bank.
-            if ((bank = DataUtils.ParseDoubleOrZero(Data[4])) <= 0.0)
+            if ((bank = AppHelpers.ParseDoubleOrZero(Data[4])) <= 0.0)
             {
                 if (showMessage)
                 {
@@ -552,7 +552,7 @@ namespace PCSWMM
             }
             int leftIndex = 0;
             int rightIndex = Original.Xdata.Count;
-            double leftBank = DataUtils.ParseDoubleOrZero(Data[3]);
+            double leftBank = AppHelpers.ParseDoubleOrZero(Data[3]);
             // Points beyond an encroachment are raised to the highest elevation of the section,
             // which walls off that part of the flow area.
             double maxY = Original.Ydata[0];
@@ -607,7 +607,7 @@ namespace PCSWMM
                 Xdata.Add(Original.Xdata[leftIndex]);
                 Ydata.Add(Original.Ydata[leftIndex]);
             }
-            double rightBank = DataUtils.ParseDoubleOrZero(Data[4]);
+            double rightBank = AppHelpers.ParseDoubleOrZero(Data[4]);
             // A right encroachment must lie right of the left one and at or beyond the right bank.
             // Otherwise rightIndex stays at the point count and all the remaining original points
             // are kept.
@@ -660,7 +660,7 @@ namespace PCSWMM
         {
             int start = -1;
             int end = -1;
-            double leftBank = DataUtils.ParseDoubleOrZero(Data[3]);
+            double leftBank = AppHelpers.ParseDoubleOrZero(Data[3]);
             for (int i = 0; i < Xdata.Count; i++)
             {
                 if (Xdata[i] == leftBank)
@@ -669,7 +669,7 @@ namespace PCSWMM
                     break;
                 }
             }
-            double rightBank = DataUtils.ParseDoubleOrZero(Data[4]);
+            double rightBank = AppHelpers.ParseDoubleOrZero(Data[4]);
             // The search for the right bank runs from the end and only looks past the left bank's
             // index, so the trimmed section always runs in station order. Both matches are exact.
             for (int i = Xdata.Count - 1; i > start; i--)
@@ -742,8 +742,8 @@ namespace PCSWMM
             // Data[0] and Data[1] trade places because left and right change sides.
             Data[0] = Data[1];
             Data[1] = text;
-            double leftBank = DataUtils.ParseDoubleOrZero(Data[3]);
-            double rightBank = DataUtils.ParseDoubleOrZero(Data[4]);
+            double leftBank = AppHelpers.ParseDoubleOrZero(Data[3]);
+            double rightBank = AppHelpers.ParseDoubleOrZero(Data[4]);
             // The banks trade slots after mirroring, so the new left bank comes from the old right
             // bank. A bank that isn't set (zero or below) is left in its old slot as it was.
             if (rightBank > 0.0)
@@ -971,7 +971,7 @@ namespace PCSWMM
                     if (i > 0)
                     {
                         numberText = text.Substring(0, i);
-                        return DataUtils.TryParseDouble(numberText, out value.Number);
+                        return AppHelpers.TryParseDouble(numberText, out value.Number);
                     }
                 }
             }

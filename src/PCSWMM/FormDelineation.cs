@@ -92,9 +92,9 @@ namespace PCSWMM
             this.btnDelete.Text = Localizer2.GetLocalizedString("8857");
             this.btnCancel.Text = Localizer2.GetLocalizedString("3");
 
-            cmbStream.Caption = Localizer2.GetLocalizedString("1730");
+            cmbStream.Caption(Localizer2.GetLocalizedString("1730"));
             lblPourLyr.Text = strPP + AppConstants.ColonSeparator();
-            cmbPourLyr.Caption = cmbStream.Caption;
+            cmbPourLyr.Caption(cmbStream.Caption);
 
             //widen ?
             int w = AppHelpers.MeasureTextWidth(btnDelineate.Text, btnDelineate.Font) + 8;
@@ -251,7 +251,7 @@ namespace PCSWMM
             this.txtThreshold.Text = this.CurrentSettings.drainageAreaThreshold.ToString();
             // Attached before SelectLayer so that restoring the elevation layer can trigger the
             // cell-size default.
-            cmbDEM.SelectedIndexChanged += new EventHandler(cmbDEM_SelectedIndexChanged);
+            cmbDEM.SelectedIndexChanged(new EventHandler(cmbDEM_SelectedIndexChanged));
 
             // if input session, use previous size
             double size = this.CurrentSettings.burnDistance;
@@ -259,10 +259,10 @@ namespace PCSWMM
             if (size > 0) this.CurrentSettings.burnDistance = size;
 
             if (!string.IsNullOrEmpty(this.CurrentSettings.userChannelsLayerName))
-                cmbStream.DisplayText = this.CurrentSettings.userChannelsLayerName;
+                cmbStream.DisplayText(this.CurrentSettings.userChannelsLayerName);
 
             if (!string.IsNullOrEmpty(this.CurrentSettings.userPointsLayerName))
-                cmbPourLyr.DisplayText = this.CurrentSettings.userPointsLayerName;
+                cmbPourLyr.DisplayText(this.CurrentSettings.userPointsLayerName);
         }
 
         /// <summary>
@@ -271,9 +271,9 @@ namespace PCSWMM
         /// </summary>
         internal static void SelectLayer(ItemGridControl control, string layerName)
         {
-            control.DisplayText = layerName;
-            if (control.items.method_2() > 0 && control.SelectedIndex < 0)
-                control.SelectedIndex = 0;
+            control.DisplayText(layerName);
+            if (control.items.method_2() > 0 && control.SelectedIndex() < 0)
+                control.SelectedIndex(0);
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace PCSWMM
         /// </summary>
         private void cmbDEM_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (cmbDEM.SelectedIndex < 0)
+            if (cmbDEM.SelectedIndex() < 0)
                 return;
 
             TGIS_LayerPixel raster = (TGIS_LayerPixel)formMain.tgis_ViewerWnd_0.Get(cmbDEM.Text);
@@ -323,7 +323,7 @@ namespace PCSWMM
         //remove burn in stream
         private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
         {
-            cmbStream.SelectedIndex = -1;
+            cmbStream.SelectedIndex(-1);
         }
 
         // set stream widths
@@ -351,7 +351,7 @@ namespace PCSWMM
         //remove pourpt
         private void pageCommandTwo_Click(object sender, CommandEventArgs e)
         {
-            cmbPourLyr.SelectedIndex = -1;
+            cmbPourLyr.SelectedIndex(-1);
         }
 
         //delineate
@@ -382,7 +382,7 @@ namespace PCSWMM
                     return;
                 }
 
-                if (cmbStream.SelectedIndex >= 0)
+                if (cmbStream.SelectedIndex() >= 0)
                 {
                     this.CurrentSettings.userChannelsLayerName = cmbStream.Text;
                     // Only filled in when no earlier value exists, so a distance from a previous
@@ -395,7 +395,7 @@ namespace PCSWMM
                     this.CurrentSettings.userChannelsLayerName = null;
 
 
-                if (cmbPourLyr.SelectedIndex >= 0)
+                if (cmbPourLyr.SelectedIndex() >= 0)
                     this.CurrentSettings.userPointsLayerName = cmbPourLyr.Text;
                 else
                     this.CurrentSettings.userPointsLayerName = null;
@@ -600,11 +600,11 @@ namespace PCSWMM
             // 
             // cmbPourLyr
             // 
-            this.cmbPourLyr.IsHighlighted = false;
-            this.cmbPourLyr.HighlightColor = System.Drawing.Color.White;
-            this.cmbPourLyr.Caption = null;
-            this.cmbPourLyr.PopupWidth = 208;
-            this.cmbPourLyr.IsActive = true;
+            this.cmbPourLyr.IsHighlighted(false);
+            this.cmbPourLyr.HighlightColor(System.Drawing.Color.White);
+            this.cmbPourLyr.Caption(null);
+            this.cmbPourLyr.PopupWidth(208);
+            this.cmbPourLyr.IsActive(true);
             this.cmbPourLyr.Location = new System.Drawing.Point(384, 129);
             this.cmbPourLyr.Name = "cmbPourLyr";
             this.cmbPourLyr.Size = new System.Drawing.Size(208, 21);
@@ -621,11 +621,11 @@ namespace PCSWMM
             // 
             // cmbStream
             // 
-            this.cmbStream.IsHighlighted = false;
-            this.cmbStream.HighlightColor = System.Drawing.Color.White;
-            this.cmbStream.Caption = null;
-            this.cmbStream.PopupWidth = 208;
-            this.cmbStream.IsActive = true;
+            this.cmbStream.IsHighlighted(false);
+            this.cmbStream.HighlightColor(System.Drawing.Color.White);
+            this.cmbStream.Caption(null);
+            this.cmbStream.PopupWidth(208);
+            this.cmbStream.IsActive(true);
             this.cmbStream.Location = new System.Drawing.Point(384, 102);
             this.cmbStream.Name = "cmbStream";
             this.cmbStream.Size = new System.Drawing.Size(208, 21);
@@ -633,11 +633,11 @@ namespace PCSWMM
             // 
             // cmbDEM
             // 
-            this.cmbDEM.IsHighlighted = false;
-            this.cmbDEM.HighlightColor = System.Drawing.Color.White;
-            this.cmbDEM.Caption = null;
-            this.cmbDEM.PopupWidth = 208;
-            this.cmbDEM.IsActive = true;
+            this.cmbDEM.IsHighlighted(false);
+            this.cmbDEM.HighlightColor(System.Drawing.Color.White);
+            this.cmbDEM.Caption(null);
+            this.cmbDEM.PopupWidth(208);
+            this.cmbDEM.IsActive(true);
             this.cmbDEM.Location = new System.Drawing.Point(384, 75);
             this.cmbDEM.Name = "cmbDEM";
             this.cmbDEM.Size = new System.Drawing.Size(208, 21);

@@ -45,7 +45,7 @@ using PCSWMM;
 			{
 				this.cmbLayers.items.method_5(layerName);
 			}
-			this.cmbLayers.DisplayText = layerName;
+			this.cmbLayers.DisplayText(layerName);
 		}
 
 		private void FormReplace_Load(object sender, EventArgs e)
@@ -63,7 +63,7 @@ using PCSWMM;
 			this.chkCenterSelection.CheckedChanged += new EventHandler(this.chkCenterSelection_CheckedChanged);
 			base.KeyPreview = true;
 			base.KeyDown += new KeyEventHandler(this.FormReplace_KeyDown);
-			this.cmbLayers.SelectedIndexChanged += new EventHandler(this.OnLayerChanged);
+			this.cmbLayers.SelectedIndexChanged(new EventHandler(this.OnLayerChanged));
 			// Called directly once so the attribute list is filled for the layer already selected
 			// before Load.
 			this.OnLayerChanged(null, null);
@@ -79,7 +79,7 @@ using PCSWMM;
 					ColumnInfo2 column = this.cmbAttribute.items.method_10(num).Value as ColumnInfo2;
 					if (column != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.initialAttribute, column.name))
 					{
-						this.cmbAttribute.SelectedIndex = num;
+						this.cmbAttribute.SelectedIndex(num);
 						text = column.caption;
 						break;
 					}
@@ -174,7 +174,7 @@ using PCSWMM;
 			this.btnBack.Visible = false;
 			AppHelpers.ResizeCheckAndRadioButtons(this.pnlResults);
 			AppHelpers.StyleListView(this.grid);
-			if (this.cmbAttribute.SelectedIndex < 0 && this.cmbAttribute.Visible)
+			if (this.cmbAttribute.SelectedIndex() < 0 && this.cmbAttribute.Visible)
 			{
 				this.ActiveControl = this.cmbAttribute;
 			}
@@ -331,7 +331,7 @@ using PCSWMM;
 
 		private string GetLayerExpression()
 		{
-			if (this.cmbLayers.SelectedIndex < 0)
+			if (this.cmbLayers.SelectedIndex() < 0)
 			{
 				return null;
 			}
@@ -513,7 +513,7 @@ using PCSWMM;
 						if (favorite.Attribute != b)
 						{
 							this.lstFavorites.SelectedIndex = -1;
-							this.cmbAttribute.IsHighlighted = false;
+							this.cmbAttribute.IsHighlighted(false);
 							this.lblWarning2.Visible = false;
 						}
 					}
@@ -790,7 +790,7 @@ using PCSWMM;
 			{
 				this.layer = null;
 				this.Text = this.baseTitle;
-				if (this.cmbLayers.SelectedIndex >= 0)
+				if (this.cmbLayers.SelectedIndex() >= 0)
 				{
 					this.layer = (TatukGIS.NDK.TGIS_LayerVector)this.mainForm.tgis_ViewerWnd_0.Get(this.cmbLayers.Text);
 					// Changing the dialog's layer also makes it the main form's current layer, so
@@ -811,7 +811,7 @@ using PCSWMM;
 					{
 						if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.cmbAttribute.items.method_10(num).GetText()))
 						{
-							this.cmbAttribute.SelectedIndex = num;
+							this.cmbAttribute.SelectedIndex(num);
 							break;
 						}
 					}
@@ -820,7 +820,7 @@ using PCSWMM;
 				// Selecting an index fires the attribute change event itself; it is called
 				// directly only when nothing got selected, so the favorites and galleries still
 				// get cleared.
-				if (this.cmbAttribute.SelectedIndex < 0)
+				if (this.cmbAttribute.SelectedIndex() < 0)
 				{
 					this.OnAttributeChanged(null, null);
 				}
@@ -841,23 +841,23 @@ using PCSWMM;
 			this.isDirty = true;
 			this.HideChangedIndicator();
 			this.cmbAttribute.items.method_11();
-			if (this.layer != null && this.cmbLayers.SelectedIndex >= 0)
+			if (this.layer != null && this.cmbLayers.SelectedIndex() >= 0)
 			{
 				// Selected and all-feature ids are cached per layer index on first use, so the
 				// selection is the one at the time the layer was first shown.
-				if (this.layerSelectedIds[this.cmbLayers.SelectedIndex] == null)
+				if (this.layerSelectedIds[this.cmbLayers.SelectedIndex()] == null)
 				{
-					this.layerSelectedIds[this.cmbLayers.SelectedIndex] = AppHelpers.GetSelectedShapeIds(this.layer);
+					this.layerSelectedIds[this.cmbLayers.SelectedIndex()] = AppHelpers.GetSelectedShapeIds(this.layer);
 				}
-				List<long> arraylist = this.layerSelectedIds[this.cmbLayers.SelectedIndex];
+				List<long> arraylist = this.layerSelectedIds[this.cmbLayers.SelectedIndex()];
 				// The selected-only option is enabled and checked only when the layer had a
 				// selection; the count is kept in Tag.
 				this.chkSelectedOnly.Enabled = (arraylist.Count > 0);
 				this.chkSelectedOnly.Checked = (arraylist.Count > 0);
 				this.chkSelectedOnly.Tag = arraylist.Count;
-				if (this.allFeatureIds[this.cmbLayers.SelectedIndex] == null)
+				if (this.allFeatureIds[this.cmbLayers.SelectedIndex()] == null)
 				{
-					this.allFeatureIds[this.cmbLayers.SelectedIndex] = AppHelpers.GetAllShapeIds(this.layer);
+					this.allFeatureIds[this.cmbLayers.SelectedIndex()] = AppHelpers.GetAllShapeIds(this.layer);
 				}
 				List<PCSWMM.LyrProp.TField> list2;
 				if (this.ignoreSelection)

@@ -223,7 +223,7 @@ namespace PCSWMM
 
             // The saved layer name can only select an entry after the Arc layers have been loaded
             // into the list.
-            cmbLineLayer.DisplayText = savedLineLayerName;  // Must call after loading the items
+            cmbLineLayer.DisplayText(savedLineLayerName);  // Must call after loading the items
 
             FormSelect.PopulateLayerList(cmbDstLayer, false);
 
@@ -294,7 +294,7 @@ namespace PCSWMM
                 }
                 else
                 {
-                    if (cmbLineLayer.SelectedIndex >= 0)
+                    if (cmbLineLayer.SelectedIndex() >= 0)
                     {
                         lineLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(cmbLineLayer.Text);
                     }
@@ -321,7 +321,7 @@ namespace PCSWMM
                     return false;
                 }
 
-                if (cmbDstLayer.SelectedIndex >= 0)
+                if (cmbDstLayer.SelectedIndex() >= 0)
                 {
                     targetLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(cmbDstLayer.Text);
                     // The guide layer and the target layer must differ, because aligning a layer
@@ -648,7 +648,7 @@ namespace PCSWMM
                 newLayer.Params.Line.OutlineWidth = 0;
                 newLayer.Params.Line.Style = TGIS_PenStyle.Solid;
                 cmbLineLayer.items.method_5(newLayer.Name);
-                cmbLineLayer.SelectedIndex = cmbLineLayer.items.method_2() - 1;
+                cmbLineLayer.SelectedIndex(cmbLineLayer.items.method_2() - 1);
             }
         }
 
@@ -687,7 +687,7 @@ namespace PCSWMM
             {
                 // A negative index means nothing is selected, so the current map layer is left
                 // unchanged.
-                if (this.cmbDstLayer.SelectedIndex < 0)
+                if (this.cmbDstLayer.SelectedIndex() < 0)
                 {
                     return;
                 }
@@ -913,7 +913,7 @@ namespace PCSWMM
             // 
             // cmbLineLayer
             // 
-            this.cmbLineLayer.Caption = null;
+            this.cmbLineLayer.Caption(null);
             this.cmbLineLayer.Location = new Point(111, 160);
             this.cmbLineLayer.Name = "cmbLineLayer";
             this.cmbLineLayer.Size = new Size(219, 20);

@@ -171,7 +171,7 @@ namespace PCSWMM
                 // becomes "a.jpg". A "?" at index 0 is left in place.
                 if (filePath.IndexOf("?") > 0)
                     filePath = filePath.Substring(0, filePath.IndexOf("?"));
-                if (DataUtils.IsProjectFile(filePath))
+                if (AppHelpers.IsProjectFile(filePath))
                 {
                     // Project files get a real thumbnail later in LoadThumbnail, but only if no
                     // preview has been set yet.
@@ -181,7 +181,7 @@ namespace PCSWMM
                 else
                 {
                     if (string.IsNullOrEmpty(this.Name)
-                        && DataUtils.IsDataFile(filePath))
+                        && AppHelpers.IsDataFile(filePath))
                     {
                         this.Name = System.IO.Path.GetFileNameWithoutExtension(filePath);
                     }
@@ -403,9 +403,9 @@ namespace PCSWMM
                 // Project files count as images and map files as video. Every other file is
                 // Unknown.
                 case PoiSource.File:
-                    if (DataUtils.IsProjectFile(this.FilePath))
+                    if (AppHelpers.IsProjectFile(this.FilePath))
                         this.MediaType = MediaKind.Image;
-                    else if (DataUtils.IsMapFile(this.FilePath))
+                    else if (AppHelpers.IsMapFile(this.FilePath))
                         this.MediaType = MediaKind.Video;
                     else this.MediaType = MediaKind.Unknown;
                     break;
@@ -549,7 +549,7 @@ namespace PCSWMM
             catch (Exception ex)
             {
                 // Errors are shown to the user and the method returns null instead of throwing.
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
             return image;
         }

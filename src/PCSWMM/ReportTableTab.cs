@@ -109,13 +109,13 @@ namespace PCSWMM
             destinationCombo.items.method_5(Localizer2.GetLocalizedString("6144"));
             destinationCombo.items.method_5(Localizer2.GetLocalizedString("6091"));
             destinationCombo.items.method_5(Localizer2.GetLocalizedString("6141"));
-            destinationCombo.SelectedIndex = 0;
+            destinationCombo.SelectedIndex(0);
         }
 
         private void HookEvents()
         {
             chkAllTable.CheckedChanged += new EventHandler(chkAllTable_CheckedChanged);
-            cmbDest.SelectedIndexChanged += new EventHandler(cmbDest_SelectedIndexChanged);
+            cmbDest.SelectedIndexChanged(new EventHandler(cmbDest_SelectedIndexChanged));
             btnBrowseTable.Click += new EventHandler(btnBrowseTable_Click);
             btnSetupTable.Click += new EventHandler(btnSetupTable_Click);
         }
@@ -124,11 +124,11 @@ namespace PCSWMM
         {
             // Any index other than 0 or 1, including -1 with nothing selected, falls through to
             // the text destination.
-            if (cmbDest.SelectedIndex == 0)
+            if (cmbDest.SelectedIndex() == 0)
             {
                 ShowFileDestination();
             }
-            else if (cmbDest.SelectedIndex == 1)
+            else if (cmbDest.SelectedIndex() == 1)
             {
                 ShowSqlDestination();
             }
@@ -290,17 +290,17 @@ namespace PCSWMM
             // Formats other than SQL and MDB, including TEXT, are shown as the text destination.
             if (report.MapSection.tableFormat_0 == TableFormat.SQL)
             {
-                cmbDest.SelectedIndex = 1;
+                cmbDest.SelectedIndex(1);
                 ShowSqlDestination();
             }
             else if (report.MapSection.tableFormat_0 == TableFormat.MDB)
             {
-                cmbDest.SelectedIndex = 0;
+                cmbDest.SelectedIndex(0);
                 ShowFileDestination();
             }
             else
             {
-                cmbDest.SelectedIndex = 2;
+                cmbDest.SelectedIndex(2);
                 ShowTextDestination();
             }
             // An empty list shows a centred message over the list box.
@@ -335,7 +335,7 @@ namespace PCSWMM
                 return true;
             }
 
-            if (cmbDest.SelectedIndex == 1)
+            if (cmbDest.SelectedIndex() == 1)
             {
                 // The SQL destination is accepted only if its link opens a connection.
                 if (m_report.MapSection.timeseriesLink_0.OpenConnection() == null)
@@ -344,7 +344,7 @@ namespace PCSWMM
                     return false;
                 }
             }
-            else if (cmbDest.SelectedIndex == 0)
+            else if (cmbDest.SelectedIndex() == 0)
             {
                 if (string.IsNullOrEmpty(txtTablePath.Text))
                 {
@@ -395,12 +395,12 @@ namespace PCSWMM
         /// </summary>
         public new void Hide()
         {
-            if (cmbDest.SelectedIndex == 0)
+            if (cmbDest.SelectedIndex() == 0)
             {
                 m_report.MapSection.tableFormat_0 = TableFormat.MDB;
                 m_report.MapSection.string_0 = txtTablePath.Text;
             }
-            else if (cmbDest.SelectedIndex == 1)
+            else if (cmbDest.SelectedIndex() == 1)
             {
                 m_report.MapSection.tableFormat_0 = TableFormat.SQL;
             }

@@ -10,7 +10,7 @@ namespace PCSWMM
 			this.ObjType = 28;
 			this.ID = "";
 			this.Data = new string[14];
-			DataUtils.CopyStringArray(FormAquifer.DefaultPropertyValues, this.Data);
+			AppHelpers.CopyStringArray(FormAquifer.DefaultPropertyValues, this.Data);
 			this.UncertainData = new int[12];
 		}
 

@@ -135,7 +135,7 @@ namespace PCSWMM
 		internal void SetTempDataSourceFromName(string name)
 		{
 			// An index of 0 and a failed lookup both map to source 0.
-			int num = DataUtils.FindPrefixIndex(name, FormClimatology.string_4, 4);
+			int num = AppHelpers.FindPrefixIndex(name, FormClimatology.string_4, 4);
 			if (num > 0)
 			{
 				this.TempDataSource = num;
@@ -146,7 +146,7 @@ namespace PCSWMM
 
 		internal void SetTempUnitsFromName(string name)
 		{
-			int num = DataUtils.FindPrefixIndex(name, ModelConstants.string_71, 4);
+			int num = AppHelpers.FindPrefixIndex(name, ModelConstants.string_71, 4);
 			if (num > 0)
 			{
 				this.TempUnitsType = num;
@@ -184,7 +184,7 @@ namespace PCSWMM
 
 		internal void SetEvapTypeFromName(string name)
 		{
-			int evapType = DataUtils.FindPrefixIndex(name, ModelConstants.string_72, 4);
+			int evapType = AppHelpers.FindPrefixIndex(name, ModelConstants.string_72, 4);
 			// A result of 4 or 6 leaves EvapType unchanged. Every other result, including a failed
 			// lookup, is stored.
 			if (evapType != 4 && evapType != 6)

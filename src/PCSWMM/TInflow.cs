@@ -177,7 +177,7 @@ namespace PCSWMM
 			TPattern tpattern = null;
 			this.isSinglePattern = false;
 			int num = 6;
-			this.AvgValue = DataUtils.ParseDoubleOrZero(this.Data[1]);
+			this.AvgValue = AppHelpers.ParseDoubleOrZero(this.Data[1]);
 			for (int i = 2; i < num; i++)
 			{
 				if (!string.IsNullOrEmpty(this.Data[i]))
@@ -239,7 +239,7 @@ namespace PCSWMM
 					double num2 = chain[j].AvgValue;
 					if (chain[j].resolvedPattern != null)
 					{
-						num2 *= DataUtils.ParseDoubleOrZero(chain[j].resolvedPattern.Data[i]);
+						num2 *= AppHelpers.ParseDoubleOrZero(chain[j].resolvedPattern.Data[i]);
 					}
 					array[i] += num2;
 				}

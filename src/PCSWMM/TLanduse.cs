@@ -11,7 +11,7 @@ namespace PCSWMM
 			this.ObjType = 27;
 			this.Data = new string[4];
 			this.ID = "";
-			DataUtils.CopyStringArray(ModelConstants.string_95, this.Data);
+			AppHelpers.CopyStringArray(ModelConstants.string_95, this.Data);
 			this.NonpointSources = new List<TNonpointSource>();
 			this.UncertainData = new int[3];
 			this.UncertainNonData = new int[7];
@@ -78,7 +78,7 @@ namespace PCSWMM
 		{
 			for (int i = 0; i < this.NonpointSources.Count; i++)
 			{
-				if (DataUtils.EqualsIgnoreCaseTrimmed(this.NonpointSources[i].ID, id))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(this.NonpointSources[i].ID, id))
 				{
 					return this.NonpointSources[i];
 				}

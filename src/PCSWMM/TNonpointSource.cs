@@ -10,8 +10,8 @@ namespace PCSWMM
 			this.ID = "";
 			this.BuildupData = new string[5];
 			this.WashoffData = new string[5];
-			DataUtils.CopyStringArray(ModelConstants.string_96, this.BuildupData);
-			DataUtils.CopyStringArray(ModelConstants.string_97, this.WashoffData);
+			AppHelpers.CopyStringArray(ModelConstants.string_96, this.BuildupData);
+			AppHelpers.CopyStringArray(ModelConstants.string_97, this.WashoffData);
 		}
 
 		/// <summary>
@@ -23,8 +23,8 @@ namespace PCSWMM
 			{
 				ID = this.ID
 			};
-			DataUtils.CopyStringArray(this.BuildupData, tn.BuildupData);
-			DataUtils.CopyStringArray(this.WashoffData, tn.WashoffData);
+			AppHelpers.CopyStringArray(this.BuildupData, tn.BuildupData);
+			AppHelpers.CopyStringArray(this.WashoffData, tn.WashoffData);
 			return tn;
 		}
 

@@ -42,7 +42,7 @@ namespace PCSWMM
 				PatternType = this.PatternType,
 				Count = this.Count
 			};
-			DataUtils.CopyStringArray(this.Data, tp.Data);
+			AppHelpers.CopyStringArray(this.Data, tp.Data);
 			tp.Multipliers.AddRange(this.Multipliers);
 			this.UncertainData.CopyTo(tp.UncertainData, 0);
 			return tp;
@@ -92,7 +92,7 @@ namespace PCSWMM
 		{
 			for (int i = 0; i < this.Multipliers.Count; i++)
 			{
-				if (!(DataUtils.ParseDoubleOrZero(this.Multipliers[i]) >= 0.0))
+				if (!(AppHelpers.ParseDoubleOrZero(this.Multipliers[i]) >= 0.0))
 				{
 					return true;
 				}

@@ -10,7 +10,7 @@ namespace PCSWMM
 			this.ObjType = 26;
 			this.Data = new string[11];
 			this.ID = string.Empty;
-			DataUtils.CopyStringArray(ModelConstants.string_57, this.Data);
+			AppHelpers.CopyStringArray(ModelConstants.string_57, this.Data);
 			this.UncertainData = new int[7];
 		}
 
@@ -20,7 +20,7 @@ namespace PCSWMM
 			{
 				ID = this.ID
 			};
-			DataUtils.CopyStringArray(this.Data, tp.Data);
+			AppHelpers.CopyStringArray(this.Data, tp.Data);
 			this.UncertainData.CopyTo(tp.UncertainData, 0);
 			return tp;
 		}

@@ -11,7 +11,7 @@ namespace PCSWMM
 			this.ObjType = 2;
 			this.Data = new string[15];
 			this.ID = "";
-			DataUtils.CopyStringArray(FormRaingage.string_8, this.Data);
+			AppHelpers.CopyStringArray(FormRaingage.string_8, this.Data);
 			this.StartTime = DateTime.Now;
 			this.Duration = 0.0;
 			this.UncertainData = new int[1];
@@ -29,7 +29,7 @@ namespace PCSWMM
 				X = this.X,
 				Y = this.Y
 			};
-			DataUtils.CopyStringArray(this.Data, tr.Data);
+			AppHelpers.CopyStringArray(this.Data, tr.Data);
 			tr.StartTime = this.StartTime;
 			tr.Duration = this.Duration;
 			this.UncertainData.CopyTo(tr.UncertainData, 0);

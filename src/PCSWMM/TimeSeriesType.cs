@@ -209,11 +209,11 @@ namespace PCSWMM
                     string str = string.Format("{0}\t{1}\t{2}", time.ToString("MM/dd/yyyy"), time.ToString("HH:mm:ss"), this.Value[i]);
                     strBuilder.AppendLine(str);
                 }
-                File.WriteAllText(fileName, strBuilder.ToString(), DataUtils.DefaultEncoding());
+                File.WriteAllText(fileName, strBuilder.ToString(), AppHelpers.DefaultEncoding());
             }
             catch (Exception e)
             {
-                DataUtils.ShowErrorDialog(e, null);
+                AppHelpers.ShowErrorDialog(e, null);
             }
         }
 
@@ -242,7 +242,7 @@ namespace PCSWMM
         internal bool IsNameMatch(string scenario)
         {
             return (this.Fn != null && this.Fn.TSFile != null && this.Fn.TSFile.IsOutput && this.Fn.TSFile.IsScenario && this.ID.StartsWith(scenario + " ")) ||
-                DataUtils.EqualsIgnoreCaseTrimmed(scenario, this.ID);
+                AppHelpers.EqualsIgnoreCaseTrimmed(scenario, this.ID);
         }
 
         int IGrid.GetSize()
@@ -424,12 +424,12 @@ namespace PCSWMM
 				{
                     // A point with a blank date keeps the most recent parsed date, or the given
                     // date if none was parsed. Rows whose time cannot be parsed are skipped.
-                    DataUtils.TryParseDateTimeWithFormat(timeseries.Dates[e], dtfControl, ref date);
+                    AppHelpers.TryParseDateTimeWithFormat(timeseries.Dates[e], dtfControl, ref date);
 				}
                 int hours;
                 int nMinute;
                 int nSecond;
-                if (DataUtils.TryParseDms(timeseries.Times[e], out hours, out nMinute, out nSecond))
+                if (AppHelpers.TryParseDms(timeseries.Times[e], out hours, out nMinute, out nSecond))
                 {
                     DateTime time = date;
                     if (hours > 0)
@@ -444,7 +444,7 @@ namespace PCSWMM
                     {
                         time = time.AddSeconds((double)nSecond);
                     }
-                    float value = DataUtils.ParseFloatOrZero(timeseries.Values[e]);
+                    float value = AppHelpers.ParseFloatOrZero(timeseries.Values[e]);
                     times.Add(time);
                     values.Add(value);
                 }
@@ -798,7 +798,7 @@ namespace PCSWMM
 				}
 				else if (instance != null && !instance.InvokeRequired)
 				{
-					DataUtils.ShowErrorDialog(ex, null);
+					AppHelpers.ShowErrorDialog(ex, null);
 				}
             }
 			finally

@@ -645,7 +645,7 @@ namespace PCSWMM.Scripts
                 {
                     foreach (ScriptInfo info in files)
                     {
-                        if (DataUtils.EqualsIgnoreCaseTrimmed(progName, info.File.Name))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(progName, info.File.Name))
                         {
                             infos.Add(info);
                             break;
@@ -866,7 +866,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex);
+                AppHelpers.ShowErrorDialog(ex);
             }
         }
 
@@ -1067,7 +1067,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex);
+                AppHelpers.ShowErrorDialog(ex);
             }
         }
 
@@ -1295,7 +1295,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex);
+                AppHelpers.ShowErrorDialog(ex);
             }
         }
         internal void Rename(IFileItem file, string oldName)
@@ -1592,7 +1592,7 @@ namespace PCSWMM.Scripts
             info = null;
             foreach (var item in scriptInfos)
             {
-                if (item.Key is TPyProject prj && DataUtils.EqualsIgnoreCaseTrimmed(prj.ProjectFolder, prjFolder))
+                if (item.Key is TPyProject prj && AppHelpers.EqualsIgnoreCaseTrimmed(prj.ProjectFolder, prjFolder))
                 {
                     project = prj;
                     info = item.Value;
@@ -1945,7 +1945,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex);
+                AppHelpers.ShowErrorDialog(ex);
             }
         }
         internal void RenameProject()
@@ -1963,7 +1963,7 @@ namespace PCSWMM.Scripts
                         // name is ignored, and an existing folder is reported without renaming
                         // anything.
                         string newPath = Path.Combine(ScriptBase.ScriptFolder, newName);
-                        if (DataUtils.EqualsIgnoreCaseTrimmed(newPath, prjNode.Project.ProjectFolder))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(newPath, prjNode.Project.ProjectFolder))
                         {
                             return;
                         }
@@ -1982,7 +1982,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex);
+                AppHelpers.ShowErrorDialog(ex);
             }
         }
         #endregion

@@ -230,7 +230,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
         /// <summary>
@@ -291,7 +291,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
         private void loadFileItem(IFileItem temp)
@@ -333,7 +333,7 @@ namespace PCSWMM.Scripts
                 }
                 catch (Exception ex)
                 {
-                    DataUtils.ShowErrorDialog(ex, null);
+                    AppHelpers.ShowErrorDialog(ex, null);
                 }
             }
         }
@@ -570,7 +570,7 @@ namespace PCSWMM.Scripts
             }
             catch(Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
         #endregion
@@ -597,7 +597,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
         internal void New(Control focusedControl)
@@ -625,7 +625,7 @@ namespace PCSWMM.Scripts
             }
             catch(Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
 
@@ -668,7 +668,7 @@ namespace PCSWMM.Scripts
             {
                 for(int i=0;i < galFiles.Items.Count;i++)
                 {
-                    if(DataUtils.EqualsIgnoreCaseTrimmed(galFiles.Items[i].Label.Text, name))
+                    if(AppHelpers.EqualsIgnoreCaseTrimmed(galFiles.Items[i].Label.Text, name))
                     {
                         return true;
                     }
@@ -747,7 +747,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex,null);
+                AppHelpers.ShowErrorDialog(ex,null);
             }
         }
 
@@ -844,7 +844,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
 
@@ -885,7 +885,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex,null);
+                AppHelpers.ShowErrorDialog(ex,null);
             }
         }
 
@@ -1047,7 +1047,7 @@ namespace PCSWMM.Scripts
             }
             catch(Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex,null);
+                AppHelpers.ShowErrorDialog(ex,null);
             }
         }
         /// <summary>

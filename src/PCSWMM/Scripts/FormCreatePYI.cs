@@ -48,7 +48,7 @@ namespace PCSWMM.Scripts
 
             setText();
 
-            DataUtils.ConfigureDialog(this, btnCreate, btnCancel, FormMain.ApplyDialogSettings);
+            AppHelpers.ConfigureDialog(this, btnCreate, btnCancel, FormMain.ApplyDialogSettings);
 
             attachEventHandlers();
         }
@@ -83,7 +83,7 @@ namespace PCSWMM.Scripts
             btnCancel.Text = StringTable.GetLocalizedString("32");
             chkPyb.Text = StringTable.GetLocalizedString("10764");
 
-            DataUtils.ResizeCheckAndRadioButtons(this);
+            AppHelpers.ResizeCheckAndRadioButtons(this);
 
             setTooltips();
         }
@@ -261,7 +261,7 @@ namespace PCSWMM.Scripts
         {
             codeExplorer = new CodeExplorer()
             {
-                Size = DataUtils.ScaleDimensions(288, 588),
+                Size = AppHelpers.ScaleDimensions(288, 588),
                 UpdateFileCount = () =>
                 {
                     btnAdd.Enabled = codeExplorer.FileCount > 0;
@@ -314,7 +314,7 @@ namespace PCSWMM.Scripts
             {
                 if (string.IsNullOrEmpty(txtPath.Text))
                 {
-                    FormMessage.ShowTextWithIcon(DataUtils.FormatTitle(lblOutput.Text), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(AppHelpers.FormatTitle(lblOutput.Text), MessageBoxIcon.Hand);
                     txtPath.Focus();
                     return;
                 }
@@ -336,7 +336,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowErrorDialog(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
 
@@ -364,7 +364,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-				DataUtils.ShowErrorDialog(ex, null);
+				AppHelpers.ShowErrorDialog(ex, null);
 			}
         }
 
@@ -376,7 +376,7 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-				DataUtils.ShowErrorDialog(ex, null);
+				AppHelpers.ShowErrorDialog(ex, null);
 			}
         }
 
@@ -523,18 +523,18 @@ namespace PCSWMM.Scripts
         {
             this.btnCancel = new NButton();
             this.btnCreate = new NButton();
-            this.barOutput = new CommandToolbar();
+            this.barOutput = new StyledToolbar();
             this.btnBrowse = new NCommand();
             this.txtPath = new CaptionTextBox();
             this.lblOutput = new Label();
             this.lblTitle = new Label();
             this.lblNote = new Label();
             this.lstScripts = new ThemedListBox();
-            this.barSource = new CommandToolbar();
+            this.barSource = new StyledToolbar();
             this.btnAdd = new NCommand();
             this.btnRemove = new NCommand();
             this.btnClear = new NCommand();
-            this.ntc = new ThemedTabControl();
+            this.ntc = new Control4();
             this.ntpScripts = new NTabPage();
             this.ntpData = new NTabPage();
             this.lstData = new ThemedListBox();
@@ -734,18 +734,18 @@ namespace PCSWMM.Scripts
         private IContainer components;
         private NButton btnCancel;
         private NButton btnCreate;
-        private CommandToolbar barOutput;
+        private StyledToolbar barOutput;
         private NCommand btnBrowse;
         private CaptionTextBox txtPath;
         private Label lblOutput;
         private Label lblTitle;
         private Label lblNote;
         private ThemedListBox lstScripts;
-        private CommandToolbar barSource;
+        private StyledToolbar barSource;
         private NCommand btnAdd;
         private NCommand btnRemove;
         private NCommand btnClear;
-        private ThemedTabControl ntc;
+        private Control4 ntc;
         private NTabPage ntpScripts;
         private NTabPage ntpData;
         private ThemedListBox lstData;

@@ -25,7 +25,7 @@ namespace PCSWMM.Scripts
         private Label lblType;
         private ComboBoxWithDefaultText cmbInterpreter;
         private Label lblInterpreter;
-        private CommandToolbar barTags;
+        private StyledToolbar barTags;
         private NCommand btnEditTags;
         private NCommand btnClearTags;
 
@@ -270,7 +270,7 @@ namespace PCSWMM.Scripts
             this.lblType = new System.Windows.Forms.Label();
             this.cmbInterpreter = new ComboBoxWithDefaultText();
             this.lblInterpreter = new System.Windows.Forms.Label();
-            this.barTags = new PCSWMM.Scripts.CommandToolbar();
+            this.barTags = new StyledToolbar();
             this.btnEditTags = new Nevron.UI.WinForm.Controls.NCommand();
             this.btnClearTags = new Nevron.UI.WinForm.Controls.NCommand();
             this.SuspendLayout();

@@ -233,7 +233,7 @@ namespace PCSWMM.Scripts
         {
             // Messages that contain an anchor tag go to the legacy dialog, presumably so the link
             // can be shown; all other messages use the newer dialog.
-            if (DataUtils.ContainsAnchorTag(message))
+            if (AppHelpers.ContainsAnchorTag(message))
                 return FormMessage.ShowTextLegacy(message, title, button_type, icon_type);
             return FormMessage.ShowTextWithKindCaption(message, title, button_type, icon_type);
         }
@@ -283,7 +283,7 @@ namespace PCSWMM.Scripts
         public PyGeometry Point(TGIS_Point vertex)
         {
             TGIS_ShapePoint point = new TGIS_ShapePoint();
-            DataUtils.SetShapePoint(point, vertex);
+            AppHelpers.SetShapePoint(point, vertex);
 
             return new PyGeometry(point);
         }
@@ -299,7 +299,7 @@ namespace PCSWMM.Scripts
         private PyGeometry newLine(TGIS_Point[] vertices)
         {
             TGIS_ShapeArc shape = new TGIS_ShapeArc();
-            DataUtils.SetShapePoints(shape, vertices);
+            AppHelpers.SetShapePoints(shape, vertices);
 
             return new PyGeometry(shape);
         }
@@ -307,7 +307,7 @@ namespace PCSWMM.Scripts
         public PyGeometry Polygon(object list_of_vertex)
         {
             TGIS_ShapePolygon polygon = new TGIS_ShapePolygon();
-            DataUtils.SetShapePoints(polygon, GetVertices(list_of_vertex));
+            AppHelpers.SetShapePoints(polygon, GetVertices(list_of_vertex));
 
             return new PyGeometry(polygon);
         }
@@ -892,7 +892,7 @@ namespace PCSWMM.Scripts
 
             AppContext.MainForm.Invoke(new Action(() =>
             {
-                DataUtils.ShowSuccessDialog("JupyterLab", title, url, null);
+                AppHelpers.ShowSuccessDialog("JupyterLab", title, url, null);
             }));
         }
 

@@ -154,12 +154,12 @@ namespace PCSWMM.Scripts
             }
             catch (Exception ex)
             {
-                DataUtils.ShowException(ex, null);
+                AppHelpers.ShowErrorDialog(ex, null);
             }
         }
         void removeObstructions(FloatGrid grid, TGIS_LayerVector lyrObs)
         {
-            List<long> uids = DataUtils.GetShapeUids(lyrObs);
+            List<long> uids = AppHelpers.GetAllShapeIds(lyrObs);
             // Half a cell is used as the buffer distance so that cells touched by an obstruction's
             // outline are cleared as well as those whose centres fall inside it.
             double halfCellsize = grid.CellWidth() / 2;
@@ -187,7 +187,7 @@ namespace PCSWMM.Scripts
                 // cleared one cell at a time.
                 obs = obs.AsArc();
                 ShapeFieldHelper.Buffer2(obs, halfCellsize);
-                var pts = DataUtils.GetArcPoints(obs);
+                var pts = AppHelpers.GetShapePoints(obs);
                 for (int j = 0; j < pts.Count; j++)
                 {
                     var pt = pts[j];
@@ -221,7 +221,7 @@ namespace PCSWMM.Scripts
         {
             TGIS_Layer lyrSnap = LayerHelper.FindLayerByName2(mainForm.tgis_ViewerWnd_0, SnapRasterLayer);
             TGIS_Extent snapExtent = lyrSnap.Extent;
-            if (lyrSnap.CS != null && !DataUtils.IsSameCoordinateSystem(lyrSnap.CS, lyr2D.CS))
+            if (lyrSnap.CS != null && !AppHelpers.SameCoordinateSystem(lyrSnap.CS, lyr2D.CS))
             {
                 // The snap extent is converted into the 2D layer's coordinate system, so the grid
                 // is built in that system.
@@ -259,7 +259,7 @@ namespace PCSWMM.Scripts
             int index = 0;
             for (; index < RasterTypes.Count; index++)
             {
-                if (DataUtils.StringEquals(RasterTypes[index].Name, RasterType))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(RasterTypes[index].Name, RasterType))
                 {
                     break;
                 }
@@ -287,7 +287,7 @@ namespace PCSWMM.Scripts
                 initJunction2CellList(lyr2D);
                 checkFineDEM(grid);
             }
-            List<long> uids = DataUtils.GetShapeUids(lyr2D);
+            List<long> uids = AppHelpers.GetAllShapeIds(lyr2D);
             for (int i = 0; i < uids.Count; i++)
             {
                 doOneCell(mask, lyr2D, uids[i], fieldName, depthField);
@@ -459,11 +459,11 @@ namespace PCSWMM.Scripts
             {
                 shp = shp.MakeEditable();
                 // Cells with no depth in the filter field contribute no sample and no mask.
-                if (depthField != null && DataUtils.GetFieldDouble(shp.GetField(depthField)) <= 0)
+                if (depthField != null && AppHelpers.ToDoubleOrZero(shp.GetField(depthField)) <= 0)
                 {
                     return;
                 }
-                v = DataUtils.GetFieldFloat(shp.GetField(fieldName));
+                v = AppHelpers.ToFloatOrZero(shp.GetField(fieldName));
                 var centroid = shp.Centroid();
                 if (SelectedRasterTypeIndex < 2)
                 {
@@ -472,7 +472,7 @@ namespace PCSWMM.Scripts
                 else if (SelectedRasterTypeIndex >= pollutIndex && fieldName.StartsWith("TS_"))
                 {
                     string maxfield = getMaxField();
-                    float maxv = DataUtils.GetFieldFloat(shp.GetField(maxfield));
+                    float maxv = AppHelpers.ToFloatOrZero(shp.GetField(maxfield));
                     if (maxv == 0)
                     {
                         return;
@@ -489,7 +489,7 @@ namespace PCSWMM.Scripts
         /// </summary>
         void checkDepthBorder(TGIS_Shape junctionShape, FloatGrid mask, string depthField)
         {
-            string anotherNode, name = DataUtils.GetFieldString(junctionShape, "JunName");
+            string anotherNode, name = AppHelpers.GetShapeFieldString(junctionShape, "JunName");
             try
             {
                 TNode junction = mainForm.GetProject().method_106(4, name);
@@ -501,7 +501,7 @@ namespace PCSWMM.Scripts
                 {
                     if (junction.Links[i].IsTwoDimensional())
                     {
-                        if (DataUtils.StringEquals(name, junction.Links[i].Node1))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(name, junction.Links[i].Node1))
                         {
                             anotherNode = junction.Links[i].Node2;
                         }
@@ -532,7 +532,7 @@ namespace PCSWMM.Scripts
             }
             TGIS_Shape shp = lyr2D.GetShape(uid);
             shp = shp.MakeEditable();
-            if (depthField != null && DataUtils.GetFieldDouble(shp.GetField(depthField)) > 0)
+            if (depthField != null && AppHelpers.ToDoubleOrZero(shp.GetField(depthField)) > 0)
             {
                 return;
             }
@@ -581,10 +581,10 @@ namespace PCSWMM.Scripts
                     {
                         var shp = lyr2D.GetShape(cells[i]);
                         shp = shp.MakeEditable();
-                        if (DataUtils.GetFieldDouble(shp.GetField(depthField)) > 0)
+                        if (AppHelpers.ToDoubleOrZero(shp.GetField(depthField)) > 0)
                         {
                             yearNo++;
-                            elevation += DataUtils.GetFieldFloat(shp.GetField(elevField));
+                            elevation += AppHelpers.ToFloatOrZero(shp.GetField(elevField));
                         }
                     }
                     if (yearNo > 0)
@@ -601,7 +601,7 @@ namespace PCSWMM.Scripts
         bool getConnectedCells(TGIS_Shape junction, out List<long> cells)
         {
             string anotherNode;
-            string name = DataUtils.GetFieldString(junction, "JunName");
+            string name = AppHelpers.GetShapeFieldString(junction, "JunName");
             cells = new List<long>();
             try
             {
@@ -614,7 +614,7 @@ namespace PCSWMM.Scripts
                 {
                     if (junctionNode.Links[i].IsTwoDimensional())
                     {
-                        if (DataUtils.StringEquals(name, junctionNode.Links[i].Node1))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(name, junctionNode.Links[i].Node1))
                         {
                             anotherNode = junctionNode.Links[i].Node2;
                         }
@@ -643,10 +643,10 @@ namespace PCSWMM.Scripts
             // first uid wins.
             junction2Cells = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
             string name;
-            List<long> uids = DataUtils.GetShapeUids(lyr2D);
+            List<long> uids = AppHelpers.GetAllShapeIds(lyr2D);
             for (int i = 0; i < uids.Count; i++)
             {
-                name = DataUtils.GetFieldString(lyr2D.GetShape(uids[i]).MakeEditable(), "JunName");
+                name = AppHelpers.GetShapeFieldString(lyr2D.GetShape(uids[i]).MakeEditable(), "JunName");
                 if (!string.IsNullOrEmpty(name) && !junction2Cells.ContainsKey(name))
                 {
                     junction2Cells.Add(name, uids[i]);

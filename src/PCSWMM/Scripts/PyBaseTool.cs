@@ -46,16 +46,16 @@ namespace PCSWMM.Scripts
         {
             if (selectedOnly)
             {
-                EntitiesFromGUI = DataUtils.GetSelectedShapeIds(layer);
+                EntitiesFromGUI = AppHelpers.GetSelectedShapeIds(layer);
             }
             else
             {
-                EntitiesFromGUI = DataUtils.GetAllShapeIds(layer);
+                EntitiesFromGUI = AppHelpers.GetAllShapeIds(layer);
             }
         }
         protected bool SetEntities(TGIS_LayerVector layer)
         {
-            var totalUids = DataUtils.GetAllShapeIds(layer);
+            var totalUids = AppHelpers.GetAllShapeIds(layer);
             // The source of entities is chosen in this order: those set from the GUI, then those
             // set by the script, and otherwise every shape in the layer.
             if (EntitiesFromGUI == null) //If the user has not specified the uids of the layer to be overwritten
@@ -115,7 +115,7 @@ namespace PCSWMM.Scripts
         {
             try
             {
-                DataUtils.ShowWaitCursor();
+                AppHelpers.ShowWaitCursor();
                 // When validation fails, ExecuteCore is skipped, but Finish still runs and
                 // restores the view and cursor.
                 if (!ValidateInputs())
@@ -162,7 +162,7 @@ namespace PCSWMM.Scripts
         protected virtual void Finish()
         {
             monitor.RestoreView();
-            DataUtils.ResetCursor();
+            AppHelpers.ResetCursor();
             report = logBuilder.ToString();
             logBuilder.Clear();
         }
@@ -199,7 +199,7 @@ namespace PCSWMM.Scripts
         /// </summary>
         internal void LogHeader(string text)
         {
-            text = DataUtils.BuildCopyrightLine(Title, null) + "\r\n" + text;
+            text = AppHelpers.BuildCopyrightLine(Title, null) + "\r\n" + text;
             logBuilder.Insert(0, text);
         }
 

@@ -18,7 +18,7 @@ namespace PCSWMM.Scripts {
         internal PyConduit(TLink aLink, TBaseProject project) : base(aLink, project) { }
 
         public Object Length {
-            get { return DataUtils.ConvertData(TheLink.Data[5]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[5]); }
             set {
                 // The redraw comes after the value is stored, so the shape is built from the new
                 // length. It runs only for the current project and is skipped when there is no
@@ -28,11 +28,11 @@ namespace PCSWMM.Scripts {
             }
         }
         public Object Roughness {
-            get { return DataUtils.ConvertData(TheLink.Data[6]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[6]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 6, value); }
         }
         public Object InletOffset {
-            get { return DataUtils.ConvertData(TheLink.Data[7]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[7]); }
             set {
                 // As with Length, the map is redrawn only after storing and only for the current
                 // project.
@@ -41,7 +41,7 @@ namespace PCSWMM.Scripts {
             }
         }
         public Object OutletOffset {
-            get { return DataUtils.ConvertData(TheLink.Data[8]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[8]); }
             set {
                 // Same redraw rule as InletOffset.
                 SetValueField(FieldCatalog.GetConduitFields(), 8, value);
@@ -49,27 +49,27 @@ namespace PCSWMM.Scripts {
             }
         }
         public Object InitialFlow {
-            get { return DataUtils.ConvertData(TheLink.Data[9]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[9]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 9, value); }
         }
         public Object FlowLimit {
-            get { return DataUtils.ConvertData(TheLink.Data[10]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[10]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 10, value); }
         }
         public Object EntryLossCoeff {
-            get { return DataUtils.ConvertData(TheLink.Data[11]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[11]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 11, value); }
         }
         public Object ExitLossCoeff {
-            get { return DataUtils.ConvertData(TheLink.Data[12]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[12]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 12, value); }
         }
         public Object AvgLossCoeff {
-            get { return DataUtils.ConvertData(TheLink.Data[13]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[13]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 13, value); }
         }
         public Object SeepageRate {
-            get { return DataUtils.ConvertData(TheLink.Data[14]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[14]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 14, value); }
         }
         public string FlapGate {
@@ -88,23 +88,23 @@ namespace PCSWMM.Scripts {
             }
         }
         public Object Geom1 {
-            get { return DataUtils.ConvertData(TheLink.Data[17]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[17]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 17, value); }
         }
         public Object Geom2 {
-            get { return DataUtils.ConvertData(TheLink.Data[18]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[18]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 18, value); }
         }
         public Object Geom3 {
-            get { return DataUtils.ConvertData(TheLink.Data[19]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[19]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 19, value); }
         }
         public Object Geom4 {
-            get { return DataUtils.ConvertData(TheLink.Data[20]); }
+            get { return AppHelpers.ToNumberObject(TheLink.Data[20]); }
             set { SetValueField(FieldCatalog.GetConduitFields(), 20, value); }
         }
         public Object Barrels {
-            get { return DataUtils.ToIntOrZero(TheLink.Data[21]); }
+            get { return AppHelpers.ToIntOrZero(TheLink.Data[21]); }
             // checkBarrels runs before the value is stored, so a non-integer fails with an error
             // naming the field label and the link ID.
             set { SetValueField(FieldCatalog.GetConduitFields(), 21, checkBarrels(value, FieldCatalog.GetConduitFields()[21].Label)); }
@@ -208,7 +208,7 @@ namespace PCSWMM.Scripts {
                 // Numeric inlet getters return 0 when no inlet usage is attached.
                 if (TheLink.Inlet == null) return 0;
                 checkSWMM521("InletNumber", false);
-                return DataUtils.ToIntOrZero(TheLink.Inlet.Data[2]); }
+                return AppHelpers.ToIntOrZero(TheLink.Inlet.Data[2]); }
             set {
                 checkSWMM521("InletNumber", true);
                 // The inlet count goes through the same integer check as Barrels, labelled with
@@ -220,7 +220,7 @@ namespace PCSWMM.Scripts {
             get { 
                 if (TheLink.Inlet == null) return 0;
                 checkSWMM521("InletPercentClogged", false);
-                return DataUtils.ConvertData(TheLink.Inlet.Data[3]); }
+                return AppHelpers.ToNumberObject(TheLink.Inlet.Data[3]); }
             set {
                 checkSWMM521("InletPercentClogged", true);
                 SetValueField(FormInletUsage.GetInletProperties(), 3, value);
@@ -230,7 +230,7 @@ namespace PCSWMM.Scripts {
             get { 
                 if (TheLink.Inlet == null) return 0;
                 checkSWMM521("InletFlowRestriction", false);
-                return DataUtils.ConvertData(TheLink.Inlet.Data[4]); }
+                return AppHelpers.ToNumberObject(TheLink.Inlet.Data[4]); }
             set {
                 checkSWMM521("InletFlowRestriction", true);
                 SetValueField(FormInletUsage.GetInletProperties(), 4, value);
@@ -240,7 +240,7 @@ namespace PCSWMM.Scripts {
             get { 
                 if (TheLink.Inlet == null) return 0;
                 checkSWMM521("InletDepressionHeight", false);
-                return DataUtils.ConvertData(TheLink.Inlet.Data[5]); }
+                return AppHelpers.ToNumberObject(TheLink.Inlet.Data[5]); }
             set {
                 checkSWMM521("InletDepressionHeight", true);
                 SetValueField(FormInletUsage.GetInletProperties(), 5, value);
@@ -250,7 +250,7 @@ namespace PCSWMM.Scripts {
             get { 
                 if (TheLink.Inlet == null) return 0;
                 checkSWMM521("InletDepressionWidth", false);
-                return DataUtils.ConvertData(TheLink.Inlet.Data[6]); }
+                return AppHelpers.ToNumberObject(TheLink.Inlet.Data[6]); }
             set {
                 checkSWMM521("InletDepressionWidth", true);
                 SetValueField(FormInletUsage.GetInletProperties(), 6, value);

@@ -23,7 +23,7 @@ namespace PCSWMM.Scripts
         {
             // Must be re-run whenever slot 0 changes, because each setter chooses between the
             // feature path and the model-only path from this flag.
-            isFlow = DataUtils.EqualsIgnoreCaseTrimmed(inflow.Data[0], "FLOW");
+            isFlow = AppHelpers.EqualsIgnoreCaseTrimmed(inflow.Data[0], "FLOW");
         }
 
         public string Constituent
@@ -33,7 +33,7 @@ namespace PCSWMM.Scripts
             {
                 node.CheckPollutant(value);
                 // Renaming to the same name (case and spaces ignored) does nothing.
-                if (!DataUtils.EqualsIgnoreCaseTrimmed(inflow.Data[0], value))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(inflow.Data[0], value))
                 {
                     if (node.TheNode.DWInflow.ContainsKey(value))
                     {
@@ -54,7 +54,7 @@ namespace PCSWMM.Scripts
 
         public object AvgValue
         {
-            get { return DataUtils.ParseDoubleOrZero(inflow.Data[1]); }
+            get { return AppHelpers.ParseDoubleOrZero(inflow.Data[1]); }
             set
             {
                 if(isFlow)

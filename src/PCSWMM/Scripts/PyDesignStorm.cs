@@ -411,7 +411,7 @@ namespace PCSWMM.Scripts
         {
             string str;
             double minutes;
-            if (DataUtils.TryToDouble(value, out minutes))
+            if (AppHelpers.TryToDouble(value, out minutes))
             {
                 // it's a value in minutes
                 DateTime dt = new DateTime(2000, 1, 1, 0, 0, 0);

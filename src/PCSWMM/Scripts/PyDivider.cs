@@ -17,19 +17,19 @@ namespace PCSWMM.Scripts {
         /// must stay aligned.
         /// </summary>
         public Object Depth {
-            get { return DataUtils.ConvertData(TheNode.Data[8]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[8]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 8, value); }
         }
         public Object InitialDepth {
-            get { return DataUtils.ConvertData(TheNode.Data[9]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[9]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 9, value); }
         }
         public Object SurchargeDepth {
-            get { return DataUtils.ConvertData(TheNode.Data[10]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[10]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 10, value); }
         }
         public Object PondedArea {
-            get { return DataUtils.ConvertData(TheNode.Data[11]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[11]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 11, value); }
         }
         public string DivertedLink {
@@ -44,7 +44,7 @@ namespace PCSWMM.Scripts {
             set { SetListField(ModelConstants.GetDividerFields(), 13, ModelConstants.DividerTypeChoices, value); }
         }
         public Object CutoffFlow {
-            get { return DataUtils.ConvertData(TheNode.Data[14]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[14]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 14, value); }
         }
         public string Curve {
@@ -52,15 +52,15 @@ namespace PCSWMM.Scripts {
             set { SetNameField(ModelConstants.GetDividerFields(), 15, value); }
         }
         public Object WeirMinFlow {
-            get { return DataUtils.ConvertData(TheNode.Data[16]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[16]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 16, value); }
         }
         public Object WeirMaxFlowDepth {
-            get { return DataUtils.ConvertData(TheNode.Data[17]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[17]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 17, value); }
         }
         public Object WeirCoeff {
-            get { return DataUtils.ConvertData(TheNode.Data[18]); }
+            get { return AppHelpers.ToNumberObject(TheNode.Data[18]); }
             set { SetValueField(ModelConstants.GetDividerFields(), 18, value); }
         }
 

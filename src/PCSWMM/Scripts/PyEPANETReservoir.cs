@@ -35,7 +35,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[7]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[7]);
             }
             set
             {
@@ -74,7 +74,7 @@ namespace PCSWMM.Scripts
             get
             {
                 // Source quality lives in slot 8, ahead of the pattern and type in slots 9 and 10.
-                return DataUtils.ToNumberObject(this.TheNode.Data[8]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[8]);
             }
             set
             {
@@ -86,7 +86,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[5]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[5]);
             }
             set
             {

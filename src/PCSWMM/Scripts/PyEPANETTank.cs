@@ -34,7 +34,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[9]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[9]);
             }
             set
             {
@@ -46,7 +46,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[5]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[5]);
             }
             set
             {
@@ -58,7 +58,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[6]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[6]);
             }
             set
             {
@@ -70,7 +70,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[15]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[15]);
             }
             set
             {
@@ -82,7 +82,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[8]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[8]);
             }
             set
             {
@@ -94,7 +94,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[7]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[7]);
             }
             set
             {
@@ -106,7 +106,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[10]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[10]);
             }
             set
             {
@@ -159,7 +159,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[13]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[13]);
             }
             set
             {
@@ -171,7 +171,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(this.TheNode.Data[14]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[14]);
             }
             set
             {
@@ -185,7 +185,7 @@ namespace PCSWMM.Scripts
             {
                 // Slots 0x10 to 0x12 (16 to 18) hold source quality, pattern and type, after
                 // initial quality in slot 15.
-                return DataUtils.ToNumberObject(this.TheNode.Data[0x10]);
+                return AppHelpers.ToNumberObject(this.TheNode.Data[0x10]);
             }
             set
             {

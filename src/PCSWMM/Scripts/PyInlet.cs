@@ -47,7 +47,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[1]);
+                return AppHelpers.ToNumberObject(Object.Data[1]);
             }
             set
             {
@@ -59,7 +59,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[2]);
+                return AppHelpers.ToNumberObject(Object.Data[2]);
             }
             set
             {
@@ -71,7 +71,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[3]);
+                return AppHelpers.ToNumberObject(Object.Data[3]);
             }
             set
             {
@@ -83,7 +83,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[4]);
+                return AppHelpers.ToNumberObject(Object.Data[4]);
             }
             set
             {
@@ -99,7 +99,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[5]);
+                return AppHelpers.ToNumberObject(Object.Data[5]);
             }
             set
             {
@@ -111,7 +111,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[6]);
+                return AppHelpers.ToNumberObject(Object.Data[6]);
             }
             set
             {
@@ -139,7 +139,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[8]);
+                return AppHelpers.ToNumberObject(Object.Data[8]);
             }
             set
             {
@@ -151,7 +151,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ToNumberObject(Object.Data[9]);
+                return AppHelpers.ToNumberObject(Object.Data[9]);
             }
             set
             {

@@ -66,7 +66,7 @@ namespace PCSWMM.Scripts
         private void setRemoval(string pollutant, object removal)
         {
             PyValidate.CheckNumber(removal);
-            float value = PCSWMM.DataUtils.ToFloatOrZero(removal);
+            float value = PCSWMM.AppHelpers.ToFloatOrZero(removal);
 
             if (TheLID.DrainRemovals.ContainsKey(pollutant))
             {
@@ -138,7 +138,7 @@ namespace PCSWMM.Scripts
 
         public object BarrelHeight
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.StorageLayer[0]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.StorageLayer[0]); }
             // Barrel height is stored in storage slot 0; the same slot is named Thickness on other
             // controls.
             set { this.SetValue(ref TheLID.StorageLayer, 0, value); }
@@ -146,7 +146,7 @@ namespace PCSWMM.Scripts
 
         public object Delay
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.DrainLayer[3]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.DrainLayer[3]); }
             // Delay uses drain slot 3, which PyLIDDrainLayer does not expose.
             set { this.SetValue(ref TheLID.DrainLayer, 3, value); }
         }
@@ -188,7 +188,7 @@ namespace PCSWMM.Scripts
 
         public object SwaleSideSlope
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SurfaceLayer[4]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SurfaceLayer[4]); }
             // Side slope is kept in surface slot 4.
             set { this.SetValue(ref TheLID.SurfaceLayer, 4, value); }
         }
@@ -235,7 +235,7 @@ namespace PCSWMM.Scripts
 
         public object StorageDepth
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SurfaceLayer[0]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SurfaceLayer[0]); }
             // Storage depth and berm height share surface slot 0, which is why BermHeight rejects
             // this control type.
             set { this.SetValue(ref TheLID.SurfaceLayer, 0, value); }
@@ -243,7 +243,7 @@ namespace PCSWMM.Scripts
 
         public object FlowCapacity
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.DrainLayer[0]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.DrainLayer[0]); }
             // Flow capacity uses drain slot 0, the same slot as the drain Coeff.
             set { this.SetValue(ref TheLID.DrainLayer, 0, value); }
         }
@@ -268,7 +268,7 @@ namespace PCSWMM.Scripts
             get
             {
                 checkRooftopDisconnection();
-                return DataUtils.ParseDoubleOrZero(TheLID.SurfaceLayer[0]);
+                return AppHelpers.ParseDoubleOrZero(TheLID.SurfaceLayer[0]);
             }
             set
             {
@@ -288,19 +288,19 @@ namespace PCSWMM.Scripts
 
         public object VegetationVolFrac
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SurfaceLayer[1]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SurfaceLayer[1]); }
             set { objLID.SetValue(ref TheLID.SurfaceLayer, 1, value); }
         }
 
         public object Roughness
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SurfaceLayer[2]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SurfaceLayer[2]); }
             set { objLID.SetValue(ref TheLID.SurfaceLayer, 2, value); }
         }
 
         public object Slope
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SurfaceLayer[3]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SurfaceLayer[3]); }
             set { objLID.SetValue(ref TheLID.SurfaceLayer, 3, value); }
         }
     }
@@ -318,43 +318,43 @@ namespace PCSWMM.Scripts
 
         public object Thickness
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.PavementLayer[0]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.PavementLayer[0]); }
             set { objLID.SetValue(ref TheLID.PavementLayer, 0, value); }
         }
 
         public object VoidRatio
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.PavementLayer[1]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.PavementLayer[1]); }
             set { objLID.SetValue(ref TheLID.PavementLayer, 1, value); }
         }
 
         public object ImpervSurface
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.PavementLayer[2]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.PavementLayer[2]); }
             set { objLID.SetValue(ref TheLID.PavementLayer, 2, value); }
         }
 
         public object Permeability
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.PavementLayer[3]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.PavementLayer[3]); }
             set { objLID.SetValue(ref TheLID.PavementLayer, 3, value); }
         }
 
         public object ClogFactor
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.PavementLayer[4]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.PavementLayer[4]); }
             set { objLID.SetValue(ref TheLID.PavementLayer, 4, value); }
         }
 
         public object RegenerationInterval
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.PavementLayer[5]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.PavementLayer[5]); }
             set { objLID.SetValue(ref TheLID.PavementLayer, 5, value); }
         }
 
         public object RegenerationFrac
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.PavementLayer[6]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.PavementLayer[6]); }
             set { objLID.SetValue(ref TheLID.PavementLayer, 6, value); }
         }
     }
@@ -372,43 +372,43 @@ namespace PCSWMM.Scripts
 
         public object Thickness
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SoilLayer[0]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SoilLayer[0]); }
             set { objLID.SetValue(ref TheLID.SoilLayer, 0, value); }
         }
 
         public object Porosity
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SoilLayer[1]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SoilLayer[1]); }
             set { objLID.SetValue(ref TheLID.SoilLayer, 1, value); }
         }
 
         public object FieldCapacity
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SoilLayer[2]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SoilLayer[2]); }
             set { objLID.SetValue(ref TheLID.SoilLayer, 2, value); }
         }
 
         public object WiltingPoint
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SoilLayer[3]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SoilLayer[3]); }
             set { objLID.SetValue(ref TheLID.SoilLayer, 3, value); }
         }
 
         public object Conductivity
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SoilLayer[4]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SoilLayer[4]); }
             set { objLID.SetValue(ref TheLID.SoilLayer, 4, value); }
         }
 
         public object ConductivitySlope
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SoilLayer[5]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SoilLayer[5]); }
             set { objLID.SetValue(ref TheLID.SoilLayer, 5, value); }
         }
 
         public object SuctionHead
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.SoilLayer[6]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.SoilLayer[6]); }
             set { objLID.SetValue(ref TheLID.SoilLayer, 6, value); }
         }
     }
@@ -430,7 +430,7 @@ namespace PCSWMM.Scripts
             get
             {
                 checkRainGarden("Thickness");
-                return DataUtils.ParseDoubleOrZero(TheLID.StorageLayer[0]);
+                return AppHelpers.ParseDoubleOrZero(TheLID.StorageLayer[0]);
             }
             set
             {
@@ -444,7 +444,7 @@ namespace PCSWMM.Scripts
             get
             {
                 checkRainGarden("VoidRatio");
-                return DataUtils.ParseDoubleOrZero(TheLID.StorageLayer[1]);
+                return AppHelpers.ParseDoubleOrZero(TheLID.StorageLayer[1]);
             }
             set
             {
@@ -455,7 +455,7 @@ namespace PCSWMM.Scripts
 
         public object SeepageRate
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.StorageLayer[2]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.StorageLayer[2]); }
             set { objLID.SetValue(ref TheLID.StorageLayer, 2, value); }
         }
 
@@ -464,7 +464,7 @@ namespace PCSWMM.Scripts
             get
             {
                 checkRainGarden("ClogFactor");
-                return DataUtils.ParseDoubleOrZero(TheLID.StorageLayer[3]);
+                return AppHelpers.ParseDoubleOrZero(TheLID.StorageLayer[3]);
             }
             set
             {
@@ -497,31 +497,31 @@ namespace PCSWMM.Scripts
 
         public object Coeff
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.DrainLayer[0]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.DrainLayer[0]); }
             set { objLID.SetValue(ref TheLID.DrainLayer, 0, value); }
         }
 
         public object Exp
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.DrainLayer[1]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.DrainLayer[1]); }
             set { objLID.SetValue(ref TheLID.DrainLayer, 1, value); }
         }
 
         public object OffsetHeight
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.DrainLayer[2]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.DrainLayer[2]); }
             set { objLID.SetValue(ref TheLID.DrainLayer, 2, value); }
         }
 
         public object OpenLevel
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.DrainLayer[4]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.DrainLayer[4]); }
             set { objLID.SetValue(ref TheLID.DrainLayer, 4, value); }
         }
 
         public object ClosedLevel
         {
-            get { return DataUtils.ParseDoubleOrZero(TheLID.DrainLayer[5]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheLID.DrainLayer[5]); }
             set { objLID.SetValue(ref TheLID.DrainLayer, 5, value); }
         }
 

@@ -36,7 +36,7 @@ namespace PCSWMM.Scripts
         }
         public object SweepInterval
         {
-            get { return DataUtils.ParseDoubleOrZero(this.Object.Data[0]); }
+            get { return AppHelpers.ParseDoubleOrZero(this.Object.Data[0]); }
             set
             {
                 this.SetVauleProp(0, value);
@@ -45,7 +45,7 @@ namespace PCSWMM.Scripts
 
         public object Availability
         {
-            get { return DataUtils.ParseDoubleOrZero(this.Object.Data[1]); }
+            get { return AppHelpers.ParseDoubleOrZero(this.Object.Data[1]); }
             set
             {
                 this.SetVauleProp(1, value);
@@ -54,7 +54,7 @@ namespace PCSWMM.Scripts
 
         public object LastSwept
         {
-            get { return DataUtils.ParseDoubleOrZero(this.Object.Data[2]); }
+            get { return AppHelpers.ParseDoubleOrZero(this.Object.Data[2]); }
             set
             {
                 this.SetVauleProp(2, value);

@@ -44,7 +44,7 @@ namespace PCSWMM.Scripts
         public object InvertElev
         {
             // Data slot 7 holds invert elevation as text. Text that does not parse reads as 0.
-            get { return DataUtils.ParseDoubleOrZero(TheNode.Data[7]); }
+            get { return AppHelpers.ParseDoubleOrZero(TheNode.Data[7]); }
             set
             {
                 // Write the value first, so that the slope recomputation below sees the new
@@ -74,7 +74,7 @@ namespace PCSWMM.Scripts
                 if (!IsCurrentProject)
                     throw new Exception("RimElev is not a valid PySWMMInputFile property.");
 
-                return DataUtils.ToDoubleOrZero(entity["RimElev"]);
+                return AppHelpers.ToDoubleOrZero(entity["RimElev"]);
             }
             set
             {
@@ -125,11 +125,11 @@ namespace PCSWMM.Scripts
                     // parse stores 0.
                     var prop = ModelConstants.GetNodeFields()[10];
                     string newValue = PyValidate.SetField(TheNode.GetShape(), prop.FieldName, value);
-                    TheNode.IIArea = DataUtils.ParseDoubleOrZero(newValue);
+                    TheNode.IIArea = AppHelpers.ParseDoubleOrZero(newValue);
                 }
                 else
                 {
-                    TheNode.IIArea = DataUtils.ToDoubleOrZero(value);
+                    TheNode.IIArea = AppHelpers.ToDoubleOrZero(value);
                 }
                 this.Changed();
                 UpdateInflowField();
@@ -201,7 +201,7 @@ namespace PCSWMM.Scripts
         /// </summary>
         internal static void CheckPollutant(string pollutant, TProject project)
         {
-            if (!DataUtils.EqualsIgnoreCaseTrimmed(pollutant, "FLOW"))
+            if (!AppHelpers.EqualsIgnoreCaseTrimmed(pollutant, "FLOW"))
             {
                 PyValidate.CheckPollutant(pollutant, project);
             }
@@ -237,7 +237,7 @@ namespace PCSWMM.Scripts
                 // For the FLOW entry, the map feature's inflow fields are reset to defaults: field
                 // 2 gets an empty string, field 3 gets 1, field 0 gets 0 and field 1 gets an empty
                 // string. The defaults are written into a throwaway inflow.
-                if (DataUtils.EqualsIgnoreCaseTrimmed(constituent, "FLOW"))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(constituent, "FLOW"))
                 {
                     TInflow inflow = new TInflow(true);
                     SetInflow(ModelConstants.GetNodeFields()[2], inflow, 1, string.Empty);
@@ -258,7 +258,7 @@ namespace PCSWMM.Scripts
 
                 // Resets the dry-weather flow fields 4 to 8 on the feature: average 0 and the four
                 // patterns empty.
-                if (DataUtils.EqualsIgnoreCaseTrimmed(constituent, "FLOW"))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(constituent, "FLOW"))
                 {
                     TInflow inflow = new TInflow(false);
                     SetInflow(ModelConstants.GetNodeFields()[4], inflow, 1, 0);

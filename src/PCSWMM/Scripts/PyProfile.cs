@@ -131,7 +131,7 @@ namespace PCSWMM.Scripts
         {
             for (int i = 0; i < this.linkList.Count; i++)
             {
-                if (DataUtils.StringEquals(this.linkList[i].ID, name))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.linkList[i].ID, name))
                 {
                     return i;
                 }
@@ -172,7 +172,7 @@ namespace PCSWMM.Scripts
         {
             for (int i = 0; i < this.nodeList.Count; i++)
             {
-                if (DataUtils.StringEquals(this.nodeList[i], name))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.nodeList[i], name))
                 {
                     return i;
                 }
@@ -234,7 +234,7 @@ namespace PCSWMM.Scripts
                     TLink link2 = this.links[1];
                     // The start node is the end of the first link that the second link does not
                     // share.
-                    if (!DataUtils.StringEquals(link.Node1, link2.Node1) && !DataUtils.StringEquals(link.Node1, link2.Node2))
+                    if (!AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, link2.Node1) && !AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, link2.Node2))
                     {
                         str = link.Node1;
                     }
@@ -260,11 +260,11 @@ namespace PCSWMM.Scripts
                 while (index < this.links.Count)
                 {
                     TLink link4 = this.links[index];
-                    if (DataUtils.StringEquals(str, link4.Node1))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(str, link4.Node1))
                     {
                         str = link4.Node2;
                     }
-                    else if (DataUtils.StringEquals(str, link4.Node2))
+                    else if (AppHelpers.EqualsIgnoreCaseTrimmed(str, link4.Node2))
                     {
                         str = link4.Node1;
                     }
@@ -301,7 +301,7 @@ namespace PCSWMM.Scripts
 
         private void initLists()
         {
-            // Ignoring case keeps lookup here consistent with the DataUtils.StringEquals
+            // Ignoring case keeps lookup here consistent with the AppHelpers.EqualsIgnoreCaseTrimmed
             // comparisons in the walk.
             this.nodeTable = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             this.linkTable = new Dictionary<string, TLink>(StringComparer.OrdinalIgnoreCase);

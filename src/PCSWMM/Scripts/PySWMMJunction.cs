@@ -10,7 +10,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ConvertData(TheNode.Data[8]);
+                return AppHelpers.ToNumberObject(TheNode.Data[8]);
             }
             set
             {
@@ -24,7 +24,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ConvertData(TheNode.Data[9]);
+                return AppHelpers.ToNumberObject(TheNode.Data[9]);
             }
             set
             {
@@ -36,7 +36,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ConvertData(TheNode.Data[10]);
+                return AppHelpers.ToNumberObject(TheNode.Data[10]);
             }
             set
             {
@@ -48,7 +48,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return DataUtils.ConvertData(TheNode.Data[11]);
+                return AppHelpers.ToNumberObject(TheNode.Data[11]);
             }
             set
             {

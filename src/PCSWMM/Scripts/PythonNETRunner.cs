@@ -719,20 +719,20 @@ namespace PCSWMM.Scripts
             Runtime runtime = new Runtime();
             // Reads sys.path through Runtime internals by reflection; if this yields no entries,
             // the Python fallback below is used.
-            object pysys = DataUtils.InvokeNonPublicMethod(t0, runtime, "PySys_GetObject", new object[] { "path" }, true, null);
+            object pysys = AppHelpers.InvokeNonPublicMethod(t0, runtime, "PySys_GetObject", new object[] { "path" }, true, null);
 
-            int size = DataUtils.ToIntOrZero(DataUtils.InvokeNonPublicMethod(t0, runtime, "PyList_Size", new object[] { pysys }, true, null));
+            int size = AppHelpers.ToIntOrZero(AppHelpers.InvokeNonPublicMethod(t0, runtime, "PyList_Size", new object[] { pysys }, true, null));
 
             for (int i = 0; i < size; i++)
             {
-                object item = DataUtils.InvokeNonPublicMethod(t0, runtime, "PyList_GetItem", new object[] { pysys, i }, true, null);
+                object item = AppHelpers.InvokeNonPublicMethod(t0, runtime, "PyList_GetItem", new object[] { pysys, i }, true, null);
                 // The handle type is taken from the first item and reused for the later ones.
                 if (t == null)
                     t = item.GetType();
 
-                item = DataUtils.InvokeNonPublicMethod(t, item, "DangerousGetAddress", new object[0], true, null);
+                item = AppHelpers.InvokeNonPublicMethod(t, item, "DangerousGetAddress", new object[0], true, null);
 
-                var str = (string)DataUtils.InvokeNonPublicMethod(t0, runtime, "GetManagedString", new object[] { item }, true, null);
+                var str = (string)AppHelpers.InvokeNonPublicMethod(t0, runtime, "GetManagedString", new object[] { item }, true, null);
                 if (str != null)
                     pypath.Add(str);
             }

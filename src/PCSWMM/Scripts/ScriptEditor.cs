@@ -258,13 +258,13 @@ namespace PCSWMM.Scripts
                 if (isBroken(line))
                 {
                     menuStrip.Items.Add(
-                        DataUtils.TitleCaseWords(StringTable.LookupText("10108")),
+                        AppHelpers.TitleCaseWords(StringTable.LookupText("10108")),
                         null, bkItem).Name = "RMBREAK";
                 }
                 else
                 {
                     menuStrip.Items.Add(
-                        DataUtils.TitleCaseWords(StringTable.LookupText("10109")),
+                        AppHelpers.TitleCaseWords(StringTable.LookupText("10109")),
                         null, bkItem).Name = "ADDBREAK";
                 }
             }
@@ -278,7 +278,7 @@ namespace PCSWMM.Scripts
             {
                 EventHandler watchItem = new EventHandler((object sender, EventArgs e) => WatchAdded?.Invoke(sender, Editor.SelectedText));
                 menuStrip.Items.Add(
-                    DataUtils.TitleCaseWords(StringTable.LookupText("10110")),
+                    AppHelpers.TitleCaseWords(StringTable.LookupText("10110")),
                     null, watchItem).Name = "ADDWATCH";
             }
         }
@@ -506,7 +506,7 @@ namespace PCSWMM.Scripts
             {
                 string target = Editor.TargetText;
                 if (target == null || target.Length != valueToFind.Length) return false;
-                if ((Editor.SearchFlags & SearchFlags.MatchCase) != SearchFlags.MatchCase) return DataUtils.StringEquals(target, valueToFind);
+                if ((Editor.SearchFlags & SearchFlags.MatchCase) != SearchFlags.MatchCase) return AppHelpers.EqualsIgnoreCaseTrimmed(target, valueToFind);
                 return target.Equals(valueToFind);
             }
         }

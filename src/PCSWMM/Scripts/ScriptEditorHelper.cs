@@ -749,7 +749,7 @@ namespace PCSWMM.Scripts
             scintilla.Margins[LNUM_MARGIN].Type = MarginType.Number;
             scintilla.Margins[LNUM_MARGIN].Mask = 0u;
             scintilla.Margins[LNUM_MARGIN].Sensitive = false;
-            scintilla.Margins[LNUM_MARGIN].Width = DataUtils.ScaleHorizontal(0);
+            scintilla.Margins[LNUM_MARGIN].Width = AppHelpers.ScaleHorizontal(0);
 
             // code folding margin
             scintilla.Margins[FOLD_MARGIN].Type = MarginType.Symbol;

@@ -10,13 +10,13 @@ namespace PCSWMM.Scripts
     {
         private IContainer components;
         private TreeView treeWatch;
-        private HeaderPanel pnlHeader;
+        private ToolbarDecorator pnlHeader;
         private Label lblHeader;
-        private CommandToolbar barAddRemove;
+        private StyledToolbar barAddRemove;
         private NCommand cmdAddWatch;
         private NCommand cmdRemoveWatch;
         private NCommand cmdHideWatch;
-        private DividerLine lnOverOutputHeader;
+        private SeparatorLine lnOverOutputHeader;
 
         protected override void Dispose(bool disposing)
         {
@@ -30,13 +30,13 @@ namespace PCSWMM.Scripts
         private void InitializeComponent()
         {
             this.treeWatch = new TreeView();
-            this.pnlHeader = new HeaderPanel();
+            this.pnlHeader = new ToolbarDecorator();
             this.lblHeader = new Label();
-            this.barAddRemove = new CommandToolbar();
+            this.barAddRemove = new StyledToolbar();
             this.cmdAddWatch = new NCommand();
             this.cmdRemoveWatch = new NCommand();
             this.cmdHideWatch = new NCommand();
-            this.lnOverOutputHeader = new DividerLine();
+            this.lnOverOutputHeader = new SeparatorLine();
             ((ISupportInitialize)(this.pnlHeader)).BeginInit();
             this.pnlHeader.SuspendLayout();
             this.SuspendLayout();
@@ -112,15 +112,15 @@ namespace PCSWMM.Scripts
             // 
             this.lnOverOutputHeader.BackColor = Color.Transparent;
             this.lnOverOutputHeader.Dock = DockStyle.Top;
-            this.lnOverOutputHeader.set_Expandable(false);
-            this.lnOverOutputHeader.set_ScrollPosition(0);
-            this.lnOverOutputHeader.set_LineColor(Color.FromArgb(180, 180, 180));
-            this.lnOverOutputHeader.set_LineStyle(DashStyle.Solid);
-            this.lnOverOutputHeader.set_Thickness(1);
-            this.lnOverOutputHeader.set_GalleryPanel(null);
+            this.lnOverOutputHeader.Expandable = false;
+            this.lnOverOutputHeader.ScrollPosition = 0;
+            this.lnOverOutputHeader.LineColor = Color.FromArgb(180, 180, 180);
+            this.lnOverOutputHeader.LineStyle = DashStyle.Solid;
+            this.lnOverOutputHeader.Thickness = 1;
+            this.lnOverOutputHeader.GalleryPanel = null;
             this.lnOverOutputHeader.Location = new Point(0, 27);
             this.lnOverOutputHeader.Name = "lnOverOutputHeader";
-            this.lnOverOutputHeader.set_Direction(ToggleState.Value0);
+            this.lnOverOutputHeader.Direction = ToggleState.Value0;
             this.lnOverOutputHeader.Size = new Size(150, 1);
             this.lnOverOutputHeader.TabIndex = 23;
             this.lnOverOutputHeader.TabStop = false;

@@ -147,7 +147,7 @@ namespace PCSWMM.Scripts
         internal void UpdateScheme()
         {
             pnlHeader.BackColor = NUIManager.Palette.Control;
-            lnOverOutputHeader.set_LineColor(NUIManager.Palette.ControlBorder);
+            lnOverOutputHeader.LineColor = NUIManager.Palette.ControlBorder;
             lnOverOutputHeader.Refresh();
         }
 

@@ -116,7 +116,7 @@ namespace PCSWMM.Timeseries
                     return true;
                 }
             }
-            catch (Exception e) { DataUtils.ShowException(e, null); }
+            catch (Exception e) { AppHelpers.ShowErrorDialog(e, null); }
             return false;
         }
 
@@ -141,7 +141,7 @@ namespace PCSWMM.Timeseries
             }
             // The name comparison keeps a different default server from being used just because it
             // is the default.
-            if (s != null && DataUtils.StringEquals(s.Name, _servername))
+            if (s != null && AppHelpers.EqualsIgnoreCaseTrimmed(s.Name, _servername))
             {
                 PIServer = s;
             }
@@ -206,7 +206,7 @@ namespace PCSWMM.Timeseries
                     // Digital states such as system status codes are not numeric and are dropped.
                     if (!(valueObj is PISDK.DigitalState))
                     {
-                        value = DataUtils.GetFieldFloat(valueObj);
+                        value = AppHelpers.ToFloatOrZero(valueObj);
                         // Strictly later than StartDate, so a value stamped exactly at StartDate
                         // is excluded, even though the inside-boundary query can return it.
                         if (v.TimeStamp.LocalDate > StartDate)
@@ -298,7 +298,7 @@ namespace PCSWMM.Timeseries
                     valueObj = v.Value;
                     if (!(valueObj is PISDK.DigitalState))
                     {
-                        value = DataUtils.GetFieldFloat(valueObj);
+                        value = AppHelpers.ToFloatOrZero(valueObj);
                         DT.Add(v.TimeStamp.LocalDate);
                         VAL.Add(value);
                     }
@@ -312,7 +312,7 @@ namespace PCSWMM.Timeseries
             }
             catch (Exception e)
             {
-                DataUtils.ShowException(e, null);
+                AppHelpers.ShowErrorDialog(e, null);
                 return false;
             }
         }

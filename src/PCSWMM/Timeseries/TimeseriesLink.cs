@@ -331,7 +331,7 @@ public class TimeseriesLink
 				}
 				else
 				{
-					DataUtils.ShowErrorDialog(ex, null);
+					AppHelpers.ShowErrorDialog(ex, null);
 				}
 			}
 		}
@@ -370,7 +370,7 @@ public class TimeseriesLink
 		{
 			if (ShowMsg)
 			{
-				DataUtils.ShowErrorDialog(ex, null);
+				AppHelpers.ShowErrorDialog(ex, null);
 			}
 		}
 		return false;
@@ -694,7 +694,7 @@ public class TimeseriesLink
 		}
 		catch (Exception ex)
 		{
-			error = DataUtils.GetExceptionDetails(ex);
+			error = AppHelpers.GetExceptionDetails(ex);
 			return;
 		}
 		finally
@@ -827,7 +827,7 @@ public class TimeseriesLink
 		{
 			if (ShowMsg)
 			{
-				DataUtils.ShowErrorDialog(ex, null);
+				AppHelpers.ShowErrorDialog(ex, null);
 			}
 		}
 		finally
@@ -1093,7 +1093,7 @@ public class TimeseriesLink
 		}
 		catch (Exception ex)
 		{
-			ErrorMsg = "Error occured when refreshing :" + file.Name + "\r\n" + DataUtils.GetExceptionDetails(ex);
+			ErrorMsg = "Error occured when refreshing :" + file.Name + "\r\n" + AppHelpers.GetExceptionDetails(ex);
 		}
 		finally
 		{
@@ -1118,7 +1118,7 @@ public class TimeseriesLink
 				case TSLType.IXRARIX_SQL:
 					{
 						string text2;
-						if (DataUtils.EqualsIgnoreCaseTrimmed(series.SensorName, "RADAR"))
+						if (AppHelpers.EqualsIgnoreCaseTrimmed(series.SensorName, "RADAR"))
 						{
 							text2 = " (SENSORNAME = @sensor OR " + AccessDatabase.GetRadarSensorCondition(mainForm) + ")";
 						}
@@ -1192,7 +1192,7 @@ public class TimeseriesLink
 			// Zero points are inserted into gaps only for rainfall that comes from the grid radar
 			// product file, and only when the series has more than 2 points and a minimum step can
 			// be found.
-			if (isRainfall && series.Time.Length > 2 && mainForm.RadarManager.HasShapeFile() && mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Grid && DataUtils.EqualsIgnoreCaseTrimmed(Path.GetFileNameWithoutExtension(series.Fn.TSFile.FilePath), mainForm.RadarManager.ProductFileName))
+			if (isRainfall && series.Time.Length > 2 && mainForm.RadarManager.HasShapeFile() && mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Grid && AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetFileNameWithoutExtension(series.Fn.TSFile.FilePath), mainForm.RadarManager.ProductFileName))
 			{
 				double minutes;
 				bool result = series.GetMinStepMinutes(out minutes);
@@ -1205,7 +1205,7 @@ public class TimeseriesLink
 		}
 		catch (Exception ex)
 		{
-			ErrorMsg = DataUtils.GetExceptionDetails(ex);
+			ErrorMsg = AppHelpers.GetExceptionDetails(ex);
 		}
 		finally
 		{
@@ -1257,7 +1257,7 @@ public class TimeseriesLink
 					case TSLType.IXRARIX_SQL:
 						{
 							string text3;
-							if (DataUtils.EqualsIgnoreCaseTrimmed(series.SensorName, "RADAR"))
+							if (AppHelpers.EqualsIgnoreCaseTrimmed(series.SensorName, "RADAR"))
 							{
 								text3 = " (SENSORNAME = @sensor OR " + AccessDatabase.GetRadarSensorCondition(mainForm) + ")";
 							}
@@ -1368,7 +1368,7 @@ public class TimeseriesLink
 		}
 		catch (Exception ex)
 		{
-			ErrorMsg = $"Error occured while refreshing time series {series.ID}: \r\n{DataUtils.GetExceptionDetails(ex)}";
+			ErrorMsg = $"Error occured while refreshing time series {series.ID}: \r\n{AppHelpers.GetExceptionDetails(ex)}";
 		}
 		return false;
 	}
@@ -1885,7 +1885,7 @@ public class TimeseriesLink
 		{
 			if (ShowMsg)
 			{
-				DataUtils.ShowErrorDialog(ex, null);
+				AppHelpers.ShowErrorDialog(ex, null);
 			}
 			else
 			{
@@ -2163,7 +2163,7 @@ public class TimeseriesLink
 			}
 			catch (Exception ex)
 			{
-				DataUtils.ShowErrorDialog(ex, null);
+				AppHelpers.ShowErrorDialog(ex, null);
 			}
 			finally
 			{
@@ -2195,7 +2195,7 @@ public class TimeseriesLink
 		string text;
 		string[] array;
 		string text2;
-		foreach (string item in File.ReadAllLines(FilePath, DataUtils.DefaultEncoding()))
+		foreach (string item in File.ReadAllLines(FilePath, AppHelpers.DefaultEncoding()))
 		{
 			text = item;
 			if (string.IsNullOrEmpty(text) || text.StartsWith(";"))
@@ -2208,11 +2208,11 @@ public class TimeseriesLink
 				continue;
 			}
 			text2 = text.Substring(0, num);
-			if (DataUtils.EqualsIgnoreCaseTrimmed(text2, "Type"))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, "Type"))
 			{
 				continue;
 			}
-			if (DataUtils.EqualsIgnoreCaseTrimmed(text2, "FilePath"))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, "FilePath"))
 			{
 				dataPath = text.Substring(num + 1);
 				continue;
@@ -2236,7 +2236,7 @@ public class TimeseriesLink
 			{
 				continue;
 			}
-			if (DataUtils.EqualsIgnoreCaseTrimmed(text2, "DateTime Field"))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, "DateTime Field"))
 			{
 				if (array.Length >= 2)
 				{
@@ -2252,7 +2252,7 @@ public class TimeseriesLink
 				}
 				continue;
 			}
-			if (DataUtils.EqualsIgnoreCaseTrimmed(text2, "Date Field"))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, "Date Field"))
 			{
 				if (array.Length >= 2)
 				{
@@ -2267,7 +2267,7 @@ public class TimeseriesLink
 				}
 				continue;
 			}
-			if (DataUtils.EqualsIgnoreCaseTrimmed(text2, "Time Field"))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, "Time Field"))
 			{
 				if (array.Length == 2)
 				{

@@ -1,0 +1,79 @@
+using System.Windows.Forms;
+
+/// <summary>
+/// Other names under which the template form's parts are reached.
+/// </summary>
+public partial class FormTemplate
+{
+	private PrintPage gclass213_0
+	{
+		get { return currentPage; }
+		set { currentPage = value; }
+	}
+
+	private PrintPage printPage
+	{
+		get { return currentPage; }
+		set { currentPage = value; }
+	}
+
+	private PageCanvas gcontrol9_0
+	{
+		get { return pageCanvas; }
+		set { pageCanvas = value; }
+	}
+
+	private ThemedListBox gclass202_0
+	{
+		get { return listBox; }
+		set { listBox = value; }
+	}
+
+	private ThemedListBox objectList => listBox;
+
+	private TimedContextMenu gclass84_0
+	{
+		get { return contextMenu; }
+		set { contextMenu = value; }
+	}
+
+	private GDialog2 printDialog
+	{
+		get { return imageDialog; }
+		set { imageDialog = value; }
+	}
+
+	private StyledToolbar gclass113_0 => printToolbar;
+
+	private StyledToolbar gclass113_1 => fileToolbar;
+
+	private StyledToolbar outputBar => fileToolbar;
+
+	private StyledToolbar gclass113_2 => modeToolbar;
+
+	private StyledToolbar gclass113_3 => clipboardToolbar;
+
+	private StyledToolbar clipboardBar => clipboardToolbar;
+
+	private StyledToolbar editBar => clipboardToolbar;
+
+	private StyledToolbar gclass113_4 => objectsToolbar;
+
+	private StyledToolbar deleteBar => objectsToolbar;
+
+	private StyledToolbar gclass113_5 => smallObjectsToolbar;
+
+	private StyledToolbar compactEditBar => smallObjectsToolbar;
+
+	private StyledToolbar gclass113_6
+	{
+		get { return extraToolbar; }
+		set { extraToolbar = value; }
+	}
+
+	private StyledToolbar gclass113_7
+	{
+		get { return listToolbar; }
+		set { listToolbar = value; }
+	}
+}
