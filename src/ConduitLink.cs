@@ -8,7 +8,7 @@ using TatukGIS.NDK;
 /// One network link as drawn in a profile plot. Its inverts, offsets and depth are read from a map
 /// shape, and it carries ground profiles sampled along that shape.
 /// </summary>
-public class ConduitLink : LabelLayout
+public partial class ConduitLink : LabelLayout
 {
 	public string InletNode;
 

@@ -456,7 +456,7 @@ public class FormSetRim : HelpAwareForm
 		for (int i = 0; i < tNode.Links.Count; i++)
 		{
 			TLink item = tNode.Links[i];
-			if (item.ObjType != TObjType.ot_Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, item.Node2))
+			if (item.ObjType != ObjectType.Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, item.Node2))
 			{
 				continue;
 			}
@@ -481,7 +481,7 @@ public class FormSetRim : HelpAwareForm
 			for (int i = 0; i < tNode.Links.Count; i++)
 			{
 				TLink tLink = tNode.Links[i];
-				if (tLink.ObjType != TObjType.ot_Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, tLink.Node1))
+				if (tLink.ObjType != ObjectType.Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, tLink.Node1))
 				{
 					continue;
 				}
@@ -508,7 +508,7 @@ public class FormSetRim : HelpAwareForm
 			for (int i = 0; i < tNode.Links.Count; i++)
 			{
 				TLink item2 = tNode.Links[i];
-				if (item2.ObjType != TObjType.ot_Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, item2.Node2))
+				if (item2.ObjType != ObjectType.Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, item2.Node2))
 				{
 					continue;
 				}
@@ -542,7 +542,7 @@ public class FormSetRim : HelpAwareForm
 			for (int i = 0; i < tNode.Links.Count; i++)
 			{
 				TLink tLink1 = tNode.Links[i];
-				if (tLink1.ObjType != TObjType.ot_Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, tLink1.Node1))
+				if (tLink1.ObjType != ObjectType.Conduit || !AppHelpers.EqualsIgnoreCaseTrimmed(tNode.ID, tLink1.Node1))
 				{
 					continue;
 				}
@@ -592,14 +592,14 @@ public class FormSetRim : HelpAwareForm
 				else
 				{
 					TNode downNode = this.formMain.GetProject().method_105(item4.Node2);
-					if (downNode == null || downNode.ObjType == TObjType.ot_Outfall)
+					if (downNode == null || downNode.ObjType == ObjectType.Outfall)
 					{
 						this.errorReport.AppendLine(string.Format(Localizer2.GetLocalizedString("7050"), item4.Node2, item4.ID));
 					}
 					float downInvert = AppHelpers.ParseFloatOrZero(downNode.Data[7]);
 					float downDepth = AppHelpers.ParseFloatOrZero(downNode.Data[8]);
 					TNode upNode = this.formMain.GetProject().method_105(item4.Node1);
-					if (upNode == null || upNode.ObjType == TObjType.ot_Outfall)
+					if (upNode == null || upNode.ObjType == ObjectType.Outfall)
 					{
 						this.errorReport.AppendLine(string.Format(Localizer2.GetLocalizedString("7051"), item4.Node1, item4.ID));
 					}
@@ -693,7 +693,7 @@ public class FormSetRim : HelpAwareForm
 					float downInvert;
 					// An outfall has no depth, so its stored RimElev attribute is used as the
 					// known rim.
-					if (downNode.ObjType == TObjType.ot_Outfall)
+					if (downNode.ObjType == ObjectType.Outfall)
 					{
 						downInvert = AppHelpers.ParseFloatOrZero(downNode.Data[7]);
 						rim = AppHelpers.ToDoubleOrZero(downNode.GetShape().MakeEditable().GetField("RimElev"));
@@ -789,7 +789,7 @@ public class FormSetRim : HelpAwareForm
 		{
 			return null;
 		}
-		if (tNode.ObjType == TObjType.ot_Outfall)
+		if (tNode.ObjType == ObjectType.Outfall)
 		{
 			double num = AppHelpers.ParseDoubleOrZero(tNode.Data[7]);
 			TGIS_Shape shape = tNode.GetShape();
@@ -818,7 +818,7 @@ public class FormSetRim : HelpAwareForm
 			// Skips non-conduits and the arriving conduit, and keeps only conduits that continue
 			// in the search direction. Upstream, a conduit is followed only if this node is its
 			// Node2.
-			if (item.ObjType != TObjType.ot_Conduit || object.ReferenceEquals(item, link) || upstream && AppHelpers.EqualsIgnoreCaseTrimmed(item.Node1, tNode.ID) || !upstream && AppHelpers.EqualsIgnoreCaseTrimmed(item.Node2, tNode.ID))
+			if (item.ObjType != ObjectType.Conduit || object.ReferenceEquals(item, link) || upstream && AppHelpers.EqualsIgnoreCaseTrimmed(item.Node1, tNode.ID) || !upstream && AppHelpers.EqualsIgnoreCaseTrimmed(item.Node2, tNode.ID))
 			{
 				continue;
 			}

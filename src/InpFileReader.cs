@@ -304,7 +304,7 @@ public class InpFileReader
 			stringBuilder.AppendLine(reportLines[i]);
 		}
 		string text = stringBuilder.ToString();
-		FormTextEditor formTextEditor = new FormTextEditor(formMain, useSeconary: true, AppConstants.ApplicationTitle);
+		FormTextEditor formTextEditor = new FormTextEditor(formMain, true, AppConstants.ApplicationTitle);
 		formTextEditor.method_7(text);
 		formTextEditor.ShowDialog();
 	}

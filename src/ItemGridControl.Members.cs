@@ -17,39 +17,6 @@ public partial class ItemGridControl
 
 	private ImageList imageList;
 
-	internal ShapeList class232_0 => this.items;
-
-	internal ShapeList Items => this.items;
-
-	internal ShapeList ItemList => this.items;
-
-	internal ShapeList itemList => this.items;
-
-	internal int method_2() => base.SelectedIndex();
-
-	internal int GetSelectedIndex() => base.SelectedIndex();
-
-	internal void method_3(int index) => base.SelectedIndex(index);
-
-	internal void SetSelectedIndex(int index) => base.SelectedIndex(index);
-
-	internal void method_5(string text) => this.ApplyText(text);
-
-	internal void SelectText(string text) => this.ApplyText(text);
-
-	internal void SelectByText(string text) => this.ApplyText(text);
-
-	internal void method_18(EventHandler handler) => base.SelectedIndexChanged(handler);
-
-	internal void AddSelectedIndexChangedHandler(EventHandler handler) => base.SelectedIndexChanged(handler);
-
-	/// <summary>
-	/// The text shown greyed while nothing is selected.
-	/// </summary>
-	internal void SetEmptyText(string text) => base.Caption(text);
-
-	internal string GetEmptyText() => base.Caption();
-
 	internal void method_9(int width) => this.SetDropDownWidth(width);
 
 	internal void SetDropDownWidth(int width)

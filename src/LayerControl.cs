@@ -9,7 +9,7 @@ using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using TatukGIS.NDK;
 
-public class LayerControl : UserControl
+public partial class LayerControl : UserControl
 {
     internal const int LayerCode = 3785;
 

@@ -17,7 +17,7 @@ using TatukGIS.NDK.WinForms;
 /// TGIS_Layer. The item image shows the visibility check box and, for locked layers, a lock icon
 /// beside it.
 /// </summary>
-public class LayerGalleryPanel : NGalleryPanel
+public partial class LayerGalleryPanel : NGalleryPanel
 {
 	/// <summary>
 	/// Adds and removes handlers with a compare-and-swap loop. A handler attached concurrently is

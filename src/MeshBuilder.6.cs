@@ -74,7 +74,7 @@ internal partial class MeshBuilder {
                     var num4 = Math.Round(num3 / list2.Count, 3);
                     tGIS_Shape.SetField(ElevationField, num4);
                     var text = AppHelpers.GetShapeFieldString(tGIS_Shape, JunctionNameField);
-                    var tGIS_Shape2 = mainForm.struct37_0[(int)EItemType.emJunction].method_12(text);
+                    var tGIS_Shape2 = mainForm.struct37_0[AppConstants.JunctionsIndex].method_12(text);
                     // A cell without a matching junction still gets its elevation. The continue
                     // skips the progress count for that cell, so the bar can lag behind.
                     if (tGIS_Shape2 == null) { continue; }
@@ -120,7 +120,7 @@ internal partial class MeshBuilder {
                             num = SampleRasterOrDefault(py2DCreateMesh_0.lyrDEM, point, num);
                             tGIS_Shape.SetField(ElevationField, num);
                             var text = AppHelpers.GetShapeFieldString(tGIS_Shape, JunctionNameField);
-                            var tGIS_Shape2 = mainForm.gclass27_0.method_60((int)EItemType.emJunction, text);
+                            var tGIS_Shape2 = mainForm.gclass27_0.method_60(AppConstants.JunctionsIndex, text);
                             if (tGIS_Shape2 != null) { tGIS_Shape2.SetField("InvertElev", num); }
                         }
                         tGIS_Shape = lyr2D.FindNext();
@@ -311,7 +311,7 @@ internal partial class MeshBuilder {
                     if (conduit.EndIndex >= conduit.StartIndex) { continue; }
                     var tGIS_Shape = conduit.tgis_Shape_0;
                     tGIS_Shape.SetField("Geom3", conduit.EndIndex);
-                    var tLink = mainForm.GetProject().vmethod_13((int)EItemType.emConduit, conduit.ConduitId);
+                    var tLink = mainForm.GetProject().vmethod_13(ObjectType.Conduit, conduit.ConduitId);
                     if (tLink != null) { tLink.Data[19] = conduit.EndIndex.ToString(); }
                 }
                 mainForm.CloseBar();
@@ -555,7 +555,7 @@ internal partial class MeshBuilder {
             var num = AppHelpers.ToDoubleOrZero(polygon.GetField(ResolutionField)) / 2.0;
             if (num == 0.0)
                 return;
-            var progress = new ProgressCounter(Localizer2.GetLocalizedString("1903"), mainForm.struct37_0[(int)EItemType.emJunction].method_0(), false);
+            var progress = new ProgressCounter(Localizer2.GetLocalizedString("1903"), mainForm.struct37_0[AppConstants.JunctionsIndex].method_0(), false);
             var nodeNames = new Dictionary<string, int>();
             var list = CollectPolygonNodes(polygon, nodeNames, progress);
             if (list.Count == 0)

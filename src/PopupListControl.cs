@@ -9,7 +9,7 @@ using TatukGIS.NDK;
 /// <summary>
 /// Drop-down button whose popup hosts another control, such as an item grid or a favorites manager.
 /// </summary>
-public class PopupListControl : Control
+public partial class PopupListControl : Control
 {
 	private InteractiveState currentState;
 

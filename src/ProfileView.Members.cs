@@ -32,4 +32,9 @@ public partial class ProfileView
     get { return this.profileSelector; }
     set { this.profileSelector = value; }
   }
+
+  internal bool bool_22 { get { return isOverviewEnabled; } set { isOverviewEnabled = value; } }
+  internal ProfileObject gclass215_0 { get { return profileObject; } set { profileObject = value; } }
+  internal ProfileObject gclass215_1 { get { return savedProfileObject; } set { savedProfileObject = value; } }
+  internal ProfileRenderer[] gclass96_2 { get { return savedProfileRenderers; } set { savedProfileRenderers = value; } }
 }

@@ -9,7 +9,7 @@ using PCSWMM.LyrProp;
 using PCSWMM.Properties;
 using Nevron.UI.WinForm.Controls;
 
-public class ProjectLayerSync
+public partial class ProjectLayerSync
 {
 	static ProjectLayerSync()
 	{

@@ -10,7 +10,7 @@ using PCSWMM.Properties;
 using PCSWMM.Timeseries;
 using TatukGIS.NDK;
 
-public class RealtimeRunManager
+public partial class RealtimeRunManager
 {
 	internal const string RealtimeRunSetting = "Real-time Run";
 

@@ -113,7 +113,7 @@ internal class ShapeListController
 			}
 		}
 		string input = stringBuilder.ToString();
-		FormTextEditor formTextEditor = new FormTextEditor(owner, bool_0: true, Localizer2.GetLocalizedString("1312"))
+		FormTextEditor formTextEditor = new FormTextEditor(owner, true, Localizer2.GetLocalizedString("1312"))
 		{
 			bool_4 = false
 		};

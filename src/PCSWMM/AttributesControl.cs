@@ -428,7 +428,7 @@ namespace PCSWMM
                 {
                     TLink link;
                     link = node.Links[i];
-                    if (link.ObjType != ObjectTypes.Conduit)
+                    if (link.ObjType != ObjectType.Conduit)
                     {
                         continue;
                     }

@@ -97,22 +97,22 @@ namespace PCSWMM
                     UncertainData = new int[17];
                     break;
 
-                case NodeType.Junction:
+                case ObjectType.Junction:
                     Data = new string[12];
                     UncertainData = new int[9];
                     break;
 
-                case NodeType.OutFall:
+                case ObjectType.Outfall:
                     Data = new string[15];
                     UncertainData = new int[6];
                     break;
 
-                case NodeType.Divider:
+                case ObjectType.Divider:
                     Data = new string[19];
                     UncertainData = new int[13];
                     break;
 
-                case NodeType.Storage:
+                case ObjectType.Storage:
                     Data = new string[23]; UncertainData = new int[21];
                     break;
             }
@@ -208,13 +208,13 @@ namespace PCSWMM
             {
                 default:
                     return null;
-                case NodeType.Junction:
+                case ObjectType.Junction:
                     return new PySWMMJunction(this, project);
-                case NodeType.OutFall:
+                case ObjectType.Outfall:
                     return new PyOutfall(this, project);
-                case NodeType.Divider:
+                case ObjectType.Divider:
                     return new PyDivider(this, project);
-                case NodeType.Storage:
+                case ObjectType.Storage:
                     return new PyStorage(this, project);
             }
         }
@@ -228,16 +228,16 @@ namespace PCSWMM
                     FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2644"), ObjType), System.Windows.Forms.MessageBoxIcon.Hand);
                     break;
 
-                case NodeType.Junction:
+                case ObjectType.Junction:
                     result = FieldCatalog.smethod_35();
                     break;
-                case NodeType.OutFall:
+                case ObjectType.Outfall:
                     result = FieldCatalog.smethod_38();
                     break;
-                case NodeType.Divider:
+                case ObjectType.Divider:
                     result = FieldCatalog.smethod_40();
                     break;
-                case NodeType.Storage:
+                case ObjectType.Storage:
                     result = FieldCatalog.smethod_42();
                     break;
             }
@@ -257,16 +257,16 @@ namespace PCSWMM
                 default:
                     result = -1;
                     break;
-                case NodeType.Junction:
+                case ObjectType.Junction:
                     result = FieldCatalog.smethod_35().Length;
                     break;
-                case NodeType.OutFall:
+                case ObjectType.Outfall:
                     result = FieldCatalog.smethod_38().Length;
                     break;
-                case NodeType.Divider:
+                case ObjectType.Divider:
                     result = FieldCatalog.smethod_40().Length;
                     break;
-                case NodeType.Storage:
+                case ObjectType.Storage:
                     result = FieldCatalog.smethod_42().Length;
                     break;
             }
@@ -307,7 +307,7 @@ namespace PCSWMM
             // stores. For example 2.5 + 100 gives 102.5. Outfalls return Data[7] alone.
             double DWInflowBase = AppHelpers.ParseDoubleOrZero(this.Data[7]);
             double DWPattern = 0;
-            if (ObjType != NodeType.OutFall)
+            if (ObjType != ObjectType.Outfall)
             {
                 DWPattern = AppHelpers.ParseDoubleOrZero(this.Data[8]);
             }
@@ -335,17 +335,17 @@ namespace PCSWMM
             // Node types are numbered from Junction upward, so Junction maps to 1, the next type
             // to 2, and so on. The same offset indexes the name tables below, and those tables
             // must keep that order.
-            return this.ObjType - NodeType.Junction + 1;
+            return this.ObjType - ObjectType.Junction + 1;
         }
 
         internal override string GetTableName()
         {
-            return AppConstants.ObjectTypeNames[this.ObjType - NodeType.Junction + 1];
+            return AppConstants.ObjectTypeNames[this.ObjType - ObjectType.Junction + 1];
         }
 
         internal override string GetLayerName()
         {
-            return AppConstants.DisplayLabels()[this.ObjType - NodeType.Junction + 1];
+            return AppConstants.DisplayLabels()[this.ObjType - ObjectType.Junction + 1];
         }
 
         internal override void ResetState()
@@ -415,7 +415,7 @@ namespace PCSWMM
         {
             base.RemoveOutletLinks();
             string text;
-            if (this.ObjType == NodeType.OutFall)
+            if (this.ObjType == ObjectType.Outfall)
             {
                 text = this.Data[9];
                 if (!string.IsNullOrEmpty(text))
@@ -425,7 +425,7 @@ namespace PCSWMM
                     return;
                 }
             }
-            else if (this.ObjType == NodeType.Divider)
+            else if (this.ObjType == ObjectType.Divider)
             {
                 text = this.Data[12];
                 if (!string.IsNullOrEmpty(text))
@@ -446,7 +446,7 @@ namespace PCSWMM
             for (int i = 0; i < this.Links.Count; i++)
             {
                 TLink tlink = this.Links[i];
-                if (tlink.ObjType == LinkType.REGULATOR_ORIFICE)
+                if (tlink.ObjType == ObjectType.Orifice)
                 {
                     tlink.Length = AppHelpers.ParseDoubleOrZero(tlink.Data[5]);
                 }
@@ -496,7 +496,7 @@ namespace PCSWMM
                 List<LyrProp.TField> list = new List<LyrProp.TField>();
                 // The new list is empty, so WriteTreatmentFlag is given no resolved field list.
                 this.WriteTreatmentFields(shape, null, list);
-                if (this.ObjType == NodeType.Storage)
+                if (this.ObjType == ObjectType.Storage)
                 {
                     for (int i = 0; i < FieldCatalog.smethod_44().Length; i++)
                     {
@@ -525,15 +525,15 @@ namespace PCSWMM
             {
                 return;
             }
-            if (this.ObjType != NodeType.OutFall)
+            if (this.ObjType != ObjectType.Outfall)
             {
                 double MaxDepth = AppHelpers.ParseDoubleOrZero(this.Data[7]);
                 double InvertBelowSurface;
-                if (this.ObjType == NodeType.Junction)
+                if (this.ObjType == ObjectType.Junction)
                 {
                     InvertBelowSurface = AppHelpers.ParseDoubleOrZero(this.Data[8]);
                 }
-                else if (this.ObjType == NodeType.Storage)
+                else if (this.ObjType == ObjectType.Storage)
                 {
                     InvertBelowSurface = AppHelpers.ParseDoubleOrZero(this.Data[8]);
                 }
@@ -697,7 +697,7 @@ namespace PCSWMM
             bool result = base.LoadFromShape(shape, fieldDefinitions);
             this.ReadInflowFields(shape);
             ReadTreatment(shape);
-            if (this.ObjType == NodeType.Storage)
+            if (this.ObjType == ObjectType.Storage)
             {
                 for (int i = 0; i < FieldCatalog.smethod_44().Length; i++)
                 {

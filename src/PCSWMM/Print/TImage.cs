@@ -110,14 +110,14 @@ namespace PCSWMM.Print
                             float nY = RealSize.Width * originalImg.Height / originalImg.Width;
                             if (nY < this.RealSize.Height)
                             {
-                                this.SetRealLoc = new LocationStruct(this.RealLocation.X, this.RealLocation.Y + (this.RealSize.Height - nY) / 2);
-                                this.SetRealSize = new SizeStruct(this.RealSize.Width, nY);
+                                this.SetRealLoc = new FloatPoint(this.RealLocation.X, this.RealLocation.Y + (this.RealSize.Height - nY) / 2);
+                                this.SetRealSize = new FloatSize(this.RealSize.Width, nY);
                             }
                             else
                             {
                                 float nX = RealSize.Height * originalImg.Width / originalImg.Height;
-                                this.SetRealLoc = new LocationStruct(this.RealLocation.X + (this.RealSize.Width - nX) / 2, this.RealLocation.Y);
-                                this.SetRealSize = new SizeStruct(nX, this.RealSize.Height);
+                                this.SetRealLoc = new FloatPoint(this.RealLocation.X + (this.RealSize.Width - nX) / 2, this.RealLocation.Y);
+                                this.SetRealSize = new FloatSize(nX, this.RealSize.Height);
                             }
                             UpdateBounds();
                         }

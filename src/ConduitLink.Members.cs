@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using PCSWMM;
+using PCSWMM.Profile;
+using TatukGIS.NDK;
+
+/// <summary>
+/// Other names under which the conduit link's parts are reached.
+/// </summary>
+public partial class ConduitLink
+{
+	internal bool bool_0 { get { return Is2D; } set { Is2D = value; } }
+	internal bool bool_3 { get { return IsRectangular; } set { IsRectangular = value; } }
+	internal double double_0 { get { return Slope; } set { Slope = value; } }
+	internal float float_0 { get { return Length; } set { Length = value; } }
+	internal float float_1 { get { return Depth; } set { Depth = value; } }
+	internal float float_2 { get { return InletOffset; } set { InletOffset = value; } }
+	internal float float_3 { get { return OutletOffset; } set { OutletOffset = value; } }
+	internal float float_4 { get { return InletElevation; } set { InletElevation = value; } }
+	internal float float_5 { get { return OutletElevation; } set { OutletElevation = value; } }
+	internal string string_0 { get { return InletNode; } set { InletNode = value; } }
+	internal string string_1 { get { return OutletNode; } set { OutletNode = value; } }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using PCSWMM.LyrProp;
+using PCSWMM.Properties;
+using PCSWMM.Scripts;
+using PCSWMM.Utility;
+using TatukGIS.NDK;
+using TatukGIS.NDK.WinForms;
+using TatukGIS.RTL;
+using LyrProp = PCSWMM.LyrProp;
+
+/// <summary>
+/// Other names under which the mesh builder's parts are reached.
+/// </summary>
+internal partial class MeshBuilder
+{
+	internal bool bool_4 { get { return IsEnabled; } set { IsEnabled = value; } }
+	internal bool bool_5 { get { return NeedsRefresh; } set { NeedsRefresh = value; } }
+	internal static double double_1 { get { return DefaultDepth; } }
+	internal double double_5 { get { return MinElevation; } set { MinElevation = value; } }
+	internal FieldCatalog.FieldDefinition[] gclass38_10 { get { return AuxFieldDefinitions; } set { AuxFieldDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] gclass38_9 { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
+	internal int int_52 { get { return processedCount; } set { processedCount = value; } }
+	internal List<string> list_1 { get { return pendingNames; } set { pendingNames = value; } }
+	internal Py2DCreateMesh py2DCreateMesh_0 { get { return createMeshScript; } set { createMeshScript = value; } }
+	internal string string_53 { get { return LayerName; } set { LayerName = value; } }
+	internal string string_54 { get { return PointsLayerName; } set { PointsLayerName = value; } }
+	internal string string_58 { get { return DemLayerName; } set { DemLayerName = value; } }
+	internal string string_61 { get { return BreaklineLayerName; } set { BreaklineLayerName = value; } }
+
+	internal string method_0() { return GetObstructionLayerName(); }
+	internal bool method_18(IniFile ini) { return ReadModelingFlag(ini); }
+	internal bool method_30(out TGIS_LayerVector tgis_LayerVector_0) { return TryGetObstructionLayer(out tgis_LayerVector_0); }
+	internal bool method_41(string string_68) { return IsSettingsFileMatch(string_68); }
+	internal bool method_43(out TGIS_LayerVector tgis_LayerVector_0) { return TryGetCellLayer(out tgis_LayerVector_0); }
+	internal void method_152(int timeIndex, Graphics graphics, bool useScreenPoints) { DrawArrows(timeIndex, graphics, useScreenPoints); }
+	internal void method_153(bool updateScreen) { RebuildCells(updateScreen); }
+	internal void method_155() { UpdateMaxValues(); }
+	internal void method_172(TatukGIS.NDK.TGIS_RendererAbstract renderer) { PaintSelectedShapes(renderer); }
+	internal void method_177(List<TGIS_Layer> layers) { LoadPendingShapes(layers); }
+	internal float method_236(string junctionName, double elevation, float value) { return AdjustForJunctionElevation(junctionName, elevation, value); }
+	internal FileType method_239() { return GetSelectedFileType(); }
+	internal bool method_242(out TGIS_LayerVector layer, out string error) { return TryGetNodeLayer(out layer, out error); }
+	internal void method_246(TGIS_Shape shape) { UpdateShapeAttributes(shape); }
+	internal void method_253(TGIS_LayerVector layer, string fieldName, ref string value, out string error) { ValidateEditValue(layer, fieldName, ref value, out error); }
+	internal void method_254() { RemoveTempLayer(); }
+	internal void method_257(bool applySettings = true) { BuildFieldDefinitions(applySettings); }
+	internal void method_258(string pollutantId) { ClearPollutantFields(pollutantId); }
+	internal void method_259(string oldLabel, string newLabel) { ApplyLabelSettings(oldLabel, newLabel); }
+	internal bool method_270(string layerName) { return IsManagedLayerName(layerName); }
+	internal void method_271(TGIS_LayerVector layer) { InitializeLayer(layer); }
+	internal void method_273(TGIS_LayerVector layer, string fieldName) { OnLayerFieldChanged(layer, fieldName); }
+	internal void method_274(TGIS_Shape shape) { OnShapeAdded(shape); }
+	internal void method_275(TGIS_LayerVector layer) { OnLayerOpened(layer); }
+}

@@ -1,0 +1,123 @@
+using System.Text;
+
+/// <summary>
+/// One condition of the query builder: attribute (string_0), operator (string_1) and value
+/// (string_2), with its connector to the previous condition (AND or OR), NOT, opening and closing
+/// brackets, quotes around the value and square brackets around the attribute. ToString gives
+/// the text FormBuildQuery.TryParseCondition reads back, e.g. "AND NOT ([Depth] &gt;= '2')".
+/// </summary>
+internal class QueryCondition
+{
+	public string string_0;
+
+	public string string_1;
+
+	public string string_2;
+
+	private bool and;
+
+	private bool or;
+
+	private bool not;
+
+	private bool openBracket;
+
+	private bool closeBracket;
+
+	private bool quoted;
+
+	private bool fieldBrackets;
+
+	/// <summary>A condition; the connector, NOT, brackets and quotes are taken from flags when given.</summary>
+	public QueryCondition(string attribute, string op, string value, QueryCondition flags)
+	{
+		this.string_0 = attribute;
+		this.string_1 = op;
+		this.string_2 = value;
+		if (flags != null)
+		{
+			this.and = flags.and;
+			this.or = flags.or;
+			this.not = flags.not;
+			this.openBracket = flags.openBracket;
+			this.closeBracket = flags.closeBracket;
+			this.quoted = flags.quoted;
+			this.fieldBrackets = flags.fieldBrackets;
+		}
+	}
+
+	/// <summary>Joined to the previous condition with AND.</summary>
+	public bool method_0()
+	{
+		return this.and;
+	}
+
+	public void method_1(bool value)
+	{
+		this.and = value;
+	}
+
+	/// <summary>Joined to the previous condition with OR.</summary>
+	public void method_3(bool value)
+	{
+		this.or = value;
+	}
+
+	public void method_5(bool value)
+	{
+		this.not = value;
+	}
+
+	/// <summary>Opens a bracket before the condition.</summary>
+	public void method_7(bool value)
+	{
+		this.openBracket = value;
+	}
+
+	/// <summary>Closes a bracket after the condition.</summary>
+	public void method_9(bool value)
+	{
+		this.closeBracket = value;
+	}
+
+	/// <summary>The value is quoted (text and date fields).</summary>
+	public void method_11(bool value)
+	{
+		this.quoted = value;
+	}
+
+	/// <summary>The attribute is written in square brackets.</summary>
+	public void method_13(bool value)
+	{
+		this.fieldBrackets = value;
+	}
+
+	public override string ToString()
+	{
+		StringBuilder builder = new StringBuilder();
+		if (this.and)
+		{
+			builder.Append(FormBuildQuery.AndKeyword).Append(' ');
+		}
+		else if (this.or)
+		{
+			builder.Append(FormBuildQuery.OrKeyword).Append(' ');
+		}
+		if (this.not)
+		{
+			builder.Append(FormBuildQuery.NotKeyword).Append(' ');
+		}
+		if (this.openBracket)
+		{
+			builder.Append('(');
+		}
+		builder.Append(this.fieldBrackets ? "[" + this.string_0 + "]" : this.string_0);
+		builder.Append(' ').Append(this.string_1).Append(' ');
+		builder.Append(this.quoted ? "'" + this.string_2 + "'" : this.string_2);
+		if (this.closeBracket)
+		{
+			builder.Append(')');
+		}
+		return builder.ToString();
+	}
+}
