@@ -13,7 +13,7 @@ using Nevron.UI.WinForm.Controls;
 using PCSWMM.Properties;
 using PCSWMM.Utility;
 
-public class Backstage : UserControl
+public partial class Backstage : UserControl
 {
     /// <summary>
     /// Tab indexes below mirror the order in which BuildMenuItems adds the galRecent items.
@@ -793,7 +793,7 @@ public class Backstage : UserControl
         int index = -1;
         for (int i = 0; i < project.Scenarios.Count; i++)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(project.InputFilePath, project.Scenarios[i].InputPath()))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(project.InputFilePath, project.Scenarios[i].InputPath))
             {
                 index = i;
                 break;
@@ -801,7 +801,7 @@ public class Backstage : UserControl
         }
         if (index >= 0)
         {
-            project.Scenarios[index].FilePath(newPath);
+            project.Scenarios[index].FilePath = newPath;
             project.Scenarios[index].gclass1_0 = new ProjectFile(newPath, false);
             PackageGalleryItem packageItem = galleryItem as PackageGalleryItem;
             if (packageItem != null)
@@ -903,9 +903,9 @@ public class Backstage : UserControl
                     {
                         for (num = 0; num < scenarios.Count; num++)
                         {
-                            if (!seen.ContainsKey(scenarios[num].InputPath()))
+                            if (!seen.ContainsKey(scenarios[num].InputPath))
                             {
-                                seen.Add(scenarios[num].InputPath(), num);
+                                seen.Add(scenarios[num].InputPath, num);
                             }
                         }
                     }
@@ -1629,7 +1629,7 @@ public class Backstage : UserControl
             PackageGalleryItem packageItem = galleryItem as PackageGalleryItem;
             if (packageItem != null)
             {
-                path = packageItem.GetEntry().FilePath();
+                path = packageItem.GetEntry().FilePath;
             }
             else
             {
@@ -1789,7 +1789,7 @@ public class Backstage : UserControl
                 };
                 if (project.TryGetScenarioByPath(project.InputFilePath, out scenario))
                 {
-                    rename.EnteredAbbreviation = scenario.DisplayName();
+                    rename.EnteredAbbreviation = scenario.DisplayName;
                 }
                 rename.Owner = mainForm;
                 result = rename.ShowDialog();
@@ -1976,11 +1976,11 @@ public class Backstage : UserControl
 
     private static bool UpdateScenarioDescription(ReportSection kind, ProjectScenario scenario, string description, string path)
     {
-        if (((kind == ReportSection.Value0) && (scenario != null)) && (scenario.DisplayName() != description))
+        if (((kind == ReportSection.Value0) && (scenario != null)) && (scenario.DisplayName != description))
         {
             FormMain mainForm = AppContext.MainForm;
-            mainForm.RenameScenarioItem(path, scenario.DisplayName(), description);
-            scenario.DisplayName(description);
+            mainForm.RenameScenarioItem(path, scenario.DisplayName, description);
+            scenario.DisplayName = description;
             if (mainForm.Graph.Visible)
             {
                 mainForm.Graph.method_102(true);
@@ -2165,7 +2165,7 @@ public class Backstage : UserControl
                     bool removed = false;
                     for (index = 0; index < project.Scenarios.Count; index++)
                     {
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(project.InputFilePath, project.Scenarios[index].InputPath()))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(project.InputFilePath, project.Scenarios[index].InputPath))
                         {
                             project.Scenarios.RemoveAt(index);
                             removed = true;

@@ -8,7 +8,7 @@ using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using PCSWMM.Utility;
 
-internal class BaseFavoriteManager : MyPopup, IViewHost
+internal partial class BaseFavoriteManager : MyPopup, IViewHost
 {
 	protected int RowHeight;
 
@@ -231,10 +231,10 @@ internal class BaseFavoriteManager : MyPopup, IViewHost
 		{
 			if (favoriteControl.favorites.ContainsKey(name))
 			{
-				// The overwrite question is skipped for ImportLayersControl, Control1 and
-				// Control0, so for those owners an existing favourite of the same name is replaced
-				// without asking.
-				if (!(favoriteControl is ImportLayersControl) && !(favoriteControl is Control1) && !(favoriteControl is Control0) && FormMessage.ShowTextWithKindCaption(string.Format(Localizer2.GetLocalizedString("1302"), name), Title, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+				// The overwrite question is skipped for ImportLayersControl, PushFavoriteControl and
+				// AreaWeightingFavoriteControl, so for those owners an existing favourite of the same
+				// name is replaced without asking.
+				if (!(favoriteControl is ImportLayersControl) && !(favoriteControl is PushFavoriteControl) && !(favoriteControl is AreaWeightingFavoriteControl) && FormMessage.ShowTextWithKindCaption(string.Format(Localizer2.GetLocalizedString("1302"), name), Title, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
 				{
 					return false;
 				}
@@ -440,11 +440,11 @@ internal class BaseFavoriteManager : MyPopup, IViewHost
 		// Needs the window handle, so labels can only be built once the handle exists.
 		Graphics graphics = Graphics.FromHwnd(base.Handle);
 		string text = favorite.GetDisplayName();
-		text = System.Web.HttpUtility.HtmlEncode(LayerProperties.smethod_2(graphics, galleryPanel.Font, text, num));
+		text = System.Web.HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text, num, galleryPanel.Font));
 		string text2 = favorite.GetDetails();
 		if (!string.IsNullOrEmpty(text2))
 		{
-			text2 = System.Web.HttpUtility.HtmlEncode(LayerProperties.smethod_2(graphics, galleryPanel.Font, text2, num));
+			text2 = System.Web.HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text2, num, galleryPanel.Font));
 		}
 		return toolsBrowser.FormatToolLabel(text, text2);
 	}

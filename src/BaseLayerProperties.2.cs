@@ -512,7 +512,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 		// Zones are rewritten only when the layer is flagged for refresh and is neither a pixel
 		// layer nor a vector layer, so an untouched grid never overwrites the stored list.
-		if (currentLayer.get_NeedsRefresh() && !currentLayer.IsPixelLayer && !currentLayer.IsVector)
+		if (currentLayer.NeedsRefresh && !currentLayer.IsPixelLayer && !currentLayer.IsVector)
 		{
 			// The stored list is cleared and rebuilt from the grid, so every grid row becomes one
 			// entry and rows removed from the grid disappear from the layer.

@@ -158,8 +158,8 @@ public partial class BaseLayerProperties : UserControl
 			for (int i = 0; i < grid.Rows.Count; i++)
 			{
 				ProjectScenario scenario = formMain.gclass1_0.list_0[i];
-				grid.Rows[i].Cells[0].Value = scenario.TabColor();
-				grid.Rows[i].Cells[2].Value = scenario.DisplayName();
+				grid.Rows[i].Cells[0].Value = scenario.TabColor;
+				grid.Rows[i].Cells[2].Value = scenario.DisplayName;
 				grid.Rows[i].Cells[3].Value = scenario;
 			}
 		}
@@ -643,7 +643,7 @@ public partial class BaseLayerProperties : UserControl
 	{
 		string text = null;
 		text = ((!gclass259_0.bool_1) ? (QueryHeading() + " - " + gclass259_0.string_0) : (ExpressionHeading() + " - " + gclass259_0.string_0));
-		if (Localizer2.GetLanguage() == Enum7.const_0)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			return text + " layer";
 		}

@@ -197,7 +197,7 @@ public partial class BaseLayerProperties : UserControl
 						list[i].Area.OutlineWidth = value;
 					}
 				}
-				this.gclass259_0.set_NeedsRefresh(true);
+				this.gclass259_0.NeedsRefresh = true;
 				if (trackBar == this.barPointSize)
 				{
 					if (this.gclass259_0.IsInView && this.mainForm.MapPanel.gclass259_0[this.gclass259_0.LayerIndex] != null && value != TGIS_Utils.GIS_RENDER_SIZE())
@@ -331,7 +331,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Labels.Color = color;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
 			if (this.TryBuildLabelSettings(out entry))
 			{
@@ -356,7 +356,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Labels.Font.Size = size;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
 			if (this.TryBuildLabelSettings(out entry))
 			{
@@ -393,7 +393,7 @@ public partial class BaseLayerProperties : UserControl
 					list[i].Labels.OutlineStyle = TGIS_PenStyle.Clear;
 				}
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
 			if (this.TryBuildLabelSettings(out entry))
 			{
@@ -417,7 +417,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Labels.Allocator = this.chkAvoidOverlap.Checked;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
 			if (this.TryBuildLabelSettings(out entry))
 			{
@@ -441,7 +441,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Labels.Duplicates = !this.chkAvoidDuplicates.Checked;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
 			if (this.TryBuildLabelSettings(out entry))
 			{
@@ -467,7 +467,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Labels.Rotate = rotate;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
 			if (this.TryBuildLabelSettings(out entry))
 			{
@@ -491,7 +491,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Area.OutlineColor = ConversionExtensions.ToTatukColor(this.btnSubOutlineColor.GetSelectedColor());
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -520,7 +520,7 @@ public partial class BaseLayerProperties : UserControl
 				{
 					list[i].Line.Color = tatukColor;
 				}
-				this.gclass259_0.set_NeedsRefresh(true);
+				this.gclass259_0.NeedsRefresh = true;
 			}
 			else if (colorButton == this.btnPointColor)
 			{
@@ -528,7 +528,7 @@ public partial class BaseLayerProperties : UserControl
 				{
 					list[j].Marker.Color = tatukColor;
 				}
-				this.gclass259_0.set_NeedsRefresh(true);
+				this.gclass259_0.NeedsRefresh = true;
 			}
 			else if (colorButton == this.btnSubColor)
 			{
@@ -536,7 +536,7 @@ public partial class BaseLayerProperties : UserControl
 				{
 					list[k].Area.Color = tatukColor;
 				}
-				this.gclass259_0.set_NeedsRefresh(true);
+				this.gclass259_0.NeedsRefresh = true;
 			}
 			// Clears the cached render state so the gallery icons and zones are rebuilt with the
 			// new colour.
@@ -591,7 +591,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Line.Style = penStyle;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -617,7 +617,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Marker.Style = markerStyle;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -642,7 +642,7 @@ public partial class BaseLayerProperties : UserControl
 					list[i].Marker.OutlineWidth = 0;
 				}
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -667,7 +667,7 @@ public partial class BaseLayerProperties : UserControl
 					list[i].Line.OutlineWidth = 0;
 				}
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -704,7 +704,7 @@ public partial class BaseLayerProperties : UserControl
 					list[i].Labels.Position &= ~CenterPositionFlag;
 				}
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 			FavoriteEntry entry;
 			if (this.TryBuildLabelSettings(out entry))
 			{
@@ -738,7 +738,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Area.Pattern = brushStyle;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -765,7 +765,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Area.OutlineStyle = penStyle;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -786,7 +786,7 @@ public partial class BaseLayerProperties : UserControl
 				// The gallery caption is rebuilt because it shows the legend or query text.
 				this.gclass201_0.SelectedItems[0].Label.Text = this.BuildSectionText(list[0]);
 				this.gclass201_0.Refresh();
-				this.gclass259_0.set_NeedsRefresh(true);
+				this.gclass259_0.NeedsRefresh = true;
 			}
 		}
 	}
@@ -805,7 +805,7 @@ public partial class BaseLayerProperties : UserControl
 				list[0].Query = this.txtQuery.Text;
 				this.gclass201_0.SelectedItems[0].Label.Text = this.BuildSectionText(list[0]);
 				this.gclass201_0.Refresh();
-				this.gclass259_0.set_NeedsRefresh(true);
+				this.gclass259_0.NeedsRefresh = true;
 			}
 		}
 	}
@@ -823,7 +823,7 @@ public partial class BaseLayerProperties : UserControl
 			{
 				list[i].Visible = this.chkVisible.Checked;
 			}
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -832,7 +832,7 @@ public partial class BaseLayerProperties : UserControl
 		if (!this.SuppressEvents && this.gclass259_0 != null && this.gclass259_0.tgis_ParamsSectionPixel_0 != null)
 		{
 			this.gclass259_0.tgis_ParamsSectionPixel_0.Pixel.GridShadow = this.chkDEMShadow.Checked;
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 
@@ -841,7 +841,7 @@ public partial class BaseLayerProperties : UserControl
 		if (!this.SuppressEvents && this.gclass259_0 != null && this.gclass259_0.tgis_ParamsSectionPixel_0 != null)
 		{
 			this.gclass259_0.tgis_ParamsSectionPixel_0.Pixel.Antialias = this.chkDEMAntialiasing.Checked;
-			this.gclass259_0.set_NeedsRefresh(true);
+			this.gclass259_0.NeedsRefresh = true;
 		}
 	}
 

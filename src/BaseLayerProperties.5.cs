@@ -107,7 +107,7 @@ public partial class BaseLayerProperties : UserControl
             this.gclass201_0.Items[0].Label.Text = this.BuildSectionText(item);
             LayerWizard.SetLegendName(this.gclass259_0, legend);
           }
-          this.gclass259_0.set_NeedsRefresh(true);
+          this.gclass259_0.NeedsRefresh = true;
           this.RefreshSelectedIcons();
           colorButton.Refresh();
         }
@@ -159,7 +159,7 @@ public partial class BaseLayerProperties : UserControl
         {
           this.gclass259_0.tgis_ParamsSectionPixel_0.MinScale = d;
         }
-        this.gclass259_0.set_NeedsRefresh(true);
+        this.gclass259_0.NeedsRefresh = true;
         return;
       }
       // Unparsable text is only flagged in red. The sections keep their last valid scale.
@@ -198,7 +198,7 @@ public partial class BaseLayerProperties : UserControl
         {
           this.gclass259_0.tgis_ParamsSectionPixel_0.MaxScale = d;
         }
-        this.gclass259_0.set_NeedsRefresh(true);
+        this.gclass259_0.NeedsRefresh = true;
         return;
       }
       this.txtMaxScale.ForeColor = Color.Red;
@@ -270,7 +270,7 @@ public partial class BaseLayerProperties : UserControl
       {
         this.gclass259_0.tgis_ParamsSectionPixel_0.MinScale = this.mainForm.tgis_ViewerWnd_0.ScaleAsFloat;
       }
-      this.gclass259_0.set_NeedsRefresh(true);
+      this.gclass259_0.NeedsRefresh = true;
       return;
     }
     catch
@@ -314,7 +314,7 @@ public partial class BaseLayerProperties : UserControl
       {
         this.gclass259_0.tgis_ParamsSectionPixel_0.MaxScale = this.mainForm.tgis_ViewerWnd_0.ScaleAsFloat;
       }
-      this.gclass259_0.set_NeedsRefresh(true);
+      this.gclass259_0.NeedsRefresh = true;
       return;
     }
     catch
@@ -456,7 +456,7 @@ public partial class BaseLayerProperties : UserControl
     this.UpdateChartControls();
     if (!this.SuppressEvents && this.gclass259_0 != null)
     {
-      this.gclass259_0.set_IsChecked(this.IsChartStyleAdvanced());
+      this.gclass259_0.IsChecked = this.IsChartStyleAdvanced();
       TGIS_ChartStyle tgisChartStyle;
       System.Collections.Generic.List<StyleSection> lists = this.GetSelectedSections();
       if (lists != null && lists.Count != 0)
@@ -498,7 +498,7 @@ public partial class BaseLayerProperties : UserControl
         }
         finally
         {
-          this.gclass259_0.set_NeedsRefresh(true);
+          this.gclass259_0.NeedsRefresh = true;
         }
       }
       return;
@@ -553,7 +553,7 @@ public partial class BaseLayerProperties : UserControl
         {
           lists[i].Chart.Size = chartSize;
         }
-        this.gclass259_0.set_NeedsRefresh(true);
+        this.gclass259_0.NeedsRefresh = true;
         return;
       }
       return;
@@ -593,7 +593,7 @@ public partial class BaseLayerProperties : UserControl
         // A rejected rename puts the scenario's current name back into the cell.
         if (item != null && !item.TryRenameScenario(str))
         {
-          this.gclass101_0.Rows[e.RowIndex].Cells[2].Value = item.DisplayName();
+          this.gclass101_0.Rows[e.RowIndex].Cells[2].Value = item.DisplayName;
           return;
         }
       }
@@ -630,7 +630,7 @@ public partial class BaseLayerProperties : UserControl
             lists[i].Chart.Values = string.Empty;
           }
         }
-        this.gclass259_0.set_NeedsRefresh(true);
+        this.gclass259_0.NeedsRefresh = true;
         return;
       }
       return;
@@ -677,7 +677,7 @@ public partial class BaseLayerProperties : UserControl
       }
       else
       {
-        str1 = scenarios[i].DisplayName();
+        str1 = scenarios[i].DisplayName;
       }
       str = string.Concat(str, str1, ":");
     }

@@ -305,7 +305,7 @@ public partial class BaseLayerProperties : UserControl
 		this.btnLabel.Text = Localizer2.GetLocalizedString("990");
 		// In English only, the label caption is converted to title case to match the other
 		// toggles.
-		if (Localizer2.GetLanguage() == Language.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			this.btnLabel.Text = AppHelpers.TitleCaseWords(this.btnLabel.Text);
 		}
@@ -336,7 +336,7 @@ public partial class BaseLayerProperties : UserControl
 		this.chkLineOutline.Text = (text = Localizer2.GetLocalizedString("6761"));
 		pointOutlineCheck.Text = text;
 		// English uses a fixed caption here instead of the localized string.
-		if (Localizer2.GetLanguage() == Language.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			this.lblPointStyle.Text = "Point style:";
 		}

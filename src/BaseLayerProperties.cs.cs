@@ -500,12 +500,12 @@ public partial class BaseLayerProperties : UserControl
         {
             // Text is shortened to fit the width, then HTML-encoded because FormatToolLabel builds
             // markup.
-            text = HttpUtility.HtmlEncode(LayerProperties.smethod_2(graphics, this.gclass201_0.Font, text, num));
+            text = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text, num, this.gclass201_0.Font));
         }
         string text2 = section.Query;
         if (!string.IsNullOrEmpty(text2))
         {
-            text2 = HttpUtility.HtmlEncode(LayerProperties.smethod_2(graphics, this.gclass201_0.Font, text2, num));
+            text2 = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text2, num, this.gclass201_0.Font));
         }
         return toolsBrowser.FormatToolLabel(text, text2);
     }

@@ -68,7 +68,7 @@ internal class LayerSyncBase : ObjectImporter
 
     private void RegisterObject(TObject obj)
     {
-        this.project.Lists[this.SectionIndex()].Add(obj.ID, (object)obj);
+        this.project.Lists[this.SectionIndex].Add(obj.ID, (object)obj);
         // When forceReplace is on, Data[4] of every registered object is overwritten with
         // pendingTitle.
         if (this.options.forceReplace)
@@ -82,15 +82,15 @@ internal class LayerSyncBase : ObjectImporter
         {
             // If no shape is found, the update is reported and skipped, and null is returned to
             // the caller.
-            this.AppendReport("\t" + string.Format(Localizer2.GetLocalizedString("2874"), (object)this.SectionName(), (object)("'" + item.ID + "'")));
+            this.AppendReport("\t" + string.Format(Localizer2.GetLocalizedString("2874"), (object)this.SectionName, (object)("'" + item.ID + "'")));
             return tgisShape;
         }
         if (item is TObject obj)
         {
             // Any existing entry is removed before the object is registered again, because adding
             // a key that is already present would fail.
-            if (this.project.Lists[this.SectionIndex()].ContainsKey(obj.ID))
-                this.project.Lists[this.SectionIndex()].Remove(obj.ID);
+            if (this.project.Lists[this.SectionIndex].ContainsKey(obj.ID))
+                this.project.Lists[this.SectionIndex].Remove(obj.ID);
             this.RegisterObject(obj);
         }
         base.UpdateObject(item);
@@ -138,14 +138,14 @@ internal class LayerSyncBase : ObjectImporter
     {
         if (!(item is TObject tobject))
             return (TatukGIS.NDK.TGIS_Shape)null;
-        this.mainForm.LayerSynchronizer.WriteObject(this.targetLayer, this.SectionIndex(), tobject, (System.Collections.Generic.List<LyrProp.TField>)null);
+        this.mainForm.LayerSynchronizer.WriteObject(this.targetLayer, this.SectionIndex, tobject, (System.Collections.Generic.List<LyrProp.TField>)null);
         // WriteObject does not return the shape it writes, so the shape is found again by its ID.
         return this.GetShape(item.ID);
     }
 
     protected override void PrepareObject(IIdentified item)
     {
-        if (this.project.IsLinkSection(this.SectionIndex()))
+        if (this.project.IsLinkSection(this.SectionIndex))
         {
             if (!(item is TLink link))
                 return;
@@ -155,7 +155,7 @@ internal class LayerSyncBase : ObjectImporter
         {
             // Only SWMM section 3 has its subcatchment references prefixed. Other sections that
             // are not link sections are left unchanged.
-            if (!this.mainForm.IsSwmmEngine() || this.SectionIndex() != 3 || !(item is TSubcatch subcatch))
+            if (!this.mainForm.IsSwmmEngine() || this.SectionIndex != 3 || !(item is TSubcatch subcatch))
                 return;
             this.PrefixSubcatchReferences(subcatch);
         }

@@ -18,6 +18,17 @@ public partial class ConduitLink
 	internal float float_3 { get { return OutletOffset; } set { OutletOffset = value; } }
 	internal float float_4 { get { return InletElevation; } set { InletElevation = value; } }
 	internal float float_5 { get { return OutletElevation; } set { OutletElevation = value; } }
-	internal string string_0 { get { return InletNode; } set { InletNode = value; } }
-	internal string string_1 { get { return OutletNode; } set { OutletNode = value; } }
+	internal string string_0 { get { return Caption; } set { Caption = value; } }
+
+	internal string string_4 { get { return InletNode; } set { InletNode = value; } }
+	internal string string_5 { get { return OutletNode; } set { OutletNode = value; } }
+	internal string FromNode { get { return InletNode; } set { InletNode = value; } }
+	internal string ToNode { get { return OutletNode; } set { OutletNode = value; } }
+	internal string Name { get { return Caption; } set { Caption = value; } }
+	internal long long_0 { get { return ShapeId; } set { ShapeId = value; } }
+	internal float InOffset { get { return InletOffset; } set { InletOffset = value; } }
+	internal float OutOffset { get { return OutletOffset; } set { OutletOffset = value; } }
+	internal float Height { get { return Depth; } set { Depth = value; } }
+	internal bool bool_6 { get { return IsCustomXsection; } set { IsCustomXsection = value; } }
+	internal float float_10 { get { return Geom2; } set { Geom2 = value; } }
 }

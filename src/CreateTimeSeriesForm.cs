@@ -283,7 +283,7 @@ public class CreateTimeSeriesForm : Form
 		optGraph.Text = Localizer2.GetLocalizedString("6609");
 		label3.Location = new Point(label3.Location.X, optGraph.Location.Y - 6 - label3.Height);
 		string text = Localizer2.GetLocalizedString("4272");
-		if (Localizer2.GetLanguage() == GEnum20.const_0)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			text = AppHelpers.CapitalizeFirstLetter(text);
 		}

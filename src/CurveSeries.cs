@@ -106,7 +106,7 @@ internal class CurveSeries {
    /// Standard durations with an observed value use it; others fall back to the fitted curve.
    /// </summary>
    internal double[] GetAdjustedValues(IdfCurve curve, bool asIntensity) {
-      double[] array = DurationTable.GetStandardDurations();
+      double[] array = Array.ConvertAll(FormEventDurationAnalysis.DurationMinutes, minutes => (double)minutes);
       int[] array2 = this.MapDurationIndices(curve, array);
       double[] array3 = new double[array2.Length];
       for (int i = 0; i < array2.Length; i++) {

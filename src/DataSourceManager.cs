@@ -57,7 +57,7 @@ internal class DataSourceManager
         NLabelElement label = item.Label;
         label.Style.FontInfo = new NThemeFontInfo(galleryPanel.Font.Name, (float) galleryPanel.Font.Size, FontStyleEx.Regular);
         this.SetItemImage(item, page);
-        label.Text = LayerProperties.smethod_2(AppHelpers.SharedGraphics(), galleryPanel.Font, page.Title, width);
+        label.Text = AppHelpers.TruncateWithEllipsis(page.Title, width, galleryPanel.Font);
         if (label.Text != page.Title)
           label.TooltipText = page.Title;
         LayerGalleryPanel.ConfigureLabel(label);

@@ -9,7 +9,7 @@ using Gigasoft.ProEssentials;
 /// Print preview dialog that renders whichever one of three chart controls it holds, scaled to fit
 /// the printable page area.
 /// </summary>
-internal class Dialog0 : GDialog2
+internal class Dialog0 : CopyPrintPreviewDialog
 {
 	private Pego pegoControl;
 

@@ -40,7 +40,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 
 		private PackageGalleryItem dragItem;
 
-		internal Control8 ownerControl;
+		internal GalleryGroupHost ownerControl;
 
 		private ReportSection groupType;
 
@@ -591,7 +591,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 
 		#endregion
 
-		internal DraggableGalleryPanel(Control8 owner)
+		internal DraggableGalleryPanel(GalleryGroupHost owner)
 		{
 			ownerControl = owner;
 			this.minimumColumns = 1;

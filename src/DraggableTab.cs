@@ -9,7 +9,7 @@ using PCSWMM;
 /// One tab on a TabStrip: it carries the content control, the strips it belongs to, and its drag
 /// state.
 /// </summary>
-public class DraggableTab : IDraggable
+public partial class DraggableTab : IDraggable
 {
 	public delegate void HeaderChangedHandler(TabStrip strip, NamedItemEventArgs e);
 

@@ -41,7 +41,7 @@ public class EditStyle : HelpAwareForm
 
     public EditStyle(StyleInfo initialStyle)
     {
-        this.set_HelpTopic(270);
+        this.HelpTopic = 270;
         if (initialStyle == null)
         {
             initialStyle = CreateDefaultStyle();
@@ -150,7 +150,7 @@ public class EditStyle : HelpAwareForm
         {
             using (NPopup popup = new NPopup())
             {
-                Form0 form2 = new Form0(popup, this.style) {
+                DefaultStyleSelector form2 = new DefaultStyleSelector(popup, this.style) {
                     TopLevel = false
                 };
                 popup.PlacementTarget = this.btnLabelStyle;
@@ -159,9 +159,9 @@ public class EditStyle : HelpAwareForm
                 popup.Display();
                 // The style is changed only when the popup form reports a confirmed choice;
                 // dismissing it leaves everything as is.
-                if (form2.bool_1)
+                if (form2.Accepted)
                 {
-                    this.style.method_8(form2.gclass222_0, false);
+                    this.style.method_8(form2.SelectedStyle, false);
                     this.btnLabelStyle.Tag = this.style.method_2();
                     this.btnLabelStyle.Text = this.style.method_0();
                     this.btnLabelStyle.Refresh();

@@ -33,7 +33,7 @@ public class ErrFunction : UserControl
     internal const int DataLevelDepth = 3;
 
     /// <summary>
-    /// Marks a value with no data. It must match the marker written into Class210 values.
+    /// Marks a value with no data. It must match the marker written into ChartLabels values.
     /// </summary>
     private const float MissingValueMarker = -999999f;
 
@@ -283,7 +283,7 @@ public class ErrFunction : UserControl
             if (!this.mIsObjective && this.formSensitivity == null)
                 return;
 
-            Class210[] errFnItems;
+            ChartLabels[] errFnItems;
             // A sensitivity comparison chart takes its rows from the sensitivity function. Every
             // other case compares the graph's locations.
             if (!this.mIsObjective && this.formSensitivity.FindChartOf(pGraph) != null &&
@@ -450,7 +450,7 @@ public class ErrFunction : UserControl
 
     /////////////////////////////////////////////////////////////////////////////
 
-    internal Class210[] GetErrFnItems(Pesgo pGraph, List<PCSWMM.FunctionType> objFunctionLocations, 
+    internal ChartLabels[] GetErrFnItems(Pesgo pGraph, List<PCSWMM.FunctionType> objFunctionLocations, 
         TimeRange timeRange, TreeNode selNode, bool isAscend, bool doResiduals)   
     {
         int ct;
@@ -460,7 +460,7 @@ public class ErrFunction : UserControl
         TimeSeriesType objLoc;
         TimeSeriesType computedLoc;
         PCSWMM.FunctionType computed;
-        Class210[] errFnItems = null;
+        ChartLabels[] errFnItems = null;
         this.mercurialFunctionLocationsIKnowIt = null;
         this.bIsObservedFunctionLocation = false;
 
@@ -688,7 +688,7 @@ public class ErrFunction : UserControl
                     itemIndex = -1;
                     // One item is built per location other than the reference, so the array is one
                     // shorter than the location list.
-                    errFnItems = new Class210[functionType.Locations.Count - 1];
+                    errFnItems = new ChartLabels[functionType.Locations.Count - 1];
                     objLoc = functionType.Locations[id];
                     // A reference without time values cannot be paired, so the grid is hidden and
                     // null is returned.
@@ -705,7 +705,7 @@ public class ErrFunction : UserControl
                         if (ct != id)
                         {
                             ++itemIndex;
-                            errFnItems[itemIndex] = new Class210();
+                            errFnItems[itemIndex] = new ChartLabels();
                             errFnItems[itemIndex].label = computedLoc.ID;
                             // When the time stamps differ, the computed series is accumulated onto
                             // the reference's times before pairing, so the samples line up.
@@ -836,10 +836,10 @@ public class ErrFunction : UserControl
 
     /////////////////////////////////////////////////////////////////////////////
 
-    internal Class210[] BuildSensitivityRows(bool doResiduals)
+    internal ChartLabels[] BuildSensitivityRows(bool doResiduals)
     {
         int ct;
-        Class210[] errFnItems = null;
+        ChartLabels[] errFnItems = null;
         try
         {
             if (doResiduals)
@@ -857,7 +857,7 @@ public class ErrFunction : UserControl
             this.dgvErrFns.Visible = true;
             int id = -1;
             // Slots for locations with no values stay as empty items without a label.
-            errFnItems = new Class210[computedPair.Locations.Count - 1];
+            errFnItems = new ChartLabels[computedPair.Locations.Count - 1];
             int mov = this.formSensitivity.GetChartIndex();
             // The chart index picks the reference location and is skipped in the loop. It is
             // assumed to be within range.
@@ -870,7 +870,7 @@ public class ErrFunction : UserControl
                     if (ct != mov)
                     {
                         ++id;
-                        errFnItems[id] = new Class210();
+                        errFnItems[id] = new ChartLabels();
                         if (computedLoc.Value != null)
                         {
                             errFnItems[id].label = computedLoc.ID;

@@ -10,7 +10,7 @@ using PCSWMM;
 using PCSWMM.Properties;
 using PCSWMM.Utility;
 
-public class EventsManager : UserControl
+public partial class EventsManager : UserControl
 {
 	private static string[] eventTypeNames;
 

@@ -663,8 +663,8 @@ public class ExceedancePlot : UserControl
 				return;
 			}
 			formMain.Graph.ApplyGraphSettings(chart);
-			chart.PeString.MainTitle = formMain.Graph.gclass69_0.gstruct2_0.string_4;
-			chart.PeString.SubTitle = formMain.Graph.gclass69_0.gstruct2_0.string_5;
+			chart.PeString.MainTitle = formMain.Graph.gclass69_0.Properties.MainTitle2;
+			chart.PeString.SubTitle = formMain.Graph.gclass69_0.Properties.SubTitle2;
 			chart.PeGrid.Option.LogScaleExpLabels = false;
 			if (formMain.Graph.functionTypes.Count > 1)
 			{
@@ -745,7 +745,7 @@ public class ExceedancePlot : UserControl
 			else
 			{
 				string text = Localizer2.GetLocalizedString("5352");
-				if (Localizer2.GetLanguage() == Enum56.const_0)
+				if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 				{
 					text = text.Substring(0, text.Length - 1);
 				}
@@ -772,7 +772,7 @@ public class ExceedancePlot : UserControl
 			}
 			chart.PePlot.Method = SGraphPlottingMethod.Line;
 			chart.PeGrid.Configure.ManualScaleControlY = ManualScaleControl.None;
-			if (formMain.Graph.functionTypes.Count > 1 && formMain.Graph.gclass69_0.gstruct2_0.onOffType_0 == FormGraphProperties.OnOffType.Off)
+			if (formMain.Graph.functionTypes.Count > 1 && formMain.Graph.gclass69_0.Properties.SeparateYAxis == FormGraphProperties.OnOffType.Off)
 			{
 				chart.PeGrid.Option.MultiAxisStyle = (MultiAxisStyle)0;
 				chart.PeGrid.Option.MultiAxesSeparators = (MultiAxesSeparators)0;

@@ -61,7 +61,7 @@ public class Form2DMesh : HelpAwareForm
 
 	public Form2DMesh(FormMain mainForm)
 	{
-		set_HelpTopic(175);
+		HelpTopic = 175;
 		formMain = mainForm;
 		Owner = mainForm;
 		InitializeComponent();

@@ -57,7 +57,7 @@ public class Form2DRaster : HelpAwareForm {
     /// Initializes a new instance of the <see cref="Form2DRaster"/> class.
     /// </summary>
     public Form2DRaster() {
-        set_HelpTopic(243);
+        HelpTopic = 243;
         InitializeComponent();
         formMain = AppContext.MainForm;
         this.Owner = formMain;

@@ -64,7 +64,7 @@ public class FormAdvancedOptions : HelpAwareForm
 
 	public FormAdvancedOptions()
 	{
-		this.set_HelpTopic(231);
+		this.HelpTopic = 231;
 		this.formMain = AppContext.MainForm;
 		// Holds the live options object, not a copy; SaveOptions mutates it directly.
 		this.options = this.formMain.method_7().class677_0;

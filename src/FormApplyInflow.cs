@@ -41,7 +41,7 @@ public class FormApplyInflow : HelpAwareForm
 
 	public FormApplyInflow()
 	{
-		set_HelpTopic(268);
+		HelpTopic = 268;
 		// Starts false, and only the Apply button sets it true. Cancel or the title-bar close
 		// therefore report nothing applied.
 		SetApplied(false);

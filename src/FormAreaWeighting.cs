@@ -11,7 +11,7 @@ using TatukGIS.NDK;
 /// fields written, the table of class shares, the overlay that finds which source shapes cover
 /// each target polygon and by what share, and the transfer of area-weighted field values.
 /// </summary>
-public class FormAreaWeighting
+public partial class FormAreaWeighting
 {
 	/// <summary>Sum of the values.</summary>
 	internal static float smethod_5(List<float> values)

@@ -92,7 +92,7 @@ public class FormAttribute : HelpAwareForm
 
 	public FormAttribute(FormMain mainForm)
 	{
-		set_HelpTopic(55);
+		HelpTopic = 55;
 		this.formMain = mainForm;
 
 		this.Owner = mainForm;

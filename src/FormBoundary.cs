@@ -44,7 +44,7 @@ public class FormBoundary : HelpAwareForm
 
 	public FormBoundary(FormMain mainForm)
 	{
-		set_HelpTopic(176);
+		HelpTopic = 176;
 		formMain = mainForm;
 		Owner = mainForm;
 		InitializeComponent();

@@ -89,7 +89,7 @@ public class FormBuildQuery : HelpAwareForm
 
     public FormBuildQuery(FormMain mainForm)
     {
-        base.set_HelpTopic(165);
+        base.HelpTopic = 165;
         this.formMain = mainForm;
         this.InitializeComponent();
         this.label1.Text = Localizer2.GetLocalizedString("108") + AppConstants.ColonSeparator();
@@ -203,7 +203,7 @@ public class FormBuildQuery : HelpAwareForm
         }
 
         // Fill the values of the selected attribute
-        if (this.cmbFieldValues.SelectedIndex() < 0 && this.cmbAttribute.SelectedIndex() >= 0 && string.IsNullOrEmpty(this.cmbFieldValues.Text))
+        if (this.cmbFieldValues.SelectedIndex < 0 && this.cmbAttribute.SelectedIndex() >= 0 && string.IsNullOrEmpty(this.cmbFieldValues.Text))
         {
             cmbAttribute_SelectedIndexChanged(null, null);
         }

@@ -38,7 +38,7 @@ public class FormClipDEM : HelpAwareForm
 
     public FormClipDEM()
     {
-        set_HelpTopic(61);
+        HelpTopic = 61;
         InitializeComponent();
         LayoutHelpers.AlignRightOf(barDEM, txtDEMPath);
         AppHelpers.ConfigureDialog(this, btnClip, btnCancel, FormMain.smethod_37);
@@ -87,7 +87,7 @@ public class FormClipDEM : HelpAwareForm
         BackColor = NUIManager.Palette.Control;
         ViewerExtensions.CopyFileLayerNames(this.cmbSrcDEM, formMain.tgis_ViewerWnd_0);
         cmbKeep.items.method_7(this.itemsKeepIn);
-        LayerContext.Instance().FillLayerList(this.cmbSrcDEM, _text);
+        LayerContext.Instance.FillLayerList(this.cmbSrcDEM, _text);
         cmbKeep.SelectedIndex(_keep);
         txtDEMPath.Text = _dem;
     }
@@ -191,7 +191,7 @@ public class FormClipDEM : HelpAwareForm
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
     {
-        LayerContext.Instance()
+        LayerContext.Instance
             .ChooseDemOutput(txtDEMPath, 
             AppHelpers.StripUnitSuffix(lblDEM.Text), 
             cmbSrcDEM);
@@ -222,7 +222,7 @@ public class FormClipDEM : HelpAwareForm
             AppHelpers.ShowWaitCursor();
             // Must run before the grid is built, because SaveAndRefresh writes to the path and
             // layer given here.
-            LayerContext.Instance().Initialize(this.txtDEMPath.Text, gisLayer);
+            LayerContext.Instance.Initialize(this.txtDEMPath.Text, gisLayer);
             FloatGrid gisLayerClip;
             if (this.cmbKeep.SelectedIndex() == _keepoutside)
             {
@@ -236,7 +236,7 @@ public class FormClipDEM : HelpAwareForm
                     return;
                 gisLayerClip = this.KeepInside(gisLayer);
             }
-            LayerContext.Instance().SaveAndRefresh(gisLayerClip);
+            LayerContext.Instance.SaveAndRefresh(gisLayerClip);
             this.Close();
         }
         catch (Exception ex)

@@ -49,7 +49,7 @@ public class FormClipPolygon : HelpAwareForm
 
     public FormClipPolygon()
     {
-        this.set_HelpTopic(62);
+        this.HelpTopic = 62;
         
         this.InitializeComponent();
 
@@ -568,7 +568,7 @@ public class FormClipPolygon : HelpAwareForm
         this.lblKeep.Size = new Size(81, 13);
         this.lblKeep.TabIndex = 50;
         this.lblKeep.Text = "Buffer distance:";
-        this.cmbClipLyr.DefaultText = (GClass200)null;
+        this.cmbClipLyr.DefaultText = (string)null;
         this.cmbClipLyr.Location = new Point(168, 79);
         this.cmbClipLyr.Name = nameof(cmbClipLyr);
         this.cmbClipLyr.Size = new Size(224, 21);

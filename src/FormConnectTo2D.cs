@@ -25,7 +25,7 @@ public class FormConnectTo2D : HelpAwareForm
 
 	public FormConnectTo2D(FormMain mainForm)
 	{
-		set_HelpTopic(177);
+		HelpTopic = 177;
 		Owner = mainForm;
 		formMain = mainForm;
 		InitializeComponent();

@@ -212,11 +212,11 @@ public class FormCurve : HelpAwareForm
 	{
 		if (mainForm.IsEpanetEngine())
 		{
-			set_HelpTopic(212);
+			HelpTopic = 212;
 		}
 		else
 		{
-			set_HelpTopic(136);
+			HelpTopic = 136;
 		}
 		InitializeComponent();
 		CreateGraph();

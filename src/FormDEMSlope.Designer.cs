@@ -65,7 +65,7 @@ public class FormDEMSlope : HelpAwareForm
     // Methods
     public FormDEMSlope()
     {
-        this.set_HelpTopic(0x4e);
+        this.HelpTopic = 0x4e;
         this.InitializeComponent();
         this.setText();
         FormMain owner = AppContext.MainForm;

@@ -143,7 +143,7 @@ public class FormDefaults : HelpAwareForm
 	/// </summary>
 	public FormDefaults(FormMain owner)
 	{
-		set_HelpTopic(131);
+		HelpTopic = 131;
 		base.Owner = owner;
 		formMain = owner;
 		project = owner.GetProject();

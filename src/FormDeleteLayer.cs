@@ -27,7 +27,7 @@ public class FormDeleteLayer : HelpAwareForm
 
 	public FormDeleteLayer(FormMain mainForm)
 	{
-		set_HelpTopic(29);
+		HelpTopic = 29;
 		formMain = mainForm;
 		InitializeComponent();
 		label1.Text = Localizer2.GetLocalizedString("156");

@@ -170,7 +170,7 @@ public class FormDeleteShapes : HelpAwareForm
 
     public FormDeleteShapes()
     {
-        this.set_HelpTopic(0xf2);
+        this.HelpTopic = 0xf2;
         this.InitializeComponent();
         this.setText();
         this.formMain = AppContext.MainForm;

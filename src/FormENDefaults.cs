@@ -108,7 +108,7 @@ public class FormENDefaults : Form {
             BackColor = NUIManager.Palette.Control;
             grid.BackColor = BackColor;
             LoadValues();
-            ((CollectionBase) (object) ntc.TabPages).Clear();
+            ((System.Collections.CollectionBase) (object) ntc.TabPages).Clear();
             ntc.TabPages.Add(ntpID);
             ntc.TabPages.Add(ntpProps);
             ntc.TabPages.Add(ntpHydraulics);

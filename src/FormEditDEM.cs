@@ -109,7 +109,7 @@ public class FormEditDEM : HelpAwareForm
 		NUIManager.ApplyPalette(this);
 		BackColor = NUIManager.Palette.Control;
 		ViewerExtensions.CopyFileLayerNames(cmbSrcDEM, formMain.GisViewer);
-		LayerContext.Instance().FillLayerList(cmbSrcDEM, lastSourceDem);
+		LayerContext.Instance.FillLayerList(cmbSrcDEM, lastSourceDem);
 		txtDEMPath.Text = lastDemPath;
 		chkFillinEmpty.Checked = lastFillEmpty;
     }
@@ -126,7 +126,7 @@ public class FormEditDEM : HelpAwareForm
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
 	{
-		LayerContext.Instance().ChooseDemOutput(txtDEMPath, AppHelpers.StripUnitSuffix(lblDEM.Text), cmbSrcDEM);
+		LayerContext.Instance.ChooseDemOutput(txtDEMPath, AppHelpers.StripUnitSuffix(lblDEM.Text), cmbSrcDEM);
     }
 
     private void btnClip_Click(object sender, EventArgs e)
@@ -154,9 +154,9 @@ public class FormEditDEM : HelpAwareForm
 			// The form stays disabled while the grid is built and saved, and the finally block
 			// turns it back on even after an error.
 			base.Enabled = false;
-			LayerContext.Instance().Initialize(txtDEMPath.Text, demLayer);
+			LayerContext.Instance.Initialize(txtDEMPath.Text, demLayer);
 			FloatGrid item = BuildEditedGrid(demLayer);
-			LayerContext.Instance().SaveAndRefresh(item);
+			LayerContext.Instance.SaveAndRefresh(item);
 			// The dialog closes only after a successful save; on an exception it stays open with
 			// its inputs intact.
 			Close();

@@ -19,7 +19,7 @@ public class FormEditEvent : HelpAwareForm
 
 	public FormEditEvent(FormMain mainForm, List<DisaggregationEngine.StormEvent> stormEvents)
 	{
-		set_HelpTopic(21);
+		HelpTopic = 21;
 		this.events = stormEvents;
 		this.formMain = mainForm;
 		// Setting the owner keeps the dialog above the main form.

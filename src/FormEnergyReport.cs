@@ -382,7 +382,7 @@ public  class FormEnergyReport : HelpAwareForm
 		chart.PeColor.GraphForeground = System.Drawing.Color.Black;
 		chart.PeColor.Text = System.Drawing.Color.Black;
 		chart.PeColor.ViewingStyle = ViewingStyle.Color;
-		GraphPropertiesState state = AppContext.MainForm.Graph.gclass69_0.gstruct2_0;
+		GraphPropertiesState state = AppContext.MainForm.Graph.gclass69_0.Properties;
 		chart.PeGrid.LineControl = state.GridLines;
 		chart.PeColor.GridLineColor = System.Drawing.Color.LightGray;
 		if (state.GridStyle == FormGraphProperties.GridStyle.Thin)

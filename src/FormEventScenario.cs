@@ -50,7 +50,7 @@ public class FormEventScenario : HelpAwareForm
     #region [ C-tors ]
     public FormEventScenario(FormMain mainForm)
     {
-        set_HelpTopic(192);
+        HelpTopic = 192;
 
         this.formMain = mainForm;
         this.Owner = mainForm;

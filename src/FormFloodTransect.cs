@@ -128,7 +128,7 @@ public class FormFloodTransect : HelpAwareForm
 
     public FormFloodTransect(FormMain mainForm)
     {
-        this.set_HelpTopic(0x5c);
+        this.HelpTopic = 0x5c;
         this.formMain = mainForm;
         this.Owner = mainForm;
         this.InitializeComponent();

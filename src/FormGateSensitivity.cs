@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using Gigasoft.ProEssentials;
 using Gigasoft.ProEssentials.Enums;
 using Nevron.UI.WinForm.Controls;
-using FENRALIA;
-using FENRALIA.EPANET;
 using TatukGIS.NDK;
 using PCSWMM;
 using PCSWMM.EPANET;
@@ -377,7 +375,7 @@ public class FormGateSensitivity : HelpAwareForm
 
 	private string GetPressureUnits()
 	{
-		FENRALIA.FileType fileType = formMain.GetContext().method_1();
+		PCSWMM.FileType fileType = formMain.GetContext().method_1();
 		if (fileType != null && fileType.TryFindFunction(AppConstants.SaveMenuLabel, ModelConstants.ProjectKeyAlt(), out var functionType))
 		{
 			return functionType.DataUnits;

@@ -102,7 +102,7 @@ public class FormGeoreference : HelpAwareForm
 
 	public FormGeoreference()
 	{
-		set_HelpTopic(65);
+		HelpTopic = 65;
 		formMain = AppContext.MainForm;
 		transform = new TGIS_TransformPolynomial();
 		undoStack = new Stack<EditOperation>();

@@ -116,8 +116,8 @@ public class FormIconSelector : Form
             for (int i = 0; i < palettes.Length; i++)
             {
                 entry = new IconEntry(null);
-                entry.IconKey = palettes[i].string_0;
-                entry.DisplayText = palettes[i].string_0;
+                entry.IconKey = palettes[i].Name;
+                entry.DisplayText = palettes[i].Name;
                 entry.gclass224_0 = palettes[i];
                 // The number shown on each palette marker is its position: 1 to 5.
                 marker.Text2 = (i + 1).ToString() ?? "";
@@ -382,10 +382,10 @@ public class FormIconSelector : Form
         {
             palettes[i] = new IconPalette
             {
-                string_0 = paletteName,
-                color_0 = fillColors[i],
-                color_1 = borderColors[i],
-                color_2 = textColors[i]
+                Name = paletteName,
+                BackColor = fillColors[i],
+                BorderColor = borderColors[i],
+                TextColor = textColors[i]
             };
         }
         return palettes;

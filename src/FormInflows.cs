@@ -1,7 +1,32 @@
 using System;
 using System.Windows.Forms;
 
-// Form of the program's own, written from its callers.
+// Form of the program's own, written from its callers: the direct inflow type keywords, and the
+// time series picker that the inflow boxes open.
 public class FormInflows : Form
 {
+	/// <summary>Direct inflow types: the flow itself, then a pollutant given as a concentration or a mass.</summary>
+	internal static readonly string[] string_1 = new string[] { "FLOW", "CONCEN", "MASS" };
+
+	/// <summary>
+	/// Opens the time series editor on the series named in the box; the series picked there is
+	/// selected in the box, which lists the project's series again.
+	/// </summary>
+	internal static void smethod_2(ComboBoxWithDefaultText combo, string title)
+	{
+		FormMain mainForm = AppContext.MainForm;
+		FormTSEditor form = new FormTSEditor(mainForm, true, title, null);
+		form.string_8 = combo.Text;
+		if (form.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(form.string_8))
+		{
+			string id = form.string_8;
+			combo.Items.Clear();
+			foreach (string key in mainForm.GetProject().Lists[22].Keys)
+			{
+				combo.Items.Add(key);
+			}
+			combo.SelectMatchingItem(id);
+		}
+		form.Dispose();
+	}
 }

@@ -52,7 +52,7 @@ public class FormInstallDefaultPython : Form, IProgressBar
 	private void FormInstallDefaultPython_Shown(object sender, EventArgs e)
 	{
 		DefaultPythonInterpreter interpreter = new DefaultPythonInterpreter(this, false);
-		if (Localizer2.GetLanguage() == Language.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			this.lblNotes.Text = "Installing " + interpreter.Caption + " and JupyterLab for PCSWMM...";
 		}
@@ -97,7 +97,7 @@ public class FormInstallDefaultPython : Form, IProgressBar
 		this.collapsedImage = ProjectControl.CreateArrowIcon(true, out size);
 		this.expandedImage = (this.collapsedImage.Clone() as Image);
 		this.expandedImage.RotateFlip(RotateFlipType.Rotate180FlipX);
-		CommandProperties properties = this.toggleOutputCommand.Properties;
+		NCommandProperties properties = this.toggleOutputCommand.Properties;
 		properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("10194")) + Localizer2.GetLocalizedString("10195");
 		this.toggleOutputCommand.Click += this.toggleOutputCommand_Click;
 		this.SetOutputCollapsed(true);

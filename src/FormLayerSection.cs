@@ -30,7 +30,7 @@ public class FormLayerSection : HelpAwareForm
 
 	public FormLayerSection(bool isAddMode, List<ColumnInfo2> columns, TGIS_LayerVector layer)
 	{
-		set_HelpTopic(34);
+		HelpTopic = 34;
 		accepted = false;
 		InitializeComponent();
 		lblLegend.Text = Localizer2.GetLocalizedString("22");

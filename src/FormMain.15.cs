@@ -93,7 +93,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             if (gclass1_0.TryGetScenarioByPath(scenarioPath, out var scenario))
             {
-                scenario.DisplayName(newName);
+                scenario.DisplayName = newName;
                 // With no old name there is nothing to strip from the time-series IDs, so only the
                 // display name changes.
                 if (string.IsNullOrEmpty(oldName))

@@ -603,14 +603,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
   private static void RecalcEmptyExtent(ref LayerHolder holder)
   {
-    if (holder.tgis_LayerVector_0.MustSave())
+    if (holder.Layer.MustSave())
     {
-      holder.tgis_LayerVector_0.RecalcExtent();
+      holder.Layer.RecalcExtent();
       return;
     }
-    if (holder.tgis_LayerVector_0.Extent.XMin == 0d && holder.tgis_LayerVector_0.Extent.YMin == 0d)
+    if (holder.Layer.Extent.XMin == 0d && holder.Layer.Extent.YMin == 0d)
     {
-      holder.tgis_LayerVector_0.RecalcExtent();
+      holder.Layer.RecalcExtent();
     }
   }
 

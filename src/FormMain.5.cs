@@ -1026,7 +1026,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 return;
             }
-            selectedTab = gclass280_0.gcontrol11_0.get_SelectedTab();
+            selectedTab = gclass280_0.gcontrol11_0.SelectedTab;
             string thumbnailPath;
             if (gclass1_0 != null)
             {
@@ -1080,7 +1080,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             // The tab that was selected before the capture is restored, even after an error.
             if (selectedTab != null && selectedTab != gclass280_0)
             {
-                gclass280_0.gcontrol11_0.set_SelectedTab(selectedTab);
+                gclass280_0.gcontrol11_0.SelectedTab = selectedTab;
             }
         }
     }

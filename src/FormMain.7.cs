@@ -312,7 +312,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									openFileDialog.InitialDirectory = method_5().method_5(2);
 									openFileDialog.Multiselect = true;
 									openFileDialog.Title = Localizer2.GetLocalizedString("2228");
-									if (Localizer2.GetLanguage() == GEnum7.const_0)
+									if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 									{
 												openFileDialog.Title = AppHelpers.TitleCaseWords(openFileDialog.Title);
 									}

@@ -13,7 +13,7 @@ using PCSWMM.Properties;
 /// With Custom it is a bar that fades in at both ends with a solid middle. When vertical and
 /// Expandable, the middle is drawn as a line with left-pointing notches instead.
 /// </summary>
-public class SeparatorLine : Control
+public partial class SeparatorLine : Control
 {
 	private const int ArrowSize = 10;
 

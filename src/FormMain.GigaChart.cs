@@ -159,7 +159,7 @@ public partial class GigaChart : UserControl
                         // Model-file series take their colour from the file or scenario style when
                         // auto refresh is on and the series is either the configured one or part
                         // of a shared-prefix group.
-                        if (((this.IsAutoRefreshChecked() && this.mainForm.gclass1_0 != null) && isModelFile) && (AppHelpers.EqualsIgnoreCaseTrimmed(series.ID, this.gclass69_0.gstruct2_0.string_11) || sharedPrefix))
+                        if (((this.IsAutoRefreshChecked() && this.mainForm.gclass1_0 != null) && isModelFile) && (AppHelpers.EqualsIgnoreCaseTrimmed(series.ID, this.gclass69_0.Properties.Location) || sharedPrefix))
                         {
                             useFileStyle = true;
                         }
@@ -201,7 +201,7 @@ public partial class GigaChart : UserControl
                             // rainfall point falls through to the plain copy path.
                             if (function.IsRainfall && series.NumPoints > 1 && !skipSteps)
                             {
-                                if (this.functionTypes.Count > 1 && this.gclass69_0.gstruct2_0.onOffType_1 == FormGraphProperties.OnOffType.Off)
+                                if (this.functionTypes.Count > 1 && this.gclass69_0.Properties.InvertRainfall == FormGraphProperties.OnOffType.Off)
                                 {
                                     this.AppendNegatedRainfallSteps(ref lastIndex, ref times, ref values, series);
                                 }
@@ -590,7 +590,7 @@ public partial class GigaChart : UserControl
                         // keepUpright is always false here, so the inverted branch depends only on
                         // the function count and the option.
                         bool keepUpright = false;
-                        if (this.functionTypes.Count > 1 && this.gclass69_0.gstruct2_0.onOffType_1 == FormGraphProperties.OnOffType.Off && !keepUpright)
+                        if (this.functionTypes.Count > 1 && this.gclass69_0.Properties.InvertRainfall == FormGraphProperties.OnOffType.Off && !keepUpright)
                         {
                             this.Graph.PeGrid.Option.InvertedYAxis = true;
                             functionGraph.ApplyInvertedScale(this.Graph);
@@ -636,7 +636,7 @@ public partial class GigaChart : UserControl
                         }
                     }
                 }
-                if (this.functionTypes.Count > 1 && this.gclass69_0.gstruct2_0.onOffType_0 == FormGraphProperties.OnOffType.Off)
+                if (this.functionTypes.Count > 1 && this.gclass69_0.Properties.SeparateYAxis == FormGraphProperties.OnOffType.Off)
                 {
                     this.Graph.PeGrid.Option.MultiAxisStyle = MultiAxisStyle.SeparateAxes;
                     this.Graph.PeGrid.Option.MultiAxesSeparators = MultiAxesSeparators.None;

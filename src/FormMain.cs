@@ -936,7 +936,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormCS.ResetCache();
 			KmlExporter.InitializeStatics();
 			KMLOptions.smethod_1();
-			Control8.smethod_0();
+			GalleryGroupHost.smethod_0();
 			InpReaderBase.smethod_0();
 			LidSection.ClearCaches();
 			AccessDatabase.smethod_0();

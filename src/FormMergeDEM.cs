@@ -58,7 +58,7 @@ public class FormMergeDEM : HelpAwareForm
     private static string savedMinY;
     public FormMergeDEM()
     {
-        set_HelpTopic(0x43);
+        HelpTopic = 0x43;
         InitializeComponent();
         formMain = AppContext.MainForm;
         Owner = formMain;
@@ -428,9 +428,9 @@ public class FormMergeDEM : HelpAwareForm
         path = txtDEMPath.Text;
         ImageExporter class2 = new ImageExporter(mergeViewer);
         class2.ExportLayerToImage(path, extent, num2, 0, 0x60, 0, true);
-        LayerContext.Instance().Initialize(path, null);
-        LayerContext.Instance().targetName = layers[0]?.Name;
-        LayerContext.Instance().SaveAndRefresh(null);
+        LayerContext.Instance.Initialize(path, null);
+        LayerContext.Instance.targetName = layers[0]?.Name;
+        LayerContext.Instance.SaveAndRefresh(null);
     }
 
     /// <summary>
@@ -565,7 +565,7 @@ public class FormMergeDEM : HelpAwareForm
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
     {
-        LayerContext.Instance().ChooseDemOutput(txtDEMPath, AppHelpers.StripUnitSuffix(lblDEM.Text), null);
+        LayerContext.Instance.ChooseDemOutput(txtDEMPath, AppHelpers.StripUnitSuffix(lblDEM.Text), null);
     }
 
     private void csButton_Click(object sender, EventArgs e)

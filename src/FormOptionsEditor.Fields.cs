@@ -3,6 +3,8 @@
 /// </summary>
 public partial class FormOptionsEditor : HelpAwareForm
 {
+    private System.ComponentModel.IContainer components;
+
     private Nevron.UI.WinForm.Controls.NButton btnOK;
 
     private Nevron.UI.WinForm.Controls.NButton btnCancel;
@@ -306,8 +308,4 @@ public partial class FormOptionsEditor : HelpAwareForm
     private System.Windows.Forms.Panel pnlFiles;
 
     private System.Windows.Forms.Panel pnlEvents;
-
-    private System.Drawing.SizeF AutoScaleDimensions;
-
-    private System.Drawing.Size ClientSize;
 }

@@ -200,7 +200,7 @@ public class FormPackageProject : HelpAwareForm
 		int num = 0;
 		for (int i = 0; i < this.formMain.GetPOIs().Count; i++)
 		{
-			if (this.formMain.GetPOIs()[i] != null && this.formMain.GetPOIs()[i].Kind == PoiType.File)
+			if (this.formMain.GetPOIs()[i] != null && this.formMain.GetPOIs()[i].Source == PCSWMM.PoiEntry.PoiSource.File)
 			{
 				string filePath = this.formMain.GetPOIs()[i].FilePath;
 				if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
@@ -365,11 +365,11 @@ public class FormPackageProject : HelpAwareForm
 			// The scenario whose input file is the open project's input becomes the main job's
 			// scenario instead of a separate job; paths match ignoring case and surrounding
 			// spaces.
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.CurrentProject.InputFilePath, scenario.InputPath()))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.CurrentProject.InputFilePath, scenario.InputPath))
 			{
 				mainJob.Scenario = new ProjectScenario(scenario);
 			}
-			else if (File.Exists(scenario.InputPath()))
+			else if (File.Exists(scenario.InputPath))
 			{
 				ExportJob scenarioJob = new ExportJob(scenario.Project, this.packager);
 				scenarioJob.Scenario = new ProjectScenario(scenario);

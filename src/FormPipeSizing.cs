@@ -159,7 +159,7 @@ public class FormPipeSizing : HelpAwareForm
 
     public FormPipeSizing(FormMain mainForm)
     {
-        set_HelpTopic(68);
+        HelpTopic = 68;
         formMain = mainForm;
         Owner = mainForm;
         InitializeComponent();

@@ -665,8 +665,8 @@ public class FormPoints2DEM : HelpAwareForm
         // dialog closes either way, unless an exception skips to the error dialog.
         if (interpolator.RunInterpolation(cmbMethod.SelectedIndex(), pointMode))
         {
-          LayerContext.Instance().Initialize(txtDEMPath.Text, pointsLayer);
-          LayerContext.Instance().SaveAndRefresh(null);
+          LayerContext.Instance.Initialize(txtDEMPath.Text, pointsLayer);
+          LayerContext.Instance.SaveAndRefresh(null);
         }
         Close();
       }

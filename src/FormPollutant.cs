@@ -48,7 +48,7 @@ public class FormPollutant : HelpAwareForm
 
 	public FormPollutant(FormMain owner)
 	{
-		set_HelpTopic(143);
+		HelpTopic = 143;
 		InitializeComponent();
 		btnOK.Text = Localizer2.GetLocalizedString("4");
 		btnCancel.Text = Localizer2.GetLocalizedString("3");

@@ -73,7 +73,7 @@ public class FormPolygon2Raster : HelpAwareForm
 
 	public FormPolygon2Raster()
 	{
-		set_HelpTopic(239);
+		HelpTopic = 239;
 		InitializeComponent();
 		formMain = AppContext.MainForm;
 		Owner = formMain;
@@ -289,8 +289,8 @@ public class FormPolygon2Raster : HelpAwareForm
 				minEle = maxEle - Math.Min(maxEle / 10f, 1f);
 			}
 			GridInterpolator.SaveLayer(txtDEMPath.Text, ColorRamp2.smethod_0(), maxEle, minEle);
-			LayerContext.Instance().Initialize(txtDEMPath.Text, polygonLayer);
-			LayerContext.Instance().SaveAndRefresh(null);
+			LayerContext.Instance.Initialize(txtDEMPath.Text, polygonLayer);
+			LayerContext.Instance.SaveAndRefresh(null);
 			this.Close();
 		}
 		catch (Exception exception)

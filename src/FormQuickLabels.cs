@@ -38,7 +38,7 @@ public class FormQuickLabels : HelpAwareForm
 
     public FormQuickLabels()
     {
-        this.set_HelpTopic(0x10f);
+        this.HelpTopic = 0x10f;
         this.formMain = AppContext.MainForm;
         this.InitializeComponent();
         this.Owner = this.formMain;

@@ -34,7 +34,7 @@ public class FormRange : HelpAwareForm
 
 	public FormRange(TimeSeriesTracker rangeSource)
 	{
-		set_HelpTopic(34);
+		HelpTopic = 34;
 		accepted = false;
 		// Default class count. Callers may change it before Load, which copies it into
 		// numSections.

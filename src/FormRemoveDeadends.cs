@@ -60,7 +60,7 @@ public class FormRemoveDeadends : HelpAwareForm
 
 	public FormRemoveDeadends(FormMain mainForm)
 	{
-		this.set_HelpTopic(70);
+		this.HelpTopic = 70;
 		this.InitializeComponent();
 		this.formMain = mainForm;
 		this.Owner = mainForm;

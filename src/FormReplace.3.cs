@@ -637,7 +637,7 @@ public partial class FormReplace : HelpAwareForm
 			{
 				applyNow = false;
 				if (gridBehavior != null)
-					AppHelpers.SetPrivateFieldValue(gridBehavior, "l1I11l11l", gridBehavior.GetType(), SortDirection.None);
+					AppHelpers.SetPrivateFieldValue(gridBehavior, "l1I11l11l", gridBehavior.GetType(), System.Windows.Forms.SortOrder.None);
 
 				grid.Sort(3);
 			}

@@ -997,7 +997,7 @@ public class FormRestructure : HelpAwareForm
 		this.lblDataEntry.Enabled = (this.cmbDataEntry.Enabled = !locked);
 		// A field that already carries a valid expression has the data-entry combo and the
 		// expression editor disabled.
-		if (field.Expression != null && field.Expression.ExprType != ExpressionType.Invalid)
+		if (field.Expression != null && field.Expression.ExprType != LevelKind.Option0)
 		{
 			this.horizontalPanelsCommand.Enabled = (this.expressionToolbar.Enabled = (this.expressionEditor.Enabled = false));
 			this.lblDataEntry.Enabled = (this.cmbDataEntry.Enabled = false);

@@ -199,10 +199,10 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.codeExplorer.FileSelected += new EventHandler<FileEventArgs>(this.HandleFileOpen);
         this.codeExplorer.ClassSelected += new EventHandler<LineEventArgs>(this.HandleLineJump);
         this.codeExplorer.FunctionSelected += new EventHandler<LineEventArgs>(this.HandleLineJump);
-        this.editorA.add_SelectionChanged(new TabStrip.TabChangedHandler(this.HandleEditorActivated));
-        this.editorB.add_SelectionChanged(new TabStrip.TabChangedHandler(this.HandleEditorActivated));
-        this.editorA.add_TabPressed(new TabStrip.TabPressHandler(this.HandleEditorClosing));
-        this.editorB.add_TabPressed(new TabStrip.TabPressHandler(this.HandleEditorClosing));
+        this.editorA.SelectionChanged += new TabStrip.TabChangedHandler(this.HandleEditorActivated);
+        this.editorB.SelectionChanged += new TabStrip.TabChangedHandler(this.HandleEditorActivated);
+        this.editorA.TabPressed += new TabStrip.TabPressHandler(this.HandleEditorClosing);
+        this.editorB.TabPressed += new TabStrip.TabPressHandler(this.HandleEditorClosing);
         // The debugger asks IsLineBroken whether a line has a breakpoint. It is assigned, not
         // added, so the last form to set it wins.
         ExecContext.Break += new ScriptExec.BreakEventHandler(this.ShowLineStatus);
@@ -517,8 +517,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     /// </summary>
     internal void ShowWatch()
     {
-        this.editorA.set_ScrollOffset(0);
-        this.editorB.set_ScrollOffset(0);
+        this.editorA.ScrollOffset = 0;
+        this.editorB.ScrollOffset = 0;
         splitWatch.Panel2Collapsed = false;
         tabWatch.Visible = false;
     }
@@ -528,8 +528,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     /// </summary>
     public void HideWatch()
     {
-        this.editorA.set_ScrollOffset(this.tabWatch.Width);
-        this.editorB.set_ScrollOffset(this.tabWatch.Width);
+        this.editorA.ScrollOffset = this.tabWatch.Width;
+        this.editorB.ScrollOffset = this.tabWatch.Width;
         splitWatch.Panel2Collapsed = true;
         tabWatch.Visible = true;
     }

@@ -705,7 +705,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.commentCommand2.Checked = true;
         this.UpdateLayoutIcon();
         this.splitViews.Panel2Collapsed = true;
-        this.editorA.set_ScrollOffset(this.gclass113_0.Width);
+        this.editorA.ScrollOffset = this.gclass113_0.Width;
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
 
@@ -721,8 +721,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.twoPanelCommand.Checked = true;
         this.UpdateLayoutIcon();
         this.splitViews.Panel2Collapsed = false;
-        this.editorA.set_ScrollOffset(0);
-        this.editorB.set_ScrollOffset(this.gclass113_0.Width);
+        this.editorA.ScrollOffset = 0;
+        this.editorB.ScrollOffset = this.gclass113_0.Width;
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
 
@@ -736,8 +736,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         this.horizontalLayoutCommand.Checked = true;
         this.UpdateLayoutIcon();
         this.splitViews.Panel2Collapsed = false;
-        this.editorA.set_ScrollOffset(this.gclass113_0.Width);
-        this.editorB.set_ScrollOffset(0);
+        this.editorA.ScrollOffset = this.gclass113_0.Width;
+        this.editorB.ScrollOffset = 0;
         this.splitMain.Invalidate(this.splitMain.SplitterRectangle);
     }
 
@@ -874,7 +874,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             scriptEditor.Dispose();
         }
         // When the last tab is closing, the strip's content panel is emptied.
-        if (tabStrip.get_TabCount() == 1)
+        if (tabStrip.TabCount == 1)
         {
             this.ClearEditorPanel(tabStrip);
         }

@@ -108,8 +108,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 		HelpAwareForm gForm = labForm as HelpAwareForm;
 		if (gForm != null)
 		{
-			gForm.set_HelpEnabled(true);
-			gForm.set_HelpTopic(266);
+			gForm.HelpEnabled = true;
+			gForm.HelpTopic = 266;
 		}
 		pyForm.InitForm();
 		pyForm.Form.TopMost = false;

@@ -28,7 +28,7 @@ public class FormSelectByPolygon : HelpAwareForm
 
     public FormSelectByPolygon(FormMain owner, TGIS_LayerVector layer)
     {
-        set_HelpTopic(171);
+        HelpTopic = 171;
         InitializeComponent();
 
         this.setText();

@@ -44,7 +44,7 @@ public partial class FormSensitivity : Form
             this.SaveFlags();
             this.gclass69_0 = new GraphStyleSet();
             this.gclass69_0.GraphStyles = this.MainForm.Graph.gclass69_0.GraphStyles;
-            this.gclass69_0.gstruct2_0.fontSize_0 = this.MainForm.Graph.gclass69_0.gstruct2_0.fontSize_0;
+            this.gclass69_0.Properties.FontSize = this.MainForm.Graph.gclass69_0.Properties.FontSize;
             this.objFn.method_3(this.MainForm, this);
             this.errFn.method_4(this.MainForm, this, false);
             this.barProgress.Palette.BlendStyle = (BlendStyle)3;

@@ -251,9 +251,9 @@ public partial class FormSensitivity : Form
 
     private void RenderOrPromptView(SensitivityChartPanel chartPanel, bool refresh)
     {
-        if (!string.IsNullOrEmpty(fittingPanel.gstruct2_0.string_11) && SelectedNode != null)
+        if (!string.IsNullOrEmpty(fittingPanel.Properties.Location) && SelectedNode != null)
         {
-            ChartLoader.Load(chartPanel, fittingPanel.gstruct2_0, refresh);
+            ChartLoader.Load(chartPanel, fittingPanel.Properties, refresh);
         }
         else
         {
@@ -273,11 +273,11 @@ public partial class FormSensitivity : Form
         {
             // In the time series view the shared date range is first clamped to the chart's
             // visible X range; a changed range triggers a panel redraw after the update.
-            GigaChart.ClampDateRange(pesgo, ref m_dateTimeRange, out rangeChanged);
+            GigaChart.ClampDateRange(pesgo, ref timeRange, out rangeChanged);
         }
 
         // Call the update
-        objFn.method_10(pesgo, FunctionTypes, m_dateTimeRange, true, null);
+        objFn.method_10(pesgo, FunctionTypes, timeRange, true, null);
 
 
         if (rangeChanged)
@@ -296,13 +296,13 @@ public partial class FormSensitivity : Form
         bool rangeChanged = false;
         if (chartPanel.GetViewMode() == ScaleUnit.Value0)
         {
-            GigaChart.ClampDateRange(pesgo, ref m_dateTimeRange, out rangeChanged);
+            GigaChart.ClampDateRange(pesgo, ref timeRange, out rangeChanged);
         }
         // Error statistics need a level-three node and loaded flow; with no flow a load error is
         // shown, and otherwise nothing is drawn.
         if (SelectedNode != null && SelectedNode.Level == 3 && FlowSeries != null)
         {
-            errFn.ShowErrorFunctions(pesgo, FunctionTypes, m_dateTimeRange, SelectedNode, true, null);
+            errFn.ShowErrorFunctions(pesgo, FunctionTypes, timeRange, SelectedNode, true, null);
         }
         else if (FlowSeries == null)
         {
@@ -323,7 +323,7 @@ public partial class FormSensitivity : Form
             return;
         }
         bool copied;
-        GigaChart.CopyFunctionWithLocations(chartPanel.GetActiveChart(), out functionType, nSeries, FunctionTypes, m_dateTimeRange, false, option1, option2, option3, out copied);
+        GigaChart.CopyFunctionWithLocations(chartPanel.GetActiveChart(), out functionType, nSeries, FunctionTypes, timeRange, false, option1, option2, option3, out copied);
     }
 
     public string ExportGraphAsText(FileType fileType)
@@ -357,9 +357,9 @@ public partial class FormSensitivity : Form
                     else if (tabControl.SelectedTab == ntpEvents)
                     {
                         string sBadDataLabel = null;
-                        if (chartPanel != null && chartPanel.GetViewMode() == ScaleUnit.Value0 && m_dateTimeRange != null)
+                        if (chartPanel != null && chartPanel.GetViewMode() == ScaleUnit.Value0 && timeRange != null)
                         {
-                            sBadDataLabel = m_dateTimeRange.Label;
+                            sBadDataLabel = timeRange.Label;
                         }
                         //Update Events Tab
                         eventsManager.UpdateEventsTab();
@@ -547,7 +547,7 @@ public partial class FormSensitivity : Form
                 }
                 else
                 {
-                    array = errFn.BuildErrorRows(pesgo, FunctionTypes, m_dateTimeRange, SelectedNode, true, true);
+                    array = errFn.BuildErrorRows(pesgo, FunctionTypes, timeRange, SelectedNode, true, true);
                 }
                 if (array != null && array.Length != 0)
                 {
@@ -793,7 +793,7 @@ public partial class FormSensitivity : Form
             // input is not added twice.
             for (num = 0; num < MainForm.gclass1_0.Scenarios.Count; num++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(newPath, MainForm.gclass1_0.Scenarios[num].InputPath()))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(newPath, MainForm.gclass1_0.Scenarios[num].InputPath))
                 {
                     break;
                 }
@@ -806,7 +806,7 @@ public partial class FormSensitivity : Form
                 if (System.IO.File.Exists(scenario.gclass1_0.OutputFilePath))
                 {
                     // The flag is true when the new scenario is not the main project's own input.
-                    bool flag = !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath(), MainForm.gclass1_0.InputFilePath);
+                    bool flag = !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, MainForm.gclass1_0.InputFilePath);
                     FileType loadedFile;
                     MainForm.imethod_2().method_12(scenario.gclass1_0.OutputFilePath, false, flag, out loadedFile);
                 }
@@ -848,10 +848,10 @@ public partial class FormSensitivity : Form
         RefreshAllViews(true);
         //update the summary
         List<ListItem> tags = new List<ListItem>();
-        if (!string.IsNullOrEmpty(fittingPanel.gstruct2_0.string_11))
+        if (!string.IsNullOrEmpty(fittingPanel.Properties.Location))
         {
             var tag = new ListItem(PrimarySeries);
-            tag.SetText(string.Format("{0} {1}", fittingPanel.gstruct2_0.string_11, GigaChart.FormatLabel(fittingPanel.gstruct2_0.string_8, fittingPanel.gstruct2_0.string_9)));
+            tag.SetText(string.Format("{0} {1}", fittingPanel.Properties.Location, GigaChart.FormatLabel(fittingPanel.Properties.TypeName, fittingPanel.Properties.Units)));
             tags.Add(tag);
         }
         eventsManager.method_61(tags);
@@ -895,7 +895,7 @@ public partial class FormSensitivity : Form
                 for (int pass = 0; pass < objFnTrackBars.Length; pass++)
                 {
                     //disregard returns
-                    ChartOptions.list_0[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.gstruct2_0, () => SetProgressValue(++progress), timeSeriesType, out bool bool1, out bool bool2);
+                    ChartOptions.list_0[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => SetProgressValue(++progress), timeSeriesType, out bool bool1, out bool bool2);
                 }
             }
             LoadFileSeries(() => SetProgressValue(++progress));
@@ -919,7 +919,7 @@ public partial class FormSensitivity : Form
                 nIndex = (int)objResult;
                 // The option is applied again here on the UI thread, this time against
                 // PrimarySeries, before copying to file and redrawing.
-                ChartOptions.list_0[nIndex].method_12(((float)objFnTrackBars[nIndex].TrackBarElement.Value) / 100, fittingPanel.gstruct2_0
+                ChartOptions.list_0[nIndex].method_12(((float)objFnTrackBars[nIndex].TrackBarElement.Value) / 100, fittingPanel.Properties
                     , () => { }
                     , PrimarySeries, out bool bool1, out bool bool2);
 
@@ -948,7 +948,7 @@ public partial class FormSensitivity : Form
                     pass = (int)argument;
 
                     //disregard returns
-                    ChartOptions.list_0[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.gstruct2_0, () => { }, timeSeriesType0, out bool bool1, out bool bool2);
+                    ChartOptions.list_0[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => { }, timeSeriesType0, out bool bool1, out bool bool2);
                 }
             }
             // Echoes the option index to the completed handler.
@@ -1124,7 +1124,7 @@ public partial class FormSensitivity : Form
                 if (methods_panels[i].GetViewMode() == ScaleUnit.Value0)
                 {
                     // Only the active time series panel is zoomed, since all of them share
-                    // m_dateTimeRange.
+                    // timeRange.
                     if (methods_panels[i].GetActive())
                     {
                         ZoomToDateRange(methods_panels[i], newDatetimeRange, zoom);
@@ -1142,7 +1142,7 @@ public partial class FormSensitivity : Form
     {
         if (chartPanel != null && chartPanel.GetViewMode() == ScaleUnit.Value0 && range != null)
         {
-            m_dateTimeRange = range;
+            timeRange = range;
             if (zoom)
             {
                 //zoom
@@ -1161,12 +1161,12 @@ public partial class FormSensitivity : Form
                 // applied zoom.
                 chartPanel.PrimaryChart.Refresh();
                 bool gotTimeRange;
-                GigaChart.ClampDateRange(chartPanel.PrimaryChart, ref m_dateTimeRange, out gotTimeRange);
+                GigaChart.ClampDateRange(chartPanel.PrimaryChart, ref timeRange, out gotTimeRange);
             }
             else if (chartPanel.PrimaryChart.PeGrid.Zoom.Mode)
             {
                 bool bool2;
-                GigaChart.ClampDateRange(chartPanel.PrimaryChart, ref m_dateTimeRange, out bool2);
+                GigaChart.ClampDateRange(chartPanel.PrimaryChart, ref timeRange, out bool2);
             }
             RefreshGraphPanel(chartPanel, false);
         }
@@ -1266,7 +1266,7 @@ public partial class FormSensitivity : Form
         if (GraphCommand.Checked) //time series plot
         {
             isTimeSeries = true;
-            return m_dateTimeRange;
+            return timeRange;
         }
         isTimeSeries = false;
         FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("5334"), MessageBoxIcon.Hand);

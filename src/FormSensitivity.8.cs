@@ -579,8 +579,8 @@ public partial class FormSensitivity : Form{
 			{
 				string title = node.Text;
 				this.MainForm.Graph.SplitSelectionName(title, out title, out string subtitle);
-				this.gclass69_0.gstruct2_0.string_8 = title;
-				this.gclass69_0.gstruct2_0.string_9 = subtitle;
+				this.gclass69_0.Properties.TypeName = title;
+				this.gclass69_0.Properties.Units = subtitle;
 				bool flag2 = node.Nodes.Count == 0;
 				if (flag2)
 				{

@@ -18,6 +18,12 @@ public partial class FormSensitivity
 		set { nTabControl1 = value; }
 	}
 
+	private Control4 functionTabs => nTabControl1;
+
+	private SensitivityChartPanel[] methods_panels => chartPanels;
+
+	private ClickJumpTrackBar[] objFnTrackBars => trackBars;
+
 	private ObjFunction objFn
 	{
 		get { return objFnTab; }

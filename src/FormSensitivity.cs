@@ -270,7 +270,7 @@ public partial class FormSensitivity : Form
 		if (CachedSrtcPath == null)
 		{
 			CachedSrtcPath = Localizer2.GetLocalizedString("1203");
-			if (Localizer2.GetLanguage() == UiLanguage.English)
+			if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 			{
 				CachedSrtcPath = AppHelpers.TitleCaseWords(CachedSrtcPath);
 			}

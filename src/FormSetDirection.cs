@@ -16,7 +16,7 @@ public class FormSetDirection : HelpAwareForm
 {
     public FormSetDirection(FormMain mainForm)
     {
-        this.set_HelpTopic(79);
+        this.HelpTopic = 79;
         this.formMain = mainForm;
         base.Owner = mainForm;
         this.InitializeComponent();

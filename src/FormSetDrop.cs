@@ -145,7 +145,7 @@ public class FormSetDrop : HelpAwareForm
 
     public FormSetDrop(FormMain formMain_1)
     {
-        set_HelpTopic(80);
+        HelpTopic = 80;
         formMain = formMain_1;
         Owner = formMain;
         hasWarnings = false;

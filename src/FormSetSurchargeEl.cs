@@ -96,7 +96,7 @@ public class FormSetSurchargeEl : HelpAwareForm
 
     public FormSetSurchargeEl(FormMain mainForm)
     {
-        set_HelpTopic(87);
+        HelpTopic = 87;
         InitializeComponent();
         btnCancel.Text = Localizer2.GetLocalizedString("3");
         btnAnalyze.Text = Localizer2.GetLocalizedString("6406");

@@ -10,7 +10,7 @@ public class FormStorageCreator : HelpAwareForm
 {
 	public FormStorageCreator()
 	{
-		set_HelpTopic(232);
+		HelpTopic = 232;
 		formMain = AppContext.MainForm;
 		Owner = formMain;
 		InitializeComponent();

@@ -1,7 +1,197 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using Nevron.GraphicsCore;
+using Nevron.UI;
+using Nevron.UI.WinForm.Controls;
 
-// Form of the program's own, written from its callers.
+// Form of the program's own, written from its callers: the gallery of text box and label styles
+// that the style pickers derive from, and the predefined styles.
 public class FormStyleSelector : Form
 {
+	private const int ItemSize = 48;
+
+	private static StyleInfo[] predefinedStyles;
+
+	private readonly IWindowsFormsEditorService editorService;
+
+	private readonly NPopup popup;
+
+	private readonly StyleInfo selectedStyle;
+
+	private readonly int columns;
+
+	private readonly int rows;
+
+	protected NGalleryPanel lstIcons;
+
+	/// <summary>Accept a style as soon as it is clicked.</summary>
+	internal bool bool_2 = true;
+
+	/// <summary>Set when a style was picked.</summary>
+	public bool Accepted;
+
+	/// <summary>The style picked.</summary>
+	public StyleInfo SelectedStyle;
+
+	protected FormStyleSelector()
+		: this(null, null, null, 4, 2)
+	{
+	}
+
+	public FormStyleSelector(IWindowsFormsEditorService editorService, NPopup popup, StyleInfo selectedStyle, int columns, int rows)
+	{
+		this.editorService = editorService;
+		this.popup = popup;
+		this.selectedStyle = selectedStyle;
+		this.columns = Math.Max(1, columns);
+		this.rows = Math.Max(1, rows);
+		this.FormBorderStyle = FormBorderStyle.None;
+		this.ShowInTaskbar = false;
+		this.lstIcons = new NGalleryPanel();
+		this.lstIcons.Location = new Point(0, 0);
+		this.lstIcons.ItemSize = new NSize(ItemSize, ItemSize);
+		this.lstIcons.ItemLayout = GalleryPanelLayout.WrapHorizontally;
+		this.lstIcons.ShowFocusRect = false;
+		this.lstIcons.ItemClick += new NGalleryItemEventHandler(this.lstIcons_ItemClick);
+		this.Controls.Add(this.lstIcons);
+		this.method_5();
+		if (this.GetType() == typeof(FormStyleSelector))
+		{
+			this.method_4();
+		}
+	}
+
+	/// <summary>The styles the gallery shows: the predefined ones, unless a picker says otherwise.</summary>
+	public virtual StyleInfo[] GetStyles()
+	{
+		return FormStyleSelector.smethod_5();
+	}
+
+	public virtual StyleInfo[] GetAllStyles()
+	{
+		return this.GetStyles();
+	}
+
+	/// <summary>Whether a style is the one selected when the gallery opens.</summary>
+	protected virtual bool IsSelected(StyleInfo style)
+	{
+		return style != null && this.selectedStyle != null && style.method_4(this.selectedStyle);
+	}
+
+	/// <summary>Fills the gallery with the styles, and selects the current one.</summary>
+	protected void method_4()
+	{
+		this.lstIcons.Items.Clear();
+		NGalleryItem selected = null;
+		StyleInfo[] styles = this.GetAllStyles();
+		if (styles != null)
+		{
+			foreach (StyleInfo style in styles)
+			{
+				NGalleryItem item = this.method_8(style, null);
+				this.lstIcons.Items.Add(item);
+				if (selected == null && this.IsSelected(style))
+				{
+					selected = item;
+				}
+			}
+		}
+		this.lstIcons.DeselectAllButOne(selected);
+		if (selected != null)
+		{
+			selected.Selected = true;
+		}
+	}
+
+	/// <summary>Sizes the gallery to its columns and rows, and the form to the gallery.</summary>
+	protected void method_5()
+	{
+		this.lstIcons.Width = (ItemSize + 2) * this.columns + SystemInformation.VerticalScrollBarWidth;
+		this.lstIcons.Height = (ItemSize + 2) * this.rows;
+		if (this.ClientSize.Width < this.lstIcons.Right || this.ClientSize.Height < this.lstIcons.Bottom)
+		{
+			this.ClientSize = new Size(Math.Max(this.ClientSize.Width, this.lstIcons.Right), Math.Max(this.ClientSize.Height, this.lstIcons.Bottom));
+		}
+	}
+
+	/// <summary>Adds an item to the gallery and selects it.</summary>
+	protected void method_6(NGalleryItem item)
+	{
+		this.lstIcons.Items.Add(item);
+		this.lstIcons.DeselectAllButOne(item);
+		item.Selected = true;
+	}
+
+	/// <summary>Shows a style on an existing gallery item.</summary>
+	protected void method_7(NGalleryItem item, StyleInfo style, Image image)
+	{
+		NLabelElement label = item.Label;
+		label.Tag = style;
+		label.ImageSize = new NSize(ItemSize, ItemSize);
+		label.Image = image ?? style.Thumbnail;
+		label.ImageAlign = ContentAlignment.MiddleCenter;
+		label.ContentAlign = ContentAlignment.MiddleCenter;
+		label.Text = null;
+		label.TooltipText = style.string_1;
+	}
+
+	/// <summary>A gallery item showing a style (its thumbnail, unless an image is given).</summary>
+	protected NGalleryItem method_8(StyleInfo style, Image image)
+	{
+		NGalleryItem item = new NGalleryItem();
+		this.method_7(item, style, image);
+		return item;
+	}
+
+	/// <summary>The style of the selected gallery item, or null.</summary>
+	internal StyleInfo method_11()
+	{
+		NGalleryItem[] items = this.lstIcons.SelectedItems;
+		return items.Length == 0 ? null : items[0].Label.Tag as StyleInfo;
+	}
+
+	/// <summary>Accepts a style and closes the picker.</summary>
+	internal void method_12(StyleInfo style)
+	{
+		this.SelectedStyle = style;
+		this.Accepted = true;
+		this.editorService?.CloseDropDown();
+		this.Close();
+		this.popup?.Close();
+	}
+
+	private void lstIcons_ItemClick(object sender, NGalleryItemEventArgs e)
+	{
+		if (this.bool_2 && e.Item != null && e.Item.Label.Tag is StyleInfo)
+		{
+			this.method_12((StyleInfo)e.Item.Label.Tag);
+		}
+	}
+
+	/// <summary>
+	/// Gives a callout drawn in a preview its size in inches, from its size in pixels.
+	/// </summary>
+	internal static void smethod_2(CalloutShape shape, DpiScale scale)
+	{
+		FloatPoint size = scale.ToInches(shape.Width, shape.Height);
+		shape.RealSize = new FloatSize(size.X, size.Y);
+	}
+
+	/// <summary>The default text style: the first predefined style.</summary>
+	internal static StyleInfo smethod_3()
+	{
+		return FormStyleSelector.smethod_5()[0];
+	}
+
+	/// <summary>The predefined styles; the same instances on every call.</summary>
+	internal static StyleInfo[] smethod_5()
+	{
+		if (FormStyleSelector.predefinedStyles == null)
+		{
+			FormStyleSelector.predefinedStyles = StyleSelectorForm.CreateDefaultStyles().ToArray();
+		}
+		return FormStyleSelector.predefinedStyles;
+	}
 }

@@ -99,7 +99,7 @@ public class FormSuggestions : HelpAwareForm
 		this.optDownstream.Text = Localizer2.GetLocalizedString("7181");
 		AppHelpers.ConfigureDialog(this, this.btnOK, this.btnCancel, FormActionCache.ShowFormAction ?? (FormActionCache.ShowFormAction = new Action<Form>(FormMain.SetIconForFormToMainFormIcon)));
 		// With no project open, the slope units default to the non-US-customary label.
-		if (AppContext.MainForm.GetProject() != null && AppContext.MainForm.GetProject().UnitSystem == IS.US_CUSTOMARY)
+		if (AppContext.MainForm.GetProject() != null && AppContext.MainForm.GetProject().UnitSystem == FieldCatalog.TUnitSystem.US)
 		{
 			this.lblSlopeUnits.Text = Localizer2.GetLocalizedString("8006");
 		}

@@ -12,7 +12,7 @@ public class FormSummaryFilter : HelpAwareForm
 {
     public FormSummaryFilter(FormMain formMain, bool editExisting, FormSummary summaryForm)
     {
-        this.set_HelpTopic(162);
+        this.HelpTopic = 162;
         this.formSummary = summaryForm;
         this.typeOrder = summaryForm.class269_0.list_0;
         this.summaryTable = summaryForm.class269_0.dataTable_0;

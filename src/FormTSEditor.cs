@@ -1,7 +1,137 @@
 using System;
-using System.Windows.Forms;
+using System.Collections.Generic;
+using System.IO;
+using Gigasoft.ProEssentials;
+using PCSWMM;
 
-// Form of the program's own, written from its callers.
-public class FormTSEditor : Form
+// Form of the program's own, written from its callers: the time series editor, and the helpers
+// that turn a loaded series into a project time series.
+public class FormTSEditor : ProjectObjectEditorForm
 {
+	public FormTSEditor(FormMain mainForm, bool selectMode, string title, string okText)
+		: base(mainForm, 22, selectMode, title, "Time Series", okText)
+	{
+	}
+
+	/// <summary>ID of the time series selected when the form opens.</summary>
+	internal string string_8
+	{
+		get { return this.SelectedId; }
+		set { this.SelectedId = value; }
+	}
+
+	protected override void lstItems_SelectedIndexChanged(object sender, EventArgs e)
+	{
+		this.grid.EndEdit();
+		this.grid.Rows.Clear();
+		this.grid.Columns.Clear();
+		TTimeseries series = this.Current as TTimeseries;
+		if (series == null)
+		{
+			return;
+		}
+		this.grid.Columns.Add("Date", "Date");
+		this.grid.Columns.Add("Time", "Time");
+		this.grid.Columns.Add("Value", "Value");
+		this.grid.ReadOnly = true;
+		for (int i = 0; i < series.Values.Count; i++)
+		{
+			this.grid.Rows.Add(i < series.Dates.Count ? series.Dates[i] : string.Empty, i < series.Times.Count ? series.Times[i] : string.Empty, series.Values[i]);
+		}
+	}
+
+	/// <summary>Nothing is cached; kept for the language change that resets all editors.</summary>
+	internal static void smethod_2()
+	{
+	}
+
+	/// <summary>Header line of an exported time series file.</summary>
+	internal static string smethod_7()
+	{
+		return "Time series data exported " + DateTime.Now.ToString("g");
+	}
+
+	internal static string GetFileHeader()
+	{
+		return FormTSEditor.smethod_7();
+	}
+
+	/// <summary>The project's simulation start; today when there is no project.</summary>
+	internal static DateTime smethod_13(TProject project)
+	{
+		return project == null ? DateTime.Today : project.GetStartDateTime();
+	}
+
+	internal static DateTime GetStartDate(TProject project)
+	{
+		return FormTSEditor.smethod_13(project);
+	}
+
+	/// <summary>An interval in minutes as H:MM, rounded to the minute.</summary>
+	internal static string smethod_10(double minutes)
+	{
+		return FormRaingage.smethod_10((int)Math.Round(minutes));
+	}
+
+	internal static string FormatInterval(double minutes)
+	{
+		return FormTSEditor.smethod_10(minutes);
+	}
+
+	/// <summary>
+	/// With useLink, a series read from a file becomes a project time series that names the file
+	/// instead of holding the values.
+	/// </summary>
+	internal static bool IsLinked(TimeSeriesType series, bool useLink, string fileName, out TTimeseries result)
+	{
+		result = null;
+		string path = fileName;
+		if (path == null && series.Fn != null && series.Fn.TSFile != null)
+		{
+			path = series.Fn.TSFile.FilePath;
+		}
+		if (!useLink || string.IsNullOrEmpty(path) || !File.Exists(path))
+		{
+			return false;
+		}
+		result = new TTimeseries();
+		result.ID = series.ID;
+		result.Filename = path;
+		return true;
+	}
+
+	/// <summary>
+	/// A project time series holding the values of a loaded series; false when it has none.
+	/// </summary>
+	internal static bool smethod_11(TimeSeriesType series, bool isRainfall, string source, out TTimeseries result)
+	{
+		result = null;
+		if (series == null || series.Time == null || series.Time.Length == 0)
+		{
+			return false;
+		}
+		result = series.ToTTimeseries(false);
+		if (!string.IsNullOrEmpty(source))
+		{
+			result.Comment = source;
+		}
+		return result.Values.Count > 0;
+	}
+
+	internal static bool TryCreateTimeseries(TimeSeriesType series, bool isRainfall, string source, out TTimeseries result)
+	{
+		return FormTSEditor.smethod_11(series, isRainfall, source, out result);
+	}
+
+	/// <summary>Clears a chart's data and annotations before it is drawn again.</summary>
+	internal static void smethod_12(Pesgo chart)
+	{
+		chart.PeData.Subsets = 0;
+		chart.PeData.Points = 0;
+		chart.PeAnnotation.Graph.X.Clear();
+		chart.PeAnnotation.Graph.Y.Clear();
+		chart.PeAnnotation.Graph.Type.Clear();
+		chart.PeAnnotation.Graph.Text.Clear();
+		chart.PeAnnotation.Graph.Color.Clear();
+	}
 }

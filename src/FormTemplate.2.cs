@@ -467,14 +467,14 @@ public partial class FormTemplate : Form, INamedLayer
 
   private void gcontrol9_0_Leave(object sender, EventArgs e)
   {
-    if (!this.gcontrol9_0.IsTextEditing())
+    if (!this.gcontrol9_0.IsTextEditing)
       return;
     this.gcontrol9_0.EndTextEdit();
   }
 
   private void gclass113_6_MouseDown(object sender, MouseEventArgs e)
   {
-    if (this.gcontrol9_0 == null || !this.gcontrol9_0.IsTextEditing())
+    if (this.gcontrol9_0 == null || !this.gcontrol9_0.IsTextEditing)
       return;
     this.gcontrol9_0.EndTextEdit();
   }

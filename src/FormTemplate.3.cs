@@ -244,7 +244,7 @@ public partial class FormTemplate
             this.toolCommands[i].Checked = false;
         }
         SetCanvasCursor(System.Windows.Forms.Cursors.Default);
-        this.gcontrol9_0.IsDragging(false);
+        this.gcontrol9_0.IsDragging = false;
         this.EditModeCommand.Checked = true;
         this.SelectModeCommand.Checked = false;
         this.gcontrol9_0.Invalidate();
@@ -260,7 +260,7 @@ public partial class FormTemplate
             this.toolCommands[i].Checked = false;
         }
         SetCanvasCursor(System.Windows.Forms.Cursors.Default);
-        this.gcontrol9_0.IsDragging(false);
+        this.gcontrol9_0.IsDragging = false;
         this.SelectModeCommand.Checked = true;
         this.EditModeCommand.Checked = false;
         this.gcontrol9_0.Mode = ImageViewer.ViewMode2.None;
@@ -536,7 +536,7 @@ public partial class FormTemplate
         {
             // Captured before suspending, so refresh is resumed only if this call was the one that
             // paused it. This lets the method run inside an outer suspend.
-            bool resumeRefresh = !this.gcontrol9_0.IsRefreshPaused();
+            bool resumeRefresh = !this.gcontrol9_0.IsRefreshPaused;
             if (objects == null)
             {
                 return;

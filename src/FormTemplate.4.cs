@@ -450,14 +450,14 @@ public partial class FormTemplate : Form, INamedForm
                     {
                         nCommand.Checked = false;
                         SetCanvasCursor(Cursors.Default);
-                        pageCanvas.IsDragging(false);
+                        pageCanvas.IsDragging = false;
                     }
                     else
                     {
                         nCommand.Checked = true;
                         Cursor cursor = (Cursor)nCommand.Properties.Tag;
                         SetCanvasCursor(cursor);
-                        pageCanvas.IsDragging(true);
+                        pageCanvas.IsDragging = true;
                     }
                 }
                 else

@@ -37,7 +37,7 @@ public partial class FormTemplate
 		set { contextMenu = value; }
 	}
 
-	private GDialog2 printDialog
+	private CopyPrintPreviewDialog printDialog
 	{
 		get { return imageDialog; }
 		set { imageDialog = value; }

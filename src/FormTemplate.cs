@@ -87,7 +87,7 @@ public partial class FormTemplate : Form, INamedForm
 	private PageCanvas pageCanvas;
 	private List<PCSWMM.Scripts.IFileItem> fileItems;
 	private PrintDocument printDocument;
-	private GDialog2 imageDialog;
+	private CopyPrintPreviewDialog imageDialog;
 	private TemplateMode mode;
 	private int attributesHeight;
 	private int objectsHeight;
@@ -132,7 +132,7 @@ public partial class FormTemplate : Form, INamedForm
 	public bool IsSelectModeChecked()
 	{
 		// A drag in progress counts as not in select mode, even with the select button checked.
-		return SelectModeCommand.Checked && !pageCanvas.IsDragging();
+		return SelectModeCommand.Checked && !pageCanvas.IsDragging;
 	}
 
 	public int GetMapZoomLevel()

@@ -80,7 +80,7 @@ public class FormUserDB : HelpAwareForm
 
 	public FormUserDB(ReportItem item)
 	{
-		set_HelpTopic(228);
+		HelpTopic = 228;
 		reportItem = item;
 		InitializeComponent();
 		CreateToolbar();

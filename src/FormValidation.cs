@@ -304,7 +304,7 @@ public class FormValidation : HelpAwareForm
 
 	public FormValidation(FormMain mainForm)
 	{
-		set_HelpTopic(56);
+		HelpTopic = 56;
 		InitializeComponent();
 		label3.Text = Localizer2.GetLocalizedString("7193");
 		lblMessage.Text = introText;

@@ -92,7 +92,7 @@ public class FormVoronoi : HelpAwareForm
 
 	public FormVoronoi(FormMain mainForm)
 	{
-		set_HelpTopic(93);
+		HelpTopic = 93;
 		InitializeComponent();
 		label3.Text = Localizer2.GetLocalizedString("1330");
 		label1.Text = Localizer2.GetLocalizedString("1329");

@@ -92,7 +92,7 @@ public class FormWS : HelpAwareForm
     /// </summary>
     public FormWS(FormMain mainForm)
     {
-        set_HelpTopic(247);
+        HelpTopic = 247;
         Owner = mainForm;
         formMain = mainForm;
         InitializeComponent();
@@ -746,7 +746,7 @@ public class FormWS : HelpAwareForm
         if (!layer.HasParent())
         {
             CapabilitiesDocument document = layer.GetDocument();
-            abstractBox.Text = (document.GetMetadata().GetAbstract().Equals(string.Empty) ? Localizer2.GetLocalizedString("8219") : document.GetMetadata().GetAbstract());
+            abstractBox.Text = (document.GetSource().GetAbstract().Equals(string.Empty) ? Localizer2.GetLocalizedString("8219") : document.GetSource().GetAbstract());
         }
         else
         {
@@ -759,7 +759,7 @@ public class FormWS : HelpAwareForm
         infoTree.BeginUpdate();
         if (!layer.HasParent())
         {
-            LayerMetadata metadata = layer.GetDocument().GetMetadata();
+            LayerMetadata metadata = layer.GetDocument().GetSource();
             infoTree.Nodes.Add(Localizer2.GetLocalizedString("8221") + (metadata.GetName().Equals(string.Empty) ? "none" : metadata.GetName()));
             infoTree.Nodes.Add(Localizer2.GetLocalizedString("8223") + (metadata.GetTitle().Equals(string.Empty) ? "none" : metadata.GetTitle()));
             infoTree.Nodes.Add(metadata.GetOnlineResource().Equals(string.Empty) ? Localizer2.GetLocalizedString("8224") : Localizer2.GetLocalizedString("8225") + metadata.GetOnlineResource());
@@ -1195,7 +1195,7 @@ public class FormWS : HelpAwareForm
                         // URL the user typed, so later map requests go to the endpoint the server
                         // advertises.
                         request.Capabilities = new CapabilitiesDocument(e.GetFilePath());
-                        request.Url = request.Capabilities.GetServiceUrl().ToString();
+                        request.Url = request.Capabilities.GetUri().ToString();
                     }
                     catch (Exception)
                     {

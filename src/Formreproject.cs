@@ -59,7 +59,7 @@ public class FormReproject : HelpAwareForm
     private Label label1;
     public FormReproject(FormMain mainForm)
     {
-        this.set_HelpTopic(37);
+        this.HelpTopic = 37;
         this.InitializeComponent();
         this.nGroupBox1.Text = Localizer2.GetLocalizedString("1130");
         this.btnSet.Text = Localizer2.GetLocalizedString("1131");

@@ -606,7 +606,7 @@ public partial class GISTable : UserControl
         int num3 = 3;
         for (int index = 3; index < FormRaingage.smethod_7().Length; ++index)
         {
-          if (FormRaingage.smethod_7()[index].teditStyle_0 != RaingageTableManager.TEditStyle.NotEditable)
+          if (FormRaingage.smethod_7()[index].teditStyle_0 != FieldCatalog.TEditStyle.esReadOnly)
           {
             // Definition 14 is filled only when the source kind in Data[8] is "FILE"; for any
             // other kind the slot is left null but still consumed so later columns stay aligned.
@@ -753,7 +753,7 @@ public partial class GISTable : UserControl
         {
           // Non-editable or empty fields stay null; a value that fails to convert is logged and
           // its cell left null without shifting others.
-          if (FieldCatalog.smethod_57()[index].teditStyle_0 != RaingageTableManager.TEditStyle.NotEditable && !string.IsNullOrEmpty(tobject.Data[index]))
+          if (FieldCatalog.smethod_57()[index].teditStyle_0 != FieldCatalog.TEditStyle.esReadOnly && !string.IsNullOrEmpty(tobject.Data[index]))
           {
             try
             {

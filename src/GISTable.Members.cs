@@ -38,15 +38,35 @@ public partial class GISTable
 
     private CollapsiblePanel gclass49_0 => this.galleryPanelHost;
 
-    private StyledToolbar gclass113_0 => this.mainToolbar;
+    private StyledToolbar gclass113_0
+    {
+        get { return mainToolbar; }
+        set { mainToolbar = value; }
+    }
 
-    private StyledToolbar gclass113_1 => this.secondToolbar;
+    private StyledToolbar gclass113_1
+    {
+        get { return secondToolbar; }
+        set { secondToolbar = value; }
+    }
 
-    private StyledToolbar gclass113_2 => this.thirdToolbar;
+    private StyledToolbar gclass113_2
+    {
+        get { return thirdToolbar; }
+        set { thirdToolbar = value; }
+    }
 
-    private StyledToolbar gclass113_3 => this.fourthToolbar;
+    private StyledToolbar gclass113_3
+    {
+        get { return fourthToolbar; }
+        set { fourthToolbar = value; }
+    }
 
-    private StyledToolbar gclass113_4 => this.fifthToolbar;
+    private StyledToolbar gclass113_4
+    {
+        get { return fifthToolbar; }
+        set { fifthToolbar = value; }
+    }
 
     internal List<ColumnInfo2> method_63(TGIS_LayerVector layer, bool includeHidden, bool includeExtra) => this.GetFieldsForLayer(layer, includeHidden, includeExtra);
 

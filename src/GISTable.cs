@@ -868,7 +868,7 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
         //Only one can be docked at once
         listControl = layerGallery;
 
-        tabControl.Renderer = new Control5(tabControl);
+        tabControl.Renderer = new StyledTabRenderer(tabControl);
 
         pnlMain.GetHeader().UseDarkBackground = false;
         pnlMain.GetHeader().ActionClicked += this.OnPanelMouseDown;

@@ -17,7 +17,7 @@ internal class GalleryDragController : IDragHandler
     
     private LayeredWindow dragWindow;
 
-    private GalleryHost host;
+    private GalleryGroupHost host;
 
     private IDraggable dragSource;
 
@@ -56,7 +56,7 @@ internal class GalleryDragController : IDragHandler
         }
     }
 
-    internal GalleryDragController(GalleryHost host)
+    internal GalleryDragController(GalleryGroupHost host)
     {
         this.host = host;
     }

@@ -915,7 +915,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					}
 					if (scenarioPath != null && mainForm.Project.TryGetScenario(scenarioPath, out ProjectScenario scenario))
 					{
-						target.ID = target.ID + " " + scenario.DisplayName();
+						target.ID = target.ID + " " + scenario.DisplayName;
 					}
 				}
 			}

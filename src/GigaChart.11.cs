@@ -475,14 +475,14 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         // When no function type is chosen yet, the first entry in functionTypes becomes the
         // default type and units before the match below is attempted.
-        if (functionTypes.Count > 0 && string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_8))
+        if (functionTypes.Count > 0 && string.IsNullOrEmpty(gclass69_0.Properties.TypeName))
         {
-            gclass69_0.gstruct2_0.string_8 = functionTypes[0].Type;
-            gclass69_0.gstruct2_0.string_9 = functionTypes[0].DataUnits;
+            gclass69_0.Properties.TypeName = functionTypes[0].Type;
+            gclass69_0.Properties.Units = functionTypes[0].DataUnits;
         }
 
 
-        if (GetProjectModel() != null && GetProjectModel().list_0.Count != 0 && !string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_8))
+        if (GetProjectModel() != null && GetProjectModel().list_0.Count != 0 && !string.IsNullOrEmpty(gclass69_0.Properties.TypeName))
         {
             int index = 0;
 
@@ -490,7 +490,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 return false;
             }
-            else if (string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_8))
+            else if (string.IsNullOrEmpty(gclass69_0.Properties.TypeName))
             {
                 return false;
             }
@@ -501,9 +501,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
                 // A type matches ignoring case, and its units match when both sides are empty or
                 // when method_15 accepts the stored units.
-                if (!string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_8) &&
-                    gclass69_0.gstruct2_0.string_8.Equals(type, StringComparison.InvariantCultureIgnoreCase) &&
-                   (string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_9) && string.IsNullOrEmpty(functionTypes[index].DataUnits) || functionTypes[index].UnitsAre(gclass69_0.gstruct2_0.string_9)))
+                if (!string.IsNullOrEmpty(gclass69_0.Properties.TypeName) &&
+                    gclass69_0.Properties.TypeName.Equals(type, StringComparison.InvariantCultureIgnoreCase) &&
+                   (string.IsNullOrEmpty(gclass69_0.Properties.Units) && string.IsNullOrEmpty(functionTypes[index].DataUnits) || functionTypes[index].UnitsAre(gclass69_0.Properties.Units)))
                 {
                     break;
                 }
@@ -823,7 +823,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
                 // For rainfall with onOffType_1 equal to 0 the plotted value is negative, so its
                 // sign is flipped back for display.
-                if (isRainfall && gclass69_0.gstruct2_0.onOffType_1 == 0 && value < 0f)
+                if (isRainfall && gclass69_0.Properties.InvertRainfall == 0 && value < 0f)
                 {
                     value = -value;
                 }

@@ -291,8 +291,8 @@ public partial class GigaChart
 			if (IsIdfTabSelected())
 			{
 				result = new GraphFavorite(name);
-				result.SeriesXName = gclass69_0.gstruct2_0.string_6;
-				result.SeriesYName = gclass69_0.gstruct2_0.string_7;
+				result.SeriesXName = gclass69_0.Properties.MainTitle3;
+				result.SeriesYName = gclass69_0.Properties.SubTitle3;
 				if (!idfTab.method_44(result))
 				{
 					if (showMessages)
@@ -308,13 +308,13 @@ public partial class GigaChart
 				// On the duration tab, the snapshot starts from the exceedance plot's own
 				// settings. Other tabs start from an empty favorite.
 				result = ((!IsDurationTabSelected()) ? new GraphFavorite(name) : exceedancePlot.CaptureSettings(name));
-				result.AutoScaleMode = gclass69_0.gstruct2_0.onOffType_1;
+				result.AutoScaleMode = gclass69_0.Properties.InvertRainfall;
 				result.RangeMin = Graph.PeGrid.Zoom.MinX;
 				result.RangeMax = Graph.PeGrid.Zoom.MaxX;
 				if (IsDurationTabSelected())
 				{
-					result.SeriesXName = gclass69_0.gstruct2_0.string_4;
-					result.SeriesYName = gclass69_0.gstruct2_0.string_5;
+					result.SeriesXName = gclass69_0.Properties.MainTitle2;
+					result.SeriesYName = gclass69_0.Properties.SubTitle2;
 				}
 				else
 				{
@@ -323,13 +323,13 @@ public partial class GigaChart
 				}
 				result.ShowEquation = IsAutoRefreshChecked();
 				result.GraphTool = GetCurrentGraphToolsType();
-				if (!string.IsNullOrEmpty(gclass69_0.gstruct2_0.string_8))
+				if (!string.IsNullOrEmpty(gclass69_0.Properties.TypeName))
 				{
 					// Styles are cloned so that later edits to the live graph do not change the
 					// saved favorite.
-					result.gclass67_0 = gclass69_0.GetGraphStyle(gclass69_0.gstruct2_0.string_8, gclass69_0.gstruct2_0.string_9).Clone();
+					result.gclass67_0 = gclass69_0.GetGraphStyle(gclass69_0.Properties.TypeName, gclass69_0.Properties.Units).Clone();
 				}
-				result.Label = gclass69_0.gstruct2_0.string_11;
+				result.Label = gclass69_0.Properties.Location;
 				// One range entry is stored per function type, in the same order as functionTypes.
 				// These entries are later matched back by function name and subtitle.
 				for (int i = 0; i < functionTypes.Count; i++)
@@ -638,16 +638,16 @@ public partial class GigaChart
 		SyncSeriesSelection(favorite, log, out var hasSeries);
 		if (hasSeries)
 		{
-			gclass69_0.gstruct2_0.onOffType_1 = favorite.AutoScaleMode;
+			gclass69_0.Properties.InvertRainfall = favorite.AutoScaleMode;
 			if (favorite.genum1_0 == ProcessStage.Value2)
 			{
-				gclass69_0.gstruct2_0.string_4 = favorite.SeriesXName;
-				gclass69_0.gstruct2_0.string_5 = favorite.SeriesYName;
+				gclass69_0.Properties.MainTitle2 = favorite.SeriesXName;
+				gclass69_0.Properties.SubTitle2 = favorite.SeriesYName;
 			}
 			else
 			{
-				gclass69_0.gstruct2_0.string_0 = favorite.SeriesXName;
-				gclass69_0.gstruct2_0.string_1 = favorite.SeriesYName;
+				gclass69_0.Properties.MainTitle = favorite.SeriesXName;
+				gclass69_0.Properties.SubTitle = favorite.SeriesYName;
 			}
 			// Titles and scale settings are written before RefreshView, so the redraw picks them
 			// up. Zoom is applied after the redraw, so the redraw does not reset it.
@@ -713,8 +713,8 @@ public partial class GigaChart
 				control4_0.SelectedTab = idfTab2;
 			}
 			activeTab = idfTab2;
-			gclass69_0.gstruct2_0.string_6 = favorite.SeriesXName;
-			gclass69_0.gstruct2_0.string_7 = favorite.SeriesYName;
+			gclass69_0.Properties.MainTitle3 = favorite.SeriesXName;
+			gclass69_0.Properties.SubTitle3 = favorite.SeriesYName;
 			return idfTab.method_49(favorite);
 		}
 		catch (Exception ex)

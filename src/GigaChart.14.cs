@@ -913,7 +913,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		for (int j = 0; j < mainForm.ScenarioManager.Scenarios.Count; j++)
 		{
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.ScenarioManager.Scenarios[j].InputPath(), mainForm.ScenarioManager.InputPath))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.ScenarioManager.Scenarios[j].InputPath, mainForm.ScenarioManager.InputPath))
 			{
 				string text = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForFormat(format) : mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForLayer(layerPath));
 				if (text != null && dictionary.ContainsKey(text))
@@ -949,7 +949,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 			for (int k = 0; k < mainForm.ScenarioManager.Scenarios.Count; k++)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.ScenarioManager.Scenarios[k].InputPath(), mainForm.ScenarioManager.InputPath) || !mainForm.ScenarioManager.Scenarios[k].ShowFooter)
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.ScenarioManager.Scenarios[k].InputPath, mainForm.ScenarioManager.InputPath) || !mainForm.ScenarioManager.Scenarios[k].ShowFooter)
 				{
 					continue;
 				}

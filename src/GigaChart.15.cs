@@ -239,12 +239,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // end time so it can be clamped and used to select rows.
             range.EndTime = eventRange.StartTime + eventRange.Duration;
             range.Label = eventRange.Label;
-            this.currentEvent = range;
+            this.timeRange = range;
             if (!zoomToEvent)
             {
                 // Without zooming, the event is clamped to the chart's current date range. The
                 // redraw flag reports whether the chart needs a full redraw afterwards.
-                GigaChart.ClampDateRange(this.Graph, ref this.currentEvent, out redraw);
+                GigaChart.ClampDateRange(this.Graph, ref this.timeRange, out redraw);
                 this.idfTab.SelectEvent(eventRange.Label);
                 
             }
@@ -343,7 +343,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 this.PushZoomHistory();
                 // Clamping runs after the zoom is set, so the event is clamped against the new
                 // zoom window.
-                GigaChart.ClampDateRange(this.Graph, ref this.currentEvent, out redraw);
+                GigaChart.ClampDateRange(this.Graph, ref this.timeRange, out redraw);
                 this.RefreshScatterSelection();
                 // When derive is enabled, a full redraw is always forced after zooming, because
                 // derived series depend on the visible range.
@@ -353,7 +353,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
             }
             this.Graph.Refresh();
-            this.SelectRowsForRange(this.data.GetGrid(), this.currentEvent);
+            this.SelectRowsForRange(this.data.GetGrid(), this.timeRange);
             if (redraw)
             {
                 this.Redraw(false);

@@ -421,8 +421,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 string tsType;
                 string tsUnits;
                 SplitSelectionName(node.Text, out tsType, out tsUnits);
-                gclass69_0.gstruct2_0.string_8 = tsType;
-                gclass69_0.gstruct2_0.string_9 = tsUnits;
+                gclass69_0.Properties.TypeName = tsType;
+                gclass69_0.Properties.Units = tsUnits;
                 if (node.Nodes.Count == 0)
                 {
                     LoadFunctionNodes (node, false);
@@ -527,7 +527,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                         newGraph.CopyFrom(oldGraph);
                         function.Type = type;
                         function.DataUnits = units;
-                        gclass69_0.gstruct2_0.string_8 = type;
+                        gclass69_0.Properties.TypeName = type;
                         newGraph.SavePlottingMethod();
                         function.TSFile.HasChanged = true;
                         UpdateNodeImages();
@@ -560,7 +560,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                                 newStyle.LineType = oldStyle.LineType;
                                 newStyle.PointType = oldStyle.PointType;
                             }
-                            gclass69_0.gstruct2_0.string_11 = text;
+                            gclass69_0.Properties.Location = text;
                             timeSeriesType.Fn.TSFile.HasChanged = true;
                             UpdateNodeImages();
                             RefreshView(true);

@@ -19,7 +19,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		FunctionType functionType = null;
 		for (int i = 0; i < functionTypes.Count; i++)
 		{
-			if (functionTypes[i].TypeIs(gclass69_0.gstruct2_0.string_8) && functionTypes[i].UnitsAre(gclass69_0.gstruct2_0.string_9))
+			if (functionTypes[i].TypeIs(gclass69_0.Properties.TypeName) && functionTypes[i].UnitsAre(gclass69_0.Properties.Units))
 			{
 				functionType = functionTypes[i];
 				break;
@@ -32,7 +32,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		TimeSeriesType timeSeriesType = null;
 		for (int j = 0; j < functionType.Locations.Count; j++)
 		{
-			if (functionType.Locations[j].ID == gclass69_0.gstruct2_0.string_11)
+			if (functionType.Locations[j].ID == gclass69_0.Properties.Location)
 			{
 				timeSeriesType = functionType.Locations[j];
 				break;
@@ -60,7 +60,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		// index starts at hiddenAnnotationStart even on an early return, so callers that assign it
 		// back to annotationCount leave the count unchanged.
 		index = hiddenAnnotationStart;
-		if (gclass69_0.gstruct2_0.hideShowType_1 != FormGraphProperties.HideShowType.Show || !isPlaying || (!mainForm.IsSwmmEngine() && !mainForm.IsEpanetEngine()))
+		if (gclass69_0.Properties.Playback != FormGraphProperties.HideShowType.Show || !isPlaying || (!mainForm.IsSwmmEngine() && !mainForm.IsEpanetEngine()))
 		{
 			return;
 		}
@@ -426,7 +426,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		}
 		// Hide-show markers go after the shading, so hiddenAnnotationStart records where they
 		// begin.
-		if (gclass69_0.gstruct2_0.hideShowType_1 == FormGraphProperties.HideShowType.Show && isPlaying)
+		if (gclass69_0.Properties.Playback == FormGraphProperties.HideShowType.Show && isPlaying)
 		{
 			hiddenAnnotationStart = annotationCount;
 			AddHideShowAnnotations(out var index);
@@ -521,7 +521,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 			selectionIndex = annotationCount;
 			AddSeriesAnnotations(gclass65_0, GetPrimaryColor());
 			AddForecastMarkers();
-			if (gclass69_0.gstruct2_0.hideShowType_1 == FormGraphProperties.HideShowType.Show)
+			if (gclass69_0.Properties.Playback == FormGraphProperties.HideShowType.Show)
 			{
 				if (isPlaying)
 				{
@@ -589,7 +589,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		int functionIndex;
 		for (functionIndex = 0; functionIndex < functionTypes.Count; functionIndex++)
 		{
-			if (functionTypes[functionIndex].TypeIs(gclass69_0.gstruct2_0.string_8) && functionTypes[functionIndex].UnitsAre(gclass69_0.gstruct2_0.string_9))
+			if (functionTypes[functionIndex].TypeIs(gclass69_0.Properties.TypeName) && functionTypes[functionIndex].UnitsAre(gclass69_0.Properties.Units))
 			{
 				break;
 			}
@@ -676,7 +676,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		}
 		for (i = 0; i < functionTypes.Count; i++)
 		{
-			if (functionTypes[i].TypeIs(gclass69_0.gstruct2_0.string_8) && functionTypes[i].UnitsAre(gclass69_0.gstruct2_0.string_9))
+			if (functionTypes[i].TypeIs(gclass69_0.Properties.TypeName) && functionTypes[i].UnitsAre(gclass69_0.Properties.Units))
 			{
 				break;
 			}

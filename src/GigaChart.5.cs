@@ -380,7 +380,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         RefreshScatterSelection();
         // A full zoom turns off scale control by the scrollbar. Every other zoom style turns it
         // on.
-        if (gclass69_0.gstruct2_0.zoomStyleType_0 == FormGraphProperties.ZoomStyleType.FullZoom)
+        if (gclass69_0.Properties.ZoomStyle == FormGraphProperties.ZoomStyleType.FullZoom)
         {
             Graph.PeUserInterface.Scrollbar.ScrollingScaleControl = false;
         }
@@ -764,8 +764,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     fileTree.SelectedNode = treeNode;
 
                     // Opening a file that has a tree node clears these two graph property strings.
-                    gclass69_0.gstruct2_0.string_8 = "";
-                    gclass69_0.gstruct2_0.string_9 = null;
+                    gclass69_0.Properties.TypeName = "";
+                    gclass69_0.Properties.Units = null;
                 }
 
                 mainForm.SaveAll();

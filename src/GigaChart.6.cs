@@ -176,7 +176,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
     private void ApplyTreeSelection(System.Windows.Forms.TreeNode treeNode_0)
     {
         // The location name is cleared first, so only a location leaf node leaves a value in it.
-        gclass69_0.gstruct2_0.string_11 = string.Empty;
+        gclass69_0.Properties.Location = string.Empty;
         if (treeNode_0 != null)
         {
             string imageKey;
@@ -186,7 +186,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             if (imageKey == "Selected" || imageKey == "Unselected")
             {
                 ApplyNodeText(treeNode_0.Parent.Text);
-                gclass69_0.gstruct2_0.string_11 = treeNode_0.Text;
+                gclass69_0.Properties.Location = treeNode_0.Text;
                 return;
             }
             if (imageKey == "Expanded" || imageKey == "Collapsed")
@@ -226,8 +226,8 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         string string78;
         SplitSelectionName(string_76, out string_76, out string78);
         gclass69_0.GetGraphStyle(string_76, string78);
-        gclass69_0.gstruct2_0.string_8 = string_76;
-        gclass69_0.gstruct2_0.string_9 = string78;
+        gclass69_0.Properties.TypeName = string_76;
+        gclass69_0.Properties.Units = string78;
     }
 
     public LocationStyle FindGraphItem(string string_76)
@@ -340,11 +340,11 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             }
             // Away from the marker, zooming is restored according to the graph's zoom style
             // setting.
-            if (this.gclass69_0.gstruct2_0.zoomStyleType_0 == FormGraphProperties.ZoomStyleType.FullZoom)
+            if (this.gclass69_0.Properties.ZoomStyle == FormGraphProperties.ZoomStyleType.FullZoom)
             {
                 this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.HorzAndVert;
             }
-            else if (this.gclass69_0.gstruct2_0.zoomStyleType_0 == FormGraphProperties.ZoomStyleType.XZoomOnly)
+            else if (this.gclass69_0.Properties.ZoomStyle == FormGraphProperties.ZoomStyleType.XZoomOnly)
             {
                 this.Graph.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.Horizontal;
             }
@@ -375,7 +375,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         double num3 = 0;
         // A left drag moves the hide/show marker only while a selection is pending and hide/show
         // is on; otherwise in data-edit mode it moves the edit position.
-        if (hasPendingSelection && gclass69_0.gstruct2_0.hideShowType_1 == FormGraphProperties.HideShowType.Show)
+        if (hasPendingSelection && gclass69_0.Properties.Playback == FormGraphProperties.HideShowType.Show)
         {
             lastMouseMove = ((Gigasoft.ProEssentials.CursorUIItems)this.Graph.PeUserInterface.Cursor).LastMouseMove;
             int x = lastMouseMove.X;
@@ -595,7 +595,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
 
     internal bool IsHideShowVisible()
     {
-        return gclass69_0.gstruct2_0.hideShowType_1 == FormGraphProperties.HideShowType.Show;
+        return gclass69_0.Properties.Playback == FormGraphProperties.HideShowType.Show;
     }
 
     internal void LayoutCommands()

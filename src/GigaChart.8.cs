@@ -813,7 +813,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
 
         // The zoom window is shown again only when its option is on.
-        if (gclass69_0.gstruct2_0.onOffType_4 == FormGraphProperties.OnOffType.On)
+        if (gclass69_0.Properties.ZoomWindow == FormGraphProperties.OnOffType.On)
         {
             Graph.PePlot.ZoomWindow.Show = true;
         }

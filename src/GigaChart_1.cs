@@ -843,9 +843,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             // its location node is selected; with several, its function node is.
                             if (flag)
                             {
-                                this.gclass69_0.gstruct2_0.string_8 = functionType2.Type;
-                                this.gclass69_0.gstruct2_0.string_9 = functionType2.DataUnits;
-                                this.gclass69_0.gstruct2_0.string_11 = node3.Text;
+                                this.gclass69_0.Properties.TypeName = functionType2.Type;
+                                this.gclass69_0.Properties.Units = functionType2.DataUnits;
+                                this.gclass69_0.Properties.Location = node3.Text;
                                 flag = false;
                                 if (names.Count == 1)
                                     node1 = node3;

@@ -5,63 +5,63 @@ using System;
 
 public struct GraphPropertiesState
 {
-    public string PrimaryTitle;
+    public string MainTitle;
 
-    public string SecondaryTitle;
+    public string SubTitle;
 
-    public string FooterText;
+    public string ScatterMainTitle;
 
-    public string HeaderText;
+    public string ScatterSubTitle;
 
-    public string XAxisTitle;
+    public string MainTitle2;
 
-    public string YAxisTitle;
+    public string SubTitle2;
 
-    public string ZAxisTitle;
+    public string MainTitle3;
 
-    public string Footnote;
+    public string SubTitle3;
 
     public FontSize FontSize;
 
     public GridLineControl GridLines;
 
-    public FormGraphProperties.OnOffType ShowTitle;
+    public FormGraphProperties.OnOffType SeparateYAxis;
 
-    public FormGraphProperties.HideShowType LegendVisibility;
+    public FormGraphProperties.HideShowType DataPoints;
 
-    public FormGraphProperties.OnOffType ShowBorder;
+    public FormGraphProperties.OnOffType InvertRainfall;
 
-    public FormGraphProperties.HideShowType ToolbarVisibility;
+    public FormGraphProperties.HideShowType Playback;
 
-    public FormGraphProperties.OnOffType ShowMarkers;
+    public FormGraphProperties.OnOffType AntiAlias;
 
-    public FormGraphProperties.OnOffType ShowValues;
+    public FormGraphProperties.OnOffType HighSpeedRendering;
 
     public FormGraphProperties.ZoomStyleType ZoomStyle;
 
-    public FormGraphProperties.OnOffType ShowCrosshair;
+    public FormGraphProperties.OnOffType ZoomWindow;
 
-    public FormGraphProperties.OnOffType ShowTooltips;
+    public FormGraphProperties.OnOffType LockYAxis;
 
     public FormGraphProperties.TLegendStyle LegendStyle;
 
-    public string BaseLabel;
+    public string TypeName;
 
-    public string UnitSuffix;
+    public string Units;
 
-    public string ItemNoun;
+    public string Category;
 
-    public string Suffix;
+    public string Location;
 
-    public FormGraphProperties.OnOffType ShowAverage;
+    public FormGraphProperties.OnOffType PointOutline;
 
     public FormGraphProperties.PointFill PointFill;
 
-    public FormGraphProperties.HideShowType AxisVisibility;
+    public FormGraphProperties.HideShowType MinorTicks;
 
     public FormGraphProperties.GridStyle GridStyle;
 
-    public FormGraphProperties.OnOffType ShowLegendBox;
+    public FormGraphProperties.OnOffType GridBands;
 
     internal void ApplyFontSize(Pesgo pesgo)
     {
@@ -70,25 +70,25 @@ public struct GraphPropertiesState
 
     internal string GetDisplayName()
     {
-        string text = BaseLabel;
-        if (!string.IsNullOrEmpty(UnitSuffix))
+        string text = TypeName;
+        if (!string.IsNullOrEmpty(Units))
         {
-            text += $" ({UnitSuffix})";
+            text += $" ({Units})";
         }
         return text;
     }
 
     /// <summary>
     /// In English only (language 0), a single trailing lowercase 's' is removed first. For example,
-    /// "Nodes" with Suffix "x" gives "node" + spacing + "x".
+    /// "Nodes" with Location "x" gives "node" + spacing + "x".
     /// </summary>
     internal string GetPluralLabel()
     {
-        string text = ItemNoun;
+        string text = Category;
         if (Localizer2.GetLanguage() == 0 && text.Length > 0 && text[text.Length - 1] == 's')
         {
             text = text.Substring(0, text.Length - 1);
         }
-        return text.ToLower() + AppConstants.WordSpacing() + Suffix;
+        return text.ToLower() + AppConstants.WordSpacing() + Location;
     }
 }

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-public class GraphStyleSet
+public partial class GraphStyleSet
 {
     internal const string LocationsSection = "Locations";
 

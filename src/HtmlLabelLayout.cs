@@ -1431,7 +1431,7 @@ public class HtmlLabelLayout
 				stop--;
 				// stop is -1 here, so the loop ends once index 0 has been removed. This keeps
 				// Runs[i] from being read at a negative index.
-				while (this.Runs[i].IsSpace())
+				while (this.Runs[i].IsSpace)
 				{
 					this.Runs.Delete(i);
 					i--;
@@ -1444,7 +1444,7 @@ public class HtmlLabelLayout
 			// A space at the very start, or right after a line break, falls through and is
 			// dropped.
 			i = this.Runs.Count - 1;
-			if (i >= 0 && !this.Runs[i].IsNewLine())
+			if (i >= 0 && !this.Runs[i].IsNewLine)
 			{
 				this.Runs.Add(new TextRun(this.Canvas, new string(' ', 1)));
 				return;
@@ -1459,7 +1459,7 @@ public class HtmlLabelLayout
 				if (i >= 0)
 				{
 					stop--;
-					while (this.Runs[i].IsSpace())
+					while (this.Runs[i].IsSpace)
 					{
 						this.Runs.Delete(i);
 						i--;
@@ -1530,28 +1530,28 @@ public class HtmlLabelLayout
 			{
 				break;
 			}
-			if (run.IsNewLine())
+			if (run.IsNewLine)
 			{
 				HtmlLabelLayout.StartNewLine(ref state);
 			}
-			else if (run.IsRule())
+			else if (run.IsRule)
 			{
 				HtmlLabelLayout.StartNewLine(ref state);
 				state.Line.AddRun(run);
 				HtmlLabelLayout.StartNewLine(ref state);
 			}
-			else if (state.Line.Width() + run.Bounds().X > this.MaxWidth && state.Line.LastRunBreaks())
+			else if (state.Line.Width() + run.Bounds.X > this.MaxWidth && state.Line.LastRunBreaks())
 			{
 				if (!state.Line.CheckEmpty())
 				{
 					HtmlLabelLayout.StartNewLine(ref state);
 				}
-				if (state.Line.Width() + run.Bounds().X > this.MaxWidth)
+				if (state.Line.Width() + run.Bounds.X > this.MaxWidth)
 				{
-					this.Canvas.GetGisFont().Assign(run.Font());
+					this.Canvas.GetGisFont().Assign(run.Font);
 				}
 				// There is no empty-text guard in this loop, unlike the loop in the other branch.
-				while (state.Line.Width() + run.Bounds().X > this.MaxWidth)
+				while (state.Line.Width() + run.Bounds.X > this.MaxWidth)
 				{
 					TatukGIS.RTL.__Global.SetLengthStr(ref run.Text, (run.Text?.Length ?? 0) - 1);
 					run.SetSize(this.Canvas.MeasureText(run.Text));
@@ -1561,14 +1561,14 @@ public class HtmlLabelLayout
 			}
 			else
 			{
-				if (state.Line.Width() + run.Bounds().X > this.MaxWidth)
+				if (state.Line.Width() + run.Bounds.X > this.MaxWidth)
 				{
-					this.Canvas.GetGisFont().Assign(run.Font());
+					this.Canvas.GetGisFont().Assign(run.Font);
 				}
 				// Each pass removes the last character and remeasures. If the text becomes empty,
 				// the bounds are reset and the run is kept with zero size rather than looping
 				// forever.
-				while (state.Line.Width() + run.Bounds().X > this.MaxWidth)
+				while (state.Line.Width() + run.Bounds.X > this.MaxWidth)
 				{
 					TatukGIS.RTL.__Global.SetLengthStr(ref run.Text, (run.Text?.Length ?? 0) - 1);
 					if (TatukGIS.RTL.__Global.IsStringEmpty(run.Text))
@@ -2007,20 +2007,20 @@ public class HtmlLabelLayout
 			for (int j = 0; j < line.Runs.Count; ++j)
 			{
 				TextRun run = line.Runs[j];
-				if (run.IsRule())
+				if (run.IsRule)
 				{
-					rectangleF.Size = run.Bounds().Size;
+					rectangleF.Size = run.Bounds.Size;
 					rectangleF.Width = marginX;
 				}
 				else
-					rectangleF.Size = run.Bounds().Size;
+					rectangleF.Size = run.Bounds.Size;
 				run.SetBounds(rectangleF);
-				if (run.IsSpace())
+				if (run.IsSpace)
 					rectangleF.X += rectangleF.Width;
 				else
 					rectangleF.X += rectangleF.Width;
-				if (run.Descent() > (double) maxDescent)
-					maxDescent = run.Descent();
+				if (run.Descent > (double) maxDescent)
+					maxDescent = run.Descent;
 			}
 			rectangleF.Y += line.LineHeight;
 		}

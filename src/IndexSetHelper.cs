@@ -1,13 +1,204 @@
+using System;
 using System.Collections.Generic;
+using System.Windows.Forms;
 using PCSWMM;
+using TatukGIS.NDK;
 
 /// <summary>
 /// The numeric property indexes of each object type, at the index of the object's Data (see the
 /// FieldCatalog field lists). The order of each set is the order of the object's uncertainty slots
 /// (UncertainData), so position i of a set is slot i.
+/// The main form keeps an instance (FormMain.class344_0) for the attribute tables, whose coloured
+/// cells are the uncertainty levels of the objects' values: colouring a cell sets the level, and
+/// the colours are shown again from the levels when a table is loaded. A layer column that is no
+/// catalogued value holds a user uncertainty under the column's name.
 /// </summary>
-internal static class IndexSetHelper
+internal class IndexSetHelper
 {
+	private readonly FormMain mainForm;
+
+	private readonly CellColorPalette palette;
+
+	internal IndexSetHelper(FormMain mainForm, CellColorPalette palette)
+	{
+		this.mainForm = mainForm;
+		this.palette = palette;
+	}
+
+	/// <summary>Sets the uncertainty level of the selected cells of a map layer's table (level 0 clears it).</summary>
+	internal void method_19(int layerIndex, DataGridView grid, List<int> rows, List<int> columns, int level)
+	{
+		for (int i = 0; i < rows.Count; i++)
+		{
+			DataGridViewRow row = grid.Rows[rows[i]];
+			TEntity entity = FindRowEntity(layerIndex, row);
+			if (entity == null)
+			{
+				continue;
+			}
+			for (int j = 0; j < columns.Count; j++)
+			{
+				if (row.Cells[columns[j]].Selected)
+				{
+					SetLevel(entity, layerIndex, ColumnName(grid.Columns[columns[j]]), level);
+				}
+			}
+		}
+	}
+
+	/// <summary>Colours the cells of a map layer's table by the uncertainty levels of their values.</summary>
+	internal void method_43(int layerIndex, DataGridView grid)
+	{
+		foreach (DataGridViewRow row in grid.Rows)
+		{
+			TEntity entity = FindRowEntity(layerIndex, row);
+			if (entity == null)
+			{
+				continue;
+			}
+			foreach (DataGridViewColumn column in grid.Columns)
+			{
+				int level = GetLevel(entity, layerIndex, ColumnName(column));
+				if (level > 0)
+				{
+					DataGridViewCellStyle style = grid.DefaultCellStyle.Clone();
+					style.BackColor = palette.method_27(level);
+					style.Tag = level;
+					style.Alignment = DataGridViewContentAlignment.MiddleRight;
+					row.Cells[column.Index].Style = style;
+				}
+			}
+		}
+	}
+
+	private static string ColumnName(DataGridViewColumn column)
+	{
+		return string.IsNullOrEmpty(column.DataPropertyName) ? column.Name : column.DataPropertyName;
+	}
+
+	/// <summary>The object of a layer table row, found through the row's shape (GIS_UID column).</summary>
+	private TEntity FindRowEntity(int layerIndex, DataGridViewRow row)
+	{
+		TProject project = mainForm.GetProject();
+		if (project == null || row.DataGridView == null || !row.DataGridView.Columns.Contains("GIS_UID"))
+		{
+			return null;
+		}
+		TGIS_LayerVector layer = mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[layerIndex]) as TGIS_LayerVector;
+		object uid = row.Cells["GIS_UID"].Value;
+		if (layer == null || uid == null || uid == DBNull.Value)
+		{
+			return null;
+		}
+		TGIS_Shape shape = layer.GetShape(Convert.ToInt64(uid));
+		return shape == null ? null : project.FindEntity(layerIndex + 3, ShapeExtensions.GetName(shape));
+	}
+
+	private static int GetLevel(TEntity entity, int layerIndex, string fieldName)
+	{
+		int[] levels;
+		int slot;
+		switch (FindSlot(entity, layerIndex, fieldName, out levels, out slot))
+		{
+			case SlotKind.Value:
+				return levels[slot];
+			case SlotKind.User:
+				return entity.UserUncertainty != null && entity.UserUncertainty.TryGetValue(fieldName, out int level) ? level : 0;
+			default:
+				return 0;
+		}
+	}
+
+	private static void SetLevel(TEntity entity, int layerIndex, string fieldName, int level)
+	{
+		int[] levels;
+		int slot;
+		switch (FindSlot(entity, layerIndex, fieldName, out levels, out slot))
+		{
+			case SlotKind.Value:
+				levels[slot] = level;
+				break;
+			case SlotKind.User:
+				if (entity.UserUncertainty == null)
+				{
+					entity.UserUncertainty = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+				}
+				if (level > 0)
+				{
+					entity.UserUncertainty[fieldName] = level;
+				}
+				else
+				{
+					entity.UserUncertainty.Remove(fieldName);
+				}
+				break;
+		}
+	}
+
+	private enum SlotKind
+	{
+		None,
+		Value,
+		User
+	}
+
+	/// <summary>
+	/// Where the level of a layer field is kept: a slot of the object's uncertainty array for a
+	/// catalogued numeric value, the user uncertainties for a column the catalogue does not know,
+	/// nowhere for other catalogued fields (names, texts, choices) and the GIS_ columns.
+	/// </summary>
+	private static SlotKind FindSlot(TEntity entity, int layerIndex, string fieldName, out int[] levels, out int slot)
+	{
+		levels = entity.UncertainData;
+		slot = -1;
+		if (string.IsNullOrEmpty(fieldName) || fieldName.StartsWith("GIS_", StringComparison.OrdinalIgnoreCase) || layerIndex < 0 || layerIndex >= LayerFields.Length)
+		{
+			return SlotKind.None;
+		}
+		FieldCatalog.FieldDefinition[] fields = LayerFields[layerIndex]();
+		int field = FindField(fields, fieldName);
+		if (field >= 0)
+		{
+			slot = Array.IndexOf(LayerSets[layerIndex], field);
+			if (slot < 0 && layerIndex == 0 && entity is TSubcatch subcatch)
+			{
+				levels = subcatch.InfilUncertainData;
+				slot = Array.IndexOf(int_6, field);
+			}
+			return (levels != null && slot >= 0 && slot < levels.Length) ? SlotKind.Value : SlotKind.None;
+		}
+		if (layerIndex >= 1 && layerIndex <= 4)
+		{
+			int inflow = FindField(FieldCatalog.smethod_32(), fieldName);
+			if (inflow >= 0)
+			{
+				int position = Array.IndexOf(int_16, inflow);
+				slot = position < 0 ? -1 : LayerSets[layerIndex].Length + position;
+				return (levels != null && slot >= 0 && slot < levels.Length) ? SlotKind.Value : SlotKind.None;
+			}
+		}
+		return SlotKind.User;
+	}
+
+	private static int FindField(FieldCatalog.FieldDefinition[] fields, string fieldName)
+	{
+		for (int i = 0; i < fields.Length; i++)
+		{
+			if (string.Equals(fields[i].GetShapeFieldName(), fieldName, StringComparison.OrdinalIgnoreCase))
+			{
+				return i;
+			}
+		}
+		return -1;
+	}
+
+	/// <summary>The field catalogue of each map layer, by layer index (subcatchments to outlets).</summary>
+	private static readonly Func<FieldCatalog.FieldDefinition[]>[] LayerFields = new Func<FieldCatalog.FieldDefinition[]>[10]
+	{
+		FieldCatalog.smethod_30, FieldCatalog.smethod_35, FieldCatalog.smethod_38, FieldCatalog.smethod_40, FieldCatalog.smethod_42,
+		FieldCatalog.smethod_47, FieldCatalog.smethod_49, FieldCatalog.smethod_51, FieldCatalog.smethod_53, FieldCatalog.smethod_55
+	};
+
 	/// <summary>Subcatchment: area, width, slope, imperviousness, roughness, depression storage, zero-imperv., percent routed, curb length.</summary>
 	internal static readonly int[] int_2 = new int[11] { 7, 8, 9, 10, 11, 12, 13, 14, 15, 17, 18 };
 
@@ -91,4 +282,7 @@ internal static class IndexSetHelper
 		}
 		return names;
 	}
+
+	/// <summary>The value index set of each map layer, by layer index (subcatchments to outlets).</summary>
+	private static readonly int[][] LayerSets = new int[10][] { int_2, int_8, int_10, int_12, int_14, int_17, int_19, int_21, int_23, int_25 };
 }

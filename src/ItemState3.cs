@@ -3,7 +3,7 @@
 /// <summary>
 /// Holds either a node or a link, together with its view mode.
 /// </summary>
-public class ItemState3
+public partial class ItemState3
 {
 	public bool IsActive;
 

@@ -361,14 +361,14 @@ public class LabelFavoriteManager : MyPopup
         // A Graphics from the window handle is used only to measure text against the gallery font.
         System.Drawing.Graphics gfx = Graphics.FromHwnd(this.Handle);
 
-        string t1 = HttpUtility.HtmlEncode(LayerProperties.smethod_2(gfx, _Galley.Font, entry.Name, vWidth));
+        string t1 = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(entry.Name, vWidth, _Galley.Font));
 
 
         string t2 = entry.GetDescription();
         // An empty or null description is passed through without fitting or encoding.
         if (!string.IsNullOrEmpty(t2))
         {
-            t2 = HttpUtility.HtmlEncode(LayerProperties.smethod_2(gfx, _Galley.Font, t2, vWidth));
+            t2 = HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(t2, vWidth, _Galley.Font));
         }
 
         return toolsBrowser.FormatToolLabel(t1, t2);

@@ -455,7 +455,7 @@ internal class LayerImportItem
 			bool flag = true;
 			if (filterToSelection && selectionFilter != null && selectionFilter.Count > 0)
 			{
-				string fieldName = fieldMappings[i].FieldName();
+				string fieldName = fieldMappings[i].FieldName;
 				if (!selectionFilter.ContainsKey(fieldName))
 				{
 					flag = false;
@@ -463,7 +463,7 @@ internal class LayerImportItem
 			}
 			if (flag)
 			{
-				fieldMappings[i].Expression(owner.NoMatchValue);
+				fieldMappings[i].Expression = owner.NoMatchValue;
 			}
 		}
 	}
@@ -495,7 +495,7 @@ internal class LayerImportItem
 		int i;
 		for (i = 0; i < fieldMappings.Count; i++)
 		{
-			string expression = fieldMappings[i].Expression();
+			string expression = fieldMappings[i].Expression;
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(expression, owner.NoMatchValue))
 			{
 				break;
@@ -772,7 +772,7 @@ internal class LayerImportItem
 		idMapping = null;
 		for (int i = 0; i < activeMappings.Count; i++)
 		{
-			if (activeMappings[i].Expression() == idColumnName)
+			if (activeMappings[i].Expression == idColumnName)
 			{
 				idMapping = activeMappings[i];
 				return;
@@ -788,16 +788,16 @@ internal class LayerImportItem
 			ReportField item = fieldMappings[i];
 			// When default tagging is on, TAG is always written with the constant Options.Text,
 			// even if its mapping is "no match".
-			if (Options.IsDefault && AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName(), "TAG"))
+			if (Options.IsDefault && AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName, "TAG"))
 			{
-				item = new ConstantReportField("TAG", item.FieldName(), Options.Text);
+				item = new ConstantReportField("TAG", item.FieldName, Options.Text);
 				activeMappings.Add(item);
 			}
-			else if (!AppHelpers.EqualsIgnoreCaseTrimmed(item.Expression(), owner.NoMatchValue))
+			else if (!AppHelpers.EqualsIgnoreCaseTrimmed(item.Expression, owner.NoMatchValue))
 			{
 				// The flag records whether the field already exists on the target layer.
 				// ApplyValue uses it to decide whether to replace separators in the value.
-				item.IsIncluded2(existingFields.ContainsKey(item.FieldName()));
+				item.IsIncluded2 = existingFields.ContainsKey(item.FieldName);
 				string error;
 				if (item.Validate(out error))
 				{
@@ -867,12 +867,12 @@ internal class LayerImportItem
 			{
 				continue;
 			}
-			if (Options.IsDefault && AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName(), "TAG"))
+			if (Options.IsDefault && AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName, "TAG"))
 			{
-				item = new ConstantReportField(column, item.FieldName(), Options.Text);
+				item = new ConstantReportField(column, item.FieldName, Options.Text);
 			}
-			item.ColumnIndex2(columnIndex);
-			item.IsIncluded2(existingFields.ContainsKey(item.FieldName()));
+			item.ColumnIndex2 = columnIndex;
+			item.IsIncluded2 = existingFields.ContainsKey(item.FieldName);
 			activeMappings.Add(item);
 		}
 	}
@@ -880,7 +880,7 @@ internal class LayerImportItem
 	private bool TryGetColumnIndex(int mappingIndex, out string column, out int columnIndex)
 	{
 		columnIndex = -1;
-		column = fieldMappings[mappingIndex].Expression();
+		column = fieldMappings[mappingIndex].Expression;
 		if (!AppHelpers.EqualsIgnoreCaseTrimmed(column, owner.NoMatchValue))
 		{
 			if (columnIndexes.ContainsKey(column))
@@ -890,7 +890,7 @@ internal class LayerImportItem
 			}
 			Report(string.Format(Localizer2.GetLocalizedString("357"), column, ((TGIS_Layer)TargetLayer)?.Name));
 		}
-		else if (Options.IsDefault && AppHelpers.EqualsIgnoreCaseTrimmed(fieldMappings[mappingIndex].FieldName(), "TAG"))
+		else if (Options.IsDefault && AppHelpers.EqualsIgnoreCaseTrimmed(fieldMappings[mappingIndex].FieldName, "TAG"))
 		{
 			// The constant TAG mapping needs no source column. Index 0 only has to be valid for
 			// FormatValue.
@@ -912,8 +912,8 @@ internal class LayerImportItem
 			flag2 = fieldName == "Y";
 		}
 		ReportField mapping = new ReportField(label, expression, fieldName, TargetLayer);
-		mapping.IsSorted2(flag);
-		mapping.IsGrouped2(flag2);
+		mapping.IsSorted2 = flag;
+		mapping.IsGrouped2 = flag2;
 		return mapping;
 	}
 
@@ -1151,19 +1151,19 @@ internal class LayerImportItem
 		{
 			ReportField mapping = fieldMappings[i];
 			string text;
-			if (dictionary.ContainsKey(mapping.FieldName()))
+			if (dictionary.ContainsKey(mapping.FieldName))
 			{
-				dictionary.TryGetValue(mapping.FieldName(), out text);
-				mapping.Expression(text);
+				dictionary.TryGetValue(mapping.FieldName, out text);
+				mapping.Expression = text;
 			}
-			else if (dictionary.ContainsKey(mapping.Label()))
+			else if (dictionary.ContainsKey(mapping.Label))
 			{
-				dictionary.TryGetValue(mapping.Label(), out text);
-				mapping.Expression(text);
+				dictionary.TryGetValue(mapping.Label, out text);
+				mapping.Expression = text;
 			}
 			else
 			{
-				mapping.Expression(owner.NoMatchValue);
+				mapping.Expression = owner.NoMatchValue;
 			}
 		}
 	}
@@ -1268,7 +1268,7 @@ internal class LayerImportItem
 		bool result = false;
 		if (GetXFieldIndex() >= 0 && GetXFieldIndex() < fieldMappings.Count)
 		{
-			string text = fieldMappings[GetXFieldIndex()].Expression();
+			string text = fieldMappings[GetXFieldIndex()].Expression;
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, owner.NoMatchValue))
 			{
 				result = true;
@@ -1418,9 +1418,9 @@ internal class LayerImportItem
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
 			ReportField item = fieldMappings[i];
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName(), "TAG"))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName, "TAG"))
 			{
-				return !AppHelpers.EqualsIgnoreCaseTrimmed(item.Expression(), owner.NoMatchValue);
+				return !AppHelpers.EqualsIgnoreCaseTrimmed(item.Expression, owner.NoMatchValue);
 			}
 		}
 		return false;
@@ -1505,14 +1505,14 @@ internal class LayerImportItem
 	private bool ApplyValue(TGIS_Shape shape, ReportField mapping, string value, bool reportChanges, bool hasName, string name, ref bool headerWritten)
 	{
 		bool result = false;
-		string text = mapping.FieldName();
+		string text = mapping.FieldName;
 		string text2 = AppHelpers.GetShapeFieldString(shape, text);
-		if (mapping.IsIncluded2() && AppHelpers.ContainsSeparatorChars(value))
+		if (mapping.IsIncluded2 && AppHelpers.ContainsSeparatorChars(value))
 		{
 			string text3 = AppHelpers.ReplaceSeparatorsWithUnderscore(value);
 			if (reportChanges)
 			{
-				Report(string.Format(renamedFormat, text, value, mapping.Expression(), text3));
+				Report(string.Format(renamedFormat, text, value, mapping.Expression, text3));
 			}
 			value = text3;
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "Name"))
@@ -1762,9 +1762,9 @@ internal class LayerImportItem
 		for (i = 0; i < fieldMappings.Count; i++)
 		{
 			ReportField item = fieldMappings[i];
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName(), fieldName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(item.FieldName, fieldName))
 			{
-				fieldName = item.Expression();
+				fieldName = item.Expression;
 				if (!AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, owner.NoMatchValue))
 				{
 					break;
@@ -1912,14 +1912,14 @@ internal class LayerImportItem
 		{
 			ReportField mapping = activeMappings[i];
 			string value = mapping.FormatValue(row);
-			if (ApplyValue(shape, mapping, value, reportChanges, hasName, name, ref headerWritten) && (mapping.IsSorted2() || mapping.IsGrouped2()))
+			if (ApplyValue(shape, mapping, value, reportChanges, hasName, name, ref headerWritten) && (mapping.IsSorted2 || mapping.IsGrouped2))
 			{
-				if (mapping.IsSorted2())
+				if (mapping.IsSorted2)
 				{
 					hasX = true;
 					x = AppHelpers.ParseDoubleOrZero(value);
 				}
-				if (mapping.IsGrouped2())
+				if (mapping.IsGrouped2)
 				{
 					hasY = true;
 					y = AppHelpers.ParseDoubleOrZero(value);
@@ -2021,7 +2021,7 @@ internal class LayerImportItem
 		}
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
-			string text = fieldMappings[i].Expression();
+			string text = fieldMappings[i].Expression;
 			if (!list.Contains(text))
 			{
 				list.Add(text);
@@ -2043,10 +2043,10 @@ internal class LayerImportItem
 		string name = ((TGIS_Layer)TargetLayer).Name;
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
-			string text = fieldMappings[i].Expression();
+			string text = fieldMappings[i].Expression;
 			if (!string.IsNullOrEmpty(text) && !AppHelpers.EqualsIgnoreCaseTrimmed(text, owner.NoMatchValue))
 			{
-				string text2 = fieldMappings[i].FieldName();
+				string text2 = fieldMappings[i].FieldName;
 				SaveRegistryValue(name, text2, text);
 			}
 		}
@@ -2152,7 +2152,7 @@ internal class LayerImportItem
 			for (int i = 0; i < fieldMappings.Count; i++)
 			{
 				grid.Rows[i].Cells[0].Value = fieldMappings[i];
-				grid.Rows[i].Cells[1].Value = fieldMappings[i].Expression();
+				grid.Rows[i].Cells[1].Value = fieldMappings[i].Expression;
 			}
 			AddRimElevationButton(grid);
 			AddAreaButton(grid);
@@ -2204,7 +2204,7 @@ internal class LayerImportItem
 	{
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldMappings[i].FieldName(), fieldName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldMappings[i].FieldName, fieldName))
 			{
 				return i;
 			}
@@ -2226,7 +2226,7 @@ internal class LayerImportItem
 		string name = ((TGIS_Layer)TargetLayer).Name;
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
-			string text = fieldMappings[i].Expression();
+			string text = fieldMappings[i].Expression;
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, owner.NoMatchValue))
 			{
 				if (SourceLayer != null)
@@ -2234,16 +2234,16 @@ internal class LayerImportItem
 					string text2 = GetSavedColumn(name, text);
 					if (text2 != null)
 					{
-						fieldMappings[i].Expression(text2);
+						fieldMappings[i].Expression = text2;
 					}
 				}
 				continue;
 			}
-			text = fieldMappings[i].FieldName();
+			text = fieldMappings[i].FieldName;
 			string text3 = GetSavedColumn(name, text);
 			if (text3 != null)
 			{
-				fieldMappings[i].Expression(text3);
+				fieldMappings[i].Expression = text3;
 				continue;
 			}
 			List<string> list = GetSavedColumns(name, text);
@@ -2257,7 +2257,7 @@ internal class LayerImportItem
 			}
 			if (j < list.Count)
 			{
-				fieldMappings[i].Expression(list[j]);
+				fieldMappings[i].Expression = list[j];
 			}
 		}
 		ApplySavedEntry();

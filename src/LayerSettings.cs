@@ -11,7 +11,7 @@ using TatukGIS.NDK.WinForms;
 /// Snapshot of one layer's display settings, read from a TatukGIS layer and written back with
 /// ApplyToLayer; Clone gives an independent copy for editing.
 /// </summary>
-public class LayerSettings
+public partial class LayerSettings
 {
 	private LayerProperties owner;
 
@@ -560,7 +560,7 @@ public class LayerSettings
 			}
 			else
 			{
-				fields[i].string_0 = ChartFields[i].DisplayName();
+				fields[i].string_0 = ChartFields[i].DisplayName;
 				fields[i].string_4 = GetChartFieldCaption(ChartFields[i]);
 			}
 		}
@@ -568,7 +568,7 @@ public class LayerSettings
 
 	private string GetChartFieldCaption(ProjectScenario scenario)
 	{
-		return string.Format(Localizer2.GetLocalizedString("9507"), ChartField, scenario.DisplayName());
+		return string.Format(Localizer2.GetLocalizedString("9507"), ChartField, scenario.DisplayName);
 	}
 
 	private void WriteScenarioValues(TGIS_LayerVector layer, ProjectScenario scenario, string fieldName)

@@ -13,7 +13,7 @@ using TatukGIS.NDK;
 /// the first that applies, in this order: layer settings, two-range, zoned, classified, single
 /// ramp.
 /// </summary>
-public class LayerStyle
+public partial class LayerStyle
 {
     public const int MarkerSize = 140;
 

@@ -1,6 +1,6 @@
 using System;
 
-public class ListItem : IComparable
+public partial class ListItem : IComparable
 {
 	private string text;
 

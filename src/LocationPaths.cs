@@ -7,7 +7,7 @@ using System.Windows.Forms;
 /// Remembers 42 folder paths by slot. Slot i is stored under the key i.ToString(), "0" to "41", in
 /// the "Locations" section.
 /// </summary>
-public class LocationPaths
+public partial class LocationPaths
 {
     private string[] paths;
 

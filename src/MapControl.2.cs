@@ -116,7 +116,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 						control.Focus();
 					}
 				}
-				else if (control != null && control.Parent is Control8)
+				else if (control != null && control.Parent is GalleryGroupHost)
 				{
 					control = control.Parent;
 					if (control != null && !control.Focused)

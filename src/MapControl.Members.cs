@@ -1,47 +1,17 @@
-using System;
-using System.CodeDom.Compiler;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Data;
-using System.Data.SQLite;
-using System.Diagnostics;
-using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.IO;
-using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Runtime.ConstrainedExecution;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Forms;
-using Gigasoft.ProEssentials;
-using Microsoft.VisualBasic;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Nevron.Chart;
-using Nevron.ChartDataProvider;
-using Nevron.ChartWinForm;
-using Nevron.ChartWinForm.DataBinding;
-using Nevron.Data;
-using Nevron.Diagram;
-using Nevron.Diagram.WinForm;
-using Nevron.GraphicsCore;
-using Nevron.System;
-using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
-using Nevron.UI.WinForm.Dialog;
-using Nevron.UI.WinForm.Docking;
-using Nevron.UI.WinForm.Menu;
 using PCSWMM;
 using PCSWMM.Animate;
-using PCSWMM.LyrProp;
-using PCSWMM.Properties;
 using PCSWMM.Utility;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
 using Control = System.Windows.Forms.Control;
-using Properties = PCSWMM.Properties;
-using Utility = PCSWMM.Utility;
 
 /// <summary>
 /// Other names under which the map control's parts are reached.
@@ -139,4 +109,267 @@ public partial class MapControl
 	internal TGIS_Point tgis_Point_1 { get { return secondPoint; } set { secondPoint = value; } }
 	internal TGIS_Point tgis_Point_2 { get { return lastMapPoint; } set { lastMapPoint = value; } }
 	internal System.Windows.Forms.Timer timer_1 { get { return hoverTimer; } set { hoverTimer = value; } }
+
+	// The toolbar commands under the names the toolbar builder and the command-state code use.
+	internal NCommand pageCommandOne { get { return command1; } set { command1 = value; } }
+	internal NCommand selectAllCommand { get { return command10; } set { command10 = value; } }
+	internal NCommand pageCommandTwo { get { return command3; } set { command3 = value; } }
+	internal NCommand zoomOutCommand { get { return command7; } set { command7 = value; } }
+	internal NCommand fitCommand { get { return command8; } set { command8 = value; } }
+	internal NCommand clearSelectionCommand { get { return command9; } set { command9 = value; } }
+	internal NCommand pageCommandThree { get { return command4; } set { command4 = value; } }
+	internal NCommand editShapeCommand { get { return command5; } set { command5 = value; } }
+	internal NCommand flagCommand { get { return command2; } set { command2 = value; } }
+	internal NCommand zoomInCommand { get { return command6; } set { command6 = value; } }
+	internal NCommand panLeftCommand { get { return command11; } set { command11 = value; } }
+	internal NCommand panRightCommand { get { return command12; } set { command12 = value; } }
+	internal NCommand snapLayerCommand { get { return command12; } set { command12 = value; } }
+	internal NCommand panUpCommand { get { return command13; } set { command13 = value; } }
+	internal NCommand panDownCommand { get { return command14; } set { command14 = value; } }
+	internal NCommand viewOptionsCommand { get { return command39; } set { command39 = value; } }
+	internal NCommand gridCommand { get { return command15; } set { command15 = value; } }
+	internal NCommand horizontalPanelsCommand { get { return command18; } set { command18 = value; } }
+	internal NCommand fourPanelCommand { get { return command19; } set { command19 = value; } }
+	internal NCommand zoomExCommand { get { return command20; } set { command20 = value; } }
+	internal NCommand defaultProfileCommand { get { return command21; } set { command21 = value; } }
+	internal NCommand profileGroupCommand { get { return command22; } set { command22 = value; } }
+	internal NCommand resetFlagCommand { get { return command23; } set { command23 = value; } }
+	internal NCommand profileOneCommand { get { return command24; } set { command24 = value; } }
+	internal NCommand profileTwoCommand { get { return command25; } set { command25 = value; } }
+	internal NCommand exportCommand { get { return command35; } set { command35 = value; } }
+	internal NCommand printCommand { get { return command36; } set { command36 = value; } }
+	internal NCommand layoutCommand { get { return command38; } set { command38 = value; } }
+	internal NCommand profileFourCommand { get { return command27; } set { command27 = value; } }
+	internal NCommand recordCommand { get { return command28; } set { command28 = value; } }
+	internal NCommand playCommand { get { return command29; } set { command29 = value; } }
+	internal NCommand stopCommand { get { return command30; } set { command30 = value; } }
+	internal NCommand animationCommand { get { return command31; } set { command31 = value; } }
+	internal NCommand nextCommand { get { return command33; } set { command33 = value; } }
+	internal NCommand firstMenuCommand { get { return command41; } set { command41 = value; } }
+	internal NCommand labelsMenuCommand { get { return command43; } set { command43 = value; } }
+	internal NCommand overviewCommand { get { return command43; } set { command43 = value; } }
+	internal NCommand quickLabelsCommand { get { return command44; } set { command44 = value; } }
+	internal NCommand exportImageCommand { get { return command45; } set { command45 = value; } }
+	internal NCommand extraCommandOne { get { return command46; } set { command46 = value; } }
+	internal NCommand extraCommandTwo { get { return command42; } set { command42 = value; } }
+	internal NCommand lastMenuCommand { get { return command54; } set { command54 = value; } }
+	internal NCommand contextLabelOneCommand { get { return command47; } set { command47 = value; } }
+	internal NCommand contextLabelTwoCommand { get { return command48; } set { command48 = value; } }
+	internal NCommand contextLabelThreeCommand { get { return command49; } set { command49 = value; } }
+	internal NCommand labelOptionOneCommand { get { return command50; } set { command50 = value; } }
+	internal NCommand labelOptionTwoCommand { get { return command51; } set { command51 = value; } }
+	internal NCommand labelOptionThreeCommand { get { return command52; } set { command52 = value; } }
+	internal TimedContextMenu labelsContextMenu { get { return contextMenu; } set { contextMenu = value; } }
+	internal TimedContextMenu overviewMenu { get { return contextMenu; } set { contextMenu = value; } }
+	internal StyledToolbar toolbarOne { get { return toolbar0; } set { toolbar0 = value; } }
+	internal StyledToolbar toolbarTwo { get { return toolbar1; } set { toolbar1 = value; } }
+	internal StyledToolbar toolbarThree { get { return toolbar2; } set { toolbar2 = value; } }
+	internal StyledToolbar toolbarFour { get { return toolbar3; } set { toolbar3 = value; } }
+	internal StyledToolbar toolbarFive { get { return toolbar4; } set { toolbar4 = value; } }
+	internal StyledToolbar toolbarSix { get { return toolbar5; } set { toolbar5 = value; } }
+	internal StyledToolbar toolbarSeven { get { return toolbar6; } set { toolbar6 = value; } }
+	internal StyledToolbar toolbarEight { get { return toolbar7; } set { toolbar7 = value; } }
+	internal StyledToolbar toolbarPanel0 { get { return toolbar0; } set { toolbar0 = value; } }
+	internal StyledToolbar toolbarPanel1 { get { return toolbar1; } set { toolbar1 = value; } }
+	internal StyledToolbar toolbarPanel2 { get { return toolbar2; } set { toolbar2 = value; } }
+	internal StyledToolbar toolbarPanel3 { get { return toolbar3; } set { toolbar3 = value; } }
+	internal StyledToolbar toolbarPanel4 { get { return toolbar4; } set { toolbar4 = value; } }
+	internal StyledToolbar toolbarPanel5 { get { return toolbar5; } set { toolbar5 = value; } }
+	internal StyledToolbar toolbarPanel6 { get { return toolbar6; } set { toolbar6 = value; } }
+	internal StyledToolbar toolbarPanel7 { get { return toolbar7; } set { toolbar7 = value; } }
+	internal Panel panelOne { get { return spacer0; } set { spacer0 = value; } }
+	internal Panel panelTwo { get { return spacer1; } set { spacer1 = value; } }
+	internal Panel panelThree { get { return spacer2; } set { spacer2 = value; } }
+	internal Panel panelFour { get { return spacer3; } set { spacer3 = value; } }
+	internal NLineControl separatorOne { get { return separator0; } set { separator0 = value; } }
+	internal NLineControl separatorTwo { get { return separator1; } set { separator1 = value; } }
+	internal NLineControl separatorThree { get { return separator2; } set { separator2 = value; } }
+	internal NLineControl separatorFour { get { return separator3; } set { separator3 = value; } }
+	internal NLineControl separatorLine0 { get { return separator0; } set { separator0 = value; } }
+	internal NLineControl separatorLine1 { get { return separator1; } set { separator1 = value; } }
+	internal NLineControl separatorLine2 { get { return separator2; } set { separator2 = value; } }
+	internal NLineControl separatorLine3 { get { return separator3; } set { separator3 = value; } }
+
+	// The command handlers under the names the commands are wired to.
+	private void saveCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_0_Click(sender, e); }
+	private void pageCommandOne_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_1_Click(sender, e); }
+	private void selectAllCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_10_Click(sender, e); }
+	private void zoomOutCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_7_Click(sender, e); }
+	private void fitCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_8_Click(sender, e); }
+	private void clearSelectionCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_9_Click(sender, e); }
+	private void zoomInCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_6_Click(sender, e); }
+	private void defaultProfileCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_21_Click(sender, e); }
+	private void profileGroupCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_22_Click(sender, e); }
+	private void resetFlagCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_23_Click(sender, e); }
+	private void profileOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_24_Click(sender, e); }
+	private void profileTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_25_Click(sender, e); }
+	private void profileFourCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_27_Click(sender, e); }
+	private void recordCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_28_Click(sender, e); }
+	private void playCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_29_Click(sender, e); }
+	private void stopCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_30_Click(sender, e); }
+	private void clipboardCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_32_Click(sender, e); }
+	private void nextCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_33_Click(sender, e); }
+	private void discardCommand_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_34_Popup(sender, e); }
+	private void exportCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_35_Click(sender, e); }
+	private void printCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_36_Click(sender, e); }
+	private void firstMenuCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_41_Click(sender, e); }
+	private void extraCommandTwo_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_42_Click(sender, e); }
+	private void exportImageCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_45_Click(sender, e); }
+	private void extraCommandOne_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_46_Click(sender, e); }
+	private void labelOptionOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_50_Click(sender, e); }
+	private void labelOptionTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_51_Click(sender, e); }
+	private void labelOptionThreeCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_52_Click(sender, e); }
+	private void ncommand_16_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { editCommand_Popup(sender, e); }
+	private void ncommand_76_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { finishShapeCommand_Click(sender, e); }
+	private void ncommand_77_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { cancelShapeCommand_Click(sender, e); }
+	private void ncommand_78_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { undoCommand_Click(sender, e); }
+	private void ncommand_82_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { navigateToolCommand_Click(sender, e); }
+	private void ncommand_83_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { digitizeToolCommand_Click(sender, e); }
+	private void ncommand_84_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { confirmSplitCommand_Click(sender, e); }
+	private void ncommand_85_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { cancelSplitCommand_Click(sender, e); }
+	private void ncommand_86_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { pickOriginCommand_Click(sender, e); }
+	private void ncommand_87_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { lineSnapCommand_Click(sender, e); }
+	private void ncommand_88_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { pickRotateCommand_Click(sender, e); }
+	private void ncommand_90_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { rewindCommand_Click(sender, e); }
+	private void ncommand_91_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { loopCommand_Click(sender, e); }
+	private void ncommand_92_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { applyEditCommand_Click(sender, e); }
+	private void ncommand_103_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { editModeCommand_Click(sender, e); }
+	private void ncommand_106_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { stepBackCommand_Click(sender, e); }
+	private void ncommand_107_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { moveCommand_Click(sender, e); }
+	private void ncommand_108_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { stepForwardCommand_Click(sender, e); }
+
+	// Parts that other code reaches under a second name.
+	internal ProfileSelector profileSelector { get { return favoriteSelector; } set { favoriteSelector = value; } }
+	internal System.Windows.Forms.Label selectorLabel { get { return hintLabel; } set { hintLabel = value; } }
+	internal FieldCatalog.FieldDefinition[] SubcatchmentItems { get { return FieldSet1; } set { FieldSet1 = value; } }
+	internal FieldCatalog.FieldDefinition[] NodeItems { get { return FieldSet2; } set { FieldSet2 = value; } }
+	internal FieldCatalog.FieldDefinition[] LinkItems { get { return FieldSet3; } set { FieldSet3 = value; } }
+	internal FieldCatalog.FieldDefinition[] CellItems { get { return FieldSet4; } set { FieldSet4 = value; } }
+	internal TGIS_ViewerWnd GIS { get { return GisViewer; } set { GisViewer = value; } }
+	internal NUIPanel outletPanel { get { return infoPanel; } set { infoPanel = value; } }
+	internal System.Windows.Forms.Label outletLabel { get { return infoLabel; } set { infoLabel = value; } }
+	internal NCommand cancelOutletCommand { get { return command89; } set { command89 = value; } }
+	internal string pickCaption { get { return pendingName; } set { pendingName = value; } }
+	internal System.Windows.Forms.Label timeLabel { get { return statusLabel; } set { statusLabel = value; } }
+	internal StyledToolbar snapToolbar { get { return commandToolbar; } set { commandToolbar = value; } }
+	internal StyledToolbar moveToolbar { get { return editToolbar; } set { editToolbar = value; } }
+	internal string snapLabelPrefix { get { return lastText; } set { lastText = value; } }
+	internal TGIS_Shape overviewFrame { get { return currentShape; } set { currentShape = value; } }
+	internal TGIS_Shape overviewShape { get { return currentShape; } set { currentShape = value; } }
+	internal TGIS_Extent overviewExtent { get { return savedExtent; } set { savedExtent = value; } }
+
+	// The setting keys under the names the settings reader uses.
+	private const string SubcatchmentStyleKey = SubcatFunctionKey;
+	private const string SubcatchmentLabelKey = SubcatSchemeKey;
+	private const string SubcatchmentThresholdKey = SubcatThresholdKey;
+	private const string profileSettingKey = NodesFunctionKey;
+	private const string flagSettingKey = NodesSchemeKey;
+	private const string flowUnits = NodesThresholdKey;
+	private const string unitsLabel = LinksFunctionKey;
+	private const string depthUnits = LinksSchemeKey;
+	private const string lengthUnits = LinksSizeKey;
+	private const string velocityUnits = LinksThresholdKey;
+	private const string areaUnits = LinksAbsValuesKey;
+	private const string CellStyleKey = Scheme2DKey;
+	private const string CellThresholdKey = Threshold2DKey;
+	private const string selectedItemName = AnimateDepthKey;
+	private const string CellArrowStyleKey = VectorSchemeKey;
+	private const string CellArrowThresholdKey = VectorThresholdKey;
+	private const string hoverProfile = AnimateVectorKey;
+	private const string ArrowScaleKey = VectorSizeKey;
+	private const string ArrowShowLineKey = Include2DLinksKey;
+	private const string ArrowDashedKey = DrawTransectKey;
+	private const string ArrowColorKey = TransectColorKey;
+	private const string ArrowFilledKey = ShowPoiKey;
+
+	internal NCommand profileThreeCommand { get { return command26; } set { command26 = value; } }
+	internal NCommand editShapesCommand { get { return command93; } set { command93 = value; } }
+	internal NCommand translateCommand { get { return command94; } set { command94 = value; } }
+	internal NCommand rotateCommand { get { return command95; } set { command95 = value; } }
+	internal NCommand straightenCommand { get { return command100; } set { command100 = value; } }
+	internal NCommand simplifyCommand { get { return command101; } set { command101 = value; } }
+	internal NCommand densifyCommand { get { return command102; } set { command102 = value; } }
+	internal static FieldCatalog.FieldDefinition customSubcatchmentItem { get { return field1; } }
+	internal static FieldCatalog.FieldDefinition customNodeItem { get { return field2; } }
+	internal static FieldCatalog.FieldDefinition customLinkItem { get { return field3; } }
+
+	// Widths of the main toolbar without and with the two commands only the full toolbar shows; set by the localizing code.
+	private int compactToolbarWidth;
+	private int fullToolbarWidth;
+
+	// Methods called in another form than the one written.
+	internal static StyledToolbar smethod_16(int imageSize, Control parent) { return CreateCommandToolbar(imageSize, parent); }
+	internal static Panel smethod_17(Control parent) { return CreatePanel(parent); }
+	internal static SplitterBar smethod_18(Panel panel, Control parent) { return CreateSplitter(panel, parent); }
+	internal static void smethod_0() { ResetStaticState(); }
+	internal static void smethod_21(Control owner, NCommand command) { ShowAnimatePopup(owner, command); }
+	internal static Color smethod_22() { return GetRenderColor(); }
+	internal static bool smethod_25(string fieldName, int groupIndex) { return ContainsFieldName(fieldName, groupIndex); }
+	internal static FieldCatalog.FieldDefinition[] smethod_26(int groupIndex) { return GetFieldSet(groupIndex); }
+	internal static double smethod_27(TGIS_Point fromPoint, TGIS_Point toPoint, bool forward) { return GetBearing(fromPoint, toPoint, forward); }
+	internal static TGIS_Point smethod_28(TGIS_Point startPoint, double angle, double distance, bool reverse, bool inMapUnits, TProject project) { return OffsetPoint(startPoint, angle, distance, reverse, inMapUnits, project); }
+	internal static FieldCatalog.FieldDefinition[] GetLinkFields() { return VelocitySeriesDefs(); }
+	internal ArrowSettings method_12() { return GetEditStateInfo(); }
+	internal ArrowSettings GetDisplaySettings() { return GetEditStateInfo(); }
+	internal FieldCatalog.FieldDefinition[] SubcatchmentFields { get { return FieldSet1; } }
+	internal FieldCatalog.FieldDefinition[] NodeFields { get { return FieldSet2; } }
+	internal FieldCatalog.FieldDefinition[] LinkFields { get { return FieldSet3; } }
+	internal FieldCatalog.FieldDefinition[] MeshFields { get { return FieldSet4; } }
+	internal FieldCatalog.FieldDefinition[] SubcatchmentResultFields { get { return FieldSet1; } }
+	internal FieldCatalog.FieldDefinition[] NodeResultFields { get { return FieldSet2; } }
+	internal FieldCatalog.FieldDefinition[] LinkResultFields { get { return FieldSet3; } }
+	internal FieldCatalog.FieldDefinition[] MeshResultFields { get { return FieldSet4; } }
+
+	internal ProfileView method_9() { return GetProfileHost(); }
+	internal MapControl.EditModes method_24() { return GetEditMode(); }
+	internal void method_34(NCommand parentCommand, bool includeDefault) { PopulateCommandGroup(parentCommand, includeDefault); }
+	internal int method_46() { return SnapDistance(); }
+	internal void method_58(Graphics graphics) { DrawEditOverlay(graphics); }
+	internal void method_61(string tooltip) { SetSplitTooltip(tooltip); }
+	internal void method_62(string layerName) { CheckSplitLayer(layerName); }
+	internal int method_68() { return GetToolbarImageSize(); }
+	internal void method_115() { InitOverviewViewer(); }
+	internal string method_125(string defaultName, string alternateName, int kind, int layerType, FieldCatalog.FieldDefinition[] items) { return GetLabelForItem(defaultName, alternateName, kind, layerType, items); }
+	internal void method_147(NCommand command) { ShowTimeSeriesPopup(command); }
+	internal FunctionType method_160() { return GetActiveFunction(); }
+	internal bool method_169(out DateTime start, out DateTime end) { return GetCurrentTimeRange(out start, out end); }
+	internal void method_182(bool enabled) { SetConfirmSplitEnabled(enabled); }
+	internal LayerStyle method_189(TGIS_LayerVector layer, TGIS_ShapeType shapeType) { return CreateLayerStyle(layer, shapeType); }
+	internal List<LayerLegendItem> method_204() { return GetLegendItems(); }
+	internal void method_205(List<LayerLegendItem> items) { SetLegendItems(items); }
+	internal void method_206(DateTime start, DateTime end) { ApplyDateRange(start, end); }
+	internal Dictionary<string, string> method_211() { return GetAllFieldMap(); }
+	internal void method_212(TGIS_Shape shape) { UpdateShapeName(shape); }
+	internal string method_213(TGIS_LayerVector layer, TGIS_Shape shape) { return FindShapeName(layer, shape); }
+	internal TGIS_Shape method_225(TGIS_Shape shape, int sourceType, TGIS_LayerVector targetLayer, int targetType, bool keepSource) { return ConvertShapeToObject(shape, sourceType, targetLayer, targetType, keepSource); }
+	internal void method_229(TGIS_RendererAbstract renderer, TGIS_Shape shape, PCSWMM.TTransect transect) { DrawTransect(renderer, shape, transect); }
+	internal double method_231(TGIS_Point fromPoint, TGIS_Point toPoint) { return GetBearing(fromPoint, toPoint); }
+	internal TGIS_Point method_232(TGIS_Point startPoint, double angle, double distance, bool reverse, bool inMapUnits) { return ComputeDestinationPoint(startPoint, angle, distance, reverse, inMapUnits); }
+	internal Point method_237(Form form) { return GetCenteredScreenLocation(form); }
+	internal bool method_254(TGIS_LayerVector sourceLayer, TGIS_Extent extent, string filter, bool selectedOnly, bool addToMap, out string exportPath) { return TryExportLayer(sourceLayer, extent, filter, selectedOnly, addToMap, out exportPath); }
+	internal void method_327(MapControl.EditModes mode) { ChangeEditMode(mode); }
+	internal void method_335(TGIS_Shape shape, int part) { EditExistingShape(shape, part); }
+
+	internal NCommand command53 { get { return legendCommand; } set { legendCommand = value; } }
+	internal NCommand EditCommand { get { return editCommand; } set { editCommand = value; } }
+	internal NCommand AnimateCommand { get { return animateCommand; } set { animateCommand = value; } }
+	internal NCommand MeasureCommand { get { return animateCommand; } set { animateCommand = value; } }
+	internal NCommand cancelCommand { get { return command89; } set { command89 = value; } }
+	internal string hintMessage { get { return pendingName; } set { pendingName = value; } }
+	internal ProfileSelector headerControl { get { return favoriteSelector; } set { favoriteSelector = value; } }
+	internal bool IsEmpty { get { return GisViewer.IsEmpty; } }
+	internal double GetSegmentAngle(TGIS_Point fromPoint, TGIS_Point toPoint) { return GetBearing(fromPoint, toPoint); }
+	internal bool ExportLayer(TGIS_LayerVector sourceLayer, TGIS_Extent extent, string filter, bool selectedOnly, bool addToMap, out string exportPath) { return TryExportLayer(sourceLayer, extent, filter, selectedOnly, addToMap, out exportPath); }
+	private void timer_0_Tick(object sender, EventArgs e) { playTimer_Tick(sender, e); }
+
+	// Caption of the details text; set by the localizing code.
+	private string detailsHeader;
+	private void LoadFileAsync(string path) { LoadOverview(path); }
+	internal void method_52() { ClearSnapLabel(); }
+	internal void method_53() { ShowSnapLabel(); }
+	internal void method_78() { RefreshCommandStatesFromForm(); }
+	internal void method_120() { RebuildParameterLists(); }
+	internal void method_152() { ToggleAnimation(); }
+	internal void method_171() { UpdateAnimationState(); }
+	internal void method_202(string text, int offset) { ShowLocation(text, offset); }
 }

@@ -66,4 +66,21 @@ internal partial class MeshBuilder
 	internal void method_273(TGIS_LayerVector layer, string fieldName) { OnLayerFieldChanged(layer, fieldName); }
 	internal void method_274(TGIS_Shape shape) { OnShapeAdded(shape); }
 	internal void method_275(TGIS_LayerVector layer) { OnLayerOpened(layer); }
+
+	internal FormMain formMain { get { return mainForm; } set { mainForm = value; } }
+	internal Py2DCreateMesh createMeshTool { get { return createMeshScript; } set { createMeshScript = value; } }
+	internal FieldCatalog.FieldDefinition[] resultFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] ExtraCellFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] MeshCellFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] ExtraWseFields { get { return AuxFieldDefinitions; } set { AuxFieldDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] MeshNodeFields { get { return AuxFieldDefinitions; } set { AuxFieldDefinitions = value; } }
+	internal void method_19(Func<string, string, string> readValue) { LoadLayerNames(readValue); }
+
+	internal partial class CellShape
+	{
+		internal TGIS_Shape tgis_Shape_0 { get { return Shape; } set { Shape = value; } }
+		internal TGIS_ShapeArc tgis_ShapeArc_0 { get { return Outline; } set { Outline = value; } }
+		internal TGIS_Extent tgis_Extent_0 { get { return Extent; } set { Extent = value; } }
+		internal TGIS_Point tgis_Point_0 { get { return Centroid; } set { Centroid = value; } }
+	}
 }

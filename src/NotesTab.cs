@@ -714,7 +714,7 @@ public class NotesTab : UserControl, ITabHost
 					string content;
 					// A single note in English uses a fixed sentence. All other cases format the
 					// localized text with the count.
-					if (list.Count == 1 && Localizer2.GetLanguage() == MsgBoxTranslation.English)
+					if (list.Count == 1 && Localizer2.GetLanguage() == Localizer2.Languages.English)
 					{
 						content = "Delete the selected note?";
 					}

@@ -11,7 +11,7 @@ class ObjectSyncChange : ObjectImporter
 	{
 	    if (item is PCSWMM.TObject tObject)
 	    {
-	        project.Lists[SectionIndex()].Add(tObject.ID, tObject);
+	        project.Lists[SectionIndex].Add(tObject.ID, tObject);
 	    }
 
 	    return base.AddObject(item);
@@ -23,11 +23,11 @@ class ObjectSyncChange : ObjectImporter
         {
             // An existing entry with the same ID is removed first so Add does not throw on a
             // duplicate key.
-            if (project.Lists[SectionIndex()].ContainsKey(tObject.ID))
+            if (project.Lists[SectionIndex].ContainsKey(tObject.ID))
             {
-                project.Lists[SectionIndex()].Remove(tObject.ID);
+                project.Lists[SectionIndex].Remove(tObject.ID);
             }
-            project.Lists[SectionIndex()].Add(tObject.ID, tObject);
+            project.Lists[SectionIndex].Add(tObject.ID, tObject);
         }
         return base.UpdateObject(item);
 	}

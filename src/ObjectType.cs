@@ -19,6 +19,9 @@ public static class ObjectType
 
 	public const int Orifice = 10;
 
+	/// <summary>A pump curve: curves are 14 plus their kind's place in FormCurve.CurveKindNames.</summary>
+	public const int PumpCurve = 16;
+
 	public const int Pollutant = 26;
 
 	public const int LID = 32;

@@ -135,14 +135,14 @@ internal class PackageGalleryItem : NGalleryItem
     {
         // Returns null when there is no entry or no base name, so callers must check before using
         // the array.
-        if (this.GetEntry() != null && this.GetEntry().BaseName() != null)
+        if (this.GetEntry() != null && this.GetEntry().BaseName != null)
         {
             char[] separator = new char[]
             {
                 '_',
                 ','
             };
-            string[] array = this.GetEntry().BaseName().Split(separator, StringSplitOptions.RemoveEmptyEntries);
+            string[] array = this.GetEntry().BaseName.Split(separator, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < array.Length; i++)
             {
                 array[i] = array[i].Trim();
@@ -163,7 +163,7 @@ internal class PackageGalleryItem : NGalleryItem
     /// </summary>
     internal void ChangeEntry(ProjectItem item)
     {
-        Color color = this.entry.TabColor();
+        Color color = this.entry.TabColor;
         this.entry = item;
         this.displayText = null;
         item.ChangeTabColor(color);
@@ -217,7 +217,7 @@ internal class PackageGalleryItem : NGalleryItem
 
     private void PaintItemBackground(Graphics graphics, Rectangle bounds)
     {
-        SolidBrush brush = new SolidBrush(this.GetEntry().TabColor());
+        SolidBrush brush = new SolidBrush(this.GetEntry().TabColor);
         graphics.FillRectangle(brush, bounds);
         brush.Dispose();
     }
@@ -253,7 +253,7 @@ internal class PackageGalleryItem : NGalleryItem
     {
         SolidBrush solidBrush = new SolidBrush(Color.White);
         this.DrawIcon(graphics);
-        Color obj = this.GetEntry().TabColor();
+        Color obj = this.GetEntry().TabColor;
         // Relative luminance of the tab colour from linearised sRGB channels; above 0.3 the text
         // switches from white to the palette's control text so it stays readable on light tiles.
         if (0.2126 * (double)this.ToLinear((int)obj.R) + 0.7152 * (double)this.ToLinear((int)obj.G) + 0.0722 * (double)this.ToLinear((int)obj.B) > 0.3)
@@ -278,12 +278,12 @@ internal class PackageGalleryItem : NGalleryItem
     /// </summary>
     private bool HasIndicator()
     {
-        return this.entry.Kind() == default(ReportSection) && ((ProjectScenario)this.entry).MissingValue != -999.0;
+        return this.entry.Kind == default(ReportSection) && ((ProjectScenario)this.entry).MissingValue != -999.0;
     }
 
     private bool DrawIndicator(Graphics graphics)
     {
-        if (this.entry.Kind() == default(ReportSection))
+        if (this.entry.Kind == default(ReportSection))
         {
             ProjectScenario scenario = (ProjectScenario)this.entry;
             if (scenario.MissingValue == -999.0)
@@ -319,15 +319,15 @@ internal class PackageGalleryItem : NGalleryItem
         Image image;
         if (this.GetEntry() != null)
         {
-            if (this.GetEntry().Kind() == ReportSection.Value3)
+            if (this.GetEntry().Kind == ReportSection.Value3)
             {
                 image = Resources.tsp48;
             }
-            else if (this.GetEntry().Kind() == ReportSection.Value2)
+            else if (this.GetEntry().Kind == ReportSection.Value2)
             {
                 image = Resources.rap48;
             }
-            else if (this.GetEntry().Kind() == ReportSection.Value4)
+            else if (this.GetEntry().Kind == ReportSection.Value4)
             {
                 if (this.Label.Tag is ProjectPackager)
                 {
@@ -457,7 +457,7 @@ internal class PackageGalleryItem : NGalleryItem
                 // The inner frame spans from the tile top down to the thumbnail bottom, in the
                 // tile colour, so the thumbnail appears outlined.
                 rectangle2.Height = imageBottom - rectangle.Y;
-                pen.Color = this.GetEntry().TabColor();
+                pen.Color = this.GetEntry().TabColor;
                 pen.Width = 2f;
                 graphics.DrawRectangle(pen, rectangle2);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 
 /// <summary>
 /// Other names under which callers reach the list control's members.
@@ -37,4 +38,10 @@ public partial class PopupListControl
 	internal void SetEmptyText(string text) => this.Caption(text);
 
 	internal string GetEmptyText() => this.Caption();
+
+	internal Control method_6() => this.HostedControl();
+
+	internal Control GetContent() => this.HostedControl();
+
+	internal void method_7(Control control) => this.HostedControl(control);
 }

@@ -82,7 +82,7 @@ internal class PowerCurveFit {
    }
 
    internal double[] SampleCurve(bool asIntensity, bool hourly) {
-      double[] array = DurationTable.GetStandardDurations();
+      double[] array = Array.ConvertAll(FormEventDurationAnalysis.DurationMinutes, minutes => (double)minutes);
       double[] array2 = new double[array.Length];
 
       for (int i = 0; i < array2.Length; i++) {

@@ -38,7 +38,7 @@ public partial class ProfileRenderer
                 continue;
             }
 
-            string text = MainForm.Project.Scenarios[i].DisplayName();
+            string text = MainForm.Project.Scenarios[i].DisplayName;
             SizeF textSize = graphics.MeasureString(text, Host.NoteFont);
             // When the next entry would pass RightEdge, it wraps to a new row that starts at
             // OffsetX.
@@ -48,7 +48,7 @@ public partial class ProfileRenderer
                 rowY = rowY + Host.gridLeft + Host.PanelMargin;
             }
 
-            pen.Color = MainForm.Project.Scenarios[i].TabColor();
+            pen.Color = MainForm.Project.Scenarios[i].TabColor;
             if (GetProfile().UseHGLThickLine)
             {
                 pen.Width = Host.markerOffset;
@@ -105,7 +105,7 @@ public partial class ProfileRenderer
 
             if (i < MainForm.Project.Scenarios.Count)
             {
-                pen.Color = MainForm.Project.Scenarios[i].TabColor();
+                pen.Color = MainForm.Project.Scenarios[i].TabColor;
             }
         }
 

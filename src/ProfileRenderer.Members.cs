@@ -29,4 +29,13 @@ public partial class ProfileRenderer
 	internal List<ConduitLink> list_0 { get { return Conduits; } set { Conduits = value; } }
 	internal List<NodeElevationData> list_1 { get { return Nodes; } set { Nodes = value; } }
 	internal ProfileProperties profileProperties_2 { get { return ActiveProfile; } set { ActiveProfile = value; } }
+
+	internal ProfileSection[] Points { get { return Sections; } set { Sections = value; } }
+	internal ProfileRenderer Overview { get { return PreviewRenderer; } set { PreviewRenderer = value; } }
+	internal ProfileRenderer Overlay { get { return PreviewRenderer; } set { PreviewRenderer = value; } }
+	internal ProfileRenderer LinkedProfile { get { return PreviewRenderer; } set { PreviewRenderer = value; } }
+	internal ProfileRenderer ZoomSource { get { return ParentRenderer; } set { ParentRenderer = value; } }
+	internal LayerKind genum18_0 { get { return legendCorner; } set { legendCorner = value; } }
+	internal ProfileProperties method_8() { return GetProfile(); }
+	internal void method_10() { RefreshChart(); }
 }

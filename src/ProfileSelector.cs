@@ -8,7 +8,7 @@ using PCSWMM;
 /// Drop-down list of favorites. Arrow, Home and End keys skip entries whose group fails the current
 /// filter.
 /// </summary>
-public class ProfileSelector : PopupListControl
+public partial class ProfileSelector : PopupListControl
 {
 	private int cachedWidth;
 

@@ -14,7 +14,7 @@ using TatukGIS.NDK.WinForms;
 /// then builds node and conduit lists and an index sequence for the profile panel. State is reused
 /// between calls and cleared by ResetState.
 /// </summary>
-public class ProfileTracer
+public partial class ProfileTracer
 {
 	private FormMain formMain;
 

@@ -678,7 +678,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			}
 			float result = float_28;
 			float[] array;
-			if (this.mainForm.GetActiveProject().UnitSystem == UnitSystem.US)
+			if (this.mainForm.GetActiveProject().UnitSystem == FieldCatalog.TUnitSystem.US)
 			{
 				array = FormPipeSizing.ImperialDiameters;
 			}

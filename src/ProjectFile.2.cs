@@ -637,7 +637,7 @@ public partial class ProjectFile
 		List<string> list = new List<string>();
 		for (int i = 0; i < Scenarios.Count; i++)
 		{
-			string text = Scenarios[i].InputPath();
+			string text = Scenarios[i].InputPath;
 			if (File.Exists(text))
 			{
 				list.Add(text);

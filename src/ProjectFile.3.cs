@@ -19,9 +19,9 @@ public partial class ProjectFile
 		// result files are registered.
 		for (var i = 0; i < Scenarios.Count; ++i)
 		{
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath(), InputFilePath))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath))
 			{
-				var flag = !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath(), InputFilePath);
+				var flag = !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath);
 				if (File.Exists(Scenarios[i].Project.OutputFilePath) && !fileIndex.ContainsKey(Scenarios[i].Project.OutputFilePath))
 				{
 					FileType fileType;
@@ -52,7 +52,7 @@ public partial class ProjectFile
 		int index;
 		for (var i = 0; i < Scenarios.Count; ++i)
 		{
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath(), InputFilePath))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath))
 			{
 				if (mainForm.GetContext().TryFindFile(Scenarios[i].Project.OutputFilePath, out index))
 				{

@@ -1060,22 +1060,22 @@ public partial class ProjectFile
             // A path that is already a scenario is reported to the user and is not added again.
             for (int i = 0; i < mainForm.gclass1_0.Scenarios.Count; i++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(path, mainForm.gclass1_0.Scenarios[i].InputPath()))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(path, mainForm.gclass1_0.Scenarios[i].InputPath))
                 {
-                    FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2616"), mainForm.gclass1_0.Scenarios[i].BaseName()), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2616"), mainForm.gclass1_0.Scenarios[i].BaseName), MessageBoxIcon.Hand);
                     return;
                 }
             }
 
             ProjectScenario item = new ProjectScenario(path, true);
-            item.DisplayName(abbreviation);
+            item.DisplayName = abbreviation;
             mainForm.gclass1_0.Scenarios.Add(item);
             mainForm.ResetStatusDetails();
             if (File.Exists(item.gclass1_0.OutputFilePath))
             {
                 // The output file is opened with a flag showing whether the scenario's input
                 // differs from the current input file.
-                bool isOtherInput = !AppHelpers.EqualsIgnoreCaseTrimmed(item.InputPath(), mainForm.gclass1_0.InputFilePath);
+                bool isOtherInput = !AppHelpers.EqualsIgnoreCaseTrimmed(item.InputPath, mainForm.gclass1_0.InputFilePath);
                 mainForm.GetContext().method_12(item.gclass1_0.OutputFilePath, false, isOtherInput, out _);
             }
 

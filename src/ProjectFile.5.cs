@@ -76,7 +76,7 @@ public partial class ProjectFile
 				}
 				// Linear search. The list has no index, and a match is case-insensitive and
 				// trimmed.
-				for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(text, Scenarios[num].InputPath()); num++)
+				for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(text, Scenarios[num].InputPath); num++)
 				{
 				}
 				if (num >= Scenarios.Count)
@@ -121,7 +121,7 @@ public partial class ProjectFile
 		}
 		// With a single scenario that is the project itself there is nothing to link, so that
 		// project's scenario section is emptied instead of rewritten.
-		if (Scenarios.Count == 1 && Scenarios[0].gclass1_0 != null && AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[0].InputPath(), Scenarios[0].gclass1_0.InputFilePath))
+		if (Scenarios.Count == 1 && Scenarios[0].gclass1_0 != null && AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[0].InputPath, Scenarios[0].gclass1_0.InputFilePath))
 		{
 			ProjectFile.ClearScenarioFile(Scenarios[0].gclass1_0.IniFilePath);
 			return;
@@ -163,7 +163,7 @@ public partial class ProjectFile
 				iniFile.method_2("Scenarios");
 				for (int i = 0; i < Scenarios.Count; i++)
 				{
-					iniFile.method_3("Scenarios", "\"Scenarios" + i + "\"", Scenarios[i].BuildSummaryLine());
+					iniFile.method_3("Scenarios", "\"Scenarios" + i + "\"", Scenarios[i].BuildSummaryLine);
 				}
 			}
 		}
@@ -302,7 +302,7 @@ public partial class ProjectFile
 						scenario = new ProjectScenario(array[0], bFromNsbFile);
 						// Duplicate paths keep their first occurrence. Later copies are discarded
 						// along with their flags.
-						for (num2 = 0; num2 < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath(), Scenarios[num2].InputPath()); num2++)
+						for (num2 = 0; num2 < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, Scenarios[num2].InputPath); num2++)
 						{
 						}
 						if (num2 >= Scenarios.Count)
@@ -345,7 +345,7 @@ public partial class ProjectFile
 					string scenarioPath = input.Substring(0, num);
 					input = input.Substring(num + 2);
 					scenario = new ProjectScenario(scenarioPath, bFromNsbFile);
-					for (num2 = 0; num2 < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath(), Scenarios[num2].InputPath()); num2++)
+					for (num2 = 0; num2 < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, Scenarios[num2].InputPath); num2++)
 					{
 					}
 					if (num2 >= Scenarios.Count)
@@ -388,7 +388,7 @@ public partial class ProjectFile
 	private void EnsureMainScenario(bool fromNsbFile)
 	{
 		int num;
-		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(InputFilePath, Scenarios[num].InputPath()); num++)
+		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(InputFilePath, Scenarios[num].InputPath); num++)
 		{
 		}
 		// A null input path adds nothing, so the list can stay empty.
@@ -783,7 +783,7 @@ public partial class ProjectFile
 			return false;
 		}
 		int num;
-		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[num].InputPath(), path); num++)
+		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[num].InputPath, path); num++)
 		{
 		}
 		if (num >= Scenarios.Count)
@@ -1030,7 +1030,7 @@ public partial class ProjectFile
 			{
 				// The open project's own scenario never counts. Only linked scenarios are checked
 				// for the header or footer flag.
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath(), InputFilePath))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath))
 				{
 					continue;
 				}

@@ -91,4 +91,26 @@ public partial class ProjectFile
 	internal void method_135(TGIS_LayerVector layer) { SaveLayerTable(layer); }
 	internal void method_140() { RebuildDatabase(); }
 	internal List<string> method_148(bool includeAll = false) { return GetLayerNames(includeAll); }
+
+	internal SwmmVersions.SwmmVersion tswmm_0 { get { return swmmVersion; } set { swmmVersion = value; } }
+	internal SwmmVersions.SwmmVersion SwmmVersion { get { return swmmVersion; } set { swmmVersion = value; } }
+	internal List<ProjectScenario> m_scenarioArray { get { return Scenarios; } set { Scenarios = value; } }
+	internal string InputPath { get { return InputFilePath; } set { InputFilePath = value; } }
+	internal string ModelInputPath { get { return InputFilePath; } set { InputFilePath = value; } }
+	internal string OutputPath { get { return OutputFilePath; } set { OutputFilePath = value; } }
+	internal string ResultsFileName { get { return OutputFilePath; } set { OutputFilePath = value; } }
+	internal string ResultsFilePath { get { return OutputFilePath; } set { OutputFilePath = value; } }
+	internal string FilePath { get { return OutputFilePath; } set { OutputFilePath = value; } }
+	internal string ReportPath { get { return ReportFilePath; } set { ReportFilePath = value; } }
+	internal string ReportFile { get { return ReportFilePath; } set { ReportFilePath = value; } }
+	internal string FileTitle { get { return ProjectName; } set { ProjectName = value; } }
+	internal string Name { get { return ProjectName; } set { ProjectName = value; } }
+	internal string DisplayName { get { return ProjectName; } set { ProjectName = value; } }
+	internal string FileName { get { return ProjectName; } set { ProjectName = value; } }
+
+	private TGIS_CSCoordinateSystem projectCoordinateSystem { get { return coordinateSystem; } set { coordinateSystem = value; } }
+
+	// Errors of the settings database and of saving are shown in the common error dialog.
+	private void HandleException(Exception ex) { AppHelpers.ShowErrorDialog(ex, null); }
+	private void ShowSaveError(Exception ex) { AppHelpers.ShowErrorDialog(ex, null); }
 }

@@ -526,7 +526,7 @@ public class ProjectInfo : UserControl
         this.NCCopy.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.NCCopy.Properties.Text) + Localizer2.GetLocalizedString("2511");
 
         lblTitle.Text = Localizer2.GetLocalizedString("8984") + AppConstants.ColonSeparator();
-        if (Localizer2.GetLanguage() == AppLanguage.English)
+        if (Localizer2.GetLanguage() == Localizer2.Languages.English)
         {
             lblTitle.Text = AppHelpers.CapitalizeFirstLetter(lblTitle.Text);
         }

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 /// A file in the project list; its kind is derived from the file extension each time FilePath is
 /// set.
 /// </summary>
-public class ProjectItem {
+public partial class ProjectItem {
     private string baseName;
     private string filePath;
     private ReportSection kind;

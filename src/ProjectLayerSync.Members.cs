@@ -65,4 +65,7 @@ public partial class ProjectLayerSync
 	internal void method_67(TatukGIS.NDK.TGIS_Shape shape, double offsetX, double offsetY) { OffsetShapeGeometry(shape, offsetX, offsetY); }
 	internal void method_69(TatukGIS.NDK.TGIS_Shape shape, bool refresh) { ClearLidFields(shape, refresh); }
 	internal void method_71() { UpdateSubcatchmentShapes(); }
+
+	internal FieldCatalog.FieldDefinition[] LidUsageFields { get { return LidDrainDefinitions; } set { LidDrainDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] LidFieldDefinitions { get { return LidDrainDefinitions; } set { LidDrainDefinitions = value; } }
 }

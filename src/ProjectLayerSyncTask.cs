@@ -93,7 +93,7 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 
 	protected virtual PcswmmVectorLayer CreateWriter(TBaseProject targetProject)
 	{
-		return new Class913(this.GetLayer(), targetProject);
+		return new ShapeStorageWriter(this.GetLayer(), targetProject);
 	}
 
 	protected virtual bool HasSelectedFields()

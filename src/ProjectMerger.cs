@@ -373,12 +373,12 @@ class ProjectMerger
 
 	private void RunImporter(ObjectImporter importer)
 	{
-		List<IIdentified> list = sourceProject.method_17(importer.SectionIndex());
+		List<IIdentified> list = sourceProject.method_17(importer.SectionIndex);
 
 		// For SWMM section 8, inlet references are cleared on the incoming links unless a kind-36
 		// item is also selected, so links do not arrive pointing at inlets that are not being
 		// merged.
-		if (mainForm.IsSwmmEngine() && importer.SectionIndex() == 8 && !hasTimeArray)
+		if (mainForm.IsSwmmEngine() && importer.SectionIndex == 8 && !hasTimeArray)
 		{
 			foreach (var item in list)
             {
@@ -401,7 +401,7 @@ class ProjectMerger
 		importers.Add(importer);
 
 
-		if (importer.AddedCount() > 0 || importer.UpdatedCount() > 0)
+		if (importer.AddedCount > 0 || importer.UpdatedCount > 0)
 		{
 			hasChanges = true;
 		}
@@ -541,7 +541,7 @@ class ProjectMerger
 		{
 			// Columns are padded to 20 and 10 characters so the added and updated counts line up
 			// under the header.
-			text = text + "\t" + AppHelpers.PadWithSpaces(20, importers[i].SectionName()) + "\t" + AppHelpers.PadWithSpaces(10, importers[i].AddedCount().ToString()) + "\t" + importers[i].UpdatedCount().ToString() + "\r\n";
+			text = text + "\t" + AppHelpers.PadWithSpaces(20, importers[i].SectionName) + "\t" + AppHelpers.PadWithSpaces(10, importers[i].AddedCount.ToString()) + "\t" + importers[i].UpdatedCount.ToString() + "\r\n";
 		}
 
 		return text;

@@ -255,7 +255,7 @@ internal class ProjectPackager
             for (int index = 0; index < this.mainForm.GetPOIs().Count; ++index)
             {
               PoiEntry poi = this.mainForm.GetPOIs()[index];
-              if (poi.genum51_0 == GEnum51.File && poi.FilePath.StartsWith(folderPrefix))
+              if (poi.Source == PCSWMM.PoiEntry.PoiSource.File && poi.FilePath.StartsWith(folderPrefix))
               {
                 poi.FilePath = folder + poi.FilePath;
                 changed = true;
@@ -1025,7 +1025,7 @@ internal class ProjectPackager
     List<string> stringList = new List<string>();
     for (int index = 0; index < this.mainForm.GetPOIs().Count; ++index)
     {
-      if (this.mainForm.GetPOIs()[index] != null && this.mainForm.GetPOIs()[index].genum51_0 == GEnum51.File)
+      if (this.mainForm.GetPOIs()[index] != null && this.mainForm.GetPOIs()[index].Source == PCSWMM.PoiEntry.PoiSource.File)
       {
         string filePath = this.mainForm.GetPOIs()[index].FilePath;
         if (!files.ContainsKey(filePath) && File.Exists(filePath))
@@ -1831,7 +1831,7 @@ internal class ProjectPackager
     {
       for (int index = 0; index < project.Scenarios.Count; ++index)
       {
-        if (!AppHelpers.EqualsIgnoreCaseTrimmed(project.InputFilePath, project.Scenarios[index].InputPath()))
+        if (!AppHelpers.EqualsIgnoreCaseTrimmed(project.InputFilePath, project.Scenarios[index].InputPath))
         {
           project.Scenarios[index].isSameFile = false;
           this.UpdateProjectFile(project.Scenarios[index].gclass1_0, true);
@@ -1950,7 +1950,7 @@ internal class ProjectPackager
     for (int index = 0; index < this.mainForm.GetPOIs().Count; ++index)
     {
       PoiEntry poi = this.mainForm.GetPOIs()[index];
-      if (poi.genum51_0 == GEnum51.File && poi.FilePath.StartsWith(prefix))
+      if (poi.Source == PCSWMM.PoiEntry.PoiSource.File && poi.FilePath.StartsWith(prefix))
       {
         poi.FilePath = targetFolder + Path.GetFileName(poi.FilePath);
         flag = true;

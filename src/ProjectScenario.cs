@@ -13,7 +13,7 @@ using System.Windows.Forms;
 /// A scenario from one model input file: its output file, engine version, graph style and the node
 /// results gathered for profile plots.
 /// </summary>
-public class ProjectScenario : ProjectItem {
+public partial class ProjectScenario : ProjectItem {
     internal const string ScenarioSection = "Scenario";
     private const string PointTypeKey = "Scenario PT";
     private bool isLocked;

@@ -24,7 +24,7 @@ public class Projects : UserControl, IFlushable
     private BrowserControl webBrowser;
     private WebView2 webView;
 
-    private Control8 galleryPanel;
+    private GalleryGroupHost galleryPanel;
 
     private IContainer components;
 
@@ -62,10 +62,10 @@ public class Projects : UserControl, IFlushable
         this.Resize += new EventHandler(this.Projects_Resize);
         this.projectInfo.method_6(backstage);
         this.projectInfo.projects_0 = this;
-        this.galleryPanel = new Control8();
+        this.galleryPanel = new GalleryGroupHost();
         base.Controls.Add(this.galleryPanel);
         this.galleryPanel.BringToFront();
-        this.projectInfo.method_3(this.galleryPanel);
+        this.projectInfo.SetController(this.galleryPanel);
         this.galleryPanel.projectInfo_0 = this.projectInfo;
         this.projectInfo.Visible = false;
         this.projectInfo.BringToFront();
@@ -107,7 +107,7 @@ public class Projects : UserControl, IFlushable
         }
         for (int i = 0; i < this.galleryPanel.method_1().Count; i++)
         {
-            this.galleryPanel.method_1()[i].method_0().RefreshItemImage(scenario);
+            this.galleryPanel.method_1()[i].GalleryPanel().RefreshItemImage(scenario);
         }
     }
 

@@ -16,6 +16,7 @@ internal class RainfallStormModel : ISeriesData
 	/// </summary>
 	internal static readonly RainfallStormModel[] gclass290_0 = new RainfallStormModel[]
 	{
+		new CustomStorm("Custom", ProfileKind.Custom),
 		new ScsStorm("SCS", ProfileKind.Scs),
 		new RegionalProfile("AES", ProfileKind.Aes),
 		new ChicagoStorm("Chicago", ProfileKind.Chicago),

@@ -97,9 +97,9 @@ internal class RankedChartBuilder
     private void SetGraphState(GraphPropertiesState state)
     {
         graphState = state;
-        functionType.Category = state.ItemNoun;
-        functionType.Type = state.BaseLabel;
-        functionType.DataUnits = state.UnitSuffix;
+        functionType.Category = state.Category;
+        functionType.Type = state.TypeName;
+        functionType.DataUnits = state.Units;
     }
 
     /// <summary>
@@ -388,7 +388,7 @@ internal class RankedChartBuilder
             chart.PeString.XAxisLabel = Localizer2.GetLocalizedString("9971");
             // The title includes the event type name at SubsetIndex, so SubsetIndex must be a
             // valid index into EventTypeNames.
-            chart.PeString.MainTitle = string.Format(Localizer2.GetLocalizedString("9972"), graphState.BaseLabel + AppConstants.WordSpacing() + string.Format("({0})", EventsManager.EventTypeNames()[SubsetIndex]), graphState.GetPluralLabel());
+            chart.PeString.MainTitle = string.Format(Localizer2.GetLocalizedString("9972"), graphState.TypeName + AppConstants.WordSpacing() + string.Format("({0})", EventsManager.EventTypeNames()[SubsetIndex]), graphState.GetPluralLabel());
         }
         MoveTitleToSubtitle();
     }
@@ -468,7 +468,7 @@ internal class RankedChartBuilder
     internal void CopyReportToClipboard(StringBuilder report)
     {
         report.AppendLine(Localizer2.GetLocalizedString("4043") + AppConstants.ColonSeparator() + "\t" + graphState.GetDisplayName());
-        report.AppendLine(Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator() + "\t" + graphState.Suffix);
+        report.AppendLine(Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator() + "\t" + graphState.Location);
         if (SelectedEvent != null)
         {
             report.AppendLine(Localizer2.GetLocalizedString("5008") + AppConstants.ColonSeparator() + "\t" + SelectedEvent.GetRangeText());

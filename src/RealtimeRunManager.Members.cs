@@ -31,4 +31,15 @@ public partial class RealtimeRunManager
 	internal void method_37(string message) { WriteLog(message); }
 	internal void method_38(string message) { AppendToRunLog(message); }
 	internal void method_40() { ShowHelp(); }
+
+	internal bool IsBusy() { return IsDisabled(); }
+	internal bool IsQueued() { return IsDisabled(); }
+	internal bool IsPaused() { return IsDisabled(); }
+	internal bool IsActive() { return IsRunning(); }
+	internal void ShowBusyMessage() { ShowHelp(); }
+	internal void ShowBusyWarning() { ShowHelp(); }
+	internal void ShowRunningMessage() { ShowHelp(); }
+	internal void Reset() { ResetRun(); }
+	internal void Cancel() { StopTimer(); }
+	internal void AppendLog(string message) { AppendToRunLog(message); }
 }

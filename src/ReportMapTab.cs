@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using Nevron.UI.WinForm.Controls;
 
-public class ReportMapTab : UserControl, IParentControl
+public class ReportMapTab : UserControl, IReportHost
 {
     internal const string CurrentText = "Current";
     private const int CheckColumn = 0;
@@ -55,7 +55,7 @@ public class ReportMapTab : UserControl, IParentControl
     {
         readingTabID = value;
     }
-    public string GetTabName()
+    public string GetTitle()
     {
         return readingTabName;
     }
@@ -311,7 +311,7 @@ public class ReportMapTab : UserControl, IParentControl
         chkAllMap.Checked = (checkedCount > 0 && checkedCount == gridMap.Rows.Count);
         isUpdating = false;
     }
-    public void LoadSettings(ReportItem rt, FormReporting frmReport)
+    public void Show(ReportItem rt, FormReporting frmReport)
     {
         readingTab = rt;
         this.frmReport = frmReport;
@@ -347,7 +347,7 @@ public class ReportMapTab : UserControl, IParentControl
         chkExportGeoRef.Checked = rt.options.GeoReference;
         chkTransparent.Checked = rt.options.Transparent;
     }
-    public void ApplySettings()
+    public new void Hide()
     {
         readingTab.options.UserSpecifiedDpi = false;
         readingTab.options.RecordSetting = true;
@@ -435,7 +435,7 @@ public class ReportMapTab : UserControl, IParentControl
         }
         return name;
     }
-    public bool ValidateInputs()
+    public bool IsVisible()
     {
         // The checks run in order and stop at the first failure: map size, then thumbnail size,
         // then georeference, then DPI, so only one error is reported at a time.

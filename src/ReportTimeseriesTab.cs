@@ -93,7 +93,7 @@ public class ReportTimeseriesTab : UserControl, IReportHost
 			{
 				return;
 			}
-			FormOpenSQL formOpenSQL = new FormOpenSQL(FileFormatTypes.TIMESERIES)
+			FormOpenSQL formOpenSQL = new FormOpenSQL(LocationPaths.LocationSlot37)
 			{
 				currentLink = this.report.ScriptLink
 			};
@@ -132,12 +132,12 @@ public class ReportTimeseriesTab : UserControl, IReportHost
 		{
 			string filter = Localizer2.GetLocalizedString("256");
 			openFileDialog.Filter = filter;
-			openFileDialog.InitialDirectory = this.formMain.GetFolderHistory().GetLastFolder(FileFormatTypes.TIMESERIES);
+			openFileDialog.InitialDirectory = this.formMain.GetFolderHistory().GetLastFolder(LocationPaths.LocationSlot37);
 			openFileDialog.CheckFileExists = true;
 			openFileDialog.Title = this.btnOpenSQL.Text;
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
 			{
-				this.formMain.GetFolderHistory().SetLastFolder(FileFormatTypes.TIMESERIES, Path.GetDirectoryName(openFileDialog.FileName));
+				this.formMain.GetFolderHistory().SetLastFolder(LocationPaths.LocationSlot37, Path.GetDirectoryName(openFileDialog.FileName));
 				// A report with no link yet gets a new one, so the chosen file always has
 				// somewhere to load into.
 				if (this.report.ScriptLink == null)

@@ -147,7 +147,7 @@ internal class RunFiles
     PCSWMM.FunctionType function;
     // Returns null only when a found series is unloaded and loading fails; when the function or
     // location is missing, series stays null as well.
-    if (this.ProjectFile.TryGetFunction(graphState.ItemNoun, graphState.BaseLabel, graphState.UnitSuffix, out function) && function.TryGetLocation(graphState.Suffix, out series) && !series.IsLoaded && (!series.EnsureLoaded() || !series.IsLoaded))
+    if (this.ProjectFile.TryGetFunction(graphState.Category, graphState.TypeName, graphState.Units, out function) && function.TryGetLocation(graphState.Location, out series) && !series.IsLoaded && (!series.EnsureLoaded() || !series.IsLoaded))
       return (PCSWMM.TimeSeriesType) null;
     return series;
   }

@@ -116,7 +116,7 @@ public class SaveSend : UserControl, IFlushable
 		this.archiveGallery.Items.Clear();
 		string text = Localizer2.GetLocalizedString("980");
 		// Title casing is applied only for English.
-		if (Localizer2.GetLanguage() == Language.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			text = AppHelpers.TitleCaseWords(text);
 		}
@@ -126,7 +126,7 @@ public class SaveSend : UserControl, IFlushable
 		Backstage.AddGalleryItem(this.archiveGallery, Resources.packageBox48, text, SwitchKind.Option1);
 		this.exportGallery.Items.Clear();
 		text = Localizer2.GetLocalizedString("2084");
-		if (Localizer2.GetLanguage() == Language.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			text = AppHelpers.TitleCaseWords(text);
 		}

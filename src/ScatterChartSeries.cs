@@ -160,9 +160,9 @@ internal class ScatterChartSeries
         }
         else
         {
-            ((BaseGraphTextItems)this.chart.PeString).MainTitle = this.formMain.Graph.gclass69_0.gstruct2_0.string_2;
+            ((BaseGraphTextItems)this.chart.PeString).MainTitle = this.formMain.Graph.gclass69_0.Properties.ScatterMainTitle;
         }
-        ((BaseGraphTextItems)this.chart.PeString).SubTitle = this.formMain.Graph.gclass69_0.gstruct2_0.string_3;
+        ((BaseGraphTextItems)this.chart.PeString).SubTitle = this.formMain.Graph.gclass69_0.Properties.ScatterSubTitle;
 
         for (int i = 0; i < this.seriesGroups.Count; i++)
         {
@@ -215,7 +215,7 @@ internal class ScatterChartSeries
         }
         // Several groups with the option off share one combined axis area. Otherwise each group
         // gets its own separated axis.
-        if (this.seriesGroups.Count > 1 && this.formMain.Graph.gclass69_0.gstruct2_0.onOffType_0 == FormGraphProperties.OnOffType.Off)
+        if (this.seriesGroups.Count > 1 && this.formMain.Graph.gclass69_0.Properties.SeparateYAxis == FormGraphProperties.OnOffType.Off)
         {
             ((BaseGraphOptionGridItems)this.chart.PeGrid.Option).MultiAxisStyle = (MultiAxisStyle)0;
             ((BaseGraphOptionGridItems)this.chart.PeGrid.Option).MultiAxesSeparators = (MultiAxesSeparators)0;
@@ -770,7 +770,7 @@ internal class ScatterChartSeries
                 ProjectScenario scenario;
                 if (this.formMain.IsSwmmEngine() && this.formMain.gclass1_0 != null && this.formMain.Graph.IsAutoRefreshChecked() && yData.GetTimeSeries().Fn.TSFile.FilePath == this.formMain.gclass1_0.string_110 && this.formMain.gclass1_0.method_106(this.formMain.gclass1_0.string_108, out scenario))
                 {
-                    text = text + " " + scenario.DisplayName();
+                    text = text + " " + scenario.DisplayName;
                 }
                 this.chart.PeColor.SubsetColors[num5] = style.Color;
                 this.chart.PePlot.SubsetPointTypes[num5] = style.PointType;
@@ -888,8 +888,8 @@ internal class ScatterChartSeries
                 LineType lineType = style.LineType;
                 style = new LocationStyle
                 {
-                    Key = series.ID + " " + scenario.DisplayName(),
-                    Color = scenario.TabColor(),
+                    Key = series.ID + " " + scenario.DisplayName,
+                    Color = scenario.TabColor,
                     PointType = scenario.GraphPointType,
                     LineType = lineType
                 };

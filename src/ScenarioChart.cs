@@ -124,7 +124,7 @@ internal class ScenarioChart : LayerStyle
             new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < this.Scenarios.Count; i++)
 		{
-            string text = this.Scenarios[i]?.InputPath();
+            string text = this.Scenarios[i]?.InputPath;
             if (!dictionary.ContainsKey(text))
 			{
                 dictionary.Add(text, i);
@@ -150,8 +150,8 @@ internal class ScenarioChart : LayerStyle
 			}
 			else
 			{
-                ScenarioChart.ScenarioFields[i].Caption = this.Scenarios[i].DisplayName();
-                ScenarioChart.ScenarioFields[i].Description = string.Format(Localizer2.GetLocalizedString("9290"), this.Scenarios[i].DisplayName());
+                ScenarioChart.ScenarioFields[i].Caption = this.Scenarios[i].DisplayName;
+                ScenarioChart.ScenarioFields[i].Description = string.Format(Localizer2.GetLocalizedString("9290"), this.Scenarios[i].DisplayName);
 			}
 		}
 	}
@@ -200,7 +200,7 @@ internal class ScenarioChart : LayerStyle
 			{
                 break;
 			}
-            list.Add(this.Scenarios[i].DisplayName());
+            list.Add(this.Scenarios[i].DisplayName);
 		}
         list.Add(ScenarioChart.ScenarioFields[7].Caption);
         return list;
@@ -261,12 +261,12 @@ internal class ScenarioChart : LayerStyle
             FileType fileType = formMain.GetContext().GetFileType(this.Scenarios[i].ProjectFile.FilePath);
             if (fileType != null && fileType.Prolog != null)
             {
-                this.Scenarios[i].FunctionKind(fileType.Prolog.FindFunction(fileType, category, true));
-                this.Scenarios[i].LocationIndex = this.Scenarios[i].FunctionKind()?.GetLocationIndex();
+                this.Scenarios[i].FunctionKind = fileType.Prolog.FindFunction(fileType, category, true);
+                this.Scenarios[i].LocationIndex = this.Scenarios[i].FunctionKind?.GetLocationIndex();
             }
             else
             {
-                this.Scenarios[i].FunctionKind(null);
+                this.Scenarios[i].FunctionKind = null;
             }
         }
         return true;

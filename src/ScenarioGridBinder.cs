@@ -1,6 +1,6 @@
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
-using SWMM5.Utility;
+using PCSWMM.Utility;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -323,18 +323,18 @@ internal class ScenarioGridBinder
 	private void UpdateScenario(string path, string title, Color color)
 	{
 		int i;
-		for (i = 0; i < formMain.gclass1_0.Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(formMain.gclass1_0.Scenarios[i].InputPath(), path); i++)
+		for (i = 0; i < formMain.gclass1_0.Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(formMain.gclass1_0.Scenarios[i].InputPath, path); i++)
 		{
 		}
 		if (i < formMain.gclass1_0.Scenarios.Count)
 		{
-			formMain.gclass1_0.Scenarios[i].DisplayName(title);
+			formMain.gclass1_0.Scenarios[i].DisplayName = title;
 			formMain.gclass1_0.Scenarios[i].ChangeTabColor(color);
 		}
 		else
 		{
 			ProjectScenario scenario = new ProjectScenario(path, true);
-			scenario.DisplayName(title);
+			scenario.DisplayName = title;
 			scenario.ChangeTabColor(color);
 			formMain.gclass1_0.Scenarios.Add(scenario);
 		}

@@ -818,7 +818,7 @@ public class ScenarioManager : MyPopup
 
         for (int i = 0; i < project.Scenarios.Count; i++)
         {
-            string fileName = project.Scenarios[i].InputPath();
+            string fileName = project.Scenarios[i].InputPath;
 
             NGalleryItem item = new NGalleryItem();
             NLabelElement label = item.Label;
@@ -882,15 +882,15 @@ public class ScenarioManager : MyPopup
         {
             return null;
         }
-        string arg = HttpUtility.HtmlEncode(scenario.BaseName());
+        string arg = HttpUtility.HtmlEncode(scenario.BaseName);
         string arg2;
-        if (scenario.Description() == null)
+        if (scenario.Description == null)
         {
             arg2 = string.Empty;
         }
         else
         {
-            arg2 = HttpUtility.HtmlEncode(scenario.Description());
+            arg2 = HttpUtility.HtmlEncode(scenario.Description);
         }
         string result;
         // For Chinese, the localized font face and explicit sizes are set on both lines.
@@ -1242,7 +1242,7 @@ public class ScenarioManager : MyPopup
             {
                 for (index = 0; index < project.Scenarios.Count; index++)
                 {
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, project.Scenarios[index].InputPath()))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, project.Scenarios[index].InputPath))
                     {
                         num = index;
                         break;
@@ -1260,7 +1260,7 @@ public class ScenarioManager : MyPopup
                     num = -1;
                     for (index = 0; index < mainForm.gclass1_0.Scenarios.Count; index++)
                     {
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, mainForm.gclass1_0.Scenarios[index].InputPath()))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(gItemFileName, mainForm.gclass1_0.Scenarios[index].InputPath))
                         {
                             num = index;
                             break;
@@ -1438,10 +1438,10 @@ public class ScenarioManager : MyPopup
                 for (num = 0; num < mainForm.gclass1_0.Scenarios.Count; num++)
                 {
                     ProjectScenario scenario = mainForm.gclass1_0.Scenarios[num];
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath(), fileName))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, fileName))
                     {
                         project_changed = true;
-                        scenario.FilePath(newName);
+                        scenario.FilePath = newName;
                         scenario.gclass1_0 = new ProjectFile(newName, false);
                         break;
                     }
@@ -1495,7 +1495,7 @@ public class ScenarioManager : MyPopup
         int num;
         for (num = 0; num < project.Scenarios.Count; num++)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(project.Scenarios[num].InputPath(), fileName))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(project.Scenarios[num].InputPath, fileName))
             {
                 break;
             }
@@ -1504,7 +1504,7 @@ public class ScenarioManager : MyPopup
         {
             return;
         }
-        project.Scenarios[num].FilePath(newName);
+        project.Scenarios[num].FilePath = newName;
         project.Scenarios[num].gclass1_0 = new ProjectFile(newName, false);
         item.Label.Text = GetNGalleryItemHtml(project.Scenarios[num]);
         item.Label.Tag = newName;
@@ -1746,7 +1746,7 @@ public class ScenarioManager : MyPopup
         bool[] array = new bool[formMain.gclass1_0.Scenarios.Count];
         for (int i = 0; i < formMain.gclass1_0.Scenarios.Count; i++)
         {
-            array[i] = File.Exists(formMain.gclass1_0.Scenarios[i].InputPath());
+            array[i] = File.Exists(formMain.gclass1_0.Scenarios[i].InputPath);
         }
         e.Result = array;
     }
@@ -1760,7 +1760,7 @@ public class ScenarioManager : MyPopup
         bool[] array = new bool[mainForm.gclass1_0.Scenarios.Count];
         for (int i = 0; i < mainForm.gclass1_0.Scenarios.Count; i++)
         {
-            array[i] = File.Exists(mainForm.gclass1_0.Scenarios[i].InputPath());
+            array[i] = File.Exists(mainForm.gclass1_0.Scenarios[i].InputPath);
         }
         ReportMissingFiles(title, array);
     }
@@ -1785,7 +1785,7 @@ public class ScenarioManager : MyPopup
             int num2 = 0;
             for (int i = 0; i < mainForm.gclass1_0.Scenarios.Count; i++)
             {
-                string_ = mainForm.gclass1_0.Scenarios[i].InputPath();
+                string_ = mainForm.gclass1_0.Scenarios[i].InputPath;
                 if (!exists[i])
                 {
                     // Example: with 35 missing files, 29 names are listed and the line for the

@@ -178,7 +178,7 @@ public class ScenarioProperties : MyPopup
             ProjectScenario scenario = (ProjectScenario)this.grid.Rows[num].Tag;
             // When unchecking in styles other than default and Value3, the scenario whose input
             // path matches string_108 stays checked and its flag is left untouched.
-            if (!isChecked && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath()))
+            if (!isChecked && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath))
             {
                 this.grid.Rows[num].Cells[this.checkColumnIndex].Value = true;
             }
@@ -296,7 +296,7 @@ public class ScenarioProperties : MyPopup
                 }
                 else
                 {
-                    this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = scenario.DisplayName();
+                    this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = scenario.DisplayName;
                 }
             }
         }
@@ -336,7 +336,7 @@ public class ScenarioProperties : MyPopup
                             ProjectScenario scenario = (ProjectScenario)this.grid.Rows[e.RowIndex].Tag;
                             // Compares by ARGB so an identical colour chosen again does not
                             // trigger a redraw.
-                            if (!AppHelpers.SameArgbColor(scenario.TabColor(), color))
+                            if (!AppHelpers.SameArgbColor(scenario.TabColor, color))
                             {
                                 scenario.ChangeTabColor(color);
                                 this.formMain.BackstageView.method_0(scenario);
@@ -419,7 +419,7 @@ public class ScenarioProperties : MyPopup
                         this.grid.Rows[num2].Tag = scenario;
                         if (this.fillStyle != ScenarioFillStyle.Value3)
                         {
-                            this.grid.Rows[num2].Cells[0].Value = this.formMain.gclass1_0.list_0[i].TabColor();
+                            this.grid.Rows[num2].Cells[0].Value = this.formMain.gclass1_0.list_0[i].TabColor;
                         }
                         if (this.fillStyle == ScenarioFillStyle.Value2)
                         {
@@ -430,11 +430,11 @@ public class ScenarioProperties : MyPopup
                         // also has a model file.
                         if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                         {
-                            flag = (scenario.HasModelFile() && scenario.ShowFooter);
+                            flag = (scenario.HasModelFile && scenario.ShowFooter);
                         }
                         else if (this.fillStyle == ScenarioFillStyle.Value1)
                         {
-                            flag = (scenario.HasModelFile() && scenario.ShowHeader);
+                            flag = (scenario.HasModelFile && scenario.ShowHeader);
                         }
                         else if (this.fillStyle == ScenarioFillStyle.Value3)
                         {
@@ -450,7 +450,7 @@ public class ScenarioProperties : MyPopup
                         }
                         this.grid.Rows[num2].Cells[this.checkColumnIndex].Value = flag;
                         // The name and file columns are fixed at +1 and +2 from the check column.
-                        this.grid.Rows[num2].Cells[this.checkColumnIndex + 1].Value = this.formMain.gclass1_0.list_0[i].DisplayName();
+                        this.grid.Rows[num2].Cells[this.checkColumnIndex + 1].Value = this.formMain.gclass1_0.list_0[i].DisplayName;
                         this.grid.Rows[num2].Cells[this.checkColumnIndex + 2].Value = this.formMain.gclass1_0.list_0[i].gclass1_0.string_124;
                         this.grid.Rows[num2].Cells[this.checkColumnIndex + 2].ToolTipText = this.formMain.gclass1_0.list_0[i].gclass1_0.string_108;
                     }
@@ -937,7 +937,7 @@ public class ScenarioProperties : MyPopup
         {
             bool flag = (bool)this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value;
             ProjectScenario scenario = (ProjectScenario)this.grid.Rows[rowIndex].Tag;
-            if (!flag && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath()))
+            if (!flag && this.fillStyle != default(ScenarioFillStyle) && this.fillStyle != ScenarioFillStyle.Value3 && AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, scenario.InputPath))
             {
                 this.grid.Rows[rowIndex].Cells[this.checkColumnIndex].Value = true;
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8155"), MessageBoxIcon.Hand);
@@ -978,7 +978,7 @@ public class ScenarioProperties : MyPopup
             this.formMain.gclass1_0.method_115();
             for (int i = 0; i < this.formMain.gclass1_0.list_0.Count; i++)
             {
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.formMain.gclass1_0.list_0[i].InputPath()))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.formMain.gclass1_0.list_0[i].InputPath))
                 {
                     if (this.fillStyle == default(ScenarioFillStyle) || this.fillStyle == ScenarioFillStyle.Value2)
                     {
@@ -1059,7 +1059,7 @@ public class ScenarioProperties : MyPopup
         bool[] array = new bool[this.formMain.gclass1_0.list_0.Count];
         for (int i = 0; i < this.formMain.gclass1_0.list_0.Count; i++)
         {
-            array[i] = File.Exists(this.formMain.gclass1_0.list_0[i].InputPath());
+            array[i] = File.Exists(this.formMain.gclass1_0.list_0[i].InputPath);
         }
         e.Result = array;
     }

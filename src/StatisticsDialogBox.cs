@@ -291,7 +291,7 @@ internal class ExceedanceSeries
 		}
 		if (scenarioMode && mainForm.gclass1_0 != null && isActiveFile)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(series.ID, mainForm.Graph.gclass69_0.gstruct2_0.string_11))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(series.ID, mainForm.Graph.gclass69_0.Properties.Location))
 			{
 				useScenarioStyle = true;
 			}

@@ -108,7 +108,7 @@ public class StatusDetail : UserControl, ITabHost, IListHost
 	private List<string> _scenarioLines;
 	private List<int> _lineTags;
 	internal Action pendingAction;
-	private GDialog1 _printDialog;
+	private SetupPrintPreviewDialog _printDialog;
 	#endregion
 
 	private System.ComponentModel.IContainer components;
@@ -1939,7 +1939,7 @@ public class StatusDetail : UserControl, ITabHost, IListHost
 					ProjectScenario tDocInfos = null;
 					for(int i = 0; i < formMain.gclass1_0.list_0.Count; i++)
 					{
-						if(formMain.gclass1_0.list_0[i].InputPath() == currentFilePath)
+						if(formMain.gclass1_0.list_0[i].InputPath == currentFilePath)
 						{
 							tDocInfos = formMain.gclass1_0.list_0[i];
 							break;
@@ -3350,7 +3350,7 @@ public class StatusDetail : UserControl, ITabHost, IListHost
 		{
 			try
 			{
-				GDialog1 dialog = new GDialog1();
+				SetupPrintPreviewDialog dialog = new SetupPrintPreviewDialog();
 				_printDialog = dialog;
 				dialog.Shown += (s, args) => NativeMethods.SetForegroundWindow(dialog.Handle);
 				TextPrintDocument document = new TextPrintDocument(lines, font, dialog.Text);
@@ -3591,10 +3591,10 @@ public class StatusDetail : UserControl, ITabHost, IListHost
 		cmbScenarios.Items.Clear();
 		for(int j = 0; j < formMain.gclass1_0.list_0.Count; j++)
 		{
-			comboboxScenarioItem = new ListItem(Path.GetFileNameWithoutExtension(formMain.gclass1_0.list_0[j].InputPath()));
+			comboboxScenarioItem = new ListItem(Path.GetFileNameWithoutExtension(formMain.gclass1_0.list_0[j].InputPath));
 			if(_bDynamicWave)
 			{
-				comboboxScenarioItem.Value = formMain.gclass1_0.list_0[j].InputPath();
+				comboboxScenarioItem.Value = formMain.gclass1_0.list_0[j].InputPath;
 			}
 			else
 			{

@@ -206,9 +206,9 @@ internal class StorageCurveBuilder
 		}
 		// All three elevations are scaled by the same factor, so AreaAtElevation must divide by it
 		// again to compare against raw cell values.
-		this.maxElevation *= this.idAssigner.SearchDistance();
-		this.minElevation *= this.idAssigner.SearchDistance();
-		this.upperElevation *= this.idAssigner.SearchDistance();
+		this.maxElevation *= this.idAssigner.SearchDistance;
+		this.minElevation *= this.idAssigner.SearchDistance;
+		this.upperElevation *= this.idAssigner.SearchDistance;
 	}
 
 	private void SetCurveComment()
@@ -218,7 +218,7 @@ internal class StorageCurveBuilder
 		string text = this.BuildFieldComment();
 		if (string.IsNullOrEmpty(text))
 		{
-			string text2 = this.idAssigner.CoordinateSystemCode();
+			string text2 = this.idAssigner.CoordinateSystemCode;
 			FormMain formMain = AppContext.MainForm;
 			if (formMain.IsSwmmEngine() && formMain.GetProject() != null)
 			{
@@ -351,7 +351,7 @@ internal class StorageCurveBuilder
 		int num = 0;
 		// This divides out the scale applied in ComputeElevationRange so the elevation compares
 		// against raw cell values.
-		elevation /= this.idAssigner.SearchDistance();
+		elevation /= this.idAssigner.SearchDistance;
 		for (int i = 0; i < this.cells.Count; i++)
 		{
 			if ((double)this.cells[i].Value <= elevation)
@@ -361,7 +361,7 @@ internal class StorageCurveBuilder
 		}
 		// Area is the count of cells at or below the stage times the per-cell factors. For
 		// example, 40 cells at factor 1 and cell size 2 give 40 × 4 = 160.
-		return this.idAssigner.MaxDistance() * (double)num * this.idAssigner.SearchDistance() * this.idAssigner.SearchDistance();
+		return this.idAssigner.MaxDistance * (double)num * this.idAssigner.SearchDistance * this.idAssigner.SearchDistance;
 	}
 
 	internal void WriteStorageFields(TGIS_Shape nodeShape, string curveId)

@@ -27,7 +27,7 @@ internal class StorageGenerator
 	{
 		string str;
 		// English captions use a fixed suffix; other languages take a localized word.
-		if (Localizer2.GetLanguage() == AppLanguage.English)
+		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			str = " Elev.";
 		}

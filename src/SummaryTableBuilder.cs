@@ -841,7 +841,7 @@ internal class SummaryTableBuilder
         this.PercentColumnIndex = this.ReportTable.Columns.Count - 1;
         // When the second scenario is the open project, it becomes the base (column 4) and the
         // other scenario is compared against it. Otherwise column 3 is the base.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.scenarios[1].InputPath()))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.scenarios[1].InputPath))
         {
             this.compareColumn = 3;
             this.baseColumn = 4;
@@ -864,20 +864,20 @@ internal class SummaryTableBuilder
             // builds.
             if (this.formMain.gclass1_0.list_0[index].IsDirty)
             {
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.list_0[index].InputPath(), this.formMain.gclass1_0.string_108))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.list_0[index].InputPath, this.formMain.gclass1_0.string_108))
                 {
                     if (this.formMain.gclass1_0.list_0[index].Project == null)
                     {
                         // Scenarios that are not the open project are loaded once and kept on the
                         // scenario for reuse by later steps.
                         ProjectInputReader reader = new ProjectInputReader(this.formMain);
-                        reader.LoadFile(this.formMain.gclass1_0.list_0[index].InputPath(), null);
+                        reader.LoadFile(this.formMain.gclass1_0.list_0[index].InputPath, null);
                         this.formMain.gclass1_0.list_0[index].Project = reader.Project();
                     }
                     string scenarioUnits = this.formMain.gclass1_0.list_0[index].Project.GetUnitSystemText();
                     if (!AppHelpers.EqualsIgnoreCaseTrimmed(scenarioUnits, str))
                     {
-                        messages.AppendLine(string.Format(Localizer2.GetLocalizedString("764"), (object) this.formMain.gclass1_0.list_0[index].BaseName(), (object) scenarioUnits, (object) str));
+                        messages.AppendLine(string.Format(Localizer2.GetLocalizedString("764"), (object) this.formMain.gclass1_0.list_0[index].BaseName, (object) scenarioUnits, (object) str));
                         this.formMain.gclass1_0.list_0[index].IsDirty = false;
                         continue;
                     }
@@ -893,11 +893,11 @@ internal class SummaryTableBuilder
         {
             DataColumn dataColumn = new DataColumn();
             dataColumn.DataType = typeof (string);
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.scenarios[index].InputPath(), this.formMain.gclass1_0.string_108))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.scenarios[index].InputPath, this.formMain.gclass1_0.string_108))
                 dataColumn.ColumnName = "Current";
             else
                 dataColumn.ColumnName = "Scenario" + index.ToString();
-            dataColumn.Caption = this.scenarios[index].DisplayName();
+            dataColumn.Caption = this.scenarios[index].DisplayName;
             this.ReportTable.Columns.Add(dataColumn);
         }
     }
@@ -1044,19 +1044,19 @@ internal class SummaryTableBuilder
             TProject project;
             // The open project always supplies the current in-memory model rather than a file
             // copy.
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.scenarios[index].InputPath()))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.scenarios[index].InputPath))
             {
                 project = this.formMain.GetProject();
                 this.scenarios[index].Project = project;
             }
             else if (this.scenarios[index].Project != null)
             {
-                project = this.scenarios[index].AsProject();
+                project = this.scenarios[index].AsProject;
             }
             else
             {
                 ProjectInputReader reader = new ProjectInputReader(this.formMain);
-                reader.LoadFile(this.scenarios[index].InputPath(), null);
+                reader.LoadFile(this.scenarios[index].InputPath, null);
                 project = reader.Project();
                 this.scenarios[index].Project = project;
             }
@@ -1237,7 +1237,7 @@ internal class SummaryTableBuilder
         // without padding.
         string str = "";
         for (int index = 0; index < this.scenarios.Count; ++index)
-            str = str + "\t" + this.scenarios[index].BaseName();
+            str = str + "\t" + this.scenarios[index].BaseName;
         return str;
     }
 
@@ -1250,7 +1250,7 @@ internal class SummaryTableBuilder
         for (int index = 0; index < this.scenarios.Count; ++index)
         {
             string str2 = str1;
-            string str3 = AppHelpers.PadWithSpaces(valueWidth, this.scenarios[index].BaseName());
+            string str3 = AppHelpers.PadWithSpaces(valueWidth, this.scenarios[index].BaseName);
             str1 = str2 + "\t" + str3;
         }
         return str1;
@@ -1259,7 +1259,7 @@ internal class SummaryTableBuilder
     internal string GetScenarioName(int index)
     {
         if (index >= 0 && index < this.scenarios.Count)
-            return this.scenarios[index].BaseName();
+            return this.scenarios[index].BaseName;
         return string.Empty;
     }
 
@@ -3413,12 +3413,12 @@ internal class SummaryTableBuilder
             // The value comes from the project when the field belongs to the layer, and from the
             // scenario's report import otherwise.
             bool isLayerField = this.layerFieldNames[entry.Column].ContainsKey(entry.Value);
-            if (entry.genum2_0 == GEnum2.const_0)
+            if (entry.Kind == ValueKind.const_0)
             {
                 // An unresolved entry is resolved once. If it is still unresolved, no values are
                 // written.
                 entry.ResolveValue(isLayerField);
-                if (entry.genum2_0 == GEnum2.const_0)
+                if (entry.Kind == ValueKind.const_0)
                 {
                     if (Debugger.IsAttached)
                         Debugger.Break();
@@ -3433,7 +3433,7 @@ internal class SummaryTableBuilder
                 if (isLayerField)
                 {
                     TProject project;
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.scenarios[index].InputPath()))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.string_108, this.scenarios[index].InputPath))
                     {
                         project = this.formMain.GetProject();
                     }
@@ -3443,7 +3443,7 @@ internal class SummaryTableBuilder
                         // are left as "n/a".
                         if (this.scenarios[index].Project == null)
                             continue;
-                        project = this.scenarios[index].AsProject();
+                        project = this.scenarios[index].AsProject;
                     }
                     if (!entry.TryGetProjectValue(project, out str2))
                         continue;

@@ -15,7 +15,7 @@ using PCSWMM.Scripts;
 using PCSWMM.Properties;
 
 [DebuggerDisplay("Name = {Name}")]
-public class TabStrip : System.Windows.Forms.Control
+public partial class TabStrip : System.Windows.Forms.Control
 {
     // Fields
     private List<DraggableTab> tabs;

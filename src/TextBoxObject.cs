@@ -785,7 +785,7 @@ public class TextBoxObject : TPrintObject
 			layoutRect = GetTextArea(layoutRect, dpi, scaleFactor);
 			// While editing, the raw text is shown with its tags unresolved, so the characters on
 			// screen match the caret indices.
-			if (IsSelected && Canvas != null && Canvas.IsTextEditing())
+			if (IsSelected && Canvas != null && Canvas.IsTextEditing)
 			{
 				text = Text2;
 			}
@@ -874,7 +874,7 @@ public class TextBoxObject : TPrintObject
 			{
 				graphics.DrawString(text, font, brush, layoutRect, format);
 			}
-			if (drawDescription && Canvas != null && this is SequenceMarker && Canvas.IsLocked())
+			if (drawDescription && Canvas != null && this is SequenceMarker && Canvas.IsLocked)
 			{
 				SequenceMarker marker = (SequenceMarker)this;
 				if (!string.IsNullOrEmpty(marker.Description))
@@ -1328,7 +1328,7 @@ public class TextBoxObject : TPrintObject
 
 	protected override void OnKeyDown(KeyEventArgs e)
 	{
-		if (!IsSelected || Canvas == null || !Canvas.IsTextEditing())
+		if (!IsSelected || Canvas == null || !Canvas.IsTextEditing)
 		{
 			return;
 		}
@@ -1365,7 +1365,7 @@ public class TextBoxObject : TPrintObject
 
 	protected override void HandleKeyPress(KeyPressEventArgs e)
 	{
-		if (IsSelected && Canvas != null && Canvas.IsTextEditing())
+		if (IsSelected && Canvas != null && Canvas.IsTextEditing)
 		{
 			if (!e.Handled)
 			{
@@ -1385,7 +1385,7 @@ public class TextBoxObject : TPrintObject
 
 	protected override void HandleKeyDown(Keys keyData)
 	{
-		if (!IsSelected || Canvas == null || !Canvas.IsTextEditing())
+		if (!IsSelected || Canvas == null || !Canvas.IsTextEditing)
 		{
 			return;
 		}
@@ -1516,7 +1516,7 @@ public class TextBoxObject : TPrintObject
 		{
 			return;
 		}
-		if (!Canvas.IsTextEditing())
+		if (!Canvas.IsTextEditing)
 		{
 			return;
 		}
@@ -1531,7 +1531,7 @@ public class TextBoxObject : TPrintObject
 		int position = GetSelectionStart();
 		// A caret on the trailing edge sits after the character at selectionStart, so insertion
 		// goes one position further.
-		if (Canvas.CaretAtTrailingEdge())
+		if (Canvas.CaretAtTrailingEdge)
 		{
 			position++;
 		}
@@ -1568,7 +1568,7 @@ public class TextBoxObject : TPrintObject
 				selectionStart = position;
 				if (Canvas != null)
 				{
-					Canvas.CaretAtTrailingEdge(false);
+					Canvas.CaretAtTrailingEdge = false;
 					Canvas.SetCaretIndex(position, true);
 				}
 			}
@@ -1584,7 +1584,7 @@ public class TextBoxObject : TPrintObject
 			if (position >= Lines[i].int_0 && position < Lines[i].int_0 + Lines[i].int_1)
 			{
 				position = Lines[i].int_0;
-				Canvas.CaretAtTrailingEdge(false);
+				Canvas.CaretAtTrailingEdge = false;
 				Canvas.SetCaretIndex(position, true);
 				break;
 			}
@@ -1593,7 +1593,7 @@ public class TextBoxObject : TPrintObject
 
 	private void MoveToTextStart()
 	{
-		Canvas.CaretAtTrailingEdge(false);
+		Canvas.CaretAtTrailingEdge = false;
 		Canvas.SetCaretIndex(0, true);
 	}
 
@@ -1605,7 +1605,7 @@ public class TextBoxObject : TPrintObject
 			if (position >= Lines[i].int_0 && position < Lines[i].int_0 + Lines[i].int_1)
 			{
 				position = Lines[i].int_0 + Lines[i].int_1 - 1;
-				Canvas.CaretAtTrailingEdge(true);
+				Canvas.CaretAtTrailingEdge = true;
 				Canvas.SetCaretIndex(position, true);
 				break;
 			}
@@ -1633,14 +1633,14 @@ public class TextBoxObject : TPrintObject
 				position = ((Text2[position] != '\n' || Text2[position - 1] != '\r') ? (position + 1) : (position - 1));
 			}
 		}
-		Canvas.CaretAtTrailingEdge(true);
+		Canvas.CaretAtTrailingEdge = true;
 		Canvas.SetCaretIndex(position, true);
 	}
 
 	private void MoveLeft()
 	{
 		int position = selectionStart;
-		if (!Canvas.CaretAtTrailingEdge())
+		if (!Canvas.CaretAtTrailingEdge)
 		{
 			position--;
 		}
@@ -1655,7 +1655,7 @@ public class TextBoxObject : TPrintObject
 			{
 				position--;
 			}
-			Canvas.CaretAtTrailingEdge(false);
+			Canvas.CaretAtTrailingEdge = false;
 			Canvas.SetCaretIndex(position, true);
 		}
 	}
@@ -1663,7 +1663,7 @@ public class TextBoxObject : TPrintObject
 	private void MoveWordLeft()
 	{
 		int position = FindPreviousWordStart();
-		Canvas.CaretAtTrailingEdge(false);
+		Canvas.CaretAtTrailingEdge = false;
 		Canvas.SetCaretIndex(position, true);
 	}
 
@@ -1722,7 +1722,7 @@ public class TextBoxObject : TPrintObject
 			if (position >= Text2.Length)
 			{
 				position = Text2.Length - 1;
-				Canvas.CaretAtTrailingEdge(true);
+				Canvas.CaretAtTrailingEdge = true;
 			}
 			// Stepping onto the LF of a pair skips past it, so one key press crosses the whole
 			// line break.
@@ -1866,7 +1866,7 @@ public class TextBoxObject : TPrintObject
 			position--;
 			trailing = false;
 		}
-		Canvas.CaretAtTrailingEdge(trailing);
+		Canvas.CaretAtTrailingEdge = trailing;
 		Canvas.SetCaretIndex(position, false);
 	}
 
@@ -1879,7 +1879,7 @@ public class TextBoxObject : TPrintObject
 	{
 		// With a trailing-edge caret on the last character there is nothing ahead to delete.
 		string text = Text2;
-		if (text != null && selectionStart < text.Length && (selectionStart != text.Length - 1 || !Canvas.CaretAtTrailingEdge()))
+		if (text != null && selectionStart < text.Length && (selectionStart != text.Length - 1 || !Canvas.CaretAtTrailingEdge))
 		{
 			DeleteRange(selectionStart, (selectionLength <= 1) ? 1 : selectionLength);
 		}
@@ -1931,11 +1931,11 @@ public class TextBoxObject : TPrintObject
 		// The caret goes to the trailing edge when the deletion left nothing after it.
 		if (start >= text.Length)
 		{
-			Canvas.CaretAtTrailingEdge(true);
+			Canvas.CaretAtTrailingEdge = true;
 		}
 		else
 		{
-			Canvas.CaretAtTrailingEdge(false);
+			Canvas.CaretAtTrailingEdge = false;
 		}
 		SetSelectionStart(start);
 		selectionLength = 0;
@@ -1986,7 +1986,7 @@ public class TextBoxObject : TPrintObject
 			{
 				// A trailing-edge caret sits after the character at selectionStart, so that
 				// character is the one removed. Otherwise the one before is removed.
-				start = ((!Canvas.CaretAtTrailingEdge()) ? (selectionStart - 1) : selectionStart);
+				start = ((!Canvas.CaretAtTrailingEdge) ? (selectionStart - 1) : selectionStart);
 			}
 			length = 1;
 		}

@@ -14,7 +14,6 @@ using Microsoft.Win32;
 using TatukGIS.NDK.WinForms;
 using PCSWMM.Properties;
 using PCSWMM.Utility;
-using wdt = Watershed_Delineation_Tool;
 
 internal class WatershedDelineator
 {
@@ -244,7 +243,7 @@ internal class WatershedDelineator
 				{
 					connectConduits = true;
 				}
-				if (formMain.GetProject().UnitSystem == wdt.UnitsEnum.mg_l)
+				if (formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
 				{
 					text = AppConstants.SaveFailedMessage;
 				}
@@ -305,7 +304,7 @@ internal class WatershedDelineator
 			}
 			FloatGrid sourceGrid = demGrid;
 			double areaFactor;
-			if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == wdt.UnitsEnum.mg_l)
+			if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
 			{
 				// 43560 is the number of square feet in an acre. Dividing twice by 3.28084 turns
 				// it into about 4046.9 square metres when the map is in metres.
@@ -637,7 +636,7 @@ internal class WatershedDelineator
         string text2;
         if (flag)
         {
-            if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == wdt.UnitsEnum.mg_l)
+            if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
             {
                 text2 = $"{Math.Round(num * 3.28084 / list.Count, 2)} {Localizer2.GetLocalizedString("757")}";
             }
@@ -686,7 +685,7 @@ internal class WatershedDelineator
         formMain.CloseBar();
         if (flag)
         {
-            if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == wdt.UnitsEnum.mg_l)
+            if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
             {
                 text2 = $"{Math.Round(num * 2.47105 / (double)list.Count / 10000.0, 2)} {Localizer2.GetLocalizedString("7995")}";
             }
@@ -1635,7 +1634,7 @@ internal class WatershedDelineator
                 flowLength = area / width;
                 // Width and length come out in map units. US units want feet and SI wants metres,
                 // so only a mismatch between the two is converted, by a factor of 3.28084.
-                if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == wdt.UnitsEnum.mg_l)
+                if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
                 {
                     if (mapUnits == FieldCatalog.MapUnitKind.Meters)
                     {

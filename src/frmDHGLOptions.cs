@@ -46,7 +46,7 @@ public class frmDHGLOptions : HelpAwareForm
 
 	public frmDHGLOptions(FormMain owner)
 	{
-		set_HelpTopic(100);
+		HelpTopic = 100;
 		formMain = owner;
 		base.Owner = owner;
 		profileView = owner.HydraulicPanel;

@@ -391,7 +391,7 @@ namespace PCSWMM
                 // at least 4 pixels wide.
                 float manholeWidth = 1.3f;
                 // With US units, convert the width from metres to feet
-                if (formMain.GetProject().UnitSystem == UnitSystems.US)
+                if (formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.US)
                 {
                     manholeWidth *= 3.28084f;
                 }

@@ -6,7 +6,7 @@ namespace PCSWMM
     /// Geometry kept for one tab drag; empty values mean unset, e.g. an empty floating location
     /// makes FormFloating place the window under the cursor.
     /// </summary>
-    public class DragInfo
+    public partial class DragInfo
     {
         public DragInfo()
         {

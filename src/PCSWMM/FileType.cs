@@ -3920,7 +3920,7 @@ namespace PCSWMM
             AppContext.MainForm.State?.TryGetScenarioByPath(Path.ChangeExtension(FilePath, ".inp"), out scenario);
             if (scenario != null)
             {
-                name = scenario.DisplayName();
+                name = scenario.DisplayName;
             }
             ScenarioName = name = " " + name;
             for (int i = 0; i < Fns.Count; i++)

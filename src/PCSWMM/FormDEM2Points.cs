@@ -73,7 +73,7 @@ public class FormDEM2Points : HelpAwareForm
 
     public FormDEM2Points()
     {
-        set_HelpTopic(63);
+        HelpTopic = 63;
         InitializeComponent();
         lblNumPoints.Text = string.Empty;
         lblTitle.Text = Localizer2.GetLocalizedString("9137");

@@ -68,7 +68,7 @@ namespace PCSWMM
         {
             #region Set up form
 
-            this.set_HelpTopic(77);
+            this.HelpTopic = 77;
 
             // Required for Windows Form Designer support
             InitializeComponent();

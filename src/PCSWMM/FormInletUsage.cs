@@ -108,7 +108,7 @@ using PCSWMM;
         private bool modified;
         public FormInletUsage(TLink link, List<TLink> links)
         {
-            set_HelpTopic(259);
+            HelpTopic = 259;
             this.link = link;
             this.links = links;
             this.accepted = false;

@@ -72,7 +72,7 @@ namespace PCSWMM
 
         private bool pushSelected = false;
 
-        private Control1 favoritesControl;
+        private PushFavoriteControl favoritesControl;
 
         private StringBuilder log;
 
@@ -124,7 +124,7 @@ namespace PCSWMM
         /// </summary>
         public FormPushChanges(FormMain owner, Dictionary<string, int> scenarios, bool pushSelected)
         {
-            this.set_HelpTopic(106);
+            this.HelpTopic = 106;
             this.pushSelected = pushSelected;
             this.formMain = owner;
             this.Owner = owner;
@@ -214,7 +214,7 @@ namespace PCSWMM
 
         private void CreateFavoritesControl()
         {
-            this.favoritesControl = new Control1(this);
+            this.favoritesControl = new PushFavoriteControl(this);
             this.Controls.Add(this.favoritesControl);
 
             this.favoritesControl.Location = new System.Drawing.Point(this.ntvMatching.Location.X, this.lstScenarios.Top);
@@ -257,17 +257,17 @@ namespace PCSWMM
                 // Skips the scenario whose input path matches formMain.gclass1_0.string_108. The
                 // match ignores case and surrounding whitespace, so that scenario can never be a
                 // push target.
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.list_0[i].InputPath(),
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.gclass1_0.list_0[i].InputPath,
                     this.formMain.gclass1_0.string_108))
                     continue;
 
                 lbi = new NListBoxItem();
-                lbi.Text = this.formMain.gclass1_0.list_0[i].BaseName();
+                lbi.Text = this.formMain.gclass1_0.list_0[i].BaseName;
                 lbi.Tag = this.formMain.gclass1_0.list_0[i];
 
                 // Ticks come from the shared dictionary, matched by input path, so a ticked
                 // scenario stays ticked even if its list position changes.
-                if (FormPushChanges.selectedScenarios.ContainsKey(this.formMain.gclass1_0.list_0[i].InputPath()))
+                if (FormPushChanges.selectedScenarios.ContainsKey(this.formMain.gclass1_0.list_0[i].InputPath))
                     lbi.Checked = true;
                 else
                     b = false;
@@ -511,11 +511,11 @@ namespace PCSWMM
                     ProjectScenario scenario = this.lstScenarios.Items[i].Tag as ProjectScenario;
                     // A scenario whose input file is missing gets no map; it stays null and is
                     // tried again on the next refresh.
-                    if (scenario != null && File.Exists(scenario.InputPath()))
+                    if (scenario != null && File.Exists(scenario.InputPath))
                     {
                         List<ComparisonGroup> groups = new List<ComparisonGroup>();
                         List<string> lines = new List<string>();
-                        lines.AddRange(File.ReadAllLines(scenario.InputPath()));
+                        lines.AddRange(File.ReadAllLines(scenario.InputPath));
                         ItemFactory.smethod_3(groups, lines, DragState.Value3, null);
                         // Base statuses are reset to Value0 before every scenario, so each
                         // comparison starts from the same base statuses rather than the previous
@@ -1570,9 +1570,9 @@ namespace PCSWMM
             Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
             for (int i = 0; i < this.formMain.gclass1_0.list_0.Count; i++)
             {
-                if (!dictionary.ContainsKey(this.formMain.gclass1_0.list_0[i].InputPath()))
+                if (!dictionary.ContainsKey(this.formMain.gclass1_0.list_0[i].InputPath))
                 {
-                    dictionary.Add(this.formMain.gclass1_0.list_0[i].InputPath(), i);
+                    dictionary.Add(this.formMain.gclass1_0.list_0[i].InputPath, i);
                 }
             }
             for (int i = 0; i < this.lstScenarios.Items.Count; i++)
@@ -1580,10 +1580,10 @@ namespace PCSWMM
                 if (this.lstScenarios.Items[i].Checked)
                 {
                     var scenario = (ProjectScenario)this.lstScenarios.Items[i].Tag;
-                    if (dictionary.ContainsKey(scenario.InputPath()))
+                    if (dictionary.ContainsKey(scenario.InputPath))
                     {
                         int index;
-                        dictionary.TryGetValue(scenario.InputPath(), out index);
+                        dictionary.TryGetValue(scenario.InputPath, out index);
                         list.Add(index);
                     }
                 }
@@ -1704,9 +1704,9 @@ namespace PCSWMM
                 if (this.lstScenarios.Items[i].Checked)
                 {
                     ProjectScenario scenario = (ProjectScenario)this.lstScenarios.Items[i].Tag;
-                    if (!FormPushChanges.selectedScenarios.ContainsKey(scenario.InputPath()))
+                    if (!FormPushChanges.selectedScenarios.ContainsKey(scenario.InputPath))
                     {
-                        FormPushChanges.selectedScenarios.Add(scenario.InputPath(), i);
+                        FormPushChanges.selectedScenarios.Add(scenario.InputPath, i);
                         list.Add(scenario);
                     }
                 }
@@ -1775,7 +1775,7 @@ namespace PCSWMM
                 {
                     text = text.Replace("Scenarios", "Scenario");
                 }
-                this.AppendLog(text + AppConstants.WordSpacing() + scenario.FilePath());
+                this.AppendLog(text + AppConstants.WordSpacing() + scenario.FilePath);
                 for (int j = 0; j < tasks.Count; j++)
                 {
                     // A version check runs only on the SWMM engine; a task that fails it is
@@ -1789,13 +1789,13 @@ namespace PCSWMM
                 this.log.AppendLine();
 
                 // Notify of the change
-                project.vmethod_1(scenario.gclass1_0.tswmm_0).vmethod_1(scenario.InputPath());
+                project.vmethod_1(scenario.gclass1_0.tswmm_0).vmethod_1(scenario.InputPath);
 
                 // Copy the changes to the instance of this scenario if necessary
                 scenario.gclass1_0.method_18();
 
                 // Update the status details for this pushed changes
-                formMain.DetailsPanel.method_97(scenario.InputPath());
+                formMain.DetailsPanel.method_97(scenario.InputPath);
                 // Releases the loaded project only after it has been written and the instance and
                 // details panel have been refreshed.
                 scenario.Project = null;
@@ -1808,7 +1808,7 @@ namespace PCSWMM
             {
                 if (scenarioErrors.Length > 0)
                 {
-                    oneError.AppendLine(string.Format(Localizer2.GetLocalizedString("8649"), scenario.BaseName()));
+                    oneError.AppendLine(string.Format(Localizer2.GetLocalizedString("8649"), scenario.BaseName));
                     oneError.AppendLine(scenarioErrors.ToString());
                 }
             }

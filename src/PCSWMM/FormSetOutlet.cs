@@ -23,7 +23,7 @@ namespace PCSWMM
 
         public FormSetOutlet(FormMain mainForm)
         {
-            set_HelpTopic(84);
+            HelpTopic = 84;
             InitializeComponent();
             lblResults.Text = string.Empty;
             optionsPopupCommand.Properties.Text = Localizer2.GetLocalizedString("13");

@@ -57,7 +57,7 @@ namespace PCSWMM
 
         public FormSetWidth(FormMain mainForm)
         {
-            this.set_HelpTopic(81);
+            this.HelpTopic = 81;
             this.InitializeComponent();
             this.setText();
             this.formMain = mainForm;

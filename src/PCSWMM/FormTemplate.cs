@@ -297,7 +297,7 @@ using PCSWMM;
 		/// </summary>
 		protected override bool ProcessDialogKey(Keys keyData)
 		{
-			if (this.pageCanvas.IsTextEditing() && keyData == Keys.Tab)
+			if (this.pageCanvas.IsTextEditing && keyData == Keys.Tab)
 			{
 				return false;
 			}
@@ -313,7 +313,7 @@ using PCSWMM;
 			// Arrow keys nudge the selected objects by one screen pixel. Up and Left move toward
 			// smaller coordinates, Down and Right toward larger ones.
 			float num = (keyData == Keys.Up || keyData == Keys.Left) ? -1f : 1f;
-			if (this.pageCanvas.IsTextEditing())
+			if (this.pageCanvas.IsTextEditing)
 			{
 				return false;
 			}
@@ -574,7 +574,7 @@ using PCSWMM;
 		/// </summary>
 		private void FormTemplate_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (this.pageCanvas.IsTextEditing())
+			if (this.pageCanvas.IsTextEditing)
 			{
 				return;
 			}
@@ -859,7 +859,7 @@ using PCSWMM;
 				this.mainForm.Graph.method_335(false);
 				this.printDocument = new PrintDocument();
 				this.printDocument.PrintPage += new PrintPageEventHandler(this.printDocument_PrintPage);
-				this.printDialog = new GDialog2(false);
+				this.printDialog = new CopyPrintPreviewDialog(false);
 				this.printDialog.Document = this.printDocument;
 				this.printPage = new PrintPage(this.printDocument, this.propGrid, this);
 				this.printPage.Parent = this;

@@ -27,48 +27,48 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// Enum settings are stored by member name through ToString. Renaming an enum member
 			// changes the stored string, so values saved earlier will no longer match it when read
 			// back.
-			string value = gclass69_0.gstruct2_0.hideShowType_0.ToString();
+			string value = gclass69_0.Properties.DataPoints.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, DataPointsKey, value);
-			value = gclass69_0.gstruct2_0.fontSize_0.ToString();
+			value = gclass69_0.Properties.FontSize.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, FontSizeKey, value);
-			value = gclass69_0.gstruct2_0.gridLineControl_0.ToString();
+			value = gclass69_0.Properties.GridLines.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, GridLineKey, value);
-			value = gclass69_0.gstruct2_0.onOffType_1.ToString();
+			value = gclass69_0.Properties.InvertRainfall.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, InvertRainfallKey, value);
-			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, MainTitleKey, gclass69_0.gstruct2_0.string_0);
-			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, SubTitleKey, gclass69_0.gstruct2_0.string_1);
+			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, MainTitleKey, gclass69_0.Properties.MainTitle);
+			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, SubTitleKey, gclass69_0.Properties.SubTitle);
 			// These title keys are literal strings rather than named constants. The reader has to
 			// use exactly the same text.
-			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Main Title2", gclass69_0.gstruct2_0.string_4);
-			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Sub Title2", gclass69_0.gstruct2_0.string_5);
+			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Main Title2", gclass69_0.Properties.MainTitle2);
+			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Sub Title2", gclass69_0.Properties.SubTitle2);
 			// Scatter-plot titles are saved under their own group, but under the same key names as
 			// the general titles.
-			AppHelpers.WriteRegistryString(GraphSection, ScatterPlotName, MainTitleKey, gclass69_0.gstruct2_0.string_2);
-			AppHelpers.WriteRegistryString(GraphSection, ScatterPlotName, SubTitleKey, gclass69_0.gstruct2_0.string_3);
-			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Main Title3", gclass69_0.gstruct2_0.string_6);
-			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Sub Title3", gclass69_0.gstruct2_0.string_7);
-			value = gclass69_0.gstruct2_0.onOffType_2.ToString();
+			AppHelpers.WriteRegistryString(GraphSection, ScatterPlotName, MainTitleKey, gclass69_0.Properties.ScatterMainTitle);
+			AppHelpers.WriteRegistryString(GraphSection, ScatterPlotName, SubTitleKey, gclass69_0.Properties.ScatterSubTitle);
+			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Main Title3", gclass69_0.Properties.MainTitle3);
+			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, "Sub Title3", gclass69_0.Properties.SubTitle3);
+			value = gclass69_0.Properties.AntiAlias.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, AntiAliasKey, value);
-			value = gclass69_0.gstruct2_0.zoomStyleType_0.ToString();
+			value = gclass69_0.Properties.ZoomStyle.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, ZoomStyleKey, value);
-			value = gclass69_0.gstruct2_0.onOffType_4.ToString();
+			value = gclass69_0.Properties.ZoomWindow.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, ZoomWindowKey, value);
-			value = gclass69_0.gstruct2_0.hideShowType_1.ToString();
+			value = gclass69_0.Properties.Playback.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, PlaybackKey, value);
-			value = gclass69_0.gstruct2_0.onOffType_0.ToString();
+			value = gclass69_0.Properties.SeparateYAxis.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, SeparateYAxisKey, value);
-			value = gclass69_0.gstruct2_0.onOffType_5.ToString();
+			value = gclass69_0.Properties.LockYAxis.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, LockYAxisKey, value);
-			value = gclass69_0.gstruct2_0.tlegendStyle_0.ToString();
+			value = gclass69_0.Properties.LegendStyle.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, LegendStyleKey, value);
-			value = gclass69_0.gstruct2_0.onOffType_6.ToString();
+			value = gclass69_0.Properties.PointOutline.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, PointOutlineKey, value);
-			value = gclass69_0.gstruct2_0.pointFill_0.ToString();
+			value = gclass69_0.Properties.PointFill.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, PointFillKey, value);
-			value = gclass69_0.gstruct2_0.gridStyle_0.ToString();
+			value = gclass69_0.Properties.GridStyle.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, GridStyleKey, value);
-			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, GridBandsKey, gclass69_0.gstruct2_0.onOffType_7.ToString());
-			value = gclass69_0.gstruct2_0.hideShowType_2.ToString();
+			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, GridBandsKey, gclass69_0.Properties.GridBands.ToString());
+			value = gclass69_0.Properties.MinorTicks.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, MinorTicksKey, value);
 			value = gclass69_0.lineType_0.ToString();
 			AppHelpers.WriteRegistryString(GraphSection, GeneralGroup, DefaultLineStyleSetting, value);
@@ -90,7 +90,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	internal void ApplyGraphAppearance(Gigasoft.ProEssentials.Pesgo pesgo_1)
 	{
 		ApplyGridSettings(pesgo_1);
-		gclass69_0.gstruct2_0.method_0(pesgo_1);
+		gclass69_0.Properties.ApplyFontSize(pesgo_1);
 		if (isFavoriteModified)
 		{
 			pesgo_1.PeColor.GridLineColor = System.Drawing.Color.Black;
@@ -99,11 +99,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			pesgo_1.PeColor.GridLineColor = System.Drawing.Color.LightGray;
 		}
-		if (gclass69_0.gstruct2_0.zoomStyleType_0 == FormGraphProperties.ZoomStyleType.FullZoom)
+		if (gclass69_0.Properties.ZoomStyle == FormGraphProperties.ZoomStyleType.FullZoom)
 		{
 			pesgo_1.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.HorzAndVert;
 		}
-		else if (gclass69_0.gstruct2_0.zoomStyleType_0 == FormGraphProperties.ZoomStyleType.XAxisOnly)
+		else if (gclass69_0.Properties.ZoomStyle == FormGraphProperties.ZoomStyleType.XAxisOnly)
 		{
 			pesgo_1.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.Horizontal;
 		}
@@ -111,7 +111,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			pesgo_1.PeUserInterface.Allow.Zooming = Gigasoft.ProEssentials.Enums.AllowZooming.None;
 		}
-		if (gclass69_0.gstruct2_0.onOffType_4 == FormGraphProperties.OnOffType.On)
+		if (gclass69_0.Properties.ZoomWindow == FormGraphProperties.OnOffType.On)
 		{
 			pesgo_1.PePlot.ZoomWindow.Show = true;
 		}
@@ -119,8 +119,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			pesgo_1.PePlot.ZoomWindow.Show = false;
 		}
-		pesgo_1.PePlot.MarkDataPoints = gclass69_0.gstruct2_0.hideShowType_0 == FormGraphProperties.HideShowType.Show;
-		if (gclass69_0.gstruct2_0.onOffType_6 == FormGraphProperties.OnOffType.On)
+		pesgo_1.PePlot.MarkDataPoints = gclass69_0.Properties.DataPoints == FormGraphProperties.HideShowType.Show;
+		if (gclass69_0.Properties.PointOutline == FormGraphProperties.OnOffType.On)
 		{
 			// The outline is black with alpha 150 of 255, so it is partly transparent.
 			System.Drawing.Color value = System.Drawing.Color.FromArgb(150, 0, 0, 0);
@@ -134,15 +134,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		// Any fill that is not one of the three gradients below keeps 0.
 		int pe_Value = 0;
-		if (gclass69_0.gstruct2_0.pointFill_0 == FormGraphProperties.PointFill.BottomGradient)
+		if (gclass69_0.Properties.PointFill == FormGraphProperties.PointFill.BottomGradient)
 		{
 			pe_Value = 1;
 		}
-		else if (gclass69_0.gstruct2_0.pointFill_0 == FormGraphProperties.PointFill.CenterGradient)
+		else if (gclass69_0.Properties.PointFill == FormGraphProperties.PointFill.CenterGradient)
 		{
 			pe_Value = 12;
 		}
-		else if (gclass69_0.gstruct2_0.pointFill_0 == FormGraphProperties.PointFill.UpperLeftGradient)
+		else if (gclass69_0.Properties.PointFill == FormGraphProperties.PointFill.UpperLeftGradient)
 		{
 			pe_Value = 16;
 		}
@@ -150,8 +150,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		Gigasoft.ProEssentials.Api.PEnset(pesgo_1.PeSpecial.HObject, 1938, pe_Value);
 		// ApplyRenderQuality picks the render engine. The check below runs after it, so when
 		// onOffType_3 is On, the high-speed software engine always wins.
-		GigaChart.ApplyRenderQuality(pesgo_1, gclass69_0.gstruct2_0.onOffType_2);
-		if (gclass69_0.gstruct2_0.onOffType_3 == FormGraphProperties.OnOffType.On)
+		GigaChart.ApplyRenderQuality(pesgo_1, gclass69_0.Properties.AntiAlias);
+		if (gclass69_0.Properties.HighSpeedRendering == FormGraphProperties.OnOffType.On)
 		{
 			pesgo_1.PeConfigure.RenderEngine = Gigasoft.ProEssentials.Enums.RenderEngine.Software_High_Speed;
 		}
@@ -159,7 +159,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
 	internal void ApplyLegendLayout(Gigasoft.ProEssentials.Pesgo pesgo_1)
 	{
-		switch (gclass69_0.gstruct2_0.tlegendStyle_0)
+		switch (gclass69_0.Properties.LegendStyle)
 		{
 		// An unrecognised legend style falls through to the top single-line layout.
 		default:
@@ -194,10 +194,10 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	/// </summary>
 	internal void ApplyGridSettings(Gigasoft.ProEssentials.Pesgo pesgo_1)
 	{
-		pesgo_1.PeGrid.LineControl = gclass69_0.gstruct2_0.gridLineControl_0;
+		pesgo_1.PeGrid.LineControl = gclass69_0.Properties.GridLines;
 		pesgo_1.PeColor.GridLineColor = System.Drawing.Color.LightGray;
 		pesgo_1.PeColor.TickColor = System.Drawing.Color.LightGray;
-		if (gclass69_0.gstruct2_0.gridStyle_0 == FormGraphProperties.GridStyle.Thin)
+		if (gclass69_0.Properties.GridStyle == FormGraphProperties.GridStyle.Thin)
 		{
 			pesgo_1.PeGrid.Style = Gigasoft.ProEssentials.Enums.GridStyle.Thin;
 		}
@@ -207,7 +207,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		// Grid bands and bold grid lines are set as opposites here: one is on whenever the other
 		// is off.
-		if (gclass69_0.gstruct2_0.onOffType_7 == FormGraphProperties.OnOffType.On)
+		if (gclass69_0.Properties.GridBands == FormGraphProperties.OnOffType.On)
 		{
 			pesgo_1.PeColor.GridBands = true;
 			pesgo_1.PeColor.GridBold = false;
@@ -217,7 +217,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			pesgo_1.PeColor.GridBands = false;
 			pesgo_1.PeColor.GridBold = true;
 		}
-		SetTickMarks(pesgo_1, gclass69_0.gstruct2_0.hideShowType_2 == FormGraphProperties.HideShowType.Show);
+		SetTickMarks(pesgo_1, gclass69_0.Properties.MinorTicks == FormGraphProperties.HideShowType.Show);
 	}
 
 	/// <summary>
@@ -249,8 +249,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
 	private void ApplyTitlesAndColors(Gigasoft.ProEssentials.Pesgo pesgo_1)
 	{
-		pesgo_1.PeString.MainTitle = gclass69_0.gstruct2_0.string_0;
-		pesgo_1.PeString.SubTitle = gclass69_0.gstruct2_0.string_1;
+		pesgo_1.PeString.MainTitle = gclass69_0.Properties.MainTitle;
+		pesgo_1.PeString.SubTitle = gclass69_0.Properties.SubTitle;
 		pesgo_1.PeColor.GraphForeground = System.Drawing.Color.Black;
 		pesgo_1.PeColor.Text = System.Drawing.Color.Black;
 		pesgo_1.PeColor.GraphBackground = System.Drawing.Color.White;

@@ -414,7 +414,7 @@ namespace PCSWMM
 		public void LoadFromTTimeseries(TTimeseries timeseries, DateTime date)
 		{
 			CultureInfo culture = new CultureInfo("en-US", true);
-			culture.DateTimeFormat.SetAllDateTimePatterns(TypeNames.DateFormats, 'd');
+			culture.DateTimeFormat.SetAllDateTimePatterns(AppConstants.DateFormats, 'd');
             DateTimeFormatInfo dtfControl = culture.DateTimeFormat;
             List<DateTime> times = new List<DateTime>();
             List<float> values = new List<float>();
@@ -670,14 +670,14 @@ namespace PCSWMM
 				int bytesPerPeriod = 8 + (subcatchCount * subcatchVarCount + nodeCount * nodeVarCount + linkCount * linkVarCount + systemVarCount) * 4;
 				int valueOffset = 0;
 				int offsetIndex;
-				if (series.Fn.CategoryIs(TypeNames.OpenMenuLabel))
+				if (series.Fn.CategoryIs(AppConstants.OpenMenuLabel))
 				{
 					// Fn.Index counts variables across all categories. Each later category
 					// subtracts the variable counts of the categories before it, but only when
 					// those categories have objects.
 					valueOffset = outputOffset + 8 + 4 * (objectIndex * subcatchVarCount + variableIndex);
 				}
-				else if (series.Fn.CategoryIs(TypeNames.SaveMenuLabel))
+				else if (series.Fn.CategoryIs(AppConstants.SaveMenuLabel))
 				{
 					offsetIndex = variableIndex;
 					if (subcatchCount > 0)
@@ -686,7 +686,7 @@ namespace PCSWMM
 					}
 					valueOffset = outputOffset + 8 + 4 * (subcatchCount * subcatchVarCount + objectIndex * nodeVarCount + offsetIndex);
 				}
-				else if (series.Fn.CategoryIs(TypeNames.PrintMenuTitle))
+				else if (series.Fn.CategoryIs(AppConstants.PrintMenuTitle))
 				{
 					offsetIndex = variableIndex;
 					if (subcatchCount > 0)
@@ -701,7 +701,7 @@ namespace PCSWMM
 				}
 				else
 				{
-					if (!series.Fn.CategoryIs(TypeNames.ErrorMessageHeader))
+					if (!series.Fn.CategoryIs(AppConstants.ErrorMessageHeader))
 					{
 						if (instance != null)
 						{

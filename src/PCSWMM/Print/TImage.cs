@@ -175,7 +175,7 @@ namespace PCSWMM.Print
 
         [PrintCategory(int_0)]
         [PropertyFilter(true)]
-        public override SequenceLinkInfo SequenceLink
+        public override ItemPosition SequenceLink
         {
             get
             {
@@ -197,7 +197,7 @@ namespace PCSWMM.Print
             return false;
         }
 
-        public TImage(PageObject parent)
+        public TImage(PrintPage parent)
             : base(parent)
         {
             TopPage = parent;
@@ -349,7 +349,7 @@ namespace PCSWMM.Print
             }
         }
 
-        public override TPrintObject CloneFor(PageObject parent, bool copyContent)
+        public override TPrintObject CloneFor(PrintPage parent, bool copyContent)
         {
             TImage t = new TImage(parent);
             if (copyContent)
@@ -377,7 +377,7 @@ namespace PCSWMM.Print
             }
         }
 
-        public override void RenderObject(Graphics graphics, ZoomScale zoom)
+        public override void RenderObject(Graphics graphics, DpiScale zoom)
         {
             base.RenderObject(graphics, zoom);
             RectangleF rectangleFDest, rectangleFSource;
@@ -396,7 +396,7 @@ namespace PCSWMM.Print
             this.DrawSequenceLink(graphics, zoom);
         }
 
-        public override void DrawBody(Graphics graphics, ZoomScale zoom)
+        public override void DrawBody(Graphics graphics, DpiScale zoom)
         {
             base.DrawBody(graphics, zoom);
             RectangleF rectangleFDest, rectangleFSource;

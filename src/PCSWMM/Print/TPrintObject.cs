@@ -2837,11 +2837,11 @@ namespace PCSWMM.Print
                 {
                     return;
                 }
-                if (isMarker && !this.Canvas.IsLocked())
+                if (isMarker && !this.Canvas.IsLocked)
                 {
                     return;
                 }
-                if (!isMarker && !this.Canvas.IsSuspended())
+                if (!isMarker && !this.Canvas.IsSuspended)
                 {
                     return;
                 }
@@ -3018,7 +3018,7 @@ namespace PCSWMM.Print
             {
                 // Icon text is drawn last, over the box, and only in suspended mode, matching the
                 // condition that gates the box.
-                if (((icon != null) && !string.IsNullOrEmpty(text)) && this.Canvas.IsSuspended())
+                if (((icon != null) && !string.IsNullOrEmpty(text)) && this.Canvas.IsSuspended)
                 {
                     Font font = scale.ScaleFont(this.Font);
                     this.DrawDescriptionText(graphics, text, font, icon.DescColor, this.DescRect);

@@ -16,8 +16,8 @@ namespace PCSWMM.Print
         const string elemMap = "Map";
         const string elemUnits = "Units";
 
-        MapObject map;
-        public MapObject Map
+        PrintableMap map;
+        public PrintableMap Map
         {
             get { return map; }
             set
@@ -49,7 +49,7 @@ namespace PCSWMM.Print
                 else
                     return map.Name;
             }
-            // Resolves the name against MapObject controls on TopPage. If no frame has that name,
+            // Resolves the name against PrintableMap controls on TopPage. If no frame has that name,
             // or there is no page, map is left unchanged. The getter falls back to the name read
             // from XML while map is null.
             set
@@ -57,12 +57,12 @@ namespace PCSWMM.Print
                 if (TopPage == null)
                     return;
 
-                MapObject g;
+                PrintableMap g;
                 for (int i = 0; i < TopPage.Controls.Count; i++)
                 {
-                    if (TopPage.Controls[i] is MapObject)
+                    if (TopPage.Controls[i] is PrintableMap)
                     {
-                        g = (MapObject)TopPage.Controls[i];
+                        g = (PrintableMap)TopPage.Controls[i];
                         if (g.Name == value)
                         {
                             map = g;
@@ -113,7 +113,7 @@ namespace PCSWMM.Print
 
         [PropertyFilter(true)]
         [PrintCategory((int)Enums.TPrintObjects.pt_Scale)]
-        public override FontStyleInfo FontStyle
+        public override PrintFontSetting FontStyle
         {
             get
             {
@@ -142,7 +142,7 @@ namespace PCSWMM.Print
         /// <summary>
         /// With createM false no renderer exists, so Units, rebuilds and DrawBody all do nothing.
         /// </summary>
-        public TScale(PageObject parent, bool createM)
+        public TScale(PrintPage parent, bool createM)
             : base(parent)
         {
             if (createM)
@@ -173,9 +173,9 @@ namespace PCSWMM.Print
 
             for (i = 0; i < TopPage.Controls.Count; i++)
             {
-                if (TopPage.Controls[i] is MapObject)
+                if (TopPage.Controls[i] is PrintableMap)
                 {
-                    MapObject m = (MapObject)TopPage.Controls[i];
+                    PrintableMap m = (PrintableMap)TopPage.Controls[i];
                     if (m.AbsBounds.Contains(AbsBounds))
                     {
                         found = true;
@@ -196,9 +196,9 @@ namespace PCSWMM.Print
             {
                 for (i = 0; i < TopPage.Controls.Count; i++)
                 {
-                    if (TopPage.Controls[i] is MapObject)
+                    if (TopPage.Controls[i] is PrintableMap)
                     {
-                        MapObject m = (MapObject)TopPage.Controls[i];
+                        PrintableMap m = (PrintableMap)TopPage.Controls[i];
                         if (m.AbsBounds.IntersectsWith(AbsBounds))
                         {
                             found = true;
@@ -220,10 +220,10 @@ namespace PCSWMM.Print
             {
                 for (i = 0; i < TopPage.Controls.Count; i++)
                 {
-                    if (TopPage.Controls[i] is MapObject)
+                    if (TopPage.Controls[i] is PrintableMap)
                     {
                         found = true;
-                        MapObject m = (MapObject)TopPage.Controls[i];
+                        PrintableMap m = (PrintableMap)TopPage.Controls[i];
                         Map = m;
                         //place behind; 
                         if (TopPage.Controls.GetChildIndex(this) > i)
@@ -239,7 +239,7 @@ namespace PCSWMM.Print
                     ((FormTemplate)ParentForm).propGrid.Refresh();
         }
 
-        public override TPrintObject CloneFor(PageObject parent, bool copyContent)
+        public override TPrintObject CloneFor(PrintPage parent, bool copyContent)
         {
             TScale s = new TScale(parent, true);
 
@@ -327,7 +327,7 @@ namespace PCSWMM.Print
             }
             else
             {
-                if (AppState.MainForm.method_44())
+                if (AppContext.MainForm.method_44())
                     RebuildBitmap();
             }
         }
@@ -401,7 +401,7 @@ namespace PCSWMM.Print
             return result;
         }
 
-        public override void RenderObject(Graphics graphics, ZoomScale zoom)
+        public override void RenderObject(Graphics graphics, DpiScale zoom)
         {
             base.RenderObject(graphics, zoom);
             if (bitmap == null)
@@ -415,10 +415,10 @@ namespace PCSWMM.Print
             }
         }
 
-        public override void DrawBody(Graphics graphics, ZoomScale zoom)
+        public override void DrawBody(Graphics graphics, DpiScale zoom)
         {
             base.DrawBody(graphics, zoom);
-            if (AppState.MainForm != null && scaleBarRenderer != null)
+            if (AppContext.MainForm != null && scaleBarRenderer != null)
             {
                 if (Map == null) { return; }
 

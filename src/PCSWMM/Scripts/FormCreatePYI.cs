@@ -77,7 +77,7 @@ namespace PCSWMM.Scripts
            tipRemove =  $"<b>{StringTable.GetLocalizedString("244")}</b><br/><br/>"+   StringTable.GetLocalizedString("10606");
            tipClear   = $"<b>{StringTable.GetLocalizedString("243")}</b><br/><br/>"+   StringTable.GetLocalizedString("10607");
 
-            lblOutput.Text = StringTable.GetLocalizedString("9933") + TypeNames.ColonSeparator();
+            lblOutput.Text = StringTable.GetLocalizedString("9933") + AppConstants.ColonSeparator();
             btnBrowse.Properties.TooltipText = $"<b>{StringTable.GetLocalizedString("890")}</b><br/><br/>" + StringTable.GetLocalizedString("10608");
             btnCreate.Text = StringTable.GetLocalizedString("598");
             btnCancel.Text = StringTable.GetLocalizedString("32");
@@ -111,7 +111,7 @@ namespace PCSWMM.Scripts
                 startupFilename = System.IO.Path.GetFileNameWithoutExtension(Project.StartupFilepath);
             }
 
-            lblStartup.Text = StringTable.GetLocalizedString("10609") + TypeNames.ColonSeparator() + startupFilename;
+            lblStartup.Text = StringTable.GetLocalizedString("10609") + AppConstants.ColonSeparator() + startupFilename;
 
             NUIManager.ApplyPalette(this);
 

@@ -93,7 +93,7 @@ namespace PCSWMM.Scripts
 
 		public FormFindReplace(IScriptHost frmScript)
 		{
-			set_HelpTopic(234);
+			HelpTopic = 234;
 			this.frmScript = frmScript;
 			Form form;
 			if ((form = frmScript as Form) != null)

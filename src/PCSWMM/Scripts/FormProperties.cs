@@ -52,12 +52,12 @@ namespace PCSWMM.Scripts
 
             ScriptFile scriptFile = this.editor.File as ScriptFile;
             if (scriptFile != null)
-                this.Text += TypeNames.ColonSeparator() + scriptFile.GetQualifiedName();
+                this.Text += AppConstants.ColonSeparator() + scriptFile.GetQualifiedName();
 
             lblName.Text = StringTable.LookupText("22");
-            lblDesc.Text = StringTable.LookupText("1811") + TypeNames.ColonSeparator();
-            lblType.Text = StringTable.LookupText("8338") + TypeNames.ColonSeparator();
-            lblInterpreter.Text = StringTable.LookupText("10543") + TypeNames.ColonSeparator();
+            lblDesc.Text = StringTable.LookupText("1811") + AppConstants.ColonSeparator();
+            lblType.Text = StringTable.LookupText("8338") + AppConstants.ColonSeparator();
+            lblInterpreter.Text = StringTable.LookupText("10543") + AppConstants.ColonSeparator();
 
             btnOK.Text = StringTable.LookupText("4");
             btnCancel.Text = StringTable.LookupText("3");

@@ -119,7 +119,7 @@ namespace PCSWMM.Scripts {
                 if (value is Python.Runtime.PyInt) return value;
                 return (int)value;
             } catch {
-                throw new Exception(string.Format(StringTable.GetLocalizedString("3682"), attr, value, TypeNames.DisplayLabels()[5], TheLink.ID));
+                throw new Exception(string.Format(StringTable.GetLocalizedString("3682"), attr, value, AppConstants.DisplayLabels()[5], TheLink.ID));
             }
         }
         public string Transect {

@@ -22,7 +22,7 @@ namespace PCSWMM.Scripts
             get
             {
                 // Pump curves report the pump kind name instead of their stored CurveType.
-                if (curve.ObjType == StdClass._desingObjEnum.Pump_Curve)
+                if (curve.ObjType == ObjectType.PumpCurve)
                 {
                     return FormCurve.CurveKindNames[2]; //Pump
                 }
@@ -47,7 +47,7 @@ namespace PCSWMM.Scripts
             set
             {
                 int v1;
-                if (curve.ObjType == StdClass._desingObjEnum.Pump_Curve)
+                if (curve.ObjType == ObjectType.PumpCurve)
                 {
                     v1 = 0;
                     if (value.StartsWith(TYPE, StringComparison.OrdinalIgnoreCase))

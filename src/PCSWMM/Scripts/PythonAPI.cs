@@ -477,7 +477,7 @@ namespace PCSWMM.Scripts
 
         private IronPython.Runtime.PythonDictionary getNodes(int nodeType)
         {
-            var d = new PythonHelper.PythonDictionaryExt();
+            var d = new PythonDictionaryExt();
             addNodes(nodeType, d);
             return d;
         }
@@ -515,7 +515,7 @@ namespace PCSWMM.Scripts
 
         private IronPython.Runtime.PythonDictionary getLinks(int linkType)
         {
-            var d = new PythonHelper.PythonDictionaryExt();
+            var d = new PythonDictionaryExt();
             addLinks(linkType, d);
             return d;
         }

@@ -156,7 +156,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return _csProject?.InputPath();
+                return _csProject?.InputPath;
             }
         }
 
@@ -164,7 +164,7 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return _csProject.IsLocked();
+                return _csProject.IsLocked;
             }
         }
 

@@ -634,7 +634,7 @@ namespace PCSWMM.Scripts
             var columnId = txtScript.GetColumn(txtScript.SelectionStart);
             if (StringTable.GetLanguage() == StringTable.Languages.Chinese)
             {
-                return StringTable.GetLocalizedString("917") + TypeNames.ColonSeparator() + lineId.ToString() + TypeNames.CommaSeparator() + StringTable.GetLocalizedString("8636") + TypeNames.ColonSeparator() + columnId.ToString();
+                return StringTable.GetLocalizedString("917") + AppConstants.ColonSeparator() + lineId.ToString() + AppConstants.CommaSeparator() + StringTable.GetLocalizedString("8636") + AppConstants.ColonSeparator() + columnId.ToString();
             }
             else
             {

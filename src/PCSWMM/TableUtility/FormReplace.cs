@@ -63,7 +63,7 @@ using Properties = PCSWMM.Properties;
             if (errorCount > 0) {
                 commit = false;
                 if (gridBehavior != null) {
-                    AppHelpers.SetPrivateFieldValue(gridBehavior, "l1I11l11l", gridBehavior.GetType(), SortDirection.Ascending);
+                    AppHelpers.SetPrivateFieldValue(gridBehavior, "l1I11l11l", gridBehavior.GetType(), System.Windows.Forms.SortOrder.Ascending);
                 }
                 grid.Sort(2);
             }

@@ -1,0 +1,21 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+/// <summary>
+/// Splitter line between the main window's panels (FormMain.splitterControl); its colour follows
+/// the palette (method_7), and the panels beside it refresh it after a layout change.
+/// </summary>
+internal class Control7 : Control
+{
+	public Control7()
+	{
+		SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
+	}
+
+	/// <summary>Sets the colour of the line.</summary>
+	internal void method_7(Color color)
+	{
+		BackColor = color;
+		Invalidate();
+	}
+}

@@ -1,0 +1,737 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Text;
+using System.Windows.Forms;
+using PCSWMM;
+using TatukGIS.NDK;
+using TatukGIS.NDK.WinForms;
+
+/// <summary>
+/// More members of the main window that callers reach under names no file declared: the shape
+/// look-ups by name over the per-type name indexes, the managers the window holds under the
+/// names their callers use, and the dialog set-up helpers, each forwarding to the member that
+/// does the work.
+/// </summary>
+public partial class FormMain
+{
+	// Shape look-ups by name. The window keeps one ShapeNameIndex per object type, indexed as
+	// AppConstants.ObjectTypeNames: 0 subcatchments, 1 to 4 nodes, 5 to 9 links.
+	private const int FirstNodeIndex = 1;
+
+	private const int LastNodeIndex = 4;
+
+	private const int FirstLinkIndex = 5;
+
+	private const int LastLinkIndex = 9;
+
+	internal FormMain ShapeLookup => this;
+
+	internal FormMain shapeLookup => this;
+
+	internal FormMain ShapeIndex => this;
+
+	internal FormMain shapeIndex => this;
+
+	internal FormMain m_existingShapeIDs => this;
+
+	internal FormMain ShapeFinder => this;
+
+	internal FormMain ShapeCache => this;
+
+	internal FormMain NodeIndex => this;
+
+	internal FormMain Network => this;
+
+	internal FormMain MapLayers => this;
+
+	internal FormMain ModelIndex => this;
+
+	internal FormMain Model => this;
+
+	internal FormMain MapData => this;
+
+	internal FormMain GetNetwork() => this;
+
+	private TGIS_Shape FindShapeInRange(int first, int last, string name)
+	{
+		if (shapeNameIndexes == null || string.IsNullOrEmpty(name))
+		{
+			return null;
+		}
+		for (int i = first; i <= last && i < shapeNameIndexes.Length; i++)
+		{
+			TGIS_Shape shape = FindShape(i, name);
+			if (shape != null)
+			{
+				return shape;
+			}
+		}
+		return null;
+	}
+
+	internal TGIS_Shape FindNodeShape(string name) => FindShapeInRange(FirstNodeIndex, LastNodeIndex, name);
+
+	internal TGIS_Shape FindLinkShape(string name) => FindShapeInRange(FirstLinkIndex, LastLinkIndex, name);
+
+	internal TGIS_Shape FindNodeShape(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape FindLinkShape(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape FindNode(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape FindLink(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape FindSubcatchment(string name) => FindShape(0, name);
+
+	internal TGIS_Shape FindConduitShape(string name) => FindShape(FirstLinkIndex, name);
+
+	internal TGIS_Shape FindShapeByName(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape GetShapeByName(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape GetLinkShapeByName(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape FindExtendedShape(int index, string name) => FindShape(index, name);
+
+	internal TGIS_Shape FindDefaultShape(string name) => FindShape(0, name);
+
+	internal TGIS_Shape GetLinkShape(string name) => FindLinkShape(name);
+
+	internal TGIS_Shape method_64(string name) => FindLinkShape(name);
+
+	// Any object type: subcatchments, then nodes, then links.
+	internal TGIS_Shape FindShape(string name) => FindShapeInRange(0, LastLinkIndex, name);
+
+	internal TGIS_Shape FindShapeByName(string name) => FindShape(name);
+
+	// Registers the shape's name in the name index of its layer.
+	internal void PrepareShape(TGIS_Shape shape) => ApplyShapeSettings(shape);
+
+	internal void RegisterShape(TGIS_Shape shape, bool register, StringBuilder messages, List<PCSWMM.LyrProp.TField> fields)
+	{
+		if (register)
+		{
+			ApplyShapeSettings(shape);
+		}
+	}
+
+	internal ShapeNameIndex[] LayerBindings => shapeNameIndexes;
+
+	internal ShapeNameIndex[] ShapeNameIndexes => shapeNameIndexes;
+
+	// Shape attribute writers under their other names.
+	internal string SetShapeFieldValue(TGIS_Shape shape, string field, object value, bool refresh, List<PCSWMM.LyrProp.TField> fields, bool updateModel) => SetShapeAttribute(shape, field, value, refresh, fields, updateModel);
+
+	internal string SetShapeValue(TGIS_Shape shape, string field, object value, bool refresh, List<PCSWMM.LyrProp.TField> fields, bool updateModel) => SetShapeAttribute(shape, field, value, refresh, fields, updateModel);
+
+	internal string SetShapeField(TGIS_Shape shape, string field, object value, bool refresh, List<PCSWMM.LyrProp.TField> fields, bool updateModel) => SetShapeAttribute(shape, field, value, refresh, fields, updateModel);
+
+	internal string method_470(TGIS_Shape shape, string field, object value, bool refresh, List<PCSWMM.LyrProp.TField> fields, bool updateModel) => SetShapeAttribute(shape, field, value, refresh, fields, updateModel);
+
+	// The managers the window holds, under the names their callers use.
+	internal MeshBuilder Get2DManager() => GetMeshBuilder();
+
+	internal MeshBuilder GetMeshSettings() => GetMeshBuilder();
+
+	internal RadarDataManager m_SI => radarDataManager;
+
+	internal AnalysisState displaySettings => ModelBridge;
+
+	internal ProjectFile ActiveProject => projectFile;
+
+	internal ProjectFile ProjectFiles => projectFile;
+
+	internal ProjectFile projectFiles => projectFile;
+
+	internal ProjectFile CurrentOutput => projectFile;
+
+	internal ProjectFile CurrentModel => projectFile;
+
+	internal ProjectFile Settings => projectFile;
+
+	internal ProjectFile Workspace => projectFile;
+
+	internal ProjectFile projectInfo => projectFile;
+
+	internal ProjectFile ProjectPaths => projectFile;
+
+	internal ProjectFile Simulation => projectFile;
+
+	internal ProjectFile swmmProject => projectFile;
+
+	internal ProjectFile EngineSettings => projectFile;
+
+	internal TProject swmmNetwork => GetProject();
+
+	// Dialog set-up: the dialogs take the main window's font and button look.
+	internal static void AdjustFormLayout(Form form) => ApplyButtonTheme(form);
+
+	internal static void ApplyChildFormStyle(Form form) => ApplyButtonTheme(form);
+
+	internal static void ApplyControlStyle(Control control) => ApplyButtonTheme(control);
+
+	internal static void ApplyDefaultFont(Form form) => ApplyButtonTheme(form);
+
+	internal static void ApplyDialogLayout(Form form) => ApplyButtonTheme(form);
+
+	internal static void ApplyFormLayout(Form form) => ApplyButtonTheme(form);
+
+	internal static void ApplyTheme(Form form) => ApplyButtonTheme(form);
+
+	internal static void ApplyUiFont(Form form) => ApplyButtonTheme(form);
+
+	internal static void ArrangeForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void CenterForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void CloseDialog(Form form) => ApplyButtonTheme(form);
+
+	internal static void FormCommonInit(Form form) => ApplyButtonTheme(form);
+
+	internal static void HandleDialogForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void InitializeDialog(Form form) => ApplyButtonTheme(form);
+
+	internal static void InitializeForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void InitializeFormStyle(Form form) => ApplyButtonTheme(form);
+
+	internal static void InitializePopupControl(Control control) => ApplyButtonTheme(control);
+
+	internal static void OpenHelp(Form form) => ApplyButtonTheme(form);
+
+	internal static void PrepareDialog(Form form) => ApplyButtonTheme(form);
+
+	internal static void PrepareForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void RegisterChildForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void RegisterOpenForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void ScaleControlFonts(Control control) => ApplyButtonTheme(control);
+
+	internal static void ScaleForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void SetIconForFormToMainFormIcon(Form form) => ApplyButtonTheme(form);
+
+	internal static void SetScreenshotPage(Form form) => ApplyButtonTheme(form);
+
+	internal static void SetupDialog(Form form) => ApplyButtonTheme(form);
+
+	internal static void SetupForm(Form form) => ApplyButtonTheme(form);
+
+	internal static void ShowFormHelp(Form form) => ApplyButtonTheme(form);
+
+	internal static void ShowHelp(Form form) => ApplyButtonTheme(form);
+
+	/// <summary>
+	/// Lets the Escape key close the form.
+	/// </summary>
+	internal static void AddEscape(Form form)
+	{
+		form.KeyPreview = true;
+		form.KeyDown += (sender, e) =>
+		{
+			if (e.KeyCode == Keys.Escape)
+			{
+				form.Close();
+			}
+		};
+	}
+
+	/// <summary>
+	/// Places the form at the top right corner of the map, so that it leaves the map visible.
+	/// </summary>
+	internal static void SetLocationTopRightExtentForm(Form form)
+	{
+		FormMain main = AppContext.MainForm;
+		if (main?.viewerWnd == null)
+		{
+			return;
+		}
+		Point topRight = main.viewerWnd.PointToScreen(new Point(main.viewerWnd.Width, 0));
+		form.StartPosition = FormStartPosition.Manual;
+		form.Location = new Point(topRight.X - form.Width, topRight.Y);
+	}
+
+	// Engine tests under their other names.
+	internal bool method_635() => IsSwmmEngine();
+
+	internal bool method_636() => IsEpanetEngine();
+
+	internal TBaseProject method_4() => GetActiveProject();
+
+	internal bool IsProjectOpen() => HasOpenProject();
+
+	internal bool IsModelOpen() => GetActiveProject() != null;
+
+	/// <summary>
+	/// True when the project's engine is SWMM 5.2.1 or later.
+	/// </summary>
+	internal bool IsSwmm521OrLater()
+	{
+		if (gclass1_0 == null)
+		{
+			return false;
+		}
+		return SwmmVersions.smethod_4(gclass1_0.swmmVersion) >= 52001;
+	}
+
+	// Messages: long texts go to the log window or a text viewer, errors to the error box.
+	internal void method_766(string text, string caption) => WriteLogMessage(text, caption);
+
+	internal void ShowReport(string text, string caption) => WriteLogMessage(text, caption);
+
+	internal void ShowTextReport(string text, string caption) => WriteLogMessage(text, caption);
+
+	internal void ShowMessageLog(string text, string caption) => WriteLogMessage(text, caption);
+
+	internal void ShowMessage(string text, string caption = null) => WriteLogMessage(text, caption ?? AppConstants.ApplicationTitle);
+
+	internal void ShowError(string text) => ShowErrorSafe(text);
+
+	// The radar status panel's waiting bar.
+	internal void ShowStatus(string text) => ShowRadarWait(text);
+
+	internal void ClearStatus() => HideRadarWait();
+
+	internal void HideStatus() => HideRadarWait();
+
+	internal string method_627(TGIS_CSCoordinateSystem cs) => GetCsDescription(cs);
+
+	internal int method_498(string layerName) => GetLayerNameIndex(layerName);
+
+	internal bool IsProjectLayer(string layerName) => GetLayerNameIndex(layerName) >= 0;
+
+	internal void RefreshMap(bool refresh = true) => RefreshViewer();
+
+	internal void InvalidateMap() => RefreshViewer();
+
+	// Set while a remote computer's run request is served (RemoteListener) and while a
+	// sensitivity run holds the computer.
+	internal bool bool_27;
+
+	// The number of jobs the remote computer asked for.
+	internal int int_12;
+
+	// Set by SetBusy while a run goes on; IsRunning reads it.
+	private bool bool_41;
+
+	// Set while a map refresh is deferred; the refresh is made when it is cleared.
+	internal bool bool_49;
+
+	// Whether a run is resumed, from the start-up arguments.
+	internal bool bool_36;
+
+	// The tab page last shown by the open layer dialog.
+	internal int int_10;
+
+	// The tab strips: the main strip of the top bar, the left panel's and the right panel's.
+	internal TabStrip mainTabStrip => tabStrip2;
+
+	internal TabStrip leftTabStrip => tabStrip1;
+
+	internal TabStrip bottomTabStrip => tabStrip3;
+
+	// The panels' tabs under the names of the layout code.
+	internal DraggableTab timeSeriesTab => draggableTab6;
+
+	internal DraggableTab scenarioTab => draggableTab7;
+
+	internal DraggableTab reportTab => draggableTab5;
+
+	internal DraggableTab outputTab => draggableTab9;
+
+	internal DraggableTab consoleTab => draggableTab10;
+
+	internal DraggableTab logTab => draggableTab10;
+
+	// The radar rainfall (.rap) project.
+	internal RadarDataManager rapProject => radarDataManager;
+
+	// The map's animation control.
+	internal Configure GetAnimator() => MapPanel.AnimateControl;
+
+	internal LayerVisibilityManager GetLayerManager() => LayerOps;
+
+	internal FileRegistry ResultSets => fileRegistry;
+
+	internal ShapeEditHelper GetShapeEditor() => ShapeEditor;
+
+	internal LayoutManager workspaceLayout => layoutManager;
+
+	internal TProject GetProjectSettings() => GetProject();
+
+	internal TBaseProject GetModel() => GetActiveProject();
+
+	internal ProjectFile GetEditPermission() => projectFile;
+
+	internal RealtimeRunManager GetRunManager() => GetRealtimeRunManager();
+
+	internal RealtimeRunManager GetSimulationRunner() => GetRealtimeRunManager();
+
+	internal RealtimeRunManager GetSimulation() => GetRealtimeRunManager();
+
+	internal RealtimeRunManager GetRunController() => GetRealtimeRunManager();
+
+	internal RunoffSettings GetArmModule() => GetRunoffSettings();
+
+	internal RunoffSettings GetArmController() => GetRunoffSettings();
+
+	internal RunoffSettings GetSecondaryLayers() => GetRunoffSettings();
+
+	internal RunoffSettings GetLayerCatalog() => GetRunoffSettings();
+
+	internal RunoffSettings GetRunoffModule() => GetRunoffSettings();
+
+	internal RunoffSettings GetRunoffOptions() => GetRunoffSettings();
+
+	internal RunoffSettings GetToolbar() => GetRunoffSettings();
+
+	internal MeshBuilder GetTwoDModel() => GetMeshBuilder();
+
+	internal MeshBuilder GetTwoDModule() => GetMeshBuilder();
+
+	internal MeshBuilder GetModelOptions() => GetMeshBuilder();
+
+	internal MeshBuilder GetResultsReader() => GetMeshBuilder();
+
+	internal ProfileView ProfilePanel => HydraulicPanel;
+
+	internal PrintSettings[] gclass125_0 => printSettings;
+
+	// The window is the host of its docked panels.
+	internal FormMain dockHost => this;
+
+	internal void ApplyLayout() => LayoutPanels();
+
+	// Cleared once the window has loaded.
+	private bool isLoading = true;
+
+	// Whether the file associations are checked at start-up, read from the user settings.
+	private bool bool_17
+	{
+		get => checkDefaultEnabled;
+		set => checkDefaultEnabled = value;
+	}
+
+	// The same LayoutManager under the name the project-opening code uses.
+	private LayoutManager titleManager => layoutManager;
+
+	// The window layout files: "1" for one screen, "2" for several.
+	private const string SingleScreenLayout = Swmm5ProjectLayout1;
+
+	private const string MultiScreenLayout = Swmm5ProjectLayout2;
+
+	private const string SingleScreenTableLayout = RapProjectLayout1;
+
+	private const string MultiScreenTspLayout = TspProjectLayout2;
+
+	private const string ProjectLayout1 = Swmm5ProjectLayout1;
+
+	private const string ProjectLayout2 = Swmm5ProjectLayout2;
+
+	private const string ProjectLayout3 = RapProjectLayout1;
+
+	private const string ProjectLayout6 = TspProjectLayout2;
+
+	// The version panel's caption, measured with a sample version number.
+	private static string versionPrefix => VersionLabel();
+
+	// The context menu made with the toolbars.
+	private TimedContextMenu timedMenu;
+
+	// The layer whose shape was last under the pointer; cleared with the project.
+	private TGIS_LayerVector hoverLayer;
+
+	// Set while the measure tool draws.
+	private bool IsMeasuring;
+
+	/// <summary>
+	/// The map's mouse-move handler: while no button is held, the hover timer starts again, so that
+	/// the tooltip of the shape under the pointer shows once the pointer rests.
+	/// </summary>
+	private void gisViewer_MouseMove(object sender, MouseEventArgs e)
+	{
+		if (IsBusy || HoverTimer == null || e.Button != MouseButtons.None)
+		{
+			return;
+		}
+		if (HoverTimer.Enabled)
+		{
+			HoverTimer.Stop();
+			HoverTimer.Start();
+		}
+	}
+
+	// Tools that take the map's mouse-move for a while hand it back through this name.
+	internal void Viewer_MouseMove(object sender, MouseEventArgs e) => gisViewer_MouseMove(sender, e);
+
+	/// <summary>
+	/// Arrow keys that no network step takes pan the map by a tenth of its visible extent.
+	/// </summary>
+	private void method_370(Keys key)
+	{
+		TGIS_Extent extent = tgis_ViewerWnd_0.VisibleExtent;
+		double dx = (extent.XMax - extent.XMin) / 10.0;
+		double dy = (extent.YMax - extent.YMin) / 10.0;
+		switch (key)
+		{
+			case Keys.Left:
+				dy = 0.0;
+				dx = -dx;
+				break;
+			case Keys.Right:
+				dy = 0.0;
+				break;
+			case Keys.Up:
+				dx = 0.0;
+				break;
+			case Keys.Down:
+				dx = 0.0;
+				dy = -dy;
+				break;
+			default:
+				return;
+		}
+		tgis_ViewerWnd_0.VisibleExtent = TatukGIS.NDK.__Global.GisExtent(extent.XMin + dx, extent.YMin + dy, extent.XMax + dx, extent.YMax + dy);
+	}
+
+	// The folders last used by the file dialogs.
+	internal LocationPaths GetUserSettings() => locationPaths;
+
+	// The column settings the layer wizard keeps per layer name.
+	internal Dictionary<string, ColumnInfo3> LayerWizardSettings => columnInfos;
+
+	internal TabStrip tabStrip => tabStrip2;
+
+	internal ProjectFile swmmModel => projectFile;
+
+	internal KmlSettings GetKmlExporter() => GetKmlSettings();
+
+	internal AnalysisState class154_0 => ModelBridge;
+
+	internal ProjectControl projectWindow => ProjectCtrl;
+
+	internal ProfileView GetViewState() => HydraulicPanel;
+
+	internal void RefreshPanels(bool checkResults) => RefreshStatus(checkResults);
+
+	internal void SelectNodeByName(string name) => SetShapeSelected(FindNodeShape(name), true);
+
+	// The open result and time series files.
+	internal FileRegistry GetGraphSettings() => fileRegistry;
+
+	internal FileRegistry GetFileCollection() => fileRegistry;
+
+	internal ProjectControl GetProjectPanel() => ProjectCtrl;
+
+	internal void SetCurrentTime(double time) => SetGraphTime(time);
+
+	internal void RefreshViews() => RefreshAllViews(false);
+
+	// The number of runs this computer takes from a remote request.
+	internal int int_11 => coreCount;
+
+	// Passed to RegisterLayer for the layers the layer panel adds; cleared by the layer manager.
+	internal bool bool_8;
+
+	internal bool TryGetEditableLayer(out TGIS_LayerVector layer)
+	{
+		layer = GetCurrentVectorLayer();
+		return layer != null;
+	}
+
+	/// <summary>
+	/// Opens the find and replace dialog; with ignoreSelection it works on the whole layer.
+	/// </summary>
+	internal void ShowReplaceDialog(bool ignoreSelection)
+	{
+		FormReplace form = new FormReplace(this, ignoreSelection);
+		form.ShowDialog();
+		form.Dispose();
+	}
+
+	internal MapControl MapControl => MapPanel;
+
+	// The map's animation control.
+	internal Configure AnimationTab => MapPanel?.AnimateControl;
+
+	internal StatusDetail StatusDetail => DetailsPanel;
+
+	internal ShapeNameIndex[] LayerIndexes => shapeNameIndexes;
+
+	internal TGIS_Shape method_396(TGIS_LayerVector layer, TGIS_Point point) => FindShapeAt(layer, point);
+
+	private TGIS_Shape method_397(TGIS_LayerVector layer, TGIS_Point point) => FindShapeAt(layer, point);
+
+	internal string GetChineseFontName() => GetFontName();
+
+	internal TGIS_Layer GetActiveLayer() => GetCurrentLayer();
+
+	internal void SetActiveLayer(TGIS_Layer layer) => SetCurrentLayer(layer);
+
+	internal bool IsEditing() => IsEditingActive;
+
+	internal bool CanUndo() => CanUndoEdit();
+
+	internal void RefreshAttributeTable() => RefreshAttributesNow();
+
+	// The radar import's progress bar in the status bar.
+	internal void BeginProgress(string text, int maximum) => ShowRadarProgress(text, maximum);
+
+	internal void StartProgress(string text, int maximum) => ShowRadarProgress(text, maximum);
+
+	internal void UpdateProgress(int value) => SetRadarProgressValue(value);
+
+	internal TGIS_ViewerWnd TGIS => viewerWnd;
+
+	internal DateTimeFormatInfo DateFormat => dateTimeFormat;
+
+	// The program's folder and the user's name.
+	internal static string ApplicationFolder => string_60;
+
+	internal static string UserName => string_48;
+
+	// Marks the project modified, so that closing asks to save it.
+	internal void SetProjectChanged(bool changed)
+	{
+		if (changed)
+		{
+			ForceSave = true;
+		}
+	}
+
+	internal void method_487(bool changed) => SetProjectChanged(changed);
+
+	internal void MarkModified(bool changed) => SetProjectChanged(changed);
+
+	// Whether the layer is one of the project's own layers.
+	internal bool method_236(string layerName) => IsKnownLayerName(layerName);
+
+	// After shapes change: the map is drawn again and the attribute panel refreshed.
+	internal void method_771() => RefreshViewer();
+
+	internal void method_459() => RefreshAttributesAsync();
+
+	// The remembered folders, by slot.
+	internal LocationPaths GetMapControl() => locationPaths;
+
+	internal GigaChart GraphPanel => Graph;
+
+	internal ProjectControl ProjectPanel => ProjectCtrl;
+
+	internal GISTable TablePanel => GIStable;
+
+	internal LayerGalleryPanel LayerTree => layerCtrl.LayerTree;
+
+	internal ProfileView GetProfilePanel() => HydraulicPanel;
+
+	internal void ShowAttributePanel() => ShowAttributes();
+
+	// The docked panels' tabs under the names of the docking code.
+	internal DraggableTab MapDock => draggableTab1;
+
+	internal DraggableTab ProfileDock => draggableTab2;
+
+	internal DraggableTab GraphDock => draggableTab3;
+
+	internal DraggableTab DocumentationDock => draggableTab5;
+
+	internal DraggableTab DetailsDock => draggableTab7;
+
+	internal DraggableTab StatusDock => draggableTab8;
+
+	internal DraggableTab graphDock => draggableTab3;
+
+	internal DraggableTab graphDockWindow => draggableTab3;
+
+	internal DraggableTab detailsDockWindow => draggableTab7;
+
+	internal DraggableTab statusDockWindow => draggableTab8;
+
+	internal DraggableTab projectDockWindow => draggableTab12;
+
+	private DraggableTab mapPane => draggableTab1;
+
+	private DraggableTab hydraulicPane => draggableTab2;
+
+	private DraggableTab graphPane => draggableTab3;
+
+	private DraggableTab detailsPane => draggableTab7;
+
+	private DraggableTab rightStatusPane => draggableTab8;
+
+	// The extra status button and its panel.
+	private StatusButton StatusButtonQuaternary => extraStatusButton1;
+
+	private Nevron.UI.WinForm.Controls.NStatusBarPanel staExtra => statusPanel1;
+
+	internal RealtimeRunManager GetRealtimeManager() => GetRealtimeRunManager();
+
+	private AnalysisState GetMapSettings() => ModelBridge;
+
+	// An owned dialog comes back to the front when the window is activated.
+	private void RefreshActiveState() => ActivateModalOwnedForm();
+
+	// Set while the panels' updates are suspended.
+	private bool updateSuspended;
+
+	internal FormMain objectFinder => this;
+
+	internal TGIS_Shape FindNode(string name) => FindNodeShape(name);
+
+	/// <summary>
+	/// Reads the shape names of each object type's layer into its name index again.
+	/// </summary>
+	internal void Rebuild()
+	{
+		if (shapeNameIndexes == null)
+		{
+			return;
+		}
+		for (int i = 0; i < shapeNameIndexes.Length; i++)
+		{
+			TGIS_LayerVector layer = GetLayerByIndex(i);
+			if (layer != null)
+			{
+				shapeNameIndexes[i].Load(layer);
+			}
+			else
+			{
+				shapeNameIndexes[i].Reset(true);
+			}
+		}
+	}
+
+	internal string OpenLayer(string path, bool register) => AddLayerFromFile(path, register);
+
+	internal RealtimeRunManager GetRealtimeSettings() => GetRealtimeRunManager();
+
+	internal RealtimeRunManager RealtimeService => GetRealtimeRunManager();
+
+	internal ReportManager ReportScheduler => GetReportManager();
+
+	internal FileRegistry GetResultsManager() => fileRegistry;
+
+	internal FileRegistry GetResultsProvider() => fileRegistry;
+
+	// The status bar button that shows the project's flow units, made by CreateCfsButton.
+	private StatusButton flowUnitsButton => statusButton_8;
+
+	// A measure or split click ends the drawing gesture at the point.
+	private void method_398(TGIS_Point point) => FinishDrawing(ref point);
+
+	// After a layer command the table shows the current layer again.
+	internal void RefreshUi() => ApplyStableState();
+
+	// Object type codes, as in the project's ObjectType, under the name MeshBuilder uses.
+	internal static class ObjectType
+	{
+		public const int Junction = global::ObjectType.Junction;
+
+		public const int Conduit = global::ObjectType.Conduit;
+	}
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+/// <summary>
+/// Editor of the simple control statements of an EPANET project, one statement a line (as
+/// TProject2.GetSimpleControlsText gives them and SetSimpleControlsText takes them back). OK
+/// accepts the text; bool_2 tells whether it differs from the text loaded by method_5.
+/// </summary>
+public class FormSimpleControl : Form
+{
+	private readonly TextBox txtControls;
+
+	private string loadedText = string.Empty;
+
+	/// <summary>Whether the accepted text differs from the loaded one.</summary>
+	internal bool bool_2;
+
+	public FormSimpleControl()
+	{
+		Text = "Simple Controls";
+		StartPosition = FormStartPosition.CenterParent;
+		MinimizeBox = false;
+		ShowInTaskbar = false;
+		ClientSize = new Size(520, 360);
+		txtControls = new TextBox
+		{
+			Multiline = true,
+			AcceptsReturn = true,
+			ScrollBars = ScrollBars.Both,
+			WordWrap = false,
+			Font = new Font(FontFamily.GenericMonospace, 9f),
+			Location = new Point(8, 8),
+			Size = new Size(504, 308),
+			Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right
+		};
+		Button btnOK = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(356, 326), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		Button btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(437, 326), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		btnOK.Click += delegate
+		{
+			bool_2 = !string.Equals(method_4(), loadedText, StringComparison.Ordinal);
+		};
+		AcceptButton = null;
+		CancelButton = btnCancel;
+		Controls.AddRange(new Control[] { txtControls, btnOK, btnCancel });
+	}
+
+	/// <summary>The edited statements.</summary>
+	internal string method_4()
+	{
+		return txtControls.Text;
+	}
+
+	/// <summary>Loads the statements to edit.</summary>
+	internal void method_5(string text)
+	{
+		loadedText = text ?? string.Empty;
+		txtControls.Text = loadedText;
+		bool_2 = false;
+	}
+
+	/// <summary>Puts an object's name (the selected shape's) at the caret, for the statement being written.</summary>
+	internal void method_7(string name)
+	{
+		if (string.IsNullOrEmpty(name))
+		{
+			return;
+		}
+		txtControls.SelectedText = name;
+	}
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using PCSWMM;
+
+// Base of the plain object editors written for the program's forms (rain gages, snow packs, LID
+// controls, hydrographs, time series, transects, patterns): a list of the project's objects of one
+// kind, and a grid of the selected object's values, written back as they are edited.
+public class ProjectObjectEditorForm : HelpAwareForm
+{
+	protected readonly FormMain formMain;
+
+	protected readonly int listIndex;
+
+	protected readonly bool selectMode;
+
+	protected ListBox lstItems;
+
+	protected DataGridView grid;
+
+	protected Button btnOK;
+
+	protected Button btnCancel;
+
+	/// <summary>ID selected when the form opens, and the one picked when it closes with OK.</summary>
+	internal string SelectedId;
+
+	public ProjectObjectEditorForm(FormMain mainForm, int listIndex, bool selectMode, string title, string defaultTitle, string okText)
+	{
+		this.formMain = mainForm ?? AppContext.MainForm;
+		this.listIndex = listIndex;
+		this.selectMode = selectMode;
+		this.Text = string.IsNullOrEmpty(title) ? defaultTitle : title;
+		this.ClientSize = new Size(560, 420);
+		this.StartPosition = FormStartPosition.CenterParent;
+		this.MinimizeBox = false;
+		this.ShowInTaskbar = false;
+		this.lstItems = new ListBox { Location = new Point(8, 8), Size = new Size(160, 370), IntegralHeight = false, Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left };
+		this.lstItems.SelectedIndexChanged += new EventHandler(this.lstItems_SelectedIndexChanged);
+		this.grid = new DataGridView { Location = new Point(176, 8), Size = new Size(376, 370), AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill, Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right };
+		this.grid.CellEndEdit += new DataGridViewCellEventHandler(this.grid_CellEndEdit);
+		this.btnOK = new Button { Text = "OK", Location = new Point(396, 388), Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		this.btnOK.Click += new EventHandler(this.btnOK_Click);
+		this.btnCancel = new Button { Text = "Cancel", Location = new Point(478, 388), DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		this.Controls.AddRange(new Control[] { this.lstItems, this.grid, this.btnOK, this.btnCancel });
+		this.CancelButton = this.btnCancel;
+		if (selectMode)
+		{
+			FormPattern.smethod_5(this.btnOK, okText, this.btnCancel.Left - 6, false);
+		}
+	}
+
+	protected TBaseProject Project
+	{
+		get { return this.formMain.GetActiveProject(); }
+	}
+
+	protected TObject Current
+	{
+		get
+		{
+			TObject item = null;
+			if (this.lstItems.SelectedItem != null)
+			{
+				this.Project.Lists[this.listIndex].TryGetValue((string)this.lstItems.SelectedItem, out item);
+			}
+			return item;
+		}
+	}
+
+	protected override void OnLoad(EventArgs e)
+	{
+		base.OnLoad(e);
+		foreach (string id in this.Project.Lists[this.listIndex].Keys)
+		{
+			this.lstItems.Items.Add(id);
+		}
+		int index = string.IsNullOrEmpty(this.SelectedId) ? -1 : this.lstItems.FindStringExact(this.SelectedId);
+		if (index < 0 && this.lstItems.Items.Count > 0)
+		{
+			index = 0;
+		}
+		this.lstItems.SelectedIndex = index;
+	}
+
+	/// <summary>
+	/// Rows of the value grid: a caption for each index of the object's Data that is shown.
+	/// </summary>
+	protected virtual IList<KeyValuePair<int, string>> GetRows(TObject item)
+	{
+		List<KeyValuePair<int, string>> rows = new List<KeyValuePair<int, string>>();
+		for (int i = 0; i < item.Data.Length; i++)
+		{
+			rows.Add(new KeyValuePair<int, string>(i, "Value " + (i + 1)));
+		}
+		return rows;
+	}
+
+	/// <summary>Called after a value was edited.</summary>
+	protected virtual void OnValueChanged(TObject item)
+	{
+	}
+
+	protected virtual void lstItems_SelectedIndexChanged(object sender, EventArgs e)
+	{
+		this.grid.EndEdit();
+		this.grid.Rows.Clear();
+		this.grid.Columns.Clear();
+		TObject item = this.Current;
+		if (item == null || item.Data == null)
+		{
+			return;
+		}
+		this.grid.Columns.Add("Property", "Property");
+		this.grid.Columns.Add("Value", "Value");
+		this.grid.Columns[0].ReadOnly = true;
+		foreach (KeyValuePair<int, string> row in this.GetRows(item))
+		{
+			int rowIndex = this.grid.Rows.Add(row.Value, item.Data[row.Key]);
+			this.grid.Rows[rowIndex].Tag = row.Key;
+		}
+	}
+
+	private void grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+	{
+		TObject item = this.Current;
+		if (item == null || e.RowIndex < 0 || !(this.grid.Rows[e.RowIndex].Tag is int))
+		{
+			return;
+		}
+		object value = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
+		item.Data[(int)this.grid.Rows[e.RowIndex].Tag] = value == null ? string.Empty : value.ToString().Trim();
+		this.Project.method_20(true);
+		this.OnValueChanged(item);
+	}
+
+	private void btnOK_Click(object sender, EventArgs e)
+	{
+		this.grid.EndEdit();
+		if (this.lstItems.SelectedItem != null)
+		{
+			this.SelectedId = (string)this.lstItems.SelectedItem;
+		}
+		else if (this.selectMode)
+		{
+			return;
+		}
+		this.DialogResult = DialogResult.OK;
+	}
+}

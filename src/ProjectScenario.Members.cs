@@ -1,0 +1,59 @@
+using System;
+
+/// <summary>
+/// Other names under which callers reach a scenario's project file, times and report importer.
+/// </summary>
+public partial class ProjectScenario
+{
+    internal ProjectFile gclass1_0
+    {
+        get { return projectFile; }
+        set { projectFile = value; }
+    }
+
+    public DateTime[] dateTime_0
+    {
+        get { return TimeStamps; }
+        set { TimeStamps = value; }
+    }
+
+    internal SwmmReportImporter gclass173_0
+    {
+        get { return reportImporter; }
+        set { reportImporter = value; }
+    }
+
+    internal bool bool_0 => isLocked;
+
+    internal bool bool_1
+    {
+        get { return isSameFile; }
+        set { isSameFile = value; }
+    }
+
+    internal bool bool_2
+    {
+        get { return ShowHeader; }
+        set { ShowHeader = value; }
+    }
+
+    internal bool bool_3
+    {
+        get { return ShowFooter; }
+        set { ShowFooter = value; }
+    }
+
+    internal bool bool_4
+    {
+        get { return IsDirty; }
+        set { IsDirty = value; }
+    }
+
+    internal ProjectFile ProjectFile => projectFile;
+
+    public string method_11() => ModelPath;
+
+    public string method_12() => InputPath;
+
+    internal void method_24(string text) => SetDescriptionFirstLine(text);
+}
