@@ -142,7 +142,7 @@ internal class ArcSplitTask
 						}
 						else if (isManagedLayer)
 						{
-							this.formMain.method_11().method_35(shape);
+							this.formMain.method_11().DeleteShape(shape);
 						}
 						else
 						{

@@ -795,7 +795,7 @@ internal class ProjectObjectList : LinkGridBuilder
             }
         }
 
-        base.mainForm.method_11().method_16();
+        base.mainForm.method_11().LoadShapes();
     }
 
     internal string BuildIdWithAffixes(string baseId, int number)

@@ -31,4 +31,17 @@ public partial class ConduitLink
 	internal float Height { get { return Depth; } set { Depth = value; } }
 	internal bool bool_6 { get { return IsCustomXsection; } set { IsCustomXsection = value; } }
 	internal float float_10 { get { return Geom2; } set { Geom2 = value; } }
+
+	internal int int_0 { get { return Priority; } set { Priority = value; } }
+	internal int int_1 { get { return Index; } set { Index = value; } }
+	internal int ShapeType { get { return Priority; } set { Priority = value; } }
+	internal bool IsFilled { get { return IsCustomXsection; } set { IsCustomXsection = value; } }
+	internal float FilledDepth { get { return Geom2; } set { Geom2 = value; } }
+	internal LineSeries class156_0 { get { return GroundProfile; } set { GroundProfile = value; } }
+	internal LineSeries class156_1 { get { return SampledProfile; } set { SampledProfile = value; } }
+	internal bool vmethod_0() { return IsLabelHidden(); }
+	internal bool method_7() { return IsIrregularOrStreet(); }
+	internal void method_10(ConduitLink other) { CopyFrom(other); }
+	internal float method_27() { return GetGeometryDepth(); }
+	internal float method_28(string fieldName) { return ReadFieldValue(fieldName); }
 }

@@ -67,8 +67,8 @@ public partial class FormAreaWeighting : Form, IFavoriteStore
 		grid.Columns.Add(targetColumn);
 		chkSelectedOnly = new CheckBox { Text = "Selected target shapes only", Location = new Point(12, 385), AutoSize = true, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
 		chkNormalize = new CheckBox { Text = "Weight over the covered area only", Location = new Point(12, 408), AutoSize = true, Checked = true, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
-		Button btnOK = new Button { Text = "OK", Location = new Point(352, 425), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
-		Button btnCancel = new Button { Text = "Cancel", Location = new Point(433, 425), Width = 75, DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		Button btnOK = new Button { Text = Localizer2.GetLocalizedString("4"), Location = new Point(352, 425), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		Button btnCancel = new Button { Text = Localizer2.GetLocalizedString("3"), Location = new Point(433, 425), Width = 75, DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
 		btnOK.Click += btnOK_Click;
 		AcceptButton = btnOK;
 		CancelButton = btnCancel;

@@ -488,7 +488,7 @@ public class FormDesignStormScenario : HelpAwareForm
 
             string[] array = FormDesignStormScenario.GetProjectOptions(formMain.GetProject());
             Dictionary<string, string> dictionary2 = this.GetSubcatchRaingages();
-            Dictionary<string, string> dictionary3 = formMain.method_11().method_5();
+            Dictionary<string, string> dictionary3 = formMain.method_11().ReadRainGageMap();
             // Fresh case-insensitive dictionaries keep the project's own lists untouched while
             // scenarios are written.
             formMain.GetProject().Lists[2] = new Dictionary<string, PCSWMM.TObject>(StringComparer.InvariantCultureIgnoreCase);
@@ -512,7 +512,7 @@ public class FormDesignStormScenario : HelpAwareForm
                 // hydrographs up by ID, so it runs last, after the original lists are back.
                 FormDesignStormScenario.SetProjectOptions(formMain.GetProject(), array);
                 RestoreSubcatchRaingages(dictionary2);
-                formMain.method_11().method_6(dictionary3);
+                formMain.method_11().ApplyRainGageMap(dictionary3);
                 formMain.GetProject().Lists[2] = savedRaingages;
                 formMain.GetProject().Lists[22] = savedTimeseries;
                 RestoreHydrographRaingages(dictionary);
@@ -565,7 +565,7 @@ public class FormDesignStormScenario : HelpAwareForm
         rgOne = CreateRaingage(series, tsOne.ID);
         this.ReplaceRaingages(this.savedRaingages, rgOne);
         this.AssignRaingageToSubcatchments(rgOne.ID);
-        formMain.method_11().method_7(rgOne.ID);
+        formMain.method_11().SetAllRainGages(rgOne.ID);
         this.AssignRaingageToHydrographs(rgOne.ID);
         stormEvent = CreateStormEvent(series);
 

@@ -86,7 +86,7 @@ public partial class FormMain {
 
         handler.class123_0.bool_5 = false;
         if (IsSwmmEngine() && method_11().imethod_0()) {
-          var exporter = method_11().method_8();
+          var exporter = method_11().GetValidator();
 
           if (!exporter.TryPrepareRun(out var cancelled)) {
             // When preparation fails without the user cancelling, the exporter is still told to
@@ -236,7 +236,7 @@ public partial class FormMain {
         method_10().method_254();
 
       if (method_11().imethod_0())
-        method_11().method_14();
+        method_11().ProcessLayer();
 
       importer.ReapplyAllLayers();
     }
@@ -337,9 +337,9 @@ public partial class FormMain {
         }
         else if (canConvert) {
           if (sourceType == 0 && IsSwmmEngine())
-            method_11().method_28(shape, targetLayer, messages);
+            method_11().ReplaceShape(shape, targetLayer, messages);
           else
-            method_11().method_26(shape, targetLayer, messages);
+            method_11().ConvertShape(shape, targetLayer, messages);
         }
       }
 
@@ -385,8 +385,8 @@ public partial class FormMain {
 
     // Only choice 1 switches the option on and allows the conversion to go ahead.
     if (dialog.method_11() == 1) {
-      method_11().imethod_1(true);
-      method_11().method_12();
+      method_11().SetEnabled(true);
+      method_11().RefreshLayer();
       return true;
     }
 

@@ -658,7 +658,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 CloseBar();
                 if (IsSwmmEngine())
                 {
-                    method_11().method_16();
+                    method_11().LoadShapes();
                 }
             }
             catch (Exception ex)

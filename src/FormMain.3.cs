@@ -698,7 +698,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		else
 		{
-            hasData = (struct37_0[0].method_0() > 0) || (struct37_0[5].method_0() > 0) || this.method_11().method_11();
+            hasData = (struct37_0[0].method_0() > 0) || (struct37_0[5].method_0() > 0) || this.method_11().HasSelectedVectorLayer();
         }
 
         return hasData;

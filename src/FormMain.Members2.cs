@@ -727,6 +727,55 @@ public partial class FormMain
 	// After a layer command the table shows the current layer again.
 	internal void RefreshUi() => ApplyStableState();
 
+	// The name indexes, emptied when the project closes.
+	private ShapeNameIndex[] toolStates => shapeNameIndexes;
+
+	// The saved maps, graphs and name flags, emptied when the project closes.
+	private Dictionary<string, MapFavorite> GetSelectedNodes() => GetMapFavorites();
+
+	private Dictionary<string, GraphFavorite> GetSelectedLinks() => GetGraphFavorites();
+
+	private Dictionary<string, bool> GetSelectedSubcatchments() => GetFlagsByName();
+
+	private Dictionary<string, bool> GetSelectedShapes() => GetVisibilityByName();
+
+	// The main tab strip, whose tabs the saved layout lists.
+	private TabStrip dockPanel => tabStrip2;
+
+	/// <summary>
+	/// True for the fields that place a link between its end nodes (the inlet and outlet node of
+	/// the link layers, 5 to 9).
+	/// </summary>
+	internal bool IsLinkGeometryField(int layerType, string fieldName)
+	{
+		if (layerType < FirstLinkIndex || layerType > LastLinkIndex)
+		{
+			return false;
+		}
+		return AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletNode") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "OutletNode");
+	}
+
+	internal RadarDataManager RadarDataManager => radarDataManager;
+
+	internal GISTable AttributeTable => GIStable;
+
+	internal GISTable tablesPanel => GIStable;
+
+	internal PanelPOI pOIControl => PoiPanel;
+
+	// The names registered by the table's delete command.
+	internal Dictionary<string, bool> GetRegisteredNames() => GetFlagsByName();
+
+	// Set while a tool (the grid creator) has the map's mouse handlers.
+	internal bool CustomMouseHandlersActive;
+
+	// Adding a layer to the map, or to another viewer, on the UI thread.
+	internal void AddLayer(TGIS_Layer layer, bool refreshLayerList) => AddLayerWithRefresh(layer, refreshLayerList);
+
+	internal void AddLayer(IGIS_Viewer viewer, TGIS_Layer layer, bool refreshLayerList) => AddLayerMarshalled(viewer, layer, refreshLayerList);
+
+	internal void method_797(TGIS_Layer layer, bool refreshLayerList) => AddLayerWithRefresh(layer, refreshLayerList);
+
 	// Object type codes, as in the project's ObjectType, under the name MeshBuilder uses.
 	internal static class ObjectType
 	{

@@ -848,7 +848,7 @@ public partial class FormMain
 				{
 					TGIS_Shape tgis_Shape = layer.GetShape(uids[i]);
 					tgis_Shape = tgis_Shape.MakeEditable();
-					this.method_11().method_35(tgis_Shape);
+					this.method_11().DeleteShape(tgis_Shape);
 				}
 				else
 				{

@@ -433,7 +433,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             return false;
         }
-        if (!method_11().method_19(shape, fieldName, ref value, out text))
+        if (!method_11().ValidateFieldValue(shape, fieldName, ref value, out text))
         {
             if (showMessages)
             {
@@ -485,14 +485,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         if (method_11().method_3(layer))
         {
-            method_11().method_21(shape, fieldName, value);
+            method_11().SetFieldValue(shape, fieldName, value);
             if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Y") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Outlet"))
             {
                 RefreshViewer();
             }
             if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "RunoffType"))
             {
-                method_11().method_20(shape);
+                method_11().NormalizeRunoffType(shape);
             }
         }
         List<LyrProp.TField> list = LayerFieldConfig.GetFieldsByAttribute(layer, fieldName);

@@ -1078,7 +1078,7 @@ public partial class FormReplace : HelpAwareForm
 					return false;
 				}
 				if (main.method_11().method_3(shapeLayer)
-					&& main.method_11().method_19(shape, fieldName, ref value, out error) == false)
+					&& main.method_11().ValidateFieldValue(shape, fieldName, ref value, out error) == false)
 				{
 					return false;
 				}

@@ -233,7 +233,7 @@ public partial class FormReplace : HelpAwareForm
 			}
 			else if (num)
 			{
-				fm.method_11().method_21(shape, fieldName, entry.Text);
+				fm.method_11().SetFieldValue(shape, fieldName, entry.Text);
 			}
 			ApplyShapeChange(indexes, flags, shape, fieldName, entry.Text, expressionFields, log, ref confirmed);
 		}

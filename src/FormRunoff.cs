@@ -102,8 +102,8 @@ public class FormRunoff : HelpAwareForm
 
     private void LoadSettings()
     {
-        txtAbatt.Text = formMain.method_11().imethod_2().ToString();
-        txtXlagFactor.Text = formMain.method_11().imethod_4().ToString();
+        txtAbatt.Text = formMain.method_11().GetOpacity().ToString();
+        txtXlagFactor.Text = formMain.method_11().GetScale().ToString();
         chkRunoff.Checked = formMain.method_11().imethod_0();
         pnlDesbordes.Enabled = chkRunoff.Checked;
     }
@@ -127,11 +127,11 @@ public class FormRunoff : HelpAwareForm
                 {
                     // Stored values are written only when one of them differs, so an unchanged
                     // dialog does not mark the project as modified.
-                    if (num != formMain.method_11().imethod_2() || num2 != formMain.method_11().imethod_4())
+                    if (num != formMain.method_11().GetOpacity() || num2 != formMain.method_11().GetScale())
                     {
                         result = true;
-                        formMain.method_11().imethod_3(num);
-                        formMain.method_11().imethod_5(num2);
+                        formMain.method_11().SetOpacity(num);
+                        formMain.method_11().SetScale(num2);
                     }
                 }
                 else
@@ -148,7 +148,7 @@ public class FormRunoff : HelpAwareForm
         }
         // Enabling needs the inflow reference in place first, and failing that blocks the toggle
         // entirely.
-        if (chkRunoff.Checked && !formMain.method_11().EnsureInflowReference())
+        if (chkRunoff.Checked && !formMain.method_11().IsValid())
         {
             return false;
         }
@@ -161,7 +161,7 @@ public class FormRunoff : HelpAwareForm
                 return false;
             }
             result = true;
-            formMain.method_11().imethod_1(chkRunoff.Checked);
+            formMain.method_11().SetEnabled(chkRunoff.Checked);
         }
         // The refresh runs once for either kind of change, whether factors or the toggle.
         if (result)
@@ -172,13 +172,13 @@ public class FormRunoff : HelpAwareForm
         // so the model stays in step with the stored flag.
         if (formMain.method_11().imethod_0())
         {
-            formMain.method_11().Project();
+            formMain.method_11().IsValid();
         }
         else
         {
             ArmInterfaceExporter.RemoveInflowReferences(formMain.GetProject(), formMain.gclass1_0);
         }
-        formMain.method_11().method_16();
+        formMain.method_11().LoadShapes();
         formMain.RefreshAttributesAsync();
         return true;
     }
@@ -203,9 +203,9 @@ public class FormRunoff : HelpAwareForm
         }
         if (num == 1)
         {
-            formMain.method_11().method_25();
+            formMain.method_11().ConvertAllShapes();
         }
-        formMain.method_11().method_24();
+        formMain.method_11().DeleteLayer();
         return true;
     }
 

@@ -505,7 +505,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             bool flag = this.CurrentEditor == null;
             if (!flag)
             {
-                FormPrinting formPrinting = new FormPrinting();
+                SetupPrintPreviewDialog formPrinting = new SetupPrintPreviewDialog();
                 formPrinting.ClientSize = base.Size;
                 formPrinting.Owner = this.mainForm;
                 formPrinting.StartPosition = FormStartPosition.CenterParent;

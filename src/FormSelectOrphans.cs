@@ -29,7 +29,7 @@ public class FormSelectOrphans : HelpAwareForm
     {
         int num = (int)item.Tag;
         if (num == -8)
-            return formMain.method_11().method_18(item);
+            return formMain.method_11().GetShape(item);
         return formMain.FindShapeForItem(num, item);
     }
     /// <summary>
@@ -77,7 +77,7 @@ public class FormSelectOrphans : HelpAwareForm
     {
         if (typeIndex == -8)
         {
-            formMain.method_11().method_36(name);
+            formMain.method_11().RemoveId(name);
             return true;
         }
         TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerNames[typeIndex]);

@@ -840,7 +840,7 @@ public class FormSetArea : HelpAwareForm
 		// by the item itself.
 		if (this.isOverlayLayer)
 		{
-			Func<ListViewItem, TatukGIS.NDK.TGIS_Shape> selector = this.formMain.method_11().method_18;
+			Func<ListViewItem, TatukGIS.NDK.TGIS_Shape> selector = this.formMain.method_11().GetShape;
 			selection.ProcessSelectedShapes(selector, this.layer, null);
 			return;
 		}

@@ -34,8 +34,8 @@ public class FormSimpleControl : Form
 			Size = new Size(504, 308),
 			Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right
 		};
-		Button btnOK = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(356, 326), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
-		Button btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(437, 326), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		Button btnOK = new Button { Text = Localizer2.GetLocalizedString("4"), DialogResult = DialogResult.OK, Location = new Point(356, 326), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
+		Button btnCancel = new Button { Text = Localizer2.GetLocalizedString("3"), DialogResult = DialogResult.Cancel, Location = new Point(437, 326), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
 		btnOK.Click += delegate
 		{
 			bool_2 = !string.Equals(method_4(), loadedText, StringComparison.Ordinal);

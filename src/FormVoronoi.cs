@@ -586,7 +586,7 @@ public class FormVoronoi : HelpAwareForm
 		}
 		else if (isRunoffLayer)
 		{
-			foreach (string key2 in formMain.method_11().method_44().Keys)
+			foreach (string key2 in formMain.method_11().GetShapeIds().Keys)
 			{
 				usedNames.Add(key2, key2);
 			}

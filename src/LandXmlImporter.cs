@@ -1198,8 +1198,8 @@ class LandXmlImporter : ProjectMerger
 
     private void ImportArmSubcatchments()
     {
-        mainForm.method_11().imethod_1(true);
-        mainForm.method_11().method_12();
+        mainForm.method_11().SetEnabled(true);
+        mainForm.method_11().RefreshLayer();
         // If no target layer is available, the ARM parcels are silently skipped.
         if (!mainForm.method_11().imethod_10(out var layer))
         {

@@ -1890,7 +1890,7 @@ internal class LayerFieldConfig
         formMain.GetOverlayModule().RegisterFields(this, true);
       else if (formMain.GetOverlayModule().IsInputLayer(this.layer) || formMain.GetOverlayModule().IsOutputLayer(this.layer))
         formMain.GetOverlayModule().RegisterFields(this, false);
-      else if (formMain.GetRunoffModule().IsRunoffLayer(this.layer) || formMain.GetRunoffModule().IsRunoffLayerName(this.layer.Name))
+      else if (formMain.GetRunoffModule().IsSubcatchmentLayer(this.layer) || formMain.GetRunoffModule().IsSubcatchmentSelected(this.layer.Name))
       {
         RunoffOptions.CreateLayerFields(this);
         this.AddSummaryFields(RunoffOptions.TotalDefinitions(), AppConstants.ItemIndentText.Trim());

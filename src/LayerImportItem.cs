@@ -939,7 +939,7 @@ internal class LayerImportItem
 			}
 			else if (isArmLayer)
 			{
-				formMain.method_11().method_42();
+				formMain.method_11().ClearShapes();
 			}
 			for (int i = 0; i < list.Count; i++)
 			{

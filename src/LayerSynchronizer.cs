@@ -113,13 +113,13 @@ internal class LayerSynchronizer
 						if (!formMain.method_11().IsEnabled())
 						{
 							formMain.method_11().SetEnabled(true);
-							formMain.method_11().method_12();
+							formMain.method_11().RefreshLayer();
 						}
 						if (armLayer == null)
 						{
 							armLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("ARM Subcatchments");
 						}
-						formMain.method_11().method_28(shape, armLayer, null);
+						formMain.method_11().ReplaceShape(shape, armLayer, null);
 					}
 				}
 			}

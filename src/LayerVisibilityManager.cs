@@ -329,7 +329,7 @@ class LayerVisibilityManager
 		bool state = false;
 		// A non-short-circuit | is used, so both sides are evaluated; the result is true only when
 		// the name is unknown and cleared is false.
-		if (!(formMain.IsKnownLayerName(layerName) | cleared) && !(layerName == "__PCSWMM_POI_Layer__") && !formMain.method_11().method_4(layerName))
+		if (!(formMain.IsKnownLayerName(layerName) | cleared) && !(layerName == "__PCSWMM_POI_Layer__") && !formMain.method_11().IsSubcatchmentSelected(layerName))
 		{
 			TGIS_LayerVector vectorLayer = formMain.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;
 			if (vectorLayer != null)

@@ -84,7 +84,7 @@ internal class LinkGridBuilder
     {
         if (GetLayerName() == "ARM Subcatchments")
         {
-            return mainForm.method_11().method_18(item);
+            return mainForm.method_11().GetShape(item);
         }
         return mainForm.FindShape(GetLayerIndex(), item.SubItems[0].Text);
     }

@@ -742,7 +742,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             mainForm.ModelBridge.gclass313_0.method_16(AppConstants.ObjectTypeNames[0]);
         }
-        mainForm.method_11().method_41(mainForm.ModelBridge.gclass313_0);
+        mainForm.method_11().ApplyToLayerTarget(mainForm.ModelBridge.gclass313_0);
     }
 
     private void ApplyAttributeFilters()

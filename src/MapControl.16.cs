@@ -641,7 +641,7 @@ internal class ShapeSmoother
 				ShapeMeasures.UpdateShapeLength(shape, null);
 			}
 		}
-		else if (formMain.GetLayerCatalog().TracksArea(layer) && formMain.GetSettingsFlag())
+		else if (formMain.GetLayerCatalog().IsSubcatchmentLayer(layer) && formMain.GetSettingsFlag())
 		{
 			ShapeMeasures.UpdateShapeArea(shape, null);
 		}

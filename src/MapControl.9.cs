@@ -97,7 +97,7 @@ public partial class MapControl
 			{
 				gclass259_1 = new LayerSettings(extraLayer, null);
 			}
-			gclass259_2 = mainForm.method_11().method_39();
+			gclass259_2 = mainForm.method_11().CreateLayerWrapper();
 		}
 	}
 
@@ -147,7 +147,7 @@ public partial class MapControl
 		{
 			gclass259_1.ApplyToLayer(extraLayer);
 		}
-		mainForm.method_11().method_40(gclass259_2);
+		mainForm.method_11().ApplyLayerWrapper(gclass259_2);
 	}
 
 	private void PushNamedLayerData()

@@ -333,7 +333,7 @@ public partial class MapControl
 	internal void method_147(NCommand command) { ShowTimeSeriesPopup(command); }
 	internal FunctionType method_160() { return GetActiveFunction(); }
 	internal bool method_169(out DateTime start, out DateTime end) { return GetCurrentTimeRange(out start, out end); }
-	internal void method_182(bool enabled) { SetConfirmSplitEnabled(enabled); }
+	internal void method_182(bool hasSelection) { UpdateCommandStates(hasSelection); }
 	internal LayerStyle method_189(TGIS_LayerVector layer, TGIS_ShapeType shapeType) { return CreateLayerStyle(layer, shapeType); }
 	internal List<LayerLegendItem> method_204() { return GetLegendItems(); }
 	internal void method_205(List<LayerLegendItem> items) { SetLegendItems(items); }
@@ -365,11 +365,50 @@ public partial class MapControl
 	// Caption of the details text; set by the localizing code.
 	private string detailsHeader;
 	private void LoadFileAsync(string path) { LoadOverview(path); }
-	internal void method_52() { ClearSnapLabel(); }
-	internal void method_53() { ShowSnapLabel(); }
+	internal void method_52() { CloseSplitPanel(); }
+	internal void method_53() { UpdateCommandStates2(); }
 	internal void method_78() { RefreshCommandStatesFromForm(); }
 	internal void method_120() { RebuildParameterLists(); }
 	internal void method_152() { ToggleAnimation(); }
-	internal void method_171() { UpdateAnimationState(); }
+	internal void method_171() { ApplyFrame(); }
 	internal void method_202(string text, int offset) { ShowLocation(text, offset); }
+	internal bool method_63() { return IsSplitModeActive(); }
+	internal void method_64() { HideSplitPanel(); }
+	internal void method_65(bool enabled) { SetConfirmSplitEnabled(enabled); }
+	internal void method_69(FormMain.ExportMode mode) { ApplyToolbarSize(mode); }
+	internal void method_90() { ShowCoordinateSystemDialog(); }
+	internal bool method_91(bool isLayerRequest, out TGIS_CSCoordinateSystem coordinateSystem) { return ApplyCoordinateSystem(isLayerRequest, out coordinateSystem); }
+	internal void method_126() { ApplyLayerChanges(); }
+	internal List<string> method_137() { return GetLayerNames(); }
+	internal List<int> method_138() { return GetLayerIndices(); }
+	internal List<int> method_139() { return GetSecondaryLayerIndices(); }
+	internal List<string> method_140() { return GetChemicalLayerNames(); }
+	internal List<int> method_141() { return GetChemicalLayerIndices(); }
+	internal List<int> method_142() { return GetCellLayerIndices(); }
+	internal void method_158() { UpdateAnimationState(); }
+	internal float method_177(TimeSeriesType series, int frameIndex, DateTime[] times) { return GetSeriesValue(series, frameIndex, times); }
+	internal void method_181() { RefreshCommandStatesFromForm(); }
+	internal void method_203() { ApplyTheme(); }
+	internal void method_207(DateTime date) { SelectDate(date); }
+	internal void method_209() { ResetTimeline(); }
+	internal Dictionary<string, string> method_210(TGIS_LayerVector layer) { return GetLayerFieldMap(layer); }
+	internal bool method_214() { return IsPoiActive(); }
+	internal bool method_242() { return HasClipboardShapes(); }
+	internal TGIS_LayerVector method_243() { return GetClipboardLayer(); }
+	private TGIS_Point method_271(TGIS_Point[] path, TGIS_Point point, out int nextIndex, out int segmentIndex, out double distance, out int position) { return FindNearestPointOnPath(path, point, out nextIndex, out segmentIndex, out distance, out position); }
+	private bool method_275(PCSWMM.TLink link, out LinkInfo linkInfo) { return TryGetLinkInfo(link, out linkInfo); }
+	private void method_279(EditTarget handle, double distance) { PlaceHandleAtDistance(handle, distance); }
+	private void method_283(Point tail, Point head, Point center, Graphics graphics) { DrawArrowTick(tail, head, center, graphics); }
+	private string method_286(double value) { return FormatCoordinate(value); }
+	internal TGIS_Point method_292(TGIS_LayerVector layer, TGIS_Point point, int margin, out bool snapped) { return FindSnapPointOnLayer(layer, point, margin, out snapped); }
+	internal void method_293(ref TGIS_Point point) { SnapPoint(ref point); }
+	internal void method_294(TGIS_Shape shape) { RegisterSnapShape(shape); }
+	internal void method_295(TGIS_Shape shape) { UnregisterSnapShape(shape); }
+	internal void method_321(Point screenPoint) { RefreshPendingEdit(screenPoint); }
+	internal void method_330() { ShowSnapLabel(); }
+	internal void method_331() { ClearSnapLabel(); }
+	internal double method_332() { return GetDefaultSnapTolerance(); }
+	internal void method_334(TGIS_LayerVector layer, TGIS_Point mapPoint) { CreateShapeAtPoint(layer, mapPoint); }
+	internal void method_340(ShapePickTool pickTool) { ShowOutletPanel(pickTool); }
+	internal void method_341() { HideOutletPanel(); }
 }

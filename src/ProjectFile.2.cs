@@ -494,7 +494,7 @@ public partial class ProjectFile
 					{
 						mainForm.tgis_ViewerWnd_0.Delete("2D cells");
 					}
-					mainForm.method_11().method_10();
+					mainForm.method_11().EnsureVectorSelected();
 				}
 				else if (!PromptOpenOptions(iniFile))
 				{
@@ -672,7 +672,7 @@ public partial class ProjectFile
 			{
 				mainForm.method_10().method_19((string section, string key) => iniFile.method_5(section, key, string.Empty));
 			}
-			mainForm.method_11().method_9((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
+			mainForm.method_11().ApplySettings((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
 			mainForm.method_7().method_22((string section, string key) => iniFile.method_5(section, key, string.Empty));
 		}
 		mainForm.MapPanel.method_116((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));

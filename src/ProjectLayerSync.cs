@@ -2210,7 +2210,7 @@ public partial class ProjectLayerSync
 		}
 		else if (this.formMain.method_11().method_3(tgis_LayerVector))
 		{
-			this.formMain.method_11().method_35(shape);
+			this.formMain.method_11().DeleteShape(shape);
 		}
 		else
 		{

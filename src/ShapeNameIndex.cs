@@ -58,7 +58,7 @@ internal struct ShapeNameIndex
 		{
 			if (this.AskNameConflictAction() != 1)
 			{
-				formMain.method_11().imethod_1(false);
+				formMain.method_11().SetEnabled(false);
 				return;
 			}
 		}

@@ -312,7 +312,7 @@ internal class ShapePaster
         {
             if (isOtherLayer)
             {
-                formMain.method_11().method_36(shapeName);
+                formMain.method_11().RemoveId(shapeName);
             }
             else
             {

@@ -569,7 +569,7 @@ namespace PCSWMM
             ShapeSelection selection = new ShapeSelection(this.grid, this.chkCenterSelection.Checked, false, (HelpAwareForm) null);
             if (this.isArmSubcatchments)
             {
-                selection.ProcessSelectedShapes(new Func<ListViewItem, TGIS_Shape>(this.formMain.method_11().method_18), this.subcatchLayer, null);
+                selection.ProcessSelectedShapes(new Func<ListViewItem, TGIS_Shape>(this.formMain.method_11().GetShape), this.subcatchLayer, null);
             }
             else
             {

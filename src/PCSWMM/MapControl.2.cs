@@ -475,7 +475,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         {
             foreach (TGIS_LayerVector current in layers)
             {
-                if (!mainForm.method_11().method_4(current.Name) && !mainForm.method_236(current.Name))
+                if (!mainForm.method_11().IsSubcatchmentSelected(current.Name) && !mainForm.method_236(current.Name))
                 {
                     current.DeselectAll();
                 }

@@ -111,7 +111,7 @@ namespace PCSWMM.Scripts
         {
             var main = AppContext.MainForm;
             main.GetArmModule().SetEnabled(true);
-            main.GetArmModule().UpdateState();
+            main.GetArmModule().RefreshLayer();
         }
 
         public bool IsARMEnabled 

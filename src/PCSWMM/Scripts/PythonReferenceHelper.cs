@@ -180,7 +180,7 @@ namespace PCSWMM.Scripts
                 {
                     return getSetting(ARM);
                 }
-                return AppContext.MainForm.method_11().GetProject();
+                return AppContext.MainForm.method_11().IsEnabled();
             }
         }
 

@@ -119,7 +119,7 @@ using Properties = PCSWMM.Properties;
                     // Text is set before validation, so a row that fails still shows the name the
                     // expression produced.
                     rows[row].Text = newName;
-                    if (flag && !mainForm.method_11().method_19(shape, "Name", ref newName, out message)) {
+                    if (flag && !mainForm.method_11().ValidateFieldValue(shape, "Name", ref newName, out message)) {
                         errorCount++;
                         rows[row].Tag = message;
                     } else if (!validator.ValidateAttribute(layerIndex, rows[row].Key, "Name", 0, ref newName, true)) {
@@ -172,7 +172,7 @@ using Properties = PCSWMM.Properties;
             int layerType;
             Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             if (mainForm.method_11().method_3(layer)) {
-                foreach (string key in mainForm.method_11().method_44().Keys) {
+                foreach (string key in mainForm.method_11().GetShapeIds().Keys) {
                     dictionary.Add(key, -1);
                 }
             } else {
@@ -311,7 +311,7 @@ using Properties = PCSWMM.Properties;
             for (int i = 0; i < rows.Length; i++) {
                 if (rows[i].Text != rows[i].Key) {
                     if (isCustomLayer) {
-                        mainForm.method_11().method_45(tgis_LayerVector_0, rows[i], fields);
+                        mainForm.method_11().RenameShape(tgis_LayerVector_0, rows[i], fields);
                     } else {
                         RenameSingleRow(rows[i], layerIndex, listIndex, fields);
                     }
