@@ -496,7 +496,7 @@ public class ArmInterfaceExporter
       foreach (SubcatchmentModel subcatchment in this.subcatchments)
         functionType.Locations.Add(subcatchment.runoffSeries);
       ProgressCounter orDisableProgress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3556"), (object) ArmLayerController.savedLayerName), functionType.Locations.Count, false);
-      ObjFunction.smethod_5(functionTable, functionType, true);
+      ObjFunction.ComputeSeries(functionTable, functionType, true);
       for (int index = 0; index < this.subcatchments.Count; ++index)
       {
         // Column 9 of the table supplies each subcatchment's value. Rows follow the order of

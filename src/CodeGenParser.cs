@@ -1178,7 +1178,7 @@ internal class AttributeTerm
     {
         string text = AppHelpers.GetShapeFieldString(shape, RawText);
         string _string;
-        if (field != null && field.method_14(text, out _string))
+        if (field != null && field.FormatCurrency(text, out _string))
         {
             text = _string;
         }

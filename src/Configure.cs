@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 
-public class Configure : UserControl
+public partial class Configure : UserControl
 {
     // Scaled dimensions
     private static int controlHeight = AppHelpers.ScaleVertical(30);   // User control height
@@ -273,9 +273,9 @@ public class Configure : UserControl
                 // Profile dates are indexed one ahead of the bar, matching the +1 in
                 // GetCurrentValue.
                 num3++;
-                if (profileView.gclass93_0.dateTime_0 != null && num3 < profileView.gclass93_0.dateTime_0.Length)
+                if (profileView.gclass93_0.Timestamps != null && num3 < profileView.gclass93_0.Timestamps.Length)
                 {
-                    text = AppHelpers.FormatDateTime(profileView.gclass93_0.dateTime_0[num3]);
+                    text = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[num3]);
                     profileView.ShowLocation(text, point.X + 10);
                 }
             }
@@ -340,18 +340,18 @@ public class Configure : UserControl
                     profileView.ShowLocation("", 0);
                     num = RangeStart + 1;
                     int num3 = RangeEnd + 1;
-                    if (profileView.gclass93_0.dateTime_0 != null && num < profileView.gclass93_0.dateTime_0.Length)
+                    if (profileView.gclass93_0.Timestamps != null && num < profileView.gclass93_0.Timestamps.Length)
                     {
                         // For profiles the end index is the bar index + 1, so it is held to the
                         // last date. The call below is made only when the end date is after the
                         // start date.
-                        if (num3 >= profileView.gclass93_0.dateTime_0.Length)
+                        if (num3 >= profileView.gclass93_0.Timestamps.Length)
                         {
-                            num3 = profileView.gclass93_0.dateTime_0.Length - 1;
+                            num3 = profileView.gclass93_0.Timestamps.Length - 1;
                         }
                         if (num3 > num)
                         {
-                            profileView.mainForm.mapControl_0.method_206(profileView.gclass93_0.dateTime_0[num], profileView.gclass93_0.dateTime_0[num3]);
+                            profileView.mainForm.mapControl_0.method_206(profileView.gclass93_0.Timestamps[num], profileView.gclass93_0.Timestamps[num3]);
                         }
                     }
                 }
@@ -457,9 +457,9 @@ public class Configure : UserControl
             else
             {
                 num3++;
-                if (profileView.gclass93_0.dateTime_0 != null && num3 < profileView.gclass93_0.dateTime_0.Length)
+                if (profileView.gclass93_0.Timestamps != null && num3 < profileView.gclass93_0.Timestamps.Length)
                 {
-                    text = AppHelpers.FormatDateTime(profileView.gclass93_0.dateTime_0[num3]);
+                    text = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[num3]);
                     profileView.ShowLocation(text, point.X + 10);
                     return;
                 }
@@ -522,9 +522,9 @@ public class Configure : UserControl
                     // GetCurrentValue.
                     num = RangeEnd + 1;
                     int num3 = RangeStart + 1;
-                    if (profileView.gclass93_0.dateTime_0 != null && num < profileView.gclass93_0.dateTime_0.Length)
+                    if (profileView.gclass93_0.Timestamps != null && num < profileView.gclass93_0.Timestamps.Length)
                     {
-                        profileView.mainForm.mapControl_0.method_206(profileView.gclass93_0.dateTime_0[num3], profileView.gclass93_0.dateTime_0[num]);
+                        profileView.mainForm.mapControl_0.method_206(profileView.gclass93_0.Timestamps[num3], profileView.gclass93_0.Timestamps[num]);
                     }
                 }
             }
@@ -597,9 +597,9 @@ public class Configure : UserControl
         else
         {
             num++;
-            if (profileView.gclass93_0.dateTime_0 != null && num < profileView.gclass93_0.dateTime_0.Length)
+            if (profileView.gclass93_0.Timestamps != null && num < profileView.gclass93_0.Timestamps.Length)
             {
-                text = AppHelpers.FormatDateTime(profileView.gclass93_0.dateTime_0[num]);
+                text = AppHelpers.FormatDateTime(profileView.gclass93_0.Timestamps[num]);
                 profileView.ShowLocation(text, tpoint.Location.X + AppHelpers.ScaleHorizontal(10));
             }
         }

@@ -330,7 +330,7 @@ public class CreateTimeSeriesForm : Form
 			e.Cancel = true;
 		}
 		formMain.gclass309_0.IsForecast = false;
-		formMain.gclass309_0.formCreateTS_1_0 = null;
+		formMain.gclass309_0.CreateTimeSeriesDialog = null;
 		StopListener();
 	}
 
@@ -701,7 +701,7 @@ public class CreateTimeSeriesForm : Form
 			nextFileIndex = 0;
 			finishedFiles.Clear();
 			formMain.gclass309_0.IsForecast = true;
-			formMain.gclass309_0.formCreateTS_1_0 = this;
+			formMain.gclass309_0.CreateTimeSeriesDialog = this;
 			totalFileCount = radarFiles.Count;
 			barTotal.Properties.Maximum = radarFiles.Count;
 			lblTotalFiles.Text = string.Format(totalFilesFormat, totalFileCount);

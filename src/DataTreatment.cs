@@ -332,7 +332,7 @@ public class DataTreatment : UserControl
         // Final UI setup
         this.RefreshLabels();
         HelpButton.AddToToolbar(this.barCommand, 15);
-        ObjFunction.smethod_4(this.flagCommand);
+        ObjFunction.ConfigureOptionsCommand(this.flagCommand);
     }
 
     internal void RefreshLabels()

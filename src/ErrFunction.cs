@@ -143,7 +143,7 @@ public class ErrFunction : UserControl
 
         HelpButton.AddToToolbar(this.barError, 20);
 
-        ObjFunction.ApplyMenuStyle(pageCommandOne);
+        ObjFunction.ConfigureOptionsCommand(pageCommandOne);
     }
 
     /////////////////////////////////////////////////////////////////////////////

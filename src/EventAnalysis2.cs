@@ -966,7 +966,7 @@ internal class EventAnalysis2
                         // The shape's threshold becomes lowerLimit, and the event index is kept in
                         // lastIndex for SelectCriticalEvent.
                         FunctionDisplayInfo info = this.CreateDisplayInfo(shapeEvent, i);
-                        ObjFunction.Compute(info, functionType2, flag);
+                        ObjFunction.ComputeSeries(info, functionType2, flag);
                         shapeEvent.AddRecord(info);
                         progress.Increment(1);
                     }
@@ -1196,7 +1196,7 @@ internal class EventAnalysis2
             list.Add(Localizer2.GetLocalizedString("4735"));
         }
         list.Add(string.Format(Localizer2.GetLocalizedString("10509"), this.LookbackDays));
-        ConfigEntry entry = ObjFunction.GetUnitEntry(this.rainfallSeries?.Fn.DataUnits);
+        ConfigEntry entry = ObjFunction.GetUnitDefinition(this.rainfallSeries?.Fn.DataUnits);
         string arg = Localizer2.GetLocalizedString("2179") + string.Format(this.unitsFormat, entry.Value);
         string arg2 = Localizer2.GetLocalizedString("4268") + string.Format(this.unitsFormat, this.rainfallSeries?.Fn.DataUnits);
         PeriodAnalysis analysis = new PeriodAnalysis();
@@ -1402,7 +1402,7 @@ internal class EventAnalysis2
             // ExtractPeriod shares one flag across all calls via ref, and that flag is passed on
             // to Compute.
             functionType.Locations[0] = this.rainfallSeries.ExtractPeriod(null, this.events[i].StartTime, this.events[i].EndTime, true, ref flag);
-            ObjFunction.Compute(info, functionType, flag);
+            ObjFunction.ComputeSeries(info, functionType, flag);
             // info is reused for every call, so each field must be read right after Compute,
             // before the next window overwrites it.
             this.curvePoints[i].rawValue = info.values[0, 0];
@@ -1416,7 +1416,7 @@ internal class EventAnalysis2
             // the default of 7 days, an event starting 10 May 00:00 uses 3 May 00:00 to 10 May
             // 00:00.
             functionType.Locations[0] = this.rainfallSeries.ExtractPeriod(null, this.events[j].StartTime.AddDays(-this.LookbackDays), this.events[j].StartTime, true, ref flag);
-            ObjFunction.Compute(info, functionType, flag);
+            ObjFunction.ComputeSeries(info, functionType, flag);
             // The event pass stores values[9, 0] as minimum, and the lookback pass stores the same
             // statistic as maximum. The event sheet lists these two in that order.
             this.curvePoints[j].maximum = info.values[9, 0];

@@ -352,7 +352,7 @@ public partial class EventsManager : UserControl
 		dgvEvents.KeyUp += dgvEvents_KeyUp;
 		RefreshCaptions();
 		HelpButton.AddToToolbar(barCommand, 21);
-		ObjFunction.smethod_4(optionsCommand);
+		ObjFunction.ConfigureOptionsCommand(optionsCommand);
 	}
 
 	private void StartLoader(IStateful loader)
@@ -3640,7 +3640,7 @@ public partial class EventsManager : UserControl
 		{
 			bool flag = true;
 			FunctionType function;
-			if (TryBuildFunction(series, value, out function, ref flag) && ObjFunction.smethod_5(info, function, flag) && info.values[row, 0] >= minimum && info.values[row, 0] < maximum)
+			if (TryBuildFunction(series, value, out function, ref flag) && ObjFunction.ComputeSeries(info, function, flag) && info.values[row, 0] >= minimum && info.values[row, 0] < maximum)
 			{
 				value.Group.method_4(group);
 			}

@@ -434,7 +434,7 @@ public class ExceedancePlot : UserControl
 			foreach (DisaggregationEngine.StormEvent item in GetEventsForGroup())
 			{
 				NListBoxItem nListBoxItem = new NListBoxItem();
-				nListBoxItem.Text = item.method_4();
+				nListBoxItem.Text = item.FormatStart();
 				nListBoxItem.Tag = item;
 				nListBoxItem.Checked = item.IsSelected;
 				lstEvents.Items.Add(nListBoxItem);
@@ -1049,7 +1049,7 @@ public class ExceedancePlot : UserControl
 		{
 			bool flag = true;
 			FunctionType functionType;
-			if (timeSeriesType.Fn != null && EventsManager.TryBuildFunction(timeSeriesType, list[i], out functionType, ref flag) && ObjFunction.smethod_5(displayInfo, functionType, flag))
+			if (timeSeriesType.Fn != null && EventsManager.TryBuildFunction(timeSeriesType, list[i], out functionType, ref flag) && ObjFunction.ComputeSeries(displayInfo, functionType, flag))
 			{
 				array[i] = displayInfo.values[0, 0];
 			}
@@ -1768,7 +1768,7 @@ public class ExceedancePlot : UserControl
 		// Each event's period is copied out separately and appended. AppendGap inserts zero values
 		// between periods so that a line does not join the end of one event directly to the start
 		// of the next. With only one event, the single copied period is returned.
-		GigaChart.CopySeriesWithSuffix(series, merge.Series, events[0].dateTime_0, events[0].dateTime_1, true, ref flag);
+		GigaChart.CopySeriesWithSuffix(series, merge.Series, events[0].StartTime, events[0].EndTime, true, ref flag);
 		if (events.Count > 1)
 		{
 			GapState gap = default(GapState);
@@ -1782,7 +1782,7 @@ public class ExceedancePlot : UserControl
 			for (int i = 1; i < events.Count; i++)
 			{
 				merge.Series = new TimeSeriesType();
-				GigaChart.CopySeriesWithSuffix(series, merge.Series, events[i].dateTime_0, events[i].dateTime_1, true, ref flag);
+				GigaChart.CopySeriesWithSuffix(series, merge.Series, events[i].StartTime, events[i].EndTime, true, ref flag);
 				if (merge.Series.Time != null)
 				{
 					AppendGap(ref merge, ref gap);
@@ -2084,17 +2084,17 @@ public class ExceedancePlot : UserControl
 					state.SourceSeries.EnsureLoaded();
 				}
 				state.TargetSeries = new TimeSeriesType();
-				GigaChart.CopySeriesWithSuffix(state.SourceSeries, state.TargetSeries, state.Events[i].dateTime_0, state.Events[i].dateTime_1, true, ref flag);
+				GigaChart.CopySeriesWithSuffix(state.SourceSeries, state.TargetSeries, state.Events[i].StartTime, state.Events[i].EndTime, true, ref flag);
 				state.TargetSeries.Fn = state.SourceSeries.Fn;
 				// When there is only one time series, each curve is labelled with the event alone;
 				// otherwise the series ID is followed by the event in parentheses.
 				if (formMain.Graph.timeSeriesTypes.Count == 1)
 				{
-					state.TargetSeries.ID = state.Events[i].method_4();
+					state.TargetSeries.ID = state.Events[i].FormatStart();
 				}
 				else
 				{
-					state.TargetSeries.ID = state.SourceSeries.ID + string.Format(" ({0})", state.Events[i].method_4());
+					state.TargetSeries.ID = state.SourceSeries.ID + string.Format(" ({0})", state.Events[i].FormatStart());
 				}
 				AddSeries(seriesGroups[i], state.TargetSeries.ID, ref state);
 			}

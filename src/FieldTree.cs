@@ -58,7 +58,7 @@ internal class FieldTree : ProjectTreeView
       {
         PCSWMM.LyrProp.TField tfield = this.catalog.GetFieldFromDictionary(fieldInfo.Name);
         if (tfield != null)
-          this.AddFieldNode(tfield.method_1());
+          this.AddFieldNode(tfield.Clone());
         if (tfield == null)
         {
           tfield = this.catalog.FindListFieldCopy(fieldInfo.Name);
@@ -67,7 +67,7 @@ internal class FieldTree : ProjectTreeView
         }
         if (tfield == null)
         {
-          tfield = this.catalog.GetOrAddField(fieldInfo).method_1();
+          tfield = this.catalog.GetOrAddField(fieldInfo).Clone();
           if (tfield != null)
             tfieldList1.Add(tfield);
         }

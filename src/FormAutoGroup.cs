@@ -492,7 +492,7 @@ public class FormAutoGroup : HelpAwareForm
 				if (tsType.Fn != null)
 				{
 					text = tsType.Fn.Name;
-					text2 = ObjFunction.smethod_11(tsType.Fn.DataUnits);
+					text2 = ObjFunction.GetDisplayUnits(tsType.Fn.DataUnits);
 					if (!string.IsNullOrEmpty(text2))
 					{
 						text2 = tsType.Fn.Type + " (" + text2 + ")";

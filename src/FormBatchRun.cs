@@ -112,7 +112,7 @@ public class FormBatchRun : Form
 
 	private void btnBrowse_Click(object sender, EventArgs e)
 	{
-		if (this.formMain.GetPOIStore().method_3(null, this.txtLocation, this.formMain.method_5().method_5(30), this, null))
+		if (this.formMain.GetPOIStore().SelectFile(null, this.txtLocation, this.formMain.method_5().method_5(30), this, null))
 		{
 			this.formMain.method_5().method_6(30, this.txtLocation.Text);
 		}
@@ -547,7 +547,7 @@ public class FormBatchRun : Form
 
 	private void btnBrowseStatistics_Click(object sender, EventArgs e)
 	{
-		if (this.formMain.GetPOIStore().method_3(null, this.txtStatisticsLocation, this.formMain.method_5().method_5(29), this, null))
+		if (this.formMain.GetPOIStore().SelectFile(null, this.txtStatisticsLocation, this.formMain.method_5().method_5(29), this, null))
 		{
 			this.formMain.method_5().method_6(29, this.txtStatisticsLocation.Text);
 		}

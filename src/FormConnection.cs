@@ -107,7 +107,7 @@ public class FormConnection : System.Windows.Forms.Form
 			// runs; otherwise the whole application state is saved.
 			if (formMain.gclass309_0.method_8())
 			{
-				formMain.gclass309_0.string_129 = ftpSettings.RemotePath;
+				formMain.gclass309_0.ExportFileName = ftpSettings.RemotePath;
 				formMain.gclass309_0.method_5();
 			}
 			else

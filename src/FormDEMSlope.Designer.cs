@@ -682,7 +682,7 @@ public class FormDEMSlope : HelpAwareForm
         {
             string str = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
             List<PCSWMM.LyrProp.TField> list = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, str);
-            int num = PCSWMM.LyrProp.TField.smethod_1(this.polygonLayer, str);
+            int num = PCSWMM.LyrProp.TField.GetFracDigitsFor(this.polygonLayer, str);
             bool flag = RadarDataManager.TryFindIdField(this.polygonLayer, out idField);
             for (num3 = 0; num3 < cells.Length; num3++)
             {
@@ -943,7 +943,7 @@ public class FormDEMSlope : HelpAwareForm
         List<PCSWMM.LyrProp.TField> fields;
         string str = FormSelect.GetSelectedAttributeName(this.cmbSlopeAttr);
         fields = LayerFieldConfig.GetFieldsByAttribute(this.polygonLayer, str);
-        int decimals = PCSWMM.LyrProp.TField.smethod_1(this.polygonLayer, str);
+        int decimals = PCSWMM.LyrProp.TField.GetFracDigitsFor(this.polygonLayer, str);
         string idField = null;
         bool flag = RadarDataManager.TryFindIdField(this.polygonLayer, out idField);
         ProgressCounter progress = new ProgressCounter(this.lblTitle.Text + "...", this.shapeIds.Count, false);

@@ -344,7 +344,7 @@ public class FormDesignStormScenario : HelpAwareForm
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
     {
-        formMain.GetPOIStore().method_3(lblDst.Text, txtDst, formMain.gclass1_0.string_104, this, null);
+        formMain.GetPOIStore().SelectFile(lblDst.Text, txtDst, formMain.gclass1_0.string_104, this, null);
     }
 
     /// <summary>

@@ -278,7 +278,7 @@ public class FormENOptions : HelpAwareForm
 
     private void AddExtraProperty(string category)
     {
-        FieldCatalog.FieldDefinition gclass2 = ModelConstants.gclass38_11;
+        FieldCatalog.FieldDefinition gclass2 = ModelConstants.EnergyUseColumn;
         PCSWMM.CustomProperty customProperty = this.customProperty;
         // Index 0x378 (888) is outside every group's value range; IsExtraProperty uses it to route
         // get and set for this row.

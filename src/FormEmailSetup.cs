@@ -166,7 +166,7 @@ public class FormEmailSetup : HelpAwareForm
 	{
 		this.txtSubject.Text = this.reportItem.EmailSubject;
 		this.txtBody.Text = this.reportItem.EmailBody;
-		if (this.reportItem.EmailViaGalvevia)
+		if (this.reportItem.EmailViaChi)
 		{
 			this.optUseGALVEVIAEmailServer.Checked = true;
 		}
@@ -183,7 +183,7 @@ public class FormEmailSetup : HelpAwareForm
 		this.reportItem.EmailBody = this.txtBody.Text;
 		// Only one flag is stored. An unchecked server option means the custom config is used,
 		// even when its path is empty.
-		this.reportItem.EmailViaGalvevia = this.optUseGALVEVIAEmailServer.Checked;
+		this.reportItem.EmailViaChi = this.optUseGALVEVIAEmailServer.Checked;
 		this.reportItem.EmailConfig = this.txtCustomConfig.Text;
 	}
 

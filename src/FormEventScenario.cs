@@ -338,7 +338,7 @@ public class FormEventScenario : HelpAwareForm
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
     {
-        this.formMain.GetPOIStore().method_3(this.lblDst.Text, this.txtDst, this.formMain.gclass1_0.string_104, this, null);
+        this.formMain.GetPOIStore().SelectFile(this.lblDst.Text, this.txtDst, this.formMain.gclass1_0.string_104, this, null);
     }
     #endregion Event Handlers
 
@@ -364,7 +364,7 @@ public class FormEventScenario : HelpAwareForm
                 // Duplicates are detected by the minute-resolution timestamp, compared
                 // case-insensitively. Two events that start within the same minute collide,
                 // because they would produce the same scenario name.
-                name = currentEvent.dateTime_0.ToString(FormEventScenario.TimestampFormat);
+                name = currentEvent.StartTime.ToString(FormEventScenario.TimestampFormat);
 
                 // Duplicates are collected and reported together after the loop. The overlap
                 // check, by contrast, stops at the first conflict.
@@ -382,11 +382,11 @@ public class FormEventScenario : HelpAwareForm
                 {
                     previousEvent = (DisaggregationEngine.StormEvent)this.scenarioBinder.GetRowObject(i - 1);
 
-                    if (previousEvent.dateTime_1 > currentEvent.dateTime_0)
+                    if (previousEvent.EndTime > currentEvent.StartTime)
                     {
                         FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("8469") + "\r\n\r\n" +
-                            string.Format("{0} - {1}", previousEvent.dateTime_0, previousEvent.dateTime_1) + "\r\n" +
-                            string.Format("{0} - {1}", currentEvent.dateTime_0, currentEvent.dateTime_1),
+                            string.Format("{0} - {1}", previousEvent.StartTime, previousEvent.EndTime) + "\r\n" +
+                            string.Format("{0} - {1}", currentEvent.StartTime, currentEvent.EndTime),
                             this.Text, MessageBoxIcon.Hand);
 
                         return false;
@@ -535,7 +535,7 @@ public class FormEventScenario : HelpAwareForm
             {
                 // Start-to-start gap. Example: starts at day 10.0 and day 13.5 give 3.5 days; with
                 // the cap on at 2, the result is 2.
-                num = (nextEvent.dateTime_0 - currentEvent.dateTime_0).TotalDays;
+                num = (nextEvent.StartTime - currentEvent.StartTime).TotalDays;
                 if (this.formMain.gclass1_0.bool_8 && num > this.formMain.gclass1_0.double_2)
                 {
                     num = this.formMain.gclass1_0.double_2;
@@ -546,7 +546,7 @@ public class FormEventScenario : HelpAwareForm
                 // End-to-start gap. Example: the current event ends at day 11.0 and the next
                 // starts at day 13.5, giving 2.5 days. Overlapping events give a negative gap,
                 // which is clamped to 0 below.
-                num = (nextEvent.dateTime_0 - currentEvent.dateTime_1).TotalDays;
+                num = (nextEvent.StartTime - currentEvent.EndTime).TotalDays;
                 if (this.formMain.gclass1_0.bool_9 && num > this.formMain.gclass1_0.double_3)
                 {
                     num = this.formMain.gclass1_0.double_3;
@@ -595,7 +595,7 @@ public class FormEventScenario : HelpAwareForm
                 // measured against a neighbouring event.
                 if (this.optFixed.Checked || i != 0)
                 {
-                    string s_ = this.events[i].dateTime_0.ToString(FormEventScenario.TimestampFormat);
+                    string s_ = this.events[i].StartTime.ToString(FormEventScenario.TimestampFormat);
                     this.scenarioBinder.AddRow(string.Format(format, s_), this.events[i]);
                 }
             }

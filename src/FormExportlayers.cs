@@ -208,7 +208,7 @@ public class FormExportLayers : MyPopup
         {
             str = formMain.method_5().method_5(8);
         }
-        formMain.GetPOIStore().method_3(pageCommandTwo.Properties.TooltipText, txtFolder, str, formMain, null);
+        formMain.GetPOIStore().SelectFile(pageCommandTwo.Properties.TooltipText, txtFolder, str, formMain, null);
     }
 
     private void cmbFormat_SelectedIndexChanged(object sender, EventArgs e)
@@ -230,7 +230,7 @@ public class FormExportLayers : MyPopup
     {
         // bool_7 is set only by OK after a validated save. Any other close (Cancel, or dismissing
         // the popup) still saves the choices, but without validation.
-        if (!formMain.GetPOIStore().bool_7)
+        if (!formMain.GetPOIStore().enabled)
         {
             SaveSettings(validate: false);
         }
@@ -255,24 +255,24 @@ public class FormExportLayers : MyPopup
     {
         TGIS_CSCoordinateSystem tGIS_CSCoordinateSystem = null;
         // Clear the flag on load so that a close without OK in this session saves again.
-        formMain.GetPOIStore().bool_7 = false;
-        Dictionary<string, int> dictionary = formMain.GetPOIStore().method_5();
+        formMain.GetPOIStore().enabled = false;
+        Dictionary<string, int> dictionary = formMain.GetPOIStore().CountUniqueLayers();
         // The format items were added before this call, so the stored index is valid. Setting it
         // raises SelectedIndexChanged, which sets the enabled state of the one-file, overwrite and
         // filename controls.
-        cmbFormat.SelectedIndex = formMain.GetPOIStore().int_0;
-        chkSelectedOnly.Checked = formMain.GetPOIStore().bool_0;
-        chkIgnoreEmptyLayer.Checked = formMain.GetPOIStore().bool_1;
-        chkUseOneFile.Checked = formMain.GetPOIStore().bool_3;
-        txtFilename.Text = formMain.GetPOIStore().string_1;
-        chkOverwriteFiles.Checked = formMain.GetPOIStore().bool_2;
-        txtFolder.Text = formMain.GetPOIStore().string_0;
+        cmbFormat.SelectedIndex = formMain.GetPOIStore().formatIndex;
+        chkSelectedOnly.Checked = formMain.GetPOIStore().selectedOnly;
+        chkIgnoreEmptyLayer.Checked = formMain.GetPOIStore().requireFeatures;
+        chkUseOneFile.Checked = formMain.GetPOIStore().singleFileOutput;
+        txtFilename.Text = formMain.GetPOIStore().baseName;
+        chkOverwriteFiles.Checked = formMain.GetPOIStore().overwriteExisting;
+        txtFolder.Text = formMain.GetPOIStore().outputFolder;
         // Each checkbox handler unchecks the other two modes when its box is checked, so these
         // three assignments can undo one another. The if/else chain below then decides by
         // priority: select all, then system layers, then current layer, then the saved layer list.
-        chkCurrentLayer.Checked = formMain.GetPOIStore().bool_4;
-        chkAllSysemLayers.Checked = formMain.GetPOIStore().bool_6;
-        chkSelectAllLayers.Checked = formMain.GetPOIStore().bool_5;
+        chkCurrentLayer.Checked = formMain.GetPOIStore().includeAttributes;
+        chkAllSysemLayers.Checked = formMain.GetPOIStore().keepSource;
+        chkSelectAllLayers.Checked = formMain.GetPOIStore().reprojectLayers;
         if (chkSelectAllLayers.Checked)
         {
             CheckAllLayers(check: true);
@@ -362,32 +362,32 @@ public class FormExportLayers : MyPopup
     {
         // The layer list is rebuilt from the current check marks on every save, including
         // unvalidated closes, so an empty selection can be stored.
-        formMain.GetPOIStore().list_0.Clear();
+        formMain.GetPOIStore().layerNames.Clear();
         for (int i = 0; i < lstLayers.Items.Count; i++)
         {
             if (lstLayers.Items[i].Checked)
             {
-                formMain.GetPOIStore().list_0.Add(lstLayers.Items[i].Text);
+                formMain.GetPOIStore().layerNames.Add(lstLayers.Items[i].Text);
             }
         }
         // Non-short-circuit '&'. With validate false every check is skipped and saving carries on.
-        if (formMain.GetPOIStore().list_0.Count == 0 & validate)
+        if (formMain.GetPOIStore().layerNames.Count == 0 & validate)
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("972"), MessageBoxIcon.Hand);
             lstLayers.Focus();
             return false;
         }
-        formMain.GetPOIStore().int_0 = cmbFormat.SelectedIndex;
-        formMain.GetPOIStore().bool_0 = chkSelectedOnly.Checked;
-        formMain.GetPOIStore().bool_1 = chkIgnoreEmptyLayer.Checked;
-        formMain.GetPOIStore().bool_3 = chkUseOneFile.Checked;
-        formMain.GetPOIStore().bool_2 = chkOverwriteFiles.Checked;
-        formMain.GetPOIStore().bool_5 = chkSelectAllLayers.Checked;
-        formMain.GetPOIStore().bool_4 = chkCurrentLayer.Checked;
-        formMain.GetPOIStore().bool_6 = chkAllSysemLayers.Checked;
+        formMain.GetPOIStore().formatIndex = cmbFormat.SelectedIndex;
+        formMain.GetPOIStore().selectedOnly = chkSelectedOnly.Checked;
+        formMain.GetPOIStore().requireFeatures = chkIgnoreEmptyLayer.Checked;
+        formMain.GetPOIStore().singleFileOutput = chkUseOneFile.Checked;
+        formMain.GetPOIStore().overwriteExisting = chkOverwriteFiles.Checked;
+        formMain.GetPOIStore().reprojectLayers = chkSelectAllLayers.Checked;
+        formMain.GetPOIStore().includeAttributes = chkCurrentLayer.Checked;
+        formMain.GetPOIStore().keepSource = chkAllSysemLayers.Checked;
         // The filename is stored only when method_0 is true. The extension is stripped, e.g. "
         // roads.gpkg " becomes "roads".
-        if (formMain.GetPOIStore().method_0())
+        if (formMain.GetPOIStore().IsGeoPackageOutput())
         {
             string text = Path.GetFileNameWithoutExtension(txtFilename.Text.Trim());
             if (string.IsNullOrEmpty(text) & validate)
@@ -396,7 +396,7 @@ public class FormExportLayers : MyPopup
                 txtFilename.Focus();
                 return false;
             }
-            formMain.GetPOIStore().string_1 = text;
+            formMain.GetPOIStore().baseName = text;
         }
         if (string.IsNullOrEmpty(txtFolder.Text) & validate)
         {
@@ -411,7 +411,7 @@ public class FormExportLayers : MyPopup
             txtFolder.Focus();
             return false;
         }
-        formMain.GetPOIStore().string_0 = txtFolder.Text.Trim();
+        formMain.GetPOIStore().outputFolder = txtFolder.Text.Trim();
         // Reached on every successful or unvalidated save, so the settings persist whenever the
         // dialog closes.
         formMain.SaveAll();
@@ -747,7 +747,7 @@ public class FormExportLayers : MyPopup
             return;
         }
         // Set only after a validated save, so Popup_Closing skips saving a second time.
-        formMain.GetPOIStore().bool_7 = true;
+        formMain.GetPOIStore().enabled = true;
         ClosePopup();
     }
 

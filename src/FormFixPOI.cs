@@ -102,7 +102,7 @@ public class FormFixPOI : Form
 
 	private void pageCommandOne_Click(object sender, CommandEventArgs e)
 	{
-		formMain.GetPOIStore().BrowseFolder(Localizer2.GetLocalizedString("189"), txtLocation, null, this, null);
+		formMain.GetPOIStore().SelectFile(Localizer2.GetLocalizedString("189"), txtLocation, null, this, null);
 	}
 
 	private void btnCancel_Click(object sender, EventArgs e)

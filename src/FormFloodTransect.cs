@@ -2218,7 +2218,7 @@ public class FormFloodTransect : HelpAwareForm
                                         }
                                         else
                                         {
-                                            upstreamPiece.SetField("OutOffset", outOffsetField.method_12(invert));
+                                            upstreamPiece.SetField("OutOffset", outOffsetField.FormatNumericValue(invert));
                                         }
                                         upstreamPiece.SetField(outletFlagFieldName, 0);
                                         // This takes effect only when the user chose to convert
@@ -2253,8 +2253,8 @@ public class FormFloodTransect : HelpAwareForm
                                         }
                                         else
                                         {
-                                            upstreamPiece.SetField("OutOffset", outOffsetField.method_12(invert));
-                                            upstreamPiece.SetField("InOffset", inOffsetField.method_12(previousInvert));
+                                            upstreamPiece.SetField("OutOffset", outOffsetField.FormatNumericValue(invert));
+                                            upstreamPiece.SetField("InOffset", inOffsetField.FormatNumericValue(previousInvert));
                                         }
                                         upstreamPiece.SetField(inletFlagFieldName, 0);
                                         upstreamPiece.SetField(outletFlagFieldName, 0);
@@ -2291,7 +2291,7 @@ public class FormFloodTransect : HelpAwareForm
                                         }
                                         else
                                         {
-                                            remainingPiece.SetField("InOffset", inOffsetField.method_12(invert));
+                                            remainingPiece.SetField("InOffset", inOffsetField.FormatNumericValue(invert));
                                         }
                                         remainingPiece.SetField(inletFlagFieldName, 0);
                                         remainingPiece.SetField("InletNode", AppHelpers.GetShapeFieldString(inletNode, "Name"));

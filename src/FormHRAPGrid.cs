@@ -33,7 +33,7 @@ public class FormHRAPGrid : Form
 		this.formMain = AppContext.MainForm;
 		// Pre-fills the destination with the path of the layer returned for string_144, if there
 		// is one, so an existing grid layer is offered for reuse.
-		TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.gclass309_0.method_194(this.formMain.gclass309_0.string_144);
+		TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.gclass309_0.FindVectorLayer(this.formMain.gclass309_0.ProductFileName);
 		if (layer != null)
 		{
 			this.txtDst.Text = layer.Path;
@@ -80,7 +80,7 @@ public class FormHRAPGrid : Form
 			// Suggests a file named after the importer's GetVersion value with a .shp extension;
 			// CheckFileExists is false so a new file name can be typed.
 			openFileDialog.FileName = this.importer.GetVersion() + ".shp";
-			TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.gclass309_0.method_194(this.formMain.gclass309_0.string_144);
+			TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.gclass309_0.FindVectorLayer(this.formMain.gclass309_0.ProductFileName);
 			string path;
 			if (layer != null)
 			{

@@ -301,7 +301,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		this.zoomInCommand.Properties.Style = CommandStyle.Radio;
 		this.optionsPopupCommand = new NCommand();
 		this.graphToolbar.Commands.Add(this.optionsPopupCommand);
-		ObjFunction.smethod_4(this.optionsPopupCommand);
+		ObjFunction.ConfigureOptionsCommand(this.optionsPopupCommand);
 		this.optionsPopupCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.menu16;
 		this.Controls.Add(this.graphToolbar);
 		this.CreateColorSchemeCommands();

@@ -99,7 +99,7 @@ public class FormImportGrib2File : Form
 
 	private void btnBrowseFolder_Click(object sender, EventArgs e)
 	{
-		if (formMain.GetPOIStore().method_3(Text, txtFolder, formMain.method_5().method_5(31), this, null))
+		if (formMain.GetPOIStore().SelectFile(Text, txtFolder, formMain.method_5().method_5(31), this, null))
 		{
 			formMain.method_5().method_6(31, txtFolder.Text);
 		}
@@ -154,7 +154,7 @@ public class FormImportGrib2File : Form
 		btnImport.Text = importText;
 		// Runs on the UI thread after the import, whether it finished or was cancelled, and passes
 		// the result to the project control.
-		formMain.ProjectCtrl.method_63(formMain.gclass309_0.method_11(), true);
+		formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), true);
 	}
 
 	protected override void Dispose(bool disposing)

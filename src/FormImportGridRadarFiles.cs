@@ -134,7 +134,7 @@ public class FormImportGridRadarFiles : Form
 
 	private void btnBrowseFolder_Click(object sender, EventArgs e)
 	{
-		if (formMain.GetPOIStore().method_3(((Control)this).Text, txtFolder, formMain.method_5().method_5(31), this, null))
+		if (formMain.GetPOIStore().SelectFile(((Control)this).Text, txtFolder, formMain.method_5().method_5(31), this, null))
 		{
 			// The chosen folder is saved in setting slot 31, the same slot read above as the
 			// browser's start folder.

@@ -269,7 +269,7 @@ public class FormImportRadarFiles : Form
 
     private void btnBrowse_Click(object sender, EventArgs e)
     {
-        if (formMain.GetPOIStore().method_3(label2.Text, txtLocation, formMain.method_5().method_5(32), this, null))
+        if (formMain.GetPOIStore().SelectFile(label2.Text, txtLocation, formMain.method_5().method_5(32), this, null))
         {
             formMain.method_5().method_6(32, txtLocation.Text);
         }
@@ -589,7 +589,7 @@ public class FormImportRadarFiles : Form
 
     private void btnBrowseFolder_Click(object sender, EventArgs e)
     {
-        if (formMain.GetPOIStore().method_3(label1.Text, txtFolder, formMain.method_5().method_5(31), this, null))
+        if (formMain.GetPOIStore().SelectFile(label1.Text, txtFolder, formMain.method_5().method_5(31), this, null))
         {
             formMain.method_5().method_6(31, txtFolder.Text);
         }

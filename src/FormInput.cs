@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-public class FormInput : Form
+public partial class FormInput : Form
 {
 	internal string ResultText;
 

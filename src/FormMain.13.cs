@@ -607,7 +607,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 {
                     isTarget = false;
                 }
-                else if (!GetLayerMapper().IsMappedSubcatchmentLayer(layer) && GetLayerNameIndex(layer.Name) != 0)
+                else if (!GetLayerMapper().IsSubcatchmentLayer(layer) && GetLayerNameIndex(layer.Name) != 0)
                 {
                     isTarget = false;
                 }
@@ -807,7 +807,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         else
         {
-            if (allowMapped && GetLayerMapper().IsMappedSubcatchmentLayer(layer))
+            if (allowMapped && GetLayerMapper().IsSubcatchmentLayer(layer))
             {
                 return true;
             }
@@ -926,7 +926,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         if (layer != null)
         {
             int index = GetLayerNameIndex(layer.Name);
-            if (!IsKindFiveIndex(index) && !IsKindZeroIndex(index) && !GetLayerMapper().IsMappedSubcatchmentLayer(layer))
+            if (!IsKindFiveIndex(index) && !IsKindZeroIndex(index) && !GetLayerMapper().IsSubcatchmentLayer(layer))
             {
                 FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
                 return;

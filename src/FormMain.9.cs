@@ -1176,7 +1176,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
             // The node shape is found again through its layer name (string_1) and its uid
             // (long_0), so that it can be deselected on the map.
-            nodeShape = ((TGIS_LayerVector)(tgis_ViewerWnd_0.Get(NodeChain[index].string_1))).GetShape(NodeChain[index].long_0);
+            nodeShape = ((TGIS_LayerVector)(tgis_ViewerWnd_0.Get(NodeChain[index].FontName))).GetShape(NodeChain[index].ShapeId);
             SetShapeSelected(nodeShape, false);
             NodeChain.RemoveAt(index);
             // A single node with no links is not kept as a chain.

@@ -398,6 +398,10 @@ public partial class FormMain
 
 	internal MeshBuilder GetResultsReader() => GetMeshBuilder();
 
+	internal MeshBuilder GetThemeManager() => GetMeshBuilder();
+
+	internal MeshBuilder Get2DModule() => GetMeshBuilder();
+
 	internal ProfileView ProfilePanel => HydraulicPanel;
 
 	internal PrintSettings[] gclass125_0 => printSettings;
@@ -775,6 +779,131 @@ public partial class FormMain
 	internal void AddLayer(IGIS_Viewer viewer, TGIS_Layer layer, bool refreshLayerList) => AddLayerMarshalled(viewer, layer, refreshLayerList);
 
 	internal void method_797(TGIS_Layer layer, bool refreshLayerList) => AddLayerWithRefresh(layer, refreshLayerList);
+
+	internal RealtimeRunManager GetEditState() => GetRealtimeRunManager();
+
+	internal FormMain GetProfileEditor() => this;
+
+	internal FormMain GetAttributeEditor() => this;
+
+	internal TransectManager2 Layers() => GetTransectManager();
+
+	internal AnalysisState class26_0 => ModelBridge;
+
+	internal ProjectFile ProfileLoader => projectFile;
+
+	internal MapControl GetExporter() => MapPanel;
+
+	internal AnalysisState Analyses => ModelBridge;
+
+	internal RunoffSettings GetSwmmModel() => GetRunoffSettings();
+
+	internal TBaseProject GetProjectOptions() => GetActiveProject();
+
+	// The primary model is the SWMM project (ten object layers), the secondary the EPANET one
+	// (six).
+	internal bool HasPrimaryModel() => IsSwmmEngine();
+
+	internal bool HasSecondaryModel() => IsEpanetEngine();
+
+	internal TProject GetPrimaryModel() => GetProject();
+
+	internal PCSWMM.EPANET.TProject2 GetSecondaryModel() => GetEpanetProject();
+
+	internal bool IsWaterModel() => IsEpanetEngine();
+
+	internal bool IsModelLayerType(int layerType) => IsValidLayerType(layerType);
+
+	// Node layers: their shapes have links.
+	internal bool SupportsLinks(int layerType) => IsLayerTypeEnabled(layerType);
+
+	// Street inlets and the extended storage shapes came with SWMM 5.2.
+	internal bool HasInletSupport() => IsSwmmVersionAtLeast();
+
+	internal bool SupportsExtendedStorageShapes() => IsSwmmVersionAtLeast();
+
+	// Layers registered with the layer manager (Ctrl+L) are locked against editing.
+	internal bool IsLayerLocked(string layerName) => ContainsLayerName(layerName);
+
+	internal bool method_346(string layerName) => ContainsLayerName(layerName);
+
+	internal bool RegisterLayerOption => bool_8;
+
+	internal RunoffSettings GetLayerMapper() => GetRunoffSettings();
+
+	/// <summary>
+	/// Copies the values of the fields that the target's layer shares with the source's layer.
+	/// </summary>
+	private void CopyShapeAttributes(TGIS_Shape source, TGIS_Shape target, TGIS_LayerVector targetLayer)
+	{
+		if (source == null || target == null || targetLayer == null || !(source.Layer is TGIS_LayerVector sourceLayer))
+		{
+			return;
+		}
+		foreach (TGIS_FieldInfo field in targetLayer.Fields)
+		{
+			if (!field.Deleted && sourceLayer.FindField(field.NewName) >= 0)
+			{
+				target.SetField(field.NewName, source.GetField(field.NewName));
+			}
+		}
+	}
+
+	// The main tab strip's mode.
+	internal ExportMode Mode => tabStrip2.genum4_0;
+
+	// Ends a pending shape edit, keeping it.
+	internal void SaveEdits() => EndShapeEdit();
+
+	// The properties of the layer, which callers pass as the current layer.
+	internal void ShowLayerInfo(TGIS_Layer layer) => OpenLayerProperties();
+
+	// The map's tab is the main dock, the table's the second one.
+	private DraggableTab mainDock => draggableTab1;
+
+	private DraggableTab secondaryDock => draggableTab4;
+
+	// The radar rainfall (.rap) project's loader.
+	private RadarDataManager projectLoader => radarDataManager;
+
+	// The saved panel layout, applied when the window loads; hidden mode sets it to null so that
+	// saved layouts are ignored.
+	private bool savedLayoutIgnored;
+
+	private LayoutManager panelLayout
+	{
+		get => savedLayoutIgnored ? null : layoutManager;
+		set => savedLayoutIgnored = value == null;
+	}
+
+	private FormMain mapEditor => this;
+
+	private void CancelCurrentAction() => CancelMapAction();
+
+	/// <summary>
+	/// Shows the tool window of type T beside the map: an open one is brought to the front,
+	/// otherwise a new one is made.
+	/// </summary>
+	internal void ShowDialogForm<T>() where T : Form, new()
+	{
+		foreach (Form form in Application.OpenForms)
+		{
+			if (form is T)
+			{
+				form.Activate();
+				return;
+			}
+		}
+		T tool = new T();
+		tool.Show(this);
+	}
+
+	internal void method_807<T>() where T : Form, new() => ShowDialogForm<T>();
+
+	// The graph's tools open in the tools browser popup when the user chose to show it.
+	internal bool UseToolsPopup => IsToolsBrowserShown;
+
+	internal void StartSplitEdit() => StartSplitMode();
 
 	// Object type codes, as in the project's ObjectType, under the name MeshBuilder uses.
 	internal static class ObjectType

@@ -42,8 +42,8 @@ public partial class FormMain
 			{
 				Filter = Localizer2.GetLocalizedString("562"),
 				Title = Localizer2.GetLocalizedString("608"),
-				InitialDirectory = Path.GetDirectoryName(rapProject.FilePath),
-				FileName = Path.GetFileName(rapProject.FilePath)
+				InitialDirectory = Path.GetDirectoryName(rapProject.OutputPath),
+				FileName = Path.GetFileName(rapProject.OutputPath)
 			};
 			DialogResult dialogResult_ = saveFileDialog_SaveProjectAs.ShowDialog();
 
@@ -51,16 +51,16 @@ public partial class FormMain
 			saveFileDialog_SaveProjectAs.Dispose();
 			if (dialogResult_ == DialogResult.Cancel)
 				return false;
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(filename_, rapProject.FilePath))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(filename_, rapProject.OutputPath))
 			{
 				SaveProject();
 				return true;
 			}
 			try
 			{
-				File.Copy(rapProject.FilePath, filename_, true);
-				if (!String.IsNullOrEmpty(rapProject.TempFilePath) && File.Exists(rapProject.TempFilePath))
-					File.Delete(rapProject.TempFilePath);
+				File.Copy(rapProject.OutputPath, filename_, true);
+				if (!String.IsNullOrEmpty(rapProject.CopyPath) && File.Exists(rapProject.CopyPath))
+					File.Delete(rapProject.CopyPath);
 			}
 			catch (Exception exception_)
 			{
@@ -68,12 +68,12 @@ public partial class FormMain
 				return false;
 			}
 			bool hadChanges = HasUnsavedChanges();
-			rapProject.FilePath = filename_;
-			rapProject.TempFilePath = Path.ChangeExtension(filename_, ".~rap");
-			rapProject.Save();
+			rapProject.OutputPath = filename_;
+			rapProject.CopyPath = Path.ChangeExtension(filename_, ".~rap");
+			rapProject.SaveSettings();
 			UpdateThumbnail(hadChanges);
 			BackstageView.AddRecentFile(filename_, null);
-			UpdateTitle(rapProject.FilePath);
+			UpdateTitle(rapProject.OutputPath);
 		}
 		return true;
 	}
@@ -107,7 +107,7 @@ public partial class FormMain
 			SyncLayoutForFile(path);
 			if (promptSave)
 			{
-				if (HasUnsavedChanges() && (IsSwmmEngine() || IsEpanetEngine()) || (rapProject.IsOpen() && rapProject.IsModified() || projectFile != null && projectFile.RefreshPending && projectFile.KeepTempFiles))
+				if (HasUnsavedChanges() && (IsSwmmEngine() || IsEpanetEngine()) || (rapProject.HasShapeFile() && rapProject.GetProcessing() || projectFile != null && projectFile.RefreshPending && projectFile.KeepTempFiles))
 				{
 					int answer;
 					ProjectFile.ShowSaveProjectDialog(out answer);
@@ -123,10 +123,10 @@ public partial class FormMain
 			}
 			CloseOpenChildForms();
 
-			if (IsNetworkLoaded && rapProject.IsOpen())
+			if (IsNetworkLoaded && rapProject.HasShapeFile())
 			{
 				ProjectCtrl.DetachRapProject();
-				rapProject.Close();
+				rapProject.ResetState();
 			}
 			SetEngine(ReportSection.Value5);
 			HideRadarWait();
@@ -479,7 +479,7 @@ public partial class FormMain
 		{
 			result = true;
 		}
-		else if (rapProject != null && rapProject.IsOpen() && rapProject.IsModified())
+		else if (rapProject != null && rapProject.HasShapeFile() && rapProject.GetProcessing())
 		{
 			result = true;
 		}
@@ -620,8 +620,8 @@ public partial class FormMain
 	internal void ExportExtentImages(ReportItem reportItem, StringBuilder errorLog, string folder, Action<string> onFileCreated, IExporter exporter = null)
 	{
 		StringBuilder errors = new StringBuilder();
-		int width = reportItem.ImageSettings.Width;
-		int height = reportItem.ImageSettings.Height;
+		int width = reportItem.MapExportSettings.Width;
+		int height = reportItem.MapExportSettings.Height;
 		bool isFirstImage = true;
 		if (Directory.Exists(folder) && reportItem.MapItems.Count != 0)
 		{
@@ -633,7 +633,7 @@ public partial class FormMain
 				int imageDpi = CalculateThumbnailDpi(width, height);
 				int thumbDpi = CalculateThumbnailDpi(reportItem.MapThumbWidth, reportItem.MapThumbHeight);
 				ComputeLayersExtent(out TGIS_Extent layersExtent, true);
-				reportItem.ImageSettings.SaveWorldFile = true;
+				reportItem.MapExportSettings.SaveWorldFile = true;
 				bool canConvert = CoordinateHelper.CanConvertToGeographic(GisViewer.CS);
 				for (int i = 0; i < reportItem.MapItems.Count; i++)
 				{
@@ -649,7 +649,7 @@ public partial class FormMain
 								name = name.Replace('\'', '_');
 							}
 							string imagePath;
-							if (reportItem.ImageSettings.IsJpeg())
+							if (reportItem.MapExportSettings.IsJpeg())
 							{
 								imagePath = folder + name + ".jpg";
 							}
@@ -658,7 +658,7 @@ public partial class FormMain
 								imagePath = folder + name + ".png";
 							}
 							string baseName = name;
-							if (reportItem.ImageSettings.ExportPoints & canConvert)
+							if (reportItem.MapExportSettings.ExportPoints & canConvert)
 							{
 								TGIS_Point point = new TGIS_Point(extent.XMin, extent.YMin);
 								if (GisViewer.CS is TGIS_CSProjectedCoordinateSystem)
@@ -702,15 +702,15 @@ public partial class FormMain
 								currentFavorite = favorite;
 							}
 
-							reportItem.ImageSettings.Width = width;
-							reportItem.ImageSettings.Height = height;
-							if (reportItem.ImageSettings.EnableWorldFile)
+							reportItem.MapExportSettings.Width = width;
+							reportItem.MapExportSettings.Height = height;
+							if (reportItem.MapExportSettings.EnableWorldFile)
 							{
-								reportItem.ImageSettings.Dpi = imageDpi;
+								reportItem.MapExportSettings.Dpi = imageDpi;
 							}
 							GisViewer.VisibleExtent = extent;
 
-							reportItem.ImageSettings.Export(GisViewer, imagePath, true);
+							reportItem.MapExportSettings.Export(GisViewer, imagePath, true);
 
 							if (onFileCreated != null)
 							{
@@ -732,7 +732,7 @@ public partial class FormMain
 							if (reportItem.MapThumbnail)
 							{
 								string thumbPath;
-								if (reportItem.ImageSettings.IsJpeg())
+								if (reportItem.MapExportSettings.IsJpeg())
 								{
 									thumbPath = folder + baseName + "_TH.jpg";
 								}
@@ -740,13 +740,13 @@ public partial class FormMain
 								{
 									thumbPath = folder + baseName + "_TH.png";
 								}
-								reportItem.ImageSettings.Width = reportItem.MapThumbWidth;
-								reportItem.ImageSettings.Height = reportItem.MapThumbHeight;
-								if (reportItem.ImageSettings.EnableWorldFile)
+								reportItem.MapExportSettings.Width = reportItem.MapThumbWidth;
+								reportItem.MapExportSettings.Height = reportItem.MapThumbHeight;
+								if (reportItem.MapExportSettings.EnableWorldFile)
 								{
-									reportItem.ImageSettings.Dpi = thumbDpi;
+									reportItem.MapExportSettings.Dpi = thumbDpi;
 								}
-								reportItem.ImageSettings.Export(GisViewer, thumbPath, true);
+								reportItem.MapExportSettings.Export(GisViewer, thumbPath, true);
 							}
 						}
 					}
@@ -760,8 +760,8 @@ public partial class FormMain
 			finally
 			{
 				GisViewer.VisibleExtent = visibleExtent;
-				reportItem.ImageSettings.Width = width;
-				reportItem.ImageSettings.Height = height;
+				reportItem.MapExportSettings.Width = width;
+				reportItem.MapExportSettings.Height = height;
 				PrintableMap.RestoreSharedMap();
 			}
 			string errorText = errors.ToString();
@@ -872,7 +872,7 @@ public partial class FormMain
 		}
 		else
 		{
-			if (GetProject() == null && (rapProject == null || !rapProject.IsOpen()))
+			if (GetProject() == null && (rapProject == null || !rapProject.HasShapeFile()))
 			{
 				GisViewer.FullExtent();
 				return;

@@ -976,7 +976,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			SwmmReportImporter.ResetCaches();
 			MapControl.smethod_0();
 			FormTools.ResetEntries();
-			ObjFunction.smethod_0();
+			ObjFunction.ResetCaches();
 			StatusDetail.ResetCaches();
 			ProfileView.LoadStrings();
 			ProfileRenderer.ResetCaches();

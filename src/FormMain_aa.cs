@@ -249,7 +249,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 else
                 {
                     LyrProp.TField tField = LyrProp.TField.smethod_0(layer, fieldName);
-                    if (tField != null && !tField.method_3(ref value, out var fieldError))
+                    if (tField != null && !tField.ValidateLookup(ref value, out var fieldError))
                     {
                         if (showMessages)
                         {
@@ -408,7 +408,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     internal bool ApplyShapeFieldValue(TGIS_LayerVector layer, TGIS_Shape shape, string fieldName, ref string value, bool fromTable, ref bool hasDependents, bool showMessages = true)
     {
         LyrProp.TField tField = LyrProp.TField.smethod_0(layer, fieldName);
-        if (tField != null && !tField.method_3(ref value, out var text))
+        if (tField != null && !tField.ValidateLookup(ref value, out var text))
         {
             if (showMessages)
             {

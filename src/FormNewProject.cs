@@ -235,7 +235,7 @@ public class FormNewProject : System.Windows.Forms.Form
 	{
 		// The folder is saved to the registry only when the browse returns true, so a cancelled
 		// browse keeps the remembered folder.
-		if (this.formMain.GetPOIStore().method_3(Localizer2.GetLocalizedString("897"), this.txtLocation, null, this, null))
+		if (this.formMain.GetPOIStore().SelectFile(Localizer2.GetLocalizedString("897"), this.txtLocation, null, this, null))
 		{
 			this.formMain.string_49 = this.txtLocation.Text;
 			AppHelpers.WriteRegistryString(null, "General", "New Project Folder", this.formMain.string_49);

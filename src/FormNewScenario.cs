@@ -156,7 +156,7 @@ public class FormNewScenario : Form
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
     {
-        if (this.formMain.GetPOIStore().method_3(Localizer2.GetLocalizedString("901"), this.txtLocation, null, this, null))
+        if (this.formMain.GetPOIStore().SelectFile(Localizer2.GetLocalizedString("901"), this.txtLocation, null, this, null))
         {
             // Stores the chosen folder back in slot 4 only when the picker reports a selection.
             this.formMain.method_5().method_6(4, this.txtLocation.Text);

@@ -224,9 +224,9 @@ public class FormPoints2DEM : HelpAwareForm
   private PyForm CreateExponentOptions()
   {
     PyForm pyForm = CreateOptionsForm();
-    var txtPowerLaw = pyForm.add_textbox($"{Localizer2.GetLocalizedString("3042")}{AppConstants.ColonSeparator()}", GridInterpolator.settings.Exponent.ToString());
-    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.settings.SuppressOn);
-    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.settings.Radius.ToString());
+    var txtPowerLaw = pyForm.add_textbox($"{Localizer2.GetLocalizedString("3042")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Exponent.ToString());
+    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.Settings.SuppressOn);
+    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Radius.ToString());
     txtRadius.Enabled = chkSuppress.Checked;
     chkSuppress.CheckedChanged +=
       (sender, e) =>
@@ -235,10 +235,10 @@ public class FormPoints2DEM : HelpAwareForm
     txtRadius.KeyPress += AppHelpers.HandleDecimalKeyPress;
     pyForm.ButtonAction = delegate(int done)
     {
-      GridInterpolator.settings.Exponent =
+      GridInterpolator.Settings.Exponent =
       AppHelpers.ParseDoubleOrZero(txtPowerLaw.Text);
-      GridInterpolator.settings.SuppressOn = chkSuppress.Checked;
-      GridInterpolator.settings.Radius =
+      GridInterpolator.Settings.SuppressOn = chkSuppress.Checked;
+      GridInterpolator.Settings.Radius =
       AppHelpers.ParseDoubleOrZero(txtRadius.Text);
       pyForm.close();
     };
@@ -258,11 +258,11 @@ public class FormPoints2DEM : HelpAwareForm
   private PyForm CreateSearchOptions()
   {
     PyForm pyForm = CreateOptionsForm();
-    var txtCount = pyForm.add_textbox(Localizer2.GetLocalizedString("10152"), GridInterpolator.settings.MaxPoints.ToString());
-    var txtArea = pyForm.add_textbox(Localizer2.GetLocalizedString("10153"), GridInterpolator.settings.Extent.ToString());
-    var txtObstacle = pyForm.add_textbox(Localizer2.GetLocalizedString("10154"), GridInterpolator.settings.MaxObstacelDistance.ToString());
-    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.settings.SuppressOn);
-    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.settings.Radius.ToString());
+    var txtCount = pyForm.add_textbox(Localizer2.GetLocalizedString("10152"), GridInterpolator.Settings.MaxPoints.ToString());
+    var txtArea = pyForm.add_textbox(Localizer2.GetLocalizedString("10153"), GridInterpolator.Settings.Extent.ToString());
+    var txtObstacle = pyForm.add_textbox(Localizer2.GetLocalizedString("10154"), GridInterpolator.Settings.MaxObstacelDistance.ToString());
+    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.Settings.SuppressOn);
+    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Radius.ToString());
     txtRadius.Enabled = chkSuppress.Checked;
     chkSuppress.CheckedChanged +=
       (sender, e) =>
@@ -273,14 +273,14 @@ public class FormPoints2DEM : HelpAwareForm
     txtRadius.KeyPress += AppHelpers.HandleDecimalKeyPress;
     pyForm.ButtonAction = delegate(int done)
     {
-      GridInterpolator.settings.MaxPoints =
+      GridInterpolator.Settings.MaxPoints =
       AppHelpers.ToIntOrZero(txtCount.Text);
-      GridInterpolator.settings.Extent =
+      GridInterpolator.Settings.Extent =
       AppHelpers.ToIntOrZero(txtArea.Text);
-      GridInterpolator.settings.MaxObstacelDistance =
+      GridInterpolator.Settings.MaxObstacelDistance =
       AppHelpers.ParseDoubleOrZero(txtObstacle.Text);
-      GridInterpolator.settings.SuppressOn = chkSuppress.Checked;
-      GridInterpolator.settings.Radius =
+      GridInterpolator.Settings.SuppressOn = chkSuppress.Checked;
+      GridInterpolator.Settings.Radius =
       AppHelpers.ParseDoubleOrZero(txtRadius.Text);
       pyForm.close();
     };
@@ -291,16 +291,16 @@ public class FormPoints2DEM : HelpAwareForm
   {
     PyForm pyForm = CreateOptionsForm();
     var cmbPowerLaw = pyForm.add_combobox(Localizer2.GetLocalizedString("10149"), dataSpacingObstacles, false);
-    var txtCount = pyForm.add_textbox(Localizer2.GetLocalizedString("10152"), GridInterpolator.settings.MaxPoints.ToString());
+    var txtCount = pyForm.add_textbox(Localizer2.GetLocalizedString("10152"), GridInterpolator.Settings.MaxPoints.ToString());
     var txtArea =
         pyForm.add_textbox(Localizer2.GetLocalizedString("10153"),
-        GridInterpolator.settings.Extent.ToString());
+        GridInterpolator.Settings.Extent.ToString());
     var chkObstacle =
         pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"),
-        GridInterpolator.settings.SuppressOn);
-    var txtObstacle = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.settings.Radius.ToString());
+        GridInterpolator.Settings.SuppressOn);
+    var txtObstacle = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Radius.ToString());
     txtObstacle.Enabled = chkObstacle.Checked;
-    cmbPowerLaw.SelectedIndex = GridInterpolator.settings.ModelIndex;
+    cmbPowerLaw.SelectedIndex = GridInterpolator.Settings.ModelIndex;
     chkObstacle.CheckedChanged +=
         (sender, e) =>
         { txtObstacle.Enabled = chkObstacle.Checked; };
@@ -309,13 +309,13 @@ public class FormPoints2DEM : HelpAwareForm
     txtObstacle.KeyPress += AppHelpers.HandleDecimalKeyPress;
     pyForm.ButtonAction = delegate(int done)
     {
-      GridInterpolator.settings.ModelIndex = cmbPowerLaw.SelectedIndex;
-      GridInterpolator.settings.MaxPoints =
+      GridInterpolator.Settings.ModelIndex = cmbPowerLaw.SelectedIndex;
+      GridInterpolator.Settings.MaxPoints =
       AppHelpers.ToIntOrZero(txtCount.Text);
-      GridInterpolator.settings.Extent =
+      GridInterpolator.Settings.Extent =
       AppHelpers.ToIntOrZero(txtArea.Text);
-      GridInterpolator.settings.SuppressOn = chkObstacle.Checked;
-      GridInterpolator.settings.Radius =
+      GridInterpolator.Settings.SuppressOn = chkObstacle.Checked;
+      GridInterpolator.Settings.Radius =
       AppHelpers.ParseDoubleOrZero(txtObstacle.Text);
       pyForm.close();
     };
@@ -327,11 +327,11 @@ public class FormPoints2DEM : HelpAwareForm
     PyForm pyForm = CreateOptionsForm();
     var txtRadius =
         pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}",
-        GridInterpolator.settings.Radius.ToString());
+        GridInterpolator.Settings.Radius.ToString());
     txtRadius.KeyPress += AppHelpers.HandleDecimalKeyPress;
     pyForm.ButtonAction = delegate(int done)
     {
-      GridInterpolator.settings.Radius =
+      GridInterpolator.Settings.Radius =
       AppHelpers.ParseDoubleOrZero(txtRadius.Text); pyForm.close();
     };
     return pyForm;
@@ -345,23 +345,23 @@ public class FormPoints2DEM : HelpAwareForm
   {
     PyForm pyForm = CreateOptionsForm();
     var cmbStatistic = pyForm.add_combobox(Localizer2.GetLocalizedString("10155") + AppConstants.ColonSeparator(), interpolationIdwFields, false);
-    cmbStatistic.SelectedIndex = GridInterpolator.settings.CellMethodIndex;
+    cmbStatistic.SelectedIndex = GridInterpolator.Settings.CellMethodIndex;
     cmbStatistic.DropDownItems = interpolationIdwFields.Length;
     var txtExponent =
         pyForm.add_textbox(Localizer2.GetLocalizedString("3042") + AppConstants.ColonSeparator(),
-        GridInterpolator.settings.Exponent.ToString());
+        GridInterpolator.Settings.Exponent.ToString());
     var txtCount =
         pyForm.add_textbox($"{Localizer2.GetLocalizedString("10156")}{AppConstants.ColonSeparator()}",
-        GridInterpolator.settings.NeighborCount.ToString());
+        GridInterpolator.Settings.NeighborCount.ToString());
     txtExponent.KeyPress += AppHelpers.HandleDecimalKeyPress;
     txtCount.KeyPress += AppHelpers.HandleIntegerKeyPress;
     pyForm.ButtonAction = delegate (int done)
     {
-      GridInterpolator.settings.CellMethodIndex =
+      GridInterpolator.Settings.CellMethodIndex =
       cmbStatistic.SelectedIndex;
-      GridInterpolator.settings.Exponent =
+      GridInterpolator.Settings.Exponent =
       AppHelpers.ParseDoubleOrZero(txtExponent.Text);
-      GridInterpolator.settings.NeighborCount =
+      GridInterpolator.Settings.NeighborCount =
       AppHelpers.ToIntOrZero(txtCount.Text);
       pyForm.close();
     };

@@ -149,8 +149,8 @@ public class FormProcessTS : Form
         lastDestinationPath = dstSQL.FilePath;
         lastTimeStep = this.txtStep.Text;
         lastUseGrid = this.chkGrid.Checked;
-        formMain.gclass309_0.bool_11 = false;
-        formMain.gclass309_0.formCreateTS_1_0 = null;
+        formMain.gclass309_0.IsRealtime = false;
+        formMain.gclass309_0.CreateTimeSeriesDialog = null;
         StopListening();
     }
 
@@ -357,8 +357,8 @@ public class FormProcessTS : Form
             this.nextSeriesIndex = 0;
             completedSeries.Clear();
 
-            this.formMain.gclass309_0.bool_11 = true;
-            this.formMain.gclass309_0.formProcessTS_0 = this;
+            this.formMain.gclass309_0.IsRealtime = true;
+            this.formMain.gclass309_0.ProcessTimeSeriesDialog = this;
 
             barTotal.Properties.Maximum = seriesNames.Count;
             this.lblTotalFiles.Text = string.Format(TOTAL_TS, totalSeriesCount);

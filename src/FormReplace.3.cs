@@ -417,7 +417,7 @@ public partial class FormReplace : HelpAwareForm
 					// otherwise the raw value is used.
 					if (field != null)
 					{
-						str = field.method_0(parser.GetValue(0)).ToString() ?? "";
+						str = field.RoundValue(parser.GetValue(0)).ToString() ?? "";
 					}
 					else
 					{
@@ -1064,7 +1064,7 @@ public partial class FormReplace : HelpAwareForm
 		{
 			if (field != null)
 			{
-				if (field.method_3(ref value, out error) == false)
+				if (field.ValidateLookup(ref value, out error) == false)
 				{
 					return false;
 				}
@@ -1145,7 +1145,7 @@ public partial class FormReplace : HelpAwareForm
 				{
 					if (field != null)
 					{
-						if (field.method_3(ref value, out error) == false)
+						if (field.ValidateLookup(ref value, out error) == false)
 						{
 							return false;
 						}

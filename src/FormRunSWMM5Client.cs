@@ -931,7 +931,7 @@ internal class FunctionDisplayInfo
 
     internal ConfigEntry LoadFunction(FunctionType function, bool allocateValues)
     {
-        ConfigEntry item = ObjFunction.smethod_6(function.DataUnits);
+        ConfigEntry item = ObjFunction.GetUnitDefinition(function.DataUnits);
         this.unitIndex = item.Limit;
         this.SetTypeLabels(function.Type);
         this.SetUnitLabels(function.DataUnits, item.Value);
@@ -956,8 +956,8 @@ internal class FunctionDisplayInfo
         unitLabels[0] = dataUnits;
         unitLabels[1] = dataUnits;
         unitLabels[2] = dataUnits;
-        unitLabels[3] = ObjFunction.smethod_2();
-        unitLabels[4] = ObjFunction.smethod_2();
+        unitLabels[3] = ObjFunction.GetDefaultTitle();
+        unitLabels[4] = ObjFunction.GetDefaultTitle();
         unitLabels[5] = string.Empty;
         unitLabels[6] = string.Empty;
         unitLabels[7] = valueUnits;
@@ -968,15 +968,15 @@ internal class FunctionDisplayInfo
     private void SetTypeLabels(string type)
     {
         typeLabels = new string[LabelCount];
-        typeLabels[0] = ObjFunction.smethod_1()[0] + type;
-        typeLabels[1] = ObjFunction.smethod_1()[1] + type;
-        typeLabels[2] = ObjFunction.smethod_1()[2] + type;
-        typeLabels[3] = ObjFunction.smethod_1()[3];
-        typeLabels[4] = ObjFunction.smethod_1()[4];
-        typeLabels[5] = ObjFunction.smethod_1()[5];
-        typeLabels[6] = ObjFunction.smethod_1()[6];
-        typeLabels[7] = ObjFunction.smethod_1()[7];
-        typeLabels[8] = ObjFunction.smethod_1()[8];
+        typeLabels[0] = ObjFunction.GetFunctionLabels()[0] + type;
+        typeLabels[1] = ObjFunction.GetFunctionLabels()[1] + type;
+        typeLabels[2] = ObjFunction.GetFunctionLabels()[2] + type;
+        typeLabels[3] = ObjFunction.GetFunctionLabels()[3];
+        typeLabels[4] = ObjFunction.GetFunctionLabels()[4];
+        typeLabels[5] = ObjFunction.GetFunctionLabels()[5];
+        typeLabels[6] = ObjFunction.GetFunctionLabels()[6];
+        typeLabels[7] = ObjFunction.GetFunctionLabels()[7];
+        typeLabels[8] = ObjFunction.GetFunctionLabels()[8];
         // French text with this type uses its own string for slot 9 instead of prefix plus type.
         if (Localizer2.GetLanguage() == Localizer2.Languages.French && type == AppConstants.AddLabel)
         {
@@ -984,7 +984,7 @@ internal class FunctionDisplayInfo
             return;
         }
 
-        this.typeLabels[9] = ObjFunction.smethod_1()[9] + type;
+        this.typeLabels[9] = ObjFunction.GetFunctionLabels()[9] + type;
     }
 
     internal void LoadGraphRange(FunctionType function)

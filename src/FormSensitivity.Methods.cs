@@ -102,7 +102,7 @@ public partial class FormSensitivity
 			// The fourth block uses the derived units of the data units rather than the plain
 			// units, so unitsSuffix is rebuilt here. The first three blocks must be added before
 			// this reassignment.
-			unitsSuffix = ObjFunction.GetDerivedUnits(fn.DataUnits);
+			unitsSuffix = ObjFunction.GetDisplayUnits(fn.DataUnits);
 			if (string.IsNullOrEmpty(unitsSuffix))
 			{
 				unitsSuffix = "";
@@ -168,7 +168,7 @@ public partial class FormSensitivity
 					// When building or statistics fail, the event's cells for this kind stay null.
 					// RefreshChart later skips any row with such a gap.
 					bool onlyTrueData = true;
-					if (EventsManager.TryBuildFunction(series, item, out var eventFunction, ref onlyTrueData) && ObjFunction.ComputeStatistics(statistics, eventFunction, onlyTrueData))
+					if (EventsManager.TryBuildFunction(series, item, out var eventFunction, ref onlyTrueData) && ObjFunction.ComputeSeries(statistics, eventFunction, onlyTrueData))
 					{
 						row[column] = Math.Round(statistics.values[0, 0], 6);
 						row[column + this.SelectedColumnKinds.Count] = Math.Round(statistics.values[1, 0], 6);

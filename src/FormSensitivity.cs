@@ -407,7 +407,7 @@ public partial class FormSensitivity : Form
 
 	internal string GetObjectiveText()
 	{
-		return objFnTab.exportText;
+		return objFnTab.ExportText;
 	}
 
 	internal string GetErrorText()

@@ -165,7 +165,7 @@ public class FormSourceTracingScenarios : HelpAwareForm
 
     private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
     {
-        formMain.GetPOIStore().method_3(this.lblDst.Text, this.txtDst, formMain.gclass1_0.BaseDirectory, this, null);
+        formMain.GetPOIStore().SelectFile(this.lblDst.Text, this.txtDst, formMain.gclass1_0.BaseDirectory, this, null);
     }
 
     private bool ValidateDestination()

@@ -206,7 +206,7 @@ public partial class FormTemplate : Form, INamedLayer
       if (mainForm.IsSwmmEngine() && mainForm.gclass1_0 != null)
         path = mainForm.gclass1_0.string_108;
       else if (mainForm.gclass309_0 != null && mainForm.gclass309_0.method_8())
-        path = mainForm.gclass309_0.string_133;
+        path = mainForm.gclass309_0.OutputPath;
       else if (mainForm.gclass1_0 != null && mainForm.gclass1_0.bool_7)
         path = mainForm.gclass1_0.string_107;
       if (!string.IsNullOrEmpty(path))

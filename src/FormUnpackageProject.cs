@@ -97,7 +97,7 @@ public class FormUnpackageProject : Form
 
 	private void btnBrowse_Click(object sender, EventArgs e)
 	{
-		AppContext.MainForm.GetPOIStore().BrowseFolder(Localizer2.GetLocalizedString("1686"), txtLocation, TargetFolder, this, null);
+		AppContext.MainForm.GetPOIStore().SelectFile(Localizer2.GetLocalizedString("1686"), txtLocation, TargetFolder, this, null);
 	}
 
 	private void btnUnpackage_Click(object sender, EventArgs e)

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
 using TatukGIS.NDK;
 
 /// <summary>
@@ -73,4 +76,216 @@ public partial class GISTable
     internal List<ColumnInfo2> GetColumns(TGIS_LayerVector layer, bool includeHidden, bool includeExtra) => this.GetFieldsForLayer(layer, includeHidden, includeExtra);
 
     internal FavoritePage method_8() => this.GetViewModel();
+
+    /// <summary>
+    /// Set when the table was hidden while its layer changed; the layer is loaded again when the
+    /// table is next shown.
+    /// </summary>
+    internal bool NeedsRefresh;
+
+    internal DataGridViewCellStyle ReadOnlyCellStyle => this.alternateCellStyle;
+
+    /// <summary>
+    /// The layer's fields (deleted ones left out) by name, each as a column captioned with the
+    /// field name.
+    /// </summary>
+    internal static Dictionary<string, ColumnInfo2> GetLayerFieldMap(TGIS_LayerVector layer)
+    {
+        Dictionary<string, ColumnInfo2> dictionary = new Dictionary<string, ColumnInfo2>(StringComparer.OrdinalIgnoreCase);
+        if (layer == null || layer.Fields == null)
+        {
+            return dictionary;
+        }
+        for (int i = 0; i < layer.Fields.Count; i++)
+        {
+            TGIS_FieldInfo field = layer.Fields[i];
+            if (field.Deleted || dictionary.ContainsKey(field.Name))
+            {
+                continue;
+            }
+            dictionary.Add(field.Name, new ColumnInfo2(field.Name, field.Name, field.FieldType, 3));
+        }
+        return dictionary;
+    }
+
+    internal static Dictionary<string, ColumnInfo2> smethod_33(TGIS_LayerVector layer) => GetLayerFieldMap(layer);
+
+    internal static Dictionary<string, ColumnInfo2> GetColumnInfos(TGIS_LayerVector layer) => GetLayerFieldMap(layer);
+
+    internal static NGalleryPanel smethod_28() => CreateGalleryPanel();
+
+    /// <summary>
+    /// Loads the attribute table of a vector layer: its columns, then one row per shape (the
+    /// selected shapes only when the selection command is checked). Any other layer clears the
+    /// table.
+    /// </summary>
+    internal void ShowLayer(TGIS_Layer layer)
+    {
+        if (this.mainForm == null || this.columnSelectionActive)
+        {
+            return;
+        }
+        TGIS_LayerVector vectorLayer = layer as TGIS_LayerVector;
+        if (vectorLayer == null)
+        {
+            this.ResetGrid(false);
+            return;
+        }
+        if (!this.TryCommitGridEdit())
+        {
+            return;
+        }
+        this.NeedsRefresh = false;
+        this.columnSelectionActive = true;
+        try
+        {
+            this.grid.DataSource = null;
+            this.grid.Columns.Clear();
+            this.ClearTabPages();
+            this.control4_0.Visible = false;
+            this.lblNoDataSet.Visible = false;
+            this.currentTableId = -1;
+            this.currentLayer = vectorLayer;
+            this.baseViewName = vectorLayer.Name;
+            this.isSynchronized = false;
+            List<ColumnInfo2> columns = this.GetFieldsForLayer(vectorLayer, true, true);
+            this.dataTable = this.BuildDataTable(columns);
+            this.FillTableRows(vectorLayer, columns);
+            this.grid.DataSource = this.dataTable;
+            this.ApplyHeaderCaptions(this.dataTable);
+            for (int i = 0; i < columns.Count; i++)
+            {
+                if (columns[i].isRequired || vectorLayer.IsReadOnly)
+                {
+                    this.MakeColumnReadOnly(columns[i].name);
+                }
+            }
+            for (int i = columns.Count; i < this.grid.Columns.Count; i++)
+            {
+                this.MakeColumnReadOnlyAt(i);
+            }
+            this.HideInternalColumns();
+            this.ConvertLookupColumns(vectorLayer);
+            this.ApplySortFromState(this.dataTable);
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.UpdateCommandStates();
+        }
+        this.grid.Visible = true;
+        this.DisableColumnSorting();
+        this.FitColumnWidths();
+        this.AlignColumnsByType();
+        this.ResetSelectionState();
+    }
+
+    internal void RefreshLayerAsync(TGIS_Layer layer) => this.ShowLayer(layer);
+
+    internal void method_54(TGIS_Layer layer) => this.ShowLayer(layer);
+
+    internal void ReloadLayer(string layerName)
+    {
+        if (this.IsLayerNamed(layerName))
+        {
+            this.ShowLayer(this.currentLayer);
+        }
+    }
+
+    internal void ShowLayerTable(int tableId) => this.LoadTable(tableId);
+
+    /// <summary>True while the table shows a layer or a model table.</summary>
+    internal bool HasLayer() => this.currentLayer != null || this.currentTableId >= 0;
+
+    internal bool IsTableLayer(string layerName) => this.IsLayerNamed(layerName);
+
+    /// <summary>A layer's rows are rebuilt as a whole; a model table is reloaded by its id.</summary>
+    internal bool IsFullRefreshNeeded() => this.currentLayer != null;
+
+    internal void RefreshRow(int tableId)
+    {
+        if (this.currentLayer == null && this.currentTableId == tableId)
+        {
+            this.LoadTable(tableId);
+        }
+    }
+
+    internal bool method_91(string layerName) => this.IsLayerNamed(layerName);
+
+    internal void method_83(long uid) => this.RemoveRowByUid(uid);
+
+    internal void method_72(TGIS_Shape shape, string columnName, object value) => this.SetCellValueForShape(shape, columnName, value);
+
+    internal void method_255(string layerName) => this.RemoveViewState(layerName);
+
+    internal bool method_53() => this.TryCommitGridEdit();
+
+    internal bool ConfirmPendingEdits() => this.TryCommitGridEdit();
+
+    internal bool CommitEdits() => this.TryCommitGridEdit();
+
+    internal bool CanClose() => this.TryCommitGridEdit();
+
+    internal DataGridViewCellStyle method_189() => this.CloneDefaultCellStyle();
+
+    internal bool method_20() => this.IsFiltered();
+
+    internal void method_18(bool filtered) => this.RefreshGallery(filtered);
+
+    internal void method_24(string key) => this.RemoveGalleryItem(key);
+
+    internal void method_25(string key, int count) => this.UpdateGalleryItemCount(key, count);
+
+    internal void method_15(List<string> items, int index) => this.ForwardListItems(items, index);
+
+    internal void method_17(TGIS_Layer layer) => this.SetActiveLayer(layer);
+
+    internal int method_207() => this.GetPanelWidth();
+
+    internal void method_208(FormMain.ExportMode mode) => this.ApplyIconSize(mode);
+
+    internal void method_271(bool expand) => this.AdjustToolbarStyles(expand);
+
+    internal void UpdateToolbarLayout(bool expand) => this.AdjustToolbarStyles(expand);
+
+    internal void method_78() => this.RefreshIfSelected();
+
+    internal bool IsShowingSelected() => this.IsCommand4On();
+
+    internal bool IsFilteredView() => this.IsCommand5On();
+
+    internal bool method_5() => this.IsCommand5On();
+
+    internal bool IsEditable() => this.IsEditableTable();
+
+    internal void Clear(bool clearGallery) => this.ResetGrid(clearGallery);
+
+    internal void method_74() => this.UpdateCommandStates();
+
+    internal void method_80() => this.ReloadView(true);
+
+    internal bool method_188() => this.IsGisLayerBound();
+
+    internal string string_29 => this.currentLayer != null ? this.currentLayer.Name : null;
+
+    internal bool bool_2
+    {
+        get { return this.NeedsRefresh; }
+        set { this.NeedsRefresh = value; }
+    }
+
+    private List<int> method_235() => this.GetSelectedColumnIndexes();
+
+    /// <summary>The name of the column holding the current cell, or null.</summary>
+    internal string method_233()
+    {
+        if (this.grid.CurrentCell == null || this.grid.CurrentCell.ColumnIndex < 0)
+        {
+            return null;
+        }
+        return this.grid.Columns[this.grid.CurrentCell.ColumnIndex].Name;
+    }
 }

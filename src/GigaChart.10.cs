@@ -456,7 +456,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
 	private void RefreshAfterSelection()
 	{
-		objFn.UpdateSelection();
+		objFn.SelectCurrentFunction();
 		TreeNode selectedNode = fileTree.SelectedNode;
 		// errFn gets true only for a checked level-3 series node.
 		errFn.UpdateSelection(selectedNode != null && selectedNode.Level == 3 && selectedNode.ImageKey == SelectedKey);

@@ -165,7 +165,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
             ListBoxExtensions.AddCommands(CommandSrtcRun.Commands, new NCommand[] { CommandFavoriteNew, CommandFavoriteOpen, CommandFavoriteExport, CommandFavoriteGroup, CommandFavoriteHelp });
 
-            ObjFunction.smethod_4(CommandSrtcRun);
+            ObjFunction.ConfigureOptionsCommand(CommandSrtcRun);
 
             CommandFavoriteSave.Checked = AppHelpers.ReadRegistryBool(GraphSection, ScatterPlotName, Show5EnvelopeSetting, false);
             CommandFavoriteDelete.Checked = AppHelpers.ReadRegistryBool(GraphSection, ScatterPlotName, ShowEnvelopeSetting, false);

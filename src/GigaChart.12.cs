@@ -822,14 +822,14 @@ public partial class GigaChart : UserControl
         for (int index = 0; index < fn.Locations.Count; ++index)
         {
             TimeSeriesType location = fn.Locations[index];
-            if (!this.mainForm.gclass309_0.method_130(fn, location, ref flag, ref num, stringBuilder))
+            if (!this.mainForm.gclass309_0.TryGetRainfallInterval(fn, location, ref flag, ref num, stringBuilder))
             {
                 stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5224"), (object)location.ID));
             }
             else
             {
                 string stmPath = str2 + location.ID + ".stm";
-                this.mainForm.gclass309_0.method_129(stmPath, location, flag, num, true);
+                this.mainForm.gclass309_0.WriteTimeseriesFile(stmPath, location, flag, num, true);
                 stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("5225"), (object)location.ID, (object)stmPath));
             }
         }

@@ -651,7 +651,7 @@ public partial class GigaChart
 			}
 			// Titles and scale settings are written before RefreshView, so the redraw picks them
 			// up. Zoom is applied after the redraw, so the redraw does not reset it.
-			objFn.method_7(favorite.gclass67_0);
+			objFn.LoadValues(favorite.gclass67_0);
 			for (int i = 0; i < favorite.Ranges.Count; i++)
 			{
 				FunctionGraph functionGraph = gclass69_0.GetGraphStyle(favorite.Ranges[i].FunctionName, favorite.Ranges[i].Subtitle);

@@ -300,7 +300,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                         FunctionDisplayInfo info = new FunctionDisplayInfo();
                         bool option = true;
                         FunctionType functionType;
-                        if (EventsManager.TryBuildFunction(timeSeriesType, eventRange, out functionType, ref option) && ObjFunction.TryEvaluate(info, functionType, option))
+                        if (EventsManager.TryBuildFunction(timeSeriesType, eventRange, out functionType, ref option) && ObjFunction.ComputeSeries(info, functionType, option))
                         {
                             // Row 9 of the evaluated values and unit labels supplies the figure
                             // shown. It is rounded to 6 decimals.

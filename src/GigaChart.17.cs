@@ -326,7 +326,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// event. It is used only for a single-event edit.
 			if (list.Count == 1)
 			{
-				eventName = list[0].Name;
+				eventName = list[0].Label;
 			}
 			FormEditEvent formEditEvent = new FormEditEvent(mainForm, list);
 			DialogResult dialogResult = formEditEvent.ShowDialog();
@@ -1131,7 +1131,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			functionLibrary.Settings.TypeName = function.Type;
 			functionLibrary.Settings.Units = function.DataUnits;
-			objFn.ShowFunction(displayInfo, false);
+			objFn.FillInputs(displayInfo, false);
 		}
 	}
 

@@ -424,7 +424,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				this.seriesPanel.SetCaptions(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"));
 
 				this.data.UpdateResources();
-				this.objFn.UpdateResources();
+				this.objFn.RefreshLabels();
 				this.errFn.UpdateResources();
 				this.storageFn.UpdateResources();
 				this.editControl.UpdateResources();
@@ -744,7 +744,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	public void AttachMainForm(FormMain formMain)
 	{
 		this.mainForm = formMain;
-		this.objFn.SetMainForm(formMain);
+		this.objFn.AttachToMainForm(formMain);
 		this.errFn.SetMainForm(formMain, true);
 		this.EventsManager.AttachMainForm(formMain);
 	}
@@ -779,7 +779,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	/// </summary>
 	private void ClearChartData()
 	{
-		this.objFn.Clear();
+		this.objFn.ClearDisplay();
 		this.errFn.Clear();
 		this.storageFn.Clear();
 		this.functionTypes.Clear();

@@ -609,13 +609,13 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		{
 			return;
 		}
-		if (!objFn.method_8(Graph, functionTypes, gclass65_0, false, false, out var functionType, out _, out var flag))
+		if (!objFn.TryFindFunction(Graph, functionTypes, gclass65_0, false, false, out var functionType, out _, out var flag))
 		{
 			return;
 		}
 		FunctionDisplayInfo info = new FunctionDisplayInfo();
-		objFn.method_9(info, true);
-		ObjFunction.smethod_5(info, functionType, flag);
+		objFn.FillInputs(info, true);
+		ObjFunction.ComputeSeries(info, functionType, flag);
 		int locations = info.locationCount;
 		int i;
 		List<string>[] rows = new List<string>[locations + 1];

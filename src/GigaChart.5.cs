@@ -184,15 +184,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 continue;
 
             DateTime dateStart, dateEnd;
-            if (stormEvent.dateTime_1 < stormEvent.dateTime_0)
+            if (stormEvent.EndTime < stormEvent.StartTime)
             {
-                dateStart = stormEvent.dateTime_1;
-                dateEnd = stormEvent.dateTime_0;
+                dateStart = stormEvent.EndTime;
+                dateEnd = stormEvent.StartTime;
             }
             else
             {
-                dateStart = stormEvent.dateTime_0;
-                dateEnd = stormEvent.dateTime_1;
+                dateStart = stormEvent.StartTime;
+                dateEnd = stormEvent.EndTime;
             }
 
             // Both bounds are strict, so a click exactly on an event's start or end time selects
@@ -201,12 +201,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 // The stored range keeps the event's original field order, while the main form
                 // receives the ordered start and end.
-                gclass65_0 = new TimeRange { StartTime = stormEvent.dateTime_0, EndTime = stormEvent.dateTime_1, Label = stormEvent.string_0 };
+                gclass65_0 = new TimeRange { StartTime = stormEvent.StartTime, EndTime = stormEvent.EndTime, Label = stormEvent.Label };
                 Redraw(false);
                 if (control4_0.SelectedTab == ntpEvents)
                 {
-                    EventsManager.SelectEventRow(null, stormEvent.string_0, false);
-                    EventsManager.SelectEventRow(dgvEvents, stormEvent.string_0, true);
+                    EventsManager.SelectEventRow(null, stormEvent.Label, false);
+                    EventsManager.SelectEventRow(dgvEvents, stormEvent.Label, true);
                 }
                 found = true;
                 mainForm.SetTimeRange(dateStart.ToOADate(), dateEnd.ToOADate());

@@ -238,7 +238,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
     public void ReloadAll()
     {
         data.method_11();
-        objFn.method_5();
+        objFn.RefreshPalette();
         errFn.RefreshPalette();
         storageFn.ApplyTheme();
         EventsManager.RefreshPalette();

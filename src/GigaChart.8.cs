@@ -94,8 +94,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
         DisaggregationEngine.StormEvent viewSettings = new DisaggregationEngine.StormEvent
         {
-            dateTime_0 = series.Time[0],
-            dateTime_1 = dateTime2
+            StartTime = series.Time[0],
+            EndTime = dateTime2
         };
         RegisterTimeSeries(tTimeseries, rainFormat, text4, viewSettings);
     }

@@ -109,4 +109,53 @@ public partial class GigaChart
 	private void CommandSort_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_31_Click(sender, e); }
 	private void CommandUngroup_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_33_Click(sender, e); }
 	private void PropertiesCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_14_Click(sender, e); }
+
+	internal ListItem method_65() { return CreateMainTitleItem(); }
+	internal void method_71(bool relocate) { Redraw(relocate); }
+	internal void method_86(bool getRainfall) { OpenFiles(getRainfall); }
+	internal void method_87(List<FileType> fileTypeCollection) { LoadFiles(fileTypeCollection); }
+	internal void method_88(List<string> fileNames, bool isFormatKnown) { OpenFilePaths(fileNames, isFormatKnown); }
+	internal bool method_89(string fileName, bool isFormatKnown) { return OpenFile(fileName, isFormatKnown); }
+	internal TreeNode method_95(FileType fileType) { return GetTreeNodeForFile(fileType); }
+	internal TreeNode method_96(TreeView treeView, FileType fileType, bool doAdd = true) { return AddFileNode(treeView, fileType, doAdd); }
+	internal void method_101() { RefreshOnUiThread(); }
+	internal void method_102(bool reload) { RefreshView(reload); }
+	internal LocationStyle method_107(string name) { return FindGraphItem(name); }
+	internal void method_109(DataGridView grid) { ConfigureGrid(grid); }
+	internal void method_115() { LayoutCommands(); }
+	internal int method_119() { return GetSidebarWidth(); }
+	internal void method_120(FormMain.ExportMode iconSize) { OnIconSizeChanged(iconSize); }
+	internal bool method_171(FileType fileType) { return IsFileReady(fileType); }
+	internal void method_173(TreeNode node, bool refresh = true) { SelectNode(node, refresh); }
+	internal void method_304() { ToggleComparisonMode(); }
+	internal void method_308() { MarkScenarioFilesChanged(); }
+	internal void method_309() { RebuildSeriesTree(); }
+	internal void method_313(TimeSeriesType timeSeries, int timeIndex) { ZoomToTimeIndex(timeSeries, timeIndex); }
+	internal void method_317(FormMain form, PCSWMM.Timeseries.TimeseriesLink timeseriesLink, bool fullReload) { UpdateTimeseriesLink(form, timeseriesLink, fullReload); }
+	internal void method_319(string filePath, bool force) { UpdateFileByPath(filePath, force); }
+	internal void method_324(bool enabled) { SetRefreshTimerEnabled(enabled); }
+	internal void method_330(ReportItem report, StringBuilder log, string folder, Action<string> onImageSaved, IExporter exporter = null) { ExportGraphImages(report, log, folder, onImageSaved, exporter); }
+	internal void method_335(bool refresh) { RefreshActiveSlot(refresh); }
+	internal bool method_350(TreeView treeView, TimeSeriesType series, bool selectLocation, out TreeNode selectedNode) { return TrySelectTimeSeriesNode(treeView, series, selectLocation, out selectedNode); }
+	internal void method_352() { ClearCheckedCommand(); }
+	internal void method_359(ScrollableDataGridView grid, bool refresh) { UpdateSelectionAnnotation(grid, refresh); }
+	internal void method_361(FunctionDisplayInfo displayInfo, FunctionType function) { ApplyFunctionUnits(displayInfo, function); }
+	internal bool method_362() { return IsTopLevelMainForm(); }
+
+	internal bool IsAutoRefresh() { return IsShowScenariosChecked(); }
+	internal bool IsAutoUpdate() { return IsShowScenariosChecked(); }
+	internal bool IsRefreshEnabled() { return IsShowScenariosChecked(); }
+	internal bool IsAutoRefreshEnabled() { return IsShowScenariosChecked(); }
+	internal void SetAutoUpdate(bool value) { SetAutoRefresh(value); }
+	internal void SetRefreshEnabled(bool value) { SetAutoRefresh(value); }
+	internal void ReloadLink(FormMain form, PCSWMM.Timeseries.TimeseriesLink timeseriesLink, bool fullReload) { UpdateTimeseriesLink(form, timeseriesLink, fullReload); }
+	internal void LoadSqlSeries(FormMain form, PCSWMM.Timeseries.TimeseriesLink timeseriesLink, bool fullReload) { UpdateTimeseriesLink(form, timeseriesLink, fullReload); }
+	internal void ReloadSqlSeries(FormMain form, PCSWMM.Timeseries.TimeseriesLink timeseriesLink, bool fullReload) { UpdateTimeseriesLink(form, timeseriesLink, fullReload); }
+	internal void ReloadDatabase(string filePath, bool force) { UpdateFileByPath(filePath, force); }
+	internal void LoadAccessSeries(string filePath, bool force) { UpdateFileByPath(filePath, force); }
+	internal void ReloadAccessSeries(string filePath, bool force) { UpdateFileByPath(filePath, force); }
+	internal bool AddDatabase(string fileName, bool isFormatKnown) { return OpenFile(fileName, isFormatKnown); }
+	internal void RefreshGraph(bool reload) { RefreshView(reload); }
+	internal void RefreshGraphs(bool reload) { RefreshView(reload); }
+	internal void ReloadGraphs() { ReloadAll(); }
 }

@@ -830,7 +830,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
     internal string GetObjectiveText()
     {
-        return this.functionTabs.SelectedTab != this.ntpObjective ? (string)null : this.objFn.string_2;
+        return this.functionTabs.SelectedTab != this.ntpObjective ? (string)null : this.objFn.ExportText;
     }
 
     internal string GetErrorText()

@@ -834,7 +834,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
     {
         if (control4_0.SelectedTab == ntpObjective)
         {
-            objFn.method_10(Graph, functionTypes, gclass65_0, false, GetProjectModel());
+            objFn.ShowResults(Graph, functionTypes, gclass65_0, false, GetProjectModel());
         }
     }
 

@@ -78,7 +78,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 // The objective tab also holds this location by name, so it is dropped there
                 // before the model forgets it.
                 if (this.control4_0.SelectedTab == this.ntpObjective)
-                    this.objFn.method_6(node.Text);
+                    this.objFn.RemoveColumn(node.Text);
                 tag.Fn.RemoveLocation(tag);
             }
             else
@@ -464,8 +464,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             List<DisaggregationEngine.StormEvent> tsEvents = new List<DisaggregationEngine.StormEvent>();
             DisaggregationEngine.StormEvent stormEvent = new DisaggregationEngine.StormEvent()
             {
-                dateTime_0 = startTime,
-                dateTime_1 = endTime
+                StartTime = startTime,
+                EndTime = endTime
             };
             tsEvents.Add(stormEvent);
             // The dialog edits the single StormEvent in place, so the chosen times are read back
@@ -478,8 +478,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             formEditEvent.Dispose();
             if (dialogResult != DialogResult.OK)
                 return;
-            startTime = stormEvent.dateTime_0;
-            endTime = stormEvent.dateTime_1;
+            startTime = stormEvent.StartTime;
+            endTime = stormEvent.EndTime;
             if (treeNode.Level == 3)
             {
                 timeSeriesType?.SetPeriod(startTime, endTime);

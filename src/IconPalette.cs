@@ -13,4 +13,10 @@ public class IconPalette
 	public Color BorderColor;
 
 	public Color TextColor;
+
+	/// <summary>Whether the other palette has the same colours.</summary>
+	internal bool method_0(IconPalette other)
+	{
+		return other != null && BackColor.ToArgb() == other.BackColor.ToArgb() && BorderColor.ToArgb() == other.BorderColor.ToArgb() && TextColor.ToArgb() == other.TextColor.ToArgb();
+	}
 }

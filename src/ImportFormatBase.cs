@@ -72,7 +72,7 @@ internal class ImportFormatBase : IStorage
         ImportFormatBase result = null;
         try
         {
-            if (gridType == RadarDataManager.TGridType.OpenGrid)
+            if (gridType == RadarDataManager.TGridType.Canadian)
             {
                 result = ImportFormatBase.gridHelper;
             }

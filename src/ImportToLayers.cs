@@ -185,9 +185,9 @@ public class ImportToLayers : UserControl, IFavoriteStore
         {
             // Setting slot 13 holds the last import folder. It seeds the folder picker, and the
             // folder chosen is written back to the same slot.
-            if (this.formMain.GetPOIStore().method_3(this.optionsPopupCommand.Properties.TooltipText, null, this.formMain.method_5().method_5(13), this.formImport, Localizer2.GetLocalizedString("10430")))
+            if (this.formMain.GetPOIStore().SelectFile(this.optionsPopupCommand.Properties.TooltipText, null, this.formMain.method_5().method_5(13), this.formImport, Localizer2.GetLocalizedString("10430")))
             {
-                context.sourceFolder = this.formMain.GetPOIStore().method_1();
+                context.sourceFolder = this.formMain.GetPOIStore().CurrentFile();
                 this.formMain.method_5().method_6(13, context.sourceFolder);
                 // Remember the single selected layer so it can be reselected after the items are
                 // reset. With no selection, or more than one, the first layer is reselected

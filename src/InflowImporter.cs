@@ -211,7 +211,7 @@ internal class InflowImporter
             {
                 // With a time series, each node gets an equal share of it as its inflow factor, so
                 // four cells give 0.25 each. Without one, the factor stays 1.0.
-                value = (double)inflowFactorField.method_12(1.0 / cellIds.Count);
+                value = (double)inflowFactorField.FormatNumericValue(1.0 / cellIds.Count);
             }
             else
             {
@@ -219,7 +219,7 @@ internal class InflowImporter
             }
             // Base flow is split evenly across the cells the line crosses, so three cells with a
             // base flow of 6.0 give 2.0 per node, rounded through the field's own precision.
-            baseFlow = (double)baseFlowField.method_12(baseFlow / cellIds.Count);
+            baseFlow = (double)baseFlowField.FormatNumericValue(baseFlow / cellIds.Count);
             foreach (long cellId in cellIds)
             {
                 TGIS_Shape cell = cellTree.get_Layer().GetShape(cellId);

@@ -594,10 +594,10 @@ internal class InpFileLoader : InpReaderBase
             // minor loss then status.
             if (this.int_25 == 7)
             {
-                i = AppHelpers.FindPrefixIndex(this.list_1[6], ModelConstants.string_32, 4);
+                i = AppHelpers.FindPrefixIndex(this.list_1[6], ModelConstants.PipeStatusValues, 4);
                 if (i >= 0)
                 {
-                    tlink.Data[9] = ModelConstants.string_32[i];
+                    tlink.Data[9] = ModelConstants.PipeStatusValues[i];
                 }
                 else
                 {
@@ -607,10 +607,10 @@ internal class InpFileLoader : InpReaderBase
             else if (this.int_25 == 8)
             {
                 tlink.Data[8] = this.list_1[6];
-                i = AppHelpers.FindPrefixIndex(this.list_1[7], ModelConstants.string_32, 4);
+                i = AppHelpers.FindPrefixIndex(this.list_1[7], ModelConstants.PipeStatusValues, 4);
                 if (i >= 0)
                 {
-                    tlink.Data[9] = ModelConstants.string_32[i];
+                    tlink.Data[9] = ModelConstants.PipeStatusValues[i];
                 }
             }
         }
@@ -704,7 +704,7 @@ internal class InpFileLoader : InpReaderBase
     internal static bool TryGetLinkFieldIndex(string keyword, out int fieldIndex)
     {
         fieldIndex = -1;
-        int keywordIndex = AppHelpers.FindPrefixIndex(keyword, ModelConstants.string_38, 4);
+        int keywordIndex = AppHelpers.FindPrefixIndex(keyword, ModelConstants.PumpKeywords, 4);
         switch (keywordIndex)
         {
             case 0:
@@ -995,7 +995,7 @@ internal class InpFileLoader : InpReaderBase
         // If the second field is not a source-type keyword, the first type is assumed and the
         // value is read from the second field.
         string sourceType = ModelConstants.QualityParamNames[0];
-        int typeIndex = AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.string_37, 4);
+        int typeIndex = AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.SourceTypeNames, 4);
         if (typeIndex >= 0)
         {
             sourceType = ModelConstants.QualityParamNames[typeIndex];
@@ -1161,7 +1161,7 @@ internal class InpFileLoader : InpReaderBase
         }
         // The last field is a status keyword or a number. Anything else is reported as error 2
         // before any link is changed.
-        int statusIndex = AppHelpers.FindPrefixIndex(this.list_1[this.int_25 - 1], ModelConstants.string_32, 4);
+        int statusIndex = AppHelpers.FindPrefixIndex(this.list_1[this.int_25 - 1], ModelConstants.PipeStatusValues, 4);
         bool isNumber = false;
         if (statusIndex < 0)
         {
@@ -1295,12 +1295,12 @@ internal class InpFileLoader : InpReaderBase
                     // Only 0 and 1 are accepted here; they map to the two entries of string_36.
                     if (value == 0f)
                     {
-                        this.Project().Options.Data[18] = ModelConstants.string_36[0];
+                        this.Project().Options.Data[18] = ModelConstants.ReactionOrderNames[0];
                         return 0;
                     }
                     if (value == 1f)
                     {
-                        this.Project().Options.Data[18] = ModelConstants.string_36[1];
+                        this.Project().Options.Data[18] = ModelConstants.ReactionOrderNames[1];
                         return 0;
                     }
                     return this.method_4(2, this.list_1[1]);
@@ -1457,7 +1457,7 @@ internal class InpFileLoader : InpReaderBase
         {
             // The mixing model is checked against known keywords, but the text as written is
             // stored. The fraction is kept only if it is numeric.
-            if (AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.string_39, 4) < 0)
+            if (AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.MixingModelNames, 4) < 0)
             {
                 return this.method_4(2, this.list_1[1]);
             }
@@ -1501,15 +1501,15 @@ internal class InpFileLoader : InpReaderBase
         }
         if (this.list_1[0].ToUpper() == "STATISTIC")
         {
-            int statisticIndex = AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.string_30, 4);
+            int statisticIndex = AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.StatisticKeywords, 4);
             if (statisticIndex >= 0)
             {
-                this.Project().Options.Data[31] = ModelConstants.string_30[statisticIndex];
+                this.Project().Options.Data[31] = ModelConstants.StatisticKeywords[statisticIndex];
             }
             return 0;
         }
         // Keyword 5 is a clock start time, stored as text with an optional AM/PM field appended.
-        if (AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.string_29, 4) == 5)
+        if (AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.TimeKeywords, 4) == 5)
         {
             if (this.int_25 >= 3)
             {
@@ -1530,7 +1530,7 @@ internal class InpFileLoader : InpReaderBase
             if (hours < 0.0)
             {
                 hours = AppHelpers.ParseDegreesMinutesSeconds(this.list_1[this.int_25 - 2]);
-                int unitIndex = AppHelpers.FindPrefixIndex(this.list_1[this.int_25 - 1], ModelConstants.string_31, 4);
+                int unitIndex = AppHelpers.FindPrefixIndex(this.list_1[this.int_25 - 1], ModelConstants.TimeUnitKeywords, 4);
                 if (unitIndex >= 0 && hours >= 0.0)
                 {
                     if (this.list_1[this.int_25 - 2].IndexOf(':') < 0)
@@ -1557,7 +1557,7 @@ internal class InpFileLoader : InpReaderBase
             }
             // Hours are rounded to whole seconds and stored in clock form.
             string text = AppHelpers.FormatSecondsAsShortClock((int)Math.Round(hours * 3600.0));
-            int keywordIndex = AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.string_29, 4);
+            int keywordIndex = AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.TimeKeywords, 4);
             switch (keywordIndex)
             {
                 case 0:

@@ -1415,11 +1415,11 @@ internal class InputLine
 			{
 				if (AppHelpers.ToIntOrZero(value) == 0)
 				{
-					value = ModelConstants.string_36[0];
+					value = ModelConstants.ReactionOrderNames[0];
 				}
 				else
 				{
-					value = ModelConstants.string_36[1];
+					value = ModelConstants.ReactionOrderNames[1];
 				}
 			}
 			project.Options.Data[optionIndex] = value;

@@ -207,7 +207,7 @@ internal class JunctionSeriesCheck : ProjectScenario
             functionType.Locations[0] = series[i];
             // Junctions whose value cannot be computed keep 0 in seriesValues and are never
             // flagged.
-            if (ObjFunction.smethod_5(info, functionType, true))
+            if (ObjFunction.ComputeSeries(info, functionType, true))
             {
                 double num = info.values[1, 0];
                 seriesValues[i] = num;

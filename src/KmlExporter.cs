@@ -550,7 +550,7 @@ public class KmlExporter
     if (options != null && options.bool_9)
     {
       writer.WriteStartElement("description");
-      writer.WriteCData(options.method_0().method_11(shape, this.kmlSettings));
+      writer.WriteCData(options.method_0().BuildDescriptionHtml(shape, this.kmlSettings));
       writer.WriteEndElement();
     }
     writer.WriteStartElement("styleUrl");
@@ -835,7 +835,7 @@ public class KmlExporter
     if (options != null && options.bool_9)
     {
       writer.WriteStartElement("description");
-      writer.WriteCData(options.method_0().method_11(shape, this.kmlSettings));
+      writer.WriteCData(options.method_0().BuildDescriptionHtml(shape, this.kmlSettings));
       writer.WriteEndElement();
     }
     writer.WriteStartElement("styleUrl");
@@ -1057,7 +1057,7 @@ public class KmlExporter
     if (options != null && options.bool_9)
     {
       writer.WriteStartElement("description");
-      writer.WriteCData(options.method_0().method_11(shape, this.kmlSettings));
+      writer.WriteCData(options.method_0().BuildDescriptionHtml(shape, this.kmlSettings));
       writer.WriteEndElement();
     }
     writer.WriteStartElement("styleUrl");
@@ -1355,7 +1355,7 @@ public class KmlExporter
       {
         RadarStation station = radarManager.LayerStyleInstance;
         BrushCache brushCache = new BrushCache();
-        brushCache.Build(this.transparency, radarManager.gclass313_0, false);
+        brushCache.Build(this.transparency, radarManager.RainfallStyle, false);
         station.SelectShapes(layer, brushCache);
         station.FillBrushMap(this.shapeStyles, layer.Params);
         return true;
@@ -1890,7 +1890,7 @@ public class KmlExporter
         if (options != null && options.bool_9 && (!this.formMain.gclass309_0.KmlExportEnabled || this.formMain.gclass309_0.KmlExportEnabled && frameIndex == 0))
         {
           writer.WriteStartElement("description");
-          writer.WriteCData(options.method_0().method_11(editableShape, this.kmlSettings));
+          writer.WriteCData(options.method_0().BuildDescriptionHtml(editableShape, this.kmlSettings));
           writer.WriteEndElement();
         }
         writer.WriteStartElement("styleUrl");
@@ -2141,7 +2141,7 @@ public class KmlExporter
             if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && this.formMain.gclass309_0.GridTypeSetting == RadarDataManager.TGridType.PercentSingleHour && this.formMain.gclass309_0.IsGridFormat)
             {
               brushCache = new BrushCache();
-              brushCache.Build((int) byte.MaxValue, this.formMain.gclass309_0.gclass313_0, false);
+              brushCache.Build((int) byte.MaxValue, this.formMain.gclass309_0.RainfallStyle, false);
               RadarStation station = this.formMain.gclass309_0.LayerStyleInstance;
               TGIS_Point lowerLeft = new TGIS_Point(animatedLayer.Extent.XMin, animatedLayer.Extent.YMin);
               origin = this.formMain.tgis_ViewerWnd_0.MapToScreen(lowerLeft);
@@ -3138,7 +3138,7 @@ public class KmlExporter
         KmlExporter.ExportItem item = new KmlExporter.ExportItem(name);
         item.TimeSeries = function.Locations[position];
         item.Centroid = tgisShape.Centroid();
-        item.Description = options.method_0().method_11(tgisShape, this.kmlSettings);
+        item.Description = options.method_0().BuildDescriptionHtml(tgisShape, this.kmlSettings);
         if (!centroidOnly)
           item.CopyShapePoints(tgisShape);
         export.Items.Add(item);

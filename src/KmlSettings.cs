@@ -77,7 +77,7 @@ internal class KmlSettings {
             }
             else if (formMain.gclass309_0.method_8()) 
             {
-                Range = formMain.gclass309_0.method_4(extent);
+                Range = formMain.gclass309_0.CalculateSearchRadius(extent);
             }
         }
         catch 

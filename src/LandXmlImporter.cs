@@ -96,15 +96,15 @@ class LandXmlImporter : ProjectMerger
         for (int i = 0; i < pipes.Count; i++)
         {
             PipeItem pipe = pipes[i];
-            if (!structIndex.ContainsKey(pipe.string_3) || !structIndex.ContainsKey(pipe.string_4))
+            if (!structIndex.ContainsKey(pipe.FromNodeName) || !structIndex.ContainsKey(pipe.ToNodeName))
             {
                 continue;
             }
 
             // Duplicate structure names map to their first occurrence, because BuildStructIndex
             // skips later duplicates.
-            structIndex.TryGetValue(pipe.string_3, out var startIndex);
-            structIndex.TryGetValue(pipe.string_4, out var endIndex);
+            structIndex.TryGetValue(pipe.FromNodeName, out var startIndex);
+            structIndex.TryGetValue(pipe.ToNodeName, out var endIndex);
             StructItem startStruct = structs[startIndex];
             StructItem endStruct = structs[endIndex];
             if (startStruct.TryGetInvert(pipe.ID, out var startInvert) && endStruct.TryGetInvert(pipe.ID, out var endInvert))
@@ -113,21 +113,21 @@ class LandXmlImporter : ProjectMerger
                 // mean the stored endpoints run against the flow, so method_1 is called. This rule
                 // takes priority over the slope test.
                 if (startInvert.string_0 == "in" && endInvert.string_0 == "out" &&
-                    pipe.string_3 == startStruct.ID &&
-                    pipe.string_4 == endStruct.ID)
+                    pipe.FromNodeName == startStruct.ID &&
+                    pipe.ToNodeName == endStruct.ID)
                 {
-                    pipe.method_1();
+                    pipe.ReverseDirection();
                 }
-                else if (pipe.double_1 > 0.0)
+                else if (pipe.ExtraValue > 0.0)
                 {
                     if (startInvert.double_0 < endInvert.double_0)
                     {
-                        pipe.method_1();
+                        pipe.ReverseDirection();
                     }
                 }
-                else if (pipe.double_1 < 0.0 && startInvert.double_0 > endInvert.double_0)
+                else if (pipe.ExtraValue < 0.0 && startInvert.double_0 > endInvert.double_0)
                 {
-                    pipe.method_1();
+                    pipe.ReverseDirection();
                 }
             }
         }
@@ -161,11 +161,11 @@ class LandXmlImporter : ProjectMerger
             PipeItem pipe = pipes[index];
             if (invert.string_0 == "out")
             {
-                pipe.string_6 = FormatOffset(sumpElevation, invert.double_0);
+                pipe.ShapeKey = FormatOffset(sumpElevation, invert.double_0);
             }
             else
             {
-                pipe.string_7 = FormatOffset(sumpElevation, invert.double_0);
+                pipe.ShapeKeyAlt = FormatOffset(sumpElevation, invert.double_0);
             }
         }
     }
@@ -930,7 +930,7 @@ class LandXmlImporter : ProjectMerger
 
             if (reader.NodeType == XmlNodeType.Element && reader.Name == "PntList2D")
             {
-                ReadPointList(pipe.list_0);
+                ReadPointList(pipe.Vertices);
             }
 
             if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "Pipe")
@@ -952,7 +952,7 @@ class LandXmlImporter : ProjectMerger
             {
                 if (reader.Name == "flowIn")
                 {
-                    pipe.double_4 = AppHelpers.ParseDoubleOrZero(reader.Value);
+                    pipe.Offset = AppHelpers.ParseDoubleOrZero(reader.Value);
 
                     break;
                 }
@@ -976,19 +976,19 @@ class LandXmlImporter : ProjectMerger
                 }
                 else if (reader.Name == "length")
                 {
-                    pipe.double_0 = ConvertLength(reader.Value);
+                    pipe.Length = ConvertLength(reader.Value);
                 }
                 else if (reader.Name == "slope")
                 {
-                    pipe.double_1 = AppHelpers.ParseDoubleOrZero(reader.Value);
+                    pipe.ExtraValue = AppHelpers.ParseDoubleOrZero(reader.Value);
                 }
                 else if (reader.Name == "refStart")
                 {
-                    pipe.string_3 = reader.Value;
+                    pipe.FromNodeName = reader.Value;
                 }
                 else if (reader.Name == "refEnd")
                 {
-                    pipe.string_4 = reader.Value;
+                    pipe.ToNodeName = reader.Value;
                 }
             }
         }
@@ -1002,16 +1002,16 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = PipeLayoutKind.Option0;
+            pipe.Layout = PipeLayoutKind.Option0;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "diameter")
                 {
-                    pipe.double_2 = ConvertDiameter(reader.Value);
+                    pipe.Height = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "mannings")
                 {
-                    pipe.string_5 = reader.Value;
+                    pipe.Description = reader.Value;
                 }
             }
         }
@@ -1021,20 +1021,20 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = PipeLayoutKind.Option1;
+            pipe.Layout = PipeLayoutKind.Option1;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "height")
                 {
-                    pipe.double_2 = ConvertDiameter(reader.Value);
+                    pipe.Height = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "width")
                 {
-                    pipe.double_3 = ConvertDiameter(reader.Value);
+                    pipe.MaxDepth = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "mannings")
                 {
-                    pipe.string_5 = reader.Value;
+                    pipe.Description = reader.Value;
                 }
             }
         }
@@ -1044,20 +1044,20 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = PipeLayoutKind.Option2;
+            pipe.Layout = PipeLayoutKind.Option2;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "height")
                 {
-                    pipe.double_2 = ConvertDiameter(reader.Value);
+                    pipe.Height = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "span")
                 {
-                    pipe.double_3 = ConvertDiameter(reader.Value);
+                    pipe.MaxDepth = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "mannings")
                 {
-                    pipe.string_5 = reader.Value;
+                    pipe.Description = reader.Value;
                 }
             }
         }
@@ -1067,24 +1067,24 @@ class LandXmlImporter : ProjectMerger
     {
         if (reader.HasAttributes)
         {
-            pipe.enum18_0 = PipeLayoutKind.Option3;
+            pipe.Layout = PipeLayoutKind.Option3;
             while (reader.MoveToNextAttribute())
             {
                 if (reader.Name == "height")
                 {
-                    pipe.double_2 = ConvertDiameter(reader.Value);
+                    pipe.Height = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "widthBottom")
                 {
-                    pipe.double_3 = ConvertDiameter(reader.Value);
+                    pipe.MaxDepth = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "widthTop")
                 {
-                    pipe.double_5 = ConvertDiameter(reader.Value);
+                    pipe.FullDepth = ConvertDiameter(reader.Value);
                 }
                 else if (reader.Name == "mannings")
                 {
-                    pipe.string_5 = reader.Value;
+                    pipe.Description = reader.Value;
                 }
             }
         }

@@ -461,8 +461,8 @@ internal class LayerFieldConfig
       }
       else
       {
-        tfield.Parser = parser;
-        tfield.Parser.AssignField(tfield);
+        tfield.expressionCache = parser;
+        tfield.expressionCache.AssignField(tfield);
       }
     }
   }
@@ -1120,7 +1120,7 @@ internal class LayerFieldConfig
         writer.WriteLine("DataEntryType=" + tfield.DataEntryType.ToString());
       // Lookup lists are only saved when the field is in lookup mode (DataEntryType 1).
       if (tfield.DataEntryType == 1 && tfield.Lookups.Count > 0)
-        writer.WriteLine("Lookup=" + tfield.GetLookupText());
+        writer.WriteLine("Lookup=" + tfield.JoinLookups());
       writer.WriteLine();
     }
   }

@@ -839,7 +839,7 @@ internal class LayerImportItem
 							continue;
 						}
 					}
-					TField tField = sourceConfig.FindFieldAny(item.Key)?.method_1();
+					TField tField = sourceConfig.FindFieldAny(item.Key)?.Clone();
 					if (tField != null)
 					{
 						tField.IsNew = true;

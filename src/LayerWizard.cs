@@ -736,7 +736,7 @@ public class LayerWizard : System.Windows.Forms.Form
 		}
 		double upperValue = 0.0;
 		layerSettings.SectionStyles.Clear();
-		PCSWMM.LyrProp.TField field = PCSWMM.LyrProp.TField.FromLayer(vectorLayer, fieldName);
+		PCSWMM.LyrProp.TField field = PCSWMM.LyrProp.TField.FindField(vectorLayer, fieldName);
 		string depthFilter = null;
 		bool is2DCells = false;
 		// In the 2D cells layer, water surface elevation is limited to cells with depth above
@@ -762,7 +762,7 @@ public class LayerWizard : System.Windows.Forms.Form
 			if (i == 0)
 			{
 				upperValue = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[0].Value);
-				if (field != null && field.TryFormatValue(upperValue, out lowerText))
+				if (field != null && field.FormatCurrency(upperValue, out lowerText))
 				{
 					section.Legend = $"< {lowerText}{units}";
 				}
@@ -789,7 +789,7 @@ public class LayerWizard : System.Windows.Forms.Form
 				upperValue = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[0].Value);
 				section.Query = $"{fieldName} >= {lowerValue} AND {fieldName} < {upperValue}";
 				string upperText;
-				if (field != null && field.TryFormatValue(upperValue, out upperText) && field.TryFormatValue(lowerValue, out lowerText))
+				if (field != null && field.FormatCurrency(upperValue, out upperText) && field.FormatCurrency(lowerValue, out lowerText))
 				{
 					section.Legend = $"{lowerText} - {upperText}{units}";
 				}
@@ -810,7 +810,7 @@ public class LayerWizard : System.Windows.Forms.Form
 		lastSection.IsRendered = false;
 		lastSection.HasZones = false;
 		lastSection.Query = $"{fieldName} >= {lastValue}";
-		if (field != null && field.TryFormatValue(lastValue, out lowerText))
+		if (field != null && field.FormatCurrency(lastValue, out lowerText))
 		{
 			lastSection.Legend = $">= {lowerText}{units}";
 		}

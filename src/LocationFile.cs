@@ -191,11 +191,11 @@ public class LocationFile
 				num += 4L;
 				for (int l = 0; l < gclass.Records.Count; l++)
 				{
-					binaryWriter.Write(gclass.Records[l].dateTime_0.ToOADate());
-					binaryWriter.Write(gclass.Records[l].dateTime_1.ToOADate());
-					byte b = (byte)gclass.Records[l].treatmentType_0;
+					binaryWriter.Write(gclass.Records[l].StartTime.ToOADate());
+					binaryWriter.Write(gclass.Records[l].EndTime.ToOADate());
+					byte b = (byte)gclass.Records[l].Treatment;
 					binaryWriter.Write(b);
-					b = (byte)gclass.Records[l].dataType_0;
+					b = (byte)gclass.Records[l].DataKind;
 					binaryWriter.Write(b);
 				}
 				// Each record is two OADate doubles plus two bytes, 18 bytes in all. For example,

@@ -131,8 +131,8 @@ public partial class LocationPaths
             {
                 return;
             }
-            text = mainForm.gclass309_0.string_133;
-            pathToSettings = System.IO.Path.GetDirectoryName(mainForm.gclass309_0.string_133);
+            text = mainForm.gclass309_0.OutputPath;
+            pathToSettings = System.IO.Path.GetDirectoryName(mainForm.gclass309_0.OutputPath);
         }
         IniFile iniFile = new IniFile(text);
         for (int i = 0; i < paths.Length; i++)

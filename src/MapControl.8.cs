@@ -212,7 +212,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     {
         foreach (Control control in GisViewer.Controls)
         {
-            MapOverlayControl overlay = control as MapOverlayControl;
+            Control11 overlay = control as Control11;
             // An overlay is reused only when it is the same instance still hosted by the viewer.
             // Otherwise a new one is added and given a fresh map bitmap.
             if (overlay != null && control == overlayControl)
@@ -222,7 +222,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 return;
             }
         }
-        overlayControl = new MapOverlayControl();
+        overlayControl = new Control11();
         GisViewer.Controls.Add(overlayControl);
         overlayControl.Dock = DockStyle.Fill;
         overlayControl.CaptureMapBitmap(GisViewer);
@@ -418,7 +418,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // Only the first overlay control found is removed.
             foreach (Control control in GisViewer.Controls)
             {
-                if (control is MapOverlayControl)
+                if (control is Control11)
                 {
                     GisViewer.Controls.Remove(control);
                     break;

@@ -411,4 +411,9 @@ public partial class MapControl
 	internal void method_334(TGIS_LayerVector layer, TGIS_Point mapPoint) { CreateShapeAtPoint(layer, mapPoint); }
 	internal void method_340(ShapePickTool pickTool) { ShowOutletPanel(pickTool); }
 	internal void method_341() { HideOutletPanel(); }
+	internal Control11 overlayControl { get { return polygonOverlay; } set { polygonOverlay = value; } }
+	internal Control11 control11_0 { get { return polygonOverlay; } set { polygonOverlay = value; } }
+	internal NCommand layerViewCommand { get { return command20; } set { command20 = value; } }
+	internal NCommand linkedStopCommand { get { return command31; } set { command31 = value; } }
+	internal NCommand resultsFileCommand { get { return discardCommand; } set { discardCommand = value; } }
 }

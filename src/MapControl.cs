@@ -505,7 +505,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	private CellOverlayPanel animateOverlay;
 
-	private PolygonOverlay polygonOverlay;
+	private Control11 polygonOverlay;
 
 	private bool isEnabled;
 

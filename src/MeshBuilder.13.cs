@@ -791,7 +791,7 @@ internal partial class MeshBuilder
 								series.Value = source.Value;
 								series.IsLoaded = true;
 								concentrationProbe.Locations[0] = series;
-								if (ObjFunction.TryGetStatistics(statistics, concentrationProbe, true))
+								if (ObjFunction.ComputeSeries(statistics, concentrationProbe, true))
 								{
 									// Pollutant results use four columns per pollutant, from
 									// pollutantIndex*4 to pollutantIndex*4+3. With 2 pollutants,
@@ -824,7 +824,7 @@ internal partial class MeshBuilder
 										}
 										series.IsLoaded = true;
 										massProbe.Locations[0] = series;
-										if (ObjFunction.TryGetStatistics(statistics, massProbe, true))
+										if (ObjFunction.ComputeSeries(statistics, massProbe, true))
 										{
 											results[j, pollutantIndex * 4 + 2] = statistics.values[0, 0];
 											results[j, pollutantIndex * 4 + 3] = statistics.values[2, 0];

@@ -83,4 +83,14 @@ internal partial class MeshBuilder
 		internal TGIS_Extent tgis_Extent_0 { get { return Extent; } set { Extent = value; } }
 		internal TGIS_Point tgis_Point_0 { get { return Centroid; } set { Centroid = value; } }
 	}
+
+	internal static bool smethod_31(TGIS_LayerVector layer, TGIS_ShapeType shapeType, FieldCatalog.FieldDefinition[] fields) { return AddMissingFields(layer, shapeType, fields); }
+	internal static bool AddLayerFields(TGIS_LayerVector layer, TGIS_ShapeType shapeType, FieldCatalog.FieldDefinition[] fields) { return AddMissingFields(layer, shapeType, fields); }
+	internal static bool SetupLayerFields(TGIS_LayerVector layer, TGIS_ShapeType shapeType, FieldCatalog.FieldDefinition[] fields) { return AddMissingFields(layer, shapeType, fields); }
+	private int GenerateVoronoiCells(TGIS_ShapePolygon boundary, TGIS_LayerVector pointLayer, Dictionary<long, int> cellIndex, bool unusedFlag, Func<TGIS_Shape, double, string> nameCell) { return BuildVoronoiCells(boundary, pointLayer, cellIndex, unusedFlag, nameCell); }
+	private void MergeOverlappingParts(TGIS_Shape shape) { MergeOuterParts(shape); }
+	private void ReplaceNodesInPolygon(TGIS_ShapePolygon boundary, bool fineBuffer) { ClearMeshInPolygon(boundary, fineBuffer); }
+	internal bool TryGetLayer(string layerName, out TGIS_LayerVector layer, out string error) { return TryGetFlowLayer(layerName, out layer, out error); }
+	internal double GetCellSize(TGIS_Shape shape) { return GetMinCellSize(shape); }
+	internal void CollectProblemShapes(TGIS_LayerVector layer, bool selectedOnly, List<long> result) { FindUndersizedCells(layer, selectedOnly, result); }
 }

@@ -412,7 +412,7 @@ class NodeDelaunayBuilder
             if (scope == ScopeKind.Option2)
             {
                 graphFunction.Locations[0] = series;
-                if (ObjFunction.smethod_5(displayInfo, graphFunction, true))
+                if (ObjFunction.ComputeSeries(displayInfo, graphFunction, true))
                 {
                     sampler.ValueBuffer[valueIndex] = displayInfo.values[0,0];
                     sampler.ValueBuffer[valueIndex + 1] = displayInfo.values[2,0];

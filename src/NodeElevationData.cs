@@ -5,7 +5,7 @@ using PCSWMM.Profile;
 using TatukGIS.NDK;
 
 [System.Diagnostics.DebuggerDisplay("Name = {Name}")]
-public class NodeElevationData : LabelLayout
+public partial class NodeElevationData : LabelLayout
 {
     // Fields
     public float TopElevation;

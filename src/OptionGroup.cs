@@ -218,22 +218,22 @@ internal class OptionGroup
                 }
                 if (index == 1)
                 {
-                    choices = ModelConstants.string_49;
+                    choices = ModelConstants.HeadlossFormulaNames;
                     break;
                 }
                 if (index == 6)
                 {
-                    choices = ModelConstants.string_50;
+                    choices = ModelConstants.UnbalancedNames;
                     break;
                 }
                 if (index == 10)
                 {
-                    choices = ModelConstants.string_51;
+                    choices = ModelConstants.StatusReportNames;
                     break;
                 }
                 if (index == 13)
                 {
-                    choices = ModelConstants.string_52;
+                    choices = ModelConstants.DemandModelNames;
                     break;
                 }
                 break;
@@ -254,14 +254,14 @@ internal class OptionGroup
             case 2:
                 if (index == 1)
                 {
-                    choices = ModelConstants.string_53;
+                    choices = ModelConstants.ReactionOrderChoices;
                 }
                 break;
 
             case 3:
                 if (index == 8)
                 {
-                    choices = ModelConstants.string_54;
+                    choices = ModelConstants.StatisticNames;
                 }
                 break;
         }

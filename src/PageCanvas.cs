@@ -15,7 +15,7 @@ using PCSWMM.Print;
 /// selection frames, snap guides, drag previews and the text caret are painted over it in screen
 /// space.
 /// </summary>
-public class PageCanvas : ImageViewer
+public partial class PageCanvas : ImageViewer
 {
 	public const int HitTolerance = 5;
 

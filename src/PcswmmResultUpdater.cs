@@ -153,7 +153,7 @@ internal class PcswmmResultUpdater
             {
                 units = functionType.DataUnits;
             }
-            ConfigEntry obj = ObjFunction.smethod_6(units);
+            ConfigEntry obj = ObjFunction.GetUnitDefinition(units);
             if (obj != null)
             {
                 units = obj.Value;
@@ -457,7 +457,7 @@ internal class PcswmmResultUpdater
             this.function.Load(this.function.Index);
         }
         displayInfo = new FunctionDisplayInfo();
-        return ObjFunction.smethod_5(displayInfo, this.function, true);
+        return ObjFunction.ComputeSeries(displayInfo, this.function, true);
     }
 
     /// <summary>

@@ -174,8 +174,8 @@ public class PeriodAnalysis
 				// The last start index still leaves room for a whole window inside the event,
 				// assuming int_1 is the event's final sample. An event shorter than the window has
 				// no starts.
-				int num4 = events[k].int_1 - num + 1;
-				for (int l = events[k].int_0; l < num4; l++)
+				int num4 = events[k].Rank - num + 1;
+				for (int l = events[k].Index; l < num4; l++)
 				{
 					double num5 = 0.0;
 					for (int m = 0; m < num; m++)

@@ -71,6 +71,15 @@ internal abstract class PopupControl : Control
 		Invalidate();
 	}
 
+	/// <summary>Gives the picker the look of an input field of a dialog: window colours and a border.</summary>
+	internal void method_20()
+	{
+		showBorder = true;
+		BackColor = SystemColors.Window;
+		ForeColor = SystemColors.WindowText;
+		Invalidate();
+	}
+
 	/// <summary>Closes the popup if it is open.</summary>
 	internal void method_9()
 	{

@@ -401,7 +401,7 @@ public partial class ProfileRenderer
 				ConduitLink conduit = Conduits[Indices[i]];
 				NodeElevationData node = Nodes[Indices[i - 1]];
 				// Items answering vmethod_0 are not looked up in the project and always pass.
-				if (node.vmethod_0() || conduit.vmethod_0())
+				if (node.IsLabelHidden() || conduit.vmethod_0())
 				{
 					continue;
 				}
@@ -491,7 +491,7 @@ public partial class ProfileRenderer
 			int timeStep = Host.AnimateControl.method_0();
 			// When a time series exists but the step can't be resolved, playback stops and nothing
 			// is drawn.
-			if (Host.gclass93_0.dateTime_0 != null && !Host.TryGetSeriesValue(MainForm.gclass1_0.string_108, ref timeStep))
+			if (Host.gclass93_0.Timestamps != null && !Host.TryGetSeriesValue(MainForm.gclass1_0.string_108, ref timeStep))
 			{
 				if (Host.IsPlaying)
 				{
@@ -826,7 +826,7 @@ public partial class ProfileRenderer
 			int nodeIndex = section.ItemIndex;
 			// Index 0 is excluded, so the first node never uses its invert here even when it
 			// answers vmethod_0.
-			if (nodeIndex > 0 && nodeIndex < Nodes.Count && Nodes[nodeIndex].vmethod_0())
+			if (nodeIndex > 0 && nodeIndex < Nodes.Count && Nodes[nodeIndex].IsLabelHidden())
 			{
 				y = section.MaxValue;
 				hasHiddenNode = true;

@@ -171,7 +171,7 @@ public partial class ProfileRenderer
 			return result;
 		}
 		NodeElevationData node = Nodes[Indices[position]];
-		if (node != null && !node.vmethod_0())
+		if (node != null && !node.IsLabelHidden())
 		{
 			bool hasValidConduits = MainForm.HasValidConduits();
 			if (position > 0)
@@ -1067,9 +1067,9 @@ public partial class ProfileRenderer
 		}
 		for (int i = 0; i < Nodes.Count; i++)
 		{
-			if (!Nodes[i].vmethod_0())
+			if (!Nodes[i].IsLabelHidden())
 			{
-				Nodes[i].int_1 = level;
+				Nodes[i].Index = level;
 			}
 		}
 	}

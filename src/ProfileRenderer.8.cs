@@ -34,7 +34,7 @@ public partial class ProfileRenderer
                 // exists for it, playback is stopped so the animation does not keep asking for a
                 // missing step.
                 int time = Host.AnimateControl.GetPosition();
-                if ((Host.Results.Times != null) && (!Host.TryGetSeriesValue(MainForm.Project.ResultsFileName, ref time)))
+                if ((Host.Results.Timestamps != null) && (!Host.TryGetSeriesValue(MainForm.Project.ResultsFileName, ref time)))
                 {
                     if (Host.IsPlaying)
                     {

@@ -104,7 +104,7 @@ public class ProfileSection
 	internal bool IsIndexValid(List<NodeElevationData> nodes)
 	{
 		int index = ItemIndex;
-		return 0 <= index && index < nodes.Count && nodes[index].vmethod_0();
+		return 0 <= index && index < nodes.Count && nodes[index].IsLabelHidden();
 	}
 
 	/// <summary>
@@ -131,7 +131,7 @@ public class ProfileSection
 				result = MaxValue;
 			}
 		}
-		if (node.vmethod_0())
+		if (node.IsLabelHidden())
 		{
 			return result;
 		}
@@ -156,7 +156,7 @@ public class ProfileSection
 	internal float ComputeClampedValue(List<NodeElevationData> nodes, int timeIndex, bool useLimitA, bool useFlows)
 	{
 		float value = ComputeValue(nodes, timeIndex, useLimitA, useFlows, useOwnValue: false);
-		if (nodes[ItemIndex].vmethod_0())
+		if (nodes[ItemIndex].IsLabelHidden())
 		{
 			return value;
 		}

@@ -724,7 +724,7 @@ public partial class ProfileTracer
 	{
 		for (int i = 0; i < nodes.Count; i++)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(nodes[i].Name, name))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(nodes[i].Caption, name))
 			{
 				return i;
 			}
@@ -756,7 +756,7 @@ public partial class ProfileTracer
 
 	internal void AddConnectedConduits(NodeElevationData node, Dictionary<string, ConduitLink> conduitLookup)
 	{
-		TBaseNode tBaseNode = formMain.GetActiveProject().FindAnyNode(node.Name);
+		TBaseNode tBaseNode = formMain.GetActiveProject().FindAnyNode(node.Caption);
 		if (tBaseNode != null)
 		{
 			for (int i = 0; i < tBaseNode.Links.Count; i++)
@@ -794,7 +794,7 @@ public partial class ProfileTracer
 		}
 		else
 		{
-			AddMessage(string.Format(Localizer2.GetLocalizedString("2633"), node.Name));
+			AddMessage(string.Format(Localizer2.GetLocalizedString("2633"), node.Caption));
 		}
 	}
 
@@ -945,7 +945,7 @@ public partial class ProfileTracer
 			// Duplicate names are rejected because IgnoreDuplicateNameError is false.
 			if (LoadNode(tGIS_Shape, gClass, IgnoreDuplicateNameError: false))
 			{
-				nodeData.Add(gClass.Name, gClass);
+				nodeData.Add(gClass.Caption, gClass);
 			}
 		}
 		else
@@ -1009,20 +1009,20 @@ public partial class ProfileTracer
 			foreach (KeyValuePair<string, NodeElevationData> item in nodeData)
 			{
 				NodeElevationData value = item.Value;
-				TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)Viewer.Get(value.LayerName);
+				TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)Viewer.Get(value.FontName);
 				if (tGIS_LayerVector == null)
 				{
-					AddMessage(string.Format(Localizer2.GetLocalizedString("2628"), value.LayerName));
+					AddMessage(string.Format(Localizer2.GetLocalizedString("2628"), value.FontName));
 					continue;
 				}
-				TGIS_Shape tGIS_Shape2 = tGIS_LayerVector.GetShape(value.ShapeUid);
+				TGIS_Shape tGIS_Shape2 = tGIS_LayerVector.GetShape(value.ShapeId);
 				if (tGIS_Shape2 != null)
 				{
 					ShapeExtensions.Select(tGIS_Shape2);
 				}
 				else
 				{
-					AddMessage(string.Format(Localizer2.GetLocalizedString("2869"), value.ShapeUid, value.LayerName));
+					AddMessage(string.Format(Localizer2.GetLocalizedString("2869"), value.ShapeId, value.FontName));
 				}
 			}
 		}

@@ -632,13 +632,13 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
           case ViewMode2.Value0:
             node = this.gclass94_0.gclass89_0;
-            if (node == null || (shape = this.mainForm.gclass27_0.method_60(node.int_0, node.string_0)) == null)
+            if (node == null || (shape = this.mainForm.gclass27_0.method_60(node.Priority, node.string_0)) == null)
               return;
             shape = shape.MakeEditable();
             // When ShowNotes is on, a node with int_0 other than 2 stores its depth (top minus
             // invert). Otherwise it stores the absolute rim elevation. Example: a top of 105.4 and
             // an invert of 100.1 give a Depth of 5.3.
-            if (this.mainForm.ShowNotes && node.int_0 != 2)
+            if (this.mainForm.ShowNotes && node.Priority != 2)
             {
               value = string.Empty + System.Math.Round((double) (node.TopElevation - node.InvertElevation), 3).ToString();
               fieldName = "Depth";
@@ -654,7 +654,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             break;
           case ViewMode2.Value1:
             node = this.gclass94_0.gclass89_0;
-            if (node == null || (shape = this.mainForm.gclass27_0.method_60(node.int_0, node.string_0)) == null)
+            if (node == null || (shape = this.mainForm.gclass27_0.method_60(node.Priority, node.string_0)) == null)
               return;
             shape = shape.MakeEditable();
             value = string.Empty + System.Math.Round((double) node.InvertElevation, 3).ToString();

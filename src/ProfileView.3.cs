@@ -666,28 +666,28 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
     {
         try
         {
-            if (animationData.timeArray != null && animationData.timeArray.Length > 1)
+            if (animationData.Timestamps != null && animationData.Timestamps.Length > 1)
             {
-                int last = animationData.timeArray.Length - 1;
+                int last = animationData.Timestamps.Length - 1;
                 // Clamps the stored times to the available series: the stop time is moved up to
                 // the last step and the seek time up to the second step. A play or seek time at or
                 // past the end wraps back to the second step, because index 0 is the placeholder
                 // slot of FrameTimes.
-                if (lastStopTime <= animationData.timeArray[last])
+                if (lastStopTime <= animationData.Timestamps[last])
                 {
-                    lastStopTime = animationData.timeArray[last];
+                    lastStopTime = animationData.Timestamps[last];
                 }
-                if (lastSeekTime <= animationData.timeArray[1])
+                if (lastSeekTime <= animationData.Timestamps[1])
                 {
-                    lastSeekTime = animationData.timeArray[1];
+                    lastSeekTime = animationData.Timestamps[1];
                 }
-                if (lastPlayTime >= animationData.timeArray[last])
+                if (lastPlayTime >= animationData.Timestamps[last])
                 {
-                    lastPlayTime = animationData.timeArray[1];
+                    lastPlayTime = animationData.Timestamps[1];
                 }
-                if (lastSeekTime >= animationData.timeArray[last])
+                if (lastSeekTime >= animationData.Timestamps[last])
                 {
-                    lastSeekTime = animationData.timeArray[1];
+                    lastSeekTime = animationData.Timestamps[1];
                 }
             }
             SetTimelineRange(lastPlayTime, lastStopTime);
@@ -707,19 +707,19 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
         ResetUnitLabels();
         try
         {
-            if (animationData != null && animationData.timeArray != null && animationData.timeArray.Length > 1)
+            if (animationData != null && animationData.Timestamps != null && animationData.Timestamps.Length > 1)
             {
                 int index = AnimateControl.StartIndex;
-                lastPlayTime = animationData.timeArray[index];
+                lastPlayTime = animationData.Timestamps[index];
                 index = AnimateControl.EndIndex;
                 // The stop time is taken one step past the selected end index when such a step
                 // exists, so the end frame itself is included in the range.
-                if (index + 1 < animationData.timeArray.Length)
+                if (index + 1 < animationData.Timestamps.Length)
                 {
                     index++;
                 }
-                lastStopTime = animationData.timeArray[index];
-                lastSeekTime = animationData.timeArray[AnimateControl.GetPosition()];
+                lastStopTime = animationData.Timestamps[index];
+                lastSeekTime = animationData.Timestamps[AnimateControl.GetPosition()];
             }
         }
         catch

@@ -89,7 +89,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             NodeElevationData node = nodes[i];
             TimeSeriesType timeSeriesType;
-            if (!node.IsTimeBased && !node.IsVirtual() && function.TryGetLocation(node.Name, out timeSeriesType))
+            if (!node.IsTimeBased && !node.IsLabelHidden() && function.TryGetLocation(node.Caption, out timeSeriesType))
             {
                 if (!timeSeriesType.IsLoaded)
                 {
@@ -127,7 +127,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             {
                 // Virtual nodes have no output location. They count as having results once they
                 // hold any water-level samples.
-                if (node.IsVirtual())
+                if (node.IsLabelHidden())
                 {
                     if (node.WaterLevels != null && node.WaterLevels.Length > 0)
                     {
@@ -137,7 +137,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 else
                 {
                     TimeSeriesType timeSeriesType2;
-                    if (function.TryGetLocation(node.Name, out timeSeriesType2))
+                    if (function.TryGetLocation(node.Caption, out timeSeriesType2))
                     {
                         if (!timeSeriesType2.IsLoaded)
                         {
@@ -298,11 +298,11 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         float factor = 1f;
         try
         {
-            if (node != null && reference != null && reference.Time != null && reference.Time.Length >= 3 && !node.IsVirtual())
+            if (node != null && reference != null && reference.Time != null && reference.Time.Length >= 3 && !node.IsLabelHidden())
             {
                 string text = this.DescriptionText;
                 bool flag = AppHelpers.IsImperialUnit(this.DescriptionText.Trim());
-                string name = node.Name;
+                string name = node.Caption;
                 name = name.Trim();
                 string obj = "(obs)";
                 float invert = node.InvertElevation;
@@ -467,7 +467,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             this.FrameTimes = null;
             this.IsPlaybackEnabled = false;
-            this.animationData.Times = null;
+            this.animationData.Timestamps = null;
             this.LastSelectedIndex = -1;
             this.AnimatePlayCommand.Enabled = false;
             this.AnimateControl.SetPosition(0);
@@ -511,7 +511,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     /// </summary>
     public bool TryGetSeriesValue(string filePath, ref int value)
     {
-        if (this.animationData.FrameIndices == null)
+        if (this.animationData.IndexGroups == null)
         {
             return false;
         }
@@ -531,11 +531,11 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         }
         try
         {
-            if (index < this.animationData.FrameIndices.Count && this.animationData.FrameIndices[index] != null)
+            if (index < this.animationData.IndexGroups.Count && this.animationData.IndexGroups[index] != null)
             {
-                if (position >= 0 && position < this.animationData.FrameIndices[index].Length)
+                if (position >= 0 && position < this.animationData.IndexGroups[index].Length)
                 {
-                    value = this.animationData.FrameIndices[index][position];
+                    value = this.animationData.IndexGroups[index][position];
                     return true;
                 }
             }
@@ -700,11 +700,11 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 graphics.TextContrast = 12;
                 // Frame times are pushed to the main form while painting. Any failure there is
                 // swallowed so drawing still goes on.
-                if (this.animationData.Times != null && this.AnimateControl.GetPosition() < this.animationData.Times.Length)
+                if (this.animationData.Timestamps != null && this.AnimateControl.GetPosition() < this.animationData.Timestamps.Length)
                 {
                     try
                     {
-                        DateTime dateTime = this.animationData.Times[this.AnimateControl.GetPosition()];
+                        DateTime dateTime = this.animationData.Timestamps[this.AnimateControl.GetPosition()];
                         this.mainForm.SetCurrentTime(dateTime.ToOADate());
                     }
                     catch
@@ -822,9 +822,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             text = this.CaptionHelp;
         }
-        else if (this.animationData.Times != null && this.AnimateControl.GetPosition() < this.animationData.Times.Length)
+        else if (this.animationData.Timestamps != null && this.AnimateControl.GetPosition() < this.animationData.Timestamps.Length)
         {
-            text = this.animationData.Times[this.AnimateControl.GetPosition()].ToString();
+            text = this.animationData.Timestamps[this.AnimateControl.GetPosition()].ToString();
             text = Localizer2.GetLocalizedString("910") + AppConstants.ColonSeparator() + text;
         }
         if (text != null)
@@ -867,9 +867,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             this.lblTime.Text = this.CaptionHelp;
         }
-        else if (this.animationData.Times != null && this.AnimateControl.GetPosition() < this.animationData.Times.Length)
+        else if (this.animationData.Timestamps != null && this.AnimateControl.GetPosition() < this.animationData.Timestamps.Length)
         {
-            this.lblTime.Text = AppHelpers.FormatDateTime(this.animationData.Times[this.AnimateControl.GetPosition()]);
+            this.lblTime.Text = AppHelpers.FormatDateTime(this.animationData.Timestamps[this.AnimateControl.GetPosition()]);
             // A label that runs past the control's width triggers a re-layout through the resize
             // handler.
             if (this.lblTime.Bounds.Right > base.Width)
@@ -1169,7 +1169,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             if (this.GetCurrentProfile() != null)
             {
                 this.GetCurrentProfile().ReverseLinkOrder();
-                if (this.mainForm.GIStable.NeedsRefresh())
+                if (this.mainForm.GIStable.NeedsRefresh)
                 {
                     this.mainForm.RefreshAttributeTable();
                 }

@@ -645,13 +645,13 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	{
 		float result = 0f;
 		NodeElevationData gclass = this.GetCurrentProfile().GetNodeOfSegment(int_11);
-		if (gclass != null && !gclass.vmethod_0())
+		if (gclass != null && !gclass.IsLabelHidden())
 		{
-			TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)this.mainForm.tgis_ViewerWnd_0.Get(gclass.string_1);
+			TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)this.mainForm.tgis_ViewerWnd_0.Get(gclass.FontName);
 			TGIS_Shape tgis_Shape = null;
 			if (tgis_LayerVector != null)
 			{
-				tgis_Shape = tgis_LayerVector.GetShape(gclass.long_0);
+				tgis_Shape = tgis_LayerVector.GetShape(gclass.ShapeId);
 			}
 			if (tgis_Shape == null)
 			{
@@ -809,7 +809,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 						for (int j = 0; j < this.gclass96_1[i].Nodes.Count; j++)
 						{
 							NodeElevationData gclass = this.gclass96_1[i].Nodes[j];
-							if (gclass != null && !gclass.vmethod_0() && gclass.string_0 == gclass89_0.string_0)
+							if (gclass != null && !gclass.IsLabelHidden() && gclass.string_0 == gclass89_0.string_0)
 							{
 								flag = true;
 								gclass.TopElevation = gclass89_0.TopElevation;
@@ -892,7 +892,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				index = this.GetCurrentProfile().Indices[index];
 			}
 			NodeElevationData gclass = this.GetCurrentProfile().Nodes[index];
-			if (gclass.vmethod_0())
+			if (gclass.IsLabelHidden())
 			{
 				return;
 			}
@@ -995,7 +995,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				gclass87_0.float_3 = 0f;
 			}
 			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];
-			if (gclass.int_0 != 2 && gclass87_0.float_3 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			if (gclass.Priority != 2 && gclass87_0.float_3 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
 			{
 				gclass87_0.float_3 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
 			}
@@ -1036,7 +1036,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				gclass87_0.float_2 = 0f;
 			}
 			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];
-			if (gclass.int_0 != 2 && gclass87_0.float_2 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			if (gclass.Priority != 2 && gclass87_0.float_2 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
 			{
 				gclass87_0.float_2 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
 			}
@@ -1091,7 +1091,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				gclass87_0.float_2 = 0f;
 			}
 			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 - 1]];
-			if (gclass.int_0 != 2 && gclass87_0.float_2 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			if (gclass.Priority != 2 && gclass87_0.float_2 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
 			{
 				gclass87_0.float_2 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
 			}
@@ -1133,7 +1133,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				gclass87_0.float_3 = 0f;
 			}
 			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 - 1]];
-			if (gclass.int_0 != 2 && gclass87_0.float_3 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			if (gclass.Priority != 2 && gclass87_0.float_3 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
 			{
 				gclass87_0.float_3 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
 			}
@@ -1189,13 +1189,13 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 		float num6 = 0f;
 		// Which computed offset belongs to which node depends on whether the conduit starts at the
 		// node before it. This is the same orientation rule as in BeginOffsetDrag.
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass87_0.string_4, gclass.string_0) && !gclass.vmethod_0())
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass87_0.string_4, gclass.string_0) && !gclass.IsLabelHidden())
 		{
 			num5 = Math.Max(num + gclass87_0.float_1 - (gclass.TopElevation - gclass.InvertElevation), num5);
 			gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];
 			num6 = Math.Max(num2 + gclass87_0.float_1 - (gclass.TopElevation - gclass.InvertElevation), num6);
 		}
-		else if (!gclass.vmethod_0())
+		else if (!gclass.IsLabelHidden())
 		{
 			num5 = Math.Max(num2 + gclass87_0.float_1 - (gclass.TopElevation - gclass.InvertElevation), num5);
 			gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];

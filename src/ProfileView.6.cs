@@ -61,12 +61,12 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         // The link may be drawn reversed relative to its FromNode. When the previous node is the
         // FromNode, InOffset is checked against that node; otherwise OutOffset is. The next node
         // is then checked against the other end.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(link.FromNode, node.Name))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(link.FromNode, node.Caption))
         {
             // The pipe crown (offset + height) must stay within the node depth (rim - invert).
             // Nodes of type 2 and placeholders skip this check. For example, a rim of 105, an
             // invert of 100 and a height of 1.2 cap the offset at 3.8.
-            if (link.InOffset + link.Height > node.TopElevation - node.InvertElevation && node.NodeType != 2 && !node.IsPlaceholder())
+            if (link.InOffset + link.Height > node.TopElevation - node.InvertElevation && node.Priority != 2 && !node.IsLabelHidden())
             {
                 link.InOffset = node.TopElevation - node.InvertElevation - link.Height;
                 if (!flag)
@@ -75,7 +75,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 }
             }
             node = GetCurrentProfile().Nodes[GetCurrentProfile().Indices[index + 1]];
-            if (link.OutOffset + link.Height > node.TopElevation - node.InvertElevation && node.NodeType != 2 && !node.IsPlaceholder())
+            if (link.OutOffset + link.Height > node.TopElevation - node.InvertElevation && node.Priority != 2 && !node.IsLabelHidden())
             {
                 link.OutOffset = node.TopElevation - node.InvertElevation - link.Height;
                 if (!flag)
@@ -86,7 +86,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         }
         else
         {
-            if (link.OutOffset + link.Height > node.TopElevation - node.InvertElevation && node.NodeType != 2 && !node.IsPlaceholder())
+            if (link.OutOffset + link.Height > node.TopElevation - node.InvertElevation && node.Priority != 2 && !node.IsLabelHidden())
             {
                 link.OutOffset = node.TopElevation - node.InvertElevation - link.Height;
                 if (!flag)
@@ -95,7 +95,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 }
             }
             node = GetCurrentProfile().Nodes[GetCurrentProfile().Indices[index + 1]];
-            if (link.InOffset + link.Height > node.TopElevation - node.InvertElevation && node.NodeType != 2 && !node.IsPlaceholder())
+            if (link.InOffset + link.Height > node.TopElevation - node.InvertElevation && node.Priority != 2 && !node.IsLabelHidden())
             {
                 link.InOffset = node.TopElevation - node.InvertElevation - link.Height;
                 if (!flag)
@@ -169,12 +169,12 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             // The clamps against the node before and the node after run after snapping, so a
             // snapped size larger than the node depth is cut back.
             NodeElevationData node = GetCurrentProfile().Nodes[GetCurrentProfile().Indices[index - 1]];
-            if (node.NodeType != 2 && !node.IsPlaceholder() && link.Height + link.InOffset > node.TopElevation - node.InvertElevation)
+            if (node.Priority != 2 && !node.IsLabelHidden() && link.Height + link.InOffset > node.TopElevation - node.InvertElevation)
             {
                 link.Height = node.TopElevation - node.InvertElevation - link.InOffset;
             }
             node = GetCurrentProfile().Nodes[GetCurrentProfile().Indices[index + 1]];
-            if (node.NodeType != 2 && !node.IsPlaceholder() && link.Height + link.OutOffset > node.TopElevation - node.InvertElevation)
+            if (node.Priority != 2 && !node.IsLabelHidden() && link.Height + link.OutOffset > node.TopElevation - node.InvertElevation)
             {
                 link.Height = node.TopElevation - node.InvertElevation - link.OutOffset;
             }
@@ -231,7 +231,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             node.InvertElevation = node.TopElevation - DragStartValue;
         }
-        string text = ModelConstants.GetElevationLabel(node.NodeType);
+        string text = ModelConstants.GetElevationLabel(node.Priority);
         string text2 = string.Empty + Math.Round(node.InvertElevation, 3).ToString();
         // This compares floats exactly, unlike the rounded string checks used for conduits.
         if (previous != node.InvertElevation)
@@ -276,7 +276,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             string fieldName2;
             // Projects that store depth write rim minus invert. Type 2 nodes and projects that do
             // not store depth write the rim elevation directly.
-            if (mainForm.UsesNodeDepth && node.NodeType != 2)
+            if (mainForm.UsesNodeDepth && node.Priority != 2)
             {
                 fieldName2 = "Depth";
                 fieldNumber = (node.TopElevation - node.InvertElevation);
@@ -407,10 +407,10 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 for (i = 0; i < GetCurrentProfile().PointCount; i++)
                 {
                     NodeElevationData node = GetCurrentProfile().Nodes[GetCurrentProfile().Points[i].NodeIndex];
-                    if (node.ContainsX(args.X) && !node.IsPlaceholder())
+                    if (node.IsNearLabel(args.X) && !node.IsLabelHidden())
                     {
                         GetCurrentProfile().HotIndex = i;
-                        SelectItemByName(node.Name);
+                        SelectItemByName(node.Caption);
                         return false;
                     }
                 }
@@ -562,7 +562,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                                     NodeElevationData node = overlay.GetSource() as NodeElevationData;
                                     if (node != null)
                                     {
-                                        SelectItemByName(node.Name);
+                                        SelectItemByName(node.Caption);
                                     }
                                     else
                                     {
@@ -1171,14 +1171,14 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         try
         {
             NodeElevationData node = GetCurrentProfile().GetNodeOfSegment(GetCurrentProfile().HotIndex);
-            if (node == null || node.IsPlaceholder())
+            if (node == null || node.IsLabelHidden())
             {
                 return;
             }
-            TGIS_LayerVector layer = (TGIS_LayerVector)mainForm.Viewer.Get(node.LayerName);
+            TGIS_LayerVector layer = (TGIS_LayerVector)mainForm.Viewer.Get(node.FontName);
             if (layer != null)
             {
-                shape = layer.GetShape(node.ShapeUid);
+                shape = layer.GetShape(node.ShapeId);
             }
             if (shape != null)
             {

@@ -1011,7 +1011,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
             for (int k = 0; k < gclass.Nodes.Count; k++)
             {
                 NodeElevationData gclass3 = gclass.Nodes[k];
-                if (gclass3 != null && !gclass3.vmethod_0() && gclass3.string_0 == gclass89_0.string_0)
+                if (gclass3 != null && !gclass3.IsLabelHidden() && gclass3.string_0 == gclass89_0.string_0)
                 {
                     for (int l = 0; l < gclass3.Links.Count; l++)
                     {

@@ -99,14 +99,14 @@ public partial class ProjectControl : UserControl, ITabHost
     this.pnlRadarProject.Controls.Add((Control) this.detailLabel);
     this.gclass199_0 = new ComboBoxWithDefaultText();
     this.gclass199_0.ListProperties.ColumnOnLeft = false;
-    this.gclass199_0.SelectedIndexChanged += new EventHandler(this.gclass199_0_SelectedIndexChanged);
+    this.gclass199_0.SelectedIndexChanged += new EventHandler(this.cmbCone_SelectedIndexChanged);
     this.pnlRadarProject.Controls.Add((Control) this.gclass199_0);
     this.pnlRadarProject.SizeChanged += new EventHandler(this.pnlRadarProject_SizeChanged);
-    this.refreshTimer.Tick += new EventHandler(this.timer_1_Tick);
+    this.refreshTimer.Tick += new EventHandler(this.refreshTimer_Tick);
     this.ImportWorker.DoWork += new DoWorkEventHandler(this.backgroundWorker_0_DoWork);
-    this.ImportWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorker_0_RunWorkerCompleted);
-    this.stopCommand.Click += new CommandEventHandler(this.ncommand_11_Click);
-    this.playCommand.Click += new CommandEventHandler(this.ncommand_10_Click);
+    this.ImportWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.ImportWorker_RunWorkerCompleted);
+    this.stopCommand.Click += new CommandEventHandler(this.stopCommand_Click);
+    this.playCommand.Click += new CommandEventHandler(this.playCommand_Click);
     this.cmbProduct.SelectedIndexChanged += new EventHandler(this.cmbProduct_SelectedIndexChanged);
     this.btnProperty.Click += new EventHandler(this.btnProperty_Click);
     this.btnOptions.Click += new EventHandler(this.btnOptions_Click);
@@ -117,8 +117,8 @@ public partial class ProjectControl : UserControl, ITabHost
     this.chkVelocityVector.CheckedChanged += new EventHandler(this.chkVelocityVector_CheckedChanged);
     this.chkComponentVectors.CheckedChanged += new EventHandler(this.chkComponentVectors_CheckedChanged);
     this.btnSelect.Click += new EventHandler(this.btnSelect_Click);
-    this.nextStepCommand.Click += new CommandEventHandler(this.ncommand_13_Click);
-    this.prevStepCommand.Click += new CommandEventHandler(this.ncommand_12_Click);
+    this.nextStepCommand.Click += new CommandEventHandler(this.SetEndCommand_Click);
+    this.prevStepCommand.Click += new CommandEventHandler(this.SetStartCommand_Click);
     this.exportCommand = new Nevron.UI.WinForm.Controls.NCommand();
     this.exportCommand.Click += new CommandEventHandler(this.ncommand_7_Click);
     this.gclass84_0.Commands.Add(this.exportCommand);
@@ -338,7 +338,7 @@ public partial class ProjectControl : UserControl, ITabHost
       // Any running download is asked to cancel before its data is cleared.
       if (this.ImportWorker.IsBusy)
         this.ImportWorker.CancelAsync();
-      this.mainForm.gclass309_0.method_76();
+      this.mainForm.gclass309_0.StopAndReset();
       this.UpdateToggleTooltip(false);
       this.lstFiles.DataSource = (object) null;
       if (this.fileTable.Rows.Count > 0)
@@ -757,6 +757,6 @@ public partial class ProjectControl : UserControl, ITabHost
     Thread.CurrentThread.CurrentUICulture = Localizer2.GetThreadCulture();
     if (this.mainForm.gclass309_0 == null || this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.Grid || !this.mainForm.gclass309_0.IsGridDefault())
       return;
-    this.mainForm.gclass309_0.method_72();
+    this.mainForm.gclass309_0.DownloadRadarData();
   }
 }

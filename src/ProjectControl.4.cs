@@ -121,7 +121,7 @@ public partial class ProjectControl : UserControl, ITabHost
     /// </summary>
     internal void CheckGridRefresh()
     {
-        if (!mainForm.RadarManager.HasRadarData())
+        if (!mainForm.RadarManager.HasShapeFile())
             return;
         if (!mainForm.RadarManager.TryPrepareOutput())
             return;
@@ -641,7 +641,7 @@ public partial class ProjectControl : UserControl, ITabHost
     #endregion
     private void StopRefresh()
     {
-        mainForm.RadarManager.CancelDownload();
+        mainForm.RadarManager.RequestStop();
         refreshTimer2.Enabled = false;
         // The worker may still be busy after the cancel request. In that case a wait message is
         // shown, and the cleanup is left to RunWorkerCompleted.
@@ -753,7 +753,7 @@ public partial class ProjectControl : UserControl, ITabHost
                     this.PausePlayback();
                 TGIS_LayerVector gridLayer;
                 List<AreaBasedShape> gridShapes;
-                mainForm.RadarManager.PrepareGridLayer(true, out gridLayer, out gridShapes);
+                mainForm.RadarManager.TryGetGageLayer(true, out gridLayer, out gridShapes);
                 this.RefreshWindowStart = DateTime.Now.AddMinutes(-2 * this.mainForm.RadarManager.GageInterval);
                 this.refreshTimer2.Enabled = true;
                 this.mainForm.RadarManager.AnimateProduct = this.cmbProduct.Text;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Data;
 using Nevron.UI.WinForm.Controls;
 using TatukGIS.NDK;
 
@@ -35,4 +37,81 @@ public partial class ProjectControl
 		get { return this.IsReady; }
 		set { this.IsReady = value; }
 	}
+
+	/// <summary>The cone choice of the radar panel is made in the station combo.</summary>
+	private ComboBoxWithDefaultText cmbCone => this.stationComboBox;
+
+	private TGIS_LayerVector trackingLayer => this.markerLayer;
+
+	private void refreshTimer2_Tick(object sender, System.EventArgs e) => this.timer_2_Tick(sender, e);
+
+	internal void method_36() => this.RefreshGallery();
+
+	internal bool method_39() => this.CompactMode;
+
+	internal void method_40(bool compact) => this.PopulateGallery(compact);
+
+	internal void method_13() => this.SyncHostLayout();
+
+	internal void method_18(FormMain.ExportMode mode) => this.ApplyPanelMode(mode);
+
+	internal void method_24(bool showRadar) => this.SetGalleryMode(showRadar);
+
+	internal int method_44(string key) => this.GetItemCode(key);
+
+	internal void method_46(bool saveEnabled) => this.SetCommandsEnabled(saveEnabled);
+
+	internal void method_49() => this.EnableSaveSafe();
+
+	internal int method_50() => this.CalculateContentHeight();
+
+	internal int method_6() => this.GetGalleryContentBottom();
+
+	internal void method_122() => this.ApplyTheme();
+
+	internal void RefreshContent() => this.RefreshRadarPanel();
+
+	internal void OnMapZoomChanged() => this.RefreshExtent();
+
+	internal bool TryGetRunPeriod(ref System.DateTime start, ref System.DateTime end) => this.TryGetDateRange(ref start, ref end);
+
+	internal void method_63(DataTable table, bool showErrors) => this.FillFileTable(table, showErrors);
+
+	internal void method_107(bool enabled) => this.SetFileListEnabled(enabled);
+
+	internal void method_108(string layerName, bool following, int timeStep, bool statistics) => this.ExportTracking(layerName, following, timeStep, statistics);
+
+	internal void CreateRainfallSeries(string layerName, bool following, int timeStep, bool statistics) => this.ExportTracking(layerName, following, timeStep, statistics);
+
+	internal void method_116(string layerName, bool following, int timeStep, bool statistics, bool calibrated) => this.RunComputation(layerName, following, timeStep, statistics, calibrated);
+
+	internal List<string> method_117(bool includeMissing) => this.GetPendingFiles(includeMissing);
+
+	internal List<string> GetRadarFiles(bool includeMissing) => this.GetPendingFiles(includeMissing);
+
+	internal List<string> GetRadarFileList(bool includeMissing) => this.GetPendingFiles(includeMissing);
+
+	internal void method_118(string name, TGIS_LayerVector layer, List<AreaBasedShape> shapes, bool option) => this.LoadRadarData(name, layer, shapes, option);
+
+	internal void AddRainfallToLayer(string name, TGIS_LayerVector layer, List<AreaBasedShape> shapes, bool option) => this.LoadRadarData(name, layer, shapes, option);
+
+	internal void UpdateFromRadarFile(string name, TGIS_LayerVector layer, List<AreaBasedShape> shapes, bool option) => this.LoadRadarData(name, layer, shapes, option);
+
+	internal void UpdateGageRainfall(string name, TGIS_LayerVector layer, List<AreaBasedShape> shapes, bool option) => this.LoadRadarData(name, layer, shapes, option);
+
+	internal void UpdateForecast(string name, TGIS_LayerVector layer, List<AreaBasedShape> shapes) => this.UpdateRadarLayer(name, layer, shapes);
+
+	internal bool CanEstimateBias(bool value) => this.SetRadarOption(value);
+
+	internal void AddRadarFrame(string fileName, double value, object tag) => this.AddFileRowSafe(fileName, value, tag);
+
+	internal void AddRadarFile(string fileName, double value, object tag) => this.AddFileRowSafe(fileName, value, tag);
+
+	internal void DisplayLastFrame() => this.ScrollToLatestRowSafe();
+
+	internal void ShowLastRadarFile() => this.ScrollToLatestRowSafe();
+
+	internal void ClearForecast() => this.RemoveMarkedRowsSafe();
+
+	internal void RefreshConeSettings() => this.RebuildConeItems();
 }

@@ -162,7 +162,7 @@ internal class ProjectEditHelper
         {
             PCSWMM.LyrProp.TField tfield = PCSWMM.LyrProp.TField.smethod_0(layer, fieldName);
             string error;
-            if (tfield != null && !tfield.method_3(ref value, out error))
+            if (tfield != null && !tfield.ValidateLookup(ref value, out error))
             {
                 if (showMessageBox)
                     FormMessage.ShowTextWithIcon(error, messageBoxIcon);
@@ -285,7 +285,7 @@ internal class ProjectEditHelper
                     {
                         PCSWMM.LyrProp.TField tfield = PCSWMM.LyrProp.TField.smethod_0(layer, fieldName);
                         string error;
-                        if (tfield != null && !tfield.method_3(ref value, out error))
+                        if (tfield != null && !tfield.ValidateLookup(ref value, out error))
                         {
                             FormMessage.ShowTextWithIcon(error, messageBoxIcon);
                             return false;

@@ -797,7 +797,7 @@ public partial class ProjectFile
             }
             else if (form.gclass309_0 != null && form.gclass309_0.method_8())
             {
-                str = form.gclass309_0.string_133;
+                str = form.gclass309_0.OutputPath;
             }
             else
             {

@@ -113,4 +113,37 @@ public partial class ProjectFile
 	// Errors of the settings database and of saving are shown in the common error dialog.
 	private void HandleException(Exception ex) { AppHelpers.ShowErrorDialog(ex, null); }
 	private void ShowSaveError(Exception ex) { AppHelpers.ShowErrorDialog(ex, null); }
+
+	/// <summary>
+	/// The source files of a project copy, and the matching target paths when a target project is given.
+	/// </summary>
+	internal struct FileCopyPlan
+	{
+		internal List<string> Sources;
+		internal List<string> Targets;
+	}
+
+	/// <summary>
+	/// Adds a source file that exists, and its target path when the plan collects targets, so that
+	/// sources and targets keep matching indexes.
+	/// </summary>
+	private static void AddFilePair(string source, string target, ref FileCopyPlan plan)
+	{
+		if (string.IsNullOrEmpty(source) || !File.Exists(source))
+		{
+			return;
+		}
+		plan.Sources.Add(source);
+		if (plan.Targets != null)
+		{
+			plan.Targets.Add(target);
+		}
+	}
+
+	internal string ActiveScenarioName { get { return GetCurrentScenarioName(); } }
+	// Callers pass either a scenario input path or a scenario name.
+	internal bool TryGetScenario(string key, out ProjectScenario scenario) { return TryGetScenarioByPath(key, out scenario) || TryGetScenarioByName(key, out scenario); }
+	internal bool TryGetScenarioByInput(string path, out ProjectScenario scenario) { return TryGetScenarioByPath(path, out scenario); }
+	internal bool FindScenario(string path, out ProjectScenario scenario) { return TryGetScenarioByPath(path, out scenario); }
+	internal string GetScenarioPath(string path) { return GetScenarioNameForFile(path); }
 }

@@ -78,7 +78,7 @@ public partial class RadarDataManager
 			// Deletes only files strictly older than int_4 hours before the newest frame. For
 			// example, with int_4 = 24 and the newest frame at 12:00, a file from 11:00 the
 			// previous day (25 h) is deleted and one from 12:00 (24 h) is kept.
-			if (!(timeSpan.TotalHours > (double)reportItem.gclass111_0.int_4))
+			if (!(timeSpan.TotalHours > (double)reportItem.MapExportSettings.int_4))
 			{
 				continue;
 			}
@@ -103,20 +103,20 @@ public partial class RadarDataManager
 		// Keeps the caller's four flags so they can be forced on for the export and restored in
 		// the finally block, even when the export fails.
 		ExportOptions.ExportSettings savedSettings = new ExportOptions.ExportSettings(100, 100);
-		savedSettings.bool_4 = reportItem.gclass111_0.bool_4;
-		savedSettings.bool_5 = reportItem.gclass111_0.bool_5;
-		savedSettings.bool_3 = reportItem.gclass111_0.bool_3;
-		savedSettings.bool_0 = reportItem.gclass111_0.bool_0;
-		reportItem.gclass111_0.bool_0 = true;
-		reportItem.gclass111_0.bool_3 = true;
-		reportItem.gclass111_0.bool_5 = true;
-		reportItem.gclass111_0.bool_4 = true;
+		savedSettings.bool_4 = reportItem.MapExportSettings.bool_4;
+		savedSettings.bool_5 = reportItem.MapExportSettings.bool_5;
+		savedSettings.bool_3 = reportItem.MapExportSettings.bool_3;
+		savedSettings.bool_0 = reportItem.MapExportSettings.bool_0;
+		reportItem.MapExportSettings.bool_0 = true;
+		reportItem.MapExportSettings.bool_3 = true;
+		reportItem.MapExportSettings.bool_5 = true;
+		reportItem.MapExportSettings.bool_4 = true;
 		tgis_ViewerBmp_0.Close();
 		int num = 0;
 		try
 		{
 			tgis_ViewerBmp_0.Color = ConversionExtensions.ToTatukColor(Color.Transparent);
-			tgis_ViewerBmp_0.SetSize(reportItem.gclass111_0.int_0, reportItem.gclass111_0.int_1);
+			tgis_ViewerBmp_0.SetSize(reportItem.MapExportSettings.int_0, reportItem.MapExportSettings.int_1);
 			TGIS_LayerVector radarLayer;
 			CreateRadarLayer(tgis_ViewerBmp_0, out radarLayer);
 			num = dataTable.Rows.Count;
@@ -136,7 +136,7 @@ public partial class RadarDataManager
 					MainForm.SetRange(j + 1, 1);
 				}
 				text = dataTable.Rows[j].ItemArray[0].ToString();
-				if (reportItem.gclass111_0.bool_7)
+				if (reportItem.MapExportSettings.bool_7)
 				{
 					// In skip mode a frame is skipped when both its PNG and PGW already exist, or
 					// when it falls outside the age window used for pruning above.
@@ -154,7 +154,7 @@ public partial class RadarDataManager
 						continue;
 					}
 					TimeSpan timeSpan = timeLast - timeFirst;
-					if (timeSpan.TotalHours > (double)reportItem.gclass111_0.int_4)
+					if (timeSpan.TotalHours > (double)reportItem.MapExportSettings.int_4)
 					{
 						continue;
 					}
@@ -165,13 +165,13 @@ public partial class RadarDataManager
 				{
 					RadarRainfall.ApplyRainfallValues(dataTable.Rows[j].ItemArray[3], radarLayer);
 					tgis_ViewerBmp_0.VisibleExtent = radarLayer.Extent;
-					SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.gclass111_0, outputFolder, text, onFileSaved);
+					SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
 				else if (MainForm.gclass309_0.RadarType == TRadarType.Grid)
 				{
 					GridHelper.smethod_41((byte[])dataTable.Rows[j].ItemArray[3], false, radarLayer);
 					tgis_ViewerBmp_0.VisibleExtent = radarLayer.Extent;
-					SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.gclass111_0, outputFolder, text, onFileSaved);
+					SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
 				else if (MainForm.gclass309_0.TryGetOutputFile(productFolder, text + ".shp", ref text3))
 				{
@@ -203,7 +203,7 @@ public partial class RadarDataManager
 						}
 						tgis_ViewerBmp_0.Add(shapeLayer);
 						tgis_ViewerBmp_0.VisibleExtent = shapeLayer.Extent;
-						SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.gclass111_0, outputFolder, text, onFileSaved);
+						SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 					}
 				}
 				else
@@ -225,10 +225,10 @@ public partial class RadarDataManager
 			// caller's flags, whatever happened in the loop.
 			tgis_ViewerBmp_0.Close();
 			tgis_ViewerBmp_0.Color = TGIS_Color.White;
-			reportItem.gclass111_0.bool_0 = savedSettings.bool_0;
-			reportItem.gclass111_0.bool_3 = savedSettings.bool_3;
-			reportItem.gclass111_0.bool_5 = savedSettings.bool_5;
-			reportItem.gclass111_0.bool_4 = savedSettings.bool_4;
+			reportItem.MapExportSettings.bool_0 = savedSettings.bool_0;
+			reportItem.MapExportSettings.bool_3 = savedSettings.bool_3;
+			reportItem.MapExportSettings.bool_5 = savedSettings.bool_5;
+			reportItem.MapExportSettings.bool_4 = savedSettings.bool_4;
 			MainForm.CloseBar();
 		}
 	}

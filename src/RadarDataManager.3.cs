@@ -462,7 +462,7 @@ public partial class RadarDataManager
             ConvertToRatePerHour(ref functionType);
         }
         FunctionDisplayInfo displayInfo = new FunctionDisplayInfo();
-        ObjFunction.smethod_5(displayInfo, functionType, false);
+        ObjFunction.ComputeSeries(displayInfo, functionType, false);
         for (int l = 0; l < functionType.Locations.Count; l++)
         {
             // Row 9 of the display values is taken as each series' total over the window. Index l

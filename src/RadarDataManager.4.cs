@@ -73,7 +73,7 @@ public partial class RadarDataManager
 			// A zero or negative gap, or one of an hour or more, falls back to the configured
 			// defaults.
 			TimeSpan timeSpan = dateTime - this.LastCoefficientTime;
-			if (this.gclass128_0.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0 && this.LastMultiplier > 0.0 && this.LastPower > 0.0)
+			if (this.BiasOptions.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0 && this.LastMultiplier > 0.0 && this.LastPower > 0.0)
 			{
 				num = this.LastMultiplier;
 				num2 = this.LastPower;
@@ -148,7 +148,7 @@ public partial class RadarDataManager
 			// Bias selection order: no bias (1.0) when bias is off; the caller's last bias when
 			// useLastBias is set; a cached bias under an hour old; the bias read from the file; a
 			// cached file bias under an hour old; otherwise the configured scale.
-			if (!this.gclass128_0.BiasApplied)
+			if (!this.BiasOptions.BiasApplied)
 			{
 				num5 = 1.0;
 			}
@@ -157,7 +157,7 @@ public partial class RadarDataManager
 				TimeSpan timeSpan = dateTime - this.LastGageTime;
 				if (!useLastBias)
 				{
-					if (this.gclass128_0.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
+					if (this.BiasOptions.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
 					{
 						num5 = this.LastBias;
 						flag2 = true;
@@ -171,7 +171,7 @@ public partial class RadarDataManager
 							if (this.TryReadGageBias(filePath, ref num5))
 							{
 								flag = true;
-								if (this.gclass128_0.IsEnabled)
+								if (this.BiasOptions.IsEnabled)
 								{
 									this.LastBias = num5;
 									this.LastFileTime = dateTime;
@@ -180,20 +180,20 @@ public partial class RadarDataManager
 							else
 							{
 								timeSpan = dateTime - this.LastFileTime;
-								if (this.gclass128_0.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
+								if (this.BiasOptions.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
 								{
 									num5 = this.LastBias;
 									flag2 = true;
 								}
 								else
 								{
-									num5 = (double)this.gclass128_0.Scale;
+									num5 = (double)this.BiasOptions.Scale;
 								}
 							}
 						}
 						else
 						{
-							num5 = (double)this.gclass128_0.Scale;
+							num5 = (double)this.BiasOptions.Scale;
 						}
 					}
 				}
@@ -282,7 +282,7 @@ public partial class RadarDataManager
 					this.ImportBuffers.Values6.Add((float)num5);
 					this.ImportBuffers.Values9.Add((float)result);
 					this.ImportBuffers.Values7.Add((float)this.ActiveIndex);
-					this.ImportBuffers.Values8.Add((float)this.gclass128_0.LagHours);
+					this.ImportBuffers.Values8.Add((float)this.BiasOptions.LagHours);
 				}
 				else if (productIndex == 5)
 				{
@@ -290,7 +290,7 @@ public partial class RadarDataManager
 					this.ImportBuffers.Values14.Add((float)num5);
 					this.ImportBuffers.Values17.Add((float)result);
 					this.ImportBuffers.Values15.Add((float)this.ActiveIndex);
-					this.ImportBuffers.Values16.Add((float)this.gclass128_0.LagHours);
+					this.ImportBuffers.Values16.Add((float)this.BiasOptions.LagHours);
 				}
 				if (productIndex == this.CoefficientRadarIndex)
 				{
@@ -298,7 +298,7 @@ public partial class RadarDataManager
 					this.ImportBuffers.Values11.Add((float)num2);
 				}
 			}
-			this.AppendBiasReport(this.gclass128_0, useLastBias, flag2, flag, num5, biasReport);
+			this.AppendBiasReport(this.BiasOptions, useLastBias, flag2, flag, num5, biasReport);
 			stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3313"), result));
 			stringBuilder.AppendLine();
 			stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3314"), DateTime.Now));
@@ -353,11 +353,11 @@ public partial class RadarDataManager
 		{
 			// If closing the viewer fails, it is replaced with a new one so later layers do not
 			// land in a broken viewer.
-			this.tgis_ViewerBmp_0.Close();
+			this.viewerBmp.Close();
 		}
 		catch
 		{
-			this.tgis_ViewerBmp_0 = new TGIS_ViewerBmp();
+			this.viewerBmp = new TGIS_ViewerBmp();
 		}
 	}
 
@@ -495,7 +495,7 @@ public partial class RadarDataManager
 		{
 			string name = layer.Name;
 			ProjectFile.SaveLayerSafely(layer);
-			this.tgis_ViewerBmp_0.Delete(name);
+			this.viewerBmp.Delete(name);
 		}
 		catch (Exception ex)
 		{

@@ -75,20 +75,20 @@ public partial class RadarDataManager
 		ini.WriteValue(DownloadSection, MaxLongitudeKey, LayerName);
 		ini.WriteValue(DownloadSection, MinLatitudeKey, InputFolder);
 		ini.WriteValue(DownloadSection, MinLongitudeKey, MinLongitude);
-		if (Bias != null)
+		if (BiasOptions != null)
 		{
-			ini.WriteValue(DownloadSection, BiasOnKey, Bias.BiasApplied.ToString());
-			if (Bias.BiasApplied)
+			ini.WriteValue(DownloadSection, BiasOnKey, BiasOptions.BiasApplied.ToString());
+			if (BiasOptions.BiasApplied)
 			{
-				ini.WriteValue(DownloadSection, DefaultBiasKey, Bias.Scale.ToString());
-				ini.WriteValue(DownloadSection, CalculateBiasKey, Bias.DataLoaded.ToString());
+				ini.WriteValue(DownloadSection, DefaultBiasKey, BiasOptions.Scale.ToString());
+				ini.WriteValue(DownloadSection, CalculateBiasKey, BiasOptions.DataLoaded.ToString());
 				ini.WriteValue(GeneralCategory, IxrarixRaingaugeLayerKey, LayerName2);
-				ini.WriteValue(DownloadSection, MinGagesKey, Bias.MinGageCount.ToString());
-				ini.WriteValue(DownloadSection, MinRainfallKey, Bias.Offset.ToString());
-				ini.WriteValue(DownloadSection, MinBiasKey, Bias.MinWeight.ToString());
-				ini.WriteValue(DownloadSection, MaxBiasKey, Bias.MaxRatio.ToString());
-				ini.WriteValue(DownloadSection, BiasHoursKey, Bias.LagHours.ToString());
-				ini.WriteValue(DownloadSection, UsePreviousBiasKey, Bias.IsEnabled.ToString());
+				ini.WriteValue(DownloadSection, MinGagesKey, BiasOptions.MinGageCount.ToString());
+				ini.WriteValue(DownloadSection, MinRainfallKey, BiasOptions.Offset.ToString());
+				ini.WriteValue(DownloadSection, MinBiasKey, BiasOptions.MinWeight.ToString());
+				ini.WriteValue(DownloadSection, MaxBiasKey, BiasOptions.MaxRatio.ToString());
+				ini.WriteValue(DownloadSection, BiasHoursKey, BiasOptions.LagHours.ToString());
+				ini.WriteValue(DownloadSection, UsePreviousBiasKey, BiasOptions.IsEnabled.ToString());
 			}
 		}
 		ini.WriteValue(GeneralCategory, RealtimeProductKey, ForecastSourceIndex.ToString());

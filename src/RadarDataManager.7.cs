@@ -570,7 +570,7 @@ public partial class RadarDataManager
         }
         FunctionDisplayInfo info = new FunctionDisplayInfo();
         FunctionType fn = fileType.Fns[0];
-        ObjFunction.smethod_5(info, fn, true);
+        ObjFunction.ComputeSeries(info, fn, true);
         List<TField> fields = LayerFieldConfig.GetFieldsByNames(layer, new string[3] { MaxPrecip, MinPrecip, TotalDepth });
         for (int i = 0; i < fn.Locations.Count; i++)
         {

@@ -1374,7 +1374,7 @@ internal class RadarRainfall
         {
             return;
         }
-        LayerStyle style = AppContext.MainForm.RadarManager.Style;
+        LayerStyle style = AppContext.MainForm.RadarManager.RainfallStyle;
         double num = style.GetMaxValue();
         double num2 = style.GetMinValue();
         // Midpoint of the range. It is negated because it is computed as (min - max)/2. With max

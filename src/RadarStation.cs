@@ -391,7 +391,7 @@ internal class RadarStation
 					return false;
 				}
 			}
-			AppContext.MainForm.gclass309_0.class318_0 = station;
+			AppContext.MainForm.gclass309_0.LayerStyleInstance = station;
 			return true;
 		}
 		catch (Exception ex)

@@ -33,7 +33,7 @@ class RainfallBatchWriter
     StringBuilder stringBuilder = new StringBuilder();
     TGIS_LayerVector subcatchmentLayer;
     // Fills the shape list and the subcatchment layer; both are used by the weighting step below.
-    this.dataLoaded = this.radarManager.method_75(showErrors, out subcatchmentLayer, out this.shapes);
+    this.dataLoaded = this.radarManager.TryGetGageLayer(showErrors, out subcatchmentLayer, out this.shapes);
     if (this.dataLoaded)
     {
       this.graphWasEnabled = this.formMain.Graph.method_13();

@@ -92,13 +92,13 @@ internal class RainfallEventLoader : ExceedanceEvaluator
   {
     DisaggregationEngine.StormEvent stormEvent = new DisaggregationEngine.StormEvent
     {
-      string_0 = timeSeries.ID,
-      dateTime_0 = timeSeries.Time[0],
-      dateTime_1 = timeSeries.Time[timeSeries.Time.Length - 1]
+      Label = timeSeries.ID,
+      StartTime = timeSeries.Time[0],
+      EndTime = timeSeries.Time[timeSeries.Time.Length - 1]
     };
     // Span from the first to the last time stamp, e.g. 00:00 to 06:30 gives 6.5 hours. A series
     // with no time stamps throws on Time[0].
-    stormEvent.timeSpan_0 = stormEvent.dateTime_1 - stormEvent.dateTime_0;
+    stormEvent.Duration = stormEvent.EndTime - stormEvent.StartTime;
     return stormEvent;
   }
 }

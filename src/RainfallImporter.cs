@@ -61,7 +61,7 @@ public class RainfallImporter
             {
                 // In real-time mode with the time-series form present, the importing flag stays
                 // set after the count drops to zero.
-                if (!formMain.m_SI.m_RealTimeImport || formMain.m_SI.m_FormCreateTimeSeries == null)
+                if (!formMain.m_SI.IsRealtime || formMain.m_SI.CreateTimeSeriesDialog == null)
                 {
                     formMain.m_ImportingRadar = false;
                 }
@@ -128,7 +128,7 @@ public class RainfallImporter
             }
 
             List<AreaBasedShape> classList = new List<AreaBasedShape>();
-            if (!formMain.m_SI.ReadLayer(lyrIn, classList, false))
+            if (!formMain.m_SI.LoadGages(lyrIn, classList, false))
             {
                 SendMessageToMain(string.Format("{0} is not a valid point layer.", lyrIn.Name));
                 return;
@@ -519,7 +519,7 @@ public class RainfallImporter
             lyrIn = dumyLyr;
 
             List<AreaBasedShape> classList = new List<AreaBasedShape>();
-            if (!formMain.m_SI.ReadLayer(lyrIn, classList, true))
+            if (!formMain.m_SI.LoadGages(lyrIn, classList, true))
             {
                 SendMessageToMain(string.Format("{0} is not a valid polygon layer.", lyrIn.Name));
                 return;
@@ -628,7 +628,7 @@ public class RainfallImporter
 
                 // Crops the radar layer to the subcatchment extent. This can replace rainLayer, so
                 // later code must use the returned reference.
-                if (!formMain.m_SI.CropLayers(m_GisViewer, extent, ref rainLayer, out bool isRain))
+                if (!formMain.m_SI.ClipLayerToExtent(m_GisViewer, extent, ref rainLayer, out bool isRain))
                 {
                     SendMessageToMain(string.Format("Failed cropping radar file {0}.", zipDir));
                     break;
@@ -792,7 +792,7 @@ public class RainfallImporter
                         if (shpSbcId != null)
                         {
                             shpSbcId = shpSbcId.MakeEditable();
-                            double rainFrequency = formMain.m_SI.ProcessBBShape(rainLayer, shpSbcId, formMain.m_SI.UseAreaWeighting);
+                            double rainFrequency = formMain.m_SI.ComputeRainfallAverage(rainLayer, shpSbcId, formMain.m_SI.ClampRainfall);
 
                             DataRow row = datatable.NewRow();
                             switch (m_MP.SQL.Type)
@@ -867,12 +867,12 @@ public class RainfallImporter
             // The count of running importers is read without the lock, so it may be stale by the
             // time it is sent.
             int processNumber = formMain.ButtonPanel.imports;
-            if (formMain.m_SI.m_RealTimeImport && formMain.m_SI.m_FormCreateTimeSeries != null)
+            if (formMain.m_SI.IsRealtime && formMain.m_SI.CreateTimeSeriesDialog != null)
             {
-                if (!formMain.m_SI.m_FormCreateTimeSeries.IsDisposed)
+                if (!formMain.m_SI.CreateTimeSeriesDialog.IsDisposed)
                 {
-                    if (!formMain.m_SI.m_FormCreateTimeSeries.IsStopRequested())
-                        formMain.m_SI.m_FormCreateTimeSeries.GetNextRadarFile(out nextFile);
+                    if (!formMain.m_SI.CreateTimeSeriesDialog.IsStopRequested())
+                        formMain.m_SI.CreateTimeSeriesDialog.GetNextRadarFile(out nextFile);
                     // No next file means this importer is finishing, so the count it reports
                     // excludes itself and never goes below zero.
                     if (nextFile == null)
@@ -880,7 +880,7 @@ public class RainfallImporter
                     if (processNumber < 0)
                         processNumber = 0;
                     //send last updated date to main
-                    formMain.m_SI.m_FormCreateTimeSeries.SendRtimeMessage(m_ThreadId + ";" + processNumber.ToString() + ";" + radarFile);
+                    formMain.m_SI.CreateTimeSeriesDialog.SendRtimeMessage(m_ThreadId + ";" + processNumber.ToString() + ";" + radarFile);
                 }
             }
             else if (!string.IsNullOrEmpty(formMain.SecondaryLockName) && formMain.remote_port > 0)
@@ -931,10 +931,10 @@ public class RainfallImporter
             // Messages go to the time-series form in real-time mode, otherwise over TCP to the
             // coordinator. All failures are swallowed so that reporting never interrupts an
             // import.
-            if (formMain.m_SI.m_RealTimeImport && formMain.m_SI.m_FormCreateTimeSeries != null)
+            if (formMain.m_SI.IsRealtime && formMain.m_SI.CreateTimeSeriesDialog != null)
             {
-                if (!formMain.m_SI.m_FormCreateTimeSeries.IsDisposed)
-                    formMain.m_SI.m_FormCreateTimeSeries.SendRtimeMessage(m_ThreadId + ";" + str);
+                if (!formMain.m_SI.CreateTimeSeriesDialog.IsDisposed)
+                    formMain.m_SI.CreateTimeSeriesDialog.SendRtimeMessage(m_ThreadId + ";" + str);
             }
             else if (!string.IsNullOrEmpty(formMain.SecondaryLockName) && formMain.remote_port > 0)
             {

@@ -418,7 +418,7 @@ internal class RainfallRunoffModel : SubcatchmentModel
         function.DataUnits = "mm/hr";
         function.Locations.Add(series);
         FunctionDisplayInfo info = new FunctionDisplayInfo();
-        ObjFunction.ComputeStatistics(info, function, true);
+        ObjFunction.ComputeSeries(info, function, true);
         return info.values[9, 0];
     }
 

@@ -291,7 +291,7 @@ internal class RankedChartBuilder
         ClipLocationsToEvent();
         bool flag = true;
         // Only exactly three locations produce a value; anything else yields -99999.
-        if (functionType.Locations.Count == 3 && ObjFunction.smethod_5(displayInfo, functionType, flag))
+        if (functionType.Locations.Count == 3 && ObjFunction.ComputeSeries(displayInfo, functionType, flag))
         {
             // SubsetIndex picks the row of results; the three columns feed (first - third) /
             // second. For example 12, 4 and 4 give 2.
@@ -343,7 +343,7 @@ internal class RankedChartBuilder
             // single series on each call.
             functionType.Locations.Clear();
             functionType.Locations.Add(series);
-            if (ObjFunction.smethod_5(displayInfo, functionType, true))
+            if (ObjFunction.ComputeSeries(displayInfo, functionType, true))
             {
                 return (float)displayInfo.values[SubsetIndex, 0];
             }

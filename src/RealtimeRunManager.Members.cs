@@ -42,4 +42,6 @@ public partial class RealtimeRunManager
 	internal void Reset() { ResetRun(); }
 	internal void Cancel() { StopTimer(); }
 	internal void AppendLog(string message) { AppendToRunLog(message); }
+	internal bool IsPending() { return IsDisabled(); }
+	internal string DatabasePath { get { return RealtimeDatabase; } set { RealtimeDatabase = value; } }
 }

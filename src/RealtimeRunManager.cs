@@ -850,8 +850,8 @@ public partial class RealtimeRunManager
 			mainForm.Graph.ImportFileSeries(fileType, true);
 			DisaggregationEngine.StormEvent stormEvent = new DisaggregationEngine.StormEvent
 			{
-				dateTime_0 = startTime,
-				dateTime_1 = endTime
+				StartTime = startTime,
+				EndTime = endTime
 			};
 			mainForm.GetProject().ApplyDateRange(stormEvent, 0.0);
 			RemoveHotstartLines();
@@ -1037,8 +1037,8 @@ public partial class RealtimeRunManager
 			mainForm.Graph.ImportFileSeries(fileType, true);
 			DisaggregationEngine.StormEvent stormEvent = new DisaggregationEngine.StormEvent
 			{
-				dateTime_0 = startTime,
-				dateTime_1 = dateTime
+				StartTime = startTime,
+				EndTime = dateTime
 			};
 			mainForm.GetProject().ApplyDateRange(stormEvent, 0.0);
 			mainForm.RunSimulation(true, false, true, null);

@@ -249,8 +249,8 @@ internal class RemoteListener
 		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
 		MemoryStream memoryStream = new MemoryStream();
 		List<TMultiProcessing> list = new List<TMultiProcessing>();
-		formMain.gclass309_0.bool_11 = false;
-		formMain.gclass309_0.formCreateTS_1_0 = null;
+		formMain.gclass309_0.IsRealtime = false;
+		formMain.gclass309_0.CreateTimeSeriesDialog = null;
 		SendMessage(socket, "OK");
 		string text;
 		for (text = ReceiveMessage(socket); text == "OK"; text = ReceiveMessage(socket))
@@ -281,8 +281,8 @@ internal class RemoteListener
 		BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new TrustedTypesBinder() };
 		MemoryStream memoryStream = new MemoryStream();
 		List<TMultiProcessingTS> list = new List<TMultiProcessingTS>();
-		formMain.gclass309_0.bool_11 = false;
-		formMain.gclass309_0.formCreateTS_1_0 = null;
+		formMain.gclass309_0.IsRealtime = false;
+		formMain.gclass309_0.CreateTimeSeriesDialog = null;
 		SendMessage(socket, "OK");
 		string text;
 		for (text = ReceiveMessage(socket); text == "OK"; text = ReceiveMessage(socket))

@@ -325,7 +325,7 @@ public class ReportGeneralTab : UserControl, IReportHost
 
 	private void optionsPopupCommand_Click(object sender, CommandEventArgs e)
 	{
-		formMain.GetPOIStore().BrowseForFolder(Localizer2.GetLocalizedString("6159"), txtFolder, null, formReporting, null);
+		formMain.GetPOIStore().SelectFile(Localizer2.GetLocalizedString("6159"), txtFolder, null, formReporting, null);
 	}
 
 	private void chkSubFolders_CheckedChanged(object sender, EventArgs e)

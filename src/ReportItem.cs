@@ -388,8 +388,8 @@ public class ReportItem : IFileItem, IReportOptions {
 		double extentSize;
 		Func<string, bool> isLayerOpen;
 		if (mainForm.gclass309_0.method_8()) {
-			isLayerOpen = mainForm.gclass309_0.method_19;
-			extentSize = mainForm.gclass309_0.method_4(mainForm.tgis_ViewerWnd_0.VisibleExtent);
+			isLayerOpen = mainForm.gclass309_0.IsRadarFile;
+			extentSize = mainForm.gclass309_0.CalculateSearchRadius(mainForm.tgis_ViewerWnd_0.VisibleExtent);
 		} else {
 			isLayerOpen = (string layerName) => false;
 			extentSize = ((mainForm.gclass1_0 != null) ? mainForm.gclass1_0.ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent) : 0.0);
@@ -769,7 +769,7 @@ public class ReportItem : IFileItem, IReportOptions {
 
 	private void WriteKmlSettings(Action<string, string, string> writer, string section) {
 		if (TimeseriesConfig != null) {
-			Func<string, bool> isLayerOpen = ((AppContext.MainForm.gclass309_0.method_8() == true) ? new Func<string, bool>(AppContext.MainForm.gclass309_0.method_19) : ((Func<string, bool>)((string layerName) => false)));
+			Func<string, bool> isLayerOpen = ((AppContext.MainForm.gclass309_0.method_8() == true) ? new Func<string, bool>(AppContext.MainForm.gclass309_0.IsRadarFile) : ((Func<string, bool>)((string layerName) => false)));
 			TimeseriesConfig.SaveSettings(writer, section + "-Google");
 			TimeseriesConfig.SaveLayerOptions(section + "-Layers", isLayerOpen, writer);
 		}
@@ -856,7 +856,7 @@ public class ReportItem : IFileItem, IReportOptions {
 				reportName = mainForm.gclass1_0.ProjectName;
 			}
 			else if (mainForm.gclass309_0.method_8()) {
-				reportName = Path.GetFileNameWithoutExtension(mainForm.gclass309_0.string_133);
+				reportName = Path.GetFileNameWithoutExtension(mainForm.gclass309_0.OutputPath);
 			}
 			else {
 				// Without an open project or map, a report is produced only when temp files are
@@ -1104,9 +1104,9 @@ public class ReportItem : IFileItem, IReportOptions {
 		if (mainForm.gclass309_0 != null && mainForm.gclass309_0.method_8() && MapExportSettings.bool_6) {
 			PrepareSubfolder("radar", out var folder);
 			if (UploadFtp) {
-				mainForm.gclass309_0.method_187(this, folder, messages, publisher.AddRadarFile);
+				mainForm.gclass309_0.ExportRadarFrames(this, folder, messages, publisher.AddRadarFile);
 			} else {
-				mainForm.gclass309_0.method_187(this, folder, messages, null);
+				mainForm.gclass309_0.ExportRadarFrames(this, folder, messages, null);
 			}
 		}
 	}

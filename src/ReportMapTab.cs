@@ -173,9 +173,9 @@ public class ReportMapTab : UserControl, IReportHost
     {
         // The radar checkbox, hours box, hours label and new-only checkbox are shown only when a
         // radar manager exists and reports that it is available.
-        chkExportRadar.Visible = formMain.radarManager != null && formMain.radarManager.IsAvailable();
+        chkExportRadar.Visible = formMain.radarManager != null && formMain.radarManager.HasShapeFile();
         bool visible;
-        numHours.Visible = visible = (lblHours.Visible = (formMain.radarManager != null && formMain.radarManager.IsAvailable()));
+        numHours.Visible = visible = (lblHours.Visible = (formMain.radarManager != null && formMain.radarManager.HasShapeFile()));
         chkNewOnly.Visible = visible;
         if (!chkExportRadar.Visible)
         {
@@ -207,7 +207,7 @@ public class ReportMapTab : UserControl, IReportHost
         optManual.Text = Localizer2.GetLocalizedString("7433");
         chkExportGeoRef.Text = Localizer2.GetLocalizedString("7779");
         chkTransparent.Text = Localizer2.GetLocalizedString("7780");
-        if (formMain.radarManager != null && formMain.radarManager.IsAvailable())
+        if (formMain.radarManager != null && formMain.radarManager.HasShapeFile())
         {
             chkAllMap.Location = new Point(chkAllMap.Bounds.Right - chkAllMap.Width, chkAllMap.Location.Y);
         }
@@ -316,8 +316,8 @@ public class ReportMapTab : UserControl, IReportHost
         readingTab = rt;
         this.frmReport = frmReport;
         FillGrid();
-        chkExportRadar.Checked = rt.options.ExportRadar;
-        chkNewOnly.Checked = rt.options.NewRadarOnly;
+        chkExportRadar.Checked = rt.MapExportSettings.ExportRadar;
+        chkNewOnly.Checked = rt.MapExportSettings.NewRadarOnly;
         // The handler is called directly because assigning Checked the same value it already has
         // raises no CheckedChanged, and the hours and new-only controls would then keep their
         // startup disabled state.
@@ -326,7 +326,7 @@ public class ReportMapTab : UserControl, IReportHost
         // because a value outside the range throws when assigned to the up-down control.
         numHours.Minimum = decimal.One;
         numHours.Maximum = new decimal(72);
-        int hours = rt.options.RadarHours;
+        int hours = rt.MapExportSettings.RadarHours;
         if (hours < 1)
         {
             hours = 1;
@@ -336,41 +336,41 @@ public class ReportMapTab : UserControl, IReportHost
             hours = 72;
         }
         numHours.Value = hours;
-        txtMapWidth.Text = rt.options.MapWidth.ToString();
-        txtMapHeight.Text = rt.options.MapHeight.ToString();
+        txtMapWidth.Text = rt.MapExportSettings.MapWidth.ToString();
+        txtMapHeight.Text = rt.MapExportSettings.MapHeight.ToString();
         chkMapThumbnail.Checked = rt.MapThumbnail;
         txtMapWidthTH.Text = rt.MapThumbWidth.ToString();
         txtMapHeightTH.Text = rt.MapThumbHeight.ToString();
-        optAuto.Checked = rt.options.AutoFeatureScale;
-        optManual.Checked = (!rt.options.AutoFeatureScale);
-        txtDPI.Text = rt.options.Dpi.ToString();
-        chkExportGeoRef.Checked = rt.options.GeoReference;
-        chkTransparent.Checked = rt.options.Transparent;
+        optAuto.Checked = rt.MapExportSettings.AutoFeatureScale;
+        optManual.Checked = (!rt.MapExportSettings.AutoFeatureScale);
+        txtDPI.Text = rt.MapExportSettings.Dpi.ToString();
+        chkExportGeoRef.Checked = rt.MapExportSettings.GeoReference;
+        chkTransparent.Checked = rt.MapExportSettings.Transparent;
     }
     public new void Hide()
     {
-        readingTab.options.UserSpecifiedDpi = false;
-        readingTab.options.RecordSetting = true;
+        readingTab.MapExportSettings.UserSpecifiedDpi = false;
+        readingTab.MapExportSettings.RecordSetting = true;
         // Without radar support the user's choices are not read; fixed values (off, new only, 2
         // hours) are stored in their place.
-        if (formMain.radarManager != null && formMain.radarManager.IsAvailable())
+        if (formMain.radarManager != null && formMain.radarManager.HasShapeFile())
         {
-            readingTab.options.ExportRadar = chkExportRadar.Checked;
-            readingTab.options.NewRadarOnly = chkNewOnly.Checked;
-            readingTab.options.RadarHours = (int)numHours.Value;
+            readingTab.MapExportSettings.ExportRadar = chkExportRadar.Checked;
+            readingTab.MapExportSettings.NewRadarOnly = chkNewOnly.Checked;
+            readingTab.MapExportSettings.RadarHours = (int)numHours.Value;
         }
         else
         {
-            readingTab.options.ExportRadar = false;
-            readingTab.options.NewRadarOnly = true;
-            readingTab.options.RadarHours = 2;
+            readingTab.MapExportSettings.ExportRadar = false;
+            readingTab.MapExportSettings.NewRadarOnly = true;
+            readingTab.MapExportSettings.RadarHours = 2;
         }
-        readingTab.options.AutoFeatureScale = optAuto.Checked;
-        readingTab.options.Dpi = AppHelpers.ToIntOrZero(txtDPI.Text);
-        readingTab.options.GeoReference = chkExportGeoRef.Checked;
-        readingTab.options.Transparent = chkTransparent.Checked;
-        readingTab.options.MapWidth = AppHelpers.ToIntOrZero(txtMapWidth.Text);
-        readingTab.options.MapHeight = AppHelpers.ToIntOrZero(txtMapHeight.Text);
+        readingTab.MapExportSettings.AutoFeatureScale = optAuto.Checked;
+        readingTab.MapExportSettings.Dpi = AppHelpers.ToIntOrZero(txtDPI.Text);
+        readingTab.MapExportSettings.GeoReference = chkExportGeoRef.Checked;
+        readingTab.MapExportSettings.Transparent = chkTransparent.Checked;
+        readingTab.MapExportSettings.MapWidth = AppHelpers.ToIntOrZero(txtMapWidth.Text);
+        readingTab.MapExportSettings.MapHeight = AppHelpers.ToIntOrZero(txtMapHeight.Text);
         readingTab.MapThumbnail = chkMapThumbnail.Checked;
         // When thumbnails are off, the stored thumbnail sizes are kept as they were and are not
         // overwritten with what the hidden fields hold.

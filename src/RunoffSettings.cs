@@ -7,7 +7,7 @@ using PCSWMM;
 using PCSWMM.LyrProp;
 using TatukGIS.NDK;
 
-public class RunoffSettings : ArmLayerController, ILayerPainter
+public partial class RunoffSettings : ArmLayerController, ILayerPainter
 {
 	internal const string DesbordesKey = "Desbordes";
 
@@ -51,7 +51,7 @@ public class RunoffSettings : ArmLayerController, ILayerPainter
 
 	internal ArmInterfaceExporter GetValidator()
 	{
-		this.exporter.Initialize(this.mainForm.GetProject(), this.mainForm.ProjectFile);
+		this.exporter.SetProjects(this.mainForm.GetProject(), this.mainForm.ProjectFile);
 		return this.exporter;
 	}
 
@@ -1058,7 +1058,7 @@ public class RunoffSettings : ArmLayerController, ILayerPainter
 
 	internal bool IsValid()
 	{
-		this.exporter.Initialize(this.mainForm.GetProject(), this.mainForm.ProjectFile);
+		this.exporter.SetProjects(this.mainForm.GetProject(), this.mainForm.ProjectFile);
 		return this.exporter.EnsureInflowReference();
 	}
 }

@@ -661,8 +661,8 @@ internal class ScatterChartSeries
             DisaggregationEngine.StormEvent stormEvent = events[i];
             array[0] = stormEvent.GetNumericId();
             array[1] = stormEvent.Group;
-            array[2] = stormEvent.dateTime_0;
-            array[3] = Math.Round(stormEvent.timeSpan_0.TotalHours, 2);
+            array[2] = stormEvent.StartTime;
+            array[3] = Math.Round(stormEvent.Duration.TotalHours, 2);
             int j = 0;
             while (j < list.Count)
             {

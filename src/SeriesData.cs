@@ -113,7 +113,7 @@ class SeriesData
             FunctionType functionType;
             if (EventsManager.TryBuildFunction(this.timeSeries, events[i], out functionType, ref loadDetails))
             {
-                if (ObjFunction.LoadDisplayInfo(info, functionType, loadDetails))
+                if (ObjFunction.ComputeSeries(info, functionType, loadDetails))
                 {
                     if (scatterType == ScatterType.EventMax)
                     {

@@ -131,9 +131,9 @@ internal class SeriesEventLoader : IStateful
     formMain.Graph.method_361(func, series.Fn);
     ret[0] = stormEvent.GetNumericId();
     ret[1] = stormEvent.Group;
-    ret[2] = stormEvent.dateTime_0;
+    ret[2] = stormEvent.StartTime;
     // For example, 100 minutes gives 1.67 hours.
-    ret[3] = Math.Round(stormEvent.timeSpan_0.TotalHours, 2);
+    ret[3] = Math.Round(stormEvent.Duration.TotalHours, 2);
 
     int column = 4;
     for (; column < ret.Length; column++)

@@ -284,7 +284,7 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.TankColumnList();
 		if (fieldIndex == 12)
 		{
-			return ValidateOption(ModelConstants.string_39, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.MixingModelNames, ref value, fields[fieldIndex].string_0, label, itemId);
 		}
 		if (fieldIndex == 18)
 		{
@@ -337,7 +337,7 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.PipeColumnList();
 		if (fieldIndex == 9)
 		{
-			return ValidateOption(ModelConstants.string_32, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.PipeStatusValues, ref value, fields[fieldIndex].string_0, label, itemId);
 		}
 		if (fieldIndex == 12 || fieldIndex == 13)
 		{

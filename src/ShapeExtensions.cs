@@ -696,9 +696,9 @@ internal static class ShapeExtensions
 				{
 					if (resetField)
 					{
-						field.method_11();
+						field.EnsureEditable();
 					}
-					value = field.method_12(value);
+					value = field.FormatNumericValue(value);
 					result = ((value == null) ? null : value.ToString());
 				}
 				shape.SetField(fieldName, value);
@@ -760,7 +760,7 @@ internal static class ShapeExtensions
 					if (field.class261_0 is AttributeNode)
 					{
 						double number = field.class261_0.vmethod_0(0);
-						number = field.method_0(number);
+						number = field.RoundValue(number);
 						value = number;
 					}
 					else

@@ -68,7 +68,7 @@ internal class ShapeInfoBuilder
         FieldCatalog.smethod_74(layer, ref fields, false);
         // Exactly one filter applies: radar settings win over model settings, which win over the
         // per-file balloon settings.
-        if (mainForm.gclass309_0.method_18(layer))
+        if (mainForm.gclass309_0.IsRadarLayer(layer))
         {
             this.FilterRadarFields(fields);
         }

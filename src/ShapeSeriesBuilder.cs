@@ -567,7 +567,7 @@ internal class ShapeSeriesBuilder
         // The target function is reused for each shape, so it must hold only the current series.
         state.TargetFunction.Locations.Clear();
         state.TargetFunction.Locations.Add(state.TimeSeries);
-        bool computed = ObjFunction.TryComputeStatistics(state.Solver, state.TargetFunction, true);
+        bool computed = ObjFunction.ComputeSeries(state.Solver, state.TargetFunction, true);
         if (computed)
         {
             state.Shape.SetField(MeshBuilder.FlowFields()[1].FieldName, state.Solver.values[0, 0]);

@@ -266,7 +266,7 @@ internal class SwmmFieldWriter
 		LyrProp.TField tfield = config.GetFieldFromDictionary(fieldName);
 		// An expression field is rejected unless method_9 accepts it. In that case neither the
 		// shape nor the model object is changed.
-		if (tfield != null && tfield.IsExpression && !tfield.method_9(config))
+		if (tfield != null && tfield.IsExpression && !tfield.ConfirmWidthExpression(config))
 		{
 			return false;
 		}
@@ -306,7 +306,7 @@ internal class SwmmFieldWriter
 		LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(shape.Layer);
 		LyrProp.TField tfield = config.GetFieldFromDictionary(fieldName);
 		// Unlike the subcatchment path, tfield has no null check here.
-		if (tfield.IsExpression && !tfield.method_5(config, layerType))
+		if (tfield.IsExpression && !tfield.ConfirmChange(config, layerType))
 		{
 			return false;
 		}
@@ -498,7 +498,7 @@ internal class SwmmFieldWriter
 		}
 		string fieldName = field.method_7();
 		LyrProp.TField tfield = VectorLayerExtensions.GetOrCreateLayerWrapper(shape.Layer).GetFieldFromDictionary(fieldName);
-		if (tfield.IsExpression && !tfield.method_8(layerType))
+		if (tfield.IsExpression && !tfield.ConfirmClearExpression(layerType))
 		{
 			return false;
 		}

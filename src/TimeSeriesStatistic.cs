@@ -56,7 +56,7 @@ internal class TimeSeriesStatistic : FieldBase
 		StringBuilder stringBuilder = new StringBuilder();
 		for (int i = 0; i < GetStatNames().Length; i++)
 		{
-			empty = $"{GetStatNames()[i]}: {ObjFunction.GetStatLabels()[i].Trim()}";
+			empty = $"{GetStatNames()[i]}: {ObjFunction.GetFunctionLabels()[i].Trim()}";
 			if (i > 0)
 			{
 				empty = "; " + empty;
@@ -284,7 +284,7 @@ internal class TimeSeriesStatistic : FieldBase
 
 	private bool PrepareStatFunction()
 	{
-		ConfigEntry entry = ObjFunction.GetUnitEntry(sourceFunction.DataUnits);
+		ConfigEntry entry = ObjFunction.GetUnitDefinition(sourceFunction.DataUnits);
 		// The statistic must also be within the limit for the function's data units, so a valid
 		// name can still be rejected for some units.
 		if (statIndex >= 0 && statIndex < entry.Limit)
@@ -318,7 +318,7 @@ internal class TimeSeriesStatistic : FieldBase
 		displayInfo.interval = (float)intervalExpression.GetValue(position);
 		// The statistics are recomputed on every call, because the threshold and interval can
 		// differ by position.
-		ObjFunction.ComputeStatistics(displayInfo, statFunction, true);
+		ObjFunction.ComputeSeries(displayInfo, statFunction, true);
 		if (statIndex >= 0 && statIndex < displayInfo.unitIndex)
 		{
 			result = displayInfo.values[statIndex, 0];

@@ -8,7 +8,7 @@ using PCSWMM;
 using PCSWMM.LyrProp;
 using PCSWMM.Utility;
 
-public class TransectManager2
+public partial class TransectManager2
 {
     /// <summary>
     /// A transect line being arranged along a conduit, keyed by its shape Uid. SegmentLength always

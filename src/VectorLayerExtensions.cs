@@ -195,7 +195,7 @@ internal static class VectorLayerExtensions
                 config.AddFieldIfMissing(field);
                 return;
             }
-            existing.method_10(field);
+            existing.CopyPropertiesFrom(field);
             return;
         }
     }

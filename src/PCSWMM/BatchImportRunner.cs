@@ -41,7 +41,7 @@ namespace PCSWMM
                 radarDataManager.CancelRequested = false;
                 try
                 {
-                    bool flag2 = radarDataManager.method_75(true, out TGIS_LayerVector layer, out List<AreaBasedShape> shapes);
+                    bool flag2 = radarDataManager.TryGetGageLayer(true, out TGIS_LayerVector layer, out List<AreaBasedShape> shapes);
                     // Graph updates are suspended only if they were on, and flag records that so
                     // finally turns them back on.
                     if (flag2 && (flag = formMain.Graph.method_13()))

@@ -48,7 +48,7 @@ namespace PCSWMM
             // and 4 hold the left and right bank stations.
             Data = new string[8];
             Comment = string.Empty;
-            AppHelpers.CopyStringArray(ModelConstants.DefaultTransectData, Data);
+            AppHelpers.CopyStringArray(FieldCatalog.TransectDefaults, Data);
             LeftOverbankHeight = 0.0;
             RightOverbankHeight = 0.0;
             LeftEncroach = 0.0;

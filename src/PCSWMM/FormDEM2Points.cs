@@ -627,7 +627,7 @@ public class FormDEM2Points : HelpAwareForm
                     // leaves values unchanged.
                     if (elevationField != null && elevationField.IsNumeric)
                     {
-                        elevation = elevationField.method_0(elevation);
+                        elevation = elevationField.RoundValue(elevation);
                     }
 
                     TGIS_Point cellPoint = grid.CellToPoint(index, j);

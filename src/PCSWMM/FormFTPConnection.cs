@@ -183,7 +183,7 @@ namespace PCSWMM
 				// everything is saved; the dialog closes only if this does not throw.
 				if (formMain.gclass309_0.method_8())
 				{
-					formMain.gclass309_0.string_129 = settings.RemotePath;
+					formMain.gclass309_0.ExportFileName = settings.RemotePath;
 					formMain.gclass309_0.method_5();
 				}
 				else

@@ -113,7 +113,7 @@ namespace PCSWMM
         {
             var so = formMain.GetPOIStore();
 
-            if (so.method_3(Text, txtFolder, formMain.method_5().method_5(31), this, null))
+            if (so.SelectFile(Text, txtFolder, formMain.method_5().method_5(31), this, null))
             {
                 formMain.method_5().method_6(31, txtFolder.Text);
             }

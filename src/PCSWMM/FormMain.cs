@@ -964,7 +964,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				mainDock.method_7();
 			}
-			projectLoader.method_87(projectPath);
+			projectLoader.LoadSettings(projectPath);
 			SetEngine(ReportSection.Value2);
 			ApplySplitterDistance();
 			ApplyPanelLayout(ReportSection.Value2);
@@ -1013,7 +1013,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			Graph.method_102(true);
 		}
-		if (projectLoader.method_20(out var importFormat))
+		if (projectLoader.TryGetGridProcessor(out var importFormat))
 		{
 			importFormat.vmethod_3();
 			ProjectCtrl.method_62();

@@ -1876,13 +1876,13 @@ public class FormOpenDatabase : HelpAwareForm
                 {
                     DisaggregationEngine.StormEvent stormEvent = new DisaggregationEngine.StormEvent
                     {
-                        dateTime_0 = dates[i],
-                        dateTime_1 = dates[i].AddHours(values[i]),
-                        string_0 = mainForm.Graph.EventsManager.method_73(ref counter)
+                        StartTime = dates[i],
+                        EndTime = dates[i].AddHours(values[i]),
+                        Label = mainForm.Graph.EventsManager.method_73(ref counter)
                     };
                     // An event runs from its start for as many hours as its value. A value of 2.5
                     // at 10:00 ends at 12:30.
-                    stormEvent.timeSpan_0 = stormEvent.dateTime_1 - stormEvent.dateTime_0;
+                    stormEvent.Duration = stormEvent.EndTime - stormEvent.StartTime;
                     stormEvent.Group.method_4(keys[i]);
                     mainForm.Graph.EventsManager.method_71(stormEvent);
                     importedEventCount++;

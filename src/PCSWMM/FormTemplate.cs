@@ -452,9 +452,9 @@ using PCSWMM;
 			}
 			else if (formMain.gclass309_0 != null && formMain.gclass309_0.method_8())
 			{
-				if (File.Exists(formMain.gclass309_0.string_133))
+				if (File.Exists(formMain.gclass309_0.OutputPath))
 				{
-					list.Add(formMain.gclass309_0.string_133);
+					list.Add(formMain.gclass309_0.OutputPath);
 				}
 			}
 			else if (formMain.gclass1_0 != null && formMain.gclass1_0.bool_7 && File.Exists(formMain.gclass1_0.string_107))

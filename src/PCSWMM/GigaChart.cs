@@ -650,7 +650,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		// The same list is passed to every dependent panel, so they all see one consistent set of
 		// items.
 		List<ListItem> list = editControl.method_3(mainForm);
-		objFn.method_11();
+		objFn.RefreshFunctionList();
 		errFn.method_11(list);
 		storageFn.method_10(list);
 		editControl.method_4(list);

@@ -25,11 +25,11 @@ namespace PCSWMM
 			string[] array;
 			if (usUnits)
 			{
-				array = ModelConstants.string_109;
+				array = FieldCatalog.string_109;
 			}
 			else
 			{
-				array = ModelConstants.string_110;
+				array = FieldCatalog.string_110;
 			}
 			this.ID = "";
 			this.Data = new string[3, 7];
@@ -42,7 +42,7 @@ namespace PCSWMM
 					this.Data[i, j] = array[j];
 				}
 			}
-			Array.Copy(ModelConstants.string_111, this.Plowing, this.Plowing.Length);
+			Array.Copy(FieldCatalog.string_111, this.Plowing, this.Plowing.Length);
 			if (!usUnits)
 			{
 				// The first plowing value gets its own non-US default.

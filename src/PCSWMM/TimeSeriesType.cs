@@ -1840,7 +1840,7 @@ namespace PCSWMM
 				functionType.DataUnits = this.Fn.DataUnits;
 				TimeSeriesType timeSeriesType = this.Clone();
 				functionType.Locations.Add(timeSeriesType);
-                ObjFunction.ComputeStatistics(info, functionType, true);
+                ObjFunction.ComputeSeries(info, functionType, true);
 				// The series is divided by the statistic in row 2 of the computed values. A zero
 				// statistic leaves the series unchanged.
 				float scale = (float)info.values[2, 0];

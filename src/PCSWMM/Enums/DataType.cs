@@ -8,6 +8,9 @@ namespace PCSWMM.Enums
         Alpha,
         Beta,
         Gamma,
-        Missing
+        Missing,
+        A = Alpha,
+        B = Beta,
+        C = Gamma
     }
 }

@@ -13,7 +13,7 @@ namespace PCSWMM.LyrProp
     /// equal to them.
     /// </summary>
     [Serializable]
-    class TField
+    partial class TField
     {
         #region Members
 

@@ -41,7 +41,7 @@ namespace PCSWMM.Scripts
             get { return rainfallFormat; }
             set
             {
-                var val = PyValidate.CheckList(ModelConstants.RainFormats, value, "RainFormat");
+                var val = PyValidate.CheckList(FieldCatalog.RainFormats, value, "RainFormat");
                 rainfallFormat = val;
             }
         }
@@ -67,7 +67,7 @@ namespace PCSWMM.Scripts
         private string getRainUnits()
         {
             var at = RainUnits;
-            if (Array.IndexOf(ModelConstants.RainFormats, RainFormat) == 0)
+            if (Array.IndexOf(FieldCatalog.RainFormats, RainFormat) == 0)
             {
                 at += StringTable.LookupText("4359");
             }
@@ -80,8 +80,8 @@ namespace PCSWMM.Scripts
         /// </summary>
         private bool validateInputs(bool setupModel)
         {
-            PyValidate.CheckList(ModelConstants.RainFormats, RainFormat, "RainFormat");
-            PyValidate.CheckList(ModelConstants.RainUnitNames, RainUnits, "RainUnits");
+            PyValidate.CheckList(FieldCatalog.RainFormats, RainFormat, "RainFormat");
+            PyValidate.CheckList(FieldCatalog.RainUnitValues, RainUnits, "RainUnits");
             if (setupModel && mainForm.GetProject() == null)
             {
                 throw new Exception("Please open a PCSWMM/SWMM5 project first.");
@@ -107,7 +107,7 @@ namespace PCSWMM.Scripts
             // The graph always gets false for setup; the model is set up separately, only when
             // value is true.
             if (!validateInputs(value)) { return; }
-            int rainfallFormat = Array.IndexOf(ModelConstants.RainFormats, RainFormat);
+            int rainfallFormat = Array.IndexOf(FieldCatalog.RainFormats, RainFormat);
             if (!mainForm.InvokeRequired)
             {
                 mainForm.Graph.AddRainfallTimeseries(timeseries, false, rainfallFormat, getRainUnits());

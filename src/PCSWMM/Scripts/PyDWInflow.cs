@@ -59,7 +59,7 @@ namespace PCSWMM.Scripts
             {
                 if(isFlow)
                 {
-                    var prop = ModelConstants.GetNodeFields()[4];
+                    var prop = FieldCatalog.GetNodeFields()[4];
                     // CheckNumber's result is the value stored, which keeps the feature and the
                     // model consistent.
                     node.SetInflow(prop, inflow, 1, PyValidate.CheckNumber(value));
@@ -81,7 +81,7 @@ namespace PCSWMM.Scripts
                 PyValidate.CheckName(value);
                 if (isFlow)
                 {
-                    var prop = ModelConstants.GetNodeFields()[5];
+                    var prop = FieldCatalog.GetNodeFields()[5];
                     node.SetInflow(prop, inflow, 2, value);
                 }
                 else
@@ -101,7 +101,7 @@ namespace PCSWMM.Scripts
                 PyValidate.CheckName(value);
                 if (isFlow)
                 {
-                    var prop = ModelConstants.GetNodeFields()[6];
+                    var prop = FieldCatalog.GetNodeFields()[6];
                     node.SetInflow(prop, inflow, 3, value);
                 }
                 else
@@ -121,7 +121,7 @@ namespace PCSWMM.Scripts
                 PyValidate.CheckName(value);
                 if (isFlow)
                 {
-                    var prop = ModelConstants.GetNodeFields()[7];
+                    var prop = FieldCatalog.GetNodeFields()[7];
                     node.SetInflow(prop, inflow, 4, value);
                 }
                 else
@@ -141,7 +141,7 @@ namespace PCSWMM.Scripts
                 PyValidate.CheckName(value);
                 if (isFlow)
                 {
-                    var prop = ModelConstants.GetNodeFields()[8];
+                    var prop = FieldCatalog.GetNodeFields()[8];
                     node.SetInflow(prop, inflow, 5, value);
                 }
                 else

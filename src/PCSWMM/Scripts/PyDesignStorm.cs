@@ -127,16 +127,16 @@ namespace PCSWMM.Scripts
                 // dropped.
                 if (designStorm != null)
                 {
-                    return ModelConstants.RainFormats[designStorm.GetIndex()];
+                    return FieldCatalog.RainFormats[designStorm.GetIndex()];
                 }
                 return string.Empty;
             }
             set
             {
-                var val = PyValidate.CheckList(ModelConstants.RainFormats, value, "RainFormat");
+                var val = PyValidate.CheckList(FieldCatalog.RainFormats, value, "RainFormat");
                 if (designStorm != null && val != null)
                 {
-                    designStorm.SetIndex(Array.IndexOf(ModelConstants.RainFormats, val));
+                    designStorm.SetIndex(Array.IndexOf(FieldCatalog.RainFormats, val));
                 }
             }
         }
@@ -357,7 +357,7 @@ namespace PCSWMM.Scripts
             {
                 var simDuration = getSimulationDuration();
                 var formMain = AppContext.MainForm;
-                string rainFormat = ModelConstants.RainFormats[designStorm.GetIndex()];
+                string rainFormat = FieldCatalog.RainFormats[designStorm.GetIndex()];
 
                 if (!formMain.InvokeRequired)
                 {

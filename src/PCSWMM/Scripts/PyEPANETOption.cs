@@ -60,7 +60,7 @@ namespace PCSWMM.Scripts
         public string HeadLossFormula
         {
             get { return options.Object.Data[(int)TOptions.TConstants.HEADLOSS]; }
-            set { options.SetListProp((int)TOptions.TConstants.HEADLOSS, ModelConstants.HeadLossFormulaNames, value); }
+            set { options.SetListProp((int)TOptions.TConstants.HEADLOSS, ModelConstants.HeadlossFormulaNames, value); }
         }
         public object SpecificGravity
         {
@@ -85,7 +85,7 @@ namespace PCSWMM.Scripts
         public string IfUnbalancedAction
         {
             get { return options.Object.Data[(int)TOptions.TConstants.UNBALANCED]; }
-            set { options.SetListProp((int)TOptions.TConstants.UNBALANCED, ModelConstants.UnbalancedActionNames, value); }
+            set { options.SetListProp((int)TOptions.TConstants.UNBALANCED, ModelConstants.UnbalancedNames, value); }
         }
         public string DefaultPattern
         {
@@ -234,7 +234,7 @@ namespace PCSWMM.Scripts
         public string WallReactionOrder
         {
             get { return options.Object.Data[(int)TOptions.TConstants.WALL_ORDER]; }
-            set { options.SetListProp((int)TOptions.TConstants.WALL_ORDER, ModelConstants.WallOrderNames, value); }
+            set { options.SetListProp((int)TOptions.TConstants.WALL_ORDER, ModelConstants.ReactionOrderChoices, value); }
         }
         public object GlobalBulkCoeff
         {

@@ -492,7 +492,7 @@ namespace PCSWMM.Scripts {
       string errorMsg;
       // The whole world is used as the extent, so every shape is carried into the reprojected
       // layer.
-      mainForm.GetPOIStore().method_9(new_layer_path, newLayer, tgis_LayerVector, TatukGIS.NDK.TGIS_Utils.GisWholeWorld(), TGIS_ShapeType.Unknown, "", false, cs, out errorMsg);
+      mainForm.GetPOIStore().ExportLayer(new_layer_path, newLayer, tgis_LayerVector, TatukGIS.NDK.TGIS_Utils.GisWholeWorld(), TGIS_ShapeType.Unknown, "", false, cs, out errorMsg);
     }
 
     public void close() {
@@ -515,7 +515,7 @@ namespace PCSWMM.Scripts {
 
       // The callback refuses an existing target file when overwrite is false by throwing;
       // otherwise it allows the write.
-      var newLayer = mainForm.GetPOIStore().method_8(this.tgis_LayerVector, new_layer_path, (path) => {
+      var newLayer = mainForm.GetPOIStore().ResolveTargetLayer(this.tgis_LayerVector, new_layer_path, (path) => {
         if (System.IO.File.Exists(path)) {
           if (overwrite)
             return true;
@@ -529,7 +529,7 @@ namespace PCSWMM.Scripts {
       if (newLayer == null)
         return;
 
-      mainForm.GetPOIStore().method_9(new_layer_path, newLayer, tgis_LayerVector, ext, shpType, query, bAddToProject, tgis_LayerVector.CS, out string errMsg);
+      mainForm.GetPOIStore().ExportLayer(new_layer_path, newLayer, tgis_LayerVector, ext, shpType, query, bAddToProject, tgis_LayerVector.CS, out string errMsg);
     }
 
     /// <summary>

@@ -49,7 +49,7 @@ namespace PCSWMM.Scripts
             {
                 // Write the value first, so that the slope recomputation below sees the new
                 // invert.
-                SetValueField(ModelConstants.GetInvertElevationField(), 7, value);
+                SetValueField(FieldCatalog.GetNodeFields(), 7, value);
 
                 if (IsCurrentProject)
                 {
@@ -97,7 +97,7 @@ namespace PCSWMM.Scripts
                     // Field 9 of the node field list is the unit hydrograph group. The value
                     // stored on the node is whatever SetField returns, so the model matches the
                     // feature.
-                    var prop = ModelConstants.GetNodeFields()[9];
+                    var prop = FieldCatalog.GetNodeFields()[9];
                     string newValue = PyValidate.SetField(TheNode.GetShape(), prop.FieldName, value);
                     TheNode.IIGroup = newValue;
                 }
@@ -123,7 +123,7 @@ namespace PCSWMM.Scripts
                 {
                     // Field 10 is the sewershed area. Text returned by SetField that does not
                     // parse stores 0.
-                    var prop = ModelConstants.GetNodeFields()[10];
+                    var prop = FieldCatalog.GetNodeFields()[10];
                     string newValue = PyValidate.SetField(TheNode.GetShape(), prop.FieldName, value);
                     TheNode.IIArea = AppHelpers.ParseDoubleOrZero(newValue);
                 }
@@ -240,10 +240,10 @@ namespace PCSWMM.Scripts
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(constituent, "FLOW"))
                 {
                     TInflow inflow = new TInflow(true);
-                    SetInflow(ModelConstants.GetNodeFields()[2], inflow, 1, string.Empty);
-                    SetInflow(ModelConstants.GetNodeFields()[3], inflow, 4, 1);
-                    SetInflow(ModelConstants.GetNodeFields()[0], inflow, 5, 0);
-                    SetInflow(ModelConstants.GetNodeFields()[1], inflow, 6, string.Empty);
+                    SetInflow(FieldCatalog.GetNodeFields()[2], inflow, 1, string.Empty);
+                    SetInflow(FieldCatalog.GetNodeFields()[3], inflow, 4, 1);
+                    SetInflow(FieldCatalog.GetNodeFields()[0], inflow, 5, 0);
+                    SetInflow(FieldCatalog.GetNodeFields()[1], inflow, 6, string.Empty);
                 }
 
                 UpdateInflowField();
@@ -261,11 +261,11 @@ namespace PCSWMM.Scripts
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(constituent, "FLOW"))
                 {
                     TInflow inflow = new TInflow(false);
-                    SetInflow(ModelConstants.GetNodeFields()[4], inflow, 1, 0);
-                    SetInflow(ModelConstants.GetNodeFields()[5], inflow, 2, string.Empty);
-                    SetInflow(ModelConstants.GetNodeFields()[6], inflow, 3, string.Empty);
-                    SetInflow(ModelConstants.GetNodeFields()[7], inflow, 4, string.Empty);
-                    SetInflow(ModelConstants.GetNodeFields()[8], inflow, 5, string.Empty);
+                    SetInflow(FieldCatalog.GetNodeFields()[4], inflow, 1, 0);
+                    SetInflow(FieldCatalog.GetNodeFields()[5], inflow, 2, string.Empty);
+                    SetInflow(FieldCatalog.GetNodeFields()[6], inflow, 3, string.Empty);
+                    SetInflow(FieldCatalog.GetNodeFields()[7], inflow, 4, string.Empty);
+                    SetInflow(FieldCatalog.GetNodeFields()[8], inflow, 5, string.Empty);
                 }
 
                 UpdateInflowField();

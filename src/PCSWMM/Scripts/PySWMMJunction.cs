@@ -16,7 +16,7 @@ namespace PCSWMM.Scripts
             {
                 // Writes pass through the shared node update with the junction field list rather
                 // than going straight into Data.
-                SetValueField(ModelConstants.GetJunctionFields(), 8, value);
+                SetValueField(FieldCatalog.JunctionFields(), 8, value);
             }
         }
 
@@ -28,7 +28,7 @@ namespace PCSWMM.Scripts
             }
             set
             {
-                SetValueField(ModelConstants.GetJunctionFields(), 9, value);
+                SetValueField(FieldCatalog.JunctionFields(), 9, value);
             }
         }
 
@@ -40,7 +40,7 @@ namespace PCSWMM.Scripts
             }
             set
             {
-                SetValueField(ModelConstants.GetJunctionFields(), 10, value);
+                SetValueField(FieldCatalog.JunctionFields(), 10, value);
             }
         }
 
@@ -52,7 +52,7 @@ namespace PCSWMM.Scripts
             }
             set
             {
-                SetValueField(ModelConstants.GetJunctionFields(), 11, value);
+                SetValueField(FieldCatalog.JunctionFields(), 11, value);
             }
         }
 

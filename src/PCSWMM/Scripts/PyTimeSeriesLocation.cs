@@ -363,7 +363,7 @@ namespace PCSWMM.Scripts
             calc.upperLimit = deficit;
             calc.interval = min_interevent_hours;
             FunctionType fn = getFn();
-            if (ObjFunction.Calculate(calc, fn, true))
+            if (ObjFunction.ComputeSeries(calc, fn, true))
             {
                 return new PyObjectiveFunction(calc);
             }

@@ -17,10 +17,10 @@ namespace PCSWMM.Scripts
 				LyrProp.TField tfield = LyrProp.TField.smethod_0(shape.Layer, fieldName);
 				if (tfield != null)
 				{
-					tfield.method_11();
+					tfield.EnsureEditable();
 					// The value actually stored and returned is the converted one, not the
 					// caller's original object.
-					value = tfield.method_12(value);
+					value = tfield.FormatNumericValue(value);
 				}
 				shape.SetField(fieldName, value);
 				ShapeExtensions.ApplyAutoExpressionsForField(shape, fieldName);
