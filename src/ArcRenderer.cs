@@ -22,11 +22,11 @@ internal class ArcRenderer : ShapeArrowRenderer
 	protected override bool CanDraw()
 	{
 		bool result;
-		if (this.tgis_Shape_0 != null && this.tgis_Shape_0.Layer != null)
+		if (this.shape != null && this.shape.Layer != null)
 		{
 			// The mode is cached here so RenderArrow can reuse it, which means CanDraw must run
 			// before RenderArrow for each shape.
-			this.renderMode = this.mainForm.method_498(((TatukGIS.NDK.TGIS_Layer)this.tgis_Shape_0.Layer).Name);
+			this.renderMode = this.mainForm.method_498(((TatukGIS.NDK.TGIS_Layer)this.shape.Layer).Name);
 			if (this.renderMode == 4)
 			{
 				result = true;
@@ -94,42 +94,42 @@ internal class ArcRenderer : ShapeArrowRenderer
 		// stretched segment.
 		num = AppHelpers.GetPointFDistance(pointF, pointF3);
 		Rectangle rect = Rectangle.Round(new RectangleF(pointF3.X - num, pointF3.Y - num, num * 2f, num * 2f));
-		if (this.tgis_Shape_0.Params.Line.OutlineWidth > 0)
+		if (this.shape.Params.Line.OutlineWidth > 0)
 		{
-			this.tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Solid;
+			this.renderer.CanvasPen.Style = TGIS_PenStyle.Solid;
 		}
 		else
 		{
-			this.tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Clear;
+			this.renderer.CanvasPen.Style = TGIS_PenStyle.Clear;
 		}
-		this.tgis_RendererAbstract_0.CanvasBrush.Color = this.tgis_Color_1;
-		this.tgis_RendererAbstract_0.CanvasPen.Color = this.tgis_Color_0;
-		this.tgis_RendererAbstract_0.CanvasDrawEllipse(rect.X, rect.Y, rect.Width, rect.Height);
+		this.renderer.CanvasBrush.Color = this.fillColor;
+		this.renderer.CanvasPen.Color = this.outlineColor;
+		this.renderer.CanvasDrawEllipse(rect.X, rect.Y, rect.Width, rect.Height);
 		double x2;
 		// The arrowhead is filled with the pen cleared, and its edges are stroked separately only
 		// when the line has an outline width.
 		PointF[] array = this.BuildArrowHead(pointF, pointF3, num, out x2);
-		this.tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Clear;
-		ViewerExtensions.DrawCanvasPolygonF(this.tgis_RendererAbstract_0, array);
-		if (this.tgis_Shape_0.Params.Line.OutlineWidth > 0)
+		this.renderer.CanvasPen.Style = TGIS_PenStyle.Clear;
+		ViewerExtensions.DrawCanvasPolygonF(this.renderer, array);
+		if (this.shape.Params.Line.OutlineWidth > 0)
 		{
-			this.tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Solid;
-			ViewerExtensions.DrawCanvasLineF(this.tgis_RendererAbstract_0, array[1], Point.Round(pointF2));
-			ViewerExtensions.DrawCanvasLineF(this.tgis_RendererAbstract_0, array[2], array[1]);
-			ViewerExtensions.DrawCanvasLineF(this.tgis_RendererAbstract_0, array[2], array[3]);
+			this.renderer.CanvasPen.Style = TGIS_PenStyle.Solid;
+			ViewerExtensions.DrawCanvasLineF(this.renderer, array[1], Point.Round(pointF2));
+			ViewerExtensions.DrawCanvasLineF(this.renderer, array[2], array[1]);
+			ViewerExtensions.DrawCanvasLineF(this.renderer, array[2], array[3]);
 		}
-		this.tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Clear;
-		this.tgis_RendererAbstract_0.CanvasBrush.Color = TGIS_Color.Black;
-		ViewerExtensions.DrawCanvasPolygonF(this.tgis_RendererAbstract_0, pointF_1);
-		if (this.tgis_Shape_0.IsSelected)
+		this.renderer.CanvasPen.Style = TGIS_PenStyle.Clear;
+		this.renderer.CanvasBrush.Color = TGIS_Color.Black;
+		ViewerExtensions.DrawCanvasPolygonF(this.renderer, pointF_1);
+		if (this.shape.IsSelected)
 		{
-			this.tgis_RendererAbstract_0.CanvasBrush.Color = this.GetSelectionColor();
+			this.renderer.CanvasBrush.Color = this.GetSelectionColor();
 			GraphicsPath graphicsPath = new GraphicsPath();
 			graphicsPath.AddEllipse(rect);
 			graphicsPath.AddPolygon(array);
 			// The selection highlight covers the circle and the arrowhead, but not the inner
 			// triangle.
-			this.tgis_RendererAbstract_0.CanvasDrawPolygon(ViewerExtensions.ToPointArray(graphicsPath.PathPoints));
+			this.renderer.CanvasDrawPolygon(ViewerExtensions.ToPointArray(graphicsPath.PathPoints));
 		}
 	}
 
@@ -180,7 +180,7 @@ internal class ArcRenderer : ShapeArrowRenderer
 		// The tip is moved to the midpoint between the old tip and the base centre, so the two
 		// arrowheads meet there.
 		pointF_1[0] = (PointF)Point.Round(new PointF((pointF_1[0].X + pointF_.X) / 2f, (pointF_1[0].Y + pointF_.Y) / 2f));
-		this.mainForm.mapControl_0.method_12().arrowStyle_0 = MapControl.ArrowStyle.Filled;
+		this.mainForm.mapControl_0.method_12().HeadStyle = MapControl.ArrowStyle.Filled;
 		base.RenderArrow(pointF_1);
 		PointF[] array = new PointF[3];
 		array[0] = pointF_1[0];

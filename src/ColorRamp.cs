@@ -22,6 +22,8 @@ internal class ColorRamp : Control
 
 	private bool showPosition;
 
+	private bool editable;
+
 	/// <summary>Marker moved under the mouse position when SetShowPosition(true) is set.</summary>
 	internal Control PositionMarker;
 
@@ -114,6 +116,19 @@ internal class ColorRamp : Control
 		rampChanged = handler;
 	}
 
+	/// <summary>When editable, a click picks a new colour for the nearest stop.</summary>
+	internal void SetEditable(bool value)
+	{
+		editable = value;
+	}
+
+	internal Rectangle GetRampBounds()
+	{
+		return Bounds;
+	}
+
+	internal void PositionArrowButton(Control button, int right) => AlignArrowButton(button, right);
+
 	internal void SetShowPosition(bool value)
 	{
 		showPosition = value;
@@ -146,13 +161,34 @@ internal class ColorRamp : Control
 		Invalidate();
 	}
 
-	protected override void OnClick(EventArgs e)
+	protected override void OnMouseClick(MouseEventArgs e)
 	{
-		base.OnClick(e);
-		if (Enabled)
+		base.OnMouseClick(e);
+		if (!Enabled)
 		{
-			rampClick?.Invoke(this, e);
+			return;
 		}
+		if (editable && colorRamp.Stops.Count > 0 && Width > 2)
+		{
+			float position = 100f * (e.X - 1) / (Width - 2);
+			ColorStop nearest = colorRamp.Stops[0];
+			foreach (ColorStop stop in colorRamp.Stops)
+			{
+				if (Math.Abs(stop.float_0 - position) < Math.Abs(nearest.float_0 - position))
+				{
+					nearest = stop;
+				}
+			}
+			Color color;
+			if (smethod_0(this, nearest.color_0, new NPoint(0, 0), out color) && color != nearest.color_0)
+			{
+				nearest.color_0 = color;
+				Invalidate();
+				rampChanged?.Invoke(this, EventArgs.Empty);
+			}
+			return;
+		}
+		rampClick?.Invoke(this, e);
 	}
 
 	protected override void OnMouseMove(MouseEventArgs e)

@@ -511,7 +511,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 			PoiEntry selectedItem = this.poiControl.GetFocusedPoi();
 			if (selectedItem != null)
 			{
-				if (selectedItem.genum51_0 == PoiEntry.PoiSource.File)
+				if (selectedItem.Source == PoiEntry.PoiSource.File)
 				{
 					if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(selectedItem.FilePath), ".pdf"))
 					{
@@ -931,19 +931,19 @@ public class Documentation : UserControl, ITabHost, IListHost
                 ulong[] array2 = (ulong[])bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=4}");
                 if (array != null)
                 {
-                    if (Documentation.TryReadGpsAngle(ref result.gstruct16_0, array))
+                    if (Documentation.TryReadGpsAngle(ref result.Start, array))
                     {
                         // The reference tag is read only once the angle has parsed. A latitude of
                         // "S" and any other value give different hemisphere values.
                         if (bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=1}").ToString() == "S")
                         {
-                            result.gstruct16_0.genum41_0 = PageOrientation.Value1;
+                            result.Start.genum41_0 = PageOrientation.Value1;
                         }
                         else
                         {
-                            result.gstruct16_0.genum41_0 = PageOrientation.Value0;
+                            result.Start.genum41_0 = PageOrientation.Value0;
                         }
-                        result.gstruct16_0.IsSet = true;
+                        result.Start.IsSet = true;
                     }
                 }
                 else
@@ -957,17 +957,17 @@ public class Documentation : UserControl, ITabHost, IListHost
                     }
                     if (text2 != null)
                     {
-                        result.gstruct16_0.Degrees = Convert.ToInt32(text2.Split(new char[]
+                        result.Start.Degrees = Convert.ToInt32(text2.Split(new char[]
                         {
                             ','
                         })[0]);
-                        result.gstruct16_0.Minutes = Convert.ToInt32(text2.Split(new char[]
+                        result.Start.Minutes = Convert.ToInt32(text2.Split(new char[]
                         {
                             ','
                         })[1]);
                         // The last character of the third field is dropped before parsing, because
                         // it holds the hemisphere letter rather than part of the number.
-                        result.gstruct16_0.Seconds = Convert.ToDouble(text2.Split(new char[]
+                        result.Start.Seconds = Convert.ToDouble(text2.Split(new char[]
                         {
                             ','
                         })[2].Substring(0, text2.Split(new char[]
@@ -976,30 +976,30 @@ public class Documentation : UserControl, ITabHost, IListHost
                         })[2].Length - 1));
                         if (text2.EndsWith("S"))
                         {
-                            result.gstruct16_0.genum41_0 = PageOrientation.Value1;
+                            result.Start.genum41_0 = PageOrientation.Value1;
                         }
                         else
                         {
-                            result.gstruct16_0.genum41_0 = PageOrientation.Value0;
+                            result.Start.genum41_0 = PageOrientation.Value0;
                         }
-                        result.gstruct16_0.IsSet = true;
+                        result.Start.IsSet = true;
                     }
                 }
                 if (array2 != null)
                 {
-                    if (Documentation.TryReadGpsAngle(ref result.gstruct16_1, array2))
+                    if (Documentation.TryReadGpsAngle(ref result.End, array2))
                     {
                         // Only "E" maps to east. Every other value, including a missing letter
                         // that still converts to a string, is treated as west.
                         if (bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=3}").ToString() == "E")
                         {
-                            result.gstruct16_1.genum41_0 = PageOrientation.Value2;
+                            result.End.genum41_0 = PageOrientation.Value2;
                         }
                         else
                         {
-                            result.gstruct16_1.genum41_0 = PageOrientation.Value3;
+                            result.End.genum41_0 = PageOrientation.Value3;
                         }
-                        result.gstruct16_1.IsSet = true;
+                        result.End.IsSet = true;
                     }
                 }
                 else
@@ -1014,15 +1014,15 @@ public class Documentation : UserControl, ITabHost, IListHost
                     }
                     if (text3 != null)
                     {
-                        result.gstruct16_1.Degrees = Convert.ToInt32(text3.Split(new char[]
+                        result.End.Degrees = Convert.ToInt32(text3.Split(new char[]
                         {
                             ','
                         })[0]);
-                        result.gstruct16_1.Minutes = Convert.ToInt32(text3.Split(new char[]
+                        result.End.Minutes = Convert.ToInt32(text3.Split(new char[]
                         {
                             ','
                         })[1]);
-                        result.gstruct16_1.Seconds = Convert.ToDouble(text3.Split(new char[]
+                        result.End.Seconds = Convert.ToDouble(text3.Split(new char[]
                         {
                             ','
                         })[2].Substring(0, text3.Split(new char[]
@@ -1031,13 +1031,13 @@ public class Documentation : UserControl, ITabHost, IListHost
                         })[2].Length - 1));
                         if (text3.EndsWith("E"))
                         {
-                            result.gstruct16_1.genum41_0 = PageOrientation.Value2;
+                            result.End.genum41_0 = PageOrientation.Value2;
                         }
                         else
                         {
-                            result.gstruct16_1.genum41_0 = PageOrientation.Value3;
+                            result.End.genum41_0 = PageOrientation.Value3;
                         }
-                        result.gstruct16_1.IsSet = true;
+                        result.End.IsSet = true;
                     }
                 }
             }
@@ -1443,7 +1443,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                 var poi = new PoiEntry()
                 {
                     FilePath = filePath,
-                    genum51_0 = PoiEntry.PoiSource.File,
+                    Source = PoiEntry.PoiSource.File,
                     Name = Path.GetFileNameWithoutExtension(filePath)
                 };
                 // The media type is derived from the file path before AddPoi runs the duplicate

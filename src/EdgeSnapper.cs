@@ -18,7 +18,7 @@ internal class EdgeSnapper
     {
         boundaryShape = shape;
         parts = AppHelpers.GetShapeParts(shape);
-        mapOption = AppContext.MainForm.MapPanel.method_12().bool_2;
+        mapOption = AppContext.MainForm.MapPanel.method_12().Visible;
         project = AppContext.MainForm.GetProject();
     }
 

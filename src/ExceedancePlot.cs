@@ -1871,7 +1871,7 @@ public class ExceedancePlot : UserControl
 		favorite.ShowLegend = chkEvents.Checked;
 		// This stage value is set only when settings are captured and is not read by
 		// RestoreSettings.
-		favorite.genum1_0 = ProcessStage.Value2;
+		favorite.Stage = ProcessStage.Value2;
 		favorite.ShowMarkers = chkAnalysis.Checked;
 		favorite.ShowGrid = chkShowRange.Checked;
 		favorite.LogScale = optHydro.Checked;

@@ -260,13 +260,13 @@ public class FormCS : HelpAwareForm
       this.lblUnits.Text = Localizer2.GetLocalizedString( "2065" );
     }
     this.Text += ": ";
-    if ( CoordinateHelper.IsDefined( this.selectedSystem ) )
+    if ( CoordinateHelper.IsProjectedOrGeographic( this.selectedSystem ) )
       this.Text += this.formMain.GetCsDescription( this.selectedSystem );
     else
       this.Text += FormCS.GetItemCaptions()[4];
     // For a defined system the title reads "caption: description (EPSG)", for example "...: NAD83
     // / UTM zone 17N (26917)".
-    if ( CoordinateHelper.IsDefined( this.selectedSystem ) )
+    if ( CoordinateHelper.IsProjectedOrGeographic( this.selectedSystem ) )
     {
       FormCS formCs = this;
       string text = this.Text;
@@ -765,7 +765,7 @@ public class FormCS : HelpAwareForm
   {
     foreach ( TGIS_CSCoordinateSystem coordinateSystem in this.GetLayerSystems() )
     {
-      if ( coordinateSystem != null && CoordinateHelper.IsDefined( coordinateSystem ) && !knownCodes.ContainsKey( coordinateSystem.EPSG ) )
+      if ( coordinateSystem != null && CoordinateHelper.IsProjectedOrGeographic( coordinateSystem ) && !knownCodes.ContainsKey( coordinateSystem.EPSG ) )
       {
         // The value 8 is only a marker; callers only test for the key, never the stored value.
         knownCodes.Add( coordinateSystem.EPSG, 8 );
@@ -999,7 +999,7 @@ public class FormCS : HelpAwareForm
       }
       this.applyToAllLayers = this.chkAllLayers.Checked;
       // Only defined systems are written to the recent folder; the unknown system is never stored.
-      if ( CoordinateHelper.IsDefined( this.selectedSystem ) )
+      if ( CoordinateHelper.IsProjectedOrGeographic( this.selectedSystem ) )
         this.AddToRecent( this.selectedSystem, false );
       this.accepted = true;
       this.Close();
@@ -1451,7 +1451,7 @@ public class FormCS : HelpAwareForm
     // stored.
     if ( coordinateSystem == null )
       return;
-    if ( CoordinateHelper.IsDefined( coordinateSystem ) )
+    if ( CoordinateHelper.IsProjectedOrGeographic( coordinateSystem ) )
     {
       for ( int index = 0; index < this.lstRecent.Items.Count; ++index )
       {

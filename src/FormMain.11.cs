@@ -997,13 +997,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						TGIS_Extent extent = VectorLayerExtensions.PadExtentByLayerMargin(layer, shape.Extent);
 						// The padded extent is reprojected to the viewer CS before it is compared
 						// with the visible extent.
-						if (layer.CS != null && CoordinateHelper.smethod_0(layer.CS) && !layer.CS.IsSame(tgis_ViewerWnd_0.CS))
+						if (layer.CS != null && CoordinateHelper.IsProjectedOrGeographic(layer.CS) && !layer.CS.IsSame(tgis_ViewerWnd_0.CS))
 						{
 							extent = layer.CS.ExtentToCS(tgis_ViewerWnd_0.CS, extent);
 						}
 						// The view moves only when the visible extent is invalid or does not
 						// overlap the new shape.
-						if (CoordinateHelper.smethod_2(tgis_ViewerWnd_0.VisibleExtent) || !TGIS_Utils.GisIsCommonExtent(tgis_ViewerWnd_0.VisibleExtent, extent))
+						if (CoordinateHelper.IsEmptyExtent(tgis_ViewerWnd_0.VisibleExtent) || !TGIS_Utils.GisIsCommonExtent(tgis_ViewerWnd_0.VisibleExtent, extent))
 						{
 							tgis_ViewerWnd_0.VisibleExtent = extent;
 						}
@@ -1012,7 +1012,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				if (wasEmpty)
 				{
 					tgis_ViewerWnd_0.Reposition();
-					if (shape != null && !CoordinateHelper.smethod_2(shape.Extent))
+					if (shape != null && !CoordinateHelper.IsEmptyExtent(shape.Extent))
 					{
 						tgis_ViewerWnd_0.VisibleExtent = shape.Extent;
 					}

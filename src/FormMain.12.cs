@@ -1048,7 +1048,7 @@ public partial class FormMain
                 RefreshAttributesAsync();
                 // Redrawing is needed only when arrows are drawn, since they show the link
                 // direction.
-                if (MapPanel.method_12().arrowStyle_0 != 0)
+                if (MapPanel.method_12().HeadStyle != 0)
                     RefreshViewer();
             }
             return;

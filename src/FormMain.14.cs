@@ -793,7 +793,7 @@ public partial class FormMain {
 
         // Under an unknown system the POI layer is turned off.
         if (tgis_ViewerWnd_0.CS is TGIS_CSUnknownCoordinateSystem) {
-          MapPanel.method_12().bool_3 = false;
+          MapPanel.method_12().Filled2 = false;
 
           var poiLayer =
             tgis_ViewerWnd_0.Get("__PCSWMM_POI_Layer__") as TGIS_LayerVector;

@@ -65,7 +65,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
     public bool ConfirmProjectionChange(System.Text.StringBuilder messages, bool applyDirectly, System.Windows.Forms.Form owner)
     {
-        if (CoordinateHelper.smethod_0(tgis_ViewerWnd_0.CS))
+        if (CoordinateHelper.IsProjectedOrGeographic(tgis_ViewerWnd_0.CS))
         {
             return true;
         }
@@ -80,7 +80,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             SaveCurrentCoordinateSystem();
             SetCoordinateSystem(TatukGIS.NDK.TGIS_CSFactory.ByEPSG(3785)); // Web Mercator
-            if (CoordinateHelper.smethod_0(tgis_ViewerWnd_0.CS))
+            if (CoordinateHelper.IsProjectedOrGeographic(tgis_ViewerWnd_0.CS))
             {
                 return true;
             }
@@ -96,7 +96,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             if (choice == 1)
             {
                 MapPanel.method_90();
-                if (CoordinateHelper.smethod_0(tgis_ViewerWnd_0.CS))
+                if (CoordinateHelper.IsProjectedOrGeographic(tgis_ViewerWnd_0.CS))
                 {
                     return true;
                 }

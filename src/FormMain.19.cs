@@ -197,7 +197,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
       foreach (GraphFavorite favorite in this.method_26().Values)
       {
-        if (favorite.genum1_0 == stage && !string.IsNullOrEmpty(favorite.SeriesXName) && !seen.ContainsKey(favorite.SeriesXName))
+        if (favorite.Stage == stage && !string.IsNullOrEmpty(favorite.SeriesXName) && !seen.ContainsKey(favorite.SeriesXName))
         {
           seen.Add(favorite.SeriesXName, 0);
         }
@@ -218,7 +218,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
       foreach (GraphFavorite favorite in this.method_26().Values)
       {
-        if (favorite.genum1_0 == stage && !string.IsNullOrEmpty(favorite.SeriesYName) && !seen.ContainsKey(favorite.SeriesYName))
+        if (favorite.Stage == stage && !string.IsNullOrEmpty(favorite.SeriesYName) && !seen.ContainsKey(favorite.SeriesYName))
         {
           seen.Add(favorite.SeriesYName, 0);
         }

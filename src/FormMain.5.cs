@@ -18,7 +18,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         try
         {
-            if (MapPanel.method_12().bool_1 && IsSwmmEngine())
+            if (MapPanel.method_12().Dashed && IsSwmmEngine())
             {
                 bool isIrregular = false;
                 TGIS_LayerVector layer = shape.Layer;
@@ -48,7 +48,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             // Transect drawing is switched off after the first failure so the error dialog is not
             // raised again for every shape on each repaint.
-            MapPanel.method_12().bool_1 = false;
+            MapPanel.method_12().Dashed = false;
             AppHelpers.ShowErrorDialog(ex, null);
         }
     }
@@ -58,7 +58,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         bool draw = true;
         if (IsSwmmEngine())
         {
-            if (!MapPanel.method_12().bool_0)
+            if (!MapPanel.method_12().ShowLine)
             {
                 if (method_10().bool_4)
                 {

@@ -45,7 +45,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 												}
 									}
 						}
-						if (MapPanel.method_12().bool_3)
+						if (MapPanel.method_12().Filled2)
 						{
 									TGIS_Layer poiLayer = (TGIS_LayerVector)tgis_ViewerWnd_0.Get("__PCSWMM_POI_Layer__");
 									if (poiLayer != null)
@@ -715,7 +715,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 															// The check runs against the viewer's coordinate
 															// system before the add, because adding the first
 															// layer can change it.
-															if (CoordinateHelper.smethod_0(tgis_ViewerWnd_0.CS))
+															if (CoordinateHelper.IsProjectedOrGeographic(tgis_ViewerWnd_0.CS))
 															{
 																		confirmCs = true;
 															}
@@ -936,7 +936,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						// The view is moved only when the new layer is off-screen, is under 1% of
 						// the view in width or height, or the current view fails the
 						// CoordinateHelper check. Otherwise the user's view is kept.
-						if (!ExtentsOverlapSignificantly(tgis_ViewerWnd_0.VisibleExtent, layerExtent) || CoordinateHelper.smethod_2(tgis_ViewerWnd_0.VisibleExtent))
+						if (!ExtentsOverlapSignificantly(tgis_ViewerWnd_0.VisibleExtent, layerExtent) || CoordinateHelper.IsEmptyExtent(tgis_ViewerWnd_0.VisibleExtent))
 						{
 									// A single-point extent would give a zero-size view. It is
 									// widened by 1% of its coordinates, or by 0.0001 degrees in a

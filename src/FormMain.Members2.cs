@@ -404,6 +404,9 @@ public partial class FormMain
 
 	internal ProfileView ProfilePanel => HydraulicPanel;
 
+	// The hydraulic grade line (profile) view.
+	internal ProfileView dhgl_0 => HydraulicPanel;
+
 	internal PrintSettings[] gclass125_0 => printSettings;
 
 	// The window is the host of its docked panels.

@@ -634,7 +634,7 @@ public partial class FormMain
 				int thumbDpi = CalculateThumbnailDpi(reportItem.MapThumbWidth, reportItem.MapThumbHeight);
 				ComputeLayersExtent(out TGIS_Extent layersExtent, true);
 				reportItem.MapExportSettings.SaveWorldFile = true;
-				bool canConvert = CoordinateHelper.CanConvertToGeographic(GisViewer.CS);
+				bool canConvert = CoordinateHelper.IsProjectedOrGeographic(GisViewer.CS);
 				for (int i = 0; i < reportItem.MapItems.Count; i++)
 				{
 					ExtentThumbnail thumbnail = reportItem.MapItems[i];

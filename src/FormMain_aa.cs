@@ -850,7 +850,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             ShowRightDock();
             // Captures these states before the dialog opens so that only settings the dialog
             // actually changed trigger refreshes afterwards.
-            bool poiWasVisible = MapPanel.method_12().bool_3;
+            bool poiWasVisible = MapPanel.method_12().Filled2;
             bool mapWasReady = IsMapReady;
             bool notesWereShown = ShowNotes;
             FormPrefers formPrefers = new FormPrefers(this)
@@ -865,7 +865,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             // after the other refreshes.
             Localizer2.Languages language = formPrefers.languages_0;
             formPrefers.Dispose();
-            if (poiWasVisible != MapPanel.method_12().bool_3)
+            if (poiWasVisible != MapPanel.method_12().Filled2)
             {
                 UpdatePoiLayerState();
             }
@@ -1139,11 +1139,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             return;
         }
-        if (MapPanel.method_12().bool_3 && !ConfirmProjectionChange(null, false, this))
+        if (MapPanel.method_12().Filled2 && !ConfirmProjectionChange(null, false, this))
         {
             return;
         }
-        if (MapPanel.method_12().bool_3)
+        if (MapPanel.method_12().Filled2)
         {
             poiLayer.Active = true;
             layerCtrl.gclass283_0.method_3(poiLayer);

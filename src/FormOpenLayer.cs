@@ -337,10 +337,10 @@ public class FormOpenLayer : MyPopup
             if ((tag = ((NUIFrameworkElement)label).Tag) is int)
             {
                 index = (int)tag;
-                if (this.entries[index].method_3() != null && loaded.ContainsKey(index))
+                if (this.entries[index].Thumbnail != null && loaded.ContainsKey(index))
                 {
-                    ((NImageAndTextItem)label).Image = this.entries[index].method_3();
-                    ((NImageAndTextItem)label).ImageSize = new NSize(this.entries[index].method_3().Width, this.entries[index].method_3().Height);
+                    ((NImageAndTextItem)label).Image = this.entries[index].Thumbnail;
+                    ((NImageAndTextItem)label).ImageSize = new NSize(this.entries[index].Thumbnail.Width, this.entries[index].Thumbnail.Height);
                 }
             }
             num++;
@@ -375,7 +375,7 @@ public class FormOpenLayer : MyPopup
                 // Stops early if the pop-up closed while loading. e.Result is still set to what
                 // was gathered.
                 if (IsDisposed) break;
-                if (!entries[index].method_5() && this.entries[index].method_17(progressDialog))
+                if (!entries[index].IsLoaded && this.entries[index].TryLoadThumbnail(progressDialog))
                     dictionary.Add(index, index);
             }
             // The cache is written back only when loading changed it.
@@ -412,7 +412,7 @@ public class FormOpenLayer : MyPopup
                 // is left for the full pass in thumbnailWorker_DoWork.
                 if (num > 28)
                     break;
-                if (entries[list[num]].method_17(cache))
+                if (entries[list[num]].TryLoadThumbnail(cache))
                 {
                     loaded.Add(list[num], num);
                     // Invoke is used because gallery items belong to the UI thread and this runs
@@ -476,8 +476,8 @@ public class FormOpenLayer : MyPopup
         Dictionary<string, string> dictionary = new Dictionary<string, string>();
         for (int index = 0; index < entries.Count; index++)
         {
-            if (!dictionary.ContainsKey(entries[index].method_16()))
-                dictionary.Add(entries[index].method_16(), string.Empty);
+            if (!dictionary.ContainsKey(entries[index].Group))
+                dictionary.Add(entries[index].Group, string.Empty);
         }
         return dictionary;
     }
@@ -486,7 +486,7 @@ public class FormOpenLayer : MyPopup
     {
         for (int defaultIndex = 0; defaultIndex < entries.Count; ++defaultIndex)
         {
-            if (entries[defaultIndex].method_0() == path)
+            if (entries[defaultIndex].Source == path)
                 return true;
         }
         return false;
@@ -499,7 +499,7 @@ public class FormOpenLayer : MyPopup
     private void AddProjectLayer(string path, string key)
     {
         LayerEntry fileListItem = new LayerEntry(key, path);
-        fileListItem.method_27();
+        fileListItem.UpdateRecent();
         int count = this.entries.Count;
         this.entries.Add(fileListItem);
         this.AddToCategories(fileListItem, count);
@@ -518,7 +518,7 @@ public class FormOpenLayer : MyPopup
             {
                 if ((int)galleryPanel.Items[defaultIndex].Label.Tag == entryIndex)
                 {
-                    galleryPanel.Items[defaultIndex].Label.Image = this.entries[entryIndex].method_3();
+                    galleryPanel.Items[defaultIndex].Label.Image = this.entries[entryIndex].Thumbnail;
                     galleryPanel.Refresh();
                     break;
                 }
@@ -593,10 +593,10 @@ public class FormOpenLayer : MyPopup
     private void RemoveEntry(int entryIndex)
     {
         int index1;
-        string str = entries[entryIndex].method_0();
+        string str = entries[entryIndex].Source;
         // The entry is read and handled before RemoveAt, because afterwards entryIndex names the
         // next entry.
-        entries[entryIndex].method_26();
+        entries[entryIndex].SaveToRecent();
         entries.RemoveAt(entryIndex);
         if (allIndices.Contains(entryIndex))
         {
@@ -730,16 +730,16 @@ public class FormOpenLayer : MyPopup
         for (int defaultIndex = 0; defaultIndex < entries.Count; ++defaultIndex)
         {
             AddToCategories(entries[defaultIndex], defaultIndex);
-            if (IsProjectLayer(entries[defaultIndex].method_0()))
+            if (IsProjectLayer(entries[defaultIndex].Source))
                 projectIndices.Add(defaultIndex);
         }
     }
 
     private void AddToCategories(LayerEntry entry, int entryIndex)
     {
-        entry.method_18();
+        entry.Refresh();
         allIndices.Add(entryIndex);
-        if (entry.method_11())
+        if (entry.IsVector)
             vectorIndices.Add(entryIndex);
         else
             rasterIndices.Add(entryIndex);
@@ -755,12 +755,12 @@ public class FormOpenLayer : MyPopup
         extensions = AppHelpers.GetFixedDrives();
         for (int defaultIndex = 0; defaultIndex < recentEntries.Count; ++defaultIndex)
         {
-            recentEntries[defaultIndex].method_25(extensions);
-            if (recentEntries[defaultIndex].method_0().Contains("<---->"))
+            recentEntries[defaultIndex].MarkRemoteIfUnknownPrefix(extensions);
+            if (recentEntries[defaultIndex].Source.Contains("<---->"))
             {
                 entries.Add(recentEntries[defaultIndex]);
             }
-            else if (recentEntries[defaultIndex].method_13())
+            else if (recentEntries[defaultIndex].IsRemote)
             {
                 entries.Add(recentEntries[defaultIndex]);
             }
@@ -837,12 +837,12 @@ public class FormOpenLayer : MyPopup
             for (index1 = 0; index1 < nvGalleryPanel.SelectedItems.Length; ++index1)
             {
                 int index2 = (int)nvGalleryPanel.SelectedItems[index1].Label.Tag;
-                string prefix = entries[index2].method_0();
+                string prefix = entries[index2].Source;
                 if (prefix.Contains("<---->"))
                 {
                     if (gclass1580.method_3(prefix))
                     {
-                        stringList.Add(entries[index2].method_0());
+                        stringList.Add(entries[index2].Source);
                     }
                 }
                 else if (!File.Exists(prefix))
@@ -850,11 +850,11 @@ public class FormOpenLayer : MyPopup
                     stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("7949"), prefix));
                     if (this.tabControl.SelectedTab == this.ntpProject)
                         this.formMain.gclass1_0.list_1.Remove(prefix);
-                    this.entries[index2].method_26();
+                    this.entries[index2].SaveToRecent();
                 }
                 else
                 {
-                    stringList.Add(entries[index2].method_0());
+                    stringList.Add(entries[index2].Source);
                 }
             }
             ClosePopup();
@@ -975,7 +975,7 @@ public class FormOpenLayer : MyPopup
                     ((NUINode)label).Suspend();
                     // Each item starts with the entry's current image, and method_3 is expected
                     // not to be null here. The image is replaced later when the thumbnail arrives.
-                    Image image = this.entries[index2].method_3();
+                    Image image = this.entries[index2].Thumbnail;
                     label.ImageSize = new NSize(image.Width, image.Height);
                     label.Image = image;
                     label.ContentAlign = ContentAlignment.MiddleCenter;
@@ -983,8 +983,8 @@ public class FormOpenLayer : MyPopup
                     label.ImageAlign = ContentAlignment.TopCenter;
                     label.TextAlign = ContentAlignment.BottomCenter;
                     label.ImageTextRelation = ImageTextRelation.TextOnBottom;
-                    label.Text = TaskDialog.smethod_0(entries[index2].method_9());
-                    label.TooltipText = this.entries[index2].method_7();
+                    label.Text = TaskDialog.smethod_0(entries[index2].Label);
+                    label.TooltipText = this.entries[index2].Tooltip;
                     ((NUIFrameworkElement)label).Tag = index2;
                     ((NUINode)label).Resume(false);
                     ((NVisualElement)label).Animatable = false;
@@ -1013,7 +1013,7 @@ public class FormOpenLayer : MyPopup
         try
         {
             for (int index = 0; index < entries.Count; index++)
-                entries[index].method_24();
+                entries[index].ReleaseThumbnail();
             base.Dispose();
         }
         catch

@@ -349,9 +349,9 @@ public partial class FormOptionsEditor : HelpAwareForm
         project.Options.Data[6] = AppHelpers.FormatTwoDigits(value.Hour) + ":" + AppHelpers.FormatTwoDigits(value.Minute) + ":" +
                                   AppHelpers.FormatTwoDigits(value.Second);
         value = datEndAnalysis.Value;
-        project.Options.method_27(value);
+        project.Options.SetEndDate(value);
         value = timEndAnalysis.Value;
-        project.Options.method_28(value);
+        project.Options.SetEndTime(value);
         value = datStartSweep.Value;
         // Sweeping dates keep only month and day, so the same window repeats every year.
         project.Options.Data[9] = AppHelpers.FormatTwoDigits(value.Month) + "/" + AppHelpers.FormatTwoDigits(value.Day);

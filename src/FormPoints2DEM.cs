@@ -224,9 +224,9 @@ public class FormPoints2DEM : HelpAwareForm
   private PyForm CreateExponentOptions()
   {
     PyForm pyForm = CreateOptionsForm();
-    var txtPowerLaw = pyForm.add_textbox($"{Localizer2.GetLocalizedString("3042")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Exponent.ToString());
-    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.Settings.SuppressOn);
-    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Radius.ToString());
+    var txtPowerLaw = pyForm.add_textbox($"{Localizer2.GetLocalizedString("3042")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Density.ToString());
+    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.Settings.Enabled);
+    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Ratio.ToString());
     txtRadius.Enabled = chkSuppress.Checked;
     chkSuppress.CheckedChanged +=
       (sender, e) =>
@@ -235,10 +235,10 @@ public class FormPoints2DEM : HelpAwareForm
     txtRadius.KeyPress += AppHelpers.HandleDecimalKeyPress;
     pyForm.ButtonAction = delegate(int done)
     {
-      GridInterpolator.Settings.Exponent =
+      GridInterpolator.Settings.Density =
       AppHelpers.ParseDoubleOrZero(txtPowerLaw.Text);
-      GridInterpolator.Settings.SuppressOn = chkSuppress.Checked;
-      GridInterpolator.Settings.Radius =
+      GridInterpolator.Settings.Enabled = chkSuppress.Checked;
+      GridInterpolator.Settings.Ratio =
       AppHelpers.ParseDoubleOrZero(txtRadius.Text);
       pyForm.close();
     };
@@ -259,10 +259,10 @@ public class FormPoints2DEM : HelpAwareForm
   {
     PyForm pyForm = CreateOptionsForm();
     var txtCount = pyForm.add_textbox(Localizer2.GetLocalizedString("10152"), GridInterpolator.Settings.MaxPoints.ToString());
-    var txtArea = pyForm.add_textbox(Localizer2.GetLocalizedString("10153"), GridInterpolator.Settings.Extent.ToString());
-    var txtObstacle = pyForm.add_textbox(Localizer2.GetLocalizedString("10154"), GridInterpolator.Settings.MaxObstacelDistance.ToString());
-    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.Settings.SuppressOn);
-    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Radius.ToString());
+    var txtArea = pyForm.add_textbox(Localizer2.GetLocalizedString("10153"), GridInterpolator.Settings.MinPoints.ToString());
+    var txtObstacle = pyForm.add_textbox(Localizer2.GetLocalizedString("10154"), GridInterpolator.Settings.Tolerance.ToString());
+    var chkSuppress = pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"), GridInterpolator.Settings.Enabled);
+    var txtRadius = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Ratio.ToString());
     txtRadius.Enabled = chkSuppress.Checked;
     chkSuppress.CheckedChanged +=
       (sender, e) =>
@@ -275,12 +275,12 @@ public class FormPoints2DEM : HelpAwareForm
     {
       GridInterpolator.Settings.MaxPoints =
       AppHelpers.ToIntOrZero(txtCount.Text);
-      GridInterpolator.Settings.Extent =
+      GridInterpolator.Settings.MinPoints =
       AppHelpers.ToIntOrZero(txtArea.Text);
-      GridInterpolator.Settings.MaxObstacelDistance =
+      GridInterpolator.Settings.Tolerance =
       AppHelpers.ParseDoubleOrZero(txtObstacle.Text);
-      GridInterpolator.Settings.SuppressOn = chkSuppress.Checked;
-      GridInterpolator.Settings.Radius =
+      GridInterpolator.Settings.Enabled = chkSuppress.Checked;
+      GridInterpolator.Settings.Ratio =
       AppHelpers.ParseDoubleOrZero(txtRadius.Text);
       pyForm.close();
     };
@@ -294,13 +294,13 @@ public class FormPoints2DEM : HelpAwareForm
     var txtCount = pyForm.add_textbox(Localizer2.GetLocalizedString("10152"), GridInterpolator.Settings.MaxPoints.ToString());
     var txtArea =
         pyForm.add_textbox(Localizer2.GetLocalizedString("10153"),
-        GridInterpolator.Settings.Extent.ToString());
+        GridInterpolator.Settings.MinPoints.ToString());
     var chkObstacle =
         pyForm.add_checkbox(Localizer2.GetLocalizedString("10236"),
-        GridInterpolator.Settings.SuppressOn);
-    var txtObstacle = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Radius.ToString());
+        GridInterpolator.Settings.Enabled);
+    var txtObstacle = pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}", GridInterpolator.Settings.Ratio.ToString());
     txtObstacle.Enabled = chkObstacle.Checked;
-    cmbPowerLaw.SelectedIndex = GridInterpolator.Settings.ModelIndex;
+    cmbPowerLaw.SelectedIndex = GridInterpolator.Settings.Offset;
     chkObstacle.CheckedChanged +=
         (sender, e) =>
         { txtObstacle.Enabled = chkObstacle.Checked; };
@@ -309,13 +309,13 @@ public class FormPoints2DEM : HelpAwareForm
     txtObstacle.KeyPress += AppHelpers.HandleDecimalKeyPress;
     pyForm.ButtonAction = delegate(int done)
     {
-      GridInterpolator.Settings.ModelIndex = cmbPowerLaw.SelectedIndex;
+      GridInterpolator.Settings.Offset = cmbPowerLaw.SelectedIndex;
       GridInterpolator.Settings.MaxPoints =
       AppHelpers.ToIntOrZero(txtCount.Text);
-      GridInterpolator.Settings.Extent =
+      GridInterpolator.Settings.MinPoints =
       AppHelpers.ToIntOrZero(txtArea.Text);
-      GridInterpolator.Settings.SuppressOn = chkObstacle.Checked;
-      GridInterpolator.Settings.Radius =
+      GridInterpolator.Settings.Enabled = chkObstacle.Checked;
+      GridInterpolator.Settings.Ratio =
       AppHelpers.ParseDoubleOrZero(txtObstacle.Text);
       pyForm.close();
     };
@@ -327,11 +327,11 @@ public class FormPoints2DEM : HelpAwareForm
     PyForm pyForm = CreateOptionsForm();
     var txtRadius =
         pyForm.add_textbox($"{Localizer2.GetLocalizedString("7702")}{AppConstants.ColonSeparator()}",
-        GridInterpolator.Settings.Radius.ToString());
+        GridInterpolator.Settings.Ratio.ToString());
     txtRadius.KeyPress += AppHelpers.HandleDecimalKeyPress;
     pyForm.ButtonAction = delegate(int done)
     {
-      GridInterpolator.Settings.Radius =
+      GridInterpolator.Settings.Ratio =
       AppHelpers.ParseDoubleOrZero(txtRadius.Text); pyForm.close();
     };
     return pyForm;
@@ -345,23 +345,23 @@ public class FormPoints2DEM : HelpAwareForm
   {
     PyForm pyForm = CreateOptionsForm();
     var cmbStatistic = pyForm.add_combobox(Localizer2.GetLocalizedString("10155") + AppConstants.ColonSeparator(), interpolationIdwFields, false);
-    cmbStatistic.SelectedIndex = GridInterpolator.Settings.CellMethodIndex;
+    cmbStatistic.SelectedIndex = GridInterpolator.Settings.AssignmentCode;
     cmbStatistic.DropDownItems = interpolationIdwFields.Length;
     var txtExponent =
         pyForm.add_textbox(Localizer2.GetLocalizedString("3042") + AppConstants.ColonSeparator(),
-        GridInterpolator.Settings.Exponent.ToString());
+        GridInterpolator.Settings.Density.ToString());
     var txtCount =
         pyForm.add_textbox($"{Localizer2.GetLocalizedString("10156")}{AppConstants.ColonSeparator()}",
-        GridInterpolator.Settings.NeighborCount.ToString());
+        GridInterpolator.Settings.Levels.ToString());
     txtExponent.KeyPress += AppHelpers.HandleDecimalKeyPress;
     txtCount.KeyPress += AppHelpers.HandleIntegerKeyPress;
     pyForm.ButtonAction = delegate (int done)
     {
-      GridInterpolator.Settings.CellMethodIndex =
+      GridInterpolator.Settings.AssignmentCode =
       cmbStatistic.SelectedIndex;
-      GridInterpolator.Settings.Exponent =
+      GridInterpolator.Settings.Density =
       AppHelpers.ParseDoubleOrZero(txtExponent.Text);
-      GridInterpolator.Settings.NeighborCount =
+      GridInterpolator.Settings.Levels =
       AppHelpers.ToIntOrZero(txtCount.Text);
       pyForm.close();
     };

@@ -102,9 +102,9 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	internal void ShowRunMessage(string scriptName, bool debug)
 	{
 		RunMessageState state = new RunMessageState();
-		state.formScripts_0 = this;
-		state.string_0 = scriptName;
-		state.bool_0 = debug;
+		state.Owner = this;
+		state.Message = scriptName;
+		state.Flag = debug;
 		if (InvokeRequired)
 		{
 			Action method = state.UpdateStatusBar;
@@ -112,7 +112,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		}
 		else
 		{
-			WriteRunLine(state.string_0, state.bool_0);
+			WriteRunLine(state.Message, state.Flag);
 		}
 	}
 
@@ -431,7 +431,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 				case Keys.P:
 					if (context.KeyArgs.Alt)
 					{
-						ncommand_5_Click(null, null);
+						ncommand_35_Click(null, null);
 					}
 					break;
 				case Keys.F6:
@@ -563,8 +563,8 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 			foreach (HelpAwareForm helpAwareForm in list)
 			{
 				CloseFormState state = new CloseFormState();
-				state.gform0_0 = helpAwareForm;
-				state.gform0_0.BeginInvoke(new Action(state.CloseForm));
+				state.Form = helpAwareForm;
+				state.Form.BeginInvoke(new Action(state.CloseForm));
 			}
 		}
 		catch (Exception ex)
@@ -660,39 +660,39 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	private void ncommand_31_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
 	{
 		NewProjectContext context = new NewProjectContext();
-		context.formScripts_0 = this;
-		context.string_1 = Localizer2.GetLocalizedString("9752");
-		context.string_0 = Localizer2.GetLocalizedString("9753") + AppConstants.ColonSeparator();
+		context.Owner = this;
+		context.ErrorCaption = Localizer2.GetLocalizedString("9752");
+		context.FieldCaption = Localizer2.GetLocalizedString("9753") + AppConstants.ColonSeparator();
 		if (codeExplorer.IsProject(out var b))
 		{
-			context.pyForm_0 = new PCSWMM.Scripts.PyForm(context.string_1);
-			context.gclass208_0 = context.pyForm_0.add_textbox(context.string_0);
-			context.pyForm_0.add_label(Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator());
-			context.pyForm_0.CurrentX += LayoutHelpers.FormMargin * 2;
-			context.nradioButton_0 = context.pyForm_0.add_radiobutton(Localizer2.GetLocalizedString("10596"));
-			context.nradioButton_0 = context.pyForm_0.add_radiobutton(Localizer2.GetLocalizedString("10597") + AppConstants.ColonSeparator());
-			context.pyForm_0.CurrentX += LayoutHelpers.FormMargin * 2;
-			context.pyForm_0.add_label(b);
-			context.nradioButton_0.Checked = true;
+			context.Dialog = new PCSWMM.Scripts.PyForm(context.ErrorCaption);
+			context.NameTextBox = context.Dialog.add_textbox(context.FieldCaption);
+			context.Dialog.add_label(Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator());
+			context.Dialog.CurrentX += LayoutHelpers.FormMargin * 2;
+			context.ProjectRadioButton = context.Dialog.add_radiobutton(Localizer2.GetLocalizedString("10596"));
+			context.ProjectRadioButton = context.Dialog.add_radiobutton(Localizer2.GetLocalizedString("10597") + AppConstants.ColonSeparator());
+			context.Dialog.CurrentX += LayoutHelpers.FormMargin * 2;
+			context.Dialog.add_label(b);
+			context.ProjectRadioButton.Checked = true;
 		}
 		else
 		{
-			context.pyForm_0 = new PCSWMM.Scripts.PyForm(context.string_1);
-			context.gclass208_0 = context.pyForm_0.add_textbox(context.string_0);
-			context.pyForm_0.add_label(Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator());
-			context.pyForm_0.CurrentX += LayoutHelpers.FormMargin * 2;
-			NRadioButton nRadioButton = context.pyForm_0.add_radiobutton(Localizer2.GetLocalizedString("10596"));
-			context.nradioButton_0 = context.pyForm_0.add_radiobutton(Localizer2.GetLocalizedString("10597") + AppConstants.ColonSeparator());
-			context.pyForm_0.CurrentX += LayoutHelpers.FormMargin * 2;
-			System.Windows.Forms.Control control = context.pyForm_0.add_label(FormMain.InfoCaption());
+			context.Dialog = new PCSWMM.Scripts.PyForm(context.ErrorCaption);
+			context.NameTextBox = context.Dialog.add_textbox(context.FieldCaption);
+			context.Dialog.add_label(Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator());
+			context.Dialog.CurrentX += LayoutHelpers.FormMargin * 2;
+			NRadioButton nRadioButton = context.Dialog.add_radiobutton(Localizer2.GetLocalizedString("10596"));
+			context.ProjectRadioButton = context.Dialog.add_radiobutton(Localizer2.GetLocalizedString("10597") + AppConstants.ColonSeparator());
+			context.Dialog.CurrentX += LayoutHelpers.FormMargin * 2;
+			System.Windows.Forms.Control control = context.Dialog.add_label(FormMain.InfoCaption());
 			nRadioButton.Checked = true;
-			context.nradioButton_0.Enabled = false;
+			context.ProjectRadioButton.Enabled = false;
 			control.ForeColor = NColorHelper.ToGrayScale(NUIManager.Palette.ControlText);
 		}
-		context.pyForm_0.Form.Shown += context.FocusEditor;
-		context.func_0 = context.ProjectOrDiskFileExists;
-		context.pyForm_0.ButtonAction = context.CreateProject;
-		context.pyForm_0.Show(mainForm);
+		context.Dialog.Form.Shown += context.FocusEditor;
+		context.NameExists = context.ProjectOrDiskFileExists;
+		context.Dialog.ButtonAction = context.CreateProject;
+		context.Dialog.Show(mainForm);
 	}
 
 	private void ncommand_8_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)

@@ -64,25 +64,25 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     private bool InstallPackageArchive(string archivePath, string caption)
     {
         InstallContext context = new InstallContext();
-        context.formScripts_0 = this;
-        context.string_3 = caption;
+        context.Owner = this;
+        context.MessageCaption = caption;
         string text = null;
         string text2 = null;
         string text3 = null;
         string requirementsPath = null;
-        context.string_2 = null;
-        context.string_0 = null;
-        context.bool_2 = false;
-        context.bool_1 = false;
+        context.ProjectPath = null;
+        context.StartupFilePath = null;
+        context.OverwriteAll = false;
+        context.SkipAllExisting = false;
         List<string> list = new List<string>();
-        context.string_1 = "install.py";
+        context.StartupFileName = "install.py";
         string text4 = ScriptBase.ScriptFolder;
-        context.bool_0 = true;
+        context.ShouldAddProject = true;
         bool result;
         try
         {
             InstallFilter filter = new InstallFilter();
-            filter.class174_0 = context;
+            filter.Context = context;
             // The line-number map is reset for each install. HandleFileChanged then treats files
             // listed in it as changed, whatever their timestamps.
             bool flag = this.lineNumbersByName == null;
@@ -94,7 +94,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             {
                 this.lineNumbersByName.Clear();
             }
-            filter.string_0 = Localizer2.GetLocalizedString("1302");
+            filter.OverwritePrompt = Localizer2.GetLocalizedString("1302");
             using (ZipArchive zipArchive = ZipFile.OpenRead(archivePath))
             {
                 ProgressCounter progress = new ProgressCounter(this, string.Format(Localizer2.GetLocalizedString("2815"), Path.GetFileName(archivePath)), zipArchive.Entries.Count, false);
@@ -107,13 +107,13 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                         // pre-extracted, and the loop then breaks. Its tags decide where every
                         // later entry is written, so this scan must finish before the main
                         // extraction loop starts.
-                        bool flag2 = string.IsNullOrEmpty(zipArchiveEntry.FullName) || !filter.class174_0.IsNamedFile(zipArchiveEntry.FullName);
+                        bool flag2 = string.IsNullOrEmpty(zipArchiveEntry.FullName) || !filter.Context.IsNamedFile(zipArchiveEntry.FullName);
                         if (!flag2)
                         {
                             // The entry is extracted under the install-script name in the temp
                             // directory, with overwrite on, only so its tags can be read. Any
                             // earlier file of that name there is replaced.
-                            text = Path.Combine(AppHelpers.GetTempDirectory(), filter.class174_0.string_1);
+                            text = Path.Combine(AppHelpers.GetTempDirectory(), filter.Context.StartupFileName);
                             zipArchiveEntry.ExtractToFile(text, true);
                             bool flag3 = File.Exists(text);
                             if (flag3)
@@ -127,8 +127,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                                 if (flag4)
                                 {
                                     text4 = AppHelpers.GetTempDirectory();
-                                    filter.class174_0.bool_0 = false;
-                                    filter.class174_0.bool_2 = true;
+                                    filter.Context.ShouldAddProject = false;
+                                    filter.Context.OverwriteAll = true;
                                 }
                             }
                             break;
@@ -143,8 +143,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                     bool flag5 = string.IsNullOrEmpty(zipArchiveEntry2.Name);
                     if (!flag5)
                     {
-                        filter.class174_0.string_4 = Path.GetDirectoryName(zipArchiveEntry2.FullName);
-                        bool flag6 = string.IsNullOrEmpty(filter.class174_0.string_4);
+                        filter.Context.TargetDirectory = Path.GetDirectoryName(zipArchiveEntry2.FullName);
+                        bool flag6 = string.IsNullOrEmpty(filter.Context.TargetDirectory);
                         if (flag6)
                         {
                             // Top-level entries are handled apart from nested ones. Top-level
@@ -160,9 +160,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                                 bool flag8 = FormScripts.IsPathInFolder(text4, text) && filter.ConfirmOverwrite(text, text2);
                                 if (flag8)
                                 {
-                                    filter.class174_0.RegisterFile(text);
+                                    filter.Context.RegisterFile(text);
                                     zipArchiveEntry2.ExtractToFile(text, true);
-                                    filter.class174_0.CaptureStartupFile(text);
+                                    filter.Context.CaptureStartupFile(text);
                                 }
                             }
                             else
@@ -202,11 +202,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                             {
                                 continue;
                             }
-                            filter.class174_0.string_4 = Path.GetDirectoryName(text);
-                            bool flag12 = !Directory.Exists(filter.class174_0.string_4);
+                            filter.Context.TargetDirectory = Path.GetDirectoryName(text);
+                            bool flag12 = !Directory.Exists(filter.Context.TargetDirectory);
                             if (flag12)
                             {
-                                Directory.CreateDirectory(filter.class174_0.string_4);
+                                Directory.CreateDirectory(filter.Context.TargetDirectory);
                             }
                             bool flag13 = filter.ConfirmOverwrite(text, text2);
                             if (flag13)
@@ -217,13 +217,13 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                                     // The script is registered before extraction and captured as a
                                     // possible startup file after it. The order keeps the
                                     // bookkeeping in step with the file being present on disk.
-                                    filter.class174_0.RegisterFile(text);
+                                    filter.Context.RegisterFile(text);
                                 }
                                 zipArchiveEntry2.ExtractToFile(text, true);
                                 if (flag14)
                                 {
                                     text2 = TPythonBuiltinDebugger.GetScriptName(text);
-                                    filter.class174_0.CaptureStartupFile(text);
+                                    filter.Context.CaptureStartupFile(text);
                                 }
                                 else
                                 {
@@ -237,7 +237,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                                             // becomes string_2, the project added to the code
                                             // explorer after install.
                                             text3 = text;
-                                            filter.class174_0.string_2 = text;
+                                            filter.Context.ProjectPath = text;
                                         }
                                     }
                                     else
@@ -278,18 +278,18 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                     filter.ImportZipArchive(text5);
                 }
             }
-            filter.tpyProject_0 = null;
+            filter.Project = null;
             // Installation runs after all extraction, so the project and requirements paths are
             // final. Either may still be null when the archive has no such entry.
-            context.pyiInstaller_0 = new pyiInstaller(this, text3, requirementsPath, this.pyInterpreters);
-            context.pyiInstaller_0.ShowOutput = new Action<string>(this.ShowOutputText);
-            context.pyiInstaller_0.Install(new Action(filter.ApplyInterpreter));
+            context.Installer = new pyiInstaller(this, text3, requirementsPath, this.pyInterpreters);
+            context.Installer.ShowOutput = new Action<string>(this.ShowOutputText);
+            context.Installer.Install(new Action(filter.ApplyInterpreter));
             // A non-short-circuit AND is used. Both operands are plain bools, so the result is the
             // same as with &&.
-            bool flag20 = context.string_2 != null & context.bool_0;
+            bool flag20 = context.ProjectPath != null & context.ShouldAddProject;
             if (flag20)
             {
-                filter.tpyProject_0 = this.codeExplorer.AddProject(context.string_2);
+                filter.Project = this.codeExplorer.AddProject(context.ProjectPath);
             }
             result = true;
         }
@@ -754,20 +754,20 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     private void HandleFileChanged(object sender, FileEventArgs e)
     {
         FileChangeContext changeContext = new FileChangeContext();
-        changeContext.formScripts_0 = this;
+        changeContext.Owner = this;
         IFileItem file = e.File;
-        changeContext.gclass212_0 = (file as ScriptFile);
-        bool flag = changeContext.gclass212_0 != null;
+        changeContext.Script = (file as ScriptFile);
+        bool flag = changeContext.Script != null;
         if (flag)
         {
             FileChangeWatcher watcher = new FileChangeWatcher();
-            watcher.class176_0 = changeContext;
+            watcher.Context = changeContext;
             // For files not listed in the install map, changes within 0.1 s of the cached write
             // time are taken as the app's own saves and ignored.
-            bool flag2 = this.lineNumbersByName != null && this.lineNumbersByName.ContainsKey(watcher.class176_0.gclass212_0.FilePath);
+            bool flag2 = this.lineNumbersByName != null && this.lineNumbersByName.ContainsKey(watcher.Context.Script.FilePath);
             if (!flag2)
             {
-                TimeSpan timeSpan = watcher.class176_0.gclass212_0.LastModified - watcher.class176_0.gclass212_0.GetCachedWriteTime();
+                TimeSpan timeSpan = watcher.Context.Script.LastModified - watcher.Context.Script.GetCachedWriteTime();
                 bool flag3 = timeSpan.TotalSeconds <= 0.1;
                 if (flag3)
                 {
@@ -776,14 +776,14 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             }
             // Invoke needs a created handle. Without an open editor with a handle, only the
             // explorer tree is refreshed.
-            bool flag4 = this.TryGetEditor(watcher.class176_0.gclass212_0, out watcher.scriptEditor_0) && watcher.scriptEditor_0.IsHandleCreated;
+            bool flag4 = this.TryGetEditor(watcher.Context.Script, out watcher.Editor) && watcher.Editor.IsHandleCreated;
             if (flag4)
             {
-                watcher.scriptEditor_0.Invoke(new Action(watcher.ConfirmRefresh));
+                watcher.Editor.Invoke(new Action(watcher.ConfirmRefresh));
             }
             else
             {
-                this.codeExplorer.Invoke(new Action(watcher.class176_0.RefreshFileTree));
+                this.codeExplorer.Invoke(new Action(watcher.Context.RefreshFileTree));
             }
         }
     }
@@ -896,9 +896,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     private void ShowLineStatus(string filePath, int line)
     {
         DebugBreakContext context = new DebugBreakContext();
-        context.formScripts_0 = this;
-        context.int_0 = line;
-        context.string_0 = filePath;
+        context.Owner = this;
+        context.LineIndex = line;
+        context.FilePath = filePath;
         try
         {
             // Invoke blocks the debugger thread until the break is shown. Any failure, such as a
@@ -923,10 +923,10 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     private void PostStatusMessage(string filePath, int line, string message)
     {
         ExecutionErrorContext context = new ExecutionErrorContext();
-        context.formScripts_0 = this;
-        context.string_0 = filePath;
-        context.int_0 = line;
-        context.string_1 = message;
+        context.Owner = this;
+        context.FilePath = filePath;
+        context.LineIndex = line;
+        context.ErrorMessage = message;
         try
         {
             // Errors are posted without waiting, so the run thread is not blocked by the UI.
@@ -1068,8 +1068,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         return new FormScripts.EditorUpdateUIContext
         {
-            formScripts_0 = this,
-            scriptEditor_0 = scriptEditor
+            Owner = this,
+            Editor = scriptEditor
         }.UpdateEditorUI;
     }
 
@@ -1083,8 +1083,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         return new FormScripts.DwellContext
         {
-            formScripts_0 = this,
-            scintilla_0 = scintilla
+            Owner = this,
+            Editor = scintilla
         }.ShowDwellTip;
     }
 
@@ -1092,8 +1092,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     {
         return new FormScripts.DwellTipCancelContext
         {
-            formScripts_0 = this,
-            scintilla_0 = scintilla
+            Owner = this,
+            Editor = scintilla
         }.CancelDwellTip;
     }
 

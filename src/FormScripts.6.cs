@@ -22,7 +22,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, PCSWMM
         try
         {
             string tag = null;
-            context.ScriptName = null;
+            context.ScriptPath = null;
             TreeNode selectedFile = codeExplorer?.SelectedFile;
             if (selectedFile is not null)
                 tag = selectedFile.Tag as string;
@@ -33,9 +33,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, PCSWMM
                 // The script name is the tag with the script folder prefix cut off; a tag no
                 // longer than that prefix falls back to the tree node's text.
                 if (tag.Length > ScriptBase.ScriptFolder.Length)
-                    context.ScriptName = tag.Substring(ScriptBase.ScriptFolder.Length);
+                    context.ScriptPath = tag.Substring(ScriptBase.ScriptFolder.Length);
                 else
-                    context.ScriptName = selectedFile.Text;
+                    context.ScriptPath = selectedFile.Text;
             }
             else
             {
@@ -45,18 +45,18 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, PCSWMM
                 object file = CurrentEditor.File;
                 ScriptFile scriptFile = file as ScriptFile;
                 if (scriptFile is not null && scriptFile.GetProject() is not null)
-                    context.ScriptName = scriptFile.GetProject().Name + @"\" + scriptFile.Name;
+                    context.ScriptPath = scriptFile.GetProject().Name + @"\" + scriptFile.Name;
                 else
-                    context.ScriptName = CurrentEditor.File.Name;
+                    context.ScriptPath = CurrentEditor.File.Name;
                 // Saves the editor contents first so the interpreter runs what is on screen.
                 saveCommand.PerformClick();
             }
 
             CheckPythonLibFolder();
-            context.PyInterpreter = ExecContext.GetPythonInterpreter(context.ScriptName);
-            if (context.PyInterpreter is null)
+            context.Interpreter = ExecContext.GetPythonInterpreter(context.ScriptPath);
+            if (context.Interpreter is null)
                 return;
-            if (!await context.PyInterpreter.CheckPythonAsync())
+            if (!await context.Interpreter.CheckPythonAsync())
                 return;
 
             // Run stays disabled while the script runs; the debug button is enabled only in debug
@@ -66,11 +66,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, PCSWMM
             if (context.DebugMode)
                 ResetContinueButton();
 
-            FormScripts.OpenTemplateFile(context.ScriptName);
+            FormScripts.OpenTemplateFile(context.ScriptPath);
             scriptWatch.ResetValues();
             runStopwatch.Restart();
             runTimer.Start();
-            WriteRunLine(context.ScriptName, context.DebugMode);
+            WriteRunLine(context.ScriptPath, context.DebugMode);
 
             // We lock viewer, so we don't change the current viewmode
             AppContext.MainForm.tgis_ViewerWnd_0.Lock();

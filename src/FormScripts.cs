@@ -527,7 +527,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         {
             Interval = 60
         };
-        runTimer.Tick += runTimer_Tick;
+        runTimer.Tick += timer_0_Tick;
         // The output pane cannot shrink below the output header's minimum height.
         splitOutput.Panel2MinSize = pnlOutputHeader.MinHeight;
         ScriptEditor.SelectInTree = codeExplorer.Select;

@@ -484,9 +484,9 @@ public partial class FormSensitivity : Form
                     // The user is asked before earlier results are reused, and only when valid
                     // results exist and the chart options accept the current attributes; saved
                     // verification records are read only on a yes.
-                    if (this.MainForm.gclass1_0.HasValidResults() && this.ChartOptions.method_13(this.lstAttributes) && FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("6266"), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
+                    if (this.MainForm.gclass1_0.HasValidResults() && this.ChartOptions.LoadRunsFromLog(this.lstAttributes) && FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("6266"), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
                     {
-                        this.ChartOptions.method_4();
+                        this.ChartOptions.ProcessRuns();
                         this.btnNext.Enabled = true;
                         this.InitFileTypes();
                         this.InitializeLayout();

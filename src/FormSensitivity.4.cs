@@ -428,7 +428,7 @@ public partial class FormSensitivity : Form
                 text = text.Trim();
             }
             TreeNode parent = SelectedNode.Parent;
-            FlowSeries = ChartOptions.FindTimeSeries(parent.Text, text);
+            FlowSeries = ChartOptions.GetSeries(parent.Text, text);
             if (FlowSeries == null)
             {
                 FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6224"), text), MessageBoxIcon.Hand);

@@ -602,7 +602,7 @@ public partial class FormSensitivity : Form
 			// first, then the base (0), the adjusted (2) and the run result (3). Each is present
 			// only when its command is checked.
 			this.SelectedColumnKinds.Clear();
-			this.FlowSeries = this.ChartOptions.FindObservedSeries(node.Parent.Text, this.settings.Selection.Location);
+			this.FlowSeries = this.ChartOptions.GetSeries(node.Parent.Text, this.settings.Selection.Location);
 			if (this.FlowSeries != null)
 			{
 				this.SelectedColumnKinds.Add(1);
@@ -803,7 +803,7 @@ public partial class FormSensitivity : Form
 		Array.Copy(timeSeriesType.Time, timeSeriesType2.Time, timeSeriesType.Time.Length);
 		Array.Copy(timeSeriesType.Value, timeSeriesType2.Value, timeSeriesType.Value.Length);
 		timeSeriesType.IsLoaded = true;
-		ChartOptions.SetSimulatedSeries(timeSeriesType2);
+		ChartOptions.AdjustSeries(timeSeriesType2);
 		fn2.Category = fn.Category;
 		fn2.DataUnits = fn.DataUnits;
 		fn2.Type = fn.Type;
@@ -821,9 +821,9 @@ public partial class FormSensitivity : Form
 			{
 				return false;
 			}
-			if (ChartOptions.ApplyOptionsBeforeRun)
+			if (ChartOptions.HasSelectedNames)
 			{
-				ChartOptions.ApplyOptions(tProject);
+				ChartOptions.ApplyNamesToProject(tProject);
 			}
 			if (!ApplySensitivities(tProject))
 			{

@@ -189,7 +189,7 @@ public partial class FormSensitivity : Form
                 {
                     // Assumes tuningCommands is no longer than ChartOptions.list_0; each command
                     // follows the option at the same index.
-                    tuningCommands[pass].Enabled = showOFPlot && ChartOptions.list_0[pass].method_20();
+                    tuningCommands[pass].Enabled = showOFPlot && ChartOptions.runs[pass].method_20();
                 }
 
             }
@@ -468,7 +468,7 @@ public partial class FormSensitivity : Form
             {
                 if (objFnTrackBars[pass].TrackBarElement.Value != 0)
                 {
-                    TreeNode treeNode = ChartOptions.list_0[pass].method_0();
+                    TreeNode treeNode = ChartOptions.runs[pass].method_0();
                     // Only level-one option nodes count; their parent's tag holds the object type
                     // number.
                     if (treeNode.Level == 1)
@@ -895,7 +895,7 @@ public partial class FormSensitivity : Form
                 for (int pass = 0; pass < objFnTrackBars.Length; pass++)
                 {
                     //disregard returns
-                    ChartOptions.list_0[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => SetProgressValue(++progress), timeSeriesType, out bool bool1, out bool bool2);
+                    ChartOptions.runs[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => SetProgressValue(++progress), timeSeriesType, out bool bool1, out bool bool2);
                 }
             }
             LoadFileSeries(() => SetProgressValue(++progress));
@@ -919,7 +919,7 @@ public partial class FormSensitivity : Form
                 nIndex = (int)objResult;
                 // The option is applied again here on the UI thread, this time against
                 // PrimarySeries, before copying to file and redrawing.
-                ChartOptions.list_0[nIndex].method_12(((float)objFnTrackBars[nIndex].TrackBarElement.Value) / 100, fittingPanel.Properties
+                ChartOptions.runs[nIndex].method_12(((float)objFnTrackBars[nIndex].TrackBarElement.Value) / 100, fittingPanel.Properties
                     , () => { }
                     , PrimarySeries, out bool bool1, out bool bool2);
 
@@ -948,7 +948,7 @@ public partial class FormSensitivity : Form
                     pass = (int)argument;
 
                     //disregard returns
-                    ChartOptions.list_0[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => { }, timeSeriesType0, out bool bool1, out bool bool2);
+                    ChartOptions.runs[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => { }, timeSeriesType0, out bool bool1, out bool bool2);
                 }
             }
             // Echoes the option index to the completed handler.
@@ -1086,7 +1086,7 @@ public partial class FormSensitivity : Form
     {
         // While the option flag is set, only unchecking is allowed; a null sender bypasses the
         // block for calls from code.
-        if (ChartOptions.bool_0 && sender != null && FilterTreeCommand.Checked) //block except when de-selecting
+        if (ChartOptions.isDirty && sender != null && FilterTreeCommand.Checked) //block except when de-selecting
         {
             FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("6298"), Localizer2.GetLocalizedString("6231"), MessageBoxIcon.Hand);
             return;

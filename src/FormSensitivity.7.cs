@@ -94,7 +94,7 @@ public partial class FormSensitivity : Form
     /// </summary>
     bool WarnIfBusy()
     {
-        if (ChartOptions.bool_0)
+        if (ChartOptions.isDirty)
         {
             FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("6302") + "\r\n\r\n" + Localizer2.GetLocalizedString("6303"), Localizer2.GetLocalizedString("6249"), MessageBoxIcon.Hand);
             return true;
@@ -115,8 +115,8 @@ public partial class FormSensitivity : Form
         try
         {
             MainForm.Graph.OpenFiles(false);
-            ChartOptions.method_8();
-            FilterTreeCommand.Enabled = BackStepCommand.Enabled = ApplyCommand3.Enabled = ChartOptions.method_2();
+            ChartOptions.FilterTree();
+            FilterTreeCommand.Enabled = BackStepCommand.Enabled = ApplyCommand3.Enabled = ChartOptions.HasSelectedNames;
         }
         catch (Exception e) { AppHelpers.ShowErrorDialog(e, null); }
     }

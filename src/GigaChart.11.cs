@@ -264,7 +264,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         if (Renderer != null && IsScatterTabSelected())
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
         }
     }
 
@@ -306,10 +306,10 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         if (Renderer != null)
         {
-            CommandFavoriteApply.Enabled = Renderer.method_5();
-            CommandFavoriteReset.Enabled = Renderer.method_5();
-            CommandFavoriteNew.Enabled = Renderer.method_0();
-            CommandFavoriteOpen.Enabled = Renderer.method_0();
+            CommandFavoriteApply.Enabled = Renderer.IsEventAggregate();
+            CommandFavoriteReset.Enabled = Renderer.IsEventAggregate();
+            CommandFavoriteNew.Enabled = Renderer.IsObserved();
+            CommandFavoriteOpen.Enabled = Renderer.IsObserved();
         }
         else
         {
@@ -325,7 +325,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         SelectDisplayMode4();
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
             RefreshScatterSelection();
         }
     }
@@ -350,7 +350,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         SelectDisplayMode3();
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
             RefreshScatterSelection();
         }
     }
@@ -371,7 +371,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         SelectDisplayMode2();
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
             RefreshScatterSelection();
         }
     }
@@ -392,7 +392,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         SelectDisplayModeToggle(true);
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
             RefreshScatterSelection();
         }
     }
@@ -402,7 +402,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         SelectDisplayModeToggle(false);
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
             RefreshScatterSelection();
         }
     }
@@ -434,7 +434,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         SelectDisplayMode0();
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
             RefreshScatterSelection();
         }
     }

@@ -327,7 +327,7 @@ public partial class GigaChart
 				{
 					// Styles are cloned so that later edits to the live graph do not change the
 					// saved favorite.
-					result.gclass67_0 = gclass69_0.GetGraphStyle(gclass69_0.Properties.TypeName, gclass69_0.Properties.Units).Clone();
+					result.ActiveFunction = gclass69_0.GetGraphStyle(gclass69_0.Properties.TypeName, gclass69_0.Properties.Units).Clone();
 				}
 				result.Label = gclass69_0.Properties.Location;
 				// One range entry is stored per function type, in the same order as functionTypes.
@@ -611,17 +611,17 @@ public partial class GigaChart
 		{
 			return false;
 		}
-		if (favorite.genum1_0 == ProcessStage.Value1)
+		if (favorite.Stage == ProcessStage.Value1)
 		{
 			return ShowScatter(favorite, log);
 		}
-		if (favorite.genum1_0 == ProcessStage.Value3)
+		if (favorite.Stage == ProcessStage.Value3)
 		{
 			return ShowIdfSnapshot(favorite, log);
 		}
 		// Favorites saved at stage Value2 are always shown with the Duration tool, whatever tool
 		// was stored with them.
-		if (favorite.genum1_0 == ProcessStage.Value2 && favorite.GraphTool != GraphToolsTypes.Duration)
+		if (favorite.Stage == ProcessStage.Value2 && favorite.GraphTool != GraphToolsTypes.Duration)
 		{
 			favorite.GraphTool = GraphToolsTypes.Duration;
 		}
@@ -639,7 +639,7 @@ public partial class GigaChart
 		if (hasSeries)
 		{
 			gclass69_0.Properties.InvertRainfall = favorite.AutoScaleMode;
-			if (favorite.genum1_0 == ProcessStage.Value2)
+			if (favorite.Stage == ProcessStage.Value2)
 			{
 				gclass69_0.Properties.MainTitle2 = favorite.SeriesXName;
 				gclass69_0.Properties.SubTitle2 = favorite.SeriesYName;
@@ -651,7 +651,7 @@ public partial class GigaChart
 			}
 			// Titles and scale settings are written before RefreshView, so the redraw picks them
 			// up. Zoom is applied after the redraw, so the redraw does not reset it.
-			objFn.LoadValues(favorite.gclass67_0);
+			objFn.LoadValues(favorite.ActiveFunction);
 			for (int i = 0; i < favorite.Ranges.Count; i++)
 			{
 				FunctionGraph functionGraph = gclass69_0.GetGraphStyle(favorite.Ranges[i].FunctionName, favorite.Ranges[i].Subtitle);
@@ -662,7 +662,7 @@ public partial class GigaChart
 				functionGraph.RangeMax = favorite.Ranges[i].RangeMax;
 				functionGraph.Spacing = favorite.Ranges[i].Spacing;
 			}
-			if (favorite.genum1_0 == ProcessStage.Value2)
+			if (favorite.Stage == ProcessStage.Value2)
 			{
 				exceedancePlot.RestoreSettings(favorite);
 			}

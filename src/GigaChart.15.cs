@@ -1014,7 +1014,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                         chart.Size = new System.Drawing.Size(report.GraphWidth, report.GraphHeight);
                         // A time-series slot is fully redrawn when derive or forced redraw is on.
                         // Otherwise only the renderer is redrawn at the new size.
-                        if (slot.Kind == ProcessStage.Value0 && (this.GetIsDeriveEnabled() || this.ForceRedraw))
+                        if (slot.Stage == ProcessStage.Value0 && (this.GetIsDeriveEnabled() || this.ForceRedraw))
                         {
                             this.Redraw(false);
                         }
@@ -1045,7 +1045,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                         if (report.GraphThumbnail)
                         {
                             chart.Size = new System.Drawing.Size(width, height);
-                            if (slot.Kind == ProcessStage.Value0 && (this.GetIsDeriveEnabled() || this.ForceRedraw))
+                            if (slot.Stage == ProcessStage.Value0 && (this.GetIsDeriveEnabled() || this.ForceRedraw))
                             {
                                 this.Redraw(false);
                             }
@@ -1092,7 +1092,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
     private Pesgo GetGraphForSlot(GraphFavorite slot)
     {
-        ProcessStage kind = slot.Kind;
+        ProcessStage kind = slot.Stage;
         switch (kind)
         {
             // The time-series stage and stage 3 share the main chart.

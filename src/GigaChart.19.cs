@@ -334,7 +334,7 @@ public partial class GigaChart : UserControl
 			}
 			// Only the first Units parent whose Variable starts with the favorite's function name
 			// is kept as ExpandRoot; later matches leave it unchanged.
-			if (state.Series.gclass67_0 != null && state.ExpandRoot == null && source.Variable.StartsWith(state.Series.gclass67_0.FunctionName, StringComparison.InvariantCultureIgnoreCase))
+			if (state.Series.ActiveFunction != null && state.ExpandRoot == null && source.Variable.StartsWith(state.Series.ActiveFunction.FunctionName, StringComparison.InvariantCultureIgnoreCase))
 			{
 				state.ExpandRoot = node.Parent;
 			}

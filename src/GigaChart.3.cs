@@ -651,7 +651,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		if (this.IsScatterTabSelected())
 		{
 			if (this.graphScatter.Visible && this.Renderer != null)
-				this.Renderer.Draw(false, false);
+				this.Renderer.DrawChart(false, false);
 		}
 		else if (this.tabControl.SelectedTab == this.dataTab)
 		{

@@ -38,18 +38,18 @@ internal class LayerThumbnails
         string thumbnailPath;
         // The thumbnail path comes from FormWS for entries where method_15 is true, and from the
         // layer's own path otherwise. The freshness test below always uses the layer path.
-        if (entry.method_15())
+        if (entry.IsCompound)
         {
-            thumbnailPath = FormWS.GetThumbnailPath(entry.method_1());
+            thumbnailPath = FormWS.GetThumbnailPath(entry.Name);
         }
         else
         {
-            thumbnailPath = LayerThumbnails.GetThumbnailPath(entry.method_0());
+            thumbnailPath = LayerThumbnails.GetThumbnailPath(entry.Source);
         }
         if (File.Exists(thumbnailPath))
         {
             FileInfo thumbnailInfo = new FileInfo(thumbnailPath);
-            FileInfo layerPathInfo = new FileInfo(entry.method_0());
+            FileInfo layerPathInfo = new FileInfo(entry.Source);
             // A thumbnail counts as current only when it is strictly newer than the layer file.
             // With equal timestamps it is treated as stale and null is returned.
             if (thumbnailInfo.LastWriteTime > layerPathInfo.LastWriteTime)

@@ -25,7 +25,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     {
         tgis_LayerVector_1 = null;
         editState.TargetUid = -1L;
-        editState.tgis_Point_4 = null;
+        editState.Points = null;
         editState.Offsets = null;
         dragHandles.Clear();
         editState.LinkMap.Clear();
@@ -173,7 +173,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 nodeIdOccCnt.Remove(link4.ID);
                 MapControl.EditTarget @class = new MapControl.EditTarget(object1.ID);
                 shape2.Lock(TGIS_Lock.Extent);
-                @class.tgis_Point_0 = shape2.GetPoint(0, 0);
+                @class.StartPoint = shape2.GetPoint(0, 0);
                 shape2.Unlock();
                 shape2 = link4.GetLinkShape();
                 @class.Description = link4.ID;
@@ -197,14 +197,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 return false;
             }
             tgis_Shape.Lock(TGIS_Lock.Extent);
-            this.editState.tgis_Point_1 = tgis_Shape.GetPoint(0, 0);
+            this.editState.SecondPoint = tgis_Shape.GetPoint(0, 0);
             tgis_Shape.Unlock();
             // The last handle belongs to the downstream end node. It has no outgoing link, so its
             // Description and Distance are never set.
             MapControl.EditTarget class2 = new MapControl.EditTarget(object1.ID);
-            class2.tgis_Point_0 = this.editState.tgis_Point_1;
+            class2.StartPoint = this.editState.SecondPoint;
             dragHandles.Add(class2);
-            this.editState.tgis_Point_0 = dragHandles[0].tgis_Point_0;
+            this.editState.FirstPoint = dragHandles[0].StartPoint;
             int selectedIndex = cmbSnapLayers.SelectedIndex;
             cmbSnapLayers.Items.Clear();
             for (int i = 0; i < this.GisViewer.Items.Count; ++i)
@@ -298,7 +298,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             MapControl.EditTarget class2 = dragHandles[i];
             TBaseNode tbaseNode = tbaseNode_0[i];
             TGIS_Shape tgis_Shape = tbaseNode.GetShape();
-            TGIS_Point tgis_Point = class2.tgis_Point_1;
+            TGIS_Point tgis_Point = class2.EndPoint;
             // Handle points are in the viewer's coordinate system. They are converted to the node
             // layer's system only when the two differ and the shape is locked below Extent level.
             if (!((TGIS_Layer)tgis_Shape.Layer).CS.Equals(this.GisViewer.CS) && tgis_Shape.LockLevel < TGIS_Lock.Extent)
@@ -347,7 +347,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         for (int i = 0; i < tbaseNode_0.Length; i++)
         {
             MapControl.EditTarget class6 = dragHandles[i];
-            class6.tgis_Point_0 = class6.tgis_Point_1;
+            class6.StartPoint = class6.EndPoint;
         }
         mainForm.RefreshViewer();
     }
@@ -380,7 +380,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     }
                     if (flag)
                     {
-                        TGIS_Point p_ = class1049_0.tgis_Point_1;
+                        TGIS_Point p_ = class1049_0.EndPoint;
                         MapControl.EditTarget class3 = null;
                         int j = 0;
                         while (j < this.dragHandles.Count)
@@ -397,13 +397,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                         }
                         if (class3 != null)
                         {
-                            TGIS_Point tgis_Point = class3.tgis_Point_1;
+                            TGIS_Point tgis_Point = class3.EndPoint;
                             this.BuildElbowLink(p_, tgis_Point, link, class2);
                         }
                     }
                     else
                     {
-                        link.TranslateVertices(class1049_0.tgis_Point_1.X - class1049_0.tgis_Point_0.X, class1049_0.tgis_Point_1.Y - class1049_0.tgis_Point_0.Y);
+                        link.TranslateVertices(class1049_0.EndPoint.X - class1049_0.StartPoint.X, class1049_0.EndPoint.Y - class1049_0.StartPoint.Y);
                     }
                 }
                 if (!dictionary_7.ContainsKey(link.ID))
@@ -570,7 +570,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 {
                     for (int j = class2.StartIndex - 1; j >= class3.EndIndex; j--)
                     {
-                        TGIS_Point p_ = editState.tgis_Point_4[j];
+                        TGIS_Point p_ = editState.Points[j];
                         if (!((TGIS_Layer)obj3.Layer).CS.Equals(GisViewer.CS) && obj3.LockLevel < TGIS_Lock.Extent)
                         {
                             p_ = ((TGIS_Layer)obj3.Layer).CS.FromCS(GisViewer.CS, p_);
@@ -582,7 +582,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 {
                     for (int j = class2.StartIndex; j < class3.EndIndex; j++)
                     {
-                        TGIS_Point p_ = editState.tgis_Point_4[j];
+                        TGIS_Point p_ = editState.Points[j];
                         if (!((TGIS_Layer)obj3.Layer).CS.Equals(GisViewer.CS) && obj3.LockLevel < TGIS_Lock.Extent)
                         {
                             p_ = ((TGIS_Layer)obj3.Layer).CS.FromCS(GisViewer.CS, p_);
@@ -640,16 +640,16 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         tgis_Shape.AddPart();
         // tgis_Point_2 is set from the first reference vertex, so a zero distance means the start
         // point is skipped rather than added twice.
-        double gisPoint2Point = TGIS_Utils.GisPoint2Point(editState.tgis_Point_2, editState.tgis_Point_4[0]);
+        double gisPoint2Point = TGIS_Utils.GisPoint2Point(editState.ThirdPoint, editState.Points[0]);
         if (gisPoint2Point > 0.0)
         {
-            tgis_Shape.AddPoint(editState.tgis_Point_2);
+            tgis_Shape.AddPoint(editState.ThirdPoint);
         }
         for (int object2 = 0; object2 < class2.EndIndex; object2++)
         {
-            tgis_Shape.AddPoint(editState.tgis_Point_4[object2]);
+            tgis_Shape.AddPoint(editState.Points[object2]);
         }
-        tgis_Shape.AddPoint(class2.tgis_Point_1);
+        tgis_Shape.AddPoint(class2.EndPoint);
         tgis_Shape.Unlock();
         VectorLayerExtensions.CopyShapeAttributes(gis_LayerVector, shape2, tgis_Shape);
         tgis_Shape.SetField("OutletNode", class2.Name);
@@ -690,14 +690,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         tgis_Shape3.AddPart();
         // The first vertex is skipped when the last handle sits exactly on the vertex where the
         // copy starts.
-        gisPoint2Point = TGIS_Utils.GisPoint2Point(class2.tgis_Point_1, editState.tgis_Point_4[class2.StartIndex]);
+        gisPoint2Point = TGIS_Utils.GisPoint2Point(class2.EndPoint, editState.Points[class2.StartIndex]);
         if (gisPoint2Point > 0.0)
         {
-            tgis_Shape3.AddPoint(class2.tgis_Point_1);
+            tgis_Shape3.AddPoint(class2.EndPoint);
         }
-        for (int object2 = class2.StartIndex; object2 < editState.tgis_Point_4.Length; ++object2)
+        for (int object2 = class2.StartIndex; object2 < editState.Points.Length; ++object2)
         {
-            tgis_Shape3.AddPoint(editState.tgis_Point_4[object2]);
+            tgis_Shape3.AddPoint(editState.Points[object2]);
         }
         tgis_Shape3.Unlock();
         VectorLayerExtensions.CopyShapeAttributes(gis_LayerVector, shape2, tgis_Shape3);
@@ -799,22 +799,22 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         Color color_ = Color.LightBlue;
         SizeF sizeF_ = graphics_0.MeasureString(string_, this.GisViewer.Font);
         List<RectangleF> list_ = new List<RectangleF>();
-        this.DrawLabel(graphics_0, string_, sizeF_, this.editState.tgis_Point_0, color_, list_);
+        this.DrawLabel(graphics_0, string_, sizeF_, this.editState.FirstPoint, color_, list_);
         // TargetUid is -1 when there is no reference shape, so > 0 stands for "a shape is picked".
         if (this.editState.TargetUid > 0L && !this.IsSlideModeActive())
         {
-            this.DrawLabel(graphics_0, string_, sizeF_, this.editState.tgis_Point_2, Color.White, list_);
+            this.DrawLabel(graphics_0, string_, sizeF_, this.editState.ThirdPoint, Color.White, list_);
         }
         string_ = Localizer2.GetLocalizedString("2369");
         sizeF_ = graphics_0.MeasureString(string_, this.GisViewer.Font);
-        this.DrawLabel(graphics_0, string_, sizeF_, this.editState.tgis_Point_1, color_, list_);
+        this.DrawLabel(graphics_0, string_, sizeF_, this.editState.SecondPoint, color_, list_);
         if (this.editState.TargetUid > 0L && !this.IsSlideModeActive())
         {
-            this.DrawLabel(graphics_0, string_, sizeF_, this.editState.tgis_Point_3, Color.White, list_);
+            this.DrawLabel(graphics_0, string_, sizeF_, this.editState.FourthPoint, Color.White, list_);
         }
         for (int i = 0; i < this.dragHandles.Count; i++)
         {
-            Point point = this.GisViewer.MapToScreen(this.dragHandles[i].tgis_Point_1);
+            Point point = this.GisViewer.MapToScreen(this.dragHandles[i].EndPoint);
             Rectangle rectangle = new Rectangle(point.X - 4, point.Y - 4, 8, 8);
             // Marker colour: blue means dirty, white means snapped and red means not snapped.
             if (this.dragHandles[i].IsDirty)
@@ -833,10 +833,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         }
         if (this.editState.TargetUid > 0L)
         {
-            Point point = this.GisViewer.MapToScreen(this.editState.tgis_Point_2);
+            Point point = this.GisViewer.MapToScreen(this.editState.ThirdPoint);
             Rectangle rectangle = new Rectangle(point.X - 4, point.Y - 4, 8, 8);
             graphics_0.FillEllipse(Brushes.Blue, rectangle);
-            point = this.GisViewer.MapToScreen(this.editState.tgis_Point_3);
+            point = this.GisViewer.MapToScreen(this.editState.FourthPoint);
             rectangle = new Rectangle(point.X - 4, point.Y - 4, 8, 8);
             graphics_0.FillEllipse(Brushes.Blue, rectangle);
         }
@@ -882,35 +882,35 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     private void LoadPointsFromShape(TGIS_Shape tgis_Shape_1)
     {
         int numPoints = tgis_Shape_1.GetNumPoints();
-        editState.tgis_Point_4 = null;
+        editState.Points = null;
         editState.Offsets = null;
-        editState.tgis_Point_4 = new TGIS_Point[numPoints];
+        editState.Points = new TGIS_Point[numPoints];
         editState.Offsets = new double[numPoints];
         if (IsSnapModeActive() && editMode == EditModes.Relocate && chkReverse.Checked)
         {
             for (int i = 0; i < numPoints; i++)
             {
-                editState.tgis_Point_4[i] = tgis_Shape_1.GetPoint(0, numPoints - 1 - i);
+                editState.Points[i] = tgis_Shape_1.GetPoint(0, numPoints - 1 - i);
             }
         }
         else
         {
             for (int i = 0; i < numPoints; i++)
             {
-                editState.tgis_Point_4[i] = tgis_Shape_1.GetPoint(0, i);
+                editState.Points[i] = tgis_Shape_1.GetPoint(0, i);
             }
         }
-        editState.tgis_Point_2 = editState.tgis_Point_4[0];
-        editState.tgis_Point_3 = editState.tgis_Point_4[numPoints - 1];
+        editState.ThirdPoint = editState.Points[0];
+        editState.FourthPoint = editState.Points[numPoints - 1];
         editState.TargetUid = tgis_Shape_1.Uid;
         double double_ = 0.0;
-        TGIS_Point tgis_Point_3 = editState.tgis_Point_2;
+        TGIS_Point tgis_Point_3 = editState.ThirdPoint;
         editState.Offsets[0] = 0.0;
         // The offsets are running distances. For example, (0,0),(3,4),(3,10) gives 0, 5 and 11,
         // and Tolerance becomes the full length of 11.
         for (int i = 1; i < numPoints; i++)
         {
-            TGIS_Point tgis_Point = editState.tgis_Point_4[i];
+            TGIS_Point tgis_Point = editState.Points[i];
             double_ += TGIS_Utils.GisPoint2Point(tgis_Point_3, tgis_Point);
             editState.Offsets[i] = double_;
             tgis_Point_3 = tgis_Point;
@@ -928,7 +928,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             for (int i = 0; i < dragHandles.Count; i++)
             {
                 MapControl.EditTarget class1049 = dragHandles[i];
-                class1049.tgis_Point_1 = class1049.tgis_Point_0;
+                class1049.EndPoint = class1049.StartPoint;
                 class1049.IsSnapped = false;
             }
             return;
@@ -945,10 +945,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 int num2 = dragHandles.Count - 1;
                 // The end handles are pinned to the two ends of the reference line and always
                 // count as snapped.
-                dragHandles[0].tgis_Point_1 = editState.tgis_Point_2;
+                dragHandles[0].EndPoint = editState.ThirdPoint;
                 dragHandles[0].IsSnapped = true;
                 dragHandles[0].StartIndex = 1;
-                dragHandles[num2].tgis_Point_1 = editState.tgis_Point_3;
+                dragHandles[num2].EndPoint = editState.FourthPoint;
                 dragHandles[num2].IsSnapped = true;
                 double num3 = dragHandles[0].Distance;
                 for (int i = 1; i < num2; i++)
@@ -959,7 +959,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     num3 += class1049.Distance;
                 }
                 MapControl.EditTarget class2 = dragHandles[num2];
-                int num4 = editState.tgis_Point_4.Length - 1;
+                int num4 = editState.Points.Length - 1;
                 class2.EndIndex = num4;
                 class2.StartIndex = num4;
             }
@@ -975,7 +975,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     int num6;
                     double num7;
                     double num8;
-                    class3.tgis_Point_1 = method_271(editState.tgis_Point_4, class3.tgis_Point_0, out num4, out num6, out num7, out num8);
+                    class3.EndPoint = method_271(editState.Points, class3.StartPoint, out num4, out num6, out num7, out num8);
                     class3.StartIndex = num4;
                     class3.EndIndex = num6;
                     class3.IsSnapped = (num7 < num5);

@@ -111,7 +111,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			// Marks the edited node with FooterLabel. The chain walk in BeginPathEdit stops at
 			// nodes carrying that value, so this node bounds later edits.
-			mainForm.SetShapeAttribute(editState.tgis_Shape_0, "GeoRef", AppConstants.FooterLabel, false, null, false);
+			mainForm.SetShapeAttribute(editState.TargetShape, "GeoRef", AppConstants.FooterLabel, false, null, false);
 			mainForm.RefreshAttributesAsync();
 		}
 		mainForm.RefreshStatusSafe(true);
@@ -132,7 +132,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			// The selected node must not act as a chain end. If the user confirms, its mark is
 			// cleared so the upstream walk can pass through it.
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(editState.tgis_Shape_0, "GeoRef"), AppConstants.FooterLabel))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(editState.TargetShape, "GeoRef"), AppConstants.FooterLabel))
 			{
 				TaskDialog dialog = new TaskDialog(mainForm);
 				dialog.method_8(1, Resources.greenCheckMark48, Localizer2.GetLocalizedString("2165"), Localizer2.GetLocalizedString("2371"));
@@ -143,12 +143,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				{
 					return false;
 				}
-				editState.tgis_Shape_0.SetField("GeoRef", AppConstants.NoteLabel);
+				editState.TargetShape.SetField("GeoRef", AppConstants.NoteLabel);
 				mainForm.RefreshAttributesAsync();
 			}
 			dragHandles.Clear();
 			mainForm.gclass34_0.method_24();
-			string name = AppHelpers.GetShapeFieldString(editState.tgis_Shape_0, "Name");
+			string name = AppHelpers.GetShapeFieldString(editState.TargetShape, "Name");
 			PCSWMM.TBaseNode node = project?.vmethod_10(name);
 			if (node == null)
 			{
@@ -234,11 +234,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					link = links[i];
 					target = new EditTarget(node.ID)
 					{
-						tgis_Point_0 = shape.GetPoint(0, 0)
+						StartPoint = shape.GetPoint(0, 0)
 					};
 					if (shape.ShapeType == TGIS_ShapeType.Point)
 					{
-						target.tgis_Point_0 = shape.Centroid();
+						target.StartPoint = shape.Centroid();
 					}
 					shape = link?.GetLinkShape();
 					if (pathShape == null)
@@ -260,18 +260,18 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				shape = mainForm.gclass27_0.method_61(node.ID);
 				if (shape.ShapeType == TGIS_ShapeType.Point)
 				{
-					editState.tgis_Point_1 = shape.Centroid();
+					editState.SecondPoint = shape.Centroid();
 				}
 				else
 				{
-					editState.tgis_Point_1 = shape.GetPoint(0, 0);
+					editState.SecondPoint = shape.GetPoint(0, 0);
 				}
 				target = new EditTarget(node.ID)
 				{
-					tgis_Point_0 = editState.tgis_Point_1
+					StartPoint = editState.SecondPoint
 				};
 				dragHandles.Add(target);
-				editState.tgis_Point_0 = dragHandles[0].tgis_Point_0;
+				editState.FirstPoint = dragHandles[0].StartPoint;
 				dragHandles[editState.PartIndex].IsDirty = true;
 				LoadPointsFromShape(pathShape);
 				editState.TargetUid = 88L;
@@ -460,18 +460,18 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	/// </summary>
 	private void UpdatePathHandles(TGIS_Point point)
 	{
-		if (editState.tgis_Point_4 == null || editState.Offsets == null)
+		if (editState.Points == null || editState.Offsets == null)
 		{
 			return;
 		}
-		point = FindNearestPointOnPath(editState.tgis_Point_4, point, out var nextIndex, out var segmentIndex, out var _, out var position);
+		point = FindNearestPointOnPath(editState.Points, point, out var nextIndex, out var segmentIndex, out var _, out var position);
 		double offset;
 		if (position == 1)
 		{
 			// Offsets[k] is the path length up to vertex k. An interior hit adds the partial
 			// segment from the previous vertex.
 			offset = editState.Offsets[segmentIndex - 1];
-			offset += TGIS_Utils.GisPoint2Point(editState.tgis_Point_4[segmentIndex - 1], point);
+			offset += TGIS_Utils.GisPoint2Point(editState.Points[segmentIndex - 1], point);
 		}
 		else
 		{
@@ -484,15 +484,15 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			for (int i = 0; i <= editState.PartIndex; i++)
 			{
-				dragHandles[i].tgis_Point_1 = point;
+				dragHandles[i].EndPoint = point;
 				dragHandles[i].IsSnapped = false;
 			}
 		}
 		int last = dragHandles.Count - 1;
-		dragHandles[0].tgis_Point_1 = editState.tgis_Point_2;
+		dragHandles[0].EndPoint = editState.ThirdPoint;
 		dragHandles[0].IsSnapped = true;
 		dragHandles[0].StartIndex = 1;
-		dragHandles[last].tgis_Point_1 = editState.tgis_Point_3;
+		dragHandles[last].EndPoint = editState.FourthPoint;
 		dragHandles[last].IsSnapped = true;
 		if (editState.PartIndex > 0 && offset > 0.0)
 		{
@@ -510,7 +510,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 		}
 		EditTarget cursorHandle = dragHandles[editState.PartIndex];
-		cursorHandle.tgis_Point_1 = point;
+		cursorHandle.EndPoint = point;
 		cursorHandle.StartIndex = nextIndex;
 		cursorHandle.EndIndex = segmentIndex;
 		double remaining = editState.Tolerance - cursorOffset;
@@ -522,14 +522,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			for (int k = editState.PartIndex + 1; k < dragHandles.Count; k++)
 			{
-				dragHandles[k].tgis_Point_1 = point;
+				dragHandles[k].EndPoint = point;
 				dragHandles[k].IsSnapped = false;
 			}
 			return;
 		}
 		// Builds the sub-path from the cursor onward. An interior hit needs one extra slot because
 		// the cursor point is inserted before vertex segmentIndex.
-		int count = editState.tgis_Point_4.Length - segmentIndex;
+		int count = editState.Points.Length - segmentIndex;
 		if (position == 1)
 		{
 			count++;
@@ -546,17 +546,17 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				index--;
 			}
 			remainingOffsets[l] = editState.Offsets[index] - cursorOffset;
-			remainingPoints[l].X = editState.tgis_Point_4[index].X;
-			remainingPoints[l].Y = editState.tgis_Point_4[index].Y;
+			remainingPoints[l].X = editState.Points[index].X;
+			remainingPoints[l].Y = editState.Points[index].Y;
 		}
-		TGIS_Point[] savedPoints = editState.tgis_Point_4;
+		TGIS_Point[] savedPoints = editState.Points;
 		double[] savedOffsets = editState.Offsets;
 		try
 		{
 			// PlaceHandleAtDistance reads the path from editState. The sub-path is swapped in
 			// temporarily, and the finally block always restores the full path, even if placement
 			// throws.
-			editState.tgis_Point_4 = remainingPoints;
+			editState.Points = remainingPoints;
 			editState.Offsets = remainingOffsets;
 			double ratio = (editState.Scale - editState.Angle) / remaining;
 			int m = editState.PartIndex + 1;
@@ -571,7 +571,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			last = dragHandles.Count - 1;
 			handle = dragHandles[last];
-			handle.tgis_Point_1 = editState.tgis_Point_3;
+			handle.EndPoint = editState.FourthPoint;
 			handle.IsSnapped = true;
 			handle.StartIndex = (handle.EndIndex = remainingPoints.Length);
 			// Handle indices were computed against the sub-path. Adding the length difference
@@ -586,7 +586,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 		finally
 		{
-			editState.tgis_Point_4 = savedPoints;
+			editState.Points = savedPoints;
 			editState.Offsets = savedOffsets;
 		}
 	}
@@ -599,11 +599,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	private void PlaceHandleAtDistance(EditTarget handle, double distance)
 	{
 		int index = 1;
-		for (; index < editState.tgis_Point_4.Length; index++)
+		for (; index < editState.Points.Length; index++)
 		{
 			if (distance == editState.Offsets[index])
 			{
-				handle.tgis_Point_1 = editState.tgis_Point_4[index];
+				handle.EndPoint = editState.Points[index];
 				handle.IsSnapped = true;
 				handle.StartIndex = index + 1;
 				handle.EndIndex = index;
@@ -612,16 +612,16 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			if (distance > editState.Offsets[index - 1] && !(distance >= editState.Offsets[index]))
 			{
 				distance -= editState.Offsets[index - 1];
-				double x = editState.tgis_Point_4[index - 1].X + distance * (editState.tgis_Point_4[index].X - editState.tgis_Point_4[index - 1].X) / (editState.Offsets[index] - editState.Offsets[index - 1]);
-				double y = editState.tgis_Point_4[index - 1].Y + distance * (editState.tgis_Point_4[index].Y - editState.tgis_Point_4[index - 1].Y) / (editState.Offsets[index] - editState.Offsets[index - 1]);
-				handle.tgis_Point_1 = new TGIS_Point(x, y);
+				double x = editState.Points[index - 1].X + distance * (editState.Points[index].X - editState.Points[index - 1].X) / (editState.Offsets[index] - editState.Offsets[index - 1]);
+				double y = editState.Points[index - 1].Y + distance * (editState.Points[index].Y - editState.Points[index - 1].Y) / (editState.Offsets[index] - editState.Offsets[index - 1]);
+				handle.EndPoint = new TGIS_Point(x, y);
 				handle.IsSnapped = true;
 				handle.StartIndex = index;
 				handle.EndIndex = index;
 				break;
 			}
 		}
-		if (index >= editState.tgis_Point_4.Length)
+		if (index >= editState.Points.Length)
 		{
 			handle.IsSnapped = false;
 		}
@@ -629,7 +629,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	private void DrawRotationHandles(System.Drawing.Graphics graphics)
 	{
-		if (!GIS.IsLocked && TGIS_Utils.GisIsPointInsideExtent(editState.tgis_Point_5, GIS.VisibleExtent))
+		if (!GIS.IsLocked && TGIS_Utils.GisIsPointInsideExtent(editState.ReferencePoint, GIS.VisibleExtent))
 		{
 			System.Drawing.Color white = System.Drawing.Color.White;
 			white = System.Drawing.Color.FromArgb(200, white.R, white.G, white.B);
@@ -642,13 +642,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				handleLength = GIS.Height / 4;
 			}
-			System.Drawing.Point point = GIS.MapToScreen(editState.tgis_Point_5);
+			System.Drawing.Point point = GIS.MapToScreen(editState.ReferencePoint);
 			System.Drawing.Rectangle rect = new System.Drawing.Rectangle(point.X - 8, point.Y - 8, 16, 16);
 			graphics.FillEllipse(solidBrush, rect);
 			graphics.DrawEllipse(pen, rect);
 			System.Drawing.Point handlePoint = new System.Drawing.Point(point.X + handleLength, point.Y);
 			TGIS_Point rotated = GIS.ScreenToMap(handlePoint);
-			rotated = ShapeExtensions.RotatePoint(rotated, editState.Distance, editState.tgis_Point_5);
+			rotated = ShapeExtensions.RotatePoint(rotated, editState.Distance, editState.ReferencePoint);
 			handlePoint = GIS.MapToScreen(rotated);
 			// The tail extends 16 px past the origin on the opposite side.
 			System.Drawing.Point tailPoint = new System.Drawing.Point(handlePoint.X - (handlePoint.X - point.X) * (handleLength + 16) / handleLength, handlePoint.Y - (handlePoint.Y - point.Y) * (handleLength + 16) / handleLength);
@@ -685,7 +685,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				for (int i = 0; i < editState.SelectedUids.Count; i++)
 				{
-					TGIS_Shape shape = editState.tgis_LayerVector_0.GetShape(editState.SelectedUids[i]);
+					TGIS_Shape shape = editState.TargetLayer.GetShape(editState.SelectedUids[i]);
 					shape = shape.MakeEditable();
 					if (shape is TGIS_ShapePoint)
 					{
@@ -699,7 +699,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 						TGIS_Point tGIS_Point = shape.GetPoint(0, j);
 						if (editState.Distance != 0.0)
 						{
-							tGIS_Point = ShapeExtensions.RotatePoint(tGIS_Point, editState.Distance, editState.tgis_Point_5);
+							tGIS_Point = ShapeExtensions.RotatePoint(tGIS_Point, editState.Distance, editState.ReferencePoint);
 						}
 						array[j] = GIS.MapToScreen(tGIS_Point);
 						// A shape is drawn only if at least one vertex falls strictly inside the
@@ -755,7 +755,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				TGIS_Point p = editState.PartPoints[i][j];
 				if (editState.Distance != 0.0)
 				{
-					p = ShapeExtensions.RotatePoint(p, editState.Distance, editState.tgis_Point_5);
+					p = ShapeExtensions.RotatePoint(p, editState.Distance, editState.ReferencePoint);
 				}
 				System.Drawing.Point point = GIS.MapToScreen(p);
 				if (!flag && point.X > 0 && point.X < GIS.Width && point.Y > 0 && point.Y < GIS.Height)
@@ -830,7 +830,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	internal void HandleRotateMouseDown(System.Drawing.Point screenPoint, TGIS_Point mapPoint)
 	{
-		System.Drawing.Point point = GIS.MapToScreen(editState.tgis_Point_5);
+		System.Drawing.Point point = GIS.MapToScreen(editState.ReferencePoint);
 		// IsChanged means dragging the origin and IsSplit means dragging the rotation arm. Both
 		// can be set together, and HandleRotateMouseMove then gives the origin priority.
 		editState.IsChanged = !pickRotateCommand.Checked && IsWithinDistance(point, screenPoint, 16.0);
@@ -891,7 +891,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				isProcessingMouse = true;
 				point = GetSnappedPoint(point, 10);
-				editState.tgis_Point_5 = point;
+				editState.ReferencePoint = point;
 				((Control)txtX).Text = FormatCoordinate(point.X);
 				((Control)txtY).Text = FormatCoordinate(point.Y);
 				((Control)txtX).Refresh();
@@ -909,7 +909,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				return;
 			}
-			TGIS_Point origin = editState.tgis_Point_5;
+			TGIS_Point origin = editState.ReferencePoint;
 			double value = System.Math.Sqrt((point.X - origin.X) * (point.X - origin.X) + (point.Y - origin.Y) * (point.Y - origin.Y));
 			// The result is the mathematical angle in degrees, counterclockwise from +X in (−180,
 			// 180]. For a point at (−1, 1) from the origin, asin gives −45, the left-side fix

@@ -24,10 +24,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				// The pivot is held in viewer coordinates. When the layer uses a different
 				// coordinate system, it is converted into the layer's system before rotating.
-				bool flag = VectorLayerExtensions.IsReprojectionNeeded(editState.tgis_LayerVector_0);
+				bool flag = VectorLayerExtensions.IsReprojectionNeeded(editState.TargetLayer);
 				for (int i = 0; i < editState.SelectedUids.Count; i++)
 				{
-					TatukGIS.NDK.TGIS_Shape shape = editState.tgis_LayerVector_0.GetShape(editState.SelectedUids[i]);
+					TatukGIS.NDK.TGIS_Shape shape = editState.TargetLayer.GetShape(editState.SelectedUids[i]);
 					
 					shape = shape.MakeEditable();
 					// Point shapes are left where they are; only lines and polygons are rotated.
@@ -35,11 +35,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					{
 						if (flag)
 						{
-							ShapeExtensions.RotateAround(shape, editState.Distance, ((TatukGIS.NDK.TGIS_Layer)editState.tgis_LayerVector_0).CS.FromCS(this.GisViewer.CS, editState.tgis_Point_5));
+							ShapeExtensions.RotateAround(shape, editState.Distance, ((TatukGIS.NDK.TGIS_Layer)editState.TargetLayer).CS.FromCS(this.GisViewer.CS, editState.ReferencePoint));
 						}
 						else
 						{
-							ShapeExtensions.RotateAround(shape, editState.Distance, editState.tgis_Point_5);
+							ShapeExtensions.RotateAround(shape, editState.Distance, editState.ReferencePoint);
 						}
 						InfiltrationLayer infiltrationLayer = shape.Layer as InfiltrationLayer;
 						if (infiltrationLayer != null)
@@ -48,9 +48,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 						}
 					}
 				}
-				((TatukGIS.NDK.TGIS_Layer)editState.tgis_LayerVector_0).RecalcExtent();
+				((TatukGIS.NDK.TGIS_Layer)editState.TargetLayer).RecalcExtent();
 				mainForm.RefreshStatusSafe(mainForm.IsKnownLayerName(
-                    ((TatukGIS.NDK.TGIS_Layer)editState.tgis_LayerVector_0).Name));
+                    ((TatukGIS.NDK.TGIS_Layer)editState.TargetLayer).Name));
 				// Resetting the angle and the text box to zero makes a repeated call a no-op,
 				// because of the guard at the top.
 				editState.Distance = 0.0;
@@ -112,9 +112,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			else if (pickRotateCommand.Checked && editMode == MapControl.EditModes.Rotate)
 			{
-				editState.tgis_Point_5 = GetSnappedPoint(tgis_Point_3, 10);
-				txtX.Text = this.method_286(editState.tgis_Point_5.X);
-				txtY.Text = this.method_286(editState.tgis_Point_5.Y);
+				editState.ReferencePoint = GetSnappedPoint(tgis_Point_3, 10);
+				txtX.Text = this.method_286(editState.ReferencePoint.X);
+				txtY.Text = this.method_286(editState.ReferencePoint.Y);
 				pickRotateCommand.Checked = false;
 				ViewerExtensions.ClearViewerTag(GisViewer);
 				GisViewer.Refresh();
@@ -151,7 +151,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				// tgis_Point_7 in both X and Y. Otherwise the search goes on to the other layers.
 				if (this.IsAdjustModeActive())
 				{
-					if (tgis_Point.X != editState.tgis_Point_7.X && tgis_Point.Y != editState.tgis_Point_7.Y)
+					if (tgis_Point.X != editState.PreviousHitPoint.X && tgis_Point.Y != editState.PreviousHitPoint.Y)
 					{
 						return tgis_Point;
 					}
@@ -328,7 +328,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 		else if (this.editMode == MapControl.EditModes.Adjust)
 		{
-            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = editState.tgis_LayerVector_0;
+            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = editState.TargetLayer;
 
 			bool flag2;
 			TatukGIS.NDK.TGIS_Point tgis_Point = this.FindSnapPointOnLayer(tgis_LayerVector, tgis_Point_3, 5, out flag2);
@@ -336,8 +336,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			if (flag2)
 			{
 				needsRefresh = !editState.IsHitActive;
-				editState.tgis_Point_6 = tgis_Point;
-				editState.tgis_Point_7 = tgis_Point;
+				editState.HitPoint = tgis_Point;
+				editState.PreviousHitPoint = tgis_Point;
 				editState.IsHitActive = true;
 			}
 			else
@@ -375,7 +375,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             Pen pen = new Pen(Color.Black, 1f);
             SolidBrush solidBrush = new SolidBrush(Color.FromArgb(200, Color.White.R, Color.White.G, Color.White.B));
-            Point point = GisViewer.MapToScreen(editState.tgis_Point_6);
+            Point point = GisViewer.MapToScreen(editState.HitPoint);
             Rectangle rect = new Rectangle(point.X - 5, point.Y - 5, 10, 10);
             graphics_0.FillRectangle(solidBrush, rect);
             graphics_0.DrawRectangle(pen, rect);
@@ -936,14 +936,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			return;
 		flag5 = mainForm.IsSwmmEngine() && mainForm.IsValidLayerType(editState.TargetLayerIndex);
 		if (mainForm.GetSettingsFlag())
-			flag4 = flag5 || mainForm.method_11().method_3(editState.tgis_LayerVector_0);
+			flag4 = flag5 || mainForm.method_11().method_3(editState.TargetLayer);
 		tgis_Point_3 = GetSnappedPoint(tgis_Point_3, 5);
 		if (editState.Candidates != null && editState.Candidates.Count > 0) {
 			for (i = 0; i < editState.Candidates.Count; i++) {
 				editState.Candidates[i].method_2(tgis_Point_3);
 				editState.Candidates[i].method_3();
 			}
-			editState.tgis_Point_6 = tgis_Point_3;
+			editState.HitPoint = tgis_Point_3;
 			ViewerExtensions.InvalidateMapSafe(GisViewer);
 			if (flag4)
 				mainForm.RefreshAttributesAsync();

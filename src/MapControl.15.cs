@@ -127,7 +127,7 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
                 shapeIndex++;
             }
             this.editState.HitPoint = point;
-            this.editState.AnchorPoint = point;
+            this.editState.PreviousHitPoint = point;
             this.editState.IsHitActive = true;
             if (this.editState.CandidateGroups == null)
             {
@@ -251,7 +251,7 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
             }
             this.editState.TargetLayer = layer;
             this.editState.TargetLayerIndex = this.mainForm.GetLayerNameIndex(layer.Name);
-            this.editState.SubcatchmentLayer = null;
+            this.editState.SecondaryLayer = null;
             string text2 = this.lblLayerToSimplify.Text = (this.lblLayerToDensify.Text = Localizer2.GetLocalizedString("1035") + " " + layer.Name);
             this.lblLayer.Text = text2;
             text2 = (this.lblDencifyUnits.Text = this.mainForm.GetUnitsForCs(layer.CS));
@@ -308,11 +308,11 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
                         }
                         if (this.mainForm.GetLayerCatalog().IsSubcatchmentLayer(layer))
                         {
-                            this.editState.SubcatchmentLayer = (TatukGIS.NDK.TGIS_LayerVector)this.GisViewer.Get(AppConstants.ObjectTypeNames[0]);
+                            this.editState.SecondaryLayer = (TatukGIS.NDK.TGIS_LayerVector)this.GisViewer.Get(AppConstants.ObjectTypeNames[0]);
                         }
                         else if (this.mainForm.IsSwmmEngine() && this.mainForm.GetLayerTypeIndex(layer) == 0)
                         {
-                            this.editState.SubcatchmentLayer = (TatukGIS.NDK.TGIS_LayerVector)this.GisViewer.Get("ARM Subcatchments");
+                            this.editState.SecondaryLayer = (TatukGIS.NDK.TGIS_LayerVector)this.GisViewer.Get("ARM Subcatchments");
                         }
                         // The toolbar is placed 6 px right of whichever label ends further right,
                         // and 6 px above the bottom of the panel. For example, lblLayer ending at
@@ -517,7 +517,7 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
                 {
                     return false;
                 }
-                this.editState.LayerCS = layer.CS;
+                this.editState.CoordinateSystem = layer.CS;
                 System.Collections.Generic.List<long> list = AppHelpers.GetSelectedShapeIds(layer);
                 for (int i = 0; i < list.Count; i++)
                 {
@@ -791,7 +791,7 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
         }
         TatukGIS.NDK.TGIS_Extent extent = this.GisViewer.VisibleExtent;
         TatukGIS.NDK.TGIS_CSCoordinateSystem viewerCs = this.GisViewer.CS;
-        TatukGIS.NDK.TGIS_CSCoordinateSystem layerCs = this.editState.LayerCS;
+        TatukGIS.NDK.TGIS_CSCoordinateSystem layerCs = this.editState.CoordinateSystem;
         bool flag = false;
         // The visible extent is converted into the layer's coordinate system so it can be compared
         // with the smoother extents. Each point is then converted back into the viewer system

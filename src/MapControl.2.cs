@@ -412,7 +412,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	public MapControl.ArrowSettings GetEditStateInfo()
 	{
-		return mainForm.ModelBridge.gclass321_0;
+		return mainForm.ModelBridge.MapOptions;
 	}
 
 	internal bool IsOptionChecked()

@@ -417,10 +417,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         var viewerLock = new ViewerLock(GisViewer);
         try
         {
-            var layerEdit = new LayerEdit(editState.tgis_LayerVector_0);
+            var layerEdit = new LayerEdit(editState.TargetLayer);
             for (var i = 0; i < editState.SelectedUids.Count; i++)
             {
-                shape = editState.tgis_LayerVector_0.GetShape(editState.SelectedUids[i]);
+                shape = editState.TargetLayer.GetShape(editState.SelectedUids[i]);
                 shape = shape.MakeEditable();
                 // The shape goes into the undo record before its geometry changes. Keep this order
                 // so that undo restores the pre-edit state.
@@ -438,8 +438,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             btnUndoSimplify.Enabled = true;
             // The extent is recalculated because simplifying can move vertices that defined the
             // old layer bounds.
-            editState.tgis_LayerVector_0.RecalcExtent();
-            mainForm.method_487(mainForm.method_236(editState.tgis_LayerVector_0.Name));
+            editState.TargetLayer.RecalcExtent();
+            mainForm.method_487(mainForm.method_236(editState.TargetLayer.Name));
             mainForm.method_459();
         }
         catch (Exception exception)
@@ -468,10 +468,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         var viewerLock = new ViewerLock(GisViewer);
         try
         {
-            var layerEdit = new LayerEdit(editState.tgis_LayerVector_0);
+            var layerEdit = new LayerEdit(editState.TargetLayer);
             for (var i = 0; i < editState.SelectedUids.Count; i++)
             {
-                shape = editState.tgis_LayerVector_0.GetShape(editState.SelectedUids[i]);
+                shape = editState.TargetLayer.GetShape(editState.SelectedUids[i]);
                 shape = shape.MakeEditable();
                 layerEdit.AddShape(shape);
                 ShapeExtensions.Densify(shape, maxDistance);
@@ -479,8 +479,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             stack_0.Push(layerEdit);
             btnUndoDensify.Enabled = true;
             // Densify adds vertices in place, and the extent is refreshed as after a simplify.
-            editState.tgis_LayerVector_0.RecalcExtent();
-            mainForm.method_487(mainForm.method_236(editState.tgis_LayerVector_0.Name));
+            editState.TargetLayer.RecalcExtent();
+            mainForm.method_487(mainForm.method_236(editState.TargetLayer.Name));
             mainForm.method_459();
         }
         catch (Exception exception)

@@ -113,11 +113,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         if (this.isProcessingMouse) { return; }
         if (sender == txtX)
         {
-            this.editState.RotationCenter.X = AppHelpers.ParseDoubleOrZero(this.txtX.Text);
+            this.editState.ReferencePoint.X = AppHelpers.ParseDoubleOrZero(this.txtX.Text);
         }
         else if (sender == txtY)
         {
-            this.editState.RotationCenter.Y = AppHelpers.ParseDoubleOrZero(this.txtY.Text);
+            this.editState.ReferencePoint.Y = AppHelpers.ParseDoubleOrZero(this.txtY.Text);
         }
         else if (sender == txtDeg)
         {

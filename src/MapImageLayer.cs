@@ -160,7 +160,7 @@ internal class MapImageLayer : SelectionBox, IMapView
 		try
 		{
 			// With no render area or no extent there is nothing to draw, and false is returned.
-			if (!renderRect.IsEmpty && !CoordinateHelper.IsEmpty(this.GetExtent()))
+			if (!renderRect.IsEmpty && !CoordinateHelper.IsEmptyExtent(this.GetExtent()))
 			{
 				if (this.image == null)
 				{
@@ -231,7 +231,7 @@ internal class MapImageLayer : SelectionBox, IMapView
 	/// </summary>
 	private void UpdateAspectRatio()
 	{
-		if (CoordinateHelper.IsEmpty(this.GetExtent()))
+		if (CoordinateHelper.IsEmptyExtent(this.GetExtent()))
 		{
 			this.SetExtent(this.CalculateExtent());
 			float width = (float)(this.GetExtent().XMax - this.GetExtent().XMin);
@@ -303,7 +303,7 @@ internal class MapImageLayer : SelectionBox, IMapView
 
 		// Margins are only added around a real extent. An empty extent is left empty until the
 		// final margin after the CS conversion.
-		if (!CoordinateHelper.IsEmpty(tGISExtent))
+		if (!CoordinateHelper.IsEmptyExtent(tGISExtent))
 		{
 			tGISExtent = formMain.AddExtentMargin(tGISExtent);
 			tGISExtent = formMain.AddExtentMargin(tGISExtent);

@@ -233,10 +233,10 @@ internal partial class MeshBuilder
 	/// </summary>
 	private void AddRiskmapArea(TGIS_LayerVector riskLayer, TGIS_LayerVector cellLayer, AnalysisStep step, bool splitParts, StringBuilder log)
 	{
-		string text = string.Format(Localizer2.GetLocalizedString("1946"), step.Name, step.Expression);
+		string text = string.Format(Localizer2.GetLocalizedString("1946"), step.ZoneName, step.Sql);
 		try
 		{
-			List<long> shapeIds = VectorLayerExtensions.GetShapeIdsByExpression(cellLayer, step.Expression);
+			List<long> shapeIds = VectorLayerExtensions.GetShapeIdsByExpression(cellLayer, step.Sql);
 			if (shapeIds.Count == 0)
 			{
 				log.AppendLine(Localizer2.GetLocalizedString("6781") + " " + text + ":" + Localizer2.GetLocalizedString("1943"));
@@ -257,9 +257,9 @@ internal partial class MeshBuilder
 					this.AddRiskmapShapes(riskLayer, step, splitParts, combined);
 					// The legend section is keyed by a Name = 'step' filter, so every shape for
 					// the step shares one colour and legend entry.
-					TGIS_ParamsSectionVector section = VectorLayerExtensions.GetOrCreateParamsSection(riskLayer, string.Format("{0} = '{1}'", "Name", step.Name));
-					section.Legend = step.Name;
-					section.Area.Color = ConversionExtensions.ToTatukColor(step.Color);
+					TGIS_ParamsSectionVector section = VectorLayerExtensions.GetOrCreateParamsSection(riskLayer, string.Format("{0} = '{1}'", "Name", step.ZoneName));
+					section.Legend = step.ZoneName;
+					section.Area.Color = ConversionExtensions.ToTatukColor(step.FillColor);
 					section.Area.ShowLegend = true;
 					section.Area.OutlineWidth = 2;
 					section.Area.OutlineColor = TatukGIS.NDK.TGIS_Color.Black;
@@ -310,8 +310,8 @@ internal partial class MeshBuilder
 					}
 					shape.Unlock();
 					shape = shape.MakeEditable();
-					shape.SetField("Name", step.Name);
-					shape.SetField("Descript", step.Description);
+					shape.SetField("Name", step.ZoneName);
+					shape.SetField("Descript", step.Filter);
 				}
 			}
 			return;
@@ -339,8 +339,8 @@ internal partial class MeshBuilder
 		}
 		merged.Unlock();
 		merged = merged.MakeEditable();
-		merged.SetField("Name", step.Name);
-		merged.SetField("Descript", step.Description);
+		merged.SetField("Name", step.ZoneName);
+		merged.SetField("Descript", step.Filter);
 	}
 
 	internal void FindUndersizedCells(TGIS_LayerVector layer, bool selectedOnly, List<long> result)

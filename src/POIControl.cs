@@ -476,7 +476,7 @@ public class POIControl : MyPopup
 		}
 		// Open folder works only for one local file entry. Links, HTML and Flickr items leave it
 		// disabled.
-		openFolderCommand.Enabled = tPOI != null && tPOI.genum51_0 == PoiEntry.PoiSource.File && tPOI.IsLocalFile();
+		openFolderCommand.Enabled = tPOI != null && tPOI.Source == PoiEntry.PoiSource.File && tPOI.IsLocalFile();
 		contextMenu.Show(MousePosition);
 	}
 
@@ -1150,7 +1150,7 @@ public class POIControl : MyPopup
 						{
 							formMain.PoiPanel.Visible = false;
 						}
-						if (formMain.MapPanel.method_12().bool_3)
+						if (formMain.MapPanel.method_12().Filled2)
 						{
 							formMain.RefreshViewer();
 						}
@@ -1436,7 +1436,7 @@ public class POIControl : MyPopup
 			{
 				tPOI = selectedPois[0];
 			}
-			if (tPOI != null && tPOI.genum51_0 == PoiEntry.PoiSource.File)
+			if (tPOI != null && tPOI.Source == PoiEntry.PoiSource.File)
 			{
 				string filePath = tPOI.FilePath;
 				if (File.Exists(filePath))
@@ -1510,7 +1510,7 @@ public class POIControl : MyPopup
 			PoiEntry tPOI2 = list[j];
 			// Flickr entries are never deleted here. They are skipped and reported together after
 			// the loop.
-			if (tPOI2.genum51_0 == PoiEntry.PoiSource.Flickr)
+			if (tPOI2.Source == PoiEntry.PoiSource.Flickr)
 			{
 				flag2 = true;
 				continue;
@@ -2097,7 +2097,7 @@ public class POIControl : MyPopup
 		// before the originals are filled. Those originals stay empty from ReadSelection.
 		for (int i = 0; i < selectedPois.Count; i++)
 		{
-			if (selectedPois[i].genum51_0 == PoiEntry.PoiSource.Flickr)
+			if (selectedPois[i].Source == PoiEntry.PoiSource.Flickr)
 			{
 				lblMultiple1.Text = Localizer2.GetLocalizedString("8074");
 				lblMultiple1.Visible = true;
@@ -2249,7 +2249,7 @@ public class POIControl : MyPopup
 	{
 		for (int i = 0; i < selectedPois.Count; i++)
 		{
-			if (selectedPois[i].genum51_0 == PoiEntry.PoiSource.Flickr)
+			if (selectedPois[i].Source == PoiEntry.PoiSource.Flickr)
 			{
 				lblName2.Text = Localizer2.GetLocalizedString("8074");
 				lblLinkto2.Visible = false;
@@ -2268,7 +2268,7 @@ public class POIControl : MyPopup
 			lblName2.Text = tPOI.Name;
 			originalComments = tPOI.Comments;
 			originalEntity = tPOI.EntityID;
-			if (tPOI.genum51_0 == PoiEntry.PoiSource.File)
+			if (tPOI.Source == PoiEntry.PoiSource.File)
 			{
 				if (tPOI.IsLocalFile())
 				{
@@ -2281,7 +2281,7 @@ public class POIControl : MyPopup
 					lblFilename.Visible = true;
 				}
 			}
-			else if (tPOI.genum51_0 == PoiEntry.PoiSource.Html)
+			else if (tPOI.Source == PoiEntry.PoiSource.Html)
 			{
 				lblFilename.Text = Localizer2.GetLocalizedString("21") + AppConstants.ColonSeparator() + " " + tPOI.HTML;
 				lblFilename.Visible = true;
@@ -2362,7 +2362,7 @@ public class POIControl : MyPopup
 				}
 				return;
 			}
-			if (poi.genum51_0 == PoiEntry.PoiSource.Flickr)
+			if (poi.Source == PoiEntry.PoiSource.Flickr)
 			{
 				picBox.Visible = true;
 				Image image = FormFlickr.LoadMediumImage(poi.FlickrPhoto);
@@ -2370,7 +2370,7 @@ public class POIControl : MyPopup
 				picBox.Image = image;
 				return;
 			}
-			if (poi.genum51_0 == PoiEntry.PoiSource.Html)
+			if (poi.Source == PoiEntry.PoiSource.Html)
 			{
 				webPOI.Visible = true;
 				string documentText = $"<html><body>{poi.HTML}</body></html>";
@@ -2447,7 +2447,7 @@ public class POIControl : MyPopup
 			bool flag = false;
 			// The extension match is exact. ".PDF" does not use the built-in PDF view and goes to
 			// the normal preview.
-			if (poi.genum51_0 == PoiEntry.PoiSource.File && Path.GetExtension(poi.FilePath) == ".pdf" && formMain.Documentation.IsShowPdfChecked())
+			if (poi.Source == PoiEntry.PoiSource.File && Path.GetExtension(poi.FilePath) == ".pdf" && formMain.Documentation.IsShowPdfChecked())
 			{
 				flag = true;
 			}
@@ -2553,7 +2553,7 @@ public class POIControl : MyPopup
 			PoiEntry tPOI = selectedRows[0].Cells[0].Value as PoiEntry;
 			// A single Flickr item cannot be deleted. A mixed multi-selection is allowed, and
 			// DeleteSelectedPois skips the Flickr items.
-			if (tPOI != null && tPOI.genum51_0 == PoiEntry.PoiSource.Flickr)
+			if (tPOI != null && tPOI.Source == PoiEntry.PoiSource.Flickr)
 			{
 				return false;
 			}
@@ -2566,7 +2566,7 @@ public class POIControl : MyPopup
 		if (grid.HasSingleSelectedRow())
 		{
 			PoiEntry tPOI = grid.SelectedRows[0].Cells[0].Value as PoiEntry;
-			if (tPOI != null && tPOI.genum51_0 != PoiEntry.PoiSource.Flickr)
+			if (tPOI != null && tPOI.Source != PoiEntry.PoiSource.Flickr)
 			{
 				return true;
 			}
@@ -2857,13 +2857,13 @@ public class POIControl : MyPopup
 				// saved as a new .rtf file.
 				if (text3.StartsWith("http://") || text3.StartsWith("https://") || text3.StartsWith("ftp://") || text3.StartsWith("file:///"))
 				{
-					tPOI2.genum51_0 = PoiEntry.PoiSource.File;
+					tPOI2.Source = PoiEntry.PoiSource.File;
 					tPOI2.FilePath = text3;
 					tPOI2.Name = text3;
 				}
 				else if (text3.StartsWith("<"))
 				{
-					tPOI2.genum51_0 = PoiEntry.PoiSource.Html;
+					tPOI2.Source = PoiEntry.PoiSource.Html;
 					tPOI2.HTML = text3;
 					FormAddPOI formAddPOI = new FormAddPOI(formMain)
 					{
@@ -2954,7 +2954,7 @@ public class POIControl : MyPopup
 			// unchanged.
 			richTextBox.Modified = false;
 			poi.FilePath = text;
-			poi.genum51_0 = PoiEntry.PoiSource.File;
+			poi.Source = PoiEntry.PoiSource.File;
 			poi.Name = Path.GetFileName(text);
 			formMain.method_5().method_6(7, Path.GetDirectoryName(text));
 			return true;

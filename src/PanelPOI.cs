@@ -232,7 +232,7 @@ public class PanelPOI : UserControl
     {
         this.removePoiCommand.Enabled = this.lstPOI.GetPoiCount() > 0 && this.lstPOI.SelectedPoi != null;
         this.editPoiCommand.Enabled = this.removePoiCommand.Enabled;
-        if (this.lstPOI.SelectedPoi != null && this.lstPOI.SelectedPoi.genum51_0 == PoiEntry.PoiSource.Flickr)
+        if (this.lstPOI.SelectedPoi != null && this.lstPOI.SelectedPoi.Source == PoiEntry.PoiSource.Flickr)
         {
             this.removePoiCommand.Enabled = false;
             this.editPoiCommand.Enabled = false;
@@ -793,7 +793,7 @@ public class PanelPOI : UserControl
             this.picBox.Visible = false;
             this.picBox.Location = new Point(0, 0);
             this.picBox.Size = new Size(this.split.Panel2.Width, this.split.Panel2.Height);
-            if (poi.genum51_0 == PoiEntry.PoiSource.Flickr)
+            if (poi.Source == PoiEntry.PoiSource.Flickr)
             {
                 this.lblNoImg.Visible = false;
                 this.webPOI.Visible = false;
@@ -803,7 +803,7 @@ public class PanelPOI : UserControl
                 PanelPOI.FitImageToBox(this.picBox, image);
                 this.isRtfFileLoaded = false;
             }
-            else if (poi.genum51_0 == PoiEntry.PoiSource.Html)
+            else if (poi.Source == PoiEntry.PoiSource.Html)
             {
                 this.webPOI.Visible = true;
                 this.webPOI.BringToFront();
@@ -1180,7 +1180,7 @@ public class PanelPOI : UserControl
             // Only project-file entries are drawn at a fixed size by FitImageToBox. Web content
             // fills its area through docking and needs no redraw.
             if (this.poiGroup != null && this.poiGroup.Pois != null && this.poiGroup.Pois.Count > 0 &&
-                this.lstPOI.SelectedPoi != null && this.lstPOI.SelectedPoi.genum51_0 != PoiEntry.PoiSource.Html &&
+                this.lstPOI.SelectedPoi != null && this.lstPOI.SelectedPoi.Source != PoiEntry.PoiSource.Html &&
                 AppHelpers.IsProjectFile(this.lstPOI.SelectedPoi.FilePath))
             {
                 this.ShowPoiContent(this.lstPOI.SelectedPoi);
@@ -1293,7 +1293,7 @@ public class PanelPOI : UserControl
         {
             return;
         }
-        else if (poi.genum51_0 == PoiEntry.PoiSource.Flickr)
+        else if (poi.Source == PoiEntry.PoiSource.Flickr)
         {
             return;
         }
@@ -1899,7 +1899,7 @@ public class PanelPOI : UserControl
                 {
                     if (text2.StartsWith("<"))
                     {
-                        newPoi.genum51_0 = PoiEntry.PoiSource.Html;
+                        newPoi.Source = PoiEntry.PoiSource.Html;
                         newPoi.HTML = text2;
                         FormAddPOI formAddPOI = new FormAddPOI(this.formMain)
                         {
@@ -1922,7 +1922,7 @@ public class PanelPOI : UserControl
                 }
                 else
                 {
-                    newPoi.genum51_0 = PoiEntry.PoiSource.File;
+                    newPoi.Source = PoiEntry.PoiSource.File;
                     newPoi.FilePath = text2;
                     newPoi.Name = text2;
                 }
@@ -2095,7 +2095,7 @@ public class PanelPOI : UserControl
                 {
                     if (text2.StartsWith("<"))
                     {
-                        newPoi.genum51_0 = PoiEntry.PoiSource.Html;
+                        newPoi.Source = PoiEntry.PoiSource.Html;
                         newPoi.HTML = text2;
                         FormAddPOI formAddPOI = new FormAddPOI(this.formMain)
                         {
@@ -2118,7 +2118,7 @@ public class PanelPOI : UserControl
                 }
                 else
                 {
-                    newPoi.genum51_0 = PoiEntry.PoiSource.File;
+                    newPoi.Source = PoiEntry.PoiSource.File;
                     newPoi.FilePath = text2;
                     // A link with no file name part, such as a site root, uses the whole link as
                     // the entry name.

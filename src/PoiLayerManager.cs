@@ -246,7 +246,7 @@ public class PoiLayerManager
         tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Point;
         ((TGIS_Layer)tGIS_LayerVector).TagInternal = 1;
         tGIS_LayerVector.Params.Marker.Style = TGIS_MarkerStyle.Circle;
-        tGIS_LayerVector.Active = formMain.MapPanel.method_12().bool_3;
+        tGIS_LayerVector.Active = formMain.MapPanel.method_12().Filled2;
         tGIS_LayerVector.CS = formMain.GetCommonCoordinateSystem(out var sameSystem);
         formMain.AddLayerWithRefresh(tGIS_LayerVector, false);
         ApplySymbology();
@@ -413,7 +413,7 @@ public class PoiLayerManager
         for (int num = formMain.GetPOIs().Count - 1; num >= 0; num--)
         {
             PoiEntry poi = formMain.GetPOIs()[num];
-            if (poi.genum51_0 == PoiEntry.PoiSource.Flickr)
+            if (poi.Source == PoiEntry.PoiSource.Flickr)
             {
                 formMain.GetPOIs().RemoveAt(num);
                 tGIS_LayerVector.Delete(poi.Uid);
@@ -734,7 +734,7 @@ public class PoiLayerManager
                 {
                     i++;
                     poi.FilePath = array[i];
-                    poi.genum51_0 = PoiEntry.PoiSource.File;
+                    poi.Source = PoiEntry.PoiSource.File;
                     poi.UpdateMediaType();
                 }
                 else if (text == LatitudeTag)
@@ -751,7 +751,7 @@ public class PoiLayerManager
                 }
                 else if (text == HtmlStartTag)
                 {
-                    poi.genum51_0 = PoiEntry.PoiSource.Html;
+                    poi.Source = PoiEntry.PoiSource.Html;
                     poi.MediaType = PoiEntry.MediaKind.Unknown;
                     i++;
                     poi.HTML = array[i];
@@ -829,7 +829,7 @@ public class PoiLayerManager
             for (int i = 0; i < formMain.GetPOIs().Count; i++)
             {
                 PoiEntry poi = formMain.GetPOIs()[i];
-                if (poi.genum51_0 == PoiEntry.PoiSource.Flickr)
+                if (poi.Source == PoiEntry.PoiSource.Flickr)
                 {
                     continue;
                 }

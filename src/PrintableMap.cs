@@ -818,7 +818,7 @@ public class PrintableMap : TPrintObject, IMapView
         {
           tgis_Extent_ = AppContext.MainForm.tgis_ViewerWnd_0.VisibleExtent;
           cs_ = AppContext.MainForm.tgis_ViewerWnd_0.CS;
-          if (cs_ != null && CoordinateHelper.smethod_0(cs_))
+          if (cs_ != null && CoordinateHelper.IsProjectedOrGeographic(cs_))
           {
             num3 = cs_.EPSG;
           }

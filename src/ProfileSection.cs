@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-public class ProfileSection
+public partial class ProfileSection
 {
 	public int ItemIndex;
 

@@ -20,7 +20,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
     {
         // Product index 7 is rejected for Nexrad. The same index is also refused in ApplyProduct,
         // chkOverLayST and ValidatePolygonKeys.
-        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Nexrad && cmbProduct.SelectedIndex == 7)
+        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.NEXRAD && cmbProduct.SelectedIndex == 7)
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("7503"), System.Windows.Forms.MessageBoxIcon.Hand);
             cmbProduct.Focus();
@@ -315,7 +315,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
     /// </summary>
     private void ShiftForecastCommand_Click(object sender, CommandEventArgs e)
     {
-        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Nexrad)
+        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.NEXRAD)
         {
             TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)this.mainForm.GetCurrentLayer();
             this.mainForm.RadarManager.ShiftPointsByForecast(tgis_LayerVector);
@@ -323,7 +323,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
     }
     private void ApplyShiftCommand_Click(object sender, CommandEventArgs e)
     {
-        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Nexrad && lstFiles.HasSingleSelectedRow())
+        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.NEXRAD && lstFiles.HasSingleSelectedRow())
         {
             // Column 2 of the file list holds the file path. Column 0 holds a display label and
             // column 1 holds a DateTime.
@@ -551,7 +551,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
     /// </summary>
     private bool ValidatePolygonKeys(string layerName)
     {
-        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Nexrad && this.cmbProduct.SelectedIndex == 7)
+        if (mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.NEXRAD && this.cmbProduct.SelectedIndex == 7)
         {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("7503"), System.Windows.Forms.MessageBoxIcon.Hand);
             this.cmbProduct.Focus();
@@ -640,7 +640,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
     /// </summary>
     internal void RunComputation(string layerName, bool option1, int value, bool option2, bool option3)
     {
-        if (this.mainForm.RadarManager.RadarType != RadarDataManager.TRadarType.Nexrad && this.mainForm.RadarManager.RadarType != RadarDataManager.TRadarType.UF)
+        if (this.mainForm.RadarManager.RadarType != RadarDataManager.TRadarType.NEXRAD && this.mainForm.RadarManager.RadarType != RadarDataManager.TRadarType.UF)
         {
             return;
         }
@@ -652,7 +652,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
         // The whole control is disabled during processing. An exception in either call would leave
         // it disabled.
         this.Enabled = false;
-        if (this.mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Nexrad && cmbProduct.SelectedIndex == 6)
+        if (this.mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.NEXRAD && cmbProduct.SelectedIndex == 6)
         {
             this.mainForm.RadarManager.ImportKbufRadar(layerName, option1, value, stringBuilder);
         }

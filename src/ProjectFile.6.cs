@@ -231,7 +231,7 @@ public partial class ProjectFile
 			AnalysisStep step = steps[i];
 			if (step != null)
 			{
-				iniFile.WriteValue(ProjectFile.riskMapKey, ProjectFile.riskKey + num.ToString(), step.Title + ProjectFile.separatorToken + step.LayerName + ProjectFile.separatorToken + step.FieldName + ProjectFile.separatorToken + step.StepColor.ToArgb().ToString());
+				iniFile.WriteValue(ProjectFile.riskMapKey, ProjectFile.riskKey + num.ToString(), step.ZoneName + ProjectFile.separatorToken + step.Sql + ProjectFile.separatorToken + step.Filter + ProjectFile.separatorToken + step.FillColor.ToArgb().ToString());
 				num++;
 			}
 		}
@@ -249,7 +249,7 @@ public partial class ProjectFile
 			AnalysisStep step = steps[i];
 			if (step != null)
 			{
-				project.AddRecord(category, ProjectFile.riskKey + num.ToString(), step.Title + ProjectFile.separatorToken + step.LayerName + ProjectFile.separatorToken + step.FieldName + ProjectFile.separatorToken + step.StepColor.ToArgb().ToString());
+				project.AddRecord(category, ProjectFile.riskKey + num.ToString(), step.ZoneName + ProjectFile.separatorToken + step.Sql + ProjectFile.separatorToken + step.Filter + ProjectFile.separatorToken + step.FillColor.ToArgb().ToString());
 				num++;
 			}
 		}
@@ -291,9 +291,9 @@ public partial class ProjectFile
 			if (array.Length >= 3)
 			{
 				AnalysisStep step = new AnalysisStep();
-				step.Title = array[0];
-				step.LayerName = array[1];
-				step.FieldName = array[2];
+				step.ZoneName = array[0];
+				step.Sql = array[1];
+				step.Filter = array[2];
 				if (array.Length > 3)
 				{
 					// A missing or unparsable colour leaves the step's default colour rather than
@@ -301,7 +301,7 @@ public partial class ProjectFile
 					try
 					{
 						int argb = Convert.ToInt32(array[3]);
-						step.StepColor = Color.FromArgb(argb);
+						step.FillColor = Color.FromArgb(argb);
 					}
 					catch
 					{

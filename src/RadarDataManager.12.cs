@@ -111,14 +111,14 @@ public partial class RadarDataManager
 		reportItem.MapExportSettings.bool_3 = true;
 		reportItem.MapExportSettings.bool_5 = true;
 		reportItem.MapExportSettings.bool_4 = true;
-		tgis_ViewerBmp_0.Close();
+		viewerBmp.Close();
 		int num = 0;
 		try
 		{
-			tgis_ViewerBmp_0.Color = ConversionExtensions.ToTatukColor(Color.Transparent);
-			tgis_ViewerBmp_0.SetSize(reportItem.MapExportSettings.int_0, reportItem.MapExportSettings.int_1);
+			viewerBmp.Color = ConversionExtensions.ToTatukColor(Color.Transparent);
+			viewerBmp.SetSize(reportItem.MapExportSettings.int_0, reportItem.MapExportSettings.int_1);
 			TGIS_LayerVector radarLayer;
-			CreateRadarLayer(tgis_ViewerBmp_0, out radarLayer);
+			CreateRadarLayer(viewerBmp, out radarLayer);
 			num = dataTable.Rows.Count;
 			MainForm.SetProgressBar(Localizer2.GetLocalizedString("3436"), num);
 			// Progress is updated about every 1% of rows. With fewer than 100 rows num becomes 0
@@ -164,14 +164,14 @@ public partial class RadarDataManager
 				if (MainForm.gclass309_0.RadarType == TRadarType.Grib2)
 				{
 					RadarRainfall.ApplyRainfallValues(dataTable.Rows[j].ItemArray[3], radarLayer);
-					tgis_ViewerBmp_0.VisibleExtent = radarLayer.Extent;
-					SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
+					viewerBmp.VisibleExtent = radarLayer.Extent;
+					SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
 				else if (MainForm.gclass309_0.RadarType == TRadarType.Grid)
 				{
 					GridHelper.smethod_41((byte[])dataTable.Rows[j].ItemArray[3], false, radarLayer);
-					tgis_ViewerBmp_0.VisibleExtent = radarLayer.Extent;
-					SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
+					viewerBmp.VisibleExtent = radarLayer.Extent;
+					SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
 				else if (MainForm.gclass309_0.TryGetOutputFile(productFolder, text + ".shp", ref text3))
 				{
@@ -181,15 +181,15 @@ public partial class RadarDataManager
 						// one is removed and disposed before the next is added.
 						if (shapeLayer != null)
 						{
-							tgis_ViewerBmp_0.Delete(shapeLayer.Name);
+							viewerBmp.Delete(shapeLayer.Name);
 							shapeLayer.Dispose();
 							shapeLayer = null;
 						}
 						// Drops any existing layer with the same name so that adding the new layer
 						// does not clash.
-						if (tgis_ViewerBmp_0.Get(text) != null)
+						if (viewerBmp.Get(text) != null)
 						{
-							tgis_ViewerBmp_0.Delete(text);
+							viewerBmp.Delete(text);
 						}
 						shapeLayer = TGIS_Utils.GisCreateLayer(text, text3) as TGIS_LayerVector;
 						if (hasConfig)
@@ -201,9 +201,9 @@ public partial class RadarDataManager
 							}
 							shapeLayer.Transparency = 30;
 						}
-						tgis_ViewerBmp_0.Add(shapeLayer);
-						tgis_ViewerBmp_0.VisibleExtent = shapeLayer.Extent;
-						SaveWorldFileAndImage(tgis_ViewerBmp_0, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
+						viewerBmp.Add(shapeLayer);
+						viewerBmp.VisibleExtent = shapeLayer.Extent;
+						SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 					}
 				}
 				else
@@ -223,8 +223,8 @@ public partial class RadarDataManager
 		{
 			// Always clears the offscreen viewer and restores its white background and the
 			// caller's flags, whatever happened in the loop.
-			tgis_ViewerBmp_0.Close();
-			tgis_ViewerBmp_0.Color = TGIS_Color.White;
+			viewerBmp.Close();
+			viewerBmp.Color = TGIS_Color.White;
 			reportItem.MapExportSettings.bool_0 = savedSettings.bool_0;
 			reportItem.MapExportSettings.bool_3 = savedSettings.bool_3;
 			reportItem.MapExportSettings.bool_5 = savedSettings.bool_5;
@@ -901,6 +901,14 @@ public partial class RadarDataManager
 		NEXRAD,
 		Grib2,
 		Grid,
-		UF
+		UF,
+		Both,
+		DHGL,
+		N0B,
+		NLDN,
+		Regular,
+		StageIV,
+		Text,
+		WSR88D_NWS
 	}
 }

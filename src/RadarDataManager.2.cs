@@ -140,18 +140,18 @@ public partial class RadarDataManager {
         ImportEnabled = false;
         ScaleFactor = 300.0;
         BaseArea = 1.4;
-        if (biasSettings == null) {
-            biasSettings = new BiasSettings();
+        if (BiasOptions == null) {
+            BiasOptions = new BiasSettings();
         } else {
-            biasSettings.BiasApplied = false;
-            biasSettings.DataLoaded = false;
-            biasSettings.LagHours = 10;
-            biasSettings.Scale = 1f;
-            biasSettings.MinWeight = 0.5f;
-            biasSettings.MaxRatio = 2.5f;
-            biasSettings.MinGageCount = 3;
-            biasSettings.Offset = 0f;
-            biasSettings.IsEnabled = false;
+            BiasOptions.BiasApplied = false;
+            BiasOptions.DataLoaded = false;
+            BiasOptions.LagHours = 10;
+            BiasOptions.Scale = 1f;
+            BiasOptions.MinWeight = 0.5f;
+            BiasOptions.MaxRatio = 2.5f;
+            BiasOptions.MinGageCount = 3;
+            BiasOptions.Offset = 0f;
+            BiasOptions.IsEnabled = false;
         }
         MinRainfall = 0.0;
         MaxRainfall = 500.0;
@@ -510,7 +510,7 @@ public partial class RadarDataManager {
         ImportBuffers = new BiasHistoryLog();
         try {
             IsInitialized = false;
-            bool applyToLayer = TryGetSubcatchments(interactive, out var layer, out var shapes);
+            bool applyToLayer = TryGetGageLayer(interactive, out var layer, out var shapes);
             // Rainfall is added to the subcatchment layer only when the product matches the
             // forecast source, and never for NEXRAD products with index 8 or above.
             if (productIndex == ForecastSourceIndex) {
@@ -528,7 +528,7 @@ public partial class RadarDataManager {
                 gagesLoaded = TryLoadGages(false);
                 // When bias correction is configured but gage loading fails, the run stops and the
                 // log is shown rather than producing uncorrected results.
-                if (!gagesLoaded && biasSettings.BiasApplied && biasSettings.DataLoaded) {
+                if (!gagesLoaded && BiasOptions.BiasApplied && BiasOptions.DataLoaded) {
                     MainForm.HideStatus();
                     MainForm.ShowReport(GetLogText(), AppConstants.ApplicationTitle);
                     return;
@@ -544,7 +544,7 @@ public partial class RadarDataManager {
                 }
                 addToLayer = true;
                 if (DatabaseKind == DatabaseType.SQL && PrimaryTimeseriesLink.Type == TSLType.CHI_SQL) {
-                    MainForm.RadarManager.PrimaryTimeseriesLink.Connect();
+                    MainForm.RadarManager.PrimaryTimeseriesLink.OpenConnection();
                 }
             }
             int num = list.Count;
@@ -586,7 +586,7 @@ public partial class RadarDataManager {
                 if (applyToLayer) {
                     MainForm.ProjectCtrl.AddRainfallToLayer(list[i], layer, shapes, true);
                 }
-                if (biasSettings.DataLoaded) {
+                if (BiasOptions.DataLoaded) {
                     ImportRainfallShape(list[i]);
                 }
             }
@@ -690,16 +690,16 @@ public partial class RadarDataManager {
         if (RadarRecords != null) {
             RadarRecords.Clear();
         }
-        if (!biasSettings.BiasApplied) {
+        if (!BiasOptions.BiasApplied) {
             return false;
         }
-        if (!biasSettings.DataLoaded) {
+        if (!BiasOptions.DataLoaded) {
             return false;
         }
-        biasSettings.StartTime = StartDate;
-        biasSettings.EndTime = EndDate;
-        biasSettings.GageLayerName = LayerName2;
-        if (!ValidateGages(biasSettings, realtime)) {
+        BiasOptions.StartTime = StartDate;
+        BiasOptions.EndTime = EndDate;
+        BiasOptions.GageLayerName = LayerName2;
+        if (!ValidateGages(BiasOptions, realtime)) {
             return false;
         }
         if (RadarType == TRadarType.Grid) {
@@ -721,7 +721,7 @@ public partial class RadarDataManager {
     /// </summary>
     private void ProcessGageRecords(bool realtime) {
         DateTime time = ((!realtime) ? StartDate : GetRadarStartDate());
-        DateTime from = time.AddHours(-biasSettings.LagHours);
+        DateTime from = time.AddHours(-BiasOptions.LagHours);
         DateTime savedStart = StartDate;
         DateTime savedEnd = EndDate;
         try {

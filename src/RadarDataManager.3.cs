@@ -251,11 +251,11 @@ public partial class RadarDataManager
         {
             return false;
         }
-        if (!gclass128_0.BiasApplied)
+        if (!BiasOptions.BiasApplied)
         {
             return false;
         }
-        if (!gclass128_0.DataLoaded)
+        if (!BiasOptions.DataLoaded)
         {
             return false;
         }
@@ -268,9 +268,9 @@ public partial class RadarDataManager
         {
             // A real-time TSL gage source is refreshed before the window is read, so the latest
             // samples are included.
-            gageFileType.TSL.method_11(gageFileType, realtime, out var _);
+            gageFileType.TSL.RefreshFileSeries(gageFileType, realtime, out var _);
         }
-        return ComputeMovingAverageBias(gclass128_0, fileName, fileTime, report);
+        return ComputeMovingAverageBias(BiasOptions, fileName, fileTime, report);
     }
 
     internal bool ComputeMovingAverageBias(BiasSettings settings, string fileName, DateTime endTime, StringBuilder report)
@@ -357,7 +357,7 @@ public partial class RadarDataManager
             report.AppendLine($"       Computed {settings.LagHours} hour moving average bias:   {LastBias}");
             // The radar product's own gage bias is printed only for the first radar type and only
             // for the main settings object, for comparison.
-            if (RadarType == TRadarType.const_0 && TryReadGageBias(fileName, ref productBias) && settings == gclass128_0)
+            if (RadarType == TRadarType.NEXRAD && TryReadGageBias(fileName, ref productBias) && settings == BiasOptions)
             {
                 report.AppendLine($"       WSR-88D bias:                            {productBias}");
             }
@@ -551,7 +551,7 @@ public partial class RadarDataManager
                 // once per 1% of shapes. Below 100 shapes it is 0, so it moves on every shape.
                 step /= 100;
                 int counter = 0;
-                if (!gclass128_0.BiasApplied)
+                if (!BiasOptions.BiasApplied)
                 {
                     bias = 1.0;
                 }
@@ -562,7 +562,7 @@ public partial class RadarDataManager
                     {
                         bias = LastBias;
                     }
-                    else if (gclass128_0.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
+                    else if (BiasOptions.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
                     {
                         bias = LastBias;
                         previousBiasUsed = true;
@@ -578,7 +578,7 @@ public partial class RadarDataManager
                             if (TryReadGageBias(fileName, ref bias))
                             {
                                 productBiasUsed = true;
-                                if (gclass128_0.IsEnabled)
+                                if (BiasOptions.IsEnabled)
                                 {
                                     // A product bias becomes the new LastBias only when reuse is
                                     // enabled, so later scans within the hour can fall back on it.
@@ -589,20 +589,20 @@ public partial class RadarDataManager
                             else
                             {
                                 timeSpan = (fileTime - LastFileTime);
-                                if (gclass128_0.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
+                                if (BiasOptions.IsEnabled && timeSpan.TotalHours > 0.0 && timeSpan.TotalHours < 1.0)
                                 {
                                     bias = LastBias;
                                     previousBiasUsed = true;
                                 }
                                 else
                                 {
-                                    bias = gclass128_0.Scale;
+                                    bias = BiasOptions.Scale;
                                 }
                             }
                         }
                         else
                         {
-                            bias = gclass128_0.Scale;
+                            bias = BiasOptions.Scale;
                         }
                     }
                 }
@@ -665,9 +665,9 @@ public partial class RadarDataManager
                     ImportBuffers.Values18.Add((float)bias);
                     ImportBuffers.Values21.Add((float)maxRainfall);
                     ImportBuffers.Values19.Add((float)ActiveIndex);
-                    ImportBuffers.Values20.Add((float)gclass128_0.LagHours);
+                    ImportBuffers.Values20.Add((float)BiasOptions.LagHours);
                 }
-                AppendBiasReport(gclass128_0, biasCalculated, previousBiasUsed, productBiasUsed, bias, biasReport);
+                AppendBiasReport(BiasOptions, biasCalculated, previousBiasUsed, productBiasUsed, bias, biasReport);
                 log.AppendLine(string.Format(Localizer2.GetLocalizedString("3313"), maxRainfall));
                 log.AppendLine();
                 log.AppendLine(string.Format(Localizer2.GetLocalizedString("3314"), DateTime.Now));
@@ -709,10 +709,10 @@ public partial class RadarDataManager
 
     private TGIS_LayerVector AddLayerToViewer(TGIS_LayerVector layer)
     {
-        tgis_ViewerBmp_0.Add(layer);
+        viewerBmp.Add(layer);
         // The layer is fetched back by name, so the edits apply to the viewer's instance of the
         // layer.
-        layer = (TGIS_LayerVector)tgis_ViewerBmp_0.Get(layer.Name);
+        layer = (TGIS_LayerVector)viewerBmp.Get(layer.Name);
         return layer;
     }
 
@@ -805,7 +805,7 @@ public partial class RadarDataManager
                 {
                     report.AppendLine("       No previous bias available");
                 }
-                if (ExportEnabled2 && RadarType == TRadarType.const_0)
+                if (ExportEnabled2 && RadarType == TRadarType.NEXRAD)
                 {
                     report.AppendLine("       No surface rainfall accums – One hour total precipitation file found");
                 }

@@ -161,7 +161,7 @@ public partial class RadarDataManager
 						MainForm.ShowStatus(string.Format(Localizer2.GetLocalizedString("3322"), fileName));
 						// The file is copied into the temporary input folder and then read from
 						// InputFolder2 under the same file name.
-						CopyToTempFolder(downloadSource, list2[i]);
+						CopyToTempFolder(exportSource, list2[i]);
 						MainForm.ClearStatus();
 						string text3 = InputFolder2 + "\\" + fileName;
 						if (!TryValidateRadarFile(text3, out var shapeFile, out var productCode, null))
@@ -186,7 +186,7 @@ public partial class RadarDataManager
 							flag4 = false;
 						}
 						double num2 = ExportFile(text3, productCode, shapeFile, ShapeExtension, true, FileList[num], true, flag4, stringBuilder);
-						if (biasSettings.DataLoaded)
+						if (BiasOptions.DataLoaded)
 						{
 							ImportRainfallShape(shapeFile);
 						}
@@ -465,7 +465,7 @@ public partial class RadarDataManager
 			// CHI SQL links get their default function only after every gauge check has passed.
 			if (flag && DatabaseKind == DatabaseType.SQL && PrimaryTimeseriesLink != null && PrimaryTimeseriesLink.Type == TSLType.CHI_SQL)
 			{
-				PrimaryTimeseriesLink.SetDefaultChiFunction();
+				PrimaryTimeseriesLink.SetDefaultGalveviaFunction();
 			}
 		}
 		return flag;
@@ -868,26 +868,26 @@ public partial class RadarDataManager
 		{
 			GridTypeSetting = TGridType.Canadian;
 		}
-		if (biasSettings == null)
+		if (BiasOptions == null)
 		{
-			biasSettings = new BiasSettings();
+			BiasOptions = new BiasSettings();
 		}
-		biasSettings.BiasApplied = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, BiasOnKey, "false"));
+		BiasOptions.BiasApplied = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, BiasOnKey, "false"));
 		text = ini.ReadValue(DownloadSection, DefaultBiasKey, "1");
-		biasSettings.Scale = AppHelpers.ParseFloatOrZero(text);
-		biasSettings.DataLoaded = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, CalculateBiasKey, "false"));
+		BiasOptions.Scale = AppHelpers.ParseFloatOrZero(text);
+		BiasOptions.DataLoaded = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, CalculateBiasKey, "false"));
 		LayerName2 = ini.ReadValue(GeneralCategory, IxrarixRaingaugeLayerKey, "");
 		text = ini.ReadValue(DownloadSection, MinGagesKey, "3");
-		biasSettings.MinGageCount = AppHelpers.ToIntOrZero(text);
+		BiasOptions.MinGageCount = AppHelpers.ToIntOrZero(text);
 		text = ini.ReadValue(DownloadSection, MinRainfallKey, "0");
-		biasSettings.Offset = AppHelpers.ParseFloatOrZero(text);
+		BiasOptions.Offset = AppHelpers.ParseFloatOrZero(text);
 		text = ini.ReadValue(DownloadSection, MinBiasKey, "0.5");
-		biasSettings.MinWeight = AppHelpers.ParseFloatOrZero(text);
+		BiasOptions.MinWeight = AppHelpers.ParseFloatOrZero(text);
 		text = ini.ReadValue(DownloadSection, MaxBiasKey, "2.5");
-		biasSettings.MaxRatio = AppHelpers.ParseFloatOrZero(text);
+		BiasOptions.MaxRatio = AppHelpers.ParseFloatOrZero(text);
 		text = ini.ReadValue(DownloadSection, BiasHoursKey, "10");
-		biasSettings.LagHours = AppHelpers.ToIntOrZero(text);
-		biasSettings.IsEnabled = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, UsePreviousBiasKey, "false"));
+		BiasOptions.LagHours = AppHelpers.ToIntOrZero(text);
+		BiasOptions.IsEnabled = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, UsePreviousBiasKey, "false"));
 		ForecastSourceIndex = AppHelpers.ToIntOrZero(ini.ReadValue(GeneralCategory, RealtimeProductKey, "0"));
 	}
 

@@ -130,7 +130,7 @@ public partial class RadarDataManager
 				ini.WriteValue(GeneralCategory, LayerSharedNameKey, LayerSharedName);
 				ini.WriteValue(GeneralCategory, ReportSharedNameKey, RealtimeProductName);
 				ini.WriteValue(GeneralCategory, TimeSeriesLayerKey, SubDatabaseName);
-				if (RadarType == TRadarType.Nexrad)
+				if (RadarType == TRadarType.NEXRAD)
 				{
 					ini.WriteValue(DownloadSection, UseOneHourZrKey, AutoRefresh2.ToString());
 					ini.WriteValue(DownloadSection, UseOneHourBiasKey, ExportEnabled2.ToString());

@@ -757,7 +757,7 @@ public partial class RadarDataManager
             {
                 // Graph updates are paused during import and restored in the finally block only if
                 // the graph was shown before.
-                if (context.ShouldUpdate = method_75(true, out context.Layer, out context.PendingItems))
+                if (context.ShouldUpdate = TryGetGageLayer(true, out context.Layer, out context.PendingItems))
                 {
                     if (graphWasShown = MainForm.Graph.method_13())
                     {

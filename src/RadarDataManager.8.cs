@@ -260,7 +260,7 @@ public partial class RadarDataManager
         {
             TGIS_LayerVector layer;
             List<AreaBasedShape> shapes;
-            bool hasLayer = TryGetTargetLayer(true, out layer, out shapes);
+            bool hasLayer = TryGetGageLayer(true, out layer, out shapes);
             if (hasLayer)
             {
                 // Map auto-refresh is turned off during the batch and turned back on in the

@@ -204,7 +204,7 @@ internal class RadarForecastExporter
             AccessTableExporter exporter = new AccessTableExporter(formMain, false);
             if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.SQL)
             {
-                formMain.gclass309_0.PrimaryTimeseriesLink.method_6(dataTable, cone);
+                formMain.gclass309_0.PrimaryTimeseriesLink.WriteForecast(dataTable, cone);
             }
             else if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.Access)
             {

@@ -180,7 +180,7 @@ class RainfallBatchWriter
 
         if (manager.DatabaseKind == RadarDataManager.DatabaseType.SQL)
         {
-          manager.PrimaryTimeseriesLink.method_7(dataTable, dateTime, true, true, out message);
+          manager.PrimaryTimeseriesLink.WriteRadarData(dataTable, dateTime, true, true, out message);
           if (message != null)
           {
             message = errorText + Localizer2.GetLocalizedString("3406") + message;

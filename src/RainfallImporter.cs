@@ -137,7 +137,7 @@ public class RainfallImporter
             #region SQL CODE
 
             System.Data.SqlClient.SqlConnection SQLConnection = null;
-            SQLConnection = this.m_MP.SQL.ConnectSQL();
+            SQLConnection = this.m_MP.SQL.OpenConnection();
             if (SQLConnection == null)
             {
                 SendMessageToMain("Failed connecting to SQL database.");
@@ -150,12 +150,12 @@ public class RainfallImporter
             {
                 case TSLType.CHI_SQL:
                     ChiHelper = new TimeseriesSqlStore(false);
-                    if (m_MP.SQL.CHIFn == null)
+                    if (m_MP.SQL.GALVEVIAFn == null)
                     {
-                        m_MP.SQL.CHIFn = new FunctionType();
-                        m_MP.SQL.CHIFn.Category = "Gauges";
-                        m_MP.SQL.CHIFn.Type = "Rainfall";
-                        m_MP.SQL.CHIFn.DataUnits = "mm/hr";
+                        m_MP.SQL.GALVEVIAFn = new FunctionType();
+                        m_MP.SQL.GALVEVIAFn.Category = "Gauges";
+                        m_MP.SQL.GALVEVIAFn.Type = "Rainfall";
+                        m_MP.SQL.GALVEVIAFn.DataUnits = "mm/hr";
                     }
                     break;
                 case TSLType.IXRARIX_SQL:
@@ -419,7 +419,7 @@ public class RainfallImporter
                 m_GisViewer.Delete(rainLayer.Name);
                 rainLayer = null;
 
-                m_MP.SQL.BulkInsert(SQLConnection, datatable, m_MP.SQL.TableName);
+                m_MP.SQL.MergeIntoTable(SQLConnection, datatable, m_MP.SQL.TableName);
 
                 formMain.CloseBar();
                 // Reports the file just finished and asks for the next one. A null or empty result
@@ -543,7 +543,7 @@ public class RainfallImporter
             #region SQL CODE
 
             System.Data.SqlClient.SqlConnection SQLConnection = null;
-            SQLConnection = this.m_MP.SQL.ConnectSQL();
+            SQLConnection = this.m_MP.SQL.OpenConnection();
             if (SQLConnection == null)
             {
                 SendMessageToMain("Failed connecting to SQL database.");
@@ -555,12 +555,12 @@ public class RainfallImporter
             {
                 case TSLType.CHI_SQL:
                     ChiHelper = new TimeseriesSqlStore(false);
-                    if (m_MP.SQL.CHIFn == null)
+                    if (m_MP.SQL.GALVEVIAFn == null)
                     {
-                        m_MP.SQL.CHIFn = new FunctionType();
-                        m_MP.SQL.CHIFn.Category = "Subcatchments";
-                        m_MP.SQL.CHIFn.Type = "Rainfall";
-                        m_MP.SQL.CHIFn.DataUnits = "mm/hr";
+                        m_MP.SQL.GALVEVIAFn = new FunctionType();
+                        m_MP.SQL.GALVEVIAFn.Category = "Subcatchments";
+                        m_MP.SQL.GALVEVIAFn.Type = "Rainfall";
+                        m_MP.SQL.GALVEVIAFn.DataUnits = "mm/hr";
                     }
                     break;
                 case TSLType.IXRARIX_SQL:
@@ -841,7 +841,7 @@ public class RainfallImporter
                 formMain.CloseBar();
                 m_GisViewer.Delete(rainLayer.Name);
                 rainLayer = null;
-                m_MP.SQL.BulkInsert(SQLConnection, datatable, m_MP.SQL.TableName);
+                m_MP.SQL.MergeIntoTable(SQLConnection, datatable, m_MP.SQL.TableName);
 
                 zipDir = CheckRadarUpdated(inFnwoe);
             }

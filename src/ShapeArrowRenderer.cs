@@ -279,14 +279,14 @@ public class ShapeArrowRenderer
 	{
 		// Recomputes the size and depth only when the map setting changes, so repeated draws reuse
 		// the cached values.
-		if (lastArrowSizeSetting == mainForm.MapPanel.method_12().int_0)
+		if (lastArrowSizeSetting == mainForm.MapPanel.method_12().HeadSize)
 		{
 			return;
 		}
-		lastArrowSizeSetting = mainForm.MapPanel.method_12().int_0;
+		lastArrowSizeSetting = mainForm.MapPanel.method_12().HeadSize;
 		// The setting is scaled by 1440/96, so a setting of 10 gives a size of 150 in 1/1440-inch
 		// units before the angle is applied.
-		double size = (double)mainForm.MapPanel.method_12().int_0 * 1440.0 / 96.0;
+		double size = (double)mainForm.MapPanel.method_12().HeadSize * 1440.0 / 96.0;
 		SetArrowSize((int)size);
 		double halfAngle = (double)GetArrowAngle() / 2.0;
 		size = (double)GetArrowSize() / 2.0;
@@ -456,7 +456,7 @@ public class ShapeArrowRenderer
 		renderer.CanvasPen.Style = TatukGIS.NDK.TGIS_PenStyle.Solid;
 		renderer.CanvasPen.Color = outlineColor;
 		renderer.CanvasBrush.Color = fillColor;
-		switch (mainForm.MapPanel.method_12().arrowStyle_0)
+		switch (mainForm.MapPanel.method_12().HeadStyle)
 		{
 		case MapControl.ArrowStyle.Open:
 			renderer.CanvasPen.Color = fillColor;

@@ -11,7 +11,7 @@ using Nevron.UI;
 using Nevron.GraphicsCore;
 using TatukGIS.NDK;
 
-public class StatusDetail : UserControl, ITabHost, IListHost
+public partial class StatusDetail : UserControl, ITabHost, IListHost
 {
 	private const int N_FIND_BUFFER_SIZE = 2000000;  //2MB
 

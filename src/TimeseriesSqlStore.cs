@@ -530,9 +530,9 @@ internal class TimeseriesSqlStore
 			{
 				string cmdText = "Select Series_ID From DataSeries Where Category=@category And Type=@type And Units=@units And Name=@name";
 				SqlCommand sqlCommand = new SqlCommand(cmdText, connection);
-				sqlCommand.Parameters.AddWithValue("@category", link.CHIFn.Category ?? string.Empty);
-				sqlCommand.Parameters.AddWithValue("@type", link.CHIFn.Type ?? string.Empty);
-				sqlCommand.Parameters.AddWithValue("@units", link.CHIFn.DataUnits ?? string.Empty);
+				sqlCommand.Parameters.AddWithValue("@category", link.GALVEVIAFn.Category ?? string.Empty);
+				sqlCommand.Parameters.AddWithValue("@type", link.GALVEVIAFn.Type ?? string.Empty);
+				sqlCommand.Parameters.AddWithValue("@units", link.GALVEVIAFn.DataUnits ?? string.Empty);
 				sqlCommand.Parameters.AddWithValue("@name", name ?? string.Empty);
 				sqlDataReader = sqlCommand.ExecuteReader();
 				if (sqlDataReader.Read())
@@ -638,9 +638,9 @@ internal class TimeseriesSqlStore
 			{
 				DataRow dataRow = dataTable.NewRow();
 				dataRow[TimeseriesSqlStore.SeriesFields[1].Name] = list[i];
-				dataRow[TimeseriesSqlStore.SeriesFields[2].Name] = link.CHIFn.Category;
-				dataRow[TimeseriesSqlStore.SeriesFields[3].Name] = link.CHIFn.Type;
-				dataRow[TimeseriesSqlStore.SeriesFields[4].Name] = link.CHIFn.DataUnits;
+				dataRow[TimeseriesSqlStore.SeriesFields[2].Name] = link.GALVEVIAFn.Category;
+				dataRow[TimeseriesSqlStore.SeriesFields[3].Name] = link.GALVEVIAFn.Type;
+				dataRow[TimeseriesSqlStore.SeriesFields[4].Name] = link.GALVEVIAFn.DataUnits;
 				dataTable.Rows.Add(dataRow);
 			}
 			new SqlBulkCopy(connection)
@@ -648,7 +648,7 @@ internal class TimeseriesSqlStore
 				DestinationTableName = string.Format("[{0}]", tableName)
 			}.WriteToServer(dataTable);
 			dataTable.Dispose();
-			link.LoadChiFunction(link.CHIFn.Category, link.CHIFn.Type, link.CHIFn.DataUnits);
+			link.LoadGalveviaFunction(link.GALVEVIAFn.Category, link.GALVEVIAFn.Type, link.GALVEVIAFn.DataUnits);
 		}
 		for (int i = 0; i < ids.Count; i++)
 		{

@@ -2003,7 +2003,7 @@ public partial class TransectManager2
         {
             return Localizer2.GetLocalizedString("9045");
         }
-        return CoordinateHelper.smethod_1(layer);
+        return CoordinateHelper.GetCoordinateSystemMismatchMessage(layer);
     }
     /// <summary>
     /// Resolves the crossed conduit and the chainage, and writes both into the shape's "Conduit"

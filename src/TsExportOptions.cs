@@ -140,7 +140,7 @@ internal class TsExportOptions
 					}
 					// A missing snapshot or a nonzero mode stops the whole export, not just this
 					// name; errors gathered so far are still reported below.
-					if (favorite == null || favorite.genum1_0 != 0)
+					if (favorite == null || favorite.Stage != 0)
 					{
 						return;
 					}

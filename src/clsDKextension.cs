@@ -103,14 +103,14 @@ public static class ViewerExtensions
     Dictionary<int, TGIS_CSCoordinateSystem> dictionary = new Dictionary<int, TGIS_CSCoordinateSystem>();
     // The viewer's own system is added first, so its entry wins when a layer shares the same EPSG
     // code.
-    if (CoordinateHelper.smethod_0(csOfViewer))
+    if (CoordinateHelper.IsProjectedOrGeographic(csOfViewer))
       dictionary.Add(((TGIS_CSAbstract) csOfViewer).EPSG, csOfViewer);
     for (int index = 0; index < viewer.Items.Count; ++index)
     {
       TGIS_Layer items = (TGIS_Layer) viewer.Items.get_Items(index);
       // Duplicate EPSG codes keep only the first system found, because Dictionary.Add would throw
       // on a repeated key.
-      if (items != excludedLayer && items.CS != null && (CoordinateHelper.smethod_0(items.CS) && !dictionary.ContainsKey(((TGIS_CSAbstract) items.CS).EPSG)))
+      if (items != excludedLayer && items.CS != null && (CoordinateHelper.IsProjectedOrGeographic(items.CS) && !dictionary.ContainsKey(((TGIS_CSAbstract) items.CS).EPSG)))
         dictionary.Add(((TGIS_CSAbstract) items.CS).EPSG, items.CS);
     }
     return dictionary;

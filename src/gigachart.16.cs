@@ -59,15 +59,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     SwapSubsetLineTypes(chart, lineTypes);
                     chart.PeFunction.ReinitializeResetImage();
                     chart.Refresh();
-                    if (slot.genum1_0 == default(ProcessStage))
+                    if (slot.Stage == default(ProcessStage))
                     {
                         Redraw(true);
                     }
-                    else if (Renderer != null && slot.genum1_0 == ProcessStage.Value1)
+                    else if (Renderer != null && slot.Stage == ProcessStage.Value1)
                     {
-                        Renderer.method_24(true, false);
+                        Renderer.DrawChart(true, false);
                     }
-                    else if (slot.genum1_0 == ProcessStage.Value2 && exceedancePlot != null)
+                    else if (slot.Stage == ProcessStage.Value2 && exceedancePlot != null)
                     {
                         exceedancePlot.method_37();
                     }
@@ -92,17 +92,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 isFavoriteModified = false;
                 RestorePlotStyle(chart, fontSize, lineTypes);
-                if (slot.genum1_0 == default(ProcessStage))
+                if (slot.Stage == default(ProcessStage))
                 {
                     Redraw(false);
                 }
-                else if (slot.genum1_0 == ProcessStage.Value2)
+                else if (slot.Stage == ProcessStage.Value2)
                 {
                     exceedancePlot.method_37();
                 }
                 else if (Renderer != null)
                 {
-                    Renderer.method_24(false, false);
+                    Renderer.DrawChart(false, false);
                 }
             }
             if (errors.Length > 0)
@@ -597,7 +597,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         AppHelpers.WriteRegistryObject(GraphSection, ScatterPlotName, text, command.Checked);
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
         }
     }
 
@@ -606,7 +606,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         ToggleErrorFlag();
         if (Renderer != null)
         {
-            Renderer.method_24(false, false);
+            Renderer.DrawChart(false, false);
         }
     }
 
@@ -688,7 +688,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
         try
         {
-            if (Renderer != null && Renderer.method_5())
+            if (Renderer != null && Renderer.IsEventAggregate())
             {
                 float x = graphScatter.PeData.X[e.SubsetIndex, e.PointIndex];
                 float y = graphScatter.PeData.Y[e.SubsetIndex, e.PointIndex];
@@ -701,7 +701,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
                 int xColumnIndex = 4;
                 int yColumnIndex = 5;
-                if (Renderer.method_0())
+                if (Renderer.IsObserved())
                 {
                     string obsXLabel = columnValue + "(obs)";
                     string obsXLabel2 = columnValue + " (obs)";

@@ -432,7 +432,7 @@ public class FormDEM2Points : HelpAwareForm
     private void WriteProjectionFile(TGIS_LayerPixel demLayer)
     {
         TGIS_CSCoordinateSystem coordinateSystem = ((TGIS_Layer)demLayer).CS;
-        if (CoordinateHelper.smethod_0(coordinateSystem))
+        if (CoordinateHelper.IsProjectedOrGeographic(coordinateSystem))
         {
             LayerUtils.SaveCoordinateSystemAsWkt(coordinateSystem, txtFilePath.Text + ".prj");
         }

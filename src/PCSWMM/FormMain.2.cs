@@ -478,13 +478,13 @@ using ScintillaNET;
             TatukGIS.NDK.TGIS_Extent validityExtent = viewerCS.ValidityExtent;
             // Checked only when the viewer reports empty yet holds layers and has a defined
             // system.
-            if (this.mapViewer.IsEmpty && this.mapViewer.Items.Count > 0 && viewerCS != null && CoordinateHelper.IsDefined(viewerCS))
+            if (this.mapViewer.IsEmpty && this.mapViewer.Items.Count > 0 && viewerCS != null && CoordinateHelper.IsProjectedOrGeographic(viewerCS))
             {
                 string text = "<br/>{0}: {1}";
                 for (int i = 0; i < this.mapViewer.Items.Count; i++)
                 {
                     TatukGIS.NDK.TGIS_Layer layer = (TatukGIS.NDK.TGIS_Layer)this.mapViewer.Items[i];
-                    if (layer.CS != null && CoordinateHelper.IsDefined(layer.CS) && !layer.CS.IsSame(viewerCS))
+                    if (layer.CS != null && CoordinateHelper.IsProjectedOrGeographic(layer.CS) && !layer.CS.IsSame(viewerCS))
                     {
                         // Layers that cannot be converted go to the first list; convertible layers
                         // go to the second only when they are vector, have no shapes (last uid
@@ -654,7 +654,7 @@ using ScintillaNET;
             this.poiManager.SearchFlickrPhotos();
             for (int i = 0; i < this.GetPOIs().Count; i++)
             {
-                this.GetPOIs()[i].Refresh();
+                this.GetPOIs()[i].ReadCoordinates();
             }
             Graph.ReloadGraphs();
             Graph.GetActiveGraph().Reload();
@@ -1147,7 +1147,7 @@ using ScintillaNET;
             {
                 try
                 {
-                    if (this.MapPanel.GetDisplaySettings().arrowStyle != MapControl.ArrowStyle.None)
+                    if (this.MapPanel.GetDisplaySettings().HeadStyle != MapControl.ArrowStyle.None)
                     {
                         if (this.IsSwmmEngine())
                         {
@@ -1167,7 +1167,7 @@ using ScintillaNET;
                 {
                     // After any drawing failure, arrows are switched off before the error dialog,
                     // so the next repaint does not raise the same error for every shape.
-                    this.MapPanel.GetDisplaySettings().arrowStyle = MapControl.ArrowStyle.None;
+                    this.MapPanel.GetDisplaySettings().HeadStyle = MapControl.ArrowStyle.None;
                     AppHelpers.ShowErrorDialog(ex, null);
                 }
                 // Transect drawing runs outside the try, so it still happens after an arrow

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using System.Windows.Media.Media3D;
 using Hec.Dss;
 using PCSWMM.Properties;
 using PCSWMM.Utility;
@@ -244,7 +243,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			if (linkedFileType == null)
 			{
 				linkedFileType = PCSWMM.FileType.smethod_0(gclass309_0.PlotTimeSeriesLink.FilePath);
-				if (gclass309_0.PlotTimeSeriesLink.method_5(linkedFileType))
+				if (gclass309_0.PlotTimeSeriesLink.LoadTimeseries(linkedFileType))
 				{
 					fileType = linkedFileType;
 					GetContext().method_13(linkedFileType);

@@ -613,11 +613,11 @@ namespace PCSWMM
                     if (!System.IO.File.Exists(this.FilePath))
                         return;
                     RangePair a = Documentation.ReadGpsCoordinates(this.FilePath);
-                    if (a.Latitude.HasValue
-                        && a.Longitude.HasValue)
+                    if (a.Start.HasValue
+                        && a.End.HasValue)
                     {
-                        this.Latitude = a.Latitude.GetValue();
-                        this.Longitude = a.Longitude.GetValue();
+                        this.Latitude = a.Start.GetValue();
+                        this.Longitude = a.End.GetValue();
                         this.HasCoordinate = true;
                         // Moves the marker on the map control, if that control exists, once the
                         // coordinates are known.

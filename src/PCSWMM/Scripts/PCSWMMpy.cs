@@ -5,7 +5,6 @@ using Microsoft.Scripting.Hosting;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.EPANET;
 using PCSWMM.Properties;
-using PCSWMM.Scripts.Enums;
 using PCSWMM.Utility;
 using Python.Runtime;
 using Python.Runtime.Codecs;

@@ -130,7 +130,7 @@ namespace PCSWMM.Scripts
                 grid_.SaveWithProjection(OutRasterFilePath, layer2D.CS);
                 float minV, maxV;
                 grid_.GetMinMax(out minV, out maxV);
-                GridInterpolator.WriteRasterFile(OutRasterFilePath, ColorRamp2.GetOutputUnits(), minV, maxV);
+                GridInterpolator.SaveLayer(OutRasterFilePath, ColorRamp2.GetOutputUnits(), maxV, minV);
                 string name = Path.GetFileNameWithoutExtension(OutRasterFilePath);
                 // Any existing layer with the file's base name is deleted first, so the reload
                 // does not add a duplicate name.

@@ -17,31 +17,31 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Pipe length (ft or m)
         /// </summary>
-        public object Length { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[5]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeColumnList(), 5, value); } }
+        public object Length { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[5]); } set { SetValueField(ModelConstants.PipeColumnList(), 5, value); } }
         /// <summary>
         /// Diameter (in or mm)
         /// </summary>
-        public object Diameter { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[6]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeColumnList(), 6, value); } }
+        public object Diameter { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[6]); } set { SetValueField(ModelConstants.PipeColumnList(), 6, value); } }
         /// <summary>
         /// Roughness coeff.
         /// </summary>
-        public object Roughness { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[7]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeColumnList(), 7, value); } }
+        public object Roughness { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[7]); } set { SetValueField(ModelConstants.PipeColumnList(), 7, value); } }
         /// <summary>
         /// Loss coeff.
         /// </summary>
-        public object LossCoeff { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[8]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeColumnList(), 8, value); } }
+        public object LossCoeff { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[8]); } set { SetValueField(ModelConstants.PipeColumnList(), 8, value); } }
         /// <summary>
         /// Pipe initial status
         /// </summary>
-        public string InitialStatus { get { return TheLink.Data[9]; } set { SetListField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeColumnList(), 9, PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeStatusOptions, value); } }
+        public string InitialStatus { get { return TheLink.Data[9]; } set { SetListField(ModelConstants.PipeColumnList(), 9, ModelConstants.PipeStatusOptions, value); } }
         /// <summary>
         /// Bulk coeff
         /// </summary>
-        public object BulkCoeff { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[10]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeColumnList(), 10, value); } }
+        public object BulkCoeff { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[10]); } set { SetValueField(ModelConstants.PipeColumnList(), 10, value); } }
         /// <summary>
         /// Wall coeff
         /// </summary>
-        public object WallCoeff { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[11]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PipeColumnList(), 11, value); } }
+        public object WallCoeff { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[11]); } set { SetValueField(ModelConstants.PipeColumnList(), 11, value); } }
 
     }
 
@@ -62,35 +62,35 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Pump curve name
         /// </summary>
-        public string PumpCurve { get { return TheLink.Data[5]; } set { SetNameField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 5, value); } }
+        public string PumpCurve { get { return TheLink.Data[5]; } set { SetNameField(ModelConstants.PumpColumnList(), 5, value); } }
         /// <summary>
         /// Pump Power (kW)
         /// </summary>
-        public object Power { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[6]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 6, value); } }
+        public object Power { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[6]); } set { SetValueField(ModelConstants.PumpColumnList(), 6, value); } }
         /// <summary>
         /// Pump initial speed setting
         /// </summary>
-        public object Speed { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[7]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 7, value); } }
+        public object Speed { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[7]); } set { SetValueField(ModelConstants.PumpColumnList(), 7, value); } }
         /// <summary>
         /// Pump speed pattern name
         /// </summary>
-        public string Pattern { get { return TheLink.Data[8]; } set { SetNameField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 8, value); } }
+        public string Pattern { get { return TheLink.Data[8]; } set { SetNameField(ModelConstants.PumpColumnList(), 8, value); } }
         /// <summary>
         /// Pump initial status
         /// </summary>
-        public string InitialStatus { get { return TheLink.Data[9]; } set { SetListField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 9, PCSWMM.EPA.Epanet.Legacy.ModelConstants.OpenClosedValues, value); } }
+        public string InitialStatus { get { return TheLink.Data[9]; } set { SetListField(ModelConstants.PumpColumnList(), 9, ModelConstants.OpenClosedValues, value); } }
         /// <summary>
         /// Pump effieciency curve name
         /// </summary>
-        public string EfficiencyCurve { get { return TheLink.Data[10]; } set { SetNameField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 10, value); } }
+        public string EfficiencyCurve { get { return TheLink.Data[10]; } set { SetNameField(ModelConstants.PumpColumnList(), 10, value); } }
         /// <summary>
         /// Pump energy price
         /// </summary>
-        public object EnergyPrice { get { return PCSWMM.EPA.Epanet.Legacy.AppHelpers.ParseDoubleOrZero(TheLink.Data[11]); } set { SetValueField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 11, value); } }
+        public object EnergyPrice { get { return AppHelpers.ParseDoubleOrZero(TheLink.Data[11]); } set { SetValueField(ModelConstants.PumpColumnList(), 11, value); } }
         /// <summary>
         /// Pump energy price pattern name
         /// </summary>
-        public string PricePattern { get { return TheLink.Data[12]; } set { SetNameField(PCSWMM.EPA.Epanet.Legacy.ModelConstants.PumpColumnList(), 12, value); } }
+        public string PricePattern { get { return TheLink.Data[12]; } set { SetNameField(ModelConstants.PumpColumnList(), 12, value); } }
 
     }
 

@@ -17,17 +17,17 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return mainForm.ModelBridge.gclass323_0.DemLayerName;
+                return mainForm.GetTransectManager().DemLayerName;
             }
             set
             {
-                if (mainForm.ModelBridge.gclass323_0.DemLayerName == value)
+                if (mainForm.GetTransectManager().DemLayerName == value)
                 {
                     return;
                 }
                 // The grid layer setter goes through the same SetDEMLayer helper as the DEM, but
                 // with the grid-name setter.
-                Py2DLayerSettings.SetDEMLayer(value, new Action<string>(mainForm.ModelBridge.gclass323_0.SetDemLayerName));
+                Py2DLayerSettings.SetDEMLayer(value, new Action<string>(mainForm.GetTransectManager().SetDemLayerName));
             }
         }
 
@@ -35,15 +35,15 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return mainForm.ModelBridge.gclass323_0.GridLayerName;
+                return mainForm.GetTransectManager().GridLayerName;
             }
             set
             {
-                if (mainForm.ModelBridge.gclass323_0.GridLayerName == value)
+                if (mainForm.GetTransectManager().GridLayerName == value)
                 {
                     return;
                 }
-                Py2DLayerSettings.SetDEMLayer(value, new Action<string>(mainForm.ModelBridge.gclass323_0.SetGridLayerName));
+                Py2DLayerSettings.SetDEMLayer(value, new Action<string>(mainForm.GetTransectManager().SetGridLayerName));
             }
         }
 
@@ -51,11 +51,11 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return mainForm.ModelBridge.gclass323_0.TransectLayerName;
+                return mainForm.GetTransectManager().TransectLayerName;
             }
             set
             {
-                if (mainForm.ModelBridge.gclass323_0.TransectLayerName == value)
+                if (mainForm.GetTransectManager().TransectLayerName == value)
                 {
                     return;
                 }
@@ -63,9 +63,9 @@ namespace PCSWMM.Scripts
                 // applies the layer parameters.
                 Py2DLayerSettings.SetOneLayer(StringTable.LookupText("226"),
                     value, TGIS_ShapeType.Arc,
-                    new Action<string>(mainForm.ModelBridge.gclass323_0.SetTransectLayerName),
+                    new Action<string>(mainForm.GetTransectManager().SetTransectLayerName),
                     TransectManager2.TransectFields(),
-                    new Action<TGIS_LayerVector>(mainForm.ModelBridge.gclass323_0.EnsureLayerParams));
+                    new Action<TGIS_LayerVector>(mainForm.GetTransectManager().EnsureLayerParams));
             }
         }
 
@@ -73,20 +73,20 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return mainForm.ModelBridge.gclass323_0.FloodLayerName;
+                return mainForm.GetTransectManager().FloodLayerName;
             }
             set
             {
-                if (mainForm.ModelBridge.gclass323_0.FloodLayerName == value)
+                if (mainForm.GetTransectManager().FloodLayerName == value)
                 {
                     return;
                 }
 
                 Py2DLayerSettings.SetOneLayer(StringTable.LookupText("230"),
                     value, TGIS_ShapeType.Polygon,
-                    new Action<string>(mainForm.ModelBridge.gclass323_0.SetFloodLayerName),
+                    new Action<string>(mainForm.GetTransectManager().SetFloodLayerName),
                     null,
-                    new Action<TGIS_LayerVector>(mainForm.ModelBridge.gclass323_0.SetDefaultAreaStyle));
+                    new Action<TGIS_LayerVector>(mainForm.GetTransectManager().SetDefaultAreaStyle));
             }
         }
 
@@ -94,11 +94,11 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return mainForm.ModelBridge.gclass323_0.UseCrossPt;
+                return mainForm.GetTransectManager().UseCrossPt;
             }
             set
             {
-                mainForm.ModelBridge.gclass323_0.SetUseCrossPt(value);
+                mainForm.GetTransectManager().SetUseCrossPt(value);
             }
         }
 
@@ -121,18 +121,18 @@ namespace PCSWMM.Scripts
         /// </summary>
         public void enable()
         {
-            if (mainForm.ModelBridge.gclass323_0.Enabled)
+            if (mainForm.GetTransectManager().Enabled)
             {
                 return;
             }
             string layerType;
-            if (string.IsNullOrEmpty(mainForm.ModelBridge.gclass323_0.TransectLayerName))
+            if (string.IsNullOrEmpty(mainForm.GetTransectManager().TransectLayerName))
             {
                 layerType = StringTable.LookupText("6648");
                 throw new Exception(string.Format(StringTable.LookupText("1719"),
                     layerType.ToLower().Substring(0, layerType.Length - 1)));
             }
-            if (string.IsNullOrEmpty(mainForm.ModelBridge.gclass323_0.DemLayerName))
+            if (string.IsNullOrEmpty(mainForm.GetTransectManager().DemLayerName))
             {
                 layerType = StringTable.LookupText("6646");
                 throw new Exception(string.Format(StringTable.LookupText("1719"),
@@ -140,11 +140,11 @@ namespace PCSWMM.Scripts
             }
             // If the vulnerable-assets layer cannot get its DEM fields, analysis stays disabled
             // and nothing is reported.
-            if (!string.IsNullOrEmpty(mainForm.ModelBridge.gclass323_0.FvaLayerName) && !mainForm.method_7().EnsureDemFields(mainForm.method_7().FvaLayerName, true))
+            if (!string.IsNullOrEmpty(mainForm.GetTransectManager().FvaLayerName) && !mainForm.method_7().EnsureDemFields(mainForm.method_7().FvaLayerName, true))
             {
                 return;
             }
-            mainForm.ModelBridge.gclass323_0.Enabled = true;
+            mainForm.GetTransectManager().Enabled = true;
             // Refreshes go through Invoke because scripts can run off the UI thread.
             mainForm.Invoke((Action)(() =>
             {
@@ -155,11 +155,11 @@ namespace PCSWMM.Scripts
         }
         public void disable()
         {
-            if (!mainForm.ModelBridge.gclass323_0.Enabled)
+            if (!mainForm.GetTransectManager().Enabled)
             {
                 return;
             }
-            mainForm.ModelBridge.gclass323_0.Enabled = false;
+            mainForm.GetTransectManager().Enabled = false;
             mainForm.Invoke((Action)(() =>
             {
                 mainForm.gclass1_0.method_115();
@@ -176,17 +176,17 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return mainForm.ModelBridge.gclass323_0.FvaLayerName;
+                return mainForm.GetTransectManager().FvaLayerName;
             }
             set
             {
-                if (mainForm.ModelBridge.gclass323_0.FvaLayerName != value)
+                if (mainForm.GetTransectManager().FvaLayerName != value)
                 {
                     Py2DLayerSettings.SetOneLayer(StringTable.LookupText("234"),
                     value, TGIS_ShapeType.Complex,
-                    new Action<string>(mainForm.ModelBridge.gclass323_0.SetFvaLayerName),
+                    new Action<string>(mainForm.GetTransectManager().SetFvaLayerName),
                     TransectManager2.DemFields(),
-                    new Action<TGIS_LayerVector>(mainForm.ModelBridge.gclass323_0.ApplyLayerParams));
+                    new Action<TGIS_LayerVector>(mainForm.GetTransectManager().ApplyLayerParams));
                 }
             }
         }
@@ -195,11 +195,11 @@ namespace PCSWMM.Scripts
         {
             get
             {
-                return mainForm.ModelBridge.gclass323_0.OverrideFva;
+                return mainForm.GetTransectManager().OverrideFva;
             }
             set
             {
-                mainForm.ModelBridge.gclass323_0.SetOverrideFva(value);
+                mainForm.GetTransectManager().SetOverrideFva(value);
             }
         }
 
@@ -214,7 +214,7 @@ namespace PCSWMM.Scripts
                 double conduit_distance_tolerance = value;
                 mainForm.Invoke((Action)(() =>
                 {
-                    mainForm.ModelBridge.gclass323_0.SnapPointsToLayer(conduit_distance_tolerance);
+                    mainForm.GetTransectManager().SnapPointsToLayer(conduit_distance_tolerance);
                 }));
             }
         }

@@ -66,7 +66,7 @@ namespace PCSWMM.Scripts
         private void setRemoval(string pollutant, object removal)
         {
             PyValidate.CheckNumber(removal);
-            float value = PCSWMM.AppHelpers.ToFloatOrZero(removal);
+            float value = AppHelpers.ToFloatOrZero(removal);
 
             if (TheLID.DrainRemovals.ContainsKey(pollutant))
             {
