@@ -562,7 +562,7 @@ public class ArmInterfaceExporter
           return false;
         // When the gage data type matches string_63[2], the first value is removed and this is
         // logged when the removal succeeds.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(gage.Data[5], FieldCatalog.string_63[2]) && gageSeries.RemoveFirstValue())
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(gage.Data[5], FieldCatalog.string_63[2]) && gageSeries.ConvertCumulativeToIncremental())
           this.LogError(string.Format(Localizer2.GetLocalizedString("3570"), (object) gageSeries.ID, (object) gage.ID));
         // Any data type other than string_63[0] is converted from volume to rate.
         if (!AppHelpers.EqualsIgnoreCaseTrimmed(gage.Data[5], FieldCatalog.string_63[0]))

@@ -255,7 +255,7 @@ public partial class BaseLayerProperties : UserControl
 		int num = 0;
 		while (num < chartFields.Count)
 		{
-			if (chartFields[num].tgis_FieldType_0 == TatukGIS.NDK.TGIS_FieldType.Number || chartFields[num].tgis_FieldType_0 == TatukGIS.NDK.TGIS_FieldType.Float)
+			if (chartFields[num].FieldType == TatukGIS.NDK.TGIS_FieldType.Number || chartFields[num].FieldType == TatukGIS.NDK.TGIS_FieldType.Float)
 			{
 				string text = chartFields[num].caption;
 				// The grid cell shows the caption while cmbChartAttribute is given the field name,

@@ -295,7 +295,7 @@ public partial class BaseLayerProperties : UserControl
 		}
 		else
 		{
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -338,7 +338,7 @@ public partial class BaseLayerProperties : UserControl
 				this.gcontrol5_0.SelectFavorite(entry);
 				return;
 			}
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -363,7 +363,7 @@ public partial class BaseLayerProperties : UserControl
 				this.gcontrol5_0.SelectFavorite(entry);
 				return;
 			}
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -400,7 +400,7 @@ public partial class BaseLayerProperties : UserControl
 				this.gcontrol5_0.SelectFavorite(entry);
 				return;
 			}
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -424,7 +424,7 @@ public partial class BaseLayerProperties : UserControl
 				this.gcontrol5_0.SelectFavorite(entry);
 				return;
 			}
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -448,7 +448,7 @@ public partial class BaseLayerProperties : UserControl
 				this.gcontrol5_0.SelectFavorite(entry);
 				return;
 			}
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -474,7 +474,7 @@ public partial class BaseLayerProperties : UserControl
 				this.gcontrol5_0.SelectFavorite(entry);
 				return;
 			}
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -711,7 +711,7 @@ public partial class BaseLayerProperties : UserControl
 				this.gcontrol5_0.SelectFavorite(entry);
 				return;
 			}
-			this.gcontrol5_0.SelectedIndex = -1;
+			this.gcontrol5_0.SelectedIndex(-1);
 		}
 	}
 
@@ -861,7 +861,7 @@ public partial class BaseLayerProperties : UserControl
 					StyleSection section = (StyleSection)selectedItems[0].Label.Tag;
 					if (string.IsNullOrEmpty(section.Legend))
 					{
-						this.lblSection.Text = this.CaptionText;
+						this.lblSection.Text = this.CaptionText();
 					}
 					else
 					{

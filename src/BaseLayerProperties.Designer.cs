@@ -195,7 +195,7 @@ public partial class BaseLayerProperties : UserControl
 		this.chkLabelOutline.Location = new Point(191, 194);
 		this.chkLabelOutline.Name = "chkLabelOutline";
 		this.chkLabelOutline.Size = new Size(74, 19);
-		this.chkLabelOutline.TabIndex = this.ChartSizeScale;
+		this.chkLabelOutline.TabIndex = BaseLayerProperties.ChartSizeScale;
 		this.chkLabelOutline.Tag = "";
 		this.chkLabelOutline.Text = "Outline";
 		this.lblLabelBackColor.AutoSize = true;
@@ -228,7 +228,7 @@ public partial class BaseLayerProperties : UserControl
 		this.pnlMain.Location = new Point(0, 0);
 		this.pnlMain.Name = "pnlMain";
 		this.pnlMain.Size = new Size(558, 392);
-		this.pnlMain.TabIndex = this.MaximumLabelLength;
+		this.pnlMain.TabIndex = BaseLayerProperties.MaximumLabelLength;
 		this.pnlMain.TabStop = false;
 		this.pnlMain.UseCustomScrollBars = true;
 		this.chkSelectAll.ButtonProperties.BorderOffset = 2;
@@ -357,7 +357,7 @@ public partial class BaseLayerProperties : UserControl
 		this.lblSection.Font = new Font("Microsoft Sans Serif", 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
 		this.lblSection.Location = new Point(231, 7);
 		this.lblSection.Name = "lblSection";
-		this.lblSection.Size = new Size(95, this.ChartSizeScale);
+		this.lblSection.Size = new Size(95, BaseLayerProperties.ChartSizeScale);
 		this.lblSection.TabIndex = 171;
 		this.lblSection.Text = "place holder";
 		this.btnSubGradient.Location = new Point(196, 132);
@@ -622,7 +622,7 @@ public partial class BaseLayerProperties : UserControl
 		this.barSubOutlineWidth.Size = new Size(133, 28);
 		this.barSubOutlineWidth.TabIndex = 5;
 		this.barSubOutlineWidth.Text = "nTrackBar2";
-		((NRangeElement)this.barSubOutlineWidth.TrackBarElement).Maximum = this.ChartSizeScale;
+		((NRangeElement)this.barSubOutlineWidth.TrackBarElement).Maximum = BaseLayerProperties.ChartSizeScale;
 		this.barSubOutlineWidth.TrackBarElement.ThumbSize = new NSize(9, 17);
 		this.barSubOutlineWidth.TrackBarElement.TickInfo = new NTickInfo(3, 1, TickStyle.None);
 		this.btnSubOutlineColor.ArrowClickOptions = false;
@@ -655,7 +655,7 @@ public partial class BaseLayerProperties : UserControl
 		this.barLineWidth.Size = new Size(133, 28);
 		this.barLineWidth.TabIndex = 6;
 		this.barLineWidth.Text = "nTrackBar2";
-		((NRangeElement)this.barLineWidth.TrackBarElement).Maximum = this.ChartSizeScale;
+		((NRangeElement)this.barLineWidth.TrackBarElement).Maximum = BaseLayerProperties.ChartSizeScale;
 		this.barLineWidth.TrackBarElement.ThumbSize = new NSize(9, 17);
 		this.barLineWidth.TrackBarElement.TickInfo = new NTickInfo(3, 1, TickStyle.None);
 		this.cmbLineStyle.IsHighlighted(false);
@@ -680,7 +680,7 @@ public partial class BaseLayerProperties : UserControl
 		this.barPointSize.Size = new Size(133, 28);
 		this.barPointSize.TabIndex = 6;
 		this.barPointSize.Text = "nTrackBar2";
-		((NRangeElement)this.barPointSize.TrackBarElement).Maximum = this.ChartSizeScale;
+		((NRangeElement)this.barPointSize.TrackBarElement).Maximum = BaseLayerProperties.ChartSizeScale;
 		this.barPointSize.TrackBarElement.ThumbSize = new NSize(9, 17);
 		this.barPointSize.TrackBarElement.TickInfo = new NTickInfo(3, 1, TickStyle.None);
 		this.cmbPointStyle.IsHighlighted(false);
@@ -716,7 +716,7 @@ public partial class BaseLayerProperties : UserControl
 		this.numChartSize.ForeColor = Color.FromArgb(0, 0, 0);
 		this.numChartSize.Location = new Point(73, 81);
 		this.numChartSize.Name = "numChartSize";
-		this.numChartSize.Size = new Size(49, this.ChartSizeScale);
+		this.numChartSize.Size = new Size(49, BaseLayerProperties.ChartSizeScale);
 		this.numChartSize.TabIndex = 158;
 		this.cmbChartStyle.IsHighlighted(false);
 		this.cmbChartStyle.HighlightColor(Color.White);
@@ -754,7 +754,7 @@ public partial class BaseLayerProperties : UserControl
 			0
 		});
 		this.numRotate.Name = "numRotate";
-		this.numRotate.Size = new Size(66, this.ChartSizeScale);
+		this.numRotate.Size = new Size(66, BaseLayerProperties.ChartSizeScale);
 		this.numRotate.TabIndex = 148;
 		this.numRotate.Value = new decimal(new int[]
 		{
@@ -782,7 +782,7 @@ public partial class BaseLayerProperties : UserControl
 			0
 		});
 		this.numFontSize.Name = "numFontSize";
-		this.numFontSize.Size = new Size(66, this.ChartSizeScale);
+		this.numFontSize.Size = new Size(66, BaseLayerProperties.ChartSizeScale);
 		this.numFontSize.TabIndex = 17;
 		this.numFontSize.Value = new decimal(new int[]
 		{
@@ -797,7 +797,7 @@ public partial class BaseLayerProperties : UserControl
 		this.btnBackColor.Location = new Point(100, 191);
 		this.btnBackColor.Name = "btnBackColor";
 		this.btnBackColor.Size = new Size(66, 23);
-		this.btnBackColor.TabIndex = this.MaximumLabelLength;
+		this.btnBackColor.TabIndex = BaseLayerProperties.MaximumLabelLength;
 		this.btnBackColor.UseVisualStyleBackColor = false;
 		this.cmbAlignment.IsHighlighted(false);
 		this.cmbAlignment.HighlightColor(Color.White);
@@ -852,7 +852,7 @@ public partial class BaseLayerProperties : UserControl
 		this.barCommands.HasGripper = false;
 		this.barCommands.Location = new Point(61, 7);
 		this.barCommands.Name = "barCommands";
-		this.barCommands.Size = new Size(this.ChartSizeScale, this.ChartSizeScale);
+		this.barCommands.Size = new Size(BaseLayerProperties.ChartSizeScale, BaseLayerProperties.ChartSizeScale);
 		this.barCommands.Text = "nToolbar1";
 		this.txtLegend.Caption = null;
 		this.txtLegend.SetPasteFilterEnabled(false);

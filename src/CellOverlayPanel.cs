@@ -165,11 +165,11 @@ internal class CellOverlayPanel : Panel
                 int counter = 0;
                 for (int i = 0; i < sources.Count; i++)
                 {
-                    TGIS_Shape shape = layer.GetShape(sources[i].long_0);
+                    TGIS_Shape shape = layer.GetShape(sources[i].Id);
                     shape = shape.MakeEditable();
                     // Sources with no field name or a negative index are skipped and do not move
                     // the progress counter.
-                    if (!string.IsNullOrEmpty(sources[i].string_0) && sources[i].int_0 >= 0)
+                    if (!string.IsNullOrEmpty(sources[i].Label) && sources[i].UpstreamIndex >= 0)
                     {
                         TGIS_Extent extent;
                         if (reprojected)
@@ -184,10 +184,10 @@ internal class CellOverlayPanel : Panel
                         // goes through on-screen cells only.
                         if (TGIS_Utils.GisIsCommonExtent(extent, viewer.VisibleExtent))
                         {
-                            OverlayCell cell = CreateCell(viewer, shape, sources[i].string_0);
-                            cell.locationIndex = sources[i].int_2;
+                            OverlayCell cell = CreateCell(viewer, shape, sources[i].Label);
+                            cell.locationIndex = sources[i].OutletIndex;
                             cell.scale = sources[i].double_0;
-                            cell.baseValue = sources[i].method_0();
+                            cell.baseValue = sources[i].GetDepth();
                             cells.Add(cell);
                         }
                         counter++;

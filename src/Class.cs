@@ -995,7 +995,7 @@ internal class LayerIdAssigner
 
             this.layerSettings = new FloatGrid(pixelLayer);
 
-            this.MaxDistance = this.layerSettings.CellArea;
+            this.MaxDistance = this.layerSettings.CellArea();
 
             this.CoordinateSystemCode = this.mainForm.GetUnitsForCs(((TatukGIS.NDK.TGIS_Layer)pixelLayer).CS);
 
@@ -1230,18 +1230,18 @@ internal class LayerIdAssigner
 
             // Min and max both start from the first sample. For example, samples 12.5, 10.2 and
             // 11.0 give min 10.2 and max 12.5.
-            maxValue = (minValue = (double)list[0].float_0);
+            maxValue = (minValue = (double)list[0].value);
 
             for (int i = 1; i < list.Count; i++)
             {
-                if ((double)list[i].float_0 < minValue)
+                if ((double)list[i].value < minValue)
                 {
-                    minValue = (double)list[i].float_0;
+                    minValue = (double)list[i].value;
                 }
 
-                if ((double)list[i].float_0 > maxValue)
+                if ((double)list[i].value > maxValue)
                 {
-                    maxValue = (double)list[i].float_0;
+                    maxValue = (double)list[i].value;
                 }
             }
 
@@ -1294,11 +1294,11 @@ internal class LayerIdAssigner
 
         PCSWMM.TBaseNode node;
 
-        TatukGIS.NDK.TGIS_Shape shape = this.mainForm.FindShapeAt(this.nodeLayer, builder.LowestPoint.tgis_Point_0);
+        TatukGIS.NDK.TGIS_Shape shape = this.mainForm.FindShapeAt(this.nodeLayer, builder.LowestPoint.location);
 
         // An existing node counts as reused only when its first vertex lies within 1.0 map unit of
         // the lowest point. In that case no new shape is created and its name is returned.
-        if (shape != null && TatukGIS.NDK.TGIS_Utils.GisPoint2Point(shape.GetPoint(0, 0), builder.LowestPoint.tgis_Point_0) < 1.0)
+        if (shape != null && TatukGIS.NDK.TGIS_Utils.GisPoint2Point(shape.GetPoint(0, 0), builder.LowestPoint.location) < 1.0)
         {
             string text = (shape != null) ? ShapeExtensions.GetName(shape) : null;
 
@@ -1317,7 +1317,7 @@ internal class LayerIdAssigner
         }
         else
         {
-            shape = AppHelpers.CreatePointShape(this.nodeLayer, builder.LowestPoint.tgis_Point_0);
+            shape = AppHelpers.CreatePointShape(this.nodeLayer, builder.LowestPoint.location);
         }
 
         VectorLayerExtensions.GetOrCreateLayerWrapper(this.nodeLayer).RefreshShape(shape, null);

@@ -46,7 +46,7 @@ internal class Clause
 		}
 		if (Value is AttributeNode)
 		{
-			((AttributeNode)Value).method_25(objectName, entityType);
+			((AttributeNode)Value).ValidateReferences(objectName, entityType);
 			if (Value.HasError())
 			{
 				error = Value.ErrorMessage();

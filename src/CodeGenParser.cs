@@ -798,7 +798,7 @@ internal class ParsedCondition : FieldBase
         if (Parser is AttributeNode)
         {
             AttributeNode attributeNode = (AttributeNode)Parser;
-            attributeNode.method_25(objectName, entityType);
+            attributeNode.ValidateReferences(objectName, entityType);
             if (Parser.HasError())
             {
                 message = Parser.ErrorMessage();

@@ -271,7 +271,7 @@ internal class LayerGallery : CollapsiblePanel
 
     internal void SyncSummaryPanel()
     {
-        this.formMain.ModelBridge.class824_0.method_2(this.scenarioGalleryPanel);
+        this.formMain.ModelBridge.class824_0.FillGallery(this.scenarioGalleryPanel);
         // Matches the scenario rows to the layer rows before the visibility check, which measures
         // with the layer item height.
         this.scenarioGalleryPanel.ItemSize = this.layersPanel.ItemSize;

@@ -62,7 +62,7 @@ internal class ConditionalNode : FieldBase
       // errors afterwards.
       if (WhenTrue is AttributeNode)
       {
-        ((AttributeNode)WhenTrue).ResolveEntity(objectName, entityType);
+        ((AttributeNode)WhenTrue).ValidateReferences(objectName, entityType);
       }
       if (WhenTrue.HasError())
       {
@@ -71,7 +71,7 @@ internal class ConditionalNode : FieldBase
       }
       if (WhenFalse is AttributeNode)
       {
-        ((AttributeNode)WhenFalse).ResolveEntity(objectName, entityType);
+        ((AttributeNode)WhenFalse).ValidateReferences(objectName, entityType);
       }
       if (WhenFalse.HasError())
       {

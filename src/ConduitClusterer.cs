@@ -149,11 +149,11 @@ internal class ConduitClusterer
                 // section in this list.
                 if (sections[i].cachedValue >= lower && sections[i].cachedValue <= upper)
                 {
-                    includedUids.Add(sections[i].get_Uid());
+                    includedUids.Add(sections[i].Uid);
                 }
                 else
                 {
-                    excludedUids.Add(sections[i].get_Uid());
+                    excludedUids.Add(sections[i].Uid);
                 }
             }
         }
@@ -179,9 +179,9 @@ internal class ConduitClusterer
         int num = sections.Count / 2;
         if (num > 0 && sections.Count % 2 == 0)
         {
-            return (sections[num - 1].get_MaxDepthForConveyancePlot() + sections[num].get_MaxDepthForConveyancePlot()) / 2.0;
+            return (sections[num - 1].MaxDepthForConveyancePlot + sections[num].MaxDepthForConveyancePlot) / 2.0;
         }
-        return sections[num].get_MaxDepthForConveyancePlot();
+        return sections[num].MaxDepthForConveyancePlot;
     }
 
     private static List<ChannelSection> RemoveShallow(List<ChannelSection> sections, List<long> excludedUids)
@@ -190,13 +190,13 @@ internal class ConduitClusterer
         for (int i = 0; i < sections.Count; i++)
         {
             // Sections shallower than 0.1 are excluded before any statistics are taken.
-            if (sections[i].get_MaxDepthForConveyancePlot() >= 0.1)
+            if (sections[i].MaxDepthForConveyancePlot >= 0.1)
             {
                 list.Add(sections[i]);
             }
             else
             {
-                excludedUids.Add(sections[i].get_Uid());
+                excludedUids.Add(sections[i].Uid);
             }
         }
         return list;
@@ -226,7 +226,7 @@ internal class ConduitClusterer
         {
             for (int i = index + 1; i < sections.Count; i++)
             {
-                if (sections[index].get_MaxDepthForConveyancePlot() > sections[i].get_MaxDepthForConveyancePlot())
+                if (sections[index].MaxDepthForConveyancePlot > sections[i].MaxDepthForConveyancePlot)
                 {
                     section = sections[index];
                     sections[index] = sections[i];
@@ -246,7 +246,7 @@ internal class ConduitClusterer
         {
             if (i < num)
             {
-                excludedUids.Add(sections[i].get_Uid());
+                excludedUids.Add(sections[i].Uid);
             }
             else
             {
@@ -267,7 +267,7 @@ internal class ConduitClusterer
             {
                 // Breakpoints are assumed ascending, so the first one above the section's depth
                 // ends the loop.
-                if (sections[index].get_MaxDepthForConveyancePlot() < (double)breakpoints[i])
+                if (sections[index].MaxDepthForConveyancePlot < (double)breakpoints[i])
                 {
                     break;
                 }

@@ -44,4 +44,24 @@ public partial class ConduitLink
 	internal void method_10(ConduitLink other) { CopyFrom(other); }
 	internal float method_27() { return GetGeometryDepth(); }
 	internal float method_28(string fieldName) { return ReadFieldValue(fieldName); }
+
+	// The link's two result series: flow first, then velocity (read as the link's head series).
+	internal float[] Flows { get { return FirstValues; } set { FirstValues = value; } }
+	internal bool HasFlowResults { get { return HasFirstValues; } set { HasFirstValues = value; } }
+	internal float[] Velocities { get { return SecondValues; } set { SecondValues = value; } }
+	internal float[] Heads { get { return SecondValues; } set { SecondValues = value; } }
+	internal bool HasHeadResults { get { return HasSecondValues; } set { HasSecondValues = value; } }
+	internal void ClearResults() { ClearValues(); }
+	internal float GetDiameter() { return GetDiameterInInputUnits(); }
+	internal bool ContainsX(double x) { return IsNearLabel(x); }
+	internal LineSeries StartExtent { get { return GroundProfile; } }
+	internal LineSeries EndExtent { get { return SampledProfile; } }
+	internal void ApplyShape(TGIS_Shape shape, TGIS_LayerPixel pixelLayer, bool useDemProfile) { LoadGroundProfile(shape, pixelLayer, useDemProfile); }
+	internal string string_1 { get { return FontName; } set { FontName = value; } }
+	// A link with ShapeId -1 (as ShapeArcReader makes) is tied to no map shape and has no results.
+	internal bool IsVirtual() { return ShapeId < 0; }
+	// Priority -1 marks a link that stands for no model link.
+	internal bool IsPlaceholder() { return Priority < 0; }
+	internal bool IsOpenChannel() { return IsIrregularOrStreet(); }
+	internal bool HasOverbanks() { return LeftOverbankHeight > 0f || RightOverbankHeight > 0f; }
 }

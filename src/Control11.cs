@@ -118,17 +118,17 @@ class Control11 : Control
                 for (i = 0; i < profile.Reaches.Count; i++)
                 {
                     //check for zero length
-                    if (profile.Reaches[i].list_0.Count > 0)
+                    if (profile.Reaches[i].profiles.Count > 0)
                     {
-                        formMain.method_7().dictionary_1.TryGetValue(profile.Reaches[i].string_1, out upstreamHead);
-                        formMain.method_7().dictionary_1.TryGetValue(profile.Reaches[i].string_2, out downstreamHead);
+                        formMain.method_7().dictionary_1.TryGetValue(profile.Reaches[i].upstreamShapeName, out upstreamHead);
+                        formMain.method_7().dictionary_1.TryGetValue(profile.Reaches[i].downstreamShapeName, out downstreamHead);
                         if (i == 0)
                         {
-                            dataArc.Add(profile.Reaches[i].tgis_Point_0);
+                            dataArc.Add(profile.Reaches[i].startPoint);
                         }
-                        for (j = 0; j < profile.Reaches[i].list_0.Count; j++)
+                        for (j = 0; j < profile.Reaches[i].profiles.Count; j++)
                         {
-                            ChannelSection section = profile.Reaches[i].list_0[j];
+                            ChannelSection section = profile.Reaches[i].profiles[j];
                             if (section.Elevations == null || section.Elevations.Count == 0) continue;
 
                             //if negative, not to be plotted
@@ -137,7 +137,7 @@ class Control11 : Control
                             // Head is interpolated linearly by the section's Slope relative to the
                             // reach value double_0. For example, heads 10 and 6 with Slope 25 over
                             // 100 give a drop of 1 and an HGL of 9.
-                            double depth = (upstreamHead - downstreamHead) * section.Slope / profile.Reaches[i].double_0;
+                            double depth = (upstreamHead - downstreamHead) * section.Slope / profile.Reaches[i].offset;
 
                             double hgl = upstreamHead - depth;
 
@@ -168,7 +168,7 @@ class Control11 : Control
                         if (i == profile.Reaches.Count - 1)
                         {
                             //if we are at the last pipe then it is safe to include the end point of the arc
-                            dataArc.Add(profile.Reaches[i].tgis_Point_1);
+                            dataArc.Add(profile.Reaches[i].endPoint);
                         }
                     }
                 }

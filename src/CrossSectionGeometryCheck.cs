@@ -32,16 +32,16 @@ internal class CrossSectionGeometryCheck : ShapeLayerOperation
 
 	private void FindAffectedShapes()
 	{
-		tgis_LayerVector_0 = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
+		layer = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
 		layerIndex = 5;
 		fieldName = "Geom3";
 		// This is the shape name being checked; the XSection field is upper-cased before it is
 		// compared with it.
 		string text = FormXsect.smethod_6()[0].string_0[0];
-		List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector_0);
+		List<long> list = AppHelpers.GetAllShapeIds(layer);
 		for (int i = 0; i < list.Count; i++)
 		{
-			TatukGIS.NDK.TGIS_Shape shape = tgis_LayerVector_0.GetShape(list[i]);
+			TatukGIS.NDK.TGIS_Shape shape = layer.GetShape(list[i]);
 			// The shape is made editable here because a later reset writes to it.
 			shape = shape.MakeEditable();
 			string text2 = AppHelpers.GetShapeFieldString(shape, "XSection");

@@ -34,10 +34,10 @@ internal class CurveSeries {
          search = new CurveParameterSearch(this.owner.CreateCalculationInput());
       }
       double[] array;
-      if (this.owner.UseAbc()) {
-         array = search.SearchParameters(this.BuildFitInput(), this.owner.IsHourly());
+      if (this.owner.UseAbc) {
+         array = search.SearchParameters(this.BuildFitInput(), this.owner.IsHourly);
       } else {
-         array = search.SearchParametersSimple(this.BuildFitInput(), this.owner.IsHourly());
+         array = search.SearchParametersSimple(this.BuildFitInput(), this.owner.IsHourly);
       }
 
       if (array != null && array.Length > 3) {
@@ -54,7 +54,7 @@ internal class CurveSeries {
    /// </summary>
    private double[] BuildFitInput() {
       double[] array = new double[this.Values.Count];
-      bool flag = this.owner.NeedsHourSuffix();
+      bool flag = this.owner.NeedsHourSuffix;
 
       for (int i = 0; i < array.Length; i++) {
          if (flag) {
@@ -112,7 +112,7 @@ internal class CurveSeries {
       for (int i = 0; i < array2.Length; i++) {
          // The fallback always converts to depth, whatever asIntensity says.
          if (array2[i] < 0) {
-            double num = this.Curve.Evaluate(curve.IsHourly(), array[i]);
+            double num = this.Curve.Evaluate(curve.IsHourly, array[i]);
             array3[i] = num * array[i] / 60;
          } else if (asIntensity) {
             array3[i] = this.Values[array2[i]];

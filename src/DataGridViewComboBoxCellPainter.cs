@@ -486,7 +486,7 @@ internal class DataGridViewComboBoxCellPainter
 		// row.
 		Point mouseEnteredCell = (Point)AppHelpers.GetPrivateFieldValue(this.cell.DataGridView, "ptMouseEnteredCell", typeof(DataGridView));
 		bool rightToLeft = (bool)AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "RightToLeftInternal", typeof(DataGridView));
-		bool mouseInDropDownButton = (bool)AppHelpers.GetPrivateFieldValue(this, "mouseInDropDownButtonBounds", typeof(DataGridViewComboBoxCell));
+		bool mouseInDropDownButton = AppHelpers.GetPrivateFieldValue(this.cell, "mouseInDropDownButtonBounds", typeof(DataGridViewComboBoxCell)) as bool? ?? false;
 		FlatStyle flatStyle = FlatStyle.Popup;
 		bool customRendering = true;
 		bool currentCellOnly = false;

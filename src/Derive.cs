@@ -528,7 +528,7 @@ public class Derive : UserControl
 	internal void RefreshLabels()
 	{
 		lblLocations.Text = string.Format(Localizer2.GetLocalizedString("8452"), GetSelectedLocationCount());
-		lblPollutants.Text = Localizer2.GetLocalizedString("289") + string.Format(" ({0}):", GetSettings().pollutantLoading.list_4.Count);
+		lblPollutants.Text = Localizer2.GetLocalizedString("289") + string.Format(" ({0}):", GetSettings().pollutantLoading.Pollutants.Count);
 		editShapeCommand.Properties.Text = Localizer2.GetLocalizedString("37");
 		optionsPopupCommand.Properties.Text = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("36"));
 		optionsPopupCommand.Properties.BeginGroup = true;
@@ -793,7 +793,7 @@ public class Derive : UserControl
 					}
 					if (item.DeriveKind == DeriveType.ShearStress)
 					{
-						lblTitle.Text = string.Format(Localizer2.GetLocalizedString("8451"), GetSettings().shearStress.string_1);
+						lblTitle.Text = string.Format(Localizer2.GetLocalizedString("8451"), GetSettings().shearStress.OriginalLabel);
 					}
 					else if (!(item is EntityDeriver))
 					{
@@ -892,16 +892,16 @@ public class Derive : UserControl
 		}
 		// The stored list is rebuilt from every checked box, not patched, so it always matches the
 		// list box exactly.
-		GetSettings().pollutantLoading.list_4.Clear();
+		GetSettings().pollutantLoading.Pollutants.Clear();
 		for (int i = 0; i < lstPollutants.Items.Count; i++)
 		{
 			if (lstPollutants.Items[i].Checked)
 			{
-				GetSettings().pollutantLoading.list_4.Add(lstPollutants.Items[i].Text);
+				GetSettings().pollutantLoading.Pollutants.Add(lstPollutants.Items[i].Text);
 			}
 		}
 		SetDirty(true);
-		lblPollutants.Text = Localizer2.GetLocalizedString("289") + string.Format(" ({0}):", GetSettings().pollutantLoading.list_4.Count);
+		lblPollutants.Text = Localizer2.GetLocalizedString("289") + string.Format(" ({0}):", GetSettings().pollutantLoading.Pollutants.Count);
 	}
 
 	private void chkRun_CheckedChanged(object sender, EventArgs e)
@@ -917,7 +917,7 @@ public class Derive : UserControl
 	{
 		if (!suppressEvents && GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.float_1 = AppHelpers.ParseFloatOrZero(txtBank.Text);
+			GetSettings().shearStress.BankCoef = AppHelpers.ParseFloatOrZero(txtBank.Text);
 			SetDirty(true);
 		}
 	}
@@ -926,7 +926,7 @@ public class Derive : UserControl
 	{
 		if (!suppressEvents && GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.float_0 = AppHelpers.ParseFloatOrZero(txtBed.Text);
+			GetSettings().shearStress.BedCoef = AppHelpers.ParseFloatOrZero(txtBed.Text);
 			SetDirty(true);
 		}
 	}
@@ -935,7 +935,7 @@ public class Derive : UserControl
 	{
 		if (!suppressEvents && GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.float_2 = AppHelpers.ParseFloatOrZero(txtWorkBed.Text);
+			GetSettings().shearStress.CriticalS1 = AppHelpers.ParseFloatOrZero(txtWorkBed.Text);
 			SetDirty(true);
 		}
 	}
@@ -996,7 +996,7 @@ public class Derive : UserControl
 		}
 		if (GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.bool_3 = chkWorkBed.Checked;
+			GetSettings().shearStress.CreateWork1 = chkWorkBed.Checked;
 			SetDirty(true);
 		}
 	}
@@ -1005,7 +1005,7 @@ public class Derive : UserControl
 	{
 		if (!suppressEvents && GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.float_3 = AppHelpers.ParseFloatOrZero(txtWorkBank.Text);
+			GetSettings().shearStress.CriticalS2 = AppHelpers.ParseFloatOrZero(txtWorkBank.Text);
 			SetDirty(true);
 		}
 	}
@@ -1019,7 +1019,7 @@ public class Derive : UserControl
 		}
 		if (GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.bool_4 = chkWorkBank.Checked;
+			GetSettings().shearStress.CreateWork2 = chkWorkBank.Checked;
 			SetDirty(true);
 		}
 	}
@@ -1036,7 +1036,7 @@ public class Derive : UserControl
 		}
 		if (GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.bool_1 = chkBed.Checked;
+			GetSettings().shearStress.CreateBed = chkBed.Checked;
 			SetDirty(true);
 		}
 	}
@@ -1051,7 +1051,7 @@ public class Derive : UserControl
 		}
 		if (GetSettings().shearStress != null)
 		{
-			GetSettings().shearStress.bool_2 = chkBank.Checked;
+			GetSettings().shearStress.CreateBank = chkBank.Checked;
 			SetDirty(true);
 		}
 	}
@@ -1326,14 +1326,14 @@ public class Derive : UserControl
 			// Otherwise the text assignments below would write back into settings.
 			suppressEvents = true;
 			txtCriticalVelocity.Text = GetSettings().erosionIndex.double_0.ToString();
-			chkBed.Checked = GetSettings().shearStress.bool_1;
-			txtBed.Text = GetSettings().shearStress.float_0.ToString();
-			chkBank.Checked = GetSettings().shearStress.bool_2;
-			txtBank.Text = GetSettings().shearStress.float_1.ToString();
-			chkWorkBed.Checked = GetSettings().shearStress.bool_3;
-			txtWorkBed.Text = GetSettings().shearStress.float_2.ToString();
-			chkWorkBank.Checked = GetSettings().shearStress.bool_4;
-			txtWorkBank.Text = GetSettings().shearStress.float_3.ToString();
+			chkBed.Checked = GetSettings().shearStress.CreateBed;
+			txtBed.Text = GetSettings().shearStress.BedCoef.ToString();
+			chkBank.Checked = GetSettings().shearStress.CreateBank;
+			txtBank.Text = GetSettings().shearStress.BankCoef.ToString();
+			chkWorkBed.Checked = GetSettings().shearStress.CreateWork1;
+			txtWorkBed.Text = GetSettings().shearStress.CriticalS1.ToString();
+			chkWorkBank.Checked = GetSettings().shearStress.CreateWork2;
+			txtWorkBank.Text = GetSettings().shearStress.CriticalS2.ToString();
 			ShowSelectedLocations();
 			LoadPollutants();
 			UpdateVelocityUnits();
@@ -1386,21 +1386,21 @@ public class Derive : UserControl
 		int num = 0;
 		// Drops empty names and case-insensitive duplicates in place. num is decremented after
 		// each RemoveAt so the element that shifts into the slot is checked next.
-		while (num < GetSettings().pollutantLoading.list_4.Count)
+		while (num < GetSettings().pollutantLoading.Pollutants.Count)
 		{
-			if (string.IsNullOrEmpty(GetSettings().pollutantLoading.list_4[num]))
+			if (string.IsNullOrEmpty(GetSettings().pollutantLoading.Pollutants[num]))
 			{
-				GetSettings().pollutantLoading.list_4.RemoveAt(num);
+				GetSettings().pollutantLoading.Pollutants.RemoveAt(num);
 				num--;
 			}
-			else if (dictionary.ContainsKey(GetSettings().pollutantLoading.list_4[num]))
+			else if (dictionary.ContainsKey(GetSettings().pollutantLoading.Pollutants[num]))
 			{
-				GetSettings().pollutantLoading.list_4.RemoveAt(num);
+				GetSettings().pollutantLoading.Pollutants.RemoveAt(num);
 				num--;
 			}
 			else
 			{
-				dictionary.Add(GetSettings().pollutantLoading.list_4[num], num);
+				dictionary.Add(GetSettings().pollutantLoading.Pollutants[num], num);
 			}
 			num++;
 		}

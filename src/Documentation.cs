@@ -937,11 +937,11 @@ public class Documentation : UserControl, ITabHost, IListHost
                         // "S" and any other value give different hemisphere values.
                         if (bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=1}").ToString() == "S")
                         {
-                            result.Start.genum41_0 = PageOrientation.Value1;
+                            result.Start.Hemisphere = PageOrientation.Value1;
                         }
                         else
                         {
-                            result.Start.genum41_0 = PageOrientation.Value0;
+                            result.Start.Hemisphere = PageOrientation.Value0;
                         }
                         result.Start.IsSet = true;
                     }
@@ -976,11 +976,11 @@ public class Documentation : UserControl, ITabHost, IListHost
                         })[2].Length - 1));
                         if (text2.EndsWith("S"))
                         {
-                            result.Start.genum41_0 = PageOrientation.Value1;
+                            result.Start.Hemisphere = PageOrientation.Value1;
                         }
                         else
                         {
-                            result.Start.genum41_0 = PageOrientation.Value0;
+                            result.Start.Hemisphere = PageOrientation.Value0;
                         }
                         result.Start.IsSet = true;
                     }
@@ -993,11 +993,11 @@ public class Documentation : UserControl, ITabHost, IListHost
                         // that still converts to a string, is treated as west.
                         if (bitmapMetadata.GetQuery(text + "/ifd/gps/{ulong=3}").ToString() == "E")
                         {
-                            result.End.genum41_0 = PageOrientation.Value2;
+                            result.End.Hemisphere = PageOrientation.Value2;
                         }
                         else
                         {
-                            result.End.genum41_0 = PageOrientation.Value3;
+                            result.End.Hemisphere = PageOrientation.Value3;
                         }
                         result.End.IsSet = true;
                     }
@@ -1031,11 +1031,11 @@ public class Documentation : UserControl, ITabHost, IListHost
                         })[2].Length - 1));
                         if (text3.EndsWith("E"))
                         {
-                            result.End.genum41_0 = PageOrientation.Value2;
+                            result.End.Hemisphere = PageOrientation.Value2;
                         }
                         else
                         {
-                            result.End.genum41_0 = PageOrientation.Value3;
+                            result.End.Hemisphere = PageOrientation.Value3;
                         }
                         result.End.IsSet = true;
                     }

@@ -22,5 +22,6 @@ public class DownloadCompletedEventArgs : ResponseEventArgs
     Success,
     Timeout,
     Failed,
+    Cancelled,
   }
 }

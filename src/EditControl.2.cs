@@ -422,7 +422,7 @@ public partial class EditControl : UserControl
 					if (k < cmbSource.items.Count)
 					{
 						isUpdating = true;
-						cmbSource.SelectedIndex = k;
+						cmbSource.SelectedIndex(k);
 						isUpdating = false;
 					}
 				}
@@ -468,7 +468,7 @@ public partial class EditControl : UserControl
 						else if (((FunctionType)cmbSource.items.GetItem(i).Value).MatchesTypeAndUnits(fn))
 						{
 							isUpdating = true;
-							cmbSource.SelectedIndex = i;
+							cmbSource.SelectedIndex(i);
 							isUpdating = false;
 							break;
 						}
@@ -487,7 +487,7 @@ public partial class EditControl : UserControl
 						if (cmbSource.items.GetItem(j).Value is TimeSeriesType && (TimeSeriesType)cmbSource.items.GetItem(j).Value == timeSeries)
 						{
 							isUpdating = true;
-							cmbSource.SelectedIndex = j;
+							cmbSource.SelectedIndex(j);
 							isUpdating = false;
 							break;
 						}
@@ -501,11 +501,11 @@ public partial class EditControl : UserControl
 						if (item != null)
 						{
 							cmbSource.items.Add(item);
-							cmbSource.SelectedIndex = cmbSource.items.Count - 1;
+							cmbSource.SelectedIndex(cmbSource.items.Count - 1);
 						}
 						else
 						{
-							cmbSource.SelectedIndex = -1;
+							cmbSource.SelectedIndex(-1);
 						}
 						isUpdating = false;
 					}

@@ -231,13 +231,13 @@ internal class EntityDeriver : DeriveBase, IDisposable
 				return;
 			}
 			AttributeNode attributeNode = new AttributeNode(inputFile);
-			attributeNode.method_2(Expression.Trim());
+			attributeNode.ParseText(Expression.Trim());
 			// The expression is parsed once before the loop; on a parse error nothing is reset or
 			// written.
-			if (attributeNode.method_12())
+			if (attributeNode.HasError())
 			{
 				errors.AppendLine("\r\n\t" + Localizer2.GetLocalizedString("8294") + AppConstants.ColonSeparator() + "\r\n" + Expression);
-				string text = attributeNode.method_13();
+				string text = attributeNode.ErrorMessage();
 				if (!string.IsNullOrEmpty(text))
 				{
 					errors.AppendLine("\t" + text);
@@ -245,7 +245,7 @@ internal class EntityDeriver : DeriveBase, IDisposable
 				return;
 			}
 			ResetDerivedFunctions();
-			attributeNode.method_26(EntityName);
+			attributeNode.LoadTimeSeries(EntityName);
 			List<LocationEntry> list;
 			switch (EntityKind)
 			{
@@ -285,11 +285,11 @@ internal class EntityDeriver : DeriveBase, IDisposable
 				}
 				// Binds the expression to this entity; a failure skips the entity but the others
 				// are still evaluated.
-				attributeNode.method_25(list[i].Id, EntityKind);
-				if (attributeNode.method_12())
+				attributeNode.ValidateReferences(list[i].Id, EntityKind);
+				if (attributeNode.HasError())
 				{
 					errors.AppendLine("\t" + string.Format(Localizer2.GetLocalizedString("8430"), list[i].Id));
-					string text2 = attributeNode.method_13();
+					string text2 = attributeNode.ErrorMessage();
 					if (!string.IsNullOrEmpty(text2))
 					{
 						errors.AppendLine("\t" + text2);
@@ -305,7 +305,7 @@ internal class EntityDeriver : DeriveBase, IDisposable
 				for (int j = 0; j < timeSeriesType.Value.Length; j++)
 				{
 					// One expression evaluation per time index, stored as float.
-					timeSeriesType.Value[j] = (float)attributeNode.vmethod_0(j);
+					timeSeriesType.Value[j] = (float)attributeNode.GetValue(j);
 				}
 				num++;
 				if (num > num2)

@@ -1559,7 +1559,7 @@ public partial class EventsManager : UserControl
 			RestoreSortState(sortColumn, sortOrder);
 			// Grouped headers take two header rows, so the height is doubled after the base height
 			// is set.
-			if (dgvEvents.get_HasGroups())
+			if (dgvEvents.HasGroups)
 			{
 				dgvEvents.ColumnHeadersHeight *= 2;
 			}
@@ -2927,7 +2927,7 @@ public partial class EventsManager : UserControl
 		if (cmbType.Visible)
 		{
 			result = string.Format("{0} {1}", cmbType.Text, (dgvEvents.CurrentFunction == null) ? string.Empty : dgvEvents.CurrentFunction.Name);
-			if (dgvEvents.get_HasGroups())
+			if (dgvEvents.HasGroups)
 			{
 				if (frequencyCommand.Checked && returnPeriodCommand.Checked)
 				{
@@ -2944,7 +2944,7 @@ public partial class EventsManager : UserControl
 			}
 			stringBuilder.AppendLine(result);
 			stringBuilder.AppendLine();
-			if (dgvEvents.get_HasGroups())
+			if (dgvEvents.HasGroups)
 			{
 				stringBuilder.AppendLine(dgvEvents.BuildIndentedText());
 			}
@@ -3849,7 +3849,7 @@ public partial class EventsManager : UserControl
 		dataGridViewCellStyle2.SelectionForeColor = System.Drawing.SystemColors.HighlightText;
 		dataGridViewCellStyle2.WrapMode = System.Windows.Forms.DataGridViewTriState.False;
 		dgvEvents.DefaultCellStyle = dataGridViewCellStyle2;
-		dgvEvents.set_ShowCollapseBoxes(true);
+		dgvEvents.ShowCollapseBoxes = true;
 		dgvEvents.Location = new System.Drawing.Point(8, 58);
 		dgvEvents.Name = "dgvEvents";
 		dgvEvents.ReadOnly = true;

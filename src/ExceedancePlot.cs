@@ -1039,7 +1039,7 @@ public class ExceedancePlot : UserControl
 		{
 			return;
 		}
-		TimeSeriesType timeSeriesType = baseline.get_SourceSeries();
+		TimeSeriesType timeSeriesType = baseline.SourceSeries;
 		FunctionDisplayInfo displayInfo = new FunctionDisplayInfo();
 		formMain.Graph.ApplyFunctionUnits(displayInfo, timeSeriesType.Fn);
 		// Each event contributes one value to the return-period calculation. An event whose
@@ -1055,11 +1055,11 @@ public class ExceedancePlot : UserControl
 			}
 		}
 		ReturnPeriodCalculator calculator = new ReturnPeriodCalculator(formMain.ModelBridge.tplottingPositions_0);
-		object[] array2 = calculator.Calculate(baseline.get_SourceSeries(), array);
+		object[] array2 = calculator.Calculate(baseline.SourceSeries, array);
 		// lineCount is both the next line-annotation slot and the number of lines drawn. Values
 		// that fail to convert to double take no slot, so the lines stay packed from index 0.
 		int lineCount = 0;
-		string format = "{0} ({1}" + AppConstants.WordSpacing() + baseline.get_SourceSeries().Fn?.DataUnits + ")";
+		string format = "{0} ({1}" + AppConstants.WordSpacing() + baseline.SourceSeries.Fn?.DataUnits + ")";
 		if (chkQ2Q10.Checked)
 		{
 			// Indices 3, 4 and 5 of the calculator output are read here as the 10, 5 and 2 year
@@ -1205,10 +1205,10 @@ public class ExceedancePlot : UserControl
 
 	private void AppendFileName(StringBuilder builder, ExceedanceSeries series)
 	{
-		if (series != null && !string.IsNullOrEmpty(series.get_FileName()))
+		if (series != null && !string.IsNullOrEmpty(series.FileName))
 		{
 			string format = " (" + Localizer2.GetLocalizedString("509") + AppConstants.ColonSeparator() + " {0})";
-			builder.AppendLine(string.Format(format, series.get_FileName()));
+			builder.AppendLine(string.Format(format, series.FileName));
 		}
 	}
 
@@ -1227,9 +1227,9 @@ public class ExceedancePlot : UserControl
 			{
 				if (!string.IsNullOrEmpty(seriesGroups[i][j].Summary))
 				{
-					stringBuilder.AppendLine(seriesGroups[i][j].get_Title());
-					stringBuilder.AppendLine(string.Format(PdfSummaryReport.HeaderFormat(), seriesGroups[i][j].get_SourceSeries()?.Fn?.Name));
-					stringBuilder.AppendLine(seriesGroups[i][j].get_Report());
+					stringBuilder.AppendLine(seriesGroups[i][j].Title);
+					stringBuilder.AppendLine(string.Format(PdfSummaryReport.HeaderFormat(), seriesGroups[i][j].SourceSeries?.Fn?.Name));
+					stringBuilder.AppendLine(seriesGroups[i][j].Report);
 				}
 			}
 		}
@@ -1357,7 +1357,7 @@ public class ExceedancePlot : UserControl
 		state.UpperFactor = AppHelpers.ParseFloatOrZero(txtHigh.Text);
 		try
 		{
-			state.BandColor = seriesGroups[0][baselineIndex].get_LineColor();
+			state.BandColor = seriesGroups[0][baselineIndex].LineColor;
 			// The band reuses the baseline colour at alpha 88 so the curves stay visible beneath
 			// it.
 			state.BandColor = Color.FromArgb(88, state.BandColor.R, state.BandColor.G, state.BandColor.B);
@@ -1385,7 +1385,7 @@ public class ExceedancePlot : UserControl
 			{
 				if (!string.IsNullOrEmpty(seriesGroups[i][j].Summary))
 				{
-					string text = seriesGroups[i][j].get_DisplayName();
+					string text = seriesGroups[i][j].DisplayName;
 					list.Add(seriesGroups[i][j]);
 					if (text.Length > longestName.Length)
 					{
@@ -1408,7 +1408,7 @@ public class ExceedancePlot : UserControl
 			return;
 		}
 		ExceedanceSeries header = new ExceedanceSeries(null);
-		header.set_DisplayName(Localizer2.GetLocalizedString("5860"));
+		header.DisplayName = Localizer2.GetLocalizedString("5860");
 		header.PlotColor = chart.PeColor.Desk;
 		list.Insert(0, header);
 		if (optHydro.Checked)
@@ -1420,9 +1420,9 @@ public class ExceedancePlot : UserControl
 			header.PercentText = Localizer2.GetLocalizedString("10355");
 		}
 		MeasureAnnotation(header.PercentText, 28, 100, out state.MarkerX, out var _, out state.EndX, out var rowTop, out var percentX, out var _, out var _, out var _, out var _, out var percentWidth);
-		if (header.get_DisplayName().Length > longestName.Length)
+		if (header.DisplayName.Length > longestName.Length)
 		{
-			longestName = header.get_DisplayName();
+			longestName = header.DisplayName;
 		}
 		MeasureAnnotation(longestName, percentWidth, 100, out state.StartX, out state.MarkerTop, out var _, out var _, out var nameX, out var textY, out var minY, out var rowStep, out var rowHeight, out var _);
 		// num is the height of one row in graph units (the name box's top offset minus the header
@@ -1448,7 +1448,7 @@ public class ExceedancePlot : UserControl
 			{
 				AddBoxAnnotation(ref state.AnnotationIndex, list[i].PlotColor, Color.Gray, state.MarkerX, state.MarkerBottom, state.EndX, rowTop, false, true);
 			}
-			AddTextAnnotation(ref state.AnnotationIndex, list[i].get_DisplayName(), nameX, textY);
+			AddTextAnnotation(ref state.AnnotationIndex, list[i].DisplayName, nameX, textY);
 			AddTextAnnotation(ref state.AnnotationIndex, list[i].PercentText, percentX, textY);
 			if (chart.PeGrid.Configure.YAxisScaleControl == Gigasoft.ProEssentials.Enums.ScaleControl.Log)
 			{
@@ -1698,10 +1698,10 @@ public class ExceedancePlot : UserControl
 					Gigasoft.ProEssentials.Api.PEvsetEx(chart.PeSpecial.HObject, 2140, num, pointCount, series.Thresholds, ref pFloatResult);
 				}
 				num += pointCount;
-				chart.PeColor.SubsetColors[num2] = series.get_LineColor();
-				chart.PePlot.SubsetLineTypes[num2] = series.get_LineStyle();
-				chart.PePlot.SubsetPointTypes[num2] = series.get_PointStyle();
-				chart.PeString.SubsetLabels[num2] = series.get_DisplayName();
+				chart.PeColor.SubsetColors[num2] = series.LineColor;
+				chart.PePlot.SubsetLineTypes[num2] = series.LineStyle;
+				chart.PePlot.SubsetPointTypes[num2] = series.PointStyle;
+				chart.PeString.SubsetLabels[num2] = series.DisplayName;
 			}
 		}
 	}
@@ -2109,7 +2109,7 @@ public class ExceedancePlot : UserControl
 		series.BuildExceedance(state.Interval, state.PointCount, chkNormalize.Checked, this);
 		if (displayName != null)
 		{
-			series.set_DisplayName(displayName);
+			series.DisplayName = displayName;
 		}
 		target.Add(series);
 	}

@@ -178,7 +178,7 @@ public class FavoriteExpression : MyPopup
             for (int i = 0; i < files.Length; i++)
             {
                 TExpressionFavorite tExpressionFavorite = new TExpressionFavorite();
-                tExpressionFavorite.method_2(files[i]);
+                tExpressionFavorite.LoadFile(files[i]);
                 if (tExpressionFavorite.Expression != null)
                 {
                     favorites.Add(tExpressionFavorite);
@@ -402,7 +402,7 @@ public class FavoriteExpression : MyPopup
                         {
                             texpressionFavorite.AttrUnits = tfield.Units;
                         }
-                        texpressionFavorite.method_1(fileName);
+                        texpressionFavorite.SaveFile(fileName);
                         // Subscribers are notified only after the file is written, so a write
                         // failure raises no event.
                         if (this.savedHandler != null)

@@ -1100,7 +1100,7 @@ public class FavoriteManager : MyPopup, IViewHost
             }
             // While the popup is open, the height has to go through the selector so the hosting
             // popup resizes too. Setting Height only resizes this control.
-            if (profileSelector.IsPopupDisplayed())
+            if (profileSelector.IsPopupDisplayed)
             {
                 profileSelector.SetPopupHeight(num6);
             }

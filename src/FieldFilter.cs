@@ -45,7 +45,7 @@ internal class FieldFilter : FieldBase
 		{
 			return false;
 		}
-		Parser.method_25(objectName, entityType);
+		Parser.ValidateReferences(objectName, entityType);
 		if (Parser.HasError())
 		{
 			error = Parser.ErrorMessage();

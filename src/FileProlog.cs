@@ -385,7 +385,7 @@ internal class FileProlog
 			ValueRecord record = new ValueRecord();
 			int linkIndex = reader.ReadInt32();
 			// Link indexes in the file are 1-based.
-			record.set_Label(LinkNames[linkIndex - 1]);
+			record.Label = LinkNames[linkIndex - 1];
 			for (int i = 0; i < record.Values.Length; i++)
 			{
 				record.Values[i] = reader.ReadSingle();

@@ -267,7 +267,7 @@ internal class FloatGrid : RasterGeometry
 	{
 		TGIS_Point centre = CellToPoint(column, row);
 		SamplePoint item = new SamplePoint(column, row, centre);
-		item.float_0 = GetValue(column, row);
+		item.value = GetValue(column, row);
 		list.Add(item);
 	}
 

@@ -233,7 +233,7 @@ internal class FlowLineBuilder2
             SetupDepthReference();
 
             TransectManager transects = manager.GetTransectStateForLayer(manager.SwmmTransectLayerName);
-            ExpressionParser.tgis_LayerVector_0 = null;
+            ExpressionParser.CurrentLayer = null;
             // A full rebuild wipes every existing transect shape and record. A selected-only run
             // keeps them and later removes only the ones that overlap.
             if (!selectedOnly)

@@ -313,7 +313,7 @@ public class FormAnimateProperties : MyPopup
             {
 				for (int i = 0; i < formMain.Project.Scenarios.Count; i++)
                 {
-					if (formMain.Project.Scenarios[i].IsSourceTracing)
+					if (formMain.Project.Scenarios[i].IsSourceTracing())
                     {
 						list.Add(formMain.Project.Scenarios[i]);
 					}

@@ -103,7 +103,7 @@ public class FormAttribute : HelpAwareForm
 		FormBorderStyle = FormBorderStyle.Sizable;
 		SizeChanged += FormAttribute_SizeChanged;
 
-		timeStepPicker1.add_PointSelected(OnPointSelected);
+		timeStepPicker1.PointSelected += OnPointSelected;
 	}
 
 	private void OnPointSelected(object sender, PointSelectedEventArgs e)
@@ -133,9 +133,9 @@ public class FormAttribute : HelpAwareForm
 	private void SelectTimeStep(int index)
 	{
 		TimeSeriesTracker tracker = this.GetSelectedTracker();
-		if (tracker != null && tracker.get_IsPending())
+		if (tracker != null && tracker.IsPending)
 		{
-			tracker.set_CurrentIndex(index);
+			tracker.CurrentIndex = index;
 			UpdateTimeStepPicker(tracker);
 			RefreshChart();
 		}
@@ -331,7 +331,7 @@ public class FormAttribute : HelpAwareForm
 			Nevron.UI.WinForm.Controls.NTreeNode nTreeNode1 = new Nevron.UI.WinForm.Controls.NTreeNode();
 			nTreeNode1.Text = function.Name;
 			TimeSeriesTracker tracker = new TimeSeriesTracker(function.Type, null, true);
-			tracker.set_SourceFunction(function);
+			tracker.SourceFunction = function;
 			nTreeNode1.Tag = tracker;
 			nTreeNode.Nodes.Add(nTreeNode1);
 		}
@@ -811,7 +811,7 @@ public class FormAttribute : HelpAwareForm
 				tracker = (TimeSeriesTracker)node.Tag;
 				// Function trees and pending time-series trackers are filled elsewhere, so only
 				// layer fields that have not been loaded read the shapes.
-				if (!tracker.NeedsRefresh && !flag && !tracker.get_IsPending())
+				if (!tracker.NeedsRefresh && !flag && !tracker.IsPending)
 				{
 					this.LoadLayerValues(rElement);
 				}
@@ -841,9 +841,9 @@ public class FormAttribute : HelpAwareForm
 	/// </summary>
 	private void UpdateTimeStepPicker(TimeSeriesTracker tracker)
 	{
-		if (tracker != null && tracker.get_IsPending())
+		if (tracker != null && tracker.IsPending)
 		{
-			this.timeStepPicker1.LoadSeries(tracker.get_SourceFunction()?.Locations[0], tracker.get_CurrentIndex());
+			this.timeStepPicker1.LoadSeries(tracker.SourceFunction?.Locations[0], tracker.CurrentIndex);
 			int width = this.timeStepPicker1.GetPreferredWidth();
 			if (timeStepPicker1.Width < width)
 			{
@@ -1920,7 +1920,7 @@ public class FormAttribute : HelpAwareForm
 		{
 			return false;
 		}
-		return ((TimeSeriesTracker)nTreeNode.Tag).get_IsPending();
+		return ((TimeSeriesTracker)nTreeNode.Tag).IsPending;
 	}
 
 	private void btnColor_ColorChanged(object sender, System.EventArgs e)
@@ -2168,8 +2168,8 @@ public class FormAttribute : HelpAwareForm
 		this.timeStepPicker1.Size = new System.Drawing.Size(150, 23);
 		this.timeStepPicker1.TabIndex = 70;
 		this.timeStepPicker1.Text = "timeStepPicker1";
-		this.timeStepPicker1.set_Series(null);
-		this.timeStepPicker1.set_SelectedIndex(0);
+		this.timeStepPicker1.Series = null;
+		this.timeStepPicker1.SelectedIndex = 0;
 		// 
 		// FormAttribute
 		// 

@@ -74,7 +74,7 @@ public class FormCleanPolygon : HelpAwareForm
     {
         this.timeLabel.Text = Localizer2.GetLocalizedString("6583");
         string text = string.Empty;
-        switch (FormCS.GetMapUnits(this.triangulator.Layer().CS, this.formMain.genum0_0))
+        switch (FormCS.GetMapUnits(this.triangulator.Layer.CS, this.formMain.genum0_0))
         {
             case FieldCatalog.MapUnitKind.const_0:
                 text = AppConstants.CancelLabel;

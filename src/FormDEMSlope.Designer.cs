@@ -688,7 +688,7 @@ public class FormDEMSlope : HelpAwareForm
             {
                 if (cells[num3] != null)
                 {
-                    shape = this.polygonLayer.GetShape((long)Convert.ToInt32(cells[num3].Uid()));
+                    shape = this.polygonLayer.GetShape((long)Convert.ToInt32(cells[num3].Uid));
                     shape = shape.MakeEditable();
                     if (flag)
                     {
@@ -701,7 +701,7 @@ public class FormDEMSlope : HelpAwareForm
                     string fieldValue = AppHelpers.GetShapeFieldString(shape, str);
                     num4 = Convert.ToDouble(cells[num3].Mean);
                     num4 = Math.Round((double)(num4 * 100.0), num);
-                    this.AddResultRow(shape, entityId, 0, fieldValue, num4, cells[num3].NoDataMarker());
+                    this.AddResultRow(shape, entityId, 0, fieldValue, num4, cells[num3].NoDataMarker);
                     if (applyToLayer)
                     {
                         this.formMain.SetShapeAttribute(shape, str, num4, true, list, false);

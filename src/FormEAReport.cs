@@ -100,9 +100,9 @@ public class FormEAReport : HelpAwareForm
 			formMain.ModelBridge.EventsAnalysis.PreviousDays = num;
 			doPrepare = true;
 		}
-		if (formMain.ModelBridge.EventsAnalysis.EntitiesInRows != optRow.Checked)
+		if (formMain.ModelBridge.EventsAnalysis.EntityInRow != optRow.Checked)
 		{
-			formMain.ModelBridge.EventsAnalysis.EntitiesInRows = optRow.Checked;
+			formMain.ModelBridge.EventsAnalysis.EntityInRow = optRow.Checked;
 			doPrepare = true;
 		}
 		if (formMain.ModelBridge.EventsAnalysis.PerYear != optYear.Checked)
@@ -110,14 +110,14 @@ public class FormEAReport : HelpAwareForm
 			formMain.ModelBridge.EventsAnalysis.PerYear = optYear.Checked;
 			doPrepare = true;
 		}
-		if (formMain.ModelBridge.EventsAnalysis.ReturnPeriods != txtDurations.Text)
+		if (formMain.ModelBridge.EventsAnalysis.DurationsText != txtDurations.Text)
 		{
-			formMain.ModelBridge.EventsAnalysis.ReturnPeriods = txtDurations.Text;
+			formMain.ModelBridge.EventsAnalysis.DurationsText = txtDurations.Text;
 			doPrepare = true;
 		}
 		// If the return periods fail to parse, the dialog stays open and reportCreated stays
 		// false, although the changed settings have already been stored.
-		if (formMain.ModelBridge.EventsAnalysis.ParseReturnPeriods(true))
+		if (formMain.ModelBridge.EventsAnalysis.ParseDurations(true))
 		{
 			if (doPrepare)
 			{
@@ -139,7 +139,7 @@ public class FormEAReport : HelpAwareForm
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		AppHelpers.ResizeCheckAndRadioButtons(pnlMain);
 		txtDays.Text = formMain.ModelBridge.EventsAnalysis.PreviousDays.ToString();
-		if (formMain.ModelBridge.EventsAnalysis.EntitiesInRows)
+		if (formMain.ModelBridge.EventsAnalysis.EntityInRow)
 		{
 			optRow.Checked = true;
 		}
@@ -155,7 +155,7 @@ public class FormEAReport : HelpAwareForm
 		{
 			optMonth.Checked = true;
 		}
-		txtDurations.Text = formMain.ModelBridge.EventsAnalysis.ReturnPeriods;
+		txtDurations.Text = formMain.ModelBridge.EventsAnalysis.DurationsText;
 		// Done at load, after sizing, so the default link's right edge lines up with the text box.
 		lblDefault.Left = txtDurations.Right - lblDefault.Width;
 	}

@@ -1322,7 +1322,7 @@ public class FormFloodTransect : HelpAwareForm
                                     double distance = 0.0;
                                     if ((conduit != null) && !this.formMain.method_7().TryComputeTransectLength(transectArc, conduit, out distance))
                                     {
-                                        log.AppendLine(string.Format("Failed calculating distance of transect line {0} (Conduit = {1})", section.get_Uid(), AppHelpers.GetShapeFieldString(conduit, "Name")));
+                                        log.AppendLine(string.Format("Failed calculating distance of transect line {0} (Conduit = {1})", section.Uid, AppHelpers.GetShapeFieldString(conduit, "Name")));
                                         continue;
                                     }
                                     section.Slope = distance;
@@ -1442,11 +1442,11 @@ public class FormFloodTransect : HelpAwareForm
             {
                 section = sections[0];
                 section.SectionId = transectName;
-                section.Comment = Localizer2.GetLocalizedString("6711") + sections[0].get_Uid().ToString();
+                section.Comment = Localizer2.GetLocalizedString("6711") + sections[0].Uid.ToString();
                 PCSWMM.TTransect transect = new PCSWMM.TTransect(section);
                 this.transects.Add(transect);
                 uids = new List<long>();
-                uids.Add(sections[0].get_Uid());
+                uids.Add(sections[0].Uid);
                 this.AddResultRow(section, transect.Xdata.Count, false, uids);
             }
             else
@@ -1465,7 +1465,7 @@ public class FormFloodTransect : HelpAwareForm
                     uids = new List<long>();
                     for (int i = 0; i < sections.Count; i++)
                     {
-                        uids.Add(sections[i].get_Uid());
+                        uids.Add(sections[i].Uid);
                     }
                     this.AddResultRow(section, averaged.Xdata.Count, true, uids);
                 }
@@ -1545,11 +1545,11 @@ public class FormFloodTransect : HelpAwareForm
                     profiles.Add(profile);
                     if (i == 0)
                     {
-                        comment = sections[i].get_Uid().ToString();
+                        comment = sections[i].Uid.ToString();
                     }
                     else
                     {
-                        comment = comment + ", " + sections[i].get_Uid().ToString();
+                        comment = comment + ", " + sections[i].Uid.ToString();
                     }
                 }
                 comment = Localizer2.GetLocalizedString("3730") + comment;
@@ -1576,11 +1576,11 @@ public class FormFloodTransect : HelpAwareForm
                 profiles.Add(profile);
                 if (i == 0)
                 {
-                    comment = sections[i].get_Uid().ToString();
+                    comment = sections[i].Uid.ToString();
                 }
                 else
                 {
-                    comment = comment + ", " + sections[i].get_Uid().ToString();
+                    comment = comment + ", " + sections[i].Uid.ToString();
                 }
             }
             comment = Localizer2.GetLocalizedString("3730") + comment;
@@ -1660,14 +1660,14 @@ public class FormFloodTransect : HelpAwareForm
                         section.SectionId = "T-" + conduitName + "-" + (i + 1).ToString();
                     }
                 }
-                section.Comment = Localizer2.GetLocalizedString("6711") + section.get_Uid().ToString();
+                section.Comment = Localizer2.GetLocalizedString("6711") + section.Uid.ToString();
                 PCSWMM.TTransect transect = new PCSWMM.TTransect(section);
                 // Tag carries the section to SplitConduits, which needs its conduit name, distance
                 // and uid.
                 transect.Tag = section;
                 this.transects.Add(transect);
                 List<long> uids = new List<long>();
-                uids.Add(section.get_Uid());
+                uids.Add(section.Uid);
                 this.AddResultRow(section, transect.Xdata.Count, false, uids);
             }
         }
@@ -2054,7 +2054,7 @@ public class FormFloodTransect : HelpAwareForm
                                 // logged.
                                 if (sectionsByDistance.ContainsKey(sections[index].Slope))
                                 {
-                                    builder.AppendLine(string.Format("At least two transect lines at the same location {0} (Conduit = {1})", sections[index].get_Uid(), conduitName));
+                                    builder.AppendLine(string.Format("At least two transect lines at the same location {0} (Conduit = {1})", sections[index].Uid, conduitName));
                                 }
                                 else
                                 {
@@ -2108,7 +2108,7 @@ public class FormFloodTransect : HelpAwareForm
                             foreach (KeyValuePair<double, ChannelSection> pair in sectionsByDistance)
                             {
                                 pieceNumber++;
-                                TGIS_ShapeArc transectArc = (TGIS_ShapeArc) transectLines.GetShape(pair.Value.get_Uid());
+                                TGIS_ShapeArc transectArc = (TGIS_ShapeArc) transectLines.GetShape(pair.Value.Uid);
                                 // The split must give exactly two parts. Any other result is
                                 // logged below and this transect is skipped, and the conduit stays
                                 // uncut at that point.
@@ -2133,7 +2133,7 @@ public class FormFloodTransect : HelpAwareForm
                                         point = upstreamPiece.GetPoint(0, 0);
                                         if ((point.X != startPoint.X) || (point.Y != startPoint.Y))
                                         {
-                                            builder.AppendLine(string.Format("Failed spliting conduit {1} using transect line uid = {0}.", pair.Value.get_Uid(), conduitName));
+                                            builder.AppendLine(string.Format("Failed spliting conduit {1} using transect line uid = {0}.", pair.Value.Uid, conduitName));
                                             continue;
                                         }
                                     }
@@ -2314,7 +2314,7 @@ public class FormFloodTransect : HelpAwareForm
                                     previousInvert = invert;
                                     continue;
                                 }
-                                builder.AppendLine(string.Format("Failed spliting conduit {1} using transect line uid = {0}.", pair.Value.get_Uid(), conduitName));
+                                builder.AppendLine(string.Format("Failed spliting conduit {1} using transect line uid = {0}.", pair.Value.Uid, conduitName));
                             }
                             this.formMain.gclass27_0.method_51(((TGIS_Layer) originalConduit.Layer).Name, conduitName, false);
                         }

@@ -471,7 +471,7 @@ public class FormGeoreference : HelpAwareForm
 		// cells used elsewhere depend on this order.
 		gridPoints.AddGroup(1, 2, sourceText, Color.Blue);
 		gridPoints.AddGroup(3, 2, targetText, Color.Blue);
-		gridPoints.set_ShowCollapseBoxes(false);
+		gridPoints.ShowCollapseBoxes = false;
 	}
 
 	/// <summary>
@@ -789,8 +789,8 @@ public class FormGeoreference : HelpAwareForm
 				PointPairTracker item = new PointPairTracker
 				{
 					Index = i,
-					Source = sourcePoint,
-					Target = targetPoint
+					FirstPoint = sourcePoint,
+					SecondPoint = targetPoint
 				};
 				pointPairs.Add(item);
 			}
@@ -806,7 +806,7 @@ public class FormGeoreference : HelpAwareForm
 		transform.Clear();
 		for (int i = 0; i < pointPairs.Count; i++)
 		{
-			transform.AddPoint(pointPairs[i].Source, pointPairs[i].Target, i);
+			transform.AddPoint(pointPairs[i].FirstPoint, pointPairs[i].SecondPoint, i);
 		}
 		transform.Prepare(TGIS_PolynomialOrder.First);
 		// The fit reports failure through Error and does not throw. Codes other than those listed
@@ -946,13 +946,13 @@ public class FormGeoreference : HelpAwareForm
 			{
 				gridPoints.Rows[index].Cells[1].Value = point.X;
 				gridPoints.Rows[index].Cells[2].Value = point.Y;
-				draggedPair.Source = point;
+				draggedPair.FirstPoint = point;
 			}
 			else
 			{
 				gridPoints.Rows[index].Cells[3].Value = point.X;
 				gridPoints.Rows[index].Cells[4].Value = point.Y;
-				draggedPair.Target = point;
+				draggedPair.SecondPoint = point;
 			}
 			// The hover highlight is reset so that UpdateHoverHighlight redraws at the moved point
 			// and does not leave a cross at the old screen position.
@@ -1035,14 +1035,14 @@ public class FormGeoreference : HelpAwareForm
 		int i = 0;
 		while (i < pointPairs.Count)
 		{
-			if (IsNearMapPoint(screenPoint, pointPairs[i].Source))
+			if (IsNearMapPoint(screenPoint, pointPairs[i].FirstPoint))
 			{
 				draggedPair = pointPairs[i];
 				draggingSource = true;
 			}
 			else
 			{
-				if (!IsNearMapPoint(screenPoint, pointPairs[i].Target))
+				if (!IsNearMapPoint(screenPoint, pointPairs[i].SecondPoint))
 				{
 					i++;
 					continue;
@@ -1110,7 +1110,7 @@ public class FormGeoreference : HelpAwareForm
 		int index = GetResidualColumnIndex();
 		for (int i = 0; i < pointPairs.Count; i++)
 		{
-			TGIS_Point transformedPoint = transform.Transform(pointPairs[i].Source);
+			TGIS_Point transformedPoint = transform.Transform(pointPairs[i].FirstPoint);
 			double distance = pointPairs[i].DistanceTo(transformedPoint);
 			gridPoints.Rows[pointPairs[i].Index].Cells[index].Value = Math.Round(distance, 6);
 		}
@@ -1371,17 +1371,17 @@ public class FormGeoreference : HelpAwareForm
 			int i = 0;
 			while (i < pointPairs.Count)
 			{
-				if (IsNearMapPoint(mousePoint, pointPairs[i].Source))
+				if (IsNearMapPoint(mousePoint, pointPairs[i].FirstPoint))
 				{
-					point = formMain.Viewer.MapToScreen(pointPairs[i].Source);
+					point = formMain.Viewer.MapToScreen(pointPairs[i].FirstPoint);
 					break;
 				}
-				if (!IsNearMapPoint(mousePoint, pointPairs[i].Target))
+				if (!IsNearMapPoint(mousePoint, pointPairs[i].SecondPoint))
 				{
 					i++;
 					continue;
 				}
-				point = formMain.Viewer.MapToScreen(pointPairs[i].Target);
+				point = formMain.Viewer.MapToScreen(pointPairs[i].SecondPoint);
 				break;
 			}
 		}

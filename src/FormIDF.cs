@@ -1098,12 +1098,12 @@ public class FormIDF : HelpAwareForm, IWorkflow
 				// The copy is made by saving to a temporary file and loading it into a new curve.
 				// The copy shares no state with the source, and the temporary file is deleted
 				// afterwards.
-				string copyName = idf.Name() + " - Copy";
+				string copyName = idf.Name + " - Copy";
 				string text = System.IO.Path.GetTempFileName();
 				idf.SaveToFile(text);
 				idf = new IdfCurve();
 				idf.Load(text);
-				idf.Name(this.GetUniqueName(copyName));
+				idf.Name = this.GetUniqueName(copyName);
 				this.AddToList(idf);
 				System.IO.File.Delete(text);
 				return;
@@ -1137,7 +1137,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		// Tabular and imported curves are refit from their rainfall table. AB and ABC curves only
 		// have their derived cells rebuilt from the coefficients.
-		if (idf.UsesRainfallTable())
+		if (idf.UsesRainfallTable)
 		{
 			this.RecalculateFit();
 			return;
@@ -1153,7 +1153,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		IdfCurve idf;
 		this.GetCurrentIdf(out idf);
-		if (idf != null && (idf.Kind() == IDFType.AB || idf.Kind() == IDFType.ABC))
+		if (idf != null && (idf.Kind == IDFType.AB || idf.Kind == IDFType.ABC))
 		{
 			PowerCurveFit curve = new PowerCurveFit();
 			for (int i = 0; i < this.grid.Rows.Count; i++)
@@ -1161,9 +1161,9 @@ public class FormIDF : HelpAwareForm, IWorkflow
 				curve.ReadFromRow(this.grid.Rows[i], idf);
 				// Derived values start at FixedColumnCount + 3 and are written in hourly or minute
 				// form to match the curve.
-				curve.WriteCells(this.grid.Rows[i], idf.FixedColumnCount + 3, idf.IsHourly());
+				curve.WriteCells(this.grid.Rows[i], idf.FixedColumnCount + 3, idf.IsHourly);
 			}
-			idf.IsCalculated(true);
+			idf.IsCalculated = true;
 			this.RefreshGraph();
 		}
 	}
@@ -1176,11 +1176,11 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		IdfCurve idf;
 		this.GetCurrentIdf(out idf);
-		if (idf != null && idf.Kind() != IDFType.AB && idf.Kind() != IDFType.ABC)
+		if (idf != null && idf.Kind != IDFType.AB && idf.Kind != IDFType.ABC)
 		{
 			idf.RunCalculations();
 			idf.RefreshGrid(this.grid);
-			idf.IsCalculated(true);
+			idf.IsCalculated = true;
 			this.RefreshGraph();
 		}
 	}
@@ -1250,7 +1250,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		this.cmbRainUnits.Items.Add("in/hr");
 		// AB and ABC curves are defined by an intensity equation, so only the intensity units are
 		// offered. Depth units (mm, in) are offered only for tabular-style curves.
-		if (idf != null && (idf.Kind() == IDFType.AB || idf.Kind() == IDFType.ABC))
+		if (idf != null && (idf.Kind == IDFType.AB || idf.Kind == IDFType.ABC))
 		{
 			return;
 		}
@@ -1431,10 +1431,10 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			{
 				IdfCurve idf;
 				this.GetCurrentIdf(out idf);
-				idf.TimeUnits(this.cmbTimeUnits.Text);
-				if (idf.Kind() != IDFType.AB && idf.Kind() != IDFType.ABC)
+				idf.TimeUnits = this.cmbTimeUnits.Text;
+				if (idf.Kind != IDFType.AB && idf.Kind != IDFType.ABC)
 				{
-					if (idf.UsesRainfallTable())
+					if (idf.UsesRainfallTable)
 					{
 						// The fitted coefficient cells are zeroed before the fit starts. The graph
 						// refreshed below then never shows coefficients from the values that were
@@ -1457,7 +1457,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 					DataGridViewRow dataGridViewRow = this.grid.Rows[e.RowIndex];
 					PowerCurveFit curve = new PowerCurveFit();
 					curve.ReadFromRow(dataGridViewRow, idf);
-					curve.WriteCells(dataGridViewRow, idf.FixedColumnCount + 3, idf.IsHourly());
+					curve.WriteCells(dataGridViewRow, idf.FixedColumnCount + 3, idf.IsHourly);
 				}
 			}
 			try
@@ -1508,11 +1508,11 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			bool hourly = this.cmbTimeUnits.SelectedIndex == 1;
 			// The shown units are written to the curve before plotting, so the axis label follows
 			// the list even before a save.
-			idf.IntensityUnits(this.cmbRainUnits.Text);
+			idf.IntensityUnits = this.cmbRainUnits.Text;
 			this.graph.PeString.MainTitle = string.Empty;
 			this.graph.PeString.SubTitle = string.Empty;
 			this.graph.PeLegend.Show = false;
-			FormIDF.PlotIdfCurves(idf, this.graph, this.grid, hourly, idf.DisplayIntensityUnits(), this.pageCommandOne.Checked && this.pageCommandOne.Enabled, this.pageCommandThree.Checked, false, Gigasoft.ProEssentials.Enums.LineType.DotLine2);
+			FormIDF.PlotIdfCurves(idf, this.graph, this.grid, hourly, idf.DisplayIntensityUnits, this.pageCommandOne.Checked && this.pageCommandOne.Enabled, this.pageCommandThree.Checked, false, Gigasoft.ProEssentials.Enums.LineType.DotLine2);
 			this.graph.PeUserInterface.Cursor.PromptStyle = Gigasoft.ProEssentials.Enums.CursorPromptStyle.None;
 			this.graph.PeConfigure.ImageAdjustTop = 150;
 			this.graph.PeFont.FontSize = Gigasoft.ProEssentials.Enums.FontSize.Medium;
@@ -1686,12 +1686,12 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		int num = list.Count;
 		List<float> list2 = new List<float>();
 		List<float> list3 = new List<float>();
-		if (idf.Kind() == IDFType.AB || idf.Kind() == IDFType.ABC)
+		if (idf.Kind == IDFType.AB || idf.Kind == IDFType.ABC)
 		{
 			pesgo.PeData.Subsets = num;
 			FormIDF.PlotFittedCurves(pesgo, list, hourly, list2, list3, string.Empty, ref subsetIndex, lineType, transparent);
 		}
-		else if (idf.UsesRainfallTable())
+		else if (idf.UsesRainfallTable)
 		{
 			int[] array = idf.MapDurationColumns(dataGridView);
 			if (showFitted)
@@ -1700,13 +1700,13 @@ public class FormIDF : HelpAwareForm, IWorkflow
 				// fitted. The subset count must therefore be twice the curve count, and
 				// subsetIndex carries on across both calls.
 				pesgo.PeData.Subsets = num * 2;
-				FormIDF.PlotTabularCurves(pesgo, list, dataGridView, array, list2, list3, string.Empty, ref subsetIndex, lineType, idf.NeedsHourSuffix(), transparent);
+				FormIDF.PlotTabularCurves(pesgo, list, dataGridView, array, list2, list3, string.Empty, ref subsetIndex, lineType, idf.NeedsHourSuffix, transparent);
 				FormIDF.PlotFittedCurves(pesgo, list, hourly, list2, list3, " (fitted)", ref subsetIndex, Gigasoft.ProEssentials.Enums.LineType.WideDashLine, transparent);
 			}
 			else
 			{
 				pesgo.PeData.Subsets = num;
-				FormIDF.PlotTabularCurves(pesgo, list, dataGridView, array, list2, list3, string.Empty, ref subsetIndex, lineType, idf.NeedsHourSuffix(), transparent);
+				FormIDF.PlotTabularCurves(pesgo, list, dataGridView, array, list2, list3, string.Empty, ref subsetIndex, lineType, idf.NeedsHourSuffix, transparent);
 			}
 		}
 		FormEventDurationAnalysis.PlotSeries(pesgo, true, list2.ToArray(), list3.ToArray(), units, logScale);
@@ -1822,7 +1822,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			if (this.grid.Tag is IdfCurve)
 			{
 				idf = (IdfCurve)this.grid.Tag;
-				text = idf.Name();
+				text = idf.Name;
 			}
 			if (!this.SaveCurrent())
 			{
@@ -1892,7 +1892,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			return;
 		}
 		this.ShowIdf(idf);
-		FormAquifer.AddListItem(this.lstIDF, idf, idf.Name());
+		FormAquifer.AddListItem(this.lstIDF, idf, idf.Name);
 		this.Pause();
 		this.SetEditorEnabled(true);
 		this.txtName.Focus();
@@ -1954,10 +1954,10 @@ public class FormIDF : HelpAwareForm, IWorkflow
 					{
 						// Loading from a file replaces the shown curve's data but keeps its name.
 						// The list entry and uniqueness checks still match.
-						string text = idf.Name();
+						string text = idf.Name;
 						if (idf.Load(openFileDialog.FileName))
 						{
-							idf.Name(text);
+							idf.Name = text;
 							this.ShowIdf(idf);
 							this.Pause();
 							this.RefreshGraph();
@@ -2084,11 +2084,11 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			{
 				// A preset selectedName overrides the remembered index. The static index otherwise
 				// carries over between openings.
-				if (this.selectedName != null && this.selectedName == current.Name())
+				if (this.selectedName != null && this.selectedName == current.Name)
 				{
 					FormIDF.lastSelectedIndex = list.Count;
 				}
-				NListBoxItem nListBoxItem = new NListBoxItem(current.Name());
+				NListBoxItem nListBoxItem = new NListBoxItem(current.Name);
 				nListBoxItem.Tag = current;
 				list.Add(nListBoxItem);
 			}
@@ -2133,8 +2133,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		if (kind != IDFType.NOAA && kind != IDFType.Canada)
 		{
 			idf = new IdfCurve();
-			idf.Kind(kind);
-			idf.Name(this.GetUniqueName("IDF"));
+			idf.Kind = kind;
+			idf.Name = this.GetUniqueName("IDF");
 			idf.InitializeDefaults();
 			return idf;
 		}
@@ -2186,14 +2186,14 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			// while its values are loaded.
 			this.isLoading = true;
 			this.grid.Tag = idf;
-			this.txtName.Text = idf.Name();
-			this.txtDesc.Text = idf.Notes();
+			this.txtName.Text = idf.Name;
+			this.txtDesc.Text = idf.Notes;
 			idf.RefreshGrid(this.grid);
-			this.SelectRainUnits(idf.IntensityUnits());
+			this.SelectRainUnits(idf.IntensityUnits);
 			FormIDF.SelectUnitsForIdf(this.cmbTimeUnits, idf);
-			if (idf.UsesRainfallTable())
+			if (idf.UsesRainfallTable)
 			{
-				if (idf.UseAbc())
+				if (idf.UseAbc)
 				{
 					this.optEquationABC.Checked = true;
 				}
@@ -2213,14 +2213,14 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			this.LayoutControls();
 			this.gridCommands.RefreshCommands();
 			// Adding and removing durations only applies to curves backed by a rainfall table.
-			this.addDurationCommand.Enabled = (this.defaultProfileCommand.Enabled = idf.UsesRainfallTable());
+			this.addDurationCommand.Enabled = (this.defaultProfileCommand.Enabled = idf.UsesRainfallTable);
 			// The grid commands are refreshed, then these four are appended every time a curve is
 			// shown.
 			this.gridCommands.AddCommandAt(this.addDurationCommand, -1);
 			this.gridCommands.AddCommandAt(this.defaultProfileCommand, -1);
 			this.gridCommands.AddCommandAt(this.profileGroupCommand, -1);
 			this.gridCommands.AddCommandAt(this.resetFlagCommand, -1);
-			this.pageCommandOne.Enabled = idf.UsesRainfallTable();
+			this.pageCommandOne.Enabled = idf.UsesRainfallTable;
 			this.UncheckColorSchemes();
 		}
 		finally
@@ -2243,14 +2243,14 @@ public class FormIDF : HelpAwareForm, IWorkflow
 	{
 		// An empty time unit clears the selection. An unknown unit falls back to the first item
 		// ("min") and is written back to the curve.
-		if (string.IsNullOrEmpty(idf.TimeUnits()))
+		if (string.IsNullOrEmpty(idf.TimeUnits))
 		{
 			comboBox.SelectedIndex = -1;
 			return;
 		}
 		for (int i = 0; i < comboBox.Items.Count; i++)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(comboBox.Items[i].Text, idf.TimeUnits()))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(comboBox.Items[i].Text, idf.TimeUnits))
 			{
 				comboBox.SelectedIndex = i;
 				comboBox.Refresh();
@@ -2258,7 +2258,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			}
 		}
 		comboBox.SelectedIndex = 0;
-		idf.TimeUnits(comboBox.Items[0].Text);
+		idf.TimeUnits = comboBox.Items[0].Text;
 	}
 
 	private void SelectRainUnits(string units)
@@ -2300,7 +2300,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			}
 			// Renames are pushed to the curve only when the text differs beyond case and
 			// surrounding spaces. The list entry is then renamed to match.
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(idf.Name(), text))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(idf.Name, text))
 			{
 				string text2;
 				if (!idf.TrySetName(text, out text2))
@@ -2312,14 +2312,14 @@ public class FormIDF : HelpAwareForm, IWorkflow
 				}
 				this.RenameListItem(idf);
 			}
-			idf.Notes(this.txtDesc.Text);
-			idf.IntensityUnits(this.cmbRainUnits.Text);
-			idf.TimeUnits(this.cmbTimeUnits.Text);
-			idf.UseAbc(this.optEquationABC.Checked);
+			idf.Notes = this.txtDesc.Text;
+			idf.IntensityUnits = this.cmbRainUnits.Text;
+			idf.TimeUnits = this.cmbTimeUnits.Text;
+			idf.UseAbc = this.optEquationABC.Checked;
 			idf.ReadFromGrid(this.grid);
 			// IsCalculated doubles as the "needs saving" mark. GetModified offers every curve that
 			// carries it.
-			idf.IsCalculated(true);
+			idf.IsCalculated = true;
 			this.isDirty = false;
 			return true;
 		}
@@ -2337,7 +2337,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			IdfCurve item = this.lstIDF.Items[i].Tag as IdfCurve;
 			if (item != null && idf == item)
 			{
-				this.lstIDF.Items[i].Text = idf.Name();
+				this.lstIDF.Items[i].Text = idf.Name;
 				this.lstIDF.Refresh();
 				return;
 			}
@@ -2376,7 +2376,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			{
 				// Two list entries with the same name would make Add throw. ValidateName keeps
 				// names unique to prevent that.
-				dictionary.Add(idf.Name(), idf);
+				dictionary.Add(idf.Name, idf);
 			}
 		}
 		return dictionary;
@@ -2428,7 +2428,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 					return false;
 				}
 			}
-			this.selectedName = idf.Name();
+			this.selectedName = idf.Name;
 			// Index 1 is "hr".
 			this.useHourUnits = (this.cmbTimeUnits.SelectedIndex == 1);
 			return true;
@@ -2540,11 +2540,11 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		{
 			if (text == null)
 			{
-				text = curves[i].Name();
+				text = curves[i].Name;
 			}
 			else
 			{
-				text = text + "\r\n" + curves[i].Name();
+				text = text + "\r\n" + curves[i].Name;
 			}
 		}
 		return text;
@@ -2556,7 +2556,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		for (int i = 0; i < this.lstIDF.Items.Count; i++)
 		{
 			IdfCurve idf = this.lstIDF.Items[i].Tag as IdfCurve;
-			if (idf != null && idf.IsCalculated())
+			if (idf != null && idf.IsCalculated)
 			{
 				list.Add(idf);
 			}
@@ -2611,7 +2611,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		foreach (IdfCurve current in curves.Values)
 		{
 			// A renamed curve's old file is deleted right here with no prompt. Errors are ignored.
-			if (current.SourcePath() == path)
+			if (current.SourcePath == path)
 			{
 				try
 				{

@@ -118,7 +118,7 @@ public class FormIconSelector : Form
                 entry = new IconEntry(null);
                 entry.IconKey = palettes[i].Name;
                 entry.DisplayText = palettes[i].Name;
-                entry.gclass224_0 = palettes[i];
+                entry.Palette = palettes[i];
                 // The number shown on each palette marker is its position: 1 to 5.
                 marker.Text2 = (i + 1).ToString() ?? "";
                 marker.ApplyStyle(palettes[i]);
@@ -127,7 +127,7 @@ public class FormIconSelector : Form
                 galleryItem = new NGalleryItem();
                 // Marking a palette as selected needs both a current selection and a palette equal
                 // to the one it carries.
-                if (this.SelectedIcon != null && palettes[i].method_0(this.SelectedIcon.gclass224_0))
+                if (this.SelectedIcon != null && palettes[i].method_0(this.SelectedIcon.Palette))
                 {
                     selectedItem = galleryItem;
                 }

@@ -108,7 +108,7 @@ public class FormImportGridRadarFiles : Form
 			// can map a checked row index back to the product array by index.
 			for (int i = 0; i < GridHelper.smethod_6().Length; i++)
 			{
-				((ListView)lstProducts).Items.Add(GridHelper.smethod_6()[i].method_1());
+				((ListView)lstProducts).Items.Add(GridHelper.smethod_6()[i].Name);
 				if (i == 0)
 				{
 					((ListView)lstProducts).Items[i].Checked = true;
@@ -180,7 +180,7 @@ public class FormImportGridRadarFiles : Form
 			{
 				if (((ListView)lstProducts).Items[i].Checked)
 				{
-					selectedProduct = GridHelper.smethod_6()[i].method_1();
+					selectedProduct = GridHelper.smethod_6()[i].Name;
 					break;
 				}
 			}

@@ -190,7 +190,7 @@ public class FormImportRadarFiles : Form
             int num = 0;
             while (num < RadarDataManager.GetRadarProducts().Length)
             {
-                lstProducts.Items.Add(RadarDataManager.GetRadarProducts()[num].method_1());
+                lstProducts.Items.Add(RadarDataManager.GetRadarProducts()[num].Name);
                 // Checks the first product and every product after index 3 by default, leaving
                 // indexes 1 to 3 unchecked.
                 if (num == 0 || num > 3)
@@ -231,7 +231,7 @@ public class FormImportRadarFiles : Form
             num = 0;
             while (num < RadarDataManager.GetRadarProducts().Length)
             {
-                productFolders.Add(RadarDataManager.GetRadarProducts()[num].method_2(), RadarDataManager.GetRadarProducts()[num].method_1());
+                productFolders.Add(RadarDataManager.GetRadarProducts()[num].Code, RadarDataManager.GetRadarProducts()[num].Name);
                 num++;
             }
             optImportMissing.Visible = false;
@@ -431,7 +431,7 @@ public class FormImportRadarFiles : Form
                     {
                         // Keys are product folder names compared without case; two products with
                         // the same folder name would make Add throw.
-                        selectedProducts.Add(RadarDataManager.GetRadarProducts()[i].method_2(), i);
+                        selectedProducts.Add(RadarDataManager.GetRadarProducts()[i].Code, i);
                     }
                 }
                 if (selectedProducts.Count == 0)

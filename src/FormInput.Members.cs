@@ -60,4 +60,11 @@ public partial class FormInput
 	}
 
 	internal static string smethod_0(string caption, string prompt, string defaultValue) => ShowInput(caption, prompt, defaultValue);
+
+	/// <summary>When set, the dialog can be left with Cancel, giving no value.</summary>
+	internal bool AllowEmpty
+	{
+		get { return this.showCancel; }
+		set { this.showCancel = value; }
+	}
 }

@@ -658,7 +658,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 FormDelineation form = new FormDelineation();
                 form.ShowDialog();
-                WatershedDelineator delineator = form.CurrentSettings();
+                WatershedDelineator delineator = form.CurrentSettings;
                 form.Dispose();
                 // Delineation runs after the dialog is disposed, and only when the settings it
                 // returned report a projection change.

@@ -201,11 +201,11 @@ public partial class FormMain {
 
       if (IsSwmmEngine()) {
         method_7().method_66(false);
-        ModelBridge.ExportOptions.method_12();
+        ModelBridge.ExportOptions.Run();
       }
 
       RefreshStableView();
-      method_8().method_0(false);
+      method_8().WriteAllLogs(false);
     } catch (Exception ex) {
       if (silent)
         method_6().method_37(
@@ -589,7 +589,7 @@ public partial class FormMain {
       if (!(Path.GetFileNameWithoutExtension(dialog.ProjectPath) == "") && !(folder == "")) {
         projectStatusButton.Text = FormMain.ProjectPrefix + FormMain.ImperialAreaLabel;
         SetSettingsFlag(false);
-        projectStatusButton.UseHoverColor(false);
+        projectStatusButton.UseHoverColor = false;
         projectStatusButton.Refresh();
         string path = NormalizePath(dialog.ProjectPath);
 
@@ -620,11 +620,11 @@ public partial class FormMain {
           this.gclass1_0.SaveScenarios();
         }
 
-        method_9().double_0 = 45.0;
-        method_9().dictionary_0.Clear();
+        method_9().Tilt = 45.0;
+        method_9().LayerOptions.Clear();
 
         if (kind == ReportSection.Value0 || kind == ReportSection.Value1) {
-          ModelBridge.FavoriteStore.method_12();
+          ModelBridge.FavoriteStore.ReloadPages();
           GIStable.method_231();
         }
 

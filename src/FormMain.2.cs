@@ -87,12 +87,12 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
                 StatusButtonPrimary = new StatusButton();
                 StatusButtonPrimary.Tooltip.InitialDelay = 200;
                 StatusButtonPrimary.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
-                StatusButtonPrimary.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
+                StatusButtonPrimary.TextAlignment = System.Drawing.ContentAlignment.MiddleCenter;
                 StatusButtonPrimary.MouseClick += statusButton_2_MouseClick;
                 staRunoff.Control = StatusButtonPrimary;
                 StatusButtonSecondary = new StatusButton();
                 StatusButtonSecondary.MouseClick += statusButton_2_MouseClick;
-                StatusButtonSecondary.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
+                StatusButtonSecondary.TextAlignment = System.Drawing.ContentAlignment.MiddleCenter;
                 StatusButtonSecondary.Tooltip.InitialDelay = 200;
                 StatusButtonSecondary.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
                 staRouting.Control = StatusButtonSecondary;
@@ -100,13 +100,13 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
                 StatusButtonTertiary.Tooltip.InitialDelay = 200;
                 StatusButtonTertiary.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
                 StatusButtonTertiary.MouseClick += statusButton_2_MouseClick;
-                StatusButtonTertiary.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
+                StatusButtonTertiary.TextAlignment = System.Drawing.ContentAlignment.MiddleCenter;
                 staGW.Control = StatusButtonTertiary;
                 statusBar.MouseClick += statusBar_MouseClick;
                 StatusButtonExtra = new StatusButton();
                 StatusButtonExtra.Tooltip.InitialDelay = 200;
                 StatusButtonExtra.Tooltip.PlacementInfo.Mode = Nevron.UI.PopupPlacement.RightBottom;
-                StatusButtonExtra.TextAlignment(System.Drawing.ContentAlignment.MiddleCenter);
+                StatusButtonExtra.TextAlignment = System.Drawing.ContentAlignment.MiddleCenter;
                 StatusButtonExtra.MouseClick += statusButton_3_MouseClick;
                 extraStatusPanel = new Nevron.UI.WinForm.Controls.NStatusBarPanel {
                     Control = StatusButtonExtra

@@ -725,7 +725,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			ShowRightDock();
 		}
-		DraggableTab tab = e.gclass280_0;
+		DraggableTab tab = e.tab;
 		if (tab != null)
 		{
 			pnlLeft.ShowControl(tab.content);
@@ -739,7 +739,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			ShowRightDock();
 		}
-		DraggableTab tab = e.gclass280_0;
+		DraggableTab tab = e.tab;
 		if (tab != null)
 		{
 			bool isAttributesTab = false;
@@ -805,7 +805,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			ShowRightDock();
 		}
-		DraggableTab tab = e.gclass280_0;
+		DraggableTab tab = e.tab;
 		if (tab != null)
 		{
 			pnlMain.ShowControl(tab.content);

@@ -490,8 +490,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             ComputeAllSlopes();
             ApplyDefaultLayerStyles();
             method_5().method_0();
-            method_9().double_0 = 45.0;
-            method_9().double_2 = gclass1_0.ComputeExtentSize(tgis_ViewerWnd_0.VisibleExtent);
+            method_9().Tilt = 45.0;
+            method_9().Range = gclass1_0.ComputeExtentSize(tgis_ViewerWnd_0.VisibleExtent);
             gclass1_0.ValidateRunOutputs();
             if (File.Exists(gclass1_0.ReportFilePath))
             {

@@ -484,7 +484,7 @@ public partial class FormMain {
 			if (candidate != null) {
 				candidate = candidate.MakeEditable();
 				ShapeRecord2 record = new ShapeRecord2 {
-					tgis_Point_0 = candidate.Centroid(),
+					Point = candidate.Centroid(),
 					Label = ShapeExtensions.GetName(candidate),
 					MaxX = AppHelpers.ToDoubleOrZero(candidate.GetField("InvertElev"))
 				};
@@ -509,7 +509,7 @@ public partial class FormMain {
 					TatukGIS.NDK.TGIS_Shape candidate = layer.GetShape(uids[j]);
 					candidate = candidate.MakeEditable();
 					ShapeRecord2 record = new ShapeRecord2 {
-						tgis_Point_0 = candidate.Centroid(),
+						Point = candidate.Centroid(),
 						Label = ShapeExtensions.GetName(candidate),
 						MaxX = AppHelpers.ToDoubleOrZero(candidate.GetField("InvertElev"))
 					};
@@ -541,7 +541,7 @@ public partial class FormMain {
 			lowestValue = double.MaxValue;
 			int num = -1;
 			for (int j = 0; j < list.Count; j++) {
-				double num2 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, list[j].tgis_Point_0);
+				double num2 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, list[j].Point);
 				if (num2 < lowestValue) {
 					num = j;
 					lowestValue = num2;
@@ -582,7 +582,7 @@ public partial class FormMain {
 				while (candidate != null) {
 					candidate = candidate.MakeEditable();
 					ShapeRecord2 item = new ShapeRecord2 {
-						tgis_Point_0 = candidate.Centroid(),
+						Point = candidate.Centroid(),
 						Label = ShapeExtensions.GetName(candidate),
 						MaxX = candidate.Distance2Shape(shape)
 					};

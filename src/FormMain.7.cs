@@ -511,9 +511,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 												// descriptors, not file paths, and go to the parser.
 												if (path.Contains("<---->"))
 												{
-															if (parser.method_3(path))
+															if (parser.TryParse(path))
 															{
-																		FitViewToLayer(parser.method_4());
+																		FitViewToLayer(parser.CreateLayer());
 															}
 												}
 												else

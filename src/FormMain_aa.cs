@@ -263,9 +263,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     }
                     value = SetShapeAttribute(shape, fieldName, value, false, list, true);
                 }
-                if (ModelBridge.ExportOptions.method_50(layerType, fieldName))
+                if (ModelBridge.ExportOptions.IsColumnName(layerType, fieldName))
                 {
-                    ModelBridge.ExportOptions.method_51(shape);
+                    ModelBridge.ExportOptions.OnShapeChanged(shape);
                     if (fromTable)
                     {
                         GIStable.RefreshRowFromShape(shape);
@@ -964,7 +964,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     LayerFieldConfig fieldConfig = pcswmmLayer.UserObject as LayerFieldConfig;
                     if (fieldConfig != null)
                     {
-                        string[] functions = ModelBridge.ExportOptions.method_0(pcswmmLayer);
+                        string[] functions = ModelBridge.ExportOptions.GetFunctionNames(pcswmmLayer);
                         if (functions != null)
                         {
                             LyrProp.TField tField = fieldConfig.GetFieldFromDictionary("EA_Func");
@@ -1103,7 +1103,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         BackstageView.method_1();
         RefreshToolsCommand();
         FormMain_Resize(null, null);
-        ModelBridge.ExportOptions.method_6();
+        ModelBridge.ExportOptions.RefreshFunctionNames();
         RefreshAttributesAsync();
         ReloadLayerSettings();
         if (gclass280_3.Visible)
@@ -1269,7 +1269,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             formEventsAnalysis.Dispose();
             if (reportRequested)
             {
-                ModelBridge.ExportOptions.method_16();
+                ModelBridge.ExportOptions.Execute();
             }
         }
         catch (Exception ex)

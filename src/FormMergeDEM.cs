@@ -150,9 +150,9 @@ public class FormMergeDEM : HelpAwareForm
     {
         StatusButton statusButton = FormMain.CreateStatusButton();
         statusButton.TrimText = true;
-        statusButton.UseHoverColor(true);
-        statusButton.HoverColor(Color.White);
-        statusButton.FlatStyle(FlatStyle.Standard);
+        statusButton.UseHoverColor = true;
+        statusButton.HoverColor = Color.White;
+        statusButton.FlatStyle = FlatStyle.Standard;
         statusButton.Click += new EventHandler(csButton_Click);
         statusButton.TabIndex = 3;
         base.Controls.Add(statusButton);
@@ -572,7 +572,7 @@ public class FormMergeDEM : HelpAwareForm
     {
         try
         {
-            csButton.Locked(true);
+            csButton.Locked = true;
             // The chooser is seeded with the hidden viewer's system. The selected system is read
             // before Dispose, and outputCS only changes when the user presses OK.
             FormCS scs = new FormCS(formMain, mergeViewer.CS, false)
@@ -582,7 +582,7 @@ public class FormMergeDEM : HelpAwareForm
             DialogResult result = scs.ShowDialog();
             TGIS_CSCoordinateSystem selectedCS = scs.tgis_CSCoordinateSystem_0;
             scs.Dispose();
-            csButton.Locked(false);
+            csButton.Locked = false;
             if (result == DialogResult.OK)
             {
                 SetOutputCS(selectedCS);

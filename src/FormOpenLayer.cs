@@ -840,7 +840,7 @@ public class FormOpenLayer : MyPopup
                 string prefix = entries[index2].Source;
                 if (prefix.Contains("<---->"))
                 {
-                    if (gclass1580.method_3(prefix))
+                    if (gclass1580.TryParse(prefix))
                     {
                         stringList.Add(entries[index2].Source);
                     }

@@ -60,6 +60,8 @@ public partial class FormOptionsEditor
             pages[i].Location = pnlGeneral.Location;
             pages[i].Visible = false;
         }
+        // The designer lays the pages side by side; only one page is shown at a time.
+        ClientSize = new System.Drawing.Size(pnlGeneral.Right + lstItems.Left, ClientSize.Height);
         FillChoiceLists();
         LoadOptions();
         lstItems.SelectedIndexChanged += new EventHandler(lstItems_SelectedIndexChanged);

@@ -367,16 +367,16 @@ public class FormPackageProject : HelpAwareForm
 			// spaces.
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.CurrentProject.InputFilePath, scenario.InputPath))
 			{
-				mainJob.Scenario = new ProjectScenario(scenario);
+				mainJob.scenario = new ProjectScenario(scenario);
 			}
 			else if (File.Exists(scenario.InputPath))
 			{
 				ExportJob scenarioJob = new ExportJob(scenario.Project, this.packager);
-				scenarioJob.Scenario = new ProjectScenario(scenario);
+				scenarioJob.scenario = new ProjectScenario(scenario);
 				scenarioJob.LoadLayerSources();
 				// Legacy scenario projects are only reported when background layers are requested;
 				// the names are joined with CRLF for the confirmation message.
-				if (this.packager.includeBgLayers && scenarioJob.IsLegacy())
+				if (this.packager.includeBgLayers && scenarioJob.IsLegacy)
 				{
 					if (unsupportedLayers == null)
 					{

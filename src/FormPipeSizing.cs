@@ -323,19 +323,19 @@ public class FormPipeSizing : HelpAwareForm
 
             // The summary falls into three cases: nothing changed (Apply disabled), only conduits
             // changed, or nodes changed too.
-            if (sizingRun.ChangedLinkCount() == 0 && sizingRun.ChangedNodeCount() == 0)
+            if (sizingRun.ChangedLinkCount == 0 && sizingRun.ChangedNodeCount == 0)
             {
                 lblSummary.Text = Localizer2.GetLocalizedString("6775");
                 btnApply.Enabled = false;
                 btnClose.Text = AppConstants.WarningDialogTitle;
             }
-            else if (sizingRun.ChangedLinkCount() > 0 && sizingRun.ChangedNodeCount() == 0)
+            else if (sizingRun.ChangedLinkCount > 0 && sizingRun.ChangedNodeCount == 0)
             {
-                lblSummary.Text = string.Format(text, sizingRun.ChangedLinkCount());
+                lblSummary.Text = string.Format(text, sizingRun.ChangedLinkCount);
             }
             else
             {
-                lblSummary.Text = string.Format(text2, sizingRun.ChangedLinkCount(), sizingRun.ChangedNodeCount());
+                lblSummary.Text = string.Format(text2, sizingRun.ChangedLinkCount, sizingRun.ChangedNodeCount);
             }
 
             // The results panel moves to the top-left, and the form grows to fit it plus a

@@ -661,21 +661,21 @@ public class FormRasterCalculator : HelpAwareForm
     private void OnFavoriteSaved(object sender, EventArgs e)
     {
         PayloadEventArgs eventArgs = e as PayloadEventArgs;
-        if (eventArgs != null && eventArgs.Payload != null)
+        if (eventArgs != null && eventArgs.Expression != null)
         {
             for (int i = 0; i < this.lstFavorites.Items.Count; i++)
             {
-                if (this.lstFavorites.Items[i].Tag is RasterExpression2 && this.lstFavorites.Items[i].Text == eventArgs.Payload.GetLabel())
+                if (this.lstFavorites.Items[i].Tag is RasterExpression2 && this.lstFavorites.Items[i].Text == eventArgs.Expression.GetLabel())
                 {
-                    this.lstFavorites.Items[i].Tag = eventArgs.Payload;
+                    this.lstFavorites.Items[i].Tag = eventArgs.Expression;
                     this.lstFavorites.SelectedIndex = i;
                     return;
                 }
             }
-            NListBoxItem item = new NListBoxItem() { Text = eventArgs.Payload.GetLabel(), Tag = eventArgs.Payload };
+            NListBoxItem item = new NListBoxItem() { Text = eventArgs.Expression.GetLabel(), Tag = eventArgs.Expression };
             this.lstFavorites.Items.Add(item);
             this.lstFavorites.SelectedIndex = this.lstFavorites.Items.Count - 1;
-            this.favorites.Add(eventArgs.Payload);
+            this.favorites.Add(eventArgs.Expression);
         }
     }
 

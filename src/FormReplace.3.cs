@@ -364,7 +364,7 @@ public partial class FormReplace : HelpAwareForm
 
 		// These static values are read by the parser during evaluation, so they must be set before
 		// the loop.
-		ExpressionParser.tgis_LayerVector_0 = layer;
+		ExpressionParser.CurrentLayer = layer;
 		ConstantCondition.ConstantValue = shapeIds.Count;
 		ObjectEntry[] array = new ObjectEntry[shapeIds.Count];
 
@@ -591,7 +591,7 @@ public partial class FormReplace : HelpAwareForm
 				}
 			}
 
-			ExpressionParser.tgis_LayerVector_0 = this.tgis_LayerVector_0;
+			ExpressionParser.CurrentLayer = this.tgis_LayerVector_0;
 			// Weighting uses the selection only when the checkbox is both enabled and checked and
 			// the selection is not being ignored.
 			WeightFunction.UseSelection = (chkSelectedOnly.Enabled && chkSelectedOnly.Checked && !ignoreSelection);

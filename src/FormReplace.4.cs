@@ -238,9 +238,9 @@ public partial class FormReplace : HelpAwareForm
 			ApplyShapeChange(indexes, flags, shape, fieldName, entry.Text, expressionFields, log, ref confirmed);
 		}
 		int num4 = fm.GetLayerNameIndex(layer.Name);
-		if (fm.ModelBridge.class702_0.method_50(num4, fieldName))
+		if (fm.ModelBridge.class702_0.IsColumnName(num4, fieldName))
 		{
-			fm.ModelBridge.class702_0.method_52(layer, list);
+			fm.ModelBridge.class702_0.RecalculateLayer(layer, list);
 		}
 		RefreshAfterChange(indexes, flags, layer, fieldName, expressionFields.Count > 0);
 		// Changing X or Y moves features, so the viewer is unlocked, if needed, before redrawing.

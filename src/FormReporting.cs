@@ -232,7 +232,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
         // unsaved changes were handled, so a cancelled close keeps the old value.
         lastReportName = pnlLeft.LastFileItem?.Name;
         List<IFileItem> allFiles = pnlLeft.GetAllFiles();
-        formMain.method_8().method_11(allFiles);
+        formMain.method_8().SetFileItems(allFiles);
     }
 
     private void FormReporting_Shown(object sender, EventArgs e)
@@ -312,7 +312,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
     {
         if (ApplyChanges())
         {
-            formMain.method_8().method_1(new List<ReportItem>
+            formMain.method_8().WriteReportLogs(new List<ReportItem>
             {
                 currentReport
             }, true);
@@ -436,7 +436,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
 
     public List<IFileItem> GetFileList()
     {
-        return formMain.method_8().method_10();
+        return formMain.method_8().GetFileItems();
     }
 
     public void LoadFile(IFileItem temp)

@@ -830,20 +830,20 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
     private void HandleEditorActivated(TabStrip tabStrip, DragEventArgs2 e)
     {
         // A null tab means the strip has no active tab, so its content panel is emptied.
-        if (e.gclass280_0 == null)
+        if (e.tab == null)
         {
             this.ClearEditorPanel(tabStrip);
             return;
         }
         if (tabStrip.Equals(this.editorB))
         {
-            this.pnlEditorB.method_0(e.gclass280_0.content);
+            this.pnlEditorB.method_0(e.tab.content);
         }
         else
         {
-            this.pnlEditorA.method_0(e.gclass280_0.content);
+            this.pnlEditorA.method_0(e.tab.content);
         }
-        ScriptEditor scriptEditor = e.gclass280_0.content as ScriptEditor;
+        ScriptEditor scriptEditor = e.tab.content as ScriptEditor;
         if (scriptEditor != null)
         {
             ScriptEditor.SetCurrentTab(scriptEditor);

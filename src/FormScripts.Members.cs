@@ -10,7 +10,58 @@ public partial class FormScripts
     /// <summary>The side bar that stands in for the hidden watch panel.</summary>
     private StyledToolbar tabWatch => optionsToolbar;
 
+    /// <summary>The tab that hosts this panel.</summary>
+    private DraggableTab gclass280_0 => tab;
+
     private StyledToolbar gclass113_0 => optionsToolbar;
+
+    private StyledToolbar gclass113_1
+    {
+        get { return toolbar1; }
+        set { toolbar1 = value; }
+    }
+
+    private StyledToolbar gclass113_2
+    {
+        get { return toolbar2; }
+        set { toolbar2 = value; }
+    }
+
+    private StyledToolbar gclass113_3
+    {
+        get { return toolbar3; }
+        set { toolbar3 = value; }
+    }
+
+    private StyledToolbar gclass113_4
+    {
+        get { return toolbar4; }
+        set { toolbar4 = value; }
+    }
+
+    private StyledToolbar gclass113_5
+    {
+        get { return toolbar5; }
+        set { toolbar5 = value; }
+    }
+
+    private StyledToolbar gclass113_6
+    {
+        get { return toolbar6; }
+        set { toolbar6 = value; }
+    }
+
+    private StyledToolbar gclass113_7
+    {
+        get { return toolbar7; }
+        set { toolbar7 = value; }
+    }
+
+    private StyledToolbar gclass113_8
+    {
+        get { return toolbar8; }
+        set { toolbar8 = value; }
+    }
 
     private void SetDebugModeAsync(bool debugMode) => RunCurrentScript(debugMode);
 

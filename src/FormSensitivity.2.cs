@@ -36,7 +36,7 @@ public partial class FormSensitivity : Form
             this.eventsManager.method_15();
             this.eventsManager.method_72(this.MainForm.Graph.EventsManager);
             this.eventsManager.method_64();
-            this.control4_0.SelectedTabChanged += new EventHandler(this.control4_0_SelectedTabChanged);
+            this.control4_0.SelectedTabChanged += new EventHandler(this.tabControl_SelectedTabChanged);
             this.tvwProject.AfterCollapse += new TreeViewEventHandler(this.tvwProject_AfterCollapse);
             this.tvwProject.AfterExpand += new TreeViewEventHandler(this.tvwProject_AfterExpand);
             this.tvwProject.AfterSelect += new TreeViewEventHandler(this.tvwProject_AfterSelect);
@@ -52,30 +52,30 @@ public partial class FormSensitivity : Form
             this.barProgress.Visible = false;
             this.barProgress.Properties.ShowText = true;
             this.barProgress.Properties.Text = Localizer2.GetLocalizedString("4525");
-            this.calibrationWorker.DoWork += new DoWorkEventHandler(this.backgroundWorker_1_DoWork);
-            this.calibrationWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorker_1_RunWorkerCompleted);
-            this.tuningWorker.DoWork += new DoWorkEventHandler(this.backgroundWorker_0_DoWork);
-            this.tuningWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorker_0_RunWorkerCompleted);
+            this.calibrationWorker.DoWork += new DoWorkEventHandler(this.calibrationWorker_DoWork);
+            this.calibrationWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.calibrationWorker_RunWorkerCompleted);
+            this.tuningWorker.DoWork += new DoWorkEventHandler(this.objFnWorker_DoWork);
+            this.tuningWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.objFnWorker_RunWorkerCompleted);
             // These check states are set again further down; the later assignments are the ones
             // that take effect.
             this.FilterTreeCommand.Checked = AllowCancel;
-            this.FilterTreeCommand.Click += new CommandEventHandler(this.ncommand_40_Click);
+            this.FilterTreeCommand.Click += new CommandEventHandler(this.FilterTreeCommand_Click);
             this.BackStepCommand.Checked = RedrawOnChange;
-            this.BackStepCommand.Click += new CommandEventHandler(this.ncommand_39_Click);
+            this.BackStepCommand.Click += new CommandEventHandler(this.BackStepCommand_Click);
             this.ReportCommand.Checked = this.MainForm.Graph.HasEvents;
             this.eventsManager.ncommand_10.Checked = this.MainForm.Graph.HasEvents;
-            this.ReportCommand.Click += new CommandEventHandler(this.ncommand_42_Click);
+            this.ReportCommand.Click += new CommandEventHandler(this.ReportCommand_Click);
             this.RetryCommand.Checked = backupObservedFlag;
-            this.RetryCommand.Click += new CommandEventHandler(this.ncommand_41_Click);
+            this.RetryCommand.Click += new CommandEventHandler(this.RetryCommand_Click);
             this.MoveDownCommand.Click += new CommandEventHandler(this.ncommand_47_Click);
             this.PauseCommand.Properties.Text = Localizer2.GetLocalizedString("6251");
             this.PauseCommand.Properties.TooltipText = Localizer2.GetLocalizedString("6252");
-            this.PauseCommand.Click += new CommandEventHandler(this.ncommand_37_Click);
+            this.PauseCommand.Click += new CommandEventHandler(this.PauseCommand_Click);
             this.HelpLinkCommand = new NCommand();
             this.HelpLinkCommand.Properties.Text = Localizer2.GetLocalizedString("6253");
             this.HelpLinkCommand.Properties.TooltipText = Localizer2.GetLocalizedString("6254");
             this.HelpLinkCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.input24;
-            this.HelpLinkCommand.Click += new CommandEventHandler(this.ncommand_29_Click);
+            this.HelpLinkCommand.Click += new CommandEventHandler(this.HelpLinkCommand_Click);
             this.ApplyCommand = new NCommand();
             this.ApplyCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.undo24;
             this.ApplyCommand.Properties.Text = Localizer2.GetLocalizedString("5854");
@@ -97,19 +97,19 @@ public partial class FormSensitivity : Form
             this.NewCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.onePanel16;
             this.NewCommand.Properties.Tag = PCSWMM.Properties.Resources.onePanel24;
             this.NewCommand.Properties.Text = Localizer2.GetLocalizedString("5851");
-            this.NewCommand.Click += new CommandEventHandler(this.ncommand_26_Click);
+            this.NewCommand.Click += new CommandEventHandler(this.NewCommand_Click);
             this.FilterCommand.Commands.Add(this.NewCommand);
             this.ConfirmCommand = new NCommand();
             this.ConfirmCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.twoPanel16;
             this.ConfirmCommand.Properties.Tag = PCSWMM.Properties.Resources.twoPanel24;
             this.ConfirmCommand.Properties.Text = Localizer2.GetLocalizedString("5852");
-            this.ConfirmCommand.Click += new CommandEventHandler(this.ncommand_27_Click);
+            this.ConfirmCommand.Click += new CommandEventHandler(this.ConfirmCommand_Click);
             this.FilterCommand.Commands.Add(this.ConfirmCommand);
             this.DetailsCommand = new NCommand();
             this.DetailsCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.fourPanel16;
             this.DetailsCommand.Properties.Tag = PCSWMM.Properties.Resources.fourPanel24;
             this.DetailsCommand.Properties.Text = Localizer2.GetLocalizedString("5853");
-            this.DetailsCommand.Click += new CommandEventHandler(this.ncommand_28_Click);
+            this.DetailsCommand.Click += new CommandEventHandler(this.DetailsCommand_Click);
             this.FilterCommand.Commands.Add(this.DetailsCommand);
             this.FormClosing += new FormClosingEventHandler(this.FormSensitivity_FormClosing);
             this.AddCommand = new NCommand();
@@ -206,7 +206,7 @@ public partial class FormSensitivity : Form
             this.AddCommand2.Click += new CommandEventHandler(this.ncommand_48_Click);
             this.AddItemCommand.Properties.Text = Localizer2.GetLocalizedString("244");
             this.AddItemCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.remove16;
-            this.AddItemCommand.Click += new CommandEventHandler(this.ncommand_49_Click);
+            this.AddItemCommand.Click += new CommandEventHandler(this.DeleteCommand_Click);
             this.cmbSavedLocations.BringToFront();
             this.barCommands.BringToFront();
             this.BuildMenu();
@@ -314,13 +314,13 @@ public partial class FormSensitivity : Form
         this.ConfirmRealizationCommand.Properties.TooltipHeading = false;
         this.ConfirmRealizationCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", title) + txt);
         this.ConfirmRealizationCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.gradientGraph24;
-        this.ConfirmRealizationCommand.Click += new CommandEventHandler(this.ncommand_53_Click);
+        this.ConfirmRealizationCommand.Click += new CommandEventHandler(this.ConfirmRealizationCommand_Click);
         title = Localizer2.GetLocalizedString("9966");
         txt = Localizer2.GetLocalizedString("9967");
         this.CancelRealizationCommand.Properties.TooltipHeading = false;
         this.CancelRealizationCommand.Properties.TooltipText = TaskDialog.smethod_0(string.Format("<b>{0}</b><br/><br/>", title) + txt);
         this.CancelRealizationCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.rankedGraph24;
-        this.CancelRealizationCommand.Click += new CommandEventHandler(this.ncommand_54_Click);
+        this.CancelRealizationCommand.Click += new CommandEventHandler(this.CancelRealizationCommand_Click);
     }
 
     private void RebuildOptionsBar()
@@ -462,17 +462,17 @@ public partial class FormSensitivity : Form
                     switch (this.enum10_0)
                     {
                         case PanelLayout.Observed:
-                            this.ncommand_26_Click(null, null);
+                            this.NewCommand_Click(null, null);
                             break;
                         case PanelLayout.Simulated:
-                            this.ncommand_27_Click(null, null);
+                            this.ConfirmCommand_Click(null, null);
                             break;
                         case PanelLayout.Error:
-                            this.ncommand_28_Click(null, null);
+                            this.DetailsCommand_Click(null, null);
                             break;
                         default:
                             this.enum10_0 = PanelLayout.Observed;
-                            this.ncommand_26_Click(null, null);
+                            this.NewCommand_Click(null, null);
                             break;
                     }
                     // The saving flag stays set while saved attributes are re-checked and the

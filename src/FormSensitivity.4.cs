@@ -459,7 +459,7 @@ public partial class FormSensitivity : Form
             {
                 bool changed;
                 bool succeeded;
-                ChartOptions.Parameters[parameterIndex].ApplyAdjustment(step / 100f, simulation.Settings, new Action(NoOpOne), PrimarySeries, out changed, out succeeded);
+                ChartOptions.Parameters[parameterIndex].ApplyAdjustment(step / 100f, graphStyles.Properties, new Action(NoOpOne), PrimarySeries, out changed, out succeeded);
                 if (succeeded)
                 {
                     ChartOptions.Parameters[parameterIndex].RestoreValues(simulatedTimeSeriesType, array);

@@ -602,7 +602,7 @@ public partial class FormSensitivity : Form
 			// first, then the base (0), the adjusted (2) and the run result (3). Each is present
 			// only when its command is checked.
 			this.SelectedColumnKinds.Clear();
-			this.FlowSeries = this.ChartOptions.GetSeries(node.Parent.Text, this.settings.Selection.Location);
+			this.FlowSeries = this.ChartOptions.GetSeries(node.Parent.Text, this.graphStyles.Properties.Location);
 			if (this.FlowSeries != null)
 			{
 				this.SelectedColumnKinds.Add(1);
@@ -623,7 +623,7 @@ public partial class FormSensitivity : Form
 					// Slider percent becomes a fraction, for example 40 becomes 0.4. An adjustment
 					// that applied but failed closes the form, because the series would otherwise
 					// be inconsistent.
-					this.ChartOptions.Parameters[num].ApplyAdjustment((float)((NRangeElement)this.trackBars[num].TrackBarElement).Value / 100f, this.settings.Selection, new Action(AdvanceProgress), timeSeriesType, out bool applied, out bool succeeded);
+					this.ChartOptions.Parameters[num].ApplyAdjustment((float)((NRangeElement)this.trackBars[num].TrackBarElement).Value / 100f, this.graphStyles.Properties, new Action(AdvanceProgress), timeSeriesType, out bool applied, out bool succeeded);
 					if (applied && !succeeded)
 					{
 						FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6293"), MessageBoxIcon.Hand);
@@ -668,9 +668,9 @@ public partial class FormSensitivity : Form
 		this.FunctionTypes.Clear();
 		FunctionType fnType = new FunctionType
 		{
-			Type = settings.Selection.Type,
-			Category = settings.Selection.Category,
-			DataUnits = settings.Selection.Units
+			Type = graphStyles.Properties.Type,
+			Category = graphStyles.Properties.Category,
+			DataUnits = graphStyles.Properties.Units
 		};
 		FunctionTypes.Add(fnType);
 		int num = 0;
@@ -709,9 +709,9 @@ public partial class FormSensitivity : Form
 		TimeSeriesType series = null;
 		if (currentFileType != null)
 		{
-			if (currentFileType.TryGetFunction(settings.Selection.Category, settings.Selection.Type, settings.Selection.Units, out var function))
+			if (currentFileType.TryGetFunction(graphStyles.Properties.Category, graphStyles.Properties.Type, graphStyles.Properties.Units, out var function))
 			{
-				if (function.TryGetLocation(settings.Selection.Location, out series))
+				if (function.TryGetLocation(graphStyles.Properties.Location, out series))
 				{
 					// EnsureLoaded can report success without loading, so IsLoaded is rechecked. A
 					// failed load returns null instead of a partial series.
@@ -732,9 +732,9 @@ public partial class FormSensitivity : Form
 	private TimeSeriesType LoadProjectSeries(Action progress)
 	{
 		TimeSeriesType series = null;
-		if (inputFileType.TryGetFunction(settings.Selection.Category, settings.Selection.Type, settings.Selection.Units, out var function))
+		if (inputFileType.TryGetFunction(graphStyles.Properties.Category, graphStyles.Properties.Type, graphStyles.Properties.Units, out var function))
 		{
-			if (function.TryGetLocation(settings.Selection.Location, out series))
+			if (function.TryGetLocation(graphStyles.Properties.Location, out series))
 			{
 				if (!series.IsLoaded)
 				{
@@ -778,10 +778,10 @@ public partial class FormSensitivity : Form
 				value = "";
 			}
 		}
-		this.settings.Selection.Category = parent.Text;
-		this.settings.Selection.Type = text2;
-		this.settings.Selection.Units = value;
-		this.settings.Selection.Location = text;
+		this.graphStyles.Properties.Category = parent.Text;
+		this.graphStyles.Properties.Type = text2;
+		this.graphStyles.Properties.Units = value;
+		this.graphStyles.Properties.Location = text;
 	}
 
 	private void CopySeriesToFile()

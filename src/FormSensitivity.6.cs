@@ -189,7 +189,7 @@ public partial class FormSensitivity : Form
                 {
                     // Assumes tuningCommands is no longer than ChartOptions.list_0; each command
                     // follows the option at the same index.
-                    tuningCommands[pass].Enabled = showOFPlot && ChartOptions.runs[pass].method_20();
+                    tuningCommands[pass].Enabled = showOFPlot && ChartOptions.runs[pass].HasLoadedSeries();
                 }
 
             }
@@ -468,7 +468,7 @@ public partial class FormSensitivity : Form
             {
                 if (objFnTrackBars[pass].TrackBarElement.Value != 0)
                 {
-                    TreeNode treeNode = ChartOptions.runs[pass].method_0();
+                    TreeNode treeNode = ChartOptions.runs[pass].Node;
                     // Only level-one option nodes count; their parent's tag holds the object type
                     // number.
                     if (treeNode.Level == 1)
@@ -895,7 +895,7 @@ public partial class FormSensitivity : Form
                 for (int pass = 0; pass < objFnTrackBars.Length; pass++)
                 {
                     //disregard returns
-                    ChartOptions.runs[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => SetProgressValue(++progress), timeSeriesType, out bool bool1, out bool bool2);
+                    ChartOptions.runs[pass].Evaluate(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => SetProgressValue(++progress), timeSeriesType, out bool bool1, out bool bool2);
                 }
             }
             LoadFileSeries(() => SetProgressValue(++progress));
@@ -919,7 +919,7 @@ public partial class FormSensitivity : Form
                 nIndex = (int)objResult;
                 // The option is applied again here on the UI thread, this time against
                 // PrimarySeries, before copying to file and redrawing.
-                ChartOptions.runs[nIndex].method_12(((float)objFnTrackBars[nIndex].TrackBarElement.Value) / 100, fittingPanel.Properties
+                ChartOptions.runs[nIndex].Evaluate(((float)objFnTrackBars[nIndex].TrackBarElement.Value) / 100, fittingPanel.Properties
                     , () => { }
                     , PrimarySeries, out bool bool1, out bool bool2);
 
@@ -948,7 +948,7 @@ public partial class FormSensitivity : Form
                     pass = (int)argument;
 
                     //disregard returns
-                    ChartOptions.runs[pass].method_12(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => { }, timeSeriesType0, out bool bool1, out bool bool2);
+                    ChartOptions.runs[pass].Evaluate(((float)objFnTrackBars[pass].TrackBarElement.Value) / 100, fittingPanel.Properties, () => { }, timeSeriesType0, out bool bool1, out bool bool2);
                 }
             }
             // Echoes the option index to the completed handler.

@@ -353,7 +353,7 @@ public partial class FormSensitivity : Form
             bool warningsCountFilter;
             // Returns without copying anything when the range check for FunctionTypes[0] is not
             // confirmed.
-            if (!GigaChart.ConfirmLargeRange(scenData, nColumns, out warningsCountFilter)) return;
+            if (!GigaChart.ConfirmLargeRange(timeRange, nColumns, out warningsCountFilter)) return;
             PCSWMM.FileType ft = PCSWMM.FileType.smethod_0(null);
             PCSWMM.FunctionType function;
             this.RenderFunctionChart(out function, 0, true, true, warningsCountFilter);
@@ -746,7 +746,7 @@ public partial class FormSensitivity : Form
             if (redoStack.Count > 0)
             {
                 IndexHolder action = redoStack.Pop();
-                trackBars[action.int_0].TrackBarElement.Value = action.high;
+                trackBars[action.index].TrackBarElement.Value = action.high;
                 undoStack.Push(action);
             }
             UpdateNavigationState();
@@ -770,7 +770,7 @@ public partial class FormSensitivity : Form
             if (undoStack.Count > 0)
             {
                 IndexHolder action = undoStack.Pop();
-                trackBars[action.int_0].TrackBarElement.Value = action.low;
+                trackBars[action.index].TrackBarElement.Value = action.low;
                 redoStack.Push(action);
             }
             UpdateNavigationState();
@@ -794,7 +794,7 @@ public partial class FormSensitivity : Form
         if (redoStack.Count > 0)
         {
             IndexHolder action = redoStack.Peek();
-            CloseCommand.Properties.TooltipText = string.Format("{0} {1}: {2}", CloseCommand.Properties.Text, labelCells[action.int_0].Text, action.high);
+            CloseCommand.Properties.TooltipText = string.Format("{0} {1}: {2}", CloseCommand.Properties.Text, labelCells[action.index].Text, action.high);
         }
         else
         {
@@ -803,7 +803,7 @@ public partial class FormSensitivity : Form
         if (undoStack.Count > 0)
         {
             IndexHolder action = undoStack.Peek();
-            ApplyCommand.Properties.TooltipText = string.Format("{0} {1}: {2}", ApplyCommand.Properties.Text, labelCells[action.int_0].Text, action.low);
+            ApplyCommand.Properties.TooltipText = string.Format("{0} {1}: {2}", ApplyCommand.Properties.Text, labelCells[action.index].Text, action.low);
         }
         else
         {
@@ -830,7 +830,7 @@ public partial class FormSensitivity : Form
         if (ts.TotalSeconds <= 1 && undoStack.Count > 0)
         {
             IndexHolder tbhaTop = undoStack.Peek();
-            if (tbhaTop.int_0 != tbhaAction.int_0)
+            if (tbhaTop.index != tbhaAction.index)
             {
                 undoStack.Push(tbhaAction);
                 redoStack.Clear();

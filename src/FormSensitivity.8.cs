@@ -40,7 +40,7 @@ public partial class FormSensitivity : Form{
 		string filePath = this.currentFileType.FilePath;
 		string text = System.IO.Path.ChangeExtension(filePath, ".rpt");
 		this.isTuningCanceled = true;
-		Verification verification = new Verification(name, this.gclass209_0);
+		Verification verification = new Verification(name, this.trackBars);
 		string text2 = this.MainForm.gclass1_0.AnalysisFolder + this.MainForm.gclass1_0.ProjectName + " - Test_" + name + ".out";
 		verification.LoadedFileType = this.currentFileType;
 		// The copy is skipped when the loaded file already is the target. Deleting it first would
@@ -294,7 +294,7 @@ public partial class FormSensitivity : Form{
 		bool flag2 = panel.GetViewMode() == ScaleUnit.Value0;
 		if (flag2)
 		{
-			GigaChart.ClampDateRange(pesgo, ref this.gclass65_0, out flag);
+			GigaChart.ClampDateRange(pesgo, ref this.timeRange, out flag);
 		}
 		bool flag3 = this.control4_0.SelectedTab == this.ntpObjFn;
 		if (flag3)

@@ -375,7 +375,7 @@ public partial class FormSensitivity : System.Windows.Forms.Form
 		// 
 		// ApplyCommand2
 		// 
-		this.ApplyCommand2.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_31_Click);
+		this.ApplyCommand2.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ApplyCommand2_Click);
 		// 
 		// MoveUpCommand
 		// 
@@ -389,22 +389,22 @@ public partial class FormSensitivity : System.Windows.Forms.Form
 		// RunCommand
 		// 
 		this.RunCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.run24;
-		this.RunCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_33_Click);
+		this.RunCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.RunCommand_Click);
 		// 
 		// ApplyAllCommand
 		// 
 		this.ApplyAllCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.save24;
-		this.ApplyAllCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_34_Click);
+		this.ApplyAllCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.SaveResultsCommand_Click);
 		// 
 		// FullExtentCommand
 		// 
 		this.FullExtentCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.fullExtent24;
-		this.FullExtentCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_38_Click);
+		this.FullExtentCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ResetZoomCommand_Click);
 		// 
 		// GraphCommand
 		// 
 		this.GraphCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.Graph24;
-		this.GraphCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_35_Click);
+		this.GraphCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.GraphCommand_Click);
 		// 
 		// ApplyCommand3
 		// 
@@ -414,12 +414,12 @@ public partial class FormSensitivity : System.Windows.Forms.Form
         this.MeanCommand,
         this.TotalCommand});
 		this.ApplyCommand3.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.ObsVsComp;
-		this.ApplyCommand3.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_36_Click);
+		this.ApplyCommand3.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ApplyCommand3_Click);
 		// 
 		// MaxCommand
 		// 
 		this.MaxCommand.Properties.Text = "Max";
-		this.MaxCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_43_Click);
+		this.MaxCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.MaxCommand_Click);
 		// 
 		// MinCommand
 		// 
@@ -428,12 +428,12 @@ public partial class FormSensitivity : System.Windows.Forms.Form
 		// MeanCommand
 		// 
 		this.MeanCommand.Properties.Text = "Mean";
-		this.MeanCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_44_Click);
+		this.MeanCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.MeanCommand_Click);
 		// 
 		// TotalCommand
 		// 
 		this.TotalCommand.Properties.Text = "Total";
-		this.TotalCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_45_Click);
+		this.TotalCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.TotalCommand_Click);
 		// 
 		// PauseCommand
 		// 

@@ -59,4 +59,11 @@ public partial class FormSensitivity
 		get { return panelLayout; }
 		set { panelLayout = value; }
 	}
+
+	private Control4 tabControl => nTabControl1;
+
+	private SensitivityChartPanel[] plotInfo => chartPanels;
+
+	/// <summary>The graph styles hold the selected series (category, type, units, location).</summary>
+	private GraphStyleSet fittingPanel => graphStyles;
 }

@@ -673,7 +673,7 @@ public partial class FormTemplate : Form, INamedForm
             {
                 // Each restored strip is drawn at its own bounds and disposed right away, so only
                 // one full-size strip image is live at a time.
-                graphics.DrawImage(image, snapshot.Bounds(), new Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel);
+                graphics.DrawImage(image, snapshot.Bounds, new Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel);
                 image.Dispose();
             }
         }

@@ -410,7 +410,7 @@ public partial class FormTemplate : Form, INamedForm
 		{
 			// A ready preview picture is used where there is one; otherwise the label is drawn
 			// onto the icon picture.
-			if (sequenceMarker.SelectedStyle.gclass224_0 != null && sequenceMarker.SelectedStyle.PreviewPicture != null)
+			if (sequenceMarker.SelectedStyle.Palette != null && sequenceMarker.SelectedStyle.PreviewPicture != null)
 			{
 				image = sequenceMarker.SelectedStyle.PreviewPicture;
 			}

@@ -333,10 +333,10 @@ public class FormWS : HelpAwareForm
         {
             activeService.GetEndpoint().Version = null;
         }
-        activeService.GetEndpoint().UserName = txtUser.Text;
+        activeService.GetEndpoint().User = txtUser.Text;
         activeService.GetEndpoint().Password = txtPassword.Text;
         activeService.GetEndpoint().Referer = txtReferer.Text;
-        activeService.GetEndpoint().Proxy = txtProxy.Text;
+        activeService.GetEndpoint().ProxyUrl = txtProxy.Text;
         // AddChildNodes is passed in so each populated node can fill one level of children on
         // demand, rather than building the whole hierarchy up front.
         activeService.Populate(layerTree, new Action<TreeNode>(AddChildNodes));
@@ -584,21 +584,21 @@ public class FormWS : HelpAwareForm
         try
         {
             WmsRequest request = new WmsRequest(cmbServers.Text);
-            request.Download = new DownloadTask(this);
-            request.Download.SetSource(new DownloadSource(new Uri(request.Url)));
-            request.Download.GetRequest().GetTags()["ServerDescriptor"] = request;
-            request.Download.SetTargetFile(CreateTempFileName());
+            request.retriever = new DownloadTask(this);
+            request.retriever.SetRequest(new DownloadSource(new Uri(request.displayName)));
+            request.retriever.GetRequest().GetParameters()["ServerDescriptor"] = request;
+            request.retriever.SetDestination(CreateTempFileName());
             // The timeout is 1 minute 1 second, which is 61 s.
-            request.Download.SetTimeout(new TimeSpan(0, 0, 1, 1, 0));
-            request.Download.AddProgressHandler(new LegendSelectionChangedHandler(OnDownloadProgress));
-            request.Download.AddCompletedHandler(new LegendValueChangedHandler(OnDownloadCompleted));
+            request.retriever.SetTimeout(new TimeSpan(0, 0, 1, 1, 0));
+            request.retriever.AddProgressHandler(new LegendSelectionChangedHandler(OnDownloadProgress));
+            request.retriever.AddDoneHandler(new LegendValueChangedHandler(OnDownloadCompleted));
             activeService = request;
             // The progress bar gets one step per progress interval over the whole timeout. For
             // example, a 61 s timeout with a 1 s interval gives 61 steps.
-            int steps = (int)(request.Download.GetTimeout().TotalSeconds / request.Download.GetProgressInterval().TotalSeconds);
+            int steps = (int)(request.retriever.GetTimeout().TotalSeconds / request.retriever.GetProgressInterval().TotalSeconds);
             formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("8217"), cmbServiceType.Text), steps);
             Cursor.Current = Cursors.WaitCursor;
-            request.Download.Start();
+            request.retriever.Start3();
         }
         catch (Exception ex)
         {
@@ -1153,7 +1153,7 @@ public class FormWS : HelpAwareForm
     /// </summary>
     private void OnDownloadProgress(object sender, SelectionEventArgs e)
     {
-        formMain.Step(e.GetProgress());
+        formMain.Step(e.GetTickCount());
         Application.DoEvents();
     }
     /// <summary>
@@ -1169,10 +1169,10 @@ public class FormWS : HelpAwareForm
             string text = null;
             string caption = Text;
             DownloadTask task = sender as DownloadTask;
-            WmsRequest request = task.GetRequest().GetTags()["ServerDescriptor"] as WmsRequest;
-            if (e.GetStatus() == DownloadCompletedEventArgs.DownloadStatus.Completed)
+            WmsRequest request = task.GetRequest().GetParameters()["ServerDescriptor"] as WmsRequest;
+            if (e.GetStatus() == DownloadCompletedEventArgs.DownloadStatus.Success)
             {
-                if (!e.GetContentType().StartsWith("application/vnd.ogc.wms_xml") && !e.GetContentType().Equals("text/xml") && !e.ContentType.Equals("text/html"))
+                if (!e.GetContentType().StartsWith("application/vnd.ogc.wms_xml") && !e.GetContentType().Equals("text/xml") && !e.GetContentType().Equals("text/html"))
                 {
                     if (!e.GetContentType().Equals("application/vnd.ogc.se_xml") && !e.GetContentType().Equals("application/vnd.ogc.se+xml"))
                     {
@@ -1194,15 +1194,15 @@ public class FormWS : HelpAwareForm
                         // The service URL declared inside the capabilities document replaces the
                         // URL the user typed, so later map requests go to the endpoint the server
                         // advertises.
-                        request.Capabilities = new CapabilitiesDocument(e.GetFilePath());
-                        request.Url = request.Capabilities.GetUri().ToString();
+                        request.capabilities = new CapabilitiesDocument(e.GetFilePath());
+                        request.displayName = request.capabilities.GetUri().ToString();
                     }
                     catch (Exception)
                     {
                         text = Localizer2.GetLocalizedString("8303");
                     }
                 }
-                request.Download = null;
+                request.retriever = null;
                 DeleteFile(e.GetFilePath());
             }
             else if (e.GetStatus() == DownloadCompletedEventArgs.DownloadStatus.Cancelled)
@@ -1212,7 +1212,7 @@ public class FormWS : HelpAwareForm
             }
             else
             {
-                text = Localizer2.GetLocalizedString("8310") + e.GetErrorText();
+                text = Localizer2.GetLocalizedString("8310") + e.GetMessage();
                 caption = Localizer2.GetLocalizedString("8311");
                 if (cmbServiceType.SelectedIndex() > 0)
                 {
@@ -1350,7 +1350,7 @@ public class FormWS : HelpAwareForm
             }
             else
             {
-                ExternalLayerParser.AddLayer(source, layerName, caption);
+                ExternalLayerParser.OpenLayer(source, layerName, caption);
                 FormWS.ShowLayerOnMap(wasEmpty, layerName);
             }
         }
@@ -1393,7 +1393,7 @@ public class FormWS : HelpAwareForm
             }
             mainForm.RefreshViewer();
             FormWS.SaveThumbnail(tGIS_Layer);
-            string text = ExternalLayerParser.GetLayerPath(tGIS_Layer);
+            string text = ExternalLayerParser.CreateLayerKey(tGIS_Layer);
             mainForm.AddRecentLayer(text);
             if (mainForm.projectWindow != null)
             {

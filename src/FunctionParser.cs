@@ -412,7 +412,7 @@ internal class FunctionParser : ExpressionParser
     if (result < 0)
     {
       ErrorFlag = 1;
-      if (AttributeNode.IsAttributeName(name))
+      if (AttributeNode.IsKnownFunction(name))
       {
         Errors.AppendLine("Mathematical operations not permitted for attributes assigned a Text data type.");
       }

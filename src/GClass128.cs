@@ -142,7 +142,7 @@ public class BiasSettings
 							{
 								TGIS_Shape shape = rainGage.GetShape(list[i]);
 								TGIS_Point centroid = shape.Centroid();
-								shape = AppHelpers.FindShapeAtPoint(matcher.tgis_LayerVector_0, centroid);
+								shape = AppHelpers.FindShapeAtPoint(matcher._layer, centroid);
 								// Only the first gage found in a cell is recorded, so a cell
 								// holding several gages is counted once.
 								if (shape != null && !dictionary.ContainsKey(shape.Uid))
@@ -251,7 +251,7 @@ public class BiasSettings
 				return;
 			}
 		}
-		if (!RadarRainfall.CalculateAreaWeights(matcher.tgis_LayerVector_0, layer, areas, null, log))
+		if (!RadarRainfall.CalculateAreaWeights(matcher._layer, layer, areas, null, log))
 		{
 			return;
 		}
@@ -271,7 +271,7 @@ public class BiasSettings
 				{
 					for (int j = 0; j < areas[i].Parts.Count; j++)
 					{
-						areas[i].Parts[j].Ratio = areas[i].Parts[j].Length / total;
+						areas[i].Parts[j].Share = areas[i].Parts[j].Length / total;
 					}
 				}
 			}
@@ -281,11 +281,11 @@ public class BiasSettings
 			double coverage = 0.0;
 			for (int j = 0; j < areas[i].Parts.Count; j++)
 			{
-				if (!usedCells.ContainsKey(areas[i].Parts[j].Uid))
+				if (!usedCells.ContainsKey(areas[i].Parts[j].ShapeUid))
 				{
-					usedCells.Add(areas[i].Parts[j].Uid, j);
+					usedCells.Add(areas[i].Parts[j].ShapeUid, j);
 				}
-				coverage += areas[i].Parts[j].Ratio;
+				coverage += areas[i].Parts[j].Share;
 			}
 			if (areas[i].Parts != null && areas[i].Parts.Count != 0)
 			{
@@ -293,12 +293,12 @@ public class BiasSettings
 				// if 99% to 101% of it is covered.
 				if (Math.Abs(coverage - 1.0) > 0.01 && log != null)
 				{
-					log.AppendLine(string.Format("{0} is not wholy covered by shapes in {1} layer.", areas[i].Name, matcher.tgis_LayerVector_0.Name));
+					log.AppendLine(string.Format("{0} is not wholy covered by shapes in {1} layer.", areas[i].Name, matcher._layer.Name));
 				}
 			}
 			else if (log != null)
 			{
-				log.AppendLine(string.Format("{0} is not covered by any shapes in {1} layer.", areas[i].Name, matcher.tgis_LayerVector_0.Name));
+				log.AppendLine(string.Format("{0} is not covered by any shapes in {1} layer.", areas[i].Name, matcher._layer.Name));
 			}
 		}
 		if (usedCells.Count == 0)
@@ -315,8 +315,8 @@ public class BiasSettings
 			radarFunction = formMain.gclass309_0.ExportFileType.Fns[0];
 			for (int i = 0; i < formMain.gclass309_0.RadarRecords.Count; i++)
 			{
-				series = radarFunction.Locations[formMain.gclass309_0.RadarRecords[i].int_0];
-				TGIS_Shape cell = AppHelpers.FindShapeAtPoint(matcher.tgis_LayerVector_0, formMain.gclass309_0.RadarRecords[i].tgis_Point_0);
+				series = radarFunction.Locations[formMain.gclass309_0.RadarRecords[i].Row];
+				TGIS_Shape cell = AppHelpers.FindShapeAtPoint(matcher._layer, formMain.gclass309_0.RadarRecords[i].Location);
 				if (cell == null)
 				{
 					log.AppendLine(string.Format("Point '{0}' is not covered by any radar cells.", series.ID));
@@ -327,7 +327,7 @@ public class BiasSettings
 					{
 						usedCells.Add(cell.Uid, i);
 					}
-					formMain.gclass309_0.RadarRecords[i].long_1 = cell.Uid;
+					formMain.gclass309_0.RadarRecords[i].LastShapeId = cell.Uid;
 				}
 			}
 		}
@@ -363,9 +363,9 @@ public class BiasSettings
 			{
 				// If the cell has no entry, TryGetValue leaves index at 0, so the first entry's
 				// series is used.
-				usedCells.TryGetValue(formMain.gclass309_0.RadarRecords[i].long_1, out index);
+				usedCells.TryGetValue(formMain.gclass309_0.RadarRecords[i].LastShapeId, out index);
 				TimeSeriesType source = usedEntries[index].Series;
-				series = radarFunction.Locations[formMain.gclass309_0.RadarRecords[i].int_0];
+				series = radarFunction.Locations[formMain.gclass309_0.RadarRecords[i].Row];
 				series.CopyDataFrom(source);
 			}
 		}
@@ -441,11 +441,11 @@ public class BiasSettings
 					{
 						// A part whose cell has no entry also falls back to index 0 here, as
 						// TryGetValue leaves index at 0.
-						usedCells.TryGetValue(areas[i].Parts[j].Uid, out index);
+						usedCells.TryGetValue(areas[i].Parts[j].ShapeUid, out index);
 						TimeSeriesType gage = usedEntries[index].Series;
 						if (gage != null && gage.Value != null)
 						{
-							sum += areas[i].Parts[j].Ratio * gage.Value[t];
+							sum += areas[i].Parts[j].Share * gage.Value[t];
 						}
 					}
 					// The bias is applied after the area weights are summed and the result is
@@ -752,10 +752,10 @@ public class BiasSettings
 			{
 				ids.Add(id, i);
 				MapLabel label = new MapLabel(id, shape.Centroid());
-				shape = AppHelpers.FindShapeAtPoint(matcher.tgis_LayerVector_0, label.tgis_Point_0);
+				shape = AppHelpers.FindShapeAtPoint(matcher._layer, label.Location);
 				if (shape == null)
 				{
-					log.AppendLine(string.Format("Point '{0}' is not covered by any polygon in {1} layer.", label.Text, matcher.tgis_LayerVector_0.Name));
+					log.AppendLine(string.Format("Point '{0}' is not covered by any polygon in {1} layer.", label.Text, matcher._layer.Name));
 				}
 				else
 				{

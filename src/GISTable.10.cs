@@ -462,7 +462,7 @@ public partial class GISTable
         this.control4_0.TabCurveWidth = 0;
         this.control4_0.TabFitMode = TabFitMode.None;
         this.control4_0.TabIndex = 51;
-        this.control4_0.SelectedTabChanged += new EventHandler(this.control4_0_SelectedTabChanged);
+        this.control4_0.SelectedTabChanged += new EventHandler(this.tabControl_SelectedTabChanged);
         this.lblNoDataSet.BackColor = Color.Transparent;
         this.lblNoDataSet.FillInfo.Draw = false;
         this.lblNoDataSet.Location = new Point(-1, 39);

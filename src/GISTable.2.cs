@@ -871,7 +871,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			{
 				Localizer2.GetLocalizedString("2048")
 			};
-			list.AddRange(LidSection.Labels());
+			list.AddRange(LidSection.Labels);
 			// Only in English are the tab labels pluralized: the second label gets "es" and the
 			// others get "s". The first entry is left unchanged.
 			if (Localizer2.GetLanguage() == Localizer2.Languages.English)
@@ -993,7 +993,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	{
 		// Slot 0 holds the total and slot ProcessType+1 counts each type. A ProcessType outside
 		// the label range would index past the array.
-		int[] array = new int[LidSection.Labels().Length + 2];
+		int[] array = new int[LidSection.Labels.Length + 2];
 		array[0] = this.mainForm.GetProject().Lists[32].Count;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetProject().Lists[32])
 		{

@@ -313,9 +313,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             string name = this.grid.Columns[columnIndex].Name;
             // The first name that prefixes the column name wins, so if one name prefixes another
             // the earlier entry takes the column.
-            for (int i = 0; i < LidSection.Names().Length; i++)
+            for (int i = 0; i < LidSection.Names.Length; i++)
             {
-                if (name.StartsWith(LidSection.Names()[i]))
+                if (name.StartsWith(LidSection.Names[i]))
                 {
                     num = i;
                     break;

@@ -957,9 +957,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             text2 = AppConstants.ConfirmCaption;
             text3 = AppConstants.QuestionCaption;
         }
-        for (int i = 0; i < LidSection.Names().Length; i++)
+        for (int i = 0; i < LidSection.Names.Length; i++)
         {
-            text = LidSection.Names()[i];
+            text = LidSection.Names[i];
             if (i == 1)
             {
                 text += text2;

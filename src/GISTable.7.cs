@@ -605,11 +605,11 @@ public partial class GISTable : UserControl
 		this.commandPaste.Properties.TooltipHeading = false;
 		this.commandPaste.Properties.Style = (CommandStyle)3;
 		this.commandPanelRight = new NCommand();
-		this.commandPanelRight.Click += ncommand_4_Click;
+		this.commandPanelRight.Click += commandPanelRight_Click;
 		this.commandPanelDouble = new NCommand();
-		this.commandPanelDouble.Click += ncommand_5_Click;
+		this.commandPanelDouble.Click += commandPanelDouble_Click;
 		this.centerSelectionCommand = new NCommand();
-		this.centerSelectionCommand.Click += ncommand_6_Click;
+		this.centerSelectionCommand.Click += centerSelectionCommand_Click;
 		this.centerSelectionCommand.Checked = AppHelpers.ReadRegistryBool(null, "General", "Center Selection", false);
 		this.commandExport = new NCommand();
 		this.commandExport.Properties.BeginGroup = true;
@@ -620,7 +620,7 @@ public partial class GISTable : UserControl
 		this.commandRefresh = new NCommand();
 		this.commandRefresh.Properties.BeginGroup = true;
 		this.commandRefresh.Checked = true;
-		this.commandRefresh.Click += ncommand_16_Click;
+		this.commandRefresh.Click += commandRefresh_Click;
 		this.commandFilter = new NCommand
 		{
 			Checked = AppHelpers.ReadRegistryBool(null, "General", "Synchronize Table", true)
@@ -643,7 +643,7 @@ public partial class GISTable : UserControl
 			this.commandFilter,
 			this.commandSort
 		});
-		this.commandMenu.Popup += ncommand_3_Popup;
+		this.commandMenu.Popup += menuCommand_Popup;
 		this.gclass84_0 = new TimedContextMenu();
 		this.commandAddFavorite = new NCommand();
 		// The favourites menu reuses the click handlers of the table commands with the same

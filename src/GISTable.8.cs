@@ -545,7 +545,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, AppConstants.ObjectTypeNames[5]))
                 {
                     AppendColumns(FormInletUsage.GetInletProperties(), unitSystem, fields, columns, null, false);
-                    AppendColumns(SwmmReportImporter.GetLinkFlowColumns(), unitSystem, fields, columns, SwmmReportImporter.string_26, true);
+                    AppendColumns(SwmmReportImporter.GetLinkFlowColumns(), unitSystem, fields, columns, SwmmReportImporter.SurchargeUnits, true);
                     AppendColumns(FlowRegimeFields.GetDefinitions(), unitSystem, fields, columns, FlowRegimeFields.GetDefaultValues(), true);
                     AppendColumns(SpreadFields.GetDefinitions(), unitSystem, fields, columns, null, true);
                 }

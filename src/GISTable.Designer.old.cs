@@ -337,7 +337,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 {
                     // The saved tab index is set to one past the label count before the table
                     // loads.
-                    LastTabIndexes[3] = LidSection.Labels().Length + 1;
+                    LastTabIndexes[3] = LidSection.Labels.Length + 1;
                     LoadTable(checked(32));
                 }
                 else if (itemKey == ProjectControl.RadarGridLabel)

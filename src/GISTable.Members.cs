@@ -41,6 +41,9 @@ public partial class GISTable
 
     private CollapsiblePanel gclass49_0 => this.galleryPanelHost;
 
+    /// <summary>The tab that hosts the table.</summary>
+    private DraggableTab gclass280_0 => this.tab;
+
     private StyledToolbar gclass113_0
     {
         get { return mainToolbar; }
@@ -78,10 +81,14 @@ public partial class GISTable
     internal FavoritePage method_8() => this.GetViewModel();
 
     /// <summary>
-    /// Set when the table was hidden while its layer changed; the layer is loaded again when the
-    /// table is next shown.
+    /// Set when the table was hidden while its layer changed; the table is loaded again when it is
+    /// next shown (OnTableActivated reloads while isSynchronized is set).
     /// </summary>
-    internal bool NeedsRefresh;
+    internal bool NeedsRefresh
+    {
+        get { return this.isSynchronized; }
+        set { this.isSynchronized = value; }
+    }
 
     internal DataGridViewCellStyle ReadOnlyCellStyle => this.alternateCellStyle;
 
@@ -135,7 +142,6 @@ public partial class GISTable
         {
             return;
         }
-        this.NeedsRefresh = false;
         this.columnSelectionActive = true;
         try
         {
@@ -287,5 +293,147 @@ public partial class GISTable
             return null;
         }
         return this.grid.Columns[this.grid.CurrentCell.ColumnIndex].Name;
+    }
+
+    private List<int> GetSummaryColumns() => this.GetSelectedColumnIndexes();
+
+    /// <summary>The names of the given grid columns, in the same order.</summary>
+    private List<string> GetSummaryColumnNames(List<int> columns)
+    {
+        List<string> names = new List<string>();
+        for (int i = 0; i < columns.Count; i++)
+        {
+            names.Add(this.grid.Columns[columns[i]].Name);
+        }
+        return names;
+    }
+
+    /// <summary>
+    /// Fills the tab strip with one tab per name, captioned with its item count and tagged with its
+    /// index, then shows the tab last used for this table (the curve kind for curve tables), which
+    /// loads its rows through tabControl_SelectedTabChanged.
+    /// </summary>
+    private void BuildTabs(string[] names, int[] counts)
+    {
+        this.isEditing2 = true;
+        try
+        {
+            this.control4_0.TabPages.Clear();
+            for (int i = 0; i < names.Length; i++)
+            {
+                string text = counts != null && i < counts.Length ? string.Format("{0} ({1})", names[i], counts[i]) : names[i];
+                NTabPage page = new NTabPage(text);
+                page.Tag = i;
+                this.control4_0.TabPages.Add(page);
+            }
+            this.control4_0.Visible = true;
+            int index;
+            switch (this.currentTableId)
+            {
+                case 23:
+                    index = this.LastTabIndexes[0];
+                    break;
+                case 25:
+                    index = this.LastTabIndexes[1];
+                    break;
+                case 27:
+                    index = this.LastTabIndexes[2];
+                    break;
+                case 32:
+                    index = this.LastTabIndexes[3];
+                    break;
+                case 36:
+                    index = this.LastTabIndexes[5];
+                    break;
+                default:
+                    index = this.currentTableId >= 14 && this.currentTableId <= 21 ? this.currentTableId - 14 : 0;
+                    break;
+            }
+            if (index < 0 || index >= this.control4_0.TabPages.Count)
+            {
+                index = 0;
+            }
+            this.control4_0.SelectedIndex = index;
+        }
+        finally
+        {
+            this.isEditing2 = false;
+        }
+        if (this.control4_0.TabPages.Count > 0)
+        {
+            this.tabControl_SelectedTabChanged(this.control4_0, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>
+    /// Fills the pattern table (23) for the pattern type of the selected tab: ID, comment and one
+    /// factor column per slot, in the column order BuildPatternObject writes back.
+    /// </summary>
+    private void LoadPatternGrid()
+    {
+        try
+        {
+            int patternType = (int)this.tabControl.SelectedTab.Tag;
+            string[] factorColumns;
+            switch (patternType)
+            {
+                case 0:
+                    factorColumns = FormPattern.smethod_3();
+                    break;
+                case 1:
+                    factorColumns = FormPattern.smethod_4();
+                    break;
+                default:
+                    List<string> hours = new List<string>();
+                    for (int i = 0; i < FormPattern.string_6.Length; i++)
+                    {
+                        hours.Add(FormPattern.string_6[i] + "AM");
+                    }
+                    for (int i = 0; i < FormPattern.string_6.Length; i++)
+                    {
+                        hours.Add(FormPattern.string_6[i] + "PM");
+                    }
+                    factorColumns = hours.ToArray();
+                    break;
+            }
+            List<string> names = new List<string> { GetTableName(), GetCancelCaption() };
+            List<Type> types = new List<Type> { typeof(string), typeof(string) };
+            for (int i = 0; i < factorColumns.Length; i++)
+            {
+                names.Add(factorColumns[i]);
+                types.Add(typeof(double));
+            }
+            this.DefineColumns(names.ToArray(), types.ToArray(), false);
+            foreach (KeyValuePair<string, PCSWMM.TObject> item in this.mainForm.GetProject().Lists[23])
+            {
+                PCSWMM.TPattern pattern = (PCSWMM.TPattern)item.Value;
+                if (pattern.PatternType != patternType)
+                {
+                    continue;
+                }
+                object[] values = new object[this.dataTable.Columns.Count];
+                values[0] = pattern.ID;
+                values[1] = pattern.Comment;
+                for (int i = 0; i < factorColumns.Length && i < pattern.Data.Length; i++)
+                {
+                    if (double.TryParse(pattern.Data[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double factor))
+                    {
+                        values[2 + i] = factor;
+                    }
+                }
+                this.dataTable.Rows.Add(values);
+            }
+            this.columnSelectionActive = true;
+            this.ApplySortFromState(this.dataTable);
+            this.grid.Columns[GetTableName()].Frozen = true;
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.ResetSelectionState();
+        }
     }
 }

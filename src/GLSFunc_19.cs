@@ -117,7 +117,7 @@ internal class StructItem : ImportItem
 	{
 		for (int i = 0; i < inverts.Count; i++)
 		{
-			if (inverts[i].string_1 == pipeId)
+			if (inverts[i].Label == pipeId)
 			{
 				invert = inverts[i];
 				return true;

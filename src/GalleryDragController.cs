@@ -67,7 +67,7 @@ internal class GalleryDragController : IDragHandler
         {
             this.Hook = new MessageLoopMonitor(this);
         }
-        if (!this.Hook.IsRunning)
+        if (!this.Hook.get_IsRunning())
         {
             this.Hook.PumpMessages();
         }

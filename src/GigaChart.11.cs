@@ -27,7 +27,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 var fileType = (FileType)treeNode.Tag;
                 // A node gets the changed image when its file has unsaved changes or when its
                 // audit flag is set.
-                if (!fileType.HasChanged && !fileType.AuditFile.bool_0)
+                if (!fileType.HasChanged && !fileType.AuditFile.isDirty)
                 {
                     treeNode.SelectedImageKey = FileImage;
                     treeNode.ImageKey = FileImage;

@@ -256,7 +256,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		if (mainForm.GetGraphFavorites().ContainsKey(scenarioName))
 		{
 			mainForm.GetGraphFavorites().Remove(scenarioName);
-			gcontrol7_0.SelectedIndex = -1;
+			gcontrol7_0.SelectedIndex(-1);
 			gcontrol7_0.RemoveProfile(scenarioName);
 			mainForm.RefreshStatusSafe(false);
 		}
@@ -432,7 +432,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					if (mainForm.GetGraphFavorites().ContainsKey(text2))
 					{
 						mainForm.GetGraphFavorites().Remove(text2);
-						gcontrol7_0.SelectedIndex = -1;
+						gcontrol7_0.SelectedIndex(-1);
 						gcontrol7_0.RemoveProfile(text2);
 						mainForm.RefreshStatusSafe(false);
 					}
@@ -709,7 +709,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		if (favorite == null)
 		{
 			lastSelectedIndex = -1;
-			gcontrol7_0.SelectedIndex = -1;
+			gcontrol7_0.SelectedIndex(-1);
 			return;
 		}
 		if (!CollectComparableScatters(list, favorite))
@@ -765,12 +765,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				}
 				IsSelectionSuppressed = true;
 				gcontrol7_0.ApplyText(item.Name);
-				lastSelectedIndex = gcontrol7_0.SelectedIndex;
+				lastSelectedIndex = gcontrol7_0.SelectedIndex();
 				IsSelectionSuppressed = false;
 				return;
 			}
 		}
-		gcontrol7_0.SelectedIndex = -1;
+		gcontrol7_0.SelectedIndex(-1);
 		lastSelectedIndex = -1;
 	}
 
@@ -787,7 +787,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		if (candidates.Count == 0)
 		{
-			gcontrol7_0.SelectedIndex = -1;
+			gcontrol7_0.SelectedIndex(-1);
 			lastSelectedIndex = -1;
 			return false;
 		}

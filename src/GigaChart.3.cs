@@ -590,7 +590,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			bool rangeChanged;
 			// This may clear selectedRange when it has scrolled out of view. rangeChanged then
 			// forces a redraw below.
-			GigaChart.ClampDateRange(this.Graph, ref this.selectedRange, out rangeChanged);
+			GigaChart.ClampDateRange(this.Graph, ref this.timeRange, out rangeChanged);
 
 			if (this.tabControl.SelectedTab == this.ntpObjective)
 			{
@@ -831,49 +831,49 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// defaults.
 			this.isPlaying = this.graphSettings.Display.Annotations == FormGraphProperties.HideShowType.Show;
 
-			this.PropertiesCommand.Checked = AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowScenariosSetting, false);
+			this.PropertiesCommand.Checked = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowScenariosSetting, false);
 
-			this.ForceRedraw = AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowObjectiveSetting, false);
-			this.SetHideFunctionPanel(AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowFnPanelSetting, true));
-			this.HasEvents = AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowEventAnnotationsSetting, true);
+			this.ForceRedraw = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowObjectiveSetting, false);
+			this.SetHideFunctionPanel(AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowFnPanelSetting, true));
+			this.HasEvents = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowEventAnnotationsSetting, true);
 			// ToggleErrorFlag flips state, so it is called only when the saved value is true.
 			// Calling it for false would turn the flag on.
-			if (AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowErrorAnnotationSetting, false))
+			if (AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowErrorAnnotationSetting, false))
 				this.ToggleErrorFlag();
 
 			this.EventsManager.ShowChartCommand.Checked = this.HasEvents;
 
-			bool showTitle = AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowEventTitleSetting, true);
+			bool showTitle = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowEventTitleSetting, true);
 			this.EventsManager.ClearTitleCommand.Checked = showTitle;
-			this.AutoRefreshCommand.Checked = AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.AutoRefreshSetting, false);
-			this.IsRefreshing = AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowFileNameKey, false);
-			this.IsPaused = AppHelpers.ReadRegistryBool(this.GraphSection, this.GeneralGroup, this.ShowFileDateKey, false);
+			this.AutoRefreshCommand.Checked = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, AutoRefreshSetting, false);
+			this.IsRefreshing = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowFileNameKey, false);
+			this.IsPaused = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowFileDateKey, false);
 			this.CommandArchive.Checked = this.IsPaused;
 			this.CommandReport.Checked = this.IsRefreshing;
 			// Auto scroll always starts off regardless of saved settings.
 			this.AutoScrollEnabled = false;
-			int editTabIndex = AppHelpers.ReadRegistryInt(this.GraphSection, this.GeneralGroup, this.EditTabName, 0);
+			int editTabIndex = AppHelpers.ReadRegistryInt(GraphSection, GeneralGroup, EditTabName, 0);
 			this.editControl.SelectTab(editTabIndex);
 
-			string styleName = AppHelpers.ReadRegistryString(this.GraphSection, this.GeneralGroup, this.DefaultLineStyleSetting, "MediumThinSolid");
+			string styleName = AppHelpers.ReadRegistryString(GraphSection, GeneralGroup, DefaultLineStyleSetting, "MediumThinSolid");
 			// Enum.Parse throws on a name that is not in the enum, so an unknown saved style falls
 			// back to the default.
 			try
 			{
-				this.graphSettings.LineStyle = (LineType)Enum.Parse(typeof(LineType), styleName);
+				this.graphSettings.DefaultLineType = (LineType)Enum.Parse(typeof(LineType), styleName);
 			}
 			catch
 			{
-				this.graphSettings.LineStyle = LineType.MediumThinSolid;
+				this.graphSettings.DefaultLineType = LineType.MediumThinSolid;
 			}
-			styleName = AppHelpers.ReadRegistryString(this.GraphSection, this.GeneralGroup, this.DefaultPointStyleSetting, "DotSolid");
+			styleName = AppHelpers.ReadRegistryString(GraphSection, GeneralGroup, DefaultPointStyleSetting, "DotSolid");
 			try
 			{
-				this.graphSettings.PointStyle = (PointType)Enum.Parse(typeof(PointType), styleName);
+				this.graphSettings.DefaultPointType = (PointType)Enum.Parse(typeof(PointType), styleName);
 			}
 			catch
 			{
-				this.graphSettings.PointStyle = PointType.DotSolid;
+				this.graphSettings.DefaultPointType = PointType.DotSolid;
 			}
 			this.storageFn.LoadSettings();
 		}

@@ -473,7 +473,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 	{
 		try
 		{
-			Graph.ImageDirty(true);
+			Graph.ImageDirty = true;
 			ClearGraphAnnotations(Graph);
 			// Slots are preincremented, so -1 makes the first annotation land at index 0.
 			annotationCount = -1;

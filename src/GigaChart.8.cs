@@ -245,7 +245,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 if (mainForm.gclass1_0.list_0[i].bool_3)
                 {
-                    if (!mainForm.gclass1_0.list_0[i].method_32())
+                    if (!mainForm.gclass1_0.list_0[i].IsSourceTracing())
                     {
                         return false;
                     }

@@ -961,7 +961,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			bool isTemporary=IsTemporaryFile(fileType);
 			if(fileType != null && !isTemporary)
 			{
-				if(fileType.AuditFile != null && fileType.AuditFile.HasPendingChanges)
+				if(fileType.AuditFile != null && fileType.AuditFile.isDirty)
 				{
 					canSave=true;
 				}
@@ -1127,9 +1127,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				return;
 			}
-			if(fileType.AuditFile.HasPendingChanges)
+			if(fileType.AuditFile.isDirty)
 			{
-				fileType.AuditFile.Apply();
+				fileType.AuditFile.Save();
 				// Applying the pending audit changes may leave the file with nothing more to
 				// write; in that case only the node images are refreshed.
 				if(!fileType.HasChanged)

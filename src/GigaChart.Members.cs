@@ -158,4 +158,16 @@ public partial class GigaChart
 	internal void RefreshGraph(bool reload) { RefreshView(reload); }
 	internal void RefreshGraphs(bool reload) { RefreshView(reload); }
 	internal void ReloadGraphs() { ReloadAll(); }
+
+	// The separator line that is shown beside the collapsed list.
+	internal SeparatorLine gcontrol12_0 { get { return listSeparator; } set { listSeparator = value; } }
+	private void tabControl_SelectedTabChanged(object sender, EventArgs e) { control4_0_SelectedTabChanged(sender, e); }
+	private void headerPanel_Paint(object sender, System.Windows.Forms.PaintEventArgs e) { class520_0_Paint(sender, e); }
+
+	// The chart provides the project of its main form.
+	PCSWMM.TProject IProjectProvider.GetProject() { return ((IProjectProvider)mainForm).GetProject(); }
+	PCSWMM.EPANET.TProject2 IProjectProvider.GetEpanetProject() { return ((IProjectProvider)mainForm).GetEpanetProject(); }
+	FileRegistry IProjectProvider.GetContext() { return ((IProjectProvider)mainForm).GetContext(); }
+	void IProjectProvider.SetContext(FileRegistry registry) { ((IProjectProvider)mainForm).SetContext(registry); }
+	ReportItem IProjectProvider.FindItem(string name) { return ((IProjectProvider)mainForm).FindItem(name); }
 }

@@ -457,7 +457,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
             ClearGraphAnnotations(Graph);
             Graph.Refresh();
             enum3_0 = ChartStatus.Loading;
-            Graph.ImageDirty(true);
+            Graph.ImageDirty = true;
             if (!delayTimer.Enabled)
             {
                 delayTimer.Enabled = true;
@@ -758,7 +758,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
                         Graph.Refresh();
                     }
                 }
-                Graph.ImageDirty(true);
+                Graph.ImageDirty = true;
                 UpdateActiveTab(false, false);
             }
         }

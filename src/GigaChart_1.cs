@@ -543,8 +543,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     tag1.Load(tag1.Index);
                 foreach (TreeNode node in selectedNode.Nodes)
                 {
-                    node.ImageKey = this.SelectedKey;
-                    node.SelectedImageKey = this.SelectedKey;
+                    node.ImageKey = SelectedKey;
+                    node.SelectedImageKey = SelectedKey;
                 }
                 if (tsFile.Format == FileFormat.DAILY)
                 {
@@ -610,8 +610,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             if (!((PCSWMM.TimeSeriesType)node.Tag).IsLoaded)
             {
-                node.ImageKey = this.UnselectedKey;
-                node.SelectedImageKey = this.UnselectedKey;
+                node.ImageKey = UnselectedKey;
+                node.SelectedImageKey = UnselectedKey;
             }
         }
         this.RefreshView(true);
@@ -789,7 +789,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             FunctionType fn = file.Fns[entries[index1].FunctionIndex];
             if (string.IsNullOrEmpty(fn.Category))
-                fn.Category = this.GeneralGroup;
+                fn.Category = GeneralGroup;
             if (!dictionary1.ContainsKey(fn.Category))
                 dictionary1.Add(fn.Category, index1);
         }
@@ -822,7 +822,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             // marked.
                             if (!timeSeriesType2.IsLoaded && !timeSeriesType2.EnsureLoaded())
                                 continue;
-                            this.SetNodeImageKey(this.SelectedKey, node3);
+                            this.SetNodeImageKey(SelectedKey, node3);
                             flag1 = true;
                             ++this.legendPosition;
                             // The bar is reset if something else changed its maximum during the
@@ -922,8 +922,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
         else
         {
-            node.SelectedImageKey = this.SelectedKey;
-            node.ImageKey = this.SelectedKey;
+            node.SelectedImageKey = SelectedKey;
+            node.ImageKey = SelectedKey;
         }
     }
 
@@ -968,8 +968,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     {
                         foreach (TreeNode current3 in current2.Nodes)
                         {
-                            current3.ImageKey = this.UnselectedKey;
-                            current3.SelectedImageKey = this.UnselectedKey;
+                            current3.ImageKey = UnselectedKey;
+                            current3.SelectedImageKey = UnselectedKey;
                         }
                         if (current2.Nodes.Count == 0)
                         {
@@ -1006,8 +1006,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 {
                     foreach (TreeNode node1 in node.Nodes)
                     {
-                        node1.ImageKey = this.UnselectedKey;
-                        node1.SelectedImageKey = this.UnselectedKey;
+                        node1.ImageKey = UnselectedKey;
+                        node1.SelectedImageKey = UnselectedKey;
                     }
                 }
                 fileType = (FileType)treeNode.Parent.Tag;
@@ -1016,8 +1016,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 foreach (TreeNode node in treeNode.Nodes)
                 {
-                    node.ImageKey = this.UnselectedKey;
-                    node.SelectedImageKey = this.UnselectedKey;
+                    node.ImageKey = UnselectedKey;
+                    node.SelectedImageKey = UnselectedKey;
                 }
                 fileType = (FileType)treeNode.Parent.Parent.Tag;
             }

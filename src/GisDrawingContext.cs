@@ -179,37 +179,37 @@ internal class GisDrawingContext
 		{
 			context.fontState = new FontDescriptor();
 		}
-		context.fontState.SetName(name);
+		context.fontState.Name = name;
 		// Size is scaled from this context's DPI to the target's and by zoom, rounded, and never
 		// below 1. Example: 10 at 96 dpi on a 96 dpi target at 150% gives 15.
-		context.fontState.SetSize((int)TatukGIS.RTL.__Global.Max(1L, TatukGIS.RTL.__Global.RoundS((double)((float)size * dpi) / (double)context.graphics.DpiX * (double)zoomPercent / 100.0)));
-		context.fontState.SetStyle(style);
-		context.fontState.SetColor(color);
+		context.fontState.Size = (int)TatukGIS.RTL.__Global.Max(1L, TatukGIS.RTL.__Global.RoundS((double)((float)size * dpi) / (double)context.graphics.DpiX * (double)zoomPercent / 100.0));
+		context.fontState.Style = style;
+		context.fontState.Color = color;
 	}
 
 	internal void ApplyBrush(RenderContext context, TatukGIS.NDK.TGIS_Color color, TatukGIS.NDK.TGIS_Bitmap bitmap, TatukGIS.NDK.TGIS_BrushStyle brushStyle)
 	{
 		if (!TatukGIS.NDK.TGIS_Bitmap.IsNilOrEmpty(bitmap))
 		{
-			context.brushState.set_Bitmap(bitmap);
-			context.brushState.set_BrushStyle(TatukGIS.NDK.TGIS_BrushStyle.Solid);
+			context.brushState.Bitmap = bitmap;
+			context.brushState.BrushStyle = TatukGIS.NDK.TGIS_BrushStyle.Solid;
 		}
 		else
 		{
-			context.brushState.set_Bitmap(null);
-			context.brushState.set_BrushStyle(brushStyle);
+			context.brushState.Bitmap = null;
+			context.brushState.BrushStyle = brushStyle;
 		}
 		// The render color marker maps to no brush color rather than to a literal fill.
 		if (color.ARGB == TatukGIS.NDK.TGIS_Color.RenderColor.ARGB)
 		{
-			context.brushState.set_Color(TatukGIS.NDK.TGIS_Color.None);
+			context.brushState.Color = TatukGIS.NDK.TGIS_Color.None;
 		}
 		else
 		{
-			context.brushState.set_Color(color);
+			context.brushState.Color = color;
 		}
-		context.brushState.set_Origin(GetBrushOrigin());
-		context.brushState.set_Dpi(dpi);
+		context.brushState.Origin = GetBrushOrigin();
+		context.brushState.Dpi = dpi;
 	}
 
 	private System.Drawing.Point GetBrushOrigin()

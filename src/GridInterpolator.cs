@@ -774,7 +774,7 @@ internal class GridInterpolator
         return true;
       if (num3 == 0)
         return false;
-      num2 = triangle.Length();
+      num2 = triangle.Length;
       if (num2 > longEdgeLimit)
       {
         // When markOnly is true, nothing is removed; outlines are coloured instead (blue for long,

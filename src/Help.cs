@@ -172,13 +172,13 @@ public class Help : UserControl, IFlushable
 
 	private void WebView_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
 	{
-		UrlNavigationGuard.smethod_1(sender, this.lastNavigationUri);
+		UrlNavigationGuard.HandleNavigation(sender, this.lastNavigationUri);
 	}
 
 	private void WebView_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
 	{
 		this.lastNavigationUri = new Uri(e.Uri);
-		e.Cancel = UrlNavigationGuard.smethod_2(sender, this.lastNavigationUri);
+		e.Cancel = UrlNavigationGuard.TryHandleCommand(sender, this.lastNavigationUri);
 	}
 
 	internal void RefreshTexts()
@@ -320,12 +320,12 @@ public class Help : UserControl, IFlushable
 
 	private void browser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
 	{
-		UrlNavigationGuard.smethod_1(sender, e.Url);
+		UrlNavigationGuard.HandleNavigation(sender, e.Url);
 	}
 
 	private void browser_Navigating(object sender, WebBrowserNavigatingEventArgs e)
 	{
-		UrlNavigationGuard.smethod_2(sender, e.Url);
+		UrlNavigationGuard.TryHandleCommand(sender, e.Url);
 	}
 
 	internal void NavigateToHelp()

@@ -11,12 +11,12 @@ using TatukGIS.NDK;
 /// </summary>
 internal class HrapGridImporter : ImportFormatBase
 {
-	public override string FormatName()
+	public override string GetVersion()
 	{
 		return "HRAP Grid";
 	}
 
-	public override bool TryParseDate(string fileName, out DateTime timeArray)
+	public override bool TryGetTimestamp(string fileName, out DateTime timeArray)
 	{
 		timeArray = default(DateTime);
 		try
@@ -190,7 +190,7 @@ internal class HrapGridImporter : ImportFormatBase
 		return array;
 	}
 
-	public override bool TryImport(string sourcePath, string shapePath)
+	public override bool Matches(string sourcePath, string shapePath)
 	{
 		TGIS_LayerVector tGIS_LayerVector = null;
 		try
@@ -278,7 +278,7 @@ internal class HrapGridImporter : ImportFormatBase
 	/// Values are stored in hundredths. Negative raw values become -999 and never raise maxValue.
 	/// Returns null on a header it does not recognise.
 	/// </summary>
-	public override float[] ReadValues(string sourcePath, out float maxValue)
+	public override float[] TryGetValues(string sourcePath, out float maxValue)
 	{
 		float[] array = null;
 		bool flag = false;

@@ -16,8 +16,8 @@ class CanadaIdfReader : NoaaIdfReader
     private const string cBreak = "================================================================================";
     internal CanadaIdfReader()
     {
-        this.Kind(IDFType.Canada);
-        this.IntensityUnits("mm");
+        this.Kind = IDFType.Canada;
+        this.IntensityUnits = "mm";
     }
 
     protected override void WriteExtraHeader(StreamWriter pStream)
@@ -160,7 +160,7 @@ class CanadaIdfReader : NoaaIdfReader
         if (i > 0)
         {
             str = str.Substring(0, i);
-            this.Name(str?.Trim());
+            this.Name = str?.Trim();
         }
     }
 
@@ -196,8 +196,8 @@ class NoaaIdfReader : IdfCurve
     private StringBuilder mStringBuilder;
     internal NoaaIdfReader()
     {
-        this.Kind(IDFType.NOAA);
-        this.IntensityUnits("in");
+        this.Kind = IDFType.NOAA;
+        this.IntensityUnits = "in";
         mStringBuilder = new StringBuilder();
     }
 
@@ -311,7 +311,7 @@ class NoaaIdfReader : IdfCurve
     protected void CommitText()
     {
         //Apply data
-        Notes(mStringBuilder.ToString());
+        Notes = mStringBuilder.ToString();
     }
 
     protected void ParseUnits(string str)
@@ -332,7 +332,7 @@ class NoaaIdfReader : IdfCurve
         else if (unit == "inches/hour") unit = "in/hr";
         else if (unit == "millimeters") unit = "mm";
         else if (unit == "millimeters/hour") unit = "mm/hr";
-        this.IntensityUnits(unit);
+        this.IntensityUnits = unit;
     }
     private void GetName(string str)
     {
@@ -352,7 +352,7 @@ class NoaaIdfReader : IdfCurve
                 //Remove trailing " of"
                 if (str.EndsWith(" of")) str = str.Substring(0, str.Length - 3);
             }
-            this.Name(str?.Trim());
+            this.Name = str?.Trim();
         }
     }
     /// <summary>

@@ -689,7 +689,7 @@ public class ImageViewer : Control
 			Image image = snapshot.RestoreImage();
 			if (image != null)
 			{
-				graphics.DrawImage(image, snapshot.Bounds(), new Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel);
+				graphics.DrawImage(image, snapshot.Bounds, new Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel);
 				image.Dispose();
 			}
 			list[j] = null;

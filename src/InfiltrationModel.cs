@@ -167,6 +167,11 @@ internal partial class InfiltrationModel
 		}
 	}
 
+	protected virtual double[] ComputeSeries()
+	{
+		return new double[0];
+	}
+
 	protected virtual int ValidateResult(double[] values)
 	{
 		return 0;

@@ -198,7 +198,7 @@ internal class InflowImporter
         if (cellIds.Count == 0)
         {
             TGIS_Point startPoint = inflowShape.GetPoint(0, 0);
-            TGIS_Shape nearestCell = VectorLayerExtensions.LocateShapeNearPoint(cellTree.get_Layer(), startPoint, 0, false);
+            TGIS_Shape nearestCell = VectorLayerExtensions.LocateShapeNearPoint(cellTree.Layer, startPoint, 0, false);
             if (nearestCell != null)
             {
                 cellIds.Add(nearestCell.Uid);
@@ -222,7 +222,7 @@ internal class InflowImporter
             baseFlow = (double)baseFlowField.FormatNumericValue(baseFlow / cellIds.Count);
             foreach (long cellId in cellIds)
             {
-                TGIS_Shape cell = cellTree.get_Layer().GetShape(cellId);
+                TGIS_Shape cell = cellTree.Layer.GetShape(cellId);
                 if (cell != null)
                 {
                     cell = cell.MakeEditable();

@@ -144,20 +144,20 @@ internal class InterpolationGrid
 
 		internal bool ContainsX(TGIS_Point point)
 		{
-			return this.leftLower.tgis_Point_0.X <= point.X && point.X <= this.rightLower.tgis_Point_0.X;
+			return this.leftLower.Location.X <= point.X && point.X <= this.rightLower.Location.X;
 		}
 
 		internal bool TryInterpolate(TGIS_Point point, ref float elevation)
 		{
 			// Y of the diagonal from leftLower to rightUpper at point.X; points above it use the
 			// upper-left triangle, and points below it use the lower-right one.
-			var num = this.leftLower.tgis_Point_0.Y + (this.rightUpper.tgis_Point_0.Y - this.leftLower.tgis_Point_0.Y) * (point.X - this.leftLower.tgis_Point_0.X) / (this.rightUpper.tgis_Point_0.X - this.leftLower.tgis_Point_0.X);
-			if (num <= point.Y && point.Y < this.rightUpper.tgis_Point_0.Y)
+			var num = this.leftLower.Location.Y + (this.rightUpper.Location.Y - this.leftLower.Location.Y) * (point.X - this.leftLower.Location.X) / (this.rightUpper.Location.X - this.leftLower.Location.X);
+			if (num <= point.Y && point.Y < this.rightUpper.Location.Y)
 			{
 				elevation = GridInterpolator.InterpolatePlane(point, this.leftLower, this.leftUpper, this.rightUpper);
 				return true;
 			}
-			if (this.leftLower.tgis_Point_0.Y <= point.Y && point.Y <= num)
+			if (this.leftLower.Location.Y <= point.Y && point.Y <= num)
 			{
 				elevation = GridInterpolator.InterpolatePlane(point, this.leftLower, this.rightLower, this.rightUpper);
 				return true;

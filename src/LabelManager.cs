@@ -29,6 +29,8 @@ internal class LabelManager
 
 	private List<LabelOverlay> labels = new List<LabelOverlay>();
 
+	internal List<LabelOverlay> GetOverlays() => labels;
+
 	internal Action<Graphics, string, string> OnError;
 
 	private ProfileView View

@@ -112,7 +112,7 @@ class LandXmlImporter : ProjectMerger
                 // An "in" invert at the start structure and an "out" invert at the end structure
                 // mean the stored endpoints run against the flow, so method_1 is called. This rule
                 // takes priority over the slope test.
-                if (startInvert.string_0 == "in" && endInvert.string_0 == "out" &&
+                if (startInvert.Name == "in" && endInvert.Name == "out" &&
                     pipe.FromNodeName == startStruct.ID &&
                     pipe.ToNodeName == endStruct.ID)
                 {
@@ -120,12 +120,12 @@ class LandXmlImporter : ProjectMerger
                 }
                 else if (pipe.ExtraValue > 0.0)
                 {
-                    if (startInvert.double_0 < endInvert.double_0)
+                    if (startInvert.Value < endInvert.Value)
                     {
                         pipe.ReverseDirection();
                     }
                 }
-                else if (pipe.ExtraValue < 0.0 && startInvert.double_0 > endInvert.double_0)
+                else if (pipe.ExtraValue < 0.0 && startInvert.Value > endInvert.Value)
                 {
                     pipe.ReverseDirection();
                 }
@@ -155,17 +155,17 @@ class LandXmlImporter : ProjectMerger
     {
         double sumpElevation = structItem.sumpElevation;
         // An invert whose refPipe names no imported pipe is ignored.
-        if (pipeIndex.ContainsKey(invert.string_1))
+        if (pipeIndex.ContainsKey(invert.Label))
         {
-            pipeIndex.TryGetValue(invert.string_1, out var index);
+            pipeIndex.TryGetValue(invert.Label, out var index);
             PipeItem pipe = pipes[index];
-            if (invert.string_0 == "out")
+            if (invert.Name == "out")
             {
-                pipe.ShapeKey = FormatOffset(sumpElevation, invert.double_0);
+                pipe.ShapeKey = FormatOffset(sumpElevation, invert.Value);
             }
             else
             {
-                pipe.ShapeKeyAlt = FormatOffset(sumpElevation, invert.double_0);
+                pipe.ShapeKeyAlt = FormatOffset(sumpElevation, invert.Value);
             }
         }
     }
@@ -872,15 +872,15 @@ class LandXmlImporter : ProjectMerger
             {
                 if (reader.Name == "refPipe")
                 {
-                    invert.string_1 = reader.Value;
+                    invert.Label = reader.Value;
                 }
                 else if (reader.Name == "flowDir")
                 {
-                    invert.string_0 = reader.Value;
+                    invert.Name = reader.Value;
                 }
                 else if (reader.Name == "elev")
                 {
-                    invert.double_0 = ConvertLength(reader.Value);
+                    invert.Value = ConvertLength(reader.Value);
                 }
             }
         }

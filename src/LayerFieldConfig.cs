@@ -980,7 +980,7 @@ internal class LayerFieldConfig
     {
       if (tfield.DataEntryType == 2 && tfield.Expression != null && tfield.Expression.ExprType == default (LevelKind))
       {
-        tfield.Expression.WriteTo(writer, num);
+        tfield.Expression.WriteExpressionSection(writer, num);
         ++num;
       }
     }
@@ -993,7 +993,7 @@ internal class LayerFieldConfig
         // renamed since loading therefore saves under its new name.
         tfield.Expression.Attribute = tfield.Name;
         tfield.Expression.AttrUnits = tfield.Units;
-        tfield.Expression.WriteTo(writer, num);
+        tfield.Expression.WriteExpressionSection(writer, num);
         ++num;
       }
     }
@@ -1204,7 +1204,7 @@ internal class LayerFieldConfig
         string missing = string.Empty;
         // The attribute list of the expression is resolved against this layer before its keys are
         // read, so the keys reflect this layer.
-        node.Field.Expression.ResolveAttributes(this.layer);
+        node.Field.Expression.LoadAttributesFromExpression(this.layer);
         foreach (string attribute in node.Field.Expression.AttrAndUnits.Keys)
         {
           // GIS_Area and GIS_Length are not field nodes, so they create no link and no
@@ -2221,7 +2221,7 @@ internal class LayerFieldConfig
     if (flag)
     {
       this.AddDefinedFields(FormInletUsage.GetInletProperties(), ProjectControl.ExportFolderLabel, false);
-      this.AddReportFields(SwmmReportImporter.GetLinkFlowColumns(), SwmmReportImporter.GetLinkFlowLabels(), SwmmReportImporter.LinkFlowUnits);
+      this.AddReportFields(SwmmReportImporter.GetLinkFlowColumns(), SwmmReportImporter.GetLinkFlowLabels(), SwmmReportImporter.SurchargeUnits);
       this.AddReportFields(FlowRegimeFields.GetDefinitions(), FlowRegimeFields.GetLabels(), FlowRegimeFields.GetDefaultValues());
       this.AddSummaryFields(SpreadFields.GetDefinitions(), AppConstants.ItemIndentText.Trim());
     }

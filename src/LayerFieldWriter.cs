@@ -342,7 +342,7 @@ public class DemandEditor : UITypeEditor
             {
                 // The value is replaced only on OK; cancel returns the original value to the
                 // property grid.
-                value = enDemand.ResultText();
+                value = enDemand.ResultText;
             }
 
             // The dialog is disposed whatever the result, since ShowDialog does not dispose modal

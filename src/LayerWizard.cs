@@ -510,7 +510,7 @@ public class LayerWizard : System.Windows.Forms.Form
 			{
 				return;
 			}
-			FormRange formRange = new FormRange(((ColumnInfo2)cmbAttribute.items.GetItem(cmbAttribute.SelectedIndex()).Value).Statistics);
+			FormRange formRange = new FormRange(((ColumnInfo2)cmbAttribute.items.GetItem(cmbAttribute.SelectedIndex()).Value).tracker);
 			int sectionCount = (int)numSections.Value;
 			formRange.SectionCount = sectionCount;
 			if (formRange.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -598,42 +598,42 @@ public class LayerWizard : System.Windows.Forms.Form
 			formMain.LayerWizardSettings.Add(layerSettings.LayerName, new ColumnInfo3());
 		}
 		formMain.LayerWizardSettings.TryGetValue(layerSettings.LayerName, out var savedSettings);
-		savedSettings.Ramp = ramp.GetColorRamp();
+		savedSettings.ColorRamp = ramp.GetColorRamp();
 		if (layerSettings.IsVector)
 		{
 			if (cmbAttribute.SelectedIndex() >= 0)
 			{
-				savedSettings.AttributeName = cmbAttribute.Text;
+				savedSettings.Title = cmbAttribute.Text;
 			}
 			else
 			{
-				savedSettings.AttributeName = string.Empty;
+				savedSettings.Title = string.Empty;
 			}
-			savedSettings.SectionCount = (int)numSections.Value;
-			if (savedSettings.Thresholds.Count > 0)
+			savedSettings.Index = (int)numSections.Value;
+			if (savedSettings.Items.Count > 0)
 			{
-				savedSettings.Thresholds.Clear();
+				savedSettings.Items.Clear();
 			}
 			for (int i = 0; i < grid.Rows.Count; i++)
 			{
-				savedSettings.Thresholds.Add(grid.Rows[i].Cells[0].Value);
+				savedSettings.Items.Add(grid.Rows[i].Cells[0].Value);
 			}
 			if (optionsPopupCommand.Checked)
 			{
-				savedSettings.Method = LineStyle.Value0;
+				savedSettings.Style = LineStyle.Value0;
 			}
 			else if (pageCommandOne.Checked)
 			{
-				savedSettings.Method = LineStyle.Value1;
+				savedSettings.Style = LineStyle.Value1;
 			}
 			else if (pageCommandTwo.Checked)
 			{
-				savedSettings.Method = LineStyle.Value2;
+				savedSettings.Style = LineStyle.Value2;
 			}
 		}
 		else
 		{
-			savedSettings.SectionCount = (int)numGrid.Value;
+			savedSettings.Index = (int)numGrid.Value;
 		}
 		// Pixel layers are validated before anything is applied. An invalid range returns without
 		// closing, but the per-layer saved state above has already been updated.
@@ -1062,28 +1062,28 @@ public class LayerWizard : System.Windows.Forms.Form
 	private void RestoreSavedSettings()
 	{
 		formMain.LayerWizardSettings.TryGetValue(layerSettings.LayerName, out var savedSettings);
-		cmbAttribute.DisplayText(savedSettings.AttributeName);
-		numSections.Value = savedSettings.SectionCount;
-		if (savedSettings.Method == LineStyle.Value1)
+		cmbAttribute.DisplayText(savedSettings.Title);
+		numSections.Value = savedSettings.Index;
+		if (savedSettings.Style == LineStyle.Value1)
 		{
 			pageCommandOne_Click(null, null);
 		}
-		else if (savedSettings.Method == LineStyle.Value0)
+		else if (savedSettings.Style == LineStyle.Value0)
 		{
 			optionsPopupCommand_Click(null, null);
 		}
-		else if (savedSettings.Method == LineStyle.Value2)
+		else if (savedSettings.Style == LineStyle.Value2)
 		{
 			pageCommandTwo_Click(null, null);
 		}
-		ramp.SetColorRamp(savedSettings.Ramp);
+		ramp.SetColorRamp(savedSettings.ColorRamp);
 		grid.Rows.Clear();
-		if (savedSettings.Thresholds != null && savedSettings.Thresholds.Count > 0)
+		if (savedSettings.Items != null && savedSettings.Items.Count > 0)
 		{
-			grid.Rows.Add(savedSettings.Thresholds.Count);
+			grid.Rows.Add(savedSettings.Items.Count);
 			for (int i = 0; i < grid.Rows.Count; i++)
 			{
-				grid.Rows[i].Cells[0].Value = savedSettings.Thresholds[i];
+				grid.Rows[i].Cells[0].Value = savedSettings.Items[i];
 			}
 		}
 	}
@@ -1104,7 +1104,7 @@ public class LayerWizard : System.Windows.Forms.Form
 				ListItem item = new ListItem(columns[i]);
 				item.SetText(columns[i].caption);
 				cmbAttribute.items.Add(item);
-				columns[i].Statistics = new TimeSeriesTracker(columns[i].caption, fieldName, columns[i].GetValueType().IsValueType);
+				columns[i].tracker = new TimeSeriesTracker(columns[i].caption, fieldName, columns[i].GetValueType().IsValueType);
 			}
 		}
 	}
@@ -1197,7 +1197,7 @@ public class LayerWizard : System.Windows.Forms.Form
 		{
 			return;
 		}
-		TimeSeriesTracker statistics = column.Statistics;
+		TimeSeriesTracker statistics = column.tracker;
 		try
 		{
 			layerSettings.SectionStyles.Clear();
@@ -1313,7 +1313,7 @@ public class LayerWizard : System.Windows.Forms.Form
 			{
 				SetNumericControlsEnabled(true);
 			}
-			TimeSeriesTracker statistics = column.Statistics;
+			TimeSeriesTracker statistics = column.tracker;
 			if (!statistics.NeedsRefresh)
 			{
 				ComputeFieldStatistics(vectorLayer, AppHelpers.GetAllShapeIds(vectorLayer), statistics);
@@ -1324,7 +1324,7 @@ public class LayerWizard : System.Windows.Forms.Form
 		{
 			SetNumericControlsEnabled(false);
 			lblError.Visible = false;
-			TimeSeriesTracker statistics = column.Statistics;
+			TimeSeriesTracker statistics = column.tracker;
 			if (!statistics.NeedsRefresh)
 			{
 				ComputeFieldStatistics(vectorLayer, AppHelpers.GetAllShapeIds(vectorLayer), statistics);
@@ -1492,7 +1492,7 @@ public class LayerWizard : System.Windows.Forms.Form
 			ColumnInfo2 column = (ColumnInfo2)cmbAttribute.items.GetItem(cmbAttribute.SelectedIndex()).Value;
 			if (recalculate)
 			{
-				ComputeThresholds(column.Statistics);
+				ComputeThresholds(column.tracker);
 			}
 			DrawHistogram(column);
 		}
@@ -1930,7 +1930,7 @@ public class LayerWizard : System.Windows.Forms.Form
 		{
 			return;
 		}
-		TimeSeriesTracker statistics = column.Statistics;
+		TimeSeriesTracker statistics = column.tracker;
 		if (statistics == null || !statistics.IsAnalyzable)
 		{
 			return;
@@ -2148,8 +2148,8 @@ public class LayerWizard : System.Windows.Forms.Form
 		PCSWMM.FunctionType function = FindFunction(column);
 		if (function != null && function.Max > function.Min)
 		{
-			column.Statistics.MaxValue = function.Max;
-			column.Statistics.MinValue = function.Min;
+			column.tracker.MaxValue = function.Max;
+			column.tracker.MinValue = function.Min;
 			RecalculateAndRefresh();
 		}
 	}
@@ -2197,7 +2197,7 @@ public class LayerWizard : System.Windows.Forms.Form
 	internal static ListItem CreateAttributeFromField(LayerStyle layerStyle)
 	{
 		ColumnInfo2 column = new ColumnInfo2(layerStyle?.Expression, layerStyle?.Title, TatukGIS.NDK.TGIS_FieldType.Float, 3);
-		column.Statistics = new TimeSeriesTracker(column.caption, column.name, true);
+		column.tracker = new TimeSeriesTracker(column.caption, column.name, true);
 		ListItem item = new ListItem(column);
 		item.SetText(column.caption);
 		return item;

@@ -166,7 +166,7 @@ internal class LegendEditorPanel
     {
       for (int index = 0; index < list.Count; ++index)
       {
-        if (list[index].kind == StageKind.Option0)
+        if (list[index].stageKind == StageKind.Option0)
         {
           layerItem = list[index];
           TreeNode layerNode = this.AddLayerNode((TreeView) this.layerTree, layerItem);
@@ -176,9 +176,9 @@ internal class LegendEditorPanel
               this.AddSectionNode(layerNode, layerItem.subItems[subIndex]);
           }
         }
-        else if (list[index].kind == StageKind.Option2)
+        else if (list[index].stageKind == StageKind.Option2)
           this.AddLayerNode((TreeView) this.layerTree, list[index]);
-        else if (list[index].kind == StageKind.Option1)
+        else if (list[index].stageKind == StageKind.Option1)
           this.AddLayerNode((TreeView) this.layerTree, list[index]);
       }
     }
@@ -268,7 +268,7 @@ internal class LegendEditorPanel
       }
       else
       {
-        if (selectedLayerNode.Level == 0 && ((LayerLegendItem) selectedLayerNode.Tag).kind != StageKind.Option0)
+        if (selectedLayerNode.Level == 0 && ((LayerLegendItem) selectedLayerNode.Tag).stageKind != StageKind.Option0)
           return;
         string str1 = selectedLayerNode.Text;
         FormInput formInput = new FormInput((Form) AppContext.MainForm, caption, Localizer2.GetLocalizedString("2072"));
@@ -301,7 +301,7 @@ internal class LegendEditorPanel
     TreeNode treeNode = this.GetSelectedNode(false);
     if (treeNode != null && treeNode.Level == 0)
       layerItem = (LayerLegendItem) treeNode.Tag;
-    this.optionsPopupCommand.Enabled = treeNode != null && (layerItem == null || layerItem.kind == StageKind.Option0);
+    this.optionsPopupCommand.Enabled = treeNode != null && (layerItem == null || layerItem.stageKind == StageKind.Option0);
     this.editShapeCommand.ParentCommand.Enabled = treeNode != null;
     // First and up need a node that is not at index 0. Last and down need one that is not at the
     // last top-level index.
@@ -486,7 +486,7 @@ internal class LegendEditorPanel
         LayerLegendItem tag = (LayerLegendItem) e.Node.Tag;
         if (tag.GetCaption() == e.Label)
           return;
-        if (tag.kind == StageKind.Option0)
+        if (tag.stageKind == StageKind.Option0)
         {
           tag.SetCaptionText(e.Label);
           if (this.legend != null && this.legend.TopPage != null)
@@ -608,13 +608,13 @@ internal class LegendEditorPanel
   /// </summary>
   private void SetItemVisible(LayerLegendItem item, bool value)
   {
-    if (item.kind == StageKind.Option0)
+    if (item.stageKind == StageKind.Option0)
     {
       item.SetActive(value);
     }
     else
     {
-      StageKind kind = item.kind;
+      StageKind kind = item.stageKind;
       if (kind == StageKind.Option2)
       {
         item.isVisible = value;

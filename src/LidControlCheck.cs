@@ -152,7 +152,7 @@ internal class LidControlCheck : UpgradeStep
 		}
 		if (list.Count > 0)
 		{
-			string text = Localizer2.GetLocalizedString("8725") + AppConstants.ColonSeparator() + "\r\n\t" + string.Format(Project().Header(), LidSection.Labels()[3] + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("10769"), Project().Title());
+			string text = Localizer2.GetLocalizedString("8725") + AppConstants.ColonSeparator() + "\r\n\t" + string.Format(Project().Header(), LidSection.Labels[3] + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("10769"), Project().Title());
 			Project().WriteTable(text, list);
 			hasCoveredLids = true;
 		}
@@ -205,7 +205,7 @@ internal class LidControlCheck : UpgradeStep
 		// the same instance.
 		if (unsupportedLids.Count > 0)
 		{
-			string text = Localizer2.GetLocalizedString("4082") + AppConstants.WordSpacing() + string.Format(Project().Header(), LidSection.Labels()[processType], Project().Title());
+			string text = Localizer2.GetLocalizedString("4082") + AppConstants.WordSpacing() + string.Format(Project().Header(), LidSection.Labels[processType], Project().Title());
 			Project().WriteTable(text, unsupportedLids);
 		}
 	}

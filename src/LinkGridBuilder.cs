@@ -328,9 +328,9 @@ internal class LinkGridBuilder
         {
             if (mainForm.IsEpanetEngine())
             {
-                return node.get_Radius();
+                return node.Radius;
             }
-            elevation = node.get_Radius();
+            elevation = node.Radius;
             if (hasValidConduits && includeOffsets && GetLayerIndex() == 5)
             {
                 elevation += AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "OutOffset"));
@@ -354,11 +354,11 @@ internal class LinkGridBuilder
         {
             if (mainForm.IsEpanetEngine())
             {
-                return node.get_Radius();
+                return node.Radius;
             }
             if (hasValidConduits)
             {
-                elevation = node.get_Radius();
+                elevation = node.Radius;
                 // Offsets are added on every layer except 6, unlike the outlet, which adds them
                 // only on layer 5.
                 if (includeOffsets && GetLayerIndex() != 6)

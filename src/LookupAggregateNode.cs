@@ -91,7 +91,7 @@ internal class LookupAggregateNode : FunctionNode
       error = string.Format(Localizer2.GetLocalizedString("1108"), this.lookupKeyField, this.lookupLayer.Name);
       return false;
     }
-    TGIS_LayerVector currentLayer = ExpressionParser.ActiveLayer;
+    TGIS_LayerVector currentLayer = ExpressionParser.CurrentLayer;
     if (currentLayer == null)
     {
       error = string.Format(Localizer2.GetLocalizedString("1924"), Localizer2.GetLocalizedString("6140"));

@@ -673,7 +673,7 @@ public partial class MapControl
                             shape = node2.GetShape();
                             if (class983_0 != null)
                             {
-                                class983_0.method_7(shape);
+                                class983_0.AddShape(shape);
                             }
 
                             flagConverted = true;

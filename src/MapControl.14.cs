@@ -553,8 +553,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                             num2 += 360.0;
                         }
                         num2 = (num2 * 3.1415926535897931) / 180.0;
-                        tgis_Point_1.Y = (tgis_Point_4.Y + (gisPoint2Point * Math.Sin(num2)));
-                        tgis_Point_1.X = (tgis_Point_4.X + (gisPoint2Point * Math.Cos(num2)));
+                        secondPoint.Y = (tgis_Point_4.Y + (gisPoint2Point * Math.Sin(num2)));
+                        secondPoint.X = (tgis_Point_4.X + (gisPoint2Point * Math.Cos(num2)));
                     }
                 }
                 txtTargetX.Text = method_286(tgis_Point_1.X);
@@ -940,8 +940,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		tgis_Point_3 = GetSnappedPoint(tgis_Point_3, 5);
 		if (editState.Candidates != null && editState.Candidates.Count > 0) {
 			for (i = 0; i < editState.Candidates.Count; i++) {
-				editState.Candidates[i].method_2(tgis_Point_3);
-				editState.Candidates[i].method_3();
+				editState.Candidates[i].MoveReferencedVertices(tgis_Point_3);
+				editState.Candidates[i].WriteBack();
 			}
 			editState.HitPoint = tgis_Point_3;
 			ViewerExtensions.InvalidateMapSafe(GisViewer);

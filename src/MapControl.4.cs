@@ -509,7 +509,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // Target is base plus offset. For example, a base Y of 250.5 with an offset of -10
             // gives a target of 240.5.
             d = ((decimal)tgis_Point_0.Y) + d;
-            tgis_Point_1.Y = (double)d;
+            secondPoint.Y = (double)d;
             // The flag is raised around the write to txtTargetY because that write fires
             // txtTargetY_TextChanged. The flag makes that handler return at once. Without it, the
             // two boxes would keep recomputing and rewriting each other.
@@ -534,7 +534,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             }
             var d = Convert.ToDecimal(txtDifferenceX.Text);
             d = ((decimal)tgis_Point_0.X) + d;
-            tgis_Point_1.X = (double)d;
+            secondPoint.X = (double)d;
             isProcessingMouse = true;
             txtTargetX.Text = tgis_Point_1.X.ToString();
             isProcessingMouse = false;
@@ -555,7 +555,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 return;
             }
             decimal d = Convert.ToDecimal(txtTargetY.Text);
-            tgis_Point_1.Y = (double)d;
+            secondPoint.Y = (double)d;
             d = (decimal)tgis_Point_0.Y;
             // Offset is target minus base, the inverse of the difference handlers. For example, a
             // target of 240.5 with a base of 250.5 gives an offset of -10. The arithmetic runs in
@@ -581,7 +581,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 return;
             }
             decimal d = Convert.ToDecimal(txtTargetX.Text);
-            tgis_Point_1.X = (double)d;
+            secondPoint.X = (double)d;
             d = (decimal)tgis_Point_0.X;
             d = Convert.ToDecimal(txtTargetX.Text) - d;
             isProcessingMouse = true;

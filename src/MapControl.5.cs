@@ -19,7 +19,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // Text that is empty or not a number makes Convert.ToDecimal throw, which the catch
             // below only logs. The point and the difference then stay as they were.
             decimal y = Convert.ToDecimal(this.txtBaseY.Text);
-            this.tgis_Point_0.Y = (double)y;
+            this.firstPoint.Y = (double)y;
             // The difference is the target minus the base. For example, a target Y of 120 and a
             // typed base of 100 gives 20.
             y = (decimal)this.tgis_Point_1.Y - y;
@@ -42,7 +42,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             if (isProcessingMouse) { return; }
             decimal x = Convert.ToDecimal(this.txtBaseX.Text);
-            this.tgis_Point_0.X = (double)x;
+            this.firstPoint.X = (double)x;
             // The difference is the target X minus the base X. For example, 350 minus 300 gives
             // 50.
             x = (decimal)this.tgis_Point_1.X - x;

@@ -996,7 +996,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			if ((object)tgis_LayerVector_0 == null)
 			{
-				mainForm.method_10().method_43(out tgis_LayerVector_0);
+				mainForm.method_10().method_43(out workLayer);
 			}
 			if ((object)tgis_LayerVector_0 != null && !((TGIS_Layer)tgis_LayerVector_0).Active && !((Control)animateOverlay).Visible)
 			{

@@ -804,7 +804,7 @@ public partial class MapControl
 			TProject tProject = (TProject)mainForm.GetProject().method_35();
 			foreach (LayerOverrides value in dictionary.Values)
 			{
-				value.vmethod_0(tProject);
+				value.RemoveFromProjectLists(tProject);
 			}
 			reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2323"), System.DateTime.Now.ToString()));
 			reportBuilder.AppendLine(Localizer2.GetLocalizedString("2324"));
@@ -816,10 +816,10 @@ public partial class MapControl
 			string lineFormat = Localizer2.GetLocalizedString("2328");
 			foreach (LayerOverrides value2 in dictionary.Values)
 			{
-				if (value2.method_3() >= 0 && value2.method_3() < AppConstants.DisplayLabels().Length)
+				if (value2.ListIndex() >= 0 && value2.ListIndex() < AppConstants.DisplayLabels().Length)
 				{
 					// Project list index is the object type index plus 3.
-					reportBuilder.AppendLine(string.Format(lineFormat, value2.method_1(), AppConstants.ToolbarLabels()[value2.method_3()], mainForm.GetProject().Lists[value2.method_3() + 3].Count));
+					reportBuilder.AppendLine(string.Format(lineFormat, value2.SelectedCount(), AppConstants.ToolbarLabels()[value2.ListIndex()], mainForm.GetProject().Lists[value2.ListIndex() + 3].Count));
 					continue;
 				}
 				// The extra layer entry has index -1, so it falls through to here and reports its
@@ -827,7 +827,7 @@ public partial class MapControl
 				ShapeResult shapeResult = value2 as ShapeResult;
 				if (shapeResult != null)
 				{
-					reportBuilder.AppendLine(string.Format(lineFormat, value2.method_1(), value2.method_2(), shapeResult.method_9()));
+					reportBuilder.AppendLine(string.Format(lineFormat, value2.SelectedCount(), value2.LayerName(), shapeResult.method_9()));
 				}
 			}
 			if (includeReport)
@@ -869,7 +869,7 @@ public partial class MapControl
 			reportBuilder.AppendLine(Localizer2.GetLocalizedString("2329"));
 			foreach (LayerOverrides value5 in dictionary.Values)
 			{
-				value5.method_4(reportBuilder);
+				value5.WriteSelectedReport(reportBuilder);
 			}
 			lineFormat = reportBuilder.ToString();
 			lineFormat += stringBuilder2.ToString();
@@ -920,7 +920,7 @@ public partial class MapControl
 		for (int i = 0; i < AppConstants.ObjectTypeNames.Length; i++)
 		{
 			LayerOverrides overrides = new LayerOverrides(AppConstants.ObjectTypeNames[i], i);
-			dictionary.Add(overrides.method_2(), overrides);
+			dictionary.Add(overrides.LayerName(), overrides);
 		}
 		if (mainForm.method_11().imethod_0() && mainForm.method_11().imethod_10(out var tGIS_LayerVector))
 		{

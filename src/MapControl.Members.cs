@@ -416,4 +416,13 @@ public partial class MapControl
 	internal NCommand layerViewCommand { get { return command20; } set { command20 = value; } }
 	internal NCommand linkedStopCommand { get { return command31; } set { command31 = value; } }
 	internal NCommand resultsFileCommand { get { return discardCommand; } set { discardCommand = value; } }
+
+	// The gradient colour styles (start, middle and end colours) that style pickers offer.
+	internal List<LayerStyle> GradientStyles { get { return tracedPointSequences; } set { tracedPointSequences = value; } }
+
+	// The map as a painter and as a recordable layer: the edit overlay, the animation frame index
+	// counted from the end of the range, and the extent fitted to a screen rectangle.
+	void IGraphicsPainter.Paint(Graphics graphics) { DrawOverlay(graphics); }
+	int INamedLayer.GetLayerIndex() { return GetRemainingFrames(); }
+	void INamedLayer.SetLayerBounds(int left, int top, int width, int height, TGIS_Extent extent) { ZoomToScreenRect(left, top, width, height, extent); }
 }

@@ -31,7 +31,7 @@ internal class MapLegend : BaseLegend
 		{
 			clone.CopyFrom(this);
 			clone.includeSequence = this.includeSequence;
-			clone.Title.method_0(this.Title);
+			clone.Title.CopyFrom(this.Title);
 			clone.Font = this.Font;
 			clone.FontColor = this.FontColor;
 			clone.MapName = this.MapName;
@@ -312,7 +312,7 @@ internal class MapLegend : BaseLegend
 					int j;
 					for (j = 0; j < list.Count; j++)
 					{
-						if (list[j].SelectedIcon.string_0 == icon.SelectedIcon.string_0 && list[j].Rotation == icon.Rotation)
+						if (list[j].SelectedIcon.IconKey == icon.SelectedIcon.IconKey && list[j].Rotation == icon.Rotation)
 						{
 							break;
 						}
@@ -411,7 +411,7 @@ internal class MapLegend : BaseLegend
 		int i;
 		for (i = 0; i < list.Count; i++)
 		{
-			if (list[i].enum17_0 == StageKind.Option2)
+			if (list[i].stageKind == StageKind.Option2)
 			{
 				break;
 			}
@@ -430,7 +430,7 @@ internal class MapLegend : BaseLegend
 		}
 		for (i = 0; i < list.Count; i++)
 		{
-			if (list[i].enum17_0 == StageKind.Option1)
+			if (list[i].stageKind == StageKind.Option1)
 			{
 				break;
 			}
@@ -581,7 +581,7 @@ internal class MapLegend : BaseLegend
 		}
 		writer.WriteStartElement("Legend");
 		base.WriteXml(writer);
-		this.Title.method_1(writer);
+		this.Title.WriteXml(writer);
 		writer.WriteStartElement("IncludeSequence");
 		writer.WriteString(this.IncludeSequence.ToString());
 		writer.WriteEndElement();
@@ -607,7 +607,7 @@ internal class MapLegend : BaseLegend
 			writer.WriteString(this.MapName);
 			writer.WriteEndElement();
 		}
-		PCSWMM.Print.TPrintObject.WriteFontXml(writer, this.Font, this.FontStyle.method_0());
+		PCSWMM.Print.TPrintObject.WriteFontXml(writer, this.Font, this.FontStyle.GetFontSize());
 		writer.WriteStartElement("Color");
 		writer.WriteString(this.FontColor.ToArgb().ToString());
 		writer.WriteEndElement();
@@ -648,7 +648,7 @@ internal class MapLegend : BaseLegend
 					case ele_font:
 						TFontSize fontSize;
 						this.Font = PCSWMM.Print.TPrintObject.ReadFontXml(reader, errors, this.Name, out fontSize);
-						this.FontStyle.method_2(fontSize);
+						this.FontStyle.SetFontSizeSilently(fontSize);
 						continue;
 					case "Icon":
 						reader.Read();
@@ -663,7 +663,7 @@ internal class MapLegend : BaseLegend
 						layerItem = this.ReadLayer(reader);
 						continue;
 					case "Title":
-						this.Title.method_2(reader, errors);
+						this.Title.ReadXml(reader, errors);
 						continue;
 					case "Layers":
 						reader.Read();

@@ -9,7 +9,7 @@ using TatukGIS.NDK;
 /// </summary>
 internal class McGillGridLayer : ImportFormatBase
 {
-    public override float[] GetValuesFor(string fileName, out float maxValue)
+    public override float[] TryGetValues(string fileName, out float maxValue)
     {
         string text;
         int cellId;
@@ -53,7 +53,7 @@ internal class McGillGridLayer : ImportFormatBase
         return values;
     }
 
-    internal override void WriteRainfall(TGIS_LayerVector layer, float[] values)
+    internal override void ApplyRainfallValues(TGIS_LayerVector layer, float[] values)
     {
         if (this.radarManager.TimeseriesById == null)
         {
@@ -69,7 +69,7 @@ internal class McGillGridLayer : ImportFormatBase
     /// Date comes from fixed positions: year at 8, month at 12, day at 14, hour at 17, minute at
     /// 19; for example, a name whose 8th character starts "20240105_1330" gives 05 Jan 2024 13:30.
     /// </summary>
-    public override bool TryParseDate(string fileName, out DateTime dateTime)
+    public override bool TryGetTimestamp(string fileName, out DateTime dateTime)
     {
         dateTime = default(DateTime);
         try
@@ -92,13 +92,13 @@ internal class McGillGridLayer : ImportFormatBase
         return false;
     }
 
-    public override string GetDisplayName() => "McGill Grid";
+    public override string GetVersion() => "McGill Grid";
 
     /// <summary>
     /// Rebuilds the ID→record and position→ID maps from the product polygon layer; duplicate IDs
     /// are listed and make the result false, though the first of each is kept.
     /// </summary>
-    internal override bool LoadLookup()
+    internal bool LoadLookup()
     {
         FormMain mainForm = AppContext.MainForm;
         string text = null;

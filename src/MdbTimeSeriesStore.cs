@@ -933,7 +933,7 @@ public class MdbTimeSeriesStore
                         string text2 = (string)dataTable.Rows[j].ItemArray[1];
                         string text3 = (string)dataTable.Rows[j].ItemArray[2];
                         string text4 = (string)dataTable.Rows[j].ItemArray[3];
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(text, RadarDataManager.ProductMetrics[i].string_0) && AppHelpers.EqualsIgnoreCaseTrimmed(text2, RadarDataManager.ProductMetrics[i].string_1) && AppHelpers.EqualsIgnoreCaseTrimmed(text3, RadarDataManager.ProductMetrics[i].string_2) && AppHelpers.EqualsIgnoreCaseTrimmed(text4, RadarDataManager.ProductMetrics[i].string_3))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(text, RadarDataManager.ProductMetrics[i].Code) && AppHelpers.EqualsIgnoreCaseTrimmed(text2, RadarDataManager.ProductMetrics[i].Name) && AppHelpers.EqualsIgnoreCaseTrimmed(text3, RadarDataManager.ProductMetrics[i].Path) && AppHelpers.EqualsIgnoreCaseTrimmed(text4, RadarDataManager.ProductMetrics[i].Description))
                         {
                             break;
                         }
@@ -953,7 +953,7 @@ public class MdbTimeSeriesStore
                         }) + "VALUES (?, ?, ?, ?, ?, ?)";
                         OleDbCommand oleDbCommand = new OleDbCommand(insertCommandText, this.connection);
                         oleDbCommand.Parameters.AddWithValue("?", value);
-                        AddTextParameters(oleDbCommand, RadarDataManager.ProductMetrics[i].string_0, RadarDataManager.ProductMetrics[i].string_1, RadarDataManager.ProductMetrics[i].string_2, RadarDataManager.ProductMetrics[i].string_3, "Data");
+                        AddTextParameters(oleDbCommand, RadarDataManager.ProductMetrics[i].Code, RadarDataManager.ProductMetrics[i].Name, RadarDataManager.ProductMetrics[i].Path, RadarDataManager.ProductMetrics[i].Description, "Data");
                         oleDbCommand.ExecuteNonQuery();
                     }
                 }

@@ -804,7 +804,7 @@ internal partial class MeshBuilder
 				FunctionType function;
 				// Any function that cannot be found stops the build, but finally still flushes the
 				// log and refreshes the views.
-				if (!mainForm.method_10().TryFindFunction(AppConstants.SaveMenuLabel, AppConstants.MessageTitleText, true, builder.Log(), out function))
+				if (!mainForm.method_10().TryFindFunction(AppConstants.SaveMenuLabel, AppConstants.MessageTitleText, true, builder.Log, out function))
 				{
 					return;
 				}
@@ -829,7 +829,7 @@ internal partial class MeshBuilder
 					foreach (TObject value in mainForm.GetProject().Lists[26].Values)
 					{
 						pollutantIndex++;
-						if (!TryFindFunction(AppConstants.SaveMenuLabel, value.ID, true, builder.Log(), out function))
+						if (!TryFindFunction(AppConstants.SaveMenuLabel, value.ID, true, builder.Log, out function))
 						{
 							return;
 						}

@@ -486,10 +486,10 @@ internal partial class MeshBuilder {
         {
             return;
         }
-        RainGridBuilder.GetInstance().IsEnabled(false);
+        RainGridBuilder.GetInstance().IsEnabled = false;
         FormRainOnGrid formRainOnGrid = new FormRainOnGrid();
         formRainOnGrid.ShowDialog();
-        if (RainGridBuilder.GetInstance().IsEnabled())
+        if (RainGridBuilder.GetInstance().IsEnabled)
         {
             RainGridBuilder.GetInstance().BuildRainGrid();
         }

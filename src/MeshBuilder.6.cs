@@ -70,7 +70,7 @@ internal partial class MeshBuilder {
                 var list2 = index.QueryPolygon(tGIS_Shape.AsPolygon());
                 if (list2.Count > 0) {
                     var num3 = 0.0;
-                    for (var j = 0; j < list2.Count; j++) { num3 += list2[j].get_Radius(); }
+                    for (var j = 0; j < list2.Count; j++) { num3 += list2[j].Radius; }
                     var num4 = Math.Round(num3 / list2.Count, 3);
                     tGIS_Shape.SetField(ElevationField, num4);
                     var text = AppHelpers.GetShapeFieldString(tGIS_Shape, JunctionNameField);

@@ -93,4 +93,16 @@ internal partial class MeshBuilder
 	internal bool TryGetLayer(string layerName, out TGIS_LayerVector layer, out string error) { return TryGetFlowLayer(layerName, out layer, out error); }
 	internal double GetCellSize(TGIS_Shape shape) { return GetMinCellSize(shape); }
 	internal void CollectProblemShapes(TGIS_LayerVector layer, bool selectedOnly, List<long> result) { FindUndersizedCells(layer, selectedOnly, result); }
+
+	// The 2D layer names under the names the 2D dialogs and tools use.
+	internal string BoundingLayerName { get { return LayerName; } }
+	internal string NodesLayerName { get { return PointsLayerName; } }
+	internal void SetNodesLayerName(string value) { SetPointsLayerName(value); }
+	internal string ElevationPointsLayerName { get { return CustomLayerName; } }
+	internal void SetElevationPointsLayerName(string value) { SetElevationsLayerName(value); }
+	internal string ElevationLayerName { get { return DemLayerName; } }
+	internal string MeshLayerName { get { return CellLayerName; } }
+	internal bool Enabled { get { return IsEnabled; } set { IsEnabled = value; } }
+	internal bool TryGetMeshEntitiesLayer(out TGIS_LayerVector layer) { return TryGetBoundingLayer(out layer); }
+	internal bool TryGetJunctionLayer(out TGIS_LayerVector layer) { string error; return TryGetNodeLayer(out layer, out error); }
 }

@@ -178,12 +178,12 @@ internal partial class MeshBuilder
         // The static constructor reads FlowSeriesFields and BuildingFields, so those lazily built
         // arrays exist before any instance is made; the cached names follow their field order,
         // index 2 being the time series field and index 1 the base flow field.
-        TimeSeriesFieldName = FlowSeriesFields[2].string_1;
-        BaseFlowFieldName = FlowSeriesFields[1].string_1;
+        TimeSeriesFieldName = FlowSeriesFields()[2].string_1;
+        BaseFlowFieldName = FlowSeriesFields()[1].string_1;
         // Building field names are taken from positions 0 and 1; reordering BuildingFields changes
         // which field these names point to.
-        BuildingFieldName = BuildingFields[0].string_1;
-        ElevationFieldName = BuildingFields[1].string_1;
+        BuildingFieldName = BuildingFields()[0].string_1;
+        ElevationFieldName = BuildingFields()[1].string_1;
         HasInitialized = true;
         isCalculating = true;
         IsInitialized = true;
@@ -235,9 +235,9 @@ internal partial class MeshBuilder
         FormContours.ClearCachedNames();
     }
 
-    internal static string AreaLabel
+    internal static string AreaLabel()
     {
-        get
+        // Built on first use.
         {
             if (areaLabel == null)
             {
@@ -247,9 +247,9 @@ internal partial class MeshBuilder
         }
     }
 
-    internal static string UnitsLabel
+    internal static string UnitsLabel()
     {
-        get
+        // Built on first use.
         {
             if (lastTargetUnits == null)
             {
@@ -259,9 +259,9 @@ internal partial class MeshBuilder
         }
     }
 
-    internal static string LayerLabel
+    internal static string LayerLabel()
     {
-        get
+        // Built on first use.
         {
             if (layerLabel == null)
             {
@@ -275,9 +275,9 @@ internal partial class MeshBuilder
     /// Seventeen fields indexed 0 to 16; several slots use named constants whose values equal the
     /// index, so each slot must stay at its position.
     /// </summary>
-    public static FieldCatalog.FieldDefinition[] NodeFields
+    public static FieldCatalog.FieldDefinition[] NodeFields()
     {
-        get
+        // The fields are built once and kept.
         {
             if (_nodeFields == null)
             {
@@ -308,9 +308,9 @@ internal partial class MeshBuilder
         }
     }
 
-    public static FieldCatalog.FieldDefinition[] SampleFields
+    public static FieldCatalog.FieldDefinition[] SampleFields()
     {
-        get
+        // Built on first use.
         {
             if (_sampleFields == null)
             {
@@ -333,9 +333,9 @@ internal partial class MeshBuilder
     /// Each row lists one mesh type in English, French, Spanish and the resource string, in that
     /// column order; LocalizedMeshTypes relies on this order.
     /// </summary>
-    private static string[][] MeshTypes
+    private static string[][] MeshTypes()
     {
-        get
+        // Built on first use.
         {
             if (meshTypeCache == null)
             {
@@ -355,11 +355,11 @@ internal partial class MeshBuilder
     /// Builds a new array on each call, picking one column of MeshTypes by the current language;
     /// any other language falls back to column 0.
     /// </summary>
-    internal static string[] LocalizedMeshTypes
+    internal static string[] LocalizedMeshTypes()
     {
-        get
+        // Built on first use.
         {
-            string[] names = new string[MeshTypes.Length];
+            string[] names = new string[MeshTypes().Length];
             int column;
             if (Localizer2.GetLanguage() == Localizer2.Languages.French)
             {
@@ -380,15 +380,15 @@ internal partial class MeshBuilder
             }
             for (int i = 0; i < names.Length; i++)
             {
-                names[i] = MeshTypes[i][column];
+                names[i] = MeshTypes()[i][column];
             }
             return names;
         }
     }
 
-    public static FieldCatalog.FieldDefinition[] ReadOnlyFields
+    public static FieldCatalog.FieldDefinition[] ReadOnlyFields()
     {
-        get
+        // Built on first use.
         {
             if (_readOnlyFields == null)
             {
@@ -401,9 +401,9 @@ internal partial class MeshBuilder
         }
     }
 
-    public static FieldCatalog.FieldDefinition[] FlowFields
+    public static FieldCatalog.FieldDefinition[] FlowFields()
     {
-        get
+        // Built on first use.
         {
             if (_flowFields == null)
             {
@@ -424,9 +424,9 @@ internal partial class MeshBuilder
     /// Velocity fields use their own unit labels while head fields share the depth unit and postfix
     /// captions.
     /// </summary>
-    public static FieldCatalog.FieldDefinition[] HeadFields
+    public static FieldCatalog.FieldDefinition[] HeadFields()
     {
-        get
+        // Built on first use.
         {
             if (_headFields == null)
             {
@@ -465,9 +465,9 @@ internal partial class MeshBuilder
     /// The Name, Elevation and Outlet entries carry a prefix with tab characters, presumably for
     /// grouping in the editor; FloodThres uses a single tab.
     /// </summary>
-    public static FieldCatalog.FieldDefinition[] OutletFields
+    public static FieldCatalog.FieldDefinition[] OutletFields()
     {
-        get
+        // Built on first use.
         {
             if (_outletFields == null)
             {
@@ -497,9 +497,9 @@ internal partial class MeshBuilder
     /// <summary>
     /// Cached in tagCache; cleared by ResetCaches with the other localized text.
     /// </summary>
-    public static string[] OptionNames
+    public static string[] OptionNames()
     {
-        get
+        // Built on first use.
         {
             if (tagCache == null)
             {
@@ -514,9 +514,9 @@ internal partial class MeshBuilder
         }
     }
 
-    public static FieldCatalog.FieldDefinition[] NameFields
+    public static FieldCatalog.FieldDefinition[] NameFields()
     {
-        get
+        // Built on first use.
         {
             if (_nameFields == null)
             {
@@ -527,9 +527,9 @@ internal partial class MeshBuilder
         }
     }
 
-    public static FieldCatalog.FieldDefinition[] FlowSeriesFields
+    public static FieldCatalog.FieldDefinition[] FlowSeriesFields()
     {
-        get
+        // Built on first use.
         {
             if (_flowSeriesFields == null)
             {
@@ -544,9 +544,9 @@ internal partial class MeshBuilder
         }
     }
 
-    public static FieldCatalog.FieldDefinition[] BuildingFields
+    public static FieldCatalog.FieldDefinition[] BuildingFields()
     {
-        get
+        // Built on first use.
         {
             if (_buildingFields == null)
             {

@@ -23,7 +23,7 @@ internal class MinMaxNode : FieldBase
     int i = 0;
     while (i < Items.Count)
     {
-      Items[i].ResolveEntity(objectName, entityType);
+      Items[i].ValidateReferences(objectName, entityType);
       if (!Items[i].HasError())
       {
         i++;

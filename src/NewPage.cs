@@ -652,7 +652,7 @@ public class NewPage : MyPopup, IToggle
 				profile2.Name = TPrintObject.GetUniqueName(profile2.Name, page);
 				profile2.Canvas = page.Canvas;
 				profile2.Border.Style = TBorderStyle.Solid;
-				profile2.FontStyle.method_1(TFontSize.Small);
+				profile2.FontStyle.SetFontSize(TFontSize.Small);
 				profile2.SetProfileSource(mainForm.HydraulicPanel.GetActivePanel());
 				page.Controls.Add(profile2);
 				profile2 = new ProfileObject(page, ProfileView.GetReservedName());
@@ -661,7 +661,7 @@ public class NewPage : MyPopup, IToggle
 				profile2.Name = TPrintObject.GetUniqueName(profile2.Name, page);
 				profile2.Canvas = page.Canvas;
 				profile2.Border.Style = TBorderStyle.Solid;
-				profile2.FontStyle.method_1(TFontSize.Small);
+				profile2.FontStyle.SetFontSize(TFontSize.Small);
 				profile2.SetProfileSource(mainForm.HydraulicPanel.GetActivePanel());
 				page.Controls.Add(profile2);
 			}
@@ -681,7 +681,7 @@ public class NewPage : MyPopup, IToggle
 				graph2.Name = TPrintObject.GetUniqueName(graph2.Name, page);
 				graph2.Canvas = page.Canvas;
 				graph2.Border.Style = TBorderStyle.Solid;
-				graph2.FontStyle.method_1(TFontSize.Small);
+				graph2.FontStyle.SetFontSize(TFontSize.Small);
 				page.Controls.Add(graph2);
 				graph2 = new GraphObject(page, GigaChart.UnitsLabel());
 				graph2.SetRealLoc = new FloatPoint(0f, num5 + num4);
@@ -689,7 +689,7 @@ public class NewPage : MyPopup, IToggle
 				graph2.Name = TPrintObject.GetUniqueName(graph2.Name, page);
 				graph2.Canvas = page.Canvas;
 				graph2.Border.Style = TBorderStyle.Solid;
-				graph2.FontStyle.method_1(TFontSize.Small);
+				graph2.FontStyle.SetFontSize(TFontSize.Small);
 				page.Controls.Add(graph2);
 			}
 			else if (layoutIndex == 6)
@@ -721,7 +721,7 @@ public class NewPage : MyPopup, IToggle
 						graph3.Name = TPrintObject.GetUniqueName(graph3.Name, page);
 						graph3.Canvas = page.Canvas;
 						graph3.Border.Style = TBorderStyle.Solid;
-						graph3.FontStyle.method_1(TFontSize.Small);
+						graph3.FontStyle.SetFontSize(TFontSize.Small);
 						page.Controls.Add(graph3);
 						// Each next column starts after the cell width plus one gap; rounding
 						// keeps float drift from adding up.
@@ -759,7 +759,7 @@ public class NewPage : MyPopup, IToggle
 						graph4.Name = TPrintObject.GetUniqueName(graph4.Name, page);
 						graph4.Canvas = page.Canvas;
 						graph4.Border.Style = TBorderStyle.Solid;
-						graph4.FontStyle.method_1(TFontSize.Small);
+						graph4.FontStyle.SetFontSize(TFontSize.Small);
 						page.Controls.Add(graph4);
 						num21 = (float)Math.Round(num21 + width4 + num14, 2);
 					}
@@ -789,7 +789,7 @@ public class NewPage : MyPopup, IToggle
 				profile3.Name = TPrintObject.GetUniqueName(profile3.Name, page);
 				profile3.Canvas = page.Canvas;
 				profile3.Border.Style = TBorderStyle.Solid;
-				profile3.FontStyle.method_1(TFontSize.Small);
+				profile3.FontStyle.SetFontSize(TFontSize.Small);
 				profile3.SetProfileSource(mainForm.HydraulicPanel.GetActivePanel());
 				page.Controls.Add(profile3);
 			}
@@ -809,7 +809,7 @@ public class NewPage : MyPopup, IToggle
 				graph5.Name = TPrintObject.GetUniqueName(graph5.Name, page);
 				graph5.Canvas = page.Canvas;
 				graph5.Border.Style = TBorderStyle.Solid;
-				graph5.FontStyle.method_1(TFontSize.Small);
+				graph5.FontStyle.SetFontSize(TFontSize.Small);
 				page.Controls.Add(graph5);
                 PrintableMap map2 = new PrintableMap(page);
 				map2.SetRealLoc = new FloatPoint(0f, num25 + num24);
@@ -830,7 +830,7 @@ public class NewPage : MyPopup, IToggle
 					if (control is GraphObject)
 					{
 						GraphObject graphObject = (GraphObject)control;
-						graphObject.FontStyle.method_1(TFontSize.Small);
+						graphObject.FontStyle.SetFontSize(TFontSize.Small);
 					}
 				}
 			}

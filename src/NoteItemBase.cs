@@ -127,10 +127,10 @@ internal class NoteItemBase : TableGalleryItem, IComparable
 	{
 		if (GetGalleryPanel() != null)
 		{
-			if (GetGalleryPanel().get_NeedsScrollBar())
+			if (GetGalleryPanel().NeedsScrollBar)
 			{
 				// Narrows the item by the scrollbar width so text never runs under it.
-				bounds.Width = galleryPanel.ElementBounds.Width - GetGalleryPanel().get_VerticalScrollBar().Width;
+				bounds.Width = galleryPanel.ElementBounds.Width - GetGalleryPanel().VerticalScrollBar.Width;
 			}
 			bounds.Y = GetGalleryPanel().ContentHeight;
 			// A stored height under 8 is treated as never measured and forces a fresh measurement.

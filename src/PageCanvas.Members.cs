@@ -56,4 +56,7 @@ public partial class PageCanvas
 			this.page.ResizeToPaper();
 		}
 	}
+
+	/// <summary>Sets the log that template loading writes to; null stops logging.</summary>
+	public void method_53(StringBuilder log) => this.TextBuffer = log;
 }

@@ -2537,7 +2537,7 @@ public partial class PageCanvas : ImageViewer
 			// LowerRight shifts it left by its width and up by its height.
 			if (iconItem.SelectedIcon != null)
 			{
-				switch (iconItem.SelectedIcon.tresize_0)
+				switch (iconItem.SelectedIcon.ResizeMode)
 				{
 				case TResize.UpperLeft:
 					break;

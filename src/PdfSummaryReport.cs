@@ -115,8 +115,8 @@ internal class PdfSummaryReport : IReportOptions {
     /// cells.
     /// </summary>
     private void FillSummaryTable(PdfTableReport table) {
-        table.ShowHeader(false);
-        table.ShowVerticalLines(false);
+        table.ShowHeader = false;
+        table.ShowVerticalLines = false;
         string[] array = this.summaryText.Split(new char[] {'\n'});
         char separator = '\t';
         string[] array2 = new string[2];

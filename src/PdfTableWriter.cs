@@ -78,8 +78,8 @@ internal abstract class PdfTableWriter
 			this.sections[i].RenderTable((this.GetNamePrefix() == null) ? null : (this.GetNamePrefix() + AppConstants.WordSpacing() + tableNumber.ToString()), this.sections.Count, this.GetFooter(), this.indexPrinter);
 			// A section may run past the page, so the next section starts where the last one
 			// ended.
-			this.SetPage(this.sections[i].CurrentPage());
-			this.cursorY = this.sections[i].CursorY();
+			this.SetPage(this.sections[i].CurrentPage);
+			this.cursorY = this.sections[i].CursorY;
 		}
 		return (float)this.cursorY;
 	}

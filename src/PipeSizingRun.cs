@@ -132,7 +132,7 @@ internal class PipeSizingRun
 		}
 		for (int i = 0; i < this.ConduitShapes.Count; i++)
 		{
-			bool isDirty = this.ConduitShapes[i].IsDirty2;
+			bool isDirty = this.ConduitShapes[i].IsDirty2();
 			if (isDirty)
 			{
 				int value = this.ChangedLinkCount;
@@ -145,7 +145,7 @@ internal class PipeSizingRun
 		foreach (KeyValuePair<string, NodeModel> keyValuePair in this.nodeModels)
 		{
 			this.NodeStates[index] = keyValuePair.Value;
-			bool nodeDirty = this.NodeStates[index].IsDirty2;
+			bool nodeDirty = this.NodeStates[index].IsDirty2();
 			if (nodeDirty)
 			{
 				int value = this.ChangedNodeCount;
@@ -177,19 +177,19 @@ internal class PipeSizingRun
 			}
 			// Starts from the original diameter, so the minimum-diameter rules below apply to it
 			// when no size can be computed.
-			double diameter = conduit.OriginalDiameter2;
+			double diameter = conduit.OriginalDiameter2();
 			bool canSize = AppHelpers.EqualsIgnoreCaseTrimmed(conduit.XSection, "Circular") && this.resultsFile != null;
 			if (canSize)
 			{
-				string name = conduit.Name;
+				string name = conduit.Name();
 				double flow = 0.0;
 				double slope = 0.0;
 				bool found = this.TryGetPeakFlowAndSlope(name, ref flow, ref slope);
 				if (found)
 				{
 					conduit.SetSlope(flow);
-					conduit.Length2 = slope;
-					double roughness = conduit.Roughness2;
+					conduit.SetLength(slope);
+					double roughness = conduit.Roughness2();
 					bool hasSlope = slope > 0.0;
 					if (hasSlope)
 					{
@@ -228,11 +228,11 @@ internal class PipeSizingRun
 							bool useMinimumMessage = raisedToMinimum;
 							if (useMinimumMessage)
 							{
-								conduit.Description = Localizer2.GetLocalizedString("6769");
+								conduit.SetDescription(Localizer2.GetLocalizedString("6769"));
 							}
 							else
 							{
-								conduit.Description = Localizer2.GetLocalizedString("6776");
+								conduit.SetDescription(Localizer2.GetLocalizedString("6776"));
 							}
 						}
 						else
@@ -244,11 +244,11 @@ internal class PipeSizingRun
 								if (belowMinimum)
 								{
 									diameter = this.minimumDiameter;
-									conduit.Description = Localizer2.GetLocalizedString("6769");
+									conduit.SetDescription(Localizer2.GetLocalizedString("6769"));
 								}
 								else
 								{
-									conduit.Description = Localizer2.GetLocalizedString("6777");
+									conduit.SetDescription(Localizer2.GetLocalizedString("6777"));
 								}
 							}
 							else
@@ -260,16 +260,16 @@ internal class PipeSizingRun
 									if (belowMinimum)
 									{
 										diameter = this.minimumDiameter;
-										conduit.Description = Localizer2.GetLocalizedString("6769");
+										conduit.SetDescription(Localizer2.GetLocalizedString("6769"));
 									}
 									else
 									{
-										conduit.Description = Localizer2.GetLocalizedString("6778");
+										conduit.SetDescription(Localizer2.GetLocalizedString("6778"));
 									}
 								}
 								else
 								{
-									conduit.Description = Localizer2.GetLocalizedString("6779");
+									conduit.SetDescription(Localizer2.GetLocalizedString("6779"));
 								}
 							}
 						}
@@ -280,23 +280,23 @@ internal class PipeSizingRun
 						if (belowMinimum)
 						{
 							diameter = this.minimumDiameter;
-							conduit.Description = Localizer2.GetLocalizedString("6769");
+							conduit.SetDescription(Localizer2.GetLocalizedString("6769"));
 						}
 						else
 						{
-							conduit.Description = Localizer2.GetLocalizedString("6780");
+							conduit.SetDescription(Localizer2.GetLocalizedString("6780"));
 						}
 					}
 					conduit.SetDiameter(diameter);
 				}
 				else
 				{
-					conduit.Description = Localizer2.GetLocalizedString("6781");
+					conduit.SetDescription(Localizer2.GetLocalizedString("6781"));
 				}
 			}
 			else
 			{
-				conduit.Description = Localizer2.GetLocalizedString("6782");
+				conduit.SetDescription(Localizer2.GetLocalizedString("6782"));
 			}
 		}
 	}
@@ -480,16 +480,16 @@ internal class PipeSizingRun
 			bool exists = conduit != null;
 			if (exists)
 			{
-				double originalDiameter = conduit.OriginalDiameter2;
-				double newDiameter = conduit.Diameter2;
+				double originalDiameter = conduit.OriginalDiameter2();
+				double newDiameter = conduit.Diameter2();
 				double value = originalDiameter - newDiameter;
 				bool changed = value != 0.0;
 				if (changed)
 				{
-					double offset = conduit.OriginalInletOffset2;
+					double offset = conduit.OriginalInletOffset2();
 					offset = Math.Round(offset + value, 3);
 					conduit.SetInletOffset(offset);
-					offset = conduit.OriginalOutletOffset2;
+					offset = conduit.OriginalOutletOffset2();
 					offset = Math.Round(offset + value, 3);
 					conduit.SetOutletOffset(offset);
 				}
@@ -525,7 +525,7 @@ internal class PipeSizingRun
 			bool exists = conduit != null;
 			if (exists)
 			{
-				string text = conduit.InletNode;
+				string text = conduit.InletNode();
 				bool isNew = !this.nodeModels.ContainsKey(text);
 				if (isNew)
 				{
@@ -536,7 +536,7 @@ internal class PipeSizingRun
 						this.nodeModels.Add(text, new NodeModel(tnode));
 					}
 				}
-				text = conduit.OutletNode;
+				text = conduit.OutletNode();
 				bool isNewOutlet = !this.nodeModels.ContainsKey(text);
 				if (isNewOutlet)
 				{
@@ -564,7 +564,7 @@ internal class PipeSizingRun
 		foreach (KeyValuePair<string, NodeModel> keyValuePair in this.nodeModels)
 		{
 			NodeModel value = keyValuePair.Value;
-			TNode tn = value.Node;
+			TNode tn = value.Node();
 			// A node with no conduit links keeps this start value, so it is reported as above.
 			double lowest = 10000.0;
 			string lowestLink = null;
@@ -582,7 +582,7 @@ internal class PipeSizingRun
 						bool known = this.conduitModels.TryGetValue(tlink.ID, out conduit);
 						if (known)
 						{
-							offset = conduit.OutletOffset2;
+							offset = conduit.OutletOffset2();
 						}
 						else
 						{
@@ -595,7 +595,7 @@ internal class PipeSizingRun
 						bool known = this.conduitModels.TryGetValue(tlink.ID, out conduit);
 						if (known)
 						{
-							offset = conduit.InletOffset2;
+							offset = conduit.InletOffset2();
 						}
 						else
 						{
@@ -613,14 +613,14 @@ internal class PipeSizingRun
 			bool isAbove = lowest > 0.0;
 			if (isAbove)
 			{
-				value.Description = aboveMessage;
+				value.SetDescription(aboveMessage);
 			}
 			else
 			{
 				bool isBelow = lowest < 0.0;
 				if (isBelow)
 				{
-					value.Description = string.Format(format, lowestLink, lowest, this.lengthUnits);
+					value.SetDescription(string.Format(format, lowestLink, lowest, this.lengthUnits));
 				}
 			}
 			progress.Increment(0);
@@ -639,7 +639,7 @@ internal class PipeSizingRun
 		foreach (KeyValuePair<string, NodeModel> keyValuePair in this.nodeModels)
 		{
 			NodeModel value = keyValuePair.Value;
-			TNode tn = value.Node;
+			TNode tn = value.Node();
 			double lowest = 10000.0;
 			for (int i = 0; i < tn.Links.Count; i++)
 			{
@@ -655,7 +655,7 @@ internal class PipeSizingRun
 						bool known = this.conduitModels.TryGetValue(tlink.ID, out conduit);
 						if (known)
 						{
-							offset = conduit.OutletOffset2;
+							offset = conduit.OutletOffset2();
 						}
 						else
 						{
@@ -668,7 +668,7 @@ internal class PipeSizingRun
 						bool known = this.conduitModels.TryGetValue(tlink.ID, out conduit);
 						if (known)
 						{
-							offset = conduit.InletOffset2;
+							offset = conduit.InletOffset2();
 						}
 						else
 						{
@@ -680,7 +680,7 @@ internal class PipeSizingRun
 					bool offsetsAreElevations = !hasValidConduits;
 					if (offsetsAreElevations)
 					{
-						double invert = value.OriginalInvertElevation2;
+						double invert = value.OriginalInvertElevation2();
 						offset = Math.Round(offset - invert, 4);
 					}
 					bool isLower = offset < lowest;
@@ -693,7 +693,7 @@ internal class PipeSizingRun
 			bool needsShift = lowest != 0.0;
 			if (needsShift)
 			{
-				double invert = value.OriginalInvertElevation2;
+				double invert = value.OriginalInvertElevation2();
 				// Unrounded new invert, used for the rim and depth arithmetic so rounding is
 				// applied only once.
 				double newInvert = invert + lowest;
@@ -782,11 +782,11 @@ internal class PipeSizingRun
 			bool entersNode = AppHelpers.EqualsIgnoreCaseTrimmed(link.Node2, nodeId);
 			if (entersNode)
 			{
-				conduit.Description = string.Format(Localizer2.GetLocalizedString("6789"), nodeId);
+				conduit.SetDescription(string.Format(Localizer2.GetLocalizedString("6789"), nodeId));
 			}
 			else
 			{
-				conduit.Description = string.Format(Localizer2.GetLocalizedString("6790"), nodeId);
+				conduit.SetDescription(string.Format(Localizer2.GetLocalizedString("6790"), nodeId));
 			}
 			this.ConduitShapes.Add(conduit);
 			this.conduitModels[conduit.Name] = conduit;
@@ -837,7 +837,7 @@ internal class PipeSizingRun
 								ConduitModel conduit;
 								if (candidate.IsCircular && this.conduitModels.TryGetValue(tlink.ID, out conduit))
 								{
-									candidate.CurrentDiameter = conduit.Diameter2;
+									candidate.CurrentDiameter = conduit.Diameter2();
 								}
 								candidate.RequiredDiameter = list[i].MaxDiameter;
 								candidate.GoverningLink = list[i].ParentLink;
@@ -874,7 +874,7 @@ internal class PipeSizingRun
 						if (known)
 						{
 							conduit.SetDiameter(conduits[k].RequiredDiameter);
-							conduit.Description = string.Format(Localizer2.GetLocalizedString("6784"), conduits[k].GoverningLink, conduits[k].RequiredDiameter, this.lengthUnits);
+							conduit.SetDescription(string.Format(Localizer2.GetLocalizedString("6784"), conduits[k].GoverningLink, conduits[k].RequiredDiameter, this.lengthUnits));
 						}
 					}
 					else
@@ -1085,7 +1085,7 @@ internal class PipeSizingRun
 		for (int i = 0; i < this.ConduitShapes.Count; i++)
 		{
 			ConduitModel conduit = this.ConduitShapes[i];
-			bool isDirty = conduit.IsDirty2;
+			bool isDirty = conduit.IsDirty2();
 			if (isDirty)
 			{
 				TGIS_Shape tgis_Shape = this.formMain.FindShape(5, conduit.Name);
@@ -1119,7 +1119,7 @@ internal class PipeSizingRun
 		for (int i = 0; i < this.NodeStates.Length; i++)
 		{
 			NodeModel node = this.NodeStates[i];
-			bool isDirty = node.IsDirty2;
+			bool isDirty = node.IsDirty2();
 			if (isDirty)
 			{
 				TGIS_Shape tgis_Shape = this.formMain.gclass27_0.method_61(node.Name);
@@ -1128,7 +1128,7 @@ internal class PipeSizingRun
 				{
 					tgis_Shape = tgis_Shape.MakeEditable();
 					int index = this.formMain.GetLayerNameIndex(tgis_Shape.Layer.Name);
-					double invert = node.InvertElevation2;
+					double invert = node.InvertElevation2();
 					double rim;
 					bool keepRims = this.keepRimElevations;
 					if (keepRims)
@@ -1139,7 +1139,7 @@ internal class PipeSizingRun
 					}
 					else
 					{
-						rim = node.RimElevation2;
+						rim = node.RimElevation2();
 					}
 					string text;
 					string obj;

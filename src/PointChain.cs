@@ -35,7 +35,7 @@ internal class PointChain
 
     internal TGIS_Shape CreateShape(TGIS_LayerVector layer)
     {
-        List<TGIS_Point> list_ = points.Select(kk => kk.tgis_Point_0).ToList();
+        List<TGIS_Point> list_ = points.Select(kk => kk.Location).ToList();
         return AppHelpers.CreateShapeFromList(layer, list_);
     }
 
@@ -53,7 +53,7 @@ internal class PointChain
     /// </summary>
     internal List<TGIS_Point> GetGeoPoints()
     {
-        List<TGIS_Point> list_ = points.Select(m => m.tgis_Point_0).ToList();
+        List<TGIS_Point> list_ = points.Select(m => m.Location).ToList();
         TGIS_CSProjectedCoordinateSystem projectedCS;
         if (TryGetProjectedCS(out projectedCS))
         {
@@ -81,7 +81,7 @@ internal class PointChain
 
     internal void WritePointsTo(TGIS_Shape shape)
     {
-        TGIS_Point[] array = points.Select(lst => lst.tgis_Point_0).ToArray();
+        TGIS_Point[] array = points.Select(lst => lst.Location).ToArray();
         AppHelpers.SetShapePoints(shape, array);
     }
 }

@@ -75,7 +75,7 @@ public partial class ProfileRenderer
             text = MainForm.Project.BaseScenarioName;
             if (MainForm.Project.TryGetScenario(MainForm.Project.ActiveScenarioName, out var scenario))
             {
-                text = scenario.DisplayName();
+                text = scenario.DisplayName;
             }
         }
         else
@@ -190,7 +190,7 @@ public partial class ProfileRenderer
                 }
 
                 // Open channels have no crown line.
-                if (!conduit.IsOpenChannel)
+                if (!conduit.IsOpenChannel())
                 {
                     graphics.DrawLine(linePen, Sections[i].OriginX, Sections[i].MinB, Sections[i + 1].OriginX, Sections[i + 1].MinA);
                 }
@@ -633,7 +633,7 @@ public partial class ProfileRenderer
             linePen.Width = Host.markerSize;
             for (int i = 0; i < PointCount - 1; i++)
             {
-                if (Conduits[Sections[i].LinkIndex].ShapeType != 5 || !Conduits[Sections[i].LinkIndex].HasOverbanks)
+                if (Conduits[Sections[i].LinkIndex].ShapeType != 5 || !Conduits[Sections[i].LinkIndex].HasOverbanks())
                 {
                     continue;
                 }

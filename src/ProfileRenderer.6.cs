@@ -34,20 +34,20 @@ public partial class ProfileRenderer
             {
                 context.Level = 0;
             }
-            this.linePen.Color = Color.Blue;
+            linePen.Color = Color.Blue;
             if (this.GetProfile().UseHGLThickLine)
             {
-                this.linePen.Width = this.Host.ThickPenWidth;
+                linePen.Width = this.Host.ThickPenWidth;
             }
             else
             {
-                this.linePen.Width = this.Host.ThinPenWidth;
+                linePen.Width = this.Host.ThinPenWidth;
             }
             // The doubling is applied after the thick or thin width is chosen, so a thick line of
             // width 3 becomes 6.
             if (this.Host.DoubleLineWidth)
             {
-                this.linePen.Width *= 2f;
+                linePen.Width *= 2f;
             }
             if (!this.Host.ShowScenarios)
             {
@@ -63,7 +63,7 @@ public partial class ProfileRenderer
                     // other scenarios.
                     if (this.MainForm.ScenarioManager.Scenarios[i].IsCurrent)
                     {
-                        this.linePen.Color = this.MainForm.ScenarioManager.Scenarios[i].GetColor();
+                        linePen.Color = this.MainForm.ScenarioManager.Scenarios[i].GetColor();
                         this.ApplyTimeStepElevations(context.Level);
                         this.DrawEdges(false, ref context);
                     }
@@ -75,7 +75,7 @@ public partial class ProfileRenderer
                         {
                             context.Level = 0;
                         }
-                        this.linePen.Color = this.MainForm.ScenarioManager.Scenarios[i].GetColor();
+                        linePen.Color = this.MainForm.ScenarioManager.Scenarios[i].GetColor();
                         for (int j = 0; j < this.PointCount; j++)
                         {
                             if (this.Flags[i])
@@ -140,8 +140,8 @@ public partial class ProfileRenderer
         {
             if (this.GetProfile().ShowObsHead)
             {
-                this.linePen.Color = Color.Red;
-                this.linePen.Width = this.Host.ThickPenWidth;
+                linePen.Color = Color.Red;
+                linePen.Width = this.Host.ThickPenWidth;
                 // The inner empty catch means a failure at one node silently stops the remaining
                 // ticks instead of showing error text.
                 try
@@ -153,7 +153,7 @@ public partial class ProfileRenderer
                         if (node.Outflows != null && timeStep < node.Outflows.Length)
                         {
                             float level = node.Outflows[timeStep];
-                            graphics.DrawLine(this.linePen, this.Sections[i].OriginX - ((this.Host.NodeWidth * 4f)) / 7f, level, this.Sections[i].OriginX + ((this.Host.NodeWidth * 3f)) / 7f, level);
+                            graphics.DrawLine(linePen, this.Sections[i].OriginX - ((this.Host.NodeWidth * 4f)) / 7f, level, this.Sections[i].OriginX + ((this.Host.NodeWidth * 3f)) / 7f, level);
                         }
                     }
                 }
@@ -179,12 +179,12 @@ public partial class ProfileRenderer
         {
             if (this.ZoomSource != null)
             {
-                this.linePen.Color = Color.Red;
-                this.linePen.Width = this.Host.ThinPenWidth;
+                linePen.Color = Color.Red;
+                linePen.Width = this.Host.ThinPenWidth;
                 if (this.Host.KeepZoomBox)
                 {
                     this.HasPendingLayout = true;
-                    graphics.DrawRectangle(this.linePen, this.HighlightBounds.X, this.HighlightBounds.Y, this.HighlightBounds.Width, this.HighlightBounds.Height);
+                    graphics.DrawRectangle(linePen, this.HighlightBounds.X, this.HighlightBounds.Y, this.HighlightBounds.Width, this.HighlightBounds.Height);
                 }
                 else
                 {
@@ -247,7 +247,7 @@ public partial class ProfileRenderer
                     {
                         this.HasPendingLayout = true;
                         this.HighlightBounds = new RectangleF(x, y, width, height);
-                        graphics.DrawRectangle(this.linePen, x, y, width, height);
+                        graphics.DrawRectangle(linePen, x, y, width, height);
                     }
                 }
             }
@@ -273,7 +273,7 @@ public partial class ProfileRenderer
                 showHandles = this.Host.IsEditing();
                 // Handles are suppressed while the map view is panning or zooming, even in edit
                 // mode.
-                if (this.MainForm.GetViewState().IsPanning() || this.MainForm.GetViewState().IsZooming())
+                if (this.MainForm.GetViewState().IsPanning || this.MainForm.GetViewState().IsDraggingOverview)
                 {
                     showHandles = false;
                 }
@@ -334,19 +334,19 @@ public partial class ProfileRenderer
 
                         if (highlighted)
                         {
-                            this.linePen.Color = Color.Red;
+                            linePen.Color = Color.Red;
                         }
                         else
                         {
-                            this.linePen.Color = Color.FromArgb(0xff, 60, 60, 60);
+                            linePen.Color = Color.FromArgb(0xff, 60, 60, 60);
                         }
 
-                        this.linePen.Width = this.Host.ThickPenWidth;
+                        linePen.Width = this.Host.ThickPenWidth;
                         // With wide nodes on, the interior is not blanked white, so lines drawn
                         // beneath it stay visible.
                         if (!GetProfile().ShowWideNodes)
                             graphics.FillRectangle(Brushes.White, this.Sections[index].OriginX - (this.Host.NodeWidth / 2f), this.Sections[index].Width, this.Host.NodeWidth, this.Sections[index].MaxValue - this.Sections[index].Width);
-                        graphics.DrawRectangle(this.linePen, this.Sections[index].OriginX - (this.Host.NodeWidth / 2f), this.Sections[index].Width, this.Host.NodeWidth, this.Sections[index].MaxValue - this.Sections[index].Width);
+                        graphics.DrawRectangle(linePen, this.Sections[index].OriginX - (this.Host.NodeWidth / 2f), this.Sections[index].Width, this.Host.NodeWidth, this.Sections[index].MaxValue - this.Sections[index].Width);
                         if (showHandles)
                         {
                             if (this.IsGridVisible)
@@ -457,14 +457,14 @@ public partial class ProfileRenderer
                         fillBrush.Color = Color.Red;
                         bool showHandles = false;
                         showHandles = Host.IsEditing();
-                        if (MainForm.GetViewState().IsPanning() || MainForm.GetViewState().IsZooming())
+                        if (MainForm.GetViewState().IsPanning || MainForm.GetViewState().IsDraggingOverview)
                         {
                             showHandles = false;
                         }
                         // The drawn link is taken from the segment position in Indices, not from
                         // the link found by name above.
                         link = GetLinkOfSegment(segment);
-                        if ((link != null) && !link.IsVirtual && !link.IsLabelHidden())
+                        if ((link != null) && !link.IsVirtual() && !link.IsLabelHidden())
                         {
                             // Only closed conduits get handles.
                             if (!link.IsClosed())
@@ -797,7 +797,7 @@ public partial class ProfileRenderer
                 float bottom;
                 // A closed, real conduit with positive depth gets a bottom of top plus depth times
                 // OverbankScale. Any other link uses the interpolated OriginY to TargetY line.
-                if ((((link.Depth > 0f) && !link.IsOpenChannel()) && !link.IsVirtual))
+                if ((((link.Depth > 0f) && !link.IsOpenChannel()) && !link.IsVirtual()))
                 {
                     bottom = top + (link.Depth * this.OverbankScale);
                 }
@@ -1098,7 +1098,7 @@ public partial class ProfileRenderer
 
     internal bool TryGetObjectAt(Point point, out LabelOverlay overlay)
     {
-        return Renderer.TryGetOverlayAt(point, out overlay);
+        return Renderer.TryGetLabelAt(point, out overlay);
     }
 
     /// <summary>
@@ -1127,7 +1127,7 @@ public partial class ProfileRenderer
                 result = true;
             }
             LabelOverlay overlay;
-            if (Renderer.TryGetOverlayAt(point, out overlay))
+            if (Renderer.TryGetLabelAt(point, out overlay))
             {
                 cursor = overlay.GetCursorFor(point, currentCursor);
                 if (!overlay.IsDebugMode)

@@ -38,4 +38,6 @@ public partial class ProfileRenderer
 	internal LayerKind genum18_0 { get { return legendCorner; } set { legendCorner = value; } }
 	internal ProfileProperties method_8() { return GetProfile(); }
 	internal void method_10() { RefreshChart(); }
+	// The name the profile was loaded under, which a saved profile favourite carries too.
+	internal string method_11() { return ExportName; }
 }

@@ -327,7 +327,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       });
       // The saved overview position is matched against each command's display text. Anything
       // unmatched, including an empty value, falls back to CommandNext.
-      string str = AppHelpers.ReadRegistryString("Profile", "General", this.OverviewPositionKey, string.Empty);
+      string str = AppHelpers.ReadRegistryString("Profile", "General", OverviewPositionKey, string.Empty);
       if (str == this.CommandEnd.Properties.Text)
         this.CommandEnd.Checked = true;
       else if (str == this.CommandPause.Properties.Text)
@@ -535,7 +535,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       this.CommandPause.Checked = false;
       this.CommandEnd.Checked = false;
       this.CommandNext.Checked = false;
-      AppHelpers.WriteRegistryString("Profile", "General", this.OverviewPositionKey, this.CommandLayers.Properties.Text);
+      AppHelpers.WriteRegistryString("Profile", "General", OverviewPositionKey, this.CommandLayers.Properties.Text);
       this.ResetLayout();
       this.RefreshProfilePanel();
     }
@@ -547,7 +547,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       this.CommandPause.Checked = false;
       this.CommandEnd.Checked = false;
       this.CommandNext.Checked = false;
-      AppHelpers.WriteRegistryString("Profile", "General", this.OverviewPositionKey, this.CommandStep.Properties.Text);
+      AppHelpers.WriteRegistryString("Profile", "General", OverviewPositionKey, this.CommandStep.Properties.Text);
       this.ResetLayout();
       this.RefreshProfilePanel();
     }
@@ -559,7 +559,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       this.CommandPause.Checked = true;
       this.CommandEnd.Checked = false;
       this.CommandNext.Checked = false;
-      AppHelpers.WriteRegistryString("Profile", "General", this.OverviewPositionKey, this.CommandPause.Properties.Text);
+      AppHelpers.WriteRegistryString("Profile", "General", OverviewPositionKey, this.CommandPause.Properties.Text);
       this.ResetLayout();
       this.RefreshProfilePanel();
     }
@@ -571,7 +571,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       this.CommandPause.Checked = false;
       this.CommandEnd.Checked = true;
       this.CommandNext.Checked = false;
-      AppHelpers.WriteRegistryString("Profile", "General", this.OverviewPositionKey, this.CommandEnd.Properties.Text);
+      AppHelpers.WriteRegistryString("Profile", "General", OverviewPositionKey, this.CommandEnd.Properties.Text);
       this.ResetLayout();
       this.RefreshProfilePanel();
     }
@@ -581,7 +581,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       // Start always turns the overview off, while CommandReset flips it. Both save under
       // ShowOverviewKey.
       this.CommandReset.Checked = false;
-      AppHelpers.WriteRegistryObject("Profile", "General", this.ShowOverviewKey, (object) this.CommandReset.Checked);
+      AppHelpers.WriteRegistryObject("Profile", "General", ShowOverviewKey, (object) this.CommandReset.Checked);
       this.RefreshProfilePanel();
     }
 
@@ -597,7 +597,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       this.CommandPause.Checked = false;
       this.CommandEnd.Checked = false;
       this.CommandNext.Checked = true;
-      AppHelpers.WriteRegistryString("Profile", "General", this.OverviewPositionKey, this.CommandNext.Properties.Text);
+      AppHelpers.WriteRegistryString("Profile", "General", OverviewPositionKey, this.CommandNext.Properties.Text);
       this.ResetLayout();
       this.RefreshProfilePanel();
     }
@@ -605,7 +605,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     private void CommandReset_Click(object sender, CommandEventArgs e)
     {
         this.CommandReset.Checked = !this.CommandReset.Checked;
-        AppHelpers.WriteRegistryObject("Profile", "General", this.ShowOverviewKey, (object)this.CommandReset.Checked);
+        AppHelpers.WriteRegistryObject("Profile", "General", ShowOverviewKey, (object)this.CommandReset.Checked);
         this.RefreshProfilePanel();
     }
 

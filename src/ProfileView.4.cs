@@ -66,7 +66,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         bool result;
         if (flag)
         {
-            this.isInitialized = false;
+            isInitialized = false;
             this.mainForm.ShowMissingResults();
             result = false;
         }
@@ -638,11 +638,11 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         tgis_LayerDXF.DefaultShapeType = TGIS_ShapeType.Point;
         tgis_LayerDXF.IgnoreShapeParams = false;
         tgis_LayerDXF.AddField("Descript", TGIS_FieldType.String, 255, 0);
-        tgis_LayerDXF.AddField(this.DxfLabelAngleKey, TGIS_FieldType.Number, 64, 5);
-        tgis_LayerDXF.AddField(this.DxfColorKey, TGIS_FieldType.Number, 64, 5);
-        tgis_LayerDXF.AddField(this.DxfLabelHeightKey, TGIS_FieldType.Number, 64, 5);
-        tgis_LayerDXF.AddField(this.DxfLabelKey, TGIS_FieldType.String, 255, 0);
-        tgis_LayerDXF.AddField(this.DxfTypeKey, TGIS_FieldType.String, 255, 0);
+        tgis_LayerDXF.AddField(DxfLabelAngleKey, TGIS_FieldType.Number, 64, 5);
+        tgis_LayerDXF.AddField(DxfColorKey, TGIS_FieldType.Number, 64, 5);
+        tgis_LayerDXF.AddField(DxfLabelHeightKey, TGIS_FieldType.Number, 64, 5);
+        tgis_LayerDXF.AddField(DxfLabelKey, TGIS_FieldType.String, 255, 0);
+        tgis_LayerDXF.AddField(DxfTypeKey, TGIS_FieldType.String, 255, 0);
         tgis_LayerDXF.Params.Labels.Value = ":<:NAME>";
         tgis_LayerDXF.Params.Labels.OutlineWidth = 0;
         tgis_LayerDXF.Params.Labels.Pattern = TGIS_BrushStyle.Clear;
@@ -820,7 +820,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         string text = null;
         if (this.IsNoTimeMode())
         {
-            text = this.CaptionHelp;
+            text = CaptionHelp;
         }
         else if (this.animationData.Timestamps != null && this.AnimateControl.GetPosition() < this.animationData.Timestamps.Length)
         {
@@ -865,7 +865,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     {
         if (this.IsNoTimeMode())
         {
-            this.lblTime.Text = this.CaptionHelp;
+            this.lblTime.Text = CaptionHelp;
         }
         else if (this.animationData.Timestamps != null && this.AnimateControl.GetPosition() < this.animationData.Timestamps.Length)
         {
@@ -937,15 +937,15 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         float num = 1f;
         if (this.IsExporting && this.printProfile != null)
         {
-            if (this.printProfile.FontStyle.method_0() == TFontSize.Large)
+            if (this.printProfile.FontStyle.GetFontSize() == TFontSize.Large)
             {
                 num = PrintPage.GetUnitScaleTwo();
             }
-            else if (this.printProfile.FontStyle.method_0() == TFontSize.Medium)
+            else if (this.printProfile.FontStyle.GetFontSize() == TFontSize.Medium)
             {
                 num = PrintPage.GetInchPerMmFactor();
             }
-            else if (this.printProfile.FontStyle.method_0() == TFontSize.Small)
+            else if (this.printProfile.FontStyle.GetFontSize() == TFontSize.Small)
             {
                 num = PrintPage.GetUnitScaleOne();
             }

@@ -426,10 +426,10 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 }
             }
             GetCurrentProfile().HotIndex = i;
-            if (i >= 0 && args.Y >= GetCurrentProfile().Points[i].Top && args.Y <= GetCurrentProfile().Points[i].Bottom && !GetCurrentProfile().Nodes[GetCurrentProfile().Points[i].NodeIndex].IsPlaceholder())
+            if (i >= 0 && args.Y >= GetCurrentProfile().Points[i].Top && args.Y <= GetCurrentProfile().Points[i].Bottom && !GetCurrentProfile().Nodes[GetCurrentProfile().Points[i].NodeIndex].IsLabelHidden())
             {
                 GetCurrentProfile().HotIndex = i;
-                SelectItemByName(GetCurrentProfile().Nodes[GetCurrentProfile().Points[i].NodeIndex].Name);
+                SelectItemByName(GetCurrentProfile().Nodes[GetCurrentProfile().Points[i].NodeIndex].Caption);
                 return false;
             }
             // This finds the segment whose endpoints bracket the click. If none does, i ends at

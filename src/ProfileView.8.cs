@@ -806,7 +806,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass1_0.string_110, mainForm.gclass1_0.list_0[j].gclass1_0.string_110) && mainForm.gclass1_0.list_0[j].bool_2)
                     {
                         bool flag;
-                        float[,] array = mainForm.gclass1_0.list_0[j].method_27(mainForm, gclass96_1[i], out flag);
+                        float[,] array = mainForm.gclass1_0.list_0[j].BuildFloatGrid(mainForm, gclass96_1[i], out flag);
                         if (flag)
                         {
                             gclass96_1[i].ValueSeries[j] = array;

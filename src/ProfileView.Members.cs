@@ -120,4 +120,48 @@ public partial class ProfileView
   internal void method_186(string name) { this.RemoveFromPanels(name); }
   internal void method_189(ReportItem report, StringBuilder log, string folder, Action<string> onFileSaved, IExporter exporter = null) { this.ExportPanelImages(report, log, folder, onFileSaved, exporter); }
   internal void method_193() { this.SaveProfileState(); }
+
+  // Sizes the renderers draw with, set by the layout from the DPI and scale.
+  internal float NodeWidth { get { return this.axisMax; } }
+  internal float ThickPenWidth { get { return this.markerOffset; } }
+  internal float ThinPenWidth { get { return this.markerSize; } }
+
+  // Display switches the renderers read.
+  internal bool ShowHgl = true;
+  internal bool ShowScenarios;
+  internal bool DoubleLineWidth;
+  internal bool KeepZoomBox;
+  internal bool HotNodeActive;
+  internal bool HotLinkActive;
+  internal bool ShowingMaximum;
+
+  /// <summary>The number of result time steps; the renderers size their arrays one larger.</summary>
+  internal long TimeStepCount;
+
+  internal bool IsShowingMaximum() { return this.ShowingMaximum; }
+  internal bool IsEditing() { return this.mainForm != null && this.mainForm.IsEditing(); }
+
+  /// <summary>
+  /// Moves level, a frame index of this view, to the same moment in a series that starts at
+  /// startTime and has this view's time step. False when the moment lies outside that series.
+  /// </summary>
+  internal bool MapTimeStep(DateTime startTime, ref int level)
+  {
+    if (this.FrameTimes == null || this.FrameTimes.Length < 2 || level < 0 || level >= this.FrameTimes.Length)
+    {
+      return false;
+    }
+    double stepTicks = (this.FrameTimes[1] - this.FrameTimes[0]).Ticks;
+    if (stepTicks <= 0.0)
+    {
+      return false;
+    }
+    int shift = (int)Math.Round((startTime - this.FrameTimes[0]).Ticks / stepTicks);
+    level -= shift;
+    return level >= 0;
+  }
+
+  // Stops a running recording (the record command's own click) and plays or pauses.
+  private void ncommand_28_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandShare_Click(sender, e); }
+  private void AnimatePlayCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.TogglePlayback(); }
 }

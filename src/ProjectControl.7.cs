@@ -407,7 +407,7 @@ public class RasterExpression : MyPopup
 		lblExpression.Text = Localizer2.GetLocalizedString("8595");
 		btnSave.Text = Localizer2.GetLocalizedString("6314");
 		btnClose.Text = Localizer2.GetLocalizedString("3");
-		set_Title(nameOnly ? Localizer2.GetLocalizedString("5952") : Localizer2.GetLocalizedString("324"));
+		Title = nameOnly ? Localizer2.GetLocalizedString("5952") : Localizer2.GetLocalizedString("324");
 		// Lays the buttons out from the right edge of the name box: Close flush right, Save 6 px
 		// to its left, both 6 px below the text box, with a 9 px client margin right and below.
 		int num = txtExpression.Bounds.Bottom + 6;

@@ -483,13 +483,13 @@ public partial class ProjectFile
 					}
 					if (FormMain.IsNetworkLoaded && mainForm.IsSwmmEngine())
 					{
-						mainForm.ModelBridge.FavoriteStore.method_13();
+						mainForm.ModelBridge.FavoriteStore.ResetSelection();
 					}
 					if (!method_215())
 					{
 						return false;
 					}
-					mainForm.ModelBridge.ExportOptions.method_7();
+					mainForm.ModelBridge.ExportOptions.AddColumnsToLayers();
 					if (!mainForm.method_10().bool_4 && mainForm.tgis_ViewerWnd_0.Get("2D cells") is PcswmmVectorLayer)
 					{
 						mainForm.tgis_ViewerWnd_0.Delete("2D cells");
@@ -678,7 +678,7 @@ public partial class ProjectFile
 		mainForm.MapPanel.method_116((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
 		List<string> legendLines = iniFile.method_0("Map Legend", 327670L);
 		mainForm.MapPanel.method_117(legendLines);
-		mainForm.method_8().method_2(IniFilePath);
+		mainForm.method_8().Load(IniFilePath);
 		string text = iniFile.method_5("General", "Version", "2");
 		version = Convert.ToInt32(text);
 		switch (version)
@@ -703,7 +703,7 @@ public partial class ProjectFile
 		mainForm.method_5().method_1(this);
 		if (FormMain.IsNetworkLoaded && mainForm.IsSwmmEngine())
 		{
-			mainForm.ModelBridge.FavoriteStore.method_13();
+			mainForm.ModelBridge.FavoriteStore.ResetSelection();
 			mainForm.class344_0.method_96();
 		}
 		if (IsValidLayerPath(mainForm.gclass1_0.ExtraLayerPath + ".ini"))

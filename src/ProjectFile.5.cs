@@ -1230,8 +1230,8 @@ public partial class ProjectFile
 		try
 		{
 			double extentSize = ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent);
-			mainForm.method_9().method_1(readValue, extentSize);
-			mainForm.method_9().method_2(readList, (string name) => name != "Soils");
+			mainForm.method_9().LoadSettings(readValue, extentSize);
+			mainForm.method_9().LoadLayerOptions(readList, (string name) => name != "Soils");
 		}
 		catch (Exception e)
 		{
@@ -1245,13 +1245,13 @@ public partial class ProjectFile
 		{
 			// A zero size is treated as not yet set. It is seeded from the current view, together
 			// with the default of 45, before the handlers are registered.
-			if (mainForm.method_9().double_2 == 0.0)
+			if (mainForm.method_9().Range == 0.0)
 			{
-				mainForm.method_9().double_0 = 45.0;
-				mainForm.method_9().double_2 = ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent);
+				mainForm.method_9().Tilt = 45.0;
+				mainForm.method_9().Range = ComputeExtentSize(mainForm.tgis_ViewerWnd_0.VisibleExtent);
 			}
-			mainForm.method_9().method_4(this, 14);
-			mainForm.method_9().method_6(this, 15, (string name) => name != "Soils");
+			mainForm.method_9().WriteSettings(this, 14);
+			mainForm.method_9().WriteLayerOptions(this, 15, (string name) => name != "Soils");
 		}
 		catch (Exception e)
 		{

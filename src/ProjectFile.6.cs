@@ -466,7 +466,7 @@ public partial class ProjectFile
 		this.LastModified = source.LastModified;
 		this.PackagePath = null;
 		this.SelectedNames = source.SelectedNames;
-		this.extraSettings = source.extraSettings;
+		this.authors = source.authors;
 		this.LayerPaths = source.LayerPaths;
 		this.analysisSteps = source.analysisSteps;
 		this.lastImportDate = source.lastImportDate;
@@ -996,7 +996,7 @@ public partial class ProjectFile
 						if (overrides != null)
 						{
 							string text2 = ShapeExtensions.GetName(tgis_Shape);
-							if (overrides.ContainsName(text2))
+							if (overrides.ContainsUnselected(text2))
 							{
 								continue;
 							}
@@ -1007,7 +1007,7 @@ public partial class ProjectFile
 					}
 					if (overrides != null)
 					{
-						List<OverrideRow> list2 = overrides.GetRows();
+						List<OverrideRow> list2 = overrides.GetShapeRecords();
 						for (int j = 0; j < list2.Count; j++)
 						{
 							this.BindOverrideParameters(sqliteCommand, list2[j], fields);

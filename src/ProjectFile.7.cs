@@ -270,8 +270,8 @@ public partial class ProjectFile
 		this.SaveHeaderInfo();
 		for (int i = 0; i < this.LayerPaths.Count; i++)
 		{
-			string key = this.LayerKeyPrefix + (i + 1).ToString();
-			this.AddRecord(this.SecondaryShapeType, key, this.LayerPaths[i]);
+			string key = LayerKeyPrefix + (i + 1).ToString();
+			this.AddRecord(SecondaryShapeType, key, this.LayerPaths[i]);
 		}
 		this.SaveTemplatesAndScripts();
 		this.mainForm.GetLayerPanel().WriteSettings(this, 2);
@@ -288,7 +288,7 @@ public partial class ProjectFile
 				if (FormMain.HasResults)
 				{
 					this.mainForm.GetStatisticsPanel().WriteSettings(this, 1);
-					ProjectFile.WriteLegendEntries(this, this.SettingIndex36, this.analysisSteps);
+					ProjectFile.WriteLegendEntries(this, SettingIndex36, this.analysisSteps);
 				}
 				if (this.mainForm.ScenarioManager != null)
 				{
@@ -300,13 +300,13 @@ public partial class ProjectFile
 		}
 		if (this.mainForm.IsSwmmEngine())
 		{
-			this.mainForm.ModelBridge.CalibrationSettings.WriteSettings(this, this.SettingIndex50);
+			this.mainForm.ModelBridge.CalibrationSettings.WriteSettings(this, SettingIndex50);
 			this.mainForm.GetRunoffSettings().WriteSettings(this, 7);
 		}
 		this.WriteScenarioSettings(8);
 		this.WriteOutputSettings(9);
 		this.RegisterHandlers();
-		this.mainForm.MapPanel.WriteSettings(this, 10, this.SettingIndex49);
+		this.mainForm.MapPanel.WriteSettings(this, 10, SettingIndex49);
 		this.SaveRecordSets();
 		this.SaveItemSettings();
 		this.SaveProfiles(this.mainForm.GetActiveProject());
@@ -334,12 +334,12 @@ public partial class ProjectFile
 
 	internal void SaveFirstTextRecord(StringBuilder builder)
 	{
-		this.SaveText(this.uncertaintyKey, builder.ToString());
+		this.SaveText(uncertaintyKey, builder.ToString());
 	}
 
 	internal void SaveSecondTextRecord(StringBuilder builder)
 	{
-		this.SaveText(this.dataSourceKey, builder.ToString());
+		this.SaveText(dataSourceKey, builder.ToString());
 	}
 
 	/// <summary>
@@ -368,7 +368,7 @@ public partial class ProjectFile
 					string text = entry.profile.ToRecord();
 					if (text != null)
 					{
-						this.AddRecord(this.SettingIndex43, ProjectFile.LocationKey + entry.cursor.index.ToString(), entry.profile.Name + "=" + text);
+						this.AddRecord(SettingIndex43, ProjectFile.LocationKey + entry.cursor.index.ToString(), entry.profile.Name + "=" + text);
 						int num = entry.cursor.index;
 						entry.cursor.index = num + 1;
 					}
@@ -387,7 +387,7 @@ public partial class ProjectFile
 
 	private void SaveProfileRecord(string name, string value)
 	{
-		this.AddRecord(this.SettingIndex44, name, value);
+		this.AddRecord(SettingIndex44, name, value);
 	}
 
 	/// <summary>
@@ -420,12 +420,12 @@ public partial class ProjectFile
 		{
 			for (int i = 0; i < this.mainForm.GetRecentFiles().Count; i++)
 			{
-				this.AddRecord(this.SettingIndex40, "Template" + i.ToString(), this.mainForm.GetRecentFiles()[i]);
+				this.AddRecord(SettingIndex40, "Template" + i.ToString(), this.mainForm.GetRecentFiles()[i]);
 			}
 		}
 		for (int j = 0; j < this.mainForm.GetRecentProjects().Count; j++)
 		{
-			this.AddRecord(this.SettingIndex41, "Script" + j.ToString(), this.mainForm.GetRecentProjects()[j]);
+			this.AddRecord(SettingIndex41, "Script" + j.ToString(), this.mainForm.GetRecentProjects()[j]);
 		}
 	}
 
@@ -452,7 +452,7 @@ public partial class ProjectFile
 		int num = 0;
 		foreach (MapFavorite mapFavorite in this.mainForm.GetMapFavorites().Values)
 		{
-			mapFavorite.WriteConfig(this, this.SettingIndex34, ref num);
+			mapFavorite.WriteConfig(this, SettingIndex34, ref num);
 		}
 	}
 
@@ -465,7 +465,7 @@ public partial class ProjectFile
 	{
 		int num = 0;
 		string record = string.Empty;
-		int category = this.SettingIndex35;
+		int category = SettingIndex35;
 		foreach (FavoriteTable table in AppContext.MainForm.GetDefaultSettings().Values)
 		{
 			if (!table.IsShared)
@@ -581,7 +581,7 @@ public partial class ProjectFile
 		}
 		// The animation time is stored as an OLE Automation date. It is written only when its year
 		// is later than MinValidYear, so unset timestamps are left out.
-		if (this.GetTimestamp().Year > this.MinValidYear)
+		if (this.GetTimestamp().Year > MinValidYear)
 		{
 			this.AddRecord(0, ProjectFile.AnimationTimeKey, this.GetTimestamp().ToOADate().ToString());
 		}
@@ -597,7 +597,7 @@ public partial class ProjectFile
 			{
 				this.AddRecord(0, ProjectFile.RaingageFileKey, this.mainForm.ModelBridge.RaingageFile);
 			}
-			this.AddRecord(0, "WEIR_Coeff", this.mainForm.GetProject().DefProp[this.SettingIndex34].Data[10]);
+			this.AddRecord(0, "WEIR_Coeff", this.mainForm.GetProject().DefProp[SettingIndex34].Data[10]);
 		}
 		FormIDFOptions.TPlottingPositions plottingPositions = this.mainForm.ModelBridge.PlottingPositions;
 		this.AddRecord(0, "Plotting Position", plottingPositions.ToString());
@@ -647,7 +647,7 @@ public partial class ProjectFile
 
 	internal void SaveRecord(string name, string value)
 	{
-		this.AddRecord(this.SettingIndex48, name, value);
+		this.AddRecord(SettingIndex48, name, value);
 	}
 
 	private void SaveSimulationSettings()
@@ -767,7 +767,7 @@ public partial class ProjectFile
 		TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, AppConstants.ObjectTypeNames[1]);
 		if (layer != null && layer.CS != null)
 		{
-			this.SaveText(this.coordinateSystemKey, layer.CS.PrettyWKT);
+			this.SaveText(coordinateSystemKey, layer.CS.PrettyWKT);
 		}
 	}
 
@@ -955,7 +955,7 @@ public partial class ProjectFile
 				if (this.columnIndexes.ContainsKey(SettingsSectionKey))
 				{
 					this.LoadSettingsTable();
-					MapFavorite.ParseLines(this.GetSettingValues(this.SettingIndex34).ToArray<string>(), favorites);
+					MapFavorite.ParseLines(this.GetSettingValues(SettingIndex34).ToArray<string>(), favorites);
 				}
 			}
 		}
@@ -981,7 +981,7 @@ public partial class ProjectFile
 				if (this.columnIndexes.ContainsKey(SettingsSectionKey))
 				{
 					this.LoadSettingsTable();
-					List<string> values = this.GetSettingValues(this.PrimaryShapeType);
+					List<string> values = this.GetSettingValues(PrimaryShapeType);
 					result = this.ParseStyles(values, false);
 				}
 			}
@@ -1008,7 +1008,7 @@ public partial class ProjectFile
 				if (this.columnIndexes.ContainsKey(SettingsSectionKey))
 				{
 					this.LoadSettingsTable();
-					FavoriteTable.ParseEntries(this.GetSettingValues(this.SettingIndex35), tables, false);
+					FavoriteTable.ParseEntries(this.GetSettingValues(SettingIndex35), tables, false);
 				}
 			}
 		}
@@ -1070,7 +1070,7 @@ public partial class ProjectFile
 				if (this.columnIndexes.ContainsKey(SettingsSectionKey))
 				{
 					this.LoadSettingsTable();
-					ProjectFile.ApplyProfileProperties(this.GetSettingValues(this.SettingIndex43), project);
+					ProjectFile.ApplyProfileProperties(this.GetSettingValues(SettingIndex43), project);
 				}
 			}
 		}

@@ -146,4 +146,212 @@ public partial class ProjectFile
 	internal bool TryGetScenarioByInput(string path, out ProjectScenario scenario) { return TryGetScenarioByPath(path, out scenario); }
 	internal bool FindScenario(string path, out ProjectScenario scenario) { return TryGetScenarioByPath(path, out scenario); }
 	internal string GetScenarioPath(string path) { return GetScenarioNameForFile(path); }
+
+	/// <summary>
+	/// The rows of the Settings table (Name, Category, Value) as last read by LoadSettingsTable.
+	/// </summary>
+	private List<KeyValuePair<int, KeyValuePair<string, string>>> settingRows;
+
+	/// <summary>
+	/// Reads every row of the Settings table over the open connection, in stored order.
+	/// </summary>
+	private void LoadSettingsTable()
+	{
+		this.settingRows = new List<KeyValuePair<int, KeyValuePair<string, string>>>();
+		using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
+		{
+			sqliteCommand.CommandText = string.Format("SELECT Name, Category, Value FROM {0}", SettingsSectionKey);
+			using (SQLiteDataReader reader = sqliteCommand.ExecuteReader())
+			{
+				while (reader.Read())
+				{
+					string name = reader.IsDBNull(0) ? string.Empty : reader.GetValue(0).ToString();
+					int category = reader.IsDBNull(1) ? 0 : Convert.ToInt32(reader.GetValue(1));
+					string value = reader.IsDBNull(2) ? string.Empty : reader.GetValue(2).ToString();
+					this.settingRows.Add(new KeyValuePair<int, KeyValuePair<string, string>>(category, new KeyValuePair<string, string>(name, value)));
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// The stored value of name in category (any category when category is negative), or
+	/// defaultValue when no row holds it. Names are compared without regard to case.
+	/// </summary>
+	private string FindSetting(int category, string name, string defaultValue)
+	{
+		if (this.settingRows != null)
+		{
+			foreach (KeyValuePair<int, KeyValuePair<string, string>> row in this.settingRows)
+			{
+				if ((category < 0 || row.Key == category) && string.Equals(row.Value.Key, name, StringComparison.OrdinalIgnoreCase))
+				{
+					return row.Value.Value;
+				}
+			}
+		}
+		return defaultValue;
+	}
+
+	/// <summary>
+	/// The rows of one category as "Name=Value" lines, in stored order.
+	/// </summary>
+	private List<string> GetSettingValues(int category)
+	{
+		List<string> lines = new List<string>();
+		if (this.settingRows != null)
+		{
+			foreach (KeyValuePair<int, KeyValuePair<string, string>> row in this.settingRows)
+			{
+				if (row.Key == category)
+				{
+					lines.Add(row.Value.Key + "=" + row.Value.Value);
+				}
+			}
+		}
+		return lines;
+	}
+
+	// The coordinate system and the visible extent are kept with the general settings (category 0).
+	private void WriteSettingValue(string name, string value) { this.AddRecord(0, name, value); }
+	private string ReadCoordinateSetting(string name) { return this.FindSetting(0, name, string.Empty); }
+	// RunoffSettings.WriteSettings is called with category 7 (SettingIndex30).
+	private string ReadRunoffSetting(string name, string defaultValue) { return this.FindSetting(SettingIndex30, name, defaultValue); }
+	private string ReadRunoffSetting2(string name, string defaultValue) { return this.ReadRunoffSetting(name, defaultValue); }
+	private string LookupSetting(string name, string defaultValue) { return this.ReadRunoffSetting(name, defaultValue); }
+	// The 2D settings are written by the panel saved under category 1 (SettingIndex24).
+	private string LookupSetting2(string name, string defaultValue) { return this.FindSetting(SettingIndex24, name, defaultValue); }
+	// No writer of this name is known, so the first row of that name in any category is taken.
+	private string LookupSetting3(string name, string defaultValue) { return this.FindSetting(-1, name, defaultValue); }
+	// CalibrationSettings.WriteSettings is called with SettingIndex50.
+	private string ReadSetting(string name, string defaultValue) { return this.FindSetting(SettingIndex50, name, defaultValue); }
+
+	/// <summary>
+	/// Applies the loaded Settings rows, reading each category that SaveProject writes and that
+	/// has a reader: general (0), scenario (8) and output (9) settings, and for SWMM networks the
+	/// real-time run (4, locations 6), 2D (1) and alternative runoff (7) settings.
+	/// </summary>
+	private void ApplySettings()
+	{
+		Func<string, string, string> readGeneral = (name, defaultValue) => this.FindSetting(0, name, defaultValue);
+		this.ApplySettingValues(readGeneral);
+		if (FormMain.IsNetworkLoaded && this.mainForm.IsSwmmEngine())
+		{
+			if (FormMain.IsCompactMode)
+			{
+				this.mainForm.method_6().LoadSettings((name, defaultValue) => this.FindSetting(SettingIndex27, name, defaultValue), this.GetSettingValues(SettingIndex29));
+			}
+			if (FormMain.HasResults)
+			{
+				this.mainForm.method_10().method_19(this.LookupSetting2);
+			}
+			this.mainForm.method_11().ApplySettings(this.ReadRunoffSetting, this.ReadRunoffSetting);
+		}
+		this.ReadScenarioSettings((name, defaultValue) => this.FindSetting(SettingIndex31, name, defaultValue));
+		this.ReadOutputSettings((name, defaultValue) => this.FindSetting(SettingIndex32, name, defaultValue));
+		this.LoadStatusTexts(readGeneral);
+	}
+
+	internal ImportLayerSettings class78_0 { get { return currentScenario; } set { currentScenario = value; } }
+	internal string string_105 { get { return LayerDirectory; } set { LayerDirectory = value; } }
+	internal Dictionary<string, PageCache> m_customSummaries { get { return SummaryFilterGroups; } set { SummaryFilterGroups = value; } }
+
+	/// <summary>
+	/// Facts about the last run shown in the project information: notes, dates, duration, compute
+	/// time, continuity errors and output size.
+	/// </summary>
+	internal class RunSummary
+	{
+		internal string Notes;
+		internal DateTime LastWriteTime;
+		internal string StartDate;
+		internal string EndDate;
+		internal string Duration;
+		internal string ComputeTime;
+		internal string RunoffError;
+		internal string RoutingError;
+		internal string OutputSize;
+
+		internal string GetComputeTime() { return ComputeTime; }
+
+		internal string string_4 { get { return ComputeTime; } set { ComputeTime = value; } }
+		internal string string_6 { get { return RunoffError; } set { RunoffError = value; } }
+		internal string string_7 { get { return RoutingError; } set { RoutingError = value; } }
+	}
+
+	private RunSummary runSummary;
+
+	internal RunSummary Summary
+	{
+		get
+		{
+			if (runSummary == null)
+			{
+				runSummary = new RunSummary();
+			}
+			return runSummary;
+		}
+	}
+
+	internal RunSummary gclass312_0 { get { return Summary; } }
+
+	/// <summary>
+	/// The report names stored with the settings as Report0, Report1, ..., up to the first gap.
+	/// </summary>
+	internal List<string> method_219()
+	{
+		List<string> names = new List<string>();
+		string name;
+		while (!string.IsNullOrEmpty(name = FindSetting(-1, "Report" + names.Count.ToString(), null)))
+		{
+			names.Add(name);
+		}
+		return names;
+	}
+
+	/// <summary>
+	/// The value stored in the Reports table for a report section (Name) and key, or defaultValue.
+	/// </summary>
+	internal string method_220(string section, string key, string defaultValue)
+	{
+		try
+		{
+			using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
+			{
+				sqliteCommand.CommandText = string.Format("SELECT Value FROM {0} WHERE Name = @name AND Key = @key", reportsSection);
+				sqliteCommand.Parameters.Add("@name", DbType.String).Value = section;
+				sqliteCommand.Parameters.Add("@key", DbType.String).Value = key;
+				object value = sqliteCommand.ExecuteScalar();
+				if (value != null && value != DBNull.Value)
+				{
+					return value.ToString();
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			Console.WriteLine(ex);
+		}
+		return defaultValue;
+	}
+
+	/// <summary>
+	/// The path of this project's own file of the given format (input, output or report), or an
+	/// empty string for formats the project does not produce.
+	/// </summary>
+	internal string method_255(FileFormat format)
+	{
+		switch (format)
+		{
+			case FileFormat.FileSWMM5:
+			case FileFormat.FileEPANET:
+				return OutputFilePath;
+			case FileFormat.FileSwmmInput:
+				return InputFilePath;
+			case FileFormat.FileRptCreatedByPCSWMM:
+				return ReportFilePath;
+			default:
+				return string.Empty;
+		}
+	}
 }

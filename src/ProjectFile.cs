@@ -1179,7 +1179,7 @@ public partial class ProjectFile
 		FormTemplate.SaveSessionFile(mainForm, IniFilePath);
 		ProjectFile.ApplyTableLayers(iniFile);
 		mainForm.method_5().method_4(IniFilePath);
-		mainForm.method_8().method_8(IniFilePath);
+		mainForm.method_8().Save(IniFilePath);
 		RefreshPending = false;
 	}
 
@@ -1330,7 +1330,7 @@ public partial class ProjectFile
 		}
 		else if (VectorLayerExtensions.IsGpkgTableLayer(layer) || VectorLayerExtensions.IsWebServiceLayer(layer))
 		{
-			path = ExternalLayerParser.smethod_0(layer);
+			path = ExternalLayerParser.CreateLayerKey(layer);
 		}
 		return path;
 	}

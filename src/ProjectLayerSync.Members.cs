@@ -68,4 +68,12 @@ public partial class ProjectLayerSync
 
 	internal FieldCatalog.FieldDefinition[] LidUsageFields { get { return LidDrainDefinitions; } set { LidDrainDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] LidFieldDefinitions { get { return LidDrainDefinitions; } set { LidDrainDefinitions = value; } }
+
+	// The subcatchment fields: the base catalog, then the LU_ and IB_ entries.
+	internal FieldCatalog.FieldDefinition[] SubcatchFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] SubcatchmentFields { get { return FieldDefinitions; } set { FieldDefinitions = value; } }
+	// The TE_ (treatment) fields, one per item of list 26, that node layers carry.
+	internal FieldCatalog.FieldDefinition[] NodeFields { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] ExtraNodeFields { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] CustomFieldDefinitions { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
 }

@@ -535,9 +535,9 @@ internal class ProjectPackager
       if (this.includeScenarios && this.scenarioJobs != null && this.scenarioJobs.Count > 0)
       {
         stringBuilder.AppendLine(ProjectPackager.ScenariosSectionHeader);
-        stringBuilder.AppendLine("Scenario0=" + mainJob.gclass43_0.BuildSummaryLine());
+        stringBuilder.AppendLine("Scenario0=" + mainJob.scenario.BuildSummaryLine());
         for (int index = 0; index < this.scenarioJobs.Count; ++index)
-          stringBuilder.AppendLine(ProjectPackager.ScenarioPrefix + (index + 1).ToString() + "=" + this.scenarioJobs[index].gclass43_0.BuildSummaryLine());
+          stringBuilder.AppendLine(ProjectPackager.ScenarioPrefix + (index + 1).ToString() + "=" + this.scenarioJobs[index].scenario.BuildSummaryLine());
       }
       this.OnWritingConfig(stringBuilder);
       using (MemoryStream memoryStream = new MemoryStream(Encoding.Unicode.GetBytes(stringBuilder.ToString().ToCharArray())))
@@ -587,8 +587,8 @@ internal class ProjectPackager
         moveFromTemp = true;
       }
       this.ResetLog();
-      this.CommonDocsFolder = mainJob.gclass1_0.ProjectName + "_common_files\\";
-      this.CommonFilesFolder = mainJob.gclass1_0.ProjectName + "_common_docs\\";
+      this.CommonDocsFolder = mainJob.projectFile.ProjectName + "_common_files\\";
+      this.CommonFilesFolder = mainJob.projectFile.ProjectName + "_common_docs\\";
       this.CommonFileCounts = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
       this.CommonDocCounts = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
       mainJob.Prepare(string.Empty, tempFolder);
@@ -639,7 +639,7 @@ internal class ProjectPackager
           if (this.includeScenarios)
           {
             for (int index = 0; index < scenarios.Count; ++index)
-              this.StampPackageInfo(scenarios[index].gclass1_0);
+              this.StampPackageInfo(scenarios[index].projectFile);
           }
         }
         ShortcutHelper.CreateShortcut(Environment.SpecialFolder.Recent, Path.GetFileName(this.filePath), this.filePath, null);
@@ -690,8 +690,8 @@ internal class ProjectPackager
     Dictionary<string, int> sharedDocs = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
     mainJob.CollectSharedPaths(sharedFiles, this.CommonFileCounts);
     mainJob.CollectPoiSharedPaths(sharedDocs, this.CommonDocCounts);
-    scenarioList.Add(mainJob.gclass43_0);
-    mainJob.gclass43_0.method_8(Path.GetFileName(mainJob.gclass1_0.InputFilePath));
+    scenarioList.Add(mainJob.scenario);
+    mainJob.scenario.method_8(Path.GetFileName(mainJob.projectFile.InputFilePath));
     this.mainForm.ModelBridge = scratchState;
     for (int index = 0; index < scenarios.Count; ++index)
     {
@@ -701,9 +701,9 @@ internal class ProjectPackager
       scenarios[index].Prepare(scenarioFolder, tempFolder);
       scenarios[index].CollectSharedPaths(sharedFiles, this.CommonFileCounts);
       scenarios[index].CollectPoiSharedPaths(sharedDocs, this.CommonDocCounts);
-      ProjectScenario scenario = scenarios[index].gclass43_0;
+      ProjectScenario scenario = scenarios[index].scenario;
       scenarioList.Add(scenario);
-      scenario.method_8(scenarioFolder + "\\" + Path.GetFileName(scenarios[index].gclass1_0.InputFilePath));
+      scenario.method_8(scenarioFolder + "\\" + Path.GetFileName(scenarios[index].projectFile.InputFilePath));
     }
     this.mainForm.ModelBridge = savedState;
     mainJob.SaveSettings();
@@ -1459,9 +1459,9 @@ internal class ProjectPackager
     List<string> files = new List<string>();
     for (int index = 0; index < sources.Count; ++index)
     {
-      if (File.Exists(sources[index].FilePath()))
+      if (File.Exists(sources[index].FilePath))
       {
-        TGIS_LayerVector layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(sources[index].FilePath()), sources[index].FilePath()) as TGIS_LayerVector;
+        TGIS_LayerVector layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(sources[index].FilePath), sources[index].FilePath) as TGIS_LayerVector;
         string path;
         if (layer != null && VectorLayerExtensions.TryFindSupportFile(layer, out path))
           files.Add(path);

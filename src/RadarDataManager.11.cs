@@ -21,7 +21,7 @@ public partial class RadarDataManager
       return (List<double>) null;
     if (!path.EndsWith("\\"))
       path += "\\";
-    string str = path + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].get_Name() + "\\Forecast";
+    string str = path + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Name + "\\Forecast";
     if (Directory.Exists(str))
       files = Directory.GetFiles(str, "*.shp");
     if (files == null)
@@ -115,7 +115,7 @@ public partial class RadarDataManager
       // touching the database.
       if (this.ForecastSourceIndex >= 0 && this.ForecastSourceIndex < 6)
       {
-        string str2 = this.BaseOutputFolder + "\\" + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].get_Name() + "\\";
+        string str2 = this.BaseOutputFolder + "\\" + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Name + "\\";
         DateTime dateTime = this.GetRadarStartDate();
         OleDbConnection dbConnection = FormImport.OpenConnection(this.ConnectionString);
         if (dbConnection != null)
@@ -123,7 +123,7 @@ public partial class RadarDataManager
           OleDbCommand oleDbCommand = new OleDbCommand("", dbConnection);
           // The product's description is used as the table name. The query matches the row whose
           // Date equals the radar start date exactly, and only the first row is used.
-          string cmdText = string.Format("SELECT [{0}] FROM [{1}] WHERE [{2}] = #{3}#", (object) "Name", (object) RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].get_Description(), (object) "Date", (object) AccessDatabase.ToSqlDate(dateTime));
+          string cmdText = string.Format("SELECT [{0}] FROM [{1}] WHERE [{2}] = #{3}#", (object) "Name", (object) RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Description, (object) "Date", (object) AccessDatabase.ToSqlDate(dateTime));
           oleDbCommand.CommandText = cmdText;
           OleDbDataReader oleDbDataReader = (OleDbDataReader) null;
           try
@@ -162,7 +162,7 @@ public partial class RadarDataManager
       // Settings are loaded before layers, and the radar options are reset before they are read.
       // That way, keys missing from the ini file fall back to the defaults in ResetKmlOptions.
       this.MainForm.GetKmlExporter().LoadSettings(new Func<string, string, string>(resolver.GetGoogleLayerPath), radius);
-      this.MainForm.GetKmlExporter().LoadLayers(new Func<string, string>(resolver.GetKmlLayerPath), new Func<string, bool>(this.IsRadarFile));
+      this.MainForm.GetKmlExporter().LoadLayerOptions(new Func<string, string>(resolver.GetKmlLayerPath), new Func<string, bool>(this.IsRadarFile));
       this.ResetKmlOptions();
       this.ReadKmlOptions(resolver.Ini);
     }
@@ -232,7 +232,7 @@ public partial class RadarDataManager
     {
       IniFile iniFile = new IniFile(this.OutputPath);
       this.MainForm.GetKmlExporter().SaveSettings(new Action<string, string, string>(iniFile.WriteValue), "Google");
-      this.MainForm.GetKmlExporter().SaveLayers("KML Layers", new Func<string, bool>(this.IsRadarFile), new Action<string, string, string>(iniFile.WriteValue));
+      this.MainForm.GetKmlExporter().SaveLayerOptions("KML Layers", new Func<string, bool>(this.IsRadarFile), new Action<string, string, string>(iniFile.WriteValue));
       // The order here must match the indexes read in ReadKmlOptions.
       string str = string.Format("{0},{1},{2},{3},{4}", (object) this.KmlOptions.ExportLayer, (object) this.KmlOptions.ExportLabels, (object) this.KmlOptions.ExtrudeShapes, (object) this.KmlOptions.ExportLegend, (object) this.KmlOptions.ExportAnimation);
       iniFile.WriteValue("KML Layers", "Radar Layer", str);
@@ -249,7 +249,7 @@ public partial class RadarDataManager
     int num = LookupArrayExtensions.IndexOfLookup(this.GetProductList(), this.AnimateProduct);
     if (num < 0)
       return false;
-    tableName = RadarDataManager.GetRadarProducts()[num].get_Description();
+    tableName = RadarDataManager.GetRadarProducts()[num].Description;
     return true;
   }
 
@@ -336,7 +336,7 @@ public partial class RadarDataManager
     {
       // Both lookups run from fromDate to this.EndDate, and toDate is not used. Product indexes 8
       // and 7 are the tables read here.
-      DataTable dataTable1 = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[8].get_Description());
+      DataTable dataTable1 = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[8].Description);
       int count1 = dataTable1.Rows.Count;
       if (count1 > 0)
       {
@@ -348,7 +348,7 @@ public partial class RadarDataManager
         string str1 = this.BaseOutputFolder;
         if (!str1.EndsWith("\\"))
           str1 += "\\";
-        string str2 = str1 + RadarDataManager.GetRadarProducts()[8].get_Name();
+        string str2 = str1 + RadarDataManager.GetRadarProducts()[8].Name;
         if (!str2.EndsWith("\\"))
           str2 += "\\";
         for (int index = 0; index < dataTable1.Rows.Count; ++index)
@@ -382,7 +382,7 @@ public partial class RadarDataManager
           }
         }
       }
-      DataTable dataTable2 = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[7].get_Description());
+      DataTable dataTable2 = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[7].Description);
       int count2 = dataTable2.Rows.Count;
       if (count2 > 0)
       {
@@ -394,7 +394,7 @@ public partial class RadarDataManager
         string str1 = this.BaseOutputFolder;
         if (!str1.EndsWith("\\"))
           str1 += "\\";
-        string str2 = str1 + RadarDataManager.GetRadarProducts()[7].get_Name();
+        string str2 = str1 + RadarDataManager.GetRadarProducts()[7].Name;
         if (!str2.EndsWith("\\"))
           str2 += "\\";
         for (int index = 0; index < dataTable2.Rows.Count; ++index)

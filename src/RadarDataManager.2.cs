@@ -202,7 +202,7 @@ public partial class RadarDataManager {
     /// </summary>
     internal bool TryPrepareOutput() {
         if (RadarType == TRadarType.Grid && GridTypeSetting == TGridType.Canadian) {
-            DataDestination = (StationId = LayerStyleInstance.StationCode);
+            DataDestination = (StationId = LayerStyleInstance.SiteId);
         }
         return PrepareWorkFolders(GridFolder, DataSource, DataDestination);
     }
@@ -297,7 +297,7 @@ public partial class RadarDataManager {
 
     private ExportResult ReadExportData() {
         MainForm.ShowStatus(Localizer2.GetLocalizedString("3287"));
-        ExportResult result = exportSource.Read(ExportFileName);
+        ExportResult result = exportSource.ListDetails(ExportFileName);
         MainForm.HideStatus();
         return result;
     }
@@ -305,7 +305,7 @@ public partial class RadarDataManager {
     internal bool CopyToTempFolder(ExportSource source, string fileName) {
         string text = InputFolder2 + "\\" + Path.GetFileName(fileName);
         try {
-            source.CopyFile(fileName, text, true);
+            source.DownloadFile(fileName, text, true);
             return true;
         } catch (Exception ex) {
             Console.Write(ex.Message);

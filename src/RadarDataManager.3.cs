@@ -521,7 +521,7 @@ public partial class RadarDataManager
         {
             DateTime fileTime = DateTime.Now;
             TryParseLocalFileDate(fileName, ref fileTime);
-            log.AppendLine(GetRadarProducts()[0].method_1());
+            log.AppendLine(GetRadarProducts()[0].Name);
             log.AppendLine(string.Format(Localizer2.GetLocalizedString("3310"), Path.GetFileName(fileName)));
             log.AppendLine(string.Format(Localizer2.GetLocalizedString("3311"), fileTime));
             log.AppendLine();

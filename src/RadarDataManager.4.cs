@@ -45,11 +45,11 @@ public partial class RadarDataManager
 		}
 		if (this.RadarType == RadarDataManager.TRadarType.UF)
 		{
-			stringBuilder.AppendLine(UfImporter.GetDefaultParameters()[0].method_1());
+			stringBuilder.AppendLine(UfImporter.GetDefaultParameters()[0].Name);
 		}
 		else
 		{
-			stringBuilder.AppendLine(RadarDataManager.GetRadarProducts()[productIndex].method_1());
+			stringBuilder.AppendLine(RadarDataManager.GetRadarProducts()[productIndex].Name);
 		}
 		stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3310"), Path.GetFileName(filePath)));
 		stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3311"), dateTime));
@@ -370,7 +370,7 @@ public partial class RadarDataManager
 		try
 		{
 			RadarDataManager.TryParseLocalFileDate(filePath, ref timestamp);
-			stringBuilder.AppendLine(RadarDataManager.GetRadarProducts()[6].method_1());
+			stringBuilder.AppendLine(RadarDataManager.GetRadarProducts()[6].Name);
 			stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3310"), Path.GetFileName(filePath)));
 			stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3311"), timestamp));
 			stringBuilder.AppendLine();
@@ -610,8 +610,8 @@ public partial class RadarDataManager
 		// The companion file name combines the upper-case station, the product-8 prefix and the
 		// source name with its first 8 characters dropped. Names shorter than 8 characters throw
 		// here.
-		text2 = this.StationId.ToUpper() + "_" + RadarDataManager.GetRadarProducts()[num].method_2() + text2.Substring(8) + ".shp_sup.txt";
-		string text3 = this.GetRootFolder() + "\\" + RadarDataManager.GetRadarProducts()[num].method_1() + "\\";
+		text2 = this.StationId.ToUpper() + "_" + RadarDataManager.GetRadarProducts()[num].Code + text2.Substring(8) + ".shp_sup.txt";
+		string text3 = this.GetRootFolder() + "\\" + RadarDataManager.GetRadarProducts()[num].Name + "\\";
 		if (!this.TryGetOutputFile(text3, text2, ref text3))
 		{
 			return false;
@@ -669,7 +669,7 @@ public partial class RadarDataManager
 		multiplier = num2;
 		string text3 = Path.GetFileNameWithoutExtension(filePath);
 		text3 = this.StationId.ToUpper() + "_N1P" + text3.Substring(8) + ".shp_sup.txt";
-		string text4 = this.GetRootFolder() + "\\" + RadarDataManager.GetRadarProducts()[8].method_1() + "\\";
+		string text4 = this.GetRootFolder() + "\\" + RadarDataManager.GetRadarProducts()[8].Name + "\\";
 		if (!this.TryGetOutputFile(text4, text3, ref text4))
 		{
 			return false;

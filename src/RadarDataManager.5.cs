@@ -51,12 +51,12 @@ public partial class RadarDataManager
 				// present it stays at -1.
 				for (int i = 0; i < FileList.Count; i++)
 				{
-					if (FileList[i].get_Id() == 1)
+					if (FileList[i].Id == 1)
 					{
 						CoefficientRadarIndex = 1;
 						break;
 					}
-					if (FileList[i].get_Id() == 5)
+					if (FileList[i].Id == 5)
 					{
 						CoefficientRadarIndex = 5;
 						break;
@@ -73,19 +73,19 @@ public partial class RadarDataManager
 					{
 						break;
 					}
-					string text = BaseOutputFolder + "\\" + FileList[num].get_Name();
+					string text = BaseOutputFolder + "\\" + FileList[num].Name;
 					if (!EnsureDirectory(text))
 					{
 						continue;
 					}
-					DateTime dateTime = ReadMaxDate(FileList[num].get_Description());
+					DateTime dateTime = ReadMaxDate(FileList[num].Description);
 					// A year of 1000 from ReadMaxDate means no date is recorded for this product,
 					// so the newest local file decides instead. A null result means the folder is
 					// missing and the product is skipped. An empty result, or a file name whose
 					// date cannot be read, sets includeAll so every listed remote file is fetched.
 					if (dateTime.Year == 1000)
 					{
-						string text2 = FindLatestLocalFile(text, FileList[num].get_Id());
+						string text2 = FindLatestLocalFile(text, FileList[num].Id);
 						if (text2 == null)
 						{
 							continue;
@@ -113,14 +113,14 @@ public partial class RadarDataManager
 						// unchanged.
 						dateTime = dateTime.ToUniversalTime();
 					}
-					ExportFileName = NwsRadarPath + FileList[num].get_Unit() + "/" + DataSource + "/";
+					ExportFileName = NwsRadarPath + FileList[num].Unit + "/" + DataSource + "/";
 					List<string> list2 = GetNewFiles(flag2, dateTime);
 					if (list2.Count == 0)
 					{
 						continue;
 					}
-					bool flag3 = AppHelpers.EqualsIgnoreCaseTrimmed(FileList[num].get_Name(), AnimateProduct);
-					if (ExtendToGround && flag3 && FileList[num].get_Id() == ForecastSourceIndex)
+					bool flag3 = AppHelpers.EqualsIgnoreCaseTrimmed(FileList[num].Name, AnimateProduct);
+					if (ExtendToGround && flag3 && FileList[num].Id == ForecastSourceIndex)
 					{
 						MainForm.ProjectCtrl.ClearForecast();
 					}
@@ -129,12 +129,12 @@ public partial class RadarDataManager
 					// Only products with an id below 6 take part in bias estimation. Gauge data is
 					// appended once per product, before its files are processed, so the estimates
 					// see the latest readings.
-					bool flag5 = FileList[num].get_Id() < 6 && MainForm.ProjectCtrl.CanEstimateBias(true);
+					bool flag5 = FileList[num].Id < 6 && MainForm.ProjectCtrl.CanEstimateBias(true);
 					if (flag5)
 					{
 						AppendRecentGageData();
 					}
-					if (arg && FileList[num].get_Id() == ForecastSourceIndex)
+					if (arg && FileList[num].Id == ForecastSourceIndex)
 					{
 						// This is an assignment, not a comparison. It records whether graph
 						// refresh was on so that the finally block re-enables it only in that
@@ -150,7 +150,7 @@ public partial class RadarDataManager
 					}
 					// The progress maximum is this product's file count. SetProgress reports i +
 					// 1, so the bar reaches the maximum on the last file.
-					MainForm.BeginProgress(string.Format(Localizer2.GetLocalizedString("3321"), FileList[num].get_Name()), list2.Count);
+					MainForm.BeginProgress(string.Format(Localizer2.GetLocalizedString("3321"), FileList[num].Name), list2.Count);
 					for (int i = 0; i < list2.Count; i++)
 					{
 						if (IsConnected)
@@ -177,7 +177,7 @@ public partial class RadarDataManager
 						StringBuilder stringBuilder = new StringBuilder();
 						// Products with id 6 and above are exported without bias, whatever the
 						// settings.
-						if (FileList[num].get_Id() < 6)
+						if (FileList[num].Id < 6)
 						{
 							flag4 = TryEstimateBias(shapeFile, true, flag5, stringBuilder);
 						}
@@ -202,7 +202,7 @@ public partial class RadarDataManager
 						{
 							MainForm.ProjectCtrl.DisplayLastFrame();
 						}
-						if (flag6 && FileList[num].get_Id() == ForecastSourceIndex)
+						if (flag6 && FileList[num].Id == ForecastSourceIndex)
 						{
 							MainForm.ProjectCtrl.UpdateGageRainfall(shapeFile, gageLayer, gages, false);
 							// The forecast is rebuilt only from the newest file of the batch.
@@ -216,7 +216,7 @@ public partial class RadarDataManager
 						// file.
 						if (i == list2.Count - 1)
 						{
-							UpdateLinkedLayers(shapeFile, FileList[num].get_Id());
+							UpdateLinkedLayers(shapeFile, FileList[num].Id);
 						}
 						int num3 = i + 1;
 						MainForm.SetProgress(num3);
@@ -839,7 +839,7 @@ public partial class RadarDataManager
 		foreach (KeyValuePair<string, string> item in products)
 		{
 			int num = 0;
-			while (num < array.Length && (array[num].get_IsDefault() || !AppHelpers.EqualsIgnoreCaseTrimmed(item.Key, array[num].get_Name())))
+			while (num < array.Length && (array[num].IsDefault || !AppHelpers.EqualsIgnoreCaseTrimmed(item.Key, array[num].Name)))
 			{
 				num++;
 			}

@@ -461,7 +461,7 @@ public partial class RadarDataManager
         try
         {
             MainForm.ShowRadarWait(Localizer2.GetLocalizedString("3287"));
-            ExportResult entries = source.ListDirectory(remoteFolder);
+            ExportResult entries = source.ListDetails(remoteFolder);
             MainForm.HideRadarWait();
             for (int i = 0; i < entries.Count; i++)
             {

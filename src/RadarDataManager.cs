@@ -519,7 +519,7 @@ public partial class RadarDataManager
         {
             ProjectBuilderInstance = new FileRecord();
         }
-        ProjectBuilderInstance.Build(this);
+        ProjectBuilderInstance.LoadExtent(this);
     }
     internal void ResetState()
     {

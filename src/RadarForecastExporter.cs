@@ -186,7 +186,7 @@ internal class RadarForecastExporter
                 fileDate = fileDate.AddMinutes(formMain.gclass309_0.ForecastInterval);
                 // The name holds the station, the product, the shifted date and time, and a
                 // "[speed,direction]" tag. The tag keeps the Minus, Plus and None files apart.
-                string forecastFile = tempFolder + formMain.gclass309_0.StationId.ToUpper() + "_" + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].method_2() + "_" + fileDate.ToString("yyyyMMdd") + "_" + fileDate.ToString("HHmm") + "_FC" + string.Format("[{0},{1}]", (int)speed, direction) + ".shp";
+                string forecastFile = tempFolder + formMain.gclass309_0.StationId.ToUpper() + "_" + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Code + "_" + fileDate.ToString("yyyyMMdd") + "_" + fileDate.ToString("HHmm") + "_FC" + string.Format("[{0},{1}]", (int)speed, direction) + ".shp";
                 SaveForecastLayer(forecastFile);
                 double maxRainfall = ComputeRainfall(dataTable, scanDate, rainfallText);
                 detailsText = string.Format(detailsTemplate, Path.GetFileName(forecastFile), scanDate, maxRainfall, DateTime.Now, i + 1, stepCount, (i + 1) * formMain.gclass309_0.ForecastInterval);
@@ -339,7 +339,7 @@ internal class RadarForecastExporter
     /// </summary>
     private string BuildDetailsTemplate(DateTime timeArray, string velocityText)
     {
-        string text = $"Forecasted {RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].method_1()}\r\n\r\n" + "File:                        \t{0}\r\nForecasted date:             \t{1}\r\n\r\nBased on:                    \t" + Path.GetFileName(radarFile) + "\r\n" + $"Scan date:                   \t{timeArray}\r\n\r\n" + "Max radar rainfall intensity:  {2}\r\n\r\nForecasting Summary (forecasted on {3})\r\n\r\n" + $"Forecasting interval:        \t{formMain.gclass309_0.ForecastInterval} minutes" + "\r\nForecasting length:          \t" + ((formMain.gclass309_0.ForecastLengthType == RadarDataManager.TForecastLength.Auto) ? "Auto" : formMain.gclass309_0.ForecastLength.ToString()) + "\r\n" + Localizer2.GetLocalizedString("3424") + (formMain.gclass309_0.ShowPcswmmVelocity ? string.Format(Localizer2.GetLocalizedString("3425"), formMain.gclass309_0.ConeAngle2) : Localizer2.GetLocalizedString("3426")) + Localizer2.GetLocalizedString("7425") + "\r\n\r\n" + velocityText;
+        string text = $"Forecasted {RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name}\r\n\r\n" + "File:                        \t{0}\r\nForecasted date:             \t{1}\r\n\r\nBased on:                    \t" + Path.GetFileName(radarFile) + "\r\n" + $"Scan date:                   \t{timeArray}\r\n\r\n" + "Max radar rainfall intensity:  {2}\r\n\r\nForecasting Summary (forecasted on {3})\r\n\r\n" + $"Forecasting interval:        \t{formMain.gclass309_0.ForecastInterval} minutes" + "\r\nForecasting length:          \t" + ((formMain.gclass309_0.ForecastLengthType == RadarDataManager.TForecastLength.Auto) ? "Auto" : formMain.gclass309_0.ForecastLength.ToString()) + "\r\n" + Localizer2.GetLocalizedString("3424") + (formMain.gclass309_0.ShowPcswmmVelocity ? string.Format(Localizer2.GetLocalizedString("3425"), formMain.gclass309_0.ConeAngle2) : Localizer2.GetLocalizedString("3426")) + Localizer2.GetLocalizedString("7425") + "\r\n\r\n" + velocityText;
         if (TryReadProcessingSummary(out velocityText))
         {
             text += velocityText;
@@ -602,7 +602,7 @@ internal class RadarForecastExporter
         {
             text += "\\";
         }
-        string text2 = text + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].method_1() + "\\Forecast";
+        string text2 = text + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name + "\\Forecast";
         if (!Directory.Exists(text2))
         {
             // If a plain file has the folder's name, it is renamed to the first free "<name>N.tmp"

@@ -88,37 +88,37 @@ internal class RadarImporter : INameProvider
 		}
 		else if (productType == -38)
 		{
-			shape.SetField(ColorIndexField, cell.Index);
+			shape.SetField(ColorIndexField, cell.LevelIndex);
 			shape.SetField(ValueField, cell.Value);
 		}
 		else if (productType == -34)
 		{
-			shape.SetField(ColorIndexField, cell.Index);
+			shape.SetField(ColorIndexField, cell.LevelIndex);
 			shape.SetField(ValueField, cell.Value);
 		}
 		else if (productType == -39)
 		{
 			string name = RadarDataManager.GetVelocityFields()[4].Name;
-			shape.SetField(name, cell.Index);
+			shape.SetField(name, cell.LevelIndex);
 			name = RadarDataManager.GetVelocityFields()[5].Name;
 			shape.SetField(name, System.Math.Round(cell.Value * 25.4, 3));
 			name = RadarDataManager.GetVelocityFields()[0].Name;
-			shape.SetField(name, System.Math.Round(cell.Value1, 3));
+			shape.SetField(name, System.Math.Round(cell.Azimuth, 3));
 			name = RadarDataManager.GetVelocityFields()[1].Name;
-			shape.SetField(name, System.Math.Round(cell.Value2, 3));
+			shape.SetField(name, System.Math.Round(cell.StartRange, 3));
 			name = RadarDataManager.GetVelocityFields()[2].Name;
-			shape.SetField(name, System.Math.Round(cell.Value3, 3));
+			shape.SetField(name, System.Math.Round(cell.EndRange, 3));
 			name = RadarDataManager.GetVelocityFields()[3].Name;
-			shape.SetField(name, System.Math.Round(cell.Value4, 3));
+			shape.SetField(name, System.Math.Round(cell.Altitude, 3));
 		}
 		else if (productType == -21)
 		{
-			shape.SetField(ColorIndexField, cell.Index);
+			shape.SetField(ColorIndexField, cell.LevelIndex);
 			shape.SetField(ValueField, cell.Value);
 		}
 		else if (productType == 88)
 		{
-			shape.SetField("ID", cell.Index);
+			shape.SetField("ID", cell.LevelIndex);
 			shape.SetField("Rainfall", cell.Value);
 		}
 	}
@@ -295,11 +295,11 @@ internal class RadarImporter : INameProvider
 						if (list.Count > 3)
 						{
 							GridCell class2 = new GridCell(list);
-							class2.Index = num11;
+							class2.LevelIndex = num11;
 							class2.Value = num9;
-							if (spatialFilter != null && spatialFilter.IsEnabled())
+							if (spatialFilter != null && spatialFilter.IsExtentSet())
 							{
-								if (spatialFilter.Contains(class2))
+								if (spatialFilter.Accepts(class2))
 								{
 									ShapeBins[num11].Add(class2);
 								}
@@ -488,7 +488,7 @@ internal class RadarImporter : INameProvider
 					{
 						double d = (double)l * num8_ * num15;
 						double d2 = (double)l * num8_ * num16;
-						double[] array7 = class2.ToMapCoordinates(d, d2);
+						double[] array7 = class2.ToWgs84Coordinates(d, d2);
 						array6[k][num21] = new PointPair(array7[0], array7[1]);
 					}
 					list.Add(array6[k][num21]);
@@ -496,7 +496,7 @@ internal class RadarImporter : INameProvider
 					{
 						double d3 = ((double)l * num8_ + num8_) * num15;
 						double d4 = ((double)l * num8_ + num8_) * num16;
-						double[] array8 = class2.ToMapCoordinates(d3, d4);
+						double[] array8 = class2.ToWgs84Coordinates(d3, d4);
 						array6[k][num21 + 1] = new PointPair(array8[0], array8[1]);
 					}
 					list.Add(array6[k][num21 + 1]);
@@ -504,7 +504,7 @@ internal class RadarImporter : INameProvider
 					{
 						double d5 = ((double)l * num8_ + num8_) * num17;
 						double d6 = ((double)l * num8_ + num8_) * num18;
-						double[] array9 = class2.ToMapCoordinates(d5, d6);
+						double[] array9 = class2.ToWgs84Coordinates(d5, d6);
 						array6[k + 1][num21 + 1] = new PointPair(array9[0], array9[1]);
 					}
 					list.Add(array6[k + 1][num21 + 1]);
@@ -512,7 +512,7 @@ internal class RadarImporter : INameProvider
 					{
 						double d7 = (double)l * num8_ * num17;
 						double d8 = (double)l * num8_ * num18;
-						double[] array10 = class2.ToMapCoordinates(d7, d8);
+						double[] array10 = class2.ToWgs84Coordinates(d7, d8);
 						array6[k + 1][num21] = new PointPair(array10[0], array10[1]);
 					}
 					list.Add(array6[k + 1][num21]);
@@ -528,11 +528,11 @@ internal class RadarImporter : INameProvider
 							{
 								num22 = 0;
 							}
-							class3.Index = num22;
+							class3.LevelIndex = num22;
 							class3.Value = num20;
-							if (spatialFilter != null && spatialFilter.IsEnabled())
+							if (spatialFilter != null && spatialFilter.IsExtentSet())
 							{
-								if (spatialFilter.Contains(class3))
+								if (spatialFilter.Accepts(class3))
 								{
 									ShapeBins[num22].Add(class3);
 								}
@@ -873,7 +873,7 @@ internal class RadarImporter : INameProvider
 			RadarDataManager gClass = AppContext.MainForm?.RadarDataManager;
 			bool useExtent;
 			TatukGIS.NDK.TGIS_Extent gisExtent;
-			if (gClass != null && gClass.ProjectBuilderInstance.IsEnabled())
+			if (gClass != null && gClass.ProjectBuilderInstance.IsExtentSet())
 			{
 				useExtent = true;
 				gisExtent = gClass.ProjectBuilderInstance.GetExtent();
@@ -1050,19 +1050,19 @@ internal class RadarImporter : INameProvider
 					}
 					for (int m = 0; m < 2 + (num14 - num16) * 2; m++)
 					{
-						TatukGIS.NDK.TGIS_Point item = class2.ToMapPoint(array2[m], array3[m]);
+						TatukGIS.NDK.TGIS_Point item = class2.ToWgs84Point(array2[m], array3[m]);
 						list.Add(item);
 					}
-					TatukGIS.NDK.TGIS_Point item2 = class2.ToMapPoint(array2[0], array3[0]);
+					TatukGIS.NDK.TGIS_Point item2 = class2.ToWgs84Point(array2[0], array3[0]);
 					list.Add(item2);
 					try
 					{
 						if (list.Count > 3)
 						{
 							GridCell item3 = new GridCell(list);
-							if (spatialFilter != null && spatialFilter.IsEnabled())
+							if (spatialFilter != null && spatialFilter.IsExtentSet())
 							{
-								if (spatialFilter.Contains(item3))
+								if (spatialFilter.Accepts(item3))
 								{
 									ShapeBins[num15].Add(item3);
 								}

@@ -150,7 +150,7 @@ internal class RadarRainfall
                 {
                     return result;
                 }
-                result = RadarRainfall.QueryRainfallTable(radar.StartDate, radar.EndDate, RadarRainfall.GetRadarProducts()[num].get_Description());
+                result = RadarRainfall.QueryRainfallTable(radar.StartDate, radar.EndDate, RadarRainfall.GetRadarProducts()[num].Description);
             }
         }
         return result;
@@ -620,7 +620,7 @@ internal class RadarRainfall
         try
         {
             writer.LoadRecords(false);
-            string text2 = radar.OutputRootFolder + Path.DirectorySeparatorChar.ToString() + ((radar.StatusReporterInstance == null) ? null : radar.StatusReporterInstance.ToString()) + Path.DirectorySeparatorChar.ToString() + RadarRainfall.GetRadarProducts()[0].get_Name() + Path.DirectorySeparatorChar.ToString();
+            string text2 = radar.OutputRootFolder + Path.DirectorySeparatorChar.ToString() + ((radar.StatusReporterInstance == null) ? null : radar.StatusReporterInstance.ToString()) + Path.DirectorySeparatorChar.ToString() + RadarRainfall.GetRadarProducts()[0].Name + Path.DirectorySeparatorChar.ToString();
             formMain.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("3344"), folder), files.Length);
             for (int i = 0; i < files.Length; i++)
             {
@@ -658,7 +658,7 @@ internal class RadarRainfall
                         byte[] array2 = new byte[array.Length * 4];
                         Buffer.BlockCopy(array, 0, array2, 0, array2.Length);
                         byte[] compressed = RadarRainfall.CompressGzip(array2);
-                        RadarRainfall.SaveRainfallRecord(destination, dateTime, RadarRainfall.GetRadarProducts()[0].get_Description(), maxValue, compressed);
+                        RadarRainfall.SaveRainfallRecord(destination, dateTime, RadarRainfall.GetRadarProducts()[0].Description, maxValue, compressed);
                     }
                 }
             }
@@ -703,7 +703,7 @@ internal class RadarRainfall
                 {
                     break;
                 }
-                string text = radar.OutputRootFolder + Path.DirectorySeparatorChar.ToString() + ((radar.StatusReporterInstance == null) ? null : radar.StatusReporterInstance.ToString()) + Path.DirectorySeparatorChar.ToString() + radar.FileList[i].get_Name() + Path.DirectorySeparatorChar.ToString();
+                string text = radar.OutputRootFolder + Path.DirectorySeparatorChar.ToString() + ((radar.StatusReporterInstance == null) ? null : radar.StatusReporterInstance.ToString()) + Path.DirectorySeparatorChar.ToString() + radar.FileList[i].Name + Path.DirectorySeparatorChar.ToString();
                 if (radar.EnsureDirectory(text))
                 {
                     DateTime lastDate = RadarRainfall.GetLastRecordDate(radar.FileList[i]);
@@ -712,13 +712,13 @@ internal class RadarRainfall
                     if (!(utcNow < lastDate))
                     {
                         lastDate = utcNow;
-                        List<string> list = RadarRainfall.BuildDownloadUrls(scraper, lastDate, radar.FileList[i].get_Unit());
+                        List<string> list = RadarRainfall.BuildDownloadUrls(scraper, lastDate, radar.FileList[i].Unit);
                         if (list.Count != 0)
                         {
-                            bool isAnimated = AppHelpers.EqualsIgnoreCaseTrimmed(radar.FileList[i].get_Name(), radar.AnimateProduct);
+                            bool isAnimated = AppHelpers.EqualsIgnoreCaseTrimmed(radar.FileList[i].Name, radar.AnimateProduct);
                             formMain.ProjectCtrl.BeginRadarUpdate();
                             flag = true;
-                            formMain.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("3321"), radar.FileList[i].get_Name()), list.Count);
+                            formMain.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("3321"), radar.FileList[i].Name), list.Count);
                             for (num = 0; num < list.Count; num++)
                             {
                                 if (radar.IsConnected)
@@ -751,7 +751,7 @@ internal class RadarRainfall
                                         byte[] compressed = RadarRainfall.CompressGzip(array2);
                                         // The animation list is updated only after the database
                                         // row is written, so shown frames always exist in storage.
-                                        if (RadarRainfall.SaveRainfallRecord(fileName, value, radar.FileList[i].get_Description(), maxValue, compressed))
+                                        if (RadarRainfall.SaveRainfallRecord(fileName, value, radar.FileList[i].Description, maxValue, compressed))
                                         {
                                             if (isAnimated)
                                             {
@@ -1228,7 +1228,7 @@ internal class RadarRainfall
             if (oleDbConnection != null)
             {
                 OleDbCommand oleDbCommand = new OleDbCommand("", oleDbConnection);
-                string text = string.Format("SELECT MAX({1}) FROM [{0}]", product.get_Description(), "Date");
+                string text = string.Format("SELECT MAX({1}) FROM [{0}]", product.Description, "Date");
                 oleDbCommand.CommandText = text;
                 OleDbDataReader oleDbDataReader = null;
                 try

@@ -167,7 +167,7 @@ class RainfallBatchWriter
             {
               // Area-weighted sum: each part's weight times the value of the cell it covers. For
               // example, weights 0.25 and 0.75 on cells of 4 and 8 give 7.
-              num += shapeList[i].Parts[j].double_2 * (values[shapeList[i].Parts[j].long_1]);
+              num += shapeList[i].Parts[j].Share * (values[shapeList[i].Parts[j].ShapeUid]);
             }
 
             num = System.Math.Round(num, 6);

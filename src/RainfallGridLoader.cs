@@ -251,7 +251,7 @@ internal class RainfallGridLoader
 			bool isPointLayer = targetLayer.DefaultShapeType == TGIS_ShapeType.Point;
 			// Index 6 selects the radar product; LoadRadarFiles reads from the folder at the same
 			// index, so the two must stay aligned.
-			style = RadarDataManager.GetRadarProducts()[6].method_3();
+			style = RadarDataManager.GetRadarProducts()[6].Description;
 			DataTable dataTable = formMain.gclass309_0.LoadTableForRange(timeArray, endTime, style);
 			if (dataTable == null || dataTable.Rows == null || dataTable.Rows.Count == 0)
 			{

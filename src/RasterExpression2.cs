@@ -521,7 +521,7 @@ internal class RasterExpression2
                     if (array.Length > 2)
                         throw new Exception(array[0] + "() does not accept a block size argument.");
                     DemGenerationOperation demGeneration = new DemGenerationOperation(demOperation);
-                    dataRasters[count] = demGeneration.CreateTempRaster(dataRasters[num].tgis_LayerPixel_0);
+                    dataRasters[count] = demGeneration.CreateTempRaster(dataRasters[num].Layer);
                     nullSensitive[count] = true;
                     demGeneration.Apply();
                 }
@@ -531,7 +531,7 @@ internal class RasterExpression2
                         throw new Exception("FATAL: Unrecognized filter/op type: " + array[0] + "()");
                     if (array.Length > 2)
                         throw new Exception(array[0] + "() does not accept a block size argument.");
-                    dataRasters[count] = operation.CreateTempRaster(dataRasters[num].tgis_LayerPixel_0);
+                    dataRasters[count] = operation.CreateTempRaster(dataRasters[num].Layer);
                     nullSensitive[count] = true;
                     operation.Apply();
                 }
@@ -551,7 +551,7 @@ internal class RasterExpression2
                 foreach (KeyValuePair<int, PixelRaster> keyValuePair2 in dataRasters)
                 {
                     PixelRaster source = dataRasters[keyValuePair2.Key];
-                    LoadIntoViewer(tGIS_ViewerWnd, source.tgis_LayerPixel_0, band.CS);
+                    LoadIntoViewer(tGIS_ViewerWnd, source.Layer, band.CS);
                     TGIS_LayerPixel exported = ExportToRaster(tGIS_ViewerWnd, band);
                     dictionary[keyValuePair2.Key] = new PixelRaster(exported, false, source.pixelLockMode);
                     string oldValue = string.Format("({0}[{1}] == {2})", "DATA", keyValuePair2.Key, source.NoData);
@@ -704,7 +704,7 @@ internal class RasterExpression2
         if (errorCount > 0)
             FormMessage.ShowTextWithIcon(string.Format("Encountered {0} value errors.\n", errorCount) + "Cells where value errors occurred have been set to NODATA.", MessageBoxIcon.Asterisk);
         progress.Finish();
-        return band.tgis_LayerPixel_0;
+        return band.Layer;
     }
 
     private int ParseDataIndex(string text)

@@ -180,7 +180,7 @@ internal class RasterStrip {
             bool done = false;
             InitializeStacks(mainForm.IncrementProgress);
             while (!done) {
-                step = stack.get_Count() / 100;
+                step = stack.Count / 100;
                 Relax(ref done);
                 counter++;
                 if (counter > step) {
@@ -220,12 +220,12 @@ internal class RasterStrip {
     /// </summary>
     private void Relax(ref bool done) {
         done = true;
-        while (stack.get_Count() != 0) {
+        while (stack.Count != 0) {
             int row = stack.Pop();
             RelaxCell(stack.Pop(), row, source, filled, nextStack, ref done);
         }
         done = true;
-        while (nextStack.get_Count() != 0) {
+        while (nextStack.Count != 0) {
             int row = nextStack.Pop();
             RelaxCell(nextStack.Pop(), row, source, filled, stack, ref done);
         }

@@ -1188,7 +1188,7 @@ public partial class RealtimeRunManager
 					TimeSeriesType timeSeriesType2 = function.Locations[value2];
 					if (timeSeriesType2.Time != null && timeSeriesType2.Value != null)
 					{
-						coverage += shapes[l].Parts[m].Ratio;
+						coverage += shapes[l].Parts[m].Share;
 					}
 				}
 				else
@@ -1301,7 +1301,7 @@ public partial class RealtimeRunManager
 						TimeSeriesType cellSeries = function.Locations[value2];
 						// Indexing by m assumes that every cell series was accumulated onto the
 						// same timeline as times.
-						sum += cellSeries.Value[m] * shapes[j].Parts[n].Ratio;
+						sum += cellSeries.Value[m] * shapes[j].Parts[n].Share;
 					}
 				}
 				sum = Math.Round(sum, 6);
@@ -1748,13 +1748,13 @@ public partial class RealtimeRunManager
 		{
 			// Keeps the earliest data time: the previous last time fills the start only while that
 			// start is still unset.
-			if (LastFileTime.Year > 1900 && mainForm.method_8().dateTime_0.Year < 1900)
+			if (LastFileTime.Year > 1900 && mainForm.method_8().modifiedTime.Year < 1900)
 			{
-				mainForm.method_8().dateTime_0 = LastFileTime;
+				mainForm.method_8().modifiedTime = LastFileTime;
 			}
 			mainForm.Graph.CheckFilesForChanges(true);
 			LastFileTime = latest;
-			mainForm.method_8().dateTime_1 = latest;
+			mainForm.method_8().savedTime = latest;
 			return true;
 		}
 		if (showMessages)

@@ -1151,17 +1151,17 @@ public class ReportItem : IFileItem, IReportOptions {
 				return;
 			}
 			FormMain mainForm = AppContext.MainForm;
-			if (mainForm.method_8().dateTime_0.Year < 1900) {
+			if (mainForm.method_8().modifiedTime.Year < 1900) {
 				return;
 			}
 			// A model end time not later than the last stored end time means no new results, so
 			// the FTS table is skipped.
-			if (mainForm.method_8().dateTime_1 <= mainForm.method_8().dateTime_0) {
+			if (mainForm.method_8().savedTime <= mainForm.method_8().modifiedTime) {
 				return;
 			}
 			// The end time is stored before the table is written, so a failed write still blocks a
 			// second export of the same run.
-			mainForm.method_8().dateTime_0 = mainForm.method_8().dateTime_1;
+			mainForm.method_8().modifiedTime = mainForm.method_8().savedTime;
 			List<TimeSeriesType> seriesList = GetFtsSeries(messages);
 			if (seriesList.Count == 0) {
 				return;
@@ -1176,7 +1176,7 @@ public class ReportItem : IFileItem, IReportOptions {
 			DateTime[] times = seriesList[0].Time;
 			object[] row = new object[dataTable.Columns.Count];
 			for (int i = 0; i < OffsetMinutes.Count; i++) {
-				DateTime time = mainForm.method_8().dateTime_1.AddMinutes(OffsetMinutes[i]);
+				DateTime time = mainForm.method_8().savedTime.AddMinutes(OffsetMinutes[i]);
 				// Offsets that land on or outside the first and last sample are logged and
 				// skipped, so the interpolation below always has both neighbours.
 				if (time <= times[0] || time >= times[times.Length - 1]) {

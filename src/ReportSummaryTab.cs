@@ -137,7 +137,7 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         btnBrowseTable.Enabled = true;
         btnSetupTable.Visible = false;
         // m_options is null until Show runs, so the path text is then null.
-        txtTablePath.Text = m_options?.TimeseriesSection.Path;
+        txtTablePath.Text = m_options?.TimeseriesSection.outputPath;
         txtTablePath.Enabled = true;
     }
     private void SetupTableSQL()
@@ -163,7 +163,7 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         {
             // The chosen path is stored in both the options and the text box. This requires Show
             // to have set m_options.
-            txtTablePath.Text = m_options.TimeseriesSection.Path = path;
+            txtTablePath.Text = m_options.TimeseriesSection.outputPath = path;
         }
     }
 
@@ -173,20 +173,20 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         if (m_options == null)
             return;
 
-        TimeseriesLink link = ReportTableTab.ShowSqlSetupDialog(m_options.TimeseriesSection.Link);
+        TimeseriesLink link = ReportTableTab.ShowSqlSetupDialog(m_options.TimeseriesSection.link);
         if (link != null)
         {
-            m_options.TimeseriesSection.isDBType = TableFormat.SQL;
-            m_options.TimeseriesSection.Link = link;
+            m_options.TimeseriesSection.format = TableFormat.SQL;
+            m_options.TimeseriesSection.link = link;
             SetupTableText();
         }
     }
 
     private void SetupTableText()
     {
-        if (m_options != null && m_options.TimeseriesSection.isDBType == TableFormat.SQL)
+        if (m_options != null && m_options.TimeseriesSection.format == TableFormat.SQL)
         {
-            txtTablePath.Text = m_options.TimeseriesSection.GetDescription();
+            txtTablePath.Text = m_options.TimeseriesSection.GetConnectionText();
         }
         else
         {
@@ -222,14 +222,14 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         PopulateSummaryList();
         PopulateScenarioList();
 
-        if(options.TimeseriesSection.isDBType == TableFormat.SQL)
+        if(options.TimeseriesSection.format == TableFormat.SQL)
         {
             // The Setup call is made directly as well, so the controls are right even if setting
             // the same index raises no change event.
             cmbDest.SelectedIndex(1);
             SetupTableSQL();
         }
-        else if (options.TimeseriesSection.isDBType == TableFormat.MDB)
+        else if (options.TimeseriesSection.format == TableFormat.MDB)
         {
             cmbDest.SelectedIndex(0);
             SetupTableMDB();
@@ -255,7 +255,7 @@ public partial class ReportSummaryTab : UserControl, IReportHost
                 item.Text = formMain.ActiveProject.m_scenarioArray[i].GetName();
                 lstScenarios.Items.Add(item);
 
-                if (m_options.TimeseriesSection.ContainsScenario(formMain.ActiveProject.m_scenarioArray[i].GetName()))
+                if (m_options.TimeseriesSection.scenarioNames.Contains(formMain.ActiveProject.m_scenarioArray[i].GetName()))
                 {
                     item.Checked = true;
                     count++;
@@ -281,9 +281,9 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         {
             lstSummaryTable.Items.Add(result);
             // Check the item if its saved in model
-            for (int i = 0; i < m_options.TimeseriesSection.TableNames.Count; ++i)
+            for (int i = 0; i < m_options.TimeseriesSection.tableNames.Count; ++i)
             {
-                if (m_options.TimeseriesSection.TableNames[i] == result)
+                if (m_options.TimeseriesSection.tableNames[i] == result)
                 {
                     // The item just added is the last one, so its index is Count - 1. The break
                     // keeps duplicate saved names from counting the item twice.
@@ -333,33 +333,33 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         {
             // Only the file destination stores a path. SQL keeps the link set in the setup dialog,
             // and any other index is saved as TEXT.
-            m_options.TimeseriesSection.isDBType = TableFormat.MDB;
-            m_options.TimeseriesSection.Path   = txtTablePath.Text;
+            m_options.TimeseriesSection.format = TableFormat.MDB;
+            m_options.TimeseriesSection.outputPath   = txtTablePath.Text;
         }
         else if (cmbDest.SelectedIndex() == 1)
         {
-            m_options.TimeseriesSection.isDBType = TableFormat.SQL;
+            m_options.TimeseriesSection.format = TableFormat.SQL;
         }
         else
         {
-            m_options.TimeseriesSection.isDBType = TableFormat.TEXT;
+            m_options.TimeseriesSection.format = TableFormat.TEXT;
         }
 
 
         // Export Results
-        m_options.TimeseriesSection.TableNames.Clear();
+        m_options.TimeseriesSection.tableNames.Clear();
         for (int i = 0; i < lstSummaryTable.Items.Count; i++)
         {
             if (lstSummaryTable.Items[i].Checked)
-                m_options.TimeseriesSection.TableNames.Add(lstSummaryTable.Items[i].Text);
+                m_options.TimeseriesSection.tableNames.Add(lstSummaryTable.Items[i].Text);
         }
 
         // Export Scenarios
-        m_options.TimeseriesSection.TableScenarios.Clear();
+        m_options.TimeseriesSection.scenarioNames.Clear();
         for (int i = 0; i < lstScenarios.Items.Count; i++)
         {
             if (lstScenarios.Items[i].Checked)
-                m_options.TimeseriesSection.TableScenarios.Add(lstScenarios.Items[i].Text);
+                m_options.TimeseriesSection.scenarioNames.Add(lstScenarios.Items[i].Text);
         }
 
     }
@@ -379,7 +379,7 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         {
             // An SQL destination counts as valid only if its link opens a connection. Every path
             // below this dereferences m_options, so Show must have run first.
-            if(m_options.TimeseriesSection.Link.OpenConnection() == null)
+            if(m_options.TimeseriesSection.link.OpenConnection() == null)
             {
                 m_reportForm.ShowValidationError(null, GetTabId(), btnSetupTable);
                 return false;

@@ -265,7 +265,7 @@ public partial class RunScenario : MyPopup
                     if (formMain.CloseProjectInternal(true, true, false, true, true, null))
                     {
                         formMain.OpenProjectFile(allScenarios[I]);
-                        formMain.method_8().method_0(false);
+                        formMain.method_8().WriteAllLogs(false);
                     }
                 }
                 // Reopens the project that was open before the reports, using the path saved ahead

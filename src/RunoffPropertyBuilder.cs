@@ -22,7 +22,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
 
   internal RunoffPropertyBuilder(TGIS_Shape shape) : base(shape)
   {
-    runoffType = AppHelpers.GetShapeFieldString(tgis_Shape_0, "RunoffType");
+    runoffType = AppHelpers.GetShapeFieldString(shape, "RunoffType");
     // The value is passed by ref, so runoffType may be normalized here. The comparisons in
     // IsUniformRunoffType use the normalized value.
     ArmLayerController.TryFindRunoffMethod(ref runoffType, false, out runoffMethod);
@@ -172,7 +172,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
   {
     if (runoffMethod == 1 || runoffMethod == 2)
       list.Add(RunoffOptions.FieldDefinitions()[6]);
-    if (runoffMethod == 1 && DimensionlessUnitHydrograph.IsUserEntered(tgis_Shape_0))
+    if (runoffMethod == 1 && DimensionlessUnitHydrograph.IsUserEntered(shape))
       list.Add(RunoffOptions.FieldDefinitions()[27]);
   }
 
@@ -282,7 +282,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
   private string[] GetIdfDurations()
   {
     FieldCatalog.FieldDefinition field = RunoffOptions.FieldDefinitions()[14];
-    return IdfCurve.LoadByName(AppHelpers.GetShapeFieldString(tgis_Shape_0, field.method_7()))?.GetDurationLabels();
+    return IdfCurve.LoadByName(AppHelpers.GetShapeFieldString(shape, field.method_7()))?.GetDurationLabels();
   }
 
   private void AddMethodSevenFields(List<FieldCatalog.FieldDefinition> list)
@@ -295,7 +295,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     indices.Add(23);
     // Fattening index 1 adds field 24. Index 2 adds 5, 25 and 24, and makes 24 read-only through
     // hasFattening.
-    int fattening = RainfallRunoffModel.ReadFatteningIndex(tgis_Shape_0);
+    int fattening = RainfallRunoffModel.ReadFatteningIndex(shape);
     if (fattening == 1)
     {
       indices.Add(24);
@@ -328,7 +328,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
 
   private bool IsUniformRunoffType()
   {
-    TGIS_LayerVector layer = tgis_Shape_0.Layer;
+    TGIS_LayerVector layer = shape.Layer;
     List<long> ids = AppHelpers.GetSelectedShapeIds(layer);
     // A single selection is always treated as uniform.
     if (ids.Count > 1)
@@ -368,7 +368,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
             if (item.method_14()?.ToString() != "284")
             {
               item.method_15("284");
-              tgis_Shape_0.SetField(field.method_7(), item.method_14());
+              shape.SetField(field.method_7(), item.method_14());
             }
           }
           else
@@ -380,7 +380,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
             if (item.method_14()?.ToString() == "284")
             {
               item.method_15("Standard (483.4)");
-              tgis_Shape_0.SetField(field.method_7(), item.method_14());
+              shape.SetField(field.method_7(), item.method_14());
             }
           }
           SetChoices(item, field.int_2);
@@ -405,7 +405,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     }
     if (fieldIndex == 3)
     {
-      item.string_5 = InfiltrationValues.string_0;
+      item.string_5 = InfiltrationValues.ChoiceLabels;
       return;
     }
     if (fieldIndex == 0)
@@ -487,7 +487,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
 
   private bool IsReadOnly(int fieldIndex)
   {
-    if (fieldIndex == 4 && InfiltrationValues.smethod_1(tgis_Shape_0))
+    if (fieldIndex == 4 && InfiltrationValues.IsDefaultSelected(shape))
       return true;
     if (fieldIndex == 1 && hasConcentrationMethod)
       return true;

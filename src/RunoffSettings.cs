@@ -691,7 +691,7 @@ public partial class RunoffSettings : ArmLayerController, ILayerPainter
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, RunoffOptions.FieldDefinitions()[3].Name))
 			{
 				caption = RunoffOptions.FieldDefinitions()[3].Caption;
-				return InfiltrationValues.Names;
+				return InfiltrationValues.ChoiceLabels;
 			}
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, RunoffOptions.FieldDefinitions()[2].Name))
 			{

@@ -423,7 +423,7 @@ public class ScriptExpressionEvaluator
 			case SnapModes.None:
 				// With no snapping, the grid comes from the band that FindCommonBand picks, and
 				// its error is returned unchanged when none is found.
-				snapLayer = expression.FindCommonBand(MaskLayer, out error)?.tgis_LayerPixel_0;
+				snapLayer = expression.FindCommonBand(MaskLayer, out error)?.Layer;
 				if (snapLayer == null)
 				{
 					return null;

@@ -748,10 +748,10 @@ internal static class ShapeExtensions
 				{
 					continue;
 				}
-				field.class261_0.method_3(shape);
-				if (field.class261_0.method_12())
+				field.class261_0.EvaluateShape(shape);
+				if (field.class261_0.HasError())
 				{
-					errors.AppendLine($"\tlayer: {((TGIS_Layer)shape.Layer).Name}, attribute: {field.Name}, Uid: {shape.Uid}, Error: " + field.class261_0.method_13()?.Trim());
+					errors.AppendLine($"\tlayer: {((TGIS_Layer)shape.Layer).Name}, attribute: {field.Name}, Uid: {shape.Uid}, Error: " + field.class261_0.ErrorMessage()?.Trim());
 					continue;
 				}
 				try
@@ -759,13 +759,13 @@ internal static class ShapeExtensions
 					object value;
 					if (field.class261_0 is AttributeNode)
 					{
-						double number = field.class261_0.vmethod_0(0);
+						double number = field.class261_0.GetValue(0);
 						number = field.RoundValue(number);
 						value = number;
 					}
 					else
 					{
-						value = field.class261_0.vmethod_1();
+						value = field.class261_0.GetLabel();
 					}
 					shape.SetField(field.Name, value);
 				}
@@ -842,9 +842,9 @@ internal static class ShapeExtensions
 			ShapeSmoother smoother = new ShapeSmoother(shape);
 			for (int i = 0; i < iterations; i++)
 			{
-				smoother.method_5();
+				smoother.SmoothVertices();
 			}
-			AppHelpers.SetShapeParts(shape, smoother.list_0);
+			AppHelpers.SetShapeParts(shape, smoother.Parts);
 		}
 	}
 

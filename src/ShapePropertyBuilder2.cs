@@ -33,7 +33,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     MainForm.gclass27_0.string_19 = MainForm.imethod_0().GetNodeIds(true);
     // Must run before the rows are built, so the shape is registered with the project when the
     // rows read from it.
-    EnsureShapeRegistered(tgis_Shape_0);
+    EnsureShapeRegistered(shape);
     List<FieldCatalog.FieldDefinition> rows = BuildRowList();
     AddPropertyRows(customProperty, rows);
     // Drops stale index entries for every catalog, erosion and seasonal field after the rows have
@@ -42,7 +42,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     RemoveEntries(erosionFields);
     RemoveEntries(SeasonalPatterns.Patterns());
     // The event-analysis rows are added only when UpdateColumns reports true for this shape.
-    if (MainForm.class154_0.class702_0.UpdateColumns(tgis_Shape_0, AppConstants.OpenMenuLabel))
+    if (MainForm.class154_0.class702_0.UpdateColumns(shape, AppConstants.OpenMenuLabel))
     {
       AddLookupProperties(EventAnalysis2.GetColumnDefinitions(), customProperty, EventAnalysis2.GetGroupName());
     }
@@ -114,7 +114,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
   {
     // The comparison is case-insensitive and ignores surrounding whitespace, so " yes " enables
     // the section.
-    if (!AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Erosion"), "YES"))
+    if (!AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "Erosion"), "YES"))
       return;
     FieldCatalog.FieldDefinition field = new FieldCatalog.FieldDefinition(ErosionLabels.smethod_3(), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
     list.Add(field);
@@ -210,7 +210,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
 
   private void AddGroundwaterFields(List<FieldCatalog.FieldDefinition> list)
   {
-    if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(tgis_Shape_0, "GrndWater"), "YES"))
+    if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "GrndWater"), "YES"))
     {
       // Adds catalog entries 34..49, which is 16 groundwater rows.
       for (int i = 34; i < 50; i++)
@@ -232,9 +232,9 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
 
   private int[] GetInfiltrationIndices()
   {
-    List<long> ids = AppHelpers.GetSelectedShapeIds(tgis_Shape_0.Layer);
+    List<long> ids = AppHelpers.GetSelectedShapeIds(shape.Layer);
     string method = MainForm.imethod_0().Options.Data[1];
-    List<string> methods = CollectMatchingValues(tgis_Shape_0.Layer, ids, method);
+    List<string> methods = CollectMatchingValues(shape.Layer, ids, method);
     // When several selected shapes use different methods, the union of their rows is shown.
     if (methods.Count > 1)
       return MergeInfiltrationIndices(methods);
@@ -349,7 +349,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // Starts from the project option. From version 51015 on, it is re-evaluated per row once the
     // method row is reached, so rows after it follow that row's value.
     bool isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(MainForm.imethod_0().Options.Data[1], FieldCatalog.string_68[2]);
-    bool multiSelect = AppHelpers.HasMultipleSelectedShapes(tgis_Shape_0.Layer);
+    bool multiSelect = AppHelpers.HasMultipleSelectedShapes(shape.Layer);
     LayerHelper.method_17(ref category);
     for (int i = 0; i < list.Count; i++)
     {

@@ -21,7 +21,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		int typeIndex = -1;
 		TProject project = MainForm.GetProject();
 		string flowUnits = project.GetUnitSystemName();
-		TGIS_LayerVector layer = Shape.Layer;
+		TGIS_LayerVector layer = shape.Layer;
 		double version;
 		// Without engine settings the version rules below are judged as if the 5.2.4 engine were
 		// in use.
@@ -37,10 +37,10 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		// are shown empty and read-only.
 		bool isFromTemplate = AppHelpers.HasMultipleSelectedShapes(layer);
 		FieldCatalog.FieldDefinition[] getInlet = ProjectLayerSync.GetFieldDefinitions(LayerIndex);
-		string shapeName = Shape == null ? null : ShapeExtensions.GetName(Shape);
+		string shapeName = shape == null ? null : ShapeExtensions.GetName(shape);
 		// Node lists are offset by 3 from LayerIndex in the project, so layer 2 looks in list 5.
 		TNode node = project.FindNodeInList(LayerIndex + 3, shapeName);
-		MainForm.LayerSync.SyncNodeCoordinates(node, Shape);
+		MainForm.LayerSync.SyncNodeCoordinates(node, shape);
 		string category = AppConstants.DeepIndentText;
 		LayerHelper.AddCategory(ref category);
 		for (int dataVal = 0; dataVal < getInlet.Length; dataVal++)
@@ -121,7 +121,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			// always pass.
 			if (stLocStruc.Caption == typeCaption || stLocStruc.Caption == FieldCatalog.GetShapeTypeCaption())
 			{
-				typeValue = AppHelpers.GetShapeFieldString(Shape, stLocStruc.GetFieldName());
+				typeValue = AppHelpers.GetShapeFieldString(shape, stLocStruc.GetFieldName());
 				typeIndex = AppHelpers.IndexOfTrimmedMatch(typeValue, FieldCatalog.StorageTypes);
 			}
 			if (!IsFieldApplicable(layer.Name, stLocStruc, typeValue))
@@ -208,16 +208,16 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			// Surcharge rows exist only for layer 4.
 			AddSurchargeProperties(customProperty, version);
 		}
-		if (MainForm.Analyses.EventAnalysis.UpdateColumns(Shape, AppConstants.SaveMenuLabel))
+		if (MainForm.Analyses.EventAnalysis.UpdateColumns(shape, AppConstants.SaveMenuLabel))
 		{
 			AddLookupProperties(EventAnalysis2.GetColumnDefinitions(), customProperty, EventAnalysis2.GetGroupName());
 		}
 		AddDimensionProperties(HydraulicFields.GetDefinitions(), customProperty, AppConstants.ItemIndentText);
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(Shape.Layer.Name, AppConstants.ObjectTypeNames[4]))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(shape.Layer.Name, AppConstants.ObjectTypeNames[4]))
 		{
 			AddUnitizedProperties(StorageReportFormat.GetFieldDefinitions(), StorageReportFormat.GetHeaders(), StorageReportFormat.GetUnitLabels(), customProperty);
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(Shape.Layer.Name, AppConstants.ObjectTypeNames[2]))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(shape.Layer.Name, AppConstants.ObjectTypeNames[2]))
 		{
 			AddUnitizedProperties(SwmmReportImporter.GetRunoffColumns(), SwmmReportImporter.GetRunoffLabels(), SwmmReportImporter.GetRunoffUnits(), customProperty);
 			if (MainForm.GetProject().Lists[26].Count > 0)
@@ -227,7 +227,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		}
 		AddMapProperties(MainForm.MapView.MapFieldDefinitions, customProperty, true);
 		LayerAreaCalculator areaCalculator = new LayerAreaCalculator();
-		areaCalculator.AddCustomProperties(customProperty, Shape, PropertyIndex, LayerHelper);
+		areaCalculator.AddCustomProperties(customProperty, shape, PropertyIndex, LayerHelper);
 		StoreCustomProperty(customProperty);
 	}
 
@@ -290,7 +290,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		{
 			text3a = text3a + Environment.NewLine + Localizer2.GetLocalizedString("2668");
 		}
-		string text4a = AppHelpers.GetShapeFieldString(Shape, "RimElev");
+		string text4a = AppHelpers.GetShapeFieldString(shape, "RimElev");
 		int test = (int)stLocStruc.EditStyle;
 		string text5a = stLocStruc.Key;
 		// Any earlier entry under this key is dropped so the row is not indexed twice.

@@ -440,28 +440,28 @@ internal class SnapDrawing
         // Snaps the grid start onto the spacing lattice, counted from the integer part of the
         // visible minimum. For example, XMin 103.37 with spacing 0.5 gives a base of 103, then 0
         // whole steps, so the start is 103.0.
-        painter.tgis_Extent_0.XMin = (int)visibleExtent.XMin;
-        int steps = (int)((visibleExtent.XMin - painter.tgis_Extent_0.XMin) / spacing);
-        painter.tgis_Extent_0.XMin += spacing * steps;
-        painter.tgis_Extent_0.YMin = (int)visibleExtent.YMin;
-        steps = (int)((visibleExtent.YMin - painter.tgis_Extent_0.YMin) / spacing);
-        painter.tgis_Extent_0.YMin += spacing * steps;
+        painter.Extent.XMin = (int)visibleExtent.XMin;
+        int steps = (int)((visibleExtent.XMin - painter.Extent.XMin) / spacing);
+        painter.Extent.XMin += spacing * steps;
+        painter.Extent.YMin = (int)visibleExtent.YMin;
+        steps = (int)((visibleExtent.YMin - painter.Extent.YMin) / spacing);
+        painter.Extent.YMin += spacing * steps;
         if (!this.hasGridOrigin)
         {
             this.hasGridOrigin = true;
-            this.gridOrigin = new TGIS_Point(painter.tgis_Extent_0.XMin, painter.tgis_Extent_0.YMin);
+            this.gridOrigin = new TGIS_Point(painter.Extent.XMin, painter.Extent.YMin);
         }
         else
         {
             painter.SnapToGrid(this.gridOrigin);
         }
         // Columns and rows are truncated, so the grid never extends past the visible maximum.
-        double cellCount = (visibleExtent.XMax - painter.tgis_Extent_0.XMin) / spacing;
+        double cellCount = (visibleExtent.XMax - painter.Extent.XMin) / spacing;
         painter.Columns = (int)cellCount;
-        cellCount = (visibleExtent.YMax - painter.tgis_Extent_0.YMin) / spacing;
+        cellCount = (visibleExtent.YMax - painter.Extent.YMin) / spacing;
         painter.Rows = (int)cellCount;
-        painter.tgis_Extent_0.XMax = painter.tgis_Extent_0.XMin + (painter.Columns * spacing);
-        painter.tgis_Extent_0.YMax = painter.tgis_Extent_0.YMin + (painter.Rows * spacing);
+        painter.Extent.XMax = painter.Extent.XMin + (painter.Columns * spacing);
+        painter.Extent.YMax = painter.Extent.YMin + (painter.Rows * spacing);
         return painter;
     }
 

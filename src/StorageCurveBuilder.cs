@@ -172,17 +172,17 @@ internal class StorageCurveBuilder
 		int index = 0;
 		// Raw cell values are tracked before scaling; the index of the first lowest cell becomes
 		// LowestPoint.
-		this.minElevation = (this.maxElevation = (double)this.cells[0].Value);
+		this.minElevation = (this.maxElevation = (double)this.cells[0].value);
 		for (int i = 1; i < this.cells.Count; i++)
 		{
-			if ((double)this.cells[i].Value < this.minElevation)
+			if ((double)this.cells[i].value < this.minElevation)
 			{
-				this.minElevation = (double)this.cells[i].Value;
+				this.minElevation = (double)this.cells[i].value;
 				index = i;
 			}
-			if ((double)this.cells[i].Value > this.maxElevation)
+			if ((double)this.cells[i].value > this.maxElevation)
 			{
-				this.maxElevation = (double)this.cells[i].Value;
+				this.maxElevation = (double)this.cells[i].value;
 			}
 		}
 		this.LowestPoint = this.cells[index];
@@ -354,7 +354,7 @@ internal class StorageCurveBuilder
 		elevation /= this.idAssigner.SearchDistance;
 		for (int i = 0; i < this.cells.Count; i++)
 		{
-			if ((double)this.cells[i].Value <= elevation)
+			if ((double)this.cells[i].value <= elevation)
 			{
 				num++;
 			}

@@ -47,6 +47,6 @@ class StyleSettings
     internal void LoadStyle(string line)
     {
         FavoritePage page = FavoritePage.ParseLine(line);
-        this.Style = AppContext.MainForm.class154_0.class824_0.method_1(page);
+        this.Style = AppContext.MainForm.class154_0.class824_0.GetOrAddPage(page);
     } // End Sub
 } // End Class

@@ -290,7 +290,7 @@ internal class SubcatchmentModel {
 			return true;
 		}
 		if (this.infiltrationMethod == 2) {
-			this.SetConductance(InfiltrationValues.GetConductance(this.GetShape(), this));
+			this.SetConductance(InfiltrationValues.ResolveValue(this.GetShape(), this));
 		} else {
 			this.SetConductance(0.0);
 		}

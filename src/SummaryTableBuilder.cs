@@ -953,7 +953,7 @@ internal class SummaryTableBuilder
         for (int index = 0; index < FormXsect.smethod_6().Length; ++index)
         {
             this.shapeCodes[index] = FormXsect.smethod_6()[index].string_0[0];
-            strArray4[index] = FormXsect.smethod_6()[index].method_2();
+            strArray4[index] = FormXsect.smethod_6()[index].GetSubtitle();
         }
         for (int index = 0; index < strArray4.Length; ++index)
             strArray4[index] = string.Format("{0} ({1})", (object) strArray4[index], (object) this.lengthUnit);

@@ -228,7 +228,7 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
         AddUnitizedProperties(SwmmReportImporter.GetColumnsForSection(LayerIndex), SwmmReportImporter.GetLabelsForSection(LayerIndex), SwmmReportImporter.GetUnitsForSection(LayerIndex), customProperty);
         if (isSWMM)
         {
-            AddUnitizedProperties(SwmmReportImporter.GetLinkFlowColumns(), SwmmReportImporter.GetLinkFlowLabels(), SwmmReportImporter.string_26, customProperty);
+            AddUnitizedProperties(SwmmReportImporter.GetLinkFlowColumns(), SwmmReportImporter.GetLinkFlowLabels(), SwmmReportImporter.SurchargeUnits, customProperty);
             AddUnitizedProperties(FlowRegimeFields.GetDefinitions(), FlowRegimeFields.GetLabels(), FlowRegimeFields.GetDefaultValues(), customProperty);
             AddDimensionProperties(SpreadFields.GetDefinitions(), customProperty, AppConstants.ItemIndentText);
         }

@@ -213,7 +213,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                     }
                 }
                 DragEventArgs2 e = new DragEventArgs2();
-                e.gclass280_0 = this.selectedTab;
+                e.tab = this.selectedTab;
                 // SelectionChanged fires before the previous tab gets its Dropped event, and both
                 // only when the selection really changed.
                 if (this.selectedTab != previous)
@@ -224,11 +224,11 @@ public partial class TabStrip : System.Windows.Forms.Control
                     }
                     if (previous != null)
                     {
-                        e.gclass280_0 = previous;
+                        e.tab = previous;
                         previous.RaiseDropped(this, e);
                     }
                 }
-                e.gclass280_0 = this.selectedTab;
+                e.tab = this.selectedTab;
                 // The new selection raises Reordered unless it is the incoming tab.
                 if ((this.selectedTab != null) && (this.selectedTab != this.IncomingTab))
                 {
@@ -1527,7 +1527,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                 if (this.TabRemoved != null)
                 {
                     DragEventArgs2 e = new DragEventArgs2();
-                    e.gclass280_0 = tab;
+                    e.tab = tab;
                     this.TabRemoved(this, e);
                 }
                 return;

@@ -92,13 +92,13 @@ public class TimeSeriesTreatment : IGrid
 		if (this.get_CurrentDataType() == PCSWMM.Enums.DataType.B)
 		{
 			int index = this.TreatmentIndex(this.get_CurrentTreatment());
-			this.ValueCount = this.get_TreatmentGroups()[index].Primary.Count();
+			this.ValueCount = this.get_TreatmentGroups()[index].Primary.TotalLength;
 			return;
 		}
 		if (this.get_CurrentDataType() == PCSWMM.Enums.DataType.C)
 		{
 			int index2 = this.TreatmentIndex(this.get_CurrentTreatment());
-			this.ValueCount = this.get_TreatmentGroups()[index2].Secondary.Count();
+			this.ValueCount = this.get_TreatmentGroups()[index2].Secondary.TotalLength;
 			return;
 		}
 		if (this.get_CurrentDataType() == PCSWMM.Enums.DataType.Missing)
@@ -162,7 +162,7 @@ public class TimeSeriesTreatment : IGrid
 				{
 					typeBSegments.Add(this.ToTreatmentRange(typeBRecords[l]));
 				}
-				this.treatmentGroups[j].Primary.SetSegments(typeBSegments);
+				this.treatmentGroups[j].Primary.Assign(typeBSegments);
 			}
 			if (typeCRecords.Count > 0)
 			{
@@ -172,7 +172,7 @@ public class TimeSeriesTreatment : IGrid
 				{
 					typeCSegments.Add(this.ToTreatmentRange(typeCRecords[m]));
 				}
-				this.treatmentGroups[j].Secondary.SetSegments(typeCSegments);
+				this.treatmentGroups[j].Secondary.Assign(typeCSegments);
 			}
 		}
 	}
@@ -206,11 +206,11 @@ public class TimeSeriesTreatment : IGrid
 			int mappedRow = -1;
 			if (this.get_CurrentDataType() == PCSWMM.Enums.DataType.B)
 			{
-				mappedRow = this.selectedGroup.Primary.MapIndex(row);
+				mappedRow = this.selectedGroup.Primary[row];
 			}
 			else if (this.get_CurrentDataType() == PCSWMM.Enums.DataType.C)
 			{
-				mappedRow = this.selectedGroup.Secondary.MapIndex(row);
+				mappedRow = this.selectedGroup.Secondary[row];
 			}
 			// A negative mapping keeps the visible row as the series row.
 			if (mappedRow >= 0)
@@ -341,7 +341,7 @@ public class TimeSeriesTreatment : IGrid
 		bool result;
 		try
 		{
-			if (!File.Exists(this.locationFile.get_DptPath()))
+			if (!File.Exists(this.locationFile.DptPath))
 			{
 				result = false;
 			}
@@ -351,7 +351,7 @@ public class TimeSeriesTreatment : IGrid
 			}
 			else
 			{
-				fileStream = new FileStream(this.locationFile.get_DptPath(), FileMode.Open, FileAccess.Read);
+				fileStream = new FileStream(this.locationFile.DptPath, FileMode.Open, FileAccess.Read);
 				if (fileStream.Length < 56L)
 				{
 					result = false;

@@ -22,27 +22,23 @@ internal class TimeseriesGridLayer : ImportFormatBase
     private long[] shapeUids;
     private bool applying;
 
-    internal override string Name
+    internal override void SetTitle(string value)
     {
-        get => base.Name;
-        set
+        // Renaming is rejected, keeping the old name, unless the new layer passes validation.
+        if (base.GetTitle() == value)
         {
-            // Renaming is rejected, keeping the old name, unless the new layer passes validation.
-            if (base.Name == value)
-            {
-                return;
-            }
-            if (this.Validate(value))
-            {
-                base.Name = value;
-            }
+            return;
+        }
+        if (this.Validate(value))
+        {
+            base.SetTitle(value);
         }
     }
 
     /// <summary>
     /// An unknown key leaves i at 0, so the first time step is returned rather than an error.
     /// </summary>
-    public override float[] GetValuesFor(string key, out float maxValue)
+    public override float[] TryGetValues(string key, out float maxValue)
     {
         this.timeIndex.TryGetValue(key, out int i);
         maxValue = this.maxValues[i];
@@ -53,7 +49,7 @@ internal class TimeseriesGridLayer : ImportFormatBase
     /// values must be in the same order as shapeUids, which is the shape order captured by
     /// LoadGridValues.
     /// </summary>
-    internal override void WriteRainfall(TGIS_LayerVector layer, float[] values)
+    internal override void ApplyRainfallValues(TGIS_LayerVector layer, float[] values)
     {
         for (int i = 0; i < values.Length; i++)
         {
@@ -61,19 +57,19 @@ internal class TimeseriesGridLayer : ImportFormatBase
         }
     }
 
-    public override string GetDisplayName() => "Timeseries Grid";
+    public override string GetVersion() => "Timeseries Grid";
 
     internal DataTable GetSummaryTable() => this.summaryTable;
 
     /// <summary>
     /// The flag makes Validate also load the grid values; outside Apply, Validate only checks.
     /// </summary>
-    internal override void Apply()
+    internal void Apply()
     {
         try
         {
             this.applying = true;
-            this.Validate(this.Name);
+            this.Validate(this.GetTitle());
         }
         finally
         {

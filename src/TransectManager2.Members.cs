@@ -79,4 +79,6 @@ public partial class TransectManager2
     internal void method_89(ChannelSection section, TGIS_Shape shape, string conduitName) => this.UpdateTransectGeometry(section, shape, conduitName);
 
     internal void method_102() => this.ApplyTransectResults();
+
+    internal LineToolOptions class677_0 => this.parameterSet;
 }

@@ -631,7 +631,7 @@ public partial class TransectManager2
         int i = 0;
         while (i < this.transectManagers.Count)
         {
-            if (this.transectManagers[i].get_SourcePath() == path)
+            if (this.transectManagers[i].SourcePath == path)
             {
                 manager = this.transectManagers[i];
                 break;
@@ -861,7 +861,7 @@ public partial class TransectManager2
             for (int i = 0; i < this.transectManagers.Count; i++)
             {
                 var manager = this.transectManagers[i];
-                if (manager.get_IsDirty())
+                if (manager.IsDirty)
                 {
                     manager.SaveTransects();
                 }
@@ -938,7 +938,7 @@ public partial class TransectManager2
     internal void RefreshLayerState(TGIS_Layer layer)
     {
         TransectManager manager = this.FindTransectManager(layer.Path, layer.Name, false);
-        if (manager != null && manager.get_IsDirty())
+        if (manager != null && manager.IsDirty)
         {
             manager.SaveTransects();
         }
@@ -982,15 +982,15 @@ public partial class TransectManager2
             {
                 return;
             }
-            ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("2007"), manager.get_Count(), false);
+            ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("2007"), manager.Count, false);
             bool created = false;
             int count = 0;
-            foreach (KeyValuePair<string, ChannelSection> entry in manager.get_Transects())
+            foreach (KeyValuePair<string, ChannelSection> entry in manager.Transects)
             {
                 ChannelSection section = entry.Value;
                 if (!section.IsValid)
                 {
-                    TGIS_Shape shape = transectLayer.GetShape(section.get_Uid());
+                    TGIS_Shape shape = transectLayer.GetShape(section.Uid);
                     if (shape != null)
                     {
                         TGIS_ShapeArc arc = (TGIS_ShapeArc)shape.MakeEditable();
@@ -1310,9 +1310,9 @@ public partial class TransectManager2
                 if (manager != null)
                 {
                     transectName = ShapeExtensions.GetName(shape);
-                    if (manager.get_Transects().ContainsKey(transectName))
+                    if (manager.Transects.ContainsKey(transectName))
                     {
-                        manager.get_Transects().TryGetValue(transectName, out ChannelSection section);
+                        manager.Transects.TryGetValue(transectName, out ChannelSection section);
                         // Slope carries the chainage, so the cached section follows the moved
                         // distance.
                         section.Slope = distance;
@@ -1648,14 +1648,14 @@ public partial class TransectManager2
             if (nodeShape != null)
             {
                 nodeShape.Lock(TGIS_Lock.Internal);
-                transect.tgis_Point_0 = nodeShape.Centroid();
+                transect.startPoint = nodeShape.Centroid();
                 nodeShape.Unlock();
             }
             nodeShape = this.formMain.gclass27_0.method_61(transect.downstreamShapeName);
             if (nodeShape != null)
             {
                 nodeShape.Lock(TGIS_Lock.Internal);
-                transect.tgis_Point_1 = nodeShape.Centroid();
+                transect.endPoint = nodeShape.Centroid();
                 nodeShape.Unlock();
             }
             // SortedList keeps sections ascending by chainage, the same order the Insert and
@@ -2724,7 +2724,7 @@ public partial class TransectManager2
         {
             // Same shape: replace in place. The order is assumed unchanged because its chainage
             // came from the same shape.
-            if (transect.profiles[i].get_Uid() == section.get_Uid())
+            if (transect.profiles[i].Uid == section.Uid)
             {
                 transect.profiles[i] = section;
                 return;
@@ -4664,7 +4664,7 @@ public partial class TransectManager2
             {
                 // A section whose Uid differs from the shape's reloads its geometry from this
                 // shape.
-                if (section.get_Uid() != ids[i])
+                if (section.Uid != ids[i])
                 {
                     section.LoadArc(shape);
                 }

@@ -73,8 +73,8 @@ internal class TriangleSampler
 
 	internal TriangleSampler(NodeSite site)
 	{
-		ShapeUid = site.ShapeUid();
-		ShapeName = site.Name();
+		ShapeUid = site.ShapeUid;
+		ShapeName = site.Name;
 	}
 
 	/// <summary>

@@ -1190,7 +1190,7 @@ internal class UncertaintyTreeBuilder
 			// Only LID unit slots 1 to 5 are offered, and the tag is the slot number itself.
 			for (int j = 1; j < 6; j++)
 			{
-				string item = LidSection.Names()[j];
+				string item = LidSection.Names[j];
 				for (int k = 0; k < list.Count; k++)
 				{
 					// Only units that passed HasUncertainty are scanned here.
@@ -1225,7 +1225,7 @@ internal class UncertaintyTreeBuilder
 			System.Windows.Forms.TreeNode treeNode = new System.Windows.Forms.TreeNode();
 			treeNode.Text = Localizer2.GetLocalizedString("275");
 			treeNode.Tag = 32;
-			for (int i = 0; i < LidSection.Labels().Length; i++)
+			for (int i = 0; i < LidSection.Labels.Length; i++)
 			{
 				AddLidLayerNodes(treeNode, i);
 			}
@@ -1249,7 +1249,7 @@ internal class UncertaintyTreeBuilder
 			return;
 		}
 		System.Windows.Forms.TreeNode treeNode = new System.Windows.Forms.TreeNode();
-		treeNode.Text = LidSection.Labels()[lidType];
+		treeNode.Text = LidSection.Labels[lidType];
 		treeNode.Tag = lidType;
 		string label;
 		int[] layerIndexes;

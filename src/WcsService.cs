@@ -84,7 +84,7 @@ internal class WcsService : WmtsLayerOptions, ITreeBuilder
 		List<FeatureNode> list = new List<FeatureNode>();
 		// Milliseconds; the load blocks the UI thread until the request completes or times out.
 		file.TimeOut = 2000;
-		file.Load(GetEndpoint().method_2(), null);
+		file.Load(GetEndpoint().BuildUrl(), null);
 		for (int i = 0; i < file.AllCoverages.Count; i++)
 		{
 			list.Add(new FeatureNode(file.AllCoverages.get_Strings(i)));

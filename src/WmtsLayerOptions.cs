@@ -33,7 +33,7 @@ class WmtsLayerOptions
   {
     // Options are appended as query parameters to the endpoint's base string; empty values and
     // false flags are left out.
-    string text = this.GetEndpoint().method_2();
+    string text = this.GetEndpoint().BuildUrl();
     if (!string.IsNullOrEmpty(this.TileMatrixSet))
     {
       text = text + "&TileMatrixSet=" + this.TileMatrixSet;

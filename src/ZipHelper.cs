@@ -102,7 +102,7 @@ internal class ZipHelper
 		progress?.Finish();
 		if (stringBuilder.Length > 0)
 		{
-			FormTextEditor formTextEditor = new FormTextEditor(null, true, progress?.Caption())
+			FormTextEditor formTextEditor = new FormTextEditor(null, true, progress?.Caption)
 			{
 				bool_4 = false
 			};

@@ -383,7 +383,7 @@ internal class WeightFunction : FieldBase
 
 	private void ComputeTotal()
 	{
-		TGIS_LayerVector layer = ExpressionParser.tgis_LayerVector_0;
+		TGIS_LayerVector layer = ExpressionParser.CurrentLayer;
 		if (layer == null)
 		{
 			errorMessage = string.Format(Localizer2.GetLocalizedString("1924"), Localizer2.GetLocalizedString("6140"));

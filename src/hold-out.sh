@@ -18,6 +18,6 @@ for round in $(seq 1 60); do
 done
 sort -u "$tmp" > held-out.txt; rm -f "$tmp"
 total=$(find . -name '*.cs' -not -path './obj/*' -not -path './bin/*' | wc -l)
-rep=$(grep -c '\.cs' held-out-repeats.txt)
+rep=$(grep -c '^[^#]' held-out-repeats.txt)
 out=$(wc -l < held-out.txt)
 echo "files: $total; in the build: $((total - out - rep)); held out: $out (do not compile yet), $rep (repeats)"

@@ -151,7 +151,7 @@ internal class ExportJob
 			{
 				ProjectInputReader reader = new ProjectInputReader(mainForm);
 				reader.LoadFile(projectFile.InputFilePath, null);
-				project = reader.Project;
+				project = reader.Project();
 				projectItems = project.GetExistingDataFiles();
 			}
 			num += projectItems.Count;
@@ -363,7 +363,7 @@ internal class ExportJob
 			}
 			else if (VectorLayerExtensions.IsWebServiceLayer(layer))
 			{
-				text = ExternalLayerParser.smethod_0(layer);
+				text = ExternalLayerParser.CreateLayerKey(layer);
 			}
 			else
 			{
@@ -376,7 +376,7 @@ internal class ExportJob
 				}
 				else if (VectorLayerExtensions.IsGpkgTableLayer(layer) && layer is TGIS_LayerSqlGpkgSqlite gpkgLayer)
 				{
-					text = ExternalLayerParser.smethod_1(GetTargetFolder(text) + Path.GetFileName(text), gpkgLayer);
+					text = ExternalLayerParser.CreateGeoPackageKey(GetTargetFolder(text) + Path.GetFileName(text), gpkgLayer);
 				}
 				else
 				{

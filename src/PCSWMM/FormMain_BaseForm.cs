@@ -746,7 +746,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				// FunctionParser. The parsed expression is cached on the field, so it is parsed
 				// only once.
 				ExpressionParser parser = (field.FieldType != TGIS_FieldType.Float && field.FieldType != TGIS_FieldType.Number) ? new FunctionParser() : new AttributeNode(null);
-				parser.ParseText(field.Expression.method_4());
+				parser.ParseText(field.Expression.GetExpressionText());
 				if (parser.HasError())
 				{
 					AppendMessage($"Invalid expression for attribute {field}.");

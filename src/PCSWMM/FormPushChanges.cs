@@ -522,7 +522,7 @@ namespace PCSWMM
                         // one's result.
                         foreach (ComparisonGroup group in this.baseGroups)
                         {
-                            group.set_Status(DragState.Value0);
+                            group.Status = DragState.Value0;
                         }
                         List<InputLine> inputLines = new List<InputLine>();
                         MemoryStream baseStream;
@@ -550,21 +550,21 @@ namespace PCSWMM
             dictionary = new Dictionary<string, DragState>();
             foreach (ComparisonGroup current in groups)
             {
-                if (!dictionary.ContainsKey(current.get_Key()))
+                if (!dictionary.ContainsKey(current.Key))
                 {
-                    dictionary.Add(current.get_Key(), current.get_Status());
+                    dictionary.Add(current.Key, current.Status);
                 }
             }
             if (this.formMain.IsSwmmEngine())
             {
-                key = ItemFactory.smethod_1()[1].get_Key();
+                key = ItemFactory.smethod_1()[1].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     // Copies a status under a second key, so the tree node captioned with that key
                     // gets the same colour as the section it shows.
                     dictionary[ProjectControl.KeyNone] = dictionary[key];
                 }
-                key = ItemFactory.smethod_1()[12].get_Key();
+                key = ItemFactory.smethod_1()[12].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     dictionary[AppConstants.ToolbarLabels()[4]] = dictionary[key];
@@ -572,12 +572,12 @@ namespace PCSWMM
             }
             else if (this.formMain.IsEpanetEngine())
             {
-                key = ItemFactory.smethod_2()[8].get_Key();
+                key = ItemFactory.smethod_2()[8].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     dictionary[ProjectControl.DataFolderPath] = dictionary[key];
                 }
-                key = ItemFactory.smethod_2()[7].get_Key();
+                key = ItemFactory.smethod_2()[7].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     dictionary[ProjectControl.KeySimpleControls] = dictionary[key];
@@ -617,32 +617,32 @@ namespace PCSWMM
         {
             if (this.formMain.IsSwmmEngine())
             {
-                PropagateState(ItemFactory.smethod_1()[6].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[7].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[9].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[52].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[27].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[32].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[40].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[51].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[58].get_Key(), ItemFactory.smethod_1()[5].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[19].get_Key(), this.linksGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[39].get_Key(), this.linksGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[21].get_Key(), ItemFactory.smethod_1()[14].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[56].get_Key(), ItemFactory.smethod_1()[14].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[28].get_Key(), this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[29].get_Key(), this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[31].get_Key(), this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[38].get_Key(), this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[48].get_Key(), this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[25].get_Key(), ItemFactory.smethod_1()[24].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[26].get_Key(), ItemFactory.smethod_1()[24].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[35].get_Key(), ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[54].get_Key(), ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[36].get_Key(), ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[59].get_Key(), ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[53].get_Key(), ItemFactory.smethod_1()[4].get_Key(), states);
-                PropagateState(ItemFactory.smethod_1()[46].get_Key(), ItemFactory.smethod_1()[4].get_Key(), states);
+                PropagateState(ItemFactory.smethod_1()[6].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[7].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[9].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[52].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[27].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[32].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[40].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[51].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[58].Key, ItemFactory.smethod_1()[5].Key, states);
+                PropagateState(ItemFactory.smethod_1()[19].Key, this.linksGroupText, states);
+                PropagateState(ItemFactory.smethod_1()[39].Key, this.linksGroupText, states);
+                PropagateState(ItemFactory.smethod_1()[21].Key, ItemFactory.smethod_1()[14].Key, states);
+                PropagateState(ItemFactory.smethod_1()[56].Key, ItemFactory.smethod_1()[14].Key, states);
+                PropagateState(ItemFactory.smethod_1()[28].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.smethod_1()[29].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.smethod_1()[31].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.smethod_1()[38].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.smethod_1()[48].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.smethod_1()[25].Key, ItemFactory.smethod_1()[24].Key, states);
+                PropagateState(ItemFactory.smethod_1()[26].Key, ItemFactory.smethod_1()[24].Key, states);
+                PropagateState(ItemFactory.smethod_1()[35].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.smethod_1()[54].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.smethod_1()[36].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.smethod_1()[59].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.smethod_1()[53].Key, ItemFactory.smethod_1()[4].Key, states);
+                PropagateState(ItemFactory.smethod_1()[46].Key, ItemFactory.smethod_1()[4].Key, states);
                 return;
             }
             if (this.formMain.IsEpanetEngine())

@@ -675,7 +675,7 @@ using PCSWMM;
 							}
 							// The parser reads the layer and the selection flag from static
 							// fields, so both must be set before ParseText.
-							ExpressionParser.tgis_LayerVector_0 = this.layer;
+							ExpressionParser.CurrentLayer = this.layer;
 							WeightFunction.UseSelection = (this.chkSelectedOnly.Enabled && this.chkSelectedOnly.Checked && !this.ignoreSelection);
 							parser.ParseText(FormReplace.JoinExpressionLines(this.txtExpression.Lines));
 							if (parser.HasError())
@@ -690,7 +690,7 @@ using PCSWMM;
 							TExpressionFavorite.AttrUnits = this.selectedField.Units;
 							TExpressionFavorite.SelectAttributeOnly = true;
 							TExpressionFavorite.UseUnits = true;
-							TExpressionFavorite.method_3(this.layer);
+							TExpressionFavorite.LoadAttributesFromExpression(this.layer);
 							// A calculated field must depend on at least one other attribute and
 							// must not depend on itself; a self-reference would make the value
 							// refer back to itself.

@@ -800,7 +800,7 @@ namespace PCSWMM
                 count++;
                 // The node elevation is read from the radius slot, which CollectNodes filled from
                 // the InvertElev field.
-                double elevation = item.get_Radius();
+                double elevation = item.Radius;
                 if (optLowest.Checked)
                 {
                     if (elevation < bestElevation)

@@ -139,7 +139,7 @@ using PCSWMM;
 		{
 			this.StartRecordingTimer();
 			this.CdCommand.Checked = true;
-			this.videoPlayer.method_1();
+			this.videoPlayer.StartRecording();
 			this.videoPlayer.method_9();
 		}
 
@@ -210,12 +210,12 @@ using PCSWMM;
 				// captured in the frame.
 				this.pageCanvas.ResetToggles();
 				Graphics graphics = Graphics.FromHwnd(this.pageCanvas.Handle);
-				this.videoPlayer.method_3(graphics);
+				this.videoPlayer.DrawRegionFrame(graphics);
 				// A frame is appended only while the record command is checked. After a stop, a
 				// pending tick still draws but adds nothing.
 				if (this.CdCommand.Checked)
 				{
-					this.videoPlayer.method_4();
+					this.videoPlayer.CaptureFrame();
 				}
 				this.isResizing = false;
 			}
@@ -380,9 +380,9 @@ using PCSWMM;
 			{
 				if (this.WindowState != FormWindowState.Minimized)
 				{
-					this.windowLocation = base.Location;
-					this.windowSize = base.Size;
-					this.windowState = this.WindowState;
+					FormTemplate.windowLocation = base.Location;
+					FormTemplate.windowSize = base.Size;
+					FormTemplate.windowState = this.WindowState;
 				}
 				if (this.printPage != null && !this.printPage.ConfirmClose())
 				{

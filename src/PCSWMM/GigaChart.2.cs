@@ -91,12 +91,12 @@ using PCSWMM;
       //
       // Graph
       //
-      Graph.ImageDirty(true);
+      Graph.ImageDirty = true;
       (this.Graph).Dock = System.Windows.Forms.DockStyle.Fill;
-      Graph.Mode(YesNo.Value0);
+      Graph.Mode = YesNo.Value0;
       (this.Graph).Location = new System.Drawing.Point(0, 0);
       (this.Graph).Name = GraphSection;
-      Graph.CursorColor(Color.Empty);
+      Graph.CursorColor = Color.Empty;
       (this.Graph).Size = new System.Drawing.Size(619, 357);
       (this.Graph).TabIndex = 6;
       Graph.PeDataHotSpot += new Pesgo.DataHotSpotEventHandler(this.Graph_PeDataHotSpot);

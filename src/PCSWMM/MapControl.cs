@@ -262,7 +262,7 @@ using Properties = PCSWMM.Properties;
 				Size = new Size(166, AppHelpers.ScaleVertical(21)),
 				TabIndex = 23
 			};
-			profileSelector.SelectedIndexChanged += OnSearchItemSelected;
+			profileSelector.SelectedIndexChanged(OnSearchItemSelected);
 			profileSelector.AddFavorite(Localizer2.GetLocalizedString("9100"), Localizer2.GetLocalizedString("471"), ButtonStyle.Dropdown, this);
 			toolbarDecorator.Controls.Add(profileSelector);
 			LayoutToolbar();
@@ -454,7 +454,7 @@ using Properties = PCSWMM.Properties;
 				return;
 			}
 
-			profileSelector.SelectedIndex = -1;
+			profileSelector.SelectedIndex(-1);
 		}
 
 		internal void ReloadFavorites() {

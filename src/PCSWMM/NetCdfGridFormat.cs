@@ -19,14 +19,14 @@ namespace PCSWMM
     class NetCdfGridFormat : ImportFormatBase
     {
         #region ImportFormatBase
-        public override bool ValidateOutput(string sourcePath, string targetPath)
+        public override bool Matches(string sourcePath, string targetPath)
         {
             // Copies the file as it is and counts the import as good only if the target then
             // exists.
             FileCopier.smethod_0(sourcePath, targetPath, FileCopier.CopyMode.Replace2);
             return File.Exists(targetPath);
         }
-        public override string GetFormatName()
+        public override string GetVersion()
         {
             return "NetCDF Grid";
         }
@@ -66,7 +66,7 @@ namespace PCSWMM
         /// nothing could be read or any error occurs. The max starts at 0, so an all-negative or
         /// all-NaN grid reports 0.
         /// </summary>
-        public override float[] ReadValues(string filePath, out float maxValue)
+        public override float[] TryGetValues(string filePath, out float maxValue)
         {
             float value;
             double num;

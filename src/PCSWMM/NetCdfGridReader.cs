@@ -152,8 +152,8 @@ namespace PCSWMM
                                 // The first corner is repeated to close the ring.
                                 corners.Add(coordinate);//LL
                                 geoPolygon = new GridCell(corners);
-                                geoPolygon.int_0 = iloc;
-                                geoPolygon.double_0 = value;
+                                geoPolygon.LevelIndex = iloc;
+                                geoPolygon.Value = value;
                                 cells.Add(geoPolygon);
                             }
                         }

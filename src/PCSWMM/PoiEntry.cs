@@ -613,11 +613,11 @@ namespace PCSWMM
                     if (!System.IO.File.Exists(this.FilePath))
                         return;
                     RangePair a = Documentation.ReadGpsCoordinates(this.FilePath);
-                    if (a.Start.HasValue
-                        && a.End.HasValue)
+                    if (a.Start.IsSet
+                        && a.End.IsSet)
                     {
-                        this.Latitude = a.Start.GetValue();
-                        this.Longitude = a.End.GetValue();
+                        this.Latitude = a.Start.ToDecimalDegrees();
+                        this.Longitude = a.End.ToDecimalDegrees();
                         this.HasCoordinate = true;
                         // Moves the marker on the map control, if that control exists, once the
                         // coordinates are known.

@@ -144,7 +144,7 @@ namespace PCSWMM
             btnBrowseTable.Enabled = true;
             btnSetupTable.Visible = false;
             // Before Show has set m_report, the path box is cleared instead of throwing.
-            txtTablePath.Text = ((m_report != null) ? m_report.MapSection.string_0 : null);
+            txtTablePath.Text = ((m_report != null) ? m_report.MapSection.outputPath : null);
             txtTablePath.Enabled = true;
         }
 
@@ -174,7 +174,7 @@ namespace PCSWMM
             {
                 // The chosen path is stored on the report at once, so switching destinations and
                 // back restores it through ShowFileDestination.
-                txtTablePath.Text = (m_report.MapSection.string_0 = text);
+                txtTablePath.Text = (m_report.MapSection.outputPath = text);
             }
         }
 
@@ -209,13 +209,13 @@ namespace PCSWMM
             {
                 return;
             }
-            TimeseriesLink timeseriesLink = ReportTableTab.ShowSqlSetupDialog(m_report.MapSection.timeseriesLink_0);
+            TimeseriesLink timeseriesLink = ReportTableTab.ShowSqlSetupDialog(m_report.MapSection.link);
             if (timeseriesLink != null)
             {
                 // The format is set to SQL as soon as a link is accepted, because
                 // UpdateSqlDescription shows the description only when the format is SQL.
-                m_report.MapSection.tableFormat_0 = TableFormat.SQL;
-                m_report.MapSection.timeseriesLink_0 = timeseriesLink;
+                m_report.MapSection.format = TableFormat.SQL;
+                m_report.MapSection.link = timeseriesLink;
                 UpdateSqlDescription();
             }
         }
@@ -271,9 +271,9 @@ namespace PCSWMM
             foreach (string text in formMain.GetDefaultSettings().Keys)
             {
                 lstTable.Items.Add(text);
-                for (int i = 0; i < report.MapSection.list_0.Count; i++)
+                for (int i = 0; i < report.MapSection.tableNames.Count; i++)
                 {
-                    if (report.MapSection.list_0[i] == text)
+                    if (report.MapSection.tableNames[i] == text)
                     {
                         lstTable.Items[lstTable.Items.Count - 1].Checked = true;
                         num++;
@@ -288,12 +288,12 @@ namespace PCSWMM
             updatingList = false;
 
             // Formats other than SQL and MDB, including TEXT, are shown as the text destination.
-            if (report.MapSection.tableFormat_0 == TableFormat.SQL)
+            if (report.MapSection.format == TableFormat.SQL)
             {
                 cmbDest.SelectedIndex(1);
                 ShowSqlDestination();
             }
-            else if (report.MapSection.tableFormat_0 == TableFormat.MDB)
+            else if (report.MapSection.format == TableFormat.MDB)
             {
                 cmbDest.SelectedIndex(0);
                 ShowFileDestination();
@@ -312,9 +312,9 @@ namespace PCSWMM
 
         private void UpdateSqlDescription()
         {
-            if (m_report != null && m_report.MapSection.tableFormat_0 == TableFormat.SQL)
+            if (m_report != null && m_report.MapSection.format == TableFormat.SQL)
             {
-                txtTablePath.Text = m_report.MapSection.method_8();
+                txtTablePath.Text = m_report.MapSection.GetConnectionText();
                 return;
             }
             txtTablePath.Text = null;
@@ -338,7 +338,7 @@ namespace PCSWMM
             if (cmbDest.SelectedIndex() == 1)
             {
                 // The SQL destination is accepted only if its link opens a connection.
-                if (m_report.MapSection.timeseriesLink_0.OpenConnection() == null)
+                if (m_report.MapSection.link.OpenConnection() == null)
                 {
                     m_oFormReporting.ShowValidationError(null, GetTabId(), btnSetupTable);
                     return false;
@@ -397,25 +397,25 @@ namespace PCSWMM
         {
             if (cmbDest.SelectedIndex() == 0)
             {
-                m_report.MapSection.tableFormat_0 = TableFormat.MDB;
-                m_report.MapSection.string_0 = txtTablePath.Text;
+                m_report.MapSection.format = TableFormat.MDB;
+                m_report.MapSection.outputPath = txtTablePath.Text;
             }
             else if (cmbDest.SelectedIndex() == 1)
             {
-                m_report.MapSection.tableFormat_0 = TableFormat.SQL;
+                m_report.MapSection.format = TableFormat.SQL;
             }
             else
             {
-                m_report.MapSection.tableFormat_0 = TableFormat.TEXT;
+                m_report.MapSection.format = TableFormat.TEXT;
             }
             // The table list is rebuilt from scratch, so unchecked names are removed. Checked
             // names are kept in list order.
-            m_report.MapSection.list_0.Clear();
+            m_report.MapSection.tableNames.Clear();
             for (int num = 0; num < lstTable.Items.Count; num++)
             {
                 if (lstTable.Items[num].Checked)
                 {
-                    m_report.MapSection.list_0.Add(lstTable.Items[num].Text);
+                    m_report.MapSection.tableNames.Add(lstTable.Items[num].Text);
                 }
             }
         }

@@ -185,7 +185,7 @@ namespace PCSWMM.Animate
             dpiScale = new DpiScale(fontScale, fontScale);
             // The font size has to be set before layers load, because ResizeToContent measures the
             // text with it.
-            FontStyle.method_1(PCSWMM.Enums.TFontSize.Medium);
+            FontStyle.SetFontSize(PCSWMM.Enums.TFontSize.Medium);
             FontColor = Color.Black;
             SlantedLine = false;
             LargeGradient = AppHelpers.ReadRegistryBool(null, "General", LargeGradientKey, true);

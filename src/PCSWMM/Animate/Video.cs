@@ -272,14 +272,14 @@ namespace PCSWMM.Animate
             }
             // The frame rate is clamped to 1..30 before encoding.
             encoder = new VideoEncoder(fileName, frameRate, compressor);
-            encoder.method_0(frame);
+            encoder.AddFrame(frame);
             if (repeatFrames)
             {
               // In repeat mode every frame is written frameCounter more times. Below 3 fps this
               // gives 3 copies of each frame at 3 fps, which keeps the playback pace.
               for (int i = 0; i < frameCounter; i++)
               {
-                encoder.method_6(frame, false);
+                encoder.WriteFrame(frame, false);
               }
             }
             frame.Dispose();
@@ -289,18 +289,18 @@ namespace PCSWMM.Animate
               formMain.Step(j);
               frame = (Bitmap)System.Drawing.Image.FromFile(framePaths[j]);
               Graphics.FromImage(frame).DrawImage(image, logoTarget, logoSource, GraphicsUnit.Pixel);
-              encoder.method_6(frame, true);
+              encoder.WriteFrame(frame, true);
               if (repeatFrames)
               {
                 for (int k = 0; k < frameCounter; k++)
                 {
-                  encoder.method_6(frame, false);
+                  encoder.WriteFrame(frame, false);
                 }
               }
               frame.Dispose();
               frame = null;
             }
-            encoder.method_1();
+            encoder.Close();
             encoder = null;
             // Counts as success only if the output file actually exists; only then is the
             // completion dialog shown.
@@ -326,7 +326,7 @@ namespace PCSWMM.Animate
         formMain.CloseBar();
         if (encoder != null)
         {
-          encoder.method_1();
+          encoder.Close();
         }
         TatukGIS.NDK.WinForms.TGIS_ViewerWnd tGIS_ViewerWnd = targetControl as TatukGIS.NDK.WinForms.TGIS_ViewerWnd;
         if (tGIS_ViewerWnd != null)

@@ -9,6 +9,7 @@ namespace PCSWMM.Enums
         ABC,
         Tabular,
         NOAA,
-        Canada
+        Canada,
+        AC
     }
 }

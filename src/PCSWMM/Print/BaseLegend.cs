@@ -409,7 +409,7 @@ namespace PCSWMM.Print
 				Dictionary<string, int> indexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 				for (int i = 0; i < this.legendItems.Count; i++)
 				{
-					if (this.legendItems[i].enum17_0 == StageKind.Option0)
+					if (this.legendItems[i].stageKind == StageKind.Option0)
 					{
 						TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(mainForm.tgis_ViewerWnd_0, this.legendItems[i].GetName());
 						if (!indexes.ContainsKey(this.legendItems[i].GetName()) && layer != null)
@@ -438,7 +438,7 @@ namespace PCSWMM.Print
 					for (int j = 0; j < this.legendItems.Count; j++)
 					{
 						LayerLegendItem item = this.legendItems[j];
-						if (item.enum17_0 == StageKind.Option0 && !string.IsNullOrEmpty(item.GetName()) && this.visibilityStates.ContainsKey(item.GetName()))
+						if (item.stageKind == StageKind.Option0 && !string.IsNullOrEmpty(item.GetName()) && this.visibilityStates.ContainsKey(item.GetName()))
 						{
 							bool visible;
 							this.visibilityStates.TryGetValue(item.GetName(), out visible);
@@ -609,7 +609,7 @@ namespace PCSWMM.Print
 			for (int i = 0; i < items.Count; i++)
 			{
 				LayerLegendItem item = items[i];
-				if (item.enum17_0 != StageKind.Option0 || !item.isEmpty)
+				if (item.stageKind != StageKind.Option0 || !item.isEmpty)
 				{
 					if (y > bounds.Bottom)
 					{
@@ -626,7 +626,7 @@ namespace PCSWMM.Print
 						y += margin / 2f;
 					}
 					bool underlined = false;
-					if (item.enum17_0 == StageKind.Option0)
+					if (item.stageKind == StageKind.Option0)
 					{
 						if (item.IsActive())
 						{
@@ -663,11 +663,11 @@ namespace PCSWMM.Print
 							}
 						}
 					}
-					else if (item.enum17_0 == StageKind.Option2)
+					else if (item.stageKind == StageKind.Option2)
 					{
 						this.PaintCustomOverlay(graphics, bounds, ref column, top, ref y);
 					}
-					else if (item.enum17_0 == StageKind.Option1)
+					else if (item.stageKind == StageKind.Option1)
 					{
 						this.PaintCustomItem(graphics, bounds, ref column, top, ref y);
 					}
@@ -701,7 +701,7 @@ namespace PCSWMM.Print
 			for (int i = 0; i < items.Count; i++)
 			{
 				LayerLegendItem item = items[i];
-				if (item.enum17_0 != StageKind.Option0 || !item.isEmpty)
+				if (item.stageKind != StageKind.Option0 || !item.isEmpty)
 				{
 					if (height > area.Bottom)
 					{
@@ -714,7 +714,7 @@ namespace PCSWMM.Print
 						height = height + this.GetBorderWidth(graphics.DpiX, 1f) + margin / 2f;
 					}
 					bool hasItems = false;
-					if (item.enum17_0 == StageKind.Option0)
+					if (item.stageKind == StageKind.Option0)
 					{
 						hasItems = item.HasMultipleItems();
 						float itemWidth;
@@ -775,7 +775,7 @@ namespace PCSWMM.Print
 			}
 			// The real shape class overrides the item's stored shape type when choosing the map
 			// style.
-			TGIS_ShapeType shapeType = item.tgis_ShapeType_0;
+			TGIS_ShapeType shapeType = item.shapeType;
 			if (shape is TGIS_ShapePoint)
 			{
 				shapeType = TGIS_ShapeType.Point;
@@ -1607,7 +1607,7 @@ namespace PCSWMM.Print
 			}
 			else if (sections.Count == 1)
 			{
-				style = AppContext.MainForm.MapPanel.method_189(item.FindViewerLayer(), item.tgis_ShapeType_0);
+				style = AppContext.MainForm.MapPanel.method_189(item.FindViewerLayer(), item.shapeType);
 			}
 			bool classified = style != null && style.IsClassified;
 			List<string> chartLabels = null;
@@ -1855,7 +1855,7 @@ namespace PCSWMM.Print
 				for (int i = 0; i < this.legendItems.Count; i++)
 				{
 					LayerLegendItem item = this.legendItems[i];
-					if (item.enum17_0 == StageKind.Option0)
+					if (item.stageKind == StageKind.Option0)
 					{
 						BaseLegend.WriteLayer(writer, item);
 						// Sections are written only when a layer has more than one sub-item. A

@@ -3087,8 +3087,8 @@ namespace PCSWMM.Print
                 // border.
                 if (marker.HasImageOnlyStyle())
                 {
-                    shadowBounds = new RectangleF(0f, 0f, (float)marker.SelectedStyle.image_0.Width, (float)marker.SelectedStyle.image_0.Height);
-                    graphics.DrawImage(marker.SelectedStyle.image_0, borderBounds, shadowBounds, GraphicsUnit.Pixel);
+                    shadowBounds = new RectangleF(0f, 0f, (float)marker.SelectedStyle.Picture.Width, (float)marker.SelectedStyle.Picture.Height);
+                    graphics.DrawImage(marker.SelectedStyle.Picture, borderBounds, shadowBounds, GraphicsUnit.Pixel);
                     return;
                 }
             }

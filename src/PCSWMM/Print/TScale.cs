@@ -90,8 +90,8 @@ namespace PCSWMM.Print
         {
             get
             {
-                if (scaleBarRenderer != null && scaleBarRenderer.get_Units() != null)
-                    return scaleBarRenderer.get_Units().WKT;
+                if (scaleBarRenderer != null && scaleBarRenderer.Units != null)
+                    return scaleBarRenderer.Units.WKT;
                 else
                     return String.Empty;
             }
@@ -102,7 +102,7 @@ namespace PCSWMM.Print
                 TatukGIS.NDK.TGIS_CSUnits u = new TatukGIS.NDK.TGIS_CSUnitsList().ByWKT(value);
                 if (u != null && scaleBarRenderer != null)
                 {
-                    scaleBarRenderer.set_Units(u);
+                    scaleBarRenderer.Units = u;
                     UpdateScaleBitmap();
 
                     if (Canvas != null && !IsLoadingTemplate)
@@ -369,7 +369,7 @@ namespace PCSWMM.Print
                     // The font is pushed to the renderer on each rebuild because the renderer
                     // holds its own copy of it, which would otherwise stay at the font from the
                     // last call.
-                    scaleBarRenderer.set_LabelFont(Font);
+                    scaleBarRenderer.LabelFont = Font;
                     double scale = GetMapScale();
                     // The bitmap is rendered at the item's own DPI for output. DrawBody instead
                     // renders a throwaway bitmap at the zoom DPI each time.
@@ -423,7 +423,7 @@ namespace PCSWMM.Print
                 if (Map == null) { return; }
 
                 System.Drawing.RectangleF rectangleFDest = this.GetBoundsFor(zoom);
-                scaleBarRenderer.set_LabelFont(Font);
+                scaleBarRenderer.LabelFont = Font;
                 double scale = GetMapScale();
 
 

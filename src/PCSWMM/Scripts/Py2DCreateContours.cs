@@ -119,7 +119,7 @@ namespace PCSWMM.Scripts
             {
                 
                 layersToClip.Add(lyr2D);
-                if (!monitor.method_2(lyrContour, layersToClip))
+                if (!monitor.ActivateLayerList(lyrContour, layersToClip))
                 {
                     return false;
                 }

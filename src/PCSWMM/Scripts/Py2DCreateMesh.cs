@@ -342,7 +342,7 @@ namespace PCSWMM.Scripts
 
             // All reference layers are gathered first so this single check covers every layer the
             // run will touch.
-            if (!monitor.method_2(lyr2DNodes, list))
+            if (!monitor.ActivateLayerList(lyr2DNodes, list))
             {
                 return false;
             }

@@ -96,7 +96,7 @@ namespace PCSWMM.Scripts
                     return;
                 }
                 TGIS_LayerVector layer2D = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("2D cells");
-                if (!monitor.method_2(layer2D, null))
+                if (!monitor.ActivateLayerList(layer2D, null))
                 {
                     return;
                 }

@@ -187,7 +187,7 @@ namespace PCSWMM.Scripts
                 layersToClip.Add(lyrElevation);
             }
 
-            if (!monitor.method_2(lyrPoints, layersToClip))
+            if (!monitor.ActivateLayerList(lyrPoints, layersToClip))
             {
                 return false;
             }

@@ -195,7 +195,7 @@ namespace PCSWMM.Scripts
             }
             // Contour and DEM layers are tracked so the run can be monitored or undone as one
             // change.
-            monitor.TrackLayers(lyrContour, internalLayers);
+            monitor.ActivateLayerList(lyrContour, internalLayers);
             return true;
         }
 

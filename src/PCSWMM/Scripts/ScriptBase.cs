@@ -218,7 +218,7 @@ namespace PCSWMM.Scripts {
         parser = new FunctionParser();
 
       // Favourite expression references are resolved and multiple lines are joined before parsing.
-      parser.ParseText(FormReplace.JoinExpressionLines(PCSWMM.User_Controls.TExpressionFavorite.smethod_0(expression)));
+      parser.ParseText(FormReplace.JoinExpressionLines(PCSWMM.User_Controls.TExpressionFavorite.SplitLines(expression)));
 
       if (parser.HasError()) {
         SetError(parser.ErrorMessage());

@@ -551,22 +551,22 @@ using Properties = PCSWMM.Properties;
         void OnFavoriteAdded(object sender, EventArgs e) {
             FavoriteSavedEventArgs eventArgs = e as FavoriteSavedEventArgs;
 
-            if (eventArgs != null && eventArgs.texpressionFavorite_0 != null) {
+            if (eventArgs != null && eventArgs.Favorite != null) {
                 //1. search for duplicated name, simply overwrite the existing name
                 for (int i = 0; i < lstFavorites.Items.Count; i++) {
-                    if (lstFavorites.Items[i].Tag is TExpressionFavorite && lstFavorites.Items[i].Text == eventArgs.texpressionFavorite_0.Name) {
-                        lstFavorites.Items[i].Tag = eventArgs.texpressionFavorite_0;
+                    if (lstFavorites.Items[i].Tag is TExpressionFavorite && lstFavorites.Items[i].Text == eventArgs.Favorite.Name) {
+                        lstFavorites.Items[i].Tag = eventArgs.Favorite;
                         lstFavorites.SelectedIndex = i;
                         return;
                     }
                 }
                 //2. name does not exist, add a new one
                 NListBoxItem nListBoxItem = new NListBoxItem();
-                nListBoxItem.Text = eventArgs.texpressionFavorite_0.Name;
-                nListBoxItem.Tag = eventArgs.texpressionFavorite_0;
+                nListBoxItem.Text = eventArgs.Favorite.Name;
+                nListBoxItem.Tag = eventArgs.Favorite;
                 lstFavorites.Items.Add(nListBoxItem);
                 lstFavorites.SelectedIndex = lstFavorites.Items.Count - 1;
-                favoriteExpressions.Add(eventArgs.texpressionFavorite_0);
+                favoriteExpressions.Add(eventArgs.Favorite);
             }
         }
 
