@@ -46,7 +46,7 @@ internal partial class AnalysisState
 
     internal ErosionLabels TimeSeriesCache;
 
-    internal MapControl.GClass321 MapOptions;
+    internal MapControl.ArrowSettings MapOptions;
 
     internal bool IsLoaded;
 
@@ -140,7 +140,7 @@ internal partial class AnalysisState
         ChartHost = new MeshBuilder(mainForm);
         TimeSeriesCache = new ErosionLabels(null);
         Runoff = new RunoffSettings(mainForm);
-        MapOptions = new MapControl.GClass321();
+        MapOptions = new MapControl.ArrowSettings();
         RenderQueue = new LayerExporter();
         FavoriteStore = new DataSourceManager();
         Favorites = new Dictionary<int, FavoritePage>();

@@ -5050,7 +5050,7 @@ public class AppHelpers
 		return Localizer2.GetLocalizedString("8357") + Localizer2.GetLocalizedString("613");
 	}
 
-	public static int GetMaxRightEdge(Control[] controls)
+	public static int GetMaxRightEdge(params Control[] controls)
 	{
 		int num = 0;
 		for (int i = 0; i < controls.Length; i++)

@@ -130,7 +130,7 @@ public partial class BaseLayerProperties : UserControl
 			return;
 		}
 		Dictionary<string, string> dictionary = BuildFieldAliasMap();
-		FieldCatalog.FieldDefinition[] definitions = ScenarioChart.gclass38_0;
+		FieldCatalog.FieldDefinition[] definitions = ScenarioChart.ScenarioFields;
 		FieldCatalog.FieldDefinition definition;
 		for (int i = 0; i < definitions.Length; i++)
 		{
@@ -665,7 +665,7 @@ public partial class BaseLayerProperties : UserControl
 		if (chartFavorites.SelectedIndex() >= 0)
 		{
 			ChartFavorite favorite = (ChartFavorite)chartFavorites.items.method_10(chartFavorites.SelectedIndex()).Value;
-			SelectChartStyle(favorite.tgis_ChartStyle_0, favorite.ScenarioMode);
+			SelectChartStyle(favorite.ChartStyle, favorite.ScenarioMode);
 			SetChartSizeValue(numChartSize, favorite.Size);
 			ApplyChartColors(favorite.Colors);
 			FillGridColumn(favorite.ChartSeries, 1);

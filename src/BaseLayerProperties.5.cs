@@ -375,7 +375,7 @@ public partial class BaseLayerProperties : UserControl
         return false;
       }
       favorite = new ChartFavorite(this.gclass259_0.LayerName);
-      favorite.tgis_ChartStyle_0 = this.GetChartStyle();
+      favorite.ChartStyle = this.GetChartStyle();
       favorite.Size = BaseLayerProperties.GetChartSize(this.numChartSize);
       favorite.MaxY = this.txtChartMaxY.Text;
       favorite.ChartSeries = str;

@@ -63,11 +63,11 @@ internal class BrushBitmapFactory
 		pattern.color = color;
 		// Cache check compares packed ARGB only. Changing one colour channel rebuilds the tile,
 		// and asking for the same colour again returns the same Bitmap object.
-		if (cache[index].Image == null || pattern.color.ARGB != cache[index].tgis_Color_0.ARGB)
+		if (cache[index].Image == null || pattern.color.ARGB != cache[index].Color.ARGB)
 		{
 			// Recorded before drawing so the next call with this colour hits the cache. The
 			// previous Bitmap in the slot is dropped without being disposed.
-			cache[index].tgis_Color_0 = pattern.color;
+			cache[index].Color = pattern.color;
 			switch (index)
 			{
 				case 0:

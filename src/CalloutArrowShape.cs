@@ -106,7 +106,7 @@ internal class CalloutArrowShape : CalloutShape
 		pen.Width = lineWidth;
 		PointF anchor = this.anchorScreen;
 		PointF start;
-		this.enum16_0 = this.ResolveAnchorSide(bounds, anchor, out start);
+		this.anchorSide = this.ResolveAnchorSide(bounds, anchor, out start);
 		if (this.ShowLeader)
 		{
 			float leaderY;
@@ -133,12 +133,12 @@ internal class CalloutArrowShape : CalloutShape
 				{
 					if (anchor.X < bounds.X)
 					{
-						this.enum16_0 = CalloutShape.AnchorSide.LeftSide1;
+						this.anchorSide = CalloutShape.AnchorSide.LeftSide1;
 						start = new PointF(bounds.X, (bounds.Top + bounds.Bottom) / 2f);
 					}
 					else if (anchor.X > bounds.Right)
 					{
-						this.enum16_0 = CalloutShape.AnchorSide.RightSide1;
+						this.anchorSide = CalloutShape.AnchorSide.RightSide1;
 						start = new PointF(bounds.Right, (bounds.Top + bounds.Bottom) / 2f);
 					}
 				}

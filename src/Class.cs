@@ -1226,7 +1226,7 @@ internal class LayerIdAssigner
             // The range is sampled from the raster cells in a one-cell-wide ring just outside the
             // polygon (buffer minus shape). If the ring holds no cells, list[0] throws and false
             // is returned.
-            List<SamplePoint> list = InverseDistanceSampler.CollectPointsInside(AppHelpers.SharedTopology().MakeBuffer(shape, this.layerSettings.CellWidth).Difference(shape, true).AsPolygon(), this.layerSettings, true);
+            List<SamplePoint> list = InverseDistanceSampler.CollectPointsInside(AppHelpers.SharedTopology().MakeBuffer(shape, this.layerSettings.CellWidth()).Difference(shape, true).AsPolygon(), this.layerSettings, true);
 
             // Min and max both start from the first sample. For example, samples 12.5, 10.2 and
             // 11.0 give min 10.2 and max 12.5.

@@ -68,7 +68,7 @@ internal class LayerSyncBase : ObjectImporter
 
     private void RegisterObject(TObject obj)
     {
-        this.project.Lists[this.SectionIndex].Add(obj.ID, (object)obj);
+        this.project.Lists[this.SectionIndex].Add(obj.ID, obj);
         // When forceReplace is on, Data[4] of every registered object is overwritten with
         // pendingTitle.
         if (this.options.forceReplace)

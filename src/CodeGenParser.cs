@@ -607,14 +607,14 @@ internal class ExpressionParser
         string left;
         string right;
         if (length > 0) {
-            node.enum8_0 = StatusKind.Option6;
+            node.Operator = StatusKind.Option6;
             left = condition.Substring(0, length);
             right = condition.Substring(length + 6);
         }
         else {
             StatusKind kind;
             if (TryParseOperator(condition, out kind, out left, out right)) {
-                node.enum8_0 = kind;
+                node.Operator = kind;
             }
         }
         if (length >= condition.Length) {

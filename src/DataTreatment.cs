@@ -455,32 +455,32 @@ public class DataTreatment : UserControl
             stringBuilder.AppendLine(Localizer2.GetLocalizedString("6553"));
 
             stringBuilder.AppendLine(Localizer2.GetLocalizedString("4812"));
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("5113") + tab + this.currentTreatment.gclass294_0.string_0);
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4815") + tab + this.currentTreatment.gclass294_0.int_0);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("5113") + tab + this.currentTreatment.Settings.label);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4815") + tab + this.currentTreatment.Settings.index);
 
             stringBuilder.AppendLine(Localizer2.GetLocalizedString("4813"));
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4732") + " " + dataUnit + tab + this.currentTreatment.gclass294_0.double_1);
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4733") + " " + dataUnit + tab + this.currentTreatment.gclass294_0.double_2);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4732") + " " + dataUnit + tab + this.currentTreatment.Settings.endValue);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4733") + " " + dataUnit + tab + this.currentTreatment.Settings.stepValue);
 
             stringBuilder.AppendLine(Localizer2.GetLocalizedString("4814"));
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4732") + " " + dataUnit + tab + this.currentTreatment.gclass294_0.double_3);
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4733") + " " + dataUnit + tab + this.currentTreatment.gclass294_0.double_4);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4732") + " " + dataUnit + tab + this.currentTreatment.Settings.minValue);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4733") + " " + dataUnit + tab + this.currentTreatment.Settings.maxValue);
 
             stringBuilder.AppendLine(Localizer2.GetLocalizedString("4816"));
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4824") + tab + this.currentTreatment.gclass294_0.double_5);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4824") + tab + this.currentTreatment.Settings.defaultValue);
 
             stringBuilder.AppendLine(Localizer2.GetLocalizedString("4817"));
 
             string str = Localizer2.GetLocalizedString("6092");
             // The reference series path is appended only when one is set, so the line can be just
             // the label.
-            if (this.currentTreatment.gclass294_0.timeSeriesType_0 != null)
+            if (this.currentTreatment.Settings.seriesType != null)
             {
-                str += tab + this.currentTreatment.gclass294_0.timeSeriesType_0.Fn.TSFile.FilePath;
+                str += tab + this.currentTreatment.Settings.seriesType.Fn.TSFile.FilePath;
             }
 
             stringBuilder.AppendLine(str);
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4826") + tab + this.currentTreatment.gclass294_0.double_6);
+            stringBuilder.AppendLine(Localizer2.GetLocalizedString("4826") + tab + this.currentTreatment.Settings.baseValue);
             stringBuilder.AppendLine();
 
             if (this.editShapeCommand.Checked)
@@ -738,19 +738,19 @@ public class DataTreatment : UserControl
     /// </summary>
     private int ToSeriesIndex(int index)
     {
-        if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.SelectedGroup != null)
+        if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.get_SelectedGroup() != null)
         {
             int num = -1;
 
-            DataType dataType = this.currentTreatment.CurrentDataType;
+            DataType dataType = this.currentTreatment.get_CurrentDataType();
 
             if (dataType == DataType.B)
             {
-                num = this.currentTreatment.SelectedGroup.class833_0.method_1(index);
+                num = this.currentTreatment.get_SelectedGroup().class833_0.method_1(index);
             }
             else if (dataType == DataType.C)
             {
-                num = this.currentTreatment.SelectedGroup.class833_1.method_1(index);
+                num = this.currentTreatment.get_SelectedGroup().class833_1.method_1(index);
             }
 
             if (num >= 0)
@@ -1161,18 +1161,18 @@ public class DataTreatment : UserControl
     /// </summary>
     private int ToRowIndex(int index)
     {
-        if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.SelectedGroup != null)
+        if (this.cmbType.SelectedIndex() > 0 && this.currentTreatment != null && this.currentTreatment.get_SelectedGroup() != null)
         {
             int num = -1;
-            DataType dataType = this.currentTreatment.CurrentDataType;
+            DataType dataType = this.currentTreatment.get_CurrentDataType();
 
             if (dataType == DataType.B)
             {
-                num = this.currentTreatment.SelectedGroup.class833_0.method_4(index);
+                num = this.currentTreatment.get_SelectedGroup().class833_0.method_4(index);
             }
             else if (dataType == DataType.C)
             {
-                num = this.currentTreatment.SelectedGroup.class833_1.method_4(index);
+                num = this.currentTreatment.get_SelectedGroup().class833_1.method_4(index);
             }
 
             if (num >= 0)
@@ -1692,11 +1692,11 @@ public class DataTreatment : UserControl
             // chosen, because the A rows do not depend on the check.
             if ((object)this.detailGrid.GetSeries() == (object)this.currentTreatment)
             {
-                if (dataType != this.currentTreatment.CurrentDataType)
+                if (dataType != this.currentTreatment.get_CurrentDataType())
                 {
                     shouldUpdateTable = true;
                 }
-                else if (treatmentType != this.currentTreatment.CurrentTreatment && dataType != DataType.A)
+                else if (treatmentType != this.currentTreatment.get_CurrentTreatment() && dataType != DataType.A)
                 {
                     shouldUpdateTable = true;
                 }
@@ -1705,8 +1705,8 @@ public class DataTreatment : UserControl
             // These must be set before SetSeries, since the grid builds its rows from
             // CurrentTreatment and CurrentDataType, and ToSeriesIndex/ToRowIndex read
             // CurrentDataType later.
-            this.currentTreatment.CurrentTreatment = treatmentType;
-            this.currentTreatment.CurrentDataType = dataType;
+            this.currentTreatment.set_CurrentTreatment(treatmentType);
+            this.currentTreatment.set_CurrentDataType(dataType);
 
             if (shouldUpdateTable)
             {

@@ -1060,7 +1060,7 @@ public class Derive : UserControl
 	{
 		if (!suppressEvents && GetSettings().erosionIndex != null)
 		{
-			GetSettings().erosionIndex.double_0 = AppHelpers.ParseDoubleOrZero(txtCriticalVelocity.Text);
+			GetSettings().erosionIndex.CriticalVelocity = AppHelpers.ParseDoubleOrZero(txtCriticalVelocity.Text);
 			SetDirty(true);
 		}
 	}
@@ -1325,7 +1325,7 @@ public class Derive : UserControl
 			// Set after LoadItems, whose selection change clears suppressEvents in its finally.
 			// Otherwise the text assignments below would write back into settings.
 			suppressEvents = true;
-			txtCriticalVelocity.Text = GetSettings().erosionIndex.double_0.ToString();
+			txtCriticalVelocity.Text = GetSettings().erosionIndex.CriticalVelocity.ToString();
 			chkBed.Checked = GetSettings().shearStress.CreateBed;
 			txtBed.Text = GetSettings().shearStress.BedCoef.ToString();
 			chkBank.Checked = GetSettings().shearStress.CreateBank;

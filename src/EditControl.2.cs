@@ -543,7 +543,7 @@ public partial class EditControl : UserControl
 				return;
 			}
 			// Guards against a stale index after the item list has been rebuilt.
-			if (cmbSource.SelectedIndex < 0 || cmbSource.SelectedIndex >= cmbSource.items.Count)
+			if (cmbSource.SelectedIndex() < 0 || cmbSource.SelectedIndex() >= cmbSource.items.Count)
 			{
 				return;
 			}
@@ -553,9 +553,9 @@ public partial class EditControl : UserControl
 			string multiplyText = cmbMultiply.Text;
 			string divideText = cmbDivide.Text;
 			ResetComboBoxes();
-			if (cmbSource.items.GetItem(cmbSource.SelectedIndex).Value is FunctionType)
+			if (cmbSource.items.GetItem(cmbSource.SelectedIndex()).Value is FunctionType)
 			{
-				FunctionType functionType = (FunctionType)cmbSource.items.GetItem(cmbSource.SelectedIndex).Value;
+				FunctionType functionType = (FunctionType)cmbSource.items.GetItem(cmbSource.SelectedIndex()).Value;
 				for (int i = 0; i < functionType.Locations.Count; i++)
 				{
 					timeSeriesType = functionType.Locations[i];
@@ -574,9 +574,9 @@ public partial class EditControl : UserControl
 				SelectItemByKey(cmbSubtract, subtractText, wasUpdating);
 				FixEmptyComboSelections(wasUpdating);
 			}
-			else if (cmbSource.items.GetItem(cmbSource.SelectedIndex).Value is TimeSeriesType)
+			else if (cmbSource.items.GetItem(cmbSource.SelectedIndex()).Value is TimeSeriesType)
 			{
-				timeSeriesType = (TimeSeriesType)cmbSource.items.GetItem(cmbSource.SelectedIndex).Value;
+				timeSeriesType = (TimeSeriesType)cmbSource.items.GetItem(cmbSource.SelectedIndex()).Value;
 				isSeries = true;
 				FunctionType fn = timeSeriesType.Fn;
 				int j;

@@ -89,7 +89,7 @@ internal class EpanetPropertyBuilder : ShapePropertyBuilder
         {
             AddMapProperties(MainForm.MapPanel.gclass38_9, customProperty, false);
         }
-        AddRequiredProperties(ScenarioChart.gclass38_0, customProperty);
+        AddRequiredProperties(ScenarioChart.ScenarioFields, customProperty);
         if (LayerIndex == 3)
         {
             CoordinateWriter.AddAttributeProperties(customProperty, shape, PropertyIndex, LayerHelper);

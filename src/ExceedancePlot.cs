@@ -706,7 +706,7 @@ public class ExceedancePlot : UserControl
 				{
 					// For event type 0 the selected events pass through this filter before they
 					// are used to trim the series.
-					list = TimeSeriesTreatment.smethod_0(list, PCSWMM.Enums.DataType.Missing, false);
+					list = TimeSeriesTreatment.MergeRanges(list, PCSWMM.Enums.DataType.Missing, false);
 				}
 			}
 			int num2;

@@ -80,8 +80,8 @@ internal class FloodLevelCalculator
         // an earlier chain filled.
         foreach (PointChain item in chains)
         {
-            interpolator.SetSamples(item.GetOwner().method_3(false));
-            interpolator.FillGridParallel(grid, cs, item.GetOwner().method_0());
+            interpolator.SetSamples(item.GetOwner().GetProfilePoints(false));
+            interpolator.FillGridParallel(grid, cs, item.GetOwner().BuildPolygon());
         }
     }
 

@@ -545,7 +545,7 @@ public class FormAnimateProperties : MyPopup
 			{
 				if (e.RowIndex == referenceRowIndex)
 				{
-					ScenarioChart.ChartFields[7].Name = text;
+					ScenarioChart.ScenarioFields[7].Name = text;
 					return;
 				}
 				ProjectScenario scenario = (ProjectScenario)grid.Rows[e.RowIndex].Cells[3].Value;
@@ -1024,7 +1024,7 @@ public class FormAnimateProperties : MyPopup
         {
 			// CanActivate is checked first so that a gradient picker is not reopened while one is
 			// still being dismissed.
-			if (!MyPopup.CanActivate)
+			if (!MyPopup.CanActivate())
             {
 				return;
 			}
@@ -1711,7 +1711,7 @@ public class FormAnimateProperties : MyPopup
 		// only holds the stored colour and the reference field name.
 		ProjectScenario reference = new ProjectScenario();
 		reference.ChangeTabColor(referenceColor);
-		reference.DisplayName = ScenarioChart.ChartFields[7].Name;
+		reference.DisplayName = ScenarioChart.ScenarioFields[7].Name;
 		referenceRowIndex = grid.Rows.Count;
 		grid.Rows.Add();
 		grid.Rows[referenceRowIndex].Cells[0].Value = reference.TabColor;

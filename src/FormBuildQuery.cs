@@ -355,7 +355,7 @@ public class FormBuildQuery : HelpAwareForm
         }
         // This assumes both forms list operators in the same order, including "like" for string
         // fields.
-        this.cmbOperator.SelectedIndex(selectForm.cmbOperator.SelectedIndex);
+        this.cmbOperator.SelectedIndex(selectForm.cmbOperator.SelectedIndex());
     }
 
     internal void SetLayer(TGIS_LayerVector vectorLayer, List<ColumnInfo2> layerColumns = null)

@@ -707,9 +707,9 @@ public class FormCreateTS : HelpAwareForm
 				{
 					layerLinks = null;
 				}
-				if (layerLinks != null && layerLinks.tgis_LayerVector_0 != null)
+				if (layerLinks != null && layerLinks.Layer != null)
 				{
-					FormCreateTS.settings.LayerName = layerLinks.tgis_LayerVector_0.Name;
+					FormCreateTS.settings.LayerName = layerLinks.Layer.Name;
 				}
 				else
 				{

@@ -342,7 +342,7 @@ public class FormDataTreatment : HelpAwareForm
             this.lblMaxRateUnits.Text = str;
             this.treatment = auditTreatment;
             if (auditTreatment != null)
-                this.settings = auditTreatment.gclass294_0;
+                this.settings = auditTreatment.Settings;
             this.LoadSettings();
         }
         catch (Exception ex)

@@ -1687,13 +1687,13 @@ public partial class FormDesignStorm : HelpAwareForm {
 			case ProfileKind.const_5: // Hurricane
 			HurricaneStorm hurricaneStorm = storm as HurricaneStorm;
 			if (hurricaneStorm != null) {
-				hurricaneStorm.Range = cmbHurricaneArea.Text;
+				hurricaneStorm.set_Range(cmbHurricaneArea.Text);
 			}
 			break;
 			case ProfileKind.const_6: // Timmins
 			HurricaneStorm timminsStorm = storm as HurricaneStorm;
 			if (timminsStorm != null) {
-				timminsStorm.Range = cmbTimminsArea.Text;
+				timminsStorm.set_Range(cmbTimminsArea.Text);
 			}
 			break;
 			case ProfileKind.const_7: // SCS ASC
@@ -2652,8 +2652,8 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 		QuartileRainfallSeries huffStorm = storm as QuartileRainfallSeries;
 		if (huffStorm != null) {
-			huffStorm.Range = cmbHuffArea.Text;
-			huffStorm.Quartile = cmbHuffQuartile.Text;
+			huffStorm.set_Range(cmbHuffArea.Text);
+			huffStorm.set_Quartile(cmbHuffQuartile.Text);
 			huffStorm.method_3(depth);
 			huffStorm.method_5(interval);
 			huffStorm.imethod_5(duration / 60d);

@@ -74,9 +74,9 @@ public class FormDisaggregationReport : Form {
 			this.Refresh();
 			this.AddReportTab(Localizer2.GetLocalizedString("2714"), this.engine.logBuilder.ToString());
 			this.AddReportTab(resultTitle, this.engine.resultLog.ToString());
-			this.AddReportTab(this.engine.gclass64_0.string_0, this.engine.gclass64_0.stringBuilder_0.ToString());
+			this.AddReportTab(this.engine.hourlySummary.SeriesId, this.engine.hourlySummary.Report.ToString());
 			for (int i = 0; i < this.engine.runList.Count; i++) {
-				this.AddReportTab(this.engine.runList[i].string_0, this.engine.runList[i].stringBuilder_0.ToString());
+				this.AddReportTab(this.engine.runList[i].SeriesId, this.engine.runList[i].Report.ToString());
 			}
 			this.tabControl.SelectedIndex = 0;
 			// Relayout only when the tab control runs into the button row or past the client area,

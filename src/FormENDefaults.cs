@@ -144,7 +144,7 @@ public class FormENDefaults : Form {
     private void ApplyDefaults(object sender, PropertyEventArgs e) {
         // Edit styles 3 and 4 are given their choice list through a shared static before the grid
         // reads the value.
-        if (e.method_0().method_11() == 3 || e.method_0().method_11() == 4) {
+        if (e.method_0().GetEditStyle() == 3 || e.method_0().GetEditStyle() == 4) {
             AppContext.string_0 = optionGroup.GetChoices(e.method_0().method_13());
         }
         if (e.method_0().type_1 != null && e.method_0().type_1 == typeof(CoordinateSystemEditor)) {

@@ -193,7 +193,7 @@ public class FormENOptions : HelpAwareForm
     private void OnGetValue(object sender, PropertyEventArgs e)
     {
         OptionGroup tag = (OptionGroup)this.propGrid.Tag;
-        if ((e.method_0().method_11() == 3) || (e.method_0().method_11() == 4))
+        if ((e.method_0().GetEditStyle() == 3) || (e.method_0().GetEditStyle() == 4))
         {
             AppContext.string_0 = tag.GetChoices(e.method_0().method_13());
         }

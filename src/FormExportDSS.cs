@@ -188,12 +188,12 @@ public class FormExportDSS : Form
 			return;
 		}
 		object[] array = new object[this.grid.Columns.Count];
-		array[this.idColumn] = item.Series.TimeSeries.ID;
+		array[this.idColumn] = item.SeriesInfo.Source.ID;
 		array[this.typeColumn] = item.Type;
 		array[this.categoryColumn] = item.Category;
-		array[this.partDColumn] = item.Series.PartD;
-		array[this.partEColumn] = item.Series.PartE;
-		array[this.unitsColumn] = item.Series.Units;
+		array[this.partDColumn] = item.SeriesInfo.Period;
+		array[this.partEColumn] = item.SeriesInfo.Interval;
+		array[this.unitsColumn] = item.SeriesInfo.Units;
 		this.grid.Rows.Add(array);
 		this.grid.Rows[this.grid.Rows.Count - 1].Tag = item;
 	}
@@ -236,7 +236,7 @@ public class FormExportDSS : Form
 			}
 			if (flag5 && text.Contains("<location>"))
 			{
-				text = text.Replace("<location>", item.Series.TimeSeries.ID);
+				text = text.Replace("<location>", item.SeriesInfo.Source.ID);
 			}
 			this.grid.Rows[i].Cells[column].Value = text;
 		}
@@ -452,8 +452,8 @@ public class FormExportDSS : Form
 					// selects that row.
 					DssPath dssPath = new DssPath(text, text2, text3, this.grid.Rows[num].Cells[this.partDColumn].Value.ToString(), partE, text4, RecordType.Regular, "", "", -9999.0, -9999.0, -9999.0);
 					DssExportItem item = (DssExportItem)this.grid.Rows[num].Tag;
-					item.Series.DssPath = dssPath;
-					item.Series.Units = units;
+					item.SeriesInfo.DssPath = dssPath;
+					item.SeriesInfo.Units = units;
 				}
 				num++;
 			}

@@ -986,7 +986,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         switch (settings.KmlType)
         {
-            case TOutput.Single:
+            case TOutput.One:
                 settings.IsCustom = false;
                 exporter.ExportRadarLayers(reportItem, log);
                 break;

@@ -1092,11 +1092,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	private bool ConvertNetToInp(string path)
 	{
 		InputFileConverter converter = new InputFileConverter();
-		if (converter.method_3(path) == 0)
+		if (converter.LoadFile(path) == 0)
 		{
 			string text = Path.ChangeExtension(path, ".inp");
 			// Success is judged by the output file existing, not by a result from the writer.
-			converter.method_0().vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(text);
+			converter.GetProject().vmethod_1(SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(text);
 			return File.Exists(text);
 		}
 		return false;

@@ -352,7 +352,7 @@ public partial class FormMain
 	internal RadarDataManager rapProject => radarDataManager;
 
 	// The map's animation control.
-	internal Configure GetAnimator() => MapPanel.AnimateControl;
+	internal MapControl GetAnimator() => MapPanel;
 
 	internal LayerVisibilityManager GetLayerManager() => LayerOps;
 
@@ -915,4 +915,119 @@ public partial class FormMain
 
 		public const int Conduit = global::ObjectType.Conduit;
 	}
+
+	// Theme colours, read from the Nevron palette that RefreshAllViews applies to the window.
+	internal static Color CaptionTextColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.WindowText;
+
+	internal static Color LabelForeColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlText;
+
+	internal static Color HeaderForeColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlText;
+
+	internal static Color PathTextColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.WindowText;
+
+	internal Color EditorBackColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.Window;
+
+	internal Color ListBackColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.Window;
+
+	internal Color GalleryFillColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.Window;
+
+	internal Color galleryBackColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.Window;
+
+	internal Color CursorLineColor => Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight;
+
+	internal Color color_1 => Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight;
+
+	// The grid-run requester sends its address (kept in SecondaryLockName) and then the port it
+	// listens on, which RemoteListener.HandleRequest stores in int_12; workers report back there.
+	internal int remote_port => int_12;
+
+	internal void method_827(Graphics graphics, ToolbarDecorator decorator) => PaintSplitterLines(graphics, decorator);
+
+	internal void method_352(bool addNewField, PCSWMM.LyrProp.TField field) => ShowRestructureDialog(addNewField, field);
+
+	internal void UpdateLayerList() => RefreshLayerList();
+
+	internal void CreateTimeSeries() => ShowCreateTimeSeriesDialog();
+
+	internal void ProcessMapKeyDown(KeyEventArgs e) => ProcessShortcutKey(e);
+
+	internal void ProcessBackgroundKeyDown(KeyEventArgs e) => HandleFloatingScriptKeys(e);
+
+	internal void CloseLayer(string layerName) => RemoveLayerIfPresent(layerName);
+
+	internal List<ProjectScenario> Scenarios => gclass1_0?.Scenarios;
+
+	internal ProjectFile ProjectInfo => gclass1_0;
+
+	// Offsets are depths when the project's LINK_OFFSETS option (Options slot 27) is DEPTH.
+	internal bool UsesDepthOffsets() => GetProject() != null && GetProject().IsSpecialOptionSet();
+
+	internal bool method_579() => UsesDepthOffsets();
+
+	internal void GetSelectionState(out bool hasSelection, out bool isMultiple, out TGIS_Shape selectedShape) => GetSelectedShapeState(out hasSelection, out isMultiple, out selectedShape);
+
+	/// <summary>Clears the shape selection of every vector layer in the viewer.</summary>
+	internal void DeselectAll()
+	{
+		foreach (TGIS_Layer layer in LayerUtils.GetViewerLayers(Viewer, false))
+		{
+			if (layer is TGIS_LayerVector vectorLayer)
+			{
+				vectorLayer.DeselectAll();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Slope of the conduit drawn by the shape, as LinkLayer2 computes it: drop divided by the
+	/// horizontal run, where the run is the square root of length squared minus drop squared.
+	/// offsetsAreDepths (HasValidConduits) adds the node inverts (project lists 4 to 7, Data[7])
+	/// to the offsets. Returns 0 when the conduit, a node or the length is missing, and -999 when
+	/// the drop is at least the length.
+	/// </summary>
+	internal double CalculateCurveRatio(TGIS_Shape shape, StringBuilder messages, bool offsetsAreDepths)
+	{
+		TProject project = GetProject();
+		if (shape == null || project == null || !project.Lists[8].TryGetValue(ShapeExtensions.GetName(shape), out TObject conduit) || !(conduit is TLink link))
+		{
+			return 0.0;
+		}
+		double inletInvert = 0.0;
+		double outletInvert = 0.0;
+		if (!TryGetNodeInvert(project, link.Node1, out inletInvert) || !TryGetNodeInvert(project, link.Node2, out outletInvert))
+		{
+			return 0.0;
+		}
+		double inletOffset = AppHelpers.ParseDoubleOrZero(link.Data[7]);
+		double outletOffset = AppHelpers.ParseDoubleOrZero(link.Data[8]);
+		double length = AppHelpers.ParseDoubleOrZero(link.Data[5]);
+		if (length == 0.0)
+		{
+			return 0.0;
+		}
+		double drop = offsetsAreDepths ? inletInvert + inletOffset - (outletInvert + outletOffset) : inletOffset - outletOffset;
+		double runSquared = length * length - drop * drop;
+		if (runSquared <= 0.0)
+		{
+			return -999.0;
+		}
+		return Math.Round(drop / Math.Sqrt(runSquared), 5);
+	}
+
+	private static bool TryGetNodeInvert(TProject project, string nodeId, out double invert)
+	{
+		invert = 0.0;
+		for (int i = 4; i <= 7; i++)
+		{
+			if (nodeId != null && project.Lists[i].TryGetValue(nodeId, out TObject node))
+			{
+				invert = AppHelpers.ParseDoubleOrZero(node.Data[7]);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	// The analysis state reads and applies the layer settings of a project or radar settings file.
+	internal AnalysisState LayerSettings => ModelBridge;
 }

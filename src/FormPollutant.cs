@@ -187,7 +187,7 @@ public class FormPollutant : HelpAwareForm
 			// Edit styles 3 and 4 are the combo editors. Their choice list is passed through the
 			// shared AppContext.string_0 before the editor opens. That list is null for any combo
 			// index other than 1 or 8.
-			if (e.method_0().method_11() == 3 || e.method_0().method_11() == 4)
+			if (e.method_0().GetEditStyle() == 3 || e.method_0().GetEditStyle() == 4)
 			{
 				if (e.method_0().method_13() == 1)
 				{

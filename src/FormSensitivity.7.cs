@@ -885,10 +885,10 @@ public partial class FormSensitivity : Form
                 isSaving = true;
                 // Slider and text box arrays are indexed by position in the saved set, so a saved
                 // set longer than trackBars would throw and be reported through the error dialog.
-                for (int i = 0; i < savedState.gclass133_0.Length; i++)
+                for (int i = 0; i < savedState.Indices.Length; i++)
                 {
-                    trackBars[i].TrackBarElement.Value = savedState.gclass133_0[i].high;
-                    textBoxes[i].Text = string.Format("{0}", (object)savedState.gclass133_0[i].high);
+                    trackBars[i].TrackBarElement.Value = savedState.Indices[i].high;
+                    textBoxes[i].Text = string.Format("{0}", (object)savedState.Indices[i].high);
                     textBoxes[i].Refresh();
                 }
                 PositionMarkers();

@@ -1314,7 +1314,7 @@ public class FormShapeUnion : HelpAwareForm
                     try
                     {
                         pcswmmLayer.SuspendFieldEvents();
-                        TatukGIS.NDK.TGIS_Shape resultShape = editCommand.tgis_Shape_0;
+                        TatukGIS.NDK.TGIS_Shape resultShape = editCommand.Shape;
                         if (AppHelpers.GetShapeFieldString(resultShape, "InletNode") != this.records[i].Title)
                         {
                             resultShape.SetField("InletNode", this.records[i].Title);
@@ -1769,7 +1769,7 @@ public class FormShapeUnion : HelpAwareForm
         ShapeEditCommand editCommand = this.grid.Tag as ShapeEditCommand;
         if (editCommand != null)
         {
-            return editCommand.tgis_Shape_0;
+            return editCommand.Shape;
         }
         return null;
     }

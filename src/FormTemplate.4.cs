@@ -382,7 +382,7 @@ public partial class FormTemplate : Form, INamedForm
         try
         {
             TaskDialog taskDialog = new TaskDialog(this);
-            taskDialog.SetText(Localizer2.GetLocalizedString("5671"), Localizer2.GetLocalizedString("5672"), Localizer2.GetLocalizedString("5673"), TaskDialogButtons.Cancel, 0);
+            taskDialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("5671"), Localizer2.GetLocalizedString("5672"), Localizer2.GetLocalizedString("5673"), TaskDialogButtons.Cancel, 0);
             taskDialog.AddCommandLink(1, PCSWMM.Properties.Resources.revert48, Localizer2.GetLocalizedString("5674"), string.Format(Localizer2.GetLocalizedString("5675"), currentPage.PageSetup.Paper, currentPage.PageSetup.ToString()));
             taskDialog.AddCommandLink(0, PCSWMM.Properties.Resources.refresh48, Localizer2.GetLocalizedString("5676"), Localizer2.GetLocalizedString("5677"));
             int num = taskDialog.ShowTaskDialog();

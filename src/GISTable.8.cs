@@ -214,7 +214,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     // Under the EPANET engine, entries of ScenarioChart.gclass38_0 with an empty
                     // caption are skipped entirely, though their field is still consumed from
                     // remainingFields.
-                    if (!mainForm.IsEpanetEngine() || definitions != ScenarioChart.gclass38_0 || !string.IsNullOrEmpty(caption))
+                    if (!mainForm.IsEpanetEngine() || definitions != ScenarioChart.ScenarioFields || !string.IsNullOrEmpty(caption))
                     {
                         string unit;
                         // Some positions take the project-level unit instead of the
@@ -396,7 +396,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             {
                 AppendColumns(definitions, unitSystem, fields, columns, null, false);
             }
-            AppendColumns(ScenarioChart.gclass38_0, unitSystem, fields, columns, null, true);
+            AppendColumns(ScenarioChart.ScenarioFields, unitSystem, fields, columns, null, true);
             AppendColumns(PcswmmResultUpdater.GetNodeColumns(), unitSystem, fields, columns, null, true);
             if (excludeMapFields)
             {
@@ -509,7 +509,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             {
                 AppendColumns(definitions, unitSystem, fields, columns, null, false);
             }
-            AppendColumns(ScenarioChart.gclass38_0, unitSystem, fields, columns, null, true);
+            AppendColumns(ScenarioChart.ScenarioFields, unitSystem, fields, columns, null, true);
             if (layerType == 3)
             {
                 AppendColumns(CoordinateWriter.GetAttributeDefinitions(), unitSystem, fields, columns, null, true);

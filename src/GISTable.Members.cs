@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
+using PCSWMM;
 using TatukGIS.NDK;
 
 /// <summary>
@@ -435,5 +437,737 @@ public partial class GISTable
         {
             this.ResetSelectionState();
         }
+    }
+    // The favourite, filter and toolbar parts below are kept in GISTable.Designer.old.cs under
+    // these names.
+
+    internal void ApplyFavoriteLayout(FavoriteTable favorite) => this.ApplyFavorite(favorite);
+
+    private void ApplyTableState(FavoriteTable favorite) => this.ApplyFavorite(favorite);
+
+    private BaseFavorite CreateFavorite() => this.CreateFavoriteFromView();
+
+    private void ApplyFilter(string rowFilter) => this.ApplyRowFilter(rowFilter);
+
+    private void ncommand_14_Click(object sender, CommandEventArgs e) => this.cellAlignCommand_Click(sender, e);
+
+    private void ncommand_15_Click(object sender, CommandEventArgs e) => this.commandSynchronize_Click(sender, e);
+
+    private void method_227() => this.ApplyLargeToolbarLayout();
+
+    private void method_229() => this.ApplySmallToolbarLayout();
+
+    internal void ngalleryPanel_0_ItemClick(object sender, NGalleryItemEventArgs e) => this.galleryPanel_ItemClick(sender, e);
+
+    internal void method_224(FavoriteTable favorite) => this.ApplyFavorite(favorite);
+
+    internal void method_231() => this.ReloadFavorites();
+
+    internal string method_219() => this.SelectedFavoriteName;
+
+    internal void method_218(string favoriteName) => this.SelectFavorite(favoriteName);
+
+    internal void RefreshTable(bool fullReset) => this.ReloadView(fullReset);
+
+    internal void RefreshData() => this.ReloadView(true);
+
+    /// <summary>
+    /// Shows the saved table view of this name; when there is none (e.g. it was just deleted),
+    /// the table's own view is shown again.
+    /// </summary>
+    internal void OpenTable(string name)
+    {
+        FavoriteTable favorite;
+        if (string.IsNullOrEmpty(name) || !this.mainForm.GetDefaultSettings().TryGetValue(name, out favorite))
+        {
+            favorite = this.GetOrCreateViewState();
+        }
+        this.ApplyFavorite(favorite);
+    }
+
+    /// <summary>
+    /// Writes an edited cell of a SWMM model table (not a map layer) into its object. The object
+    /// is the one found by ResolveActiveObject for the row; the ID column renames it.
+    /// </summary>
+    internal bool TryEditCell(int rowIndex, int columnIndex, ref string text, bool showMessages, out string error)
+    {
+        if (this.currentTableId == 34 || this.IsLidTabSelected())
+        {
+            // LID usage rows hold the unit object of the row; TrySetCellValue writes the unit.
+            string unitError = null;
+            bool written = this.TrySetCellValue(rowIndex, columnIndex, ref text, showMessages, ref unitError);
+            error = unitError;
+            return written;
+        }
+        string id = this.grid.Rows[rowIndex].Cells[GetTableName()].Value?.ToString();
+        TObject target = this.GetActiveObject();
+        if (target == null)
+        {
+            this.ResolveActiveObject(id);
+            target = this.GetActiveObject();
+        }
+        return this.WriteCell(this.mainForm.GetProject(), target, rowIndex, columnIndex, ref text, showMessages, out error);
+    }
+
+    /// <summary>Writes an edited cell of an EPANET model table into its object.</summary>
+    internal bool TryCommitCell(int rowIndex, int columnIndex, ref string text, bool showMessages, out string error)
+    {
+        TBaseProject project = this.mainForm.GetEpanetProject();
+        string id = this.grid.Rows[rowIndex].Cells[0].Value?.ToString();
+        TObject target = null;
+        if (project != null && id != null && this.contextObject != null && columnIndex == 0)
+        {
+            // An edited ID cell holds the new name already, so the object is found by the old one.
+            id = this.contextObject.ToString();
+        }
+        if (project != null && id != null)
+        {
+            project.Lists[this.currentTableId].TryGetValue(id.Trim(), out target);
+        }
+        return this.WriteCell(project, target, rowIndex, columnIndex, ref text, showMessages, out error);
+    }
+
+    private TObject GetActiveObject()
+    {
+        switch (this.currentTableId)
+        {
+            case 2: return this.raingage;
+            case 23: return this.pattern;
+            case 24: return this.selectedTransect;
+            case 25: return this.hydrograph;
+            case 26: return this.pollutant;
+            case 27: return this.landuse;
+            case 28: return this.aquifer;
+            case 31: return this.selectedSnowpack;
+            case 32: return this.lid;
+            case 35: return this.selectedStreet;
+            case 36: return this.inlet;
+            default: return null;
+        }
+    }
+
+    /// <summary>
+    /// The ID column renames the object (the name must be new and not blank) and updates the
+    /// references to it. Any other column is written into the object: the tables with their own
+    /// row builder read the whole row back, the rain gage and aquifer tables go through
+    /// SwmmFieldWriter, a comment column sets Comment, and the other tables keep one Data slot per
+    /// column, in column order.
+    /// </summary>
+    private bool WriteCell(TBaseProject project, TObject target, int rowIndex, int columnIndex, ref string text, bool showMessages, out string error)
+    {
+        error = null;
+        if (project == null || target == null)
+        {
+            return false;
+        }
+        text = text?.Trim() ?? string.Empty;
+        Dictionary<string, TObject> list = project.Lists[this.currentTableId];
+        string columnName = this.grid.Columns[columnIndex].Name;
+        if (columnIndex == 0 || columnName == GetTableName())
+        {
+            string oldName = target.ID;
+            if (text.Length == 0 || (!AppHelpers.EqualsIgnoreCaseTrimmed(text, oldName) && list.ContainsKey(text)))
+            {
+                error = text;
+                if (showMessages)
+                {
+                    FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+                }
+                return false;
+            }
+            list.Remove(oldName);
+            target.ID = text;
+            list[text] = target;
+            project.ApplyEditAction(this.currentTableId, oldName, text);
+        }
+        else
+        {
+            this.grid.Rows[rowIndex].Cells[columnIndex].Value = text;
+            bool written;
+            switch (this.currentTableId)
+            {
+                case 23:
+                    written = this.BuildPatternObject(rowIndex, target.ID) != null;
+                    break;
+                case 25:
+                    written = this.BuildHydrographObject(rowIndex, target.ID) != null;
+                    break;
+                case 32:
+                    written = this.BuildTlidObject(rowIndex, target.ID) != null;
+                    break;
+                case 27 when target is TLanduse landuseItem:
+                    written = this.WriteLanduseCell(landuseItem, this.dataTable.Columns[columnName].Ordinal, text);
+                    break;
+                case 2 when target is TRaingage gage:
+                    written = SwmmFieldWriter.SetRaingageField(gage, columnIndex, text);
+                    break;
+                case 28 when target is TAquifer aquiferItem:
+                    written = SwmmFieldWriter.SetAquiferField(aquiferItem, columnIndex, text);
+                    break;
+                default:
+                    System.Reflection.FieldInfo comment = target.GetType().GetField("Comment");
+                    if (columnName == GetCancelCaption() && comment != null)
+                    {
+                        comment.SetValue(target, text);
+                        written = true;
+                    }
+                    else
+                    {
+                        int slot = this.dataTable.Columns.Contains(columnName) ? this.dataTable.Columns[columnName].Ordinal : columnIndex;
+                        if (this.currentTableId == 36)
+                        {
+                            slot = Array.FindIndex(FormInlet.GetFieldDefinitions(), field => field.string_0 == columnName);
+                        }
+                        else if (this.currentTableId == 24 || this.currentTableId == 35)
+                        {
+                            // These tables show ID and comment before the Data slots.
+                            slot -= 2;
+                        }
+                        written = target.Data != null && slot >= 0 && slot < target.Data.Length;
+                        if (written)
+                        {
+                            target.Data[slot] = text;
+                        }
+                    }
+                    break;
+            }
+            if (!written)
+            {
+                return false;
+            }
+        }
+        target.IsChanged = true;
+        return true;
+    }
+
+    /// <summary>
+    /// Fills the unit hydrograph table (25) for the month of the selected tab: ID, rain gage, the
+    /// R, T and K of each term and the three initial abstraction depths of each term, in the
+    /// column order BuildHydrographObject writes back.
+    /// </summary>
+    private void LoadHydrographGrid()
+    {
+        try
+        {
+            int month = (int)this.tabControl.SelectedTab.Tag;
+            FieldCatalog.FieldDefinition[] fields = FormHydrograph.smethod_3();
+            List<string> names = new List<string> { GetTableName() };
+            List<Type> types = new List<Type> { typeof(string) };
+            for (int i = 1; i < fields.Length; i++)
+            {
+                names.Add(fields[i].string_0);
+                types.Add(typeof(string));
+            }
+            this.DefineColumns(names.ToArray(), types.ToArray(), false);
+            foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[25])
+            {
+                THydrograph unitHydrograph = (THydrograph)item.Value;
+                object[] values = new object[this.dataTable.Columns.Count];
+                values[0] = unitHydrograph.ID;
+                values[1] = unitHydrograph.Raingage;
+                int column = 2;
+                for (int i = 0; i < 3; i++)
+                {
+                    for (int j = 0; j < 3; j++)
+                    {
+                        values[column++] = unitHydrograph.Params[month, j, i];
+                    }
+                }
+                for (int k = 0; k < 3; k++)
+                {
+                    for (int l = 0; l < 3; l++)
+                    {
+                        values[column++] = unitHydrograph.InitAbs[month, l, k];
+                    }
+                }
+                this.dataTable.Rows.Add(values);
+            }
+            this.columnSelectionActive = true;
+            this.ApplySortFromState(this.dataTable);
+            this.grid.Columns[GetTableName()].Frozen = true;
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.ResetSelectionState();
+        }
+    }
+    /// <summary>
+    /// Fills the transect table (24): ID, comment and the transect's Data slots (roughness, bank
+    /// stations and modifiers), named as in the transect editor.
+    /// </summary>
+    private void LoadStreetGrid()
+    {
+        FieldCatalog.FieldDefinition[] fields = FormTransect.smethod_3();
+        string[] dataColumns = new string[fields.Length - 2];
+        for (int i = 2; i < fields.Length; i++)
+        {
+            dataColumns[i - 2] = fields[i].string_0;
+        }
+        this.LoadObjectGrid(24, dataColumns, item => ((TTransect)item).Comment);
+    }
+
+    /// <summary>
+    /// Fills the street table (35): ID, comment and the street's Data slots, named as in the
+    /// street editor.
+    /// </summary>
+    private void LoadTransectGrid()
+    {
+        FieldCatalog.FieldDefinition[] fields = FormStreetEditor.GetColumnDefinitions();
+        string[] dataColumns = new string[fields.Length];
+        for (int i = 0; i < fields.Length; i++)
+        {
+            dataColumns[i] = fields[i].string_0;
+        }
+        this.LoadObjectGrid(35, dataColumns, item => ((TStreet)item).Comment);
+    }
+
+    /// <summary>
+    /// One row per object of a project list: ID, comment, then Data[0], Data[1], ... under the
+    /// given column names; WriteCell writes a cell back into the same slot.
+    /// </summary>
+    private void LoadObjectGrid(int listIndex, string[] dataColumns, Func<TObject, string> getComment)
+    {
+        try
+        {
+            List<string> names = new List<string> { GetTableName(), GetCancelCaption() };
+            names.AddRange(dataColumns);
+            Type[] types = new Type[names.Count];
+            for (int i = 0; i < types.Length; i++)
+            {
+                types[i] = typeof(string);
+            }
+            this.DefineColumns(names.ToArray(), types, false);
+            foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[listIndex])
+            {
+                object[] values = new object[this.dataTable.Columns.Count];
+                values[0] = item.Value.ID;
+                values[1] = getComment(item.Value);
+                for (int i = 0; i < dataColumns.Length && item.Value.Data != null && i < item.Value.Data.Length; i++)
+                {
+                    values[2 + i] = item.Value.Data[i];
+                }
+                this.dataTable.Rows.Add(values);
+            }
+            this.columnSelectionActive = true;
+            this.ApplySortFromState(this.dataTable);
+            this.grid.Columns[GetTableName()].Frozen = true;
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.ResetSelectionState();
+        }
+    }
+    /// <summary>
+    /// Fills the inlet table (36). A tab of one inlet type lists the inlets of that type with the
+    /// Data columns the type uses (FormInlet.GetTypeColumnRange); the other tabs list all inlets
+    /// with all the columns.
+    /// </summary>
+    private void LoadInletGrid()
+    {
+        try
+        {
+            int inletType = (int)this.tabControl.SelectedTab.Tag - 1;
+            bool singleType = inletType >= 0 && inletType < FormInlet.GetInletTypeNames().Length;
+            FieldCatalog.FieldDefinition[] fields = FormInlet.GetFieldDefinitions();
+            int first = 0;
+            int last = fields.Length - 1;
+            if (singleType)
+            {
+                FormInlet.GetTypeColumnRange(inletType, out first, out last);
+            }
+            List<string> names = new List<string> { GetTableName() };
+            List<Type> types = new List<Type> { typeof(string) };
+            for (int i = first; i <= last; i++)
+            {
+                names.Add(fields[i].string_0);
+                types.Add(typeof(string));
+            }
+            this.DefineColumns(names.ToArray(), types.ToArray(), false);
+            foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[36])
+            {
+                TInlet inletItem = item.Value as TInlet;
+                if (inletItem == null || (singleType && inletItem.InletType != inletType))
+                {
+                    continue;
+                }
+                object[] values = new object[this.dataTable.Columns.Count];
+                values[0] = inletItem.ID;
+                for (int i = first; i <= last && i < inletItem.Data.Length; i++)
+                {
+                    values[1 + i - first] = inletItem.Data[i];
+                }
+                this.dataTable.Rows.Add(values);
+            }
+            this.columnSelectionActive = true;
+            this.ApplySortFromState(this.dataTable);
+            this.grid.Columns[GetTableName()].Frozen = true;
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.ResetSelectionState();
+        }
+    }
+    /// <summary>
+    /// Fills the LID control table (32). The first tab lists all controls with their type; a tab
+    /// of one LID type lists the controls of that type with the layer columns BuildTlidObject
+    /// writes back, plus the drain removal of each pollutant where the type has a drain. The
+    /// tab after the types shows the LID usage rows.
+    /// </summary>
+    private void LoadLidGrid()
+    {
+        int processType = (int)this.tabControl.SelectedTab.Tag - 1;
+        if (processType >= LidSection.Labels.Length)
+        {
+            this.LoadLidRows();
+            return;
+        }
+        try
+        {
+            List<string[]> layerColumns = new List<string[]>();
+            List<Func<LidSection.TLID, string[]>> layerValues = new List<Func<LidSection.TLID, string[]>>();
+            bool covered = false;
+            bool removals = false;
+            switch (processType)
+            {
+                case 0:
+                case 1:
+                case 2:
+                    layerColumns.Add(LidSection.TLID.Attr_SurfaceLayer);
+                    layerValues.Add(item => item.SurfaceLayer);
+                    if (processType != 1)
+                    {
+                        layerColumns.Add(LidSection.TLID.Attr_SoilLayer);
+                        layerValues.Add(item => item.SoilLayer);
+                    }
+                    if (processType == 2)
+                    {
+                        layerColumns.Add(LidSection.TLID.Attr_PavementLayer);
+                        layerValues.Add(item => item.PavementLayer);
+                    }
+                    layerColumns.Add(LidSection.TLID.Attr_StorageLayer);
+                    layerValues.Add(item => item.StorageLayer);
+                    layerColumns.Add(LidSection.TLID.Attr_DrainLayer);
+                    layerValues.Add(item => item.DrainLayer);
+                    removals = true;
+                    break;
+                case 3:
+                    covered = true;
+                    layerColumns.Add(LidSection.TLID.Attr_StorageLayer);
+                    layerValues.Add(item => item.StorageLayer);
+                    layerColumns.Add(LidSection.TLID.Attr_DrainLayer);
+                    layerValues.Add(item => item.DrainLayer);
+                    removals = true;
+                    break;
+                case 4:
+                case 5:
+                case 6:
+                case 7:
+                    layerColumns.Add(LidSection.TLID.Attr_SurfaceLayer);
+                    layerValues.Add(item => item.SurfaceLayer);
+                    if (processType == 5 || processType == 6)
+                    {
+                        layerColumns.Add(LidSection.TLID.Attr_SoilLayer);
+                        layerValues.Add(item => item.SoilLayer);
+                    }
+                    if (processType == 5)
+                    {
+                        layerColumns.Add(LidSection.TLID.Attr_StorageLayer);
+                        layerValues.Add(item => item.StorageLayer);
+                    }
+                    if (processType == 6)
+                    {
+                        layerColumns.Add(LidSection.TLID.Attr_DrainMatLayer);
+                        layerValues.Add(item => item.DrainMatLayer);
+                    }
+                    if (processType == 7)
+                    {
+                        layerColumns.Add(LidSection.TLID.Attr_DownspoutLayer);
+                        layerValues.Add(item => item.DrainLayer);
+                    }
+                    break;
+            }
+            List<string> names = new List<string> { GetTableName() };
+            if (processType < 0)
+            {
+                names.Add(GetExportLabel());
+            }
+            if (covered)
+            {
+                names.Add(GetExportLabel());
+            }
+            foreach (string[] columns in layerColumns)
+            {
+                foreach (string column in columns)
+                {
+                    if (!names.Contains(column))
+                    {
+                        names.Add(column);
+                    }
+                }
+            }
+            List<string> pollutants = new List<string>(this.mainForm.GetProject().Lists[26].Keys);
+            if (removals)
+            {
+                foreach (string pollutantName in pollutants)
+                {
+                    names.Add(LidSection.TLID.UncertaintyLabel(pollutantName));
+                }
+            }
+            Type[] types = new Type[names.Count];
+            for (int i = 0; i < types.Length; i++)
+            {
+                types[i] = typeof(string);
+            }
+            this.DefineColumns(names.ToArray(), types, false);
+            foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[32])
+            {
+                LidSection.TLID control = (LidSection.TLID)item.Value;
+                if (processType >= 0 && control.ProcessType != processType)
+                {
+                    continue;
+                }
+                DataRow row = this.dataTable.NewRow();
+                row[GetTableName()] = control.ID;
+                if (processType < 0 && control.ProcessType >= 0 && control.ProcessType < LidSection.Labels.Length)
+                {
+                    row[GetExportLabel()] = LidSection.Labels[control.ProcessType];
+                }
+                if (covered)
+                {
+                    row[GetExportLabel()] = control.Covered ? "YES" : "NO";
+                }
+                for (int layer = 0; layer < layerColumns.Count; layer++)
+                {
+                    string[] columns = layerColumns[layer];
+                    string[] values = layerValues[layer](control);
+                    for (int i = 0; i < columns.Length && values != null && i < values.Length; i++)
+                    {
+                        row[columns[i]] = values[i];
+                    }
+                }
+                if (removals)
+                {
+                    foreach (string pollutantName in pollutants)
+                    {
+                        if (control.DrainRemovals.TryGetValue(pollutantName, out float removal))
+                        {
+                            row[LidSection.TLID.UncertaintyLabel(pollutantName)] = removal.ToString();
+                        }
+                    }
+                }
+                this.dataTable.Rows.Add(row);
+            }
+            this.columnSelectionActive = true;
+            this.ApplySortFromState(this.dataTable);
+            this.grid.Columns[GetTableName()].Frozen = true;
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.ResetSelectionState();
+        }
+    }
+    /// <summary>
+    /// Fills the LID usage table: one row per LID unit of each subcatchment, with the subcatchment,
+    /// the unit itself and its values in the columns of BuildUnitColumns (the slots TrySetCellValue
+    /// writes: Data[0..6], the report file from Data[8] and Data[7], and Data[9]).
+    /// </summary>
+    private void LoadLidRows()
+    {
+        try
+        {
+            this.BuildUnitColumns();
+            foreach (TObject item in this.mainForm.GetProject().Lists[3].Values)
+            {
+                TSubcatch sub = item as TSubcatch;
+                if (sub == null)
+                {
+                    continue;
+                }
+                foreach (LidSection.TLIDUnit unit in sub.LIDs)
+                {
+                    DataRow row = this.dataTable.NewRow();
+                    row[this.keyColumnName] = sub.ID;
+                    row[this.pendingText] = unit;
+                    for (int i = 0; i < LidSection.Names.Length; i++)
+                    {
+                        string value;
+                        if (i < 7)
+                        {
+                            value = unit.Data[i];
+                        }
+                        else if (i == 7)
+                        {
+                            value = string.IsNullOrEmpty(unit.Data[7]) ? null : System.IO.Path.Combine(unit.Data[8] ?? string.Empty, unit.Data[7]);
+                        }
+                        else
+                        {
+                            value = unit.Data[9];
+                        }
+                        if (string.IsNullOrEmpty(value))
+                        {
+                            continue;
+                        }
+                        DataColumn column = this.dataTable.Columns[2 + i];
+                        if (column.DataType == typeof(int))
+                        {
+                            if (int.TryParse(value, out int number))
+                            {
+                                row[column] = number;
+                            }
+                        }
+                        else if (column.DataType == typeof(float))
+                        {
+                            if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float number))
+                            {
+                                row[column] = number;
+                            }
+                        }
+                        else
+                        {
+                            row[column] = value;
+                        }
+                    }
+                    this.dataTable.Rows.Add(row);
+                }
+            }
+            this.columnSelectionActive = true;
+            this.ApplySortFromState(this.dataTable);
+            this.grid.Columns[this.keyColumnName].Frozen = true;
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.ResetSelectionState();
+        }
+    }
+    /// <summary>
+    /// Fills the land use table (27). The first tab holds the general fields (description and
+    /// street sweeping: Data[3], then Data[0..2]); the tab of a pollutant holds the buildup and
+    /// washoff fields of the land use's nonpoint source for that pollutant.
+    /// </summary>
+    private void LoadLandUseGrid()
+    {
+        try
+        {
+            int tab = (int)this.tabControl.SelectedTab.Tag;
+            List<string> names = new List<string> { GetTableName() };
+            if (tab == 0)
+            {
+                FieldCatalog.FieldDefinition[] general = FormLanduse.GetGeneralFields();
+                names.Add(general[1].string_0);
+                for (int i = 3; i < general.Length; i++)
+                {
+                    names.Add(general[i].string_0);
+                }
+            }
+            else
+            {
+                foreach (FieldCatalog.FieldDefinition field in FormLanduse.GetBuildupFields())
+                {
+                    names.Add(field.string_0);
+                }
+                foreach (FieldCatalog.FieldDefinition field in FormLanduse.GetWashoffFields())
+                {
+                    // A washoff caption equal to a buildup one (the function) gets a trailing
+                    // no-break space, so the column name is unique but reads the same.
+                    names.Add(names.Contains(field.string_0) ? field.string_0 + "\u00A0" : field.string_0);
+                }
+            }
+            Type[] types = new Type[names.Count];
+            for (int i = 0; i < types.Length; i++)
+            {
+                types[i] = typeof(string);
+            }
+            this.DefineColumns(names.ToArray(), types, false);
+            foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[27])
+            {
+                TLanduse landuseItem = (TLanduse)item.Value;
+                object[] values = new object[this.dataTable.Columns.Count];
+                values[0] = landuseItem.ID;
+                if (tab == 0)
+                {
+                    values[1] = landuseItem.Data[3];
+                    for (int i = 0; i < 3; i++)
+                    {
+                        values[2 + i] = landuseItem.Data[i];
+                    }
+                }
+                else
+                {
+                    TNonpointSource source = landuseItem.GetOrAddNonpointSource(this.columnNames[tab]);
+                    for (int i = 0; i < source.BuildupData.Length && i < 5; i++)
+                    {
+                        values[1 + i] = source.BuildupData[i];
+                    }
+                    for (int i = 0; i < source.WashoffData.Length && i < 5; i++)
+                    {
+                        values[6 + i] = source.WashoffData[i];
+                    }
+                }
+                this.dataTable.Rows.Add(values);
+            }
+            this.columnSelectionActive = true;
+            this.ApplySortFromState(this.dataTable);
+            this.grid.Columns[GetTableName()].Frozen = true;
+        }
+        catch (Exception ex)
+        {
+            AppHelpers.ShowErrorDialog(ex, null);
+        }
+        finally
+        {
+            this.ResetSelectionState();
+        }
+    }
+
+    /// <summary>Writes a land use cell back into the slot LoadLandUseGrid read it from.</summary>
+    private bool WriteLanduseCell(TLanduse landuseItem, int column, string text)
+    {
+        int tab = (int)this.tabControl.SelectedTab.Tag;
+        if (tab == 0)
+        {
+            if (column == 1)
+            {
+                landuseItem.Data[3] = text;
+                return true;
+            }
+            if (column >= 2 && column <= 4)
+            {
+                landuseItem.Data[column - 2] = text;
+                return true;
+            }
+            return false;
+        }
+        TNonpointSource source = landuseItem.GetOrAddNonpointSource(this.columnNames[tab]);
+        if (column >= 1 && column <= 5)
+        {
+            source.BuildupData[column - 1] = text;
+            return true;
+        }
+        if (column >= 6 && column <= 10)
+        {
+            source.WashoffData[column - 6] = text;
+            return true;
+        }
+        return false;
     }
 }

@@ -75,7 +75,7 @@ internal class GalleryDragController : IDragHandler
 
     internal void ReleaseHook()
     {
-        if (this.Hook != null && this.Hook.IsRunning)
+        if (this.Hook != null && this.Hook.get_IsRunning())
         {
             this.Hook.Stop();
         }

@@ -423,7 +423,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			RefreshScatterPlot(true);
 			// If the redrawn plot no longer matches the favourite by name, the user is offered its
 			// deletion.
-			if (gcontrol7_0.SelectedIndex < 0 || gcontrol7_0.Text != favorite.Name)
+			if (gcontrol7_0.SelectedIndex() < 0 || gcontrol7_0.Text != favorite.Name)
 			{
 				string text = Localizer2.GetLocalizedString("5256");
 				if (log == null && FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)

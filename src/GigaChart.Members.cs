@@ -170,4 +170,83 @@ public partial class GigaChart
 	FileRegistry IProjectProvider.GetContext() { return ((IProjectProvider)mainForm).GetContext(); }
 	void IProjectProvider.SetContext(FileRegistry registry) { ((IProjectProvider)mainForm).SetContext(registry); }
 	ReportItem IProjectProvider.FindItem(string name) { return ((IProjectProvider)mainForm).FindItem(name); }
+
+	/// <summary>
+	/// Imports the saved graphs of another project: the user picks its project file, and every
+	/// saved graph of that project whose name is not taken here yet is added.
+	/// </summary>
+	void IFavoriteStore.Reset()
+	{
+		OpenFileDialog openFileDialog = new OpenFileDialog();
+		try
+		{
+			openFileDialog.Filter = Localizer2.GetLocalizedString("2094");
+			openFileDialog.InitialDirectory = mainForm.GetFolderSettings().GetFolder(40);
+			if (openFileDialog.ShowDialog() != DialogResult.OK)
+			{
+				return;
+			}
+			string fileName = openFileDialog.FileName;
+			mainForm.GetFolderSettings().SetFolder(40, Path.GetDirectoryName(fileName));
+			ProjectFile projectFile = new ProjectFile(fileName, false);
+			if (!File.Exists(projectFile.IniFilePath))
+			{
+				return;
+			}
+			Dictionary<string, GraphFavorite> imported = new Dictionary<string, GraphFavorite>(StringComparer.InvariantCultureIgnoreCase);
+			GigaChart.LoadGraphSettings(new IniFile(projectFile.IniFilePath), imported, false);
+			foreach (KeyValuePair<string, GraphFavorite> entry in imported)
+			{
+				if (!mainForm.GetGraphFavorites().ContainsKey(entry.Key))
+				{
+					mainForm.GetGraphFavorites().Add(entry.Key, entry.Value);
+				}
+			}
+			mainForm.RefreshStatusSafe(false);
+		}
+		catch (Exception ex)
+		{
+			AppHelpers.ShowErrorDialog(ex, null);
+		}
+		finally
+		{
+			openFileDialog.Dispose();
+		}
+	}
+
+	internal LocationStyle GetLocationStyle(string name) { return FindGraphItem(name); }
+	// Selects the saved graph of that name.
+	internal void SelectGraph(string name) { LoadFavoriteByName(name); }
+
+	/// <summary>
+	/// Takes a file off the graph: its node leaves the file tree and the file leaves the project's
+	/// file list.
+	/// </summary>
+	internal void RemoveFile(FileType file)
+	{
+		RemoveFileNode(file);
+		RemoveFileFromList(file);
+	}
+
+	// Files are added as nodes of the file tree (as ProjectFile does with AddFileNode(fileTree, ...)).
+	internal ProjectTreeView filesNode { get { return fileTree; } }
+	internal ProjectTreeView CurrentGroup { get { return fileTree; } }
+	internal ProjectTreeView activePanel { get { return fileTree; } }
+	internal TreeNode AddFile(TreeView treeView, FileType fileType, bool doAdd = true) { return AddFileNode(treeView, fileType, doAdd); }
+	internal TreeNode AddFileType(TreeView treeView, FileType fileType, bool doAdd = true) { return AddFileNode(treeView, fileType, doAdd); }
+	internal TreeNode LoadFile(TreeView treeView, FileType fileType, bool doAdd = true) { return AddFileNode(treeView, fileType, doAdd); }
+
+	// Old numbers of the accessors declared in GigaChart.cs, counted from HasMissingTimeSeriesFiles (0).
+	internal bool method_2() { return IsTimeRangeSet(); }
+	internal bool method_12() { return IsAutoRefreshChecked(); }
+	internal bool method_13() { return IsShowScenariosChecked(); }
+	internal void method_14(bool value) { SetAutoRefresh(value); }
+	internal Derive method_19() { return GetDeriveTool(); }
+	internal bool method_22() { return IsIdfActive(); }
+	internal void method_23(bool value) { SetIdfActive(value); }
+	// Re-applies the palette colours after a theme change.
+	internal void method_36() { ApplyPaletteColors(); }
+	internal void AddRainfallTimeseries(TTimeseries timeseries, bool importAfterAdd, int rainFormat, string depthUnit) { AddRainfallSeries(timeseries, importAfterAdd, rainFormat, depthUnit); }
+	// Registers the storm series and its rain gauge in the model and points the subcatchments at it.
+	internal void SetupRainfallModel(TTimeseries timeseries, string rainFormat, string interval, DisaggregationEngine.StormEvent stormEvent) { RegisterTimeSeries(timeseries, rainFormat, interval, stormEvent); }
 }

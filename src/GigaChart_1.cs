@@ -668,7 +668,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // zero total ends the run.
             for (int count1 = structList.Count; index1 < count1; ++index1)
             {
-                structList[index1].ShapeIds = AppHelpers.GetSelectedShapeIds(structList[index1].tgis_LayerVector_0);
+                structList[index1].ShapeIds = AppHelpers.GetSelectedShapeIds(structList[index1].Layer);
                 if (structList[index1].ShapeIds.Count != 0)
                 {
                     int num2 = 0;

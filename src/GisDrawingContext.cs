@@ -182,7 +182,7 @@ internal class GisDrawingContext
 		context.fontState.Name = name;
 		// Size is scaled from this context's DPI to the target's and by zoom, rounded, and never
 		// below 1. Example: 10 at 96 dpi on a 96 dpi target at 150% gives 15.
-		context.fontState.Size = (int)TatukGIS.RTL.__Global.Max(1L, TatukGIS.RTL.__Global.RoundS((double)((float)size * dpi) / (double)context.graphics.DpiX * (double)zoomPercent / 100.0));
+		context.fontState.PointSize = (int)TatukGIS.RTL.__Global.Max(1L, TatukGIS.RTL.__Global.RoundS((double)((float)size * dpi) / (double)context.graphics.DpiX * (double)zoomPercent / 100.0));
 		context.fontState.Style = style;
 		context.fontState.Color = color;
 	}

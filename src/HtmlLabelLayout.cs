@@ -1540,18 +1540,18 @@ public class HtmlLabelLayout
 				state.Line.AddRun(run);
 				HtmlLabelLayout.StartNewLine(ref state);
 			}
-			else if (state.Line.Width() + run.Bounds.X > this.MaxWidth && state.Line.LastRunBreaks())
+			else if (state.Line.Width + run.Bounds.X > this.MaxWidth && state.Line.LastRunBreaks())
 			{
 				if (!state.Line.CheckEmpty())
 				{
 					HtmlLabelLayout.StartNewLine(ref state);
 				}
-				if (state.Line.Width() + run.Bounds.X > this.MaxWidth)
+				if (state.Line.Width + run.Bounds.X > this.MaxWidth)
 				{
 					this.Canvas.GetGisFont().Assign(run.Font);
 				}
 				// There is no empty-text guard in this loop, unlike the loop in the other branch.
-				while (state.Line.Width() + run.Bounds.X > this.MaxWidth)
+				while (state.Line.Width + run.Bounds.X > this.MaxWidth)
 				{
 					TatukGIS.RTL.__Global.SetLengthStr(ref run.Text, (run.Text?.Length ?? 0) - 1);
 					run.SetSize(this.Canvas.MeasureText(run.Text));
@@ -1561,14 +1561,14 @@ public class HtmlLabelLayout
 			}
 			else
 			{
-				if (state.Line.Width() + run.Bounds.X > this.MaxWidth)
+				if (state.Line.Width + run.Bounds.X > this.MaxWidth)
 				{
 					this.Canvas.GetGisFont().Assign(run.Font);
 				}
 				// Each pass removes the last character and remeasures. If the text becomes empty,
 				// the bounds are reset and the run is kept with zero size rather than looping
 				// forever.
-				while (state.Line.Width() + run.Bounds.X > this.MaxWidth)
+				while (state.Line.Width + run.Bounds.X > this.MaxWidth)
 				{
 					TatukGIS.RTL.__Global.SetLengthStr(ref run.Text, (run.Text?.Length ?? 0) - 1);
 					if (TatukGIS.RTL.__Global.IsStringEmpty(run.Text))
@@ -1617,7 +1617,7 @@ public class HtmlLabelLayout
 		for (int i = 0; i < this.Lines.Count; i++)
 		{
 			TextLine line = this.Lines[i];
-			this.ContentWidth = Math.Max(this.ContentWidth, (float)line.Width());
+			this.ContentWidth = Math.Max(this.ContentWidth, (float)line.Width);
 			this.ContentHeight += line.LineHeight;
 		}
 		LayoutBounds = new RectangleF(0.0f, 0.0f, this.ContentWidth, this.ContentHeight);
@@ -1646,11 +1646,11 @@ public class HtmlLabelLayout
 					case TGIS_LabelAlignment.Center:
 						// The centre offset is truncated to a whole pixel. The right-justify
 						// offset below is not.
-						state.Offset = (int)((state.Width - line.Width()) / 2.0);
+						state.Offset = (int)((state.Width - line.Width) / 2.0);
 						this.PaintLine(state, line);
 						break;
 					case TGIS_LabelAlignment.RightJustify:
-						state.Offset = state.Width - line.Width();
+						state.Offset = state.Width - line.Width;
 						this.PaintLine(state, line);
 						break;
 					default:

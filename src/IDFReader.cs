@@ -374,7 +374,7 @@ class NoaaIdfReader : IdfCurve
             if (AppHelpers.TryToInt(split[i], out value))
             {
                 timeseries = new CurveSeries(this);
-                timeseries.Curve.X = value;
+                timeseries.Curve.Year = value;
                 timeseries.Curve.Color = GetDefaultColor(Rows.Count);
                 Rows.Add(timeseries);
             }

@@ -250,7 +250,7 @@ class IdfCurveBuilder
             CurveSeries series = curve.AddRow();
             // One row is added per standard return period. Its values follow the durations from
             // the selected index onward.
-            series.Curve.ReturnPeriod = (double)FormEventDurationAnalysis.ReturnPeriods[j];
+            series.Curve.Year = (double)FormEventDurationAnalysis.ReturnPeriods[j];
             series.Values = this.returnPeriodIntensities[j];
         }
         return curve;

@@ -22,18 +22,18 @@ internal class InterpolationGrid
 		var yMax = gisExtent.YMax;
 		// Starts half a cell left of and above the extent; the first step then lands on the centre
 		// of column 0.
-		var xstart = xMin - grid.CellWidth / 2.0;
-		var ystart = yMax - grid.CellHeight / 2.0;
+		var xstart = xMin - grid.CellWidth() / 2.0;
+		var ystart = yMax - grid.CellHeight() / 2.0;
 		
 		this.rows = new List<GridRow>();
 		// Starts at 1 because each cell spans the pixel pair (i-1, i); N rows give N-1 bands.
-		for (int i = 1; i < grid.Rows; i++)
+		for (int i = 1; i < grid.Rows(); i++)
 		{
 			var row = new GridRow(ystart - grid.CellHeight, ystart);
 			this.rows.Add(row);
 
 			var xCurrent = xstart;
-			for (int j = 1; j < grid.Columns; j++)
+			for (int j = 1; j < grid.Columns(); j++)
 			{
 				xCurrent += grid.CellWidth;
 

@@ -95,7 +95,7 @@ internal class InverseDistanceSampler
 	private List<SamplePoint> CollectBufferPoints(TGIS_Shape shape, FloatGrid grid)
 	{
 		// Half the diagonal of a square cell; for a 2 m cell this is √8 / 2 ≈ 1.414 m.
-		var c = Math.Sqrt(grid.CellWidth * grid.CellWidth * 2);
+		var c = Math.Sqrt(grid.CellWidth() * grid.CellWidth() * 2);
 		c /= 2;
 
 		var tgis_ShapeArc = shape.AsArc();

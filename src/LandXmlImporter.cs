@@ -626,7 +626,7 @@ class LandXmlImporter : ProjectMerger
         {
             if (reader.NodeType == XmlNodeType.Element && reader.Name == "PntList2D")
             {
-                ReadPointList(parcel.list_0);
+                ReadPointList(parcel.Vertices);
             }
 
             if (reader.NodeType == XmlNodeType.Element && reader.Name == "Line")
@@ -683,7 +683,7 @@ class LandXmlImporter : ProjectMerger
 
         if (hasStart && hasEnd)
         {
-            parcel.method_2(start, end);
+            parcel.AddSegment(start, end);
         }
     }
 
@@ -760,7 +760,7 @@ class LandXmlImporter : ProjectMerger
                 }
                 else if (reader.Name == "area")
                 {
-                    parcel.string_3 = ConvertArea(reader.Value);
+                    parcel.Area = ConvertArea(reader.Value);
                 }
             }
         }

@@ -288,12 +288,12 @@ internal class LinkGridBuilder
                     status = Localizer2.GetLocalizedString("6565");
                 }
                 RowData row = new RowData(((ListView)shapeListView).Columns.Count);
-                row.method_1(0, name);
-                row.method_1(1, oldInlet);
-                row.method_1(2, inletNode);
-                row.method_1(3, oldOutlet);
-                row.method_1(4, outletNode);
-                row.method_1(5, status);
+                row[0] = name;
+                row[1] = oldInlet;
+                row[2] = inletNode;
+                row[3] = oldOutlet;
+                row[4] = outletNode;
+                row[5] = status;
                 // A row is dirty when either end differs from the stored name, ignoring case and
                 // spaces. RefreshItems can then show only changed rows.
                 row.isDirty = !AppHelpers.EqualsIgnoreCaseTrimmed(oldInlet, inletNode) || !AppHelpers.EqualsIgnoreCaseTrimmed(oldOutlet, outletNode);

@@ -151,7 +151,7 @@ public class LocationFile
 			// be loaded before the stream is opened.
 			for (int i = 0; i < this.locations.Count; i++)
 			{
-				if (!this.locations[i].IsLoaded)
+				if (!this.locations[i].get_IsLoaded())
 				{
 					this.locations[i].LoadFromFile();
 				}

@@ -827,7 +827,7 @@ public partial class MapControl
 				ShapeResult shapeResult = value2 as ShapeResult;
 				if (shapeResult != null)
 				{
-					reportBuilder.AppendLine(string.Format(lineFormat, value2.SelectedCount(), value2.LayerName(), shapeResult.method_9()));
+					reportBuilder.AppendLine(string.Format(lineFormat, value2.SelectedCount(), value2.LayerName(), shapeResult.CountShapes()));
 				}
 			}
 			if (includeReport)
@@ -861,7 +861,7 @@ public partial class MapControl
 				{
 					if (value4 is ShapeResult result)
 					{
-						result.method_8();
+						result.MakeShapesEditable();
 					}
 				}
 			}

@@ -425,4 +425,15 @@ public partial class MapControl
 	void IGraphicsPainter.Paint(Graphics graphics) { DrawOverlay(graphics); }
 	int INamedLayer.GetLayerIndex() { return GetRemainingFrames(); }
 	void INamedLayer.SetLayerBounds(int left, int top, int width, int height, TGIS_Extent extent) { ZoomToScreenRect(left, top, width, height, extent); }
+
+	// Old numbers of the state queries declared between GetEditStateInfo (12) and GetEditMode (24).
+	internal bool method_13() { return IsOptionChecked(); }
+	internal bool method_14() { return IsNuiPanelVisible(); }
+	internal bool method_15() { return IsEditModeActive(); }
+	internal bool method_20() { return IsAdjustModeActive(); }
+	internal bool method_22() { return IsVideoRecording(); }
+	internal bool method_23() { return IsAnimatePanelOpen(); }
+	// Old numbers of the methods declared after ApplyCoordinateSystem (91).
+	internal void method_94() { ResetEditModes(); }
+	internal void method_96() { ApplyFirstStyle(); }
 }

@@ -185,11 +185,11 @@ internal partial class MeshBuilder
     gridState.Context.CellStepY = d2 / 10.0;
     // Each row has its own origin and its own point list. This lets rows be traced independently
     // without sharing a list.
-    gridState.RowOrigins = new TGIS_Point[gridState.Count];
+    gridState.StartPoints = new TGIS_Point[gridState.Count];
     gridState.PointLists = new List<TGIS_Point>[gridState.Count];
     for (gridState.Counter = 0; gridState.Counter < gridState.Count; ++gridState.Counter)
     {
-      gridState.RowOrigins[gridState.Counter] = gisPoint5;
+      gridState.StartPoints[gridState.Counter] = gisPoint5;
       gridState.PointLists[gridState.Counter] = new List<TGIS_Point>();
       if (flag1)
       {

@@ -870,7 +870,7 @@ internal partial class MeshBuilder
                         shape = terrainLayer.GetShape(shapeUids[index]);
                         shape = shape.MakeEditable();
                         elevationPoint = new SpatialItem(AppHelpers.ToDoubleOrZero(shape.GetField(MeshBuilder.ElevationField)));
-                        elevationPoint.tgis_Point_0 = shape.Centroid();
+                        elevationPoint.Location = shape.Centroid();
                         elevationPoints.Add(elevationPoint);
                     }
                     if (elevationPoints.Count != 0)

@@ -749,7 +749,7 @@ internal partial class MeshBuilder {
                 continue;
             }
             // Distance is measured to the candidate's point rather than to the query point.
-            double num2 = TGIS_Utils.GisPoint2Point(tgis_Shape.GetPoint(0, 0), candidate.tgis_Point_0);
+            double num2 = TGIS_Utils.GisPoint2Point(tgis_Shape.GetPoint(0, 0), candidate.Location);
             if (num2 < num)
             {
                 closest = tgis_Shape;
@@ -781,11 +781,11 @@ internal partial class MeshBuilder {
         }
         if (result)
         {
-            AppHelpers.SetShapePoints(context.tgis_Shape_0, points.ToArray());
-            context.tgis_Shape_0 = ShapeExtensions.Union(context.tgis_ShapePolygon_0, context.tgis_Shape_0, null);
-            if (context.tgis_Shape_0 != null && context.tgis_Shape_0.GetNumParts() == 1)
+            AppHelpers.SetShapePoints(context.Shape, points.ToArray());
+            context.Shape = ShapeExtensions.Union(context.Polygon, context.Shape, null);
+            if (context.Shape != null && context.Shape.GetNumParts() == 1)
             {
-                context.tgis_ShapePolygon_0.CopyGeometry(context.tgis_Shape_0);
+                context.Polygon.CopyGeometry(context.Shape);
                 return true;
             }
         }
@@ -893,12 +893,12 @@ internal partial class MeshBuilder {
             for (int j = 0; j < array[i].Count; j++)
             {
                 TGIS_Point value = array[i][j];
-                double num = state.tgis_ShapeArc_0.Distance(value, 0);
+                double num = state.Arc.Distance(value, 0);
                 // Points that lie exactly on the arc are left alone, and only points strictly
                 // within the given length are snapped.
                 if (num < state.Length && num > 0.0)
                 {
-                    value = ShapeExtensions.FindSnapPoint(state.tgis_ShapeArc_0, array[i][j], state.Length, out bool snapped, out double _);
+                    value = ShapeExtensions.FindSnapPoint(state.Arc, array[i][j], state.Length, out bool snapped, out double _);
                     if (snapped)
                     {
                         array[i][j] = value;

@@ -605,7 +605,7 @@ internal partial class MeshBuilder
         }
         TGIS_Shape tGIS_Shape = null;
         MeshBuilder.NearestCandidate @struct;
-        @struct.Point = tgis_Shape_0.GetPoint(0, 0);
+        @struct.Location = tgis_Shape_0.GetPoint(0, 0);
         // Starts at MaxValue so the first candidate found always wins. Ties keep the earlier
         // object type.
         double num = double.MaxValue;
@@ -617,7 +617,7 @@ internal partial class MeshBuilder
                 double_6 = VectorLayerExtensions.GetAverageCellSize(tGIS_LayerVector);
             }
             double num2;
-            TGIS_Shape tGIS_Shape2 = MeshBuilder.FindSnapTarget(tGIS_LayerVector, @struct.Point, double_6, i == 1, out num2, ref @struct);
+            TGIS_Shape tGIS_Shape2 = MeshBuilder.FindSnapTarget(tGIS_LayerVector, @struct.Location, double_6, i == 1, out num2, ref @struct);
             if (tGIS_Shape2 != null && num2 < num)
             {
                 tGIS_Shape = tGIS_Shape2;

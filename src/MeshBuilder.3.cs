@@ -68,8 +68,8 @@ internal partial class MeshBuilder
             {
                 return;
             }
-            context.MergedPolygon = new TGIS_ShapePolygon();
-            context.CandidateShape = new TGIS_ShapePolygon();
+            context.Polygon = new TGIS_ShapePolygon();
+            context.Shape = new TGIS_ShapePolygon();
             double originalArea = shape.Area();
             TGIS_Topology topology = new TGIS_Topology();
             int parentPart = -1;
@@ -87,22 +87,22 @@ internal partial class MeshBuilder
                 if (target.Index < 0)
                 {
                     target.Index = i;
-                    AppHelpers.SetShapePoints(context.MergedPolygon, context.PointGroups[target.Index].ToArray());
+                    AppHelpers.SetShapePoints(context.Polygon, context.PointGroups[target.Index].ToArray());
                 }
                 else if (SnapPointsToVertices(context.PointGroups[i], ref target, ref context))
                 {
                     context.PointGroups[i].Clear();
                     merged = true;
-                    context.PointGroups[target.Index] = AppHelpers.GetShapePoints(context.MergedPolygon);
+                    context.PointGroups[target.Index] = AppHelpers.GetShapePoints(context.Polygon);
                 }
             }
             if (merged)
             {
-                AppHelpers.SetShapeParts(context.MergedPolygon, context.PointGroups);
+                AppHelpers.SetShapeParts(context.Polygon, context.PointGroups);
                 // The merged geometry is applied only if no area is lost; equal area is accepted.
-                if (context.MergedPolygon.Area() >= originalArea)
+                if (context.Polygon.Area() >= originalArea)
                 {
-                    shape.CopyGeometry(context.MergedPolygon);
+                    shape.CopyGeometry(context.Polygon);
                 }
             }
         }

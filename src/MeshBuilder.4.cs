@@ -617,12 +617,12 @@ partial class MeshBuilder {
             for (int i = 0; i < conduits.Count; i++) {
                 conduit = conduits[i];
                 this.OrientConduit(conduit, i);
-                shape = this.CreateLinkShape(layer, conduit.tgis_Point_0, conduit.tgis_Point_1, conduit.ConduitId);
+                shape = this.CreateLinkShape(layer, conduit.StartPoint, conduit.EndPoint, conduit.ConduitId);
                 this.SetConduitFields(shape, conduit);
-                conduits[i].tgis_Extent_0 = shape.Extent;
+                conduits[i].Extent = shape.Extent;
                 conduits[i].StartIndex = 2;
                 conduits[i].EndIndex = 2;
-                conduits[i].tgis_Shape_0 = shape;
+                conduits[i].Shape = shape;
                 increment++;
                 //If the increment is greater than the progress bar increment, then move the progress bar.
                 if (increment > progressMax) {
@@ -678,9 +678,9 @@ partial class MeshBuilder {
             String inletNode = conduit.StartNode;
             conduit.StartNode = conduit.EndNode;
             conduit.EndNode = inletNode;
-            TGIS_Point inletPoint = conduit.tgis_Point_0;
-            conduit.tgis_Point_0 = conduit.tgis_Point_1;
-            conduit.tgis_Point_1 = inletPoint;
+            TGIS_Point inletPoint = conduit.StartPoint;
+            conduit.StartPoint = conduit.EndPoint;
+            conduit.EndPoint = inletPoint;
         }
     }
     /// <summary>
@@ -736,12 +736,12 @@ partial class MeshBuilder {
             item = junctionLayer.GetShape(longs[i]);
             item = item.MakeEditable();
             point = new NamedPoint();
-            point.tgis_Point_0 = item.GetPoint(0, 0);
+            point.Location = item.GetPoint(0, 0);
             point.Name = ShapeExtensions.GetName(item);
             // Polygons are searched from last to first and the first one that holds the junction
             // wins, so later polygons take priority where they overlap.
             for (j = bnds.Count - 1; j >= 0; j--) {
-                if (!bnds[j].ContainsPoint(point.tgis_Point_0)) {
+                if (!bnds[j].ContainsPoint(point.Location)) {
                     continue;
                 }
                 point.Uid = bnds[j].Uid;

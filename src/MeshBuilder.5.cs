@@ -190,7 +190,7 @@ internal partial class MeshBuilder
 			// The clip polygon is shrunk inward by a tenth of the snap tolerance. This selects
 			// only new cells that reach close to its edge.
 			TGIS_Shape shape = AppHelpers.SharedTopology().MakeBuffer(py2DCreateMesh_0.ClipPolygon, 0.0 - state.Length);
-			state.ClipArc = py2DCreateMesh_0.ClipPolygon.AsArc();
+			state.Arc = py2DCreateMesh_0.ClipPolygon.AsArc();
 			using (ShapeQuadTree quadTree = new ShapeQuadTree(py2DCreateMesh_0.lyr2D, 0.0))
 			{
 				List<long> uids = quadTree.FindIntersectingIds(shape, false, null);

@@ -150,7 +150,7 @@ internal partial class MeshBuilder {
                     NodePoint item = new NodePoint()
                     {
                         Id = list2[i],
-                        tgis_Point_0 = tGIS_Shape.GetPoint(0, 0)
+                        Location = tGIS_Shape.GetPoint(0, 0)
                     };
                     list.Add(item);
                 }
@@ -309,7 +309,7 @@ internal partial class MeshBuilder {
                     // Only conduits whose end index was lowered by the boundary pass are written
                     // back, to both the shape field and the project link.
                     if (conduit.EndIndex >= conduit.StartIndex) { continue; }
-                    var tGIS_Shape = conduit.tgis_Shape_0;
+                    var tGIS_Shape = conduit.Shape;
                     tGIS_Shape.SetField("Geom3", conduit.EndIndex);
                     var tLink = mainForm.GetProject().vmethod_13(ObjectType.Conduit, conduit.ConduitId);
                     if (tLink != null) { tLink.Data[19] = conduit.EndIndex.ToString(); }
@@ -445,7 +445,7 @@ internal partial class MeshBuilder {
         private List<ConduitLink> FilterConduitsByExtent(List<ConduitLink> conduits, TGIS_Extent extent) {
             var list = new List<ConduitLink>();
             for (var i = 0; i < conduits.Count; i++) {
-                if (!(conduits[i].tgis_Extent_0.XMax < extent.XMin) && !(conduits[i].tgis_Extent_0.XMin > extent.XMax) && !(conduits[i].tgis_Extent_0.YMax < extent.YMin) && !(conduits[i].tgis_Extent_0.YMin > extent.YMax)) {
+                if (!(conduits[i].Extent.XMax < extent.XMin) && !(conduits[i].Extent.XMin > extent.XMax) && !(conduits[i].Extent.YMax < extent.YMin) && !(conduits[i].Extent.YMin > extent.YMax)) {
                     list.Add(conduits[i]);
                 }
             }

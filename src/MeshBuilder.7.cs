@@ -452,8 +452,8 @@ internal partial class MeshBuilder
 				{
 					conduit.StartNode = toCell.JunName;
 					conduit.EndNode = fromCell.JunName;
-					conduit.tgis_Point_0 = toCell.GetCentroid();
-					conduit.tgis_Point_1 = fromCell.GetCentroid();
+					conduit.StartPoint = toCell.GetCentroid();
+					conduit.EndPoint = fromCell.GetCentroid();
 					conduit.Offset = toCell.GetInvertElevation();
 					conduit.MinimumLength = fromCell.GetInvertElevation();
 				}
@@ -461,8 +461,8 @@ internal partial class MeshBuilder
 				{
 					conduit.StartNode = fromCell.JunName;
 					conduit.EndNode = toCell.JunName;
-					conduit.tgis_Point_0 = fromCell.GetCentroid();
-					conduit.tgis_Point_1 = toCell.GetCentroid();
+					conduit.StartPoint = fromCell.GetCentroid();
+					conduit.EndPoint = toCell.GetCentroid();
 					conduit.Offset = fromCell.GetInvertElevation();
 					conduit.MinimumLength = toCell.GetInvertElevation();
 				}
@@ -930,12 +930,12 @@ internal partial class MeshBuilder
 								}
 								else
 								{
-									bool flag7 = !TGIS_Utils.GisIsPointInsideExtent(this.Cells[i].tgis_Point_0, visibleExtent);
+									bool flag7 = !TGIS_Utils.GisIsPointInsideExtent(this.Cells[i].Location, visibleExtent);
 									if (flag7)
 									{
 										continue;
 									}
-									pointF = (PointF)mainForm.tgis_ViewerWnd_0.MapToScreen(this.Cells[i].tgis_Point_0);
+									pointF = (PointF)mainForm.tgis_ViewerWnd_0.MapToScreen(this.Cells[i].Location);
 								}
 								float[] magnitudes = this.Cells[i].XCoordinates;
 								float[] angles = this.Cells[i].YCoordinates;

@@ -106,7 +106,7 @@ internal partial class MeshBuilder
 			{
 				JunctionRecord record = item.Value;
 				index++;
-				TGIS_Shape shape = cellLayer.Locate(record.StartPoint, 0.0, false);
+				TGIS_Shape shape = cellLayer.Locate(record.Location, 0.0, false);
 				if (shape == null)
 				{
 					continue;
@@ -135,7 +135,7 @@ internal partial class MeshBuilder
 				if (createConduits)
 				{
 					record.Label = junctionName;
-					record.EndPoint = shape.GetPoint(0, 0);
+					record.LinkedPoint = shape.GetPoint(0, 0);
 					TGIS_Shape conduit = CreateConduitShape(conduitLayer, record);
 					mainForm.LayerSync.ProcessNewShape(conduit, true, log, null);
 					double offset = AppHelpers.ToDoubleOrZero(shape.GetField("InvertElev"));
@@ -230,8 +230,8 @@ internal partial class MeshBuilder
 		shape.Lock(TGIS_Lock.Extent);
 		shape.Reset();
 		shape.AddPart();
-		shape.AddPoint(record.StartPoint);
-		shape.AddPoint(record.EndPoint);
+		shape.AddPoint(record.Location);
+		shape.AddPoint(record.LinkedPoint);
 		shape.Unlock();
 		shape.SetField("InletNode", record.Name);
 		shape.SetField("OutletNode", record.Label);

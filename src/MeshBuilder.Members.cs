@@ -105,4 +105,6 @@ internal partial class MeshBuilder
 	internal bool Enabled { get { return IsEnabled; } set { IsEnabled = value; } }
 	internal bool TryGetMeshEntitiesLayer(out TGIS_LayerVector layer) { return TryGetBoundingLayer(out layer); }
 	internal bool TryGetJunctionLayer(out TGIS_LayerVector layer) { string error; return TryGetNodeLayer(out layer, out error); }
+	// True when the layer takes the shape type; any of the fields it lacks are added to it.
+	internal static bool HasRequiredFields(TGIS_LayerVector layer, TGIS_ShapeType shapeType, FieldCatalog.FieldDefinition[] fields) { return AddMissingFields(layer, shapeType, fields); }
 }

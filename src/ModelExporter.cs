@@ -51,7 +51,7 @@ internal class ModelExporter
         {
             TGIS_Shape shape = Nodes[i].GetShape();
             NodeElevationData node = new NodeElevationData();
-            if (!formMain.gclass34_0.method_21(shape, node, flag: true))
+            if (!formMain.gclass34_0.method_21(shape, node, true))
             {
                 return;
             }
@@ -73,7 +73,7 @@ internal class ModelExporter
         NodeElevationData endNodeData = new NodeElevationData();
         // The result of this call is not checked, so the end node's record is added even when it
         // cannot be read.
-        formMain.gclass34_0.method_21(endShape, endNodeData, flag: true);
+        formMain.gclass34_0.method_21(endShape, endNodeData, true);
         NodeRecords.Add(endNodeData);
         formMain.gclass34_0.method_16(endNodeData, dictionary);
     }

@@ -1145,7 +1145,7 @@ public class POIControl : MyPopup
 					RefreshSelectedRows();
 					if (result)
 					{
-						formMain.gclass35_0.method_8();
+						formMain.gclass35_0.PlaceAllPois();
 						if (formMain.PoiPanel.Visible)
 						{
 							formMain.PoiPanel.Visible = false;
@@ -1529,7 +1529,7 @@ public class POIControl : MyPopup
 			{
 				// Removing the entity link may or may not change anything. The map is refreshed
 				// only if something was actually removed.
-				formMain.gclass35_0.method_12(tPOI2.EntityID, tPOI2, out var removed);
+				formMain.gclass35_0.RemovePoiFromGroup(tPOI2.EntityID, tPOI2, out var removed);
 				if (removed)
 				{
 					flag = true;

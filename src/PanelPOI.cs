@@ -539,8 +539,8 @@ public class PanelPOI : UserControl
             {
                 // A group without a key is named by its map coordinate, plus the entry's name when
                 // it holds exactly one named entry.
-                string text = string.Format("X,Y: {0},{1}", group.tgis_Point_0.X,
-                    group.tgis_Point_0.Y);
+                string text = string.Format("X,Y: {0},{1}", group.Location.X,
+                    group.Location.Y);
                 if (group.Pois.Count == 1 && !string.IsNullOrEmpty(group.Pois[0].Name))
                 {
                     this.lblPOI.Text = str + string.Format("{0} ({1})", group.Pois[0].Name, text);

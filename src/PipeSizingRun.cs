@@ -178,7 +178,7 @@ internal class PipeSizingRun
 			// Starts from the original diameter, so the minimum-diameter rules below apply to it
 			// when no size can be computed.
 			double diameter = conduit.OriginalDiameter2();
-			bool canSize = AppHelpers.EqualsIgnoreCaseTrimmed(conduit.XSection, "Circular") && this.resultsFile != null;
+			bool canSize = AppHelpers.EqualsIgnoreCaseTrimmed(conduit.XSection(), "Circular") && this.resultsFile != null;
 			if (canSize)
 			{
 				string name = conduit.Name();
@@ -512,7 +512,7 @@ internal class PipeSizingRun
 				this.ConduitShapes.Add(conduit);
 				// Keyed by name, case-insensitively. A duplicate name replaces the earlier model
 				// in the map but both stay in ConduitShapes.
-				this.conduitModels[conduit.Name] = conduit;
+				this.conduitModels[conduit.Name()] = conduit;
 			}
 		}
 	}
@@ -742,12 +742,12 @@ internal class PipeSizingRun
 							bool entersNode = AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, tn.ID);
 							if (entersNode)
 							{
-								double newOffset = Math.Round(conduit.OutletOffset2 - lowest, 3);
+								double newOffset = Math.Round(conduit.OutletOffset2() - lowest, 3);
 								conduit.SetOutletOffset(newOffset);
 							}
 							else
 							{
-								double newOffset = Math.Round(conduit.InletOffset2 - lowest, 3);
+								double newOffset = Math.Round(conduit.InletOffset2() - lowest, 3);
 								conduit.SetInletOffset(newOffset);
 							}
 						}
@@ -789,7 +789,7 @@ internal class PipeSizingRun
 				conduit.SetDescription(string.Format(Localizer2.GetLocalizedString("6790"), nodeId));
 			}
 			this.ConduitShapes.Add(conduit);
-			this.conduitModels[conduit.Name] = conduit;
+			this.conduitModels[conduit.Name()] = conduit;
 		}
 	}
 
@@ -1044,13 +1044,13 @@ internal class PipeSizingRun
 			while (enumerator.MoveNext())
 			{
 				NodeModel node = enumerator.Current;
-				bool newType = !checkedTypes.ContainsKey(node.Node.ObjType);
+				bool newType = !checkedTypes.ContainsKey(node.Node().ObjType);
 				if (newType)
 				{
-					checkedTypes.Add(node.Node.ObjType, 0);
+					checkedTypes.Add(node.Node().ObjType, 0);
 					// Object type minus 3 indexes the layer names. Index 2 (type 5, the outfall)
 					// always writes RimElev.
-					int index = node.Node.ObjType - 3;
+					int index = node.Node().ObjType - 3;
 					TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[index]);
 					string text;
 					bool useDepth = this.formMain.ShowNotes && index != 2;
@@ -1088,7 +1088,7 @@ internal class PipeSizingRun
 			bool isDirty = conduit.IsDirty2();
 			if (isDirty)
 			{
-				TGIS_Shape tgis_Shape = this.formMain.FindShape(5, conduit.Name);
+				TGIS_Shape tgis_Shape = this.formMain.FindShape(5, conduit.Name());
 				bool found = tgis_Shape != null;
 				if (found)
 				{
@@ -1122,7 +1122,7 @@ internal class PipeSizingRun
 			bool isDirty = node.IsDirty2();
 			if (isDirty)
 			{
-				TGIS_Shape tgis_Shape = this.formMain.gclass27_0.method_61(node.Name);
+				TGIS_Shape tgis_Shape = this.formMain.gclass27_0.method_61(node.Name());
 				bool found = tgis_Shape != null;
 				if (found)
 				{
@@ -1135,7 +1135,7 @@ internal class PipeSizingRun
 					{
 						// Depth2 is set only when rims are kept. Otherwise the rim comes from
 						// RimElevation2.
-						rim = invert + node.Depth2;
+						rim = invert + node.Depth2();
 					}
 					else
 					{

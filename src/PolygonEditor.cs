@@ -149,7 +149,7 @@ internal class PolygonEditor
                     parent = 0;
                     // PartStatus gives the status and the index of the enclosing part;
                     // out-of-range parents leave the ring at top level.
-                    int num2 = tgis_Topology.PartStatus(tgis_ShapePolygon, i, out parent);
+                    int num2 = tgis_Topology.PartStatus(tgis_ShapePolygon, i, ref parent);
                     array2[i] = new PolygonRing(array[i], num2);
                     if (array2[i].IsMarked())
                     {

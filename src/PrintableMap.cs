@@ -363,8 +363,8 @@ public class PrintableMap : TPrintObject, IMapView
     FormMain mainForm = AppContext.MainForm;
     if (FSharedMap != null)
     {
-      mainForm.SetCoordinateSystem(FSharedMap.tgis_CSCoordinateSystem_0);
-      mainForm.tgis_ViewerWnd_0.VisibleExtent = FSharedMap.tgis_Extent_0;
+      mainForm.SetCoordinateSystem(FSharedMap.CoordinateSystem);
+      mainForm.tgis_ViewerWnd_0.VisibleExtent = FSharedMap.Extent;
     }
   }
 

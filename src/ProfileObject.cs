@@ -372,7 +372,7 @@ public class ProfileObject : TPrintObject
       }
       catch (Exception ex)
       {
-        AppHelpers.ShowErrorDialog(ex, (Form) null);
+        AppHelpers.ShowErrorDialog(ex, (string) null);
       }
     }
 

@@ -31,11 +31,11 @@ public partial class ProfileRenderer
 					gclass91_0[next].OriginX = gclass91_0[prev].OriginX + conduit.float_0 * nodeWidth;
 					if (conduit.int_0 == 5 || conduit.vmethod_0())
 					{
-						gclass91_0[prev].BasePoints = conduit.class156_0.method_10(PlotBounds.X + gclass91_0[prev].OriginX, nodeWidth, ConduitLegendBottom, BaseY, OverbankScale, new PointF(PlotBounds.X + gclass91_0[next].OriginX, gclass91_0[next].Width), out float minY);
+						gclass91_0[prev].BasePoints = conduit.class156_0.ToPoints(PlotBounds.X + gclass91_0[prev].OriginX, nodeWidth, ConduitLegendBottom, BaseY, OverbankScale, new PointF(PlotBounds.X + gclass91_0[next].OriginX, gclass91_0[next].Width), out float minY);
 						gclass91_0[prev].PreviousValue = minY;
 						if (conduit.vmethod_0())
 						{
-							gclass91_0[prev].TopPoints = conduit.class156_1.method_10(PlotBounds.X + gclass91_0[prev].OriginX, nodeWidth, ConduitLegendBottom, BaseY, OverbankScale, new PointF(PlotBounds.X + gclass91_0[next].OriginX, gclass91_0[next].Width), out minY);
+							gclass91_0[prev].TopPoints = conduit.class156_1.ToPoints(PlotBounds.X + gclass91_0[prev].OriginX, nodeWidth, ConduitLegendBottom, BaseY, OverbankScale, new PointF(PlotBounds.X + gclass91_0[next].OriginX, gclass91_0[next].Width), out minY);
 							if (minY < gclass91_0[prev].PreviousValue)
 							{
 								gclass91_0[prev].PreviousValue = minY;
@@ -847,7 +847,7 @@ public partial class ProfileRenderer
 	private void FillGroundSegments(Graphics graphics)
 	{
 		PathState state = default(PathState);
-		state.gclass96_0 = this;
+		state.Owner = this;
 		state.Points = new List<PointF>();
 		fillBrush.Color = Color.White;
 		// Consecutive conduits that fail IsLinkedValid gather into one white polygon, which is
@@ -886,7 +886,7 @@ public partial class ProfileRenderer
 			ConduitLink conduit = Conduits[gclass91_0[i - 1].LinkIndex];
 			if (!conduit.bool_0 && !conduit.vmethod_0())
 			{
-				if (conduit.class156_0.method_6() && gclass91_0[i - 1].BasePoints != null)
+				if (conduit.class156_0.GetIsValid() && gclass91_0[i - 1].BasePoints != null)
 				{
 					gclass91_0[i - 1].DrawBase(graphics, linePen);
 				}
@@ -913,7 +913,7 @@ public partial class ProfileRenderer
 		PrepareDashedPen(out DashStyle previousStyle);
 		for (int i = PointCount - 1; i > 0; i--)
 		{
-			if (Conduits[gclass91_0[i - 1].LinkIndex].class156_0.method_6() && gclass91_0[i - 1].BasePoints != null)
+			if (Conduits[gclass91_0[i - 1].LinkIndex].class156_0.GetIsValid() && gclass91_0[i - 1].BasePoints != null)
 			{
 				gclass91_0[i - 1].DrawBase(graphics, linePen);
 			}

@@ -345,7 +345,7 @@ public partial class ProfileRenderer
     private void DrawWater(TGIS_LayerVector layer, int timeStep)
     {
         DrawState state = new DrawState();
-        state.Owner = this;
+        state.Renderer = this;
         state.Layer = layer;
         state.Points = new List<TGIS_Point>();
         List<TGIS_Point> points = state.Points;

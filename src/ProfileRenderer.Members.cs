@@ -40,4 +40,5 @@ public partial class ProfileRenderer
 	internal void method_10() { RefreshChart(); }
 	// The name the profile was loaded under, which a saved profile favourite carries too.
 	internal string method_11() { return ExportName; }
+	internal ProfileProperties GetLabelStyles() { return GetProfile(); }
 }

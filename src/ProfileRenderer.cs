@@ -879,7 +879,7 @@ public partial class ProfileRenderer
 			{
 				if (!MainForm.ResultSets.Items[i].IsHidden && MainForm.ResultSets.Items[i].IsLoaded)
 				{
-					SizeF size = graphics.MeasureString(MainForm.ResultSets.Items[i].GetName(), Host.NoteFont);
+					SizeF size = graphics.MeasureString(MainForm.ResultSets.Items[i].Name, Host.NoteFont);
 					if (x + LegendSymbolWidth + margin + size.Width > RightEdge)
 					{
 						x = OffsetX;

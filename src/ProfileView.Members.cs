@@ -164,4 +164,34 @@ public partial class ProfileView
   // Stops a running recording (the record command's own click) and plays or pauses.
   private void ncommand_28_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandShare_Click(sender, e); }
   private void AnimatePlayCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.TogglePlayback(); }
+
+  internal bool ShowProfile(List<ConduitLink> links, List<NodeElevationData> nodes, List<int> indices, bool canRender, List<ProfileObject> objects, ProfileProperties properties = null, string exportName = null) { return this.LoadProfile(links, nodes, indices, canRender, objects, properties, exportName); }
+  // Repaints the profile panel.
+  internal void RefreshView() { this.RefreshProfilePanel(); }
+  internal void RefreshPlot() { this.RefreshProfilePanel(); }
+  // Re-checks the profiles' links against the model and repaints.
+  internal void RefreshPanel() { this.RefreshProfileView(); }
+  internal void RefreshProfiles() { this.RefreshAllProfileViews(); }
+  // The flow units the results are shown in.
+  internal string GetUnitsLabel() { return this.GetResultUnits(); }
+  // The panel whose profile settings (label fields and styles) apply.
+  internal ProfileRenderer GetActiveStyle() { return this.GetActivePanel(); }
+
+  // The background render of the profiles.
+  internal bool IsTaskRunning { get { return this.workerThread != null && this.workerThread.IsAlive; } }
+
+  /// <summary>
+  /// Flags the running render so its loops exit, then aborts the thread as StartRender does.
+  /// </summary>
+  internal void CancelTask()
+  {
+    this.CancelRender();
+    try
+    {
+      this.workerThread.Abort();
+    }
+    catch
+    {
+    }
+  }
 }

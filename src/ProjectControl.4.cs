@@ -375,7 +375,7 @@ public partial class ProjectControl : UserControl, ITabHost
     }
     private void UpdateStationLabel()
     {
-        if (mainForm.RadarManager.GridTypeSetting == RadarDataManager.TGridType.Ec && mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Grid)
+        if (mainForm.RadarManager.GridTypeSetting == RadarDataManager.TGridType.Canadian && mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Grid)
             lblStation.Text = Localizer2.GetLocalizedString("8867") + string.Format(" - {0} ({1})", mainForm.RadarManager.LayerStyleInstance.Name, mainForm.RadarManager.LayerStyleInstance.SiteId);
         else
             lblStation.Text = mainForm.RadarManager.DataDestination;

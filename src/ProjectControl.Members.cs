@@ -114,4 +114,68 @@ public partial class ProjectControl
 	internal void ClearForecast() => this.RemoveMarkedRowsSafe();
 
 	internal void RefreshConeSettings() => this.RebuildConeItems();
+	/// <summary>Text of the radar status panel of the main window.</summary>
+	internal string StatusMessage
+	{
+		set { this.mainForm.SetRadarStatusText(value); }
+	}
+
+	/// <summary>Whether the radar auto-refresh was switched off by SuspendWatcher.</summary>
+	private bool watcherSuspended;
+
+	/// <summary>
+	/// Holds off the radar auto-refresh (refreshTimer2) while the project database is written.
+	/// Returns true when it was running and has been suspended.
+	/// </summary>
+	internal bool SuspendWatcher()
+	{
+		if (!this.refreshTimer2.Enabled)
+			return false;
+		this.refreshTimer2.Enabled = false;
+		this.watcherSuspended = true;
+		return true;
+	}
+
+	/// <summary>Whether the radar auto-refresh is running, or only held off by SuspendWatcher.</summary>
+	internal bool IsWatcherActive() => this.refreshTimer2.Enabled || this.watcherSuspended;
+
+	/// <summary>Ends a SuspendWatcher; the auto-refresh runs again when it was active.</summary>
+	internal void ResumeWatcher(bool wasActive)
+	{
+		this.watcherSuspended = false;
+		if (wasActive)
+			this.refreshTimer2.Enabled = true;
+	}
+
+	internal void ClearTree() => this.ClearGallery();
+
+	/// <summary>Export command of the file list's context menu.</summary>
+	private void ncommand_7_Click(object sender, CommandEventArgs e) => this.ExportRadarData();
+
+	/// <summary>Clear command of the file list's context menu.</summary>
+	private void ncommand_8_Click(object sender, CommandEventArgs e) => this.ResetFileList();
+	/// <summary>Key of the gallery item clicked last.</summary>
+	internal string GetSelectedItemName() => this.lastSelectedKey;
+
+	internal void RefreshItems() => this.RefreshGallery();
+
+	internal void RefreshTree() => this.RefreshGallery();
+
+	internal void RefreshLayout() => this.SyncHostLayout();
+
+	internal void RefreshList() => this.SyncHostLayout();
+
+	internal void SetProjectLoaded(bool loaded)
+	{
+		this.IsProjectReady = loaded;
+	}
+
+	/// <summary>Shows the radar project of this file.</summary>
+	internal void method_59(string fileName) => this.LoadRadarFile(fileName);
+
+	/// <summary>Reads the radar file list again after the grid files were processed.</summary>
+	internal void method_62() => this.ReloadProject();
+
+	/// <summary>Re-reads the radar store when its file was written since the last read.</summary>
+	internal void RequestRefresh() => this.RefreshRadarFile();
 }

@@ -1042,11 +1042,11 @@ public partial class ProjectFile
 	private void BindOverrideParameters(SQLiteCommand command, OverrideRow row, List<TField> fields)
 	{
 		command.Parameters.Clear();
-		command.Parameters.AddWithValue("@name", row.Name);
+		command.Parameters.AddWithValue("@name", row.shapeName);
 		for (int i = 0; i < fields.Count; i++)
 		{
 			string parameterName = "@f" + i.ToString();
-			command.Parameters.AddWithValue(parameterName, row.GetValue(fields[i]));
+			command.Parameters.AddWithValue(parameterName, row.GetFieldValue(fields[i]));
 		}
 	}
 

@@ -354,4 +354,74 @@ public partial class ProjectFile
 				return string.Empty;
 		}
 	}
+
+	/// <summary>
+	/// Hands the data-source record (the text SaveSecondTextRecord stored) to reader as a stream.
+	/// Nothing is read when the project has no database or no such record.
+	/// </summary>
+	internal void method_253(Action<Stream> reader)
+	{
+		try
+		{
+			if (!File.Exists(this.DatabasePath))
+			{
+				return;
+			}
+			this.OpenReadOnly();
+			this.columnIndexes = this.LoadTableNames();
+			if (!this.columnIndexes.ContainsKey(blobsSection))
+			{
+				return;
+			}
+			byte[] data;
+			using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
+			{
+				sqliteCommand.CommandText = string.Format("SELECT Data FROM {0} WHERE Name = @name", blobsSection);
+				sqliteCommand.Parameters.Add("@name", DbType.String).Value = dataSourceKey;
+				data = sqliteCommand.ExecuteScalar() as byte[];
+			}
+			if (data != null && data.Length > 0)
+			{
+				using (MemoryStream stream = new MemoryStream(data))
+				{
+					reader(stream);
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			this.HandleException(ex);
+		}
+		finally
+		{
+			this.CloseConnection();
+		}
+	}
+
+	/// <summary>
+	/// What SaveDataSources passes between its steps: the project, the data-source manager, the
+	/// layer names and whether there is anything to write.
+	/// </summary>
+	private struct CalibrationState
+	{
+		public ProjectFile owner;
+		public DataSourceManager source;
+		public string[] layerNames;
+		public bool hasSources;
+	}
+
+	private bool PrepareDataSources(ref CalibrationState state)
+	{
+		state.source = this.mainForm.ModelBridge.FavoriteStore;
+		return state.source != null && this.mainForm.ModelBridge.Favorites.Count > 0;
+	}
+
+	// The data-source pages and tables go into the "Data Source" record.
+	private void WriteDataSources(ref CalibrationState state)
+	{
+		if (state.hasSources)
+		{
+			state.source.ExportToText(this);
+		}
+	}
 }

@@ -1140,7 +1140,7 @@ public class ProjectInfo : UserControl
                 else
                 {
                     ProjectInputReader helper3 = new ProjectInputReader(formMain);
-                    helper3.Load(fileName, 1, true);
+                    helper3.ReadFile(fileName, 1, true);
                     w = helper3.Project();
 
                     // Compute time and continuity errors come from the ini file only for

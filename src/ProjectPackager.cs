@@ -535,9 +535,9 @@ internal class ProjectPackager
       if (this.includeScenarios && this.scenarioJobs != null && this.scenarioJobs.Count > 0)
       {
         stringBuilder.AppendLine(ProjectPackager.ScenariosSectionHeader);
-        stringBuilder.AppendLine("Scenario0=" + mainJob.scenario.BuildSummaryLine());
+        stringBuilder.AppendLine("Scenario0=" + mainJob.scenario.BuildSummaryLine);
         for (int index = 0; index < this.scenarioJobs.Count; ++index)
-          stringBuilder.AppendLine(ProjectPackager.ScenarioPrefix + (index + 1).ToString() + "=" + this.scenarioJobs[index].scenario.BuildSummaryLine());
+          stringBuilder.AppendLine(ProjectPackager.ScenarioPrefix + (index + 1).ToString() + "=" + this.scenarioJobs[index].scenario.BuildSummaryLine);
       }
       this.OnWritingConfig(stringBuilder);
       using (MemoryStream memoryStream = new MemoryStream(Encoding.Unicode.GetBytes(stringBuilder.ToString().ToCharArray())))
@@ -1594,7 +1594,7 @@ internal class ProjectPackager
     dialog.method_8(0, PCSWMM.Properties.Resources.mergeTable48, Localizer2.GetLocalizedString("2844"), Localizer2.GetLocalizedString("2845"));
     dialog.method_8(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("2846"), Localizer2.GetLocalizedString("2847"));
     dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("2849"));
-    dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("2850"), (Image) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
+    dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("2850"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
     int num = dialog.method_11();
     if (num == 0)
       this.lookupChoice = ProjectPackager.MergeChoice.Merge;
@@ -1610,7 +1610,7 @@ internal class ProjectPackager
     dialog.method_8(0, PCSWMM.Properties.Resources.mergeTable48, Localizer2.GetLocalizedString("9835"), Localizer2.GetLocalizedString("9836"));
     dialog.method_8(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("9837"), Localizer2.GetLocalizedString("9838"));
     dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("9839"));
-    dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("9840"), (Image) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
+    dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("9840"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
     int num = dialog.method_11();
     if (num == 0)
       this.idfChoice = ProjectPackager.MergeChoice.Merge;

@@ -157,14 +157,14 @@ public partial class RadarDataManager
     try
     {
       RadarDataManager.KmlPathResolver resolver = new RadarDataManager.KmlPathResolver();
-      resolver.Ini = new IniFile(this.OutputPath);
+      resolver.ini = new IniFile(this.OutputPath);
       double radius = this.CalculateSearchRadius(this.MainForm.MapViewer.VisibleExtent);
       // Settings are loaded before layers, and the radar options are reset before they are read.
       // That way, keys missing from the ini file fall back to the defaults in ResetKmlOptions.
       this.MainForm.GetKmlExporter().LoadSettings(new Func<string, string, string>(resolver.GetGoogleLayerPath), radius);
       this.MainForm.GetKmlExporter().LoadLayerOptions(new Func<string, string>(resolver.GetKmlLayerPath), new Func<string, bool>(this.IsRadarFile));
       this.ResetKmlOptions();
-      this.ReadKmlOptions(resolver.Ini);
+      this.ReadKmlOptions(resolver.ini);
     }
     catch (Exception ex)
     {

@@ -893,7 +893,8 @@ public partial class RadarDataManager
 		McGill,
 		HRAP,
 		NetCDF,
-		Timeseries
+		Timeseries,
+		PercentSingleHour
 	}
 
 	internal enum TRadarType

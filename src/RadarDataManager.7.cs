@@ -710,7 +710,7 @@ public partial class RadarDataManager
                 }
                 dictionary.Add(id, id);
                 AreaBasedShape item = new AreaBasedShape(tGIS_Shape, idField);
-                item.tgis_Point_0 = tGIS_Shape.Centroid();
+                item.Centroid = tGIS_Shape.Centroid();
                 shapes.Add(item);
             }
             if (shapes.Count == 0)
@@ -736,7 +736,7 @@ public partial class RadarDataManager
     internal void ImportRadarFiles(Dictionary<string, int> radarIds, string folder, bool updateExisting, bool includeSubfolders, bool gzipFiles)
     {
         ImportContext context = new ImportContext();
-        context.Owner = this;
+        context.owner = this;
         int i;
         string rainFileName = string.Empty;
         StringBuilder stringBuilder = new StringBuilder();
@@ -757,7 +757,7 @@ public partial class RadarDataManager
             {
                 // Graph updates are paused during import and restored in the finally block only if
                 // the graph was shown before.
-                if (context.ShouldUpdate = TryGetGageLayer(true, out context.Layer, out context.PendingItems))
+                if (context.ShouldUpdate = TryGetGageLayer(true, out context.layer, out context.PendingItems))
                 {
                     if (graphWasShown = MainForm.Graph.method_13())
                     {

@@ -423,10 +423,10 @@ public partial class RadarDataManager
     internal void DownloadHasProducts(string orderNumber, string host, bool overwrite, bool deleteSource)
     {
         FileDownloadContext context = new FileDownloadContext();
-        context.Owner = this;
+        context.owner = this;
         context.Overwrite = overwrite;
         context.DeleteSource = deleteSource;
-        context.Source = new ExportSource(host, "anonymous", "");
+        context.source = new ExportSource(host, "anonymous", "");
         // Order files are listed under /pub/has/<order>/ with anonymous login.
         string remoteFolder = "/pub/has/" + orderNumber.Trim() + "/";
         context.HasErrors = false;
@@ -435,7 +435,7 @@ public partial class RadarDataManager
             return;
         }
         List<string> remoteFiles = new List<string>();
-        ListRemoteFilesRecursive(context.Source, remoteFolder, remoteFiles);
+        ListRemoteFilesRecursive(context.source, remoteFolder, remoteFiles);
         if (remoteFiles.Count == 0)
         {
             MainForm.ShowErrorSafe(string.Format(Localizer2.GetLocalizedString("3352"), orderNumber));

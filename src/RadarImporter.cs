@@ -454,7 +454,7 @@ internal class RadarImporter : INameProvider
 				throw new PCSWMM.Exceptions.DecodeException("DATA CORRUPTION ENCOUNTERED", binaryRecord.ReadLabel());
 			}
 			ProjectionHelper class2 = new ProjectionHelper();
-			class2.Initialize(binaryRecord);
+			class2.Configure(binaryRecord);
 			PointPair[][] array6 = new PointPair[num10 + 1][];
 			for (int j = 0; j < num10 + 1; j++)
 			{
@@ -961,7 +961,7 @@ internal class RadarImporter : INameProvider
 			int num6 = 0;
 			int num7 = 1000000;
 			ProjectionHelper class2 = new ProjectionHelper();
-			class2.Initialize(binaryRecord);
+			class2.Configure(binaryRecord);
 			for (int j = 0; j < array[6]; j++)
 			{
 				AppContext.MainForm.Step(j + 3);

@@ -434,9 +434,9 @@ internal class RadarStation
 			}
 			System.Drawing.SolidBrush solidBrush = (System.Drawing.SolidBrush)shapes[i].handleRef_0.Wrapper;
 			KmlExporter.ShapeStyle style = new KmlExporter.ShapeStyle();
-			style.tgis_Color_0 = ConversionExtensions.ToTatukColor(solidBrush.Color);
+			style.FillColor = ConversionExtensions.ToTatukColor(solidBrush.Color);
 			style.OutlineWidth = sectionParams.Area.OutlineWidth;
-			style.tgis_BrushStyle_0 = sectionParams.Area.Pattern;
+			style.Pattern = sectionParams.Area.Pattern;
 			styles.Add(shapes[i].long_0, style);
 		}
 	}

@@ -352,7 +352,7 @@ public class RainfallImporter
                     int tenPercent = total / 100;
                     for (int j = 0; j < classList.Count; j++)
                     {
-                        TGIS_Shape shpHp = rainLayer.Locate(classList[j].Point, 0);
+                        TGIS_Shape shpHp = rainLayer.Locate(classList[j].Centroid, 0);
                         double rainFrequency = shpHp == null ? 0 : AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shpHp
                             , "Rainfall"));;
 

@@ -973,7 +973,7 @@ public class ReportItem : IFileItem, IReportOptions {
 		PrepareSubfolder("kml", out var kmlFolder);
 		text = kmlFolder + text + ".kmz";
 		switch (TimeseriesConfig.KmlType) {
-			case TOutput.Single:
+			case TOutput.One:
 				TimeseriesConfig.IsCustom = false;
 				exporter.ExportVisibleLayers(this, text, mainForm.tgis_ViewerWnd_0, messages);
 				break;

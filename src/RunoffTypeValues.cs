@@ -119,7 +119,7 @@ internal class RunoffTypeValues
 		// return true.
 		method = 6;
 		string value = AppHelpers.GetShapeFieldString(shape, "RunoffType");
-		ArmLayerController.TryFindRunoffMethod(ref value, toLower: false, out var runoffMethod);
+		ArmLayerController.TryFindRunoffMethod(ref value, false, out var runoffMethod);
 		if (runoffMethod == NoRunoffMethod)
 		{
 			return false;

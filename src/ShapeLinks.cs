@@ -156,9 +156,9 @@ internal class ShapeLinks
             if (shape is TatukGIS.NDK.TGIS_ShapePolygon polygon)
             {
                 shape = MeshBuilder.BufferPolygon(polygon, this.Context.IsGeographicLayer());
-                if (!this.Context.GetCoordinateSystem().Equals(this.Context.GetLayerSnapshot().method_0().CS))
+                if (!this.Context.GetCoordinateSystem().Equals(this.Context.GetLayerSnapshot().Layer.CS))
                 {
-                    ShapeExtensions.Reproject(shape, this.Context.GetCoordinateSystem(), this.Context.GetLayerSnapshot().method_0().CS);
+                    ShapeExtensions.Reproject(shape, this.Context.GetCoordinateSystem(), this.Context.GetLayerSnapshot().Layer.CS);
                 }
 
                 return this.Context.GetLayerSnapshot().method_4(shape, false, (TatukGIS.NDK.WinForms.TGIS_ViewerWnd)null);

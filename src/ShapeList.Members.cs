@@ -43,6 +43,11 @@ internal partial class ShapeList
         this.AddText(text);
     }
 
+    internal void AddItem(string text)
+    {
+        this.AddText(text);
+    }
+
     internal void method_6(ListItem item)
     {
         this.AddItem(item);

@@ -2405,8 +2405,8 @@ internal class SummaryTableBuilder
                     row = this.SetCellValue(column, this.statisticsLabels[labelIndex++], category, maxField3.ToString(), row);
                     // The fourth outfall label is only filled when the system-total record exists,
                     // but it is always consumed.
-                    if (importer.gclass177_0 != null)
-                        row = this.SetCellValue(column, this.statisticsLabels[labelIndex], category, importer.gclass177_0.Values[3], row);
+                    if (importer.systemOutfall != null)
+                        row = this.SetCellValue(column, this.statisticsLabels[labelIndex], category, importer.systemOutfall.Values[3], row);
                     ++labelIndex;
                 }
                 else

@@ -580,7 +580,7 @@ public class TabDragHandler : IDragHandler
 		{
 			dragHook = new MessageLoopMonitor(this);
 		}
-		if (!dragHook.IsRunning)
+		if (!dragHook.get_IsRunning())
 		{
 			dragHook.PumpMessages();
 		}

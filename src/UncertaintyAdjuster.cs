@@ -63,7 +63,7 @@ internal class UncertaintyAdjuster
 
 	internal bool IsSpecialRule()
 	{
-		return this.parameterNode != null && this.parameterNode.enum11_0 == ItemState2.Option7;
+		return this.parameterNode != null && this.parameterNode.Kind == ItemState2.Option7;
 	}
 
 	internal UncertaintyAdjuster(TreeNode treeNode, double magnitude)
@@ -331,27 +331,27 @@ internal class UncertaintyAdjuster
 		// The default state means a plain subcatchment field. Other states choose infiltration,
 		// groundwater, land-use share or loading values, and any unknown state is reported as an
 		// error.
-		if (this.parameterNode.enum11_0 == default(ItemState2))
+		if (this.parameterNode.Kind == default(ItemState2))
 		{
 			this.AdjustSubcatchData();
 		}
 		else
 		{
-			if (this.parameterNode.enum11_0 == ItemState2.Option1)
+			if (this.parameterNode.Kind == ItemState2.Option1)
 			{
 				return this.AdjustInfiltration();
 			}
-			if (this.parameterNode.enum11_0 == ItemState2.Option2)
+			if (this.parameterNode.Kind == ItemState2.Option2)
 			{
 				this.AdjustGroundwater();
 			}
-			else if (this.parameterNode.enum11_0 == ItemState2.Option3)
+			else if (this.parameterNode.Kind == ItemState2.Option3)
 			{
 				this.AdjustLanduseShares();
 			}
 			else
 			{
-				if (this.parameterNode.enum11_0 != ItemState2.Option4)
+				if (this.parameterNode.Kind != ItemState2.Option4)
 				{
 					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6281"), this.SelectedNode().Text, AppConstants.ToolbarLabels()[0]), MessageBoxIcon.Hand);
 					return false;
@@ -699,15 +699,15 @@ internal class UncertaintyAdjuster
 		{
 			return false;
 		}
-		if (this.parameterNode.enum11_0 == ItemState2.Option5)
+		if (this.parameterNode.Kind == ItemState2.Option5)
 		{
 			this.AdjustNodeInflows();
 		}
-		else if (this.parameterNode.enum11_0 == default(ItemState2))
+		else if (this.parameterNode.Kind == default(ItemState2))
 		{
 			this.AdjustNodeData();
 		}
-		else if (this.parameterNode.enum11_0 == ItemState2.Option6)
+		else if (this.parameterNode.Kind == ItemState2.Option6)
 		{
 			this.AdjustNodeInfiltration();
 		}

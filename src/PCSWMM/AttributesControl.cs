@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using Gigasoft.ProEssentials;
 using Nevron.UI.WinForm.Controls;
 using TatukGIS.NDK;
 
@@ -872,6 +873,500 @@ namespace PCSWMM
             {
                 method_96(AppHelpers.GetExceptionDetails(ex));
             }
+        }
+    }
+
+    /// <summary>
+    /// The attribute panel: a property grid with the fields of the selected shape (or the common
+    /// values of several selected shapes of one layer), and under it a preview drawing of the
+    /// selected subcatchment, junction or outfall.
+    /// </summary>
+    public partial class AttributesControl
+    {
+        /// <summary>Grey level of the zero-impervious fill of the subcatchment preview.</summary>
+        private const int GrayValue = 230;
+
+        private FormMain formMain;
+
+        /// <summary>The single shape shown, or null.</summary>
+        private TGIS_Shape tgis_Shape_0;
+
+        /// <summary>The layer whose selected shapes are shown together (method_33), or null.</summary>
+        private TGIS_LayerVector selectionLayer;
+
+        /// <summary>The point-of-interest group shown, or null.</summary>
+        private PoiLayerManager.PoiGroup poiGroup;
+
+        internal ExtendedPropertyGrid propGrid;
+
+        private PictureBox picArea;
+
+        private SplitContainer splitContainer;
+
+        /// <summary>Length units added to the dimension labels of the previews.</summary>
+        private string string_5 = string.Empty;
+
+        /// <summary>Hit areas of the junction preview's depth labels and arrows.</summary>
+        private readonly List<RectangleF> list_0 = new List<RectangleF>();
+
+        private FormMain.ExportMode iconMode;
+
+        public DraggableTab Tab { get; set; }
+
+        public AttributesControl()
+        {
+            this.propGrid = new ExtendedPropertyGrid();
+            this.picArea = new PictureBox();
+            this.splitContainer = new SplitContainer();
+            this.splitContainer.Dock = DockStyle.Fill;
+            this.splitContainer.Orientation = Orientation.Horizontal;
+            this.propGrid.Dock = DockStyle.Fill;
+            this.propGrid.ToolbarVisible = false;
+            this.picArea.Dock = DockStyle.Fill;
+            this.picArea.BackgroundImageLayout = ImageLayout.None;
+            this.picArea.Resize += this.picArea_Resize;
+            this.splitContainer.Panel1.Controls.Add(this.propGrid);
+            this.splitContainer.Panel2.Controls.Add(this.picArea);
+            this.Controls.Add(this.splitContainer);
+        }
+
+        internal void SetMainForm(FormMain mainForm)
+        {
+            this.formMain = mainForm;
+        }
+
+        /// <summary>Empties the grid and the preview.</summary>
+        internal void Clear()
+        {
+            this.tgis_Shape_0 = null;
+            this.selectionLayer = null;
+            this.poiGroup = null;
+            this.list_0.Clear();
+            this.propGrid.SelectedObject = null;
+            this.picArea.BackgroundImage = null;
+            this.splitContainer.Panel2Collapsed = true;
+        }
+
+        internal void SetObject(object value)
+        {
+            if (value == null)
+            {
+                this.Clear();
+                return;
+            }
+            this.propGrid.SelectedObject = value;
+        }
+
+        internal void ShowShape(TGIS_Shape shape) => this.method_44(shape);
+
+        /// <summary>Shows the fields of one shape, or clears the panel for null.</summary>
+        internal void method_44(TGIS_Shape shape)
+        {
+            if (shape == null)
+            {
+                this.Clear();
+                return;
+            }
+            this.tgis_Shape_0 = shape;
+            this.selectionLayer = null;
+            this.poiGroup = null;
+            CustomProperty properties = new CustomProperty();
+            TGIS_LayerVector layer = shape.Layer;
+            for (int i = 0; i < layer.Fields.Count; i++)
+            {
+                TGIS_FieldInfo field = layer.FieldInfo(i);
+                if (field.Deleted)
+                {
+                    continue;
+                }
+                properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, typeof(string), layer.Name, field.NewName,
+                    AppHelpers.GetShapeFieldString(shape, field.NewName), false));
+            }
+            properties.SetValue += this.OnSetShapeValue;
+            this.propGrid.SelectedObject = properties;
+            this.DrawPreview();
+        }
+
+        /// <summary>
+        /// Shows the selected shapes of a layer together: a field shows its value when all the
+        /// selected shapes share it, and is empty otherwise. An edit is written to all of them.
+        /// </summary>
+        internal void method_33(TGIS_LayerVector layer, bool refreshOnly)
+        {
+            this.tgis_Shape_0 = null;
+            this.poiGroup = null;
+            this.selectionLayer = layer;
+            this.list_0.Clear();
+            this.picArea.BackgroundImage = null;
+            this.splitContainer.Panel2Collapsed = true;
+            if (layer == null)
+            {
+                this.propGrid.SelectedObject = null;
+                return;
+            }
+            List<long> ids = AppHelpers.GetSelectedShapeIds(layer);
+            CustomProperty properties = new CustomProperty();
+            for (int i = 0; i < layer.Fields.Count; i++)
+            {
+                TGIS_FieldInfo field = layer.FieldInfo(i);
+                if (field.Deleted)
+                {
+                    continue;
+                }
+                properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, typeof(string), layer.Name, field.NewName,
+                    GetCommonValue(layer, ids, field.NewName), false));
+            }
+            properties.SetValue += this.OnSetShapeValue;
+            this.propGrid.SelectedObject = properties;
+        }
+
+        /// <summary>Whether the panel shows the selected shapes of this layer together.</summary>
+        internal bool method_55(TGIS_LayerVector layer) => layer != null && this.selectionLayer == layer;
+
+        /// <summary>Updates one field's row of the shared view after its values changed.</summary>
+        internal void method_54(TGIS_LayerVector layer, List<long> ids, string fieldName)
+        {
+            if (!(this.propGrid.SelectedObject is CustomProperty properties))
+            {
+                return;
+            }
+            foreach (CustomPropertyItem item in properties.Properties)
+            {
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(item.method_7(), fieldName))
+                {
+                    item.SetValue(GetCommonValue(layer, ids, fieldName));
+                }
+            }
+            this.propGrid.Refresh();
+        }
+
+        private static string GetCommonValue(TGIS_LayerVector layer, List<long> ids, string fieldName)
+        {
+            string value = null;
+            for (int i = 0; i < ids.Count; i++)
+            {
+                string text = AppHelpers.GetShapeFieldString(layer.GetShape(ids[i]), fieldName);
+                if (i == 0)
+                {
+                    value = text;
+                }
+                else if (value != text)
+                {
+                    return string.Empty;
+                }
+            }
+            return value ?? string.Empty;
+        }
+
+        private void OnSetShapeValue(object sender, PropertyEventArgs e)
+        {
+            CustomPropertyItem item = e.GetProperty();
+            string text = e.GetNewValue()?.ToString() ?? string.Empty;
+            if (this.formMain == null)
+            {
+                return;
+            }
+            if (this.tgis_Shape_0 != null)
+            {
+                if (this.formMain.UpdateShapeField(this.tgis_Shape_0, item.method_7(), ref text, false, true))
+                {
+                    item.SetValue(text);
+                }
+                return;
+            }
+            if (this.selectionLayer != null)
+            {
+                bool changed = false;
+                foreach (long id in AppHelpers.GetSelectedShapeIds(this.selectionLayer))
+                {
+                    string value = text;
+                    TGIS_Shape shape = this.selectionLayer.GetShape(id);
+                    if (shape != null && this.formMain.UpdateShapeField(shape, item.method_7(), ref value, false, false))
+                    {
+                        changed = true;
+                    }
+                }
+                if (changed)
+                {
+                    item.SetValue(text);
+                    this.formMain.RefreshAttributesAsync();
+                }
+            }
+        }
+
+        /// <summary>Shows the properties of a point-of-interest group.</summary>
+        internal void ShowPoiGroup(PoiLayerManager.PoiGroup group)
+        {
+            this.Clear();
+            this.poiGroup = group;
+            this.propGrid.SelectedObject = group;
+        }
+
+        /// <summary>Whether a point-of-interest group is shown.</summary>
+        internal bool method_56() => this.poiGroup != null;
+
+        /// <summary>Whether a single shape is shown.</summary>
+        internal bool method_0() => this.tgis_Shape_0 != null;
+
+        /// <summary>Reads the shown values again and redraws the preview.</summary>
+        internal void method_73()
+        {
+            if (this.tgis_Shape_0 != null)
+            {
+                this.method_44(this.tgis_Shape_0);
+            }
+            else if (this.selectionLayer != null)
+            {
+                this.method_33(this.selectionLayer, true);
+            }
+            else
+            {
+                this.propGrid.Refresh();
+            }
+        }
+
+        internal void RefreshRows(object unused) => this.method_73();
+
+        /// <summary>Called after the language or the units changed.</summary>
+        internal void method_2() => this.method_73();
+
+        /// <summary>Called when the attributes tab is brought to the front.</summary>
+        internal void method_57() => this.DrawPreview();
+
+        /// <summary>Applies the current colour palette.</summary>
+        internal void method_17()
+        {
+            this.BackColor = NUIManager.Palette.Control;
+            this.picArea.BackColor = NUIManager.Palette.Control;
+            this.propGrid.ApplyPalette();
+            this.DrawPreview();
+        }
+
+        internal void method_12(FormMain.ExportMode mode)
+        {
+            this.iconMode = mode;
+        }
+
+        /// <summary>Width of the right-hand panel when the attributes are shown in it.</summary>
+        internal int method_121() => this.Width;
+
+        /// <summary>Whether the window under the mouse is the property grid or one of its parts.</summary>
+        internal bool method_113(IntPtr handle)
+        {
+            Control control = Control.FromHandle(handle);
+            return control != null && (control == this.propGrid || this.propGrid.Contains(control));
+        }
+
+        /// <summary>Mouse wheel over the grid: moves the selection to the previous or next row.</summary>
+        internal void method_112(MouseEventArgs e)
+        {
+            GridItem item = this.propGrid.SelectedGridItem;
+            if (item == null || item.Parent == null)
+            {
+                return;
+            }
+            GridItemCollection items = item.Parent.GridItems;
+            int index = 0;
+            while (index < items.Count && items[index] != item)
+            {
+                index++;
+            }
+            index += e.Delta > 0 ? -1 : 1;
+            if (index >= 0 && index < items.Count)
+            {
+                items[index].Select();
+            }
+        }
+
+        private void picArea_Resize(object sender, EventArgs e) => this.DrawPreview();
+
+        /// <summary>Draws the preview of the shown shape by its layer: subcatchment, junction or outfall.</summary>
+        private void DrawPreview()
+        {
+            this.list_0.Clear();
+            if (this.tgis_Shape_0 == null || this.formMain == null || this.formMain.GetProject() == null)
+            {
+                this.splitContainer.Panel2Collapsed = true;
+                return;
+            }
+            int layerIndex = this.formMain.GetLayerNameIndex(this.tgis_Shape_0.Layer.Name);
+            if (layerIndex < 0 || layerIndex > 2)
+            {
+                this.splitContainer.Panel2Collapsed = true;
+                return;
+            }
+            this.splitContainer.Panel2Collapsed = false;
+            if (this.picArea.Width <= 0 || this.picArea.Height <= 0)
+            {
+                return;
+            }
+            this.string_5 = this.formMain.GetUnitsText();
+            switch (layerIndex)
+            {
+                case 0:
+                    this.DrawSubcatchmentPreview();
+                    break;
+                case 1:
+                    this.DrawJunctionPreview();
+                    break;
+                default:
+                    this.DrawOutfallPreview();
+                    break;
+            }
+        }
+
+        /// <summary>A soft shadow 3 pixels below and right of a box about to be drawn.</summary>
+        private void method_76(Graphics graphics, int x, int y, int width, int height)
+        {
+            using (SolidBrush brush = new SolidBrush(Color.FromArgb(60, Color.Black)))
+            {
+                graphics.FillRectangle(brush, x + 3, y + 3, width, height);
+            }
+        }
+
+        /// <summary>Arrowhead pointing up, with its tip at the point.</summary>
+        private void method_97(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 0, 1);
+
+        /// <summary>Arrowhead pointing down, with its tip at the point.</summary>
+        private void method_98(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 0, -1);
+
+        /// <summary>Arrowhead pointing right, with its tip at the point.</summary>
+        private void method_99(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, -1, 0);
+
+        /// <summary>Arrowhead pointing left, with its tip at the point.</summary>
+        private void method_100(Graphics graphics, Point tip) => DrawArrowHead(graphics, tip, 1, 0);
+
+        /// <summary>
+        /// Filled arrowhead 8 pixels long and 6 wide; (dx, dy) is the direction from the tip to
+        /// its base, the same size as the hit areas of the junction preview.
+        /// </summary>
+        private static void DrawArrowHead(Graphics graphics, Point tip, int dx, int dy)
+        {
+            PointF[] points = new PointF[]
+            {
+                tip,
+                new PointF(tip.X + dx * 8 + dy * 3, tip.Y + dy * 8 + dx * 3),
+                new PointF(tip.X + dx * 8 - dy * 3, tip.Y + dy * 8 - dx * 3)
+            };
+            using (SolidBrush brush = new SolidBrush(NUIManager.Palette.WindowText))
+            {
+                graphics.FillPolygon(brush, points);
+            }
+        }
+
+        /// <summary>Shows an error of a preview drawing.</summary>
+        private void method_96(string message)
+        {
+            FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
+        }
+
+        /// <summary>
+        /// Orders the pipe stubs from top to bottom and moves each stub's label point down so
+        /// that it does not overlap the label above it.
+        /// </summary>
+        private void method_84(ref List<BarSegment> segments)
+        {
+            segments.Sort((a, b) => a.pointF_2.Y.CompareTo(b.pointF_2.Y));
+            float spacing = this.propGrid.Font.Height;
+            for (int i = 1; i < segments.Count; i++)
+            {
+                BarSegment segment = segments[i];
+                float minY = segments[i - 1].pointF_2.Y + spacing;
+                if (segment.pointF_2.Y < minY)
+                {
+                    segment.pointF_2.Y = minY;
+                    segments[i] = segment;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Draws the pipe stubs of the junction preview, each as a line as thick as the scaled
+        /// pipe, with the link name beside its outer end: left of the inflows, right of the
+        /// outflows and never past the elevation labels at labelsLeft.
+        /// </summary>
+        private void method_82(Graphics graphics, Font font, PointF origin, SizeF size, List<BarSegment> segments, bool inflow, float labelsLeft)
+        {
+            using (SolidBrush textBrush = new SolidBrush(NUIManager.Palette.WindowText))
+            {
+                foreach (BarSegment segment in segments)
+                {
+                    using (Pen pen = new Pen(Color.Gray, Math.Max(1f, segment.float_0)))
+                    {
+                        graphics.DrawLine(pen, segment.pointF_0, segment.pointF_1);
+                    }
+                    if (string.IsNullOrEmpty(segment.string_0))
+                    {
+                        continue;
+                    }
+                    SizeF textSize = graphics.MeasureString(segment.string_0, font);
+                    float x;
+                    if (inflow)
+                    {
+                        x = Math.Max(0f, segment.pointF_0.X - textSize.Width - 2f);
+                    }
+                    else
+                    {
+                        x = Math.Min(segment.pointF_1.X + 2f, labelsLeft - textSize.Width);
+                        x = Math.Max(x, origin.X + size.Width);
+                    }
+                    graphics.DrawString(segment.string_0, font, textBrush, new PointF(x, segment.pointF_2.Y - font.Height / 2f));
+                }
+            }
+        }
+            /// <summary>
+        /// Titles of a cross-section chart: the section name as subtitle, and the length units on
+        /// both axes. Empty strings clear them.
+        /// </summary>
+        internal static void smethod_6(Pesgo chart, string sectionId, string units)
+        {
+            chart.PeString.MainTitle = string.Empty;
+            chart.PeString.SubTitle = sectionId;
+            chart.PeString.XAxisLabel = units;
+            chart.PeString.YAxisLabel = units;
+        }
+
+        /// <summary>
+        /// Plots a transect in a cross-section chart with its bank stations and encroachments. The
+        /// bank lines reach at least up to top (0 for the ground line alone); the points are
+        /// marked when markPoints is set.
+        /// </summary>
+        internal static void smethod_4(Pesgo chart, TTransect transect, string units, double top, bool markPoints)
+        {
+            FormTransect.SetupTransectChart(chart);
+            smethod_6(chart, transect.ID, units);
+            FormTransect.PlotTransect(chart, transect, transect.LeftEncroach, transect.RightEncroach,
+                AppHelpers.ToFloatArray(transect.Xdata), AppHelpers.ToFloatArray(transect.Ydata), top, markPoints, false);
+        }
+
+        /// <summary>
+        /// Thins a station/elevation profile to at most one point per pixel of the chart width,
+        /// keeping the first and the last point.
+        /// </summary>
+        internal static void FitPointsToWidth(List<float> stations, List<float> elevations, int width)
+        {
+            int count = Math.Min(stations.Count, elevations.Count);
+            if (width <= 0 || count <= width)
+            {
+                return;
+            }
+            int step = (count + width - 1) / width;
+            List<float> x = new List<float>();
+            List<float> y = new List<float>();
+            for (int i = 0; i < count; i += step)
+            {
+                x.Add(stations[i]);
+                y.Add(elevations[i]);
+            }
+            if ((count - 1) % step != 0)
+            {
+                x.Add(stations[count - 1]);
+                y.Add(elevations[count - 1]);
+            }
+            stations.Clear();
+            stations.AddRange(x);
+            elevations.Clear();
+            elevations.AddRange(y);
         }
     }
 }

@@ -94,7 +94,7 @@ namespace PCSWMM
 
             cmbStream.Caption(Localizer2.GetLocalizedString("1730"));
             lblPourLyr.Text = strPP + AppConstants.ColonSeparator();
-            cmbPourLyr.Caption(cmbStream.Caption);
+            cmbPourLyr.Caption(cmbStream.Caption());
 
             //widen ?
             int w = AppHelpers.MeasureTextWidth(btnDelineate.Text, btnDelineate.Font) + 8;

@@ -786,7 +786,7 @@ using ScintillaNET;
                 // On a first load, records are read in, the report is imported if present, and the
                 // status is refreshed; imported records whether the later date check may skip
                 // reimporting.
-                if (!importer.IsLoaded())
+                if (!importer.HasResultFields())
                 {
                     importer.LoadLayerRecords();
                     if (File.Exists(this.projectFile.ReportFilePath))

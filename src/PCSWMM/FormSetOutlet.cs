@@ -640,7 +640,7 @@ namespace PCSWMM
             for (int i = 0; i < candidates.Count; i++)
             {
                 SpatialItem item = candidates[i];
-                double distance = TGIS_Utils.GisPoint2Point(centroid, item.Point);
+                double distance = TGIS_Utils.GisPoint2Point(centroid, item.Location);
                 if (distance < minDistance)
                 {
                     // This counts how often a closer node replaced the previous best, not how many

@@ -566,7 +566,7 @@ namespace PCSWMM
             this.selectionChanged = false;
             // ARM subcatchments need their own shape lookup and layer; other rows are resolved by
             // the selection helper.
-            ShapeSelection selection = new ShapeSelection(this.grid, this.chkCenterSelection.Checked, false, (HelpAwareForm) null);
+            ShapeSelection selection = new ShapeSelection(this.grid, this.chkCenterSelection.Checked, false, (Action) null);
             if (this.isArmSubcatchments)
             {
                 selection.ProcessSelectedShapes(new Func<ListViewItem, TGIS_Shape>(this.formMain.method_11().GetShape), this.subcatchLayer, null);

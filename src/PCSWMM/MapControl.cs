@@ -413,7 +413,7 @@ using Properties = PCSWMM.Properties;
 			try {
 				// An index below zero means nothing is selected, for example after
 				// ResetSearchSelection sets -1. That case is ignored.
-				if (profileSelector.SelectedIndex < 0) {
+				if (profileSelector.SelectedIndex() < 0) {
 					return;
 				}
 
@@ -450,7 +450,7 @@ using Properties = PCSWMM.Properties;
 			}
 
 			RefreshLegend();
-			if (profileSelector.SelectedIndex < 0) {
+			if (profileSelector.SelectedIndex() < 0) {
 				return;
 			}
 

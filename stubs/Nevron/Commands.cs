@@ -383,6 +383,9 @@ namespace Nevron.UI.WinForm.Controls
 			strip.Show(screenLocation);
 		}
 
+		/// <summary>Opens the menu at a screen point on behalf of the control that asked for it.</summary>
+		public void Show(object owner, Point screenLocation) => Show(screenLocation);
+
 		protected virtual void OnShowing(CancelEventArgs cancelEventArgs) { }
 
 		protected virtual void OnCommandClick(object sender, CommandEventArgs e) => CommandClick?.Invoke(sender, e);

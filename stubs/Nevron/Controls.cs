@@ -670,6 +670,15 @@ namespace Nevron.UI.WinForm.Controls
 
 		public bool SortedColumnShading { get; set; }
 
+		/// <summary>Sorts the rows by the text of one column.</summary>
+		public void Sort(int column)
+		{
+			ListViewItemSorter = global::System.Collections.Generic.Comparer<ListViewItem>.Create((a, b) => string.Compare(
+				column < a.SubItems.Count ? a.SubItems[column].Text : string.Empty,
+				column < b.SubItems.Count ? b.SubItems[column].Text : string.Empty, StringComparison.CurrentCulture));
+			Sort();
+		}
+
 		public void UpdateHeader() { }
 
 		public void UpdateScrollBars() { }

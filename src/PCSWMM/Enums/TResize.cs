@@ -17,5 +17,6 @@ namespace PCSWMM.Enums
         Start,
         End,
         AnchorPoint,
+        None,
     }
 }

@@ -1129,7 +1129,7 @@ namespace PCSWMM.Scripts
 
                 editor.Editor.ReadOnly = isReadOnly;
                 editor.Editor.FirstVisibleLine = firstVisibleLine;
-                editor.Save(saveFileMenu: true);
+                editor.Save(true);
                 if (breaks != null && breaks.Count > 0)
                 {
                     // Breakpoints are shifted by the change in line count. For example, if 120

@@ -526,7 +526,7 @@ namespace PCSWMM.Scripts
                     continue;
                 }
                 outletShape = outletShape.MakeEditable();
-                TGIS_Shape rtNode = AppHelpers.FindShapeAtPoint(lyr2D, subOutlet[i].tgis_Point_0);
+                TGIS_Shape rtNode = AppHelpers.FindShapeAtPoint(lyr2D, subOutlet[i].Location);
                 if (rtNode == null)
                 {
                     continue;

@@ -58,7 +58,7 @@ namespace PCSWMM.Scripts
             {
                 // A snap raster is only looked up for extents derived from it. For other extents a
                 // bad name is never checked.
-                if (OutputExtent == PyOutputExtent.Same || OutputExtent == PyOutputExtent.Intersection)
+                if (OutputExtent == PyOutputExtent.SnapRaster || OutputExtent == PyOutputExtent.Intersection)
                 {
                     if (!string.IsNullOrEmpty(SnapRasterLayer) && LayerHelper.FindLayerByName2(mainForm.tgis_ViewerWnd_0, SnapRasterLayer) == null)
                     {
@@ -101,7 +101,7 @@ namespace PCSWMM.Scripts
                     return;
                 }
                 TGIS_Extent extent = layer2D.Extent;
-                if (OutputExtent == PyOutputExtent.Same)
+                if (OutputExtent == PyOutputExtent.SnapRaster)
                 {
                     // getSnapExtent dereferences the snap layer without a null check. The
                     // validation above is what stops an unknown name from reaching it.

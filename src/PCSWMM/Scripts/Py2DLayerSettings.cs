@@ -312,7 +312,7 @@ namespace PCSWMM.Scripts
         /// pass the shape and field check, or errMsg is thrown. Otherwise the value is taken as a
         /// path to open or create.
         /// </summary>
-        internal static void SetOneLayer(string errMsg, string value, TGIS_ShapeType shapeType, Action<string> setLayer, FieldCatalog.FieldDefinition[] lyrProps, Action<TGIS_LayerVector> setLayerDefaultRendering = null)
+        internal static void SetOneLayer(string errMsg, string value, TGIS_ShapeType shapeType, Action<string> setLayer, FieldCatalog.FieldDefinition[] lyrProps = null, Action<TGIS_LayerVector> setLayerDefaultRendering = null)
         {
             FormMain formMain_ = AppContext.MainForm;
             if (string.IsNullOrEmpty(value))

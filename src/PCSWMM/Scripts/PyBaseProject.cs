@@ -117,7 +117,7 @@ namespace PCSWMM.Scripts
             {
                 // The flag is set only around the refresh and cleared in finally, so an exception
                 // inside Invoke cannot leave it on.
-                SwmmReportImporter.IsScriptRefresh = true;
+                SwmmReportImporter.SuppressVersionPrompt = true;
                 _main.Invoke(new Action(() =>
                 {
                     _main.CurrentProjectFile.ResetResults(true);
@@ -127,7 +127,7 @@ namespace PCSWMM.Scripts
             }
             finally
             {
-                SwmmReportImporter.IsScriptRefresh = false;
+                SwmmReportImporter.SuppressVersionPrompt = false;
             }
         }
 

@@ -33,7 +33,7 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Pipe initial status
         /// </summary>
-        public string InitialStatus { get { return TheLink.Data[9]; } set { SetListField(ModelConstants.PipeColumnList(), 9, ModelConstants.PipeStatusOptions, value); } }
+        public string InitialStatus { get { return TheLink.Data[9]; } set { SetListField(ModelConstants.PipeColumnList(), 9, ModelConstants.PipeStatusValues, value); } }
         /// <summary>
         /// Bulk coeff
         /// </summary>

@@ -10,7 +10,7 @@ namespace PCSWMM.Scripts
         private TTimeseries timeseries;
 
         /// <inheritdoc cref="IPySWMMTimeSeries.SetObject()" />
-        internal override void SetObject(TObject tobject_0, TBaseProject project)
+        internal override void SetObject(TObject tobject_0, TBaseProject project = null)
         {
             timeseries = tobject_0 as TTimeseries;
             base.SetObject(tobject_0, project);

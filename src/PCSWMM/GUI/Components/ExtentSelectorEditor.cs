@@ -80,7 +80,7 @@ using Nevron.UI.WinForm.Controls;
       }
       catch (Exception ex)
       {
-        AppHelpers.ShowErrorDialog(ex, (Form) null);
+        AppHelpers.ShowErrorDialog(ex, (string) null);
       }
     }
 
