@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using PCSWMM;
@@ -1030,4 +1031,106 @@ public partial class FormMain
 
 	// The analysis state reads and applies the layer settings of a project or radar settings file.
 	internal AnalysisState LayerSettings => ModelBridge;
+
+	// Open-file filter of the readable vector layer types.
+	internal string string_57 => AppHelpers.GetShapefileFilter(false);
+
+	// The standard library zip of the default (official 3.10) Python interpreter.
+	internal static string Zipfile_PythonOfficial310 => Path.Combine(DefaultPythonInterpreter.GetPythonRootFolder(), DefaultPythonInterpreter.GetPythonPackageName(), "python310.zip");
+
+	internal bool method_452(out TGIS_LayerVector layer) => TryGetVectorLayer(out layer);
+
+	internal void method_523(List<TGIS_LayerVector> layers) => DeleteLayerShapes(layers);
+
+	internal string[] method_190() => GetLayerNames();
+
+	internal void method_619(FieldCatalog.MapUnitKind units, bool apply) => SetMapUnits(units, apply);
+
+	internal void method_620(TGIS_CSCoordinateSystem cs) => SetCoordinateSystem(cs);
+
+	internal void method_623(TGIS_CSCoordinateSystem cs) => ChangeCoordinateSystem(cs);
+
+	internal void method_625() => SyncUnitsWithCs();
+
+	internal ConduitProfileBuilder PathwayTracer => ConduitProfileBuilder.GetInstance();
+
+	internal void method_321(string layerName) => RemoveLayerIfPresent(layerName);
+
+	internal bool ShowInletFields() => HasInletSupport();
+
+	internal bool HasEngineSettings() => projectFile != null;
+
+	// The selected graph and table groups, stored under the "Graph Groups" and "Table Groups" keys
+	// (read back by ProjectFile.RefreshSelectedProfiles and RefreshSelectedLayers).
+	internal Dictionary<string, bool> GetSelectedGraphNames() => GetVisibilityByName();
+
+	internal Dictionary<string, bool> GetGraphGroups() => GetVisibilityByName();
+
+	internal Dictionary<string, bool> GetSelectedTableNames() => GetFlagsByName();
+
+	internal Dictionary<string, bool> GetTableGroups() => GetFlagsByName();
+
+	internal void ShowShapeUnionDialog()
+	{
+		foreach (Form form in Application.OpenForms)
+		{
+			if (form is FormShapeUnion)
+			{
+				form.Activate();
+				return;
+			}
+		}
+		new FormShapeUnion(this).Show(this);
+	}
+
+	// Map context menu, Ctrl+A: selects every shape of the current vector layer.
+	internal void method_521()
+	{
+		if (TryGetVectorLayer(out TGIS_LayerVector layer))
+		{
+			layer.SelectAllShapes();
+			RefreshViewer();
+			RefreshAttributesAsync();
+		}
+	}
+
+	// Map context menu: clears the selection of the current vector layer (enabled only while it
+	// has selected shapes).
+	internal void method_522()
+	{
+		if (TryGetVectorLayer(out TGIS_LayerVector layer))
+		{
+			layer.DeselectAll();
+			RefreshViewer();
+			RefreshAttributesAsync();
+		}
+	}
+
+	// Ctrl+A: selects all rows of the attribute table when it has focus, otherwise all shapes of
+	// the current layer.
+	private void HandleCommandByFocus()
+	{
+		if (GIStable.ContainsFocus)
+		{
+			GIStable.SelectAllRows();
+			return;
+		}
+		method_521();
+	}
+
+	// Ctrl+F, F3 and the map context menu open the select-by-query dialog.
+	internal void ShowSelectDialog()
+	{
+		foreach (Form form in Application.OpenForms)
+		{
+			if (form is FormSelect && !form.IsDisposed)
+			{
+				form.Activate();
+				return;
+			}
+		}
+		new FormSelect(this).Show();
+	}
+
+	internal void method_529() => ShowSelectDialog();
 }

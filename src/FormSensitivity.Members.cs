@@ -1,3 +1,4 @@
+using PCSWMM;
 /// <summary>
 /// Other names under which the sensitivity form's parts are reached, and the events tab that
 /// InitializeComponent creates.

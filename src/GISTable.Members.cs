@@ -453,6 +453,8 @@ public partial class GISTable
 
     private void ncommand_15_Click(object sender, CommandEventArgs e) => this.commandSynchronize_Click(sender, e);
 
+    private void ncommand_11_Click(object sender, CommandEventArgs e) => this.commandPaste_Click(sender, e);
+
     private void method_227() => this.ApplyLargeToolbarLayout();
 
     private void method_229() => this.ApplySmallToolbarLayout();
@@ -470,6 +472,19 @@ public partial class GISTable
     internal void RefreshTable(bool fullReset) => this.ReloadView(fullReset);
 
     internal void RefreshData() => this.ReloadView(true);
+
+    /// <summary>
+    /// Keeps the value before the edit (compared and restored by the end-edit code), and for a
+    /// model table finds the object of the row, which TryEditCell writes into.
+    /// </summary>
+    private void grid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
+    {
+        this.contextObject = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
+        if (this.tgis_Layer_0 == null && this.grid.Columns.Contains(GetTableName()))
+        {
+            this.ResolveActiveObject(this.grid.Rows[e.RowIndex].Cells[GetTableName()].Value?.ToString());
+        }
+    }
 
     /// <summary>
     /// Shows the saved table view of this name; when there is none (e.g. it was just deleted),

@@ -249,4 +249,6 @@ public partial class GigaChart
 	internal void AddRainfallTimeseries(TTimeseries timeseries, bool importAfterAdd, int rainFormat, string depthUnit) { AddRainfallSeries(timeseries, importAfterAdd, rainFormat, depthUnit); }
 	// Registers the storm series and its rain gauge in the model and points the subcatchments at it.
 	internal void SetupRainfallModel(TTimeseries timeseries, string rainFormat, string interval, DisaggregationEngine.StormEvent stormEvent) { RegisterTimeSeries(timeseries, rainFormat, interval, stormEvent); }
+	internal Image RenderGraphImage(string name, GraphObject graphObject, out string errorText) { return RenderChartImage(name, graphObject, out errorText); }
+	internal bool TryFindNode(TreeView treeView, TimeSeriesType series, bool selectLocation, out TreeNode node) { return TrySelectTimeSeriesNode(treeView, series, selectLocation, out node); }
 }

@@ -436,4 +436,18 @@ public partial class MapControl
 	// Old numbers of the methods declared after ApplyCoordinateSystem (91).
 	internal void method_94() { ResetEditModes(); }
 	internal void method_96() { ApplyFirstStyle(); }
+	// Node layers are object types 1 to 4 (EPANET 0 to 2), link layers 5 to 9 (EPANET 3 to 5).
+	internal List<string> GetNodeLayerNames() { return GetLayerNames(); }
+	internal List<string> GetLinkLayerNames() { return GetChemicalLayerNames(); }
+	internal List<int> GetLinkLayerIndices() { return GetChemicalLayerIndices(); }
+	internal void method_278(TGIS_Point point) { UpdatePathHandles(point); }
+	internal void method_343(Point screenPoint) { ForwardPointerUp(screenPoint); }
+	internal bool method_165(int frame) { return SeekToFrame(frame); }
+	// The map animation: running while its play timer runs.
+	internal bool IsRunning() { return playTimer != null && playTimer.Enabled; }
+	internal void Stop() { StopAnimation(); }
+	internal void method_304() { ExitEditMode(); }
+	internal void method_306() { StartEditSession(); }
+	internal void AddExtraProperties(CustomProperty customProperty, TGIS_Shape shape, Dictionary<string, int> fieldIndex) { AddCustomProperties(customProperty, shape, fieldIndex); }
+	internal void method_32(bool reloadChildren) { RefreshLocalizedUi(reloadChildren); }
 }

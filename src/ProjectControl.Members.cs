@@ -165,6 +165,8 @@ public partial class ProjectControl
 
 	internal void RefreshList() => this.SyncHostLayout();
 
+	internal void EnableControls(bool enabled) => this.SetCommandsEnabled(enabled);
+
 	internal void SetProjectLoaded(bool loaded)
 	{
 		this.IsProjectReady = loaded;

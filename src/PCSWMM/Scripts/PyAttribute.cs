@@ -28,20 +28,20 @@ namespace PCSWMM.Scripts
 
         public override string ToString() => Name;
 
-        public string Name { get { return field?.Name; } }
+        public string Name { get { return this.field?.Name; } }
 
-        public string Type { get { return field?.PCSWMMType; } }
+        public string Type { get { return this.field?.PCSWMMType; } }
 
-        public int Width { get { return field.Width; } }
+        public int Width { get { return this.field.Width; } }
 
-        public bool IsSystem { get { return field.IsSystem; } }
+        public bool IsSystem { get { return this.field.IsSystem; } }
 
         public bool Readonly
         {
-            get => field.IsReadonly;
+            get => this.field.IsReadonly;
             set
             {
-                if (field.IsSystem)
+                if (this.field.IsSystem)
                 { throw new Exception(Localizer2.GetLocalizedString("10829")); }
                 // Maps the flag onto DataEntryType: 3 means read-only and 0 means free entry, so
                 // setting false also clears any other entry type, including the lookup mode 1 set
@@ -51,9 +51,9 @@ namespace PCSWMM.Scripts
                 { readOnlyType = 3; }
                 // Saves only when the entry type really changes, so setting the current value
                 // again does not trigger SaveAll.
-                if (field.DataEntryType != readOnlyType)
+                if (this.field.DataEntryType != readOnlyType)
                 {
-                    field.DataEntryType = readOnlyType;
+                    this.field.DataEntryType = readOnlyType;
                     AppContext.MainForm.SaveAll();
                 }
             }
@@ -64,76 +64,76 @@ namespace PCSWMM.Scripts
         /// </summary>
         private void checkSystemField()
         {
-            if (field.IsSystem)
+            if (this.field.IsSystem)
             { throw new Exception($"'{Name}' is system attribute."); }
             AppContext.MainForm.SaveAll();
         }
         public string Category
         {
-            get => field?.Category;
+            get => this.field?.Category;
             set
             {
                 checkSystemField();
-                field.Category = value;
+                this.field.Category = value;
             }
         }
 
         public string UserFriendlyName
         {
-            get => field?.LongName;
+            get => this.field?.LongName;
             set
             {
                 checkSystemField();
-                field.LongName = value;
+                this.field.LongName = value;
             }
         }
 
         public string Units
         {
-            get => field?.Units;
+            get => this.field?.Units;
             set
             {
                 checkSystemField();
-                if (field.IsCurrency)
+                if (this.field.IsCurrency)
                 {
                     // A currency field needs units that name a known currency culture, so null,
                     // empty or unknown keys are rejected and the units stay as they were.
                     if (string.IsNullOrEmpty(value) || !AppConstants.CurrencyCultures().ContainsKey(value))
-                    { throw new Exception(string.Format(Localizer2.GetLocalizedString("10851"), field.Name)); }
+                    { throw new Exception(string.Format(Localizer2.GetLocalizedString("10851"), this.field.Name)); }
                 }
-                field.Units = value;
+                this.field.Units = value;
             }
         }
 
         public string Description
         {
-            get => field?.Description;
+            get => this.field?.Description;
             set
             {
                 checkSystemField();
-                field.Description = value;
+                this.field.Description = value;
             }
         }
 
         public int Decimals
         {
-            get => field.FracDigits;
+            get => this.field.FracDigits;
             // Unlike the other setters this one has no system-field check, so it also applies to
             // system attributes.
             set
             {
-                field.FracDigits = value;
-                field.method_13();
+                this.field.FracDigits = value;
+                this.field.method_13();
             }
         }
 
         public string DefaultValue
         {
-            get => field?.Default;
+            get => this.field?.Default;
             set
             {
                 checkSystemField();
-                field.Default = value;
+                this.field.Default = value;
             }
         }
         /// <summary>
@@ -142,7 +142,7 @@ namespace PCSWMM.Scripts
         /// </summary>
         public object ValueList
         {
-            get => field.Lookups.ToArray();
+            get => this.field.Lookups.ToArray();
             set
             {
                 checkSystemField();
@@ -150,8 +150,8 @@ namespace PCSWMM.Scripts
                 if (lookup.Count > 0)
                 {
                     // Switches the field to lookup entry (type 1) before the list is rebuilt.
-                    field.DataEntryType = 1;
-                    field.Lookups.Clear();
+                    this.field.DataEntryType = 1;
+                    this.field.Lookups.Clear();
                     foreach (var item in lookup)
                     {
                         string val = item?.ToString();
@@ -159,7 +159,7 @@ namespace PCSWMM.Scripts
                         // items stay in the already cleared list.
                         if (string.IsNullOrEmpty(val))
                         { throw new Exception(Localizer2.GetLocalizedString("5444")); }
-                        field.Lookups.Add(val);
+                        this.field.Lookups.Add(val);
                     }
                 }
             }
@@ -225,10 +225,10 @@ namespace PCSWMM.Scripts
         {
             // Currency units are checked here as well, because the constructor can't set them and
             // the field can reach the layer without going through the Units setter.
-            if (field.IsCurrency && string.IsNullOrEmpty(field.Units))
+            if (this.field.IsCurrency && string.IsNullOrEmpty(this.field.Units))
             { throw new Exception("Field units is not specified for the currency field: " + Name); }
 
-            VectorLayerExtensions.AddOrMergeField(layer_vector, field);
+            VectorLayerExtensions.AddOrMergeField(layer_vector, this.field);
         }
     }
 }
