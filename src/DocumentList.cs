@@ -185,7 +185,7 @@ public class DocumentList : UserControl
 		int x;
 		// The list's left offset is -2 when the documentation panel reports method_0 as true,
 		// otherwise -1. The width grows by the same amount so the right edge lines up.
-		if (this.formMain.Documentation == null || !this.formMain.Documentation.method_0())
+		if (this.formMain.Documentation == null || !this.formMain.Documentation.IsListDocked())
 		{
 			x = -1;
 		}

@@ -26,4 +26,7 @@ public partial class DraggableTab
 	}
 
 	internal IPanelHost HostPanel => host;
+
+	/// <summary>Shows this tab: selects it in its strip, or focuses its content when already selected.</summary>
+	internal void method_7() => Activate();
 }

@@ -219,9 +219,9 @@ public class Form2DMesh : HelpAwareForm
 
 	private void btnOK_Click(object sender, EventArgs e)
 	{
-		if (Form2DSetup.ValidateLayerSelection(cmbBounding, lblBounding.Text.ToLower(), false))
+		if (Form2DSetup.ValidateLayerChoice(cmbBounding, lblBounding.Text.ToLower(), false))
 		{
-			if (Form2DSetup.ValidateLayerSelection(cmb2DNodes, lblPoints.Text.ToLower(), true))
+			if (Form2DSetup.ValidateLayerChoice(cmb2DNodes, lblPoints.Text.ToLower(), true))
 			{
 				// A DEM layer is required whenever breaklines are used, even when elevations come
 				// from the points layer.

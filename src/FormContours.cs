@@ -134,7 +134,7 @@ public class FormContours : HelpAwareForm
 
   internal ContourSettings GetIntervals()
   {
-    return intervalControl.theInterval;
+    return intervalControl.settings;
   }
 
   public FormContours(FormMain formMain)
@@ -185,7 +185,7 @@ public class FormContours : HelpAwareForm
   private void FormContours_Shown(object sender, EventArgs e)
   {
     // Runs on Shown so the interval display refreshes once the form is visible.
-    this.intervalControl.UpdateDisplay();
+    this.intervalControl.RefreshScrollBars();
   }
 
   private void OnFieldChanged(object sender, EventArgs e)
@@ -193,7 +193,7 @@ public class FormContours : HelpAwareForm
     string result;
     // Switching the field changes the units shown for the intervals, because velocity uses a
     // different node field than depth and elevation.
-    intervalControl.RefreshUnitChange(MapStringToField(cmbField.Text, out result));
+    intervalControl.LoadFromLayer(MapStringToField(cmbField.Text, out result));
     intervalControl.SetUnits(result);
   }
 
@@ -206,7 +206,7 @@ public class FormContours : HelpAwareForm
     propCmbField = this.cmbField.SelectedIndex();
     propChkUseDEM = this.chkUseDEM.Checked;
 
-    this.intervalControl.RetrieveState(GetSavedSettings());
+    this.intervalControl.SaveSettings(GetSavedSettings());
 
     // The dialog result is set here rather than by the buttons, so closing by any route, including
     // the title bar, reports Cancel unless Create passed validation.
@@ -236,9 +236,9 @@ public class FormContours : HelpAwareForm
     }
 
     // The saved intervals are loaded before Initialize runs.
-    this.intervalControl.LoadState(GetSavedSettings());
+    this.intervalControl.LoadSettings(GetSavedSettings());
 
-    this.intervalControl.Initialize();
+    this.intervalControl.ApplyLocalization();
 
     this.cmbField.items.Add(GetMaxDepthField());
     this.cmbField.items.Add(GetDepthField());
@@ -289,7 +289,7 @@ public class FormContours : HelpAwareForm
   {
     string strLegendArguments = Localizer2.GetLocalizedString("1798");
     string strFileFilter = Localizer2.GetLocalizedString("1799");
-    Form2DSetup.BrowseLayer(TGIS_ShapeType.Arc, strLegendArguments, strFileFilter, cmbContour);
+    Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, strLegendArguments, strFileFilter, cmbContour);
   }
 
   private void btnCreate_Click(object sender, EventArgs e)
@@ -312,7 +312,7 @@ public class FormContours : HelpAwareForm
     SetFieldKey(MapStringToField(cmbField.Text, out strUnitSystem));
     SetUseDem(chkUseDEM.Checked);
 
-    if (!this.intervalControl.IntervalsAreValid()) return;
+    if (!this.intervalControl.Validate()) return;
 
     bOK = true;
     this.Close();
@@ -379,7 +379,7 @@ public class FormContours : HelpAwareForm
 
   internal double[] GetIntervalValues()
   {
-    return intervalControl.GetIntervalValues();
+    return intervalControl.GetValues();
   }
 
   protected override void Dispose(bool disposing)

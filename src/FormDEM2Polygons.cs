@@ -186,7 +186,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
             {
                 string title = Localizer2.GetLocalizedString("10759");
                 string prompt = Localizer2.GetLocalizedString("10760");
-                Form2DSetup.smethod_2(TGIS_ShapeType.Polygon, title, prompt, cmbPolygonsLyr);
+                Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, title, prompt, cmbPolygonsLyr);
             }
             /// <summary>
             /// Save the dialog settings at closing.

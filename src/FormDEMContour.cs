@@ -184,7 +184,7 @@ public class FormDEMContour : HelpAwareForm
     private void FormDEMContour_Shown(object sender, EventArgs e)
     {
 		// Runs on Shown, after Load has wired the DEM combo and restored the settings.
-		intervalControl.method_9();
+		intervalControl.RefreshScrollBars();
 	}
 
 	private void UpdateSmoothValueLabel()
@@ -205,7 +205,7 @@ public class FormDEMContour : HelpAwareForm
 				{
 					tGIS_LayerPixel.Recalculate();
 				}
-				intervalControl.method_7(tGIS_LayerPixel.MinHeight, tGIS_LayerPixel.MaxHeight);
+				intervalControl.SetMinMaxValues(tGIS_LayerPixel.MinHeight, tGIS_LayerPixel.MaxHeight);
 			}
 		}
 		catch
@@ -228,7 +228,7 @@ public class FormDEMContour : HelpAwareForm
 			type = TGIS_ShapeType.Polygon;
 			optionalField = Localizer2.GetLocalizedString("710");
 		}
-		Form2DSetup.smethod_2(type, optionalField, title, cmbContourLyr);
+		Form2DSetup.ChooseLayerFile(type, optionalField, title, cmbContourLyr);
 	}
 
 	private void cmbContourLyr_SelectedIndexChanged(object sender, EventArgs e)
@@ -273,11 +273,11 @@ public class FormDEMContour : HelpAwareForm
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		ViewerExtensions.RegisterFileLayerNames(cmbDEM, formMain.tgis_ViewerWnd_0);
 		FillModeList();
-		intervalControl.gcontrol4_0 = cmbDEM;
+		intervalControl.itemGridControl = cmbDEM;
 		// The settings object is static and shared by every instance. The DEM lookup delegate is
 		// rebound on each Load so that it reads this dialog's combo.
 		GetSettings().delegate53_0 = TryGetDemLayer;
-		intervalControl.method_0();
+		intervalControl.ApplyLocalization();
 		RestoreSettings();
 	}
 
@@ -306,7 +306,7 @@ public class FormDEMContour : HelpAwareForm
 		((NRangeElement)barSmoothFactor.TrackBarElement).Maximum = 10;
 		((NRangeElement)barSmoothFactor.TrackBarElement).Value = lastSmoothFactor;
 		UpdateSmoothValueLabel();
-		intervalControl.method_1(GetSettings());
+		intervalControl.LoadSettings(GetSettings());
 	}
 
 	private void SaveSettings()
@@ -316,7 +316,7 @@ public class FormDEMContour : HelpAwareForm
 		lastAttribute = cmbAttributes.Text;
 		lastMode = cmbMode.SelectedIndex();
 		lastSmoothFactor = barSmoothFactor.TrackBarElement.Value;
-		intervalControl.method_2(GetSettings());
+		intervalControl.SaveSettings(GetSettings());
 	}
 
 	private void FillContourLayers(bool lineLayers)
@@ -390,7 +390,7 @@ public class FormDEMContour : HelpAwareForm
 			cmbAttributes.Focus();
 			return false;
 		}
-		return intervalControl.method_3();
+		return intervalControl.Validate();
 	}
 
 	private void btnCreate_Click(object sender, EventArgs e)
@@ -429,8 +429,8 @@ public class FormDEMContour : HelpAwareForm
 			pyRasterToContour.ContourLayer = cmbContourLyr.Text;
 			pyRasterToContour.ElevationAttribute = cmbAttributes.Text;
 			// method_6 is called before class625_0 is read for the intervals.
-			intervalControl.method_6();
-			pyRasterToContour.SetIntervals(intervalControl.class625_0);
+			intervalControl.CommitMode();
+			pyRasterToContour.SetIntervals(intervalControl.settings);
 			pyRasterToContour.SmoothingFactor = barSmoothFactor.TrackBarElement.Value;
 			pyRasterToContour.Run();
 			Close();

@@ -914,7 +914,7 @@ public class FormDEMSlope : HelpAwareForm
         {
             string hintMessage = string.Format(Localizer2.GetLocalizedString("8860"), AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("7102")));
             string layerName = Localizer2.GetLocalizedString("7119");
-            Form2DSetup.smethod_2(TGIS_ShapeType.Arc, hintMessage, layerName, this.cmbLayer);
+            Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, hintMessage, layerName, this.cmbLayer);
         }
         catch (System.Exception exception)
         {

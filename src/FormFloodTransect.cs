@@ -210,7 +210,7 @@ public class FormFloodTransect : HelpAwareForm
     {
         string caption = Localizer2.GetLocalizedString("9980");
         string prompt = Localizer2.GetLocalizedString("9981");
-        Form2DSetup.smethod_2(TGIS_ShapeType.Polygon, caption, prompt, this.cmbRoughnessLayer);
+        Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, caption, prompt, this.cmbRoughnessLayer);
     }
 
     private void NewRoughnessLayer_Click(object sender, CommandEventArgs e)
@@ -685,7 +685,7 @@ public class FormFloodTransect : HelpAwareForm
     {
         string caption = Localizer2.GetLocalizedString("6679");
         string prompt = Localizer2.GetLocalizedString("6680");
-        string layerName = Form2DSetup.smethod_2(TGIS_ShapeType.Arc, caption, prompt, this.cmbTransect);
+        string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, caption, prompt, this.cmbTransect);
         if (!string.IsNullOrEmpty(layerName))
         {
             this.formMain.method_7().MoveLayerBeforeFva(layerName);
@@ -790,7 +790,7 @@ public class FormFloodTransect : HelpAwareForm
     {
         string caption = Localizer2.GetLocalizedString("2022");
         string prompt = Localizer2.GetLocalizedString("6684");
-        string layerName = Form2DSetup.smethod_2(TGIS_ShapeType.Arc, caption, prompt, this.cmbCenterLine);
+        string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, caption, prompt, this.cmbCenterLine);
         if (!string.IsNullOrEmpty(layerName))
         {
             this.formMain.method_7().MoveLayerBeforeFva(layerName);
@@ -866,7 +866,7 @@ public class FormFloodTransect : HelpAwareForm
     {
         string caption = Localizer2.GetLocalizedString("6713");
         string prompt = Localizer2.GetLocalizedString("6714");
-        Form2DSetup.smethod_2(TGIS_ShapeType.Arc, caption, prompt, this.cmbOverbank);
+        Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, caption, prompt, this.cmbOverbank);
     }
 
     private void NewOverbankLayer_Click(object sender, CommandEventArgs e)

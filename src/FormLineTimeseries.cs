@@ -123,7 +123,7 @@ public class FormLineTimeseries : HelpAwareForm
         string s2 = Localizer2.GetLocalizedString("1781");
         // Lets the user open an existing line layer. The chosen layer goes into the hydrograph
         // list.
-        Form2DSetup.smethod_2(TatukGIS.NDK.TGIS_ShapeType.Arc, s, s2, cmbHydrograph);
+        Form2DSetup.ChooseLayerFile(TatukGIS.NDK.TGIS_ShapeType.Arc, s, s2, cmbHydrograph);
     }
 
     // ******************************************************************************************

@@ -276,10 +276,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
                 return;
             }
 
-            if (class975_0 != null && class975_0.class976_0 != null && !class975_0.class976_0.method_2())
+            if (class975_0 != null && class975_0.MainLayout != null && !class975_0.MainLayout.IsApplying)
             {
-                class975_0.class976_0.method_1(Bounds);
-                class975_0.class976_0.method_5(WindowState);
+                class975_0.MainLayout.Bounds = Bounds;
+                class975_0.MainLayout.WindowState = WindowState;
             }
 
             // adjust backstage size
@@ -415,11 +415,11 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         ComputeSplitterLimits();
         if (class975_0 != null)
         {
-            if (class975_0.method_2() != splitOuter.SplitterDistance)
+            if (class975_0.ProjectWidth != splitOuter.SplitterDistance)
             {
-                if (class975_0.method_2() > 0)
+                if (class975_0.ProjectWidth > 0)
                 {
-                    splitOuter.SplitterDistance = class975_0.method_2();
+                    splitOuter.SplitterDistance = class975_0.ProjectWidth;
                 }
             }
         }
@@ -483,7 +483,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             splitOuter.Panel2MinSize = panel2Min;
         }
-        class975_0?.method_16(true, panel1Min, width);
+        class975_0?.ClampWidth(true, panel1Min, width);
     }
 
     internal void ApplyCurrentStatusMode()

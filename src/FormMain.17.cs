@@ -1256,7 +1256,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                 }
                 else if (this.panelLayout != null)
                 {
-                    this.panelLayout.Apply(ReportSection.Value5);
+                    this.panelLayout.ApplyLayout(ReportSection.Value5);
                 }
                 this.HideProjectPanel();
                 this.LastCheckTime = DateTime.Now;

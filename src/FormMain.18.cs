@@ -18,10 +18,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			// The left pane fills whatever the right pane leaves. For a 1000-pixel container, a
 			// 4-pixel splitter and a 300-pixel right width, the distance is 696.
-			int num = splitInner.Width - splitInner.SplitterWidth - layoutManager.GetRightWidth();
+			int num = splitInner.Width - splitInner.SplitterWidth - layoutManager.AttributeWidth;
 			// Skips setting the distance when nothing changed or when the computed width is not
 			// positive.
-			if (((Control)pnlRight).Width != layoutManager.GetRightWidth() || (splitInner.Panel1.Width != num && num > 0))
+			if (((Control)pnlRight).Width != layoutManager.AttributeWidth || (splitInner.Panel1.Width != num && num > 0))
 			{
 				splitInner.SplitterDistance = num;
 			}
@@ -46,7 +46,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			splitInner.Panel1MinSize = num;
 		}
-		layoutManager?.UpdateMinSizes(false, minLeftWidth, minRightWidth);
+		layoutManager?.ClampWidth(false, minLeftWidth, minRightWidth);
 	}
 
 	private void ApplyLayoutMode(ReportSection mode)
@@ -920,7 +920,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				}
 				GIStable.SetActive(false);
 				layoutManager.LoadLayout(path);
-				layoutManager.ApplyMode(mode);
+				layoutManager.ApplyLayout(mode);
 				if (applyPanels)
 				{
 					ApplyPanelLayout(mode);
@@ -954,7 +954,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			if (layoutManager != null)
 			{
 				List<FormFloating> floatingForms = GetFloatingForms();
-				layoutManager.AttachFloatingForms(floatingForms);
+				layoutManager.CaptureLayout(floatingForms);
 			}
 		}
 		catch (Exception ex)

@@ -157,9 +157,9 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
             // Saved bounds are applied only when they are non-empty. The state is read before
             // Bounds is assigned and set after it, so a maximised window still keeps its normal
             // bounds.
-            if (!(layoutManager.MainLayout.GetBounds().IsEmpty)) {
-                System.Windows.Forms.FormWindowState formWindowState = layoutManager.MainLayout.GetWindowState();
-                Bounds = layoutManager.MainLayout.GetBounds();
+            if (!(layoutManager.MainLayout.Bounds.IsEmpty)) {
+                System.Windows.Forms.FormWindowState formWindowState = layoutManager.MainLayout.WindowState;
+                Bounds = layoutManager.MainLayout.Bounds;
                 WindowState = formWindowState;
             }
 
@@ -223,9 +223,9 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
     private void FormMain_LocationChanged(object sender, System.EventArgs e) {
         // The bounds are recorded only when the layout and its main layout exist and recording is
         // not suspended, so restoring a layout does not overwrite itself.
-        if (!(!(layoutManager != null) || !(layoutManager.MainLayout != null)) && !layoutManager.MainLayout.IsSuspended()) {
-            layoutManager.MainLayout.SetBounds(Bounds);
-            layoutManager.MainLayout.SetWindowState(WindowState);
+        if (!(!(layoutManager != null) || !(layoutManager.MainLayout != null)) && !layoutManager.MainLayout.IsApplying) {
+            layoutManager.MainLayout.Bounds = Bounds;
+            layoutManager.MainLayout.WindowState = WindowState;
         }
     }
 
@@ -245,7 +245,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
 
         // When the tab sits alone in its own strip, nothing is collected. If clear is true, strips
         // is left empty; otherwise it keeps what it already held.
-        if (tab.Strip == strip && strip.TabCount < 2) {
+        if (tab.TabStrip == strip && strip.TabCount < 2) {
             return;
         }
 

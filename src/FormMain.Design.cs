@@ -414,7 +414,7 @@ internal class BackstageSeparator : SeparatorLine
 		FormMain formMain = AppContext.MainForm;
 		// The base line is painted first so the highlight segment lies on top of it.
 		base.OnPaint(pevent);
-		if (SelectedButton != null && SelectedButton.Visible && formMain != null && formMain.Documentation != null && formMain.DocumentationDock.Visible && !formMain.Documentation.IsCollapsed())
+		if (SelectedButton != null && SelectedButton.Visible && formMain != null && formMain.Documentation != null && formMain.DocumentationDock.Visible && !formMain.Documentation.IsListDocked())
 		{
 			Point point = PointToScreen(Point.Empty);
 			Point point2 = SelectedButton.PointToScreen(Point.Empty);

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using TatukGIS.NDK;
 using TatukGIS.NDK.WinForms;
@@ -583,7 +584,7 @@ public partial class FormMain
 
 	internal bool IsEditing() => IsEditingActive;
 
-	internal bool CanUndo() => CanUndoEdit();
+	internal bool CanUndo() => CanGoBack();
 
 	internal void RefreshAttributeTable() => RefreshAttributesNow();
 
@@ -1133,4 +1134,60 @@ public partial class FormMain
 	}
 
 	internal void method_529() => ShowSelectDialog();
+
+	private Color progressColor => NUIManager.Palette.ControlText;
+
+	// After the first layer is added to an empty viewer, the view zooms to it.
+	private void method_363(TGIS_Layer layer) => ZoomToLayer(layer);
+
+	// The subcatchment controller and the shape reader are the window's own shape registration
+	// and the profile tracer's node and conduit loaders.
+	internal FormMain SubcatchmentController => this;
+
+	internal void AddShape(TGIS_Shape shape, bool register, StringBuilder messages, List<PCSWMM.LyrProp.TField> fields) => RegisterShape(shape, register, messages, fields);
+
+	internal FormMain ShapeReader => this;
+
+	internal bool ReadNode(TGIS_Shape shape, NodeElevationData node, bool ignoreDuplicateNameError) => profileTracer.LoadNode(shape, node, ignoreDuplicateNameError);
+
+	internal bool ReadLink(TGIS_Shape shape, ConduitLink conduit) => profileTracer.LoadConduit(shape, conduit);
+
+	// The per-type shape name indexes, indexed as AppConstants.ObjectTypeNames.
+	internal ShapeNameIndex[] LayerEntries => shapeNameIndexes;
+
+	internal ShapeNameIndex[] LayerGroups => shapeNameIndexes;
+
+	// Cleared by the last running radar importer.
+	internal bool m_ImportingRadar;
+
+	// The mouse wheel zoom speed setting (1 to 100).
+	internal int int_17 => mouseWheelSpeed;
+
+	internal NPopup method_809(Control control) => CreatePopup(control);
+
+	// Re-enables the map commands for the current selection.
+	internal void UpdateCommandStates() => MapPanel.RefreshCommandStatesFromForm();
+
+	// Reapplies the layer's default and computed field values to the shape.
+	internal void RefreshShape(TGIS_Shape shape, List<PCSWMM.LyrProp.TField> expressionFields)
+	{
+		if (shape?.Layer != null)
+		{
+			VectorLayerExtensions.GetOrCreateLayerWrapper(shape.Layer).RefreshShape(shape, expressionFields);
+		}
+	}
+
+	internal void method_425(MapControl.EditModes editMode) => SetEditMode(editMode);
+
+	// The union command opens its dialog instead of entering an edit mode.
+	internal void method_518() => ShowShapeUnionDialog();
+
+	internal void method_515(bool animate, TGIS_Extent extent) => RestoreExtent(animate, extent);
+
+	// The map's previous and next extent commands step through the zoom history.
+	internal bool CanRedo() => CanGoForward();
+
+	internal void method_551() => DecrementBusyDepth();
+
+	internal void method_552() => IncrementBusyDepth();
 }

@@ -188,7 +188,7 @@ public partial class FormMain
 			GetSelectedLinks().Clear();
 			GetSelectedSubcatchments().Clear();
 			GetSelectedShapes().Clear();
-			Documentation.ClearDocument();
+			Documentation.CloseProject();
 			ResetViewSelection();
 			Graph.ResetGraph(keepViewer);
 			graphReset = true;
@@ -302,9 +302,9 @@ public partial class FormMain
 			{
 				section = ReportSection.Value0;
 			}
-			if (BuildWindowTitle(section) != layoutManager.GetLayoutName() && layoutManager.Section != ReportSection.Value5)
+			if (BuildWindowTitle(section) != layoutManager.FilePath && layoutManager.CurrentSection != ReportSection.Value5)
 			{
-				SaveLayoutState(layoutManager.GetLayoutName());
+				SaveLayoutState(layoutManager.FilePath);
 			}
 		}
 	}
@@ -483,7 +483,7 @@ public partial class FormMain
 		{
 			result = true;
 		}
-		else if (Documentation.IsModified)
+		else if (Documentation.hasUnsavedChanges)
 		{
 			result = true;
 		}
@@ -523,7 +523,7 @@ public partial class FormMain
 		FormExportImage formExportImage = null;
 		try
 		{
-			mapPane.Select();
+			mapPane.Activate();
 			exportOptions_ = new ExportOptions.ExportSettings(GisViewer.Width, GisViewer.Height);
 			GisViewer.Refresh();
 			GisViewer.BigExtentMargin = 0;

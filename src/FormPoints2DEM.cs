@@ -919,7 +919,7 @@ public class FormPoints2DEM : HelpAwareForm
   {
     string title = Localizer2.GetLocalizedString("9144");
     string note = Localizer2.GetLocalizedString("9145");
-    Form2DSetup.ShowCreateLayerDialog(TGIS_ShapeType.Point,
+    Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Point,
         title, note, cmbPointLayer);
   }
 

@@ -148,7 +148,7 @@ public class FormPolygon2Raster : HelpAwareForm
 
 	private void pageCommandOne_Click(object sender, CommandEventArgs e)
 	{
-		Form2DSetup.smethod_2(TGIS_ShapeType.Polygon, Localizer2.GetLocalizedString("710"), pageCommandOne.Properties.Text, cmbPolygonLyr);
+		Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, Localizer2.GetLocalizedString("710"), pageCommandOne.Properties.Text, cmbPolygonLyr);
 	}
 
 	private void FillPolygonLayers()

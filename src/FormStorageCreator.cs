@@ -468,7 +468,7 @@ public class FormStorageCreator : HelpAwareForm
 		{
 			string title = string.Format(Localizer2.GetLocalizedString("6035"), storageName);
 			string prompt = string.Format(Localizer2.GetLocalizedString("6036"), storageName);
-			string layerName = Form2DSetup.smethod_2(TGIS_ShapeType.Polygon, title, prompt, cmbStorageLayer2);
+			string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, title, prompt, cmbStorageLayer2);
 			if (!string.IsNullOrEmpty(layerName))
 			{
 				cmbStorageLayer.AddItem(layerName);
@@ -510,7 +510,7 @@ public class FormStorageCreator : HelpAwareForm
 	{
 		string title = string.Format(Localizer2.GetLocalizedString("6035"), maskName);
 		string prompt = string.Format(Localizer2.GetLocalizedString("6036"), maskName);
-		string layerName = Form2DSetup.smethod_2(TGIS_ShapeType.Polygon, title, prompt, cmbStorageLayer2);
+		string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, title, prompt, cmbStorageLayer2);
 		if (!string.IsNullOrEmpty(layerName))
 		{
 			cmbMask.AddItem(layerName);

@@ -14,8 +14,8 @@ public class FormSummaryFilter : HelpAwareForm
     {
         this.HelpTopic = 162;
         this.formSummary = summaryForm;
-        this.typeOrder = summaryForm.class269_0.list_0;
-        this.summaryTable = summaryForm.class269_0.dataTable_0;
+        this.typeOrder = summaryForm.SummaryState.SectionTitles;
+        this.summaryTable = summaryForm.SummaryState.ReportTable;
         // rowInFilter is sized once from the table's row count at construction.
         this.rowInFilter = new bool[this.summaryTable.Rows.Count];
         this.Owner = formMain;
@@ -211,7 +211,7 @@ public class FormSummaryFilter : HelpAwareForm
                                 string value;
                                 if (this.Filter.Entries[j].IsIndexed)
                                 {
-                                    value = this.formSummary.method_23(this.Filter.Entries[j]);
+                                    value = this.formSummary.GetItemKey(this.Filter.Entries[j]);
                                 }
                                 else
                                 {
@@ -268,9 +268,9 @@ public class FormSummaryFilter : HelpAwareForm
                             int typeIndex = 0;
                             // A type counts as indexed when its mapped name equals an entry of
                             // string_5. typeIndex is its position in string_5.
-                            for (int j = 0; j < this.formSummary.string_5.Length; j++)
+                            for (int j = 0; j < this.formSummary.BuiltInTableNames.Length; j++)
                             {
-                                if (typeName == this.formSummary.string_5[j])
+                                if (typeName == this.formSummary.BuiltInTableNames[j])
                                 {
                                     isIndexedType = true;
                                     typeIndex = j;
@@ -333,9 +333,9 @@ public class FormSummaryFilter : HelpAwareForm
                         }
                         bool isIndexedType = false;
                         int typeIndex = 0;
-                        for (int j = 0; j < this.formSummary.string_5.Length; j++)
+                        for (int j = 0; j < this.formSummary.BuiltInTableNames.Length; j++)
                         {
-                            if (typeName == this.formSummary.string_5[j])
+                            if (typeName == this.formSummary.BuiltInTableNames[j])
                             {
                                 isIndexedType = true;
                                 typeIndex = j;
@@ -389,7 +389,7 @@ public class FormSummaryFilter : HelpAwareForm
                     if (entry.IsIndexed)
                     {
                         typeName = entry.GetFormattedName();
-                        value = this.formSummary.method_23(entry);
+                        value = this.formSummary.GetItemKey(entry);
                     }
                     else
                     {
@@ -463,7 +463,7 @@ public class FormSummaryFilter : HelpAwareForm
                 if (this.Filter.Entries[j].IsIndexed)
                 {
                     key = this.Filter.Entries[j].GetFormattedName();
-                    value = this.formSummary.method_23(this.Filter.Entries[j]);
+                    value = this.formSummary.GetItemKey(this.Filter.Entries[j]);
                 }
                 else
                 {
@@ -686,11 +686,11 @@ public class FormSummaryFilter : HelpAwareForm
                     order.Add(this.typeOrder[j]);
                 }
             }
-            for (int j = 0; j < this.formSummary.string_5.Length; j++)
+            for (int j = 0; j < this.formSummary.BuiltInTableNames.Length; j++)
             {
-                if (groupNames.ContainsKey(this.formSummary.string_5[j]))
+                if (groupNames.ContainsKey(this.formSummary.BuiltInTableNames[j]))
                 {
-                    order.Add(this.formSummary.string_5[j]);
+                    order.Add(this.formSummary.BuiltInTableNames[j]);
                 }
             }
             for (int j = 0; j < order.Count; j++)

@@ -227,7 +227,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				// The level-0 check comes before the cast, since only top-level nodes carry a
 				// FileType tag here.
 				FileType fileType = (FileType)fileTree.SelectedNode.Tag;
-				mainForm.Documentation.ShowDocuments(fileType.FilePath);
+				mainForm.Documentation.AddPoiFromFile(fileType.FilePath);
 			}
 		}
 		catch (Exception ex)
@@ -471,7 +471,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			SyncScatterSelection();
 		}
-		data.UpdateSelection();
+		data.SelectFromTree();
 	}
 
 	private void SyncScatterSelection()

@@ -785,7 +785,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             SelectNode(treeNode, true);
                             LoadSelectedShape(false);
 
-                            if (data.method_8(functionTypes[j].Locations[k]))
+                            if (data.SelectSeries(functionTypes[j].Locations[k]))
                             {
                                 int pointIndex = e.PointIndex;
                                 // Rainfall series are plotted with two points per time step (see
@@ -801,9 +801,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                                     pointIndex /= 2;
                                 }
 
-                                data.method_12(pointIndex);
+                                data.ScrollToRow(pointIndex);
 
-                                UpdateSelectionAnnotation(data.method_0(), true);
+                                UpdateSelectionAnnotation(data.GetGrid(), true);
 
                                 ScrollFlag = true;
 

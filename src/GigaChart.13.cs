@@ -115,7 +115,7 @@ public partial class GigaChart
 			FileType fileType = GetProjectModel().method_1();
 			AddFileNode(fileTree, fileType, true);
 			SyncFunctionTreeWithFile(fileType);
-			data.method_6();
+			data.ClearComboSelection();
 			RefreshView(true);
 		}
 		catch (Exception ex)

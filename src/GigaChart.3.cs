@@ -423,7 +423,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
 				this.seriesPanel.SetCaptions(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"));
 
-				this.data.UpdateResources();
+				this.data.ApplyLabelText();
 				this.objFn.RefreshLabels();
 				this.errFn.UpdateResources();
 				this.storageFn.UpdateResources();

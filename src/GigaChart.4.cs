@@ -432,7 +432,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 			AddHideShowAnnotations(out var index);
 			annotationCount = index;
 		}
-		UpdateSelectionAnnotation(data.method_0(), false);
+		UpdateSelectionAnnotation(data.GetGrid(), false);
 		Graph.Refresh();
 	}
 
@@ -542,7 +542,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 			{
 				DrawObjectiveTable(relocate, ref annotationCount);
 			}
-			UpdateSelectionAnnotation(data.method_0(), false);
+			UpdateSelectionAnnotation(data.GetGrid(), false);
 			Graph.Refresh();
 		}
 		catch (Exception ex)

@@ -310,7 +310,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
                 else if (dataEditMode)
                 {
-                    UpdateSelectionAnnotation(data.method_0(), false);
+                    UpdateSelectionAnnotation(data.GetGrid(), false);
                 }
 
                 if (control4_0.SelectedTab == dataTab)
@@ -404,7 +404,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             UpdateActiveTab(false, false);
         }
 
-        data.method_5();
+        data.ClearGridSelection();
         ResetGraphCursor();
 
         if (control4_0.SelectedTab == dataTab)

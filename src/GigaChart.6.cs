@@ -237,7 +237,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
 
     public void ReloadAll()
     {
-        data.method_11();
+        data.ApplyTheme();
         objFn.RefreshPalette();
         errFn.RefreshPalette();
         storageFn.ApplyTheme();
@@ -397,7 +397,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             if (x1 >= 0 && x1 <= this.Graph.Width)
             {
                 ((Gigasoft.ProEssentials.GraphFunctionItems)this.Graph.PeFunction).ConvPixelToGraph(ref num, ref x1, ref y1, ref num1, ref num3, false, false, false);
-                this.data.method_13(num1);
+                this.data.SelectTimeByDate(num1);
                 if (this.control4_0.SelectedTab as System.Windows.Forms.Control == this.dataTab)
                 {
                     this.treatmentPanel.SyncRowToTime(num1);
@@ -465,7 +465,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             }
             this.ResetGraphCursor();
             this.Graph.Refresh();
-            this.SelectRowsForRange(this.data.method_0(), this.gclass65_0);
+            this.SelectRowsForRange(this.data.GetGrid(), this.gclass65_0);
         }
     }
 
@@ -559,15 +559,15 @@ public partial class GigaChart : System.Windows.Forms.UserControl
                         fscri = gclass102_0.Rows.Count - 1;
                     }
                     gclass102_0.FirstDisplayedScrollingRowIndex = fscri;
-                    if (gclass102_0 == data.method_0())
+                    if (gclass102_0 == data.GetGrid())
                     {
                         // With exactly one row selected the annotation is refreshed from the grid
                         // while the range argument is set to null for the call, then restored.
-                        if (this.data.method_0().SelectedRows != null && this.data.method_0().SelectedRows.Count == 1)
+                        if (this.data.GetGrid().SelectedRows != null && this.data.GetGrid().SelectedRows.Count == 1)
                         {
                             TimeRange _gclass65 = gclass65_1;
                             gclass65_1 = null;
-                            UpdateSelectionAnnotation(this.data.method_0(), false);
+                            UpdateSelectionAnnotation(this.data.GetGrid(), false);
                             gclass65_1 = _gclass65;
                         }
                         else

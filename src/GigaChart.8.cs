@@ -175,7 +175,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         try
         {
-            data?.method_0()?.ClearSelection();
+            data?.GetGrid()?.ClearSelection();
             ShowScenarioPropertiesPopup();
         }
         catch (Exception ex)
@@ -203,7 +203,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
 
         RefreshView(true);
-        data.method_14();
+        data.AddOutputColumns();
     }
 
     /// <summary>

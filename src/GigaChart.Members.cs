@@ -251,4 +251,25 @@ public partial class GigaChart
 	internal void SetupRainfallModel(TTimeseries timeseries, string rainFormat, string interval, DisaggregationEngine.StormEvent stormEvent) { RegisterTimeSeries(timeseries, rainFormat, interval, stormEvent); }
 	internal Image RenderGraphImage(string name, GraphObject graphObject, out string errorText) { return RenderChartImage(name, graphObject, out errorText); }
 	internal bool TryFindNode(TreeView treeView, TimeSeriesType series, bool selectLocation, out TreeNode node) { return TrySelectTimeSeriesNode(treeView, series, selectLocation, out node); }
+
+	// Old numbers, counted from the anchors that the files keep in declaration order.
+	internal void method_183(FileType file) { RemoveFileNode(file); }
+	internal int method_222(string path) { return GetFileTypeIndex(path); }
+	internal void method_224(FileType fileType, string path, int format) { ProcessFileOnUiThread(fileType, path, format); }
+	internal bool method_230(string fileName) { return IsDataFileExtension(fileName); }
+	internal string method_231(FileType fileType) { return ExportFileToText(fileType); }
+	internal void method_233(DataTable[] tables) { DisposeTables(tables); }
+	internal DataTable[] method_234(FileType fileType) { return BuildDataTables(fileType); }
+	internal bool method_236(FileType fileType, string path, int format) { return SaveFileByFormat(fileType, path, format); }
+	internal void method_245(string stationIndex, bool displayScatter) { SelectEventsByName(stationIndex, displayScatter); }
+	internal bool method_266() { return HasAggregateScatter(); }
+	internal bool method_270() { return IsDurationTabSelected(); }
+	internal void method_276() { ResetSelectedTab(); }
+	internal void method_279(FileType fileType) { SyncFunctionTreeWithFile(fileType); }
+	internal void method_283(List<LayerLinks> layerLinks) { RebuildGraphAsync(layerLinks); }
+	internal bool method_345(bool allowCancel) { return ConfirmPendingChanges(allowCancel); }
+	internal bool ConfirmClose(bool allowCancel) { return ConfirmPendingChanges(allowCancel); }
+	// On closing a project every tab, graph and list is reset.
+	internal void ResetGraph(bool keepProject) { ClearAll(keepProject); }
+	internal void RefreshChart() { RefreshCharts(); }
 }

@@ -366,7 +366,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             this.Graph.Visible = false;
             this.graphScatter.Visible = false;
             this.patternCreator.method_2();
-            this.data.method_3();
+            this.data.ClearSeries();
             this.idfTab.method_18();
             this.graphScatter.Refresh();
             this.cmbScatter.class232_0.method_11();
@@ -637,7 +637,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             if (this.control4_0.SelectedTab == this.ntpEvents)
                 this.EventsManager.method_40(null, string.Empty, false);
-            else if (this.control4_0.SelectedTab == this.ntpData && (this.data.method_0().IsCurrentCellInEditMode || this.idfTab.method_0().IsCurrentCellInEditMode))
+            else if (this.control4_0.SelectedTab == this.ntpData && (this.data.GetGrid().IsCurrentCellInEditMode || this.idfTab.method_0().IsCurrentCellInEditMode))
                 return;
             this.CancelSelection();
         }

@@ -1066,7 +1066,7 @@ public partial class LayerControl : UserControl
                 string text = VectorLayerExtensions.GetLayerSourcePath(layerGallery.GetCurrentLayer(), true);
                 if (layerGallery.GetCurrentLayer() != null && !string.IsNullOrEmpty(text))
                 {
-                    formMain.Documentation.method_24(text);
+                    formMain.Documentation.AddPoiFromFile(text);
                 }
             }
         }

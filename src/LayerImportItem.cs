@@ -18,7 +18,7 @@ using TatukGIS.RTL;
 /// table columns, the import options and the created/updated counters. Call ImportShapes or
 /// ImportRows once per source; each call resets the report target and rebuilds the active mappings.
 /// </summary>
-internal class LayerImportItem
+internal partial class LayerImportItem
 {
 	private FormMain formMain;
 

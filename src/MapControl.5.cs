@@ -742,7 +742,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         // mode.
         if (this.Width == lastWidth
             && this.Height == lastHeight
-            && gclass280_0.hostControl.IsToolbarModeUnchanged(Commands, mode))
+            && gclass280_0.TabStrip.IsToolbarIconSize(Commands, mode))
         {
             return;
         }

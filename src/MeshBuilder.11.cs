@@ -498,7 +498,7 @@ internal partial class MeshBuilder
               // Geom2, 5 is Length, 16 is XSection, 6 is Roughness, and 19 is Geom3. The two must
               // be kept in step.
               PCSWMM.TLink tlink = new PCSWMM.TLink(8);
-              this.mainForm.LayerBindings[5].RegisterShape(shape3, str6);
+              this.mainForm.LayerBindings[5].Register(shape3, str6);
               ++num5;
               tlink.ID = str6;
               AppHelpers.CopyStringArray(this.mainForm.GetProject().DefProp[8].Data, tlink.Data);

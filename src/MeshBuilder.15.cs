@@ -801,7 +801,7 @@ internal partial class MeshBuilder {
         long uid = shape.Uid;
         state.Key = AppHelpers.GetShapeFieldString(shape, StyleField);
         state.Tag = shape.GetField(ResolutionField);
-        state.IsEnabled = ShapeExtensions.ContainsShape(state.tgis_ShapePolygon_0, shape);
+        state.IsEnabled = ShapeExtensions.ContainsShape(state.Polygon, shape);
         state.Prefix = AppHelpers.GetShapeFieldString(shape, "InvertElev");
 
         double elev = AppHelpers.ParseDoubleOrZero(state.Prefix);
@@ -815,20 +815,20 @@ internal partial class MeshBuilder {
         else
         {
             state.Tolerance = shape.Area();
-            state.tgis_Shape_0 = state.tgis_ShapePolygon_0.Intersection(shape, true);
-            if (state.tgis_Shape_0 == null)
+            state.Shape = state.Polygon.Intersection(shape, true);
+            if (state.Shape == null)
             {
                 // A shape that misses the polygon is counted as skipped and is not deleted.
                 state.Count++;
                 return;
             }
-            state.Distance2 = state.tgis_Shape_0.Area();
+            state.Distance2 = state.Shape.Area();
             state.Suffix = ShapeExtensions.GetName(shape);
             // An area change larger than 1E-10 means the clip actually cut the shape, so the
             // clipped piece is added and marked as closed.
             if (Math.Abs(state.Tolerance - state.Distance2) > 1E-10)
             {
-                shape = py2DCreateMesh_0.AddCell(state.tgis_Shape_0);
+                shape = py2DCreateMesh_0.AddCell(state.Shape);
                 state.IsClosed = true;
             }
             else
@@ -843,13 +843,13 @@ internal partial class MeshBuilder {
             return;
         }
         shape = shape.MakeEditable();
-        state.tgis_Shape_0 = state.tgis_Topology_0.FixShape(shape, true);
-        state.Limit = state.tgis_Shape_0.GetNumPoints();
+        state.Shape = state.Topology.FixShape(shape, true);
+        state.Limit = state.Shape.GetNumPoints();
         // The fixed geometry is used only when it still has at least 3 points and is simpler than
         // the original.
         if (state.Limit > 2 && state.Limit < shape.GetNumPoints())
         {
-            shape.CopyGeometry(state.tgis_Shape_0);
+            shape.CopyGeometry(state.Shape);
         }
         if (state.IsForced)
         {
@@ -863,8 +863,8 @@ internal partial class MeshBuilder {
         // polygon in selected-only mode.
         if (state.Suffix == "*" && py2DCreateMesh_0.SelectedOnly && state.NameFunc != null)
         {
-            state.tgis_Shape_0 = ShapeExtensions.Intersect(AppHelpers.SharedTopology(), py2DCreateMesh_0.ClipPolygon, shape, false);
-            if (state.tgis_Shape_0 != null && !IsEmptyShape(state.tgis_Shape_0))
+            state.Shape = ShapeExtensions.Intersect(AppHelpers.SharedTopology(), py2DCreateMesh_0.ClipPolygon, shape, false);
+            if (state.Shape != null && !IsEmptyShape(state.Shape))
             {
                 state.Suffix = state.NameFunc(shape, elev);
             }
@@ -881,7 +881,7 @@ internal partial class MeshBuilder {
         }
         // The source shape is deleted by the uid saved at entry, because the shape variable now
         // points to the new cell.
-        state.tgis_LayerVector_0.Delete(uid);
+        state.Layer.Delete(uid);
     }
 
     private static void SnapArcEndpoints(TGIS_Shape shape, ref ArcSnapState state)

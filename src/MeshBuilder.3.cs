@@ -339,7 +339,7 @@ internal partial class MeshBuilder
     private int BuildVoronoiCells(TGIS_ShapePolygon boundary, TGIS_LayerVector pointLayer, System.Collections.Generic.Dictionary<long, int> cellIndex, bool unusedFlag, Func<TGIS_Shape, double, string> nameCell)
     {
         CellBuildState2 state = default(CellBuildState2);
-        state.BoundingPolygon = boundary;
+        state.Polygon = boundary;
         state.Owner = this;
         state.NameFunc = nameCell;
         state.UidIndex = cellIndex;
@@ -351,33 +351,33 @@ internal partial class MeshBuilder
         // its projected extent is used otherwise.
         if (((object)py2DCreateMesh_0.CS).Equals(formMain.tgis_ViewerWnd_0.CS))
         {
-            extent = state.BoundingPolygon.Extent;
+            extent = state.Polygon.Extent;
         }
         else
         {
-            extent = state.BoundingPolygon.ProjectedExtent;
+            extent = state.Polygon.ProjectedExtent;
         }
         state.Prefix = Localizer2.GetLocalizedString("1889");
         formMain.SetProgressBar(state.Prefix, 5);
-        state.TempLayer = new TGIS_LayerVoronoi();
+        state.Layer = new TGIS_LayerVoronoi();
         state.Suffix = "tmp2";
         // Any earlier "tmp2" layer is removed first, so the name lookup below returns this layer.
         formMain.RemoveLayerIfPresent(state.Suffix);
-        state.TempLayer.Name = state.Suffix;
-        state.TempLayer.CS = pointLayer.CS;
-        state.TempLayer.TagInternal = 1;
+        state.Layer.Name = state.Suffix;
+        state.Layer.CS = pointLayer.CS;
+        state.Layer.TagInternal = 1;
         formMain.tgis_ViewerWnd_0.VisibleExtent = formMain.AddExtentMargin(extent);
         formMain.SetRange(1, 1);
-        state.TempLayer.ImportLayer(pointLayer, extent, TGIS_ShapeType.Point, "", false);
+        state.Layer.ImportLayer(pointLayer, extent, TGIS_ShapeType.Point, "", false);
         formMain.SetRange(2, 1);
-        formMain.AddLayerWithRefresh(state.TempLayer, false);
+        formMain.AddLayerWithRefresh(state.Layer, false);
         // The source point layer is removed from the viewer once its points are imported.
         formMain.DeleteLayerByName(pointLayer.Name);
         formMain.SetRange(3, 1);
         // The layer is read back from the viewer by name, so later work uses the instance the
         // viewer holds.
-        state.TempLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(state.Suffix);
-        System.Collections.Generic.List<long> ids = AppHelpers.GetAllShapeIds(state.TempLayer);
+        state.Layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(state.Suffix);
+        System.Collections.Generic.List<long> ids = AppHelpers.GetAllShapeIds(state.Layer);
         int step = ids.Count;
         formMain.SetProgressBar(state.Prefix, step);
         // Progress is reported roughly every 1% of shapes. With fewer than 100 shapes step is 0,
@@ -385,11 +385,11 @@ internal partial class MeshBuilder
         step /= 100;
         // The CS warnings are skipped only when both the temp layer and the bounding layer have
         // unknown coordinate systems.
-        if (!(state.TempLayer.CS is TGIS_CSUnknownCoordinateSystem) || !(((TGIS_Shape)state.BoundingPolygon).Layer.CS is TGIS_CSUnknownCoordinateSystem))
+        if (!(state.Layer.CS is TGIS_CSUnknownCoordinateSystem) || !(((TGIS_Shape)state.Polygon).Layer.CS is TGIS_CSUnknownCoordinateSystem))
         {
-            if (state.TempLayer.CS != py2DCreateMesh_0.CS)
+            if (state.Layer.CS != py2DCreateMesh_0.CS)
             {
-                FormMessage.ShowTextWithIcon("Potential Coordinate System (CS) problem:\r\n\r\nTemp polygon layer CS is " + state.TempLayer.CS?.ToString() + "\r\nbounding layer CS is " + py2DCreateMesh_0.CS?.ToString(), MessageBoxIcon.Asterisk);
+                FormMessage.ShowTextWithIcon("Potential Coordinate System (CS) problem:\r\n\r\nTemp polygon layer CS is " + state.Layer.CS?.ToString() + "\r\nbounding layer CS is " + py2DCreateMesh_0.CS?.ToString(), MessageBoxIcon.Asterisk);
             }
             if (meshLayer.CS != py2DCreateMesh_0.CS)
             {
@@ -400,7 +400,7 @@ internal partial class MeshBuilder
         state.Count = 0;
         for (state.Position = 0; state.Position < ids.Count; state.Position++)
         {
-            TGIS_Shape shape = state.TempLayer.GetShape(ids[state.Position]);
+            TGIS_Shape shape = state.Layer.GetShape(ids[state.Position]);
             shape = shape.MakeEditable();
             ImportShapeAsCell(shape, ref state);
             progress++;
@@ -411,7 +411,7 @@ internal partial class MeshBuilder
             }
         }
         formMain.CloseBar();
-        formMain.DeleteLayerByName(state.TempLayer.Name);
+        formMain.DeleteLayerByName(state.Layer.Name);
         meshLayer.RecalcExtent();
         GC.Collect();
         // Returns the Voronoi polygon count minus state.Count as tallied by ImportShapeAsCell.

@@ -894,7 +894,7 @@ public class PanelPOI : UserControl
                                 this.isRtfFileLoaded = false;
                             }
                             else if (AppHelpers.IsImageFile(filePath) ||
-                                     (text2 == ".pdf" && this.formMain.Documentation.method_10()))
+                                     (text2 == ".pdf" && this.formMain.Documentation.IsShowPdfChecked()))
                             {
                                 // Project files are decoded by the entry itself and drawn in the
                                 // picture box. A load failure shows an error, then the logo image,
@@ -1251,8 +1251,8 @@ public class PanelPOI : UserControl
                         }
 
                         this.dataChanged = true;
-                        this.formMain.Documentation.method_6();
-                        this.formMain.Documentation.method_16();
+                        this.formMain.Documentation.MarkDirty();
+                        this.formMain.Documentation.RefreshPois();
                         // Removing the last entry hides the whole panel instead of showing an
                         // empty one.
                         if (this.poiGroup.Pois.Count == 0)
@@ -1354,7 +1354,7 @@ public class PanelPOI : UserControl
                 if (string.IsNullOrEmpty(this.formMain.GetNotes()) ||
                     !File.Exists(this.formMain.GetNotes()))
                 {
-                    if (!this.formMain.Documentation.method_18())
+                    if (!this.formMain.Documentation.EnsureProjectOpen())
                     {
                         return;
                     }
@@ -1389,8 +1389,8 @@ public class PanelPOI : UserControl
                     this.currentIndex = this.poiGroup.Pois.Count - 1;
                     this.LoadPoiList();
                     this.dataChanged = true;
-                    this.formMain.Documentation.method_6();
-                    this.formMain.Documentation.method_16();
+                    this.formMain.Documentation.MarkDirty();
+                    this.formMain.Documentation.RefreshPois();
                     if (this.formMain.attrCtrl.method_56())
                     {
                         this.formMain.RefreshAttributesAsync();
@@ -1424,8 +1424,8 @@ public class PanelPOI : UserControl
                     this.lstPOI.SelectedPoi = formAddPOI.poi;
                     this.LoadPoiList();
                     this.dataChanged = true;
-                    this.formMain.Documentation.method_6();
-                    this.formMain.Documentation.method_16();
+                    this.formMain.Documentation.MarkDirty();
+                    this.formMain.Documentation.RefreshPois();
                     if (this.formMain.attrCtrl.method_56())
                     {
                         this.formMain.RefreshAttributesAsync();
@@ -1864,8 +1864,8 @@ public class PanelPOI : UserControl
 
                     this.currentIndex = this.poiGroup.Pois.Count - 1;
                     this.LoadPoiList();
-                    this.formMain.Documentation.method_6();
-                    this.formMain.Documentation.method_16();
+                    this.formMain.Documentation.MarkDirty();
+                    this.formMain.Documentation.RefreshPois();
                 }
             }
             else if (e.Data.GetDataPresent(DataFormats.Text))
@@ -1937,8 +1937,8 @@ public class PanelPOI : UserControl
 
                 this.currentIndex = this.poiGroup.Pois.Count - 1;
                 this.LoadPoiList();
-                this.formMain.Documentation.method_6();
-                this.formMain.Documentation.method_16();
+                this.formMain.Documentation.MarkDirty();
+                this.formMain.Documentation.RefreshPois();
             }
 
             // The last list item is selected after every drop, including one where every file was
@@ -2053,7 +2053,7 @@ public class PanelPOI : UserControl
                                 PoiEntry newPoi = new PoiEntry(text, this.poiGroup.GroupKey, Path.GetFileNameWithoutExtension(text));
                                 this.poiGroup.Pois.Add(newPoi);
                                 this.formMain.GetPOIs().Add(newPoi);
-                                this.formMain.Documentation.method_6();
+                                this.formMain.Documentation.MarkDirty();
                             }
                         }
                     }
@@ -2134,8 +2134,8 @@ public class PanelPOI : UserControl
                 newPoi.UpdateMediaType();
                 this.poiGroup.Pois.Add(newPoi);
                 this.formMain.GetPOIs().Add(newPoi);
-                this.formMain.Documentation.method_6();
-                this.formMain.Documentation.method_16();
+                this.formMain.Documentation.MarkDirty();
+                this.formMain.Documentation.RefreshPois();
                 if (this.poiGroup.Pois.Count > 1)
                 {
                     this.split.Panel1Collapsed = false;

@@ -74,7 +74,7 @@ internal class PolygonNodeConversion : UpgradeStep
 				layer.Delete(tGIS_Shape.Uid);
 			}
 		}
-		formMain.LayerGroups[4].RefreshLayer(layer);
+		formMain.LayerGroups[4].Load(layer);
 		formMain.RefreshViewer();
 	}
 }

@@ -773,7 +773,7 @@ public partial class ProfileTracer
 					{
 						int current = enumerator.Current;
 						// Only the first link layer that claims the ID is searched.
-						if (formMain.LayerEntries[current].ContainsId(tLink.ID))
+						if (formMain.LayerEntries[current].Contains(tLink.ID))
 						{
 							TGIS_Shape tGIS_Shape = formMain.FindShape(current, tLink.ID);
 							if (tGIS_Shape != null)

@@ -779,14 +779,14 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
         {
             if (!conduits[j].IsLabelHidden())
             {
-                conduits[j].ShapeId = mainForm.LayerIndexes[conduits[j].Priority].FindShapeId(conduits[j].Caption);
+                conduits[j].ShapeId = mainForm.LayerIndexes[conduits[j].Priority].GetUid(conduits[j].Caption);
             }
         }
         for (int k = 0; k < nodes.Count; k++)
         {
             if (!nodes[k].IsLabelHidden())
             {
-                nodes[k].ShapeId = mainForm.LayerIndexes[nodes[k].Priority].FindShapeId(nodes[k].Caption);
+                nodes[k].ShapeId = mainForm.LayerIndexes[nodes[k].Priority].GetUid(nodes[k].Caption);
             }
         }
         if (synchronous)
@@ -851,7 +851,7 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
             {
                 return;
             }
-            Tab.UpdateLayout();
+            Tab.TabStrip?.ApplyIconSize();
             LayoutControls();
             GIS.Size = pnlProfile.Size;
             Refresh();

@@ -209,7 +209,7 @@ internal class SummaryTableExport : TableExportBase
         // Category names go in first, and duplicates from FormSummary.smethod_0 are ignored.
         summaryStyles.Clear();
         AddStyleNamesToStyleDictionary(SummaryTableBuilder.GetCategoryNames());
-        AddStyleNamesToStyleDictionary(FormSummary.smethod_0());
+        AddStyleNamesToStyleDictionary(FormSummary.BuildTableNames());
     }
 
     private void AddStyleNamesToStyleDictionary(string[] arrayOfSummaryKeys)

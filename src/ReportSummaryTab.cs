@@ -308,7 +308,7 @@ public partial class ReportSummaryTab : UserControl, IReportHost
         allVars.AddRange(SummaryTableBuilder.GetCategoryNames());
 
         // Summary Vars
-        allVars.AddRange(FormSummary.GetTableNames());
+        allVars.AddRange(FormSummary.BuildTableNames());
 
         // Custom Summary Vars
         if (formMain.ActiveProject != null)

@@ -1129,7 +1129,7 @@ public class ScenarioProperties : MyPopup
         }
         if (this.fillStyle == ScenarioFillStyle.Value3)
         {
-            this.formSummary.method_9();
+            this.formSummary.ToggleScenarioChecked();
         }
     }
 

@@ -11,7 +11,7 @@ using PCSWMM.Utility;
 /// Name-to-shape index for one layer; names compare case-insensitively. Being a struct, copies hold
 /// separate layer and flag fields.
 /// </summary>
-internal struct ShapeNameIndex
+internal partial struct ShapeNameIndex
 {
 	private TGIS_LayerVector layer;
 

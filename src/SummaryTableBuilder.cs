@@ -804,7 +804,7 @@ internal class SummaryTableBuilder
             return;
         sideBar.GetUpList().Items.Clear();
         this.AddGalleryItems(sideBar, this.SectionTitles.ToArray());
-        string[] smethod0 = FormSummary.smethod_0();
+        string[] smethod0 = FormSummary.BuildTableNames();
         this.AddGalleryItems(sideBar, smethod0);
     }
 

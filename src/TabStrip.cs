@@ -1700,7 +1700,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             }
             if (mainForm.gclass280_4.gcontrol11_0 == this)
             {
-                mainForm.Documentation.method_13(this.IconMode);
+                mainForm.Documentation.UpdateIconSize(this.IconMode);
             }
             if (mainForm.gclass280_5.gcontrol11_0 == this)
             {

@@ -680,7 +680,7 @@ public class FormDEM2Points : HelpAwareForm
     {
         string caption = Localizer2.GetLocalizedString("9144");
         string prompt = Localizer2.GetLocalizedString("9145");
-        Form2DSetup.smethod_2(TGIS_ShapeType.Point, caption, prompt, cmbPointsLyr);
+        Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Point, caption, prompt, cmbPointsLyr);
     }
 
     private void newPointsLayer_Click(object sender, CommandEventArgs e)

@@ -308,7 +308,7 @@ namespace PCSWMM
             string title = string.Format(Localizer2.GetLocalizedString("8860"), strPP);
             string filter = string.Format(Localizer2.GetLocalizedString("6036"), strPP);
 
-            Form2DSetup.smethod_2(TGIS_ShapeType.Point, title, filter, cmbPourLyr);            
+            Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Point, title, filter, cmbPourLyr);            
         }
 
         // set burn-in layer
@@ -317,7 +317,7 @@ namespace PCSWMM
             string title = string.Format(Localizer2.GetLocalizedString("8860"), this.bufName);
             string filter = string.Format(Localizer2.GetLocalizedString("6036"), this.bufName);
 
-            Form2DSetup.smethod_2(TGIS_ShapeType.Arc, title, filter, cmbStream);
+            Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, title, filter, cmbStream);
         }
 
         //remove burn in stream

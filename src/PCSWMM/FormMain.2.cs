@@ -64,14 +64,14 @@ using ScintillaNET;
                 // When the layout file differs from the derived title and has unsaved changes, the
                 // layout goes through OpenProjectFile; otherwise it is just pointed at the new
                 // section and title.
-                if (title != this.workspaceLayout.GetFileName() && this.workspaceLayout.HasChanges())
+                if (title != this.workspaceLayout.FilePath && this.workspaceLayout.IsKnownLayout())
                 {
                     this.OpenProjectFile(title, ReportSection.Value3, false);
                 }
                 else
                 {
-                    this.workspaceLayout.SetSection(ReportSection.Value3);
-                    this.workspaceLayout.SetFileName(title);
+                    this.workspaceLayout.ApplyLayout(ReportSection.Value3);
+                    this.workspaceLayout.FilePath = title;
                 }
             }
             this.projectFile = new ProjectFile(fileName, true);
@@ -84,7 +84,7 @@ using ScintillaNET;
                 this.poiManager.SearchFlickrPhotos();
                 this.poiManager.PlaceAllPois();
             }
-            this.Documentation.RefreshContent();
+            this.Documentation.RefreshAfterOpen();
             this.ApplySplitterDistance();
             this.ApplyPanelLayout(ReportSection.Value3);
             this.ApplyStatusMode(ReportSection.Value3);
@@ -94,7 +94,7 @@ using ScintillaNET;
             this.IsBusy = false;
             FormTemplate.LoadSessionFile(this, fileName);
             this.ProcessLayers();
-            this.graphDockWindow.ShowWindow();
+            this.graphDockWindow.Activate();
             Graph.ReloadGraphs();
             if (this.graphDockWindow.Visible)
             {
@@ -273,14 +273,14 @@ using ScintillaNET;
                 if (this.workspaceLayout != null)
                 {
                     string title = this.BuildWindowTitle(ReportSection.Value0);
-                    if (title != this.workspaceLayout.GetFileName() && this.workspaceLayout.HasChanges())
+                    if (title != this.workspaceLayout.FilePath && this.workspaceLayout.IsKnownLayout())
                     {
                         this.OpenProjectFile(title, ReportSection.Value0, false);
                     }
                     else
                     {
-                        this.workspaceLayout.SetSection(ReportSection.Value0);
-                        this.workspaceLayout.SetFileName(title);
+                        this.workspaceLayout.ApplyLayout(ReportSection.Value0);
+                        this.workspaceLayout.FilePath = title;
                     }
                 }
                 this.ApplySplitterDistance();
@@ -300,7 +300,7 @@ using ScintillaNET;
                 this.ApplyPanelLayout(ReportSection.Value0);
                 if (!this.projectDockWindow.Visible)
                 {
-                    this.projectDockWindow.ShowWindow();
+                    this.projectDockWindow.Activate();
                 }
                 this.pnlLeft.Visible = true;
                 this.splitOuter.Panel1Collapsed = false;
@@ -687,7 +687,7 @@ using ScintillaNET;
             this.RefreshCurrentView();
             this.SetAutoSaveInterval(this.AutoSaveMinutes);
             this.RefreshVersionButton();
-            this.Documentation.RefreshContent();
+            this.Documentation.RefreshAfterOpen();
             this.MapPanel.SetToolEnabled(false);
             this.UpdateVersionTooltip();
             this.staRealtime.Visible = false;

@@ -290,7 +290,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			GIStable.method_80();
 			MapPanel.method_203();
 			HydraulicPanel.method_184();
-			Documentation.method_12();
+			Documentation.ApplyTheme();
 			scriptsForm.method_52();
 			DetailsPanel?.method_95();
 			RightStatus?.method_95();
@@ -368,7 +368,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		HydraulicPanel.method_109();
 		MapPanel.ncommand_45.Enabled = IsSelectionCleared;
 		MapPanel.ncommand_46.Enabled = IsGeometryChanged;
-		Documentation.method_17();
+		Documentation.UpdateCommandStates();
 		TGIS_Layer layer;
 		bool hasCurrentLayer;
 		if (GetCurrentLayer() == null)
@@ -950,14 +950,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			if (titleManager != null)
 			{
 				string title = BuildWindowTitle(ReportSection.Value2);
-				if (title != titleManager.method_0() && titleManager.method_15())
+				if (title != titleManager.FilePath && titleManager.IsKnownLayout())
 				{
 					OpenProjectFile(title, ReportSection.Value2, false);
 				}
 				else
 				{
-					titleManager.method_12(ReportSection.Value2);
-					titleManager.method_1(title);
+					titleManager.ApplyLayout(ReportSection.Value2);
+					titleManager.FilePath = title;
 				}
 			}
 			if (!mainDock.Visible)
@@ -1001,7 +1001,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			poiManager.SearchFlickrPhotos();
 			poiManager.PlaceAllPois();
 		}
-		Documentation.method_22();
+		Documentation.RefreshAfterOpen();
 		IsBusy = false;
 		FormTemplate.LoadSessionFile(this, projectPath);
 		if (mainDock.gcontrol11_0.genum4_0 == ExportMode.Alternate)

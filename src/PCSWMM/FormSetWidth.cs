@@ -463,7 +463,7 @@ namespace PCSWMM
             {
                 string caption = string.Format(Localizer2.GetLocalizedString("8860"), AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("7102")));
                 string description = Localizer2.GetLocalizedString("7119");
-                string layerName = Form2DSetup.smethod_2(TGIS_ShapeType.Polygon, caption, description, this.cmbLayer);
+                string layerName = Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, caption, description, this.cmbLayer);
                 if (string.IsNullOrEmpty(layerName))
                     return;
                 TGIS_LayerVector layer = this.formMain.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;

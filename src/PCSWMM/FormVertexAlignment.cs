@@ -628,7 +628,7 @@ namespace PCSWMM
             message = Localizer2.GetLocalizedString("7230");
             note = Localizer2.GetLocalizedString("7231");
 
-            Form2DSetup.smethod_2(TGIS_ShapeType.Arc, message, note, cmbLineLayer);
+            Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, message, note, cmbLineLayer);
         }
 
         private void pageCommandOne_Click(object sender, CommandEventArgs e)

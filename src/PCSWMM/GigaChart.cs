@@ -658,7 +658,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		this.EventsManager.method_61(list);
 		treatmentPanel.method_8(list);
 		FillScatterOptions(list);
-		data.method_4(list);
+		data.LoadSeries(list);
 		exceedancePlot.method_10(list);
 		idfTab.method_11();
 	}
