@@ -141,7 +141,7 @@ internal class ArcSplitCandidate
         {
             if (formDebug is object)
             {
-                formDebug.method_10(splitArc);
+                formDebug.AddLine(splitArc);
             }
 
             if (parts.Count != 1)
@@ -203,8 +203,8 @@ internal class ArcSplitCandidate
             secondNeighbour.CopyGeometry(secondPart);
             if (formDebug is object)
             {
-                formDebug.method_7(firstPart, Color.Pink);
-                formDebug.method_7(secondPart, Color.Navy);
+                formDebug.AddColoredShape(firstPart, Color.Pink);
+                formDebug.AddColoredShape(secondPart, Color.Navy);
             }
 
             return true;
@@ -229,8 +229,8 @@ internal class ArcSplitCandidate
             firstNeighbour.CopyGeometry(secondPart);
             if (formDebug is object)
             {
-                formDebug.method_7(firstPart, Color.Pink);
-                formDebug.method_7(secondPart, Color.Navy);
+                formDebug.AddColoredShape(firstPart, Color.Pink);
+                formDebug.AddColoredShape(secondPart, Color.Navy);
                 formDebug.Refresh();
             }
 
@@ -268,7 +268,7 @@ internal class ArcSplitCandidate
                     neighbour.CopyGeometry(piece);
                     if (formDebug is object)
                     {
-                        formDebug.method_7(piece, Color.Pink);
+                        formDebug.AddColoredShape(piece, Color.Pink);
                     }
 
                     return true;
@@ -279,15 +279,15 @@ internal class ArcSplitCandidate
                     double smallerArea = part.Area();
                     if (formDebug is object)
                     {
-                        formDebug.method_7(part, Color.Green);
+                        formDebug.AddColoredShape(part, Color.Green);
                     }
 
                     part = (TatukGIS.NDK.TGIS_Shape)parts[1];
                     double otherArea = part.Area();
                     if (formDebug is object)
                     {
-                        formDebug.method_7(part, Color.Blue);
-                        formDebug.method_7(splitArc, Color.Red);
+                        formDebug.AddColoredShape(part, Color.Blue);
+                        formDebug.AddColoredShape(splitArc, Color.Red);
                     }
 
                     // Only the smaller of the two pieces matters, and its position in the list

@@ -111,6 +111,31 @@ public class ArmInterfaceExporter
       return this.host;
     }
 
+    /// <summary>Factors on the infiltration rates; no setting changes them, so both stay 1.</summary>
+    internal sealed class InfiltrationAdjustments
+    {
+      internal double conductivityFactor = 1.0;
+      internal double dryingFactor = 1.0;
+    }
+
+    private readonly InfiltrationAdjustments adjustments = new InfiltrationAdjustments();
+
+    internal InfiltrationAdjustments GetAdjustments()
+    {
+      return this.adjustments;
+    }
+
+    /// <summary>The exporter writes shape values through its host.</summary>
+    internal ArmInterfaceExporter GetLayerAccess()
+    {
+      return this;
+    }
+
+    internal void SetFieldValue(TGIS_Shape shape, FieldCatalog.FieldDefinition field, object value)
+    {
+      this.host.ApplyShapeValue(shape, field, value);
+    }
+
     private void SetHost(ILayerPainter layerPainter)
     {
       this.host = layerPainter;

@@ -13,9 +13,9 @@ public partial class BaseLayerProperties : UserControl
 		((NButton)btnSubColor).ButtonProperties.ShowFocusRect = false;
 		((NButton)btnSubOutlineColor).ButtonProperties.ShowFocusRect = false;
 		((Control)barSubOutlineWidth).Width = lblSubOutlineWidthValue.Location.X - 6 - ((Control)barSubOutlineWidth).Location.X;
-		btnSubColor.tgis_ShapeType_0 = TatukGIS.NDK.TGIS_ShapeType.Polygon;
-		btnLineColor.tgis_ShapeType_0 = TatukGIS.NDK.TGIS_ShapeType.Arc;
-		btnPointColor.tgis_ShapeType_0 = TatukGIS.NDK.TGIS_ShapeType.Point;
+		btnSubColor.shapeType = TatukGIS.NDK.TGIS_ShapeType.Polygon;
+		btnLineColor.shapeType = TatukGIS.NDK.TGIS_ShapeType.Arc;
+		btnPointColor.shapeType = TatukGIS.NDK.TGIS_ShapeType.Point;
 		FillFillStyleCombo();
 		FillOutlineStyleCombo();
 	}
@@ -69,8 +69,8 @@ public partial class BaseLayerProperties : UserControl
 		zoomOutCommand.Properties.TooltipHeading = false;
 		zoomOutCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", redoCommand.Properties.Text) + Localizer2.GetLocalizedString("8603");
 		maxScaleToolbar.Commands.Add(zoomOutCommand);
-		zoomOutCommand.Click += zoomOutCommand_Click;
-		zoomInCommand.Click += zoomInCommand_Click;
+		zoomOutCommand.Click += maxScaleRemoveCommand_Click;
+		zoomInCommand.Click += maxScaleApplyCommand_Click;
 		txtMaxScale.TextChanged += txtMaxScale_TextChanged;
 	}
 
@@ -170,8 +170,8 @@ public partial class BaseLayerProperties : UserControl
 		int x = txtMinScale.Bounds.Right + 6;
 		int y = txtMinScale.Location.Y - (minScaleToolbar.Height - txtMinScale.Height) / 2;
 		minScaleToolbar.Location = new Point(x, y);
-		redoCommand.Click += redoCommand_Click;
-		undoCommand.Click += undoCommand_Click;
+		redoCommand.Click += minScaleRemoveCommand_Click;
+		undoCommand.Click += minScaleApplyCommand_Click;
 		txtMinScale.TextChanged += txtMinScale_TextChanged;
 	}
 
@@ -338,7 +338,7 @@ public partial class BaseLayerProperties : UserControl
 
 	private void BindLabelEvents()
 	{
-		btnBackColor.method_2(ApplyLabelBackColor);
+		btnBackColor.AddColorChanged(ApplyLabelBackColor);
 		numFontSize.ValueChanged += numFontSize_ValueChanged;
 		chkLabelOutline.CheckedChanged += chkLabelOutline_CheckedChanged;
 		chkAvoidOverlap.CheckedChanged += chkAvoidOverlap_CheckedChanged;
@@ -385,14 +385,14 @@ public partial class BaseLayerProperties : UserControl
 		labelAddCommand.Properties.Text = Localizer2.GetLocalizedString("1971");
 		labelAddCommand.Properties.TooltipHeading = false;
 		labelAddCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", labelAddCommand.Properties.Text) + Localizer2.GetLocalizedString("8598");
-		labelAddCommand.Click += labelAddCommand_Click;
+		labelAddCommand.Click += ncommand_9_Click;
 		labelToolbar.Commands.Add(labelAddCommand);
 		moveDownCommand = new NCommand();
 		moveDownCommand.Properties.Style = CommandStyle.Text;
 		moveDownCommand.Properties.Text = Localizer2.GetLocalizedString("243");
 		moveDownCommand.Properties.TooltipHeading = false;
 		moveDownCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", moveDownCommand.Properties.Text) + Localizer2.GetLocalizedString("8600");
-		moveDownCommand.Click += moveDownCommand_Click;
+		moveDownCommand.Click += ncommand_10_Click;
 		labelToolbar.Commands.Add(moveDownCommand);
 		// The toolbar's right edge sits 2 pixels beyond the expression box's right edge, and its
 		// bottom overlaps the box top by 3 pixels.
@@ -430,7 +430,7 @@ public partial class BaseLayerProperties : UserControl
 		ScenarioProperties.AddButtonColumn(lstColorRanges);
 		lstColorRanges.Columns[0].HeaderText = Localizer2.GetLocalizedString("10743");
 		lstColorRanges.Columns[1].HeaderText = Localizer2.GetLocalizedString("10744");
-		lstColorRanges.method_1();
+		lstColorRanges.FitColumnsToWidth();
 		lstColorRanges.CellContentClick += lstColorRanges_CellContentClick;
 		pnlPixel.Dock = DockStyle.Fill;
 		pnlPixel.BringToFront();
@@ -447,21 +447,21 @@ public partial class BaseLayerProperties : UserControl
 		importCommand.Properties.TooltipHeading = false;
 		importCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("37")) + Localizer2.GetLocalizedString("10745");
 		pixelToolbar.Commands.Add(importCommand);
-		importCommand.Click += importCommand_Click;
+		importCommand.Click += pixelAddCommand_Click;
 		exportCommand = new NCommand();
 		exportCommand.Properties.Style = CommandStyle.Image;
 		exportCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_remove;
 		exportCommand.Properties.TooltipHeading = false;
 		exportCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("244")) + Localizer2.GetLocalizedString("10746");
 		pixelToolbar.Commands.Add(exportCommand);
-		exportCommand.Click += exportCommand_Click;
+		exportCommand.Click += pixelRemoveCommand_Click;
 		clearCommand = new NCommand();
 		clearCommand.Properties.Style = CommandStyle.Image;
 		clearCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_deleteShape;
 		clearCommand.Properties.TooltipHeading = false;
 		clearCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("243")) + Localizer2.GetLocalizedString("10747");
 		pixelToolbar.Commands.Add(clearCommand);
-		clearCommand.Click += clearCommand_Click;
+		clearCommand.Click += pixelDeleteCommand_Click;
 	}
 
 	private void lstColorRanges_CellContentClick(object sender, DataGridViewCellEventArgs e)

@@ -343,7 +343,7 @@ public partial class BaseLayerProperties : UserControl
 			List<StyleSection> list = GetSelectedSections();
 			if (list != null && list.Count != 0)
 			{
-				TGIS_LabelPosition position = gcontrol10_0.method_2();
+				TGIS_LabelPosition position = positionPicker.GetLabelPosition();
 				for (int i = 0; i < list.Count; i++)
 				{
 					list[i].Labels.Position = position;
@@ -368,7 +368,7 @@ public partial class BaseLayerProperties : UserControl
 		{
 			FavoriteEntry entry = (FavoriteEntry)gcontrol5_0.class232_0.method_10(gcontrol5_0.method_2()).object_0;
 			txtExpression.Text = entry.GetDescription();
-			btnBackColor.method_1(entry.Color);
+			btnBackColor.SetSelectedColor(entry.Color);
 			numFontSize.Value = entry.Padding;
 			// A stored alignment index past the end of the alignment list falls back to item 1.
 			if (entry.Rank < cmbAlignment.class232_0.method_2())
@@ -494,7 +494,7 @@ public partial class BaseLayerProperties : UserControl
 	{
 		// The gallery order is copied back into the class list only when the layer uses classes;
 		// the list is rebuilt from item tags to follow the new order.
-		if (!gclass259_0.bool_1)
+		if (!gclass259_0.IsVector)
 		{
 			return;
 		}
@@ -511,7 +511,7 @@ public partial class BaseLayerProperties : UserControl
 	{
 		try
 		{
-			if (gclass259_0 != null && gclass259_0.bool_1)
+			if (gclass259_0 != null && gclass259_0.IsVector)
 			{
 				List<StyleSection> list = GetSelectedSections();
 				if (list != null && list.Count != 0)
@@ -554,7 +554,7 @@ public partial class BaseLayerProperties : UserControl
 	{
 		try
 		{
-			if (gclass259_0 == null || !gclass259_0.bool_1)
+			if (gclass259_0 == null || !gclass259_0.IsVector)
 			{
 				return;
 			}
@@ -642,7 +642,7 @@ public partial class BaseLayerProperties : UserControl
 	private string BuildLayerTitle()
 	{
 		string text = null;
-		text = ((!gclass259_0.bool_1) ? (QueryHeading() + " - " + gclass259_0.string_0) : (ExpressionHeading() + " - " + gclass259_0.string_0));
+		text = ((!gclass259_0.IsVector) ? (QueryHeading() + " - " + gclass259_0.LayerName) : (ExpressionHeading() + " - " + gclass259_0.LayerName));
 		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
 			return text + " layer";
@@ -666,7 +666,7 @@ public partial class BaseLayerProperties : UserControl
 			if (layerWizard.IsApplied)
 			{
 				gclass259_0.method_1(true);
-				if (gclass259_0.bool_1)
+				if (gclass259_0.IsVector)
 				{
 					RefreshClassGallery();
 					if (gclass201_0.Items.Count > 0)
@@ -693,7 +693,7 @@ public partial class BaseLayerProperties : UserControl
 	{
 		try
 		{
-			if (gclass259_0 != null && gclass259_0.bool_1)
+			if (gclass259_0 != null && gclass259_0.IsVector)
 			{
 				StyleSection section = new StyleSection(gclass259_0.gclass260_0, gclass259_0.tgis_ShapeType_0);
 				section.Query = string.Empty;

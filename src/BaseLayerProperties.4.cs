@@ -231,7 +231,7 @@ public partial class BaseLayerProperties : UserControl
 			this.chkLabelOutline.Checked = false;
 		}
 		this.btnBackColor.SetSelectedColor(ConversionExtensions.ToDrawingColor(section.Labels.Color));
-		this.gcontrol10_0.SetParamsSection(section);
+		this.positionPicker.SetParamsSection(section);
 		// Font size is clamped into the numeric control's range because assigning an out-of-range
 		// Value throws.
 		int size = section.Labels.Font.Size;
@@ -688,7 +688,7 @@ public partial class BaseLayerProperties : UserControl
 				alignment = (TGIS_LabelAlignment)this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex()).Value;
 				// Centred-follow is recognised by item identity with gclass118_2, not by its
 				// alignment value.
-				isCentered = (this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex()) == this.gclass118_2);
+				isCentered = (this.cmbAlignment.items.method_10(this.cmbAlignment.SelectedIndex()) == this.alternateFollowItem);
 			}
 			for (int i = 0; i < list.Count; i++)
 			{

@@ -54,7 +54,7 @@ public partial class BaseLayerProperties : UserControl
         // Applied and the style are read after the popup is disposed but before the hosted
         // gradient control is disposed, because they live on that control.
         bool applied = gradient.Applied;
-        LayerStyle style = gradient.gclass313_0;
+        LayerStyle style = gradient.SelectedStyle;
         gradient.Dispose();
         gradient = null;
         if (applied)

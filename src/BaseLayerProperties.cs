@@ -92,7 +92,7 @@ public partial class BaseLayerProperties : UserControl
 				// The single refresh runs in finally, after suppression is restored, so the panels
 				// update once even when selection threw.
 				this.SuppressEvents = flag;
-				this.gallery_ItemSelectionChanged(null, null);
+				this.gclass201_0_ItemSelectionChanged(null, null);
 			}
 		}
 	}
@@ -397,7 +397,7 @@ public partial class BaseLayerProperties : UserControl
 		this.LayerCommand.Properties.Style = CommandStyle.Image;
 		this.LayerCommand.Properties.TooltipHeading = false;
 		this.LayerCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.LayerCommand.Properties.Text) + Localizer2.GetLocalizedString("8604");
-		this.LayerCommand.Click += this.LayerCommand_Click;
+		this.LayerCommand.Click += this.ncommand_0_Click;
 		this.barCommands.Commands.Add(this.LayerCommand);
 		this.GroupCommand = new NCommand();
 		this.GroupCommand.Properties.Text = Localizer2.GetLocalizedString("2286");
@@ -405,7 +405,7 @@ public partial class BaseLayerProperties : UserControl
 		this.GroupCommand.Properties.Style = CommandStyle.Image;
 		this.GroupCommand.Properties.TooltipHeading = false;
 		this.GroupCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.GroupCommand.Properties.Text) + Localizer2.GetLocalizedString("8606");
-		this.GroupCommand.Click += this.GroupCommand_Click;
+		this.GroupCommand.Click += this.ncommand_1_Click;
 		this.barCommands.Commands.Add(this.GroupCommand);
 		this.copyCommand = new NCommand();
 		this.copyCommand.Properties.Text = Localizer2.GetLocalizedString("4608");
@@ -413,7 +413,7 @@ public partial class BaseLayerProperties : UserControl
 		this.copyCommand.Properties.Style = CommandStyle.Image;
 		this.copyCommand.Properties.TooltipHeading = false;
 		this.copyCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.copyCommand.Properties.Text) + Localizer2.GetLocalizedString("8607");
-		this.copyCommand.Click += this.copyCommand_Click;
+		this.copyCommand.Click += this.ncommand_2_Click;
 		this.barCommands.Commands.Add(this.copyCommand);
 		this.SelectionCommand = new NCommand();
 		this.SelectionCommand.Properties.Text = Localizer2.GetLocalizedString("35");
@@ -421,7 +421,7 @@ public partial class BaseLayerProperties : UserControl
 		this.SelectionCommand.Properties.Style = CommandStyle.Image;
 		this.SelectionCommand.Properties.TooltipHeading = false;
 		this.SelectionCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.SelectionCommand.Properties.Text) + Localizer2.GetLocalizedString("8608");
-		this.SelectionCommand.Click += this.SelectionCommand_Click;
+		this.SelectionCommand.Click += this.ncommand_3_Click;
 		this.barCommands.Commands.Add(this.SelectionCommand);
 		// The command bar is right-aligned to the gallery, two pixels past its edge, and centred
 		// vertically in the space above it.
@@ -432,7 +432,7 @@ public partial class BaseLayerProperties : UserControl
 	private void ConfigureItemGallery()
 	{
 		this.gallery.ItemSize = new NSize(this.gallery.Width, this.galleryItemHeight);
-		this.gallery.ItemSelectionChanged += this.gallery_ItemSelectionChanged;
+		this.gallery.ItemSelectionChanged += this.gclass201_0_ItemSelectionChanged;
 		// Dragging an item to a new place reorders the labels to match the gallery order.
 		this.gallery.AddItemMovedHandler(new GalleryDragPanel.ItemMovedHandler(this.SyncLabelsFromGallery));
 		this.gallery.KeyDown += this.BaseLayerProperties_KeyDown;

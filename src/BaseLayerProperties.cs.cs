@@ -571,7 +571,7 @@ public partial class BaseLayerProperties : UserControl
         // query and legend boxes when more than one is selected.
         StyleSection section = (StyleSection)this.gclass201_0.SelectedItems[0].Label.Tag;
         // The three colour buttons share the section being edited.
-        this.btnSubColor.gclass260_0 = (this.btnPointColor.gclass260_0 = (this.btnLineColor.gclass260_0 = section));
+        this.btnSubColor.styleSection = (this.btnPointColor.styleSection = (this.btnLineColor.styleSection = section));
         this.LoadSectionParams(section);
         if (this.gclass259_0.SupportsShapeType(TGIS_ShapeType.Arc))
         {

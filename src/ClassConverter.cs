@@ -125,7 +125,7 @@ internal class FieldDefaultsUpdate : ShapeLayerOperation
             {
                 // Values are copied before base.Undo runs so they are read from the original field
                 // before it is reset.
-                TGIS_Shape shape = this.tgis_LayerVector_0.GetShape(this.items[i].index).MakeEditable();
+                TGIS_Shape shape = this.layer.GetShape(this.items[i].index).MakeEditable();
                 value = shape.GetField(this.fieldName);
                 shape.SetField(str, value);
             }
@@ -162,7 +162,7 @@ internal class ShapeFieldCopy : ShapeLayerOperation
         str = FieldCatalog.smethod_44()[1].string_1;
         for (int i = 0; i < this.items.Count; i++)
         {
-            TGIS_Shape shape = this.tgis_LayerVector_0.GetShape(this.items[i].index).MakeEditable();
+            TGIS_Shape shape = this.layer.GetShape(this.items[i].index).MakeEditable();
             value = shape.GetField(this.fieldName);
             shape.SetField(str, value);
         }
@@ -479,7 +479,7 @@ internal class SwmmVersionSwitcher : ReportBuilder
         TGIS_Shape shape;
         string str;
         
-        string str2 = FormXsect.smethod_6()[0].string_0[0];
+        string str2 = FormXsect.smethod_6()[0].values[0];
         FormMain mainWindow = (FormMain)AppContext.MainForm;
         TGIS_LayerVector layer = (TGIS_LayerVector)mainWindow.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
         List<long> list = AppHelpers.GetAllShapeIds(layer);

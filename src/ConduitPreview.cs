@@ -848,7 +848,7 @@ public class ConduitPreview : UserControl
 				}
 				// The field index i becomes the node tag, and FindNodeByTag relies on that to find
 				// the row to colour.
-				ProjectInfo.smethod_1(treeList, caption, value, i);
+				ProjectInfo.AddRow(treeList, caption, value, i);
 			}
 		}
 		// Row colours depend on nodes already added above. A compared field that is not listed

@@ -264,13 +264,13 @@ internal class ConduitProfileBuilder
                             AppHelpers.SetShapeLine(arc, samplePoints[k - 1], samplePoints[k]);
                             ShapeArcReader segment = new ShapeArcReader(arc);
                             segment.Name = "Conduit" + k;
-                            segment.FromNodeId = depthResults.Locations[k - 1].ID;
-                            segment.ToNodeId = depthResults.Locations[k].ID;
+                            segment.InletNode = depthResults.Locations[k - 1].ID;
+                            segment.OutletNode = depthResults.Locations[k].ID;
                             segment.Length = (float)segmentLengths[k - 1];
-                            segment.ComputeElevations(delaunayBuilder, arc, sampleSpacing, TryGetElevation);
+                            segment.TrySampleProfile(delaunayBuilder, arc, sampleSpacing, TryGetElevation);
                             if (elevationLayer != null)
                             {
-                                segment.SampleTerrain(arc, elevationLayer, false);
+                                segment.LoadGroundProfile(arc, elevationLayer, false);
                             }
                             // Links and nodes are interleaved in drawOrder; each entry is an index
                             // into its own list.

@@ -64,7 +64,7 @@ internal class ContourSettings
                 // value list stays in effect.
                 if (!string.IsNullOrEmpty(valuesText))
                 {
-                    Intervals = FormContours.smethod_9(valuesText).ToArray();
+                    Intervals = FormContours.ParseValueList(valuesText).ToArray();
                 }
             }
         }
@@ -159,7 +159,7 @@ internal class ContourSettings
         }
         else if (IntervalMode == "Values" && !string.IsNullOrEmpty(ValuesText))
         {
-            Intervals = FormContours.smethod_9(ValuesText).ToArray();
+            Intervals = FormContours.ParseValueList(ValuesText).ToArray();
         }
     }
 

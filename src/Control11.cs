@@ -104,7 +104,7 @@ class Control11 : Control
 
             Polygons.Clear();
 
-            TGIS_Layer profileLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, formMain.method_7().string_28);
+            TGIS_Layer profileLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, formMain.method_7().FloodLayerName);
             bool isItCS = profileLayer == null ? false : VectorLayerExtensions.IsReprojectionNeeded(profileLayer);
 
             for (k = 0; k < formMain.method_7().list_0.Count; k++)

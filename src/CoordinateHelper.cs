@@ -29,7 +29,7 @@ public static class CoordinateHelper
 		if (!AppHelpers.SameCoordinateSystem(layer.CS, formMain.GisViewer.CS))
 		{
 			string text = Localizer2.GetLocalizedString("10027") + AppConstants.ColonSeparator() + "\r\n\r\n" + string.Format(Localizer2.GetLocalizedString("9046"), layer.Name);
-			if (formMain.layerCtrl.GetEditLayer() != null)
+			if (formMain.layerCtrl.FindWebTilesLayer() != null)
 			{
 				text = text + "\r\n\r\n" + Localizer2.GetLocalizedString("10028");
 			}

@@ -549,7 +549,7 @@ public class CreateTimeSeriesForm : Form
 				}
 				string value = message.Substring(array[0].Length + 1);
 				computers[num].stringBuilder_0.AppendLine(value);
-				lstComputers.Items[num].Label.Image = Resources.Bitmap_19;
+				lstComputers.Items[num].Label.Image = Resources.error;
 				lstComputers.Items[num].Label.TooltipText = value;
 				computers[num].int_2--;
 				lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, computers[num].string_1, computers[num].int_2, computers[num].int_1, computers[num].int_3) + " - " + Localizer2.GetLocalizedString("7350");
@@ -749,9 +749,9 @@ public class CreateTimeSeriesForm : Form
 		{
 			for (int i = 0; i < formMain.FileEntries.Count; i++)
 			{
-				if (!AppHelpers.EqualsIgnoreCaseTrimmed(formMain.FileEntries[i].string_0, localAddress))
+				if (!AppHelpers.EqualsIgnoreCaseTrimmed(formMain.FileEntries[i].FileName, localAddress))
 				{
-					computers.Add(new FormRunScenario.ComputerEntry(formMain.FileEntries[i].string_0, formMain.FileEntries[i].int_0));
+					computers.Add(new FormRunScenario.ComputerEntry(formMain.FileEntries[i].FileName, formMain.FileEntries[i].Index));
 				}
 			}
 		}

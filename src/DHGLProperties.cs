@@ -383,9 +383,9 @@ public class DHGLProperties : MyPopup
             nPopup.Display();
             // The result is read only after Display returns. The popup objects are disposed here
             // only when nothing was chosen.
-            if (selector.bool_1)
+            if (selector.Accepted)
             {
-                style = selector.gclass222_0;
+                style = selector.SelectedStyle;
                 return true;
             }
             myPopup.Dispose();

@@ -80,6 +80,6 @@ internal class DataSourcePicker : PopupControl
     if (this.importToLayers != null)
       this.importToLayers.SetProjection(page);
     else
-      AppContext.MainForm.GIStable.method_245(page);
+      AppContext.MainForm.GIStable.StoreColumnLayout(page);
   }
 }

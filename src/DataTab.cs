@@ -107,7 +107,7 @@ public class DataTab : UserControl {
 	}
 
 	internal void ClearGridSelection() {
-		if (this.grid.method_16()) {
+		if (this.grid.HasSelectedRows()) {
 			this.grid.ClearSelection();
 		}
 	}
@@ -287,7 +287,7 @@ public class DataTab : UserControl {
 	}
 
 	private void grid_CellDoubleClick(object sender, DataGridViewCellEventArgs e) {
-		if (this.grid.method_15() && this.cmbList.method_2() >= 0) {
+		if (this.grid.HasSingleSelectedRow() && this.cmbList.method_2() >= 0) {
 			// Uses the first selected row and expects the selected list item to hold a
 			// TimeSeriesType.
 			int tmp1 = this.grid.SelectedRows[0].Index;

@@ -746,11 +746,11 @@ public class DataTreatment : UserControl
 
             if (dataType == DataType.B)
             {
-                num = this.currentTreatment.get_SelectedGroup().class833_0.method_1(index);
+                num = this.currentTreatment.get_SelectedGroup().Primary[index];
             }
             else if (dataType == DataType.C)
             {
-                num = this.currentTreatment.get_SelectedGroup().class833_1.method_1(index);
+                num = this.currentTreatment.get_SelectedGroup().Secondary[index];
             }
 
             if (num >= 0)
@@ -1168,11 +1168,11 @@ public class DataTreatment : UserControl
 
             if (dataType == DataType.B)
             {
-                num = this.currentTreatment.get_SelectedGroup().class833_0.method_4(index);
+                num = this.currentTreatment.get_SelectedGroup().Primary.OffsetOf(index);
             }
             else if (dataType == DataType.C)
             {
-                num = this.currentTreatment.get_SelectedGroup().class833_1.method_4(index);
+                num = this.currentTreatment.get_SelectedGroup().Secondary.OffsetOf(index);
             }
 
             if (num >= 0)

@@ -254,9 +254,9 @@ internal class DefaultPythonInterpreter : PyInterpreter
 				Help.pendingNavigation = delegate
 				{
 					Backstage backstage = AppContext.MainForm?.BackstageView;
-					if (backstage != null && backstage.Visible && backstage.IsOpen())
+					if (backstage != null && backstage.Visible)
 					{
-						backstage.SetOpen(false);
+						AppContext.MainForm.ShowRightDock();
 					}
 				};
 				Help.LoadLicense();

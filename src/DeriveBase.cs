@@ -331,8 +331,8 @@ internal class DeriveBase
     }
     if (!flag || this.Owner.parentDerive == null)
       return;
-    this.Owner.parentDerive.method_27();
-    this.Owner.parentDerive.method_1(true);
+    this.Owner.parentDerive.ShowSelectedLocations();
+    this.Owner.parentDerive.SetDirty(true);
   }
 
   internal void AddMissingNodes()
@@ -351,8 +351,8 @@ internal class DeriveBase
     }
     if (!flag || this.Owner.parentDerive == null)
       return;
-    this.Owner.parentDerive.method_27();
-    this.Owner.parentDerive.method_1(true);
+    this.Owner.parentDerive.ShowSelectedLocations();
+    this.Owner.parentDerive.SetDirty(true);
   }
 
   internal void AddMissingLinks()
@@ -383,8 +383,8 @@ internal class DeriveBase
     }
     if (!flag1 || this.Owner.parentDerive == null)
       return;
-    this.Owner.parentDerive.method_27();
-    this.Owner.parentDerive.method_1(true);
+    this.Owner.parentDerive.ShowSelectedLocations();
+    this.Owner.parentDerive.SetDirty(true);
   }
 
   /// <summary>
@@ -415,8 +415,8 @@ internal class DeriveBase
     if (!notify || this.Owner.parentDerive == null)
       return;
 
-    this.Owner.parentDerive.method_27();
-    this.Owner.parentDerive.method_1(true);
+    this.Owner.parentDerive.ShowSelectedLocations();
+    this.Owner.parentDerive.SetDirty(true);
   }
 
   private void RemoveDuplicates(

@@ -124,7 +124,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 			base.Controls.Add(this.listControl);
 		}
 		this.listControl.Width = width;
-		this.documentList.GetPanelHeader().method_10(false);
+		this.documentList.GetPanelHeader().UseDarkBackground = false;
 		this.documentList.SetDividerVisible(true);
 		// The POI panel is brought to the front after the list.
 		this.documentList.BringToFront();
@@ -156,7 +156,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 				this.formMain.ProjectCtrl.method_13();
 			}
 			this.listControl.BringToFront();
-			this.documentList.GetPanelHeader().method_10(true);
+			this.documentList.GetPanelHeader().UseDarkBackground = true;
 			this.documentList.SetDividerVisible(false);
 			this.LayoutControls();
 		}
@@ -371,9 +371,9 @@ public class Documentation : UserControl, ITabHost, IListHost
 				}
 				this.poiControl.Location = new Point(width, num);
 				this.poiControl.Size = new Size(base.ClientSize.Width + 1 - width, base.ClientSize.Height - num + 1);
-				if (this.GetDocumentList().control7_0 != null)
+				if (this.GetDocumentList().linkedView != null)
 				{
-					this.GetDocumentList().control7_0.Refresh();
+					this.GetDocumentList().linkedView.Refresh();
 				}
 			}
 		}
@@ -1324,10 +1324,10 @@ public class Documentation : UserControl, ITabHost, IListHost
                         {
                             FormUnpackageProject formUnpackageProject = new FormUnpackageProject(this.formMain, true)
                             {
-                                string_0 = Path.GetDirectoryName(text)
+                                TargetFolder = Path.GetDirectoryName(text)
                             };
                             DialogResult dialogResult = formUnpackageProject.ShowDialog();
-                            string text2 = formUnpackageProject.string_0;
+                            string text2 = formUnpackageProject.TargetFolder;
                             formUnpackageProject.Dispose();
                             // Cancelling the unpack dialog or a failed import leaves the current
                             // project open and untouched.

@@ -353,8 +353,8 @@ public partial class DraggableTab : IDraggable
 			if (headerChanged != null)
 			{
 				NamedItemEventArgs e = new NamedItemEventArgs();
-				e.Name = value;
-				e.Tab = this;
+				e.name = value;
+				e.tab = this;
 				headerChanged(strip, e);
 			}
 		}

@@ -197,8 +197,8 @@ internal class EntityDeriver : DeriveBase, IDisposable
 		}
 		if (loaded && Owner.parentDerive != null)
 		{
-			Owner.parentDerive.method_27();
-			Owner.parentDerive.method_1(true);
+			Owner.parentDerive.ShowSelectedLocations();
+			Owner.parentDerive.SetDirty(true);
 			return;
 		}
 		FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4784"), text), MessageBoxIcon.Hand);

@@ -287,7 +287,7 @@ public class ErrFunction : UserControl
             // A sensitivity comparison chart takes its rows from the sensitivity function. Every
             // other case compares the graph's locations.
             if (!this.mIsObjective && this.formSensitivity.FindChartOf(pGraph) != null &&
-                this.formSensitivity.FindChartOf(pGraph).Kind == ScaleUnit.Value2) // Is comparison
+                this.formSensitivity.FindChartOf(pGraph).GetViewMode() == ScaleUnit.Value2) // Is comparison
             {
                 errFnItems = BuildSensitivityRows(true);
             }
@@ -470,13 +470,13 @@ public class ErrFunction : UserControl
 
         // If no objective function is chosen yet, the first listed function and its units become
         // the default and are stored on the graph tag for later calls.
-        if (objFunctionLocations.Count > 0 && string.IsNullOrEmpty(ftGraph.Tag.strObjFn))
+        if (objFunctionLocations.Count > 0 && string.IsNullOrEmpty(ftGraph.Properties.TypeName))
         {
-            ftGraph.Tag.strObjFn = objFunctionLocations[0].Type;
-            ftGraph.Tag.strObjFnUnits = objFunctionLocations[0].DataUnits;
+            ftGraph.Properties.TypeName = objFunctionLocations[0].Type;
+            ftGraph.Properties.Units = objFunctionLocations[0].DataUnits;
         }
 
-        if (!string.IsNullOrEmpty(ftGraph.Tag.strObjFn) && objFunctionLocations.Count > 0)
+        if (!string.IsNullOrEmpty(ftGraph.Properties.TypeName) && objFunctionLocations.Count > 0)
         {
             bool isMissing = true;
             try
@@ -519,9 +519,9 @@ public class ErrFunction : UserControl
                     {
                         computed = objFunctionLocations[ct];
                         computedLocID1 = computed.Type;
-                        if ((AppHelpers.EqualsIgnoreCaseTrimmed(ftGraph.Tag.strObjFn, computedLocID1) || this.formMain.Graph.BothStartWithPrefix(computedLocID1, ftGraph.Tag.strObjFn)) &&
-                            ((string.IsNullOrEmpty(ftGraph.Tag.strObjFnUnits) && string.IsNullOrEmpty(objFunctionLocations[ct].DataUnits)) ||
-                            objFunctionLocations[ct].UnitsAre(ftGraph.Tag.strObjFnUnits)))
+                        if ((AppHelpers.EqualsIgnoreCaseTrimmed(ftGraph.Properties.TypeName, computedLocID1) || this.formMain.Graph.BothStartWithPrefix(computedLocID1, ftGraph.Properties.TypeName)) &&
+                            ((string.IsNullOrEmpty(ftGraph.Properties.Units) && string.IsNullOrEmpty(objFunctionLocations[ct].DataUnits)) ||
+                            objFunctionLocations[ct].UnitsAre(ftGraph.Properties.Units)))
                         {
                             break;
                         }
@@ -946,8 +946,8 @@ public class ErrFunction : UserControl
                 if (this.formMain.Graph.fileTree != null && this.formMain.Graph.fileTree.SelectedNode != null)
                 {
                     string sComputeCalibYr;
-                    sComputeCalibYr = string.Format("{0} {1}", this.formMain.Graph.graphStyleSet.Tag.strObjLocation,
-                        GigaChart.FormatLabel(this.formMain.Graph.graphStyleSet.Tag.strObjFn, this.formMain.Graph.graphStyleSet.Tag.strObjFnUnits));
+                    sComputeCalibYr = string.Format("{0} {1}", this.formMain.Graph.graphStyleSet.Properties.Location,
+                        GigaChart.FormatLabel(this.formMain.Graph.graphStyleSet.Properties.TypeName, this.formMain.Graph.graphStyleSet.Properties.Units));
                     if ((this.mercurialFunctionLocationsIKnowIt != null) && (!AppHelpers.EqualsIgnoreCaseTrimmed(sComputeCalibYr, this.mercurialFunctionLocationsIKnowIt)))
                     {
                         sComputeCalibYr = this.mercurialFunctionLocationsIKnowIt;

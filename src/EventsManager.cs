@@ -342,8 +342,8 @@ public partial class EventsManager : UserControl
 		base.Resize += EventsManager_Resize;
 		cmbList.SelectedIndexChanged(cmbList_SelectedIndexChanged);
 		CreateCommands();
-		infoPanel = EventsInfoPanel.smethod_0(this);
-		infoPanel.method_3(dgvEvents);
+		infoPanel = EventsInfoPanel.Create(this);
+		infoPanel.AnchorControl = dgvEvents;
 		cmbType.Visible = false;
 		cmbType.DropDownItems = 10;
 		cmbType.SelectedIndexChanged += cmbType_SelectedIndexChanged;
@@ -357,7 +357,7 @@ public partial class EventsManager : UserControl
 
 	private void StartLoader(IStateful loader)
 	{
-		infoPanel.method_8(loader);
+		infoPanel.Start(loader);
 	}
 
 	private void dgvEvents_KeyUp(object sender, KeyEventArgs e)
@@ -436,7 +436,7 @@ public partial class EventsManager : UserControl
 		lblItems.Text = Localizer2.GetLocalizedString("4760") + "\r\n\r\n" + Localizer2.GetLocalizedString("4761") + "\r\n\r\n" + Localizer2.GetLocalizedString("4762");
 		FillTypeList(cmbType);
 		infoPanel.Properties.Text = Localizer2.GetLocalizedString("4744");
-		infoPanel.method_5();
+		infoPanel.SetMessage();
 		if (cmbGroup.Items.Count > 0)
 		{
 			cmbGroup.Items[0].Text = Localizer2.GetLocalizedString("2048");
@@ -1178,7 +1178,7 @@ public partial class EventsManager : UserControl
 		bool flag = suppressSelection;
 		try
 		{
-			infoPanel.method_7();
+			infoPanel.Hide();
 			dgvEvents.Enabled = true;
 			Dictionary<string, int> selection = formMain.Graph.GetSelectedNameIndices(dgvEvents);
 			BindTable(table);
@@ -1215,7 +1215,7 @@ public partial class EventsManager : UserControl
 			dgvEvents.Refresh();
 			if (isGraphMode)
 			{
-				formMain.Graph.patternCreator.method_17();
+				formMain.Graph.patternCreator.UpdateDateLabel();
 			}
 		}
 		finally
@@ -2309,10 +2309,10 @@ public partial class EventsManager : UserControl
 				}
 				formMain.method_5().method_6(26, Path.GetDirectoryName(openFileDialog.FileName));
 				FormOpenDatabase formOpenDatabase = new FormOpenDatabase(AppContext.MainForm, true);
-				formOpenDatabase.string_15 = openFileDialog.FileName;
-				formOpenDatabase.string_18 = Path.GetFileName(formOpenDatabase.string_15);
+				formOpenDatabase.filePath = openFileDialog.FileName;
+				formOpenDatabase.sourceKey = Path.GetFileName(formOpenDatabase.filePath);
 				DialogResult dialogResult = formOpenDatabase.ShowDialog();
-				int importedCount = formOpenDatabase.int_23;
+				int importedCount = formOpenDatabase.importedEventCount;
 				formOpenDatabase.Dispose();
 				if (dialogResult == DialogResult.OK)
 				{
@@ -2376,8 +2376,8 @@ public partial class EventsManager : UserControl
 					{
 						return;
 					}
-					float offValue = formControlTimeseries.float_0;
-					float onValue = formControlTimeseries.float_1;
+					float offValue = formControlTimeseries.FirstValue;
+					float onValue = formControlTimeseries.SecondValue;
 					FileType fileType = null;
 					// An existing in-memory file with the auto-group name and no file path is
 					// reused, so repeated runs overwrite the same series instead of adding new
@@ -2850,7 +2850,7 @@ public partial class EventsManager : UserControl
 			if (isGraphMode)
 			{
 				formMain.Graph.Redraw(false);
-				formMain.Graph.patternCreator.method_17();
+				formMain.Graph.patternCreator.UpdateDateLabel();
 			}
 			else if (formSensitivity != null)
 			{
@@ -3307,7 +3307,7 @@ public partial class EventsManager : UserControl
 			if (isGraphMode)
 			{
 				formMain.Graph.Redraw(false);
-				formMain.Graph.exceedancePlot.method_4().Items.Clear();
+				formMain.Graph.exceedancePlot.EventList().Items.Clear();
 				formMain.Graph.SelectEventIndex(cmbGroup.SelectedIndex);
 			}
 			else

@@ -82,11 +82,11 @@ public class FavoriteEditor : MyPopup
 		Load += FavoriteEditor_Load;
 		if (createNew)
 		{
-			Title = host.GetStore().imethod_3();
+			Title = host.GetStore().GetName();
 		}
 		else
 		{
-			Title = host.GetStore().imethod_4();
+			Title = host.GetStore().GetPath();
 			btnSave.Text = Localizer2.GetLocalizedString("1163");
 		}
 		int top;
@@ -109,10 +109,10 @@ public class FavoriteEditor : MyPopup
 			lstLinks.Visible = false;
 			lblLinks.Visible = false;
 		}
-		chkShare.Visible = host.GetStore().imethod_7();
+		chkShare.Visible = host.GetStore().IsEmpty();
 		// With groups turned off and sharing hidden too, the buttons move up to sit just under the
 		// name box.
-		if (!host.GetStore().imethod_8())
+		if (!host.GetStore().IsValid())
 		{
 			Label label = lblGroup;
 			bool flag = (cboGroup.Visible = false);
@@ -335,7 +335,7 @@ public class FavoriteEditor : MyPopup
 				}
 				// If the store refuses the favorite, the popup stays open, but any shared-flag
 				// change is still applied by the finally block.
-				if (!viewHost.GetStore().imethod_0(baseFavorite))
+				if (!viewHost.GetStore().TryAdd(baseFavorite))
 				{
 					return;
 				}
@@ -354,8 +354,8 @@ public class FavoriteEditor : MyPopup
 			}
 			// In multi-select mode the name box is disabled, so the trimmed text here is whatever
 			// it holds, not a validated name.
-			viewHost.GetStore().imethod_1(name);
-			viewHost.GetStore().imethod_2(text);
+			viewHost.GetStore().Rename(name);
+			viewHost.GetStore().Delete(text);
 			viewHost.Close();
 			formMain.RefreshStatusSafe(false);
 			ClosePopup();
@@ -409,7 +409,7 @@ public class FavoriteEditor : MyPopup
 		// The store makes the final uniqueness and rename check; originalName is null for a new
 		// favorite when more than one favorite is open, since it is set only in single-favorite
 		// mode.
-		if (!viewHost.GetStore().imethod_5(originalName, name, isNew))
+		if (!viewHost.GetStore().Save(originalName, name, isNew))
 		{
 			cboName.Focus();
 			return false;

@@ -6,14 +6,14 @@ internal class FavoriteToolbar : BaseFavoriteManager
 {
 	public FavoriteToolbar(FavoriteControl owner) : base(owner)
 	{
-		base.method_4(241);
-		this.genum42_0 = ButtonStyle.const_6;
+		base.HelpIndex = 241;
+		this.buttonStyle = ButtonStyle.const_6;
 	}
 
 	protected override void ApplyButtonLabels()
 	{
 		base.ApplyButtonLabels();
-		base.method_1(Localizer2.GetLocalizedString("8895"));
+		base.Title = Localizer2.GetLocalizedString("8895");
 		// The tooltip shows the command text in bold, a blank line, then the description.
 		this.AddCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.AddCommand.Properties.Text) + Localizer2.GetLocalizedString("1690");
 		this.RenameCommand.Properties.Text = Localizer2.GetLocalizedString("599");

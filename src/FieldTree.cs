@@ -217,7 +217,7 @@ internal class FieldTree : ProjectTreeView
       int width1 = (int) graphics.MeasureString(e.Node.Text, font).Width;
       if (width1 > bounds.Width)
         bounds.Width = width1;
-      if ((e.State & TreeNodeStates.Selected) != TreeNodeStates.None && !e.Node.IsEditing)
+      if ((e.State & TreeNodeStates.Selected) != 0 && !e.Node.IsEditing)
         graphics.FillRectangle((Brush) solidBrush, bounds);
       int num1 = (bounds.Height - font.Height) / 2;
       if (num1 < 0)
@@ -239,7 +239,7 @@ internal class FieldTree : ProjectTreeView
           x = bounds.X + width3 - 7;
         graphics.DrawString(str2, font, (Brush) solidBrush, (float) x, (float) num2);
       }
-      if ((e.State & TreeNodeStates.Focused) != TreeNodeStates.None)
+      if ((e.State & TreeNodeStates.Focused) != 0)
       {
         pen.DashStyle = DashStyle.Dot;
         // The rectangle is shrunk by one pixel so its right and bottom edges stay inside the node

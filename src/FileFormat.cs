@@ -54,6 +54,10 @@ public enum FileFormat
 	const_0 = FileScenario,
 	const_1 = FileRainfallRunoffModel,
 	const_2 = FileTimeseries,
+	const_3 = FileTimeseriesData,
 	const_5 = FileTSL,
-	const_13 = FileEPANET
+	const_13 = FileEPANET,
+	const_14 = FileSWMM5,
+	const_16 = FileRptCreatedByPCSWMM,
+	Tsb = FileTimeseries
 }

@@ -303,11 +303,11 @@ internal class FlowLineIndex
 			flowLine.SetUpstream(Find(flowLine, true));
 			flowLine.SetDownstream(Find(flowLine, false));
 			FlowLine.smethod_0();
-			if (options.bool_0)
+			if (options.JoinLines)
 			{
 				centerline = flowLine.method_0().AsArc();
 			}
-			if (options.bool_1)
+			if (options.SmoothFlowPath)
 			{
 				flowLine.method_28(result, centerline);
 			}

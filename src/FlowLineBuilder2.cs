@@ -264,7 +264,7 @@ internal class FlowLineBuilder2
             fieldApplier.fieldWriter = VectorLayerExtensions.GetOrCreateLayerWrapper(GetFlowLinesLayer());
             formMain.RemoveLayerIfPresent(FlowLinesLayerName);
 
-            if (manager.parameterSet.bool_2)
+            if (manager.parameterSet.OutputToLayer)
             {
                 EnsureFlowLinesLayer();
             }
@@ -365,13 +365,13 @@ internal class FlowLineBuilder2
         {
             // smethod_0 runs once per flow line, before its derived lines are added.
             FlowLine.smethod_0();
-            if (manager.parameterSet.bool_0)  // 'OffsetCenterline'
+            if (manager.parameterSet.JoinLines)  // 'OffsetCenterline'
             {
                 // centerline keeps the last value it was given. When bool_0 is off it stays null
                 // for every line.
                 centerline = flowLines[i].method_0().AsArc();
             }
-            if (manager.parameterSet.bool_1)   // 'Smoothing Channel'
+            if (manager.parameterSet.SmoothFlowPath)   // 'Smoothing Channel'
             {
                 flowLines[i].method_28(list, centerline);
             }
@@ -385,10 +385,10 @@ internal class FlowLineBuilder2
 
     private void ApplyDepthOffset(List<FlowLine> flowLines)
     {
-        if (manager.parameterSet.bool_0)
+        if (manager.parameterSet.JoinLines)
         {
             // The offset scales IntervalValue by the user factor, for example 10 * 0.5 = 5.
-            double offset = manager.IntervalValue * manager.parameterSet.double_0;
+            double offset = manager.IntervalValue * manager.parameterSet.SpaceFactor;
             for (int i = 0; i < flowLines.Count; i++)
             {
                 flowLines[i].method_20(offset);
@@ -698,7 +698,7 @@ internal class FlowLineBuilder2
             }
             // The yellow section's query label must match the LineType value that is written,
             // which depends on bool_0.
-            if (manager.parameterSet.bool_0)
+            if (manager.parameterSet.JoinLines)
             {
                 VectorLayerExtensions.ApplyColorAndQuery(layer.ParamsList.get_Items(1), System.Drawing.Color.Yellow, "LineType", "Smoothed channel centerline");
             }
@@ -719,7 +719,7 @@ internal class FlowLineBuilder2
         reprojected = false;
         if (!manager.TryGetVectorLayer(manager.CenterLineLayerName, out centerlineLayer))
         {
-            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.smethod_5(), manager.CenterLineLayerName), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(TransectManager2.GetLayerMessage(), manager.CenterLineLayerName), MessageBoxIcon.Hand);
             return false;
         }
         if (centerlineLayer.DefaultShapeType != TatukGIS.NDK.TGIS_ShapeType.Arc)

@@ -95,7 +95,7 @@ public class FormAlignConduit : HelpAwareForm
         {
             lblTitle.Font = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
         }
-        else if (Localizer2.GetLanguage() == Localizer2.Languages.English_UK)
+        else if (Localizer2.GetLanguage() == Localizer2.Languages.English)
         {
             this.Text = AppHelpers.TitleCaseWords(this.Text);
         }

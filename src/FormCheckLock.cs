@@ -43,14 +43,14 @@ public class FormCheckLock : Form
         string textColorHex = AppHelpers.ColorToHex(NUIManager.Palette.ControlText);
         string titleFormat = "<font size='11' color='{0}'><b>{1}</b></font>";
         titleLabel.Text = string.Format(titleFormat, (object)textColorHex, (object)Localizer2.GetLocalizedString("8521"));
-        NTreeList infoList = ProjectInfo.CreateInfoTreeList();
+        NTreeList infoList = ProjectInfo.CreateTreeList();
         this.Controls.Add((Control)infoList);
         infoList.Size = new System.Drawing.Size(titleLabel.Width - 18, 88);
         // Placed 18 pixels below the title label, which has to be positioned first.
         infoList.Location = new System.Drawing.Point(titleLabel.Location.X, titleLabel.Location.Y + titleLabel.Height + 18);
-        ProjectInfo.AddInfoRow(infoList, Localizer2.GetLocalizedString("5630"), packager.ProjectName, 0);
-        ProjectInfo.AddInfoRow(infoList, Localizer2.GetLocalizedString("8522"), packager.author, 0);
-        ProjectInfo.AddInfoRow(infoList, Localizer2.GetLocalizedString("8523"), packager.FileWriteTime.ToString(), 0);
+        ProjectInfo.AddRow(infoList, Localizer2.GetLocalizedString("5630"), packager.ProjectName, 0);
+        ProjectInfo.AddRow(infoList, Localizer2.GetLocalizedString("8522"), packager.author, 0);
+        ProjectInfo.AddRow(infoList, Localizer2.GetLocalizedString("8523"), packager.FileWriteTime.ToString(), 0);
         // Shrinks the list to fit its rows: three rows at a scaled 22 pixels each.
         infoList.Height = infoList.Nodes.Count * AppHelpers.ScaleVertical(22);
         // Column 1 takes the rest of the width; the extra 2 pixels keep a horizontal scrollbar

@@ -535,7 +535,7 @@ public class FormCreateTS : HelpAwareForm
 					{
 						// The int_0 of each entry is used as an index into the function table of
 						// its group's file type.
-						FunctionType functionType = group.FileType.Fns[group.Entries[j].int_0];
+						FunctionType functionType = group.FileType.Fns[group.Entries[j].FunctionIndex];
 						ListItem item = new ListItem(functionType);
 						item.SetText(functionType.Name);
 						item.Value = functionType;

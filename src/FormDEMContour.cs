@@ -276,7 +276,7 @@ public class FormDEMContour : HelpAwareForm
 		intervalControl.itemGridControl = cmbDEM;
 		// The settings object is static and shared by every instance. The DEM lookup delegate is
 		// rebound on each Load so that it reads this dialog's combo.
-		GetSettings().delegate53_0 = TryGetDemLayer;
+		GetSettings().layerPixelProvider = TryGetDemLayer;
 		intervalControl.ApplyLocalization();
 		RestoreSettings();
 	}

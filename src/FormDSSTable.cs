@@ -255,9 +255,9 @@ public class FormDSSTable : Form
     private void btnOptions_Click(object sender, EventArgs e)
     {
         FormDSSOptions options = new FormDSSOptions(this) {
-            string_0 = categoryFormat,
-            string_1 = functionFormat,
-            string_2 = locationFormat
+            Category = categoryFormat,
+            Function = functionFormat,
+            Location = locationFormat
         };
         DialogResult result = options.ShowDialog();
         // The dialog is disposed before its string properties are read; only plain properties are
@@ -268,20 +268,20 @@ public class FormDSSTable : Form
             // Settings are written and names rebuilt only when at least one format actually
             // changed; all three are written together so they stay consistent.
             bool flag = false;
-            if (categoryFormat != options.string_0)
+            if (categoryFormat != options.Category)
             {
                 flag = true;
-                categoryFormat = options.string_0;
+                categoryFormat = options.Category;
             }
-            if (functionFormat != options.string_1)
+            if (functionFormat != options.Function)
             {
                 flag = true;
-                functionFormat = options.string_1;
+                functionFormat = options.Function;
             }
-            if (locationFormat != options.string_2)
+            if (locationFormat != options.Location)
             {
                 flag = true;
-                locationFormat = options.string_2;
+                locationFormat = options.Location;
             }
             if (flag)
             {

@@ -95,9 +95,9 @@ public class FormEAReport : HelpAwareForm
 		double num = AppHelpers.ParseDoubleOrZero(txtDays.Text);
 		// Each setting is written back only when it differs; doPrepare records whether any of them
 		// changed.
-		if (formMain.ModelBridge.EventsAnalysis.PreviousDays != num)
+		if (formMain.ModelBridge.EventsAnalysis.LookbackDays != num)
 		{
-			formMain.ModelBridge.EventsAnalysis.PreviousDays = num;
+			formMain.ModelBridge.EventsAnalysis.LookbackDays = num;
 			doPrepare = true;
 		}
 		if (formMain.ModelBridge.EventsAnalysis.EntityInRow != optRow.Checked)
@@ -138,7 +138,7 @@ public class FormEAReport : HelpAwareForm
 		BackColor = NUIManager.Palette.Control;
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		AppHelpers.ResizeCheckAndRadioButtons(pnlMain);
-		txtDays.Text = formMain.ModelBridge.EventsAnalysis.PreviousDays.ToString();
+		txtDays.Text = formMain.ModelBridge.EventsAnalysis.LookbackDays.ToString();
 		if (formMain.ModelBridge.EventsAnalysis.EntityInRow)
 		{
 			optRow.Checked = true;

@@ -161,7 +161,7 @@ public class FormExportLayers : MyPopup
             FormCS formCS = new FormCS(formMain, coordinateSystem, false);
             DialogResult dialogResult = formCS.ShowDialog();
             // The chosen CS is read before the form is disposed. It is applied only on OK.
-            TGIS_CSCoordinateSystem selectedCS = formCS.tgis_CSCoordinateSystem_0;
+            TGIS_CSCoordinateSystem selectedCS = formCS.selectedSystem;
             formCS.Dispose();
             csButton.Locked = false;
             if (dialogResult == DialogResult.OK)

@@ -794,7 +794,7 @@ public class FormFindNotes : HelpAwareForm
                 {
                     NoteItem item = (NoteItem)((NGalleryPanel)this.pnlNotes).SelectedItems[0];
                     list.Add(item.GetNote());
-                    this.formMain.NotesPanel.method_33(item.GetTarget(), list);
+                    this.formMain.NotesPanel.SelectNotesInGallery(item.GetTarget(), list);
                 }
                 else
                 {
@@ -822,11 +822,11 @@ public class FormFindNotes : HelpAwareForm
                                 targets.Add(item.GetTarget());
                             }
                         }
-                        this.formMain.NotesPanel.method_34(targets);
+                        this.formMain.NotesPanel.RedrawNoteObjects(targets);
                     }
                     else
                     {
-                        this.formMain.NotesPanel.method_33(target, list);
+                        this.formMain.NotesPanel.SelectNotesInGallery(target, list);
                     }
                 }
             }

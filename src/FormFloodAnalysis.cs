@@ -236,7 +236,7 @@ public class FormFloodAnalysis : HelpAwareForm
 	{
 		// A picked DEM name is appended without checking for a duplicate, so the same name can
 		// appear twice in the list.
-		if (FormFloodTransect.TrySelectDemLayer(out var demLayerName))
+		if (FormFloodTransect.smethod_2(out var demLayerName))
 		{
 			cmbDEM.items.AddItem(demLayerName);
 			cmbDEM.SelectedIndex(cmbDEM.items.GetCount() - 1);
@@ -949,7 +949,7 @@ public class FormFloodAnalysis : HelpAwareForm
 			// calculator reads it from there. This change stays even if the user cancels later.
 			formMain.GetTransectManager().DemLayerName = cmbDEM.Text;
 			FloodLevelCalculator calculator = new FloodLevelCalculator(formMain.GetTransectManager());
-			if (calculator.ExportGrid(gridPath) && FormFloodTransect.TryAddGridLayer(gridPath, out var gridLayerName))
+			if (calculator.ExportGrid(gridPath) && FormFloodTransect.AddDemLayer(gridPath, out var gridLayerName))
 			{
 				cmbGrid.items.AddItem(gridLayerName);
 				cmbGrid.SelectedIndex(cmbGrid.items.GetCount() - 1);
@@ -1004,7 +1004,7 @@ public class FormFloodAnalysis : HelpAwareForm
 	{
 		try
 		{
-			if (PromptGridOpenPath(out var gridPath) && FormFloodTransect.TryAddGridLayer(gridPath, out var gridLayerName))
+			if (PromptGridOpenPath(out var gridPath) && FormFloodTransect.AddDemLayer(gridPath, out var gridLayerName))
 			{
 				cmbGrid.items.AddItem(gridLayerName);
 				cmbGrid.SelectedIndex(cmbGrid.items.GetCount() - 1);

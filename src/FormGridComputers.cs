@@ -96,8 +96,8 @@ public class FormGridComputers : HelpAwareForm
 		}
 		for (int j = 0; j < formMain.FileEntries.Count; j++)
 		{
-			ListViewItem listViewItem = new ListViewItem(formMain.FileEntries[j].string_0);
-			listViewItem.SubItems.Add(formMain.FileEntries[j].int_0.ToString());
+			ListViewItem listViewItem = new ListViewItem(formMain.FileEntries[j].FileName);
+			listViewItem.SubItems.Add(formMain.FileEntries[j].Index.ToString());
 			listViewItem.SubItems.Add("");
 			listViewItem.SubItems.Add("");
 			lstComputers.Items.Add(listViewItem);

@@ -175,7 +175,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			PCSWMM.PoiEntry poi = group.Pois[0];
 			Image image = null;
-			if (poi.Source == PCSWMM.PoiEntry.PoiSource.LocalFile)
+			if (poi.Source == PCSWMM.PoiEntry.PoiSource.File)
 			{
 				if (File.Exists(poi.FilePath) && AppHelpers.IsProjectFile(poi.FilePath))
 				{
@@ -953,7 +953,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		if (GetProject() == null)
 		{
-			FormMessage.ShowTextWithIcon(KeyStore.ErrorPrefix, MessageBoxIcon.Hand);
+			FormMessage.ShowTextWithIcon(KeyStore.FirstKey, MessageBoxIcon.Hand);
 			return;
 		}
 		TGIS_LayerVector layer = GetCurrentLayer() as TGIS_LayerVector;

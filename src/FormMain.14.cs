@@ -175,7 +175,7 @@ public partial class FormMain {
       }
 
       Graph.ReloadFileData();
-      Graph.GetDeriveTool().method_30();
+      Graph.GetDeriveTool().ApplyFileChanges();
       HydraulicPanel.StartRender(false, true, null);
       ConduitProfileBuilder.GetInstance().ClearCache();
       MapPanel.method_126();

@@ -69,7 +69,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             return true;
         }
-        string text = TransectManager2.smethod_8();
+        string text = TransectManager2.GetLayerNote();
         if (messages != null)
         {
             messages.AppendLine(text);
@@ -300,7 +300,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 UpdateItemSizes();
                 ApplyStatusMode(section);
-                gcontrol11_1.method_67();
+                gcontrol11_1.ApplyIconSize();
                 if (gclass280_2.gcontrol11_0.genum4_0 == FormMain.ExportMode.Alternate)
                 {
                     Graph.method_115();
@@ -341,7 +341,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             bool_49 = false;
             if (!wasDeferred)
             {
-                gcontrol11_1.method_67();
+                gcontrol11_1.ApplyIconSize();
             }
             ApplyLayoutMode(GetEngine());
             if (gcontrol11_1.genum4_0 == FormMain.ExportMode.Alternate)
@@ -400,7 +400,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         layerCtrl.gclass283_0.ItemSize = new NSize(width, int_16);
         width = Graph.method_19().lstItems.ItemSize.Width;
         Graph.method_19().lstItems.ItemSize = new NSize(width, int_16);
-        GIStable.method_274();
+        GIStable.RefreshGallery();
 
         if (IsSwmmEngine() && int_16 != ProjectCtrl.ngalleryPanel_0.ItemSize.Height)
         {

@@ -1055,7 +1055,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
             form2DPoints.ShowDialog();
             // The tool is taken from the form before disposing it, and it runs after the dialog
             // has closed.
-            Py2DGeneratePoints py2DGeneratePoints = form2DPoints.GeneratePointsTool;
+            Py2DGeneratePoints py2DGeneratePoints = form2DPoints.generatePointsScript;
             form2DPoints.Dispose();
             if (py2DGeneratePoints != null)
             {
@@ -1084,7 +1084,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
         {
             Form2DMesh form2DMesh = new Form2DMesh(this);
             form2DMesh.ShowDialog();
-            Py2DCreateMesh py2DCreateMesh = form2DMesh.CreateMeshTool;
+            Py2DCreateMesh py2DCreateMesh = form2DMesh.createMeshTool;
             form2DMesh.Dispose();
             if (py2DCreateMesh != null)
             {
@@ -1104,7 +1104,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
         {
             // The layer tree is refreshed even after a failure, since the mesh tool may already
             // have added layers.
-            this.layerCtrl.LayerTree.RefreshItems();
+            this.layerCtrl.LayerTree.RefreshGallery();
         }
     }
 
@@ -1248,7 +1248,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                 this.splitOuter.Visible = false;
                 // Hidden mode pushes the window above the screen, two heights up, so it exists
                 // without being seen, and saved layouts are ignored.
-                if (this.startupArguments != null && this.startupArguments.IsHiddenMode())
+                if (this.startupArguments != null && this.startupArguments.IsExitOnly())
                 {
                     this.panelLayout = null;
                     base.WindowState = FormWindowState.Normal;
@@ -1272,7 +1272,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
             }
             // The welcome page is offered only when no startup file was given and the registry
             // does not hide it.
-            if (this.startupArguments == null || !this.startupArguments.HasStartupFile())
+            if (this.startupArguments == null || !this.startupArguments.HasCommands())
             {
                 string registrySection = Activation.GetRegistrySection();
                 bool hideWelcome = AppHelpers.ReadRegistryBool(null, "Hide Welcome", registrySection, false);
@@ -1332,13 +1332,13 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                 {
                     this.UpdateCsStatus();
                     // A startup file replaces the backstage and welcome page entirely.
-                    if (this.startupArguments != null && this.startupArguments.HasStartupFile())
+                    if (this.startupArguments != null && this.startupArguments.HasCommands())
                     {
                         showBackstage = false;
                         context.ShowWelcome = false;
                         this.splitOuter.Visible = true;
                         this.pnlMain.Visible = true;
-                        this.startupArguments.OpenStartupFile();
+                        this.startupArguments.Execute();
                     }
                     else
                     {
@@ -1378,7 +1378,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                     }
                     if (this.BackstageView.Visible)
                     {
-                        this.BackstageView.RefreshView();
+                        this.BackstageView.RefreshOnUiThread();
                     }
                     else
                     {

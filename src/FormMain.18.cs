@@ -726,7 +726,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				// The name is written without escaping, so a comma in it makes LoadGridComputers
 				// skip the entry later.
-				string value = FileEntries[i].Name + "," + FileEntries[i].Count.ToString();
+				string value = FileEntries[i].FileName + "," + FileEntries[i].Index.ToString();
 				AppHelpers.WriteRegistryString(null, "Grid Computers", i.ToString(), value);
 			}
 		}

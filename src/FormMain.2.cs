@@ -173,7 +173,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
         }
     }
 
-    private void layerCtrl_SizeChanged(object sender, System.EventArgs e) => layerCtrl.LayerList.UpdateLayout();
+    private void layerCtrl_SizeChanged(object sender, System.EventArgs e) => layerCtrl.LayerList.UpdateItemSize();
 
     private void splitOuter_SplitterMoving(object sender, System.Windows.Forms.SplitterCancelEventArgs e) => outerSplitterDragged = true;
 
@@ -544,7 +544,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
 
     private void OnPanelStateChanged(TabStrip strip, NamedItemEventArgs e) {
         try {
-            e.Tab.header = e.Name;
+            e.tab.header = e.name;
             strip.UpdateTabBounds();
             strip.Refresh();
         } catch (System.Exception ex) {

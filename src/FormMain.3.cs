@@ -34,7 +34,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			#region GIS
 
-			GIStable.method_232();
+			GIStable.RefreshForProject();
 
 			#endregion GIS
 
@@ -358,7 +358,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 			this.MapPanel.method_120();
 
-			GIStable.method_257();
+			GIStable.ClearLayerViewStates();
 			GIStable.method_18(GIStable.method_20());
 
             ProjectCtrl.method_40(ProjectCtrl.method_39());

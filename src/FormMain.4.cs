@@ -851,7 +851,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				control7_0.Refresh();
 				if (content == GIStable && gcontrol11_1.genum4_0 == ExportMode.Alternate)
 				{
-					GIStable.method_228();
+					GIStable.UpdateSwmmToolbar();
 				}
 			}
 		}
@@ -907,7 +907,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	
 	internal void ShowRightDock()
 	{
-		BackstageView.method_8();
+		BackstageView.HideBackstage();
 		((Control)BackstageToggle).Refresh();
 		gcontrol11_2.Visible = true;
 		((Control)gclass113_0).Visible = (IsSwmmEngine() && gclass1_0 != null && gcontrol11_2.SelectedTab == gclass280_8);
@@ -928,7 +928,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		gcontrol11_2.Visible = false;
 		((Control)gclass113_0).Visible = false;
 		BackstageView.Refresh();
-		BackstageView.method_10(option);
+		BackstageView.RefreshOnUiThread(option);
 	}
 	
 	
@@ -982,7 +982,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				BackstageView.BringToFront();
 				BackstageView.Visible = true;
 				Help.UpdateCheckPending = false;
-				BackstageView.method_26(Help.GetSubscriptionUrl());
+				BackstageView.ShowHelpTopic(Help.GetSubscriptionUrl());
 				return;
 			}
 			SupportExpires supportExpires = new SupportExpires();

@@ -278,7 +278,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             if (loaded)
             {
                 gclass1_0.RefreshLinkedScenarios();
-                BackstageView.method_23(gclass1_0.InputFilePath, gclass1_0.Scenarios);
+                BackstageView.AddRecentFile(gclass1_0.InputFilePath, gclass1_0.Scenarios);
                 // When dry-weather flow changed during load, layer states and node values are
                 // rebuilt so the map shows the new values.
                 if (IsSwmmEngine() && GetProject() != null && GetProject().DWFChanged)
@@ -449,7 +449,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             if (!skipBackstage)
             {
-                BackstageView.method_23(path, null);
+                BackstageView.AddRecentFile(path, null);
             }
             gclass1_0 = new ProjectFile(path, false);
             gclass1_0.Scenarios.Clear();

@@ -799,7 +799,7 @@ public partial class FormMain {
 				this.gclass1_0.DeleteTempTspFile();
 				this.gclass1_0.SetProjectPath(fileName);
 				this.gclass1_0.SaveProject(true, null, true);
-				this.BackstageView.method_23(fileName, null);
+				this.BackstageView.AddRecentFile(fileName, null);
 				this.gclass1_0.RefreshPending = false;
 				this.UpdateTitle(fileName);
 			} catch (Exception ex) {

@@ -891,7 +891,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									{
 												FormCS formCS = new FormCS(this, layer.CS, false);
 												DialogResult dialogResult = formCS.ShowDialog();
-												TGIS_CSCoordinateSystem selectedCs = formCS.tgis_CSCoordinateSystem_0;
+												TGIS_CSCoordinateSystem selectedCs = formCS.selectedSystem;
 												formCS.Dispose();
 												if (dialogResult == DialogResult.OK)
 												{

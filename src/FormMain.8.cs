@@ -659,7 +659,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		if (BackstageView.Visible)
 		{
-			if (!BackstageView.method_27())
+			if (!BackstageView.HandleKeyAction())
 			{
 				ShowRightDock();
 			}

@@ -1246,7 +1246,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             {
                 text = "https://support.example/redirect.aspx?item=Contact";
             }
-            else if (BackstageView.method_25())
+            else if (BackstageView.ShouldKeepOpen())
             {
                 text = "https://support.example/redirect.aspx?item=Contact";
             }

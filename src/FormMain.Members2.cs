@@ -1190,4 +1190,23 @@ public partial class FormMain
 	internal void method_551() => DecrementBusyDepth();
 
 	internal void method_552() => IncrementBusyDepth();
+
+	// Map copy command: copies the selected shapes to the map clipboard layer.
+	internal void method_491() => MapPanel.CopySelectionToClipboard();
+
+	// Commits the shape edit in progress before the active layer is exported.
+	internal FormMain LayerEditor => this;
+
+	internal void EndEdit() => EndShapeEdit();
+
+	/// <summary>Registration of the licence's extra options; nothing sets it, so they stay off.</summary>
+	internal static bool IsRegistrationChecked;
+
+	private static readonly LicenseRestrictions licenseRestrictions = new LicenseRestrictions();
+
+	internal LicenseRestrictions GetKeyManager() => licenseRestrictions;
+
+	internal LicenseRestrictions GetAccessGuard() => licenseRestrictions;
+
+	internal LicenseRestrictions GetLicense() => licenseRestrictions;
 }

@@ -182,7 +182,7 @@ public partial class FormMain
 				int width = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Width;
 				int height = System.Windows.Forms.Screen.AllScreens[screenIndex].WorkingArea.Height;
 				FormFloating floatingForm = new FormFloating();
-				if (section == ReportSection.const_0)
+				if (section == ReportSection.Value0)
 				{
 					floatingForm.ShowForItem(this.gclass280_5);
 				}
@@ -415,7 +415,7 @@ public partial class FormMain
 				NetFlowSplitter splitter;
 				if ((splitter = (fileType.Fns[i] as NetFlowSplitter)) != null)
 				{
-					splitter.method_17();
+					splitter.Unload();
 					return;
 				}
 			}

@@ -138,8 +138,8 @@ public partial class FormMain
 			{
 				ProjectCtrl.ClearTree();
 			}
-			DetailsPanel.DeleteLogfile();
-			RightStatus.DeleteLogfile();
+			DetailsPanel.ClearAll();
+			RightStatus.ClearAll();
 			ModelBridge.Reset();
 			MapPanel.ClearLayers();
 			if (IsDrawingArea)
@@ -148,7 +148,7 @@ public partial class FormMain
 			}
 			PoiPanel.Clear();
 			attrCtrl.Clear();
-			NotesPanel.RemoveNoteForm();
+			NotesPanel.ClearNotes();
 			viewerCleared = true;
 			SetCurrentLayer(null);
 			layerCtrl.LayerTree.SelectNode(null);
@@ -163,10 +163,10 @@ public partial class FormMain
 				{
 					Console.Write(exception_.Message);
 				}
-				layerCtrl.LayerTree.Clear();
+				layerCtrl.LayerTree.Items.Clear();
 			}
 			UpdateCsStatus();
-			layerCtrl.RefreshLayers();
+			layerCtrl.LayerTree.RefreshGallery();
 			RemoveMeasureLayer();
 			if (toolStates != null)
 			{
@@ -376,19 +376,19 @@ public partial class FormMain
 		}
 		staRunoff.BackColor = System.Drawing.Color.Transparent;
 		StatusButtonPrimary.Text = string.Empty;
-		StatusButtonPrimary.SetFlashing(false);
+		StatusButtonPrimary.UseHoverColor = false;
 		StatusButtonPrimary.Tag = null;
 		staRouting.BackColor = System.Drawing.Color.Transparent;
 		StatusButtonSecondary.Text = string.Empty;
-		StatusButtonSecondary.SetFlashing(false);
+		StatusButtonSecondary.UseHoverColor = false;
 		StatusButtonSecondary.Tag = null;
-		StatusButtonTertiary.SetFlashing(false);
+		StatusButtonTertiary.UseHoverColor = false;
 		staGW.BackColor = System.Drawing.Color.Transparent;
 		StatusButtonTertiary.Text = string.Empty;
 		StatusButtonTertiary.Tag = null;
 		staExtra.BackColor = System.Drawing.Color.Transparent;
 		StatusButtonQuaternary.Text = string.Empty;
-		StatusButtonQuaternary.SetFlashing(false);
+		StatusButtonQuaternary.UseHoverColor = false;
 		StatusButtonQuaternary.Tag = null;
 		statusBar.Refresh();
 	}

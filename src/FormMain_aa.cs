@@ -679,7 +679,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 FormSensitivity formSensitivity = new FormSensitivity(this);
                 formSensitivity.ShowDialog();
                 formSensitivity.Dispose();
-                Graph.EventsManager.method_64();
+                Graph.EventsManager.RebuildGroupList();
                 Graph.EventsManager.method_30();
             }
             else
@@ -1100,7 +1100,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         HydraulicPanel.RefreshCaptions(true);
         Documentation.RefreshCommands(true);
         scriptsForm.RefreshStrings();
-        BackstageView.method_1();
+        BackstageView.ResetPanels();
         RefreshToolsCommand();
         FormMain_Resize(null, null);
         ModelBridge.ExportOptions.RefreshFunctionNames();

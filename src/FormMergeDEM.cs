@@ -580,7 +580,7 @@ public class FormMergeDEM : HelpAwareForm
                 Owner = this
             };
             DialogResult result = scs.ShowDialog();
-            TGIS_CSCoordinateSystem selectedCS = scs.tgis_CSCoordinateSystem_0;
+            TGIS_CSCoordinateSystem selectedCS = scs.selectedSystem;
             scs.Dispose();
             csButton.Locked = false;
             if (result == DialogResult.OK)

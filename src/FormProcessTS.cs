@@ -221,7 +221,7 @@ public class FormProcessTS : Form
                     this.computers[index].stringBuilder_0.AppendLine(msg);
 
                     //display basic error message
-                    this.lstComputers.Items[index].Label.Image = Resources.Bitmap_19;
+                    this.lstComputers.Items[index].Label.Image = Resources.error;
                     this.lstComputers.Items[index].Label.TooltipText = msg;
                     this.computers[index].int_2--; //an error occurred, reduce the usable cores
                     this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, this.computers[index].string_1, this.computers[index].int_2, this.computers[index].int_1, this.computers[index].int_3) + " - click to view error report.";
@@ -531,9 +531,9 @@ public class FormProcessTS : Form
         {
             for (i = 0; i < this.formMain.FileEntries.Count; i++)
             {
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.FileEntries[i].string_0, ipAddress))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.formMain.FileEntries[i].FileName, ipAddress))
                 {
-                    computers.Add(new FormRunScenario.ComputerEntry(this.formMain.FileEntries[i].string_0, this.formMain.FileEntries[i].int_0));
+                    computers.Add(new FormRunScenario.ComputerEntry(this.formMain.FileEntries[i].FileName, this.formMain.FileEntries[i].Index));
                 }
             }
         }

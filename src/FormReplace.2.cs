@@ -113,7 +113,7 @@ public partial class FormReplace : HelpAwareForm
             }
             // int_0 marks the last index of the whole-expression keywords "R = " and "C = "
             // (indices 0 and 1); OnGalleryItemClick replaces the expression for those.
-            attributeSource.int_0 = 1;
+            attributeSource.SeparatorIndex = 1;
         }
     }
     /// <summary>
@@ -156,7 +156,7 @@ public partial class FormReplace : HelpAwareForm
         {
             // int_0 records the last arithmetic operator index so the comparison operators
             // appended after it stay separate.
-            galleryTabTwo.int_0 = galleryTabTwo.Items.Count - 1;
+            galleryTabTwo.SeparatorIndex = galleryTabTwo.Items.Count - 1;
             array = GetComparisonOperators();
             for (int i = 0; i < array.Length; i++)
             {
@@ -170,7 +170,7 @@ public partial class FormReplace : HelpAwareForm
         }
         else
         {
-            galleryTabTwo.int_0 = -1;
+            galleryTabTwo.SeparatorIndex = -1;
         }
     }
 
@@ -391,7 +391,7 @@ public partial class FormReplace : HelpAwareForm
             text = $"{e.Item.Label.Tag}";
             // In restricted mode the items up to int_0 are replaced as a whole expression rather
             // than inserted at the caret, and the caret is placed at the end.
-            if (isRestricted && e.Item.Index <= attributeSource.int_0)
+            if (isRestricted && e.Item.Index <= attributeSource.SeparatorIndex)
             {
                 SetExpressionText(text);
                 txtExpression.SelectionStart = text.Length;
@@ -399,7 +399,7 @@ public partial class FormReplace : HelpAwareForm
             }
         }
 
-        FormLayerSection.smethod_2(txtExpression, text, false, true);
+        FormLayerSection.InsertSnippet(txtExpression, text, false, true);
         ColorStatements(txtExpression);
         // The caret is moved back only for functions, so it lands inside the inserted parentheses;
         // the SelectionStart check keeps it from going below zero when the insert sits at the
@@ -814,7 +814,7 @@ public partial class FormReplace : HelpAwareForm
         btnBack.Visible = false;
         pnlMain.Visible = true;
         btnAnalyze.Text = Localizer2.GetLocalizedString("6799") + "...";
-        btnAnalyze.method_1(false);
+        btnAnalyze.SetHighlighted(false);
         btnAnalyze.Enabled = true;
         btnApply.Visible = true;
         pnlMain.Visible = true;

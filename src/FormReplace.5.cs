@@ -31,7 +31,7 @@ public partial class FormReplace : HelpAwareForm
       this.pnlResults = new System.Windows.Forms.Panel();
       this.grid = new Nevron.UI.WinForm.Controls.NListView();
       this.chkCenterSelection = new Nevron.UI.WinForm.Controls.NCheckBox();
-      this.timeLabel = new System.Windows.Forms.Label();
+      this.captionLabel = new System.Windows.Forms.Label();
       this.btnAnalyze = new HighlightableButton();
       this.chkShowAll = new Nevron.UI.WinForm.Controls.NCheckBox();
       this.btnBack = new Nevron.UI.WinForm.Controls.NButton();
@@ -182,11 +182,11 @@ public partial class FormReplace : HelpAwareForm
       // 
       // cmbLayers
       // 
-      this.cmbLayers.method_15(false);
-      this.cmbLayers.method_17(System.Drawing.Color.White);
-      this.cmbLayers.method_11(null);
-      this.cmbLayers.method_9(188);
-      this.cmbLayers.method_13(true);
+      this.cmbLayers.IsHighlighted(false);
+      this.cmbLayers.HighlightColor(System.Drawing.Color.White);
+      this.cmbLayers.Caption(null);
+      this.cmbLayers.PopupWidth(188);
+      this.cmbLayers.IsActive(true);
       this.cmbLayers.Location = new System.Drawing.Point(3, 33);
       this.cmbLayers.Name = "cmbLayers";
       this.cmbLayers.Size = new System.Drawing.Size(188, 21);
@@ -217,7 +217,7 @@ public partial class FormReplace : HelpAwareForm
       // 
       this.pnlResults.Controls.Add(this.grid);
       this.pnlResults.Controls.Add(this.chkCenterSelection);
-      this.pnlResults.Controls.Add(this.timeLabel);
+      this.pnlResults.Controls.Add(this.captionLabel);
       this.pnlResults.Location = new System.Drawing.Point(657, 26);
       this.pnlResults.Name = "pnlResults";
       this.pnlResults.Size = new System.Drawing.Size(688, 395);
@@ -251,12 +251,12 @@ public partial class FormReplace : HelpAwareForm
       // 
       // timeLabel
       // 
-      this.timeLabel.AutoSize = true;
-      this.timeLabel.Location = new System.Drawing.Point(3, 0);
-      this.timeLabel.Name = "lbl";
-      this.timeLabel.Size = new System.Drawing.Size(29, 13);
-      this.timeLabel.TabIndex = 53;
-      this.timeLabel.Text = "label";
+      this.captionLabel.AutoSize = true;
+      this.captionLabel.Location = new System.Drawing.Point(3, 0);
+      this.captionLabel.Name = "lbl";
+      this.captionLabel.Size = new System.Drawing.Size(29, 13);
+      this.captionLabel.TabIndex = 53;
+      this.captionLabel.Text = "label";
       // 
       // btnAnalyze
       // 

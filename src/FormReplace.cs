@@ -377,7 +377,7 @@ public partial class FormReplace : HelpAwareForm
 		// The timer calls timer_0_Tick every 500 ms once it is started.
 		this.refreshTimer = new Timer();
 		this.refreshTimer.Interval = 500;
-		this.refreshTimer.Tick += new EventHandler(this.timer_0_Tick);
+		this.refreshTimer.Tick += new EventHandler(this.refreshTimer_Tick);
 		this.suggestionPopup = new LabelPopupDecorator();
 		this.suggestionPopup.StrokeInfo.Rounding = 6;
 		this.mainForm = mainForm;

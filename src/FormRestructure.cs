@@ -775,7 +775,7 @@ public class FormRestructure : HelpAwareForm
 		}
 		if (this.layer != null)
 		{
-			VectorLayerExtensions.GetOrCreateLayerWrapper(this.layer).method_36();
+			VectorLayerExtensions.GetOrCreateLayerWrapper(this.layer).RebuildFieldNodes();
 		}
 	}
 

@@ -235,7 +235,7 @@ public class FormRiskmap : HelpAwareForm
                     // The query builder always works against the layer named "2D cells". A layer
                     // of another type makes this cast throw, and the catch below reports it.
                     TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get("2D cells");
-                    formBuildQuery.method_7(tgis_LayerVector);
+                    formBuildQuery.InitializeForLayer(tgis_LayerVector);
                     if (formBuildQuery.ShowDialog() == DialogResult.OK)
                     {
                         this.grid.Rows[e.RowIndex].Cells[4].Value = formBuildQuery.ResultQuery;
@@ -472,7 +472,7 @@ public class FormRiskmap : HelpAwareForm
         this.pageCommandTwo = new NCommand();
         this.pageCommandThree = new NCommand();
         this.editShapeCommand = new NCommand();
-        this.grid.BeginInit();
+        ((System.ComponentModel.ISupportInitialize)this.grid).BeginInit();
         base.SuspendLayout();
         this.optionsPopupCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_openProject;
         this.pageCommandOne.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_newProject;
@@ -570,7 +570,7 @@ public class FormRiskmap : HelpAwareForm
         base.Controls.Add(this.lblTitle);
         base.Controls.Add(this.lblNotes);
         base.Name = "FormRiskmap";
-        this.grid.EndInit();
+        ((System.ComponentModel.ISupportInitialize)this.grid).EndInit();
         base.ResumeLayout(false);
         base.PerformLayout();
     }

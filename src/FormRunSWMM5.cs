@@ -492,7 +492,7 @@ public class FormRunSWMM5 : Form
 		{
 			if (!taskbarFailed && ServiceLocator.GetInitializer() != null)
 			{
-				ServiceLocator.GetInitializer().imethod_7(mainForm.Handle, PermissionFlags.Option0);
+				ServiceLocator.GetInitializer().SendAction(mainForm.Handle, PermissionFlags.Option0);
 			}
 		}
 		catch
@@ -923,7 +923,7 @@ public class FormRunSWMM5 : Form
 				{
 					if (!taskbarFailed)
 					{
-						ServiceLocator.GetInitializer().imethod_6(mainForm.Handle, Convert.ToUInt32(num2), Convert.ToUInt32(progressMaximum));
+						ServiceLocator.GetInitializer().SetRange(mainForm.Handle, Convert.ToUInt32(num2), Convert.ToUInt32(progressMaximum));
 					}
 				}
 				catch

@@ -553,7 +553,7 @@ public class FormRunSWMM5Client : Form
         }
 
         project.gclass312_0.string_4 = FormRunConfirm.ReadLastLine(project.ReportFilePath);
-        ProjectInfo.smethod_2(project, true);
+        ProjectInfo.WriteStatistics(project, true);
     }
     
     private long RunSimulation()

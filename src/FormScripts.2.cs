@@ -341,11 +341,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             if (installJupyter.Result)
                 this.StartJupyterRunner();
             else
-                FormMessage.smethod_2(FormMessage.enum2.const_2, Localizer2.GetLocalizedString("8103"), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8103"), MessageBoxIcon.Hand);
         }
         catch (Exception ex)
         {
-            FormMessage.smethod_4(Localizer2.GetLocalizedString("0"), "Failed to complete the InstallWheel step: " + ex.Message, FormMessage.GClass91.const_1);
+            FormMessage.ShowTextWithCaption("Failed to complete the InstallWheel step: " + ex.Message, Localizer2.GetLocalizedString("0"));
             try
             {
                 JupyterSettings.Instance.InstallationStarted = false;
@@ -391,11 +391,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             if (installJupyter.Result)
                 this.ShowJupyterOnUiThread();
             else
-                FormMessage.smethod_2(FormMessage.enum2.const_2, Localizer2.GetLocalizedString("8103"), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8103"), MessageBoxIcon.Hand);
         }
         catch (Exception ex)
         {
-            FormMessage.smethod_4(Localizer2.GetLocalizedString("0"), "Failed to complete the InstallWheel step: " + ex.Message, FormMessage.GClass91.const_1);
+            FormMessage.ShowTextWithCaption("Failed to complete the InstallWheel step: " + ex.Message, Localizer2.GetLocalizedString("0"));
         }
     }
     

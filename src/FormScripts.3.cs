@@ -43,8 +43,8 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 			{
 				editorsByFile[file] = CreateScriptEditor(file);
 				// A new tab is always docked into editorA first and then selected there.
-				editorA.method_32(editorsByFile[file].Tab);
-				editorA.method_20(editorsByFile[file].Tab);
+				editorA.AddTab(editorsByFile[file].Tab);
+				editorA.SelectedTab = editorsByFile[file].Tab;
 			}
 			DraggableTab tab = editorsByFile[file].Tab;
 			// A tab whose host is not editorA or editorB has been torn off. If its floating window
@@ -59,13 +59,13 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 				}
 				else
 				{
-					editorA.method_32(tab);
+					editorA.AddTab(tab);
 				}
 			}
 			// By this point gcontrol11_0 is expected to be the tab's host. A tab left floating
 			// with no host would make this line throw, and the catch block turns that into an
 			// error dialog.
-			tab.gcontrol11_0.method_20(tab);
+			tab.gcontrol11_0.SelectedTab = tab;
 			return editorsByFile[file];
 		}
 		catch (Exception ex)
@@ -343,8 +343,8 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		Color control2 = (BackColor = NUIManager.Palette.Control);
 		pnlOutputHeader.BackColor = control2;
 		fillInfo2.Color = (fillInfo.Color = control2);
-		pnlEditorA.method_1();
-		pnlEditorB.method_1();
+		pnlEditorA.ApplyTheme();
+		pnlEditorB.ApplyTheme();
 		NControlBorder border = pnlEditorA.Border;
 		NControlBorder border2 = pnlEditorB.Border;
 		lnOverStatus.method_7(control2 = NUIManager.Palette.ControlBorder);
@@ -509,7 +509,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 	internal void PromptSaveAndClose(FormClosingEventArgs closingArgs = null)
 	{
 		var enumerable = from c in editorsByFile.Values
-			where c.IsModified
+			where c.HasChanged
 			select c;
 		if (enumerable.Any())
 		{

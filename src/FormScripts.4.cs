@@ -837,11 +837,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         }
         if (tabStrip.Equals(this.editorB))
         {
-            this.pnlEditorB.method_0(e.tab.content);
+            this.pnlEditorB.ShowControl(e.tab.content);
         }
         else
         {
-            this.pnlEditorA.method_0(e.tab.content);
+            this.pnlEditorA.ShowControl(e.tab.content);
         }
         ScriptEditor scriptEditor = e.tab.content as ScriptEditor;
         if (scriptEditor != null)
@@ -853,7 +853,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 
     private void HandleEditorClosing(TabStrip tabStrip, DockEventArgs e)
     {
-        ScriptEditor scriptEditor = e.method_0().content as ScriptEditor;
+        ScriptEditor scriptEditor = e.GetTab().content as ScriptEditor;
         if (scriptEditor != null)
         {
             if (scriptEditor.HasChanged)
@@ -862,7 +862,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                 if (dlgResult == DlgResult.Cancel)
                 {
                     // Cancel vetoes the close and leaves the editor open and registered.
-                    e.method_3(true);
+                    e.SetHandled(true);
                     return;
                 }
                 if (dlgResult == DlgResult.Yes)

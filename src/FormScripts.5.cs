@@ -147,7 +147,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 			HandleEditorClosing(tabStrip, args);
 			// When a closing handler cancels, the remaining tabs stay open and false is returned.
 			// Tabs removed earlier in the loop stay removed.
-			if (args.method_2())
+			if (args.GetHandled())
 			{
 				return false;
 			}

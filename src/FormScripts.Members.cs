@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Scripts;
 
@@ -107,4 +108,7 @@ public partial class FormScripts
             AppHelpers.ShowErrorDialog(ex, null);
         }
     }
+
+    /// <summary>True when any open script editor has unsaved changes.</summary>
+    internal bool IsModified => editorsByFile.Values.Any(c => c.HasChanged);
 }

@@ -45,7 +45,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 
     private int cachedIconLimit;
 
-    private readonly ConsoleOutput consoleWriter;
+    internal readonly ConsoleOutput consoleWriter;
 
     private readonly Dictionary<IFileItem, ScriptEditor> editorsByFile;
 

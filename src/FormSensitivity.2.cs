@@ -33,9 +33,9 @@ public partial class FormSensitivity : Form
             this.control4_0.TabPages.Add(this.ntpEvents);
             this.control4_0.TabPages.Add(this.mainTabPage);
             this.eventsManager.method_14(this.MainForm, this);
-            this.eventsManager.method_15();
+            this.eventsManager.RefreshPalette();
             this.eventsManager.method_72(this.MainForm.Graph.EventsManager);
-            this.eventsManager.method_64();
+            this.eventsManager.RebuildGroupList();
             this.control4_0.SelectedTabChanged += new EventHandler(this.tabControl_SelectedTabChanged);
             this.tvwProject.AfterCollapse += new TreeViewEventHandler(this.tvwProject_AfterCollapse);
             this.tvwProject.AfterExpand += new TreeViewEventHandler(this.tvwProject_AfterExpand);
@@ -45,8 +45,8 @@ public partial class FormSensitivity : Form
             this.gclass69_0 = new GraphStyleSet();
             this.gclass69_0.GraphStyles = this.MainForm.Graph.gclass69_0.GraphStyles;
             this.gclass69_0.Properties.FontSize = this.MainForm.Graph.gclass69_0.Properties.FontSize;
-            this.objFn.method_3(this.MainForm, this);
-            this.errFn.method_4(this.MainForm, this, false);
+            this.objFn.AttachToSensitivity(this.MainForm, this);
+            this.errFn.BindForms(this.MainForm, this, false);
             this.barProgress.Palette.BlendStyle = (BlendStyle)3;
             this.barProgress.Properties.Style = (Nevron.UI.WinForm.Controls.ProgressBarStyle)1;
             this.barProgress.Visible = false;
@@ -377,10 +377,10 @@ public partial class FormSensitivity : Form
         {
             for (int i = 0; i < this.gclass135_0.Length; i++)
             {
-                if (this.gclass135_0[i] != null && this.gclass135_0[i].method_3() == ScaleUnit.Value3)
+                if (this.gclass135_0[i] != null && this.gclass135_0[i].GetViewMode() == ScaleUnit.Value3)
                 {
-                    CachedDescription = this.gclass135_0[i].statusDetail_0.method_1().ToString();
-                    CachedCaption = this.gclass135_0[i].statusDetail_0.method_3();
+                    CachedDescription = this.gclass135_0[i].StatusPanel.GetWindowStyle().ToString();
+                    CachedCaption = this.gclass135_0[i].StatusPanel.GetSelectedSection();
                 }
             }
         }

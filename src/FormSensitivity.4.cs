@@ -67,7 +67,7 @@ public partial class FormSensitivity : Form
             };
             brush = new SolidBrush(Color.Black);
             graphics.FillPolygon(brush, points);
-            int count = ChartOptions.Parameters.Count;
+            int count = ChartOptions.runs.Count;
             labelCells = new Label[count];
             trackBars = new ClickJumpTrackBar[count];
             statusLabels = new Label[count];
@@ -84,7 +84,7 @@ public partial class FormSensitivity : Form
             for (int i = 0; i < count; i++)
             {
                 labelCells[i] = new Label();
-                string text = (labelCells[i].Text = ChartOptions.Parameters[i].GetName() + "\r\n" + ChartOptions.Parameters[i].GetDescription());
+                string text = (labelCells[i].Text = ChartOptions.runs[i].PatternName + "\r\n" + ChartOptions.runs[i].NodeText);
                 ((Control)labelCells[i]).AutoSize = true;
                 ((Control)pnlInside).Controls.Add((Control)labelCells[i]);
                 trackBars[i] = new ClickJumpTrackBar();
@@ -147,7 +147,7 @@ public partial class FormSensitivity : Form
                 ((Control)pnlInside).Controls.Add((Control)toolbar);
                 // Fixed parameters keep their column for alignment, but every control in it is
                 // disabled.
-                if (ChartOptions.Parameters[i].IsFixed())
+                if (ChartOptions.runs[i].HasMissingSeries())
                 {
                     ((Control)labelCells[i]).Enabled = false;
                     ((Control)trackBars[i]).Enabled = false;
@@ -319,7 +319,7 @@ public partial class FormSensitivity : Form
             int num = (int)nCommand.Properties.Tag;
             if (((NRangeElement)trackBars[num].TrackBarElement).Value == 0)
             {
-                ChartOptions.Parameters[num].Adjustment = 0f;
+                ChartOptions.runs[num].Percent = 0f;
             }
             else
             {
@@ -383,7 +383,7 @@ public partial class FormSensitivity : Form
             {
                 return;
             }
-            if (parameterIndex < 0 || parameterIndex >= ChartOptions.Parameters.Count)
+            if (parameterIndex < 0 || parameterIndex >= ChartOptions.runs.Count)
             {
                 return;
             }
@@ -459,19 +459,19 @@ public partial class FormSensitivity : Form
             {
                 bool changed;
                 bool succeeded;
-                ChartOptions.Parameters[parameterIndex].ApplyAdjustment(step / 100f, graphStyles.Properties, new Action(NoOpOne), PrimarySeries, out changed, out succeeded);
+                ChartOptions.runs[parameterIndex].Evaluate(step / 100f, graphStyles.Properties, new Action(NoOpOne), PrimarySeries, out changed, out succeeded);
                 if (succeeded)
                 {
-                    ChartOptions.Parameters[parameterIndex].RestoreValues(simulatedTimeSeriesType, array);
+                    ChartOptions.runs[parameterIndex].ApplyAdjustment(simulatedTimeSeriesType, array);
                     ChartLabels[] curves;
                     if (activePanel.GetViewMode() == ScaleUnit.Value2)
                     {
                         LoadPlotRange(activePanel);
-                        curves = errFn.GetCurveInfo(false);
+                        curves = errFn.BuildSensitivityRows(false);
                     }
                     else
                     {
-                        curves = errFn.BuildCurveInfo(chart, FunctionTypes, observedData, SelectedNode, true, false);
+                        curves = errFn.GetErrFnItems(chart, FunctionTypes, observedData, SelectedNode, true, false);
                     }
                     for (int i = 0; i < curves.Length; i++)
                     {
@@ -512,7 +512,7 @@ public partial class FormSensitivity : Form
                 // only when the stored adjustment still differs by one slider step or more. For
                 // example, 0.25 stored against a best step of 30 (0.30) differs by 0.05 and
                 // refreshes.
-                if (Math.Abs(ChartOptions.Parameters[parameterIndex].Adjustment - bestStep / 100f) >= 0.01)
+                if (Math.Abs(ChartOptions.runs[parameterIndex].Percent - bestStep / 100f) >= 0.01)
                 {
                     RefreshAllViews(true);
                 }

@@ -623,7 +623,7 @@ public partial class FormSensitivity : Form
 					// Slider percent becomes a fraction, for example 40 becomes 0.4. An adjustment
 					// that applied but failed closes the form, because the series would otherwise
 					// be inconsistent.
-					this.ChartOptions.Parameters[num].ApplyAdjustment((float)((NRangeElement)this.trackBars[num].TrackBarElement).Value / 100f, this.graphStyles.Properties, new Action(AdvanceProgress), timeSeriesType, out bool applied, out bool succeeded);
+					this.ChartOptions.runs[num].Evaluate((float)((NRangeElement)this.trackBars[num].TrackBarElement).Value / 100f, this.graphStyles.Properties, new Action(AdvanceProgress), timeSeriesType, out bool applied, out bool succeeded);
 					if (applied && !succeeded)
 					{
 						FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6293"), MessageBoxIcon.Hand);
@@ -668,7 +668,7 @@ public partial class FormSensitivity : Form
 		this.FunctionTypes.Clear();
 		FunctionType fnType = new FunctionType
 		{
-			Type = graphStyles.Properties.Type,
+			Type = graphStyles.Properties.TypeName,
 			Category = graphStyles.Properties.Category,
 			DataUnits = graphStyles.Properties.Units
 		};
@@ -709,7 +709,7 @@ public partial class FormSensitivity : Form
 		TimeSeriesType series = null;
 		if (currentFileType != null)
 		{
-			if (currentFileType.TryGetFunction(graphStyles.Properties.Category, graphStyles.Properties.Type, graphStyles.Properties.Units, out var function))
+			if (currentFileType.TryGetFunction(graphStyles.Properties.Category, graphStyles.Properties.TypeName, graphStyles.Properties.Units, out var function))
 			{
 				if (function.TryGetLocation(graphStyles.Properties.Location, out series))
 				{
@@ -732,7 +732,7 @@ public partial class FormSensitivity : Form
 	private TimeSeriesType LoadProjectSeries(Action progress)
 	{
 		TimeSeriesType series = null;
-		if (inputFileType.TryGetFunction(graphStyles.Properties.Category, graphStyles.Properties.Type, graphStyles.Properties.Units, out var function))
+		if (inputFileType.TryGetFunction(graphStyles.Properties.Category, graphStyles.Properties.TypeName, graphStyles.Properties.Units, out var function))
 		{
 			if (function.TryGetLocation(graphStyles.Properties.Location, out series))
 			{
@@ -779,7 +779,7 @@ public partial class FormSensitivity : Form
 			}
 		}
 		this.graphStyles.Properties.Category = parent.Text;
-		this.graphStyles.Properties.Type = text2;
+		this.graphStyles.Properties.TypeName = text2;
 		this.graphStyles.Properties.Units = value;
 		this.graphStyles.Properties.Location = text;
 	}
@@ -1001,10 +1001,10 @@ public partial class FormSensitivity : Form
 
 	private bool CreateSensitivityCalculator(int index, out UncertaintyAdjuster adjuster)
 	{
-		adjuster = new UncertaintyAdjuster(ChartOptions.Parameters[index].GetTreeNode(), ((NRangeElement)trackBars[index].TrackBarElement).Value);
+		adjuster = new UncertaintyAdjuster(ChartOptions.runs[index].Node, ((NRangeElement)trackBars[index].TrackBarElement).Value);
 		if (adjuster.SelectedNode() == null)
 		{
-			FormMessage.ShowText(Localizer2.GetLocalizedString("6280") + ChartOptions.Parameters[index].GetTreeNode().Text);
+			FormMessage.ShowText(Localizer2.GetLocalizedString("6280") + ChartOptions.runs[index].Node.Text);
 			return false;
 		}
 		return true;
@@ -1128,7 +1128,7 @@ public partial class FormSensitivity : Form
 			if (panel != null)
 			{
 				panel.SetViewMode(ScaleUnit.Value5);
-				gradientTab.BindChart(panel.ChartBinder);
+				gradientTab.LoadSensitivity(panel.ChartBinder);
 			}
 			RefreshAllViews(false);
 		}
@@ -1148,7 +1148,7 @@ public partial class FormSensitivity : Form
 			if (panel != null)
 			{
 				panel.SetViewMode(ScaleUnit.Value4);
-				gradientTab.BindChart(panel.ChartBinder);
+				gradientTab.LoadSensitivity(panel.ChartBinder);
 			}
 			RefreshAllViews(false);
 		}

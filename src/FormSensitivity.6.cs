@@ -277,7 +277,7 @@ public partial class FormSensitivity : Form
         }
 
         // Call the update
-        objFn.method_10(pesgo, FunctionTypes, timeRange, true, null);
+        objFn.ShowResults(pesgo, FunctionTypes, timeRange, true, null);
 
 
         if (rangeChanged)
@@ -547,7 +547,7 @@ public partial class FormSensitivity : Form
                 }
                 else
                 {
-                    array = errFn.BuildErrorRows(pesgo, FunctionTypes, timeRange, SelectedNode, true, true);
+                    array = errFn.GetErrFnItems(pesgo, FunctionTypes, timeRange, SelectedNode, true, true);
                 }
                 if (array != null && array.Length != 0)
                 {
@@ -1279,7 +1279,7 @@ public partial class FormSensitivity : Form
         // The data file is reopened before the events are reset and the views redrawn, so both
         // read the new file.
         MainForm.Graph.OpenDataFile();
-        eventsManager.method_64();
+        eventsManager.RebuildGroupList();
         RefreshAllViews(false);
         eventsManager.UpdateEventsTab();
     }

@@ -243,7 +243,7 @@ public partial class FormSensitivity : Form{
 				this.gclass135_0[j].PrimaryChart.MouseUp += this.OnGraphMouseUp;
 				this.gclass135_0[j].PrimaryChart.PeHorzScroll += this.OnPanelHorzScroll;
 				this.gclass135_0[j].SecondaryChart.PeDataHotSpot += this.OnDataHotSpot;
-				this.gclass135_0[j].StatusPanel.method_91(FormSensitivity.CachedCaption, FormSensitivity.CachedDescription);
+				this.gclass135_0[j].StatusPanel.InitializeViews(FormSensitivity.CachedCaption, FormSensitivity.CachedDescription);
 				this.spltMain.Panel2.Controls.Add(nuipanel);
 			}
 			this.LayoutPanels();

@@ -243,7 +243,7 @@ public partial class FormSensitivity
 				panel.ClearMessage();
 				// Clearing the cached key forces the objective function to be recomputed for the
 				// new data.
-				objFn.cachedKey = null;
+				objFn.ExportText = null;
 				chart.PeFunction.UndoZoom();
 				chart.PeGrid.Zoom.MaxX = 100.0;
 				chart.PeGrid.Zoom.MinX = 0.0;

@@ -175,14 +175,14 @@ public class FormSimplify : HelpAwareForm
 		btnOK.Text = Localizer2.GetLocalizedString("6406");
 		chkSelectedOnly.Text = Localizer2.GetLocalizedString("1782");
 		btnCancel.Text = Localizer2.GetLocalizedString("199");
-		label1.Text = FormSetArea.smethod_3(Localizer2.GetLocalizedString("7131"));
-		lblNote.Text = FormSetArea.smethod_3(Localizer2.GetLocalizedString("7142"));
+		label1.Text = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7131"));
+		lblNote.Text = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7142"));
 		label3.Text = Localizer2.GetLocalizedString("7132");
 		lblDown1.Text = Localizer2.GetLocalizedString("2369");
-		btnDown.Text = FormSetArea.smethod_2(Localizer2.GetLocalizedString("7133"));
-		lblCurr1.Text = FormSetArea.smethod_2(Localizer2.GetLocalizedString("7134"));
+		btnDown.Text = FormSetArea.ReplaceInletTerm(Localizer2.GetLocalizedString("7133"));
+		lblCurr1.Text = FormSetArea.ReplaceInletTerm(Localizer2.GetLocalizedString("7134"));
 		lblUp1.Text = Localizer2.GetLocalizedString("2368");
-		btnUp.Text = FormSetArea.smethod_2(Localizer2.GetLocalizedString("7135"));
+		btnUp.Text = FormSetArea.ReplaceInletTerm(Localizer2.GetLocalizedString("7135"));
 		chkPreview.Text = Localizer2.GetLocalizedString("7136");
 		chkShowProfile.Text = Localizer2.GetLocalizedString("654");
 		chkCenterSelection.Text = Localizer2.GetLocalizedString("1287");
@@ -201,8 +201,8 @@ public class FormSimplify : HelpAwareForm
 		btnSkip.Text = Localizer2.GetLocalizedString("7141");
 		Text = Localizer2.GetLocalizedString("7130");
 		lblResults.Text = string.Empty;
-		lblNoDown.Text = FormSetArea.smethod_2(Localizer2.GetLocalizedString("7143"));
-		lblNoUp.Text = FormSetArea.smethod_2(Localizer2.GetLocalizedString("7144"));
+		lblNoDown.Text = FormSetArea.ReplaceInletTerm(Localizer2.GetLocalizedString("7143"));
+		lblNoUp.Text = FormSetArea.ReplaceInletTerm(Localizer2.GetLocalizedString("7144"));
 	}
 
 	private void InitializeForm()
@@ -833,7 +833,7 @@ public class FormSimplify : HelpAwareForm
 			string text = string.Format(Localizer2.GetLocalizedString("7152"), maxLength, lblUnits.Text);
 			if (formMain.IsEpanetEngine())
 			{
-				text = FormSetArea.smethod_3(text);
+				text = FormSetArea.ReplaceOutletTerm(text);
 			}
 			if (txtLength.Visible)
 			{
@@ -844,7 +844,7 @@ public class FormSimplify : HelpAwareForm
 			lblResults.Text = text;
 			return true;
 		}
-		string text2 = FormSetArea.smethod_3(Localizer2.GetLocalizedString("7153"));
+		string text2 = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7153"));
 		lblResults.Text = string.Format(text2, grid.Items.Count, list.Count, txtLength.Text + AppConstants.WordSpacing(), lblUnits.Text);
 		return true;
 	}
@@ -1172,25 +1172,25 @@ public class FormSimplify : HelpAwareForm
 			shapeUnionForm = new FormShapeUnion(formMain);
 		}
 		shapeUnionForm.grid.Nodes.Clear();
-		shapeUnionForm.list_2.Clear();
-		shapeUnionForm.bool_3 = false;
-		shapeUnionForm.bool_1 = true;
-		shapeUnionForm.method_33(shapeUnionForm.grid, layer, list, columns, fieldMap, fieldLayerIndex);
+		shapeUnionForm.nodeSelection.Clear();
+		shapeUnionForm.hasChanges = false;
+		shapeUnionForm.lengthWeighted = true;
+		shapeUnionForm.FillTreeList(shapeUnionForm.grid, layer, list, columns, fieldMap, fieldLayerIndex);
 		if (chkPreview.Checked)
 		{
-			shapeUnionForm.method_8();
+			shapeUnionForm.ShowResults();
 		}
 		else
 		{
-			shapeUnionForm.method_41(layer);
+			shapeUnionForm.ApplyEditsToLayer(layer);
 			formMain.RefreshStableView();
 			formMain.RefreshViewer();
 			formMain.RefreshStatusSafe(true);
 			formMain.RefreshAttributesAsync();
 		}
-		if (shapeUnionForm.bool_3)
+		if (shapeUnionForm.hasChanges)
 		{
-			tGIS_Shape = shapeUnionForm.method_32();
+			tGIS_Shape = shapeUnionForm.GetResultShape();
 			string text = (tGIS_Shape != null) ? ShapeExtensions.GetName(tGIS_Shape) : null;
 			log.AppendLine($"{upstreamLink.ID}, {downstreamLink.ID}: {text}");
 			UpdateCandidatesAfterJoin(upstreamLink.ID, downstreamLink.ID, text);
@@ -1295,10 +1295,10 @@ public class FormSimplify : HelpAwareForm
 				shapeUnionForm = new FormShapeUnion(formMain);
 			}
 			shapeUnionForm.grid.Nodes.Clear();
-			shapeUnionForm.list_2.Clear();
-			shapeUnionForm.bool_3 = false;
-			shapeUnionForm.bool_1 = true;
-			shapeUnionForm.method_33(shapeUnionForm.grid, layer, list, columns, fieldMap, fieldLayerIndex);
+			shapeUnionForm.nodeSelection.Clear();
+			shapeUnionForm.hasChanges = false;
+			shapeUnionForm.lengthWeighted = true;
+			shapeUnionForm.FillTreeList(shapeUnionForm.grid, layer, list, columns, fieldMap, fieldLayerIndex);
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(joinedId, firstId) && !AppHelpers.EqualsIgnoreCaseTrimmed(joinedId, secondId))
 			{
 				shape = formMain.gclass27_0.method_64(joinedId);
@@ -1307,14 +1307,14 @@ public class FormSimplify : HelpAwareForm
 					error = string.Format(Localizer2.GetLocalizedString("7155"), joinedId);
 					return false;
 				}
-				shape = shapeUnionForm.method_32();
+				shape = shapeUnionForm.GetResultShape();
 				shape.SetField("Name", joinedId);
 			}
-			shapeUnionForm.method_41(layer);
+			shapeUnionForm.ApplyEditsToLayer(layer);
 			tLink = project.vmethod_13(linkListIndex, joinedId);
 			if (tLink != null)
 			{
-				shape = shapeUnionForm.method_32();
+				shape = shapeUnionForm.GetResultShape();
 				tLink.LoadFromShape(shape);
 			}
 			return true;
@@ -1332,7 +1332,7 @@ public class FormSimplify : HelpAwareForm
 	/// </summary>
 	private void btnSimplify_Click(object sender, EventArgs e)
 	{
-		string text = FormSetArea.smethod_3(Localizer2.GetLocalizedString("7156"));
+		string text = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7156"));
 		TaskDialog dialog = new TaskDialog(this);
 		dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("963"), text);
 		dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7157"));
@@ -1560,7 +1560,7 @@ public class FormSimplify : HelpAwareForm
 		try
 		{
 			TaskDialog dialog = new TaskDialog(this);
-			string text = FormSetArea.smethod_3(Localizer2.GetLocalizedString("7163"));
+			string text = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7163"));
 			dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("7162"), text);
 			dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7164"));
 			dialog.method_10(btnAcceptAll.Text, Localizer2.GetLocalizedString("7165"), string.Empty, (Nevron.UI.WinForm.Controls.TaskDialogButtons)0, 0);
@@ -1789,7 +1789,7 @@ public class FormSimplify : HelpAwareForm
 			try
 			{
 				vectorLayer.SuspendFieldEvents();
-				shape = FormShapeUnion.smethod_3(layer, list, list2, numericFields, fieldLayerIndex, fieldMap, out removedShape);
+				shape = FormShapeUnion.UnionLinkShapes(layer, list, list2, numericFields, fieldLayerIndex, fieldMap, out removedShape);
 			}
 			finally
 			{
@@ -1798,7 +1798,7 @@ public class FormSimplify : HelpAwareForm
 		}
 		else
 		{
-			shape = FormShapeUnion.smethod_3(layer, list, list2, numericFields, fieldLayerIndex, fieldMap, out removedShape);
+			shape = FormShapeUnion.UnionLinkShapes(layer, list, list2, numericFields, fieldLayerIndex, fieldMap, out removedShape);
 		}
 		for (int num = 0; num < list2.Count; num++)
 		{

@@ -259,10 +259,10 @@ public class FormSuggestions : HelpAwareForm
 
 	private void AdaptOptionTextsForEpanet()
 	{
-		this.optShorterConduit.Text = FormSetArea.AdaptTextForEpanet(this.optShorterConduit.Text);
-		this.optLongerConduit.Text = FormSetArea.AdaptTextForEpanet(this.optLongerConduit.Text);
-		this.optUpstream.Text = FormSetArea.AdaptTextForEpanet(this.optUpstream.Text);
-		this.optDownstream.Text = FormSetArea.AdaptTextForEpanet(this.optDownstream.Text);
+		this.optShorterConduit.Text = FormSetArea.ReplaceInletTerm(this.optShorterConduit.Text);
+		this.optLongerConduit.Text = FormSetArea.ReplaceInletTerm(this.optLongerConduit.Text);
+		this.optUpstream.Text = FormSetArea.ReplaceInletTerm(this.optUpstream.Text);
+		this.optDownstream.Text = FormSetArea.ReplaceInletTerm(this.optDownstream.Text);
 	}
 
 	private void HideSwmmOnlyControls()

@@ -1234,7 +1234,7 @@ public class FormSummary : Form
 			FormSummaryFilter formSummaryFilter = new FormSummaryFilter(this.formMain, true, this);
 			formSummaryFilter.CopyFilterFrom(table);
 			DialogResult dialogResult = formSummaryFilter.ShowDialog();
-			table = formSummaryFilter.gclass53_0;
+			table = formSummaryFilter.Filter;
 			formSummaryFilter.Dispose();
 			if (dialogResult == DialogResult.OK && table != null && table.Entries.Count > 0)
 			{
@@ -1327,7 +1327,7 @@ public class FormSummary : Form
 		{
 			FormSummaryFilter formSummaryFilter = new FormSummaryFilter(this.formMain, false, this);
 			DialogResult dialogResult = formSummaryFilter.ShowDialog();
-			PageCache table = formSummaryFilter.gclass53_0;
+			PageCache table = formSummaryFilter.Filter;
 			formSummaryFilter.Dispose();
 			if (dialogResult == DialogResult.OK && table != null && table.Entries.Count > 0)
 			{

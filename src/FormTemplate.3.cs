@@ -906,7 +906,7 @@ public partial class FormTemplate
             if (AppHelpers.EqualsIgnoreCaseTrimmed(this.gclass213_0.GetTemplateName(), this.fileItems[i].Name))
             {
                 // The label callback is created on first use and cached in a static field.
-                NGalleryItem galleryItem = CreateGalleryItem(this.fileItems[i].Icon, this.fileItems[i].Name, (FormTemplate.ActionCache.LabelAction ?? (FormTemplate.ActionCache.LabelAction = ConfigureGalleryLabel)));
+                NGalleryItem galleryItem = CreateGalleryItem(this.fileItems[i].Icon, this.fileItems[i].Name, ConfigureGalleryLabel);
                 if (this.galPages.Items.Count == 0)
                 {
                     this.galPages.Items.Add(galleryItem);
@@ -1027,14 +1027,14 @@ public partial class FormTemplate
         {
             return;
         }
-        icon = selector.gclass221_0;
+        icon = selector.compassSelected;
         // The change is applied only when a compass was found and the chosen icon has a picture.
         if (compass != null && icon.Picture != null)
         {
             Image image = icon.Picture;
             cursor = CreateObjectCursor(null, image, 10, 10);
             compass.SelectedIcon = icon;
-            FormTemplate.gclass221_0 = icon;
+            FormTemplate.defaultCompass = icon;
             cursor.Tag = compass;
             // The command's previous image is disposed before the new icon image replaces it.
             if (command.Properties.ImageInfo.Image != null)

@@ -47,7 +47,7 @@ public partial class FormTemplate : Form, INamedForm
         }
         FormIconSelector formIconSelector = new FormIconSelector(null, nPopup, iconEntry, markerMode);
         formIconSelector.TopLevel = false;
-        nPopup.PlacementTarget = objectToolbar;
+        nPopup.PlacementTarget = objectsToolbar;
         nPopup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(offsetX, -2);
         nPopup.HostedControl = formIconSelector;
         nPopup.Owner = this;
@@ -71,7 +71,7 @@ public partial class FormTemplate : Form, INamedForm
         // then.
         if (formIconSelector.Accepted)
         {
-            iconEntry = formIconSelector.SelectedEntry;
+            iconEntry = formIconSelector.SelectedIcon;
             Image image = null;
             if (markerMode && iconEntry.Picture != null)
             {
@@ -89,7 +89,7 @@ public partial class FormTemplate : Form, INamedForm
                     }
                     cursor = CreateObjectCursor(null, image, 10, 10);
                     marker.SelectedStyle = iconEntry;
-                    lastMarkerIcon = iconEntry;
+                    defaultSequenceIcon = iconEntry;
                     cursor.Tag = marker;
                     if (command.Properties.ImageInfo.Image != null)
                     {
@@ -103,7 +103,7 @@ public partial class FormTemplate : Form, INamedForm
                 image = iconEntry.Picture;
                 cursor = CreateObjectCursor(null, image, 10, 10);
                 iconItem.SelectedIcon = iconEntry;
-                lastShapeIcon = iconEntry;
+                defaultIcon = iconEntry;
                 cursor.Tag = iconItem;
             }
             // The command is updated and armed only when an image was produced. A marker-mode
@@ -111,7 +111,7 @@ public partial class FormTemplate : Form, INamedForm
             if (image != null)
             {
                 command.Properties.ImageInfo.Image = image;
-                objectToolbar.Refresh();
+                objectsToolbar.Refresh();
                 command.Properties.Tag = cursor;
                 OnToolCommandClick(command, null);
             }
@@ -123,7 +123,7 @@ public partial class FormTemplate : Form, INamedForm
         try
         {
             int x;
-            Point point = objectToolbar.PointToClient(Control.MousePosition);
+            Point point = objectsToolbar.PointToClient(Control.MousePosition);
             x = point.X;
             // Split button: a click left of the arrow area arms the current style, and a click on
             // the arrow opens the style picker.
@@ -177,7 +177,7 @@ public partial class FormTemplate : Form, INamedForm
         }
         FormStyleSelector formStyleSelector = new FormStyleSelector(null, nPopup, styleInfo, 7, 4);
         formStyleSelector.TopLevel = false;
-        nPopup.PlacementTarget = objectToolbar;
+        nPopup.PlacementTarget = objectsToolbar;
         nPopup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(offsetX, -2);
         nPopup.HostedControl = formStyleSelector;
         nPopup.Owner = this;
@@ -227,9 +227,9 @@ public partial class FormTemplate : Form, INamedForm
             ReportCommand.Properties.ImageInfo.Image = null;
         }
         ReportCommand.Properties.ImageInfo.Image = styleInfo.Thumbnail;
-        objectToolbar.Refresh();
+        objectsToolbar.Refresh();
         cursor.Tag = styleInfo.PrintObject;
-        lastStyle = styleInfo;
+        defaultTextStyle = styleInfo;
         ReportCommand.Properties.Tag = cursor;
         OnToolCommandClick(ReportCommand, null);
     }
@@ -421,7 +421,7 @@ public partial class FormTemplate : Form, INamedForm
         {
             nCommand.Click += OnToolCommandClick;
         }
-        objectToolbar.Commands.Add(nCommand);
+        objectsToolbar.Commands.Add(nCommand);
         toolCommands.Add(nCommand);
         return nCommand;
     }
@@ -742,7 +742,7 @@ public partial class FormTemplate : Form, INamedForm
     {
         NPopup nPopup = new NPopup();
         NewPage newPage = new NewPage(mainForm, this, currentPage);
-        nPopup.PlacementTarget = pageToolbar;
+        nPopup.PlacementTarget = extraToolbar;
         nPopup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(SpareCommand18.VisualState.Bounds.Left, -2);
         nPopup.HostedControl = newPage;
         nPopup.Owner = this;

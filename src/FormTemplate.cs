@@ -238,7 +238,7 @@ public partial class FormTemplate : Form, INamedForm
 		// measured against the final layout.
 		SetTitle(null);
 		BuildToolbar();
-		HelpButton.AttachTo(pnlToolbar, 116);
+		global::HelpButton.AttachTo(pnlToolbar, 116);
 	}
 
 	/// <summary>
@@ -251,7 +251,7 @@ public partial class FormTemplate : Form, INamedForm
 		PrintCommand = new NCommand();
 		PrintCommand.Properties.TooltipHeading = false;
 		PrintCommand.Properties.TooltipText = $"<b>{Localizer2.GetLocalizedString("2242")}</b><br/><br/>" + Localizer2.GetLocalizedString("5631");
-		PrintCommand.Click += ncommand_12_Click;
+		PrintCommand.Click += PrintCommand_Click;
 		PrintCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.print48;
 		CopyCommand = new NCommand();
 		CopyCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.copy24;
@@ -273,21 +273,21 @@ public partial class FormTemplate : Form, INamedForm
 		SelectModeCommand.Properties.TooltipText = $"<b>{SelectModeCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5634");
 		SelectModeCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources._32_selectMode;
 		SelectModeCommand.Properties.Style = (CommandStyle)3;
-		SelectModeCommand.Click += ncommand_2_Click;
+		SelectModeCommand.Click += SelectModeCommand_Click;
 		EditModeCommand = new NCommand();
 		EditModeCommand.Properties.Text = Localizer2.GetLocalizedString("599");
 		EditModeCommand.Properties.TooltipHeading = false;
 		EditModeCommand.Properties.TooltipText = $"<b>{EditModeCommand.Properties.Text}</b><br/><br/>";
 		EditModeCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources._32_editMode;
 		EditModeCommand.Properties.Style = (CommandStyle)3;
-		EditModeCommand.Click += ncommand_3_Click;
+		EditModeCommand.Click += EditModeCommand_Click;
 		CdCommand = new NCommand();
 		CdCommand.Properties.Text = Localizer2.GetLocalizedString("2103");
 		CdCommand.Properties.TooltipHeading = false;
 		CdCommand.Properties.TooltipText = $"<b>{CdCommand.Properties.Text}</b><br/><br/>";
 		CdCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.cd32;
 		CdCommand.Properties.Style = (CommandStyle)3;
-		CdCommand.Click += ncommand_4_Click;
+		CdCommand.Click += CdCommand_Click;
 		SelectModeCommand.Properties.BeginGroup = true;
 		videoPlayer = new Video();
 		ZoomCommand = new NCommand();
@@ -370,7 +370,7 @@ public partial class FormTemplate : Form, INamedForm
 		nCommand = CompassCommand;
 		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5645") + string.Format(text, nCommand.Properties.Text.ToLower());
 		CompassCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
-		CompassCommand.Click += ncommand_8_Click;
+		CompassCommand.Click += CompassCommand_Click;
 		nCommand = AddPrintCommand(new TScale(null, false), global::PCSWMM.Properties.Resources.scale32, Localizer2.GetLocalizedString("5646"), true);
 		ScaleCommand = nCommand;
 		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5647") + string.Format(text, nCommand.Properties.Text.ToLower());
@@ -401,7 +401,7 @@ public partial class FormTemplate : Form, INamedForm
 		nCommand = ReportCommand;
 		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5651") + string.Format(text, nCommand.Properties.Text.ToLower());
 		ReportCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
-		ReportCommand.Click += ncommand_13_Click;
+		ReportCommand.Click += ReportCommand_Click;
 		SequenceMarker sequenceMarker = new SequenceMarker((PrintPage)null);
 		sequenceMarker.SelectedStyle = defaultSequenceIcon;
 		// SelectedStyle is dereferenced without a null check, so this needs the default sequence
@@ -427,7 +427,7 @@ public partial class FormTemplate : Form, INamedForm
 		nCommand = SequenceCommand;
 		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5652") + string.Format(text, nCommand.Properties.Text.ToLower());
 		SequenceCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
-		SequenceCommand.Click += ncommand_10_Click;
+		SequenceCommand.Click += SequenceCommand_Click;
 		nCommand = AddPrintCommand(new TImage(null), global::PCSWMM.Properties.Resources.image32, Localizer2.GetLocalizedString("5653"), true);
 		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5654") + string.Format(text, nCommand.Properties.Text.ToLower());
 		IconItem iconItem = new IconItem(null);
@@ -444,23 +444,23 @@ public partial class FormTemplate : Form, INamedForm
 		nCommand = GridCommand;
 		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5656") + string.Format(text, nCommand.Properties.Text.ToLower());
 		GridCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
-		GridCommand.Click += ncommand_11_Click;
+		GridCommand.Click += GridCommand_Click;
 		CutCommand = new NCommand();
 		CutCommand.Properties.TooltipHeading = false;
 		CutCommand.Properties.Style = (CommandStyle)1;
-		CutCommand.Click += ncommand_14_Click;
+		CutCommand.Click += CutCommand_Click;
 		CutCommand.Properties.BeginGroup = true;
 		CopyEditCommand = new NCommand();
 		CopyEditCommand.Properties.TooltipHeading = false;
 		CopyEditCommand.Properties.Style = (CommandStyle)1;
-		CopyEditCommand.Click += ncommand_15_Click;
+		CopyEditCommand.Click += CopyEditCommand_Click;
 		PasteCommand = new NCommand();
 		PasteCommand.Properties.TooltipHeading = false;
 		PasteCommand.Properties.ShowArrowStyle = (ShowArrowStyle)1;
-		PasteCommand.Click += ncommand_16_Click;
+		PasteCommand.Click += PasteCommand_Click;
 		DeleteCommand = new NCommand();
 		DeleteCommand.Properties.TooltipHeading = false;
-		DeleteCommand.Click += ncommand_17_Click;
+		DeleteCommand.Click += DeleteCommand_Click;
 		CutCommand.Properties.Text = Localizer2.GetLocalizedString("2288");
 		CutCommand.Properties.TooltipText = $"<b>{CutCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("8402");
 		CopyEditCommand.Properties.Text = Localizer2.GetLocalizedString("451");

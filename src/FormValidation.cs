@@ -1295,7 +1295,7 @@ public class FormValidation : HelpAwareForm
 		}
 		FormSaveValidate formSaveValidate = new FormSaveValidate(formMain, savedNames, cmbValSrc.Text);
 		DialogResult dialogResult = formSaveValidate.ShowDialog();
-		string name = formSaveValidate.string_0;
+		string name = formSaveValidate.SelectedSource;
 		formSaveValidate.Dispose();
 		if (dialogResult != DialogResult.OK)
 		{

@@ -524,7 +524,7 @@ public class FormWS : HelpAwareForm
         };
         if (formAddEdit.ShowDialog() == DialogResult.OK)
         {
-            string serverUrl = formAddEdit.ServerUrl;
+            string serverUrl = formAddEdit.EnteredUrl;
             if (cmbServers.SelectedIndex() >= 0 && !AppHelpers.EqualsIgnoreCaseTrimmed(cmbServers.Text, serverUrl))
             {
                 if (cmbServers.items.Contains(serverUrl))
@@ -565,7 +565,7 @@ public class FormWS : HelpAwareForm
         };
         if (formAddEdit.ShowDialog() == DialogResult.OK)
         {
-            string serverUrl = formAddEdit.ServerUrl;
+            string serverUrl = formAddEdit.EnteredUrl;
             if (!cmbServers.items.Contains(serverUrl))
             {
                 cmbServers.items.Add(serverUrl);
@@ -1411,7 +1411,7 @@ public class FormWS : HelpAwareForm
     /// </summary>
     internal static string GetThumbnailPath(string caption)
     {
-        string text = LayerThumbnails.GetSharedInstance().GetThumbnailFolder();
+        string text = LayerThumbnails.GetSharedInstance().GetFolderPath();
         if (caption.Contains("\\"))
         {
             caption = caption.Replace("\\", ".");

@@ -535,7 +535,7 @@ public class FormReproject : HelpAwareForm
         {
             return;
         }
-        CrosshairPainter.Instance.Point = point;
+        CrosshairPainter.Instance.Center = point;
         CrosshairPainter.Instance.Viewer = viewer;
         viewer.Tag = CrosshairPainter.Instance;
         viewer.Refresh();
@@ -724,7 +724,7 @@ public class FormReproject : HelpAwareForm
             }
             FormCS formCS = new FormCS(this.formMain, this.sourceCS, false);
             DialogResult dialogResult = formCS.ShowDialog();
-            TGIS_CSCoordinateSystem selectedSystem = formCS.SelectedCS;
+            TGIS_CSCoordinateSystem selectedSystem = formCS.selectedSystem;
             formCS.Dispose();
             if (dialogResult == DialogResult.OK)
             {
@@ -768,7 +768,7 @@ public class FormReproject : HelpAwareForm
             {
                 FormCS formCS = new FormCS(this.formMain, this.targetCS, false);
                 DialogResult dialogResult = formCS.ShowDialog();
-                TGIS_CSCoordinateSystem selectedSystem = formCS.SelectedCS;
+                TGIS_CSCoordinateSystem selectedSystem = formCS.selectedSystem;
                 formCS.Dispose();
                 if (dialogResult == DialogResult.OK)
                 {

@@ -98,7 +98,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			}
 			// This copies the panel-toggle caption after localization so both places show the same
 			// text.
-			this.pnlMain.method_4().string_3 = this.commandPanelDouble.Properties.Text;
+			this.pnlMain.GetHeader().profileOnlyLabel = this.commandPanelDouble.Properties.Text;
 			// The main form is looked up lazily because this method can run before SetMainForm.
 			// RefreshGallery further down dereferences it without a null check.
 			if (this.mainForm == null)
@@ -113,8 +113,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			// Column keys have to be rebuilt before RefreshGallery, which reads rowKeys and
 			// columnKeys to label each gallery item.
 			this.BuildColumnNames();
-			this.layerGallery.method_18();
-			this.gclass49_0.method_1(Localizer2.GetLocalizedString("8968"));
+			this.layerGallery.LocalizeHeaders();
+			this.gclass49_0.SetHeaderText(Localizer2.GetLocalizedString("8968"));
 			this.RefreshGallery(this.isPanelVisible);
 			this.summaryStyle.Title = Localizer2.GetLocalizedString("462");
 			this.summaryStyle.Description = Localizer2.GetLocalizedString("9589");
@@ -186,15 +186,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	internal void ForwardListItems(List<string> items, int index)
 	{
-		this.layerGallery.method_11(items, index);
+		this.layerGallery.RebuildItems(items, index);
 	}
 	internal void ResetEditor()
 	{
-		this.layerGallery.method_20();
+		this.layerGallery.SyncSummaryPanel();
 	}
 	public void SetActiveLayer(TGIS_Layer layer)
 	{
-		this.layerGallery.method_10(layer);
+		this.layerGallery.RefreshLayerItem(layer);
 	}
 	internal void RefreshGallery(bool filtered)
 	{
@@ -454,9 +454,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 						AppHelpers.ApplyGridStyle(this.grid, false, 23, true);
 						this.grid.ScrollBars = ScrollBars.Both;
 						this.control4_0.Visible = false;
-						if (this.pnlMain.method_5() != this.grid)
+						if (this.pnlMain.GetContent() != this.grid)
 						{
-							this.pnlMain.method_6(this.grid);
+							this.pnlMain.SetContent(this.grid);
 						}
 						this.UpdatePanelVisibility();
 						if (!this.isExporting)
@@ -518,7 +518,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 					{
 						this.grid.Columns[GetDefaultName()].Width = AppHelpers.ScaleHorizontal(33);
 					}
-					this.grid.method_10();
+					this.grid.SyncScrollBars();
 					this.grid.Focus();
 				}
 			}
@@ -940,8 +940,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	{
 		if (this.mainForm.IsEpanetEngine())
 		{
-			this.pnlMain.method_4().method_8(true);
-			this.pnlMain.method_4().BringToFront();
+			this.pnlMain.GetHeader().ShowBottomBorder = true;
+			this.pnlMain.GetHeader().BringToFront();
 			return;
 		}
 		// The tabbed categories hide the main panel. All other categories show it on top.
@@ -959,11 +959,11 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		case 25:
 		case 27:
 		case 32:
-			this.pnlMain.method_4().method_8(false);
+			this.pnlMain.GetHeader().ShowBottomBorder = false;
 			return;
 		}
-		this.pnlMain.method_4().method_8(true);
-		this.pnlMain.method_4().BringToFront();
+		this.pnlMain.GetHeader().ShowBottomBorder = true;
+		this.pnlMain.GetHeader().BringToFront();
 	}
 	private int[] CountHydrographData()
 	{

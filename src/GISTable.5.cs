@@ -586,7 +586,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         }
         this.baseViewName = null;
         this.profileSelector.method_3(-1);
-        this.pnlMain.GetHeader().method_14(null);
+        this.pnlMain.GetHeader().ActionText = null;
     }
 
     /// <summary>

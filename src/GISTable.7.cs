@@ -333,7 +333,7 @@ public partial class GISTable : UserControl
 		rowLayout.Visible = (GetDisplayMode() == AlignMode.Value2);
 		secondaryInfoLabel.Visible = (rowLayout.Visible && IsLargeIconSize());
 		// commandCopy shows as checked in every mode except const_0.
-		commandCopy.Checked = (GetDisplayMode() != AlignMode.const_0);
+		commandCopy.Checked = (GetDisplayMode() != AlignMode.Value0);
 		LayoutInfoControls();
 		// Only a user-driven switch reloads data. The summary mode, neither Value1 nor Value2,
 		// just restyles the columns.
@@ -525,7 +525,7 @@ public partial class GISTable : UserControl
 		this.lastWidth = this.Width;
 		// The first test is redundant, because Alternate is already not const_0; only Alternate
 		// takes the method_227 path.
-		if (genum4_1 != FormMain.ExportMode.const_0 && genum4_1 == FormMain.ExportMode.Alternate)
+		if (genum4_1 != FormMain.ExportMode.Standard && genum4_1 == FormMain.ExportMode.Alternate)
 		{
 			this.method_227();
 		}

@@ -575,11 +575,11 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     private void commandPanelRight_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         this.commandPanelRight.Checked = !this.commandPanelRight.Checked;
-        this.pnlMain.GetHeader().method_19(this.commandPanelRight.Checked);
+        this.pnlMain.GetHeader().ShowSelectedOnly = this.commandPanelRight.Checked;
         if (this.commandPanelRight.Checked)
         {
             this.commandPanelDouble.Checked = false;
-            this.pnlMain.GetHeader().method_24(false);
+            this.pnlMain.GetHeader().ShowProfileOnly = false;
         }
         RefreshLayerAsync(this.mainForm.GetCurrentLayer());
     }
@@ -587,11 +587,11 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     private void commandPanelDouble_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         this.commandPanelDouble.Checked = !this.commandPanelDouble.Checked;
-        this.pnlMain.GetHeader().method_24(this.commandPanelDouble.Checked);
+        this.pnlMain.GetHeader().ShowProfileOnly = this.commandPanelDouble.Checked;
         if (this.commandPanelDouble.Checked)
         {
             this.commandPanelRight.Checked = false;
-            this.pnlMain.GetHeader().method_19(false);
+            this.pnlMain.GetHeader().ShowSelectedOnly = false;
         }
         else
         {

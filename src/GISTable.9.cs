@@ -1029,12 +1029,12 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			if (this.IsCommand5On())
 			{
 				this.commandPanelDouble.Checked = false;
-				this.pnlMain.GetHeader().SetDoubleButtonChecked(false);
+				this.pnlMain.GetHeader().ShowProfileOnly = false;
 			}
 			else if (this.commandPanelRight.Checked)
 			{
 				this.commandPanelRight.Checked = false;
-				this.pnlMain.GetHeader().SetRightButtonChecked(false);
+				this.pnlMain.GetHeader().ShowSelectedOnly = false;
 			}
 			this.RefreshLayerAsync(this.mainForm.GetCurrentLayer());
 			return;

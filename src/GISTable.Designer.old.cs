@@ -72,9 +72,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     // reported separately in the summary message.
                     int num = 0;
                     int num2 = 0;
-                    for (int i = 0; i < formImportSaved.SelectedIndexes.Count; i = checked(i + 1))
+                    for (int i = 0; i < formImportSaved.SelectedIndices.Count; i = checked(i + 1))
                     {
-                        int num3 = formImportSaved.SelectedIndexes[i];
+                        int num3 = formImportSaved.SelectedIndices[i];
                         // Indexes outside the offered list are skipped rather than allowed to
                         // throw.
                         if (!(num3 >= 0 && num3 < list.Count))
@@ -355,7 +355,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 galleryPanel.DeselectAll();
                 // Clicking the icon area of an image item registers the layer, instead of only
                 // selecting it.
-                if (item != null && item.Label.ItemStyle == ItemStyle.Image && item.Label.Image != null && layerGallery.IsIconHit(item.Index))
+                if (item != null && item.Label.ItemStyle == ItemStyle.Image && item.Label.Image != null && layerGallery.IsMouseOverItem(item.Index))
                 {
                     mainForm.RegisterLayer(VectorLayerExtensions.FindLayerByName(mainForm.GisViewer, itemKey), mainForm.RegisterLayerOption);
                     mainForm.RefreshCurrentView();
@@ -459,7 +459,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     rowFilter = rowFilter.Substring(0, num) + " ...";
                 }
             }
-            pnlMain.GetHeader().SetFilterText(rowFilter);
+            pnlMain.GetHeader().ActionText = rowFilter;
         } catch (Exception ex) {
             if (Debugger.IsAttached)
             {
@@ -563,7 +563,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 }
                 dataGridViewColumn.Frozen = true;
             }
-            grid.UpdateFrozenColumns();
+            grid.SyncScrollBars();
         }
     }
 
@@ -813,7 +813,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         headerLabel.Visible = false;
         rowLayout.Visible = false;
         secondaryInfoLabel.Visible = false;
-        layerGallery?.HideItems();
+        layerGallery?.HideHost();
     }
 
     internal string GetSingleSelectedColumnName()

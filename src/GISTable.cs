@@ -261,7 +261,7 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
         if (profileSelector.GetManager() != null) {
             FavoriteManager manager = profileSelector.GetManager() as FavoriteManager;
             if (manager != null) {
-                query = manager.GetPromptText();
+                query = manager.Title;
             }
         }
         if (favorites.Count == 1) message = string.Format(Localizer2.GetLocalizedString("7823"), favorites[0].Name);

@@ -459,12 +459,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		objFn.SelectCurrentFunction();
 		TreeNode selectedNode = fileTree.SelectedNode;
 		// errFn gets true only for a checked level-3 series node.
-		errFn.UpdateSelection(selectedNode != null && selectedNode.Level == 3 && selectedNode.ImageKey == SelectedKey);
-		storageFn.UpdateSelection();
-		patternCreator.UpdateSelection();
-		editControl.UpdateSelection();
+		errFn.SyncSelectionFromTree(selectedNode != null && selectedNode.Level == 3 && selectedNode.ImageKey == SelectedKey);
+		storageFn.SyncSelectionFromTree();
+		patternCreator.SyncSelectionWithTree();
+		editControl.SyncSelectionFromTree();
 		EventsManager.UpdateSelection();
-		treatmentPanel.UpdateSelection();
+		treatmentPanel.SyncSeriesFromGraph();
 		// The scatter pick is synced only when nothing is selected there, so a user's own pick is
 		// kept.
 		if (cmbScatter.GetSelectedIndex() < 0)

@@ -72,7 +72,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             UpdateHideButtonImage();
             BackColor = NUIManager.Palette.Control;
 
-            patternCreator.method_1();
+            patternCreator.ResetGrid();
 
             graphScatter.Visible = false;
             Graph.Visible = false;
@@ -540,7 +540,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             try
             {
-                Graph.method_5(true);
+                Graph.ImageDirty = true;
                 activeTab = control4_0.SelectedTab;
                 // On a real tab change the function panel is shown again unless anti-aliasing is
                 // on; a null event argument skips this.
@@ -633,7 +633,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
                 else if (control4_0.SelectedTab == dataTab) //DataTreatment
                 {
-                    treatmentPanel.method_22();
+                    treatmentPanel.ReloadSelectedSeries();
                     redraw = false;
                 }
                 else if (IsScatterTabSelected())
@@ -644,8 +644,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 else if (IsDurationTabSelected())
                 {
                     Graph.Visible = false;
-                    exceedancePlot.method_12();
-                    exceedancePlot.method_16();
+                    exceedancePlot.RefreshEventList();
+                    exceedancePlot.RenderPlot();
                 }
                 else if (IsIdfTabSelected())
                 {

@@ -226,7 +226,7 @@ public partial class GigaChart
 				{
 					for (int j = 0; j < layerLinks[i].Links.Count; j++)
 					{
-						FileType fileType = layerLinks[i].Links[j].fileType_0;
+						FileType fileType = layerLinks[i].Links[j].FileType;
 						int k;
 						// This is a linear search over the files collected so far. It makes sure
 						// each file is cleared only once, even when several links share it.

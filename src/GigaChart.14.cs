@@ -257,7 +257,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			mainForm.GetGraphFavorites().Remove(scenarioName);
 			gcontrol7_0.SelectedIndex(-1);
-			gcontrol7_0.RemoveProfile(scenarioName);
+			gcontrol7_0.items.RemoveText(scenarioName);
 			mainForm.RefreshStatusSafe(false);
 		}
 	}
@@ -408,7 +408,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				SelectScatterItem(favorite.Comment);
 			}
-			if (favorite.DeltaMode == DeltaMode.DeltaActual)
+			if (favorite.DeltaMode == DeltaMode.Delta)
 			{
 				cmbDelta.SelectedIndex(1);
 			}
@@ -433,7 +433,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					{
 						mainForm.GetGraphFavorites().Remove(text2);
 						gcontrol7_0.SelectedIndex(-1);
-						gcontrol7_0.RemoveProfile(text2);
+						gcontrol7_0.items.RemoveText(text2);
 						mainForm.RefreshStatusSafe(false);
 					}
 				}
@@ -915,7 +915,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.ScenarioManager.Scenarios[j].InputPath, mainForm.ScenarioManager.InputPath))
 			{
-				string text = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForFormat(format) : mainForm.ScenarioManager.Scenarios[j].Paths.GetPathForLayer(layerPath));
+				string text = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[j].projectFile.method_255(format) : mainForm.ScenarioManager.Scenarios[j].projectFile.GetScenarioTsbPath(layerPath));
 				if (text != null && dictionary.ContainsKey(text))
 				{
 					dictionary.TryGetValue(text, out var value);
@@ -957,7 +957,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				for (l = 0; l < GetProjectModel().Files.Count; l++)
 				{
 					tsFile = GetProjectModel().Files[l];
-					string path = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[k].Paths.GetPathForFormat(format) : mainForm.ScenarioManager.Scenarios[k].Paths.GetPathForLayer(layerPath));
+					string path = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[k].projectFile.method_255(format) : mainForm.ScenarioManager.Scenarios[k].projectFile.GetScenarioTsbPath(layerPath));
 					if (path != null && AppHelpers.EqualsIgnoreCaseTrimmed(path, tsFile.FilePath))
 					{
 						break;

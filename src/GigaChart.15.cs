@@ -28,9 +28,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 {
                     FileType fileType = this.GetProjectModel().Files[j];
                     string filePath = this.GetProjectModel().Files[j].FilePath;
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(scenario.Paths.InputFile, filePath)
-                        || AppHelpers.EqualsIgnoreCaseTrimmed(scenario.Paths.OutputFile, filePath)
-                        || AppHelpers.EqualsIgnoreCaseTrimmed(scenario.Paths.ReportFile, filePath))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(scenario.projectFile.InputFilePath, filePath)
+                        || AppHelpers.EqualsIgnoreCaseTrimmed(scenario.projectFile.OutputFilePath, filePath)
+                        || AppHelpers.EqualsIgnoreCaseTrimmed(scenario.projectFile.ReportFilePath, filePath))
                     {
                         fileType?.ClearSelection();
                     }
@@ -112,15 +112,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 if (!AppHelpers.EqualsIgnoreCaseTrimmed(form.CurrentProject.Scenarios[i].GetName(), form.CurrentProject.ActiveScenarioName))
                 {
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(form.CurrentProject.Scenarios[i].Paths.InputFile, filePath))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(form.CurrentProject.Scenarios[i].projectFile.InputFilePath, filePath))
                     {
                         return true;
                     }
-                    if (form.CurrentProject.Scenarios[i].Paths.OutputFile == filePath)
+                    if (form.CurrentProject.Scenarios[i].projectFile.OutputFilePath == filePath)
                     {
                         return true;
                     }
-                    if (form.CurrentProject.Scenarios[i].Paths.ReportFile == filePath)
+                    if (form.CurrentProject.Scenarios[i].projectFile.ReportFilePath == filePath)
                     {
                         return true;
                     }
@@ -170,7 +170,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             }
             return;
         }
-        FormMessage.ShowTextWithIcon(KeyStore.ErrorPrefix, MessageBoxIcon.Hand);
+        FormMessage.ShowTextWithIcon(KeyStore.FirstKey, MessageBoxIcon.Hand);
     }
 
     private void OnPropertiesPopupDisplayed(object sender, EventArgs e)
@@ -735,15 +735,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             FormAutoScroll scroll = new FormAutoScroll(this.mainForm)
             {
-                AutoScroll = this.AutoScrollEnabled,
-                Hours = this.AutoScrollHours,
+                AutoScrollEnabled = this.AutoScrollEnabled,
+                AutoScrollHours = this.AutoScrollHours,
             };
             DialogResult result = scroll.ShowDialog();
             scroll.Dispose();
             if (result == DialogResult.OK)
             {
-                this.AutoScrollEnabled = scroll.AutoScroll;
-                this.AutoScrollHours = scroll.Hours;
+                this.AutoScrollEnabled = scroll.AutoScrollEnabled;
+                this.AutoScrollHours = scroll.AutoScrollHours;
                 this.AutoScrollCommand.Checked = this.AutoScrollEnabled;
                 this.ZoomToLatestTime();
             }

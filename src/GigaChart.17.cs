@@ -218,7 +218,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			IsSelectionSuppressed = true;
 			PopulateEventList(eventGroupComboBox, EventsManager.EventGroups);
-			exceedancePlot.SetEventGroups(EventsManager.EventGroups);
+			exceedancePlot.PopulateGroups(EventsManager.EventGroups);
 		}
 		finally
 		{
@@ -1013,7 +1013,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					{
 						RemoveSelectedRange();
 					}
-					treatmentPanel.SelectRow(selectedRows[0].Index);
+					treatmentPanel.SelectSeriesRow(selectedRows[0].Index);
 					object value = selectedRows[0].Cells[0].Value;
 					if (value is DateTime)
 					{

@@ -156,7 +156,7 @@ public partial class GigaChart : UserControl
 				if (gigaChart.EventsManager.method_3() > 0)
 				{
 					gigaChart.EventsManager.method_44(null, true, gigaChart.control4_0.SelectedTab == gigaChart.ntpEvents);
-					gigaChart.EventsManager.method_62();
+					gigaChart.EventsManager.SelectCurrentSeries();
 				}
 			}
 			catch (Exception exception)

@@ -153,7 +153,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             functionsPanel.FillInfo.FillStyle = FillStyle.Global;
             gclass49_0 = new CollapsiblePanel();
             gclass49_0.SetContent(fileTree);
-            gclass49_0.GetHeader().method_12(true);
+            gclass49_0.GetHeader().UseAccentText = true;
             CurrentControl = gclass49_0;
             cmbScatter.SelectedIndexChanged(new EventHandler(OnScatterSelectionChanged));
             cmbScatterType.SelectedIndexChanged(new EventHandler(OnScatterTypeChanged));

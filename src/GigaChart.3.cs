@@ -425,14 +425,14 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
 				this.data.ApplyLabelText();
 				this.objFn.RefreshLabels();
-				this.errFn.UpdateResources();
-				this.storageFn.UpdateResources();
-				this.editControl.UpdateResources();
-				this.patternCreator.UpdateResources();
+				this.errFn.ApplyLocalizedText();
+				this.storageFn.RefreshLabelLayout();
+				this.editControl.ApplyLocalizedText();
+				this.patternCreator.ApplyLocalizedText();
 				this.EventsManager.RefreshCaptions();
-				this.exceedancePlot.UpdateResources();
-				this.treatmentPanel.UpdateResources();
-				this.derivePanel.UpdateResources();
+				this.exceedancePlot.ApplyLocalizedText();
+				this.treatmentPanel.RefreshLabels();
+				this.derivePanel.RefreshLabels();
 				this.idfTab.UpdateResources();
 
 				if (this.groupList.Items.Count > 0)
@@ -525,7 +525,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// the plot. Down at 100 and up anywhere from 97 to 103 is ignored.
 			if (e.X > this.dividerX + 3 || e.X < this.dividerX - 3)
 			{
-				this.exceedancePlot.RefreshPlot();
+				this.exceedancePlot.RenderPlot();
 			}
 		}
 	}
@@ -548,7 +548,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		// UpdateActiveTab without forcing event grid refresh, and the graph is always redrawn.
 		if (this.tabControl.SelectedTab == this.dataTab)
 		{
-			this.treatmentPanel.UpdatePlot(null);
+			this.treatmentPanel.RefreshChart(null);
 		}
 		else
 		{
@@ -606,7 +606,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			}
 			else if (this.tabControl.SelectedTab == this.dataTab)
 			{
-				this.treatmentPanel.UpdateStatistics();
+				this.treatmentPanel.ReloadSelectedSeries();
 			}
 			else if (this.tabControl.SelectedTab == this.ntpEvents && refreshEvents)
 			{
@@ -655,11 +655,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		}
 		else if (this.tabControl.SelectedTab == this.dataTab)
 		{
-			treatmentPanel.UpdatePlot(null);
+			treatmentPanel.RefreshChart(null);
 		}
 		else if (this.IsDurationTabSelected())
 		{
-			this.exceedancePlot.RefreshPlot();
+			this.exceedancePlot.RenderPlot();
 		}
 		else if (!this.IsIdfTabSelected())
 		{
@@ -671,7 +671,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			if (this.tabControl.SelectedTab == this.dataTab)
 			{
-				treatmentPanel.UpdatePlot(null);
+				treatmentPanel.RefreshChart(null);
 			}
 			else
 			{
@@ -745,7 +745,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		this.mainForm = formMain;
 		this.objFn.AttachToMainForm(formMain);
-		this.errFn.SetMainForm(formMain, true);
+		this.errFn.BindMainForm(formMain, true);
 		this.EventsManager.AttachMainForm(formMain);
 	}
 
@@ -780,8 +780,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	private void ClearChartData()
 	{
 		this.objFn.ClearDisplay();
-		this.errFn.Clear();
-		this.storageFn.Clear();
+		this.errFn.ClearDisplay();
+		this.storageFn.ClearResults();
 		this.functionTypes.Clear();
 		// The scroll flag is reset along with the data so the next load starts unscrolled.
 		this.ScrollFlag = false;
@@ -805,8 +805,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
 		this.Graph.PePlot.ZoomWindow.BackColor = NUIManager.Palette.Control;
 		this.Graph.Refresh();
-		this.editControl.ApplyColors();
-		this.derivePanel.ApplyColors();
+		this.editControl.ApplyTheme();
+		this.derivePanel.ApplyTheme();
 
 		this.BackColor = NUIManager.Palette.ControlDark;
 		// This depends on mainForm being set. AttachMainForm must run before this method.
@@ -829,7 +829,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			FormGraphProperties.LoadDefaults(this.graphSettings);
 			// The playing state follows whether annotations are set to Show in the loaded
 			// defaults.
-			this.isPlaying = this.graphSettings.Display.Annotations == FormGraphProperties.HideShowType.Show;
+			this.isPlaying = this.graphSettings.Properties.Playback == FormGraphProperties.HideShowType.Show;
 
 			this.PropertiesCommand.Checked = AppHelpers.ReadRegistryBool(GraphSection, GeneralGroup, ShowScenariosSetting, false);
 
@@ -853,7 +853,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			// Auto scroll always starts off regardless of saved settings.
 			this.AutoScrollEnabled = false;
 			int editTabIndex = AppHelpers.ReadRegistryInt(GraphSection, GeneralGroup, EditTabName, 0);
-			this.editControl.SelectTab(editTabIndex);
+			this.editControl.SelectGalleryItem(editTabIndex);
 
 			string styleName = AppHelpers.ReadRegistryString(GraphSection, GeneralGroup, DefaultLineStyleSetting, "MediumThinSolid");
 			// Enum.Parse throws on a name that is not in the enum, so an unknown saved style falls
@@ -875,7 +875,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				this.graphSettings.DefaultPointType = PointType.DotSolid;
 			}
-			this.storageFn.LoadSettings();
+			this.storageFn.LoadSavedLimits();
 		}
 		catch (Exception ex)
 		{

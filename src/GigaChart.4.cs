@@ -561,7 +561,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		{
 			return;
 		}
-		ChartLabels[] labels = errFn.BuildErrorRows(pesgo, functionTypes, gclass65_0, GetSelectedTreeNode(), false, true);
+		ChartLabels[] labels = errFn.GetErrFnItems(pesgo, functionTypes, gclass65_0, GetSelectedTreeNode(), false, true);
 		if (labels == null || labels.Length == 0)
 		{
 			return;

@@ -366,7 +366,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             // returned early or threw.
             Graph.Mode = YesNo.Value0;
             editControl.UpdateEditPanel();
-            patternCreator.method_17();
+            patternCreator.UpdateDateLabel();
             ScrollFlag = false;
         }
     }

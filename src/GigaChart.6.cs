@@ -242,7 +242,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
         errFn.RefreshPalette();
         storageFn.ApplyTheme();
         EventsManager.RefreshPalette();
-        patternCreator.method_16();
+        patternCreator.ApplyTheme();
         ConfigureGrid(dgvEvents);
         treatmentPanel.ReapplyPalette();
 

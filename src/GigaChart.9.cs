@@ -99,7 +99,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			{
 				if(IsScatterTabSelected() && Renderer != null)
 				{
-					Renderer.CopyStatistics();
+					Renderer.CopyTrendlineText();
 				}
 			}
 			UpdateCommandStates();
@@ -221,7 +221,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		if(IsScatterTabSelected())
 		{
 			CommandCalibrate.Enabled=false;
-			CommandAnalyze.Enabled=(hasData && Renderer != null ? Renderer.HasStatistics() : false);
+			CommandAnalyze.Enabled=(hasData && Renderer != null ? Renderer.HasTrendlineText() : false);
 			CommandCompare.Enabled=(hasData && Renderer != null ? Renderer.HasEvents() : false);
 		}
 		else
@@ -253,7 +253,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		CommandStop.Enabled=hasData;
 		CommandRewind.Enabled=hasData;
 		CommandForward.Enabled=hasData;
-		CommandRestore.Enabled=(tabControl.SelectedTab == dataTab ? treatmentPanel.CanRestore() : false);
+		CommandRestore.Enabled=(tabControl.SelectedTab == dataTab ? treatmentPanel.HasActiveData() : false);
 		CommandValidate.Enabled=(IsScatterTabSelected() && Renderer != null ? Renderer.HasSelection() : false);
 		// This is a chained assignment: Report and Archive both get the same value, and both are
 		// off only on the second IDF tab.
@@ -534,7 +534,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			for (int i=0; i < FormTools.GetEntries().Length; i++)
 			{
 				nCommand=new NCommand();
-				nCommand.Properties.Text=FormTools.GetEntries()[i].Text;
+				nCommand.Properties.Text=FormTools.GetEntries()[i].Caption;
 				nCommand.Properties.Tag=FormTools.GetEntries()[i].ToolType;
 				nCommand.Click += new CommandEventHandler(OnToolCommandClicked);
 				if(i == 0)
@@ -905,8 +905,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 					}
 				}
 			}
-			FormGraphProperties properties=new FormGraphProperties(this, stage, exceedancePlot.IsEnabled());
-			if(stage == ProcessStage.Value2 && exceedancePlot.IsEnabled())
+			FormGraphProperties properties=new FormGraphProperties(this, stage, exceedancePlot.Visible);
+			if(stage == ProcessStage.Value2 && exceedancePlot.Visible)
 			{
 				properties.SetExceedanceSettings(exceedancePlot.GetSettings());
 			}

@@ -368,7 +368,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         this.List.Width = width;
         // The -1,-1 offset pulls the list's own border under the panel edge.
         this.List.Location = new Point(-1, -1);
-        this.listPanel.GetHeader().method_10(false);
+        this.listPanel.GetHeader().UseDarkBackground = false;
         this.listSeparator.Visible = true;
         // Runs last so the layout sees the new width and the separator state.
         this.LayoutPanels();
@@ -398,7 +398,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
         // Brought to the front so it is not covered by sibling controls in the host.
         this.List.BringToFront();
-        this.listPanel.GetHeader().method_10(true);
+        this.listPanel.GetHeader().UseDarkBackground = true;
         this.listSeparator.Visible = false;
         this.LayoutPanels();
     }
@@ -516,7 +516,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             FavoriteManager manager = this.favoriteSelector.method_6() as FavoriteManager;
             if (manager != null)
-                str1 = manager.method_0();
+                str1 = manager.Title;
         }
         string str2;
         // A singular message names the favorite. The plural message gives the count, so 3

@@ -358,14 +358,14 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             this.functionTypes.Clear();
             this.gcontrol7_0.class232_0.method_11();
             this.fileTree.Nodes.Clear();
-            this.treatmentPanel.method_15();
-            this.derivePanel.method_35();
+            this.treatmentPanel.ClearEventData();
+            this.derivePanel.ResetInputs();
             this.gclass69_0.method_0();
             this.functionTypes.Clear();
             this.timeSeriesTypes.Clear();
             this.Graph.Visible = false;
             this.graphScatter.Visible = false;
-            this.patternCreator.method_2();
+            this.patternCreator.ClearAll();
             this.data.ClearSeries();
             this.idfTab.method_18();
             this.graphScatter.Refresh();
@@ -399,9 +399,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         try
         {
             // The flag is cleared at once, so one trigger runs the command only once.
-            if (!this.gclass84_0.bool_0)
+            if (!this.gclass84_0.isRecentlyShown)
                 return;
-            this.gclass84_0.bool_0 = false;
+            this.gclass84_0.isRecentlyShown = false;
             TreeNode treeNode = this.fileTree.SelectedNode;
             if (treeNode == null)
                 return;
@@ -528,9 +528,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         DssImporter importer = new DssImporter(this.mainForm);
         try
         {
-            if (!this.gclass84_0.bool_0)
+            if (!this.gclass84_0.isRecentlyShown)
                 return;
-            this.gclass84_0.bool_0 = false;
+            this.gclass84_0.isRecentlyShown = false;
             TreeNode selectedNode = this.fileTree.SelectedNode;
             if (selectedNode != null && selectedNode.Level == 2)
             {

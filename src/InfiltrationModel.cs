@@ -87,7 +87,7 @@ internal partial class InfiltrationModel
 		}
 		else
 		{
-			subcatchment.gclass181_0.LogError(Localizer2.GetLocalizedString("9740") + AppConstants.ColonSeparator() + GetMethodName(sourceShape));
+			subcatchment.exporter.LogError(Localizer2.GetLocalizedString("9740") + AppConstants.ColonSeparator() + GetMethodName(sourceShape));
 		}
 		return model;
 	}
@@ -163,7 +163,7 @@ internal partial class InfiltrationModel
 		// subclasses that do not override this always log.
 		if (ValidateResult(array) == 0)
 		{
-			context.gclass181_0.LogError(string.Format(Localizer2.GetLocalizedString("9741"), shape.GetField("Name")) + string.Join<double>(", ", array));
+			context.exporter.LogError(string.Format(Localizer2.GetLocalizedString("9741"), shape.GetField("Name")) + string.Join<double>(", ", array));
 		}
 	}
 

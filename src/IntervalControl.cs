@@ -143,7 +143,7 @@ public class IntervalControl : UserControl
                 return false;
             }
         }
-        else if (this.optValues.Checked && FormContours.ParseContourValues(this.txtValues.Text).Count == 0)
+        else if (this.optValues.Checked && FormContours.ParseValueList(this.txtValues.Text).Count == 0)
         {
             FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("1801"), this.Text, MessageBoxIcon.Hand);
             this.txtValues.SelectAll();

@@ -4065,7 +4065,7 @@ public class KmlExporter
     writer.WriteStartElement("MultiGeometry");
     writer.WriteStartElement("Point");
     writer.WriteStartElement("coordinates");
-    writer.WriteString(string.Format("\r\n              {0},{1},0", (object) sample.tgis_Point_0.X, (object) sample.tgis_Point_0.Y));
+    writer.WriteString(string.Format("\r\n              {0},{1},0", (object) sample.Location.X, (object) sample.Location.Y));
     writer.WriteEndElement();
     writer.WriteEndElement();
     if (!options.bool_12)
@@ -4083,7 +4083,7 @@ public class KmlExporter
         writer.WriteString("relativeToGround");
         writer.WriteEndElement();
       }
-      List<TGIS_Point> outline = this.BuildMarkerOutline(this.fvaExport.Params.Marker.Style, sample.tgis_Point_0, markerSize, options);
+      List<TGIS_Point> outline = this.BuildMarkerOutline(this.fvaExport.Params.Marker.Style, sample.Location, markerSize, options);
       this.WriteOuterBoundary(writer, outline, height);
       writer.WriteEndElement();
     }
@@ -4137,7 +4137,7 @@ public class KmlExporter
     writer.WriteStartElement("MultiGeometry");
     writer.WriteStartElement("Point");
     writer.WriteStartElement("coordinates");
-    writer.WriteString(string.Format("\r\n              {0},{1},0", (object) sample.tgis_Point_0.X, (object) sample.tgis_Point_0.Y));
+    writer.WriteString(string.Format("\r\n              {0},{1},0", (object) sample.Location.X, (object) sample.Location.Y));
     writer.WriteEndElement();
     writer.WriteEndElement();
     int numParts = tgisShape.GetNumParts();
@@ -4173,7 +4173,7 @@ public class KmlExporter
 
   private void WriteHglProfile(XmlWriter writer, HydraulicProfile profile)
   {
-    List<TGIS_Point> tgisPointList = profile.BuildHglProfile(true).method_5();
+    List<TGIS_Point> tgisPointList = profile.BuildHglProfile(true).GetGeoPoints();
     if (tgisPointList.Count <= 0)
       return;
     writer.WriteStartElement("Placemark");

@@ -464,7 +464,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 		label.TreatAsOneEntity = false;
 	}
 
-	private void UpdateItemSize()
+	internal void UpdateItemSize()
 	{
 		if (base.Items.Count > 0)
 		{

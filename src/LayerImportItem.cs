@@ -1530,7 +1530,7 @@ internal partial class LayerImportItem
 			// Even when the value is unchanged, the style is still applied to the model object.
 			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.method_8())
 			{
-				formMain.ModelBridge.method_25(GetLayerIndex(), text, name, Options.Style);
+				formMain.ModelBridge.UpdatePage(GetLayerIndex(), text, name, Options.Style);
 			}
 			return false;
 		}
@@ -1544,7 +1544,7 @@ internal partial class LayerImportItem
 			shape.SetField(text, value);
 			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.method_8())
 			{
-				formMain.ModelBridge.method_25(GetLayerIndex(), text, name, Options.Style);
+				formMain.ModelBridge.UpdatePage(GetLayerIndex(), text, name, Options.Style);
 			}
 			result = true;
 		}

@@ -1126,7 +1126,7 @@ public class LayerWizard : System.Windows.Forms.Form
 			System.Drawing.Rectangle workingArea = System.Windows.Forms.Screen.GetWorkingArea((System.Windows.Forms.Control)btnRamp);
 			Nevron.UI.WinForm.Controls.NPopup popup = formMain.CreatePopup(this);
 			ColorRampManager colorRampManager = new ColorRampManager(popup, ((System.Windows.Forms.Control)btnRamp).Bounds.Right - cmbAttribute.Location.X, workingArea.Height - point.Y - ((System.Windows.Forms.Control)btnRamp).Height - 38);
-			colorRampManager.Ramp = ramp.GetColorRamp();
+			colorRampManager.selectedRamp = ramp.GetColorRamp();
 			popup.PlacementTarget = (System.Windows.Forms.Control)btnRamp;
 			popup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(((System.Windows.Forms.Control)btnRamp).Width - colorRampManager.Width, -1);
 			popup.HostedControl = colorRampManager;
@@ -1139,7 +1139,7 @@ public class LayerWizard : System.Windows.Forms.Form
 			((System.ComponentModel.Component)popup).Dispose();
 			popup = null;
 			bool applyRequested = colorRampManager.applyRequested;
-			ColorRamp2 selectedRamp = colorRampManager.Ramp;
+			ColorRamp2 selectedRamp = colorRampManager.selectedRamp;
 			colorRampManager.Dispose();
 			colorRampManager = null;
 			if (applyRequested)

@@ -21,8 +21,8 @@ public class LegendDropDownEditor : UITypeEditor
         if(service != null && context.Instance is PCSWMM.Print.BaseLegend)
         {
             PCSWMM.Print.BaseLegend baseLegend = (PCSWMM.Print.BaseLegend)context.Instance;
-            baseLegend.Editor.method_8();
-            service.DropDownControl(baseLegend.Editor.method_0());
+            baseLegend.Editor.RebuildTree();
+            service.DropDownControl(baseLegend.Editor.GetPanel());
             // Assumes the edited value is an int item count.
             int num = (int)value;
             int num2 = baseLegend.CountVisibleItems();

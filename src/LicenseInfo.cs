@@ -33,7 +33,7 @@ public class LicenseInfo
 
 	internal static string GetLicenseFilePath()
 	{
-		return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PCSWMM", "license.xml");
+		return Path.Combine(AppHelpers.GetAppDataDirectory(), "pcswmm license.xml");
 	}
 
 	public void LoadLicenseFile()
@@ -142,6 +142,12 @@ public class LicenseInfo
 	public string GetProgramVersion()
 	{
 		return secondaryKey ?? PCSWMM.FormWelcome.GetFileVersion();
+	}
+
+	/// <summary>The program version the licence was stored for.</summary>
+	public string GetVersion()
+	{
+		return secondaryKey;
 	}
 
 	public string GetUserName()

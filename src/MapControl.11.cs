@@ -310,11 +310,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				return;
 			}
-			if (clipboard.GetLayer() == null)
+			if (clipboard.GetClipboardLayer() == null)
 			{
-				clipboard.CreateLayer();
+				clipboard.AddClipboardLayer();
 			}
-			TGIS_LayerVector clipboardLayer = clipboard.GetLayer();
+			TGIS_LayerVector clipboardLayer = clipboard.GetClipboardLayer();
 			if (clipboardLayer == null)
 			{
 				return;
@@ -395,8 +395,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				progress.Increment(0);
 			}
 			clipboardLayer.RecalcExtent();
-			clipboard.SetExtent(clipboardLayer.Extent);
-			clipboard.Commit();
+			clipboard.ZoomToExtent(clipboardLayer.Extent);
+			clipboard.RefreshTheme();
 			progress.Finish();
 			clipboardCommand.Enabled = true;
 		}
@@ -422,11 +422,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				return;
 			}
-			if (clipboard.GetLayer() == null)
+			if (clipboard.GetClipboardLayer() == null)
 			{
-				clipboard.CreateLayer();
+				clipboard.AddClipboardLayer();
 			}
-			TGIS_LayerVector clipboardLayer = clipboard.GetLayer();
+			TGIS_LayerVector clipboardLayer = clipboard.GetClipboardLayer();
 			if (clipboardLayer == null)
 			{
 				return;
@@ -494,14 +494,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			mainForm.attrCtrl.RefreshRows(null);
 			clipboardLayer.RecalcExtent();
-			clipboard.SetExtent(clipboardLayer.Extent);
+			clipboard.ZoomToExtent(clipboardLayer.Extent);
 			// The layer list is rebuilt only when the cut has left the source layer empty.
 			if (VectorLayerExtensions.IsEmptyLayer(sourceLayer))
 			{
 				mainForm.layerCtrl.layerList.Rebuild();
 			}
 			RefreshCommandStatesFromForm();
-			clipboard.Commit();
+			clipboard.RefreshTheme();
 			mainForm.UpdateToolbarStates();
 			mainForm.MarkModified(isModelLayer);
 		}
@@ -574,17 +574,17 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	internal bool HasClipboardShapes()
 	{
-		if (clipboard.GetLayer() == null)
+		if (clipboard.GetClipboardLayer() == null)
 		{
 			return false;
 		}
 		// True when the clipboard layer has at least one shape anywhere.
-		return clipboard.GetLayer().FindFirst(TGIS_Utils.GisWholeWorld()) != null;
+		return clipboard.GetClipboardLayer().FindFirst(TGIS_Utils.GisWholeWorld()) != null;
 	}
 
 	internal TGIS_LayerVector GetClipboardLayer()
 	{
-		return clipboard.GetLayer();
+		return clipboard.GetClipboardLayer();
 	}
 
 	internal void ReloadCurrentLayer()
@@ -744,11 +744,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			// that flag. As a result, one pending request opens at most one dialog.
 			if (((NCommand)sender).ParentCommand == null)
 			{
-				if (!overviewMenu.OpenPending)
+				if (!overviewMenu.isRecentlyShown)
 				{
 					return;
 				}
-				overviewMenu.OpenPending = false;
+				overviewMenu.isRecentlyShown = false;
 			}
 			openFileDialog = new OpenFileDialog
 			{

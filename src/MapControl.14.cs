@@ -622,7 +622,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             GisViewer.Controls.Remove(control11_0);
             control11_0.Dispose();
             control11_0 = null;
-            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)GisViewer.Get(mainForm.method_7().string_28);
+            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)GisViewer.Get(mainForm.method_7().FloodLayerName);
             if (tgis_LayerVector != null)
             {
                 ((TatukGIS.NDK.TGIS_Layer)tgis_LayerVector).Active = isEnabled;

@@ -621,7 +621,7 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
             TatukGIS.NDK.TGIS_LayerVector layer;
             if ((layer = (this.mainForm.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector)) != null)
             {
-                this.snapControl.SetSnapLayer(layer);
+                this.snapControl.SelectSnapLayer(layer);
             }
         }
     }
@@ -632,12 +632,12 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
         TatukGIS.NDK.TGIS_LayerVector layer;
         if ((layer = (this.mainForm.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector)) != null)
         {
-            this.snapControl.SetSnapLayer(layer);
+            this.snapControl.SelectSnapLayer(layer);
         }
     }
     internal void ShowSnapLabel()
     {
-        this.timeLabel.Text = this.snapLabelPrefix + this.snapControl.GetTolerance().ToString() + AppConstants.WordSpacing() + this.mainForm.GetUnitsForCs(this.GisViewer.CS);
+        this.timeLabel.Text = this.snapLabelPrefix + this.snapControl.GetSnapDistance().ToString() + AppConstants.WordSpacing() + this.mainForm.GetUnitsForCs(this.GisViewer.CS);
         this.timeLabel.Location = new System.Drawing.Point(this.snapToolbar.Bounds.Right + LayoutHelpers.FormMargin, this.snapToolbar.Location.Y + (this.snapToolbar.Height - this.timeLabel.Height) / 2);
     }
     internal void ClearSnapLabel()
@@ -653,7 +653,7 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
             // the editor margin is used.
             if (!string.IsNullOrEmpty(this.timeLabel.Text))
             {
-                num = this.snapControl.GetTolerance();
+                num = this.snapControl.GetSnapDistance();
             }
             else
             {

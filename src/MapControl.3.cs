@@ -222,10 +222,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			straightenCommand.Properties.Text = Localizer2.GetLocalizedString("8892");
 			simplifyCommand.Properties.Text = Localizer2.GetLocalizedString("592");
 			densifyCommand.Properties.Text = Localizer2.GetLocalizedString("10636");
-			snapControl.Localize();
+			snapControl.ApplyLocalizedText();
 			overlayCheckBox.Text = Localizer2.GetLocalizedString("10640");
 			AppHelpers.ResizeCheckBoxToText(overlayCheckBox);
-			clipboard.Localize();
+			clipboard.ApplyLocalizedText();
 			string text = Localizer2.GetLocalizedString("6626");
 			if (text.Length > 1)
 			{
@@ -327,12 +327,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				}
 			}
 			AppHelpers.ResizeCheckAndRadioButtons(pnlMove);
-			legend.Localize();
+			legend.LocalizeCommands();
 			infoLabel.Text = Localizer2.GetLocalizedString("5166");
 			if (reloadChildren)
 			{
-				headerControl.SetCaptions(Localizer2.GetLocalizedString("9100"), Localizer2.GetLocalizedString("471"));
-				shapeSplitForm.Localize();
+				headerControl.UpdateFavorite(Localizer2.GetLocalizedString("9100"), Localizer2.GetLocalizedString("471"));
+				shapeSplitForm.LocalizeText();
 			}
 			hintMessage = Localizer2.GetLocalizedString("9847");
 			statusMessage = Localizer2.GetLocalizedString("10117");

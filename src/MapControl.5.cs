@@ -543,7 +543,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             return;
         }
         splitPanel.Visible = true;
-        shapeSplitForm.TargetLayer = layer;
+        shapeSplitForm.Layer = layer;
         bool isPolygonLayer = layer.DefaultShapeType == TGIS_ShapeType.Polygon;
         gclass113_9.Commands.Clear();
         // Polygon layers get the digitize and navigate tools before confirm and cancel. The
@@ -607,7 +607,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             // A target layer whose name differs from the given one, ignoring case and surrounding
             // spaces, ends editing.
-            if (shapeSplitForm.TargetLayer == null || !AppHelpers.EqualsIgnoreCaseTrimmed(shapeSplitForm.TargetLayer.Name, layerName))
+            if (shapeSplitForm.Layer == null || !AppHelpers.EqualsIgnoreCaseTrimmed(shapeSplitForm.Layer.Name, layerName))
             {
                 mainForm.EndEditing();
             }

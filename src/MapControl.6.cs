@@ -569,19 +569,19 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             customNodeItem.DisplayName = style.SelectedFunction.Type;
 
-            customNodeItem.SourceName = style.SelectedFunction.Name;
+            customNodeItem.string_3 = style.SelectedFunction.Name;
         }
         else if (style == mainForm.ModelBridge.LinkStyle)
         {
             customLinkItem.DisplayName = style.SelectedFunction.Type;
 
-            customLinkItem.SourceName = style.SelectedFunction.Name;
+            customLinkItem.string_3 = style.SelectedFunction.Name;
         }
         else if (style == mainForm.ModelBridge.SubcatchmentStyle)
         {
             customSubcatchmentItem.DisplayName = style.SelectedFunction.Type;
 
-            customSubcatchmentItem.SourceName = style.SelectedFunction.Name;
+            customSubcatchmentItem.string_3 = style.SelectedFunction.Name;
         }
     }
 

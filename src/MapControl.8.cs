@@ -17,7 +17,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         // only the step buttons and the selected shape's views are refreshed.
         if (!playTimer.Enabled)
         {
-            if (mainForm.displaySettings.CellDepthStyle.IsEnabled)
+            if (mainForm.displaySettings.DepthStyle.IsEnabled)
             {
                 if (selectedJunction != null)
                 {
@@ -459,8 +459,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         LayerStyle nodeStyle = mainForm.displaySettings.NodeStyle;
         LayerStyle linkStyle = mainForm.displaySettings.LinkStyle;
         LayerStyle subcatchmentStyle = mainForm.displaySettings.SubcatchmentStyle;
-        LayerStyle cellDepthStyle = mainForm.displaySettings.CellDepthStyle;
-        LayerStyle cellArrowStyle = mainForm.displaySettings.CellArrowStyle;
+        LayerStyle cellDepthStyle = mainForm.displaySettings.DepthStyle;
+        LayerStyle cellArrowStyle = mainForm.displaySettings.DirectionStyle;
         string styleName = readSetting(SubcatchmentStyleKey, string.Empty);
         LayerStyle style = FindStyleByName(styleName);
         subcatchmentStyle.CopyFrom(style, false);
@@ -779,12 +779,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     {
         // The recorder is initialized before each start.
         recorder.Initialize();
-        recorder.Start();
+        recorder.StartRecording();
     }
 
     internal void StopVideo()
     {
-        recorder.Stop();
+        recorder.CreateVideo();
     }
 
     internal void PrepareVideoMode()
@@ -827,13 +827,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // visible.
             if (animateOverlay.Visible)
             {
-                recorder.SetSource(animateOverlay);
+                recorder.SetTarget(animateOverlay);
                 formVideoSetup = new FormVideoSetup(this, recorder, animateOverlay);
             }
             else
             {
                 GisViewer.Mode = TGIS_ViewerMode.UserDefined;
-                recorder.SetSource(GisViewer);
+                recorder.SetTarget(GisViewer);
                 if (overlayControl != null && overlayControl.Parent == GisViewer && overlayControl.Visible)
                 {
                     formVideoSetup = new FormVideoSetup(this, recorder, overlayControl);
@@ -898,7 +898,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         // the overlay first.
         if (overlayControl == null)
         {
-            recorder.Start();
+            recorder.StartRecording();
         }
         else
         {

@@ -212,9 +212,9 @@ public partial class MapControl
 	internal List<LayerLegendItem> GetLegendItems()
 	{
 		List<LayerLegendItem> list = new List<LayerLegendItem>();
-		for (int i = 0; i < legend.list_0.Count; i++)
+		for (int i = 0; i < legend.legendItems.Count; i++)
 		{
-			list.Add(legend.list_0[i]);
+			list.Add(legend.legendItems[i]);
 		}
 		return list;
 	}
@@ -224,14 +224,14 @@ public partial class MapControl
 	/// </summary>
 	internal void SetLegendItems(List<LayerLegendItem> items)
 	{
-		legend.list_0.Clear();
+		legend.legendItems.Clear();
 		if (items == null)
 		{
 			return;
 		}
 		for (int i = 0; i < items.Count; i++)
 		{
-			legend.list_0.Add(items[i]);
+			legend.legendItems.Add(items[i]);
 		}
 	}
 

@@ -874,8 +874,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 						bool skipAll = false;
 						int replacedCount = 0;
 						int addedCount = 0;
-						for (int i = 0; i < formImportSaved.SelectedIndexes.Count; i++) {
-							int index = formImportSaved.SelectedIndexes[i];
+						for (int i = 0; i < formImportSaved.SelectedIndices.Count; i++) {
+							int index = formImportSaved.SelectedIndices[i];
 							// Indexes outside the list are skipped rather than failing the whole
 							// import.
 							if (index < 0 || index >= names.Count) {
@@ -1025,7 +1025,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		string caption = null;
 		// The caption stays null unless the selector content is a FavoriteManager.
 		if (favoriteSelector.GetContent() != null && favoriteSelector.GetContent() is FavoriteManager favoriteManager) {
-			caption = favoriteManager.GetTitle();
+			caption = favoriteManager.Title;
 		}
 		// One map is named in the prompt. Any other count, including zero, uses the counted
 		// message.

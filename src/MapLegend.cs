@@ -12,7 +12,7 @@ using System.Xml;
 /// Legend tied to a map on the same page by name; it renders into a cached bitmap that is redrawn
 /// on refresh.
 /// </summary>
-internal class MapLegend : BaseLegend
+internal partial class MapLegend : BaseLegend
 {
 	public MapLegend(PrintPage page)
 	{
@@ -447,7 +447,7 @@ internal class MapLegend : BaseLegend
 			iconItem.isVisible = this.IncludeIcon;
 			this.AddItem(iconItem);
 		}
-		this.legendEditor.method_2(true);
+		this.legendEditor.SetNeedsReload(true);
 	}
 
 	private SizeF MeasureDescription(Graphics graphics, RectangleF column, string text, float spacing, float left, Font font)

@@ -349,7 +349,7 @@ internal class MapMenuController
             string fieldName = FieldCatalog.smethod_38()[9].string_1;
             List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layer);
             ShapeLookupProvider lookupProvider = new ShapeLookupProvider(layer, shapeIds, fieldName);
-            lookupProvider.method_7();
+            lookupProvider.ConfirmSelection();
             this.formMain.RefreshAttributesAsync();
         }
     }
@@ -362,7 +362,7 @@ internal class MapMenuController
             List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layer);
             string fieldName = FieldCatalog.smethod_38()[9].string_1;
             ShapeLookupProvider lookupProvider = new ShapeLookupProvider(layer, shapeIds, fieldName);
-            lookupProvider.method_0();
+            lookupProvider.BeginPick();
         }
     }
 

@@ -55,11 +55,11 @@ internal class McGillGridLayer : ImportFormatBase
 
     internal override void ApplyRainfallValues(TGIS_LayerVector layer, float[] values)
     {
-        if (this.radarManager.TimeseriesById == null)
+        if (this.radarData.TimeseriesById == null)
         {
             this.LoadLookup();
         }
-        foreach (McGillRecord record in this.radarManager.TimeseriesById.Values)
+        foreach (McGillRecord record in this.radarData.TimeseriesById.Values)
         {
             layer.GetShape(record.ShapeUid).MakeEditable().SetField("Rainfall", values[record.Index]);
         }
@@ -122,7 +122,7 @@ internal class McGillGridLayer : ImportFormatBase
                 mainForm.RadarManager.GridIndexMap.Clear();
             }
             TGIS_LayerVector tGIS_LayerVector = mainForm.GisViewer.Get(mainForm.RadarManager.ProductFileName) as TGIS_LayerVector;
-            if (tGIS_LayerVector != null && tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon && this.CheckLookupLayer(tGIS_LayerVector))
+            if (tGIS_LayerVector != null && tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon && this.IsValidLayer(tGIS_LayerVector))
             {
                 List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
                 for (int i = 0; i < list.Count; i++)

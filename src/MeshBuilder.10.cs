@@ -43,7 +43,7 @@ internal partial class MeshBuilder
 		{
 			return;
 		}
-		TransectManager2.TransectNode.BoundaryPolygon = boundary;
+		TransectManager2.TransectNode.ExclusionPolygon = boundary;
 		// Truncation drops the tail, so no station is placed at or past the line end; a length of
 		// 11 with spacing 5 gives stations at 5 and 10 only.
 		int stationCount = (int)(totalLength / spacing);
@@ -577,7 +577,7 @@ internal partial class MeshBuilder
 			}
 			mainForm.RefreshViewer();
 			mainForm.RefreshStatusSafe(false);
-			mainForm.layerCtrl.layerTree.RefreshNodes();
+			mainForm.layerCtrl.LayerTree.RefreshGallery();
 		}
 		catch (Exception ex)
 		{

@@ -527,7 +527,7 @@ internal partial class MeshBuilder
         this.mainForm.RefreshViewer();
         this.mainForm.WriteLogMessage(stringBuilder1.ToString(), MeshBuilder.AreaLabel());
         this.mainForm.RefreshStatusSafe(true);
-        this.mainForm.layerCtrl.LayerTree.RefreshNodes();
+        this.mainForm.layerCtrl.LayerTree.RefreshGallery();
       }
     }
     catch (Exception ex)
@@ -753,7 +753,7 @@ internal partial class MeshBuilder
         if (!gis1.Active)
         {
           gis1.Active = true;
-          this.mainForm.layerCtrl.LayerTree.UpdateLayerItem(gis1);
+          this.mainForm.layerCtrl.LayerTree.RefreshLayerItem(gis1);
         }
         // The cell layer is reset to one plain white fill with a grey outline. Any query or render
         // expression is removed.

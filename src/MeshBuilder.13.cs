@@ -170,7 +170,7 @@ internal partial class MeshBuilder
 			{
 				return;
 			}
-			TGIS_LayerVector riskLayer = (TGIS_LayerVector)this.mainForm.viewerWnd.Get(formRiskmap.GetLayerName());
+			TGIS_LayerVector riskLayer = (TGIS_LayerVector)this.mainForm.viewerWnd.Get(formRiskmap.RiskmapName);
 			if (riskLayer != null)
 			{
 				// Only polygon layers can hold risk areas. Any other layer type is left untouched.
@@ -205,7 +205,7 @@ internal partial class MeshBuilder
 				riskLayer.Transparency = 70;
 				for (int i = 0; i < this.mainForm.projectFile.analysisSteps.Count; i++)
 				{
-					this.AddRiskmapArea(riskLayer, cellLayer, this.mainForm.projectFile.analysisSteps[i], formRiskmap.IsSplitParts(), log);
+					this.AddRiskmapArea(riskLayer, cellLayer, this.mainForm.projectFile.analysisSteps[i], formRiskmap.IsSplit, log);
 				}
 				this.mainForm.RefreshViewer();
 			}
@@ -216,7 +216,7 @@ internal partial class MeshBuilder
 		}
 		finally
 		{
-			this.mainForm.layerCtrl.layerUpdater.EndUpdate();
+			this.mainForm.layerCtrl.LayerTree.RefreshGallery();
 			string logText = log.ToString();
 			if (!string.IsNullOrEmpty(logText))
 			{

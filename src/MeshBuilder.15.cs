@@ -506,9 +506,9 @@ internal partial class MeshBuilder {
         }
         FormApplyInflow formApplyInflow = new FormApplyInflow();
         formApplyInflow.ShowDialog();
-        if (formApplyInflow.method_4())
+        if (formApplyInflow.IsApplied())
         {
-            InflowImporter.GetInstance().ImportInflows(formApplyInflow.method_6());
+            InflowImporter.GetInstance().ImportInflows(formApplyInflow.IsSelectedOnly());
         }
     }
     #endregion

@@ -62,7 +62,7 @@ internal partial class MeshBuilder
             mainForm.GetMeshBuilder().ClearMeshLayers(tGIS_LayerVector, action_0, true, null, false);
         }
         mainForm.GisViewer.Delete("2D cells");
-        mainForm.layerCtrl.LayerList.RefreshItems();
+        mainForm.layerCtrl.LayerList.RefreshGallery();
         mainForm.RefreshViewer();
         // The builder is switched off while the file is removed so its handlers do not react to
         // the layer disappearing. The saved state is restored in finally.
@@ -933,7 +933,7 @@ internal partial class MeshBuilder
                 }
             }
             this.mainForm.CloseBar();
-            stringBuilder_0.Append(string.Format(Localizer2.GetLocalizedString("1926") + " ", class1099_0.Owner.ShapeUid));
+            stringBuilder_0.Append(string.Format(Localizer2.GetLocalizedString("1926") + " ", class1099_0.Owner.Uid));
             if (num4 > 0)
             {
                 stringBuilder_0.AppendLine(string.Format(Localizer2.GetLocalizedString("1885"), num4));

@@ -370,11 +370,11 @@ partial class MeshBuilder {
                         if (pieceExtent.XMax - pieceExtent.XMin > cellExtent.XMax - cellExtent.XMin || pieceExtent.YMax - pieceExtent.YMin > cellExtent.YMax - cellExtent.YMin) {
                             try {
                                 if (debugForm != null) {
-                                    debugForm.method_7(piece, System.Drawing.Color.Red);
+                                    debugForm.AddColoredShape(piece, System.Drawing.Color.Red);
                                 }
                                 piece = topology.FixShape(piece, true);
                                 if (debugForm != null) {
-                                    debugForm.method_7(piece, System.Drawing.Color.Blue);
+                                    debugForm.AddColoredShape(piece, System.Drawing.Color.Blue);
                                 }
                             }
                             catch (Exception exc) { System.Console.Write(exc.ToString()); }

@@ -188,7 +188,7 @@ internal partial class MeshBuilder
 		}
 		finally
 		{
-			mainForm.layerCtrl.LayerTree.RefreshItems();
+			mainForm.layerCtrl.LayerTree.RefreshGallery();
 			// The edit history is reset again so that none of the batch edits can be undone
 			// piecemeal.
 			mainForm.EditHistory.Reset();
@@ -684,11 +684,11 @@ internal partial class MeshBuilder
 		}
 		finally
 		{
-			TransectManager2.TransectNode.ActivePolygon = null;
+			TransectManager2.TransectNode.ExclusionPolygon = null;
 			if (tempLayer != null)
 			{
 				mainForm.DeleteLayerByName(tempLayer.Name);
-				mainForm.layerCtrl.LayerTree.RefreshItems();
+				mainForm.layerCtrl.LayerTree.RefreshGallery();
 			}
 		}
 	}

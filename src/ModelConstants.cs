@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// values, input-file keywords and section headers, plus lazily built, localized field definitions
 /// that ResetCache clears.
 /// </summary>
-internal class ModelConstants
+internal partial class ModelConstants
 {
 	public const int MaxIntValue = 2147483647;
 

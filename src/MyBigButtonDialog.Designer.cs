@@ -161,7 +161,7 @@ public class MyBigButtonDialog : System.Windows.Forms.Form
         this.lblHelp = new System.Windows.Forms.Label();
         this.picHelp = new System.Windows.Forms.PictureBox();
         this.lst.BeginInit();
-        this.picHelp.BeginInit();
+        ((System.ComponentModel.ISupportInitialize)this.picHelp).BeginInit();
         base.SuspendLayout();
         this.lblTitle.AutoSize = true;
         this.lblTitle.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
@@ -212,7 +212,7 @@ public class MyBigButtonDialog : System.Windows.Forms.Form
         base.Name = "MyBigButtonDialog";
         this.Text = "MyBigButtonDialog";
         this.lst.EndInit();
-        this.picHelp.EndInit();
+        ((System.ComponentModel.ISupportInitialize)this.picHelp).EndInit();
         base.ResumeLayout(false);
         base.PerformLayout();
     }

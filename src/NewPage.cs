@@ -118,7 +118,7 @@ public class NewPage : MyPopup, IToggle
 		}
 		// The bread crumb gets this form as its IToggle, which is what lets it call SetState and
 		// reload the gallery.
-		breadCrumb.interface14_0 = this;
+		breadCrumb.ToggleTarget = this;
 		// Navigating here also fills the Custom gallery through SetState, so lastFolder must be
 		// non-null by this point.
 		breadCrumb.NavigateTo(lastFolder, false);

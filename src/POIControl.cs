@@ -1138,7 +1138,7 @@ public class POIControl : MyPopup
 						}
 					}
 					// This runs only when the tags changed.
-					formMain.Documentation.GetDocumentList().method_8();
+					formMain.Documentation.GetDocumentList().RefreshTypeList();
 				}
 				if (flag)
 				{
@@ -1327,7 +1327,7 @@ public class POIControl : MyPopup
 				nGalleryItem.Label.Text = list[j];
 				galleryPanel.Items.Add(nGalleryItem);
 			}
-			formMain.Documentation.GetDocumentList().method_12(list, dictionary);
+			formMain.Documentation.GetDocumentList().CollectNewTypeNames(list, dictionary);
 			if (list.Count > 0)
 			{
 				// The separator goes after the first group.
@@ -1723,7 +1723,7 @@ public class POIControl : MyPopup
 			gridTable.Columns.Add(dataColumn);
 		}
 		grid.Visible = true;
-		formMain.Documentation.GetDocumentList().method_13(out var filterByExtension, out var extensionFilter, out var filterByTag, out var tagFilter);
+		formMain.Documentation.GetDocumentList().GetSelectedTypeInfo(out var filterByExtension, out var extensionFilter, out var filterByTag, out var tagFilter);
 		// Filling the table and rebinding the grid would fire SelectionChanged many times. The
 		// flag holds those events off until the grid is rebuilt.
 		suppressSelectionChanged = true;
@@ -2800,7 +2800,7 @@ public class POIControl : MyPopup
 								DateReceived = DateTime.Now
 							};
 							list.Add(tPOI);
-							formMain.Documentation.GetDocumentList().method_11(tPOI);
+							formMain.Documentation.GetDocumentList().AddSelectedTypeTag(tPOI);
 							formMain.GetPOIs().Add(tPOI);
 							flag = true;
 						}
@@ -2820,7 +2820,7 @@ public class POIControl : MyPopup
 					}
 					if (flag)
 					{
-						formMain.Documentation.GetDocumentList().method_8();
+						formMain.Documentation.GetDocumentList().RefreshTypeList();
 						ApplyFilter();
 						formMain.Documentation.MarkDirty();
 					}
@@ -2889,9 +2889,9 @@ public class POIControl : MyPopup
 				}
 				tPOI2.UpdateMediaType();
 				list.Add(tPOI2);
-				formMain.Documentation.GetDocumentList().method_11(tPOI2);
+				formMain.Documentation.GetDocumentList().AddSelectedTypeTag(tPOI2);
 				formMain.GetPOIs().Add(tPOI2);
-				formMain.Documentation.GetDocumentList().method_8();
+				formMain.Documentation.GetDocumentList().RefreshTypeList();
 				ApplyFilter();
 				formMain.Documentation.MarkDirty();
 			}
@@ -3014,7 +3014,7 @@ public class POIControl : MyPopup
 		pnlEmpty = new NUIPanel();
 		mySplitter = new SideSplitter();
 		pnlLeft.SuspendLayout();
-		grid.BeginInit();
+		((System.ComponentModel.ISupportInitialize)grid).BeginInit();
 		pnlNonEdit.SuspendLayout();
 		pnlEdit.SuspendLayout();
 		pnlRight.SuspendLayout();
@@ -3278,7 +3278,7 @@ public class POIControl : MyPopup
 		base.Name = "POIControl";
 		base.Size = new Size(1019, 580);
 		pnlLeft.ResumeLayout(false);
-		grid.EndInit();
+		((System.ComponentModel.ISupportInitialize)grid).EndInit();
 		pnlNonEdit.ResumeLayout(false);
 		pnlNonEdit.PerformLayout();
 		pnlEdit.ResumeLayout(false);

@@ -119,7 +119,7 @@ public class POIList : UserControl
     {
         if (!FormOpenLayer.IsImageValid(textImage))
         {
-            textImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.Bitmap_23.Clone();
+            textImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.TxtIcon.Clone();
         }
         return textImage;
     }
@@ -128,7 +128,7 @@ public class POIList : UserControl
     {
         if (!FormOpenLayer.IsImageValid(wordImage))
         {
-            wordImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.Bitmap_3.Clone();
+            wordImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.DocIcon.Clone();
         }
         return wordImage;
     }
@@ -137,7 +137,7 @@ public class POIList : UserControl
     {
         if (!FormOpenLayer.IsImageValid(excelImage))
         {
-            excelImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.Bitmap_27.Clone();
+            excelImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.XlsIcon.Clone();
         }
         return excelImage;
     }
@@ -146,7 +146,7 @@ public class POIList : UserControl
     {
         if (!FormOpenLayer.IsImageValid(powerPointImage))
         {
-            powerPointImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.Bitmap_17.Clone();
+            powerPointImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.PptIcon.Clone();
         }
         return powerPointImage;
     }
@@ -155,7 +155,7 @@ public class POIList : UserControl
     {
         if (!FormOpenLayer.IsImageValid(pdfImage))
         {
-            pdfImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.Bitmap_13.Clone();
+            pdfImage = (System.Drawing.Image)global::PCSWMM.Properties.Resources.PdfIcon.Clone();
         }
         return pdfImage;
     }

@@ -562,11 +562,11 @@ public partial class PageCanvas : ImageViewer
 		// side is replaced with 10 in the paper's own units, and the other side is kept.
 		if (this.page.PageSetup.PaperSize.Height <= 0f)
 		{
-			this.page.PageSetup.method_5(this.page.PageSetup.PaperSize.Width + ",10");
+			this.page.PageSetup.ParseSize(this.page.PageSetup.PaperSize.Width + ",10");
 		}
 		if (this.page.PageSetup.PaperSize.Width <= 0f)
 		{
-			this.page.PageSetup.method_5("10," + this.page.PageSetup.PaperSize.Height);
+			this.page.PageSetup.ParseSize("10," + this.page.PageSetup.PaperSize.Height);
 		}
 		float paperWidth;
 		float paperHeight;

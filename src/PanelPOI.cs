@@ -2344,8 +2344,8 @@ public class PanelPOI : UserControl
         this.lstPOI.SelectedPoi = null;
         this.lstPOI.Size = new Size(135, 273);
         this.lstPOI.TabIndex = 0;
-        this.lstPOI.AddItemDoubleClick(this.picBox_MouseDoubleClick);
-        this.lstPOI.AddPoiChanged(this.lstPOI_PoiChanged);
+        this.lstPOI.ItemDoubleClick += this.picBox_MouseDoubleClick;
+        this.lstPOI.PoiChanged += this.lstPOI_PoiChanged;
         this.lstPOI.DragDrop += this.PanelPOI_DragDrop;
         this.lstPOI.DragEnter += this.PanelPOI_DragEnter;
         this.txtRTF.BackColor = Color.White;

@@ -896,11 +896,11 @@ public class PatternCreator : UserControl
                             FormCreatePattern frm = new FormCreatePattern(formMain, true);
                             frm.ShowDialog();
                             yesToAll = frm.UseForAllPatterns;
-                            if (frm.genum3_0 == FormCreatePattern.PatternSource.Previous)
+                            if (frm.SelectedSource == FormCreatePattern.PatternSource.Previous)
                             {
                                 fillPrevious = true;
                             }
-                            else if (frm.genum3_0 == FormCreatePattern.PatternSource.Linear)
+                            else if (frm.SelectedSource == FormCreatePattern.PatternSource.Linear)
                             {
                                 fillLinear = true;
                             }
@@ -1052,11 +1052,11 @@ public class PatternCreator : UserControl
                             FormCreatePattern frm = new FormCreatePattern(formMain, false);
                             frm.ShowDialog();
                             yesToAll1 = frm.UseForAllPatterns;
-                            if (frm.genum3_0 == FormCreatePattern.PatternSource.Previous)
+                            if (frm.SelectedSource == FormCreatePattern.PatternSource.Previous)
                             {
                                 fillPrevious1 = true;
                             }
-                            else if (frm.genum3_0 == FormCreatePattern.PatternSource.Linear)
+                            else if (frm.SelectedSource == FormCreatePattern.PatternSource.Linear)
                             {
                                 fillLinear1 = true;
                             }

@@ -134,8 +134,8 @@ internal class PollutantLoadingDerive : DeriveBase, IDisposable
     }
     if (flag1 && this.Owner.parentDerive != null)
     {
-        this.Owner.parentDerive.method_27();
-        this.Owner.parentDerive.method_1(true);
+        this.Owner.parentDerive.ShowSelectedLocations();
+        this.Owner.parentDerive.SetDirty(true);
     }
     else
     {

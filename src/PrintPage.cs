@@ -15,7 +15,7 @@ using System.Web;
 using System.Windows.Forms;
 using System.Xml;
 
-public class PrintPage : TPrintObject
+public partial class PrintPage : TPrintObject
 {
 	public static float GetUnitScaleTwo()
 	{

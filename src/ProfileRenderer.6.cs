@@ -61,13 +61,13 @@ public partial class ProfileRenderer
                     // The current scenario reads depths from the loaded nodes, while other
                     // scenarios read from ScaledSeries. DrawEdges gets false here and true for the
                     // other scenarios.
-                    if (this.MainForm.ScenarioManager.Scenarios[i].IsCurrent)
+                    if (this.MainForm.ScenarioManager.Scenarios[i].isSameFile)
                     {
                         linePen.Color = this.MainForm.ScenarioManager.Scenarios[i].GetColor();
                         this.ApplyTimeStepElevations(context.Level);
                         this.DrawEdges(false, ref context);
                     }
-                    else if (this.MainForm.ScenarioManager.Scenarios[i].IsLoaded && this.ScaledSeries != null && this.ScaledSeries[i] != null && this.Host.MapTimeStep(this.MainForm.ScenarioManager.Scenarios[i].GetStartTime(), ref context.Level))
+                    else if (this.MainForm.ScenarioManager.Scenarios[i].ShowHeader && this.ScaledSeries != null && this.ScaledSeries[i] != null && this.Host.MapTimeStep(this.MainForm.ScenarioManager.Scenarios[i].GetStartTime(), ref context.Level))
                     {
                         // MapTimeStep may have moved the level, so the maximum view forces it back
                         // to 0 for this scenario.

@@ -47,7 +47,7 @@ public partial class ProfileSelector : PopupListControl
 
 	internal void AddFavorite(string name, string command, ButtonStyle style, IFavoriteStore store)
 	{
-		this.favoriteManager.method_1(name);
+		this.favoriteManager.Title = name;
 		this.favoriteManager.SetupCommands(command, style, store);
 	}
 

@@ -336,7 +336,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             LastMouseY = (int)GetCurrentProfile().PlotTop;
             float num3 = (int)GetCurrentProfile().PlotBottom;
-            pnlProfile.ShowSelection = true;
+            pnlProfile.HasSelection = true;
             pnlProfile.SelectionStart = new PointF(LastMouseX, LastMouseY);
             pnlProfile.SelectionEnd = new PointF(num, num3);
             pnlProfile.Refresh();
@@ -512,7 +512,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         leftButtonDown = false;
         // The selection flag is captured before the handlers run, so the finally block can apply
         // the range unless a handler has already done so.
-        bool showSelection = pnlProfile.ShowSelection;
+        bool showSelection = pnlProfile.HasSelection;
         try
         {
             if (CommandShare.Checked == false)
@@ -834,7 +834,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             PushHistoryState();
             mainForm.UpdateCommandStates();
         }
-        pnlProfile.ShowSelection = false;
+        pnlProfile.HasSelection = false;
         RefreshProfilePanel();
     }
 
@@ -940,7 +940,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             mainForm.GetProjectSettings().Profiles.Remove(text);
         }
-        profileSelector.Items.RemoveItem(profileSelector.Text);
+        profileSelector.Items.RemoveText(profileSelector.Text);
         mainForm.RefreshPanels(false);
         mainForm.StatusDetail.UpdateDisplay(true);
         if (num >= profileSelector.Items.GetCount())

@@ -1345,7 +1345,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
 
     internal void ReloadProfileList()
     {
-        gcontrol7_0.ItemList.ClearItems();
+        gcontrol7_0.ItemList.Clear();
         if (mainForm != null && mainForm.GetActiveProject() != null)
         {
             List<BaseFavorite> l;

@@ -1047,7 +1047,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
             return;
         }
         NPopup npopup = mainForm.CreatePopup(this);
-        ScenarioProperties scenarioProperties = new ScenarioProperties(npopup, FillStyle.Value1, null);
+        ScenarioProperties scenarioProperties = new ScenarioProperties(npopup, ScenarioFillStyle.Value1, null);
         scenarioProperties.RefreshGrid();
         scenarioProperties.UpdateScenarioButton(IsOverviewVisible);
         npopup.PlacementTarget = barOptions;

@@ -336,7 +336,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     {
       FavoriteManager fm = profileSelector.method_6() as FavoriteManager;
       if (fm != null)
-        strMsgDescr = fm.method_0();
+        strMsgDescr = fm.Title;
     }
 
     // With exactly one favorite the message names it. Any other count, including zero, uses the
@@ -887,7 +887,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         barAnimate.Commands[i].Properties.TooltipText = TaskDialog.smethod_0(barAnimate.Commands[i].Properties.TooltipText);
       }
     }
-    else if (Localizer2.GetLanguage() == Localizer2.Languages.US_English)
+    else if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 
     {
       // The '&' mnemonic prefix is added after the base text is set. Each refresh reassigns the

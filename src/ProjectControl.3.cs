@@ -295,8 +295,8 @@ public partial class ProjectControl : UserControl, ITabHost
       this.refreshTimer2.Enabled = false;
     }
     this.mainForm.StatusText2 = Path.GetDirectoryName(fileName);
-    this.mainForm.DetailsPanel.method_65();
-    this.mainForm.RightStatus.method_65();
+    this.mainForm.DetailsPanel.RefreshLayout();
+    this.mainForm.RightStatus.RefreshLayout();
     this.cmbProduct_SelectedIndexChanged((object) null, (EventArgs) null);
     // If the user declines to overwrite files, the project is closed and the rest of the loading
     // is skipped.
@@ -306,7 +306,7 @@ public partial class ProjectControl : UserControl, ITabHost
     }
     else
     {
-      this.mainForm.GIStable.method_232();
+      this.mainForm.GIStable.RefreshForProject();
       if (this.lstFiles.HasSingleSelectedRow())
         this.lstFiles_SelectionChanged((object) null, (EventArgs) null);
       if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)

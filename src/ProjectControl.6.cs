@@ -534,7 +534,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
                 if (flag)
                 {
                     this.mainForm.RefreshViewer();
-                    this.mainForm.layerCtrl.LayerTree.RefreshLayers();
+                    this.mainForm.layerCtrl.LayerTree.RefreshGallery();
                 }
             }
             catch (Exception ex)
@@ -1024,7 +1024,7 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
                         if (point.X >= ((TableGalleryItem)nGalleryItem).IconBounds.X)
                         {
                             mainForm.IsBusy = true;
-                            mainForm.TablePanel.ShowPanel();
+                            mainForm.tableTab.Activate();
                             mainForm.GIStable.ShowLayerTable(num);
                             return;
                         }

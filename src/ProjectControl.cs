@@ -921,7 +921,7 @@ public partial class ProjectControl : UserControl, ITabHost
 			scenarioManager = null;
 			nPopup.Dispose();
 			nPopup = null;
-			mainForm.BackstageView.RefreshState();
+			mainForm.BackstageView.RefreshOnUiThread();
 		}
 		catch (Exception e)
 		{

@@ -216,7 +216,7 @@ internal class ProjectEditHelper
                 else
                     mainForm.GIStable.method_72(tgisShapeEditable, fieldName, value);
             }
-            else if (mainForm.GIStable.method_182() && index == 0 && ModelConstants.IsPumpOrValveCurve(fieldName))
+            else if (mainForm.GIStable.IsInletTable() && index == 0 && ModelConstants.IsPumpOrValveCurve(fieldName))
             {
                 mainForm.gclass27_0.ApplyNodeValues(tgisShapeEditable, 0);
                 mainForm.ApplyStableStateAt(13);
@@ -256,7 +256,7 @@ internal class ProjectEditHelper
                     int index1 = mainForm.GetLayerNameIndex(((TGIS_Layer) layer).Name);
                     int index2 = index1;
                     List<PCSWMM.LyrProp.TField> lyrProp = LayerFieldConfig.GetFieldsByAttribute(layer, fieldName);
-                    bool flag1 = mainForm.GIStable.method_182() && index1 == 0 && ModelConstants.IsPumpOrValveCurve(fieldName);
+                    bool flag1 = mainForm.GIStable.IsInletTable() && index1 == 0 && ModelConstants.IsPumpOrValveCurve(fieldName);
                     int iLineID = -1;
                     bool isColumn = ModelConstants.GetColumnDictionary(index1).ContainsKey(fieldName);
                     bool flag2 = ProjectLayerSync.TryFindFieldIndex(ProjectLayerSync.GetFieldDefinitions(index1), fieldName, out iLineID);

@@ -853,7 +853,7 @@ public partial class ProjectFile
 			mainForm.method_10().method_257(true);
 		}
 		LoadPointsOfInterest(iniFile);
-		mainForm.Graph.GetDeriveTool().method_17();
+		mainForm.Graph.GetDeriveTool().LoadFromModel();
 	}
 
 	internal void LoadPointsOfInterest(IniFile iniFile)

@@ -1019,7 +1019,7 @@ public partial class ProjectFile
 				}
 			}
 			formMain.RefreshLayerTree(true);
-			formMain.layerCtrl.LegendTree.Rebuild();
+			formMain.layerCtrl.LayerTree.Rebuild();
 			RestoreVisibleExtent(viewer, settings.GetValue);
 			if (viewer == formMain.GisViewer && viewer.Items.Count > 0)
 			{

@@ -1113,7 +1113,7 @@ public partial class ProjectFile
 			iniFile.method_3("General", "Event File", mainForm.ModelBridge.string_7);
 		}
 		iniFile.method_3("2D", "2DModeling", mainForm.method_10().bool_4.ToString());
-		ProjectInfo.smethod_2(this, true);
+		ProjectInfo.WriteStatistics(this, true);
 		if (IsSelected)
 		{
 			SaveRunIncompleteFlag();

@@ -1469,7 +1469,7 @@ public class ProjectInputReader : InpReaderBase
             this.xsectShapes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
             for (int i = 0; i < FormXsect.smethod_6().Length; i++)
             {
-                this.xsectShapes.Add(FormXsect.smethod_6()[i].string_0[0], i);
+                this.xsectShapes.Add(FormXsect.smethod_6()[i].values[0], i);
             }
         }
         int num;

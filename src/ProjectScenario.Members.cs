@@ -56,4 +56,16 @@ public partial class ProjectScenario
     public string method_12() => InputPath;
 
     internal void method_24(string text) => SetDescriptionFirstLine(text);
+
+    /// <summary>
+    /// The first time of this scenario's results, or DateTime.MinValue when none are loaded.
+    /// </summary>
+    internal DateTime GetStartTime()
+    {
+        if (TimeStamps == null || TimeStamps.Length == 0)
+        {
+            return DateTime.MinValue;
+        }
+        return TimeStamps[0];
+    }
 }

@@ -60,8 +60,8 @@ public class Projects : UserControl, IFlushable
         this.newsWorker.DoWork += new DoWorkEventHandler(this.newsWorker_DoWork);
         this.newsWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.newsWorker_RunWorkerCompleted);
         this.Resize += new EventHandler(this.Projects_Resize);
-        this.projectInfo.method_6(backstage);
-        this.projectInfo.projects_0 = this;
+        this.projectInfo.SetBackstageView(backstage);
+        this.projectInfo.projectCollection = this;
         this.galleryPanel = new GalleryGroupHost();
         base.Controls.Add(this.galleryPanel);
         this.galleryPanel.BringToFront();
@@ -69,7 +69,7 @@ public class Projects : UserControl, IFlushable
         this.galleryPanel.projectInfo_0 = this.projectInfo;
         this.projectInfo.Visible = false;
         this.projectInfo.BringToFront();
-        Point point = this.projectInfo.method_17();
+        Point point = this.projectInfo.GetHeaderScreenLocation();
         // The news header width follows the project info pane, measured from the point method_17
         // returns, less 8 pixels.
         this.hdrNews.Width = this.projectInfo.Width - 8 - (point.X - this.projectInfo.Location.X);
@@ -123,7 +123,7 @@ public class Projects : UserControl, IFlushable
     internal void ReloadNews(bool reload)
     {
         this.hdrNews.Text = Localizer2.GetLocalizedString("2525");
-        this.projectInfo.method_5(reload);
+        this.projectInfo.ApplyTexts(reload);
         this.galleryPanel.method_6();
     }
 
@@ -138,7 +138,7 @@ public class Projects : UserControl, IFlushable
         this.projectInfo.Height = base.ClientSize.Height - this.projectInfo.Location.Y;
         this.galleryPanel.Size = new Size(base.ClientSize.Width - this.projectInfo.Width, base.ClientSize.Height);
         this.projectInfo.Location = new Point(this.galleryPanel.Bounds.Right, this.projectInfo.Location.Y);
-        this.hdrNews.Location = this.projectInfo.method_17();
+        this.hdrNews.Location = this.projectInfo.GetHeaderScreenLocation();
         this.webBrowser.Location = new Point(this.hdrNews.Location.X, this.hdrNews.Bounds.Bottom + 8);
         this.webBrowser.Height = base.ClientSize.Height - this.webBrowser.Location.Y - 9;
         this.webBrowser.Width = base.ClientSize.Width - this.webBrowser.Location.X - 12;
@@ -169,7 +169,7 @@ public class Projects : UserControl, IFlushable
             {
                 base.BackColor = NUIManager.Palette.ControlLight;
             }
-            this.projectInfo.method_2();
+            this.projectInfo.UpdateNotesBackColor();
             bool flag;
             // A missing news file forces a fresh download and skips showing the cached page; an
             // existing file is shown right away while a refresh runs if news is enabled.

@@ -16,7 +16,7 @@ internal class PushFavoriteManager : BaseFavoriteManager
 	protected override void ApplyButtonLabels()
 	{
 		base.ApplyButtonLabels();
-		base.SetHeaderText(Localizer2.GetLocalizedString("10839"));
+		base.Title = Localizer2.GetLocalizedString("10839");
 		this.AddCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.AddCommand.Properties.Text) + Localizer2.GetLocalizedString("10840");
 		this.RenameCommand.Properties.Text = Localizer2.GetLocalizedString("599");
 		this.RenameCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.RenameCommand.Properties.Text) + Localizer2.GetLocalizedString("10841");

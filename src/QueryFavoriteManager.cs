@@ -140,7 +140,7 @@ internal class QueryFavoriteManager : BaseFavoriteManager
                                 if (!dictionary.ContainsKey(expression))
                                 {
                                     dictionary.Add(expression, 1);
-                                    List<QueryCondition> conditions = FormBuildQuery.smethod_2(expression);
+                                    List<QueryCondition> conditions = FormBuildQuery.ParseQuery(expression);
                                     // Expressions that parse into no conditions are dropped, and
                                     // loaded names are renumbered in order.
                                     if (conditions != null && conditions.Count > 0)

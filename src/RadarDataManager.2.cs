@@ -392,7 +392,7 @@ public partial class RadarDataManager {
             process.Close();
             MainForm.HideStatus();
         } else {
-            FileCopier.Copy(sourceFile, outputFile, FileCopier.CopyMode.Overwrite);
+            FileCopier.ConvertToShapefile(sourceFile, outputFile, FileCopier.CopyMode.Format3);
         }
         if (AppHelpers.EqualsIgnoreCaseTrimmed(outputExtension, ShapeExtension)) {
             if (RadarType == TRadarType.UF) {

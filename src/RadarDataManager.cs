@@ -835,7 +835,7 @@ public partial class RadarDataManager
         ImportFormatBase format;
         if (this.TryGetGridProcessor(out format))
         {
-            return format.IsMatch(fileName);
+            return format.TryGetTimestamp(fileName, out _);
         }
         DateTime dateTime;
         return RainfallDataHelper.TryGetDate(fileName, out dateTime);
@@ -849,11 +849,11 @@ public partial class RadarDataManager
         processor = null;
         if (RadarType == TRadarType.Grid)
         {
-            processor = ImportFormatBase.Create(GridTypeSetting);
+            processor = ImportFormatBase.ForGridType(GridTypeSetting);
         }
         if (processor != null)
         {
-            processor.SetDateFormat(DateFormatParser);
+            processor.SetLinkedSource(DateFormatParser);
         }
         return processor != null;
     }

@@ -203,7 +203,7 @@ internal class RainfallDataHelper
       {
         // The grid processor parses the bare file name, with no folder.
         fileName = Path.GetFileName(fileName);
-        return processor.imethod_1(fileName, out date);
+        return processor.TryGetTimestamp(fileName, out date);
       }
     }
     else

@@ -44,7 +44,7 @@ public class RainfallImporter
         // ButtonPanel, and the importing flag is cleared only when the last one finishes.
         lock (formMain.ButtonPanel)
         {
-            formMain.ButtonPanel.imports++;
+            formMain.ButtonPanel.connectionCount++;
         }
         if (m_MP.IsPoint)
         {
@@ -56,8 +56,8 @@ public class RainfallImporter
         }
         lock (formMain.ButtonPanel)
         {
-            formMain.ButtonPanel.imports--;
-            if (formMain.ButtonPanel.imports == 0)
+            formMain.ButtonPanel.connectionCount--;
+            if (formMain.ButtonPanel.connectionCount == 0)
             {
                 // In real-time mode with the time-series form present, the importing flag stays
                 // set after the count drops to zero.
@@ -866,13 +866,13 @@ public class RainfallImporter
         {
             // The count of running importers is read without the lock, so it may be stale by the
             // time it is sent.
-            int processNumber = formMain.ButtonPanel.imports;
+            int processNumber = formMain.ButtonPanel.connectionCount;
             if (formMain.m_SI.IsRealtime && formMain.m_SI.CreateTimeSeriesDialog != null)
             {
                 if (!formMain.m_SI.CreateTimeSeriesDialog.IsDisposed)
                 {
-                    if (!formMain.m_SI.CreateTimeSeriesDialog.IsStopRequested())
-                        formMain.m_SI.CreateTimeSeriesDialog.GetNextRadarFile(out nextFile);
+                    if (!formMain.m_SI.CreateTimeSeriesDialog.IsIdle())
+                        formMain.m_SI.CreateTimeSeriesDialog.TryGetNextFile(out nextFile);
                     // No next file means this importer is finishing, so the count it reports
                     // excludes itself and never goes below zero.
                     if (nextFile == null)
@@ -880,7 +880,7 @@ public class RainfallImporter
                     if (processNumber < 0)
                         processNumber = 0;
                     //send last updated date to main
-                    formMain.m_SI.CreateTimeSeriesDialog.SendRtimeMessage(m_ThreadId + ";" + processNumber.ToString() + ";" + radarFile);
+                    formMain.m_SI.CreateTimeSeriesDialog.ReportProgress(m_ThreadId + ";" + processNumber.ToString() + ";" + radarFile);
                 }
             }
             else if (!string.IsNullOrEmpty(formMain.SecondaryLockName) && formMain.remote_port > 0)
@@ -934,7 +934,7 @@ public class RainfallImporter
             if (formMain.m_SI.IsRealtime && formMain.m_SI.CreateTimeSeriesDialog != null)
             {
                 if (!formMain.m_SI.CreateTimeSeriesDialog.IsDisposed)
-                    formMain.m_SI.CreateTimeSeriesDialog.SendRtimeMessage(m_ThreadId + ";" + str);
+                    formMain.m_SI.CreateTimeSeriesDialog.ReportProgress(m_ThreadId + ";" + str);
             }
             else if (!string.IsNullOrEmpty(formMain.SecondaryLockName) && formMain.remote_port > 0)
             {

@@ -9,7 +9,7 @@ using PCSWMM.Scripts;
 /// Holds the report definitions and moves them between settings files, the project and the run-time
 /// log.
 /// </summary>
-public class ReportManager
+public partial class ReportManager
 {
     internal const string SettingsSection = "Reporting";
     private const string sectionKeyReports = "Reports";

@@ -157,7 +157,7 @@ internal class RichTextToolbar
 	{
 		((NPopup)fieldGallery.Tag).Close();
 		string fieldName = (string)e.Item.Label.Tag;
-		FormLayerSection.smethod_2(richTextBox, fieldName, true, false);
+		FormLayerSection.InsertSnippet(richTextBox, fieldName, true, false);
 	}
 
 	private void ShowFieldPopup()
@@ -201,7 +201,7 @@ internal class RichTextToolbar
 				{
 					formBuildQuery.Owner = form;
 				}
-				formBuildQuery.method_7(layer);
+				formBuildQuery.InitializeForLayer(layer);
 				if (formBuildQuery.ShowDialog() == DialogResult.OK)
 				{
 					richTextBox.Text = formBuildQuery.ResultQuery;

@@ -345,14 +345,14 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
   private void AddRows(List<FieldCatalog.FieldDefinition> list, CustomProperty customProperty)
   {
     string category = AppConstants.DeepIndentText;
-    LayerHelper.method_17(ref category);
+    LayerHelper.ResolveCategory(ref category);
     for (int i = 0; i < list.Count; i++)
     {
       FieldCatalog.FieldDefinition field = list[i];
       if (field.teditStyle_0 == FieldCatalog.TEditStyle.esHeading)
       {
         category = field.string_0;
-        LayerHelper.method_17(ref category);
+        LayerHelper.ResolveCategory(ref category);
       }
       else
       {

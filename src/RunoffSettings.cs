@@ -235,7 +235,7 @@ public partial class RunoffSettings : ArmLayerController, ILayerPainter
 			RunoffSettings.settings = painter as RunoffSettings;
 			if (settings != null)
 			{
-				settings.mainForm.layerCtrl.LayerTree.RefreshTree();
+				settings.mainForm.layerCtrl.LayerTree.RefreshGallery();
 			}
 		}
 		return true;

@@ -352,7 +352,7 @@ public class SaveSend : UserControl, IFlushable
 		}
 		catch (Exception ex)
 		{
-			AppHelpers.ShowException(ex, null);
+			AppHelpers.ShowErrorDialog(ex, null);
 		}
 		finally
 		{

@@ -139,7 +139,7 @@ public class ScatterProperties : MyPopup
 				pointTypeButtons[i].Enabled = chkAll.Checked;
 			}
 			isUpdating = false;
-			formMain.Graph.EventsManager.method_12();
+			formMain.Graph.EventsManager.MarkChanged();
 			formMain.Graph.method_352();
 			formMain.Graph.method_102(true);
 		}
@@ -391,7 +391,7 @@ public class ScatterProperties : MyPopup
 				galleryPopup.Dispose();
 				galleryPopup = null;
 			}
-			formMain.Graph.EventsManager.method_12();
+			formMain.Graph.EventsManager.MarkChanged();
 			formMain.Graph.method_102(true);
 		}
 		catch (Exception ex)
@@ -409,7 +409,7 @@ public class ScatterProperties : MyPopup
 			// The icon is redrawn because the symbol image is tinted with the row colour.
 			pointTypeButtons[num].Image = ScenarioProperties.CreatePointTypeIcon(seriesStyles[num].PointType, nColorButton.Color, 20);
 			seriesStyles[num].Color = nColorButton.Color;
-			formMain.Graph.EventsManager.method_12();
+			formMain.Graph.EventsManager.MarkChanged();
 			formMain.Graph.method_102(true);
 		}
 		catch (Exception ex)
@@ -433,7 +433,7 @@ public class ScatterProperties : MyPopup
 			seriesStyles[num].IsHidden = nCheckBox.Checked;
 			colorButtons[num].Enabled = nCheckBox.Checked;
 			pointTypeButtons[num].Enabled = nCheckBox.Checked;
-			formMain.Graph.EventsManager.method_12();
+			formMain.Graph.EventsManager.MarkChanged();
 			formMain.Graph.method_352();
 			formMain.Graph.method_102(true);
 		}

@@ -1839,7 +1839,7 @@ public class ScenarioManager : MyPopup
                 }
                 mainForm.ResetStatusDetails();
                 mainForm.gclass1_0.RefreshLinkedScenarios();
-                mainForm.BackstageView.method_24();
+                mainForm.BackstageView.MarkProjectsStale();
             }
             return;
         }

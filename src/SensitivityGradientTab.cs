@@ -693,7 +693,7 @@ public class SensitivityGradientTab : UserControl
     {
         if (_GradientObjectiveFunction.Host == null) return;
 
-        bool objFNisFillage = _GradientObjectiveFunction.Host.GetScaleUnit() == ScaleUnit.Value5;
+        bool objFNisFillage = _GradientObjectiveFunction.Host.GetViewMode() == ScaleUnit.Value5;
 
         // Columns from index 3 on, which are the point and line type columns, are hidden when the
         // host's scale unit is Value5. Otherwise they are shown.

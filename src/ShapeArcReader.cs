@@ -8,7 +8,7 @@ public class ShapeArcReader : ConduitLink
         // Priority -1 and ShapeId -1 mark the reader as not tied to any map shape.
         this.Priority = -1;
         this.ShapeId = -1L;
-        this.method_11(shapeArc);
+        this.ResetGeometry(shapeArc);
     }
 
     internal override void SetIndex(long index)

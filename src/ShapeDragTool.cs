@@ -190,7 +190,7 @@ internal class ShapeDragBase
 				{
 					if (num > num2)
 					{
-						mainForm.ShapeEditor.ReverseShape(linkShape);
+						mainForm.ReversePartOrder(linkShape);
 					}
 					item.Flags = 0;
 				}
@@ -206,7 +206,7 @@ internal class ShapeDragBase
 					// nearer one, and it is flagged 1.
 					if (num < num2)
 					{
-						mainForm.ShapeEditor.ReverseShape(linkShape);
+						mainForm.ReversePartOrder(linkShape);
 					}
 					item.Flags = 1;
 				}
@@ -510,7 +510,7 @@ internal class ShapeDragTool : ShapeDragBase, IRendererHost
 
 	private void MoveNodeCoordinates(string nodeName, TGIS_Point point)
 	{
-		TGIS_Shape shape = mainForm.ShapeEditor.FindNodeShape(nodeName);
+		TGIS_Shape shape = mainForm.FindNodeShape(nodeName);
 		if (shape != null)
 		{
 			SetShapeCoordinates(shape, point);
@@ -813,7 +813,7 @@ internal class ShapeDragTool : ShapeDragBase, IRendererHost
 
 	private void MoveNode(string nodeName, TGIS_Point point)
 	{
-		TGIS_Shape shape = mainForm.ShapeEditor.FindNodeShape(nodeName);
+		TGIS_Shape shape = mainForm.FindNodeShape(nodeName);
 		if (shape != null)
 		{
 			shape = shape.MakeEditable();

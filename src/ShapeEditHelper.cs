@@ -12,7 +12,7 @@ using Utility = PCSWMM.Utility;
 /// when it is invalid asks whether to keep editing, roll back or drop it. The snapshot from
 /// CommitShape is what a roll back restores.
 /// </summary>
-class ShapeEditHelper
+partial class ShapeEditHelper
 {
     private FormMain formMain;
     private List<TGIS_Point>[] originalParts;

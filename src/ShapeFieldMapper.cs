@@ -442,7 +442,7 @@ internal class ShapeFieldMapper
 					int fieldIndex = this.get_TargetLayer().FindFieldInternal(text);
 					if (fieldIndex >= 0)
 					{
-						item.tgis_FieldType_0 = this.get_TargetLayer().FieldInfo(fieldIndex).FieldType;
+						item.FieldType = this.get_TargetLayer().FieldInfo(fieldIndex).FieldType;
 						if (item.IsNumber)
 						{
 							item.Decimals = FormAreaWeighting.smethod_12(this.get_TargetLayer(), text);

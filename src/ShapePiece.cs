@@ -40,7 +40,7 @@ internal class ShapePiece
 		this.shape.CopyGeometry(tgis_Shape);
 		if (debugForm != null)
 		{
-			debugForm.method_7(this.shape, Color.Blue);
+			debugForm.AddColoredShape(this.shape, Color.Blue);
 		}
 	}
 

@@ -350,7 +350,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // method row is reached, so rows after it follow that row's value.
     bool isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(MainForm.imethod_0().Options.Data[1], FieldCatalog.string_68[2]);
     bool multiSelect = AppHelpers.HasMultipleSelectedShapes(shape.Layer);
-    LayerHelper.method_17(ref category);
+    LayerHelper.ResolveCategory(ref category);
     for (int i = 0; i < list.Count; i++)
     {
       FieldCatalog.FieldDefinition field = list[i];
@@ -359,13 +359,13 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       {
         category = field.string_0;
         int tabs = CountLeadingTabs(category);
-        LayerHelper.method_17(ref category);
+        LayerHelper.ResolveCategory(ref category);
         // If method_17 reduced the tab depth, the raw heading is restored and registered through
         // method_18 instead.
         if (CountLeadingTabs(category) < tabs)
         {
           category = field.string_0;
-          LayerHelper.method_18(category);
+          LayerHelper.SetCategory(category);
         }
       }
       else if (TryAddProperty(field, category, out item))

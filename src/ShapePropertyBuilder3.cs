@@ -42,7 +42,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		TNode node = project.FindNodeInList(LayerIndex + 3, shapeName);
 		MainForm.LayerSync.SyncNodeCoordinates(node, shape);
 		string category = AppConstants.DeepIndentText;
-		LayerHelper.AddCategory(ref category);
+		LayerHelper.ResolveCategory(ref category);
 		for (int dataVal = 0; dataVal < getInlet.Length; dataVal++)
 		{
 			FieldCatalog.FieldDefinition stLocStruc = getInlet[dataVal];
@@ -59,7 +59,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			// A heading row only opens a new category; it is never added as a property itself.
 			case FieldCatalog.TEditStyle.esHeading:
 				category = stLocStruc.Caption;
-				LayerHelper.AddCategory(ref category);
+				LayerHelper.ResolveCategory(ref category);
 				continue;
 			case FieldCatalog.TEditStyle.esEdit:
 				if (isFromTemplate)
@@ -238,7 +238,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 	{
 		FieldCatalog.FieldDefinition[] calMax = FieldCatalog.GetSurchargeFields();
 		string category = "\t\t\t\t\t" + FieldCatalog.GetSurchargeHeading();
-		LayerHelper.AddCategory(ref category);
+		LayerHelper.ResolveCategory(ref category);
 		string spliceAreaLabel;
 		for (int i = 0; i < calMax.Length; i++)
 		{
@@ -297,7 +297,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		PropertyIndex.Remove(text5a);
 		bool bool2;
 		bool explicitCast;
-		if (LayerHelper.IsLocked(text5a))
+		if (LayerHelper.IsExpressionField(text5a))
 		{
 			bool2 = true;
 			// A locked field gets edit style 1 and is marked read-only.
@@ -479,7 +479,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		{
 			string text = Localizer2.GetLocalizedString("6515");
 			string text2 = "\t\t\t\t" + Localizer2.GetLocalizedString("347");
-			LayerHelper.AddCategory(ref text2);
+			LayerHelper.ResolveCategory(ref text2);
 			CustomPropertyItem property;
 			int i = 0;
 			while (i < MainForm.LayerSync.CustomFieldDefinitions.Length)
@@ -505,7 +505,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 	private void AddInflowProperties(CustomProperty customProperty, string flowUnits)
 	{
 		string text = "\t\t\t\t" + FieldCatalog.GetNodeFields()[5].Caption;
-		LayerHelper.AddCategory(ref text);
+		LayerHelper.ResolveCategory(ref text);
 		FieldCatalog.FieldDefinition[] array = FieldCatalog.GetInflowFields();
 		for (int i = 0; i < array.Length; i++)
 		{

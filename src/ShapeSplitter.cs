@@ -31,7 +31,7 @@ internal class ShapeSplitter
 				this.pieces.Add(new ShapePiece(tgis_Shape));
 				if (debug != null)
 				{
-					debug.method_7(tgis_Shape, Color.Green);
+					debug.AddColoredShape(tgis_Shape, Color.Green);
 				}
 			}
 		}
@@ -204,7 +204,7 @@ internal class ShapeSplitter
 			{
 				if (this.debugForm != null)
 				{
-					this.debugForm.method_7(tgis_Shape, Color.Yellow);
+					this.debugForm.AddColoredShape(tgis_Shape, Color.Yellow);
 				}
 				// Stops at the first fragment no piece overlaps, leaving it and later fragments in
 				// remaining so Finish does not complete.

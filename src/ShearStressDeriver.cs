@@ -180,8 +180,8 @@ internal class ShearStressDeriver : DeriveBase, IDisposable
 		LoadFromLayer(8, out var loaded);
 		if (loaded && Owner.parentDerive != null)
 		{
-			Owner.parentDerive.method_27();
-			Owner.parentDerive.method_1(true);
+			Owner.parentDerive.ShowSelectedLocations();
+			Owner.parentDerive.SetDirty(true);
 			return;
 		}
 		FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4784"), AppConstants.ToolbarLabels()[5].ToLower()), MessageBoxIcon.Hand);

@@ -44,7 +44,7 @@ internal class StreamMerger
         this.outfallLayer = fm.ReplaceVectorLayer(layerName, this.streamLayer.CS, TatukGIS.NDK.TGIS_ShapeType.Point);
         layerName = "Merged stream";
         this.mergedLayer = fm.ReplaceVectorLayer(layerName, this.streamLayer.CS, TatukGIS.NDK.TGIS_ShapeType.Arc);
-        fm.layerCtrl.LayerTree.RefreshTree();
+        fm.layerCtrl.LayerTree.RefreshGallery();
     }
 
     /// <summary>

@@ -22,6 +22,10 @@ internal class SubcatchmentModel {
 	private double storage;
 	private int unitSystemCode;
 	internal ArmInterfaceExporter exporter;
+	// Older name of exporter used by the hydrograph classes.
+	internal ArmInterfaceExporter gclass181_0 => exporter;
+	// Name of exporter used by the infiltration models.
+	internal ArmInterfaceExporter project => exporter;
 	private int infiltrationMethod;
 
 	internal TatukGIS.NDK.TGIS_Shape GetShape() {

@@ -952,7 +952,7 @@ internal class SummaryTableBuilder
         string[] strArray4 = new string[FormXsect.smethod_6().Length];
         for (int index = 0; index < FormXsect.smethod_6().Length; ++index)
         {
-            this.shapeCodes[index] = FormXsect.smethod_6()[index].string_0[0];
+            this.shapeCodes[index] = FormXsect.smethod_6()[index].values[0];
             strArray4[index] = FormXsect.smethod_6()[index].GetSubtitle();
         }
         for (int index = 0; index < strArray4.Length; ++index)

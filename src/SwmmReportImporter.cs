@@ -1108,7 +1108,7 @@ public class SwmmReportImporter {
 			// After the loop, previousLine is the last non-null line read. Elapsed time is taken
 			// from it.
 			formMain.gclass1_0.gclass312_0.string_4 = FormRunConfirm.ExtractElapsedTime(previousLine);
-			ProjectInfo.smethod_2(formMain.gclass1_0, false);
+			ProjectInfo.WriteStatistics(formMain.gclass1_0, false);
 			streamReader.Close();
 			streamReader = null;
 			fileStream = null;

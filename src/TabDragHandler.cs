@@ -588,7 +588,7 @@ public class TabDragHandler : IDragHandler
 
 	internal void ReleaseHook()
 	{
-		if (dragHook != null && dragHook.IsRunning)
+		if (dragHook != null && dragHook.get_IsRunning())
 		{
 			dragHook.Stop();
 		}

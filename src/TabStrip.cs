@@ -1385,7 +1385,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                         this.TabPressed(this, e);
                         // The tab closes unless a TabPressed handler says otherwise; with no
                         // handler a close click does nothing.
-                        if (!e.method_2())
+                        if (!e.GetHandled())
                         {
                             this.RemoveTab(this.pressedTab);
                         }
@@ -1718,7 +1718,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             {
                 mainForm.ProjectCtrl.method_18(this.IconMode);
                 mainForm.attrCtrl.method_12(this.IconMode);
-                mainForm.NotesPanel.method_20(this.IconMode);
+                mainForm.NotesPanel.ApplyToolbarSize(this.IconMode);
             }
         }
         catch (Exception exception)

@@ -85,7 +85,7 @@ internal abstract class TableExportBase
                 }
                 if (format == TableFormat.SQL)
                     exporter.method_4(link, tableName, table, sqlColumnIds, log);
-                else if (format == TableFormat.ACCESS)
+                else if (format == TableFormat.MDB)
                     AccessDatabase.smethod_38(outputPath, tableName, table, sqlColumnIds, log);
                 else
                     StoreAsRrmTextTable(tableFolderPath, tableName, table, sqlColumnIds, log, action);

@@ -88,8 +88,8 @@ internal class TimeseriesGridLayer : ImportFormatBase
         string message = layerName + AppConstants.ColonSeparator() + string.Format(Localizer2.GetLocalizedString("5453"), "Grid") + "\r\n\r\n";
         try
         {
-            TGIS_LayerVector tGIS_LayerVector = this.radarManager.FindVectorLayer(layerName);
-            if (tGIS_LayerVector != null && tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon && this.CheckGridLayer(tGIS_LayerVector))
+            TGIS_LayerVector tGIS_LayerVector = this.radarData.FindVectorLayer(layerName);
+            if (tGIS_LayerVector != null && tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon && this.IsValidLayer(tGIS_LayerVector))
             {
                 if (!RadarDataManager.TryFindIdField(tGIS_LayerVector, out idField))
                 {

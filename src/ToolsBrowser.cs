@@ -196,7 +196,7 @@ public class toolsBrowser : MyPopup
         ToolSpecification treeItemsType5 = new ToolSpecification(Localizer2.GetLocalizedString("6801"), Localizer2.GetLocalizedString("7260"), PCSWMM.Enums.TToolsType.RemoveDeadends, 70);
         ToolSpecification tool6 = new ToolSpecification(Localizer2.GetLocalizedString("6834"), Localizer2.GetLocalizedString("7262"), PCSWMM.Enums.TToolsType.Renumber, 72);
         ToolSpecification treeItemsType6 = new ToolSpecification(Localizer2.GetLocalizedString("6582"), Localizer2.GetLocalizedString("7263"), PCSWMM.Enums.TToolsType.CleanPolygon, 60);
-        string areaDescription = FormSetArea.smethod_3(Localizer2.GetLocalizedString("7264"));
+        string areaDescription = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7264"));
         ToolSpecification treeItemsType7 = new ToolSpecification(Localizer2.GetLocalizedString("7130"), areaDescription, PCSWMM.Enums.TToolsType.Simplify, 88);
         ToolSpecification treeItemsType8 = new ToolSpecification(Localizer2.GetLocalizedString("7265"), Localizer2.GetLocalizedString("7266"), PCSWMM.Enums.TToolsType.Voronoi, 93);
         ToolSpecification treeItemsType9 = new ToolSpecification(Localizer2.GetLocalizedString("7169"), Localizer2.GetLocalizedString("7267"), PCSWMM.Enums.TToolsType.SubSchematic, 90);

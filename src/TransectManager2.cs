@@ -3271,7 +3271,7 @@ public partial class TransectManager2
             TGIS_Point crossing;
             if (TryGetMidpointCrossing(shape, conduit, out crossing))
             {
-                section.tgis_Point_1 = crossing;
+                section.crossingPoint = crossing;
                 if (section.TryLocateStation(section.GetDistanceToPoint(shape.AsArc())))
                 {
                     located = true;

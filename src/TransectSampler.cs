@@ -167,7 +167,7 @@ internal class TransectSampler
 		this.demLayer.Active = flag;
 		this.transectManager.DeleteInvalidTransects(this.transectLayer);
 		progress.Finish();
-		this.formMain.LayerTree.RefreshNodes();
+		this.formMain.LayerTree.RefreshGallery();
 		transects.MarkDirty();
 		this.formMain.RefreshAttributesAsync();
 	}

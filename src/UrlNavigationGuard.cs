@@ -150,7 +150,7 @@ internal class UrlNavigationGuard
 		}
 		catch (Exception ex)
 		{
-			AppHelpers.ShowException(ex, null);
+			AppHelpers.ShowErrorDialog(ex, null);
 		}
 		return result;
 	}

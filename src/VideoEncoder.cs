@@ -132,10 +132,10 @@ public class VideoEncoder
         streamInfo.Compression = this.frameSize;
         streamInfo.ImageSize = -1;
         streamInfo.Resolution = 0;
-        streamInfo.gstruct21_0.uint_1 = 0u;
-        streamInfo.gstruct21_0.uint_0 = 0u;
-        streamInfo.gstruct21_0.uint_3 = (uint)this.height;
-        streamInfo.gstruct21_0.uint_2 = (uint)this.width;
+        streamInfo.Extra.Part1 = 0u;
+        streamInfo.Extra.Part0 = 0u;
+        streamInfo.Extra.Part3 = (uint)this.height;
+        streamInfo.Extra.Part2 = (uint)this.width;
         streamInfo.ColorsUsed = 0;
         streamInfo.ColorsImportant = 0;
         streamInfo.Palette = new ushort[64];

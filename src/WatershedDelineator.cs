@@ -1173,7 +1173,7 @@ internal class WatershedDelineator
 			return;
 		}
 		mainForm.gclass34_0.method_24();
-		Dictionary<string, int> dictionary = FormShapeUnion.smethod_2();
+		Dictionary<string, int> dictionary = FormShapeUnion.BuildFieldIndexMap();
 		List<long> shapeIds = new List<long>();
 		for (int i = 0; i < list.Count; i++)
 		{
@@ -1197,7 +1197,7 @@ internal class WatershedDelineator
 				try
 				{
 					conduitLayer.SuspendFieldEvents();
-					shape = FormShapeUnion.smethod_3(conduitLayer, shapeIds, null, numericFieldNames, dictionary, fieldMap, out TGIS_Shape _);
+					shape = FormShapeUnion.UnionLinkShapes(conduitLayer, shapeIds, null, numericFieldNames, dictionary, fieldMap, out TGIS_Shape _);
 				}
 				finally
 				{
@@ -4974,7 +4974,7 @@ internal class WatershedDelineator
 			return;
 		}
 		PcswmmVectorLayer conduitLayer = (PcswmmVectorLayer)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-		Dictionary<string, int> dictionary = FormShapeUnion.smethod_2();
+		Dictionary<string, int> dictionary = FormShapeUnion.BuildFieldIndexMap();
 		List<long> list3 = new List<long>();
 		for (int i = 0; i < list2.Count; i++)
 		{
@@ -4991,7 +4991,7 @@ internal class WatershedDelineator
 			list.Add(node.Links[0].ID);
 			list.Add(node.Links[1].ID);
 			// Only link pairs that this check accepts are merged.
-			if (!FormShapeUnion.smethod_6(list, out string _))
+			if (!FormShapeUnion.TryGetCommonPrefix(list, out string _))
 			{
 				continue;
 			}
@@ -5051,7 +5051,7 @@ internal class WatershedDelineator
 			try
 			{
 				conduitLayer.SuspendFieldEvents();
-				shape = FormShapeUnion.smethod_3(conduitLayer, list3, null, numericFieldNames, dictionary, fieldMap, out TGIS_Shape _);
+				shape = FormShapeUnion.UnionLinkShapes(conduitLayer, list3, null, numericFieldNames, dictionary, fieldMap, out TGIS_Shape _);
 			}
 			finally
 			{

@@ -118,7 +118,7 @@ internal class LabelOverlay : SelectionBox
         // stays null after the conditional trim.
         if (position >= 0 && position < this.htmlLayout.Runs.Count)
         {
-            return this.htmlLayout.Runs[position].string_0?.Trim();
+            return this.htmlLayout.Runs[position].Text?.Trim();
         }
         return string.Empty;
     }

@@ -69,7 +69,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     }
                     else if (slot.Stage == ProcessStage.Value2 && exceedancePlot != null)
                     {
-                        exceedancePlot.method_37();
+                        exceedancePlot.RedrawAnnotations();
                     }
                     try
                     {
@@ -98,7 +98,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
                 else if (slot.Stage == ProcessStage.Value2)
                 {
-                    exceedancePlot.method_37();
+                    exceedancePlot.RedrawAnnotations();
                 }
                 else if (Renderer != null)
                 {
@@ -614,7 +614,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         isDeriveEnabled = !isDeriveEnabled;
         CommandFavoriteNew.Checked = isDeriveEnabled;
-        errFn.ncommand_0.Checked = isDeriveEnabled;
+        errFn.refreshCommand.Checked = isDeriveEnabled;
     }
 
     internal void HideErrorLabel()
@@ -648,7 +648,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
         try
         {
-            if (dgvEvents.method_16() && IsScatterTabSelected())
+            if (dgvEvents.HasSelectedRows() && IsScatterTabSelected())
             {
                 Dictionary<string, int> selection = GetSelectedNameIndices(dgvEvents);
                 EventsManager.method_1(true);
@@ -662,7 +662,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 {
                     RefreshChartIfActive();
                 }
-                if (dgvEvents.method_15())
+                if (dgvEvents.HasSingleSelectedRow())
                 {
                     EventsManager.method_40(null, dgvEvents.SelectedRows[0].Cells[0].Value.ToString(), true);
                 }
@@ -676,7 +676,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
     private void graphScatter_MouseUp_1(object sender, MouseEventArgs e)
     {
-        if (e.Button == MouseButtons.Right && dgvEvents.Visible && dgvEvents.method_16())
+        if (e.Button == MouseButtons.Right && dgvEvents.Visible && dgvEvents.HasSelectedRows())
         {
             dgvEvents.ClearSelection();
         }

@@ -262,7 +262,7 @@ internal class ExportJob
 				{
 					for (int i = 0; i < value.Sources.Count; i++)
 					{
-						string location = value.Sources[i].string_3;
+						string location = value.Sources[i].Units;
 						LocationStyle style = mainForm.Graph.gclass69_0.method_2(location);
 						ini.method_3("Tmp saved locations", style.Key, style.Color.ToArgb() + "," + style.LineType.ToString() + "," + style.PointType.ToString());
 					}

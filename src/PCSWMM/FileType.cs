@@ -1875,9 +1875,9 @@ namespace PCSWMM
             {
                 FormOpenDatabase formOpenDatabase = new FormOpenDatabase(AppContext.MainForm, false);
 
-                formOpenDatabase.unitsLabel = content;
-                formOpenDatabase.selectedItemName = fileName;
-                formOpenDatabase.TargetFile = this;
+                formOpenDatabase.fileText = content;
+                formOpenDatabase.sourceKey = fileName;
+                formOpenDatabase.targetFileType = this;
                 DialogResult dialogResult = formOpenDatabase.ShowDialog();
                 formOpenDatabase.Dispose();
 
@@ -1902,9 +1902,9 @@ namespace PCSWMM
         {
             FormOpenDatabase formOpenDatabase = new FormOpenDatabase(AppContext.MainForm, false);
 
-            formOpenDatabase.velocityUnits = tsb.FilePath;
-            formOpenDatabase.selectedItemName = Path.GetFileName(tsb.FilePath);
-            formOpenDatabase.TargetFile = tsb;
+            formOpenDatabase.filePath = tsb.FilePath;
+            formOpenDatabase.sourceKey = Path.GetFileName(tsb.FilePath);
+            formOpenDatabase.targetFileType = tsb;
 
             if (formOpenDatabase.ShowDialog() == DialogResult.OK && tsb != null && tsb.Fns.Count > 0)
             {

@@ -398,7 +398,7 @@ public class Filter : MyPopup
         // The builder opens with the current query text and replaces it only when it closes with
         // OK. Cancel leaves the text as it was.
         FormBuildQuery query = new FormBuildQuery(this.formMain) { ResultQuery = this.txtQuery.Text };
-        query.method_6(this.table);
+        query.SetDataTable(this.table);
         if (query.ShowDialog() == DialogResult.OK)
         {
             this.txtQuery.Text = query.ResultQuery;

@@ -255,7 +255,7 @@ namespace PCSWMM
 
             // if input session, use previous size
             double size = this.CurrentSettings.burnDistance;
-            SelectLayer(cmbDEM, this.CurrentSettings.tgis_LayerPixel_0 != null ? this.CurrentSettings.tgis_LayerPixel_0.Name : null);
+            SelectLayer(cmbDEM, this.CurrentSettings.demLayer != null ? this.CurrentSettings.demLayer.Name : null);
             if (size > 0) this.CurrentSettings.burnDistance = size;
 
             if (!string.IsNullOrEmpty(this.CurrentSettings.userChannelsLayerName))
@@ -369,7 +369,7 @@ namespace PCSWMM
                     cmbDEM.Focus();
                     return;
                 }
-                this.CurrentSettings.tgis_LayerPixel_0 = DEM;
+                this.CurrentSettings.demLayer = DEM;
 
                 // Zero or a negative value is rejected, and the field is selected so the user can
                 // retype it.

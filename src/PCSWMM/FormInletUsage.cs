@@ -322,7 +322,7 @@ using PCSWMM;
                 {
                     this.formMain.RefreshViewer();
                 }
-                if (this.formMain.GIStable.HasPendingChanges())
+                if (this.formMain.GIStable.IsExtraTabSelected())
                 {
                     this.formMain.ApplyStableStateAt(36);
                 }

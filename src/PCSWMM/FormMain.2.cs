@@ -384,7 +384,7 @@ using ScintillaNET;
                 {
                     this.RefreshViewer();
                 }
-                this.tablesPanel.RefreshItems();
+                this.tablesPanel.RefreshGallery(this.tablesPanel.IsFiltered());
                 this.PromptCoordinateFix();
                 this.OpenExercisePage();
             }
@@ -682,7 +682,7 @@ using ScintillaNET;
             this.RightStatus.LoadContent(this.projectFile.StatusBookmarkText, this.projectFile.StatusStyleText);
             this.RightStatus.SetHidden(!this.statusDockWindow.Visible);
             this.UpdateRunStatus(true);
-            GIStable.RefreshTables();
+            GIStable.RefreshForProject();
             this.poiManager.PlaceAllPois();
             this.RefreshCurrentView();
             this.SetAutoSaveInterval(this.AutoSaveMinutes);

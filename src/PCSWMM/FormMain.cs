@@ -286,16 +286,16 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			layerCtrl.method_15();
 			Graph.method_36();
 			attrCtrl.method_17();
-			NotesPanel.method_4();
+			NotesPanel.ApplyColorScheme();
 			GIStable.method_80();
 			MapPanel.method_203();
 			HydraulicPanel.method_184();
 			Documentation.ApplyTheme();
-			scriptsForm.method_52();
+			scriptsForm.ApplyColorScheme();
 			DetailsPanel?.method_95();
 			RightStatus?.method_95();
-			pnlMain.method_1();
-			BackstageToggle.method_0();
+			pnlMain.ApplyTheme();
+			BackstageToggle.ApplyPalette();
 			UpdateRunStatus(false);
 			statusBar.Palette.BlendStyle = (BlendStyle)1;
 			if (staRadarWait != null)
@@ -721,9 +721,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				targetFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 			}
-			formUnpackageProject.string_0 = targetFolder;
+			formUnpackageProject.TargetFolder = targetFolder;
 			DialogResult dialogResult = formUnpackageProject.ShowDialog();
-			targetFolder = formUnpackageProject.string_0;
+			targetFolder = formUnpackageProject.TargetFolder;
 			formUnpackageProject.Dispose();
 			// The network check runs on the chosen folder before the dialog result is looked at.
 			if (!CheckNetworkWarning(targetFolder))
@@ -739,7 +739,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				return false;
 			}
-			packager.notifyMe = formUnpackageProject.bool_1;
+			packager.notifyMe = formUnpackageProject.NotifyMe;
 			if (!packager.LoadProjectPackage(targetFolder, projectPath, modelPath, false))
 			{
 				return false;
@@ -990,7 +990,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			ProjectCtrl.pnlRadarProject.Visible = true;
 			ProjectCtrl.ngalleryPanel_0.Visible = false;
 			ProjectCtrl.method_59(projectPath);
-			BackstageView.method_23(projectPath, null);
+			BackstageView.AddRecentFile(projectPath, null);
 			ProjectCtrl.bool_1 = false;
 		}
 		PoiLayerManager.LoadPoiFile(GetNotes());
@@ -1015,7 +1015,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		if (projectLoader.TryGetGridProcessor(out var importFormat))
 		{
-			importFormat.vmethod_3();
+			importFormat.ClearState();
 			ProjectCtrl.method_62();
 		}
 		RefreshCurrentView();

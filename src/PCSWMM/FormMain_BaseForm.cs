@@ -756,7 +756,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				field.class261_0 = parser;
 				field.class261_0.AssignField(field);
 			}
-			VectorLayerExtensions.GetOrCreateLayerWrapper(layer)?.method_11();
+			VectorLayerExtensions.GetOrCreateLayerWrapper(layer)?.ResetCache();
 			List<bool> flags = new List<bool>();
 			List<int> indices = new List<int>();
 			FormReplace.CollectFieldFlags(layer, field.Name, flags, indices);
@@ -800,7 +800,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		BackstageView.BringToFront();
 		BackstageView.Visible = true;
-		BackstageView.method_26(page);
+		BackstageView.ShowHelpTopic(page);
 	}
 
 	public void DockWindowToSide()

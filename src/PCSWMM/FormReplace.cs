@@ -35,7 +35,7 @@ using PCSWMM;
 			// layer.
 			if (this.ignoreSelection && this.layer != null)
 			{
-				VectorLayerExtensions.GetOrCreateLayerWrapper(this.layer).method_36();
+				VectorLayerExtensions.GetOrCreateLayerWrapper(this.layer).RebuildFieldNodes();
 			}
 		}
 
@@ -104,7 +104,7 @@ using PCSWMM;
 					if (this.selectedField.Expression.ExprType != default(LevelKind))
 					{
 						this.txtExpression.ReadOnly = true;
-						this.toolbar.Visible = false;
+						this.editorToolbar.Visible = false;
 						this.txtExpression.ForeColor = Color.Gray;
 						this.CreateExprBalloon();
 						this.ShowSpecialHint(this.selectedField.Expression.ExprType);
@@ -740,7 +740,7 @@ using PCSWMM;
 							var layerWrapper = VectorLayerExtensions.GetOrCreateLayerWrapper(this.layer);
 							if (layerWrapper != null)
 							{
-								layerWrapper.method_11();
+								layerWrapper.ResetCache();
 							}
 							base.Close();
 							return;

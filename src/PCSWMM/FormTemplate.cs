@@ -132,6 +132,23 @@ using PCSWMM;
 		}
 
 		/// <summary>
+		/// The frames left in the animation that drives the recording: the map's when the map
+		/// animation steps it, else the profile's; 0 when neither does.
+		/// </summary>
+		int INamedLayer.GetLayerIndex()
+		{
+			if (this.objectFilter != null)
+			{
+				return ((INamedLayer)this.mainForm.MapPanel).GetLayerIndex();
+			}
+			if (this.templateFilter != null)
+			{
+				return this.mainForm.HydraulicPanel.GetLayerIndex();
+			}
+			return 0;
+		}
+
+		/// <summary>
 		/// The timer is started before the command is checked. Ticks that arrive before method_9
 		/// completes only capture frames once IsRecording is true.
 		/// </summary>
@@ -140,7 +157,7 @@ using PCSWMM;
 			this.StartRecordingTimer();
 			this.CdCommand.Checked = true;
 			this.videoPlayer.StartRecording();
-			this.videoPlayer.method_9();
+			this.videoPlayer.ShowSelectionOverlay();
 		}
 
 		/// <summary>
@@ -871,12 +888,12 @@ using PCSWMM;
 				this.pageCanvas.BackColor = Color.White;
 				this.pageCanvas.BringToFront();
 				this.pageCanvas.Dock = DockStyle.Fill;
-				this.pageCanvas.MouseUp += new MouseEventHandler(this.pageCanvas_MouseUp);
+				this.pageCanvas.MouseUp += new MouseEventHandler(this.gcontrol9_0_MouseUp);
 				this.pageCanvas.Mode = ImageViewer.ViewMode2.None;
 				this.EditModeCommand.Checked = false;
 				this.SelectModeCommand.Checked = true;
 				this.pnlPage.Dock = DockStyle.Fill;
-				this.pageCanvas.Leave += new EventHandler(this.pageCanvas_Leave);
+				this.pageCanvas.Leave += new EventHandler(this.gcontrol9_0_Leave);
 				this.pageCanvas.UseGradientBackground = false;
 				this.pageCanvas.BackColor = NUIManager.Palette.Control;
 				this.pageCanvas.PanCursor = Cursors.Default;
@@ -893,7 +910,7 @@ using PCSWMM;
 				FormTemplate.ConfigureGallery(this.galPages);
 				this.galPages.ItemClick += new NGalleryItemEventHandler(this.galPages_ItemClick);
 				this.ResizePageItems();
-				this.printPage.CreateTemplate(this.templateMode);
+				this.printPage.CreateTemplate(this.mode);
 				this.SetTitle(Localizer2.GetLocalizedString("5625"));
 				this.currentTemplateName = null;
 				// A named page is recorded once in the recent list and remembered so closing can
@@ -910,7 +927,7 @@ using PCSWMM;
 				this.SelectObject(this.printPage);
 				this.propGrid.Location = new Point(this.propGrid.Location.X, this.titleAttributes.Bounds.Bottom - 1);
 				this.galPages.MouseEnter += new EventHandler(this.galPages_MouseEnter);
-				this.pageCanvas.MouseEnter += new EventHandler(this.pageCanvas_MouseEnter);
+				this.pageCanvas.MouseEnter += new EventHandler(this.gcontrol9_0_MouseEnter);
 				this.UpdateToolbarLayout(true);
 			}
 			catch (Exception ex)

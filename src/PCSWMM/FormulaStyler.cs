@@ -57,13 +57,13 @@ namespace PCSWMM
 
         protected override string ResolveCompletionPrefix(string prefix)
         {
-            return lexer.ResolveCompletionPrefix(prefix);
+            return lexer.CheckForAutoComplete(prefix);
         }
 
         protected override string BuildCompletionText(Line line, string[] lines, bool self)
         {
          
-            return lexer.BuildCompletionText(lines);
+            return lexer.CheckForAutoComplete(lines);
         }
 
 

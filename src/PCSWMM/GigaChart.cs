@@ -23,7 +23,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowEventTitleSetting, EventsManager.ncommand_11.Checked);
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowErrorAnnotationSetting, GetIsDeriveEnabled());
 			AppHelpers.WriteRegistryObject(GraphSection, GeneralGroup, ShowObjectiveSetting, ForceRedraw);
-			AppHelpers.WriteRegistryInt(GraphSection, GeneralGroup, EditTabName, editControl.method_13());
+			AppHelpers.WriteRegistryInt(GraphSection, GeneralGroup, EditTabName, editControl.GetSelectedIndex());
 			// Enum settings are stored by member name through ToString. Renaming an enum member
 			// changes the stored string, so values saved earlier will no longer match it when read
 			// back.
@@ -332,15 +332,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				else if (dXVal < scaleFactor && scaleFactor < dXVal2)
 				{
 					dataEditMode = true;
-					if (Graph.method_4())
+					if (Graph.ImageDirty)
 					{
 						// An X value of -1 is written to the first line annotation before the
 						// chart is refreshed.
 						Graph.PeAnnotation.Line.XAxis[0] = -1.0;
 						Graph.Refresh();
-						Graph.method_7();
+						Graph.RefreshImage();
 					}
-					Graph.method_1(YesNo.Value1);
+					Graph.Mode = YesNo.Value1;
 				}
 			}
 		}
@@ -649,17 +649,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	{
 		// The same list is passed to every dependent panel, so they all see one consistent set of
 		// items.
-		List<ListItem> list = editControl.method_3(mainForm);
+		List<ListItem> list = editControl.BuildItemList(mainForm);
 		objFn.RefreshFunctionList();
-		errFn.method_11(list);
-		storageFn.method_10(list);
-		editControl.method_4(list);
-		patternCreator.method_14();
+		errFn.RefreshFunctionList(list);
+		storageFn.SetSeriesList(list);
+		editControl.RefreshLocationLists(list);
+		patternCreator.RefreshPatternSources();
 		this.EventsManager.method_61(list);
-		treatmentPanel.method_8(list);
+		treatmentPanel.SetSeriesItems(list);
 		FillScatterOptions(list);
 		data.LoadSeries(list);
-		exceedancePlot.method_10(list);
+		exceedancePlot.PopulateSeriesChoices(list);
 		idfTab.method_11();
 	}
 

@@ -628,8 +628,8 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                     // These values are read before the form is disposed on the next lines.
                     // coordinateSystem is set even when the dialog is cancelled, so a false result
                     // can still return a non-null system.
-                    coordinateSystem = formCS.tgis_CSCoordinateSystem_0;
-                    FieldCatalog.MapUnitKind mapUnits = formCS.genum0_0;
+                    coordinateSystem = formCS.selectedSystem;
+                    FieldCatalog.MapUnitKind mapUnits = formCS.selectedUnits;
                     bool applyToAll = formCS.applyToAllLayers;
                     formCS.Dispose();
                     formCS = null;
@@ -870,7 +870,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
                 if (extentManager.hasPendingExtent)
                 {
-                    TGIS_Extent tGIS_Extent = extentManager.tgis_Extent_0;
+                    TGIS_Extent tGIS_Extent = extentManager.pendingExtent;
                     extentManager.CancelBackgroundWork();
                     this.mainForm.method_515(true, tGIS_Extent );
                 }

@@ -381,7 +381,7 @@ using Properties = PCSWMM.Properties;
 				legend.Visible = legendCommand.Checked;
 
 				if (legendCommand.Checked) {
-					legend.EnsurePositionVisible(legend.Location.X, legend.Location.Y);
+					legend.MoveTo(legend.Location.X, legend.Location.Y);
 					legend.BringToFront();
 					// RefreshLegend only rebuilds a visible legend, so it has to run after Visible
 					// is set.
@@ -395,14 +395,14 @@ using Properties = PCSWMM.Properties;
 		internal void RefreshLegend() {
 			// A hidden legend is not rebuilt, and showing it again calls this method.
 			if (legend.Visible) {
-				legend.Rebuild();
+				legend.ReloadLayers();
 			}
 		}
 
 		internal void AddLegendItem(MapLegend legendItem) {
 			// A null or empty item list leaves the legend as it is, so items are only added to a
 			// legend that already holds some.
-			if (legend.Items == null || legend.Items.Count == 0) {
+			if (legend.legendItems == null || legend.legendItems.Count == 0) {
 				return;
 			}
 
@@ -428,7 +428,7 @@ using Properties = PCSWMM.Properties;
 				this.Enabled = false;
 				string item = profileSelector.Text;
 				mainForm.OpenReportViewer(item);
-				legend.Items.Clear();
+				legend.legendItems.Clear();
 				RefreshLegend();
 			} catch (Exception ex) {
 				AppHelpers.ShowErrorDialog(ex, null);

@@ -23,7 +23,7 @@ namespace PCSWMM
         {
             // Copies the file as it is and counts the import as good only if the target then
             // exists.
-            FileCopier.smethod_0(sourcePath, targetPath, FileCopier.CopyMode.Replace2);
+            FileCopier.ConvertToShapefile(sourcePath, targetPath, FileCopier.CopyMode.Format2);
             return File.Exists(targetPath);
         }
         public override string GetVersion()

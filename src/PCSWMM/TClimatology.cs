@@ -101,13 +101,13 @@ namespace PCSWMM
 			}
 			for (int i = 0; i < this.SnowMelt.Length; i++)
 			{
-				this.SnowMelt[i] = ModelConstants.string_100[i];
+				this.SnowMelt[i] = ModelConstants.SnowMeltDefaults[i];
 			}
 			for (int i = 0; i < 10; i++)
 			{
-				this.ADCurve[0, i] = ModelConstants.string_107[i];
+				this.ADCurve[0, i] = ModelConstants.ADCurveDefaults[i];
 				// Both rows of the curve start with the same defaults.
-				this.ADCurve[1, i] = ModelConstants.string_107[i];
+				this.ADCurve[1, i] = ModelConstants.ADCurveDefaults[i];
 			}
 		}
 

@@ -222,6 +222,8 @@ namespace Nevron.UI.WinForm.Controls
 	{
 		public NButton() { Renderer = CreateRendererCore(); }
 
+		public NVisibility Visibility { set => Visible = value != NVisibility.Collapsed; }
+
 		protected virtual NButtonRenderer CreateRendererCore() => new NButtonRenderer(this);
 	}
 

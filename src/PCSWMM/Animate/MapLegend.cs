@@ -250,7 +250,7 @@ namespace PCSWMM.Animate
             nPopup.PlacementTarget = toolbar;
             // The editor control is shared between popups; ShowOptionsPopup restores its size
             // after every use.
-            nPopup.HostedControl = Editor.method_0();
+            nPopup.HostedControl = Editor.GetPanel();
             // With no accept key, pressing Enter inside the editor does not close the popup.
             nPopup.AcceptKey = Keys.None;
             nPopup.Owner = formMain;
@@ -307,8 +307,8 @@ namespace PCSWMM.Animate
                     // sits just above the toolbar.
                     int x = base.Width - optionsPopupCommand.VisualState.Bounds.Left - 1;
                     nPopup.PlacementInfo.Offset = new NPoint(x, -2 - toolbar.Height);
-                    Editor.method_8();
-                    Control editorControl = Editor.method_0();
+                    Editor.RebuildTree();
+                    Control editorControl = Editor.GetPanel();
                     // The popup is 4 px larger than the editor in each direction to leave room for
                     // its frame.
                     nPopup.Size = new NSize(editorControl.Size.Width + 4, editorControl.Size.Height + 4);
@@ -513,7 +513,7 @@ namespace PCSWMM.Animate
             // Clears the items so that they are rebuilt using the newly localized strings, then
             // resized to fit.
             legendItems.Clear();
-            Editor.method_7();
+            Editor.UpdateHintText();
             ResizeToContent();
         }
 

@@ -12,7 +12,7 @@ namespace PCSWMM.Animate
   /// Records frames from a rectangle of a target control to temporary PNG files, then encodes them
   /// into one video file with a logo stamped on each frame.
   /// </summary>
-  internal class Video
+  internal partial class Video
   {
 
     #region FIELDS
@@ -348,7 +348,7 @@ namespace PCSWMM.Animate
       TaskDialog dialog = new TaskDialog(null);
       dialog.method_8(0, PCSWMM.Properties.Resources.video48, Localizer2.GetLocalizedString("2383"), Localizer2.GetLocalizedString("2384"));
       dialog.method_8(1, PCSWMM.Properties.Resources.OpenProject, Localizer2.GetLocalizedString("2385"), Localizer2.GetLocalizedString("2386"));
-      dialog.method_10(Localizer2.GetLocalizedString("2103"), Localizer2.GetLocalizedString("2387"), string.Format("{0} ({1})", Path.GetFileName(fileName), ProjectInfo.smethod_5(fileName)), TaskDialogButtons.Cancel, 0);
+      dialog.method_10(Localizer2.GetLocalizedString("2103"), Localizer2.GetLocalizedString("2387"), string.Format("{0} ({1})", Path.GetFileName(fileName), ProjectInfo.GetFileSizeText(fileName)), TaskDialogButtons.Cancel, 0);
       int choice = dialog.method_11();
       if (choice == 0)
       {

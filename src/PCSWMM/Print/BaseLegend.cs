@@ -578,7 +578,7 @@ namespace PCSWMM.Print
 			// converted by InchPerMM, then scaled to output pixels by fontScale, and the margin is
 			// subtracted.
 			float columnWidth = this.RealSize.Width / (float)this.NumColumn;
-			if (this.TopPage != null && this.TopPage.method_40() == FieldCatalog.TUnitSystem.SI)
+			if (this.TopPage != null && this.TopPage.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 			{
 				columnWidth /= InchPerMM;
 			}

@@ -504,7 +504,7 @@ namespace PCSWMM.Print
                     {
                         Enums.TFontSize fontSize;
                         this.Font = ReadFontXml(reader, errors, Name, out fontSize);
-                        if (fontSize != Enums.TFontSize.fs_NoChange)
+                        if (fontSize != Enums.TFontSize.Custom)
                         {
                             this.FontStyle.SetFontSize(fontSize);
                         }

@@ -456,7 +456,7 @@ using PCSWMM.Scripts;
 
             splitMain.Panel1Collapsed = false;
 
-            codeExplorer.Header.method_10(false);
+            codeExplorer.Header.UseDarkBackground = false;
 
             lnOverStatus.Visible = (statusBar.Visible = !((object)this.TopLevelControl == mainForm));
 
@@ -505,7 +505,7 @@ using PCSWMM.Scripts;
 
                 splitMain.Panel1Collapsed = true;
 
-                codeExplorer.Header.method_10(true);
+                codeExplorer.Header.UseDarkBackground = true;
 
                 lnOverStatus.Visible = (statusBar.Visible = !((object)this.TopLevelControl == mainForm));
 

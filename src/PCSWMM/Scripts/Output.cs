@@ -28,6 +28,14 @@ namespace PCSWMM.Scripts
             Write(text);
         }
 
+        /// <summary>
+        /// Whether the output box is on screen, so text written here is seen.
+        /// </summary>
+        public bool IsOpen
+        {
+            get { return !txtOutput.IsDisposed && txtOutput.Visible; }
+        }
+
         public override void Write(string context)
         {
             try

@@ -286,7 +286,7 @@ namespace PCSWMM.Scripts
                     formMain_.Invoke(new Action(() =>
                     {
                         string str;
-                        if (FormFloodTransect.TryLoadDemLayer(value, out str))
+                        if (FormFloodTransect.AddDemLayer(value, out str))
                         {
                             lyrName = str;
                         }

@@ -185,7 +185,7 @@ namespace PCSWMM.Scripts
                     lyr.TagInternal = 0; //new layers are created with -1 which triggers another check, so set it to 0
                     // The in-memory layer has no file, so its name doubles as its path.
                     lyr.Path = lyrName;
-                    AppContext.MainForm.layerCtrl.Legend.UpdateStyle();
+                    AppContext.MainForm.layerCtrl.LayerTree.RefreshGallery();
                     lyr.Params.Marker.Style = TGIS_MarkerStyle.Circle;
                     lyr.Params.Marker.Size = 200;
                     lyr.Params.Marker.Color = TGIS_Color.Black;

@@ -67,7 +67,7 @@ namespace PCSWMM.Scripts
 			}
 			// HOTSTART, DRAINAGE, RDII and RUNOFF need an explicit USE or SAVE, except when
 			// removing. INFLOWS is forced to USE and OUTFLOWS to SAVE, whatever was passed.
-			if (this.type != InterfaceFileType.HOTSTART && this.type != InterfaceFileType.DRAINAGE && this.type != InterfaceFileType.RDII)
+			if (this.type != InterfaceFileType.HOTSTART && this.type != InterfaceFileType.RAINFALL && this.type != InterfaceFileType.RDII)
 			{
 				if (this.type != InterfaceFileType.RUNOFF)
 				{

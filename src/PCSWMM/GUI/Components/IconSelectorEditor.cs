@@ -60,7 +60,7 @@ namespace PCSWMM.GUI.Components
         }
         service.DropDownControl((Control) formIconSelector);
         // The selector's result is always returned, even when it matches the current icon.
-        value = (object) formIconSelector.gclass221_0;
+        value = (object) formIconSelector.SelectedIcon;
       }
       return value;
     }
