@@ -59,5 +59,17 @@ public enum FileFormat
 	const_13 = FileEPANET,
 	const_14 = FileSWMM5,
 	const_16 = FileRptCreatedByPCSWMM,
-	Tsb = FileTimeseries
+	Tsb = FileTimeseries,
+	// Names some callers use, by what the callers do with them.
+	/// <summary>The model's own results, first of the chart's file nodes.</summary>
+	Value12 = FileSWMM5,
+	ScenarioOutput = FileScenario,
+	/// <summary>Series of the model's time series table, read stepwise.</summary>
+	Table = FileSwmmTimeseries,
+	/// <summary>The files whose series share one time array.</summary>
+	Encoding = FileScenario,
+	Byte = FileRainfallRunoffModel,
+	/// <summary>Daily values imported through the DSS reader.</summary>
+	DAILY = FileDssData,
+	Events = FileDataBase
 }

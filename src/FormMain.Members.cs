@@ -200,7 +200,7 @@ public partial class FormMain
 	internal TGIS_Layer GetSelectedLayer() => GetCurrentLayer();
 
 	// Dialogs take the main window's font and button look.
-	internal static void smethod_37(Form form) => ApplyButtonTheme(form);
+	internal static void smethod_37(Control form) => ApplyButtonTheme(form);
 
 	internal static void ApplyFormStyle(Form form) => ApplyButtonTheme(form);
 

@@ -356,7 +356,9 @@ public partial class FormMain
 	// The map's animation control.
 	internal MapControl GetAnimator() => MapPanel;
 
-	internal LayerVisibilityManager GetLayerManager() => LayerOps;
+	// The callers of the layer manager ask about the model's own layers and look their shapes up
+	// by name, which the window does itself.
+	internal FormMain GetLayerManager() => this;
 
 	internal FileRegistry ResultSets => fileRegistry;
 

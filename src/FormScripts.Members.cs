@@ -74,6 +74,33 @@ public partial class FormScripts
 
     private void deleteCommand_Click(object sender, CommandEventArgs e) => ncommand_41_Click(sender, e);
 
+    /// <summary>The print command (text 2242, as the other panels' print commands).</summary>
+    private void closeCommand_Click(object sender, CommandEventArgs e) => ncommand_35_Click(sender, e);
+
+    /// <summary>The find command (text 2052, as the other find buttons).</summary>
+    private void copyCommand_Click(object sender, CommandEventArgs e) => ncommand_39_Click(sender, e);
+
+    internal void method_15(FormMain.ExportMode iconSize) => ApplyIconSize(iconSize);
+
+    internal int method_17() => GetIconSize();
+
+    /// <summary>As the map panel: only the docked (Alternate) toolbar follows the width.</summary>
+    internal void method_19(bool widened) => ApplyIconSize(FormMain.ExportMode.Alternate);
+
+    internal void WriteOutput(string text) => WriteOutputLine(text);
+
+    internal void SetDrawingSuspended(bool suspended)
+    {
+        if (suspended)
+        {
+            SuspendLayout();
+        }
+        else
+        {
+            ResumeLayout();
+        }
+    }
+
     internal void RunScript(string scriptPath, PyInterpreter interpreter) => RunScriptAsync(scriptPath, interpreter);
 
     /// <summary>

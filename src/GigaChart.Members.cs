@@ -272,4 +272,73 @@ public partial class GigaChart
 	// On closing a project every tab, graph and list is reset.
 	internal void ResetGraph(bool keepProject) { ClearAll(keepProject); }
 	internal void RefreshChart() { RefreshCharts(); }
+
+	// The graph-properties command appears twice (toolbar and file tree menu); enable-all imports
+	// the graph's series into the SWMM model.
+	private void CommandUnlock_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { GraphPropertiesCommand_Click(sender, e); }
+	private void CommandEnableAll_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ImportTimeseriesCommand_Click(sender, e); }
+	internal ComboBoxWithDefaultText groupList { get { return unitsCombo; } set { unitsCombo = value; } }
+	internal void GraphToDisplay(List<FileType> fileTypeCollection) { LoadFiles(fileTypeCollection); }
+	internal void SetGraphToolType(GraphToolsTypes toolType) { ShowGraphTool(toolType); }
+	internal void LoadLocationNodes(TreeNode node, bool expand) { LoadFunctionNodes(node, expand); }
+	internal void ConvertFunctionToIntensity(FileType fileType, int functionIndex) { SetRainfallUnits(fileType, functionIndex); }
+	internal void ZoomExtents() { UndoZoom2(); }
+	internal void method_153() { UpdateCommandStates(); }
+	internal FileRegistry GetSource() { return GetProjectModel(); }
+	internal void ApplyGridStyle(DataGridView grid) { ConfigureGrid(grid); }
+	internal void ApplyChartSettings(Pesgo chart) { ApplyGraphAppearance(chart); }
+
+	/// <summary>
+	/// The chart's settings as other views reach them: the graph options (render quality, and
+	/// applying the graph's appearance to another chart) and the current tree selection.
+	/// </summary>
+	internal sealed class ChartSettings
+	{
+		private readonly GigaChart owner;
+		internal readonly SelectionState Selection = new SelectionState();
+
+		internal ChartSettings(GigaChart owner)
+		{
+			this.owner = owner;
+		}
+
+		internal ChartSettings Options { get { return this; } }
+		internal ChartSettings Display { get { return this; } }
+		internal FormGraphProperties.OnOffType RenderQuality { get { return owner.graphStyles.Properties.AntiAlias; } }
+		internal void Apply(Pesgo chart) { owner.ApplyGraphAppearance(chart); }
+	}
+
+	/// <summary>The function, location and series picked in the file tree.</summary>
+	internal sealed class SelectionState
+	{
+		internal string FunctionName;
+		internal string FunctionUnits;
+		internal string FilePrefix;
+		internal string LocationName;
+		internal string SeriesName;
+		internal string SeriesFile;
+	}
+
+	private ChartSettings settings;
+
+	internal ChartSettings chartSettings
+	{
+		get
+		{
+			if (settings == null)
+			{
+				settings = new ChartSettings(this);
+			}
+			return settings;
+		}
+	}
+
+	internal ChartSettings Settings { get { return chartSettings; } }
+	// The time-series files of the graph, as a package takes them.
+	internal List<string> GetTimeSeries(List<string> layerFiles) { return CollectFilePaths(layerFiles); }
+	internal ListItem GetCurrentItem() { return CreateMainTitleItem(); }
+	// The favourite selector in the header shows the current favourite's name.
+	private ProfileSelector titleControl { get { return favoriteSelector; } }
+	private ProfileSelector favoriteCombo { get { return favoriteSelector; } }
+	private GraphStyleSet functionLibrary { get { return graphStyles; } }
 }

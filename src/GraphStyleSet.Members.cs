@@ -25,4 +25,9 @@ public partial class GraphStyleSet
     public FunctionGraph method_1(string functionName, string subtitle) => GetGraphStyle(functionName, subtitle);
 
     internal LocationStyle method_2(string key) => GetLocationStyle(key);
+
+    public ref GraphPropertiesState Settings => ref Properties;
+
+    // The key's two parts are the function name and its units (the subtitle).
+    public FunctionGraph FindGraph(string functionName, string subtitle) => GetGraphStyle(functionName, subtitle);
 }

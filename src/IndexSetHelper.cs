@@ -71,6 +71,119 @@ internal class IndexSetHelper
 		}
 	}
 
+	/// <summary>Sets the uncertainty level of the selected cells of a non-layer table (level 0 clears it).</summary>
+	internal void method_20(int tableId, DataGridView grid, List<int> rows, List<int> columns, int level)
+	{
+		method_41(tableId, grid, rows, columns, null, level);
+	}
+
+	/// <summary>As method_20 for the land use table (27), whose non-general tabs keep their values under the tab's name.</summary>
+	internal void method_41(DataGridView grid, List<int> rows, List<int> columns, string tabName, int level)
+	{
+		method_41(27, grid, rows, columns, tabName, level);
+	}
+
+	private void method_41(int tableId, DataGridView grid, List<int> rows, List<int> columns, string tabName, int level)
+	{
+		for (int i = 0; i < rows.Count; i++)
+		{
+			DataGridViewRow row = grid.Rows[rows[i]];
+			TEntity entity = FindTableEntity(tableId, row);
+			if (entity == null)
+			{
+				continue;
+			}
+			for (int j = 0; j < columns.Count; j++)
+			{
+				if (row.Cells[columns[j]].Selected)
+				{
+					string key = TableKey(tabName, ColumnName(grid.Columns[columns[j]]));
+					if (level > 0)
+					{
+						entity.UserUncertainty[key] = level;
+					}
+					else
+					{
+						entity.UserUncertainty.Remove(key);
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>Colours the cells of a non-layer table by the uncertainty levels of their values.</summary>
+	internal void method_44(int tableId, DataGridView grid)
+	{
+		method_68(tableId, grid, null);
+	}
+
+	/// <summary>As method_44 for the land use table (27) and the given tab (null for the general tab).</summary>
+	internal void method_68(DataGridView grid, string tabName)
+	{
+		method_68(27, grid, tabName);
+	}
+
+	private void method_68(int tableId, DataGridView grid, string tabName)
+	{
+		foreach (DataGridViewRow row in grid.Rows)
+		{
+			TEntity entity = FindTableEntity(tableId, row);
+			if (entity == null)
+			{
+				continue;
+			}
+			foreach (DataGridViewColumn column in grid.Columns)
+			{
+				if (entity.UserUncertainty.TryGetValue(TableKey(tabName, ColumnName(column)), out int level) && level > 0)
+				{
+					DataGridViewCellStyle style = grid.DefaultCellStyle.Clone();
+					style.BackColor = palette.method_27(level);
+					style.Tag = level;
+					row.Cells[column.Index].Style = style;
+				}
+			}
+		}
+	}
+
+	/// <summary>Called before cells are coloured; the levels are kept on the objects themselves, so nothing is to be saved first.</summary>
+	internal void method_129()
+	{
+	}
+
+	/// <summary>Called after cells are coloured: the levels are part of the project, which is now changed.</summary>
+	internal void method_131(DataGridView grid)
+	{
+		mainForm.SetProjectChanged(true);
+	}
+
+	/// <summary>Called once the project settings are read; the levels come with the objects, so there is nothing to reload.</summary>
+	internal void method_96()
+	{
+	}
+
+	private static string TableKey(string tabName, string columnName)
+	{
+		return string.IsNullOrEmpty(tabName) ? columnName : tabName + "." + columnName;
+	}
+
+	/// <summary>The object of a non-layer table row, found by the row's ID column.</summary>
+	private TEntity FindTableEntity(int tableId, DataGridViewRow row)
+	{
+		TProject project = mainForm.GetProject();
+		string idColumn = GISTable.GetTableName();
+		if (project == null || row.DataGridView == null || !row.DataGridView.Columns.Contains(idColumn) || tableId < 0 || tableId >= project.Lists.Length)
+		{
+			return null;
+		}
+		object id = row.Cells[idColumn].Value;
+		TEntity entity = (id == null || id == DBNull.Value) ? null : project.FindEntity(tableId, id.ToString().Trim());
+		if (entity != null && entity.UserUncertainty == null)
+		{
+			entity.UserUncertainty = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+		}
+		return entity;
+	}
+
 	private static string ColumnName(DataGridViewColumn column)
 	{
 		return string.IsNullOrEmpty(column.DataPropertyName) ? column.Name : column.DataPropertyName;

@@ -450,4 +450,342 @@ public partial class MapControl
 	internal void method_306() { StartEditSession(); }
 	internal void AddExtraProperties(CustomProperty customProperty, TGIS_Shape shape, Dictionary<string, int> fieldIndex) { AddCustomProperties(customProperty, shape, fieldIndex); }
 	internal void method_32(bool reloadChildren) { RefreshLocalizedUi(reloadChildren); }
+
+	// The edit tools as the main form's mouse handlers ask for them: the line tool is the Translate
+	// pick, the polygon tool the Rotate pick, the polyline tool the Adjust drag, adding a node the
+	// snap to a reference shape, adding a label the slide along a path.
+	internal bool IsDoubleClickIgnored() { return isProcessingMouse; }
+	internal bool IsVertexEditMode() { return IsEditModeActive(); }
+	internal bool IsAddShapeMode() { return IsStraightenModeActive(); }
+	internal bool IsLineToolActive() { return IsTranslateModeActive(); }
+	internal void AddLinePoint(Point screenPoint, TGIS_Point mapPoint) { HandleOriginMouseDown(screenPoint, mapPoint); }
+	internal bool IsPolygonToolActive() { return IsRotateModeActive(); }
+	internal void AddPolygonPoint(Point screenPoint, TGIS_Point mapPoint) { HandleRotateMouseDown(screenPoint, mapPoint); }
+	internal void FinishPolygon() { ApplyPendingRotation(); }
+	internal bool IsPolylineToolActive() { return IsAdjustModeActive(); }
+	internal void AddPolylinePoint(Point screenPoint) { HandleThrottledClick(screenPoint); }
+	internal void FinishPolyline(Point screenPoint) { HandleAdjustClick(screenPoint); }
+	internal bool IsAddNodeMode() { return IsSnapModeActive(); }
+	internal TGIS_Shape CreateNodeAt(TGIS_Point mapPoint) { return LocateShapeAt(mapPoint); }
+	internal bool TryAddNode(TGIS_Shape shape) { return TryCommitEdit(shape); }
+	internal bool IsAddLabelMode() { return IsSlideModeActive(); }
+	internal bool TryAddLabel(TGIS_Point mapPoint) { return FinishPathEdit(mapPoint); }
+	internal bool IsEditing() { return editState.IsEditing; }
+	internal void SelectPart(TGIS_Shape shape, int part) { EditExistingShape(shape, part); }
+	// A shape pick tool waits on the outlet panel while a location is picked.
+	internal bool IsPickingLocation() { return outletPanel.Visible && outletPanel.Tag is ShapePickTool; }
+	internal void PickLocation(Point screenPoint) { ForwardPointerDown(screenPoint); }
+	// Snapping applies while the edit or draw tool is on; the snap control decides whether a snap is set.
+	internal bool IsSnapEnabled() { return editCommand.Checked || drawCommand.Checked; }
+	internal NCommand SelectCommand { get { return defaultProfileCommand; } set { defaultProfileCommand = value; } }
+
+	/// <summary>
+	/// Finds the shape of the layer within five screen pixels of the point.
+	/// </summary>
+	internal TGIS_Shape LocateShape(TGIS_LayerVector layer, TGIS_Point mapPoint)
+	{
+		if (layer == null)
+		{
+			return null;
+		}
+		return layer.Locate(mapPoint, 5.0 / GisViewer.Zoom, true);
+	}
+
+	// The map tools: 15, edit (16), draw (17), zoom (18) and select (21, by the shape chosen from
+	// its menu); choosing one unchecks the others.
+	private void CheckTool(NCommand tool)
+	{
+		defaultProfileCommand.Checked = tool == defaultProfileCommand;
+		gridCommand.Checked = tool == gridCommand;
+		editCommand.Checked = tool == editCommand;
+		drawCommand.Checked = tool == drawCommand;
+		horizontalPanelsCommand.Checked = tool == horizontalPanelsCommand;
+	}
+	internal void method_101() { CheckTool(horizontalPanelsCommand); }
+	internal void method_103() { CheckTool(drawCommand); }
+	internal void method_106() { CheckTool(defaultProfileCommand); }
+	internal void SetToolEnabled(bool enabled) { editCommand.Enabled = enabled; }
+
+	// The map as other panels drive it.
+	internal void SetMainForm(FormMain form) { mainForm = form; }
+	internal bool NeedsRedraw { get { return ShouldRedrawMap(); } }
+	internal void RefreshMap() { GisViewer.Refresh(); }
+	internal void RedrawMap() { GisViewer.InvalidateWholeMap(); }
+	internal void UpdateCommandStyles(bool hasSelection) { UpdateCommandStates(hasSelection); }
+	internal void EndActiveTool() { StopAnimation(); }
+	internal void SetDrawingSuspended(bool suspended)
+	{
+		if (suspended)
+		{
+			GisViewer.Lock();
+		}
+		else
+		{
+			GisViewer.Unlock();
+		}
+	}
+	// Only the docked (Alternate) toolbar follows the width; ApplyToolbarSize skips an unchanged size.
+	internal void UpdateToolbarLayout(bool widened) { ApplyToolbarSize(FormMain.ExportMode.Alternate); }
+	internal void method_108(bool widened) { UpdateToolbarLayout(widened); }
+	internal void RefreshLayers() { ApplyLayerChanges(); }
+	internal string FormatResultUnits(string units, string suffix, int index, int layerType, FieldCatalog.FieldDefinition[] items) { return GetLabelForItem(units, suffix, index, layerType, items); }
+	internal void BuildResultFields() { RebuildParameterLists(); }
+	internal void method_116(Func<string, string, string> readSetting, Func<string, string, string> readArrowSetting)
+	{
+		LoadSettings(readSetting);
+		LoadArrowSettings(readArrowSetting);
+	}
+	internal void method_76(MapLegend legend) { AddLegendItem(legend); }
+	internal BaseFavorite imethod_9() { return ((IFavoriteStore)this).GetSelected(); }
+
+	// The translate and rotate boxes of the edit panel back at their start.
+	internal void method_98()
+	{
+		tgis_Point_0 = tgis_Point_1;
+		txtBaseX.Text = method_286(tgis_Point_0.X);
+		txtBaseY.Text = method_286(tgis_Point_0.Y);
+		txtTargetX.Text = method_286(tgis_Point_1.X);
+		txtTargetY.Text = method_286(tgis_Point_1.Y);
+		txtDifferenceX.Text = method_286(0.0);
+		txtDifferenceY.Text = method_286(0.0);
+	}
+	internal void method_100()
+	{
+		editState.Distance = 0.0;
+		txtX.Text = method_286(editState.ReferencePoint.X);
+		txtY.Text = method_286(editState.ReferencePoint.Y);
+	}
+	// After a rotation the pivot moves to the centroid of the selected shape, where there is one.
+	internal void method_99()
+	{
+		TGIS_Point centroid;
+		if (TryGetLayerCentroid(out centroid))
+		{
+			editState.ReferencePoint = centroid;
+		}
+		method_100();
+	}
+	private void HandleLargeRotateSelection() { method_99(); }
+
+	/// <summary>
+	/// Names of the map layers now shown.
+	/// </summary>
+	internal List<string> GetVisibleLayerNames()
+	{
+		List<string> names = new List<string>();
+		for (int i = 0; i < GisViewer.Items.Count; i++)
+		{
+			TGIS_Layer layer = (TGIS_Layer)(object)GisViewer.Items[i];
+			if (layer.Active)
+			{
+				names.Add(layer.Name);
+			}
+		}
+		return names;
+	}
+
+	/// <summary>
+	/// The result fields a colour style can show: subcatchment, node, link or 2D cell fields.
+	/// </summary>
+	internal FieldCatalog.FieldDefinition[] GetStyleFields(LayerStyle style)
+	{
+		if (style == mainForm.displaySettings.SubcatchmentStyle)
+		{
+			return FieldSet1;
+		}
+		if (style == mainForm.displaySettings.NodeStyle)
+		{
+			return FieldSet2;
+		}
+		if (style == mainForm.displaySettings.LinkStyle)
+		{
+			return FieldSet3;
+		}
+		if (style == mainForm.displaySettings.DepthStyle || style == mainForm.displaySettings.DirectionStyle)
+		{
+			return FieldSet4;
+		}
+		return null;
+	}
+
+	// The 2D results the animation settings reach through the animator.
+	internal bool Show2D { get { return mainForm.displaySettings.DepthStyle.IsEnabled; } set { mainForm.displaySettings.DepthStyle.IsEnabled = value; } }
+	internal int VectorSize { get { return mainForm.GetMeshBuilder().ArrowScale; } set { mainForm.GetMeshBuilder().ArrowScale = value; mainForm.GetMeshBuilder().ClampArrowScale(); } }
+	internal bool TryGet2DLayer(out TGIS_LayerVector layer) { return mainForm.GetMeshBuilder().TryGetCellLayer(out layer); }
+	internal void Prepare2DResults() { RebuildParameterLists(); }
+
+	internal void method_102() { CheckTool(drawCommand); }
+	internal void method_104() { UpdateEditPanel(true); }
+	internal void method_105() { LayoutEditPanel(); }
+
+	/// <summary>
+	/// The viewer mode that goes with the checked map tool.
+	/// </summary>
+	internal TGIS_ViewerMode method_252()
+	{
+		if (drawCommand.Checked)
+		{
+			return TGIS_ViewerMode.Edit;
+		}
+		if (editCommand.Checked)
+		{
+			return TGIS_ViewerMode.Drag;
+		}
+		if (horizontalPanelsCommand.Checked)
+		{
+			return TGIS_ViewerMode.Zoom;
+		}
+		return TGIS_ViewerMode.Select;
+	}
+
+	/// <summary>
+	/// Gives the two commands of a toolbar their large style (text under the image). When the last
+	/// toolbar then no longer fits in the panel, the commands go back to text beside the image and
+	/// false is returned.
+	/// </summary>
+	internal static bool smethod_19(StyledToolbar toolbar, NCommand first, NCommand second, StyledToolbar lastToolbar, Control panel)
+	{
+		first.Properties.Style = CommandStyle.ImageRelativeToBarWithPopupTextUnderImage;
+		second.Properties.Style = CommandStyle.ImageRelativeToBarWithPopupTextUnderImage;
+		panel.PerformLayout();
+		if (lastToolbar.Location.X + lastToolbar.Width + 6 > panel.Width)
+		{
+			first.Properties.Style = CommandStyle.ImageAndTextRelativeToBar;
+			second.Properties.Style = CommandStyle.ImageAndTextRelativeToBar;
+			panel.Refresh();
+			return false;
+		}
+		panel.Refresh();
+		return true;
+	}
+
+	/// <summary>
+	/// In Slide mode the path to slide along is the shape of the snap layers under the centre of
+	/// the selected shape.
+	/// </summary>
+	private bool PickReferenceShape()
+	{
+		TGIS_LayerVector layer = GetEditLayer();
+		if (layer == null || editState.TargetShape == null)
+		{
+			return false;
+		}
+		TGIS_Shape shape = FindSnapShape(layer, editState.TargetShape.Centroid());
+		if (shape == null)
+		{
+			return false;
+		}
+		SelectEditShape(shape.MakeEditable());
+		return editState.TargetUid >= 0L;
+	}
+
+	internal void LoadOutputFile(FileType fileType) { LoadFunctionItems(fileType); }
+	// The map's background task is its animation.
+	internal bool IsTaskRunning { get { return IsRunning(); } }
+	internal void CancelTask() { Stop(); }
+	internal void ClearLayers() { GisViewer.Close(); }
+	internal void ExportLayers() { editShapeCommand_Click(editShapeCommand, null); }
+
+	// Tracking the realtime results records the map as a video, one frame per refresh.
+	internal void BeginTrackingMode() { StartVideo(); }
+	internal void EndTrackingMode(bool createVideo)
+	{
+		if (createVideo && IsVideoRecording())
+		{
+			StopVideo();
+		}
+	}
+	internal void CancelTrackingMode() { PrepareVideoMode(); }
+	internal void RefreshTrackLayer()
+	{
+		GisViewer.Refresh();
+		if (IsVideoRecording())
+		{
+			recorder.CaptureFrame();
+		}
+	}
+
+	/// <summary>
+	/// Writes the map display settings that LoadSettings and LoadArrowSettings read back: the
+	/// result styles under the first record type, the flow arrows under the second.
+	/// </summary>
+	internal void WriteSettings(ProjectFile projectFile, int section, int arrowSection)
+	{
+		LayerStyle subcatchmentStyle = mainForm.displaySettings.SubcatchmentStyle;
+		LayerStyle linkStyle = mainForm.displaySettings.LinkStyle;
+		LayerStyle nodeStyle = mainForm.displaySettings.NodeStyle;
+		LayerStyle cellDepthStyle = mainForm.displaySettings.DepthStyle;
+		LayerStyle cellArrowStyle = mainForm.displaySettings.DirectionStyle;
+		projectFile.AddRecord(section, HideNonSwmmLayersText, mainForm.displaySettings.HideNonSwmmLayers.ToString());
+		projectFile.AddRecord(section, SubcatchmentStyleKey, subcatchmentStyle.LayerName);
+		projectFile.AddRecord(section, SubcatchmentLabelKey, subcatchmentStyle.LowLabel);
+		projectFile.AddRecord(section, SubcatchmentThresholdKey, subcatchmentStyle.Threshold);
+		projectFile.AddRecord(section, profileSettingKey, linkStyle.LayerName);
+		projectFile.AddRecord(section, flagSettingKey, linkStyle.LowLabel);
+		projectFile.AddRecord(section, NodesSizeCaption, linkStyle.UseSizeScaling.ToString());
+		projectFile.AddRecord(section, flowUnits, linkStyle.Threshold);
+		projectFile.AddRecord(section, unitsLabel, nodeStyle.LayerName);
+		projectFile.AddRecord(section, depthUnits, nodeStyle.LowLabel);
+		projectFile.AddRecord(section, lengthUnits, nodeStyle.UseSizeScaling.ToString());
+		projectFile.AddRecord(section, velocityUnits, nodeStyle.Threshold);
+		projectFile.AddRecord(section, areaUnits, nodeStyle.UseAbsoluteRange.ToString());
+		projectFile.AddRecord(section, CellStyleKey, cellDepthStyle.LayerName);
+		projectFile.AddRecord(section, CellThresholdKey, cellDepthStyle.Threshold);
+		projectFile.AddRecord(section, selectedItemName, cellDepthStyle.IsEnabled.ToString());
+		projectFile.AddRecord(section, CellArrowStyleKey, cellArrowStyle.LayerName);
+		projectFile.AddRecord(section, CellArrowThresholdKey, cellArrowStyle.Threshold);
+		projectFile.AddRecord(section, hoverProfile, cellArrowStyle.IsEnabled.ToString());
+		projectFile.AddRecord(section, ArrowScaleKey, mainForm.GetMeshBuilder().ArrowScale.ToString());
+		ArrowSettings arrows = GetEditStateInfo();
+		projectFile.AddRecord(arrowSection, ArrowStyleName, arrows.HeadStyle.ToString());
+		projectFile.AddRecord(arrowSection, ArrowShowLineKey, arrows.ShowLine.ToString());
+		projectFile.AddRecord(arrowSection, ArrowSizeName, arrows.HeadSize.ToString());
+		projectFile.AddRecord(arrowSection, ArrowDashedKey, arrows.Dashed.ToString());
+		projectFile.AddRecord(arrowSection, ArrowColorKey, arrows.HeadColor.ToArgb().ToString());
+		projectFile.AddRecord(arrowSection, ArrowFilledKey, arrows.Filled2.ToString());
+		projectFile.AddRecord(arrowSection, OverviewLayerName, mainForm.displaySettings.OverviewLayerName);
+	}
+
+	// The tool buttons of the map toolbar.
+	private void drawCommand_Click(object sender, CommandEventArgs e) { mainForm.StartSelection(); }
+	private void horizontalPanelsCommand_Click(object sender, CommandEventArgs e) { mainForm.ResetViewerMode(); }
+	private void editCommand_Click(object sender, CommandEventArgs e)
+	{
+		CheckTool(editCommand);
+		mainForm.SetEditMode(editMode);
+	}
+	// The zoom button shows the image of the zoom kind chosen from its menu.
+	private void fourPanelCommand_Click(object sender, CommandEventArgs e) { SelectZoomKind(fourPanelCommand); }
+	private void zoomExCommand_Click(object sender, CommandEventArgs e) { SelectZoomKind(zoomExCommand); }
+	private void SelectZoomKind(NCommand kind)
+	{
+		horizontalPanelsCommand.Properties.ImageInfo.Image = kind.Properties.ImageInfo.Image;
+		fourPanelCommand.Checked = kind == fourPanelCommand;
+		zoomExCommand.Checked = kind == zoomExCommand;
+		mainForm.ResetViewerMode();
+	}
+
+	// The pan buttons move the map by a quarter of its visible extent.
+	private void panLeftCommand_Click(object sender, CommandEventArgs e) { PanMap(-0.25, 0.0); }
+	private void panRightCommand_Click(object sender, CommandEventArgs e) { PanMap(0.25, 0.0); }
+	private void panUpCommand_Click(object sender, CommandEventArgs e) { PanMap(0.0, 0.25); }
+	private void panDownCommand_Click(object sender, CommandEventArgs e) { PanMap(0.0, -0.25); }
+	private void PanMap(double xFraction, double yFraction)
+	{
+		TGIS_Extent extent = GisViewer.VisibleExtent;
+		double dx = (extent.XMax - extent.XMin) * xFraction;
+		double dy = (extent.YMax - extent.YMin) * yFraction;
+		extent.XMin += dx;
+		extent.XMax += dx;
+		extent.YMin += dy;
+		extent.YMax += dy;
+		GisViewer.VisibleExtent = extent;
+	}
+
+	// The Adjust mode's part of the edit panel is its undo toolbar.
+	internal StyledToolbar flowLayoutPanel3 { get { return editToolbar; } set { editToolbar = value; } }
+	private void DrawRotateHandle(Graphics graphics) { DrawRotationHandles(graphics); }
+	// The legend entries stored in the project, and the legend menu's hide command.
+	internal void method_117(List<string> legendLines) { legend.LoadEntries(legendLines); }
+	internal void method_1() { HideMapLegend(); }
 }

@@ -107,4 +107,26 @@ internal partial class MeshBuilder
 	internal bool TryGetJunctionLayer(out TGIS_LayerVector layer) { string error; return TryGetNodeLayer(out layer, out error); }
 	// True when the layer takes the shape type; any of the fields it lacks are added to it.
 	internal static bool HasRequiredFields(TGIS_LayerVector layer, TGIS_ShapeType shapeType, FieldCatalog.FieldDefinition[] fields) { return AddMissingFields(layer, shapeType, fields); }
+
+	private bool ClipAndNameShape(TGIS_Shape cell, Dictionary<string, int> junctionIndex, Dictionary<string, long> junctionIds, string namePrefix, Action<TGIS_Shape> collect) { return ClipAndNameCell(cell, junctionIndex, junctionIds, namePrefix, collect); }
+	private void CleanPolygonParts(TGIS_Shape shape) { MergeOuterParts(shape); }
+	private void CreateCellsFromShapes(Dictionary<long, int> cellIndex, Dictionary<string, long> junctionIds, Dictionary<string, int> junctionIndex, string namePrefix, bool mergeSmallCells, TGIS_ShapePolygon boundary = null) { SplitMultipartCells(cellIndex, junctionIds, junctionIndex, namePrefix, mergeSmallCells, boundary); }
+	private void SortCellsByArea(List<CellInfo> cells) { SortByArea(cells); }
+	internal bool TryGetFunction(string category, string typeName, bool load, System.Text.StringBuilder log, out FunctionType function) { return TryFindFunction(category, typeName, load, log, out function); }
+	internal FileType GetSeriesFile(TGIS_LayerVector layer) { return GetOrCreateFileType(layer); }
+	internal void CreateRiskMap() { CreateRiskmapLayer(); }
+	internal void RunRainGrid() { OpenRainOnGridDialog(); }
+	internal void RunInflow2D() { OpenInflowDialog(); }
+	// Scenario layers of 2D modelling: the hydrograph layer (HG names) and the WSE outline layer (WSE names).
+	internal bool IsSelected { get { return IsEnabled; } }
+	internal string KeySubcatchArea { get { return ConduitLayerName; } }
+	internal string GraphSection { get { return NodeLayerName; } }
+	// 2D results and the mesh profile cache are only there while 2D modelling is active.
+	internal bool Has2DResults { get { return IsEnabled; } }
+	internal bool CacheProfiles { get { return IsEnabled; } }
+	// The 2D series groups of the graph's file tree, after the cells: the WSE outline layer and the hydrograph layer.
+	internal string GetTreePath(string layerName) { return GetLayerFilePath(layerName); }
+	internal string FirstGroupName { get { return NodeLayerName; } }
+	internal string SecondGroupName { get { return ConduitLayerName; } }
+	internal void WriteSettings(ProjectFile project, int category) { SaveSettings(project, category); }
 }

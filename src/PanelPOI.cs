@@ -693,6 +693,12 @@ public class PanelPOI : UserControl
     /// Clearing Modified on hide means unsaved note edits are dropped without a prompt unless
     /// SaveRtfIfModified has already run.
     /// </summary>
+    /// <summary>Hides the panel when the project closes (a null group, see ShowPoi).</summary>
+    internal void Clear()
+    {
+        this.ShowPoi(null);
+    }
+
     internal void HidePanel()
     {
         base.Hide();

@@ -194,4 +194,34 @@ public partial class ProfileView
     {
     }
   }
+
+  // The form's load and resize handlers under the names the designer wires.
+  private void DHGL_Load(object sender, EventArgs e) { this.ProfileView_Load(sender, e); }
+  private void DHGL_Resize(object sender, EventArgs e) { this.ProfileView_Resize(sender, e); }
+  // The open command chooses the profile to show.
+  private void ncommand_10_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ChooseProfileCommand_Click(sender, e); }
+  // The shapes of the layer that the current profile runs through.
+  internal List<long> GetFilteredShapeIds(int layerIndex) { return this.GetLayerIds(layerIndex); }
+
+  /// <summary>
+  /// Brings the profile panel to the front in its tab.
+  /// </summary>
+  internal void ShowPanel()
+  {
+    if (this.Tab != null)
+    {
+      this.Tab.Activate();
+    }
+    this.Show();
+  }
+  private void AnimateStopCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ncommand_30_Click(sender, e); }
+  // Import is enabled while a sub-range of the profile is shown, and goes back to the full range.
+  private void ncommand_13_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ResetViewCommand_Click(sender, e); }
+  internal void ZoomExtents()
+  {
+    if (this.GetCurrentProfile() != null)
+    {
+      this.ResetAndRefresh();
+    }
+  }
 }

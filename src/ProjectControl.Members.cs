@@ -45,6 +45,9 @@ public partial class ProjectControl
 
 	private void refreshTimer2_Tick(object sender, System.EventArgs e) => this.timer_2_Tick(sender, e);
 
+	/// <summary>The radar project's path, shown before the panel's status texts.</summary>
+	internal void SetProjectPath(string path) => this.ActiveFilePath = path;
+
 	internal void method_36() => this.RefreshGallery();
 
 	internal bool method_39() => this.CompactMode;

@@ -570,9 +570,9 @@ public partial class ProjectFile
 		this.AddRecord(0, "CodePage", AppHelpers.DefaultEncoding().CodePage.ToString());
 		bool value = this.mainForm.GetSettingsFlag();
 		this.AddRecord(0, ProjectFile.AutoLengthKey, value.ToString());
-		if (!string.IsNullOrEmpty(ProjectFile.flowPathLabel))
+		if (!string.IsNullOrEmpty(this.flowPathLabel))
 		{
-			this.AddRecord(0, ProjectFile.FlowPathKey, ProjectFile.flowPathLabel);
+			this.AddRecord(0, ProjectFile.FlowPathKey, this.flowPathLabel);
 		}
 		this.AddRecord(0, ProjectFile.PathwayPriorityKey, this.mainForm.ModelBridge.PathwayPriority.ToString() ?? "");
 		if (!string.IsNullOrEmpty(this.mainForm.ModelBridge.PathwayTag))
@@ -652,12 +652,12 @@ public partial class ProjectFile
 
 	private void SaveSimulationSettings()
 	{
-		this.AddRecord(0, ProjectFile.DetailScenarioLabel, ProjectFile.DetailScenarioText);
-		this.AddRecord(0, ProjectFile.DetailBookmarkLabel, ProjectFile.DetailBookmarkText);
-		this.AddRecord(0, ProjectFile.DetailStyleLabel, ProjectFile.DetailStyleText);
-		this.AddRecord(0, ProjectFile.StatusScenarioLabel, ProjectFile.StatusScenarioText);
-		this.AddRecord(0, ProjectFile.StatusBookmarkLabel, ProjectFile.StatusBookmarkText);
-		this.AddRecord(0, ProjectFile.StatusStyleLabel, ProjectFile.StatusStyleText);
+		this.AddRecord(0, ProjectFile.DetailScenarioLabel, this.DetailScenarioText);
+		this.AddRecord(0, ProjectFile.DetailBookmarkLabel, this.DetailBookmarkText);
+		this.AddRecord(0, ProjectFile.DetailStyleLabel, this.DetailStyleText);
+		this.AddRecord(0, ProjectFile.StatusScenarioLabel, this.StatusScenarioText);
+		this.AddRecord(0, ProjectFile.StatusBookmarkLabel, this.StatusBookmarkText);
+		this.AddRecord(0, ProjectFile.StatusStyleLabel, this.StatusStyleText);
 	}
 
 	/// <summary>
@@ -865,7 +865,7 @@ public partial class ProjectFile
 
 	private string SettingsFileName()
 	{
-		return ProjectFile.ProjectName + ".tsd.ini";
+		return this.ProjectName + ".tsd.ini";
 	}
 
 	private void SaveDataSources()

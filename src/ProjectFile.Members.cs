@@ -16,6 +16,8 @@ using System.Windows.Forms;
 using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
+using PCSWMM.Enums;
+using PCSWMM.Print;
 using PCSWMM.LyrProp;
 using PCSWMM.Properties;
 using PCSWMM.User_Controls;
@@ -277,6 +279,8 @@ public partial class ProjectFile
 		internal string string_4 { get { return ComputeTime; } set { ComputeTime = value; } }
 		internal string string_6 { get { return RunoffError; } set { RunoffError = value; } }
 		internal string string_7 { get { return RoutingError; } set { RoutingError = value; } }
+		internal string RunoffContinuity { get { return RunoffError; } set { RunoffError = value; } }
+		internal string RoutingContinuity { get { return RoutingError; } set { RoutingError = value; } }
 	}
 
 	private RunSummary runSummary;
@@ -424,4 +428,293 @@ public partial class ProjectFile
 			state.source.ExportToText(this);
 		}
 	}
+
+	/// <summary>The state ReadLayerEntries passes to its helpers: the geopackage files still
+	/// unclaimed, the map window and the parser of extended layer definitions.</summary>
+	internal struct LayerLoadContext2
+	{
+		internal Dictionary<string, string> dictionary_0;
+		internal TGIS_ViewerWnd tgis_ViewerWnd_0;
+		internal ExternalLayerParser gclass158_0;
+	}
+
+	/// <summary>
+	/// A layer already open in the map needs no loading: its path is no longer a candidate for
+	/// orphaned-layer deletion, and the entry is skipped. No layer means nothing was handled.
+	/// </summary>
+	private static bool smethod_71(TGIS_Layer layer, ref LayerLoadContext2 ext)
+	{
+		if (layer == null)
+		{
+			return false;
+		}
+		if (!string.IsNullOrEmpty(layer.Path) && ext.dictionary_0 != null && ext.dictionary_0.ContainsKey(layer.Path))
+		{
+			ext.dictionary_0.Remove(layer.Path);
+		}
+		return true;
+	}
+
+	/// <summary>Reads the status texts of the settings file: values from the General section,
+	/// layer options from the KML Layers section.</summary>
+	internal class StatusTextProvider
+	{
+		internal IniFile gclass33_0;
+
+		internal string method_0(string key, string defaultValue)
+		{
+			return gclass33_0.method_5(SectionGeneral, key, defaultValue);
+		}
+
+		internal string method_1(string key)
+		{
+			return gclass33_0.method_4(kmlLayersKey, key);
+		}
+	}
+
+	/// <summary>Reads the risk-map legend entries that SaveLegendEntries wrote.</summary>
+	internal class LegendEntryReader
+	{
+		internal IniFile iniFile;
+
+		internal string ReadEntry(string key)
+		{
+			return iniFile.method_5(riskMapKey, key, string.Empty);
+		}
+	}
+
+	/// <summary>The next location number of the custom style records being saved.</summary>
+	internal struct SectionCursor
+	{
+		internal ProjectFile owner;
+		internal int index;
+	}
+
+	/// <summary>The next location number of the profile records being saved; shared by all
+	/// profiles of one save.</summary>
+	internal class ProfileCursor
+	{
+		internal ProjectFile owner;
+		internal int index;
+	}
+
+	/// <summary>One profile being saved: its extra property lines are stored as
+	/// "profile name=properties" under the next location number, as ApplyProfileProperties reads them.</summary>
+	internal class ProfileEntry
+	{
+		internal ProfileCursor cursor;
+		internal TProfileFavorite profile;
+
+		internal void WriteProperty(string properties)
+		{
+			cursor.owner.AddRecord(SettingIndex43, LocationKey + cursor.index.ToString(), profile.Name + "=" + properties);
+			cursor.index++;
+		}
+	}
+
+	private const char StyleSeparator = '|';
+
+	/// <summary>
+	/// Stores the custom label style with this name (a style of the hydraulic panel) under the next
+	/// location number, in the form ParseStyles reads. A name no style has is not stored.
+	/// </summary>
+	private void SaveCustomRecord(string name, ref SectionCursor cursor)
+	{
+		StyleInfo[] styles = this.mainForm.HydraulicPanel.GetStyles();
+		StyleInfo style = styles == null ? null : styles.FirstOrDefault(s => s != null && (s.method_0() == name || s.string_1 == name));
+		if (style == null)
+		{
+			return;
+		}
+		string font = style.font_0 == null ? string.Empty : new FontConverter().ConvertToInvariantString(style.font_0);
+		string record = string.Join(StyleSeparator.ToString(), new string[]
+		{
+			style.method_0(),
+			style.color_0.ToArgb().ToString(),
+			style.color_1.ToArgb().ToString(),
+			style.color_2.ToArgb().ToString(),
+			style.int_0.ToString(),
+			style.tborderStyle_0.ToString(),
+			style.bool_0.ToString(),
+			style.bool_1.ToString(),
+			style.method_2().ToString(),
+			style.horizontalAlignment_0.ToString(),
+			style.valign_0.ToString(),
+			style.arrowType_0.ToString(),
+			style.bool_3.ToString(),
+			font
+		});
+		cursor.owner.AddRecord(PrimaryShapeType, LocationKey + cursor.index.ToString(), record);
+		cursor.index++;
+	}
+
+	/// <summary>
+	/// The custom label styles of "Location=record" lines that SaveCustomRecord wrote. A record that
+	/// does not parse is skipped, or, with strict, ends the parse with the error.
+	/// </summary>
+	private List<StyleInfo> ParseStyles(List<string> values, bool strict)
+	{
+		List<StyleInfo> styles = new List<StyleInfo>();
+		if (values == null)
+		{
+			return styles;
+		}
+		foreach (string line in values)
+		{
+			try
+			{
+				int num = line.IndexOf('=');
+				string[] parts = line.Substring(num + 1).Split(StyleSeparator);
+				StyleInfo style = new StyleInfo();
+				style.method_1(parts[0]);
+				style.string_1 = parts[0];
+				style.color_0 = Color.FromArgb(int.Parse(parts[1]));
+				style.color_1 = Color.FromArgb(int.Parse(parts[2]));
+				style.color_2 = Color.FromArgb(int.Parse(parts[3]));
+				style.int_0 = int.Parse(parts[4]);
+				style.tborderStyle_0 = (TBorderStyle)Enum.Parse(typeof(TBorderStyle), parts[5]);
+				style.bool_0 = bool.Parse(parts[6]);
+				style.bool_1 = bool.Parse(parts[7]);
+				style.method_3((TShape)Enum.Parse(typeof(TShape), parts[8]));
+				style.horizontalAlignment_0 = (HorizontalAlignment)Enum.Parse(typeof(HorizontalAlignment), parts[9]);
+				style.valign_0 = (VAlign)Enum.Parse(typeof(VAlign), parts[10]);
+				style.arrowType_0 = (ArrowType)Enum.Parse(typeof(ArrowType), parts[11]);
+				style.bool_3 = bool.Parse(parts[12]);
+				if (!string.IsNullOrEmpty(parts[13]))
+				{
+					style.font_0 = (Font)new FontConverter().ConvertFromInvariantString(parts[13]);
+				}
+				style.bool_2 = true;
+				styles.Add(style);
+			}
+			catch (Exception)
+			{
+				if (strict)
+				{
+					throw;
+				}
+			}
+		}
+		return styles;
+	}
+
+	/// <summary>The stored blobs by name, as last read by LoadBlobs.</summary>
+	private Dictionary<string, byte[]> blobs;
+
+	/// <summary>Reads every row of the Blobs table over the open connection.</summary>
+	private void LoadBlobs()
+	{
+		this.blobs = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+		using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
+		{
+			sqliteCommand.CommandText = string.Format("SELECT Name, Data FROM {0}", blobsSection);
+			using (SQLiteDataReader reader = sqliteCommand.ExecuteReader())
+			{
+				while (reader.Read())
+				{
+					if (!reader.IsDBNull(0) && !reader.IsDBNull(1))
+					{
+						this.blobs[reader.GetValue(0).ToString()] = (byte[])reader.GetValue(1);
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Loads the field settings that SaveLayerProperties stored for the layer ("name_props") into
+	/// config: from the blobs already read, else from the database. Nothing is loaded when none are stored.
+	/// </summary>
+	internal void LoadFieldSettings(LayerFieldConfig config, string layerName)
+	{
+		byte[] data = null;
+		string name = layerName + "_props";
+		if (this.blobs == null || !this.blobs.TryGetValue(name, out data))
+		{
+			try
+			{
+				if (!File.Exists(this.DatabasePath))
+				{
+					return;
+				}
+				this.OpenReadOnly();
+				this.columnIndexes = this.LoadTableNames();
+				if (this.columnIndexes.ContainsKey(blobsSection))
+				{
+					using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
+					{
+						sqliteCommand.CommandText = string.Format("SELECT Data FROM {0} WHERE Name = @name", blobsSection);
+						sqliteCommand.Parameters.Add("@name", DbType.String).Value = name;
+						data = sqliteCommand.ExecuteScalar() as byte[];
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				this.HandleException(ex);
+			}
+			finally
+			{
+				this.CloseConnection();
+			}
+		}
+		if (data == null || data.Length == 0)
+		{
+			return;
+		}
+		using (StreamReader reader = new StreamReader(new MemoryStream(data)))
+		{
+			config.ParseIniLines(reader.ReadToEnd().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None));
+		}
+	}
+
+	internal void method_239(LayerFieldConfig config, TGIS_LayerVector layer) { LoadFieldSettings(config, layer.Name); }
+
+	internal RunSummary RunResults { get { return Summary; } }
+
+	internal string BaseScenarioName { get { return ProjectName; } }
+	internal string BaseScenarioPath { get { return InputFilePath; } }
+	internal string InpFilePath { get { return InputFilePath; } }
+	internal string OutFilePath { get { return OutputFilePath; } }
+	internal string ExternalPath { get { return ExtraLayerPath; } }
+	internal string DataFileName { get { return InputFilePath; } }
+	internal string TsbPath { get { return GetOutputPath("tsb"); } }
+	internal string OutputDirectory { get { return BaseDirectory; } }
+	internal SwmmVersions.SwmmVersion EngineVersion { get { return swmmVersion; } }
+	internal PCSWMM.EPANET.VEPANET EpanetVersion { get { return epanetVersion; } }
+	internal bool NotifyOnOpen { get { return NotifyUpdates; } }
+	// Whether the 2D cells are mapped for an online run; nothing sets it, so the check stays off.
+	internal bool IsCreateMapping4Online2Dcell;
+	internal string LastAutoSaveFile { get { return TempFilePath; } }
+	internal string OlderAutoSaveFile { get { return TempArchivePath; } }
+	internal string GetSessionStartFile() { return GetTempInpPath(); }
+	internal List<ProjectScenario> GetScenarioItems() { return Scenarios; }
+	internal List<ProjectScenario> GetModifiedScenarios() { return Scenarios.Where(s => s.IsDirty).ToList(); }
+	// Packaging is restricted while no licence has passed the check.
+	internal bool IsRestricted { get { return mainForm.GetLicense().IsRestricted(); } }
+	// Model data cannot be edited while a real-time run is active.
+	internal bool IsReadOnly() { return mainForm.method_6().method_0(); }
+	internal bool IsLocked() { return mainForm.method_6().method_1(); }
+	internal void ShowDeniedMessage() { mainForm.method_6().method_40(); }
+	// The database counterpart of LoadSettings2: the settings stored in the project database,
+	// once the project's layers are open.
+	private bool method_215()
+	{
+		this.LoadSettings();
+		return true;
+	}
+
+	/// <summary>
+	/// Opens a project of the older file format the way choosing to open it does: its setup, then
+	/// its layers by format version.
+	/// </summary>
+	private bool method_256(ProjectFile project)
+	{
+		IniFile iniFile = new IniFile(project.IniFilePath);
+		int version;
+		return project.LoadProjectSetup(iniFile, out version) && project.LoadByVersion(iniFile, version);
+	}
+	internal void SaveSettings(ProjectFile project) { project.SaveScenarios(); }
+	// The derive settings are kept next to the extra layer, as the project load reads them.
+	internal string[] method_237() { return IsValidLayerPath(ExtraLayerPath + ".ini") ? File.ReadAllLines(ExtraLayerPath + ".ini") : null; }
 }

@@ -76,4 +76,5 @@ public partial class ProjectLayerSync
 	internal FieldCatalog.FieldDefinition[] NodeFields { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] ExtraNodeFields { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
 	internal FieldCatalog.FieldDefinition[] CustomFieldDefinitions { get { return LidButtonDefinitions; } set { LidButtonDefinitions = value; } }
+	internal FieldCatalog.FieldDefinition[] Definitions { get { return FieldDefinitions; } }
 }

@@ -84,6 +84,18 @@ internal class ScatterChartSeries
         return this.trendlineText != null && this.trendlineText.Length > 0;
     }
 
+    /// <summary>Event scatter types have an events grid to copy.</summary>
+    public bool HasEvents()
+    {
+        return this.IsEventAggregate();
+    }
+
+    /// <summary>True when rows of the events grid are selected for the chart.</summary>
+    public bool HasSelection()
+    {
+        return this.selectedRows != null && this.selectedRows.Count > 0;
+    }
+
     public bool HasExportText()
     {
         return this.exportText != null && this.exportText.Length > 0;

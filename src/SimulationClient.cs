@@ -161,7 +161,7 @@ internal class SimulationClient
 			// Progress is reported at each twentieth of the simulated span. For example, a 1-day
 			// run (86400 s) gives steps of 4320 s.
 			double num2 = durationSeconds / 20.0;
-			ProjectFile projectFile = new ProjectFile(inputPath, bool_4: false);
+			ProjectFile projectFile = new ProjectFile(inputPath, false);
 			string reportPath = projectFile.ReportFilePath;
 			string outputPath = projectFile.OutputFilePath;
 			double elapsedDays = 0.0;

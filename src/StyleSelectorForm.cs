@@ -48,6 +48,92 @@ public class StyleSelectorForm : FormStyleSelector
 
     private ProfileProperties profileProperties;
 
+    /// <summary>
+    /// The label style picker of the profile: the style gallery (built-in styles first), the
+    /// commands to import, add, edit and delete custom styles and, when the profile's properties
+    /// are given, the choice of a layer field as label instead of a style. A click only selects a
+    /// style; OK accepts it.
+    /// </summary>
+    public StyleSelectorForm(System.Windows.Forms.Design.IWindowsFormsEditorService editorService, NPopup popup, StyleInfo style, int styleIndex, bool isNode, ProfileProperties properties)
+        : base(editorService, popup, style, ColumnCount, RowCount)
+    {
+        isNodeLabel = isNode;
+        profileProperties = properties;
+        bool_2 = false;
+        StyleInfo[] styles = GetStyles();
+        if (style != null)
+        {
+            selectedStyleName = style.string_1;
+        }
+        else if (styles != null && styleIndex >= 0 && styleIndex < styles.Length)
+        {
+            selectedStyleName = styles[styleIndex].string_1;
+        }
+        StyleSelectorHandlers handlers = new StyleSelectorHandlers { form = this, popup = popup };
+        importCommand = new NCommand();
+        importCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.openProject24;
+        importCommand.Properties.TooltipText = Localizer2.GetLocalizedString("7367");
+        importCommand.Click += new CommandEventHandler(importCommand_Click);
+        addCommand = new NCommand();
+        addCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.add24;
+        addCommand.Properties.TooltipText = Localizer2.GetLocalizedString("1162");
+        addCommand.Click += new CommandEventHandler(addCommand_Click);
+        editCommand = new NCommand();
+        editCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.edit16;
+        editCommand.Properties.TooltipText = Localizer2.GetLocalizedString("599");
+        editCommand.Click += new CommandEventHandler(editCommand_Click);
+        deleteCommand = new NCommand();
+        deleteCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.remove16;
+        deleteCommand.Properties.TooltipText = Localizer2.GetLocalizedString("35");
+        deleteCommand.Click += new CommandEventHandler(deleteCommand_Click);
+        toolbar = new StyledToolbar();
+        toolbar.HasGripper = false;
+        toolbar.ImageSize = new Size(16, 16);
+        toolbar.Commands.AddRange(new NCommand[] { importCommand, addCommand, editCommand, deleteCommand });
+        toolbar.Location = new Point(0, lstIcons.Bottom);
+        Controls.Add(toolbar);
+        int top = toolbar.Bottom + 4;
+        styleRadioButton = new NRadioButton();
+        fieldRadioButton = new NRadioButton();
+        fieldComboBox = new NComboBox();
+        if (properties != null)
+        {
+            styleRadioButton.Location = new Point(4, top);
+            styleRadioButton.Checked = true;
+            styleRadioButton.CheckedChanged += new EventHandler(styleRadioButton_CheckedChanged);
+            fieldRadioButton.Location = new Point(4, styleRadioButton.Bottom + 2);
+            fieldRadioButton.CheckedChanged += new EventHandler(fieldRadioButton_CheckedChanged);
+            fieldComboBox.Location = new Point(fieldRadioButton.Right + 4, fieldRadioButton.Top);
+            fieldComboBox.Width = Math.Max(60, lstIcons.Width - fieldComboBox.Left - 4);
+            fieldComboBox.Enabled = false;
+            Controls.Add(styleRadioButton);
+            Controls.Add(fieldRadioButton);
+            Controls.Add(fieldComboBox);
+            top = fieldComboBox.Bottom + 4;
+        }
+        NButton okButton = new NButton();
+        okButton.Text = Localizer2.GetLocalizedString("4");
+        okButton.Click += new EventHandler(handlers.OnOkClick);
+        NButton closeButton = new NButton();
+        closeButton.Text = Localizer2.GetLocalizedString("168");
+        closeButton.Click += new EventHandler(handlers.OnCloseClick);
+        closeButton.Location = new Point(lstIcons.Width - closeButton.Width - 4, top);
+        okButton.Location = new Point(closeButton.Left - okButton.Width - 4, top);
+        Controls.Add(okButton);
+        Controls.Add(closeButton);
+        lstIcons.ItemSelectionChanged += new NGalleryItemSelectionChangedEventHandler(handlers.OnSelectionChanged);
+        method_4();
+        handlers.UpdateButtons(lstIcons.SelectedItems.Length == 0 ? 0 : lstIcons.SelectedItems[0].Index);
+        LoadLabelFields();
+        ClientSize = new Size(lstIcons.Width, closeButton.Bottom + 4);
+    }
+
+    /// <summary>The help page of the label styles.</summary>
+    internal int method_0()
+    {
+        return 0;
+    }
+
     private void importCommand_Click(object sender, CommandEventArgs e)
     {
         FormMain form = AppContext.MainForm;

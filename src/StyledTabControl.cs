@@ -50,6 +50,26 @@ internal class Control4 : NTabControl
 		}
 	}
 
+	/// <summary>Raised before a tab is selected; setting Cancel keeps the current tab.</summary>
+	internal event System.ComponentModel.CancelEventHandler SelectingTab;
+
+	protected override void OnSelecting(System.Windows.Forms.TabControlCancelEventArgs e)
+	{
+		if (SelectingTab != null)
+		{
+			System.ComponentModel.CancelEventArgs args = new System.ComponentModel.CancelEventArgs(e.Cancel);
+			SelectingTab(this, args);
+			e.Cancel = args.Cancel;
+		}
+		base.OnSelecting(e);
+	}
+
+	/// <summary>The width of the control's border, kept clear at the right of the tab strip.</summary>
+	internal int TabBorderPadding => System.Windows.Forms.SystemInformation.BorderSize.Width;
+
+	/// <summary>The horizontal padding of the tabs.</summary>
+	internal int TabWidthPadding => Padding.Horizontal;
+
 	public static void CancelClosingTab(object sender, System.ComponentModel.CancelEventArgs e)
 	{
 		e.Cancel = true;

@@ -935,6 +935,14 @@ namespace PCSWMM
             this.formMain = mainForm;
         }
 
+        /// <summary>
+        /// Called with the other panels' resets when the display language changes; this panel
+        /// keeps no cached texts, so there is nothing to reload.
+        /// </summary>
+        internal static void smethod_0()
+        {
+        }
+
         /// <summary>Empties the grid and the preview.</summary>
         internal void Clear()
         {

@@ -253,6 +253,24 @@ namespace PCSWMM
             }
         }
 
+        /// <summary>Only model results are drawn as result sets on the profile; other files are hidden there.</summary>
+        public bool IsHidden
+        {
+            get { return !IsOutput; }
+        }
+
+        /// <summary>True once the file's times are read.</summary>
+        public bool IsLoaded
+        {
+            get { return TimeArray != null && TimeArray.Length > 0; }
+        }
+
+        /// <summary>The number of reporting periods, one per time of the file.</summary>
+        public int PeriodCount
+        {
+            get { return TimeArray == null ? 0 : TimeArray.Length; }
+        }
+
         public bool IsOutput
         {
             get

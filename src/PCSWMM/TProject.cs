@@ -2042,6 +2042,7 @@ namespace PCSWMM
             }
             return count;
         }
+        internal TSubcatch FindSubcatchment(string id) => FindSubcatch(id);
         internal override TSubcatch FindSubcatch(string id)
         {
             TSubcatch subcatch = null;
