@@ -44,4 +44,9 @@ internal partial class AnalysisState
     internal void ReadSection(IniFile ini, string defaultPoiFile) => LoadGeneralSettings(ini, defaultPoiFile);
 
     internal void Apply(Dictionary<string, FileType> loadedFiles) => ApplySourceFiles(loadedFiles);
+
+    /// <summary>
+    /// The event source files read with the project; cleared when the project closes.
+    /// </summary>
+    internal Dictionary<string, int> Cache => SourceFiles;
 }

@@ -127,7 +127,7 @@ internal class AreaWeightingFavorite : BaseFavorite
 		for (int i = 0; i < grid.Rows.Count; i++)
 		{
 			string key = grid.Rows[i].Cells[0].Value.ToString();
-			string value = FormMain.InfoCaption;
+			string value = FormMain.InfoCaption();
 			string key2;
 			if (names != null && this.mappings.TryGetValue(key, out key2))
 			{

@@ -13,6 +13,8 @@ public partial class DraggableTab
 
 	internal TabStrip TabStrip => strip;
 
+	internal TabStrip Toolbar => strip;
+
 	internal TabStrip gcontrol11_1
 	{
 		get { return hoverStrip; }

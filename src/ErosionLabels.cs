@@ -75,6 +75,16 @@ internal class ErosionLabels
 
 	internal static bool IsLoaded => bool_0;
 
+	internal bool IsEnabled => bool_1;
+
+	/// <summary>The C field is not used when the cover factor comes from a file.</summary>
+	internal bool ShowBuildup => bool_2;
+
+	/// <summary>The LS field is calculated.</summary>
+	internal bool ShowWashoff => bool_3;
+
+	internal FieldCatalog.FieldDefinition GetField(int index) => method_0(index);
+
 	/// <summary>
 	/// Clears the cached labels and field definitions so they are rebuilt on next use.
 	/// </summary>

@@ -167,4 +167,19 @@ public class ExternalLayerParser
       Caption = caption
     }.CreateLayer();
   }
+
+  // Other names under which the project file reads the key's parts.
+  internal string string_4 => this.Path;
+
+  internal string string_5 => this.Name;
+
+  internal string string_6 => this.Caption;
+
+  internal string string_7 => this.Format;
+
+  internal bool method_3(string key) => this.TryParse(key);
+
+  internal TGIS_Layer method_4() => this.CreateLayer();
+
+  internal string method_5() => this.GetParentPath();
 }

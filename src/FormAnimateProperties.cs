@@ -225,10 +225,10 @@ public class FormAnimateProperties : MyPopup
 		pageCommandTwo.Click += GradientCommand_Click;
 		pageCommandThree.Click += GradientCommand_Click;
 		editShapeCommand.Click += GradientCommand_Click;
-		FormMain.ApplyDialogScaling(this);
+		FormMain.ApplyButtonTheme(this);
 		// EPANET hides the SWMM-only sections. SWMM with results keeps the 2D section. SWMM
 		// without results removes it and shrinks the form by the gap.
-		if (formMain.IsEpanetEngine)
+		if (formMain.IsEpanetEngine())
         {
 			ConfigureForEpanet();
 		}
@@ -278,7 +278,7 @@ public class FormAnimateProperties : MyPopup
 		LoadScenarioRows();
 		// The section is shown only for EPANET. GetSourceTracingScenarios also returns an empty
 		// list for other engines.
-		expSourceTracing.Visible = formMain.IsEpanetEngine;
+		expSourceTracing.Visible = formMain.IsEpanetEngine();
 	}
 
 	private void LoadScenarioRows()
@@ -309,7 +309,7 @@ public class FormAnimateProperties : MyPopup
 		List<ProjectScenario> list = new List<ProjectScenario>();
 		if (formMain.Project != null && formMain.Project.Scenarios != null)
         {
-			if (formMain.IsEpanetEngine)
+			if (formMain.IsEpanetEngine())
             {
 				for (int i = 0; i < formMain.Project.Scenarios.Count; i++)
                 {
@@ -671,7 +671,7 @@ public class FormAnimateProperties : MyPopup
 		// Combos must be populated before LoadSettings, because LoadSettings selects items by
 		// matching their text.
 		LoadNodeAndLinkAttributes();
-		if (formMain.IsSwmmEngine)
+		if (formMain.IsSwmmEngine())
         {
 			LoadSubcatchmentAnd2DAttributes();
 		}
@@ -690,7 +690,7 @@ public class FormAnimateProperties : MyPopup
 
 	private void LoadSubcatchmentAnd2DAttributes()
     {
-		cmbSubAttribute.items.AddText(FormMain.InfoCaption);
+		cmbSubAttribute.items.AddText(FormMain.InfoCaption());
 		// The last subcatchment field is left out of the list. Node and link fields are handled
 		// the same way, but mesh fields are all listed.
 		for (int i = 0; i < formMain.MapPanel.SubcatchmentFields.Length - 1; i++)
@@ -702,7 +702,7 @@ public class FormAnimateProperties : MyPopup
 		// Result series from the output file come after the field names. ApplySelectedFunction
 		// recognises these entries because their Value holds a FunctionType.
 		AddSeriesItems(cmbSubAttribute, AppConstants.OpenMenuLabel);
-		cmb2DAttribute.items.AddText(FormMain.InfoCaption);
+		cmb2DAttribute.items.AddText(FormMain.InfoCaption());
 		for (int i = 0; i < formMain.MapPanel.MeshFields.Length; i++)
         {
 			cmb2DAttribute.items.AddText(formMain.MapPanel.MeshFields[i].Name);
@@ -734,14 +734,14 @@ public class FormAnimateProperties : MyPopup
 	private void LoadNodeAndLinkAttributes()
     {
 		int num = formMain.MapPanel.NodeFields.Length - 1;
-		cmbNodeAttribute.items.AddText(FormMain.InfoCaption);
+		cmbNodeAttribute.items.AddText(FormMain.InfoCaption());
 		for (int i = 0; i < num; i++)
         {
 			cmbNodeAttribute.items.AddText(formMain.MapPanel.NodeFields[i].Name);
 		}
 		cmbNodeAttribute.SelectedIndex(NoneIndex);
 		num = formMain.MapPanel.LinkFields.Length - 1;
-		cmbLinkAttribute.items.AddText(FormMain.InfoCaption);
+		cmbLinkAttribute.items.AddText(FormMain.InfoCaption());
 		for (int i = 0; i < num; i++)
         {
 			cmbLinkAttribute.items.AddText(formMain.MapPanel.LinkFields[i].Name);
@@ -759,7 +759,7 @@ public class FormAnimateProperties : MyPopup
 	/// </summary>
 	private void AdjustFloodSection()
     {
-		if (formMain.IsEpanetEngine)
+		if (formMain.IsEpanetEngine())
         {
 			return;
 		}
@@ -943,7 +943,7 @@ public class FormAnimateProperties : MyPopup
 
 	private void Save2DAndFloodSettings(ref bool changed)
     {
-		if (formMain.IsEpanetEngine)
+		if (formMain.IsEpanetEngine())
         {
 			return;
 		}
@@ -982,7 +982,7 @@ public class FormAnimateProperties : MyPopup
 
 	private void SaveSubcatchmentSettings(ref bool changed)
     {
-		if (formMain.IsEpanetEngine)
+		if (formMain.IsEpanetEngine())
         {
 			return;
 		}
@@ -1136,7 +1136,7 @@ public class FormAnimateProperties : MyPopup
 
 	private void Load2DSettings()
     {
-		if (formMain.IsEpanetEngine)
+		if (formMain.IsEpanetEngine())
         {
 			return;
 		}
@@ -1265,7 +1265,7 @@ public class FormAnimateProperties : MyPopup
 
 	private void LoadSubcatchmentSettings()
     {
-		if (formMain.IsEpanetEngine)
+		if (formMain.IsEpanetEngine())
         {
 			return;
 		}
@@ -1598,7 +1598,7 @@ public class FormAnimateProperties : MyPopup
 
 	private bool SaveSourceTracingSettings(ref bool changed)
     {
-		if (!formMain.IsEpanetEngine)
+		if (!formMain.IsEpanetEngine())
         {
 			return true;
 		}

@@ -1047,8 +1047,8 @@ public class FormOpenLayer : MyPopup
     private void clearSelectionCommand_Click(object sender, CommandEventArgs e)
     {
         ClosePopup();
-        FormCreateGrid FormCreateGrid = new FormCreateGrid(this.formMain);
-        FormCreateGrid.Show();
+        PCSWMM.FormCreateGrid formCreateGrid = new PCSWMM.FormCreateGrid(this.formMain);
+        formCreateGrid.Show();
     }
 
     private void editShapeCommand_Click(object sender, CommandEventArgs e)

@@ -54,8 +54,8 @@ public partial class FormReplace : HelpAwareForm
 			// user types.
 			manualField.class261_0 = null;
 			manualField.Expression = null;
-			manualField.DataEntryType = PCSWMM.LyrProp.DataEntryType.Manual;
-			computedField.DataEntryType = PCSWMM.LyrProp.DataEntryType.Expression;
+			manualField.DataEntryType = 0;
+			computedField.DataEntryType = 2;
 			if (mode == LevelKind.Option2)
 				computedField.Expression = LayerFieldConfig.DepthSumFavorite;
 			else
@@ -116,9 +116,9 @@ public partial class FormReplace : HelpAwareForm
 					return false;
 			}
 
-			manualField.DataEntryType = PCSWMM.LyrProp.DataEntryType.Manual;
+			manualField.DataEntryType = 0;
 			manualField.Expression = null;
-			computedField.DataEntryType = PCSWMM.LyrProp.DataEntryType.Expression;
+			computedField.DataEntryType = 2;
 			// Option3 derives Width from Length; any other mode derives Length from Width.
 			if (mode == LevelKind.Option3)
 			{

@@ -502,8 +502,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             pythonInterpreters.Open = new Action<string>(this.OpenFileByName);
             pythonInterpreters.ShowDialog();
             pythonInterpreters.Dispose();
-            this.pyInterpreters = FormScripts.LoadPyInterpreters();
-            this.codeExplorer.LoadInterpreterAsync(this.pyInterpreters);
+            FormScripts.pyInterpreters = FormScripts.LoadPyInterpreters();
+            this.codeExplorer.LoadInterpreterAsync(FormScripts.pyInterpreters);
         }
         catch (Exception exception)
         {
@@ -766,7 +766,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         if (!string.IsNullOrEmpty(header))
         {
             string key = ScriptFile.ExtractHeaderValue(header);
-            foreach (PyInterpreter pyInterpreter in this.pyInterpreters)
+            foreach (PyInterpreter pyInterpreter in FormScripts.pyInterpreters)
             {
                 if (key == pyInterpreter.Key)
                     return pyInterpreter;

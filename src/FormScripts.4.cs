@@ -281,7 +281,7 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
             filter.Project = null;
             // Installation runs after all extraction, so the project and requirements paths are
             // final. Either may still be null when the archive has no such entry.
-            context.Installer = new pyiInstaller(this, text3, requirementsPath, this.pyInterpreters);
+            context.Installer = new pyiInstaller(this, text3, requirementsPath, FormScripts.pyInterpreters);
             context.Installer.ShowOutput = new Action<string>(this.ShowOutputText);
             context.Installer.Install(new Action(filter.ApplyInterpreter));
             // A non-short-circuit AND is used. Both operands are plain bools, so the result is the

@@ -1106,7 +1106,7 @@ public class FormSelect : HelpAwareForm
             FormBuildQuery formBuildQuery = new FormBuildQuery(formMain);
             formBuildQuery.ResultQuery = txtQuery.Text;
             formBuildQuery.Owner = this;
-            formBuildQuery.LoadFromSelectForm(this, cmbAttribute.SelectedIndex);
+            formBuildQuery.LoadFromSelectForm(this, cmbAttribute.SelectedIndex());
             if (formBuildQuery.ShowDialog() == DialogResult.OK)
             {
                 txtQuery.Text = formBuildQuery.ResultQuery;

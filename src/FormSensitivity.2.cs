@@ -399,7 +399,7 @@ public partial class FormSensitivity : Form
     {
         try
         {
-            string text = this.MainForm.gclass1_0.AnalysisFolder + this.LogFileName;
+            string text = this.MainForm.gclass1_0.AnalysisFolder + FormSensitivity.LogFileName;
             // Without an existing log file nothing is written, so saved verifications are only
             // kept for a project that already has one.
             if (!File.Exists(text))
@@ -554,7 +554,7 @@ public partial class FormSensitivity : Form
     {
         try
         {
-            string text = this.MainForm.gclass1_0.AnalysisFolder + this.LogFileName;
+            string text = this.MainForm.gclass1_0.AnalysisFolder + FormSensitivity.LogFileName;
             if (!File.Exists(text))
             {
                 return;

@@ -734,7 +734,7 @@ public partial class FormSensitivity : Form
             return;
         }
         TProject activeProject = MainForm.imethod_0();
-        MainForm.ActivateProject(tproject);
+        MainForm.SetProject(tproject);
         try
         {
             string text = currentFileType.FilePath;
@@ -815,7 +815,7 @@ public partial class FormSensitivity : Form
         }
         finally
         {
-            MainForm.ActivateProject(activeProject);
+            MainForm.SetProject(activeProject);
         }
     }
 

@@ -43,7 +43,7 @@ public partial class FormSensitivity
 		set { graphStyles = value; }
 	}
 
-	private GraphStyleSet graphStyleSet
+	internal GraphStyleSet graphStyleSet
 	{
 		get { return graphStyles; }
 		set { graphStyles = value; }

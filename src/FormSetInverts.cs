@@ -1502,7 +1502,7 @@ public partial class FormSetInverts : HelpAwareForm
         lblResults.Text = "label";
         contextMenu.Commands.AddRange(new NCommand[1] { optionsPopupCommand });
         contextMenu.MenuOptions.ColumnOnLeft = false;
-        optionsPopupCommand.Properties.Shortcut = new NShortcut(Keys.A, (Modifier)131072);
+        optionsPopupCommand.Properties.Shortcut = new NShortcut(Keys.A, Keys.Control);
         optionsPopupCommand.Properties.Text = "Select All";
         optionsPopupCommand.Click += optionsPopupCommand_Click;
         optLengthWeighted.ButtonProperties.BorderOffset = 2;

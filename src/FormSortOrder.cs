@@ -62,7 +62,7 @@ public class FormSortOrder : MyPopup {
 		Title = Localizer2.GetLocalizedString("1402");
 		btnAsc.Text = Localizer2.GetLocalizedString("1403");
 		btnClose.Text = Localizer2.GetLocalizedString("168");
-		FormMain.ApplyFormStyle(this);
+		FormMain.ApplyButtonTheme(this);
 		// None signals to the caller that no direction was chosen, as after Close or an empty
 		// column list.
 		SortDirection = SortOrder.None;

@@ -445,7 +445,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 						this.grid.DataSource = null;
 						this.grid.Columns.Clear();
 						this.ClearTabPages();
-						this.grid.ColumnHeadersHeight = this.HeaderHeightLarge;
+						this.grid.ColumnHeadersHeight = GISTable.HeaderHeightLarge;
 						this.currentTableId = tableId;
 						// The grid stays hidden while it is rebuilt. The no-data path in
 						// LoadDefaultView keeps it hidden.

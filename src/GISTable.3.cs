@@ -261,32 +261,32 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		}
 		else if (formMain.GetMeshBuilder().IsEnabled && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, formMain.GetMeshBuilder().GetObstructionLayerName()))
 		{
-			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Polygon, MeshBuilder.OutletFields());
+			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Polygon, MeshBuilder.OutletFields(), Localizer2.GetLocalizedString("1702"));
 			BuildFieldList(layer, MeshBuilder.OutletFields(), unitSystem, true, ref list);
 		}
 		else if (formMain.GetMeshBuilder().IsEnabled && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, formMain.GetMeshBuilder().InflowLayerName))
 		{
-			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Arc, MeshBuilder.FlowSeriesFields());
+			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Arc, MeshBuilder.FlowSeriesFields(), Localizer2.GetLocalizedString("10854"));
 			BuildFieldList(layer, MeshBuilder.FlowSeriesFields(), unitSystem, true, ref list);
 		}
 		else if (formMain.GetMeshBuilder().IsEnabled && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, formMain.GetMeshBuilder().ProfileLayerName))
 		{
-			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Arc, MeshBuilder.NameFields());
+			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Arc, MeshBuilder.NameFields(), Localizer2.GetLocalizedString("10856"));
 			BuildFieldList(layer, MeshBuilder.NameFields(), unitSystem, true, ref list);
 		}
 		else if (formMain.GetMeshBuilder().IsEnabled && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, formMain.GetMeshBuilder().GetDownspoutsLayerName()))
 		{
-			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Point, MeshBuilder.BuildingFields());
+			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Point, MeshBuilder.BuildingFields(), Localizer2.GetLocalizedString("10855"));
 			BuildFieldList(layer, MeshBuilder.BuildingFields(), unitSystem, true, ref list);
 		}
 		else if (formMain.GetMeshBuilder().IsEnabled && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, formMain.GetMeshBuilder().ConduitLayerName))
 		{
-			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Arc, MeshBuilder.FlowFields());
+			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Arc, MeshBuilder.FlowFields(), Localizer2.GetLocalizedString("1728"));
 			BuildFieldList(layer, MeshBuilder.FlowFields(), unitSystem, true, ref list);
 		}
 		else if (formMain.GetMeshBuilder().IsEnabled && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, formMain.GetMeshBuilder().NodeLayerName))
 		{
-			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Point, MeshBuilder.HeadFields());
+			MeshBuilder.EnsureLayerFields(layer, TGIS_ShapeType.Point, MeshBuilder.HeadFields(), Localizer2.GetLocalizedString("5351"));
 			BuildFieldList(layer, MeshBuilder.HeadFields(), unitSystem, true, ref list);
 		}
 		else if (formMain.GetMeshBuilder().IsEnabled && AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, formMain.GetMeshBuilder().PointsLayerName))

@@ -692,7 +692,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     }
                     // In compact mode an empty table's entry is removed from the project gallery,
                     // not kept with a count of zero.
-                    if (mainForm.ProjectCtrl.CompactMode())
+                    if (mainForm.ProjectCtrl.CompactMode)
                     {
                         mainForm.ProjectCtrl.RemoveGalleryItem(text);
                         return;
@@ -703,7 +703,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 if (previousCount == 0)
                 {
                     UpdateGalleryItemCount(text, num);
-                    if (mainForm.ProjectCtrl.CompactMode())
+                    if (mainForm.ProjectCtrl.CompactMode)
                     {
                         mainForm.ProjectCtrl.PopulateGallery(true);
                         return;

@@ -1040,6 +1040,6 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			return;
 		}
 		NGalleryItem item = this.mainForm.ProjectCtrl.FindGalleryItem(this.mainForm.ProjectCtrl.GetSelectedItemName());
-		this.mainForm.ProjectCtrl.SelectGalleryItem(item);
+		this.mainForm.ProjectCtrl.SelectGalleryItem(item?.Label.Text);
 	}
 }

@@ -1185,4 +1185,19 @@ public partial class GISTable
         }
         return false;
     }
+
+    // The old layout code names the toolbars by their contents: open/close, delete row,
+    // group/move down (see the fitting in GISTable.10.cs) and copy/paste.
+    private StyledToolbar clipboardToolbar => secondToolbar;
+
+    private StyledToolbar selectToolbar => thirdToolbar;
+
+    private StyledToolbar replaceToolbar => fourthToolbar;
+
+    private StyledToolbar swmmToolbar => fifthToolbar;
+
+    private ProfileSelector favoritesBox => this.profileSelector;
+
+    /// <summary>Which toolbar layout (large or small) is applied.</summary>
+    private FormMain.ExportMode toolbarMode;
 }

@@ -341,4 +341,13 @@ public partial class GigaChart
 	private ProfileSelector titleControl { get { return favoriteSelector; } }
 	private ProfileSelector favoriteCombo { get { return favoriteSelector; } }
 	private GraphStyleSet functionLibrary { get { return graphStyles; } }
+	// The events bar's open, save, delete and edit commands.
+	private void ncommand_48_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OpenEventsCommand_Click(sender, e); }
+	private void ncommand_49_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { SaveEventsCommand_Click(sender, e); }
+	private void ncommand_50_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { DeleteEventsCommand_Click(sender, e); }
+	private void ncommand_51_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { EditEventsCommand_Click(sender, e); }
+	// Printing the graph opens the print layout, as the map's print does.
+	internal void PrintGraph() { ShowTemplateDialog(); }
+	// The scenario pop-up's apply toggles the scenario view.
+	internal void method_128() { ToggleSelectionView(); }
 }

@@ -108,7 +108,7 @@ public class Gradient : MyPopup
         this.columns = new List<ColumnInfo2>();
         if (this.layer != null)
         {
-            List<ColumnInfo2> iAttr = this.formMain.GIStable.GetLayerColumns(this.layer, true, false);
+            List<ColumnInfo2> iAttr = this.formMain.GIStable.GetColumns(this.layer, true, false);
             for (int i = 0; i < iAttr.Count; i++)
             {
                 // Only value-type columns are listed. The columns list and the combo items are

@@ -17,7 +17,7 @@ internal class InterpolationGrid
 
 	private void Build(FloatGrid grid)
 	{
-		var gisExtent = grid.Extent;
+		var gisExtent = grid.Extent();
 		var xMin = gisExtent.XMin;
 		var yMax = gisExtent.YMax;
 		// Starts half a cell left of and above the extent; the first step then lands on the centre
@@ -29,24 +29,24 @@ internal class InterpolationGrid
 		// Starts at 1 because each cell spans the pixel pair (i-1, i); N rows give N-1 bands.
 		for (int i = 1; i < grid.Rows(); i++)
 		{
-			var row = new GridRow(ystart - grid.CellHeight, ystart);
+			var row = new GridRow(ystart - grid.CellHeight(), ystart);
 			this.rows.Add(row);
 
 			var xCurrent = xstart;
 			for (int j = 1; j < grid.Columns(); j++)
 			{
-				xCurrent += grid.CellWidth;
+				xCurrent += grid.CellWidth();
 
 				GridVertex leftLower, leftUpper, rightLower, rightUpper;
 				// A quad with any NoData corner is skipped, which leaves a hole where
 				// TryInterpolate returns false.
 				if (!this.TryCreateVertex(grid, (j - 1), (i - 1), xCurrent, ystart, out leftUpper))
 					continue;
-				if (!this.TryCreateVertex(grid, (j - 1), i, xCurrent, ystart - grid.CellHeight, out leftLower))
+				if (!this.TryCreateVertex(grid, (j - 1), i, xCurrent, ystart - grid.CellHeight(), out leftLower))
 					continue;
-				if (!this.TryCreateVertex(grid, j, (i - 1), xCurrent + grid.CellWidth, ystart, out rightUpper))
+				if (!this.TryCreateVertex(grid, j, (i - 1), xCurrent + grid.CellWidth(), ystart, out rightUpper))
 					continue;
-				if (!this.TryCreateVertex(grid, j, i, xCurrent + grid.CellWidth, ystart - grid.CellHeight, out rightLower))
+				if (!this.TryCreateVertex(grid, j, i, xCurrent + grid.CellWidth(), ystart - grid.CellHeight(), out rightLower))
 					continue;
 				
 				var column = new GridCell(leftLower, leftUpper, rightUpper, rightLower);
@@ -54,7 +54,7 @@ internal class InterpolationGrid
 
 			}
 
-			ystart -= grid.CellHeight;
+			ystart -= grid.CellHeight();
 		}
 	}
 

@@ -32,4 +32,16 @@ public partial class ItemState3
 		get { return ViewMode; }
 		set { ViewMode = value; }
 	}
+
+	public bool HasChanges
+	{
+		get { return IsActive; }
+		set { IsActive = value; }
+	}
+
+	public bool IsNodeSelection
+	{
+		get { return IsEnabled; }
+		set { IsEnabled = value; }
+	}
 }

@@ -50,7 +50,7 @@ class LandXmlImporter : ProjectMerger
         armParcels = new List<IIdentified>();
         useDepthOffsets = AppContext.MainForm.method_579();
         TProject tProject = AppContext.MainForm.imethod_0();
-        if (tProject != null && tProject.UnitSystem == GEnum1.const_0)
+        if (tProject != null && tProject.UnitSystem == FieldCatalog.TUnitSystem.US)
         {
             usUnits = true;
         }

@@ -11,13 +11,13 @@ internal class LayerImportFavoriteManager : BaseFavoriteManager
 	public LayerImportFavoriteManager(ImportLayersControl control)
 		: base(control)
 	{
-		genum42_0 = ButtonStyle.const_4;
+		buttonStyle = ButtonStyle.const_4;
 	}
 
 	protected override void ApplyButtonLabels()
 	{
 		base.ApplyButtonLabels();
-		method_1(Localizer2.GetLocalizedString("9565"));
+		Title = Localizer2.GetLocalizedString("9565");
 		AddCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", AddCommand.Properties.Text) + Localizer2.GetLocalizedString("9566");
 		RenameCommand.Properties.Text = Localizer2.GetLocalizedString("599");
 		RenameCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", RenameCommand.Properties.Text) + Localizer2.GetLocalizedString("9567");
@@ -28,7 +28,7 @@ internal class LayerImportFavoriteManager : BaseFavoriteManager
 	{
 		try
 		{
-			BaseFavorite baseFavorite = gcontrol1_0.GetActiveFavorite();
+			BaseFavorite baseFavorite = favoriteControl.GetActiveFavorite();
 			if (baseFavorite != null)
 			{
 				PromptForName(baseFavorite, true);

@@ -15,7 +15,7 @@ public static class ListBoxExtensions
 	/// Owned collections go through their own AddCommands; any other collection takes the plain
 	/// AddRange.
 	/// </summary>
-	public static void AddCommands(this NCommandCollection commandCollection, NCommand[] commands)
+	public static void AddCommands(this NCommandCollection commandCollection, params NCommand[] commands)
 	{
 		if (commandCollection is OwnedCommandCollection)
 		{

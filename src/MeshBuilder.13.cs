@@ -119,7 +119,7 @@ internal partial class MeshBuilder
 		this.mainForm.RefreshViewer();
 	}
 
-	private void CreateContours()
+	internal void CreateContours()
 	{
 		try
 		{

@@ -568,7 +568,7 @@ internal partial class MeshBuilder
         return obstructionLayer;
     }
 
-    private void SetObstructionLayerName(string value)
+    internal void SetObstructionLayerName(string value)
     {
         obstructionLayer = value;
     }

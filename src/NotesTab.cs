@@ -258,11 +258,11 @@ public class NotesTab : UserControl, ITabHost
 		if (this.formMain.IsSwmmEngine())
 		{
 			this.addCommand.Enabled = true;
-			this.copyCommand.Enabled = (this.cutCommand.Enabled = (this.deleteCommand.Enabled = (this.galleryPanel.SelectedItems != null && this.galleryPanel.SelectedItems.Length > 0)));
+			this.copyCommand.Enabled = (this.cutCommand.Enabled = (this.deleteCommand.Enabled = (this.galleryPanel.SelectedItems != null && this.galleryPanel.SelectedItems.Count > 0)));
 			this.pasteCommand.Enabled = true;
 			// A single authorless note can be copied but not cut or deleted. With several notes
 			// selected, this check does not apply.
-			if (this.deleteCommand.Enabled && this.galleryPanel.SelectedItems.Length == 1)
+			if (this.deleteCommand.Enabled && this.galleryPanel.SelectedItems.Count == 1)
 			{
 				NoteItemBase selected = (NoteItemBase)this.galleryPanel.SelectedItems[0];
 				if (string.IsNullOrEmpty(selected.GetNote().Author))

@@ -224,4 +224,29 @@ public partial class ProfileView
       this.ResetAndRefresh();
     }
   }
+
+  // The state of the item being edited: HasChanges marks an edit not yet written back (the undo
+  // command is enabled while it is set).
+  private ItemState3 editState => this.itemState;
+  // The list of saved profiles.
+  private ProfileSelector summaryControl => this.profileSelector;
+  // The tab whose strip sets the toolbar's icon size.
+  private DraggableTab toolbarHost => this.Tab;
+  // The close command drops the current profile.
+  private void ClearCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.CommandClose_Click(sender, e); }
+  // The print command opens the print layout, as the map's print does.
+  private void ncommand_36_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.TemplateCommand_Click(sender, e); }
+  internal void PrintProfile() { this.ShowTemplateDialog(); }
+  // The copy command (copy image) shows the copy pop-up under its button.
+  private void ncommand_35_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.RefreshDataCommand_Click(sender, e); }
+  // The full-extent command shows the whole profile again, as the reset-view command does.
+  private void ncommand_1_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { this.ResetViewCommand_Click(sender, e); }
+  // The label styles, saved with the project from index 8 on (the custom ones).
+  internal StyleInfo[] GetSections() { return this.GetStyles(); }
+  // The units the results are shown in.
+  internal string GetTimeUnits() { return this.GetResultUnits(); }
+  // The scenario pop-up's apply toggles the scenario overview.
+  internal void method_12() { this.ToggleMainPanel(); }
+  // A changed ponding option redraws the profiles.
+  internal void method_45() { this.RefreshProfilePanel(); }
 }

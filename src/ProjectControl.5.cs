@@ -315,7 +315,7 @@ public partial class ProjectControl : UserControl, ITabHost
     {
         if (this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.Grib2 && this.mainForm.gclass309_0.RadarType != RadarDataManager.TRadarType.Grid && !string.IsNullOrEmpty(this.lastFileName))
         {
-            TGIS_LayerVector previousLayer = VectorLayerExtensions.FindLayerByName(this.mainForm.tgis_ViewerWnd_0, this.lastFileName);
+            TGIS_LayerVector previousLayer = VectorLayerExtensions.FindLayerByName(this.mainForm.tgis_ViewerWnd_0, this.lastFileName) as TGIS_LayerVector;
             if (previousLayer != null)
             {
                 this.mainForm.DeleteLayerByName(this.lastFileName);

@@ -717,4 +717,6 @@ public partial class ProjectFile
 	internal void SaveSettings(ProjectFile project) { project.SaveScenarios(); }
 	// The derive settings are kept next to the extra layer, as the project load reads them.
 	internal string[] method_237() { return IsValidLayerPath(ExtraLayerPath + ".ini") ? File.ReadAllLines(ExtraLayerPath + ".ini") : null; }
+	// The scenarios, whose output files the profile view animates.
+	internal List<ProjectScenario> Files => Scenarios;
 }

@@ -1134,7 +1134,7 @@ public class ProjectInfo : UserControl
                 if (DueToEraShouldBeDisplayed)
                 {
                     InpFileLoader helper2 = new InpFileLoader(formMain);
-                    helper2.Load(fileName, 21, true);
+                    helper2.Load(fileName, null);
                     w = helper2.Project();
                 }
                 else

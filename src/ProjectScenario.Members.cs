@@ -68,4 +68,6 @@ public partial class ProjectScenario
         }
         return TimeStamps[0];
     }
+
+    public string GetFilePath() => FilePath;
 }

@@ -8,7 +8,7 @@ internal class PushFavoriteManager : BaseFavoriteManager
 
 	public PushFavoriteManager(PushFavoriteControl control) : base(control)
 	{
-		this.SetPanelWidth(106);
+		this.HelpIndex = 106;
 		this.control = control;
 		this.buttonStyle = ButtonStyle.Push;
 	}

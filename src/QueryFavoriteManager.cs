@@ -28,9 +28,9 @@ internal class QueryFavoriteManager : BaseFavoriteManager
 
     public QueryFavoriteManager(QueryFavoriteControl favoriteControl) : base(favoriteControl)
     {
-        method_4(241);
+        HelpIndex = 241;
         control = favoriteControl;
-        genum42_0 = ButtonStyle.const_7;
+        buttonStyle = ButtonStyle.const_7;
     }
 
     internal override void OnFavoriteSelected(BaseFavorite favorite)
@@ -49,7 +49,7 @@ internal class QueryFavoriteManager : BaseFavoriteManager
     protected override void ApplyButtonLabels()
     {
         base.ApplyButtonLabels();
-        method_1(Localizer2.GetLocalizedString("10978"));
+        Title = Localizer2.GetLocalizedString("10978");
         AddCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", AddCommand.Properties.Text) + Localizer2.GetLocalizedString("10979");
         // Names are generated automatically as Query1, Query2 and so on, so renaming is removed
         // from the menu.
@@ -62,23 +62,23 @@ internal class QueryFavoriteManager : BaseFavoriteManager
         string text;
         // Starts after the current count and steps up until a free name is found; with Query1 and
         // Query3 present the count is 2, so it tries Query3 and then settles on Query4.
-        int index = gcontrol1_0.favorites.Count;
+        int index = favoriteControl.favorites.Count;
         do
         {
             index++;
             text = QueryPrefix + index.ToString();
         }
-        while (gcontrol1_0.favorites.ContainsKey(text));
+        while (favoriteControl.favorites.ContainsKey(text));
         return text;
     }
 
     protected override void AddFavorite()
     {
-        int count = gcontrol1_0.favorites.Count;
+        int count = favoriteControl.favorites.Count;
         base.AddFavorite();
         // Only writes when the base add actually added an entry, so a cancelled add leaves the
         // file unchanged.
-        if (gcontrol1_0.favorites.Count > count)
+        if (favoriteControl.favorites.Count > count)
         {
             SaveQueries();
         }
@@ -93,7 +93,7 @@ internal class QueryFavoriteManager : BaseFavoriteManager
             // The section is cleared first and then rewritten with entries renumbered from Query1,
             // so gaps and removed entries do not survive.
             iniFile.method_2(SectionName());
-            foreach (QueryFavorite current in gcontrol1_0.favorites.Values)
+            foreach (QueryFavorite current in favoriteControl.favorites.Values)
             {
                 index++;
                 iniFile.method_3(SectionName(), "Query" + index.ToString(), current.Expression());
@@ -116,7 +116,7 @@ internal class QueryFavoriteManager : BaseFavoriteManager
             return;
         }
         currentKey = key;
-        gcontrol1_0.favorites.Clear();
+        favoriteControl.favorites.Clear();
         try
         {
             string text = GetQueryFilePath();
@@ -148,7 +148,7 @@ internal class QueryFavoriteManager : BaseFavoriteManager
                                         QueryFavorite favorite = new QueryFavorite(expression);
                                         count++;
                                         favorite.Name = "Query" + count.ToString();
-                                        gcontrol1_0.favorites.Add(favorite.Name, favorite);
+                                        favoriteControl.favorites.Add(favorite.Name, favorite);
                                     }
                                 }
                             }
@@ -161,7 +161,7 @@ internal class QueryFavoriteManager : BaseFavoriteManager
         {
             // Runs even when reading fails, so the list always shows the cleared or partly loaded
             // state.
-            gcontrol1_0.RefreshFavorites();
+            favoriteControl.RefreshFavorites();
         }
     }
 }

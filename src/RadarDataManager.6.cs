@@ -144,7 +144,7 @@ public partial class RadarDataManager
 			}
 			SaveKmlOptions();
 			MainForm.GetProjectManager().SetRadarSettingsPath(MainForm.RadarManager.OutputPath);
-			MainForm.GetRecentFiles().AddRecentFile(OutputPath);
+			MainForm.BackstageView.AddRecentFile(OutputPath, null);
 			// A failed copy is only written to the console; the save itself still completes.
 			try
 			{

@@ -559,7 +559,7 @@ public partial class RadarDataManager
 					int numPoints = timeSeriesType.NumPoints;
 					timeSeriesType.ResizeData(numPoints + 1);
 					timeSeriesType.Time[numPoints] = time;
-					timeSeriesType.Value[numPoints] = (double)rainfall;
+					timeSeriesType.Value[numPoints] = rainfall;
 				}
 			}
 		}

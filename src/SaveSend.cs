@@ -245,7 +245,7 @@ public class SaveSend : UserControl, IFlushable
 			break;
 		case PriorityKind.Option1:
 			// Layer export is refused with an error while the project keeps temp files.
-			if (formMain.OpenProjectFile != null && formMain.OpenProjectFile.KeepTempFiles)
+			if (formMain.CurrentProject != null && formMain.CurrentProject.KeepTempFiles)
 			{
 				FormMessage.ShowTextWithIcon(KeyStore.ErrorPrefix, MessageBoxIcon.Hand);
 			}
@@ -283,7 +283,7 @@ public class SaveSend : UserControl, IFlushable
 			formMain.ActivateGraphView();
 			break;
 		case PolarityKind.Option0:
-			if (formMain.OpenProjectFile != null && formMain.OpenProjectFile.KeepTempFiles)
+			if (formMain.CurrentProject != null && formMain.CurrentProject.KeepTempFiles)
 			{
 				FormMessage.ShowTextWithIcon(KeyStore.ErrorPrefix, MessageBoxIcon.Hand);
 			}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ProEssentialsNameSpace;
+using Gigasoft.ProEssentials;
 using TatukGIS.NDK;
 using TatukGIS.VIEWER;
 using PCSWMM;

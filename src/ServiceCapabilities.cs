@@ -65,7 +65,7 @@ internal class ServiceCapabilities : CapabilitiesBase
   public void ReadOperationsMetadata(IXMLNode node)
   {
     // Operations are collected into a local dictionary only, so nothing here outlives the call.
-    TDictionary<string, TList<OperationOption>> tdictionary = new TDictionary<string, TList<OperationOption>>();
+    Dictionary<string, TList<OperationOption>> tdictionary = new Dictionary<string, TList<OperationOption>>();
     if (node == null)
     {
       return;
@@ -94,7 +94,7 @@ internal class ServiceCapabilities : CapabilitiesBase
           {
             IXMLNode nodes3 = nodes2.ChildNodes.get_Nodes(j);
             // Only element nodes count; text and comment nodes between them are skipped.
-            if (nodes3.NodeType == TNodeType.ElementNode)
+            if (nodes3.NodeType == System.Xml.XmlNodeType.Element)
             {
               OperationOption item = new OperationOption();
               // An entry without the expected constraint path is dropped silently rather than

@@ -87,6 +87,11 @@ public class StyleInfo
 		return this.name;
 	}
 
+	public string GetName()
+	{
+		return this.method_0();
+	}
+
 	public void method_1(string value)
 	{
 		this.name = value;

@@ -114,7 +114,7 @@ namespace PCSWMM
                     }
                     if (formMain.scriptsTab.tabStrip == this.tabStrip)
                     {
-                        formMain.ScriptsForm.UpdateCommandStyles(this.sizeBeforeResize.Width < this.Width);
+                        formMain.ScriptsForm().UpdateCommandStyles(this.sizeBeforeResize.Width < this.Width);
                     }
                     if (formMain.graphTab.tabStrip == this.tabStrip)
                     {
@@ -205,7 +205,7 @@ namespace PCSWMM
                     Control control_ = this.tabStrip.SelectedTab.content;
                     if (control_ is IListHost)
                     {
-                        ((IListHost)control_).DockList(null, AppContext.MainForm.LeftPanelWidth);
+                        ((IListHost)control_).DockList(null, AppContext.MainForm.LeftPanelWidth());
                     }
                 }
             }

@@ -40,9 +40,9 @@ namespace PCSWMM
             timeArray = default(DateTime);
             try
             {
-                if (imethod_5() != null && imethod_5().method_1())
+                if (GetSettings() != null && GetSettings().IsValid)
                 {
-                    return imethod_5().method_3(fileName, out timeArray);
+                    return GetSettings().TryParse(fileName, out timeArray);
                 }
                 else if (fileName != null && fileName.Length >= 32)
                 {

@@ -12,6 +12,8 @@ namespace Gigasoft.ProEssentials.Enums
 
 	public enum AnnotationInFront { Yes, BehindSubsetsBars, InFront }
 
+	public enum GraphAnnotationType { }
+
 	public enum AutoExplode { }
 
 	public enum BestFitDegree { }

@@ -9,6 +9,17 @@ using TatukGIS.RTL;
 
 namespace TatukGIS.NDK
 {
+	/// <summary>Error raised by the engine; RefString names what it refers to.</summary>
+	public class EGIS_Exception : Exception
+	{
+		public EGIS_Exception(string message, string refString) : base(message)
+		{
+			RefString = refString;
+		}
+
+		public string RefString { get; }
+	}
+
 	public class TGIS_ContourGenerator : TGIS_ObjectDisposable
 	{
 		public TGIS_ContourGeneratorMode Mode { get; set; } = TGIS_ContourGeneratorMode.Lines;

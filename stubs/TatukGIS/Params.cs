@@ -120,7 +120,7 @@ namespace TatukGIS.NDK
 		public TatukGIS.RTL.TStrings AltitudeMapZones { get; } = new TatukGIS.RTL.TStringList();
 		public TatukGIS.RTL.TStrings TransparentZones { get; } = new TatukGIS.RTL.TStringList();
 		public bool GridShadow { get; set; }
-		public string Antialias { get; set; } = string.Empty;
+		public bool Antialias { get; set; }
 		public TGIS_Color GridNoValue { get; set; } = TGIS_Color.None;
 		public bool GrayScale { get; set; }
 		public bool ShowLegend { get; set; } = true;

@@ -364,12 +364,12 @@ namespace PCSWMM.Scripts
             
         }
         /// <summary>
-        /// Rebuilds lstShow with Python files whose name contains filter (case-insensitive) or that
+        /// Rebuilds the project's treeNodes with Python files whose name contains filter (case-insensitive) or that
         /// carry it as a tag; an empty filter leaves the list empty.
         /// </summary>
         internal void Hit(string filter)
         {
-            this.Project.lstShow.Clear();
+            this.Project.treeNodes.Clear();
             if (string.IsNullOrEmpty(filter))
             {
                 return;
@@ -388,7 +388,7 @@ namespace PCSWMM.Scripts
                 {
                     if(fn.File.Name.IndexOf(filter,StringComparison.OrdinalIgnoreCase) >= 0 || fn.File.HasTag(filter))
                     {
-                        this.Project.lstShow.Add(fn);
+                        this.Project.treeNodes.Add(fn);
                     }
                 }
             }

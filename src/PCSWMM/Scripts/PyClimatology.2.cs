@@ -23,12 +23,12 @@ namespace PCSWMM.Scripts
         /// </summary>
         public string Type
         {
-            get { return climatology.Climatology.TempDataSource; }
+            get { return climatology.Climatology.GetTempDataSourceName(); }
             set
             {
                 // CheckList validates the value against the form's data source list before it is
                 // stored.
-                climatology.Climatology.TempDataSource = PyValidate.CheckList(FormClimatology.dataSourceList, value);
+                climatology.Climatology.SetTempDataSourceFromName(PyValidate.CheckList(FormClimatology.dataSourceList, value));
                 climatology.Changed();
             }
         }
@@ -132,10 +132,10 @@ namespace PCSWMM.Scripts
         /// </summary>
         public string Type
         {
-            get { return climatology.Climatology.EvapType; }
+            get { return climatology.Climatology.GetEvapTypeName(); }
             set
             {
-                climatology.Climatology.EvapType = PyValidate.CheckList(FieldCatalog.EvapDataSources, value);
+                climatology.Climatology.SetEvapTypeFromName(PyValidate.CheckList(FieldCatalog.EvapDataSources, value));
                 climatology.Changed();
             }
         }

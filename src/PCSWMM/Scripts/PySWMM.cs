@@ -134,7 +134,7 @@ namespace PCSWMM.Scripts
         {
             get 
             {
-                return AppContext.MainForm.GetErosionModule().Enabled;
+                return AppContext.MainForm.GetErosionModule().IsEnabled;
             }
         }
 

@@ -20,7 +20,7 @@ namespace PCSWMM.Scripts
         {
             try
             {
-                ReportItem report = mainForm.FindReport(reportName);
+                ReportItem report = (mainForm as FormMain)?.FindItem(reportName);
                 if (report == null)
                 {
                     SetError(string.Format(StringTable.GetLocalizedString("4877"), reportName));
