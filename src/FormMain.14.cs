@@ -50,7 +50,7 @@ public partial class FormMain {
         return false;
 
       context.bool_2 = Graph.IsShowScenariosChecked();
-      context.bool_5 = ProjectCtrl.SaveEnabled();
+      context.bool_5 = ProjectCtrl.SaveEnabled;
       context.bool_4 = false;
 
       try {

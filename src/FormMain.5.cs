@@ -736,7 +736,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             // instead.
             if (!IsNetworkLoaded || !gclass309_0.HasShapeFile())
             {
-                saveEnabled = ProjectCtrl.SaveEnabled();
+                saveEnabled = ProjectCtrl.SaveEnabled;
                 bool commandsDisabled = false;
                 try
                 {

@@ -122,7 +122,7 @@ public class FormExportImage : HelpAwareForm
 		((Form)this).ShowIcon = false;
 		((Form)this).ShowInTaskbar = false;
 		((Form)this).StartPosition = FormStartPosition.CenterScreen;
-		((Control)this).Load += new EventHandler(FormExportImage_Load);
+		((Form)this).Load += new EventHandler(FormExportImage_Load);
 		((Control)this).ResumeLayout(false);
 	}
 }

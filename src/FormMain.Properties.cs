@@ -176,7 +176,7 @@ public partial class FormMain
 				}
 			}
 			attrCtrl.Clear();
-			HydraulicPanel.Reset(keepViewer);
+			HydraulicPanel.ResetSession(keepViewer);
 			GIStable.Clear(true);
 			ExtentSelectorEditor.ClearFullExtentItem();
 			SetProject(null);
@@ -832,7 +832,7 @@ public partial class FormMain
 			}
 			else if (Graph.ContainsFocus || graphPane.IsSelected)
 			{
-				Graph.RefreshView();
+				Graph.RefreshView(true);
 				GisViewer.Refresh();
 			}
 		}

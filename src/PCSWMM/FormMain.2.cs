@@ -344,8 +344,8 @@ using ScintillaNET;
                         if (!SwmmVersionSwitcher.IsXSectionGeometryValid())
                         {
                             TaskDialog taskDialog = new TaskDialog(this);
-                            taskDialog.AddButton(1, Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), Localizer2.GetLocalizedString("557"));
-                            taskDialog.AddButton(0, Resources.help48, Localizer2.GetLocalizedString("8745"), Localizer2.GetLocalizedString("8746"));
+                            taskDialog.AddButtonWithDetail(1, Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), Localizer2.GetLocalizedString("557"));
+                            taskDialog.AddButtonWithDetail(0, Resources.help48, Localizer2.GetLocalizedString("8745"), Localizer2.GetLocalizedString("8746"));
                             taskDialog.SetContent(projectFile.ProjectName, Localizer2.GetLocalizedString("8747"), string.Empty, (TaskDialogButtons)0, 1);
                             // Button 0 opens the help page; the tables are updated whichever
                             // button is chosen.
@@ -446,10 +446,10 @@ using ScintillaNET;
                     taskDialog.SetContent(Localizer2.GetLocalizedString("2058"), Localizer2.GetLocalizedString("782"), message, (TaskDialogButtons)2, 7);
                     string text = Localizer2.GetLocalizedString("9843");
                     string text2 = Localizer2.GetLocalizedString("500");
-                    taskDialog.AddButton(7, null, text2, text);
+                    taskDialog.AddButtonWithDetail(7, null, text2, text);
                     string text3 = Localizer2.GetLocalizedString("8987");
                     string text4 = Localizer2.GetLocalizedString("8988");
-                    taskDialog.AddButton(8, null, text3, text4);
+                    taskDialog.AddButtonWithDetail(8, null, text3, text4);
                     int num = taskDialog.Execute();
                     // Button 7 clears the map system to unknown, button 8 opens the system dialog,
                     // and anything else leaves it unchanged.
@@ -599,10 +599,10 @@ using ScintillaNET;
                     description = string.Format(Localizer2.GetLocalizedString("8764"), versionName);
                 }
                 TaskDialog taskDialog = new TaskDialog(this);
-                taskDialog.AddButton(0, null, text2, description);
+                taskDialog.AddButtonWithDetail(0, null, text2, description);
                 text2 = Localizer2.GetLocalizedString("8765");
                 description = string.Format(Localizer2.GetLocalizedString("8766"), SwmmVersions.GetVersionName(this.projectFile.swmmVersion));
-                taskDialog.AddButton(1, null, text2, description);
+                taskDialog.AddButtonWithDetail(1, null, text2, description);
                 taskDialog.SetContent(this.projectFile.ProjectName, text, null, buttons, 0);
                 text = Localizer2.GetLocalizedString("8740");
                 taskDialog.SetFooterLink("https://www.vendor.example/redirect.aspx?item=pcswmm2Dupdate" + Help.GetHashParameter(), text);
@@ -907,9 +907,9 @@ using ScintillaNET;
                 {
                     TaskDialog taskDialog = new TaskDialog(this);
                     string text = Localizer2.GetLocalizedString("604");
-                    taskDialog.AddButton(1, Resources.OpenProject, text, Localizer2.GetLocalizedString("9077"));
+                    taskDialog.AddButtonWithDetail(1, Resources.OpenProject, text, Localizer2.GetLocalizedString("9077"));
                     text = Localizer2.GetLocalizedString("32");
-                    taskDialog.AddButton(2, Resources.CancelOpen, text, Localizer2.GetLocalizedString("9078"));
+                    taskDialog.AddButtonWithDetail(2, Resources.CancelOpen, text, Localizer2.GetLocalizedString("9078"));
                     text = Localizer2.GetLocalizedString("9079");
                     taskDialog.SetText(Localizer2.GetLocalizedString("542"), text, (TaskDialogButtons)0, 1);
                     if (taskDialog.Execute() != 1)
