@@ -112,7 +112,7 @@ public partial class BaseLayerProperties : UserControl
 				// LoadLayerSettings is not the one used afterwards.
 				chartFields = mainForm.GIStable.method_63(layer, true, false);
 				AddMissingFieldsToList(layer);
-				queryTextHelper.method_2(layer, chartFields);
+				queryTextHelper.BindLayer(layer, chartFields);
 			}
 		}
 	}

@@ -411,7 +411,7 @@ public partial class BaseLayerProperties : UserControl
 				// favourites selection is cleared.
 				if (TryBuildLabelSettings(out item))
 				{
-					gcontrol5_0.method_26(item);
+					gcontrol5_0.SelectFavorite(item);
 				}
 				else
 				{

@@ -186,7 +186,7 @@ internal class CellOverlayPanel : Panel
                         {
                             OverlayCell cell = CreateCell(viewer, shape, sources[i].Label);
                             cell.locationIndex = sources[i].OutletIndex;
-                            cell.scale = sources[i].double_0;
+                            cell.scale = sources[i].Elevation;
                             cell.baseValue = sources[i].GetDepth();
                             cells.Add(cell);
                         }

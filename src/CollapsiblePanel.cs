@@ -12,7 +12,7 @@ using TatukGIS.NDK;
 using System.Collections;
 using WinFormsToolTip = System.Windows.Forms.ToolTip;
 
-internal class LayerGallery : CollapsiblePanel
+internal partial class LayerGallery : CollapsiblePanel
 {
     // Fields
     private FormMain formMain = AppContext.MainForm;

@@ -279,7 +279,7 @@ internal class ConduitProfileBuilder
                             // The downstream invert of the segment just built becomes the invert
                             // candidate for the node at its end. The first node gets noValue, so
                             // it falls back to the sampled elevation.
-                            AddNodeData(depthResults.Locations[k], velocityFunction.Locations[k], samplePoints[k], segment.DownstreamInvert.HasValue() ? segment.DownstreamInvert.GetValue() : state.noValue, ref state);
+                            AddNodeData(depthResults.Locations[k], velocityFunction.Locations[k], samplePoints[k], segment.SampledProfile.GetIsValid() ? segment.SampledProfile.GetLastY() : state.noValue, ref state);
                         }
                         progress.Finish();
                         return true;

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 /// Splitter line between the main window's panels (FormMain.splitterControl); its colour follows
 /// the palette (method_7), and the panels beside it refresh it after a layout change.
 /// </summary>
-internal class Control7 : Control
+internal partial class Control7 : Control
 {
 	public Control7()
 	{

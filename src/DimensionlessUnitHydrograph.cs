@@ -576,8 +576,8 @@ internal class DimensionlessUnitHydrograph : ChannelRouting
 			}
 		}
 		List<float> list = new List<float>();
-		GigaChart.InterpolateIntervalValues(stepTimes, list, timeSeriesType, toLowerIntervals: false);
-		timeSeriesType.SetData(stepTimes, list, reduceSlopeDiscontinuity: true);
+		GigaChart.InterpolateIntervalValues(stepTimes, list, timeSeriesType, isDepth: false);
+		timeSeriesType.SetData(stepTimes, list, clearLists: true);
 		return timeSeriesType;
 	}
 

@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-public class DocumentList : UserControl
+public partial class DocumentList : UserControl
 {
 	private const int PhotosIndex = 0;
 

@@ -8,7 +8,7 @@ using TatukGIS.NDK;
 /// Erosion settings of the open project (USLE factors per subcatchment, cover factor source,
 /// scenarios) and the labels and field definitions of the erosion attributes.
 /// </summary>
-internal class ErosionLabels
+internal partial class ErosionLabels
 {
 	/// <summary>Set once the erosion fields can be used, as SeasonalPatterns.Ready is.</summary>
 	internal static bool bool_0;

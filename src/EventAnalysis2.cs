@@ -12,7 +12,7 @@ using PCSWMM.LyrProp;
 using PCSWMM.Properties;
 using TatukGIS.NDK;
 
-internal class EventAnalysis2
+internal partial class EventAnalysis2
 {
     public static void ResetCache()
     {

@@ -53,7 +53,7 @@ public partial class EventsManager
 
 	internal bool method_55(out List<DisaggregationEngine.StormEvent> allEvents) => TryGetAllEvents(out allEvents);
 
-	internal void method_61(List<string> groupNames) => SelectGroups(groupNames);
+	internal void method_61(List<ListItem> seriesItems) => LoadSeriesList(seriesItems);
 
 	internal List<SeriesStyle> method_67() => GetGroupList();
 

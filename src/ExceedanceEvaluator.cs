@@ -7,7 +7,7 @@ using PCSWMM;
 /// the series over each of the curve's durations, handed to a rating function that turns them
 /// into the event's return period.
 /// </summary>
-internal class ExceedanceEvaluator
+internal partial class ExceedanceEvaluator
 {
   private readonly IdfCurve curve;
 
@@ -40,7 +40,7 @@ internal class ExceedanceEvaluator
         }
         else
         {
-          intensities[d] = (float)MaxIntensity(events[e], durations[d], minStep);
+          intensities[d] = (float)MaxIntensity(series, events[e], durations[d], minStep);
         }
       }
       result[e] = rate(e, intensities);
@@ -65,7 +65,7 @@ internal class ExceedanceEvaluator
   /// time of the series inside the event. Each value holds from its time to the next one (the
   /// last for the smallest step); depth series are summed, rate series integrated.
   /// </summary>
-  private double MaxIntensity(DisaggregationEngine.StormEvent stormEvent, int minutes, double minStep)
+  private static double MaxIntensity(TimeSeriesType series, DisaggregationEngine.StormEvent stormEvent, double minutes, double minStep)
   {
     DateTime[] times = series.Time;
     float[] values = series.Value;

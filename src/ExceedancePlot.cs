@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 
-public class ExceedancePlot : UserControl
+public partial class ExceedancePlot : UserControl
 {
 	private FormMain formMain;
 

@@ -37,8 +37,8 @@ public static partial class FieldCatalog
 		/// <summary>Group (category) the field is shown under, or null to keep the current one.</summary>
 		public string string_6;
 
-		/// <summary>Choices of a combo-list field, joined as one text.</summary>
-		public string string_8;
+		/// <summary>Choices of a combo-list field.</summary>
+		public string[] string_8;
 
 		public TEditStyle teditStyle_0;
 

@@ -715,8 +715,8 @@ public class FormAnimateProperties : MyPopup
 		chkAnimateFVA.Checked = formMain.ModelBridge.FloodStructureStyle.IsEnabled;
 		chkFlooding.Checked = formMain.ModelBridge.AnimateFlooding;
 		// Each flood checkbox is enabled only when the flood results include the matching data.
-		chkAnimateFVA.Enabled = formMain.GetFloodResults().HasVulnerableStructures();
-		chkFlooding.Enabled = formMain.GetFloodResults().HasFloodDepths();
+		chkAnimateFVA.Enabled = formMain.GetFloodResults().HasActiveTransectLayer();
+		chkFlooding.Enabled = formMain.GetFloodResults().HasValidLayers();
 	}
 
 	private void AdjustVisibleRows(ItemGridControl combo)
@@ -763,7 +763,7 @@ public class FormAnimateProperties : MyPopup
         {
 			return;
 		}
-		if (!formMain.GetFloodResults().IsAvailable)
+		if (!formMain.GetFloodResults().Enabled)
         {
 			chkAnimateFVA.Enabled = false;
 			chkFlooding.Enabled = false;

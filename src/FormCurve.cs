@@ -992,7 +992,7 @@ public class FormCurve : HelpAwareForm
 			}
 			int num = tabControl.SelectedIndex;
 			SelectObjectType(num + 14);
-			curveLists[currentKindIndex].method_11();
+			curveLists[currentKindIndex].FitColumnWidth();
 			lstCurve_MouseUp(null, null);
 		}
 	}

@@ -298,7 +298,7 @@ public class FormDisaggregation : HelpAwareForm
             }
         }
         this.optFollowing.Checked = true;
-        this.formMain.Graph.RefreshGraph();
+        this.formMain.Graph.RefreshGraph(true);
     }
 
     private void RunDisaggregation(bool isMetric)

@@ -919,7 +919,7 @@ public class FormGeoreference : HelpAwareForm
 			// Each shape is made editable before it is transformed so that the change is stored in
 			// the layer and recorded in layerEdit for undo.
 			shape = shape.MakeEditable();
-			layerEdit.AddShape(shape).ApplyTransform(transform);
+			layerEdit.AddShape(shape).TransformShape(transform);
 		}
 		// The extent is recalculated after every shape has moved. Otherwise zooming to the layer
 		// would use the old bounds.

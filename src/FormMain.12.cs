@@ -628,7 +628,7 @@ public partial class FormMain
         }
     }
 
-    private void CancelEditing()
+    internal void CancelEditing()
     {
         tgis_ViewerWnd_0.Editor.EndEdit();
         DeleteSelectedShapes(true);

@@ -1008,7 +1008,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             return false;
         }
-        if (GetRunChecker().CheckEnabled && !GetRunChecker().RunChecks())
+        if (GetMeshBuilder().IsEnabled && !GetMeshBuilder().ValidateAll())
         {
             return false;
         }

@@ -562,7 +562,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		dialog.Show("PCSWMM Professional 2D", Localizer2.GetLocalizedString("5885"), null, (TaskDialogButtons)0, 0);
 		if (dialog.GetSelectedIndex() == 0)
 		{
-			productOptions.SetOption(5, false);
+			gclass27_0.ShowOptionsEditor(5, false);
 		}
 	}
 

@@ -399,15 +399,15 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
             AllowDrag = false
         };
         tableTab.AddHeaderChangedHandler(OnPanelStateChanged);
-        previewPopup = new PreviewPopup();
+        previewPopup = new Control7();
         Controls.Add(previewPopup);
         previewPopup.BringToFront();
         // The preview popup is added to the form's own controls and brought to the front so it
         // draws above the docked panels.
         previewPopup.Source = Documentation.GetDocumentList().GetPreviewSource();
-        Documentation.GetDocumentList().Popup = previewPopup;
+        Documentation.GetDocumentList().linkedView = previewPopup;
         MapPanel.List = layerCtrl;
-        layerCtrl.layerHeader.SetCollapsible(true);
+        layerCtrl.layerHeader.UseAccentText = true;
         MapPanel.Host = ProjectCtrl.ColorPanel;
         GIStable.Host = ProjectCtrl.ColorPanel;
         HydraulicPanel.Host = ProjectCtrl.ColorPanel;
@@ -777,7 +777,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
     /// </summary>
     private void FormMain_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
         try {
-            if (MapPanel.MeasureCommand.Checked) {
+            if (MapPanel.AnimateCommand.Checked) {
                 ToggleMeasureMode(false);
             }
 

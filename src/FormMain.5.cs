@@ -796,7 +796,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                         PoiLayerManager.SavePoiFile(GetNotes(), false, null, null, null);
                     }
                     Documentation.hasUnsavedChanges = false;
-                    method_7().method_77();
+                    method_7().RefreshTransectSpans();
                     UpdateRunStatus(false);
                     RefreshStableView();
                     saveEnabled = false;

@@ -37,7 +37,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             }
             // Under the SWMM engine, layers recognised by method_16 or method_17 get their own key
             // handling first. If method_25 consumes the key, network stepping is skipped.
-            if (IsSwmmEngine() && (method_7().method_16(layer) || method_7().method_17(layer)) && method_7().class695_0.method_25(key))
+            if (IsSwmmEngine() && (method_7().method_16(layer) || method_7().method_17(layer)) && method_7().layerSettings.ProcessKey(key))
             {
                 return;
             }

@@ -21,7 +21,7 @@ public partial class FormMain
 	internal LocationPaths locationPaths = new LocationPaths();
 
 	// The map viewer of the map panel; the constructor takes it from MapPanel.
-	internal TGIS_ViewerWnd tgis_ViewerWnd_0 => viewerWnd;
+	internal TGIS_ViewerWnd tgis_ViewerWnd_0 { get => viewerWnd; set => viewerWnd = value; }
 
 	internal TGIS_ViewerWnd GisViewer => viewerWnd;
 
@@ -229,7 +229,7 @@ public partial class FormMain
 
 	internal Color okColor;
 
-	internal Color color_3 => windowColor;
+	internal Color color_3 { get => windowColor; set => windowColor = value; }
 
 	internal Color PanelColor => windowColor;
 
@@ -659,7 +659,11 @@ public partial class FormMain
 	private int int_6 => projectionLabelWidth;
 
 	// File dialog filters, built by BuildFileFilters.
-	private string vectorFileFilter;
+	private string vectorFileFilter
+	{
+		get => textValue3;
+		set => textValue3 = value;
+	}
 
 	private string pixelFileFilter;
 
@@ -707,7 +711,11 @@ public partial class FormMain
 	// The fire flow script's window, kept so that it is shown again instead of opened twice.
 	private Form fireFlowForm;
 
-	internal string newProjectFolder;
+	internal string newProjectFolder
+	{
+		get => statusText1;
+		set => statusText1 = value;
+	}
 
 	internal string string_49
 	{

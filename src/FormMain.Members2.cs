@@ -480,35 +480,8 @@ public partial class FormMain
 	// Tools that take the map's mouse-move for a while hand it back through this name.
 	internal void Viewer_MouseMove(object sender, MouseEventArgs e) => gisViewer_MouseMove(sender, e);
 
-	/// <summary>
-	/// Arrow keys that no network step takes pan the map by a tenth of its visible extent.
-	/// </summary>
-	private void method_370(Keys key)
-	{
-		TGIS_Extent extent = tgis_ViewerWnd_0.VisibleExtent;
-		double dx = (extent.XMax - extent.XMin) / 10.0;
-		double dy = (extent.YMax - extent.YMin) / 10.0;
-		switch (key)
-		{
-			case Keys.Left:
-				dy = 0.0;
-				dx = -dx;
-				break;
-			case Keys.Right:
-				dy = 0.0;
-				break;
-			case Keys.Up:
-				dx = 0.0;
-				break;
-			case Keys.Down:
-				dx = 0.0;
-				dy = -dy;
-				break;
-			default:
-				return;
-		}
-		tgis_ViewerWnd_0.VisibleExtent = TatukGIS.NDK.__Global.GisExtent(extent.XMin + dx, extent.YMin + dy, extent.XMax + dx, extent.YMax + dy);
-	}
+	// Arrow keys that no network step takes pan the map.
+	private void method_370(Keys key) => PanViewer(key);
 
 	// The folders last used by the file dialogs.
 	internal LocationPaths GetUserSettings() => locationPaths;
@@ -606,16 +579,10 @@ public partial class FormMain
 
 	internal static string UserName => string_48;
 
-	// Marks the project modified, so that closing asks to save it.
-	internal void SetProjectChanged(bool changed)
-	{
-		if (changed)
-		{
-			ForceSave = true;
-		}
-	}
+	// Marks the project modified and refreshes its save and run status.
+	internal void SetProjectChanged(bool changed) => RefreshStatusSafe(changed);
 
-	internal void method_487(bool changed) => SetProjectChanged(changed);
+	internal void method_487(bool checkResults) => RefreshStatusSafe(checkResults);
 
 	internal void MarkModified(bool changed) => SetProjectChanged(changed);
 
@@ -732,8 +699,15 @@ public partial class FormMain
 	// The status bar button that shows the project's flow units, made by CreateCfsButton.
 	private StatusButton flowUnitsButton => statusButton_8;
 
-	// A measure or split click ends the drawing gesture at the point.
-	private void method_398(TGIS_Point point) => FinishDrawing(ref point);
+	// A click of the select tool selects the shape of the current vector layer under the point.
+	private void method_398(TGIS_Point point)
+	{
+		TGIS_LayerVector layer = GetCurrentVectorLayer();
+		if (layer != null)
+		{
+			SelectShapeAtPoint(layer, point);
+		}
+	}
 
 	// After a layer command the table shows the current layer again.
 	internal void RefreshUi() => ApplyStableState();
@@ -841,7 +815,7 @@ public partial class FormMain
 	/// <summary>
 	/// Copies the values of the fields that the target's layer shares with the source's layer.
 	/// </summary>
-	private void CopyShapeAttributes(TGIS_Shape source, TGIS_Shape target, TGIS_LayerVector targetLayer)
+	internal void CopyShapeAttributes(TGIS_Shape source, TGIS_Shape target, TGIS_LayerVector targetLayer)
 	{
 		if (source == null || target == null || targetLayer == null || !(source.Layer is TGIS_LayerVector sourceLayer))
 		{
@@ -887,25 +861,10 @@ public partial class FormMain
 
 	private void CancelCurrentAction() => CancelMapAction();
 
-	/// <summary>
-	/// Shows the tool window of type T beside the map: an open one is brought to the front,
-	/// otherwise a new one is made.
-	/// </summary>
-	internal void ShowDialogForm<T>() where T : Form, new()
-	{
-		foreach (Form form in Application.OpenForms)
-		{
-			if (form is T)
-			{
-				form.Activate();
-				return;
-			}
-		}
-		T tool = new T();
-		tool.Show(this);
-	}
+	// Shows the tool window of type T beside the map.
+	internal void ShowDialogForm<T>() where T : Form, new() => ShowFormOfType<T>();
 
-	internal void method_807<T>() where T : Form, new() => ShowDialogForm<T>();
+	internal void method_807<T>() where T : Form, new() => ShowFormOfType<T>();
 
 	// The graph's tools open in the tools browser popup when the user chose to show it.
 	internal bool UseToolsPopup => IsToolsBrowserShown;
@@ -966,7 +925,7 @@ public partial class FormMain
 	// Offsets are depths when the project's LINK_OFFSETS option (Options slot 27) is DEPTH.
 	internal bool UsesDepthOffsets() => GetProject() != null && GetProject().IsSpecialOptionSet();
 
-	internal bool method_579() => UsesDepthOffsets();
+	internal bool method_579() => HasValidConduits();
 
 	internal void GetSelectionState(out bool hasSelection, out bool isMultiple, out TGIS_Shape selectedShape) => GetSelectedShapeState(out hasSelection, out isMultiple, out selectedShape);
 
@@ -1035,8 +994,8 @@ public partial class FormMain
 	// The analysis state reads and applies the layer settings of a project or radar settings file.
 	internal AnalysisState LayerSettings => ModelBridge;
 
-	// Open-file filter of the readable vector layer types.
-	internal string string_57 => AppHelpers.GetShapefileFilter(false);
+	// Open-file filter of the vector layer types, built by BuildFileFilters.
+	internal string string_57 => vectorFileFilter;
 
 	// The standard library zip of the default (official 3.10) Python interpreter.
 	internal static string Zipfile_PythonOfficial310 => Path.Combine(DefaultPythonInterpreter.GetPythonRootFolder(), DefaultPythonInterpreter.GetPythonPackageName(), "python310.zip");
@@ -1193,8 +1152,7 @@ public partial class FormMain
 
 	internal void method_552() => IncrementBusyDepth();
 
-	// Map copy command: copies the selected shapes to the map clipboard layer.
-	internal void method_491() => MapPanel.CopySelectionToClipboard();
+	internal void method_491() => DeleteSelection();
 
 	// Commits the shape edit in progress before the active layer is exported.
 	internal FormMain LayerEditor => this;

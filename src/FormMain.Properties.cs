@@ -192,9 +192,9 @@ public partial class FormMain
 			ResetViewSelection();
 			Graph.ResetGraph(keepViewer);
 			graphReset = true;
-			GetCalibrationManager().Reset();
+			GetTransectManager().ResetAll();
 			GetRealtimeManager().Reset();
-			GetScenarioManager().Reset();
+			GetReportManager().ClearReports();
 
 			if (projectFile != null)
 			{
@@ -207,7 +207,7 @@ public partial class FormMain
 
 			if (HasResults)
 			{
-				GetMapSettings().MapLayersChanged();
+				GetMeshBuilder().ResetState();
 			}
 
 			GetMapSettings().HasChanges = false;

@@ -20,7 +20,7 @@ using PCSWMM.Utility;
 /// holds an index into entries, and each of the four index lists holds those same indices in
 /// gallery order, so list position N always matches gallery item N.
 /// </summary>
-public class FormOpenLayer : MyPopup
+public partial class FormOpenLayer : MyPopup
 {
     private FormMain formMain;
     private bool isLoading;

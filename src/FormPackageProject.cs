@@ -371,7 +371,7 @@ public class FormPackageProject : HelpAwareForm
 			}
 			else if (File.Exists(scenario.InputPath))
 			{
-				ExportJob scenarioJob = new ExportJob(scenario.Project, this.packager);
+				ExportJob scenarioJob = new ExportJob(scenario.ProjectFile, this.packager);
 				scenarioJob.scenario = new ProjectScenario(scenario);
 				scenarioJob.LoadLayerSources();
 				// Legacy scenario projects are only reported when background layers are requested;

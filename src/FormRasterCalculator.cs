@@ -514,7 +514,7 @@ public class FormRasterCalculator : HelpAwareForm
                 favoriteEditor.LoadPopup(npopup, selected);
                 if (!rename)
                 {
-                    favoriteEditor.Saved += this.OnFavoriteSaved;
+                    favoriteEditor.add_Saved(this.OnFavoriteSaved);
                 }
                 this.barFavorites.Tag = npopup;
                 int offsetX;

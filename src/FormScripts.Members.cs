@@ -68,6 +68,8 @@ public partial class FormScripts
 
     private void newScriptCommand_Click(object sender, CommandEventArgs e) => ncommand_31_Click(sender, e);
 
+    private void duplicateFileCommand_Click(object sender, CommandEventArgs e) => ncommand_22_Click(sender, e);
+
     private void renameCommand_Click(object sender, CommandEventArgs e) => ncommand_43_Click(sender, e);
 
     private void saveCommand_Click(object sender, CommandEventArgs e) => ncommand_33_Click(sender, e);

@@ -42,7 +42,7 @@ public partial class FormSensitivity : Form
             Label realizationLabel = lblRealization;
             ((Control)cmbRealization).Visible = false;
             ((Control)realizationLabel).Visible = false;
-            ((ListControl)lstAttributes).TabStop = false;
+            ((Control)lstAttributes).TabStop = false;
             ((Control)chkObservedOnly).TabStop = false;
             ((Control)btnCancel).TabStop = false;
             ((Control)btnNext).TabStop = false;
@@ -471,7 +471,7 @@ public partial class FormSensitivity : Form
                     }
                     else
                     {
-                        curves = errFn.GetErrFnItems(chart, FunctionTypes, observedData, SelectedNode, true, false);
+                        curves = errFn.GetErrFnItems(chart, FunctionTypes, timeRange, SelectedNode, true, false);
                     }
                     for (int i = 0; i < curves.Length; i++)
                     {

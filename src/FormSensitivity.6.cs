@@ -125,7 +125,7 @@ public partial class FormSensitivity : Form
         SensitivityChartPanel chartPanels = GetSelectedPanel();
         if (chartPanels != null)
         {
-            (chartPanels).ChartBinder.method_29(gradientTab.method_21());
+            (chartPanels).ChartBinder.CopyReportToClipboard(gradientTab.BuildSummaryText());
         }
 
     }
@@ -352,7 +352,7 @@ public partial class FormSensitivity : Form
                     }
                     else if (tabControl.SelectedTab == mainTabPage) 
                     {
-                        gradientTab.method_20(); 
+                        gradientTab.RefreshEventList(); 
                     }
                     else if (tabControl.SelectedTab == ntpEvents)
                     {

@@ -945,7 +945,7 @@ public partial class FormSensitivity : Form
             tempControl.savedName = cmbSavedLocations.Text;
             NPopup popup1 = new NPopup();
             popup1.PlacementTarget = barCommands;
-            tempControl.npopup_0 = popup1;
+            tempControl.popup = popup1;
             // The offset lines the popup's right edge up 2 pixels inside the right edge of
             // barCommands.
             int int_pad = barCommands.Width - tempControl.Width - 2;

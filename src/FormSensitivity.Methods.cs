@@ -410,7 +410,7 @@ public partial class FormSensitivity
 						Api.PEvsetW(chart.PeSpecial.HObject, 2135, xData, totalPoints);
 						Api.PEvsetW(chart.PeSpecial.HObject, 2140, yData, totalPoints);
 						chart.PeGrid.WorkingAxis = 0;
-						string eventLabel = graphStyleSet.labels.profileSettingKey;
+						string eventLabel = graphStyleSet.Properties.Category;
 						if (eventLabel.EndsWith("s", StringComparison.InvariantCultureIgnoreCase))
 						{
 							eventLabel = eventLabel.Substring(0, eventLabel.Length - 1);

@@ -79,7 +79,7 @@ public partial class FormTemplate : Form, INamedForm
                 {
                     // Marker mode uses the ready preview only when both its source and picture
                     // exist. Otherwise a labelled image is rendered for the marker.
-                    if (iconEntry.PreviewSource != null && iconEntry.PreviewPicture != null)
+                    if (iconEntry.Palette != null && iconEntry.PreviewPicture != null)
                     {
                         image = iconEntry.PreviewPicture;
                     }

@@ -137,7 +137,7 @@ public partial class FormTemplate : Form, INamedForm
 
 	public int GetMapZoomLevel()
 	{
-		return AppContext.MainForm.MapPanel.imethod_11();
+		return AppContext.MainForm.MapPanel.GetRemainingFrames();
 	}
 
 	public FormTemplate(TemplateMode templateMode)

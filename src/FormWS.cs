@@ -725,12 +725,12 @@ public class FormWS : HelpAwareForm
     }
     private void ShowCoverageInfo(CoverageNode coverageNode)
     {
-        coverageNode.ShowInRichTextBox(abstractBox);
+        coverageNode.ShowDetails(abstractBox);
         btnOpen.Enabled = true;
     }
     private void ShowTileSetInfo(TileSetNode tileSetNode)
     {
-        tileSetNode.ShowInRichTextBox(abstractBox);
+        tileSetNode.ShowDetails(abstractBox);
         btnOpen.Enabled = true;
     }
     private void ShowLayerInfo(CapabilityLayer layer)

@@ -2,6 +2,6 @@
 /// The source settings AnalysisState keeps as Options and FormMain hands out through
 /// GetSourceSettings. No file reads or sets any of its members.
 /// </summary>
-internal class GClass301
+internal partial class GClass301
 {
 }

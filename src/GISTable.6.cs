@@ -1001,7 +1001,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             text = fields[i].string_0;
             // String fields get no column at all, so the column positions do not line up with the
             // indexes into fields.
-            if (fields[i].teditStyle_0 != TEditStyle.teString)
+            if (fields[i].teditStyle_0 != FieldCatalog.TEditStyle.esHeading)
             {
                 FormInletUsage.AppendUnitSuffix(fields, i, ref text);
                 FormStreetEditor.AppendUnitText(fields, i, ref text);

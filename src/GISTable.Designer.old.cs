@@ -282,7 +282,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         try
         {
             isFavoritesVisible = true;
-            favoritesBox.dropDown.ClearItems();
+            favoritesBox.Items.Clear();
             // -1 marks the count as unknown until the list is rebuilt.
             favoriteCount = -1;
             if (mainForm != null && mainForm.GetDefaultSettings() != null)
@@ -783,7 +783,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         }
         cellColorPalette.SetItems(list);
         ResetRowLayout();
-        rowLayout.SetViewModel(GetViewModel());
+        rowLayout.SetSelectedPage(GetViewModel());
         ResetEditor();
         ReloadFavorites();
         // The gallery is rebuilt only when changes are pending. Otherwise stale gallery items are

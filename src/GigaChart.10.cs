@@ -422,15 +422,15 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		string text = node.Parent.Parent.Text;
 		if (text == AppConstants.PrintMenuTitle)
 		{
-			result = mainForm.swmmNetwork.FindLink(node.Text);
+			result = mainForm.FindLinkShape(node.Text);
 		}
 		else if (text == AppConstants.SaveMenuLabel)
 		{
-			result = mainForm.swmmNetwork.FindNode(node.Text);
+			result = mainForm.FindNodeShape(node.Text);
 		}
 		else if (text == AppConstants.OpenMenuLabel)
 		{
-			result = mainForm.swmmNetwork.FindSubcatchment(node.Text);
+			result = mainForm.FindSubcatchment(node.Text);
 		}
 		return result;
 	}

@@ -399,7 +399,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             // session writes to is skipped. Its check date is left unchanged, so
                             // the file is still seen as changed later, for example on a forced
                             // check.
-                            if (!force && fileType.IsRealtimeDB && this.mainForm.IsSwmmEngine() && this.mainForm.GetRealtimeSettings().IsRunning && AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, this.mainForm.GetRealtimeSettings().DatabasePath))
+                            if (!force && fileType.IsRealtimeDB && this.mainForm.IsSwmmEngine() && this.mainForm.GetRealtimeSettings().IsRunning() && AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, this.mainForm.GetRealtimeSettings().DatabasePath))
                             {
                                 continue;
                             }

@@ -246,7 +246,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
 			this.CommandFavoriteDefault.Properties.Text = Localizer2.GetLocalizedString("8931");
 
-			this.statusCaption.SetText(Localizer2.GetLocalizedString("5141"));
+			this.listPanel.SetHeaderText(Localizer2.GetLocalizedString("5141"));
 
 			this.lblScatter.Text = Localizer2.GetLocalizedString("8932");
 
@@ -421,7 +421,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				if (changed)
 					this.RefreshView(true);
 
-				this.seriesPanel.SetCaptions(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"));
+				this.profileSelector.method_29(Localizer2.GetLocalizedString("5165"), Localizer2.GetLocalizedString("473"));
 
 				this.data.ApplyLabelText();
 				this.objFn.RefreshLabels();
@@ -545,7 +545,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 	private void Graph_PeHorzScroll(object sender, Gigasoft.ProEssentials.EventArg.ScrollEventArgs e)
 	{
 		// On the data treatment tab only the treatment plot updates. Other tabs recompute through
-		// UpdateActiveTab without forcing event grid refresh, and the graph is always redrawn.
+		// UpdateActiveTab without forcing event grid refresh, and the cached graph image is always dropped.
 		if (this.tabControl.SelectedTab == this.dataTab)
 		{
 			this.treatmentPanel.RefreshChart(null);
@@ -554,7 +554,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			this.UpdateActiveTab(false, false);
 		}
-		this.Graph.RefreshGraph(true);
+		this.Graph.ImageDirty = true;
 	}
 	#endregion
 
@@ -811,9 +811,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		this.BackColor = NUIManager.Palette.ControlDark;
 		// This depends on mainForm being set. AttachMainForm must run before this method.
 		this.fileTree.BackColor = this.mainForm.PanelColor;
-		this.seriesPanel.ApplyColors();
+		this.profileSelector.GetManager().ApplyPalette();
 		this.fileTree.ForeColor = NUIManager.Palette.ControlText;
-		this.borderPanel.SetBorderColor(NUIManager.Palette.ControlBorder);
+		this.listSeparator.SetLineColor(NUIManager.Palette.ControlBorder);
 
 		// Everything is reloaded last so redrawn content picks up the colours set above.
 		this.ReloadAll();

@@ -46,10 +46,10 @@ public class HydraulicProfile
 						allPoints.Add(this.GetFirstPoint(shape));
 				}
 
-				allPoints.Add(polygonKeyPoint.LeftBankPoint);
+				allPoints.Add(polygonKeyPoint.startPoint);
 				// Inserting at the front reverses the right banks, so they run back upstream after
 				// the left banks.
-				blankPoints.Insert(0, polygonKeyPoint.RightBankPoint);
+				blankPoints.Insert(0, polygonKeyPoint.endPoint);
 			}
 
 			if (i == this.Reaches.Count - 1)

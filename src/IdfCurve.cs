@@ -12,7 +12,7 @@ using System.Windows.Forms;
 /// Holds one IDF curve set. ABC and AC kinds keep fitted parameters per return period in curves;
 /// Tabular, NOAA and Canada kinds keep rainfall rows in Rows with one value per entry of Durations.
 /// </summary>
-class IdfCurve : TObject
+partial class IdfCurve : TObject
 {
 	internal const int ZeroCode = 0;
 	internal const int OneCode = 1;

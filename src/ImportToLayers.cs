@@ -322,7 +322,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             {
                 favoriteEditor.SaveFavorite();
             }
-            favoriteEditor.vmethod_0();
+            favoriteEditor.ReleasePopup();
         }
 
     }

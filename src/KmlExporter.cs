@@ -3852,7 +3852,7 @@ public class KmlExporter
         if (this.isProjected)
           tgisPoint = ((TGIS_CSCoordinateSystem) this.projectedCs).ToGeocs(tgisPoint);
         item.Centroid = tgisPoint;
-        item.Description = options?.method_0()?.method_11(tgisShape, this.kmlSettings);
+        item.Description = options?.method_0()?.BuildDescriptionHtml(tgisShape, this.kmlSettings);
         this.cellsExport.Items.Add(item);
         TimeSeriesType series = function.Locations[position];
         if (!series.MaxMinSet)

@@ -265,7 +265,7 @@ internal class LabelManager
 								{
 									margin = (lift = Math.Max(lift, state.spacing * 7f));
 								}
-								else if (style.method_2() == TGIS_LabelLocationType.Center)
+								else if (style.method_2() == PCSWMM.Enums.TShape.ProfileLabel)
 								{
 									margin = 0f;
 								}

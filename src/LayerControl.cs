@@ -318,9 +318,9 @@ public partial class LayerControl : UserControl
         customTilesCommand.Click += CustomTilesCommand_Click;
         noTilesCommand = new NCommand();
         noTilesCommand.Click += NoTilesCommand_Click;
-        // color_3 is set here so that CreateNoTilesImage and ApplyTheme read white as the
+        // windowColor is set here so that CreateNoTilesImage and ApplyTheme read white as the
         // background of the "no tiles" icon.
-        formMain.color_3 = Color.White;
+        formMain.windowColor = Color.White;
         noTilesCommand.Properties.ImageInfo.Image = CreateNoTilesImage();
     }
 

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using TatukGIS.NDK;
 
-internal class LayerExporter
+internal partial class LayerExporter
 {
     internal List<string> layerNames;
 

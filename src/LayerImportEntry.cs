@@ -212,7 +212,7 @@ internal class LayerImportEntry
 		// without it load with the current default.
 		if (Options.Style != AppContext.MainForm.GIStable.method_8())
 		{
-			writer.WriteLine("Data Source=" + Options.Style.method_7());
+			writer.WriteLine("Data Source=" + Options.Style.ToRecord2());
 		}
 	}
 

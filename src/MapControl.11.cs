@@ -63,7 +63,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	{
 		// Unit conversion uses the active project; with no project, the distance is taken as map
 		// units.
-		return OffsetPoint(startPoint, angle, distance, reverse, inMapUnits, mainForm.GetActiveProject());
+		return OffsetPoint(startPoint, angle, distance, reverse, inMapUnits, mainForm.GetProject());
 	}
 
 	/// <summary>
@@ -126,7 +126,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			if (function != null)
 			{
 				int step = AnimateControl.GetCurrentStep();
-				mainForm.GetThemeManager().ThemeValues.Clear();
+				mainForm.method_7().elevationByName.Clear();
 				for (int j = 0; j < function.Locations.Count; j++)
 				{
 					TimeSeriesType series = function.Locations[j];
@@ -137,12 +137,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 						break;
 					}
 					double value = series.Value[step];
-					mainForm.GetThemeManager().ThemeValues.Add(series.ID, value);
+					mainForm.method_7().elevationByName.Add(series.ID, value);
 				}
 			}
 			// Runs even when no matching function was found. In that case ThemeValues has not been
 			// cleared and still holds the previous values.
-			mainForm.GetThemeManager().ApplyThemeValues(true);
+			mainForm.method_7().RefreshTransectLayers(true);
 		}
 		catch (Exception ex)
 		{
@@ -156,7 +156,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			FileType fileType = mainForm.GetResultsManager().GetActiveFile();
 			bool wasActive = false;
-			TGIS_LayerVector themeLayer = (TGIS_LayerVector)GisViewer.Get(mainForm.GetThemeManager().ThemeLayerName);
+			TGIS_LayerVector themeLayer = (TGIS_LayerVector)GisViewer.Get(mainForm.method_7().FloodLayerName);
 			if (fileType != null && themeLayer != null)
 			{
 				// The theme layer is switched off and isEnabled is set, so the overlay control
@@ -193,7 +193,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					// Uses the step after the current one, while UpdateTimeSeriesValues uses the
 					// current step itself.
 					int step = AnimateControl.GetCurrentStep() + 1;
-					mainForm.GetThemeManager().ThemeValues.Clear();
+					mainForm.method_7().elevationByName.Clear();
 					for (int k = 0; k < function.Locations.Count; k++)
 					{
 						TimeSeriesType series = function.Locations[k];
@@ -202,7 +202,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 							break;
 						}
 						double value = series.Value[step];
-						mainForm.GetThemeManager().ThemeValues.Add(series.ID, value);
+						mainForm.method_7().elevationByName.Add(series.ID, value);
 					}
 				}
 				if (shapeIds.Count > 0 | wasActive)
@@ -436,7 +436,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				clipboardLayer.Delete(shapeIds[i]);
 			}
-			int layerType = mainForm.GetLayerTypeIndex(sourceLayer.Name);
+			int layerType = mainForm.GetLayerTypeIndex(sourceLayer);
 			bool isModelLayer = mainForm.IsModelLayerType(layerType);
 			clipboardLayer.ImportStructure(sourceLayer);
 			List<long> selectedIds = AppHelpers.GetSelectedShapeIds(sourceLayer);
@@ -479,7 +479,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				{
 					mainForm.modelEditor.DeleteShapeObject(shape);
 				}
-				else if (mainForm.GetCustomLayerManager().ContainsLayer(sourceLayer))
+				else if (mainForm.GetCustomLayerManager().IsSubcatchmentLayer(sourceLayer))
 				{
 					mainForm.GetCustomLayerManager().DeleteShape(shape);
 				}
@@ -955,12 +955,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		try
 		{
 			exportPath = ShowSaveLayerDialog(sourceLayer);
-			TGIS_LayerVector targetLayer = mainForm.session.layerExporter.CreateTargetLayer(sourceLayer, exportPath, AppHelpers.ConfirmFileOverwrite, out TGIS_ShapeType shapeType);
+			TGIS_LayerVector targetLayer = mainForm.ModelBridge.Exporter.ResolveTargetLayer(sourceLayer, exportPath, AppHelpers.ConfirmFileOverwrite, out TGIS_ShapeType shapeType);
 			if (targetLayer == null)
 			{
 				return false;
 			}
-			mainForm.GetExporter().ExportLayer(exportPath, targetLayer, sourceLayer, extent, shapeType, filter, selectedOnly, sourceLayer.CS, out string secondaryPath);
+			mainForm.ModelBridge.Exporter.ExportLayer(exportPath, targetLayer, sourceLayer, extent, shapeType, filter, selectedOnly, sourceLayer.CS, out string secondaryPath);
 			// Success means the export file exists afterwards. Any secondary file is also opened
 			// and given the source layer's style.
 			if (File.Exists(exportPath))

@@ -974,7 +974,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     int num4;
                     int num6;
                     double num7;
-                    double num8;
+                    int num8;
                     class3.EndPoint = method_271(editState.Points, class3.StartPoint, out num4, out num6, out num7, out num8);
                     class3.StartIndex = num4;
                     class3.EndIndex = num6;

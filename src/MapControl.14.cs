@@ -247,7 +247,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			this.isProcessingMouse = true;
 			this.method_98();
 			this.GisViewer.Refresh();
-			if (!this.mainForm.get_IsSplitEditActive())
+			if (!this.mainForm.IsSplitEditActive)
 			{
 				this.mainForm.method_408();
 			}
@@ -390,7 +390,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// </summary>
     private void DrawTranslateVector(Graphics graphics_0)
     {
-        if (!mainForm.get_IsSplitEditActive())
+        if (!mainForm.IsSplitEditActive)
         {
             mainForm.method_408();
         }
@@ -747,7 +747,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
     private void ApplyAttributeFilters()
     {
-        string[] array = GetLayerNames();
+        string[] array = GetLayerNames().ToArray();
         foreach (string str in array)
         {
             if (mainForm.ModelBridge.gclass313_1 != null)
@@ -759,7 +759,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
     private void ApplyStyleFilters()
     {
-        string[] array = GetChemicalLayerNames();
+        string[] array = GetChemicalLayerNames().ToArray();
         foreach (string str in array)
         {
             if (mainForm.ModelBridge.gclass313_2 != null)

@@ -737,7 +737,7 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
             // The popup's height is the space below the command bar, less an 88 px margin.
             int targetHeight = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - num - 88;
             EditBrowser editBrowser = new EditBrowser();
-            editBrowser.InitializePopup(popup, targetHeight);
+            editBrowser.FitToPopup(popup, targetHeight);
             popup.PlacementTarget = this.editCommand.Parent;
             popup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(x, -2);
             popup.HostedControl = editBrowser;

@@ -587,7 +587,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         bool isKindZero = mainForm.IsKindZeroLayer(layer.Name);
         // The check box is shown for kind-zero layers and model layers. For kind-zero layers it
         // sits after the toolbar, and for other layers after the form's text attribute.
-        splitLayerCheckBox.Visible = (isKindZero || mainForm.GetModel().IsModelLayer(layer));
+        splitLayerCheckBox.Visible = (isKindZero || mainForm.GetModel().IsInletNameUsed(layer.Name));
         if (isKindZero)
         {
             splitLayerCheckBox.Location = new System.Drawing.Point(gclass113_9.Bounds.Right + LayoutHelpers.FormMargin, (splitPanel.Height - splitLayerCheckBox.Height) / 2);

@@ -370,7 +370,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
             LayerStyle cellStyle = mainForm.ModelBridge.CellStyle;
 
-            LayerStyle directionStyle = mainForm.ModelBridge.DirectionStyle;
+            LayerStyle directionStyle = mainForm.ModelBridge.FloodStructureStyle;
 
             // The chosen display names are read before the reset below clears LowLabel.
             // TryAssignField writes them back only when the field can be set up.
@@ -436,23 +436,23 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
             if (mainForm.IsSwmmEngine())
             {
-                // Flow paths and direction arrows are switched off, with a message, when the
-                // results file lacks the matching data.
-                if (mainForm.ModelBridge.ShowFlowPaths && !mainForm.GetResultsReader().HasPathData())
+                // Flood and FVA animation are switched off, with a message, when the transect
+                // layers they draw on are missing.
+                if (mainForm.ModelBridge.AnimateFlooding && !mainForm.method_7().HasValidLayers())
                 {
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2122"), MessageBoxIcon.Hand);
 
-                    mainForm.ModelBridge.ShowFlowPaths = false;
+                    mainForm.ModelBridge.AnimateFlooding = false;
                 }
 
-                if (directionStyle.IsEnabled && !mainForm.GetResultsReader().HasDirectionData())
+                if (directionStyle.IsEnabled && !mainForm.method_7().HasActiveTransectLayer())
                 {
                     FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2125"), MessageBoxIcon.Hand);
 
                     directionStyle.IsEnabled = false;
                 }
 
-                if (mainForm.ModelBridge.ShowFlowPaths || directionStyle.IsEnabled)
+                if (mainForm.ModelBridge.AnimateFlooding || directionStyle.IsEnabled)
                 {
                     flag3 = true;
 

@@ -845,7 +845,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             }
             if (useProjectTitle)
             {
-                formVideoSetup.SetTitle(mainForm.ProjectCtrl.GetProjectTitle());
+                formVideoSetup.SetTitle(mainForm.ProjectCtrl.GetSelectedItemName());
             }
             formVideoSetup.TopMost = true;
             formVideoSetup.Owner = mainForm;
@@ -902,7 +902,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         }
         else
         {
-            VideoRegionControl control = new VideoRegionControl(null);
+            RegionSelector control = new RegionSelector(null);
             control.PreviewVideo = recorder;
             overlayControl.Controls.Add(control);
             overlayControl.SetVideo(recorder);

@@ -353,7 +353,7 @@ public partial class MapControl
 	internal NCommand command53 { get { return legendCommand; } set { legendCommand = value; } }
 	internal NCommand EditCommand { get { return editCommand; } set { editCommand = value; } }
 	internal NCommand AnimateCommand { get { return animateCommand; } set { animateCommand = value; } }
-	internal NCommand MeasureCommand { get { return animateCommand; } set { animateCommand = value; } }
+	internal NCommand MeasureCommand { get { return command21; } set { command21 = value; } }
 	internal NCommand cancelCommand { get { return command89; } set { command89 = value; } }
 	internal string hintMessage { get { return pendingName; } set { pendingName = value; } }
 	internal ProfileSelector headerControl { get { return favoriteSelector; } set { favoriteSelector = value; } }
@@ -477,7 +477,7 @@ public partial class MapControl
 	internal void PickLocation(Point screenPoint) { ForwardPointerDown(screenPoint); }
 	// Snapping applies while the edit or draw tool is on; the snap control decides whether a snap is set.
 	internal bool IsSnapEnabled() { return editCommand.Checked || drawCommand.Checked; }
-	internal NCommand SelectCommand { get { return defaultProfileCommand; } set { defaultProfileCommand = value; } }
+	internal NCommand SelectCommand { get { return gridCommand; } set { gridCommand = value; } }
 
 	/// <summary>
 	/// Finds the shape of the layer within five screen pixels of the point.
@@ -491,8 +491,8 @@ public partial class MapControl
 		return layer.Locate(mapPoint, 5.0 / GisViewer.Zoom, true);
 	}
 
-	// The map tools: 15, edit (16), draw (17), zoom (18) and select (21, by the shape chosen from
-	// its menu); choosing one unchecks the others.
+	// The map tools: select (15), edit (16), draw (17), zoom (18) and measure (21, by the shape
+	// chosen from its menu); choosing one unchecks the others.
 	private void CheckTool(NCommand tool)
 	{
 		defaultProfileCommand.Checked = tool == defaultProfileCommand;
@@ -503,7 +503,7 @@ public partial class MapControl
 	}
 	internal void method_101() { CheckTool(horizontalPanelsCommand); }
 	internal void method_103() { CheckTool(drawCommand); }
-	internal void method_106() { CheckTool(defaultProfileCommand); }
+	internal void method_106() { CheckTool(gridCommand); }
 	internal void SetToolEnabled(bool enabled) { editCommand.Enabled = enabled; }
 
 	// The map as other panels drive it.
@@ -535,7 +535,7 @@ public partial class MapControl
 		LoadSettings(readSetting);
 		LoadArrowSettings(readArrowSetting);
 	}
-	internal void method_76(MapLegend legend) { AddLegendItem(legend); }
+	internal void method_76(MapLegend legend) { ApplyLegendToLayer(legend); }
 	internal BaseFavorite imethod_9() { return ((IFavoriteStore)this).GetSelected(); }
 
 	// The translate and rotate boxes of the edit panel back at their start.
@@ -618,25 +618,7 @@ public partial class MapControl
 	internal void method_104() { UpdateEditPanel(true); }
 	internal void method_105() { LayoutEditPanel(); }
 
-	/// <summary>
-	/// The viewer mode that goes with the checked map tool.
-	/// </summary>
-	internal TGIS_ViewerMode method_252()
-	{
-		if (drawCommand.Checked)
-		{
-			return TGIS_ViewerMode.Edit;
-		}
-		if (editCommand.Checked)
-		{
-			return TGIS_ViewerMode.Drag;
-		}
-		if (horizontalPanelsCommand.Checked)
-		{
-			return TGIS_ViewerMode.Zoom;
-		}
-		return TGIS_ViewerMode.Select;
-	}
+	internal TGIS_ViewerMode method_252() { return GetViewerMode(); }
 
 	/// <summary>
 	/// Gives the two commands of a toolbar their large style (text under the image). When the last
@@ -743,6 +725,7 @@ public partial class MapControl
 		projectFile.AddRecord(arrowSection, ArrowDashedKey, arrows.Dashed.ToString());
 		projectFile.AddRecord(arrowSection, ArrowColorKey, arrows.HeadColor.ToArgb().ToString());
 		projectFile.AddRecord(arrowSection, ArrowFilledKey, arrows.Filled2.ToString());
+		projectFile.AddRecord(arrowSection, DisplayOptionKey, mainForm.GetDisplayOptions().IsEnabled.ToString());
 		projectFile.AddRecord(arrowSection, OverviewLayerName, mainForm.displaySettings.OverviewLayerName);
 	}
 
@@ -788,4 +771,145 @@ public partial class MapControl
 	// The legend entries stored in the project, and the legend menu's hide command.
 	internal void method_117(List<string> legendLines) { legend.LoadEntries(legendLines); }
 	internal void method_1() { HideMapLegend(); }
+
+	// The tools as the main form's mouse handlers ask for them: the zoom tool keeps the extent a
+	// zoom starts from, and the measure tool draws an area while it shows the polygon image.
+	internal NCommand PanCommand { get { return command18; } set { command18 = value; } }
+	internal NCommand MeasureAreaCommand { get { return command23; } set { command23 = value; } }
+	internal NCommand RefreshCommand { get { return command15; } set { command15 = value; } }
+	// The map menu's copy and export of the map image, and its command that is never enabled.
+	internal NCommand mapCopyCommand { get { return command44; } set { command44 = value; } }
+	internal NCommand mapImageCommand { get { return command45; } set { command45 = value; } }
+	internal NCommand reservedCommand { get { return command46; } set { command46 = value; } }
+	internal bool method_0() { return IsListDocked(); }
+	internal void method_74() { ShowQuickLabelsDialog(); }
+	internal void method_248() { UpdateOverviewRectangle(); }
+
+	// The map option that the display options of the main window keep.
+	private const string DisplayOptionKey = "Display Option";
+
+	private void viewOptionsCommand_Click(object sender, CommandEventArgs e) { mainForm.ShowTemplateDialog(); }
+	private void gridCommand_Click(object sender, CommandEventArgs e) { mainForm.RefreshMapState(); }
+	private void animationCommand_Click(object sender, CommandEventArgs e)
+	{
+		CopySelectionToClipboard();
+		RefreshCommandStatesFromForm();
+	}
+	private void lastMenuCommand_Click(object sender, CommandEventArgs e) { ShowQuickLabelsDialog(); }
+
+	/// <summary>
+	/// The animation bar runs along the bottom of the map while the results are animated: it is
+	/// shown when the animation starts and hidden when it ends.
+	/// </summary>
+	private void method_112(bool hide)
+	{
+		if (hide)
+		{
+			pnlAnimate.Visible = false;
+			return;
+		}
+		pnlAnimate.Location = new Point(pnlMain.Location.X, ClientSize.Height - pnlAnimate.Height);
+		pnlAnimate.Width = pnlMain.Width;
+		pnlAnimate.Visible = true;
+		pnlAnimate.BringToFront();
+	}
+
+	/// <summary>
+	/// The colour presets the result styles are matched against by name: two-colour ramps,
+	/// three-colour ramps and two-class styles. The first one is the fallback of FindStyleByName.
+	/// </summary>
+	private void ResetStyleDefaults()
+	{
+		tracedPointSequences = new List<LayerStyle>
+		{
+			new LayerStyle("WB_One", Color.White, Color.Blue),
+			new LayerStyle("GR_One", Color.Green, Color.Red),
+			new LayerStyle("YR_One", Color.Yellow, Color.Red),
+			new LayerStyle("LBR_Two", Color.FromArgb(128, 214, 255), Color.FromArgb(0, 0, 255), Color.FromArgb(255, 0, 0)),
+			new LayerStyle("GYR_Two", Color.Green, Color.Yellow, Color.Red),
+			new LayerStyle("BGR_Two", Color.Blue, Color.Green, Color.Red),
+			new LayerStyle("GR_Class", Color.Green, Color.Red, true),
+			new LayerStyle("BR_Class", Color.Blue, Color.Red, true),
+			new LayerStyle("WB_Class", Color.White, Color.Blue, true)
+		};
+	}
+
+	// Until the tab sets its icon size the map shows the small toolbar.
+	private void LayoutToolbar() { ApplySmallToolbar(); }
+
+	// The commands of the map toolbar, in their order. The zoom and measure tools show the image
+	// of the kind chosen from their menus.
+	private NCommand[] GetToolbarCommands()
+	{
+		return new NCommand[]
+		{
+			exitEditCommand, command39, saveCommand, command1, command2, command15, editCommand, drawCommand, command18, command21,
+			discardCommand, command35, command36, animateCommand, command38, command29, command27, command28, command30, command31,
+			clipboardCommand, command33
+		};
+	}
+
+	/// <summary>
+	/// The large toolbar: every command with its 32 pixel image above its text.
+	/// </summary>
+	private void ApplyLargeToolbar()
+	{
+		toolbarDecorator.SuspendLayout();
+		Commands.Commands.Clear();
+		ControlExtensions.ApplyLargeImageSize(Commands);
+		Commands.ImageTextRelation = Nevron.UI.ImageTextRelation.ImageAboveText;
+		ListBoxExtensions.AddCommands(Commands.Commands, GetToolbarCommands());
+		foreach (NCommand command in GetToolbarCommands())
+		{
+			command.Properties.Style = CommandStyle.ImageAndText;
+		}
+		exitEditCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.menu32;
+		command39.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_print;
+		command15.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_selectMode;
+		editCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_editMode;
+		drawCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_addShape;
+		command36.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_LayerProperties;
+		command38.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_run;
+		command29.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_mapExtents;
+		command27.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_undo;
+		command28.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_redo;
+		command30.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_cut;
+		command31.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_copy;
+		clipboardCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_paste;
+		command33.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._32_deleteShape;
+		Commands.Visible = true;
+		toolbarDecorator.ResumeLayout();
+	}
+
+	/// <summary>
+	/// The small toolbar: every command with its 16 pixel image before its text.
+	/// </summary>
+	private void ApplySmallToolbar()
+	{
+		toolbarDecorator.SuspendLayout();
+		Commands.Commands.Clear();
+		Commands.ImageSize = new Size(16, 16);
+		Commands.ImageTextRelation = Nevron.UI.ImageTextRelation.ImageBeforeText;
+		ListBoxExtensions.AddCommands(Commands.Commands, GetToolbarCommands());
+		foreach (NCommand command in GetToolbarCommands())
+		{
+			command.Properties.Style = CommandStyle.ImageAndText;
+		}
+		exitEditCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.menu16;
+		command39.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_print;
+		command15.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_selectMode;
+		editCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_editMode;
+		drawCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_addShape;
+		command36.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_LayerProperties;
+		command38.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_run;
+		command29.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_mapExtents;
+		command27.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_undo;
+		command28.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_redo;
+		command30.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_cut;
+		command31.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_copy;
+		clipboardCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_paste;
+		command33.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_deleteShape;
+		Commands.Visible = true;
+		toolbarDecorator.ResumeLayout();
+	}
 }

@@ -627,7 +627,7 @@ internal partial class MeshBuilder
 							BinaryFileStore.SaveFile(options.Format);
 							options.Format.HasChanged = false;
 							this.mainForm.Graph.LoadFile(this.mainForm.Graph.activePanel, options.Format, true);
-							this.mainForm.Graph.RefreshGraph();
+							this.mainForm.Graph.RefreshGraph(true);
 						}
 					}
 					else

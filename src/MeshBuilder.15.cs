@@ -224,7 +224,7 @@ internal partial class MeshBuilder {
                 return;
             }
             // ToDictionary throws on a duplicate entity Id.
-            dictionary2 = entities.ToDictionary((PyEntity entity) => entity.Id, (PyEntity entity) => entity.Index);
+            dictionary2 = entities.ToDictionary(DelegateCache.Instance.SelectName, DelegateCache.Instance.SelectTypeCode);
         }
         List<TField> list2 = LayerFieldConfig.GetFieldsByNames((TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]), new string[]
         {

@@ -47,7 +47,7 @@ internal partial class MeshBuilder
 			context.JunctionIds = CollectExistingNames();
 			NextEdgeNumber = 1;
 			// Edge numbering and this prefix counter start again at 1 for each build.
-			mainForm.GetProject().IDPrefix[4].NextID = 1L;
+			mainForm.GetProject().IDPrefix[4].NextID = 1;
 			TatukGIS.NDK.TGIS_LayerVector nodeLayer = CreateTempLayer(py2DCreateMesh_0.lyr2DNodes);
 			List<long> lineTable = CollectFlaggedBoundaryUids();
 			py2DCreateMesh_0.Log("");
@@ -236,7 +236,7 @@ internal partial class MeshBuilder
 	{
 		py2DCreateMesh_0.DeleteCell(cell.Uid);
 		string junctionName = AppHelpers.GetShapeFieldString(cell, "JunName");
-		TNode tNode = mainForm.GetProject().FindNode(FormMain.ObjectType.Junction, junctionName);
+		TNode tNode = mainForm.GetProject().FindNodeOfType(FormMain.ObjectType.Junction, junctionName);
 		if (tNode == null)
 		{
 			return;
@@ -390,7 +390,7 @@ internal partial class MeshBuilder
 				py2DCreateMesh_0.lyr2D.Delete(uids[i]);
 				continue;
 			}
-			TNode tNode = mainForm.GetProject().FindNode(FormMain.ObjectType.Junction, tName);
+			TNode tNode = mainForm.GetProject().FindNodeOfType(FormMain.ObjectType.Junction, tName);
 			if (tNode != null)
 			{
 				// A junction that still has links keeps both itself and its cell.
@@ -837,7 +837,7 @@ internal partial class MeshBuilder
 		}
 		array[0] = interiorPoint;
 		AppHelpers.SetShapePoints(junction, array);
-		TNode tNode = mainForm.GetProject().FindNode(FormMain.ObjectType.Junction, text);
+		TNode tNode = mainForm.GetProject().FindNodeOfType(FormMain.ObjectType.Junction, text);
 		if (tNode != null)
 		{
 			tNode.SyncPositionFromShape(junction);

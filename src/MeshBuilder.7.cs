@@ -553,7 +553,7 @@ internal partial class MeshBuilder
 	private double SampleRasterOrDefault(TGIS_LayerPixel raster, TGIS_Point point, double defaultValue)
 	{
 		double num = defaultValue;
-		double value;
+		double value = 0.0;
 		bool flag = raster != null && VectorLayerExtensions.TryGetPixelValue(raster, point, out value);
 		if (flag)
 		{

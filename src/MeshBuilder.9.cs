@@ -174,7 +174,7 @@ internal partial class MeshBuilder
 					conduitLayer.RecalcExtent();
 				}
 				mainForm.RefreshViewer();
-				mainForm.RefreshStatusSafe(bRecreate: true);
+				mainForm.RefreshStatusSafe(true);
 				mainForm.GetProject().SetModified(false);
 			}
 			if (createConduits)
@@ -457,7 +457,7 @@ internal partial class MeshBuilder
 			if (!fieldIndex.ContainsKey(fieldName))
 			{
 				layer.AddField(fieldName, field.FieldType, field.Width, field.Decimals);
-				mainForm.RefreshStatusSafe(bRecreate: false);
+				mainForm.RefreshStatusSafe(false);
 			}
 			else
 			{
@@ -499,7 +499,7 @@ internal partial class MeshBuilder
 				if (!fieldIndex.ContainsKey(fieldName))
 				{
 					ProjectLayerSync.EnsureField(layer, fieldName, field.FieldType, field.Width, field.Decimals);
-					mainForm.RefreshStatusSafe(bRecreate: false);
+					mainForm.RefreshStatusSafe(false);
 				}
 				else
 				{

@@ -48,7 +48,7 @@ internal class PackageGalleryItem : NGalleryItem
         NRectangle nrectangle = (NRectangle)AppHelpers.GetPrivateFieldValue(this, "m_Bounds", typeof(NGalleryItem));
         Rectangle result = nrectangle.ToRectangle();
         result.Inflate(-2, -2);
-        if (this.GetGallery().ownerControl != null && this.GetGallery().ownerControl.method_3())
+        if (this.GetGallery().ownerControl != null && this.GetGallery().ownerControl.DragManager.IsActive())
         {
             result.Inflate(-2, -2);
         }
@@ -235,7 +235,7 @@ internal class PackageGalleryItem : NGalleryItem
             this.PaintItemContent(graphics, bounds);
             // While control8_0.method_3() is true, a half-transparent grey wash is laid over the
             // whole tile.
-            if (this.GetGallery().ownerControl.method_3())
+            if (this.GetGallery().ownerControl.DragManager.IsActive())
             {
                 SolidBrush solidBrush = new SolidBrush(Color.FromArgb(128, 0x80, 0x80, 0x80));
                 graphics.FillRectangle(solidBrush, bounds);

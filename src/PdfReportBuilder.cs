@@ -86,7 +86,7 @@ internal class PdfReportBuilder : IExporter
                     {
                         if (reportItem.EmailViaChi)
                         {
-                            reportItem.CreateEmail()?.method_11();
+                            reportItem.CreateEmail()?.SendEmailAsync();
                         }
                         else
                         {

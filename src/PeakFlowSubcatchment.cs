@@ -78,7 +78,7 @@ internal class PeakFlowSubcatchment : SubcatchmentModel
 		}
 		else
 		{
-			peak = num * Math.Pow(num2, -0.07) * Math.Pow(GetRainGage().GetDuration(), 0.21) * exporter.Host().GetLagFactor();
+			peak = num * Math.Pow(num2, -0.07) * Math.Pow(GetRainGage().GetDuration(), 0.21) * exporter.Host().GetScale();
 		}
 		if (peak <= 0.0 && exporter != null)
 		{
@@ -137,7 +137,7 @@ internal class PeakFlowSubcatchment : SubcatchmentModel
 		// Smoothing weight e^(-1/lag): a lag of 1 step gives 0.368, so each step carries 37% of
 		// the old intensity. A zero lag gives 0 and no smoothing.
 		double num4 = Math.Pow(2.718281828459045, -1.0 / num3);
-		double num5 = ToMetricRainfall(timeSeriesType.Value[step], step) * exporter.ComputeStepHours() * exporter.Host().GetRainfallScale();
+		double num5 = ToMetricRainfall(timeSeriesType.Value[step], step) * exporter.ComputeStepHours() * exporter.Host().GetOpacity();
 		laggedIntensity = laggedIntensity * num4 + num5 * (1.0 - num4);
 		if (laggedIntensity < 1E-10)
 		{

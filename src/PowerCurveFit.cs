@@ -70,7 +70,7 @@ internal class PowerCurveFit {
    /// </summary>
    internal void ReadFromRow(DataGridViewRow row, IdfCurve curve) {
       this.Coefficient = AppHelpers.ToDoubleOrZero(row.Cells[curve.FixedColumnCount].Value);
-      if (curve.Kind != IdfCurveKind.TwoParameter) {
+      if (curve.Kind != PCSWMM.Enums.IDFType.AC) {
          this.Offset = AppHelpers.ToDoubleOrZero(row.Cells[curve.FixedColumnCount + 1].Value);
       }
       this.Exponent = AppHelpers.ToDoubleOrZero(row.Cells[curve.FixedColumnCount + 2].Value);

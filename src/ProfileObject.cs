@@ -315,7 +315,7 @@ public class ProfileObject : TPrintObject
         formMain.HydraulicPanel.GetCurrentProfile().IsCollecting = true;
         List<ProfileObject> list = new List<ProfileObject>();
         list.Add(this);
-        if (formMain.ProfileLoader.LoadProfiles(name, true, list))
+        if (formMain.Tracer.LoadFavoriteProfile(name, true, list))
         {
           // The whole loaded range is selected, from the first index to the last.
           this.GetProfileSource().startIndex = 0;

@@ -452,7 +452,7 @@ public partial class ProfileRenderer
 	internal void RefreshChart()
 	{
 		GetHost().SelectMatchingProfile();
-		AppContext.MainForm.ResultSets.UpdateProfile();
+		GetHost().RefreshProfilePanel();
 		if (ActiveProfile != null)
 		{
 			ActiveProfile.CopyTo(GetProfile(), false, true);
@@ -872,14 +872,14 @@ public partial class ProfileRenderer
 		OffsetX += area.X;
 		// Wraps the run legend onto new rows when an item would pass the right edge; each row adds
 		// one grid row plus a margin to the top of the plot.
-		if (Host.IsOverviewVisible && MainForm.ResultSets.Items.Count > 0)
+		if (Host.IsOverviewVisible && MainForm.Project.Scenarios.Count > 0)
 		{
-			x = OffsetX + LegendSymbolWidth + margin + graphics.MeasureString(MainForm.ResultSets.LegendCaption, Host.NoteFont).Width + margin;
-			for (int i = 0; i < MainForm.ResultSets.Items.Count; i++)
+			x = OffsetX + LegendSymbolWidth + margin + graphics.MeasureString(GetHglLegendText(), Host.NoteFont).Width + margin;
+			for (int i = 0; i < MainForm.Project.Scenarios.Count; i++)
 			{
-				if (!MainForm.ResultSets.Items[i].IsHidden && MainForm.ResultSets.Items[i].IsLoaded)
+				if (!MainForm.Project.Scenarios[i].isSameFile && MainForm.Project.Scenarios[i].ShowHeader)
 				{
-					SizeF size = graphics.MeasureString(MainForm.ResultSets.Items[i].Name, Host.NoteFont);
+					SizeF size = graphics.MeasureString(MainForm.Project.Scenarios[i].DisplayName, Host.NoteFont);
 					if (x + LegendSymbolWidth + margin + size.Width > RightEdge)
 					{
 						x = OffsetX;
@@ -1152,25 +1152,25 @@ public partial class ProfileRenderer
 	private void ComputeSeriesValues()
 	{
 		ScaledSeries = new List<int[,]>();
-		for (int i = 0; i < MainForm.ResultSets.Items.Count; i++)
+		for (int i = 0; i < MainForm.Project.Scenarios.Count; i++)
 		{
 			try
 			{
 				ScaledSeries.Add(null);
 				// A null slot is still added first so ScaledSeries stays index-aligned with
-				// ResultSets.Items even for skipped or failing sets.
+				// Project.Scenarios even for skipped or failing sets.
 				if (ValueSeries == null || ValueSeries[i] == null || !Flags[i])
 				{
 					continue;
 				}
-				ScaledSeries[i] = new int[PointCount, MainForm.ResultSets.Items[i].PeriodCount + 1];
+				ScaledSeries[i] = new int[PointCount, MainForm.Project.Scenarios[i].PointCount + 1];
 				for (int j = 0; j < PointCount; j++)
 				{
 					// Column 0 of each point holds the smallest scaled pixel value over all
 					// periods, so it starts at a large sentinel and is lowered by the loop; a
 					// point with no periods keeps 1000000000.
 					ScaledSeries[i][j, 0] = 1000000000;
-					for (int k = 1; k < MainForm.ResultSets.Items[i].PeriodCount + 1; k++)
+					for (int k = 1; k < MainForm.Project.Scenarios[i].PointCount + 1; k++)
 					{
 						// Screen Y grows downward, so a value equal to BaseY maps to
 						// ConduitLegendBottom and lower values map further down by OverbankScale

@@ -195,7 +195,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       this.gcontrol7_0 = new ProfileSelector();
       this.gcontrol7_0.Location = new System.Drawing.Point(288, 8);
       this.gcontrol7_0.Size = new System.Drawing.Size(300, AppHelpers.ScaleVertical(21));
-      this.gcontrol7_0.method_28(Localizer2.GetLocalizedString("5897"), Localizer2.GetLocalizedString("475"), ButtonStyle.const_0, (INamedLayer) this);
+      this.gcontrol7_0.method_28(Localizer2.GetLocalizedString("5897"), Localizer2.GetLocalizedString("475"), ButtonStyle.const_0, (IFavoriteStore) this);
       this.toolbarDecorator.Controls.Add((Control) this.gcontrol7_0);
       this.barOptions.ImageTextRelation = Nevron.UI.ImageTextRelation.ImageAboveText;
       this.CommandInfo = new NCommand();

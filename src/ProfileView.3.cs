@@ -887,7 +887,7 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
             }
             if (toolbarDecorator.Height != y)
             {
-                toolbarDecorator.UpdateHeight();
+                toolbarDecorator.LayoutToolbars();
             }
             int x = barOptions.Location.X + barOptions.Width + 6;
             // With large icons the selector sits higher so the busy label fits beneath it, with a

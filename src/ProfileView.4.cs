@@ -81,7 +81,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     {
         // Skips loading while the main form is busy. The caller's progress counter is then left as
         // it was.
-        if (this.mainForm.IsBusy())
+        if (this.mainForm.IsBusy)
         {
             return;
         }
@@ -110,7 +110,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 {
                     node.IsTimeBased = true;
                 }
-                this.mainForm.SetProgressStatus(progressText, progressMax);
+                this.mainForm.SetProgressBar(progressText, progressMax);
                 progress++;
                 this.mainForm.SetProgressValue(progress);
             }
@@ -170,7 +170,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                                 node.HasResults = true;
                             }
                         }
-                        this.mainForm.SetProgressStatus(progressText, progressMax);
+                        this.mainForm.SetProgressBar(progressText, progressMax);
                         progress++;
                         this.mainForm.SetProgressValue(progress);
                     }
@@ -213,7 +213,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 {
                     link.HasFlowResults = true;
                 }
-                this.mainForm.SetProgressStatus(progressText, progressMax);
+                this.mainForm.SetProgressBar(progressText, progressMax);
                 progress++;
                 this.mainForm.SetProgressValue(progress);
             }
@@ -245,7 +245,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 {
                     link.HasHeadResults = true;
                 }
-                this.mainForm.SetProgressStatus(progressText, progressMax);
+                this.mainForm.SetProgressBar(progressText, progressMax);
                 progress++;
                 this.mainForm.SetProgressValue(progress);
             }

@@ -178,7 +178,7 @@ public partial class ProjectControl : UserControl, ITabHost
     }
     else
     {
-      this.lblStation.Text = this.mainForm.gclass309_0.StatusReporterInstance?.method_0();
+      this.lblStation.Text = this.mainForm.gclass309_0.StatusReporterInstance?.GetName();
       this.lblStationLbl.Text = Localizer2.GetLocalizedString("5420");
     }
   }

@@ -709,7 +709,7 @@ public partial class ProjectFile
 		if (IsValidLayerPath(mainForm.gclass1_0.ExtraLayerPath + ".ini"))
 		{
 			string[] lines = File.ReadAllLines(mainForm.gclass1_0.ExtraLayerPath + ".ini");
-			mainForm.ModelBridge.ReportSink.method_8(this, lines);
+			mainForm.ModelBridge.ReportSink.LoadFromLines(this, lines);
 		}
 		if (!mainForm.CheckPollutants())
 		{

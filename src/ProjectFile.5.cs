@@ -596,7 +596,7 @@ public partial class ProjectFile
 		{
 			foreach (FavoriteTable value in formMain.GetDefaultSettings().Values)
 			{
-				value.method_5(formMain.method_27());
+				value.CollectGroups(formMain.method_27());
 			}
 		}
 		else
@@ -627,7 +627,7 @@ public partial class ProjectFile
 		{
 			foreach (GraphFavorite value in formMain.method_26().Values)
 			{
-				value.method_5(formMain.method_28());
+				value.CollectGroups(formMain.method_28());
 			}
 		}
 		else

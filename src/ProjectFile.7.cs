@@ -300,7 +300,7 @@ public partial class ProjectFile
 		}
 		if (this.mainForm.IsSwmmEngine())
 		{
-			this.mainForm.ModelBridge.CalibrationSettings.WriteSettings(this, SettingIndex50);
+			this.mainForm.ModelBridge.CalibrationSettings.SaveSettings(this, SettingIndex50);
 			this.mainForm.GetRunoffSettings().WriteSettings(this, 7);
 		}
 		this.WriteScenarioSettings(8);
@@ -372,7 +372,7 @@ public partial class ProjectFile
 						int num = entry.cursor.index;
 						entry.cursor.index = num + 1;
 					}
-					entry.profile.Properties.EnumerateProperties(new Action<string>(entry.WriteProperty), entry.profile.ProfileLineName);
+					entry.profile.Properties.method_16(new Action<string>(entry.WriteProperty), entry.profile.ProfileLineName);
 					list.Add(entry.profile);
 				}
 			}
@@ -832,7 +832,7 @@ public partial class ProjectFile
 
 	private void SaveGraphSettings()
 	{
-		string text = this.mainForm.Graph.GetCurrentChart().ToIniText();
+		string text = this.mainForm.Graph.GetDeriveTool().GetModelSummary();
 		string fileName = this.SettingsFileName();
 		this.SaveText(fileName, text);
 	}

@@ -630,7 +630,7 @@ public partial class RadarDataManager {
         }
         string name = Path.GetFileNameWithoutExtension(fileName);
         try {
-            MainForm.RemoveLayer(name);
+            MainForm.RemoveLayerIfPresent(name);
             TGIS_LayerVector layer = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(name, fileName);
             MainForm.AddLayer(layer, false);
             layer = (TGIS_LayerVector)MainForm.GisViewer.Get(name);

@@ -892,7 +892,7 @@ public partial class RadarDataManager
 					int num2 = (int)RadarImporter.ReadBigEndianInt32(binaryReader);
 					binaryReader.Close();
 					binaryReader = null;
-					int year = (int)RadarCodeConverter.smethod_0(numDaysSinceEpoch);
+					int year = (int)RadarCodeConverter.DaysToDate(numDaysSinceEpoch);
 					// num2 is seconds since midnight. Example: 45296 s gives hour 12 and minute
 					// 34.
 					int num3 = num2 / 3600;

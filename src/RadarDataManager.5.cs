@@ -365,7 +365,7 @@ public partial class RadarDataManager
 				{
 					if (fileType.TSL.Type == TSLType.PIServer)
 					{
-						dataTable = fileType.TSL.PiServer.ReadValuesAfter(timeSeriesLocation, dateTime);
+						dataTable = fileType.TSL.PiServer.GetValuesTable(timeSeriesLocation, dateTime);
 					}
 					else
 					{

@@ -716,7 +716,7 @@ internal class RadarRainfall
                         if (list.Count != 0)
                         {
                             bool isAnimated = AppHelpers.EqualsIgnoreCaseTrimmed(radar.FileList[i].Name, radar.AnimateProduct);
-                            formMain.ProjectCtrl.BeginRadarUpdate();
+                            formMain.ProjectCtrl.ClearForecast();
                             flag = true;
                             formMain.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("3321"), radar.FileList[i].Name), list.Count);
                             for (num = 0; num < list.Count; num++)

@@ -45,7 +45,7 @@ internal class RainfallEventLoader : ExceedanceEvaluator
             // A duration is skipped if it is shorter than the series' smallest step or longer than
             // the event span. It then keeps the value method_3 put there.
             if (class450_0.list_4[index] >= minStep
-            && list_0[0].timeSpan_0.TotalMinutes >= class450_0.list_4[index]
+            && list_0[0].Duration.TotalMinutes >= class450_0.list_4[index]
             && method_4(seriesList[0], list_0[0], class450_0.list_4[index], out double value))
               ret[0][index] = (float)Math.Round(value * scale, 3);
           }

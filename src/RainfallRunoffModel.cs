@@ -373,7 +373,7 @@ internal class RainfallRunoffModel : SubcatchmentModel
         for (int i = 0; i < this.rainfall.Time.Length; i++)
         {
             float intensity = this.rainfall.Value[i];
-            float coefficient = this.soilCurve.Interpolate(intensity);
+            float coefficient = this.soilCurve.Evaluate(intensity);
             coefficient = this.AdjustForImpervious(coefficient);
             flow.Value[i] = this.ComputeFlow(coefficient, intensity);
         }

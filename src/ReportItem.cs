@@ -992,7 +992,7 @@ public class ReportItem : IFileItem, IReportOptions {
 			return;
 		}
 		// The link uses the KMZ path reported by the project or map, not the path built above.
-		string path = ((mainForm.gclass1_0 == null) ? mainForm.gclass309_0.string_135 : mainForm.gclass1_0.KmzFilePath);
+		string path = ((mainForm.gclass1_0 == null) ? mainForm.gclass309_0.ReportPath : mainForm.gclass1_0.KmzFilePath);
 		string link = ((!CreateSubFolders) ? Path.GetFileName(path) : ("kml\\" + Path.GetFileName(path)));
 		htmlPage.AppendLine("<p><a href=\"" + link + "\">" + link + "</a></p>");
 	}

@@ -239,7 +239,7 @@ public class ReportTimeseriesTab : UserControl, IReportHost
 		// PendingNames.
 		foreach (GraphFavorite favorite in this.formMain.GetFavorites().Values)
 		{
-			if (favorite.GraphType == GraphFavoriteType.TimeSeries)
+			if (favorite.Stage == ProcessStage.Value0)
 			{
 				this.lstTimeseries.Items.Add(favorite.Name);
 				for (int i = 0; i < this.report.PendingNames.Count; i++)

@@ -725,7 +725,7 @@ public partial class RunoffSettings : ArmLayerController, ILayerPainter
 		{
 			File.Delete(this.mainForm.ProjectFile.ArmReportPath);
 		}
-		this.mainForm.GetContext().RemoveFile(this.mainForm.ProjectFile.ArmFilePath);
+		this.mainForm.GetContext().RemoveByPath(this.mainForm.ProjectFile.ArmFilePath);
 	}
 
 	internal void ConvertAllShapes()

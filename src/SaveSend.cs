@@ -247,7 +247,7 @@ public class SaveSend : UserControl, IFlushable
 			// Layer export is refused with an error while the project keeps temp files.
 			if (formMain.CurrentProject != null && formMain.CurrentProject.KeepTempFiles)
 			{
-				FormMessage.ShowTextWithIcon(KeyStore.ErrorPrefix, MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(KeyStore.FirstKey, MessageBoxIcon.Hand);
 			}
 			else
 			{
@@ -285,7 +285,7 @@ public class SaveSend : UserControl, IFlushable
 		case PolarityKind.Option0:
 			if (formMain.CurrentProject != null && formMain.CurrentProject.KeepTempFiles)
 			{
-				FormMessage.ShowTextWithIcon(KeyStore.ErrorPrefix, MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(KeyStore.FirstKey, MessageBoxIcon.Hand);
 			}
 			else
 			{

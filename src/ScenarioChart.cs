@@ -262,7 +262,7 @@ internal class ScenarioChart : LayerStyle
             if (fileType != null && fileType.Prolog != null)
             {
                 this.Scenarios[i].FunctionKind = fileType.Prolog.FindFunction(fileType, category, true);
-                this.Scenarios[i].LocationIndex = this.Scenarios[i].FunctionKind?.GetLocationIndex();
+                this.Scenarios[i].LocationIndex = this.Scenarios[i].FunctionKind?.BuildIdIndex();
             }
             else
             {

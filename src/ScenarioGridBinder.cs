@@ -276,7 +276,7 @@ internal class ScenarioGridBinder
 				// num keeps its last value across rows that are not handled by FormEventScenario.
 				num = formEventScenario.ComputeDays(i);
 			}
-			if (formMain.OpenProjectFile(text, stormEvent, num, bool_5: false, bool_6: false, null, log))
+			if (formMain.OpenProjectFile(text, stormEvent, num, copyAll: false, replaceNotes: false, null, log))
 			{
 				createdFiles.Add(text);
 				UpdateScenario(text, grid.Rows[i].Cells[1].Value.ToString(), GetRowColor(i));

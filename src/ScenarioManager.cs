@@ -1125,7 +1125,7 @@ public class ScenarioManager : MyPopup
         string result;
         if (packageItem != null)
         {
-            result = packageItem.GetEntry().method_1();
+            result = packageItem.GetEntry().FilePath;
         }
         else
         {

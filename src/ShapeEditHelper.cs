@@ -313,11 +313,11 @@ partial class ShapeEditHelper
             message = BuildTooShortMessage(shape, "584");
             return AskRollback(message,shape);
         }
-        // The mode int_6 == 1 needs a context value, so it falls back to 0 when method_1 returns
+        // The mode ArcDirection == 1 needs a context value, so it falls back to 0 when method_1 returns
         // null.
-        if (formMain.method_7().int_6 == 1 && formMain.GetContext().method_1() == null)
+        if (formMain.method_7().ArcDirection == 1 && formMain.GetContext().method_1() == null)
         {
-            formMain.method_7().int_6 = 0;
+            formMain.method_7().ArcDirection = 0;
         }
         // The cast assumes the editor's current shape is an arc and throws otherwise. The
         // exception reaches the caller because this is outside AskRollback's try.

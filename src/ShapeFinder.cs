@@ -134,7 +134,7 @@ internal abstract class LayerLoader
 		else
 		{
 			FormOpenFileGDBLayer formOpenFileGDBLayer = new FormOpenFileGDBLayer(this, list);
-			formOpenFileGDBLayer.method_1(SelectedIndex);
+			formOpenFileGDBLayer.HelpTopic = SelectedIndex;
 			formOpenFileGDBLayer.ShowDialog();
 			formOpenFileGDBLayer.Dispose();
 			LoadLayers(LayerNames);

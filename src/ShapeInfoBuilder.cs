@@ -531,9 +531,9 @@ internal class ShapeInfoBuilder
         if (!string.IsNullOrEmpty(settings.KmlLogo))
         {
             builder.AppendLine(string.Format("<br/><img src=\"{0}\">", settings.KmlLogo));
-            builder.AppendLine(Resources.chiLogoStr);
+            builder.AppendLine(Resources.zenmeVanStr);
             return;
         }
-        builder.AppendLine("<br/>" + Resources.chiLogoStr);
+        builder.AppendLine("<br/>" + Resources.zenmeVanStr);
     }
 }

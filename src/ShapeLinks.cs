@@ -161,7 +161,7 @@ internal class ShapeLinks
                     ShapeExtensions.Reproject(shape, this.Context.GetCoordinateSystem(), this.Context.GetLayerSnapshot().Layer.CS);
                 }
 
-                return this.Context.GetLayerSnapshot().method_4(shape, false, (TatukGIS.NDK.WinForms.TGIS_ViewerWnd)null);
+                return this.Context.GetLayerSnapshot().FindIntersectingIds(shape, false, null);
             }
 
             return new System.Collections.Generic.List<long>();

@@ -165,7 +165,7 @@ internal class ShapeSeriesBuilder
 							fileType.HasChanged = false;
 							fileType.MapLayer = sourceLayer;
 							this.formMain.Graph.AddFile(this.formMain.Graph.CurrentGroup, fileType, true);
-							this.formMain.Graph.RefreshView();
+							this.formMain.Graph.RefreshView(true);
 						}
 						// The layer is saved even when no function was added, because flow fields
 						// may have been changed or cleared.

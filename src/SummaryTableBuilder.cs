@@ -1290,7 +1290,7 @@ internal class SummaryTableBuilder
                     ++treatmentCount;
             }
         }
-        project.method_32();
+        project.PrepareForScript();
         string category = SummaryTableBuilder.GetCategoryNames()[1];
         // Counts are written in the same order as objectCountLabels, each passing on the row from
         // the last, so one forward pass fills the section.

@@ -1,6 +1,6 @@
 using System.IO;
 
-internal class SupplementWriter
+internal partial class SupplementWriter
 {
 	/// <summary>
 	/// Writes one name per line to outputPath + "_sup.txt". When the names are null, no file is

@@ -303,7 +303,7 @@ public partial class TabStrip : System.Windows.Forms.Control
         {
             this.tabHost = value;
             // The drag handler must follow the host, so it is updated in the same step.
-            this.dragHandler.interface2_0 = this.tabHost;
+            this.dragHandler.host = this.tabHost;
         }
     }
 

@@ -72,7 +72,7 @@ public class TimeSeriesBuilder
         // The clock is initialized only after the report step, compute step and times are set, so
         // it sees the final values.
         exporter.SetTimes(duration, startTime);
-        exporter.SimulationClock().Initialize(exporter.Project());
+        exporter.SimulationClock().InitializeMonthlyFactors(exporter.Project());
         return exporter;
     }
 
@@ -92,11 +92,11 @@ public class TimeSeriesBuilder
     {
         // SetIdfCurve must be called first; until then the curve field is null and this call
         // throws.
-        return idfCurve.Evaluate(x, y, z);
+        return idfCurve.ComputeRate(x, y, z);
     }
 
     public static void SetIdfCurve(double coefficient, double exponent)
     {
-        idfCurve = ExponentialInfiltration.FromCoefficients(coefficient, exponent);
+        idfCurve = ExponentialInfiltration.Create(coefficient, exponent);
     }
 }

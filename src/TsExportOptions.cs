@@ -144,7 +144,7 @@ internal class TsExportOptions
 					{
 						return;
 					}
-					FileType fileType = formMain.Graph.BuildFileType(callDialogTsf: false);
+					FileType fileType = formMain.Graph.BuildFileType(useSubset: false);
 					if (fileType == null || fileType.IsEmpty())
 					{
 						continue;

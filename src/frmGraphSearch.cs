@@ -45,7 +45,7 @@ public class frmGraphSearch: MyPopup
         this.Title = Localizer2.GetLocalizedString("5049");
         #endregion
 
-        FormMain.AddEscape(this);
+        FormMain.smethod_37(this);
 
         int reserved = 6;
 

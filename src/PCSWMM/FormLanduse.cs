@@ -495,13 +495,13 @@ namespace PCSWMM
 		private void OnGetValue(object sender, PropertyEventArgs e)
 		{
 			string[] array = null;
-			FieldCatalog.FieldDefinition field = e.method_0();
+			CustomPropertyItem field = e.method_0();
 			TLanduse tLanduse = (TLanduse)this.tabControl.Tag;
 			if (tLanduse == null)
 			{
 				return;
 			}
-			if (field.method_11() == 3 || field.method_11() == 4)
+			if (field.GetEditStyle() == 3 || field.GetEditStyle() == 4)
 			{
 				// Fields are recognised by their localized labels, so the comparisons here must
 				// use the same string keys as the field definitions.

@@ -120,7 +120,7 @@ using ScintillaNET;
                     layer = (TatukGIS.NDK.TGIS_Layer)this.mapViewer.Items[i];
                     // Radar rainfall and grid product layers are skipped unless they are raster or
                     // a timeseries grid, so those layers get no support file attached.
-                    if (radarManager.HasShapeFile() && ((radarManager.RainfallLayerName == layer.Name && radarManager.DatabaseKind != RadarDataManager.TGeorefDatabaseType.Raster) || (radarManager.RadarType == RadarDataManager.TRadarType.Grid && radarManager.ProductFileName == layer.Name && radarManager.SecondaryDatabaseType != RadarDataManager.TGeorefDatabaseType.Raster && radarManager.GridTypeSetting != RadarDataManager.TGridType.Timeseries)))
+                    if (radarManager.HasShapeFile() && ((radarManager.RainfallLayerName == layer.Name && radarManager.DatabaseKind != RadarDataManager.DatabaseType.None) || (radarManager.RadarType == RadarDataManager.TRadarType.Grid && radarManager.ProductFileName == layer.Name && radarManager.SecondaryDatabaseType != RadarDataManager.DatabaseType.None && radarManager.GridTypeSetting != RadarDataManager.TGridType.Timeseries)))
                     {
                         continue;
                     }
@@ -628,7 +628,7 @@ using ScintillaNET;
             this.ExtentHistory.Clear();
             this.ExtentHistoryIndex = 0;
             this.ResetViewSelection();
-            this.LayerOps.SetEnabled(true);
+            this.LayerOps.RefreshStates(true);
             if (this.IsSwmmEngine())
             {
                 this.objectFinder.Rebuild();

@@ -1789,7 +1789,7 @@ namespace PCSWMM
                 this.log.AppendLine();
 
                 // Notify of the change
-                project.vmethod_1(scenario.gclass1_0.tswmm_0).vmethod_1(scenario.InputPath);
+                project.vmethod_1(scenario.gclass1_0.tswmm_0).ShouldSkipLine(scenario.InputPath);
 
                 // Copy the changes to the instance of this scenario if necessary
                 scenario.gclass1_0.method_18();

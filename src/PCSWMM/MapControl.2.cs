@@ -563,7 +563,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void ncommand_58_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            mainForm.dhgl_0.method_142();
+            mainForm.dhgl_0.ShowChooseProfileDialog();
         }
 
         private void ncommand_73_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)

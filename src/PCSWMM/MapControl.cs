@@ -281,7 +281,7 @@ using Properties = PCSWMM.Properties;
 				popup.Display();
 				MyPopup.lastClickTime = DateTime.Now;
 				// The export settings are read from the dialog after Display returns.
-				mainForm.ModelBridge.ExportSettings.Update(exportLayers.GetExportSettings());
+				mainForm.ModelBridge.Exporter.Export(exportLayers.GetCoordinateSystem());
 			} catch (Exception ex) {
 				AppHelpers.ShowErrorDialog(ex, null);
 			}
@@ -399,7 +399,7 @@ using Properties = PCSWMM.Properties;
 			}
 		}
 
-		internal void AddLegendItem(MapLegend legendItem) {
+		internal void AddLegendItem(LayerLegendItem legendItem) {
 			// A null or empty item list leaves the legend as it is, so items are only added to a
 			// legend that already holds some.
 			if (legend.legendItems == null || legend.legendItems.Count == 0) {
@@ -467,12 +467,12 @@ using Properties = PCSWMM.Properties;
 				// empty.
 				profileSelector.items.Clear();
 
-				if (mainForm == null || mainForm.GetFavorites() == null || mainForm.GetFavorites().Count == 0) {
+				if (mainForm == null || mainForm.GetSavedMaps() == null || mainForm.GetSavedMaps().Count == 0) {
 					return;
 				}
 				else {
 					List<BaseFavorite> list = new List<BaseFavorite>();
-					foreach (MapFavorite favorite in mainForm.GetFavorites().Values) {
+					foreach (MapFavorite favorite in mainForm.GetSavedMaps().Values) {
 						list.Add(favorite);
 					}
 
@@ -571,7 +571,7 @@ using Properties = PCSWMM.Properties;
 				return;
 			}
 
-			if (tabSettings.TabStrip == null) {
+			if (Tab.TabStrip == null) {
 				return;
 			}
 
@@ -690,7 +690,7 @@ using Properties = PCSWMM.Properties;
 						animateCommand.Checked = false;
 						// Shape editing ends before the viewer refreshes, so the redraw no longer
 						// shows the edit state.
-						EndShapeEditing(true);
+						mainForm.EndShapeEdit();
 						GisViewer.Refresh();
 						OnPopupRequested();
 					}
@@ -704,7 +704,7 @@ using Properties = PCSWMM.Properties;
 					if (mouseX < num) {
 						if (mainForm.ToggleMeasureMode(true) && !IsCommandEnabled() && animateCommand.Checked) {
 							animateCommand.Checked = false;
-							EndShapeEditing(true);
+							mainForm.EndShapeEdit();
 							GisViewer.Refresh();
 							OnPopupRequested();
 						}

@@ -621,8 +621,8 @@ namespace PCSWMM
                         this.HasCoordinate = true;
                         // Moves the marker on the map control, if that control exists, once the
                         // coordinates are known.
-                        if (AppContext.MainForm.pOIControl != null)
-                            AppContext.MainForm.pOIControl.UpdatePoiLocation(this);
+                        if (AppContext.MainForm.gclass35_0 != null)
+                            AppContext.MainForm.gclass35_0.PlaceCoordinatePoi(this);
                     }
                 }
             }

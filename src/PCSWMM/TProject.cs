@@ -1491,6 +1491,16 @@ namespace PCSWMM
         {
             return FindNodeInList(listIndex, id);
         }
+        /// <summary>Drops removed links from the link name list, see MergeLinkNames.</summary>
+        public void method_99(List<string> removedNames)
+        {
+            MergeLinkNames(removedNames);
+        }
+        /// <summary>The number of curves in the curve lists, see CountCurveEntries.</summary>
+        internal int method_116()
+        {
+            return CountCurveEntries();
+        }
         public TNode FindNodeInList(int listIndex, string id)
         {
             TNode node = null;

@@ -455,7 +455,7 @@ namespace PCSWMM
         {
             if (string.IsNullOrEmpty(this.Author))
             {
-                return ModelConstants.GetDescriptionTitle();
+                return FieldCatalog.smethod_16();
             }
             return base.BuildHeader();
         }

@@ -351,6 +351,21 @@ namespace Nevron.UI.WinForm.Controls
 		protected virtual Rectangle GetArrowRect(NCommand command) => Rectangle.Empty;
 
 		protected virtual void FitWindowInScreen() { }
+
+		/// <summary>Where the window opens relative to the point it is shown at.</summary>
+		public MenuAlignment Alignment { get; set; }
+
+		public event CommandEventHandler CommandClick;
+
+		public event EventHandler Closed;
+	}
+
+	/// <summary>Where a menu window opens relative to the point it is shown at.</summary>
+	public enum MenuAlignment
+	{
+		Default,
+		Left,
+		Top
 	}
 
 	/// <summary>The library's context menu window (the program derives from it by this name).</summary>

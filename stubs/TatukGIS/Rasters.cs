@@ -364,6 +364,8 @@ namespace TatukGIS.NDK
 		public string Table { get; set; } = string.Empty;
 		public string TableGeometry { get; set; } = string.Empty;
 		protected string FViewFeatures = string.Empty;
+		protected string identifier = string.Empty;
+		protected string description = string.Empty;
 
 		public string ViewFeatures
 		{

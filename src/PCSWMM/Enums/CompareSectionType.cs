@@ -9,5 +9,6 @@ namespace PCSWMM.Enums
         TwoKey,
         ThreeKey,
         NoKey,
+        MultiKeys,
     }
 }

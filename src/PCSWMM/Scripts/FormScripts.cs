@@ -1046,7 +1046,7 @@ using PCSWMM.Scripts;
             {
                 num = num2;
             }
-            if ((float)(pnlHeader.Width - LayoutHelpers.FormMargin - secondaryToolbar.Right) > num)
+            if ((float)(pnlHeader.Width - LayoutHelpers.FormMargin - gclass113_1.Right) > num)
             {
                 firstCommand.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.ImageAndText;
                 secondCommand.Properties.Style = Nevron.UI.WinForm.Controls.CommandStyle.ImageAndText;

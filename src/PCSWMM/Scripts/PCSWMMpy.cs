@@ -715,6 +715,45 @@ namespace PCSWMM.Scripts
             PythonNETRunner.StartJupyter(scopeCPython, pythonNETRunner, ShowJupyterLabUrl);
         }
 
+        #region Install
+
+        // Only one pip runs at a time in the environment; a later install waits for the running one.
+        private static readonly SemaphoreSlim installLock = new SemaphoreSlim(1, 1);
+
+        /// <summary>
+        /// Installs the Jupyter base modules into the default interpreter. True when pip succeeded.
+        /// </summary>
+        internal System.Threading.Tasks.Task<bool> InstallJupyter()
+        {
+            return InstallWheel(PyInterpreter.JupyterBaseModules());
+        }
+
+        /// <summary>
+        /// Installs the MCP server package into the default interpreter. True when pip succeeded.
+        /// </summary>
+        internal System.Threading.Tasks.Task<bool> InstallisMcpServer()
+        {
+            return InstallWheel("mcp");
+        }
+
+        /// <summary>
+        /// Installs the comma-separated modules into the default interpreter on a background task.
+        /// </summary>
+        internal async System.Threading.Tasks.Task<bool> InstallWheel(string modules)
+        {
+            await installLock.WaitAsync();
+            try
+            {
+                return await System.Threading.Tasks.Task.Run(() => DefaultPythonInterpreter.GetInstance().InstallModules(modules, null));
+            }
+            finally
+            {
+                installLock.Release();
+            }
+        }
+
+        #endregion
+
         #region Translate
 
         public string translate(string text_in_English)

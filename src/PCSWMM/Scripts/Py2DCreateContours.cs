@@ -91,7 +91,7 @@ namespace PCSWMM.Scripts
                 return false;
             }
             this.basedOnFieldName = validateBasedOnAttribute(BasedOnAttribute);
-            if (!mainForm.class26_0.method_15(lyrContour, basedOnFieldName))
+            if (!mainForm.LayerSynchronizer.method_15(lyrContour, basedOnFieldName))
             {
                 lyrContour.AddField(basedOnFieldName, TGIS_FieldType.Float, 32, 5);
             }

@@ -186,7 +186,7 @@ namespace PCSWMM.Scripts
                 // This runs for every shape, polygons included. Points on the buffered outline are
                 // cleared one cell at a time.
                 obs = obs.AsArc();
-                ShapeFieldHelper.Buffer2(obs, halfCellsize);
+                ShapeExtensions.Densify(obs, halfCellsize);
                 var pts = AppHelpers.GetShapePoints(obs);
                 for (int j = 0; j < pts.Count; j++)
                 {

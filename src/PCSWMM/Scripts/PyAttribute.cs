@@ -123,7 +123,7 @@ namespace PCSWMM.Scripts
             set
             {
                 this.field.FracDigits = value;
-                this.field.method_13();
+                this.field.ClampFracDigits();
             }
         }
 

@@ -371,7 +371,6 @@ namespace PCSWMM.Scripts
 
         public string[] scenarios
         {
-            [param: System.ParamArray]
             set
             {
                 AppContext.MainForm.UpdateLayerFiles(value, true);

@@ -227,6 +227,30 @@ namespace PCSWMM.Scripts {
 		}
 
 		/// <summary>
+		/// The base modules JupyterLab runs on, comma-separated as PCSWMMpy.InstallWheel takes them.
+		/// </summary>
+		internal static string JupyterBaseModules() {
+			return "jupyterlab,ipykernel";
+		}
+
+		/// <summary>
+		/// Installs a comma-separated list of requirements in one pip call, e.g.
+		/// "ipywidgets,tornado==6.1". False when the interpreter is missing or pip reports an error.
+		/// </summary>
+		internal bool InstallModules(string modules, Action<string> showOutput) {
+			string arguments = "-m pip install --no-warn-script-location";
+			foreach (string module in (modules ?? string.Empty).Split(',')) {
+				if (module.Trim().Length > 0) {
+					arguments = arguments + " " + quoteArgument(module.Trim());
+				}
+			}
+			string errors;
+			List<string> output = AppHelpers.RunCommandCapture(ExePath, arguments, out errors, showOutput, true, getEnvs());
+			// pip also writes warnings to stderr, so only its ERROR lines count as a failure.
+			return output != null && (errors == null || !errors.Contains("ERROR:"));
+		}
+
+		/// <summary>
 		/// Runs after the package list is reloaded and checks the new list for the result of the
 		/// last pip action; the dialog appears only if the list shows the change.
 		/// </summary>

@@ -55,7 +55,7 @@ namespace PCSWMM.Scripts
                 return false;
             // Sizing reads flows from simulation results, so a model that has not been run is
             // rejected with the results file name in the message.
-            if (mainForm.GetModel().GetResults() == null)
+            if (mainForm.GetContext().GetOutput() == null)
             {
                 string error = string.Format(Localizer2.GetLocalizedString("1905"), mainForm.Settings.ResultsFileName)
                     + "\r\n\r\n" + Localizer2.GetLocalizedString("732")

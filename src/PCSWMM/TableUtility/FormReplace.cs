@@ -288,7 +288,7 @@ using Properties = PCSWMM.Properties;
             // Some layers hand the whole batch to their own handler. All others go through
             // ApplyRenames.
             if (mainForm.method_7().method_16(tgis_LayerVector_0) || mainForm.method_7().method_17(tgis_LayerVector_0)) {
-                mainForm.method_7().method_15(tgis_LayerVector_0.Name)?.method_19(tgis_LayerVector_0, rows);
+                mainForm.method_7().method_15(tgis_LayerVector_0.Name)?.ApplyRenames(tgis_LayerVector_0, rows);
             } else {
                 ApplyRenames(rows);
             }

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using TatukGIS.NDK;
+
+/// <summary>
+/// The erosion fields as a subcatchment layer carries them: registered with the layer's field
+/// configuration, and given their defaults on a shape that has none.
+/// </summary>
+internal partial class ErosionLabels
+{
+	/// <summary>
+	/// Adds the erosion fields under the erosion heading, as the seasonal patterns add theirs.
+	/// </summary>
+	internal void RegisterFields(LayerFieldConfig config)
+	{
+		string category = smethod_3().Trim();
+		List<FieldCatalog.FieldDefinition> list = method_11();
+		for (int i = 0; i < list.Count; i++)
+		{
+			FieldCatalog.FieldDefinition definition = list[i];
+			config.AddOrUpdateField(definition.string_1, definition.string_0, definition.string_4, null, category);
+		}
+	}
+
+	/// <summary>
+	/// The erosion values live only on the shape, so the model writes the defaults of string_13
+	/// to the fields that are still empty and leaves entered values alone.
+	/// </summary>
+	internal void WriteShape(TGIS_Shape shape)
+	{
+		if (shape == null)
+		{
+			return;
+		}
+		List<FieldCatalog.FieldDefinition> list = method_11();
+		for (int i = 0; i < list.Count && i < string_13.Length; i++)
+		{
+			string name = list[i].GetFieldName();
+			if (string.IsNullOrEmpty(AppHelpers.GetShapeFieldString(shape, name)))
+			{
+				AppContext.MainForm.SetShapeAttribute(shape, name, string_13[i], false, null, false);
+			}
+		}
+	}
+}

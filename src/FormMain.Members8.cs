@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using TatukGIS.NDK;
+
+/// <summary>
+/// Further names under which the main window's own files reach its members.
+/// </summary>
+public partial class FormMain
+{
+	// The engine version button: the prefix of the 5.2 (and later) versions, and of the earlier
+	// ones; the version name follows directly, as for EPANET.
+	private static string string_25 => openSwmmName;
+
+	private static string string_24 => "SWMM";
+
+	// The tooltip of the engine version button, rebuilt with the other captions.
+	private static string string_63 => formattedHelpMessage;
+
+	// The line over the docked panels that follows the documents list (DocumentList.linkedView).
+	internal Control7 previewPopup
+	{
+		get => extraControl;
+		set => extraControl = value;
+	}
+
+	// The shared graph and map favourites, read again for each opened project.
+	private SharedFavoriteManager settingsStore => SharedFavoriteManager.Instance();
+
+	/// <summary>
+	/// Keeps the position of the dragged point shapes before the move is applied, so that
+	/// UndoLastEdit can put each one back.
+	/// </summary>
+	private void method_409(TGIS_Point point)
+	{
+		TGIS_LayerVector layer = GetCurrentVectorLayer();
+		if (layer == null || !IsDraggingShape || !MapPanel.ncommand_16.Checked || !VectorLayerExtensions.HasShapeTypeFlags(layer.DefaultShapeType, TGIS_ShapeType.Point))
+		{
+			return;
+		}
+		List<long> ids = AppHelpers.GetSelectedShapeIds(layer);
+		for (int i = 0; i < ids.Count; i++)
+		{
+			TGIS_Shape shape = layer.GetShape(ids[i]);
+			if (shape != null)
+			{
+				_undoStack.Push(new LayerInfo2(layer.Name, ids[i], shape.Centroid()));
+			}
+		}
+	}
+
+	// The SWMM-only docked window and tool panel that an EPANET project hides; no file builds them,
+	// so they stand empty until a layout fills them.
+	private readonly PCSWMM.LayeredWindow engineDockWindow = new PCSWMM.LayeredWindow();
+
+	private readonly System.Windows.Forms.Panel swmmToolPanel = new System.Windows.Forms.Panel();
+}

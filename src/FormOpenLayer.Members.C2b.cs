@@ -1,0 +1,4 @@
+public partial class FormOpenLayer
+{
+    internal bool IsOpen() => this.Visible && !this.IsDisposed;
+}

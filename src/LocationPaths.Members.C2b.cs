@@ -1,0 +1,4 @@
+public partial class LocationPaths
+{
+    internal void WriteSettings(ProjectFile project, int section) => SaveToProject(project, section);
+}

@@ -1,0 +1,4 @@
+public partial class NodeElevationData
+{
+	internal string Name { get { return Caption; } set { Caption = value; } }
+}

@@ -1,0 +1,7 @@
+namespace PCSWMM
+{
+    public partial class AttributesControl
+    {
+        internal void Refresh(object unused) => this.method_73();
+    }
+}

@@ -1,0 +1,4 @@
+public partial class ReportManager
+{
+    internal void WriteSettings(ProjectFile project, int section) => SaveReportsTo(project, section);
+}

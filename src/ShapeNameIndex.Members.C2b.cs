@@ -1,0 +1,4 @@
+internal partial struct ShapeNameIndex
+{
+	internal int GetCount() => this.Count();
+}

@@ -1,0 +1,6 @@
+public partial class StatusDetail
+{
+	internal void SetActive(bool value) => SetPendingRefresh(value);
+
+	internal void Reload() => ReloadViews();
+}
