@@ -127,7 +127,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 		replaceButton = new HighlightableButton
 		{
 			Text = null,
-			Size = dialogButton.Size
+			Size = dialogButton?.Size ?? Size.Empty
 		};
 		replaceButton.SizeChanged += ReplaceButton_SizeChanged;
 		UpdateReplaceButtonImage();

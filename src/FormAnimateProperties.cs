@@ -326,10 +326,10 @@ public class FormAnimateProperties : MyPopup
 
 	private void LayoutSourceTracingLabels()
     {
-		lblLayers.Text = Localizer2.GetLocalizedString("7961") + AppConstants.ColonSeparator;
-		lblChartType.Text = Localizer2.GetLocalizedString("1832") + AppConstants.ColonSeparator;
-		lblChartSize.Text = Localizer2.GetLocalizedString("6126") + " (pts)" + AppConstants.ColonSeparator;
-		lblChartScenarios.Text = Localizer2.GetLocalizedString("2500") + AppConstants.ColonSeparator;
+		lblLayers.Text = Localizer2.GetLocalizedString("7961") + AppConstants.ColonSeparator();
+		lblChartType.Text = Localizer2.GetLocalizedString("1832") + AppConstants.ColonSeparator();
+		lblChartSize.Text = Localizer2.GetLocalizedString("6126") + " (pts)" + AppConstants.ColonSeparator();
+		lblChartScenarios.Text = Localizer2.GetLocalizedString("2500") + AppConstants.ColonSeparator();
 		expSourceTracing.Text = Localizer2.GetLocalizedString("9520");
 		// Combos and the grid are lined up to the right of the widest of these labels.
 		// lblChartType is handled separately because it sits on the same row as cmbChartStyle.
@@ -449,7 +449,7 @@ public class FormAnimateProperties : MyPopup
 		// This one localized "threshold" text is reused for every threshold label and,
 		// temporarily, every unit label. InitializeTabStops and Enable2DSection clear the unit
 		// labels afterwards.
-		string text = Localizer2.GetLocalizedString("2115") + AppConstants.ColonSeparator;
+		string text = Localizer2.GetLocalizedString("2115") + AppConstants.ColonSeparator();
 		btnApply.Text = Localizer2.GetLocalizedString("1080");
 		chkNodeSize.Text = Localizer2.GetLocalizedString("2030");
 		label2.Text = Localizer2.GetLocalizedString("2031");
@@ -475,7 +475,7 @@ public class FormAnimateProperties : MyPopup
 		chkFlooding.Text = Localizer2.GetLocalizedString("2037");
 		exp2D.Text = Localizer2.GetLocalizedString("849");
 		lblVelocityUnits.Text = text;
-		lbl2Dsize.Text = Localizer2.GetLocalizedString("6126") + AppConstants.ColonSeparator;
+		lbl2Dsize.Text = Localizer2.GetLocalizedString("6126") + AppConstants.ColonSeparator();
 		lblDepthUnits.Text = text;
 		lbl2D2.Text = Localizer2.GetLocalizedString("2031");
 		lblDepthThreshold.Text = text;

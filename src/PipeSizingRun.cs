@@ -1104,9 +1104,9 @@ internal class PipeSizingRun
 						fieldNames.Add("OutOffset");
 						fields = LayerFieldConfig.GetFieldsByNames(tgis_Shape.Layer, fieldNames.ToArray());
 					}
-					this.formMain.SetShapeAttribute(tgis_Shape, "Geom1", conduit.Diameter2, false, null, false);
-					this.formMain.SetShapeAttribute(tgis_Shape, "InOffset", conduit.InletOffset2, false, null, false);
-					this.formMain.SetShapeAttribute(tgis_Shape, "OutOffset", conduit.OutletOffset2, false, fields, false);
+					this.formMain.SetShapeAttribute(tgis_Shape, "Geom1", conduit.Diameter2(), false, null, false);
+					this.formMain.SetShapeAttribute(tgis_Shape, "InOffset", conduit.InletOffset2(), false, null, false);
+					this.formMain.SetShapeAttribute(tgis_Shape, "OutOffset", conduit.OutletOffset2(), false, fields, false);
 					this.formMain.HydraulicPanel.method_130(tgis_Shape, false);
 				}
 			}
@@ -1155,7 +1155,7 @@ internal class PipeSizingRun
 						text = "RimElev";
 						obj = string.Empty + Math.Round(rim, 3).ToString();
 					}
-					this.formMain.SetShapeAttribute(tgis_Shape, "InvertElev", node.InvertElevation2, false, LayerFieldConfig.GetFieldsByAttribute(tgis_Shape.Layer, "InvertElev"), false);
+					this.formMain.SetShapeAttribute(tgis_Shape, "InvertElev", node.InvertElevation2(), false, LayerFieldConfig.GetFieldsByAttribute(tgis_Shape.Layer, "InvertElev"), false);
 					this.formMain.SetShapeAttribute(tgis_Shape, text, obj, true, LayerFieldConfig.GetFieldsByAttribute(tgis_Shape.Layer, text), false);
 					this.formMain.HydraulicPanel.method_127(tgis_Shape, false);
 				}

@@ -3836,7 +3836,7 @@ public class ProjectInputReader : InpReaderBase
             this.long_1 = 0L;
             this.long_0 = 0L;
             this.string_6 = "";
-            this.formMain.SetProgressBar(Localizer2.GetLocalizedString("2774"), value.Length + 1);
+            this.formMain?.SetProgressBar(Localizer2.GetLocalizedString("2774"), value.Length + 1);
             int num = 0;
             int num2 = 0;
             int num3 = 0;
@@ -3871,7 +3871,7 @@ public class ProjectInputReader : InpReaderBase
                     // Progress is stepped every 400 lines, with the character count so far.
                     if (num3 > 400)
                     {
-                        this.formMain.Step(num);
+                        this.formMain?.Step(num);
                         num3 = 0;
                     }
                     this.long_0 += 1L;
@@ -3939,7 +3939,7 @@ public class ProjectInputReader : InpReaderBase
             }
         }
         this.Project().method_3();
-        this.formMain.CloseBar();
+        this.formMain?.CloseBar();
         return result;
     }
 

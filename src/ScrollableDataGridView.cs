@@ -37,7 +37,7 @@ public class ScrollableDataGridView : DataGridView
 		System.Type gridType = typeof(DataGridView);
 		// Reads the grid's private vertical scroll bar by reflection; if this field is renamed in
 		// the framework, GetValue throws on null and construction fails.
-		System.Reflection.FieldInfo scrollBarField = gridType.GetField("vertScrollBar", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		System.Reflection.FieldInfo scrollBarField = gridType.GetField("vertScrollBar", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) ?? gridType.GetField("verticalScrollBar", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		// The private scroll handler is kept so a move on the themed bar can be replayed through
 		// the grid's own scrolling code.
 		vScrolledMethod = gridType.GetMethod("DataGridViewVScrolled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
@@ -56,7 +56,7 @@ public class ScrollableDataGridView : DataGridView
 		SetScrollBarWidth(this.nativeVScrollBar.Width);
 
 		gridType = typeof(DataGridView);
-		scrollBarField = gridType.GetField("horizScrollBar", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		scrollBarField = gridType.GetField("horizScrollBar", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) ?? gridType.GetField("horizontalScrollBar", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		hScrolledMethod = gridType.GetMethod("DataGridViewHScrolled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		scrollBarControl = (System.Windows.Forms.Control)scrollBarField.GetValue(this);
 		this.nativeHScrollBar = (System.Windows.Forms.HScrollBar)scrollBarControl;

@@ -1502,10 +1502,10 @@ namespace PCSWMM
 			method_20(false);
 		}
 
-		/// <summary>Adds a node to the list of its kind.</summary>
+		/// <summary>Gives a new node the default properties of its list (the reader adds it to the list itself).</summary>
 		internal void method_9(TBaseNode node)
 		{
-			AddNode(node);
+			AppHelpers.CopyStringArray(DefProp[node.ObjType].Data, node.Data);
 		}
 
 		/// <summary>Adds a link to the list of its kind.</summary>

@@ -229,7 +229,7 @@ namespace PCSWMM
                 this.Text = ((FormScripts)this.GetDockTarget()).Name + ": " + title;
                 return;
             }
-            this.Text = "PCSWMM" + AppConstants.WordSpacing + title;
+            this.Text = "PCSWMM" + AppConstants.WordSpacing() + title;
         }
 
         internal void ShowForItem(DraggableTab tab)

@@ -977,6 +977,9 @@ namespace Nevron.UI.WinForm.Controls
 
 	public class NTabControl : TabControl, NRendererProviderControl
 	{
+		/// <summary>The tab strip, under the library's own (obfuscated) field name that the program reads.</summary>
+		private readonly NTabStrip l1l1IlII1 = new NTabStrip();
+
 		public NTabControl()
 		{
 			TabPages = new NTabPageCollection(this);

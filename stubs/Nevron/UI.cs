@@ -36,7 +36,7 @@ namespace Nevron.UI
 		public int Height => Top + Bottom;
 	}
 
-	public class NTickInfo
+	public struct NTickInfo
 	{
 		public NTickInfo(int length, int frequency, TickStyle style) { Length = length; Frequency = frequency; Style = style; }
 

@@ -41,6 +41,16 @@ static double startDate, reportStartDate, endDate, reportStep, elapsedSeconds;
 static long idPosition, propertyPosition, outputPosition;
 static time_t analysisStart;
 
+/* Opens a file whose path may use the Windows separator, as the program builds its paths. */
+static FILE *openFile(const char *path, const char *mode)
+{
+	char *copy = strdup(path);
+	for (char *p = copy; *p; p++) if (*p == '\\') *p = '/';
+	FILE *file = fopen(copy, mode);
+	free(copy);
+	return file;
+}
+
 static void addObject(ObjectList *list, const char *id, int type)
 {
 	if (list->count == list->capacity)
@@ -141,7 +151,7 @@ static int readInput(const char *path)
 	double startTime = 0.0, endTime = 0.0, reportStartTime = 0.0;
 	double endDay = -1.0, reportStartDay = -1.0;
 	int reportStartTimeSet = 0;
-	FILE *file = fopen(path, "r");
+	FILE *file = openFile(path, "r");
 	if (!file) return ERR_INP_FILE;
 	startDate = dateValue(2004, 1, 1);
 	reportStep = 900.0;
@@ -289,7 +299,7 @@ int swmm_open(char *inputFile, char *reportFile, char *outputFile)
 	isOpen = isStarted = periodCount = 0;
 	errorCode = 0;
 	time(&analysisStart);
-	rptFile = fopen(reportFile, "w");
+	rptFile = openFile(reportFile, "w");
 	if (!rptFile) return errorCode = ERR_RPT_FILE;
 	writeReportHeader();
 	errorCode = readInput(inputFile);
@@ -297,7 +307,7 @@ int swmm_open(char *inputFile, char *reportFile, char *outputFile)
 	else if (errorCode) fprintf(rptFile, "  ERROR %d: the simulation period or report step is not valid.\n", errorCode);
 	if (!errorCode)
 	{
-		outFile = fopen(outputFile, "wb");
+		outFile = openFile(outputFile, "wb");
 		if (!outFile)
 		{
 			errorCode = ERR_OUT_FILE;

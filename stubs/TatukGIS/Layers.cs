@@ -1073,6 +1073,11 @@ namespace TatukGIS.NDK
 	{
 	}
 
+	/// <summary>A layer of XYZ points read from a text file: a vector layer of points.</summary>
+	public class TGIS_LayerXYZ : TGIS_LayerVector
+	{
+	}
+
 	public class TGIS_LayerLAS : TGIS_LayerVector
 	{
 	}

@@ -352,10 +352,6 @@ namespace TatukGIS.NDK
 	{
 	}
 
-	public class TGIS_LayerXYZ : TGIS_LayerPixel
-	{
-	}
-
 	/// <summary>A GeoPackage table layer; the database itself is not read or written.</summary>
 	public class TGIS_LayerSqlGpkgSqlite : TGIS_LayerSqlAbstract
 	{
