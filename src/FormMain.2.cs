@@ -72,6 +72,7 @@ public partial class FormMain : System.Windows.Forms.Form, IPanelHost, IProgress
                 splitInner.SizeChanged += splitInner_SizeChanged;
                 InitializeControls();
                 viewerWnd = MapPanel.GisViewer;
+                PoiPanel = MapPanel.PoiPanel;
                 GIStable.SetMainForm(this);
                 layerCtrl.SetMainForm(this);
                 layerCtrl.SizeChanged += layerCtrl_SizeChanged;

@@ -335,11 +335,11 @@ public partial class FormMain
 
 	internal DraggableTab gclass280_4 => draggableTab5;
 
-	internal DraggableTab gclass280_5 => draggableTab6;
+	internal DraggableTab gclass280_5 => draggableTab7;
 
-	internal DraggableTab gclass280_6 => draggableTab7;
+	internal DraggableTab gclass280_6 => draggableTab8;
 
-	internal DraggableTab gclass280_7 => draggableTab8;
+	internal DraggableTab gclass280_7 => draggableTab6;
 
 	internal DraggableTab gclass280_8 => draggableTab9;
 

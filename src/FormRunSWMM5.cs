@@ -1285,13 +1285,9 @@ public class FormRunSWMM5 : Form
 
 	internal static string GetRunnerPath()
 	{
-		string path = Application.ExecutablePath;
-		path = Path.GetDirectoryName(path);
-		if (!path.EndsWith("\\"))
-		{
-			path += "\\";
-		}
-		return path + "runswmm5.exe";
+		// The runner sits in the program's folder; joined with the platform's separator, since
+		// Mono takes the folder of a program started as "dir\runswmm5.exe" to be the parent of dir.
+		return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "runswmm5.exe");
 	}
 
 	internal static string BuildSwmmArguments(string inputPath, nint windowHandle, SwmmVersions.SwmmVersion version, int mode, double duration)

@@ -815,22 +815,14 @@ public partial class MapControl
 	}
 
 	/// <summary>
-	/// The colour presets the result styles are matched against by name: two-colour ramps,
-	/// three-colour ramps and two-class styles. The first one is the fallback of FindStyleByName.
+	/// The colour presets the result styles are matched against by name; the only one the code names
+	/// is the light-blue-to-red ramp, which is also the fallback of FindStyleByName.
 	/// </summary>
 	private void ResetStyleDefaults()
 	{
 		tracedPointSequences = new List<LayerStyle>
 		{
-			new LayerStyle("WB_One", Color.White, Color.Blue),
-			new LayerStyle("GR_One", Color.Green, Color.Red),
-			new LayerStyle("YR_One", Color.Yellow, Color.Red),
-			new LayerStyle("LBR_Two", Color.FromArgb(128, 214, 255), Color.FromArgb(0, 0, 255), Color.FromArgb(255, 0, 0)),
-			new LayerStyle("GYR_Two", Color.Green, Color.Yellow, Color.Red),
-			new LayerStyle("BGR_Two", Color.Blue, Color.Green, Color.Red),
-			new LayerStyle("GR_Class", Color.Green, Color.Red, true),
-			new LayerStyle("BR_Class", Color.Blue, Color.Red, true),
-			new LayerStyle("WB_Class", Color.White, Color.Blue, true)
+			new LayerStyle("LBR_Two", Color.FromArgb(128, 214, 255), Color.FromArgb(0, 0, 255), Color.FromArgb(255, 0, 0))
 		};
 	}
 

@@ -163,11 +163,37 @@ namespace Nevron.Interop.Win32
 		[DllImport("user32.dll")]
 		public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
-		[DllImport("user32.dll")]
-		public static extern IntPtr BeginPaint(IntPtr hWnd, ref PAINTSTRUCT paintStruct);
+		[DllImport("user32.dll", EntryPoint = "BeginPaint")]
+		private static extern IntPtr BeginPaintWin32(IntPtr hWnd, ref PAINTSTRUCT paintStruct);
 
-		[DllImport("user32.dll")]
-		public static extern bool EndPaint(IntPtr hWnd, ref PAINTSTRUCT paintStruct);
+		[DllImport("user32.dll", EntryPoint = "EndPaint")]
+		private static extern bool EndPaintWin32(IntPtr hWnd, ref PAINTSTRUCT paintStruct);
+
+		private static readonly global::System.Collections.Generic.Dictionary<IntPtr, Graphics> painting = new global::System.Collections.Generic.Dictionary<IntPtr, Graphics>();
+
+		/// <summary>user32 on Windows; elsewhere (Mono has no user32) a device context over the window's graphics, so Graphics.FromHdc paints the window.</summary>
+		public static IntPtr BeginPaint(IntPtr hWnd, ref PAINTSTRUCT paintStruct)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				return BeginPaintWin32(hWnd, ref paintStruct);
+			Graphics graphics = Graphics.FromHwnd(hWnd);
+			paintStruct.hdc = graphics.GetHdc();
+			painting[paintStruct.hdc] = graphics;
+			return paintStruct.hdc;
+		}
+
+		public static bool EndPaint(IntPtr hWnd, ref PAINTSTRUCT paintStruct)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				return EndPaintWin32(hWnd, ref paintStruct);
+			if (painting.TryGetValue(paintStruct.hdc, out Graphics graphics))
+			{
+				painting.Remove(paintStruct.hdc);
+				graphics.ReleaseHdc(paintStruct.hdc);
+				graphics.Dispose();
+			}
+			return true;
+		}
 
 		[DllImport("user32.dll")]
 		public static extern bool UpdateLayeredWindow(IntPtr hWnd, IntPtr hdcDst, ref NWin32.POINT pptDst, ref NWin32.SIZE psize, IntPtr hdcSrc, ref NWin32.POINT pptSrc, int crKey, ref BLENDFUNCTION pblend, int dwFlags);

@@ -164,10 +164,16 @@ namespace TatukGIS.NDK
 			return layer;
 		}
 
-		/// <summary>An open-file dialog filter of the kinds that this stand-in can name.</summary>
+		/// <summary>An open-file dialog filter of the kinds that this stand-in can open, grouped as the
+		/// engine groups them ("All Vector Files", "All Pixel Files").</summary>
 		public static string GisSupportedFiles(TGIS_FileType type, bool writable)
 		{
-			return "Shape files (*.shp)|*.shp|All files (*.*)|*.*";
+			const string vector = "*.shp;*.kml;*.kmz;*.dxf;*.dwg;*.dgn;*.mif;*.tab;*.json;*.geojson;*.gpkg;*.gdb;*.las;*.laz";
+			const string pixel = "*.tif;*.tiff;*.jpg;*.jpeg;*.png;*.bmp;*.grd;*.asc;*.adf;*.flt;*.ttkwp";
+			const string rest = "Shape files (*.shp)|*.shp|All Files (*.*)|*.*";
+			if (type == TGIS_FileType.Any)
+				return "All Supported Files|" + vector + ";" + pixel + "|All Vector Files|" + vector + "|All Pixel Files|" + pixel + "|" + rest;
+			return type == TGIS_FileType.LayerProject ? "All Pixel Files|" + pixel + "|All Files (*.*)|*.*" : "All Vector Files|" + vector + "|" + rest;
 		}
 
 		public static TGIS_Topology GisEngine()

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 public class SimulationTests
@@ -77,28 +78,82 @@ public class SimulationTests
         public void Dispose() => listener.Stop();
     }
 
+    /// <summary>
+    /// Runs the path Startup2.Main takes for five arguments, before the licence check (without
+    /// Main's process-wide setup, which would outlive the test), against a grid server on the
+    /// loopback; gives the messages of the status connection (the second one).
+    /// </summary>
+    private static List<string> RunBatch(string input, int expectedConnections = 2)
+    {
+        using (var server = new GridServer())
+        {
+            string[] args = { input, IPAddress.Loopback.ToString(), server.Port.ToString(), "7", "SWMM5_2_4" };
+            bool handled = false;
+            var batch = new Thread(() => handled = new StartupArguments(args).TryRunBatchSimulation());
+            batch.SetApartmentState(ApartmentState.STA);
+            batch.Start();
+            Assert.True(batch.Join(TimeSpan.FromMinutes(2)), "the batch run did not return");
+            Assert.True(handled);
+            Assert.Equal(expectedConnections, server.Connections.Count);
+            return expectedConnections == 2 ? server.Connections[1] : null;
+        }
+    }
+
     [Fact]
     public void BatchRunReportsSuccessToTheGridServer()
     {
         Display.Ensure();
         string input = WriteTinyInput();
-        using (var server = new GridServer())
-        {
-            string[] args = { input, IPAddress.Loopback.ToString(), server.Port.ToString(), "7", "SWMM5_2_4" };
-            var main = new Thread(() => Startup2.Main(args));
-            main.SetApartmentState(ApartmentState.STA);
-            main.Start();
-            Assert.True(main.Join(TimeSpan.FromMinutes(2)), "Startup2.Main did not return");
+        List<string> status = RunBatch(input);
+        Assert.True(status.Count >= 4, string.Join(" | ", status));
+        Assert.Equal("7", status[0]);
+        Assert.DoesNotContain(status, m => m.StartsWith("5,"));
+        Assert.Contains("0,21600", status);
+        Assert.Equal("4", status[status.Count - 1]);
+        Assert.True(File.Exists(Path.ChangeExtension(input, ".rpt")));
+        Assert.True(File.Exists(Path.ChangeExtension(input, ".out")));
+    }
 
-            Assert.Equal(2, server.Connections.Count);
-            List<string> status = server.Connections[1];
-            Assert.True(status.Count >= 3, string.Join(" | ", status));
-            Assert.Equal("7", status[0]);
-            Assert.DoesNotContain(status, m => m.StartsWith("5,"));
-            Assert.Contains(status, m => m.StartsWith("0,21600"));
-            Assert.Equal("4", status[status.Count - 1]);
-            Assert.True(File.Exists(Path.ChangeExtension(input, ".rpt")));
-            Assert.True(File.Exists(Path.ChangeExtension(input, ".out")));
+    [Fact]
+    public void BatchRunOfAMissingOrForeignInputRunsNothing()
+    {
+        Display.Ensure();
+        string input = WriteTinyInput();
+        File.Delete(input);
+        List<string> status = RunBatch(input);
+        Assert.StartsWith("5,", status[2]);
+        Assert.Equal("4", status[status.Count - 1]);
+        Assert.DoesNotContain(status, m => m.StartsWith("0,"));
+        Assert.False(File.Exists(Path.ChangeExtension(input, ".out")));
+
+        // Only an .inp file is run; other starts are left to the normal start.
+        RunBatch(Path.ChangeExtension(input, ".txt"), 0);
+        Assert.False(new StartupArguments(new[] { input, "-r", "1", "7", "SWMM5_2_4" }).TryRunBatchSimulation());
+        Assert.False(new StartupArguments(new[] { input, "localhost", "1", "7" }).TryRunBatchSimulation());
+    }
+
+    [Fact]
+    public void RunWindowRunsTheRunnerAndClosesWithTheOutputInPlace()
+    {
+        Display.Ensure();
+        string input = WriteTinyInput();
+        FormMain.DetectProcessBitness();
+        Assert.True(FormMain.FilledOptionEnabled, "the run goes through the runner only in a 64-bit process");
+        var main = AppContext.MainForm ?? new FormMain(null);
+        var reader = new ProjectInputReader(main);
+        Assert.True(reader.LoadFile(input, new StringBuilder()));
+        var file = new ProjectFile(input, false);
+        Assert.True(File.Exists(FormRunSWMM5.GetRunnerPath()), FormRunSWMM5.GetRunnerPath());
+        var form = new FormRunSWMM5(main, reader.Project(), file, true);
+        form.Show();
+        var until = DateTime.Now.AddMinutes(1);
+        while (!form.IsDisposed && DateTime.Now < until)
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
         }
+        Assert.True(form.IsDisposed, "run window still open");
+        Assert.True(File.Exists(Path.ChangeExtension(input, ".out")));
+        Assert.True(File.Exists(Path.ChangeExtension(input, ".rpt")));
     }
 }

@@ -98,9 +98,9 @@ namespace PCSWMM.Scripts
 
             Tags = new Dictionary<string, int>();
 
-            // The combo's editable text box is a child TextBox. Single() throws if the control has
-            // none or has more than one.
-            txtFilter = cmbFilter.Controls.OfType<TextBox>().Single();
+            // The combo's editable text box is a child TextBox; Mono keeps it out of Controls, in the
+            // private field textbox_ctrl.
+            txtFilter = cmbFilter.Controls.OfType<TextBox>().SingleOrDefault() ?? (TextBox)typeof(ComboBox).GetField("textbox_ctrl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(cmbFilter);
             txtFilter.KeyPress += txtFilter_KeyPress;
             txtFilter.MouseUp += txtFilter_MouseUp;
             cmbFilter.SelectedIndexChanged += cmbFilter_TextChanged;
