@@ -590,7 +590,10 @@ public class ExtendedPropertyGrid : PropertyGrid
 	private void ExtendedPropertyGrid_SelectedObjectsChanged(object sender, EventArgs e)
 	{
 		replaceButton.Visible = false;
+		// Mono's PropertyGrid.Refresh sets SelectedObjects again, which would raise this event anew.
+		SelectedObjectsChanged -= ExtendedPropertyGrid_SelectedObjectsChanged;
 		Refresh();
+		SelectedObjectsChanged += ExtendedPropertyGrid_SelectedObjectsChanged;
 		if (gridScrollBar != null && overlayScrollBar != null)
 		{
 			if (overlayScrollBar.Minimum != gridScrollBar.Minimum)

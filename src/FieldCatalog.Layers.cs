@@ -81,11 +81,17 @@ public static partial class FieldCatalog
 		smethod_74(layer, ref fields, withReadOnly);
 	}
 
-	/// <summary>All model fields of the layer, caption to attribute name.</summary>
+	/// <summary>
+	/// The read-only (computed) model fields of the layer, caption to attribute name: the fields
+	/// that imports leave out and that a new shape starts without.
+	/// </summary>
 	public static void smethod_82(TGIS_LayerVector layer, ref Dictionary<string, string> fields)
 	{
 		fields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, string> editable = null;
+		smethod_74(layer, ref editable, false);
 		smethod_74(layer, ref fields, true);
+		foreach (string caption in editable.Keys) fields.Remove(caption);
 	}
 
 	public static Dictionary<string, string> smethod_81(TGIS_LayerVector layer)

@@ -1196,8 +1196,8 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
             this.tableTab,
             this.graphTab,
             this.profileTab,
-            this.outputTab,
-            this.logTab,
+            this.detailsTab,
+            this.statusTab,
             this.reportTab,
             this.scriptsTab
         };

@@ -132,7 +132,7 @@ public partial class FormMain
 			HideRadarWait();
 			staRadarWait.Text = string.Empty;
 			staRadarWait.BackColor = NUIManager.Palette.Control;
-			radarProgressBar.Visible = false;
+			GetProgressBar().SetVisible(false);
 			ProjectCtrl.SetProjectLoaded(false);
 			if (!keepViewer)
 			{

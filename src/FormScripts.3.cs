@@ -540,7 +540,7 @@ public partial class FormScripts : System.Windows.Forms.UserControl, IPanelHost,
 		ExecContext.Kill();
 		codeExplorer.RemoveFileWatcher();
 		sharedCodeExplorer = null;
-		RunBackgroundAsync();
+		StopJupyterLabInBackground();
 		Task.Run(() => SaveWorkspace());
 	}
 

@@ -215,13 +215,14 @@ internal class GalleryGroupControl : Control, IDraggable
 	protected override void Dispose(bool disposing)
 	{
 		// Children are disposed after the base call, and only when they are not already disposed,
-		// so a second dispose does no harm.
+		// so a second dispose does no harm. The finalizer (disposing false) leaves them alone, as
+		// Mono cannot free a control's drawing buffer from the finalizer thread.
 		base.Dispose(disposing);
-		if (!header.IsDisposed)
+		if (disposing && !header.IsDisposed)
 		{
 			header.Dispose();
 		}
-		if (!galleryPanel.IsDisposed)
+		if (disposing && !galleryPanel.IsDisposed)
 		{
 			galleryPanel.Dispose();
 		}

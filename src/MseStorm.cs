@@ -2,9 +2,8 @@ using PCSWMM;
 
 /// <summary>
 /// The MSE design storm: the 24-hour NRCS Mid-Southeast distributions 1 to 6.
-/// The type is chosen by name (method_11) among string_7.
 /// </summary>
-internal class MseStorm : DesignStormTypeModel
+internal class MseStorm : RegionalTableStorm
 {
 	internal static readonly string[] string_7 = new string[] { "MSE1", "MSE2", "MSE3", "MSE4", "MSE5", "MSE6" };
 
@@ -17,29 +16,7 @@ internal class MseStorm : DesignStormTypeModel
 	}
 
 	internal MseStorm(string name, ProfileKind kind)
-		: base(name, kind)
+		: base(name, kind, string_7)
 	{
-		this.imethod_9(string_7);
-		this.imethod_5(24.0);
-	}
-
-	/// <summary>The name carries the chosen type.</summary>
-	protected override string BuildLabel()
-	{
-		int type = this.method_12();
-		this.SeriesName = string_7[type >= 0 && type < string_7.Length ? type : 0];
-		return base.BuildLabel();
-	}
-
-	// The distribution tables are published regional data that are not available here, so this storm has no profile.
-	public override bool HasData()
-	{
-		this.SetTitle("The " + this.method_0() + " distribution table is not available.");
-		return false;
-	}
-
-	public override TTimeseries GenerateSeries()
-	{
-		return this.HasData() ? base.GenerateSeries() : null;
 	}
 }

@@ -2,9 +2,8 @@ using PCSWMM;
 
 /// <summary>
 /// The Southern African SCS (SCS-SA) design storm: 24-hour cumulative distributions of types 1 to 4.
-/// The type is chosen by name (method_11) among string_7.
 /// </summary>
-internal class SasCsStorm : DesignStormTypeModel
+internal class SasCsStorm : RegionalTableStorm
 {
 	internal static readonly string[] string_7 = new string[] { "Type 1", "Type 2", "Type 3", "Type 4" };
 
@@ -17,29 +16,7 @@ internal class SasCsStorm : DesignStormTypeModel
 	}
 
 	internal SasCsStorm(string name, ProfileKind kind)
-		: base(name, kind)
+		: base(name, kind, string_7)
 	{
-		this.imethod_9(string_7);
-		this.imethod_5(24.0);
-	}
-
-	/// <summary>The name carries the chosen type.</summary>
-	protected override string BuildLabel()
-	{
-		int type = this.method_12();
-		this.SeriesName = string_7[type >= 0 && type < string_7.Length ? type : 0];
-		return base.BuildLabel();
-	}
-
-	// The distribution tables are published regional data that are not available here, so this storm has no profile.
-	public override bool HasData()
-	{
-		this.SetTitle("The " + this.method_0() + " distribution table is not available.");
-		return false;
-	}
-
-	public override TTimeseries GenerateSeries()
-	{
-		return this.HasData() ? base.GenerateSeries() : null;
 	}
 }

@@ -454,13 +454,13 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         try
         {
             // The form reference is cleared after closing, so a second click does not close it
-            // again. Any exception from closing or starting the background run is swallowed.
+            // again. Any exception from closing or stopping the JupyterLab server is swallowed.
             if (labForm != null)
             {
                 labForm.Close();
                 labForm = null;
             }
-            RunBackgroundAsync();
+            StopJupyterLabInBackground();
         }
         catch
         {

@@ -1012,7 +1012,8 @@ namespace PCSWMM
         internal int[] GetInfilParams(TProject d)
         {
             var m = ResolveInfilModel(InfilModel, d);
-            return IndexSetHelper.smethod_0(m);
+            // smethod_0 gives the catalog fields (25..33); InfilData holds them from slot 0.
+            return Array.ConvertAll(IndexSetHelper.smethod_0(m), i => i - 25);
         }
 
         internal override void ReadShape(TGIS_Shape shape, List<LyrProp.TField> fields)

@@ -1210,6 +1210,9 @@ namespace Nevron.UI.WinForm.Controls
 	{
 		private bool loaded;
 
+		/// <summary>The track bar draws over its parent, so a transparent back colour is allowed.</summary>
+		public NTrackBar() => SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+
 		public NTrackBarElement TrackBarElement { get; } = new NTrackBarElement();
 
 		public void BeginInit() { }

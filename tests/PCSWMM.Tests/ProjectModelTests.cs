@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using PCSWMM;
+using TatukGIS.NDK;
 using Xunit;
 
 public class ProjectModelTests
@@ -91,5 +92,80 @@ RG1  90  210
         project.DeleteObject(5, "O1");
         Assert.Null(project.FindNode("O1"));
         Assert.Equal(new[] { "J1", "*" }, new[] { conduit.Node1, conduit.Node2 });
+    }
+
+    /// <summary>
+    /// A new model opened on the map as the program opens one: the map cleared, the input file
+    /// written by the new project code, read into the project, the project's layers added to the
+    /// map and their shape names indexed.
+    /// </summary>
+    private static FormMain OpenNewModel(string folder)
+    {
+        Display.Ensure();
+        AppContext.bool_1 = false;
+        FormMain main = AppContext.MainForm ?? new FormMain(null);
+        main.tgis_ViewerWnd_0.Close();
+        string path = Path.Combine(folder, "model.inp");
+        main.CreateSwmmProject(path, "Layers");
+        main.gclass1_0 = new ProjectFile(path, false);
+        main.LoadProject(main.gclass1_0);
+        main.LayerSynchronizer.method_10(main.gclass1_0.InputFilePath);
+        main.objectFinder.Rebuild();
+        return main;
+    }
+
+    /// <summary>A node drawn on a layer of the map, as the map's node tool adds one.</summary>
+    private static void DrawNode(FormMain main, int layerIndex, double x, double y)
+    {
+        var layer = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[layerIndex]);
+        main.gclass27_0.ProcessNewShape(AppHelpers.CreatePointShape(layer, new TGIS_Point(x, y)), true, null, null);
+    }
+
+    /// <summary>A conduit drawn from one point to another with its end nodes named, as the program adds one.</summary>
+    private static TGIS_Shape DrawConduit(FormMain main, double x1, double y1, double x2, double y2, string inlet, string outlet)
+    {
+        var layer = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
+        TGIS_Shape shape = layer.CreateShape(TGIS_ShapeType.Arc).MakeEditable();
+        shape.AddPart();
+        shape.AddPoint(new TGIS_Point(x1, y1));
+        shape.AddPoint(new TGIS_Point(x2, y2));
+        shape.SetField("InletNode", inlet);
+        shape.SetField("OutletNode", outlet);
+        main.gclass27_0.ProcessNewShape(shape, true, null, null);
+        return shape;
+    }
+
+    [Fact]
+    public void NodesAndConduitsAddedToTheLayersKeepNamesCoordinatesAndLengths()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "layers-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        try
+        {
+            FormMain main = OpenNewModel(folder);
+            main.SetSettingsFlag(true); // conduit lengths taken from the map
+            DrawNode(main, 1, 100, 200);
+            DrawNode(main, 2, 160, 280);
+            DrawNode(main, 1, 130, 240);
+            DrawConduit(main, 100, 200, 160, 280, "J1", "OF1");
+            // Drawn from its outlet: the conduit is turned to start at its inlet node.
+            TGIS_Shape turned = DrawConduit(main, 160, 280, 130, 240, "J2", "OF1");
+
+            TGIS_Shape junction = main.gclass27_0.FindShapeInLayer(1, "J1");
+            TGIS_Shape outfall = main.gclass27_0.FindShapeInLayer(2, "OF1");
+            TGIS_Shape conduit = main.gclass27_0.FindShapeInLayer(5, "C1");
+            Assert.Equal(new[] { "J1", "OF1", "C1", "C2" }, new[] { junction.GetName(), outfall.GetName(), conduit.GetName(), turned.GetName() });
+            Assert.Equal(new[] { 100.0, 200.0, 160.0, 280.0 }, new[] { junction.Centroid().X, junction.Centroid().Y, outfall.Centroid().X, outfall.Centroid().Y });
+            Assert.Equal(new object[] { "J1", "OF1", 100.0 }, new[] { conduit.GetField("InletNode"), conduit.GetField("OutletNode"), Convert.ToDouble(conduit.GetField("Length")) });
+            Assert.Equal(new[] { 130.0, 240.0, 50.0 }, new[] { turned.GetPoint(0, 0).X, turned.GetPoint(0, 0).Y, Convert.ToDouble(turned.GetField("Length")) });
+
+            TProject project = main.GetProject();
+            Assert.Equal(new[] { "J1", "OF1", "100", "J2", "OF1", "50" }, new[] { project.FindLink(8, "C1").Node1, project.FindLink(8, "C1").Node2, project.FindLink(8, "C1").Data[5], project.FindLink(8, "C2").Node1, project.FindLink(8, "C2").Node2, project.FindLink(8, "C2").Data[5] });
+            Assert.Equal(new[] { 160.0, 280.0 }, new[] { project.FindNode(5, "OF1").X, project.FindNode(5, "OF1").Y });
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
     }
 }

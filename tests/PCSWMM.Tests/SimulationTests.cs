@@ -112,6 +112,7 @@ public class SimulationTests
         Assert.Equal("4", status[status.Count - 1]);
         Assert.True(File.Exists(Path.ChangeExtension(input, ".rpt")));
         Assert.True(File.Exists(Path.ChangeExtension(input, ".out")));
+        Directory.Delete(Path.GetDirectoryName(input), true);
     }
 
     [Fact]
@@ -130,6 +131,7 @@ public class SimulationTests
         RunBatch(Path.ChangeExtension(input, ".txt"), 0);
         Assert.False(new StartupArguments(new[] { input, "-r", "1", "7", "SWMM5_2_4" }).TryRunBatchSimulation());
         Assert.False(new StartupArguments(new[] { input, "localhost", "1", "7" }).TryRunBatchSimulation());
+        Directory.Delete(Path.GetDirectoryName(input), true);
     }
 
     [Fact]
@@ -155,5 +157,6 @@ public class SimulationTests
         Assert.True(form.IsDisposed, "run window still open");
         Assert.True(File.Exists(Path.ChangeExtension(input, ".out")));
         Assert.True(File.Exists(Path.ChangeExtension(input, ".rpt")));
+        Directory.Delete(Path.GetDirectoryName(input), true);
     }
 }

@@ -170,7 +170,7 @@ namespace PCSWMM.Scripts
 			}
 			else
 			{
-				engine.Runtime.IO.SetOutput((Stream)new MemoryStream(), txtOutput);
+				engine.Runtime.IO.SetOutput(new TextWriterStream(txtOutput, engine.Runtime.IO.OutputEncoding), txtOutput);
 			}
 			ICollection<string> searchPaths = engine.GetSearchPaths();
 			string path = null;
