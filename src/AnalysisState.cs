@@ -151,6 +151,9 @@ internal partial class AnalysisState
         PointsOfInterest = new List<PoiEntry>();
         ReportSink = new DeriveSettings(null);
         ExportOptions = new EventAnalysis2();
+        // The styles start blank as after a close, so a project opened first (from the command
+        // line or a script) can save them.
+        ResetStyles();
     }
 
     /// <summary>

@@ -13,8 +13,9 @@ public static partial class FieldCatalog
 	{
 		/// <summary>
 		/// When set, layers use the short attribute name (string_1) even where a long one exists.
+		/// Set by default: LayerFieldMigrator renames the long names to these on every open.
 		/// </summary>
-		public static bool bool_0;
+		public static bool bool_0 = true;
 
 		/// <summary>Caption shown in the property editors and table headers.</summary>
 		public string string_0;

@@ -263,6 +263,7 @@ public class InpReaderBase
 		TBaseProject project = tbaseProject_0;
 		if (string.IsNullOrEmpty(project.Title)) project.Title = line;
 		else project.Title = project.Title + "\r\n" + line;
+		project.NotesObj.Lines.Add(line);
 		return 0;
 	}
 
@@ -331,6 +332,7 @@ public class InpReaderBase
 	internal int method_2(int listIndex, TLink link)
 	{
 		string id = list_1[0];
+		AppHelpers.CopyStringArray(tbaseProject_0.DefProp[listIndex].Data, link.Data);
 		link.ID = id;
 		link.ObjType = listIndex;
 		link.Node1 = list_1[1];

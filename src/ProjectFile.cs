@@ -820,9 +820,9 @@ public partial class ProjectFile
 		}
 		ProjectName = Path.GetFileNameWithoutExtension(path);
 		BaseDirectory = Path.GetDirectoryName(path);
-		if (!BaseDirectory.EndsWith("\\"))
+		if (!BaseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
 		{
-			BaseDirectory += "\\";
+			BaseDirectory += Path.DirectorySeparatorChar;
 		}
 		// AnalysisFolder ends in a backslash, but LayerDirectory does not, and it is trimmed so a
 		// base name with trailing spaces does not yield a folder path ending in a space.

@@ -22,7 +22,7 @@ END_TIME             06:00:00
 REPORT_STEP          00:15:00
 WET_STEP             00:05:00
 DRY_STEP             01:00:00
-ROUTING_STEP         0:00:30
+ROUTING_STEP         30
 
 [RAINGAGES]
 ;;Name Format Interval SCF Source
@@ -31,14 +31,20 @@ RG1  INTENSITY 0:15 1.0 TIMESERIES TS1
 [SUBCATCHMENTS]
 S1  RG1  J1  4.5   55  120  0.8  0
 S2  RG1  J2  2.25  30  80   1.2  0
+S3  RG1  J2  1.5   10  60   2    0
+S4  RG1  J1  3     70  90   0.5  0
 
 [SUBAREAS]
 S1  0.015  0.12  1.5  5  25  OUTLET
 S2  0.013  0.2   2    6  10  PERVIOUS  40
+S3  0.01   0.1   0.05 0.05 25 OUTLET
+S4  0.01   0.1   0.05 0.05 25 OUTLET
 
 [INFILTRATION]
 S1  76  3.5  4.1  7  0
 S2  70  4    3    6  0
+S3  3.5  0.5   0.25 0  0  GREEN_AMPT
+S4  80   0.5   7    0  0  CURVE_NUMBER
 
 [JUNCTIONS]
 J1  100   3    0    0    0
@@ -70,6 +76,7 @@ O1  50  21
     public void ModelReadAndWrittenBackKeepsSectionsObjectsAndValues()
     {
         Display.Ensure();
+        AppContext.bool_1 = false; // as the program's "-rn" start: messages are not modal, so a fault fails instead of waiting
         string folder = Path.Combine(Path.GetTempPath(), "inp-rt-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         string source = Path.Combine(folder, "model.inp"), copy = Path.Combine(folder, "copy.inp");
@@ -80,6 +87,7 @@ O1  50  21
             var reader = new ProjectInputReader(main);
             var errors = new StringBuilder();
             Assert.True(reader.LoadFile(source, errors), errors.ToString());
+            Assert.Equal(string.Empty, errors.ToString());
             Assert.Empty(reader.list_0);
             Assert.True(new SwmmInputWriter(reader.Project(), SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(copy));
 

@@ -31,6 +31,7 @@ public class LibraryJobTests : IDisposable
     /// </summary>
     private void WithMainForm(Action job)
     {
+        FormMain before = AppContext.MainForm;
         Exception failure = null;
         Thread thread = new Thread(() =>
         {
@@ -71,6 +72,7 @@ public class LibraryJobTests : IDisposable
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         thread.Join();
+        AppContext.MainForm = before;
         if (failure != null)
         {
             throw new Exception(failure.Message, failure);

@@ -13,6 +13,50 @@ public class MainWindowTests
     [Fact]
     public void MainWindowOpensAndCloses()
     {
+        bool mapReady = false, panelsReady = false;
+        ShowMainWindow(main =>
+        {
+            mapReady = main.MapPanel?.GisViewer != null && main.MapPanel.IsHandleCreated && main.GisViewer == main.MapPanel.GisViewer;
+            panelsReady = main.ProjectCtrl != null && main.layerCtrl != null && main.GIStable != null && main.PoiPanel == main.MapPanel.PoiPanel;
+        });
+        Assert.True(mapReady && panelsReady, $"map={mapReady} panels={panelsReady}");
+    }
+
+    [Fact]
+    public void MainWindowOpensAnInputFile()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "open-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string inp = Path.Combine(folder, "opened.inp");
+        File.WriteAllText(inp, "[TITLE]\r\nOpened\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
+            "[CONDUITS]\r\nC1 J1 O1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nO1 130 240\r\n");
+        var seen = new List<string>();
+        ShowMainWindow(main =>
+        {
+            // First as the start opens a file named on the command line (nothing closed before),
+            // then again as File > Open does with the chosen file: close the current project, open it.
+            main.OpenProject(inp);
+            seen.Add(Shapes(main) + " | " + main.Text);
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.ShowRightDock();
+            main.OpenProject(inp);
+            seen.Add(Shapes(main) + " | " + main.Text);
+            Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+            seen.Add(Shapes(main) + " | " + main.Text);
+        });
+        Directory.Delete(folder, true);
+        Assert.All(seen.Take(2), text => Assert.StartsWith("J1 O1 C1 | ", text));
+        Assert.All(seen.Take(2), text => Assert.EndsWith(" opened", text));
+        Assert.DoesNotContain("opened", seen[2]);
+    }
+
+    /// <summary>The model objects the project's map layers hold, found as the program finds them.</summary>
+    private static string Shapes(FormMain main) =>
+        $"{main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName()} {main.gclass27_0.FindShapeInLayer(2, "O1")?.GetName()} {main.gclass27_0.FindShapeInLayer(5, "C1")?.GetName()}";
+
+    /// <summary>Shows the main window on its own UI thread, runs <paramref name="whileShown"/>, then closes it.</summary>
+    private static void ShowMainWindow(Action<FormMain> whileShown)
+    {
         Display.Ensure();
         // As Startup2.Main does before the licence check: the program's folder, which holds the
         // shipped script packages that the first start unpacks.
@@ -28,7 +72,8 @@ public class MainWindowTests
         }
         FormMain before = AppContext.MainForm;
         var dialogs = new List<string>();
-        bool shown = false, mapReady = false, panelsReady = false, closed = false;
+        bool shown = false, closed = false;
+        Exception failure = null;
         // The main window runs on its own UI thread, which the constructor names "pcswmm".
         var ui = new Thread(() =>
         {
@@ -49,8 +94,7 @@ public class MainWindowTests
             for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 1000; Thread.Sleep(10))
                 Application.DoEvents();
             shown = main.Visible;
-            mapReady = main.MapPanel?.GisViewer != null && main.MapPanel.IsHandleCreated && main.GisViewer == main.MapPanel.GisViewer;
-            panelsReady = main.ProjectCtrl != null && main.layerCtrl != null && main.GIStable != null && main.PoiPanel == main.MapPanel.PoiPanel;
+            try { whileShown(main); } catch (Exception e) { failure = e; }
             main.Close();
             Application.DoEvents();
             closed = main.IsDisposed;
@@ -64,8 +108,9 @@ public class MainWindowTests
         bool finished = ui.Join(TimeSpan.FromMinutes(1));
         AppContext.MainForm = before;
         Assert.True(finished, "the main window did not open and close in time");
-        Assert.Empty(dialogs);
-        Assert.True(shown && mapReady && panelsReady && closed, $"shown={shown} map={mapReady} panels={panelsReady} closed={closed}");
+        Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
+        if (failure != null) throw new Exception(failure.Message, failure);
+        Assert.True(shown && closed, $"shown={shown} closed={closed}");
     }
 
     private static string Texts(Control control)
