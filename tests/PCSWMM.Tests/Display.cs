@@ -16,8 +16,12 @@ internal static class Display
             {
                 return;
             }
-            int number = 90 + Process.GetCurrentProcess().Id % 500;
-            Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", $":{number} -screen 0 1280x1024x24 -nolisten tcp -terminate") { UseShellExecute = false });
+            int number = 90;
+            while (File.Exists($"/tmp/.X{number}-lock"))
+            {
+                number++;
+            }
+            Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", $":{number} -screen 0 1280x1024x24 -nolisten tcp") { UseShellExecute = false });
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => xvfb.Kill();
             for (int i = 0; i < 100 && !File.Exists($"/tmp/.X11-unix/X{number}"); i++)
             {

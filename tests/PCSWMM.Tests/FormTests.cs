@@ -22,13 +22,13 @@ public class FormTests
         {
             form.SetYesText("Activate");
             form.SetCancelText("Close", true);
-            List<NButton> shown = null;
-            form.Shown += (s, e) => form.BeginInvoke(new Action(() =>
-            {
-                shown = form.Controls.OfType<NButton>().Where(b => b.Visible).ToList();
-                shown.Single(b => b.Text == clicked).PerformClick();
-            }));
-            form.ShowDialog();
+            // Shown and pumped rather than modal: a main window closed earlier in the run has posted
+            // the quit message that ends Mono's modal loops.
+            form.Show();
+            Application.DoEvents();
+            List<NButton> shown = form.Controls.OfType<NButton>().Where(b => b.Visible).ToList();
+            shown.Single(b => b.Text == clicked).PerformClick();
+            Application.DoEvents();
             Assert.Equal(new[] { "Activate", "Close" }, shown.Select(b => b.Text).OrderBy(t => t));
             Assert.Equal(expected, FormMessage.LastResult);
         }

@@ -31,6 +31,8 @@ public class LibraryJobTests : IDisposable
     /// </summary>
     private void WithMainForm(Action job)
     {
+        Display.Ensure();
+        MainWindowTests.PrepareProgramFolder();
         FormMain before = AppContext.MainForm;
         Exception failure = null;
         Thread thread = new Thread(() =>

@@ -54,12 +54,12 @@ public class MainWindowTests
     private static string Shapes(FormMain main) =>
         $"{main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName()} {main.gclass27_0.FindShapeInLayer(2, "O1")?.GetName()} {main.gclass27_0.FindShapeInLayer(5, "C1")?.GetName()}";
 
-    /// <summary>Shows the main window on its own UI thread, runs <paramref name="whileShown"/>, then closes it.</summary>
-    private static void ShowMainWindow(Action<FormMain> whileShown)
+    /// <summary>
+    /// As Startup2.Main does before the licence check: the program's folder, which holds the shipped
+    /// script packages that the first start unpacks.
+    /// </summary>
+    internal static void PrepareProgramFolder()
     {
-        Display.Ensure();
-        // As Startup2.Main does before the licence check: the program's folder, which holds the
-        // shipped script packages that the first start unpacks.
         FormMain.WorkbookPath = typeof(FormMain).Assembly.Location;
         FormMain.string_60 = Path.GetDirectoryName(FormMain.WorkbookPath);
         string packages = Path.Combine(FormMain.string_60, "Scripting Packages.zip");
@@ -70,6 +70,13 @@ public class MainWindowTests
             ZipHelper.AddFileToZip(packages, importers, "Importers.zip", true);
             File.Delete(importers);
         }
+    }
+
+    /// <summary>Shows the main window on its own UI thread, runs <paramref name="whileShown"/>, then closes it.</summary>
+    private static void ShowMainWindow(Action<FormMain> whileShown)
+    {
+        Display.Ensure();
+        PrepareProgramFolder();
         FormMain before = AppContext.MainForm;
         var dialogs = new List<string>();
         bool shown = false, closed = false;
