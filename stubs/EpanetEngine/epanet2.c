@@ -55,6 +55,16 @@ static FILE *rptFile, *outFile;
 
 int ENclose(void);
 
+/* Opens a file whose path may use the Windows separator, as the program builds its paths. */
+static FILE *openFile(const char *path, const char *mode)
+{
+	char *copy = strdup(path);
+	for (char *p = copy; *p; p++) if (*p == '\\') *p = '/';
+	FILE *file = fopen(copy, mode);
+	free(copy);
+	return file;
+}
+
 static void copyId(char *target, const char *id)
 {
 	snprintf(target, ID_SIZE, "%s", id);
@@ -197,7 +207,7 @@ static int readInput(const char *path)
 {
 	char line[4096], section[64] = "", *tokens[32];
 	int titleLines = 0, pass;
-	FILE *file = fopen(path, "r");
+	FILE *file = openFile(path, "r");
 	if (!file) return ERR_INP_FILE;
 	duration = 0;
 	hydraulicStep = reportStep = 3600;
@@ -368,7 +378,7 @@ int ENopen(char *inputFile, char *reportFile, char *outputFile)
 	snprintf(outputPath, sizeof outputPath, "%s", outputFile ? outputFile : "");
 	if (reportPath[0])
 	{
-		rptFile = fopen(reportPath, "w");
+		rptFile = openFile(reportPath, "w");
 		if (!rptFile) return ERR_RPT_FILE;
 		fprintf(rptFile, "\n  EPANET water distribution network engine (stand-in)\n");
 		fprintf(rptFile, "  NOTE: no flows are computed, all results are zero.\n\n");
@@ -437,7 +447,7 @@ int ENinitQ(int saveFlag)
 	outFile = NULL;
 	if (saveQuality)
 	{
-		outFile = fopen(outputPath, "wb");
+		outFile = openFile(outputPath, "wb");
 		if (!outFile) return ERR_OUT_FILE;
 		writeProlog();
 	}
