@@ -50,6 +50,42 @@ public class MainWindowTests
         Assert.DoesNotContain("opened", seen[2]);
     }
 
+    [Fact]
+    public void ResourceFormsOpenWithAProject()
+    {
+        // The forms that build a ComponentResourceManager from their own .resx, opened as their menus
+        // and panels build them on the main window once a project is open (shown modeless here).
+        // FormSensitivity is left out: it needs uncertainty values and a run's output file.
+        string folder = Path.Combine(Path.GetTempPath(), "forms-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string inp = Path.Combine(folder, "forms.inp");
+        File.WriteAllText(inp, "[TITLE]\r\nForms\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
+            "[CONDUITS]\r\nC1 J1 O1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nO1 130 240\r\n");
+        var failed = new List<string>();
+        ShowMainWindow(main =>
+        {
+            main.OpenProject(inp);
+            foreach (var create in new Func<Form>[] { () => new FormInlet(main), () => new FormCreateMajor(main), () => new FormValidation(main),
+                () => new FormWS(main), () => new FormAddPOI(main), () => new FormImportRadarFiles(main) })
+            {
+                try
+                {
+                    using (Form form = create())
+                    {
+                        form.Show();
+                        for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 300; Thread.Sleep(10))
+                            Application.DoEvents();
+                        if (!form.Visible) failed.Add(form.Name + " closed itself");
+                        form.Close();
+                    }
+                }
+                catch (Exception e) { failed.Add(e.ToString()); }
+            }
+        });
+        Directory.Delete(folder, true);
+        Assert.True(failed.Count == 0, string.Join("\n", failed));
+    }
+
     /// <summary>The model objects the project's map layers hold, found as the program finds them.</summary>
     private static string Shapes(FormMain main) =>
         $"{main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName()} {main.gclass27_0.FindShapeInLayer(2, "O1")?.GetName()} {main.gclass27_0.FindShapeInLayer(5, "C1")?.GetName()}";
