@@ -411,7 +411,8 @@ namespace Nevron.UI.WinForm.Controls
 	/// <summary>A bar of command buttons (shown through a tool strip).</summary>
 	public class NToolbar : NCommandParent
 	{
-		private readonly ToolStrip strip = new ToolStrip { Dock = DockStyle.Fill, GripStyle = ToolStripGripStyle.Hidden, CanOverflow = true };
+		// No overflow button: Mono's renderer throws painting one of zero height.
+		private readonly ToolStrip strip = new ToolStrip { Dock = DockStyle.Fill, GripStyle = ToolStripGripStyle.Hidden, CanOverflow = false };
 
 		public NToolbar()
 		{

@@ -17,7 +17,7 @@ public class ChartTests
     {
         Display.Ensure();
         AppContext.bool_1 = false;
-        MainWindowTests.PrepareProgramFolder();
+        MainWindow.SetProgramFolder();
         _ = AppContext.MainForm ?? new FormMain(null);
         string path = Path.Combine(Path.GetTempPath(), "chart-" + Guid.NewGuid().ToString("N") + ".inp");
         File.WriteAllText(path, Model);

@@ -81,7 +81,7 @@ O1  50  21
         Directory.CreateDirectory(folder);
         string source = Path.Combine(folder, "model.inp"), copy = Path.Combine(folder, "copy.inp");
         File.WriteAllText(source, Model);
-        MainWindowTests.PrepareProgramFolder();
+        MainWindow.SetProgramFolder();
         var main = AppContext.MainForm ?? new FormMain(null);
         try
         {

@@ -32,7 +32,7 @@ public class LibraryJobTests : IDisposable
     private void WithMainForm(Action job)
     {
         Display.Ensure();
-        MainWindowTests.PrepareProgramFolder();
+        MainWindow.SetProgramFolder();
         FormMain before = AppContext.MainForm;
         Exception failure = null;
         Thread thread = new Thread(() =>

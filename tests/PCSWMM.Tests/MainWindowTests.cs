@@ -14,7 +14,7 @@ public class MainWindowTests
     public void MainWindowOpensAndCloses()
     {
         bool mapReady = false, panelsReady = false;
-        ShowMainWindow(main =>
+        MainWindow.Run(main =>
         {
             mapReady = main.MapPanel?.GisViewer != null && main.MapPanel.IsHandleCreated && main.GisViewer == main.MapPanel.GisViewer;
             panelsReady = main.ProjectCtrl != null && main.layerCtrl != null && main.GIStable != null && main.PoiPanel == main.MapPanel.PoiPanel;
@@ -31,20 +31,25 @@ public class MainWindowTests
         File.WriteAllText(inp, "[TITLE]\r\nOpened\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
             "[CONDUITS]\r\nC1 J1 O1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nO1 130 240\r\n");
         var seen = new List<string>();
-        ShowMainWindow(main =>
+        MainWindow.Run(main =>
         {
             // First as the start opens a file named on the command line (nothing closed before),
             // then again as File > Open does with the chosen file: close the current project, open it.
             main.OpenProject(inp);
+            MainWindow.Pump(500);
             seen.Add(Shapes(main) + " | " + main.Text);
             Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
             main.ShowRightDock();
             main.OpenProject(inp);
+            MainWindow.Pump(500);
             seen.Add(Shapes(main) + " | " + main.Text);
             Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
             seen.Add(Shapes(main) + " | " + main.Text);
         });
+        // Named on the command line with -f, as the start applies it.
+        MainWindow.Run(main => { MainWindow.Pump(500); seen.Add(Shapes(main) + " | " + main.Text); }, new[] { "-f", inp });
         Directory.Delete(folder, true);
+        Assert.StartsWith("J1 O1 C1 | ", seen[3]);
         Assert.All(seen.Take(2), text => Assert.StartsWith("J1 O1 C1 | ", text));
         Assert.All(seen.Take(2), text => Assert.EndsWith(" opened", text));
         Assert.DoesNotContain("opened", seen[2]);
@@ -62,7 +67,7 @@ public class MainWindowTests
         File.WriteAllText(inp, "[TITLE]\r\nForms\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
             "[CONDUITS]\r\nC1 J1 O1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nO1 130 240\r\n");
         var failed = new List<string>();
-        ShowMainWindow(main =>
+        MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             foreach (var create in new Func<Form>[] { () => new FormInlet(main), () => new FormCreateMajor(main), () => new FormValidation(main),
@@ -89,78 +94,4 @@ public class MainWindowTests
     /// <summary>The model objects the project's map layers hold, found as the program finds them.</summary>
     private static string Shapes(FormMain main) =>
         $"{main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName()} {main.gclass27_0.FindShapeInLayer(2, "O1")?.GetName()} {main.gclass27_0.FindShapeInLayer(5, "C1")?.GetName()}";
-
-    /// <summary>
-    /// As Startup2.Main does before the licence check: the program's folder, which holds the shipped
-    /// script packages that the first start unpacks.
-    /// </summary>
-    internal static void PrepareProgramFolder()
-    {
-        FormMain.WorkbookPath = typeof(FormMain).Assembly.Location;
-        FormMain.string_60 = Path.GetDirectoryName(FormMain.WorkbookPath);
-        string packages = Path.Combine(FormMain.string_60, "Scripting Packages.zip");
-        if (!File.Exists(packages))
-        {
-            string importers = Path.Combine(Path.GetTempPath(), "Importers-" + Guid.NewGuid().ToString("N") + ".zip");
-            File.WriteAllBytes(importers, new byte[] { 0x50, 0x4B, 5, 6, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
-            ZipHelper.AddFileToZip(packages, importers, "Importers.zip", true);
-            File.Delete(importers);
-        }
-    }
-
-    /// <summary>Shows the main window on its own UI thread, runs <paramref name="whileShown"/>, then closes it.</summary>
-    private static void ShowMainWindow(Action<FormMain> whileShown)
-    {
-        Display.Ensure();
-        PrepareProgramFolder();
-        FormMain before = AppContext.MainForm;
-        var dialogs = new List<string>();
-        bool shown = false, closed = false;
-        Exception failure = null;
-        // The main window runs on its own UI thread, which the constructor names "pcswmm".
-        var ui = new Thread(() =>
-        {
-            // Modal dialogs are closed instead of waited on: a first start asks to install Python
-            // (declined here); a FormMessage (the program's error box) is recorded as a failure.
-            var watchdog = new System.Windows.Forms.Timer { Interval = 200 };
-            watchdog.Tick += (s, e) =>
-            {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                {
-                    if (open is FormMessage) dialogs.Add(Texts(open));
-                    open.Close();
-                }
-            };
-            watchdog.Start();
-            var main = new FormMain(null);
-            main.Show();
-            for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 1000; Thread.Sleep(10))
-                Application.DoEvents();
-            shown = main.Visible;
-            try { whileShown(main); } catch (Exception e) { failure = e; }
-            main.Close();
-            Application.DoEvents();
-            closed = main.IsDisposed;
-            watchdog.Dispose();
-        });
-        ui.SetApartmentState(ApartmentState.STA);
-        ui.IsBackground = true;
-        ui.Start();
-        // Closing also closes every other open form through Invoke; a form left open on an idle
-        // thread by an earlier test would block that, so the wait is bounded.
-        bool finished = ui.Join(TimeSpan.FromMinutes(1));
-        AppContext.MainForm = before;
-        Assert.True(finished, "the main window did not open and close in time");
-        Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
-        if (failure != null) throw new Exception(failure.Message, failure);
-        Assert.True(shown && closed, $"shown={shown} closed={closed}");
-    }
-
-    private static string Texts(Control control)
-    {
-        string text = "";
-        foreach (Control child in control.Controls)
-            text += (string.IsNullOrEmpty(child.Text) ? "" : child.Text + " | ") + Texts(child);
-        return text;
-    }
 }

@@ -103,7 +103,7 @@ RG1  90  210
     {
         Display.Ensure();
         AppContext.bool_1 = false;
-        MainWindowTests.PrepareProgramFolder();
+        MainWindow.SetProgramFolder();
         FormMain main = AppContext.MainForm ?? new FormMain(null);
         main.tgis_ViewerWnd_0.Close();
         string path = Path.Combine(folder, "model.inp");

@@ -141,7 +141,7 @@ public class SimulationTests
         string input = WriteTinyInput();
         FormMain.DetectProcessBitness();
         Assert.True(FormMain.FilledOptionEnabled, "the run goes through the runner only in a 64-bit process");
-        MainWindowTests.PrepareProgramFolder();
+        MainWindow.SetProgramFolder();
         var main = AppContext.MainForm ?? new FormMain(null);
         var reader = new ProjectInputReader(main);
         Assert.True(reader.LoadFile(input, new StringBuilder()));

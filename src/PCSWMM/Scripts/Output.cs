@@ -29,11 +29,12 @@ namespace PCSWMM.Scripts
         }
 
         /// <summary>
-        /// Whether the output box is on screen, so text written here is seen.
+        /// Whether the output box is on screen, so text written here is seen (its parent, which
+        /// takes the writes, has a window).
         /// </summary>
         public bool IsOpen
         {
-            get { return !txtOutput.IsDisposed && txtOutput.Visible; }
+            get { return !txtOutput.IsDisposed && txtOutput.Visible && txtOutput.Parent?.IsHandleCreated == true; }
         }
 
         public override void Write(string context)

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// Starts the main window as Startup2.Main does once the licence check has passed: the program's
+/// folder as the build leaves it, the start's setup calls, FormMain, the command line applied and
+/// Application.Run on the test's own UI thread. The test's work runs on that thread once the window
+/// is shown; then the window is closed, which ends the message loop.
+/// </summary>
+internal static class MainWindow
+{
+    /// <summary>
+    /// Runs <paramref name="whileShown"/> in the running main window. Modal dialogs are closed;
+    /// the program's error box (FormMessage) fails the test unless <paramref name="onDialog"/> takes
+    /// it (return true when the dialog was handled, and close it there if it should close).
+    /// </summary>
+    internal static void Run(Action<FormMain> whileShown, string[] args = null, Func<Form, bool> onDialog = null)
+    {
+        Display.Ensure();
+        FormMain before = AppContext.MainForm;
+        var errors = new List<string>();
+        bool shown = false, closed = false;
+        Exception failure = null;
+        var ui = new Thread(() =>
+        {
+            SetProgramFolder();
+            AppContext.bool_1 = true; // messages are modal, as in the program (an earlier test may have set the "-rn" state)
+            FormMain.DetectProcessBitness();
+            Type startup = typeof(FormMain).Assembly.GetType("Startup2");
+            foreach (string name in new[] { "InitializeApplication", "InitializeScaling", "InitializeMessageDefaults" })
+                startup.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            var watchdog = new System.Windows.Forms.Timer { Interval = 200 };
+            watchdog.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal || f is FormMessage).ToList())
+                {
+                    if (onDialog != null && onDialog(open)) continue;
+                    if (open is FormMessage) errors.Add(Texts(open));
+                    open.Close();
+                }
+            };
+            watchdog.Start();
+            var arguments = new StartupArguments(args ?? new string[0]);
+            var main = new FormMain(null);
+            arguments.ApplyToMainForm(main);
+            var start = new System.Windows.Forms.Timer { Interval = 1000 };
+            start.Tick += (s, e) =>
+            {
+                start.Stop();
+                shown = main.Visible;
+                try { whileShown(main); } catch (Exception ex) { failure = ex; }
+                main.Close();
+            };
+            main.FormClosed += (s, e) => closed = true;
+            start.Start();
+            Application.Run(main);
+            watchdog.Dispose();
+            start.Dispose();
+        });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.IsBackground = true;
+        ui.Start();
+        bool finished = ui.Join(TimeSpan.FromMinutes(2));
+        AppContext.MainForm = before;
+        Assert.True(finished, "the main window did not open and close in time");
+        if (failure != null) throw new Exception(failure.Message, failure);
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+        Assert.True(shown && closed, $"shown={shown} closed={closed}");
+    }
+
+    /// <summary>As Startup2.Main does first: the program's folder, as the build leaves it.</summary>
+    internal static void SetProgramFolder()
+    {
+        FormMain.WorkbookPath = typeof(FormMain).Assembly.Location;
+        FormMain.string_60 = Path.GetDirectoryName(FormMain.WorkbookPath);
+    }
+
+    /// <summary>Lets the message loop run for <paramref name="ms"/> milliseconds.</summary>
+    internal static void Pump(int ms)
+    {
+        for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < ms; Thread.Sleep(10))
+            Application.DoEvents();
+    }
+
+    /// <summary>Calls a member of an object (public or not) by name, as its command or event would.</summary>
+    internal static object Call(object target, string name, params object[] args)
+    {
+        const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        for (Type t = target as Type ?? target.GetType(); t != null; t = t.BaseType)
+        {
+            MethodInfo m = t.GetMethods(flags).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args.Length);
+            if (m != null)
+            {
+                try { return m.Invoke(target is Type ? null : target, args); }
+                catch (TargetInvocationException e) { throw e.InnerException; }
+            }
+        }
+        throw new MissingMethodException(name);
+    }
+
+    /// <summary>Writes a small stormwater input file (J1, O1, C1) into a new folder and returns its path.</summary>
+    internal static string WriteInput(string name)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string inp = Path.Combine(folder, name + ".inp");
+        File.WriteAllText(inp, "[TITLE]\r\nOpened\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
+            "[CONDUITS]\r\nC1 J1 O1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nO1 130 240\r\n");
+        return inp;
+    }
+
+    internal static string Texts(Control control)
+    {
+        string text = "";
+        foreach (Control child in control.Controls)
+            text += (string.IsNullOrEmpty(child.Text) ? "" : child.Text + " | ") + Texts(child);
+        return text;
+    }
+}
