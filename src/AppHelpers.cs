@@ -2753,7 +2753,7 @@ public class AppHelpers
 		string text = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 		if (text != null)
 		{
-			text = Path.Combine(text, "PCSWMM\\");
+			text = Path.Combine(text, "PCSWMM") + Path.DirectorySeparatorChar;
 			if (!Directory.Exists(text))
 			{
 				Directory.CreateDirectory(text);

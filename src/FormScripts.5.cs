@@ -436,9 +436,10 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 				formMessage.Dispose();
 				return;
 			}
-			// The dialog is closed before the project or script is created.
+			// The dialog is closed before the project or script is created; PyForm.show disposes it
+			// once its modal loop has ended (under Mono the loop's form must live until then, as
+			// the new editor's menus are owned by it).
 			Dialog.Form.Close();
-			Dialog.Form.Dispose();
 			if (ProjectRadioButton.Enabled && ProjectRadioButton.Checked)
 			{
 				Owner.codeExplorer.NewProjectFile(text, string.Empty);

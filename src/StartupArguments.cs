@@ -461,6 +461,12 @@ internal class StartupArguments
         int num = -1;
         if (Arguments() != null && Arguments().Length != 0)
         {
+            // "<file> -resume" ("-resumeDownload" for a radar project), as the program registers its
+            // restart, is no option: ApplyToMainForm opens the file and resumes.
+            if (IsResumeRequest(Arguments()[0], Arguments()))
+            {
+                return;
+            }
             for (int i = 0; i < Arguments().Length; i++)
             {
                 if (Arguments()[i] != null && Arguments()[i].Length >= 2 && Arguments()[i][0] == '-')

@@ -4,10 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using PCSWMM.Scripts;
 using Xunit;
 
-/// <summary>One job of the program through each served library: IronPython, PDFsharp, System.Data.SQLite.</summary>
+/// <summary>One job of the program through each served library: PDFsharp, System.Data.SQLite (IronPython: ScriptWindowTests).</summary>
 public class LibraryJobTests : IDisposable
 {
     private readonly List<string> dialogs = new List<string>();
@@ -100,47 +99,6 @@ public class LibraryJobTests : IDisposable
             Thread.Sleep(20);
         }
     }
-
-    /// <summary>Runs a script file through the script host as the Scripts window does; returns its console text.</summary>
-    private string RunScript(string code, out string errors)
-    {
-        string name = "t4_" + Guid.NewGuid().ToString("N");
-        string path = ScriptBase.GetScriptPath(name);
-        File.WriteAllText(path, code);
-        try
-        {
-            ScriptExec exec = new ScriptExec(new PCSWMMpy());
-            StringWriter output = new StringWriter();
-            bool finished = false;
-            exec.Finished += () => finished = true;
-            exec.Run(PyInterpreter.IronPython, name, output);
-            Pump(() => finished, 60000);
-            Assert.True(finished, "script did not finish; dialogs: " + string.Join("|", dialogs));
-            errors = exec.ErrorMsg;
-            return output.ToString();
-        }
-        finally
-        {
-            File.Delete(path);
-        }
-    }
-
-    [Fact]
-    public void ScriptHostRunsIronPythonScriptAndCapturesItsPrint() => WithMainForm(() =>
-    {
-        string output = RunScript("print('sum is', 6 * 7)\n", out string errors);
-        Assert.True(string.IsNullOrEmpty(errors), errors);
-        Assert.Contains("sum is 42", output);
-    });
-
-    [Fact]
-    public void ScriptErrorIsReportedAfterTheOutputBeforeIt() => WithMainForm(() =>
-    {
-        string output = RunScript("print('before')\nraise ValueError('boom')\n", out string errors);
-        Assert.Contains("ValueError", errors);
-        Assert.Contains("boom", errors);
-        Assert.True(output.IndexOf("before") >= 0 && output.IndexOf("before") < output.IndexOf("boom"), output);
-    });
 
     [Fact]
     public void SummaryReportExportWritesPdfThatPdftotextReads() => WithMainForm(() =>

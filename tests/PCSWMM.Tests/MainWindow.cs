@@ -51,8 +51,14 @@ internal static class MainWindow
             var main = new FormMain(null);
             arguments.ApplyToMainForm(main);
             var start = new System.Windows.Forms.Timer { Interval = 1000 };
+            // The test's work runs once the window is idle, as a user's command would: after the
+            // window's own Shown handler (which opens the command line's file) has returned, and
+            // not inside a dialog's loop.
+            bool started = false;
+            main.Shown += (s, e) => started = true;
             start.Tick += (s, e) =>
             {
+                if (!started || Application.OpenForms.Cast<Form>().Any(f => f.Modal)) return;
                 start.Stop();
                 shown = main.Visible;
                 try { whileShown(main); } catch (Exception ex) { failure = ex; }

@@ -88,7 +88,7 @@ namespace PCSWMM.Scripts {
     }
 
     static void initFolder() {
-      scriptFolder = Path.Combine(AppHelpers.GetAppDataDirectory(), "Scripts\\");
+      scriptFolder = Path.Combine(AppHelpers.GetAppDataDirectory(), "Scripts") + Path.DirectorySeparatorChar;
       if (!Directory.Exists(scriptFolder))
         Directory.CreateDirectory(scriptFolder);
     }

@@ -36,7 +36,7 @@ namespace PCSWMM.Scripts
 			// The decoder keeps a multi-byte character split across two writes until it is whole.
 			char[] chars = new char[decoder.GetCharCount(buffer, offset, count)];
 			decoder.GetChars(buffer, offset, count, chars, 0);
-			writer.Write(chars);
+			writer.Write(new string(chars));
 		}
 
 		public override void Flush() => writer.Flush();
