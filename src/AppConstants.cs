@@ -920,22 +920,22 @@ public class AppConstants
 		ProgramVersionText = Localizer2.GetLocalizedString("8321");
 		WindowTitleText = Localizer2.GetLocalizedString("8322");
 		ProjectPromptText = Localizer2.GetLocalizedString("5942");
-		OpenMenuLabel = Localizer2.GetLocalizedString("135");
-		SaveMenuLabel = Localizer2.GetLocalizedString("276");
-		PrintMenuTitle = Localizer2.GetLocalizedString("281");
-		ErrorMessageHeader = Localizer2.GetLocalizedString("5240");
+		OpenMenuLabel = Localizer2.GetLocalizedName("135");
+		SaveMenuLabel = Localizer2.GetLocalizedName("276");
+		PrintMenuTitle = Localizer2.GetLocalizedName("281");
+		ErrorMessageHeader = Localizer2.GetLocalizedName("5240");
 		// SimulationLabel and MessageTitleText pass through TitleCaseWords, while the other labels
 		// keep the casing of their source string.
-		MessageTitleText = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("2192"));
-		ConnectionLabel = Localizer2.GetLocalizedString("458");
-		AddLabel = Localizer2.GetLocalizedString("905");
-		RemoveLabel = Localizer2.GetLocalizedString("906");
-		EditLabel = Localizer2.GetLocalizedString("1828");
-		ViewLabel = Localizer2.GetLocalizedString("1536");
+		MessageTitleText = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedName("2192"));
+		ConnectionLabel = Localizer2.GetLocalizedName("458");
+		AddLabel = Localizer2.GetLocalizedName("905");
+		RemoveLabel = Localizer2.GetLocalizedName("906");
+		EditLabel = Localizer2.GetLocalizedName("1828");
+		ViewLabel = Localizer2.GetLocalizedName("1536");
 		// WordSpacing is empty for Chinese and Korean, so in those languages this label has no
 		// leading space.
 		DefaultDirectoryLabel = WordSpacing() + Localizer2.GetLocalizedString("6319");
-		ToolsLabel = Localizer2.GetLocalizedString("2178");
+		ToolsLabel = Localizer2.GetLocalizedName("2178");
 		MapLabel = Localizer2.GetLocalizedString("9289");
 		// FieldNames places this value in its last slot. It must be assigned before fieldNames is
 		// reset at the end of this method, so the rebuilt array picks up the new language.
@@ -985,8 +985,8 @@ public class AppConstants
 		CancelledMessage = Localizer2.GetLocalizedString("9235");
 		FailedMessage = Localizer2.GetLocalizedString("9233");
 		WarningMessage = Localizer2.GetLocalizedString("9234");
-		InvalidDataMessage = Localizer2.GetLocalizedString("9499");
-		UnsavedChangesMessage = Localizer2.GetLocalizedString("9500");
+		InvalidDataMessage = Localizer2.GetLocalizedName("9499");
+		UnsavedChangesMessage = Localizer2.GetLocalizedName("9500");
 		ExportLabel = Localizer2.GetLocalizedString("9239");
 		// The spacing is appended here, so callers add the next word straight after this text
 		// without a separator.

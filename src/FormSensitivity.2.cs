@@ -239,7 +239,7 @@ public partial class FormSensitivity : Form
     private void ApplyLocalizedText()
     {
         this.lblTitle.Text = Localizer2.GetLocalizedString("6228");
-        this.btnNext.Text = Localizer2.GetLocalizedString("312");
+        this.btnNext.Text = Localizer2.GetLocalizedName("312");
         this.btnCancel.Text = Localizer2.GetLocalizedString("32");
         this.ntpTuning.Text = Localizer2.GetLocalizedString("6229");
         this.ntpObjFn.Text = Localizer2.GetLocalizedString("5117");

@@ -698,7 +698,7 @@ public partial class FormSensitivity : Form
         {
             // After a run the button shows the localized text "66". In that state a click closes
             // the dialog instead of running again.
-            if (this.btnNext.Text == Localizer2.GetLocalizedString("66"))
+            if (this.btnNext.Text == Localizer2.GetLocalizedName("66"))
             {
                 this.Close();
             }

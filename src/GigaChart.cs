@@ -698,7 +698,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     internal static string RateLabel()
     {
         if (GigaChart.LabelText == null)
-            GigaChart.LabelText = Localizer2.GetLocalizedString("6319");
+            GigaChart.LabelText = Localizer2.GetLocalizedName("6319");
         return GigaChart.LabelText;
     }
 

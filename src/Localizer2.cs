@@ -351,6 +351,16 @@ public class Localizer2
 		}
 	}
 
+	/// <summary>
+	/// Gets the localized text stored under the given key, or the key itself when no text can be
+	/// had; for texts that serve as a name, a key or a compared state rather than a caption.
+	/// </summary>
+	public static string GetLocalizedName(string key)
+	{
+		string text = GetLocalizedString(key);
+		return string.IsNullOrEmpty(text) ? key : text;
+	}
+
 	internal static byte[] EncryptBytes(byte[] data)
 	{
 		// Key and IV come from the same derivation in order, 32 bytes then 16, so encrypt and

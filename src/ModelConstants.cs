@@ -794,7 +794,7 @@ internal partial class ModelConstants
 	{
 		if (legacyProjectKey == null)
 		{
-			legacyProjectKey = Localizer2.GetLocalizedString("9228");
+			legacyProjectKey = Localizer2.GetLocalizedName("9228");
 		}
 		return legacyProjectKey;
 	}
@@ -804,7 +804,7 @@ internal partial class ModelConstants
 	{
 		if (projectKeyAlt == null)
 		{
-			projectKeyAlt = Localizer2.GetLocalizedString("9229");
+			projectKeyAlt = Localizer2.GetLocalizedName("9229");
 		}
 		return projectKeyAlt;
 	}

@@ -384,7 +384,7 @@ public partial class TransectManager2
     {
         if (TransectManager2.layerNote == null)
         {
-            TransectManager2.layerNote = Localizer2.GetLocalizedString("1997");
+            TransectManager2.layerNote = Localizer2.GetLocalizedName("1997");
         }
         return TransectManager2.layerNote;
     }

@@ -3668,7 +3668,7 @@ namespace PCSWMM
                         }
                         units.Add(pollutantUnits[i]);
                     }
-                    AddFunctionGroup(Localizer2.GetLocalizedString("135"), subcatchIds, names, units);
+                    AddFunctionGroup(Localizer2.GetLocalizedName("135"), subcatchIds, names, units);
                 }
 
                 if (nodeIds.Count > 0)
@@ -3680,7 +3680,7 @@ namespace PCSWMM
                         names.Add(pollutantNames[i]);
                         units.Add(pollutantUnits[i]);
                     }
-                    AddFunctionGroup(Localizer2.GetLocalizedString("276"), nodeIds, names, units);
+                    AddFunctionGroup(Localizer2.GetLocalizedName("276"), nodeIds, names, units);
                 }
 
                 if (linkIds.Count > 0)
@@ -3692,17 +3692,13 @@ namespace PCSWMM
                         names.Add(pollutantNames[i]);
                         units.Add(pollutantUnits[i]);
                     }
-                    AddFunctionGroup(Localizer2.GetLocalizedString("281"), linkIds, names, units);
+                    AddFunctionGroup(Localizer2.GetLocalizedName("281"), linkIds, names, units);
                 }
 
                 names = new List<string>();
                 AddSystemVariables(names, units, isMetric, systemVarCount, flowLabel);
 
-                string systemName = Localizer2.GetLocalizedString("5240");
-                if (string.IsNullOrEmpty(systemName))
-                {
-                    systemName = "System";
-                }
+                string systemName = Localizer2.GetLocalizedName("5240");
                 AddFunctionGroup(systemName, new List<string>() { systemName }, names, units);
 
                 if (mergeData)
@@ -3745,35 +3741,35 @@ namespace PCSWMM
         {
             names.Clear();
             units.Clear();
-            names.Add(Localizer2.GetLocalizedString("3751"));
+            names.Add(Localizer2.GetLocalizedName("3751"));
             units.Add(isMetric ? Localizer2.GetLocalizedString("6369") : Localizer2.GetLocalizedString("6370"));
-            names.Add(Localizer2.GetLocalizedString("2179"));
+            names.Add(Localizer2.GetLocalizedName("2179"));
             units.Add(isMetric ? Localizer2.GetLocalizedString("2783") : Localizer2.GetLocalizedString("6367"));
-            names.Add(Localizer2.GetLocalizedString("2180"));
+            names.Add(Localizer2.GetLocalizedName("2180"));
             units.Add(isMetric ? Localizer2.GetLocalizedString("1602") : Localizer2.GetLocalizedString("1605"));
-            names.Add(Localizer2.GetLocalizedString("2178"));
+            names.Add(Localizer2.GetLocalizedName("2178"));
             units.Add(isMetric ? Localizer2.GetLocalizedString("2783") : Localizer2.GetLocalizedString("6367"));
             names.Add(GigaChart.RateLabel());
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("1542"));
+            names.Add(Localizer2.GetLocalizedName("1542"));
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("1544"));
+            names.Add(Localizer2.GetLocalizedName("1544"));
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("6371"));
+            names.Add(Localizer2.GetLocalizedName("6371"));
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("6372"));
+            names.Add(Localizer2.GetLocalizedName("6372"));
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("2194"));
+            names.Add(Localizer2.GetLocalizedName("2194"));
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("468"));
+            names.Add(Localizer2.GetLocalizedName("468"));
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("3880"));
+            names.Add(Localizer2.GetLocalizedName("3880"));
             units.Add(flowLabel);
-            names.Add(Localizer2.GetLocalizedString("2785"));
+            names.Add(Localizer2.GetLocalizedName("2785"));
             units.Add(isMetric ? Localizer2.GetLocalizedString("5342") : Localizer2.GetLocalizedString("5343"));
             if (variableCount >= 14)
             {
-                names.Add(Localizer2.GetLocalizedString("3440"));
+                names.Add(Localizer2.GetLocalizedName("3440"));
                 units.Add(isMetric ? Localizer2.GetLocalizedString("3235") : Localizer2.GetLocalizedString("3234"));
             }
             if (variableCount >= 15)
@@ -3786,11 +3782,11 @@ namespace PCSWMM
         internal static List<string> GetSubcatchVariables(double version)
         {
             List<string> list = new List<string>();
-            list.Add(Localizer2.GetLocalizedString("2179"));
-            list.Add(Localizer2.GetLocalizedString("2180"));
+            list.Add(Localizer2.GetLocalizedName("2179"));
+            list.Add(Localizer2.GetLocalizedName("2180"));
             if (version >= 51000d)
             {
-                list.Add(Localizer2.GetLocalizedString("3440"));
+                list.Add(Localizer2.GetLocalizedName("3440"));
                 list.Add(AppConstants.ViewLabel);
             }
             else
@@ -3798,11 +3794,11 @@ namespace PCSWMM
                 list.Add(AppConstants.ToolsLabel);
             }
             list.Add(GigaChart.RateLabel());
-            list.Add(Localizer2.GetLocalizedString("2177"));
-            list.Add(Localizer2.GetLocalizedString("2176"));
+            list.Add(Localizer2.GetLocalizedName("2177"));
+            list.Add(Localizer2.GetLocalizedName("2176"));
             if (version >= 51000d)
             {
-                list.Add(Localizer2.GetLocalizedString("632"));
+                list.Add(Localizer2.GetLocalizedName("632"));
             }
             return list;
         }
@@ -3835,17 +3831,17 @@ namespace PCSWMM
             List<string> list = new List<string>();
             if (Localizer2.GetLanguage() == Localizer2.Languages.French)
             {
-                list.Add(Localizer2.GetLocalizedString("3103"));
+                list.Add(Localizer2.GetLocalizedName("3103"));
             }
             else
             {
                 list.Add(AppConstants.ConnectionLabel);
             }
             list.Add(AppConstants.MessageTitleText);
-            list.Add(Localizer2.GetLocalizedString("1828"));
-            list.Add(Localizer2.GetLocalizedString("2193"));
-            list.Add(Localizer2.GetLocalizedString("2194"));
-            list.Add(Localizer2.GetLocalizedString("468"));
+            list.Add(Localizer2.GetLocalizedName("1828"));
+            list.Add(Localizer2.GetLocalizedName("2193"));
+            list.Add(Localizer2.GetLocalizedName("2194"));
+            list.Add(Localizer2.GetLocalizedName("468"));
             return list;
         }
 
@@ -3863,25 +3859,25 @@ namespace PCSWMM
         internal static List<string> GetLinkVariables(double version)
         {
             List<string> list = new List<string>();
-            list.Add(Localizer2.GetLocalizedString("905"));
+            list.Add(Localizer2.GetLocalizedName("905"));
             if (Localizer2.GetLanguage() == Localizer2.Languages.French)
             {
-                list.Add(Localizer2.GetLocalizedString("3103"));
+                list.Add(Localizer2.GetLocalizedName("3103"));
             }
             else
             {
                 list.Add(AppConstants.ConnectionLabel);
             }
-            list.Add(Localizer2.GetLocalizedString("906"));
+            list.Add(Localizer2.GetLocalizedName("906"));
             if (version >= 51000d)
             {
-                list.Add(Localizer2.GetLocalizedString("1828"));
+                list.Add(Localizer2.GetLocalizedName("1828"));
             }
             else
             {
-                list.Add(Localizer2.GetLocalizedString("1452"));
+                list.Add(Localizer2.GetLocalizedName("1452"));
             }
-            list.Add(Localizer2.GetLocalizedString("2202"));
+            list.Add(Localizer2.GetLocalizedName("2202"));
             return list;
         }
 
