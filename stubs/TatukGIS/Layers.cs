@@ -1,8 +1,8 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): layers. A vector layer keeps the shapes that
 // are added to it, with their attribute fields, and answers searches, selections and enumerations
-// from them; pixel layers keep their extent and cells. Reading and writing files, databases and
-// web services is plain: a source that can't be read leaves an empty layer. Only what the program
-// calls.
+// from them; pixel layers keep their extent and cells. Shapefiles are read and written by
+// NetTopologySuite (LayerSHP.cs); other files, databases and web services are plain: a source that
+// can't be read leaves an empty layer. Only what the program calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -163,7 +163,7 @@ namespace TatukGIS.NDK
 		public TGIS_LayerStatistics Statistics { get; } = new TGIS_LayerStatistics();
 		public bool Basemap { get; set; }
 
-		public TGIS_ViewerRef Viewer => viewer == null ? null : new TGIS_ViewerRef(viewer);
+		public TGIS_ViewerRef Viewer => new TGIS_ViewerRef(viewer);
 
 		public TGIS_ParamsSection Params
 		{
@@ -1030,10 +1030,6 @@ namespace TatukGIS.NDK
 	}
 
 	public class TGIS_LayerSqlPgdbAdo : TGIS_LayerSqlAbstract
-	{
-	}
-
-	public class TGIS_LayerSHP : TGIS_LayerVector
 	{
 	}
 

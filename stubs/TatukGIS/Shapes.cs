@@ -19,6 +19,9 @@ namespace TatukGIS.NDK
 	{
 		internal readonly List<List<TGIS_Point3D>> parts = new List<List<TGIS_Point3D>>();
 		internal Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+		// Values by the layer's field index, handed over by the program (by reflection) for the
+		// shapes of its own layers; read and written in place of the values by name when set.
+		private TGIS_FieldList mappedFields;
 		internal TGIS_ShapeType shapeType;
 		internal TGIS_LayerVector layer;
 		internal long uid = -1;
@@ -251,10 +254,33 @@ namespace TatukGIS.NDK
 			{
 				return;
 			}
-			foreach (KeyValuePair<string, object> pair in source.values)
+			foreach (KeyValuePair<string, object> pair in source.AllValues())
 			{
 				SetField(pair.Key, pair.Value);
 			}
+		}
+
+		/// <summary>The values by name: those kept by name and those by the layer's field index.</summary>
+		internal Dictionary<string, object> AllValues()
+		{
+			Dictionary<string, object> all = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase);
+			if (mappedFields != null && layer != null)
+			{
+				for (int i = 0; i < layer.Fields.Count; i++)
+				{
+					if (!layer.Fields[i].Deleted)
+					{
+						all[layer.Fields[i].Name] = mappedFields[i];
+					}
+				}
+			}
+			return all;
+		}
+
+		/// <summary>The field's index in the shape's values by index, or -1 when they are not set.</summary>
+		private int MappedIndex(string name)
+		{
+			return mappedFields != null && layer != null ? layer.FindField(name) : -1;
 		}
 
 		/// <summary>A detached copy of the geometry and fields, of the given kind.</summary>
@@ -262,7 +288,7 @@ namespace TatukGIS.NDK
 		{
 			TGIS_Shape copy = Make(type);
 			copy.CopyGeometry(this);
-			copy.values = new Dictionary<string, object>(values, StringComparer.OrdinalIgnoreCase);
+			copy.values = AllValues();
 			copy.Dimension = Dimension;
 			return copy;
 		}
@@ -435,6 +461,11 @@ namespace TatukGIS.NDK
 			{
 				return uid;
 			}
+			int index = MappedIndex(name);
+			if (index >= 0)
+			{
+				return mappedFields[index];
+			}
 			object value;
 			if (values.TryGetValue(name, out value))
 			{
@@ -455,9 +486,19 @@ namespace TatukGIS.NDK
 				return;
 			}
 			object old;
-			values.TryGetValue(name, out old);
-			values[name] = value;
-			if (layer != null && !Equals(old, value))
+			int index = MappedIndex(name);
+			if (index >= 0)
+			{
+				old = mappedFields[index];
+				mappedFields[index] = value;
+			}
+			else
+			{
+				values.TryGetValue(name, out old);
+				values[name] = value;
+			}
+			// A field the layer lacks raises no change.
+			if (layer != null && !Equals(old, value) && layer.FindField(name) >= 0)
 			{
 				layer.RaiseShapeFieldChange(this, name);
 			}

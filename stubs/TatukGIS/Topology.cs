@@ -1,11 +1,13 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): TGIS_Utils geometry helpers and TGIS_Topology.
-// Measures and point tests are computed from the points; overlay operations (union, difference,
-// buffer, split) are plain and give simple results from the points and extents. Only what the
-// program calls.
+// Measures and point tests are computed from the points; overlay operations (intersection, union,
+// difference, buffer, split, fix) are handed on to NetTopologySuite. Only what the program calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries.Utilities;
+using NetTopologySuite.Operation.Polygonize;
 
 namespace TatukGIS.NDK
 {
@@ -234,8 +236,8 @@ namespace TatukGIS.NDK
 			return shape == null ? null : shape.CloneAs(shape.ShapeType);
 		}
 
-		/// <summary>Union keeps the parts of both shapes; difference keeps the first shape;
-		/// intersection gives the part of the first shape's points inside the second's extent.</summary>
+		/// <summary>Union, intersection or difference of the two shapes, done by NetTopologySuite; the
+		/// result is of the highest dimension the overlay gives, null when it is empty.</summary>
 		public TGIS_Shape Combine(TGIS_Shape a, TGIS_Shape b, TGIS_TopologyCombineType type)
 		{
 			return Combine(a, b, type, false);
@@ -243,34 +245,28 @@ namespace TatukGIS.NDK
 
 		public TGIS_Shape Combine(TGIS_Shape a, TGIS_Shape b, TGIS_TopologyCombineType type, bool fixShape)
 		{
+			Geometry first = NtsGeometry.ToGeometry(a, true);
+			Geometry second = NtsGeometry.ToGeometry(b, true);
 			switch (type)
 			{
 				case TGIS_TopologyCombineType.Union:
-					if (a == null)
+					if (first == null)
 					{
-						return Copy(b);
+						return NtsGeometry.ToShape(second);
 					}
-					TGIS_Shape union = Copy(a);
-					if (b != null)
-					{
-						foreach (List<TGIS_Point3D> part in b.parts)
-						{
-							union.parts.Add(new List<TGIS_Point3D>(part));
-						}
-					}
-					return union;
+					return NtsGeometry.ToShape(second == null ? first : first.Union(second));
 				case TGIS_TopologyCombineType.Intersection:
-					return Intersection(a, b, fixShape);
+					if (first == null || second == null)
+					{
+						return null;
+					}
+					return NtsGeometry.ToShape(first.Intersection(second));
 				default:
-					if (a == null)
+					if (first == null)
 					{
 						return null;
 					}
-					if (b != null && b.Contains(a))
-					{
-						return null;
-					}
-					return Copy(a);
+					return NtsGeometry.ToShape(second == null ? first : first.Difference(second));
 			}
 		}
 
@@ -281,15 +277,7 @@ namespace TatukGIS.NDK
 
 		public TGIS_Shape Intersection(TGIS_Shape a, TGIS_Shape b, bool fixShape)
 		{
-			if (a == null || b == null || !TGIS_Utils.GisIsCommonExtent(a.Extent, b.Extent))
-			{
-				return null;
-			}
-			if (a.Contains(b))
-			{
-				return Copy(b);
-			}
-			return Copy(a);
+			return Combine(a, b, TGIS_TopologyCombineType.Intersection, fixShape);
 		}
 
 		public TGIS_Shape Difference(TGIS_Shape a, TGIS_Shape b, bool fixShape)
@@ -297,17 +285,28 @@ namespace TatukGIS.NDK
 			return Combine(a, b, TGIS_TopologyCombineType.Difference, fixShape);
 		}
 
+		/// <summary>The shape made valid by NetTopologySuite's fixer.</summary>
 		public TGIS_Shape FixShape(TGIS_Shape shape, bool strict)
 		{
-			return Copy(shape);
+			Geometry geometry = NtsGeometry.ToGeometry(shape, false);
+			return geometry == null ? Copy(shape) : NtsGeometry.ToShape(GeometryFixer.Fix(geometry));
 		}
 
+		/// <summary>Makes an invalid shape valid in place.</summary>
 		public void FixShapeEx(TGIS_Shape shape, bool strict, bool extended, ref bool repaired)
 		{
 			repaired = false;
+			Geometry geometry = NtsGeometry.ToGeometry(shape, false);
+			if (geometry == null || geometry.IsValid)
+			{
+				return;
+			}
+			TGIS_Shape fixedShape = NtsGeometry.ToShape(GeometryFixer.Fix(geometry));
+			shape.CopyGeometry(fixedShape);
+			repaired = true;
 		}
 
-		/// <summary>A polygon round the shape: a circle for a point, the grown extent otherwise.</summary>
+		/// <summary>A polygon round the shape at the distance, by NetTopologySuite's buffer.</summary>
 		public TGIS_Shape MakeBuffer(TGIS_Shape shape, double distance)
 		{
 			return MakeBuffer(shape, distance, 36, true);
@@ -315,32 +314,11 @@ namespace TatukGIS.NDK
 
 		public TGIS_Shape MakeBuffer(TGIS_Shape shape, double distance, int segments, bool fixShape)
 		{
-			if (shape == null)
-			{
-				return null;
-			}
-			TGIS_ShapePolygon polygon = new TGIS_ShapePolygon();
-			polygon.AddPart();
-			if (shape.GetNumPoints() == 1)
-			{
-				TGIS_Point c = shape.GetPoint(0, 0);
-				int n = Math.Max(segments, 4);
-				for (int i = 0; i < n; i++)
-				{
-					double angle = 2.0 * Math.PI * i / n;
-					polygon.AddPoint(new TGIS_Point(c.X + distance * Math.Cos(angle), c.Y + distance * Math.Sin(angle)));
-				}
-				return polygon;
-			}
-			TGIS_Extent e = shape.Extent;
-			polygon.AddPoint(new TGIS_Point(e.XMin - distance, e.YMin - distance));
-			polygon.AddPoint(new TGIS_Point(e.XMin - distance, e.YMax + distance));
-			polygon.AddPoint(new TGIS_Point(e.XMax + distance, e.YMax + distance));
-			polygon.AddPoint(new TGIS_Point(e.XMax + distance, e.YMin - distance));
-			return polygon;
+			Geometry geometry = NtsGeometry.ToGeometry(shape, true);
+			return geometry == null ? null : NtsGeometry.ToShape(geometry.Buffer(distance, Math.Max(1, segments / 4)));
 		}
 
-		/// <summary>The pieces of a shape cut by an arc; kept plain: the whole shape as one piece.</summary>
+		/// <summary>The pieces of a polygon or an arc cut by an arc (the whole shape when it isn't cut).</summary>
 		public ArrayList SplitByArc(TGIS_Shape shape, TGIS_ShapeArc arc)
 		{
 			return SplitByArc(shape, arc, false);
@@ -349,9 +327,36 @@ namespace TatukGIS.NDK
 		public ArrayList SplitByArc(TGIS_Shape shape, TGIS_ShapeArc arc, bool fixShape)
 		{
 			ArrayList pieces = new ArrayList();
-			if (shape != null)
+			Geometry geometry = NtsGeometry.ToGeometry(shape, true);
+			Geometry blade = NtsGeometry.ToGeometry(arc, false);
+			if (geometry == null)
+			{
+				return pieces;
+			}
+			if (blade == null || !geometry.Intersects(blade))
 			{
 				pieces.Add(Copy(shape));
+				return pieces;
+			}
+			if (geometry.Dimension == Dimension.Surface)
+			{
+				Polygonizer polygonizer = new Polygonizer();
+				polygonizer.Add(geometry.Boundary.Union(blade));
+				foreach (Geometry piece in polygonizer.GetPolygons())
+				{
+					if (geometry.Contains(piece.InteriorPoint))
+					{
+						pieces.Add(NtsGeometry.ToShape(piece));
+					}
+				}
+			}
+			else
+			{
+				Geometry cut = geometry.Difference(blade);
+				for (int i = 0; i < cut.NumGeometries; i++)
+				{
+					pieces.Add(NtsGeometry.ToShape(cut.GetGeometryN(i)));
+				}
 			}
 			return pieces;
 		}
