@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PCSWMM.Enums;
+using TatukGIS.NDK;
+using Xunit;
+
+/// <summary>The map's shapes, layers, shapefiles and overlays as the program uses them.</summary>
+public class GisShapeTests
+{
+    private const string Model = "[TITLE]\r\nShapes\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n" +
+        "[SUBCATCHMENTS]\r\nS1 RG1 J1 4 25 100 0.5 0\r\nS2 RG1 J1 4 25 100 0.5 0\r\n\r\n[SUBAREAS]\r\nS1 0.01 0.1 0.05 0.05 25 OUTLET\r\nS2 0.01 0.1 0.05 0.05 25 OUTLET\r\n\r\n" +
+        "[INFILTRATION]\r\nS1 80 0.5 7\r\nS2 60 0.5 7\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\nJ2 9 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
+        "[CONDUITS]\r\nC1 J1 O1 50 0.014 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\n\r\n" +
+        "[COORDINATES]\r\nJ1 100 200\r\nJ2 110 210\r\nO1 130 240\r\n\r\n" +
+        "[POLYGONS]\r\nS1 20 0\r\nS1 30 0\r\nS1 30 10\r\nS1 20 10\r\nS2 0 0\r\nS2 4 0\r\nS2 4 10\r\nS2 0 10\r\n\r\n[SYMBOLS]\r\nRG1 90 210\r\n";
+
+    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    private static string WriteModel(out string folder)
+    {
+        folder = Path.Combine(Path.GetTempPath(), "shapes-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string inp = Path.Combine(folder, "shapes.inp");
+        File.WriteAllText(inp, Model);
+        return inp;
+    }
+
+    /// <summary>Closes the changed project without the question to save it.</summary>
+    private static void CloseUnsaved(FormMain main) => Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+
+    private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, Private).GetValue(target);
+
+    [Fact]
+    public void ModelValuesFillTheTableAndAQuerySelectsByThem()
+    {
+        string inp = WriteModel(out string folder);
+        string table = null, selected = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            TGIS_LayerVector junctions = main.LayerSync.FindShapeInLayer(1, "J1").Layer;
+            main.GIStable.ShowLayer(junctions);
+            table = string.Join(" ", Field<DataTable>(main.GIStable, "dataTable").Rows.Cast<DataRow>().Select(r => r["Name"] + "=" + r["InvertElev"]));
+            main.SetCurrentLayer(junctions);
+            main.ShowSelectDialog();
+            MainWindow.Pump(300);
+            FormSelect form = Application.OpenForms.OfType<FormSelect>().First();
+            Field<Control>(form, "txtQuery").Text = "InvertElev < 9.5";
+            MainWindow.Call(form, "btnSelect_Click", null, EventArgs.Empty);
+            selected = string.Join(" ", junctions.SelectedList.Select(uid => junctions.GetShape(uid).GetField("Name")));
+            form.Close();
+        });
+        Directory.Delete(folder, true);
+        Assert.Equal("J1=10 J2=9", table);
+        Assert.Equal("J2", selected);
+    }
+
+    [Fact]
+    public void FieldTheLayerLacksIsSetWithoutAnError()
+    {
+        // Control-rule flags and mesh depths are set on layers that may lack the field.
+        string inp = WriteModel(out string folder);
+        string messages = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            FormMain.ResetMessageBuffer();
+            ShapeExtensions.SetFieldValue(main.LayerSync.FindShapeInLayer(1, "J1"), "CtrlRules", "NO", null);
+            messages = FormMain.GetPendingMessages();
+            CloseUnsaved(main);
+        });
+        Directory.Delete(folder, true);
+        Assert.Equal("", messages);
+    }
+
+    [Fact]
+    public void NewLayerAndExportedLayerAreShapefilesThatOpenBack()
+    {
+        string inp = WriteModel(out string folder);
+        string created = null, opened = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            // A new layer as FormMain.CreateNewLayer makes it once its dialogs have named the file.
+            var newLayer = new TGIS_LayerVector { Path = Path.Combine(folder, "points.shp"), Name = "points" };
+            Assert.True(main.ImportLayerFile(newLayer, newLayer.Path, TGIS_ShapeType.Point, true, true));
+            created = string.Join(" ", new[] { ".shp", ".shx", ".dbf" }.Where(ext => File.Exists(Path.Combine(folder, "points" + ext))));
+            // "Save layer as" once its dialog has named the file (MapControl.TryExportLayer), then opened.
+            TGIS_LayerVector junctions = main.LayerSync.FindShapeInLayer(1, "J1").Layer;
+            string shp = Path.Combine(folder, "junctions.shp");
+            TGIS_LayerVector target = main.ModelBridge.Exporter.ResolveTargetLayer(junctions, shp, path => true, out TGIS_ShapeType type);
+            main.ModelBridge.Exporter.ExportLayer(shp, target, junctions, TGIS_Utils.GisWholeWorld(), type, string.Empty, false, junctions.CS, out string extra);
+            var back = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(main.OpenLayer(shp, true));
+            opened = string.Join(" ", back.Items.Select(s => $"{s.ShapeType} {s.GetPoint(0, 0).X},{s.GetPoint(0, 0).Y} {s.GetField("Name")} {s.GetField("InvertElev")}"));
+            CloseUnsaved(main);
+        });
+        Directory.Delete(folder, true);
+        Assert.Equal(".shp .shx .dbf", created);
+        Assert.Equal("Point 100,200 J1 10 Point 110,210 J2 9", opened);
+    }
+
+    [Fact]
+    public void AreaWeightingWeighsTheSourceValuesByTheOverlap()
+    {
+        // S2 (4 x 10) lies on CN 80 over 10 units and CN 60 over 30 units: (800 + 1800) / 40 = 65.
+        string inp = WriteModel(out string folder);
+        object s2 = null, s1 = null;
+        var soils = new TGIS_LayerVector { Name = "Soils", DefaultShapeType = TGIS_ShapeType.Polygon };
+        TGIS_LayerVector subcatchments = null;
+        bool started = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            soils.AddField("CurveNum", TGIS_FieldType.Number, 10, 2);
+            foreach (var (x0, x1, cn) in new[] { (0.0, 1.0, 80), (1.0, 4.0, 60) })
+            {
+                TGIS_Shape soil = soils.CreateShape(TGIS_ShapeType.Polygon);
+                soil.AddPart();
+                foreach (var (x, y) in new[] { (x0, 0.0), (x1, 0.0), (x1, 10.0), (x0, 10.0) })
+                    soil.AddPoint(new TGIS_Point(x, y));
+                soil.SetField("CurveNum", cn);
+            }
+            main.tgis_ViewerWnd_0.Add(soils);
+            subcatchments = main.LayerSync.FindShapeInLayer(0, "S2").Layer;
+            main.RunTool(TToolsType.AreaWeighting);
+            s2 = main.LayerSync.FindShapeInLayer(0, "S2").GetField("CurveNum");
+            s1 = main.LayerSync.FindShapeInLayer(0, "S1").GetField("CurveNum");
+            CloseUnsaved(main);
+        }, null, dialog =>
+        {
+            // The dialog as the user fills it: soils as the source, subcatchments as the target, OK.
+            if (!(dialog is FormAreaWeighting form)) return false;
+            if (started) return true;
+            started = true;
+            var layers = Field<List<TGIS_LayerVector>>(form, "layers");
+            Field<ComboBox>(form, "cmbSource").SelectedIndex = layers.IndexOf(soils);
+            Field<ComboBox>(form, "cmbTarget").SelectedIndex = layers.IndexOf(subcatchments);
+            form.BeginInvoke(new Action(() => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty)));
+            return true;
+        });
+        Directory.Delete(folder, true);
+        Assert.Equal(65.0, Convert.ToDouble(s2));
+        Assert.Equal(75.0, Convert.ToDouble(s1)); // no soil under S1: left as it was
+    }
+}
