@@ -27,7 +27,9 @@ namespace TatukGIS.NDK
 		internal long uid = -1;
 		private TGIS_Lock lockLevel = TGIS_Lock.None;
 		private bool isSelected;
-		private TGIS_ParamsSectionVector shapeParams;
+		// FParams and FGeometryChanged are also set by the program by reflection.
+		private TGIS_ParamsSectionVector FParams;
+		private bool FGeometryChanged;
 
 		public TGIS_Shape()
 		{
@@ -62,7 +64,7 @@ namespace TatukGIS.NDK
 		public bool IsEmpty => GetNumPoints() == 0;
 		public bool IsFixed { get; set; }
 		public bool IsHidden { get; set; }
-		public bool GeometryChanged { get; internal set; }
+		public bool GeometryChanged { get { return FGeometryChanged; } internal set { FGeometryChanged = value; } }
 		public TGIS_Lock LockLevel => lockLevel;
 
 		public bool IsSelected
@@ -93,13 +95,13 @@ namespace TatukGIS.NDK
 		{
 			get
 			{
-				if (shapeParams == null)
+				if (FParams == null)
 				{
-					shapeParams = new TGIS_ParamsSectionVector();
+					FParams = new TGIS_ParamsSectionVector();
 				}
-				return shapeParams;
+				return FParams;
 			}
-			set { shapeParams = value; }
+			set { FParams = value; }
 		}
 
 		public TGIS_Extent Extent
