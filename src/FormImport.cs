@@ -83,6 +83,7 @@ public class FormImport : Form
 		{
 			this.treeItems = new NTreeViewEx();
 			this.treeItems.Dock = DockStyle.Fill;
+			this.treeItems.ItemCheckStyle = Nevron.UI.WinForm.Controls.ItemCheckStyle.Tristate;
 			host.Controls.Add(this.treeItems);
 			ProjectMerger.PopulateTree(this.treeItems);
 			return;

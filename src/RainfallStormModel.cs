@@ -11,8 +11,7 @@ using PCSWMM;
 internal class RainfallStormModel : ISeriesData
 {
 	/// <summary>
-	/// The storms the design storm form lists, in its order. Only the kinds that have a storm
-	/// class are listed.
+	/// The storms the design storm form lists, in its order (the order of the kinds).
 	/// </summary>
 	internal static readonly RainfallStormModel[] gclass290_0 = new RainfallStormModel[]
 	{
@@ -23,7 +22,16 @@ internal class RainfallStormModel : ISeriesData
 		new QuartileRainfallSeries("Huff", ProfileKind.Huff),
 		new HurricaneStorm("Hurricane Hazel", ProfileKind.HurricaneHazel),
 		new HurricaneStorm("Timmins", ProfileKind.Timmins),
-		new IdfStorm("Symmetric", ProfileKind.Symmetric)
+		new SasCsStorm("SCS-SA", ProfileKind.SouthAfricaScs),
+		new CalgaryStorm("Calgary", ProfileKind.Calgary),
+		new CalgaryStorm("Edmonton", ProfileKind.Edmonton),
+		new IdfStorm("Symmetric", ProfileKind.Symmetric),
+		new NoaaStorm("NOAA TP-30", ProfileKind.Noaa),
+		new NrccStorm("NRCC", ProfileKind.Nrcc),
+		new MseStorm("MSE", ProfileKind.Mse),
+		new CaliforniaStorm("California", ProfileKind.California),
+		new NevadaStorm("Nevada", ProfileKind.Nevada),
+		new FloridaStorm("Florida Type II", ProfileKind.FloridaTypeII)
 	};
 
 	/// <summary>The kind of storm.</summary>

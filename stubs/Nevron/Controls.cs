@@ -336,6 +336,11 @@ namespace Nevron.UI.WinForm.Controls
 		public PaletteInheritance PaletteInheritance { get; set; }
 
 		public NControlBorder Border { get; } = new NControlBorder();
+
+		/// <summary>Keys typed into a combo box reach its edit box's handlers.</summary>
+		internal void RaiseKeyDown(KeyEventArgs e) => OnKeyDown(e);
+
+		internal void RaiseKeyPress(KeyPressEventArgs e) => OnKeyPress(e);
 	}
 
 	public class NRichTextBox : RichTextBox, NRendererProviderControl
@@ -371,6 +376,39 @@ namespace Nevron.UI.WinForm.Controls
 		private NComboBoxRenderer renderer;
 
 		private NComboBoxList List => list ?? (list = CreateListCore());
+
+		/// <summary>The edit box is made by CreateEditControl and kept in step with the combo box's
+		/// text; keys typed into the combo box go through its events first.</summary>
+		public NComboBox()
+		{
+			EditControl = CreateEditControl();
+			EditControl.TextChanged += (s, e) =>
+			{
+				if (DropDownStyle != ComboBoxStyle.DropDownList && Text != EditControl.Text)
+					Text = EditControl.Text;
+			};
+		}
+
+		protected override void OnTextChanged(EventArgs e)
+		{
+			if (EditControl != null && EditControl.Text != Text)
+				EditControl.Text = Text;
+			base.OnTextChanged(e);
+		}
+
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			(EditControl as NTextBox)?.RaiseKeyDown(e);
+			if (!e.Handled)
+				base.OnKeyDown(e);
+		}
+
+		protected override void OnKeyPress(KeyPressEventArgs e)
+		{
+			(EditControl as NTextBox)?.RaiseKeyPress(e);
+			if (!e.Handled)
+				base.OnKeyPress(e);
+		}
 
 		/// <summary>The items, kept by the drop-down list and copied to the combo box when they change.</summary>
 		public new NListBoxItemCollection Items => List.Items;
@@ -434,12 +472,12 @@ namespace Nevron.UI.WinForm.Controls
 
 		public event EventHandler BeforeDrop;
 
-		/// <summary>Fills the items with the names of an enumeration's values.</summary>
+		/// <summary>Fills the items with an enumeration's values: each item's text is the name, its tag the value.</summary>
 		public void FillFromEnum(Type enumType)
 		{
 			Items.Clear();
-			foreach (string name in Enum.GetNames(enumType))
-				Items.Add(name);
+			foreach (object value in Enum.GetValues(enumType))
+				Items.Add(new NListBoxItem(value) { Text = Enum.GetName(enumType, value) });
 		}
 
 		protected override void OnDropDown(EventArgs e)
@@ -455,7 +493,7 @@ namespace Nevron.UI.WinForm.Controls
 
 		protected virtual Point GetDropDownLocation() => PointToScreen(new Point(0, Height));
 
-		protected virtual TextBox CreateEditControl() => new TextBox();
+		protected virtual TextBox CreateEditControl() => new NTextBox();
 
 		protected virtual bool OnEditBoxMessage(ref Message m) => false;
 
@@ -542,7 +580,7 @@ namespace Nevron.UI.WinForm.Controls
 	{
 		public NListBoxItem() { }
 
-		public NListBoxItem(object item) { Item = item; Text = item?.ToString(); }
+		public NListBoxItem(object item) { Item = item; Tag = item; Text = item?.ToString(); }
 
 		public object Item { get; set; }
 
@@ -872,8 +910,12 @@ namespace Nevron.UI.WinForm.Controls
 	}
 
 	/// <summary>A panel that expands and collapses under a header.</summary>
-	public class NExpander : Panel
+	public class NExpander : Panel, ISupportInitialize
 	{
+		public void BeginInit() { }
+
+		public void EndInit() { }
+
 		private ExpanderState state = ExpanderState.Expanded;
 
 		public ExpanderState State
@@ -1032,7 +1074,9 @@ namespace Nevron.UI.WinForm.Controls
 		protected override void OnSelectedIndexChanged(EventArgs e)
 		{
 			base.OnSelectedIndexChanged(e);
-			SelectedTabChanged?.Invoke(this, e);
+			// No tab is selected while the pages are being cleared: the event waits for a tab.
+			if (base.SelectedTab != null)
+				SelectedTabChanged?.Invoke(this, e);
 		}
 
 		public TabFitMode TabFitMode { get; set; }
@@ -1420,10 +1464,13 @@ namespace Nevron.UI.WinForm.Controls
 
 	public delegate void NPreFilterMessageEventHandler(object sender, NFilterMessageEventArgs e);
 
-	/// <summary>A pop-up window hosting a control; shown at its placement target.</summary>
+	/// <summary>A pop-up window hosting a control; shown at its placement target. Display waits until
+	/// the popup is closed (by Close, its window's close, Escape, or AcceptKey for an OK result), as a
+	/// modal window does, so the caller reads the result after it; a notification doesn't wait.</summary>
 	public class NPopup : Component
 	{
 		private Form window;
+		private bool ended;
 
 		public static event NPreFilterMessageEventHandler PreFilterMessage;
 
@@ -1455,7 +1502,7 @@ namespace Nevron.UI.WinForm.Controls
 
 		public bool ActivateOnDisplay { get; set; }
 
-		public Keys AcceptKey { get; set; }
+		public Keys AcceptKey { get; set; } = Keys.Enter;
 
 		public PopupCloseResult CloseResult { get; set; }
 
@@ -1469,16 +1516,28 @@ namespace Nevron.UI.WinForm.Controls
 
 		public virtual void Display()
 		{
+			if (IsDisplayed)
+				return;
 			if (window == null)
 			{
-				window = new Form
+				window = new PopupWindow(this)
 				{
 					FormBorderStyle = FormBorderStyle.None,
 					ShowInTaskbar = false,
 					StartPosition = FormStartPosition.Manual,
 					TopMost = TopMost,
 				};
-				window.Deactivate += (s, e) => Close();
+				window.VisibleChanged += (s, e) =>
+				{
+					if (window != null && window.Visible)
+						OnDisplayed(EventArgs.Empty);
+				};
+				window.FormClosing += (s, e) =>
+				{
+					// A close of the window itself (not through Close) asks the Closing handlers too.
+					if (!ended)
+						ended = !(e.Cancel = !CanClose());
+				};
 			}
 			Size size = Size.IsEmpty && HostedControl != null ? HostedControl.Size : (Size)Size;
 			window.ClientSize = size;
@@ -1491,23 +1550,54 @@ namespace Nevron.UI.WinForm.Controls
 			if (PlacementTarget != null)
 				location = PlacementTarget.PointToScreen(new Point(PlacementInfo.Offset.X, PlacementTarget.Height + PlacementInfo.Offset.Y));
 			window.Location = location;
-			if (Owner is Form owner)
+			IWin32Window owner = Owner ?? PlacementTarget?.FindForm();
+			ended = false;
+			CloseResult = PopupCloseResult.Cancel;
+			if (this is NPopupNotify)
+			{
 				window.Show(owner);
-			else
-				window.Show();
-			OnDisplayed(EventArgs.Empty);
+				return;
+			}
+			window.ShowDialog(owner);
+			OnClosed(EventArgs.Empty);
 		}
 
 		public void Close()
 		{
-			if (window == null || !window.Visible)
+			if (window == null || !window.Visible || ended || !CanClose())
 				return;
-			var e = new CancelEventArgs();
-			Closing?.Invoke(this, e);
-			if (e.Cancel)
+			ended = true;
+			if (window.Modal)
+			{
+				window.DialogResult = DialogResult.OK; // Display's wait ends and raises Closed
 				return;
+			}
 			window.Hide();
 			OnClosed(EventArgs.Empty);
+		}
+
+		private bool CanClose()
+		{
+			var e = new CancelEventArgs();
+			Closing?.Invoke(this, e);
+			return !e.Cancel;
+		}
+
+		/// <summary>The popup's window: Escape closes it, AcceptKey closes it with an OK result.</summary>
+		private sealed class PopupWindow : Form
+		{
+			private readonly NPopup popup;
+
+			public PopupWindow(NPopup popup) { this.popup = popup; }
+
+			protected override bool ProcessDialogKey(Keys keyData)
+			{
+				if (keyData != Keys.Escape && (keyData != popup.AcceptKey || keyData == Keys.None))
+					return base.ProcessDialogKey(keyData);
+				popup.CloseResult = keyData == Keys.Escape ? PopupCloseResult.Cancel : PopupCloseResult.OK;
+				popup.Close();
+				return true;
+			}
 		}
 
 		protected virtual void OnDisplayed(EventArgs e) => Displayed?.Invoke(this, e);

@@ -463,7 +463,7 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum ItemCheckStyle
 	{
-		Tristate,
+		Tristate = 1, // 0 is the plain style, where a tick stays on its node
 	}
 
 	public enum ItemSelectionMode
@@ -527,10 +527,10 @@ namespace Nevron.UI.WinForm.Controls
 
 	public enum PopupCloseResult
 	{
-		Apply,
 		Cancel,
 		OK,
-		Ok,
+		Apply,
+		Ok = OK,
 	}
 
 	public enum PredefinedPopupStyle
