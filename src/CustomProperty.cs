@@ -65,7 +65,7 @@ namespace PCSWMM
 			List<PropertyDescriptor> list = new List<PropertyDescriptor>();
 			foreach (CustomPropertyItem item in properties)
 			{
-				list.Add(new LayerFieldDescriptor(this, item, attributes));
+				list.Add(new LayerFieldDescriptor(this, item, attributes, list.Count));
 			}
 			return new PropertyDescriptorCollection(list.ToArray());
 		}
@@ -141,8 +141,9 @@ namespace PCSWMM
 
 			private readonly CustomPropertyItem item;
 
-			public LayerFieldDescriptor(CustomProperty owner, CustomPropertyItem item, Attribute[] attributes)
-				: base(item.method_18(), BuildAttributes(item, attributes))
+			// A row is named by its caption; a row whose caption (a localized text) is empty, by its position.
+			public LayerFieldDescriptor(CustomProperty owner, CustomPropertyItem item, Attribute[] attributes, int position)
+				: base(string.IsNullOrEmpty(item.method_18()) ? "#" + position : item.method_18(), BuildAttributes(item, attributes))
 			{
 				this.owner = owner;
 				this.item = item;

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using Xunit;
+
+/// <summary>
+/// Jobs that rest on the Nevron stand-in behaving as the program expects: windows whose Load uses
+/// the combo's edit box, list tags and tab events, and popups whose Display waits until closed.
+/// </summary>
+public class NevronJobTests
+{
+    private static object Field(object target, string name) =>
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+    /// <summary>Leaves each window its command opens open for a while, noting what it showed, then lets the harness close it.</summary>
+    private sealed class Opened
+    {
+        private readonly Dictionary<Form, DateTime> first = new Dictionary<Form, DateTime>();
+        internal readonly List<string> StayedOpen = new List<string>();
+        internal Func<Form, string> Describe = form => form.GetType().Name;
+
+        internal bool OnDialog(Form form)
+        {
+            if (form is FormMessage || form is FormTextEditor) // the error box, the opening's log
+                return false;
+            if (!first.ContainsKey(form))
+                first[form] = DateTime.Now;
+            if ((DateTime.Now - first[form]).TotalMilliseconds < 600)
+                return true;
+            if (form.Visible)
+                StayedOpen.Add(Describe(form));
+            return false;
+        }
+    }
+
+    [Fact]
+    public void WindowsOpenedByTheirCommandsStayOpenUntilClosed()
+    {
+        string inp = MainWindow.WriteInput("nevron-windows");
+        var opened = new Opened();
+        opened.Describe = form => form is FormDefaults ? "FormDefaults tabs=" + ((TabControl)Field(form, "tabControl")).TabPages.Count : form.GetType().Name;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ShowDefaultsDialog();
+            main.RunReporting();
+            main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(1, "J1").Layer);
+            main.ShowRestructureDialog(true);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: opened.OnDialog);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "FormDefaults tabs=4", "FormReporting", "FormRestructure" }, opened.StayedOpen);
+    }
+
+    [Fact]
+    public void NoteAddedToAJunctionIsSaved()
+    {
+        string inp = MainWindow.WriteInput("nevron-note");
+        string notes = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            var shape = main.LayerSync.FindShapeInLayer(1, "J1");
+            MainWindow.Call(main.NotesPanel, "LoadShapeNotes", shape); // as selecting J1 shows its notes
+            MainWindow.Call(main, "AddNotesCommand_Click", null, null);
+            notes = ((TObject)MainWindow.Call(main.NotesPanel, "FindObject", shape)).UserNotes;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            NotesEditor editor = form.Controls.OfType<NotesEditor>().FirstOrDefault();
+            if (editor == null)
+                return false;
+            editor.NotesText = "Inspect the manhole";
+            MainWindow.Call(editor, "btnSave_Click", null, EventArgs.Empty);
+            return true;
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Contains("Inspect the manhole", notes);
+    }
+
+    [Fact]
+    public void LayersAreExportedToTheChosenFolder()
+    {
+        string inp = MainWindow.WriteInput("nevron-export");
+        string folder = Path.Combine(Path.GetDirectoryName(inp), "exported");
+        Directory.CreateDirectory(folder);
+        bool filled = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            MainWindow.Call(main.MapPanel, "editShapeCommand_Click", null, null);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            FormExportLayers export = form.Controls.OfType<FormExportLayers>().FirstOrDefault();
+            if (export == null || filled)
+                return export != null;
+            filled = true;
+            var layers = ((NListBox)Field(export, "lstLayers")).Items;
+            for (int i = 0; i < layers.Count; i++)
+                layers[i].Checked = layers[i].Text == "Junctions" || layers[i].Text == "Conduits";
+            ((Control)Field(export, "txtFolder")).Text = folder;
+            MainWindow.Call(export, "btnOK_Click", null, EventArgs.Empty);
+            return true;
+        });
+        string[] written = Directory.GetFiles(folder).Select(f => Path.GetFileName(f).Split('.')[0]).Distinct().OrderBy(n => n).ToArray();
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "Conduits", "Junctions" }, written);
+    }
+}
