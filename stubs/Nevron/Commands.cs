@@ -416,6 +416,7 @@ namespace Nevron.UI.WinForm.Controls
 
 		public NToolbar()
 		{
+			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			Renderer = CreateRendererCore();
 			Controls.Add(strip);
 		}

@@ -59,6 +59,35 @@ public class NevronJobTests
     }
 
     [Fact]
+    public void AnimationPopupOfARunStaysOpenUntilClosed()
+    {
+        string inp = MainWindow.WriteInput("nevron-animate");
+        string text = File.ReadAllText(inp).Replace("[JUNCTIONS]", "[RAINGAGES]\r\nRG1 INTENSITY 0:15 1.0 TIMESERIES TS1\r\n\r\n" +
+            "[SUBCATCHMENTS]\r\nS1 RG1 J1 1 25 100 0.5 0\r\n\r\n[SUBAREAS]\r\nS1 0.01 0.1 0.05 0.05 25 OUTLET\r\n\r\n[INFILTRATION]\r\nS1 3 0.5 4 7 0\r\n\r\n" +
+            "[TIMESERIES]\r\nTS1 0:00 1\r\nTS1 1:00 0\r\n\r\n[POLYGONS]\r\nS1 80 180\r\nS1 90 180\r\nS1 90 190\r\n\r\n[JUNCTIONS]");
+        File.WriteAllText(inp, text.Replace("FLOW_UNITS CMS", "FLOW_UNITS CMS\r\nEND_TIME 06:00:00\r\nREPORT_STEP 00:15:00"));
+        var opened = new Opened();
+        opened.Describe = form => string.Join(",", form.Controls.Cast<Control>().Select(c => c.GetType().Name));
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(1200);
+            main.RunSimulation(false, true);
+            main.GetContext().method_12(main.gclass1_0.OutputFilePath, true, false, out _); // the run's output, as the run's end opens it
+            MapControl.ShowAnimatePopup(main.MapPanel, (NCommand)Field(main.MapPanel, "animateCommand"));
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            // The run asks which gage the subcatchment without one takes: the first offered.
+            Button gage = form.GetType() == typeof(Form) ? form.Controls.OfType<FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<Button>()).FirstOrDefault() : null;
+            gage?.PerformClick();
+            return gage != null || form is FormRunSWMM5 || opened.OnDialog(form);
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "FormAnimateProperties" }, opened.StayedOpen);
+    }
+
+    [Fact]
     public void NoteAddedToAJunctionIsSaved()
     {
         string inp = MainWindow.WriteInput("nevron-note");
