@@ -1,7 +1,9 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): grid and surface tools (contours, grid to
 // polygons, interpolation, pixel filters, DEM operations), transformations, web service readers,
-// configuration and small utilities. The tools are plain: they report progress and leave their
-// targets as they are. Only what the program calls.
+// configuration and small utilities. Contours (lines through the cell centres), grid to polygons
+// (cell squares) and vector to grid (an inverse-distance fill, for every interpolation kind) work on
+// the stand-in's cells and shapes; the pixel filters and DEM operations copy the cells. Only what
+// the program calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,9 +38,102 @@ namespace TatukGIS.NDK
 
 		public event TGIS_BusyEvent BusyEvent;
 
+		/// <summary>Contour lines at each fixed level, traced between the cell centres (marching
+		/// squares) and joined into one arc a line, with the level in the named field.</summary>
 		public void Generate(TGIS_LayerPixel source, TGIS_LayerVector target, string field)
 		{
-			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
+			if (source == null || target == null)
+			{
+				return;
+			}
+			float[][] cells = source.LockPixels(source.Extent, source.CS, 0, false).Grid;
+			int rows = source.BitHeight, columns = source.BitWidth;
+			double cw = (source.Extent.XMax - source.Extent.XMin) / columns, ch = (source.Extent.YMax - source.Extent.YMin) / rows;
+			if (!string.IsNullOrEmpty(field) && target.FindField(field) < 0)
+			{
+				target.AddField(field, TGIS_FieldType.Float, 10, 3);
+			}
+			for (int l = 0; l < fixedLevels.Length; l++)
+			{
+				BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(l, fixedLevels.Length));
+				double level = fixedLevels[l];
+				// A crossing is keyed by its cell edge: (row, column, 0) the edge to the right of a
+				// centre, (row, column, 1) the edge below it.
+				Dictionary<long, List<long>> links = new Dictionary<long, List<long>>();
+				Dictionary<long, TGIS_Point> points = new Dictionary<long, TGIS_Point>();
+				Func<int, int, int, long> key = (r, c, d) => ((long)r * (columns + 1) + c) * 2 + d;
+				Func<int, int, double> at = (r, c) => cells[r][c];
+				for (int r = 0; r + 1 < rows; r++)
+				{
+					for (int c = 0; c + 1 < columns; c++)
+					{
+						int[][] corners = { new[] { r, c }, new[] { r, c + 1 }, new[] { r + 1, c + 1 }, new[] { r + 1, c } };
+						bool noData = false;
+						foreach (int[] k in corners)
+						{
+							noData |= cells[k[0]][k[1]] == source.NoDataValue;
+						}
+						if (noData)
+						{
+							continue;
+						}
+						// Edges of the square in order: top, right, bottom, left.
+						long[] edges = { key(r, c, 0), key(r, c + 1, 1), key(r + 1, c, 0), key(r, c, 1) };
+						List<int> crossed = new List<int>();
+						for (int e = 0; e < 4; e++)
+						{
+							int[] a = corners[e], b = corners[(e + 1) % 4];
+							double va = at(a[0], a[1]), vb = at(b[0], b[1]);
+							if ((va < level) != (vb < level))
+							{
+								double t = (level - va) / (vb - va);
+								double row = a[0] + t * (b[0] - a[0]), column = a[1] + t * (b[1] - a[1]);
+								points[edges[e]] = new TGIS_Point(source.Extent.XMin + (column + 0.5) * cw, source.Extent.YMax - (row + 0.5) * ch);
+								crossed.Add(e);
+							}
+						}
+						for (int i = 0; i + 1 < crossed.Count; i += 2)
+						{
+							long a = edges[crossed[i]], b = edges[crossed[i + 1]];
+							if (!links.ContainsKey(a)) links[a] = new List<long>();
+							if (!links.ContainsKey(b)) links[b] = new List<long>();
+							links[a].Add(b);
+							links[b].Add(a);
+						}
+					}
+				}
+				// Lines start at open ends first, then the closed rings that are left.
+				List<long> starts = new List<long>();
+				foreach (KeyValuePair<long, List<long>> link in links)
+				{
+					if (link.Value.Count == 1) starts.Add(link.Key);
+				}
+				starts.AddRange(links.Keys);
+				foreach (long start in starts)
+				{
+					if (links[start].Count == 0)
+					{
+						continue;
+					}
+					TGIS_Shape shape = target.CreateShape(TGIS_ShapeType.Arc);
+					shape.AddPart();
+					shape.AddPoint(points[start]);
+					long current = start;
+					while (links[current].Count > 0)
+					{
+						long next = links[current][0];
+						links[current].Remove(next);
+						links[next].Remove(current);
+						shape.AddPoint(points[next]);
+						current = next;
+					}
+					if (!string.IsNullOrEmpty(field))
+					{
+						shape.SetField(field, level);
+					}
+				}
+			}
+			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(fixedLevels.Length, fixedLevels.Length));
 		}
 	}
 
@@ -50,9 +145,52 @@ namespace TatukGIS.NDK
 
 		public event TGIS_BusyEvent BusyEvent;
 
+		/// <summary>A square polygon a cell with its value in the named field: one shape a value,
+		/// or one a cell with SplitShapes; no-data cells are left out with IgnoreNoData.</summary>
 		public void Generate(TGIS_LayerPixel source, TGIS_LayerVector target, string field)
 		{
-			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
+			if (source == null || target == null)
+			{
+				return;
+			}
+			float[][] cells = source.LockPixels(source.Extent, source.CS, 0, false).Grid;
+			int rows = source.BitHeight, columns = source.BitWidth;
+			double cw = (source.Extent.XMax - source.Extent.XMin) / columns, ch = (source.Extent.YMax - source.Extent.YMin) / rows;
+			if (!string.IsNullOrEmpty(field) && target.FindField(field) < 0)
+			{
+				target.AddField(field, TGIS_FieldType.Float, 10, 3);
+			}
+			Dictionary<float, TGIS_Shape> byValue = new Dictionary<float, TGIS_Shape>();
+			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(0, rows));
+			for (int r = 0; r < rows; r++)
+			{
+				for (int c = 0; c < columns; c++)
+				{
+					float value = cells[r][c];
+					if (IgnoreNoData && value == source.NoDataValue)
+					{
+						continue;
+					}
+					TGIS_Shape shape;
+					if (SplitShapes || !byValue.TryGetValue(value, out shape))
+					{
+						shape = target.CreateShape(TGIS_ShapeType.Polygon);
+						byValue[value] = shape;
+						if (!string.IsNullOrEmpty(field))
+						{
+							shape.SetField(field, value);
+						}
+					}
+					double x = source.Extent.XMin + c * cw, y = source.Extent.YMax - r * ch;
+					shape.AddPart();
+					shape.AddPoint(new TGIS_Point(x, y));
+					shape.AddPoint(new TGIS_Point(x + cw, y));
+					shape.AddPoint(new TGIS_Point(x + cw, y - ch));
+					shape.AddPoint(new TGIS_Point(x, y - ch));
+					shape.AddPoint(new TGIS_Point(x, y));
+				}
+				BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(r + 1, rows));
+			}
 		}
 	}
 
@@ -67,9 +205,72 @@ namespace TatukGIS.NDK
 
 		public event TGIS_BusyEvent BusyEvent;
 
+		/// <summary>Fills each cell of the target with the inverse-distance weighted mean of the
+		/// source's points in the extent (the named field's value, or 1 with no field), within the
+		/// radius when Windowed; a point on a cell centre gives its value.</summary>
 		public void Generate(TGIS_LayerVector source, TGIS_Extent extent, string field, TGIS_LayerPixel target, TGIS_Extent targetExtent)
 		{
-			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
+			if (source == null || target == null)
+			{
+				return;
+			}
+			List<TGIS_Point> points = new List<TGIS_Point>();
+			List<double> values = new List<double>();
+			foreach (TGIS_Shape shape in source.Loop(extent))
+			{
+				double value = 1;
+				if (!string.IsNullOrEmpty(field))
+				{
+					object fieldValue = shape.GetField(field);
+					if (fieldValue == null || fieldValue is DBNull || !double.TryParse(Convert.ToString(fieldValue, System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+					{
+						continue;
+					}
+				}
+				for (int part = 0; part < shape.GetNumParts(); part++)
+				{
+					for (int i = 0; i < shape.GetPartSize(part); i++)
+					{
+						points.Add(shape.GetPoint(part, i));
+						values.Add(value);
+					}
+				}
+			}
+			TGIS_LayerPixelLock cells = target.LockPixels(targetExtent, target.CS, 0, true);
+			int rows = target.BitHeight, columns = target.BitWidth;
+			double cw = (target.Extent.XMax - target.Extent.XMin) / columns, ch = (target.Extent.YMax - target.Extent.YMin) / rows;
+			for (int r = 0; r < rows; r++)
+			{
+				BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(r, rows));
+				for (int c = 0; c < columns; c++)
+				{
+					double x = target.Extent.XMin + (c + 0.5) * cw, y = target.Extent.YMax - (r + 0.5) * ch;
+					double sum = 0, weights = 0;
+					int used = 0;
+					for (int i = 0; i < points.Count; i++)
+					{
+						double d = Math.Sqrt((points[i].X - x) * (points[i].X - x) + (points[i].Y - y) * (points[i].Y - y));
+						if (Windowed && Radius > 0 && d > Radius)
+						{
+							continue;
+						}
+						if (d < 1e-12)
+						{
+							sum = values[i];
+							weights = 1;
+							used = int.MaxValue;
+							break;
+						}
+						double w = 1 / Math.Pow(d, Exponent);
+						sum += w * values[i];
+						weights += w;
+						used++;
+					}
+					cells.Grid[r][c] = weights > 0 && used >= MinPoints ? (float)(sum / weights) : target.NoDataValue;
+				}
+			}
+			target.UnlockPixels(ref cells);
+			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(rows, rows));
 		}
 	}
 

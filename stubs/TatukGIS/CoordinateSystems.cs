@@ -1,10 +1,13 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): coordinate systems and units. A system keeps its
-// EPSG code, name and WKT text; projection between systems is plain and returns the points and
-// extents unchanged. Only what the program calls.
+// EPSG code, name and WKT text. Points and extents are projected by ProjNET between the systems it
+// is given here (geographic WGS 84, Web Mercator, the WGS 84 UTM zones); between other systems they
+// stay unchanged. Only what the program calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 
 namespace TatukGIS.NDK
 {
@@ -58,14 +61,14 @@ namespace TatukGIS.NDK
 	{
 		private static readonly TGIS_CSUnits[] units =
 		{
-			new TGIS_CSUnits(9001, "metre", "m", 1.0),
+			new TGIS_CSUnits(9001, "Meter", "m", 1.0),
 			new TGIS_CSUnits(9036, "kilometre", "km", 1000.0),
-			new TGIS_CSUnits(9002, "foot", "ft", 0.3048),
+			new TGIS_CSUnits(9002, "Foot", "ft", 0.3048),
 			new TGIS_CSUnits(9003, "US survey foot", "ftUS", 0.304800609601219),
 			new TGIS_CSUnits(9093, "Statute mile", "mi", 1609.344),
 			new TGIS_CSUnits(9102, "degree", "°", 1.0),
-			new TGIS_CSUnits(904201, "metre", "m", 1.0),
-			new TGIS_CSUnits(904202, "foot", "ft", 0.3048)
+			new TGIS_CSUnits(904201, "Meter", "m", 1.0),
+			new TGIS_CSUnits(904202, "Foot", "ft", 0.3048)
 		};
 
 		public int Count()
@@ -106,12 +109,100 @@ namespace TatukGIS.NDK
 
 		public TGIS_Point ToGeocs(TGIS_Point point)
 		{
-			return point;
+			return Project(this, TGIS_CSFactory.ByEPSG(4326), point);
 		}
 
 		public TGIS_Point FromGeocs(TGIS_Point point)
 		{
-			return point;
+			return Project(TGIS_CSFactory.ByEPSG(4326), this, point);
+		}
+
+		private static readonly Dictionary<string, MathTransform> transforms = new Dictionary<string, MathTransform>();
+
+		/// <summary>The ProjNET system of this one: by EPSG code, or for a WKT without one by its
+		/// name; null for the systems not handed on.</summary>
+		private CoordinateSystem Projection()
+		{
+			int code = EPSG;
+			if (code == 0 && Regex.IsMatch(WKT, "WGS.?(19)?84", RegexOptions.IgnoreCase))
+			{
+				Match utm = Regex.Match(WKT, "^PROJCS\\[\"[^\"]*UTM.?zone.?(\\d+)\\s*([NS])", RegexOptions.IgnoreCase);
+				if (utm.Success)
+				{
+					code = (utm.Groups[2].Value.ToUpperInvariant() == "N" ? 32600 : 32700) + int.Parse(utm.Groups[1].Value);
+				}
+				else if (Regex.IsMatch(WKT, "^PROJCS\\[\"[^\"]*(Pseudo.Mercator|Auxiliary.Sphere)", RegexOptions.IgnoreCase))
+				{
+					code = 3857;
+				}
+				else if (WKT.StartsWith("GEOGCS", StringComparison.OrdinalIgnoreCase))
+				{
+					code = 4326;
+				}
+			}
+			if (code == 4326)
+			{
+				return GeographicCoordinateSystem.WGS84;
+			}
+			if (code == 3857 || code == 900913 || code == 102100)
+			{
+				return ProjectedCoordinateSystem.WebMercator;
+			}
+			if ((code > 32600 && code <= 32660) || (code > 32700 && code <= 32760))
+			{
+				return ProjectedCoordinateSystem.WGS84_UTM(code % 100, code < 32700);
+			}
+			return null;
+		}
+
+		/// <summary>A point from one system into another through ProjNET; unchanged when either
+		/// system is not handed on, or both are the same.</summary>
+		private static TGIS_Point Project(TGIS_CSCoordinateSystem source, TGIS_CSCoordinateSystem target, TGIS_Point point)
+		{
+			CoordinateSystem from = source?.Projection();
+			CoordinateSystem to = target?.Projection();
+			if (from == null || to == null || source.IsSame(target))
+			{
+				return point;
+			}
+			string key = from.WKT + "|" + to.WKT;
+			MathTransform transform;
+			lock (transforms)
+			{
+				if (!transforms.TryGetValue(key, out transform))
+				{
+					transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(from, to).MathTransform;
+					transforms[key] = transform;
+				}
+			}
+			double x = point.X, y = point.Y;
+			transform.Transform(ref x, ref y);
+			return new TGIS_Point(x, y);
+		}
+
+		/// <summary>The extent of points along the extent's edges, projected.</summary>
+		private static TGIS_Extent ProjectExtent(TGIS_CSCoordinateSystem source, TGIS_CSCoordinateSystem target, TGIS_Extent extent)
+		{
+			if (source?.Projection() == null || target?.Projection() == null || source.IsSame(target) || TGIS_Utils.GisIsEmptyExtent(extent))
+			{
+				return extent;
+			}
+			TGIS_Extent result = TGIS_Utils.GisNoWorld();
+			const int steps = 8;
+			for (int i = 0; i <= steps; i++)
+			{
+				double x = extent.XMin + (extent.XMax - extent.XMin) * i / steps;
+				double y = extent.YMin + (extent.YMax - extent.YMin) * i / steps;
+				foreach (TGIS_Point point in new[] { new TGIS_Point(x, extent.YMin), new TGIS_Point(x, extent.YMax), new TGIS_Point(extent.XMin, y), new TGIS_Point(extent.XMax, y) })
+				{
+					TGIS_Point p = Project(source, target, point);
+					if (!double.IsNaN(p.X + p.Y) && !double.IsInfinity(p.X + p.Y))
+					{
+						result = TGIS_Utils.GisMaxExtent(result, new TGIS_Extent(p.X, p.Y, p.X, p.Y));
+					}
+				}
+			}
+			return TGIS_Utils.GisIsEmptyExtent(result) ? extent : result;
 		}
 
 		public string FullWKT => WKT;
@@ -154,22 +245,22 @@ namespace TatukGIS.NDK
 
 		public TGIS_Point ToCS(TGIS_CSCoordinateSystem target, TGIS_Point point)
 		{
-			return point;
+			return Project(this, target, point);
 		}
 
 		public TGIS_Point FromCS(TGIS_CSCoordinateSystem source, TGIS_Point point)
 		{
-			return point;
+			return Project(source, this, point);
 		}
 
 		public TGIS_Extent ExtentToCS(TGIS_CSCoordinateSystem target, TGIS_Extent extent)
 		{
-			return extent;
+			return ProjectExtent(this, target, extent);
 		}
 
 		public TGIS_Extent ExtentFromCS(TGIS_CSCoordinateSystem source, TGIS_Extent extent)
 		{
-			return extent;
+			return ProjectExtent(source, this, extent);
 		}
 
 		public void SaveAsWKTFile(string path)

@@ -1,10 +1,14 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): pixel (grid and image) layers kept in memory,
-// the GeoPackage and web layers. Reading and writing raster files, databases and web tiles is
-// plain: a source that can't be read leaves an empty layer. Only what the program calls.
+// the GeoPackage and web layers. ESRI ASCII grids (.grd, .asc) and float grids with a .hdr header
+// (.flt) are read into the cells when the layer opens, with the .prj beside them; other raster
+// files, databases and web tiles are plain: a source that can't be read leaves an empty layer.
+// Only what the program calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
+using System.IO;
 
 namespace TatukGIS.NDK
 {
@@ -274,6 +278,56 @@ namespace TatukGIS.NDK
 			PutGrid(extent, source.Cells());
 		}
 
+		/// <summary>Fills the layer from an ESRI grid header (ncols, nrows, xllcorner or xllcenter,
+		/// yllcorner or yllcenter, cellsize, nodata_value) and its rows, top row first; the
+		/// coordinate system comes from the .prj beside the file.</summary>
+		protected void ReadGrid(Dictionary<string, double> header, Func<int, float[]> readRow)
+		{
+			int columns = (int)header["ncols"];
+			int rows = (int)header["nrows"];
+			double cell = header["cellsize"];
+			double x = header.ContainsKey("xllcorner") ? header["xllcorner"] : header["xllcenter"] - cell / 2;
+			double y = header.ContainsKey("yllcorner") ? header["yllcorner"] : header["yllcenter"] - cell / 2;
+			double noData;
+			if (header.TryGetValue("nodata_value", out noData))
+			{
+				NoDataValue = (float)noData;
+			}
+			foreach (string prj in new[] { Path + ".prj", System.IO.Path.ChangeExtension(Path, ".prj") })
+			{
+				if (CS is TGIS_CSUnknownCoordinateSystem && File.Exists(prj))
+				{
+					CS = TGIS_CSFactory.ByWKTFile(prj);
+				}
+			}
+			Build(true, CS, new TGIS_Extent(x, y, x + columns * cell, y + rows * cell), columns, rows);
+			for (int row = 0; row < rows; row++)
+			{
+				grid[row] = readRow(columns);
+			}
+			Recalculate();
+		}
+
+		/// <summary>A header's "name value" line, or false for a line that starts with a number.</summary>
+		protected static bool ReadHeaderLine(string line, Dictionary<string, double> header)
+		{
+			string[] parts = (line ?? string.Empty).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length < 2 || !char.IsLetter(parts[0][0]))
+			{
+				return false;
+			}
+			double value;
+			if (double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+			{
+				header[parts[0].ToLowerInvariant()] = value;
+			}
+			else
+			{
+				header[parts[0].ToLowerInvariant() + "=" + parts[1].ToLowerInvariant()] = 1;
+			}
+			return true;
+		}
+
 		/// <summary>Recomputes the lowest and highest values.</summary>
 		public void Recalculate()
 		{
@@ -299,8 +353,40 @@ namespace TatukGIS.NDK
 
 	}
 
+	/// <summary>A float grid: 4-byte floats, rows from the top, described by the .hdr beside it.</summary>
 	public class TGIS_LayerFLT : TGIS_LayerPixel
 	{
+		protected override void setUp()
+		{
+			string hdr = System.IO.Path.ChangeExtension(Path, ".hdr");
+			if (BitWidth > 0 || !File.Exists(Path) || !File.Exists(hdr))
+			{
+				return;
+			}
+			Dictionary<string, double> header = new Dictionary<string, double>();
+			foreach (string line in File.ReadAllLines(hdr))
+			{
+				ReadHeaderLine(line, header);
+			}
+			bool swap = header.ContainsKey("byteorder=msbfirst") == BitConverter.IsLittleEndian;
+			using (BinaryReader reader = new BinaryReader(File.OpenRead(Path)))
+			{
+				ReadGrid(header, columns =>
+				{
+					byte[] bytes = reader.ReadBytes(columns * 4);
+					float[] line = new float[columns];
+					for (int i = 0; i < columns; i++)
+					{
+						if (swap)
+						{
+							Array.Reverse(bytes, i * 4, 4);
+						}
+						line[i] = BitConverter.ToSingle(bytes, i * 4);
+					}
+					return line;
+				});
+			}
+		}
 	}
 
 	public class TGIS_LayerTIFF : TGIS_LayerPixel
@@ -319,8 +405,36 @@ namespace TatukGIS.NDK
 	{
 	}
 
+	/// <summary>An ESRI ASCII grid: a header of "name value" lines, then the values row by row.</summary>
 	public class TGIS_LayerGRD : TGIS_LayerPixel
 	{
+		protected override void setUp()
+		{
+			if (BitWidth > 0 || !File.Exists(Path))
+			{
+				return;
+			}
+			Dictionary<string, double> header = new Dictionary<string, double>();
+			List<string> values = new List<string>();
+			foreach (string line in File.ReadLines(Path))
+			{
+				if (values.Count == 0 && ReadHeaderLine(line, header))
+				{
+					continue;
+				}
+				values.AddRange(line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+			}
+			int next = 0;
+			ReadGrid(header, columns =>
+			{
+				float[] line = new float[columns];
+				for (int i = 0; i < columns; i++, next++)
+				{
+					line[i] = next < values.Count ? float.Parse(values[next], CultureInfo.InvariantCulture) : NoDataValue;
+				}
+				return line;
+			});
+		}
 	}
 
 	public class TGIS_LayerADF : TGIS_LayerPixel
@@ -331,8 +445,15 @@ namespace TatukGIS.NDK
 	{
 	}
 
+	/// <summary>A web tile layer: keeps its source text (Path) and covers the Web Mercator world;
+	/// no tile is fetched.</summary>
 	public class TGIS_LayerWebTiles : TGIS_LayerPixel
 	{
+		protected override void setUp()
+		{
+			CS = TGIS_CSFactory.ByEPSG(3857);
+			Extent = new TGIS_Extent(-20037508.34, -20037508.34, 20037508.34, 20037508.34);
+		}
 	}
 
 	public class TGIS_LayerWMTS : TGIS_LayerWebTiles

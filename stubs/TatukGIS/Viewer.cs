@@ -712,7 +712,8 @@ namespace TatukGIS.NDK
 		}
 	}
 
-	/// <summary>Exports the map of a viewer into a pixel layer (kept plain).</summary>
+	/// <summary>Exports the map of a viewer into a pixel layer. The viewer draws nothing, so an
+	/// image file named by the layer's path gets a blank (white) image of the layer's size.</summary>
 	public class TGIS_PixelExportManager : TGIS_ObjectDisposable
 	{
 		private readonly TGIS_LayerPixel layer;
@@ -726,6 +727,29 @@ namespace TatukGIS.NDK
 
 		public void ExportFrom(IGIS_Viewer viewer, object viewerBmp, TGIS_Extent extent, int ppi)
 		{
+			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(0, 1));
+			System.Drawing.Imaging.ImageFormat format;
+			switch (System.IO.Path.GetExtension(layer?.Path ?? string.Empty).ToLowerInvariant())
+			{
+				case ".png": format = System.Drawing.Imaging.ImageFormat.Png; break;
+				case ".jpg": case ".jpeg": format = System.Drawing.Imaging.ImageFormat.Jpeg; break;
+				case ".bmp": format = System.Drawing.Imaging.ImageFormat.Bmp; break;
+				case ".tif": case ".tiff": format = System.Drawing.Imaging.ImageFormat.Tiff; break;
+				case ".gif": format = System.Drawing.Imaging.ImageFormat.Gif; break;
+				default: format = null; break;
+			}
+			if (format != null)
+			{
+				using (Bitmap bitmap = new Bitmap(Math.Max(1, layer.BitWidth), Math.Max(1, layer.BitHeight)))
+				{
+					using (Graphics graphics = Graphics.FromImage(bitmap))
+					{
+						graphics.Clear(Color.White);
+					}
+					bitmap.SetResolution(Math.Max(1, ppi), Math.Max(1, ppi));
+					bitmap.Save(layer.Path, format);
+				}
+			}
 			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
 		}
 	}
