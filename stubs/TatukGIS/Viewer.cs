@@ -747,7 +747,11 @@ namespace TatukGIS.NDK
 						graphics.Clear(Color.White);
 					}
 					bitmap.SetResolution(Math.Max(1, ppi), Math.Max(1, ppi));
-					bitmap.Save(layer.Path, format);
+					// Through a managed stream, which takes paths written with '\' under Mono.
+					using (System.IO.Stream stream = System.IO.File.Create(layer.Path))
+					{
+						bitmap.Save(stream, format);
+					}
 				}
 			}
 			BusyEvent?.Invoke(this, new TGIS_BusyEventArgs(1, 1));
