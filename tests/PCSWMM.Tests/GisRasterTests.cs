@@ -165,10 +165,13 @@ public class GisRasterTests
             log = report.Log;
             Discard(main);
         });
-        string image = Directory.GetFiles(folder, "network.png", SearchOption.AllDirectories).SingleOrDefault();
-        Assert.True(image != null, string.Join(" ", Directory.GetFiles(Path.GetDirectoryName(inp), "*", SearchOption.AllDirectories)) + " log: " + log);
+        string image = Path.Combine(folder, "network.png");
+        Assert.True(File.Exists(image), string.Join(" ", Directory.GetFiles(folder)) + " log: " + log);
+        Size size;
         using (var bitmap = new Bitmap(image))
-            Assert.Equal(new Size(1280, 800), bitmap.Size);
+            size = bitmap.Size;
+        // 1280 wide as the report asks, its height kept in the extent's proportions (50 x 60).
+        Assert.True(size == new Size(1280, 1536), size.ToString());
         Assert.True(File.Exists(Path.ChangeExtension(image, ".pgw")));
     }
 
