@@ -831,12 +831,7 @@ public class ArmInterfaceExporter
     {
       if (projectFile == null)
         return (string) null;
-      string path1 = projectFile.BaseDirectory;
-      // Adds a trailing backslash so the file name is joined to the folder correctly.
-      if (!path1.EndsWith("\\"))
-        path1 += "\\";
-      string str = path1 + ArmInterfaceExporter.GetInterfaceFileName(projectFile);
-      return str;
+      return Path.Combine(projectFile.BaseDirectory, ArmInterfaceExporter.GetInterfaceFileName(projectFile));
     }
 
     private static string GetInterfaceFileName(ProjectFile projectFile)

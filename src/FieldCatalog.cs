@@ -517,7 +517,7 @@ public static partial class FieldCatalog
 		if (junctionFields == null)
 		{
 			junctionFields = Build(NodeCommon(),
-				Length(L("1788"), "MaxDepth"),
+				Length(L("1788"), "Depth"),
 				Length("Initial Depth", "InitDepth"),
 				Length("Surcharge Depth", "SurchDepth"),
 				Real("Ponded Area", "PondedArea").method_12(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"));
@@ -568,7 +568,7 @@ public static partial class FieldCatalog
 		if (dividerFields == null)
 		{
 			dividerFields = Build(NodeCommon(),
-				Length(L("1788"), "MaxDepth"),
+				Length(L("1788"), "Depth"),
 				Length("Initial Depth", "InitDepth"),
 				Length("Surcharge Depth", "SurchDepth"),
 				Real("Ponded Area", "PondedArea").method_12(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"),
@@ -589,7 +589,7 @@ public static partial class FieldCatalog
 		if (storageFields == null)
 		{
 			storageFields = Build(NodeCommon(),
-				Length(L("1788"), "MaxDepth"),
+				Length(L("1788"), "Depth"),
 				Length("Initial Depth", "InitDepth"),
 				Length("Surcharge Depth", "SurchDepth"),
 				Real("Ponded Area", "PondedArea").method_12(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"),

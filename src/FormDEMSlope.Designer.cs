@@ -753,12 +753,7 @@ public class FormDEMSlope : HelpAwareForm
 
     private string GetSlopeLayerPath(string demPath)
     {
-        string path = System.IO.Path.GetDirectoryName(demPath);
-        if (!path.EndsWith(@"\"))
-        {
-            path = path + @"\";
-        }
-        return (path + "DEM Slope.flt");
+        return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(demPath), "DEM Slope.flt");
     }
 
     private void ApplyResults()

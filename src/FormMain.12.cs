@@ -604,14 +604,19 @@ public partial class FormMain
                 if (!isLayerEditing)
                 {
                     attrCtrl.method_44(null);
+                    NotesPanel.LoadProjectNotes();
                 }
                 else if (isShapeEditable)
                 {
                     attrCtrl.method_44(singleLink);
+                    if (GetLayerNameIndex(tGIS_LayerVector.Name) >= 0)
+                        NotesPanel.LoadShapeNotes(singleLink);
                 }
                 else
                 {
                     attrCtrl.method_33(tGIS_LayerVector, false);
+                    if (GetLayerNameIndex(tGIS_LayerVector.Name) >= 0)
+                        NotesPanel.LoadSelectedShapeNotes(tGIS_LayerVector, new List<long>(tGIS_LayerVector.SelectedList));
                 }
                 attrCtrl.propGrid.Refresh();
 

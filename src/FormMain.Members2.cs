@@ -1159,8 +1159,8 @@ public partial class FormMain
 
 	internal void EndEdit() => EndShapeEdit();
 
-	/// <summary>Registration of the licence's extra options; nothing sets it, so they stay off.</summary>
-	internal static bool IsRegistrationChecked;
+	/// <summary>Whether a licence on this computer has passed the licence check (registered copy).</summary>
+	internal static bool IsRegistrationChecked => !licenseRestrictions.IsBlocked();
 
 	private static readonly LicenseRestrictions licenseRestrictions = new LicenseRestrictions();
 

@@ -173,9 +173,12 @@ public class FormPolygon2Raster : HelpAwareForm
 	private void RestoreSettings()
 	{
 		cmbPolygonLyr.DisplayText(FormPolygon2Raster.lastPolygonLayer);
-		// The attribute list is only filled when the polygon layer selection changes. A stored
-		// index larger than the refilled list would be out of range here.
-		cmbAttributes.SelectedIndex = FormPolygon2Raster.lastAttributeIndex;
+		// The attribute list is only filled when the polygon layer selection changes, so the stored
+		// index is set only when the refilled list holds it.
+		if (FormPolygon2Raster.lastAttributeIndex < cmbAttributes.Items.Count)
+		{
+			cmbAttributes.SelectedIndex = FormPolygon2Raster.lastAttributeIndex;
+		}
 		// The caption must be added before the layer names so that snap index 0 always means no
 		// snap layer.
 		cmbSnapLayer.Items.Add(FormMain.InfoCaption());

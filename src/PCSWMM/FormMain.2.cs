@@ -336,6 +336,7 @@ using ScintillaNET;
                         return;
                     }
                     this.InitializeProjectState();
+                    this.NotesPanel.LoadProjectNotes();
                     // Only SWMM projects with results and 2D enabled are checked for the version
                     // update and cross-section geometry.
                     if (HasResults && this.GetTwoDModule().IsEnabled && (this.IsSwmmEngine()))
