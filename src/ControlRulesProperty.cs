@@ -29,7 +29,8 @@ internal class ControlRulesProperty
 	private void UpdateLayerFlags(string layerName, Dictionary<string, int> ruleTargets)
 	{
 		TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerName);
-		if (tgis_LayerVector == null)
+		// A layer without this column is skipped instead of failing.
+		if (tgis_LayerVector == null || tgis_LayerVector.FindFieldInternal(ControlRulesFieldName) < 0)
 		{
 			return;
 		}

@@ -164,7 +164,7 @@ public static partial class FieldCatalog
 
 	private static FieldDefinition Real(string caption, string name, bool analysed = true)
 	{
-		return new FieldDefinition(caption, name, TEditStyle.esEdit, TGIS_FieldType.Float, analysed);
+		return new FieldDefinition(caption, name, TEditStyle.esEdit, TGIS_FieldType.Float, analysed).method_17(6);
 	}
 
 	/// <summary>A real field in feet or metres.</summary>
