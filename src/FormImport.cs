@@ -90,6 +90,7 @@ public class FormImport : Form
 		this.importToLayers = new ImportToLayers(this);
 		this.importToLayers.Dock = DockStyle.Fill;
 		host.Controls.Add(this.importToLayers);
+		this.importToLayers.ApplyTheme();
 		switch (this.sourceType)
 		{
 		case ImportSourceType.Database:

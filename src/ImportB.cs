@@ -8,7 +8,7 @@ using PCSWMM.Properties;
 
 /// <summary>
 /// Backstage page listing the kinds of import: another input file merged into the project (SWMM5,
-/// SWMM4, HEC-RAS), layers from GIS files, databases and spreadsheets, and time series files.
+/// HEC-RAS), layers from GIS files, databases and spreadsheets, and time series files.
 /// Each item opens the main window's import for that source.
 /// </summary>
 public class ImportB : UserControl, IFlushable
@@ -50,7 +50,6 @@ public class ImportB : UserControl, IFlushable
 		headerImport.Text = Localizer2.GetLocalizedString("442");
 		galleryPanel.Items.Clear();
 		AddItem(Resources.importSWMM5, "SWMM5", ImportSourceType.SWMM5);
-		AddItem(Resources.importSWMM4, "SWMM4", ImportSourceType.SWMM4);
 		AddItem(Resources.importHEC_RAS, "HEC-RAS", ImportSourceType.HECRAS);
 		AddItem(Resources.importGIS, "GIS", ImportSourceType.GIS);
 		AddItem(Resources.importDB, "Database", ImportSourceType.Database);
