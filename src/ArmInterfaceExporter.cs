@@ -765,7 +765,7 @@ public class ArmInterfaceExporter
         return false;
       bool flag = false;
       string strA = ArmInterfaceExporter.GetInterfaceFilePath(this.InterfaceSettings());
-      string strB = this.InterfaceSettings().BaseDirectory + this.InterfaceSettings().ProjectName + "_Desbordes.txt";
+      string strB = Path.Combine(this.InterfaceSettings().BaseDirectory, this.InterfaceSettings().ProjectName + "_Desbordes.txt");
       for (int index = this.project.IfaceFiles.Count - 1; index >= 0; --index)
       {
         string s = this.project.IfaceFiles[index];

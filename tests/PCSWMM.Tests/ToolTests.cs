@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PCSWMM;
+using PCSWMM.Enums;
+using Xunit;
+
+/// <summary>Tools and file-menu modules, started as the main window starts them.</summary>
+public class ToolTests
+{
+    [Fact]
+    public void NoteAddedFromTheToolbarSurvivesSaveAndReopen()
+    {
+        string inp = MainWindow.WriteInput("notes");
+        string kept = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            main.NotesPanel.AddNote("Check the outfall gate", "tester");
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            kept = main.GetProject().NotesObj.BuildText(true);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Contains("Check the outfall gate", kept);
+    }
+
+    [Fact]
+    public void RunoffModuleSavesItsFactorsAndThisMachinesInflowPath()
+    {
+        string inp = MainWindow.WriteInput("runoff");
+        string folder = Path.GetDirectoryName(inp);
+        string[] inflows = null;
+        double[] factors = null;
+        AfterLicenceCheck(() => MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            main.RunRunoff();
+            inflows = main.GetProject().IfaceFiles.ToArray();
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            factors = new[] { main.method_11().GetOpacity(), main.method_11().GetScale() };
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            if (!(form is FormRunoff) || form.Tag != null)
+                return form is FormRunoff;
+            form.Tag = "set";
+            Field<Control>(form, "txtAbatt").Text = "0.65";
+            Field<Control>(form, "txtXlagFactor").Text = "0.7";
+            Field<CheckBox>(form, "chkRunoff").Checked = true;
+            form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty)));
+            return true;
+        }));
+        Directory.Delete(folder, true);
+        Assert.Equal(new[] { "USE INFLOWS \"" + Path.Combine(folder, "runoff.arm.txt") + "\"" }, inflows);
+        Assert.Equal(new[] { 0.65, 0.7 }, factors);
+    }
+
+    [Fact]
+    public void PolygonToRasterOpensTheFirstTime()
+    {
+        string inp = MainWindow.WriteInput("polygon");
+        bool opened = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            main.RunTool(TToolsType.Polygon2DEM);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => { opened |= form is FormPolygon2Raster; return false; });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.True(opened);
+    }
+
+    /// <summary>Runs with the licence that the start's check leaves in place once it has passed.</summary>
+    private static void AfterLicenceCheck(Action run)
+    {
+        PropertyInfo current = typeof(LicenseManager).GetProperty("CurrentLicense", BindingFlags.NonPublic | BindingFlags.Static);
+        current.SetValue(null, new LicenseInfo());
+        try { run(); }
+        finally { current.SetValue(null, null); }
+    }
+
+    private static T Field<T>(object owner, string name) where T : class
+    {
+        for (Type type = owner.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            if (field != null)
+                return (T)field.GetValue(owner);
+        }
+        return null;
+    }
+}
