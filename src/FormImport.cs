@@ -122,12 +122,12 @@ public class FormImport : Form
 			else
 			{
 				OpenFileDialog openFileDialog = new OpenFileDialog();
-				openFileDialog.Filter = this.sourceType == ImportSourceType.LandXML ? FormImport.LandXmlFilter() : "Input files (*.inp)|*.inp|All files (*.*)|*.*";
+				openFileDialog.Filter = this.sourceType == ImportSourceType.LandXML ? FormImport.LandXmlFilter() : this.sourceType == ImportSourceType.HECRAS ? HecRasMerger.GeometryFilter() : "Input files (*.inp)|*.inp|All files (*.*)|*.*";
 				if (openFileDialog.ShowDialog(this) != DialogResult.OK)
 				{
 					return;
 				}
-				ProjectMerger merger = this.sourceType == ImportSourceType.LandXML ? new LandXmlImporter(this) : new ProjectMerger(this);
+				ProjectMerger merger = this.sourceType == ImportSourceType.LandXML ? new LandXmlImporter(this) : this.sourceType == ImportSourceType.HECRAS ? new HecRasMerger(this) : new ProjectMerger(this);
 				merger.filePath = openFileDialog.FileName;
 				merger.LoadSelectedItems(this.treeItems);
 				merger.Execute();

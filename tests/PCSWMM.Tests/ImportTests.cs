@@ -37,6 +37,37 @@ public class ImportTests
         Assert.Equal(new[] { "11.25", "0.014", "42.125", "0.014" }, seen);
     }
 
+    [Fact]
+    public void HecRasGeometryFileBecomesReachesAndTransects()
+    {
+        string inp = MainWindow.WriteInput("hecras");
+        string geometry = Path.Combine(Path.GetDirectoryName(inp), "creek.g01");
+        File.WriteAllText(geometry, string.Join("\r\n", "Geom Title=Creek", "River Reach=Creek,Main", "Reach XY= 2",
+            Row(16, 100, 200, 300, 200), "Rch Text X Y=200,200", Section(200, 150, 12, 10), Section(100, 250, 11, 9)) + "\r\n");
+        string[] seen = null;
+        WithObjectLabels(() => MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ImportFrom(ImportSourceType.HECRAS);
+            TProject project = main.GetProject();
+            seen = new[] { string.Join(" ", project.Lists[24].Keys), string.Join(" ", project.Lists[4].Keys), string.Join(" ", project.Lists[5].Keys),
+                string.Join(" ", project.Lists[8].Values.Cast<TLink>().Select(l => l.ID + ":" + l.Node1 + ">" + l.Node2 + ":" + l.Data[16] + ":" + l.Data[22])) };
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => TickAndImport(form, geometry, "L1", "L2", "L5", "L24")));
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "100 200", "J1 J100 J200", "O1 OF1", "C1:J1>O1:CIRCULAR: CJ100:J100>OF1:IRREGULAR:100 CJ200:J200>J100:IRREGULAR:200" }, seen);
+    }
+
+    /// <summary>A cross-section at a river station, cut across the reach at x, with a channel from bed to bank.</summary>
+    private static string Section(int station, int x, int bank, int bed) => string.Join("\r\n",
+        "Type RM Length L Ch R = 1 ," + station + "     ,100,100,100", "XS GIS Cut Line=2", Row(16, x, 150, x, 250),
+        "#Sta/Elev= 4 ", Row(8, 0, bank, 10, bed, 20, bed, 30, bank), "#Mann= 3 , 0 , 0 ", Row(8, 0, .06, 0, 10, .035, 0, 20, .06, 0), "Bank Sta=10,20");
+
+    /// <summary>Numbers in fixed columns of the given width.</summary>
+    private static string Row(int width, params double[] values) =>
+        string.Concat(values.Select(v => v.ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(width)));
+
     /// <summary>The position of a field in the object's Data.</summary>
     private static int Index(FieldCatalog.FieldDefinition[] fields, string name) => Array.FindIndex(fields, f => f.string_1 == name);
 
@@ -48,9 +79,12 @@ public class ImportTests
     {
         FieldInfo cache = typeof(AppConstants).GetField("toolbarLabels", BindingFlags.NonPublic | BindingFlags.Static);
         object before = cache.GetValue(null);
+        FieldInfo transects = typeof(ProjectControl).GetField("KeyStorage", BindingFlags.NonPublic | BindingFlags.Static);
+        object transectsBefore = transects.GetValue(null);
         cache.SetValue(null, Enumerable.Range(0, 10).Select(i => "L" + i).ToArray());
+        transects.SetValue(null, "L24");
         try { run(); }
-        finally { cache.SetValue(null, before); }
+        finally { cache.SetValue(null, before); transects.SetValue(null, transectsBefore); }
     }
 
     /// <summary>
