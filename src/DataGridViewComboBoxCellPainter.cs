@@ -46,7 +46,7 @@ internal class DataGridViewComboBoxCellPainter
 		// The button is no wider than a scroll thumb and leaves 7 px of value area. In narrow
 		// cells this width can be zero or negative, and then no button is drawn.
 		int buttonWidth = Math.Min(SystemInformation.HorizontalScrollBarThumbWidth, valueBounds.Width - 6 - 1);
-		bool rightToLeft = (bool)AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "RightToLeftInternal", typeof(DataGridView));
+		bool rightToLeft = AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "RightToLeftInternal", typeof(DataGridView)) as bool? ?? this.cell.DataGridView.RightToLeft == RightToLeft.Yes;
 		Rectangle errorIconBounds;
 		// While the cell is being edited, the editing control covers it, so no button is laid out.
 		if (!flags[6])
@@ -335,7 +335,7 @@ internal class DataGridViewComboBoxCellPainter
 		}
 		if (textBounds.Width > 1 && textBounds.Height > 1)
 		{
-			bool showFocusCues = (bool)AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "ShowFocusCues", typeof(DataGridView));
+			bool showFocusCues = AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "ShowFocusCues", typeof(DataGridView)) as bool? ?? this.cell.DataGridView.Focused;
 			if (flags[5] && !flags[6] && (ComboCellTemplate.smethod_6(paintParts) & showFocusCues) && this.cell.DataGridView.Focused & paint)
 			{
 				if (flags[1])
@@ -483,9 +483,10 @@ internal class DataGridViewComboBoxCellPainter
 	internal Rectangle CalculateCellLayout(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates elementState, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts, bool paint, out bool[] flags, out ComboBoxState comboState)
 	{
 		// The mouse cell is read from a private DataGridView field. X is the column and Y is the
-		// row.
-		Point mouseEnteredCell = (Point)AppHelpers.GetPrivateFieldValue(this.cell.DataGridView, "ptMouseEnteredCell", typeof(DataGridView));
-		bool rightToLeft = (bool)AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "RightToLeftInternal", typeof(DataGridView));
+		// row. Mono's grid has none of these private members: no cell has the mouse, and the
+		// grid's own settings are taken.
+		Point mouseEnteredCell = AppHelpers.GetPrivateFieldValue(this.cell.DataGridView, "ptMouseEnteredCell", typeof(DataGridView)) as Point? ?? new Point(-1, -1);
+		bool rightToLeft = AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "RightToLeftInternal", typeof(DataGridView)) as bool? ?? this.cell.DataGridView.RightToLeft == RightToLeft.Yes;
 		bool mouseInDropDownButton = AppHelpers.GetPrivateFieldValue(this.cell, "mouseInDropDownButtonBounds", typeof(DataGridViewComboBoxCell)) as bool? ?? false;
 		FlatStyle flatStyle = FlatStyle.Popup;
 		bool customRendering = true;

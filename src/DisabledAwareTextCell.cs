@@ -28,9 +28,10 @@ public class DisabledAwareTextCell : DataGridViewTextBoxCell
         Color color;
         SolidBrush solidBrush;
         var resultBounds = Rectangle.Empty;
-        // The grid's effective right-to-left flag is not public, so it is read by reflection; it
-        // decides which padding side is applied first and how text is aligned.
-        var rightToLeftInternal = (bool)AppHelpers.GetPrivatePropertyValue(DataGridView, "RightToLeftInternal", typeof(DataGridView));
+        // The grid's effective right-to-left flag is not public, so it is read by reflection (Mono's
+        // grid has no such property: its own setting is taken); it decides which padding side is
+        // applied first and how text is aligned.
+        var rightToLeftInternal = AppHelpers.GetPrivatePropertyValue(DataGridView, "RightToLeftInternal", typeof(DataGridView)) as bool? ?? DataGridView.RightToLeft == RightToLeft.Yes;
         if (paint && ComboCellTemplate.smethod_4(paintParts))
         {
             PaintBorder(graphics, clipBounds, cellBounds, cellStyle, advancedBorderStyle);

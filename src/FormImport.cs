@@ -200,6 +200,43 @@ public class FormImport : Form
 	}
 
 	/// <summary>
+	/// Reads a text table (.csv or .txt) without OLE DB, as FormOpenDatabase reads text data: the
+	/// delimiter is a tab if the text has one, else a comma, else spaces; the first line names the
+	/// columns, as the text driver's header row does. Null for any other file.
+	/// </summary>
+	internal static System.Data.DataTable ReadTextTable(string path)
+	{
+		string extension = Path.GetExtension(path).ToLowerInvariant();
+		if ((extension != ".csv" && extension != ".txt") || !File.Exists(path))
+		{
+			return null;
+		}
+		string text = File.ReadAllText(path);
+		char delimiter = text.Contains("\t") ? '\t' : (text.Contains(",") ? ',' : ' ');
+		string[] lines = text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+		System.Data.DataTable table = new System.Data.DataTable(Path.GetFileName(path).Replace('.', '#'));
+		for (int i = 0; i < lines.Length; i++)
+		{
+			string[] fields = lines[i].Split(new char[] { delimiter }, delimiter == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
+			if (i == 0)
+			{
+				foreach (string name in fields)
+				{
+					table.Columns.Add(name.Trim().Trim('"'));
+				}
+				continue;
+			}
+			object[] values = new object[table.Columns.Count];
+			for (int j = 0; j < fields.Length && j < values.Length; j++)
+			{
+				values[j] = fields[j].Trim().Trim('"');
+			}
+			table.Rows.Add(values);
+		}
+		return table;
+	}
+
+	/// <summary>
 	/// Opens a database or workbook (a path or a connection string) for reading; null when it fails.
 	/// </summary>
 	internal static OleDbConnection smethod_8(string pathOrConnection)

@@ -1431,7 +1431,11 @@ public class ImportToLayers : UserControl, IFavoriteStore
         DataTable dataTable = new DataTable();
         try
         {
-            if (this.importType == ImportToLayerType.FromDataFile || flag)
+            if (this.importType == ImportToLayerType.FromDataFile && oleDbConnection == null)
+            {
+                dataTable = FormImport.ReadTextTable(item.SourceXColumn) ?? dataTable;
+            }
+            else if (this.importType == ImportToLayerType.FromDataFile || flag)
             {
                 OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(new OleDbCommand(text, oleDbConnection));
                 oleDbDataAdapter.Fill(dataTable);
@@ -1871,6 +1875,15 @@ public class ImportToLayers : UserControl, IFavoriteStore
         OleDbConnection oleDbConnection = FormImport.smethod_8(fileName);
         if (oleDbConnection == null)
         {
+            // Without OLE DB a text table is read as FormOpenDatabase reads it, named like the
+            // text driver names it (pts#csv).
+            DataTable textTable = FormImport.ReadTextTable(fileName);
+            if (textTable != null)
+            {
+                this.cmbTables.Items.Clear();
+                this.cmbTables.Items.Add(textTable.TableName);
+                this.txtDataFile.Text = fileName;
+            }
             return;
         }
 
@@ -2200,7 +2213,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
 
                 if (oleDbConnection == null)
                 {
-                    return null;
+                    return this.importType == ImportToLayerType.FromDataFile ? FormImport.ReadTextTable(item.SourceXColumn)?.CreateDataReader() : null;
                 }
 
                 OleDbCommand oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);

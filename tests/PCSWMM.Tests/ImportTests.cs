@@ -59,6 +59,51 @@ public class ImportTests
         Assert.Equal(new[] { "100 200", "J1 J100 J200", "O1 OF1", "C1:J1>O1:CIRCULAR: CJ100:J100>OF1:IRREGULAR:100 CJ200:J200>J100:IRREGULAR:200" }, seen);
     }
 
+    [Fact]
+    public void CsvTableOpensInTheImportWindowWithoutOleDb()
+    {
+        // The junction captions are localized texts, empty here, so the name and coordinate columns
+        // can't be matched and no object is made: the test stops at the table and its columns.
+        string inp = MainWindow.WriteInput("table");
+        string csv = Path.Combine(Path.GetDirectoryName(inp), "pts.csv");
+        File.WriteAllText(csv, "Name,X,Y,InvertElev,Depth\r\nJ5,150,260,4.25,1.5\r\nJ6,170,280,3.75,1.25\r\n");
+        string seen = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ImportFrom(ImportSourceType.ExcelAccess);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            if (!(form is FormImport) || form.Tag != null)
+                return form is FormImport || TickAndImport(form, csv);
+            form.Tag = "chosen";
+            form.BeginInvoke((Action)(() =>
+            {
+                object page = typeof(FormImport).GetField("importToLayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                foreach (NGalleryItem item in ((NGalleryPanel)Member(page, "lstLayers")).Items)
+                    item.Selected = ((LayerImportItem)item.Label.Tag).tgis_LayerVector_0 == AppContext.MainForm.gclass27_0.FindShapeInLayer(1, "J1").Layer;
+                MainWindow.Call(page, "lstLayers_ItemSelectionChanged", null, null);
+                MainWindow.Call(page, "OpenSourceDataFile");
+                var tables = (ComboBox)Member(page, "cmbTables");
+                tables.SelectedIndex = 0;
+                object current = Member(page, "currentItem");
+                var rows = (System.Data.Common.DbDataReader)MainWindow.Call(page, "OpenTableReader", current);
+                rows.Read();
+                seen = tables.Text + " " + string.Join(",", ((Dictionary<string, int>)Member(current, "columnIndexes")).Keys) + " " + rows.GetValue(3);
+                rows.Close();
+                form.Close();
+            }));
+            return true;
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal("pts#csv Name,X,Y,InvertElev,Depth 4.25", seen);
+    }
+
+    private static object Member(object owner, string name) =>
+        owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+
     /// <summary>A cross-section at a river station, cut across the reach at x, with a channel from bed to bank.</summary>
     private static string Section(int station, int x, int bank, int bed) => string.Join("\r\n",
         "Type RM Length L Ch R = 1 ," + station + "     ,100,100,100", "XS GIS Cut Line=2", Row(16, x, 150, x, 250),
