@@ -11,6 +11,25 @@ using Xunit;
 public class ToolTests
 {
     [Fact]
+    public void ProfileGroundFollowsTheJunctionRim()
+    {
+        string inp = MainWindow.WriteInput("profile");
+        float top = 0;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            // As the profile view loads each node of its path from the node's shape.
+            var node = new NodeElevationData();
+            node.LoadState(main.gclass27_0.FindShapeInLayer(1, "J1"));
+            top = node.TopElevation;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(12f, top);
+    }
+
+    [Fact]
     public void NoteAddedFromTheToolbarSurvivesSaveAndReopen()
     {
         string inp = MainWindow.WriteInput("notes");
