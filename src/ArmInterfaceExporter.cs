@@ -765,7 +765,7 @@ public class ArmInterfaceExporter
         return false;
       bool flag = false;
       string strA = ArmInterfaceExporter.GetInterfaceFilePath(this.InterfaceSettings());
-      string strB = this.InterfaceSettings().BaseDirectory + this.InterfaceSettings().ProjectName + "_Desbordes.txt";
+      string strB = Path.Combine(this.InterfaceSettings().BaseDirectory, this.InterfaceSettings().ProjectName + "_Desbordes.txt");
       for (int index = this.project.IfaceFiles.Count - 1; index >= 0; --index)
       {
         string s = this.project.IfaceFiles[index];
@@ -831,12 +831,7 @@ public class ArmInterfaceExporter
     {
       if (projectFile == null)
         return (string) null;
-      string path1 = projectFile.BaseDirectory;
-      // Adds a trailing backslash so the file name is joined to the folder correctly.
-      if (!path1.EndsWith("\\"))
-        path1 += "\\";
-      string str = path1 + ArmInterfaceExporter.GetInterfaceFileName(projectFile);
-      return str;
+      return Path.Combine(projectFile.BaseDirectory, ArmInterfaceExporter.GetInterfaceFileName(projectFile));
     }
 
     private static string GetInterfaceFileName(ProjectFile projectFile)

@@ -335,7 +335,7 @@ internal class DataGridViewComboBoxCellPainter
 		}
 		if (textBounds.Width > 1 && textBounds.Height > 1)
 		{
-			bool showFocusCues = (bool)AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "ShowFocusCues", typeof(DataGridView));
+			bool showFocusCues = AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "ShowFocusCues", typeof(DataGridView)) as bool? ?? this.cell.DataGridView.Focused;
 			if (flags[5] && !flags[6] && (ComboCellTemplate.smethod_6(paintParts) & showFocusCues) && this.cell.DataGridView.Focused & paint)
 			{
 				if (flags[1])
