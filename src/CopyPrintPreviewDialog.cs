@@ -52,7 +52,7 @@ public class CopyPrintPreviewDialog : PrintPreviewDialog
 		previewControl = PrintPreviewControl;
 
         // Replace the print button with our own.
-        var tool_strip = (ToolStrip)Controls[1];
+        var tool_strip = SetupPrintPreviewDialog.GetToolStrip(this);
         printButton = new ToolStripButton();
         // The first toolbar item is taken to be the built-in print button; its image is reused so
         // the replacement looks the same.

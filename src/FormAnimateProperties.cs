@@ -545,7 +545,7 @@ public class FormAnimateProperties : MyPopup
 			{
 				if (e.RowIndex == referenceRowIndex)
 				{
-					ScenarioChart.ScenarioFields[7].Name = text;
+					ScenarioChart.ScenarioFields[7].DisplayName = text;
 					return;
 				}
 				ProjectScenario scenario = (ProjectScenario)grid.Rows[e.RowIndex].Cells[3].Value;
@@ -695,7 +695,7 @@ public class FormAnimateProperties : MyPopup
 		// the same way, but mesh fields are all listed.
 		for (int i = 0; i < formMain.MapPanel.SubcatchmentFields.Length - 1; i++)
         {
-			cmbSubAttribute.items.AddText(formMain.MapPanel.SubcatchmentFields[i].Name);
+			cmbSubAttribute.items.AddText(formMain.MapPanel.SubcatchmentFields[i].DisplayName);
 		}
 		cmbSubAttribute.SelectedIndex(NoneIndex);
 		AdjustVisibleRows(cmbSubAttribute);
@@ -705,7 +705,7 @@ public class FormAnimateProperties : MyPopup
 		cmb2DAttribute.items.AddText(FormMain.InfoCaption());
 		for (int i = 0; i < formMain.MapPanel.MeshFields.Length; i++)
         {
-			cmb2DAttribute.items.AddText(formMain.MapPanel.MeshFields[i].Name);
+			cmb2DAttribute.items.AddText(formMain.MapPanel.MeshFields[i].DisplayName);
 		}
 		cmb2DAttribute.SelectedIndex(NoneIndex);
 		// 2D depth and velocity can be chosen only when the animator finds a 2D layer.
@@ -737,14 +737,14 @@ public class FormAnimateProperties : MyPopup
 		cmbNodeAttribute.items.AddText(FormMain.InfoCaption());
 		for (int i = 0; i < num; i++)
         {
-			cmbNodeAttribute.items.AddText(formMain.MapPanel.NodeFields[i].Name);
+			cmbNodeAttribute.items.AddText(formMain.MapPanel.NodeFields[i].DisplayName);
 		}
 		cmbNodeAttribute.SelectedIndex(NoneIndex);
 		num = formMain.MapPanel.LinkFields.Length - 1;
 		cmbLinkAttribute.items.AddText(FormMain.InfoCaption());
 		for (int i = 0; i < num; i++)
         {
-			cmbLinkAttribute.items.AddText(formMain.MapPanel.LinkFields[i].Name);
+			cmbLinkAttribute.items.AddText(formMain.MapPanel.LinkFields[i].DisplayName);
 		}
 		cmbLinkAttribute.SelectedIndex(NoneIndex);
 		AdjustVisibleRows(cmbLinkAttribute);
@@ -1107,7 +1107,7 @@ public class FormAnimateProperties : MyPopup
         {
 			// Finds the field whose name matches the combo text and copies its expression. The
 			// expression stays unchanged if there is no match or no field list.
-			if (fields[i].Name == style.Title)
+			if (fields[i].DisplayName == style.Title)
             {
 				style.Expression = fields[i].GetExpression();
 				return;
@@ -1210,13 +1210,13 @@ public class FormAnimateProperties : MyPopup
 			// 4 is shown as entry 5 or 6 of the combo list.
 			if (style.UseAbsoluteRange)
             {
-				if (text == MapControl.GetLinkFields()[2].Name)
+				if (text == MapControl.GetLinkFields()[2].DisplayName)
                 {
-					text = MapControl.GetLinkFields()[5].Name;
+					text = MapControl.GetLinkFields()[5].DisplayName;
 				}
-                else if (text == MapControl.GetLinkFields()[4].Name)
+                else if (text == MapControl.GetLinkFields()[4].DisplayName)
                 {
-					text = MapControl.GetLinkFields()[6].Name;
+					text = MapControl.GetLinkFields()[6].DisplayName;
 				}
 			}
 			for (int i = 0; i < cmbLinkAttribute.items.GetCount(); i++)
@@ -1397,15 +1397,15 @@ public class FormAnimateProperties : MyPopup
 		string text = cmbLinkAttribute.Text;
 		// Link fields 5 and 6 are absolute-value variants. They are stored as base fields 2 and 4
 		// with UseAbsoluteRange set.
-		if (text == MapControl.GetLinkFields()[5].Name)
+		if (text == MapControl.GetLinkFields()[5].DisplayName)
         {
-			formMain.ModelBridge.LinkStyle.LowLabel = MapControl.GetLinkFields()[2].Name;
+			formMain.ModelBridge.LinkStyle.LowLabel = MapControl.GetLinkFields()[2].DisplayName;
 			formMain.ModelBridge.LinkStyle.UseAbsoluteRange = true;
 			return;
 		}
-		if (text == MapControl.GetLinkFields()[6].Name)
+		if (text == MapControl.GetLinkFields()[6].DisplayName)
         {
-			formMain.ModelBridge.LinkStyle.LowLabel = MapControl.GetLinkFields()[4].Name;
+			formMain.ModelBridge.LinkStyle.LowLabel = MapControl.GetLinkFields()[4].DisplayName;
 			formMain.ModelBridge.LinkStyle.UseAbsoluteRange = true;
 			return;
 		}
@@ -1711,7 +1711,7 @@ public class FormAnimateProperties : MyPopup
 		// only holds the stored colour and the reference field name.
 		ProjectScenario reference = new ProjectScenario();
 		reference.ChangeTabColor(referenceColor);
-		reference.DisplayName = ScenarioChart.ScenarioFields[7].Name;
+		reference.DisplayName = ScenarioChart.ScenarioFields[7].DisplayName;
 		referenceRowIndex = grid.Rows.Count;
 		grid.Rows.Add();
 		grid.Rows[referenceRowIndex].Cells[0].Value = reference.TabColor;

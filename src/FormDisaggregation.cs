@@ -156,7 +156,7 @@ public class FormDisaggregation : HelpAwareForm
             this.timeSeries.TryGetValue(cmbTarget.Text, out TimeSeriesType timeSeriesType);
             FunctionType function = timeSeriesType.Fn;
             string units = function.DataUnits;
-            if (!AppHelpers.EqualsIgnoreCaseTrimmed(units, "") && !AppHelpers.EqualsIgnoreCaseTrimmed(units, ""))
+            if (!AppHelpers.EqualsIgnoreCaseTrimmed(units, "mm") && !AppHelpers.EqualsIgnoreCaseTrimmed(units, "mm/hr"))
             {
                 if (!function.UnitsAre("in") && !function.UnitsAre("in/hr"))
                 {

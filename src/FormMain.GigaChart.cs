@@ -65,6 +65,9 @@ public partial class GigaChart : UserControl
         chart.PeAnnotation.Line.XAxisType.Clear();
     }
 
+    private static readonly MethodInfo ControlGetState = typeof(Control).GetMethod("GetState", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int) }, null);
+    private static readonly MethodInfo ControlSetState = typeof(Control).GetMethod("SetState", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(int), typeof(bool) }, null);
+
     private void ShowDefaultGraph()
     {
         var pending = true;
@@ -72,8 +75,8 @@ public partial class GigaChart : UserControl
         {
             // Bit 0x400000 of the control's private state is cleared through reflection before
             // each attempt. The draw repeats until that bit stays clear after a reset and redraw.
-            typeof(Control).InvokeMember("SetState", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod, null, Graph,
-                new object[] { 0x400000, false });
+            // Mono's Control has no private state members: there the state counts as clear.
+            ControlSetState?.Invoke(Graph, new object[] { 0x400000, false });
 
             Graph.Visible = true;
             Graph.PeFunction.Reset();
@@ -95,7 +98,7 @@ public partial class GigaChart : UserControl
             Graph.PeData.DateTimeMode = true;
             Graph.PeFunction.ReinitializeResetImage();
             Graph.Invalidate();
-            pending = (bool)typeof(Control).InvokeMember("GetState", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod, null, Graph, new object[] { 0x400000 });
+            pending = ControlGetState != null && (bool)ControlGetState.Invoke(Graph, new object[] { 0x400000 });
         }
 
         // The placeholder is reset again once the loop ends, so it leaves no settings behind for
@@ -751,7 +754,7 @@ public partial class GigaChart : UserControl
     {
         // This checks the same private 0x400000 state bit that ShowDefaultGraph clears. The
         // default graph is only redrawn when the bit is set.
-        if ((bool)typeof(Control).InvokeMember("GetState", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod, null, Graph, new object[] { 0x400000 }))
+        if (ControlGetState != null && (bool)ControlGetState.Invoke(Graph, new object[] { 0x400000 }))
         {
             ShowDefaultGraph();
         }

@@ -98,6 +98,8 @@ public class FormSelectEvents : Form
 			{
 				if (stormEvent.TotalDepth >= (float)this.numMinTotal.Value)
 				{
+					stormEvent.EndTime = stormEvent.StartTime + stormEvent.Duration;
+					this.formMain.Graph.EventsManager?.NormalizeEventTimes(stormEvent);
 					events.Add(stormEvent);
 				}
 			}

@@ -141,7 +141,10 @@ public class FormVideoSetup : Form
 		{
 			this.video.IsSetup = false;
 		}
-		this.layer.Invalidate();
+		else
+		{
+			this.layer.Invalidate();
+		}
 		base.OnFormClosed(e);
 	}
 

@@ -180,7 +180,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
     private void ApplyNodeTimeSeries(bool useAbsolute)
     {
-        foreach (int index in GetChemicalLayerIndices())
+        foreach (int index in GetLayerIndices())
         {
             if (seriesByLayer[index].Count != 0)
             {
@@ -195,7 +195,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
     private void ApplyLinkTimeSeries(bool useAbsolute)
     {
-        foreach (int index in GetLayerIndices())
+        foreach (int index in GetChemicalLayerIndices())
         {
             if (seriesByLayer[index].Count != 0)
             {

@@ -421,10 +421,12 @@ public partial class MapControl
 	internal List<LayerStyle> GradientStyles { get { return tracedPointSequences; } set { tracedPointSequences = value; } }
 
 	// The map as a painter and as a recordable layer: the edit overlay, the animation frame index
-	// counted from the end of the range, and the extent fitted to a screen rectangle.
+	// counted from the end of the range, the extent fitted to a screen rectangle, and the recording
+	// started once the video setup closes with Record.
 	void IGraphicsPainter.Paint(Graphics graphics) { DrawOverlay(graphics); }
 	int INamedLayer.GetLayerIndex() { return GetRemainingFrames(); }
 	void INamedLayer.SetLayerBounds(int left, int top, int width, int height, TGIS_Extent extent) { ZoomToScreenRect(left, top, width, height, extent); }
+	void INamedLayer.Invalidate() { ExitVideoMode(); }
 
 	// Old numbers of the state queries declared between GetEditStateInfo (12) and GetEditMode (24).
 	internal bool method_13() { return IsOptionChecked(); }

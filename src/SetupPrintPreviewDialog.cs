@@ -24,8 +24,8 @@ public class SetupPrintPreviewDialog : PrintPreviewDialog
 	public SetupPrintPreviewDialog()
 	{
         // Hook onto the custom buttons.
-		previewControl = (PrintPreviewControl)Controls[0];
-        var tool_strip = (ToolStrip)Controls[1];
+		previewControl = PrintPreviewControl;
+        var tool_strip = GetToolStrip(this);
         setupButton = new ToolStripButton();
         // Added after the built-in buttons at the end of the toolbar, behind a separator.
         setupButton.Image = (Image)PCSWMM.Properties.Resources.setup.ToBitmap();
@@ -55,6 +55,24 @@ public class SetupPrintPreviewDialog : PrintPreviewDialog
         };
         tool_strip.Items.RemoveAt(0);
         tool_strip.Items.Insert(0, custom_print_button);
+    }
+
+    /// <summary>
+    /// Gets the print preview's tool strip. Mono's print preview has a ToolBar instead, whose print
+    /// button does nothing: that button moves onto a tool strip placed above the toolbar.
+    /// </summary>
+    internal static ToolStrip GetToolStrip(PrintPreviewDialog dialog)
+    {
+        if (dialog.Controls[1] is ToolStrip toolStrip)
+        {
+            return toolStrip;
+        }
+        var tool_bar = (ToolBar)dialog.Controls[0];
+        toolStrip = new ToolStrip();
+        toolStrip.Items.Add(new ToolStripButton { Image = tool_bar.ImageList.Images[0], ToolTipText = tool_bar.Buttons[0].ToolTipText });
+        tool_bar.Buttons.RemoveAt(0);
+        dialog.Controls.Add(toolStrip);
+        return toolStrip;
     }
 
     /// <summary>
