@@ -144,14 +144,35 @@ namespace Gigasoft.ProEssentials
 
 		public ImageItems Image { get; }
 
-		/// <summary>Rebuilds the chart from its properties: nothing is laid out here.</summary>
+		/// <summary>
+		/// Rebuilds the chart from its properties. Nothing is drawn, but an automatic X scale
+		/// (ManualScaleControlX None) is laid out as the library does: ManualMinX and ManualMaxX take
+		/// the range of the X values (Xii where those are held), where the program reads the axis back.
+		/// </summary>
 		public void Reinitialize()
 		{
+			ConfigureGridItems axis = Chart.PeGrid.Configure;
+			BaseGraphDataItems data = Chart.PeData;
+			if (axis.ManualScaleControlX == ManualScaleControl.None && data.Points > 0)
+			{
+				double min, max;
+				if (data.UsingXDataii || data.Xii.Length() > 0)
+				{
+					GraphFunctionItems.GetDataRange(data.Xii, data.NullDataValueX, out min, out max);
+				}
+				else
+				{
+					GraphFunctionItems.GetDataRange(data.X, data.NullDataValueX, out min, out max);
+				}
+				axis.ManualMinX = min;
+				axis.ManualMaxX = max;
+			}
 		}
 
-		/// <summary>Rebuilds the chart and its image: nothing is laid out here.</summary>
+		/// <summary>Rebuilds the chart and its image, as Reinitialize: nothing is drawn.</summary>
 		public void ReinitializeResetImage()
 		{
+			Reinitialize();
 		}
 
 		/// <summary>Resets the rendering state: there is none here.</summary>
@@ -282,7 +303,7 @@ namespace Gigasoft.ProEssentials
 			}
 		}
 
-		private void GetDataRange<T>(PEDataArray<T> values, double nullValue, out double min, out double max) where T : IConvertible
+		internal static void GetDataRange<T>(PEDataArray<T> values, double nullValue, out double min, out double max) where T : IConvertible
 		{
 			min = double.MaxValue;
 			max = double.MinValue;

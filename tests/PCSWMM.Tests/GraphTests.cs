@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using PCSWMM.Enums;
+using Xunit;
+
+/// <summary>
+/// The graph panel as the main window builds it: a time-series file opened in it, series ticked in its
+/// tree, its analysis tabs, event selection, rainfall disaggregation and printing.
+/// </summary>
+public class GraphTests
+{
+    private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+    /// <summary>
+    /// Opens a project and, in the graph panel, a file of rainfall: R1 and R2 hourly in mm/hr (2, 3, 4
+    /// and 5 mm/hr from midnight each day for 3 days, R2 1.5 times R1), S1 every 15 minutes in mm.
+    /// Ticks the named series as a click on their check image does.
+    /// </summary>
+    private static GigaChart OpenRainfall(FormMain main, params string[] tick)
+    {
+        string inp = MainWindow.WriteInput("graph");
+        main.OpenProject(inp);
+        MainWindow.Pump(500);
+        var text = new StringBuilder("IDs:\tR1\tR2\r\nDate/Time\tRainfall\tRainfall\r\nM/d/yyyy H:mm\tmm/hr\tmm/hr\r\n");
+        for (int i = 0; i < 72; i++)
+        {
+            double r = i % 24 < 4 ? 2 + i % 24 : 0;
+            text.AppendFormat(CultureInfo.InvariantCulture, "{0:M/d/yyyy H:mm}\t{1}\t{2}\r\n", new DateTime(2020, 1, 1).AddHours(i), r, r * 1.5);
+        }
+        text.Append("\r\nIDs:\tS1\r\nDate/Time\tRainfall\r\nM/d/yyyy H:mm\tmm\r\n");
+        for (int i = 0; i < 288; i++)
+        {
+            text.AppendFormat(CultureInfo.InvariantCulture, "{0:M/d/yyyy H:mm}\t{1}\r\n", new DateTime(2020, 1, 1).AddMinutes(15 * i), i % 96 < 16 ? 1 + i % 4 : 0);
+        }
+        string tsf = Path.Combine(Path.GetDirectoryName(inp), "rain.tsf");
+        File.WriteAllText(tsf, text.ToString());
+        GigaChart graph = main.Graph;
+        graph.OpenFilePaths(new List<string> { tsf }, false);
+        var tree = (TreeView)typeof(GigaChart).GetField("fileTree", Any).GetValue(graph);
+        foreach (TreeNode function in tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "rain.tsf").Nodes[0].Nodes)
+        {
+            MainWindow.Call(graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(function, MouseButtons.Left, 1, 0, 0));
+            foreach (TreeNode series in function.Nodes.Cast<TreeNode>().Where(n => tick.Contains(n.Text)).ToList())
+            {
+                MainWindow.Call(graph, "ToggleNodeSelection", series);
+            }
+        }
+        MainWindow.Pump(300);
+        return graph;
+    }
+
+    /// <summary>
+    /// Dialogs the graph's jobs meet on the way: messages whose localized text is absent here (the
+    /// count of events found; the page layout's default object names, absent texts too), and the
+    /// closing window's question whether to save the project, answered with its second choice, don't
+    /// save. Error reports carry their own text and still fail the test.
+    /// </summary>
+    private static bool Passing(Form form)
+    {
+        if (form is FormMessage && MainWindow.Texts(form).Trim().Length == 0)
+        {
+            form.Close();
+            return true;
+        }
+        var choices = form.Controls.OfType<FlowLayoutPanel>().FirstOrDefault(p => p.FlowDirection == FlowDirection.TopDown);
+        if (form.GetType() != typeof(Form) || choices == null || choices.Controls.Count < 2) return false;
+        ((Button)choices.Controls[1]).PerformClick();
+        return true;
+    }
+
+    [Fact]
+    public void TickedSeriesFillTheChartItsStatisticsAndPrint()
+    {
+        int previewButtons = -1;
+        MainWindow.Run(main =>
+        {
+            GigaChart graph = OpenRainfall(main, "R1", "R2");
+            // Rainfall is drawn as steps: two points an hour.
+            Assert.Equal(2, graph.Graph.PeData.Subsets);
+            Assert.Equal(144, graph.Graph.PeData.Points);
+            Assert.Equal(3f, graph.Graph.PeData.Y[0, 2]);
+            Assert.Equal(4.5f, graph.Graph.PeData.Y[1, 2]);
+
+            // The statistics tab: each series' maximum (5 and 7.5 mm/hr) among its figures.
+            graph.control4_0.SelectedTab = (NTabPage)typeof(GigaChart).GetField("ntpObjective", Any).GetValue(graph);
+            MainWindow.Call(graph, "RefreshObjectiveFunction");
+            string figures = ((ObjFunction)typeof(GigaChart).GetField("objFn", Any).GetValue(graph)).ExportText;
+            Assert.Contains("\tR1\tR2", figures);
+            Assert.Contains("\t5\t7.5\r\n", figures);
+
+            // Print: the page layout window opens with its print preview built, whose tool strip has
+            // the program's print, page setup and copy buttons.
+            MainWindow.Call(graph, "CommandSave_Click", null, null);
+        }, onDialog: form =>
+        {
+            if (form is FormMessage && MainWindow.Texts(form).Contains("No printers are installed"))
+            {
+                form.Close(); // Mono's page settings on a machine without a printer: the page isn't laid out here
+                return true;
+            }
+            if (!(form is FormTemplate) || !form.Visible || !form.Enabled) return form is FormTemplate || Passing(form);
+            var preview = (CopyPrintPreviewDialog)typeof(FormTemplate).GetField("imageDialog", Any).GetValue(form);
+            previewButtons = preview?.Controls.OfType<ToolStrip>().Single().Items.Count ?? 0;
+            form.Close();
+            return true;
+        });
+        Assert.Equal(4, previewButtons);
+    }
+
+    [Fact]
+    public void RainfallEventsGetTheirEndAndMetricRainfallIsDisaggregated()
+    {
+        var events = new List<DisaggregationEngine.StormEvent>();
+        FileType result = null;
+        MainWindow.Run(main =>
+        {
+            GigaChart graph = OpenRainfall(main, "R1");
+            MainWindow.Call(graph.EventsManager, "autoSelectCommand_Click", null, null);
+            events.AddRange(((Dictionary<string, DisaggregationEngine.StormEvent>)typeof(EventsManager).GetField("events", Any).GetValue(graph.EventsManager)).Values);
+
+            graph.ShowGraphTool(GraphToolsTypes.RainfallDisaggregation);
+            result = main.GetContext().Files.FirstOrDefault(f => f.Name.StartsWith("R1-"));
+        }, onDialog: form =>
+        {
+            if (form is FormSelectEvents)
+            {
+                MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+            }
+            else if (form is FormDisaggregation && form.Visible)
+            {
+                var target = (ItemGridControl)typeof(FormDisaggregation).GetField("cmbTarget", Any).GetValue(form);
+                target.ApplyText("R1 (rain.tsf)");
+                var sources = (ThemedListBox)typeof(FormDisaggregation).GetField("lstSource", Any).GetValue(form);
+                sources.Items.Add(new NListBoxItem { Text = "S1 (rain.tsf)" });
+                MainWindow.Call(form, "btnDisaggregation_Click", null, EventArgs.Empty);
+            }
+            else return Passing(form);
+            return true;
+        });
+        // One event a day, from midnight to 4:00.
+        Assert.Equal(3, events.Count);
+        Assert.All(events, e => Assert.Equal(TimeSpan.FromHours(4), e.EndTime - e.StartTime));
+        Assert.Equal(new DateTime(2020, 1, 2, 4, 0, 0), events.OrderBy(e => e.StartTime).ElementAt(1).EndTime);
+        Assert.NotNull(result);
+        TimeSeriesType disaggregated = result.Fns[0].Locations[0];
+        Assert.Equal(TimeSpan.FromMinutes(15), disaggregated.Time[1] - disaggregated.Time[0]);
+    }
+}
