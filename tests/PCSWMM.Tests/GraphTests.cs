@@ -120,6 +120,7 @@ public class GraphTests
     {
         var events = new List<DisaggregationEngine.StormEvent>();
         FileType result = null;
+        bool asked = false;
         MainWindow.Run(main =>
         {
             GigaChart graph = OpenRainfall(main, "R1");
@@ -134,8 +135,9 @@ public class GraphTests
             {
                 MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
             }
-            else if (form is FormDisaggregation && form.Visible)
+            else if (form is FormDisaggregation && form.Visible && !asked)
             {
+                asked = true;
                 var target = (ItemGridControl)typeof(FormDisaggregation).GetField("cmbTarget", Any).GetValue(form);
                 target.ApplyText("R1 (rain.tsf)");
                 var sources = (ThemedListBox)typeof(FormDisaggregation).GetField("lstSource", Any).GetValue(form);
