@@ -15,6 +15,7 @@ public partial class FormMain {
 
     // A modal run needs the form to take focus; a silent run goes ahead anyway.
     if (modal && !CanFocus && !context.bool_1) {
+      context.method_0();
       return false;
     }
 
@@ -26,6 +27,7 @@ public partial class FormMain {
     if (!IsSwmmEngine() || GetProject() == null || gclass1_0 == null)
       if (!IsEpanetEngine()) {
         FormMessage.ShowTextWithIcon(KeyStore.FirstKey, MessageBoxIcon.Hand);
+        context.method_0();
         return false;
       }
 
@@ -34,20 +36,23 @@ public partial class FormMain {
       if (form is FormSensitivity) {
         var text = ModelConstants.ToShortTitle(Localizer2.GetLocalizedString("741"), false);
         FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+        context.method_0();
         return false;
       }
 
-    if (!GIStable.TryCommitGridEdit())
+    if (!GIStable.TryCommitGridEdit() || HasPendingEdits()) {
+      context.method_0();
       return false;
-
-    if (HasPendingEdits()) return false;
+    }
 
     if (GetActiveProject() != null && gclass1_0 != null) {
       // A run requested within one second of the last activity is ignored, which drops repeated
       // triggers.
       var elapsed = DateTime.Now - LastActivity;
-      if (elapsed.TotalSeconds < 1)
+      if (elapsed.TotalSeconds < 1) {
+        context.method_0();
         return false;
+      }
 
       context.bool_2 = Graph.IsShowScenariosChecked();
       context.bool_5 = ProjectCtrl.SaveEnabled;
@@ -144,6 +149,7 @@ public partial class FormMain {
       return context.long_0 == 0;
     }
 
+    context.method_0();
     return false;
   }
 

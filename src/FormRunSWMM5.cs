@@ -587,12 +587,18 @@ public class FormRunSWMM5 : Form
 	{
 		if (!stopRequested)
 		{
-			stopRequested = true;
-			if (!File.Exists(projectFile.OutputFilePath))
+			// The runner's window message with its exit code doesn't cross processes, so the run
+			// ends here as it does on that message, on the window's thread.
+			ExitCode = ((Process)sender).ExitCode;
+			BeginInvoke(new MethodInvoker(delegate
 			{
-				FormMessage.ShowTextWithIcon("Something went wrong with this project.", MessageBoxIcon.Hand);
-			}
-			BeginInvoke(new MethodInvoker(CloseForm));
+				if (!stopRequested)
+				{
+					FinishRun();
+					stopRequested = true;
+					ClearTaskbarProgress();
+				}
+			}));
 		}
 	}
 

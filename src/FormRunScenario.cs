@@ -86,15 +86,21 @@ public class FormRunScenario : Form
 				ProjectScenario scenario = scenarios[index];
 				lblStatus.Text = scenario.ToString();
 				lblStatus.Refresh();
-				if (scenario.Project != null && scenario.projectFile != null)
+				PCSWMM.TBaseProject project = scenario.Project ?? scenario.LoadProject(new StringBuilder());
+				if (project != null && scenario.projectFile != null)
 				{
-					using (FormRunSWMM5 form = new FormRunSWMM5(mainForm, scenario.Project, scenario.projectFile, true))
+					using (FormRunSWMM5 form = new FormRunSWMM5(mainForm, project, scenario.projectFile, true))
 					{
 						form.ShowDialog(this);
 					}
 				}
 			}
 			progressBar.Value = i + 1;
+		}
+		// The scenarios' results are loaded for comparison after the program's own scenario runs.
+		if (mainRun)
+		{
+			mainForm.gclass1_0.RegisterOutputFiles();
 		}
 		DialogResult = DialogResult.OK;
 	}

@@ -22,25 +22,25 @@ public partial class ProjectFile
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath))
 			{
 				var flag = !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath);
-				if (File.Exists(Scenarios[i].Project.OutputFilePath) && !fileIndex.ContainsKey(Scenarios[i].Project.OutputFilePath))
+				if (File.Exists(Scenarios[i].gclass1_0.OutputFilePath) && !fileIndex.ContainsKey(Scenarios[i].gclass1_0.OutputFilePath))
 				{
 					FileType fileType;
-					mainForm.GetContext().OpenFile(Scenarios[i].Project.OutputFilePath, false, flag, out fileType);
+					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.OutputFilePath, false, flag, out fileType);
 					// The index maps each path to its scenario index and stops the same file from
 					// being opened twice.
-					fileIndex.Add(Scenarios[i].Project.OutputFilePath, i);
+					fileIndex.Add(Scenarios[i].gclass1_0.OutputFilePath, i);
 				}
-				if (File.Exists(Scenarios[i].Project.ArmFilePath) && !fileIndex.ContainsKey(Scenarios[i].Project.ArmFilePath))
+				if (File.Exists(Scenarios[i].gclass1_0.ArmFilePath) && !fileIndex.ContainsKey(Scenarios[i].gclass1_0.ArmFilePath))
 				{
 					FileType fileType;
-					mainForm.GetContext().OpenFile(Scenarios[i].Project.ArmFilePath, false, flag, out fileType);
-					fileIndex.Add(Scenarios[i].Project.ArmFilePath, i);
+					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.ArmFilePath, false, flag, out fileType);
+					fileIndex.Add(Scenarios[i].gclass1_0.ArmFilePath, i);
 				}
-				if (File.Exists(Scenarios[i].Project.ExtraLayerPath) && !fileIndex.ContainsKey(Scenarios[i].Project.ExtraLayerPath))
+				if (File.Exists(Scenarios[i].gclass1_0.ExtraLayerPath) && !fileIndex.ContainsKey(Scenarios[i].gclass1_0.ExtraLayerPath))
 				{
 					FileType fileType;
-					mainForm.GetContext().OpenFile(Scenarios[i].Project.ExtraLayerPath, false, flag, out fileType);
-					fileIndex.Add(Scenarios[i].Project.ExtraLayerPath, i);
+					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.ExtraLayerPath, false, flag, out fileType);
+					fileIndex.Add(Scenarios[i].gclass1_0.ExtraLayerPath, i);
 				}
 			}
 		}
@@ -54,11 +54,11 @@ public partial class ProjectFile
 		{
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath))
 			{
-				if (mainForm.GetContext().TryFindFile(Scenarios[i].Project.OutputFilePath, out index))
+				if (mainForm.GetContext().TryFindFile(Scenarios[i].gclass1_0.OutputFilePath, out index))
 				{
 					mainForm.GetContext().Files.RemoveAt(index);
 				}
-				if (mainForm.GetContext().TryFindFile(Scenarios[i].Project.ExtraLayerPath, out index))
+				if (mainForm.GetContext().TryFindFile(Scenarios[i].gclass1_0.ExtraLayerPath, out index))
 				{
 					mainForm.GetContext().Files.RemoveAt(index);
 				}

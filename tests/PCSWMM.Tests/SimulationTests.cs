@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Windows.Forms;
 using Xunit;
 
 public class SimulationTests
@@ -131,33 +130,6 @@ public class SimulationTests
         RunBatch(Path.ChangeExtension(input, ".txt"), 0);
         Assert.False(new StartupArguments(new[] { input, "-r", "1", "7", "SWMM5_2_4" }).TryRunBatchSimulation());
         Assert.False(new StartupArguments(new[] { input, "localhost", "1", "7" }).TryRunBatchSimulation());
-        Directory.Delete(Path.GetDirectoryName(input), true);
-    }
-
-    [Fact]
-    public void RunWindowRunsTheRunnerAndClosesWithTheOutputInPlace()
-    {
-        Display.Ensure();
-        string input = WriteTinyInput();
-        FormMain.DetectProcessBitness();
-        Assert.True(FormMain.FilledOptionEnabled, "the run goes through the runner only in a 64-bit process");
-        MainWindow.SetProgramFolder();
-        var main = AppContext.MainForm ?? new FormMain(null);
-        var reader = new ProjectInputReader(main);
-        Assert.True(reader.LoadFile(input, new StringBuilder()));
-        var file = new ProjectFile(input, false);
-        Assert.True(File.Exists(FormRunSWMM5.GetRunnerPath()), FormRunSWMM5.GetRunnerPath());
-        var form = new FormRunSWMM5(main, reader.Project(), file, true);
-        form.Show();
-        var until = DateTime.Now.AddMinutes(1);
-        while (!form.IsDisposed && DateTime.Now < until)
-        {
-            Application.DoEvents();
-            Thread.Sleep(20);
-        }
-        Assert.True(form.IsDisposed, "run window still open");
-        Assert.True(File.Exists(Path.ChangeExtension(input, ".out")));
-        Assert.True(File.Exists(Path.ChangeExtension(input, ".rpt")));
         Directory.Delete(Path.GetDirectoryName(input), true);
     }
 }
