@@ -339,12 +339,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			gclass38_5 = new FieldCatalog.FieldDefinition[]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("458"), "TSDepth").method_9(Localizer2.GetLocalizedString("2195")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("468"), "TSFlooding").method_9(Localizer2.GetLocalizedString("2196")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("458"), "TSDepth").method_9(Localizer2.GetLocalizedString("2195")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("468"), "TSFlooding").method_9(Localizer2.GetLocalizedString("2196")),
 				new FieldCatalog.FieldDefinition(AppConstants.MessageTitleText, "TSHead").method_9(Localizer2.GetLocalizedString("2197")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2193"), "TSLInflow").method_9(Localizer2.GetLocalizedString("2198")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2194"), "TSTInflow").method_9(Localizer2.GetLocalizedString("2199")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1828"), "TSVolume").method_9(Localizer2.GetLocalizedString("2200")).method_12(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2193"), "TSLInflow").method_9(Localizer2.GetLocalizedString("2198")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2194"), "TSTInflow").method_9(Localizer2.GetLocalizedString("2199")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("1828"), "TSVolume").method_9(Localizer2.GetLocalizedString("2200")).method_12(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"))
 			};
 		}
 		return gclass38_5;
@@ -374,13 +374,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			gclass38_6 = new FieldCatalog.FieldDefinition[]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2202"), "TSCapacity").method_9(Localizer2.GetLocalizedString("2202")).method_12(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("458"), "TSDepth").method_9(Localizer2.GetLocalizedString("2203")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("905"), "TSFlow").method_9(Localizer2.GetLocalizedString("2204")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1452"), "TSFroudeNo").method_9(Localizer2.GetLocalizedString("1452")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("906"), "TSVelocity").method_9(Localizer2.GetLocalizedString("2206")).method_12(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10914"), "TSAbsFlow").method_9(Localizer2.GetLocalizedString("10915")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10916"), "TSAbsV").method_9(Localizer2.GetLocalizedString("10917")).method_12(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2202"), "TSCapacity").method_9(Localizer2.GetLocalizedString("2202")).method_12(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("458"), "TSDepth").method_9(Localizer2.GetLocalizedString("2203")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("905"), "TSFlow").method_9(Localizer2.GetLocalizedString("2204")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("1452"), "TSFroudeNo").method_9(Localizer2.GetLocalizedString("1452")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").method_9(Localizer2.GetLocalizedString("2206")).method_12(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10914"), "TSAbsFlow").method_9(Localizer2.GetLocalizedString("10915")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10916"), "TSAbsV").method_9(Localizer2.GetLocalizedString("10917")).method_12(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209"))
 			};
 		}
 		return gclass38_6;

@@ -112,7 +112,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         // subcatchment definitions.
         if (num >= 51006.0)
         {
-            LinkItems[3].DisplayName = Localizer2.GetLocalizedString("1828");
+            LinkItems[3].DisplayName = Localizer2.GetLocalizedName("1828");
 
             LinkItems[3].FieldName = "TSVolume";
 
@@ -121,7 +121,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         }
         else
         {
-            LinkItems[3].DisplayName = Localizer2.GetLocalizedString("1452");
+            LinkItems[3].DisplayName = Localizer2.GetLocalizedName("1452");
 
             LinkItems[3].FieldName = "TSFroudeNo";
 
