@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
 using PCSWMM;
 using Xunit;
 
@@ -33,6 +35,21 @@ public class RunTests
     /// <summary>Leaves the run windows to run; the other dialogs are closed as usual.</summary>
     private static bool KeepRunWindows(Form dialog) => dialog is FormRunSWMM5 || dialog is FormRunScenario;
 
+    private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+    /// <summary>Ticks the named nodes' depth series of a results file in the graph's tree, as clicks on their check images do.</summary>
+    private static List<TimeSeriesType> TickDepths(GigaChart graph, string output, params string[] nodes)
+    {
+        var tree = (TreeView)typeof(GigaChart).GetField("fileTree", Any).GetValue(graph);
+        TreeNode file = tree.Nodes.Cast<TreeNode>().Single(n => (n.Tag as FileType)?.FilePath == output);
+        TreeNode depth = file.Nodes.Cast<TreeNode>().Single(n => n.Text == AppConstants.SaveMenuLabel).Nodes.Cast<TreeNode>()
+            .Single(n => ((FunctionType)n.Tag).TypeIs(AppConstants.ConnectionLabel));
+        MainWindow.Call(graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(depth, MouseButtons.Left, 1, 0, 0));
+        foreach (TreeNode series in depth.Nodes.Cast<TreeNode>().Where(n => nodes.Contains(n.Text)).ToList())
+            MainWindow.Call(graph, "ToggleNodeSelection", series);
+        return (List<TimeSeriesType>)typeof(GigaChart).GetField("timeSeriesTypes", Any).GetValue(graph);
+    }
+
     private static FileType Registered(FormMain main, string path) =>
         main.GetContext().list_0.FirstOrDefault(f => AppHelpers.EqualsIgnoreCaseTrimmed(f.FilePath, path));
 
@@ -54,6 +71,42 @@ public class RunTests
     }
 
     [Fact]
+    public void ResultsReachTheGraphOfSelectedNodesItsExportAndTheProfile()
+    {
+        string folder = NewFolder();
+        string input = WriteProject(folder, "results");
+        string csv = Path.Combine(folder, "graph.csv");
+        var attached = new List<bool>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            GigaChart graph = main.Graph;
+            Assert.Equal(2, TickDepths(graph, Path.ChangeExtension(input, ".out"), "J1", "J2").Count);
+            Assert.Equal(2, graph.Graph.PeData.Subsets);
+            Assert.Equal(24, graph.Graph.PeData.Points);
+
+            // The graph's export as its save command writes it once the file is chosen: CSV (format 2).
+            FileType export = FileType.Create(csv);
+            graph.GetSelectedFunction(out FunctionType function, 0, true, true, false);
+            export.AddFunction(function);
+            Assert.True(graph.SaveFileByFormat(export, csv, 2));
+
+            // The profile of a conduit, drawn along C1 and C2, with the results attached.
+            main.HydraulicPanel.ShowProfileForLink(main.GetActiveProject().FindAnyLink("C1"));
+            main.HydraulicPanel.StartRender(true, true, null);
+            ProfileRenderer profile = main.HydraulicPanel.GetCurrentProfile();
+            attached.AddRange(profile.Nodes.Select(n => n.HasResults).Concat(profile.Conduits.Select(c => c.HasHeadResults)));
+        }, null, KeepRunWindows);
+        string[] lines = File.ReadAllLines(csv);
+        Assert.Equal(new[] { "IDs:", "J1 results", "J2 results" }, lines[0].Split('\t'));
+        Assert.Equal(24, lines.Skip(3).Count(line => line.Split('\t').Skip(1).SequenceEqual(new[] { "0", "0" })));
+        Assert.Equal(5, attached.Count);
+        Assert.All(attached, Assert.True);
+    }
+
+    [Fact]
     public void ScenarioRunRunsTheScenarioAndLoadsItsResults()
     {
         string folder = NewFolder();
@@ -68,7 +121,16 @@ public class RunTests
             FileType output = Registered(main, Path.ChangeExtension(scenario, ".out"));
             Assert.NotNull(output);
             Assert.True(output.IsScenario);
-            Assert.True(output.TryFindFunction(AppConstants.SaveMenuLabel, AppConstants.ConnectionLabel, out _));
+
+            // Compared in the graph: both scenarios shown, the series of J1 ticked in the project's results.
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            main.gclass1_0.Scenarios.ForEach(s => s.ShowFooter = true);
+            foreach (string command in new[] { "AutoRefreshCommand", "PropertiesCommand" })
+                ((NCommand)typeof(GigaChart).GetField(command, Any).GetValue(main.Graph)).Checked = true;
+            List<TimeSeriesType> shown = TickDepths(main.Graph, Path.ChangeExtension(input, ".out"), "J1");
+            Assert.Equal(new[] { "alt.out", "base.out" }, shown.Select(t => Path.GetFileName(t.Fn.TSFile.FilePath)).OrderBy(n => n));
+            Assert.All(shown, t => Assert.Equal(24, t.Value.Length));
+            Assert.Equal(2, main.Graph.Graph.PeData.Subsets);
         }, null, KeepRunWindows);
     }
 
