@@ -131,6 +131,12 @@ public class RunTests
             Assert.Equal(new[] { "alt.out", "base.out" }, shown.Select(t => Path.GetFileName(t.Fn.TSFile.FilePath)).OrderBy(n => n));
             Assert.All(shown, t => Assert.Equal(24, t.Value.Length));
             Assert.Equal(2, main.Graph.Graph.PeData.Subsets);
+
+            // Reopened, the project with two scenarios loads the other scenario's results again.
+            Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            Assert.True(Registered(main, Path.ChangeExtension(scenario, ".out"))?.IsScenario);
         }, null, KeepRunWindows);
     }
 
