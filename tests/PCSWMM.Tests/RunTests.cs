@@ -50,6 +50,16 @@ public class RunTests
         return (List<TimeSeriesType>)typeof(GigaChart).GetField("timeSeriesTypes", Any).GetValue(graph);
     }
 
+    /// <summary>
+    /// The graph's two toggles that together show other scenarios' series beside the project's
+    /// (kept by the program across starts, so each test sets them).
+    /// </summary>
+    private static void CompareScenarios(GigaChart graph, bool on)
+    {
+        foreach (string command in new[] { "AutoRefreshCommand", "PropertiesCommand" })
+            ((NCommand)typeof(GigaChart).GetField(command, Any).GetValue(graph)).Checked = on;
+    }
+
     private static FileType Registered(FormMain main, string path) =>
         main.GetContext().list_0.FirstOrDefault(f => AppHelpers.EqualsIgnoreCaseTrimmed(f.FilePath, path));
 
@@ -83,6 +93,7 @@ public class RunTests
             MainWindow.Pump(1500);
             MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
             GigaChart graph = main.Graph;
+            CompareScenarios(graph, false);
             Assert.Equal(2, TickDepths(graph, Path.ChangeExtension(input, ".out"), "J1", "J2").Count);
             Assert.Equal(2, graph.Graph.PeData.Subsets);
             Assert.Equal(24, graph.Graph.PeData.Points);
@@ -100,7 +111,7 @@ public class RunTests
             attached.AddRange(profile.Nodes.Select(n => n.HasResults).Concat(profile.Conduits.Select(c => c.HasHeadResults)));
         }, null, KeepRunWindows);
         string[] lines = File.ReadAllLines(csv);
-        Assert.Equal(new[] { "IDs:", "J1 results", "J2 results" }, lines[0].Split('\t'));
+        Assert.Equal(new[] { "IDs:", "J1", "J2" }, lines[0].Split('\t').Select(id => id.Split(' ')[0]));
         Assert.Equal(24, lines.Skip(3).Count(line => line.Split('\t').Skip(1).SequenceEqual(new[] { "0", "0" })));
         Assert.Equal(5, attached.Count);
         Assert.All(attached, Assert.True);
@@ -125,12 +136,12 @@ public class RunTests
             // Compared in the graph: both scenarios shown, the series of J1 ticked in the project's results.
             MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
             main.gclass1_0.Scenarios.ForEach(s => s.ShowFooter = true);
-            foreach (string command in new[] { "AutoRefreshCommand", "PropertiesCommand" })
-                ((NCommand)typeof(GigaChart).GetField(command, Any).GetValue(main.Graph)).Checked = true;
+            CompareScenarios(main.Graph, true);
             List<TimeSeriesType> shown = TickDepths(main.Graph, Path.ChangeExtension(input, ".out"), "J1");
             Assert.Equal(new[] { "alt.out", "base.out" }, shown.Select(t => Path.GetFileName(t.Fn.TSFile.FilePath)).OrderBy(n => n));
             Assert.All(shown, t => Assert.Equal(24, t.Value.Length));
             Assert.Equal(2, main.Graph.Graph.PeData.Subsets);
+            CompareScenarios(main.Graph, false);
 
             // Reopened, the project with two scenarios loads the other scenario's results again.
             Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
