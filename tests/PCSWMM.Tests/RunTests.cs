@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using Xunit;
+
+/// <summary>Simulation runs from the open project: the run command, scenario runs, and the start's -r -e.</summary>
+public class RunTests
+{
+    private const string Input =
+        "[TITLE]\r\nruns\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\nSTART_DATE 01/01/2024\r\nSTART_TIME 00:00:00\r\n" +
+        "REPORT_START_DATE 01/01/2024\r\nREPORT_START_TIME 00:00:00\r\nEND_DATE 01/01/2024\r\nEND_TIME 06:00:00\r\n" +
+        "REPORT_STEP 00:15:00\r\nROUTING_STEP 0:00:30\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\nJ2 9.5 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 9 FREE NO\r\n\r\n" +
+        "[CONDUITS]\r\nC1 J1 J2 50 0.013 0 0 0 0\r\nC2 J2 O1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 1 0 0 0 1\r\nC2 CIRCULAR 1 0 0 0 1\r\n\r\n" +
+        "[COORDINATES]\r\nJ1 0 0\r\nJ2 50 0\r\nO1 100 0\r\n";
+
+    private static string WriteProject(string folder, string name)
+    {
+        string input = Path.Combine(folder, name + ".inp");
+        File.WriteAllText(input, Input);
+        return input;
+    }
+
+    private static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "runs-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    /// <summary>Leaves the run windows to run; the other dialogs are closed as usual.</summary>
+    private static bool KeepRunWindows(Form dialog) => dialog is FormRunSWMM5 || dialog is FormRunScenario;
+
+    private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+    /// <summary>Ticks the named nodes' depth series of a results file in the graph's tree, as clicks on their check images do.</summary>
+    private static List<TimeSeriesType> TickDepths(GigaChart graph, string output, params string[] nodes)
+    {
+        var tree = (TreeView)typeof(GigaChart).GetField("fileTree", Any).GetValue(graph);
+        TreeNode file = tree.Nodes.Cast<TreeNode>().Single(n => (n.Tag as FileType)?.FilePath == output);
+        TreeNode depth = file.Nodes.Cast<TreeNode>().Single(n => n.Text == AppConstants.SaveMenuLabel).Nodes.Cast<TreeNode>()
+            .Single(n => ((FunctionType)n.Tag).TypeIs(AppConstants.ConnectionLabel));
+        MainWindow.Call(graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(depth, MouseButtons.Left, 1, 0, 0));
+        foreach (TreeNode series in depth.Nodes.Cast<TreeNode>().Where(n => nodes.Contains(n.Text)).ToList())
+            MainWindow.Call(graph, "ToggleNodeSelection", series);
+        return (List<TimeSeriesType>)typeof(GigaChart).GetField("timeSeriesTypes", Any).GetValue(graph);
+    }
+
+    /// <summary>
+    /// The graph's two toggles that together show other scenarios' series beside the project's
+    /// (kept by the program across starts, so each test sets them).
+    /// </summary>
+    private static void CompareScenarios(GigaChart graph, bool on)
+    {
+        foreach (string command in new[] { "AutoRefreshCommand", "PropertiesCommand" })
+            ((NCommand)typeof(GigaChart).GetField(command, Any).GetValue(graph)).Checked = on;
+    }
+
+    private static FileType Registered(FormMain main, string path) =>
+        main.GetContext().list_0.FirstOrDefault(f => AppHelpers.EqualsIgnoreCaseTrimmed(f.FilePath, path));
+
+    [Fact]
+    public void RunCommandRunsTheProjectThroughTheRunnerAndLoadsItsResults()
+    {
+        string input = WriteProject(NewFolder(), "run");
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is FormRunSWMM5);
+            FileType output = Registered(main, Path.ChangeExtension(input, ".out"));
+            Assert.NotNull(output);
+            Assert.True(output.TryFindFunction(AppConstants.SaveMenuLabel, AppConstants.ConnectionLabel, out FunctionType depth));
+            Assert.Equal(new[] { "J1", "J2", "O1" }, depth.Locations.Select(l => l.ID));
+        }, null, KeepRunWindows);
+    }
+
+    [Fact]
+    public void ResultsReachTheGraphOfSelectedNodesItsExportAndTheProfile()
+    {
+        string folder = NewFolder();
+        string input = WriteProject(folder, "results");
+        string csv = Path.Combine(folder, "graph.csv");
+        var attached = new List<bool>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            GigaChart graph = main.Graph;
+            CompareScenarios(graph, false);
+            Assert.Equal(2, TickDepths(graph, Path.ChangeExtension(input, ".out"), "J1", "J2").Count);
+            Assert.Equal(2, graph.Graph.PeData.Subsets);
+            Assert.Equal(24, graph.Graph.PeData.Points);
+
+            // The graph's export as its save command writes it once the file is chosen: CSV (format 2).
+            FileType export = FileType.Create(csv);
+            graph.GetSelectedFunction(out FunctionType function, 0, true, true, false);
+            export.AddFunction(function);
+            Assert.True(graph.SaveFileByFormat(export, csv, 2));
+
+            // The profile of a conduit, drawn along C1 and C2, with the results attached.
+            main.HydraulicPanel.ShowProfileForLink(main.GetActiveProject().FindAnyLink("C1"));
+            main.HydraulicPanel.StartRender(true, true, null);
+            ProfileRenderer profile = main.HydraulicPanel.GetCurrentProfile();
+            attached.AddRange(profile.Nodes.Select(n => n.HasResults).Concat(profile.Conduits.Select(c => c.HasHeadResults)));
+        }, null, KeepRunWindows);
+        string[] lines = File.ReadAllLines(csv);
+        Assert.Equal(new[] { "IDs:", "J1", "J2" }, lines[0].Split('\t').Select(id => id.Split(' ')[0]));
+        Assert.Equal(24, lines.Skip(3).Count(line => line.Split('\t').Skip(1).SequenceEqual(new[] { "0", "0" })));
+        Assert.Equal(5, attached.Count);
+        Assert.All(attached, Assert.True);
+    }
+
+    [Fact]
+    public void ScenarioRunRunsTheScenarioAndLoadsItsResults()
+    {
+        string folder = NewFolder();
+        string input = WriteProject(folder, "base"), scenario = WriteProject(folder, "alt");
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            main.gclass1_0.AddScenarioFiles(new[] { scenario }, false);
+            int index = main.gclass1_0.Scenarios.FindIndex(s => s.InputPath == scenario);
+            Assert.Equal(DialogResult.OK, main.RunScenario(new List<int> { index }, false));
+            FileType output = Registered(main, Path.ChangeExtension(scenario, ".out"));
+            Assert.NotNull(output);
+            Assert.True(output.IsScenario);
+
+            // Compared in the graph: both scenarios shown, the series of J1 ticked in the project's results.
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            main.gclass1_0.Scenarios.ForEach(s => s.ShowFooter = true);
+            CompareScenarios(main.Graph, true);
+            List<TimeSeriesType> shown = TickDepths(main.Graph, Path.ChangeExtension(input, ".out"), "J1");
+            Assert.Equal(new[] { "alt.out", "base.out" }, shown.Select(t => Path.GetFileName(t.Fn.TSFile.FilePath)).OrderBy(n => n));
+            Assert.All(shown, t => Assert.Equal(24, t.Value.Length));
+            Assert.Equal(2, main.Graph.Graph.PeData.Subsets);
+            CompareScenarios(main.Graph, false);
+
+            // Reopened, the project with two scenarios loads the other scenario's results again.
+            Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            Assert.True(Registered(main, Path.ChangeExtension(scenario, ".out"))?.IsScenario);
+        }, null, KeepRunWindows);
+    }
+
+    [Fact]
+    public void RunAndExitOptionsEndTheProgramWhenTheFileIsMissing()
+    {
+        string missing = Path.Combine(NewFolder(), "missing.inp");
+        // The refusals are shown and closed; the window then closes on its own, before the test's step runs.
+        Func<Form, bool> closeMessages = dialog => { dialog.Close(); return dialog is FormMessage; };
+        Exception failure = Record.Exception(() => MainWindow.Run(main => { }, new[] { "-f", missing, "-r", "-e" }, closeMessages));
+        Assert.NotNull(failure);
+        Assert.Contains("shown=False closed=True", failure.Message);
+    }
+}
