@@ -37,12 +37,12 @@ public class GisRasterTests
             RunTool(main, TToolsType.Delineation);
             subcatchments = ((TGIS_LayerVector)main.GisViewer.Get("Subcatchments")).Items.Count;
             Discard(main);
-        }, null, form => SetsSystem(form) || Once(form is FormDelineation, ref ran, () =>
+        }, null, Safe(form => Once(form is FormDelineation, ref ran, () =>
         {
             Field<Control>(form, "txtThreshold").Text = "0.5";
             form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnDelineate_Click", form, EventArgs.Empty)));
-        }));
-        Assert.True(ran);
+        })));
+        Assert.True(ran && dialogError == null, dialogError?.ToString());
         Assert.True(subcatchments >= 2, "subcatchments: " + subcatchments);
     }
 
@@ -64,15 +64,15 @@ public class GisRasterTests
             var layer = (TGIS_LayerVector)main.GisViewer.Get("contours");
             levels = layer.Loop().Cast<TGIS_Shape>().Select(s => Convert.ToDouble(s.GetField("ELEV"), CultureInfo.InvariantCulture)).Distinct().OrderBy(v => v).ToList();
             Discard(main);
-        }, null, form => Once(form is FormDEMContour, ref ran, () =>
+        }, null, Safe(form => Once(form is FormDEMContour, ref ran, () =>
         {
             var layers = Field<ItemGridControl>(form, "cmbContourLyr");
             layers.DisplayText("contours");
             MainWindow.Call(form, "cmbContourLyr_SelectedIndexChanged", null, null);
             Field<ItemGridControl>(form, "cmbAttributes").DisplayText("ELEV");
             form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnCreate_Click", form, EventArgs.Empty)));
-        }));
-        Assert.True(ran);
+        })));
+        Assert.True(ran && dialogError == null, dialogError?.ToString());
         // The valley runs from 100.25 to 113.05: every level found lies inside it, and there are several.
         Assert.True(levels.Count >= 3, "levels: " + string.Join(" ", levels));
         Assert.All(levels, v => Assert.InRange(v, 100.25, 113.05));
@@ -96,7 +96,7 @@ public class GisRasterTests
             RunTool(main, TToolsType.Points2DEM);
             grid = main.GisViewer.Get("surface") as TGIS_LayerPixel;
             Discard(main);
-        }, null, form => Once(form is FormPoints2DEM, ref ran, () =>
+        }, null, Safe(form => Once(form is FormPoints2DEM, ref ran, () =>
         {
             MainWindow.Call(Field<object>(form, "cmbPointLayer"), "DisplayText", "spots");
             MainWindow.Call(form, "cmbPointLyr_SelectedIndexChanged", form, EventArgs.Empty);
@@ -106,8 +106,8 @@ public class GisRasterTests
             Field<Control>(form, "txtCellsize").Text = "10";
             Field<Control>(form, "txtDEMPath").Text = output;
             form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnCreate_Click", form, EventArgs.Empty)));
-        }));
-        Assert.True(ran);
+        })));
+        Assert.True(ran && dialogError == null, dialogError?.ToString());
         Assert.NotNull(grid);
         // Inverse-distance values lie between the lowest and highest point.
         Assert.True(grid.BitWidth >= 10 && grid.MinHeight >= 10 && grid.MaxHeight <= 40 && grid.MaxHeight > grid.MinHeight, $"{grid.BitWidth} {grid.MinHeight}..{grid.MaxHeight}");
@@ -128,10 +128,10 @@ public class GisRasterTests
             main.ShowReprojectDialog();
             moved = ((TGIS_LayerVector)main.GisViewer.Get("Junctions")).FindFirst().GetPoint(0, 0);
             Discard(main);
-        }, null, form =>
+        }, null, Safe(form =>
         {
             if (!(form is FormReproject) || !form.Visible)
-                return SetsSystem(form);
+                return false;
             // One step a tick: all project layers, the target system (its own dialog), reproject.
             step++;
             if (step == 1)
@@ -144,7 +144,8 @@ public class GisRasterTests
             else if (step == 4)
                 form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnReprojectProject_Click", form, EventArgs.Empty)));
             return step < 5;
-        });
+        }));
+        Assert.True(dialogError == null, dialogError?.ToString());
         Assert.Equal(-79.389, moved.X, 3);
         Assert.Equal(43.612, moved.Y, 3);
     }
@@ -191,6 +192,21 @@ public class GisRasterTests
         Assert.NotNull(tiles);
         Assert.Contains("Url1=https://", tiles.Path);
         Assert.Equal(3857, tiles.CS.EPSG);
+    }
+
+    private static Exception dialogError;
+
+    /// <summary>A dialog handler whose failure is kept for the test, not thrown into the message
+    /// loop; the dialog is then left to be closed. A task dialog it leaves (such as a question on
+    /// closing) gets its last choice, so closing the window never waits on it.</summary>
+    private static Func<Form, bool> Safe(Func<Form, bool> handle)
+    {
+        dialogError = null;
+        return form =>
+        {
+            try { return handle(form) || SetsSystem(form); }
+            catch (Exception e) { dialogError = dialogError ?? e; return false; }
+        };
     }
 
     private static string system;
