@@ -273,12 +273,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	private static FieldCatalog.FieldDefinition[] GroundwaterSeriesDefs()
 	{
 		return gclass38_0 ?? (gclass38_0 = new FieldCatalog.FieldDefinition[] {
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2176"), "TSGWElev").method_9(Localizer2.GetLocalizedString("2176")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2177"), "TSGWFlow").method_9(Localizer2.GetLocalizedString("2181")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2179"), "TSRainfall").method_9(Localizer2.GetLocalizedString("2183")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2176"), "TSGWElev").method_9(Localizer2.GetLocalizedString("2176")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2177"), "TSGWFlow").method_9(Localizer2.GetLocalizedString("2181")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2179"), "TSRainfall").method_9(Localizer2.GetLocalizedString("2183")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
 			new FieldCatalog.FieldDefinition(GigaChart.RateLabel(), "TSRunoff").method_9(Localizer2.GetLocalizedString("2184")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2178"), "TSLosses").method_9(Localizer2.GetLocalizedString("2182")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2180"), "TSSnow").method_9(Localizer2.GetLocalizedString("2180")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2178"), "TSLosses").method_9(Localizer2.GetLocalizedString("2182")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2180"), "TSSnow").method_9(Localizer2.GetLocalizedString("2180")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
 		});
 	}
 
@@ -311,14 +311,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			string format = " ({0})";
 			gclass38_1 = new FieldCatalog.FieldDefinition[]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2176"), "TSGWElev").method_9(Localizer2.GetLocalizedString("2176")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2177"), "TSGWFlow").method_9(Localizer2.GetLocalizedString("2181")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2179"), "TSRainfall").method_9(Localizer2.GetLocalizedString("2183")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2176"), "TSGWElev").method_9(Localizer2.GetLocalizedString("2176")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2177"), "TSGWFlow").method_9(Localizer2.GetLocalizedString("2181")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2179"), "TSRainfall").method_9(Localizer2.GetLocalizedString("2183")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
 				new FieldCatalog.FieldDefinition(GigaChart.RateLabel(), "TSRunoff").method_9(Localizer2.GetLocalizedString("2184")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3440"), "TSEvapLoss").method_9(Localizer2.GetLocalizedString("1528")).method_12(string.Format(format, Localizer2.GetLocalizedString("3234")), string.Format(format, Localizer2.GetLocalizedString("3235"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3440"), "TSEvapLoss").method_9(Localizer2.GetLocalizedString("1528")).method_12(string.Format(format, Localizer2.GetLocalizedString("3234")), string.Format(format, Localizer2.GetLocalizedString("3235"))),
 				new FieldCatalog.FieldDefinition(AppConstants.ViewLabel, "TSInfil").method_9(Localizer2.GetLocalizedString("1529")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("632"), "TSMoisture").method_9(Localizer2.GetLocalizedString("985")).method_12(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2180"), "TSSnow").method_9(Localizer2.GetLocalizedString("2180")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("632"), "TSMoisture").method_9(Localizer2.GetLocalizedString("985")).method_12(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2180"), "TSSnow").method_9(Localizer2.GetLocalizedString("2180")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
 			};
 		}
 		return gclass38_1;
@@ -505,6 +505,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		gclass259_0 = new LayerSettings[AppConstants.ObjectTypeNames.Length];
 		layerVisibility = new Dictionary<string, bool>(StringComparer.InvariantCultureIgnoreCase);
 		highlightedTransects = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		// The colour presets are there before a project setup is read (an input file opened alone).
+		ResetStyleDefaults();
 		lblLocation.Text = "";
 		lblDeltaX.Text = Localizer2.GetLocalizedString("2878");
 		lblDeltaY.Text = Localizer2.GetLocalizedString("2879");

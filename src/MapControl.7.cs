@@ -1019,11 +1019,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 		if (mainForm.ModelBridge.gclass313_1.IsEnabled)
 		{
-			ApplyLinkTimeSeries(mainForm.ModelBridge.gclass313_1.UseAbsoluteRange);
+			ApplyNodeTimeSeries(mainForm.ModelBridge.gclass313_1.UseAbsoluteRange);
 		}
 		if (mainForm.ModelBridge.gclass313_2.IsEnabled)
 		{
-			ApplyNodeTimeSeries(mainForm.ModelBridge.gclass313_2.UseAbsoluteRange);
+			ApplyLinkTimeSeries(mainForm.ModelBridge.gclass313_2.UseAbsoluteRange);
 		}
 		if (mainForm.IsEpanetEngine())
 		{

@@ -268,7 +268,12 @@ namespace Nevron.UI.WinForm.Controls
 	{
 		private readonly NCommandCollection m_Commands;
 
-		public NCommandParent() { m_Commands = CreateCommandsCore(); }
+		public NCommandParent()
+		{
+			m_Commands = CreateCommandsCore();
+			// Command bars take a transparent back colour, over their parent's background.
+			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+		}
 
 		public NCommandCollection Commands => m_Commands;
 
