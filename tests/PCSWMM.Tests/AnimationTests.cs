@@ -27,9 +27,10 @@ public class AnimationTests
         type.IsInstanceOfType(parent) ? parent : parent.Controls.Cast<Control>().Select(c => Find(c, type)).FirstOrDefault(c => c != null);
 
     /// <summary>
-    /// The dialogs of the job: the run window runs; the animation pop-up takes node depth and link
-    /// flow (their result fields named by key: "458" and "905") and Apply; messages whose localized text
-    /// is absent here and the closing window's save question (don't save) pass.
+    /// The dialogs of the job: the run window runs; in the animation pop-up the user picks node depth
+    /// and link flow (the entries after "none": the first node and the third link result field) and
+    /// Apply; messages whose localized text is absent here and the closing window's save question
+    /// (don't save) pass.
     /// </summary>
     private static bool Dialogs(Form form)
     {
@@ -37,8 +38,8 @@ public class AnimationTests
         if (Find(form, typeof(FormAnimateProperties)) is FormAnimateProperties animate)
         {
             if (!form.Visible) return true;
-            ((ItemGridControl)typeof(FormAnimateProperties).GetField("cmbNodeAttribute", Any).GetValue(animate)).ApplyText("458");
-            ((ItemGridControl)typeof(FormAnimateProperties).GetField("cmbLinkAttribute", Any).GetValue(animate)).ApplyText("905");
+            ((ItemGridControl)typeof(FormAnimateProperties).GetField("cmbNodeAttribute", Any).GetValue(animate)).SetSelectedIndex(1);
+            ((ItemGridControl)typeof(FormAnimateProperties).GetField("cmbLinkAttribute", Any).GetValue(animate)).SetSelectedIndex(3);
             MainWindow.Call(animate, "btnApply_Click", null, EventArgs.Empty);
             return true;
         }
