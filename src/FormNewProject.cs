@@ -178,18 +178,10 @@ public class FormNewProject : System.Windows.Forms.Form
 		{
 		case ReportSection.Value0:
 		case ReportSection.Value1:
-			this.ProjectPath = this.txtLocation.Text;
-			// Only the model branch appends a backslash when one is missing; the Value2/Value3
-			// branches always insert one, so a folder ending in "\" gives a doubled separator
-			// there.
-			if (!this.ProjectPath.EndsWith("\\"))
-			{
-				this.ProjectPath += "\\";
-			}
 			// Model projects also reserve a .chi file beside the .inp. Example: folder C:\Proj and
 			// name Basin give C:\Proj\Basin.inp and C:\Proj\Basin.chi.
-			companionPath = this.ProjectPath + name + ".chi";
-			this.ProjectPath = this.ProjectPath + name + ".inp";
+			companionPath = System.IO.Path.Combine(this.txtLocation.Text, name + ".chi");
+			this.ProjectPath = System.IO.Path.Combine(this.txtLocation.Text, name + ".inp");
 			this.ProjectDescription = this.txtDesc.Text;
 			this.ProjectAbbreviation = this.txtAbbr.Text;
 			break;
@@ -201,10 +193,10 @@ public class FormNewProject : System.Windows.Forms.Form
 				switch (this.section)
 				{
 				case ReportSection.Value2:
-					this.ProjectPath = this.txtLocation.Text + "\\" + name + ".rap";
+					this.ProjectPath = System.IO.Path.Combine(this.txtLocation.Text, name + ".rap");
 					break;
 				case ReportSection.Value3:
-					this.ProjectPath = this.txtLocation.Text + "\\" + name + ".tsp";
+					this.ProjectPath = System.IO.Path.Combine(this.txtLocation.Text, name + ".tsp");
 					break;
 				default:
 					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("895"), System.Windows.Forms.MessageBoxIcon.Hand);

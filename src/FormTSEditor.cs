@@ -11,6 +11,8 @@ public class FormTSEditor : ProjectObjectEditorForm
 	public FormTSEditor(FormMain mainForm, bool selectMode, string title, string okText)
 		: base(mainForm, 22, selectMode, title, "Time Series", okText)
 	{
+		this.grid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_RowEndEdit);
+		this.grid.UserDeletingRow += new System.Windows.Forms.DataGridViewRowCancelEventHandler(this.grid_UserDeletingRow);
 	}
 
 	/// <summary>ID of the time series selected when the form opens.</summary>
@@ -33,10 +35,33 @@ public class FormTSEditor : ProjectObjectEditorForm
 		this.grid.Columns.Add("Date", "Date");
 		this.grid.Columns.Add("Time", "Time");
 		this.grid.Columns.Add("Value", "Value");
-		this.grid.ReadOnly = true;
+		this.grid.AllowUserToAddRows = true;
 		for (int i = 0; i < series.Values.Count; i++)
 		{
 			this.grid.Rows.Add(i < series.Dates.Count ? series.Dates[i] : string.Empty, i < series.Times.Count ? series.Times[i] : string.Empty, series.Values[i]);
+		}
+	}
+
+	/// <summary>An edited cell, or a value typed in the new last row, goes back to the series.</summary>
+	private void grid_RowEndEdit(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
+	{
+		TTimeseries series = this.Current as TTimeseries;
+		if (series == null || e.RowIndex < 0)
+		{
+			return;
+		}
+		object value = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
+		((IGrid)series).TrySetValue(e.RowIndex, e.ColumnIndex, value == null ? string.Empty : value.ToString().Trim());
+		this.Project.method_20(true);
+	}
+
+	private void grid_UserDeletingRow(object sender, System.Windows.Forms.DataGridViewRowCancelEventArgs e)
+	{
+		TTimeseries series = this.Current as TTimeseries;
+		if (series != null && !e.Row.IsNewRow)
+		{
+			series.RemoveRow(e.Row.Index);
+			this.Project.method_20(true);
 		}
 	}
 

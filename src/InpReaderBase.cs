@@ -342,6 +342,7 @@ public class InpReaderBase
 		if (!dictionary_0.ContainsKey(link.Node2) && tbaseProject_0.FindNode(link.Node2) == null) return method_4(3, link.Node2);
 		tbaseProject_0.Lists[listIndex].Add(id, link);
 		dictionary_1.Add(id, link);
+		link.AddToNodes(tbaseProject_0);
 		return 0;
 	}
 

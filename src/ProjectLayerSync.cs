@@ -796,6 +796,7 @@ public partial class ProjectLayerSync
 			text2 = text;
 		}
 		TLink tlink = tbaseProject.method_8(objectType, text2);
+		AppHelpers.CopyStringArray(tbaseProject.DefProp[objectType].Data, tlink.Data);
 		int obj;
 		if (this.formMain.IsEpanetEngine())
 		{

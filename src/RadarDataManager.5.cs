@@ -930,15 +930,15 @@ public partial class RadarDataManager
 				text3 = gClass.ReadValue(DownloadSection, ReducePolygonsKey, "false");
 				ImportEnabled = AppHelpers.ToBoolOrFalse(text3);
 				BuildProject();
-				// A missing data file is first created with defaults, and an existing one is
-				// loaded.
-				if (!File.Exists(GetDataFolder()))
-				{
-					FormOptions.SaveDefaults(GetDataFolder(), this);
-				}
-				else
+				// An existing data file is loaded, and a missing one is first created with
+				// defaults; with no station resolved yet there is no data file.
+				if (File.Exists(GetDataFolder()))
 				{
 					FormOptions.LoadOptions(GetDataFolder(), this);
+				}
+				else if (GetDataFolder() != null)
+				{
+					FormOptions.SaveDefaults(GetDataFolder(), this);
 				}
 				AnimationHours = AppHelpers.ToIntOrZero(gClass.ReadValue(GeneralCategory, AnimationHoursKey, "0"));
 				ExportEnabled = AppHelpers.ToBoolOrFalse(gClass.ReadValue(GeneralCategory, OverlayStormTrackingKey, "false"));

@@ -248,10 +248,12 @@ namespace PCSWMM
 			return GetUnitSystemText();
 		}
 
-		/// <summary>Sets the title of the model.</summary>
+		/// <summary>Sets the title of the model and the [TITLE] lines the writer takes.</summary>
 		internal void method_31(string title)
 		{
 			Title = title;
+			NotesObj.Lines = new List<string>(title.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
+			NotesObj.IsParsed = false;
 		}
 
 		/// <summary>Prepares the links of nodes and links for a script.</summary>
@@ -1000,19 +1002,19 @@ namespace PCSWMM
 		}
 
 		/// <summary>
-		/// Fills a grid with the IDs of a list and selects the named item (the first of a list of
-		/// names), or else the current item of the list.
+		/// Fills a grid with the objects of a list, shown by their IDs, and selects the named item
+		/// (the first of a list of names), or else the current item of the list.
 		/// </summary>
 		internal void method_38(ItemGrid grid, int listIndex, string selected)
 		{
 			if (grid == null || !HasList(listIndex)) return;
-			List<object> ids = new List<object>(Lists[listIndex].Keys);
+			List<object> ids = new List<object>(Lists[listIndex].Values);
 			grid.SetItems(ids);
 			int row = -1;
 			if (!string.IsNullOrEmpty(selected))
 			{
 				string first = selected.Split(new char[] { ',', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault()?.Trim();
-				row = ids.FindIndex(id => AppHelpers.EqualsIgnoreCaseTrimmed((string)id, first));
+				row = ids.FindIndex(id => AppHelpers.EqualsIgnoreCaseTrimmed(((TObject)id).ID, first));
 			}
 			if (row < 0) row = CurrentItem[listIndex];
 			if (row >= 0 && row < ids.Count) grid.SetSelectedRow(row);
@@ -1624,6 +1626,13 @@ namespace PCSWMM
 				else list.Add(pair.Key, pair.Value);
 			}
 			item.ID = newName;
+			// The map's name index of the object's layer follows, as the replace dialog renames it.
+			FormMain mainForm = AppContext.MainForm;
+			int layerIndex = IsEPANETProject ? listIndex : listIndex - 3;
+			if (IsCurrentProject && layerIndex >= 0 && layerIndex < mainForm.struct37_0.Length)
+			{
+				mainForm.struct37_0[layerIndex].method_8(oldName, newName);
+			}
 			ApplyEditAction(listIndex, oldName, newName);
 			method_20(false);
 		}

@@ -192,6 +192,12 @@ namespace PCSWMM
 			return ID;
 		}
 
+		/// <summary>Lists that hold the object (item grids) show its ID.</summary>
+		public override string ToString()
+		{
+			return ID;
+		}
+
 		#endregion
 
 		#region Map shape

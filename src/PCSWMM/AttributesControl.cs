@@ -1079,6 +1079,7 @@ namespace PCSWMM
                 if (this.formMain.UpdateShapeField(this.tgis_Shape_0, item.method_7(), ref text, false, true))
                 {
                     item.SetValue(text);
+                    this.MarkChanged(this.tgis_Shape_0.Layer);
                 }
                 return;
             }
@@ -1098,8 +1099,20 @@ namespace PCSWMM
                 {
                     item.SetValue(text);
                     this.formMain.RefreshAttributesAsync();
+                    this.MarkChanged(this.selectionLayer);
                 }
             }
+        }
+
+        /// <summary>Marks the project changed after a value edit, as the GIS table does.</summary>
+        private void MarkChanged(TGIS_LayerVector layer)
+        {
+            if (this.formMain.gclass309_0.method_8())
+                this.formMain.gclass309_0.method_5();
+            else if (this.formMain.IsSwmmEngine())
+                this.formMain.RefreshStatusSafe(this.formMain.IsKnownLayerName(layer.Name));
+            else if (this.formMain.IsEpanetEngine())
+                this.formMain.RefreshStatusSafe(ModelConstants.IsNodeLayerName(layer.Name));
         }
 
         /// <summary>Shows the properties of a point-of-interest group.</summary>

@@ -75,6 +75,13 @@ namespace PCSWMM
             switch (listIndex)
             {
                 case 2: RenameRaingage(oldName, newName); break;
+                // Subcatchments (captions) and nodes (translations) are renamed where other
+                // objects name them, as many renames at once are.
+                case 3: ApplyRenames(SingleRename(oldName, newName, false)); break;
+                case 4:
+                case 5:
+                case 6:
+                case 7: ApplyRenames(SingleRename(oldName, newName, true)); break;
                 case 15:
                 case 16:
                 case 17:
@@ -96,6 +103,13 @@ namespace PCSWMM
                 case 35: RenameGageLayerOtherField(oldName, newName); break;
                 case 36: RenameInletIds(oldName, newName); break;
             }
+        }
+        private static TranslationTables SingleRename(string oldName, string newName, bool isNode)
+        {
+            TranslationTables renames = new TranslationTables();
+            if (isNode) renames.AddTranslation(oldName, newName);
+            else renames.AddCaption(oldName, newName);
+            return renames;
         }
         /// <summary>
         /// A null or empty new name is stored as "*". Hydrograph raingage references are updated in
