@@ -111,13 +111,8 @@ public partial class FormMain
 	// Registers the shape's name in the name index of its layer.
 	internal void PrepareShape(TGIS_Shape shape) => ApplyShapeSettings(shape);
 
-	internal void RegisterShape(TGIS_Shape shape, bool register, StringBuilder messages, List<PCSWMM.LyrProp.TField> fields)
-	{
-		if (register)
-		{
-			ApplyShapeSettings(shape);
-		}
-	}
+	// A new shape of a model layer becomes a model object, its name indexed (see ProcessNewShape).
+	internal void RegisterShape(TGIS_Shape shape, bool overwrite, StringBuilder messages, List<PCSWMM.LyrProp.TField> fields) => gclass27_0.ProcessNewShape(shape, overwrite, messages, fields);
 
 	internal ShapeNameIndex[] LayerBindings => shapeNameIndexes;
 

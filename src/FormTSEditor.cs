@@ -11,9 +11,13 @@ public class FormTSEditor : ProjectObjectEditorForm
 	public FormTSEditor(FormMain mainForm, bool selectMode, string title, string okText)
 		: base(mainForm, 22, selectMode, title, "Time Series", okText)
 	{
-		this.grid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_RowEndEdit);
-		this.grid.UserDeletingRow += new System.Windows.Forms.DataGridViewRowCancelEventHandler(this.grid_UserDeletingRow);
+		this.grid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_RowsChanged);
+		this.grid.UserAddedRow += new System.Windows.Forms.DataGridViewRowEventHandler(this.grid_RowsChanged);
+		this.grid.RowsRemoved += new System.Windows.Forms.DataGridViewRowsRemovedEventHandler(this.grid_RowsChanged);
 	}
+
+	/// <summary>Set while the grid is cleared for another series.</summary>
+	private bool clearing;
 
 	/// <summary>ID of the time series selected when the form opens.</summary>
 	internal string string_8
@@ -25,8 +29,10 @@ public class FormTSEditor : ProjectObjectEditorForm
 	protected override void lstItems_SelectedIndexChanged(object sender, EventArgs e)
 	{
 		this.grid.EndEdit();
+		this.clearing = true;
 		this.grid.Rows.Clear();
 		this.grid.Columns.Clear();
+		this.clearing = false;
 		TTimeseries series = this.Current as TTimeseries;
 		if (series == null)
 		{
@@ -42,27 +48,35 @@ public class FormTSEditor : ProjectObjectEditorForm
 		}
 	}
 
-	/// <summary>An edited cell, or a value typed in the new last row, goes back to the series.</summary>
-	private void grid_RowEndEdit(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
+	/// <summary>
+	/// Edited, added and deleted rows go back to the series (its dates, times and values, one row
+	/// of the grid each), and the project is marked changed. Rows removed as the form is
+	/// disposed are no edit.
+	/// </summary>
+	private void grid_RowsChanged(object sender, EventArgs e)
 	{
 		TTimeseries series = this.Current as TTimeseries;
-		if (series == null || e.RowIndex < 0)
+		if (series == null || this.clearing || base.Disposing)
 		{
 			return;
 		}
-		object value = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
-		((IGrid)series).TrySetValue(e.RowIndex, e.ColumnIndex, value == null ? string.Empty : value.ToString().Trim());
+		series.Dates.Clear();
+		series.Times.Clear();
+		series.Values.Clear();
+		foreach (System.Windows.Forms.DataGridViewRow row in this.grid.Rows)
+		{
+			if (!row.IsNewRow)
+			{
+				series.AppendRow(new object[] { Cell(row, 0), Cell(row, 1), Cell(row, 2) });
+			}
+		}
 		this.Project.method_20(true);
 	}
 
-	private void grid_UserDeletingRow(object sender, System.Windows.Forms.DataGridViewRowCancelEventArgs e)
+	private static string Cell(System.Windows.Forms.DataGridViewRow row, int column)
 	{
-		TTimeseries series = this.Current as TTimeseries;
-		if (series != null && !e.Row.IsNewRow)
-		{
-			series.RemoveRow(e.Row.Index);
-			this.Project.method_20(true);
-		}
+		object value = row.Cells[column].Value;
+		return value == null ? string.Empty : value.ToString().Trim();
 	}
 
 	/// <summary>Nothing is cached; kept for the language change that resets all editors.</summary>

@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using PCSWMM;
+using TatukGIS.NDK;
+using Xunit;
+
+/// <summary>
+/// Project model jobs run in the main window as the start opens it: new projects, drawn links,
+/// links and their nodes, the property editor, renames and renumbering, and the object editors.
+/// </summary>
+public class ModelJobTests
+{
+    private const string Model = "[TITLE]\r\nJobs\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n" +
+        "[SUBCATCHMENTS]\r\nS1 RG1 J2 1 50 100 0.5 0\r\n\r\n[SUBAREAS]\r\nS1 0.01 0.1 0.05 0.05 25 OUTLET\r\n\r\n[INFILTRATION]\r\nS1 3 0.5 4 7 0\r\n\r\n" +
+        "[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\nJ2 9 2 0 0 0\r\nJ3 8.5 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
+        "[CONDUITS]\r\nC1 J1 J2 50 0.013 0 0 0 0\r\nC2 J2 J3 50 0.013 0 0 0 0\r\nC3 J3 O1 50 0.013 0 0 0 0\r\n\r\n" +
+        "[XSECTIONS]\r\nC1 STREET ST1\r\nC2 STREET ST1\r\nC3 CIRCULAR 0.5 0 0 0 1\r\n\r\n[STREETS]\r\nST1 6 0.15 0.02 0.016 0 0 2 4 0.02 0.016\r\n\r\n" +
+        "[INLETS]\r\nIN1 GRATE 2 0.5 P_BAR-50\r\n\r\n[INLET_USAGE]\r\nC1 IN1 J1\r\n\r\n[CURVES]\r\nSC1 Storage 0 10\r\nSC1 1 20\r\n\r\n" +
+        "[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nJ2 130 240\r\nJ3 160 280\r\nO1 190 320\r\n\r\n" +
+        "[POLYGONS]\r\nS1 60 260\r\nS1 120 260\r\nS1 120 300\r\n\r\n[SYMBOLS]\r\nRG1 90 210\r\n";
+
+    private static string WriteModel()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string inp = Path.Combine(folder, "jobs.inp");
+        File.WriteAllText(inp, Model);
+        return inp;
+    }
+
+    /// <summary>Opens the model in the main window as File > Open does.</summary>
+    private static string Open(FormMain main)
+    {
+        string inp = WriteModel();
+        main.OpenProject(inp);
+        MainWindow.Pump(300);
+        Assert.NotNull(main.GetProject()?.FindNode(4, "J1"));
+        return inp;
+    }
+
+    /// <summary>Closes the project without saving, as closing it and answering No does.</summary>
+    private static void Discard(FormMain main) => Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+
+    /// <summary>Sets a value in the property editor as its grid does for the shown shape.</summary>
+    private static void EditProperty(FormMain main, TGIS_Shape shape, string field, string value)
+    {
+        main.attrCtrl.method_44(shape);
+        object shown = main.attrCtrl.propGrid.SelectedObject;
+        TypeDescriptor.GetProperties(shown).Find(field, true).SetValue(shown, value);
+    }
+
+    /// <summary>
+    /// The dialog handler of MainWindow.Run for one kind of modal form: runs the job on it once,
+    /// after the handler returns (so that dialogs the job opens are handled too), keeps any
+    /// failure for the test, and closes it.
+    /// </summary>
+    private static Func<Form, bool> OnForm<T>(Action<T> job, List<Exception> failures) where T : Form
+    {
+        var handled = new HashSet<Form>();
+        return form =>
+        {
+            if (!(form is T typed)) return false;
+            if (handled.Add(form))
+            {
+                form.BeginInvoke(new Action(() =>
+                {
+                    try { job(typed); } catch (Exception e) { failures.Add(e); }
+                    if (!form.IsDisposed) form.Close();
+                }));
+            }
+            return true;
+        };
+    }
+
+    [Fact]
+    public void NewProjectsOpenWithTheirDescription()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "new-" + Guid.NewGuid().ToString("N"));
+        var failures = new List<Exception>();
+        string name = "fresh";
+        string inputPath = null, title = null, rapPath = null;
+        // The new-project dialog filled in and confirmed as a user does.
+        Func<Form, bool> onDialog = OnForm<FormNewProject>(form =>
+        {
+            Field<Control>(form, "txtName").Text = name;
+            Field<Control>(form, "txtLocation").Text = folder;
+            Field<Control>(form, "txtDesc").Text = "Fresh basin";
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+        }, failures);
+        MainWindow.Run(main =>
+        {
+            Assert.True(main.NewProject(ReportSection.Value0));
+            inputPath = main.gclass1_0.InputFilePath;
+            title = main.GetProject().Title;
+            Discard(main);
+        }, null, onDialog);
+        name = "storm";
+        MainWindow.Run(main =>
+        {
+            Assert.True(main.NewProject(ReportSection.Value2));
+            rapPath = main.gclass309_0.OutputPath;
+            Discard(main);
+        }, null, onDialog);
+        Assert.Empty(failures);
+        Assert.Equal(Path.Combine(folder, "fresh.inp"), inputPath);
+        Assert.Equal("Fresh basin", title);
+        string written = File.ReadAllText(inputPath);
+        Assert.Contains("Fresh basin", written.Substring(0, written.IndexOf("[OPTIONS]")));
+        Assert.Equal(Path.Combine(folder, "storm.rap"), rapPath);
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void DrawnConduitIsSavedAndReopened()
+    {
+        string inp = null;
+        var seen = new List<string>();
+        MainWindow.Run(main =>
+        {
+            inp = Open(main);
+            // A conduit drawn from J1 to J3, as the map's conduit tool hands a new arc on.
+            var layer = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
+            TGIS_Shape shape = layer.CreateShape(TGIS_ShapeType.Arc).MakeEditable();
+            shape.AddPart();
+            shape.AddPoint(new TGIS_Point(100, 200));
+            shape.AddPoint(new TGIS_Point(160, 280));
+            shape.SetField("InletNode", "J1");
+            shape.SetField("OutletNode", "J3");
+            main.gclass27_0.ProcessNewShape(shape, true, null, null);
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            TLink drawn = main.GetProject().FindLink(8, "C4");
+            seen.Add($"{drawn?.Node1} {drawn?.Node2} {main.gclass27_0.FindShapeInLayer(5, "C4")?.GetName()}");
+            Discard(main);
+        });
+        Assert.Equal(new[] { "J1 J3 C4" }, seen);
+        Assert.Contains("\nC4 ", File.ReadAllText(inp).Replace("\r", ""));
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    [Fact]
+    public void OpenedLinksJoinTheirNodesAndDualDrainageBuildsTheMajorSystem()
+    {
+        var failures = new List<Exception>();
+        string links = null;
+        int nodesBefore = 0, nodesAfter = 0, conduitsBefore = 0, conduitsAfter = 0;
+        MainWindow.Run(main =>
+        {
+            Open(main);
+            TProject project = main.GetProject();
+            links = string.Join(" ", project.FindNode(4, "J2").Links.Select(link => link.ID).OrderBy(id => id));
+            nodesBefore = project.Lists[4].Count;
+            conduitsBefore = project.Lists[8].Count;
+            // Tools > Dual drainage, run with the street the dialog offers.
+            MainWindow.Call(main, "ShowCreateMajorDialog");
+            nodesAfter = project.Lists[4].Count;
+            conduitsAfter = project.Lists[8].Count;
+            Discard(main);
+        }, null, OnForm<FormCreateMajor>(form => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty), failures));
+        Assert.Empty(failures);
+        Assert.Equal("C1 C2", links);
+        Assert.True(nodesAfter > nodesBefore && conduitsAfter > conduitsBefore, $"nodes {nodesBefore} -> {nodesAfter}, conduits {conduitsBefore} -> {conduitsAfter}");
+    }
+
+    [Fact]
+    public void PropertyEditorEditMarksTheProjectChanged()
+    {
+        var seen = new List<object>();
+        MainWindow.Run(main =>
+        {
+            Open(main);
+            seen.Add(main.HasUnsavedChanges());
+            EditProperty(main, main.gclass27_0.FindShapeInLayer(1, "J2"), "InvertElev", "7.5");
+            seen.Add(main.GetProject().FindNode(4, "J2").Data[7]);
+            seen.Add(main.HasUnsavedChanges());
+            Discard(main);
+        });
+        Assert.Equal(new object[] { false, "7.5", true }, seen);
+    }
+
+    [Fact]
+    public void RenamesAndRenumberingReachTheMapAndTheSavedFile()
+    {
+        string inp = null;
+        var seen = new List<string>();
+        MainWindow.Run(main =>
+        {
+            inp = Open(main);
+            // Renamed in the property editor: the map's name index and the subcatchment's outlet follow.
+            EditProperty(main, main.gclass27_0.FindShapeInLayer(5, "C2"), "Name", "C2X");
+            EditProperty(main, main.gclass27_0.FindShapeInLayer(1, "J2"), "Name", "J2R");
+            seen.Add($"{main.gclass27_0.FindShapeInLayer(5, "C2X")?.GetName()} {main.gclass27_0.FindShapeInLayer(5, "C2")?.GetName()} {main.GetProject().FindSubcatch("S1")?.Data[6]}");
+            Assert.True(main.SaveProject());
+            // Edit > Renumber on the junctions: N10, N15, N20 on the map as in the model.
+            MainWindow.Call(main, "ShowRenumber");
+            seen.Add(string.Join(" ", new[] { "N10", "N15", "N20", "J1" }.Select(id => main.gclass27_0.FindShapeInLayer(1, id)?.GetName() ?? "-")));
+            Discard(main);
+        }, null, OnForm<FormRenumber>(form =>
+        {
+            Field<ComboBox>(form, "cmbLayer").SelectedIndex = 1;
+            Field<TextBox>(form, "txtPrefix").Text = "N";
+            Field<NumericUpDown>(form, "numStart").Value = 10;
+            Field<NumericUpDown>(form, "numStep").Value = 5;
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+        }, new List<Exception>()));
+        string saved = File.ReadAllText(inp).Replace("\r", "");
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "C2X  J2R", "N10 N15 N20 -" }, seen);
+        Assert.Matches(@"\nS1\s+RG1\s+J2R\s", saved);
+        Assert.Matches(@"\nC2X\s+J2R\s+J3\s", saved);
+    }
+
+    [Fact]
+    public void ObjectEditorsGetObjectsAndWriteEditsBack()
+    {
+        var failures = new List<Exception>();
+        var seen = new List<string>();
+        Func<Form, bool> curve = OnForm<FormCurve>(form =>
+        {
+            MainWindow.Call(form, "lstCurve_MouseUp", null, null);
+            seen.Add((Field<DataGridView>(form, "grid").Tag as TCurve)?.ID);
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+        }, failures);
+        Func<Form, bool> inlet = OnForm<FormInlet>(form =>
+        {
+            MainWindow.Call(form, "lstInlet_MouseUp", null, null);
+            seen.Add((Field<ItemGrid>(form, "lstInlet").Tag as TInlet)?.ID + " " + Field<Control>(form, "txtName").Enabled);
+        }, failures);
+        Func<Form, bool> series = OnForm<FormTSEditor>(form =>
+        {
+            var grid = Field<DataGridView>(form, "grid");
+            Type(grid, 0, 2, "3.5");
+            Type(grid, grid.NewRowIndex, 1, "2:00");
+            Type(grid, 2, 2, "4.0");
+            grid.ClearSelection();
+            grid.Rows[1].Selected = true;
+            MainWindow.Call(grid, "ProcessDeleteKey", Keys.Delete);
+        }, failures);
+        MainWindow.Run(main =>
+        {
+            Open(main);
+            main.gclass27_0.ShowCurveFormFor(19, "SC1");
+            main.gclass27_0.ShowInletForm("IN1");
+            main.GetProject().HasChanged = false;
+            main.gclass27_0.ShowTimeSeriesForm("TS1");
+            var ts = (TTimeseries)main.GetProject().Lists[22]["TS1"];
+            seen.Add(string.Join(" ", ts.Times) + " | " + string.Join(" ", ts.Values) + " | " + main.GetProject().HasChanged);
+            Discard(main);
+        }, null, form => curve(form) || inlet(form) || series(form));
+        Assert.Empty(failures);
+        Assert.Equal(new[] { "SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True" }, seen);
+    }
+
+    /// <summary>Types a value into a cell of a grid as a user does, ending the edit.</summary>
+    private static void Type(DataGridView grid, int row, int column, string text)
+    {
+        grid.CurrentCell = grid[column, row];
+        grid.BeginEdit(true);
+        grid.EditingControl.Text = text;
+        grid.EndEdit();
+    }
+
+    private static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+}
