@@ -61,18 +61,17 @@ public class FormRenumber : Form
 		long number = (long)this.numStart.Value;
 		long step = (long)this.numStep.Value;
 		// Two passes (through temporary names) so that a new ID may be an old ID of the same list.
-		// Each shape is looked up under the object's old ID, before any rename.
-		List<TatukGIS.NDK.TGIS_Shape> shapes = new List<TatukGIS.NDK.TGIS_Shape>();
 		for (int i = 0; i < ids.Count; i++)
 		{
-			shapes.Add(project.Lists[listIndex][ids[i]].GetShape());
 			project.method_47(listIndex, ids[i], "~renumber~" + i);
 		}
 		for (int i = 0; i < ids.Count; i++)
 		{
 			string newId = prefix + (number + step * i);
+			TObject item;
+			project.Lists[listIndex].TryGetValue("~renumber~" + i, out item);
 			project.method_47(listIndex, "~renumber~" + i, newId);
-			TatukGIS.NDK.TGIS_Shape shape = shapes[i];
+			TatukGIS.NDK.TGIS_Shape shape = item == null ? null : item.GetShape();
 			if (shape != null)
 			{
 				shape.MakeEditable().SetField("Name", newId);

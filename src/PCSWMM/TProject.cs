@@ -104,9 +104,11 @@ namespace PCSWMM
                 case 36: RenameInletIds(oldName, newName); break;
             }
         }
+        /// <summary>One rename as a table of many; a deleted object (no new name) gives an empty table.</summary>
         private static TranslationTables SingleRename(string oldName, string newName, bool isNode)
         {
             TranslationTables renames = new TranslationTables();
+            if (string.IsNullOrEmpty(newName)) return renames;
             if (isNode) renames.AddTranslation(oldName, newName);
             else renames.AddCaption(oldName, newName);
             return renames;

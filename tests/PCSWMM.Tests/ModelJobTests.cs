@@ -42,8 +42,15 @@ public class ModelJobTests
         return inp;
     }
 
-    /// <summary>Closes the project without saving, as closing it and answering No does.</summary>
-    private static void Discard(FormMain main) => Assert.True(main.CloseProjectInternal(false, false, false, false, true, null));
+    /// <summary>
+    /// A job in the main window that ends by closing its project without saving, as closing it
+    /// and answering No does, so that the window closes even when the job fails.
+    /// </summary>
+    private static Action<FormMain> Job(Action<FormMain> job) => main =>
+    {
+        try { job(main); }
+        finally { main.CloseProjectInternal(false, false, false, false, true, null); }
+    };
 
     /// <summary>Sets a value in the property editor as its grid does for the shown shape.</summary>
     private static void EditProperty(FormMain main, TGIS_Shape shape, string field, string value)
@@ -91,20 +98,18 @@ public class ModelJobTests
             Field<Control>(form, "txtDesc").Text = "Fresh basin";
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
         }, failures);
-        MainWindow.Run(main =>
+        MainWindow.Run(Job(main =>
         {
             Assert.True(main.NewProject(ReportSection.Value0));
             inputPath = main.gclass1_0.InputFilePath;
             title = main.GetProject().Title;
-            Discard(main);
-        }, null, onDialog);
+        }), null, onDialog);
         name = "storm";
-        MainWindow.Run(main =>
+        MainWindow.Run(Job(main =>
         {
             Assert.True(main.NewProject(ReportSection.Value2));
             rapPath = main.gclass309_0.OutputPath;
-            Discard(main);
-        }, null, onDialog);
+        }), null, onDialog);
         Assert.Empty(failures);
         Assert.Equal(Path.Combine(folder, "fresh.inp"), inputPath);
         Assert.Equal("Fresh basin", title);
@@ -119,7 +124,7 @@ public class ModelJobTests
     {
         string inp = null;
         var seen = new List<string>();
-        MainWindow.Run(main =>
+        MainWindow.Run(Job(main =>
         {
             inp = Open(main);
             // A conduit drawn from J1 to J3, as the map's conduit tool hands a new arc on.
@@ -137,8 +142,7 @@ public class ModelJobTests
             MainWindow.Pump(300);
             TLink drawn = main.GetProject().FindLink(8, "C4");
             seen.Add($"{drawn?.Node1} {drawn?.Node2} {main.gclass27_0.FindShapeInLayer(5, "C4")?.GetName()}");
-            Discard(main);
-        });
+        }));
         Assert.Equal(new[] { "J1 J3 C4" }, seen);
         Assert.Contains("\nC4 ", File.ReadAllText(inp).Replace("\r", ""));
         Directory.Delete(Path.GetDirectoryName(inp), true);
@@ -150,19 +154,18 @@ public class ModelJobTests
         var failures = new List<Exception>();
         string links = null;
         int nodesBefore = 0, nodesAfter = 0, conduitsBefore = 0, conduitsAfter = 0;
-        MainWindow.Run(main =>
+        MainWindow.Run(Job(main =>
         {
             Open(main);
             TProject project = main.GetProject();
             links = string.Join(" ", project.FindNode(4, "J2").Links.Select(link => link.ID).OrderBy(id => id));
             nodesBefore = project.Lists[4].Count;
             conduitsBefore = project.Lists[8].Count;
-            // Tools > Dual drainage, run with the street the dialog offers.
+            // The dual drainage command, run with the street and inlet the dialog offers.
             MainWindow.Call(main, "ShowCreateMajorDialog");
             nodesAfter = project.Lists[4].Count;
             conduitsAfter = project.Lists[8].Count;
-            Discard(main);
-        }, null, OnForm<FormCreateMajor>(form => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty), failures));
+        }), null, OnForm<FormCreateMajor>(form => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty), failures));
         Assert.Empty(failures);
         Assert.Equal("C1 C2", links);
         Assert.True(nodesAfter > nodesBefore && conduitsAfter > conduitsBefore, $"nodes {nodesBefore} -> {nodesAfter}, conduits {conduitsBefore} -> {conduitsAfter}");
@@ -172,15 +175,14 @@ public class ModelJobTests
     public void PropertyEditorEditMarksTheProjectChanged()
     {
         var seen = new List<object>();
-        MainWindow.Run(main =>
+        MainWindow.Run(Job(main =>
         {
             Open(main);
             seen.Add(main.HasUnsavedChanges());
             EditProperty(main, main.gclass27_0.FindShapeInLayer(1, "J2"), "InvertElev", "7.5");
             seen.Add(main.GetProject().FindNode(4, "J2").Data[7]);
             seen.Add(main.HasUnsavedChanges());
-            Discard(main);
-        });
+        }));
         Assert.Equal(new object[] { false, "7.5", true }, seen);
     }
 
@@ -189,7 +191,8 @@ public class ModelJobTests
     {
         string inp = null;
         var seen = new List<string>();
-        MainWindow.Run(main =>
+        var failures = new List<Exception>();
+        MainWindow.Run(Job(main =>
         {
             inp = Open(main);
             // Renamed in the property editor: the map's name index and the subcatchment's outlet follow.
@@ -197,18 +200,18 @@ public class ModelJobTests
             EditProperty(main, main.gclass27_0.FindShapeInLayer(1, "J2"), "Name", "J2R");
             seen.Add($"{main.gclass27_0.FindShapeInLayer(5, "C2X")?.GetName()} {main.gclass27_0.FindShapeInLayer(5, "C2")?.GetName()} {main.GetProject().FindSubcatch("S1")?.Data[6]}");
             Assert.True(main.SaveProject());
-            // Edit > Renumber on the junctions: N10, N15, N20 on the map as in the model.
+            // The renumber command on the junctions: N10, N15, N20 on the map as in the model.
             MainWindow.Call(main, "ShowRenumber");
             seen.Add(string.Join(" ", new[] { "N10", "N15", "N20", "J1" }.Select(id => main.gclass27_0.FindShapeInLayer(1, id)?.GetName() ?? "-")));
-            Discard(main);
-        }, null, OnForm<FormRenumber>(form =>
+        }), null, OnForm<FormRenumber>(form =>
         {
             Field<ComboBox>(form, "cmbLayer").SelectedIndex = 1;
             Field<TextBox>(form, "txtPrefix").Text = "N";
             Field<NumericUpDown>(form, "numStart").Value = 10;
             Field<NumericUpDown>(form, "numStep").Value = 5;
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
-        }, new List<Exception>()));
+        }, failures));
+        Assert.Empty(failures);
         string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal(new[] { "C2X  J2R", "N10 N15 N20 -" }, seen);
@@ -224,7 +227,7 @@ public class ModelJobTests
         Func<Form, bool> curve = OnForm<FormCurve>(form =>
         {
             MainWindow.Call(form, "lstCurve_MouseUp", null, null);
-            seen.Add((Field<DataGridView>(form, "grid").Tag as TCurve)?.ID);
+            seen.Add((Field<DataGridView>(form, "grid").Tag as TCurve)?.ID + " " + Field<ItemGrid[]>(form, "curveLists")[Field<int>(form, "currentKindIndex")].GetSelectedText());
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
         }, failures);
         Func<Form, bool> inlet = OnForm<FormInlet>(form =>
@@ -242,7 +245,7 @@ public class ModelJobTests
             grid.Rows[1].Selected = true;
             MainWindow.Call(grid, "ProcessDeleteKey", Keys.Delete);
         }, failures);
-        MainWindow.Run(main =>
+        MainWindow.Run(Job(main =>
         {
             Open(main);
             main.gclass27_0.ShowCurveFormFor(19, "SC1");
@@ -251,10 +254,9 @@ public class ModelJobTests
             main.gclass27_0.ShowTimeSeriesForm("TS1");
             var ts = (TTimeseries)main.GetProject().Lists[22]["TS1"];
             seen.Add(string.Join(" ", ts.Times) + " | " + string.Join(" ", ts.Values) + " | " + main.GetProject().HasChanged);
-            Discard(main);
-        }, null, form => curve(form) || inlet(form) || series(form));
+        }), null, form => curve(form) || inlet(form) || series(form));
         Assert.Empty(failures);
-        Assert.Equal(new[] { "SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True" }, seen);
+        Assert.Equal(new[] { "SC1 SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True" }, seen);
     }
 
     /// <summary>Types a value into a cell of a grid as a user does, ending the edit.</summary>

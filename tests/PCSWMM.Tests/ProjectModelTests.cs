@@ -61,37 +61,44 @@ RG1  90  210
     [Fact]
     public void RenamedJunctionRenamesTheConduitEnd()
     {
-        TProject project = ReadModel(out ProjectInputReader reader);
-        Assert.Empty(reader.list_0);
-        Assert.NotNull(project.FindRaingage("RG1"));
-        Assert.Equal("O1", project.FindNode(5, "O1").ID);
-        TLink conduit = project.FindLink(8, "C1");
-        Assert.Equal(new[] { "J1", "O1" }, new[] { conduit.Node1, conduit.Node2 });
+        // Read beside the project of the running main window, as the program reads a scenario.
+        MainWindow.Run(main =>
+        {
+            TProject project = ReadModel(out ProjectInputReader reader);
+            Assert.Empty(reader.list_0);
+            Assert.NotNull(project.FindRaingage("RG1"));
+            Assert.Equal("O1", project.FindNode(5, "O1").ID);
+            TLink conduit = project.FindLink(8, "C1");
+            Assert.Equal(new[] { "J1", "O1" }, new[] { conduit.Node1, conduit.Node2 });
 
-        Assert.True(project.method_43(4, "J1", "J7", out string message), message);
+            Assert.True(project.method_43(4, "J1", "J7", out string message), message);
 
-        Assert.Same(conduit, project.FindLink(8, "C1"));
-        Assert.Equal(new[] { "J7", "O1" }, new[] { conduit.Node1, conduit.Node2 });
-        Assert.Null(project.FindNode("J1"));
-        Assert.Equal("J7", project.FindNode(4, "J7").ID);
+            Assert.Same(conduit, project.FindLink(8, "C1"));
+            Assert.Equal(new[] { "J7", "O1" }, new[] { conduit.Node1, conduit.Node2 });
+            Assert.Null(project.FindNode("J1"));
+            Assert.Equal("J7", project.FindNode(4, "J7").ID);
+        });
     }
 
     [Fact]
     public void RefusedRenameChangesNothingAndDeletedNodeLeavesAnOpenEnd()
     {
-        TProject project = ReadModel(out _);
-        TLink conduit = project.FindLink(8, "C1");
+        MainWindow.Run(main =>
+        {
+            TProject project = ReadModel(out _);
+            TLink conduit = project.FindLink(8, "C1");
 
-        Assert.False(project.method_43(4, "J1", "O1", out string taken));
-        Assert.False(project.method_43(4, "J1", "J 2", out string spaced));
-        Assert.False(project.method_43(4, "J1", "", out string empty));
-        Assert.All(new[] { taken, spaced, empty }, text => Assert.False(string.IsNullOrEmpty(text)));
-        Assert.Equal(new[] { "J1", "O1" }, new[] { conduit.Node1, conduit.Node2 });
-        Assert.NotNull(project.FindNode(4, "J1"));
+            Assert.False(project.method_43(4, "J1", "O1", out string taken));
+            Assert.False(project.method_43(4, "J1", "J 2", out string spaced));
+            Assert.False(project.method_43(4, "J1", "", out string empty));
+            Assert.All(new[] { taken, spaced, empty }, text => Assert.False(string.IsNullOrEmpty(text)));
+            Assert.Equal(new[] { "J1", "O1" }, new[] { conduit.Node1, conduit.Node2 });
+            Assert.NotNull(project.FindNode(4, "J1"));
 
-        project.DeleteObject(5, "O1");
-        Assert.Null(project.FindNode("O1"));
-        Assert.Equal(new[] { "J1", "*" }, new[] { conduit.Node1, conduit.Node2 });
+            project.DeleteObject(5, "O1");
+            Assert.Null(project.FindNode("O1"));
+            Assert.Equal(new[] { "J1", "*" }, new[] { conduit.Node1, conduit.Node2 });
+        });
     }
 
     /// <summary>
