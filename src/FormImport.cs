@@ -83,6 +83,7 @@ public class FormImport : Form
 		{
 			this.treeItems = new NTreeViewEx();
 			this.treeItems.Dock = DockStyle.Fill;
+			this.treeItems.ItemCheckStyle = Nevron.UI.WinForm.Controls.ItemCheckStyle.Tristate;
 			host.Controls.Add(this.treeItems);
 			ProjectMerger.PopulateTree(this.treeItems);
 			return;
@@ -90,6 +91,7 @@ public class FormImport : Form
 		this.importToLayers = new ImportToLayers(this);
 		this.importToLayers.Dock = DockStyle.Fill;
 		host.Controls.Add(this.importToLayers);
+		this.importToLayers.ApplyTheme();
 		switch (this.sourceType)
 		{
 		case ImportSourceType.Database:
@@ -121,12 +123,12 @@ public class FormImport : Form
 			else
 			{
 				OpenFileDialog openFileDialog = new OpenFileDialog();
-				openFileDialog.Filter = this.sourceType == ImportSourceType.LandXML ? FormImport.LandXmlFilter() : "Input files (*.inp)|*.inp|All files (*.*)|*.*";
+				openFileDialog.Filter = this.sourceType == ImportSourceType.LandXML ? FormImport.LandXmlFilter() : this.sourceType == ImportSourceType.HECRAS ? HecRasMerger.GeometryFilter() : "Input files (*.inp)|*.inp|All files (*.*)|*.*";
 				if (openFileDialog.ShowDialog(this) != DialogResult.OK)
 				{
 					return;
 				}
-				ProjectMerger merger = this.sourceType == ImportSourceType.LandXML ? new LandXmlImporter(this) : new ProjectMerger(this);
+				ProjectMerger merger = this.sourceType == ImportSourceType.LandXML ? new LandXmlImporter(this) : this.sourceType == ImportSourceType.HECRAS ? new HecRasMerger(this) : new ProjectMerger(this);
 				merger.filePath = openFileDialog.FileName;
 				merger.LoadSelectedItems(this.treeItems);
 				merger.Execute();
@@ -196,6 +198,43 @@ public class FormImport : Form
 			connection?.Dispose();
 			return null;
 		}
+	}
+
+	/// <summary>
+	/// Reads a text table (.csv or .txt) without OLE DB, as FormOpenDatabase reads text data: the
+	/// delimiter is a tab if the text has one, else a comma, else spaces; the first line names the
+	/// columns, as the text driver's header row does. Null for any other file.
+	/// </summary>
+	internal static System.Data.DataTable ReadTextTable(string path)
+	{
+		string extension = Path.GetExtension(path).ToLowerInvariant();
+		if ((extension != ".csv" && extension != ".txt") || !File.Exists(path))
+		{
+			return null;
+		}
+		string text = File.ReadAllText(path);
+		char delimiter = text.Contains("\t") ? '\t' : (text.Contains(",") ? ',' : ' ');
+		string[] lines = text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+		System.Data.DataTable table = new System.Data.DataTable(Path.GetFileName(path).Replace('.', '#'));
+		for (int i = 0; i < lines.Length; i++)
+		{
+			string[] fields = lines[i].Split(new char[] { delimiter }, delimiter == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
+			if (i == 0)
+			{
+				foreach (string name in fields)
+				{
+					table.Columns.Add(name.Trim().Trim('"'));
+				}
+				continue;
+			}
+			object[] values = new object[table.Columns.Count];
+			for (int j = 0; j < fields.Length && j < values.Length; j++)
+			{
+				values[j] = fields[j].Trim().Trim('"');
+			}
+			table.Rows.Add(values);
+		}
+		return table;
 	}
 
 	/// <summary>
