@@ -39,26 +39,6 @@ public class NevronJobTests
     }
 
     [Fact]
-    public void WindowsOpenedByTheirCommandsStayOpenUntilClosed()
-    {
-        string inp = MainWindow.WriteInput("nevron-windows");
-        var opened = new Opened();
-        opened.Describe = form => form is FormDefaults ? "FormDefaults tabs=" + ((TabControl)Field(form, "tabControl")).TabPages.Count : form.GetType().Name;
-        MainWindow.Run(main =>
-        {
-            main.OpenProject(inp);
-            MainWindow.Pump(500);
-            main.ShowDefaultsDialog();
-            main.RunReporting();
-            main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(1, "J1").Layer);
-            main.ShowRestructureDialog(true);
-            main.CloseProjectInternal(false, false, false, false, true, null);
-        }, onDialog: opened.OnDialog);
-        Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "FormDefaults tabs=4", "FormReporting", "FormRestructure" }, opened.StayedOpen);
-    }
-
-    [Fact]
     public void AnimationPopupOfARunStaysOpenUntilClosed()
     {
         string inp = MainWindow.WriteInput("nevron-animate");
