@@ -19,7 +19,7 @@ public partial class FormMain
 
 	internal bool bool_15;
 
-	internal bool bool_33;
+	internal bool bool_33 => IsToolsBrowserShown;
 
 	internal bool HighlightSelection;
 

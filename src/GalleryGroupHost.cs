@@ -295,6 +295,7 @@ internal class GalleryGroupHost : Panel, ProjectListController
 		groups.Insert(index, group);
 		Controls.Add(group);
 		group.GalleryPanel().ItemSelectionChanged += OnItemSelectionChanged;
+		group.GalleryPanel().MouseDoubleClick += (sender, e) => AppContext.MainForm.BackstageView.LoadSelectedProject((NGalleryPanel)sender);
 	}
 
 	private void OnItemSelectionChanged(object sender, NGalleryItemSelectionChangedEventArgs e)

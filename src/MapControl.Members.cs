@@ -214,7 +214,7 @@ public partial class MapControl
 	private void printCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_36_Click(sender, e); }
 	private void firstMenuCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_41_Click(sender, e); }
 	private void extraCommandTwo_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_42_Click(sender, e); }
-	private void exportImageCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_45_Click(sender, e); }
+	private void exportImageCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_44_Click(sender, e); }
 	private void extraCommandOne_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_46_Click(sender, e); }
 	private void labelOptionOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_50_Click(sender, e); }
 	private void labelOptionTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_51_Click(sender, e); }
@@ -748,23 +748,6 @@ public partial class MapControl
 		mainForm.ResetViewerMode();
 	}
 
-	// The pan buttons move the map by a quarter of its visible extent.
-	private void panLeftCommand_Click(object sender, CommandEventArgs e) { PanMap(-0.25, 0.0); }
-	private void panRightCommand_Click(object sender, CommandEventArgs e) { PanMap(0.25, 0.0); }
-	private void panUpCommand_Click(object sender, CommandEventArgs e) { PanMap(0.0, 0.25); }
-	private void panDownCommand_Click(object sender, CommandEventArgs e) { PanMap(0.0, -0.25); }
-	private void PanMap(double xFraction, double yFraction)
-	{
-		TGIS_Extent extent = GisViewer.VisibleExtent;
-		double dx = (extent.XMax - extent.XMin) * xFraction;
-		double dy = (extent.YMax - extent.YMin) * yFraction;
-		extent.XMin += dx;
-		extent.XMax += dx;
-		extent.YMin += dy;
-		extent.YMax += dy;
-		GisViewer.VisibleExtent = extent;
-	}
-
 	// The Adjust mode's part of the edit panel is its undo toolbar.
 	internal StyledToolbar flowLayoutPanel3 { get { return editToolbar; } set { editToolbar = value; } }
 	private void DrawRotateHandle(Graphics graphics) { DrawRotationHandles(graphics); }
@@ -835,7 +818,7 @@ public partial class MapControl
 	{
 		return new NCommand[]
 		{
-			exitEditCommand, command39, saveCommand, command1, command2, command15, editCommand, drawCommand, command18, command21,
+			exitEditCommand, command39, command42, saveCommand, command1, command2, command3, command4, command5, command15, editCommand, drawCommand, command18, command21,
 			discardCommand, command35, command36, animateCommand, command38, command29, command27, command28, command30, command31,
 			clipboardCommand, command33
 		};

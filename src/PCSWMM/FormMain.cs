@@ -691,6 +691,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			}
 			Refresh();
 			OpenProjectFile2(projectPath);
+			ProjectCtrl.SetProjectLoaded(true);
 			StatusText2 = Path.GetDirectoryName(projectPath);
 			AppHelpers.WriteRegistryString(null, "General", "Open Project Folder", StatusText2);
 			if (currentProjectFile == null)

@@ -298,17 +298,17 @@ using Properties = PCSWMM.Properties;
 			flagCommand.Properties.MenuOptions.Shadow = false;
 
 			panLeftCommand = new NCommand();
-			panLeftCommand.Click += panLeftCommand_Click;
+			panLeftCommand.Click += addPolygonLayerCommand_Click;
 
 			panRightCommand = new NCommand();
-			panRightCommand.Click += panRightCommand_Click;
+			panRightCommand.Click += addPointLayerCommand_Click;
 
 			panUpCommand = new NCommand();
-			panUpCommand.Click += panUpCommand_Click;
+			panUpCommand.Click += addPatchLayerCommand_Click;
 
 			panDownCommand = new NCommand();
 			panDownCommand.Properties.BeginGroup = true;
-			panDownCommand.Click += panDownCommand_Click;
+			panDownCommand.Click += createGridCommand_Click;
 			ListBoxExtensions.AddCommands(flagCommand.Commands, new NCommand[] { panLeftCommand, panRightCommand, panUpCommand, panDownCommand });
 			flagCommand.Properties.BeginGroup = true;
 
