@@ -120,10 +120,10 @@ public partial class ProjectControl : UserControl, ITabHost
     this.nextStepCommand.Click += new CommandEventHandler(this.SetEndCommand_Click);
     this.prevStepCommand.Click += new CommandEventHandler(this.SetStartCommand_Click);
     this.exportCommand = new Nevron.UI.WinForm.Controls.NCommand();
-    this.exportCommand.Click += new CommandEventHandler(this.ncommand_7_Click);
+    this.exportCommand.Click += new CommandEventHandler(this.ApplyShiftCommand_Click);
     this.gclass84_0.Commands.Add(this.exportCommand);
     this.clearCommand = new Nevron.UI.WinForm.Controls.NCommand();
-    this.clearCommand.Click += new CommandEventHandler(this.ncommand_8_Click);
+    this.clearCommand.Click += new CommandEventHandler(this.ShiftForecastCommand_Click);
     this.gclass84_0.Commands.Add(this.clearCommand);
   }
 

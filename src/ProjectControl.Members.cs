@@ -152,11 +152,6 @@ public partial class ProjectControl
 
 	internal void ClearTree() => this.ClearGallery();
 
-	/// <summary>Export command of the file list's context menu.</summary>
-	private void ncommand_7_Click(object sender, CommandEventArgs e) => this.ExportRadarData();
-
-	/// <summary>Clear command of the file list's context menu.</summary>
-	private void ncommand_8_Click(object sender, CommandEventArgs e) => this.ResetFileList();
 	/// <summary>Key of the gallery item clicked last.</summary>
 	internal string GetSelectedItemName() => this.lastSelectedKey;
 
