@@ -31,8 +31,8 @@ public class FormNewLayer : Form
 	}
 
 	/// <summary>
-	/// Asks for the shape file of a new layer, and gives the layer that path and the file's name.
-	/// False when the user cancels.
+	/// Asks for the shape file of a new layer, gives the layer that path and the file's name and
+	/// adds it to the map, where the callers import it from. False when the user cancels.
 	/// </summary>
 	internal static bool CreateLayer(TatukGIS.NDK.TGIS_LayerVector layer, string defaultName)
 	{
@@ -47,6 +47,7 @@ public class FormNewLayer : Form
 			}
 			layer.Path = dialog.FileName;
 			layer.Name = Path.GetFileNameWithoutExtension(dialog.FileName);
+			AppContext.MainForm.GisViewer.Add(layer);
 			return true;
 		}
 	}

@@ -1491,11 +1491,15 @@ namespace Nevron.UI.WinForm.Controls
 			if (PlacementTarget != null)
 				location = PlacementTarget.PointToScreen(new Point(PlacementInfo.Offset.X, PlacementTarget.Height + PlacementInfo.Offset.Y));
 			window.Location = location;
-			if (Owner is Form owner)
-				window.Show(owner);
+			// Display returns once the pop-up closes (callers read the hosted control's choices and
+			// dispose it right after); a notification stays up by itself.
+			EventHandler displayed = null;
+			displayed = (s, e) => { window.VisibleChanged -= displayed; OnDisplayed(EventArgs.Empty); };
+			window.VisibleChanged += displayed;
+			if (this is NPopupNotify)
+				window.Show(Owner);
 			else
-				window.Show();
-			OnDisplayed(EventArgs.Empty);
+				window.ShowDialog(Owner);
 		}
 
 		public void Close()
@@ -1506,7 +1510,10 @@ namespace Nevron.UI.WinForm.Controls
 			Closing?.Invoke(this, e);
 			if (e.Cancel)
 				return;
-			window.Hide();
+			if (window.Modal)
+				window.DialogResult = DialogResult.Cancel;
+			else
+				window.Hide();
 			OnClosed(EventArgs.Empty);
 		}
 

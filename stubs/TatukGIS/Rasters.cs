@@ -1,6 +1,7 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): pixel (grid and image) layers kept in memory,
 // the GeoPackage and web layers. Reading and writing raster files, databases and web tiles is
-// plain: a source that can't be read leaves an empty layer. Only what the program calls.
+// plain: a source that can't be read leaves an empty layer; an image layer saves a blank image of
+// its size. Only what the program calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -177,6 +178,27 @@ namespace TatukGIS.NDK
 		{
 			pixelLock = null;
 			Recalculate();
+		}
+
+		/// <summary>An image layer (.png, .jpg, .bmp, .tif) is written at its size in its format;
+		/// the viewer draws nothing, so an image exported from it is blank.</summary>
+		public override void SaveData()
+		{
+			System.Drawing.Imaging.ImageFormat format;
+			switch ((System.IO.Path.GetExtension(Path ?? string.Empty) ?? string.Empty).ToLowerInvariant())
+			{
+				case ".png": format = System.Drawing.Imaging.ImageFormat.Png; break;
+				case ".jpg": case ".jpeg": format = System.Drawing.Imaging.ImageFormat.Jpeg; break;
+				case ".bmp": format = System.Drawing.Imaging.ImageFormat.Bmp; break;
+				case ".tif": case ".tiff": format = System.Drawing.Imaging.ImageFormat.Tiff; break;
+				default: format = null; break;
+			}
+			if (format != null)
+			{
+				using (var bitmap = new Bitmap(Math.Max(BitWidth, 1), Math.Max(BitHeight, 1)))
+					bitmap.Save(Path, format);
+			}
+			base.SaveData();
 		}
 
 		public void PutGrid(TGIS_Extent extent, float[][] values)

@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM.Enums;
+using Xunit;
+
+/// <summary>Commands of the main window and the map, clicked as their buttons and menu items are.</summary>
+public class CommandTests
+{
+    [Fact]
+    public void MapMenuExportsTheImageAndShowsTheLegend()
+    {
+        string inp = MainWindow.WriteInput("commands-map");
+        string image = Path.Combine(Path.GetDirectoryName(inp), "map.png");
+        bool legendShown = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp); // no .ini beside it: a new project
+            MainWindow.Pump(500);
+            MapControl map = main.MapPanel;
+            var legend = (NCommand)Field(map, "legendCommand");
+            legend.PerformClick();
+            legendShown = legend.Checked;
+            map.exportImageCommand.PerformClick();
+            Assert.Equal("J1", main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName());
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form => AnswerFileDialog(form, image) || Accept(form, "FormExportImage"));
+        Assert.True(legendShown);
+        Assert.True(File.Exists(image) && new FileInfo(image).Length > 0, "no image written");
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    [Fact]
+    public void MapCommandsAreOnTheBarAndTheNewLayerMenuCreatesLayers()
+    {
+        string inp = MainWindow.WriteInput("commands-layer");
+        string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
+        var onBar = new List<bool>();
+        bool created = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            MapControl map = main.MapPanel;
+            foreach (NCommand command in new[] { map.pageCommandTwo, map.pageCommandThree, map.editShapeCommand, map.extraCommandTwo })
+                onBar.Add(map.Commands.Commands.Contains(command));
+            map.panLeftCommand.PerformClick(); // the first item of the new-layer menu: a new polygon layer
+            created = main.GisViewer.Get("drawn") != null;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form => AnswerFileDialog(form, shp));
+        Assert.Equal(new[] { true, true, true, true }, onBar);
+        Assert.True(created, "no layer created");
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    [Fact]
+    public void ToolsButtonStartsAToolFromTheToolsBrowser()
+    {
+        string inp = MainWindow.WriteInput("commands-tools");
+        bool browserShown = false, validationOpen = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.MapPanel.exportCommand.PerformClick(); // the map's Tools button, with the tools browser on
+            MainWindow.Pump(300);
+            Form validation = Application.OpenForms.OfType<FormValidation>().FirstOrDefault();
+            validationOpen = validation != null;
+            validation?.Close();
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            var browser = form.Controls.OfType<toolsBrowser>().FirstOrDefault();
+            if (browser == null || browserShown) return false;
+            browserShown = true;
+            form.BeginInvoke((Action)(() => ClickTool(browser, TToolsType.Validation)));
+            return true;
+        });
+        Assert.True(browserShown && validationOpen, $"browser={browserShown} validation={validationOpen}");
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    [Fact]
+    public void RecentProjectOpensFromTheFileMenu()
+    {
+        string first = MainWindow.WriteInput("commands-recent");
+        string second = MainWindow.WriteInput("commands-other");
+        string title = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(first);
+            main.BackstageView.AddRecentFile(first, null);
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, second));
+            main.OpenProject(second);
+            MainWindow.Pump(300);
+            main.OpenBackstage(); // the file menu, on its recent projects
+            MainWindow.Pump(300);
+            var host = (GalleryGroupHost)Field(Field(main.BackstageView, "projectsPage"), "galleryPanel");
+            DraggableGalleryPanel panel = host.Panels.First(p => p.Items.Cast<NGalleryItem>().Any(i => Path.GetFileName((i as PackageGalleryItem)?.GetEntry()?.FilePath ?? "") == "commands-recent.inp"));
+            panel.Items.Cast<NGalleryItem>().First().Selected = true;
+            MainWindow.Call(panel, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+            MainWindow.Pump(300);
+            title = main.Text;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        });
+        Assert.EndsWith("commands-recent", title);
+        Directory.Delete(Path.GetDirectoryName(first), true);
+        Directory.Delete(Path.GetDirectoryName(second), true);
+    }
+
+    [Fact]
+    public void RadarPanelActsAfterAProjectWasClosedAndAnotherOpened()
+    {
+        string inp = MainWindow.WriteInput("commands-radar");
+        var messages = new List<string>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            MainWindow.Call(main.ProjectCtrl, "btnProperty_Click", main.ProjectCtrl, EventArgs.Empty);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            if (!(form is FormMessage)) return false;
+            messages.Add(MainWindow.Texts(form));
+            form.Close();
+            return true;
+        });
+        // With no radar data folder the panel's properties say so: the handler acted.
+        Assert.Single(messages);
+        Assert.DoesNotContain("Exception", messages[0]);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    /// <summary>Picks the tool in the tools browser as a click on its tile does.</summary>
+    private static void ClickTool(toolsBrowser browser, TToolsType tool)
+    {
+        var sections = (NListBox)Field(browser, "lstSection");
+        var tools = (NGalleryPanel)Field(browser, "lstTools");
+        for (int i = 0; i < sections.Items.Count; i++)
+        {
+            sections.SelectedIndex = i;
+            NGalleryItem item = tools.Items.Cast<NGalleryItem>().FirstOrDefault(x => Equals(x.Label.Tag, tool));
+            if (item != null)
+            {
+                MainWindow.Call(browser, "lstTools_ItemClick", tools, new NGalleryItemEventArgs(item));
+                return;
+            }
+        }
+        throw new InvalidOperationException(tool + " is not in the tools browser");
+    }
+
+    /// <summary>Types the file name into the file dialog and confirms it.</summary>
+    private static bool AnswerFileDialog(Form form, string path)
+    {
+        if (!form.GetType().FullName.Contains("CommonDialog")) return false;
+        var name = All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+        name.Text = path;
+        ((IButtonControl)form.AcceptButton).PerformClick();
+        return true;
+    }
+
+    private static bool Accept(Form form, string typeName)
+    {
+        if (form.GetType().Name != typeName) return false;
+        form.AcceptButton.PerformClick();
+        return true;
+    }
+
+    private static IEnumerable<Control> All(Control control) =>
+        control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+    private static object Field(object target, string name)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            if (f != null) return f.GetValue(target);
+        }
+        throw new MissingFieldException(name);
+    }
+}
