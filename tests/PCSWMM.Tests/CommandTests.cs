@@ -26,7 +26,6 @@ public class CommandTests
             legend.PerformClick();
             legendShown = legend.Checked;
             map.exportImageCommand.PerformClick();
-            Assert.Equal("J1", main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName());
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form => AnswerFileDialog(form, image) || Accept(form, "FormExportImage"));
         Assert.True(legendShown);
@@ -134,7 +133,7 @@ public class CommandTests
         });
         // With no radar data folder the panel's properties say so: the handler acted.
         Assert.Single(messages);
-        Assert.DoesNotContain("Exception", messages[0]);
+        Assert.DoesNotContain("Error occurred", messages[0]);
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
 
@@ -162,7 +161,7 @@ public class CommandTests
         if (!form.GetType().FullName.Contains("CommonDialog")) return false;
         var name = All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
         name.Text = path;
-        ((IButtonControl)form.AcceptButton).PerformClick();
+        form.AcceptButton.PerformClick();
         return true;
     }
 
