@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM;
+using PCSWMM.Enums;
+using Xunit;
+
+/// <summary>Imports into the open model through FormMain.ImportFrom and the import window it opens.</summary>
+public class ImportTests
+{
+    private const string Merged = "[TITLE]\r\nMerged\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ2 11.25 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO2 7.5 FREE NO\r\n\r\n" +
+        "[CONDUITS]\r\nC2 J2 O2 42.125 0.014 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC2 CIRCULAR 0.375 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ2 300 200\r\nO2 330 240\r\n";
+
+    [Fact]
+    public void MergedInputFileBringsTickedObjectsUnrounded()
+    {
+        string inp = MainWindow.WriteInput("merge");
+        string other = Path.Combine(Path.GetDirectoryName(inp), "other.inp");
+        File.WriteAllText(other, Merged);
+        string[] seen = null;
+        WithObjectLabels(() => MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ImportFrom(ImportSourceType.SWMM5);
+            TProject project = main.GetProject();
+            TLink conduit = project.FindLink(8, "C2");
+            seen = new[] { project.FindNode(4, "J2")?.Data[Index(FieldCatalog.JunctionFields(), "InvertElev")], conduit?.Data[Index(FieldCatalog.smethod_47(), "Roughness")],
+                conduit?.Data[Index(FieldCatalog.smethod_47(), "Length")], Convert.ToString(main.gclass27_0.FindShapeInLayer(5, "C2")?.GetField("Roughness"), System.Globalization.CultureInfo.InvariantCulture) };
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => TickAndImport(form, other, "L1", "L2", "L5")));
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "11.25", "0.014", "42.125", "0.014" }, seen);
+    }
+
+    [Fact]
+    public void HecRasGeometryFileBecomesReachesAndTransects()
+    {
+        string inp = MainWindow.WriteInput("hecras");
+        string geometry = Path.Combine(Path.GetDirectoryName(inp), "creek.g01");
+        File.WriteAllText(geometry, string.Join("\r\n", "Geom Title=Creek", "River Reach=Creek,Main", "Reach XY= 2",
+            Row(16, 100, 200, 300, 200), "Rch Text X Y=200,200", Section(200, 150, 12, 10), Section(100, 250, 11, 9)) + "\r\n");
+        string[] seen = null;
+        WithObjectLabels(() => MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ImportFrom(ImportSourceType.HECRAS);
+            TProject project = main.GetProject();
+            seen = new[] { string.Join(" ", project.Lists[24].Keys), string.Join(" ", project.Lists[4].Keys), string.Join(" ", project.Lists[5].Keys),
+                string.Join(" ", project.Lists[8].Values.Cast<TLink>().Select(l => l.ID + ":" + l.Node1 + ">" + l.Node2 + ":" + l.Data[16] + ":" + l.Data[22])) };
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => TickAndImport(form, geometry, "L1", "L2", "L5", "L24")));
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "100 200", "J1 J100 J200", "O1 OF1", "C1:J1>O1:CIRCULAR: CJ100:J100>OF1:IRREGULAR:100 CJ200:J200>J100:IRREGULAR:200" }, seen);
+    }
+
+    [Fact]
+    public void CsvTableOpensInTheImportWindowWithoutOleDb()
+    {
+        // The junction captions are localized texts, empty here, so the name and coordinate columns
+        // can't be matched and no object is made: the test stops at the table and its columns.
+        string inp = MainWindow.WriteInput("table");
+        string csv = Path.Combine(Path.GetDirectoryName(inp), "pts.csv");
+        File.WriteAllText(csv, "Name,X,Y,InvertElev,Depth\r\nJ5,150,260,4.25,1.5\r\nJ6,170,280,3.75,1.25\r\n");
+        string seen = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ImportFrom(ImportSourceType.ExcelAccess);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            if (!(form is FormImport) || form.Tag != null)
+                return form is FormImport || TickAndImport(form, csv);
+            form.Tag = "chosen";
+            form.BeginInvoke((Action)(() =>
+            {
+                object page = typeof(FormImport).GetField("importToLayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                foreach (NGalleryItem item in ((NGalleryPanel)Member(page, "lstLayers")).Items)
+                    item.Selected = ((LayerImportItem)item.Label.Tag).tgis_LayerVector_0 == AppContext.MainForm.gclass27_0.FindShapeInLayer(1, "J1").Layer;
+                MainWindow.Call(page, "lstLayers_ItemSelectionChanged", null, null);
+                MainWindow.Call(page, "OpenSourceDataFile");
+                var tables = (ComboBox)Member(page, "cmbTables");
+                tables.SelectedIndex = 0;
+                object current = Member(page, "currentItem");
+                var rows = (System.Data.Common.DbDataReader)MainWindow.Call(page, "OpenTableReader", current);
+                rows.Read();
+                seen = tables.Text + " " + string.Join(",", ((Dictionary<string, int>)Member(current, "columnIndexes")).Keys) + " " + rows.GetValue(3);
+                rows.Close();
+                form.Close();
+            }));
+            return true;
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal("pts#csv Name,X,Y,InvertElev,Depth 4.25", seen);
+    }
+
+    private static object Member(object owner, string name) =>
+        owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+
+    /// <summary>A cross-section at a river station, cut across the reach at x, with a channel from bed to bank.</summary>
+    private static string Section(int station, int x, int bank, int bed) => string.Join("\r\n",
+        "Type RM Length L Ch R = 1 ," + station + "     ,100,100,100", "XS GIS Cut Line=2", Row(16, x, 150, x, 250),
+        "#Sta/Elev= 4 ", Row(8, 0, bank, 10, bed, 20, bed, 30, bank), "#Mann= 3 , 0 , 0 ", Row(8, 0, .06, 0, 10, .035, 0, 20, .06, 0), "Bank Sta=10,20");
+
+    /// <summary>Numbers in fixed columns of the given width.</summary>
+    private static string Row(int width, params double[] values) =>
+        string.Concat(values.Select(v => v.ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(width)));
+
+    /// <summary>The position of a field in the object's Data.</summary>
+    private static int Index(FieldCatalog.FieldDefinition[] fields, string name) => Array.FindIndex(fields, f => f.string_1 == name);
+
+    /// <summary>
+    /// The localized texts are empty here, so the merge tree's object items (named by the toolbar
+    /// labels) get the names L0..L9 while the test runs, as a translation would give them.
+    /// </summary>
+    private static void WithObjectLabels(Action run)
+    {
+        FieldInfo cache = typeof(AppConstants).GetField("toolbarLabels", BindingFlags.NonPublic | BindingFlags.Static);
+        object before = cache.GetValue(null);
+        FieldInfo transects = typeof(ProjectControl).GetField("KeyStorage", BindingFlags.NonPublic | BindingFlags.Static);
+        object transectsBefore = transects.GetValue(null);
+        cache.SetValue(null, Enumerable.Range(0, 10).Select(i => "L" + i).ToArray());
+        transects.SetValue(null, "L24");
+        try { run(); }
+        finally { cache.SetValue(null, before); transects.SetValue(null, transectsBefore); }
+    }
+
+    /// <summary>
+    /// In the import window: ticks the named items of the merge tree and presses OK; in the file
+    /// dialog that OK opens, chooses <paramref name="file"/>.
+    /// </summary>
+    private static bool TickAndImport(Form form, string file, params string[] items)
+    {
+        if (form is FormImport && form.Visible && form.Tag == null)
+        {
+            form.Tag = "ticked";
+            var tree = (NTreeViewEx)typeof(FormImport).GetField("treeItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            if (tree != null)
+                foreach (NTreeNode node in Nodes(tree.Nodes))
+                    node.CheckState = items.Contains(node.Text) ? ItemCheckState.Checked : ItemCheckState.Unchecked;
+            form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty)));
+            return true;
+        }
+        if (form is FormImport)
+            return true;
+        if (form.GetType().Name == "DialogForm")
+        {
+            List<Control> controls = All(form).ToList();
+            controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+            controls.OfType<Button>().First(b => b.Text.Contains("Open")).PerformClick();
+            return true;
+        }
+        return false;
+    }
+
+    private static IEnumerable<NTreeNode> Nodes(System.Collections.IEnumerable nodes)
+    {
+        foreach (NTreeNode node in nodes)
+        {
+            yield return node;
+            foreach (NTreeNode child in Nodes(node.Nodes))
+                yield return child;
+        }
+    }
+
+    private static IEnumerable<Control> All(Control control)
+    {
+        foreach (Control child in control.Controls)
+        {
+            yield return child;
+            foreach (Control grandChild in All(child))
+                yield return grandChild;
+        }
+    }
+}
