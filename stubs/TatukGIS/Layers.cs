@@ -215,8 +215,8 @@ namespace TatukGIS.NDK
 				return;
 			}
 			FIsOpened = true;
-			// A layer given only a file takes the file's name, as an opened file layer does.
-			if (string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Path))
+			// A vector layer given only a file takes the file's name, as an opened file layer does.
+			if (this is TGIS_LayerVector && string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Path))
 			{
 				Name = System.IO.Path.GetFileNameWithoutExtension(Path);
 			}
