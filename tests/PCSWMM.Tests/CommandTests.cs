@@ -92,6 +92,7 @@ public class CommandTests
         MainWindow.Run(main =>
         {
             main.OpenProject(first);
+            AppHelpers.DeleteRegistryKey(null, "Recent Projects"); // earlier windows' entries
             main.BackstageView.AddRecentFile(first, null);
             Assert.True(main.CloseProjectInternal(true, false, true, true, false, second));
             main.OpenProject(second);
@@ -99,6 +100,7 @@ public class CommandTests
             main.OpenBackstage(); // the file menu, on its recent projects
             MainWindow.Pump(300);
             var host = (GalleryGroupHost)Field(Field(main.BackstageView, "projectsPage"), "galleryPanel");
+            host.method_25(); // the list as the registry now holds it (an earlier window may have built it)
             DraggableGalleryPanel panel = host.Panels.First(p => p.Items.Cast<NGalleryItem>().Any(i => Path.GetFileName((i as PackageGalleryItem)?.GetEntry()?.FilePath ?? "") == "commands-recent.inp"));
             panel.Items.Cast<NGalleryItem>().First().Selected = true;
             MainWindow.Call(panel, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
