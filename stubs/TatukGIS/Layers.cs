@@ -215,6 +215,11 @@ namespace TatukGIS.NDK
 				return;
 			}
 			FIsOpened = true;
+			// A vector layer given only a file takes the file's name, as an opened file layer does.
+			if (this is TGIS_LayerVector && string.IsNullOrEmpty(Name) && !string.IsNullOrEmpty(Path))
+			{
+				Name = System.IO.Path.GetFileNameWithoutExtension(Path);
+			}
 			setUp();
 			AfterSetUp();
 		}
