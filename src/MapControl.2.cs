@@ -501,7 +501,6 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		editState = new MapControl.EditState();
 		// Link, layer-visibility and transect keys are matched without regard to case.
 		editState.LinkMap = new Dictionary<string, MapControl.LinkInfo>(StringComparer.InvariantCultureIgnoreCase);
-		ResetStyleDefaults();
 		method_115();
 		gclass259_0 = new LayerSettings[AppConstants.ObjectTypeNames.Length];
 		layerVisibility = new Dictionary<string, bool>(StringComparer.InvariantCultureIgnoreCase);
