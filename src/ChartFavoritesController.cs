@@ -232,7 +232,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddRunoffBalanceFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedString("9575"));
+		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedName("9575"));
 		favorite.SetExcluded(true);
 		// Series, legend labels and colours are colon-separated, position by position. A series
 		// entry may be an expression of field names and numbers, such as "100-Imperv".
@@ -245,7 +245,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddImperviousFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedString("9576"));
+		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedName("9576"));
 		favorite.SetExcluded(true);
 		favorite.ChartSeries = "::Imperv:100-Imperv:::::::";
 		favorite.LegendLabels = "::Impervious:Pervious:::::::";
@@ -255,7 +255,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddInflowFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedString("9577"));
+		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedName("9577"));
 		favorite.SetExcluded(true);
 		favorite.ChartSeries = "::TotPrecip:TotalRunon:::::::";
 		favorite.LegendLabels = "::Precipitation:Runon:::::::";
@@ -265,7 +265,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddSubareaFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedString("9578"));
+		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedName("9578"));
 		favorite.SetExcluded(true);
 		favorite.ChartSeries = "::100 - Imperv:(100-ZeroImperv)/100*Imperv:ZeroImperv/100*Imperv::::::";
 		favorite.LegendLabels = "::Pervious area:Impervious area:Zero impervious area::::::";
@@ -275,7 +275,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddGroundwaterFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedString("9579"));
+		ChartFavorite favorite = new ChartFavorite(Localizer2.GetLocalizedName("9579"));
 		favorite.SetExcluded(true);
 		favorite.ChartSeries = "::GWEvap:GWSeep:GWFlow::::::";
 		favorite.LegendLabels = "::GW Evaporation:GW Seepage:GW Outflow::::::";
@@ -285,7 +285,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddLandUseFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("290")));
+		ChartFavorite favorite = new ChartFavorite(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedName("290")));
 		favorite.SetExcluded(true);
 		favorite.ChartSeries = "::LU_Commerc:LU_Highway:LU_Open_Go:LU_Residen:::::";
 		favorite.LegendLabels = "::Commercial/Institutional:Highway:Open/Golf:Residential:::::";
@@ -295,7 +295,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddFlowCapacityFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("3504")));
+		ChartFavorite favorite = new ChartFavorite(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedName("3504")));
 		favorite.SetExcluded(true);
 		favorite.ChartSeries = "::CapFlow:1 - CapFlow:::::::";
 		favorite.LegendLabels = "::Max/Full Flow:Capacity remaining:::::::";
@@ -305,7 +305,7 @@ public class ChartFavoritesController : FavoriteControl
 
 	private void AddDepthCapacityFavorite()
 	{
-		ChartFavorite favorite = new ChartFavorite(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("3505")));
+		ChartFavorite favorite = new ChartFavorite(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedName("3505")));
 		favorite.SetExcluded(true);
 		favorite.ChartSeries = "::CapDepth:1 - CapDepth:::::::";
 		favorite.LegendLabels = "::Max/Full Depth:1 - CapFlow:::::::";

@@ -68,6 +68,25 @@ public class NevronJobTests
     }
 
     [Fact]
+    public void PointLayerPropertiesStayOpenUntilClosed()
+    {
+        string inp = MainWindow.WriteInput("nevron-properties");
+        var opened = new Opened();
+        opened.Describe = form => form.GetType().Name + ":" + MainWindow.Texts(form).Contains("Circle");
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(1, "J1").Layer);
+            MainWindow.Call(main.MapPanel, "ncommand_36_Click", null, null);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: opened.OnDialog);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        // The popup of the junction layer, its point style listed by its item's tag.
+        Assert.Equal(new[] { "PopupWindow:True" }, opened.StayedOpen);
+    }
+
+    [Fact]
     public void NoteAddedToAJunctionIsSaved()
     {
         string inp = MainWindow.WriteInput("nevron-note");
