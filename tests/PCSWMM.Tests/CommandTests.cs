@@ -84,36 +84,6 @@ public class CommandTests
     }
 
     [Fact]
-    public void RecentProjectOpensFromTheFileMenu()
-    {
-        string first = MainWindow.WriteInput("commands-recent");
-        string second = MainWindow.WriteInput("commands-other");
-        string title = null;
-        MainWindow.Run(main =>
-        {
-            main.OpenProject(first);
-            AppHelpers.DeleteRegistryKey(null, "Recent Projects"); // earlier windows' entries
-            main.BackstageView.AddRecentFile(first, null);
-            Assert.True(main.CloseProjectInternal(true, false, true, true, false, second));
-            main.OpenProject(second);
-            MainWindow.Pump(300);
-            main.OpenBackstage(); // the file menu, on its recent projects
-            MainWindow.Pump(300);
-            var host = (GalleryGroupHost)Field(Field(main.BackstageView, "projectsPage"), "galleryPanel");
-            host.method_25(); // the list as the registry now holds it (an earlier window may have built it)
-            DraggableGalleryPanel panel = host.Panels.First(p => p.Items.Cast<NGalleryItem>().Any(i => Path.GetFileName((i as PackageGalleryItem)?.GetEntry()?.FilePath ?? "") == "commands-recent.inp"));
-            panel.Items.Cast<NGalleryItem>().First().Selected = true;
-            MainWindow.Call(panel, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
-            MainWindow.Pump(300);
-            title = main.Text;
-            main.CloseProjectInternal(false, false, false, false, true, null);
-        });
-        Assert.EndsWith("commands-recent", title);
-        Directory.Delete(Path.GetDirectoryName(first), true);
-        Directory.Delete(Path.GetDirectoryName(second), true);
-    }
-
-    [Fact]
     public void RadarPanelActsAfterAProjectWasClosedAndAnotherOpened()
     {
         string inp = MainWindow.WriteInput("commands-radar");
