@@ -63,6 +63,12 @@ internal static class MainWindow
                 shown = main.Visible;
                 try { whileShown(main); } catch (Exception ex) { failure = ex; }
                 main.Close();
+                if (closed) return;
+                // A refused close (a save prompt answered by the closing of dialogs, a busy window)
+                // fails the test and ends the loop, so that the next test starts on its own.
+                failure = failure ?? new Exception("the main window refused to close; open: " +
+                    string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)));
+                Application.ExitThread();
             };
             main.FormClosed += (s, e) => closed = true;
             start.Start();
