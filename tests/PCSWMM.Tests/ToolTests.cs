@@ -101,6 +101,42 @@ public class ToolTests
         Assert.True(opened);
     }
 
+    [Fact]
+    public void PipeSizingAfterARunKeepsTheJunctionDepths()
+    {
+        string inp = MainWindow.WriteInput("sizing");
+        File.WriteAllText(inp, File.ReadAllText(inp).Replace("FLOW_UNITS CMS\r\n", "FLOW_UNITS CMS\r\nEND_TIME 06:00:00\r\n"));
+        string[] saved = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            main.RunTool(TToolsType.PipeSizing);
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllLines(inp).Select(l => string.Join(" ", l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))).ToArray();
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            if (form is FormPipeSizing && form.Tag == null)
+            {
+                // The run gave no flow, so the minimum diameter (0.6 of the list) sizes C1.
+                form.Tag = "sized";
+                form.BeginInvoke((Action)(() =>
+                {
+                    MainWindow.Call(Field<Control>(form, "cmbMinDia"), "SelectedIndex", 6);
+                    MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty);
+                    MainWindow.Call(form, "btnApply_Click", form, EventArgs.Empty);
+                    form.Close();
+                }));
+            }
+            return form is FormRunSWMM5 || form is FormPipeSizing;
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Contains("J1 10 2 0 0 0", saved);
+        Assert.Contains("C1 CIRCULAR 0.6 0 0 0 1", saved);
+    }
+
     /// <summary>Runs with the licence that the start's check leaves in place once it has passed.</summary>
     private static void AfterLicenceCheck(Action run)
     {
