@@ -742,7 +742,7 @@ public partial class FormReplace : HelpAwareForm
 					{
 						text2 = text2.Substring(0, num);
 					}
-					stringBuilder.AppendLine(text2);
+					stringBuilder.Append(text2).Append("\r\n");
 				}
 			}
 		}

@@ -137,6 +137,30 @@ public class ToolTests
         Assert.Contains("C1 CIRCULAR 0.6 0 0 0 1", saved);
     }
 
+    [Fact]
+    public void SubcatchmentLengthFollowsAreaOverWidthWithNoErrorLog()
+    {
+        string inp = MainWindow.WriteInput("length");
+        File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG1 INTENSITY 0:05 1.0 TIMESERIES TS1\r\n\r\n[SUBCATCHMENTS]\r\nS1 RG1 J1 1.5 25 100 0.5 0\r\n\r\n" +
+            "[SUBAREAS]\r\nS1 0.01 0.1 0.05 0.05 25 OUTLET\r\n\r\n[INFILTRATION]\r\nS1 3.0 0.5 4 7 0\r\n\r\n[POLYGONS]\r\nS1 0 0\r\nS1 100 0\r\nS1 100 150\r\n");
+        var dialogs = new System.Collections.Generic.List<string>();
+        object length = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            // Width 100 -> 50 in the property editor: the Length field's expression gives 1.5 ha * 10000 / 50.
+            main.attrCtrl.method_44(main.gclass27_0.FindShapeInLayer(0, "S1"));
+            object shown = main.attrCtrl.propGrid.SelectedObject;
+            System.ComponentModel.TypeDescriptor.GetProperties(shown).Find("Width", true).SetValue(shown, "50");
+            length = main.gclass27_0.FindShapeInLayer(0, "S1").GetField("Length");
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => { dialogs.Add(form.GetType().Name + ": " + MainWindow.Texts(form)); return false; });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Empty(dialogs);
+        Assert.Equal(300.0, Convert.ToDouble(length));
+    }
+
     /// <summary>Runs with the licence that the start's check leaves in place once it has passed.</summary>
     private static void AfterLicenceCheck(Action run)
     {
