@@ -38,6 +38,57 @@ public class NevronJobTests
         }
     }
 
+    /// <summary>Opens a project, runs the command, and answers what each window it opened showed while it stayed open.</summary>
+    private static List<string> OpenedBy(Action<FormMain> command, Func<Form, string> describe)
+    {
+        string inp = MainWindow.WriteInput("nevron-window");
+        var opened = new Opened { Describe = describe };
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            command(main);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: opened.OnDialog);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        return opened.StayedOpen;
+    }
+
+    /// <summary>Clicks the backstage item of this kind, as the File tab's command does.</summary>
+    private static void Choose(FormMain main, string gallery, CategoryKind kind)
+    {
+        var panel = (NGalleryPanel)Field(main.BackstageView, gallery);
+        NGalleryItem item = panel.Items.Cast<NGalleryItem>().First(i => Equals(i.Label.Tag, kind));
+        MainWindow.Call(main.BackstageView, "galExit_ItemClick", panel, new NGalleryItemEventArgs(item));
+    }
+
+    [Fact]
+    public void DefaultsWindowShowsItsTabsUntilClosed()
+    {
+        var opened = OpenedBy(main => Choose(main, "galExit", CategoryKind.Option9),
+            form => form.GetType().Name + " tabs=" + ((TabControl)Field(form, "tabControl")).TabPages.Count);
+        Assert.Equal(new[] { "FormDefaults tabs=4" }, opened);
+    }
+
+    [Fact]
+    public void ReportDesignerShowsItsTabsUntilClosed()
+    {
+        var opened = OpenedBy(main => Choose(main, "galProfessional", CategoryKind.Option8),
+            form => form.GetType().Name + " tabs=" + ((NListBox)Field(form, "lstItems")).Items.Count);
+        Assert.Equal(new[] { "FormReporting tabs=8" }, opened);
+    }
+
+    [Fact]
+    public void RestructureWindowShowsTheLayersFieldsUntilClosed()
+    {
+        var opened = OpenedBy(main =>
+        {
+            main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(1, "J1").Layer);
+            MainWindow.Call(main.layerCtrl, "RestructureCommand_Click", null, null);
+        }, form => form.GetType().Name + " " + form.Text + " categories>0=" + (((NTreeView)Field(form, "lstFields")).Nodes.Count > 0));
+        Assert.Equal(new[] { "FormRestructure Junctions categories>0=True" }, opened);
+    }
+
     [Fact]
     public void AnimationPopupOfARunStaysOpenUntilClosed()
     {
