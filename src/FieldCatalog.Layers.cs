@@ -48,7 +48,7 @@ public static partial class FieldCatalog
 	}
 
 	/// <summary>
-	/// Maps the caption of each model field of the layer to its attribute name. Headings are left
+	/// Maps the caption (or, without one, the attribute name) of each model field of the layer to its attribute name. Headings are left
 	/// out, and so are the read-only fields unless withReadOnly is set. Existing entries stay.
 	/// </summary>
 	public static void smethod_74(TGIS_LayerVector layer, ref Dictionary<string, string> fields, bool withReadOnly)
@@ -69,9 +69,11 @@ public static partial class FieldCatalog
 				continue;
 			}
 			string name = definition.method_7();
-			if (!string.IsNullOrEmpty(name) && !fields.ContainsKey(definition.string_0))
+			// A field whose caption text is absent goes by its attribute name.
+			string caption = string.IsNullOrEmpty(definition.string_0) ? name : definition.string_0;
+			if (!string.IsNullOrEmpty(name) && !fields.ContainsKey(caption))
 			{
-				fields.Add(definition.string_0, name);
+				fields.Add(caption, name);
 			}
 		}
 	}

@@ -1648,16 +1648,17 @@ public class ImportToLayers : UserControl, IFavoriteStore
     private void ShowReport()
     {
         string text = "";
+        // The count lines decide whether there is a report, so without their texts their keys stand in.
         for (int i = 0; i < this.importItems.Count; i++)
         {
             if (this.importItems[i].CreatedCount > 0)
             {
-                text += string.Format(Localizer2.GetLocalizedString("360"), this.importItems[i].CreatedCount, this.importItems[i].tgis_LayerVector_0.Name);
+                text += string.Format(Localizer2.GetLocalizedName("360"), this.importItems[i].CreatedCount, this.importItems[i].tgis_LayerVector_0.Name);
             }
 
             if (this.importItems[i].UpdatedCount > 0)
             {
-                text += string.Format(Localizer2.GetLocalizedString("361"), this.importItems[i].UpdatedCount, this.importItems[i].tgis_LayerVector_0.Name);
+                text += string.Format(Localizer2.GetLocalizedName("361"), this.importItems[i].UpdatedCount, this.importItems[i].tgis_LayerVector_0.Name);
             }
         }
 

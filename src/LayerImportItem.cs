@@ -400,7 +400,8 @@ internal partial class LayerImportItem
 			ReportField item = CreateMapping(AppendDescription(field.Key), owner.NoMatchValue, field.Value);
 			// If no key matches, nameMappingIndex keeps its previous value, because
 			// RefreshMappings does not reset it to -1.
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(owner.ConfirmationText, field.Key))
+			// Without its caption text the name field goes by its attribute name (FieldCatalog.smethod_74).
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(string.IsNullOrEmpty(owner.ConfirmationText) ? "Name" : owner.ConfirmationText, field.Key))
 			{
 				nameMappingIndex = fieldMappings.Count;
 				nameFieldName = field.Value;

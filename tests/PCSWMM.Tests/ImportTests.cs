@@ -60,45 +60,51 @@ public class ImportTests
     }
 
     [Fact]
-    public void CsvTableOpensInTheImportWindowWithoutOleDb()
+    public void CsvTableOfJunctionsImportsIntoTheModel()
     {
-        // The junction captions are localized texts, empty here, so the name and coordinate columns
-        // can't be matched and no object is made: the test stops at the table and its columns.
         string inp = MainWindow.WriteInput("table");
         string csv = Path.Combine(Path.GetDirectoryName(inp), "pts.csv");
         File.WriteAllText(csv, "Name,X,Y,InvertElev,Depth\r\nJ5,150,260,4.25,1.5\r\nJ6,170,280,3.75,1.25\r\n");
-        string seen = null;
+        string saved = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
             main.ImportFrom(ImportSourceType.ExcelAccess);
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllText(inp).Replace("\r", "");
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form =>
+        }, null, form => ChooseAndImport(form, csv, 1, page =>
         {
-            if (!(form is FormImport) || form.Tag != null)
-                return form is FormImport || TickAndImport(form, csv);
-            form.Tag = "chosen";
-            form.BeginInvoke((Action)(() =>
-            {
-                object page = typeof(FormImport).GetField("importToLayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                foreach (NGalleryItem item in ((NGalleryPanel)Member(page, "lstLayers")).Items)
-                    item.Selected = ((LayerImportItem)item.Label.Tag).tgis_LayerVector_0 == AppContext.MainForm.gclass27_0.FindShapeInLayer(1, "J1").Layer;
-                MainWindow.Call(page, "lstLayers_ItemSelectionChanged", null, null);
-                MainWindow.Call(page, "OpenSourceDataFile");
-                var tables = (ComboBox)Member(page, "cmbTables");
-                tables.SelectedIndex = 0;
-                object current = Member(page, "currentItem");
-                var rows = (System.Data.Common.DbDataReader)MainWindow.Call(page, "OpenTableReader", current);
-                rows.Read();
-                seen = tables.Text + " " + string.Join(",", ((Dictionary<string, int>)Member(current, "columnIndexes")).Keys) + " " + rows.GetValue(3);
-                rows.Close();
-                form.Close();
-            }));
-            return true;
-        });
+            // The table's columns go to the junction fields of the same name.
+            MainWindow.Call(page, "OpenSourceDataFile");
+            ((ComboBox)Member(page, "cmbTables")).SelectedIndex = 0;
+        }));
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal("pts#csv Name,X,Y,InvertElev,Depth 4.25", seen);
+        Assert.Matches(@"\nJ5\s+4\.25\s+1\.5\s", saved);
+        Assert.Matches(@"\nJ6\s+3\.75\s+1\.25\s", saved);
+        Assert.Matches(@"\nJ5\s+150(\.0+)?\s+260(\.0+)?\s*\n", saved);
+    }
+
+    /// <summary>
+    /// In the layer import page: selects the model layer of the given index as the target, lets
+    /// <paramref name="source"/> choose its source and presses OK; in the file dialog, chooses <paramref name="file"/>.
+    /// </summary>
+    private static bool ChooseAndImport(Form form, string file, int layer, Action<object> source)
+    {
+        if (!(form is FormImport) || form.Tag != null)
+            return form is FormImport || TickAndImport(form, file);
+        form.Tag = "chosen";
+        form.BeginInvoke((Action)(() =>
+        {
+            object page = Member(form, "importToLayers");
+            foreach (NGalleryItem item in ((NGalleryPanel)Member(page, "lstLayers")).Items)
+                item.Selected = ((LayerImportItem)item.Label.Tag).tgis_LayerVector_0 == AppContext.MainForm.GetLayerByIndex(layer);
+            MainWindow.Call(page, "lstLayers_ItemSelectionChanged", null, null);
+            source(page);
+            MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty);
+        }));
+        return true;
     }
 
     private static object Member(object owner, string name) =>
