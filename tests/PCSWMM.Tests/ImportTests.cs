@@ -86,6 +86,32 @@ public class ImportTests
         Assert.Matches(@"\nJ5\s+150(\.0+)?\s+260(\.0+)?\s*\n", saved);
     }
 
+    [Fact]
+    public void PointShapefileImportsAsJunctions()
+    {
+        string inp = MainWindow.WriteInput("gis");
+        string shp = Path.Combine(Path.GetDirectoryName(inp), "manholes.shp");
+        NetTopologySuite.IO.Esri.Shapefile.WriteAllFeatures(new[] { Manhole("J5", 150, 260, 4.25, 1.5), Manhole("J6", 170, 280, 3.75, 1.25) }, shp);
+        string saved = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ImportFrom(ImportSourceType.GIS);
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllText(inp).Replace("\r", "");
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => ChooseAndImport(form, shp, 1, page => MainWindow.Call(page, "pageCommandTwo_Click", null, null)));
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Matches(@"\nJ5\s+4\.25\s+1\.5\s", saved);
+        Assert.Matches(@"\nJ6\s+3\.75\s+1\.25\s", saved);
+        Assert.Matches(@"\nJ6\s+170(\.0+)?\s+280(\.0+)?\s*\n", saved);
+    }
+
+    private static NetTopologySuite.Features.Feature Manhole(string name, double x, double y, double invert, double depth) =>
+        new NetTopologySuite.Features.Feature(new NetTopologySuite.Geometries.Point(x, y),
+            new NetTopologySuite.Features.AttributesTable { { "Name", name }, { "InvertElev", invert }, { "Depth", depth } });
+
     /// <summary>
     /// In the layer import page: selects the model layer of the given index as the target, lets
     /// <paramref name="source"/> choose its source and presses OK; in the file dialog, chooses <paramref name="file"/>.
