@@ -330,8 +330,9 @@ internal partial class LayerImportItem
 	/// </summary>
 	private void RemoveAreaFields()
 	{
-		targetFields.Remove(owner.ReportTitleText);
-		targetFields.Remove(owner.ReportHeaderText);
+		// X and Y go by caption, or by name where the caption text is absent.
+		RemoveField(FieldCatalog.smethod_30()[1]);
+		RemoveField(FieldCatalog.smethod_30()[2]);
 		if (layerIndex == 0 && formMain.IsSwmmEngine())
 		{
 			RemoveField(FieldCatalog.smethod_30()[24]);

@@ -76,8 +76,8 @@ public class ImportTests
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form => ChooseAndImport(form, csv, 1, page =>
         {
-            // The table's columns go to the junction fields of the same name.
-            MainWindow.Call(page, "OpenSourceDataFile");
+            // Choosing the table maps its columns to the junction fields of the same name.
+            MainWindow.Call(page, "pageCommandTwo_Click", null, null);
             ((ComboBox)Member(page, "cmbTables")).SelectedIndex = 0;
         }));
         Directory.Delete(Path.GetDirectoryName(inp), true);
