@@ -330,8 +330,9 @@ internal partial class LayerImportItem
 	/// </summary>
 	private void RemoveAreaFields()
 	{
-		targetFields.Remove(owner.ReportTitleText);
-		targetFields.Remove(owner.ReportHeaderText);
+		// X and Y go by caption, or by name where the caption text is absent.
+		RemoveField(FieldCatalog.smethod_30()[1]);
+		RemoveField(FieldCatalog.smethod_30()[2]);
 		if (layerIndex == 0 && formMain.IsSwmmEngine())
 		{
 			RemoveField(FieldCatalog.smethod_30()[24]);
@@ -400,7 +401,8 @@ internal partial class LayerImportItem
 			ReportField item = CreateMapping(AppendDescription(field.Key), owner.NoMatchValue, field.Value);
 			// If no key matches, nameMappingIndex keeps its previous value, because
 			// RefreshMappings does not reset it to -1.
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(owner.ConfirmationText, field.Key))
+			// Without its caption text the name field goes by its attribute name (FieldCatalog.smethod_74).
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(string.IsNullOrEmpty(owner.ConfirmationText) ? "Name" : owner.ConfirmationText, field.Key))
 			{
 				nameMappingIndex = fieldMappings.Count;
 				nameFieldName = field.Value;
