@@ -60,24 +60,6 @@ public partial class FormMain
 	// map passes (false, null) are not used.
 	internal void OpenAttributeTable(bool flag, object arg) => tableTab.Activate();
 
-	// The map's "new layer" command: the shape type is asked first, then the file of the layer,
-	// which is then added to the map for editing.
-	internal void CreateNewLayer()
-	{
-		FormNewLayer form = new FormNewLayer();
-		DialogResult result = form.ShowDialog(this);
-		form.Dispose();
-		if (result != DialogResult.OK)
-		{
-			return;
-		}
-		TGIS_LayerVector newLayer = new TGIS_LayerVector();
-		if (FormNewLayer.CreateLayer(newLayer, "Layer"))
-		{
-			ImportLayerFile(newLayer, newLayer.Path, form.pointSelected ? TGIS_ShapeType.Point : TGIS_ShapeType.Polygon, true, true);
-		}
-	}
-
 	internal bool IsArmEnabled() => GetArmModule().IsEnabled();
 
 	// While the map is rendered to an image the viewer's overlay paint does not run, so the

@@ -10,7 +10,7 @@ using Nevron.UI.WinForm.Controls;
 /// DraggableGalleryPanel) per entry of the recent-projects list ("Recent Projects" values "1",
 /// "2", ... of the application's registry key, the list the backstage reads and prunes), laid
 /// out side by side at full height with a horizontal scroll bar. Groups and tiles are dragged
-/// through the GalleryDragController; a new order is written back to the list (method_19).
+/// through the GalleryDragController; a new order is written back to the list (SaveGroups).
 /// Selecting a tile shows it in the project information pane.
 /// </summary>
 internal class GalleryGroupHost : Panel, ProjectListController
@@ -147,7 +147,7 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	}
 
 	/// <summary>Saves the order of the groups as the recent-projects list.</summary>
-	internal void method_19()
+	internal void SaveGroups()
 	{
 		List<string> paths = new List<string>();
 		foreach (DraggableGalleryPanel panel in Panels)
@@ -170,9 +170,10 @@ internal class GalleryGroupHost : Panel, ProjectListController
 		isDirty = false;
 	}
 
-	internal void SaveGroups()
+	/// <summary>Reloads the groups once the recent-projects list was rewritten (the backstage marks the page stale).</summary>
+	internal void method_19()
 	{
-		method_19();
+		method_25();
 	}
 
 	/// <summary>Clears the selection of every group but the given panel's (null clears all).</summary>
@@ -374,7 +375,7 @@ internal class GalleryGroupHost : Panel, ProjectListController
 			method_55(selectedPanel);
 			selectedPanel = null;
 		}
-		method_19();
+		SaveGroups();
 		method_6();
 	}
 

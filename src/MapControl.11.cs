@@ -1062,7 +1062,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
 	private void ncommand_6_Click(object sender, CommandEventArgs e)
 	{
-		mainForm.CreateNewLayer();
+		mainForm.DeleteLayer();
 		mainForm.RefreshUi();
 	}
 

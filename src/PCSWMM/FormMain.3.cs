@@ -362,7 +362,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		TatukGIS.NDK.TGIS_LayerVector newLayer = new TatukGIS.NDK.TGIS_LayerVector();
 		if (FormNewLayer.CreateLayer(newLayer, defaultName))
 		{
-			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Polygon, true, true);
+			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Point, true, true);
 		}
 	}
 
@@ -380,7 +380,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		TatukGIS.NDK.TGIS_LayerVector newLayer = new TatukGIS.NDK.TGIS_LayerVector();
 		if (FormNewLayer.CreateLayer(newLayer, defaultName))
 		{
-			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Point, true, true);
+			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Polygon, true, true);
 			return newLayer.Name;
 		}
 		return null;

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Enums;
+using TatukGIS.NDK;
 using Xunit;
 
 /// <summary>Commands of the main window and the map, clicked as their buttons and menu items are.</summary>
@@ -34,12 +35,13 @@ public class CommandTests
     }
 
     [Fact]
-    public void MapCommandsAreOnTheBarAndTheNewLayerMenuCreatesLayers()
+    public void MapCommandsAreOnTheBarAndTheLayerMenuCreatesAPointLayerAndDeletesIt()
     {
         string inp = MainWindow.WriteInput("commands-layer");
         string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
         var onBar = new List<bool>();
-        bool created = false;
+        TGIS_ShapeType? created = null;
+        bool deleted = false, asked = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -47,12 +49,18 @@ public class CommandTests
             MapControl map = main.MapPanel;
             foreach (NCommand command in new[] { map.pageCommandTwo, map.pageCommandThree, map.editShapeCommand, map.extraCommandTwo })
                 onBar.Add(map.Commands.Commands.Contains(command));
-            map.panLeftCommand.PerformClick(); // the first item of the new-layer menu: a new polygon layer
-            created = main.GisViewer.Get("drawn") != null;
+            map.panLeftCommand.PerformClick(); // the new-layer menu's first item, captioned as the point-layer labels
+            created = (main.GisViewer.Get("drawn") as TGIS_LayerVector)?.DefaultShapeType;
+            map.zoomInCommand.PerformClick(); // the map menu's delete-layer item, on the new current layer
+            MainWindow.Pump(300);
+            deleted = main.GisViewer.Get("drawn") == null;
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, onDialog: form => AnswerFileDialog(form, shp));
+        }, onDialog: form => AnswerFileDialog(form, shp)
+            || (form.GetType().Name == "FormDeleteLayer" && (asked = AcceptLater(form)))
+            || (asked && form is FormMessage && AcceptLater(form))); // its question: Yes
         Assert.Equal(new[] { true, true, true, true }, onBar);
-        Assert.True(created, "no layer created");
+        Assert.Equal(TGIS_ShapeType.Point, created);
+        Assert.True(asked && deleted, $"asked={asked} deleted={deleted}");
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
 
@@ -81,6 +89,35 @@ public class CommandTests
         });
         Assert.True(browserShown && validationOpen, $"browser={browserShown} validation={validationOpen}");
         Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    [Fact]
+    public void RecentProjectOpensFromTheFileMenu()
+    {
+        string first = MainWindow.WriteInput("commands-recent");
+        string second = MainWindow.WriteInput("commands-other");
+        string title = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(first);
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, second));
+            main.OpenProject(second);
+            MainWindow.Pump(300);
+            main.OpenBackstage();
+            var tabs = (NGalleryPanel)Field(main.BackstageView, "galRecent");
+            MainWindow.Call(main.BackstageView, "galExit_ItemClick", tabs, new NGalleryItemEventArgs(tabs.Items[0])); // the Projects tab
+            MainWindow.Pump(300);
+            var host = (GalleryGroupHost)Field(Field(main.BackstageView, "projectsPage"), "galleryPanel");
+            DraggableGalleryPanel panel = host.Panels.First(p => p.Items.Cast<NGalleryItem>().Any(i => Path.GetFileName((i as PackageGalleryItem)?.GetEntry()?.FilePath ?? "") == "commands-recent.inp"));
+            panel.Items.Cast<NGalleryItem>().First().Selected = true;
+            MainWindow.Call(panel, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+            MainWindow.Pump(300);
+            title = main.Text;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        });
+        Assert.EndsWith("commands-recent", title);
+        Directory.Delete(Path.GetDirectoryName(first), true);
+        Directory.Delete(Path.GetDirectoryName(second), true);
     }
 
     [Fact]
@@ -141,6 +178,17 @@ public class CommandTests
     {
         if (form.GetType().Name != typeName) return false;
         form.AcceptButton.PerformClick();
+        return true;
+    }
+
+    /// <summary>Accepts the dialog once, after the watchdog's tick (the dialog may open another).</summary>
+    private static bool AcceptLater(Form form)
+    {
+        if (form.Tag == null)
+        {
+            form.Tag = form;
+            form.BeginInvoke((Action)(() => form.AcceptButton.PerformClick()));
+        }
         return true;
     }
 
