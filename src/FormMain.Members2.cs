@@ -831,8 +831,8 @@ public partial class FormMain
 	// Ends a pending shape edit, keeping it.
 	internal void SaveEdits() => EndShapeEdit();
 
-	// The properties of the layer, which callers pass as the current layer.
-	internal void ShowLayerInfo(TGIS_Layer layer) => OpenLayerProperties();
+	// The map's command captioned as the layer panel's remove command: takes the layer off the map.
+	internal void ShowLayerInfo(TGIS_Layer layer) => ApplyLayerOnUiThread(layer);
 
 	// The map's tab is the main dock, the table's the second one.
 	private DraggableTab mainDock => draggableTab1;

@@ -65,6 +65,29 @@ public class CommandTests
     }
 
     [Fact]
+    public void NewPolygonLayerIsClosedByTheMapsCloseCommand()
+    {
+        string inp = MainWindow.WriteInput("commands-close");
+        string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
+        TGIS_ShapeType? created = null;
+        bool removed = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.MapPanel.panUpCommand.PerformClick(); // the new-layer menu's third item, captioned as the polygon-layer labels
+            created = (main.GisViewer.Get("drawn") as TGIS_LayerVector)?.DefaultShapeType;
+            main.MapPanel.pageCommandOne.PerformClick(); // captioned as the layer panel's remove command
+            MainWindow.Pump(300);
+            removed = main.GisViewer.Get("drawn") == null;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form => AnswerFileDialog(form, shp));
+        Assert.Equal(TGIS_ShapeType.Polygon, created);
+        Assert.True(removed && File.Exists(shp), $"removed={removed}, file kept={File.Exists(shp)}");
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    [Fact]
     public void ToolsButtonStartsAToolFromTheToolsBrowser()
     {
         string inp = MainWindow.WriteInput("commands-tools");
