@@ -56,9 +56,9 @@ public partial class FormMain
 	// the selected shapes are written, so the flag is not used.
 	internal void SaveLayerAs(TGIS_Layer layer, bool selectedOnly) => ExportActiveLayer();
 
-	// Brings the attribute table panel forward; it shows the current layer. The arguments the
-	// map passes (false, null) are not used.
-	internal void OpenAttributeTable(bool flag, object arg) => tableTab.Activate();
+	// The map's command captioned as the layer panel's restructure command, with the arguments
+	// that command passes (false, null).
+	internal void OpenAttributeTable(bool flag, object arg) => ShowRestructureDialog(flag, (PCSWMM.LyrProp.TField)arg);
 
 	internal bool IsArmEnabled() => GetArmModule().IsEnabled();
 

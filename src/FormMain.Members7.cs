@@ -108,7 +108,8 @@ public partial class FormMain
 
 	internal void AddNewLayer() => OpenLayerFiles(out _);
 
-	internal void ShowLayerTools() => SetToolsBrowserVisible(true, true, false);
+	// The map's command captioned as the layer panel's reproject command.
+	internal void ShowLayerTools() => ShowReprojectDialog();
 
 	internal void SelectLinkShape(TGIS_Shape shape, object tag) => SetShapeSelected(shape, true);
 

@@ -88,6 +88,30 @@ public class CommandTests
     }
 
     [Fact]
+    public void LayerToolsMenuOpensRestructureAndReproject()
+    {
+        string inp = MainWindow.WriteInput("commands-tools-menu");
+        var opened = new List<string>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(1, "J1").Layer);
+            main.MapPanel.zoomOutCommand.PerformClick(); // the menu's items captioned as the layer panel's
+            main.MapPanel.fitCommand.PerformClick();     // restructure and reproject commands
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            if (!(form is FormRestructure || form is FormReproject)) return false;
+            opened.Add(form.GetType().Name);
+            form.Close();
+            return true;
+        });
+        Assert.Equal(new[] { "FormRestructure", "FormReproject" }, opened);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    [Fact]
     public void ToolsButtonStartsAToolFromTheToolsBrowser()
     {
         string inp = MainWindow.WriteInput("commands-tools");
