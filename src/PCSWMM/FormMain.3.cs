@@ -357,6 +357,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		return basePath + list[0];
 	}
 
+	// The new-layer menus' first item, captioned as the point-layer labels: a point layer.
 	internal void AddNewPolygonLayer(string defaultName = "Layer")
 	{
 		TatukGIS.NDK.TGIS_LayerVector newLayer = new TatukGIS.NDK.TGIS_LayerVector();
@@ -375,6 +376,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 	}
 
+	// The new-layer menus' third item, captioned as the polygon-layer labels, and the buffer's new
+	// layer: a polygon layer.
 	internal string AddNewPatchLayer(string defaultName = "Layer")
 	{
 		TatukGIS.NDK.TGIS_LayerVector newLayer = new TatukGIS.NDK.TGIS_LayerVector();
