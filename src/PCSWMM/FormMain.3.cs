@@ -357,12 +357,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		return basePath + list[0];
 	}
 
+	// The new-layer menus' first item, captioned as the point-layer labels: a point layer.
 	internal void AddNewPolygonLayer(string defaultName = "Layer")
 	{
 		TatukGIS.NDK.TGIS_LayerVector newLayer = new TatukGIS.NDK.TGIS_LayerVector();
 		if (FormNewLayer.CreateLayer(newLayer, defaultName))
 		{
-			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Polygon, true, true);
+			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Point, true, true);
 		}
 	}
 
@@ -375,12 +376,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 	}
 
+	// The new-layer menus' third item, captioned as the polygon-layer labels, and the buffer's new
+	// layer: a polygon layer.
 	internal string AddNewPatchLayer(string defaultName = "Layer")
 	{
 		TatukGIS.NDK.TGIS_LayerVector newLayer = new TatukGIS.NDK.TGIS_LayerVector();
 		if (FormNewLayer.CreateLayer(newLayer, defaultName))
 		{
-			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Point, true, true);
+			ImportLayerFile(newLayer, newLayer.Path, TatukGIS.NDK.TGIS_ShapeType.Polygon, true, true);
 			return newLayer.Name;
 		}
 		return null;
