@@ -89,7 +89,7 @@ public class GisShapeTests
         {
             main.OpenProject(inp);
             MainWindow.Pump(300);
-            // A new layer as FormMain.CreateNewLayer makes it once its dialogs have named the file.
+            // A new layer as the new-layer menu makes it once its dialog has named the file.
             var newLayer = new TGIS_LayerVector { Path = Path.Combine(folder, "points.shp"), Name = "points" };
             Assert.True(main.ImportLayerFile(newLayer, newLayer.Path, TGIS_ShapeType.Point, true, true));
             created = string.Join(" ", new[] { ".shp", ".shx", ".dbf" }.Where(ext => File.Exists(Path.Combine(folder, "points" + ext))));
