@@ -1,6 +1,7 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): pixel (grid and image) layers kept in memory,
 // the GeoPackage and web layers. ESRI ASCII grids (.grd, .asc) and float grids with a .hdr header
-// (.flt) are read into the cells when the layer opens, with the .prj beside them; other raster
+// (.flt) are read into the cells when the layer opens, with the .prj beside them, and an ESRI
+// ASCII grid layer writes its cells to its file when saved; other raster
 // files, databases and web tiles are plain: a source that can't be read leaves an empty layer.
 // Only what the program calls.
 using System;
@@ -143,7 +144,7 @@ namespace TatukGIS.NDK
 			Build(grid, cs, extent, width, height);
 		}
 
-		private float[][] Cells()
+		protected float[][] Cells()
 		{
 			if (grid == null)
 			{
@@ -434,6 +435,22 @@ namespace TatukGIS.NDK
 				}
 				return line;
 			});
+		}
+
+		/// <summary>Writes the cells to the path as an ESRI ASCII grid, top row first.</summary>
+		public override void SaveData()
+		{
+			float[][] cells = Cells();
+			using (StreamWriter writer = new StreamWriter(Path))
+			{
+				writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "ncols {0}\nnrows {1}\nxllcorner {2}\nyllcorner {3}\ncellsize {4}\nNODATA_value {5}",
+					BitWidth, BitHeight, Extent.XMin, Extent.YMin, (Extent.XMax - Extent.XMin) / BitWidth, NoDataValue));
+				foreach (float[] line in cells)
+				{
+					writer.WriteLine(string.Join(" ", Array.ConvertAll(line, v => v.ToString(CultureInfo.InvariantCulture))));
+				}
+			}
+			base.SaveData();
 		}
 	}
 
