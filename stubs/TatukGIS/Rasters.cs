@@ -274,9 +274,29 @@ namespace TatukGIS.NDK
 			{
 				return;
 			}
-			CS = source.CS;
-			Build(source.IsGridImage, source.CS, extent, source.BitWidth, source.BitHeight);
-			PutGrid(extent, source.Cells());
+			if (grid == null)
+			{
+				CS = source.CS;
+				Build(source.IsGridImage, source.CS, extent, source.BitWidth, source.BitHeight);
+				PutGrid(extent, source.Cells());
+				return;
+			}
+			// A built layer takes the source's value at each of its cell centres in the extent;
+			// the source's no-data cells leave the cell as it is, so several sources merge.
+			float[][] sourceCells = source.Cells();
+			for (int row = 0; row < BitHeight; row++)
+			{
+				for (int column = 0; column < BitWidth; column++)
+				{
+					TGIS_Point center = CellCenter(column, row);
+					int sourceColumn, sourceRow;
+					if (TGIS_Utils.GisIsPointInsideExtent(center, extent) && source.CellOf(center, out sourceColumn, out sourceRow) && sourceCells[sourceRow][sourceColumn] != source.NoDataValue)
+					{
+						grid[row][column] = sourceCells[sourceRow][sourceColumn];
+					}
+				}
+			}
+			Recalculate();
 		}
 
 		/// <summary>Fills the layer from an ESRI grid header (ncols, nrows, xllcorner or xllcenter,
