@@ -3,6 +3,7 @@ using PCSWMM;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using TatukGIS.NDK;
 
@@ -280,10 +281,10 @@ internal class KMLOptions : MyPopup
 		}
 	}
 
-	/// <summary>Valid when at least one layer is chosen for export.</summary>
+	/// <summary>Valid when every layer chosen for export is still a vector layer of the map; with none chosen no KML is written.</summary>
 	internal bool method_44()
 	{
-		return lstLayers.CheckedItems.Count > 0;
+		return lstLayers.CheckedItems.Cast<string>().All(name => AppContext.MainForm.tgis_ViewerWnd_0.Get(name) is TGIS_LayerVector);
 	}
 
 	/// <summary>True when layers are to be exported, which needs the map's coordinate system to be set.</summary>
