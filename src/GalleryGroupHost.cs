@@ -146,8 +146,14 @@ internal class GalleryGroupHost : Panel, ProjectListController
 		method_6();
 	}
 
-	/// <summary>Saves the order of the groups as the recent-projects list.</summary>
+	/// <summary>Reloads the groups once the recent-projects list has changed (a project opened or saved).</summary>
 	internal void method_19()
+	{
+		method_25();
+	}
+
+	/// <summary>Saves the order of the groups as the recent-projects list.</summary>
+	internal void SaveGroups()
 	{
 		List<string> paths = new List<string>();
 		foreach (DraggableGalleryPanel panel in Panels)
@@ -168,11 +174,6 @@ internal class GalleryGroupHost : Panel, ProjectListController
 			AppHelpers.WriteRegistryString(null, RecentProjectsKey, (i + 1).ToString(), paths[i]);
 		}
 		isDirty = false;
-	}
-
-	internal void SaveGroups()
-	{
-		method_19();
 	}
 
 	/// <summary>Clears the selection of every group but the given panel's (null clears all).</summary>

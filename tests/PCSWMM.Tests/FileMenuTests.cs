@@ -63,4 +63,34 @@ public class FileMenuTests
         Assert.Contains("</html>", File.ReadAllText(page));
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
+
+    [Fact]
+    public void ProjectsPageListsAJustOpenedProjectAndOpensIt()
+    {
+        string first = MainWindow.WriteInput("recent-first");
+        string second = MainWindow.WriteInput("recent-second");
+        string opened = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(first);
+            MainWindow.Pump(300);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+            main.OpenProject(second);
+            MainWindow.Pump(300);
+            var tabs = (NGalleryPanel)Field(main.BackstageView, "galRecent");
+            MainWindow.Call(main.BackstageView, "galExit_ItemClick", tabs, new NGalleryItemEventArgs(tabs.Items[0]));
+            var host = Field(Field(main.BackstageView, "projectsPage"), "galleryPanel");
+            foreach (NGalleryPanel panel in (Array)MainWindow.Call(host, "get_Panels"))
+                foreach (NGalleryItem tile in panel.Items.Cast<NGalleryItem>().Where(t => ((PackageGalleryItem)t).GetEntry().FilePath == first).ToList())
+                {
+                    tile.Selected = true;
+                    main.BackstageView.LoadSelectedProject(panel); // the tile's double click
+                }
+            opened = main.gclass1_0?.InputFilePath;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        });
+        Assert.Equal(first, opened);
+        Directory.Delete(Path.GetDirectoryName(first), true);
+        Directory.Delete(Path.GetDirectoryName(second), true);
+    }
 }
