@@ -1077,17 +1077,37 @@ namespace TatukGIS.NDK
 	/// <summary>A layer of XYZ points read from a text file: a vector layer of points.</summary>
 	public class TGIS_LayerXYZ : TGIS_LayerVector
 	{
+		/// <summary>Reads a point from each line of X, Y and Z separated by spaces, tabs or commas
+		/// (other lines, such as a header, are skipped); the Z is also the point's "Z" field.</summary>
+		protected override void setUp()
+		{
+			if (string.IsNullOrEmpty(Path) || !System.IO.File.Exists(Path))
+			{
+				return;
+			}
+			Clear();
+			DefaultShapeType = TGIS_ShapeType.Point;
+			AddField("Z", TGIS_FieldType.Float, 20, 5);
+			foreach (string line in System.IO.File.ReadLines(Path))
+			{
+				string[] columns = line.Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
+				double x, y, z;
+				if (columns.Length >= 3 && double.TryParse(columns[0], NumberStyles.Float, CultureInfo.CurrentCulture, out x)
+					&& double.TryParse(columns[1], NumberStyles.Float, CultureInfo.CurrentCulture, out y)
+					&& double.TryParse(columns[2], NumberStyles.Float, CultureInfo.CurrentCulture, out z))
+				{
+					TGIS_Shape shape = CreateShape(TGIS_ShapeType.Point);
+					shape.AddPart();
+					shape.AddPoint3D(new TGIS_Point3D(x, y, z, 0));
+					shape.values["Z"] = z;
+				}
+			}
+			RecalcExtent();
+			FIsModified = false;
+		}
 	}
 
 	public class TGIS_LayerLAS : TGIS_LayerVector
-	{
-	}
-
-	public class TGIS_LayerDelaunay : TGIS_LayerVector
-	{
-	}
-
-	public class TGIS_LayerVoronoi : TGIS_LayerVector
 	{
 	}
 

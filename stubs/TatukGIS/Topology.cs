@@ -151,6 +151,7 @@ namespace TatukGIS.NDK
 				case ".gpkg": layer = new TGIS_LayerSqlGpkgSqlite(); break;
 				case ".gdb": layer = new TGIS_LayerFGDB(); break;
 				case ".las": case ".laz": layer = new TGIS_LayerLAS(); break;
+				case ".txt": case ".xyz": layer = new TGIS_LayerXYZ(); break;
 				case ".flt": layer = new TGIS_LayerFLT(); break;
 				case ".tif": case ".tiff": layer = new TGIS_LayerTIFF(); break;
 				case ".jpg": case ".jpeg": layer = new TGIS_LayerJPG(); break;
