@@ -1,8 +1,9 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): layers. A vector layer keeps the shapes that
 // are added to it, with their attribute fields, and answers searches, selections and enumerations
 // from them; pixel layers keep their extent and cells. Shapefiles are read and written by
-// NetTopologySuite (LayerSHP.cs) and XYZ text files as points; other files, databases and web services are plain: a source that
-// can't be read leaves an empty layer. Only what the program calls.
+// NetTopologySuite (LayerSHP.cs), XYZ text files are read as points; other files, databases and
+// web services are plain: a source that can't be read leaves an empty layer. Only what the
+// program calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
