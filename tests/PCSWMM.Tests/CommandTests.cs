@@ -23,7 +23,7 @@ public class CommandTests
             main.OpenProject(inp); // no .ini beside it: a new project
             MainWindow.Pump(500);
             MapControl map = main.MapPanel;
-            var legend = (NCommand)Field(map, "legendCommand");
+            var legend = (NCommand)MainWindow.Field(map, "legendCommand");
             legend.PerformClick();
             legendShown = legend.Checked;
             map.exportImageCommand.PerformClick();
@@ -151,10 +151,10 @@ public class CommandTests
             main.OpenProject(second);
             MainWindow.Pump(300);
             main.OpenBackstage();
-            var tabs = (NGalleryPanel)Field(main.BackstageView, "galRecent");
+            var tabs = (NGalleryPanel)MainWindow.Field(main.BackstageView, "galRecent");
             MainWindow.Call(main.BackstageView, "galExit_ItemClick", tabs, new NGalleryItemEventArgs(tabs.Items[0])); // the Projects tab
             MainWindow.Pump(300);
-            var host = (GalleryGroupHost)Field(Field(main.BackstageView, "projectsPage"), "galleryPanel");
+            var host = (GalleryGroupHost)MainWindow.Field(MainWindow.Field(main.BackstageView, "projectsPage"), "galleryPanel");
             DraggableGalleryPanel panel = host.Panels.First(p => p.Items.Cast<NGalleryItem>().Any(i => Path.GetFileName((i as PackageGalleryItem)?.GetEntry()?.FilePath ?? "") == "commands-recent.inp"));
             panel.Items.Cast<NGalleryItem>().First().Selected = true;
             MainWindow.Call(panel, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
@@ -196,8 +196,8 @@ public class CommandTests
     /// <summary>Picks the tool in the tools browser as a click on its tile does.</summary>
     private static void ClickTool(toolsBrowser browser, TToolsType tool)
     {
-        var sections = (NListBox)Field(browser, "lstSection");
-        var tools = (NGalleryPanel)Field(browser, "lstTools");
+        var sections = (NListBox)MainWindow.Field(browser, "lstSection");
+        var tools = (NGalleryPanel)MainWindow.Field(browser, "lstTools");
         for (int i = 0; i < sections.Items.Count; i++)
         {
             sections.SelectedIndex = i;
@@ -241,14 +241,4 @@ public class CommandTests
 
     private static IEnumerable<Control> All(Control control) =>
         control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-    private static object Field(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-            if (f != null) return f.GetValue(target);
-        }
-        throw new MissingFieldException(name);
-    }
 }

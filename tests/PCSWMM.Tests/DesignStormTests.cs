@@ -8,9 +8,6 @@ using Xunit;
 
 public class DesignStormTests
 {
-    private static object Field(object target, string name) =>
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
     private static string Nodes(TreeNodeCollection nodes) =>
         string.Join(" ", nodes.Cast<TreeNode>().Select(n => n.Text + "(" + Nodes(n.Nodes) + ")"));
 
@@ -25,7 +22,7 @@ public class DesignStormTests
             main.OpenProject(inp);
             MainWindow.Pump(500);
             MainWindow.Call(main.Graph, "CommandPaste_Click", null, null);
-            tree = Nodes(((TreeView)Field(main.Graph, "fileTree")).Nodes);
+            tree = Nodes(((TreeView)MainWindow.Field(main.Graph, "fileTree")).Nodes);
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form =>
         {
@@ -40,14 +37,14 @@ public class DesignStormTests
                 choose.Tick += (s, e) =>
                 {
                     choose.Dispose();
-                    var storms = (NListBox)Field(form, "lstStormType");
+                    var storms = (NListBox)MainWindow.Field(form, "lstStormType");
                     kinds = string.Join(",", Enumerable.Range(0, storms.Items.Count).Select(i => storms.Items[i].Text));
                     storms.SelectedIndex = 3;
                     MainWindow.Pump(300);
                     storms.SelectedIndex = 1;
-                    ((Control)Field(form, "txtSCSDepth")).Text = "50";
+                    ((Control)MainWindow.Field(form, "txtSCSDepth")).Text = "50";
                     MainWindow.Pump(200);
-                    ((Control)Field(form, "txtName")).Text = "SCS50";
+                    ((Control)MainWindow.Field(form, "txtName")).Text = "SCS50";
                     MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
                 };
                 choose.Start();

@@ -11,13 +11,10 @@ using Xunit;
 /// </summary>
 public class FileMenuTests
 {
-    private static object Field(object target, string name) =>
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
     /// <summary>Clicks the backstage item of this kind, as the File tab does.</summary>
     private static void Choose(FormMain main, string gallery, CategoryKind kind)
     {
-        var panel = (NGalleryPanel)Field(main.BackstageView, gallery);
+        var panel = (NGalleryPanel)MainWindow.Field(main.BackstageView, gallery);
         NGalleryItem item = panel.Items.Cast<NGalleryItem>().First(i => Equals(i.Label.Tag, kind));
         MainWindow.Call(main.BackstageView, "galExit_ItemClick", panel, new NGalleryItemEventArgs(item));
     }
@@ -39,8 +36,8 @@ public class FileMenuTests
         {
             if (form is FormInput input) // the new report's name
             {
-                ((Control)Field(input, "txtValue")).Text = "Daily";
-                ((Button)Field(input, "btnOK")).PerformClick();
+                ((Control)MainWindow.Field(input, "txtValue")).Text = "Daily";
+                ((Button)MainWindow.Field(input, "btnOK")).PerformClick();
                 return true;
             }
             if (!(form is FormReporting) || started)
@@ -48,11 +45,11 @@ public class FileMenuTests
             started = true;
             form.BeginInvoke((Action)(() =>
             {
-                MainWindow.Call(Field(form, "pnlLeft"), "New", new object[] { null });
-                object general = Field(form, "generalTab");
-                ((CheckBox)Field(general, "chkFiles")).Checked = true;
-                ((Control)Field(general, "txtFolder")).Text = folder;
-                ((CheckBox)Field(general, "chkCreateWeb")).Checked = true;
+                MainWindow.Call(MainWindow.Field(form, "pnlLeft"), "New", new object[] { null });
+                object general = MainWindow.Field(form, "generalTab");
+                ((CheckBox)MainWindow.Field(general, "chkFiles")).Checked = true;
+                ((Control)MainWindow.Field(general, "txtFolder")).Text = folder;
+                ((CheckBox)MainWindow.Field(general, "chkCreateWeb")).Checked = true;
                 MainWindow.Call(form, "btnPublish_Click", null, EventArgs.Empty);
                 form.Close();
             }));

@@ -38,10 +38,10 @@ public class GisToolSweepTests
             {
                 // Snap to the west tile, take the union of the ticked tiles, name the output.
                 ran = true;
-                MainWindow.Call(Field(form, "cmbSnapLayer"), "DisplayText", "west");
+                MainWindow.Call(MainWindow.Field(form, "cmbSnapLayer"), "DisplayText", "west");
                 MainWindow.Call(form, "cmbSnapLayer_SelectedIndexChanged", form, EventArgs.Empty);
-                MainWindow.Call(MainWindow.Call(Field(form, "extentCommands"), "GetUnionCommand"), "PerformClick");
-                ((Control)Field(form, "txtDEMPath")).Text = output;
+                MainWindow.Call(MainWindow.Call(MainWindow.Field(form, "extentCommands"), "GetUnionCommand"), "PerformClick");
+                ((Control)MainWindow.Field(form, "txtDEMPath")).Text = output;
                 form.BeginInvoke((Action)(() =>
                 {
                     MainWindow.Call(form, "btnMerge_Click", form, EventArgs.Empty);
@@ -97,10 +97,10 @@ public class GisToolSweepTests
                 form.Tag = "ok";
                 if (form is Form2DSetup)
                 {
-                    MainWindow.Call(Field(form, "chk2D"), "set_Checked", true);
-                    MainWindow.Call(Field(form, "cmbBoundary"), "DisplayText", "boundary");
-                    MainWindow.Call(Field(form, "cmbPoints"), "DisplayText", "nodes2d");
-                    MainWindow.Call(Field(form, "cmbDEM"), "DisplayText", "dem");
+                    MainWindow.Call(MainWindow.Field(form, "chk2D"), "set_Checked", true);
+                    MainWindow.Call(MainWindow.Field(form, "cmbBoundary"), "DisplayText", "boundary");
+                    MainWindow.Call(MainWindow.Field(form, "cmbPoints"), "DisplayText", "nodes2d");
+                    MainWindow.Call(MainWindow.Field(form, "cmbDEM"), "DisplayText", "dem");
                 }
                 if (form is Form2DPoints)
                     ((TGIS_LayerVector)AppContext.MainForm.GisViewer.Get("boundary")).GetShape(1).MakeEditable().SetField("Resolution", 20.0);
@@ -143,7 +143,7 @@ public class GisToolSweepTests
             {
                 // The DEM's cells to the text file the form offers first.
                 ran = true;
-                ((Control)Field(form, "txtFilePath")).Text = Path.Combine(folder, "points.txt");
+                ((Control)MainWindow.Field(form, "txtFilePath")).Text = Path.Combine(folder, "points.txt");
                 form.BeginInvoke((Action)(() =>
                 {
                     MainWindow.Call(form, "btnCreate_Click", form, EventArgs.Empty);
@@ -175,9 +175,6 @@ public class GisToolSweepTests
         layer.SaveData();
         return layer.Path;
     }
-
-    private static object Field(object owner, string name) =>
-        owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
 
     /// <summary>An ESRI ASCII grid of 15 x 10 cells (or as given) of 10 m from x, all at one value.</summary>
     private static string WriteTile(string folder, string name, int x, int value, int columns = 15, int rows = 10)

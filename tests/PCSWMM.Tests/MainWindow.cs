@@ -117,6 +117,17 @@ internal static class MainWindow
         throw new MissingMethodException(name);
     }
 
+    /// <summary>Reads a field of an object (public or not, declared on its type or a base type).</summary>
+    internal static object Field(object target, string name)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            if (f != null) return f.GetValue(target);
+        }
+        throw new MissingFieldException(name);
+    }
+
     /// <summary>Writes a small stormwater input file (J1, O1, C1) into a new folder and returns its path.</summary>
     internal static string WriteInput(string name)
     {

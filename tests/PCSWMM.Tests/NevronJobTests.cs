@@ -14,9 +14,6 @@ using Xunit;
 /// </summary>
 public class NevronJobTests
 {
-    private static object Field(object target, string name) =>
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
     /// <summary>Leaves each window its command opens open for a while, noting what it showed, then lets the harness close it.</summary>
     private sealed class Opened
     {
@@ -57,7 +54,7 @@ public class NevronJobTests
     /// <summary>Clicks the backstage item of this kind, as the File tab's command does.</summary>
     private static void Choose(FormMain main, string gallery, CategoryKind kind)
     {
-        var panel = (NGalleryPanel)Field(main.BackstageView, gallery);
+        var panel = (NGalleryPanel)MainWindow.Field(main.BackstageView, gallery);
         NGalleryItem item = panel.Items.Cast<NGalleryItem>().First(i => Equals(i.Label.Tag, kind));
         MainWindow.Call(main.BackstageView, "galExit_ItemClick", panel, new NGalleryItemEventArgs(item));
     }
@@ -66,7 +63,7 @@ public class NevronJobTests
     public void DefaultsWindowShowsItsTabsUntilClosed()
     {
         var opened = OpenedBy(main => Choose(main, "galExit", CategoryKind.Option9),
-            form => form.GetType().Name + " tabs=" + ((TabControl)Field(form, "tabControl")).TabPages.Count);
+            form => form.GetType().Name + " tabs=" + ((TabControl)MainWindow.Field(form, "tabControl")).TabPages.Count);
         Assert.Equal(new[] { "FormDefaults tabs=4" }, opened);
     }
 
@@ -74,7 +71,7 @@ public class NevronJobTests
     public void ReportDesignerShowsItsTabsUntilClosed()
     {
         var opened = OpenedBy(main => Choose(main, "galProfessional", CategoryKind.Option8),
-            form => form.GetType().Name + " tabs=" + ((NListBox)Field(form, "lstItems")).Items.Count);
+            form => form.GetType().Name + " tabs=" + ((NListBox)MainWindow.Field(form, "lstItems")).Items.Count);
         Assert.Equal(new[] { "FormReporting tabs=8" }, opened);
     }
 
@@ -85,7 +82,7 @@ public class NevronJobTests
         {
             main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(1, "J1").Layer);
             MainWindow.Call(main.layerCtrl, "RestructureCommand_Click", null, null);
-        }, form => form.GetType().Name + " " + form.Text + " categories>0=" + (((NTreeView)Field(form, "lstFields")).Nodes.Count > 0));
+        }, form => form.GetType().Name + " " + form.Text + " categories>0=" + (((NTreeView)MainWindow.Field(form, "lstFields")).Nodes.Count > 0));
         Assert.Equal(new[] { "FormRestructure Junctions categories>0=True" }, opened);
     }
 
@@ -105,7 +102,7 @@ public class NevronJobTests
             MainWindow.Pump(1200);
             main.RunSimulation(false, true);
             main.GetContext().method_12(main.gclass1_0.OutputFilePath, true, false, out _); // the run's output, as the run's end opens it
-            MapControl.ShowAnimatePopup(main.MapPanel, (NCommand)Field(main.MapPanel, "animateCommand"));
+            MapControl.ShowAnimatePopup(main.MapPanel, (NCommand)MainWindow.Field(main.MapPanel, "animateCommand"));
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form =>
         {
@@ -183,10 +180,10 @@ public class NevronJobTests
             if (export == null || filled)
                 return export != null;
             filled = true;
-            var layers = ((NListBox)Field(export, "lstLayers")).Items;
+            var layers = ((NListBox)MainWindow.Field(export, "lstLayers")).Items;
             for (int i = 0; i < layers.Count; i++)
                 layers[i].Checked = layers[i].Text == "Junctions" || layers[i].Text == "Conduits";
-            ((Control)Field(export, "txtFolder")).Text = folder;
+            ((Control)MainWindow.Field(export, "txtFolder")).Text = folder;
             MainWindow.Call(export, "btnOK_Click", null, EventArgs.Empty);
             return true;
         });
