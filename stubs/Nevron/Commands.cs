@@ -291,8 +291,10 @@ namespace Nevron.UI.WinForm.Controls
 
 		public Size PrefferedSize => PreferredSize;
 
-		/// <summary>The outermost command parent this one opened from.</summary>
-		public NCommandParent TopLevelParent { get; set; }
+		private NCommandParent topLevelParent;
+
+		/// <summary>The outermost command parent this one opened from (itself when it opened from none).</summary>
+		public NCommandParent TopLevelParent { get => topLevelParent ?? this; set => topLevelParent = value; }
 
 		protected virtual NCommandCollection CreateCommandsCore() => new NCommandCollection(this);
 

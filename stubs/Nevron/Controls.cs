@@ -1135,7 +1135,7 @@ namespace Nevron.UI.WinForm.Controls
 
 		public override string Text
 		{
-			get => Item.Text;
+			get => Item.Text ?? base.Text;
 			set
 			{
 				Item.Text = value;
