@@ -73,9 +73,9 @@ public partial class FormMain
 		return null;
 	}
 
-	internal TGIS_Shape FindNodeShape(string name) => FindShapeInRange(FirstNodeIndex, LastNodeIndex, name);
+	internal TGIS_Shape FindNodeShape(string name) => gclass27_0.FindShapeInAnyLayer(name);
 
-	internal TGIS_Shape FindLinkShape(string name) => FindShapeInRange(FirstLinkIndex, LastLinkIndex, name);
+	internal TGIS_Shape FindLinkShape(string name) => gclass27_0.FindShapeInLinkLayers(name);
 
 	internal TGIS_Shape FindNodeShape(int index, string name) => FindShape(index, name);
 

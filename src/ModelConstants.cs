@@ -1557,10 +1557,10 @@ internal partial class ModelConstants
 		{
 			timeSeriesDemandColumns = new FieldCatalog.FieldDefinition[4]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9228"), "TSDemand").method_9(Localizer2.GetLocalizedString("9466")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9228"), "TSDemand").method_9(Localizer2.GetLocalizedString("9466")),
 				new FieldCatalog.FieldDefinition(AppConstants.MessageTitleText, "TSHead").method_9(Localizer2.GetLocalizedString("2197")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9229"), "TSPressure").method_9(Localizer2.GetLocalizedString("9467")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("441"), "TSQuality").method_9(Localizer2.GetLocalizedString("9468"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9229"), "TSPressure").method_9(Localizer2.GetLocalizedString("9467")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("441"), "TSQuality").method_9(Localizer2.GetLocalizedString("9468"))
 			};
 		}
 		return timeSeriesDemandColumns;
@@ -1578,15 +1578,15 @@ internal partial class ModelConstants
 			string text = " ({0})";
 			timeSeriesColumns = new FieldCatalog.FieldDefinition[9]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("905"), TsFlowName).method_9(Localizer2.GetLocalizedString("2204")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("906"), "TSVelocity").method_9(Localizer2.GetLocalizedString("2206")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("1951")), string.Format(text, (object)Localizer2.GetLocalizedString("1950"))),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9230"), "TSHeadLoss").method_9(Localizer2.GetLocalizedString("9469")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("9232")), string.Format(text, (object)Localizer2.GetLocalizedString("9231"))),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("441"), "TSQuality").method_9(Localizer2.GetLocalizedString("9470")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("239"), "TSStatus").method_9(Localizer2.GetLocalizedString("9471")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3883"), "TSSetting").method_9(Localizer2.GetLocalizedString("9472")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9233"), "TSReact").method_9(Localizer2.GetLocalizedString("9233")).method_13(string.Format(text, (object)Localizer2.GetLocalizedString("9234"))),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9235"), "TSFriction").method_9(Localizer2.GetLocalizedString("9473")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10914"), "TSAbsFlow").method_9(Localizer2.GetLocalizedString("10915"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("905"), TsFlowName).method_9(Localizer2.GetLocalizedString("2204")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").method_9(Localizer2.GetLocalizedString("2206")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("1951")), string.Format(text, (object)Localizer2.GetLocalizedString("1950"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9230"), "TSHeadLoss").method_9(Localizer2.GetLocalizedString("9469")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("9232")), string.Format(text, (object)Localizer2.GetLocalizedString("9231"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("441"), "TSQuality").method_9(Localizer2.GetLocalizedString("9470")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("239"), "TSStatus").method_9(Localizer2.GetLocalizedString("9471")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3883"), "TSSetting").method_9(Localizer2.GetLocalizedString("9472")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9233"), "TSReact").method_9(Localizer2.GetLocalizedString("9233")).method_13(string.Format(text, (object)Localizer2.GetLocalizedString("9234"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9235"), "TSFriction").method_9(Localizer2.GetLocalizedString("9473")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10914"), "TSAbsFlow").method_9(Localizer2.GetLocalizedString("10915"))
 			};
 			// Both flow series (signed and absolute) get the same int_3 setting as the junction
 			// base demand column.
