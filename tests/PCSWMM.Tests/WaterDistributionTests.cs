@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using PCSWMM;
+using Xunit;
+
+/// <summary>Water-distribution projects in the main window: the run command, results on the map and the profile.</summary>
+public class WaterDistributionTests
+{
+    private const string Network =
+        "[TITLE]\r\nnetwork\r\n\r\n[JUNCTIONS]\r\nJ0 12 0\r\nJ1 10 5 Pat1\r\nJ2 9 5\r\nJ3 8 3\r\n\r\n[RESERVOIRS]\r\nR1 50\r\n\r\n" +
+        "[TANKS]\r\nT1 40 3 1 6 10 0\r\n\r\n[PIPES]\r\nP1 R1 J0 100 200 100 0 Open\r\nP2 J1 J2 100 150 100 0 Open\r\n" +
+        "P3 J2 J3 100 150 100 0 Open\r\nP4 J3 T1 100 150 100 0 Open\r\n\r\n[PUMPS]\r\nPU1 J0 J1 HEAD C1\r\n\r\n[CURVES]\r\nC1 10 60\r\n\r\n" +
+        "[PATTERNS]\r\nPat1 1.0 1.2 0.8\r\n\r\n[TIMES]\r\nDURATION 6:00\r\nHYDRAULIC TIMESTEP 0:15\r\nREPORT TIMESTEP 0:15\r\n\r\n" +
+        "[OPTIONS]\r\nUNITS LPS\r\n\r\n[COORDINATES]\r\nJ0 -100 0\r\nJ1 0 0\r\nJ2 100 0\r\nJ3 200 0\r\nR1 -200 0\r\nT1 300 0\r\n\r\n[END]\r\n";
+
+    /// <summary>
+    /// Opens the network in a new folder and runs it with F5, as the run command does; the run
+    /// window is left to run and the texts of the program's log windows are kept in <paramref name="logs"/>.
+    /// </summary>
+    private static void OpenAndRun(List<string> logs, Action<FormMain, string> job)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "network-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string input = Path.Combine(folder, "network.inp");
+        File.WriteAllText(input, Network);
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            job(main, input);
+        }, null, dialog =>
+        {
+            if (dialog is FormTextEditor) logs.Add(dialog.Text);
+            return dialog is FormRunSWMM5;
+        });
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void RunCommandRunsTheNetworkAndLoadsItsResults()
+    {
+        var logs = new List<string>();
+        var seen = new List<string>();
+        OpenAndRun(logs, (main, input) =>
+        {
+            FileType output = main.GetContext().list_0.Single(f => AppHelpers.EqualsIgnoreCaseTrimmed(f.FilePath, Path.ChangeExtension(input, ".out")));
+            Assert.True(output.TryFindFunction(AppConstants.SaveMenuLabel, ModelConstants.TimeSeriesDemandList()[2].DisplayName, out FunctionType pressure));
+            Assert.True(output.TryFindFunction(AppConstants.PrintMenuTitle, ModelConstants.TimeSeriesColumnList()[0].DisplayName, out FunctionType flow));
+            Assert.True(pressure.Locations[1].EnsureLoaded());
+            seen.Add(string.Join(",", pressure.Locations.Select(l => l.ID)) + " " + pressure.Locations[1].Value.Length);
+            seen.Add(string.Join(",", flow.Locations.Select(l => l.ID)));
+        });
+        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1" }, seen);
+        Assert.Empty(logs);
+    }
+
+    [Fact]
+    public void MapShowsAJunctionsPressureAndAPipesFlowAfterARun()
+    {
+        var logs = new List<string>();
+        var seen = new List<string>();
+        OpenAndRun(logs, (main, input) =>
+        {
+            // The map's result choices, as picked by their names for the junctions and the pipes.
+            main.ModelBridge.NodeStyle.LowLabel = ModelConstants.TimeSeriesDemandList()[2].DisplayName;
+            main.ModelBridge.LinkStyle.LowLabel = ModelConstants.TimeSeriesColumnList()[0].DisplayName;
+            main.MapPanel.ApplyLayerChanges();
+            foreach (LayerStyle style in new[] { main.ModelBridge.NodeStyle, main.ModelBridge.LinkStyle })
+                seen.Add($"{style.IsEnabled} {style.Expression} {style.SelectedFunction?.Type}");
+        });
+        Assert.Equal(new[] { "True TSPressure 9229", "True TSFlow 905" }, seen);
+        Assert.Empty(logs);
+    }
+
+    [Fact]
+    public void ProfileBetweenTwoJunctionsFollowsThePipesWithResults()
+    {
+        var logs = new List<string>();
+        var seen = new List<string>();
+        OpenAndRun(logs, (main, input) =>
+        {
+            Assert.True(main.gclass34_0.TraceProfile("J1,J3", AppConstants.SaveMenuLabel + "," + AppConstants.SaveMenuLabel, 0, null));
+            main.HydraulicPanel.StartRender(true, true, null);
+            ProfileRenderer profile = main.HydraulicPanel.GetCurrentProfile();
+            seen.AddRange(profile.Nodes.Select(n => n.Name + " " + n.HasResults).Concat(profile.Conduits.Select(c => c.Name + " " + c.HasHeadResults)));
+        });
+        Assert.Equal(new[] { "J1 True", "J2 True", "J3 True", "P2 True", "P3 True" }, seen);
+        Assert.Empty(logs);
+    }
+}
