@@ -940,7 +940,7 @@ public class AppConstants
 		// FieldNames places this value in its last slot. It must be assigned before fieldNames is
 		// reset at the end of this method, so the rebuilt array picks up the new language.
 		SimulationLabel = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("9517"));
-		ErrorDialogTitle = Localizer2.GetLocalizedString("31");
+		ErrorDialogTitle = Localizer2.GetLocalizedName("31");
 		WarningDialogTitle = Localizer2.GetLocalizedString("199");
 		InfoDialogTitle = Localizer2.GetLocalizedString("8346");
 		WarningCaption = Localizer2.GetLocalizedString("1846");
@@ -1167,16 +1167,16 @@ public class AppConstants
 		{
 			displayLabels = new string[10]
 			{
-				Localizer2.GetLocalizedString("7313"),
-				Localizer2.GetLocalizedString("1826"),
-				Localizer2.GetLocalizedString("8327"),
-				Localizer2.GetLocalizedString("8328"),
-				Localizer2.GetLocalizedString("2785"),
-				Localizer2.GetLocalizedString("3248"),
-				Localizer2.GetLocalizedString("3249"),
-				Localizer2.GetLocalizedString("3250"),
-				Localizer2.GetLocalizedString("3251"),
-				Localizer2.GetLocalizedString("384")
+				Localizer2.GetLocalizedName("7313"),
+				Localizer2.GetLocalizedName("1826"),
+				Localizer2.GetLocalizedName("8327"),
+				Localizer2.GetLocalizedName("8328"),
+				Localizer2.GetLocalizedName("2785"),
+				Localizer2.GetLocalizedName("3248"),
+				Localizer2.GetLocalizedName("3249"),
+				Localizer2.GetLocalizedName("3250"),
+				Localizer2.GetLocalizedName("3251"),
+				Localizer2.GetLocalizedName("384")
 			};
 			if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 			{

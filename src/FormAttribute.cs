@@ -485,7 +485,7 @@ public class FormAttribute : HelpAwareForm
 		int length = strArray.GetLength(0);
 		for (int i = 0; i < length; i++)
 		{
-			this.unitDescriptions.Add(strArray[i, 0], strArray[i, 1]);
+			this.unitDescriptions[strArray[i, 0]] = strArray[i, 1];
 		}
 	}
 

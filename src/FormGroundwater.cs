@@ -138,9 +138,9 @@ public class FormGroundwater:HelpAwareForm
 		for (int i = 35; i <= 49; i++)
 		{
 			string name = FieldCatalog.smethod_30()[i].string_0;
-			if (name.Contains(Localizer2.GetLocalizedString("1475")))
+			if (name.Contains(Localizer2.GetLocalizedName("1475")))
 			{
-				name = name.Replace(Localizer2.GetLocalizedString("1475"), Localizer2.GetLocalizedString("6723"));
+				name = name.Replace(Localizer2.GetLocalizedName("1475"), Localizer2.GetLocalizedString("6723"));
 			}
 			// Fields 37 and 43..46 are lengths. They land in columns 3 and 9..12 and get the
 			// project unit in their header.

@@ -13,7 +13,7 @@ public partial class FormMain
 	// Flags the window keeps; the tools read them to choose between fields and code paths.
 	internal bool bool_9;
 
-	internal bool bool_10;
+	internal bool bool_10 => IsMapReady;
 
 	internal bool bool_11;
 

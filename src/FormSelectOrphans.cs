@@ -215,7 +215,7 @@ public class FormSelectOrphans : HelpAwareForm
     private Label lblApplyTo;
     private Panel pnlMain;
     private readonly string layerHeaderFormat = Localizer2.GetLocalizedString("6883");
-    private readonly string showLogText = Localizer2.GetLocalizedString("1291");
+    private readonly string showLogText = Localizer2.GetLocalizedName("1291");
 
     // Constructor
     public FormSelectOrphans(FormMain mainForm)

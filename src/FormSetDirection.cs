@@ -457,7 +457,7 @@ public class FormSetDirection : HelpAwareForm
                             listViewItem.SubItems.Add(tlink.Node2);
                             listViewItem.SubItems.Add(tlink.Node2);
                             listViewItem.SubItems.Add(tlink.Node1);
-                            listViewItem.SubItems.Add(Localizer2.GetLocalizedString("6941"));
+                            listViewItem.SubItems.Add(Localizer2.GetLocalizedName("6941"));
                             tnode2 = this.formMain.GetProject().method_105(tlink.Node2);
                         }
                         shape = tlink.GetLinkShape();

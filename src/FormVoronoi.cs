@@ -1257,6 +1257,7 @@ public class FormVoronoi : HelpAwareForm
 		pnlSub.Name = "pnlSub";
 		pnlSub.Size = new Size(438, 127);
 		pnlSub.TabIndex = 4;
+		gridSub.ColumnCount = 4;
 		gridSub.AllowUserToAddRows = false;
 		gridSub.AllowUserToDeleteRows = false;
 		gridSub.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;

@@ -1,7 +1,7 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): layers. A vector layer keeps the shapes that
 // are added to it, with their attribute fields, and answers searches, selections and enumerations
 // from them; pixel layers keep their extent and cells. Shapefiles are read and written by
-// NetTopologySuite (LayerSHP.cs); other files, databases and web services are plain: a source that
+// NetTopologySuite (LayerSHP.cs), Voronoi cells by its VoronoiDiagramBuilder; other files, databases and web services are plain: a source that
 // can't be read leaves an empty layer. Only what the program calls.
 using System;
 using System.Collections.Generic;
@@ -1087,8 +1087,46 @@ namespace TatukGIS.NDK
 	{
 	}
 
+	/// <summary>Points imported into a Voronoi layer become their Voronoi cells (polygons with the
+	/// point's values), built by NetTopologySuite and bounded by the import extent grown by its size.</summary>
 	public class TGIS_LayerVoronoi : TGIS_LayerVector
 	{
+		public override void ImportLayerEx(TGIS_LayerVector source, TGIS_Extent extent, TGIS_ShapeType type, string scope, TGIS_Shape shape, string de9im, bool truncated)
+		{
+			if (source == null)
+			{
+				return;
+			}
+			ImportStructure(source);
+			List<TGIS_Shape> points = new List<TGIS_Shape>();
+			List<NetTopologySuite.Geometries.Coordinate> sites = new List<NetTopologySuite.Geometries.Coordinate>();
+			foreach (TGIS_Shape item in source.Loop(extent, scope, shape, de9im, false).ToList())
+			{
+				if (type == TGIS_ShapeType.Unknown || item.ShapeType == type)
+				{
+					TGIS_Point centre = item.Centroid();
+					points.Add(item);
+					sites.Add(new NetTopologySuite.Geometries.Coordinate(centre.X, centre.Y));
+				}
+			}
+			NetTopologySuite.Geometries.Envelope bounds = new NetTopologySuite.Geometries.Envelope(extent.XMin, extent.XMax, extent.YMin, extent.YMax);
+			bounds.ExpandBy(Math.Max(bounds.Width, bounds.Height) + 1.0);
+			NetTopologySuite.Triangulate.VoronoiDiagramBuilder builder = new NetTopologySuite.Triangulate.VoronoiDiagramBuilder { ClipEnvelope = bounds };
+			builder.SetSites(sites);
+			NetTopologySuite.Geometries.Geometry cells = builder.GetDiagram(NtsGeometry.Factory);
+			for (int i = 0; i < cells.NumGeometries; i++)
+			{
+				NetTopologySuite.Geometries.Geometry cell = cells.GetGeometryN(i);
+				int site = sites.FindIndex(c => c.Equals2D((NetTopologySuite.Geometries.Coordinate)cell.UserData));
+				TGIS_Shape polygon = NtsGeometry.ToShape(cell);
+				if (site >= 0 && polygon != null)
+				{
+					polygon.values = points[site].AllValues();
+					AddShape(polygon);
+				}
+			}
+			RecalcExtent();
+		}
 	}
 
 	public class TGIS_LayerCompoundVector : TGIS_LayerVector
