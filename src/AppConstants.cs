@@ -1141,16 +1141,16 @@ public class AppConstants
 		{
 			toolbarLabels = new string[10]
 			{
-				Localizer2.GetLocalizedString("135"),
-				Localizer2.GetLocalizedString("8323"),
-				Localizer2.GetLocalizedString("8324"),
-				Localizer2.GetLocalizedString("8325"),
-				Localizer2.GetLocalizedString("8326"),
-				Localizer2.GetLocalizedString("6418"),
-				Localizer2.GetLocalizedString("3789"),
-				Localizer2.GetLocalizedString("3790"),
-				Localizer2.GetLocalizedString("3791"),
-				Localizer2.GetLocalizedString("3792")
+				Localizer2.GetLocalizedName("135"),
+				Localizer2.GetLocalizedName("8323"),
+				Localizer2.GetLocalizedName("8324"),
+				Localizer2.GetLocalizedName("8325"),
+				Localizer2.GetLocalizedName("8326"),
+				Localizer2.GetLocalizedName("6418"),
+				Localizer2.GetLocalizedName("3789"),
+				Localizer2.GetLocalizedName("3790"),
+				Localizer2.GetLocalizedName("3791"),
+				Localizer2.GetLocalizedName("3792")
 			};
 		}
 		return toolbarLabels;

@@ -464,14 +464,14 @@ public class FormCurve : HelpAwareForm
 		{
 			localizedCurveKindNames = new string[8]
 			{
-				Localizer2.GetLocalizedString("1468"),
-				Localizer2.GetLocalizedString("1469"),
-				Localizer2.GetLocalizedString("1470"),
-				Localizer2.GetLocalizedString("1471"),
-				Localizer2.GetLocalizedString("1472"),
-				Localizer2.GetLocalizedString("1473"),
-				Localizer2.GetLocalizedString("1474"),
-				Localizer2.GetLocalizedString("9865")
+				Localizer2.GetLocalizedName("1468"),
+				Localizer2.GetLocalizedName("1469"),
+				Localizer2.GetLocalizedName("1470"),
+				Localizer2.GetLocalizedName("1471"),
+				Localizer2.GetLocalizedName("1472"),
+				Localizer2.GetLocalizedName("1473"),
+				Localizer2.GetLocalizedName("1474"),
+				Localizer2.GetLocalizedName("9865")
 			};
 		}
 		return localizedCurveKindNames;

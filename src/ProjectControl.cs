@@ -226,28 +226,28 @@ public partial class ProjectControl : UserControl, ITabHost
 	public static void InitializeStrings()
 	{
 
-		KeyDefault = Localizer2.GetLocalizedString("192");
-		KeyNone = Localizer2.GetLocalizedString("4180");
-		KeyReset = Localizer2.GetLocalizedString("8080");
-		FileExtension = Localizer2.GetLocalizedString("141");
-		FileNameColumn = Localizer2.GetLocalizedString("272");
-		DateColumn = Localizer2.GetLocalizedString("273");
-		KeyJunctions = Localizer2.GetLocalizedString("274");
-		DurationColumn = Localizer2.GetLocalizedString("275");
-		KeyStorage = Localizer2.GetLocalizedString("287");
-		ExportFileFilter = Localizer2.GetLocalizedString("10807");
-		ExportFolderLabel = Localizer2.GetLocalizedString("10808");
-		DataFolderPath = Localizer2.GetLocalizedString("1467");
-		KeyPatterns = Localizer2.GetLocalizedString("289");
-		EndDateLabel = Localizer2.GetLocalizedString("290");
-		KeyCalibration = Localizer2.GetLocalizedString("291");
-		KeyRainGages = Localizer2.GetLocalizedString("299");
-		KeyMapBackdrop = Localizer2.GetLocalizedString("300");
-		KeyLegend = Localizer2.GetLocalizedString("5118");
-		RadarFolderPath = Localizer2.GetLocalizedString("4113");
-		KeySimpleControls = Localizer2.GetLocalizedString("9516");
-		KeyAdvanced = Localizer2.GetLocalizedString("9386");
-		RadarGridLabel = Localizer2.GetLocalizedString("10809");
+		KeyDefault = Localizer2.GetLocalizedName("192");
+		KeyNone = Localizer2.GetLocalizedName("4180");
+		KeyReset = Localizer2.GetLocalizedName("8080");
+		FileExtension = Localizer2.GetLocalizedName("141");
+		FileNameColumn = Localizer2.GetLocalizedName("272");
+		DateColumn = Localizer2.GetLocalizedName("273");
+		KeyJunctions = Localizer2.GetLocalizedName("274");
+		DurationColumn = Localizer2.GetLocalizedName("275");
+		KeyStorage = Localizer2.GetLocalizedName("287");
+		ExportFileFilter = Localizer2.GetLocalizedName("10807");
+		ExportFolderLabel = Localizer2.GetLocalizedName("10808");
+		DataFolderPath = Localizer2.GetLocalizedName("1467");
+		KeyPatterns = Localizer2.GetLocalizedName("289");
+		EndDateLabel = Localizer2.GetLocalizedName("290");
+		KeyCalibration = Localizer2.GetLocalizedName("291");
+		KeyRainGages = Localizer2.GetLocalizedName("299");
+		KeyMapBackdrop = Localizer2.GetLocalizedName("300");
+		KeyLegend = Localizer2.GetLocalizedName("5118");
+		RadarFolderPath = Localizer2.GetLocalizedName("4113");
+		KeySimpleControls = Localizer2.GetLocalizedName("9516");
+		KeyAdvanced = Localizer2.GetLocalizedName("9386");
+		RadarGridLabel = Localizer2.GetLocalizedName("10809");
 		// Folder path labels are title-cased only for English.
 		if (Localizer2.GetLanguage() == Localizer2.Languages.English)
 		{
