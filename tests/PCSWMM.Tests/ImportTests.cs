@@ -13,7 +13,7 @@ using Xunit;
 public class ImportTests
 {
     private const string Merged = "[TITLE]\r\nMerged\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ2 11.25 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO2 7.5 FREE NO\r\n\r\n" +
-        "[CONDUITS]\r\nC2 J2 O2 42.125 0.014 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC2 CIRCULAR 0.375 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ2 300 200\r\nO2 330 240\r\n";
+        "[CONDUITS]\r\nC2 J2 O2 42.125 0.014 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC2 CIRCULAR 0.375 0 0 0 1\r\n\r\n[TIMESERIES]\r\nTS2 0:00 3.5\r\nTS2 2:00 4.25\r\n\r\n[COORDINATES]\r\nJ2 300 200\r\nO2 330 240\r\n";
 
     [Fact]
     public void MergedInputFileBringsTickedObjectsUnrounded()
@@ -22,7 +22,7 @@ public class ImportTests
         string other = Path.Combine(Path.GetDirectoryName(inp), "other.inp");
         File.WriteAllText(other, Merged);
         string[] seen = null;
-        WithObjectLabels(() => MainWindow.Run(main =>
+        MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
@@ -30,11 +30,13 @@ public class ImportTests
             TProject project = main.GetProject();
             TLink conduit = project.FindLink(8, "C2");
             seen = new[] { project.FindNode(4, "J2")?.Data[Index(FieldCatalog.JunctionFields(), "InvertElev")], conduit?.Data[Index(FieldCatalog.smethod_47(), "Roughness")],
-                conduit?.Data[Index(FieldCatalog.smethod_47(), "Length")], Convert.ToString(main.gclass27_0.FindShapeInLayer(5, "C2")?.GetField("Roughness"), System.Globalization.CultureInfo.InvariantCulture) };
+                conduit?.Data[Index(FieldCatalog.smethod_47(), "Length")], Convert.ToString(main.gclass27_0.FindShapeInLayer(5, "C2")?.GetField("Roughness"), System.Globalization.CultureInfo.InvariantCulture),
+                string.Join(" ", project.FindTimeseries("TS2")?.Values ?? new List<string>()), string.Join("|", project.NotesObj.Lines) };
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form => TickAndImport(form, other, "L1", "L2", "L5")));
+        }, null, form => TickAndImport(form, other, "8323", "8324", "6418", "299"));
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "11.25", "0.014", "42.125", "0.014" }, seen);
+        // The tree shows the items by their texts' keys: junctions, outfalls, conduits, time series.
+        Assert.Equal(new[] { "11.25", "0.014", "42.125", "0.014", "3.5 4.25", "Opened" }, seen);
     }
 
     [Fact]
@@ -45,7 +47,7 @@ public class ImportTests
         File.WriteAllText(geometry, string.Join("\r\n", "Geom Title=Creek", "River Reach=Creek,Main", "Reach XY= 2",
             Row(16, 100, 200, 300, 200), "Rch Text X Y=200,200", Section(200, 150, 12, 10), Section(100, 250, 11, 9)) + "\r\n");
         string[] seen = null;
-        WithObjectLabels(() => MainWindow.Run(main =>
+        MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
@@ -54,7 +56,7 @@ public class ImportTests
             seen = new[] { string.Join(" ", project.Lists[24].Keys), string.Join(" ", project.Lists[4].Keys), string.Join(" ", project.Lists[5].Keys),
                 string.Join(" ", project.Lists[8].Values.Cast<TLink>().Select(l => l.ID + ":" + l.Node1 + ">" + l.Node2 + ":" + l.Data[16] + ":" + l.Data[22])) };
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form => TickAndImport(form, geometry, "L1", "L2", "L5", "L24")));
+        }, null, form => TickAndImport(form, geometry, "8323", "8324", "6418", "287"));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal(new[] { "100 200", "J1 J100 J200", "O1 OF1", "C1:J1>O1:CIRCULAR: CJ100:J100>OF1:IRREGULAR:100 CJ200:J200>J100:IRREGULAR:200" }, seen);
     }
@@ -147,22 +149,6 @@ public class ImportTests
 
     /// <summary>The position of a field in the object's Data.</summary>
     private static int Index(FieldCatalog.FieldDefinition[] fields, string name) => Array.FindIndex(fields, f => f.string_1 == name);
-
-    /// <summary>
-    /// The localized texts are empty here, so the merge tree's object items (named by the toolbar
-    /// labels) get the names L0..L9 while the test runs, as a translation would give them.
-    /// </summary>
-    private static void WithObjectLabels(Action run)
-    {
-        FieldInfo cache = typeof(AppConstants).GetField("toolbarLabels", BindingFlags.NonPublic | BindingFlags.Static);
-        object before = cache.GetValue(null);
-        FieldInfo transects = typeof(ProjectControl).GetField("KeyStorage", BindingFlags.NonPublic | BindingFlags.Static);
-        object transectsBefore = transects.GetValue(null);
-        cache.SetValue(null, Enumerable.Range(0, 10).Select(i => "L" + i).ToArray());
-        transects.SetValue(null, "L24");
-        try { run(); }
-        finally { cache.SetValue(null, before); transects.SetValue(null, transectsBefore); }
-    }
 
     /// <summary>
     /// In the import window: ticks the named items of the merge tree and presses OK; in the file
