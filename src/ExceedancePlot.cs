@@ -745,7 +745,7 @@ public partial class ExceedancePlot : UserControl
 			else
 			{
 				string text = Localizer2.GetLocalizedString("5352");
-				if (Localizer2.GetLanguage() == Localizer2.Languages.English)
+				if (Localizer2.GetLanguage() == Localizer2.Languages.English && text.Length > 0)
 				{
 					text = text.Substring(0, text.Length - 1);
 				}

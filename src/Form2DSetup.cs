@@ -966,9 +966,8 @@ public class Form2DSetup : HelpAwareForm
         if (string.IsNullOrEmpty(layerCombo.Text))
         {
             // Drops the label's last character, its trailing colon: "bounding layer:" becomes
-            // "bounding layer" before it goes into the message. An empty layerLabel would make
-            // Substring throw.
-            layerLabel = layerLabel.Substring(0, layerLabel.Length - 1);
+            // "bounding layer" before it goes into the message. An empty layerLabel stays empty.
+            layerLabel = layerLabel.Substring(0, Math.Max(layerLabel.Length - 1, 0));
             value = string.Format(value, layerLabel);
             layerCombo.Focus();
             FormMessage.ShowTextWithIcon(value, MessageBoxIcon.Hand);
@@ -989,7 +988,7 @@ public class Form2DSetup : HelpAwareForm
 
         if (!cond)
         {
-            layerLabel = layerLabel.Substring(0, layerLabel.Length - 1);
+            layerLabel = layerLabel.Substring(0, Math.Max(layerLabel.Length - 1, 0));
             value = string.Format(value, layerLabel);
             layerCombo.Focus();
             FormMessage.ShowTextWithIcon(value, MessageBoxIcon.Hand);

@@ -237,21 +237,20 @@ public partial class FormOpenLayer : MyPopup
     {
         zoomInCommand = new NCommand();
         string text = Localizer2.GetLocalizedString("6626");
-        // Drops the last character of each localized text. A localized string must have at least
-        // one character, or Substring throws.
-        text = text.Substring(0, text.Length - 1);
+        // Drops the last character of each localized text, when it has one.
+        text = text.Substring(0, Math.Max(text.Length - 1, 0));
         zoomInCommand.Properties.Text = text;
         zoomInCommand.Click += new CommandEventHandler(zoomInCommand_Click);
         pageCommandTwo.Commands.Add(zoomInCommand);
         zoomOutCommand = new NCommand();
         text = Localizer2.GetLocalizedString("2216");
-        text = text.Substring(0, text.Length - 1);
+        text = text.Substring(0, Math.Max(text.Length - 1, 0));
         zoomOutCommand.Properties.Text = text;
         zoomOutCommand.Click += new CommandEventHandler(zoomOutCommand_Click);
         pageCommandTwo.Commands.Add(zoomOutCommand);
         fitCommand = new NCommand();
         text = Localizer2.GetLocalizedString("7233");
-        text = text.Substring(0, text.Length - 1);
+        text = text.Substring(0, Math.Max(text.Length - 1, 0));
         fitCommand.Properties.Text = text;
         fitCommand.Click += new CommandEventHandler(fitCommand_Click);
         pageCommandTwo.Commands.Add(fitCommand);

@@ -687,7 +687,7 @@ public class FormValidation : HelpAwareForm
 			{
 				int fieldIndex = fieldIndexes[i];
 				FieldCatalog.FieldDefinition definition = definitions[fieldIndex];
-				string title = definition.string_0;
+				string title = string.IsNullOrEmpty(definition.string_0) ? definition.method_7() : definition.string_0;
 				if (typeIndex == 0 && version < 50015.0 && fieldIndex >= 25 && fieldIndex <= 33 && !ChartFieldWriter.smethod_2(flowDefault, definition.string_1))
 				{
 					continue;

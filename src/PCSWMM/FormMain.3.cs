@@ -688,7 +688,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			int filterIndex = 3;
 			if (TransectManager2.IsGridLayer(pixelLayer))
 			{
-				saveFileDialog.Filter += "|Arcinfo ASCII Grid (*.GRD)|*.GRD|Arcinfo Float Binary Grid (*.FLT)|*.FLT";
+				saveFileDialog.Filter += (saveFileDialog.Filter.Length > 0 ? "|" : "") + "Arcinfo ASCII Grid (*.GRD)|*.GRD|Arcinfo Float Binary Grid (*.FLT)|*.FLT";
 				filterIndex = 6;
 				isGrid = true;
 			}
