@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM.Enums;
+using TatukGIS.NDK;
+using Xunit;
+
+/// <summary>
+/// Jobs whose code uses an absent localized text as a key or a filter, or cuts its last character:
+/// validation's ranges, the graph's duration/exceedance tool, the map's Open Layer popup, 2D setup
+/// with no layer chosen and a grid layer's Save As.
+/// </summary>
+public class AbsentTextTests
+{
+    [Fact]
+    public void ValidationExceedanceOpenLayerTwoDSetupAndGridSaveAs()
+    {
+        string inp = MainWindow.WriteInput("absent-texts");
+        string folder = Path.GetDirectoryName(inp);
+        // C2's roughness lies outside the conduits' roughness range (the table's second conduit row).
+        File.WriteAllText(inp, "[TITLE]\r\nV\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\nJ2 9 2 0 0 0\r\n\r\n" +
+            "[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n[CONDUITS]\r\nC1 J1 J2 50 0.013 0 0 0 0\r\nC2 J2 O1 50 0.05 0 0 0 0\r\n\r\n" +
+            "[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\nC2 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nJ1 100 200\r\nJ2 150 200\r\nO1 200 200\r\n");
+        var rain = new StringBuilder("IDs:\tR1\r\nDate/Time\tRainfall\r\nM/d/yyyy H:mm\tmm/hr\r\n");
+        for (int i = 0; i < 72; i++)
+            rain.AppendFormat(CultureInfo.InvariantCulture, "{0:M/d/yyyy H:mm}\t{1}\r\n", new DateTime(2020, 1, 1).AddHours(i), i % 24 < 4 ? 2 + i % 24 : 0);
+        string tsf = Path.Combine(folder, "rain.tsf");
+        File.WriteAllText(tsf, rain.ToString());
+        var grid = new StringBuilder("ncols 4\nnrows 3\nxllcorner 0\nyllcorner 0\ncellsize 10\nNODATA_value -9999\n");
+        for (int r = 0; r < 3; r++)
+            grid.AppendLine(string.Join(" ", Enumerable.Range(0, 4).Select(c => (100 + 4 * r + c).ToString(CultureInfo.InvariantCulture))));
+        string dem = Path.Combine(folder, "dem.asc");
+        File.WriteAllText(dem, grid.ToString());
+        string saved = Path.Combine(folder, "saved.grd");
+
+        List<string> violations = null;
+        bool drawn = false, popupOpened = false, setupPressed = false, setupMessage = false;
+        int exceedancePoints = -1;
+        Exception setupError = null;
+        TGIS_LayerPixel reopened = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+
+            // Validation: every conduit range is read, so C2's roughness is reported.
+            main.RunTool(TToolsType.Validation);
+            var validation = main.OwnedForms.OfType<FormValidation>().Single();
+            MainWindow.Call(validation, "btnValidate_Click", validation, EventArgs.Empty);
+            violations = ((DataTable[])MainWindow.Field(validation, "resultTables"))[5].Rows.Cast<DataRow>().Select(r => r[2] + " " + r[0]).ToList();
+            validation.Close();
+
+            // The graph's duration/exceedance tool on a ticked series (the tab's change handler,
+            // as its event calls it once the panel's tab strip has a window).
+            GigaChart graph = main.Graph;
+            graph.OpenFilePaths(new List<string> { tsf }, false);
+            var tree = (TreeView)MainWindow.Field(graph, "fileTree");
+            TreeNode function = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "rain.tsf").Nodes[0].Nodes[0];
+            MainWindow.Call(graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(function, MouseButtons.Left, 1, 0, 0));
+            MainWindow.Call(graph, "ToggleNodeSelection", function.Nodes[0]);
+            graph.ShowGraphTool(GraphToolsTypes.Duration);
+            MainWindow.Call(graph, "control4_0_SelectedTabChanged", graph.control4_0, EventArgs.Empty);
+            var chart = graph.GetMainGraph();
+            drawn = chart.Visible;
+            exceedancePoints = chart.PeData.Points;
+
+            // The map's Open Layer command opens its popup.
+            ((NCommand)MainWindow.Field(main.MapPanel, "saveCommand")).PerformClick();
+
+            // 2D setup with 2D on and no layer chosen: OK shows its message.
+            main.RunTool(TToolsType.Gen2DRaster);
+
+            // The layer panel's Save As of a grid layer writes an ASCII grid that opens on the map.
+            main.AddLayerFromPath(dem);
+            MainWindow.Pump(300);
+            main.SetCurrentLayer(main.GisViewer.Get("dem"));
+            ((NCommand)MainWindow.Field(main.layerCtrl, "exportLayerCommand")).PerformClick();
+            reopened = main.GisViewer.Get("saved") as TGIS_LayerPixel;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            if (form.Controls.OfType<FormOpenLayer>().Any())
+            {
+                popupOpened = true;
+                form.Close();
+                return true;
+            }
+            if (form is Form2DSetup)
+            {
+                if (!setupPressed)
+                {
+                    setupPressed = true;
+                    MainWindow.Call(MainWindow.Field(form, "chk2D"), "set_Checked", true);
+                    form.BeginInvoke((Action)(() =>
+                    {
+                        try { MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty); }
+                        catch (Exception ex) { setupError = ex; }
+                        form.Close();
+                    }));
+                }
+                return true;
+            }
+            if (form is FormMessage && setupPressed && !setupMessage && MainWindow.Texts(form).Trim().Length == 0)
+            {
+                setupMessage = true; // its text is absent here
+                form.Close();
+                return true;
+            }
+            if (!form.GetType().FullName.Contains("CommonDialog")) return false;
+            var all = new List<Control>();
+            void Collect(Control c) { foreach (Control child in c.Controls) { all.Add(child); Collect(child); } }
+            Collect(form);
+            all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = saved;
+            form.AcceptButton.PerformClick();
+            return true;
+        });
+        Assert.Contains("C2 Roughness", violations);
+        Assert.True(drawn && exceedancePoints == 100, $"drawn={drawn} points={exceedancePoints}");
+        Assert.True(popupOpened, "the Open Layer popup did not open");
+        Assert.True(setupError == null && setupMessage, $"message={setupMessage} error={setupError}");
+        Assert.True(File.Exists(saved), "no grid written");
+        Assert.Equal("NCOLS        4", File.ReadLines(saved).First());
+        Assert.True(reopened != null && reopened.IsGridImage, "the saved grid is not on the map");
+        Directory.Delete(folder, true);
+    }
+}
