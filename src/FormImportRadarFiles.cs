@@ -103,9 +103,9 @@ public class FormImportRadarFiles : Form
 
     private NCheckBox chkGz;
 
-    private readonly string stopText = Localizer2.GetLocalizedString("7366");
+    private readonly string stopText = Localizer2.GetLocalizedName("7366");
 
-    private readonly string importText = Localizer2.GetLocalizedString("7367");
+    private readonly string importText = Localizer2.GetLocalizedName("7367");
 
     private readonly string[] importExtensions = new string[4]
     {
@@ -126,7 +126,7 @@ public class FormImportRadarFiles : Form
         btnBrowse.Text = Localizer2.GetLocalizedString("19");
         optImportMissing.Text = Localizer2.GetLocalizedString("7369");
         optReplaceAll.Text = Localizer2.GetLocalizedString("7371");
-        btnImport.Text = Localizer2.GetLocalizedString("7367");
+        btnImport.Text = Localizer2.GetLocalizedName("7367");
         btnCancel.Text = Localizer2.GetLocalizedString("168");
         lblDst.Text = Localizer2.GetLocalizedString("7372");
         chkDebug.Text = Localizer2.GetLocalizedString("7373");

@@ -618,6 +618,7 @@ public partial class FormMain {
         }
 
         OpenProjectFile2(path);
+        ProjectCtrl.SetProjectLoaded(true);
         // The scenario abbreviation is set only for new SWMM projects that have at least one
         // scenario after loading.
         if (kind == ReportSection.Value0 && this.gclass1_0 != null && this.gclass1_0.Scenarios != null &&

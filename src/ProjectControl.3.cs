@@ -125,6 +125,10 @@ public partial class ProjectControl : UserControl, ITabHost
     this.clearCommand = new Nevron.UI.WinForm.Controls.NCommand();
     this.clearCommand.Click += new CommandEventHandler(this.ShiftForecastCommand_Click);
     this.gclass84_0.Commands.Add(this.clearCommand);
+    Nevron.UI.WinForm.Controls.NCommand importCommand = new Nevron.UI.WinForm.Controls.NCommand();
+    importCommand.Properties.Text = Localizer2.GetLocalizedString("7383");
+    importCommand.Click += new CommandEventHandler(this.ImportRadarFiles_Click);
+    this.gclass84_0.Commands.Add(importCommand);
   }
 
   private void LayoutRadarLabels()

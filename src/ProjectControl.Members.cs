@@ -150,6 +150,9 @@ public partial class ProjectControl
 			this.refreshTimer2.Enabled = true;
 	}
 
+	/// <summary>Starts the radar download and refresh, as the download command does.</summary>
+	internal void StartDownload() => this.GridToggleCommand.PerformClick();
+
 	internal void ClearTree() => this.ClearGallery();
 
 	/// <summary>Key of the gallery item clicked last.</summary>

@@ -374,6 +374,15 @@ internal class StartupArguments
             {
                 commands[i].Execute();
             }
+            // Once the project is open, the resume flag starts a radar project's download and
+            // refresh, or the real-time run of any other project (when its real-time run is on).
+            if (AppContext.MainForm.bool_36)
+            {
+                if (AppContext.MainForm.gclass309_0.HasShapeFile())
+                    AppContext.MainForm.ProjectCtrl.StartDownload();
+                else if (AppContext.MainForm.gclass1_0 != null)
+                    AppContext.MainForm.method_6().StartRealtimeRun();
+            }
             if (runCommand != null)
             {
                 runCommand.Execute();
