@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using Xunit;
+
+/// <summary>Radar projects in the main window: a new one's panel, the panel's import command and the panel after them.</summary>
+public class RadarProjectTests
+{
+    [Fact]
+    public void NewRadarProjectsPanelActsAndItsMenuImportsRadarFiles()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "radar-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        // A saved radar project with its data folder and station (NEXRAD KBUF).
+        string rap = Path.Combine(folder, "kbuf.rap");
+        File.WriteAllText(rap, "[General]\r\nRadar Type=NEXRAD\r\n\r\n[Download]\r\nLocation=" + Path.Combine(folder, "data") +
+            "\r\nState=New York\r\nStation=kbuf\r\n");
+        string inp = MainWindow.WriteInput("radar-after");
+        bool newOptions = false, galleryAfterInput = false, radarPanelAfterInput = true;
+        var messages = new List<string>();
+        var imports = new List<string>();
+        MainWindow.Run(main =>
+        {
+            try
+            {
+                Assert.True(main.NewProject(ReportSection.Value2));
+                MainWindow.Pump(300);
+                ProjectControl panel = main.ProjectCtrl;
+                MainWindow.Call(panel, "optionsCommand_Click", panel, null);
+                Form options = main.OwnedForms.FirstOrDefault(f => f is FormOptions);
+                newOptions = options != null;
+                options?.Close();
+                // With no radar data folder the properties and the import say so.
+                MainWindow.Call(panel, "btnProperty_Click", panel, EventArgs.Empty);
+                var menu = (NCommandParent)MainWindow.Field(panel, "contextMenu");
+                var import = (NCommand)menu.Commands[menu.Commands.Count - 1];
+                import.PerformClick();
+                Assert.True(main.CloseProjectInternal(false, false, true, true, false, rap));
+                main.OpenProject(rap);
+                MainWindow.Pump(300);
+                import.PerformClick();
+                Assert.True(main.CloseProjectInternal(false, false, true, true, false, inp));
+                main.OpenProject(inp);
+                MainWindow.Pump(300);
+                galleryAfterInput = panel.ngalleryPanel_0.Visible;
+                radarPanelAfterInput = panel.pnlRadarProject.Visible;
+            }
+            finally { main.CloseProjectInternal(false, false, false, false, true, null); }
+        }, onDialog: form =>
+        {
+            if (form is FormNewProject dialog)
+            {
+                form.BeginInvoke(new Action(() =>
+                {
+                    ((Control)MainWindow.Field(dialog, "txtName")).Text = "storm";
+                    ((Control)MainWindow.Field(dialog, "txtLocation")).Text = folder;
+                    MainWindow.Call(dialog, "btnOK_Click", null, EventArgs.Empty);
+                    if (!dialog.IsDisposed) dialog.Close();
+                }));
+                return true;
+            }
+            if (form is FormImportRadarFiles)
+                imports.Add(((Control)MainWindow.Field(form, "txtDst")).Text);
+            else if (form is FormMessage)
+                messages.Add(MainWindow.Texts(form));
+            else
+                return false;
+            form.Close();
+            return true;
+        });
+        Assert.True(newOptions);
+        Assert.Equal(2, messages.Count);
+        Assert.DoesNotContain(messages, m => m.Contains("Error occurred"));
+        Assert.Equal(new[] { Path.Combine(folder, "data") }, imports);
+        Assert.True(galleryAfterInput);
+        Assert.False(radarPanelAfterInput);
+        Directory.Delete(folder, true);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+}
