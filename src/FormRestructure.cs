@@ -1582,11 +1582,11 @@ public class FormRestructure : HelpAwareForm
 	}
 
 	/// <summary>
-	/// Walks every category. Built-in categories skip the name check, and their fields are never
+	/// Walks every category. Built-in categories skip the name check. Built-in fields are never
 	/// added to fieldNodes, so they are not renamed, retyped, reordered or deleted. Only
 	/// FracDigits, DataEntryType and Expression are copied onto the copy from
-	/// GetFieldFromDictionary. Fields of user categories take the trimmed category name and are
-	/// collected in tree order.
+	/// GetFieldFromDictionary. User fields, in any category, take the trimmed category name and
+	/// are collected in tree order.
 	/// </summary>
 	private bool ValidateCategories(List<TreeNode> fieldNodes, Dictionary<string, int> longNames, List<LyrProp.TField> changedExpressions)
 	{
@@ -1594,10 +1594,10 @@ public class FormRestructure : HelpAwareForm
 		foreach (TreeNode treeNode in this.lstFields.Nodes)
 		{
 			bool flag = this.IsBuiltInCategory(treeNode);
+			// text keeps the current category's name for its user fields below.
+			text = treeNode.Text.Trim();
 			if (!flag)
 			{
-				// text keeps the current user category's name for its fields below.
-				text = treeNode.Text.Trim();
 				if (string.IsNullOrEmpty(text))
 				{
 					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("5043"), System.Windows.Forms.MessageBoxIcon.Hand);
@@ -1609,7 +1609,9 @@ public class FormRestructure : HelpAwareForm
 			foreach (TreeNode treeNode2 in treeNode.Nodes)
 			{
 				LyrProp.TField field = treeNode2.Tag as LyrProp.TField;
-				if (flag)
+				// Each field is decided by itself: a built-in category (such as Other) also holds
+				// the fields the user adds to it.
+				if (this.fieldConfig.HasField(field.Name))
 				{
 					LyrProp.TField field2 = this.fieldConfig.GetFieldFromDictionary(field.Name);
 					if (field2 != null)

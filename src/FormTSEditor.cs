@@ -32,10 +32,10 @@ public class FormTSEditor : ProjectObjectEditorForm
 		this.clearing = true;
 		this.grid.Rows.Clear();
 		this.grid.Columns.Clear();
-		this.clearing = false;
 		TTimeseries series = this.Current as TTimeseries;
 		if (series == null)
 		{
+			this.clearing = false;
 			return;
 		}
 		this.grid.Columns.Add("Date", "Date");
@@ -46,6 +46,7 @@ public class FormTSEditor : ProjectObjectEditorForm
 		{
 			this.grid.Rows.Add(i < series.Dates.Count ? series.Dates[i] : string.Empty, i < series.Times.Count ? series.Times[i] : string.Empty, series.Values[i]);
 		}
+		this.clearing = false;
 	}
 
 	/// <summary>

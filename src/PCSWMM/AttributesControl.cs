@@ -987,7 +987,7 @@ namespace PCSWMM
                 {
                     continue;
                 }
-                properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, typeof(string), layer.Name, field.NewName,
+                properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, new ColumnInfo2(field.NewName, field.NewName, field.FieldType, 3).GetValueType(), layer.Name, field.NewName,
                     AppHelpers.GetShapeFieldString(shape, field.NewName), false));
             }
             properties.SetValue += this.OnSetShapeValue;
