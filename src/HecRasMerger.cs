@@ -80,7 +80,7 @@ class HecRasMerger : ProjectMerger
 			transect.Ydata.AddRange(section.Elevations);
 			transect.Data[3] = section.LeftBankStation.ToString();
 			transect.Data[4] = section.RightBankStation.ToString();
-			project.AddObject(transect);
+			project.Lists[transect.ObjType].Add(transect.ID, transect);
 		}
 		sourceProject = project;
 	}

@@ -8,7 +8,7 @@ using PCSWMM.Properties;
 
 /// <summary>
 /// Backstage page listing the kinds of import: another input file merged into the project (SWMM5,
-/// HEC-RAS), layers from GIS files, databases and spreadsheets, and time series files.
+/// HEC-RAS, LandXML), layers from GIS files, databases and spreadsheets, and time series files.
 /// Each item opens the main window's import for that source.
 /// </summary>
 public class ImportB : UserControl, IFlushable
@@ -51,6 +51,7 @@ public class ImportB : UserControl, IFlushable
 		galleryPanel.Items.Clear();
 		AddItem(Resources.importSWMM5, "SWMM5", ImportSourceType.SWMM5);
 		AddItem(Resources.importHEC_RAS, "HEC-RAS", ImportSourceType.HECRAS);
+		AddItem(Resources.landXML, "LandXML", ImportSourceType.LandXML);
 		AddItem(Resources.importGIS, "GIS", ImportSourceType.GIS);
 		AddItem(Resources.importDB, "Database", ImportSourceType.Database);
 		AddItem(Resources.importExcel, "Excel / Access", ImportSourceType.ExcelAccess);
@@ -89,7 +90,7 @@ public class ImportB : UserControl, IFlushable
 		}
 		ImportSourceType sourceType = (ImportSourceType)item.Label.Tag;
 		// Input files are merged into the open project, so one has to be open for them.
-		if ((sourceType == ImportSourceType.SWMM5 || sourceType == ImportSourceType.SWMM4 || sourceType == ImportSourceType.HECRAS) && !backstage.EnsureProjectOpen(true))
+		if ((sourceType == ImportSourceType.SWMM5 || sourceType == ImportSourceType.SWMM4 || sourceType == ImportSourceType.HECRAS || sourceType == ImportSourceType.LandXML) && !backstage.EnsureProjectOpen(true))
 		{
 			return;
 		}

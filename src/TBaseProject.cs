@@ -1478,11 +1478,10 @@ namespace PCSWMM
 			return item;
 		}
 
-		/// <summary>Adds an object to the list of its kind, under its ID.</summary>
+		/// <summary>Gives a new object the default properties of its list, as method_9 does for a node (the caller adds it to the list itself).</summary>
 		internal void AddObject(TObject item)
 		{
-			Lists[item.ObjType].Add(item.ID, item);
-			method_20(false);
+			AppHelpers.CopyStringArray(DefProp[item.ObjType].Data, item.Data);
 		}
 
 		/// <summary>A new object of a kind with this ID, added to its list (see AddObject).</summary>
