@@ -37,7 +37,7 @@ internal class PipeItem : ImportItem
 	}
 
 	/// <summary>
-	/// Each call creates a new link and adds it to the project, so calling it twice adds two links.
+	/// Each call creates a new link with the project's link defaults; the caller adds it to its list.
 	/// </summary>
 	public override TObject FindObject(TProject project)
 	{
