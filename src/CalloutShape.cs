@@ -65,7 +65,7 @@ internal class CalloutShape : TextBoxObject
     protected override void InitializeDefaults()
     {
         base.InitializeDefaults();
-        this.Name = Localizer2.GetLocalizedString("10930");
+        this.Name = Localizer2.GetLocalizedName("10930");
         this.ShapeType = TShape.Callout;
         this.SetPointerAngleDegrees(50f);
     }

@@ -109,7 +109,7 @@ public class CompassObject : TPrintObject
     protected override void InitializeDefaults()
     {
       base.InitializeDefaults();
-      this.Name = Localizer2.GetLocalizedString("5644");
+      this.Name = Localizer2.GetLocalizedName("5644");
       this.IsOnlyOne = true;
       this.north = 0.0f;
       this.BGColor = Color.Transparent;

@@ -129,7 +129,7 @@ public class GraphObject : TPrintObject
     protected override void InitializeDefaults()
     {
       base.InitializeDefaults();
-      this.Name = Localizer2.GetLocalizedString("473");
+      this.Name = Localizer2.GetLocalizedName("473");
       // The border is drawn last, after the body, so the image does not cover it.
       this.LateBorder = true;
     }

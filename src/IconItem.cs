@@ -101,7 +101,7 @@ public class IconItem : TextBoxObject
 	protected override void InitializeDefaults()
 	{
 		base.InitializeDefaults();
-		Name = Localizer2.GetLocalizedString("5655");
+		Name = Localizer2.GetLocalizedName("5655");
 		Border.Style = TBorderStyle.None;
 		descColor = Color.Black;
 		descStyle = TDescStyle.Transparent;

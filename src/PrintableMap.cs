@@ -316,7 +316,7 @@ public class PrintableMap : TPrintObject, IMapView
   protected override void InitializeDefaults()
   {
     base.InitializeDefaults();
-    Name = Localizer2.GetLocalizedString("471");
+    Name = Localizer2.GetLocalizedName("471");
     HighlightBorder = new BorderSettings(this)
     {
       Style = TBorderStyle.Dash,

@@ -156,7 +156,7 @@ public class ProfileObject : TPrintObject
     protected override void InitializeDefaults()
     {
       base.InitializeDefaults();
-      this.Name = Localizer2.GetLocalizedString("475");
+      this.Name = Localizer2.GetLocalizedName("475");
     }
 
     public override string GetObjectName()

@@ -334,7 +334,7 @@ public class SequenceMarker : TextBoxObject
 	protected override void InitializeDefaults()
 	{
 		base.InitializeDefaults();
-		this.Name = Localizer2.GetLocalizedString("5140");
+		this.Name = Localizer2.GetLocalizedName("5140");
 		this.DropShadow = true;
 		this.Border.Style = TBorderStyle.Solid;
 		this.Border.Width = 10;

@@ -420,7 +420,7 @@ public class TextBoxObject : TPrintObject
 	protected override void InitializeDefaults()
 	{
 		base.InitializeDefaults();
-		base.Name = Localizer2.GetLocalizedString("5650");
+		base.Name = Localizer2.GetLocalizedName("5650");
 		base.Border.Style = TBorderStyle.Solid;
 		base.BGColor = Color.Transparent;
 		base.Border.Color = Color.Red;

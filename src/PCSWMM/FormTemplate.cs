@@ -880,7 +880,7 @@ using PCSWMM;
 				this.printDialog.Document = this.printDocument;
 				this.printPage = new PrintPage(this.printDocument, this.propGrid, this);
 				this.printPage.Parent = this;
-				this.printPage.Name = Localizer2.GetLocalizedString("5629");
+				this.printPage.Name = Localizer2.GetLocalizedName("5629");
 				this.printPage.Size = this.pnlPage.Size;
 				this.pnlPage.Controls.Add(this.printPage);
 				this.pageCanvas = new PageCanvas(this.printPage, this);

@@ -207,7 +207,7 @@ namespace PCSWMM.Print
         protected override void InitializeDefaults()
         {
             base.InitializeDefaults();
-            this.Name = StringTable.GetLocalizedString("5653");    //Image
+            this.Name = StringTable.GetLocalizedName("5653");    //Image
             this.BGColor = System.Drawing.Color.Transparent;
             LateBorder = true;
         }

@@ -156,7 +156,7 @@ namespace PCSWMM.Print
         protected override void InitializeDefaults()
         {
             base.InitializeDefaults();
-            this.Name = StringTable.GetLocalizedString("5646");   //Scale Bar
+            this.Name = StringTable.GetLocalizedName("5646");   //Scale Bar
             this.BGColor = System.Drawing.Color.Transparent;
         }
 
