@@ -512,28 +512,40 @@ public partial class FormTemplate : Form, INamedForm
             float num2;
             float num3;
             // PrintableArea is in hundredths of an inch and always reported for portrait, so the
-            // sides are swapped for landscape. The values become inches here.
+            // sides are swapped for landscape. The values become inches here. Mono reports no
+            // printable area: there the whole paper is printable.
+            RectangleF printable = printDocument.DefaultPageSettings.PrintableArea;
+            if (printable.IsEmpty)
+            {
+                printable = new RectangleF(0f, 0f, printDocument.DefaultPageSettings.PaperSize.Width, printDocument.DefaultPageSettings.PaperSize.Height);
+            }
             if (printDocument.DefaultPageSettings.Landscape)
             {
-                num2 = printDocument.DefaultPageSettings.PrintableArea.Height / 100f;
-                num3 = printDocument.DefaultPageSettings.PrintableArea.Width / 100f;
+                num2 = printable.Height / 100f;
+                num3 = printable.Width / 100f;
             }
             else
             {
-                num2 = printDocument.DefaultPageSettings.PrintableArea.Width / 100f;
-                num3 = printDocument.DefaultPageSettings.PrintableArea.Height / 100f;
+                num2 = printable.Width / 100f;
+                num3 = printable.Height / 100f;
             }
             // Bitmap size in pixels. Example: 8 in by 10.5 in printable at 300 dpi gives 2400 by
             // 3150.
             float num4 = num2 * num;
             float num5 = num3 * num;
             // When the device surface is not in bitmap pixels, the scale transform maps the bitmap
-            // onto the visible clip so the whole page fills it.
-            if (graphics.VisibleClipBounds.Width != num4)
+            // onto the visible clip so the whole page fills it. Mono's printer graphics report no
+            // clip and place images in points: there the clip is the printable area in points.
+            RectangleF clip = graphics.VisibleClipBounds;
+            if (clip.IsEmpty)
+            {
+                clip = new RectangleF(0f, 0f, num2 * 72f, num3 * 72f);
+            }
+            if (clip.Width != num4)
             {
                 IntPtr hdc = graphics.GetHdc();
                 graphics.ReleaseHdc(hdc);
-                graphics.ScaleTransform(graphics.VisibleClipBounds.Width / num4, graphics.VisibleClipBounds.Height / num5);
+                graphics.ScaleTransform(clip.Width / num4, clip.Height / num5);
             }
             sizeF = new SizeF(num4, num5);
             bitmap = new Bitmap((int)num4, (int)num5);
