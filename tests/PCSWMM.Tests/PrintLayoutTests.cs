@@ -1,0 +1,100 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
+using PCSWMM.Enums;
+using PCSWMM.Print;
+using Xunit;
+
+/// <summary>The page layout window from the main window's print page, printed to the machine's cups-pdf printer.</summary>
+public class PrintLayoutTests
+{
+    [Fact]
+    public void MapLayoutFromThePrintPagePrintsToAPdfAndTakesASystemLayout()
+    {
+        string inp = MainWindow.WriteInput("print-layout");
+        // cups-pdf writes each job to ~/PDF of the job's user (its Out setting), the home in passwd.
+        string home = File.ReadLines("/etc/passwd").Select(l => l.Split(':')).First(f => f[0] == Environment.UserName)[5];
+        string folder = Path.Combine(home, "PDF");
+        DateTime start = DateTime.Now.AddSeconds(-1);
+        string[] mapPage = null, systemPage = null;
+        bool started = false;
+        FileInfo pdf = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.OpenBackstage();
+            var tabs = (NGalleryPanel)MainWindow.Field(main.BackstageView, "galRecent");
+            MainWindow.Call(main.BackstageView, "galExit_ItemClick", tabs, new NGalleryItemEventArgs(tabs.Items[3])); // the Print tab
+            object print = MainWindow.Field(main.BackstageView, "printPage");
+            var items = (NGalleryPanel)MainWindow.Field(print, "galleryPanel");
+            MainWindow.Call(print, "GalleryPanel_ItemClick", items, new NGalleryItemEventArgs(items.Items[0])); // Map
+            for (var clock = Stopwatch.StartNew(); pdf == null && clock.Elapsed.TotalSeconds < 30; MainWindow.Pump(200))
+                pdf = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").FirstOrDefault(f => f.LastWriteTime >= start) : null;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form =>
+        {
+            if (form is FormTemplate layout)
+            {
+                if (layout.Visible && layout.Enabled && !started)
+                {
+                    started = true;
+                    layout.BeginInvoke((Action)(() =>
+                    {
+                        try
+                        {
+                            mapPage = Objects(layout);
+                            MainWindow.Call(layout, "PrintCommand_Click", null, null);
+                            MainWindow.Call(layout, "SpareCommand18_Click", null, null); // new page
+                            systemPage = Objects(layout);
+                        }
+                        finally { layout.Close(); } // also when the page wasn't made (no printer)
+                    }));
+                }
+                return true;
+            }
+            NewPage newPage = Find<NewPage>(form);
+            if (form.Tag != null) return true;
+            if (form.Text == "Print" && form.AcceptButton != null) // Mono's print dialog, on the default printer
+                form.BeginInvoke((Action)(() => form.AcceptButton.PerformClick()));
+            else if (newPage != null)
+            {
+                var layouts = (NGalleryPanel)MainWindow.Field(newPage, "lstSystem");
+                layouts.Items[0].Selected = false;
+                layouts.Items[9].Selected = true; // a graph above a map
+                form.BeginInvoke((Action)(() => MainWindow.Call(newPage, "btnCreate_Click", null, EventArgs.Empty)));
+            }
+            else return false;
+            form.Tag = form;
+            return true;
+        });
+        // Each object under its own name (the names are the texts' keys here).
+        Assert.Equal(new[] { "CompassObject 5644", "MapLegend Legend", "PrintableMap 4711", "TScale 56461" }, mapPage);
+        Assert.Equal(new[] { "GraphObject 4731", "PrintableMap 4711" }, systemPage);
+        Assert.True(pdf != null, "no PDF in " + folder);
+        // The Letter landscape page at 20 dpi (220 x 170): the map's and legend's frames on its 1-inch margins.
+        string image = Path.Combine(Path.GetDirectoryName(inp), "page");
+        Process.Start(new ProcessStartInfo("pdftoppm", $"-gray -r 20 \"{pdf.FullName}\" \"{image}\"") { UseShellExecute = false }).WaitForExit();
+        byte[] pgm = File.ReadAllBytes(image + "-1.pgm");
+        string[] header = System.Text.Encoding.ASCII.GetString(pgm, 0, 20).Split('\n');
+        int width = int.Parse(header[1].Split(' ')[0]), height = int.Parse(header[1].Split(' ')[1]);
+        var dark = Enumerable.Range(0, width * height).Where(i => pgm[pgm.Length - width * height + i] < 200).ToList();
+        Assert.Equal(new[] { 220, 170 }, new[] { width, height });
+        Assert.InRange(dark.Min(i => i % width), 19, 21);
+        Assert.InRange(dark.Max(i => i % width), 198, 201);
+        Assert.InRange(dark.Min(i => i / width), 18, 21);
+        Assert.InRange(dark.Max(i => i / width), 148, 151);
+        pdf.Delete();
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    /// <summary>The page's print objects: kind and name.</summary>
+    private static string[] Objects(FormTemplate layout) =>
+        ((PrintPage)MainWindow.Field(layout, "currentPage")).Controls.OfType<TPrintObject>().Select(o => o.GetType().Name + " " + o.Name).OrderBy(n => n).ToArray();
+
+    private static T Find<T>(Control control) where T : Control =>
+        control as T ?? control.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
+}
