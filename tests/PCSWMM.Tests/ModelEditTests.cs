@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM;
@@ -136,7 +135,7 @@ public class ModelEditTests
         File.WriteAllText(other, "[TITLE]\r\nOther\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nA1 10 2 0 0 0\r\n\r\n[OUTFALLS]\r\nB1 8 FREE NO\r\n\r\n" +
             "[CONDUITS]\r\nK1 A1 B1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nK1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nA1 0 0\r\nB1 30 40\r\n");
         string offered = null, saved = null;
-        WithObjectLabels(() => MainWindow.Run(main =>
+        MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
@@ -156,7 +155,7 @@ public class ModelEditTests
             Assert.True(main.SaveProject());
             saved = File.ReadAllText(other).Replace("\r", "");
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form => TickAllAndOpen(form, xml)));
+        }, null, form => TickAllAndOpen(form, xml));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Contains("LandXML", offered);
         foreach (string line in new[] { @"J2\s+9\s", @"O1\s+8\s", @"C2\s+J2\s+J3\s+50\s", @"C3\s+CIRCULAR\s+0\.5\s", @"J3\s+160\s+280\s", @"K1\s+A1\s+B1\s" })
@@ -223,19 +222,6 @@ public class ModelEditTests
             return true;
         }
         return false;
-    }
-
-    /// <summary>
-    /// The localized texts are empty here, so the merge's object items (named by the toolbar
-    /// labels) get the names L0..L9 while the test runs, as a translation would give them.
-    /// </summary>
-    private static void WithObjectLabels(Action run)
-    {
-        FieldInfo cache = typeof(AppConstants).GetField("toolbarLabels", BindingFlags.NonPublic | BindingFlags.Static);
-        object before = cache.GetValue(null);
-        cache.SetValue(null, Enumerable.Range(0, 10).Select(i => "L" + i).ToArray());
-        try { run(); }
-        finally { cache.SetValue(null, before); }
     }
 
     private static IEnumerable<NTreeNode> Nodes(System.Collections.IEnumerable nodes)
