@@ -198,7 +198,7 @@ public class FormDisaggregation : HelpAwareForm
                 function = timeSeriesType.Fn;
                 if (isMetric)
                 {
-                    if (!function.UnitsAre("mm") && !function.UnitsAre(""))
+                    if (!function.UnitsAre("mm") && !function.UnitsAre("mm/hr"))
                     {
                         FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4858"), this.lstSource.Items[i].Text, function.DataUnits, units), MessageBoxIcon.Hand);
                         return;

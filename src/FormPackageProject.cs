@@ -349,9 +349,11 @@ public class FormPackageProject : HelpAwareForm
 			}
 		}
 		// The form is disabled before saving so no button can start a second package while
-		// SaveWithScenarios runs.
+		// SaveWithScenarios runs, and enabled again before it closes (Mono doesn't close a
+		// disabled form).
 		base.Enabled = false;
 		this.packager.SaveWithScenarios(job, list);
+		base.Enabled = true;
 		base.Close();
 	}
 

@@ -92,6 +92,12 @@ public class FormRunScenario : Form
 					using (FormRunSWMM5 form = new FormRunSWMM5(mainForm, project, scenario.projectFile, true))
 					{
 						form.ShowDialog(this);
+						// The open project's own scenario loads its results as the run command does.
+						if (mainRun && form.ExitCode == 0L && !form.RolledBack && AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, mainForm.gclass1_0.InputFilePath))
+						{
+							mainForm.gclass1_0.ResetResults(true);
+							mainForm.RunSuccessful(false);
+						}
 					}
 				}
 			}

@@ -118,7 +118,7 @@ public class RunTests
     }
 
     [Fact]
-    public void ScenarioRunRunsTheScenarioAndLoadsItsResults()
+    public void RunningAllScenariosLoadsTheProjectsAndTheScenariosResults()
     {
         string folder = NewFolder();
         string input = WriteProject(folder, "base"), scenario = WriteProject(folder, "alt");
@@ -127,14 +127,19 @@ public class RunTests
             main.OpenProject(input);
             MainWindow.Pump(1500);
             main.gclass1_0.AddScenarioFiles(new[] { scenario }, false);
-            int index = main.gclass1_0.Scenarios.FindIndex(s => s.InputPath == scenario);
-            Assert.Equal(DialogResult.OK, main.RunScenario(new List<int> { index }, false));
+            // The run panel's serial run of all scenarios, the project not run before.
+            var panel = new RunScenario(main);
+            MainWindow.Call(panel, "RunScenario_Load", null, EventArgs.Empty);
+            MainWindow.Pump(300);
+            ((NCheckBox)typeof(RunScenario).GetField("chkSelectAll", Any).GetValue(panel)).Checked = true;
+            MainWindow.Call(panel, "RunCurrentScenario", ((NGalleryPanel)typeof(RunScenario).GetField("galScript", Any).GetValue(panel)).Items[0]);
+            panel.Dispose();
             FileType output = Registered(main, Path.ChangeExtension(scenario, ".out"));
             Assert.NotNull(output);
             Assert.True(output.IsScenario);
+            Assert.False(Registered(main, Path.ChangeExtension(input, ".out"))?.IsScenario);
 
             // Compared in the graph: both scenarios shown, the series of J1 ticked in the project's results.
-            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
             main.gclass1_0.Scenarios.ForEach(s => s.ShowFooter = true);
             CompareScenarios(main.Graph, true);
             List<TimeSeriesType> shown = TickDepths(main.Graph, Path.ChangeExtension(input, ".out"), "J1");

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PCSWMM.Scripts;
 using Xunit;
 
-/// <summary>The script window of the running main window: a new script opens in its editor, and running it shows its output.</summary>
+/// <summary>The script window of the running main window: a new script opens in its editor, running it shows its output, and a packaged project imports back.</summary>
 public class ScriptWindowTests
 {
     [Fact]
@@ -49,6 +50,56 @@ public class ScriptWindowTests
         Assert.Contains("sum is 42", output);
         Assert.Contains(messages, m => m.Contains("ValueError") && m.Contains("boom"));
     }
+
+    [Fact]
+    public void PackagedScriptProjectImportsBackListedOnce()
+    {
+        var listed = new List<string>();
+        bool named = false, packing = false;
+        string name = "t40_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        string pyi = Path.Combine(Path.GetTempPath(), name + ".pyi");
+        MainWindow.Run(main =>
+        {
+            main.scriptsTab.Activate();
+            MainWindow.Pump(500);
+            FormScripts scripts = Scripts(main);
+            var tree = (TreeView)typeof(CodeExplorer).GetField("treeFiles", Any).GetValue(typeof(FormScripts).GetField("codeExplorer", Any).GetValue(scripts));
+            // The new-project command (its name typed at the prompt), then the package command on the project.
+            MainWindow.Call(scripts, "ncommand_8_Click", null, null);
+            tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+            MainWindow.Call(scripts, "redoCommand_Click", null, null);
+            // Removed from disk, then imported back from the package as the import command does with the chosen file.
+            string folder = Path.Combine(ScriptBase.ScriptFolder, name);
+            Directory.Delete(folder, true);
+            Assert.True((bool)MainWindow.Call(scripts, "InstallPackageArchive", pyi, ""));
+            MainWindow.Pump(1500);
+            foreach (TreeNode node in tree.Nodes)
+                listed.Add(node.Text + "(" + string.Join(",", node.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t)) + ")");
+            Directory.Delete(folder, true);
+        }, onDialog: form =>
+        {
+            if (form is FormInput)
+            {
+                if (named) return true;
+                named = true;
+                ((Control)typeof(FormInput).GetField("txtValue", Any).GetValue(form)).Text = name;
+                form.BeginInvoke(new Action(() => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty)));
+                return true;
+            }
+            if (!(form is FormCreatePYI)) return false;
+            if (form.Visible && !packing)
+            {
+                packing = true;
+                ((Control)typeof(FormCreatePYI).GetField("txtPath", Any).GetValue(form)).Text = pyi;
+                form.BeginInvoke(new Action(() => MainWindow.Call(form, "btnCreate_Click", null, EventArgs.Empty)));
+            }
+            return true;
+        });
+        File.Delete(pyi);
+        Assert.Equal(new[] { name + "(__init__," + name + ")" }, listed.Where(n => n.Contains(name) || n.StartsWith("__init__")));
+    }
+
+    private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
     private static string pendingName;
 

@@ -913,13 +913,13 @@ namespace PCSWMM.Scripts
         internal static bool IsProjectFile(string fullPath)
         {
             // A path is a project file when, after the script folder prefix, it still contains a
-            // backslash past the first character, which means it sits in a subfolder. The check is
+            // directory separator past the first character, which means it sits in a subfolder. The check is
             // textual only, so it also holds for paths that no longer exist, such as deleted
             // files.
             if (fullPath != null && fullPath.StartsWith(ScriptBase.ScriptFolder, StringComparison.OrdinalIgnoreCase))
             {
                 string filepath = fullPath.Substring(ScriptBase.ScriptFolder.Length);
-                if (!string.IsNullOrEmpty(filepath) && filepath.IndexOf("\\") > 0)
+                if (!string.IsNullOrEmpty(filepath) && filepath.IndexOf(Path.DirectorySeparatorChar) > 0)
                 { //Project folder path ~ "Script/project_folder_name(.project)/filename.ext"
                     return true;
                 }

@@ -102,7 +102,7 @@ namespace PCSWMM.Scripts
 		/// <summary>
 		/// Builds the .pyi archive from scratch. It holds the startup script or a bundled .pyb, the
 		/// descriptor, optional requirements.txt, the modules and the extra files, all placed under
-		/// "Name\" when the project has more than one file.
+		/// the project's name folder when the project has more than one file.
 		/// </summary>
 		internal void CreatePyi()
 		{
@@ -116,7 +116,7 @@ namespace PCSWMM.Scripts
 			{
 				if (this.OtherFileNames.Count > 0 || this.PyFiles.Count > 0)
 				{
-					state.folder = base.Name + "\\";
+					state.folder = base.Name + Path.DirectorySeparatorChar;
 				}
 				else
 				{
