@@ -58,8 +58,10 @@ public class ScriptWindowTests
         bool named = false, packing = false;
         string name = "t40_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         string pyi = Path.Combine(Path.GetTempPath(), name + ".pyi");
+        string inp = MainWindow.WriteInput("script-pack");
         MainWindow.Run(main =>
         {
+            main.OpenProject(inp);
             main.scriptsTab.Activate();
             MainWindow.Pump(500);
             FormScripts scripts = Scripts(main);
@@ -96,6 +98,7 @@ public class ScriptWindowTests
             return true;
         });
         File.Delete(pyi);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal(new[] { name + "(__init__," + name + ")" }, listed.Where(n => n.Contains(name) || n.StartsWith("__init__")));
     }
 
