@@ -70,7 +70,6 @@ public partial class FormOptionsEditor
         btnClear.Click += new EventHandler(btnClear_Click);
         btnEdit.Click += new EventHandler(btnEdit_Click);
         btnDefaults.Click += new EventHandler(btnDefaults_Click);
-        cmbTimeSeries.SelectedIndexChanged(new EventHandler(OnTimeSeriesSelected));
         btnAddEvent.Click += new EventHandler(btnAddEvent_Click);
         btnDeleteEvent.Click += new EventHandler(btnDeleteEvent_Click);
         btnDeleteAllEvents.Click += new EventHandler(btnDeleteAllEvents_Click);
@@ -119,11 +118,11 @@ public partial class FormOptionsEditor
             threads.Add(i.ToString());
         }
         cmbThreads.AddItems(threads.ToArray());
-        cmbTimeSeries.AddItem(allSeriesText);
-        cmbTimeSeries.AddItem(commonPeriodText);
+        cmbTimeSeries.items.AddText(allSeriesText);
+        cmbTimeSeries.items.AddText(commonPeriodText);
         foreach (string name in project.Lists[22].Keys)
         {
-            cmbTimeSeries.AddItem(name);
+            cmbTimeSeries.items.AddText(name);
         }
     }
 
