@@ -14,6 +14,7 @@ public class ProjectPanelTests
     {
         string inp = MainWindow.WriteInput("panel");
         File.AppendAllText(inp, "\r\n[CURVES]\r\nSC1 Storage 0 10\r\nSC1 2 20\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n");
+        string bare = MainWindow.WriteInput("panel-bare");
         var opened = new List<string>();
         MainWindow.Run(main =>
         {
@@ -27,6 +28,11 @@ public class ProjectPanelTests
             // goes on to HandleItemClick.
             main.ProjectCtrl.HandleItemClick(Entry(ProjectControl.KeyCalibration));
             main.CloseProjectInternal(false, false, false, false, true, null);
+            // On a project with no time series the options open with no error box.
+            main.OpenProject(bare);
+            MainWindow.Pump(500);
+            MainWindow.Call(main.ProjectCtrl, "GalleryPanel_ItemClick", gallery, new NGalleryItemEventArgs(Entry(ProjectControl.KeyNone)));
+            main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
             if (!(form is FormOptionsEditor || form is FormCurve))
@@ -37,6 +43,7 @@ public class ProjectPanelTests
             return true;
         });
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Directory.Delete(Path.GetDirectoryName(bare), true);
         Assert.Equal(new[] { "FormOptionsEditor", "FormCurve" }, opened);
     }
 }
