@@ -668,7 +668,50 @@ public partial class ProjectFile
 		}
 	}
 
-	internal void method_239(LayerFieldConfig config, TGIS_LayerVector layer) { LoadFieldSettings(config, layer.Name); }
+	/// <summary>
+	/// Loads the layer's field settings, then the values of its user fields that
+	/// SaveLayerWithOverrides stored in "name_User_Fields", one row per object keyed by Name, as the
+	/// layer's primary table. A connection already open is used and left open.
+	/// </summary>
+	internal void method_239(LayerFieldConfig config, TGIS_LayerVector layer)
+	{
+		LoadFieldSettings(config, layer.Name);
+		bool opened = this.databaseConnection == null;
+		try
+		{
+			if (opened)
+			{
+				if (!File.Exists(this.DatabasePath))
+				{
+					return;
+				}
+				this.OpenReadOnly();
+			}
+			string tableName = this.UserFieldsTableName(layer.Name);
+			if (this.LoadTableNames().ContainsKey(tableName))
+			{
+				using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
+				{
+					sqliteCommand.CommandText = "SELECT * FROM [" + tableName.Replace("]", "]]") + "]";
+					using (SQLiteDataReader reader = sqliteCommand.ExecuteReader())
+					{
+						((PcswmmVectorLayer)layer).LoadPrimaryTable(reader);
+					}
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			this.HandleException(ex);
+		}
+		finally
+		{
+			if (opened)
+			{
+				this.CloseConnection();
+			}
+		}
+	}
 
 	internal RunSummary RunResults { get { return Summary; } }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -73,7 +74,7 @@ public class ModelEditTests
         string inp = WriteModel("edits-fields");
         var messages = new List<string>();
         var failures = new List<Exception>();
-        string fields = null;
+        string fields = null, owner = null;
         Action<FormRestructure> job = null;
         Func<Form, bool> restructure = OnForm<FormRestructure>(form => job(form), failures);
         Func<Form, bool> import = OnForm<FormImportStructure>(form =>
@@ -105,12 +106,17 @@ public class ModelEditTests
                 main.SetCurrentLayer(main.gclass27_0.FindShapeInLayer(1, "J1").Layer);
                 main.ShowRestructureDialog(false);
             }
+            // J1's Owner set in the property editor, as its grid does.
+            main.attrCtrl.method_44(main.gclass27_0.FindShapeInLayer(1, "J1"));
+            object shown = main.attrCtrl.propGrid.SelectedObject;
+            TypeDescriptor.GetProperties(shown).Find("Owner", true).SetValue(shown, "City");
             Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
             main.OpenProject(inp);
             MainWindow.Pump(500);
             TGIS_LayerVector layer = main.gclass27_0.FindShapeInLayer(1, "J1").Layer;
             fields = string.Join(" ", new[] { "Owner", "InvertElev", "Roughness" }.Select(name => name + "=" + layer.Fields.Cast<TGIS_FieldInfo>().Count(f => f.Name == name)));
+            owner = main.gclass27_0.FindShapeInLayer(1, "J1").GetField("Owner")?.ToString();
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
@@ -124,6 +130,7 @@ public class ModelEditTests
         Assert.Empty(failures);
         Assert.Equal(new[] { "FormMessage" }, messages);
         Assert.Equal("Owner=1 InvertElev=1 Roughness=1", fields);
+        Assert.Equal("City", owner);
     }
 
     [Fact]
