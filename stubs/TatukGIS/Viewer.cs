@@ -825,6 +825,14 @@ namespace TatukGIS.NDK.WinForms
 		public event EventHandler ZoomChangeEvent;
 		public event TGIS_BusyEvent BusyEvent;
 
+		/// <summary>The viewer fills its whole area with its own colour; with a transparent back colour
+		/// Mono would paint the parent behind it, so a viewer drawn from its parent's paint (a legend's
+		/// symbols) would paint that parent again.</summary>
+		protected override void OnPaintBackground(PaintEventArgs e)
+		{
+			e.Graphics.Clear(System.Drawing.Color.FromArgb(255, core.Color.R, core.Color.G, core.Color.B));
+		}
+
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);

@@ -18,18 +18,22 @@ public class CommandTests
         string inp = MainWindow.WriteInput("commands-map");
         string image = Path.Combine(Path.GetDirectoryName(inp), "map.png");
         bool legendShown = false;
+        int legendItems = 0;
         MainWindow.Run(main =>
         {
-            main.OpenProject(inp); // no .ini beside it: a new project
+            main.OpenProject(inp); // no .ini beside it: a new project, with its layers
             MainWindow.Pump(500);
             MapControl map = main.MapPanel;
             var legend = (NCommand)MainWindow.Field(map, "legendCommand");
             legend.PerformClick();
-            legendShown = legend.Checked;
+            MainWindow.Pump(500); // the legend paints its layers' symbols and the loop goes on
+            var shown = (PCSWMM.Animate.MapLegend)MainWindow.Field(map, "legend");
+            legendShown = legend.Checked && shown.Visible;
+            legendItems = shown.legendItems.Count;
             map.exportImageCommand.PerformClick();
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form => AnswerFileDialog(form, image) || Accept(form, "FormExportImage"));
-        Assert.True(legendShown);
+        Assert.True(legendShown && legendItems > 0, $"shown={legendShown} items={legendItems}");
         Assert.True(File.Exists(image) && new FileInfo(image).Length > 0, "no image written");
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
