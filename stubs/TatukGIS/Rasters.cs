@@ -1,7 +1,7 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): pixel (grid and image) layers kept in memory,
 // the GeoPackage and web layers. ESRI ASCII grids (.grd, .asc) and float grids with a .hdr header
-// (.flt) are read into the cells when the layer opens, with the .prj beside them, and an ESRI
-// ASCII grid layer writes its cells to its file when saved; other raster
+// (.flt) are read into the cells when the layer opens, with the .prj beside them, and both
+// write their cells (and a float grid its .hdr) to their file when saved; other raster
 // files, databases and web tiles are plain: a source that can't be read leaves an empty layer.
 // Only what the program calls.
 using System;
@@ -407,6 +407,32 @@ namespace TatukGIS.NDK
 					return line;
 				});
 			}
+		}
+
+		/// <summary>Writes the cells to the path as 4-byte floats (least significant byte first), top
+		/// row first, and the .hdr beside it that the reader above takes.</summary>
+		public override void SaveData()
+		{
+			float[][] cells = Cells();
+			File.WriteAllText(System.IO.Path.ChangeExtension(Path, ".hdr"), string.Format(CultureInfo.InvariantCulture,
+				"ncols {0}\nnrows {1}\nxllcorner {2}\nyllcorner {3}\ncellsize {4}\nNODATA_value {5}\nbyteorder LSBFIRST\n",
+				BitWidth, BitHeight, Extent.XMin, Extent.YMin, (Extent.XMax - Extent.XMin) / BitWidth, NoDataValue));
+			using (BinaryWriter writer = new BinaryWriter(File.Create(Path)))
+			{
+				foreach (float[] line in cells)
+				{
+					foreach (float value in line)
+					{
+						byte[] bytes = BitConverter.GetBytes(value);
+						if (!BitConverter.IsLittleEndian)
+						{
+							Array.Reverse(bytes);
+						}
+						writer.Write(bytes);
+					}
+				}
+			}
+			base.SaveData();
 		}
 	}
 
