@@ -1,7 +1,8 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): layers. A vector layer keeps the shapes that
 // are added to it, with their attribute fields, and answers searches, selections and enumerations
 // from them; pixel layers keep their extent and cells. Shapefiles are read and written by
-// NetTopologySuite (LayerSHP.cs), XYZ text files are read as points; other files, databases and
+// NetTopologySuite (LayerSHP.cs), KML/KMZ, DXF and MapInfo files by plain code (LayerFormats.cs),
+// XYZ text files are read as points; other files, databases and
 // web services are plain: a source that can't be read leaves an empty layer. Only what the
 // program calls.
 using System;
@@ -1039,27 +1040,11 @@ namespace TatukGIS.NDK
 	{
 	}
 
-	public class TGIS_LayerKML : TGIS_LayerVector
-	{
-		public List<TGIS_LayerInfo> GetAvailableLayers()
-		{
-			return new List<TGIS_LayerInfo>();
-		}
-	}
-
-	public class TGIS_LayerDXF : TGIS_LayerVector
-	{
-	}
-
 	public class TGIS_LayerDWG : TGIS_LayerVector
 	{
 	}
 
 	public class TGIS_LayerDGN : TGIS_LayerVector
-	{
-	}
-
-	public class TGIS_LayerMIF : TGIS_LayerVector
 	{
 	}
 
