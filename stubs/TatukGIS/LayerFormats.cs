@@ -1,6 +1,6 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): the KML/KMZ, DXF and MapInfo (.mif/.mid) layers.
 // Each reads its file into shapes when it opens (points, lines and polygons with their parts, and
-// the names and fields the format carries) and writes its shapes back when imported into or saved.
+// the names and fields the format carries) and writes its shapes back when imported into, or saved once changed.
 // Plain code for that subset only: styles, blocks, texts and other entities are not read or written.
 // Only what the program calls.
 using System;
@@ -194,7 +194,7 @@ namespace TatukGIS.NDK
 		/// uid), its fields as ExtendedData, its points in WGS 84.</summary>
 		public override void SaveData()
 		{
-			if (!string.IsNullOrEmpty(Path) && Path.EndsWith(".kml", StringComparison.OrdinalIgnoreCase))
+			if (FIsModified && !string.IsNullOrEmpty(Path) && Path.EndsWith(".kml", StringComparison.OrdinalIgnoreCase))
 			{
 				TGIS_CSCoordinateSystem wgs = TGIS_CSFactory.ByEPSG(4326);
 				XElement document = new XElement(Kml + "Document", new XElement(Kml + "name", Name));
@@ -347,7 +347,7 @@ namespace TatukGIS.NDK
 		/// Layer field, or the layer's name.</summary>
 		public override void SaveData()
 		{
-			if (!string.IsNullOrEmpty(Path))
+			if (FIsModified && !string.IsNullOrEmpty(Path))
 			{
 				StringBuilder dxf = new StringBuilder("0\nSECTION\n2\nENTITIES\n");
 				Action<int, string> pair = (code, value) => dxf.Append(code).Append('\n').Append(value).Append('\n');
@@ -531,7 +531,7 @@ namespace TatukGIS.NDK
 		/// shape) and the .mid beside it (a row of values for each).</summary>
 		public override void SaveData()
 		{
-			if (!string.IsNullOrEmpty(Path))
+			if (FIsModified && !string.IsNullOrEmpty(Path))
 			{
 				List<TGIS_FieldInfo> fields = FileLayers.Fields(this);
 				StringBuilder mif = new StringBuilder("Version 300\nCharset \"WindowsLatin1\"\nDelimiter \",\"\n");

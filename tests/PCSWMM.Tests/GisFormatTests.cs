@@ -80,7 +80,10 @@ public class GisFormatTests
             }
             return false;
         });
-        Directory.Delete(folder, true);
+        // The folder stays, emptied: Mono's file dialogs reopen in the folder the save dialog was
+        // shown in, and the next one doesn't open when that folder is gone.
+        foreach (string file in Directory.GetFiles(folder))
+            File.Delete(file);
         Assert.Equal("Point Well, Polygon Pond", opened["places"]);
         Assert.Equal("Arc 2, Arc 3", opened["roads"]);
         Assert.Equal("Point J1", opened["Junctions.kml"]);
