@@ -1,5 +1,5 @@
 // Stand-in for the Nevron UI library: Nevron.UI.WinForm.Controls, the UI manager, palette and
-// renderers. They keep what is set and draw nothing of their own. Only what the program calls.
+// renderers. They keep what is set and draw nothing of their own but a fill. Only what the program calls.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -171,7 +171,13 @@ namespace Nevron.UI.WinForm.Controls
 
 		public static void DrawArrow(Graphics graphics, Rectangle bounds, Direction direction, Color color, bool enabled) { }
 
-		public static void Fill(Graphics graphics, Rectangle bounds, float angle, Color begin, Color end, BlendStyle style, RoundingStyle rounding) { }
+		public static void Fill(Graphics graphics, Rectangle bounds, float angle, Color begin, Color end, BlendStyle style, RoundingStyle rounding)
+		{
+			if (bounds.Width <= 0 || bounds.Height <= 0)
+				return;
+			using (var brush = new LinearGradientBrush(bounds, begin, end, angle))
+				graphics.FillRectangle(brush, bounds);
+		}
 
 		public static void Draw(Graphics graphics, Rectangle bounds, Color border, Color fill, RoundingStyle rounding, bool gammaCorrected) { }
 
