@@ -46,7 +46,7 @@ public class ModelEditTests
             seen.Add(Series(main, "TS1") + " " + Series(main, "TS2"));
             Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, OnForm<FormTSEditor>(form =>
+        }, null, ModelJobTests.OnForm<FormTSEditor>(form =>
         {
             var list = (ListBox)MainWindow.Field(form, "lstItems");
             var grid = (DataGridView)MainWindow.Field(form, "grid");
@@ -76,8 +76,8 @@ public class ModelEditTests
         var failures = new List<Exception>();
         string fields = null, owner = null;
         Action<FormRestructure> job = null;
-        Func<Form, bool> restructure = OnForm<FormRestructure>(form => job(form), failures);
-        Func<Form, bool> import = OnForm<FormImportStructure>(form =>
+        Func<Form, bool> restructure = ModelJobTests.OnForm<FormRestructure>(form => job(form), failures);
+        Func<Form, bool> import = ModelJobTests.OnForm<FormImportStructure>(form =>
         {
             var layers = (ComboBox)MainWindow.Field(form, "cmbLayer");
             layers.SelectedIndex = layers.Items.Cast<object>().ToList().FindIndex(item => item.ToString() == "Conduits");
@@ -162,7 +162,7 @@ public class ModelEditTests
             Assert.True(main.SaveProject());
             saved = File.ReadAllText(other).Replace("\r", "");
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form => TickAllAndOpen(form, xml));
+        }, null, form => ImportTests.TickAndImport(form, xml));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Contains("LandXML", offered);
         foreach (string line in new[] { @"J2\s+9\s", @"O1\s+8\s", @"C2\s+J2\s+J3\s+50\s", @"C3\s+CIRCULAR\s+0\.5\s", @"J3\s+160\s+280\s", @"K1\s+A1\s+B1\s" })
@@ -180,74 +180,5 @@ public class ModelEditTests
     {
         MainWindow.Call(form, "AddNewField");
         ((TextBox)MainWindow.Field(form, "txtName")).Text = name;
-    }
-
-    /// <summary>
-    /// The dialog handler of MainWindow.Run for one kind of modal form: runs the job on it once,
-    /// after the handler returns (so that dialogs the job opens are handled too), keeps any
-    /// failure for the test, and closes it.
-    /// </summary>
-    private static Func<Form, bool> OnForm<T>(Action<T> job, List<Exception> failures) where T : Form
-    {
-        var handled = new HashSet<Form>();
-        return form =>
-        {
-            if (!(form is T typed)) return false;
-            if (handled.Add(form))
-            {
-                form.BeginInvoke(new Action(() =>
-                {
-                    try { job(typed); } catch (Exception e) { failures.Add(e); }
-                    if (!form.IsDisposed) form.Close();
-                }));
-            }
-            return true;
-        };
-    }
-
-    /// <summary>
-    /// In the import window: ticks every item of the merge tree and presses OK; in the file dialog
-    /// that OK opens, chooses <paramref name="file"/>.
-    /// </summary>
-    private static bool TickAllAndOpen(Form form, string file)
-    {
-        if (form is FormImport && form.Visible && form.Tag == null)
-        {
-            form.Tag = "ticked";
-            foreach (NTreeNode node in Nodes(((NTreeViewEx)MainWindow.Field(form, "treeItems")).Nodes))
-                node.CheckState = ItemCheckState.Checked;
-            form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty)));
-            return true;
-        }
-        if (form is FormImport)
-            return true;
-        if (form.GetType().Name == "DialogForm")
-        {
-            List<Control> controls = All(form).ToList();
-            controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-            controls.OfType<Button>().First(b => b.Text.Contains("Open")).PerformClick();
-            return true;
-        }
-        return false;
-    }
-
-    private static IEnumerable<NTreeNode> Nodes(System.Collections.IEnumerable nodes)
-    {
-        foreach (NTreeNode node in nodes)
-        {
-            yield return node;
-            foreach (NTreeNode child in Nodes(node.Nodes))
-                yield return child;
-        }
-    }
-
-    private static IEnumerable<Control> All(Control control)
-    {
-        foreach (Control child in control.Controls)
-        {
-            yield return child;
-            foreach (Control grandChild in All(child))
-                yield return grandChild;
-        }
     }
 }

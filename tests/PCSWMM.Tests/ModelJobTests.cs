@@ -65,7 +65,7 @@ public class ModelJobTests
     /// after the handler returns (so that dialogs the job opens are handled too), keeps any
     /// failure for the test, and closes it.
     /// </summary>
-    private static Func<Form, bool> OnForm<T>(Action<T> job, List<Exception> failures) where T : Form
+    internal static Func<Form, bool> OnForm<T>(Action<T> job, List<Exception> failures) where T : Form
     {
         var handled = new HashSet<Form>();
         return form =>
