@@ -151,10 +151,10 @@ public class ImportTests
     private static int Index(FieldCatalog.FieldDefinition[] fields, string name) => Array.FindIndex(fields, f => f.string_1 == name);
 
     /// <summary>
-    /// In the import window: ticks the named items of the merge tree (all with none named) and
-    /// presses OK; in the file dialog that OK opens, chooses <paramref name="file"/>.
+    /// In the import window: ticks the named items of the merge tree and presses OK; in the file
+    /// dialog that OK opens, chooses <paramref name="file"/>.
     /// </summary>
-    internal static bool TickAndImport(Form form, string file, params string[] items)
+    private static bool TickAndImport(Form form, string file, params string[] items)
     {
         if (form is FormImport && form.Visible && form.Tag == null)
         {
@@ -162,7 +162,7 @@ public class ImportTests
             var tree = (NTreeViewEx)typeof(FormImport).GetField("treeItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             if (tree != null)
                 foreach (NTreeNode node in Nodes(tree.Nodes))
-                    node.CheckState = items.Length == 0 || items.Contains(node.Text) ? ItemCheckState.Checked : ItemCheckState.Unchecked;
+                    node.CheckState = items.Contains(node.Text) ? ItemCheckState.Checked : ItemCheckState.Unchecked;
             form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty)));
             return true;
         }
