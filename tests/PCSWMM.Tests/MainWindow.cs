@@ -37,13 +37,19 @@ internal static class MainWindow
             foreach (string name in new[] { "InitializeApplication", "InitializeScaling", "InitializeMessageDefaults" })
                 startup.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             var watchdog = new System.Windows.Forms.Timer { Interval = 200 };
+            // A throw inside a timer's tick would leave Mono's timers of this thread stopped: the
+            // watchdog and the start record it as the test's failure instead.
             watchdog.Tick += (s, e) =>
             {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal || f is FormMessage).ToList())
+                foreach (Form open in OwnForms().Where(f => f.Modal || f is FormMessage).ToList())
                 {
-                    if (onDialog != null && onDialog(open)) continue;
+                    try
+                    {
+                        if (onDialog != null && onDialog(open)) continue;
+                    }
+                    catch (Exception ex) { failure = failure ?? ex; }
                     if (open is FormMessage) errors.Add(Texts(open));
-                    open.Close();
+                    try { open.Close(); } catch (Exception ex) { failure = failure ?? ex; }
                 }
             };
             watchdog.Start();
@@ -58,11 +64,11 @@ internal static class MainWindow
             main.Shown += (s, e) => started = true;
             start.Tick += (s, e) =>
             {
-                if (!started || Application.OpenForms.Cast<Form>().Any(f => f.Modal)) return;
+                if (!started || OwnForms().Any(f => f.Modal)) return;
                 start.Stop();
                 shown = main.Visible;
                 try { whileShown(main); } catch (Exception ex) { failure = ex; }
-                main.Close();
+                try { main.Close(); } catch (Exception ex) { failure = failure ?? ex; }
                 if (closed) return;
                 // A refused close (a save prompt answered by the closing of dialogs, a busy window)
                 // fails the test and ends the loop, so that the next test starts on its own.
@@ -81,11 +87,21 @@ internal static class MainWindow
         ui.Start();
         bool finished = ui.Join(TimeSpan.FromMinutes(2));
         AppContext.MainForm = before;
-        Assert.True(finished, "the main window did not open and close in time");
+        if (!finished)
+        {
+            // A window left open on a stuck thread would hold up every later test: its thread is ended.
+            string open = string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name));
+            ui.Abort();
+            ui.Join(TimeSpan.FromSeconds(10));
+            Assert.True(finished, "the main window did not open and close in time; open: " + open);
+        }
         if (failure != null) throw new Exception(failure.Message, failure);
         Assert.True(errors.Count == 0, string.Join("\n", errors));
         Assert.True(shown && closed, $"shown={shown} closed={closed}");
     }
+
+    /// <summary>The open windows of this thread (a stuck earlier test's are another thread's).</summary>
+    private static IEnumerable<Form> OwnForms() => Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired);
 
     /// <summary>As Startup2.Main does first: the program's folder, as the build leaves it.</summary>
     internal static void SetProgramFolder()

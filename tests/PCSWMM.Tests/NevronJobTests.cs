@@ -23,7 +23,7 @@ public class NevronJobTests
 
         internal bool OnDialog(Form form)
         {
-            if (form is FormMessage || form is FormTextEditor) // the error box, the opening's log
+            if (form is FormMessage || form is FormTextEditor || form.GetType() == typeof(Form)) // the error box, the opening's log, a task dialog's question
                 return false;
             if (!first.ContainsKey(form))
                 first[form] = DateTime.Now;
