@@ -154,7 +154,7 @@ public class ImportTests
     /// In the import window: ticks the named items of the merge tree and presses OK; in the file
     /// dialog that OK opens, chooses <paramref name="file"/>.
     /// </summary>
-    private static bool TickAndImport(Form form, string file, params string[] items)
+    internal static bool TickAndImport(Form form, string file, params string[] items)
     {
         if (form is FormImport && form.Visible && form.Tag == null)
         {

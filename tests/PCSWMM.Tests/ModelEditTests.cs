@@ -12,7 +12,7 @@ using Xunit;
 
 /// <summary>
 /// Model editing and import in the main window: the time-series editor, fields added to a model
-/// layer by the restructure window.
+/// layer by the restructure window, and the LandXML import offered on the import page.
 /// </summary>
 public class ModelEditTests
 {
@@ -131,6 +131,42 @@ public class ModelEditTests
         Assert.Equal(new[] { "FormMessage" }, messages);
         Assert.Equal("Owner=1 InvertElev=1 Roughness=1", fields);
         Assert.Equal("City", owner);
+    }
+
+    [Fact]
+    public void LandXmlExportImportsFromTheImportPage()
+    {
+        string inp = WriteModel("edits-landxml");
+        string xml = Path.Combine(Path.GetDirectoryName(inp), "network.xml");
+        string other = WriteModel("edits-other", "[TITLE]\r\nOther\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nA1 10 2 0 0 0\r\n\r\n" +
+            "[OUTFALLS]\r\nB1 8 FREE NO\r\n\r\n[CONDUITS]\r\nK1 A1 B1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nK1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nA1 0 0\r\nB1 30 40\r\n");
+        string offered = null, saved = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            new LandXmlExporter().Export(xml);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+            main.OpenProject(other);
+            MainWindow.Pump(500);
+            // File > Import, then the LandXML item of the import page.
+            var steps = (NGalleryPanel)MainWindow.Field(main.BackstageView, "galRecent");
+            NGalleryItem step = steps.Items.Cast<NGalleryItem>().First(i => i.Label.Tag.ToString() == "Option2");
+            MainWindow.Call(main.BackstageView, "galExit_ItemClick", steps, new NGalleryItemEventArgs(step));
+            object page = MainWindow.Field(main.BackstageView, "importPage");
+            var kinds = (NGalleryPanel)MainWindow.Field(page, "galleryPanel");
+            offered = string.Join(" ", kinds.Items.Cast<NGalleryItem>().Select(i => i.Label.Tag));
+            NGalleryItem landXml = kinds.Items.Cast<NGalleryItem>().First(i => Equals(i.Label.Tag, ImportSourceType.LandXML));
+            MainWindow.Call(page, "GalleryPanel_ItemClick", kinds, new NGalleryItemEventArgs(landXml));
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllText(other).Replace("\r", "");
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => ImportTests.TickAndImport(form, xml, AppConstants.ToolbarLabels()));
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Directory.Delete(Path.GetDirectoryName(other), true);
+        Assert.Contains("LandXML", offered);
+        foreach (string line in new[] { @"J2\s+9\s", @"O1\s+8\s", @"C2\s+J2\s+J3\s+50\s", @"C3\s+CIRCULAR\s+0\.5\s", @"J3\s+160\s+280\s", @"K1\s+A1\s+B1\s" })
+            Assert.Matches(@"\n" + line, saved);
     }
 
     private static string Series(FormMain main, string id)
