@@ -1470,7 +1470,7 @@ namespace Nevron.UI.WinForm.Controls
 	public class NPopup : Component
 	{
 		private Form window;
-		private bool ended;
+		private bool ended, disposed;
 
 		public static event NPreFilterMessageEventHandler PreFilterMessage;
 
@@ -1560,6 +1560,8 @@ namespace Nevron.UI.WinForm.Controls
 			}
 			window.ShowDialog(owner);
 			OnClosed(EventArgs.Empty);
+			if (disposed)
+				Dispose(true);
 		}
 
 		public void Close()
@@ -1570,6 +1572,7 @@ namespace Nevron.UI.WinForm.Controls
 			if (window.Modal)
 			{
 				window.DialogResult = DialogResult.OK; // Display's wait ends and raises Closed
+				window.Hide(); // at once, not when the handler that closes it returns
 				return;
 			}
 			window.Hide();
@@ -1606,7 +1609,10 @@ namespace Nevron.UI.WinForm.Controls
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing && window != null)
+			// Disposed within its own wait (a handler run from the popup), the window stays until the wait ends:
+			// a window disposed while its modal loop runs never ends that loop.
+			disposed = disposing;
+			if (disposing && window != null && !window.Modal)
 			{
 				window.Controls.Clear();
 				window.Dispose();

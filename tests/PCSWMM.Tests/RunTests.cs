@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -122,18 +123,18 @@ public class RunTests
     {
         string folder = NewFolder();
         string input = WriteProject(folder, "base"), scenario = WriteProject(folder, "alt");
+        bool chosen = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(input);
             MainWindow.Pump(1500);
             main.gclass1_0.AddScenarioFiles(new[] { scenario }, false);
-            // The run panel's serial run of all scenarios, the project not run before.
-            var panel = new RunScenario(main);
-            MainWindow.Call(panel, "RunScenario_Load", null, EventArgs.Empty);
-            MainWindow.Pump(300);
-            ((NCheckBox)typeof(RunScenario).GetField("chkSelectAll", Any).GetValue(panel)).Checked = true;
-            MainWindow.Call(panel, "RunCurrentScenario", ((NGalleryPanel)typeof(RunScenario).GetField("galScript", Any).GetValue(panel)).Items[0]);
-            panel.Dispose();
+            // The run command clicked with the pointer on its bar's arrow side opens the run panel's popup;
+            // the click returns once the popup closed and the run ended.
+            var toolbar = (Control)MainWindow.Field(main.ProjectPanel, "commandBar");
+            Cursor.Position = toolbar.PointToScreen(Point.Empty);
+            MainWindow.Call(main.ProjectPanel, "MenuCommand_Click", null, null);
+            Assert.True(chosen);
             FileType output = Registered(main, Path.ChangeExtension(scenario, ".out"));
             Assert.NotNull(output);
             Assert.True(output.IsScenario);
@@ -153,7 +154,20 @@ public class RunTests
             main.OpenProject(input);
             MainWindow.Pump(1500);
             Assert.True(Registered(main, Path.ChangeExtension(scenario, ".out"))?.IsScenario);
-        }, null, KeepRunWindows);
+        }, null, dialog =>
+        {
+            // In the popup, as the user clicks: select all, then the serial run of all scenarios (the project not run before).
+            var panel = dialog.Controls.OfType<RunScenario>().FirstOrDefault();
+            if (panel == null || chosen) return panel != null || KeepRunWindows(dialog);
+            chosen = true;
+            dialog.BeginInvoke((Action)(() =>
+            {
+                ((NCheckBox)typeof(RunScenario).GetField("chkSelectAll", Any).GetValue(panel)).Checked = true;
+                var gallery = (NGalleryPanel)typeof(RunScenario).GetField("galScript", Any).GetValue(panel);
+                MainWindow.Call(panel, "galScript_ItemClick", gallery, new NGalleryItemEventArgs(gallery.Items[0]));
+            }));
+            return true;
+        });
     }
 
     [Fact]
