@@ -300,6 +300,24 @@ namespace Nevron.UI.WinForm.Controls
 
 		internal virtual void OnCommandsChanged() { }
 
+		/// <summary>Takes the items off and disposes them with their drop-downs: under Mono each
+		/// drop-down is a top-level window from its creation, which would stay with the X server.</summary>
+		internal static void DisposeItems(ToolStripItemCollection items)
+		{
+			var old = new ToolStripItem[items.Count];
+			items.CopyTo(old, 0);
+			items.Clear();
+			foreach (ToolStripItem item in old)
+			{
+				if (item is ToolStripDropDownItem dropDownItem && dropDownItem.HasDropDownItems)
+				{
+					DisposeItems(dropDownItem.DropDownItems);
+					dropDownItem.DropDown.Dispose();
+				}
+				item.Dispose();
+			}
+		}
+
 		/// <summary>Menu items for commands: text, image, state, groups and sub-menus; a click
 		/// raises the command's Click and then calls back.</summary>
 		internal static ToolStripItem[] BuildMenuItems(NCommandCollection commands, Action<NCommand, CommandEventArgs> clicked)
@@ -324,7 +342,7 @@ namespace Nevron.UI.WinForm.Controls
 					item.DropDownOpening += (s, e) =>
 					{
 						command.RaisePopup();
-						item.DropDownItems.Clear();
+						DisposeItems(item.DropDownItems);
 						item.DropDownItems.AddRange(BuildMenuItems(command.Commands, clicked));
 					};
 				}
@@ -437,7 +455,7 @@ namespace Nevron.UI.WinForm.Controls
 				foreach (NCommand command in Commands)
 					command.Views.Remove(item);
 			}
-			strip.Items.Clear();
+			DisposeItems(strip.Items);
 			strip.ShowItemToolTips = ShowTooltips;
 			strip.ImageScalingSize = ImageSize;
 			foreach (object entry in Commands)
@@ -454,7 +472,7 @@ namespace Nevron.UI.WinForm.Controls
 					dropDown.DropDownOpening += (s, e) =>
 					{
 						command.RaisePopup();
-						dropDown.DropDownItems.Clear();
+						DisposeItems(dropDown.DropDownItems);
 						dropDown.DropDownItems.AddRange(BuildMenuItems(command.Commands, null));
 					};
 					item = dropDown;

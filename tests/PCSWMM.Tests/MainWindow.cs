@@ -85,7 +85,7 @@ internal static class MainWindow
         ui.SetApartmentState(ApartmentState.STA);
         ui.IsBackground = true;
         ui.Start();
-        bool finished = ui.Join(TimeSpan.FromMinutes(2));
+        bool finished = ui.Join(TimeSpan.FromMinutes(4));
         AppContext.MainForm = before;
         if (!finished)
         {
