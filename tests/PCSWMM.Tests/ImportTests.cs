@@ -168,11 +168,15 @@ public class ImportTests
         }
         if (form is FormImport)
             return true;
-        if (form.GetType().Name == "DialogForm")
+        // Mono's file dialog opens in the folder the last one showed, which an earlier test may have
+        // deleted: there it refuses any name, so the file's folder is chosen first, then the file.
+        if (form.GetType().Name == "DialogForm" && !Equals(form.Tag, file))
         {
+            form.Tag = form.Tag == null ? Path.GetDirectoryName(file) : file;
             List<Control> controls = All(form).ToList();
-            controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-            controls.OfType<Button>().First(b => b.Text.Contains("Open")).PerformClick();
+            controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = (string)form.Tag;
+            Button open = controls.OfType<Button>().First(b => b.Text.Contains("Open"));
+            form.BeginInvoke((Action)open.PerformClick);
             return true;
         }
         return false;

@@ -89,10 +89,15 @@ internal static class MainWindow
         AppContext.MainForm = before;
         if (!finished)
         {
-            // A window left open on a stuck thread would hold up every later test: its thread is ended.
+            // A window left open on a stuck thread would hold up every later test: its windows are
+            // closed from here, the last opened first, until its loop ends.
             string open = string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name));
-            ui.Abort();
-            ui.Join(TimeSpan.FromSeconds(10));
+            for (int i = 0; i < 100 && ui.IsAlive; i++)
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.InvokeRequired).Reverse().ToList())
+                    try { form.BeginInvoke((Action)form.Close); } catch (Exception) { }
+                ui.Join(300);
+            }
             Assert.True(finished, "the main window did not open and close in time; open: " + open);
         }
         if (failure != null) throw new Exception(failure.Message, failure);
