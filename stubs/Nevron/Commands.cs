@@ -418,7 +418,7 @@ namespace Nevron.UI.WinForm.Controls
 			strip.Closed += (s, args) =>
 			{
 				OnMenuClosed(this, EventArgs.Empty);
-				strip.BeginInvoke(new Action(strip.Dispose));
+				strip.BeginInvoke(new Action(() => { DisposeItems(strip.Items); strip.Dispose(); }));
 			};
 			strip.Show(screenLocation);
 		}
@@ -447,6 +447,13 @@ namespace Nevron.UI.WinForm.Controls
 		}
 
 		internal override void OnCommandsChanged() => RebuildStrip();
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				DisposeItems(strip.Items);
+			base.Dispose(disposing);
+		}
 
 		private void RebuildStrip()
 		{

@@ -270,7 +270,7 @@ namespace Nevron.UI.WinForm.Controls
 			if (MenuWindow.MenuOptions.Font != null)
 				strip.Font = MenuWindow.MenuOptions.Font;
 			strip.Items.AddRange(NCommandParent.BuildMenuItems(Commands, null));
-			strip.Closed += (s, e) => strip.BeginInvoke(new Action(strip.Dispose));
+			strip.Closed += (s, e) => strip.BeginInvoke(new Action(() => { NCommandParent.DisposeItems(strip.Items); strip.Dispose(); }));
 			strip.Show(this, new Point(0, Height));
 		}
 

@@ -81,6 +81,7 @@ internal static class MainWindow
             Application.Run(main);
             watchdog.Dispose();
             start.Dispose();
+            DisposeLeftWindows();
         });
         ui.SetApartmentState(ApartmentState.STA);
         ui.IsBackground = true;
@@ -103,6 +104,23 @@ internal static class MainWindow
         if (failure != null) throw new Exception(failure.Message, failure);
         Assert.True(errors.Count == 0, string.Join("\n", errors));
         Assert.True(shown && closed, $"shown={shown} closed={closed}");
+    }
+
+    /// <summary>
+    /// Disposes the top-level windows this thread still holds once its main window has closed: under
+    /// Mono a drop-down or a form never disposed keeps its X window, and thousands of them slow the
+    /// X server for every later test.
+    /// </summary>
+    private static void DisposeLeftWindows()
+    {
+        var windows = (System.Collections.Hashtable)typeof(Control).Assembly.GetType("System.Windows.Forms.Hwnd")
+            .GetField("windows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        List<Control> left;
+        lock (windows)
+            left = windows.Values.Cast<object>().Select(h => Control.FromHandle((IntPtr)h.GetType().GetProperty("Handle").GetValue(h)))
+                .Where(c => c != null && c.Parent == null && !c.IsDisposed && !c.InvokeRequired).Distinct().ToList();
+        foreach (Control control in left)
+            try { control.Dispose(); } catch (Exception) { }
     }
 
     /// <summary>The open windows of this thread (a stuck earlier test's are another thread's).</summary>
