@@ -112,13 +112,7 @@ public class AbsentTextTests
                 form.Close();
                 return true;
             }
-            if (!form.GetType().FullName.Contains("CommonDialog")) return false;
-            var all = new List<Control>();
-            void Collect(Control c) { foreach (Control child in c.Controls) { all.Add(child); Collect(child); } }
-            Collect(form);
-            all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = saved;
-            form.AcceptButton.PerformClick();
-            return true;
+            return MainWindow.ChooseFile(form, saved);
         });
         Assert.Contains("C2 Roughness", violations);
         Assert.True(drawn && exceedancePoints == 100, $"drawn={drawn} points={exceedancePoints}");

@@ -32,7 +32,7 @@ public class CommandTests
             legendItems = shown.legendItems.Count;
             map.exportImageCommand.PerformClick();
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, onDialog: form => AnswerFileDialog(form, image) || Accept(form, "FormExportImage"));
+        }, onDialog: form => MainWindow.ChooseFile(form, image) || Accept(form, "FormExportImage"));
         Assert.True(legendShown && legendItems > 0, $"shown={legendShown} items={legendItems}");
         Assert.True(File.Exists(image) && new FileInfo(image).Length > 0, "no image written");
         Directory.Delete(Path.GetDirectoryName(inp), true);
@@ -59,7 +59,7 @@ public class CommandTests
             MainWindow.Pump(300);
             deleted = main.GisViewer.Get("drawn") == null;
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, onDialog: form => AnswerFileDialog(form, shp)
+        }, onDialog: form => MainWindow.ChooseFile(form, shp)
             || (form.GetType().Name == "FormDeleteLayer" && (asked = AcceptLater(form)))
             || (asked && form is FormMessage && AcceptLater(form))); // its question: Yes
         Assert.Equal(new[] { true, true, true, true }, onBar);
@@ -85,7 +85,7 @@ public class CommandTests
             MainWindow.Pump(300);
             removed = main.GisViewer.Get("drawn") == null;
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, onDialog: form => AnswerFileDialog(form, shp));
+        }, onDialog: form => MainWindow.ChooseFile(form, shp));
         Assert.Equal(TGIS_ShapeType.Polygon, created);
         Assert.True(removed && File.Exists(shp), $"removed={removed}, file kept={File.Exists(shp)}");
         Directory.Delete(Path.GetDirectoryName(inp), true);
@@ -216,15 +216,6 @@ public class CommandTests
     }
 
     /// <summary>Types the file name into the file dialog and confirms it.</summary>
-    private static bool AnswerFileDialog(Form form, string path)
-    {
-        if (!form.GetType().FullName.Contains("CommonDialog")) return false;
-        var name = All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-        name.Text = path;
-        form.AcceptButton.PerformClick();
-        return true;
-    }
-
     private static bool Accept(Form form, string typeName)
     {
         if (form.GetType().Name != typeName) return false;
@@ -242,7 +233,4 @@ public class CommandTests
         }
         return true;
     }
-
-    private static IEnumerable<Control> All(Control control) =>
-        control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 }

@@ -50,12 +50,8 @@ public class GisFormatTests
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form =>
         {
-            if (form.GetType().FullName.Contains("CommonDialog"))
-            {
-                All(form).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = savePath;
-                form.AcceptButton.PerformClick();
+            if (MainWindow.ChooseFile(form, savePath))
                 return true;
-            }
             if (form.Controls.OfType<KMLOptions>().FirstOrDefault() is KMLOptions options)
             {
                 var layers = (CheckedListBox)MainWindow.Field(options, "lstLayers");

@@ -168,18 +168,7 @@ public class ImportTests
         }
         if (form is FormImport)
             return true;
-        // Mono's file dialog opens in the folder the last one showed, which an earlier test may have
-        // deleted: there it refuses any name, so the file's folder is chosen first, then the file.
-        if (form.GetType().Name == "DialogForm" && !Equals(form.Tag, file))
-        {
-            form.Tag = form.Tag == null ? Path.GetDirectoryName(file) : file;
-            List<Control> controls = All(form).ToList();
-            controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = (string)form.Tag;
-            Button open = controls.OfType<Button>().First(b => b.Text.Contains("Open"));
-            form.BeginInvoke((Action)open.PerformClick);
-            return true;
-        }
-        return false;
+        return MainWindow.ChooseFile(form, file);
     }
 
     private static IEnumerable<NTreeNode> Nodes(System.Collections.IEnumerable nodes)
@@ -189,16 +178,6 @@ public class ImportTests
             yield return node;
             foreach (NTreeNode child in Nodes(node.Nodes))
                 yield return child;
-        }
-    }
-
-    private static IEnumerable<Control> All(Control control)
-    {
-        foreach (Control child in control.Controls)
-        {
-            yield return child;
-            foreach (Control grandChild in All(child))
-                yield return grandChild;
         }
     }
 }

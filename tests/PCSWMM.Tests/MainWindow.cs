@@ -178,6 +178,27 @@ internal static class MainWindow
         return inp;
     }
 
+    /// <summary>
+    /// In Mono's file dialog, chooses <paramref name="path"/> as a user would: the file's folder first
+    /// (the dialog opens in the folder the last one showed, which an earlier test may have deleted, and
+    /// there it refuses any name), then the file; its button is pressed after the harness's tick. A
+    /// dialog still open after that is left to the harness, which closes it. Answers whether the form
+    /// was the file dialog.
+    /// </summary>
+    internal static bool ChooseFile(Form form, string path)
+    {
+        if (!form.GetType().FullName.Contains("CommonDialog") || Equals(form.Tag, path))
+            return false;
+        form.Tag = form.Tag == null ? Path.GetDirectoryName(path) : path;
+        ComboBox name = Descendants(form).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+        name.Text = (string)form.Tag;
+        form.BeginInvoke((Action)form.AcceptButton.PerformClick);
+        return true;
+    }
+
+    private static IEnumerable<Control> Descendants(Control control) =>
+        control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
     internal static string Texts(Control control)
     {
         string text = "";
