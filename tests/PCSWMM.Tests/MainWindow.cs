@@ -32,6 +32,10 @@ internal static class MainWindow
         {
             SetProgramFolder();
             AppContext.bool_1 = true; // messages are modal, as in the program (an earlier test may have set the "-rn" state)
+            // Mono's file dialogs open in the folder the last one showed, which an earlier test may
+            // have deleted; there they refuse any name. Each test starts them in the temp folder.
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static)
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", Path.GetTempPath() });
             FormMain.DetectProcessBitness();
             Type startup = typeof(FormMain).Assembly.GetType("Startup2");
             foreach (string name in new[] { "InitializeApplication", "InitializeScaling", "InitializeMessageDefaults" })
@@ -179,19 +183,17 @@ internal static class MainWindow
     }
 
     /// <summary>
-    /// In Mono's file dialog, chooses <paramref name="path"/> as a user would: the file's folder first
-    /// (the dialog opens in the folder the last one showed, which an earlier test may have deleted, and
-    /// there it refuses any name), then the file; its button is pressed after the harness's tick. A
-    /// dialog still open after that is left to the harness, which closes it. Answers whether the form
-    /// was the file dialog.
+    /// In Mono's file dialog, types <paramref name="path"/> as its name and presses its button after the
+    /// harness's tick. A dialog still open after that is left to the harness, which closes it. Answers
+    /// whether the form was the file dialog.
     /// </summary>
     internal static bool ChooseFile(Form form, string path)
     {
         if (!form.GetType().FullName.Contains("CommonDialog") || Equals(form.Tag, path))
             return false;
-        form.Tag = form.Tag == null ? Path.GetDirectoryName(path) : path;
+        form.Tag = path;
         ComboBox name = Descendants(form).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-        name.Text = (string)form.Tag;
+        name.Text = path;
         form.BeginInvoke((Action)form.AcceptButton.PerformClick);
         return true;
     }
