@@ -103,6 +103,8 @@ internal static class MainWindow
                     try { form.BeginInvoke((Action)form.Close); } catch (Exception) { }
                 ui.Join(300);
             }
+            lock (Abandoned)
+                Abandoned.UnionWith(Application.OpenForms.Cast<Form>());
             Assert.True(finished, "the main window did not open and close in time; open: " + open);
         }
         if (failure != null) throw new Exception(failure.Message, failure);
@@ -127,8 +129,15 @@ internal static class MainWindow
             try { control.Dispose(); } catch (Exception) { }
     }
 
-    /// <summary>The open windows of this thread (a stuck earlier test's are another thread's).</summary>
-    private static IEnumerable<Form> OwnForms() => Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired);
+    /// <summary>The windows a stuck earlier test left open.</summary>
+    private static readonly HashSet<Form> Abandoned = new HashSet<Form>();
+
+    /// <summary>The open windows of this test (a stuck earlier test's are left out).</summary>
+    private static IEnumerable<Form> OwnForms()
+    {
+        lock (Abandoned)
+            return Application.OpenForms.Cast<Form>().Where(f => !Abandoned.Contains(f)).ToList();
+    }
 
     /// <summary>As Startup2.Main does first: the program's folder, as the build leaves it.</summary>
     internal static void SetProgramFolder()
