@@ -33,9 +33,11 @@ internal static class MainWindow
             SetProgramFolder();
             AppContext.bool_1 = true; // messages are modal, as in the program (an earlier test may have set the "-rn" state)
             // Mono's file dialogs open in the folder the last one showed, which an earlier test may
-            // have deleted; there they refuse any name. Each test starts them in the temp folder.
+            // have deleted; there they refuse any name. Each test starts them in an empty folder of its
+            // own (a crowded one such as the temp folder makes their file list fail to paint).
+            string dialogs = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dialogs-" + Guid.NewGuid().ToString("N"))).FullName;
             typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig").GetMethod("SetValue", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static)
-                .Invoke(null, new object[] { "FileDialog", "LastFolder", Path.GetTempPath() });
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", dialogs });
             FormMain.DetectProcessBitness();
             Type startup = typeof(FormMain).Assembly.GetType("Startup2");
             foreach (string name in new[] { "InitializeApplication", "InitializeScaling", "InitializeMessageDefaults" })
