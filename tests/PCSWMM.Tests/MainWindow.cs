@@ -42,6 +42,11 @@ internal static class MainWindow
             Type startup = typeof(FormMain).Assembly.GetType("Startup2");
             foreach (string name in new[] { "InitializeApplication", "InitializeScaling", "InitializeMessageDefaults" })
                 startup.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            // The session setup Startup2.Main starts next in the background (culture, WGS 84, first-run runners).
+            Type session = startup.GetNestedType("CultureInitializer", BindingFlags.NonPublic);
+            object initializer = Activator.CreateInstance(session, true);
+            session.GetField("culture").SetValue(initializer, Thread.CurrentThread.CurrentCulture);
+            System.Threading.Tasks.Task.Run(() => session.GetMethod("InitializeSession", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(initializer, null));
             var watchdog = new System.Windows.Forms.Timer { Interval = 200 };
             // A throw inside a timer's tick would leave Mono's timers of this thread stopped: the
             // watchdog and the start record it as the test's failure instead.
