@@ -8,8 +8,8 @@ public static partial class FieldCatalog
 	/// <summary>Unit hydrograph response of the HYDROGRAPHS section.</summary>
 	public static readonly string[] string_28 = new string[3] { "SHORT", "MEDIUM", "LONG" };
 
-	/// <summary>Months of the HYDROGRAPHS section, January first.</summary>
-	public static readonly string[] string_90 = new string[12] { "JAN", "FEB", "MAR", "APR", "MAY", "JUN", "JUL", "AUG", "SEP", "OCT", "NOV", "DEC" };
+	/// <summary>Months of the HYDROGRAPHS section: ALL, then January to December.</summary>
+	public static readonly string[] string_90 = new string[13] { "ALL", "JAN", "FEB", "MAR", "APR", "MAY", "JUN", "JUL", "AUG", "SEP", "OCT", "NOV", "DEC" };
 
 	/// <summary>Subarea routing of a subcatchment (field 16).</summary>
 	public static readonly string[] string_31 = new string[3] { "OUTLET", "IMPERVIOUS", "PERVIOUS" };

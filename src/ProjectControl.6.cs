@@ -1002,9 +1002,9 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
                 }
                 else
                 {
-                    // A checkbox item toggles the gallery mode stored as a bool in its Tag. A
+                    // The arrow item toggles the gallery mode stored as a bool in its Tag. A
                     // non-bool Tag does nothing.
-                    if (nGalleryItem.Label.ItemStyle == ItemStyle.CheckBox)
+                    if (nGalleryItem.Label.ItemStyle == ItemStyle.TextOnImage)
                     {
                         object value = nGalleryItem.Label.Tag;
                         if (value is bool)

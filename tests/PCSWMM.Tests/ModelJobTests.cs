@@ -220,6 +220,31 @@ public class ModelJobTests
     }
 
     [Fact]
+    public void UnitHydrographLinesForAllMonthsJulyAndDecemberAreSavedAndReopened()
+    {
+        string inp = WriteModel();
+        File.AppendAllText(inp, "\r\n[HYDROGRAPHS]\r\nUH1 RG1\r\nUH1 ALL SHORT 0.1 1 2\r\nUH1 JUL SHORT 0.2 3 4\r\nUH1 DEC LONG 0.3 5 6 7 8 9\r\n");
+        string seen = null;
+        MainWindow.Run(Job(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            main.GetProject().HasChanged = true;
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            var uh = (THydrograph)main.GetProject().Lists[25]["UH1"];
+            seen = $"{uh.Params[0, 0, 0]} {uh.Params[7, 1, 0]} {uh.Params[12, 2, 2]} {uh.InitAbs[12, 2, 2]}";
+        }));
+        string saved = File.ReadAllText(inp).Replace("\r", "");
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal("0.1 3 6 9", seen);
+        Assert.Matches(@"\nUH1\s+ALL\s+SHORT\s+0.1\s", saved);
+        Assert.Matches(@"\nUH1\s+DEC\s+LONG\s+0.3\s", saved);
+    }
+
+    [Fact]
     public void ObjectEditorsGetObjectsAndWriteEditsBack()
     {
         var failures = new List<Exception>();
