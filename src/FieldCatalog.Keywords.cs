@@ -289,6 +289,13 @@ public static partial class FieldCatalog
 		return string_66;
 	}
 
+	/// <summary>The localized flow unit label under key, or string_66[index] where that text is empty.</summary>
+	public static string GetFlowUnitLabel(string key, int index)
+	{
+		string text = Localizer2.GetLocalizedString(key).Trim();
+		return text.Length > 0 ? text : string_66[index];
+	}
+
 	/// <summary>Month names, January first.</summary>
 	public static string[] GetMonthNames()
 	{

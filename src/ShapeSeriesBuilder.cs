@@ -500,42 +500,42 @@ internal class ShapeSeriesBuilder
 					// Throws when the units hold no slash; the catch then turns conversion off.
 					units = units.Substring(0, slash) + "/s";
 					string a = factorFunction.DataUnits.Trim();
-					bool isFirst = a == Localizer2.GetLocalizedString("6362").Trim();
+					bool isFirst = a == FieldCatalog.GetFlowUnitLabel("6362", 0);
 					if (isFirst)
 					{
 						factor = 28.3168f;
 					}
 					else
 					{
-						bool isSecond = a == Localizer2.GetLocalizedString("6363").Trim();
+						bool isSecond = a == FieldCatalog.GetFlowUnitLabel("6363", 1);
 						if (isSecond)
 						{
 							factor = 0.06309017f;
 						}
 						else
 						{
-							bool isThird = a == Localizer2.GetLocalizedString("6364").Trim();
+							bool isThird = a == FieldCatalog.GetFlowUnitLabel("6364", 2);
 							if (isThird)
 							{
 								factor = 43.812614f;
 							}
 							else
 							{
-								bool isFourth = a == Localizer2.GetLocalizedString("8010").Trim();
+								bool isFourth = a == FieldCatalog.GetFlowUnitLabel("8010", 3);
 								if (isFourth)
 								{
 									factor = 1000f;
 								}
 								else
 								{
-									bool isFifth = a == Localizer2.GetLocalizedString("6365").Trim();
+									bool isFifth = a == FieldCatalog.GetFlowUnitLabel("6365", 4);
 									if (isFifth)
 									{
 										factor = 1f;
 									}
 									else
 									{
-										bool isSixth = a == Localizer2.GetLocalizedString("6366").Trim();
+										bool isSixth = a == FieldCatalog.GetFlowUnitLabel("6366", 5);
 										if (isSixth)
 										{
 											factor = 11.574074f;

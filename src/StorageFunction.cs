@@ -267,8 +267,8 @@ public partial class StorageFunction : UserControl
     private bool TryGetVolumeUnits(PCSWMM.FunctionType function, out string volumeUnits, out double volumeFactor)
     {
         int index = 0;
-        string standardUnits = Localizer2.GetLocalizedString("8010").Trim();
-        string perMinuteUnits = Localizer2.GetLocalizedString("6363");
+        string standardUnits = FieldCatalog.GetFlowUnitLabel("8010", 3);
+        string perMinuteUnits = FieldCatalog.GetFlowUnitLabel("6363", 1);
         volumeFactor = 1.0;
         volumeUnits = string.Empty;
         if (!function.UnitsAre(standardUnits) && !function.UnitsAre(perMinuteUnits))

@@ -3624,24 +3624,24 @@ namespace PCSWMM
                 switch (flowUnits)
                 {
                     case 0:
-                        flowLabel = Localizer2.GetLocalizedString("6362");
+                        flowLabel = FieldCatalog.GetFlowUnitLabel("6362", 0);
                         break;
                     case 1:
-                        flowLabel = Localizer2.GetLocalizedString("6363");
+                        flowLabel = FieldCatalog.GetFlowUnitLabel("6363", 1);
                         break;
                     case 2:
-                        flowLabel = Localizer2.GetLocalizedString("6364");
+                        flowLabel = FieldCatalog.GetFlowUnitLabel("6364", 2);
                         break;
                     case 3:
-                        flowLabel = Localizer2.GetLocalizedString("8010");
+                        flowLabel = FieldCatalog.GetFlowUnitLabel("8010", 3);
                         isMetric = true;
                         break;
                     case 4:
-                        flowLabel = Localizer2.GetLocalizedString("6365");
+                        flowLabel = FieldCatalog.GetFlowUnitLabel("6365", 4);
                         isMetric = true;
                         break;
                     case 5:
-                        flowLabel = Localizer2.GetLocalizedString("6366");
+                        flowLabel = FieldCatalog.GetFlowUnitLabel("6366", 5);
                         isMetric = true;
                         break;
                 }

@@ -136,10 +136,10 @@ public class ObjFunction : UserControl
       ConfigEntry.AddEntry(entries, "mg/day", VisibilityKind.Option0, "Mg", 86400, 10);
       ConfigEntry.AddEntry(entries, "mm/day", VisibilityKind.Option0, Localizer2.GetLocalizedString("1602"), 86400, 10);
       ConfigEntry.AddEntry(entries, "in/day", VisibilityKind.Option0, Localizer2.GetLocalizedString("1605"), 86400, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("8010"), VisibilityKind.Option0, cubicMeters, 1, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetFlowUnitLabel("8010", 3), VisibilityKind.Option0, cubicMeters, 1, 10);
       ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("1950"), VisibilityKind.Option0, AppConstants.ApplyLabel, 1, 10);
       ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("1951"), VisibilityKind.Option0, AppConstants.CancelLabel, 1, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("6363"), VisibilityKind.Option0, Localizer2.GetLocalizedString("5341"), 60, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetFlowUnitLabel("6363", 1), VisibilityKind.Option0, Localizer2.GetLocalizedString("5341"), 60, 10);
       ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("8554"), VisibilityKind.Option0, "Mg", 86400, 10);
       ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("3235"), VisibilityKind.Option0, Localizer2.GetLocalizedString("1602"), 86400, 10);
       ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("3234"), VisibilityKind.Option0, Localizer2.GetLocalizedString("1605"), 86400, 10);

@@ -155,4 +155,38 @@ public class GraphTests
         TimeSeriesType disaggregated = result.Fns[0].Locations[0];
         Assert.Equal(TimeSpan.FromMinutes(15), disaggregated.Time[1] - disaggregated.Time[0]);
     }
+
+    [Fact]
+    public void TickedResultsExportAsAnInterfaceFileInTheProjectsFlowUnits()
+    {
+        string inp = MainWindow.WriteInput("iface"), txt = Path.ChangeExtension(inp, ".txt"), output = Path.ChangeExtension(inp, ".out");
+        File.WriteAllText(inp, ResultsTests.StormwaterInput);
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            // The run's results in the graph's tree: all node depths and link flows ticked, then exported.
+            var tree = (TreeView)typeof(GigaChart).GetField("fileTree", Any).GetValue(main.Graph);
+            TreeNode file = tree.Nodes.Cast<TreeNode>().Single(n => (n.Tag as FileType)?.FilePath == output);
+            foreach (var (category, type) in new[] { (AppConstants.SaveMenuLabel, AppConstants.ConnectionLabel), (AppConstants.PrintMenuTitle, AppConstants.AddLabel) })
+            {
+                TreeNode function = file.Nodes.Cast<TreeNode>().Single(n => n.Text == category).Nodes.Cast<TreeNode>().Single(n => ((FunctionType)n.Tag).TypeIs(type));
+                MainWindow.Call(main.Graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(function, MouseButtons.Left, 1, 0, 0));
+                foreach (TreeNode series in function.Nodes.Cast<TreeNode>().ToList())
+                    MainWindow.Call(main.Graph, "ToggleNodeSelection", series);
+            }
+            main.ActivateGraphSummary();
+        }, null, form =>
+        {
+            // In the file dialog, the eighth file type: the interface file (*.txt).
+            if (form.GetType().FullName.Contains("CommonDialog"))
+                All(form).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDownList).SelectedIndex = 7;
+            return form is FormRunSWMM5 || MainWindow.ChooseFile(form, txt) || Passing(form);
+        });
+        // The link flows only, in the project's flow units.
+        Assert.Equal(new[] { "FLOW CMS", "2    - number of nodes as listed below:", "C1", "C2" }, File.ReadLines(txt).Skip(4).Take(4));
+    }
+
+    private static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(child => All(child).Prepend(child));
 }

@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>Results files read as the graph reads them: registered in the open project, each series loaded on demand.</summary>
 public class ResultsTests
 {
-    private const string StormwaterInput =
+    internal const string StormwaterInput =
         "[TITLE]\r\nresults\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\nSTART_DATE 01/01/2024\r\nSTART_TIME 00:00:00\r\n" +
         "REPORT_START_DATE 01/01/2024\r\nREPORT_START_TIME 00:00:00\r\nEND_DATE 01/01/2024\r\nEND_TIME 06:00:00\r\n" +
         "REPORT_STEP 00:15:00\r\nROUTING_STEP 0:00:30\r\n\r\n[RAINGAGES]\r\nG1 INTENSITY 0:15 1.0 TIMESERIES T1\r\n\r\n" +
