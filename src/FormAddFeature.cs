@@ -127,6 +127,7 @@ public class FormAddFeature : HelpAwareForm
 			FloatGrid grid = new FloatGrid((TGIS_LayerPixel)demLayer);
 			WriteFeatures(grid, FormSelect.GetSelectedValueText(cmbAttributes));
 			LayerContext.Instance.SaveAndRefresh(grid);
+			Enabled = true;
 			Close();
 		}
 		catch (Exception ex)

@@ -165,6 +165,7 @@ public class FormBoundary : HelpAwareForm
 						}
 						Enabled = false;
 						formMain.GetMeshBuilder().ImportCellsAsNodes(outLayer, ((CheckBox)chkSelectedOnly).Checked, ((CheckBox)chkDelete).Checked, ((RadioButton)optDEM).Checked, demLayer);
+						Enabled = true;
 						Close();
 					}
 				}

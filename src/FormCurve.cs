@@ -1425,7 +1425,7 @@ public class FormCurve : HelpAwareForm
 
 	/// <summary>
 	/// Commits pending edits first; on failure the dialog stays open. The form is disabled while
-	/// the lists are written, and re-enabled only if it was not closed.
+	/// the lists are written, and re-enabled before it closes (Mono doesn't close a disabled form).
 	/// </summary>
 	private void btnOK_Click(object sender, EventArgs e)
 	{
@@ -1453,6 +1453,7 @@ public class FormCurve : HelpAwareForm
 					}
 					SelectedCurveId = curveLists[currentKindIndex].GetSelectedText();
 					accepted = true;
+					Enabled = true;
 					Close();
 				}
 			}

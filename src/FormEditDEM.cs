@@ -159,6 +159,7 @@ public class FormEditDEM : HelpAwareForm
 			LayerContext.Instance.SaveAndRefresh(item);
 			// The dialog closes only after a successful save; on an exception it stays open with
 			// its inputs intact.
+			base.Enabled = true;
 			Close();
 		}
 		catch (Exception ex)

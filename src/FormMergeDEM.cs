@@ -397,6 +397,7 @@ public class FormMergeDEM : HelpAwareForm
                 MergeLayers(layers, extent);
                 // This also runs when the user declines the cell size warning, because MergeLayers
                 // then returns without throwing.
+                this.Enabled = true;
                 Close();
             }
             catch (Exception exception)

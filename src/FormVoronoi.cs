@@ -475,6 +475,7 @@ public class FormVoronoi : HelpAwareForm
 			{
 				Enabled = false;
 				ApplyResults();
+				Enabled = true;
 				Close();
 			}
 			else

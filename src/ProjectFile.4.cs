@@ -958,7 +958,7 @@ public partial class ProjectFile
                     fileName += " ";
                 }
 
-                str = str.Replace(Localizer2.GetLocalizedString("2605"), fileName);
+                str = str.Replace(Localizer2.GetLocalizedName("2605"), fileName);
             }
 
             dialog.method_7(1, Resources.OpenProject, str);
