@@ -606,7 +606,7 @@ public partial class GISTable : UserControl
         int num3 = 3;
         for (int index = 3; index < FormRaingage.smethod_7().Length; ++index)
         {
-          if (FormRaingage.smethod_7()[index].teditStyle_0 != FieldCatalog.TEditStyle.esReadOnly)
+          if (FormRaingage.smethod_7()[index].teditStyle_0 != FieldCatalog.TEditStyle.esReadOnly && FormRaingage.smethod_7()[index].teditStyle_0 != FieldCatalog.TEditStyle.esHeading)
           {
             // Definition 14 is filled only when the source kind in Data[8] is "FILE"; for any
             // other kind the slot is left null but still consumed so later columns stay aligned.
@@ -724,9 +724,16 @@ public partial class GISTable : UserControl
       // still matches the grid column count; otherwise the original columns stay as they are.
       if (flag && dataGridViewColumnList.Count == this.grid.Columns.Count)
       {
-        this.grid.Columns.Clear();
+        // Only the combo columns are swapped in place: under Mono a bound grid cleared of its
+        // columns generates them all again as the first is added back.
         for (int index = 0; index < dataGridViewColumnList.Count; ++index)
-          this.grid.Columns.Add(dataGridViewColumnList[index]);
+        {
+          if (this.grid.Columns[index] != dataGridViewColumnList[index])
+          {
+            this.grid.Columns.RemoveAt(index);
+            this.grid.Columns.Insert(index, dataGridViewColumnList[index]);
+          }
+        }
       }
       this.AddTextButtonColumn();
       this.MakeColumnReadOnly(GetDialogTitle());
@@ -833,9 +840,16 @@ public partial class GISTable : UserControl
       }
       if (flag && dataGridViewColumnList.Count == this.grid.Columns.Count)
       {
-        this.grid.Columns.Clear();
+        // Only the combo columns are swapped in place: under Mono a bound grid cleared of its
+        // columns generates them all again as the first is added back.
         for (int index = 0; index < dataGridViewColumnList.Count; ++index)
-          this.grid.Columns.Add(dataGridViewColumnList[index]);
+        {
+          if (this.grid.Columns[index] != dataGridViewColumnList[index])
+          {
+            this.grid.Columns.RemoveAt(index);
+            this.grid.Columns.Insert(index, dataGridViewColumnList[index]);
+          }
+        }
       }
       this.AddTextButtonColumn();
     }

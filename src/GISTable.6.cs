@@ -998,7 +998,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         columnIndexByName.Clear();
         for (int i = 0; i < fields.Length; i++)
         {
-            text = fields[i].string_0;
+            // The first field, the name, makes the table's name column (GetTableName), whose
+            // caption may be an absent text.
+            text = i == 0 ? GetTableName() : fields[i].string_0;
             // String fields get no column at all, so the column positions do not line up with the
             // indexes into fields.
             if (fields[i].teditStyle_0 != FieldCatalog.TEditStyle.esHeading)

@@ -574,7 +574,7 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
 
     private static string GetCancelCaption() {
         if (cachedCancelCaption == null) {
-            cachedCancelCaption = Localizer2.GetLocalizedString("1811");
+            cachedCancelCaption = Localizer2.GetLocalizedName("1811");
         }
         return cachedCancelCaption;
     }
@@ -623,7 +623,7 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
 
     internal static string GetTableName() {
         if (cachedTableName == null) {
-            cachedTableName = Localizer2.GetLocalizedString("119");
+            cachedTableName = Localizer2.GetLocalizedName("119");
         }
         return cachedTableName;
     }

@@ -59,4 +59,36 @@ public class ProjectPanelTests
         Assert.Equal(new[] { "FormOptionsEditor", "FormCurve" }, opened);
         Assert.True(tableShown);
     }
+
+    [Fact]
+    public void PanelTableIconsShowTheirRows()
+    {
+        string inp = MainWindow.WriteInput("panel-tables");
+        File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n[SUBCATCHMENTS]\r\nS1 RG1 J1 10 25 500 0.5 0\r\n\r\n" +
+            "[TRANSECTS]\r\nNC 0.015 0.015 0.015\r\nX1 T1 3 0 20 0 0 0 0 0 0\r\nGR 10 0 0 10 10 20\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
+            "[LANDUSES]\r\nResidential 0 0 0\r\n\r\n[CURVES]\r\nCC1 Control 0 0\r\nCC1 1 1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n\r\n" +
+            "[PATTERNS]\r\nP1 MONTHLY 1 1 1 1 1 1 1 1 1 1 1 1\r\n\r\n[SYMBOLS]\r\nRG1 50 50\r\n");
+        var shown = new List<string>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            NGalleryPanel gallery = main.ProjectCtrl.GalleryPanel;
+            // Each entry's table icon, clicked as the curves' one in the test above.
+            foreach (TableGalleryItem item in gallery.Items.OfType<TableGalleryItem>().Where(i => i.ShowTableIcon).ToList())
+            {
+                var point = new Point(item.IconBounds.X + item.IconBounds.Width / 2, item.IconBounds.Y + item.IconBounds.Height / 2);
+                Cursor.Position = gallery.PointToScreen(point);
+                MainWindow.Call(gallery, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, point.X, point.Y, 0));
+                MainWindow.Pump(300);
+                MainWindow.Call(main.ProjectCtrl, "GalleryPanel_ItemClick", gallery, new NGalleryItemEventArgs(item));
+                MainWindow.Pump(300);
+                shown.Add(main.GIStable.currentTableId + ":" + main.GIStable.grid.Rows.Count);
+            }
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        });
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        // Rain gages, transects, pollutants, land uses, curves, time series, patterns: one row each.
+        Assert.Equal(new[] { "2:1", "24:1", "26:1", "27:1", "14:1", "22:1", "23:1" }, shown);
+    }
 }
