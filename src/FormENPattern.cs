@@ -63,6 +63,11 @@ public class FormENPattern : ProjectObjectEditorForm
 		this.Project.method_20(true);
 	}
 
+	protected override void Restore(TObject item, TObject copy)
+	{
+		((TPattern)item).Multipliers = ((TPattern)copy).Multipliers;
+	}
+
 	/// <summary>
 	/// The patterns named by the objects of the project (in any of their values), with the number
 	/// of references to each.

@@ -85,6 +85,13 @@ public class FormHydrograph : ProjectObjectEditorForm
 		this.Project.method_20(true);
 	}
 
+	protected override void Restore(TObject item, TObject copy)
+	{
+		((THydrograph)item).Params = ((THydrograph)copy).Params;
+		((THydrograph)item).InitAbs = ((THydrograph)copy).InitAbs;
+		((THydrograph)item).HasData = ((THydrograph)copy).HasData;
+	}
+
 	/// <summary>
 	/// Clears the cached columns and month names so they are built again (after a language change).
 	/// </summary>

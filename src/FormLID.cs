@@ -64,6 +64,25 @@ public class FormLID : ProjectObjectEditorForm
 		this.Project.method_20(true);
 	}
 
+	/// <summary>All but the storage's cover flag (YES or NO) and the drain's flow curve are numbers.</summary>
+	protected override bool IsNumber(int rowIndex, int columnIndex)
+	{
+		int[] position = (int[])this.grid.Rows[rowIndex].Tag;
+		return !(position[0] == 3 && position[1] == 4) && !(position[0] == 4 && position[1] == 6);
+	}
+
+	protected override void Restore(TObject item, TObject copy)
+	{
+		LidSection.TLID lid = (LidSection.TLID)item;
+		LidSection.TLID saved = (LidSection.TLID)copy;
+		lid.SurfaceLayer = saved.SurfaceLayer;
+		lid.PavementLayer = saved.PavementLayer;
+		lid.SoilLayer = saved.SoilLayer;
+		lid.StorageLayer = saved.StorageLayer;
+		lid.DrainLayer = saved.DrainLayer;
+		lid.DrainMatLayer = saved.DrainMatLayer;
+	}
+
 	/// <summary>True when a subcatchment of the project uses the LID control.</summary>
 	internal static bool smethod_2(TProject project, LidSection.TLID lid)
 	{

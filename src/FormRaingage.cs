@@ -56,6 +56,12 @@ public class FormRaingage : ProjectObjectEditorForm
 		return rows;
 	}
 
+	/// <summary>Only the fields of numbers (the snow catch factor) are refused other text.</summary>
+	protected override bool IsNumber(int rowIndex, int columnIndex)
+	{
+		return FormRaingage.smethod_7()[(int)this.grid.Rows[rowIndex].Tag].tgis_FieldType_0 == TGIS_FieldType.Float;
+	}
+
 	/// <summary>
 	/// Clears the cached field definitions so they are built again (after a language change).
 	/// </summary>

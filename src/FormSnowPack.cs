@@ -69,6 +69,12 @@ public class FormSnowPack : ProjectObjectEditorForm
 		this.Project.method_20(true);
 	}
 
+	protected override void Restore(TObject item, TObject copy)
+	{
+		((TSnowpack)item).Data = ((TSnowpack)copy).Data;
+		((TSnowpack)item).FracPlowable = ((TSnowpack)copy).FracPlowable;
+	}
+
 	/// <summary>
 	/// Clears the cached names so they are built again (after a language change).
 	/// </summary>

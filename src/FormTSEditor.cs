@@ -74,6 +74,20 @@ public class FormTSEditor : ProjectObjectEditorForm
 		this.Project.method_20(true);
 	}
 
+	/// <summary>Only the values are numbers; dates and times are written as text.</summary>
+	protected override bool IsNumber(int rowIndex, int columnIndex)
+	{
+		return columnIndex == 2;
+	}
+
+	protected override void Restore(TObject item, TObject copy)
+	{
+		TTimeseries series = (TTimeseries)item;
+		series.Dates = ((TTimeseries)copy).Dates;
+		series.Times = ((TTimeseries)copy).Times;
+		series.Values = ((TTimeseries)copy).Values;
+	}
+
 	private static string Cell(System.Windows.Forms.DataGridViewRow row, int column)
 	{
 		object value = row.Cells[column].Value;

@@ -6,7 +6,8 @@ using PCSWMM;
 
 // Base of the plain object editors written for the program's forms (rain gages, snow packs, LID
 // controls, hydrographs, time series, transects, patterns): a list of the project's objects of one
-// kind, and a grid of the selected object's values, written back as they are edited.
+// kind, and a grid of the selected object's values, written back as they are edited and put back
+// as they were when the form closes without OK.
 public class ProjectObjectEditorForm : HelpAwareForm
 {
 	protected readonly FormMain formMain;
@@ -26,6 +27,15 @@ public class ProjectObjectEditorForm : HelpAwareForm
 	/// <summary>ID selected when the form opens, and the one picked when it closes with OK.</summary>
 	internal string SelectedId;
 
+	/// <summary>Copies of the objects as the form opened, by object.</summary>
+	private readonly Dictionary<TObject, TObject> copies = new Dictionary<TObject, TObject>();
+
+	/// <summary>Whether the project was changed before the form opened.</summary>
+	private bool projectChanged;
+
+	/// <summary>The edited cell's value before the edit, put back when a non-number is refused.</summary>
+	private object valueBeforeEdit;
+
 	public ProjectObjectEditorForm(FormMain mainForm, int listIndex, bool selectMode, string title, string defaultTitle, string okText)
 	{
 		this.formMain = mainForm ?? AppContext.MainForm;
@@ -39,6 +49,7 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		this.lstItems = new ListBox { Location = new Point(8, 8), Size = new Size(160, 370), IntegralHeight = false, Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left };
 		this.lstItems.SelectedIndexChanged += new EventHandler(this.lstItems_SelectedIndexChanged);
 		this.grid = new DataGridView { Location = new Point(176, 8), Size = new Size(376, 370), AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill, Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right };
+		this.grid.CellBeginEdit += new DataGridViewCellCancelEventHandler(this.grid_CellBeginEdit);
 		this.grid.CellEndEdit += new DataGridViewCellEventHandler(this.grid_CellEndEdit);
 		this.btnOK = new Button { Text = "OK", Location = new Point(396, 388), Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
 		this.btnOK.Click += new EventHandler(this.btnOK_Click);
@@ -76,6 +87,11 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		{
 			this.lstItems.Items.Add(id);
 		}
+		foreach (TObject item in this.Project.Lists[this.listIndex].Values)
+		{
+			this.copies[item] = item.Copy();
+		}
+		this.projectChanged = this.Project.HasChanged;
 		int index = string.IsNullOrEmpty(this.SelectedId) ? -1 : this.lstItems.FindStringExact(this.SelectedId);
 		if (index < 0 && this.lstItems.Items.Count > 0)
 		{
@@ -95,6 +111,35 @@ public class ProjectObjectEditorForm : HelpAwareForm
 			rows.Add(new KeyValuePair<int, string>(i, "Value " + (i + 1)));
 		}
 		return rows;
+	}
+
+	/// <summary>
+	/// Without OK, the objects get back their values, and the project its changed state, as the
+	/// form opened.
+	/// </summary>
+	protected override void OnFormClosed(FormClosedEventArgs e)
+	{
+		base.OnFormClosed(e);
+		if (this.DialogResult != DialogResult.OK)
+		{
+			foreach (KeyValuePair<TObject, TObject> copy in this.copies)
+			{
+				this.Restore(copy.Key, copy.Value);
+			}
+			this.Project.HasChanged = this.projectChanged;
+		}
+	}
+
+	/// <summary>Puts back the edited values of an object from its copy.</summary>
+	protected virtual void Restore(TObject item, TObject copy)
+	{
+		copy.Data.CopyTo(item.Data, 0);
+	}
+
+	/// <summary>True when the grid's cell holds a number: other text is refused there.</summary>
+	protected virtual bool IsNumber(int rowIndex, int columnIndex)
+	{
+		return true;
 	}
 
 	/// <summary>Called after a value was edited.</summary>
@@ -122,15 +167,42 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		}
 	}
 
+	private void grid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
+	{
+		this.valueBeforeEdit = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
+	}
+
+	/// <summary>
+	/// A non-number where a number belongs is refused with a message and the old value is put
+	/// back, before the editors write the cell to their object.
+	/// </summary>
 	private void grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
 	{
 		TObject item = this.Current;
-		if (item == null || e.RowIndex < 0 || !(this.grid.Rows[e.RowIndex].Tag is int))
+		if (item == null || e.RowIndex < 0)
 		{
 			return;
 		}
 		object value = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
-		item.Data[(int)this.grid.Rows[e.RowIndex].Tag] = value == null ? string.Empty : value.ToString().Trim();
+		string text = value == null ? string.Empty : value.ToString().Trim();
+		try
+		{
+			if (text.Length > 0 && this.IsNumber(e.RowIndex, e.ColumnIndex))
+			{
+				Convert.ToDouble(text);
+			}
+		}
+		catch (Exception ex)
+		{
+			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("99"), (object)text) + ex.Message, MessageBoxIcon.Hand);
+			this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = this.valueBeforeEdit;
+			return;
+		}
+		if (!(this.grid.Rows[e.RowIndex].Tag is int))
+		{
+			return;
+		}
+		item.Data[(int)this.grid.Rows[e.RowIndex].Tag] = text;
 		this.Project.method_20(true);
 		this.OnValueChanged(item);
 	}

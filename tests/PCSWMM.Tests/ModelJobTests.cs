@@ -244,6 +244,7 @@ public class ModelJobTests
             grid.ClearSelection();
             grid.Rows[1].Selected = true;
             MainWindow.Call(grid, "ProcessDeleteKey", Keys.Delete);
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
         }, failures);
         MainWindow.Run(Job(main =>
         {
