@@ -44,6 +44,11 @@ public class FormPattern : HelpAwareForm
 
 	private TPattern current;
 
+	/// <summary>Copies of the patterns as the form opened, put back when it closes without OK.</summary>
+	private readonly Dictionary<TPattern, TPattern> copies = new Dictionary<TPattern, TPattern>();
+
+	private bool projectChanged;
+
 	public FormPattern(FormMain mainForm, bool selectMode, string title, string okTooltip)
 	{
 		this.formMain = mainForm;
@@ -80,6 +85,11 @@ public class FormPattern : HelpAwareForm
 		{
 			this.lstPatterns.Items.Add(id);
 		}
+		foreach (TPattern pattern in this.formMain.GetProject().Lists[23].Values)
+		{
+			this.copies[pattern] = (TPattern)pattern.vmethod_0();
+		}
+		this.projectChanged = this.formMain.GetProject().HasChanged;
 		int index = string.IsNullOrEmpty(this.string_8) ? -1 : this.lstPatterns.FindStringExact(this.string_8);
 		if (index < 0 && this.lstPatterns.Items.Count > 0)
 		{
@@ -116,6 +126,19 @@ public class FormPattern : HelpAwareForm
 			return;
 		}
 		object value = this.grid.Rows[e.RowIndex].Cells[1].Value;
+		try
+		{
+			if (value != null)
+			{
+				Convert.ToDouble(value.ToString());
+			}
+		}
+		catch (Exception ex)
+		{
+			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("99"), (object)value) + ex.Message, MessageBoxIcon.Hand);
+			this.grid.Rows[e.RowIndex].Cells[1].Value = this.current.Data[e.RowIndex];
+			return;
+		}
 		this.current.Data[e.RowIndex] = value == null ? "1.0" : value.ToString();
 		this.formMain.GetProject().method_20(true);
 		this.PlotCurrent();
@@ -138,6 +161,21 @@ public class FormPattern : HelpAwareForm
 		bool showNumbers = true;
 		double average = 0.0;
 		FormPattern.smethod_10(this.formMain, this.current, this.graph, this.grid, ref showNumbers, ref average);
+	}
+
+	/// <summary>Without OK, the patterns get back their values, and the project its changed state.</summary>
+	protected override void OnFormClosed(FormClosedEventArgs e)
+	{
+		base.OnFormClosed(e);
+		if (this.DialogResult != DialogResult.OK)
+		{
+			foreach (KeyValuePair<TPattern, TPattern> copy in this.copies)
+			{
+				copy.Key.PatternType = copy.Value.PatternType;
+				copy.Value.Data.CopyTo(copy.Key.Data, 0);
+			}
+			this.formMain.GetProject().HasChanged = this.projectChanged;
+		}
 	}
 
 	private void btnOK_Click(object sender, EventArgs e)
