@@ -500,6 +500,7 @@ public partial class ProjectFile
 				{
 					return false;
 				}
+				mainForm.method_7().LoadAndRefresh();
 				SharedFavoriteManager.Instance().Reload();
 				RefreshPending = false;
 				if (IsActiveProject())

@@ -223,15 +223,15 @@ public partial class ProjectFile
 	private string LookupSetting(string name, string defaultValue) { return this.ReadRunoffSetting(name, defaultValue); }
 	// The 2D settings are written by the panel saved under category 1 (SettingIndex24).
 	private string LookupSetting2(string name, string defaultValue) { return this.FindSetting(SettingIndex24, name, defaultValue); }
-	// No writer of this name is known, so the first row of that name in any category is taken.
-	private string LookupSetting3(string name, string defaultValue) { return this.FindSetting(-1, name, defaultValue); }
+	// The flood analysis settings are written under category 5 (SettingIndex28).
+	private string LookupSetting3(string name, string defaultValue) { return this.FindSetting(SettingIndex28, name, defaultValue); }
 	// CalibrationSettings.WriteSettings is called with SettingIndex50.
 	private string ReadSetting(string name, string defaultValue) { return this.FindSetting(SettingIndex50, name, defaultValue); }
 
 	/// <summary>
 	/// Applies the loaded Settings rows, reading each category that SaveProject writes and that
 	/// has a reader: general (0), scenario (8) and output (9) settings, and for SWMM networks the
-	/// real-time run (4, locations 6), 2D (1) and alternative runoff (7) settings.
+	/// real-time run (4, locations 6), 2D (1), alternative runoff (7) and flood analysis (5) settings.
 	/// </summary>
 	private void ApplySettings()
 	{
@@ -248,6 +248,7 @@ public partial class ProjectFile
 				this.mainForm.method_10().method_19(this.LookupSetting2);
 			}
 			this.mainForm.method_11().ApplySettings(this.ReadRunoffSetting, this.ReadRunoffSetting);
+			this.mainForm.method_7().method_22((name, defaultValue) => this.FindSetting(SettingIndex28, name, defaultValue));
 		}
 		this.ReadScenarioSettings((name, defaultValue) => this.FindSetting(SettingIndex31, name, defaultValue));
 		this.ReadOutputSettings((name, defaultValue) => this.FindSetting(SettingIndex32, name, defaultValue));

@@ -751,6 +751,7 @@ public partial class TransectManager2
     /// </summary>
     public void LoadSettings(Func<string, string, string> getValue)
     {
+        this.Enabled = AppHelpers.ToBoolOrFalse(getValue(MapControl.FloodingAnalysisSection, "false"));
         this.TransectLayerName = getValue("Transect Layer", "");
         this.SwmmTransectLayerName = getValue("SWMM Transect Layer", "");
         this.FvaLayerName = getValue("FVA Layer", "");
@@ -832,6 +833,7 @@ public partial class TransectManager2
                 project.AddRecord(section, "FVA Layer", this.FvaLayerName);
             }
             project.AddRecord(section, "Override FVA", this.OverrideFva.ToString());
+            project.AddRecord(section, MapControl.FloodingAnalysisSection, this.Enabled.ToString());
             if (!string.IsNullOrEmpty(this.DemLayerName))
             {
                 project.AddRecord(section, "DEM Layer", this.DemLayerName);

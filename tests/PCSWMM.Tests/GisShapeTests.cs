@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Nevron.UI.WinForm.Controls;
 using PCSWMM.Enums;
 using TatukGIS.NDK;
 using Xunit;
@@ -150,5 +151,61 @@ public class GisShapeTests
         Directory.Delete(folder, true);
         Assert.Equal(65.0, Convert.ToDouble(s2));
         Assert.Equal(75.0, Convert.ToDouble(s1)); // no soil under S1: left as it was
+    }
+
+    [Fact]
+    public void FloodAnalysisIsBackWithItsTransectLayerWhenTheProjectIsReopened()
+    {
+        string inp = WriteModel(out string folder);
+        string seen = null;
+        bool shown = false;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            var transects = new TGIS_LayerVector { Path = Path.Combine(folder, "transects.shp"), Name = "transects" };
+            Assert.True(main.ImportLayerFile(transects, transects.Path, TGIS_ShapeType.Arc, true, true));
+            // File > Flood analysis: its dialog turns the analysis on with the transect layer.
+            main.OpenBackstage();
+            var panel = Field<NGalleryPanel>(main.BackstageView, "galProfessional");
+            NGalleryItem item = panel.Items.Cast<NGalleryItem>().First(i => Equals(i.Label.Tag, CategoryKind.Option4));
+            MainWindow.Call(main.BackstageView, "galExit_ItemClick", panel, new NGalleryItemEventArgs(item));
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            TransectManager2 flood = main.GetTransectManager();
+            seen = $"{flood.Enabled} {flood.TransectLayerName} {flood.IsInputLayer(main.tgis_ViewerWnd_0.Get("transects"))}";
+            CloseUnsaved(main);
+        }, null, dialog =>
+        {
+            // The question to add the transect fields to the layer: Yes.
+            if (dialog is FormMessage && Environment.StackTrace.Contains("AddMissingFieldsWithPrompt"))
+                return AcceptLater(dialog);
+            if (!(dialog is FormFloodAnalysis form)) return false;
+            if (shown) return true;
+            shown = true;
+            form.BeginInvoke(new Action(() =>
+            {
+                Field<NCheckBox>(form, "chkFloodAnalysis").Checked = true;
+                var combo = Field<ItemGridControl>(form, "cmbTransect");
+                combo.SelectedIndex(Enumerable.Range(0, combo.items.GetCount()).First(i => combo.items.GetItem(i).GetText() == "transects"));
+                MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+            }));
+            return true;
+        });
+        Directory.Delete(folder, true);
+        Assert.Equal("True transects True", seen);
+    }
+
+    /// <summary>Presses the dialog's accept button once, after the harness's tick.</summary>
+    private static bool AcceptLater(Form form)
+    {
+        if (form.Tag == null)
+        {
+            form.Tag = form;
+            form.BeginInvoke(new Action(form.AcceptButton.PerformClick));
+        }
+        return true;
     }
 }
