@@ -1016,7 +1016,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
         }
         // The reference comparison only matches when the same array instance is passed in.
-        if (FormMain.IsExporting && fields == FormRaingage.smethod_7())
+        if (FormMain.IsRegistrationChecked && fields == FormRaingage.smethod_7())
         {
             dataTable.Columns.Add(GetGroupLabel(), typeof(DateTime));
             dataTable.Columns.Add(GetMessageText(), typeof(double));
