@@ -80,6 +80,9 @@ class HecRasMerger : ProjectMerger
 			transect.Ydata.AddRange(section.Elevations);
 			transect.Data[3] = section.LeftBankStation.ToString();
 			transect.Data[4] = section.RightBankStation.ToString();
+			transect.Data[0] = section.LeftFlowLength.ToString();
+			transect.Data[1] = section.FarRightFlowLength.ToString();
+			transect.Data[2] = section.RightFlowLength.ToString();
 			project.Lists[transect.ObjType].Add(transect.ID, transect);
 		}
 		sourceProject = project;

@@ -235,12 +235,12 @@ namespace TatukGIS.NDK
 
 		public bool CanConvert(TGIS_CSCoordinateSystem other)
 		{
-			return true;
+			return Projection() != null && other?.Projection() != null;
 		}
 
 		public bool CanConvertEx(TGIS_CSCoordinateSystem other)
 		{
-			return true;
+			return CanConvert(other);
 		}
 
 		public TGIS_Point ToCS(TGIS_CSCoordinateSystem target, TGIS_Point point)

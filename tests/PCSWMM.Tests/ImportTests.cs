@@ -47,6 +47,7 @@ public class ImportTests
         File.WriteAllText(geometry, string.Join("\r\n", "Geom Title=Creek", "River Reach=Creek,Main", "Reach XY= 2",
             Row(16, 100, 200, 300, 200), "Rch Text X Y=200,200", Section(200, 150, 12, 10), Section(100, 250, 11, 9)) + "\r\n");
         string[] seen = null;
+        string saved = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -55,10 +56,14 @@ public class ImportTests
             TProject project = main.GetProject();
             seen = new[] { string.Join(" ", project.Lists[24].Keys), string.Join(" ", project.Lists[4].Keys), string.Join(" ", project.Lists[5].Keys),
                 string.Join(" ", project.Lists[8].Values.Cast<TLink>().Select(l => l.ID + ":" + l.Node1 + ">" + l.Node2 + ":" + l.Data[16] + ":" + l.Data[22])) };
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllText(inp);
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form => TickAndImport(form, geometry, "8323", "8324", "6418", "287"));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal(new[] { "100 200", "J1 J100 J200", "O1 OF1", "C1:J1>O1:CIRCULAR: CJ100:J100>OF1:IRREGULAR:100 CJ200:J200>J100:IRREGULAR:200" }, seen);
+        // Each transect's roughness: left and right overbank, then channel.
+        Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(saved, @"\nNC\s+0\.06\s+0\.05\s+0\.035\s").Count);
     }
 
     [Fact]
@@ -141,7 +146,7 @@ public class ImportTests
     /// <summary>A cross-section at a river station, cut across the reach at x, with a channel from bed to bank.</summary>
     private static string Section(int station, int x, int bank, int bed) => string.Join("\r\n",
         "Type RM Length L Ch R = 1 ," + station + "     ,100,100,100", "XS GIS Cut Line=2", Row(16, x, 150, x, 250),
-        "#Sta/Elev= 4 ", Row(8, 0, bank, 10, bed, 20, bed, 30, bank), "#Mann= 3 , 0 , 0 ", Row(8, 0, .06, 0, 10, .035, 0, 20, .06, 0), "Bank Sta=10,20");
+        "#Sta/Elev= 4 ", Row(8, 0, bank, 10, bed, 20, bed, 30, bank), "#Mann= 3 , 0 , 0 ", Row(8, 0, .06, 0, 10, .035, 0, 20, .05, 0), "Bank Sta=10,20");
 
     /// <summary>Numbers in fixed columns of the given width.</summary>
     private static string Row(int width, params double[] values) =>
