@@ -248,7 +248,7 @@ public partial class ProjectFile
 				this.mainForm.method_10().method_19(this.LookupSetting2);
 			}
 			this.mainForm.method_11().ApplySettings(this.ReadRunoffSetting, this.ReadRunoffSetting);
-			this.mainForm.method_7().method_22((name, defaultValue) => this.FindSetting(SettingIndex28, name, defaultValue));
+			this.mainForm.method_7().method_22(this.LookupSetting3);
 		}
 		this.ReadScenarioSettings((name, defaultValue) => this.FindSetting(SettingIndex31, name, defaultValue));
 		this.ReadOutputSettings((name, defaultValue) => this.FindSetting(SettingIndex32, name, defaultValue));
