@@ -318,7 +318,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             NGalleryItem item = e.Item;
             // Separator items carry their expanded state as a bool tag. Clicking one toggles the
             // state and relays out the side bar instead of loading a table.
-            if (item.Label.ItemStyle == ItemStyle.Separator)
+            if (item.Label.ItemStyle == ItemStyle.TextOnImage)
             {
                 object tag = item.Label.Tag;
                 if (tag is bool)
