@@ -80,6 +80,7 @@ class HecRasMerger : ProjectMerger
 			transect.Ydata.AddRange(section.Elevations);
 			transect.Data[3] = section.LeftBankStation.ToString();
 			transect.Data[4] = section.RightBankStation.ToString();
+			transect.Data[5] = transect.Data[6] = transect.Data[7] = "0";
 			transect.Data[0] = section.LeftFlowLength.ToString();
 			transect.Data[1] = section.FarRightFlowLength.ToString();
 			transect.Data[2] = section.RightFlowLength.ToString();

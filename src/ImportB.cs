@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -5,11 +6,13 @@ using Nevron.UI;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Enums;
 using PCSWMM.Properties;
+using PCSWMM.Scripts;
 
 /// <summary>
 /// Backstage page listing the kinds of import: another input file merged into the project (SWMM5,
 /// HEC-RAS, LandXML), layers from GIS files, databases and spreadsheets, and time series files.
-/// Each item opens the main window's import for that source.
+/// Each item opens the main window's import for that source; the scripts tagged for the page
+/// follow and run on click.
 /// </summary>
 public class ImportB : UserControl, IFlushable
 {
@@ -63,9 +66,16 @@ public class ImportB : UserControl, IFlushable
 		Backstage.AddGalleryItem(galleryPanel, image, TaskDialog.BuildHeadedText(heading, string.Empty), sourceType);
 	}
 
-	void IFlushable.Flush()
+	/// <summary>
+	/// The scripts tagged for this page follow its kinds, listed again on every flush as Save &amp;
+	/// Send lists its own.
+	/// </summary>
+	async void IFlushable.Flush()
 	{
 		ApplyPaletteChanges();
+		List<ScriptFile> scripts = await CodeExplorer.GetScriptsByTagAsync(CodeExplorer.Tag_Import, AppContext.MainForm.GetEngineName());
+		method_1();
+		SaveSend.LoadScriptItems(scripts, galleryPanel);
 		galleryPanel.Height = galleryPanel.ItemSize.Height * galleryPanel.Items.Count + 3;
 	}
 
@@ -84,6 +94,12 @@ public class ImportB : UserControl, IFlushable
 	{
 		FormMain formMain = AppContext.MainForm;
 		NGalleryItem item = e.Item;
+		if (item != null && item.Label != null && item.Label.Tag is string module)
+		{
+			formMain.ShowRightDock();
+			CodeExplorer.RunScript(module);
+			return;
+		}
 		if (item == null || item.Label == null || !(item.Label.Tag is ImportSourceType))
 		{
 			return;

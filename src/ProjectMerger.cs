@@ -887,7 +887,7 @@ class ProjectMerger
 			ProjectControl.KeyDefault,
 			ProjectControl.KeyNone
 		};
-		list.AddRange(ModelConstants.OutletLabelList());
+		list.AddRange(ModelConstants.ObjectGroupNames);
 		list.Add(ProjectControl.KeySimpleControls);
 		list.Add(ProjectControl.DataFolderPath);
 		list.Add(ProjectControl.KeyAdvanced);

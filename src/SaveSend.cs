@@ -368,17 +368,17 @@ public class SaveSend : UserControl, IFlushable
 	private async void RefreshScripts()
 	{
 		List<ScriptFile> scripts = await CodeExplorer.GetScriptsByTagAsync("FileSaveAndSend", AppContext.MainForm.GetEngineName());
+		this.scriptGallery.Items.Clear();
 		SaveSend.LoadScriptItems(scripts, this.scriptGallery);
 	}
 
 	/// <summary>
-	/// Scripts that have an importer come first, with the importer's title and a translated
-	/// description. The rest follow with their tool name and untranslated description. Order within
-	/// each group is kept, and an empty list leaves the gallery empty.
+	/// Adds the scripts after the gallery's items (the import page's kinds). Scripts that have an
+	/// importer come first, with the importer's title and a translated description. The rest follow
+	/// with their tool name and untranslated description. Order within each group is kept.
 	/// </summary>
 	internal static void LoadScriptItems(List<ScriptFile> scripts, Nevron.UI.WinForm.Controls.NGalleryPanel gallery)
 	{
-		gallery.Items.Clear();
 		List<ScriptFile> unmatched = new List<ScriptFile>();
 		foreach (ScriptFile script in scripts)
 		{

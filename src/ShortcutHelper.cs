@@ -42,24 +42,27 @@ public class ShortcutHelper
 
 	private static void CreateShortcutInFolder(string directory, string name, string target, string arguments)
 	{
-		string fullName = new DirectoryInfo(directory).FullName;
-		string path = fullName + "\\" + name + ".lnk";
-		FileInfo fileInfo = new FileInfo(path);
-		// The existing shortcut is removed first; if that fails, creating the new one is still
-		// attempted.
-		if (fileInfo.Exists)
-		{
-			try
-			{
-				fileInfo.Delete();
-			}
-			catch
-			{
-				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("3650") + path, MessageBoxIcon.Hand);
-			}
-		}
+		string path = name + ".lnk";
 		try
 		{
+			// A folder with no path (Recent under Mono) throws here and is reported below as a
+			// shortcut that can't be made.
+			string fullName = new DirectoryInfo(directory).FullName;
+			path = fullName + "\\" + name + ".lnk";
+			FileInfo fileInfo = new FileInfo(path);
+			// The existing shortcut is removed first; if that fails, creating the new one is still
+			// attempted.
+			if (fileInfo.Exists)
+			{
+				try
+				{
+					fileInfo.Delete();
+				}
+				catch
+				{
+					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("3650") + path, MessageBoxIcon.Hand);
+				}
+			}
 			// Creates the WSH shell object from its class ID, so no registered ProgID is needed.
 			dynamic shell = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")));
 			IWshShortcut iWshShortcut = (IWshShortcut)shell.CreateShortcut(fileInfo.FullName);

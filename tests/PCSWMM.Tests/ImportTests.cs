@@ -15,13 +15,27 @@ public class ImportTests
     private const string Merged = "[TITLE]\r\nMerged\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ2 11.25 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO2 7.5 FREE NO\r\n\r\n" +
         "[CONDUITS]\r\nC2 J2 O2 42.125 0.014 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC2 CIRCULAR 0.375 0 0 0 1\r\n\r\n[TIMESERIES]\r\nTS2 0:00 3.5\r\nTS2 2:00 4.25\r\n\r\n[COORDINATES]\r\nJ2 300 200\r\nO2 330 240\r\n";
 
+    private const string Network = "[TITLE]\r\nNetwork\r\n\r\n[JUNCTIONS]\r\nJ1 10 5\r\n\r\n[RESERVOIRS]\r\nR1 50\r\n\r\n[PIPES]\r\nP1 R1 J1 100 200 100 0 Open\r\n\r\n" +
+        "[OPTIONS]\r\nUNITS LPS\r\n\r\n[COORDINATES]\r\nJ1 0 0\r\nR1 -100 0\r\n\r\n[END]\r\n";
+
+    private const string MergedNetwork = "[TITLE]\r\nMerged\r\n\r\n[JUNCTIONS]\r\nN10 11 2\r\nN11 10 2\r\nN12 9 1\r\n\r\n[TANKS]\r\nT10 40 3 1 6 10 0\r\n\r\n" +
+        "[PIPES]\r\nP10 N10 N11 40 150 100 0 Open\r\nP11 N11 T10 45 150 100 0 Open\r\n\r\n[PUMPS]\r\nPU10 N12 N10 HEAD C10\r\n\r\n[VALVES]\r\nV10 N11 N12 100 PRV 30 0\r\n\r\n" +
+        "[CURVES]\r\nC10 10 60\r\n\r\n[OPTIONS]\r\nUNITS LPS\r\n\r\n[COORDINATES]\r\nN10 0 100\r\nN11 50 100\r\nN12 100 100\r\nT10 150 100\r\n\r\n[END]\r\n";
+
     [Fact]
     public void MergedInputFileBringsTickedObjectsUnrounded()
     {
         string inp = MainWindow.WriteInput("merge");
         string other = Path.Combine(Path.GetDirectoryName(inp), "other.inp");
         File.WriteAllText(other, Merged);
+        string network = Path.Combine(Path.GetDirectoryName(inp), "network.inp");
+        File.WriteAllText(network, Network);
+        string otherNetwork = Path.Combine(Path.GetDirectoryName(inp), "other-network.inp");
+        File.WriteAllText(otherNetwork, MergedNetwork);
         string[] seen = null;
+        string saved = null;
+        string file = other;
+        string[] items = { "8323", "8324", "6418", "299" };
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -33,10 +47,21 @@ public class ImportTests
                 conduit?.Data[Index(FieldCatalog.smethod_47(), "Length")], Convert.ToString(main.gclass27_0.FindShapeInLayer(5, "C2")?.GetField("Roughness"), System.Globalization.CultureInfo.InvariantCulture),
                 string.Join(" ", project.FindTimeseries("TS2")?.Values ?? new List<string>()), string.Join("|", project.NotesObj.Lines) };
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form => TickAndImport(form, other, "8323", "8324", "6418", "299"));
+            // Into a water-distribution project, with every item of its merge tree ticked.
+            main.OpenProject(network);
+            MainWindow.Pump(1000);
+            file = otherNetwork;
+            items = ProjectMerger.GetTreeItems();
+            main.ImportFrom(ImportSourceType.SWMM5);
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllText(network).Replace("\r", "");
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => TickAndImport(form, file, items));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         // The tree shows the items by their texts' keys: junctions, outfalls, conduits, time series.
         Assert.Equal(new[] { "11.25", "0.014", "42.125", "0.014", "3.5 4.25", "Opened" }, seen);
+        foreach (string line in new[] { @"N12\s+9\s+1\s", @"T10\s+40\s+3\s", @"P10\s+N10\s+N11\s+40\s", @"P11\s+N11\s+T10\s+45\s", @"PU10\s+N12\s+N10\s", @"V10\s+N11\s+N12\s+100\s+PRV\s" })
+            Assert.Matches(@"\n" + line, saved);
     }
 
     [Fact]
@@ -47,7 +72,7 @@ public class ImportTests
         File.WriteAllText(geometry, string.Join("\r\n", "Geom Title=Creek", "River Reach=Creek,Main", "Reach XY= 2",
             Row(16, 100, 200, 300, 200), "Rch Text X Y=200,200", Section(200, 150, 12, 10), Section(100, 250, 11, 9)) + "\r\n");
         string[] seen = null;
-        string saved = null;
+        string saved = null, reopened = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -59,11 +84,17 @@ public class ImportTests
             Assert.True(main.SaveProject());
             saved = File.ReadAllText(inp);
             main.CloseProjectInternal(false, false, false, false, true, null);
+            // Reopened (an error box would fail the test), each transect keeps its X1 bank stations.
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            reopened = string.Join(" ", main.GetProject().Lists[24].Values.Cast<TTransect>().Select(t => t.ID + ":" + t.Xdata.Count + ":" + t.Data[3] + "," + t.Data[4]));
+            main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form => TickAndImport(form, geometry, "8323", "8324", "6418", "287"));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal(new[] { "100 200", "J1 J100 J200", "O1 OF1", "C1:J1>O1:CIRCULAR: CJ100:J100>OF1:IRREGULAR:100 CJ200:J200>J100:IRREGULAR:200" }, seen);
         // Each transect's roughness: left and right overbank, then channel.
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(saved, @"\nNC\s+0\.06\s+0\.05\s+0\.035\s").Count);
+        Assert.Equal("100:4:10,20 200:4:10,20", reopened);
     }
 
     [Fact]
