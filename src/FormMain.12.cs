@@ -609,13 +609,13 @@ public partial class FormMain
                 else if (isShapeEditable)
                 {
                     attrCtrl.method_44(singleLink);
-                    if (GetLayerNameIndex(tGIS_LayerVector.Name) >= 0)
+                    if (IsKnownLayerName(tGIS_LayerVector.Name))
                         NotesPanel.LoadShapeNotes(singleLink);
                 }
                 else
                 {
                     attrCtrl.method_33(tGIS_LayerVector, false);
-                    if (GetLayerNameIndex(tGIS_LayerVector.Name) >= 0)
+                    if (IsKnownLayerName(tGIS_LayerVector.Name))
                         NotesPanel.LoadSelectedShapeNotes(tGIS_LayerVector, new List<long>(tGIS_LayerVector.SelectedList));
                 }
                 attrCtrl.propGrid.Refresh();

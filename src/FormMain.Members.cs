@@ -706,8 +706,6 @@ public partial class FormMain
 
 	private int hoverIndex;
 
-	private TGIS_Extent zoomStartExtent;
-
 	// The fire flow script's window, kept so that it is shown again instead of opened twice.
 	private Form fireFlowForm;
 

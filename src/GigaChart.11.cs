@@ -594,8 +594,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
                 #region Manage graph annotations
                 bool redraw = false;
-                // Annotation index -1 appends a new entry; it is only added when the plot data is
-                // valid and the tab is not storage, scatter or duration.
+                // Annotation index -1 replaces the annotations with a single entry; it is only set when
+                // the plot data is valid and the tab is not storage, scatter or duration.
                 if (control4_0.SelectedTab != ntpStorage && !IsScatterTabSelected() && !IsDurationTabSelected())
                 {
                     redraw = IsGraphDataValid();

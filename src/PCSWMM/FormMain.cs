@@ -47,9 +47,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				return;
 			}
 			IsReady = true;
-			// The extent before the zoom is kept so the zoom can be referred back to once it
-			// completes.
-			zoomStartExtent = GisViewer.VisibleExtent;
+			// The extent before the zoom is kept as the history's first entry when the zoom
+			// completes (ZoomChangeEvent).
+			savedExtent = GisViewer.VisibleExtent;
 			zoomFactor = mouseWheelSpeed;
 			if (mouseEventArgs.Delta > 0)
 			{

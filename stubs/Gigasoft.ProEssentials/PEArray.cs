@@ -1,6 +1,7 @@
 // Stand-in for the ProEssentials chart library (Gigasoft.ProEssentials): the property arrays of
 // the chart controls. They keep what is written and hand it back, growing as indexes are set;
-// an index never written reads as the default value. Only what the program calls.
+// an index never written reads as the default value; index -1 replaces the array with a single
+// entry. Only what the program calls.
 using System.Collections.Generic;
 
 namespace Gigasoft.ProEssentials
@@ -15,6 +16,11 @@ namespace Gigasoft.ProEssentials
 			get { return index >= 0 && index < items.Count ? items[index] : default(T); }
 			set
 			{
+				if (index < 0)
+				{
+					items.Clear();
+					index = 0;
+				}
 				while (items.Count <= index)
 				{
 					items.Add(default(T));

@@ -196,12 +196,20 @@ namespace TatukGIS.NDK
 				{
 					return;
 				}
+				double zoom = Zoom;
 				visibleExtent = value;
 				VisibleExtentChanged?.Invoke(owner, EventArgs.Empty);
+				if (Zoom != zoom)
+				{
+					ZoomChanged?.Invoke(owner, EventArgs.Empty);
+				}
 			}
 		}
 
 		internal event EventHandler VisibleExtentChanged;
+
+		/// <summary>Raised when a new visible extent changes the zoom (wheel, zoom, full extent).</summary>
+		internal event EventHandler ZoomChanged;
 
 		/// <summary>Screen pixels per map unit.</summary>
 		public double Zoom
@@ -804,6 +812,7 @@ namespace TatukGIS.NDK.WinForms
 			core = new TGIS_Viewer(this);
 			core.ViewerParent = this;
 			core.VisibleExtentChanged += (s, e) => VisibleExtentChangeEvent?.Invoke(this, EventArgs.Empty);
+			core.ZoomChanged += (s, e) => ZoomChangeEvent?.Invoke(this, EventArgs.Empty);
 			O73g = new TGIS_ViewerWndHelper(this);
 		}
 

@@ -89,6 +89,11 @@ public class GraphTests
             Assert.Equal(3f, graph.Graph.PeData.Y[0, 2]);
             Assert.Equal(4.5f, graph.Graph.PeData.Y[1, 2]);
 
+            // The error tab, switched to in the shown graph panel: its figures of R2 against R1.
+            main.graphTab.Activate();
+            graph.control4_0.SelectedTab = (NTabPage)typeof(GigaChart).GetField("ntpError", Any).GetValue(graph);
+            Assert.Contains("\t\tR1\r\n", ((ErrFunction)typeof(GigaChart).GetField("errFn", Any).GetValue(graph)).exportText);
+
             // The statistics tab: each series' maximum (5 and 7.5 mm/hr) among its figures.
             graph.control4_0.SelectedTab = (NTabPage)typeof(GigaChart).GetField("ntpObjective", Any).GetValue(graph);
             MainWindow.Call(graph, "RefreshObjectiveFunction");
