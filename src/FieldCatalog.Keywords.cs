@@ -292,8 +292,38 @@ public static partial class FieldCatalog
 	/// <summary>The localized flow unit label under key, or string_66[index] where that text is empty.</summary>
 	public static string GetFlowUnitLabel(string key, int index)
 	{
+		return GetUnitLabel(key, string_66[index]);
+	}
+
+	/// <summary>The localized unit label under key, or label where that text is empty.</summary>
+	public static string GetUnitLabel(string key, string label)
+	{
 		string text = Localizer2.GetLocalizedString(key).Trim();
-		return text.Length > 0 ? text : string_66[index];
+		return text.Length > 0 ? text : label;
+	}
+
+	/// <summary>Depth unit of results (texts 758, 757), or where empty the label of the unit lists (AppHelpers.IsMetricUnit, IsUSUnit).</summary>
+	public static string GetDepthUnitLabel(bool metric)
+	{
+		return metric ? GetUnitLabel("758", "m") : GetUnitLabel("757", "ft");
+	}
+
+	/// <summary>Velocity unit of results (texts 1950, 1951), or where empty the label of the unit lists.</summary>
+	public static string GetVelocityUnitLabel(bool metric)
+	{
+		return metric ? GetUnitLabel("1950", "m/s") : GetUnitLabel("1951", "ft/s");
+	}
+
+	/// <summary>Volume unit of results (texts 5342, 5343), or where empty the resources' m³ and ft³.</summary>
+	public static string GetVolumeUnitLabel(bool metric)
+	{
+		return metric ? GetUnitLabel("5342", PCSWMM.Properties.Resources.strM3) : GetUnitLabel("5343", PCSWMM.Properties.Resources.strFt3);
+	}
+
+	/// <summary>The volume label under key, or where empty the part of AppConstants.FlowUnitNames[index] before its slash (l/s gives l, Ml/d gives Ml).</summary>
+	public static string GetVolumeUnitLabel(string key, int index)
+	{
+		return GetUnitLabel(key, AppConstants.FlowUnitNames[index].Split('/')[0]);
 	}
 
 	/// <summary>Month names, January first.</summary>

@@ -203,34 +203,34 @@ internal class FileProlog
 		switch (flowUnits)
 		{
 		case 0:
-			result = AppConstants.HelpLabel;
+			result = FieldCatalog.GetFlowUnitLabel("6362", 0);
 			break;
 		case 1:
-			result = AppConstants.AboutLabel;
+			result = FieldCatalog.GetFlowUnitLabel("6363", 1);
 			break;
 		case 2:
-			result = AppConstants.ExitLabel;
+			result = FieldCatalog.GetFlowUnitLabel("6364", 2);
 			break;
 		case 3:
-			result = Localizer2.GetLocalizedString("9236");
+			result = FieldCatalog.GetUnitLabel("9236", ModelConstants.FlowUnitLabels[3]);
 			break;
 		case 4:
-			result = Localizer2.GetLocalizedString("9237");
+			result = FieldCatalog.GetUnitLabel("9237", ModelConstants.FlowUnitLabels[4]);
 			break;
 		case 5:
-			result = Localizer2.GetLocalizedString("6365");
+			result = FieldCatalog.GetFlowUnitLabel("6365", 4);
 			break;
 		case 6:
-			result = Localizer2.GetLocalizedString("9238");
+			result = FieldCatalog.GetUnitLabel("9238", ModelConstants.FlowUnitLabels[6]);
 			break;
 		case 7:
-			result = Localizer2.GetLocalizedString("6366");
+			result = FieldCatalog.GetFlowUnitLabel("6366", 5);
 			break;
 		case 8:
-			result = Localizer2.GetLocalizedString("9220");
+			result = FieldCatalog.GetUnitLabel("9220", ModelConstants.FlowUnitLabels[8]);
 			break;
 		case 9:
-			result = Localizer2.GetLocalizedString("9221");
+			result = FieldCatalog.GetUnitLabel("9221", ModelConstants.FlowUnitLabels[9]);
 			break;
 		}
 		return result;

@@ -740,11 +740,11 @@ internal partial class MeshBuilder
 							// "5343". With any other volume units, both massFunction and
 							// volumeFunction are set to null. After that, no mass series is made
 							// for this pollutant or any later one.
-							if (volumeFunction.UnitsAre(Localizer2.GetLocalizedString("5342")))
+							if (volumeFunction.UnitsAre(FieldCatalog.GetVolumeUnitLabel(true)))
 							{
 								factor = 1000f;
 							}
-							else if (volumeFunction.UnitsAre(Localizer2.GetLocalizedString("5343")))
+							else if (volumeFunction.UnitsAre(FieldCatalog.GetVolumeUnitLabel(false)))
 							{
 								factor = 28.3168f;
 							}

@@ -351,7 +351,7 @@ internal class ShearStressDeriver : DeriveBase, IDisposable
 		try
 		{
 			float num;
-			if (velocityFunction.UnitsAre(Localizer2.GetLocalizedString("1951")))
+			if (velocityFunction.UnitsAre(FieldCatalog.GetVelocityUnitLabel(false)))
 			{
 				// 0.3048 converts feet to metres, so velocities in ft/s become m/s and the result
 				// matches Pa·m/s.
@@ -424,7 +424,7 @@ internal class ShearStressDeriver : DeriveBase, IDisposable
 		try
 		{
 			float num;
-			if (radiusFunction.UnitsAre(AppConstants.CancelLabel))
+			if (radiusFunction.UnitsAre(FieldCatalog.GetDepthUnitLabel(false)))
 			{
 				// A radius in feet is converted to metres so that the stress comes out in Pa.
 				num = 0.3048f;

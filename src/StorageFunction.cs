@@ -288,17 +288,17 @@ public partial class StorageFunction : UserControl
         {
             if (!(units == "cfs"))
             {
-                if (!(units == "l/s"))
+                if (!(units == "l/s") && !function.UnitsAre(FieldCatalog.GetFlowUnitLabel("6365", 4)))
                 {
                     if (!(units == "mgd"))
                     {
                         if (!(units == "gpd"))
                         {
-                            if (!(units == "ml/d"))
+                            if (!(units == "ml/d") && !function.UnitsAre(FieldCatalog.GetFlowUnitLabel("6366", 5)))
                             {
                                 if (function.UnitsAre(standardUnits))
                                 {
-                                    volumeUnits = Localizer2.GetLocalizedString("5342");
+                                    volumeUnits = FieldCatalog.GetVolumeUnitLabel(true);
                                 }
                                 else if (function.UnitsAre(perMinuteUnits))
                                 {
@@ -311,7 +311,7 @@ public partial class StorageFunction : UserControl
                             {
                                 // Per-day flow: 1/86400 turns seconds into days.
                                 volumeFactor = 1.1574074074074073E-05;
-                                volumeUnits = Localizer2.GetLocalizedString("6504");
+                                volumeUnits = FieldCatalog.GetVolumeUnitLabel("6504", 8);
                             }
                         }
                         else
@@ -334,12 +334,12 @@ public partial class StorageFunction : UserControl
             }
             else
             {
-                volumeUnits = Localizer2.GetLocalizedString("5343");
+                volumeUnits = FieldCatalog.GetVolumeUnitLabel(false);
             }
         }
         else
         {
-            volumeUnits = Localizer2.GetLocalizedString("5342");
+            volumeUnits = FieldCatalog.GetVolumeUnitLabel(true);
         }
         return true;
     }

@@ -3766,7 +3766,7 @@ namespace PCSWMM
             names.Add(Localizer2.GetLocalizedName("3880"));
             units.Add(flowLabel);
             names.Add(Localizer2.GetLocalizedName("2785"));
-            units.Add(isMetric ? Localizer2.GetLocalizedString("5342") : Localizer2.GetLocalizedString("5343"));
+            units.Add(FieldCatalog.GetVolumeUnitLabel(isMetric));
             if (variableCount >= 14)
             {
                 names.Add(Localizer2.GetLocalizedName("3440"));
@@ -3819,7 +3819,7 @@ namespace PCSWMM
             }
             units.Add(flowLabel);
             units.Add(flowLabel);
-            units.Add(isMetric ? AppConstants.ApplyLabel : AppConstants.CancelLabel);
+            units.Add(FieldCatalog.GetDepthUnitLabel(isMetric));
             if (version >= 51000d)
             {
                 units.Add(Localizer2.GetLocalizedString("6330"));
@@ -3848,9 +3848,9 @@ namespace PCSWMM
         private static void FillNodeUnits(List<string> units, bool isMetric, string flowLabel)
         {
             units.Clear();
-            units.Add(isMetric ? AppConstants.ApplyLabel : AppConstants.CancelLabel);
-            units.Add(isMetric ? AppConstants.ApplyLabel : AppConstants.CancelLabel);
-            units.Add(isMetric ? Localizer2.GetLocalizedString("5342") : Localizer2.GetLocalizedString("5343"));
+            units.Add(FieldCatalog.GetDepthUnitLabel(isMetric));
+            units.Add(FieldCatalog.GetDepthUnitLabel(isMetric));
+            units.Add(FieldCatalog.GetVolumeUnitLabel(isMetric));
             units.Add(flowLabel);
             units.Add(flowLabel);
             units.Add(flowLabel);
@@ -3885,11 +3885,11 @@ namespace PCSWMM
         {
             units.Clear();
             units.Add(flowLabel);
-            units.Add(isMetric ? AppConstants.ApplyLabel : AppConstants.CancelLabel);
-            units.Add(isMetric ? Localizer2.GetLocalizedString("1950") : Localizer2.GetLocalizedString("1951"));
+            units.Add(FieldCatalog.GetDepthUnitLabel(isMetric));
+            units.Add(FieldCatalog.GetVelocityUnitLabel(isMetric));
             if (version >= 51000d)
             {
-                units.Add(isMetric ? Localizer2.GetLocalizedString("5342") : Localizer2.GetLocalizedString("5343"));
+                units.Add(FieldCatalog.GetVolumeUnitLabel(isMetric));
             }
             else
             {

@@ -105,22 +105,23 @@ public class ObjFunction : UserControl
     if (ObjFunction.unitDefinitions == null)
     {
       ObjFunction.unitDefinitions = new Dictionary<string, ConfigEntry>();
-      string cubicMeters = Localizer2.GetLocalizedString("5342");
-      string liters = Localizer2.GetLocalizedString("5340");
+      string cubicMeters = FieldCatalog.GetVolumeUnitLabel(true);
+      string liters = FieldCatalog.GetVolumeUnitLabel("5340", 7);
+      string megaliters = FieldCatalog.GetVolumeUnitLabel("1615", 8);
       Dictionary<string, ConfigEntry> entries = ObjFunction.unitDefinitions;
       // Lookups lower-case and trim the units first, so a key containing upper case would never be
       // found.
       ConfigEntry.AddEntry(entries, FieldCatalog.CubicMetersPerSecond(), VisibilityKind.Option0, cubicMeters, 1, 10);
-      ConfigEntry.AddEntry(entries, "cfs", VisibilityKind.Option0, Localizer2.GetLocalizedString("5343"), 1, 10);
-      ConfigEntry.AddEntry(entries, "ft" + FieldCatalog.CubedSymbol() + "/s", VisibilityKind.Option0, Localizer2.GetLocalizedString("5343"), 1, 10);
+      ConfigEntry.AddEntry(entries, "cfs", VisibilityKind.Option0, FieldCatalog.GetVolumeUnitLabel(false), 1, 10);
+      ConfigEntry.AddEntry(entries, "ft" + FieldCatalog.CubedSymbol() + "/s", VisibilityKind.Option0, FieldCatalog.GetVolumeUnitLabel(false), 1, 10);
       ConfigEntry.AddEntry(entries, "mpn/s", VisibilityKind.Option0, Localizer2.GetLocalizedString("5344"), 1, 10);
       ConfigEntry.AddEntry(entries, "mg/s", VisibilityKind.Option0, "mg", 1, 10);
       ConfigEntry.AddEntry(entries, "mg/l x cfs", VisibilityKind.Option0, Localizer2.GetLocalizedString("5345"), 1, 10);
       ConfigEntry.AddEntry(entries, "mpn/l x cfs", VisibilityKind.Option0, Localizer2.GetLocalizedString("5346"), 1, 10);
       ConfigEntry.AddEntry(entries, "mg/l x m" + FieldCatalog.CubedSymbol() + "/s", VisibilityKind.Option0, Localizer2.GetLocalizedString("5347"), 1, 10);
       ConfigEntry.AddEntry(entries, "mpn/l x m" + FieldCatalog.CubedSymbol() + "/s", VisibilityKind.Option0, Localizer2.GetLocalizedString("5348"), 1, 10);
-      ConfigEntry.AddEntry(entries, "m/s", VisibilityKind.Option0, AppConstants.ApplyLabel, 1, 10);
-      ConfigEntry.AddEntry(entries, "ft/s", VisibilityKind.Option0, AppConstants.CancelLabel, 1, 10);
+      ConfigEntry.AddEntry(entries, "m/s", VisibilityKind.Option0, FieldCatalog.GetDepthUnitLabel(true), 1, 10);
+      ConfigEntry.AddEntry(entries, "ft/s", VisibilityKind.Option0, FieldCatalog.GetDepthUnitLabel(false), 1, 10);
       ConfigEntry.AddEntry(entries, "l/s", VisibilityKind.Option0, liters, 1, 10);
       ConfigEntry.AddEntry(entries, "lps", VisibilityKind.Option0, liters, 1, 10);
       ConfigEntry.AddEntry(entries, "counts/s", VisibilityKind.Option0, "counts", 1, 10);
@@ -130,15 +131,16 @@ public class ObjFunction : UserControl
       ConfigEntry.AddEntry(entries, "pa·m/s", VisibilityKind.Option0, "Pa·m", 1, 10);
       // Per-day rates divide by 86400 seconds, per-minute by 60 and per-hour by 3600, so rate ×
       // seconds comes out in the labelled unit.
-      ConfigEntry.AddEntry(entries, "ml/d", VisibilityKind.Option0, Localizer2.GetLocalizedString("1615"), 86400, 10);
+      ConfigEntry.AddEntry(entries, "ml/d", VisibilityKind.Option0, megaliters, 86400, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetFlowUnitLabel("6366", 5), VisibilityKind.Option0, megaliters, 86400, 10);
       ConfigEntry.AddEntry(entries, "gpm", VisibilityKind.Option0, Localizer2.GetLocalizedString("5341"), 60, 10);
       ConfigEntry.AddEntry(entries, "mgd", VisibilityKind.Option0, "Mg", 86400, 10);
       ConfigEntry.AddEntry(entries, "mg/day", VisibilityKind.Option0, "Mg", 86400, 10);
       ConfigEntry.AddEntry(entries, "mm/day", VisibilityKind.Option0, Localizer2.GetLocalizedString("1602"), 86400, 10);
       ConfigEntry.AddEntry(entries, "in/day", VisibilityKind.Option0, Localizer2.GetLocalizedString("1605"), 86400, 10);
       ConfigEntry.AddEntry(entries, FieldCatalog.GetFlowUnitLabel("8010", 3), VisibilityKind.Option0, cubicMeters, 1, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("1950"), VisibilityKind.Option0, AppConstants.ApplyLabel, 1, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("1951"), VisibilityKind.Option0, AppConstants.CancelLabel, 1, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetVelocityUnitLabel(true), VisibilityKind.Option0, FieldCatalog.GetDepthUnitLabel(true), 1, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetVelocityUnitLabel(false), VisibilityKind.Option0, FieldCatalog.GetDepthUnitLabel(false), 1, 10);
       ConfigEntry.AddEntry(entries, FieldCatalog.GetFlowUnitLabel("6363", 1), VisibilityKind.Option0, Localizer2.GetLocalizedString("5341"), 60, 10);
       ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("8554"), VisibilityKind.Option0, "Mg", 86400, 10);
       ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("3235"), VisibilityKind.Option0, Localizer2.GetLocalizedString("1602"), 86400, 10);
@@ -154,11 +156,11 @@ public class ObjFunction : UserControl
       ConfigEntry.AddDefaultEntry(entries, "m");
       ConfigEntry.AddDefaultEntry(entries, "mm");
       ConfigEntry.AddDefaultEntry(entries, "in");
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("9220"), VisibilityKind.Option0, cubicMeters, 3600, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("9221"), VisibilityKind.Option0, cubicMeters, 86400, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("9238"), VisibilityKind.Option0, liters, 60, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("9236"), VisibilityKind.Option0, "img", 86400, 10);
-      ConfigEntry.AddEntry(entries, Localizer2.GetLocalizedString("9237"), VisibilityKind.Option0, "acre-feet", 86400, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetUnitLabel("9220", ModelConstants.FlowUnitLabels[8]), VisibilityKind.Option0, cubicMeters, 3600, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetUnitLabel("9221", ModelConstants.FlowUnitLabels[9]), VisibilityKind.Option0, cubicMeters, 86400, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetUnitLabel("9238", ModelConstants.FlowUnitLabels[6]), VisibilityKind.Option0, liters, 60, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetUnitLabel("9236", ModelConstants.FlowUnitLabels[3]), VisibilityKind.Option0, "img", 86400, 10);
+      ConfigEntry.AddEntry(entries, FieldCatalog.GetUnitLabel("9237", ModelConstants.FlowUnitLabels[4]), VisibilityKind.Option0, "acre-feet", 86400, 10);
     }
     return ObjFunction.unitDefinitions;
   }

@@ -167,15 +167,8 @@ public class GraphTests
             MainWindow.Pump(1500);
             MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
             // The run's results in the graph's tree: all node depths and link flows ticked, then exported.
-            var tree = (TreeView)typeof(GigaChart).GetField("fileTree", Any).GetValue(main.Graph);
-            TreeNode file = tree.Nodes.Cast<TreeNode>().Single(n => (n.Tag as FileType)?.FilePath == output);
             foreach (var (category, type) in new[] { (AppConstants.SaveMenuLabel, AppConstants.ConnectionLabel), (AppConstants.PrintMenuTitle, AppConstants.AddLabel) })
-            {
-                TreeNode function = file.Nodes.Cast<TreeNode>().Single(n => n.Text == category).Nodes.Cast<TreeNode>().Single(n => ((FunctionType)n.Tag).TypeIs(type));
-                MainWindow.Call(main.Graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(function, MouseButtons.Left, 1, 0, 0));
-                foreach (TreeNode series in function.Nodes.Cast<TreeNode>().ToList())
-                    MainWindow.Call(main.Graph, "ToggleNodeSelection", series);
-            }
+                TickResults(main.Graph, output, category, type);
             main.ActivateGraphSummary();
         }, null, form =>
         {
@@ -186,6 +179,43 @@ public class GraphTests
         });
         // The link flows only, in the project's flow units.
         Assert.Equal(new[] { "FLOW CMS", "2    - number of nodes as listed below:", "C1", "C2" }, File.ReadLines(txt).Skip(4).Take(4));
+    }
+
+    /// <summary>Ticks all series of a results file's function in the graph's tree, as clicks on the function and on the series' check images do.</summary>
+    private static void TickResults(GigaChart graph, string output, string category, string type)
+    {
+        var tree = (TreeView)typeof(GigaChart).GetField("fileTree", Any).GetValue(graph);
+        TreeNode file = tree.Nodes.Cast<TreeNode>().Single(n => (n.Tag as FileType)?.FilePath == output);
+        TreeNode function = file.Nodes.Cast<TreeNode>().Single(n => n.Text == category).Nodes.Cast<TreeNode>().Single(n => ((FunctionType)n.Tag).TypeIs(type));
+        MainWindow.Call(graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(function, MouseButtons.Left, 1, 0, 0));
+        foreach (TreeNode series in function.Nodes.Cast<TreeNode>().ToList())
+            MainWindow.Call(graph, "ToggleNodeSelection", series);
+    }
+
+    [Fact]
+    public void ResultsStatisticsGiveTheUnitsOfAMetricRun()
+    {
+        string inp = MainWindow.WriteInput("mld"), output = Path.ChangeExtension(inp, ".out");
+        File.WriteAllText(inp, ResultsTests.StormwaterInput.Replace("FLOW_UNITS CMS", "FLOW_UNITS MLD"));
+        var figures = new List<string>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            GigaChart graph = main.Graph;
+            graph.control4_0.SelectedTab = (NTabPage)typeof(GigaChart).GetField("ntpObjective", Any).GetValue(graph);
+            // The statistics of the link flows, then of the link depths, each ticked in the tree.
+            foreach (string type in new[] { AppConstants.AddLabel, AppConstants.ConnectionLabel })
+            {
+                TickResults(graph, output, AppConstants.PrintMenuTitle, type);
+                MainWindow.Call(graph, "RefreshObjectiveFunction");
+                figures.Add(((ObjFunction)typeof(GigaChart).GetField("objFn", Any).GetValue(graph)).ExportText);
+            }
+        }, null, form => form is FormRunSWMM5 || Passing(form));
+        // Flows in mld get their volumes in Ml (three rows); depths are in m.
+        Assert.Equal(3, figures[0].Split('\n').Count(line => line.Contains(" (Ml):")));
+        Assert.Contains(" (m):", figures[1]);
     }
 
     private static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(child => All(child).Prepend(child));
