@@ -398,6 +398,7 @@ public class CreateTimeSeriesForm : Form
 				{
 					formMain.ProjectCtrl.method_116(tGIS_LayerVector.Name, optFollowing.Checked, num, chkCalculateStatistics.Checked, calibrated);
 				}
+				Enabled = true;
 				Close();
 			}
 			else if (isRunning)

@@ -207,7 +207,7 @@ public class Form2DPoints : HelpAwareForm
                 string labelText = lblBounding.Text.ToLower();
                 // Lowercases the label and drops its last character, as in "Bounding layer:", so
                 // it can fit in the message sentence.
-                labelText = labelText.Substring(0, labelText.Length - 1);
+                labelText = labelText.Substring(0, Math.Max(labelText.Length - 1, 0));
                 string message = string.Format(messageFormat, labelText);
                 cmbBounding.Focus();
                 FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
@@ -216,7 +216,7 @@ public class Form2DPoints : HelpAwareForm
             if (cmbPoints.GetSelectedIndex() < 0)
             {
                 string labelText = lblPoints.Text.ToLower();
-                labelText = labelText.Substring(0, labelText.Length - 1);
+                labelText = labelText.Substring(0, Math.Max(labelText.Length - 1, 0));
                 string message2 = string.Format(messageFormat, labelText);
                 cmbPoints.Focus();
                 FormMessage.ShowTextWithIcon(message2, MessageBoxIcon.Hand);
@@ -237,7 +237,7 @@ public class Form2DPoints : HelpAwareForm
                 // Unlike the checks above, the label keeps its case, and the missing layer name is
                 // passed as a second format argument.
                 string labelText = lblPoints.Text;
-                labelText = labelText.Substring(0, labelText.Length - 1);
+                labelText = labelText.Substring(0, Math.Max(labelText.Length - 1, 0));
                 string message3 = string.Format(messageFormat, labelText, pointsLayerName);
                 cmbPoints.Focus();
                 FormMessage.ShowTextWithIcon(message3, MessageBoxIcon.Hand);
@@ -247,7 +247,7 @@ public class Form2DPoints : HelpAwareForm
             if (boundingLayer == null)
             {
                 string labelText = lblBounding.Text;
-                labelText = labelText.Substring(0, labelText.Length - 1);
+                labelText = labelText.Substring(0, Math.Max(labelText.Length - 1, 0));
                 string message4 = string.Format(messageFormat, labelText, formMain.GetMeshBuilder().LayerName);
                 cmbBounding.Focus();
                 FormMessage.ShowTextWithIcon(message4, MessageBoxIcon.Hand);

@@ -124,7 +124,7 @@ public class FormBoundary : HelpAwareForm
 				// Lower-cases the label and drops its last character, so "Downstream layer:"
 				// becomes "downstream layer" inside the message.
 				string val = lblBoundary.Text.ToLower();
-				val = val.Substring(0, val.Length - 1);
+				val = val.Substring(0, Math.Max(val.Length - 1, 0));
 				string val2 = string.Format(Localizer2.GetLocalizedString("1719"), val);
 				cmbOut.Focus();
 				FormMessage.ShowTextWithCaptionAndIcon(val2, base.Text, MessageBoxIcon.Hand);
@@ -137,7 +137,7 @@ public class FormBoundary : HelpAwareForm
 				if (outLayer == null)
 				{
 					string val3 = lblBoundary.Text.ToLower();
-					val3 = val3.Substring(0, val3.Length - 1);
+					val3 = val3.Substring(0, Math.Max(val3.Length - 1, 0));
 					string val4 = string.Format(Localizer2.GetLocalizedString("1719"), val3);
 					cmbOut.Focus();
 					FormMessage.ShowTextWithCaptionAndIcon(val4, base.Text, MessageBoxIcon.Hand);

@@ -260,6 +260,7 @@ public class FormBuffer: HelpAwareForm
                 this.formMain.layerCtrl.gclass283_0.method_22(tGIS_LayerVector);
                 // Closing here removes the preview before the target layer becomes current and its
                 // attributes refresh.
+                this.Enabled = true;
                 this.Close();
                 this.formMain.SetCurrentLayer(tGIS_LayerVector);
                 this.formMain.RefreshAttributesAsync();

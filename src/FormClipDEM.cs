@@ -237,6 +237,7 @@ public class FormClipDEM : HelpAwareForm
                 gisLayerClip = this.KeepInside(gisLayer);
             }
             LayerContext.Instance.SaveAndRefresh(gisLayerClip);
+            this.Enabled = true;
             this.Close();
         }
         catch (Exception ex)

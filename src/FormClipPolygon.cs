@@ -213,6 +213,7 @@ public class FormClipPolygon : HelpAwareForm
             this.formMain.RefreshStableView();
 
             this.formMain.layerCtrl.gclass283_0.method_22(ngisLayerVector);
+            this.Enabled = true;
             this.Close();
         }
         catch (Exception ex)

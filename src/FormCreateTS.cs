@@ -800,7 +800,7 @@ public class FormCreateTS : HelpAwareForm
 									{
 										// Drops the last character of the label text before
 										// lowercasing it, for use inside the message.
-										string text6 = string.Format(Localizer2.GetLocalizedString("1719"), this.lblGageLayer.Text.Substring(0, this.lblGageLayer.Text.Length - 1).ToLower());
+										string text6 = string.Format(Localizer2.GetLocalizedString("1719"), this.lblGageLayer.Text.Substring(0, Math.Max(this.lblGageLayer.Text.Length - 1, 0)).ToLower());
 										this.cmbRainGauge.Focus();
 										FormMessage.ShowTextWithKindCaption(text6, this.Text, MessageButtons.OK, MessageBoxIcon.Hand);
 										return;

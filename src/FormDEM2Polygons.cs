@@ -366,6 +366,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
 
                     // The dialog closes only when the conversion succeeds; after an error it stays
                     // open with the user's choices intact.
+                    Enabled = true;
                     Close();
                 }
                 catch (Exception ex)

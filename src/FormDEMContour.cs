@@ -433,6 +433,7 @@ public class FormDEMContour : HelpAwareForm
 			pyRasterToContour.SetIntervals(intervalControl.settings);
 			pyRasterToContour.SmoothingFactor = barSmoothFactor.TrackBarElement.Value;
 			pyRasterToContour.Run();
+			Enabled = true;
 			Close();
 		}
 		catch (Exception exception)

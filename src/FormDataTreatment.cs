@@ -506,7 +506,7 @@ public class FormDataTreatment : HelpAwareForm
                         // The label is lowered and its last character dropped so the colon falls
                         // away, e.g. "Valid period:" becomes "valid period", which is then put
                         // into the localized error template.
-                        string extendPropertySearch2 = string.Format(str1, (object)this.lblPeriod.Text.ToLower().Substring(0, this.lblPeriod.Text.Length - 1));
+                        string extendPropertySearch2 = string.Format(str1, (object)this.lblPeriod.Text.ToLower().Substring(0, Math.Max(this.lblPeriod.Text.Length - 1, 0)));
                         int num2 = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                         this.txtPeriod.Focus();
                         return false;
@@ -517,7 +517,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             else
             {
-                string extendPropertySearch2 = string.Format(extendPropertySearch, (object)this.lblFile.Text.ToLower().Substring(0, this.lblFile.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(extendPropertySearch, (object)this.lblFile.Text.ToLower().Substring(0, Math.Max(this.lblFile.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtFile.Focus();
                 return false;
@@ -532,7 +532,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             catch
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblMaxC.Text.ToLower().Substring(0, this.lblMaxC.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblMaxC.Text.ToLower().Substring(0, Math.Max(this.lblMaxC.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMaxC.Focus();
                 return false;
@@ -544,7 +544,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             catch
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblMinC.Text.ToLower().Substring(0, this.lblMinC.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblMinC.Text.ToLower().Substring(0, Math.Max(this.lblMinC.Text.Length - 1, 0)));
                 int num2 = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMinC.Focus();
                 return false;
@@ -553,7 +553,7 @@ public class FormDataTreatment : HelpAwareForm
             // rejected as well.
             if (num1 >= result)
             {
-                string str2 = this.lblMinC.Text.ToLower().Substring(0, this.lblMinC.Text.Length - 1) + string.Format(" (<{0})", (object)this.txtMaxC.Text);
+                string str2 = this.lblMinC.Text.ToLower().Substring(0, Math.Max(this.lblMinC.Text.Length - 1, 0)) + string.Format(" (<{0})", (object)this.txtMaxC.Text);
                 string extendPropertySearch2 = string.Format(str1, (object)str2);
                 int num2 = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMinC.Focus();
@@ -572,7 +572,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             catch
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblMaxB.Text.ToLower().Substring(0, this.lblMaxB.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblMaxB.Text.ToLower().Substring(0, Math.Max(this.lblMaxB.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMaxB.Focus();
                 // The sensor range block runs first and has already saved its values to settings,
@@ -584,7 +584,7 @@ public class FormDataTreatment : HelpAwareForm
             // passes.
             if (this.chk2.Checked && result > this.settings.endValue)
             {
-                string str2 = this.lblMaxB.Text.ToLower().Substring(0, this.lblMaxB.Text.Length - 1) + string.Format(" (<{0})", (object)this.txtMaxC.Text);
+                string str2 = this.lblMaxB.Text.ToLower().Substring(0, Math.Max(this.lblMaxB.Text.Length - 1, 0)) + string.Format(" (<{0})", (object)this.txtMaxC.Text);
                 string extendPropertySearch2 = string.Format(str1, (object)str2);
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMaxB.Focus();
@@ -597,7 +597,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             catch
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblMinB.Text.ToLower().Substring(0, this.lblMinB.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblMinB.Text.ToLower().Substring(0, Math.Max(this.lblMinB.Text.Length - 1, 0)));
                 int num2 = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMinB.Focus();
                 return false;
@@ -606,7 +606,7 @@ public class FormDataTreatment : HelpAwareForm
             // range of 0 to 10 a local range of 2 to 8 passes and one of -1 to 8 does not.
             if (this.chk2.Checked && num1 < this.settings.stepValue)
             {
-                string str2 = this.lblMinB.Text.ToLower().Substring(0, this.lblMinB.Text.Length - 1) + string.Format(" (>{0})", (object)this.txtMinC.Text);
+                string str2 = this.lblMinB.Text.ToLower().Substring(0, Math.Max(this.lblMinB.Text.Length - 1, 0)) + string.Format(" (>{0})", (object)this.txtMinC.Text);
                 string extendPropertySearch2 = string.Format(str1, (object)str2);
                 int num2 = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMinB.Focus();
@@ -614,7 +614,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             if (num1 >= result)
             {
-                string str2 = this.lblMinB.Text.ToLower().Substring(0, this.lblMinB.Text.Length - 1) + string.Format(" (<{0})", (object)this.txtMaxB.Text);
+                string str2 = this.lblMinB.Text.ToLower().Substring(0, Math.Max(this.lblMinB.Text.Length - 1, 0)) + string.Format(" (<{0})", (object)this.txtMaxB.Text);
                 string extendPropertySearch2 = string.Format(str1, (object)str2);
                 int num2 = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMinB.Focus();
@@ -633,7 +633,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             catch
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblRate.Text.ToLower().Substring(0, this.lblRate.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblRate.Text.ToLower().Substring(0, Math.Max(this.lblRate.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMaxChange.Focus();
                 return false;
@@ -645,7 +645,7 @@ public class FormDataTreatment : HelpAwareForm
         {
             if (this.cmbBase.SelectedIndex() < 0)
             {
-                string extendPropertySearch2 = string.Format(extendPropertySearch, (object)this.lblBase.Text.ToLower().Substring(0, this.lblBase.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(extendPropertySearch, (object)this.lblBase.Text.ToLower().Substring(0, Math.Max(this.lblBase.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.cmbBase.Focus();
                 return false;
@@ -659,7 +659,7 @@ public class FormDataTreatment : HelpAwareForm
                 // The message joins two localized texts with a blank line between them: the first
                 // says the comparison series equals the audited one, the second asks for another
                 // choice.
-                string extendPropertySearch2 = string.Format(Localizer2.GetLocalizedString("4831"), (object)this.lblBase.Text.Substring(0, this.lblBase.Text.Length - 1), (object)this.lblTitle.Text.ToLower().Substring(0, this.lblTitle.Text.Length - 1)) + "\r\n\r\n" + string.Format(extendPropertySearch, (object)this.lblBase.Text.ToLower().Substring(0, this.lblBase.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(Localizer2.GetLocalizedString("4831"), (object)this.lblBase.Text.Substring(0, Math.Max(this.lblBase.Text.Length - 1, 0)), (object)this.lblTitle.Text.ToLower().Substring(0, Math.Max(this.lblTitle.Text.Length - 1, 0))) + "\r\n\r\n" + string.Format(extendPropertySearch, (object)this.lblBase.Text.ToLower().Substring(0, Math.Max(this.lblBase.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.cmbBase.Focus();
                 return false;
@@ -673,7 +673,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             catch
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblDiff.Text.ToLower().Substring(0, this.lblDiff.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblDiff.Text.ToLower().Substring(0, Math.Max(this.lblDiff.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtDiff.Focus();
                 return false;
@@ -690,7 +690,7 @@ public class FormDataTreatment : HelpAwareForm
             }
             catch
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblMissing.Text.ToLower().Substring(0, this.lblMissing.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblMissing.Text.ToLower().Substring(0, Math.Max(this.lblMissing.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMissing.Focus();
                 return false;
@@ -699,7 +699,7 @@ public class FormDataTreatment : HelpAwareForm
             // included, is accepted.
             if (result <= 0.0)
             {
-                string extendPropertySearch2 = string.Format(str1, (object)this.lblMissing.Text.ToLower().Substring(0, this.lblMissing.Text.Length - 1));
+                string extendPropertySearch2 = string.Format(str1, (object)this.lblMissing.Text.ToLower().Substring(0, Math.Max(this.lblMissing.Text.Length - 1, 0)));
                 int num = (int)FormMessage.ShowTextWithCaptionAndIcon(extendPropertySearch2, this.Text, MessageBoxIcon.Hand);
                 this.txtMissing.Focus();
                 return false;

@@ -453,7 +453,7 @@ public class FormDesignStormScenario : HelpAwareForm
         }
         // The label text without its last character (the trailing colon) and in lower case is put
         // into the message.
-        FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), lblDst.Text.ToLower().Substring(0, lblDst.Text.Length - 1)), this.Text, MessageBoxIcon.Hand);
+        FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), lblDst.Text.ToLower().Substring(0, Math.Max(lblDst.Text.Length - 1, 0))), this.Text, MessageBoxIcon.Hand);
         txtDst.Focus();
         return false;
     }

@@ -243,6 +243,7 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 				formMain.RefreshStatusSafe(true);
 			}
 			accepted = true;
+			Enabled = true;
 			Close();
 		} catch (Exception ex) {
 			AppHelpers.ShowErrorDialog(ex, null);

@@ -559,6 +559,7 @@ public partial class FormEditParts : HelpAwareForm
             this.GIS.Interrupt();
             this.formMain.RefreshViewer();
             this.formMain.RefreshAttributesAsync();
+            this.Enabled = true;
             this.Close();
 
         }
@@ -580,6 +581,7 @@ public partial class FormEditParts : HelpAwareForm
             this.SeparateSelectedParts();
             this.formMain.RefreshViewer();
             this.formMain.RefreshAttributesAsync();
+            this.Enabled = true;
             this.Close();
         }
         catch(Exception ex)

@@ -436,9 +436,8 @@ public class FormEventScenario : HelpAwareForm
         else
         {
             // The destination label is lower-cased and its last character dropped, on the
-            // assumption that the label text ends in a trailing colon. A label shorter than one
-            // character would throw here.
-            FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), this.lblDst.Text.ToLower().Substring(0, this.lblDst.Text.Length - 1)),
+            // assumption that the label text ends in a trailing colon. An empty label stays empty.
+            FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), this.lblDst.Text.ToLower().Substring(0, Math.Max(this.lblDst.Text.Length - 1, 0))),
                 this.Text, MessageBoxIcon.Hand);
 
             this.txtDst.Focus();

@@ -478,13 +478,13 @@ public class FormOpenSQL : HelpAwareForm
                 this.txtName.Focus();
                 // Removes the label's last character (the appended colon) to build the message,
                 // e.g. "Name:" becomes "name".
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4970"), this.lblFnName.Text.ToLower().Substring(0, this.lblFnName.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4970"), this.lblFnName.Text.ToLower().Substring(0, Math.Max(this.lblFnName.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
             if (string.IsNullOrEmpty(this.txtUnits.Text))
             {
                 this.txtUnits.Focus();
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4970"), this.lblFnUnits.Text.ToLower().Substring(0, this.lblFnUnits.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4970"), this.lblFnUnits.Text.ToLower().Substring(0, Math.Max(this.lblFnUnits.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
             string format = Localizer2.GetLocalizedString("1719");
@@ -492,13 +492,13 @@ public class FormOpenSQL : HelpAwareForm
             if (this.cmbID.SelectedIndex() < 0)
             {
                 this.cmbID.Focus();
-                FormMessage.ShowTextWithIcon(string.Format(format, this.lblID.Text.ToLower().Substring(0, this.lblID.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(format, this.lblID.Text.ToLower().Substring(0, Math.Max(this.lblID.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
             if (this.cmbTime.SelectedIndex() < 0)
             {
                 this.cmbTime.Focus();
-                FormMessage.ShowTextWithIcon(string.Format(format, this.lblTime.Text.ToLower().Substring(0, this.lblTime.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(format, this.lblTime.Text.ToLower().Substring(0, Math.Max(this.lblTime.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
             // ID, time and value must be three different columns; comparing indexes works because
@@ -506,25 +506,25 @@ public class FormOpenSQL : HelpAwareForm
             if (this.cmbTime.SelectedIndex() == this.cmbID.SelectedIndex())
             {
                 this.cmbTime.Focus();
-                FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblTime.Text.Substring(0, this.lblTime.Text.Length - 1), this.lblID.Text.ToLower().Substring(0, this.lblID.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblTime.Text.Substring(0, Math.Max(this.lblTime.Text.Length - 1, 0)), this.lblID.Text.ToLower().Substring(0, Math.Max(this.lblID.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
             if (this.cmbValue.SelectedIndex() < 0)
             {
                 this.cmbValue.Focus();
-                FormMessage.ShowTextWithIcon(string.Format(format, this.lblValue.Text.ToLower().Substring(0, this.lblValue.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(format, this.lblValue.Text.ToLower().Substring(0, Math.Max(this.lblValue.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
             if (this.cmbValue.SelectedIndex() == this.cmbID.SelectedIndex())
             {
                 this.cmbValue.Focus();
-                FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblValue.Text.Substring(0, this.lblValue.Text.Length - 1), this.lblID.Text.ToLower().Substring(0, this.lblID.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblValue.Text.Substring(0, Math.Max(this.lblValue.Text.Length - 1, 0)), this.lblID.Text.ToLower().Substring(0, Math.Max(this.lblID.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
             if (this.cmbValue.SelectedIndex() == this.cmbTime.SelectedIndex())
             {
                 this.cmbValue.Focus();
-                FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblValue.Text.Substring(0, this.lblValue.Text.Length - 1), this.lblTime.Text.ToLower().Substring(0, this.lblTime.Text.Length - 1)), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(sameFormat, this.lblValue.Text.Substring(0, Math.Max(this.lblValue.Text.Length - 1, 0)), this.lblTime.Text.ToLower().Substring(0, Math.Max(this.lblTime.Text.Length - 1, 0))), MessageBoxIcon.Hand);
                 return false;
             }
         }

@@ -668,6 +668,7 @@ public class FormPoints2DEM : HelpAwareForm
           LayerContext.Instance.Initialize(txtDEMPath.Text, pointsLayer);
           LayerContext.Instance.SaveAndRefresh(null);
         }
+        Enabled = true;
         Close();
       }
       catch (Exception x)

@@ -187,8 +187,8 @@ public class FormSourceTracingScenarios : HelpAwareForm
             return true;
         }
         // Substring drops the last character of the label, which the designer text shows as a
-        // trailing colon; an empty label would make Substring throw.
-        FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), lblDst.Text.ToLower().Substring(0, lblDst.Text.Length - 1)), this.Text, MessageBoxIcon.Hand);
+        // trailing colon; an empty label stays empty.
+        FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), lblDst.Text.ToLower().Substring(0, Math.Max(lblDst.Text.Length - 1, 0))), this.Text, MessageBoxIcon.Hand);
         txtDst.Focus();
         return false;
     }

@@ -140,6 +140,7 @@ public class FormReproject : HelpAwareForm
             this.formMain.RefreshStatusSafe(true);
             // The dialog closes only on success. After an error it stays open so the user can
             // retry.
+            this.Enabled = true;
             base.Close();
         }
         catch (Exception exception)

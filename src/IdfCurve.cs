@@ -684,15 +684,32 @@ partial class IdfCurve : TObject
     {
         if (minutes <= 60.0)
         {
-            return string.Format(Localizer2.GetLocalizedString("5293"), minutes);
+            return FormatDurationLabel("5293", minutes, minutes);
         }
-        minutes /= 60.0;
-        if (minutes <= 24.0)
+        if (minutes <= 1440.0)
         {
-            return string.Format(Localizer2.GetLocalizedString("4875"), minutes);
+            return FormatDurationLabel("4875", minutes / 60.0, minutes);
         }
-        minutes /= 24.0;
-        return string.Format(Localizer2.GetLocalizedString("1245"), minutes);
+        return FormatDurationLabel("1245", minutes / 60.0 / 24.0, minutes);
+    }
+    /// <summary>
+    /// The headers are read back as durations (ParseDurationMinutes). Where the format text is
+    /// absent, the header is the duration in hours ("1.5 hr"), or in days past a day ("2 days"), in
+    /// the other of the two where that one doesn't read back to the same minutes.
+    /// </summary>
+    static string FormatDurationLabel(string formatKey, double value, double minutes)
+    {
+        string format = Localizer2.GetLocalizedString(formatKey);
+        if (format.Length > 0)
+        {
+            return string.Format(format, value);
+        }
+        string[] labels = { (minutes / 60.0).ToString("R") + " hr", (minutes / 1440.0).ToString("R") + " days" };
+        if (minutes > 1440.0)
+        {
+            Array.Reverse(labels);
+        }
+        return ParseDurationMinutes(labels[0]) == minutes ? labels[0] : labels[1];
     }
     /// <summary>
     /// Here FixedColumnCount is 3, so a, b and c occupy columns 3 to 5. Only the computed duration

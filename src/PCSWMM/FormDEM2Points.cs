@@ -382,6 +382,7 @@ public class FormDEM2Points : HelpAwareForm
             }
 
             ExportPoints(demLayer, pointsLayer);
+            Enabled = true;
             Close();
         }
         catch (Exception ex)

@@ -125,7 +125,7 @@ public class GisToolSweepTests
         string folder = Path.GetDirectoryName(inp);
         string dem = WriteTile(folder, "dem", 0, 100);
         TGIS_LayerVector points = null;
-        bool ran = false;
+        bool ran = false, closing = false, closedItself = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -144,9 +144,12 @@ public class GisToolSweepTests
                 // The DEM's cells to the text file the form offers first.
                 ran = true;
                 ((Control)MainWindow.Field(form, "txtFilePath")).Text = Path.Combine(folder, "points.txt");
+                form.FormClosing += (s, e) => closing = !e.Cancel;
                 form.BeginInvoke((Action)(() =>
                 {
+                    // The dialog closes itself once its job is done.
                     MainWindow.Call(form, "btnCreate_Click", form, EventArgs.Empty);
+                    closedItself = closing;
                     form.Close();
                 }));
             }
@@ -154,6 +157,7 @@ public class GisToolSweepTests
         });
         Directory.Delete(folder, true);
         Assert.True(ran);
+        Assert.True(closedItself);
         Assert.Equal(15 * 10, points?.Items.Count);
     }
 
