@@ -156,20 +156,20 @@ public class FormAquifer : HelpAwareForm {
 		{
 			editorColumns = new FieldCatalog.FieldDefinition[14]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, false),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3688"), "AQ_Porosity", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3689"), "AQ_WiltingPoint", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3690"), "AQ_FieldCapacity", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2898"), "AQ_Conductivity", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3691"), "AQ_ConductSlope", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3692"), "AQ_TensionSlope", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3693"), "AQ_UpperEvapFraction", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3694"), "AQ_LowerEvapDepth", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3695"), "AQ_LowerGWLossRate", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("1309")), "AQ_BottomElevation", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3697"), "AQ_WaterTableElev", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3698"), "AQ_UnsatZoneMoisture", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("5350"), "AQ_UnsatZonePattern", FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String, false)
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, false),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3688"), "AQ_Porosity", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3689"), "AQ_WiltingPoint", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3690"), "AQ_FieldCapacity", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2898"), "AQ_Conductivity", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3691"), "AQ_ConductSlope", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3692"), "AQ_TensionSlope", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3693"), "AQ_UpperEvapFraction", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3694"), "AQ_LowerEvapDepth", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3695"), "AQ_LowerGWLossRate", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(AppHelpers.TitleCaseWords(Localizer2.GetLocalizedName("1309")), "AQ_BottomElevation", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3697"), "AQ_WaterTableElev", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3698"), "AQ_UnsatZoneMoisture", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float, true),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("5350"), "AQ_UnsatZonePattern", FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String, false)
 			};
 		}
 		return editorColumns;
@@ -508,8 +508,8 @@ public class FormAquifer : HelpAwareForm {
 	/// <summary>
 	/// The order matters. Removed aquifers are confirmed first, so Cancel aborts before anything
 	/// changes. Renames are then carried into the project's groundwater data, and only after that
-	/// is the list saved. The form is disabled during the work. The finally block checks IsDisposed
-	/// because Close may already have disposed the form.
+	/// is the list saved. The form is disabled during the work and enabled again before it closes
+	/// (Mono doesn't close a disabled form).
 	/// </summary>
 	private void btnOK_Click(object sender, EventArgs e)
 	{
@@ -533,6 +533,7 @@ public class FormAquifer : HelpAwareForm {
 			// after browsing only.
 			formMain.ApplyStableStateAt(28);
 			formMain.GetProject().CurrentItem[28] = lstAquifer.SelectedIndex;
+			Enabled = true;
 			Close();
 		}
 		catch (Exception ex)

@@ -316,6 +316,7 @@ public class FormPollutant : HelpAwareForm
 			}
 			formMain.ApplyStableStateAt(26);
 			formMain.GetProject().CurrentItem[26] = lstPollutant.SelectedIndex;
+			base.Enabled = true;
 			Close();
 		}
 		catch (Exception ex)

@@ -158,7 +158,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	/// </summary>
 	private void BuildColumnNames()
 	{
-		string text = Localizer2.GetLocalizedString("291");
+		string text = Localizer2.GetLocalizedName("291");
 		this.rowKeys = new string[]
 		{
 			ProjectControl.FileExtension,
@@ -681,7 +681,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	private void LoadCurveTable2()
 	{
-		this.ShowObject(Localizer2.GetLocalizedString("291"));
+		this.ShowObject(Localizer2.GetLocalizedName("291"));
 		this.DefineCurveColumns();
 		this.FillCurveRows2();
 		this.columnSelectionActive = true;
@@ -816,7 +816,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		case 20:
 		case 21:
 		{
-			this.ShowObject(Localizer2.GetLocalizedString("291"));
+			this.ShowObject(Localizer2.GetLocalizedName("291"));
 			int[] value = this.CountCurveData();
 			this.BuildTabs(FormCurve.LocalizedCurveKindNames(), value);
 			return;

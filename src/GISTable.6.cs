@@ -940,8 +940,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     {
         ResetDataTable();
         columnIndexByName.Clear();
-        keyColumnName = Localizer2.GetLocalizedString("6722");
-        pendingText = Localizer2.GetLocalizedString("8725");
+        keyColumnName = Localizer2.GetLocalizedName("6722");
+        pendingText = Localizer2.GetLocalizedName("8725");
         dataTable.Columns.Add(keyColumnName, typeof(string));
         dataTable.Columns.Add(pendingText, typeof(LidSection.TLIDUnit));
         string text;

@@ -850,6 +850,8 @@ public partial class GISTable
         }
         try
         {
+            // Builds the layer captions (TLID.Attr_*) for this LID type.
+            LidSection.TLID.BuildLayerList(processType, out _, out _);
             List<string[]> layerColumns = new List<string[]>();
             List<Func<LidSection.TLID, string[]>> layerValues = new List<Func<LidSection.TLID, string[]>>();
             bool covered = false;

@@ -630,14 +630,14 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
 
     internal static string GetFileLabel() {
         if (CachedTextF == null) {
-            CachedTextF = Localizer2.GetLocalizedString("7831");
+            CachedTextF = Localizer2.GetLocalizedName("7831");
         }
         return CachedTextF;
     }
 
     internal static string GetExportLabel() {
         if (cachedExportLabel == null) {
-            cachedExportLabel = Localizer2.GetLocalizedString("10769");
+            cachedExportLabel = Localizer2.GetLocalizedName("10769");
         }
         return cachedExportLabel;
     }
@@ -689,13 +689,13 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
     internal static string[] GetToolTipTexts() {
         if (cachedToolTipTexts == null) {
             cachedToolTipTexts = new string[] {
-                Localizer2.GetLocalizedString("7848"),
-                Localizer2.GetLocalizedString("7849"),
-                Localizer2.GetLocalizedString("7850"),
-                Localizer2.GetLocalizedString("7851"),
-                Localizer2.GetLocalizedString("7852"),
-                Localizer2.GetLocalizedString("7853"),
-                Localizer2.GetLocalizedString("6722")
+                Localizer2.GetLocalizedName("7848"),
+                Localizer2.GetLocalizedName("7849"),
+                Localizer2.GetLocalizedName("7850"),
+                Localizer2.GetLocalizedName("7851"),
+                Localizer2.GetLocalizedName("7852"),
+                Localizer2.GetLocalizedName("7853"),
+                Localizer2.GetLocalizedName("6722")
             };
         }
         return cachedToolTipTexts;

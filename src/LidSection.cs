@@ -128,15 +128,15 @@ internal class LidSection
             {
                 namesCache = new string[]
                     {
-                        Localizer2.GetLocalizedString("4115"),
-                        Localizer2.GetLocalizedString("4120"),
-                        Localizer2.GetLocalizedString("1159"),
-                        Localizer2.GetLocalizedString("4118"),
-                        Localizer2.GetLocalizedString("4117"),
-                        Localizer2.GetLocalizedString("9851"),
-                        Localizer2.GetLocalizedString("4121"),
-                        Localizer2.GetLocalizedString("4128"),
-                        Localizer2.GetLocalizedString("8898")
+                        Localizer2.GetLocalizedName("4115"),
+                        Localizer2.GetLocalizedName("4120"),
+                        Localizer2.GetLocalizedName("1159"),
+                        Localizer2.GetLocalizedName("4118"),
+                        Localizer2.GetLocalizedName("4117"),
+                        Localizer2.GetLocalizedName("9851"),
+                        Localizer2.GetLocalizedName("4121"),
+                        Localizer2.GetLocalizedName("4128"),
+                        Localizer2.GetLocalizedName("8898")
                     };
                 // For Chinese, the first name is replaced with string "1029" minus its last
                 // character.
@@ -1200,35 +1200,35 @@ internal class LidSection
             // LID Surface Parameters
             Attr_SurfaceLayer = new string[]
                 {
-                    Localizer2.GetLocalizedString("4081"),
-                    Localizer2.GetLocalizedString("7881"),
-                    Localizer2.GetLocalizedString("4079"),
-                    Localizer2.GetLocalizedString("4078"),
-                    Localizer2.GetLocalizedString("4077")
+                    Localizer2.GetLocalizedName("4081"),
+                    Localizer2.GetLocalizedName("7881"),
+                    Localizer2.GetLocalizedName("4079"),
+                    Localizer2.GetLocalizedName("4078"),
+                    Localizer2.GetLocalizedName("4077")
                 };
 
             // Pavement Layer Parameters
             Attr_PavementLayer = new string[]
                 {
-                    Localizer2.GetLocalizedString("7883"),
-                    Localizer2.GetLocalizedString("7884"),
-                    Localizer2.GetLocalizedString("4092"),
-                    Localizer2.GetLocalizedString("4091"),
-                    Localizer2.GetLocalizedString("7885"),
-                    Localizer2.GetLocalizedString("9852"),
-                    Localizer2.GetLocalizedString("9853")
+                    Localizer2.GetLocalizedName("7883"),
+                    Localizer2.GetLocalizedName("7884"),
+                    Localizer2.GetLocalizedName("4092"),
+                    Localizer2.GetLocalizedName("4091"),
+                    Localizer2.GetLocalizedName("7885"),
+                    Localizer2.GetLocalizedName("9852"),
+                    Localizer2.GetLocalizedName("9853")
                 };
 
             // Soil Layer Parameters
             Attr_SoilLayer = new string[]
                 {
-                    Localizer2.GetLocalizedString("7886"),
-                    Localizer2.GetLocalizedString("4087"),
-                    Localizer2.GetLocalizedString("4086"),
-                    Localizer2.GetLocalizedString("4085"),
-                    Localizer2.GetLocalizedString("7887"),
-                    Localizer2.GetLocalizedString("4084"),
-                    Localizer2.GetLocalizedString("2897")
+                    Localizer2.GetLocalizedName("7886"),
+                    Localizer2.GetLocalizedName("4087"),
+                    Localizer2.GetLocalizedName("4086"),
+                    Localizer2.GetLocalizedName("4085"),
+                    Localizer2.GetLocalizedName("7887"),
+                    Localizer2.GetLocalizedName("4084"),
+                    Localizer2.GetLocalizedName("2897")
                 };
 
             // Storage Layer Parameters
@@ -1237,25 +1237,25 @@ internal class LidSection
             // Drain Layer Parameters
             Attr_DrainLayer = new string[]
                 {
-                    Localizer2.GetLocalizedString("4100"),
-                    Localizer2.GetLocalizedString("4099"),
-                    Localizer2.GetLocalizedString("4098"),
-                    Localizer2.GetLocalizedString("4097"),
-                    Localizer2.GetLocalizedString("9854"),
-                    Localizer2.GetLocalizedString("9855"),
-                    Localizer2.GetLocalizedString("9866")
+                    Localizer2.GetLocalizedName("4100"),
+                    Localizer2.GetLocalizedName("4099"),
+                    Localizer2.GetLocalizedName("4098"),
+                    Localizer2.GetLocalizedName("4097"),
+                    Localizer2.GetLocalizedName("9854"),
+                    Localizer2.GetLocalizedName("9855"),
+                    Localizer2.GetLocalizedName("9866")
                 };
 
             Attr_DrainMatLayer = new string[]
                 {
-                    Localizer2.GetLocalizedString("4088") + unc,
-                    Localizer2.GetLocalizedString("824"),
-                    Localizer2.GetLocalizedString("822")
+                    Localizer2.GetLocalizedName("4088") + unc,
+                    Localizer2.GetLocalizedName("824"),
+                    Localizer2.GetLocalizedName("822")
                 };
 
             Attr_DownspoutLayer = new string[]
             {
-                Localizer2.GetLocalizedString("8900") + rain
+                Localizer2.GetLocalizedName("8900") + rain
             };
 
             // Only rooftop disconnection keeps the label at "8900"-style index 0 from the table;
@@ -1263,7 +1263,7 @@ internal class LidSection
             // swap.
             if (!includeDownspout)
             {
-                Attr_SurfaceLayer[0] = Localizer2.GetLocalizedString("827");
+                Attr_SurfaceLayer[0] = Localizer2.GetLocalizedName("827");
             }
 
             // Check which ones get unit checking string appended
@@ -1464,10 +1464,10 @@ internal class LidSection
         {
             string[] attr = new string[]
                 {
-                    Localizer2.GetLocalizedString("7888"),
-                    Localizer2.GetLocalizedString("7889"),
-                    Localizer2.GetLocalizedString("466"),
-                    Localizer2.GetLocalizedString("7891")
+                    Localizer2.GetLocalizedName("7888"),
+                    Localizer2.GetLocalizedName("7889"),
+                    Localizer2.GetLocalizedName("466"),
+                    Localizer2.GetLocalizedName("7891")
                 };
 
             string unc;

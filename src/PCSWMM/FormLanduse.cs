@@ -166,8 +166,8 @@ namespace PCSWMM
 			{
 				result = (FormLanduse.generalFields = new FieldCatalog.FieldDefinition[]
 				{
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4038"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4038"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("1811"), FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String),
 					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4039"), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String),
 					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4040"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
 					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4041"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
@@ -184,11 +184,11 @@ namespace PCSWMM
 			{
 				result = (FormLanduse.buildupFields = new FieldCatalog.FieldDefinition[]
 				{
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4043"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4044"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4045"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4046"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4047"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String)
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4043"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4044"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4045"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4046"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4047"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String)
 				});
 			}
 			return result;
@@ -201,11 +201,11 @@ namespace PCSWMM
 			{
 				result = (FormLanduse.externalBuildupFields = new FieldCatalog.FieldDefinition[]
 				{
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4043"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4044"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4048"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("299"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4047"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String)
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4043"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4044"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4048"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("299"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4047"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String)
 				});
 			}
 			return result;
@@ -218,11 +218,11 @@ namespace PCSWMM
 			{
 				result = (FormLanduse.washoffFields = new FieldCatalog.FieldDefinition[]
 				{
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4043"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3028"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3042"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4049"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
-					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4050"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float)
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4043"), FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3028"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3042"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4049"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
+					new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("4050"), FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float)
 				});
 			}
 			return result;
@@ -505,7 +505,7 @@ namespace PCSWMM
 			{
 				// Fields are recognised by their localized labels, so the comparisons here must
 				// use the same string keys as the field definitions.
-				if (field.method_18() == Localizer2.GetLocalizedString("4043"))
+				if (field.method_18() == Localizer2.GetLocalizedName("4043"))
 				{
 					if (this.editMode == 1)
 					{
@@ -518,13 +518,13 @@ namespace PCSWMM
 				}
 				else
 				{
-					if (field.method_18() == Localizer2.GetLocalizedString("4047"))
+					if (field.method_18() == Localizer2.GetLocalizedName("4047"))
 					{
 						array = FormLanduse.CurbTypeNames;
 					}
 					else
 					{
-						if (field.method_18() == Localizer2.GetLocalizedString("299"))
+						if (field.method_18() == Localizer2.GetLocalizedName("299"))
 						{
 							array = this.timeSeriesIds;
 						}
@@ -710,7 +710,7 @@ namespace PCSWMM
 				}
 				Type valueType = field.method_4();
 				CustomPropertyItem item;
-				if (field.string_0 == Localizer2.GetLocalizedString("4038"))
+				if (field.string_0 == Localizer2.GetLocalizedName("4038"))
 				{
 					// The name row uses data index -1, which OnSetValue and OnGetValue treat as
 					// the land use ID rather than a Data slot.
@@ -718,7 +718,7 @@ namespace PCSWMM
 				}
 				else
 				{
-					if (field.string_0 == Localizer2.GetLocalizedString("1811"))
+					if (field.string_0 == Localizer2.GetLocalizedName("1811"))
 					{
 						// The button field sits at grid position 1 but stores its value in
 						// Data[3]. Its description is taken from slot 1 to match its grid
@@ -806,6 +806,7 @@ namespace PCSWMM
 				}
 				this.formMain.ApplyStableStateAt(27);
 				this.formMain.GetProject().CurrentItem[27] = this.lstLanduse.SelectedIndex;
+				this.Enabled = true;
 				base.Close();
 			}
 			catch (System.Exception value)

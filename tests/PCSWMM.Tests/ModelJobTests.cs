@@ -271,18 +271,45 @@ public class ModelJobTests
             MainWindow.Call(grid, "ProcessDeleteKey", Keys.Delete);
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
         }, failures);
+        // The aquifer's porosity row and the land use's sweeping interval row (the first after the
+        // name, description and heading) edited in their editors' grids, then OK, which closes them.
+        void EditRowAndOK(Form form, string gridName, int row, string value)
+        {
+            object shown = Field<PropertyGrid>(form, gridName).SelectedObject;
+            if (row >= 0)
+                TypeDescriptor.GetProperties(shown)[row].SetValue(shown, value);
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+            MainWindow.Pump(300);
+            seen.Add(form.GetType().Name + " closed " + !form.Visible);
+        }
+        Func<Form, bool> aquifer = OnForm<FormAquifer>(form => EditRowAndOK(form, "propGrid", 1, "0.42"), failures);
+        Func<Form, bool> landuse = OnForm<FormLanduse>(form => EditRowAndOK(form, "grid", 2, "7"), failures);
+        Func<Form, bool> pollutant = OnForm<FormPollutant>(form => EditRowAndOK(form, "propGrid", -1, null), failures);
+        string inp = null;
         MainWindow.Run(Job(main =>
         {
-            Open(main);
+            inp = WriteModel();
+            File.AppendAllText(inp, "\r\n[AQUIFERS]\r\nA1 0.5 0.15 0.30 0.1 12 15.0 0.35 14.0 0.002 0.0 3.5 0.40\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
+                "[LANDUSES]\r\nResidential 0 0 0\r\n");
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
             main.gclass27_0.ShowCurveFormFor(19, "SC1");
             main.gclass27_0.ShowInletForm("IN1");
             main.GetProject().HasChanged = false;
             main.gclass27_0.ShowTimeSeriesForm("TS1");
             var ts = (TTimeseries)main.GetProject().Lists[22]["TS1"];
             seen.Add(string.Join(" ", ts.Times) + " | " + string.Join(" ", ts.Values) + " | " + main.GetProject().HasChanged);
-        }), null, form => curve(form) || inlet(form) || series(form));
+            main.gclass27_0.ShowAquiferForm("A1");
+            main.gclass27_0.ShowLanduseForm("Residential");
+            main.gclass27_0.ShowPollutantForm("TSS");
+            Assert.True(main.SaveProject());
+        }), null, form => curve(form) || inlet(form) || series(form) || aquifer(form) || landuse(form) || pollutant(form));
+        string saved = File.ReadAllText(inp);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Empty(failures);
-        Assert.Equal(new[] { "SC1 SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True" }, seen);
+        Assert.Equal(new[] { "SC1 SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True" }, seen);
+        Assert.Matches(@"\nA1\s+0.42\s+0.15\s", saved);
+        Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
     }
 
     /// <summary>Types a value into a cell of a grid as a user does, ending the edit.</summary>
