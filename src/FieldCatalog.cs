@@ -796,7 +796,7 @@ public static partial class FieldCatalog
 				Choice("Inlet", "Inlet"),
 				Text("Street", "Street", TEditStyle.esComboEdit),
 				Choice("Dummy", "Dummy"),
-				Field("Full Flow", "FullFlow", TEditStyle.esReadOnly, TGIS_FieldType.Float));
+				Field("Slope", "Slope", TEditStyle.esReadOnly, TGIS_FieldType.Float));
 			conduitFields[9].method_9("Initial flow in the conduit ({0})");
 			conduitFields[10].method_9("Maximum flow allowed in the conduit ({0})");
 		}

@@ -40,7 +40,7 @@ public class GisShapeTests
     public void ModelValuesFillTheTableAndAQuerySelectsByThem()
     {
         string inp = WriteModel(out string folder);
-        string table = null, selected = null;
+        string table = null, slope = null, selected = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -48,6 +48,9 @@ public class GisShapeTests
             TGIS_LayerVector junctions = main.LayerSync.FindShapeInLayer(1, "J1").Layer;
             main.GIStable.ShowLayer(junctions);
             table = string.Join(" ", Field<DataTable>(main.GIStable, "dataTable").Rows.Cast<DataRow>().Select(r => r["Name"] + "=" + r["InvertElev"]));
+            // C1 falls 10 - 8 over 50: its slope is filled on opening.
+            main.GIStable.ShowLayer(main.LayerSync.FindShapeInLayer(5, "C1").Layer);
+            slope = string.Join(" ", Field<DataTable>(main.GIStable, "dataTable").Rows.Cast<DataRow>().Select(r => r["Name"] + "=" + r["Slope"]));
             main.SetCurrentLayer(junctions);
             main.ShowSelectDialog();
             MainWindow.Pump(300);
@@ -59,6 +62,7 @@ public class GisShapeTests
         });
         Directory.Delete(folder, true);
         Assert.Equal("J1=10 J2=9", table);
+        Assert.Equal("C1=0.04", slope);
         Assert.Equal("J2", selected);
     }
 
