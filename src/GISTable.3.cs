@@ -546,10 +546,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			// column was collected. A partial list would drop columns.
 			if (flag && list.Count == grid.Columns.Count)
 			{
-				grid.Columns.Clear();
+				// Only the combo columns are swapped in place: under Mono a bound grid cleared of
+				// its columns generates them all again as the first is added back.
 				for (int j = 0; j < list.Count; j++)
 				{
-					grid.Columns.Add(list[j]);
+					if (grid.Columns[j] != list[j])
+					{
+						grid.Columns.RemoveAt(j);
+						grid.Columns.Insert(j, list[j]);
+					}
 				}
 			}
 		}

@@ -95,6 +95,13 @@ public class ProjectPanelTests
                     shown.Add(Shown(main.GIStable));
                 }
             }
+            // The Subcatchments layer clicked in the table's own layer list shows its attributes,
+            // its lookup fields as drop-downs; the tables below open after it.
+            object layerList = typeof(GISTable).GetField("layerGallery", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(main.GIStable);
+            var layers = (NGalleryPanel)layerList.GetType().GetField("layersPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(layerList);
+            main.GIStable.galleryPanel_ItemClick(layers, new NGalleryItemEventArgs(layers.Items.Cast<NGalleryItem>().First(i => i.Label.Tag as string == "Subcatchments")));
+            MainWindow.Pump(300);
+            viewed.Add(main.GIStable.string_29 + ":" + main.GIStable.grid.Rows.Count);
             // The table tab torn off into its own window shows its own category list.
             var floating = new PCSWMM.FormFloating();
             floating.ShowForItem(main.tableTab);
@@ -115,7 +122,7 @@ public class ProjectPanelTests
         // land uses, curves, time series, patterns; in the torn-off table's list aquifers, snow
         // packs, LIDs (on the tab last shown) and curves.
         Assert.Equal(new[] { "2:1:50", "28:1:0.5", "31:1:0.3", "32:1:", "32:1:6", "24:1:", "26:1:MG/L", "27:1:", "14:1:", "22:1:", "23:1:" }, shown);
-        Assert.Equal(new[] { "28:1:0.5", "31:1:0.3", "32:1:6", "14:1:" }, viewed);
+        Assert.Equal(new[] { "Subcatchments:1", "28:1:0.5", "31:1:0.3", "32:1:6", "14:1:" }, viewed);
     }
 
     /// <summary>The table's id, its row count and its first row's second value.</summary>
