@@ -980,6 +980,7 @@ namespace PCSWMM
             this.poiGroup = null;
             CustomProperty properties = new CustomProperty();
             TGIS_LayerVector layer = shape.Layer;
+            HashSet<string> locked = this.LockedFields(shape);
             for (int i = 0; i < layer.Fields.Count; i++)
             {
                 TGIS_FieldInfo field = layer.FieldInfo(i);
@@ -988,7 +989,7 @@ namespace PCSWMM
                     continue;
                 }
                 properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, new ColumnInfo2(field.NewName, field.NewName, field.FieldType, 3).GetValueType(), layer.Name, field.NewName,
-                    AppHelpers.GetShapeFieldString(shape, field.NewName), false));
+                    AppHelpers.GetShapeFieldString(shape, field.NewName), locked.Contains(field.NewName)));
             }
             properties.SetValue += this.OnSetShapeValue;
             this.propGrid.SelectedObject = properties;
@@ -1014,6 +1015,7 @@ namespace PCSWMM
             }
             List<long> ids = AppHelpers.GetSelectedShapeIds(layer);
             CustomProperty properties = new CustomProperty();
+            HashSet<string> locked = ids.Count == 0 ? new HashSet<string>() : this.LockedFields(layer.GetShape(ids[0]));
             for (int i = 0; i < layer.Fields.Count; i++)
             {
                 TGIS_FieldInfo field = layer.FieldInfo(i);
@@ -1022,10 +1024,18 @@ namespace PCSWMM
                     continue;
                 }
                 properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, typeof(string), layer.Name, field.NewName,
-                    GetCommonValue(layer, ids, field.NewName), false));
+                    GetCommonValue(layer, ids, field.NewName), locked.Contains(field.NewName)));
             }
             properties.SetValue += this.OnSetShapeValue;
             this.propGrid.SelectedObject = properties;
+        }
+
+        /// <summary>Fields whose rows the shape's property builder locks (method_10), e.g. the computed Slope.</summary>
+        private HashSet<string> LockedFields(TGIS_Shape shape)
+        {
+            CustomProperty built = new CustomProperty();
+            this.formMain.gclass27_0.LoadShapeProperties(shape, built);
+            return new HashSet<string>(built.Properties.FindAll(item => item.IsReadOnly()).ConvertAll(item => item.method_7()), StringComparer.OrdinalIgnoreCase);
         }
 
         /// <summary>Whether the panel shows the selected shapes of this layer together.</summary>

@@ -41,6 +41,7 @@ public class GisShapeTests
     {
         string inp = WriteModel(out string folder);
         string table = null, slope = null, selected = null;
+        bool slopeLocked = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -51,6 +52,14 @@ public class GisShapeTests
             // C1 falls 10 - 8 over 50: its slope is filled on opening.
             main.GIStable.ShowLayer(main.LayerSync.FindShapeInLayer(5, "C1").Layer);
             slope = string.Join(" ", Field<DataTable>(main.GIStable, "dataTable").Rows.Cast<DataRow>().Select(r => r["Name"] + "=" + r["Slope"]));
+            // C1 selected on the map: the attribute panel shows its computed slope locked.
+            TGIS_Shape c1 = main.LayerSync.FindShapeInLayer(5, "C1");
+            main.SetCurrentLayer(c1.Layer);
+            c1.IsSelected = true;
+            main.RefreshAttributes(out _, out _);
+            object shown = main.attrCtrl.propGrid.SelectedObject;
+            slopeLocked = System.ComponentModel.TypeDescriptor.GetProperties(shown).Find("Slope", true).IsReadOnly;
+            c1.IsSelected = false;
             main.SetCurrentLayer(junctions);
             main.ShowSelectDialog();
             MainWindow.Pump(300);
@@ -63,6 +72,7 @@ public class GisShapeTests
         Directory.Delete(folder, true);
         Assert.Equal("J1=10 J2=9", table);
         Assert.Equal("C1=0.04", slope);
+        Assert.True(slopeLocked);
         Assert.Equal("J2", selected);
     }
 
