@@ -1255,10 +1255,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
             if (flag && list.Count == this.grid.Columns.Count)
             {
-                this.grid.Columns.Clear();
+                // Only the combo columns are swapped in place: under Mono a bound grid cleared of
+                // its columns generates them all again as the first is added back.
                 for (int i = 0; i < list.Count; i++)
                 {
-                    this.grid.Columns.Add(list[i]);
+                    if (this.grid.Columns[i] != list[i])
+                    {
+                        this.grid.Columns.RemoveAt(i);
+                        this.grid.Columns.Insert(i, list[i]);
+                    }
                 }
             }
         }

@@ -581,14 +581,14 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
 
     private static string GetApplyCaption() {
         if (CachedTextC == null) {
-            CachedTextC = Localizer2.GetLocalizedString("7830");
+            CachedTextC = Localizer2.GetLocalizedName("7830");
         }
         return CachedTextC;
     }
 
     private static string GetFilterLabel() {
         if (cachedFilterLabel == null) {
-            cachedFilterLabel = Localizer2.GetLocalizedString("1158");
+            cachedFilterLabel = Localizer2.GetLocalizedName("1158");
         }
         return cachedFilterLabel;
     }

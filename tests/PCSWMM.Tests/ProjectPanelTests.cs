@@ -66,7 +66,7 @@ public class ProjectPanelTests
         string inp = MainWindow.WriteInput("panel-tables");
         File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n[SUBCATCHMENTS]\r\nS1 RG1 J1 10 25 500 0.5 0\r\n\r\n" +
             "[TRANSECTS]\r\nNC 0.015 0.015 0.015\r\nX1 T1 3 0 20 0 0 0 0 0 0\r\nGR 10 0 0 10 10 20\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
-            "[LANDUSES]\r\nResidential 0 0 0\r\n\r\n[CURVES]\r\nCC1 Control 0 0\r\nCC1 1 1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n\r\n" +
+            "[LANDUSES]\r\nResidential 0 0 0\r\n\r\n[CURVES]\r\nCC1 Control 0 0\r\nCC1 1 1\r\nPC1 Pump1 0 0\r\nPC1 1 1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n\r\n" +
             "[PATTERNS]\r\nP1 MONTHLY 1 1 1 1 1 1 1 1 1 1 1 1\r\n\r\n[AQUIFERS]\r\nA1 0.5 0.15 0.30 0.1 12 15.0 0.35 14.0 0.002 0.0 3.5 0.40\r\n\r\n" +
             "[SNOWPACKS]\r\nSP1 PLOWABLE 0.001 0.002 32 0.10 0.00 0.00 0.3\r\nSP1 IMPERVIOUS 0.001 0.002 32 0.10 0.00 0.00 0.00\r\nSP1 PERVIOUS 0.001 0.002 32 0.10 0.00 0.00 0.00\r\n\r\n" +
             "[LID_CONTROLS]\r\nLID1 BC\r\nLID1 SURFACE 6 0.1 0.1 1 5\r\nLID1 SOIL 12 0.5 0.2 0.1 0.5 10 3.5\r\nLID1 STORAGE 12 0.75 0.5 0\r\nLID1 DRAIN 0 0.5 6 6\r\n\r\n[SYMBOLS]\r\nRG1 50 50\r\n");
@@ -93,6 +93,13 @@ public class ProjectPanelTests
                     ((Control4)typeof(GISTable).GetField("tabControl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(main.GIStable)).SelectedIndex = 1;
                     MainWindow.Pump(300);
                     shown.Add(Shown(main.GIStable));
+                }
+                // The curves' pump tab shows its pump type as a drop-down; the tables after it open.
+                if (main.GIStable.currentTableId == 14)
+                {
+                    ((Control4)typeof(GISTable).GetField("tabControl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(main.GIStable)).SelectedIndex = 2;
+                    MainWindow.Pump(300);
+                    shown.Add(Shown(main.GIStable) + ":" + main.GIStable.grid.Columns.Count + ":" + (main.GIStable.grid.Columns[3] is DataGridViewComboBoxColumn));
                 }
             }
             // The Subcatchments layer clicked in the table's own layer list shows its attributes,
@@ -121,7 +128,7 @@ public class ProjectPanelTests
         // fraction), LIDs (all, then the bio-retention cells' berm height), transects, pollutants,
         // land uses, curves, time series, patterns; in the torn-off table's list aquifers, snow
         // packs, LIDs (on the tab last shown) and curves.
-        Assert.Equal(new[] { "2:1:50", "28:1:0.5", "31:1:0.3", "32:1:", "32:1:6", "24:1:", "26:1:MG/L", "27:1:", "14:1:", "22:1:", "23:1:" }, shown);
+        Assert.Equal(new[] { "2:1:50", "28:1:0.5", "31:1:0.3", "32:1:", "32:1:6", "24:1:", "26:1:MG/L", "27:1:", "14:1:", "16:1::6:True", "22:1:", "23:1:" }, shown);
         Assert.Equal(new[] { "Subcatchments:1", "28:1:0.5", "31:1:0.3", "32:1:6", "14:1:" }, viewed);
     }
 
