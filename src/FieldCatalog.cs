@@ -743,7 +743,8 @@ public static partial class FieldCatalog
 	{
 		if (rimElevationField == null)
 		{
-			rimElevationField = new FieldDefinition("Rim Elevation", "RimElev", TEditStyle.esReadOnly, TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption);
+			rimElevationField = new FieldDefinition("Rim Elevation", "RimElev", TEditStyle.esReadOnly, TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption)
+				.method_9("Elevation of the rim of the {0}: its invert elevation plus its maximum depth");
 		}
 		return rimElevationField;
 	}
@@ -796,7 +797,7 @@ public static partial class FieldCatalog
 				Choice("Inlet", "Inlet"),
 				Text("Street", "Street", TEditStyle.esComboEdit),
 				Choice("Dummy", "Dummy"),
-				Field("Slope", "Slope", TEditStyle.esReadOnly, TGIS_FieldType.Float));
+				Field("Slope", "Slope", TEditStyle.esReadOnly, TGIS_FieldType.Float).method_17(5));
 			conduitFields[9].method_9("Initial flow in the conduit ({0})");
 			conduitFields[10].method_9("Maximum flow allowed in the conduit ({0})");
 		}

@@ -29,6 +29,11 @@ namespace TatukGIS.NDK
 				DefaultShapeType = type;
 				foreach (DbfField field in reader.Fields)
 				{
+					// The writer's placeholder for a layer with no fields: the engine's own id, no field.
+					if (string.Equals(field.Name, "GIS_UID", StringComparison.OrdinalIgnoreCase))
+					{
+						continue;
+					}
 					AddField(field.Name, ToFieldType(field), field.Length, field.NumericScale);
 				}
 				while (reader.Read())

@@ -40,7 +40,7 @@ public class GisShapeTests
     public void ModelValuesFillTheTableAndAQuerySelectsByThem()
     {
         string inp = WriteModel(out string folder);
-        string table = null, slope = null, selected = null;
+        string table = null, slope = null, selected = null, nodeLocked = "";
         bool slopeLocked = false;
         MainWindow.Run(main =>
         {
@@ -60,6 +60,15 @@ public class GisShapeTests
             object shown = main.attrCtrl.propGrid.SelectedObject;
             slopeLocked = System.ComponentModel.TypeDescriptor.GetProperties(shown).Find("Slope", true).IsReadOnly;
             c1.IsSelected = false;
+            // J1 and O1 selected: their rows reach the panel with the builder's locks (results read-only).
+            foreach (TGIS_Shape node in new[] { main.LayerSync.FindShapeInLayer(1, "J1"), main.LayerSync.FindShapeInLayer(2, "O1") })
+            {
+                main.SetCurrentLayer(node.Layer);
+                node.IsSelected = true;
+                main.RefreshAttributes(out _, out _);
+                nodeLocked += System.ComponentModel.TypeDescriptor.GetProperties(main.attrCtrl.propGrid.SelectedObject).Find("MaxHGL", true).IsReadOnly + " ";
+                node.IsSelected = false;
+            }
             main.SetCurrentLayer(junctions);
             main.ShowSelectDialog();
             MainWindow.Pump(300);
@@ -71,8 +80,9 @@ public class GisShapeTests
         });
         Directory.Delete(folder, true);
         Assert.Equal("J1=10 J2=9", table);
-        Assert.Equal("C1=0.04", slope);
+        Assert.Equal("C1=0.04003", slope);
         Assert.True(slopeLocked);
+        Assert.Equal("True True ", nodeLocked);
         Assert.Equal("J2", selected);
     }
 
@@ -108,6 +118,8 @@ public class GisShapeTests
             var newLayer = new TGIS_LayerVector { Path = Path.Combine(folder, "points.shp"), Name = "points" };
             Assert.True(main.ImportLayerFile(newLayer, newLayer.Path, TGIS_ShapeType.Point, true, true));
             created = string.Join(" ", new[] { ".shp", ".shx", ".dbf" }.Where(ext => File.Exists(Path.Combine(folder, "points" + ext))));
+            // Its table opens (the program's error box fails the test), as it does once the layer is read back.
+            main.GIStable.ShowLayer((TGIS_LayerVector)main.GisViewer.Get("points"));
             // "Save layer as" once its dialog has named the file (MapControl.TryExportLayer), then opened.
             TGIS_LayerVector junctions = main.LayerSync.FindShapeInLayer(1, "J1").Layer;
             string shp = Path.Combine(folder, "junctions.shp");
