@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TatukGIS.NDK;
 
 public static partial class FieldCatalog
@@ -57,10 +58,16 @@ public static partial class FieldCatalog
 		{
 			fields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		}
-		FieldDefinition[] definitions = LayerFields(LayerIndex(layer));
+		int index = LayerIndex(layer);
+		FieldDefinition[] definitions = LayerFields(index);
 		if (definitions == null)
 		{
 			return;
+		}
+		// Every node layer (junctions to storages) also carries the inflow fields.
+		if (index >= 1 && index <= 4)
+		{
+			definitions = definitions.Concat(NodeInflowFields()).ToArray();
 		}
 		foreach (FieldDefinition definition in definitions)
 		{

@@ -17,9 +17,9 @@ public class FormSimplify : HelpAwareForm
 	/// Accept All doubles as a Stop button; btnAcceptAll_Click compares its text against these two
 	/// strings to tell which role it is in.
 	/// </summary>
-	private readonly string acceptAllText = Localizer2.GetLocalizedString("7129");
+	private readonly string acceptAllText = Localizer2.GetLocalizedName("7129");
 
-	private readonly string stopText = Localizer2.GetLocalizedString("1201");
+	private readonly string stopText = Localizer2.GetLocalizedName("1201");
 
 	/// <summary>
 	/// Static, so the last length typed is kept across instances of this dialog for the rest of the

@@ -877,7 +877,8 @@ using PCSWMM;
 					if (!column.isRequired)
 					{
 						ListItem item = new ListItem(column);
-						item.SetText(column.caption);
+						// A field whose caption text is absent goes by its name.
+						item.SetText(string.IsNullOrEmpty(column.caption) ? column.name : column.caption);
 						this.cmbAttribute.items.method_6(item);
 					}
 				}

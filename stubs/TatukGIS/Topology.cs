@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Geometries.Utilities;
+using NetTopologySuite.Operation.Linemerge;
 using NetTopologySuite.Operation.Polygonize;
 
 namespace TatukGIS.NDK
@@ -255,7 +256,7 @@ namespace TatukGIS.NDK
 					{
 						return NtsGeometry.ToShape(second);
 					}
-					return NtsGeometry.ToShape(second == null ? first : first.Union(second));
+					return NtsGeometry.ToShape(second == null ? first : Merged(first.Union(second)));
 				case TGIS_TopologyCombineType.Intersection:
 					if (first == null || second == null)
 					{
@@ -269,6 +270,19 @@ namespace TatukGIS.NDK
 					}
 					return NtsGeometry.ToShape(second == null ? first : first.Difference(second));
 			}
+		}
+
+		/// <summary>Lines of a union joined where they touch end to end, as the engine's union gives connected
+		/// arcs as one line (NetTopologySuite's union keeps each arc a part).</summary>
+		private static Geometry Merged(Geometry union)
+		{
+			if (union.Dimension != Dimension.Curve)
+			{
+				return union;
+			}
+			LineMerger merger = new LineMerger();
+			merger.Add(union);
+			return NtsGeometry.Factory.BuildGeometry(merger.GetMergedLineStrings());
 		}
 
 		public TGIS_Shape Intersection(TGIS_Shape a, TGIS_Shape b)

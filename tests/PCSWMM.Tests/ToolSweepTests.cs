@@ -87,4 +87,76 @@ public class ToolSweepTests
         Assert.Equal(new[] { "200", "50" }, values);
     }
 
+    /// <summary>
+    /// On C1 J1→J2 and C2 J2→O1: set surcharge elevation with no user field on the junctions refuses (the inflow fields
+    /// are model fields), and with one offers and writes only it; find and replace sets Roughness (a field whose caption
+    /// text is absent); simplify merges the two conduits in series into C1 J1→O1 and removes J2, as saved.
+    /// </summary>
+    [Fact]
+    public void NetworkToolsSetSurchargeReplaceRoughnessAndMergeConduitsInSeries()
+    {
+        string inp = MainWindow.WriteInput("network");
+        File.WriteAllText(inp, "[TITLE]\r\nNetwork\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\nJ2 9 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\n\r\n" +
+            "[CONDUITS]\r\nC1 J1 J2 50 0.013 0 0 0 0\r\nC2 J2 O1 40 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\nC2 CIRCULAR 0.6 0 0 0 1\r\n\r\n" +
+            "[COORDINATES]\r\nJ1 100 200\r\nJ2 130 240\r\nO1 170 280\r\n");
+        var seen = new System.Collections.Generic.HashSet<Form>();
+        var found = new System.Collections.Generic.List<string>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            var junctions = (TGIS_LayerVector)main.gclass27_0.FindShapeInLayer(1, "J1").Layer;
+            main.SetCurrentLayer(junctions);
+            main.RunTool(TToolsType.SetSurchargeEl);
+            junctions.AddField("SurEl", TGIS_FieldType.Float, 10, 3);
+            main.RunTool(TToolsType.SetSurchargeEl);
+            found.Add($"J1 {Value(main, 1, "J1", "SurEl")} {Value(main, 1, "J1", "BaseFlow")}");
+            main.SetCurrentLayer(main.gclass27_0.FindShapeInLayer(5, "C1").Layer);
+            main.RunTool(TToolsType.Replace);
+            main.RunTool(TToolsType.Simplify);
+            MainWindow.Pump(300);
+            Assert.True(main.SaveProject());
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            if (!seen.Add(form))
+                return form is FormSetSurchargeEl || form is FormReplace || form is FormSimplify;
+            if (form is FormMessage)
+                found.Add("message");
+            else if (form is FormSetSurchargeEl surcharge)
+                found.Add(string.Join(",", surcharge.FieldNames));
+            else if (form.GetType() == typeof(Form)) // the task dialog's first choice: go ahead
+            {
+                form.Controls.OfType<FlowLayoutPanel>().First(p => p.FlowDirection == FlowDirection.TopDown).Controls.OfType<Button>().First().PerformClick();
+                return true;
+            }
+            else if (!(form is FormReplace || form is FormSimplify))
+                return false;
+            form.BeginInvoke((Action)(() =>
+            {
+                if (form is FormSetSurchargeEl)
+                    foreach (string handler in new[] { "btnAnalyze_Click", "btnAnalyze_Click" })
+                        MainWindow.Call(form, handler, form, EventArgs.Empty);
+                else if (form is FormReplace)
+                {
+                    var attribute = Field<ItemGridControl>(form, "cmbAttribute");
+                    attribute.SelectedIndex(Enumerable.Range(0, attribute.items.method_2()).First(i => ((ColumnInfo2)attribute.items.method_10(i).Value).name == "Roughness"));
+                    Field<RichTextBox>(form, "txtExpression").Text = "0.02";
+                    MainWindow.Call(form, "btnAnalyze_Click", form, EventArgs.Empty);
+                    MainWindow.Call(form, "btnAnalyze_Click", form, EventArgs.Empty);
+                }
+                else if (form is FormSimplify)
+                    MainWindow.Call(form, "btnSimplify_Click", form, EventArgs.Empty);
+                form.Close();
+            }));
+            return true;
+        });
+        string[] lines = File.ReadAllLines(inp).Select(l => string.Join(" ", l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))).ToArray();
+        Func<string, string[]> section = name => lines.SkipWhile(l => l != name).Skip(1).TakeWhile(l => l.Length > 0).Where(l => !l.StartsWith(";")).ToArray();
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "message", "SurEl", "J1 10.5 0" }, found);
+        Assert.Equal(new[] { "C1 J1 O1 90 0.02 0 0 0 0" }, section("[CONDUITS]"));
+        Assert.Equal(new[] { "J1 10 2 0 0 0" }, section("[JUNCTIONS]"));
+        Assert.Empty(section("[INFLOWS]"));
+    }
 }
