@@ -255,7 +255,8 @@ internal class RasterExpression2
             throw new Exception("Unbalanced mask function.");
         ExpandMasks(ref array[0]);
         ExpandMasks(ref array[1]);
-        string replacement = "((" + array[0].Trim() + ") if " + maskCondition + " else (" + array[1].Trim() + "))";
+        // With no second argument, cells outside the mask give None (no data).
+        string replacement = "((" + array[0].Trim() + ") if " + maskCondition + " else (" + (array[1].Trim().Length > 0 ? array[1].Trim() : "None") + "))";
         text = text.Replace(call, replacement);
         ExpandMasks(ref text);
     }
@@ -264,8 +265,9 @@ internal class RasterExpression2
     {
         if (maskLayer == null)
             return;
+        // PixelRaster.ClassifyPoint classes a cell inside a polygon 1 and one on an arc 2.
         if (maskLayer.DefaultShapeType == TGIS_ShapeType.Polygon && buffer == 0.0)
-            maskCondition = string.Format("{0}=={1}", "MASKED", 2);
+            maskCondition = string.Format("{0}=={1}", "MASKED", 1);
         else
             maskCondition = string.Format("{0}>={1}", "MASKED", 1);
     }
@@ -569,8 +571,8 @@ internal class RasterExpression2
         scriptEngine.Execute(script, scriptScope);
         dynamic compiledFunction = scriptScope.GetVariable("exp_as_func");
         ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("1193") + "...", band.Right, false);
-        float[] testData = new float[dataRasters.Count];
-        float[] testRel = new float[relativeReferences.Count];
+        double[] testData = new double[dataRasters.Count];
+        double[] testRel = new double[relativeReferences.Count];
         try
         {
             compiledFunction(testData, testRel, 0);
@@ -600,8 +602,8 @@ internal class RasterExpression2
         band.AcquireLock();
         Action<int> processRow = column =>
         {
-            float[] data = new float[dataRasters.Count];
-            float[] rel = new float[relativeReferences.Count];
+            double[] data = new double[dataRasters.Count];
+            double[] rel = new double[relativeReferences.Count];
             for (int row = band.Top; row <= band.Bottom; row++)
             {
                 bool isNoData = false;
@@ -655,6 +657,10 @@ internal class RasterExpression2
                         else if (result is int)
                         {
                             band[column, row] = (int)result;
+                        }
+                        else if (result is System.Numerics.BigInteger)
+                        {
+                            band[column, row] = (float)(System.Numerics.BigInteger)result;
                         }
                         else if (result is bool)
                         {

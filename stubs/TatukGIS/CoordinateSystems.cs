@@ -1,7 +1,7 @@
 // Stand-in for the TatukGIS engine (TatukGIS.NDK): coordinate systems and units. A system keeps its
-// EPSG code, name and WKT text. Points and extents are projected by ProjNET between the systems it
-// is given here (geographic WGS 84, Web Mercator, the WGS 84 UTM zones); between other systems they
-// stay unchanged. Only what the program calls.
+// EPSG code, name and WKT text, and is made once for its code (or text). Points and extents are
+// projected by ProjNET between the systems it is given here (geographic WGS 84, Web Mercator, the
+// WGS 84 UTM zones); between other systems they stay unchanged. Only what the program calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -300,28 +300,47 @@ namespace TatukGIS.NDK
 
 	}
 
-	/// <summary>Makes coordinate systems from EPSG codes and WKT text.</summary>
+	/// <summary>Makes coordinate systems from EPSG codes and WKT text. A system is made once and
+	/// answered again for its EPSG code (or, without one, its WKT text); the unknown system is one
+	/// object, as the program compares systems as objects.</summary>
 	public static class TGIS_CSFactory
 	{
+		private static readonly Dictionary<string, TGIS_CSCoordinateSystem> made = new Dictionary<string, TGIS_CSCoordinateSystem>();
+		private static readonly TGIS_CSCoordinateSystem unknown = new TGIS_CSUnknownCoordinateSystem();
+
+		private static TGIS_CSCoordinateSystem Once(int epsg, string text, Func<TGIS_CSCoordinateSystem> make)
+		{
+			string key = epsg > 0 ? "EPSG:" + epsg : text;
+			lock (made)
+			{
+				TGIS_CSCoordinateSystem cs;
+				if (!made.TryGetValue(key, out cs))
+				{
+					made[key] = cs = make();
+				}
+				return cs;
+			}
+		}
+
 		public static TGIS_CSCoordinateSystem ByEPSG(int epsg)
 		{
 			if (epsg <= 0)
 			{
-				return new TGIS_CSUnknownCoordinateSystem();
+				return unknown;
 			}
 			string name = "EPSG:" + epsg;
 			if (epsg >= 4000 && epsg < 5000)
 			{
-				return new TGIS_CSGeographicCoordinateSystem(epsg, "GEOGCS[\"" + name + "\",AUTHORITY[\"EPSG\",\"" + epsg + "\"]]", name);
+				return Once(epsg, null, () => new TGIS_CSGeographicCoordinateSystem(epsg, "GEOGCS[\"" + name + "\",AUTHORITY[\"EPSG\",\"" + epsg + "\"]]", name));
 			}
-			return new TGIS_CSProjectedCoordinateSystem(epsg, "PROJCS[\"" + name + "\",AUTHORITY[\"EPSG\",\"" + epsg + "\"]]", name);
+			return Once(epsg, null, () => new TGIS_CSProjectedCoordinateSystem(epsg, "PROJCS[\"" + name + "\",AUTHORITY[\"EPSG\",\"" + epsg + "\"]]", name));
 		}
 
 		public static TGIS_CSCoordinateSystem ByWKT(string wkt)
 		{
 			if (string.IsNullOrWhiteSpace(wkt))
 			{
-				return new TGIS_CSUnknownCoordinateSystem();
+				return unknown;
 			}
 			string text = wkt.Trim();
 			int epsg = 0;
@@ -342,18 +361,18 @@ namespace TatukGIS.NDK
 			string description = name.Success ? name.Groups[1].Value : text;
 			if (text.StartsWith("PROJCS", StringComparison.OrdinalIgnoreCase))
 			{
-				return new TGIS_CSProjectedCoordinateSystem(epsg, text, description);
+				return Once(epsg, text, () => new TGIS_CSProjectedCoordinateSystem(epsg, text, description));
 			}
 			if (text.StartsWith("GEOGCS", StringComparison.OrdinalIgnoreCase))
 			{
-				return new TGIS_CSGeographicCoordinateSystem(epsg, text, description);
+				return Once(epsg, text, () => new TGIS_CSGeographicCoordinateSystem(epsg, text, description));
 			}
-			return new TGIS_CSUnknownCoordinateSystem();
+			return unknown;
 		}
 
 		public static TGIS_CSCoordinateSystem ByWKTFile(string path)
 		{
-			return File.Exists(path) ? ByWKT(File.ReadAllText(path)) : new TGIS_CSUnknownCoordinateSystem();
+			return File.Exists(path) ? ByWKT(File.ReadAllText(path)) : unknown;
 		}
 	}
 

@@ -142,7 +142,7 @@ namespace TatukGIS.NDK
 		}
 
 		public string Path { get; set; } = string.Empty;
-		public TGIS_CSCoordinateSystem CS { get; set; } = new TGIS_CSUnknownCoordinateSystem();
+		public TGIS_CSCoordinateSystem CS { get; set; } = TGIS_CSFactory.ByEPSG(0);
 		public bool CachedPaint { get; set; }
 		public TStrings CustomData { get; } = new TStringList();
 		public string FileInfo => FFileInfo;

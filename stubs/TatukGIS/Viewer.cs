@@ -721,7 +721,8 @@ namespace TatukGIS.NDK
 	}
 
 	/// <summary>Exports the map of a viewer into a pixel layer. The viewer draws nothing, so an
-	/// image file named by the layer's path gets a blank (white) image of the layer's size.</summary>
+	/// image file named by the layer's path gets a blank (white) image of the layer's size; a grid
+	/// layer gets the values of the viewer's grid layers over the extent.</summary>
 	public class TGIS_PixelExportManager : TGIS_ObjectDisposable
 	{
 		private readonly TGIS_LayerPixel layer;
@@ -759,6 +760,17 @@ namespace TatukGIS.NDK
 					using (System.IO.Stream stream = System.IO.File.Create(layer.Path))
 					{
 						bitmap.Save(stream, format);
+					}
+				}
+			}
+			else if (layer != null && layer.IsGridImage)
+			{
+				foreach (TGIS_LayerAbstract item in viewer.Items)
+				{
+					TGIS_LayerPixel source = item as TGIS_LayerPixel;
+					if (source != null && source != layer && source.IsGridImage)
+					{
+						layer.ImportLayer(source, extent);
 					}
 				}
 			}

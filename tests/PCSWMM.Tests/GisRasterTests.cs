@@ -20,13 +20,18 @@ public class GisRasterTests
         "PROJECTION[\"Transverse_Mercator\"],PARAMETER[\"latitude_of_origin\",0],PARAMETER[\"central_meridian\",-81],PARAMETER[\"scale_factor\",0.9996],PARAMETER[\"false_easting\",500000],PARAMETER[\"false_northing\",0],UNIT[\"metre\",1],AUTHORITY[\"EPSG\",\"32617\"]]";
 
     [Fact]
-    public void DelineationOnAnAsciiGridInUtmGivesSubcatchments()
+    public void DelineationOnAnAsciiGridInUtmGivesSubcatchmentsThatMaskTheRasterCalculator()
     {
         // A project and a valley grid in UTM 17N: the grid's units are metres, so the tool runs
         // without asking about undefined units, and its channels give subcatchments.
         string inp = MainWindow.WriteInput("delineate");
-        string dem = WriteValley(Path.GetDirectoryName(inp), true);
+        string folder = Path.GetDirectoryName(inp);
+        string dem = WriteValley(folder, true);
+        string dem2 = Path.Combine(folder, "dem2.grd");
+        File.Copy(dem, dem2);
+        File.Copy(Path.ChangeExtension(dem, ".prj"), Path.ChangeExtension(dem2, ".prj"));
         int subcatchments = -1;
+        float[] masked = null, snapped = null;
         bool ran = false;
         MainWindow.Run(main =>
         {
@@ -36,6 +41,12 @@ public class GisRasterTests
             MainWindow.Pump(300);
             RunTool(main, TToolsType.Delineation);
             subcatchments = ((TGIS_LayerVector)main.GisViewer.Get("Subcatchments")).Items.Count;
+            // The raster calculator on two grids: masked by the subcatchments, then snapped to the first grid.
+            main.AddLayerFromPath(dem2);
+            RunTool(main, TToolsType.RasterCalculator);
+            var calculator = main.OwnedForms.OfType<FormRasterCalculator>().Single();
+            masked = Calculate(main, calculator, "Mask(\"dem\" - \"dem2\" + 5)", "Subcatchments", null, Path.Combine(folder, "masked.flt"));
+            snapped = Calculate(main, calculator, "\"dem\" - \"dem2\" + 5", null, "dem", Path.Combine(folder, "snapped.flt"));
             Discard(main);
         }, null, Safe(form => Once(form is FormDelineation, ref ran, () =>
         {
@@ -44,6 +55,10 @@ public class GisRasterTests
         })));
         Assert.True(ran && dialogError == null, dialogError?.ToString());
         Assert.True(subcatchments >= 2, "subcatchments: " + subcatchments);
+        // Inside the subcatchments the grids' difference plus 5, outside no data; snapped, 5 in every cell.
+        Assert.True(masked.Count(v => v == 5) > 0 && masked.Count(v => v == 5) + masked.Count(v => v == -9999) == 900 && masked.Contains(-9999),
+            "masked: " + string.Join(" ", masked.Distinct()));
+        Assert.True(snapped.Length == 900 && snapped.All(v => v == 5), "snapped: " + string.Join(" ", snapped.Distinct()));
     }
 
     [Fact]
@@ -252,6 +267,19 @@ public class GisRasterTests
         // As the tools browser starts a tool.
         main.RunTool(tool);
         MainWindow.Pump(500);
+    }
+
+    /// <summary>Runs the raster calculator's expression with its mask and snap layers (none when null)
+    /// into a grid file, and gives the cells of the grid layer it adds to the map (none when it adds none).</summary>
+    private static float[] Calculate(FormMain main, FormRasterCalculator calculator, string expression, string mask, string snap, string output)
+    {
+        Field<Control>(calculator, "scintilla").Text = expression;
+        Field<Control>(calculator, "txtOutput").Text = output;
+        Field<ItemGridControl>(calculator, "cmbMask").DisplayText(mask ?? FormMain.InfoCaption());
+        Field<ItemGridControl>(calculator, "cmbSnap").DisplayText(snap ?? FormMain.InfoCaption());
+        MainWindow.Call(calculator, "btnRun_Click", calculator, EventArgs.Empty);
+        var grid = main.GisViewer.Get(Path.GetFileNameWithoutExtension(output)) as TGIS_LayerPixel;
+        return grid?.LockPixels(grid.Extent, grid.CS, 0, false).Grid.SelectMany(row => row).ToArray() ?? new float[0];
     }
 
     /// <summary>Acts on the first appearance of a dialog, then leaves it to be closed.</summary>
