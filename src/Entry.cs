@@ -107,7 +107,8 @@ public class Entry
 
 	public string GetFormattedName()
 	{
-		return string.Format(FormSensitivity.GetOutputFolder(), this.Title());
+		// Named as FormSummary.BuildTableNames names its tables.
+		return FormSensitivity.GetOutputFolder().Length > 0 ? string.Format(FormSensitivity.GetOutputFolder(), this.Title()) : this.Title();
 	}
 
 	/// <summary>

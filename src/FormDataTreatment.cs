@@ -316,7 +316,7 @@ public class FormDataTreatment : HelpAwareForm
                 else
                     this.lblPoints.Text = string.Format(Localizer2.GetLocalizedString("4829"), (object)series.Time.Length);
                 if (series != null && series.Fn != null && series.Fn.TSFile != null)
-                    auditTreatment = series.Fn.TSFile.AuditFile.AddLocation(series);
+                    auditTreatment = series.Fn.TSFile.AuditFile.FindLocation(series) ?? series.Fn.TSFile.AuditFile.AddLocation(series);
                 // Widening keeps 12 pixels on the right of the point count label and then moves
                 // Cancel, and OK 6 pixels to its left, back against the new right edge.
                 int num2 = this.lblPoints.Bounds.Right + 12;

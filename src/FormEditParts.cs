@@ -555,6 +555,9 @@ public partial class FormEditParts : HelpAwareForm
             {
                 this.RemoveSelectedParts(true);
             }
+            // The preview is closed and the form with it: the grid's selection changes while it
+            // is disposed find no preview layer.
+            suppressEvents = true;
             this.GIS.Close();
             this.GIS.Interrupt();
             this.formMain.RefreshViewer();
@@ -679,6 +682,7 @@ public partial class FormEditParts : HelpAwareForm
                 }
             });
         }
+        suppressEvents = true;
         this.GIS.Close();
         this.GIS.Interrupt();
     }

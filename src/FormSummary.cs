@@ -98,9 +98,11 @@ public class FormSummary : Form
 	internal static string[] BuildTableNames()
 	{
 		string[] array = new string[AppConstants.ToolbarLabels().Length];
+		string format = Localizer2.GetLocalizedString("18");
 		for (int i = 0; i < array.Length; i++)
 		{
-			array[i] = string.Format(Localizer2.GetLocalizedString("18"), AppConstants.DisplayLabels()[i]);
+			// With the format text absent, a table goes by its object type's label.
+			array[i] = format.Length > 0 ? string.Format(format, AppConstants.DisplayLabels()[i]) : AppConstants.DisplayLabels()[i];
 		}
 		return array;
 	}

@@ -119,20 +119,20 @@ internal class SummaryTableBuilder
         if (SummaryTableBuilder.categoryNames == null)
             SummaryTableBuilder.categoryNames = new string[14]
             {
-        Localizer2.GetLocalizedString("215"),
-        Localizer2.GetLocalizedString("1408"),
-        Localizer2.GetLocalizedString("10053"),
-        Localizer2.GetLocalizedString("346"),
-        Localizer2.GetLocalizedString("1409"),
-        Localizer2.GetLocalizedString("1410"),
-        Localizer2.GetLocalizedString("1411"),
-        Localizer2.GetLocalizedString("1412"),
-        Localizer2.GetLocalizedString("1413"),
-        Localizer2.GetLocalizedString("1414"),
-        Localizer2.GetLocalizedString("1415"),
-        Localizer2.GetLocalizedString("1416"),
-        Localizer2.GetLocalizedString("1417"),
-        Localizer2.GetLocalizedString("1418")
+        Localizer2.GetLocalizedName("215"),
+        Localizer2.GetLocalizedName("1408"),
+        Localizer2.GetLocalizedName("10053"),
+        Localizer2.GetLocalizedName("346"),
+        Localizer2.GetLocalizedName("1409"),
+        Localizer2.GetLocalizedName("1410"),
+        Localizer2.GetLocalizedName("1411"),
+        Localizer2.GetLocalizedName("1412"),
+        Localizer2.GetLocalizedName("1413"),
+        Localizer2.GetLocalizedName("1414"),
+        Localizer2.GetLocalizedName("1415"),
+        Localizer2.GetLocalizedName("1416"),
+        Localizer2.GetLocalizedName("1417"),
+        Localizer2.GetLocalizedName("1418")
             };
         return SummaryTableBuilder.categoryNames;
     }

@@ -79,7 +79,8 @@ public class GraphTests
     [Fact]
     public void TickedSeriesFillTheChartItsStatisticsAndPrint()
     {
-        int previewButtons = -1;
+        int previewButtons = -1, treatmentRows = -1;
+        TimeSeriesTreatment treatment = null;
         MainWindow.Run(main =>
         {
             GigaChart graph = OpenRainfall(main, "R1", "R2");
@@ -101,6 +102,14 @@ public class GraphTests
             Assert.Contains("\tR1\tR2", figures);
             Assert.Contains("\t5\t7.5\r\n", figures);
 
+            // Data treatment, from the panel's options: the dialog's range check 0..5 on R2 (6 and 7.5 mm/hr at
+            // 2:00 and 3:00 each day) gives its records, 1:30 to 3:30 each day, to the panel's treatment and grid.
+            graph.ShowGraphTool(GraphToolsTypes.Audit);
+            var panel = (DataTreatment)typeof(GigaChart).GetField("treatmentPanel", Any).GetValue(graph);
+            MainWindow.Call(panel, "optionsPopupCommand_Click", null, null);
+            treatment = (TimeSeriesTreatment)typeof(DataTreatment).GetField("currentTreatment", Any).GetValue(panel);
+            treatmentRows = ((System.Data.DataTable)((DataGridView)typeof(DataTreatment).GetField("summaryGrid", Any).GetValue(panel)).DataSource)?.Rows.Count ?? -1;
+
             // Print: the page layout window opens with its print preview built, whose tool strip has
             // the program's print, page setup and copy buttons.
             MainWindow.Call(graph, "CommandSave_Click", null, null);
@@ -111,6 +120,14 @@ public class GraphTests
                 form.Close(); // Mono's page settings on a machine without a printer: the page isn't laid out here
                 return true;
             }
+            if (form is FormDataTreatment && form.Visible)
+            {
+                ((NCheckBox)MainWindow.Field(form, "chk2")).Checked = true;
+                ((Control)MainWindow.Field(form, "txtMinC")).Text = "0";
+                ((Control)MainWindow.Field(form, "txtMaxC")).Text = "5";
+                MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+                return true;
+            }
             if (!(form is FormTemplate) || !form.Visible || !form.Enabled) return form is FormTemplate || Passing(form);
             var preview = (CopyPrintPreviewDialog)typeof(FormTemplate).GetField("imageDialog", Any).GetValue(form);
             previewButtons = preview?.Controls.OfType<ToolStrip>().Single().Items.Count ?? 0;
@@ -118,6 +135,9 @@ public class GraphTests
             return true;
         });
         Assert.Equal(4, previewButtons);
+        Assert.StartsWith("R2 Rainfall", treatment.SeriesName);
+        Assert.Equal(3, treatment.Records.Count(r => r.Treatment == TreatmentType.SensorRange && r.StartTime.Hour == 1 && r.EndTime.Hour == 3));
+        Assert.Equal(3, treatmentRows);
     }
 
     [Fact]
