@@ -10,7 +10,8 @@ using PCSWMM;
 /// keys are found without regard to case and keep the order they were first written in. The file
 /// is read when the object is made and written again after each change, so several objects on
 /// the same file see each other's changes once made again. Lines starting with ';' are comments
-/// and are dropped when the file is written.
+/// and are dropped when the file is written; other lines before the first section (a project
+/// file's header) are kept and written first.
 /// </summary>
 public class IniFile
 {
@@ -22,6 +23,8 @@ public class IniFile
 	private const string DefaultsSection = "Defaults";
 
 	private readonly List<KeyValuePair<string, List<KeyValuePair<string, string>>>> sections = new List<KeyValuePair<string, List<KeyValuePair<string, string>>>>();
+
+	private readonly List<string> header = new List<string>();
 
 	public IniFile(string filePath)
 	{
@@ -246,6 +249,7 @@ public class IniFile
 	private void Load()
 	{
 		sections.Clear();
+		header.Clear();
 		if (string.IsNullOrEmpty(FilePath) || !File.Exists(FilePath)) return;
 		List<KeyValuePair<string, string>> entries = null;
 		foreach (string rawLine in File.ReadAllLines(FilePath, Encoding.Default))
@@ -263,7 +267,11 @@ public class IniFile
 				}
 				continue;
 			}
-			if (entries == null) continue;
+			if (entries == null)
+			{
+				header.Add(rawLine);
+				continue;
+			}
 			int equals = line.IndexOf('=');
 			string key = (equals < 0 ? line : line.Substring(0, equals)).Trim();
 			string value = equals < 0 ? string.Empty : line.Substring(equals + 1).Trim();
@@ -277,6 +285,7 @@ public class IniFile
 	private void Save()
 	{
 		StringBuilder text = new StringBuilder();
+		foreach (string line in header) text.Append(line).Append("\r\n");
 		foreach (KeyValuePair<string, List<KeyValuePair<string, string>>> section in sections)
 		{
 			text.Append('[').Append(section.Key).Append(']').Append("\r\n");

@@ -431,6 +431,7 @@ internal class ItemGrid : StyledGrid
 	internal void DeselectAll()
 	{
 		base.ClearSelection();
+		this.selectedRow = -1;
 	}
 
 	internal void SetRowSelected(int index, bool selected)

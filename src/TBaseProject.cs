@@ -301,6 +301,29 @@ namespace PCSWMM
 			return false;
 		}
 
+		/// <summary>Each object of a copy takes state from the object with the same ID and list of the source project.</summary>
+		internal void TakeStatesFrom(TBaseProject source)
+		{
+			for (int listIndex = 0; listIndex < Lists.Length; listIndex++)
+			{
+				if (Lists[listIndex] != null)
+				{
+					foreach (TObject item in Lists[listIndex].Values)
+					{
+						TEntity entity = item as TEntity;
+						if (entity != null)
+						{
+							if (source.Lists[listIndex].TryGetValue(item.ID, out TObject currentItem))
+							{
+								TEntity currentEntity = currentItem as TEntity;
+								if (currentEntity != null) entity.vmethod_3(currentEntity);
+							}
+						}
+					}
+				}
+			}
+		}
+
 		/// <summary>Processes the data lists after loading.</summary>
 		internal virtual void ProcessAllLists()
 		{

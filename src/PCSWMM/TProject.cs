@@ -3020,24 +3020,7 @@ namespace PCSWMM
                 TBaseProject currentProject = AppContext.MainForm.GetProject();
                 if (currentProject == null) return false;
 
-                for (int listIndex = 0; listIndex < loadedProject.Lists.Length; listIndex++)
-                {
-                    if (loadedProject.Lists[listIndex] != null)
-                    {
-                        foreach (TObject item in loadedProject.Lists[listIndex].Values)
-                        {
-                            TEntity entity = item as TEntity;
-                            if (entity != null)
-                            {
-                                if (currentProject.Lists[listIndex].TryGetValue(item.ID, out TObject currentItem))
-                                {
-                                    TEntity currentEntity = currentItem as TEntity;
-                                    if (currentEntity != null) entity.vmethod_3(currentEntity);
-                                }
-                            }
-                        }
-                    }
-                }
+                loadedProject.TakeStatesFrom(currentProject);
                 File.Delete(tempPath);
                 return true;
             }

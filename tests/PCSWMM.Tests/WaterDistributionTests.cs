@@ -18,9 +18,10 @@ public class WaterDistributionTests
 
     /// <summary>
     /// Opens the network in a new folder and runs it with F5, as the run command does; the run
-    /// window is left to run and the texts of the program's log windows are kept in <paramref name="logs"/>.
+    /// window is left to run and the texts of the program's log windows are kept in <paramref name="logs"/>;
+    /// <paramref name="onDialog"/> may take a dialog first.
     /// </summary>
-    private static void OpenAndRun(List<string> logs, Action<FormMain, string> job)
+    private static void OpenAndRun(List<string> logs, Action<FormMain, string> job, Func<Form, bool> onDialog = null)
     {
         string folder = Path.Combine(Path.GetTempPath(), "network-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
@@ -34,6 +35,7 @@ public class WaterDistributionTests
             job(main, input);
         }, null, dialog =>
         {
+            if (onDialog != null && onDialog(dialog)) return true;
             if (dialog is FormTextEditor) logs.Add(dialog.Text);
             return dialog is FormRunSWMM5;
         });
@@ -53,8 +55,14 @@ public class WaterDistributionTests
             Assert.True(pressure.Locations[1].EnsureLoaded());
             seen.Add(string.Join(",", pressure.Locations.Select(l => l.ID)) + " " + pressure.Locations[1].Value.Length);
             seen.Add(string.Join(",", flow.Locations.Select(l => l.ID)));
+            // Saved, closed and reopened, the project is a water-distribution project with its objects.
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, input));
+            main.OpenProject(input);
+            MainWindow.Pump(300);
+            seen.Add(main.IsEpanetEngine() + " " + string.Join(",", Enumerable.Range(0, 5).Select(i => main.GetEpanetProject()?.Lists[i].Count)));
         });
-        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1" }, seen);
+        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1", "True 4,1,1,4,1" }, seen);
         Assert.Empty(logs);
     }
 
@@ -63,6 +71,8 @@ public class WaterDistributionTests
     {
         var logs = new List<string>();
         var seen = new List<string>();
+        string tracing = null;
+        bool created = false;
         OpenAndRun(logs, (main, input) =>
         {
             // The map's result choices, as picked by their names for the junctions and the pipes.
@@ -71,6 +81,18 @@ public class WaterDistributionTests
             main.MapPanel.ApplyLayerChanges();
             foreach (LayerStyle style in new[] { main.ModelBridge.NodeStyle, main.ModelBridge.LinkStyle })
                 seen.Add($"{style.IsEnabled} {style.Expression} {style.SelectedFunction?.Type}");
+            // Source tracing scenarios created into a folder of the project's: the project stays open and saves.
+            tracing = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(input), "tracing")).FullName;
+            main.ShowSourceTracingDialog();
+            Assert.Equal("network, Source Tracing, R1.inp True True", string.Join(",", Directory.GetFiles(tracing, "*.inp").Select(Path.GetFileName)) + " " + (main.GetEpanetProject() != null) + " " + main.SaveProject());
+        }, dialog =>
+        {
+            if (!(dialog is FormSourceTracingScenarios) || created) return false;
+            created = true;
+            ((Control)MainWindow.Field(dialog, "txtDst")).Text = tracing;
+            // Clicked after the harness's tick, so the boxes the click opens are seen by the harness.
+            dialog.BeginInvoke((Action)(() => MainWindow.Call(dialog, "btnCreate_Click", dialog, EventArgs.Empty)));
+            return true;
         });
         Assert.Equal(new[] { "True TSPressure 9229", "True TSFlow 905" }, seen);
         Assert.Empty(logs);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -1179,6 +1180,27 @@ namespace PCSWMM.EPANET
             }
 
             return nodes_;
+        }
+
+        /// <summary>
+        /// Writes the network to a temporary input file and reads it back, as the stormwater project
+        /// does, and each reloaded object takes state from this project's object with the same ID.
+        /// </summary>
+        protected override bool TryLoadFromTempFile(out TBaseProject loadedProject)
+        {
+            string tempPath = Path.GetTempFileName();
+            loadedProject = null;
+            try
+            {
+                new InpFileWriter(this).ShouldSkipLine(tempPath);
+                InpFileLoader loader = new InpFileLoader(AppContext.MainForm);
+                loader.Load(tempPath, null);
+                loadedProject = loader.Project();
+                loadedProject.TakeStatesFrom(this);
+                File.Delete(tempPath);
+                return true;
+            }
+            catch { return false; }
         }
 
         internal override void ResetAll()
