@@ -361,7 +361,7 @@ internal class InflowImporter
         {
             tlink = formMain.GetProject().method_57<PCSWMM.TLink>(8, AppConstants.DisplayLabels()[5], nodeName);
             tlink.SetObjType(8);
-            formMain.GetProject().method_10(tlink);
+            formMain.GetProject().AddObject(tlink);
             tlink.Node1 = nodeName;
             // The conduit runs from the inflow node to the junction, so flow enters the junction.
             // This is the direction CollectUnusedNode checks for.

@@ -227,16 +227,16 @@ internal partial class MeshBuilder
 	}
 
 	/// <summary>
-	/// This selects the cells matching the step expression and merges them into one shape. A step
-	/// with no matching cells, or no merged result, is logged and skipped, and the other steps
-	/// continue.
+	/// This selects the cells matching the step's query (its SQL column, Filter) and merges them
+	/// into one shape. A step with no matching cells, or no merged result, is logged and skipped,
+	/// and the other steps continue.
 	/// </summary>
 	private void AddRiskmapArea(TGIS_LayerVector riskLayer, TGIS_LayerVector cellLayer, AnalysisStep step, bool splitParts, StringBuilder log)
 	{
-		string text = string.Format(Localizer2.GetLocalizedString("1946"), step.ZoneName, step.Sql);
+		string text = string.Format(Localizer2.GetLocalizedString("1946"), step.ZoneName, step.Filter);
 		try
 		{
-			List<long> shapeIds = VectorLayerExtensions.GetShapeIdsByExpression(cellLayer, step.Sql);
+			List<long> shapeIds = VectorLayerExtensions.GetShapeIdsByExpression(cellLayer, step.Filter);
 			if (shapeIds.Count == 0)
 			{
 				log.AppendLine(Localizer2.GetLocalizedString("6781") + " " + text + ":" + Localizer2.GetLocalizedString("1943"));
@@ -555,7 +555,7 @@ internal partial class MeshBuilder
 						}
 						if (this.Cells.Count > 0)
 						{
-							string seriesType = Localizer2.GetLocalizedString("906");
+							string seriesType = Localizer2.GetLocalizedName("906");
 							if (this.mainForm.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
 							{
 								options.FunctionKind = options.Format.GetOrAddFunction("General", seriesType, Localizer2.GetLocalizedString("1950"));
@@ -567,7 +567,7 @@ internal partial class MeshBuilder
 							options.FunctionKind.Locations.Clear();
 							if (includeDirection)
 							{
-								options.FallbackFunction = options.Format.GetOrAddFunction("General", Localizer2.GetLocalizedString("3878"), "rad");
+								options.FallbackFunction = options.Format.GetOrAddFunction("General", Localizer2.GetLocalizedName("3878"), "rad");
 								options.FallbackFunction.Locations.Clear();
 							}
 							this.mainForm.SetProgressBar(string.Format(Localizer2.GetLocalizedString("1948"), seriesType), this.Cells.Count);

@@ -171,7 +171,7 @@ internal partial class MeshBuilder
 		float reductionFactor = 0.67f;
 		try
 		{
-			if (!TryFindFunction(AppConstants.PrintMenuTitle, Localizer2.GetLocalizedString("906"), true, null, out var function))
+			if (!TryFindFunction(AppConstants.PrintMenuTitle, Localizer2.GetLocalizedName("906"), true, null, out var function))
 			{
 				return;
 			}
@@ -880,7 +880,7 @@ internal partial class MeshBuilder
 			return result;
 		}
 		FileType fileType = mainForm.GetContext().list_0[index];
-		string functionType = Localizer2.GetLocalizedString("906");
+		string functionType = Localizer2.GetLocalizedName("906");
 		fileType.TryFindFunction("General", functionType, out result);
 		return result;
 	}

@@ -65,7 +65,7 @@ internal partial class MeshBuilder
         if (shapeIds == null || shapeIds.Count == 0)
           return;
         FunctionType function;
-        if (!this.TryFindFunction(AppConstants.PrintMenuTitle, Localizer2.GetLocalizedString("906"), true, (StringBuilder) null, out function))
+        if (!this.TryFindFunction(AppConstants.PrintMenuTitle, Localizer2.GetLocalizedName("906"), true, (StringBuilder) null, out function))
           return;
         // Maps each time-series location ID to its position in function.Locations, ignoring case.
         // A duplicate ID makes Add throw, and the outer catch then shows an error dialog and stops

@@ -109,6 +109,12 @@ namespace PCSWMM
             return shape;
         }
 
+        /// <summary>A link made without its type (new TLink()) gets the arrays of the type it is given.</summary>
+        protected override void OnObjTypeChanged()
+        {
+            InitializeData();
+        }
+
         /// <summary>
         /// Data is sized from the field catalog of each link type. UncertainData sizes are fixed
         /// per type. An unknown ObjType leaves both arrays unset.

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using PCSWMM;
 using PCSWMM.Enums;
 using TatukGIS.NDK;
 using Xunit;
@@ -58,28 +59,75 @@ public class GisToolSweepTests
     }
 
     [Fact]
-    public void CreateMeshMakesACellAndAJunctionForEachPoint()
+    public void CreateMeshMakesACellAndAJunctionForEachPointAndTheTwoDToolsWorkOnIt()
     {
         // 2D on through the setup window (a square boundary of 280 m, an empty point layer, a
-        // DEM), points generated at a resolution of 20, then the mesh made from them.
+        // DEM, an inflow line), points generated at a resolution of 20, then the mesh made from
+        // them; then on the mesh: the inflows applied twice, the run, hydrographs from the cells,
+        // and a risk map of two zones.
         string inp = MainWindow.WriteInput("mesh");
+        File.WriteAllText(inp, File.ReadAllText(inp).Replace("CMS\r\n", "CMS\r\nSTART_DATE 01/01/2024\r\nEND_DATE 01/01/2024\r\nEND_TIME 01:00:00\r\n" +
+            "REPORT_STEP 00:15:00\r\n") + "\r\n[TIMESERIES]\r\nTS1 0:00 1\r\nTS1 1:00 0\r\n");
         string folder = Path.GetDirectoryName(inp);
         string dem = WriteTile(folder, "dem", 0, 100, 30, 30);
         string boundary = WriteShp(folder, "boundary", TGIS_ShapeType.Polygon, 10, 10, 10, 290, 290, 290, 290, 10, 10, 10);
         string nodes = WriteShp(folder, "nodes2d", TGIS_ShapeType.Point);
-        int points = 0, cells = 0, junctions = 0;
+        string inflow = WriteShp(folder, "inflow", TGIS_ShapeType.Arc, 95, 152, 145, 152);
+        string risk = WriteShp(folder, "risk", TGIS_ShapeType.Polygon);
+        int points = 0, cells = 0, junctions = 0, errors = -1, inflowLinks = 0, riskRows = 0;
+        var inflows = new List<string>();
+        var hydrographs = new List<FunctionType>();
+        var zones = new List<double[]>();
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
-            main.AddLayers(new List<string> { dem, boundary, nodes });
+            main.AddLayers(new List<string> { dem, boundary, nodes, inflow, risk });
             MainWindow.Pump(300);
             main.RunTool(TToolsType.GeneratePoints);
             main.RunTool(TToolsType.GeneratePoints);
             points = ((TGIS_LayerVector)main.GisViewer.Get("nodes2d")).Items.Count;
             main.RunTool(TToolsType.CreateMesh);
             MainWindow.Pump(500);
-            cells = ((TGIS_LayerVector)main.GisViewer.Get("2D cells")).Items.Count;
+            var cellLayer = (TGIS_LayerVector)main.GisViewer.Get("2D cells");
+            cells = cellLayer.Items.Count;
             junctions = ((TGIS_LayerVector)main.GisViewer.Get("Junctions")).Items.Count;
+
+            // The inflow line's series and base flow, applied twice: each crossed cell's junction gets
+            // one inflow node (its share of the series and base flow) and one dummy conduit to it.
+            TGIS_Shape line = ((TGIS_LayerVector)main.GisViewer.Get("inflow")).GetShape(1).MakeEditable();
+            line.SetField(MeshBuilder.TimeSeriesFieldName, "TS1");
+            line.SetField(MeshBuilder.BaseFlowFieldName, 2.0);
+            main.RunTool(TToolsType.Inflow2D);
+            main.RunTool(TToolsType.Inflow2D);
+            errors = (int)MainWindow.Field(InflowImporter.GetInstance(), "errorCount");
+            var project = main.GetProject();
+            foreach (PCSWMM.TNode node in project.Lists[4].Values.OfType<PCSWMM.TNode>().Where(n => n.ID.EndsWith("_inflow")))
+            {
+                TGIS_Shape shape = node.GetShape();
+                inflows.Add(string.Join(" ", node.Links.Count, node.Links.Select(l => l.Data?[4] + " " + (main.gclass27_0.FindShapeInLayer(5, l.ID) != null)).FirstOrDefault(),
+                    shape?.GetField(MeshBuilder.TimeSeriesFieldName), Convert.ToDouble(shape?.GetField(FieldCatalog.smethod_32()[0].string_1) ?? 0.0) > 0));
+            }
+            inflowLinks = project.Lists[8].Values.Count(l => l.Data?[4] == "2D_In");
+
+            // The run, then the hydrographs of the cells (the task dialog's third choice).
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            MainWindow.Pump(500);
+            main.RunTool(TToolsType.HydrographTS);
+            hydrographs.AddRange(main.GetContext().FindFile(main.projectFile.GetScenarioTsbPath(cellLayer.Path))?.Fns ?? new List<FunctionType>());
+
+            // Peak depths of 0, 0.4 and 0.8 m in turn, then a zone of each query: each covers the
+            // cells its query selects.
+            foreach (TGIS_Shape cell in cellLayer.Items.Cast<TGIS_Shape>().ToList())
+                cell.MakeEditable().SetField("MaxDepth", cell.Uid % 3 * 0.4);
+            main.RunTool(TToolsType.Riskmap);
+            var riskLayer = (TGIS_LayerVector)main.GisViewer.Get("risk");
+            riskRows = riskLayer.Items.Count;
+            foreach (var zone in new[] { ("Shallow", "MaxDepth > 0 AND MaxDepth <= 0.5"), ("Deep", "MaxDepth > 0.5") })
+                zones.Add(new[]
+                {
+                    riskLayer.Loop(TGIS_Utils.GisWholeWorld(), $"Name = '{zone.Item1}'").Cast<TGIS_Shape>().Sum(s => s.Area()),
+                    cellLayer.Loop(TGIS_Utils.GisWholeWorld(), zone.Item2).Cast<TGIS_Shape>().Sum(s => s.Area()),
+                });
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
@@ -90,7 +138,15 @@ public class GisToolSweepTests
                 yes?.PerformClick();
                 return yes != null;
             }
-            if (!(form is Form2DSetup || form is Form2DPoints || form is Form2DMesh))
+            if (form is FormRunSWMM5)
+                return true;
+            if (form.GetType() == typeof(Form))
+            {
+                // The task dialogs' last choice: go on with the run (its 2D checks), the hydrographs of the cells.
+                Controls(form).OfType<FlowLayoutPanel>().Single(p => p.FlowDirection == FlowDirection.TopDown).Controls.Cast<Button>().Last().PerformClick();
+                return true;
+            }
+            if (!(form is Form2DSetup || form is Form2DPoints || form is Form2DMesh || form is FormApplyInflow || form is FormRiskmap))
                 return false;
             if (form.Tag == null)
             {
@@ -101,12 +157,26 @@ public class GisToolSweepTests
                     MainWindow.Call(MainWindow.Field(form, "cmbBoundary"), "DisplayText", "boundary");
                     MainWindow.Call(MainWindow.Field(form, "cmbPoints"), "DisplayText", "nodes2d");
                     MainWindow.Call(MainWindow.Field(form, "cmbDEM"), "DisplayText", "dem");
+                    MainWindow.Call(MainWindow.Field(form, "cmbInflow"), "DisplayText", "inflow");
                 }
                 if (form is Form2DPoints)
                     ((TGIS_LayerVector)AppContext.MainForm.GisViewer.Get("boundary")).GetShape(1).MakeEditable().SetField("Resolution", 20.0);
+                string ok = form is FormApplyInflow ? "btnApply_Click" : form is FormRiskmap ? "btnCreate_Click" : "btnOK_Click";
+                if (form is FormRiskmap)
+                {
+                    // Each zone's description is no query: the zone is drawn from its SQL column.
+                    MainWindow.Call(MainWindow.Field(form, "cmbRiskmap"), "DisplayText", "risk");
+                    var grid = (DataGridView)MainWindow.Field(form, "grid");
+                    foreach (var (row, name, description, sql) in new[] { (0, "Shallow", "wet cells", "MaxDepth > 0 AND MaxDepth <= 0.5"), (1, "Deep", "deep cells", "MaxDepth > 0.5") })
+                    {
+                        grid.Rows[row].Cells[2].Value = name;
+                        grid.Rows[row].Cells[3].Value = description;
+                        grid.Rows[row].Cells[4].Value = sql;
+                    }
+                }
                 form.BeginInvoke((Action)(() =>
                 {
-                    MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty);
+                    MainWindow.Call(form, ok, form, EventArgs.Empty);
                     form.Close();
                 }));
             }
@@ -116,6 +186,15 @@ public class GisToolSweepTests
         Assert.Equal(240, points);
         Assert.Equal(points, cells);
         Assert.Equal(1 + points, junctions);
+        Assert.Equal(0, errors);
+        Assert.NotEmpty(inflows);
+        Assert.All(inflows, i => Assert.Equal("1 2D_In True TS1 True", i));
+        Assert.Equal(inflows.Count, inflowLinks);
+        // Depth, volume, velocity and direction of each cell.
+        Assert.Equal(4, hydrographs.Select(f => f.Type).Distinct().Count());
+        Assert.All(hydrographs, f => Assert.Equal(cells, f.Locations.Count));
+        Assert.Equal(2, riskRows);
+        Assert.All(zones, z => Assert.Equal(z[1], z[0], 3));
     }
 
     [Fact]
