@@ -143,6 +143,8 @@ public partial class GISTable : UserControl
         this.RestoreCellValue(rowIndex, columnIndex);
         return false;
       }
+      if (refreshViews)
+        this.mainForm.RefreshStatusSafe(true);
     }
     else if (this.mainForm.GetProject() != null && !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId) && this.tgis_Layer_0 == null)
     {
@@ -152,6 +154,9 @@ public partial class GISTable : UserControl
         this.RestoreCellValue(rowIndex, columnIndex);
         return false;
       }
+      // The edit marks the project unsaved, as the layer branch below does.
+      if (refreshViews)
+        this.mainForm.RefreshStatusSafe(true);
     }
     else
     {

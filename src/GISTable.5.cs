@@ -1222,7 +1222,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 
     /// <summary>
     /// Replaces the column whose header matches columnName with a combo column of the given items,
-    /// keeping its visibility and binding. The grid is rebuilt only if a column was replaced.
+    /// keeping its visibility, value type and binding. The grid is rebuilt only if a column was
+    /// replaced.
     /// </summary>
     private void ApplyComboColumns(string columnName, string[] items)
     {
@@ -1248,6 +1249,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     DataGridViewComboBoxColumn dataGridViewComboBoxColumn = CreateComboColumn(headerText, headerText, array);
                     dataGridViewComboBoxColumn.DataPropertyName = headerText;
                     dataGridViewComboBoxColumn.Visible = dataGridViewColumn.Visible;
+                    dataGridViewComboBoxColumn.ValueType = dataGridViewColumn.ValueType;
                     dataGridViewColumn = dataGridViewComboBoxColumn;
                     flag = true;
                 }

@@ -206,8 +206,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		FavoriteTable favorite;
 		string text = this.baseViewName;
 		// Only these table ids keep a separate view state per tab; the tab's text is added to the
-		// key.
-		if (this.currentLayer == null && this.tabControl.Visible && this.tabControl.SelectedTab != null && (this.currentTableId == 27 || this.currentTableId == 23 || this.currentTableId == 32 || this.currentTableId == 36))
+		// key. The curve tabs (14-21) too: the pump tab's type column would stay hidden in a
+		// state made on another tab.
+		if (this.currentLayer == null && this.tabControl.Visible && this.tabControl.SelectedTab != null && (this.currentTableId == 27 || this.currentTableId == 23 || this.currentTableId == 32 || this.currentTableId == 36 || (this.currentTableId >= 14 && this.currentTableId <= 21)))
 		{
 			text = text + "-" + this.tabControl.SelectedTab.Text;
 		}
@@ -453,6 +454,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		this.lid = null;
 		this.selectedStreet = null;
 		this.inlet = null;
+		this.curve = null;
 		if (objectName != null && objectName.Trim().Length != 0)
 		{
 			objectName = objectName.Trim();
@@ -490,6 +492,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 				return;
 			case 36:
 				this.inlet = this.mainForm.GetProject().FindInlet(objectName);
+				return;
+			case 14: case 15: case 16: case 17: case 18: case 19: case 20: case 21:
+				this.curve = this.mainForm.GetProject().FindCurve(this.currentTableId, objectName);
 				return;
 			}
 		}

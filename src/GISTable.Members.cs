@@ -530,6 +530,23 @@ public partial class GISTable
         TBaseProject project = this.mainForm.GetEpanetProject();
         string id = this.grid.Rows[rowIndex].Cells[0].Value?.ToString();
         TObject target = null;
+        if (project != null && this.currentTableId == 13)
+        {
+            // A demand row carries its demand in the key column; the junction's own demand and
+            // pattern follow its first demand.
+            error = null;
+            PCSWMM.EPANET.TDemand demand = this.grid.Rows[rowIndex].Cells[0].Value as PCSWMM.EPANET.TDemand;
+            PCSWMM.EPANET.TJunc junction = demand == null || columnIndex == 0 ? null : this.mainForm.GetEpanetProject().FindJunction(demand.JunName);
+            if (junction == null)
+            {
+                return false;
+            }
+            this.grid.Rows[rowIndex].Cells[columnIndex].Value = text;
+            demand.ReadFromRow(this.grid.Rows[rowIndex], this.grid.Columns[1].Name, this.grid.Columns[2].Name, this.grid.Columns[3].Name);
+            junction.SyncDataFromDemands();
+            junction.IsChanged = true;
+            return true;
+        }
         if (project != null && id != null && this.contextObject != null && columnIndex == 0)
         {
             // An edited ID cell holds the new name already, so the object is found by the old one.
@@ -557,6 +574,7 @@ public partial class GISTable
             case 32: return this.lid;
             case 35: return this.selectedStreet;
             case 36: return this.inlet;
+            case 14: case 15: case 16: case 17: case 18: case 19: case 20: case 21: return this.curve;
             default: return null;
         }
     }
@@ -564,9 +582,9 @@ public partial class GISTable
     /// <summary>
     /// The ID column renames the object (the name must be new and not blank) and updates the
     /// references to it. Any other column is written into the object: the tables with their own
-    /// row builder read the whole row back, the rain gage and aquifer tables go through
-    /// SwmmFieldWriter, a comment column sets Comment, and the other tables keep one Data slot per
-    /// column, in column order.
+    /// row builder read the whole row back, the rain gage, aquifer and snow-pack tables go through
+    /// SwmmFieldWriter, a pump curve's type column sets its type, a comment column sets Comment,
+    /// and the other tables keep one Data slot per column, in column order.
     /// </summary>
     private bool WriteCell(TBaseProject project, TObject target, int rowIndex, int columnIndex, ref string text, bool showMessages, out string error)
     {
@@ -618,6 +636,26 @@ public partial class GISTable
                     break;
                 case 28 when target is TAquifer aquiferItem:
                     written = SwmmFieldWriter.SetAquiferField(aquiferItem, columnIndex, text);
+                    break;
+                case 31 when target is TSnowpack snowpack:
+                {
+                    // Column 1 is the plowable fraction (the plowable line's eighth value), then six
+                    // plowable, seven impervious, seven pervious and seven removal columns; a line's
+                    // values start at its third field.
+                    int ordinal = this.dataTable.Columns[columnName].Ordinal;
+                    int surface = ordinal < 8 ? 0 : (ordinal - 1) / 7;
+                    written = surface < 4 && SwmmFieldWriter.SetSnowpackField(snowpack, FieldCatalog.string_73[surface], ordinal == 1 ? 8 : surface == 0 ? ordinal : ordinal - 7 * surface + 1, text);
+                    break;
+                }
+                case 16 when columnName == GetApplyCaption() && target is TCurve pumpCurve:
+                    // The pump type is written as the curve editor writes it, e.g. TYPE3 as Pump3.
+                    int code = Array.IndexOf(FormCurve.PumpTypeNames, text);
+                    written = code >= 0;
+                    if (written)
+                    {
+                        pumpCurve.CurveCode = code;
+                        pumpCurve.CurveType = FormCurve.CurveKindNames[2] + (code + 1);
+                    }
                     break;
                 default:
                     System.Reflection.FieldInfo comment = target.GetType().GetField("Comment");

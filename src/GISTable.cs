@@ -383,6 +383,7 @@ public partial class GISTable: System.Windows.Forms.UserControl, ITabHost, IList
     private TAquifer aquifer;
     private TRaingage raingage;
     private TSnowpack selectedSnowpack;
+    private TCurve curve;
     private TPollutant pollutant;
     private TPattern pattern;
     private TStreet selectedStreet;

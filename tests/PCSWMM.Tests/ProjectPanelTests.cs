@@ -63,13 +63,7 @@ public class ProjectPanelTests
     [Fact]
     public void PanelTableIconsShowTheirRows()
     {
-        string inp = MainWindow.WriteInput("panel-tables");
-        File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n[SUBCATCHMENTS]\r\nS1 RG1 J1 10 25 500 0.5 0\r\n\r\n" +
-            "[TRANSECTS]\r\nNC 0.015 0.015 0.015\r\nX1 T1 3 0 20 0 0 0 0 0 0\r\nGR 10 0 0 10 10 20\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
-            "[LANDUSES]\r\nResidential 0 0 0\r\n\r\n[CURVES]\r\nCC1 Control 0 0\r\nCC1 1 1\r\nPC1 Pump1 0 0\r\nPC1 1 1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n\r\n" +
-            "[PATTERNS]\r\nP1 MONTHLY 1 1 1 1 1 1 1 1 1 1 1 1\r\n\r\n[AQUIFERS]\r\nA1 0.5 0.15 0.30 0.1 12 15.0 0.35 14.0 0.002 0.0 3.5 0.40\r\n\r\n" +
-            "[SNOWPACKS]\r\nSP1 PLOWABLE 0.001 0.002 32 0.10 0.00 0.00 0.3\r\nSP1 IMPERVIOUS 0.001 0.002 32 0.10 0.00 0.00 0.00\r\nSP1 PERVIOUS 0.001 0.002 32 0.10 0.00 0.00 0.00\r\n\r\n" +
-            "[LID_CONTROLS]\r\nLID1 BC\r\nLID1 SURFACE 6 0.1 0.1 1 5\r\nLID1 SOIL 12 0.5 0.2 0.1 0.5 10 3.5\r\nLID1 STORAGE 12 0.75 0.5 0\r\nLID1 DRAIN 0 0.5 6 6\r\n\r\n[SYMBOLS]\r\nRG1 50 50\r\n");
+        string inp = WriteTables("panel-tables");
         var shown = new List<string>();
         var viewed = new List<string>();
         MainWindow.Run(main =>
@@ -130,6 +124,91 @@ public class ProjectPanelTests
         // packs, LIDs (on the tab last shown) and curves.
         Assert.Equal(new[] { "2:1:50", "28:1:0.5", "31:1:0.3", "32:1:", "32:1:6", "24:1:", "26:1:MG/L", "27:1:", "14:1:", "16:1::6:True", "22:1:", "23:1:" }, shown);
         Assert.Equal(new[] { "Subcatchments:1", "28:1:0.5", "31:1:0.3", "32:1:6", "14:1:" }, viewed);
+    }
+
+    [Fact]
+    public void TableEditsReachTheSavedFile()
+    {
+        string inp = WriteTables("panel-edits");
+        string network = Path.Combine(Path.GetDirectoryName(inp), "network.inp");
+        File.WriteAllText(network, "[TITLE]\r\nnetwork\r\n\r\n[JUNCTIONS]\r\nJ0 12 0\r\nJ1 10 5\r\n\r\n[DEMANDS]\r\nJ1 5\r\nJ1 2\r\n\r\n[RESERVOIRS]\r\nR1 50\r\n\r\n" +
+            "[PIPES]\r\nP1 R1 J0 100 200 100 0 Open\r\nP2 J0 J1 100 150 100 0 Open\r\n\r\n[OPTIONS]\r\nUNITS LPS\r\n\r\n[COORDINATES]\r\nJ0 0 0\r\nJ1 100 0\r\nR1 -100 0\r\n\r\n[END]\r\n");
+        var unsaved = new List<bool>();
+        MainWindow.Run(main =>
+        {
+            // A table opened from its icon in the project panel, on one of its tabs; a value typed
+            // (or chosen) into a row's cell, as a user does.
+            void Edit(int tableId, int tab, int column, string text, int row = 0)
+            {
+                NGalleryPanel gallery = main.ProjectCtrl.GalleryPanel;
+                foreach (TableGalleryItem item in gallery.Items.OfType<TableGalleryItem>().Where(i => i.ShowTableIcon).ToList())
+                {
+                    if (main.GIStable.currentTableId == tableId)
+                        break;
+                    Cursor.Position = gallery.PointToScreen(new Point(item.IconBounds.X + item.IconBounds.Width / 2, item.IconBounds.Y + item.IconBounds.Height / 2));
+                    MainWindow.Call(gallery, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, item.IconBounds.X + 5, item.IconBounds.Y + 5, 0));
+                    MainWindow.Pump(200);
+                    MainWindow.Call(main.ProjectCtrl, "GalleryPanel_ItemClick", gallery, new NGalleryItemEventArgs(item));
+                    MainWindow.Pump(300);
+                }
+                if (tab > 0)
+                    ((Control4)MainWindow.Field(main.GIStable, "tabControl")).SelectedIndex = tab;
+                MainWindow.Pump(300);
+                DataGridView grid = main.GIStable.grid;
+                grid.CurrentCell = grid[column, row];
+                grid.BeginEdit(true);
+                if (grid.EditingControl is ComboBox combo)
+                    combo.SelectedItem = text;
+                else
+                    grid.EditingControl.Text = text;
+                grid.EndEdit();
+                unsaved.Add(main.HasUnsavedChanges());
+            }
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            Edit(28, 0, 1, "0.45");
+            Assert.True(main.SaveProject());
+            Edit(32, 1, 1, "7");
+            Assert.True(main.SaveProject());
+            Edit(27, 0, 2, "7");
+            Edit(14, 0, 1, "Gate");
+            Edit(14, 2, 3, "TYPE3");
+            Edit(31, 0, 1, "0.35");
+            Edit(31, 0, 2, "0.0015");
+            Assert.True(main.SaveProject());
+            main.CloseProjectInternal(false, false, false, false, true, null);
+            // The water-distribution demand table: J1's second demand, saved with no error box.
+            main.OpenProject(network);
+            MainWindow.Pump(1000);
+            Edit(13, 0, 1, "3.5", 2);
+            Assert.True(main.SaveProject());
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        });
+        string saved = File.ReadAllText(inp).Replace("\r", "");
+        string demands = File.ReadAllText(network).Replace("\r", "");
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        // Each edit marks the project unsaved (the aquifer and LID edits each saved on their own).
+        Assert.Equal(Enumerable.Repeat(true, 8), unsaved);
+        Assert.Matches(@"\nA1\s+0.45\s+0.15\s", saved);
+        Assert.Matches(@"\nLID1\s+SURFACE\s+7\s+0.1\s", saved);
+        Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
+        Assert.Matches(@"\n;Gate\nCC1\s+Control\s", saved);
+        Assert.Matches(@"\nPC1\s+Pump3\s", saved);
+        Assert.Matches(@"\nSP1\s+PLOWABLE\s+0.0015\s+0.002\s+32\s+0.10\s+0.00\s+0.00\s+0.35\s", saved);
+        Assert.Matches(@"\[DEMANDS\][^\[]*\nJ1\s+5\s+\nJ1\s+3.5\s", demands);
+    }
+
+    /// <summary>An input file with one object in each table of the project panel.</summary>
+    private static string WriteTables(string name)
+    {
+        string inp = MainWindow.WriteInput(name);
+        File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n[SUBCATCHMENTS]\r\nS1 RG1 J1 10 25 500 0.5 0\r\n\r\n" +
+            "[TRANSECTS]\r\nNC 0.015 0.015 0.015\r\nX1 T1 3 0 20 0 0 0 0 0 0\r\nGR 10 0 0 10 10 20\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
+            "[LANDUSES]\r\nResidential 0 0 0\r\n\r\n[CURVES]\r\nCC1 Control 0 0\r\nCC1 1 1\r\nPC1 Pump1 0 0\r\nPC1 1 1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n\r\n" +
+            "[PATTERNS]\r\nP1 MONTHLY 1 1 1 1 1 1 1 1 1 1 1 1\r\n\r\n[AQUIFERS]\r\nA1 0.5 0.15 0.30 0.1 12 15.0 0.35 14.0 0.002 0.0 3.5 0.40\r\n\r\n" +
+            "[SNOWPACKS]\r\nSP1 PLOWABLE 0.001 0.002 32 0.10 0.00 0.00 0.3\r\nSP1 IMPERVIOUS 0.001 0.002 32 0.10 0.00 0.00 0.00\r\nSP1 PERVIOUS 0.001 0.002 32 0.10 0.00 0.00 0.00\r\n\r\n" +
+            "[LID_CONTROLS]\r\nLID1 BC\r\nLID1 SURFACE 6 0.1 0.1 1 5\r\nLID1 SOIL 12 0.5 0.2 0.1 0.5 10 3.5\r\nLID1 STORAGE 12 0.75 0.5 0\r\nLID1 DRAIN 0 0.5 6 6\r\n\r\n[SYMBOLS]\r\nRG1 50 50\r\n");
+        return inp;
     }
 
     /// <summary>The table's id, its row count and its first row's second value.</summary>
