@@ -240,8 +240,9 @@ public class Form2DRaster : HelpAwareForm {
             // This count is taken before the aggregated pairs are appended, so they fall outside
             // it.
             rasterTypeCount = state.Items.Count;
-            // Aggregated pairs are offered only when this string does not start with "Mass ".
-            if (!(formMain.ModelBridge.gclass313_4.string_1.StartsWith("Mass "))) {
+            // Aggregated pairs are offered only when this string does not start with "Mass ". The
+            // cell style's label is null until a 2D animation attribute is chosen.
+            if (!((formMain.ModelBridge.gclass313_4.string_1 ?? string.Empty).StartsWith("Mass "))) {
                 string aggregateStatic = Localizer2.GetLocalizedString("5305") + AppConstants.WordSpacing();
                 // This takes every second entry starting at index 3, i.e. 3, 5, 7 and so on.
                 for (int i = 3; i < formMain.MapPanel.gclass38_10.Length; i += 2) {

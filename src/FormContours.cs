@@ -70,35 +70,35 @@ public class FormContours : HelpAwareForm
   internal static string GetMaxDepthField()
   {
     if (strMaxDepth == null)
-      strMaxDepth = Localizer2.GetLocalizedString("1788");
+      strMaxDepth = Localizer2.GetLocalizedName("1788");
     return strMaxDepth;
   }
 
   internal static string GetDepthField()
   {
     if (strDepth == null)
-      strDepth = Localizer2.GetLocalizedString("458");
+      strDepth = Localizer2.GetLocalizedName("458");
     return strDepth;
   }
 
   internal static string GetVelocityField()
   {
     if (strVelocity == null)
-      strVelocity = Localizer2.GetLocalizedString("906");
+      strVelocity = Localizer2.GetLocalizedName("906");
     return strVelocity;
   }
 
   internal static string GetWseField()
   {
     if (strWSE == null)
-      strWSE = Localizer2.GetLocalizedString("8509");
+      strWSE = Localizer2.GetLocalizedName("8509");
     return strWSE;
   }
 
   internal static string GetMaxWseField()
   {
     if (strMaxWSE == null)
-      strMaxWSE = Localizer2.GetLocalizedString("8510");
+      strMaxWSE = Localizer2.GetLocalizedName("8510");
     return strMaxWSE;
   }
 
@@ -223,14 +223,14 @@ public class FormContours : HelpAwareForm
 
     AppHelpers.ResizeCheckAndRadioButtons(this);
 
-    // Only named vector layers with a path, a default shape type of Arc, and not a cell layer are
-    // offered as contour targets.
+    // Only named vector layers with a path, a default shape type of Polygon (the contour script
+    // writes polygons), and not a cell layer are offered as contour targets.
     int num1 = this.formMain.viewerWnd.Items.Count - 1;
     int i = 0;
     while (i <= num1)
     {
       TGIS_LayerVector layerVector = this.formMain.viewerWnd.Items[i] as TGIS_LayerVector;
-      if (layerVector != null && !string.IsNullOrEmpty(layerVector.Path) && !VectorLayerExtensions.IsCellLayerType(layerVector) && layerVector.DefaultShapeType == TGIS_ShapeType.Arc)
+      if (layerVector != null && !string.IsNullOrEmpty(layerVector.Path) && !VectorLayerExtensions.IsCellLayerType(layerVector) && layerVector.DefaultShapeType == TGIS_ShapeType.Polygon)
         this.cmbContour.items.Add(layerVector.Name);
       checked { i++; }
     }
@@ -276,7 +276,7 @@ public class FormContours : HelpAwareForm
   {
     string str = "Contours";
     TGIS_LayerVector newLayer;
-    if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, str, Localizer2.GetLocalizedString("1797"), out newLayer, true))
+    if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Polygon, str, Localizer2.GetLocalizedString("1797"), out newLayer, true))
     {
       // A new contour layer is drawn in sienna and is selected right away as the last item.
       newLayer.Params.Line.Color = ConversionExtensions.ToTatukColor(Color.Sienna);
@@ -289,7 +289,7 @@ public class FormContours : HelpAwareForm
   {
     string strLegendArguments = Localizer2.GetLocalizedString("1798");
     string strFileFilter = Localizer2.GetLocalizedString("1799");
-    Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Arc, strLegendArguments, strFileFilter, cmbContour);
+    Form2DSetup.ChooseLayerFile(TGIS_ShapeType.Polygon, strLegendArguments, strFileFilter, cmbContour);
   }
 
   private void btnCreate_Click(object sender, EventArgs e)

@@ -258,7 +258,7 @@ public class FormLineTimeseries : HelpAwareForm
     // ******************************************************************************************
     private Dictionary<string, int> GetExcludedTypes()
     {
-        string[] types = new string[] { AppConstants.ConnectionLabel, AppConstants.RemoveLabel, Localizer2.GetLocalizedString("1828"), Localizer2.GetLocalizedString("1452"), Localizer2.GetLocalizedString("2202") };
+        string[] types = new string[] { AppConstants.ConnectionLabel, AppConstants.RemoveLabel, Localizer2.GetLocalizedName("1828"), Localizer2.GetLocalizedName("1452"), Localizer2.GetLocalizedName("2202") };
         Dictionary<string, int> strs = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         for (int i = 0; i < types.Length; i++)
         {

@@ -398,7 +398,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
             UpdateFunctionItems(subcatchmentStyle);
 
-            if (!string.IsNullOrEmpty(subcatchmentName) || AppHelpers.EqualsIgnoreCaseTrimmed(subcatchmentName, FormMain.InfoCaption()))
+            if (!string.IsNullOrEmpty(subcatchmentName) || AppHelpers.EqualsIgnoreCaseTrimmed(subcatchmentName, Localizer2.GetLocalizedName("202")))
             {
                 if (TryAssignField(subcatchmentName, SubcatchmentItems, subcatchmentStyle))
                 {
@@ -410,7 +410,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 }
             }
 
-            if (!string.IsNullOrEmpty(nodeName) || AppHelpers.EqualsIgnoreCaseTrimmed(nodeName, FormMain.InfoCaption()))
+            if (!string.IsNullOrEmpty(nodeName) || AppHelpers.EqualsIgnoreCaseTrimmed(nodeName, Localizer2.GetLocalizedName("202")))
             {
                 if (TryAssignField(nodeName, NodeItems, nodeStyle))
                 {
@@ -422,7 +422,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 }
             }
 
-            if (!string.IsNullOrEmpty(linkName) || AppHelpers.EqualsIgnoreCaseTrimmed(linkName, FormMain.InfoCaption()))
+            if (!string.IsNullOrEmpty(linkName) || AppHelpers.EqualsIgnoreCaseTrimmed(linkName, Localizer2.GetLocalizedName("202")))
             {
                 if (TryAssignField(linkName, LinkItems, linkStyle))
                 {
@@ -459,7 +459,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     flag6 = true;
                 }
 
-                if (!string.IsNullOrEmpty(cellName) || AppHelpers.EqualsIgnoreCaseTrimmed(cellName, FormMain.InfoCaption()))
+                if (!string.IsNullOrEmpty(cellName) || AppHelpers.EqualsIgnoreCaseTrimmed(cellName, Localizer2.GetLocalizedName("202")))
                 {
                     if (TryAssignField(cellName, CellItems, cellStyle))
                     {

@@ -800,14 +800,20 @@ public partial class MapControl
 	}
 
 	/// <summary>
-	/// The colour presets the result styles are matched against by name; the only one the code names
-	/// is the light-blue-to-red ramp, which is also the fallback of FindStyleByName.
+	/// The colour presets the result styles are matched against by name; the light-blue-to-red ramp
+	/// is the fallback of FindStyleByName. The 2D render views take presets by index: 2 for the
+	/// blue and green ramps (they set its colours), 4 for elevation and 5 for depth.
 	/// </summary>
 	private void ResetStyleDefaults()
 	{
 		tracedPointSequences = new List<LayerStyle>
 		{
-			new LayerStyle("LBR_Two", Color.FromArgb(128, 214, 255), Color.FromArgb(0, 0, 255), Color.FromArgb(255, 0, 0))
+			new LayerStyle("LBR_Two", Color.FromArgb(128, 214, 255), Color.FromArgb(0, 0, 255), Color.FromArgb(255, 0, 0)),
+			new LayerStyle("GYR", Color.Green, Color.Yellow, Color.Red),
+			new LayerStyle("LBDB", Color.LightBlue, Color.DarkBlue),
+			new LayerStyle("WR", Color.White, Color.Red),
+			new LayerStyle("GYB", Color.FromArgb(0, 128, 0), Color.FromArgb(255, 255, 128), Color.FromArgb(153, 102, 51)),
+			new LayerStyle("CB", Color.FromArgb(204, 236, 255), Color.FromArgb(0, 0, 160))
 		};
 	}
 

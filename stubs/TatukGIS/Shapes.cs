@@ -679,6 +679,11 @@ namespace TatukGIS.NDK
 			{
 				return double.MaxValue;
 			}
+			// Shapes whose segments cross are at no distance, whatever their vertices' distances.
+			if (GetCrossings(other).Count > 0)
+			{
+				return 0.0;
+			}
 			double best = double.MaxValue;
 			foreach (List<TGIS_Point3D> part in other.parts)
 			{

@@ -14,7 +14,7 @@ using Xunit;
 /// <summary>
 /// Jobs whose code uses an absent localized text as a key or a filter, or cuts its last character:
 /// validation's ranges, the graph's duration/exceedance tool, the map's Open Layer popup, 2D setup
-/// with no layer chosen and a grid layer's Save As.
+/// with no layer chosen, a grid layer's Save As and the 2D contours' field.
 /// </summary>
 public class AbsentTextTests
 {
@@ -122,5 +122,73 @@ public class AbsentTextTests
         Assert.Equal("NCOLS        4", File.ReadLines(saved).First());
         Assert.True(reopened != null && reopened.IsGridImage, "the saved grid is not on the map");
         Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void ContoursOfAChosenResultFieldAreWrittenAsPolygons()
+    {
+        // A 2D mesh of 6 cells (a boundary, points generated at a resolution of 40) whose cells hold
+        // MaxWSE results; the contours of MaxWSE (the dialog's fifth field) at three levels.
+        string inp = MainWindow.WriteInput("contours");
+        string folder = Path.GetDirectoryName(inp);
+        File.WriteAllText(Path.Combine(folder, "dem.asc"), "ncols 12\nnrows 8\nxllcorner 0\nyllcorner 0\ncellsize 10\nNODATA_value -9999\n" +
+            string.Concat(Enumerable.Repeat(string.Join(" ", Enumerable.Repeat(100, 12)) + "\n", 8)));
+        var paths = new List<string> { Path.Combine(folder, "dem.asc") };
+        foreach (var (name, type) in new[] { ("boundary", TGIS_ShapeType.Polygon), ("nodes2d", TGIS_ShapeType.Point), ("contours", TGIS_ShapeType.Polygon) })
+        {
+            var layer = new TGIS_LayerSHP { Path = Path.Combine(folder, name + ".shp"), DefaultShapeType = type };
+            if (name == "boundary")
+                layer.CreateShape(type).AddPart();
+            foreach (var (x, y) in name == "boundary" ? new[] { (5, 5), (5, 75), (115, 75), (115, 5), (5, 5) } : new (int, int)[0])
+                layer.GetShape(1).MakeEditable().AddPoint(new TGIS_Point(x, y));
+            layer.SaveData();
+            paths.Add(layer.Path);
+        }
+        var contours = new List<string>();
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            main.AddLayers(paths);
+            MainWindow.Pump(300);
+            main.RunTool(TToolsType.GeneratePoints);
+            main.RunTool(TToolsType.GeneratePoints);
+            main.RunTool(TToolsType.CreateMesh);
+            var cells = (TGIS_LayerVector)main.GisViewer.Get("2D cells");
+            double wse = 100.5;
+            foreach (long uid in AppHelpers.GetAllShapeIds(cells))
+                cells.GetShape(uid).MakeEditable().SetField("MaxWSE", wse += 0.2);
+            main.RunTool(TToolsType.Contour);
+            var layer = (TGIS_LayerVector)main.GisViewer.Get("contours");
+            contours.AddRange(AppHelpers.GetAllShapeIds(layer).Select(uid => layer.GetShape(uid).ShapeType + " " + layer.GetShape(uid).GetField("MaxWSE")));
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            Button yes = form.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Prepend(c)).OfType<Button>().FirstOrDefault(b => b.Visible && b.Tag?.ToString() == "Yes");
+            if (form is FormMessage && yes != null)
+                yes.PerformClick(); // the setup's questions (fields to add)
+            if (!(form is Form2DSetup || form is Form2DPoints || form is Form2DMesh || form is FormContours) || form.Tag != null)
+                return form.Tag != null || yes != null;
+            form.Tag = "ok";
+            if (form is Form2DSetup)
+                foreach (var (combo, value) in new[] { ("chk2D", (object)true), ("cmbBoundary", "boundary"), ("cmbPoints", "nodes2d"), ("cmbDEM", "dem") })
+                    MainWindow.Call(MainWindow.Field(form, combo), combo == "chk2D" ? "set_Checked" : "DisplayText", value);
+            if (form is Form2DPoints)
+                ((TGIS_LayerVector)AppContext.MainForm.GisViewer.Get("boundary")).GetShape(1).MakeEditable().SetField("Resolution", 40.0);
+            if (form is FormContours)
+            {
+                MainWindow.Call(MainWindow.Field(form, "cmbContour"), "DisplayText", "contours");
+                MainWindow.Call(MainWindow.Field(form, "cmbField"), "SelectedIndex", 4);
+                ((RadioButton)MainWindow.Field(MainWindow.Field(form, "intervalControl"), "optValues")).Checked = true;
+                ((Control)MainWindow.Field(MainWindow.Field(form, "intervalControl"), "txtValues")).Text = "100.6 101 101.4";
+            }
+            form.BeginInvoke((Action)(() =>
+            {
+                MainWindow.Call(form, form is FormContours ? "btnCreate_Click" : "btnOK_Click", form, EventArgs.Empty);
+                form.Close();
+            }));
+            return true;
+        });
+        Directory.Delete(folder, true);
+        Assert.Equal(new[] { "Polygon 100.6", "Polygon 101", "Polygon 101.4" }, contours);
     }
 }
