@@ -558,8 +558,8 @@ public partial class FormMain {
     var extension = Path.GetExtension(path);
     var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path).Trim();
     directoryName = directoryName.Trim();
-    if (!directoryName.EndsWith("\\"))
-      directoryName += "\\";
+    if (!directoryName.EndsWith(Path.DirectorySeparatorChar.ToString()))
+      directoryName += Path.DirectorySeparatorChar;
 
     fileNameWithoutExtension = directoryName + fileNameWithoutExtension + extension;
     // The rebuilt path is returned only when its length differs, which happens only when trimming

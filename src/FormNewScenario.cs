@@ -174,11 +174,11 @@ public class FormNewScenario : Form
         else if (this.ValidateInputs())
         {
             string path = this.txtLocation.Text;
-            // Adds a trailing backslash so the name is appended inside the folder rather than
+            // Adds a trailing separator so the name is appended inside the folder rather than
             // joined onto its last segment.
-            if (!path.EndsWith("\\"))
+            if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                path += "\\";
+                path += Path.DirectorySeparatorChar;
             }
             string path2 = path + this.txtName.Text + ".chi";
             path = path + this.txtName.Text + ".inp";

@@ -1619,7 +1619,7 @@ namespace PCSWMM
                 string arg = this.lblScenarios.Text;
                 // The label text is lowercased and its last character dropped for the message, for
                 // example "Scenarios:" becomes "scenarios".
-                arg = arg.ToLower().Substring(0, arg.Length - 1);
+                arg = arg.ToLower().Substring(0, Math.Max(arg.Length - 1, 0));
                 FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), arg), this.Text, MessageBoxIcon.Hand);
                 return false;
             }
@@ -1628,7 +1628,7 @@ namespace PCSWMM
             if (tasks.Count == 0)
             {
                 string arg = this.lblItems.Text;
-                arg = arg.ToLower().Substring(0, arg.Length - 1);
+                arg = arg.ToLower().Substring(0, Math.Max(arg.Length - 1, 0));
                 FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("1719"), arg), this.Text, MessageBoxIcon.Hand);
                 return false;
             }

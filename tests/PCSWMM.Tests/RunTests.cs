@@ -171,6 +171,50 @@ public class RunTests
     }
 
     [Fact]
+    public void NewScenariosMoveUpAndOneRenamedKeepsItsNewAbbreviation()
+    {
+        string folder = NewFolder();
+        string input = WriteProject(folder, "base");
+        int made = 0;
+        string offered = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(input);
+            MainWindow.Pump(1500);
+            // The scenario popup's commands: New scenario twice (into a subfolder), then the second moved up and renamed.
+            var manager = new ScenarioManager();
+            MainWindow.Call(manager, "newScenarioCommand_Click", null, null);
+            MainWindow.Call(manager, "newScenarioCommand_Click", null, null);
+            var list = (NGalleryPanel)MainWindow.Field(manager, "lstFile");
+            foreach (NGalleryItem item in list.Items)
+                item.Selected = ((string)item.Label.Tag).EndsWith("alt2.inp");
+            MainWindow.Call(manager, "moveUpCommand_Click", null, null);
+            Assert.Equal(new[] { "base", "alt2", "alt1" }, main.gclass1_0.Scenarios.Select(s => Path.GetFileNameWithoutExtension(s.InputPath)));
+            MainWindow.Call(manager, "renameCommand_Click", null, null);
+            Assert.Equal("A2", offered);
+            Assert.Equal(new[] { "base", "R2", "A1" }, main.gclass1_0.Scenarios.Select(s => s.DisplayName));
+        }, null, dialog =>
+        {
+            if (dialog is FormNewScenario)
+            {
+                made++;
+                ((Control)MainWindow.Field(dialog, "txtLocation")).Text = Path.Combine(folder, "scen");
+                ((Control)MainWindow.Field(dialog, "txtName")).Text = "alt" + made;
+                ((Control)MainWindow.Field(dialog, "txtAbbr")).Text = "A" + made;
+                MainWindow.Call(dialog, "btnCreate_Click", null, EventArgs.Empty);
+                return true;
+            }
+            if (!(dialog is FormRename)) return false;
+            offered = ((Control)MainWindow.Field(dialog, "txtAbbr")).Text;
+            ((Control)MainWindow.Field(dialog, "txtValue")).Text = "alt2b";
+            ((Control)MainWindow.Field(dialog, "txtAbbr")).Text = "R2";
+            MainWindow.Call(dialog, "btnOK_Click", null, EventArgs.Empty);
+            return true;
+        });
+        Assert.Contains("alt2b.inp\",False,False,R2", File.ReadAllText(Path.Combine(folder, "base.chi")));
+    }
+
+    [Fact]
     public void RunAndExitOptionsEndTheProgramWhenTheFileIsMissing()
     {
         string missing = Path.Combine(NewFolder(), "missing.inp");
