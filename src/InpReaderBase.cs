@@ -194,10 +194,12 @@ public class InpReaderBase
 		else SplitAtSemicolon(line, out data);
 	}
 
-	/// <summary>Everything after the first ';' outside quotes is the comment.</summary>
+	/// <summary>
+	/// Everything after the first ';' outside quotes is the comment. A comment-only line is the
+	/// description of the object below it, so a line with no ';' (or a ";;" header) keeps string_6.
+	/// </summary>
 	private void SplitAtSemicolon(string line, out string data)
 	{
-		string_6 = string.Empty;
 		data = line;
 		bool quoted = false;
 		for (int i = 0; i < line.Length; i++)
@@ -205,7 +207,7 @@ public class InpReaderBase
 			if (line[i] == '"') quoted = !quoted;
 			else if (line[i] == ';' && !quoted)
 			{
-				string_6 = line.Substring(i + 1).Trim();
+				if (!line.StartsWith(";;", StringComparison.Ordinal)) string_6 = line.Substring(i + 1).Trim();
 				data = line.Substring(0, i).Trim();
 				return;
 			}

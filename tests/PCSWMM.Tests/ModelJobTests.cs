@@ -120,13 +120,16 @@ public class ModelJobTests
     }
 
     [Fact]
-    public void DrawnConduitIsSavedAndReopened()
+    public void DrawnConduitAndDescriptionsAreSavedAndReopened()
     {
-        string inp = null;
+        // A curve's description on a ";" line below a ";;" header, and a junction's inline note.
+        string inp = WriteModel();
+        File.WriteAllText(inp, Model.Replace("[CURVES]\r\n", "[CURVES]\r\n;;Name Type\r\n;lift station\r\n").Replace("J3 8.5 2 0 0 0", "J3 8.5 2 0 0 0 ; inline note"));
         var seen = new List<string>();
         MainWindow.Run(Job(main =>
         {
-            inp = Open(main);
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
             // A conduit drawn from J1 to J3, as the map's conduit tool hands a new arc on.
             var layer = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
             TGIS_Shape shape = layer.CreateShape(TGIS_ShapeType.Arc).MakeEditable();
@@ -136,16 +139,29 @@ public class ModelJobTests
             shape.SetField("InletNode", "J1");
             shape.SetField("OutletNode", "J3");
             main.gclass27_0.ProcessNewShape(shape, true, null, null);
-            Assert.True(main.SaveProject());
-            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
-            main.OpenProject(inp);
-            MainWindow.Pump(300);
-            TLink drawn = main.GetProject().FindLink(8, "C4");
+            // Descriptions set in the property editor.
+            EditProperty(main, main.gclass27_0.FindShapeInLayer(1, "J1"), "Descript", "upper node");
+            EditProperty(main, main.gclass27_0.FindShapeInLayer(5, "C1"), "Descript", "trunk sewer");
+            EditProperty(main, main.gclass27_0.FindShapeInLayer(0, "S1"), "Descript", "north basin");
+            for (int i = 0; i < 2; i++)
+            {
+                main.GetProject().HasChanged = true;
+                Assert.True(main.SaveProject());
+                Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+                main.OpenProject(inp);
+                MainWindow.Pump(300);
+            }
+            TProject project = main.GetProject();
+            TLink drawn = project.FindLink(8, "C4");
             seen.Add($"{drawn?.Node1} {drawn?.Node2} {main.gclass27_0.FindShapeInLayer(5, "C4")?.GetName()}");
+            seen.Add(string.Join("|", project.FindNode(4, "J1").Data[3], project.FindNode(4, "J3").Data[3], project.FindNode(5, "O1").Data[3],
+                project.FindLink(8, "C1").Data[3], project.FindSubcatch("S1").Data[3], ((TCurve)project.Lists[19]["SC1"]).Comment));
         }));
-        Assert.Equal(new[] { "J1 J3 C4" }, seen);
-        Assert.Contains("\nC4 ", File.ReadAllText(inp).Replace("\r", ""));
+        string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station" }, seen);
+        Assert.Contains("\nC4 ", saved);
+        Assert.Single(saved.Split('\n'), line => line == ";lift station");
     }
 
     [Fact]
