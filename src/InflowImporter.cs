@@ -362,6 +362,8 @@ internal class InflowImporter
             tlink = formMain.GetProject().method_57<PCSWMM.TLink>(8, AppConstants.DisplayLabels()[5], nodeName);
             tlink.SetObjType(8);
             formMain.GetProject().AddObject(tlink);
+            // Links is filled only by PrepareForRun, so a second line over this cell finds the conduit.
+            tnode.Links.Add(tlink);
             tlink.Node1 = nodeName;
             // The conduit runs from the inflow node to the junction, so flow enters the junction.
             // This is the direction CollectUnusedNode checks for.

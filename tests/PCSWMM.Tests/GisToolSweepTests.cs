@@ -75,6 +75,7 @@ public class GisToolSweepTests
         string inflow = WriteShp(folder, "inflow", TGIS_ShapeType.Arc, 95, 152, 145, 152);
         string risk = WriteShp(folder, "risk", TGIS_ShapeType.Polygon);
         int points = 0, cells = 0, junctions = 0, errors = -1, inflowLinks = 0, riskRows = 0;
+        double sharedFlow = 0;
         var inflows = new List<string>();
         var hydrographs = new List<FunctionType>();
         var zones = new List<double[]>();
@@ -92,15 +93,27 @@ public class GisToolSweepTests
             cells = cellLayer.Items.Count;
             junctions = ((TGIS_LayerVector)main.GisViewer.Get("Junctions")).Items.Count;
 
-            // The inflow line's series and base flow, applied twice: each crossed cell's junction gets
-            // one inflow node (its share of the series and base flow) and one dummy conduit to it.
-            TGIS_Shape line = ((TGIS_LayerVector)main.GisViewer.Get("inflow")).GetShape(1).MakeEditable();
-            line.SetField(MeshBuilder.TimeSeriesFieldName, "TS1");
-            line.SetField(MeshBuilder.BaseFlowFieldName, 2.0);
-            main.RunTool(TToolsType.Inflow2D);
-            main.RunTool(TToolsType.Inflow2D);
-            errors = (int)MainWindow.Field(InflowImporter.GetInstance(), "errorCount");
+            // The inflow lines' series and base flows, applied twice: each crossed cell's junction gets
+            // one inflow node (its share of the series and base flow) and one dummy conduit to it. A
+            // second line shares the first's last cell (J129) and crosses J130: its share, 4 / 2, is kept.
+            var lines = (TGIS_LayerVector)main.GisViewer.Get("inflow");
+            TGIS_Shape second = lines.CreateShape(TGIS_ShapeType.Arc);
+            second.AddPart();
+            second.AddPoint(new TGIS_Point(140, 140));
+            second.AddPoint(new TGIS_Point(160, 140));
+            foreach (var (line, flow) in new[] { (lines.GetShape(1).MakeEditable(), 2.0), (second, 4.0) })
+            {
+                line.SetField(MeshBuilder.TimeSeriesFieldName, "TS1");
+                line.SetField(MeshBuilder.BaseFlowFieldName, flow);
+            }
+            errors = 0;
+            for (int apply = 0; apply < 2; apply++)
+            {
+                main.RunTool(TToolsType.Inflow2D);
+                errors += (int)MainWindow.Field(InflowImporter.GetInstance(), "errorCount");
+            }
             var project = main.GetProject();
+            sharedFlow = Convert.ToDouble(main.gclass27_0.FindShapeInLayer(1, "J129_inflow")?.GetField(FieldCatalog.smethod_32()[0].string_1) ?? 0.0);
             foreach (PCSWMM.TNode node in project.Lists[4].Values.OfType<PCSWMM.TNode>().Where(n => n.ID.EndsWith("_inflow")))
             {
                 TGIS_Shape shape = node.GetShape();
@@ -187,9 +200,10 @@ public class GisToolSweepTests
         Assert.Equal(points, cells);
         Assert.Equal(1 + points, junctions);
         Assert.Equal(0, errors);
-        Assert.NotEmpty(inflows);
+        Assert.Equal(8, inflows.Count);
         Assert.All(inflows, i => Assert.Equal("1 2D_In True TS1 True", i));
         Assert.Equal(inflows.Count, inflowLinks);
+        Assert.Equal(2.0, sharedFlow);
         // Depth, volume, velocity and direction of each cell.
         Assert.Equal(4, hydrographs.Select(f => f.Type).Distinct().Count());
         Assert.All(hydrographs, f => Assert.Equal(cells, f.Locations.Count));
