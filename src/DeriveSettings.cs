@@ -171,14 +171,14 @@ internal class DeriveSettings : IDisposable
     internal void ApplyDefaults()
     {
         pollutantLoading.SetLabel(Localizer2.GetLocalizedString("8447"));
-        erosionIndex.SetLabel(Localizer2.GetLocalizedString("8448"));
+        erosionIndex.SetLabel(Localizer2.GetLocalizedName("8448"));
         shearStress.SetLabel(Localizer2.GetLocalizedString("8449"));
         shearStress.OriginalLabel = Localizer2.GetLocalizedString("8450");
         shearStress.BedSeriesName = Localizer2.GetLocalizedName("8459");
         shearStress.BankSeriesName = Localizer2.GetLocalizedName("8460");
         shearStress.Work1SeriesName = Localizer2.GetLocalizedName("8463");
         shearStress.Work2SeriesName = Localizer2.GetLocalizedName("8464");
-        residenceTime.SetLabel(Localizer2.GetLocalizedString("9517"));
+        residenceTime.SetLabel(Localizer2.GetLocalizedName("9517"));
     }
 
     /// <summary>

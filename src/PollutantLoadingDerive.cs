@@ -183,7 +183,7 @@ internal class PollutantLoadingDerive : DeriveBase, IDisposable
         this.ResetDerivedFunctions();
         if (this.SubcatchmentItems.Count > 0)
         {
-          string flowName = Localizer2.GetLocalizedString("6319");
+          string flowName = GigaChart.RateLabel();
           for (int index = 0; index < this.Pollutants.Count; ++index)
             this.DeriveLoads(this.SubcatchmentItems, AppConstants.OpenMenuLabel, flowName, this.Pollutants[index] + AppConstants.DefaultDirectoryLabel, inputFile, outputFile, messages);
         }

@@ -243,5 +243,66 @@ public class GraphTests
         Assert.Contains(" (m):", figures[1]);
     }
 
+    /// <summary>
+    /// Writes results into every period of a run's output, where the stand-in engine writes zeros: each
+    /// subcatchment's runoff and TSS concentration (its variables 4 and 8), each link's velocity (2).
+    /// </summary>
+    private static void WriteResults(string output, int nodes, float[] runoff, float[] tss, float[] velocity)
+    {
+        byte[] bytes = File.ReadAllBytes(output);
+        int start = BitConverter.ToInt32(bytes, bytes.Length - 16), periods = BitConverter.ToInt32(bytes, bytes.Length - 12);
+        int links = runoff.Length * 9 + nodes * 7, size = 8 + 4 * (links + velocity.Length * 6 + 15);
+        void Put(int period, int index, float value) => BitConverter.GetBytes(value).CopyTo(bytes, start + period * size + 8 + 4 * index);
+        for (int p = 0; p < periods; p++)
+        {
+            for (int i = 0; i < runoff.Length; i++) { Put(p, i * 9 + 4, runoff[i]); Put(p, i * 9 + 8, tss[i]); }
+            for (int i = 0; i < velocity.Length; i++) Put(p, links + i * 6 + 2, velocity[i]);
+        }
+        File.WriteAllBytes(output, bytes);
+    }
+
+    [Fact]
+    public void PollutantLoadsOfSubcatchmentsAndARecreatedErosionIndexAreDerived()
+    {
+        string inp = MainWindow.WriteInput("derive"), output = Path.ChangeExtension(inp, ".out");
+        File.WriteAllText(inp, ResultsTests.StormwaterInput.Replace("S1 G1 J1 1 25 100 0.5 0\r\n", "S1 G1 J1 1 25 100 0.5 0\r\nS2 G1 J2 1 25 100 0.5 0\r\n") + "\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 0 0 0\r\n");
+        FileType derived = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(1500);
+            MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
+            WriteResults(output, 3, new[] { 0.2f, 0.3f }, new[] { 50f, 40f }, new[] { 1.5f, 0.8f });
+            main.Graph.CheckFilesForChanges(true); // the graph panel's refresh
+            main.Graph.ShowGraphTool(GraphToolsTypes.Derive);
+            var derive = (Derive)typeof(GigaChart).GetField("derivePanel", Any).GetValue(main.Graph);
+            DeriveSettings settings = main.ModelBridge.class842_0;
+            // Pollutant loading (the first item): TSS ticked, all subcatchments and links added, Create.
+            derive.lstItems.Items[0].Selected = true;
+            ((ThemedListBox)MainWindow.Field(derive, "lstPollutants")).Items[0].Checked = true;
+            MainWindow.Call(derive, "lstPollutants_CheckedChanged", null, null);
+            settings.pollutantLoading.AddMissingSubcatchments();
+            settings.pollutantLoading.AddMissingLinks();
+            MainWindow.Call(derive, "btnCreate_Click", null, EventArgs.Empty);
+            // The erosion index (the second item) on all links, created with critical velocity 0.5, then 1.
+            derive.lstItems.DeselectAllButOne(derive.lstItems.Items[1]);
+            derive.lstItems.Items[1].Selected = true;
+            settings.erosionIndex.AddMissingLinks();
+            foreach (string velocity in new[] { "0.5", "1" })
+            {
+                ((Control)MainWindow.Field(derive, "txtCriticalVelocity")).Text = velocity;
+                MainWindow.Call(derive, "btnCreate_Click", null, EventArgs.Empty);
+            }
+            derived = settings.OutputFile();
+        }, null, form => form is FormRunSWMM5 || Passing(form));
+        // Runoff × concentration in mg/s: 0.2 cms × 50 mg/L and 0.3 cms × 40 mg/L.
+        Assert.True(derived.TryFindFunction(AppConstants.OpenMenuLabel, "TSS", out FunctionType loads));
+        Assert.Equal(new[] { "S1=10000", "S2=12000" }, loads.Locations.Select(l => l.ID + "=" + l.Value[0]));
+        // One named erosion index, with the second run's values: |velocity| - 1.
+        FunctionType erosion = Assert.Single(derived.Fns, f => f.UnitsAre("m/s"));
+        Assert.False(string.IsNullOrEmpty(erosion.Type));
+        Assert.Equal(new[] { "C1=0.5", "C2=0" }, erosion.Locations.Select(l => l.ID + "=" + l.Value[0]));
+    }
+
     private static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(child => All(child).Prepend(child));
 }
