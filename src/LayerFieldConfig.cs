@@ -2321,6 +2321,13 @@ internal class LayerFieldConfig
     tfield = this.AddOrUpdateField(name, longName, description, units, category);
     tfield.DefDigits = 3;
     tfield.FracDigits = 3;
+    // The rim elevation, which AssignDefaultExpressions computes from Depth or Depth from it.
+    FieldCatalog.FieldDefinition rimField = FieldCatalog.smethod_34();
+    units = rimField.Units[unitIndex];
+    description = string.Format(rimField.Description, (object) AppConstants.DisplayLabels()[num].ToLower()) + units + ".";
+    tfield = this.AddOrUpdateField(rimField.Name, rimField.LongName, description, units, category);
+    tfield.DefDigits = rimField.Digits;
+    tfield.FracDigits = rimField.Digits;
     definitions = FieldCatalog.NodeInflowFields();
     category = FieldCatalog.NodeGroupHeaders()[5].LongName;
     for (int index = 0; index < definitions.Length; ++index)

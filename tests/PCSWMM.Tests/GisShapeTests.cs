@@ -224,6 +224,62 @@ public class GisShapeTests
         Assert.Equal("True transects True", seen);
     }
 
+    [Fact]
+    public void TypedDepthGivesTheRimAndTheSwitchComputesTheDepth()
+    {
+        // J1 lies at 10: a depth of 3 gives a rim of 13, there again on reopening. The special button of
+        // the expression dialog of the panel's rim row makes Depth the computed one: a rim of 14.5 gives 4.5.
+        string inp = WriteModel(out string folder);
+        string rims = "";
+        object depth = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            TypeIntoJ1(main, "Depth", "3");
+            rims += main.LayerSync.FindShapeInLayer(1, "J1").GetField("RimElev") + " ";
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            try
+            {
+                ExtendedPropertyGrid grid = TypeIntoJ1(main, null, null);
+                rims += main.LayerSync.FindShapeInLayer(1, "J1").GetField("RimElev");
+                GridItem row = grid.SelectedGridItem;
+                while (row.Parent != null) row = row.Parent;
+                grid.SelectedGridItem = row.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(r => r.PropertyDescriptor?.Name == "RimElev");
+                MainWindow.Call(grid, "ReplaceButton_Click", null, EventArgs.Empty);
+                TypeIntoJ1(main, "RimElev", "14.5");
+                depth = main.LayerSync.FindShapeInLayer(1, "J1").GetField("Depth");
+            }
+            finally { FormReplace.ApplyRimElevMode(LevelKind.Option2); }
+            CloseUnsaved(main);
+        }, null, dialog =>
+        {
+            // Once pressed, a dialog left open is closed by the harness.
+            if (!(dialog is FormReplace) || dialog.Tag != null) return false;
+            dialog.Tag = dialog;
+            dialog.BeginInvoke(new Action(() => MainWindow.Call(dialog, "btnSpecial_Click", null, EventArgs.Empty)));
+            return true;
+        });
+        Directory.Delete(folder, true);
+        Assert.Equal("13 13", rims);
+        Assert.Equal(4.5, Convert.ToDouble(depth));
+    }
+
+    /// <summary>Shows J1 in the attribute panel, with a value typed in its row when given.</summary>
+    private static ExtendedPropertyGrid TypeIntoJ1(FormMain main, string field, string value)
+    {
+        TGIS_Shape j1 = main.LayerSync.FindShapeInLayer(1, "J1");
+        main.SetCurrentLayer(j1.Layer);
+        main.attrCtrl.method_44(j1);
+        ExtendedPropertyGrid grid = main.attrCtrl.propGrid;
+        if (field != null)
+            System.ComponentModel.TypeDescriptor.GetProperties(grid.SelectedObject).Find(field, true).SetValue(grid.SelectedObject, value);
+        return grid;
+    }
+
     /// <summary>Presses the dialog's accept button once, after the harness's tick.</summary>
     private static bool AcceptLater(Form form)
     {
