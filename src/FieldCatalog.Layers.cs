@@ -69,7 +69,13 @@ public static partial class FieldCatalog
 		{
 			definitions = definitions.Concat(NodeInflowFields()).ToArray();
 		}
-		foreach (FieldDefinition definition in definitions)
+		AddFieldNames(definitions, fields, withReadOnly);
+	}
+
+	/// <summary>Adds the captions and attribute names of the definitions to fields, as smethod_74 does for a layer's.</summary>
+	internal static void AddFieldNames(FieldDefinition[] definitions, Dictionary<string, string> fields, bool withReadOnly)
+	{
+		foreach (FieldDefinition definition in definitions ?? new FieldDefinition[0])
 		{
 			if (definition.teditStyle_0 == TEditStyle.esHeading || (!withReadOnly && definition.teditStyle_0 == TEditStyle.esReadOnly))
 			{
@@ -114,18 +120,16 @@ public static partial class FieldCatalog
 	/// Maps the attribute name of each model field of the layer to its unit suffixes (US and SI,
 	/// as "US|SI" when they differ).
 	/// </summary>
-	public static void smethod_77(int layerIndex, ref Dictionary<string, string> units)
+	public static void smethod_77(int layerIndex, ref Dictionary<string, string> units) => AddFieldUnits(LayerFields(layerIndex), ref units);
+
+	/// <summary>Adds the unit suffixes of the definitions to units, as smethod_77 does for a layer's.</summary>
+	internal static void AddFieldUnits(FieldDefinition[] definitions, ref Dictionary<string, string> units)
 	{
 		if (units == null)
 		{
 			units = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		}
-		FieldDefinition[] definitions = LayerFields(layerIndex);
-		if (definitions == null)
-		{
-			return;
-		}
-		foreach (FieldDefinition definition in definitions)
+		foreach (FieldDefinition definition in definitions ?? new FieldDefinition[0])
 		{
 			string name = definition.method_7();
 			if (string.IsNullOrEmpty(name) || units.ContainsKey(name))

@@ -43,13 +43,15 @@ public partial class FormMain
 	private void HandleEditAction() => MapPanel.PasteClipboardShapes();
 
 	// Ctrl+V and the paste of the clipboard pop-up: the table pastes the clipboard text into its
-	// cells when it has the focus.
+	// cells when it has the focus, otherwise the map clipboard's shapes go to the current layer.
 	internal void RunFocusedClipboardAction()
 	{
 		if (GIStable.ContainsFocus)
 		{
 			GIStable.PasteFromClipboard();
+			return;
 		}
+		new ShapePaster().Paste();
 	}
 
 	// The clipboard button runs the same action when its arrow style offers no pop-up.

@@ -206,8 +206,18 @@ internal partial class LayerImportItem
 	private void BuildTargetFields()
 	{
 		targetFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-		FieldCatalog.smethod_74(TargetLayer, ref targetFields, false);
-		FieldCatalog.smethod_77(GetLayerIndex(), ref fieldDescriptions);
+		if (formMain.IsEpanetEngine())
+		{
+			// The water-distribution layers' fields are those of their object group, as the layer's field configuration takes them.
+			FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(formMain.GetLayerTypeIndex(TargetLayer));
+			FieldCatalog.AddFieldNames(definitions, targetFields, false);
+			FieldCatalog.AddFieldUnits(definitions, ref fieldDescriptions);
+		}
+		else
+		{
+			FieldCatalog.smethod_74(TargetLayer, ref targetFields, false);
+			FieldCatalog.smethod_77(GetLayerIndex(), ref fieldDescriptions);
+		}
 		try
 		{
 			RemoveExistingFields();
@@ -240,11 +250,9 @@ internal partial class LayerImportItem
 	/// </summary>
 	private void RemoveLinkFields()
 	{
-		string text = ControlRulesProperty.GetControlRulesItem().string_0;
-		if (targetFields.ContainsKey(text))
-		{
-			targetFields.Remove(text);
-		}
+		// By caption and by name: without its caption text the field goes by its name.
+		RemoveField(ControlRulesProperty.GetControlRulesItem());
+		string text;
 		if (formMain.IsSwmmEngine() && GetLayerIndex() == 5)
 		{
 			text = FieldCatalog.smethod_47()[28].string_0;

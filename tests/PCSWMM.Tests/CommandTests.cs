@@ -197,6 +197,50 @@ public class CommandTests
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
 
+    [Fact]
+    public void CopiedJunctionsPasteIntoStoragesAndANewLayer()
+    {
+        string inp = MainWindow.WriteInput("commands-paste");
+        File.WriteAllText(inp, File.ReadAllText(inp).Replace("J1 10 2 0 0 0", "J1 10 2 0 0 0\r\nJ2 9.5 2.5 0 0 0").Replace("J1 100 200", "J1 100 200\r\nJ2 110 210"));
+        string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
+        int emptyPaste = -1;
+        string saved = null, drawn = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            var storages = (TGIS_LayerVector)main.GetLayerByIndex(4);
+            main.SetCurrentLayer(storages);
+            Ctrl(main, Keys.V); // nothing on the clipboard yet
+            emptyPaste = AppHelpers.GetAllShapeIds(storages).Count;
+            main.SetCurrentLayer(main.GetLayerByIndex(1));
+            Ctrl(main, Keys.A);
+            Ctrl(main, Keys.C);
+            main.SetCurrentLayer(storages);
+            Ctrl(main, Keys.V); // the names are taken: asked, No to all renames them
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllText(inp).Replace("\r", "");
+            main.MapPanel.panLeftCommand.PerformClick(); // a new point layer, empty and current
+            Ctrl(main, Keys.V);
+            var layer = (TGIS_LayerVector)main.GisViewer.Get("drawn");
+            drawn = string.Join(" ", AppHelpers.GetAllShapeIds(layer).Select(id => layer.GetShape(id)).Select(s => s.GetField("Name") + ":" + s.GetField("InvertElev")));
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, onDialog: form => MainWindow.ChooseFile(form, shp)
+            || (form is FormPasteSWMMShape && AcceptLater(form, form.Controls.OfType<Button>().Last()))); // No to all
+        Assert.Equal(0, emptyPaste);
+        Assert.Matches(@"\nSU1\s+10\s+2\s", saved);
+        Assert.Matches(@"\nSU2\s+9\.5\s+2\.5\s", saved);
+        Assert.Equal("J1:10 J2:9.5", drawn);
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+    }
+
+    /// <summary>Presses Ctrl and the key in the main window.</summary>
+    private static void Ctrl(FormMain main, Keys key)
+    {
+        main.ProcessShortcutKey(new KeyEventArgs(Keys.Control | key));
+        MainWindow.Pump(300);
+    }
+
     /// <summary>Picks the tool in the tools browser as a click on its tile does.</summary>
     private static void ClickTool(toolsBrowser browser, TToolsType tool)
     {
@@ -223,13 +267,13 @@ public class CommandTests
         return true;
     }
 
-    /// <summary>Accepts the dialog once, after the watchdog's tick (the dialog may open another).</summary>
-    private static bool AcceptLater(Form form)
+    /// <summary>Accepts the dialog once (or clicks the button), after the watchdog's tick (the dialog may open another).</summary>
+    private static bool AcceptLater(Form form, IButtonControl button = null)
     {
         if (form.Tag == null)
         {
             form.Tag = form;
-            form.BeginInvoke((Action)(() => form.AcceptButton.PerformClick()));
+            form.BeginInvoke((Action)(() => (button ?? form.AcceptButton).PerformClick()));
         }
         return true;
     }

@@ -125,6 +125,43 @@ public class ImportTests
     }
 
     [Fact]
+    public void CsvTablesOfJunctionsAndPipesImportIntoAWaterDistributionModel()
+    {
+        string inp = MainWindow.WriteInput("table-network");
+        File.WriteAllText(inp, Network);
+        string nodes = Path.Combine(Path.GetDirectoryName(inp), "nodes.csv");
+        File.WriteAllText(nodes, "Name,X,Y,Elevation,BaseDemand\r\nJ5,150,260,4.25,1.5\r\nJ6,170,280,3.75,2.5\r\n");
+        string pipes = Path.Combine(Path.GetDirectoryName(inp), "pipes.csv");
+        File.WriteAllText(pipes, "Name,InletNode,OutletNode,Length,Diameter\r\nP5,J5,J6,42.5,150\r\nP6,J1,J5,77.25,250\r\n");
+        string csv = nodes, saved = null;
+        int layer = 0;
+        string[] seen = null;
+        MainWindow.Run(main =>
+        {
+            main.OpenProject(inp);
+            MainWindow.Pump(1000);
+            main.ImportFrom(ImportSourceType.ExcelAccess);
+            (csv, layer) = (pipes, 3);
+            main.ImportFrom(ImportSourceType.ExcelAccess);
+            var lists = main.GetEpanetProject().Lists; // junction elevation and demand, pipe length and diameter
+            seen = new[] { "J5", "J6" }.Select(id => lists[0][id].Data[5] + " " + lists[0][id].Data[6]).Concat(new[] { "P5", "P6" }.Select(id => lists[3][id].Data[5] + " " + lists[3][id].Data[6])).ToArray();
+            Assert.True(main.SaveProject());
+            saved = File.ReadAllText(inp).Replace("\r", "");
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => ChooseAndImport(form, csv, layer, page =>
+        {
+            MainWindow.Call(page, "pageCommandTwo_Click", null, null);
+            ((ComboBox)Member(page, "cmbTables")).SelectedIndex = 0;
+        }));
+        Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal(new[] { "4.25 1.5", "3.75 2.5", "42.5 150", "77.25 250" }, seen);
+        Assert.Matches(@"\nJ5\s+4\.25\s+1\.5\s", saved);
+        Assert.Matches(@"\nJ6\s+3\.75\s+2\.5\s", saved);
+        Assert.Matches(@"\nP5\s+J5\s+J6\s+42\.5\s+150\s", saved);
+        Assert.Matches(@"\nP6\s+J1\s+J5\s+77\.25\s+250\s", saved);
+    }
+
+    [Fact]
     public void PointShapefileImportsAsJunctions()
     {
         string inp = MainWindow.WriteInput("gis");
