@@ -442,6 +442,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 						// The column layout is captured before the columns are cleared, so widths
 						// and order can be re-applied for this table id once it is rebuilt.
 						layoutState.Capture(tableId, this.grid);
+						this.ScrollGridToLeftEdge();
 						this.grid.DataSource = null;
 						this.grid.Columns.Clear();
 						this.ClearTabPages();

@@ -535,6 +535,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 						DataGridViewComboBoxColumn val2 = CreateComboColumn(name, headerText, array);
 						val2.DataPropertyName = name;
 						val2.Visible = val.Visible;
+						val2.ValueType = val.ValueType;
 						val2.DisplayIndex = val.DisplayIndex;
 						val = val2;
 						flag = true;
@@ -820,6 +821,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		{
 			return;
 		}
+		ScrollGridToLeftEdge();
 		grid.Columns.Clear();
 		grid.DataSource = null;
 		grid.Update();

@@ -146,7 +146,7 @@ public partial class GISTable : UserControl
       if (refreshViews)
         this.mainForm.RefreshStatusSafe(true);
     }
-    else if (this.mainForm.GetProject() != null && !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId) && this.tgis_Layer_0 == null)
+    else if (this.mainForm.GetProject() != null && (this.currentTableId == 2 || !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId)) && this.tgis_Layer_0 == null)
     {
       string error;
       if (!this.TryEditCell(rowIndex, columnIndex, ref text, true, out error))
@@ -720,6 +720,7 @@ public partial class GISTable : UserControl
           DataGridViewComboBoxColumn boxColumn = CreateComboColumn(headerText, headerText, strArray);
           boxColumn.DataPropertyName = headerText;
           boxColumn.Visible = column.Visible;
+          boxColumn.ValueType = column.ValueType;
           column = (DataGridViewColumn) boxColumn;
           flag = true;
         }
@@ -838,6 +839,7 @@ public partial class GISTable : UserControl
           DataGridViewComboBoxColumn boxColumn = CreateComboColumn(headerText, headerText, strArray);
           boxColumn.DataPropertyName = headerText;
           boxColumn.Visible = column.Visible;
+          boxColumn.ValueType = column.ValueType;
           column = (DataGridViewColumn) boxColumn;
           flag = true;
         }

@@ -431,6 +431,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             {
                 text = this.grid.Rows[selectedRow].Cells[GetTableName()].Value.ToString();
             }
+            this.ScrollGridToLeftEdge();
             this.grid.DataSource = null;
             this.grid.Columns.Clear();
             ((Control)this.tabControl.SelectedTab).Controls.Add((Control)this.grid);

@@ -325,6 +325,19 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		this.currentFavorite = null;
 	}
 
+	/// <summary>
+	/// Under Mono the grid keeps its first shown column when its columns are cleared, and a
+	/// narrower table bound next fails to scroll and paint; moving the current cell to the first
+	/// column before the columns are cleared scrolls the grid back to its left edge.
+	/// </summary>
+	private void ScrollGridToLeftEdge()
+	{
+		if (this.grid.CurrentCell != null && this.grid.Columns[0].Visible)
+		{
+			this.grid.CurrentCell = this.grid[0, this.grid.CurrentCell.RowIndex];
+		}
+	}
+
 	private void ApplySortFromState(DataTable table)
 	{
 		try

@@ -147,6 +147,7 @@ public partial class GISTable
         this.columnSelectionActive = true;
         try
         {
+            this.ScrollGridToLeftEdge();
             this.grid.DataSource = null;
             this.grid.Columns.Clear();
             this.ClearTabPages();
@@ -632,8 +633,16 @@ public partial class GISTable
                     written = this.WriteLanduseCell(landuseItem, this.dataTable.Columns[columnName].Ordinal, text);
                     break;
                 case 2 when target is TRaingage gage:
-                    written = SwmmFieldWriter.SetRaingageField(gage, columnIndex, text);
+                {
+                    // The columns are the rain gage fields less the headings, named by their captions.
+                    int field = Array.FindIndex(FormRaingage.smethod_7(), definition => definition.string_0 == columnName);
+                    written = field > 0;
+                    if (written)
+                    {
+                        gage.Data[field] = text;
+                    }
                     break;
+                }
                 case 28 when target is TAquifer aquiferItem:
                     written = SwmmFieldWriter.SetAquiferField(aquiferItem, columnIndex, text);
                     break;

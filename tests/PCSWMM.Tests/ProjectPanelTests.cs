@@ -176,6 +176,15 @@ public class ProjectPanelTests
             Edit(31, 0, 1, "0.35");
             Edit(31, 0, 2, "0.0015");
             Assert.True(main.SaveProject());
+            // The rain gage table (no map layer) and the drop-downs of the gages, the pollutants
+            // and a conduit layer.
+            Edit(2, 0, 6, "0:15");
+            Edit(2, 0, 7, "1.2");
+            Edit(2, 0, 5, "VOLUME");
+            Edit(26, 0, 1, "UG/L");
+            main.GIStable.ShowLayer(main.LayerSync.FindShapeInLayer(5, "C1").Layer);
+            Edit(-1, 0, main.GIStable.grid.Columns["FlapGate"].Index, "YES");
+            Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
             // The water-distribution demand table: J1's second demand, saved with no error box.
             main.OpenProject(network);
@@ -187,14 +196,17 @@ public class ProjectPanelTests
         string saved = File.ReadAllText(inp).Replace("\r", "");
         string demands = File.ReadAllText(network).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        // Each edit marks the project unsaved (the aquifer and LID edits each saved on their own).
-        Assert.Equal(Enumerable.Repeat(true, 8), unsaved);
+        // Each edit marks the project unsaved (the aquifer, LID and snow-pack edits each saved on their own).
+        Assert.Equal(Enumerable.Repeat(true, 13), unsaved);
         Assert.Matches(@"\nA1\s+0.45\s+0.15\s", saved);
         Assert.Matches(@"\nLID1\s+SURFACE\s+7\s+0.1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
         Assert.Matches(@"\n;Gate\nCC1\s+Control\s", saved);
         Assert.Matches(@"\nPC1\s+Pump3\s", saved);
         Assert.Matches(@"\nSP1\s+PLOWABLE\s+0.0015\s+0.002\s+32\s+0.10\s+0.00\s+0.00\s+0.35\s", saved);
+        Assert.Matches(@"\nRG1\s+VOLUME\s+0:15\s+1.2\s+TIMESERIES\s+TS1\s", saved);
+        Assert.Matches(@"\nTSS\s+UG/L\s", saved);
+        Assert.Matches(@"\[LOSSES\][^\[]*\nC1\s+0\s+0\s+0\s+YES\s", saved);
         Assert.Matches(@"\[DEMANDS\][^\[]*\nJ1\s+5\s+\nJ1\s+3.5\s", demands);
     }
 
