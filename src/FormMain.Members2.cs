@@ -531,6 +531,12 @@ public partial class FormMain
 		FormReplace form = new FormReplace(this, ignoreSelection);
 		form.ShowDialog();
 		form.Dispose();
+		// Auto-expression closes the dialog with the field in Tag and its text in Expression; the
+		// dialog's layer is the current one.
+		if (form.Tag is PCSWMM.LyrProp.TField field)
+		{
+			ReplaceFieldValues(GetCurrentLayer() as TGIS_LayerVector, field, form.Expression);
+		}
 	}
 
 	internal MapControl MapControl => MapPanel;

@@ -90,7 +90,8 @@ public class ToolSweepTests
     /// <summary>
     /// On C1 J1→J2 and C2 J2→O1: set surcharge elevation with no user field on the junctions refuses (the inflow fields
     /// are model fields), and with one offers and writes only it; find and replace sets Roughness (a field whose caption
-    /// text is absent); simplify merges the two conduits in series into C1 J1→O1 and removes J2, as saved.
+    /// text is absent); simplify merges the two conduits in series into C1 J1→O1 and removes J2; then find and replace's
+    /// Auto-expression makes Roughness [Length] / 1000 (through the field's expression editor), 0.09 as saved.
     /// </summary>
     [Fact]
     public void NetworkToolsSetSurchargeReplaceRoughnessAndMergeConduitsInSeries()
@@ -101,6 +102,7 @@ public class ToolSweepTests
             "[COORDINATES]\r\nJ1 100 200\r\nJ2 130 240\r\nO1 170 280\r\n");
         var seen = new System.Collections.Generic.HashSet<Form>();
         var found = new System.Collections.Generic.List<string>();
+        bool replaced = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -115,6 +117,9 @@ public class ToolSweepTests
             main.RunTool(TToolsType.Replace);
             main.RunTool(TToolsType.Simplify);
             MainWindow.Pump(300);
+            found.Add("C1 " + Value(main, 5, "C1", "Roughness"));
+            main.RunTool(TToolsType.Replace);
+            found.Add(PCSWMM.LyrProp.TField.FindField((TGIS_LayerVector)main.GetCurrentLayer(), "Roughness").Expression?.Expression);
             Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
@@ -137,13 +142,16 @@ public class ToolSweepTests
                 if (form is FormSetSurchargeEl)
                     foreach (string handler in new[] { "btnAnalyze_Click", "btnAnalyze_Click" })
                         MainWindow.Call(form, handler, form, EventArgs.Empty);
+                else if (form is FormReplace && Field<bool>(form, "ignoreSelection")) // the expression editor Auto-expression opens
+                    MainWindow.Call(form, "btnApply_Click", form, EventArgs.Empty);
                 else if (form is FormReplace)
                 {
                     var attribute = Field<ItemGridControl>(form, "cmbAttribute");
                     attribute.SelectedIndex(Enumerable.Range(0, attribute.items.method_2()).First(i => ((ColumnInfo2)attribute.items.method_10(i).Value).name == "Roughness"));
-                    Field<RichTextBox>(form, "txtExpression").Text = "0.02";
-                    MainWindow.Call(form, "btnAnalyze_Click", form, EventArgs.Empty);
-                    MainWindow.Call(form, "btnAnalyze_Click", form, EventArgs.Empty);
+                    Field<RichTextBox>(form, "txtExpression").Text = replaced ? "[Length] / 1000" : "0.02";
+                    foreach (string handler in replaced ? new[] { "btnAutoExpr_Click" } : new[] { "btnAnalyze_Click", "btnAnalyze_Click" })
+                        MainWindow.Call(form, handler, form, EventArgs.Empty);
+                    replaced = true;
                 }
                 else if (form is FormSimplify)
                     MainWindow.Call(form, "btnSimplify_Click", form, EventArgs.Empty);
@@ -154,8 +162,8 @@ public class ToolSweepTests
         string[] lines = File.ReadAllLines(inp).Select(l => string.Join(" ", l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))).ToArray();
         Func<string, string[]> section = name => lines.SkipWhile(l => l != name).Skip(1).TakeWhile(l => l.Length > 0).Where(l => !l.StartsWith(";")).ToArray();
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "message", "SurEl", "J1 10.5 0" }, found);
-        Assert.Equal(new[] { "C1 J1 O1 90 0.02 0 0 0 0" }, section("[CONDUITS]"));
+        Assert.Equal(new[] { "message", "SurEl", "J1 10.5 0", "C1 0.02", "[Length] / 1000" }, found);
+        Assert.Equal(new[] { "C1 J1 O1 90 0.09 0 0 0 0" }, section("[CONDUITS]"));
         Assert.Equal(new[] { "J1 10 2 0 0 0" }, section("[JUNCTIONS]"));
         Assert.Empty(section("[INFLOWS]"));
     }
