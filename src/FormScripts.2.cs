@@ -674,14 +674,9 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         else
         {
             File.WriteAllText(scriptPath, content);
-            // The short pause lets the explorer pick up the new file before the lookup. Without it
-            // GetFileByName can return null, and the editor is then not opened.
-            Thread.Sleep(200);
-            IFileItem fileByName = this.codeExplorer.GetFileByName(name);
-            if (fileByName != null)
-            {
-                ScriptEditor.SetCurrentTab(this.OpenEditor(fileByName));
-            }
+            // Listed here: the explorer's watcher runs on this thread, after this returns, and then
+            // finds the file listed.
+            ScriptEditor.SetCurrentTab(this.OpenEditor(this.codeExplorer.ListScript(scriptPath)));
         }
     }
     

@@ -835,23 +835,15 @@ namespace PCSWMM.Scripts
                             }));
                         }
                     }
-                    else if (isPyFile(e.FullPath))
+                    // A script already listed is not added again: Mono reports a rename made in
+                    // this window as Created for the new name.
+                    else if (isPyFile(e.FullPath) && GetFileByPath(e.FullPath) == null)
                     {
-                        ScriptFile file = new ScriptFile(e.FullPath);
-                        // The dictionary entry is added on the watcher thread, but the tree node
-                        // is created on the UI thread through BeginInvoke, because WinForms
-                        // controls may only be touched from the thread that owns them.
-                        var info = form.scriptInfos[file] = new ScriptInfo(file);
                         // The new file may still be open by the process that is writing it. The
                         // short wait gives that writer time before the script and its tags are
-                        // read on this watcher thread.
+                        // read.
                         Thread.Sleep(100);
-                        file.LoadScript();
-                        file.LoadTags();
-                        form.BeginInvoke(new Action(() =>
-                        {
-                            form.addFilenode(info);
-                        }));
+                        ListScript(e.FullPath);
                     }
                     else if(PybFile.Instance.IsPyb(e.FullPath))
                     {
@@ -868,6 +860,20 @@ namespace PCSWMM.Scripts
             {
                 AppHelpers.ShowErrorDialog(ex);
             }
+        }
+
+        /// <summary>
+        /// Lists a script put into the scripts folder, with its node. Called by the watcher, whose
+        /// events run on this control's thread (its SynchronizingObject), and by the new-script command.
+        /// </summary>
+        internal ScriptFile ListScript(string path)
+        {
+            ScriptFile file = new ScriptFile(path);
+            var info = scriptInfos[file] = new ScriptInfo(file);
+            file.LoadScript();
+            file.LoadTags();
+            addFilenode(info);
+            return file;
         }
 
         private bool isPyFile(string fullPath)
@@ -1030,9 +1036,8 @@ namespace PCSWMM.Scripts
                         {
                             return;
                         }
-                        // Watcher events arrive on background threads. Locking the file keeps its
-                        // LastModified update and the comparison together when two events for the
-                        // same file overlap.
+                        // Locking the file keeps its LastModified update and the comparison
+                        // together.
                         lock (file)
                         {
                             file.LastModified = File.GetLastWriteTime(file.FilePath);
@@ -1280,8 +1285,7 @@ namespace PCSWMM.Scripts
                             if (scriptInfos.TryGetValue(script, out info))
                             {
                                 script.SetFilePath(e.FullPath);
-                                // Invoke, unlike BeginInvoke, blocks this watcher thread until the
-                                // node and tab are renamed, so the rename is complete before the
+                                // Invoke, unlike BeginInvoke, renames the node and tab before the
                                 // handler returns.
                                 this.Invoke(new Action(info.Rename));
                                 if (RenameTab != null)
@@ -1765,6 +1769,9 @@ namespace PCSWMM.Scripts
             // handlers.
             this.watcher = new System.IO.FileSystemWatcher(ScriptBase.ScriptFolder, "*.*");
             this.watcher.IncludeSubdirectories = true;
+            // Its events run on this control's thread, which owns scriptInfos and the tree; under
+            // Mono they would otherwise arrive on pool threads that overlap.
+            this.watcher.SynchronizingObject = this;
             this.watcher.Created += watcher_Created;
             this.watcher.Changed += watcher_Changed;
             this.watcher.Renamed += watcher_Renamed;
