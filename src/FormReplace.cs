@@ -374,8 +374,9 @@ public partial class FormReplace : HelpAwareForm
 			HideDelay = 1,
 			HasRounding = true
 		};
-		// The timer calls timer_0_Tick every 500 ms once it is started.
-		this.refreshTimer = new Timer();
+		// The timer calls refreshTimer_Tick every 500 ms once it is started; it is disposed with the form.
+		this.components = new System.ComponentModel.Container();
+		this.refreshTimer = new Timer(this.components);
 		this.refreshTimer.Interval = 500;
 		this.refreshTimer.Tick += new EventHandler(this.refreshTimer_Tick);
 		this.suggestionPopup = new LabelPopupDecorator();
