@@ -96,9 +96,17 @@ public class ListEditorType : ComboListEditor
 {
 }
 
-/// <summary>Drop-down list of choices (option rows of the model property grids).</summary>
-public class ChoiceEditorType : ComboListEditor
+/// <summary>"..." button editor of the conduit Transect row: the transect editor in select mode.</summary>
+public class ChoiceEditorType : ButtonEditor
 {
+	public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+	{
+		using (FormTransect form = new FormTransect(AppContext.MainForm, true, Title(context), null))
+		{
+			form.flagSettingKey = value?.ToString();
+			return Picked(context, form, () => form.flagSettingKey, value);
+		}
+	}
 }
 
 /// <summary>Drop-down list of choices (selector rows of the shape property grids).</summary>
@@ -137,6 +145,21 @@ public class ButtonEditor : UITypeEditor
 		return value;
 	}
 
+	protected static string Title(ITypeDescriptorContext context)
+	{
+		return context?.PropertyDescriptor?.DisplayName ?? string.Empty;
+	}
+
+	/// <summary>Shows a picker opened in select mode; the ID it gives back with OK becomes the value.</summary>
+	protected static object Picked(ITypeDescriptorContext context, Form picker, Func<string> picked, object value)
+	{
+		if (picker.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(picked()) && !(context?.PropertyDescriptor?.IsReadOnly ?? false))
+		{
+			return picked();
+		}
+		return value;
+	}
+
 	private static object ConvertText(ITypeDescriptorContext context, string text, object value)
 	{
 		Type type = context?.PropertyDescriptor?.PropertyType;
@@ -155,14 +178,30 @@ public class ButtonEditor : UITypeEditor
 	}
 }
 
-/// <summary>"..." button editor of the aquifer and inflow rows.</summary>
+/// <summary>"..." button editor of the aquifer, seasonal and inflow pattern rows: the pattern editor in select mode.</summary>
 public class ButtonEditor2 : ButtonEditor
 {
+	public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+	{
+		using (FormPattern form = new FormPattern(AppContext.MainForm, true, Title(context), null))
+		{
+			form.string_8 = value?.ToString();
+			return Picked(context, form, () => form.string_8, value);
+		}
+	}
 }
 
-/// <summary>"..." button editor of the time series rows.</summary>
+/// <summary>"..." button editor of the time series rows: the time series editor in select mode.</summary>
 public class ButtonEditor3 : ButtonEditor
 {
+	public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+	{
+		using (FormTSEditor form = new FormTSEditor(AppContext.MainForm, true, Title(context), null))
+		{
+			form.string_8 = value?.ToString();
+			return Picked(context, form, () => form.string_8, value);
+		}
+	}
 }
 
 /// <summary>"..." button editor of the layer fields that are edited in the viewer.</summary>
@@ -170,14 +209,38 @@ public class ButtonEditorType : ButtonEditor
 {
 }
 
-/// <summary>"..." button editor of the curve rows.</summary>
+/// <summary>
+/// "..." button editor of the curve rows: the curve editor in select mode, on the kind of the row's
+/// field (the fields below, in the order of FormCurve's kinds from Diversion; another field opens
+/// the kind used last).
+/// </summary>
 public class CurveEditorType : ButtonEditor
 {
+	private static readonly string[] CurveFields = { "DivCurve", "PumpCurve", "RatingCurv", "ShapeCurve", "CurveName", "TidalCurve", "CoeffCurve" };
+
+	public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+	{
+		int kind = Array.IndexOf(CurveFields, (context?.PropertyDescriptor as PCSWMM.CustomProperty.LayerFieldDescriptor)?.method_0().method_7());
+		using (FormCurve form = new FormCurve(AppContext.MainForm, true, Title(context), null))
+		{
+			form.CurrentObjectType = kind < 0 ? 0 : 15 + kind;
+			form.SelectedCurveId = value?.ToString();
+			return Picked(context, form, () => form.SelectedCurveId, value);
+		}
+	}
 }
 
-/// <summary>"..." button editor of the pattern rows.</summary>
+/// <summary>"..." button editor of the conduit Street row: the street editor in select mode.</summary>
 public class PatternEditorType : ButtonEditor
 {
+	public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+	{
+		using (FormStreetEditor form = new FormStreetEditor(AppContext.MainForm, true))
+		{
+			form.SelectedStreetIds = value?.ToString();
+			return Picked(context, form, () => form.SelectedStreetIds, value);
+		}
+	}
 }
 
 /// <summary>"..." button editor of free text rows.</summary>

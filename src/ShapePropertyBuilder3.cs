@@ -95,7 +95,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 				{
 					property.EditorType = typeof(ColorEditor);
 				}
-				else if (caption == FieldCatalog.GetCurveCaption())
+				else if (caption == FieldCatalog.GetCurveCaption() || caption == FieldCatalog.smethod_22())
 				{
 					property.EditorType = typeof(CurveEditorType);
 				}
@@ -517,7 +517,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			{
 				continue;
 			}
-			if (stLocStruc.EditStyle == FieldCatalog.TEditStyle.esButton)
+			if (stLocStruc.EditStyle == FieldCatalog.TEditStyle.esComboEdit)
 			{
 				int num = i;
 				if (num == 2)
@@ -537,6 +537,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 						break;
 					case 9:
 						property.EditorType = typeof(ListEditor);
+						property.Choices = new List<string>(MainForm.GetProject().Lists[25].Keys).ToArray();
 						break;
 					}
 				}

@@ -79,21 +79,19 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                         }
                     case FieldCatalog.TEditStyle.esButton:
                         {
-                            if (definition.string_0 == FieldCatalog.smethod_28())
+                            // The pump curve's caption is a localized text (empty here, as the one
+                            // smethod_28 gives), so its field name picks its editor.
+                            if (definition.method_7() == "PumpCurve")
+                            {
+                                item.type_1 = typeof(CurveEditorType);
+                            }
+                            else if (definition.string_0 == FieldCatalog.smethod_28())
                             {
                                 item.type_1 = typeof(StringEditor);
                             }
                             else if (definition.string_0 == FieldCatalog.smethod_16())
                             {
                                 item.type_1 = typeof(ButtonEditorType);
-                            }
-                            else if (definition.string_0 == FieldCatalog.smethod_19())
-                            {
-                                item.type_1 = typeof(ChoiceEditorType);
-                            }
-                            else if (definition.string_0 == FieldCatalog.smethod_20())
-                            {
-                                item.type_1 = typeof(PatternEditorType);
                             }
                             else if(definition.string_0 == FieldCatalog.smethod_22() || definition.string_0 == FieldCatalog.smethod_23() || definition.string_0 == FieldCatalog.smethod_24())
                             {
@@ -102,6 +100,19 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                             else if(definition.string_0 == FieldCatalog.smethod_47()[24].string_0)
                             {
                                 item.type_1 = typeof(GClass4);
+                            }
+                            break;
+                        }
+                    case FieldCatalog.TEditStyle.esComboEdit:
+                        {
+                            // The conduit's Transect and Street rows (ApplyXsectRules keeps them for those shapes).
+                            if (definition.string_0 == FieldCatalog.smethod_47()[22].string_0)
+                            {
+                                item.type_1 = typeof(ChoiceEditorType);
+                            }
+                            else if (definition.string_0 == FieldCatalog.smethod_47()[26].string_0)
+                            {
+                                item.type_1 = typeof(PatternEditorType);
                             }
                             break;
                         }

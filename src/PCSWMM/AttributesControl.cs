@@ -980,7 +980,8 @@ namespace PCSWMM
             this.poiGroup = null;
             CustomProperty properties = new CustomProperty();
             TGIS_LayerVector layer = shape.Layer;
-            HashSet<string> locked = this.LockedFields(shape);
+            CustomProperty built = this.BuiltRows(shape);
+            HashSet<string> locked = LockedFields(built);
             for (int i = 0; i < layer.Fields.Count; i++)
             {
                 TGIS_FieldInfo field = layer.FieldInfo(i);
@@ -988,9 +989,10 @@ namespace PCSWMM
                 {
                     continue;
                 }
-                properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, new ColumnInfo2(field.NewName, field.NewName, field.FieldType, 3).GetValueType(), layer.Name, field.NewName,
-                    AppHelpers.GetShapeFieldString(shape, field.NewName), locked.Contains(field.NewName)));
+                properties.Properties.Add(TakeEditor(built, new CustomPropertyItem(field.NewName, field.NewName, new ColumnInfo2(field.NewName, field.NewName, field.FieldType, 3).GetValueType(), layer.Name, field.NewName,
+                    AppHelpers.GetShapeFieldString(shape, field.NewName), locked.Contains(field.NewName))));
             }
+            properties.GetValue += OnGetShapeValue;
             properties.SetValue += this.OnSetShapeValue;
             this.propGrid.SelectedObject = properties;
             this.DrawPreview();
@@ -1015,7 +1017,8 @@ namespace PCSWMM
             }
             List<long> ids = AppHelpers.GetSelectedShapeIds(layer);
             CustomProperty properties = new CustomProperty();
-            HashSet<string> locked = ids.Count == 0 ? new HashSet<string>() : this.LockedFields(layer.GetShape(ids[0]));
+            CustomProperty built = ids.Count == 0 ? new CustomProperty() : this.BuiltRows(layer.GetShape(ids[0]));
+            HashSet<string> locked = LockedFields(built);
             for (int i = 0; i < layer.Fields.Count; i++)
             {
                 TGIS_FieldInfo field = layer.FieldInfo(i);
@@ -1023,19 +1026,45 @@ namespace PCSWMM
                 {
                     continue;
                 }
-                properties.Properties.Add(new CustomPropertyItem(field.NewName, field.NewName, typeof(string), layer.Name, field.NewName,
-                    GetCommonValue(layer, ids, field.NewName), locked.Contains(field.NewName)));
+                properties.Properties.Add(TakeEditor(built, new CustomPropertyItem(field.NewName, field.NewName, typeof(string), layer.Name, field.NewName,
+                    GetCommonValue(layer, ids, field.NewName), locked.Contains(field.NewName))));
             }
+            properties.GetValue += OnGetShapeValue;
             properties.SetValue += this.OnSetShapeValue;
             this.propGrid.SelectedObject = properties;
         }
 
-        /// <summary>Fields whose rows the shape's property builder locks (method_10), e.g. the computed Slope.</summary>
-        private HashSet<string> LockedFields(TGIS_Shape shape)
+        /// <summary>The rows the shape's property builder makes for it.</summary>
+        private CustomProperty BuiltRows(TGIS_Shape shape)
         {
             CustomProperty built = new CustomProperty();
             this.formMain.gclass27_0.LoadShapeProperties(shape, built);
+            return built;
+        }
+
+        /// <summary>Fields whose rows the shape's property builder locks (method_10), e.g. the computed Slope.</summary>
+        private static HashSet<string> LockedFields(CustomProperty built)
+        {
             return new HashSet<string>(built.Properties.FindAll(item => item.IsReadOnly()).ConvertAll(item => item.method_7()), StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The panel's row of a field takes the editor (the curve, pattern, time series, street and
+        /// transect pickers) and the choices the property builder gives the row of the same field.
+        /// </summary>
+        private static CustomPropertyItem TakeEditor(CustomProperty built, CustomPropertyItem row)
+        {
+            CustomPropertyItem item = built.Properties.Find(b => b.type_1 != null && string.Equals(b.method_7(), row.method_7(), StringComparison.OrdinalIgnoreCase));
+            row.type_1 = item?.type_1;
+            row.string_5 = item?.string_5;
+            return row;
+        }
+
+        /// <summary>Publishes the row's choices for its drop-down list editor, which reads them when it opens.</summary>
+        private static void OnGetShapeValue(object sender, PropertyEventArgs e)
+        {
+            AppContext.string_0 = e.GetProperty().string_5;
+            e.SetValue(e.GetProperty().GetValue());
         }
 
         /// <summary>Whether the panel shows the selected shapes of this layer together.</summary>
