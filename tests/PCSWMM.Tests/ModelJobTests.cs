@@ -298,14 +298,23 @@ public class ModelJobTests
             MainWindow.Pump(300);
             seen.Add(form.GetType().Name + " closed " + !form.Visible);
         }
-        Func<Form, bool> aquifer = OnForm<FormAquifer>(form => EditRowAndOK(form, "propGrid", 1, "0.42"), failures);
+        Func<Form, bool> aquifer = OnForm<FormAquifer>(form =>
+        {
+            // Its pattern row (the last) shows A1's pattern, and the one set there is saved.
+            object shown = Field<PropertyGrid>(form, "propGrid").SelectedObject;
+            PropertyDescriptor pattern = TypeDescriptor.GetProperties(shown)[13];
+            seen.Add("pattern " + pattern.GetValue(shown));
+            pattern.SetValue(shown, "PAT1");
+            EditRowAndOK(form, "propGrid", 1, "0.42");
+        }, failures);
         Func<Form, bool> landuse = OnForm<FormLanduse>(form => EditRowAndOK(form, "grid", 2, "7"), failures);
         Func<Form, bool> pollutant = OnForm<FormPollutant>(form => EditRowAndOK(form, "propGrid", -1, null), failures);
         string inp = null;
         MainWindow.Run(Job(main =>
         {
             inp = WriteModel();
-            File.AppendAllText(inp, "\r\n[AQUIFERS]\r\nA1 0.5 0.15 0.30 0.1 12 15.0 0.35 14.0 0.002 0.0 3.5 0.40\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
+            File.AppendAllText(inp, "\r\n[AQUIFERS]\r\nA1 0.5 0.15 0.30 0.1 12 15.0 0.35 14.0 0.002 0.0 3.5 0.40 PAT2\r\n\r\n" +
+                "[PATTERNS]\r\nPAT1 MONTHLY 1 1 1 1 1 1 1 1 1 1 1 1\r\nPAT2 MONTHLY 2 2 2 2 2 2 2 2 2 2 2 2\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
                 "[LANDUSES]\r\nResidential 0 0 0\r\n");
             main.OpenProject(inp);
             MainWindow.Pump(300);
@@ -323,8 +332,8 @@ public class ModelJobTests
         string saved = File.ReadAllText(inp);
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Empty(failures);
-        Assert.Equal(new[] { "SC1 SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True" }, seen);
-        Assert.Matches(@"\nA1\s+0.42\s+0.15\s", saved);
+        Assert.Equal(new[] { "SC1 SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True" }, seen);
+        Assert.Matches(@"\nA1\s+0.42\s+0.15\s.*\sPAT1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
     }
 
