@@ -96,6 +96,11 @@ public class FormImport : Form
 		{
 		case ImportSourceType.Database:
 			this.importToLayers.ShowDatabaseSourceMode();
+			// The connection is asked for as the page opens; without one there is nothing to import.
+			if (!this.importToLayers.ShowDatabaseDialog())
+			{
+				this.DialogResult = DialogResult.Cancel;
+			}
 			break;
 		case ImportSourceType.ExcelAccess:
 		case ImportSourceType.MapXY:
