@@ -15,7 +15,8 @@ public partial class FormMain
 
 	internal bool bool_10 => IsMapReady;
 
-	internal bool bool_11;
+	// The tools' depth-or-rim choice: the "Update Rim Elev" setting, as FormSetDrop and FormSetRim read it.
+	internal bool bool_11 => ShowNotes;
 
 	internal bool bool_15;
 

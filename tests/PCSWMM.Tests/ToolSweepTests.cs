@@ -91,7 +91,8 @@ public class ToolSweepTests
     /// On C1 J1→J2 and C2 J2→O1: set surcharge elevation with no user field on the junctions refuses (the inflow fields
     /// are model fields), and with one offers and writes only it; find and replace sets Roughness (a field whose caption
     /// text is absent); simplify merges the two conduits in series into C1 J1→O1 and removes J2; then find and replace's
-    /// Auto-expression makes Roughness [Length] / 1000 (through the field's expression editor), 0.09 as saved.
+    /// Auto-expression makes Roughness [Length] / 1000 (through the field's expression editor), 0.09 as saved; set slope
+    /// to 3 % with rims kept raises J1 and saves depth = rim 12 − new invert, asking nothing (Depth is the typed field).
     /// </summary>
     [Fact]
     public void NetworkToolsSetSurchargeReplaceRoughnessAndMergeConduitsInSeries()
@@ -120,22 +121,26 @@ public class ToolSweepTests
             found.Add("C1 " + Value(main, 5, "C1", "Roughness"));
             main.RunTool(TToolsType.Replace);
             found.Add(PCSWMM.LyrProp.TField.FindField((TGIS_LayerVector)main.GetCurrentLayer(), "Roughness").Expression?.Expression);
+            main.RunTool(TToolsType.SetSlope);
+            found.Add($"J1 {Value(main, 1, "J1", "InvertElev")} {Value(main, 1, "J1", "Depth")} {Value(main, 1, "J1", "RimElev")}");
             Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
             if (!seen.Add(form))
-                return form is FormSetSurchargeEl || form is FormReplace || form is FormSimplify;
+                return form is FormSetSurchargeEl || form is FormReplace || form is FormSimplify || form is FormSetSlope;
             if (form is FormMessage)
                 found.Add("message");
             else if (form is FormSetSurchargeEl surcharge)
                 found.Add(string.Join(",", surcharge.FieldNames));
             else if (form.GetType() == typeof(Form)) // the task dialog's first choice: go ahead
             {
+                if (Environment.StackTrace.Contains("PySetSlope"))
+                    found.Add("asked");
                 form.Controls.OfType<FlowLayoutPanel>().First(p => p.FlowDirection == FlowDirection.TopDown).Controls.OfType<Button>().First().PerformClick();
                 return true;
             }
-            else if (!(form is FormReplace || form is FormSimplify))
+            else if (!(form is FormReplace || form is FormSimplify || form is FormSetSlope))
                 return false;
             form.BeginInvoke((Action)(() =>
             {
@@ -155,6 +160,13 @@ public class ToolSweepTests
                 }
                 else if (form is FormSimplify)
                     MainWindow.Call(form, "btnSimplify_Click", form, EventArgs.Empty);
+                else if (form is FormSetSlope)
+                {
+                    Field<Control>(form, "txtSlope").Text = "3";
+                    Field<CheckBox>(form, "chkChangeDepth").Checked = true; // rims kept
+                    foreach (string handler in new[] { "btnOK_Click", "btnOK_Click" }) // analyze, then apply
+                        MainWindow.Call(form, handler, form, EventArgs.Empty);
+                }
                 form.Close();
             }));
             return true;
@@ -162,9 +174,9 @@ public class ToolSweepTests
         string[] lines = File.ReadAllLines(inp).Select(l => string.Join(" ", l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))).ToArray();
         Func<string, string[]> section = name => lines.SkipWhile(l => l != name).Skip(1).TakeWhile(l => l.Length > 0).Where(l => !l.StartsWith(";")).ToArray();
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "message", "SurEl", "J1 10.5 0", "C1 0.02", "[Length] / 1000" }, found);
+        Assert.Equal(new[] { "message", "SurEl", "J1 10.5 0", "C1 0.02", "[Length] / 1000", "J1 10.698786 1.301214 12" }, found);
         Assert.Equal(new[] { "C1 J1 O1 90 0.09 0 0 0 0" }, section("[CONDUITS]"));
-        Assert.Equal(new[] { "J1 10 2 0 0 0" }, section("[JUNCTIONS]"));
+        Assert.Equal(new[] { "J1 10.698786 1.301214 0 0 0" }, section("[JUNCTIONS]"));
         Assert.Empty(section("[INFLOWS]"));
     }
 }

@@ -208,10 +208,12 @@ namespace PCSWMM.Scripts
                     if (mainForm.bool_11 && temp != 2)
                     {
                         newProp2 = "Depth";
+                        // A kept rim leaves depth = rim - new invert; otherwise the depth is kept
+                        // and the rim moves with the invert (as the results grid shows).
                         if (PreserveNodeRim)
-                            val2 = node.MinY;
-                        else
                             val2 = node.MaxY - node.MaxX;
+                        else
+                            val2 = node.MinY;
                     }
                     else
                     {
