@@ -117,7 +117,16 @@ public partial class FormMain
 
 	internal void ShowMissingResults() => UpdateRunStatus(false);
 
-	internal bool ValidateShapeUnionLayer() => IsLayerEditable();
+	// A union needs two selected shapes at least: with one, Apply deleted it and added nothing.
+	internal bool ValidateShapeUnionLayer()
+	{
+		if (AppHelpers.CountSelectedShapes(GetCurrentVectorLayer()) >= 2)
+		{
+			return true;
+		}
+		FormMessage.ShowTextWithIcon("Select at least two shapes of the layer to unite them.", MessageBoxIcon.Hand);
+		return false;
+	}
 
 	internal string SetShapeAttribute(TGIS_Shape shape, string fieldName, object value) => SetShapeAttribute(shape, fieldName, value, false, null);
 

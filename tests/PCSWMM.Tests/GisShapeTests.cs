@@ -41,7 +41,7 @@ public class GisShapeTests
     {
         string inp = WriteModel(out string folder);
         string table = null, slope = null, selected = null, nodeLocked = "";
-        bool slopeLocked = false;
+        bool slopeLocked = false, refused = false, kept = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -77,6 +77,23 @@ public class GisShapeTests
             MainWindow.Call(form, "btnSelect_Click", null, EventArgs.Empty);
             selected = string.Join(" ", junctions.SelectedList.Select(uid => junctions.GetShape(uid).GetField("Name")));
             form.Close();
+            // The map's union with only S1 selected: refused with a message, S1 stays (Apply deleted it).
+            TGIS_Shape s1 = main.LayerSync.FindShapeInLayer(0, "S1");
+            main.SetCurrentLayer(s1.Layer);
+            ShapeExtensions.Select(s1);
+            main.ShowShapeUnionDialog();
+            FormShapeUnion union = Application.OpenForms.OfType<FormShapeUnion>().First();
+            MainWindow.Call(union, "btnAnalyse_Click", null, EventArgs.Empty);
+            if (Field<Control>(union, "pnlResults").Visible)
+                MainWindow.Call(union, "btnApply_Click", null, EventArgs.Empty);
+            union.Close();
+            kept = main.LayerSync.FindShapeInLayer(0, "S1") != null;
+        }, null, dialog =>
+        {
+            if (!(dialog is FormMessage) || !Environment.StackTrace.Contains("ValidateShapeUnionLayer")) return false;
+            refused = true;
+            dialog.Close();
+            return true;
         });
         Directory.Delete(folder, true);
         Assert.Equal("J1=10 J2=9", table);
@@ -84,6 +101,7 @@ public class GisShapeTests
         Assert.True(slopeLocked);
         Assert.Equal("True True ", nodeLocked);
         Assert.Equal("J2", selected);
+        Assert.True(refused && kept, $"refused={refused} kept={kept}");
     }
 
     [Fact]
