@@ -61,7 +61,7 @@ class GridOverlayPainter : IGraphicsPainter
             for (int j = 0; j < this.Columns; j++)
             {
                 var x = Extent.XMin + j * this.CellWidth;
-                TGIS_Shape shape = layer.CreateShape(TGIS_ShapeType.Arc);
+                TGIS_Shape shape = layer.CreateShape(TGIS_ShapeType.Polygon);
                 shape.Lock(TGIS_Lock.Extent);
                 shape.Reset();
                 shape.AddPart();

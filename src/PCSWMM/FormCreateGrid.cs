@@ -610,6 +610,8 @@ namespace PCSWMM
                 this.grid.AddGridLines(layer);
             else if (this.cmbLayerType.SelectedIndex == 0)
                 this.grid.AddGridPoints(layer);
+            // The import above wrote the layer empty, so it is written again with its shapes.
+            ProjectFile.SaveLayerSafely(layer);
             // Zoom to the new layer only when it is the first thing in the map.
             if (flag)
                 this.formMain.Viewer.VisibleExtent = (layer).Extent;

@@ -75,6 +75,7 @@ public class CommandTests
         string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
         TGIS_ShapeType? created = null;
         bool removed = false;
+        string cells = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -84,10 +85,23 @@ public class CommandTests
             main.MapPanel.pageCommandOne.PerformClick(); // captioned as the layer panel's remove command
             MainWindow.Pump(300);
             removed = main.GisViewer.Get("drawn") == null;
+            // The menu's Create grid item: 3 x 2 polygon cells over 0..30 x 0..20, saved as grid.shp; there after reopening.
+            main.MapPanel.panDownCommand.PerformClick();
+            var form = Application.OpenForms.OfType<PCSWMM.FormCreateGrid>().First();
+            ((ComboBox)MainWindow.Field(form, "cmbLayerType")).SelectedIndex = 2;
+            foreach (var (box, text) in new[] { ("txtMinX", "0"), ("txtMaxX", "30"), ("txtMinY", "0"), ("txtMaxY", "20"), ("txtCols", "3"), ("txtRows", "2") })
+                ((Control)MainWindow.Field(form, box)).Text = text;
+            MainWindow.Call(form, "btnCreate_Click", null, EventArgs.Empty);
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            cells = string.Join(" ", ((TGIS_LayerVector)main.GisViewer.Get("grid")).Items.Select(c => c.ShapeType + "/" + c.GetNumPoints()));
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, onDialog: form => MainWindow.ChooseFile(form, shp));
+        }, onDialog: form => MainWindow.ChooseFile(form, File.Exists(shp) ? Path.Combine(Path.GetDirectoryName(inp), "grid.shp") : shp));
         Assert.Equal(TGIS_ShapeType.Polygon, created);
         Assert.True(removed && File.Exists(shp), $"removed={removed}, file kept={File.Exists(shp)}");
+        Assert.Equal(string.Join(" ", Enumerable.Repeat("Polygon/5", 6)), cells);
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
 
