@@ -42,7 +42,7 @@ public class GisShapeTests
     {
         string inp = WriteModel(out string folder);
         string table = null, slope = null, selected = null, nodeLocked = "", picked = "", pick = null;
-        bool slopeLocked = false;
+        bool slopeLocked = false, refused = false, kept = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -95,9 +95,26 @@ public class GisShapeTests
             MainWindow.Call(form, "btnSelect_Click", null, EventArgs.Empty);
             selected = string.Join(" ", junctions.SelectedList.Select(uid => junctions.GetShape(uid).GetField("Name")));
             form.Close();
+            // The map's union with only S1 selected: refused with a message, S1 stays (Apply deleted it).
+            TGIS_Shape s1 = main.LayerSync.FindShapeInLayer(0, "S1");
+            main.SetCurrentLayer(s1.Layer);
+            ShapeExtensions.Select(s1);
+            main.ShowShapeUnionDialog();
+            FormShapeUnion union = Application.OpenForms.OfType<FormShapeUnion>().First();
+            MainWindow.Call(union, "btnAnalyse_Click", null, EventArgs.Empty);
+            if (Field<Control>(union, "pnlResults").Visible)
+                MainWindow.Call(union, "btnApply_Click", null, EventArgs.Empty);
+            union.Close();
+            kept = main.LayerSync.FindShapeInLayer(0, "S1") != null;
             CloseUnsaved(main);
         }, null, dialog =>
         {
+            if (dialog is FormMessage && Environment.StackTrace.Contains("ValidateShapeUnionLayer"))
+            {
+                refused = true;
+                dialog.Close();
+                return true;
+            }
             // The picker: what it opened on, then the other item picked and OK.
             if (!(dialog is FormCurve || dialog is FormTSEditor) || dialog.Tag != null) return false;
             dialog.Tag = dialog;
@@ -126,6 +143,7 @@ public class GisShapeTests
         Assert.Equal("True True ", nodeLocked);
         Assert.Equal("TC1>TC2 TS1>TS2 ", picked);
         Assert.Equal("J2", selected);
+        Assert.True(refused && kept, $"refused={refused} kept={kept}");
     }
 
     [Fact]
