@@ -205,9 +205,9 @@ internal class ScenarioGridBinder
 	internal bool ValidateInputs()
 	{
 		folder = folderBox.Text;
-		if (!folder.EndsWith("\\"))
+		if (!folder.EndsWith(Path.DirectorySeparatorChar.ToString()))
 		{
-			folder += "\\";
+			folder += Path.DirectorySeparatorChar;
 		}
 		if (!ValidateColumn(0))
 		{
@@ -253,9 +253,9 @@ internal class ScenarioGridBinder
 		{
 			return false;
 		}
-		if (!folder.EndsWith("\\"))
+		if (!folder.EndsWith(Path.DirectorySeparatorChar.ToString()))
 		{
-			folder += "\\";
+			folder += Path.DirectorySeparatorChar;
 		}
 		return true;
 	}
