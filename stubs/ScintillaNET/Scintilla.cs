@@ -249,7 +249,11 @@ namespace ScintillaNET
 		/// <summary>End of the selection; setting it moves the caret there, and the anchor if after.</summary>
 		public int SelectionEnd
 		{
-			get { return base.SelectionStart + SelectionLength; }
+			get
+			{
+				ReadSelection(out int currentAnchor, out int current);
+				return Math.Max(currentAnchor, current);
+			}
 			set
 			{
 				ReadSelection(out int currentAnchor, out _);
@@ -446,9 +450,11 @@ namespace ScintillaNET
 			ReplaceRange(position, length, string.Empty, false);
 		}
 
+		/// <summary>Replaces the selection between anchor and caret, in text positions as DeleteRange.</summary>
 		public void ReplaceSelection(string text)
 		{
-			ReplaceRange(SelectionStart, SelectionLength, text, true);
+			ReadSelection(out int currentAnchor, out int current);
+			ReplaceRange(Math.Min(currentAnchor, current), Math.Abs(current - currentAnchor), text, true);
 			ScrollToCaret();
 		}
 
@@ -1064,12 +1070,13 @@ namespace ScintillaNET
 
 		/// <summary>
 		/// Reads anchor and caret: those last set here while the text box still shows that
-		/// selection, else the text box's selection with the caret at its end.
+		/// selection, else the text box's selection with the caret at its end. The length is that
+		/// of the selected text: Mono's text box counts each line break in a selection as more.
 		/// </summary>
 		private void ReadSelection(out int currentAnchor, out int current)
 		{
 			int start = base.SelectionStart;
-			int length = base.SelectionLength;
+			int length = base.SelectedText.Length;
 			if (Math.Min(anchor, caret) == start && Math.Abs(caret - anchor) == length)
 			{
 				currentAnchor = anchor;
