@@ -71,7 +71,7 @@ namespace PCSWMM
 
         /// <summary>
 
-        /// Sizes the uncertainty array to the source's and copies its user uncertainty.  Does not copy ID nor field data.
+        /// Copies the source's uncertainty levels and user uncertainty.  Does not copy ID nor field data.
 
         /// </summary>
 
@@ -90,8 +90,8 @@ namespace PCSWMM
 
             {
 
-                // Only the array size follows the source. A newly allocated array is zeroed, and
-                // no values are copied.
+                // The array takes the source's size and levels, so a copy of the project (read
+                // back from its input file) keeps the uncertainties that sensitivity adjusts.
                 if (this.UncertainData == null || this.UncertainData.Length != source.UncertainData.Length)
 
                 {
@@ -102,7 +102,7 @@ namespace PCSWMM
 
 
 
-                System.Array.Resize(ref this.UncertainData, source.UncertainData.Length);
+                source.UncertainData.CopyTo(this.UncertainData, 0);
 
             }
 
