@@ -67,7 +67,8 @@ public class RunTests
     [Fact]
     public void RunCommandRunsTheProjectThroughTheRunnerAndLoadsItsResults()
     {
-        string input = WriteProject(NewFolder(), "run");
+        string folder = NewFolder(), input = WriteProject(folder, "run"), copy = Path.Combine(folder, "copy", "adjusted.inp");
+        bool sensitivity = false, chosen = false, saved = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(input);
@@ -78,7 +79,43 @@ public class RunTests
             Assert.NotNull(output);
             Assert.True(output.TryFindFunction(AppConstants.SaveMenuLabel, AppConstants.ConnectionLabel, out FunctionType depth));
             Assert.Equal(new[] { "J1", "J2", "O1" }, depth.Locations.Select(l => l.ID));
-        }, null, KeepRunWindows);
+
+            // Sensitivity on the conduits' roughness, 10 % uncertain (the level a coloured table cell sets):
+            // ticked, Next, slider +50, Run, then Save results as a project.
+            foreach (string id in new[] { "C1", "C2" })
+                ((TLink)main.GetProject().FindAnyLink(id)).UncertainData[Array.IndexOf(IndexSetHelper.int_17, 6)] = 10;
+            main.ShowSensitivityDialog();
+        }, null, dialog =>
+        {
+            if (dialog is FormSensitivity && dialog.Visible && !sensitivity)
+            {
+                sensitivity = true;
+                dialog.BeginInvoke((Action)(() =>
+                {
+                    ((TreeView)MainWindow.Field(dialog, "lstAttributes")).Nodes[0].Nodes[0].Checked = true;
+                    MainWindow.Call(dialog, "btnNext_Click", null, EventArgs.Empty);
+                    ((Nevron.UI.NRangeElement)((ClickJumpTrackBar[])MainWindow.Field(dialog, "trackBars"))[0].TrackBarElement).Value = 50;
+                    MainWindow.Call(dialog, "RunCommand_Click", null, null);
+                    MainWindow.Call(dialog, "SaveResultsCommand_Click", null, null);
+                    dialog.Close();
+                }));
+            }
+            else if (dialog is FormSave && dialog.Visible && !chosen)
+            {
+                chosen = true;
+                dialog.BeginInvoke((Action)((FormSave)dialog).AcceptButton.PerformClick);
+            }
+            else if (dialog is FormNewScenario && !saved)
+            {
+                saved = true;
+                ((Control)MainWindow.Field(dialog, "txtLocation")).Text = Path.GetDirectoryName(copy);
+                ((Control)MainWindow.Field(dialog, "txtName")).Text = "adjusted";
+                MainWindow.Call(dialog, "btnCreate_Click", null, EventArgs.Empty);
+            }
+            return KeepRunWindows(dialog) || dialog is FormSensitivity || dialog is FormSave || dialog is FormNewScenario;
+        });
+        // The copy holds the adjusted roughness: 0.013 × (1 + 10 % × 50 %).
+        Assert.Equal(2, File.ReadAllLines(copy).Count(line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^C\d +J\d +\w+ +50 +0\.01365 ")));
     }
 
     [Fact]
@@ -177,6 +214,7 @@ public class RunTests
         string input = WriteProject(folder, "base");
         int made = 0;
         string offered = null;
+        bool stormsMade = false;
         MainWindow.Run(main =>
         {
             main.OpenProject(input);
@@ -193,8 +231,39 @@ public class RunTests
             MainWindow.Call(manager, "renameCommand_Click", null, null);
             Assert.Equal("A2", offered);
             Assert.Equal(new[] { "base", "R2", "A1" }, main.gclass1_0.Scenarios.Select(s => s.DisplayName));
+
+            // Two design storms ticked in the graph made into scenarios in a folder: stored with the
+            // system's separator, the second moved up and given a new abbreviation.
+            var rain = new System.Text.StringBuilder("IDs:\tS1\tS2\r\nDate/Time\tRainfall\tRainfall\r\nM/d/yyyy H:mm\tmm/hr\tmm/hr\r\n");
+            for (int i = 0; i < 6; i++) rain.Append("1/1/2020 " + i + ":00\t" + i + "\t" + 2 * i + "\r\n");
+            File.WriteAllText(Path.Combine(folder, "rain.tsf"), rain.ToString());
+            main.Graph.OpenFilePaths(new List<string> { Path.Combine(folder, "rain.tsf") }, false);
+            var tree = (TreeView)MainWindow.Field(main.Graph, "fileTree");
+            TreeNode function = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "rain.tsf").Nodes[0].Nodes[0];
+            MainWindow.Call(main.Graph, "fileTree_NodeMouseClick", tree, new TreeNodeMouseClickEventArgs(function, MouseButtons.Left, 1, 0, 0));
+            foreach (TreeNode series in function.Nodes.Cast<TreeNode>().ToList()) MainWindow.Call(main.Graph, "ToggleNodeSelection", series);
+            Directory.CreateDirectory(Path.Combine(folder, "ds"));
+            main.ShowScenarioDialog(false);
+            string[] storms = { Path.Combine(folder, "ds", "base, S1.inp"), Path.Combine(folder, "ds", "base, S2.inp") };
+            Assert.Equal(storms, main.gclass1_0.Scenarios.Skip(3).Select(s => s.InputPath));
+            manager.RefreshList();
+            foreach (NGalleryItem item in list.Items)
+                item.Selected = (string)item.Label.Tag == storms[1];
+            MainWindow.Call(manager, "moveUpCommand_Click", null, null);
+            MainWindow.Call(manager, "renameCommand_Click", null, null);
+            Assert.Equal("S2", offered);
+            Assert.Equal(new[] { "base", "R2", "A1", "D2", "S1" }, main.gclass1_0.Scenarios.Select(s => s.DisplayName));
+            main.SaveProject(); // the storm dialog's choices are the project's settings
         }, null, dialog =>
         {
+            if (dialog is FormDesignStormScenario)
+            {
+                if (!dialog.Visible || stormsMade) return true;
+                stormsMade = true;
+                ((Control)MainWindow.Field(dialog, "txtDst")).Text = Path.Combine(folder, "ds");
+                MainWindow.Call(dialog, "btnCreate_Click", null, EventArgs.Empty);
+                return true;
+            }
             if (dialog is FormNewScenario)
             {
                 made++;
@@ -206,12 +275,13 @@ public class RunTests
             }
             if (!(dialog is FormRename)) return false;
             offered = ((Control)MainWindow.Field(dialog, "txtAbbr")).Text;
-            ((Control)MainWindow.Field(dialog, "txtValue")).Text = "alt2b";
-            ((Control)MainWindow.Field(dialog, "txtAbbr")).Text = "R2";
+            if (offered == "A2") ((Control)MainWindow.Field(dialog, "txtValue")).Text = "alt2b";
+            ((Control)MainWindow.Field(dialog, "txtAbbr")).Text = offered == "A2" ? "R2" : "D2";
             MainWindow.Call(dialog, "btnOK_Click", null, EventArgs.Empty);
             return true;
         });
         Assert.Contains("alt2b.inp\",False,False,R2", File.ReadAllText(Path.Combine(folder, "base.chi")));
+        Assert.Contains("/ds/base, S2.inp\",False,False,D2", File.ReadAllText(Path.Combine(folder, "base.chi")));
     }
 
     [Fact]

@@ -28,14 +28,17 @@ public class ScriptWindowTests
     [Fact]
     public void RunScriptShowsItsPrintsAndThenItsErrorInTheOutput()
     {
-        string output = null;
+        string output = null, header = null;
         var messages = new List<string>();
         string inp = MainWindow.WriteInput("script-run");
         MainWindow.Run(main =>
         {
             ScriptEditor editor = NewScript(main, inp, out string name);
-            editor.Editor.Text = PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\nraise ValueError('boom')\n";
+            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\nraise ValueError('boom')\r\n";
             FormScripts scripts = Scripts(main);
+            // Properties…: a new description and tags change only those header lines.
+            MainWindow.Call(scripts, "undoCommand_Click", null, null);
+            header = editor.Editor.Text.Replace("\r", "").Replace(name, "NAME");
             MainWindow.Call(scripts, "ncommand_28_Click", null, null);
             for (int i = 0; i < 100 && messages.Count < 2; i++) MainWindow.Pump(100);
             output = Output(scripts).Text;
@@ -44,9 +47,20 @@ public class ScriptWindowTests
         {
             // The IronPython notice and the script's error box, each closed as read.
             if (form is FormMessage) { messages.Add(MainWindow.Texts(form)); form.Close(); return true; }
+            if (form is FormProperties)
+            {
+                if (header != null) return true;
+                header = "";
+                ((Control)typeof(FormProperties).GetField("txtDesc", Any).GetValue(form)).Text = "New text";
+                ((Control)typeof(FormProperties).GetField("txtTags", Any).GetValue(form)).Text = "alpha, beta";
+                form.BeginInvoke(new Action(() => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty)));
+                return true;
+            }
             return TakeNewScriptName(form);
         });
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal("# name: NAME\n# description: New text\n# tags: alpha, beta\n" + PyInterpreter.IronPython.ToTagLine().Replace("\r", "") +
+            "print('sum is', 6 * 7)\nraise ValueError('boom')\n", header);
         Assert.Contains("sum is 42", output);
         Assert.Contains(messages, m => m.Contains("ValueError") && m.Contains("boom"));
     }
