@@ -1314,7 +1314,7 @@ internal partial class EventAnalysis2
     {
         EventAnalysis2.ResultRowContext context;
         context.Result = point;
-        context.NotAvailable = "N/A";
+        context.NotAvailable = FormMain.string_46;
         context.Cells = new List<string>();
         this.AddEventCells(context.Cells, context.Result.Series);
         context.Cells.Add(context.Result.rawValue.ToString());

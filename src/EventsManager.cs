@@ -2396,7 +2396,7 @@ public partial class EventsManager : UserControl
 						fileType.Name = AutoGroupName();
 						formMain.GetContext().list_0.Add(fileType);
 					}
-					TimeSeriesType timeSeriesType = fileType.GetOrAddFunction("General", Localizer2.GetLocalizedString("3883"), null).GetOrAddLocation(Localizer2.GetLocalizedString("3879"));
+					TimeSeriesType timeSeriesType = fileType.GetOrAddFunction("General", Localizer2.GetLocalizedName("3883"), null).GetOrAddLocation(Localizer2.GetLocalizedName("3879"));
 					List<DateTime> list = new List<DateTime>();
 					List<float> list2 = new List<float>();
 					// Each gap is written as a step: the off value one second before it starts,

@@ -59,12 +59,12 @@ public class FormAdd2Layer : HelpAwareForm {
         // Language 0 drops the last character of the localized string before the extension suffix
         // is appended.
         if (Localizer2.GetLanguage() == 0) {
-            text = text.Substring(0, text.Length - 1);
+            text = text.Substring(0, Math.Max(text.Length - 1, 0));
         }
         this.optTSB.Text = text + " (.tsb)";
         text = Localizer2.GetLocalizedString("5078");
         if (Localizer2.GetLanguage() == 0) {
-            text = text.Substring(0, text.Length - 1);
+            text = text.Substring(0, Math.Max(text.Length - 1, 0));
         }
         this.optTSF.Text = string.Format("ASCII {0} (.tsf)", text);
         this.Text = Localizer2.GetLocalizedString("8594");

@@ -747,7 +747,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     internal static string DefaultFileLabel()
     {
         if (GigaChart.defaultFileLabel == null)
-            GigaChart.defaultFileLabel = Localizer2.GetLocalizedString("2179");
+            GigaChart.defaultFileLabel = Localizer2.GetLocalizedName("2179");
         return GigaChart.defaultFileLabel;
     }
 

@@ -283,9 +283,12 @@ internal class ResultSheet
 			column.Caption = text.Trim();
 			text2 = column.Caption;
 		}
-		// The name is the header and caption joined on one line. Two columns with the same pair
-		// collide, because column names must be unique within a table.
-		column.ColumnName = text2;
+		// The name is the header and caption joined on one line. Column names must be unique within
+		// a table, so a column whose pair is empty or already taken keeps its default name.
+		if (text2.Length > 0 && !(column.Table?.Columns.Contains(text2) ?? false))
+		{
+			column.ColumnName = text2;
+		}
 	}
 
 	private DataTable CreateTable(string tableName)

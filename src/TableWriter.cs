@@ -97,12 +97,11 @@ internal class TableWriter
 
 	/// <summary>
 	/// Splits text at position and inserts count copies of padChar there. A count of zero or less
-	/// leaves text unchanged. A position beyond the text length throws ArgumentOutOfRangeException
-	/// from Substring, so the localized header must be at least that long.
+	/// leaves text unchanged, as does a position beyond the text length (a shorter localized header).
 	/// </summary>
 	private void InsertPadding(ref string text, int position, char padChar, int count)
 	{
-		if (count > 0)
+		if (count > 0 && position <= text.Length)
 		{
 			string str = text.Substring(0, position);
 			string str2 = text.Substring(position);

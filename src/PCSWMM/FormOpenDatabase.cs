@@ -108,9 +108,9 @@ public class FormOpenDatabase : HelpAwareForm
 
     internal FileType targetFileType;
 
-    private readonly string valueLabel = Localizer2.GetLocalizedString("109");
+    private readonly string valueLabel = Localizer2.GetLocalizedName("109");
 
-    private readonly string hourlyValuesLabel = Localizer2.GetLocalizedString("902");
+    private readonly string hourlyValuesLabel = Localizer2.GetLocalizedName("902");
 
     private readonly string[] nameOptions = new string[4]
     {
@@ -126,17 +126,17 @@ public class FormOpenDatabase : HelpAwareForm
     /// </summary>
     private readonly string[] columnTypes = new string[11]
     {
-        Localizer2.GetLocalizedString("907"),
-        Localizer2.GetLocalizedString("119"),
-        Localizer2.GetLocalizedString("109"),
-        Localizer2.GetLocalizedString("908"),
-        Localizer2.GetLocalizedString("909"),
-        Localizer2.GetLocalizedString("910"),
-        Localizer2.GetLocalizedString("911"),
-        Localizer2.GetLocalizedString("912"),
-        Localizer2.GetLocalizedString("913"),
-        Localizer2.GetLocalizedString("914"),
-        Localizer2.GetLocalizedString("915")
+        Localizer2.GetLocalizedName("907"),
+        Localizer2.GetLocalizedName("119"),
+        Localizer2.GetLocalizedName("109"),
+        Localizer2.GetLocalizedName("908"),
+        Localizer2.GetLocalizedName("909"),
+        Localizer2.GetLocalizedName("910"),
+        Localizer2.GetLocalizedName("911"),
+        Localizer2.GetLocalizedName("912"),
+        Localizer2.GetLocalizedName("913"),
+        Localizer2.GetLocalizedName("914"),
+        Localizer2.GetLocalizedName("915")
     };
 
     private FormMain mainForm;
@@ -580,9 +580,9 @@ public class FormOpenDatabase : HelpAwareForm
     {
         try
         {
-            string eventValueLabel = Localizer2.GetLocalizedString("4139");
-            string eventKeyLabel = Localizer2.GetLocalizedString("904");
-            string keyLabel = Localizer2.GetLocalizedString("119");
+            string eventValueLabel = Localizer2.GetLocalizedName("4139");
+            string eventKeyLabel = Localizer2.GetLocalizedName("904");
+            string keyLabel = Localizer2.GetLocalizedName("119");
             NUIManager.ApplyPalette(this);
             BackColor = NUIManager.Palette.Control;
             pnlOut.BackColor = NUIManager.Palette.Control;

@@ -220,11 +220,14 @@ public class GraphTests
     [Fact]
     public void ResultsStatisticsGiveTheUnitsOfAMetricRun()
     {
-        string inp = MainWindow.WriteInput("mld"), output = Path.ChangeExtension(inp, ".out");
+        string inp = MainWindow.WriteInput("mld"), output = Path.ChangeExtension(inp, ".out"), events = Path.ChangeExtension(inp, ".evt");
         File.WriteAllText(inp, ResultsTests.StormwaterInput.Replace("FLOW_UNITS CMS", "FLOW_UNITS MLD"));
         var figures = new List<string>();
+        var reportRows = new List<int>();
+        FormMain main0 = null;
         MainWindow.Run(main =>
         {
+            main0 = main;
             main.OpenProject(inp);
             MainWindow.Pump(1500);
             MainWindow.Call(main, "HandleKeyDown", new KeyEventArgs(Keys.F5));
@@ -237,10 +240,46 @@ public class GraphTests
                 MainWindow.Call(graph, "RefreshObjectiveFunction");
                 figures.Add(((ObjFunction)typeof(GigaChart).GetField("objFn", Any).GetValue(graph)).ExportText);
             }
-        }, null, form => form is FormRunSWMM5 || Passing(form));
+
+            // The events analysis of the run's rainfall (system variable 1, 5 to 7 for three steps in
+            // eight), two events from an events file: turned on, S1's runoff chosen, then its report.
+            byte[] bytes = File.ReadAllBytes(output);
+            int start = BitConverter.ToInt32(bytes, bytes.Length - 16), periods = BitConverter.ToInt32(bytes, bytes.Length - 12), size = 8 + 4 * (36 + 15);
+            for (int p = 0; p < periods; p++)
+                BitConverter.GetBytes(p % 8 < 3 ? 5f + p % 8 : 0f).CopyTo(bytes, start + p * size + 8 + 4 * 37);
+            File.WriteAllBytes(output, bytes);
+            graph.CheckFilesForChanges(true);
+            DateTime day = new DateTime(2024, 1, 1);
+            File.WriteAllText(events, $"[Event0]\r\nName =1\r\nStart ={day.ToOADate()}\r\nEnd ={day.AddHours(2).ToOADate()}\r\n\r\n[Event1]\r\nName =2\r\nStart ={day.AddHours(2).ToOADate()}\r\nEnd ={day.AddHours(4).ToOADate()}\r\n");
+            main.ShowEventsAnalysisDialog();
+            main.gclass27_0.FindShapeInLayer(0, "S1").MakeEditable().SetField("EA_Func", main.GetContext().GetResultsFile().Fns.First(f => f.Category == AppConstants.OpenMenuLabel).Type);
+            main.ShowEventsAnalysisDialog();
+        }, null, form =>
+        {
+            // Each button is pressed once the handler has returned, as its nested dialog needs the harness.
+            if ("pressed".Equals(form.Tag)) return true;
+            if (form is FormEventsAnalysis && !main0.ModelBridge.EventsAnalysis.IsEnabled)
+            {
+                ((CheckBox)MainWindow.Field(form, "chkEventsAnalysis")).Checked = true;
+                ((Control)MainWindow.Field(form, "txtEventFile")).Text = events;
+                form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty)));
+            }
+            else if (form is FormEventsAnalysis || form is FormEAReport)
+                form.BeginInvoke((Action)(() => MainWindow.Call(form, "btnReport_Click", null, EventArgs.Empty)));
+            else if (form is FormEAShowReport)
+            {
+                reportRows.AddRange(((ResultSheet[])MainWindow.Field(form, "grids")).Where(g => g?.Tables != null).SelectMany(g => g.Tables).Select(t => t.Rows.Count));
+                form.Close();
+            }
+            else return form is FormRunSWMM5 || Passing(form);
+            form.Tag = "pressed";
+            return true;
+        });
         // Flows in mld get their volumes in Ml (three rows); depths are in m.
         Assert.Equal(3, figures[0].Split('\n').Count(line => line.Contains(" (Ml):")));
         Assert.Contains(" (m):", figures[1]);
+        // The report's event sheet has a row for each event.
+        Assert.Equal(2, reportRows.FirstOrDefault());
     }
 
     /// <summary>
