@@ -1092,7 +1092,7 @@ public partial class ProjectFile
 			}
 			if (text == "2D cells")
 			{
-				ProjectFile.ShowGridCells();
+				ProjectFile.ShowGridCells(project);
 				return path;
 			}
 		}
@@ -1212,9 +1212,11 @@ public partial class ProjectFile
 		return list;
 	}
 
-	internal static void ShowGridCells()
+	internal static void ShowGridCells(ProjectFile project = null)
 	{
 		SubcatchmentLayer layer = new SubcatchmentLayer(MeshBuilder.NodeFields(), null);
+		// A project being opened hands the layer the cells its database holds, which setUp adds.
+		project?.ReadDatabaseTable(project.GetTableName(layer.Name), layer.LoadTable);
 		AppContext.MainForm.AddLayerWithRefresh(layer, false);
 	}
 

@@ -677,6 +677,15 @@ public partial class ProjectFile
 	internal void method_239(LayerFieldConfig config, TGIS_LayerVector layer)
 	{
 		LoadFieldSettings(config, layer.Name);
+		this.ReadDatabaseTable(this.UserFieldsTableName(layer.Name), reader => ((PcswmmVectorLayer)layer).LoadPrimaryTable(reader));
+	}
+
+	/// <summary>
+	/// Hands the rows of the named table of the project database, when it has that table, to load.
+	/// A connection already open is used and left open.
+	/// </summary>
+	private void ReadDatabaseTable(string tableName, Action<SQLiteDataReader> load)
+	{
 		bool opened = this.databaseConnection == null;
 		try
 		{
@@ -688,7 +697,6 @@ public partial class ProjectFile
 				}
 				this.OpenReadOnly();
 			}
-			string tableName = this.UserFieldsTableName(layer.Name);
 			if (this.LoadTableNames().ContainsKey(tableName))
 			{
 				using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
@@ -696,7 +704,7 @@ public partial class ProjectFile
 					sqliteCommand.CommandText = "SELECT * FROM [" + tableName.Replace("]", "]]") + "]";
 					using (SQLiteDataReader reader = sqliteCommand.ExecuteReader())
 					{
-						((PcswmmVectorLayer)layer).LoadPrimaryTable(reader);
+						load(reader);
 					}
 				}
 			}

@@ -64,7 +64,7 @@ public class GisToolSweepTests
         // 2D on through the setup window (a square boundary of 280 m, an empty point layer, a
         // DEM, an inflow line), points generated at a resolution of 20, then the mesh made from
         // them; then on the mesh: the inflows applied twice, the run, hydrographs from the cells,
-        // and a risk map of two zones.
+        // and a risk map of two zones; saved and reopened, its cells again.
         string inp = MainWindow.WriteInput("mesh");
         File.WriteAllText(inp, File.ReadAllText(inp).Replace("CMS\r\n", "CMS\r\nSTART_DATE 01/01/2024\r\nEND_DATE 01/01/2024\r\nEND_TIME 01:00:00\r\n" +
             "REPORT_STEP 00:15:00\r\n") + "\r\n[TIMESERIES]\r\nTS1 0:00 1\r\nTS1 1:00 0\r\n");
@@ -74,7 +74,7 @@ public class GisToolSweepTests
         string nodes = WriteShp(folder, "nodes2d", TGIS_ShapeType.Point);
         string inflow = WriteShp(folder, "inflow", TGIS_ShapeType.Arc, 95, 152, 145, 152);
         string risk = WriteShp(folder, "risk", TGIS_ShapeType.Polygon);
-        int points = 0, cells = 0, junctions = 0, errors = -1, inflowLinks = 0, riskRows = 0;
+        int points = 0, cells = 0, reopenedCells = 0, junctions = 0, errors = -1, inflowLinks = 0, riskRows = 0;
         double sharedFlow = 0;
         var inflows = new List<string>();
         var hydrographs = new List<FunctionType>();
@@ -141,6 +141,13 @@ public class GisToolSweepTests
                     riskLayer.Loop(TGIS_Utils.GisWholeWorld(), $"Name = '{zone.Item1}'").Cast<TGIS_Shape>().Sum(s => s.Area()),
                     cellLayer.Loop(TGIS_Utils.GisWholeWorld(), zone.Item2).Cast<TGIS_Shape>().Sum(s => s.Area()),
                 });
+
+            // Saved and reopened: the cells come back from the project database.
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            reopenedCells = ((TGIS_LayerVector)main.GisViewer.Get("2D cells")).Items.Count;
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
@@ -198,6 +205,7 @@ public class GisToolSweepTests
         Directory.Delete(folder, true);
         Assert.Equal(240, points);
         Assert.Equal(points, cells);
+        Assert.Equal(cells, reopenedCells);
         Assert.Equal(1 + points, junctions);
         Assert.Equal(0, errors);
         Assert.Equal(8, inflows.Count);
