@@ -46,9 +46,9 @@ internal class DeriveSettings : IDisposable
 
     /// <summary>
     /// Lazily resolves the file that receives derived series. When the SWMM or EPANET engine is
-    /// active for this same project, the main form's already-open file is reused so both see the
-    /// same object; otherwise a fresh file is created from the extra layer path and marked as a
-    /// derived-series file. Returns null until a project is set.
+    /// active and the context holds a file for the project's extra layer path, that file is reused
+    /// so both see the same object; otherwise a fresh file is created from the extra layer path and
+    /// marked as a derived-series file. Returns null until a project is set.
     /// </summary>
     internal FileType OutputFile()
     {
@@ -63,10 +63,9 @@ internal class DeriveSettings : IDisposable
             {
                 if (mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine())
                 {
-                    if (mainForm.CurrentProject == project)
-                    {
-                        outputFile = mainForm.GetContext().GetFileByPath(project.ExtraLayerPath);
-                    }
+                    // Found by the path: after a reopen the settings still hold the closed
+                    // project's object, and the context holds the reopened project's file.
+                    outputFile = mainForm.GetContext().GetFileByPath(project.ExtraLayerPath);
                 }
             }
             if (outputFile == null)

@@ -266,7 +266,7 @@ public class GraphTests
     {
         string inp = MainWindow.WriteInput("derive"), output = Path.ChangeExtension(inp, ".out");
         File.WriteAllText(inp, ResultsTests.StormwaterInput.Replace("S1 G1 J1 1 25 100 0.5 0\r\n", "S1 G1 J1 1 25 100 0.5 0\r\nS2 G1 J2 1 25 100 0.5 0\r\n") + "\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 0 0 0\r\n");
-        FileType derived = null;
+        IEnumerable<string> recreated = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -293,15 +293,30 @@ public class GraphTests
                 ((Control)MainWindow.Field(derive, "txtCriticalVelocity")).Text = velocity;
                 MainWindow.Call(derive, "btnCreate_Click", null, EventArgs.Empty);
             }
-            derived = settings.OutputFile();
+            FileType derived = settings.OutputFile();
+            // Runoff × concentration in mg/s: 0.2 cms × 50 mg/L and 0.3 cms × 40 mg/L.
+            Assert.True(derived.TryFindFunction(AppConstants.OpenMenuLabel, "TSS", out FunctionType loads));
+            Assert.Equal(new[] { "S1=10000", "S2=12000" }, loads.Locations.Select(l => l.ID + "=" + l.Value[0]));
+            // One named erosion index, with the second run's values: |velocity| - 1.
+            FunctionType erosion = Assert.Single(derived.Fns, f => f.UnitsAre("m/s"));
+            Assert.False(string.IsNullOrEmpty(erosion.Type));
+            Assert.Equal(new[] { "C1=0.5", "C2=0" }, erosion.Locations.Select(l => l.ID + "=" + l.Value[0]));
+            // Saved, reopened and created again with 1.2: the new values reach the file the graph panel shows.
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(1500);
+            FileType shown = main.GetContext().GetFileByPath(main.gclass1_0.ExtraLayerPath);
+            shown.LoadAllSeries(); // as the graph panel reads them
+            main.Graph.ShowGraphTool(GraphToolsTypes.Derive);
+            derive.lstItems.DeselectAllButOne(derive.lstItems.Items[1]);
+            derive.lstItems.Items[1].Selected = true;
+            settings.erosionIndex.AddMissingLinks();
+            ((Control)MainWindow.Field(derive, "txtCriticalVelocity")).Text = "1.2";
+            MainWindow.Call(derive, "btnCreate_Click", null, EventArgs.Empty);
+            recreated = Assert.Single(shown.Fns, f => f.UnitsAre("m/s")).Locations.Select(l => l.ID + "=" + l.Value[0]).ToList();
         }, null, form => form is FormRunSWMM5 || Passing(form));
-        // Runoff × concentration in mg/s: 0.2 cms × 50 mg/L and 0.3 cms × 40 mg/L.
-        Assert.True(derived.TryFindFunction(AppConstants.OpenMenuLabel, "TSS", out FunctionType loads));
-        Assert.Equal(new[] { "S1=10000", "S2=12000" }, loads.Locations.Select(l => l.ID + "=" + l.Value[0]));
-        // One named erosion index, with the second run's values: |velocity| - 1.
-        FunctionType erosion = Assert.Single(derived.Fns, f => f.UnitsAre("m/s"));
-        Assert.False(string.IsNullOrEmpty(erosion.Type));
-        Assert.Equal(new[] { "C1=0.5", "C2=0" }, erosion.Locations.Select(l => l.ID + "=" + l.Value[0]));
+        Assert.Equal(new[] { "C1=0.3", "C2=0" }, recreated);
     }
 
     private static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(child => All(child).Prepend(child));
