@@ -818,9 +818,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			return false;
 		}
 		// Returns false for null, for anything other than a MapFavorite, and for a name already
-		// saved. An existing map is never replaced here.
+		// saved. An existing map is never replaced here. A new map is a change to save, as a
+		// deleted or imported one is.
 		if (favorite is MapFavorite mapFavorite && !mainForm.GetSavedMaps().ContainsKey(favorite.Name)) {
 			mainForm.GetSavedMaps().Add(favorite.Name, mapFavorite);
+			mainForm.SaveAll();
 			return true;
 		}
 		return false;

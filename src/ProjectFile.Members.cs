@@ -252,6 +252,8 @@ public partial class ProjectFile
 		}
 		this.ReadScenarioSettings((name, defaultValue) => this.FindSetting(SettingIndex31, name, defaultValue));
 		this.ReadOutputSettings((name, defaultValue) => this.FindSetting(SettingIndex32, name, defaultValue));
+		// The saved maps (11) replace those of the last project, as ParseLines clears them first.
+		MapFavorite.ParseLines(this.GetSettingValues(SettingIndex34).ToArray<string>(), this.mainForm.GetMapFavorites());
 		this.LoadStatusTexts(readGeneral);
 	}
 

@@ -183,7 +183,7 @@ public class GisShapeTests
     public void FloodAnalysisIsBackWithItsTransectLayerWhenTheProjectIsReopened()
     {
         string inp = WriteModel(out string folder);
-        string seen = null;
+        string seen = null, maps = null, other = null;
         bool shown = false;
         MainWindow.Run(main =>
         {
@@ -202,6 +202,23 @@ public class GisShapeTests
             MainWindow.Pump(300);
             TransectManager2 flood = main.GetTransectManager();
             seen = $"{flood.Enabled} {flood.TransectLayerName} {flood.IsInputLayer(main.tgis_ViewerWnd_0.Get("transects"))}";
+            // Saved maps North, South and East, each the map as shown, handed to the map's store as its
+            // editor does: saved and reopened they are back, and another project opened then has none.
+            foreach (string name in new[] { "North", "South", "East" })
+            {
+                PCSWMM.BaseFavorite map = main.MapPanel.CreateFavorite();
+                map.Name = name;
+                Assert.True(((IFavoriteStore)main.MapPanel).TryAdd(map));
+            }
+            Assert.True(main.SaveProject());
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            main.OpenProject(inp);
+            MainWindow.Pump(300);
+            maps = string.Join(" ", main.GetSavedMaps().Keys);
+            CloseUnsaved(main);
+            main.OpenProject(WriteModel(out other));
+            MainWindow.Pump(300);
+            maps += "|" + string.Join(" ", main.GetSavedMaps().Keys);
             CloseUnsaved(main);
         }, null, dialog =>
         {
@@ -221,7 +238,9 @@ public class GisShapeTests
             return true;
         });
         Directory.Delete(folder, true);
+        Directory.Delete(other, true);
         Assert.Equal("True transects True", seen);
+        Assert.Equal("North South East|", maps);
     }
 
     [Fact]
