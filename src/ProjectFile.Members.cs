@@ -252,6 +252,8 @@ public partial class ProjectFile
 		}
 		this.ReadScenarioSettings((name, defaultValue) => this.FindSetting(SettingIndex31, name, defaultValue));
 		this.ReadOutputSettings((name, defaultValue) => this.FindSetting(SettingIndex32, name, defaultValue));
+		// The saved maps (11) replace those of the last project, as ParseLines clears them first.
+		MapFavorite.ParseLines(this.GetSettingValues(SettingIndex34).ToArray<string>(), this.mainForm.GetMapFavorites());
 		this.LoadStatusTexts(readGeneral);
 	}
 
@@ -677,6 +679,15 @@ public partial class ProjectFile
 	internal void method_239(LayerFieldConfig config, TGIS_LayerVector layer)
 	{
 		LoadFieldSettings(config, layer.Name);
+		this.ReadDatabaseTable(this.UserFieldsTableName(layer.Name), reader => ((PcswmmVectorLayer)layer).LoadPrimaryTable(reader));
+	}
+
+	/// <summary>
+	/// Hands the rows of the named table of the project database, when it has that table, to load.
+	/// A connection already open is used and left open.
+	/// </summary>
+	private void ReadDatabaseTable(string tableName, Action<SQLiteDataReader> load)
+	{
 		bool opened = this.databaseConnection == null;
 		try
 		{
@@ -688,7 +699,6 @@ public partial class ProjectFile
 				}
 				this.OpenReadOnly();
 			}
-			string tableName = this.UserFieldsTableName(layer.Name);
 			if (this.LoadTableNames().ContainsKey(tableName))
 			{
 				using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
@@ -696,7 +706,7 @@ public partial class ProjectFile
 					sqliteCommand.CommandText = "SELECT * FROM [" + tableName.Replace("]", "]]") + "]";
 					using (SQLiteDataReader reader = sqliteCommand.ExecuteReader())
 					{
-						((PcswmmVectorLayer)layer).LoadPrimaryTable(reader);
+						load(reader);
 					}
 				}
 			}
