@@ -113,7 +113,8 @@ namespace TatukGIS.NDK
 			{
 				foreach (TGIS_Shape item in Items)
 				{
-					if (item.IsDeleted || ToFileType(item.ShapeType) != fileType)
+					// A multipoint of one point (as the program makes its point shapes) is a point record.
+					if (item.IsDeleted || (ToFileType(item.ShapeType) != fileType && !(fileType == ShapeType.Point && item.GetNumPoints() == 1)))
 					{
 						continue;
 					}
