@@ -22,6 +22,11 @@ public class FormENPattern : ProjectObjectEditorForm
 		set { this.SelectedId = value; }
 	}
 
+	protected override TObject NewItem(string id)
+	{
+		return new TPattern(PatternList);
+	}
+
 	protected override void lstItems_SelectedIndexChanged(object sender, EventArgs e)
 	{
 		this.grid.EndEdit();

@@ -29,6 +29,11 @@ public class FormHydrograph : ProjectObjectEditorForm
 		set { this.SelectedId = value; }
 	}
 
+	protected override TObject NewItem(string id)
+	{
+		return new THydrograph();
+	}
+
 	protected override void lstItems_SelectedIndexChanged(object sender, EventArgs e)
 	{
 		this.grid.EndEdit();
@@ -42,21 +47,23 @@ public class FormHydrograph : ProjectObjectEditorForm
 		this.grid.Columns.Add("Month", "Month");
 		this.grid.Columns[0].ReadOnly = true;
 		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.smethod_3();
-		for (int i = 2; i < definitions.Length; i++)
+		for (int i = 1; i < definitions.Length; i++)
 		{
 			this.grid.Columns.Add(definitions[i].string_0, definitions[i].string_0);
 		}
 		string[] tabs = FormHydrograph.smethod_10();
 		for (int month = 0; month < tabs.Length; month++)
 		{
-			object[] row = new object[definitions.Length - 1];
+			// The rain gage (column 1) is the hydrograph's, shown and edited in the first row.
+			object[] row = new object[definitions.Length];
 			row[0] = tabs[month];
+			row[1] = month == 0 ? hydrograph.Raingage : null;
 			for (int i = 0; i < 9; i++)
 			{
-				row[1 + i] = hydrograph.Params[month, i % 3, i / 3];
-				row[10 + i] = hydrograph.InitAbs[month, i % 3, i / 3];
+				row[2 + i] = hydrograph.Params[month, i % 3, i / 3];
+				row[11 + i] = hydrograph.InitAbs[month, i % 3, i / 3];
 			}
-			this.grid.Rows.Add(row);
+			this.grid.Rows[this.grid.Rows.Add(row)].Cells[1].ReadOnly = month > 0;
 		}
 		this.grid.CellEndEdit -= new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_CellEndEdit);
 		this.grid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.grid_CellEndEdit);
@@ -71,8 +78,12 @@ public class FormHydrograph : ProjectObjectEditorForm
 		}
 		object cell = this.grid.Rows[e.RowIndex].Cells[e.ColumnIndex].Value;
 		string value = cell == null || cell.ToString().Trim().Length == 0 ? null : cell.ToString().Trim();
-		int i = (e.ColumnIndex - 1) % 9;
-		if (e.ColumnIndex <= 9)
+		int i = (e.ColumnIndex - 2) % 9;
+		if (e.ColumnIndex == 1)
+		{
+			hydrograph.Raingage = value ?? string.Empty;
+		}
+		else if (e.ColumnIndex <= 10)
 		{
 			hydrograph.Params[e.RowIndex, i % 3, i / 3] = value;
 		}
@@ -90,6 +101,13 @@ public class FormHydrograph : ProjectObjectEditorForm
 		((THydrograph)item).Params = ((THydrograph)copy).Params;
 		((THydrograph)item).InitAbs = ((THydrograph)copy).InitAbs;
 		((THydrograph)item).HasData = ((THydrograph)copy).HasData;
+		((THydrograph)item).Raingage = ((THydrograph)copy).Raingage;
+	}
+
+	/// <summary>The rain gage (column 1) is a name; the other columns are numbers.</summary>
+	protected override bool IsNumber(int rowIndex, int columnIndex)
+	{
+		return columnIndex != 1;
 	}
 
 	/// <summary>

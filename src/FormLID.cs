@@ -21,6 +21,11 @@ public class FormLID : ProjectObjectEditorForm
 		set { this.SelectedId = value; }
 	}
 
+	protected override TObject NewItem(string id)
+	{
+		return new LidSection.TLID(id);
+	}
+
 	protected override void lstItems_SelectedIndexChanged(object sender, EventArgs e)
 	{
 		this.grid.EndEdit();

@@ -42,6 +42,11 @@ public class FormRaingage : ProjectObjectEditorForm
 		set { this.SelectedId = value; }
 	}
 
+	protected override TObject NewItem(string id)
+	{
+		return new TRaingage();
+	}
+
 	protected override IList<KeyValuePair<int, string>> GetRows(TObject item)
 	{
 		List<KeyValuePair<int, string>> rows = new List<KeyValuePair<int, string>>();

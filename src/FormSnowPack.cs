@@ -23,6 +23,11 @@ public class FormSnowPack : ProjectObjectEditorForm
 		set { this.SelectedId = value; }
 	}
 
+	protected override TObject NewItem(string id)
+	{
+		return new TSnowpack();
+	}
+
 	protected override void lstItems_SelectedIndexChanged(object sender, EventArgs e)
 	{
 		this.grid.EndEdit();

@@ -32,6 +32,11 @@ public class FormTransect : ProjectObjectEditorForm
 		set { this.SelectedId = value; }
 	}
 
+	protected override TObject NewItem(string id)
+	{
+		return new TTransect();
+	}
+
 	protected override IList<KeyValuePair<int, string>> GetRows(TObject item)
 	{
 		List<KeyValuePair<int, string>> rows = new List<KeyValuePair<int, string>>();

@@ -7,7 +7,8 @@ using PCSWMM;
 // Base of the plain object editors written for the program's forms (rain gages, snow packs, LID
 // controls, hydrographs, time series, transects, patterns): a list of the project's objects of one
 // kind, and a grid of the selected object's values, written back as they are edited and put back
-// as they were when the form closes without OK.
+// as they were when the form closes without OK. Objects are added (with a new ID) and renamed at
+// once, and deleted with OK; without OK the added objects are removed and the renames undone.
 public class ProjectObjectEditorForm : HelpAwareForm
 {
 	protected readonly FormMain formMain;
@@ -23,6 +24,14 @@ public class ProjectObjectEditorForm : HelpAwareForm
 	protected Button btnOK;
 
 	protected Button btnCancel;
+
+	private TextBox txtName;
+
+	/// <summary>Renames made in the form (old name, new name), undone without OK.</summary>
+	private readonly List<KeyValuePair<string, string>> renames = new List<KeyValuePair<string, string>>();
+
+	/// <summary>IDs of the objects deleted in the form, removed from the project with OK.</summary>
+	private readonly List<string> deleted = new List<string>();
 
 	/// <summary>ID selected when the form opens, and the one picked when it closes with OK.</summary>
 	internal string SelectedId;
@@ -46,15 +55,23 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		this.StartPosition = FormStartPosition.CenterParent;
 		this.MinimizeBox = false;
 		this.ShowInTaskbar = false;
-		this.lstItems = new ListBox { Location = new Point(8, 8), Size = new Size(160, 370), IntegralHeight = false, Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left };
+		this.txtName = new TextBox { Location = new Point(8, 8), Size = new Size(160, 20) };
+		this.lstItems = new ListBox { Location = new Point(8, 34), Size = new Size(160, 314), IntegralHeight = false, Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left };
 		this.lstItems.SelectedIndexChanged += new EventHandler(this.lstItems_SelectedIndexChanged);
+		this.lstItems.SelectedIndexChanged += (sender, e) => this.txtName.Text = this.lstItems.SelectedItem as string ?? string.Empty;
+		Button btnAdd = new Button { Text = "Add", Location = new Point(8, 354), Width = 50, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
+		btnAdd.Click += new EventHandler(this.btnAdd_Click);
+		Button btnRename = new Button { Text = "Rename", Location = new Point(62, 354), Width = 52, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
+		btnRename.Click += new EventHandler(this.btnRename_Click);
+		Button btnDelete = new Button { Text = "Delete", Location = new Point(118, 354), Width = 50, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
+		btnDelete.Click += new EventHandler(this.btnDelete_Click);
 		this.grid = new DataGridView { Location = new Point(176, 8), Size = new Size(376, 370), AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill, Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right };
 		this.grid.CellBeginEdit += new DataGridViewCellCancelEventHandler(this.grid_CellBeginEdit);
 		this.grid.CellEndEdit += new DataGridViewCellEventHandler(this.grid_CellEndEdit);
 		this.btnOK = new Button { Text = "OK", Location = new Point(396, 388), Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
 		this.btnOK.Click += new EventHandler(this.btnOK_Click);
 		this.btnCancel = new Button { Text = "Cancel", Location = new Point(478, 388), DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
-		this.Controls.AddRange(new Control[] { this.lstItems, this.grid, this.btnOK, this.btnCancel });
+		this.Controls.AddRange(new Control[] { this.txtName, this.lstItems, btnAdd, btnRename, btnDelete, this.grid, this.btnOK, this.btnCancel });
 		this.CancelButton = this.btnCancel;
 		if (selectMode)
 		{
@@ -113,15 +130,37 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		return rows;
 	}
 
+	/// <summary>A new object of the form's kind with this ID.</summary>
+	protected virtual TObject NewItem(string id)
+	{
+		return null;
+	}
+
 	/// <summary>
-	/// Without OK, the objects get back their values, and the project its changed state, as the
-	/// form opened.
+	/// With OK, the deleted objects leave the project (their references cleared). Without OK, the
+	/// added objects are removed, the renames undone, and the objects get back their values, and
+	/// the project its changed state, as the form opened.
 	/// </summary>
 	protected override void OnFormClosed(FormClosedEventArgs e)
 	{
 		base.OnFormClosed(e);
-		if (this.DialogResult != DialogResult.OK)
+		if (this.DialogResult == DialogResult.OK)
 		{
+			this.Project.method_62(this.listIndex, this.deleted);
+		}
+		else
+		{
+			foreach (TObject item in new List<TObject>(this.Project.Lists[this.listIndex].Values))
+			{
+				if (!this.copies.ContainsKey(item))
+				{
+					this.Project.Lists[this.listIndex].Remove(item.ID);
+				}
+			}
+			for (int i = this.renames.Count - 1; i >= 0; i--)
+			{
+				this.Project.method_47(this.listIndex, this.renames[i].Value, this.renames[i].Key);
+			}
 			foreach (KeyValuePair<TObject, TObject> copy in this.copies)
 			{
 				this.Restore(copy.Key, copy.Value);
@@ -205,6 +244,51 @@ public class ProjectObjectEditorForm : HelpAwareForm
 		item.Data[(int)this.grid.Rows[e.RowIndex].Tag] = text;
 		this.Project.method_20(true);
 		this.OnValueChanged(item);
+	}
+
+	/// <summary>Adds an object with a new ID to the project's list, and selects it.</summary>
+	private void btnAdd_Click(object sender, EventArgs e)
+	{
+		string id = this.Project.method_13(this.listIndex, this.Project.Lists[this.listIndex].ContainsKey);
+		TObject item = this.NewItem(id);
+		item.ID = id;
+		this.Project.Lists[this.listIndex].Add(id, item);
+		this.Project.method_20(true);
+		this.lstItems.SelectedIndex = this.lstItems.Items.Add(id);
+	}
+
+	/// <summary>Renames the selected object to the typed name; a name in use is refused.</summary>
+	private void btnRename_Click(object sender, EventArgs e)
+	{
+		string oldName = this.lstItems.SelectedItem as string;
+		string newName = this.txtName.Text.Trim();
+		string message;
+		if (oldName == null || newName == oldName)
+		{
+			return;
+		}
+		if (!this.Project.method_43(this.listIndex, oldName, newName, out message))
+		{
+			FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
+			return;
+		}
+		this.renames.Add(new KeyValuePair<string, string>(oldName, newName));
+		this.lstItems.Items[this.lstItems.SelectedIndex] = newName;
+	}
+
+	/// <summary>Takes the selected object off the list; it leaves the project with OK.</summary>
+	private void btnDelete_Click(object sender, EventArgs e)
+	{
+		int index = this.lstItems.SelectedIndex;
+		if (index < 0)
+		{
+			return;
+		}
+		this.deleted.Add((string)this.lstItems.SelectedItem);
+		this.lstItems.SelectedIndex = -1;
+		this.lstItems.Items.RemoveAt(index);
+		this.lstItems.SelectedIndex = Math.Min(index, this.lstItems.Items.Count - 1);
+		this.Project.method_20(true);
 	}
 
 	private void btnOK_Click(object sender, EventArgs e)
