@@ -58,19 +58,20 @@ public class FormReplaceInTable : HelpAwareForm
 
 	private System.Windows.Forms.Label lblSrc;
 
-	private readonly string opReplace = Localizer2.GetLocalizedString("1062");
+	// The operators are told apart by their texts, so an absent text answers with its key.
+	private readonly string opReplace = Localizer2.GetLocalizedName("1062");
 
-	private readonly string opAdd = Localizer2.GetLocalizedString("37");
+	private readonly string opAdd = Localizer2.GetLocalizedName("37");
 
-	private readonly string opSubtract = Localizer2.GetLocalizedString("1063");
+	private readonly string opSubtract = Localizer2.GetLocalizedName("1063");
 
-	private readonly string opMultiply = Localizer2.GetLocalizedString("1064");
+	private readonly string opMultiply = Localizer2.GetLocalizedName("1064");
 
-	private readonly string opDivide = Localizer2.GetLocalizedString("1065");
+	private readonly string opDivide = Localizer2.GetLocalizedName("1065");
 
-	private readonly string opFormat = Localizer2.GetLocalizedString("1066");
+	private readonly string opFormat = Localizer2.GetLocalizedName("1066");
 
-	private readonly string opRound = Localizer2.GetLocalizedString("1068");
+	private readonly string opRound = Localizer2.GetLocalizedName("1068");
 
 	public FormReplaceInTable(FormMain mainForm, string layerName, System.Windows.Forms.DataGridView dataGridView)
 	{
