@@ -39,10 +39,27 @@ public class FormSimpleControl : Form
 		btnOK.Click += delegate
 		{
 			bool_2 = !string.Equals(method_4(), loadedText, StringComparison.Ordinal);
+			CloseModeless();
+		};
+		btnCancel.Click += delegate
+		{
+			CloseModeless();
 		};
 		AcceptButton = null;
 		CancelButton = btnCancel;
 		Controls.AddRange(new Control[] { txtControls, btnOK, btnCancel });
+	}
+
+	/// <summary>
+	/// Shown modeless (from the project panel), the form is closed by OK and Cancel themselves:
+	/// their DialogResult closes only a modal form.
+	/// </summary>
+	private void CloseModeless()
+	{
+		if (!Modal)
+		{
+			Close();
+		}
 	}
 
 	/// <summary>The edited statements.</summary>

@@ -1108,8 +1108,8 @@ namespace PCSWMM.EPANET
         }
 
         /// <summary>
-        /// Replaces every control with the given text split on CRLF; blank or whitespace-only text
-        /// leaves the list empty. Lines separated only by LF stay joined in one entry.
+        /// Replaces every control with the given text split on CRLF or LF (Mono's text box and
+        /// AppendLine give LF); blank or whitespace-only text leaves the list empty.
         /// </summary>
         internal void SetSimpleControlsText(string text)
         {
@@ -1118,7 +1118,7 @@ namespace PCSWMM.EPANET
 
             if (!string.IsNullOrEmpty(text))
             {
-                var sep = new[] { "\r\n" };
+                var sep = new[] { "\r\n", "\n" };
                 var controls = text.Split(sep, StringSplitOptions.None);
                 SimpleControls.AddRange(controls);
             }
