@@ -1075,6 +1075,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	private void CreateCfsButton()
 	{
 		gclass84_3 = new TimedContextMenu();
+		gclass84_6 = new TimedContextMenu();
 
 		for (int intIdx = 0; intIdx < FieldCatalog.string_65.Length; intIdx++)
 		{
