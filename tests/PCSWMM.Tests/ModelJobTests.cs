@@ -241,6 +241,29 @@ public class ModelJobTests
         string inp = WriteModel();
         File.AppendAllText(inp, "\r\n[HYDROGRAPHS]\r\nUH1 RG1\r\nUH1 ALL SHORT 0.1 1 2\r\nUH1 JUL SHORT 0.2 3 4\r\nUH1 DEC LONG 0.3 5 6 7 8 9\r\n");
         string seen = null;
+        // The editor: UH1's rain gage shown; two added, the second refused UH1's name, renamed
+        // UH9 and given gage RG1; the first deleted; OK.
+        var failures = new List<Exception>();
+        var edited = new List<string>();
+        Func<Form, bool> editor = OnForm<FormHydrograph>(form =>
+        {
+            var list = Field<ListBox>(form, "lstItems");
+            var grid = Field<DataGridView>(form, "grid");
+            Button Command(string text) => form.Controls.OfType<Button>().First(b => b.Text == text);
+            edited.Add(grid[1, 0].Value + " " + grid.Columns[1].HeaderText);
+            Command("Add").PerformClick();
+            Command("Add").PerformClick();
+            ((TextBox)MainWindow.Field(form, "txtName")).Text = "UH1";
+            Command("Rename").PerformClick();
+            ((TextBox)MainWindow.Field(form, "txtName")).Text = "UH9";
+            Command("Rename").PerformClick();
+            Type(grid, 0, 1, "RG1");
+            list.SelectedIndex = 1;
+            Command("Delete").PerformClick();
+            edited.Add(string.Join(",", list.Items.Cast<string>()));
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+        }, failures);
+        Func<Form, bool> refused = OnForm<FormMessage>(form => edited.Add("refused"), failures);
         MainWindow.Run(Job(main =>
         {
             main.OpenProject(inp);
@@ -252,10 +275,17 @@ public class ModelJobTests
             MainWindow.Pump(300);
             var uh = (THydrograph)main.GetProject().Lists[25]["UH1"];
             seen = $"{uh.Params[0, 0, 0]} {uh.Params[7, 1, 0]} {uh.Params[12, 2, 2]} {uh.InitAbs[12, 2, 2]}";
-        }));
+            main.gclass27_0.ShowHydrographForm("UH1", 25);
+            edited.Add(string.Join(",", main.GetProject().Lists[25].Keys));
+            Assert.True(main.SaveProject());
+        }), null, form => editor(form) || refused(form));
         string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Empty(failures);
         Assert.Equal("0.1 3 6 9", seen);
+        Assert.Equal(new[] { "RG1 Rain Gage", "refused", "UH1,UH9", "UH1,UH9" }, edited);
+        Assert.Matches(@"\nUH9\s+RG1\s", saved);
+        Assert.DoesNotMatch(@"\n1\s", saved.Substring(saved.IndexOf("[HYDROGRAPHS]")));
         Assert.Matches(@"\nUH1\s+ALL\s+SHORT\s+0.1\s", saved);
         Assert.Matches(@"\nUH1\s+DEC\s+LONG\s+0.3\s", saved);
     }
