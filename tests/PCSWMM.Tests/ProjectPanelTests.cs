@@ -66,6 +66,20 @@ public class ProjectPanelTests
         string inp = WriteTables("panel-tables");
         var shown = new List<string>();
         var viewed = new List<string>();
+        // Replace in the pollutants' table: a column set to a value, another rounded.
+        var replaced = new List<string>();
+        var replace = new Queue<Tuple<int, int, string>>(new[] { Tuple.Create(2, 0, "3"), Tuple.Create(3, 0, "1.26"), Tuple.Create(3, 5, "0") });
+        var failures = new List<Exception>();
+        Func<Form, bool> replaceDialog = ModelJobTests.OnForm<FormReplaceInTable>(form =>
+        {
+            var step = replace.Dequeue();
+            var attribute = (ItemGridControl)MainWindow.Field(form, "cmbAttribute");
+            string column = ((DataGridView)MainWindow.Field(form, "grid")).Columns[step.Item1].Name;
+            attribute.SelectedIndex(Enumerable.Range(0, attribute.items.method_2()).First(i => attribute.items.method_10(i).method_0() == column));
+            ((ItemGridControl)MainWindow.Field(form, "cmbOperator")).SelectedIndex(step.Item2);
+            ((Control)MainWindow.Field(form, "txtValue")).Text = step.Item3;
+            MainWindow.Call(form, "btnApply_Click", null, EventArgs.Empty);
+        }, failures);
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -114,10 +128,18 @@ public class ProjectPanelTests
                 MainWindow.Pump(300);
                 viewed.Add(Shown(main.GIStable));
             }
+            // In the torn-off table, replace in the pollutants' table.
+            main.GIStable.galleryPanel_ItemClick(categories, new NGalleryItemEventArgs(categories.Items.Cast<NGalleryItem>().First(i => i.Label.Tag as string == ProjectControl.KeyPatterns)));
+            MainWindow.Pump(300);
+            for (int i = 0; i < 3; i++)
+                MainWindow.Call(main.GIStable, "searchCommand_Click", null, null);
+            replaced.Add(string.Join(" ", main.GetProject().Lists[26]["TSS"].Data.Skip(2).Take(2)));
             floating.Close();
             main.CloseProjectInternal(false, false, false, false, true, null);
-        });
+        }, null, replaceDialog);
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Empty(failures);
+        Assert.Equal(new[] { "3 1" }, replaced);
         // One row each, with its second value: rain gages, aquifers (porosity), snow packs (plowable
         // fraction), LIDs (all, then the bio-retention cells' berm height), transects, pollutants,
         // land uses, curves, time series, patterns; in the torn-off table's list aquifers, snow
