@@ -455,7 +455,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 						AppHelpers.ApplyGridStyle(this.grid, false, 23, true);
 						this.grid.ScrollBars = ScrollBars.Both;
 						this.control4_0.Visible = false;
-						if (this.pnlMain.GetContent() != this.grid)
+						// A tabbed table left the grid on one of its cleared tab pages: it is put
+						// back in the panel.
+						if (this.pnlMain.GetContent() != this.grid || this.grid.Parent != this.pnlMain)
 						{
 							this.pnlMain.SetContent(this.grid);
 						}

@@ -832,8 +832,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     }
                 }
             }
-            // With no line break and no tab, the value is applied to every selected cell.
-            int lineBreak = clipboardText.IndexOf("\r\n");
+            // With no line break and no tab, the value is applied to every selected cell. Lines end
+            // in "\r\n" or, as the table's copy gives them under Mono, in "\n".
+            int lineBreak = clipboardText.IndexOf('\n');
             int tab = clipboardText.IndexOf('\t');
             if (lineBreak < 0 && tab < 0)
             {
@@ -842,7 +843,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             }
             string[] separator = new string[]
             {
-                "\r\n"
+                "\r\n",
+                "\n"
             };
             string[] values = null;
             // A tab after the first character is accepted only when the text before it matches a
@@ -897,9 +899,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
                 return;
             }
-            // Model tables without a layer write through the grid; everything else writes to the
-            // shapes.
-            if ((this.mainForm.IsEpanetEngine() && this.tgis_Layer_0 == null) || (this.mainForm.GetProject() != null && !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId) && this.tgis_Layer_0 == null))
+            // Model tables without a layer (the rain gages among them, as in ApplyCellEdit) write
+            // through the grid; everything else writes to the shapes.
+            if ((this.mainForm.IsEpanetEngine() && this.tgis_Layer_0 == null) || (this.mainForm.GetProject() != null && (this.currentTableId == 2 || !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId)) && this.tgis_Layer_0 == null))
             {
                 this.WriteGridValues(values, column);
             }
@@ -1005,11 +1007,16 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     object previousValue = this.grid.Rows[i].Cells[columnIndex].Value;
                     string text = values[valueIndex];
                     valueIndex++;
+                    string objectName = resolveObject ? this.grid.Rows[i].Cells[GetTableName()].Value.ToString() : null;
+                    // A value the table's check refuses is listed with the other errors.
+                    if (!this.ValidateCellValue(objectName, columnIndex, ref text, false, errors))
+                    {
+                        continue;
+                    }
                     if (resolveObject)
                     {
                         // For name-keyed tables, the row's object must be made active before its
                         // cell is set.
-                        string objectName = this.grid.Rows[i].Cells[GetTableName()].Value.ToString();
                         this.ResolveActiveObject(objectName);
                     }
                     this.hasCellError = false;

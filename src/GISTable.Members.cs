@@ -516,6 +516,14 @@ public partial class GISTable
             return written;
         }
         string id = this.grid.Rows[rowIndex].Cells[GetTableName()].Value?.ToString();
+        // The table's own check (a gage's format, interval, source, units...) comes first; a
+        // refused value is shown, or returned as the error when no message is wanted.
+        System.Text.StringBuilder refused = showMessages ? null : new System.Text.StringBuilder();
+        if (!this.ValidateCellValue(id, columnIndex, ref text, showMessages, refused))
+        {
+            error = refused?.ToString();
+            return false;
+        }
         TObject target = this.GetActiveObject();
         if (target == null)
         {
