@@ -837,16 +837,20 @@ public partial class GISTable
     }
     /// <summary>
     /// Fills the inlet table (36). A tab of one inlet type lists the inlets of that type with the
-    /// Data columns the type uses (FormInlet.GetTypeColumnRange); the other tabs list all inlets
-    /// with all the columns.
+    /// Data columns the type uses (FormInlet.GetTypeColumnRange); the first tab lists all inlets
+    /// with all the columns. The tab after the types lists the conduits with an inlet, the ID
+    /// column holding the conduit (GetLinkAt reads it for the row's edit and delete), then its
+    /// inlet usage in the columns of FormInletUsage.GetInletProperties(); those cells are
+    /// read-only, the row's button edits the usage in FormInletUsage.
     /// </summary>
     private void LoadInletGrid()
     {
         try
         {
             int inletType = (int)this.tabControl.SelectedTab.Tag - 1;
-            bool singleType = inletType >= 0 && inletType < FormInlet.GetInletTypeNames().Length;
-            FieldCatalog.FieldDefinition[] fields = FormInlet.GetFieldDefinitions();
+            bool usage = inletType >= FormInlet.GetInletTypeNames().Length;
+            bool singleType = inletType >= 0 && !usage;
+            FieldCatalog.FieldDefinition[] fields = usage ? FormInletUsage.GetInletProperties() : FormInlet.GetFieldDefinitions();
             int first = 0;
             int last = fields.Length - 1;
             if (singleType)
@@ -854,30 +858,39 @@ public partial class GISTable
                 FormInlet.GetTypeColumnRange(inletType, out first, out last);
             }
             List<string> names = new List<string> { GetTableName() };
-            List<Type> types = new List<Type> { typeof(string) };
+            List<Type> types = new List<Type> { usage ? typeof(TLink) : typeof(string) };
             for (int i = first; i <= last; i++)
             {
                 names.Add(fields[i].string_0);
                 types.Add(typeof(string));
             }
             this.DefineColumns(names.ToArray(), types.ToArray(), false);
-            foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[36])
+            foreach (TObject listed in this.mainForm.GetProject().Lists[usage ? 8 : 36].Values)
             {
-                TInlet inletItem = item.Value as TInlet;
-                if (inletItem == null || (singleType && inletItem.InletType != inletType))
+                TInlet inletItem = listed as TInlet;
+                TObject item = usage ? (listed as TLink)?.Inlet : inletItem;
+                if (item == null || (usage && !((TInletUsage)item).IsValid()) || (singleType && inletItem.InletType != inletType))
                 {
                     continue;
                 }
                 object[] values = new object[this.dataTable.Columns.Count];
-                values[0] = inletItem.ID;
-                for (int i = first; i <= last && i < inletItem.Data.Length; i++)
+                values[0] = usage ? (object)listed : item.ID;
+                for (int i = first; i <= last && i < item.Data.Length; i++)
                 {
-                    values[1 + i - first] = inletItem.Data[i];
+                    values[1 + i - first] = item.Data[i];
                 }
                 this.dataTable.Rows.Add(values);
             }
             this.columnSelectionActive = true;
             this.ApplySortFromState(this.dataTable);
+            if (usage)
+            {
+                foreach (DataGridViewColumn column in this.grid.Columns)
+                {
+                    column.ReadOnly = true;
+                }
+                this.AddTextButtonColumn();
+            }
             this.grid.Columns[GetTableName()].Frozen = true;
         }
         catch (Exception ex)

@@ -133,11 +133,16 @@ public class ProjectPanelTests
         string network = Path.Combine(Path.GetDirectoryName(inp), "network.inp");
         File.WriteAllText(network, "[TITLE]\r\nnetwork\r\n\r\n[JUNCTIONS]\r\nJ0 12 0\r\nJ1 10 5\r\n\r\n[DEMANDS]\r\nJ1 5\r\nJ1 2\r\n\r\n[RESERVOIRS]\r\nR1 50\r\n\r\n" +
             "[PIPES]\r\nP1 R1 J0 100 200 100 0 Open\r\nP2 J0 J1 100 150 100 0 Open\r\n\r\n[OPTIONS]\r\nUNITS LPS\r\n\r\n[COORDINATES]\r\nJ0 0 0\r\nJ1 100 0\r\nR1 -100 0\r\n\r\n[END]\r\n");
+        // Two more gages for the paste, and an inlet on the conduit for the inlet table's usage tab.
+        File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG2 INTENSITY 1:00 1.0 TIMESERIES TS1\r\nRG3 INTENSITY 0:05 1.0 TIMESERIES TS1\r\n\r\n" +
+            "[INLETS]\r\nI1 GRATE 2 2 P_BAR-50\r\n\r\n[INLET_USAGE]\r\nC1 I1 O1 1 0 0 0 0\r\n");
         var unsaved = new List<bool>();
+        var refused = new List<string>();
+        string usageRows = null;
         MainWindow.Run(main =>
         {
             // A table opened from its icon in the project panel, on one of its tabs; a value typed
-            // (or chosen) into a row's cell, as a user does.
+            // (or chosen) into a row's cell, as a user does (none with no text).
             void Edit(int tableId, int tab, int column, string text, int row = 0)
             {
                 NGalleryPanel gallery = main.ProjectCtrl.GalleryPanel;
@@ -154,6 +159,8 @@ public class ProjectPanelTests
                 if (tab > 0)
                     ((Control4)MainWindow.Field(main.GIStable, "tabControl")).SelectedIndex = tab;
                 MainWindow.Pump(300);
+                if (text == null)
+                    return;
                 DataGridView grid = main.GIStable.grid;
                 grid.CurrentCell = grid[column, row];
                 grid.BeginEdit(true);
@@ -181,9 +188,35 @@ public class ProjectPanelTests
             Edit(2, 0, 6, "0:15");
             Edit(2, 0, 7, "1.2");
             Edit(2, 0, 5, "VOLUME");
+            // Two lines pasted (Ctrl+V) into RG2's and RG3's snow catch; RG1's and RG2's intervals
+            // copied (Ctrl+C) and pasted a row down; "soon" typed into RG2's interval, then pasted
+            // with 0:20 into RG2 and RG3, is refused each time.
+            DataGridView gages = main.GIStable.grid;
+            void Press(int column, int first, Keys key)
+            {
+                gages.ClearSelection();
+                gages.CurrentCell = gages[column, first];
+                gages[column, first].Selected = gages[column, first + 1].Selected = true;
+                gages.Focus();
+                main.ProcessShortcutKey(new KeyEventArgs(Keys.Control | key));
+                MainWindow.Pump(300);
+            }
+            Clipboard.SetText("1.4\r\n1.6");
+            Press(7, 1, Keys.V);
+            Press(6, 0, Keys.C);
+            Press(6, 1, Keys.V);
+            Edit(2, 0, 6, "soon", 1);
+            Clipboard.SetText("soon\r\n0:20");
+            Press(6, 1, Keys.V);
             Edit(26, 0, 1, "UG/L");
             main.GIStable.ShowLayer(main.LayerSync.FindShapeInLayer(5, "C1").Layer);
             Edit(-1, 0, main.GIStable.grid.Columns["FlapGate"].Index, "YES");
+            // The inlet table's usage tab lists the conduit with the inlet; its row button opens
+            // the usage dialog, where the number of inlets is set.
+            Edit(36, 8, 0, null);
+            DataGridView usage = main.GIStable.grid;
+            usageRows = string.Join(",", usage.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + ":" + r.Cells[1].Value));
+            MainWindow.Call(main.GIStable, "grid_CellContentClick", usage, new DataGridViewCellEventArgs(usage.Columns.OfType<DataGridViewButtonColumn>().First().Index, 0));
             Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
             // The water-distribution demand table: J1's second demand, saved with no error box.
@@ -192,12 +225,26 @@ public class ProjectPanelTests
             Edit(13, 0, 1, "3.5", 2);
             Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form =>
+        {
+            if (form is FormInletUsage)
+            {
+                object shown = ((PropertyGrid)MainWindow.Field(form, "propGrid")).SelectedObject;
+                System.ComponentModel.TypeDescriptor.GetProperties(shown)[2].SetValue(shown, "3");
+                MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+            }
+            else if (form is FormMessage || form is FormTextEditor)
+                form.Close();
+            else
+                return false;
+            refused.Add(form.GetType().Name);
+            return true;
         });
         string saved = File.ReadAllText(inp).Replace("\r", "");
         string demands = File.ReadAllText(network).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
         // Each edit marks the project unsaved (the aquifer, LID and snow-pack edits each saved on their own).
-        Assert.Equal(Enumerable.Repeat(true, 13), unsaved);
+        Assert.Equal(Enumerable.Repeat(true, 14), unsaved);
         Assert.Matches(@"\nA1\s+0.45\s+0.15\s", saved);
         Assert.Matches(@"\nLID1\s+SURFACE\s+7\s+0.1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
@@ -205,6 +252,12 @@ public class ProjectPanelTests
         Assert.Matches(@"\nPC1\s+Pump3\s", saved);
         Assert.Matches(@"\nSP1\s+PLOWABLE\s+0.0015\s+0.002\s+32\s+0.10\s+0.00\s+0.00\s+0.35\s", saved);
         Assert.Matches(@"\nRG1\s+VOLUME\s+0:15\s+1.2\s+TIMESERIES\s+TS1\s", saved);
+        // The typed "soon" refused with a message, the pasted one listed in the log window.
+        Assert.Equal(new[] { "FormMessage", "FormTextEditor", "FormInletUsage" }, refused);
+        Assert.Matches(@"\nRG2\s+INTENSITY\s+0:15\s+1.4\s", saved);
+        Assert.Matches(@"\nRG3\s+INTENSITY\s+0:20\s+1.6\s", saved);
+        Assert.Equal("C1:I1", usageRows);
+        Assert.Matches(@"\[INLET_USAGE\][^\[]*\nC1\s+I1\s+O1\s+3\s", saved);
         Assert.Matches(@"\nTSS\s+UG/L\s", saved);
         Assert.Matches(@"\[LOSSES\][^\[]*\nC1\s+0\s+0\s+0\s+YES\s", saved);
         Assert.Matches(@"\[DEMANDS\][^\[]*\nJ1\s+5\s+\nJ1\s+3.5\s", demands);
