@@ -112,6 +112,8 @@ public class CopyPrintPreviewDialog : PrintPreviewDialog
         // assigned to the preview.
         if (print_dialog.ShowDialog() == DialogResult.OK && PrintPreviewControl.Document != null)
         {
+            // Mono's preview leaves its preview controller on the document: printing takes a standard one.
+            PrintPreviewControl.Document.PrintController = new System.Drawing.Printing.StandardPrintController();
             PrintPreviewControl.Document.Print();
         }
     }

@@ -50,6 +50,8 @@ public class SetupPrintPreviewDialog : PrintPreviewDialog
             {
                 // This is necessary when the document has become nulled, we need to reset it.
                 Document = print_dialog.Document;
+                // Mono's preview leaves its preview controller on the document: printing takes a standard one.
+                Document.PrintController = new System.Drawing.Printing.StandardPrintController();
                 Document.Print();
             }
         };

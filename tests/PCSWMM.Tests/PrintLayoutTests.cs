@@ -6,9 +6,10 @@ using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Enums;
 using PCSWMM.Print;
+using PCSWMM.Scripts;
 using Xunit;
 
-/// <summary>The page layout window from the main window's print page, printed to the machine's cups-pdf printer.</summary>
+/// <summary>The page layout window from the main window's print page, and a script from its print preview, printed to the machine's cups-pdf printer.</summary>
 public class PrintLayoutTests
 {
     [Fact]
@@ -21,7 +22,8 @@ public class PrintLayoutTests
         DateTime start = DateTime.Now.AddSeconds(-1);
         string[] mapPage = null, systemPage = null;
         bool started = false;
-        FileInfo pdf = null;
+        FileInfo pdf = null, scriptPdf = null;
+        string script = "print_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -34,6 +36,15 @@ public class PrintLayoutTests
             MainWindow.Call(print, "GalleryPanel_ItemClick", items, new NGalleryItemEventArgs(items.Items[0])); // Map
             for (var clock = Stopwatch.StartNew(); pdf == null && clock.Elapsed.TotalSeconds < 30; MainWindow.Pump(200))
                 pdf = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").FirstOrDefault(f => f.LastWriteTime >= start) : null;
+            // A new script, printed with its preview's Print button (the script window's print command).
+            main.scriptsTab.Activate();
+            var scripts = (FormScripts)MainWindow.Field(main, "scriptsForm");
+            MainWindow.Call(scripts, "ncommand_31_Click", null, null);
+            for (var clock = Stopwatch.StartNew(); scripts.CurrentEditor == null && clock.Elapsed.TotalSeconds < 3; MainWindow.Pump(100)) { }
+            MainWindow.Call(scripts, "ncommand_35_Click", null, null);
+            for (var clock = Stopwatch.StartNew(); scriptPdf == null && clock.Elapsed.TotalSeconds < 30; MainWindow.Pump(200))
+                scriptPdf = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").FirstOrDefault(f => f.LastWriteTime >= start && f.Name != pdf?.Name) : null;
+            File.Delete(ScriptBase.GetScriptPath(script));
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form =>
         {
@@ -60,6 +71,13 @@ public class PrintLayoutTests
             if (form.Tag != null) return true;
             if (form.Text == "Print" && form.AcceptButton != null) // Mono's print dialog, on the default printer
                 form.BeginInvoke((Action)(() => form.AcceptButton.PerformClick()));
+            else if (form is SetupPrintPreviewDialog preview)
+                form.BeginInvoke((Action)(() => { preview.Controls.OfType<ToolStrip>().Single().Items[0].PerformClick(); preview.Close(); }));
+            else if (Find<TextBox>(form) is TextBox name && pdf != null) // the new script's name
+            {
+                name.Text = script;
+                form.BeginInvoke((Action)Find<Button>(form).PerformClick);
+            }
             else if (newPage != null)
             {
                 var layouts = (NGalleryPanel)MainWindow.Field(newPage, "lstSystem");
@@ -75,6 +93,8 @@ public class PrintLayoutTests
         Assert.Equal(new[] { "CompassObject 5644", "MapLegend Legend", "PrintableMap 4711", "TScale 56461" }, mapPage);
         Assert.Equal(new[] { "GraphObject 4731", "PrintableMap 4711" }, systemPage);
         Assert.True(pdf != null, "no PDF in " + folder);
+        Assert.True(scriptPdf != null, "no script PDF in " + folder);
+        scriptPdf.Delete();
         // The Letter landscape page at 20 dpi (220 x 170): the map's and legend's frames on its 1-inch margins.
         string image = Path.Combine(Path.GetDirectoryName(inp), "page");
         Process.Start(new ProcessStartInfo("pdftoppm", $"-gray -r 20 \"{pdf.FullName}\" \"{image}\"") { UseShellExecute = false }).WaitForExit();
