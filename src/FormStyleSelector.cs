@@ -128,6 +128,10 @@ public class FormStyleSelector : Form
 	protected void method_7(NGalleryItem item, StyleInfo style, Image image)
 	{
 		NLabelElement label = item.Label;
+		if (image == null)
+		{
+			FormStyleSelector.smethod_6(style);
+		}
 		label.Tag = style;
 		label.ImageSize = new NSize(ItemSize, ItemSize);
 		label.Image = image ?? style.Thumbnail;
@@ -177,6 +181,31 @@ public class FormStyleSelector : Form
 	{
 		FloatPoint size = scale.ToInches(shape.Width, shape.Height);
 		shape.RealSize = new FloatSize(size.X, size.Y);
+	}
+
+	/// <summary>
+	/// Gives a style its print object (as LabelManager makes it) and, where it has none, its
+	/// thumbnail: the callout drawn at the gallery's item size, as EditStyle draws its preview.
+	/// </summary>
+	internal static void smethod_6(StyleInfo style)
+	{
+		style.method_5();
+		if (style.image_0 != null)
+		{
+			return;
+		}
+		DpiScale scale = new DpiScale(98f, 98f);
+		CalloutShape shape = (CalloutShape)style.tprintObject_0;
+		shape.Size = new Size(ItemSize - 8, ItemSize * 2 / 3);
+		FormStyleSelector.smethod_2(shape, scale);
+		shape.SetAnchorPoint(scale.ToInches(shape.Width / 3, shape.Height + 8));
+		shape.ApplyStyle(style);
+		Bitmap bitmap = new Bitmap(ItemSize, ItemSize);
+		using (Graphics graphics = Graphics.FromImage(bitmap))
+		{
+			shape.RenderObject(graphics, scale);
+		}
+		style.image_0 = bitmap;
 	}
 
 	/// <summary>The default text style: the first predefined style.</summary>

@@ -1529,8 +1529,11 @@ namespace Nevron.UI.WinForm.Controls
 				};
 				window.VisibleChanged += (s, e) =>
 				{
-					if (window != null && window.Visible)
-						OnDisplayed(EventArgs.Empty);
+					if (window == null || !window.Visible)
+						return;
+					if (HostedControl != null)
+						HostedControl.Enabled = true; // Mono's modal loop disables every other form, a hosted one too
+					OnDisplayed(EventArgs.Empty);
 				};
 				window.FormClosing += (s, e) =>
 				{
@@ -1545,6 +1548,7 @@ namespace Nevron.UI.WinForm.Controls
 			{
 				HostedControl.Dock = DockStyle.Fill;
 				window.Controls.Add(HostedControl);
+				HostedControl.Visible = true; // a hosted form (TopLevel off) stays hidden, and unloaded, until shown
 			}
 			Point location = Location;
 			if (PlacementTarget != null)

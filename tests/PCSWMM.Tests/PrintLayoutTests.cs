@@ -21,7 +21,8 @@ public class PrintLayoutTests
         string folder = Path.Combine(home, "PDF");
         DateTime start = DateTime.Now.AddSeconds(-1);
         string[] mapPage = null, systemPage = null;
-        bool started = false;
+        bool started = false, styleArmed = false;
+        int styleItems = 0;
         FileInfo pdf = null, scriptPdf = null;
         string script = "print_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         MainWindow.Run(main =>
@@ -61,6 +62,8 @@ public class PrintLayoutTests
                             MainWindow.Call(layout, "PrintCommand_Click", null, null);
                             MainWindow.Call(layout, "SpareCommand18_Click", null, null); // new page
                             systemPage = Objects(layout);
+                            MainWindow.Call(layout, "ShowStyleSelector", 0); // the text box command's arrow: a style picked arms it
+                            styleArmed = ((NCommand)MainWindow.Field(layout, "ReportCommand")).Checked;
                         }
                         finally { layout.Close(); } // also when the page wasn't made (no printer)
                     }));
@@ -73,6 +76,12 @@ public class PrintLayoutTests
                 form.BeginInvoke((Action)(() => form.AcceptButton.PerformClick()));
             else if (form is SetupPrintPreviewDialog preview)
                 form.BeginInvoke((Action)(() => { preview.Controls.OfType<ToolStrip>().Single().Items[0].PerformClick(); preview.Close(); }));
+            else if (Find<FormStyleSelector>(form) is FormStyleSelector styles) // the style picker's popup
+            {
+                var gallery = (NGalleryPanel)MainWindow.Field(styles, "lstIcons");
+                styleItems = styles.Visible && styles.Enabled ? gallery.Items.Cast<NGalleryItem>().Count(i => i.Label.Image != null) : -1;
+                form.BeginInvoke((Action)(() => MainWindow.Call(styles, "lstIcons_ItemClick", gallery, new NGalleryItemEventArgs(gallery.Items[2]))));
+            }
             else if (Find<TextBox>(form) is TextBox name && pdf != null) // the new script's name
             {
                 name.Text = script;
@@ -92,6 +101,8 @@ public class PrintLayoutTests
         // Each object under its own name (the names are the texts' keys here).
         Assert.Equal(new[] { "CompassObject 5644", "MapLegend Legend", "PrintableMap 4711", "TScale 56461" }, mapPage);
         Assert.Equal(new[] { "GraphObject 4731", "PrintableMap 4711" }, systemPage);
+        Assert.Equal(8, styleItems); // each built-in style with its thumbnail, in a shown popup
+        Assert.True(styleArmed);
         Assert.True(pdf != null, "no PDF in " + folder);
         Assert.True(scriptPdf != null, "no script PDF in " + folder);
         scriptPdf.Delete();
