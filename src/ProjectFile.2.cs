@@ -500,6 +500,10 @@ public partial class ProjectFile
 				{
 					return false;
 				}
+				// The profile label styles: the built-in ones, then the project's own (SaveCustomRecords).
+				List<StyleInfo> labelStyles = StyleSelectorForm.CreateDefaultStyles();
+				labelStyles.AddRange(LoadReports());
+				mainForm.HydraulicPanel.LoadStyles(labelStyles);
 				mainForm.method_7().LoadAndRefresh();
 				SharedFavoriteManager.Instance().Reload();
 				RefreshPending = false;

@@ -88,6 +88,7 @@ public class RunTests
         string input = WriteProject(folder, "results");
         string csv = Path.Combine(folder, "graph.csv");
         var attached = new List<bool>();
+        int labelStyles = 0;
         MainWindow.Run(main =>
         {
             main.OpenProject(input);
@@ -110,12 +111,14 @@ public class RunTests
             main.HydraulicPanel.StartRender(true, true, null);
             ProfileRenderer profile = main.HydraulicPanel.GetCurrentProfile();
             attached.AddRange(profile.Nodes.Select(n => n.HasResults).Concat(profile.Conduits.Select(c => c.HasHeadResults)));
+            labelStyles = main.HydraulicPanel.GetStyles()?.Length ?? 0; // the label style gallery's, given on opening
         }, null, KeepRunWindows);
         string[] lines = File.ReadAllLines(csv);
         Assert.Equal(new[] { "IDs:", "J1", "J2" }, lines[0].Split('\t').Select(id => id.Split(' ')[0]));
         Assert.Equal(24, lines.Skip(3).Count(line => line.Split('\t').Skip(1).SequenceEqual(new[] { "0", "0" })));
         Assert.Equal(5, attached.Count);
         Assert.All(attached, Assert.True);
+        Assert.Equal(8, labelStyles); // the built-in ones
     }
 
     [Fact]
