@@ -6,9 +6,10 @@ using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
 using PCSWMM.Enums;
 using PCSWMM.Print;
+using PCSWMM.Scripts;
 using Xunit;
 
-/// <summary>The page layout window from the main window's print page, printed to the machine's cups-pdf printer.</summary>
+/// <summary>The page layout window from the main window's print page, and a script from its print preview, printed to the machine's cups-pdf printer.</summary>
 public class PrintLayoutTests
 {
     [Fact]
@@ -20,8 +21,10 @@ public class PrintLayoutTests
         string folder = Path.Combine(home, "PDF");
         DateTime start = DateTime.Now.AddSeconds(-1);
         string[] mapPage = null, systemPage = null;
-        bool started = false;
-        FileInfo pdf = null;
+        bool started = false, styleArmed = false;
+        int styleItems = 0;
+        FileInfo pdf = null, scriptPdf = null;
+        string script = "print_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -34,6 +37,15 @@ public class PrintLayoutTests
             MainWindow.Call(print, "GalleryPanel_ItemClick", items, new NGalleryItemEventArgs(items.Items[0])); // Map
             for (var clock = Stopwatch.StartNew(); pdf == null && clock.Elapsed.TotalSeconds < 30; MainWindow.Pump(200))
                 pdf = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").FirstOrDefault(f => f.LastWriteTime >= start) : null;
+            // A new script, printed with its preview's Print button (the script window's print command).
+            main.scriptsTab.Activate();
+            var scripts = (FormScripts)MainWindow.Field(main, "scriptsForm");
+            MainWindow.Call(scripts, "ncommand_31_Click", null, null);
+            for (var clock = Stopwatch.StartNew(); scripts.CurrentEditor == null && clock.Elapsed.TotalSeconds < 3; MainWindow.Pump(100)) { }
+            MainWindow.Call(scripts, "ncommand_35_Click", null, null);
+            for (var clock = Stopwatch.StartNew(); scriptPdf == null && clock.Elapsed.TotalSeconds < 30; MainWindow.Pump(200))
+                scriptPdf = Directory.Exists(folder) ? new DirectoryInfo(folder).GetFiles("*.pdf").FirstOrDefault(f => f.LastWriteTime >= start && f.Name != pdf?.Name) : null;
+            File.Delete(ScriptBase.GetScriptPath(script));
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form =>
         {
@@ -50,6 +62,8 @@ public class PrintLayoutTests
                             MainWindow.Call(layout, "PrintCommand_Click", null, null);
                             MainWindow.Call(layout, "SpareCommand18_Click", null, null); // new page
                             systemPage = Objects(layout);
+                            MainWindow.Call(layout, "ShowStyleSelector", 0); // the text box command's arrow: a style picked arms it
+                            styleArmed = ((NCommand)MainWindow.Field(layout, "ReportCommand")).Checked;
                         }
                         finally { layout.Close(); } // also when the page wasn't made (no printer)
                     }));
@@ -60,6 +74,19 @@ public class PrintLayoutTests
             if (form.Tag != null) return true;
             if (form.Text == "Print" && form.AcceptButton != null) // Mono's print dialog, on the default printer
                 form.BeginInvoke((Action)(() => form.AcceptButton.PerformClick()));
+            else if (form is SetupPrintPreviewDialog preview)
+                form.BeginInvoke((Action)(() => { preview.Controls.OfType<ToolStrip>().Single().Items[0].PerformClick(); preview.Close(); }));
+            else if (Find<FormStyleSelector>(form) is FormStyleSelector styles) // the style picker's popup
+            {
+                var gallery = (NGalleryPanel)MainWindow.Field(styles, "lstIcons");
+                styleItems = styles.Visible && styles.Enabled ? gallery.Items.Cast<NGalleryItem>().Count(i => i.Label.Image != null) : -1;
+                form.BeginInvoke((Action)(() => MainWindow.Call(styles, "lstIcons_ItemClick", gallery, new NGalleryItemEventArgs(gallery.Items[2]))));
+            }
+            else if (Find<TextBox>(form) is TextBox name && pdf != null) // the new script's name
+            {
+                name.Text = script;
+                form.BeginInvoke((Action)Find<Button>(form).PerformClick);
+            }
             else if (newPage != null)
             {
                 var layouts = (NGalleryPanel)MainWindow.Field(newPage, "lstSystem");
@@ -74,7 +101,11 @@ public class PrintLayoutTests
         // Each object under its own name (the names are the texts' keys here).
         Assert.Equal(new[] { "CompassObject 5644", "MapLegend Legend", "PrintableMap 4711", "TScale 56461" }, mapPage);
         Assert.Equal(new[] { "GraphObject 4731", "PrintableMap 4711" }, systemPage);
+        Assert.Equal(8, styleItems); // each built-in style with its thumbnail, in a shown popup
+        Assert.True(styleArmed);
         Assert.True(pdf != null, "no PDF in " + folder);
+        Assert.True(scriptPdf != null, "no script PDF in " + folder);
+        scriptPdf.Delete();
         // The Letter landscape page at 20 dpi (220 x 170): the map's and legend's frames on its 1-inch margins.
         string image = Path.Combine(Path.GetDirectoryName(inp), "page");
         Process.Start(new ProcessStartInfo("pdftoppm", $"-gray -r 20 \"{pdf.FullName}\" \"{image}\"") { UseShellExecute = false }).WaitForExit();
