@@ -2468,7 +2468,7 @@ internal partial class LayerImportItem
 		AddLink(project, num, name);
 		RegisterShape(shape, layerKind, name);
 		formMain.gclass27_0.OrientLinkShape(shape);
-		ApplyDefaults(shape, name, definitions, num, project.DefProp[num].Data);
+		ApplyDefaults(shape, name, definitions, num, project.DefProp[num].Data, report);
 		if (formMain.GetSettingsFlag())
 		{
 			if (num == 8 && formMain.IsSwmmEngine())
@@ -2513,7 +2513,7 @@ internal partial class LayerImportItem
 			TGIS_Point tGIS_Point = ShapeExtensions.GetCentroidLocked(shape);
 			shape.SetField("X", tGIS_Point.X);
 			shape.SetField("Y", tGIS_Point.Y);
-			ApplyDefaults(shape, name, definitions, num, project.DefProp[num].Data);
+			ApplyDefaults(shape, name, definitions, num, project.DefProp[num].Data, report);
 			if (formMain.IsSwmmEngine())
 			{
 				string fieldName = FieldCatalog.smethod_32()[3].string_1;
@@ -2569,14 +2569,19 @@ internal partial class LayerImportItem
 		}
 	}
 
-	private void ApplyDefaults(TGIS_Shape shape, string name, FieldCatalog.FieldDefinition[] definitions, int listIndex, string[] defaults)
+	/// <summary>
+	/// Writes the project defaults of the list into the shape's fields; for a pasted shape (source
+	/// given) only into the fields its source has no value for.
+	/// </summary>
+	internal static void ApplyDefaults(TGIS_Shape shape, string name, FieldCatalog.FieldDefinition[] definitions, int listIndex, string[] defaults, StringBuilder report, TGIS_Shape source = null)
 	{
+		FormMain formMain = AppContext.MainForm;
 		// Definitions 0 to 2 are skipped. Empty field names, null defaults and, on kind-eight
 		// lists, definitions 23 and 28 are also left alone.
 		for (int i = 3; i < definitions.Length; i++)
 		{
 			string text = definitions[i].method_7();
-			if (text == "")
+			if (text == "" || (source != null && AppHelpers.GetShapeFieldString(source, text) != ""))
 			{
 				continue;
 			}

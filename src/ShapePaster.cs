@@ -211,6 +211,7 @@ internal class ShapePaster
             this.FixFieldValues(tgis_Shape);
             if (this.isTypeEnabled)
             {
+                this.ApplyTargetDefaults(tgis_Shape, sourceShape);
                 this.formMain.gclass27_0.method_10(tgis_Shape, this.typeIndex, false, false);
             }
             ShapeExtensions.ApplyExpressionFields(tgis_Shape, this.fields);
@@ -255,6 +256,7 @@ internal class ShapePaster
         FixFieldValues(tgis_Shape);
         if (isModelLayer)
         {
+            ApplyTargetDefaults(tgis_Shape, sourceShape);
             if (isTypeExtended)
             {
                 formMain.gclass27_0.method_6(tgis_Shape, typeIndex, false, renameLog, null);
@@ -460,6 +462,7 @@ internal class ShapePaster
         TGIS_ShapeType shapeType = tgis_Shape.ShapeType;
         if (VectorLayerExtensions.SupportsShapeType(targetLayer, shapeType))
         {
+            TakeSourceStructure();
             return true;
         }
         TGIS_ShapeType shapeType2 = tgis_Shape.ShapeType;
@@ -502,13 +505,20 @@ internal class ShapePaster
             FormMessage.ShowTextWithKindCaption(text2, Localizer2.GetLocalizedString("695"), MessageButtons.const_0, MessageBoxIcon.Hand);
             return false;
         }
-        // A target without visible fields takes the source's field structure, so attributes can be
-        // copied.
+        TakeSourceStructure();
+        return true;
+    }
+
+    /// <summary>
+    /// A target without visible fields takes the source's field structure, so attributes can be
+    /// copied, whether or not the shapes are converted.
+    /// </summary>
+    private void TakeSourceStructure()
+    {
         if (!VectorLayerExtensions.HasVisibleFields(targetLayer))
         {
             targetLayer.ImportStructure(sourceLayer);
         }
-        return true;
     }
 
     private string GetShapeTypeText(TGIS_ShapeType shapeType)
@@ -560,6 +570,19 @@ internal class ShapePaster
             // Layer index 0 counts as the first SWMM layer only under the SWMM engine.
             isFirstSwmmLayer = (formMain.IsSwmmEngine() && layerIndex == 0);
             fieldMap = FormImport.smethod_10(targetLayer);
+        }
+    }
+
+    /// <summary>
+    /// Gives the pasted shape the target kind's project defaults where its source has no value:
+    /// the layer sync copies the defaults and then reads every field of the shape over them.
+    /// </summary>
+    private void ApplyTargetDefaults(TatukGIS.NDK.TGIS_Shape shape, TatukGIS.NDK.TGIS_Shape sourceShape)
+    {
+        FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerIndex);
+        if (definitions != null)
+        {
+            LayerImportItem.ApplyDefaults(shape, ShapeExtensions.GetName(shape), definitions, typeIndex, project.DefProp[typeIndex].Data, renameLog, sourceShape);
         }
     }
 
