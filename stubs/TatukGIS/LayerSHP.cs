@@ -16,6 +16,13 @@ namespace TatukGIS.NDK
 {
 	public class TGIS_LayerSHP : TGIS_LayerVector
 	{
+		/// <summary>A shapefile holds one shape type: once its default type is set, it supports that one only.</summary>
+		public override TGIS_ShapeType SupportedShapes
+		{
+			get { return DefaultShapeType == TGIS_ShapeType.Unknown ? base.SupportedShapes : DefaultShapeType; }
+			set { base.SupportedShapes = value; }
+		}
+
 		protected override void setUp()
 		{
 			if (string.IsNullOrEmpty(Path) || !File.Exists(Path))
@@ -113,11 +120,13 @@ namespace TatukGIS.NDK
 			{
 				foreach (TGIS_Shape item in Items)
 				{
-					if (item.IsDeleted || ToFileType(item.ShapeType) != fileType)
+					Geometry geometry = NtsGeometry.ToGeometry(item, false);
+					// A multipoint of one point (as points are made) goes into a point file as that point.
+					if (item.IsDeleted || (ToFileType(item.ShapeType) != fileType && !(fileType == ShapeType.Point && geometry is Point)))
 					{
 						continue;
 					}
-					writer.Geometry = NtsGeometry.ToGeometry(item, false);
+					writer.Geometry = geometry;
 					for (int i = 0; i < dbfFields.Count; i++)
 					{
 						SetValue(dbfFields[i], item.GetField(names[i]));

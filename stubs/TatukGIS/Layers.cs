@@ -344,7 +344,7 @@ namespace TatukGIS.NDK
 		private TGIS_LayerVectorEnumerator findCursor;
 
 		public TGIS_ShapeType DefaultShapeType { get; set; } = TGIS_ShapeType.Unknown;
-		public TGIS_ShapeType SupportedShapes { get; set; } = TGIS_ShapeType.Point | TGIS_ShapeType.MultiPoint | TGIS_ShapeType.Arc | TGIS_ShapeType.Polygon | TGIS_ShapeType.MultiPatch;
+		public virtual TGIS_ShapeType SupportedShapes { get; set; } = TGIS_ShapeType.Point | TGIS_ShapeType.MultiPoint | TGIS_ShapeType.Arc | TGIS_ShapeType.Polygon | TGIS_ShapeType.MultiPatch;
 		public TGIS_DimensionType DefaultDimension { get; set; } = TGIS_DimensionType.XY;
 		public TGIS_DimensionType SupportedDimensions { get; set; } = TGIS_DimensionType.XYZM;
 		public bool IgnoreShapeParams { get; set; }
