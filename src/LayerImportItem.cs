@@ -206,17 +206,30 @@ internal partial class LayerImportItem
 	private void BuildTargetFields()
 	{
 		targetFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, string> modelFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		if (formMain.IsEpanetEngine())
 		{
 			// The water-distribution layers' fields are those of their object group, as the layer's field configuration takes them.
 			FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(formMain.GetLayerTypeIndex(TargetLayer));
 			FieldCatalog.AddFieldNames(definitions, targetFields, false);
+			FieldCatalog.AddFieldNames(definitions, modelFields, true);
 			FieldCatalog.AddFieldUnits(definitions, ref fieldDescriptions);
 		}
 		else
 		{
 			FieldCatalog.smethod_74(TargetLayer, ref targetFields, false);
+			FieldCatalog.smethod_74(TargetLayer, ref modelFields, true);
 			FieldCatalog.smethod_77(GetLayerIndex(), ref fieldDescriptions);
+		}
+		// The target's own fields (a user layer's, or one just added with "+") are offered too,
+		// except the model fields (listed above, computed, or left out below) and the expression
+		// fields.
+		foreach (TGIS_FieldInfo info in LayerUtils.GetActiveFields(TargetLayer))
+		{
+			if (!modelFields.ContainsValue(info.Name) && !targetFields.ContainsKey(info.Name) && !cachedFields.Exists(field => field.Name == info.Name))
+			{
+				targetFields.Add(info.Name, info.Name);
+			}
 		}
 		try
 		{
