@@ -16,10 +16,13 @@ namespace TatukGIS.NDK
 {
 	public class TGIS_LayerSHP : TGIS_LayerVector
 	{
-		/// <summary>A shapefile holds one shape type: once its default type is set, it supports that one only.</summary>
+		/// <summary>
+		/// A shapefile holds one shape type: once its default type is set, it supports that one, and
+		/// MultiPatch, the type (number 16) the program asks its 2D line layers for.
+		/// </summary>
 		public override TGIS_ShapeType SupportedShapes
 		{
-			get { return DefaultShapeType == TGIS_ShapeType.Unknown ? base.SupportedShapes : DefaultShapeType; }
+			get { return DefaultShapeType == TGIS_ShapeType.Unknown ? base.SupportedShapes : DefaultShapeType | (base.SupportedShapes & TGIS_ShapeType.MultiPatch); }
 			set { base.SupportedShapes = value; }
 		}
 
