@@ -221,15 +221,15 @@ public class CommandTests
             Assert.True(main.SaveProject());
             saved = File.ReadAllText(inp).Replace("\r", "");
             main.MapPanel.panLeftCommand.PerformClick(); // a new point layer, empty and current
-            Ctrl(main, Keys.V);
-            var layer = (TGIS_LayerVector)main.GisViewer.Get("drawn");
-            drawn = string.Join(" ", AppHelpers.GetAllShapeIds(layer).Select(id => layer.GetShape(id)).Select(s => s.GetField("Name") + ":" + s.GetField("InvertElev")));
+            Ctrl(main, Keys.V); // the layer takes the junctions' fields
+            Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form => MainWindow.ChooseFile(form, shp)
             || (form is FormPasteSWMMShape && AcceptLater(form, form.Controls.OfType<Button>().Last()))); // No to all
+        drawn = string.Join(" ", NetTopologySuite.IO.Esri.Shapefile.ReadAllFeatures(shp).Select(f => f.Attributes.GetOptionalValue("Name") + ":" + f.Attributes.GetOptionalValue("InvertElev")));
         Assert.Equal(0, emptyPaste);
-        Assert.Matches(@"\nSU1\s+10\s+2\s", saved);
-        Assert.Matches(@"\nSU2\s+9\.5\s+2\.5\s", saved);
+        Assert.Matches(@"\nSU1\s+10\s+2\s+0\s+TABULAR\s", saved); // the storage default where a junction has no value
+        Assert.Matches(@"\nSU2\s+9\.5\s+2\.5\s+0\s+TABULAR\s", saved);
         Assert.Equal("J1:10 J2:9.5", drawn);
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }

@@ -103,7 +103,12 @@ public class ImportTests
         string inp = MainWindow.WriteInput("table");
         string csv = Path.Combine(Path.GetDirectoryName(inp), "pts.csv");
         File.WriteAllText(csv, "Name,X,Y,InvertElev,Depth\r\nJ5,150,260,4.25,1.5\r\nJ6,170,280,3.75,1.25\r\n");
-        string saved = null;
+        // A user layer with fields of its own, and a table for them.
+        string survey = Path.Combine(Path.GetDirectoryName(inp), "survey.csv"), shp = Path.ChangeExtension(survey, ".shp");
+        File.WriteAllText(survey, "Name,X,Y,Owner,Depth\r\nS1,150,260,City,1.5\r\nS2,170,280,Town,2.25\r\n");
+        NetTopologySuite.IO.Esri.Shapefile.WriteAllFeatures(new[] { new NetTopologySuite.Features.Feature(new NetTopologySuite.Geometries.Point(100, 200),
+            new NetTopologySuite.Features.AttributesTable { { "Name", "S0" }, { "Owner", "Shire" }, { "Depth", 0.5 } }) }, shp);
+        string saved = null, target = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -111,14 +116,20 @@ public class ImportTests
             main.ImportFrom(ImportSourceType.ExcelAccess);
             Assert.True(main.SaveProject());
             saved = File.ReadAllText(inp).Replace("\r", "");
+            main.OpenLayer(shp, true);
+            (csv, target) = (survey, "survey");
+            main.ImportFrom(ImportSourceType.ExcelAccess);
+            Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form => ChooseAndImport(form, csv, 1, page =>
         {
             // Choosing the table maps its columns to the junction fields of the same name.
             MainWindow.Call(page, "pageCommandTwo_Click", null, null);
             ((ComboBox)Member(page, "cmbTables")).SelectedIndex = 0;
-        }));
+        }, target));
+        string surveyed = string.Join(" ", NetTopologySuite.IO.Esri.Shapefile.ReadAllFeatures(shp).Select(f => f.Attributes["Name"] + ":" + f.Attributes["Owner"] + ":" + f.Attributes["Depth"]));
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Assert.Equal("S0:Shire:0.5 S1:City:1.5 S2:Town:2.25", surveyed);
         Assert.Matches(@"\nJ5\s+4\.25\s+1\.5\s", saved);
         Assert.Matches(@"\nJ6\s+3\.75\s+1\.25\s", saved);
         Assert.Matches(@"\nJ5\s+150(\.0+)?\s+260(\.0+)?\s*\n", saved);
@@ -188,10 +199,11 @@ public class ImportTests
             new NetTopologySuite.Features.AttributesTable { { "Name", name }, { "InvertElev", invert }, { "Depth", depth } });
 
     /// <summary>
-    /// In the layer import page: selects the model layer of the given index as the target, lets
-    /// <paramref name="source"/> choose its source and presses OK; in the file dialog, chooses <paramref name="file"/>.
+    /// In the layer import page: selects the model layer of the given index (or the layer named
+    /// <paramref name="name"/>) as the target, lets <paramref name="source"/> choose its source and
+    /// presses OK; in the file dialog, chooses <paramref name="file"/>.
     /// </summary>
-    private static bool ChooseAndImport(Form form, string file, int layer, Action<object> source)
+    private static bool ChooseAndImport(Form form, string file, int layer, Action<object> source, string name = null)
     {
         if (!(form is FormImport) || form.Tag != null)
             return form is FormImport || TickAndImport(form, file);
@@ -200,7 +212,8 @@ public class ImportTests
         {
             object page = Member(form, "importToLayers");
             foreach (NGalleryItem item in ((NGalleryPanel)Member(page, "lstLayers")).Items)
-                item.Selected = ((LayerImportItem)item.Label.Tag).tgis_LayerVector_0 == AppContext.MainForm.GetLayerByIndex(layer);
+                item.Selected = name != null ? ((LayerImportItem)item.Label.Tag).tgis_LayerVector_0.Name == name
+                    : ((LayerImportItem)item.Label.Tag).tgis_LayerVector_0 == AppContext.MainForm.GetLayerByIndex(layer);
             MainWindow.Call(page, "lstLayers_ItemSelectionChanged", null, null);
             source(page);
             MainWindow.Call(form, "btnOK_Click", form, EventArgs.Empty);
