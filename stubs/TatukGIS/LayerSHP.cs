@@ -123,13 +123,12 @@ namespace TatukGIS.NDK
 			{
 				foreach (TGIS_Shape item in Items)
 				{
-					Geometry geometry = NtsGeometry.ToGeometry(item, false);
-					// A multipoint of one point (as points are made) goes into a point file as that point.
-					if (item.IsDeleted || (ToFileType(item.ShapeType) != fileType && !(fileType == ShapeType.Point && geometry is Point)))
+					// A multipoint of one point (as the program makes its point shapes) is a point record.
+					if (item.IsDeleted || (ToFileType(item.ShapeType) != fileType && !(fileType == ShapeType.Point && item.GetNumPoints() == 1)))
 					{
 						continue;
 					}
-					writer.Geometry = geometry;
+					writer.Geometry = NtsGeometry.ToGeometry(item, false);
 					for (int i = 0; i < dbfFields.Count; i++)
 					{
 						SetValue(dbfFields[i], item.GetField(names[i]));
