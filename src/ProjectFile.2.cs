@@ -489,6 +489,10 @@ public partial class ProjectFile
 					{
 						return false;
 					}
+					// The derive settings that the save stores (SaveGraphSettings); none stored gives the defaults.
+					string[] deriveLines = new string[0];
+					method_253(stream => deriveLines = new StreamReader(stream).ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None), SettingsFileName());
+					mainForm.ModelBridge.ReportSink.LoadFromLines(this, deriveLines);
 					mainForm.ModelBridge.ExportOptions.AddColumnsToLayers();
 					if (!mainForm.method_10().bool_4 && mainForm.tgis_ViewerWnd_0.Get("2D cells") is PcswmmVectorLayer)
 					{

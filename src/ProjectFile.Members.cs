@@ -363,10 +363,11 @@ public partial class ProjectFile
 	}
 
 	/// <summary>
-	/// Hands the data-source record (the text SaveSecondTextRecord stored) to reader as a stream.
+	/// Hands the data-source record (the text SaveSecondTextRecord stored), or the stored text of
+	/// the given name, to reader as a stream.
 	/// Nothing is read when the project has no database or no such record.
 	/// </summary>
-	internal void method_253(Action<Stream> reader)
+	internal void method_253(Action<Stream> reader, string name = null)
 	{
 		try
 		{
@@ -384,7 +385,7 @@ public partial class ProjectFile
 			using (SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand())
 			{
 				sqliteCommand.CommandText = string.Format("SELECT Data FROM {0} WHERE Name = @name", blobsSection);
-				sqliteCommand.Parameters.Add("@name", DbType.String).Value = dataSourceKey;
+				sqliteCommand.Parameters.Add("@name", DbType.String).Value = name ?? dataSourceKey;
 				data = sqliteCommand.ExecuteScalar() as byte[];
 			}
 			if (data != null && data.Length > 0)
