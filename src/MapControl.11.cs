@@ -319,11 +319,15 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				return;
 			}
-			// The clipboard is emptied first, so it only ever holds the latest copy.
+			// The clipboard is emptied first, shapes and fields, so it only ever holds the latest copy.
 			List<long> shapeIds = AppHelpers.GetAllShapeIds(clipboardLayer);
 			for (int i = 0; i < shapeIds.Count; i++)
 			{
 				clipboardLayer.Delete(shapeIds[i]);
+			}
+			foreach (TGIS_FieldInfo field in clipboardLayer.Fields)
+			{
+				clipboardLayer.DeleteField(field.Name);
 			}
 			clipboardLayer.ImportStructure(sourceLayer);
 			shapeIds = AppHelpers.GetSelectedShapeIds(sourceLayer);
@@ -435,6 +439,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			for (int i = 0; i < shapeIds.Count; i++)
 			{
 				clipboardLayer.Delete(shapeIds[i]);
+			}
+			foreach (TGIS_FieldInfo field in clipboardLayer.Fields)
+			{
+				clipboardLayer.DeleteField(field.Name);
 			}
 			int layerType = mainForm.GetLayerTypeIndex(sourceLayer);
 			bool isModelLayer = mainForm.IsModelLayerType(layerType);

@@ -774,7 +774,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				// pass sees the complete result of the one before.
 				for (int l = 0; l < num; l++) {
 					System.Threading.Tasks.Parallel.ForEach(editState.RedoItems, delegate (ShapeSmoother item) {
-						item.RemoveReferencedVertices();
+						item.SmoothVertices();
 					});
 				}
 			}

@@ -42,15 +42,26 @@ public class CommandTests
     public void MapCommandsAreOnTheBarAndTheLayerMenuCreatesAPointLayerAndDeletesIt()
     {
         string inp = MainWindow.WriteInput("commands-layer");
+        File.AppendAllText(inp, "\r\n[VERTICES]\r\nC1 120 200\r\n");
         string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
         var onBar = new List<bool>();
         TGIS_ShapeType? created = null;
         bool deleted = false, asked = false;
+        TGIS_Point? bend = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
             MapControl map = main.MapPanel;
+            // Straighten: C1 selected, the slider at one pass, applied: its bend is the mean of its segments' midpoints.
+            TGIS_Shape conduit = main.LayerSync.FindShapeInLayer(5, "C1");
+            main.SetCurrentLayer(conduit.Layer);
+            conduit.MakeEditable().IsSelected = true;
+            map.ncommand_100.PerformClick();
+            ((Nevron.UI.NRangeElement)((NTrackBar)MainWindow.Field(map, "barStraighten")).TrackBarElement).Value = 1;
+            MainWindow.Pump(400);
+            MainWindow.Call(map, "btnStraighten_Click", null, EventArgs.Empty);
+            bend = main.LayerSync.FindShapeInLayer(5, "C1").GetPoint(0, 1);
             foreach (NCommand command in new[] { map.pageCommandTwo, map.pageCommandThree, map.editShapeCommand, map.extraCommandTwo })
                 onBar.Add(map.Commands.Commands.Contains(command));
             map.panLeftCommand.PerformClick(); // the new-layer menu's first item, captioned as the point-layer labels
@@ -63,6 +74,7 @@ public class CommandTests
             || (form.GetType().Name == "FormDeleteLayer" && (asked = AcceptLater(form)))
             || (asked && form is FormMessage && AcceptLater(form))); // its question: Yes
         Assert.Equal(new[] { true, true, true, true }, onBar);
+        Assert.Equal("117.5 210", bend?.X + " " + bend?.Y);
         Assert.Equal(TGIS_ShapeType.Point, created);
         Assert.True(asked && deleted, $"asked={asked} deleted={deleted}");
         Directory.Delete(Path.GetDirectoryName(inp), true);
@@ -219,6 +231,7 @@ public class CommandTests
         string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
         int emptyPaste = -1;
         string saved = null, drawn = null;
+        int lineFields = -1, conduitFields = 0;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -237,14 +250,23 @@ public class CommandTests
             main.MapPanel.panLeftCommand.PerformClick(); // a new point layer, empty and current
             Ctrl(main, Keys.V); // the layer takes the junctions' fields
             Assert.True(main.SaveProject());
+            var conduits = main.LayerSync.FindShapeInLayer(5, "C1").Layer;
+            conduitFields = conduits.Fields.Count(f => !f.Deleted);
+            main.SetCurrentLayer(conduits);
+            Ctrl(main, Keys.A);
+            Ctrl(main, Keys.C); // the clipboard now holds the conduits' fields only
+            main.MapPanel.snapLayerCommand.PerformClick(); // a new line layer, empty and current
+            Ctrl(main, Keys.V);
+            lineFields = ((TGIS_LayerVector)main.GisViewer.Get("lines")).Fields.Count(f => !f.Deleted);
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, onDialog: form => MainWindow.ChooseFile(form, shp)
+        }, onDialog: form => MainWindow.ChooseFile(form, File.Exists(shp) ? Path.Combine(Path.GetDirectoryName(inp), "lines.shp") : shp)
             || (form is FormPasteSWMMShape && AcceptLater(form, form.Controls.OfType<Button>().Last()))); // No to all
         drawn = string.Join(" ", NetTopologySuite.IO.Esri.Shapefile.ReadAllFeatures(shp).Select(f => f.Attributes.GetOptionalValue("Name") + ":" + f.Attributes.GetOptionalValue("InvertElev")));
         Assert.Equal(0, emptyPaste);
         Assert.Matches(@"\nSU1\s+10\s+2\s+0\s+TABULAR\s", saved); // the storage default where a junction has no value
         Assert.Matches(@"\nSU2\s+9\.5\s+2\.5\s+0\s+TABULAR\s", saved);
         Assert.Equal("J1:10 J2:9.5", drawn);
+        Assert.Equal(conduitFields, lineFields);
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
 
