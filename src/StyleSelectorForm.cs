@@ -208,17 +208,12 @@ public class StyleSelectorForm : FormStyleSelector
         FormMain fm = AppContext.MainForm;
         fm.gclass1_0.RequestRefresh();
         List<StyleInfo> list = GetCustomStyles();
-        // When no custom styles remain, for example after deleting the last one, the panel's
-        // styles are not reloaded.
-        if (list.Count != 0)
-        {
-            // Built-in styles are always rebuilt first so custom styles stay at index eight and
-            // beyond.
-            List<StyleInfo> list2 = CreateDefaultStyles();
-            list2.AddRange(list);
-            fm.HydraulicPanel.LoadStyles(list2);
-            fm.HydraulicPanel.RefreshProfilePanel();
-        }
+        // Built-in styles are always rebuilt first so custom styles stay at index eight and
+        // beyond.
+        List<StyleInfo> list2 = CreateDefaultStyles();
+        list2.AddRange(list);
+        fm.HydraulicPanel.LoadStyles(list2);
+        fm.HydraulicPanel.RefreshProfilePanel();
     }
 
     private List<StyleInfo> GetCustomStyles()

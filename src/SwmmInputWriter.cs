@@ -918,7 +918,8 @@ public class SwmmInputWriter : ProjectTextExporter
             // The project-wide infiltration model picks the column header. Model numbers outside 0
             // to 4 write no header row.
             int modelID = this.project.Options.method_19();
-            int[] paramIndexes = this.project.GetProcessIndexes();
+            // The project model's fields as InfilData slots: catalog indexes 25..33 from slot 0.
+            int[] paramIndexes = Array.ConvertAll(this.project.GetProcessIndexes(), i => i - 25);
             switch (modelID)
             {
                 case 0:

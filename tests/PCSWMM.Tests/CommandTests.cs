@@ -282,7 +282,7 @@ public class CommandTests
     }
 
     /// <summary>Accepts the dialog once (or clicks the button), after the watchdog's tick (the dialog may open another).</summary>
-    private static bool AcceptLater(Form form, IButtonControl button = null)
+    internal static bool AcceptLater(Form form, IButtonControl button = null)
     {
         if (form.Tag == null)
         {

@@ -156,10 +156,15 @@ public class ModelJobTests
             seen.Add($"{drawn?.Node1} {drawn?.Node2} {main.gclass27_0.FindShapeInLayer(5, "C4")?.GetName()}");
             seen.Add(string.Join("|", project.FindNode(4, "J1").Data[3], project.FindNode(4, "J3").Data[3], project.FindNode(5, "O1").Data[3],
                 project.FindLink(8, "C1").Data[3], project.FindSubcatch("S1").Data[3], ((TCurve)project.Lists[19]["SC1"]).Comment));
-        }));
+            // The engine switched to 5.0.022 in the status bar's version menu (its report accepted), then saved.
+            MainWindow.Call(main, "statusButton_7_Click", null, EventArgs.Empty);
+            main.gclass84_2.Commands.Cast<Nevron.UI.WinForm.Controls.NCommand>().First(c => (string)c.Properties.Tag == "5.0.022").PerformClick();
+            seen.Add(main.gclass1_0.tswmm_0 + " " + main.SaveProject());
+        }), null, form => form is FormLog && CommandTests.AcceptLater(form));
         string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station" }, seen);
+        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station", "SWMM5_0_022 True" }, seen);
+        Assert.Matches(@"\nS1 +3 +0\.5 +4 +7 +0 *\n", saved);
         Assert.Contains("\nC4 ", saved);
         Assert.Single(saved.Split('\n'), line => line == ";lift station");
     }

@@ -126,6 +126,7 @@ public class RunTests
         string csv = Path.Combine(folder, "graph.csv");
         var attached = new List<bool>();
         int labelStyles = 0;
+        string styleCounts = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(input);
@@ -149,13 +150,22 @@ public class RunTests
             ProfileRenderer profile = main.HydraulicPanel.GetCurrentProfile();
             attached.AddRange(profile.Nodes.Select(n => n.HasResults).Concat(profile.Conduits.Select(c => c.HasHeadResults)));
             labelStyles = main.HydraulicPanel.GetStyles()?.Length ?? 0; // the label style gallery's, given on opening
-        }, null, KeepRunWindows);
+            // The gallery as the profile's property grid drops it down: a style added, then deleted.
+            var selector = new StyleSelectorForm(null, null, null, 0, false, profile.GetProfile()) { TopLevel = false };
+            MainWindow.Call(selector, "addCommand_Click", null, null);
+            styleCounts = main.HydraulicPanel.GetStyles().Length + " ";
+            foreach (NGalleryItem item in ((NGalleryPanel)MainWindow.Field(selector, "lstIcons")).Items) item.Selected = item.Index == 8;
+            MainWindow.Call(selector, "deleteCommand_Click", null, null);
+            styleCounts += main.HydraulicPanel.GetStyles().Length;
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, dialog => KeepRunWindows(dialog) || ((dialog is EditStyle || dialog is FormMessage && Environment.StackTrace.Contains("deleteCommand_Click")) && CommandTests.AcceptLater(dialog)));
         string[] lines = File.ReadAllLines(csv);
         Assert.Equal(new[] { "IDs:", "J1", "J2" }, lines[0].Split('\t').Select(id => id.Split(' ')[0]));
         Assert.Equal(24, lines.Skip(3).Count(line => line.Split('\t').Skip(1).SequenceEqual(new[] { "0", "0" })));
         Assert.Equal(5, attached.Count);
         Assert.All(attached, Assert.True);
         Assert.Equal(8, labelStyles); // the built-in ones
+        Assert.Equal("9 8", styleCounts); // one added, then deleted
     }
 
     [Fact]
