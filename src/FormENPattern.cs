@@ -45,11 +45,17 @@ public class FormENPattern : ProjectObjectEditorForm
 		{
 			this.grid.Rows.Add((i + 1).ToString(), pattern.Multipliers[i]);
 		}
-		this.grid.CellEndEdit -= new DataGridViewCellEventHandler(this.grid_CellEndEdit);
-		this.grid.CellEndEdit += new DataGridViewCellEventHandler(this.grid_CellEndEdit);
+		this.grid.CellEndEdit -= new DataGridViewCellEventHandler(this.grid_RowsChanged);
+		this.grid.CellEndEdit += new DataGridViewCellEventHandler(this.grid_RowsChanged);
+		this.grid.UserAddedRow -= new DataGridViewRowEventHandler(this.grid_RowsChanged);
+		this.grid.UserAddedRow += new DataGridViewRowEventHandler(this.grid_RowsChanged);
 	}
 
-	private void grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+	/// <summary>
+	/// Edited and added rows go back to the pattern's multipliers: Mono commits the value typed into
+	/// the new row after its CellEndEdit, so the multipliers are built again as the row is added.
+	/// </summary>
+	private void grid_RowsChanged(object sender, EventArgs e)
 	{
 		TPattern pattern = this.Current as TPattern;
 		if (pattern == null)

@@ -47,7 +47,11 @@ public class FormHydrograph : ProjectObjectEditorForm
 		this.grid.Columns.Add("Month", "Month");
 		this.grid.Columns[0].ReadOnly = true;
 		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.smethod_3();
-		for (int i = 1; i < definitions.Length; i++)
+		// The rain gage (column 1) is picked from the project's rain gages, as its combo field says.
+		System.Windows.Forms.DataGridViewComboBoxColumn gages = new System.Windows.Forms.DataGridViewComboBoxColumn { Name = definitions[1].string_0, HeaderText = definitions[1].string_0 };
+		gages.Items.AddRange(new List<string>(this.Project.Lists[2].Keys).ToArray());
+		this.grid.Columns.Add(gages);
+		for (int i = 2; i < definitions.Length; i++)
 		{
 			this.grid.Columns.Add(definitions[i].string_0, definitions[i].string_0);
 		}

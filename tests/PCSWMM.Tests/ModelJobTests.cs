@@ -240,9 +240,10 @@ public class ModelJobTests
     {
         string inp = WriteModel();
         File.AppendAllText(inp, "\r\n[HYDROGRAPHS]\r\nUH1 RG1\r\nUH1 ALL SHORT 0.1 1 2\r\nUH1 JUL SHORT 0.2 3 4\r\nUH1 DEC LONG 0.3 5 6 7 8 9\r\n");
+        File.WriteAllText(inp, File.ReadAllText(inp).Replace("[SYMBOLS]\r\n", "[SYMBOLS]\r\nRG2 95 215\r\n").Replace("RG1 INTENSITY", "RG2 INTENSITY 1:00 1.0 TIMESERIES TS1\r\nRG1 INTENSITY"));
         string seen = null;
         // The editor: UH1's rain gage shown; two added, the second refused UH1's name, renamed
-        // UH9 and given gage RG1; the first deleted; OK.
+        // UH9 and given gage RG2, picked from the project's gages; the first deleted; OK.
         var failures = new List<Exception>();
         var edited = new List<string>();
         Func<Form, bool> editor = OnForm<FormHydrograph>(form =>
@@ -250,14 +251,17 @@ public class ModelJobTests
             var list = Field<ListBox>(form, "lstItems");
             var grid = Field<DataGridView>(form, "grid");
             Button Command(string text) => form.Controls.OfType<Button>().First(b => b.Text == text);
-            edited.Add(grid[1, 0].Value + " " + grid.Columns[1].HeaderText);
+            edited.Add(grid[1, 0].Value + " " + grid.Columns[1].HeaderText + " " + string.Join(",", ((DataGridViewComboBoxColumn)grid.Columns[1]).Items.Cast<string>()));
             Command("Add").PerformClick();
             Command("Add").PerformClick();
             ((TextBox)MainWindow.Field(form, "txtName")).Text = "UH1";
             Command("Rename").PerformClick();
             ((TextBox)MainWindow.Field(form, "txtName")).Text = "UH9";
             Command("Rename").PerformClick();
-            Type(grid, 0, 1, "RG1");
+            grid.CurrentCell = grid[1, 0];
+            grid.BeginEdit(true);
+            ((ComboBox)grid.EditingControl).SelectedItem = "RG2";
+            grid.EndEdit();
             list.SelectedIndex = 1;
             Command("Delete").PerformClick();
             edited.Add(string.Join(",", list.Items.Cast<string>()));
@@ -283,8 +287,8 @@ public class ModelJobTests
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Empty(failures);
         Assert.Equal("0.1 3 6 9", seen);
-        Assert.Equal(new[] { "RG1 Rain Gage", "refused", "UH1,UH9", "UH1,UH9" }, edited);
-        Assert.Matches(@"\nUH9\s+RG1\s", saved);
+        Assert.Equal(new[] { "RG1 Rain Gage RG1,RG2", "refused", "UH1,UH9", "UH1,UH9" }, edited);
+        Assert.Matches(@"\nUH9\s+RG2\s", saved);
         Assert.DoesNotMatch(@"\n1\s", saved.Substring(saved.IndexOf("[HYDROGRAPHS]")));
         Assert.Matches(@"\nUH1\s+ALL\s+SHORT\s+0.1\s", saved);
         Assert.Matches(@"\nUH1\s+DEC\s+LONG\s+0.3\s", saved);

@@ -47,6 +47,24 @@ public class WaterDistributionTests
     {
         var logs = new List<string>();
         var seen = new List<string>();
+        var failures = new List<Exception>();
+        // Two patterns added in the pattern editor, one and three values typed into its new row, OK.
+        Func<Form, bool> patterns = ModelJobTests.OnForm<FormENPattern>(form =>
+        {
+            var grid = (DataGridView)MainWindow.Field(form, "grid");
+            foreach (string[] values in new[] { new[] { "1.5" }, new[] { "0.5", "2", "3" } })
+            {
+                form.Controls.OfType<Button>().First(b => b.Text == "Add").PerformClick();
+                foreach (string value in values)
+                {
+                    grid.CurrentCell = grid[1, grid.NewRowIndex];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = value;
+                    grid.EndEdit();
+                }
+            }
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+        }, failures);
         OpenAndRun(logs, (main, input) =>
         {
             FileType output = main.GetContext().list_0.Single(f => AppHelpers.EqualsIgnoreCaseTrimmed(f.FilePath, Path.ChangeExtension(input, ".out")));
@@ -55,14 +73,17 @@ public class WaterDistributionTests
             Assert.True(pressure.Locations[1].EnsureLoaded());
             seen.Add(string.Join(",", pressure.Locations.Select(l => l.ID)) + " " + pressure.Locations[1].Value.Length);
             seen.Add(string.Join(",", flow.Locations.Select(l => l.ID)));
+            main.gclass27_0.ShowPatternForm(string.Empty);
             // Saved, closed and reopened, the project is a water-distribution project with its objects.
             Assert.True(main.SaveProject());
             Assert.True(main.CloseProjectInternal(true, false, true, true, false, input));
             main.OpenProject(input);
             MainWindow.Pump(300);
             seen.Add(main.IsEpanetEngine() + " " + string.Join(",", Enumerable.Range(0, 5).Select(i => main.GetEpanetProject()?.Lists[i].Count)));
-        });
-        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1", "True 4,1,1,4,1" }, seen);
+            seen.Add(string.Join(" | ", main.GetEpanetProject().Lists[6].Values.Select(p => p.ID + " " + string.Join(" ", ((TPattern)p).Multipliers))));
+        }, patterns);
+        Assert.Empty(failures);
+        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1", "True 4,1,1,4,1", "Pat1 1.0 1.2 0.8 | Pat2 1.5 | Pat3 0.5 2 3" }, seen);
         Assert.Empty(logs);
     }
 
