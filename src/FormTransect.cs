@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Windows.Forms;
 using Gigasoft.ProEssentials;
 using Gigasoft.ProEssentials.Enums;
 using PCSWMM;
@@ -16,7 +17,13 @@ public class FormTransect : ProjectObjectEditorForm
 	public FormTransect(FormMain mainForm, bool selectMode, string title, string okText)
 		: base(mainForm, 24, selectMode, title, "Transects", okText)
 	{
+		this.grid.CellEndEdit += new DataGridViewCellEventHandler(this.grid_RowsChanged);
+		this.grid.UserAddedRow += new DataGridViewRowEventHandler(this.grid_RowsChanged);
+		this.grid.RowsRemoved += new DataGridViewRowsRemovedEventHandler(this.grid_RowsChanged);
 	}
+
+	/// <summary>Set while the grid is filled for another transect.</summary>
+	private bool clearing;
 
 	/// <summary>ID of the transect selected when the form opens.</summary>
 	internal string string_9
@@ -32,9 +39,15 @@ public class FormTransect : ProjectObjectEditorForm
 		set { this.SelectedId = value; }
 	}
 
+	/// <summary>A new transect; its bank stations and modifiers (beyond the defaults' three roughnesses) are 0.</summary>
 	protected override TObject NewItem(string id)
 	{
-		return new TTransect();
+		TTransect transect = new TTransect();
+		for (int i = FieldCatalog.TransectDefaults.Length; i < transect.Data.Length; i++)
+		{
+			transect.Data[i] = "0";
+		}
+		return transect;
 	}
 
 	protected override IList<KeyValuePair<int, string>> GetRows(TObject item)
@@ -46,6 +59,62 @@ public class FormTransect : ProjectObjectEditorForm
 			rows.Add(new KeyValuePair<int, string>(i - 2, definitions[i].string_0));
 		}
 		return rows;
+	}
+
+	/// <summary>
+	/// After the property rows, a row for each station with its elevation (in a third column);
+	/// stations are added in the grid's new row.
+	/// </summary>
+	protected override void lstItems_SelectedIndexChanged(object sender, EventArgs e)
+	{
+		this.clearing = true;
+		base.lstItems_SelectedIndexChanged(sender, e);
+		TTransect transect = this.Current as TTransect;
+		if (transect != null)
+		{
+			this.grid.Columns.Add("Elevation", "Elevation");
+			foreach (DataGridViewRow row in this.grid.Rows)
+			{
+				row.Cells[2].ReadOnly = row.Tag is int;
+			}
+			this.grid.AllowUserToAddRows = true;
+			for (int i = 0; i < transect.Xdata.Count; i++)
+			{
+				this.grid.Rows.Add("Station", transect.Xdata[i], transect.Ydata[i]);
+			}
+		}
+		this.clearing = false;
+	}
+
+	/// <summary>
+	/// Edited, added and deleted station rows go back to the transect's stations and elevations,
+	/// and the project is marked changed. Rows removed as the form is disposed are no edit.
+	/// </summary>
+	private void grid_RowsChanged(object sender, EventArgs e)
+	{
+		TTransect transect = this.Current as TTransect;
+		if (transect != null && !this.clearing && !base.Disposing)
+		{
+			transect.Xdata.Clear();
+			transect.Ydata.Clear();
+			foreach (DataGridViewRow row in this.grid.Rows)
+			{
+				if (!row.IsNewRow && !(row.Tag is int))
+				{
+					transect.Xdata.Add(AppHelpers.ParseDoubleOrZero(Convert.ToString(row.Cells[1].Value)));
+					transect.Ydata.Add(AppHelpers.ParseDoubleOrZero(Convert.ToString(row.Cells[2].Value)));
+				}
+			}
+			transect.UpdateMaxDepth();
+			this.Project.method_20(true);
+		}
+	}
+
+	protected override void Restore(TObject item, TObject copy)
+	{
+		base.Restore(item, copy);
+		((TTransect)item).Xdata = ((TTransect)copy).Xdata;
+		((TTransect)item).Ydata = ((TTransect)copy).Ydata;
 	}
 
 	/// <summary>

@@ -14,7 +14,7 @@ public class ProjectPanelTests
     public void PanelEntriesOpenTheOptionsTheCurveEditorAndTheCurvesTable()
     {
         string inp = MainWindow.WriteInput("panel");
-        File.AppendAllText(inp, "\r\n[CURVES]\r\nSC1 Storage 0 10\r\nSC1 2 20\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n");
+        File.AppendAllText(inp, "\r\n[CURVES]\r\nSC1 Storage 0 10\r\nSC1 2 20\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS1 1:00 2.0\r\n\r\n[TRANSECTS]\r\nNC 0.015 0.015 0.015\r\nX1 T1 3 0 20 0 0 0 0 0 0\r\nGR 10 0 0 10 10 20\r\n");
         string bare = MainWindow.WriteInput("panel-bare");
         var opened = new List<string>();
         bool tableShown = false;
@@ -28,17 +28,22 @@ public class ProjectPanelTests
             // The curves entry under the mouse is hot and paints its table icon; a click on its text
             // opens the curve editor, a click on the icon the curves' table.
             var curves = (TableGalleryItem)Entry(ProjectControl.KeyCalibration);
-            void ClickAt(Point point)
+            void ClickAt(Point point, NGalleryItem entry = null)
             {
                 Cursor.Position = gallery.PointToScreen(point);
                 MainWindow.Call(gallery, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, point.X, point.Y, 0));
                 MainWindow.Pump(300);
-                MainWindow.Call(main.ProjectCtrl, "GalleryPanel_ItemClick", gallery, new NGalleryItemEventArgs(curves));
+                MainWindow.Call(main.ProjectCtrl, "GalleryPanel_ItemClick", gallery, new NGalleryItemEventArgs(entry ?? curves));
             }
             ClickAt(new Point(curves.Bounds.X + 30, curves.Bounds.Y + curves.Bounds.Height / 2));
             ClickAt(new Point(curves.IconBounds.X + curves.IconBounds.Width / 2, curves.IconBounds.Y + curves.IconBounds.Height / 2));
             MainWindow.Pump(300);
             tableShown = main.tableTab.strip.SelectedTab == main.tableTab;
+            // The transects entry opens the transect editor, where a transect added is given three
+            // stations in the grid's new row (station, elevation): saved in [TRANSECTS].
+            NGalleryItem transects = Entry(ProjectControl.KeyStorage);
+            ClickAt(new Point(transects.Bounds.X + 30, transects.Bounds.Y + transects.Bounds.Height / 2), transects);
+            Assert.True(main.SaveProject());
             main.CloseProjectInternal(false, false, false, false, true, null);
             // On a project with no time series the options open with no error box.
             main.OpenProject(bare);
@@ -47,6 +52,25 @@ public class ProjectPanelTests
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
+            if (form is FormTransect && !opened.Contains("FormTransect"))
+            {
+                var grid = (DataGridView)MainWindow.Field(form, "grid");
+                MainWindow.Call(form, "btnAdd_Click", null, EventArgs.Empty);
+                foreach (string[] point in new[] { new[] { "0", "5" }, new[] { "10", "1" }, new[] { "20", "5" } })
+                {
+                    int row = grid.NewRowIndex;
+                    for (int column = 1; column <= 2; column++)
+                    {
+                        grid.CurrentCell = grid[column, row];
+                        grid.BeginEdit(true);
+                        grid.EditingControl.Text = point[column - 1];
+                        grid.EndEdit();
+                    }
+                }
+                MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+                opened.Add("FormTransect");
+                return true;
+            }
             if (!(form is FormOptionsEditor || form is FormCurve))
                 return false;
             if (!opened.Contains(form.GetType().Name))
@@ -54,9 +78,11 @@ public class ProjectPanelTests
             form.Close();
             return true;
         });
+        string saved = File.ReadAllText(inp);
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Directory.Delete(Path.GetDirectoryName(bare), true);
-        Assert.Equal(new[] { "FormOptionsEditor", "FormCurve" }, opened);
+        Assert.Equal(new[] { "FormOptionsEditor", "FormCurve", "FormTransect" }, opened);
+        Assert.Matches(@"\nX1 1\s+3\s.*\nGR 5\s+0\s+1\s+10\s+5\s+20\s", saved);
         Assert.True(tableShown);
     }
 
