@@ -1073,6 +1073,11 @@ public class ImportToLayers : UserControl, IFavoriteStore
         int num = this.cmbSourceLayer.Bottom + 6;
         this.grpOptions.Location = new Point(this.grpOptions.Location.X, num);
         this.ArrangeGroups();
+        // With "remember" ticked, the settings the project keeps from the last import fill the page again.
+        if (this.chkRememberSettings.Checked)
+        {
+            this.LoadFavorite(this.formMain.gclass1_0?.class78_0);
+        }
     }
 
     /// <summary>

@@ -222,11 +222,12 @@ internal partial class LayerImportItem
 			FieldCatalog.smethod_77(GetLayerIndex(), ref fieldDescriptions);
 		}
 		// The target's own fields (a user layer's, or one just added with "+") are offered too,
-		// except the model fields (listed above, computed, or left out below) and the expression
-		// fields.
+		// except the model fields (listed above, computed, or left out below), the expression
+		// fields and the result fields that the layer's field configuration adds.
+		LayerFieldConfig targetConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(TargetLayer);
 		foreach (TGIS_FieldInfo info in LayerUtils.GetActiveFields(TargetLayer))
 		{
-			if (!modelFields.ContainsValue(info.Name) && !targetFields.ContainsKey(info.Name) && !cachedFields.Exists(field => field.Name == info.Name))
+			if (!modelFields.ContainsValue(info.Name) && !targetFields.ContainsKey(info.Name) && !cachedFields.Exists(field => field.Name == info.Name) && targetConfig.FindFieldAny(info.Name)?.IsResults != true)
 			{
 				targetFields.Add(info.Name, info.Name);
 			}

@@ -493,6 +493,8 @@ public partial class ProjectFile
 					string[] deriveLines = new string[0];
 					method_253(stream => deriveLines = new StreamReader(stream).ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None), SettingsFileName());
 					mainForm.ModelBridge.ReportSink.LoadFromLines(this, deriveLines);
+					// The import page's remembered settings that the save stores (SaveScriptSettings).
+					method_253(stream => (currentScenario = new ImportLayerSettings(string.Empty)).ReadFrom(new StreamReader(stream)), lastImportKey);
 					mainForm.ModelBridge.ExportOptions.AddColumnsToLayers();
 					if (!mainForm.method_10().bool_4 && mainForm.tgis_ViewerWnd_0.Get("2D cells") is PcswmmVectorLayer)
 					{

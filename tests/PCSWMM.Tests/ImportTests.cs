@@ -102,13 +102,14 @@ public class ImportTests
     {
         string inp = MainWindow.WriteInput("table");
         string csv = Path.Combine(Path.GetDirectoryName(inp), "pts.csv");
-        File.WriteAllText(csv, "Name,X,Y,InvertElev,Depth\r\nJ5,150,260,4.25,1.5\r\nJ6,170,280,3.75,1.25\r\n");
+        File.WriteAllText(csv, "Name,X,Y,InvertElev,Depth,MaxDepth\r\nJ5,150,260,4.25,1.5,9.5\r\nJ6,170,280,3.75,1.25,9.5\r\n");
         // A user layer with fields of its own, and a table for them.
         string survey = Path.Combine(Path.GetDirectoryName(inp), "survey.csv"), shp = Path.ChangeExtension(survey, ".shp");
         File.WriteAllText(survey, "Name,X,Y,Owner,Depth\r\nS1,150,260,City,1.5\r\nS2,170,280,Town,2.25\r\n");
         NetTopologySuite.IO.Esri.Shapefile.WriteAllFeatures(new[] { new NetTopologySuite.Features.Feature(new NetTopologySuite.Geometries.Point(100, 200),
             new NetTopologySuite.Features.AttributesTable { { "Name", "S0" }, { "Owner", "Shire" }, { "Depth", 0.5 } }) }, shp);
         string saved = null, target = null;
+        string[] offered = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -126,7 +127,10 @@ public class ImportTests
             // Choosing the table maps its columns to the junction fields of the same name.
             MainWindow.Call(page, "pageCommandTwo_Click", null, null);
             ((ComboBox)Member(page, "cmbTables")).SelectedIndex = 0;
+            offered = offered ?? ((DataGridView)Member(page, "gridAttributesMatching")).Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value?.ToString()).ToArray();
         }, target));
+        // The junctions' result fields are no targets.
+        Assert.DoesNotContain("MaxDepth", offered);
         string surveyed = string.Join(" ", NetTopologySuite.IO.Esri.Shapefile.ReadAllFeatures(shp).Select(f => f.Attributes["Name"] + ":" + f.Attributes["Owner"] + ":" + f.Attributes["Depth"]));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal("S0:Shire:0.5 S1:City:1.5 S2:Town:2.25", surveyed);
@@ -179,6 +183,7 @@ public class ImportTests
         string shp = Path.Combine(Path.GetDirectoryName(inp), "manholes.shp");
         NetTopologySuite.IO.Esri.Shapefile.WriteAllFeatures(new[] { Manhole("J5", 150, 260, 4.25, 1.5), Manhole("J6", 170, 280, 3.75, 1.25) }, shp);
         string saved = null;
+        var shown = new List<string>();
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -186,8 +191,24 @@ public class ImportTests
             main.ImportFrom(ImportSourceType.GIS);
             Assert.True(main.SaveProject());
             saved = File.ReadAllText(inp).Replace("\r", "");
+            // Imported with "Remember settings" ticked, the page opens again with that source and matches.
+            main.ImportFrom(ImportSourceType.GIS);
+            Assert.Equal(new[] { "manholes: Name InvertElev Depth" }, shown);
             main.CloseProjectInternal(false, false, false, false, true, null);
-        }, null, form => ChooseAndImport(form, shp, 1, page => MainWindow.Call(page, "pageCommandTwo_Click", null, null)));
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            main.ImportFrom(ImportSourceType.GIS);
+            Assert.Equal(new[] { "manholes: Name InvertElev Depth", "manholes: Name InvertElev Depth" }, shown);
+            main.CloseProjectInternal(false, false, false, false, true, null);
+        }, null, form => ChooseAndImport(form, shp, 1, page =>
+        {
+            var remember = (CheckBox)Member(page, "chkRememberSettings");
+            if (!remember.Checked)
+                MainWindow.Call(page, "pageCommandTwo_Click", null, null);
+            else
+                shown.Add(((ComboBox)Member(page, "cmbSourceLayer")).Text + ": " + string.Join(" ", ((DataGridView)Member(page, "gridAttributesMatching")).Rows.Cast<DataGridViewRow>().Select(r => (r.Cells[1].Value as string)?.Trim()).Where(v => !string.IsNullOrEmpty(v))));
+            remember.Checked = shown.Count < 2;
+        }));
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Matches(@"\nJ5\s+4\.25\s+1\.5\s", saved);
         Assert.Matches(@"\nJ6\s+3\.75\s+1\.25\s", saved);
