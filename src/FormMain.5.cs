@@ -501,6 +501,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             SetCoordinateSystem(FormDefaults.GetCoordinateSystem());
             SharedFavoriteManager.Instance().Reload();
+            // What belongs to the last project is cleared first, as the open from a database does:
+            // the saved maps, the label styles but the built-in ones, and the derive settings.
+            MapFavorite.ParseLines(new string[0], GetMapFavorites());
+            HydraulicPanel.LoadStyles(StyleSelectorForm.CreateDefaultStyles());
+            ModelBridge.ReportSink.LoadFromLines(gclass1_0, new string[0]);
             // The project is saved once so its settings exist on disk, the map is closed, then the
             // project is reloaded from those settings; styles are applied again because the reload
             // replaces the layers.

@@ -1201,6 +1201,8 @@ public partial class ProjectFile
 		{
 			layer.CS = tGIS_Layer.CS;
 		}
+		// The layer gets the converted subcatchments its table holds, which setUp adds.
+		ReadDatabaseTable(GetTableName(layer.Name), layer.LoadTable);
 		AppContext.MainForm.AddLayerWithRefresh(layer, false);
 	}
 

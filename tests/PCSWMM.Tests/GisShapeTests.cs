@@ -243,7 +243,7 @@ public class GisShapeTests
     public void FloodAnalysisIsBackWithItsTransectLayerWhenTheProjectIsReopened()
     {
         string inp = WriteModel(out string folder);
-        string seen = null, maps = null, other = null;
+        string seen = null, maps = null, other = null, arm = null;
         bool shown = false;
         MainWindow.Run(main =>
         {
@@ -270,11 +270,17 @@ public class GisShapeTests
                 map.Name = name;
                 Assert.True(((IFavoriteStore)main.MapPanel).TryAdd(map));
             }
+            // S1 and S2 converted to ARM subcatchments are back on their layer too.
+            main.SetCurrentLayer(main.LayerSync.FindShapeInLayer(0, "S1").Layer);
+            foreach (string name in new[] { "S1", "S2" })
+                main.LayerSync.FindShapeInLayer(0, name).MakeEditable().Select();
+            MainWindow.Call(main, "ProcessSelectedShapes", -1);
             Assert.True(main.SaveProject());
             Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
             main.OpenProject(inp);
             MainWindow.Pump(300);
             maps = string.Join(" ", main.GetSavedMaps().Keys);
+            arm = string.Join(" ", ((TGIS_LayerVector)main.GisViewer.Get("ARM Subcatchments")).Items.Cast<TGIS_Shape>().Select(s => s.GetName()));
             CloseUnsaved(main);
             main.OpenProject(WriteModel(out other));
             MainWindow.Pump(300);
@@ -285,6 +291,12 @@ public class GisShapeTests
             // The question to add the transect fields to the layer: Yes.
             if (dialog is FormMessage && Environment.StackTrace.Contains("AddMissingFieldsWithPrompt"))
                 return AcceptLater(dialog);
+            // The question to turn ARM on for the conversion: its first choice.
+            if (dialog.GetType() == typeof(Form))
+            {
+                ((Button)dialog.Controls.OfType<FlowLayoutPanel>().Single(p => p.FlowDirection == FlowDirection.TopDown).Controls[0]).PerformClick();
+                return true;
+            }
             if (!(dialog is FormFloodAnalysis form)) return false;
             if (shown) return true;
             shown = true;
@@ -301,6 +313,7 @@ public class GisShapeTests
         Directory.Delete(other, true);
         Assert.Equal("True transects True", seen);
         Assert.Equal("North South East|", maps);
+        Assert.Equal("S1 S2", arm);
     }
 
     [Fact]

@@ -156,10 +156,24 @@ public class ModelJobTests
             seen.Add($"{drawn?.Node1} {drawn?.Node2} {main.gclass27_0.FindShapeInLayer(5, "C4")?.GetName()}");
             seen.Add(string.Join("|", project.FindNode(4, "J1").Data[3], project.FindNode(4, "J3").Data[3], project.FindNode(5, "O1").Data[3],
                 project.FindLink(8, "C1").Data[3], project.FindSubcatch("S1").Data[3], ((TCurve)project.Lists[19]["SC1"]).Comment));
+            // A saved map, an added label style and an erosion index saved with it; then a plain input
+            // file opened as File > Open does (close, open): its new project has none of them.
+            PCSWMM.BaseFavorite map = main.MapPanel.CreateFavorite();
+            map.Name = "North";
+            Assert.True(((IFavoriteStore)main.MapPanel).TryAdd(map));
+            main.HydraulicPanel.LoadStyles(main.HydraulicPanel.GetStyles().Concat(StyleSelectorForm.CreateDefaultStyles().Take(1)).ToList());
+            main.ModelBridge.class842_0.erosionIndex.CriticalVelocity = 1;
+            Assert.True(main.SaveProject());
+            string plain = Path.Combine(Path.GetDirectoryName(inp), "plain.inp");
+            File.WriteAllText(plain, Model);
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, plain));
+            main.OpenProject(plain);
+            MainWindow.Pump(300);
+            seen.Add($"{main.GetSavedMaps().Count} maps, {main.HydraulicPanel.GetStyles().Length} styles, {main.ModelBridge.class842_0.erosionIndex.CriticalVelocity}");
         }));
         string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station" }, seen);
+        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station", "0 maps, 8 styles, 0" }, seen);
         Assert.Contains("\nC4 ", saved);
         Assert.Single(saved.Split('\n'), line => line == ";lift station");
     }
