@@ -160,10 +160,24 @@ public class ModelJobTests
             MainWindow.Call(main, "statusButton_7_Click", null, EventArgs.Empty);
             main.gclass84_2.Commands.Cast<Nevron.UI.WinForm.Controls.NCommand>().First(c => (string)c.Properties.Tag == "5.0.022").PerformClick();
             seen.Add(main.gclass1_0.tswmm_0 + " " + main.SaveProject());
+            // A saved map, an added label style and an erosion index saved with it; then a plain input
+            // file opened as File > Open does (close, open): its new project has none of them.
+            PCSWMM.BaseFavorite map = main.MapPanel.CreateFavorite();
+            map.Name = "North";
+            Assert.True(((IFavoriteStore)main.MapPanel).TryAdd(map));
+            main.HydraulicPanel.LoadStyles(main.HydraulicPanel.GetStyles().Concat(StyleSelectorForm.CreateDefaultStyles().Take(1)).ToList());
+            main.ModelBridge.class842_0.erosionIndex.CriticalVelocity = 1;
+            Assert.True(main.SaveProject());
+            string plain = Path.Combine(Path.GetDirectoryName(inp), "plain.inp");
+            File.WriteAllText(plain, Model);
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, plain));
+            main.OpenProject(plain);
+            MainWindow.Pump(300);
+            seen.Add($"{main.GetSavedMaps().Count} maps, {main.HydraulicPanel.GetStyles().Length} styles, {main.ModelBridge.class842_0.erosionIndex.CriticalVelocity}");
         }), null, form => form is FormLog && CommandTests.AcceptLater(form));
         string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station", "SWMM5_0_022 True" }, seen);
+        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station", "SWMM5_0_022 True", "0 maps, 8 styles, 0" }, seen);
         Assert.Matches(@"\nS1 +3 +0\.5 +4 +7 +0 *\n", saved);
         Assert.Contains("\nC4 ", saved);
         Assert.Single(saved.Split('\n'), line => line == ";lift station");
