@@ -178,9 +178,9 @@ public static partial class FieldCatalog
 		return new FieldDefinition(caption, name, TEditStyle.esComboList, TGIS_FieldType.String);
 	}
 
-	private static FieldDefinition Button(string caption, string name)
+	private static FieldDefinition Button(string caption, string name, Type editor = null)
 	{
-		return new FieldDefinition(caption, name, TEditStyle.esButton, TGIS_FieldType.String);
+		return new FieldDefinition(caption, name, TEditStyle.esButton, TGIS_FieldType.String) { type_0 = editor };
 	}
 
 	private static FieldDefinition Name()
@@ -434,9 +434,9 @@ public static partial class FieldCatalog
 				Choice("Subarea Routing", "RouteTo"),
 				Real("Percent Routed", "PctRouted"),
 				Real("Curb Length", "CurbLength"),
-				Button(L("5046"), "NPervPat"),
-				Button(L("249"), "DStorePat"),
-				Button("Infiltration Pattern", "InfilPat"),
+				Button(L("5046"), "NPervPat", typeof(ButtonEditor2)),
+				Button(L("249"), "DStorePat", typeof(ButtonEditor2)),
+				Button("Infiltration Pattern", "InfilPat", typeof(ButtonEditor2)),
 				Text("Snow Pack", "SnowPack", TEditStyle.esComboEdit),
 				Field("LID Controls", "LIDs", TEditStyle.esReadOnly, TGIS_FieldType.Number),
 				new FieldDefinition("LID List", "LIDList", TEditStyle.esReadOnly, TGIS_FieldType.String, 254),
@@ -551,7 +551,9 @@ public static partial class FieldCatalog
 				Choice(smethod_26(), "Type"),
 				Length("Fixed Stage", "FixedStage"),
 				Button(smethod_23(), "TidalCurve"),
-				Text(L("299"), "TimeSeries", TEditStyle.esComboEdit),
+				// A field apart from the node's inflow series (smethod_32()[2], "TimeSeries") on the same layer;
+				// a caption that is no absent text, which ShapePropertyBuilder3 would read as the type row's.
+				Button("Time Series", "StageTS"),
 				Text("Stage Data", "StageData"));
 		}
 		return outfallFields;

@@ -75,7 +75,12 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			case FieldCatalog.TEditStyle.esButton:
 			{
 				string caption = stLocStruc.Caption;
-				if (caption == FieldCatalog.GetButtonCaption())
+				// The outfall's stage series, by its field name, as the inflow series by its index.
+				if (stLocStruc.Key == FieldCatalog.smethod_38()[13].Key)
+				{
+					property.EditorType = typeof(ButtonEditor3);
+				}
+				else if (caption == FieldCatalog.GetButtonCaption())
 				{
 					property.EditorType = typeof(ButtonEditorType);
 				}

@@ -15,10 +15,11 @@ public class GisShapeTests
 {
     private const string Model = "[TITLE]\r\nShapes\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n" +
         "[SUBCATCHMENTS]\r\nS1 RG1 J1 4 25 100 0.5 0\r\nS2 RG1 J1 4 25 100 0.5 0\r\n\r\n[SUBAREAS]\r\nS1 0.01 0.1 0.05 0.05 25 OUTLET\r\nS2 0.01 0.1 0.05 0.05 25 OUTLET\r\n\r\n" +
-        "[INFILTRATION]\r\nS1 80 0.5 7\r\nS2 60 0.5 7\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\nJ2 9 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\nO2 7 TIDAL TC1 NO\r\n\r\n" +
+        "[INFILTRATION]\r\nS1 80 0.5 7\r\nS2 60 0.5 7\r\n\r\n[JUNCTIONS]\r\nJ1 10 2 0 0 0\r\nJ2 9 2 0 0 0\r\n\r\n[OUTFALLS]\r\nO1 8 FREE NO\r\nO2 7 TIDAL TC1 NO\r\nO3 6 TIMESERIES TS1 NO\r\n\r\n" +
         "[CONDUITS]\r\nC1 J1 O1 50 0.014 0 0 0 0\r\n\r\n[XSECTIONS]\r\nC1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\nTS2 0:00 2.0\r\n\r\n" +
         "[CURVES]\r\nTC1 Tidal 0 1\r\nTC1 12 2\r\nTC2 Tidal 0 2\r\nTC2 12 3\r\n\r\n[INFLOWS]\r\nJ2 FLOW TS1 FLOW 1.0 1.0\r\n\r\n" +
-        "[COORDINATES]\r\nJ1 100 200\r\nJ2 110 210\r\nO1 130 240\r\nO2 140 250\r\n\r\n" +
+        "[PATTERNS]\r\nMP1 MONTHLY 1 1 1 1 1 1 1 1 1 1 1 1\r\nMP2 MONTHLY 2 2 2 2 2 2 2 2 2 2 2 2\r\n\r\n" +
+        "[COORDINATES]\r\nJ1 100 200\r\nJ2 110 210\r\nO1 130 240\r\nO2 140 250\r\nO3 150 260\r\n\r\n" +
         "[POLYGONS]\r\nS1 20 0\r\nS1 30 0\r\nS1 30 10\r\nS1 20 10\r\nS2 0 0\r\nS2 4 0\r\nS2 4 10\r\nS2 0 10\r\n\r\n[SYMBOLS]\r\nRG1 90 210\r\n";
 
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
@@ -70,9 +71,10 @@ public class GisShapeTests
                 nodeLocked += System.ComponentModel.TypeDescriptor.GetProperties(main.attrCtrl.propGrid.SelectedObject).Find("MaxHGL", true).IsReadOnly + " ";
                 node.IsSelected = false;
             }
-            // O2's tidal curve row and J2's inflow time series row: their "..." editor, opened as the
-            // grid does, shows the curve or series editor on the current one; the one picked is the value.
-            foreach (var (layer, name, field, choice) in new[] { (2, "O2", "TidalCurve", "TC2"), (1, "J2", "TimeSeries", "TS2") })
+            // O2's tidal curve row, J2's inflow time series row, O3's stage series row and S1's
+            // infiltration pattern row: their "..." editor, opened as the grid does, shows the curve,
+            // series or pattern editor on the current one; the one picked is the value, and saved.
+            foreach (var (layer, name, field, choice) in new[] { (2, "O2", "TidalCurve", "TC2"), (1, "J2", "TimeSeries", "TS2"), (2, "O3", FieldCatalog.smethod_38()[13].Key, "TS2"), (0, "S1", "InfilPat", "MP2") })
             {
                 TGIS_Shape node = main.LayerSync.FindShapeInLayer(layer, name);
                 main.SetCurrentLayer(node.Layer);
@@ -83,10 +85,12 @@ public class GisShapeTests
                 while (row.Parent != null) row = row.Parent;
                 row = row.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(r => r.PropertyDescriptor?.Name == field);
                 var editor = (System.Drawing.Design.UITypeEditor)row.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor));
+                Assert.True(editor != null, field + " has no \"...\"");
                 pick = choice;
                 row.PropertyDescriptor.SetValue(main.attrCtrl.propGrid.SelectedObject, editor.EditValue((System.ComponentModel.ITypeDescriptorContext)row, (IServiceProvider)row, row.Value));
                 picked += node.GetField(field) + " ";
             }
+            Assert.True(main.SaveProject());
             main.SetCurrentLayer(junctions);
             main.ShowSelectDialog();
             MainWindow.Pump(300);
@@ -116,7 +120,7 @@ public class GisShapeTests
                 return true;
             }
             // The picker: what it opened on, then the other item picked and OK.
-            if (!(dialog is FormCurve || dialog is FormTSEditor) || dialog.Tag != null) return false;
+            if (!(dialog is FormCurve || dialog is FormTSEditor || dialog is FormPattern) || dialog.Tag != null) return false;
             dialog.Tag = dialog;
             dialog.BeginInvoke(new Action(() =>
             {
@@ -128,7 +132,7 @@ public class GisShapeTests
                 }
                 else
                 {
-                    ListBox list = (ListBox)typeof(ProjectObjectEditorForm).GetField("lstItems", Private).GetValue(dialog);
+                    ListBox list = dialog is FormPattern ? Field<ListBox>(dialog, "lstPatterns") : (ListBox)typeof(ProjectObjectEditorForm).GetField("lstItems", Private).GetValue(dialog);
                     picked += list.SelectedItem + ">";
                     list.SelectedItem = pick;
                 }
@@ -136,12 +140,16 @@ public class GisShapeTests
             }));
             return true;
         });
+        string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(folder, true);
         Assert.Equal("J1=10 J2=9", table);
         Assert.Equal("C1=0.04003", slope);
         Assert.True(slopeLocked);
         Assert.Equal("True True ", nodeLocked);
-        Assert.Equal("TC1>TC2 TS1>TS2 ", picked);
+        Assert.Equal("TC1>TC2 TS1>TS2 TS1>TS2 MP1>MP2 ", picked);
+        Assert.Matches(@"\nO3\s+6\s+TIMESERIES\s+TS2\s", saved);
+        Assert.DoesNotMatch(@"\nO3\s+FLOW", saved);
+        Assert.Matches(@"\nINFIL\s+S1\s+MP2\s", saved);
         Assert.Equal("J2", selected);
         Assert.True(refused && kept, $"refused={refused} kept={kept}");
     }
