@@ -551,9 +551,8 @@ public static partial class FieldCatalog
 				Choice(smethod_26(), "Type"),
 				Length("Fixed Stage", "FixedStage"),
 				Button(smethod_23(), "TidalCurve"),
-				// A field apart from the node's inflow series (smethod_32()[2], "TimeSeries") on the same layer;
-				// a caption that is no absent text, which ShapePropertyBuilder3 would read as the type row's.
-				Button("Time Series", "StageTS"),
+				// A field apart from the node's inflow series (smethod_32()[2], "TimeSeries") on the same layer.
+				Button(L("299"), "StageTS"),
 				Text("Stage Data", "StageData"));
 		}
 		return outfallFields;

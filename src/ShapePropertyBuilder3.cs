@@ -123,8 +123,8 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			}
 			// The type value must be read before the fields it governs, since later rows are
 			// filtered against it; rows ahead of the type field are tested with an empty type and
-			// always pass.
-			if (stLocStruc.Caption == typeCaption || stLocStruc.Caption == FieldCatalog.GetShapeTypeCaption())
+			// always pass. The type fields are choices.
+			if (stLocStruc.EditStyle == FieldCatalog.TEditStyle.esComboList && (stLocStruc.Caption == typeCaption || stLocStruc.Caption == FieldCatalog.GetShapeTypeCaption()))
 			{
 				typeValue = AppHelpers.GetShapeFieldString(shape, stLocStruc.GetFieldName());
 				typeIndex = AppHelpers.IndexOfTrimmedMatch(typeValue, FieldCatalog.StorageTypes);
