@@ -261,6 +261,9 @@ namespace ScintillaNET
 			}
 		}
 
+		/// <summary>Length of the selection in characters (Mono's text box counts each line break in it as more).</summary>
+		public new int SelectionLength => SelectionEnd - SelectionStart;
+
 		public int LinesOnScreen => Math.Max(1, ClientSize.Height / Math.Max(1, Font.Height));
 
 		public int FirstVisibleLine

@@ -14,15 +14,26 @@ public class ScriptWindowTests
     public void NewScriptOpensInItsEditor()
     {
         string opened = null;
+        var typed = new List<string>();
         string inp = MainWindow.WriteInput("script-new");
         MainWindow.Run(main =>
         {
             ScriptEditor editor = NewScript(main, inp, out string name);
             opened = editor?.File?.Name == name ? name : "editor " + editor?.File?.Name + " for " + name;
+            // X, Backspace, Enter and Tab over a selection from `bb` through `cc ` (across a line break) replace just it.
+            foreach (EventArgs key in new EventArgs[] { new KeyPressEventArgs('X'), new KeyEventArgs(Keys.Back), new KeyEventArgs(Keys.Enter), new KeyEventArgs(Keys.Tab) })
+            {
+                editor.Editor.Text = "bb = 2\r\ncc = 3";
+                editor.Editor.SetSelection(11, 0);
+                MainWindow.Call(editor.Editor, key is KeyEventArgs ? "OnKeyDown" : "OnKeyPress", key);
+                typed.Add(editor.Editor.Text);
+            }
+            MainWindow.Call(Scripts(main), "ncommand_33_Click", null, null); // saved, else closing asks
             File.Delete(ScriptBase.GetScriptPath(name));
         }, onDialog: TakeNewScriptName);
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.StartsWith("t25_", opened);
+        Assert.Equal(new[] { "X= 3", "= 3", "\r\n= 3", "\t= 3" }, typed);
     }
 
     [Fact]
@@ -87,6 +98,9 @@ public class ScriptWindowTests
             // Removed from disk, then imported back from the package as the import command does with the chosen file.
             string folder = Path.Combine(ScriptBase.ScriptFolder, name);
             Directory.Delete(folder, true);
+            // As a user sees it go before importing: the explorer drops the deleted files (its watcher's
+            // events, handled after an import in the same turn, would drop the imported ones).
+            for (int i = 0; i < 50 && tree.Nodes.Cast<TreeNode>().Any(n => n.Text == name && n.Nodes.Count > 0); i++) MainWindow.Pump(100);
             Assert.True((bool)MainWindow.Call(scripts, "InstallPackageArchive", pyi, ""));
             MainWindow.Pump(1500);
             foreach (TreeNode node in tree.Nodes)
