@@ -127,8 +127,8 @@ public class FormTransect : ProjectObjectEditorForm
 
 	/// <summary>
 	/// The transect columns: name and description, then Data[0..7] (roughness of the left
-	/// overbank, right overbank and channel, bank stations, and the meander, station and
-	/// elevation modifiers). bool_1 marks the six that can be varied for uncertainty.
+	/// overbank, right overbank and channel, bank stations, and the station, elevation and
+	/// meander modifiers). bool_1 marks the six that can be varied for uncertainty.
 	/// </summary>
 	internal static FieldCatalog.FieldDefinition[] smethod_3()
 	{
@@ -137,7 +137,7 @@ public class FormTransect : ProjectObjectEditorForm
 			string[] captions = new string[]
 			{
 				"Name", "Description", "Left Roughness", "Right Roughness", "Channel Roughness", "Left Bank Station",
-				"Right Bank Station", "Meander Modifier", "Stations Modifier", "Elevations Modifier"
+				"Right Bank Station", "Stations Modifier", "Elevations Modifier", "Meander Modifier"
 			};
 			FieldCatalog.FieldDefinition[] result = new FieldCatalog.FieldDefinition[captions.Length];
 			for (int i = 0; i < captions.Length; i++)

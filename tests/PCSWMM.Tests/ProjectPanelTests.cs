@@ -67,6 +67,14 @@ public class ProjectPanelTests
                         grid.EndEdit();
                     }
                 }
+                // Its meander, stations and elevations modifiers typed into the rows so labelled.
+                foreach (string[] typed in new[] { new[] { "Meander Modifier", "1.1" }, new[] { "Stations Modifier", "2.2" }, new[] { "Elevations Modifier", "3.3" } })
+                {
+                    grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells[0].Value as string == typed[0]).Cells[1];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = typed[1];
+                    grid.EndEdit();
+                }
                 MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
                 opened.Add("FormTransect");
                 return true;
@@ -82,7 +90,7 @@ public class ProjectPanelTests
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Directory.Delete(Path.GetDirectoryName(bare), true);
         Assert.Equal(new[] { "FormOptionsEditor", "FormCurve", "FormTransect" }, opened);
-        Assert.Matches(@"\nX1 1\s+3\s.*\nGR 5\s+0\s+1\s+10\s+5\s+20\s", saved);
+        Assert.Matches(@"\nX1 1\s+3\s+0\s+0\s+0\.0\s+0\.0\s+1\.1\s+2\.2\s+3\.3\s*\nGR 5\s+0\s+1\s+10\s+5\s+20\s", saved);
         Assert.True(tableShown);
     }
 
