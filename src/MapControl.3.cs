@@ -445,7 +445,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				// Rotate needs both the HasDefaultShapeBit32 result and a selection.
 				rotateCommand.Enabled = VectorLayerExtensions.HasDefaultShapeBit32(vectorLayer) && flag;
-				command96.Enabled = vectorLayer.DefaultShapeType == TGIS_ShapeType.Arc;
+				command96.Enabled = vectorLayer.DefaultShapeType == TGIS_ShapeType.Polygon;
 				command97.Enabled = true;
 				command98.Enabled = true;
 				command99.Enabled = true;
@@ -455,9 +455,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				// GisViewer.
 				command103.Enabled = flag2;
 				closeSplitCommand.Enabled = (command105.Enabled = (!GisViewer.IsEmpty && !flag2));
-				// Straighten needs a selection on a polygon layer. Simplify and densify accept arc
+				// Straighten needs a selection on a line layer. Simplify and densify accept arc
 				// or polygon layers and need no selection.
-				straightenCommand.Enabled = flag && vectorLayer.DefaultShapeType == TGIS_ShapeType.Polygon;
+				straightenCommand.Enabled = flag && vectorLayer.DefaultShapeType == TGIS_ShapeType.Arc;
 				simplifyCommand.Enabled = (densifyCommand.Enabled = vectorLayer.DefaultShapeType == TGIS_ShapeType.Arc || vectorLayer.DefaultShapeType == TGIS_ShapeType.Polygon);
 			}
 		}

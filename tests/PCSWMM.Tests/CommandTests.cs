@@ -45,6 +45,7 @@ public class CommandTests
         File.AppendAllText(inp, "\r\n[VERTICES]\r\nC1 120 200\r\n");
         string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
         var onBar = new List<bool>();
+        var menu = new List<string>();
         TGIS_ShapeType? created = null;
         bool deleted = false, asked = false;
         TGIS_Point? bend = null;
@@ -57,11 +58,17 @@ public class CommandTests
             TGIS_Shape conduit = main.LayerSync.FindShapeInLayer(5, "C1");
             main.SetCurrentLayer(conduit.Layer);
             conduit.MakeEditable().IsSelected = true;
+            // The map's edit menu, filled as its opening does: Straighten (not Adjust) on the conduits, Adjust on the subcatchments.
+            MainWindow.Call(map, "editCommand_Popup", map.EditCommand, null);
+            menu.Add(map.straightenCommand.Enabled + "/" + map.ncommand_96.Enabled);
             map.ncommand_100.PerformClick();
             ((Nevron.UI.NRangeElement)((NTrackBar)MainWindow.Field(map, "barStraighten")).TrackBarElement).Value = 1;
             MainWindow.Pump(400);
             MainWindow.Call(map, "btnStraighten_Click", null, EventArgs.Empty);
             bend = main.LayerSync.FindShapeInLayer(5, "C1").GetPoint(0, 1);
+            main.SetCurrentLayer(main.GisViewer.Get(AppConstants.ObjectTypeNames[0]));
+            MainWindow.Call(map, "editCommand_Popup", map.EditCommand, null);
+            menu.Add(map.straightenCommand.Enabled + "/" + map.ncommand_96.Enabled);
             foreach (NCommand command in new[] { map.pageCommandTwo, map.pageCommandThree, map.editShapeCommand, map.extraCommandTwo })
                 onBar.Add(map.Commands.Commands.Contains(command));
             map.panLeftCommand.PerformClick(); // the new-layer menu's first item, captioned as the point-layer labels
@@ -74,6 +81,7 @@ public class CommandTests
             || (form.GetType().Name == "FormDeleteLayer" && (asked = AcceptLater(form)))
             || (asked && form is FormMessage && AcceptLater(form))); // its question: Yes
         Assert.Equal(new[] { true, true, true, true }, onBar);
+        Assert.Equal(new[] { "True/False", "False/True" }, menu);
         Assert.Equal("117.5 210", bend?.X + " " + bend?.Y);
         Assert.Equal(TGIS_ShapeType.Point, created);
         Assert.True(asked && deleted, $"asked={asked} deleted={deleted}");
