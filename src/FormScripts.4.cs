@@ -36,7 +36,10 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
         {
             openFileDialog.Title = text;
             openFileDialog.Multiselect = true;
-            openFileDialog.Filter = Localizer2.GetLocalizedString("484") + "*.pyi; *.py|" + Localizer2.GetLocalizedString("10210") + "|" + Localizer2.GetLocalizedString("10364") + "|*.pyi|" + Localizer2.GetLocalizedString("485");
+            // The all-scripts, .py and all-files texts carry their own bars: an absent one gives an
+            // empty description for the scripts' patterns, or its entry is left out.
+            string text3 = Localizer2.GetLocalizedString("484"), text4 = Localizer2.GetLocalizedString("10210"), text5 = Localizer2.GetLocalizedString("485");
+            openFileDialog.Filter = (text3.Length > 0 ? text3 : "|") + "*.pyi; *.py|" + (text4.Length > 0 ? text4 + "|" : "") + Localizer2.GetLocalizedString("10364") + "|*.pyi" + (text5.Length > 0 ? "|" + text5 : "");
             if (openFileDialog.ShowDialog(this) == DialogResult.OK)
             {
                 foreach (string text2 in openFileDialog.FileNames)

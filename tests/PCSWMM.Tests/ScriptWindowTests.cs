@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using PCSWMM.Scripts;
 using Xunit;
 
-/// <summary>The script window of the running main window: a new script opens in its editor, running it shows its output, and a packaged project imports back.</summary>
+/// <summary>The script window of the running main window: a new script opens in its editor, running it shows its output, and a packaged project imports back through the Import command with two scripts.</summary>
 public class ScriptWindowTests
 {
     [Fact]
@@ -84,6 +84,7 @@ public class ScriptWindowTests
         string name = "t40_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         string pyi = Path.Combine(Path.GetTempPath(), name + ".pyi");
         string inp = MainWindow.WriteInput("script-pack");
+        foreach (string script in new[] { "a", "b" }) File.WriteAllText(pyi.Replace(".pyi", script + ".py"), "print('" + script + "')\r\n");
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -95,19 +96,21 @@ public class ScriptWindowTests
             MainWindow.Call(scripts, "ncommand_8_Click", null, null);
             tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
             MainWindow.Call(scripts, "redoCommand_Click", null, null);
-            // Removed from disk, then imported back from the package as the import command does with the chosen file.
+            // Removed from disk, then imported back from the package by the import command.
             string folder = Path.Combine(ScriptBase.ScriptFolder, name);
             Directory.Delete(folder, true);
             // As a user sees it go before importing: the explorer drops the deleted files (its watcher's
             // events, handled after an import in the same turn, would drop the imported ones).
             for (int i = 0; i < 50 && tree.Nodes.Cast<TreeNode>().Any(n => n.Text == name && n.Nodes.Count > 0); i++) MainWindow.Pump(100);
-            Assert.True((bool)MainWindow.Call(scripts, "InstallPackageArchive", pyi, ""));
+            // The package and two scripts are picked in its dialog; the scripts go into the selected project.
+            MainWindow.Call(scripts, "ncommand_32_Click", null, null);
             MainWindow.Pump(1500);
             foreach (TreeNode node in tree.Nodes)
                 listed.Add(node.Text + "(" + string.Join(",", node.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t)) + ")");
             Directory.Delete(folder, true);
         }, onDialog: form =>
         {
+            if (MainWindow.ChooseFile(form, "\"" + pyi + "\" \"" + pyi.Replace(".pyi", "a.py") + "\" \"" + pyi.Replace(".pyi", "b.py") + "\"")) return true;
             if (form is FormInput)
             {
                 if (named) return true;
@@ -125,9 +128,9 @@ public class ScriptWindowTests
             }
             return true;
         });
-        File.Delete(pyi);
+        foreach (string file in new[] { pyi, pyi.Replace(".pyi", "a.py"), pyi.Replace(".pyi", "b.py") }) File.Delete(file);
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { name + "(__init__," + name + ")" }, listed.Where(n => n.Contains(name) || n.StartsWith("__init__")));
+        Assert.Equal(new[] { name + "(__init__," + name + "," + name + "a," + name + "b)" }, listed.Where(n => n.Contains(name) || n.StartsWith("__init__")));
     }
 
     private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
