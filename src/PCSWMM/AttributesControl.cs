@@ -985,7 +985,7 @@ namespace PCSWMM
             for (int i = 0; i < layer.Fields.Count; i++)
             {
                 TGIS_FieldInfo field = layer.FieldInfo(i);
-                if (field.Deleted)
+                if (field.Deleted || Hidden(built, layer, field.NewName))
                 {
                     continue;
                 }
@@ -1022,7 +1022,7 @@ namespace PCSWMM
             for (int i = 0; i < layer.Fields.Count; i++)
             {
                 TGIS_FieldInfo field = layer.FieldInfo(i);
-                if (field.Deleted)
+                if (field.Deleted || Hidden(built, layer, field.NewName))
                 {
                     continue;
                 }
@@ -1041,6 +1041,10 @@ namespace PCSWMM
             this.formMain.gclass27_0.LoadShapeProperties(shape, built);
             return built;
         }
+
+        /// <summary>Whether the field is an outfall's the property builder made rows without: a stage row its type does not use.</summary>
+        private static bool Hidden(CustomProperty built, TGIS_LayerVector layer, string fieldName) => AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, AppConstants.ObjectTypeNames[2]) && built.Properties.Count > 0
+            && !built.Properties.Exists(item => string.Equals(item.method_7(), fieldName, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>Fields whose rows the shape's property builder locks (method_10), e.g. the computed Slope.</summary>
         private static HashSet<string> LockedFields(CustomProperty built)

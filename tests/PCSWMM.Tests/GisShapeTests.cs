@@ -42,7 +42,7 @@ public class GisShapeTests
     public void ModelValuesFillTheTableAndAQuerySelectsByThem()
     {
         string inp = WriteModel(out string folder);
-        string table = null, slope = null, selected = null, nodeLocked = "", picked = "", pick = null;
+        string table = null, slope = null, selected = null, nodeLocked = "", stages = "", picked = "", pick = null;
         bool slopeLocked = false, refused = false, kept = false;
         MainWindow.Run(main =>
         {
@@ -62,13 +62,16 @@ public class GisShapeTests
             object shown = main.attrCtrl.propGrid.SelectedObject;
             slopeLocked = System.ComponentModel.TypeDescriptor.GetProperties(shown).Find("Slope", true).IsReadOnly;
             c1.IsSelected = false;
-            // J1 and O1 selected: their rows reach the panel with the builder's locks (results read-only).
-            foreach (TGIS_Shape node in new[] { main.LayerSync.FindShapeInLayer(1, "J1"), main.LayerSync.FindShapeInLayer(2, "O1") })
+            // J1 and the outfalls selected: their rows reach the panel with the builder's locks (results
+            // read-only), an outfall only its type's stage row (FREE O1 none).
+            foreach (TGIS_Shape node in new[] { main.LayerSync.FindShapeInLayer(1, "J1"), main.LayerSync.FindShapeInLayer(2, "O1"), main.LayerSync.FindShapeInLayer(2, "O2"), main.LayerSync.FindShapeInLayer(2, "O3") })
             {
                 main.SetCurrentLayer(node.Layer);
                 node.IsSelected = true;
                 main.RefreshAttributes(out _, out _);
-                nodeLocked += System.ComponentModel.TypeDescriptor.GetProperties(main.attrCtrl.propGrid.SelectedObject).Find("MaxHGL", true).IsReadOnly + " ";
+                var rows = System.ComponentModel.TypeDescriptor.GetProperties(main.attrCtrl.propGrid.SelectedObject);
+                nodeLocked += rows.Find("MaxHGL", true).IsReadOnly + " ";
+                stages += node.GetField("Name") + ":" + string.Join(",", new[] { "FixedStage", "TidalCurve", "StageTS" }.Where(f => rows.Find(f, true) != null)) + " ";
                 node.IsSelected = false;
             }
             // O2's tidal curve row, J2's inflow time series row, O3's stage series row and S1's
@@ -145,7 +148,8 @@ public class GisShapeTests
         Assert.Equal("J1=10 J2=9", table);
         Assert.Equal("C1=0.04003", slope);
         Assert.True(slopeLocked);
-        Assert.Equal("True True ", nodeLocked);
+        Assert.Equal("True True True True ", nodeLocked);
+        Assert.Equal("J1: O1: O2:TidalCurve O3:StageTS ", stages);
         Assert.Equal("TC1>TC2 TS1>TS2 TS1>TS2 MP1>MP2 ", picked);
         Assert.Matches(@"\nO3\s+6\s+TIMESERIES\s+TS2\s", saved);
         Assert.DoesNotMatch(@"\nO3\s+FLOW", saved);
