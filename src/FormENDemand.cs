@@ -82,7 +82,7 @@ public class FormENDemand : HelpAwareForm, IWorkflow {
 			dataGridViewColumn.Name = "Col" + i;
 			dataGridViewColumn.HeaderText = array[i];
 			dataGridViewColumn.CellTemplate = new DataGridViewTextBoxCell();
-			dataGridViewColumn.ValueType = ((i < 2) ? typeof(double) : typeof(string));
+			dataGridViewColumn.CellTemplate.ValueType = dataGridViewColumn.ValueType = ((i < 2) ? typeof(double) : typeof(string));
 			gridView.Columns.Add(dataGridViewColumn);
 		}
 		StyleGrid(gridView);

@@ -65,6 +65,20 @@ public class WaterDistributionTests
             }
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
         }, failures);
+        // J2's base demand typed in the demands editor: "abc" is refused with the editor's message, 2.5 is kept, OK.
+        int refused = 0;
+        Func<Form, bool> demands = ModelJobTests.OnForm<FormENDemands>(form =>
+        {
+            var grid = (DataGridView)MainWindow.Field(form, "grid");
+            foreach (string value in new[] { "abc", "2.5" })
+            {
+                grid.CurrentCell = grid[1, 0];
+                if (!grid.IsCurrentCellInEditMode) grid.BeginEdit(true);
+                grid.EditingControl.Text = value;
+                grid.EndEdit();
+            }
+            MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+        }, failures);
         OpenAndRun(logs, (main, input) =>
         {
             FileType output = main.GetContext().list_0.Single(f => AppHelpers.EqualsIgnoreCaseTrimmed(f.FilePath, Path.ChangeExtension(input, ".out")));
@@ -74,6 +88,7 @@ public class WaterDistributionTests
             seen.Add(string.Join(",", pressure.Locations.Select(l => l.ID)) + " " + pressure.Locations[1].Value.Length);
             seen.Add(string.Join(",", flow.Locations.Select(l => l.ID)));
             main.gclass27_0.ShowPatternForm(string.Empty);
+            main.gclass27_0.ShowDemandsForm("J2");
             // Saved, closed and reopened, the project is a water-distribution project with its objects.
             Assert.True(main.SaveProject());
             Assert.True(main.CloseProjectInternal(true, false, true, true, false, input));
@@ -81,9 +96,16 @@ public class WaterDistributionTests
             MainWindow.Pump(300);
             seen.Add(main.IsEpanetEngine() + " " + string.Join(",", Enumerable.Range(0, 5).Select(i => main.GetEpanetProject()?.Lists[i].Count)));
             seen.Add(string.Join(" | ", main.GetEpanetProject().Lists[6].Values.Select(p => p.ID + " " + string.Join(" ", ((TPattern)p).Multipliers))));
-        }, patterns);
+            seen.Add("J2 " + main.GetEpanetProject().FindJunction("J2").Data[6] + " refused " + refused);
+        }, dialog =>
+        {
+            if (!(dialog is FormMessage) || !Environment.StackTrace.Contains("grid_DataError")) return patterns(dialog) || demands(dialog);
+            refused++;
+            dialog.Close();
+            return true;
+        });
         Assert.Empty(failures);
-        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1", "True 4,1,1,4,1", "Pat1 1.0 1.2 0.8 | Pat2 1.5 | Pat3 0.5 2 3" }, seen);
+        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1", "True 4,1,1,4,1", "Pat1 1.0 1.2 0.8 | Pat2 1.5 | Pat3 0.5 2 3", "J2 2.5 refused 1" }, seen);
         Assert.Empty(logs);
     }
 

@@ -326,7 +326,9 @@ namespace PCSWMM.EPANET
         {
             for (var i = 0; i < demands.Count; i++)
             {
-                grid.Rows[i].Cells[1].Value = demands[i].Demand;
+                // A number goes in as one: Mono parses a typed entry with the converter of the
+                // cell's value, and a text value took any text.
+                grid.Rows[i].Cells[1].Value = double.TryParse(demands[i].Demand, out double demand) ? (object)demand : demands[i].Demand;
                 grid.Rows[i].Cells[2].Value = demands[i].Pattern;
                 grid.Rows[i].Cells[3].Value = demands[i].Category;
             }
