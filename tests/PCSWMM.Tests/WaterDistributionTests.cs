@@ -65,9 +65,9 @@ public class WaterDistributionTests
             }
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
         }, failures);
-        // J2's base demand typed in the demands editor: "abc" is refused with the editor's message, 2.5 is kept, OK.
+        // J2's base demand typed in the demands editor and in the panel's demand dialog: "abc" is refused with the editor's message, 2.5 is kept, OK.
         int refused = 0;
-        Func<Form, bool> demands = ModelJobTests.OnForm<FormENDemands>(form =>
+        Action<Form> type = form =>
         {
             var grid = (DataGridView)MainWindow.Field(form, "grid");
             foreach (string value in new[] { "abc", "2.5" })
@@ -78,7 +78,8 @@ public class WaterDistributionTests
                 grid.EndEdit();
             }
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
-        }, failures);
+        };
+        Func<Form, bool> demands = ModelJobTests.OnForm<FormENDemands>(type, failures), demand = ModelJobTests.OnForm<FormENDemand>(type, failures);
         OpenAndRun(logs, (main, input) =>
         {
             FileType output = main.GetContext().list_0.Single(f => AppHelpers.EqualsIgnoreCaseTrimmed(f.FilePath, Path.ChangeExtension(input, ".out")));
@@ -89,6 +90,8 @@ public class WaterDistributionTests
             seen.Add(string.Join(",", flow.Locations.Select(l => l.ID)));
             main.gclass27_0.ShowPatternForm(string.Empty);
             main.gclass27_0.ShowDemandsForm("J2");
+            main.gclass27_0.FindShapeInLayer(0, "J2").IsSelected = true;
+            new DemandEditor().EditValue(null, null, null);
             // Saved, closed and reopened, the project is a water-distribution project with its objects.
             Assert.True(main.SaveProject());
             Assert.True(main.CloseProjectInternal(true, false, true, true, false, input));
@@ -99,13 +102,13 @@ public class WaterDistributionTests
             seen.Add("J2 " + main.GetEpanetProject().FindJunction("J2").Data[6] + " refused " + refused);
         }, dialog =>
         {
-            if (!(dialog is FormMessage) || !Environment.StackTrace.Contains("grid_DataError")) return patterns(dialog) || demands(dialog);
+            if (!(dialog is FormMessage) || !Environment.StackTrace.Contains("grid_DataError")) return patterns(dialog) || demands(dialog) || demand(dialog);
             refused++;
             dialog.Close();
             return true;
         });
         Assert.Empty(failures);
-        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1", "True 4,1,1,4,1", "Pat1 1.0 1.2 0.8 | Pat2 1.5 | Pat3 0.5 2 3", "J2 2.5 refused 1" }, seen);
+        Assert.Equal(new[] { "J0,J1,J2,J3,R1,T1 25", "P1,P2,P3,P4,PU1", "True 4,1,1,4,1", "Pat1 1.0 1.2 0.8 | Pat2 1.5 | Pat3 0.5 2 3", "J2 2.5 refused 2" }, seen);
         Assert.Empty(logs);
     }
 

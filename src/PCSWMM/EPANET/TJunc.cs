@@ -228,7 +228,7 @@ namespace PCSWMM.EPANET
         internal void LoadDemandsToGrid(ScrollableDataGridView grid)
         {
             WriteDemandsToGrid(grid, Demands);
-            grid.Rows[0].Cells[1].Value = Data[6];
+            grid.Rows[0].Cells[1].Value = double.TryParse(Data[6], out double demand) ? (object)demand : Data[6];
             grid.Rows[0].Cells[2].Value = Data[7];
         }
 
