@@ -1026,7 +1026,7 @@ namespace PCSWMM
                 {
                     continue;
                 }
-                properties.Properties.Add(TakeEditor(built, new CustomPropertyItem(field.NewName, field.NewName, typeof(string), layer.Name, field.NewName,
+                properties.Properties.Add(TakeEditor(built, new CustomPropertyItem(field.NewName, field.NewName, new ColumnInfo2(field.NewName, field.NewName, field.FieldType, 3).GetValueType(), layer.Name, field.NewName,
                     GetCommonValue(layer, ids, field.NewName), locked.Contains(field.NewName))));
             }
             properties.GetValue += OnGetShapeValue;

@@ -42,10 +42,16 @@ public class GisShapeTests
     public void ModelValuesFillTheTableAndAQuerySelectsByThem()
     {
         string inp = WriteModel(out string folder);
-        string table = null, slope = null, selected = null, nodeLocked = "", stages = "", picked = "", pick = null;
+        string table = null, slope = null, selected = null, nodeLocked = "", stages = "", picked = "", pick = null, typed = null;
         bool slopeLocked = false, refused = false, kept = false;
         MainWindow.Run(main =>
         {
+            GridItem Row(string field)
+            {
+                GridItem row = main.attrCtrl.propGrid.SelectedGridItem;
+                while (row.Parent != null) row = row.Parent;
+                return row.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(r => r.PropertyDescriptor?.Name == field);
+            }
             main.OpenProject(inp);
             MainWindow.Pump(300);
             TGIS_LayerVector junctions = main.LayerSync.FindShapeInLayer(1, "J1").Layer;
@@ -84,9 +90,7 @@ public class GisShapeTests
                 node.IsSelected = true;
                 main.RefreshAttributes(out _, out _);
                 node.IsSelected = false;
-                GridItem row = main.attrCtrl.propGrid.SelectedGridItem;
-                while (row.Parent != null) row = row.Parent;
-                row = row.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(r => r.PropertyDescriptor?.Name == field);
+                GridItem row = Row(field);
                 var editor = (System.Drawing.Design.UITypeEditor)row.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor));
                 Assert.True(editor != null, field + " has no \"...\"");
                 pick = choice;
@@ -102,6 +106,14 @@ public class GisShapeTests
             MainWindow.Call(form, "btnSelect_Click", null, EventArgs.Empty);
             selected = string.Join(" ", junctions.SelectedList.Select(uid => junctions.GetShape(uid).GetField("Name")));
             form.Close();
+            // J1 selected with J2 (the query's): their differing inverts show blank; typed as the grid takes it, "abc" is refused, 8.75 written to both.
+            main.LayerSync.FindShapeInLayer(1, "J1").IsSelected = true;
+            main.RefreshAttributes(out _, out _);
+            GridItem invert = Row("InvertElev");
+            MethodInfo set = invert.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() });
+            typed = "[" + invert.Value + "] abc:" + set.Invoke(invert, new object[] { "abc", null });
+            set.Invoke(invert, new object[] { "8.75", null });
+            typed += " " + main.LayerSync.FindShapeInLayer(1, "J1").GetField("InvertElev") + " " + main.LayerSync.FindShapeInLayer(1, "J2").GetField("InvertElev");
             // The map's union with only S1 selected: refused with a message, S1 stays (Apply deleted it).
             TGIS_Shape s1 = main.LayerSync.FindShapeInLayer(0, "S1");
             main.SetCurrentLayer(s1.Layer);
@@ -155,6 +167,7 @@ public class GisShapeTests
         Assert.DoesNotMatch(@"\nO3\s+FLOW", saved);
         Assert.Matches(@"\nINFIL\s+S1\s+MP2\s", saved);
         Assert.Equal("J2", selected);
+        Assert.Equal("[] abc:False 8.75 8.75", typed);
         Assert.True(refused && kept, $"refused={refused} kept={kept}");
     }
 
