@@ -771,13 +771,7 @@ public partial class GISTable
     /// </summary>
     private void LoadStreetGrid()
     {
-        FieldCatalog.FieldDefinition[] fields = FormTransect.smethod_3();
-        string[] dataColumns = new string[fields.Length - 2];
-        for (int i = 2; i < fields.Length; i++)
-        {
-            dataColumns[i - 2] = fields[i].string_0;
-        }
-        this.LoadObjectGrid(24, dataColumns, item => ((TTransect)item).Comment);
+        this.LoadObjectGrid(24, FormTransect.smethod_3(), 2, item => ((TTransect)item).Comment);
     }
 
     /// <summary>
@@ -786,39 +780,41 @@ public partial class GISTable
     /// </summary>
     private void LoadTransectGrid()
     {
-        FieldCatalog.FieldDefinition[] fields = FormStreetEditor.GetColumnDefinitions();
-        string[] dataColumns = new string[fields.Length];
-        for (int i = 0; i < fields.Length; i++)
-        {
-            dataColumns[i] = fields[i].string_0;
-        }
-        this.LoadObjectGrid(35, dataColumns, item => ((TStreet)item).Comment);
+        this.LoadObjectGrid(35, FormStreetEditor.GetColumnDefinitions(), 0, item => ((TStreet)item).Comment);
     }
 
     /// <summary>
     /// One row per object of a project list: ID, comment, then Data[0], Data[1], ... under the
-    /// given column names; WriteCell writes a cell back into the same slot.
+    /// names and types of fields[first], fields[first + 1], ... (a number column holds the slot
+    /// as a number, or nothing); WriteCell writes a cell back into the same slot.
     /// </summary>
-    private void LoadObjectGrid(int listIndex, string[] dataColumns, Func<TObject, string> getComment)
+    private void LoadObjectGrid(int listIndex, FieldCatalog.FieldDefinition[] fields, int first, Func<TObject, string> getComment)
     {
         try
         {
             List<string> names = new List<string> { GetTableName(), GetCancelCaption() };
-            names.AddRange(dataColumns);
-            Type[] types = new Type[names.Count];
-            for (int i = 0; i < types.Length; i++)
+            List<Type> types = new List<Type> { typeof(string), typeof(string) };
+            for (int i = first; i < fields.Length; i++)
             {
-                types[i] = typeof(string);
+                names.Add(fields[i].string_0);
+                types.Add(fields[i].method_4());
             }
-            this.DefineColumns(names.ToArray(), types, false);
+            this.DefineColumns(names.ToArray(), types.ToArray(), false);
             foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[listIndex])
             {
                 object[] values = new object[this.dataTable.Columns.Count];
                 values[0] = item.Value.ID;
                 values[1] = getComment(item.Value);
-                for (int i = 0; i < dataColumns.Length && item.Value.Data != null && i < item.Value.Data.Length; i++)
+                for (int i = 0; i < fields.Length - first && item.Value.Data != null && i < item.Value.Data.Length; i++)
                 {
-                    values[2 + i] = item.Value.Data[i];
+                    if (types[2 + i] == typeof(string))
+                    {
+                        values[2 + i] = item.Value.Data[i];
+                    }
+                    else if (double.TryParse(item.Value.Data[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number))
+                    {
+                        values[2 + i] = number;
+                    }
                 }
                 this.dataTable.Rows.Add(values);
             }

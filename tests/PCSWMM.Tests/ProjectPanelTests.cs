@@ -189,9 +189,9 @@ public class ProjectPanelTests
         string network = Path.Combine(Path.GetDirectoryName(inp), "network.inp");
         File.WriteAllText(network, "[TITLE]\r\nnetwork\r\n\r\n[JUNCTIONS]\r\nJ0 12 0\r\nJ1 10 5\r\n\r\n[DEMANDS]\r\nJ1 5\r\nJ1 2\r\n\r\n[RESERVOIRS]\r\nR1 50\r\n\r\n" +
             "[PIPES]\r\nP1 R1 J0 100 200 100 0 Open\r\nP2 J0 J1 100 150 100 0 Open\r\n\r\n[OPTIONS]\r\nUNITS LPS\r\n\r\n[COORDINATES]\r\nJ0 0 0\r\nJ1 100 0\r\nR1 -100 0\r\n\r\n[END]\r\n");
-        // Two more gages for the paste, and an inlet on the conduit for the inlet table's usage tab.
+        // Two more gages for the paste, an inlet on the conduit for the inlet table's usage tab, and a street.
         File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG2 INTENSITY 1:00 1.0 TIMESERIES TS1\r\nRG3 INTENSITY 0:05 1.0 TIMESERIES TS1\r\n\r\n" +
-            "[INLETS]\r\nI1 GRATE 2 2 P_BAR-50\r\n\r\n[INLET_USAGE]\r\nC1 I1 O1 1 0 0 0 0\r\n");
+            "[INLETS]\r\nI1 GRATE 2 2 P_BAR-50\r\n\r\n[INLET_USAGE]\r\nC1 I1 O1 1 0 0 0 0\r\n\r\n[STREETS]\r\nST1 20 0.5 4 0.016 0 0 2 0 0 0\r\n");
         var unsaved = new List<bool>();
         var refused = new List<string>();
         string usageRows = null;
@@ -265,6 +265,11 @@ public class ProjectPanelTests
             Clipboard.SetText("soon\r\n0:20");
             Press(6, 1, Keys.V);
             Edit(26, 0, 1, "UG/L");
+            // "abc" typed as T1's meander modifier and as ST1's crown width is refused, numbers are kept.
+            Edit(24, 0, 9, "abc");
+            Edit(24, 0, 8, "2.5");
+            Edit(35, 0, 3, "abc");
+            Edit(35, 0, 4, "0.7");
             main.GIStable.ShowLayer(main.LayerSync.FindShapeInLayer(5, "C1").Layer);
             Edit(-1, 0, main.GIStable.grid.Columns["FlapGate"].Index, "YES");
             // The inlet table's usage tab lists the conduit with the inlet; its row button opens
@@ -300,7 +305,7 @@ public class ProjectPanelTests
         string demands = File.ReadAllText(network).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
         // Each edit marks the project unsaved (the aquifer, LID and snow-pack edits each saved on their own).
-        Assert.Equal(Enumerable.Repeat(true, 14), unsaved);
+        Assert.Equal(Enumerable.Repeat(true, 18), unsaved);
         Assert.Matches(@"\nA1\s+0.45\s+0.15\s", saved);
         Assert.Matches(@"\nLID1\s+SURFACE\s+7\s+0.1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
@@ -308,13 +313,15 @@ public class ProjectPanelTests
         Assert.Matches(@"\nPC1\s+Pump3\s", saved);
         Assert.Matches(@"\nSP1\s+PLOWABLE\s+0.0015\s+0.002\s+32\s+0.10\s+0.00\s+0.00\s+0.35\s", saved);
         Assert.Matches(@"\nRG1\s+VOLUME\s+0:15\s+1.2\s+TIMESERIES\s+TS1\s", saved);
-        // The typed "soon" refused with a message, the pasted one listed in the log window.
-        Assert.Equal(new[] { "FormMessage", "FormTextEditor", "FormInletUsage" }, refused);
+        // The typed "soon" and "abc"s refused with a message, the pasted one listed in the log window.
+        Assert.Equal(new[] { "FormMessage", "FormTextEditor", "FormMessage", "FormMessage", "FormInletUsage" }, refused);
         Assert.Matches(@"\nRG2\s+INTENSITY\s+0:15\s+1.4\s", saved);
         Assert.Matches(@"\nRG3\s+INTENSITY\s+0:20\s+1.6\s", saved);
         Assert.Equal("C1:I1", usageRows);
         Assert.Matches(@"\[INLET_USAGE\][^\[]*\nC1\s+I1\s+O1\s+3\s", saved);
         Assert.Matches(@"\nTSS\s+UG/L\s", saved);
+        Assert.Matches(@"\nX1\s+T1\s+3\s+0\s+20\s+0.0\s+0.0\s+0\s+0\s+2.5\s", saved);
+        Assert.Matches(@"\nST1\s+20\s+0.7\s", saved);
         Assert.Matches(@"\[LOSSES\][^\[]*\nC1\s+0\s+0\s+0\s+YES\s", saved);
         Assert.Matches(@"\[DEMANDS\][^\[]*\nJ1\s+5\s+\nJ1\s+3.5\s", demands);
     }
