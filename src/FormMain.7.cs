@@ -286,7 +286,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						{
 									return;
 						}
-						MapPanel.method_103();
+						MapPanel.method_103(resetViewer);
 						if (tgis_ViewerWnd_0.Mode != TGIS_ViewerMode.Edit)
 						{
 									tgis_ViewerWnd_0.Mode = TGIS_ViewerMode.Edit;

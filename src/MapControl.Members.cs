@@ -504,7 +504,7 @@ public partial class MapControl
 		horizontalPanelsCommand.Checked = tool == horizontalPanelsCommand;
 	}
 	internal void method_101() { CheckTool(horizontalPanelsCommand); }
-	internal void method_103() { CheckTool(drawCommand); }
+	internal void method_103(bool draw) { CheckTool(draw ? drawCommand : editCommand); }
 	internal void method_106() { CheckTool(gridCommand); }
 	internal void SetToolEnabled(bool enabled) { editCommand.Enabled = enabled; }
 

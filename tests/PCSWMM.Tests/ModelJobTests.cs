@@ -130,6 +130,16 @@ public class ModelJobTests
         {
             main.OpenProject(inp);
             MainWindow.Pump(300);
+            // S1 selected and opened by Edit in the map's edit drop-down, a vertex added, finished: it stays S1.
+            TGIS_Shape s1 = main.gclass27_0.FindShapeInLayer(0, "S1");
+            main.SetCurrentLayer(s1.Layer);
+            ShapeExtensions.Select(s1);
+            main.MapPanel.EditCommand.Commands.Cast<Nevron.UI.WinForm.Controls.NCommand>().First(c => Equals(c.Properties.Tag, MapControl.EditModes.Edit)).PerformClick();
+            TGIS_Shape edited = (TGIS_Shape)main.tgis_ViewerWnd_0.Editor.CurrentShape;
+            edited.Reset();
+            foreach (var (x, y) in new[] { (60, 260), (120, 260), (140, 280), (120, 300) })
+                edited.AddPoint(new TGIS_Point(x, y));
+            MainWindow.Call(main.MapPanel, "finishShapeCommand_Click", null, null);
             // A conduit drawn from J1 to J3, as the map's conduit tool hands a new arc on.
             var layer = (TGIS_LayerVector)main.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
             TGIS_Shape shape = layer.CreateShape(TGIS_ShapeType.Arc).MakeEditable();
@@ -179,6 +189,7 @@ public class ModelJobTests
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station", "SWMM5_0_022 True", "0 maps, 8 styles, 0" }, seen);
         Assert.Matches(@"\nS1 +3 +0\.5 +4 +7 +0 *\n", saved);
+        Assert.Matches(@"\nS1 +RG1 +J2 +1 +50 +100 +0\.5 +0 *\n(.*\n)*S1 +140 +280 *\n", saved);
         Assert.Contains("\nC4 ", saved);
         Assert.Single(saved.Split('\n'), line => line == ";lift station");
     }
