@@ -456,11 +456,30 @@ public partial class FormMain
 	private bool IsMeasuring;
 
 	/// <summary>
-	/// The map's mouse-move handler: while no button is held, the hover timer starts again, so that
-	/// the tooltip of the shape under the pointer shows once the pointer rests.
+	/// The map's mouse-move handler: a video region editor that owns the viewer takes every move; in
+	/// the edit modes a move without a button hit-tests Adjust's handle (or moves the Rotate/Translate
+	/// pick marker), and a left-button move while a press on the handle holds the viewer in
+	/// user-defined mode drags the vertex. While no button is held, the hover timer starts again, so
+	/// that the tooltip of the shape under the pointer shows once the pointer rests.
 	/// </summary>
 	private void gisViewer_MouseMove(object sender, MouseEventArgs e)
 	{
+		if (tgis_ViewerWnd_0.Tag is VideoRegionEditor regionEditor)
+		{
+			regionEditor.OnMouseMove(e);
+		}
+		else if (!IsBusy && MapPanel.EditCommand.Checked)
+		{
+			TGIS_Point mapPoint = tgis_ViewerWnd_0.ScreenToMap(e.Location);
+			if (e.Button == MouseButtons.None)
+			{
+				MapPanel.HandleMouseMove(mapPoint, e.Location);
+			}
+			else if (e.Button == MouseButtons.Left && tgis_ViewerWnd_0.Mode == TGIS_ViewerMode.UserDefined)
+			{
+				MapPanel.MoveDragHandles(mapPoint);
+			}
+		}
 		if (IsBusy || HoverTimer == null || e.Button != MouseButtons.None)
 		{
 			return;

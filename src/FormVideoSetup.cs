@@ -29,6 +29,9 @@ public class FormVideoSetup : Form
 
 	private bool started;
 
+	// The region drawn and dragged over the map's viewer, when the viewer is recorded.
+	private VideoRegionEditor regionEditor;
+
 	internal FormVideoSetup(INamedLayer layer, Video video, Control target)
 	{
 		this.layer = layer;
@@ -65,6 +68,11 @@ public class FormVideoSetup : Form
 		});
 		Rectangle region = video.Region.IsEmpty ? new Rectangle(Point.Empty, target.ClientSize) : video.Region;
 		this.method_10(region.X, region.Y, region.Width, region.Height);
+		if (target is TatukGIS.NDK.WinForms.TGIS_ViewerWnd)
+		{
+			this.regionEditor = new VideoRegionEditor(this);
+			this.regionEditor.SetBounds(region.X, region.Y, region.Width, region.Height);
+		}
 		this.txtFile.Text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), "Animation.avi");
 		this.numX.ValueChanged += new EventHandler(this.Region_ValueChanged);
 		this.numY.ValueChanged += new EventHandler(this.Region_ValueChanged);
@@ -102,6 +110,7 @@ public class FormVideoSetup : Form
 	private void Region_ValueChanged(object sender, EventArgs e)
 	{
 		this.video.Region = new Rectangle((int)this.numX.Value, (int)this.numY.Value, (int)this.numWidth.Value, (int)this.numHeight.Value);
+		this.regionEditor?.SetBounds(this.video.Region.X, this.video.Region.Y, this.video.Region.Width, this.video.Region.Height);
 		this.target.Invalidate();
 	}
 
@@ -137,6 +146,10 @@ public class FormVideoSetup : Form
 
 	protected override void OnFormClosed(FormClosedEventArgs e)
 	{
+		if (this.regionEditor != null)
+		{
+			ViewerExtensions.ClearViewerTag(this.regionEditor.ViewerWnd);
+		}
 		if (!this.started)
 		{
 			this.video.IsSetup = false;

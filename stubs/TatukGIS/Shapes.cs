@@ -720,7 +720,8 @@ namespace TatukGIS.NDK
 				}
 			}
 			distance = bestDistance;
-			return best;
+			// No vertex within the precision: the point itself, as the program's callers expect.
+			return bestDistance <= precision ? best : point;
 		}
 
 		/// <summary>Whether a point lies inside the polygon (even-odd over all parts).</summary>

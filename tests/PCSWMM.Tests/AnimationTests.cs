@@ -92,6 +92,12 @@ public class AnimationTests
             Assert.False(loop.Checked);
             MainWindow.Call(map, "loopCommand_Click", loop, null);
             FormVideoSetup setup = Application.OpenForms.OfType<FormVideoSetup>().Single();
+            // Its region, made 200 x 100 in its boxes, dragged on the map by (40,30) moves there.
+            foreach (var (box, value) in new[] { ("numWidth", 200), ("numHeight", 100) })
+                ((NumericUpDown)typeof(FormVideoSetup).GetField(box, Any).GetValue(setup)).Value = value;
+            foreach (var (handler, x, y) in new[] { ("OnMouseDown", 100, 50), ("OnMouseMove", 140, 80), ("OnMouseUp", 140, 80) })
+                MainWindow.Call(main.GisViewer, handler, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+            Assert.Equal(new System.Drawing.Rectangle(40, 30, 200, 100), ((PCSWMM.Animate.Video)typeof(FormVideoSetup).GetField("video", Any).GetValue(setup)).Region);
             ((TextBox)typeof(FormVideoSetup).GetField("txtFile", Any).GetValue(setup)).Text = Path.Combine(folder, "anim.avi");
             MainWindow.Call(setup, "btnRecord_Click", null, EventArgs.Empty);
             Assert.True(loop.Checked);

@@ -42,13 +42,15 @@ public class CommandTests
     public void MapCommandsAreOnTheBarAndTheLayerMenuCreatesAPointLayerAndDeletesIt()
     {
         string inp = MainWindow.WriteInput("commands-layer");
-        File.AppendAllText(inp, "\r\n[VERTICES]\r\nC1 120 200\r\n");
+        File.AppendAllText(inp, "\r\n[VERTICES]\r\nC1 120 200\r\n\r\n[RAINGAGES]\r\nRG1 INTENSITY 1:00 1.0 TIMESERIES TS1\r\n\r\n[TIMESERIES]\r\nTS1 0:00 1.0\r\n\r\n" +
+            "[SUBCATCHMENTS]\r\nS1 RG1 J1 4 25 100 0.5 0\r\nS2 RG1 J1 4 25 100 0.5 0\r\n\r\n[POLYGONS]\r\nS1 40 20\r\nS1 60 20\r\nS1 60 40\r\nS1 40 40\r\nS2 60 40\r\nS2 80 40\r\nS2 80 60\r\nS2 60 60\r\n");
         string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
         var onBar = new List<bool>();
         var menu = new List<string>();
         TGIS_ShapeType? created = null;
         bool deleted = false, asked = false;
         TGIS_Point? bend = null;
+        string corners = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -69,6 +71,13 @@ public class CommandTests
             main.SetCurrentLayer(main.GisViewer.Get(AppConstants.ObjectTypeNames[0]));
             MainWindow.Call(map, "editCommand_Popup", map.EditCommand, null);
             menu.Add(map.straightenCommand.Enabled + "/" + map.ncommand_96.Enabled);
+            // Adjust there: S1's and S2's shared corner (60,40), pointed at, pressed and dragged to (66,46) on the map, moves in both.
+            map.ncommand_96.PerformClick();
+            main.GisViewer.VisibleExtent = new TGIS_Extent(13, -7, 113, 93);
+            System.Drawing.Point from = main.GisViewer.MapToScreen(new TGIS_Point(60, 40)), by = main.GisViewer.MapToScreen(new TGIS_Point(63, 43)), to = main.GisViewer.MapToScreen(new TGIS_Point(66, 46));
+            foreach (var (handler, button, at) in new[] { ("OnMouseMove", MouseButtons.None, from), ("OnMouseDown", MouseButtons.Left, from), ("OnMouseMove", MouseButtons.Left, by), ("OnMouseMove", MouseButtons.Left, to), ("OnMouseUp", MouseButtons.Left, to) })
+                MainWindow.Call(main.GisViewer, handler, new MouseEventArgs(button, 1, at.X, at.Y, 0));
+            corners = string.Join(" ", new[] { ("S1", 2), ("S2", 0) }.Select(c => main.LayerSync.FindShapeInLayer(0, c.Item1).GetPoint(0, c.Item2)).Select(p => Math.Round(p.X) + "," + Math.Round(p.Y)));
             foreach (NCommand command in new[] { map.pageCommandTwo, map.pageCommandThree, map.editShapeCommand, map.extraCommandTwo })
                 onBar.Add(map.Commands.Commands.Contains(command));
             map.panLeftCommand.PerformClick(); // the new-layer menu's first item, captioned as the point-layer labels
@@ -83,6 +92,7 @@ public class CommandTests
         Assert.Equal(new[] { true, true, true, true }, onBar);
         Assert.Equal(new[] { "True/False", "False/True" }, menu);
         Assert.Equal("117.5 210", bend?.X + " " + bend?.Y);
+        Assert.Equal("66,46 66,46", corners);
         Assert.Equal(TGIS_ShapeType.Point, created);
         Assert.True(asked && deleted, $"asked={asked} deleted={deleted}");
         Directory.Delete(Path.GetDirectoryName(inp), true);
