@@ -640,7 +640,8 @@ partial class ShapeEditHelper
     private bool CheckBoundarySize(TGIS_Shape shape, out string message)
     {
         message = null;
-        if (shape.GetNumPoints() <= 3)
+        // Fewer than three distinct vertices, whether or not the ring repeats its first point.
+        if (AppHelpers.GetShapeParts(shape).SelectMany(part => part).Distinct().Count() < 3)
         {
             message = Localizer2.GetLocalizedString("567") + "\r\n\r\n";
 

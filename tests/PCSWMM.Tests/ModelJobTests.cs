@@ -130,14 +130,14 @@ public class ModelJobTests
         {
             main.OpenProject(inp);
             MainWindow.Pump(300);
-            // S1 selected and opened by Edit in the map's edit drop-down, a vertex added, finished: it stays S1.
+            // S1 (a triangle) selected and opened by Edit in the map's edit drop-down, a vertex moved, finished: it stays S1.
             TGIS_Shape s1 = main.gclass27_0.FindShapeInLayer(0, "S1");
             main.SetCurrentLayer(s1.Layer);
             ShapeExtensions.Select(s1);
             main.MapPanel.EditCommand.Commands.Cast<Nevron.UI.WinForm.Controls.NCommand>().First(c => Equals(c.Properties.Tag, MapControl.EditModes.Edit)).PerformClick();
             TGIS_Shape edited = (TGIS_Shape)main.tgis_ViewerWnd_0.Editor.CurrentShape;
             edited.Reset();
-            foreach (var (x, y) in new[] { (60, 260), (120, 260), (140, 280), (120, 300) })
+            foreach (var (x, y) in new[] { (60, 260), (140, 280), (120, 300) })
                 edited.AddPoint(new TGIS_Point(x, y));
             MainWindow.Call(main.MapPanel, "finishShapeCommand_Click", null, null);
             // A conduit drawn from J1 to J3, as the map's conduit tool hands a new arc on.
