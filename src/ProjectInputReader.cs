@@ -1610,9 +1610,9 @@ public class ProjectInputReader : InpReaderBase
         {
             tstreet.Data[i] = this.list_1[i];
         }
-        // Field 7 goes to Data[0]; fields 8–10 go to Data[7]–Data[9].
+        // Field 7 goes to Data[0]; fields 8–10, where given, go to Data[7]–Data[9].
         tstreet.Data[0] = this.list_1[7];
-        for (int i = 7; i < 10; i++)
+        for (int i = 7; i < 10 && i + 1 < this.int_25; i++)
         {
             tstreet.Data[i] = this.list_1[i + 1];
         }
