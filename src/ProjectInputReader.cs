@@ -1603,6 +1603,7 @@ public class ProjectInputReader : InpReaderBase
         {
             tstreet = new TStreet();
             tstreet.ID = text;
+            tstreet.Comment = this.string_6;
             // A repeated street ID updates the existing street instead of being reported.
             this.Project().Lists[35].Add(text, tstreet);
         }

@@ -1984,6 +1984,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 PCSWMM.TStreet street = obj as PCSWMM.TStreet;
                 if (street != null)
                 {
+                    this.WriteComment(street.Comment);
                     item = PadField(0x10, obj.ID, 0, 0) + street.BuildDataString(this.ColumnSeparator());
                     this.lines.Add(item);
                 }

@@ -189,9 +189,9 @@ public class ProjectPanelTests
         string network = Path.Combine(Path.GetDirectoryName(inp), "network.inp");
         File.WriteAllText(network, "[TITLE]\r\nnetwork\r\n\r\n[JUNCTIONS]\r\nJ0 12 0\r\nJ1 10 5\r\n\r\n[DEMANDS]\r\nJ1 5\r\nJ1 2\r\n\r\n[RESERVOIRS]\r\nR1 50\r\n\r\n" +
             "[PIPES]\r\nP1 R1 J0 100 200 100 0 Open\r\nP2 J0 J1 100 150 100 0 Open\r\n\r\n[OPTIONS]\r\nUNITS LPS\r\n\r\n[COORDINATES]\r\nJ0 0 0\r\nJ1 100 0\r\nR1 -100 0\r\n\r\n[END]\r\n");
-        // Two more gages for the paste, an inlet on the conduit for the inlet table's usage tab, and a street.
+        // Two more gages for the paste, an inlet on the conduit for the inlet table's usage tab, and two streets (ST2 described).
         File.AppendAllText(inp, "\r\n[RAINGAGES]\r\nRG2 INTENSITY 1:00 1.0 TIMESERIES TS1\r\nRG3 INTENSITY 0:05 1.0 TIMESERIES TS1\r\n\r\n" +
-            "[INLETS]\r\nI1 GRATE 2 2 P_BAR-50\r\n\r\n[INLET_USAGE]\r\nC1 I1 O1 1 0 0 0 0\r\n\r\n[STREETS]\r\nST1 20 0.5 4 0.016 0 0 2 0 0 0\r\n");
+            "[INLETS]\r\nI1 GRATE 2 2 P_BAR-50\r\n\r\n[INLET_USAGE]\r\nC1 I1 O1 1 0 0 0 0\r\n\r\n[STREETS]\r\nST1 20 0.5 4 0.016 0 0 2 0 0 0\r\n;wide avenue\r\nST2 10 0.4 3 0.015 0 0 1 0 0 0\r\n");
         var unsaved = new List<bool>();
         var refused = new List<string>();
         string usageRows = null;
@@ -270,6 +270,7 @@ public class ProjectPanelTests
             Edit(24, 0, 8, "2.5");
             Edit(35, 0, 3, "abc");
             Edit(35, 0, 4, "0.7");
+            Edit(35, 0, 1, "main street");
             main.GIStable.ShowLayer(main.LayerSync.FindShapeInLayer(5, "C1").Layer);
             Edit(-1, 0, main.GIStable.grid.Columns["FlapGate"].Index, "YES");
             // The inlet table's usage tab lists the conduit with the inlet; its row button opens
@@ -305,7 +306,7 @@ public class ProjectPanelTests
         string demands = File.ReadAllText(network).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
         // Each edit marks the project unsaved (the aquifer, LID and snow-pack edits each saved on their own).
-        Assert.Equal(Enumerable.Repeat(true, 18), unsaved);
+        Assert.Equal(Enumerable.Repeat(true, 19), unsaved);
         Assert.Matches(@"\nA1\s+0.45\s+0.15\s", saved);
         Assert.Matches(@"\nLID1\s+SURFACE\s+7\s+0.1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
@@ -321,7 +322,7 @@ public class ProjectPanelTests
         Assert.Matches(@"\[INLET_USAGE\][^\[]*\nC1\s+I1\s+O1\s+3\s", saved);
         Assert.Matches(@"\nTSS\s+UG/L\s", saved);
         Assert.Matches(@"\nX1\s+T1\s+3\s+0\s+20\s+0.0\s+0.0\s+0\s+0\s+2.5\s", saved);
-        Assert.Matches(@"\nST1\s+20\s+0.7\s", saved);
+        Assert.Matches(@"\n;main street\nST1\s+20\s+0.7\s[^;]*\n;wide avenue\nST2\s", saved);
         Assert.Matches(@"\[LOSSES\][^\[]*\nC1\s+0\s+0\s+0\s+YES\s", saved);
         Assert.Matches(@"\[DEMANDS\][^\[]*\nJ1\s+5\s+\nJ1\s+3.5\s", demands);
     }
