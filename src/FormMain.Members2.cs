@@ -458,9 +458,11 @@ public partial class FormMain
 	/// <summary>
 	/// The map's mouse-move handler: a video region editor that owns the viewer takes every move; in
 	/// the edit modes a move without a button hit-tests Adjust's handle (or moves the Rotate/Translate
-	/// pick marker), and a left-button move while a press on the handle holds the viewer in
-	/// user-defined mode drags the vertex. While no button is held, the hover timer starts again, so
-	/// that the tooltip of the shape under the pointer shows once the pointer rests.
+	/// pick marker), a left-button move while a press on the handle holds the viewer in
+	/// user-defined mode drags the vertex, and one while a press on Rotate's pivot or arm or
+	/// Translate's base or target holds it in Edit mode drags that handle. While no button is held,
+	/// the hover timer starts again, so that the tooltip of the shape under the pointer shows once
+	/// the pointer rests.
 	/// </summary>
 	private void gisViewer_MouseMove(object sender, MouseEventArgs e)
 	{
@@ -478,6 +480,14 @@ public partial class FormMain
 			else if (e.Button == MouseButtons.Left && tgis_ViewerWnd_0.Mode == TGIS_ViewerMode.UserDefined)
 			{
 				MapPanel.MoveDragHandles(mapPoint);
+			}
+			else if (e.Button == MouseButtons.Left && tgis_ViewerWnd_0.Mode == TGIS_ViewerMode.Edit && MapPanel.IsPolygonToolActive())
+			{
+				MapPanel.HandleRotateMouseMove(mapPoint);
+			}
+			else if (e.Button == MouseButtons.Left && tgis_ViewerWnd_0.Mode == TGIS_ViewerMode.Edit && MapPanel.IsLineToolActive())
+			{
+				MapPanel.HandleMouseDrag(mapPoint);
 			}
 		}
 		if (IsBusy || HoverTimer == null || e.Button != MouseButtons.None)

@@ -50,7 +50,7 @@ public class CommandTests
         TGIS_ShapeType? created = null;
         bool deleted = false, asked = false;
         TGIS_Point? bend = null;
-        string corners = null;
+        string corners = null, moved = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -78,6 +78,16 @@ public class CommandTests
             foreach (var (handler, button, at) in new[] { ("OnMouseMove", MouseButtons.None, from), ("OnMouseDown", MouseButtons.Left, from), ("OnMouseMove", MouseButtons.Left, by), ("OnMouseMove", MouseButtons.Left, to), ("OnMouseUp", MouseButtons.Left, to) })
                 MainWindow.Call(main.GisViewer, handler, new MouseEventArgs(button, 1, at.X, at.Y, 0));
             corners = string.Join(" ", new[] { ("S1", 2), ("S2", 0) }.Select(c => main.LayerSync.FindShapeInLayer(0, c.Item1).GetPoint(0, c.Item2)).Select(p => Math.Round(p.X) + "," + Math.Round(p.Y)));
+            // Translate on S1 and S2: base 20,0 and target 30,10 clicked, the target dragged to 40,10 (20/10), applied, saved.
+            foreach (string name in new[] { "S1", "S2" })
+                main.LayerSync.FindShapeInLayer(0, name).MakeEditable().IsSelected = true;
+            map.ncommand_94.PerformClick();
+            System.Drawing.Point from2 = main.GisViewer.MapToScreen(new TGIS_Point(20, 0)), at2 = main.GisViewer.MapToScreen(new TGIS_Point(30, 10)), to2 = main.GisViewer.MapToScreen(new TGIS_Point(40, 10));
+            foreach (var (handler, at) in new[] { ("OnMouseDown", from2), ("OnMouseUp", from2), ("OnMouseDown", at2), ("OnMouseUp", at2), ("OnMouseDown", at2), ("OnMouseMove", to2), ("OnMouseUp", to2) })
+                MainWindow.Call(main.GisViewer, handler, new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+            MainWindow.Call(map, "btnTranslate_Click", null, EventArgs.Empty);
+            main.SaveProject();
+            moved = string.Join(" ", File.ReadAllText(inp).Split(new[] { "[POLYGONS]" }, StringSplitOptions.None)[1].Split('\n').First(l => l.StartsWith("S1")).Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(v => Math.Round(double.Parse(v, System.Globalization.CultureInfo.InvariantCulture))));
             foreach (NCommand command in new[] { map.pageCommandTwo, map.pageCommandThree, map.editShapeCommand, map.extraCommandTwo })
                 onBar.Add(map.Commands.Commands.Contains(command));
             map.panLeftCommand.PerformClick(); // the new-layer menu's first item, captioned as the point-layer labels
@@ -93,6 +103,7 @@ public class CommandTests
         Assert.Equal(new[] { "True/False", "False/True" }, menu);
         Assert.Equal("117.5 210", bend?.X + " " + bend?.Y);
         Assert.Equal("66,46 66,46", corners);
+        Assert.Equal("60 30", moved);
         Assert.Equal(TGIS_ShapeType.Point, created);
         Assert.True(asked && deleted, $"asked={asked} deleted={deleted}");
         Directory.Delete(Path.GetDirectoryName(inp), true);
