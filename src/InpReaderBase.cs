@@ -196,7 +196,8 @@ public class InpReaderBase
 
 	/// <summary>
 	/// Everything after the first ';' outside quotes is the comment. A comment-only line is the
-	/// description of the object below it, so a line with no ';' (or a ";;" header) keeps string_6.
+	/// description of the object below it, added to string_6 on a line of its own; a line with no ';'
+	/// (or a ";;" header) keeps string_6.
 	/// </summary>
 	private void SplitAtSemicolon(string line, out string data)
 	{
@@ -207,8 +208,9 @@ public class InpReaderBase
 			if (line[i] == '"') quoted = !quoted;
 			else if (line[i] == ';' && !quoted)
 			{
-				if (!line.StartsWith(";;", StringComparison.Ordinal)) string_6 = line.Substring(i + 1).Trim();
 				data = line.Substring(0, i).Trim();
+				string comment = line.Substring(i + 1).Trim();
+				if (!line.StartsWith(";;", StringComparison.Ordinal)) string_6 = data.Length == 0 && string_6.Length > 0 ? string_6 + "\r\n" + comment : comment;
 				return;
 			}
 		}

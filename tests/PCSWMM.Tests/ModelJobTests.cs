@@ -122,9 +122,9 @@ public class ModelJobTests
     [Fact]
     public void DrawnConduitAndDescriptionsAreSavedAndReopened()
     {
-        // A curve's description on a ";" line below a ";;" header, and a junction's inline note.
+        // A curve's description on two ";" lines below a ";;" header, and a junction's inline note.
         string inp = WriteModel();
-        File.WriteAllText(inp, Model.Replace("[CURVES]\r\n", "[CURVES]\r\n;;Name Type\r\n;lift station\r\n").Replace("J3 8.5 2 0 0 0", "J3 8.5 2 0 0 0 ; inline note"));
+        File.WriteAllText(inp, Model.Replace("[CURVES]\r\n", "[CURVES]\r\n;;Name Type\r\n;lift station\r\n;wet well\r\n").Replace("J3 8.5 2 0 0 0", "J3 8.5 2 0 0 0 ; inline note"));
         var seen = new List<string>();
         MainWindow.Run(Job(main =>
         {
@@ -187,11 +187,12 @@ public class ModelJobTests
         }), null, form => form is FormLog && CommandTests.AcceptLater(form));
         string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station", "SWMM5_0_022 True", "0 maps, 8 styles, 0" }, seen);
+        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station\r\nwet well", "SWMM5_0_022 True", "0 maps, 8 styles, 0" }, seen);
         Assert.Matches(@"\nS1 +3 +0\.5 +4 +7 +0 *\n", saved);
         Assert.Matches(@"\nS1 +RG1 +J2 +1 +50 +100 +0\.5 +0 *\n(.*\n)*S1 +140 +280 *\n", saved);
         Assert.Contains("\nC4 ", saved);
         Assert.Single(saved.Split('\n'), line => line == ";lift station");
+        Assert.Contains("\n;lift station\n;wet well\nSC1 ", saved);
     }
 
     [Fact]
