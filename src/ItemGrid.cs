@@ -229,6 +229,18 @@ internal class ItemGrid : StyledGrid
 		}
 	}
 
+	protected override void OnHandleCreated(EventArgs e)
+	{
+		// Creating the handle (a list on a tab page shown later) makes the first row current; the
+		// row chosen before is chosen again.
+		int row = this.selectedRow;
+		base.OnHandleCreated(e);
+		if (row >= 0 && this.selectedRow != row)
+		{
+			this.SetSelectedRow(row);
+		}
+	}
+
 	protected override void OnSelectionChanged(EventArgs e)
 	{
 		base.OnSelectionChanged(e);

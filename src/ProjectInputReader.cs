@@ -3804,16 +3804,18 @@ public class ProjectInputReader : InpReaderBase
     {
         try
         {
-            // In the polygon section, a "Part: name" comment starts a new part on the named
-            // subcatchment. An unknown name is ignored through the empty catch.
+            // In the polygon section, a "Part: name" comment (the last of the pending comment
+            // lines) starts a new part on the named subcatchment. An unknown name is ignored
+            // through the empty catch.
             bool flag = this.int_26 == 40 && this.string_6.Length > 0;
             if (flag)
             {
-                int num = this.string_6.IndexOf(':');
-                bool flag2 = num > 0 && this.string_6.StartsWith("Part");
+                string part = this.string_6.Substring(this.string_6.LastIndexOf('\n') + 1);
+                int num = part.IndexOf(':');
+                bool flag2 = num > 0 && part.StartsWith("Part");
                 if (flag2)
                 {
-                    string key = this.string_6.Substring(num + 1);
+                    string key = part.Substring(num + 1);
                     key = key.Trim();
                     this.Project().FindSubcatch(key).StartNewPart();
                 }

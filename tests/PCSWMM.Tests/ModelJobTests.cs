@@ -122,14 +122,17 @@ public class ModelJobTests
     [Fact]
     public void DrawnConduitAndDescriptionsAreSavedAndReopened()
     {
-        // A curve's description on two ";" lines below a ";;" header, and a junction's inline note.
+        // A curve's description on two ";" lines below a ";;" header, a junction's inline note, and
+        // a note before the ";Part2" line that starts S1's second outline.
         string inp = WriteModel();
-        File.WriteAllText(inp, Model.Replace("[CURVES]\r\n", "[CURVES]\r\n;;Name Type\r\n;lift station\r\n;wet well\r\n").Replace("J3 8.5 2 0 0 0", "J3 8.5 2 0 0 0 ; inline note"));
+        File.WriteAllText(inp, Model.Replace("[CURVES]\r\n", "[CURVES]\r\n;;Name Type\r\n;lift station\r\n;wet well\r\n").Replace("J3 8.5 2 0 0 0", "J3 8.5 2 0 0 0 ; inline note")
+            .Replace("S1 120 300\r\n", "S1 120 300\r\n;second building\r\n;Part2: S1\r\nS1 200 260\r\nS1 220 260\r\nS1 220 280\r\n"));
         var seen = new List<string>();
         MainWindow.Run(Job(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(300);
+            seen.Add(main.gclass27_0.FindShapeInLayer(0, "S1").GetNumParts() + " parts");
             // S1 (a triangle) selected and opened by Edit in the map's edit drop-down, a vertex moved, finished: it stays S1.
             TGIS_Shape s1 = main.gclass27_0.FindShapeInLayer(0, "S1");
             main.SetCurrentLayer(s1.Layer);
@@ -187,7 +190,7 @@ public class ModelJobTests
         }), null, form => form is FormLog && CommandTests.AcceptLater(form));
         string saved = File.ReadAllText(inp).Replace("\r", "");
         Directory.Delete(Path.GetDirectoryName(inp), true);
-        Assert.Equal(new[] { "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station\r\nwet well", "SWMM5_0_022 True", "0 maps, 8 styles, 0" }, seen);
+        Assert.Equal(new[] { "2 parts", "J1 J3 C4", "upper node|inline note||trunk sewer|north basin|lift station\r\nwet well", "SWMM5_0_022 True", "0 maps, 8 styles, 0" }, seen);
         Assert.Matches(@"\nS1 +3 +0\.5 +4 +7 +0 *\n", saved);
         Assert.Matches(@"\nS1 +RG1 +J2 +1 +50 +100 +0\.5 +0 *\n(.*\n)*S1 +140 +280 *\n", saved);
         Assert.Contains("\nC4 ", saved);
@@ -334,6 +337,7 @@ public class ModelJobTests
         {
             MainWindow.Call(form, "lstCurve_MouseUp", null, null);
             seen.Add((Field<DataGridView>(form, "grid").Tag as TCurve)?.ID + " " + Field<ItemGrid[]>(form, "curveLists")[Field<int>(form, "currentKindIndex")].GetSelectedText());
+            Field<Control>(form, "txtDesc").Text = "wet well";
             MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
         }, failures);
         Func<Form, bool> inlet = OnForm<FormInlet>(form =>
@@ -381,9 +385,11 @@ public class ModelJobTests
             File.AppendAllText(inp, "\r\n[AQUIFERS]\r\nA1 0.5 0.15 0.30 0.1 12 15.0 0.35 14.0 0.002 0.0 3.5 0.40 PAT2\r\n\r\n" +
                 "[PATTERNS]\r\nPAT1 MONTHLY 1 1 1 1 1 1 1 1 1 1 1 1\r\nPAT2 MONTHLY 2 2 2 2 2 2 2 2 2 2 2 2\r\n\r\n[POLLUTANTS]\r\nTSS MG/L 0 0 0 0 NO * 0.0 0 0\r\n\r\n" +
                 "[LANDUSES]\r\nResidential 0 0 0\r\n");
+            File.WriteAllText(inp, File.ReadAllText(inp).Replace("SC1 1 20\r\n", "SC1 1 20\r\nSC2 Storage 0 30\r\nSC2 2 40\r\n"));
             main.OpenProject(inp);
             MainWindow.Pump(300);
-            main.gclass27_0.ShowCurveFormFor(19, "SC1");
+            // The second storage curve's row edited, as the curve table hands it on.
+            main.gclass27_0.ShowCurveFormFor(19, "SC2");
             main.gclass27_0.ShowInletForm("IN1");
             main.GetProject().HasChanged = false;
             main.gclass27_0.ShowTimeSeriesForm("TS1");
@@ -397,9 +403,10 @@ public class ModelJobTests
         string saved = File.ReadAllText(inp);
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Empty(failures);
-        Assert.Equal(new[] { "SC1 SC1", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True" }, seen);
+        Assert.Equal(new[] { "SC2 SC2", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True" }, seen);
         Assert.Matches(@"\nA1\s+0.42\s+0.15\s.*\sPAT1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
+        Assert.Matches(@"\n;wet well\r?\nSC2 ", saved);
     }
 
     /// <summary>Types a value into a cell of a grid as a user does, ending the edit.</summary>
