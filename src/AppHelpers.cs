@@ -415,6 +415,7 @@ public class AppHelpers
 		try
 		{
 			value = value.Trim();
+			bool negative = value.StartsWith("-");
 			num5 = value.IndexOf(':');
 			if (num5 < 0)
 			{
@@ -447,7 +448,8 @@ public class AppHelpers
 					num4 = Convert.ToInt32(value);
 				}
 			}
-			return (float)num + (float)num3 / 60f + (float)num4 / 3600f;
+			float num6 = (float)Math.Abs(num) + (float)num3 / 60f + (float)num4 / 3600f;
+			return negative ? -num6 : num6;
 		}
 		catch
 		{
@@ -1773,7 +1775,8 @@ public class AppHelpers
 		double num5;
 		double num6;
 		// First segment is vertical, so its X is used directly and the hit Y is found on the
-		// second segment's line. The range check is against the first segment's Y span only.
+		// second segment's line. The range check covers the first segment's Y span and the
+		// second segment's X span.
 		if (x2 == x)
 		{
 			if (x4 == x3)
@@ -1784,7 +1787,7 @@ public class AppHelpers
 			num3 = y3 - num2 * x3;
 			num5 = x;
 			num4 = num2 * num5 + num3;
-			if (num4 > Math.Max(y, y2) || num4 < Math.Min(y, y2))
+			if (num4 > Math.Max(y, y2) || num4 < Math.Min(y, y2) || num5 > Math.Max(x3, x4) || num5 < Math.Min(x3, x4))
 			{
 				return false;
 			}
@@ -1795,7 +1798,7 @@ public class AppHelpers
 			num6 = y - num * x;
 			num5 = x3;
 			num4 = num * num5 + num6;
-			if (num4 > Math.Max(y3, y4) || num4 < Math.Min(y3, y4))
+			if (num4 > Math.Max(y3, y4) || num4 < Math.Min(y3, y4) || num5 > Math.Max(x, x2) || num5 < Math.Min(x, x2))
 			{
 				return false;
 			}
