@@ -1729,10 +1729,12 @@ public partial class Backstage : UserControl
                 }
                 else
                 {
+                    ProjectPackager packager = item.Label.Tag as ProjectPackager;
                     this.SetProjectItemLabel(item, newPath, galleryPanel.ItemSize.Width);
-                    if (kind == ReportSection.Value4)
+                    if ((kind == ReportSection.Value4) && (packager != null))
                     {
-                        ((ProjectPackager) item.Label.Tag).filePath = newPath;
+                        packager.filePath = newPath;
+                        item.Label.Tag = packager;
                     }
                 }
                 galleryPanel.Refresh();
