@@ -331,8 +331,13 @@ public class BreadCrumb : UserControl
 					// Clearing currentPath to empty makes Enter or Escape always re-navigate, even
 					// to the same text. Escape navigates to the edited text as well and does not
 					// cancel.
+					string previousPath = this.currentPath;
 					this.currentPath = string.Empty;
 					this.NavigateTo(this.txtEdit.Text, false);
+					if (this.currentPath == string.Empty)
+					{
+						this.currentPath = previousPath;
+					}
 				}
 			}
 		}
