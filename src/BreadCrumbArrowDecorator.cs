@@ -79,7 +79,7 @@ public class BreadCrumbArrowDecorator : NDecorator
         // Hover is worked out from the live cursor position, not from a stored flag. That is why
         // the enter and leave handlers only need to trigger a repaint.
         Point point = this.PointToClient(Control.MousePosition);
-        Rectangle rectangle = e.ClipRectangle;
+        Rectangle rectangle = this.ClientRectangle;
         // Drop the last column and inset by one pixel so the arrow bounds stay inside the border
         // lines.
         rectangle.Width--;
