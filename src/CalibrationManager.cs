@@ -268,8 +268,10 @@ internal class CalibrationManager
         }
       }
     }
-    catch
+    catch (System.Exception ex)
     {
+      AppHelpers.ShowErrorDialog(ex, (string) null);
+      ts = (PCSWMM.TimeSeriesType) null;
     }
     if (ts != null)
     {
