@@ -154,7 +154,11 @@ internal class CellOverlayPanel : Panel
             DisposeBitmaps();
             CaptureLayers(viewer, stepSize);
             bool reprojected = VectorLayerExtensions.IsReprojectionNeeded(layer);
-            // The old point buffers are not freed here; only Reset frees them.
+            // The old point buffers are unmanaged memory, so they are freed before the list is emptied.
+            for (int i = 0; i < cells.Count; i++)
+            {
+                Marshal.FreeHGlobal(cells[i].pointsPtr);
+            }
             cells.Clear();
             rawValues = useRawValues;
             if (buildCells && sources != null && sources.Count > 0)
