@@ -727,11 +727,15 @@ internal class ChannelSection : ArcPointSnapper
 		{
 			endIndex = Stations.Count - 1;
 		}
-		// The trimmed piece always starts at the first vertex and runs for the span between the
-		// two stations. The start station only enters through that difference.
+		// The trimmed piece starts at the start station and runs for the span between the
+		// two stations.
 		double length = Stations[startIndex];
 		TGIS_Point start = list_0[0];
 		int segment = 0;
+		if (length > 0.0)
+		{
+			FormShapeSplit.SplitPolyline(list_0, ref start, length, ref segment);
+		}
 		length = Stations[endIndex] - length;
 		List<TGIS_Point> points = FormShapeSplit.SplitPolyline(list_0, ref start, length, ref segment);
 		TGIS_ShapeArc trimmed = new TGIS_ShapeArc();
