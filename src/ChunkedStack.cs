@@ -69,8 +69,8 @@ public class ChunkedStack<T>
     }
 
     /// <summary>
-    /// Total items across all chunks, held in an int.
+    /// Total items across all chunks, held in a long.
     /// </summary>
-    public int Count => 
-        ((this.position.Y * ChunkSize) + this.position.X);
+    public long Count => 
+        (((long)this.position.Y * ChunkSize) + this.position.X);
 }

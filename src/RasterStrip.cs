@@ -180,7 +180,7 @@ internal class RasterStrip {
             bool done = false;
             InitializeStacks(mainForm.IncrementProgress);
             while (!done) {
-                step = stack.Count / 100;
+                step = (int)(stack.Count / 100);
                 Relax(ref done);
                 counter++;
                 if (counter > step) {
