@@ -567,10 +567,10 @@ internal class ProjectObjectList : LinkGridBuilder
                     node.Data[12] = text2;
                 }
 
-                // The check uses the new ID, but the map is keyed by the old ID. So a later row
-                // whose new name matches an earlier old name (ignoring case) is reported and left
-                // out of the list update. Its shape and object are still renamed.
-                if (dictionary.ContainsKey(node.ID))
+                // The check compares the new ID with the new IDs already collected, ignoring case.
+                // A later row whose new name repeats one is reported and left out of the list
+                // update. Its shape and object are still renamed.
+                if (dictionary.Values.Any(v => string.Equals(v.ID, node.ID, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6849"), text, node.ID));
                 }
@@ -642,7 +642,7 @@ internal class ProjectObjectList : LinkGridBuilder
 
                 link.Node2 = text;
 
-                if (dictionary.ContainsKey(link.ID))
+                if (dictionary.Values.Any(v => string.Equals(v.ID, link.ID, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6849"), layerTitle, link.ID));
                 }
@@ -713,7 +713,7 @@ internal class ProjectObjectList : LinkGridBuilder
                     subcatch.GWData[1] = text;
                 }
 
-                if (dictionary.ContainsKey(subcatch.ID))
+                if (dictionary.Values.Any(v => string.Equals(v.ID, subcatch.ID, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6849"), layerTitle, subcatch.ID));
                 }
@@ -737,12 +737,15 @@ internal class ProjectObjectList : LinkGridBuilder
 
         int typeIndex = this.mainForm.AdjustTypeIndex(this.GetLayerIndex());
 
-        // For each object, the remove happens before the add so an object whose ID did not change
-        // is re-added instead of colliding with itself.
+        // All old entries are removed before any is added, so an object whose ID did not change,
+        // or whose new ID was another object's old ID, is re-added instead of colliding.
         foreach (KeyValuePair<string, TObject> current in renamedObjects)
         {
             project.Lists[typeIndex].Remove(current.Key);
+        }
 
+        foreach (KeyValuePair<string, TObject> current in renamedObjects)
+        {
             project.Lists[typeIndex].Add(current.Value.ID, current.Value);
         }
     }
@@ -1109,8 +1112,8 @@ internal class LayerIdAssigner
                 i = num;
             }
 
-            // The loop stops on success or on a fault. A fault inside Parallel.For is left on the
-            // task and is not rethrown here.
+            // The loop stops on success or on a fault. A fault inside Parallel.For is rethrown
+            // after the progress display is finished.
             if (task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion || task.Status == System.Threading.Tasks.TaskStatus.Faulted)
             {
                 break;
@@ -1120,6 +1123,8 @@ internal class LayerIdAssigner
         }
 
         progress.Finish();
+
+        task.Wait();
     }
 
     internal void LogMessage(string message)
