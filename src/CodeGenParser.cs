@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using TatukGIS.NDK;
 using PCSWMM;
 using PCSWMM.Enums;
@@ -399,7 +400,7 @@ internal class ExpressionParser
         if (num != 0) {
             return 0.0;
         }
-        return Convert.ToDouble(text);
+        return Convert.ToDouble(text, CultureInfo.InvariantCulture);
     }
 
     internal static bool IsBracketed(string text)
@@ -433,7 +434,7 @@ internal class ExpressionParser
                     return term;
                 }
                 try {
-                    term.NumericValue = Convert.ToDouble(text);
+                    term.NumericValue = Convert.ToDouble(text, CultureInfo.InvariantCulture);
                     return term;
                 }
                 catch {
@@ -722,31 +723,35 @@ internal class ExpressionParser
                 for (int i = num; i < text4.Length; i++) {
                     if (text4[i] == '(') {
                         num2++;
+                    } else if (text4[i] == ')') {
+                        num2--;
                     }
                 }
-                int num3;
-                for (num3 = 0; num3 < text3.Length; num3++) {
-                    if (text3[num3] == '(') {
-                        num2++;
-                    } else if (text3[num3] == ')') {
-                        num2--;
-                        if (num2 <= 0) {
-                            break;
+                if (num2 > 0) {
+                    int num3;
+                    for (num3 = 0; num3 < text3.Length; num3++) {
+                        if (text3[num3] == '(') {
+                            num2++;
+                        } else if (text3[num3] == ')') {
+                            num2--;
+                            if (num2 <= 0) {
+                                break;
+                            }
                         }
                     }
-                }
-                if (num2 != 0) {
-                    this.ErrorFlag = 1;
-                    this.Errors.AppendLine(text2);
-                    return filter;
-                }
-                if (num3 + 1 < text3.Length) {
-                    text4 = text4 + "\r\n" + text3.Substring(0, num3 + 1);
-                    text3 = text3.Substring(num3 + 1).Trim();
-                }
-                else {
-                    text4 = text4 + "\r\n" + text3;
-                    text3 = string.Empty;
+                    if (num2 != 0) {
+                        this.ErrorFlag = 1;
+                        this.Errors.AppendLine(text2);
+                        return filter;
+                    }
+                    if (num3 + 1 < text3.Length) {
+                        text4 = text4 + "\r\n" + text3.Substring(0, num3 + 1);
+                        text3 = text3.Substring(num3 + 1).Trim();
+                    }
+                    else {
+                        text4 = text4 + "\r\n" + text3;
+                        text3 = string.Empty;
+                    }
                 }
             }
             if (!filter.AddClause(text, text4, useFunctions, out text5)) {
