@@ -69,9 +69,8 @@ internal partial class LayerGallery : CollapsiblePanel
             NGalleryItem[] itemArray = this.layersPanel.GetItems(ItemState.Hovered, true);
             NGalleryItem item1 = this.layersPanel.ItemFromPoint(point, true);
             // Only acts when the item under the cursor is the first item the panel reports as
-            // hovered. An empty array would throw on index 0, so only a null result is guarded
-            // against.
-            if ((itemArray != null) && (itemArray[0] == item1))
+            // hovered. A null or empty result means nothing is hovered.
+            if ((itemArray != null) && (itemArray.Length > 0) && (itemArray[0] == item1))
             {
                 string tag = ((NLabelElement)item1.Label).Tag.ToString();
                 if (AppContext.MainForm.ContainsLayerName(tag))
