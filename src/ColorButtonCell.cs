@@ -21,11 +21,23 @@ public class ColorButtonCell : DataGridViewButtonCell
 		if (obj is Color)
 		{
 			Color color = (Color)obj;
-			// The colour is copied as its HTML form, followed by the separator for the requested
-			// format, comma for CSV and tab otherwise.
+			// The colour is copied as its HTML form, wrapped in table markup for the HTML format,
+			// otherwise followed by a line break after the last cell of a row but the last, or the
+			// separator for the requested format, comma for CSV and tab otherwise.
 			bool flag = string.Equals(format, DataFormats.CommaSeparatedValue, StringComparison.OrdinalIgnoreCase);
 			string text = ColorTranslator.ToHtml(color);
-			if (flag)
+			if (string.Equals(format, DataFormats.Html, StringComparison.OrdinalIgnoreCase))
+			{
+				text = (firstCell ? ((inFirstRow ? "<TABLE>" : "") + "<TR>") : "") + "<TD>" + text + "</TD>" + (lastCell ? ("</TR>" + (inLastRow ? "</TABLE>" : "")) : "");
+			}
+			else if (lastCell)
+			{
+				if (!inLastRow)
+				{
+					text += "\r\n";
+				}
+			}
+			else if (flag)
 			{
 				text += ",";
 			}
