@@ -65,7 +65,7 @@ internal class ColorListParser : TGIS_Object
 					PackArgb(ref box);
 				}
 			}
-			else if (TatukGIS.RTL.__Global.CharInSet(text[1], new Set<char>(new byte[8] { 0, 0, 0, 0, 16, 0, byte.MaxValue, 3 })))
+			else if (TatukGIS.RTL.__Global.CharInSet(text[0], new Set<char>(new byte[8] { 0, 0, 0, 0, 16, 0, byte.MaxValue, 3 })))
 			{
 				if (isRgb)
 				{
