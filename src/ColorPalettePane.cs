@@ -42,6 +42,10 @@ internal class ColorPalettePane : NColorPaneBase
 
    private void OnPickerColorChanged(object sender, EventArgs e)
    {
+      if (this.commands == null)
+      {
+         return;
+      }
       for (int i = 0; i < this.commands.Count; i++)
       {
          this.commands[i].Checked = false;
