@@ -179,9 +179,9 @@ internal class ComboBoxEditingControl : Control, IDataGridViewEditingControl
 
     private void UpdateCellValue(object newValue, bool notifyDirty)
     {
-        // Writes back only while a cell is attached and its column index still equals
+        // Writes back only while a cell is attached and its column index differs from
         // UnsetColumnIndex; any other state leaves the cell untouched.
-        if (editedCell == null || editedCell.ColumnIndex != UnsetColumnIndex)
+        if (editedCell == null || editedCell.ColumnIndex == UnsetColumnIndex)
         {
             return;
         }
