@@ -315,9 +315,11 @@ public class ComboBoxWithDefaultText : NComboBox
 				LineAlignment = StringAlignment.Center
 			};
 			TextFormatFlags flags = ButtonThemeRenderer.ToTextFormatFlags(stringFormat);
-			Graphics graphics = Graphics.FromHwnd(this.editTextBox.Handle);
-			graphics.Clear(base.BackColor);
-			TextRenderer.DrawText(graphics, text, this.Font, clientRectangle, brush.Color, flags);
+			using (Graphics graphics = Graphics.FromHwnd(this.editTextBox.Handle))
+			{
+				graphics.Clear(base.BackColor);
+				TextRenderer.DrawText(graphics, text, this.Font, clientRectangle, brush.Color, flags);
+			}
 		}
 	}
 
