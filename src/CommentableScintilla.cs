@@ -170,8 +170,8 @@ internal class CommentableScintilla : Scintilla
     }
 
     /// <summary>
-    /// Returns the marker's index when only spaces come before it, 0 when another character comes
-    /// first, and the text length when the line is all spaces.
+    /// Returns the marker's index when only whitespace comes before it, 0 when another character
+    /// comes first, and the text length when the line is all whitespace.
     /// </summary>
     private int FindCommentIndex(string text, char marker)
     {
@@ -183,7 +183,7 @@ internal class CommentableScintilla : Scintilla
                 {
                     return index;
                 }
-                if (text[index] != ' ')
+                if (!char.IsWhiteSpace(text[index]))
                 {
                     return 0;
                 }
@@ -254,19 +254,19 @@ internal class CommentableScintilla : Scintilla
         }
         else
         {
-            // A line is included if it holds the start or end, or if its start or end lies inside
-            // the selection.
+            // A line is included if it holds the start or the last selected character, or if its
+            // start or end lies inside the selection.
             for (int i = 0; i < lines.Count; i++)
             {
                 if (lines[i].Position <= start && start < lines[i].EndPosition)
                 {
                     selected.Add(lines[i]);
                 }
-                else if (lines[i].Position <= end && end < lines[i].EndPosition)
+                else if (lines[i].Position < end && end < lines[i].EndPosition)
                 {
                     selected.Add(lines[i]);
                 }
-                else if (lines[i].Position >= start && lines[i].Position <= end)
+                else if (lines[i].Position >= start && lines[i].Position < end)
                 {
                     selected.Add(lines[i]);
                 }
@@ -284,6 +284,7 @@ internal class CommentableScintilla : Scintilla
         int start = base.SelectionStart;
         int end = base.SelectionEnd;
         int removed = 0;
+        int firstMarker = lines[0].Position + FindCommentIndex(lines[0].Text, commentChar);
         // Works from the last line backwards so deletions do not move the positions of lines not
         // yet processed.
         for (int i = lines.Count - 1; i >= 0; i--)
@@ -295,9 +296,9 @@ internal class CommentableScintilla : Scintilla
                 removed++;
             }
         }
-        // Assumes the first line lost one character before the selection start; the end moves back
-        // by the number of markers removed.
-        base.SelectionStart = start - 1;
+        // The start moves back by one only when the first line's marker lay before it; the end
+        // moves back by the number of markers removed.
+        base.SelectionStart = start > firstMarker ? start - 1 : start;
         base.SelectionEnd = end - removed;
     }
 
