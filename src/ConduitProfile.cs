@@ -115,12 +115,11 @@ class ConduitProfile
         layer = (TGIS_LayerVector)newShape?.Layer;
         branches.Clear();
         Offset = 0f;
-        // pixelLayer still holds the value from the previous shape here, so FindTransect only
-        // builds a section from the raster when an earlier load had already resolved one.
+        // The pixel layer is resolved first, so FindTransect can build a section from the raster.
+        ResolvePixelLayer();
         CurrentTransect = FindTransect(newShape);
         if (CurrentTransect != null)
         {
-            ResolvePixelLayer();
             ResolveConduit();
             CollectBranches();
             LoadFlags();
@@ -687,6 +686,7 @@ class ConduitProfile
 
     private bool TryLoadConduit(TLink link)
     {
+        TGIS_Shape previousShape = shape;
         try
         {
             List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(layer, $"{"Conduit"}='{link.ID}'");
@@ -705,6 +705,12 @@ class ConduitProfile
         }
         catch
         {
+            LoadShape(previousShape);
+            rootNode = null;
+            if (CurrentTransect != null)
+            {
+                EnsureNodeTree();
+            }
         }
         return false;
     }
