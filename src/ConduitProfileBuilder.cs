@@ -546,7 +546,7 @@ internal class ConduitProfileBuilder
                 pathLinks.RemoveAt(index);
                 index = pathUids.Count - 1;
                 pathUids.RemoveAt(index);
-                if (!TryStepToNeighbor(ref node, out text))
+                if (TryStepToNeighbor(ref node, out text) && AppHelpers.EqualsIgnoreCaseTrimmed(text, targetId))
                 {
                     break;
                 }
