@@ -710,11 +710,11 @@ public partial class Configure : UserControl
 
     internal void ResetRange()
     {
-        // Resets to a short default range of indices 0..10 with the position at 0.
+        // Resets to a short default range covering the whole bar with the position at 0.
         RangeStart = 0;
         start.Location = GetThumbLocation(RangeStart);
         SetMaximum(10);
-        RangeEnd = 10;
+        RangeEnd = GetMaximum();
         end.Location = GetThumbLocation(RangeEnd);
         ((NRangeElement)bar.TrackBarElement).Value = 0;
     }
