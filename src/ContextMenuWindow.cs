@@ -30,7 +30,7 @@ public class ContextMenuWindow : l11Illl1
 	protected override void FitWindowInScreen()
 	{
 		base.FitWindowInScreen();
-		Rectangle rectangle = RectangleToScreen(base.Bounds);
+		Rectangle rectangle = base.Bounds;
 		Rectangle workingArea = Screen.GetWorkingArea(anchorPoint);
 		// Only moves the window when the base fit still leaves part of it outside the anchor
 		// monitor's working area.
