@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -171,7 +172,7 @@ internal class ControlActionImporter : FileType
 										float num12;
 										try
 										{
-											num12 = Convert.ToSingle(array2[7]);
+											num12 = Convert.ToSingle(array2[7], CultureInfo.InvariantCulture);
 										}
 										catch
 										{
@@ -283,7 +284,7 @@ internal class ControlActionImporter : FileType
 	/// <summary>
 	/// The last character of the date text is dropped before splitting on '-' or '/'. Of the parts,
 	/// year-monthname-day gives Value0, monthname-day-year gives Value1, and a 2-char first part
-	/// with 4-char year gives Value3.
+	/// with a middle part not 3 chars long and a 4-char year gives Value3.
 	/// </summary>
 	private bool TryDetectDateFormat(string dateText, out ZoomLevel dateFormat)
 	{
@@ -314,7 +315,7 @@ internal class ControlActionImporter : FileType
 				{
 					dateFormat = ZoomLevel.Value1;
 				}
-				else if (array2[0].Length == 2 && array2[2].Length == 4)
+				else if (array2[0].Length == 2 && array2[1].Length != 3 && array2[2].Length == 4)
 				{
 					dateFormat = ZoomLevel.Value3;
 				}
