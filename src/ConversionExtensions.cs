@@ -5,17 +5,17 @@ using TatukGIS.NDK;
 public static class ConversionExtensions
 {
 	/// <summary>
-	/// Values below 0.0001, including all negatives, ignore decimals and keep about three
+	/// Values whose magnitude is below 0.0001 ignore decimals and keep about three
 	/// significant digits by scaling to the value's magnitude.
 	/// </summary>
 	public static double RoundPrecise(this double value, int decimals)
 	{
-		bool flag = value < 0.0001;
+		bool flag = Math.Abs(value) < 0.0001;
 		double result;
 		if (flag)
 		{
 			double num = 1000.0;
-			bool flag2 = value < 1E-08;
+			bool flag2 = Math.Abs(value) < 1E-08;
 			double num2;
 			if (flag2)
 			{
@@ -28,7 +28,7 @@ public static class ConversionExtensions
 			}
 			else
 			{
-				bool flag3 = value < 1E-07;
+				bool flag3 = Math.Abs(value) < 1E-07;
 				if (flag3)
 				{
 					double num3 = 100000000.0 * num;
@@ -38,7 +38,7 @@ public static class ConversionExtensions
 				}
 				else
 				{
-					bool flag4 = value < 1E-06;
+					bool flag4 = Math.Abs(value) < 1E-06;
 					if (flag4)
 					{
 						double num3 = 10000000.0 * num;
@@ -48,7 +48,7 @@ public static class ConversionExtensions
 					}
 					else
 					{
-						bool flag5 = value < 1E-05;
+						bool flag5 = Math.Abs(value) < 1E-05;
 						if (flag5)
 						{
 							double num3 = 1000000.0 * num;
