@@ -328,6 +328,7 @@ public class CreateTimeSeriesForm : Form
 		if (isRunning && FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("7346"), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
 		{
 			e.Cancel = true;
+			return;
 		}
 		formMain.gclass309_0.IsForecast = false;
 		formMain.gclass309_0.CreateTimeSeriesDialog = null;
@@ -1034,7 +1035,7 @@ public class CreateTimeSeriesForm : Form
 			fileName = null;
 			if (IsIdle())
 			{
-				return true;
+				return false;
 			}
 			try
 			{
