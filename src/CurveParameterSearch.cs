@@ -68,7 +68,7 @@ class CurveParameterSearch
             }
             //Get best values
             Best(errors, out error, out n);
-            // After the first round, a new best is taken only if it beats the previous round;
+            // After the first round, a new best is taken only if it beats the kept score;
             // round 0 takes its best without a comparison.
             if (counter > 0)
             {
@@ -83,7 +83,7 @@ class CurveParameterSearch
                 c = kpars[n];
             }
             //Store
-            obj = error;
+            if (counter == 0 || (mGoodnessOf.showLabels ? error > obj : error < obj)) obj = error;
         }
         return new double[] { a, b, c, obj };
     }
@@ -145,7 +145,7 @@ class CurveParameterSearch
                 b = jpars[n];
             }
             //Store
-            obj = error;
+            if (counter == 0 || (mGoodnessOf.showLabels ? error > obj : error < obj)) obj = error;
         }
         return new double[] { a, 0, b, obj };
     }
