@@ -703,6 +703,7 @@ public class DHGLProperties : MyPopup
     private void AdjustNodeForEpanet()
     {
         chkVolume.Visible = false;
+        chkInclude2D.Visible = false;
         chkDemand.Location = chkVolume.Location;
         chkPressure.Location = chkShowCrossLinks.Location;
         // With designer values this is 153 - 175 = -22. ShiftUp then moves the listed controls 22
