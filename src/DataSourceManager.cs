@@ -183,7 +183,11 @@ internal class DataSourceManager
   internal void SavePages()
   {
     if (this.formMain.ModelBridge.dictionary_3.Count == 0)
+    {
+      if (File.Exists(this.GetDefaultsFilePath()))
+        File.Delete(this.GetDefaultsFilePath());
       return;
+    }
     using (StreamWriter streamWriter = new StreamWriter((Stream) new FileStream(this.GetDefaultsFilePath(), FileMode.Create, FileAccess.Write), AppHelpers.DefaultEncoding()))
     {
       streamWriter.WriteLine("# PCSWMM default data sources file");
