@@ -692,7 +692,7 @@ public class DataTreatment : UserControl
             this.formMain.Graph.UpdateSelectionAnnotation(this.detailGrid, true);
             if (this.detailGrid.HasSingleSelectedRow())
             {
-                int index = this.detailGrid.SelectedRows[0].Index;
+                int index = this.ToSeriesIndex(this.detailGrid.SelectedRows[0].Index);
                 this.formMain.Graph.GetDataSource().SelectRow(index);
                 // While an Up or Down key is held, the grid is repainted each step so the moving
                 // selection stays visible.
