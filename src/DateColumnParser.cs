@@ -349,9 +349,17 @@ internal class DateColumnParser
 				int year = AppHelpers.ToIntOrZero(fields[yearColumn]);
 				int month = AppHelpers.ToIntOrZero(fields[monthColumn]);
 				int day = AppHelpers.ToIntOrZero(fields[dayColumn]);
-				// Year, month and day cells that do not parse become zero, and DateTime then
-				// throws out of this method instead of returning false.
-				timestamp = new DateTime(year, month, day, 0, 0, 0);
+				// Year, month and day cells that do not parse become zero, and the row then
+				// fails with an error message.
+				try
+				{
+					timestamp = new DateTime(year, month, day, 0, 0, 0);
+				}
+				catch (ArgumentOutOfRangeException)
+				{
+					errors.AppendLine(string.Format(rowErrorFormat, rowIndex) + string.Format(valueErrorFormat, fields[yearColumn] + DateSeparator + fields[monthColumn] + DateSeparator + fields[dayColumn], datePatterns[0]));
+					return false;
+				}
 			}
 			if (useRowInterval)
 			{
