@@ -148,7 +148,7 @@ internal class DeriveBase
       }
       // A function with nothing selected gets a default. Above 5 locations only the first is
       // selected, to avoid plotting many series at once. Otherwise all are selected.
-      if (!flag)
+      if (!flag && functionType1.Locations.Count > 0)
       {
         if (functionType1.Locations.Count > 5)
           functionType1.Locations[0].IsSelected = true;
