@@ -313,6 +313,8 @@ public class DownloadTask : IDisposable
     // The file name comes from the destination and content type. If it is null or empty, nothing
     // is saved.
     string responseDiskFileName = GClass164.smethod_0(this.destination, webResponse.ContentType);
+    long responseContentLength = webResponse.ContentLength;
+    string responseContentType = webResponse.ContentType;
     try
     {
       webResponse.GetResponseStream();
@@ -328,13 +330,13 @@ public class DownloadTask : IDisposable
     }
     finally
     {
-      // Closes on success and on failure. Content length and type are read after closing.
+      // Closes on success and on failure. Content length and type are read before closing.
       webResponse.Close();
     }
     DownloadCompletedEventArgs completedArgs = new DownloadCompletedEventArgs(this);
     completedArgs.filePath = responseDiskFileName;
-    completedArgs.contentLength = webResponse.ContentLength;
-    completedArgs.contentType = webResponse.ContentType;
+    completedArgs.contentLength = responseContentLength;
+    completedArgs.contentType = responseContentType;
     // Subclass hook, called before Done.
     this.OnResponseReceived(completedArgs);
     this.PostDone(completedArgs);
@@ -383,7 +385,7 @@ public class DownloadTask : IDisposable
       return;
     using (BufferedStream bufferedStream = new BufferedStream(stream))
     {
-      using (FileStream fileStream = File.OpenWrite(fileName))
+      using (FileStream fileStream = File.Create(fileName))
       {
         byte[] buffer = new byte[8192];
         int count;
