@@ -88,6 +88,11 @@ internal class DpaCell
 			else
 			{
 				int i;
+				if (windowStart >= Timestamps[Timestamps.Count - 1])
+				{
+					Timestamps.Clear();
+					Amounts.Clear();
+				}
 				for (i = 1; i < Timestamps.Count; i++)
 				{
 					if (windowStart == Timestamps[i])
