@@ -227,11 +227,13 @@ internal class DragReorderListView : NListView
 			{
 				return;
 			}
-			Graphics graphics = Graphics.FromHwnd(base.Handle);
-			Pen p = new Pen(NUIManager.Palette.ControlBorder);
-			p.DashStyle = DashStyle.Dash;
 			int left = 2;
-			graphics.DrawLine(p, 2, lineY, base.Width - 2, lineY);
+			using (Graphics graphics = Graphics.FromHwnd(base.Handle))
+			using (Pen p = new Pen(NUIManager.Palette.ControlBorder))
+			{
+				p.DashStyle = DashStyle.Dash;
+				graphics.DrawLine(p, 2, lineY, base.Width - 2, lineY);
+			}
 			// The line is drawn straight onto the window; the previous line's strip is invalidated
 			// once the line moves so old dashes are erased.
 			if (lineDrawn && lastLineRect.Y != lineY - 1)
