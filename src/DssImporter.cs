@@ -313,10 +313,10 @@ public class DssImporter
 			for (int j = 0; j < function.Locations.Count; j++)
 			{
 				TimeSeriesType series = function.Locations[j];
-				if (series.Value != null && series.Value.Length != 0)
+				if (series.Value != null && series.Value.Length > 1)
 				{
-					// The first two times set the step; a series with one value makes Time[1]
-					// throw, which ends the whole collection.
+					// The first two times set the step; a series with fewer than two values is
+					// logged and skipped below.
 					DateTime nextTime = series.Time[1];
 					DateTime prevTime = series.Time[0];
 					TimeSpan timeSpan = nextTime - prevTime;
