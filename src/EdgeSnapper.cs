@@ -111,7 +111,8 @@ internal class EdgeSnapper
         double num2 = Math.Max(start.X, end.X);
         double num3 = Math.Min(start.Y, end.Y);
         double num4 = Math.Max(start.Y, end.Y);
-        return num <= point.X && point.X <= num2 && num3 <= point.Y && point.Y <= num4;
+        double tol = 1E-06;
+        return num - tol <= point.X && point.X <= num2 + tol && num3 - tol <= point.Y && point.Y <= num4 + tol;
     }
 
     private double GetSlope(TGIS_Point start, TGIS_Point end)
