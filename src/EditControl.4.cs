@@ -103,6 +103,11 @@ public partial class EditControl : UserControl
 		}
 		else
 		{
+			if (this.mainForm.Graph.IsTimeRangeSet())
+			{
+				FormMessage.ShowTextWithCaptionAndIcon(GetTimestepCaption().Replace(". ", ". \r\n\r\n"), GetCaptionText(), MessageBoxIcon.Hand);
+				return;
+			}
 			TimeSeriesType subtractSeries = null;
 			if (this.cmbSubtract.SelectedIndex() >= 0 && this.cmbSubtract.SelectedIndex() < this.cmbSubtract.items.method_2())
 			{
@@ -121,10 +126,10 @@ public partial class EditControl : UserControl
             for (int j = 0; j < seriesList.Count; j++)
             {
                 TimeSeriesType timeSeriesType = seriesList[j];
-                // Subtract skips the source series by ID. A warning is shown only when it is the
+                // Subtract skips the source series by reference. A warning is shown only when it is the
                 // only series selected. A skipped series still falls through to mark its file as
                 // changed.
-                if (timeSeriesType.ID != timeSeriesType2.ID)
+                if (timeSeriesType != timeSeriesType2)
                 {
                     if (!timeSeriesType.HasSameTimes(timeSeriesType2))
                     {
@@ -233,7 +238,7 @@ public partial class EditControl : UserControl
 			{
 				TimeSeriesType timeSeriesType3 = seriesList[j];
 				// A series is never combined with itself. Series are compared by reference here,
-				// but by ID in subtract.
+				// as in subtract.
 				if (timeSeriesType3 != timeSeriesType)
 				{
 					// Series with different time steps are first resampled onto a common time
