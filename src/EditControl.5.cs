@@ -294,7 +294,7 @@ public partial class EditControl : UserControl
 			for (int i = 0; i < timeSeriesType_0.NumPoints; i++)
 			{
 				float num = timeSeriesType_0.Value[i];
-				num = num * float_0 - 32f;
+				num = (num - 32f) * float_0;
 				num = StitchUtilities.RoundToSignificant(num);
 				timeSeriesType_0.Value[i] = num;
 			}
