@@ -91,17 +91,17 @@ internal class EpanetReader : BinaryReader
 	}
 
 	/// <summary>
-	/// The count is capped at the array length and then raised to minCount. Strings that fall past
+	/// The count read is the stored count raised to minCount. Strings that fall past
 	/// the array end are read and dropped. For example, with offset 3 and length 30, at most 27 are
 	/// kept.
 	/// </summary>
 	internal void ReadStringArray(int offset, int minCount, ref string[] values)
 	{
-		int num = ReadInteger();
-		num = Math.Min(num, values.Length);
+		int stored = ReadInteger();
+		int num = Math.Min(stored, values.Length);
 		num = Math.Max(num, minCount);
 		state = ReadState.Idle;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < Math.Max(num, stored); i++)
 		{
 			string text = ReadString();
 			int index = i + offset;
