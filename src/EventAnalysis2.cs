@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -1585,9 +1586,14 @@ internal partial class EventAnalysis2
     internal void RecalculateLayer(TGIS_LayerVector layer, List<long> uids)
     {
         // CollectEventsForLayer replaces all three event lists, so Calculate then covers only this
-        // layer's shapes. It returns null for a layer outside the three kinds, and .Count would
-        // then throw.
-        if (this.CollectEventsForLayer(layer, uids).Count == 0)
+        // layer's shapes. It returns null for a layer outside the three kinds, and such a layer is
+        // skipped.
+        List<ShapeEvent> collected = this.CollectEventsForLayer(layer, uids);
+        if (collected == null)
+        {
+            return;
+        }
+        if (collected.Count == 0)
         {
             this.ClearResults(layer, uids);
             return;
@@ -1746,21 +1752,21 @@ internal partial class EventAnalysis2
     private Dictionary<int, string> GetDateLines(DisaggregationEngine.StormEvent stormEvent, int[] lineIndexes)
     {
         // The date is written as MM/dd/yyyy and the time as HH:mm:ss, so an event starting at
-        // 14:30 on 3 July 2015 gives "07/03/2015" and "14:30:00". These use the current culture's
-        // date separator.
+        // 14:30 on 3 July 2015 gives "07/03/2015" and "14:30:00". These use the invariant
+        // culture's separators.
         string format = "MM/dd/yyyy";
         string format2 = "HH:mm:ss";
         Dictionary<int, string> dictionary = new Dictionary<int, string>();
-        string text = stormEvent.StartTime.ToString(format);
-        string text2 = stormEvent.StartTime.ToString(format2);
+        string text = stormEvent.StartTime.ToString(format, CultureInfo.InvariantCulture);
+        string text2 = stormEvent.StartTime.ToString(format2, CultureInfo.InvariantCulture);
         dictionary.Add(lineIndexes[0], FieldCatalog.OptionKeywords[3] + "     " + text);
         dictionary.Add(lineIndexes[1], FieldCatalog.OptionKeywords[4] + "     " + text2);
         dictionary.Add(lineIndexes[2], FieldCatalog.OptionKeywords[5] + "     " + text);
         dictionary.Add(lineIndexes[3], FieldCatalog.OptionKeywords[6] + "     " + text2);
-        text = stormEvent.EndTime.ToString(format);
-        text2 = stormEvent.EndTime.ToString(format2);
+        text = stormEvent.EndTime.ToString(format, CultureInfo.InvariantCulture);
+        text2 = stormEvent.EndTime.ToString(format2, CultureInfo.InvariantCulture);
         dictionary.Add(lineIndexes[4], FieldCatalog.OptionKeywords[7] + "     " + text);
-        dictionary.Add(lineIndexes[5], FieldCatalog.OptionKeywords[7] + "     " + text2);
+        dictionary.Add(lineIndexes[5], FieldCatalog.OptionKeywords[8] + "     " + text2);
         return dictionary;
     }
 
@@ -2389,9 +2395,9 @@ internal partial class EventAnalysis2
                     num2 = j;
                 }
             }
-            // The per-duration detail is kept only during a report run, once the sheets exist.
+            // The per-duration detail is kept only during a report run.
             // Plain recalculations just use the returned value.
-            if (this.owner.eventSheet != null && this.owner.isReporting)
+            if (this.owner.isReporting)
             {
                 // recordIndex is the index of the governing duration in intervals. WriteEventRow
                 // later turns it back into minutes.
