@@ -36,6 +36,8 @@ internal class EventsFile
 				{
 					streamWriter.WriteLine("Group ="+(groupString));
 				}
+				streamWriter.WriteLine("TreatmentType ="+(stormEvent.Treatment.ToString()));
+				streamWriter.WriteLine("DataType ="+(stormEvent.DataKind.ToString()));
 				streamWriter.WriteLine(string.Empty);
 				num++;
 			}
