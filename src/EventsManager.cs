@@ -2515,7 +2515,7 @@ public partial class EventsManager : UserControl
 				TimeSeriesType timeSeriesType = functionType.Locations[i];
 				if (timeSeriesType.Time != null && timeSeriesType.Time.Length >= 1)
 				{
-					if (i == 0)
+					if (!result)
 					{
 						startDate = timeSeriesType.Time[0];
 						endDate = timeSeriesType.Time[timeSeriesType.Time.Length - 1];
@@ -3194,7 +3194,7 @@ public partial class EventsManager : UserControl
 		try
 		{
 			suppressSelection = true;
-			Dictionary<string, int> groupCounts = new Dictionary<string, int>();
+			Dictionary<string, int> groupCounts = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			Dictionary<string, SeriesStyle> previousGroups;
 			previousGroups = EventGroups;
 			EventGroups = new Dictionary<string, SeriesStyle>(StringComparer.InvariantCultureIgnoreCase);
