@@ -25,6 +25,7 @@ internal class ExponentialInfiltration : InfiltrationModel
 	protected override int ValidateResult(double[] values)
 	{
 		accumulatedRain = 0.0;
+		previousRunoff = 0.0;
 		if (context != null)
 		{
 			if (!context.CheckCurveNumber())
