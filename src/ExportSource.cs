@@ -118,6 +118,7 @@ public class ExportSource
             }
             catch (Exception)
             {
+                return false;
             }
         }
         return true;
@@ -168,7 +169,7 @@ public class ExportSource
         {
             using (Stream stream = ftpWebResponse.GetResponseStream())
             {
-                using (FileStream fileStream = fileInfo.OpenWrite())
+                using (FileStream fileStream = fileInfo.Open(FileMode.Create, FileAccess.Write))
                 {
                     try
                     {
