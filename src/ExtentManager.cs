@@ -827,6 +827,7 @@ public class ExtentManager : MyPopup
 				while (thumbnailWorker.IsBusy)
 				{
 					Thread.Sleep(100);
+					Application.DoEvents();
 					num2++;
 					if (num2 >= 20)
 					{
