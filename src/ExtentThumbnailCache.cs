@@ -195,7 +195,14 @@ internal class ExtentThumbnailCache : ThumbnailCache
         ExtentThumbnailCache @class = new ExtentThumbnailCache();
         if (!File.Exists(@class.GetXmlPath()) && File.Exists(ExtentThumbnailCache.DatabasePath()))
         {
-            @class.ImportExtentsFromDatabase();
+            try
+            {
+                @class.ImportExtentsFromDatabase();
+            }
+            catch (Exception)
+            {
+                return;
+            }
             @class.Save();
         }
     }
@@ -225,7 +232,7 @@ internal class ExtentThumbnailCache : ThumbnailCache
                     extent.XMin = oleDbDataReader.GetDouble(3);
                     extent.YMin = oleDbDataReader.GetDouble(4);
                     // Throws for a null or non-integer value, which ends the import at that row;
-                    // rows read before it are still saved.
+                    // nothing is saved and the import runs again next time.
                     int epsg = (int)oleDbDataReader[ExtentThumbnailCache.EpsgColumn];
                     ExtentThumbnail item = new ExtentThumbnail(extent, epsg, this);
                     item.ThumbName = oleDbDataReader.GetString(0);
@@ -240,6 +247,7 @@ internal class ExtentThumbnailCache : ThumbnailCache
         catch (Exception ex)
         {
             Console.Write(ex.ToString());
+            throw;
         }
         finally
         {
@@ -262,8 +270,11 @@ internal class ExtentThumbnailCache : ThumbnailCache
                 using (MemoryStream memoryStream = new MemoryStream((byte[])obj))
                 {
                     // GDI+ expects the stream to stay open for the life of an image made from it,
-                    // and this stream is disposed at once.
-                    result = Image.FromStream(memoryStream);
+                    // so the image is copied into a bitmap that does not depend on the stream.
+                    using (Image streamImage = Image.FromStream(memoryStream))
+                    {
+                        result = new Bitmap(streamImage);
+                    }
                 }
             }
         }
