@@ -31,12 +31,12 @@ public class ExternalLayerParser
   {
     try
     {
-      // Empty fields are dropped, so an empty name or caption moves every later field up one
+      // Empty fields are kept, so an empty name or caption leaves every later field in its
       // place. A null key throws here and is caught below.
       string[] strArray = key.Split(new string[1]
       {
         ExternalLayerParser.Separator
-      }, StringSplitOptions.RemoveEmptyEntries);
+      }, StringSplitOptions.None);
       // With fewer than three fields the instance is left unchanged.
       if (strArray.Length < 3)
         return false;
