@@ -117,7 +117,7 @@ public class FavoriteEditor : MyPopup
 			Label label = lblGroup;
 			bool flag = (cboGroup.Visible = false);
 			label.Visible = flag;
-			if (!chkShare.Visible)
+			if (!chkShare.Visible && !(host.GetMode() == ButtonStyle.profile && favoriteList.Count == 1))
 			{
 				top = cboName.Bounds.Bottom + 2;
 			}
@@ -345,7 +345,7 @@ public class FavoriteEditor : MyPopup
 				for (int i = 0; i < favorites.Count; i++)
 				{
 					favorites[i].Group.method_4(text);
-					if (favorites[i].IsShared != chkShare.Checked)
+					if (chkShare.CheckState != CheckState.Indeterminate && favorites[i].IsShared != chkShare.Checked)
 					{
 						favorites[i].IsShared = chkShare.Checked;
 						list.Add(favorites[i]);
