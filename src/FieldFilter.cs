@@ -252,20 +252,20 @@ internal class FieldFilter : FieldBase
 			clause.Operator = StatusKind.Option6;
 			num = 5;
 		}
-		else if (condition[num] == '=')
+		else if (condition.Length > 0 && condition[num] == '=')
 		{
 			clause.Operator = StatusKind.Option0;
 			num++;
 		}
-		else if (condition[num] == '<')
+		else if (condition.Length > 0 && condition[num] == '<')
 		{
 			num++;
-			if (condition[num] == '=')
+			if (num < condition.Length && condition[num] == '=')
 			{
 				clause.Operator = StatusKind.Option5;
 				num++;
 			}
-			else if (condition[num] == '>')
+			else if (num < condition.Length && condition[num] == '>')
 			{
 				clause.Operator = StatusKind.Option1;
 				num++;
@@ -275,10 +275,10 @@ internal class FieldFilter : FieldBase
 				clause.Operator = StatusKind.Option4;
 			}
 		}
-		else if (condition[num] == '>')
+		else if (condition.Length > 0 && condition[num] == '>')
 		{
 			num++;
-			if (condition[num] == '=')
+			if (num < condition.Length && condition[num] == '=')
 			{
 				clause.Operator = StatusKind.Option3;
 				num++;
