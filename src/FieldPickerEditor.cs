@@ -12,12 +12,17 @@ internal class FieldPickerEditor : System.Drawing.Design.UITypeEditor
 
 
     /// <summary>
-    /// Always opens the picker and returns its result, which is null on cancel. Any failure while
+    /// Always opens the picker and returns its result, or the original value on cancel. Any failure while
     /// writing back to the descriptor is ignored.
     /// </summary>
     public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, System.IServiceProvider provider, object value)
     {
-        value = ShowFieldPicker();
+        object picked = ShowFieldPicker();
+        if (picked == null)
+        {
+            return value;
+        }
+        value = picked;
         try
         {
             CustomProperty.LayerFieldDescriptor descriptor = context.PropertyDescriptor as CustomProperty.LayerFieldDescriptor;
