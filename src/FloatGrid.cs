@@ -526,6 +526,10 @@ internal class FloatGrid : RasterGeometry
 		for (int i = 0; i < points.Count; i++)
 		{
 			distance = TGIS_Utils.GisPoint2Point(point, points[i]);
+			if (distance == 0.0)
+			{
+				return values[i];
+			}
             // Inverse Distance Weighting
 			double weight = 1.0 / (distance * distance);
 			weightSum += weight;
@@ -593,14 +597,14 @@ internal class FloatGrid : RasterGeometry
 			{
 				// Rows are formatted in parallel but written in order afterwards. The "R" format
 				// keeps enough digits for each float to read back exactly.
-				rows[row] = string.Join(" ", System.Linq.Enumerable.Select(cells[row], (float value) => value.ToString("R")));
+				rows[row] = string.Join(" ", System.Linq.Enumerable.Select(cells[row], (float value) => value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)));
 			});
 			stringBuilder.AppendLine(string.Format("NCOLS        {0}", Columns()));
 			stringBuilder.AppendLine(string.Format("NROWS        {0}", Rows()));
-			stringBuilder.AppendLine(string.Format("XLLCORNER    " + Extent().XMin.ToString("R")));
-			stringBuilder.AppendLine(string.Format("YLLCORNER    " + Extent().YMin.ToString("R")));
-			stringBuilder.AppendLine(string.Format("CELLSIZE     " + CellWidth().ToString("R")));
-			stringBuilder.AppendLine("NODATA_VALUE " + NoDataValue().ToString("R"));
+			stringBuilder.AppendLine("XLLCORNER    " + Extent().XMin.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+			stringBuilder.AppendLine("YLLCORNER    " + Extent().YMin.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+			stringBuilder.AppendLine("CELLSIZE     " + CellWidth().ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+			stringBuilder.AppendLine("NODATA_VALUE " + NoDataValue().ToString("R", System.Globalization.CultureInfo.InvariantCulture));
             
             // Write the header
 			System.IO.File.WriteAllText(path, stringBuilder.ToString());
@@ -663,10 +667,10 @@ internal class FloatGrid : RasterGeometry
 		{
 			sb.AppendLine(string.Format("NCOLS        {0}", Columns()));
 			sb.AppendLine(string.Format("NROWS        {0}", Rows()));
-			sb.AppendLine(string.Format("XLLCORNER    " + Extent().XMin.ToString("R")));
-			sb.AppendLine(string.Format("YLLCORNER    " + Extent().YMin.ToString("R")));
-			sb.AppendLine(string.Format("CELLSIZE     " + CellWidth().ToString("R")));
-			sb.AppendLine("NODATA_VALUE " + NoDataValue().ToString("R"));
+			sb.AppendLine("XLLCORNER    " + Extent().XMin.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+			sb.AppendLine("YLLCORNER    " + Extent().YMin.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+			sb.AppendLine("CELLSIZE     " + CellWidth().ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+			sb.AppendLine("NODATA_VALUE " + NoDataValue().ToString("R", System.Globalization.CultureInfo.InvariantCulture));
 			// BinaryWriter writes floats little-endian, which matches this byte-order header.
 			sb.AppendLine("BYTEORDER LSBFIRST");
             // Write out all the text that has been collected above
@@ -860,6 +864,7 @@ internal class FloatGrid : RasterGeometry
 			System.Threading.Thread.Sleep(200);
 		}
 		formMain.CloseBar();
+		task.Wait();
 		return regions;
 	}
 
