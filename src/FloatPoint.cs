@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.ComponentModel;
 using System;
+using System.Globalization;
 
 [TypeConverter(typeof (FloatPointConverter))]
 public struct FloatPoint
@@ -43,12 +44,11 @@ public struct FloatPoint
         try
         {
             string[] strArray = text.Split(chArray);
-            // A culture that writes decimals with a comma yields more than two parts here, so the
-            // point stays (0,0).
+            // Both parts are read in the invariant culture that ToPlainString writes.
             if (strArray.Length != 2)
                 return;
-            this.x = Convert.ToSingle(strArray[0]);
-            this.y = Convert.ToSingle(strArray[1]);
+            this.x = Convert.ToSingle(strArray[0], CultureInfo.InvariantCulture);
+            this.y = Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture);
         }
         catch
         {
@@ -63,7 +63,7 @@ public struct FloatPoint
 
     public string ToPlainString()
     {
-        return $"{this.x},{this.y}";
+        return string.Format(CultureInfo.InvariantCulture, "{0},{1}", this.x, this.y);
     }
 
     [NotifyParentProperty(true)]

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System;
+using System.Globalization;
 
 [TypeConverter(typeof (FloatSizeConverter))]
 public struct FloatSize
@@ -24,12 +25,11 @@ public struct FloatSize
         try
         {
             string[] strArray = text.Split(chArray);
-            // As with FloatPoint, a comma decimal separator splits into more than two parts and
-            // keeps the default.
+            // Both parts are read in the invariant culture that ToPlainString writes.
             if (strArray.Length != 2)
                 return;
-            this.width = Convert.ToSingle(strArray[0]);
-            this.height = Convert.ToSingle(strArray[1]);
+            this.width = Convert.ToSingle(strArray[0], CultureInfo.InvariantCulture);
+            this.height = Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture);
         }
         catch
         {
@@ -44,7 +44,7 @@ public struct FloatSize
 
     public string ToPlainString()
     {
-        return $"{this.width},{this.height}";
+        return string.Format(CultureInfo.InvariantCulture, "{0},{1}", this.width, this.height);
     }
 
     [PropertyFilter(true)]
