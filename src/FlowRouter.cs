@@ -792,10 +792,10 @@ internal class FlowRouter
 				continue;
 			}
 			// The towards-lower step is doubled so it outweighs the away-from-higher term. The
-			// result is the flat maximum plus the current value plus 2×step.
+			// result is the flat maximum minus the current value plus 2×step.
 			visited.SetValue(x, y, 2 * step);
 			float current = gradient.GetValue(x, y);
-			gradient.SetValue(x, y, (float)maxima[(int)labels.GetValue(x, y)] + current + (float)(2 * step));
+			gradient.SetValue(x, y, (float)maxima[(int)labels.GetValue(x, y)] - current + (float)(2 * step));
 			for (int i = 1; i <= 8; i++)
 			{
 				int neighbourX = x + RasterStrip.DeltaX[i];
@@ -921,7 +921,7 @@ internal class FlowRouter
 		internal int ProcessIndex(int index, System.Threading.Tasks.ParallelLoopState state, int localResult)
 		{
 			System.Drawing.Point point = Cells[index];
-			localResult = Owner.MarkUnresolved(point, Source, Target, Output, Iteration);
+			localResult += Owner.MarkUnresolved(point, Source, Target, Output, Iteration);
 			return localResult;
 		}
 
