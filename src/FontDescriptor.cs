@@ -30,9 +30,9 @@ internal class FontDescriptor
         PointSize = gisFont.Size;
         Style = gisFont.Style;
         Color = gisFont.Color;
-        // Overwrites the size that PointSize just converted, so the stored size is the raw value
+        // Stores the size as the negative pixel height, the same value PointSize just converted
         // from the GIS font.
-        size = gisFont.Size;
+        size = -__Global.MulDiv(gisFont.Size, dpi, 72);
     }
 
     public string Name
