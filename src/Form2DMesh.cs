@@ -150,7 +150,7 @@ public class Form2DMesh : HelpAwareForm
 		}
 		// A restored index can be -1 if nothing was selected when the dialog last closed. Clamp it
 		// to the nodes-layer entry so the combo always has a selection.
-		if (pointsLayerIndex < 0)
+		if (pointsLayerIndex < 0 || pointsLayerIndex >= cmbPoints.items.Count)
 		{
 			pointsLayerIndex = 0;
 		}
