@@ -68,9 +68,12 @@ public class FormAddAccumulationLayer : Form
                 cmbTarget.Items.Add(((TGIS_Layer)(formMain.tgis_ViewerWnd_0.Items[i] as TGIS_LayerVector)).Name);
             }
         }
-        // This throws when no layer meets the filter, because index 0 doesn't exist in an empty
-        // list.
-        cmbTarget.SelectedIndex = 0;
+        // The first entry is selected only when some layer meets the filter, because index 0
+        // doesn't exist in an empty list.
+        if (cmbTarget.Items.Count > 0)
+        {
+            cmbTarget.SelectedIndex = 0;
+        }
     }
 
     private void btnAdd_Click(object sender, EventArgs e)
