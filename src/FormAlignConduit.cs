@@ -1135,6 +1135,7 @@ public class FormAlignConduit : HelpAwareForm
 
         Queue<TLink> theDStreamLinkList = new Queue<TLink>();
         Queue<TLink> theUStreamLinkList = new Queue<TLink>();
+        HashSet<Tuple<TLink, TLink>> visitedPairs = new HashSet<Tuple<TLink, TLink>>();
 
         theUStreamLinkList.Clear();
         tmpLink = thisLink;
@@ -1165,6 +1166,10 @@ public class FormAlignConduit : HelpAwareForm
         {
             tmpLink = theUStreamLinkList.Dequeue();
             theDLink = theDStreamLinkList.Dequeue();
+            if (!visitedPairs.Add(Tuple.Create(tmpLink, theDLink)))
+            {
+                continue;
+            }
             // Only pairs where both links are ObjType 8 are aligned, but the walk continues
             // through other link types so conduits further upstream are still reached.
             if (tmpLink.ObjType == 8 && theDLink.ObjType == 8)
