@@ -144,7 +144,7 @@ public class FormAutoGroup : HelpAwareForm
 		if (FormAutoGroup.timeArray.Year < 1000)
 		{
 			DateTime now = DateTime.Now;
-			FormAutoGroup.timeArray = new DateTime(now.Year - 1, now.Month, now.Day);
+			FormAutoGroup.timeArray = new DateTime(now.Year, now.Month, now.Day).AddYears(-1);
 			FormAutoGroup.savedEndDate = new DateTime(now.Year, now.Month, now.Day);
 		}
 		this.datStart.Value = FormAutoGroup.timeArray;
