@@ -294,18 +294,19 @@ public class FormAverageTransects : HelpAwareForm
 		try
 		{
 			TTransect transect = new TTransect();
-			if (!BuildAverageTransect(profiles, transect, txtName.Text.Trim()))
+			List<TransectProfile> source = initial ? profiles : profiles.GetRange(1, profiles.Count - 1);
+			if (!BuildAverageTransect(source, transect, txtName.Text.Trim()))
 			{
 				return;
 			}
-			TransectProfile first = profiles[0];
+			TransectProfile first = source[0];
 			// The right bank is added before the left because the left bank inserts at the front
 			// and the right bank appends; both need the bed already in Xdata.
-			if (first.HasRightBank && !AverageRightBanks(profiles, transect, chkShortestBank.Checked))
+			if (first.HasRightBank && !AverageRightBanks(source, transect, chkShortestBank.Checked))
 			{
 				return;
 			}
-			if (first.HasLeftBank && !AverageLeftBanks(profiles, transect, chkShortestBank.Checked))
+			if (first.HasLeftBank && !AverageLeftBanks(source, transect, chkShortestBank.Checked))
 			{
 				return;
 			}
