@@ -263,8 +263,8 @@ public class FormBatchRun : Form
 		this.log = new StringBuilder();
 		// Saved here so the range can be restored at the end, even when the loop stops early on
 		// cancel.
-		DateTime savedStart = this.formMain.gclass309_0.StartDate;
-		DateTime savedEnd = this.formMain.gclass309_0.EndDate;
+		DateTime savedStart = this.batchStartDate = this.formMain.gclass309_0.StartDate;
+		DateTime savedEnd = this.batchEndDate = this.formMain.gclass309_0.EndDate;
 		for (int i = 0; i < this.lstEvents.Items.Count; i++)
 		{
 			if (this.lstEvents.Items[i].Checked)
@@ -424,6 +424,15 @@ public class FormBatchRun : Form
 		this.pnlMain.Enabled = true;
 		this.btnClose.Enabled = true;
 		this.btnRun.Text = Localizer2.GetLocalizedString("7300");
+		if (e.Error != null)
+		{
+			this.formMain.gclass309_0.StartDate = this.batchStartDate;
+			this.formMain.gclass309_0.EndDate = this.batchEndDate;
+			this.formMain.ProjectCtrl.method_63(this.formMain.gclass309_0.LoadTable(), true);
+			this.lblStatus.Text = "";
+			FormMessage.ShowTextWithIcon(e.Error.Message, MessageBoxIcon.Hand);
+			return;
+		}
 		// The controls are enabled again on both paths. Only the status text shows whether the run
 		// was cancelled.
 		if (this.cancelRequested)
@@ -901,6 +910,10 @@ public class FormBatchRun : Form
 	private StringBuilder log;
 
 	private bool cancelRequested;
+
+	private DateTime batchStartDate;
+
+	private DateTime batchEndDate;
 
 	private IContainer components;
 
