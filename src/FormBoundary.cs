@@ -173,6 +173,7 @@ public class FormBoundary : HelpAwareForm
 		}
 		catch (Exception ex)
 		{
+			Enabled = true;
 			AppHelpers.ShowErrorDialog(ex, null);
 		}
 	}
