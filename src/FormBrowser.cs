@@ -340,7 +340,7 @@ public class FormBrowser : Form
 			{
 				try
 				{
-					webView.ExecuteScriptAsync("rememberLastSection");
+					webView.ExecuteScriptAsync("rememberLastSection()");
 				}
 				catch
 				{
