@@ -368,6 +368,7 @@ public class FormBuffer: HelpAwareForm
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("9123"), MessageBoxIcon.Hand);
             }
+            this.RemovePreviewLayer();
             return false;
         }
 
