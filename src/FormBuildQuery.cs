@@ -5,6 +5,7 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Runtime;
+using System.Text.RegularExpressions;
 using TatukGIS.NDK;
 using System.Windows.Forms;
 using Nevron.UI.WinForm.Controls;
@@ -789,7 +790,7 @@ public class FormBuildQuery : HelpAwareForm
                     return;
                 }
                 string text = this.lstQuery.Items[this.lstQuery.SelectedIndex].Text.Trim();
-                this.btnNOT.Checked = (text.IndexOf(FormBuildQuery.NotSeparator) >= 0 || text.StartsWith(FormBuildQuery.NotKeyword));
+                this.btnNOT.Checked = (text.IndexOf(FormBuildQuery.NotSeparator) >= 0 || text.StartsWith(FormBuildQuery.NotKeyword + " "));
                 this.btnAND.Checked = text.StartsWith(FormBuildQuery.AndKeyword);
                 this.btnOR.Checked = text.StartsWith(FormBuildQuery.OrKeyword);
                 QueryCondition condition = (QueryCondition)this.lstQuery.Items[this.lstQuery.SelectedIndex].Tag;
@@ -1314,12 +1315,12 @@ public class FormBuildQuery : HelpAwareForm
         result = null;
         // The AND or OR prefix is removed before the operator search, so its letters are not part
         // of the attribute.
-        if (conditionText.StartsWith(FormBuildQuery.AndKeyword))
+        if (Regex.IsMatch(conditionText, "^" + FormBuildQuery.AndKeyword + @"\b"))
         {
             conditionText = conditionText.Substring(FormBuildQuery.AndKeyword.Length).Trim();
             flags.method_1(true);
         }
-        if (conditionText.StartsWith(FormBuildQuery.OrKeyword))
+        if (Regex.IsMatch(conditionText, "^" + FormBuildQuery.OrKeyword + @"\b"))
         {
             conditionText = conditionText.Substring(FormBuildQuery.OrKeyword.Length).Trim();
             flags.method_3(true);
@@ -1359,10 +1360,10 @@ public class FormBuildQuery : HelpAwareForm
         // Example: "[Depth] >= 2" gives "[Depth]" here. The brackets are removed just below,
         // leaving "Depth", and the value becomes "2".
         attribute = conditionText.Substring(0, array2[num2]).Trim();
-        // Every occurrence of NOT in the attribute text is removed, not only a leading one.
-        if (attribute.IndexOf(FormBuildQuery.NotKeyword) >= 0)
+        // Every whole-word occurrence of NOT in the attribute text is removed, not only a leading one.
+        if (Regex.IsMatch(attribute, @"\b" + FormBuildQuery.NotKeyword + @"\b"))
         {
-            attribute = attribute.Replace(FormBuildQuery.NotKeyword, string.Empty).Trim();
+            attribute = Regex.Replace(attribute, @"\b" + FormBuildQuery.NotKeyword + @"\b", string.Empty).Trim();
             flags.method_5(true);
         }
         if (attribute.StartsWith("("))
