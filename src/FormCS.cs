@@ -1231,15 +1231,18 @@ public class FormCS : HelpAwareForm
       // file is left as is.
       if ( !this.PromptForName( out newName, text ) || AppHelpers.EqualsIgnoreCaseTrimmed( newName, text ) )
         return;
-      ( ( TGIS_CSAbstract ) selectedItem.Tag ).DescriptionEx = newName;
       string str1 = this.projectionsFolder + text + ".wkt";
       string str2 = this.projectionsFolder + newName + ".wkt";
       // Deletes any file already at the target name before moving, because File.Move throws when
       // the target exists. The name check in PromptForName only looks at listed entries, so an
       // unlisted file with that name is overwritten.
-      if ( File.Exists( str2 ) )
-        File.Delete( str2 );
-      File.Move( str1, str2 );
+      if ( File.Exists( str1 ) )
+      {
+        if ( File.Exists( str2 ) )
+          File.Delete( str2 );
+        File.Move( str1, str2 );
+      }
+      ( ( TGIS_CSAbstract ) selectedItem.Tag ).DescriptionEx = newName;
       selectedItem.Text = newName;
       this.lstRecent.Update();
       this.lstRecent.Refresh();
