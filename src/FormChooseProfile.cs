@@ -200,6 +200,10 @@ public class FormChooseProfile : HelpAwareForm
 
     private void cmbNode_SelectedIndexChanged(object sender, EventArgs e)
     {
+        if (isLoading)
+        {
+            return;
+        }
         string text = "";
         string text2 = txtList.Text;
         int selectionStart = txtList.SelectionStart;
@@ -234,7 +238,7 @@ public class FormChooseProfile : HelpAwareForm
     private void cmbLink_SelectedIndexChanged(object sender, EventArgs e)
     {
         // Skips the insert while the lists are being filled, because setting SelectedIndex = 0 in
-        // FillLinks raises this event. cmbNode_SelectedIndexChanged has no such check.
+        // FillLinks raises this event. cmbNode_SelectedIndexChanged has the same check.
         if (isLoading)
         {
             return;
