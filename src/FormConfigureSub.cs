@@ -122,6 +122,7 @@ public class FormConfigureSub : Form
 		btnBrowseSQL.Click += btnBrowseSQL_Click;
 		btnOpenSQL.Click += btnOpenSQL_Click;
 		txtRealtimeDB.TextChanged += txtRealtimeDB_TextChanged;
+		txtSQL.TextChanged += txtRealtimeDB_TextChanged;
 	}
 
 	private void optSQLfile_CheckedChanged(object sender, EventArgs e)
