@@ -131,11 +131,17 @@ public class FormControl : HelpAwareForm
 			}
 			else if (e.KeyCode == Keys.C && controlPressed)
 			{
-				copyCommand_Click(copyCommand, null);
+				if (!((Control)(object)ruleEditor).Focused)
+				{
+					copyCommand_Click(copyCommand, null);
+				}
 			}
 			else if (e.KeyCode == Keys.V && controlPressed)
 			{
-				pasteCommand_Click(pasteCommand, null);
+				if (!((Control)(object)ruleEditor).Focused)
+				{
+					pasteCommand_Click(pasteCommand, null);
+				}
 			}
 			else if (e.KeyCode == Keys.A && controlPressed)
 			{
@@ -896,6 +902,10 @@ public class FormControl : HelpAwareForm
 		List<KeywordItem> list = new List<KeywordItem>();
 		PadOperators();
 		PremiseRule.ParseRules(AppContext.MainForm.GetActiveProject(), ((Control)(object)ruleEditor).Text, list, null, true, out bool hasErrors, null);
+		if (hasErrors)
+		{
+			return;
+		}
 		if (list.Count == 0)
 		{
 			RemoveRules(GetListedRules());
@@ -999,7 +1009,7 @@ public class FormControl : HelpAwareForm
 				}
 				parsed[i].RemoveFrom(rules);
 			}
-			rules.Add(parsed[i]);
+			InsertRule(rules, parsed[i]);
 			rulesChanged = true;
 		}
 		RemoveRules(listed);
