@@ -336,9 +336,12 @@ public class FormCopy : MyPopup
 					NativeMethods.EmptyClipboard();
 					// Format 8 is the standard CF_DIB clipboard format, which keeps the edited
 					// resolution fields that Clipboard.SetImage would not carry.
-					NativeMethods.SetClipboardData(8u, intPtr);
+					bool flag = NativeMethods.SetClipboardData(8u, intPtr) != IntPtr.Zero;
 					NativeMethods.CloseClipboard();
-					System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
+					if (!flag)
+					{
+						System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
+					}
 					// Success is judged by whether the clipboard reports an image afterwards, not
 					// by the native return values.
 					result = Clipboard.ContainsImage();

@@ -453,6 +453,8 @@ internal static class NativeMethods
 		Array.Copy(BitConverter.GetBytes(file.Length), 0, file, 2, 4);
 		Array.Copy(BitConverter.GetBytes(14 + headerSize + tableSize), 0, file, 10, 4);
 		Marshal.Copy(hMem, file, 14, dibSize);
+		// As on Windows, the clipboard owns the block once it is set, so it is freed here.
+		Marshal.FreeHGlobal(hMem);
 		using (MemoryStream stream = new MemoryStream(file))
 		using (Image image = Image.FromStream(stream))
 		{
