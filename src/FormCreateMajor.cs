@@ -1182,7 +1182,7 @@ public class FormCreateMajor : HelpAwareForm
             {
                 string s = Math.Round(AppHelpers.ParseDoubleOrZero(formMain.GetProject().FindNodeById(l.Node1).Data[7]), 3).ToString() ?? "";
                 sq.SetField("InOffset", s);
-                l.Data[5] = s;
+                l.Data[7] = s;
             }
         }
         ShapeExtensions.ApplyAutoExpressions(sq);
