@@ -779,6 +779,7 @@ public class FormCreateTS : HelpAwareForm
 							{
 								FormCreateTS.settings.BiasMode = this.cmbBias.SelectedIndex;
 								FormCreateTS.settings.DataLoaded = false;
+								FormCreateTS.settings.BiasApplied = false;
 								if (this.cmbBias.SelectedIndex > 0 && this.cmbBias.Enabled)
 								{
 									if (string.IsNullOrEmpty(this.txtDefBias.Text))
