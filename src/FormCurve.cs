@@ -1137,6 +1137,8 @@ public class FormCurve : HelpAwareForm
 		catch (Exception ex)
 		{
 			Console.Write(ex.ToString());
+			ResetGridRows(0);
+			grid.Tag = null;
 		}
 	}
 
@@ -2383,6 +2385,17 @@ public class FormCurve : HelpAwareForm
 						{
 							break;
 						}
+						array[index] = -99999f;
+						array2[index] = -99999f;
+						index++;
+					}
+				}
+				else
+				{
+					// Shorter curves are padded with the null value so each subset keeps its own
+					// slots.
+					while (index < (j + 1) * num)
+					{
 						array[index] = -99999f;
 						array2[index] = -99999f;
 						index++;
