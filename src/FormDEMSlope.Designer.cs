@@ -783,7 +783,7 @@ public class FormDEMSlope : HelpAwareForm
                     builder.AppendLine(string.Format(Localizer2.GetLocalizedString("2658"), entityId));
                 }
             }
-            else
+            else if ((this.flowPathLayer == null) || (this.grid.Items[index].SubItems[ColumnNotes].Text.Length == 0))
             {
                 shape = shape.MakeEditable();
                 this.formMain.SetShapeAttribute(shape, fieldName, value, true, list, false);
