@@ -276,10 +276,9 @@ public class FormDatabase : Form
 		}
 	}
 	/// <summary>
-	/// The string is split on ';' and then each piece on '='. Only pieces with exactly one '='
-	/// become rows. Empty pieces from a trailing ';' are dropped, and so are values that themselves
-	/// contain '=', such as the mscop Data Source templates, so those pairs are lost in the fields
-	/// view. Existing rows are always cleared first.
+	/// The string is split on ';' and then each piece at its first '='. Only pieces containing an
+	/// '=' become rows, and a value may itself contain '=', such as the mscop Data Source templates.
+	/// Empty pieces from a trailing ';' are dropped. Existing rows are always cleared first.
 	/// </summary>
 	private void ParseConnectionString(string velocityUnits)
 	{
@@ -295,7 +294,7 @@ public class FormDatabase : Form
 		grid.Rows.Clear();
 		for (int i = 0; i < array.Length; i++)
 		{
-			string[] array2 = array[i].Split(separator);
+			string[] array2 = array[i].Split(separator, 2);
 			if (array2.Length == 2)
 			{
 				grid.Rows.Add(array2);
