@@ -219,6 +219,18 @@ public partial class FormDateFormat
 			{
 				((Control)ThirdPatternBox).Focus();
 			}
+			else if (Array.IndexOf(patternCodes, ((Control)FirstPatternBox).Text) < 0)
+			{
+				((Control)FirstPatternBox).Focus();
+			}
+			else if (Array.IndexOf(patternCodes, ((Control)SecondPatternBox).Text) < 0)
+			{
+				((Control)SecondPatternBox).Focus();
+			}
+			else if (Array.IndexOf(patternCodes, ((Control)ThirdPatternBox).Text) < 0)
+			{
+				((Control)ThirdPatternBox).Focus();
+			}
 			else
 			{
 				// Re-read from the list so the value returned always matches the visible
