@@ -534,6 +534,8 @@ public class FormDatePicker : System.Windows.Forms.Form
                     graphics.DrawLine(pen, e.X, 2, e.X, bottom);
                     graphics.DrawLine(pen, e.X, bottom, x, bottom);
                     graphics.DrawLine(pen, x, bottom, x, 2);
+                    pen.Dispose();
+                    graphics.Dispose();
                     picArea.Refresh();
                     // Only a real move counts as a drag. A plain click leaves the dates untouched
                     // on mouse up.
@@ -644,8 +646,13 @@ public class FormDatePicker : System.Windows.Forms.Form
         System.Drawing.Pen pen = new System.Drawing.Pen(Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlBorder);
         // A new bitmap is made on every redraw, so drag previews always start from a clean
         // timeline.
+        System.Drawing.Image oldImage = picArea.BackgroundImage;
         System.Drawing.Image image = new System.Drawing.Bitmap(picArea.Width, picArea.Height);
         picArea.BackgroundImage = image;
+        if (oldImage != null)
+        {
+            oldImage.Dispose();
+        }
         System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(image);
         graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
         graphics.DrawRectangle(pen, 1, 1, image.Width - 2, barHeight);
@@ -695,6 +702,8 @@ public class FormDatePicker : System.Windows.Forms.Form
         }
         font.Dispose();
         solidBrush.Dispose();
+        pen.Dispose();
+        graphics.Dispose();
     }
 
     private void DrawSelection()
@@ -739,6 +748,8 @@ public class FormDatePicker : System.Windows.Forms.Form
         graphics.DrawLine(pen, endX, top, endX, bottom);
         graphics.DrawLine(pen, startX, bottom, endX, bottom);
         graphics.DrawLine(pen, startX, top, startX, bottom);
+        pen.Dispose();
+        graphics.Dispose();
         picArea.Refresh();
     }
 
