@@ -97,6 +97,7 @@ public class FormDebug : System.Windows.Forms.Form
         catch (Exception exception)
         {
             System.Console.Write(exception.Message);
+            MessageBox.Show(exception.Message);
         }
     }
 
@@ -188,7 +189,6 @@ public class FormDebug : System.Windows.Forms.Form
             else
                 x = (100.0 - x) * 0.49 / 99.0 + 0.5;
             Point point = new Point(e.X, e.Y );
-            point = GIS.PointToClient(point);
             GIS.ZoomBy(x, point.X, point.Y);
         }
         catch (Exception ex)
