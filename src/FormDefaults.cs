@@ -344,7 +344,7 @@ public class FormDefaults : HelpAwareForm
 		// to the shared AppContext values. The grid rules are then reapplied for that shape.
 		if (e.method_0().method_18() == shapeLabel)
 		{
-			tabValues[2][5] = AppContext.string_6;
+			AppContext.string_6 = tabValues[2][5];
 			tabValues[2][6] = AppContext.string_2;
 			tabValues[2][7] = AppContext.string_3;
 			tabValues[2][8] = AppContext.string_4;
