@@ -1665,7 +1665,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 					scsStorm.method_5(6);
 				} else if (cmbSCSInterval.SelectedIndex == 1) {
 					scsStorm.method_5(15);
-				} else if (cmbSCSInterval.SelectedIndex == 2) {
+				} else if (cmbSCSInterval.SelectedIndex == 2 || cmbSCSDuration.SelectedIndex == 4) {
 					scsStorm.method_5(30);
 				} else {
 					scsStorm.method_5(6);
