@@ -181,7 +181,15 @@ public class FormEAShowReport : HelpAwareForm
     {
         // Sheets load on a worker thread. Everything after the await touches controls, so it must
         // resume on the UI thread; this keeps the form responsive while data loads.
-        await System.Threading.Tasks.Task.Run(new Action(LoadSheets));
+        btnExport.Enabled = false;
+        try {
+            await System.Threading.Tasks.Task.Run(new Action(LoadSheets));
+        }
+        catch (Exception ex) {
+            AppHelpers.ShowErrorDialog(ex, null);
+            return;
+        }
+        btnExport.Enabled = true;
 
         // TreeView
         tvwProject = new MultiSelectTreeView {
