@@ -255,6 +255,11 @@ public class FormEventDurationAnalysis : HelpAwareForm
 	/// </summary>
 	private void FormEventDurationAnalysis_FormClosing(object sender, FormClosingEventArgs e)
 	{
+		if (worker != null && worker.IsBusy)
+		{
+			curveBuilder.Cancel();
+			worker.CancelAsync();
+		}
 		graphA.Dispose();
 		graphB.Dispose();
 		graphLogIFD.Dispose();
@@ -453,6 +458,10 @@ public class FormEventDurationAnalysis : HelpAwareForm
 	/// </summary>
 	private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 	{
+		if (base.IsDisposed)
+		{
+			return;
+		}
 		if (curveBuilder.IsCancelled)
 		{
 			base.Close();
