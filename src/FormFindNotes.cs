@@ -360,19 +360,9 @@ public class FormFindNotes : HelpAwareForm
                     this.formMain.GetProject().NotesObj.NoteList.Clear();
                     this.formMain.GetProject().NotesObj.NoteList = projectBinding.Item.GetNotes().NoteList;
                 }
-                // The project's raw lines are rebuilt from scratch: the description first if
-                // non-empty, then each remaining note.
                 if (linesChanged)
                 {
-                    this.formMain.GetProject().NotesObj.Lines.Clear();
-                    if (!string.IsNullOrEmpty(this.formMain.GetProject().NotesObj.DefNote.Contents))
-                    {
-                        this.formMain.GetProject().NotesObj.Lines.Add(this.formMain.GetProject().NotesObj.DefNote.Contents);
-                    }
-                    for (int i = 0; i < this.formMain.GetProject().NotesObj.NoteList.Count; i++)
-                    {
-                        this.formMain.GetProject().NotesObj.NoteList[i].AppendLinesTo(this.formMain.GetProject().NotesObj.Lines);
-                    }
+                    this.RebuildProjectLines();
                 }
                 if (this.formMain.GetProject() != null && this.formMain.IsSwmmEngine())
                 {
@@ -437,21 +427,9 @@ public class FormFindNotes : HelpAwareForm
         this.pnlNotes.Items.Clear();
         this.shownCount = 0;
         List<NoteItem> list = new List<NoteItem>();
-        // Choice 0 removes notes but keeps descriptions, rebuilding the lines from the description
-        // alone. Choice 1 clears the project notes entirely.
-        if (choice == 0)
-        {
-            this.formMain.GetProject().NotesObj.NoteList.Clear();
-            this.formMain.GetProject().NotesObj.Lines.Clear();
-            if (!string.IsNullOrEmpty(this.formMain.GetProject().NotesObj.DefNote.Contents))
-            {
-                this.formMain.GetProject().NotesObj.Lines.Add(this.formMain.GetProject().NotesObj.DefNote.Contents);
-            }
-        }
-        else if (choice == 1)
-        {
-            this.formMain.GetProject().NotesObj.ClearNotes();
-        }
+        // Choice 0 removes the matched notes but keeps descriptions. Choice 1 removes the matched
+        // descriptions too.
+        bool linesChanged = false;
         for (int i = 0; i < this.results.Count; i++)
         {
             NoteItem item = this.results[i];
@@ -463,6 +441,18 @@ public class FormFindNotes : HelpAwareForm
                 if (item.GetNote().IsDescription && choice == 0)
                 {
                     list.Add(item);
+                }
+                else if (item.GetNote().IsDescription)
+                {
+                    this.formMain.GetProject().NotesObj.DefNote.Contents = string.Empty;
+                    linesChanged = true;
+                }
+                else
+                {
+                    // Matched project notes are clones, so the project's own note is removed by
+                    // its contents, author and date.
+                    item.SetNotes(this.formMain.GetProject().NotesObj);
+                    linesChanged |= item.RemoveNote();
                 }
             }
             else if (item.GetNotes() == null)
@@ -478,10 +468,17 @@ public class FormFindNotes : HelpAwareForm
             }
             else
             {
-                // Every object user note is dropped in both choices. Clearing the whole block
-                // covers all notes parsed from it.
-                target.UserNotes = null;
+                // Every matched object user note is dropped in both choices. It is removed from its
+                // parsed block, which is then saved back to the object.
+                if (item.RemoveNote())
+                {
+                    item.SaveNotes();
+                }
             }
+        }
+        if (linesChanged)
+        {
+            this.RebuildProjectLines();
         }
         if (list.Count > 0)
         {
@@ -949,5 +946,21 @@ public class FormFindNotes : HelpAwareForm
     private static class ActionCache
     {
         public static System.Action<Form> ShowAction;
+    }
+    /// <summary>
+    /// Rebuilds the project's raw note lines from scratch: the description first if non-empty,
+    /// then each remaining note.
+    /// </summary>
+    private void RebuildProjectLines()
+    {
+        this.formMain.GetProject().NotesObj.Lines.Clear();
+        if (!string.IsNullOrEmpty(this.formMain.GetProject().NotesObj.DefNote.Contents))
+        {
+            this.formMain.GetProject().NotesObj.Lines.Add(this.formMain.GetProject().NotesObj.DefNote.Contents);
+        }
+        for (int i = 0; i < this.formMain.GetProject().NotesObj.NoteList.Count; i++)
+        {
+            this.formMain.GetProject().NotesObj.NoteList[i].AppendLinesTo(this.formMain.GetProject().NotesObj.Lines);
+        }
     }
 }
