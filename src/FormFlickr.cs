@@ -354,7 +354,7 @@ public class FormFlickr : HelpAwareForm
 			// Only the first page is requested, so at most 500 photos are considered per search.
 			searchOptions.PerPage = 500;
 			searchOptions.Tags = tags;
-			searchOptions.Extras |= PhotoSearchExtras.DateUploaded | PhotoSearchExtras.OriginalFormat | PhotoSearchExtras.Tags;
+			searchOptions.Extras |= PhotoSearchExtras.DateUploaded | PhotoSearchExtras.OriginalFormat | PhotoSearchExtras.Tags | PhotoSearchExtras.Geo;
 			// The bar starts with a small fixed range before the count is known. It is then reset
 			// to one step per returned photo.
 			mainForm.SetProgressBar(Localizer2.GetLocalizedString("205"), 5);

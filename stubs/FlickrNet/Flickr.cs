@@ -41,7 +41,8 @@ namespace FlickrNet
 		None = 0,
 		DateUploaded = 1,
 		OriginalFormat = 2,
-		Tags = 4
+		Tags = 4,
+		Geo = 8
 	}
 
 	public class PhotoSearchOptions
