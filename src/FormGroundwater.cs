@@ -440,10 +440,11 @@ public class FormGroundwater:HelpAwareForm
 		invertElev = rimElev = null;
 		string result = null;
 		TGIS_Shape nodeShape = formMain.gclass27_0.method_61(outlet);
+		var visitedOutlets = new HashSet<string>();
 		while (nodeShape == null)
 		{
 			var shp = formMain.gclass27_0.method_55(outlet);
-			if (shp == null)
+			if (shp == null || !visitedOutlets.Add(outlet))
 			{
 				break;
 			}
@@ -686,7 +687,7 @@ public class FormGroundwater:HelpAwareForm
 		{
 			uid = (long)grid.Items[i].Tag;
 			var shp = subcatchmentLayer.GetShape(uid);
-			if (shp != null)
+			if (shp != null && !string.IsNullOrEmpty(grid.Items[i].SubItems[1].Text))
 			{
 				shp = shp.MakeEditable();
 
