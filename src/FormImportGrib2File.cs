@@ -136,7 +136,7 @@ public class FormImportGrib2File : Form
 			{
 				// The caption is switched only after the worker starts. It goes back to import
 				// when the worker completes.
-				importWorker.RunWorkerAsync();
+				importWorker.RunWorkerAsync(Tuple.Create(txtFolder.Text, optImportMissing.Checked));
 				btnImport.Text = stopText;
 			}
 		}
@@ -144,14 +144,19 @@ public class FormImportGrib2File : Form
 
 	private void importWorker_DoWork(object sender, DoWorkEventArgs e)
 	{
-		// Runs off the UI thread but reads the controls directly. Their values must not change
-		// during the run.
-		RadarRainfall.ProcessGribFolder(txtFolder.Text, optImportMissing.Checked);
+		// Runs off the UI thread and uses the control values captured when the import started.
+		Tuple<string, bool> args = (Tuple<string, bool>)e.Argument;
+		RadarRainfall.ProcessGribFolder(args.Item1, args.Item2);
 	}
 
 	private void importWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 	{
 		btnImport.Text = importText;
+		if (e.Error != null)
+		{
+			FormMessage.ShowTextWithIcon(e.Error.Message, MessageBoxIcon.Hand);
+			return;
+		}
 		// Runs on the UI thread after the import, whether it finished or was cancelled, and passes
 		// the result to the project control.
 		formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), true);
