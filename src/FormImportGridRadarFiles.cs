@@ -196,7 +196,7 @@ public class FormImportGridRadarFiles : Form
 				FormMain.FlushMessages("");
 				return;
 			}
-			importWorker.RunWorkerAsync();
+			importWorker.RunWorkerAsync(new object[] { txtFolder.Text, ((Control)chkZip).Enabled && chkZip.Checked, ((Control)chkgz).Enabled && chkgz.Checked, chkIncludeSubfolder.Checked, chkDeleteSrcFile.Checked, chkMissingOnly.Checked });
 			((Control)btnImport).Text = stopText;
 		}
 	}
@@ -205,18 +205,23 @@ public class FormImportGridRadarFiles : Form
 	{
 		// Enabled is tested along with Checked because chkDeleteSrcFile is disabled by the archive
 		// boxes, and the archive branches take no delete flag.
-		if (((Control)chkZip).Enabled && chkZip.Checked)
+		object[] args = (object[])e.Argument;
+		string folder = (string)args[0];
+		bool includeSubfolder = (bool)args[3];
+		bool deleteSrcFile = (bool)args[4];
+		bool missingOnly = (bool)args[5];
+		if ((bool)args[1])
 		{
-			GridHelper.smethod_46(txtFolder.Text, selectedProduct, chkIncludeSubfolder.Checked, chkMissingOnly.Checked);
+			GridHelper.smethod_46(folder, selectedProduct, includeSubfolder, missingOnly);
 		}
-		else if (((Control)chkgz).Enabled && chkgz.Checked)
+		else if ((bool)args[2])
 		{
-			GridHelper.smethod_48(txtFolder.Text, selectedProduct, chkIncludeSubfolder.Checked, chkMissingOnly.Checked);
+			GridHelper.smethod_48(folder, selectedProduct, includeSubfolder, missingOnly);
 		}
 		else
 		{
 			// Only the plain-file path passes the delete-source option.
-			GridHelper.smethod_45(txtFolder.Text, selectedProduct, chkIncludeSubfolder.Checked, chkDeleteSrcFile.Checked, chkMissingOnly.Checked);
+			GridHelper.smethod_45(folder, selectedProduct, includeSubfolder, deleteSrcFile, missingOnly);
 		}
 	}
 
