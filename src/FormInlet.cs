@@ -1096,12 +1096,14 @@ public class FormInlet : HelpAwareForm
         this.txtDrainWidth.Text = inlet.Data[9];
         if (inlet.InletType == 6)
         {
+            this.cmbCurves.Text = string.Empty;
             string item = inlet.Data[FormInlet.DiversionCurveColumn];
             // A custom inlet uses its diversion curve if that name exists in list 15, otherwise
             // its rating curve if the name exists in list 17.
             if (!string.IsNullOrEmpty(item) && this.formMain.GetProject().Lists[15].ContainsKey(item))
             {
                 this.optDiversion.Checked = true;
+                this.LoadCurveList();
                 this.cmbCurves.Text = item;
                 this.ShowCurveGraph();
             }
@@ -1111,6 +1113,7 @@ public class FormInlet : HelpAwareForm
                 if (!string.IsNullOrEmpty(item) && this.formMain.GetProject().Lists[17].ContainsKey(item))
                 {
                     this.optRating.Checked = true;
+                    this.LoadCurveList();
                     this.cmbCurves.Text = item;
                     this.ShowCurveGraph();
                 }
