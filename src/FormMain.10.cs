@@ -205,6 +205,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 				{
 					height = image.Height * width / image.Width;
 				}
+				image.Dispose();
 			}
 		}
 		Size size = new Size(width, height);
