@@ -1166,6 +1166,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 if (promptSerial)
                 {
                     PromptSerialRun();
+                    wasRunning = IsScenarioRunning;
                 }
                 FormRunScenario form = new FormRunScenario(this, scenarioIndexes, true);
                 result = form.ShowDialog();
