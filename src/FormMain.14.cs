@@ -57,6 +57,7 @@ public partial class FormMain {
       context.bool_2 = Graph.IsShowScenariosChecked();
       context.bool_5 = ProjectCtrl.SaveEnabled;
       context.bool_4 = false;
+      var formShown = false;
 
       try {
         var handler = new RunCompletionHandler {class123_0 = context};
@@ -130,6 +131,7 @@ public partial class FormMain {
         } else {
           handler.formRunSWMM5_0.FormClosed += handler.method_0;
           handler.formRunSWMM5_0.Show();
+          formShown = true;
           // Non-modal runs wait for the run form to close and let handler.method_0 finish the
           // work; only modal runs finish here after ShowDialog returns.
           handler.formRunSWMM5_0.Top = 0 - handler.formRunSWMM5_0.Height * 2;
@@ -141,9 +143,9 @@ public partial class FormMain {
         if (context.bool_1)
           method_6().method_38(Localizer2.GetLocalizedString("742") + "\r\n" + ex.Message + ex.StackTrace);
       } finally {
-        // The context's finish step is called here only for modal runs; non-modal runs rely on the
-        // form-closed handler.
-        if (modal) context.method_0();
+        // The context's finish step is called here for modal runs and for non-modal runs that end
+        // before the run form is shown; otherwise the form-closed handler calls it.
+        if (modal || !formShown) context.method_0();
       }
 
       return context.long_0 == 0;
@@ -870,9 +872,9 @@ public partial class FormMain {
     if (cs == null) return Localizer2.GetLocalizedString("500");
 
     if (string.IsNullOrEmpty(cs.DescriptionEx)) {
-      // When a project is loaded, its map units are used for the description; otherwise the
-      // current unit name is used.
-      if (GetProject() != null)
+      // When a project with a map dimension is loaded, its map units are used for the description;
+      // otherwise the current unit name is used.
+      if (GetProject() != null && GetProject().MapDimension != null)
         SetCsDescription(cs, GetProject().MapDimension.Units);
       else {
         var text = cs.Description;
