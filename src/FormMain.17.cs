@@ -7,6 +7,7 @@ using PCSWMM.Scripts;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -428,7 +429,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
             {
                 value = value.Substring(1);
             }
-            result = Convert.ToDouble(value);
+            result = Convert.ToDouble(value, CultureInfo.InvariantCulture);
         }
         catch
         {
