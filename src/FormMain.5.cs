@@ -164,10 +164,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                         if (!HasWorldFile(path))
                         {
                             TGIS_Extent extent = tgis_ViewerWnd_0.Extent;
-                            extent.XMax = GetProject().Backdrop.UpperRight.X;
-                            extent.XMin = GetProject().Backdrop.LowerLeft.X;
-                            extent.YMax = GetProject().Backdrop.UpperRight.Y;
-                            extent.YMin = GetProject().Backdrop.LowerLeft.Y;
+                            extent.XMax = GetActiveProject().Backdrop.UpperRight.X;
+                            extent.XMin = GetActiveProject().Backdrop.LowerLeft.X;
+                            extent.YMax = GetActiveProject().Backdrop.UpperRight.Y;
+                            extent.YMin = GetActiveProject().Backdrop.LowerLeft.Y;
                             layer.Extent = extent;
                         }
                         gclass1_0.AddRecentLayer(path);
@@ -181,7 +181,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 layer = VectorLayerExtensions.FindLayerByName(tgis_ViewerWnd_0, Path.GetFileNameWithoutExtension(path));
                 if (layer != null)
                 {
-                    if (GetProject().Backdrop.Watermark)
+                    if (GetActiveProject().Backdrop.Watermark)
                     {
                         layer.Transparency = 20;
                     }
