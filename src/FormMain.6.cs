@@ -925,8 +925,8 @@ public partial class FormMain {
 	/// <summary>
 	/// Copies each layer's linked data file into projectFile's folder. The new name is the layer's
 	/// output name plus the source file's extension. Files that already sit at the target path, and
-	/// the ARM file itself, are not copied. Existing targets are overwritten. Any exception stops
-	/// the loop silently, and layers not yet reached are not reassigned.
+	/// the ARM file itself, are not copied. Existing targets are overwritten. A file that cannot be
+	/// copied is skipped and its file type stays on the original file; every layer is reassigned.
 	/// </summary>
 	private void CopyLinkedFiles(ProjectFile projectFile) {
 		List<PcswmmVectorLayer> list = new List<PcswmmVectorLayer>();
@@ -940,7 +940,11 @@ public partial class FormMain {
 					if (this.TryGetFileType(layer, out fileType) && !AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, projectFile.ArmFilePath)) {
 						string text2 = Path.Combine(directoryName, Path.GetFileName(projectFile.GetOutputPath(text)) + Path.GetExtension(fileType.FilePath));
 						if (!AppHelpers.EqualsIgnoreCaseTrimmed(fileType.FilePath, text2)) {
-							File.Copy(fileType.FilePath, text2, true);
+							try {
+								File.Copy(fileType.FilePath, text2, true);
+							} catch {
+								continue;
+							}
 							// Loaded file types are repointed and reloaded only when the target is
 							// the open project. Copying for another ProjectFile leaves them on the
 							// original files.
