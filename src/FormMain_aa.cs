@@ -699,7 +699,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     /// </summary>
     private void ValidatePackagePath(string path)
     {
-        PackUriHelper.CreatePartUri(new Uri(path, UriKind.Relative));
+        PackUriHelper.CreatePartUri(new Uri(Path.GetFileName(path), UriKind.Relative));
         Package package = Package.Open(path);
         package.Close();
         File.Delete(path);
