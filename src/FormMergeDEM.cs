@@ -574,9 +574,9 @@ public class FormMergeDEM : HelpAwareForm
         try
         {
             csButton.Locked = true;
-            // The chooser is seeded with the hidden viewer's system. The selected system is read
+            // The chooser is seeded with the current output system. The selected system is read
             // before Dispose, and outputCS only changes when the user presses OK.
-            FormCS scs = new FormCS(formMain, mergeViewer.CS, false)
+            FormCS scs = new FormCS(formMain, outputCS, false)
             {
                 Owner = this
             };
