@@ -363,7 +363,11 @@ public partial class FormOpenLayer : MyPopup
         {
             // This runs before any thumbnail loading, so the entries it appends are counted in the
             // loop below.
+            int countBefore = entries.Count;
             AddProjectLayers();
+            // Appended entries need gallery items too, and galleries belong to the UI thread.
+            if (entries.Count != countBefore)
+                this.Invoke(new MethodInvoker(this.PopulateGalleries));
             progressDialog.Load();
             LoadVisibleThumbnails(progressDialog, dictionary);
             // Entries already loaded by LoadVisibleThumbnails are skipped by the method_5 check.
