@@ -391,11 +391,12 @@ public class FormOpenSQL : HelpAwareForm
         {
             return;
         }
+        SqlConnection connection = null;
         try
         {
             AppHelpers.ShowWaitCursor();
             this.lstTables.Items.Clear();
-            SqlConnection connection = this.CreateConnection();
+            connection = this.CreateConnection();
             if (connection == null)
             {
                 return;
@@ -426,6 +427,10 @@ public class FormOpenSQL : HelpAwareForm
         }
         finally
         {
+            if (connection != null)
+            {
+                connection.Dispose();
+            }
             AppHelpers.ResetCursor();
         }
     }
