@@ -456,11 +456,11 @@ public class FormPackageProject : HelpAwareForm
 		this.packager.includeScenarios = (this.chkScenario.Enabled && this.chkScenario.Checked);
 		this.packager.includeBgLayers = (this.chkOtherLayers.Checked && this.chkOtherLayers.Enabled);
 		this.packager.visibleBgLayersOnly = (this.chkVisibleLayersOnly.Checked && this.chkVisibleLayersOnly.Enabled);
-		this.packager.includeFiles = this.chkOtherFiles.Checked;
-		this.packager.includeResults = this.chkResults.Checked;
-		this.packager.includePoi = this.chkPOI.Checked;
+		this.packager.includeFiles = (this.chkOtherFiles.Checked && this.chkOtherFiles.Enabled);
+		this.packager.includeResults = (this.chkResults.Checked && this.chkResults.Enabled);
+		this.packager.includePoi = (this.chkPOI.Checked && this.chkPOI.Enabled);
 		this.packager.includeTimeseries = this.chkTimeseries.Checked;
-		this.packager.includeLookup = this.chkLookup.Checked;
+		this.packager.includeLookup = (this.chkLookup.Checked && this.chkLookup.Enabled);
 		this.packager.notifyMe = this.chkNotifyMe.Checked;
 		this.packager.includeIdf = this.chkIDF.Checked;
 		this.packager.isLocked = this.chkLock.Checked;
