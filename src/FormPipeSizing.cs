@@ -550,7 +550,7 @@ public class FormPipeSizing : HelpAwareForm
                         listViewItem.SubItems[4].Text = node.RimElevation2().ToString(text);
                     }
                 }
-                if (node.Description() != null)
+                if (!@checked && node.Description() != null)
                 {
                     listViewItem.SubItems[2].Text = node.Description();
                 }
