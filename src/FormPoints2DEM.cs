@@ -553,9 +553,9 @@ public class FormPoints2DEM : HelpAwareForm
       cSCoordinateSystem = formMain.ViewerWnd.CS;
       visibleExtent = formMain.ViewerWnd.VisibleExtent;
       bool selectedOnly = chkSelected.Enabled && chkSelected.Checked;
-      // pointMode is only wanted for method index 6, and only over the whole layer. A selection
-      // always takes the sample-loading path.
-      bool pointMode = cmbMethod.SelectedIndex() == 6 && !selectedOnly;
+      // pointMode is only wanted for method index 6, only over the whole layer, and only with a
+      // field picked. A selection or a function always takes the sample-loading path.
+      bool pointMode = cmbMethod.SelectedIndex() == 6 && !selectedOnly && hasDateTime;
       try
       {
         Enabled = false;
