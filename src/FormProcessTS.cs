@@ -665,13 +665,14 @@ public class FormProcessTS : Form
     private void process(object object_0)
     {
         Socket socket = (Socket)object_0;
-
+        try
+        {
         String str = FormRunScenario.smethod_2(socket);
         if (!string.IsNullOrEmpty(str))
         {
             ReportStatus(str);
         }
-        if (!TryTakeNextFile(out str))
+        if (!TryTakeNextFile(out str) || str == null)
             str = "END";
         FormRunScenario.smethod_1(socket, str);
         if (str == "END")
@@ -681,6 +682,11 @@ public class FormProcessTS : Form
             {
                 ReportStatus(str);
             }
+        }
+        }
+        finally
+        {
+            socket.Close();
         }
     }
 
