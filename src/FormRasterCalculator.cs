@@ -1101,9 +1101,9 @@ public class FormRasterCalculator : HelpAwareForm
                         }
                         formMain.RefreshViewer();
                         formMain.SaveAll();
-                        // Adding the output changed the viewer's layer count, so this reloads the
-                        // galleries and combo lists to include it.
-                        this.RefreshLayersIfChanged();
+                        // Adding the output may replace a layer without changing the viewer's layer
+                        // count, so this always reloads the galleries and combo lists to include it.
+                        this.RefreshLayerLists();
                     }
                 }
             }
