@@ -345,7 +345,8 @@ public class FormReplaceInTable : HelpAwareForm
 					}
 					else
 					{
-						// Rounding precision follows the cell's own text. For example, "12.345"
+						// Rounding precision follows the cell's own text or the typed value,
+						// whichever has more decimals. For example, "12.345"
 						// gives 3 places, Divide raises that to 5, and the result is capped at 15
 						// because Math.Round accepts no more.
 						UpdateDecimalPlaces(grid.Rows[list[i]].Cells[num].Value?.ToString(), ref context);
@@ -370,7 +371,7 @@ public class FormReplaceInTable : HelpAwareForm
 						else
 						{
 							// Replace on a numeric column writes the typed number, rounded to the
-							// cell's precision.
+							// cell's precision or its own, whichever is finer.
 							num8 = num2;
 						}
 						num8 = Math.Round(num8, context.DecimalPlaces);
@@ -914,7 +915,7 @@ public class FormReplaceInTable : HelpAwareForm
 	/// </summary>
 	private void UpdateDecimalPlaces(string value, ref RoundingContext context)
 	{
-		int num = CountDecimals(value);
+		int num = Math.Max(CountDecimals(value), CountDecimals(txtValue.Text));
 		if (cmbOperator.Text == opDivide)
 		{
 			num += 2;
