@@ -310,7 +310,7 @@ public partial class FormReporting : HelpAwareForm, IFileManagerParent
 
     private void btnPublish_Click(object sender, EventArgs e)
     {
-        if (ApplyChanges())
+        if (currentReport != null && ApplyChanges())
         {
             formMain.method_8().WriteReportLogs(new List<ReportItem>
             {
