@@ -1558,8 +1558,9 @@ public class FormRestructure : HelpAwareForm
 			LyrProp.TField field = fieldNodes[i].Tag as LyrProp.TField;
 			if (!field.IsNew && field.NewType != field.FieldType)
 			{
+				string oldName = field.Name;
 				this.CopyToTemporaryField(this.layer, field);
-				this.DeleteField(this.layer, field.NewName, errors);
+				this.DeleteField(this.layer, oldName, errors);
 				field.FieldType = field.NewType;
 				// PcswmmVectorLayer gets the temporary field renamed back at once. Other layers
 				// are renamed in ApplyFieldChanges, where FieldType now equals NewType and the Fld
@@ -1846,12 +1847,12 @@ public class FormRestructure : HelpAwareForm
 	}
 
 	/// <summary>
-	/// Moves the field aside. NewName takes the current name and Name a fresh Fld name. A field of
-	/// the new type and size is then added and filled shape by shape.
+	/// Moves the field aside. Name takes a fresh Fld name and NewName keeps the name to end up with.
+	/// A field of the new type and size is then added and filled shape by shape.
 	/// </summary>
 	private void CopyToTemporaryField(TGIS_LayerVector vectorLayer, LyrProp.TField field)
 	{
-		field.NewName = field.Name;
+		string oldName = field.Name;
 		field.Name = this.GetUniqueFieldName(vectorLayer);
 		vectorLayer.AddField(field.Name, field.NewType, field.NewWidth, field.NewDecimal);
 		List<long> allShapes = AppHelpers.GetAllShapeIds(vectorLayer);
@@ -1862,7 +1863,7 @@ public class FormRestructure : HelpAwareForm
 			try
 			{
 				TGIS_Shape shape = vectorLayer.GetShape(allShapes[i]).MakeEditable();
-				object value = shape.GetField(field.NewName);
+				object value = shape.GetField(oldName);
 				shape.SetField(field.Name, value);
 			}
 			catch
