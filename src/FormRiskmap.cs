@@ -162,9 +162,10 @@ public class FormRiskmap : HelpAwareForm
         {
             this.grid.Rows[num].Cells[0].Value = num + 1;
         }
-        if (this.grid.Rows.Count < steps.Count)
+        int count = this.grid.AllowUserToAddRows ? this.grid.Rows.Count - 1 : this.grid.Rows.Count;
+        if (count < steps.Count)
         {
-            num = this.grid.Rows.Count;
+            num = count;
             while (num < steps.Count)
             {
                 this.grid.Rows.Add();
@@ -279,13 +280,13 @@ public class FormRiskmap : HelpAwareForm
 
     private void editShapeCommand_Click(object sender, CommandEventArgs e)
     {
-        List<AnalysisStep> list = this.CollectSteps();
-        // Nothing is saved when no row has both a name and a filter.
-        if (list.Count == 0)
+        if (!this.grid.EndEdit())
         {
             return;
         }
-        if (!this.grid.EndEdit())
+        List<AnalysisStep> list = this.CollectSteps();
+        // Nothing is saved when no row has both a name and a filter.
+        if (list.Count == 0)
         {
             return;
         }
