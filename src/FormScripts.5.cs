@@ -50,8 +50,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 		try
 		{
 			// An unset or non-numeric "lab_pid" becomes 0. GetProcessById throws when no such
-			// process exists, and the catch below turns that into an error dialog, leaving the
-			// Jupyter command disabled.
+			// process exists, and the catch below turns that into an error dialog, clearing the
+			// kernel flag and enabling the Jupyter command again.
 			Process processById = Process.GetProcessById(AppHelpers.ToIntOrZero(Environment.GetEnvironmentVariable("lab_pid")));
 			if (processById != null)
 			{
@@ -69,6 +69,11 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
 		}
 		catch (Exception ex)
 		{
+			if (ex is ArgumentException)
+			{
+				Environment.SetEnvironmentVariable("kernel_started", "");
+			}
+			jupyterCommand.Enabled = true;
 			AppHelpers.ShowErrorDialog(ex, null);
 		}
 	}
