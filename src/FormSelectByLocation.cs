@@ -859,9 +859,9 @@ public class FormSelectByLocation : HelpAwareForm
         {
             AppHelpers.ShowWaitCursor();
 
-            // New clears the selection on all vector layers first. Add and Remove keep it and
-            // change it in place.
-            if (cmbOutcome.SelectedIndex == OutcomeNew)
+            // In select mode, New clears the selection on all vector layers first. Add and Remove
+            // keep it and change it in place.
+            if (previewItems == null && cmbOutcome.SelectedIndex == OutcomeNew)
             {
                 ViewerExtensions.DeselectOtherVectorLayers(this.formMain.tgis_ViewerWnd_0, null);
             }
