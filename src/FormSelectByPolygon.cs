@@ -194,9 +194,9 @@ public class FormSelectByPolygon : HelpAwareForm
                 for (int i = 0; i < (int)strArray.Length; i++)
                 {
                     TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(strArray[i]);
-                    // Layers not found by name are skipped, as is the polygon layer when it comes
-                    // first.
-                    if ((layer != null) && (i != 0 || layer.Name != this.polygonLayer.Name))
+                    // Layers not found by name are skipped, as is the polygon layer wherever it
+                    // comes.
+                    if ((layer != null) && layer.Name != this.polygonLayer.Name)
                     {
                         this.SelectInLayer(list, layer);
                     }
