@@ -912,7 +912,7 @@ public class FormSetArea : HelpAwareForm
         slopeFields = null;
         if (this.isLengthMode)
         {
-            slopeFields = LayerFieldConfig.GetFieldsByAttribute(targetLayer, "Slope");
+            slopeFields = LayerFieldConfig.GetFieldsByAttribute(this.layer, "Slope");
         }
         bool hasValidConduits = this.formMain.HasValidConduits();
         for (int i = 0; i < this.grid.Items.Count; i++)
