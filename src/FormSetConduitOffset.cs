@@ -601,14 +601,14 @@ public class FormSetConduitOffset : HelpAwareForm
             else
             {
                 shape = shape.MakeEditable();
-                if (this.setInlet)
+                if (this.setInlet && (this.grid.Items[i].SubItems[2].Text != ""))
                 {
-                    // A blank cell (end node not found during analysis) is still passed through as
-                    // the attribute value.
+                    // A blank cell (end node not found during analysis) is not written, so the
+                    // existing attribute value is kept.
                     str2 = this.grid.Items[i].SubItems[2].Text;
                     this.formMain.SetShapeAttribute(shape, "InOffset", str2, false, list, false);
                 }
-                if (this.setOutlet)
+                if (this.setOutlet && (this.grid.Items[i].SubItems[4].Text != ""))
                 {
                     str2 = this.grid.Items[i].SubItems[4].Text;
                     this.formMain.SetShapeAttribute(shape, "OutOffset", str2, false, list2, false);
