@@ -266,6 +266,10 @@ public class FormSetDirection : HelpAwareForm
     {
         int layerIndex = this.formMain.FindTypeIndexByName(item.SubItems[1].Text);
         TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[layerIndex]);
+        if (item.Tag == null)
+        {
+            return null;
+        }
         long uid = (long)item.Tag;
         return layer.GetShape(uid);
     }
@@ -464,9 +468,8 @@ public class FormSetDirection : HelpAwareForm
                         if (shape != null)
                         {
                             ShapeExtensions.Select(shape);
-                            // Rows whose link has no shape get no Tag, and GetShapeForItem casts
-                            // Tag to long, so selecting such a row in the grid would fail on that
-                            // cast.
+                            // Rows whose link has no shape get no Tag, and GetShapeForItem
+                            // returns no shape for such a row.
                             listViewItem.Tag = shape.Uid;
                         }
                         list.Add(listViewItem);
