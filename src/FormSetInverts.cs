@@ -734,8 +734,17 @@ public partial class FormSetInverts : HelpAwareForm
             {
                 continue;
             }
-            // A total length of 0 (all lengths missing) makes this divide by zero, and the result
-            // is NaN or infinite.
+            // A total length of 0 (all lengths missing) gives no basis for interpolation, so the
+            // node gets a row with a blank invert.
+            if (totalLength == 0.0)
+            {
+                if (!computedInverts.ContainsKey(text))
+                {
+                    computedInverts.Add(text, 0.0);
+                    grid.Items.Add(CreateEmptyRow(text));
+                }
+                continue;
+            }
             double invert = upstreamInvert - (upstreamInvert - downstreamInvert) * distance / totalLength;
             invert = Math.Round(invert, 3);
             if (!computedInverts.ContainsKey(text))
