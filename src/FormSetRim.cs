@@ -773,8 +773,9 @@ public class FormSetRim : HelpAwareForm
 	/// <summary>
 	/// Breadth-first search from a conduit toward a node that has a rim: an outfall whose rim is
 	/// not below its invert, or any node with a positive depth. When a conduit ends at such a node,
-	/// the pair recorded for that conduit is returned; the first conduit has no pair, so a direct
-	/// hit returns null. Each pair links a next conduit back to the conduit that reached it.
+	/// the pair recorded for that conduit is returned; the first conduit is paired with no previous
+	/// conduit, so a direct hit returns that pair. Each pair links a next conduit back to the
+	/// conduit that reached it.
 	/// </summary>
 	private LinkPair FindLinkPath(TLink link, bool upstream, Queue<LinkPair> pending)
 	{
@@ -783,6 +784,11 @@ public class FormSetRim : HelpAwareForm
 		if (link == null)
 		{
 			return null;
+		}
+		bool isStart = !this.linkPairs.ContainsKey(link.ID);
+		if (isStart)
+		{
+			this.linkPairs.Add(link.ID, new LinkPair(link, null));
 		}
 		TNode tNode = (upstream ? this.formMain.GetProject().method_105(link.Node1) : this.formMain.GetProject().method_105(link.Node2));
 		if (tNode == null)
@@ -822,10 +828,13 @@ public class FormSetRim : HelpAwareForm
 			{
 				continue;
 			}
+			// A conduit already reached is not queued again, so the first path found to it is kept.
+			if (this.linkPairs.ContainsKey(item.ID))
+			{
+				continue;
+			}
 			value = new LinkPair(item, link);
 			pending.Enqueue(value);
-			// When a conduit is reached a second time, Add throws and the exception is ignored, so
-			// the first path found to it is kept.
 			try
 			{
 				this.linkPairs.Add(item.ID, value);
@@ -834,9 +843,9 @@ public class FormSetRim : HelpAwareForm
 			{
 			}
 		}
-		// The shared queue is drained through recursion, so conduits queued by deeper calls are
+		// Only the first call drains the shared queue, so conduits queued by later calls are
 		// also tried before returning null.
-		while (pending.Count > 0)
+		while (isStart && pending.Count > 0)
 		{
 			value = pending.Dequeue();
 			value = this.FindLinkPath(value.FirstLink, upstream, pending);
