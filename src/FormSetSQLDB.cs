@@ -61,10 +61,13 @@ public class FormSetSQLDB : Form
 		((Control)(object)btnCancel).Click += new EventHandler(btnCancel_Click);
 		Nevron.UI.WinForm.Controls.NUIManager.ApplyPalette((Control)(object)this);
 		BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
-		((Control)(object)txtServer).Text = timeseriesLink.Server;
-		((Control)(object)txtDatabase).Text = timeseriesLink.Database;
-		((Control)(object)txtUserID).Text = timeseriesLink.UserID;
-		((Control)(object)txtPassword).Text = timeseriesLink.Password;
+		if (timeseriesLink != null)
+		{
+			((Control)(object)txtServer).Text = timeseriesLink.Server;
+			((Control)(object)txtDatabase).Text = timeseriesLink.Database;
+			((Control)(object)txtUserID).Text = timeseriesLink.UserID;
+			((Control)(object)txtPassword).Text = timeseriesLink.Password;
+		}
 		// If any localized label is wider than the default column, all four text boxes shift right
 		// together so they stay aligned past the widest label.
 		int num = AppHelpers.GetMaxRightEdge(new Control[4] { label1, label2, label3, label4 });
