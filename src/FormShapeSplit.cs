@@ -706,7 +706,7 @@ public class FormShapeSplit : UserControl
       {
         shp = Layer.GetShape(splitItems[i].PartCount);
         shp = shp.MakeEditable();
-        if (splitItems[i].IsReversed)
+        if (splitItems[i].IsReversed && cmbMode.SelectedIndex == MODE_FIXED_LENGTH)
         {
           count = Math.Min(5, splitItems[i].MinLength / 2);
         }
