@@ -733,7 +733,7 @@ public class FormSimplify : HelpAwareForm
 						// The log is cleared only after a successful write, so later close or back
 						// actions no longer ask about it.
 						log.Length = 0;
-						log = null;
+						log = new StringBuilder();
 					}
 					finally
 					{
