@@ -103,7 +103,15 @@ public class FormSplitModel : HelpAwareForm
 		// Trimmed only after the blank check, so whitespace-only input never reaches
 		// GetDirectoryName.
 		string text = txtPath.Text.Trim();
-		string directoryName = System.IO.Path.GetDirectoryName(text);
+		string directoryName;
+		try
+		{
+			directoryName = System.IO.Path.GetDirectoryName(text);
+		}
+		catch (ArgumentException)
+		{
+			directoryName = text;
+		}
 		if (!System.IO.Directory.Exists(directoryName))
 		{
 			txtPath.Focus();
