@@ -1012,6 +1012,7 @@ public class FormStreetEditor : HelpAwareForm
                 if (key != this.currentStreetId)
                 {
                     FormTransect.smethod_20(this.lstStreet, this.currentStreetId, key, this.renameMap, this.idLookup);
+                    this.currentStreetId = key;
                 }
                 this.ReadStreetFromInputs(tag);
                 // Called after the fields are copied, so the depth is computed from the values
@@ -1033,7 +1034,7 @@ public class FormStreetEditor : HelpAwareForm
     /// </summary>
     private void ReadStreetFromInputs(TStreet street)
     {
-        street.ID = this.txtName.Text;
+        street.ID = this.txtName.Text.Trim();
         if (this.optHalf.Checked)
         {
             street.Data[0] = "1";
