@@ -744,12 +744,13 @@ public partial class FormTemplate
                         {
                             sequenceRemoved = true;
                             SequenceMarker removedMarker = (SequenceMarker)selected[i];
-                            // Renumbers the remaining markers to close the gap. Selected markers
-                            // are excluded because they are being deleted in the same pass.
+                            // Renumbers the markers still on the page to close the gap. Selected
+                            // markers not yet removed are renumbered too, so later passes compare
+                            // against the same numbering.
                             for (int j = 0; j < this.gclass213_0.Controls.Count; j++)
                             {
                                 SequenceMarker marker = this.gclass213_0.Controls[j] as SequenceMarker;
-                                if (marker != null && !marker.IsSelected && marker.Sequence > removedMarker.Sequence)
+                                if (marker != null && marker.Sequence > removedMarker.Sequence)
                                 {
                                     marker.Sequence--;
                                 }
@@ -1042,7 +1043,7 @@ public partial class FormTemplate
                 command.Properties.ImageInfo.Image.Dispose();
                 command.Properties.ImageInfo.Image = null;
             }
-            command.Properties.ImageInfo.Image = image;
+            command.Properties.ImageInfo.Image = new Bitmap(image);
             this.gclass113_2.Refresh();
             command.Properties.Tag = cursor;
             // Picking an icon also activates the tool, passing null event arguments.

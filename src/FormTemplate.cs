@@ -358,7 +358,7 @@ public partial class FormTemplate : Form, INamedForm
 		// found.
 		if (compassObject.SelectedIcon != null && compassObject.SelectedIcon.Picture != null)
 		{
-			image = compassObject.SelectedIcon.Picture;
+			image = new Bitmap(compassObject.SelectedIcon.Picture);
 		}
 		else
 		{
