@@ -81,7 +81,7 @@ public partial class FormTemplate : Form, INamedForm
                     // exist. Otherwise a labelled image is rendered for the marker.
                     if (iconEntry.Palette != null && iconEntry.PreviewPicture != null)
                     {
-                        image = iconEntry.PreviewPicture;
+                        image = new Bitmap(iconEntry.PreviewPicture);
                     }
                     else
                     {
@@ -226,7 +226,7 @@ public partial class FormTemplate : Form, INamedForm
             ReportCommand.Properties.ImageInfo.Image.Dispose();
             ReportCommand.Properties.ImageInfo.Image = null;
         }
-        ReportCommand.Properties.ImageInfo.Image = styleInfo.Thumbnail;
+        ReportCommand.Properties.ImageInfo.Image = new Bitmap(styleInfo.Thumbnail);
         objectsToolbar.Refresh();
         cursor.Tag = styleInfo.PrintObject;
         defaultTextStyle = styleInfo;

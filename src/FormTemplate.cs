@@ -382,7 +382,7 @@ public partial class FormTemplate : Form, INamedForm
 		// null here.
 		if (defaultTextStyle != null && defaultTextStyle.image_0 != null)
 		{
-			image = defaultTextStyle.image_0;
+			image = new Bitmap(defaultTextStyle.image_0);
 			tPrintObject = defaultTextStyle.tprintObject_0;
 		}
 		else
