@@ -440,7 +440,7 @@ public class FormWebTiles : HelpAwareForm
             }
 
             // If the source is unchanged, only the description and opacity are compared and
-            // copied. A changed source replaces the source and description, and refreshes the list
+            // copied. A changed source replaces the source, description and opacity, and refreshes the list
             // caption when it differs.
             if (this.m_CurrentTile.Source == tmp.Source)
             {
@@ -459,6 +459,7 @@ public class FormWebTiles : HelpAwareForm
             {
                 this.m_CurrentTile.Source = tmp.Source;
                 this.m_CurrentTile.Description = tmp.Description;
+                this.m_CurrentTile.Opacity = tmp.Opacity;
 
                 if (this.m_CurrentTile.Caption != tmp.Caption)
                 {
