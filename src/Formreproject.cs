@@ -661,9 +661,9 @@ public class FormReproject : HelpAwareForm
                     }
                     else
                     {
-                        layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(sourcePath), sourcePath);
+                        layer = TGIS_Utils.GisCreateLayer(layerName, sourcePath);
                         this.fromGIS.Add(layer);
-                        layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(sourcePath), sourcePath);
+                        layer = TGIS_Utils.GisCreateLayer(layerName, sourcePath);
                         this.toGIS.Add(layer);
                     }
                 }
