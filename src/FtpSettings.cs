@@ -49,11 +49,11 @@ public class FtpSettings
 
 	internal int GetPort()
 	{
-		// An empty port falls back to 21 for plain connections and 990 otherwise; a non-numeric
+		// An empty port falls back to 990 for implicit encryption and 21 otherwise; a non-numeric
 		// entry yields zero.
 		if (string.IsNullOrEmpty(Port))
 		{
-			if (Encryption == FTPEncrypt.None)
+			if (Encryption != FTPEncrypt.Implicit)
 			{
 				return 21;
 			}
