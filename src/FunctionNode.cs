@@ -115,7 +115,7 @@ internal class FunctionNode : ParsedCondition
     {
       string oldText = Arguments[0].RawText;
       string newText = Arguments[1].RawText;
-      text = text2.Replace(oldText, newText);
+      text = string.IsNullOrEmpty(oldText) ? text2 : text2.Replace(oldText, newText);
     }
     return text;
   }
