@@ -57,7 +57,7 @@ internal class ShapeQuadTree : IDisposable
         // dense or overlapping shapes.
         if (minCellSize <= 0d)
         {
-            minCellSize = Math.Min(extent.XMax - extent.XMin, extent.YMax - extent.YMin) / 100d;
+            minCellSize = Math.Max(Math.Min(extent.XMax - extent.XMin, extent.YMax - extent.YMin) / 100d, double.Epsilon);
         }
 
         Subdivide(minCellSize);
@@ -81,7 +81,7 @@ internal class ShapeQuadTree : IDisposable
             }
         }
 
-        double minCellSize = Math.Min(extent.XMax - extent.XMin, extent.YMax - extent.YMin) / 100d;
+        double minCellSize = Math.Max(Math.Min(extent.XMax - extent.XMin, extent.YMax - extent.YMin) / 100d, double.Epsilon);
         Subdivide(minCellSize);
     }
 
