@@ -513,7 +513,7 @@ public partial class GISTable
             cache.dates.TryGetValue(key, out date);
             return true;
         }
-        bool result = AppHelpers.TryParseUsDateOut(cache.format, out date);
+        bool result = AppHelpers.TryParseUsDateOut(key, out date);
         if (result)
         {
             cache.dates.Add(key, date);
