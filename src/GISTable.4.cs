@@ -631,8 +631,8 @@ public partial class GISTable : UserControl
                 case TGIS_FieldType.String:
                   objArray[num3++] = (object) tobject.Data[index];
                   break;
-                // An empty numeric or date entry breaks out without advancing num3, so every later
-                // value in the row shifts one column left; Boolean avoids this by writing false.
+                // An empty numeric or date entry leaves its cell null but still advances num3, so
+                // later values stay aligned; Boolean writes false instead.
                 case TGIS_FieldType.Number:
                 case TGIS_FieldType.Float:
                   if (tobject.Data[index] != "")
@@ -640,6 +640,7 @@ public partial class GISTable : UserControl
                     objArray[num3++] = (object) System.Convert.ToDouble(tobject.Data[index]);
                     break;
                   }
+                  objArray[num3++] = (object) null;
                   break;
                 case TGIS_FieldType.Boolean:
                   if (tobject.Data[index] != "")
@@ -655,6 +656,7 @@ public partial class GISTable : UserControl
                     objArray[num3++] = (object) System.Convert.ToDateTime(tobject.Data[index]);
                     break;
                   }
+                  objArray[num3++] = (object) null;
                   break;
               }
             }
