@@ -203,6 +203,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             // Only the link's inlet is cleared; the link itself stays in the project.
             list[i].Inlet = null;
+            list[i].WriteInletFields(null);
         }
         mainForm.RefreshStatusSafe(true);
     }
@@ -925,11 +926,6 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 }
             }
             pendingRowIndex += count;
-            if (hasTextColumn)
-            {
-                // The extra step covers the text column that was added ahead of this position.
-                pendingRowIndex++;
-            }
         }
         // lastColumnIndex is the index of the description column added next.
         lastColumnIndex = dataTable.Columns.Count;
