@@ -1056,8 +1056,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     }
 
     /// <summary>
-    /// Applies one value to all selected cells. The first validation error stops the loop early,
-    /// which also skips the progress finish and the refresh.
+    /// Applies one value to all selected cells. The first validation error restores that cell and
+    /// stops the loop early; the progress finish and the refresh still run.
     /// </summary>
     private void PasteSingleValue(string value, int columnIndex)
     {
@@ -1088,8 +1088,9 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     this.grid.Rows[i].Cells[columnIndex].ErrorText = null;
                     continue;
                 }
+                this.grid.Rows[i].Cells[columnIndex].Value = previousValue;
                 this.grid.Rows[i].Cells[columnIndex].ErrorText = null;
-                return;
+                break;
             }
         }
         progress.Finish();
