@@ -434,9 +434,13 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		}
 		catch (Exception ex)
 		{
-			// Failures here are only written to the console; the grid may be left without a data
-			// source.
-			Console.Write(ex.ToString());
+			// Failures here are reported to the user; a grid left without a data source is bound to
+			// the current table.
+			AppHelpers.ShowErrorDialog(ex, null);
+			if (this.grid.DataSource == null)
+			{
+				this.grid.DataSource = table;
+			}
 		}
 	}
 
