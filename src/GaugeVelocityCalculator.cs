@@ -268,9 +268,9 @@ internal class GaugeVelocityCalculator
 	}
 
 	/// <summary>
-	/// Cross-correlates the two series over 2*maxLag-1 shifts and stores the best shift as a signed
-	/// lag in lags[First, Second]. For example, maxLag = 3 gives 5 entries with shifts 3, 2, 1, 0,
-	/// 1. The roles swap at the centre index, so the lower half delays one gauge and the upper half
+	/// Cross-correlates the two series over 2*maxLag+1 shifts and stores the best shift as a signed
+	/// lag in lags[First, Second]. For example, maxLag = 3 gives 7 entries with shifts 3, 2, 1, 0,
+	/// 1, 2, 3. The roles swap at the centre index, so the lower half delays one gauge and the upper half
 	/// delays the other.
 	/// </summary>
 	private void ComputeLag(int pairIndex)
@@ -279,7 +279,7 @@ internal class GaugeVelocityCalculator
 		int lead = pairs[pairIndex].Second;
 		int lagged = pairs[pairIndex].First;
 		double centerTime = maxLag * radarManager.AnimationHourCount;
-		double[] correlations = new double[2 * maxLag - 1];
+		double[] correlations = new double[2 * maxLag + 1];
 		for (int i = 0; i < correlations.Length; i++)
 		{
 			// From the centre onward the lead and lagged gauges are exchanged. The shift therefore
@@ -354,7 +354,7 @@ internal class GaugeVelocityCalculator
 		// a lag. The sign follows whichever neighbouring shift correlates better.
 		if (lagTime == centerTime)
 		{
-			if (correlations[best + 1] > correlations[best - 1])
+			if (maxLag > 0 && correlations[best + 1] > correlations[best - 1])
 			{
 				lagTime = 0.1;
 			}
@@ -546,10 +546,10 @@ internal class GaugeVelocityCalculator
 				for (int i = 0; i < list.Count; i++)
 				{
 					list[i].IsIncluded = false;
-					// A vector is kept only if both of its components lie strictly within one
-					// standard deviation of their means. The means are then recomputed from the
-					// kept vectors only.
-					if (Math.Abs(list[i].U - meanU) < stdU && Math.Abs(list[i].V - meanV) < stdV)
+					// A vector is kept only if both of its components lie strictly within the
+					// configured number of standard deviations of their means. The means are then
+					// recomputed from the kept vectors only.
+					if (Math.Abs(list[i].U - meanU) < stdU * radarManager.DeviationRange2 && Math.Abs(list[i].V - meanV) < stdV * radarManager.DeviationRange2)
 					{
 						included++;
 						list[i].IsIncluded = true;
@@ -560,13 +560,16 @@ internal class GaugeVelocityCalculator
 						withinDeviation++;
 					}
 				}
-				meanU = sumU / (double)included;
-				meanV = sumV / (double)included;
-				direction = Math.Atan(meanV / meanU);
-				speed = meanV / Math.Sin(direction);
+				if (included > 0)
+				{
+					meanU = sumU / (double)included;
+					meanV = sumV / (double)included;
+					direction = Math.Atan(meanV / meanU);
+					speed = meanV / Math.Sin(direction);
+				}
 			}
-			// The plain average is used when the deviation filter is off or there is only one
-			// vector.
+			// The plain average is used when the deviation filter is off, there is only one
+			// vector, or no vector passes the filter.
 			AverageDirection = ToCompassDegrees(direction, speed);
 			AverageSpeed = Math.Abs(Math.Round(speed, 2));
 			// The report is written only for a nonzero rounded speed. Otherwise, only stale
