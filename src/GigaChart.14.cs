@@ -225,9 +225,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		RefreshSelectedLocations();
 		RefreshAfterSelection();
 		string text2 = state.Log.ToString();
-		// Failures are reported only when a scenario manager exists; otherwise the log is dropped
-		// silently.
-		if (string.IsNullOrEmpty(text2) || mainForm.ScenarioManager == null)
+		// Failures are reported whenever the search log holds any entry.
+		if (string.IsNullOrEmpty(text2))
 		{
 			return;
 		}
@@ -388,7 +387,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 			if (HasAggregateScatter() && favorite.GroupNames.Count > 0)
 			{
 				IsTreeReset = true;
-				PropertiesCommand.Checked = false;
+				PropertiesCommand.Checked = favorite.ShowEquation;
 				EventsManager.SelectGroups(favorite.GroupNames);
 			}
 			else
