@@ -925,9 +925,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 if (tag != null)
                 {
                     timeSeriesType = tag;
+                    if (!timeSeriesType.IsLoaded)
+                    {
+                        timeSeriesType.EnsureLoaded();
+                    }
                 }
             }
-            if ((timeSeriesType != null) && (timeSeriesType.Time.Length >= 3))
+            if ((timeSeriesType != null) && (timeSeriesType.Time != null) && (timeSeriesType.Time.Length >= 3))
             {
                 int interval;
                 // PrepareSeries can return a different series, which is then used in its place,
