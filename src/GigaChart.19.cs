@@ -83,13 +83,13 @@ public partial class GigaChart : UserControl
 		public string Path;
 
 		/// <summary>
-		/// Runs on a worker thread through Task.Run. The load only happens when string_7 already
+		/// Runs on a worker thread through Task.Run. The load only happens when Path
 		/// names an existing file, and string_7 is set to Path only after EventsFile.Load returns
 		/// without throwing.
 		/// </summary>
 		internal void RunImport()
 		{
-			if (!string.IsNullOrEmpty(Owner.mainForm.ModelBridge.string_7) && File.Exists(Owner.mainForm.ModelBridge.string_7))
+			if (!string.IsNullOrEmpty(Path) && File.Exists(Path))
 			{
 				List<DisaggregationEngine.StormEvent> list = EventsFile.Load(Path, Owner.EventsManager.dictionary_1);
 				Owner.mainForm.ModelBridge.string_7 = Path;
