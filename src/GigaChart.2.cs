@@ -519,6 +519,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                                 }
                             }
                         }
+                        else if (!function.TypeIs(type) && function.TSFile.ContainsFunction(function.Category, type, units))
+                        {
+                            e.CancelEdit = true;
+                            return;
+                        }
                         // Both graph entries are looked up before the function is renamed, because
                         // the old key is the node's current text; the old line style is then
                         // copied onto the new name.
