@@ -211,10 +211,10 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
 		int slot;
 		// Finds the first index where seriesB rises above seriesA. If none exists, the red outline
 		// below is skipped and only the fill is drawn.
-		for (i = 0; i < seriesB.Value.Length && seriesB.Value[i] <= seriesA.Value[i]; i++)
+		for (i = 0; i < seriesB.Value.Length && i < seriesA.Value.Length && seriesB.Value[i] <= seriesA.Value[i]; i++)
 		{
 		}
-		if (i < seriesB.Value.Length)
+		if (i < seriesB.Value.Length && i < seriesA.Value.Length)
 		{
 			// Steps back one sample so the outline starts on the last point where seriesB was
 			// still at or below seriesA.
