@@ -558,16 +558,16 @@ public partial class GigaChart : UserControl
 					series = (TimeSeriesType)this.fileTree.SelectedNode.Tag;
 					function = series.Fn;
 				}
+				// Output files load their functions on demand, so Locations must be filled before
+				// it is read.
+				if (function != null && function.TSFile.IsOutput && !function.Loaded)
+				{
+					function.Load(function.Index);
+				}
 				if (function == null || function.Locations == null || function.Locations.Count == 0)
 				{
 					FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("5223"), MessageBoxIcon.Hand);
 					return;
-				}
-				// Output files load their functions on demand, so Locations must be filled before
-				// it is read.
-				if (function.TSFile.IsOutput && !function.Loaded)
-				{
-					function.Load(function.Index);
 				}
 				for (int i = 0; i < function.Locations.Count; i++)
 				{
