@@ -558,9 +558,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                         // The progress total is the selected function's location count. The step
                         // counter rises once per import.
                         this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("4525"), tag1.Locations.Count);
+                        int index = 0;
                         while (true)
                         {
-                            int index = 0;
                             while (index < tsFile.Fns.Count)
                             {
                                 tag1 = tsFile.Fns[index];
@@ -574,6 +574,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             importer.ImportSeriesFromDss(tag2, false);
                             ++num;
                             this.mainForm.imethod_16(num);
+                            ++index;
                         }
                         this.AddFileNode(this.fileTree, tsFile, true);
                         this.mainForm.CloseBar();
