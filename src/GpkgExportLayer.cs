@@ -11,6 +11,7 @@ using TatukGIS.RTL;
 internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
 {
     private List<TGIS_FieldInfo> exportFields;
+    private List<string> exportSourceNames;
     public GpkgExportLayer()
     {
     }
@@ -74,7 +75,7 @@ internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
             {
                 // Rows are inserted through a separate SQLite connection inside one transaction,
                 // so a failure before the commit leaves no rows from this run.
-                SQLiteConnection connection = this.OpenConnection();
+                using (SQLiteConnection connection = this.OpenConnection())
                 using (SQLiteCommand command = new SQLiteCommand(connection))
                 {
                     using (SQLiteTransaction transaction = connection.BeginTransaction())
@@ -144,6 +145,7 @@ internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
+            throw;
         }
         finally
         {
@@ -209,9 +211,9 @@ internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
         for (int i = 0; i < exportFields.Count; i++)
         {
             string parameterName = "@f" + i.ToString();
-            // Values are read by the field's Name, which PrepareExportFields set to the export
-            // name.
-            command.Parameters.AddWithValue(parameterName, shape.GetField(exportFields[i].Name));
+            // Values are read by the source field name, recorded by PrepareExportFields before
+            // the field was renamed to its export name.
+            command.Parameters.AddWithValue(parameterName, shape.GetField(exportSourceNames[i]));
         }
     }
 
@@ -233,6 +235,7 @@ internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
     private void PrepareExportFields(TGIS_LayerVector layer)
     {
         this.exportFields = new List<TGIS_FieldInfo>();
+        this.exportSourceNames = new List<string>();
         if (base.IsReadOnly)
         {
             return;
@@ -281,6 +284,7 @@ internal class GpkgExportLayer : TGIS_LayerSqlGpkgSqlite
             fieldInfo.Saved = true;
             // After the column is added, the field is renamed to its export name so later lookups
             // match the new column.
+            this.exportSourceNames.Add(fieldInfo.Name);
             fieldInfo.Name = fieldInfo.ExportName;
             fieldInfo.Width = fieldInfo.NewWidth;
             fieldInfo.Decimal = fieldInfo.NewDecimal;
