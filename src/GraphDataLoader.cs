@@ -79,7 +79,7 @@ public class GraphDataLoader
                 // subset i starts at i * sourcePoints in xList and yList. The first file must hold
                 // at least 4300 such runs or the list index goes out of range.
                 sourceIndex = index * sourcePoints;
-                for (pointIndex = 0; pointIndex < sourcePoints; pointIndex++)
+                for (pointIndex = 0; pointIndex < sourcePoints && pointIndex < pointCount; pointIndex++)
                 {
                     xValues[filledCount] = xList[sourceIndex];
                     yValues[filledCount] = yList[sourceIndex];
