@@ -28,12 +28,17 @@ public class ScriptWindowTests
                 MainWindow.Call(editor.Editor, key is KeyEventArgs ? "OnKeyDown" : "OnKeyPress", key);
                 typed.Add(editor.Editor.Text);
             }
+            // Toggle comment over the whole first line, the selection ending where the second begins, comments just it.
+            editor.Editor.Text = "a = 1\r\nb = 2\r\nc = 3";
+            editor.Editor.SetSelection(7, 0);
+            editor.ToggleComment();
+            typed.Add(editor.Editor.Text);
             MainWindow.Call(Scripts(main), "ncommand_33_Click", null, null); // saved, else closing asks
             File.Delete(ScriptBase.GetScriptPath(name));
         }, onDialog: TakeNewScriptName);
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.StartsWith("t25_", opened);
-        Assert.Equal(new[] { "X= 3", "= 3", "\r\n= 3", "\t= 3" }, typed);
+        Assert.Equal(new[] { "X= 3", "= 3", "\r\n= 3", "\t= 3", "#a = 1\r\nb = 2\r\nc = 3" }, typed);
     }
 
     [Fact]
