@@ -348,7 +348,7 @@ public class GisShapeTests
         // the expression dialog of the panel's rim row makes Depth the computed one: a rim of 14.5 gives 4.5.
         string inp = WriteModel(out string folder);
         string rims = "";
-        object depth = null;
+        object depth = null, rim = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -371,6 +371,9 @@ public class GisShapeTests
                 depth = main.LayerSync.FindShapeInLayer(1, "J1").GetField("Depth");
             }
             finally { FormReplace.ApplyRimElevMode(LevelKind.Option2); }
+            // The rim computed again: an invert typed below zero gives a rim rounded as one above zero is.
+            TypeIntoJ1(main, "InvertElev", "-5.12345");
+            rim = main.LayerSync.FindShapeInLayer(1, "J1").GetField("RimElev");
             CloseUnsaved(main);
         }, null, dialog =>
         {
@@ -383,6 +386,7 @@ public class GisShapeTests
         Directory.Delete(folder, true);
         Assert.Equal("13 13", rims);
         Assert.Equal(4.5, Convert.ToDouble(depth));
+        Assert.Equal(-0.62, Convert.ToDouble(rim));
     }
 
     /// <summary>Shows J1 in the attribute panel, with a value typed in its row when given.</summary>
