@@ -146,6 +146,7 @@ public class GraphTests
         var events = new List<DisaggregationEngine.StormEvent>();
         FileType result = null;
         bool asked = false;
+        float[] celsius = null;
         MainWindow.Run(main =>
         {
             GigaChart graph = OpenRainfall(main, "R1");
@@ -154,6 +155,16 @@ public class GraphTests
 
             graph.ShowGraphTool(GraphToolsTypes.RainfallDisaggregation);
             result = main.GetContext().Files.FirstOrDefault(f => f.Name.StartsWith("R1-"));
+
+            // A temperature series in Fahrenheit (32, 50 and 212 F) converted to metric units by the graph's edit panel.
+            string temperature = Path.Combine(Path.GetTempPath(), "temperature-" + Guid.NewGuid().ToString("N") + ".tsf");
+            File.WriteAllText(temperature, "IDs:\tT1\r\nDate/Time\tTemperature\r\nM/d/yyyy H:mm\t\u00b0F\r\n1/1/2020 0:00\t32\r\n1/1/2020 1:00\t50\r\n1/1/2020 2:00\t212\r\n", AppHelpers.DefaultEncoding());
+            graph.OpenFilePaths(new List<string> { temperature }, false);
+            TimeSeriesType t1 = main.GetContext().Files.Single(f => f.FilePath != null && f.FilePath.EndsWith(Path.GetFileName(temperature))).Fns[0].Locations[0];
+            ((NRadioButton)MainWindow.Field(graph.editControl, "optMetric")).Checked = true;
+            MainWindow.Call(graph.editControl, "ApplySeriesChanges", new List<TimeSeriesType> { t1 }, false);
+            celsius = t1.Value.ToArray();
+            File.Delete(temperature);
         }, onDialog: form =>
         {
             if (form is FormSelectEvents)
@@ -179,6 +190,7 @@ public class GraphTests
         Assert.NotNull(result);
         TimeSeriesType disaggregated = result.Fns[0].Locations[0];
         Assert.Equal(TimeSpan.FromMinutes(15), disaggregated.Time[1] - disaggregated.Time[0]);
+        Assert.Equal(new[] { 0.0, 10.0, 100.0 }, celsius.Select(c => Math.Round(c, 1)));
     }
 
     [Fact]
