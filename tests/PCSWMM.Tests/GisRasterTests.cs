@@ -30,7 +30,7 @@ public class GisRasterTests
         string dem2 = Path.Combine(folder, "dem2.grd");
         File.Copy(dem, dem2);
         File.Copy(Path.ChangeExtension(dem, ".prj"), Path.ChangeExtension(dem2, ".prj"));
-        int subcatchments = -1;
+        int subcatchments = -1, towardsWalls = -1;
         float[] masked = null, snapped = null;
         bool ran = false;
         MainWindow.Run(main =>
@@ -41,6 +41,16 @@ public class GisRasterTests
             MainWindow.Pump(300);
             RunTool(main, TToolsType.Delineation);
             subcatchments = ((TGIS_LayerVector)main.GisViewer.Get("Subcatchments")).Items.Count;
+            // Delineation's flow directions on a flat of 6 x 5 cells walled all round, draining west
+            // through one cell: its second and fourth rows drain away from the north and south walls.
+            var flat = new FloatGrid();
+            flat.Configure(10, 9, 10, 10, -9999f);
+            flat.SetExtent(new TGIS_Extent(0, 0, 100, 90));
+            for (int x = 0; x < 10; x++)
+                for (int y = 0; y < 9; y++)
+                    flat.SetValue(x, y, x == 0 && y == 4 ? 5f : x == 0 || x == 9 || y == 0 || y == 8 ? 25f : (x == 1 && y == 4) || (x >= 2 && x <= 7 && y >= 2 && y <= 6) ? 10f : 20f);
+            FloatGrid directions = new FlowRouter().FillSinks(flat);
+            towardsWalls = Enumerable.Range(2, 6).Count(x => new[] { 2f, 3f, 4f }.Contains(directions.GetValue(x, 3)) || new[] { 6f, 7f, 8f }.Contains(directions.GetValue(x, 5)));
             // The raster calculator on two grids: masked by the subcatchments, then snapped to the first grid.
             main.AddLayerFromPath(dem2);
             RunTool(main, TToolsType.RasterCalculator);
@@ -55,6 +65,7 @@ public class GisRasterTests
         })));
         Assert.True(ran && dialogError == null, dialogError?.ToString());
         Assert.True(subcatchments >= 2, "subcatchments: " + subcatchments);
+        Assert.Equal(0, towardsWalls);
         // Inside the subcatchments the grids' difference plus 5, outside no data; snapped, 5 in every cell.
         Assert.True(masked.Count(v => v == 5) > 0 && masked.Count(v => v == 5) + masked.Count(v => v == -9999) == 900 && masked.Contains(-9999),
             "masked: " + string.Join(" ", masked.Distinct()));
