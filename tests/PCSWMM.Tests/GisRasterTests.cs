@@ -31,6 +31,7 @@ public class GisRasterTests
         File.Copy(dem, dem2);
         File.Copy(Path.ChangeExtension(dem, ".prj"), Path.ChangeExtension(dem2, ".prj"));
         int subcatchments = -1, towardsWalls = -1;
+        string german = Path.Combine(folder, "german.grd"), firstRow = null;
         float[] masked = null, snapped = null;
         bool ran = false;
         MainWindow.Run(main =>
@@ -51,6 +52,12 @@ public class GisRasterTests
                     flat.SetValue(x, y, x == 0 && y == 4 ? 5f : x == 0 || x == 9 || y == 0 || y == 8 ? 25f : (x == 1 && y == 4) || (x >= 2 && x <= 7 && y >= 2 && y <= 6) ? 10f : 20f);
             FloatGrid directions = new FlowRouter().FillSinks(flat);
             towardsWalls = Enumerable.Range(2, 6).Count(x => new[] { 2f, 3f, 4f }.Contains(directions.GetValue(x, 3)) || new[] { 6f, 7f, 8f }.Contains(directions.GetValue(x, 5)));
+            // The grid saved as an ASCII grid where the culture writes decimal commas keeps decimal points.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try { main.SaveGridHeader((TGIS_LayerPixel)main.GisViewer.Get("dem"), german); }
+            finally { CultureInfo.CurrentCulture = culture; CultureInfo.DefaultThreadCurrentCulture = null; }
+            firstRow = File.ReadLines(german).Skip(6).First();
             // The raster calculator on two grids: masked by the subcatchments, then snapped to the first grid.
             main.AddLayerFromPath(dem2);
             RunTool(main, TToolsType.RasterCalculator);
@@ -66,6 +73,7 @@ public class GisRasterTests
         Assert.True(ran && dialogError == null, dialogError?.ToString());
         Assert.True(subcatchments >= 2, "subcatchments: " + subcatchments);
         Assert.Equal(0, towardsWalls);
+        Assert.Equal(113.05f, float.Parse(firstRow.Split(' ')[0], CultureInfo.InvariantCulture));
         // Inside the subcatchments the grids' difference plus 5, outside no data; snapped, 5 in every cell.
         Assert.True(masked.Count(v => v == 5) > 0 && masked.Count(v => v == 5) + masked.Count(v => v == -9999) == 900 && masked.Contains(-9999),
             "masked: " + string.Join(" ", masked.Distinct()));
