@@ -100,9 +100,9 @@ public class ProjectPanelTests
         string inp = WriteTables("panel-tables");
         var shown = new List<string>();
         var viewed = new List<string>();
-        // Replace in the pollutants' table: a column set to a value, another rounded.
+        // Replace in the pollutants' table: a column set to a value and 0.25 added to it, another rounded.
         var replaced = new List<string>();
-        var replace = new Queue<Tuple<int, int, string>>(new[] { Tuple.Create(2, 0, "3"), Tuple.Create(3, 0, "1.26"), Tuple.Create(3, 5, "0") });
+        var replace = new Queue<Tuple<int, int, string>>(new[] { Tuple.Create(2, 0, "3"), Tuple.Create(2, 1, "0.25"), Tuple.Create(3, 0, "1.26"), Tuple.Create(3, 5, "0") });
         var failures = new List<Exception>();
         Func<Form, bool> replaceDialog = ModelJobTests.OnForm<FormReplaceInTable>(form =>
         {
@@ -165,7 +165,7 @@ public class ProjectPanelTests
             // In the torn-off table, replace in the pollutants' table.
             main.GIStable.galleryPanel_ItemClick(categories, new NGalleryItemEventArgs(categories.Items.Cast<NGalleryItem>().First(i => i.Label.Tag as string == ProjectControl.KeyPatterns)));
             MainWindow.Pump(300);
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 4; i++)
                 MainWindow.Call(main.GIStable, "searchCommand_Click", null, null);
             replaced.Add(string.Join(" ", main.GetProject().Lists[26]["TSS"].Data.Skip(2).Take(2)));
             floating.Close();
@@ -173,7 +173,7 @@ public class ProjectPanelTests
         }, null, replaceDialog);
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Empty(failures);
-        Assert.Equal(new[] { "3 1" }, replaced);
+        Assert.Equal(new[] { "3.25 1" }, replaced);
         // One row each, with its second value: rain gages, aquifers (porosity), snow packs (plowable
         // fraction), LIDs (all, then the bio-retention cells' berm height), transects, pollutants,
         // land uses, curves, time series, patterns; in the torn-off table's list aquifers, snow
