@@ -74,7 +74,7 @@ public class ModelEditTests
         string inp = WriteModel("edits-fields");
         var messages = new List<string>();
         var failures = new List<Exception>();
-        string fields = null, owner = null;
+        string fields = null, owner = null, renamed = null;
         Action<FormRestructure> job = null;
         Func<Form, bool> restructure = ModelJobTests.OnForm<FormRestructure>(form => job(form), failures);
         Func<Form, bool> import = ModelJobTests.OnForm<FormImportStructure>(form =>
@@ -117,6 +117,23 @@ public class ModelEditTests
             TGIS_LayerVector layer = main.gclass27_0.FindShapeInLayer(1, "J1").Layer;
             fields = string.Join(" ", new[] { "Owner", "InvertElev", "Roughness" }.Select(name => name + "=" + layer.Fields.Cast<TGIS_FieldInfo>().Count(f => f.Name == name)));
             owner = main.gclass27_0.FindShapeInLayer(1, "J1").GetField("Owner")?.ToString();
+            // Owner renamed to Holder and made an integer in one session keeps the new name when saved.
+            job = form =>
+            {
+                var tree = (TreeView)MainWindow.Field(form, "lstFields");
+                tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(c => c.Nodes.Cast<TreeNode>()).First(n => ((PCSWMM.LyrProp.TField)n.Tag).Name == "Owner");
+                ((TextBox)MainWindow.Field(form, "txtName")).Text = "Holder";
+                ((ItemGridControl)MainWindow.Field(form, "cmbDataType")).method_3(2);
+                MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
+            };
+            main.SetCurrentLayer(layer);
+            main.ShowRestructureDialog(false);
+            Assert.True(main.SaveProject());
+            main.CloseProjectInternal(false, false, false, false, true, null);
+            main.OpenProject(inp);
+            MainWindow.Pump(500);
+            layer = main.gclass27_0.FindShapeInLayer(1, "J1").Layer;
+            renamed = string.Join(" ", new[] { "Holder", "Owner" }.Select(name => name + "=" + layer.Fields.Cast<TGIS_FieldInfo>().Count(f => f.Name == name)));
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
@@ -131,6 +148,7 @@ public class ModelEditTests
         Assert.Equal(new[] { "FormMessage" }, messages);
         Assert.Equal("Owner=1 InvertElev=1 Roughness=1", fields);
         Assert.Equal("City", owner);
+        Assert.Equal("Holder=1 Owner=0", renamed);
     }
 
     [Fact]
