@@ -63,6 +63,8 @@ public class PrintLayoutTests
                             MainWindow.Call(layout, "SpareCommand18_Click", null, null); // new page
                             systemPage = Objects(layout);
                             MainWindow.Call(layout, "ShowStyleSelector", 0); // the text box command's arrow: a style picked arms it
+                            MainWindow.Call(layout, "ShowStyleSelector", 0); // and the same style picked again, twice
+                            MainWindow.Call(layout, "ShowStyleSelector", 0);
                             styleArmed = ((NCommand)MainWindow.Field(layout, "ReportCommand")).Checked;
                         }
                         finally { layout.Close(); } // also when the page wasn't made (no printer)
