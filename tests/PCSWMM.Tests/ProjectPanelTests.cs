@@ -196,6 +196,7 @@ public class ProjectPanelTests
         var unsaved = new List<bool>();
         var refused = new List<string>();
         string usageRows = null;
+        string sources = null;
         MainWindow.Run(main =>
         {
             // A table opened from its icon in the project panel, on one of its tabs; a value typed
@@ -240,9 +241,12 @@ public class ProjectPanelTests
             Edit(31, 0, 1, "0.35");
             Edit(31, 0, 2, "0.0015");
             Assert.True(main.SaveProject());
-            // The rain gage table (no map layer) and the drop-downs of the gages, the pollutants
+            // RG3's snow catch factor cleared (its cell left empty, the columns after it in place);
+            // the rain gage table (no map layer) and the drop-downs of the gages, the pollutants
             // and a conduit layer.
+            main.GetProject().Lists[2]["RG3"].Data[Array.FindIndex(FormRaingage.smethod_7(), d => d.string_1 == "SCF")] = "";
             Edit(2, 0, 6, "0:15");
+            sources = string.Join(",", main.GIStable.grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[8].Value));
             Edit(2, 0, 7, "1.2");
             Edit(2, 0, 5, "VOLUME");
             // Two lines pasted (Ctrl+V) into RG2's and RG3's snow catch; RG1's and RG2's intervals
@@ -320,6 +324,7 @@ public class ProjectPanelTests
         Assert.Matches(@"\nRG2\s+INTENSITY\s+0:15\s+1.4\s", saved);
         Assert.Matches(@"\nRG3\s+INTENSITY\s+0:20\s+1.6\s", saved);
         Assert.Equal("C1:I1", usageRows);
+        Assert.Equal("TIMESERIES,TIMESERIES,TIMESERIES", sources);
         Assert.Matches(@"\[INLET_USAGE\][^\[]*\nC1\s+I1\s+O1\s+3\s", saved);
         Assert.Matches(@"\nTSS\s+UG/L\s", saved);
         Assert.Matches(@"\nX1\s+T1\s+3\s+0\s+20\s+0.0\s+0.0\s+0\s+0\s+2.5\s", saved);
