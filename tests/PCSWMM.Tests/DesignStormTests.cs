@@ -19,7 +19,7 @@ public class DesignStormTests
     public void DesignStormCommandAddsTheChosenStormToTheGraph()
     {
         string inp = MainWindow.WriteInput("design-storm");
-        string kinds = null, tree = null, idfName = null, removable = null;
+        string kinds = null, tree = null, idfName = null, removable = null, scs48 = null;
         bool started = false;
         var handled = new HashSet<Form>();
         MainWindow.Run(main =>
@@ -91,6 +91,12 @@ public class DesignStormTests
                     storms.SelectedIndex = 1;
                     ((Control)MainWindow.Field(form, "txtSCSDepth")).Text = "50";
                     MainWindow.Pump(200);
+                    // The 48-hour duration its third type offers, whose interval box shows 30 minutes.
+                    ((ComboBoxWithDefaultText)MainWindow.Field(form, "cmbSCSType")).SelectedIndex = 2;
+                    ((ComboBoxWithDefaultText)MainWindow.Field(form, "cmbSCSDuration")).SelectedIndex = 4;
+                    MainWindow.Pump(200);
+                    var series = (PCSWMM.TTimeseries)MainWindow.Field(form, "timeseries");
+                    scs48 = series == null ? null : series.Times.Count + " " + string.Join(",", series.Times.Take(3));
                     ((Control)MainWindow.Field(form, "txtName")).Text = "SCS50";
                     MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty);
                 };
@@ -108,5 +114,7 @@ public class DesignStormTests
         Assert.Contains("Intervals (min)=5\t15\t60\t90\t120\t180\t360\t720\t1440", idf);
         Assert.Equal("Custom,SCS,AES,Chicago,Huff,Hurricane Hazel,Timmins,SCS-SA,Calgary,Edmonton,Symmetric,NOAA TP-30,NRCC,MSE,California,Nevada,Florida Type II", kinds);
         Assert.Contains("SCS50()", tree);
+        // The 48-hour SCS storm is built at the 30-minute interval shown.
+        Assert.Equal("96 0:00,0:30,1:00", scs48);
     }
 }
