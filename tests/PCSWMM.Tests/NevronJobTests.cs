@@ -138,7 +138,8 @@ public class NevronJobTests
     public void NoteAddedToAJunctionIsSaved()
     {
         string inp = MainWindow.WriteInput("nevron-note");
-        string notes = null;
+        string notes = null, kept = null;
+        int added = 0;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -147,18 +148,43 @@ public class NevronJobTests
             MainWindow.Call(main.NotesPanel, "LoadShapeNotes", shape); // as selecting J1 shows its notes
             MainWindow.Call(main, "AddNotesCommand_Click", null, null);
             notes = ((TObject)MainWindow.Call(main.NotesPanel, "FindObject", shape)).UserNotes;
+            // A second note; then the find window's query matches the first only, and all its
+            // results deleted (notes only) leave the second.
+            MainWindow.Pump(300);
+            MainWindow.Call(main, "AddNotesCommand_Click", null, null);
+            MainWindow.Call(main.NotesPanel, "findCommand_Click", null, null);
+            MainWindow.Pump(500);
+            Form find = main.OwnedForms.OfType<FormFindNotes>().First();
+            ((Control)MainWindow.Field(find, "txtQuery")).Text = "manhole";
+            MainWindow.Call(find, "btnFind_Click", null, EventArgs.Empty);
+            ((CheckBox)MainWindow.Field(find, "chkSelectAll")).Checked = true;
+            MainWindow.Call(find, "btnDelete_Click", null, EventArgs.Empty);
+            kept = ((TObject)MainWindow.Call(main.NotesPanel, "FindObject", shape)).UserNotes;
+            find.Close();
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form =>
         {
+            // The delete-all choice: its first command, which deletes the notes.
+            FlowLayoutPanel choices = form.Controls.OfType<FlowLayoutPanel>().FirstOrDefault(p => p.FlowDirection == FlowDirection.TopDown);
+            if (choices != null && choices.Controls.Count > 0)
+            {
+                if (!"pressed".Equals(form.Tag))
+                    form.BeginInvoke((Action)((Button)choices.Controls[0]).PerformClick);
+                form.Tag = "pressed";
+                return true;
+            }
             NotesEditor editor = form.Controls.OfType<NotesEditor>().FirstOrDefault();
             if (editor == null)
                 return false;
-            editor.NotesText = "Inspect the manhole";
+            editor.NotesText = added++ == 0 ? "Inspect the manhole" : "Paint the cover";
+            ((Control)MainWindow.Field(editor, "txtAuthor")).Text = "Crew";
             MainWindow.Call(editor, "btnSave_Click", null, EventArgs.Empty);
             return true;
         });
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Contains("Inspect the manhole", notes);
+        Assert.Contains("Paint the cover", kept);
+        Assert.DoesNotContain("Inspect the manhole", kept);
     }
 
     [Fact]
