@@ -4,6 +4,7 @@ using System.Drawing;
 using TatukGIS.NDK;
 using System.Drawing.Imaging;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Nevron.UI.WinForm.Controls;
@@ -514,7 +515,7 @@ public class ExtentThumbnail : Thumbnail
     {
         // Line format is name, a tab, then MaxX,MinX,MaxY,MinY,EPSG; ParseLine reads the same
         // order.
-        return string.Format("{4}\t{0},{1},{2},{3},{5}", new object[]
+        return string.Format(CultureInfo.InvariantCulture, "{4}\t{0},{1},{2},{3},{5}", new object[]
         {
             this.extent.XMax,
             this.extent.XMin,
@@ -556,10 +557,10 @@ public class ExtentThumbnail : Thumbnail
                 if (array.Length >= 4)
                 {
                     TGIS_Extent value = default(TGIS_Extent);
-                    value.XMax = Convert.ToDouble(array[0]);
-                    value.XMin = Convert.ToDouble(array[1]);
-                    value.YMax = Convert.ToDouble(array[2]);
-                    value.YMin = Convert.ToDouble(array[3]);
+                    value.XMax = Convert.ToDouble(array[0], CultureInfo.InvariantCulture);
+                    value.XMin = Convert.ToDouble(array[1], CultureInfo.InvariantCulture);
+                    value.YMax = Convert.ToDouble(array[2], CultureInfo.InvariantCulture);
+                    value.YMin = Convert.ToDouble(array[3], CultureInfo.InvariantCulture);
                     if (array.Length > 4)
                     {
                         // A fifth field that is not a number gives EPSG 0, the same as leaving it
