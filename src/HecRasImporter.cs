@@ -739,8 +739,8 @@ public class HecRasImporter {
         }
         try {
             line = this.TextAfter(line, "=");
-            junction.X = Convert.ToDouble(this.TakeToken(ref line, ","));
-            junction.Y = Convert.ToDouble(this.TakeToken(ref line, ","));
+            junction.X = Convert.ToDouble(this.TakeToken(ref line, ","), System.Globalization.CultureInfo.InvariantCulture);
+            junction.Y = Convert.ToDouble(this.TakeToken(ref line, ","), System.Globalization.CultureInfo.InvariantCulture);
         }
         catch {
             this.log.AppendLine(string.Format(Localizer2.GetLocalizedString("2723"), junction.junctionName, ln, lines[ln]));
@@ -917,7 +917,7 @@ public class HecRasImporter {
                                 junction.UpstreamBranches[i].Station = junction.UpstreamBranches[i].Station - half;
                             }
                         }
-                        else if (junction.JunctionType == 2) {
+                        else if (junction.JunctionType == 2 && junction.UpstreamBranches.Count > 0) {
                             double half = junction.DownstreamBranches[0].Station;
                             for (int i = 1; i < junction.DownstreamBranches.Count; i++) {
                                 if (junction.DownstreamBranches[i].Station < half) {
@@ -1708,8 +1708,9 @@ public class HecRasImporter {
             double minY = point.Y;
             double maxX = point.X;
             double minX = point.X;
-            for (int i = 0; i < numPoints; i++) {
-                point = intersect.GetPoint(0, i);
+            for (int part = 0; part < intersect.GetNumParts(); part++)
+            for (int i = 0; i < intersect.GetPartSize(part); i++) {
+                point = intersect.GetPoint(part, i);
                 if (point.X > maxX)
                 {
                     maxX = point.X;
@@ -2893,7 +2894,7 @@ public class HecRasImporter {
                     if (lastCrossed >= 0) {
                         offset = 0.0;
                     }
-                    this.BuildReachConduits(subReach, links, nodes, null, 0.0, downstreamJunction, offset, linkPrefix, calibrate, false, i == 0, out lastJunction);
+                    this.BuildReachConduits(subReach, links, nodes, null, 0.0, downstreamJunction, offset, linkPrefix, calibrate, false, lastCrossed < 0, out lastJunction);
                 }
                 downstreamJunction = lastJunction;
                 other = transect.CrossingPoint;
