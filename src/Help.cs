@@ -679,7 +679,7 @@ public class Help : UserControl, IFlushable
 		result.VScrollVisibility = ScrollVisibility.Hidden;
 		result.SelectionMode = GalleryPanelSelectionMode.None;
 		result.ShowFocusRect = false;
-		result.ItemSize = new NSize((double)(result.Width - 6 - x), (double)itemHeight);
+		result.ItemSize = new NSize((double)(result.Width - 6), (double)itemHeight);
 		result.ItemLayout = GalleryPanelLayout.OneColumn;
 		return result;
 	}
