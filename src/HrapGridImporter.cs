@@ -246,7 +246,7 @@ internal class HrapGridImporter : ImportFormatBase
 					{
 						binaryReader.ReadInt32();
 						binaryReader.ReadInt32();
-						cellSize = binaryReader.ReadSingle();
+						cellSize = flag ? BitConverter.ToSingle(ReverseBytes(binaryReader.ReadBytes(4)), 0) : binaryReader.ReadSingle();
 						binaryReader.ReadSingle();
 						num3 = ReadSwappedInt32(binaryReader, flag);
 						if (num != num3)
