@@ -1850,8 +1850,9 @@ public class HtmlLabelLayout
 	}
 
 	/// <summary>
-	/// Expects an uppercased value. "RGB(10,20,30)" gives 10,20,30. Otherwise characters 1–2, 3–4
-	/// and 5–6 (1-based) are read as hex pairs, so "#FF8000" gives 255,128,0. Each unreadable pair
+	/// Expects an uppercased value. "RGB(10,20,30)" gives 10,20,30. Otherwise a leading '#' is
+	/// skipped and characters 1–2, 3–4 and 5–6 (1-based) of the rest are read as hex pairs, so
+	/// "#FF8000" gives 255,128,0. Each unreadable pair
 	/// becomes 0.
 	/// </summary>
 	private TGIS_Color ParseColor(string value)
@@ -1879,6 +1880,10 @@ public class HtmlLabelLayout
 				byte blue = (byte)TatukGIS.RTL.__Global.StrToInt(split[2]);
 				return TGIS_Color.FromRGB(red, green, blue);
 			}
+		}
+		if (value.StartsWith("#"))
+		{
+			value = value.Remove(0, 1);
 		}
 		string newString = TatukGIS.RTL.__Global.Copy(value, 1, 2);
 
