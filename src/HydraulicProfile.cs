@@ -133,9 +133,9 @@ public class HydraulicProfile
 				downstreamHgl = Convert.ToDouble(shapeTwo.GetField("MaxHGL"));
 			}
 
-			// Only the first reach adds the start node vertex, even when that reach had no
-			// sections.
-			if (i == 0)
+			// The first reach that gets this far adds the start node vertex, even when that reach
+			// had no usable sections.
+			if (trianglePoints.Count == 0)
 			{
 				GridVertex vertex = new GridVertex(point, (float)upstreamHgl);
 				trianglePoints.Add(vertex);
@@ -183,10 +183,13 @@ public class HydraulicProfile
 
 				// shapeTwo stays null here when the downstream node is not found, or when the last
 				// reach skipped its lookup.
-				shapeTwo.Lock(TGIS_Lock.Projection);
-				GridVertex endVertex = new GridVertex(shapeTwo.Centroid(), (float)downstreamHgl);
-				shapeTwo.Unlock();
-				trianglePoints.Add(endVertex);
+				if (shapeTwo != null)
+				{
+					shapeTwo.Lock(TGIS_Lock.Projection);
+					GridVertex endVertex = new GridVertex(shapeTwo.Centroid(), (float)downstreamHgl);
+					shapeTwo.Unlock();
+					trianglePoints.Add(endVertex);
+				}
 			}
 		}
 
@@ -235,9 +238,13 @@ public class HydraulicProfile
 				downstream = Convert.ToDouble(shapeTwo.GetField("MaxHGL"));
 			}
 
+			shapeOne.Lock(TGIS_Lock.Projection);
 			GridVertex vertex = new GridVertex(shapeOne.Centroid(), (float)max);
+			shapeOne.Unlock();
 			list.Add(vertex);
+			shapeTwo.Lock(TGIS_Lock.Projection);
 			vertex = new GridVertex(shapeTwo.Centroid(), (float)downstream);
+			shapeTwo.Unlock();
 			list.Add(vertex);
 
 			for (int j = 0; j < this.Reaches[i].profiles.Count; j++)
