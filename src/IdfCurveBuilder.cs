@@ -56,6 +56,7 @@ class IdfCurveBuilder
 
     internal IdfCurve BuildCurve()
     {
+        this.IsCancelled = false;
         try
         {
             this.formMain = AppContext.MainForm;
@@ -812,7 +813,7 @@ class IdfCurveBuilder
     internal static TimeSeriesType PrepareSeries(TimeSeriesType series, bool requireMinimumYears, out int interval)
     {
         interval = 0;
-        if (series != null && series.Time != null && series.Time.Length >= 2)
+        if (series != null && series.Time != null && series.Time.Length >= 3)
         {
             interval = DetectInterval(series, out var isRegular);
             if (requireMinimumYears && !CheckSeriesLength(series, requireMinimumYears: true))
