@@ -375,8 +375,10 @@ public class ImageViewer : Control
 	{
 		if (useGradientBackground)
 		{
-			LinearGradientBrush linearGradientBrush = new LinearGradientBrush(ClientRectangle, Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlLight, Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlDark, 90);
-			pevent.Graphics.FillRectangle(linearGradientBrush, ClientRectangle);
+			using (LinearGradientBrush linearGradientBrush = new LinearGradientBrush(ClientRectangle, Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlLight, Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlDark, 90))
+			{
+				pevent.Graphics.FillRectangle(linearGradientBrush, ClientRectangle);
+			}
 		}
 		else
 		{
@@ -480,8 +482,9 @@ public class ImageViewer : Control
 		{
 			return;
 		}
-		Point point = new Point(Math.Min(mouseDownScreenPoint.X, e.X), Math.Min(mouseDownScreenPoint.Y, e.Y));
-		selectionRect = new Rectangle(point.X, point.Y, Width, Height);
+		Point start = PointToClient(mouseDownScreenPoint);
+		Point point = new Point(Math.Min(start.X, e.X), Math.Min(start.Y, e.Y));
+		selectionRect = new Rectangle(point.X, point.Y, Math.Abs(e.X - start.X), Math.Abs(e.Y - start.Y));
 	}
 
 	private void DrawView(Graphics graphics)
