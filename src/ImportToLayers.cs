@@ -2223,7 +2223,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
                 }
 
                 OleDbCommand oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
-                return oleDbCommand.ExecuteReader();
+                return oleDbCommand.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception ex)
             {
@@ -2247,7 +2247,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
         OdbcCommand odbcCommand = new OdbcCommand(cmdText, odbcConnection);
         try
         {
-            return odbcCommand.ExecuteReader();
+            return odbcCommand.ExecuteReader(CommandBehavior.CloseConnection);
         }
         catch (Exception ex)
         {
