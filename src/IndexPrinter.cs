@@ -90,7 +90,7 @@ internal class IndexPrinter
         double contentWidth = Math.Min((double)pdfPage.Width, (double)pdfPage.Height) - 100.0;
         double indent = 18.0;
         // Bottom margin of 62 plus line spacing, the same margins CountPages subtracts.
-        double bottomLimit = (double)pdfPage.Height - 62.0 - 6.0;
+        double bottomLimit = Math.Max((double)pdfPage.Width, (double)pdfPage.Height) - 62.0 - 6.0;
         xrect = new XRect(50.0, 50.0, contentWidth, (double)this.lineHeight);
         int pageIndex = 0;
         for (int i = 0; i < this.entries.Count; i++)
@@ -179,8 +179,8 @@ internal class IndexPrinter
         this.entriesPerPage = 0;
         if (this.entries.Count > 0)
         {
-            // Usable height: top margin 50, bottom 62, and two line spacings for the title gap.
-            double num = pageLength - 50.0 - 62.0 - 6.0 - 6.0;
+            // Usable height: top margin 50, bottom 62, one line spacing, and the title row.
+            double num = pageLength - 50.0 - 62.0 - 6.0 - (double)PdfReportBuilder.CreateFont(18.0).Height;
             this.entriesPerPage = (int)(num / (double)rowHeight);
         }
     }
