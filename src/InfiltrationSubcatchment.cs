@@ -7,6 +7,7 @@ internal class InfiltrationSubcatchment : SubcatchmentModel {
 	private double perviousCapacity;
 	private double imperviousCapacity;
 	private double storedVolume;
+	private double perviousStoredVolume;
 	private double infiltrationVolume;
 
 	public InfiltrationSubcatchment(TatukGIS.NDK.TGIS_Shape shape, ArmInterfaceExporter exporter) : base(shape, exporter) {
@@ -86,13 +87,13 @@ internal class InfiltrationSubcatchment : SubcatchmentModel {
 		// Pervious storage is filled only while it still has room, and never for the
 		// initial-constant or exponential models. Those two models subtract infiltration directly
 		// and clamp the result at 0.
-		if (!(this.storedVolume > this.perviousCapacity) && !(this.infiltrationModel is InitialConstantRateModel) && !(this.infiltrationModel is ExponentialInfiltration)) {
+		if (!(this.perviousStoredVolume > this.perviousCapacity) && !(this.infiltrationModel is InitialConstantRateModel) && !(this.infiltrationModel is ExponentialInfiltration)) {
 			double perviousArea = this.GetArea() * perviousFraction / this.infiltrationModel.GetTableValueForModel(2);
-			this.storedVolume += (rate - infiltration) * this.exporter.ComputeStepSeconds() * perviousArea;
-			if (this.storedVolume <= this.perviousCapacity) {
+			this.perviousStoredVolume += (rate - infiltration) * this.exporter.ComputeStepSeconds() * perviousArea;
+			if (this.perviousStoredVolume <= this.perviousCapacity) {
 				rate = 0.0;
 			} else {
-				rate = (this.storedVolume - this.perviousCapacity) / perviousArea / this.exporter.ComputeStepSeconds();
+				rate = (this.perviousStoredVolume - this.perviousCapacity) / perviousArea / this.exporter.ComputeStepSeconds();
 			}
 		} else {
 			rate = Math.Max(rate - infiltration, 0.0);
