@@ -18,6 +18,7 @@ internal class InflowImporter
     private PCSWMM.LyrProp.TField baseFlowField;
     private List<PCSWMM.LyrProp.TField> fieldList;
     private List<long> nodesToDelete = new List<long>();
+    private HashSet<long> usedNodeUids = new HashSet<long>();
 
     public static InflowImporter GetInstance()
     {
@@ -41,6 +42,7 @@ internal class InflowImporter
         nodesUpdated = 0;
         errorCount = 0;
         nodesToDelete.Clear();
+        usedNodeUids.Clear();
         formMain = AppContext.MainForm;
         if (!formMain.method_10().IsEnabled)
         {
@@ -104,7 +106,8 @@ internal class InflowImporter
                 }
             }
             // Deletion is deferred until every shape is processed, so lookups in ProcessShape
-            // still find these nodes while the loop runs.
+            // still find these nodes while the loop runs. Nodes that another line filled are kept.
+            nodesToDelete.RemoveAll(id => usedNodeUids.Contains(id));
             if (nodesToDelete.Count > 0)
             {
                 formMain.DeleteShapesSafe(nodeLayer, nodesToDelete);
@@ -251,6 +254,7 @@ internal class InflowImporter
                             TGIS_Shape nodeShape = CreateOrUpdateInflowNode(nodeName, nodePoint, junction);
                             if (nodeShape != null)
                             {
+                                usedNodeUids.Add(nodeShape.Uid);
                                 nodeShape.SetField(timeSeriesFieldName, timeSeries);
                                 nodeShape.SetField(inflowFactorField.Name, value);
                                 ShapeExtensions.SetFieldValue(nodeShape, baseFlowField.Name, baseFlow, fieldList, false);
