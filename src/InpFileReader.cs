@@ -12,7 +12,7 @@ using PCSWMM;
 /// </summary>
 public class InpFileReader
 {
-	private const int ErrorInvalidNumber = 0;
+	private const int ErrorInvalidNumber = 3;
 
 	private const int ErrorTooFewItems = 1;
 
@@ -91,7 +91,7 @@ public class InpFileReader
 		}
 		item += string.Format(Localizer2.GetLocalizedString("2769"), lineNumber);
 		reportLines.Add(item);
-		if (sectionIndex >= 0)
+		if (sectionIndex >= 0 && sectionIndex < SectionNames.Length)
 		{
 			// Relies on sectionIndex being a valid index into SectionHeaders, and the closing
 			// bracket is appended to rebuild the header text.
@@ -289,6 +289,7 @@ public class InpFileReader
 		else
 		{
 			result = ReportError(ErrorUnknownSection, header);
+			sectionIndex = SectionNames.Length;
 		}
 		// A comment does not carry across a section header, whether or not the header was
 		// recognised.
@@ -573,7 +574,7 @@ public class InpFileReader
 				lineStart = lineEnd;
 				// The search starts two characters on to skip the CRLF just consumed. Only CRLF
 				// separates lines; a lone LF stays inside one line.
-				lineEnd = text.IndexOf("\r\n", lineStart + 2);
+				lineEnd = done ? -1 : text.IndexOf("\r\n", lineStart + 2);
 				if (lineEnd < 0)
 				{
 					lastLine = true;
