@@ -2,6 +2,7 @@ using PCSWMM;
 using PCSWMM.EPANET;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 internal class InpFileWriter : ProjectTextExporter {
     private const string SixDashes = "------";
@@ -748,7 +749,7 @@ internal class InpFileWriter : ProjectTextExporter {
             foreach (TNode2 node2 in this.project.Lists[i].Values) {
                 // Nodes at exactly (0, 0) are treated as unplaced and get no coordinate line.
                 if ((node2.X != 0.0) || (node2.Y != 0.0)) {
-                    this.AddLine(SwmmInputWriter.PadField(0x10, node2.ID, 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(0x10, node2.X.ToString(), 0, 0) + this.ColumnSeparator().ToString() + node2.Y.ToString());
+                    this.AddLine(SwmmInputWriter.PadField(0x10, node2.ID, 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(0x10, node2.X.ToString(CultureInfo.InvariantCulture), 0, 0) + this.ColumnSeparator().ToString() + node2.Y.ToString(CultureInfo.InvariantCulture));
                 }
             }
         }
@@ -764,7 +765,7 @@ internal class InpFileWriter : ProjectTextExporter {
             foreach (TLink2 link2 in this.project.Lists[j].Values) {
                 for (int k = 0; k < link2.VCount; k++) {
                     vertex = link2.GetVertex(k);
-                    this.AddLine(SwmmInputWriter.PadField(0x10, link2.ID, 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(0x10, vertex.X.ToString(), 0, 0) + this.ColumnSeparator().ToString() + vertex.Y.ToString());
+                    this.AddLine(SwmmInputWriter.PadField(0x10, link2.ID, 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(0x10, vertex.X.ToString(CultureInfo.InvariantCulture), 0, 0) + this.ColumnSeparator().ToString() + vertex.Y.ToString(CultureInfo.InvariantCulture));
                 }
             }
         }

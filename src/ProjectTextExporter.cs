@@ -148,10 +148,10 @@ public class ProjectTextExporter
 			this.AddLine(item);
 			this.AddLine(string.Format("FILE            \t\"{0}\"", this.project.Backdrop.Filename));
 			string text = "DIMENSIONS      ";
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.X, decPlaces).ToString(), 0, 0);
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.Y, decPlaces).ToString(), 0, 0);
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.X, decPlaces).ToString(), 0, 0);
-			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.Y, decPlaces).ToString(), 0, 0);
+			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
+			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.LowerLeft.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
+			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
+			text += this.ColumnSeparator() + SwmmInputWriter.PadField(16, Math.Round(this.project.Backdrop.UpperRight.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0);
 			this.AddLine(text);
 			this.AddLine(string.Empty);
 			this.sectionIndexes.Add(sectionIndex);
@@ -177,7 +177,7 @@ public class ProjectTextExporter
 				TMapLabel label = this.project.method_29(i);
 				// The label text is always quoted, so spaces inside it stay in one field; a
 				// missing anchor node leaves an empty field after the separator.
-				line = SwmmInputWriter.PadField(16, Math.Round(label.X, decPlaces).ToString(), 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(16, Math.Round(label.Y, decPlaces).ToString(), 0, 0) + this.ColumnSeparator().ToString() + "\"" + label.Text + "\"" + this.ColumnSeparator().ToString() + this.GetAnchorNode(label) + this.GetLabelExtra(label);
+				line = SwmmInputWriter.PadField(16, Math.Round(label.X, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(16, Math.Round(label.Y, decPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture), 0, 0) + this.ColumnSeparator().ToString() + "\"" + label.Text + "\"" + this.ColumnSeparator().ToString() + this.GetAnchorNode(label) + this.GetLabelExtra(label);
 				this.AddLine(line);
 			}
 			this.AddLine(string.Empty);
