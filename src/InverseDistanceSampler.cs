@@ -74,6 +74,11 @@ internal class InverseDistanceSampler
 			total += distances[i];
 		}
 
+		if (samples.Count == 0)
+		{
+			return;
+		}
+
 		var weights = new double[samples.Count];
 		double weightSum = 0.0;
 		for (int i = 1; i < samples.Count; i++)
