@@ -697,9 +697,10 @@ public class KmlExporter
       }
       List<TGIS_Point> pointList = this.GetPartPoints(shape, reversePoints, index);
       this.WriteOuterBoundary(writer, pointList, height);
-      // Consecutive parts after an outer part are written as inner boundaries of the same Polygon.
+      // Consecutive holes after an outer part (IsPartOutside is true for a hole) are written as
+      // inner boundaries of the same Polygon.
       // The loop index is advanced here so those parts are not written again as polygons.
-      while (index + 1 < numParts && ShapeExtensions.IsPartOutside(shape, index))
+      while (index + 1 < numParts && ShapeExtensions.IsPartOutside(shape, index + 1))
       {
         ++index;
         List<TGIS_Point> innerPoints = this.GetPartPoints(shape, reversePoints, index);
@@ -4146,7 +4147,7 @@ public class KmlExporter
       writer.WriteStartElement("Polygon");
       List<TGIS_Point> points = this.GetPartPoints(tgisShape, false, index);
       this.WriteOuterBoundary(writer, points, 0.0);
-      while (index + 1 < numParts && ShapeExtensions.IsPartOutside(tgisShape, index))
+      while (index + 1 < numParts && ShapeExtensions.IsPartOutside(tgisShape, index + 1))
       {
         ++index;
         List<TGIS_Point> innerPoints = this.GetPartPoints(tgisShape, false, index);
