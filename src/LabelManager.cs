@@ -230,6 +230,8 @@ internal class LabelManager
 					// equal.
 					return (int)(secondSize.Width * secondSize.Height - firstSize.Width * firstSize.Height);
 				});
+			}
+			{
 				if (renderer.GetProfile().ShowKeymap)
 				{
 					state.occupiedRects.Add(renderer.GetLegendBounds(graphics));
@@ -592,14 +594,14 @@ internal class LabelManager
 	{
 		if (label.GetVisible())
 		{
-			// The clamps test the label's current bounds, not the new x and y.
+			// The clamps test the label's bounds at the new x and y.
 			x = Math.Max(x, (float)state.bounds.X + state.spacing);
 			y = Math.Max(y, (float)state.bounds.Y + state.spacing);
-			if (label.GetBounds().Right > state.bounds.Right)
+			if (x + label.GetBounds().Width > state.bounds.Right)
 			{
 				x = (float)state.bounds.Right - label.GetBounds().Width - state.spacing;
 			}
-			if (label.GetBounds().Bottom > state.bounds.Bottom)
+			if (y + label.GetBounds().Height > state.bounds.Bottom)
 			{
 				y = (float)state.bounds.Bottom - label.GetBounds().Height;
 			}
