@@ -681,13 +681,23 @@ internal class LandXmlExporter
 		if (this.writer != null)
 		{
 			// The LandXML root opened in WriteRoot is never closed elsewhere, so this closes it;
-			// if the export failed mid-element, WriteEndDocument closes whatever is still open.
-			this.writer.WriteEndElement();
-			this.writer.WriteEndDocument();
-			this.writer.Flush();
-			this.writer.Close();
-			this.writer.Dispose();
-			this.writer = null;
+			// if the export failed mid-element without breaking the writer, WriteEndDocument
+			// closes whatever is still open.
+			try
+			{
+				if (this.writer.WriteState != WriteState.Error)
+				{
+					this.writer.WriteEndElement();
+					this.writer.WriteEndDocument();
+					this.writer.Flush();
+				}
+			}
+			finally
+			{
+				this.writer.Close();
+				this.writer.Dispose();
+				this.writer = null;
+			}
 		}
 	}
 
