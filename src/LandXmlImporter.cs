@@ -734,14 +734,14 @@ class LandXmlImporter : ProjectMerger
     }
 
     /// <summary>
-    /// Splitting on single spaces yields empty entries when there are repeated spaces, and those
-    /// empty entries parse as zero coordinates.
+    /// Values are split on spaces, tabs and line breaks, and empty entries from repeated
+    /// separators are dropped.
     /// </summary>
     private string[] ReadValues()
     {
         string text = reader.ReadElementContentAsString();
-        char[] separator = new char[1] { ' ' };
-        return text?.Split(separator);
+        char[] separator = new char[4] { ' ', '\t', '\r', '\n' };
+        return text?.Split(separator, StringSplitOptions.RemoveEmptyEntries);
     }
 
     private void ReadParcelAttributes(ParcelItem parcel)
