@@ -146,7 +146,14 @@ public partial class LayerControl : UserControl
         string path = GetCustomTilesPath();
         if (File.Exists(path))
         {
-            ParseTileLines(File.ReadAllLines(path), customTiles);
+            try
+            {
+                ParseTileLines(File.ReadAllLines(path), customTiles);
+            }
+            catch (Exception ex)
+            {
+                Console.Write(ex.ToString());
+            }
         }
     }
 
