@@ -111,7 +111,7 @@ internal class LayerFieldConfig
     LayerFieldConfig.WidthFavorite.Expression = "CONDITION([Length]\r\n>0: [Area]*" + num.ToString() + "/[Length])";
     LayerFieldConfig.WidthFavorite.AttrAndUnits.Clear();
     LayerFieldConfig.WidthFavorite.AttrAndUnits.Add("Area", string.Empty);
-    LayerFieldConfig.WidthFavorite.AttrAndUnits.Add("FlowLength", string.Empty);
+    LayerFieldConfig.WidthFavorite.AttrAndUnits.Add("Length", string.Empty);
   }
 
   /// <summary>
@@ -2655,12 +2655,12 @@ internal class LayerFieldConfig
   }
 
   /// <summary>
-  /// Returns the existing user field of that name, compared without case, or adds a new one in
-  /// category Other.
+  /// Returns the existing system or user field of that name, compared without case, or adds a new
+  /// one in category Other.
   /// </summary>
   internal TField GetOrAddField(TGIS_FieldInfo fieldInfo)
   {
-    return this.FindUserField(fieldInfo?.Name) ?? this.AddUserField(fieldInfo);
+    return (fieldInfo?.Name != null ? this.GetFieldFromDictionary(fieldInfo.Name) : (TField) null) ?? this.FindUserField(fieldInfo?.Name) ?? this.AddUserField(fieldInfo);
   }
 
   private TField AddUserField(TGIS_FieldInfo fieldInfo)
