@@ -44,7 +44,8 @@ internal class LayerFieldMap
         this.bindings.TryGetValue(key, out binding);
       else
         binding = new FieldBinding(key, this.IsNumericField(fields[index]));
-      dictionary.Add(key, binding);
+      if (!dictionary.ContainsKey(key))
+        dictionary.Add(key, binding);
     }
     this.bindings = dictionary;
   }
