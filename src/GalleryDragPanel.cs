@@ -118,7 +118,7 @@ public class GalleryDragPanel : NGalleryPanel
 			int scroll = base.ScrollAmount.Height + base.ItemSize.Height;
 			if (scroll > base.Items.Count * base.ItemSize.Height - Height)
 			{
-				scroll = base.Items.Count * base.ItemSize.Height - Height;
+				scroll = Math.Max(0, base.Items.Count * base.ItemSize.Height - Height);
 			}
 			if (scroll != base.ScrollAmount.Height)
 			{

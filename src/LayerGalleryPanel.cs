@@ -166,7 +166,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 		mousePosition = base.PointToClient(mousePosition);
 		// Scrolls one item per 20 ms tick while the pointer is above or below the panel. Upward
 		// scrolling stops at 0. Downward scrolling stops at the total list height minus the panel
-		// height, which can be negative for a short list.
+		// height, and never below 0 for a short list.
 		if (mousePosition.Y < 0)
 		{
 			int scroll = base.ScrollAmount.Height - base.ItemSize.Height;
@@ -186,7 +186,7 @@ public partial class LayerGalleryPanel : NGalleryPanel
 			int scroll = base.ScrollAmount.Height + base.ItemSize.Height;
 			if (scroll > base.Items.Count * base.ItemSize.Height - base.Height)
 			{
-				scroll = base.Items.Count * base.ItemSize.Height - base.Height;
+				scroll = Math.Max(0, base.Items.Count * base.ItemSize.Height - base.Height);
 			}
 			if (scroll != base.ScrollAmount.Height)
 			{
@@ -1011,13 +1011,14 @@ public partial class LayerGalleryPanel : NGalleryPanel
 				{
 					typeof(NGalleryItem).InvokeMember("OnMouseLeave", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.InvokeMethod, null, hotItem, new object[0]);
 					TGIS_Layer layer = (TGIS_Layer)hotItem.Label.Tag;
+					bool isLocked = AppContext.MainForm.ContainsLayerName(layer.Name);
 					if (layer.Active)
 					{
-						hotItem.Label.Image = this.activeImage;
+						hotItem.Label.Image = isLocked ? this.activeLockImage : this.activeImage;
 					}
 					else
 					{
-						hotItem.Label.Image = this.inactiveImage;
+						hotItem.Label.Image = isLocked ? this.inactiveLockImage : this.inactiveImage;
 					}
 				}
 			}
