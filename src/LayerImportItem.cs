@@ -537,8 +537,8 @@ internal partial class LayerImportItem
 		}
 		bool flag = HasIdColumn();
 		// num starts as the mapping index of the name field and is replaced by its source column
-		// index. If that column is missing, num stays a mapping index and is still used to index
-		// row values below.
+		// index. If that column is missing, flag is cleared so num is not used to index row values
+		// below.
 		int num = GetXFieldIndex();
 		if (flag)
 		{
@@ -549,6 +549,7 @@ internal partial class LayerImportItem
 			else
 			{
 				Report(string.Format(Localizer2.GetLocalizedString("378"), idColumnName, text));
+				flag = false;
 			}
 		}
 		HasImported = true;
@@ -1892,6 +1893,7 @@ internal partial class LayerImportItem
 		{
 			if (isAreaLayer)
 			{
+				flag = false;
 				TGIS_Point tGIS_Point = GetNodePoint(Localizer2.GetLocalizedString("384"), row, ref flag);
 				num = ((!isX) ? tGIS_Point.Y : tGIS_Point.X);
 			}
