@@ -740,19 +740,19 @@ public partial class LayerStyle
                 if (index == 0)
                 {
                     lower = GetMaxValue();
-                    upper = step;
+                    upper = Math.Round(GetMaxValue() + step, 3);
                     tgis_ParamsSectionVector.Query = $"{Expression} < {upper}";
                 }
                 else if (index == ColorClasses.Count - 1)
                 {
-                    lower = Math.Round(step * (double)index, 3);
+                    lower = Math.Round(GetMaxValue() + step * (double)index, 3);
                     upper = GetMinValue();
-                    tgis_ParamsSectionVector.Query = $"{Expression} >= {upper}";
+                    tgis_ParamsSectionVector.Query = $"{Expression} >= {lower}";
                 }
                 else
                 {
-                    lower = Math.Round(step * (double)index, 3);
-                    upper = Math.Round(step * (double)(index + 1), 3);
+                    lower = Math.Round(GetMaxValue() + step * (double)index, 3);
+                    upper = Math.Round(GetMaxValue() + step * (double)(index + 1), 3);
                     tgis_ParamsSectionVector.Query = $"{Expression} >= {lower} AND {Expression} < {upper}";
                 }
                 // The query string also becomes the render expression and the legend text for the
