@@ -84,10 +84,12 @@ internal class LayerThumbnails
     }
     internal static Image LoadImageFile(string filePath)
     {
-        // The stream is closed right after decoding. If FromStream throws, the stream is not
-        // closed.
+        // The decoded image is copied into a new bitmap, so the stream is closed right after
+        // decoding. If FromStream throws, the stream is not closed.
         FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-        Image result = Image.FromStream(fs);
+        Image source = Image.FromStream(fs);
+        Image result = new Bitmap(source);
+        source.Dispose();
         fs.Close();
         return result;
     }
