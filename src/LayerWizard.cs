@@ -1641,6 +1641,7 @@ public class LayerWizard : System.Windows.Forms.Form
 				if (thresholds[i] == thresholds[i + 1])
 				{
 					thresholds.RemoveAt(i);
+					lastIndex--;
 					i--;
 				}
 			}
