@@ -251,17 +251,17 @@ public class Layout : UserControl, IFlushable
 	{
 		LoadLayoutFiles();
 		int num = themeGallery.ItemSize.Height + 6;
-		// The reposition pass runs only when the theme gallery's height differs from its item
-		// height plus 6. When it is skipped, the user gallery keeps its old height even if the
-		// file count changed.
-		if (((Control)themeGallery).Height == num)
+		int num2 = userLayoutGallery.ItemSize.Height * ((System.Collections.CollectionBase)userLayoutGallery.Items).Count + 3;
+		// The reposition pass is skipped only when the theme gallery's height equals its item
+		// height plus 6 and the user gallery already has the height for the current file count.
+		if (((Control)themeGallery).Height == num && userLayoutGallery.Height == num2)
 		{
 			return;
 		}
 		themeGallery.Height = (defaultLayoutGallery.Height = num);
 		// The user gallery grows one row per layout plus 3 px. For example, 4 layouts at a 36 px
 		// item height give 147.
-		userLayoutGallery.Height = userLayoutGallery.ItemSize.Height * ((System.Collections.CollectionBase)userLayoutGallery.Items).Count + 3;
+		userLayoutGallery.Height = num2;
 		num = headerTheme.Location.Y + headerTheme.Height;
 		((Control)themeGallery).Location = new Point(((Control)themeGallery).Location.X, num);
 		num += themeGallery.Height + 18;
