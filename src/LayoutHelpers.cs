@@ -46,7 +46,7 @@ internal static class LayoutHelpers
 		if (container != null && button != null)
 		{
 			int num = ((!(container is Form)) ? ButtonMargin : FormMargin);
-			button.Location = new Point(container.Width - num - button.Width, container.Height - num - button.Height);
+			button.Location = new Point(container.ClientSize.Width - num - button.Width, container.ClientSize.Height - num - button.Height);
 		}
 	}
 
