@@ -647,6 +647,8 @@ internal class LegendEditorPanel
   /// </summary>
   private void selectAllCheckBox_CheckedChanged(object sender, EventArgs e)
   {
+    if (this.suppressEvents)
+      return;
     int num1 = 0;
     BaseLegend savedLegend = this.legend;
     try
@@ -676,6 +678,11 @@ internal class LegendEditorPanel
       this.legend = savedLegend;
       if (this.legend != null)
       {
+        foreach (LayerLegendItem item in this.legend.legendItems)
+        {
+          if (item.stageKind != StageKind.Option0)
+            this.SetItemVisible(item, item.isVisible);
+        }
         this.legend.RequestRefresh();
         if (this.legend.Canvas != null && !this.legend.IsLoadingTemplate)
           this.legend.Canvas.RedrawCanvas();
