@@ -547,7 +547,7 @@ internal class LidSection
                         line = prefix + "REMOVALS  ";
                     }
                     line = line + sep + SwmmInputWriter.PadField(UnitFieldCount, kvp.Key, 0, 0)
-                        + sep + SwmmInputWriter.PadField(UnitFieldCount, kvp.Value.ToString(), 0, 0);
+                        + sep + SwmmInputWriter.PadField(UnitFieldCount, kvp.Value.ToString(CultureInfo.InvariantCulture), 0, 0);
                     onLine++;
                     if (onLine == 4)
                     {
