@@ -63,8 +63,8 @@ internal class LineToolOptions
 		SmoothFlowPath = AppHelpers.ToBoolOrFalse(getValue(SmoothFlowPathKey, "true"));
 		SpaceFactor = AppHelpers.ParseDoubleOrZero(getValue(SpaceFactorKey, "2"));
 		StraighteningDistance = AppHelpers.ToIntOrZero(getValue(StraighteningDistanceKey, "8"));
-		OutputToLayer = AppHelpers.ToBoolOrFalse(getValue(OutputToLayerKey, "true"));
-		JoinLines = AppHelpers.ToBoolOrFalse(getValue(JoinLinesKey, "true"));
+		OutputToLayer = AppHelpers.ToBoolOrFalse(getValue(OutputToLayerKey, "false"));
+		JoinLines = AppHelpers.ToBoolOrFalse(getValue(JoinLinesKey, "false"));
 	}
 
 	/// <summary>
