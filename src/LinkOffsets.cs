@@ -29,7 +29,7 @@ public class LinkOffsets
 		{
 			this.UpstreamOffset = project.GetNodeValue(link.Node1);
 		}
-		else
+		else if (link.Data[7] != "*")
 		{
 			this.UpstreamOffset = Convert.ToDouble(link.Data[7]);
 		}
@@ -37,7 +37,7 @@ public class LinkOffsets
 		{
 			this.DownstreamOffset = project.GetNodeValue(link.Node2);
 		}
-		else
+		else if (link.Data[8] != "*")
 		{
 			this.DownstreamOffset = Convert.ToDouble(link.Data[8]);
 		}
