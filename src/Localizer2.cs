@@ -307,6 +307,10 @@ public class Localizer2
 		// with a dot everywhere in the process.
 		if (culture.NumberFormat.NumberDecimalSeparator != ".")
 		{
+			if (culture.NumberFormat.NumberGroupSeparator == ".")
+			{
+				culture.NumberFormat.NumberGroupSeparator = culture.NumberFormat.NumberDecimalSeparator;
+			}
 			culture.NumberFormat.NumberDecimalSeparator = ".";
 		}
 
