@@ -175,6 +175,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				{
 					break;
 				}
+				if (nodes.Exists(n => AppHelpers.EqualsIgnoreCaseTrimmed(n.ID, link.Node1)))
+				{
+					break;
+				}
 				links.Insert(0, link);
 				node = project.vmethod_10(link.Node1);
 				if (node == null)
@@ -190,6 +194,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			{
 				FindSingleLink(node, true, out link);
 				if (link == null)
+				{
+					break;
+				}
+				if (nodes.Exists(n => AppHelpers.EqualsIgnoreCaseTrimmed(n.ID, link.Node2)))
 				{
 					break;
 				}
@@ -255,6 +263,10 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 					dragHandles.Add(target);
 					node = nodes[i + 1];
 					totalLength += target.Distance;
+				}
+				if (upstreamCount == links.Count)
+				{
+					editState.Angle = totalLength;
 				}
 				editState.Scale = totalLength;
 				shape = mainForm.gclass27_0.method_61(node.ID);
