@@ -279,12 +279,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)mainForm.GetCurrentLayer();
 		if (!tgis_LayerVector.CS.Equals(this.GisViewer.CS))
 		{
-			// This overwrites the stored base and target with their layer-system coordinates, not
-			// just a local copy.
-			tgis_Point_0 = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_0);
-			tgis_Point_1 = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_1);
-			num = tgis_Point_1.X - tgis_Point_0.X;
-			num2 = tgis_Point_1.Y - tgis_Point_0.Y;
+			// The stored base and target stay in viewer coordinates; only local copies are
+			// converted to the layer's system.
+			TatukGIS.NDK.TGIS_Point layerBase = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_0);
+			TatukGIS.NDK.TGIS_Point layerTarget = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_1);
+			num = layerTarget.X - layerBase.X;
+			num2 = layerTarget.Y - layerBase.Y;
 		}
 		else
 		{
@@ -864,7 +864,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         }
         // The extra field is written only when more than two functions are loaded. Its name comes
         // from the filter settings.
-        if (functionCount > 2)
+        if (functionCount > 2 && class1057_1.OutletIndex >= 0)
         {
             locationType = activeFunction.Locations[class1057_1.OutletIndex];
             tgis_Shape.SetField(mainForm.ModelBridge.gclass313_4.string_2, Math.Round((double)locationType.Value[AnimateControl.GetCurrentValue()], 3));
