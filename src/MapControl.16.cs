@@ -452,9 +452,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			Caption = sourceLayer.Name,
 			Transparency = 100
 		};
-		// The copy runs off the UI thread; Active is set only after all shapes and display
+		// The copy runs on the UI thread, which owns both viewers; Active is set only after all shapes and display
 		// parameters have been copied.
-		await Task.Run(delegate
+		new Action(delegate
 		{
 			copyLayer.ImportStructure(sourceLayer);
 			GisMiniViewer.Add(copyLayer);
@@ -471,7 +471,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			VectorLayerExtensions.CopyParamsFrom(copyLayer, sourceLayer);
 			copyLayer.Active = true;
-		});
+		})();
 		return copyLayer;
 	}
 }
