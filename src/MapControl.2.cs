@@ -65,6 +65,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				}
 				MouseEventArgs e4 = BuildMouseEventArgs(message, mainForm.Graph.GetMainGraph(), mousePosition);
 				mainForm.Graph.OnChartMouseWheel(mainForm.Graph.GetMainGraph(), e4);
+				return true;
 			}
 			else if (mainForm.Graph.IsScatterHandle(intPtr))
 			{
@@ -74,6 +75,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				}
 				MouseEventArgs e5 = BuildMouseEventArgs(message, mainForm.Graph.GetScatterGraph(), mousePosition);
 				mainForm.Graph.OnChartMouseWheel(mainForm.Graph.GetScatterGraph(), e5);
+				return true;
 			}
 			else
 			{
