@@ -130,11 +130,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
         if (mainForm.GetProject() != null && mainForm.GetProject().Lists[26].Count > 0)
         {
-            // Dictionary.Add throws ArgumentException when two pollutant IDs give short keys that
-            // differ only by case. That aborts the rebuild with the arrays only partly filled.
-            // Because duplicates throw, the entry count always equals the pollutant count used to
-            // size the arrays.
-            Dictionary<string, TPollutant> dictionary = new Dictionary<string, TPollutant>(StringComparer.InvariantCultureIgnoreCase);
+            // Every pollutant keeps its own entry, even when two short keys coincide, so the entry
+            // count always equals the pollutant count used to size the arrays.
+            List<KeyValuePair<string, TPollutant>> dictionary = new List<KeyValuePair<string, TPollutant>>();
 
             foreach (KeyValuePair<string, TObject> item in mainForm.GetProject().Lists[26])
             {
@@ -142,7 +140,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
                 string key = ProjectLayerSync.BuildShortFieldKey(TimeSeriesPrefix, item.Key);
 
-                dictionary.Add(key, tPollutant);
+                dictionary.Add(new KeyValuePair<string, TPollutant>(key, tPollutant));
             }
 
             // rank3modProps is reused from here on as the running pollutant index into every list.
@@ -520,7 +518,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
                 // Cells are rebuilt before the cell range is loaded, because the range step reads
                 // the cell layer.
-                if (mainForm.ModelBridge.SurfaceStyle.IsEnabled || cellStyle.IsEnabled)
+                if (mainForm.ModelBridge.SurfaceStyle.IsEnabled || flag5)
                 {
                     mainForm.GetMeshBuilder().RebuildCells(false);
                 }
@@ -1448,7 +1446,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     {
         // Works only on the current project's own output file. Other files leave the lists
         // unchanged.
-        if (fileType == null || mainForm.CurrentProjectFile == null || !(fileType.FilePath == mainForm.CurrentProjectFile.OutputFilePath))
+        if (fileType == null || fileType.Fns == null || mainForm.CurrentProjectFile == null || !(fileType.FilePath == mainForm.CurrentProjectFile.OutputFilePath))
         {
             return;
         }
