@@ -31,6 +31,7 @@ internal partial class MapLegend : BaseLegend
 		{
 			clone.CopyFrom(this);
 			clone.includeSequence = this.includeSequence;
+			clone.includeIcon = this.includeIcon;
 			clone.Title.CopyFrom(this.Title);
 			clone.Font = this.Font;
 			clone.FontColor = this.FontColor;
@@ -256,6 +257,7 @@ internal partial class MapLegend : BaseLegend
 		// Drawing is in bitmap space, so the origin moves to zero.
 		bounds = new RectangleF(0f, 0f, bounds.Width, bounds.Height);
 		this.DrawLegendBody(graphics, bounds);
+		graphics.Dispose();
 		return image;
 	}
 
