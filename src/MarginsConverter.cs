@@ -101,9 +101,16 @@ public class MarginsConverter : ExpandableObjectConverter
 	{
 		// "10" sets all sides to 10, and "5,10,5,10" sets left, top, right and bottom. Two or
 		// three parts raise an error.
-		string[] array = ((string)value).Split(new char[]
+		string text = (string)value;
+		float single;
+		if (float.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out single))
 		{
-			','
+			return new PageMargins(single);
+		}
+		string listSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+		string[] array = text.Split(new char[]
+		{
+			(listSeparator.Length == 1 && listSeparator != "," && text.Contains(listSeparator)) ? listSeparator[0] : ','
 		});
 		PageMargins result;
 		if (array.Length == 1)
