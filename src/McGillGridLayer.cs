@@ -20,7 +20,7 @@ internal class McGillGridLayer : ImportFormatBase
         };
         FormMain formMain = AppContext.MainForm;
         maxValue = 0f;
-        // Indexed by each cell's shape position from LoadLookup; cells absent from the file stay
+        // Indexed by each cell's record index from LoadLookup; cells absent from the file stay
         // 0.
         float[] values = new float[formMain.RadarManager.TimeseriesById.Count];
         using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
@@ -143,9 +143,10 @@ internal class McGillGridLayer : ImportFormatBase
                     }
                     else
                     {
-                        McGillRecord value = new McGillRecord(shape.Uid, id, i);
+                        int index = mainForm.RadarManager.TimeseriesById.Count;
+                        McGillRecord value = new McGillRecord(shape.Uid, id, index);
                         mainForm.RadarManager.TimeseriesById.Add(id, value);
-                        mainForm.RadarManager.GridIndexMap.Add(i, id);
+                        mainForm.RadarManager.GridIndexMap.Add(index, id);
                     }
                 }
                 return list.Count > 0 && text == null;
