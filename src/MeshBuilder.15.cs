@@ -119,11 +119,10 @@ internal partial class MeshBuilder {
                     {
                         return;
                     }
-                    // Stops at the first unchanged key, so later keys are left as they are once
-                    // one key matches its old form.
+                    // Skips a key that matches its old form and goes on with the later keys.
                     if (AppHelpers.EqualsIgnoreCaseTrimmed(list2[i], list[i]))
                     {
-                        return;
+                        continue;
                     }
                     // Each renamed or added field is given size 32 with 5 decimals, the same as
                     // the result layer below.
@@ -152,7 +151,7 @@ internal partial class MeshBuilder {
                     }
                     if (AppHelpers.EqualsIgnoreCaseTrimmed(list2[i], list[i]))
                     {
-                        return;
+                        continue;
                     }
                     ProjectLayerSync.RenameOrAddField(resultLayer, list[i], list2[i], 32, 5);
                 }
