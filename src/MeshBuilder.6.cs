@@ -333,13 +333,13 @@ internal partial class MeshBuilder {
             var num = 0;
             while (true) {
                 // The UI thread polls every 200 ms and reports progress only when the counter has
-                // grown. The loop ends only on RanToCompletion, so a faulted or cancelled task
-                // keeps it spinning.
+                // grown. The loop ends once the task has finished, whether it ran to completion,
+                // faulted or was cancelled.
                 if (state.Counter > num) {
                     mainForm.SetRange(state.Counter, 1);
                     num = state.Counter;
                 }
-                if (task.Status == TaskStatus.RanToCompletion) { break; }
+                if (task.IsCompleted) { break; }
                 Thread.Sleep(200);
             }
         }
