@@ -175,7 +175,7 @@ internal partial class MeshBuilder
 				}
 				mainForm.RefreshViewer();
 				mainForm.RefreshStatusSafe(true);
-				mainForm.GetProject().SetModified(false);
+				mainForm.GetProject().SetModified(true);
 			}
 			if (createConduits)
 			{
