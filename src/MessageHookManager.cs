@@ -276,7 +276,7 @@ public class MessageHookManager : IMessageFilter, IDisposable
         // Installing twice has no effect while the bit is set.
         if ((hookFlags & EdgeFlags.Option32) == EdgeFlags.Option0)
         {
-            keyboardHook = NUser32.SetWindowsHookEx(2, shellHookProc, IntPtr.Zero,
+            keyboardHook = NUser32.SetWindowsHookEx(2, keyboardHookProc, IntPtr.Zero,
                 Nevron.UI.WinForm.Controls.NUIManager.ThreadID);
             hookFlags |= EdgeFlags.Option32;
         }
