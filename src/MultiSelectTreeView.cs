@@ -63,7 +63,7 @@ class MultiSelectTreeView : Nevron.UI.WinForm.Controls.NTreeView {
 			}
 			PendingNode = treeViewCancelEventArgs_0.Node;
 			// A Shift click keeps the previous anchor, so the range grows from it.
-			if (!flag2) {
+			if (!flag2 || RangeAnchorNode == null) {
 				RangeAnchorNode = treeViewCancelEventArgs_0.Node;
 			}
 		}
