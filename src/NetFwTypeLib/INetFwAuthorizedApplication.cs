@@ -33,7 +33,7 @@ namespace NetFwTypeLib {
         [DispId(2)]
         string ProcessImageFileName {
             // DispIds serve only late-bound calls. Early-bound calls go by slot position, which
-            // the placeholder below keeps for Enabled.
+            // the placeholders below keep for Enabled.
             [MethodImpl(MethodImplOptions.InternalCall)]
             [DispId(2)]
             [return: MarshalAs(UnmanagedType.BStr)]
@@ -50,6 +50,21 @@ namespace NetFwTypeLib {
         /// </summary>
         [SpecialName]
         void ReservedSlot6();
+        
+        [SpecialName]
+        void ReservedSlot7();
+        
+        [SpecialName]
+        void ReservedSlot8();
+        
+        [SpecialName]
+        void ReservedSlot9();
+        
+        [SpecialName]
+        void ReservedSlot10();
+        
+        [SpecialName]
+        void ReservedSlot11();
         
         /// <summary>
         /// Gets and sets whether the application is enabled as an authorized application in Windows Firewall.</summary>
