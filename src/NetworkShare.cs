@@ -118,6 +118,6 @@ internal class NetworkShare
         }
         // A null or empty path matches any browsable share; otherwise the comparison ignores case
         // and needs localPath to be set.
-        return path == null || path.Length == 0 || path.ToLower().StartsWith(this.localPath.ToLower());
+        return path == null || path.Length == 0 || (this.localPath != null && path.ToLower().StartsWith(this.localPath.ToLower()));
     }
 }
