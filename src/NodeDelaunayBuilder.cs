@@ -60,7 +60,10 @@ class NodeDelaunayBuilder
         // The quad tree is disposed even for shared layers, because each builder creates its own
         // lazily in TryGetNodeValue.
         if (delaunayTree != null)
+        {
             delaunayTree.Dispose();
+            delaunayTree = null;
+        }
 
         if (isShared)
             return;
