@@ -246,14 +246,15 @@ internal class NodeFieldCopier : ProjectLayerSyncTask
 		{
 			return;
 		}
+		checkedKeys = new Dictionary<string, int>(checkedKeys, System.StringComparer.OrdinalIgnoreCase);
 		foreach (KeyValuePair<string, TInflow> pair in sourceInflows)
 		{
 			TInflow inflow = pair.Value;
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(pair.Key, "FLOW") && checkedKeys.ContainsKey(pair.Key))
 			{
 				targetInflows[pair.Key] = inflow.Duplicate();
-				// This empties the shared dictionary, so a later call on another object sees fewer
-				// checked keys.
+				// Only this call's copy of the checked keys is emptied; the shared dictionary keeps
+				// every key.
 				checkedKeys.Remove(pair.Key);
 			}
 		}
