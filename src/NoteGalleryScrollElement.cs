@@ -57,6 +57,7 @@ internal class NoteGalleryScrollElement : NWinFormScrollableElement
                 context
             }, false, null);
         }
+        context.Params.Pop();
         // Restoring the saved state drops the clip set above, so later painting is not cut to the
         // children area.
         context.Graphics.Restore(gstate);
