@@ -366,18 +366,21 @@ public class NotesTab : UserControl, ITabHost
 				TObject tobject = this.FindObject(shape);
 				if (flag)
 				{
-					tobject.GeneralNotes = text;
+					if (tobject != null)
+					{
+						tobject.GeneralNotes = text;
+					}
 					this.formMain.SetShapeAttribute(shape, "Descript", text, true, list, false);
 				}
 				// With uniform user notes, the gallery text replaces each object's notes.
 				// Otherwise the selected shapes had differing notes, so the new text is put in
 				// front of each object's own notes on a new line. Empty text leaves the notes as
 				// they were.
-				if (this.userNotesUniform)
+				if (tobject != null && this.userNotesUniform)
 				{
 					tobject.UserNotes = text2;
 				}
-				else if (!string.IsNullOrEmpty(text2))
+				else if (tobject != null && !string.IsNullOrEmpty(text2))
 				{
 					string text3 = tobject.UserNotes;
 					if (!string.IsNullOrEmpty(text3))
