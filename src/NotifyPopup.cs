@@ -28,7 +28,7 @@ internal class NotifyPopup : NPopupNotify
 			{
 				// When any part lies outside the working area, the popup snaps to the bottom-right
 				// corner with a 1 px gap.
-				control.Location = new Point(screen.WorkingArea.Width - control.Width - 1, screen.WorkingArea.Height - control.Height - 1);
+				control.Location = new Point(screen.WorkingArea.Right - control.Width - 1, screen.WorkingArea.Bottom - control.Height - 1);
 			}
 		}
 	}
