@@ -278,7 +278,7 @@ namespace PCSWMM.EPANET
                 return;
             }
             string demandText = row.Cells[1].Value?.ToString()?.Trim();
-            string patternText = row.Cells[2].Value?.ToString()?.Trim();
+            string patternText = row.Cells[2].Value?.ToString()?.Trim() ?? string.Empty;
             string categoryText = row.Cells[3].Value?.ToString()?.Trim();
             if (!string.IsNullOrEmpty(demandText))
             {
