@@ -462,9 +462,9 @@ namespace PCSWMM.EPANET
             //Remove the time. Set it to midnight.
             startTime = new DateTime(startTime.Year, startTime.Month, startTime.Day);
 
-            // The duration value is added as seconds even though the method it comes from is named
-            // in hours, so midnight today plus 24 gives 00:00:24.
-            startTime = startTime.AddSeconds(GetDurationHours());
+            // The duration value is added as hours, so midnight today plus 24 gives midnight
+            // tomorrow.
+            startTime = startTime.AddHours(GetDurationHours());
             return startTime;
         }
 
