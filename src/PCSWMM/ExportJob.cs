@@ -203,6 +203,7 @@ internal class ExportJob
 						eventFile += " events.evt";
 						File.WriteAllText(eventFile, ";test");
 						mainForm.ModelBridge.string_7 = eventFile;
+						EventFilePath = eventFile;
 					}
 					mainForm.Graph.EventsManager.method_22(false);
 					num++;
