@@ -319,9 +319,9 @@ namespace PCSWMM
                 this.isDragging = false;
                 this.formMain.Viewer.Refresh();
                 TGIS_Point point = this.formMain.Viewer.ScreenToMap(new Point(e.X, e.Y));
-                // Map coordinates are rounded to three decimals regardless of units, unlike
-                // decimalPlaces, so degree extents lose precision here.
-                int decimals = 3;
+                // Map coordinates are rounded to decimalPlaces, so degree extents keep six
+                // decimals.
+                int decimals = this.decimalPlaces;
                 // Corners are sorted so Min is never above Max, whichever way the user dragged.
                 if (point.Y > this.dragStartMapPoint.Y)
                 {
