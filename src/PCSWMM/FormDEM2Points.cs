@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -461,7 +462,7 @@ public class FormDEM2Points : HelpAwareForm
     /// <summary>
     /// Writes one column's points as "X sep Y sep Z" lines, then clears the list to release memory
     /// as soon as it is on disk. The lists are therefore empty after writing. Numbers use the
-    /// current culture, so a comma decimal separator would clash with the CSV separator.
+    /// invariant culture, so the decimal separator is always a period.
     /// </summary>
     private void WritePoints(StreamWriter writer, List<TGIS_Point3D> points, string separator)
     {
@@ -473,7 +474,7 @@ public class FormDEM2Points : HelpAwareForm
         string[] array = new string[points.Count];
         for (int i = 0; i < points.Count; i++)
         {
-            array[i] = points[i].X.ToString() + separator + points[i].Y.ToString() + separator + points[i].Z.ToString();
+            array[i] = points[i].X.ToString(CultureInfo.InvariantCulture) + separator + points[i].Y.ToString(CultureInfo.InvariantCulture) + separator + points[i].Z.ToString(CultureInfo.InvariantCulture);
         }
 
         // Joining with CRLF and then WriteLine gives exactly one line ending per point and no

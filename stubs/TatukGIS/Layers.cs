@@ -1063,8 +1063,8 @@ namespace TatukGIS.NDK
 	/// <summary>A layer of XYZ points read from a text file: a vector layer of points.</summary>
 	public class TGIS_LayerXYZ : TGIS_LayerVector
 	{
-		/// <summary>Reads a point from each line of X, Y and Z separated by spaces, tabs or commas
-		/// (other lines, such as a header, are skipped); the Z is also the point's "Z" field.</summary>
+		/// <summary>Reads a point from each line of X, Y and Z (with decimal points) separated by spaces,
+		/// tabs or commas (other lines, such as a header, are skipped); the Z is also the point's "Z" field.</summary>
 		protected override void setUp()
 		{
 			if (string.IsNullOrEmpty(Path) || !System.IO.File.Exists(Path))
@@ -1078,9 +1078,9 @@ namespace TatukGIS.NDK
 			{
 				string[] columns = line.Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
 				double x, y, z;
-				if (columns.Length >= 3 && double.TryParse(columns[0], NumberStyles.Float, CultureInfo.CurrentCulture, out x)
-					&& double.TryParse(columns[1], NumberStyles.Float, CultureInfo.CurrentCulture, out y)
-					&& double.TryParse(columns[2], NumberStyles.Float, CultureInfo.CurrentCulture, out z))
+				if (columns.Length >= 3 && double.TryParse(columns[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+					&& double.TryParse(columns[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+					&& double.TryParse(columns[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
 				{
 					TGIS_Shape shape = CreateShape(TGIS_ShapeType.Point);
 					shape.AddPart();
