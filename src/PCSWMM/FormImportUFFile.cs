@@ -164,6 +164,10 @@ namespace PCSWMM
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             this.btnImport.Text = this.importText;
+            if (e.Error != null)
+            {
+                FormMessage.ShowTextWithIcon(e.Error.Message, MessageBoxIcon.Hand);
+            }
             // Runs on the UI thread even after a cancel or an error, and reloads the table in
             // either case.
             this.formMain.ProjectCtrl.method_63(formMain.gclass309_0.LoadTable(), true);
