@@ -314,7 +314,7 @@ using PCSWMM;
                         }
                     }
                 }
-                this.formMain.GetProject().SetModified(false);
+                this.formMain.GetProject().SetModified(true);
                 this.formMain.RefreshStatusSafe(true);
                 // With several conduits the view refreshes even when nothing was changed, because
                 // each of them was still overwritten with the shared settings.
