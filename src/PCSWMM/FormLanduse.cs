@@ -391,9 +391,12 @@ namespace PCSWMM
 		{
 			this.currentId = landuse.ID;
 			this.SelectedLanduseKey = landuse.ID;
-			// This assumes at least one pollutant exists. The combo's change handler reloads the
-			// properties anyway.
-			this.cmbPollut.SelectedIndex = 0;
+			// The first pollutant is selected when any exist. The combo's change handler reloads
+			// the properties anyway.
+			if (this.cmbPollut.Items.Count > 0)
+			{
+				this.cmbPollut.SelectedIndex = 0;
+			}
 			// The tab control's Tag holds the land use being edited. The get and set handlers read
 			// it from here.
 			this.tabControl.Tag = landuse;
