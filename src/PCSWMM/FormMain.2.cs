@@ -612,7 +612,7 @@ using ScintillaNET;
                 int num = taskDialog.Execute();
                 if (num == 0)
                 {
-                    this.projectFile.swmmVersion = SwmmVersions.SwmmVersion.SWMM5_1_007;
+                    this.projectFile.swmmVersion = SwmmVersions.SwmmVersion.SWMM5_2_4;
                     this.RefreshVersionButton();
                     this.projectFile.RequestRefresh();
                 }
@@ -973,17 +973,22 @@ using ScintillaNET;
                 // named layer.
                 if (list.Count > 1)
                 {
-                    // Indexes array[1] directly and uses the result without a null check, so this
-                    // step relies on at least two names and on the second layer being in the
-                    // viewer; otherwise the exception is caught below and shown as an error
-                    // dialog.
+                    // Indexes array[1] directly, so this step relies on at least two names; when
+                    // the second layer is not in the viewer, the first system found is kept.
                     TatukGIS.NDK.TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(this.mapViewer, array[1]);
-                    list[0] = layer.CS;
+                    if (layer != null)
+                    {
+                        list[0] = layer.CS;
+                    }
                     for (int index = 0; index < array.Length; index++)
                     {
                         // Each named layer is looked up again by name, gets the shared system, and
                         // is then passed to DisposeLayer.
                         layer = VectorLayerExtensions.FindLayerByName(this.mapViewer, array[index]);
+                        if (layer == null)
+                        {
+                            continue;
+                        }
                         layer.CS = list[0];
                         LayerUtils.DisposeLayer(layer);
                     }
