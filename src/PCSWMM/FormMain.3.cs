@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -237,7 +238,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			fileType = GetContext().method_3(gclass1_0?.ArmFilePath);
 			return fileType != null;
 		}
-		if (gclass309_0.HasShapeFile() && gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.smethod_35((TatukGIS.NDK.TGIS_LayerVector)layer) && gclass309_0.PlotTimeSeriesLink != null)
+		if (gclass309_0 != null && gclass309_0.HasShapeFile() && gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.smethod_35((TatukGIS.NDK.TGIS_LayerVector)layer) && gclass309_0.PlotTimeSeriesLink != null)
 		{
 			PCSWMM.FileType linkedFileType = new AccessTableExporter(this, true).method_1(gclass309_0.PlotTimeSeriesLink);
 			if (linkedFileType == null)
@@ -282,12 +283,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 					double xMin = pixelLayer.Extent.XMin;
 					double yMax = pixelLayer.Extent.YMax;
 					using StreamWriter streamWriter = new StreamWriter(new FileStream(text, FileMode.Create, FileAccess.Write));
-					streamWriter.WriteLine(cellWidth);
+					streamWriter.WriteLine(cellWidth.ToString(CultureInfo.InvariantCulture));
 					streamWriter.WriteLine("0");
 					streamWriter.WriteLine("0");
-					streamWriter.WriteLine(cellHeight);
-					streamWriter.WriteLine(xMin);
-					streamWriter.WriteLine(yMax);
+					streamWriter.WriteLine(cellHeight.ToString(CultureInfo.InvariantCulture));
+					streamWriter.WriteLine(xMin.ToString(CultureInfo.InvariantCulture));
+					streamWriter.WriteLine(yMax.ToString(CultureInfo.InvariantCulture));
 				}
 			}
 			catch (Exception exception)
@@ -314,7 +315,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(text, ".bmp"))
 				{
-					text = ".blw";
+					text = ".bpw";
 				}
 				else if (AppHelpers.EqualsIgnoreCaseTrimmed(text, ".bil"))
 				{
@@ -367,6 +368,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 	}
 
+	// The new-layer menus' second item, captioned as the line-layer labels: a line layer.
 	internal void AddNewPointLayer(string defaultName = "Layer")
 	{
 		TatukGIS.NDK.TGIS_LayerVector newLayer = new TatukGIS.NDK.TGIS_LayerVector();
@@ -555,7 +557,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		TatukGIS.NDK.TGIS_Layer layer = tgis_ViewerWnd_0.Items[target] as TatukGIS.NDK.TGIS_Layer;
 		// Layers tagged 1 are skipped so the swap lands on the nearest untagged layer. The search
 		// stops at index 0 even if that layer is also tagged.
-		while (layer.TagInternal == 1)
+		while (layer.TagInternal == 1 && target > 0)
 		{
 			target--;
 			if (target == 0)
@@ -793,6 +795,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		catch (Exception ex)
 		{
 			Console.Write(ex.Message);
+			AppHelpers.ShowErrorDialog(ex, null);
 		}
 		finally
 		{
