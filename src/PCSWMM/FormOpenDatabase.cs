@@ -2035,7 +2035,7 @@ public class FormOpenDatabase : HelpAwareForm
     {
         try
         {
-            int row = cmbSkip.SelectedIndex;
+            int row = AppHelpers.ToIntOrZero(cmbSkip.Text);
             if (row < 0)
             {
                 row = 0;
@@ -2115,7 +2115,7 @@ public class FormOpenDatabase : HelpAwareForm
                 row++;
             }
             mainForm.CloseBar();
-            row = cmbSkip.SelectedIndex;
+            row = AppHelpers.ToIntOrZero(cmbSkip.Text);
             if (row < 0)
             {
                 row = 0;
