@@ -83,6 +83,16 @@ namespace PCSWMM
         private Dictionary<string, DragState>[] scenarioStates;
 
         /// <summary>
+        /// Rows ticked when the current comparison started, read on the UI thread and indexed like
+        /// lstScenarios. A null entry means that row is not ticked.
+        /// </summary>
+        private ProjectScenario[] checkedScenarios = new ProjectScenario[0];
+
+        private bool refreshRunning;
+
+        private bool refreshPending;
+
+        /// <summary>
         /// The base model exported as input-file lines. It is built once per dialog and reused for
         /// every scenario comparison.
         /// </summary>
@@ -487,28 +497,50 @@ namespace PCSWMM
         /// </summary>
         private async void RefreshStatesAsync()
         {
-            try
+            // Only one comparison runs at a time; a change made meanwhile runs another afterwards.
+            if (this.refreshRunning)
             {
-                // The file reading and diffing run on a worker thread; ApplyStates resumes on the
-                // UI context captured at the await.
-                await Task.Run(new Action(this.CompareScenarios));
-                this.ApplyStates();
+                this.refreshPending = true;
+                return;
             }
-            catch
+            this.refreshRunning = true;
+            do
             {
+                this.refreshPending = false;
+                try
+                {
+                    ProjectScenario[] rows = new ProjectScenario[this.lstScenarios.Items.Count];
+                    for (int i = 0; i < rows.Length; i++)
+                    {
+                        if (this.lstScenarios.Items[i].Checked)
+                        {
+                            rows[i] = this.lstScenarios.Items[i].Tag as ProjectScenario;
+                        }
+                    }
+                    this.checkedScenarios = rows;
+                    // The file reading and diffing run on a worker thread; ApplyStates resumes on the
+                    // UI context captured at the await.
+                    await Task.Run(new Action(this.CompareScenarios));
+                    this.ApplyStates();
+                }
+                catch
+                {
+                }
             }
+            while (this.refreshPending);
+            this.refreshRunning = false;
         }
 
         private void CompareScenarios()
         {
             this.LoadBaseGroups();
-            for (int i = 0; i < this.lstScenarios.Items.Count; i++)
+            for (int i = 0; i < this.checkedScenarios.Length; i++)
             {
                 // Only ticked scenarios without a cached map are compared. Unticking and
                 // re-ticking a row reuses the earlier result rather than rereading the file.
-                if (this.lstScenarios.Items[i].Checked && this.scenarioStates[i] == null)
+                if (this.checkedScenarios[i] != null && this.scenarioStates[i] == null)
                 {
-                    ProjectScenario scenario = this.lstScenarios.Items[i].Tag as ProjectScenario;
+                    ProjectScenario scenario = this.checkedScenarios[i];
                     // A scenario whose input file is missing gets no map; it stays null and is
                     // tried again on the next refresh.
                     if (scenario != null && File.Exists(scenario.InputPath))
