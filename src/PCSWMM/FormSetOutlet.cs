@@ -858,6 +858,10 @@ namespace PCSWMM
                 // column and the current outlet column; any change to that column order moves what
                 // gets written here.
                 outlet = grid.Items[index].SubItems[2].Text;
+                if (outlet == "*")
+                {
+                    continue;
+                }
                 if (isManagedLayer)
                 {
                     shape = formMain.GetLayerManager().FindShapeByName(name);
