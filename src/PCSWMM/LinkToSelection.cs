@@ -210,6 +210,8 @@ public class LinkToSelection : MyPopup
 		{
 			global::System.Drawing.Point mousePosition = global::System.Windows.Forms.Control.MousePosition;
 			mousePosition = grid.PointToClient(mousePosition);
+			global::System.Drawing.Rectangle cellRect = grid.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
+			mousePosition.Offset(-cellRect.X, -cellRect.Y);
 			if (grid.Rows[e.RowIndex].Cells[e.ColumnIndex].ContentBounds.Contains(mousePosition))
 			{
 				return;
