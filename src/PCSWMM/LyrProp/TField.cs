@@ -642,7 +642,7 @@ namespace PCSWMM.LyrProp
                 this.FracDigits = attrInfo.FracDigits;
                 this.EditInViewer = attrInfo.EditInViewer;
                 this.IsCurrency = attrInfo.IsCurrency;
-                if (attrInfo.Lookups.Count > 0)
+                if (attrInfo.Lookups != null && attrInfo.Lookups.Count > 0)
                 {
                     this.Lookups = attrInfo.Lookups;
                     this.DataEntryType = 1;
