@@ -419,7 +419,10 @@ public partial class MapControl : System.Windows.Forms.UserControl, ITabHost, IL
                     }
                     break;
                 case MapControl.EditModes.Split:
-                    this.ValidateSplitLayer();
+                    if (!this.ValidateSplitLayer())
+                    {
+                        return;
+                    }
                     break;
                 case MapControl.EditModes.Union:
                     // Union only opens its dialog and returns, so mainForm.SetEditMode is not

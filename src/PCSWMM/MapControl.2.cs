@@ -77,9 +77,9 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void ncommand_104_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            // Validation runs first, but the edit mode is set to Split whatever it decides.
-            ValidateSplitLayer();
-            mainForm.method_425(EditModes.Split);
+            // Validation runs first, and the edit mode is set to Split only when it is accepted.
+            if (ValidateSplitLayer())
+                mainForm.method_425(EditModes.Split);
         }
 
 
@@ -87,9 +87,9 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         /// <summary>
         /// Splitting needs a vector active layer with at least one selected shape whose default
         /// shape type is 16 or 32. Type 16 must also pass FormShapeSplit.CheckSplitAllowed. Every
-        /// refusal unchecks closeSplitCommand.
+        /// refusal unchecks closeSplitCommand and returns false.
         /// </summary>
-        private void ValidateSplitLayer()
+        private bool ValidateSplitLayer()
         {
             try
             {
@@ -116,6 +116,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                         // method_478 runs before the split panel is shown for the layer.
                         mainForm.method_478();
                         ShowSplitPanel(layer);
+                        return true;
                     }
                     else
                     {
@@ -132,6 +133,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             {
                 AppHelpers.ShowErrorDialog(ex, null);
             }
+            return false;
         }
 
         private void ncommand_36_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
@@ -646,7 +648,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                         // from FormCS.
                         if (isLayerRequest)
                         {
-                            TaskDialog layerDialog = new TaskDialog(formCS);
+                            TaskDialog layerDialog = new TaskDialog(mainForm);
                             layerDialog.method_8(0, null, Localizer2.GetLocalizedString("4653") + " " + Localizer2.GetLocalizedString("6210").ToLower(), string.Format(Localizer2.GetLocalizedString("886"), mainForm.method_627(coordinateSystem)));
                             layerDialog.method_8(1, null, Localizer2.GetLocalizedString("887"), string.Format(Localizer2.GetLocalizedString("8472"), mainForm.method_627(FormDefaults.GetCoordinateSystem())));
                             layerDialog.method_10(null, Localizer2.GetLocalizedString("7955"), mainForm.method_627(coordinateSystem), TaskDialogButtons.Cancel, 0);
@@ -675,7 +677,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                             bool setAsDefault = false;
                             if (value)
                             {
-                                TaskDialog defaultDialog = new TaskDialog(formCS);
+                                TaskDialog defaultDialog = new TaskDialog(mainForm);
                                 defaultDialog.method_8(0, null, Localizer2.GetLocalizedString("884"), string.Format(Localizer2.GetLocalizedString("876"), mainForm.method_627(coordinateSystem)));
                                 defaultDialog.method_8(1, null, Localizer2.GetLocalizedString("7967"), string.Format(Localizer2.GetLocalizedString("877"), mainForm.method_627(FormDefaults.GetCoordinateSystem())));
                                 defaultDialog.method_10(null, Localizer2.GetLocalizedString("879"), string.Empty, TaskDialogButtons.Cancel, 0);
