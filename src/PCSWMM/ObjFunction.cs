@@ -1170,7 +1170,7 @@ public class ObjFunction : UserControl
           {
             if (!includeLast)
               break;
-            hours = num3;
+            hours = location.Time.Length > 1 ? num3 : 0.0f;
           }
           else
           {
