@@ -571,7 +571,7 @@ namespace PCSWMM
 
             int width, height;
             Bitmap bmp;
-            if ((image.Width * 1.0 / image.Height) > (size.Width * 1.0 / size.Height))
+            if ((image.Width * 1.0 / image.Height) < (size.Width * 1.0 / size.Height))
             {
                 height = size.Height;
                 width = image.Width * size.Height / image.Height;
