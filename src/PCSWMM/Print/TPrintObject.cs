@@ -2340,8 +2340,8 @@ namespace PCSWMM.Print
                         }
                         else
                         {
-                            semiMajor = this.RealBounds.Height / 2f;
-                            semiMinor = this.RealBounds.Width / 2f;
+                            semiMajor = this.RealBounds.Width / 2f;
+                            semiMinor = this.RealBounds.Height / 2f;
                         }
                         double dx = center.X - target.X;
                         double dy = center.Y - target.Y;
@@ -3823,7 +3823,7 @@ namespace PCSWMM.Print
             writer.WriteString(font.Name);
             writer.WriteEndElement();
             writer.WriteStartElement(attr_size);
-            writer.WriteString(font.SizeInPoints.ToString());
+            writer.WriteString(XmlConvert.ToString(font.SizeInPoints));
             writer.WriteEndElement();
             writer.WriteStartElement(attr_style);
             writer.WriteString(font.Style.ToString());
