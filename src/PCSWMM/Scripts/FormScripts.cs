@@ -388,7 +388,7 @@ using PCSWMM.Scripts;
             bool x = splitOutput.Panel2.Height <= splitOutput.Panel2MinSize;
             if (Control.MouseButtons == MouseButtons.Left || !x)
             {
-                cachedIconLimit = pnlOutputHeader.Height;
+                cachedIconLimit = splitOutput.Panel2.Height;
             }
             pnlOutputHeader.SetHideButtonIcon(x);
         }
