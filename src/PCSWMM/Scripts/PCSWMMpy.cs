@@ -1038,6 +1038,7 @@ namespace PCSWMM.Scripts
             ButtonType = new PyButtonType();
             DlgResult = new PyDlgResult();
             ScrollBars = new PyScrollBars();
+            OutputExtent = new PyOutputExtent();
         }
     }
 
