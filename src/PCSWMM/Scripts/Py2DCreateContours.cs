@@ -91,6 +91,10 @@ namespace PCSWMM.Scripts
                 return false;
             }
             this.basedOnFieldName = validateBasedOnAttribute(BasedOnAttribute);
+            if (basedOnFieldName == null)
+            {
+                return false;
+            }
             if (!mainForm.LayerSynchronizer.method_15(lyrContour, basedOnFieldName))
             {
                 lyrContour.AddField(basedOnFieldName, TGIS_FieldType.Float, 32, 5);
