@@ -291,12 +291,13 @@ namespace PCSWMM.Scripts
                             lyrName = str;
                         }
                     }));
-                    // If loading fails, nothing is set and no exception is raised.
+                    // If loading fails, nothing is set and an exception is raised.
                     if (lyrName != null)
                     {
                         setDEMLayer(lyrName);
                         return;
                     }
+                    throw new Exception(Localizer2.GetLocalizedString("6631"));
                 }
                 else
                 {
@@ -331,15 +332,14 @@ namespace PCSWMM.Scripts
             }
             else
             {
-                // Applies to a new or opened layer. If it then fails the check, the method returns
-                // without setting anything and without throwing. This differs from the branch
-                // above.
+                // Applies to a new or opened layer. If it then fails the check, nothing is set and
+                // errMsg is thrown, as in the branch above.
                 string ourLyr = Py2DLayerSettings.openOrCreateLayer(formMain_, value, shapeType, errMsg, setLayerDefaultRendering);
                 if (ourLyr != null)
                 {
                     if (!Py2DLayerSettings.checkLayer(formMain_, ourLyr, shapeType, lyrProps))
                     {
-                        return;
+                        throw new Exception(errMsg);
                     }
                     setLayer(ourLyr);
                     return;
