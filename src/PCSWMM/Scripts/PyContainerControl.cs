@@ -625,6 +625,8 @@ namespace PCSWMM.Scripts
                 // point.
                 using (FileDialog fileDialog = getFileDialog(type, out bool isSave))
                 {
+                    if (fileDialog == null)
+                        return;
 
                     string error = null;
                     // BuildFileFilter sets error before it throws on a malformed entry, so that
