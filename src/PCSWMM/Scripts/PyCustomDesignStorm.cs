@@ -49,7 +49,7 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Gets or sets the rain units.
         /// </summary>
-        public string RainUnits { get; private set; }
+        public string RainUnits { get; set; }
 
         /// <summary>
         /// Create a new <see cref="PyCustomDesignStorm"/> object.
