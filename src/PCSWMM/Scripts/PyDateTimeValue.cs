@@ -81,7 +81,7 @@ namespace PCSWMM.Scripts
                 {
                     // A cloned culture with fixed separators, so the month/day/year text does not
                     // depend on regional settings.
-                    info = (DateTimeFormatInfo)DateTimeFormatInfo.CurrentInfo.Clone();
+                    info = (DateTimeFormatInfo)DateTimeFormatInfo.InvariantInfo.Clone();
                     info.DateSeparator = "/";
                     info.TimeSeparator = ":";
                 }
