@@ -33,9 +33,9 @@ namespace PCSWMM.Scripts
             info.DateSeparator = "/";
 
             this.StartDate = start.ToString(PyEvent.dateFormat, info);
-            this.StartTime = start.ToString(PyEvent.timeFormat);
+            this.StartTime = start.ToString(PyEvent.timeFormat, info);
             this.EndDate = timeArray.ToString(PyEvent.dateFormat, info);
-            this.EndTime = timeArray.ToString(PyEvent.timeFormat);
+            this.EndTime = timeArray.ToString(PyEvent.timeFormat, info);
         }
 
         /// <summary>
