@@ -521,7 +521,8 @@ namespace PCSWMM.Scripts
                     }
                     else
                     {
-                        Shape.Union(shape?.Shape, false);
+                        var merged = Shape.Union(shape?.Shape, false);
+                        if (merged != null) AppHelpers.SetShapeParts(Shape, AppHelpers.GetShapeParts(merged));
                         afterVerticesChanged();
                         return this;
                     }
@@ -544,6 +545,8 @@ namespace PCSWMM.Scripts
             {
                 try
                 {
+                    Shape.Lock(TGIS_Lock.Projection);
+                    shape.Shape.Lock(TGIS_Lock.Projection);
                     // The other shape is used as an arc, so a polygon splits along its boundary.
                     var geom = shape.Shape.AsArc();
                     // A null list from SplitByArc becomes a null result rather than an empty
@@ -559,7 +562,7 @@ namespace PCSWMM.Scripts
                 }
                 finally
                 {
-                    // Both shapes are unlocked here, but split never locks them first.
+                    // Both shapes are unlocked here, after being locked at the start of the try.
                     Shape.Unlock();
                     shape.Shape.Unlock();
                 }
@@ -715,9 +718,10 @@ namespace PCSWMM.Scripts
             // Only lines and polygons accept an extra part. Points and multipoints throw.
             if (Shape is TGIS_ShapeArc || Shape is TGIS_ShapePolygon)
             {
-                // Unlike the Vertices setter, this does not call afterVerticesChanged, so the
-                // centroid, extent, model object and map are not refreshed.
+                // Like the Vertices setter, this calls afterVerticesChanged, so the
+                // centroid, extent, model object and map are refreshed.
                 AppHelpers.AddPointsToShape(Shape, PCSWMMpy.GetVertices(value));
+                afterVerticesChanged();
             }
             else throw new Exception("add_part() applies to line or polygon shape only.");
 
