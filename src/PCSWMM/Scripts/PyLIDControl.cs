@@ -61,7 +61,7 @@ namespace PCSWMM.Scripts
 
         /// <summary>
         /// Adds the pollutant or overwrites it. Values that do not convert are stored as 0, and the
-        /// removal is not marked as changed.
+        /// control is marked changed.
         /// </summary>
         private void setRemoval(string pollutant, object removal)
         {
@@ -76,6 +76,8 @@ namespace PCSWMM.Scripts
             {
                 TheLID.DrainRemovals.Add(pollutant, value);
             }
+
+            Changed();
         }
     }
 
