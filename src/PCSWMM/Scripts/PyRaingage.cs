@@ -27,8 +27,9 @@ namespace PCSWMM.Scripts
                 {
                     gage.X = value;
                     // The coordinate is also written to its text slot so the stored data agrees
-                    // with the numeric field; this setter does not mark the project changed.
+                    // with the numeric field; the project is then marked changed.
                     gage.Data[1] = gage.X.ToString();
+                    Changed();
                 }
             }
         }
@@ -50,8 +51,9 @@ namespace PCSWMM.Scripts
                 if (gage != null)
                 {
                     gage.Y = value;
-                    // Same mirroring as X, into slot 2, with no changed flag.
+                    // Same mirroring as X, into slot 2, then the project is marked changed.
                     gage.Data[2] = gage.Y.ToString();
+                    Changed();
                 }
             }
         }
