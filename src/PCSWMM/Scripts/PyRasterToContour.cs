@@ -191,7 +191,7 @@ namespace PCSWMM.Scripts
                         return false;
                     }
                     break;
-                default: break;
+                default: return false;
             }
             // Contour and DEM layers are tracked so the run can be monitored or undone as one
             // change.
