@@ -101,13 +101,17 @@ namespace PCSWMM.Scripts
 		}
 
 		/// <summary>
-		/// No integer parse is done. Any non-null value passes, and only null reaches the throw.
+		/// Accepts any value convertible to a whole number and returns the caller's original text.
 		/// </summary>
 		internal static string CheckInteger(object value)
 		{
 			try
 			{
-				return value.ToString();
+				double num = Convert.ToDouble(value);
+				if (num == Math.Truncate(num) && !double.IsInfinity(num))
+				{
+					return value.ToString();
+				}
 			}
 			catch
 			{
