@@ -201,7 +201,7 @@ namespace PCSWMM.Scripts
                 var form = AppContext.MainForm;
                 // The ObjType - 3 offset applies only to the SWMM layer check; EPANET checks
                 // ObjType directly in isSystemDesc.
-                if (IsCurrentProject && form != null && form.IsSwmmEngine() && form.IsValidLayerType(this.rx.ObjType - 3))
+                if (this.isSystemDesc())
                 {
                     return this.rx.GeneralNotes;
                 }
