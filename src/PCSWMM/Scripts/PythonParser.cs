@@ -114,8 +114,8 @@ namespace PCSWMM.Scripts
         }
         /// <summary>
         /// Appends characters to oneKey until the opening delimiter is balanced. For quotes, start
-        /// and end are the same character and endC is checked first, so the opening quote gives -1
-        /// and the scan runs to end of line unless brace returns to 0.
+        /// and end are the same character, so the opening quote gives +1 and the next quote
+        /// brings brace back to 0.
         /// </summary>
         private static void advanceToEnd(string text,
                                          char startC,
@@ -129,7 +129,8 @@ namespace PCSWMM.Scripts
             while (i < text.Length)
             {
                 iChar = text[i];
-                if (iChar == endC)
+                if (iChar == endC
+                    && (brace > 0 || startC != endC))
                 {
                     brace--;
                 }
@@ -215,7 +216,7 @@ namespace PCSWMM.Scripts
                 && last > 0)
             {
                 classType = getVariableType(tokens[0],
-                                            lastLine.Fn.Lines.Count - 1);
+                                            endL);
                 for (int i = 1; i <= last; i++)
                 {
                     if (classType == null)
