@@ -389,16 +389,16 @@ namespace PCSWMM.Scripts
             }
         }
         /// <summary>
-        /// Pyb tabs never become changed. The tab refreshes and the break cache is marked stale
-        /// only on the first edit after a save.
+        /// Pyb tabs never become changed. Every edit marks the break cache stale; the tab
+        /// refreshes only on the first edit after a save.
         /// </summary>
         internal void Changed()
         {
             if (this.IsPyb) return;
+            brokenLineChanged = true;
             if (HasChanged == false)
             {
                 HasChanged = true;
-                brokenLineChanged = true;
                 RefreshTab();
             }
         }
@@ -521,7 +521,7 @@ namespace PCSWMM.Scripts
             while (Editor.SearchInTarget(valueToFind) != -1)
             {
                 Editor.ReplaceTarget(valueToReplace);
-                if (Editor.TargetStart == nextEnd) Editor.TargetStart = Editor.TargetEnd; // when valueToFind and valueToReplace are the same size
+                Editor.TargetStart = Editor.TargetEnd; // continue searching after the replacement
                 Editor.TargetEnd = Editor.TextLength;
                 nextEnd = Editor.TargetStart;
             }
