@@ -1447,10 +1447,10 @@ namespace PCSWMM.Scripts
                 }
 
                 // line is containg # and current position is after '#'
-                var anotIndex = text.IndexOf('#');
+                var anotIndex = scintilla.Lines[scintilla.CurrentLine].Text.IndexOf('#');
                 // A '#' at index 0 was handled above; this covers a comment after code. The index
-                // comes from the trimmed line while the column counts leading spaces, so on an
-                // indented line the column is larger than the index.
+                // comes from the untrimmed line, so it counts leading spaces just as the column
+                // does.
                 if (anotIndex > 0)
                 {
                     var selectedIndex = scintilla.GetColumn(scintilla.SelectionStart);
