@@ -457,10 +457,10 @@ namespace PCSWMM.Scripts
 			{
 				Console.WriteLine(ex.Message);
 			}
-			// Returning the frame's own trace delegate keeps tracing active for this frame;
-			// returning null would stop line events for it and breakpoints inside it would no
-			// longer fire.
-			return frame.Getf_trace() as TracebackDelegate;
+			// Returning the frame's own trace delegate, or this tracer when the frame has none,
+			// keeps tracing active for this frame; returning null would stop line events for it
+			// and breakpoints inside it would no longer fire.
+			return (frame.Getf_trace() as TracebackDelegate) ?? (TracebackDelegate)trace;
 		}
 
 		internal void WriteError(string result)
@@ -509,7 +509,7 @@ namespace PCSWMM.Scripts
 
 		/// <summary>
 		/// Rules for a line event: a pending step-into always breaks; step-over breaks once the
-		/// stack returns to the depth recorded when it was issued; step-out breaks once the depth
+		/// stack returns to or above the depth recorded when it was issued; step-out breaks once the depth
 		/// falls below the recorded depth. Example: StepOut at depth 3 sets passWhile to 3 and the
 		/// next line seen at depth 2 breaks.
 		/// </summary>
@@ -519,7 +519,7 @@ namespace PCSWMM.Scripts
 			{
 				return true;
 			}
-			if (passUntil > 0 && stackDepth == passUntil)
+			if (passUntil > 0 && stackDepth <= passUntil)
 			{
 				return true;
 			}
@@ -984,7 +984,7 @@ namespace PCSWMM.Scripts
 
 		/// <summary>
 		/// Records the current depth so lines inside deeper calls are passed over; CanPause breaks
-		/// again only at this same depth.
+		/// again only at this depth or a shallower one.
 		/// </summary>
 		internal void StepOver()
 		{
