@@ -9,14 +9,23 @@ namespace PCSWMM.Scripts
 			this.fileType = fileType;
 			this.filePath = filePath;
 			this.UseSave = useSave;
-			this.arguments = string.Format("'{0}', '{1}'", fileType, filePath);
+			this.arguments = string.Format("'{0}', '{1}'", ScriptSetInterfaceFile.escapePy(fileType), ScriptSetInterfaceFile.escapePy(filePath));
 			if (!string.IsNullOrEmpty(useSave))
 			{
-				this.arguments = this.arguments + ", '" + useSave + "'";
+				this.arguments = this.arguments + ", '" + ScriptSetInterfaceFile.escapePy(useSave) + "'";
 			}
 			// With "remove", the type name comes in as the second argument, so fileType is
 			// replaced by filePath here. This must run before validateInputs parses fileType.
 			this.checkRemove();
+		}
+
+		private static string escapePy(string value)
+		{
+			if (value == null)
+			{
+				return value;
+			}
+			return value.Replace("\\", "\\\\").Replace("'", "\\'");
 		}
 
 		private void checkRemove()
