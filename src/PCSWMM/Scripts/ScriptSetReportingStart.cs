@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace PCSWMM.Scripts
 {
@@ -10,7 +11,7 @@ namespace PCSWMM.Scripts
 			// A zero delay is left out of the script text, so it is recorded only when it is set.
 			if (delay != 0.0)
 			{
-				this.arguments = this.arguments + ", " + delay.ToString();
+				this.arguments = this.arguments + ", " + delay.ToString(CultureInfo.InvariantCulture);
 			}
 			this.timeseriesName = nameOrTime;
 			this.delayHours = delay;
@@ -25,7 +26,7 @@ namespace PCSWMM.Scripts
 
 		internal ScriptSetReportingStart(string mode, double delay)
 		{
-			this.arguments = string.Format("'{0}', {1}", mode, delay);
+			this.arguments = string.Format(CultureInfo.InvariantCulture, "'{0}', {1}", mode, delay);
 			this.delayHours = delay;
 			this.setMode(mode);
 			if (this.mode != ScriptSetReportingStart.StartMode.Delay)

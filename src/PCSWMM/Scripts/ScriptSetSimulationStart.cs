@@ -12,7 +12,7 @@ namespace PCSWMM.Scripts
 			this.arguments = string.Format("'{0}', '{1}'", mode, nameOrTime);
 			if (delayHours != 0.0)
 			{
-				this.arguments = this.arguments + ", " + delayHours.ToString();
+				this.arguments = this.arguments + ", " + delayHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 
