@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace PCSWMM.Scripts
 {
@@ -11,7 +12,7 @@ namespace PCSWMM.Scripts
 
         internal override string GetMethodBody()
         {
-            return string.Format("SWMM.set_simulation_length({0})", this.hours);
+            return string.Format(CultureInfo.InvariantCulture, "SWMM.set_simulation_length({0})", this.hours);
         }
 
         internal override void Run(TProject project)
