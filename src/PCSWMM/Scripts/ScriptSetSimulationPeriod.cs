@@ -12,11 +12,11 @@ namespace PCSWMM.Scripts
 			// the period is set.
 			if (extraHours > 0.0)
 			{
-				this.arguments = this.arguments + ", " + extraHours.ToString();
+				this.arguments = this.arguments + ", " + extraHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if (delayHrs > 0.0)
 			{
-				this.arguments = this.arguments + ", " + delayHrs.ToString();
+				this.arguments = this.arguments + ", " + delayHrs.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 
