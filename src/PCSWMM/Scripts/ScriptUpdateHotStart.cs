@@ -253,9 +253,9 @@ namespace PCSWMM.Scripts
 			{
 				if (this.nLandUses == this.project.Lists[27].Count)
 				{
-					if (this.nNodes == this.project.CountActiveItems())
+					if (this.nNodes == this.countListItems(4, 7))
 					{
-						if (this.nLinks == this.project.CountNodes())
+						if (this.nLinks == this.countListItems(8, 12))
 						{
 							if (this.nPollut == this.project.Lists[26].Count)
 							{
@@ -270,6 +270,16 @@ namespace PCSWMM.Scripts
 			}
 			this.SetError("Invalid hotstart file.");
 			return false;
+		}
+
+		private int countListItems(int first, int last)
+		{
+			int count = 0;
+			for (int i = first; i <= last; i++)
+			{
+				count += this.project.Lists[i].Count;
+			}
+			return count;
 		}
 
 		private void readRunoff(BinaryReader binaryReader_0)
