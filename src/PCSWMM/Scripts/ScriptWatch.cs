@@ -107,7 +107,8 @@ namespace PCSWMM.Scripts
             {
                 // The dictionary and the tree are kept in step so that the same name can be added
                 // again later.
-                variables.Remove(node.Name);
+                if (node.Parent == null)
+                    variables.Remove(node.Name);
                 treeWatch.Nodes.Remove(node);
             }
         }
@@ -127,7 +128,8 @@ namespace PCSWMM.Scripts
         {
             if (e.KeyCode == Keys.Delete && treeWatch.SelectedNode is VariableNode node)
             {
-                variables.Remove(node.Name);
+                if (node.Parent == null)
+                    variables.Remove(node.Name);
                 treeWatch.Nodes.Remove(node);
             }
         }
