@@ -124,7 +124,7 @@ namespace PCSWMM.Scripts
                 }
                 if ("exception".Equals(result))
                 {
-                    return null;
+                    return tracePythonNET;
                 }
                 bool trace = false;
 
