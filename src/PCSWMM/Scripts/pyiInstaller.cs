@@ -371,7 +371,7 @@ internal class pyiInstaller
             {
                 FormMessage.ShowTextWithIcon(e.Error.ToString(), MessageBoxIcon.Hand);
             }
-            if (e.Error?.Message != null && e.Error.Message.Contains("(404"))
+            if (e.Error != null)
             {
                 FormMessage.ShowTextWithIcon(e.Error.Message + "\r\n" + Path.GetFileName(installerPath), MessageBoxIcon.Hand);
             }
