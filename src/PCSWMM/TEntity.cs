@@ -872,7 +872,7 @@ namespace PCSWMM
 
                             {
 
-                                forPolygon.Add(new Vertex(double.Parse(split[0]), double.Parse(split[1])));
+                                forPolygon.Add(new Vertex(double.Parse(split[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(split[1], System.Globalization.CultureInfo.InvariantCulture)));
 
 
 
