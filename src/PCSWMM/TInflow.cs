@@ -163,7 +163,7 @@ namespace PCSWMM
 					}
 				}
 			}
-			return true;
+			return basePattern != null;
 		}
 
 		/// <summary>
