@@ -802,8 +802,11 @@ namespace PCSWMM
             TLink link;
             int count = 0;
             TNode node = project.FindNodeById(Node1);
-            // FindNodeById may return null, so Node1 must name an existing node. A link with Node1
-            // "*" or missing would throw here.
+            // FindNodeById may return null, so a link with Node1 "*" or missing counts no links.
+            if (node == null)
+            {
+                return 0;
+            }
             for (int i = 0; i < node.Links.Count; i++)
             {
                 link = node.Links[i];
