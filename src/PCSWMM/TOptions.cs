@@ -63,9 +63,8 @@ namespace PCSWMM
         public TOptions()
         {
             this.Report = new List<string>();
-            // 44 slots. GetEpanetOptionIndex can return 0x2c (44), which is one past the last
-            // slot.
-            this.Data = new string[0x2c];
+            // 45 slots, so index 0x2c (44) from GetEpanetOptionIndex is the last slot.
+            this.Data = new string[0x2d];
             AppHelpers.CopyStringArray(FieldCatalog.GetDefaultOptions(), this.Data);
             this.ReportAverage = false;
         }
@@ -74,9 +73,8 @@ namespace PCSWMM
         {
             if (source != null)
             {
-                // Copies as many entries as this Data holds, so a source with a shorter Data array
-                // throws.
-                for (int i = 0; i < this.Data.Length; i++)
+                // Copies as many entries as both Data arrays hold.
+                for (int i = 0; i < Math.Min(this.Data.Length, source.Data.Length); i++)
                 {
                     this.Data[i] = source.Data[i];
                 }
