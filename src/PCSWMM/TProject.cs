@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -2474,24 +2475,24 @@ namespace PCSWMM
         {
             string dateFormat = "MM/dd/yyyy";
             string timeFormat = "HH:mm:ss";
-            Options.Data[3] = date.ToString(dateFormat);
-            Options.Data[4] = date.ToString(timeFormat);
+            Options.Data[3] = date.ToString(dateFormat, CultureInfo.InvariantCulture);
+            Options.Data[4] = date.ToString(timeFormat, CultureInfo.InvariantCulture);
             method_20(true);
         }
         internal void SetEndDate(DateTime date)
         {
             string dateFormat = "MM/dd/yyyy";
             string timeFormat = "HH:mm:ss";
-            Options.Data[7] = date.ToString(dateFormat);
-            Options.Data[8] = date.ToString(timeFormat);
+            Options.Data[7] = date.ToString(dateFormat, CultureInfo.InvariantCulture);
+            Options.Data[8] = date.ToString(timeFormat, CultureInfo.InvariantCulture);
             method_20(true);
         }
         internal void SetReportStartDate(DateTime date)
         {
             string dateFormat = "MM/dd/yyyy";
             string timeFormat = "HH:mm:ss";
-            Options.Data[5] = date.ToString(dateFormat);
-            Options.Data[6] = date.ToString(timeFormat);
+            Options.Data[5] = date.ToString(dateFormat, CultureInfo.InvariantCulture);
+            Options.Data[6] = date.ToString(timeFormat, CultureInfo.InvariantCulture);
             method_20(true);
         }
         internal DateTime GetTimeseriesStartTime(string id, double offsetHours, out string error)
@@ -2660,7 +2661,7 @@ namespace PCSWMM
             foreach (TObject item in Lists[3].Values)
             {
                 TSubcatch subcatch = item as TSubcatch;
-                if (subcatch == null) continue;
+                if (subcatch == null || subcatch.LIDs == null) continue;
                 foreach (LidSection.TLIDUnit lidUnit in subcatch.LIDs)
                 {
                     filePath = lidUnit.BuildOutputPath(null, null);
@@ -2791,7 +2792,7 @@ namespace PCSWMM
             foreach (TObject item in Lists[3].Values)
             {
                 TSubcatch subcatch = item as TSubcatch;
-                if (subcatch == null) continue;
+                if (subcatch == null || subcatch.LIDs == null) continue;
                 foreach (LidSection.TLIDUnit lidUnit in subcatch.LIDs)
                 {
                     // A LID unit with a non-empty Data[7] has its Data[8] set to the primary
@@ -2866,9 +2867,9 @@ namespace PCSWMM
             }
         }
         /// <summary>
-        /// 3.28084 is feet per metre. For degree maps the length is split along the angle, and each
-        /// part is divided by the map's distance per degree. For example, 100 m at angle 0 with
-        /// XperDeg 364000 ft gives about 0.0009 degrees.
+        /// 3.28084 is feet per metre. For degree maps the length, in metres, is split along the
+        /// angle, and each part is divided by the map's distance per degree. For example, 100 m at
+        /// angle 0 with XperDeg 111195 m gives about 0.0009 degrees.
         /// </summary>
         internal double ConvertLengthToMapUnits(double angle, double length)
         {
@@ -2879,10 +2880,10 @@ namespace PCSWMM
                     if (UnitSystem == FieldCatalog.TUnitSystem.SI) length *= 3.28084;
                     break;
                 case FieldCatalog.MapUnitKind.const_1:
-                    if (UnitSystem == FieldCatalog.TUnitSystem.SI) length /= 3.28084;
+                    if (UnitSystem == FieldCatalog.TUnitSystem.usUS) length /= 3.28084;
                     break;
                 case FieldCatalog.MapUnitKind.const_2:
-                    if (UnitSystem == FieldCatalog.TUnitSystem.SI) length /= 3.28084;
+                    if (UnitSystem == FieldCatalog.TUnitSystem.usUS) length /= 3.28084;
                     double deltaX = length * Math.Cos(angle);
                     double deltaY = length * Math.Sin(angle);
                     deltaX /= MapDimension.XperDeg;
