@@ -318,9 +318,11 @@ using Properties = PCSWMM.Properties;
                     // Nodes reconnect their links under the new name. The rename is also recorded
                     // as a translation.
                     if (isNodeLayer) {
-                        ((TBaseNode)rows[i].Target).ReconnectLinks(rows[i].Key, true);
-                        mainForm.HydraulicPanel.method_124(rows[i].Key, rows[i].Text);
-                        renames.AddTranslation(rows[i].Key, rows[i].Text);
+                        if (rows[i].Target != null) {
+                            ((TBaseNode)rows[i].Target).ReconnectLinks(rows[i].Key, true);
+                            mainForm.HydraulicPanel.method_124(rows[i].Key, rows[i].Text);
+                            renames.AddTranslation(rows[i].Key, rows[i].Text);
+                        }
                     } else if (isLinkLayer) {
                         mainForm.HydraulicPanel.method_125(rows[i].Key, rows[i].Text);
                         // List 8 under SWMM also gets an extra rename call.
