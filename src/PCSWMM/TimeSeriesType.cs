@@ -206,7 +206,7 @@ namespace PCSWMM
                 for (int i = 0; i < this.Time.Length; i++)
                 {
                     DateTime time = this.Time[i];
-                    string str = string.Format("{0}\t{1}\t{2}", time.ToString("MM/dd/yyyy"), time.ToString("HH:mm:ss"), this.Value[i]);
+                    string str = string.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}", time.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), time.ToString("HH:mm:ss", CultureInfo.InvariantCulture), this.Value[i]);
                     strBuilder.AppendLine(str);
                 }
                 File.WriteAllText(fileName, strBuilder.ToString(), AppHelpers.DefaultEncoding());
