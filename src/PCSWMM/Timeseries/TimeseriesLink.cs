@@ -515,7 +515,8 @@ public class TimeseriesLink
 				default:
 					return;
 			}
-			SqlCommand cmd = new SqlCommand("Select TOP 1 * From " + QuoteName(TableName), conn);
+			string targetTable = (Type == TSLType.GALVEVIA_SQL) ? "DataValues" : TableName;
+			SqlCommand cmd = new SqlCommand("Select TOP 1 * From " + QuoteName(targetTable), conn);
 			DataTable tbl = new DataTable();
 			SqlDataAdapter adapter = new SqlDataAdapter(cmd);
 			adapter.Fill(tbl);
@@ -560,14 +561,14 @@ public class TimeseriesLink
 						}
 						obj = seriesId;
 					}
-					dataRow[Field_ID] = obj;
-					dataRow[Field_Time] = table.Rows[i].ItemArray[1];
-					dataRow[Field_Value] = table.Rows[i].ItemArray[2];
+					dataRow[SQLIDField] = obj;
+					dataRow[SQLTimeField] = table.Rows[i].ItemArray[1];
+					dataRow[SQLValueField] = table.Rows[i].ItemArray[2];
 				}
 				tbl.Rows.Add(dataRow);
 			}
 			SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(conn);
-			sqlBulkCopy.DestinationTableName = QuoteName(TableName);
+			sqlBulkCopy.DestinationTableName = QuoteName(targetTable);
 			sqlBulkCopy.WriteToServer(tbl);
 			tbl.Dispose();
 			tbl = null;
@@ -873,7 +874,7 @@ public class TimeseriesLink
 		{
 			SqlCommand sqlCommand = new SqlCommand();
 			sqlCommand.Connection = connection;
-			string tableName = TableName;
+			string tableName = (Type == TSLType.GALVEVIA_SQL) ? "DataValues" : TableName;
 			string text = series.SensorName;
 			if (string.IsNullOrEmpty(text) && series.Fn != null)
 			{
@@ -911,7 +912,7 @@ public class TimeseriesLink
 						}
 						else
 						{
-							cmdText = $"DELETE FROM {QuoteName(TableName)} WHERE {QuoteName(Field_ID)} = @id AND {QuoteName(Field_Time)} >= @start AND {QuoteName(Field_Time)} <= @end";
+							cmdText = $"DELETE FROM {QuoteName(tableName)} WHERE {QuoteName(SQLIDField)} = @id AND {QuoteName(SQLTimeField)} >= @start AND {QuoteName(SQLTimeField)} <= @end";
 						}
 						sqlCommand.CommandText = cmdText;
 						sqlCommand.Parameters.AddWithValue("@id", Type == TSLType.GALVEVIA_SQL ? obj : (series.ID ?? string.Empty));
@@ -929,7 +930,7 @@ public class TimeseriesLink
 						}
 						else
 						{
-							cmdText = $"DELETE FROM {QuoteName(TableName)} WHERE {QuoteName(Field_ID)} = @id";
+							cmdText = $"DELETE FROM {QuoteName(tableName)} WHERE {QuoteName(SQLIDField)} = @id";
 						}
 						sqlCommand.CommandText = cmdText;
 						sqlCommand.Parameters.AddWithValue("@id", Type == TSLType.GALVEVIA_SQL ? obj : (series.ID ?? string.Empty));
@@ -961,9 +962,9 @@ public class TimeseriesLink
 				}
 				else
 				{
-					dataRow[Field_ID] = obj;
-					dataRow[Field_Time] = series.Time[num2];
-					dataRow[Field_Value] = series.Value[num2];
+					dataRow[SQLIDField] = obj;
+					dataRow[SQLTimeField] = series.Time[num2];
+					dataRow[SQLValueField] = series.Value[num2];
 				}
 				dataTable.Rows.Add(dataRow);
 			}
@@ -1300,10 +1301,10 @@ public class TimeseriesLink
 			}
 			else
 			{
-				num = 0;
-				// The search stops before index 0. A first row with no exact match leaves the
-				// start index at 0, which replaces the whole stored series with the fetched rows.
-				for (int num3 = series.Time.Length - 1; num3 > 0; num3--)
+				num = -1;
+				// The search includes index 0. A first row with no exact match leaves the
+				// start index at -1, which is reported below.
+				for (int num3 = series.Time.Length - 1; num3 >= 0; num3--)
 				{
 					if (dateTime == series.Time[num3])
 					{
@@ -1486,7 +1487,17 @@ public class TimeseriesLink
 			bool flag = false;
 			try
 			{
-				SqlConnection sqlConnection = CreateConnection();
+				string database = Database;
+				Database = "master";
+				SqlConnection sqlConnection;
+				try
+				{
+					sqlConnection = CreateConnection();
+				}
+				finally
+				{
+					Database = database;
+				}
 				if (sqlConnection != null && sqlConnection.State == ConnectionState.Closed)
 				{
 					sqlConnection.Open();
