@@ -11,10 +11,14 @@ namespace PCSWMM
         /// </summary>
         internal static readonly string[] SweepModes = new string[]
         {
-            "horizontal",
-            "vertical",
-            "circular",
-            "elliptical"
+            "calibration",
+            "ppi",
+            "coplane",
+            "rhi",
+            "vpt",
+            "target",
+            "manual",
+            "idle"
         };
         /// <summary>
         /// Row order is the field order on disk; reordering rows shifts every later field.
