@@ -73,9 +73,9 @@ namespace PCSWMM
                         return;
                     }
 
-                    // Stops when fewer than 8 bytes remain. A tail with no marker is still read as
-                    // a record, using the same marker offset.
-                    while (array.Length == 8)
+                    // Stops when fewer than 8 bytes remain, or when the next 8 bytes do not have the
+                    // marker at the same offset as the first record.
+                    while (array.Length == 8 && array[markerOffset] == (byte)'U' && array[markerOffset + 1] == (byte)'F')
                     {
                         byte[] recordBytes = UfFileReader.ReadRecordBytes(binaryReader, array, markerOffset);
                         this.records.Add(new UfFileReader2(recordBytes));
