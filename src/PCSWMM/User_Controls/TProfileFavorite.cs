@@ -57,24 +57,23 @@ namespace PCSWMM.User_Controls
                 // Only whole IDs match, ignoring case. The hit must be bounded by '\r' or the
                 // string ends, so "J1" does not match a list holding only "J10".
                 int index = this.ProfileLinks.IndexOf(nodeID, StringComparison.OrdinalIgnoreCase);
-                if (index < 0)
+                while (index >= 0)
                 {
-                    return false;
+                    int index2 = index - 1;
+                    bool startOk = index2 < 0 || this.ProfileLinks[index2] == delim;
+
+                    index2 = index + nodeID.Length;
+                    bool endOk = index2 >= this.ProfileLinks.Length || this.ProfileLinks[index2] == delim;
+
+                    if (startOk && endOk)
+                    {
+                        return true;
+                    }
+
+                    index = this.ProfileLinks.IndexOf(nodeID, index + 1, StringComparison.OrdinalIgnoreCase);
                 }
 
-                int index2 = index - 1;
-                if (index2 >= 0 && this.ProfileLinks[index2] != delim)
-                {
-                    return false;
-                }
-
-                index2 = index + nodeID.Length;
-                if (index2 < this.ProfileLinks.Length && this.ProfileLinks[index2] != delim)
-                {
-                    return false;
-                }
-
-                return true;
+                return false;
             }
             catch
             {
