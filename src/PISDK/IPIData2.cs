@@ -24,7 +24,7 @@ namespace PISDK
         }
         
         [System.Runtime.CompilerServices.SpecialName]
-        void ReservedSlot28();
+        void _VtblGap1_28();
         
         /// <summary>
         /// StartTime, EndTime and SampleInterval are marshalled as VARIANTs, so each takes any
