@@ -27,7 +27,7 @@ namespace PISDK
         /// different COM method.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        void ReservedSlot8();
+        void _VtblGap1_8();
         
         [DispId(10)]
         PIData Data {
