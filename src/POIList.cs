@@ -28,6 +28,8 @@ public class POIList : UserControl
 
     private bool cancelRequested;
 
+    private List<PoiEntry> pendingThumbnails;
+
     private static System.Drawing.Image fileImage;
 
     private static System.Drawing.Image htmlImage;
@@ -172,6 +174,7 @@ public class POIList : UserControl
         this.thumbnailWorker = new BackgroundWorker();
         this.thumbnailWorker.WorkerSupportsCancellation = true;
         this.thumbnailWorker.DoWork += this.thumbnailWorker_DoWork;
+        this.thumbnailWorker.RunWorkerCompleted += this.thumbnailWorker_RunWorkerCompleted;
     }
 
     private void POIList_MouseWheel(object sender, MouseEventArgs e)
@@ -212,6 +215,7 @@ public class POIList : UserControl
         // both through CancelAsync and through the flag that DoWork actually polls.
         if (this.thumbnailWorker.IsBusy)
         {
+            this.pendingThumbnails = null;
             this.cancelRequested = true;
             this.thumbnailWorker.CancelAsync();
         }
@@ -221,6 +225,7 @@ public class POIList : UserControl
         while (this.thumbnailWorker.IsBusy)
         {
             System.Threading.Thread.Sleep(100);
+            Application.DoEvents();
             num++;
             if (num > 20)
             {
@@ -493,6 +498,10 @@ public class POIList : UserControl
             this.thumbnailBoxes = new PictureBox[num3];
             this.itemPanels = new Panel[num3];
             int num4 = 0;
+            for (int j = this.pnlPOI.Controls.Count - 1; j >= 0; j--)
+            {
+                this.pnlPOI.Controls[j].Dispose();
+            }
             this.pnlPOI.Controls.Clear();
             FormMain formMain_ = AppContext.MainForm;
             formMain_.SetProgressBar(Localizer2.GetLocalizedString("8079"), num3);
@@ -552,8 +561,17 @@ public class POIList : UserControl
             formMain_.CloseBar();
             // The flag must be cleared before the worker starts, or a cancel left over from
             // LoadPois would stop the new run immediately.
-            this.cancelRequested = false;
-            this.thumbnailWorker.RunWorkerAsync(list);
+            if (this.thumbnailWorker.IsBusy)
+            {
+                this.pendingThumbnails = list;
+                this.cancelRequested = true;
+                this.thumbnailWorker.CancelAsync();
+            }
+            else
+            {
+                this.cancelRequested = false;
+                this.thumbnailWorker.RunWorkerAsync(list);
+            }
             this.pnlPOI.Height = num4;
             // Removing the handler before adding it keeps exactly one subscription, even though
             // BuildItems runs many times.
@@ -693,7 +711,7 @@ public class POIList : UserControl
                     lineCount++;
                     line = "";
                 }
-                int charsPerLine = maxWidth / charWidth;
+                int charsPerLine = System.Math.Min(maxWidth / charWidth, word.Length - 1);
                 for (int j = 0; j < pieces - 1; j++)
                 {
                     result = result + word.Substring(0, charsPerLine) + "\r\n";
@@ -964,6 +982,17 @@ public class POIList : UserControl
         catch (System.Exception ex)
         {
             System.Console.Write(ex.ToString());
+        }
+    }
+
+    private void thumbnailWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+    {
+        List<PoiEntry> pending = this.pendingThumbnails;
+        this.pendingThumbnails = null;
+        if (pending != null)
+        {
+            this.cancelRequested = false;
+            this.thumbnailWorker.RunWorkerAsync(pending);
         }
     }
 
