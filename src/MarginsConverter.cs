@@ -76,7 +76,13 @@ public class MarginsConverter : ExpandableObjectConverter
 		{
 			return string.Empty;
 		}
-		return margins.ToString();
+		// Shown in the current culture, split by its list separator, as ParseMargins reads it back.
+		string separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+		if (separator.Length != 1)
+		{
+			separator = ",";
+		}
+		return string.Format(CultureInfo.CurrentCulture, "{0}{4} {1}{4} {2}{4} {3}", margins.Left, margins.Top, margins.Right, margins.Bottom, separator);
 	}
 
 	public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Drawing.Printing;
 
 /// <summary>
@@ -158,10 +159,10 @@ public class PageMargins
             string[] strArray = text.Split(separator);
             if (strArray.Length == 4)
             {
-                this.Left = Convert.ToSingle(strArray[0]);
-                this.Top = Convert.ToSingle(strArray[1]);
-                this.Right = Convert.ToSingle(strArray[2]);
-                this.Bottom = Convert.ToSingle(strArray[3]);
+                this.Left = Convert.ToSingle(strArray[0], CultureInfo.InvariantCulture);
+                this.Top = Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture);
+                this.Right = Convert.ToSingle(strArray[2], CultureInfo.InvariantCulture);
+                this.Bottom = Convert.ToSingle(strArray[3], CultureInfo.InvariantCulture);
             }
         }
         catch
@@ -191,6 +192,6 @@ public class PageMargins
     }
     public override string ToString()
     {
-        return string.Format("{0}, {1}, {2}, {3}", new object[] { this.Left, this.Top, this.Right, this.Bottom });
+        return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", new object[] { this.Left, this.Top, this.Right, this.Bottom });
     }
 }
