@@ -59,6 +59,7 @@ public class PageSetup
         {
             try
             {
+                bool orientationChanged = this.isLandscape != value;
                 this.isLandscape = value;
                 // With no page attached, only the flag is stored.
                 if (this.page != null)
@@ -76,7 +77,10 @@ public class PageSetup
                     float widthRatio;
                     float heightRatio = this.page.RealSize.Height / this.page.RealSize.Width;
                     widthRatio = (this.page.RealSize.Width / this.page.RealSize.Height);
-                    this.page.ScaleObjects(widthRatio, heightRatio);
+                    if (orientationChanged)
+                    {
+                        this.page.ScaleObjects(widthRatio, heightRatio);
+                    }
                     this.page.RefreshLayout();
                     if (this.page.Canvas != null)
                     {
