@@ -230,7 +230,8 @@ public class PanelPOI : UserControl
     /// </summary>
     private void UpdateCommandStates()
     {
-        this.removePoiCommand.Enabled = this.lstPOI.GetPoiCount() > 0 && this.lstPOI.SelectedPoi != null;
+        this.removePoiCommand.Enabled = this.lstPOI.GetPoiCount() > 0 && this.lstPOI.SelectedPoi != null &&
+            !string.IsNullOrEmpty(this.GetEntityId());
         this.editPoiCommand.Enabled = this.removePoiCommand.Enabled;
         if (this.lstPOI.SelectedPoi != null && this.lstPOI.SelectedPoi.Source == PoiEntry.PoiSource.Flickr)
         {
@@ -878,11 +879,11 @@ public class PanelPOI : UserControl
                     }
                     else
                     {
-                        // Anything without a web scheme is treated as a local path and handled in
-                        // this block, which always returns. Only web addresses reach the browser
-                        // code below.
+                        // Anything without a web or file scheme is treated as a local path and
+                        // handled in this block, which always returns. Only links reach the
+                        // browser code below.
                         if (!filePath.StartsWith("http://") && !filePath.StartsWith("https://") &&
-                            !filePath.StartsWith("ftp://"))
+                            !filePath.StartsWith("ftp://") && !filePath.StartsWith("file://"))
                         {
                             if (!File.Exists(filePath))
                             {
