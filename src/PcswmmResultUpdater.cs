@@ -39,11 +39,11 @@ internal class PcswmmResultUpdater
     internal const int LinkMinVelocityIndex = 2;
     internal const int LinkMaxHeadLossIndex = 3;
     /// <summary>
-    /// Last index passed to UpdateNodeResults or UpdateLinkResults. Both methods share it, so a
-    /// node call followed by a link call with the same index takes the link fast path. -1 means no
-    /// labels have been applied yet.
+    /// Last index passed to UpdateNodeResults. UpdateLinkResults keeps its own in lastLinkIndex.
+    /// -1 means no labels have been applied yet.
     /// </summary>
     private static int lastIndex;
+    private static int lastLinkIndex;
     private FormMain formMain;
     private PCSWMM.FunctionType function;
 
@@ -71,6 +71,7 @@ internal class PcswmmResultUpdater
     public static void ResetIndex()
     {
         PcswmmResultUpdater.lastIndex = -1;
+        PcswmmResultUpdater.lastLinkIndex = -1;
     }
 
     /// <summary>
@@ -224,12 +225,12 @@ internal class PcswmmResultUpdater
     internal static FieldCatalog.FieldDefinition[] UpdateLinkResults(int index)
     {
         string text = AppContext.MainForm.HydraulicPanel.method_138();
-        if (index == PcswmmResultUpdater.lastIndex)
+        if (index == PcswmmResultUpdater.lastLinkIndex)
         {
             PcswmmResultUpdater.GetLinkColumns()[0].method_13(text);
             return PcswmmResultUpdater.GetLinkColumns();
         }
-        PcswmmResultUpdater.lastIndex = index;
+        PcswmmResultUpdater.lastLinkIndex = index;
         string text2 = AppContext.MainForm.GetShortNameAt(index);
         text2 = text2?.ToLower();
         PcswmmResultUpdater.GetLinkColumns()[0].method_9(string.Format(PcswmmResultUpdater.maxFlowFormat, text2)).method_13(text);
@@ -297,6 +298,7 @@ internal class PcswmmResultUpdater
     {
         this.formMain = AppContext.MainForm;
         PcswmmResultUpdater.lastIndex = -1;
+        PcswmmResultUpdater.lastLinkIndex = -1;
     }
 
     /// <summary>
