@@ -36,9 +36,8 @@ internal class PdfDelimitedTextWriter : PdfTableWriter
 	private DataTable CreateDataTable()
 	{
 		DataTable dataTable = new DataTable();
-		// Trailing whitespace is trimmed, so a trailing "\r" from CRLF text does not end up in the
-		// last field.
-		string[] array = this.lines[0].TrimEnd(Array.Empty<char>()).Split(new char[]
+		// A trailing "\r" from CRLF text is trimmed, so it does not end up in the last field.
+		string[] array = this.lines[0].TrimEnd(new char[] { '\r' }).Split(new char[]
 		{
 			this.delimiter
 		});
@@ -58,7 +57,7 @@ internal class PdfDelimitedTextWriter : PdfTableWriter
 	{
 		for (int i = 1; i < this.lines.Length; i++)
 		{
-			string[] array = this.lines[i]?.TrimEnd(Array.Empty<char>()).Split(new char[]
+			string[] array = this.lines[i]?.TrimEnd(new char[] { '\r' }).Split(new char[]
 			{
 				this.delimiter
 			});
