@@ -426,7 +426,9 @@ internal class PdfReportBuilder : IExporter
     {
         EnsurePage();
         PdfDataTableWriter @object = new PdfDataTableWriter(createTable, configure, indexPrinter, currentPage, cursorY);
+        @object.SetFooter(caption);
         cursorY = @object.Render(tableNumber);
+        tableNumber++;
         currentPage = @object.GetPage();
     }
 
