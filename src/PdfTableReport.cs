@@ -244,14 +244,14 @@ internal class PdfTableReport
 		List<ColumnLayout> list = new List<ColumnLayout>();
 		list.Add(this.Columns[0]);
 		Double width = list[0].Bounds.Width;
-		while (start < this.Columns.Count && width + this.Columns[start].Bounds.Width <= this.marginRect.Width)
+		while (start < this.Columns.Count && (list.Count == 1 || width + this.Columns[start].Bounds.Width <= this.marginRect.Width))
 		{
 			width += this.Columns[start].Bounds.Width;
 			list.Add(this.Columns[start]);
 			start++;
-			// The loop condition keeps the width at or below the margin width, so this only stops
-			// the loop when the group fills the margin exactly and already holds column 0 plus at
-			// least one more column.
+			// The loop condition keeps the width at or below the margin width, except that the first
+			// column after column 0 is always taken, so this stops the loop when the group reaches
+			// or exceeds the margin and already holds column 0 plus at least one more column.
 			if (width >= this.marginRect.Width && list.Count >= 2)
 			{
 				break;
@@ -559,7 +559,7 @@ internal class PdfTableReport
 		for (Int32 i = 0; i < series.Time.Length; i++)
 		{
 			DataRow dataRow = this.table.NewRow();
-			String x = series.Time[i].ToString("M/d/yyyy hh:mm:ss");
+			String x = series.Time[i].ToString("M/d/yyyy HH:mm:ss");
 			dataRow[0] = x;
 			this.table.Rows.Add(dataRow);
 			if (x != null && x.Length > this.Columns[0].Text.Length)
