@@ -121,7 +121,7 @@ internal class PeakFlowSubcatchment : SubcatchmentModel
 		TimeSeriesType timeSeriesType = GetRainGage().GetSeries();
 		float num;
 		double num2;
-		if (exporter.Project() != null && exporter.Project().UnitSystem == FieldCatalog.TUnitSystem.SI)
+		if (exporter.Project() != null && exporter.Project().UnitSystem != FieldCatalog.TUnitSystem.SI)
 		{
 			num = 35.3147f;
 			num2 = GetArea() * 0.404686;
@@ -144,14 +144,14 @@ internal class PeakFlowSubcatchment : SubcatchmentModel
 			laggedIntensity = 0.0;
 		}
 		// Rain depth in mm over hectares times 10 gives m^3, then divided by step minutes and 60
-		// for m^3/s; SI results are multiplied by 35.3147 (ft^3 per m^3).
+		// for m^3/s; imperial results are multiplied by 35.3147 (ft^3 per m^3).
 		float num6 = (float)(laggedIntensity * num2 * GetImperviousFraction() * 10.0 / exporter.ComputeStepMinutes() / 60.0);
 		runoffSeries.Value[step] = num6 * num;
 	}
 
 	private double ToMetricRainfall(double value, int step)
 	{
-		if (exporter.Project() != null && exporter.Project().UnitSystem == FieldCatalog.TUnitSystem.SI)
+		if (exporter.Project() != null && exporter.Project().UnitSystem != FieldCatalog.TUnitSystem.SI)
 		{
 			return value * 25.399999618530273;
 		}
