@@ -148,7 +148,7 @@ class IdfCurveBuilder
             valueTable.Rows.Add();
         }
         eventValues = new double[this.returnPeriods.Length][];
-        for (int j = this.periodAnalysis.GetSelectedIndex(); j < this.periodAnalysis.durationLabels.Length; j++)
+        for (int j = Math.Max(0, this.periodAnalysis.GetSelectedIndex()); j < this.periodAnalysis.durationLabels.Length; j++)
         {
             // A column holding a non-numeric cell is skipped and stays null. GetEventValues then
             // reports -99999 for that duration.

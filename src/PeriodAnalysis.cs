@@ -148,7 +148,7 @@ public class PeriodAnalysis
 			array2[0] = i + 1;
 			table.Rows.Add(array2);
 		}
-		for (int j = this.GetSelectedIndex(); j < this.durationLabels.Length; j++)
+		for (int j = (this.GetSelectedIndex() < 0) ? this.durationLabels.Length : this.GetSelectedIndex(); j < this.durationLabels.Length; j++)
 		{
 			if (isCancelled.Invoke())
 			{
