@@ -82,6 +82,7 @@ internal class PipeItem : ImportItem
 		text = ShapeKey;
 		ShapeKey = ShapeKeyAlt;
 		ShapeKeyAlt = text;
+		Vertices.Reverse();
 	}
 
 	private void ApplyCrossSection(TLink link)
