@@ -351,6 +351,8 @@ internal class PipeSizingRun
 						{
 							AppHelpers.ConvertUnit(units, ref convertedUnits, ref factor);
 							peak *= factor;
+							units = convertedUnits;
+							metricUnits = false;
 						}
 						bool litresPerSecond = AppHelpers.EqualsIgnoreCaseTrimmed(units, "l/s") || AppHelpers.EqualsIgnoreCaseTrimmed(units, "lps");
 						if (litresPerSecond)
@@ -367,13 +369,14 @@ internal class PipeSizingRun
 							}
 						}
 					}
-					else
+					if (!metricUnits)
 					{
 						bool projectIsSI = this.formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI;
 						if (projectIsSI)
 						{
 							AppHelpers.ConvertUnit(units, ref convertedUnits, ref factor);
 							peak *= factor;
+							units = convertedUnits;
 						}
 						bool gallonsPerMinute = AppHelpers.EqualsIgnoreCaseTrimmed(units, "gpm");
 						if (gallonsPerMinute)
@@ -906,10 +909,10 @@ internal class PipeSizingRun
 					{
 						// UpstreamPath lists the node IDs reached so far, separated by commas.
 						// Finding the next node in it means a cycle.
-						bool alreadyVisited = conduits[k].PathNodes.Contains(tnode.ID);
+						bool alreadyVisited = (", " + conduits[k].PathNodes + ", ").Contains(", " + tnode.ID + ", ");
 						if (alreadyVisited)
 						{
-							int position = conduits[k].PathNodes.IndexOf(tnode.ID);
+							int position = (", " + conduits[k].PathNodes + ", ").IndexOf(", " + tnode.ID + ", ", StringComparison.Ordinal);
 							// The loop text is used as a key so each cycle is logged once.
 							string loop = conduits[k].PathNodes.Substring(position) + ", " + tnode.ID;
 							bool notReported = !reportedLoops.ContainsKey(loop);
