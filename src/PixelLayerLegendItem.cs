@@ -14,6 +14,8 @@ internal class PixelLayerLegendItem : LayerLegendItem
             SetCaption(layer.Caption);
             isVisible = layer.Active;
             isEmpty = false;
+            pixelLayer = layer;
+            LoadZones();
         }
         else
         {
@@ -161,11 +163,14 @@ internal class PixelLayerLegendItem : LayerLegendItem
             rect.Location = new System.Drawing.PointF(num2, top);
             rect.Size = new System.Drawing.SizeF(sizeF.Width, sizeF.Height);
             num3 = x;
-            System.Drawing.SizeF imageSize = new System.Drawing.SizeF(sizeF.Width, sizeF.Height);
-            System.Drawing.Bitmap gradientImage = CreateGradientImage(imageSize);
-            System.Drawing.RectangleF sourceRect = new System.Drawing.RectangleF(0f, 0f, gradientImage.Width, gradientImage.Height);
-            graphics.DrawImage(gradientImage, rect, sourceRect, System.Drawing.GraphicsUnit.Pixel);
-            gradientImage.Dispose();
+            if (zones != null)
+            {
+                System.Drawing.SizeF imageSize = new System.Drawing.SizeF(sizeF.Width, sizeF.Height);
+                System.Drawing.Bitmap gradientImage = CreateGradientImage(imageSize);
+                System.Drawing.RectangleF sourceRect = new System.Drawing.RectangleF(0f, 0f, gradientImage.Width, gradientImage.Height);
+                graphics.DrawImage(gradientImage, rect, sourceRect, System.Drawing.GraphicsUnit.Pixel);
+                gradientImage.Dispose();
+            }
         }
 
         float num4 = 0f;
@@ -185,7 +190,7 @@ internal class PixelLayerLegendItem : LayerLegendItem
             top = num4;
         }
 
-        if (GetBaseLegend().LargeGradient)
+        if (GetBaseLegend().LargeGradient && zones != null)
         {
             num3 = x2;
             System.Drawing.RectangleF rectangleF = GetBaseLegend().GetGradientBounds(num3, top, bounds, font);
