@@ -98,13 +98,14 @@ internal class PixelRaster
 
 	internal void SaveLayer(bool writeStyle)
 	{
-		// Save errors are swallowed; the style file is still written when requested.
+		// Save errors are passed on to the caller, and the style file is then not written.
 		try
 		{
 			((TGIS_Layer)this.Layer).SaveAll();
 		}
 		catch
 		{
+			throw;
 		}
 		if (writeStyle)
 		{
@@ -238,8 +239,8 @@ internal class PixelRaster
 			Interlocked.Increment(ref num);
 		}));
 		int num5 = 0;
-		// Polls every 200 ms to report finished columns; a faulted task never reaches
-		// RanToCompletion, so the loop would not end.
+		// Polls every 200 ms to report finished columns until the task ends; a fault is then
+		// passed on to the caller.
 		do
 		{
 			if (num > num5 && progressCallback != null)
@@ -248,7 +249,8 @@ internal class PixelRaster
 			}
 			Thread.Sleep(200);
 		}
-		while (taskWork.Status != TaskStatus.RanToCompletion);
+		while (!taskWork.IsCompleted);
+		taskWork.Wait();
 		return array;
 	}
 
