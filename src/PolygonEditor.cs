@@ -63,6 +63,10 @@ internal class PolygonEditor
                     tgis_Shape = tgis_LayerVector.GetShape(list[i]);
                     tgis_Shape = tgis_Shape.MakeEditable();
                     array[i] = ShapeExtensions.SplitIntoRings(tgis_Shape);
+                    if (array[i] == null || array[i].Count == 0)
+                    {
+                        continue;
+                    }
                     if (merged == null)
                     {
                         // The first ring of the first selected shape becomes the root and every
@@ -81,6 +85,10 @@ internal class PolygonEditor
                             merged.AddChild(array[i][j]);
                         }
                     }
+                }
+                if (merged == null)
+                {
+                    return;
                 }
                 // Attributes of the merged shape come from the first selected shape.
                 TGIS_Shape tgis_Shape4 = tgis_LayerVector.GetShape(list[0]);
