@@ -116,7 +116,7 @@ internal class PolygonRing
         {
             // Each child is written as a root ring, so the scratch shape is reset and holds only
             // that child and its descendants.
-            Children()[i].WriteTo(tGIS_Shape);
+            Children()[i].WriteTo(tGIS_Shape, true);
             if (tGIS_Shape.Area() < double_0)
             {
                 Children().RemoveAt(i);
