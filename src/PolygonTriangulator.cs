@@ -167,8 +167,9 @@ internal class PolygonTriangulator
 				formMain.RefreshViewer();
 			}
 		}
-		catch
+		catch (Exception ex)
 		{
+			report.AppendLine(ex.Message);
 		}
 		finally
 		{
