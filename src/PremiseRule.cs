@@ -965,7 +965,7 @@ public class PremiseRule : KeywordItem, IComparable
 					{
 						addMessage(string.Format(Localizer2.GetLocalizedString("3798"), fields[1], text, lineNumber) + "\r\n" + line + "\r\n");
 					}
-					if (!premise.CheckAttribute(fields[3]))
+					if (fields.Count > 3 && !premise.CheckAttribute(fields[3]))
 					{
 						addMessage(string.Format(Localizer2.GetLocalizedString("3798"), fields[3], text, lineNumber) + "\r\n" + line + "\r\n");
 					}
@@ -976,7 +976,7 @@ public class PremiseRule : KeywordItem, IComparable
 					{
 						addMessage(string.Format(Localizer2.GetLocalizedString("3798"), fields[1], text, lineNumber) + "\r\n" + line + "\r\n");
 					}
-					if (!premise.CheckAttribute(fields[3]))
+					if (fields.Count > 3 && !premise.CheckAttribute(fields[3]))
 					{
 						addMessage(string.Format(Localizer2.GetLocalizedString("3798"), fields[3], text, lineNumber) + "\r\n" + line + "\r\n");
 					}
