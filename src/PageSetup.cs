@@ -319,8 +319,8 @@ public class PageSetup
             string[] strArray = text.Split(separator);
             if (strArray.Length == 2)
             {
-                this.paperSize.Width = Convert.ToSingle(strArray[0]);
-                this.paperSize.Height = Convert.ToSingle(strArray[1]);
+                this.paperSize.Width = Convert.ToSingle(strArray[0], System.Globalization.CultureInfo.InvariantCulture);
+                this.paperSize.Height = Convert.ToSingle(strArray[1], System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         catch

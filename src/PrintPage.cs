@@ -1080,17 +1080,7 @@ public partial class PrintPage : TPrintObject
 		try
 		{
 			string targetFile = PrintPage.GetPagesFolder() + newName + ".tpl";
-			bool targetExists = File.Exists(targetFile);
-			if (targetExists)
-			{
-				File.Delete(targetFile);
-			}
 			string targetThumbnail = Path.ChangeExtension(targetFile, ".thm");
-			bool thumbnailExists = File.Exists(targetThumbnail);
-			if (thumbnailExists)
-			{
-				File.Delete(targetThumbnail);
-			}
 			List<string> sourceFiles = new List<string>();
 			List<string> targetFiles = new List<string>();
 			string sourceFile = PrintPage.GetPagesFolder() + this.templateName + ".tpl";
@@ -1111,6 +1101,17 @@ public partial class PrintPage : TPrintObject
 			{
 				Backstage.smethod_23(streams);
 				return false;
+			}
+			bool sameFile = string.Equals(sourceFiles[0], targetFiles[0], StringComparison.OrdinalIgnoreCase);
+			bool targetExists = !sameFile && File.Exists(targetFile);
+			if (targetExists)
+			{
+				File.Delete(targetFile);
+			}
+			bool thumbnailExists = !sameFile && File.Exists(targetThumbnail);
+			if (thumbnailExists)
+			{
+				File.Delete(targetThumbnail);
 			}
 			for (int i = 0; i < sourceFiles.Count; i++)
 			{
@@ -1174,6 +1175,12 @@ public partial class PrintPage : TPrintObject
 			{
 				this.templateName = newName;
 				return this.SaveTemplate();
+			}
+			bool sameName = string.Equals(newName, this.templateName, StringComparison.OrdinalIgnoreCase);
+			if (sameName)
+			{
+				this.templateName = newName;
+				return true;
 			}
 			string targetFile = PrintPage.GetPagesFolder() + newName + ".tpl";
 			bool targetExists = File.Exists(targetFile);
@@ -1623,11 +1630,13 @@ public partial class PrintPage : TPrintObject
 				bool leftOf = childBounds.X < bounds.X;
 				if (leftOf)
 				{
+					bounds.Width += bounds.X - childBounds.X;
 					bounds.X = childBounds.X;
 				}
 				bool above = childBounds.Y < bounds.Y;
 				if (above)
 				{
+					bounds.Height += bounds.Y - childBounds.Y;
 					bounds.Y = childBounds.Y;
 				}
 				bool rightOf = childBounds.Right > bounds.Right;
@@ -2165,7 +2174,7 @@ public partial class PrintPage : TPrintObject
 					}
 					width = width - this.PageSetup.Margins.Left - this.PageSetup.Margins.Right;
 					height = height - this.PageSetup.Margins.Top - this.PageSetup.Margins.Bottom;
-					xmlTextWriter.WriteString(string.Format("{0},{1}", width, height));
+					xmlTextWriter.WriteString(new FloatSize(width, height).ToPlainString());
 					xmlTextWriter.WriteEndElement();
 					xmlTextWriter.WriteStartElement(PrintPage.LandscapeElementName);
 					xmlTextWriter.WriteString(this.PageSetup.IsLandscape.ToString());
