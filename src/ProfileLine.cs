@@ -125,6 +125,7 @@ internal class ProfileLine : ArcPointSnapper
 				formMain.tgis_ViewerWnd_0.CS = viewerCs;
 				formMain.tgis_ViewerWnd_0.VisibleExtent = visibleExtent;
 				formMain.tgis_ViewerWnd_0.Unlock();
+				isReprojected = false;
 			}
 		}
 	}
@@ -151,8 +152,8 @@ internal class ProfileLine : ArcPointSnapper
 			distances.Add(distance);
 		}
 		int previous = last - 1;
-		// With two or fewer points, only the starting 0 is recorded.
-		if (previous <= 0)
+		// With fewer than two points, only the starting 0 is recorded.
+		if (previous < 0)
 		{
 			return;
 		}
