@@ -300,6 +300,7 @@ public class ProfileObject : TPrintObject
       }
       ProfileRenderer[] savedProfiles = formMain.HydraulicPanel.Profiles;
       ProfileRenderer savedCurrent = formMain.HydraulicPanel.GetCurrentProfile();
+      ProfileRenderer previousSource = this.GetProfileSource();
       try
       {
         this.redrawPending = false;
@@ -340,6 +341,7 @@ public class ProfileObject : TPrintObject
         formMain.HydraulicPanel.ResetLayout();
         formMain.HydraulicPanel.RefreshProfilePanel();
       }
+      this.SetProfileSource(previousSource);
       return false;
     }
 
