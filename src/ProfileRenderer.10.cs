@@ -134,7 +134,11 @@ public partial class ProfileRenderer
 					}
 					if (GetProfile().LabelCrossLinks && !HasPreviewSegments)
 					{
-						float labelWidth = Graphics.FromHwnd(Host.Handle).MeasureString(link.Caption, Host.NoteFont).Width;
+						float labelWidth;
+						using (Graphics measureGraphics = Graphics.FromHwnd(Host.Handle))
+						{
+							labelWidth = measureGraphics.MeasureString(link.Caption, Host.NoteFont).Width;
+						}
 						// Each further link on the same node stacks its label one line higher, one
 						// font height plus 2 units per index j. The first label sits just above
 						// the shape.
@@ -189,7 +193,7 @@ public partial class ProfileRenderer
 					{
 						node.ResultCount = timeIndex;
 					}
-					string description = string.Format(Localizer2.GetLocalizedString("5987"), node.WaterLevels[node.ResultCount], node.Caption);
+					string description = string.Format(Localizer2.GetLocalizedString("5987"), node.WaterLevels != null ? (object)node.WaterLevels[node.ResultCount] : string.Empty, node.Caption);
 					// The triangle is drawn only when the peak water level reaches the node's
 					// Slope value. The tick below is drawn at every node with a series.
 					if (node.WaterLevels != null && (double)node.WaterLevels[node.ResultCount] >= gclass91_0[i].Slope)
@@ -477,6 +481,10 @@ public partial class ProfileRenderer
 					for (index = 0; index < gclass91_0.Length && nodeName != Nodes[gclass91_0[index].ItemIndex].Caption; index++)
 					{
 					}
+				}
+				if (index >= gclass91_0.Length)
+				{
+					return;
 				}
 				RectangleF rectangle = new RectangleF(gclass91_0[index].OriginX - 4f, gclass91_0[index].Width, 7f, gclass91_0[index].MaxValue - gclass91_0[index].Width);
 				List<TGIS_Point> points = new List<TGIS_Point>();
