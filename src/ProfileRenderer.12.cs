@@ -69,7 +69,9 @@ public partial class ProfileRenderer {
 			top = gclass91_0[i].Value;
 			points.Add(new PointF(x + halfWidth, top));
 		}
-		context.Graphics.DrawLines(linePen, points.ToArray());
+		if (points.Count > 1) {
+			context.Graphics.DrawLines(linePen, points.ToArray());
+		}
 	}
 
 	private sealed class LineDrawer {
