@@ -1004,13 +1004,15 @@ public partial class ProfileRenderer
 			// count is zero when every node label is hidden. In that case the float division
 			// produces infinity or NaN, and no box is shifted.
 			x = (PlotBounds.Right - LeftInset / 2f - x) / count;
+			count = 0;
 			num3 = PointCount - 1;
 			for (num2 = 0; num2 <= num3; num2++)
 			{
 				NodeElevationData obj7 = Nodes[gclass91_0[num2].ItemIndex];
 				if (obj7 != null && !obj7.IsLabelHidden())
 				{
-					obj7.Bounds.Offset(x * num2, 0f);
+					obj7.Bounds.Offset(x * count, 0f);
+					count++;
 				}
 			}
 			return true;
@@ -1051,8 +1053,7 @@ public partial class ProfileRenderer
 				{
 					NodeElevationData obj = Nodes[gclass91_0[i].ItemIndex];
 					string text;
-					// Unlike rows 5 and 6, this row writes null for hidden nodes as well and does
-					// not check obj for null.
+					// Unlike rows 5 and 6, this row does not check obj for null.
 					if (obj.ViewFlows == null || obj.IsLabelHidden())
 					{
 						text = null;
@@ -1061,7 +1062,10 @@ public partial class ProfileRenderer
 					{
 						text = GetSecondaryLabels()[7] + Math.Round((double)obj.ViewFlows[0], 3).ToString() + Host.SourceText;
 					}
-					obj.Parts[rowIndex] = text;
+					if (!obj.IsLabelHidden())
+					{
+						obj.Parts[rowIndex] = text;
+					}
 				}
 				rowIndex++;
 			}
