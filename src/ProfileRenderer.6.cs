@@ -58,6 +58,7 @@ public partial class ProfileRenderer
             {
                 for (int i = 0; i < this.MainForm.ScenarioManager.Scenarios.Count; i++)
                 {
+                    context.Level = this.Host.IsShowingMaximum() ? 0 : timeStep;
                     // The current scenario reads depths from the loaded nodes, while other
                     // scenarios read from ScaledSeries. DrawEdges gets false here and true for the
                     // other scenarios.
