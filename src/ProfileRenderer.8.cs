@@ -164,7 +164,7 @@ public partial class ProfileRenderer
                 float num3 = num;
                 // num3 only moves forward. A section whose MaxOffset lies left of the last
                 // labelled one is skipped, so labels never step backward over each other.
-                for (int i = 0; i < PointCount; i++)
+                for (int i = 0; i < PointCount - 1; i++)
                 {
                     ConduitLink conduit = Conduits[Sections[i].LinkIndex];
                     if (!(Sections[i].MaxOffset < num3) && !conduit.IsLabelHidden())
