@@ -934,7 +934,7 @@ public partial class ProfileRenderer
 				break;
 			case LayerKind.Value2:
 				legendBounds.X = GetPlotBounds().X;
-				legendBounds.Y = PlotBottom;
+				legendBounds.Y = PlotBottom - legendBounds.Height;
 				break;
 			case LayerKind.Value3:
 				legendBounds.X = GetPlotBounds().Right - legendBounds.Width;
