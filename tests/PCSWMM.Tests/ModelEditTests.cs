@@ -158,12 +158,15 @@ public class ModelEditTests
         string xml = Path.Combine(Path.GetDirectoryName(inp), "network.xml");
         string other = WriteModel("edits-other", "[TITLE]\r\nOther\r\n\r\n[OPTIONS]\r\nFLOW_UNITS CMS\r\n\r\n[JUNCTIONS]\r\nA1 10 2 0 0 0\r\n\r\n" +
             "[OUTFALLS]\r\nB1 8 FREE NO\r\n\r\n[CONDUITS]\r\nK1 A1 B1 50 0.013 0 0 0 0\r\n\r\n[XSECTIONS]\r\nK1 CIRCULAR 0.5 0 0 0 1\r\n\r\n[COORDINATES]\r\nA1 0 0\r\nB1 30 40\r\n");
-        string offered = null, saved = null;
+        string offered = null, saved = null, centre = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
             MainWindow.Pump(500);
             new LandXmlExporter().Export(xml);
+            // A centre's northing and easting parted by two spaces, as another tool may write them.
+            centre = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(xml), "<Center>(\\S+) (\\S+)</Center>", "<Center>$1  $2</Center>");
+            File.WriteAllText(xml, centre);
             main.CloseProjectInternal(false, false, false, false, true, null);
             main.OpenProject(other);
             MainWindow.Pump(500);
@@ -183,6 +186,7 @@ public class ModelEditTests
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Directory.Delete(Path.GetDirectoryName(other), true);
         Assert.Contains("LandXML", offered);
+        Assert.Contains("<Center>280  160</Center>", centre);
         foreach (string line in new[] { @"J2\s+9\s", @"O1\s+8\s", @"C2\s+J2\s+J3\s+50\s", @"C3\s+CIRCULAR\s+0\.5\s", @"J3\s+160\s+280\s", @"K1\s+A1\s+B1\s" })
             Assert.Matches(@"\n" + line, saved);
     }
