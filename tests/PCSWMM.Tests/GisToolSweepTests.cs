@@ -106,6 +106,13 @@ public class GisToolSweepTests
                 line.SetField(MeshBuilder.TimeSeriesFieldName, "TS1");
                 line.SetField(MeshBuilder.BaseFlowFieldName, flow);
             }
+            // A third line over the second's cells with no series and no base flow leaves their
+            // inflow nodes to the second line.
+            TGIS_Shape third = lines.CreateShape(TGIS_ShapeType.Arc);
+            third.AddPart();
+            third.AddPoint(new TGIS_Point(140, 140));
+            third.AddPoint(new TGIS_Point(160, 140));
+            third.SetField(MeshBuilder.BaseFlowFieldName, 0.0);
             errors = 0;
             for (int apply = 0; apply < 2; apply++)
             {
