@@ -61,6 +61,17 @@ C2  J2  O1  85.5  0.015  0.2  0  0  0
 C1  CIRCULAR   0.6  0    0  0  1
 C2  RECT_OPEN  1.2  0.8  0  0  2
 
+[POLLUTANTS]
+TSS  MG/L  0  0  0  0  NO  *  0  0  0
+
+[LID_CONTROLS]
+BC1  BC
+BC1  SURFACE  6  0  0.1  1  5
+BC1  SOIL  12  0.5  0.2  0.1  0.5  10  3.5
+BC1  STORAGE  12  0.75  0.5  0
+BC1  DRAIN  0.5  0.5  6  6  0  0
+BC1  REMOVALS  TSS  85.5
+
 [TIMESERIES]
 TS1  01/01/2020  00:00  0
 TS1  01/01/2020  01:00  12.5
@@ -110,6 +121,15 @@ O1  50  21
                     }
                 }
             }
+
+            // Written where the culture writes decimal commas, the LID's pollutant removal keeps its decimal point.
+            string german = Path.Combine(folder, "german.inp");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try { Assert.True(new SwmmInputWriter(reader.Project(), SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(german)); }
+            finally { CultureInfo.CurrentCulture = culture; CultureInfo.DefaultThreadCurrentCulture = null; }
+            var removals = Sections(File.ReadAllLines(german))["[LID_CONTROLS]"].Single(row => row.Count > 1 && row[1] == "REMOVALS");
+            Assert.Equal(new[] { "BC1", "REMOVALS", "TSS", "85.5" }, removals);
         }
         finally
         {
