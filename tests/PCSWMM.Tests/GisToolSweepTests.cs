@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -231,9 +232,10 @@ public class GisToolSweepTests
     {
         string inp = MainWindow.WriteInput("dem2points");
         string folder = Path.GetDirectoryName(inp);
-        string dem = WriteTile(folder, "dem", 0, 100);
+        string dem = WriteTile(folder, "dem", 0, 100.5);
         TGIS_LayerVector points = null;
         bool ran = false, closing = false, closedItself = false;
+        List<string> lines = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -242,6 +244,7 @@ public class GisToolSweepTests
             main.RunTool(TToolsType.DEM2Points);
             MainWindow.Pump(500);
             points = main.GisViewer.Get("points") as TGIS_LayerVector;
+            lines = File.ReadAllLines(Path.Combine(folder, "points.txt")).ToList();
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form =>
         {
@@ -255,8 +258,12 @@ public class GisToolSweepTests
                 form.FormClosing += (s, e) => closing = !e.Cancel;
                 form.BeginInvoke((Action)(() =>
                 {
-                    // The dialog closes itself once its job is done.
-                    MainWindow.Call(form, "btnCreate_Click", form, EventArgs.Empty);
+                    // The dialog closes itself once its job is done; it runs where the culture
+                    // writes decimal commas.
+                    CultureInfo culture = CultureInfo.CurrentCulture;
+                    CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                    try { MainWindow.Call(form, "btnCreate_Click", form, EventArgs.Empty); }
+                    finally { CultureInfo.CurrentCulture = culture; CultureInfo.DefaultThreadCurrentCulture = null; }
                     closedItself = closing;
                     form.Close();
                 }));
@@ -267,6 +274,9 @@ public class GisToolSweepTests
         Assert.True(ran);
         Assert.True(closedItself);
         Assert.Equal(15 * 10, points?.Items.Count);
+        // Each line is X, Y and Z with decimal points, whatever the culture.
+        Assert.Equal(15 * 10, lines.Count);
+        Assert.All(lines, l => Assert.Equal("100.5", l.Split(' ')[2]));
     }
 
     private static IEnumerable<Control> Controls(Control control) =>
@@ -289,11 +299,11 @@ public class GisToolSweepTests
     }
 
     /// <summary>An ESRI ASCII grid of 15 x 10 cells (or as given) of 10 m from x, all at one value.</summary>
-    private static string WriteTile(string folder, string name, int x, int value, int columns = 15, int rows = 10)
+    private static string WriteTile(string folder, string name, int x, double value, int columns = 15, int rows = 10)
     {
         string path = Path.Combine(folder, name + ".asc");
         File.WriteAllText(path, $"ncols {columns}\nnrows {rows}\nxllcorner {x}\nyllcorner 0\ncellsize 10\nNODATA_value -9999\n" +
-            string.Concat(Enumerable.Repeat(string.Join(" ", Enumerable.Repeat(value, columns)) + "\n", rows)));
+            string.Concat(Enumerable.Repeat(string.Join(" ", Enumerable.Repeat(value.ToString(CultureInfo.InvariantCulture), columns)) + "\n", rows)));
         return path;
     }
 }
