@@ -378,7 +378,7 @@ public class ModelJobTests
         }, failures);
         Func<Form, bool> landuse = OnForm<FormLanduse>(form => EditRowAndOK(form, "grid", 2, "7"), failures);
         Func<Form, bool> pollutant = OnForm<FormPollutant>(form => EditRowAndOK(form, "propGrid", -1, null), failures);
-        string inp = null;
+        string inp = null, bare = null;
         MainWindow.Run(Job(main =>
         {
             inp = WriteModel();
@@ -399,11 +399,21 @@ public class ModelJobTests
             main.gclass27_0.ShowLanduseForm("Residential");
             main.gclass27_0.ShowPollutantForm("TSS");
             Assert.True(main.SaveProject());
+            // A project with a land use and no pollutant: its land use editor edits it all the same.
+            Assert.True(main.CloseProjectInternal(true, false, true, true, false, inp));
+            bare = WriteModel();
+            File.AppendAllText(bare, "\r\n[LANDUSES]\r\nBare 0 0 0\r\n");
+            main.OpenProject(bare);
+            MainWindow.Pump(300);
+            main.gclass27_0.ShowLanduseForm("Bare");
+            Assert.True(main.SaveProject());
         }), null, form => curve(form) || inlet(form) || series(form) || aquifer(form) || landuse(form) || pollutant(form));
-        string saved = File.ReadAllText(inp);
+        string saved = File.ReadAllText(inp), savedBare = File.ReadAllText(bare);
         Directory.Delete(Path.GetDirectoryName(inp), true);
+        Directory.Delete(Path.GetDirectoryName(bare), true);
         Assert.Empty(failures);
-        Assert.Equal(new[] { "SC2 SC2", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True" }, seen);
+        Assert.Equal(new[] { "SC2 SC2", "IN1 True", "0:00 2:00 | 3.5 4.0 | True", "pattern PAT2", "FormAquifer closed True", "FormLanduse closed True", "FormPollutant closed True", "FormLanduse closed True" }, seen);
+        Assert.Matches(@"\nBare\s+7\s+0\s+0\s", savedBare);
         Assert.Matches(@"\nA1\s+0.42\s+0.15\s.*\sPAT1\s", saved);
         Assert.Matches(@"\nResidential\s+7\s+0\s+0\s", saved);
         Assert.Matches(@"\n;wet well\r?\nSC2 ", saved);
