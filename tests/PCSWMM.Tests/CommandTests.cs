@@ -47,7 +47,7 @@ public class CommandTests
         string shp = Path.Combine(Path.GetDirectoryName(inp), "drawn.shp");
         var onBar = new List<bool>();
         var menu = new List<string>();
-        TGIS_ShapeType? created = null;
+        TGIS_ShapeType? created = null, line = null;
         bool deleted = false, asked = false;
         TGIS_Point? bend = null;
         string corners = null, moved = null;
@@ -95,6 +95,9 @@ public class CommandTests
             map.zoomInCommand.PerformClick(); // the map menu's delete-layer item, on the new current layer
             MainWindow.Pump(300);
             deleted = main.GisViewer.Get("drawn") == null;
+            shp = Path.Combine(Path.GetDirectoryName(inp), "lines.shp");
+            map.panRightCommand.PerformClick(); // the new-layer menu's second item, captioned as the line-layer labels
+            line = (main.GisViewer.Get("lines") as TGIS_LayerVector)?.DefaultShapeType;
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, onDialog: form => MainWindow.ChooseFile(form, shp)
             || (form.GetType().Name == "FormDeleteLayer" && (asked = AcceptLater(form)))
@@ -106,6 +109,7 @@ public class CommandTests
         Assert.Equal("60 30", moved);
         Assert.Equal(TGIS_ShapeType.Point, created);
         Assert.True(asked && deleted, $"asked={asked} deleted={deleted}");
+        Assert.Equal(TGIS_ShapeType.Arc, line);
         Directory.Delete(Path.GetDirectoryName(inp), true);
     }
 
