@@ -33,12 +33,22 @@ public class ScriptWindowTests
             editor.Editor.SetSelection(7, 0);
             editor.ToggleComment();
             typed.Add(editor.Editor.Text);
+            // Replace all in the find/replace window (Ctrl+H) of `a` by `aa` replaces each `a` once.
+            editor.Editor.Text = "a = 1\r\nb = a";
+            editor.Editor.SetSelection(0, 0);
+            MainWindow.Call(Scripts(main), "ShowFindReplace", 1);
+            Form find = (Form)typeof(FormScripts).GetField("findReplaceForm", Any).GetValue(Scripts(main));
+            ((Control)typeof(FormFindReplace).GetField("cmbFind2", Any).GetValue(find)).Text = "a";
+            ((Control)typeof(FormFindReplace).GetField("cmbReplace", Any).GetValue(find)).Text = "aa";
+            MainWindow.Call(find, "btnReplaceAll_Click", null, null);
+            typed.Add(editor.Editor.Text);
+            find.Close();
             MainWindow.Call(Scripts(main), "ncommand_33_Click", null, null); // saved, else closing asks
             File.Delete(ScriptBase.GetScriptPath(name));
         }, onDialog: TakeNewScriptName);
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.StartsWith("t25_", opened);
-        Assert.Equal(new[] { "X= 3", "= 3", "\r\n= 3", "\t= 3", "#a = 1\r\nb = 2\r\nc = 3" }, typed);
+        Assert.Equal(new[] { "X= 3", "= 3", "\r\n= 3", "\t= 3", "#a = 1\r\nb = 2\r\nc = 3", "aa = 1\r\nb = aa" }, typed);
     }
 
     [Fact]
