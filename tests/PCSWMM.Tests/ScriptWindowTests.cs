@@ -57,10 +57,13 @@ public class ScriptWindowTests
         string output = null, header = null;
         var messages = new List<string>();
         string inp = MainWindow.WriteInput("script-run");
+        // Union into the first of two adjacent unit squares (not a new geometry) merges the second in.
+        string union = "a = pcpy.Polygon([pcpy.Vertex(0, 0), pcpy.Vertex(0, 1), pcpy.Vertex(1, 1), pcpy.Vertex(1, 0)])\r\n" +
+            "a.union(pcpy.Polygon([pcpy.Vertex(1, 0), pcpy.Vertex(1, 1), pcpy.Vertex(2, 1), pcpy.Vertex(2, 0)]), False)\r\nprint('area is', a.Area)\r\n";
         MainWindow.Run(main =>
         {
             ScriptEditor editor = NewScript(main, inp, out string name);
-            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\nraise ValueError('boom')\r\n";
+            editor.Editor.Text = "# name: " + name + "\r\n# description: Old\r\n# tags: one\r\n" + PyInterpreter.IronPython.ToTagLine() + "print('sum is', 6 * 7)\r\n" + union + "raise ValueError('boom')\r\n";
             FormScripts scripts = Scripts(main);
             // Properties…: a new description and tags change only those header lines.
             MainWindow.Call(scripts, "undoCommand_Click", null, null);
@@ -86,8 +89,9 @@ public class ScriptWindowTests
         });
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal("# name: NAME\n# description: New text\n# tags: alpha, beta\n" + PyInterpreter.IronPython.ToTagLine().Replace("\r", "") +
-            "print('sum is', 6 * 7)\nraise ValueError('boom')\n", header);
+            "print('sum is', 6 * 7)\n" + union.Replace("\r", "") + "raise ValueError('boom')\n", header);
         Assert.Contains("sum is 42", output);
+        Assert.Contains("area is 2.0", output);
         Assert.Contains(messages, m => m.Contains("ValueError") && m.Contains("boom"));
     }
 
