@@ -21,6 +21,7 @@ public class PrintLayoutTests
         string folder = Path.Combine(home, "PDF");
         DateTime start = DateTime.Now.AddSeconds(-1);
         string[] mapPage = null, systemPage = null;
+        string mapSize = null, mapSizeAgain = null;
         bool started = false, styleArmed = false;
         int styleItems = 0;
         FileInfo pdf = null, scriptPdf = null;
@@ -62,6 +63,12 @@ public class PrintLayoutTests
                             MainWindow.Call(layout, "PrintCommand_Click", null, null);
                             MainWindow.Call(layout, "SpareCommand18_Click", null, null); // new page
                             systemPage = Objects(layout);
+                            // The page set to the orientation it already has: nothing is swapped, so the map keeps its size.
+                            var page = (PrintPage)MainWindow.Field(layout, "currentPage");
+                            TPrintObject map = page.Controls.OfType<TPrintObject>().First(o => o.GetType().Name == "PrintableMap");
+                            mapSize = map.RealSize.Width + " x " + map.RealSize.Height;
+                            page.IsLandscape = page.IsLandscape;
+                            mapSizeAgain = map.RealSize.Width + " x " + map.RealSize.Height;
                             MainWindow.Call(layout, "ShowStyleSelector", 0); // the text box command's arrow: a style picked arms it
                             MainWindow.Call(layout, "ShowStyleSelector", 0); // and the same style picked again, twice
                             MainWindow.Call(layout, "ShowStyleSelector", 0);
@@ -103,6 +110,7 @@ public class PrintLayoutTests
         // Each object under its own name (the names are the texts' keys here).
         Assert.Equal(new[] { "CompassObject 5644", "MapLegend Legend", "PrintableMap 4711", "TScale 56461" }, mapPage);
         Assert.Equal(new[] { "GraphObject 4731", "PrintableMap 4711" }, systemPage);
+        Assert.Equal(mapSize, mapSizeAgain);
         Assert.Equal(8, styleItems); // each built-in style with its thumbnail, in a shown popup
         Assert.True(styleArmed);
         Assert.True(pdf != null, "no PDF in " + folder);
