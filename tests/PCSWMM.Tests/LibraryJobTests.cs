@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -112,6 +113,10 @@ public class LibraryJobTests : IDisposable
         Assert.Equal(0, process.ExitCode);
         Assert.Contains("Hydromodification check", text);
         Assert.Contains("PASSED", text);
+        // A second cell wider than the page makes a column group of its own.
+        string wide = Path.Combine(folder, "wide.pdf");
+        new PdfSummaryReport("Wide check\t" + string.Join(" ", Enumerable.Repeat("exceeded", 60)), new List<ExceedanceSeries>[0]).ExportSummary(wide);
+        Assert.True(File.Exists(wide), "no PDF; dialogs: " + string.Join("|", dialogs));
     });
 
     [Fact]
