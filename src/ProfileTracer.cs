@@ -662,9 +662,13 @@ public partial class ProfileTracer
 				tLink = links[0];
 				nodeName = tLink.Node1;
 			}
-			// A missing start node yields -1 in the first slot without failing. Only later lookups
-			// are checked.
+			// A missing start node fails the build, as later lookups do.
 			int num = FindNodeIndex(nodeName);
+			if (num < 0)
+			{
+				AddMessage(string.Format(Localizer2.GetLocalizedString("2633"), nodeName));
+				return false;
+			}
 			indices.Add(num);
 			for (int i = 0; i < links.Count; i++)
 			{
