@@ -254,6 +254,7 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
     {
         try
         {
+            PCSWMM.Profile.ProfileProperties properties = GetCurrentProfile().GetProfile();
             if (clearExisting)
             {
                 mainForm.GetActiveProject().Profiles.Clear();
@@ -267,9 +268,9 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
             {
                 ReverseLinkLines(paths);
             }
-            // This assumes a current profile exists. A null one throws and is reported by the
-            // catch below.
-            AddProfiles(paths, downstream, GetCurrentProfile().GetProfile());
+            // The properties read above assume a current profile exists. A null one throws before
+            // anything is cleared and is reported by the catch below.
+            AddProfiles(paths, downstream, properties);
         }
         catch (Exception ex)
         {
@@ -728,7 +729,7 @@ public partial class ProfileView : UserControl, IListHost, ITabHost, IFavoriteSt
         // A render still in progress is flagged dirty so its loops exit, then aborted. The wait is
         // at most about six 10 ms sleeps, and the progress bar is closed even if the thread
         // lingers.
-        if (workerThread != null && workerThread.IsAlive && !isDirty)
+        if (workerThread != null && workerThread.IsAlive)
         {
             CancelRender();
             int attempts = 0;
