@@ -380,10 +380,10 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                         node.Inflows[l] *= factor;
                     }
                 }
-                // Slot 0 is seeded from the first raw sample, not the scaled one, then raised to
-                // the peak of the stored values. The invert is added to a value only when the
-                // matched function type is the level type.
-                node.Inflows[0] = copy.Value[0];
+                // Slot 0 is seeded from the first stored value (scaled, plus the invert for level
+                // data), then raised to the peak of the stored values. The invert is added to a
+                // value only when the matched function type is the level type.
+                node.Inflows[0] = copy.Value[0] * factor + (addInvert ? invert : 0f);
                 for (int m = 1; m < node.Inflows.Length; m++)
                 {
                     if (addInvert)
