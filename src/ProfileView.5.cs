@@ -444,7 +444,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				// to SelectPanel.
 				for (int i = 0; i < this.gclass96_1.Length; i++)
 				{
-					if (this.gclass96_1[i].bounds.Contains(e.Location))
+					if (this.gclass96_1[i] != null && this.gclass96_1[i].bounds.Contains(e.Location))
 					{
 						gclass = this.gclass96_1[i];
 						break;

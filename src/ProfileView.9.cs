@@ -603,7 +603,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             int i;
             for (i = 0; i < gclass96_1.Length; i++)
             {
-                if (gclass96_1[i].bounds.Contains(point))
+                if (gclass96_1[i] != null && gclass96_1[i].bounds.Contains(point))
                 {
                     break;
                 }
