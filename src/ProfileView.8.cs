@@ -904,12 +904,11 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         int[] array = new int[int_11];
         DateTime dateTime = dateTime_4[1];
         array[0] = 0;
-        int num2 = 1;
-        bool flag = true;
+        int num2 = 0;
+        bool flag = false;
         for (int i = 1; i < array.Length; i++)
         {
-            // The first match keeps the index at 1 without moving it, so the index only advances
-            // from the second match onwards.
+            // Each match with the series' next time advances the index by one.
             if (gclass93_0.Timestamps[i] == dateTime)
             {
                 if (flag)
