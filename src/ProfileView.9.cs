@@ -220,6 +220,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 SelectPanel(gclass96_1[0]);
                 for (int j = 0; j < report.ProfileNames.Count; j++)
                 {
+                    try
+                    {
                     string text = report.ProfileNames[j];
 
                     // A false result means the profile could not be read; its name and the
@@ -287,6 +289,12 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                     {
                         errors.AppendLine(string.Format(Localizer2.GetLocalizedString("5899"), report.ProfileNames[j]));
                         errors.AppendLine(mainForm.gclass34_0.method_8());
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        errors.AppendLine(ex.Message);
+                        errors.AppendLine(ex.StackTrace);
                     }
                 }
 
