@@ -125,8 +125,11 @@ internal class ProgressCounter
 
 	internal void SetMessage(string message)
 	{
-		// This is not gated by enabled and still calls the bar when the counter is disabled.
-		progressBar.SetCaption(message);
+		// This is gated by enabled so a disabled counter leaves the bar alone.
+		if (enabled)
+		{
+			progressBar.SetCaption(message);
+		}
 	}
 
 }
