@@ -308,6 +308,11 @@ public partial class ProjectControl : UserControl, ITabHost
             {
                 FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8110"), MessageBoxIcon.Hand);
                 pnlRadarProject.Enabled = true;
+                if (flag)
+                {
+                    refreshTimer2.Enabled = true;
+                    refreshTimer2_Tick(null, null);
+                }
             }
             else
             {
