@@ -355,7 +355,7 @@ public partial class ProjectControl : UserControl, ITabHost
             }
             if (this.mainForm.gclass309_0.BiasEnabled)
             {
-                this.ShowTrackingInfo(filePath, false);
+                this.ShowTrackingInfo(this.lstFiles.SelectedRows[0].Cells[2].Value.ToString(), false);
             }
             if (this.mainForm.gclass309_0.IsEnabled && this.chkVelocityVector.Enabled)
             {
