@@ -649,9 +649,11 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
         {
             return;
         }
-        // The whole control is disabled during processing. An exception in either call would leave
-        // it disabled.
+        // The whole control is disabled during processing. It is re-enabled in finally, even when
+        // either call throws.
         this.Enabled = false;
+        try
+        {
         if (this.mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.NEXRAD && cmbProduct.SelectedIndex == 6)
         {
             this.mainForm.RadarManager.ImportKbufRadar(layerName, option1, value, stringBuilder);
@@ -666,7 +668,11 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
         {
             this.mainForm.WriteLogMessage(text, Localizer2.GetLocalizedString("8136"));
         }
-        this.Enabled = true;
+        }
+        finally
+        {
+            this.Enabled = true;
+        }
     }
     /// <summary>
     /// Returns existing file paths in time order, oldest first, whatever the grid's current sort.
@@ -1128,6 +1134,9 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
         GridToggleCommand.Enabled = false;
         
         mainForm.MapPanel.CancelTrackingMode();
-        TogglePlayback();
+        if (IsVelocityVisible)
+        {
+            TogglePlayback();
+        }
     }
 }
