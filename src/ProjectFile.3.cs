@@ -1064,8 +1064,8 @@ public partial class ProjectFile
 				extent = layer.Extent;
 			}
 			var lastUid = subcatchLayer.GetLastUid();
-			// Uids start at 1 and the last uid is excluded from the loop.
-			for (var uid = 1L; uid < lastUid; uid += 1L)
+			// Uids start at 1 and the last uid is included in the loop.
+			for (var uid = 1L; uid <= lastUid; uid += 1L)
 			{
 				var shape = subcatchLayer.GetShape(uid);
 				// Only empty shapes get a drawn symbol, placed using the extent of the second
