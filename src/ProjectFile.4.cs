@@ -51,7 +51,7 @@ public partial class ProjectFile
             }
         }
 
-        List<string> entries = iniFile.method_0("Layers", 327670L);
+        List<string> entries = iniFile.method_0("Layers", 327670L) ?? new List<string>();
         if (entries == null || entries.Count == 0)
         {
             // With no saved layer list for a SWMM project, the default object layers are added in
