@@ -128,12 +128,12 @@ public partial class ProjectFile
 	}
 
 	/// <summary>
-	/// Column names are made unique with a case-sensitive dictionary. "Name" is seeded first, so a
+	/// Column names are made unique with a case-insensitive dictionary. "Name" is seeded first, so a
 	/// field called Name is not added a second time.
 	/// </summary>
 	private string BuildCreateTableSql(string tableName, List<TField> fields, bool includeGeometry)
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		string text = string.Format("Create TABLE {0}(Name TEXT", tableName);
 		dictionary.Add("Name", 8);
 		for (int i = 0; i < fields.Count; i++)
