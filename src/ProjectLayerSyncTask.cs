@@ -83,6 +83,7 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 	public ProjectLayerSyncTask(SubcatchmentLayer sourceLayer) : base(sourceLayer.Name)
 	{
 		this.layer = sourceLayer;
+		this.linkedFieldIndexes = new List<int>();
 		this.selectedFields = new List<TField>();
 	}
 
