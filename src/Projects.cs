@@ -207,7 +207,10 @@ public class Projects : UserControl, IFlushable
             }
             this.projectInfo.BringToFront();
             this.Projects_Resize(null, null);
-            mainForm.Focus();
+            if (mainForm != null)
+            {
+                mainForm.Focus();
+            }
             Focus();
         }
         catch (Exception exception)
