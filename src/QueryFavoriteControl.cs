@@ -78,12 +78,13 @@ internal class QueryFavoriteControl : FavoriteControl
         base.OnPopupOpening();
         if (favoriteManager != null)
         {
+            // Close rebuilds the rows and resets the size, so it runs before the widening.
+            favoriteManager.Close();
             // Widen the popup to at least the control's width.
             if (favoriteManager.Width < Width)
             {
                 favoriteManager.Width = Width;
             }
-            favoriteManager.Close();
         }
     }
 }
