@@ -269,26 +269,34 @@ public partial class RadarDataManager
       if (dbConnection != null)
       {
         // The date range includes both StartDate and EndDate. MAX returns one row even when no
-        // rows match. In that case GetDouble throws, and the exception is only written to the
-        // console.
+        // rows match. In that case the value is null and the current settings are kept.
         OleDbCommand oleDbCommand = new OleDbCommand(string.Format("Select MAX([{0}]) FROM [{1}] WHERE [{4}] >= #{2}# AND [{4}] <= #{3}# ", (object) "MaxRainfall", (object) tableName, (object) AccessDatabase.ToSqlDate(this.StartDate), (object) AccessDatabase.ToSqlDate(this.EndDate), (object) "Date"), dbConnection);
-        OleDbDataReader oleDbDataReader = oleDbCommand.ExecuteReader();
-        if (oleDbDataReader.Read())
+        OleDbDataReader oleDbDataReader = (OleDbDataReader) null;
+        try
         {
-          this.KmlOptions.MaxValue = oleDbDataReader.GetDouble(0);
-          this.KmlOptions.MinValue = 0.0;
-          // Log scaling uses ln(x + 1), so zero maps to 0. A maximum of 20 gives ln 21, which is
-          // about 3.04.
-          if (this.KmlOptions.MaxValue > 0.0)
-            this.KmlOptions.LogMaxValue = Math.Log(this.KmlOptions.MaxValue + 1.0);
-          else
-            this.KmlOptions.LogMaxValue = 0.0;
-          if (this.KmlOptions.MinValue > 0.0)
-            this.KmlOptions.LogMinValue = Math.Log(this.KmlOptions.MinValue + 1.0);
-          else
-            this.KmlOptions.LogMinValue = 0.0;
+          oleDbDataReader = oleDbCommand.ExecuteReader();
+          if (oleDbDataReader.Read() && !oleDbDataReader.IsDBNull(0))
+          {
+            this.KmlOptions.MaxValue = oleDbDataReader.GetDouble(0);
+            this.KmlOptions.MinValue = 0.0;
+            // Log scaling uses ln(x + 1), so zero maps to 0. A maximum of 20 gives ln 21, which is
+            // about 3.04.
+            if (this.KmlOptions.MaxValue > 0.0)
+              this.KmlOptions.LogMaxValue = Math.Log(this.KmlOptions.MaxValue + 1.0);
+            else
+              this.KmlOptions.LogMaxValue = 0.0;
+            if (this.KmlOptions.MinValue > 0.0)
+              this.KmlOptions.LogMinValue = Math.Log(this.KmlOptions.MinValue + 1.0);
+            else
+              this.KmlOptions.LogMinValue = 0.0;
+          }
         }
-        dbConnection.Close();
+        finally
+        {
+          if (oleDbDataReader != null)
+            oleDbDataReader.Close();
+          dbConnection.Close();
+        }
       }
     }
     catch (Exception ex)
@@ -428,6 +436,16 @@ public partial class RadarDataManager
     catch (Exception ex)
     {
       Console.Write(ex.ToString());
+      this.ImportBuffers.Values1.Clear();
+      this.ImportBuffers.Values2.Clear();
+      this.ImportBuffers.Values3.Clear();
+      this.ImportBuffers.Values4.Clear();
+      this.ImportBuffers.Values5.Clear();
+      this.ImportBuffers.TimeStamps1.Clear();
+      this.ImportBuffers.Values12.Clear();
+      this.ImportBuffers.Values13.Clear();
+      this.ImportBuffers.TimeStamps3.Clear();
+      this.MainForm.CloseBar();
     }
   }
 
