@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using PCSWMM;
@@ -269,13 +270,13 @@ public partial class RadarDataManager
 		using (StreamWriter writer = new StreamWriter(new FileStream(text, FileMode.Create, FileAccess.Write)))
 		{
 			double num = (viewer.VisibleExtent.XMax - viewer.VisibleExtent.XMin) / (double)width;
-			writer.WriteLine(num);
+			writer.WriteLine(num.ToString(CultureInfo.InvariantCulture));
 			writer.WriteLine(0);
 			writer.WriteLine(0);
 			double num2 = (viewer.VisibleExtent.YMax - viewer.VisibleExtent.YMin) / (double)height;
-			writer.WriteLine(-num2);
-			writer.WriteLine(viewer.VisibleExtent.XMin + num / 2.0);
-			writer.WriteLine(viewer.VisibleExtent.YMax - num2 / 2.0);
+			writer.WriteLine((-num2).ToString(CultureInfo.InvariantCulture));
+			writer.WriteLine((viewer.VisibleExtent.XMin + num / 2.0).ToString(CultureInfo.InvariantCulture));
+			writer.WriteLine((viewer.VisibleExtent.YMax - num2 / 2.0).ToString(CultureInfo.InvariantCulture));
 		}
 		if (onFileSaved != null)
 		{
