@@ -377,10 +377,11 @@ public partial class RadarDataManager {
             processStartInfo.CreateNoWindow = true;
             Process process = Process.Start(processStartInfo);
             if (writeLog) {
-                // Standard error is read fully before standard output; with both redirected, a
-                // child that fills the output pipe first can block until the parent reads it.
+                // Standard output is read in the background while standard error is read, so
+                // neither pipe can fill and block the child.
+                var outputTask = process.StandardOutput.ReadToEndAsync();
                 errorText = process.StandardError.ReadToEnd();
-                outputText = process.StandardOutput.ReadToEnd();
+                outputText = outputTask.Result;
                 // When the exporter printed nothing, the log file is not rewritten.
                 if (string.IsNullOrEmpty(errorText) && string.IsNullOrEmpty(outputText)) {
                     writeLog = false;
