@@ -107,9 +107,9 @@ public partial class RadarDataManager
 				{
 					tgis_LayerVector.RenameField(left2, left, 20, 5);
 				}
-				// This checks the field map taken before any rename. If Z was just renamed to dBZ,
-				// the map still lists Z, so no new Z field is added here.
-				if (!dictionary.ContainsKey(left2))
+				// This checks the field map taken before any rename. If dBZ was not listed, Z was
+				// renamed to dBZ or never existed, so a new Z field is added here.
+				if (!dictionary.ContainsKey(left2) || !dictionary.ContainsKey(left))
 				{
 					tgis_LayerVector.AddField(left2, TGIS_FieldType.Float, 20, 5);
 				}
