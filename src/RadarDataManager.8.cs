@@ -98,6 +98,8 @@ public partial class RadarDataManager
                             {
                                 log.AppendFormat("File {0} has a different station ID {1} than {2}.", Path.GetFileName(extractedPath), station, StationId.ToUpper());
                                 CancelRequested = true;
+                                primaryFiles.Add(extractedPath);
+                                MainForm.HideRadarWait();
                                 return;
                             }
                         }
