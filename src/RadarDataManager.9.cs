@@ -127,6 +127,11 @@ public partial class RadarDataManager
 		// Radar file names encode their timestamps. The first and last files in the list set the
 		// overall span, which assumes GetRadarFiles returns them in time order. If parsing fails,
 		// the date stays at DateTime.Now.
+		if (list.Count == 0)
+		{
+			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3394"), this.IntervalHours), MessageBoxIcon.Hand);
+			return;
+		}
 		RadarDataManager.TryParseLocalFileDate(Path.GetFileNameWithoutExtension(list[0]), ref startDate);
 		RadarDataManager.TryParseLocalFileDate(Path.GetFileNameWithoutExtension(list[list.Count - 1]), ref endDate);
 		TimeSpan timeSpan = endDate - startDate;
@@ -259,7 +264,7 @@ public partial class RadarDataManager
 			}
 			this.MainForm.CloseBar();
 		}
-		for (i = lastIndex; i < list.Count; i++)
+		for (i = Math.Max(lastIndex, Math.Max(firstIndex, 0)); i < list.Count; i++)
 		{
 			string detailsPath = list[i] + RadarDataManager.DetailsFileSuffix;
 			if (File.Exists(detailsPath))
