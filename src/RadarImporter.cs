@@ -462,7 +462,7 @@ internal class RadarImporter : INameProvider
 			}
 			for (int k = 0; k < num10; k++)
 			{
-				AppContext.MainForm.Step(k + 3);
+				AppContext.MainForm?.Step(k + 3);
 				short num12 = dataInputStream.readShort();
 				short num13 = dataInputStream.readShort();
 				short num14 = dataInputStream.readShort();
@@ -478,7 +478,7 @@ internal class RadarImporter : INameProvider
 				{
 					int num19 = dataInputStream.readUnsignedByte();
 					double num20 = DecodeValue(num19, array3, array4);
-					if (num20 == -999.0)
+					if (num20 == -999.0 || double.IsNaN(num20))
 					{
 						continue;
 					}
@@ -964,7 +964,7 @@ internal class RadarImporter : INameProvider
 			class2.Configure(binaryRecord);
 			for (int j = 0; j < array[6]; j++)
 			{
-				AppContext.MainForm.Step(j + 3);
+				AppContext.MainForm?.Step(j + 3);
 				short num8 = ReadBigEndianInt16(binaryReader);
 				short num9 = ReadBigEndianInt16(binaryReader);
 				short num10 = ReadBigEndianInt16(binaryReader);
