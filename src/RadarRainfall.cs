@@ -89,10 +89,9 @@ internal class RadarRainfall
         RadarDataManager radar = AppContext.MainForm.RadarManager;
         string regionName = iniFile.ReadString("General", "Region", (radar.StatusReporterInstance == null) ? null : radar.StatusReporterInstance.GetName());
         radar.RainfallLayerId = iniFile.ReadString("General", "Run Start", radar.RainfallLayerId);
-        // The base URL is built from the current region and the run start just read, and the
-        // region is only reloaded after that. So the URL uses the region that was active before.
-        radar.GridLayerId = string.Format("http://dd.weather.gc.ca/model_hrdps/{0}/grib2/{1}/", radar.StatusReporterInstance, radar.RainfallLayerId);
         radar.StatusReporterInstance = Region2.FindByName(regionName);
+        // The base URL is built from the region and the run start just read.
+        radar.GridLayerId = string.Format("http://dd.weather.gc.ca/model_hrdps/{0}/grib2/{1}/", radar.StatusReporterInstance, radar.RainfallLayerId);
         if (radar.StatusReporterInstance != null)
         {
             radar.DataDestination = radar.StatusReporterInstance.GetName();
@@ -199,8 +198,21 @@ internal class RadarRainfall
         {
             return null;
         }
-        GeoGrid geoGrid = (GeoGrid)GridDataset.open(fileName).getGrids().@get(0);
-        ucar.ma2.Array volumeData = geoGrid.readVolumeData(0);
+        GridDataset gridDataset = GridDataset.open(fileName);
+        ucar.ma2.Array volumeData;
+        bool flag;
+        try
+        {
+            GeoGrid geoGrid = (GeoGrid)gridDataset.getGrids().@get(0);
+            volumeData = geoGrid.readVolumeData(0);
+            // Flux units are kg m-2 s-1, which equals mm/s of water. Multiplying by 3600 gives
+            // mm/h, so 0.001 becomes 3.6. Other units are kept as they are.
+            flag = geoGrid.getUnitsString() == "kg m-2 s-1";
+        }
+        finally
+        {
+            gridDataset.close();
+        }
         long size = volumeData.getSize();
         // The grid must have exactly the region's cell count, or the values would not line up with
         // cell IDs. Mismatched files return null with isValid false.
@@ -208,9 +220,6 @@ internal class RadarRainfall
         {
             return null;
         }
-        // Flux units are kg m-2 s-1, which equals mm/s of water. Multiplying by 3600 gives mm/h,
-        // so 0.001 becomes 3.6. Other units are kept as they are.
-        bool flag = geoGrid.getUnitsString() == "kg m-2 s-1";
         float[] array = new float[size];
         for (int i = 0; i < size; i++)
         {
@@ -1375,11 +1384,12 @@ internal class RadarRainfall
             return;
         }
         LayerStyle style = AppContext.MainForm.RadarManager.RainfallStyle;
+        // GetMaxValue returns the style's lower bound and GetMinValue its upper bound (see
+        // LayerStyle.GetRenderRange).
         double num = style.GetMaxValue();
         double num2 = style.GetMinValue();
-        // Midpoint of the range. It is negated because it is computed as (min - max)/2. With max
-        // 10 and min 0 it is -5.
-        double num3 = (num2 - num) / 2.0;
+        // Midpoint of the range, computed as (lower + upper)/2. With 0 and 10 it is 5.
+        double num3 = (num + num2) / 2.0;
         TGIS_ParamsSectionVector tgis_ParamsSectionVector;
         // More than two sections means a previous non-standard style. All are cleared, and the
         // base section is reused as the hidden "below threshold" section.
@@ -1393,7 +1403,7 @@ internal class RadarRainfall
         {
             tgis_ParamsSectionVector = VectorLayerExtensions.GetOrCreateParamsSection(layer, string.Format("{0} < {1}", "Rainfall", num));
         }
-        // Values below the style's max value are hidden. Only the >= section is drawn and shown in
+        // Values below the style's lower bound are hidden. Only the >= section is drawn and shown in
         // the legend.
         tgis_ParamsSectionVector.Visible = false;
         tgis_ParamsSectionVector.Area.ShowLegend = false;
