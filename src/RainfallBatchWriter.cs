@@ -37,8 +37,8 @@ class RainfallBatchWriter
     if (this.dataLoaded)
     {
       this.graphWasEnabled = this.formMain.Graph.method_13();
-      // The graph is switched off while loading and switched back on in ApplyToGraph only if it
-      // was on before.
+      // The graph is switched off while loading and switched back on, only if it was on before,
+      // in ApplyToGraph or when loading fails.
       if (this.graphWasEnabled)
       {
         this.formMain.Graph.method_324(false);
@@ -50,10 +50,18 @@ class RainfallBatchWriter
       if (radarLayer == null)
       {
         this.dataLoaded = false;
+        if (this.graphWasEnabled)
+        {
+          this.formMain.Graph.method_324(true);
+        }
       }
       if (!RadarRainfall.CalculateAreaWeights(radarLayer, subcatchmentLayer, this.shapes, "ID", stringBuilder))
       {
         this.dataLoaded = false;
+        if (this.graphWasEnabled && radarLayer != null)
+        {
+          this.formMain.Graph.method_324(true);
+        }
         // Errors are shown only when asked; otherwise the collected text is thrown away.
         if (showErrors)
         {
