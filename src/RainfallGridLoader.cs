@@ -123,6 +123,11 @@ internal class RainfallGridLoader
 					if (gaugeShape != null && cellIndex.ContainsKey(gaugeShape.Uid))
 					{
 						cellIndex.TryGetValue(gaugeShape.Uid, out var index);
+						if (Cells[index].LinkedShapeUid >= 0)
+						{
+							Cells.Add(new DpaCell(Cells[index].Name) { Center = Cells[index].Center, CellShapeUid = Cells[index].CellShapeUid, LinkedShapeUid = shapeIds[l] });
+							continue;
+						}
 						Cells[index].LinkedShapeUid = shapeIds[l];
 						continue;
 					}
