@@ -896,22 +896,30 @@ public class RainfallImporter
                 catch
                 {
                 }
-                if (ssss0 != null && ssss0.Connected)
+                try
                 {
-                    string sendToMainMsg = m_ThreadId + ";" + processNumber.ToString() + ";" + radarFile;
-                    FormRunScenario.SendMessageToSocket(ssss0, sendToMainMsg);
-                    nextFile = FormRunScenario.GetMessageFromSocket(ssss0);
-                    // "END" from the coordinator means no more files. The importer answers with
-                    // its id and the reduced count, without a file name.
-                    if (nextFile == "END")
+                    if (ssss0 != null && ssss0.Connected)
                     {
-                        nextFile = null;
-                        processNumber--;
-                        if (processNumber < 0)
-                            processNumber = 0;
-                        sendToMainMsg = m_ThreadId + ";" + processNumber.ToString();
+                        string sendToMainMsg = m_ThreadId + ";" + processNumber.ToString() + ";" + radarFile;
                         FormRunScenario.SendMessageToSocket(ssss0, sendToMainMsg);
+                        nextFile = FormRunScenario.GetMessageFromSocket(ssss0);
+                        // "END" from the coordinator means no more files. The importer answers with
+                        // its id and the reduced count, without a file name.
+                        if (nextFile == "END")
+                        {
+                            nextFile = null;
+                            processNumber--;
+                            if (processNumber < 0)
+                                processNumber = 0;
+                            sendToMainMsg = m_ThreadId + ";" + processNumber.ToString();
+                            FormRunScenario.SendMessageToSocket(ssss0, sendToMainMsg);
+                        }
                     }
+                }
+                finally
+                {
+                    if (ssss0 != null)
+                        ssss0.Close();
                 }
             }
         }
@@ -947,10 +955,18 @@ public class RainfallImporter
                 catch
                 {
                 }
-                if (ssss0 != null && ssss0.Connected)
+                try
                 {
-                    string sendToMainMsg = m_ThreadId + ";" + str;
-                    FormRunScenario.SendMessageToSocket(ssss0, sendToMainMsg);
+                    if (ssss0 != null && ssss0.Connected)
+                    {
+                        string sendToMainMsg = m_ThreadId + ";" + str;
+                        FormRunScenario.SendMessageToSocket(ssss0, sendToMainMsg);
+                    }
+                }
+                finally
+                {
+                    if (ssss0 != null)
+                        ssss0.Close();
                 }
             }
         }
