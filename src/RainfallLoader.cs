@@ -102,6 +102,7 @@ internal class RainfallLoader
 		TimeSeriesType timeSeriesType = GetGroupFunction(array[2] + "y").GetOrAddLocation(array[1]);
 		List<DateTime> list = new List<DateTime>();
 		List<float> list2 = new List<float>();
+		line = null;
 		while (!reader.EndOfStream)
 		{
 			line = reader.ReadLine();
