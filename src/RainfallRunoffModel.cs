@@ -128,7 +128,7 @@ internal class RainfallRunoffModel : SubcatchmentModel
         {
             this.fatteningDepth = AppHelpers.ToFloatOrZero(this.GetShape().GetField(RunoffOptions.FieldDefinitions()[24].GetFieldName()));
         }
-        if (this.fatteningDepth <= 0f)
+        if (this.fatteningIndex > 0 && this.fatteningDepth <= 0f)
         {
             this.exporter.LogError(this.BuildLogPrefix() + "Invalid hydrograph fattening runoff depth: " + this.fatteningDepth.ToString());
         }
@@ -140,10 +140,18 @@ internal class RainfallRunoffModel : SubcatchmentModel
         float rainfallDepth = AppHelpers.ToFloatOrZero(this.GetShape().GetField(RunoffOptions.FieldDefinitions()[25].GetFieldName()));
         // Curve-number runoff: S = 1000/CN - 10 and Q = (P - 0.2S)^2 / (P + 0.8S). Example: CN 80
         // and P 3 give S 2.5 and Q 1.25. The result is written back into the depth field. A CN of
-        // zero divides by zero, and P below 0.2S still gives a positive Q.
+        // zero or less gives no depth, and P at or below 0.2S gives a Q of zero, so nothing is
+        // fattened.
+        if (!(curveNumber > 0f))
+        {
+            this.fatteningDepth = 0f;
+            return;
+        }
         float retention = 1000f / curveNumber - 10f;
         float excess = rainfallDepth - 0.2f * retention;
-        this.fatteningDepth = excess * excess / (rainfallDepth + 0.8f * retention);
+        if (!(excess > 0f))
+            this.fatteningIndex = 0;
+        this.fatteningDepth = excess > 0f ? excess * excess / (rainfallDepth + 0.8f * retention) : 0f;
         string fieldName = RunoffOptions.FieldDefinitions()[24].GetFieldName();
         PCSWMM.Scripts.PyValidate.SetField(this.GetShape(), fieldName, this.fatteningDepth);
     }
@@ -163,7 +171,7 @@ internal class RainfallRunoffModel : SubcatchmentModel
         }
         // Only the second year version counts as revised; an unknown version falls back to the
         // legacy tables.
-        this.isRevised = this.version == RunoffOptions.YearVersions[1];
+        this.isRevised = IndexOfOption(RunoffOptions.YearVersions, this.version) == 1;
     }
 
     private void ReadRainfall()
@@ -454,12 +462,11 @@ internal class RainfallRunoffModel : SubcatchmentModel
         DateTime peakTime;
         this.FindPeak(flow, out peak, out peakTime);
         double peakMinutes = (peakTime - flow.Time[0]).TotalMinutes;
-        // The random start makes the fattened result differ from run to run. The scale grows by a
-        // tenth of the deficit each pass and never shrinks, so an overshoot ends the loop with a
-        // negative deficit. The loop is capped at 500 passes.
-        float scale = (float)new Random().NextDouble();
+        // The scale starts at zero and moves by a tenth of the deficit each pass, so an overshoot
+        // is pulled back. The loop is capped at 500 passes.
+        float scale = 0f;
         float deficit = targetVolume - volume;
-        while (!(deficit < 0.001) && iteration < 500)
+        while (!(Math.Abs(deficit) < 0.001) && iteration < 500)
         {
             scale += deficit / 10f;
             additions = this.DistributeFattening(additions, flow, scale, peak, peakMinutes);

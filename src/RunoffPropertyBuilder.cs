@@ -38,7 +38,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     // The choice lists for zones and fields 21 and 22 depend on this flag, which is only set for
     // method 7.
     if (runoffMethod == 7)
-      useRevisedZones = AppHelpers.GetShapeFieldString(shape, RunoffOptions.FieldDefinitions()[20].method_7()) == RunoffOptions.YearVersions[1];
+      useRevisedZones = AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, RunoffOptions.FieldDefinitions()[20].method_7()), RunoffOptions.YearVersions[1]);
   }
 
   internal override void AddProperties(CustomProperty customProperty)
