@@ -82,9 +82,12 @@ internal struct RainfallWindow
 		this.SetAccumulated(0.0);
 		this.SetScaledTotal(0.0);
 		// Scale is the whole series volume rounded to 3 decimals, and it is 0 when there is no
-		// series. Accumulate still dereferences the series, so a null series throws there.
+		// series. Accumulate is skipped when there is no series, so both totals stay 0.
 		this.SetScale((timeSeries != null) ? System.Math.Round(timeSeries.ComputeVolume(), 3) : 0.0);
-		this.Accumulate(factor);
+		if (timeSeries != null)
+		{
+			this.Accumulate(factor);
+		}
 	}
 	private void Accumulate(double factor)
 	{
@@ -106,8 +109,8 @@ internal struct RainfallWindow
 	{
 		int result = 0;
 		System.DateTime dateTime = this.GetGage().StartTime.AddMinutes(this.GetGage().Duration);
-		// The final sample is never tested, so a window ending there or beyond leaves the result
-		// at 0 and the main loop adds nothing.
+		// The final sample is not tested in the loop; a window ending there or beyond is handled
+		// after it and ends at the final sample.
 		for (int i = startIndex + 1; i < this.GetSeries().Time.Length - 1; i++)
 		{
 			System.DateTime dateTime2 = this.GetSeries().Time[i];
@@ -126,6 +129,11 @@ internal struct RainfallWindow
 			this.SetAccumulated(this.GetAccumulated() + this.GetSeries().Value[i] * timeSpan.TotalHours);
 			result = i;
 			break;
+		}
+		int last = this.GetSeries().Time.Length - 1;
+		if (last >= 0 && dateTime >= this.GetSeries().Time[last])
+		{
+			result = last;
 		}
 		return result;
 	}
