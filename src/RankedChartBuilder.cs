@@ -282,6 +282,7 @@ internal class RankedChartBuilder
     private void ComputeScaleRank(int index)
     {
         // This fills functionType.Locations, which ComputeScaleValue then clips and reads.
+        functionType.Locations.Clear();
         visibleSeries[index].Attr?.FillLocations(graphState, functionType);
         visibleSeries[index].Rank = ComputeScaleValue();
     }
@@ -492,7 +493,7 @@ internal class RankedChartBuilder
         {
             // The header row comes from the first visible run's percentages, which assumes all
             // runs share the same percent points.
-            report.AppendLine(visibleSeries[0].Attr.GetPercentSummary());
+            report.AppendLine(visibleSeries[0].Attr?.GetPercentSummary());
             for (int i = 0; i < visibleSeries.Count; i++)
             {
                 report.AppendLine(visibleSeries[i].Key + "\t" + FormatRankRow(i));
