@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -354,6 +355,7 @@ internal class RasterExpression2
         string rcPattern = @"RC\(\s*DATA\[\d+\]\s*,\s*-?\d+\s*,\s*-?\d+\s*\)";
         string isNullPattern = @"IsNull\(DATA\[\d+\]\)";
         compiledExpression = GetExpression();
+        relativeReferences.Clear();
         ExpandMasks(ref compiledExpression);
         compiledExpression = ReplaceMatches(compiledExpression, @"\w+\(", new Func<string, string>(MapFunctionName));
         int num = 0;
@@ -375,7 +377,11 @@ internal class RasterExpression2
                 }
                 TGIS_LayerPixel tGIS_LayerPixel = rasters.SingleOrDefault<TGIS_LayerPixel>(MatchesName(layerPath));
                 if (tGIS_LayerPixel == null)
-                    break;
+                {
+                    error = "Raster not found: " + match.Value;
+                    compiledExpression = null;
+                    return false;
+                }
                 if (index > 0 && (band < 1 || band > tGIS_LayerPixel.BandsCount))
                 {
                     error = "Invalid band argument: " + match.Value + "; band out of bounds";
@@ -440,7 +446,7 @@ internal class RasterExpression2
                     compiledExpression = null;
                     return false;
                 }
-                compiledExpression = compiledExpression.Replace(match3.Value, string.Format("({0}[{1}] == {2})", "DATA", result, raster.NoData));
+                compiledExpression = compiledExpression.Replace(match3.Value, string.Format(CultureInfo.InvariantCulture, "({0}[{1}] == {2})", "DATA", result, raster.NoData));
                 nullSensitive[result] = false;
             }
         }
@@ -486,7 +492,7 @@ internal class RasterExpression2
         {
             MaxDegreeOfParallelism = Environment.ProcessorCount
         };
-        compiledExpression = compiledExpression.Replace("NoData", band.NoData.ToString());
+        compiledExpression = compiledExpression.Replace("NoData", band.NoData.ToString(CultureInfo.InvariantCulture));
         IEnumerator enumerator = Regex.Matches(compiledExpression, "\\w+\\s*\\(\\s*DATA\\[\\d+?\\]\\s*(,\\s*\\d+\\s*(,\\s*(True|False)\\s*)?)?\\)").GetEnumerator();
         {
             while (enumerator.MoveNext())
@@ -556,13 +562,15 @@ internal class RasterExpression2
                     LoadIntoViewer(tGIS_ViewerWnd, source.Layer, band.CS);
                     TGIS_LayerPixel exported = ExportToRaster(tGIS_ViewerWnd, band);
                     dictionary[keyValuePair2.Key] = new PixelRaster(exported, false, source.pixelLockMode);
-                    string oldValue = string.Format("({0}[{1}] == {2})", "DATA", keyValuePair2.Key, source.NoData);
-                    string newValue = string.Format("({0}[{1}] == {2})", "DATA", keyValuePair2.Key, dictionary[keyValuePair2.Key].NoData);
+                    string oldValue = string.Format(CultureInfo.InvariantCulture, "({0}[{1}] == {2})", "DATA", keyValuePair2.Key, source.NoData);
+                    string newValue = string.Format(CultureInfo.InvariantCulture, "({0}[{1}] == {2})", "DATA", keyValuePair2.Key, dictionary[keyValuePair2.Key].NoData);
                     compiledExpression = compiledExpression.Replace(oldValue, newValue);
                 }
             }
             foreach (KeyValuePair<int, PixelRaster> t in dictionary)
             {
+                if (dataRasters[t.Key].IsLocked)
+                    dataRasters[t.Key].ReleaseLock();
                 dataRasters[t.Key] = t.Value;
                 dataRasters[t.Key].AcquireLock();
             }
@@ -594,6 +602,9 @@ internal class RasterExpression2
             catch (Exception ex)
             {
                 error = ex.Message;
+                foreach (PixelRaster locked in dataRasters.Values)
+                    locked.ReleaseLock();
+                progress.Finish();
                 return null;
             }
         }
