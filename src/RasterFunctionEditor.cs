@@ -501,9 +501,12 @@ internal static class RasterFunctionEditor
 			bool flag3 = RasterFunctionEditor.quoteCompletionLength > 0;
 			if (flag3)
 			{
-				// Every further character typed inside the quote lengthens the prefix by one. The
-				// prefix is counted here because the word helper does not count the quote.
-				num = (RasterFunctionEditor.quoteCompletionLength = RasterFunctionEditor.quoteCompletionLength + 1);
+				// The prefix runs from the opening quote to the caret, so deleted characters shorten
+				// it. The prefix is counted here because the word helper does not count the quote.
+				Line quoteLine = editor.Lines[editor.CurrentLine];
+				int caretOffset = editor.CurrentPosition - quoteLine.Position;
+				int quoteOffset = caretOffset > 0 ? quoteLine.Text.LastIndexOf('"', caretOffset - 1) : -1;
+				num = (RasterFunctionEditor.quoteCompletionLength = quoteOffset >= 0 ? caretOffset - quoteOffset : RasterFunctionEditor.quoteCompletionLength + 1);
 				text = RasterFunctionEditor.GetQuotedLayerNames(";");
 			}
 			else
@@ -519,6 +522,10 @@ internal static class RasterFunctionEditor
 		if (flag5)
 		{
 			editor.AutoCShow(num, text);
+		}
+		else
+		{
+			RasterFunctionEditor.quoteCompletionLength = 0;
 		}
 	}
 
