@@ -9,7 +9,7 @@ class Region2
 {
   internal const string SourceTag = "CaPA";
   internal const int DefaultIndex = 0;
-  internal const int PrairiesIndex = 4;
+  internal const int PrairiesIndex = 3;
 
   /// <summary>
   /// Built lazily on first call and then shared; the array is handed out directly, so a caller that
