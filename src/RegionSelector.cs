@@ -63,7 +63,7 @@ internal class RegionSelector : Control, IBounds
 
     internal RegionSelector(FormVideoSetup videoSetup)
     {
-        lockedByVideo = videoSetupForm == null;
+        lockedByVideo = videoSetup == null;
         videoSetupForm = videoSetup;
         // Double buffering keeps the repaint on every drag step from flickering.
         SetStyle(ControlStyles.UserPaint, true);
