@@ -134,6 +134,22 @@ internal class RemoteListener
 		}
 	}
 
+	private static byte[] ReceivePayload(Socket socket, int length)
+	{
+		MemoryStream payload = new MemoryStream();
+		byte[] chunk = new byte[1024];
+		while (payload.Length < length)
+		{
+			int read = socket.Receive(chunk, 0, (int)Math.Min(chunk.Length, length - payload.Length), SocketFlags.None);
+			if (read == 0)
+			{
+				break;
+			}
+			payload.Write(chunk, 0, read);
+		}
+		return payload.ToArray();
+	}
+
 	private static string SanitizeArgument(string value)
 	{
 		return value == null ? null : value.Replace("\"", string.Empty);
@@ -259,8 +275,7 @@ internal class RemoteListener
 			text = ReceiveMessage(socket);
 			int length = Convert.ToInt32(text);
 			SendMessage(socket, "OK");
-			byte[] array = new byte[length];
-			ReceiveExactly(socket, array);
+			byte[] array = ReceivePayload(socket, length);
 			SendMessage(socket, "OK");
 			memoryStream = new MemoryStream(array);
 			TMultiProcessing item = (TMultiProcessing)binaryFormatter.Deserialize(memoryStream);
@@ -291,8 +306,7 @@ internal class RemoteListener
 			text = ReceiveMessage(socket);
 			int length = Convert.ToInt32(text);
 			SendMessage(socket, "OK");
-			byte[] array = new byte[length];
-			ReceiveExactly(socket, array);
+			byte[] array = ReceivePayload(socket, length);
 			SendMessage(socket, "OK");
 			memoryStream = new MemoryStream(array);
 			TMultiProcessingTS item = (TMultiProcessingTS)binaryFormatter.Deserialize(memoryStream);
@@ -422,11 +436,36 @@ internal class RemoteListener
 		public override Type BindToType(string assemblyName, string typeName)
 		{
 			Type type = Type.GetType(typeName + ", " + assemblyName, false);
-			if (type == null || typeof(Delegate).IsAssignableFrom(type) || (type.Assembly != typeof(TMultiProcessing).Assembly && type.Assembly != typeof(object).Assembly))
+			if (type == null || !IsAllowed(type))
 			{
 				throw new SerializationException("Type not allowed: " + typeName);
 			}
 			return type;
+		}
+
+		private static bool IsAllowed(Type type)
+		{
+			if (type.IsArray)
+			{
+				return IsAllowed(type.GetElementType());
+			}
+			if (typeof(Delegate).IsAssignableFrom(type))
+			{
+				return false;
+			}
+			if (type.IsGenericType && !type.IsGenericTypeDefinition)
+			{
+				type = type.GetGenericTypeDefinition();
+			}
+			if (type.Assembly == typeof(TMultiProcessing).Assembly)
+			{
+				return true;
+			}
+			if (type.Assembly != typeof(object).Assembly)
+			{
+				return false;
+			}
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(Nullable<>) || type.Namespace == "System.Collections.Generic" || type.Namespace == "System.Collections";
 		}
 	}
 }
