@@ -716,6 +716,10 @@ public class ReportForecastTSTab : UserControl, IReportHost
 
 	public new void Hide()
 	{
+		if (!FormMain.IsCompactMode)
+		{
+			return;
+		}
 		// The file path is saved even when SQL is selected, so switching back keeps it.
 		reportItem.FtsDbPath = txtFileFTS.Text;
 		if (cmbDest.SelectedIndex() == 0)
