@@ -1138,9 +1138,11 @@ public class ReportItem : IFileItem, IReportOptions {
 			}
 			if (!CreateSubFolders) {
 				fileName = Path.GetFileName(imagePath);
-				// Map names are added without a check, so two extents with the same file name
-				// throw and abort the remaining steps of the report.
-				exportedFiles?.Add(fileName, i);
+				// A map name that is already recorded is not added again, so two extents with the
+				// same file name keep the first entry.
+				if (exportedFiles != null && !exportedFiles.ContainsKey(fileName)) {
+					exportedFiles.Add(fileName, i);
+				}
 			}
 		}
 	}
