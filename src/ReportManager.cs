@@ -137,6 +137,7 @@ public partial class ReportManager
             // The "FTS Location" section maps each label to its key index. The first occurrence of
             // a label wins and reading stops at the first empty key.
             readOptionsByAlphabet(readIniClass, item);
+            reportItems.Clear();
             reportItems.Add(item);
             return true;
         }
