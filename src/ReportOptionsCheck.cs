@@ -149,9 +149,9 @@ internal class ReportOptionsCheck : UpgradeStep
 	private void ResetReportDefaults()
 	{
 		PCSWMM.TProject tProject = Project().Project();
-		// Option 41 takes its reset value from string_92, while the check compares it with
-		// smethod_70; the two values can differ.
-		tProject.Options.Data[41] = FieldCatalog.string_92[0];
+		// Option 41 takes its reset value from smethod_70, the same source the check compares
+		// it with.
+		tProject.Options.Data[41] = FieldCatalog.smethod_70()[41];
 		tProject.Options.Data[42] = FieldCatalog.smethod_70()[42];
 		tProject.Options.ReportAverage = false;
 	}
