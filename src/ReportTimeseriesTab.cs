@@ -271,7 +271,7 @@ public class ReportTimeseriesTab : UserControl, IReportHost
 		// only a selection.
 		if (this.cmbTimeseriesType.SelectedIndex() == 5)
 		{
-			if (this.report.ScriptLink.OpenConnection() == null)
+			if (this.report.ScriptLink == null || this.report.ScriptLink.OpenConnection() == null)
 			{
 				return false;
 			}
