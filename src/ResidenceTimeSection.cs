@@ -43,7 +43,7 @@ internal class ResidenceTimeSection : DeriveBase
 		string[] array = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 		// The index moves by two per pair, one step in the body and one in the header. Example:
 		// "A,B,C" gives only (A,B), and the trailing C is dropped.
-		for (int i = 0; i < array.Length; i += 2)
+		for (int i = 0; i < array.Length; i++)
 		{
 			string text1 = array[i];
 			i++;
