@@ -88,6 +88,11 @@ internal class ResultSheet
 		}
 		for (int j = 0; j < array.Length; j++)
 		{
+			// The empty piece after the final line break is not a row.
+			if (j == array.Length - 1 && array[j].Length == 1 && string.IsNullOrEmpty(array[j][0] as string))
+			{
+				continue;
+			}
 			dataTable.Rows.Add(array[j]);
 		}
 		return dataTable;
