@@ -616,7 +616,7 @@ internal class RuleLexer : ScriptEditor2
 		{
 			if (hasPrefix)
 			{
-				StyleInvalid(line, objectToken);
+				StyleKeyword(line, objectToken);
 			}
 			else
 			{
