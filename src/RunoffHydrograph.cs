@@ -201,7 +201,7 @@ class RunoffHydrograph : RoutedHydrograph
         double halfTime = concentrationTime / 2d;
         // The time-area curve reaches the full area at the concentration time; a nonpositive
         // concentration time yields a single point.
-        while (time <= concentrationTime)
+        while (time <= concentrationTime + 1e-9 * stepHours)
         {
             double area;
             if (time <= halfTime)
@@ -211,7 +211,7 @@ class RunoffHydrograph : RoutedHydrograph
             }
             else
             {
-                area = (1d - 1.414 * Math.Pow(1.0 - time / concentrationTime, 1.5)) * areaSquareMiles;
+                area = (1d - 1.414 * Math.Pow(Math.Max(0.0, 1.0 - time / concentrationTime), 1.5)) * areaSquareMiles;
             }
             list.Add(area);
             time += (double)stepHours;
