@@ -250,6 +250,7 @@ public partial class RunoffSettings : ArmLayerController, ILayerPainter
 			if (!fieldIndex.ContainsKey(name))
 			{
 				layer.AddField(name, definitions[i].FieldType, definitions[i].Width, definitions[i].Decimals);
+				fieldIndex[name] = layer.FindField(name);
 				changed = true;
 			}
 			i++;
