@@ -49,7 +49,7 @@ internal class RunoffTypeValues
 		double num5;
 		double num6;
 		double num7 = 0.0;
-		if (subcatchment.exporter.Project().UnitSystem == FieldCatalog.TUnitSystem.SI)
+		if (subcatchment.exporter.Project().UnitSystem != FieldCatalog.TUnitSystem.SI)
 		{
 			num = subcatchment.GetSlope();
 			num5 = subcatchment.GetSlope() / 3.28084;
