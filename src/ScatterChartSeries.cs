@@ -345,6 +345,10 @@ internal class ScatterChartSeries
             {
                 dictionary = null;
                 xSeries = (TimeSeriesType)selectedItem.Value;
+                if (!xSeries.IsLoaded)
+                {
+                    xSeries.EnsureLoaded();
+                }
                 if (xSeries.Value == null || xSeries.Value.Length == 0)
                 {
                     this.errorMessage = string.Format(Localizer2.GetLocalizedString("1947"), xSeries.ID);
@@ -937,7 +941,7 @@ internal class ScatterChartSeries
         int j = 0;
         while (j < actual.Length)
         {
-            if (actual[j] != -99999f && (this.selectedRows == null || !this.IsEventAggregate() || this.selectedRows.ContainsKey(j)))
+            if (actual[j] != -99999f && (this.selectedRows == null || this.selectedRows.Count == 0 || !this.IsEventAggregate() || this.selectedRows.ContainsKey(j)))
             {
                 num3++;
                 num += actual[j];
@@ -950,7 +954,7 @@ internal class ScatterChartSeries
         num = num / num3;
         for (j = 0; j < actual.Length; j++)
         {
-            if (actual[j] != -99999f && (this.selectedRows == null || !this.IsEventAggregate() || this.selectedRows.ContainsKey(j)))
+            if (actual[j] != -99999f && (this.selectedRows == null || this.selectedRows.Count == 0 || !this.IsEventAggregate() || this.selectedRows.ContainsKey(j)))
             {
                 num4 += (actual[j] - fitted[j]) * (actual[j] - fitted[j]);
                 if (throughOrigin)
@@ -1623,6 +1627,7 @@ internal class ScatterChartSeries
                 this.ComputeOriginSlopes();
             }
             int i;
+            int subsetStart = 0;
             for (i = 0; i < this.seriesGroups.Count; i++)
             {
                 // In EventTotal mode, groups that carry a caption get no trendline.
@@ -1831,18 +1836,19 @@ internal class ScatterChartSeries
                         }
                         else
                         {
-                            this.trendlineText.AppendLine(((TextItems)this.chart.PeString).SubsetLabels[j] + AppConstants.WordSpacing() + ((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + text2);
+                            this.trendlineText.AppendLine(((TextItems)this.chart.PeString).SubsetLabels[subsetStart + j] + AppConstants.WordSpacing() + ((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + text2);
                         }
                         index++;
                         this.chart.PeAnnotation.Graph.Axis[index] = i;
                         this.chart.PeAnnotation.Graph.X[index] = num7;
                         this.chart.PeAnnotation.Graph.Y[index] = num11;
                         this.chart.PeAnnotation.Graph.Type[index] = 37;
-                        this.chart.PeAnnotation.Graph.Color[index] = ((ColorItems)this.chart.PeColor).SubsetColors[j];
+                        this.chart.PeAnnotation.Graph.Color[index] = ((ColorItems)this.chart.PeColor).SubsetColors[subsetStart + j];
                         this.chart.PeAnnotation.Graph.Text[index] = text2;
                         this.chart.PeAnnotation.Graph.InFront[index] = (AnnotationInFront)2;
                     }
                 }
+                subsetStart += this.seriesGroups[i].Pairs.Count;
             }
             return;
         }
