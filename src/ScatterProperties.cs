@@ -505,12 +505,12 @@ public class ScatterProperties : MyPopup
 				text = text + AppConstants.ColonSeparator() + locationStyles[i].Key;
 			}
 			// The last argument is the location index, which OnSetPropertyValue reads back through
-			// method_13 to find the style to update. The entry built just below omits it.
+			// method_13 to find the style to update. Every entry built below carries it.
 			CustomPropertyItem item = new CustomPropertyItem(FormGraphProperties.smethod_22(), typeof(string), text, Localizer2.GetLocalizedString("5034"), (object)locationStyles[i].Key, true, null, null, 0, i);
 			properties.Properties.Add(item);
 			item = new CustomPropertyItem(FormGraphProperties.smethod_31(), typeof(Color), text, Localizer2.GetLocalizedString("5325") + FormGraphProperties.smethod_7(), (object)locationStyles[i].Color, false, null, typeFromHandle, 0, i);
 			properties.Properties.Add(item);
-			item = new CustomPropertyItem(FormGraphProperties.smethod_30(), typeof(LineType), text, Localizer2.GetLocalizedString("5036"), (object)locationStyles[i].LineType, false);
+			item = new CustomPropertyItem(FormGraphProperties.smethod_30(), typeof(LineType), text, Localizer2.GetLocalizedString("5036"), (object)locationStyles[i].LineType, false, null, null, 0, i);
 			properties.Properties.Add(item);
 			item = new CustomPropertyItem(FormGraphProperties.smethod_32(), typeof(PointType), text, Localizer2.GetLocalizedString("5037") + FormGraphProperties.smethod_7(), (object)locationStyles[i].PointType, false, null, null, 0, i);
 			properties.Properties.Add(item);
