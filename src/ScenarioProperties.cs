@@ -480,16 +480,22 @@ public class ScenarioProperties : MyPopup
                 this.grid.ScrollBars = ScrollBars.Both;
                 if (this.fillStyle == ScenarioFillStyle.Value1 && this.formMain.HydraulicPanel != null)
                 {
-                    // A new check box is created on each Value1 refresh.
-                    this.optionCheckBox = new NCheckBox();
-                    this.optionCheckBox.AutoSize = false;
-                    this.optionCheckBox.Size = AppHelpers.ScaleDimensions(28, 18);
+                    // The check box is created on the first Value1 refresh and reused afterwards.
+                    if (this.optionCheckBox == null)
+                    {
+                        this.optionCheckBox = new NCheckBox();
+                        this.optionCheckBox.AutoSize = false;
+                        this.optionCheckBox.Size = AppHelpers.ScaleDimensions(28, 18);
+                        this.optionCheckBox.Checked = this.formMain.HydraulicPanel.bool_22;
+                        this.optionCheckBox.Text = Localizer2.GetLocalizedString("8497");
+                        this.Controls.Add(this.optionCheckBox);
+                        this.optionCheckBox.CheckedChanged += this.optionCheckBox_CheckedChanged;
+                        AppHelpers.ResizeCheckAndRadioButtons(this);
+                        this.optionCheckBox.Renderer = new ButtonThemeRenderer(this.optionCheckBox);
+                    }
+                    this.optionCheckBox.CheckedChanged -= this.optionCheckBox_CheckedChanged;
                     this.optionCheckBox.Checked = this.formMain.HydraulicPanel.bool_22;
-                    this.optionCheckBox.Text = Localizer2.GetLocalizedString("8497");
-                    this.Controls.Add(this.optionCheckBox);
                     this.optionCheckBox.CheckedChanged += this.optionCheckBox_CheckedChanged;
-                    AppHelpers.ResizeCheckAndRadioButtons(this);
-                    this.optionCheckBox.Renderer = new ButtonThemeRenderer(this.optionCheckBox);
                 }
                 int num3 = 0;
                 for (int i = 0; i < this.grid.Columns.Count; i++)
