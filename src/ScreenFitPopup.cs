@@ -55,9 +55,8 @@ internal class ScreenFitPopup : NPopup
 			popupWindow.Height = workingArea.Height;
 		}
 		Rectangle bounds = new Rectangle(point.X, point.Y, popupWindow.Width, popupWindow.Height);
-		// Compares the right and bottom edges against the working-area size, not its right and
-		// bottom. This assumes the area starts at the origin.
-		if (bounds.Right > workingArea.Width || bounds.Bottom > workingArea.Height)
+		// Compares the right and bottom edges against the working area's right and bottom.
+		if (bounds.Right > workingArea.Right || bounds.Bottom > workingArea.Bottom)
 		{
 			object obj = AppHelpers.InvokeNonPublicMethod(popupWindow.GetType(), popupWindow, "l1ll1IIll1", null, false, null);
 			if (obj != null && obj is Point fittedLocation)
