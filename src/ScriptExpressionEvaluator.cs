@@ -171,7 +171,7 @@ public class ScriptExpressionEvaluator
 		},
 		{
 			"Int",
-			"round"
+			"int"
 		},
 		{
 			"Log",
@@ -520,8 +520,8 @@ public class ScriptExpressionEvaluator
 			while ((line = reader.ReadLine()) != null)
 			{
 				// A def body lasts only while the lines keep the four-space indent; the first
-				// unindented line closes it, and tab-indented bodies are not recognised.
-				inFunction = inFunction && line.StartsWith(Indent);
+				// unindented non-blank line closes it, and tab-indented bodies are not recognised.
+				inFunction = inFunction && (line.StartsWith(Indent) || string.IsNullOrWhiteSpace(line));
 				// Assignments, comments, imports and blank lines are skipped, and so are lines
 				// like "a==b" only when an operator char precedes '='; this step leaves just
 				// candidate expression lines.
