@@ -700,7 +700,8 @@ public partial class FormScripts : UserControl, IPanelHost, IProgressBar, IPanel
                 // found by comparing it with the value read after the save.
                 string oldKey = scriptFile.GetInterpreter();
                 
-                scriptFile.SaveScript();
+                if (!scriptFile.SaveScript())
+                    return;
                 
                 // A project's startup file refreshes the whole project node, since the project
                 // reflects that file. Any other file refreshes only its own node.

@@ -455,9 +455,10 @@ public class ScriptFile : PCSWMM.Scripts.IFileItem
                 this.SetCachedWriteTime(lastWriteTime = File.GetLastWriteTime(this.FilePath));
                 this.LastModified = lastWriteTime;
             }
-            catch
+            catch (Exception exception)
             {
                 this.Script = string.Empty;
+                AppHelpers.ShowErrorDialog(exception, null);
             }
             finally
             {
@@ -499,16 +500,16 @@ public class ScriptFile : PCSWMM.Scripts.IFileItem
     }
 
     /// <summary>
-    /// .pyb files are never written back. Any write error is swallowed, and timestamps and metadata
-    /// are left as before.
+    /// .pyb files are never written back. Any write error is shown to the user, timestamps and
+    /// metadata are left as before, and false is returned.
     /// </summary>
-    internal void SaveScript()
+    internal bool SaveScript()
     {
         try
         {
             if (PybFile.Instance.IsPyb(this.FilePath))
             {
-                return;
+                return true;
             }
             this.BeginOperation();
             if (this.Script == null)
@@ -526,9 +527,12 @@ public class ScriptFile : PCSWMM.Scripts.IFileItem
             DateTime lastWriteTime;
             this.SetCachedWriteTime(lastWriteTime = File.GetLastWriteTime(this.FilePath));
             this.LastModified = lastWriteTime;
+            return true;
         }
-        catch
+        catch (Exception exception)
         {
+            AppHelpers.ShowErrorDialog(exception, null);
+            return false;
         }
         finally
         {
