@@ -99,8 +99,9 @@ public class SelectableShape
 		// When dx is zero, Atan receives ±infinity or NaN, and the point directly at the centre
 		// produces NaN, which fails the comparison.
 		double angle = Math.Atan(dy / dx);
-		double edgeX = CenterX + RadiusX * Math.Cos(angle);
-		double edgeY = CenterY + RadiusY * Math.Sin(angle);
+		double edgeRadius = RadiusX * RadiusY / Math.Sqrt(Math.Pow(RadiusY * Math.Cos(angle), 2) + Math.Pow(RadiusX * Math.Sin(angle), 2));
+		double edgeX = CenterX + edgeRadius * Math.Cos(angle);
+		double edgeY = CenterY + edgeRadius * Math.Sin(angle);
 		dx = edgeX - CenterX;
 		dy = edgeY - CenterY;
 		double edgeDistance = Math.Sqrt(dx * dx + dy * dy);
