@@ -801,10 +801,10 @@ public class SensitivityGradientTab : UserControl
                 mainForm.Graph.EventsManager.RefreshEventGrid();
             }
 
-            // The list is rebuilt only when the events manager reports changes or the item count
-            // differs from the selected-event count.
+            // The list is rebuilt only when the events manager reports changes or the item count,
+            // not counting the leading item, differs from the selected-event count.
             if (!mainForm.Graph.EventsManager.HasChanges() &&
-                lstEvents.Items.Count == mainForm.Graph.EventsManager.selectedEvents.Count)
+                lstEvents.Items.Count == (mainForm.Graph.EventsManager.selectedEvents.Count == 0 ? 0 : mainForm.Graph.EventsManager.selectedEvents.Count + 1))
                 return;
 
             List<DisaggregationEngine.StormEvent> events = mainForm.Graph.EventsManager.GetActiveEvents();
