@@ -17,8 +17,8 @@ internal class SeparatedGalleryPanel : NGalleryPanel
             Graphics gr = e.Graphics;
 
 
-            var pen =
-            new Pen(NUIManager.Palette.ControlBorder);
+            using (var pen =
+            new Pen(NUIManager.Palette.ControlBorder))
 
             // Drawn only for horizontal flow with an index that has an item after it, so no line
             // goes under the last item.
