@@ -22,7 +22,7 @@ internal class FunctionEventLoader : IStateful
   private CancellationTokenSource cancellation;
 
   /// <summary>
-  /// True once Start has been called.
+  /// True once Start has been called, until Stop is called again.
   /// </summary>
   public bool IsActive() => cancelled;
 
@@ -43,6 +43,7 @@ internal class FunctionEventLoader : IStateful
       // The grid stays disabled until the event table is bound again.
       grid.Visible = true;
       grid.Enabled = false;
+      cancelled = false;
       LoadRowsAsync();
     }
     catch (Exception ex)

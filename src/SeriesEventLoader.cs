@@ -19,7 +19,7 @@ internal class SeriesEventLoader : IStateful
   private CancellationTokenSource cancellation;
 
   /// <summary>
-  /// True once Start has been called.
+  /// True once Start has been called, until Stop is called again.
   /// </summary>
   public bool IsActive() => cancelled;
 
@@ -40,6 +40,7 @@ internal class SeriesEventLoader : IStateful
       // The grid stays disabled until the event table is bound again.
       grid.Visible = true;
       grid.Enabled = false;
+      cancelled = false;
       LoadRowsAsync();
     }
     catch (Exception ex)
