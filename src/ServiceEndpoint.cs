@@ -37,8 +37,10 @@ public class ServiceEndpoint
     internal string BuildUrl()
     {
       string str = this.GetBaseUrl().Trim();
-      if (!str.EndsWith("?"))
+      if (!str.Contains("?"))
         str += "?";
+      else if (!str.EndsWith("?") && !str.EndsWith("&"))
+        str += "&";
       string queryString = str + "Service=" + this.GetServiceName();
       if (!string.IsNullOrEmpty(this.Version))
         queryString = queryString + "&Version=" + this.Version;
