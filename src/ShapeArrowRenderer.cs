@@ -489,16 +489,17 @@ public class ShapeArrowRenderer
 			break;
 		case MapControl.ArrowStyle.Fancy:
 		{
-			// The fancy style notches the base toward the tip, using arrowBase, which only
-			// DrawInletArrow sets.
+			// The fancy style notches the base toward the tip, using the midpoint of the two
+			// base corners.
+			PointF notchBase = new PointF((points[1].X + points[2].X) / 2f, (points[1].Y + points[2].Y) / 2f);
 			PointF[] fancy = new PointF[4]
 			{
 				points[0],
 				points[1],
-				new PointF((points[0].X + arrowBase.X) / 2f, (points[0].Y + arrowBase.Y) / 2f),
+				new PointF((points[0].X + notchBase.X) / 2f, (points[0].Y + notchBase.Y) / 2f),
 				default(PointF)
 			};
-			fancy[2] = new PointF((fancy[2].X + arrowBase.X) / 2f, (fancy[2].Y + arrowBase.Y) / 2f);
+			fancy[2] = new PointF((fancy[2].X + notchBase.X) / 2f, (fancy[2].Y + notchBase.Y) / 2f);
 			fancy[3] = points[2];
 			if (((TatukGIS.NDK.TGIS_ParamsFeature)shape.Params.Line).OutlineWidth <= 0)
 			{
