@@ -358,8 +358,8 @@ public partial class ShapeAttributeValidator
 		}
 		else if (fieldIndex >= 3 && fieldIndex < FieldCatalog.smethod_30().Length)
 		{
-			// When the required check fails, the value is dropped, yet result stays true. The
-			// caller still sees success.
+			// When the required check fails, the value is dropped and false is returned to the
+			// caller.
 			if (fieldIndex < tSubcatch.Data.Length && CheckRequired(fieldIndex, value, null))
 			{
 				if (fieldIndex == 3)
@@ -370,6 +370,10 @@ public partial class ShapeAttributeValidator
 				{
 					tSubcatch.Data[fieldIndex] = value;
 				}
+			}
+			else if (fieldIndex < tSubcatch.Data.Length)
+			{
+				result = false;
 			}
 		}
 		else if (fieldIndex == 999)
@@ -395,8 +399,8 @@ public partial class ShapeAttributeValidator
 		}
 		FormMain mainForm = AppContext.MainForm;
 		TGIS_Point point = shape.Centroid();
-		// The centroid is converted into the viewer's coordinate system when the layer uses a
-		// different one, so the delta is worked out in the same system the user typed in. For
+		// The centroid, read in the viewer's system while the shape is unlocked, is converted into
+		// the layer's system, in which the user typed and the shape is offset. For
 		// example, typing X=500 with the centroid at 480 gives deltaX=20 and deltaY=0.
 		if (!((TGIS_Layer)shape.Layer).CS.Equals(mainForm.tgis_ViewerWnd_0.CS) && shape.LockLevel < TGIS_Lock.Projection)
 		{
@@ -452,7 +456,7 @@ public partial class ShapeAttributeValidator
 			{
 				return ShapeMeasures.SetNodeCoordinate(currentShape, tBaseNode, fieldIndex, value);
 			}
-			// Unlike subcatchments, a failed required check here returns false, and the value is
+			// As for subcatchments, a failed required check here returns false, and the value is
 			// not stored.
 			if (fieldIndex >= 3 && fieldIndex <= num)
 			{
