@@ -481,13 +481,11 @@ internal class ShapeDragTool : ShapeDragBase, IRendererHost
 			{
 				if (VectorLayerExtensions.HasShapeTypeFlags(layer.DefaultShapeType, TGIS_ShapeType.Point))
 				{
-					mainForm.SetShapeAttribute(shape, "X", shape.Centroid().X, true, list, false);
-					mainForm.SetShapeAttribute(shape, "Y", shape.Centroid().Y, false, list2, false);
+					SetShapeCoordinates(shape, shape.Centroid());
 				}
 				else if (layer.DefaultShapeType == TGIS_ShapeType.Polygon)
 				{
-					mainForm.SetShapeAttribute(shape, "X", shape.Centroid().X, true, list, false);
-					mainForm.SetShapeAttribute(shape, "Y", shape.Centroid().Y, false, list2, false);
+					SetShapeCoordinates(shape, shape.Centroid());
 				}
 				else if (layer.DefaultShapeType == TGIS_ShapeType.Arc)
 				{
