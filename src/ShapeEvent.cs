@@ -104,7 +104,7 @@ internal class ShapeEvent
 		List<string> list = new List<string>();
 		list.Add(Name);
 		list.Add(Shape?.Layer?.Name);
-		list.Add(seriesType.Fn.Name);
+		list.Add(GetSeriesName());
 		for (int i = 0; i < records.Count; i++)
 		{
 			DateTime created_Date;
