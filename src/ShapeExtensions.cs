@@ -1092,7 +1092,7 @@ internal static class ShapeExtensions
 				}
 				else
 				{
-					joined.Insert(1, part[m]);
+					joined.Insert(m, part[m]);
 				}
 			}
 			break;
