@@ -777,6 +777,7 @@ internal class ShapeFieldMapper
 			Thread.Sleep(200);
 		}
 		state.Progress.Finish();
+		task.GetAwaiter().GetResult();
 	}
 
 	/// <summary>
