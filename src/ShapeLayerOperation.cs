@@ -43,6 +43,10 @@ internal class ShapeLayerOperation : UpgradeStep
 
 	internal void AppendReport()
 	{
+		if (Project() == null)
+		{
+			return;
+		}
 		string elementHeader = GetObjectLabel() + AppConstants.ColonSeparator() + string.Format(Project().Header(), label, Project().Title());
 		Project().WriteTable(elementHeader, items);
 	}
