@@ -65,7 +65,7 @@ internal class ShapeLinks
     /// second case, so both checks must keep using this method.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    private bool UsesAnchorOnly() => this.targets.Count < 10;
+    private bool UsesAnchorOnly() => this.targets?.Count < 10;
 
     private System.Drawing.Point ToScreen(TatukGIS.NDK.WinForms.TGIS_ViewerWnd viewer, TatukGIS.NDK.TGIS_Point point)
     {
