@@ -257,6 +257,10 @@ internal class ShapeListController
 		}
 		string text = listView.SelectedItems[0].SubItems[0].Text;
 		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(listView.SelectedItems[0].SubItems[1].Text);
+		if (tGIS_LayerVector == null)
+		{
+			return;
+		}
 		int num = formMain.GetLayerNameIndex(tGIS_LayerVector.Name);
 		int key = formMain.AdjustTypeIndex(num);
 		// Extended layer types are opened as links and enabled types as nodes; other types leave
