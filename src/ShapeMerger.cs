@@ -186,15 +186,17 @@ internal class ShapeMerger
                 closest = i;
             }
         }
+        bool removed = false;
         for (int i = 0; i < distances.Count; i++)
         {
-            if (i != closest)
+            if (i != closest && candidates[i].Edges.Count > 0 && candidates[i].Edges[0] != candidates[closest].Edges[0])
             {
                 // No queue is passed here; the recursive prune finds new leaves instead.
                 this.RemoveEdge(candidates[i], candidates[i].Edges[0], null);
+                removed = true;
             }
         }
-        return true;
+        return removed;
     }
 
     private void RemoveEdge(GraphNode node, GraphEdge edge, Queue<GraphNode> queue)
