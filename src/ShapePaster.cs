@@ -177,25 +177,23 @@ internal class ShapePaster
         }
         string string0 = ShapeExtensions.GetName(sourceShape);
         string text = this.GetValidName(string0);
+        // The duplicate check runs once for each shape, not once for each point.
+        PCSWMM.Utility.DlgResult dlgResult0 = this.ResolveDuplicateName(string0);
+        if (dlgResult0 == PCSWMM.Utility.DlgResult.Cancel)
+        {
+            return false;
+        }
         for (int i = 0; i < list2.Count; i++)
         {
-            // The duplicate check runs once for each point, not once for each shape. With many
-            // points from a shape that has a duplicate name, the user can be asked several times
-            // unless they answer Yes to all or No to all.
-            PCSWMM.Utility.DlgResult dlgResult0 = this.ResolveDuplicateName(string0);
-            if (dlgResult0 == PCSWMM.Utility.DlgResult.Cancel)
-            {
-                return false;
-            }
             TGIS_Point point = list2[i];
             if (this.needsReprojection)
             {
                 point = this.targetLayer.CS.FromCS(this.sourceLayer.CS, point);
             }
             TGIS_Shape tgis_Shape;
-            // Yes keeps the source name, corrected if it has separators. No or No to all gives the
-            // point a freshly generated name.
-            if (!this.noToAll && dlgResult0 != PCSWMM.Utility.DlgResult.No)
+            // Yes keeps the source name for the first point, corrected if it has separators. Later
+            // points, No or No to all give the point a freshly generated name.
+            if (i == 0 && !this.noToAll && dlgResult0 != PCSWMM.Utility.DlgResult.No)
             {
                 tgis_Shape = this.CreatePointCopy(sourceShape, point);
                 if (text != string0)
