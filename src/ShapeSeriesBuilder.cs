@@ -456,8 +456,15 @@ internal class ShapeSeriesBuilder
 			{
 				seriesIndex.TryGetValue(names[j], out index);
 				timeSeriesType = function.Locations[index];
-				factorIndex.TryGetValue(names[j], out index);
+				if (!factorIndex.TryGetValue(names[j], out index))
+				{
+					return null;
+				}
 				TimeSeriesType factorSeries = factorFunction.Locations[index];
+				if (!factorSeries.IsLoaded)
+				{
+					factorSeries.EnsureLoaded();
+				}
 				bool positive = directions[j];
 				if (positive)
 				{
