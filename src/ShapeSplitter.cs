@@ -95,10 +95,11 @@ internal class ShapeSplitter
 			return;
 		}
 		// The split shape was already taken out of remaining, so only the parts kept below go back
-		// in.
+		// in, or the whole shape when the split yields no parts.
 		IList list = AppHelpers.SharedTopology().SplitByArc(tgis_Shape, arc, true);
 		if (list == null || list.Count == 0)
 		{
+			this.remaining.Add(tgis_Shape);
 			return;
 		}
 		List<TGIS_Shape> list2 = new List<TGIS_Shape>();
