@@ -10,7 +10,7 @@ public class ShapeSplitter2
   public double TotalLength;
   public double MinLength;
   public double MaxLength;
-  internal List<TGIS_Point> SplitPoints;
+  internal List<TGIS_Point> SplitPoints = new List<TGIS_Point>();
   internal bool IsReversed;
 
   /// <summary>
