@@ -15,7 +15,11 @@ internal class ShapeValueEditor : UITypeEditor
 
 	public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
 	{
-		value = GetSelectedShapeValue();
+		string selected = GetSelectedShapeValue();
+		if (selected != null)
+		{
+			value = selected;
+		}
 		return value;
 	}
 
