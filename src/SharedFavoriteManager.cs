@@ -15,6 +15,7 @@ internal class SharedFavoriteManager
     private Dictionary<string, TProfileFavorite> profileFavorites;
     private FormMain formMain;
     private DateTime lastWriteTime;
+    private bool loadFailed;
 
     private SharedFavoriteManager()
     {
@@ -49,6 +50,10 @@ internal class SharedFavoriteManager
             // Reload the shared file before flipping the flag, so the save below writes on top of
             // the current disk state and not a stale copy.
             this.LoadShared();
+            if (this.loadFailed)
+            {
+                return false;
+            }
             // The flag is flipped before Add or Remove and is left flipped even when they return
             // false, such as when the overwrite is declined.
             favorite.IsShared = !favorite.IsShared;
@@ -83,6 +88,10 @@ internal class SharedFavoriteManager
             try
             {
                 this.LoadShared();
+                if (this.loadFailed)
+                {
+                    return false;
+                }
                 foreach (BaseFavorite current in favorites)
                 {
                     // Here IsShared already holds the wanted state, set by the caller; the flag is
@@ -389,6 +398,7 @@ internal class SharedFavoriteManager
     {
         try
         {
+            this.loadFailed = false;
             this.graphFavorites.Clear();
             this.tableFavorites.Clear();
             this.profileFavorites.Clear();
@@ -424,6 +434,7 @@ internal class SharedFavoriteManager
         }
         catch (Exception ex)
         {
+            this.loadFailed = File.Exists(this.GetSharedFilePath());
             AppHelpers.ShowErrorDialog(ex, null);
         }
     }
