@@ -581,9 +581,14 @@ public class SkinnedUpDown : NumericUpDown, INRendererProvider, INPaletteProvide
 		set
 		{
 			// The current palette is copied into the new renderer before replacing it; a renderer
-			// that is not a SpinButtonRenderer would leave spinRenderer null.
+			// that is not a SpinButtonRenderer is rejected with ArgumentException.
+			SpinButtonRenderer newRenderer = value as SpinButtonRenderer;
+			if (newRenderer == null)
+			{
+				throw new ArgumentException("Renderer must be a SpinButtonRenderer.");
+			}
 			value.Palette.Copy(spinRenderer.Palette);
-			spinRenderer = value as SpinButtonRenderer;
+			spinRenderer = newRenderer;
 			spinRenderer.Parent = this;
 			Refresh();
 		}
