@@ -73,7 +73,7 @@ internal class SoilCurve
 		for (float x = 0f; x < lastX; x += increment)
 		{
 			FindSegment(x, ref segment);
-			float y = ((!(xValues[segment] == x)) ? (yValues[segment - 1] + (x - xValues[segment - 1]) * (yValues[segment] - yValues[segment - 1]) / (xValues[segment] - xValues[segment - 1])) : yValues[segment]);
+			float y = ((segment > 0 && !(xValues[segment] == x)) ? (yValues[segment - 1] + (x - xValues[segment - 1]) * (yValues[segment] - yValues[segment - 1]) / (xValues[segment] - xValues[segment - 1])) : yValues[segment]);
 			xs.Add(x);
 			ys.Add(y);
 		}
