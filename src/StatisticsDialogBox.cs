@@ -35,6 +35,8 @@ internal class ExceedanceSeries
 
 	private readonly TimeSeriesType sourceSeries;
 
+	private TimeSeriesType durationSeries;
+
 	private ProjectScenario group;
 
 	private string displayName;
@@ -378,7 +380,7 @@ internal class ExceedanceSeries
 		Values = new float[count];
 		Thresholds = new float[count];
 		float spanHours = 0f;
-		if (series.Time != null && series.Value != null)
+		if (series.Time != null && series.Value != null && series.Time.Length != 0)
 		{
 			if (series.Time.Length != 0)
 			{
@@ -403,6 +405,7 @@ internal class ExceedanceSeries
 			else
 			{
 				BuildThresholds(minimum, maximum, step, out var used);
+				durationSeries = series;
 				AccumulateDurations(used);
 				// The snapshot must come before DropShortDurations and the percent conversion, so
 				// rawDurations keeps plain hours for the comparison report.
@@ -549,7 +552,8 @@ internal class ExceedanceSeries
 		{
 			hours[i] = 0.0;
 		}
-		float value = SourceSeries.Value[0];
+		TimeSeriesType source = durationSeries;
+		float value = source.Value[0];
 		// level is the index of the first threshold the value does not reach. It stays 0 both when
 		// every threshold is reached and when none is, so later code tells these apart by testing
 		// against the last threshold.
@@ -570,12 +574,12 @@ internal class ExceedanceSeries
 		{
 			above[k] = false;
 		}
-		for (int k = 1; k < SourceSeries.Time.Length; k++)
+		for (int k = 1; k < source.Time.Length; k++)
 		{
-			DateTime previousTime = SourceSeries.Time[k - 1];
-			TimeSpan span = SourceSeries.Time[k] - previousTime;
+			DateTime previousTime = source.Time[k - 1];
+			TimeSpan span = source.Time[k] - previousTime;
 			double stepHours = span.TotalHours;
-			value = SourceSeries.Value[k];
+			value = source.Value[k];
 			int currentLevel = 0;
 			for (int i = 0; i < count; i++)
 			{
@@ -597,12 +601,12 @@ internal class ExceedanceSeries
 							continue;
 						}
 						above[i] = true;
-						if (value > SourceSeries.Value[k - 1])
+						if (value > source.Value[k - 1])
 						{
 							// On an upward crossing, only the part of the step after the crossing
 							// is added, found by linear interpolation. For example, going from 1
 							// to 3 over 1 h past a threshold of 2 adds 0.5 h.
-							double rising = stepHours * ((value - Thresholds[i]) / (value - SourceSeries.Value[k - 1]));
+							double rising = stepHours * ((value - Thresholds[i]) / (value - source.Value[k - 1]));
 							if (rising > 0.0)
 							{
 								hours[i] += rising;
@@ -617,12 +621,12 @@ internal class ExceedanceSeries
 						if (above[i])
 						{
 							above[i] = false;
-							if (value < SourceSeries.Value[k - 1])
+							if (value < source.Value[k - 1])
 							{
 								// On a downward crossing, the part of the step before the crossing
 								// is added. For example, going from 3 to 1 over 1 h past a
 								// threshold of 2 adds 0.5 h.
-								double falling = stepHours * ((SourceSeries.Value[k - 1] - Thresholds[i]) / (SourceSeries.Value[k - 1] - value));
+								double falling = stepHours * ((source.Value[k - 1] - Thresholds[i]) / (source.Value[k - 1] - value));
 								if (falling > 0.0)
 								{
 									hours[i] += falling;
@@ -641,9 +645,9 @@ internal class ExceedanceSeries
 					continue;
 				}
 				above[i] = true;
-				if (value > SourceSeries.Value[k - 1])
+				if (value > source.Value[k - 1])
 				{
-					double rising = stepHours * ((value - Thresholds[i]) / (value - SourceSeries.Value[k - 1]));
+					double rising = stepHours * ((value - Thresholds[i]) / (value - source.Value[k - 1]));
 					if (rising > 0.0)
 					{
 						hours[i] += rising;
@@ -655,9 +659,9 @@ internal class ExceedanceSeries
 				if (above[i])
 				{
 					above[i] = false;
-					if (value < SourceSeries.Value[k - 1])
+					if (value < source.Value[k - 1])
 					{
-						double falling = stepHours * ((SourceSeries.Value[k - 1] - Thresholds[i]) / (SourceSeries.Value[k - 1] - value));
+						double falling = stepHours * ((source.Value[k - 1] - Thresholds[i]) / (source.Value[k - 1] - value));
 						if (falling > 0.0)
 						{
 							hours[i] += falling;
@@ -908,6 +912,10 @@ public class BinaryFileStore
 			binaryWriter.Close();
 			binaryWriter = null;
 			file.LastCheckDate = DateTime.Now;
+			if (errors.Length > 0)
+			{
+				FormMessage.ShowTextWithCaptionAndIcon(errors.ToString(), Path.GetFileName(path), MessageBoxIcon.Warning);
+			}
 			return true;
 		}
 		catch (Exception ex)
