@@ -75,6 +75,7 @@ public class StatusButton : UserControl
 		set
 		{
 			image = value;
+			disabledImage = null;
 		}
 	}
 
@@ -374,8 +375,7 @@ public class StatusButton : UserControl
 			}
 			else
 			{
-				// The grey copy is made once and cached; if Image is replaced later, the cached
-				// copy still shows the old image while disabled.
+				// The grey copy is made once and cached until Image is replaced.
 				if (disabledImage == null)
 				{
 					disabledImage = AppHelpers.ToGrayscaleBitmap(image);
