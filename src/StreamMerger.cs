@@ -235,8 +235,8 @@ internal class StreamNode
     }
 
     /// <summary>
-    /// Links two lines if they cross, or if either end of the other line lies within tolerance of
-    /// this line. The ContainsKey check stops a second Add from throwing on a duplicate key.
+    /// Links two lines if they cross, or if an end of either line lies within tolerance of the
+    /// other line. The ContainsKey check stops a second Add from throwing on a duplicate key.
     /// </summary>
     internal void LinkTo(StreamNode other, double tolerance)
     {
@@ -248,8 +248,7 @@ internal class StreamNode
                 other.Neighbors.Add(this.Id, this);
                 return;
             }
-            // Only the other line's ends are tested here. Symmetry comes from LinkNodes visiting
-            // each pair once.
+            // The ends of both lines are tested here, since LinkNodes visits each pair only once.
             if (this.Shape.Distance(other.FirstPoint, 1) < tolerance)
             {
                 this.Neighbors.Add(other.Id, other);
@@ -257,6 +256,12 @@ internal class StreamNode
                 return;
             }
             if (this.Shape.Distance(other.LastPoint, 1) < tolerance)
+            {
+                this.Neighbors.Add(other.Id, other);
+                other.Neighbors.Add(this.Id, this);
+                return;
+            }
+            if (other.Shape.Distance(this.FirstPoint, 1) < tolerance || other.Shape.Distance(this.LastPoint, 1) < tolerance)
             {
                 this.Neighbors.Add(other.Id, other);
                 other.Neighbors.Add(this.Id, this);
