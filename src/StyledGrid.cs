@@ -117,7 +117,7 @@ public class StyledGrid : ScrollableDataGridView
 	{
 		// For columns not visible in filter, the base mouse-down handling is skipped and only
 		// cellMouseDown subscribers run.
-		if (!((SerializableTextColumn)base.Columns[e.ColumnIndex]).IsVisibleInFilter)
+		if (e.ColumnIndex >= 0 && !((SerializableTextColumn)base.Columns[e.ColumnIndex]).IsVisibleInFilter)
 		{
 			if (this.cellMouseDown != null)
 			{
