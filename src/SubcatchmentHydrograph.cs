@@ -55,9 +55,9 @@ internal class SubcatchmentHydrograph : RoutedHydrograph
             this.exporter.LogError(this.BuildLogPrefix() + string.Format(Localizer2.GetLocalizedString("8456"), field.Label, this.lagTime));
         }
         field = RunoffOptions.FieldDefinitions()[11];
-        // Unlike the lag field, this conversion has no zero fallback, so an empty or non-numeric
-        // field throws instead of being logged.
-        this.runoffRatio = System.Convert.ToDouble(base.GetShape().GetField(field.GetFieldName()));
+        // Like the lag field, an empty or non-numeric field reads as zero and is logged by the
+        // range check.
+        this.runoffRatio = AppHelpers.ToDoubleOrZero(base.GetShape().GetField(field.GetFieldName()));
         if (this.runoffRatio <= 0.0 || this.runoffRatio > 1.0)
         {
             this.exporter.LogError(this.BuildLogPrefix() + string.Format(Localizer2.GetLocalizedString("9608"), field.Label + string.Format(" ({0})", this.runoffRatio)) + AppConstants.ColonSeparator() + Localizer2.GetLocalizedString("9609"));
