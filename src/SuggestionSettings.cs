@@ -44,12 +44,11 @@ public class SuggestionSettings
         UseXSection = AppHelpers.ReadRegistryBool(null, SettingsSection, UseXSectionKey, true);
         UseDiameter = AppHelpers.ReadRegistryBool(null, SettingsSection, UseDiameterKey, true);
 
-        // Tolerances are read as integers but saved as doubles, so a fractional tolerance saved
-        // here is not read back as written; only slope is read as a double.
-        DiameterTolerance = AppHelpers.ReadRegistryInt(null, SettingsSection, DiameterToleranceKey, 0);
+        // Tolerances are saved and read as doubles.
+        DiameterTolerance = AppHelpers.ReadRegistryDouble(null, SettingsSection, DiameterToleranceKey, 0);
 
         UseRoughness = AppHelpers.ReadRegistryBool(null, SettingsSection, UseRoughnessKey, true);
-        RoughnessTolerance = AppHelpers.ReadRegistryInt(null, SettingsSection, RoughnessToleranceKey, 10);
+        RoughnessTolerance = AppHelpers.ReadRegistryDouble(null, SettingsSection, RoughnessToleranceKey, 10);
 
         UseSlope = AppHelpers.ReadRegistryBool(null, SettingsSection, UseSlopeKey, true);
         SlopeTolerance = AppHelpers.ReadRegistryDouble(null, SettingsSection, SlopeToleranceKey, 0.005);
