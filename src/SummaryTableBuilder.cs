@@ -1606,9 +1606,9 @@ internal class SummaryTableBuilder
                 if (diameter < minDiameter)
                     minDiameter = diameter;
                 int index = 0;
-                // The match is exact after the float diameter is widened to double. A parsed
-                // diameter that is not the very same binary value counts as "other".
-                while (index < this.pipeDiameters.Length && diameter != (double) this.pipeDiameters[index])
+                // The match is exact after the parsed diameter is narrowed to float. A parsed
+                // diameter that does not round to the very same float value counts as "other".
+                while (index < this.pipeDiameters.Length && (float) diameter != this.pipeDiameters[index])
                     ++index;
                 if (index < this.pipeDiameters.Length)
                     diameterLengths[index] += length;
