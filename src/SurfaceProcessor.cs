@@ -83,6 +83,10 @@ class SurfaceProcessor
                             value = (float)((double)value - Math.Pow(cellSize / (cellSize + distance), taperPower) * burnDepth);
                             result.SetValue(col, row, value);
                         }
+                        else
+                        {
+                            result.ClearCell(col, row);
+                        }
                     }
                 }
 
@@ -108,6 +112,10 @@ class SurfaceProcessor
                                 // whole grid holds elevations, not distances.
                                 result.SetValue(col, row, dem.GetValue(col, row));
                             }
+                        }
+                        else
+                        {
+                            result.ClearCell(col, row);
                         }
                     }
                 }
