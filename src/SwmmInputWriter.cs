@@ -361,7 +361,7 @@ public class SwmmInputWriter : ProjectTextExporter
                             for (int j = 0; j < 3; j++)
                             {
                                 string value;
-                                if (hydrograph.Params[i, j, k] == null)
+                                if ((hydrograph.Params[i, j, k] == null) || (hydrograph.Params[i, j, k].Trim().Length == 0))
                                 {
                                     value = "0";
                                 }
@@ -439,7 +439,7 @@ public class SwmmInputWriter : ProjectTextExporter
                             for (int j = 0; j < 3; j++)
                             {
                                 string value;
-                                if (hydrograph.Params[i, j, k] == null)
+                                if ((hydrograph.Params[i, j, k] == null) || (hydrograph.Params[i, j, k].Trim().Length == 0))
                                 {
                                     value = "0";
                                 }
