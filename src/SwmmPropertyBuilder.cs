@@ -49,13 +49,18 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
         string category = AppConstants.DeepIndentText;
         LayerHelper.ResolveCategory(ref category);
         string typeValue = "";
-        // Here TryAddProperty runs before the heading check, so a heading only changes the
-        // category when it matches a field on the layer.
+        // Headings are checked before TryAddProperty, so every heading changes the category.
         for (int i = 0; i < array.Length; i++)
         {
             FieldDefinition definition = array[i];
             definition.int_2 = i;
             CustomPropertyItem item;
+            if (definition.teditStyle_0 == FieldCatalog.TEditStyle.esHeading)
+            {
+                category = definition.string_0;
+                LayerHelper.ResolveCategory(ref category);
+                continue;
+            }
             if (TryAddProperty(definition, category, out item))
             {
                 switch (definition.teditStyle_0)
