@@ -873,7 +873,7 @@ public class ArmInterfaceExporter
           // Node names are padded to 16 characters and the value is rounded to 6 decimals. Values
           // are indexed by report step, so every location must hold at least ReportStepCount
           // values.
-          output2.AppendLine(string.Format("{0} {1}  {2}", (object) AppHelpers.PadWithSpaces(16, nodeIds[index2]), (object) dateTime.ToString("yyyy MM  dd  HH  mm  ss"), (object) Math.Round((double) location.Value[index1], 6)));
+          output2.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1}  {2}", (object) AppHelpers.PadWithSpaces(16, nodeIds[index2]), (object) dateTime.ToString("yyyy MM  dd  HH  mm  ss"), (object) Math.Round((double) location.Value[index1], 6)));
         }
         // The buffer is flushed after passing about ten million characters, so long runs are not
         // held in memory all at once.

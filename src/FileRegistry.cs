@@ -1018,7 +1018,7 @@ public sealed partial class FileRegistry
 					float flow = reference.Value[i];
 					// The IDs are padded to 16 characters so the node column lines up with the
 					// header row.
-					stringBuilder.AppendLine(string.Format("{0} {1}  {2}", AppHelpers.PadWithSpaces(16, reference.ID), time.ToString("yyyy MM  dd  HH  mm  ss"), Math.Round(flow, 6)));
+					stringBuilder.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1}  {2}", AppHelpers.PadWithSpaces(16, reference.ID), time.ToString("yyyy MM  dd  HH  mm  ss"), Math.Round(flow, 6)));
 				}
 				// Output is flushed about every 20000 characters so the buffer does not grow with
 				// the whole file.

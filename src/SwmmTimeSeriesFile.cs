@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -156,7 +157,7 @@ internal class SwmmTimeSeriesFile
 			// Field i goes to column i-6, so field 7 lands in column 1, the first function.
 			for (int i = 7; i < array.Length; i++)
 			{
-				dataRow[i - 6] = Convert.ToDouble(array[i]);
+				dataRow[i - 6] = Convert.ToDouble(array[i], CultureInfo.InvariantCulture);
 			}
 			table.Rows.Add(dataRow);
 		}
