@@ -587,9 +587,9 @@ public partial class TabStrip : System.Windows.Forms.Control
                 if (x >= num)
                 {
                     // Scrolls right so the selected hidden tab ends the visible run: the count
-                    // already shown plus the hidden tabs walked back over, plus one, is added to
-                    // the first visible index.
-                    this.firstVisibleIndex += (this.visibleTabs.Count + i) + 1;
+                    // already shown plus the hidden index walked back to, plus one, becomes the
+                    // first visible index.
+                    this.firstVisibleIndex = (this.visibleTabs.Count + i) + 1;
                     return;
                 }
             }
@@ -1213,13 +1213,13 @@ public partial class TabStrip : System.Windows.Forms.Control
                 if (!this.pressedTab.IsSingleTab && !this.MultiRow)
                 {
                     int num;
-                    if (mouseEventArgs_0.Y > this.Bounds.Bottom)
+                    if (mouseEventArgs_0.Y > base.ClientRectangle.Bottom)
                     {
-                        num = mouseEventArgs_0.Y - this.Bounds.Bottom;
+                        num = mouseEventArgs_0.Y - base.ClientRectangle.Bottom;
                     }
-                    else if (mouseEventArgs_0.Y < this.Bounds.Y)
+                    else if (mouseEventArgs_0.Y < base.ClientRectangle.Y)
                     {
-                        num = this.Bounds.Y - mouseEventArgs_0.Y;
+                        num = base.ClientRectangle.Y - mouseEventArgs_0.Y;
                     }
                     else
                     {
