@@ -163,9 +163,8 @@ internal abstract class TableExportBase
             {
                 text = grid.Rows[rowIndex].Cells[columnIds[i]].Value.ToString();
             }
-            // An empty first cell leaves text2 empty, so the next cell is joined without a tab and
-            // the columns shift.
-            if (text2 == string.Empty)
+            // The first cell starts the line, and every later cell is joined after a tab.
+            if (i == 0)
             {
                 text2 = text;
             }
@@ -185,7 +184,7 @@ internal abstract class TableExportBase
             DataGridViewColumn column = grid.Columns[columnIds[i]];
             if (column != null)
             {
-                if (text2 == string.Empty)
+                if (i == 0)
                 {
                     text2 = column.HeaderText;
                 }
