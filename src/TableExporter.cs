@@ -93,8 +93,8 @@ internal class TableExporter
 	}
 
 	/// <summary>
-	/// Returns false instead of throwing, so the caller can fall back. Rows already inserted before
-	/// a failure stay in the table.
+	/// Returns false instead of throwing, so the caller can fall back. A table created here is
+	/// dropped again after a failure.
 	/// </summary>
 	private static bool ExportWithParameters(DataTable table, string tableName, OleDbCommand command)
 	{
@@ -116,6 +116,7 @@ internal class TableExporter
 		{
 			num2 = 1;
 		}
+		bool created = false;
 		try
 		{
 			for (int i = 0; i < table.Columns.Count; i++)
@@ -165,6 +166,7 @@ internal class TableExporter
 			string cmdText = stringBuilder.ToString();
 			command.CommandText = cmdText;
 			command.ExecuteNonQuery();
+			created = true;
 			command.CommandText = stringBuilder2.ToString();
 			for (int j = 0; j < table.Rows.Count; j++)
 			{
@@ -195,6 +197,18 @@ internal class TableExporter
 		}
 		catch
 		{
+			command.Parameters.Clear();
+			if (created)
+			{
+				try
+				{
+					command.CommandText = string.Format("Drop table [{0}]", tableName);
+					command.ExecuteNonQuery();
+				}
+				catch
+				{
+				}
+			}
 		}
 		return false;
 	}
