@@ -46,12 +46,13 @@ public sealed partial class TaskDialog : IDisposable
 
   public int DefaultButtonId
   {
-    // Reads and writes go through GetHelpTopic and SetHelpTopic. The Configure methods set
+    // Reads and writes go through dialog.DefaultButtonId. The Configure methods set
     // dialog.DefaultButtonId directly.
-    get => dialog == null ? 0 : dialog.GetHelpTopic();
+    get => dialog == null ? 0 : dialog.DefaultButtonId;
     set
     {
-      dialog?.SetHelpTopic(value);
+      if (dialog != null)
+        dialog.DefaultButtonId = value;
     }
   }
 
@@ -288,10 +289,11 @@ public sealed partial class TaskDialog : IDisposable
       verificationChecked = dialog.Verification != null && dialog.Verification.CheckState == CheckState.Checked;
       ((NDisposableObject)dialog).Dispose();
       dialog = null;
-      isOpen = result == 2;
+      isOpen = false;
     }
     catch (Exception ex)
     {
+      isOpen = false;
       AppHelpers.ShowErrorDialog(ex, null);
     }
     return result;
