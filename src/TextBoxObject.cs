@@ -660,6 +660,7 @@ public class TextBoxObject : TPrintObject
 				text = Text2;
 				graphics.SetClip(highlight);
 				graphics.DrawString(text, font, textBrush, loc, format);
+				graphics.ResetClip();
 			}
 		}
 		catch (Exception ex)
@@ -1644,7 +1645,7 @@ public class TextBoxObject : TPrintObject
 		{
 			position--;
 		}
-		if (Text2 != null && position >= 0)
+		if (!string.IsNullOrEmpty(Text2) && position >= 0)
 		{
 			if (position >= Text2.Length)
 			{
@@ -1717,7 +1718,7 @@ public class TextBoxObject : TPrintObject
 	private void MoveRight()
 	{
 		int position = selectionStart + 1;
-		if (Text2 != null)
+		if (!string.IsNullOrEmpty(Text2))
 		{
 			if (position >= Text2.Length)
 			{
