@@ -177,12 +177,9 @@ internal class TextLine
                 run.Context.GetGisFont().Assign(run.Font);
                 run.Context.GetGisFont().Color = color;
                 run.Context.DrawText(
-                    __Global.RectF(left + indent, top + TopOffset, left + indent + Width, top + TopOffset + LineHeight),
+                    __Global.RectF(left + indent + run.Bounds.X, top + TopOffset, left + indent + Width, top + TopOffset + LineHeight),
                     run.Text);
             }
-
-            // Indent builds up from each run's X, so later runs are drawn further along.
-            indent += run.Bounds.X;
         }
     }
 
