@@ -174,7 +174,13 @@ public class TextPrintDocument : PrintDocument
             var line_height = lineHeights[currentLine];
             stringFormat.Alignment = StringAlignment.Near;
 
-            // The rectangle shrinks as lines are drawn, so a line taller than the remaining space
+            // A line taller than the remaining space moves whole to the next page, as MeasureLines assumes.
+            if (line_height > rectangle.Height && rectangle.Y > printPageEventArgs.MarginBounds.Top)
+            {
+                break;
+            }
+
+            // The rectangle shrinks as lines are drawn, so only a line taller than a whole page
             // is clipped rather than spilling past the bottom margin.
             printPageEventArgs.Graphics.DrawString(line, font, Brushes.Black, rectangle, stringFormat);
 
