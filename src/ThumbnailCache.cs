@@ -187,8 +187,12 @@ internal class ThumbnailCache
                 if (null == @class)
                 {
                     @class = this.AddEntry(filePath);
-                    this.SetDirty(true);
                 }
+                else
+                {
+                    @class.SetLastWriteTime(File.GetLastWriteTime(filePath).ToOADate());
+                }
+                this.SetDirty(true);
                 filePath = @class.GetThumbFilePath();
                 image.Save(filePath, ImageFormat.Png);
             }
