@@ -166,10 +166,11 @@ internal class TimeSeriesPicker : CommandOptionButton
 
 	private void CacheTimes(TimeSeriesType timeSeries)
 	{
-		// Times are converted to OLE dates once and cached. They are rebuilt only when the length
-		// changes, so a new series of the same length reuses the old times.
-		if (this.times == null || this.times.Length != timeSeries.Time.Length)
+		// Times are converted to OLE dates once and cached. They are rebuilt whenever the source
+		// time array differs from the one they were built from.
+		if (this.times == null || !object.ReferenceEquals(this.timesSource, timeSeries.Time))
 		{
+			this.timesSource = timeSeries.Time;
 			this.times = new double[timeSeries.Time.Length];
 			for (int i = 0; i < this.times.Length; i++)
 			{
@@ -284,6 +285,8 @@ internal class TimeSeriesPicker : CommandOptionButton
 	private Pesgo chart;
 
 	private double[] times;
+
+	private object timesSource;
 
 	private TimeSeriesType series;
 
