@@ -184,6 +184,11 @@ public class DisaggregationEngine
 			// The gap was too long, so the event ends at the start of the dry spell. ValueCount is
 			// the number of steps from the first wet value up to that spell, including any zeros
 			// in between.
+			if (newDryPeriod)
+			{
+				dryStart = lastTime.AddMinutes(offsetMinutes);
+				dryIndex = i;
+			}
 			stormEvent = new StormEvent();
 			stormEvent.Duration = dryStart - eventStart;
 			stormEvent.StartTime = eventStart;
@@ -193,7 +198,7 @@ public class DisaggregationEngine
 			stormEvent.PeakValue = peak;
 			stormEvent.NonZeroCount = nonZeroCount;
 			stormEvent.RawPointCount = rawCount;
-			stormEvent.PeakIntensity = ComputePeakIntensity(stormEvent, series);
+			stormEvent.PeakIntensity = ComputePeakIntensity(stormEvent, series) * 15f / offsetMinutes;
 			stormEvent.Summary = summary;
 			stormEvent.Label = eventNumber.ToString() ?? "";
 			eventNumber++;
@@ -231,7 +236,7 @@ public class DisaggregationEngine
 		// The last open event has no closing dry spell inside the loop, so it is built here. It is
 		// kept only if ValueCount is positive.
 		stormEvent = new StormEvent();
-		stormEvent.Duration = ((value == 0f) ? (dryStart - eventStart) : (currentTime - dryStart));
+		stormEvent.Duration = ((value == 0f) ? (dryStart - eventStart) : (currentTime.AddMinutes(offsetMinutes) - eventStart));
 		stormEvent.StartTime = eventStart;
 		stormEvent.Index = startIndex;
 		stormEvent.TotalDepth = depth;
@@ -239,7 +244,8 @@ public class DisaggregationEngine
 		stormEvent.NonZeroCount = nonZeroCount;
 		stormEvent.RawPointCount = rawCount;
 		stormEvent.Summary = summary;
-		stormEvent.ValueCount = dryIndex - startIndex;
+		stormEvent.ValueCount = ((value == 0f) ? dryIndex : series.NumPoints) - startIndex;
+		stormEvent.PeakIntensity = ComputePeakIntensity(stormEvent, series) * 15f / offsetMinutes;
 		stormEvent.Label = eventNumber.ToString() ?? "";
 		stormEvent.ShiftSteps = 0;
 		stormEvent.ApplyCount = 0;
@@ -501,9 +507,9 @@ public class DisaggregationEngine
 			// hourly steps.
 			if (stormEvent.Duration.Minutes != 0)
 			{
-				stormEvent.Duration = new TimeSpan(stormEvent.Duration.Hours + 1, 0, 0);
+				stormEvent.Duration = new TimeSpan((int)stormEvent.Duration.TotalHours + 1, 0, 0);
 			}
-			stormEvent.ValueCount = stormEvent.Duration.Hours;
+			stormEvent.ValueCount = (int)stormEvent.Duration.TotalHours;
 			float depth = 0f;
 			for (int i = stormEvent.Index; i <= stormEvent.Index + stormEvent.ValueCount; i++)
 			{
