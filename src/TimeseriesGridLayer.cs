@@ -202,7 +202,7 @@ internal class TimeseriesGridLayer : ImportFormatBase
                 this.gridValues[l][k] = timeSeriesType2.Value[l];
                 // The first shape seeds each step's maximum, so all-negative values still give a
                 // true maximum.
-                if (l == 0 || timeSeriesType2.Value[l] > this.maxValues[l])
+                if (k == 0 || timeSeriesType2.Value[l] > this.maxValues[l])
                 {
                     this.maxValues[l] = timeSeriesType2.Value[l];
                 }
