@@ -19,6 +19,8 @@ internal class TimeseriesSqlLoader
 
 	internal string lastError;
 
+	private string tableSchema = "dbo";
+
 	private FormMain formMain;
 
 	public TimeseriesSqlLoader(FormMain formMain, bool showMessages)
@@ -67,7 +69,7 @@ internal class TimeseriesSqlLoader
 				sqlCommand.Connection = connection;
 				sqlCommand.CommandTimeout = 120;
 				// DISTINCT gives each location only one TimeSeriesType.
-				string commandText = "Select DISTINCT " + QuoteIdentifier(link.Field_ID) + " from " + QuoteIdentifier(link.TableName);
+				string commandText = "Select DISTINCT " + QuoteIdentifier(link.Field_ID) + " from " + QuoteIdentifier(tableSchema) + "." + QuoteIdentifier(link.TableName);
 				sqlCommand.CommandText = commandText;
 				SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
 				ids = new List<string>();
@@ -307,6 +309,8 @@ internal class TimeseriesSqlLoader
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(text, link.TableName))
 			{
 				schemaName = (string)current["TABLE_SCHEMA"];
+				tableSchema = schemaName;
+				link.TableSchema = schemaName;
 				tableIndex = 0;
 				break;
 			}

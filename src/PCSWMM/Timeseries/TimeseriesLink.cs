@@ -96,6 +96,10 @@ public class TimeseriesLink
 	[NonSerialized]
 	internal PITS PiServer;
 
+	/// <summary>The schema the schema check found the table in; null until then.</summary>
+	[NonSerialized]
+	internal string TableSchema;
+
 	internal string Field_ID;
 
 	internal string Field_Time;
@@ -230,6 +234,15 @@ public class TimeseriesLink
 	{
 		// Doubling ] escapes it inside a bracketed identifier, and null becomes [].
 		return "[" + (name ?? string.Empty).Replace("]", "]]") + "]";
+	}
+
+	/// <summary>
+	/// The link's own table is named with the schema the schema check found it in, so a table
+	/// outside the default schema is found.
+	/// </summary>
+	private string QuoteTable(string table)
+	{
+		return ((table == TableName && !string.IsNullOrEmpty(TableSchema)) ? (QuoteName(TableSchema) + ".") : string.Empty) + QuoteName(table);
 	}
 
 	internal string QuoteIfStringId(string id)
@@ -516,7 +529,7 @@ public class TimeseriesLink
 					return;
 			}
 			string targetTable = (Type == TSLType.GALVEVIA_SQL) ? "DataValues" : TableName;
-			SqlCommand cmd = new SqlCommand("Select TOP 1 * From " + QuoteName(targetTable), conn);
+			SqlCommand cmd = new SqlCommand("Select TOP 1 * From " + QuoteTable(targetTable), conn);
 			DataTable tbl = new DataTable();
 			SqlDataAdapter adapter = new SqlDataAdapter(cmd);
 			adapter.Fill(tbl);
@@ -568,7 +581,7 @@ public class TimeseriesLink
 				tbl.Rows.Add(dataRow);
 			}
 			SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(conn);
-			sqlBulkCopy.DestinationTableName = QuoteName(targetTable);
+			sqlBulkCopy.DestinationTableName = QuoteTable(targetTable);
 			sqlBulkCopy.WriteToServer(tbl);
 			tbl.Dispose();
 			tbl = null;
@@ -637,7 +650,7 @@ public class TimeseriesLink
 						valueField = Field_Value;
 						break;
 				}
-				SqlCommand selectCmd = new SqlCommand($"Select TOP 1 * From {QuoteName(targetTable)}", sqlConnection);
+				SqlCommand selectCmd = new SqlCommand($"Select TOP 1 * From {QuoteTable(targetTable)}", sqlConnection);
 				DataTable dataTable = new DataTable();
 				SqlDataAdapter adapter = new SqlDataAdapter(selectCmd);
 				adapter.Fill(dataTable);
@@ -686,7 +699,7 @@ public class TimeseriesLink
 				else
 				{
 					SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(sqlConnection);
-					sqlBulkCopy.DestinationTableName = QuoteName(targetTable);
+					sqlBulkCopy.DestinationTableName = QuoteTable(targetTable);
 					sqlBulkCopy.WriteToServer(dataTable);
 				}
 				return;
@@ -750,7 +763,7 @@ public class TimeseriesLink
 		string cmdText = "[PCSWMM_temp_table_for_merging_data_" + Thread.CurrentThread.ManagedThreadId + "_" + $"{DateTime.Now.Ticks}]";
 		// WHERE 1=2 copies only the column layout of the target table into the staging table, with
 		// no rows. This lets the bulk copy match the target's columns.
-		SqlCommand sqlCommand = new SqlCommand($"SELECT * INTO {cmdText} FROM {QuoteName(tableName)} WHERE 1=2", connection);
+		SqlCommand sqlCommand = new SqlCommand($"SELECT * INTO {cmdText} FROM {QuoteTable(tableName)} WHERE 1=2", connection);
 		// The lock on this instance serializes merges made through one link. It does not
 		// coordinate with other processes.
 		Monitor.Enter(this);
@@ -766,7 +779,7 @@ public class TimeseriesLink
 				// Rows match on id plus time. Matched rows take the new value and unmatched rows
 				// are inserted. For the station layout, only ORIG_VALUE and ED_VALUE are
 				// overwritten on a match. The timeout is raised to 120 s for large merges.
-				sqlCommand.CommandText = $"Merge into {QuoteName(tableName)} as Target using {cmdText} as Source " + $"ON {text7} " + "WHEN MATCHED THEN " + $"UPDATE SET {text2} " + "WHEN NOT MATCHED THEN " + $"INSERT {text};";
+				sqlCommand.CommandText = $"Merge into {QuoteTable(tableName)} as Target using {cmdText} as Source " + $"ON {text7} " + "WHEN MATCHED THEN " + $"UPDATE SET {text2} " + "WHEN NOT MATCHED THEN " + $"INSERT {text};";
 				sqlCommand.ExecuteNonQuery();
 				return;
 			}
@@ -908,11 +921,11 @@ public class TimeseriesLink
 						DateTime end = series.Time[series.Time.Length - 1];
 						if (Type == TSLType.IXRARIX_SQL)
 						{
-							cmdText = $"DELETE FROM {QuoteName(tableName)} WHERE [{"STATION_ID"}] = @id AND [{"SENSORNAME"}] = @sensor AND [{"TIME_TAG"}] >= @start AND [{"TIME_TAG"}] <= @end";
+							cmdText = $"DELETE FROM {QuoteTable(tableName)} WHERE [{"STATION_ID"}] = @id AND [{"SENSORNAME"}] = @sensor AND [{"TIME_TAG"}] >= @start AND [{"TIME_TAG"}] <= @end";
 						}
 						else
 						{
-							cmdText = $"DELETE FROM {QuoteName(tableName)} WHERE {QuoteName(SQLIDField)} = @id AND {QuoteName(SQLTimeField)} >= @start AND {QuoteName(SQLTimeField)} <= @end";
+							cmdText = $"DELETE FROM {QuoteTable(tableName)} WHERE {QuoteName(SQLIDField)} = @id AND {QuoteName(SQLTimeField)} >= @start AND {QuoteName(SQLTimeField)} <= @end";
 						}
 						sqlCommand.CommandText = cmdText;
 						sqlCommand.Parameters.AddWithValue("@id", Type == TSLType.GALVEVIA_SQL ? obj : (series.ID ?? string.Empty));
@@ -926,11 +939,11 @@ public class TimeseriesLink
 					{
 						if (Type == TSLType.IXRARIX_SQL)
 						{
-							cmdText = $"DELETE FROM {QuoteName(tableName)} WHERE [{"STATION_ID"}] = @id AND [{"SENSORNAME"}] = @sensor";
+							cmdText = $"DELETE FROM {QuoteTable(tableName)} WHERE [{"STATION_ID"}] = @id AND [{"SENSORNAME"}] = @sensor";
 						}
 						else
 						{
-							cmdText = $"DELETE FROM {QuoteName(tableName)} WHERE {QuoteName(SQLIDField)} = @id";
+							cmdText = $"DELETE FROM {QuoteTable(tableName)} WHERE {QuoteName(SQLIDField)} = @id";
 						}
 						sqlCommand.CommandText = cmdText;
 						sqlCommand.Parameters.AddWithValue("@id", Type == TSLType.GALVEVIA_SQL ? obj : (series.ID ?? string.Empty));
@@ -943,7 +956,7 @@ public class TimeseriesLink
 			}
 			// Reading one row only gives the adapter the table's column layout. The rows are
 			// cleared before the series rows are added.
-			sqlCommand.CommandText = $"Select TOP 1 * From {QuoteName(tableName)}";
+			sqlCommand.CommandText = $"Select TOP 1 * From {QuoteTable(tableName)}";
 			DataTable dataTable = new DataTable();
 			SqlDataAdapter adapter = new SqlDataAdapter(sqlCommand);
 			adapter.Fill(dataTable);
@@ -969,7 +982,7 @@ public class TimeseriesLink
 				dataTable.Rows.Add(dataRow);
 			}
 			SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(connection);
-			sqlBulkCopy.DestinationTableName = QuoteName(tableName);
+			sqlBulkCopy.DestinationTableName = QuoteTable(tableName);
 			sqlBulkCopy.WriteToServer(dataTable);
 		}
 		catch (Exception ex)
@@ -1127,7 +1140,7 @@ public class TimeseriesLink
 						{
 							text2 = " SENSORNAME = @sensor";
 						}
-						text = "Select TIME_TAG, ED_VALUE from " + QuoteName(series.Fn.TSFile.TSL.TableName) + " where STATION_ID = @id AND " + text2 + " ORDER BY TIME_TAG";
+						text = "Select TIME_TAG, ED_VALUE from " + series.Fn.TSFile.TSL.QuoteTable(series.Fn.TSFile.TSL.TableName) + " where STATION_ID = @id AND " + text2 + " ORDER BY TIME_TAG";
 						break;
 					}
 				case TSLType.GALVEVIA_SQL:
@@ -1136,7 +1149,7 @@ public class TimeseriesLink
 					text = "Select Date_Time, Value from DataValues where Series_ID = " + series.SQLID.ToString() + " ORDER BY Date_Time";
 					break;
 				case TSLType.SQL:
-					text = "Select " + QuoteName(tsfile.TSL.Field_Time) + ", " + QuoteName(tsfile.TSL.Field_Value) + " from " + QuoteName(tsfile.TSL.TableName) + " where " + QuoteName(tsfile.TSL.Field_ID) + " = @id ORDER BY " + QuoteName(tsfile.TSL.Field_Time);
+					text = "Select " + QuoteName(tsfile.TSL.Field_Time) + ", " + QuoteName(tsfile.TSL.Field_Value) + " from " + tsfile.TSL.QuoteTable(tsfile.TSL.TableName) + " where " + QuoteName(tsfile.TSL.Field_ID) + " = @id ORDER BY " + QuoteName(tsfile.TSL.Field_Time);
 					break;
 			}
 			if (connection == null)
@@ -1266,14 +1279,14 @@ public class TimeseriesLink
 							{
 								text3 = " SENSORNAME = @sensor";
 							}
-							text2 = "Select TIME_TAG, ED_VALUE from " + QuoteName(series.Fn.TSFile.TSL.TableName) + " where STATION_ID = @id AND [TIME_TAG] > @since AND " + text3 + " ORDER BY TIME_TAG";
+							text2 = "Select TIME_TAG, ED_VALUE from " + series.Fn.TSFile.TSL.QuoteTable(series.Fn.TSFile.TSL.TableName) + " where STATION_ID = @id AND [TIME_TAG] > @since AND " + text3 + " ORDER BY TIME_TAG";
 							break;
 						}
 					case TSLType.GALVEVIA_SQL:
 						text2 = "Select Date_Time, Value from DataValues where Series_ID = " + series.SQLID.ToString() + " AND Date_Time > @since ORDER BY Date_Time";
 						break;
 					case TSLType.SQL:
-						text2 = "Select " + QuoteName(tsfile.TSL.Field_Time) + ", " + QuoteName(tsfile.TSL.Field_Value) + " from " + QuoteName(tsfile.TSL.TableName) + " where " + QuoteName(tsfile.TSL.Field_ID) + " = @id AND " + QuoteName(tsfile.TSL.Field_Time) + " > @since ORDER BY " + QuoteName(tsfile.TSL.Field_Time);
+						text2 = "Select " + QuoteName(tsfile.TSL.Field_Time) + ", " + QuoteName(tsfile.TSL.Field_Value) + " from " + tsfile.TSL.QuoteTable(tsfile.TSL.TableName) + " where " + QuoteName(tsfile.TSL.Field_ID) + " = @id AND " + QuoteName(tsfile.TSL.Field_Time) + " > @since ORDER BY " + QuoteName(tsfile.TSL.Field_Time);
 						break;
 				}
 				SqlCommand selectCommand = new SqlCommand(text2, connection);
@@ -1783,7 +1796,7 @@ public class TimeseriesLink
 			string cmdText;
 			if (Type == TSLType.SQL)
 			{
-				cmdText = $"DELETE FROM {QuoteName(TableName)} WHERE {QuoteName(Field_Time)}" + " > '{0}'";
+				cmdText = $"DELETE FROM {QuoteTable(TableName)} WHERE {QuoteName(Field_Time)}" + " > '{0}'";
 			}
 			else
 			{
@@ -1791,7 +1804,7 @@ public class TimeseriesLink
 				{
 					return;
 				}
-				cmdText = $"DELETE FROM {QuoteName(TableName)} WHERE {QuoteName(Field_Time)}" + " > '{0}'";
+				cmdText = $"DELETE FROM {QuoteTable(TableName)} WHERE {QuoteName(Field_Time)}" + " > '{0}'";
 			}
 			connection = OpenConnection();
 			if (connection == null || !LoadForecastDate(connection, out var forecastDate))
@@ -1836,7 +1849,7 @@ public class TimeseriesLink
 		try
 		{
 			DateTime dateTime;
-			using (SqlDataReader sqlDataReader = new SqlCommand($"Select Max({QuoteName(Field_Time)}) FROM {QuoteName(TableName)}", connection).ExecuteReader())
+			using (SqlDataReader sqlDataReader = new SqlCommand($"Select Max({QuoteName(Field_Time)}) FROM {QuoteTable(TableName)}", connection).ExecuteReader())
 			{
 				while (sqlDataReader.Read())
 				{
