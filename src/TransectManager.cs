@@ -436,6 +436,10 @@ class TransectManager
                 section.SectionId = newName;
                 this.transects.Add(newName, section);
             }
+            else
+            {
+                this.transects.Add(oldName, section);
+            }
 
         }
     }
