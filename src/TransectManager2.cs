@@ -3865,8 +3865,8 @@ public partial class TransectManager2
                         if (allNodes.ContainsKey(shape.Uid))
                         {
                             allNodes.TryGetValue(shape.Uid, out node);
-                            node.StartPoint = lineStart;
-                            node.SetEndPoint(lineEnd);
+                            node.StartPoint = shape.GetPoint(0, 0);
+                            node.SetEndPoint(shape.GetPoint(0, 1));
                         }
                     }
                 }
@@ -4049,10 +4049,10 @@ public partial class TransectManager2
                     start = this.PointAtDistance(end, start, length);
                     MeshBuilder.ExtendLineShape(alternative, start, end, 1.0);
                     MeshBuilder.TrimShapeToPolygon(alternative, buffer, node, conduit, ref trimUid);
-                    shifted = shape.GetPoint(0, 1);
+                    shifted = alternative.GetPoint(0, 1);
                     if (TGIS_Utils.GisIsPointInsidePolygon(shifted, buffer))
                     {
-                        AppHelpers.SetShapeLine(shape, shape.GetPoint(0, 0), end);
+                        AppHelpers.SetShapeLine(alternative, alternative.GetPoint(0, 0), end);
                     }
                     double backwardLength = alternative.Length() + TGIS_Utils.GisPoint2Point(start, current.StartPoint);
                     bool forwardValid = this.IsValidPlacement(shape, previous, conduit, buffer);
