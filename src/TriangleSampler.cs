@@ -703,6 +703,7 @@ internal class ShapeRing
 		TGIS_ShapePolygon shape = new TGIS_ShapePolygon();
 		AppHelpers.SetShapePoints(shape, points.ToArray());
 		holes.Add(shape);
+		partPoints[partCount] = points;
 		partCount++;
 	}
 
@@ -762,7 +763,7 @@ internal class ShapeRing
 					}
 				}
 			}
-			if (bufferedOuter != null && !TGIS_Utils.GisIsPointInsideExtent(point, bufferedOuter.Extent))
+			if (bufferedOuter == null || !TGIS_Utils.GisIsPointInsideExtent(point, bufferedOuter.Extent))
 			{
 				return false;
 			}
