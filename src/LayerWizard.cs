@@ -962,7 +962,7 @@ public class LayerWizard : System.Windows.Forms.Form
 			maxValue = ((i != zoneCount - 1) ? (minValue + interval) : (upperLimit + 1E-05));
 			maxValue = System.Math.Round(maxValue, 6);
 			string color = $"{colors[i].R}:{colors[i].G}:{colors[i].B}:{colors[i].A}";
-			zone = $"{minValue},{maxValue},{color}";
+			zone = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", minValue, maxValue, color);
 			pixelSection.Pixel.AltitudeMapZones.Add(zone);
 			minValue = maxValue;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -1071,7 +1072,7 @@ internal static class VectorLayerExtensions
             {
                 continue;
             }
-            double value = AppHelpers.ParseDoubleOrZero(text.Substring(0, commaIndex));
+            double.TryParse(text.Substring(0, commaIndex), NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
             if (value < lowest)
             {
                 lowestIndex = i;
@@ -1110,7 +1111,7 @@ internal static class VectorLayerExtensions
         // The colour is written with the blue byte first, then green, then red, after a '$'. For
         // example, pure red (255, 0, 0) becomes "$0000FF". The entry then reads "min,max,colour".
         string text = $"${color.B:X2}{color.G:X2}{color.R:X2}";
-        text = $"{minValue},{maxValue},{text}";
+        text = $"{minValue.ToString(CultureInfo.InvariantCulture)},{maxValue.ToString(CultureInfo.InvariantCulture)},{text}";
         layer.Params.Pixel.AltitudeMapZones.Add(text);
     }
 

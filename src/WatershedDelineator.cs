@@ -924,7 +924,7 @@ internal class WatershedDelineator
 		// The colour is written as $BBGGRR hex, with blue first, which is the order this zone
 		// string expects.
 		string text = $"${color.B:X2}{color.G:X2}{color.R:X2}";
-		return string.Format("{0},{1},{2}", minimum, maximum, text);
+		return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", minimum, maximum, text);
 	}
 
 	private static ColorRamp2 CreateFlowRamp()
