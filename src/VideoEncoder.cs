@@ -76,7 +76,7 @@ public class VideoEncoder
         // closes the file
         if (this.fileHandle != IntPtr.Zero)
         {
-            NativeMethods.AVIStreamRelease(this.fileHandle);
+            VideoEncoder.AVIFileRelease(this.fileHandle);
         }
         // release the library
         NativeMethods.AVIFileExit();
@@ -315,4 +315,7 @@ public class VideoEncoder
     private const int OpenWrite = 1;
 
     private const int OpenCreate = 4096;
+
+    [DllImport("avifil32.dll")]
+    private static extern int AVIFileRelease(IntPtr pfile);
 }
