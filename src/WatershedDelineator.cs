@@ -1167,7 +1167,7 @@ internal class WatershedDelineator
 		{
 			maxLength = cellSize * 3.0;
 		}
-		List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(conduitLayer, $"TAG='{ToolTag}' AND [{"Length"}]<{maxLength}");
+		List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(conduitLayer, $"TAG='{ToolTag}' AND [{"Length"}]<{maxLength.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
 		if (list.Count == 0)
 		{
 			return;
@@ -5014,7 +5014,7 @@ internal class WatershedDelineator
 						continue;
 					}
 					// The same shape is not added twice, in case both links resolve to one shape.
-					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && shape.Uid != list3[0])
+					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && (list3.Count == 0 || shape.Uid != list3[0]))
 					{
 						list3.Add(shape.Uid);
 					}
@@ -5038,7 +5038,7 @@ internal class WatershedDelineator
 					{
 						continue;
 					}
-					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && shape.Uid != list3[0])
+					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && (list3.Count == 0 || shape.Uid != list3[0]))
 					{
 						list3.Add(shape.Uid);
 					}
