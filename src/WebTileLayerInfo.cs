@@ -267,7 +267,7 @@ public class LayerGalleryPanel2 : PopupListControl
         var rect = Screen.GetWorkingArea(this);
         // The popup may use at most three quarters of the screen space below the control. For
         // example, 800 px free allows 600 px. A shorter list shrinks it to the list height plus 6.
-        int nMaxOut = rect.Height - p.Y;
+        int nMaxOut = rect.Bottom - p.Y;
         nMaxOut = (nMaxOut * 3) / 4;
         int nH = (itmHeight * items.method_2()) + 6;
         if (nH < nMaxOut)
