@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using TatukGIS.NDK;
@@ -82,13 +83,13 @@ internal class WorldFileWriter : TGIS_FilePixel
 	{
 		TStrings lines = new TStringList();
 		StringBuilder stringBuilder = new StringBuilder();
-		// Values use the current culture's number format.
-		stringBuilder.AppendLine(xScale.ToString());
-		stringBuilder.AppendLine(yRotation.ToString());
-		stringBuilder.AppendLine(xRotation.ToString());
-		stringBuilder.AppendLine(yScale.ToString());
-		stringBuilder.AppendLine(originX.ToString());
-		stringBuilder.AppendLine(originY.ToString());
+		// Values use the invariant culture's number format.
+		stringBuilder.AppendLine(xScale.ToString(CultureInfo.InvariantCulture));
+		stringBuilder.AppendLine(yRotation.ToString(CultureInfo.InvariantCulture));
+		stringBuilder.AppendLine(xRotation.ToString(CultureInfo.InvariantCulture));
+		stringBuilder.AppendLine(yScale.ToString(CultureInfo.InvariantCulture));
+		stringBuilder.AppendLine(originX.ToString(CultureInfo.InvariantCulture));
+		stringBuilder.AppendLine(originY.ToString(CultureInfo.InvariantCulture));
 		lines.Text = stringBuilder.ToString();
 		stringBuilder.Length = 0;
 		lines.SaveToFile(GetWorldFilePath(((TGIS_Layer)pixelLayer).Path));
