@@ -370,13 +370,14 @@ public static class ViewerExtensions
 
   private static void DrawBar(ref ChartDrawState state, int barIndex)
   {
-    // A negative value gives a negative height, which draws the bar below the baseline.
+    // A negative value gives a negative height; the rectangle is normalised so the bar is drawn
+    // below the baseline.
     int barHeight = (int) Math.Round(state.values[state.index] / state.total * (double) state.radius);
     int x = state.barOrigin.X + barIndex * (state.barWidth + state.barGap);
     int y = state.barOrigin.Y;
     int right = x + state.barWidth;
     int top = y - barHeight;
-    Rectangle rectangle = new Rectangle(x, top, right - x, y - top);
+    Rectangle rectangle = new Rectangle(x, Math.Min(top, y), right - x, Math.Abs(y - top));
     state.DrawRect(rectangle);
   }
 
