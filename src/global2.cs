@@ -735,11 +735,12 @@ internal class ReadingsXmlFile : FileType
 	internal bool Export(FileType source, string path)
 	{
 		formMain = AppContext.MainForm;
+		DataTable[] tables = null;
 		try
 		{
 			AppHelpers.ShowWaitCursor();
 			LoadSettings();
-			DataTable[] tables = formMain.Graph.method_234(source);
+			tables = formMain.Graph.method_234(source);
 			XmlWriterSettings xmlWriterSettings = new XmlWriterSettings
 			{
 				CloseOutput = true,
@@ -759,13 +760,28 @@ internal class ReadingsXmlFile : FileType
 			writer.Close();
 			writer.Dispose();
 			writer = null;
-			// The tables are handed back only after a successful write. On an exception, the catch
-			// runs and the writer is never closed.
+			// The tables are handed back after a successful write. On an exception, the catch
+			// hands them back and closes the writer.
 			formMain.Graph.method_233(tables);
 			return true;
 		}
 		catch (Exception ex)
 		{
+			if (tables != null)
+			{
+				formMain.Graph.method_233(tables);
+			}
+			if (writer != null)
+			{
+				try
+				{
+					writer.Close();
+				}
+				catch
+				{
+				}
+				writer = null;
+			}
 			AppHelpers.ShowErrorDialog(ex, null);
 			return false;
 		}
