@@ -126,7 +126,7 @@ public class RunTests
         string csv = Path.Combine(folder, "graph.csv");
         var attached = new List<bool>();
         int labelStyles = 0;
-        string styleCounts = null;
+        string styleCounts = null, frames = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(input);
@@ -157,6 +157,14 @@ public class RunTests
             foreach (NGalleryItem item in ((NGalleryPanel)MainWindow.Field(selector, "lstIcons")).Items) item.Selected = item.Index == 8;
             MainWindow.Call(selector, "deleteCommand_Click", null, null);
             styleCounts += main.HydraulicPanel.GetStyles().Length;
+            // The profile animation's frames of a coarser series: global steps every 15 minutes
+            // over series times every 30 keep the series' first frame until its second time.
+            ProfileView view = main.HydraulicPanel;
+            SeriesData2 kept = view.gclass93_0;
+            DateTime t0 = new DateTime(2024, 1, 1);
+            view.gclass93_0 = new SeriesData2 { Timestamps = Enumerable.Range(0, 5).Select(i => t0.AddMinutes(15 * i)).ToArray() };
+            frames = string.Join(" ", (int[])MainWindow.Call(view, "MapFrameIndexes", new[] { t0, t0.AddMinutes(30), t0.AddMinutes(60) }, 5));
+            view.gclass93_0 = kept;
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, dialog => KeepRunWindows(dialog) || ((dialog is EditStyle || dialog is FormMessage && Environment.StackTrace.Contains("deleteCommand_Click")) && CommandTests.AcceptLater(dialog)));
         string[] lines = File.ReadAllLines(csv);
@@ -166,6 +174,7 @@ public class RunTests
         Assert.All(attached, Assert.True);
         Assert.Equal(8, labelStyles); // the built-in ones
         Assert.Equal("9 8", styleCounts); // one added, then deleted
+        Assert.Equal("0 0 1 1 2", frames);
     }
 
     [Fact]
