@@ -30,6 +30,11 @@ public class GisRasterTests
         string dem2 = Path.Combine(folder, "dem2.grd");
         File.Copy(dem, dem2);
         File.Copy(Path.ChangeExtension(dem, ".prj"), Path.ChangeExtension(dem2, ".prj"));
+        // The same grid with a no-data value that has decimals.
+        string dem3 = Path.Combine(folder, "dem3.grd");
+        File.WriteAllText(dem3, File.ReadAllText(dem).Replace("NODATA_value -9999", "NODATA_value -9999.5"));
+        File.Copy(Path.ChangeExtension(dem, ".prj"), Path.ChangeExtension(dem3, ".prj"));
+        float[] isNull = null;
         int subcatchments = -1, towardsWalls = -1;
         string german = Path.Combine(folder, "german.grd"), firstRow = null;
         float[] masked = null, snapped = null;
@@ -64,6 +69,11 @@ public class GisRasterTests
             var calculator = main.OwnedForms.OfType<FormRasterCalculator>().Single();
             masked = Calculate(main, calculator, "Mask(\"dem\" - \"dem2\" + 5)", "Subcatchments", null, Path.Combine(folder, "masked.flt"));
             snapped = Calculate(main, calculator, "\"dem\" - \"dem2\" + 5", null, "dem", Path.Combine(folder, "snapped.flt"));
+            // IsNull of that grid where the culture writes decimal commas.
+            main.AddLayerFromPath(dem3);
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try { isNull = Calculate(main, calculator, "IsNull(\"dem3\") + 1", null, null, Path.Combine(folder, "isnull.flt")); }
+            finally { CultureInfo.CurrentCulture = culture; CultureInfo.DefaultThreadCurrentCulture = null; }
             Discard(main);
         }, null, Safe(form => Once(form is FormDelineation, ref ran, () =>
         {
@@ -78,6 +88,8 @@ public class GisRasterTests
         Assert.True(masked.Count(v => v == 5) > 0 && masked.Count(v => v == 5) + masked.Count(v => v == -9999) == 900 && masked.Contains(-9999),
             "masked: " + string.Join(" ", masked.Distinct()));
         Assert.True(snapped.Length == 900 && snapped.All(v => v == 5), "snapped: " + string.Join(" ", snapped.Distinct()));
+        // No cell of the grid is no data, so IsNull + 1 is 1 in every cell.
+        Assert.True(isNull.Length == 900 && isNull.All(v => v == 1), "isNull: " + string.Join(" ", isNull.Distinct()));
     }
 
     [Fact]
