@@ -202,7 +202,7 @@ public class GisRasterTests
         string inp = MainWindow.WriteInput("report");
         string folder = Path.Combine(Path.GetDirectoryName(inp), "out") + Path.DirectorySeparatorChar;
         Directory.CreateDirectory(folder);
-        string log = null;
+        string log = null, twiceLog = null;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -210,6 +210,12 @@ public class GisRasterTests
             report.MapItems.Add(new ExtentThumbnail(new TGIS_Extent(90, 190, 140, 250), 0, null) { ThumbName = "network" });
             report.Run();
             log = report.Log;
+            // Two saved extents of one name: the report goes on to its web page.
+            var twice = new ReportItem("r2") { ReportFolder = folder, CreateFiles = true, CreateWebPage = true };
+            for (int i = 0; i < 2; i++)
+                twice.MapItems.Add(new ExtentThumbnail(new TGIS_Extent(90, 190, 140, 250), 0, null) { ThumbName = "network" });
+            twice.Run();
+            twiceLog = twice.Log;
             Discard(main);
         });
         string image = Path.Combine(folder, "network.png");
@@ -220,6 +226,7 @@ public class GisRasterTests
         // 1280 wide as the report asks, its height kept in the extent's proportions (50 x 60).
         Assert.True(size == new Size(1280, 1536), size.ToString());
         Assert.True(File.Exists(Path.ChangeExtension(image, ".pgw")));
+        Assert.True(Directory.GetFiles(folder, "*.html").Length == 1, twiceLog);
     }
 
     [Fact]
