@@ -145,6 +145,7 @@ public class ToolTests
             "[SUBAREAS]\r\nS1 0.01 0.1 0.05 0.05 25 OUTLET\r\n\r\n[INFILTRATION]\r\nS1 3.0 0.5 4 7 0\r\n\r\n[POLYGONS]\r\nS1 0 0\r\nS1 100 0\r\nS1 100 150\r\n");
         var dialogs = new System.Collections.Generic.List<string>();
         object length = null;
+        double concentration = 0;
         MainWindow.Run(main =>
         {
             main.OpenProject(inp);
@@ -154,11 +155,19 @@ public class ToolTests
             object shown = main.attrCtrl.propGrid.SelectedObject;
             System.ComponentModel.TypeDescriptor.GetProperties(shown).Find("Width", true).SetValue(shown, "50");
             length = main.gclass27_0.FindShapeInLayer(0, "S1").GetField("Length");
+            // Bransby Williams on this metric project: 14.6 * 0.3 km / (0.015 km² ^ 0.1 * 0.005 ^ 0.2).
+            TatukGIS.NDK.TGIS_Shape s1 = main.gclass27_0.FindShapeInLayer(0, "S1");
+            s1.Layer.AddField("RunoffType", TatukGIS.NDK.TGIS_FieldType.String, 50, 0);
+            s1.Layer.AddField("TCMethod", TatukGIS.NDK.TGIS_FieldType.String, 50, 0);
+            s1.MakeEditable().SetField("RunoffType", RunoffOptions.UnitHydrographMethods[0]);
+            s1.SetField("TCMethod", RunoffTypeValues.MethodNames[4]);
+            concentration = RunoffTypeValues.ComputeConcentrationTime(s1, new SubcatchmentModel(s1, new ArmInterfaceExporter(main.method_11(), main.GetProject(), null)));
             main.CloseProjectInternal(false, false, false, false, true, null);
         }, null, form => { dialogs.Add(form.GetType().Name + ": " + MainWindow.Texts(form)); return false; });
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Empty(dialogs);
         Assert.Equal(300.0, Convert.ToDouble(length));
+        Assert.Equal(14.6 * 0.3 / (Math.Pow(0.015, 0.1) * Math.Pow(0.005, 0.2)), concentration, 6);
     }
 
     /// <summary>Runs with the licence that the start's check leaves in place once it has passed.</summary>
