@@ -42,6 +42,7 @@ public class AbsentTextTests
         List<string> violations = null;
         bool drawn = false, popupOpened = false, setupPressed = false, setupMessage = false;
         int exceedancePoints = -1;
+        float[] plainDurations = null, scaledDurations = null;
         Exception setupError = null;
         TGIS_LayerPixel reopened = null;
         MainWindow.Run(main =>
@@ -69,6 +70,11 @@ public class AbsentTextTests
             var chart = graph.GetMainGraph();
             drawn = chart.Visible;
             exceedancePoints = chart.PeData.Points;
+            // Scaled on the y-axis, the thresholds are scaled and so are the values they are met by.
+            float[] Durations() => ((List<ExceedanceSeries>[])MainWindow.Field(graph.exceedancePlot, "seriesGroups"))[0][0].Values.ToArray();
+            plainDurations = Durations();
+            ((NCheckBox)MainWindow.Field(graph.exceedancePlot, "chkNormalize")).Checked = true;
+            scaledDurations = Durations();
 
             // The map's Open Layer command opens its popup.
             ((NCommand)MainWindow.Field(main.MapPanel, "saveCommand")).PerformClick();
@@ -116,6 +122,7 @@ public class AbsentTextTests
         });
         Assert.Contains("C2 Roughness", violations);
         Assert.True(drawn && exceedancePoints == 100, $"drawn={drawn} points={exceedancePoints}");
+        Assert.True(scaledDurations.Length == plainDurations.Length && scaledDurations.Zip(plainDurations, (a, b) => Math.Abs(a - b) < 0.01).All(x => x), "scaled durations: " + string.Join(" ", scaledDurations));
         Assert.True(popupOpened, "the Open Layer popup did not open");
         Assert.True(setupError == null && setupMessage, $"message={setupMessage} error={setupError}");
         Assert.True(File.Exists(saved), "no grid written");
