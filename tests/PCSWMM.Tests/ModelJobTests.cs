@@ -313,6 +313,8 @@ public class ModelJobTests
             MainWindow.Pump(300);
             var uh = (THydrograph)main.GetProject().Lists[25]["UH1"];
             seen = $"{uh.Params[0, 0, 0]} {uh.Params[7, 1, 0]} {uh.Params[12, 2, 2]} {uh.InitAbs[12, 2, 2]}";
+            // JUL SHORT's T deleted in the input text leaves a blank value, which is saved as 0.
+            SwmmFieldWriter.SetHydrographField(uh, new[] { "UH1", "JUL", "SHORT" }, 4, "");
             main.gclass27_0.ShowHydrographForm("UH1", 25);
             edited.Add(string.Join(",", main.GetProject().Lists[25].Keys));
             Assert.True(main.SaveProject());
@@ -326,6 +328,7 @@ public class ModelJobTests
         Assert.DoesNotMatch(@"\n1\s", saved.Substring(saved.IndexOf("[HYDROGRAPHS]")));
         Assert.Matches(@"\nUH1\s+ALL\s+SHORT\s+0.1\s", saved);
         Assert.Matches(@"\nUH1\s+DEC\s+LONG\s+0.3\s", saved);
+        Assert.Matches(@"\nUH1\s+JUL\s+SHORT\s+0.2\s+0\s+4\s", saved);
     }
 
     [Fact]
