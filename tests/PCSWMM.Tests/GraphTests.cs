@@ -147,11 +147,21 @@ public class GraphTests
         FileType result = null;
         bool asked = false;
         float[] celsius = null;
+        DisaggregationEngine.TimeSeriesSummary sparse = null;
         MainWindow.Run(main =>
         {
             GigaChart graph = OpenRainfall(main, "R1");
             MainWindow.Call(graph.EventsManager, "autoSelectCommand_Click", null, null);
             events.AddRange(((Dictionary<string, DisaggregationEngine.StormEvent>)typeof(EventsManager).GetField("events", Any).GetValue(graph.EventsManager)).Values);
+
+            // Hourly rain with no zero rows that ends wet (2 and 3 mm at 1:00 and 2:00, 4 mm at 8:00),
+            // split into events with a one-hour gap.
+            var rain = new TimeSeriesType { ID = "sparse" };
+            rain.ResizeData(3);
+            rain.Time[0] = new DateTime(2020, 1, 1, 1, 0, 0); rain.Value[0] = 2;
+            rain.Time[1] = new DateTime(2020, 1, 1, 2, 0, 0); rain.Value[1] = 3;
+            rain.Time[2] = new DateTime(2020, 1, 1, 8, 0, 0); rain.Value[2] = 4;
+            sparse = new DisaggregationEngine(false, true).BuildRunSummary(rain, TimeSpan.FromHours(1), rain.ID, 60);
 
             graph.ShowGraphTool(GraphToolsTypes.RainfallDisaggregation);
             result = main.GetContext().Files.FirstOrDefault(f => f.Name.StartsWith("R1-"));
@@ -187,6 +197,9 @@ public class GraphTests
         Assert.Equal(3, events.Count);
         Assert.All(events, e => Assert.Equal(TimeSpan.FromHours(4), e.EndTime - e.StartTime));
         Assert.Equal(new DateTime(2020, 1, 2, 4, 0, 0), events.OrderBy(e => e.StartTime).ElementAt(1).EndTime);
+        // Two events, 1:00 to 3:00 and the last, 8:00 to 9:00, kept; peaks in mm/hr as the values are hourly.
+        Assert.Equal(new[] { TimeSpan.FromHours(2), TimeSpan.FromHours(1) }, sparse.Events.Select(e => e.Duration));
+        Assert.Equal(new[] { 3f, 4f }, sparse.Events.Select(e => e.PeakIntensity));
         Assert.NotNull(result);
         TimeSeriesType disaggregated = result.Fns[0].Locations[0];
         Assert.Equal(TimeSpan.FromMinutes(15), disaggregated.Time[1] - disaggregated.Time[0]);
