@@ -204,6 +204,7 @@ public class ModelJobTests
         var failures = new List<Exception>();
         string links = null;
         int nodesBefore = 0, nodesAfter = 0, conduitsBefore = 0, conduitsAfter = 0;
+        string joined = null;
         MainWindow.Run(Job(main =>
         {
             Open(main);
@@ -215,9 +216,17 @@ public class ModelJobTests
             MainWindow.Call(main, "ShowCreateMajorDialog");
             nodesAfter = project.Lists[4].Count;
             conduitsAfter = project.Lists[8].Count;
+            // An opened link in two parts, the second ending where the first starts, is joined in order.
+            TGIS_Shape c1 = main.gclass27_0.FindShapeInLayer(5, "C1").MakeEditable();
+            c1.Reset();
+            AppHelpers.AddPointsToShape(c1, new[] { new TGIS_Point(115, 220), new TGIS_Point(130, 240) });
+            AppHelpers.AddPointsToShape(c1, new[] { new TGIS_Point(100, 200), new TGIS_Point(105, 205), new TGIS_Point(110, 212), new TGIS_Point(115, 220) });
+            main.gclass27_0.OrientLinkShape(c1);
+            joined = string.Join(" ", AppHelpers.GetShapeParts(c1).SelectMany(part => part).Select(p => p.X));
         }), null, OnForm<FormCreateMajor>(form => MainWindow.Call(form, "btnOK_Click", null, EventArgs.Empty), failures));
         Assert.Empty(failures);
         Assert.Equal("C1 C2", links);
+        Assert.Equal("100 105 110 115 115 130", joined);
         Assert.True(nodesAfter > nodesBefore && conduitsAfter > conduitsBefore, $"nodes {nodesBefore} -> {nodesAfter}, conduits {conduitsBefore} -> {conduitsAfter}");
     }
 
