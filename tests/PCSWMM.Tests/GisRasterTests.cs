@@ -37,7 +37,7 @@ public class GisRasterTests
         float[] isNull = null;
         int subcatchments = -1, towardsWalls = -1;
         string german = Path.Combine(folder, "german.grd"), firstRow = null;
-        float[] masked = null, snapped = null;
+        float[] masked = null, snapped = null, whole = null;
         bool ran = false;
         MainWindow.Run(main =>
         {
@@ -69,6 +69,8 @@ public class GisRasterTests
             var calculator = main.OwnedForms.OfType<FormRasterCalculator>().Single();
             masked = Calculate(main, calculator, "Mask(\"dem\" - \"dem2\" + 5)", "Subcatchments", null, Path.Combine(folder, "masked.flt"));
             snapped = Calculate(main, calculator, "\"dem\" - \"dem2\" + 5", null, "dem", Path.Combine(folder, "snapped.flt"));
+            // Int keeps the integer part: Int(0 + 5.7) is 5 in every cell.
+            whole = Calculate(main, calculator, "Int(\"dem\" - \"dem2\" + 5.7)", null, "dem", Path.Combine(folder, "whole.flt"));
             // IsNull of that grid where the culture writes decimal commas.
             main.AddLayerFromPath(dem3);
             CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
@@ -88,6 +90,7 @@ public class GisRasterTests
         Assert.True(masked.Count(v => v == 5) > 0 && masked.Count(v => v == 5) + masked.Count(v => v == -9999) == 900 && masked.Contains(-9999),
             "masked: " + string.Join(" ", masked.Distinct()));
         Assert.True(snapped.Length == 900 && snapped.All(v => v == 5), "snapped: " + string.Join(" ", snapped.Distinct()));
+        Assert.True(whole.Length == 900 && whole.All(v => v == 5), "whole: " + string.Join(" ", whole.Distinct()));
         // No cell of the grid is no data, so IsNull + 1 is 1 in every cell.
         Assert.True(isNull.Length == 900 && isNull.All(v => v == 1), "isNull: " + string.Join(" ", isNull.Distinct()));
     }
