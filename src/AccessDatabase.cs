@@ -578,7 +578,7 @@ internal static class AccessDatabase
 	/// <summary>Opens the Access file for writing; throws when it cannot be opened.</summary>
 	private static OleDbConnection Open(string path)
 	{
-		OleDbConnection connection = FormImport.smethod_9(path);
+		OleDbConnection connection = FormImport.OpenDatabaseFile(path);
 		if (connection == null)
 		{
 			throw new Exception(string.Format(Localizer2.GetLocalizedString("3396"), path));

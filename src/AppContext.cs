@@ -22,30 +22,30 @@ internal static class AppContext
 	/// <summary>
 	/// Message boxes are shown modally unless the "-rn" start option turns them off.
 	/// </summary>
-	internal static bool bool_1 = true;
+	internal static bool ModalMessages = true;
 
 	/// <summary>
 	/// Set while a defaults dialog is open.
 	/// </summary>
-	internal static bool bool_0;
+	internal static bool DefaultsDialogOpen;
 
 	/// <summary>
 	/// The application title, set when a print template is created.
 	/// </summary>
-	internal static string string_1;
+	internal static string ApplicationTitle;
 
 	/// <summary>
 	/// Default texts of the defaults dialog (tab 2, rows 5 to 9).
 	/// </summary>
-	internal static string string_2;
+	internal static string XsectGeom1Default;
 
-	internal static string string_3;
+	internal static string XsectGeom2Default;
 
-	internal static string string_4;
+	internal static string XsectGeom3Default;
 
-	internal static string string_5;
+	internal static string XsectGeom4Default;
 
-	internal static string string_6;
+	internal static string XsectShapeDefault;
 
 	/// <summary>
 	/// The drop-down choices of the grid row being edited; null when the row has none.
@@ -89,5 +89,5 @@ internal static class AppContext
 	/// <summary>
 	/// A shared brush; its colour is set by each caller before use.
 	/// </summary>
-	internal static SolidBrush solidBrush_0 = new SolidBrush(Color.Black);
+	internal static SolidBrush SharedBrush = new SolidBrush(Color.Black);
 }

@@ -8,25 +8,25 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential)]
 public struct BitmapInfoHeader
 {
-	public int int_0;
+	public int Size;
 
-	public int int_1;
+	public int Width;
 
-	public int int_2;
+	public int Height;
 
-	public short short_0;
+	public short Planes;
 
-	public short short_1;
+	public short BitCount;
 
-	public int int_3;
+	public int Compression;
 
-	public int int_4;
+	public int SizeImage;
 
-	public int int_5;
+	public int XPelsPerMeter;
 
-	public int int_6;
+	public int YPelsPerMeter;
 
-	public int int_7;
+	public int ColorsUsed;
 
-	public int int_8;
+	public int ColorsImportant;
 }

@@ -26,35 +26,35 @@ public class BorderedPanel : Panel
 	}
 
 	/// <summary>Fill colour inside the border.</summary>
-	public void method_1(Color color)
+	public void SetFillColor(Color color)
 	{
 		fillColor = color;
 		Invalidate();
 	}
 
 	/// <summary>Kind of border line; None draws no border.</summary>
-	public void method_7(BorderStyle style)
+	public void SetBorderLine(BorderStyle style)
 	{
 		borderLine = style;
 		Invalidate();
 	}
 
 	/// <summary>Colour of the border line.</summary>
-	public void method_9(Color color)
+	public void SetBorderColor(Color color)
 	{
 		borderColor = color;
 		Invalidate();
 	}
 
 	/// <summary>Width of the border line in pixels; 0 draws none.</summary>
-	public void method_11(int width)
+	public void SetBorderWidth(int width)
 	{
 		borderWidth = Math.Max(0, width);
 		Invalidate();
 	}
 
 	/// <summary>Radius of the rounded corners in pixels; 0 gives square corners.</summary>
-	public void method_13(int radius)
+	public void SetCornerRadius(int radius)
 	{
 		cornerRadius = Math.Max(0, radius);
 		Invalidate();

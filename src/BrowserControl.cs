@@ -4,7 +4,7 @@ using System.Windows.Forms;
 /// <summary>
 /// The web browser of the start page, the help and the point-of-interest panels and the script
 /// containers. Script errors of the shown pages are not reported in dialogs. When the browser's
-/// window is created anew (the page it held is gone), the handlers given to method_1 are told, so
+/// window is created anew (the page it held is gone), the handlers given to AddResetHandler are told, so
 /// the owner can drop what belonged to the old page.
 /// </summary>
 public class BrowserControl : WebBrowser
@@ -19,7 +19,7 @@ public class BrowserControl : WebBrowser
 	}
 
 	/// <summary>Adds a handler of the browser reset.</summary>
-	internal void method_1(ItemEventHandler handler)
+	internal void AddResetHandler(ItemEventHandler handler)
 	{
 		resetHandlers += handler;
 	}
@@ -35,7 +35,7 @@ public class BrowserControl : WebBrowser
 	}
 }
 
-/// <summary>Event data of a browser reset (BrowserControl.method_1).</summary>
+/// <summary>Event data of a browser reset (BrowserControl.AddResetHandler).</summary>
 public class BrowserResetEventArgs : EventArgs
 {
 }

@@ -279,13 +279,13 @@ public class CapabilityLayer : INamed
 		return this.document;
 	}
 
-	public CapabilitiesDocument method_1()
+	public CapabilitiesDocument GetCapabilities()
 	{
 		return this.document;
 	}
 
 	/// <summary>The title, as the caption of a layer added to the map.</summary>
-	public string method_4()
+	public string GetLayerCaption()
 	{
 		return this.GetTitle();
 	}

@@ -56,15 +56,15 @@ internal class ChannelSection : ArcPointSnapper
 	{
 		string flagText;
 		string fieldName = TransectManager2.TransectFields()[1].string_1;
-		if (method_0() != null)
+		if (GetArc() != null)
 		{
-			if (((TGIS_Shape)method_0()).Uid != Uid)
+			if (((TGIS_Shape)GetArc()).Uid != Uid)
 			{
 				flagText = AppHelpers.GetShapeFieldString(layer.GetShape(Uid)?.MakeEditable(), fieldName);
 			}
 			else
 			{
-				flagText = AppHelpers.GetShapeFieldString(method_0(), fieldName);
+				flagText = AppHelpers.GetShapeFieldString(GetArc(), fieldName);
 			}
 		}
 		else
@@ -518,7 +518,7 @@ internal class ChannelSection : ArcPointSnapper
 		LoadShapeBounds(shape);
 		// method_2 is called with the previous arc, before LoadShapeBounds replaces it inside this
 		// method. The order matters if method_2 reads the arc field.
-		method_2(arc);
+		SetArc(arc);
 		SampleProfile();
 	}
 
@@ -538,7 +538,7 @@ internal class ChannelSection : ArcPointSnapper
 
 	private void SampleElevations()
 	{
-		List<TGIS_Point> points = method_5(transectManager.SpacingValue, false);
+		List<TGIS_Point> points = CollectSpacedPoints(transectManager.SpacingValue, false);
 		// The sampled points are padded with the exact end points when they miss them by more than
 		// 0.01 map units. This keeps the profile spanning the full arc.
 		if (TGIS_Utils.GisPoint2Point(startPoint, points[0]) > 0.01)
@@ -730,14 +730,14 @@ internal class ChannelSection : ArcPointSnapper
 		// The trimmed piece starts at the start station and runs for the span between the
 		// two stations.
 		double length = Stations[startIndex];
-		TGIS_Point start = list_0[0];
+		TGIS_Point start = vertices[0];
 		int segment = 0;
 		if (length > 0.0)
 		{
-			FormShapeSplit.SplitPolyline(list_0, ref start, length, ref segment);
+			FormShapeSplit.SplitPolyline(vertices, ref start, length, ref segment);
 		}
 		length = Stations[endIndex] - length;
-		List<TGIS_Point> points = FormShapeSplit.SplitPolyline(list_0, ref start, length, ref segment);
+		List<TGIS_Point> points = FormShapeSplit.SplitPolyline(vertices, ref start, length, ref segment);
 		TGIS_ShapeArc trimmed = new TGIS_ShapeArc();
 		AppHelpers.SetShapePoints(trimmed, points.ToArray());
 		return trimmed;
@@ -1071,7 +1071,7 @@ internal class ChannelSection : ArcPointSnapper
 		List<TGIS_Point> points = new List<TGIS_Point>();
 		for (int i = 0; i <= index; i++)
 		{
-			points.Add(list_0[i]);
+			points.Add(vertices[i]);
 		}
 		points.Add(endPoint);
 		return CreateArc(points);
@@ -1083,7 +1083,7 @@ internal class ChannelSection : ArcPointSnapper
 		points.Add(startPoint);
 		for (int i = startIndex + 1; i <= endIndex; i++)
 		{
-			points.Add(list_0[i]);
+			points.Add(vertices[i]);
 		}
 		points.Add(endPoint);
 		return CreateArc(points);
@@ -1093,9 +1093,9 @@ internal class ChannelSection : ArcPointSnapper
 	{
 		List<TGIS_Point> points = new List<TGIS_Point>();
 		points.Add(startPoint);
-		for (int i = index + 1; i < list_0.Count; i++)
+		for (int i = index + 1; i < vertices.Count; i++)
 		{
-			points.Add(list_0[i]);
+			points.Add(vertices[i]);
 		}
 		return CreateArc(points);
 	}

@@ -28,7 +28,7 @@ internal class ChicagoStorm : RainfallStormModel
 	}
 
 	/// <summary>The IDF coefficients a, b, c, the peak ratio r, the duration and the step in minutes.</summary>
-	internal void method_12(double a, double b, double c, double r, double duration, int interval)
+	internal void SetIdfCoefficients(double a, double b, double c, double r, double duration, int interval)
 	{
 		this.a = a;
 		this.b = b;
@@ -40,12 +40,12 @@ internal class ChicagoStorm : RainfallStormModel
 
 	internal void SetParameters(double a, double b, double c, double r, double duration, int interval)
 	{
-		this.method_12(a, b, c, r, duration, interval);
+		this.SetIdfCoefficients(a, b, c, r, duration, interval);
 		this.imethod_5(duration / 60.0);
 	}
 
 	/// <summary>The time unit of t in the IDF formula: 0 minutes, 1 hours.</summary>
-	internal void method_11(int units)
+	internal void ApplyTimeUnits(int units)
 	{
 		this.timeUnits = units;
 	}

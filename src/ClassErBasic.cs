@@ -361,14 +361,14 @@ class SeasonalPatterns
         // Fewer than three tokens is reported with code 1 before any token is indexed.
         if(tokenCount < 3)
         {
-            num = reader.method_4(1, string.Empty);
+            num = reader.AddError(1, string.Empty);
         }
         else
         {
             // An unknown subcatchment name is reported with code 3 and its name.
             if(!reader.Project().Lists[3].ContainsKey(tokens[0]))
             {
-                num = reader.method_4(3, tokens[0]);
+                num = reader.AddError(3, tokens[0]);
             }
             else { 
                 PCSWMM.TObject item;
@@ -398,7 +398,7 @@ class SeasonalPatterns
                 // and the key.
                 if(string.IsNullOrEmpty(tokens[2]))
                 {
-                    num = reader.method_4(2, tokens[2]);
+                    num = reader.AddError(2, tokens[2]);
                 }
                 else
                 {
@@ -411,7 +411,7 @@ class SeasonalPatterns
                     }
                     else
                     {
-                        num = reader.method_4(2, tokens[1]);
+                        num = reader.AddError(2, tokens[1]);
                     }
                 }
             }

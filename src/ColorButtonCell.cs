@@ -66,9 +66,9 @@ public class ColorButtonCell : DataGridViewButtonCell
 	/// Paints a white cell, a highlighted inner square while the mouse is over it, and the swatch
 	/// three pixels further in. A disabled grid shows a grey swatch instead of the stored colour.
 	/// </summary>
-	private void PaintColorButton(Graphics graphics_0, Rectangle rectangle_0, object object_0)
+	private void PaintColorButton(Graphics graphics, Rectangle bounds, object value)
 	{
-		Rectangle rect = rectangle_0;
+		Rectangle rect = bounds;
 		try
 		{
 			Color color;
@@ -86,9 +86,9 @@ public class ColorButtonCell : DataGridViewButtonCell
 			}
 			using (SolidBrush solidBrush = new SolidBrush(Color.White))
 			{
-				graphics_0.FillRectangle(solidBrush, rect);
+				graphics.FillRectangle(solidBrush, rect);
 			}
-			graphics_0.DrawRectangle(pen, rect);
+			graphics.DrawRectangle(pen, rect);
 			rect.Inflate(-3, -3);
 			Point position = Control.MousePosition;
 			position = base.DataGridView.PointToClient(position);
@@ -96,21 +96,21 @@ public class ColorButtonCell : DataGridViewButtonCell
 			{
 				using (SolidBrush brush = new SolidBrush(NUIManager.Palette.Highlight))
 				{
-					graphics_0.FillRectangle(brush, rect);
+					graphics.FillRectangle(brush, rect);
 				}
-				graphics_0.DrawRectangle(pen, rect);
+				graphics.DrawRectangle(pen, rect);
 			}
 			rect.Inflate(-3, -3);
-			color = (Color)object_0;
+			color = (Color)value;
 			if (!base.DataGridView.Enabled)
 			{
 				color = NUIManager.Palette.ControlCI.GetGrayed(-30);
 			}
 			using (SolidBrush brush2 = new SolidBrush(color))
 			{
-				graphics_0.FillRectangle(brush2, rect);
+				graphics.FillRectangle(brush2, rect);
 			}
-			graphics_0.DrawRectangle(pen, rect);
+			graphics.DrawRectangle(pen, rect);
 			// Back to the hover rectangle so the dotted selection frame sits between the cell
 			// border and the swatch.
 			rect.Inflate(3, 3);
@@ -119,7 +119,7 @@ public class ColorButtonCell : DataGridViewButtonCell
 			if (selectedRows != null && selectedRows.Count == 1 && selectedRows[0].Index == base.RowIndex)
 			{
 				pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
-				graphics_0.DrawRectangle(pen, rect);
+				graphics.DrawRectangle(pen, rect);
 			}
 		}
 		catch (Exception ex)
@@ -128,24 +128,24 @@ public class ColorButtonCell : DataGridViewButtonCell
 		}
 	}
 
-	private Rectangle GetColorButtonBounds(int int_0)
+	private Rectangle GetColorButtonBounds(int rowIndex)
 	{
-		Rectangle contentBounds = GetContentBounds(int_0);
+		Rectangle contentBounds = GetContentBounds(rowIndex);
 		contentBounds.Inflate(-3, -3);
 		return contentBounds;
 	}
 
-	protected override void OnMouseMove(DataGridViewCellMouseEventArgs dataGridViewCellMouseEventArgs_0)
+	protected override void OnMouseMove(DataGridViewCellMouseEventArgs e)
 	{
 		if (base.DataGridView != null)
 		{
 			bool flag = mouseOverButton;
-			mouseOverButton = GetColorButtonBounds(dataGridViewCellMouseEventArgs_0.RowIndex).Contains(dataGridViewCellMouseEventArgs_0.X, dataGridViewCellMouseEventArgs_0.Y);
+			mouseOverButton = GetColorButtonBounds(e.RowIndex).Contains(e.X, e.Y);
 			if (flag != mouseOverButton)
 			{
-				base.DataGridView.InvalidateCell(base.ColumnIndex, dataGridViewCellMouseEventArgs_0.RowIndex);
+				base.DataGridView.InvalidateCell(base.ColumnIndex, e.RowIndex);
 			}
-			base.OnMouseMove(dataGridViewCellMouseEventArgs_0);
+			base.OnMouseMove(e);
 		}
 	}
 }

@@ -20,11 +20,11 @@ internal class ColorListParser : TGIS_Object
 		return count;
 	}
 
-	public ColorListParser(string string_0)
+	public ColorListParser(string text)
 	{
 		isRgb = true;
 		tokenizer = new TGIS_Tokenizer();
-		tokenizer.ExecuteEx(string_0, ',');
+		tokenizer.ExecuteEx(text, ',');
 		count = tokenizer.Result.Count;
 		// An empty list leaves count at zero and the order at RGB.
 		if (count > 0)

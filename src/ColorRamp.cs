@@ -174,15 +174,15 @@ internal class ColorRamp : Control
 			ColorStop nearest = colorRamp.Stops[0];
 			foreach (ColorStop stop in colorRamp.Stops)
 			{
-				if (Math.Abs(stop.float_0 - position) < Math.Abs(nearest.float_0 - position))
+				if (Math.Abs(stop.position - position) < Math.Abs(nearest.position - position))
 				{
 					nearest = stop;
 				}
 			}
 			Color color;
-			if (smethod_0(this, nearest.color_0, new NPoint(0, 0), out color) && color != nearest.color_0)
+			if (smethod_0(this, nearest.color, new NPoint(0, 0), out color) && color != nearest.color)
 			{
-				nearest.color_0 = color;
+				nearest.color = color;
 				Invalidate();
 				rampChanged?.Invoke(this, EventArgs.Empty);
 			}

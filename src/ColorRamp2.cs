@@ -89,27 +89,27 @@ public class ColorRamp2
 			return Color.Black;
 		}
 		List<ColorStop> stops = new List<ColorStop>(this.list_0);
-		stops.Sort((a, b) => a.float_0.CompareTo(b.float_0));
-		if (position <= stops[0].float_0)
+		stops.Sort((a, b) => a.position.CompareTo(b.position));
+		if (position <= stops[0].position)
 		{
-			return stops[0].color_0;
+			return stops[0].color;
 		}
 		for (int i = 1; i < stops.Count; i++)
 		{
-			if (position <= stops[i].float_0)
+			if (position <= stops[i].position)
 			{
 				ColorStop low = stops[i - 1];
 				ColorStop high = stops[i];
-				float span = high.float_0 - low.float_0;
-				float t = span <= 0f ? 1f : (position - low.float_0) / span;
+				float span = high.position - low.position;
+				float t = span <= 0f ? 1f : (position - low.position) / span;
 				return Color.FromArgb(
-					Blend(low.color_0.A, high.color_0.A, t),
-					Blend(low.color_0.R, high.color_0.R, t),
-					Blend(low.color_0.G, high.color_0.G, t),
-					Blend(low.color_0.B, high.color_0.B, t));
+					Blend(low.color.A, high.color.A, t),
+					Blend(low.color.R, high.color.R, t),
+					Blend(low.color.G, high.color.G, t),
+					Blend(low.color.B, high.color.B, t));
 			}
 		}
-		return stops[stops.Count - 1].color_0;
+		return stops[stops.Count - 1].color;
 	}
 
 	private static int Blend(int from, int to, float t)

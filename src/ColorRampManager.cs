@@ -691,8 +691,8 @@ public class ColorRampManager : MyPopup
                     writer.WriteStartElement("stop");
                     // The offset is written with a trailing percent sign, which the parser strips
                     // off again.
-                    writer.WriteAttributeString("offset", ramp.list_0[j].float_0.ToString() + "%");
-                    writer.WriteAttributeString("stop-color", string.Format("rgb({0},{1},{2})", ramp.list_0[j].color_0.R, ramp.list_0[j].color_0.G, ramp.list_0[j].color_0.B));
+                    writer.WriteAttributeString("offset", ramp.list_0[j].position.ToString() + "%");
+                    writer.WriteAttributeString("stop-color", string.Format("rgb({0},{1},{2})", ramp.list_0[j].color.R, ramp.list_0[j].color.G, ramp.list_0[j].color.B));
                     writer.WriteAttributeString("stop-opacity", "1.0000");
                     writer.WriteEndElement();
                 }

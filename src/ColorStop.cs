@@ -3,21 +3,21 @@ using System.Drawing;
 /// <summary>One stop of a colour ramp: a colour at a position from 0 to 100 percent.</summary>
 public class ColorStop
 {
-	public Color color_0;
+	public Color color;
 
-	public float float_0;
+	public float position;
 
 	public ColorStop(Color color, float position)
 	{
-		this.color_0 = color;
-		this.float_0 = position;
+		this.color = color;
+		this.position = position;
 	}
 
 	public Color StopColor
 	{
 		get
 		{
-			return this.color_0;
+			return this.color;
 		}
 	}
 }

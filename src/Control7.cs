@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 /// <summary>
 /// Splitter line between the main window's panels (FormMain.splitterControl); its colour follows
-/// the palette (method_7), and the panels beside it refresh it after a layout change.
+/// the palette (SetLineColor), and the panels beside it refresh it after a layout change.
 /// </summary>
 internal partial class Control7 : Control
 {
@@ -13,7 +13,7 @@ internal partial class Control7 : Control
 	}
 
 	/// <summary>Sets the colour of the line.</summary>
-	internal void method_7(Color color)
+	internal void SetLineColor(Color color)
 	{
 		BackColor = color;
 		Invalidate();

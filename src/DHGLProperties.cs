@@ -231,10 +231,10 @@ public class DHGLProperties : MyPopup
         FormMain.smethod_37(this);
         // If a localized title caption is wider than the space left of the title combos, both
         // combos are moved right so they start after the widest caption.
-        int num = AppHelpers.GetMaxRightEdge(new Control[] { label8, label9 });
-        if (num > cmbMainTitle.Location.X)
+        int rightEdge = AppHelpers.GetMaxRightEdge(new Control[] { label8, label9 });
+        if (rightEdge > cmbMainTitle.Location.X)
         {
-            AppHelpers.AlignControlsLeft(new Control[] { cmbMainTitle, cmbSubTitle }, num, true);
+            AppHelpers.AlignControlsLeft(new Control[] { cmbMainTitle, cmbSubTitle }, rightEdge, true);
         }
         // A localized text with a line break needs two text lines. An index of 0 (break at the
         // very start) does not count. The node label combo is moved 6 px below the taller check
@@ -254,15 +254,15 @@ public class DHGLProperties : MyPopup
         CenterTitleLabel();
         // Resizing and engine moves can push the combos down. The style buttons are only ever
         // moved down, never up, so each one stays at least ControlGap below its combo.
-        int num2 = cmbNodeLabel.Bottom + LayoutHelpers.ControlGap;
-        if (nodeStyleButton.Top < num2)
+        int minTop = cmbNodeLabel.Bottom + LayoutHelpers.ControlGap;
+        if (nodeStyleButton.Top < minTop)
         {
-            nodeStyleButton.Top = num2;
+            nodeStyleButton.Top = minTop;
         }
-        num2 = cmbPosition.Bottom + LayoutHelpers.ControlGap;
-        if (linkStyleButton.Top < num2)
+        minTop = cmbPosition.Bottom + LayoutHelpers.ControlGap;
+        if (linkStyleButton.Top < minTop)
         {
-            linkStyleButton.Top = num2;
+            linkStyleButton.Top = minTop;
         }
     }
 
@@ -692,8 +692,8 @@ public class DHGLProperties : MyPopup
         // ShiftUp subtracts this offset, so cmbLinkLabel ends exactly at cmbNodeLabel's current Y.
         // This must run after the node layout has moved cmbNodeLabel. A negative value moves the
         // controls down.
-        int num = cmbLinkLabel.Location.Y - cmbNodeLabel.Location.Y;
-        ShiftUp(num, lblLinkLabel, cmbLinkLabel, lblLinkLabelPosition, cmbPosition, lblLinkLabelStyle, linkStyleButton);
+        int offset = cmbLinkLabel.Location.Y - cmbNodeLabel.Location.Y;
+        ShiftUp(offset, lblLinkLabel, cmbLinkLabel, lblLinkLabelPosition, cmbPosition, lblLinkLabelStyle, linkStyleButton);
     }
 
     /// <summary>
@@ -708,8 +708,8 @@ public class DHGLProperties : MyPopup
         chkPressure.Location = chkShowCrossLinks.Location;
         // With designer values this is 153 - 175 = -22. ShiftUp then moves the listed controls 22
         // px down, one row, to free the row Pressure now uses.
-        int num = chkShowCrossLinks.Location.Y - chkLabelCrossLinks.Location.Y;
-        ShiftUp(num, chkLabelCrossLinks, chkShowCrossLinks, chkObsHead, lblNodeLabel, cmbNodeLabel, lblNodeLabelStyle, nodeStyleButton);
+        int offset = chkShowCrossLinks.Location.Y - chkLabelCrossLinks.Location.Y;
+        ShiftUp(offset, chkLabelCrossLinks, chkShowCrossLinks, chkObsHead, lblNodeLabel, cmbNodeLabel, lblNodeLabelStyle, nodeStyleButton);
         chkDemand.CheckedChanged += chkSlope_CheckedChanged;
         chkPressure.CheckedChanged += chkSlope_CheckedChanged;
     }
@@ -729,16 +729,16 @@ public class DHGLProperties : MyPopup
         demCombo.Visible = false;
         // The row pitch is 43 - 21 = 22 with designer values, so chkThickHGL moves to 65,
         // chkLabelLines to 87, and so on down to chkKeyMap at 153.
-        int num = chkFitToXAxis.Top - chkRulerOn.Top;
-        chkThickHGL.Top = chkFitToXAxis.Top + num;
-        chkLabelLines.Top = chkThickHGL.Top + num;
-        chkShowWideNodes.Top = chkLabelLines.Top + num;
-        chkMaxOn.Top = chkShowWideNodes.Top + num;
-        chkKeyMap.Top = chkMaxOn.Top + num;
-        txtYMax.Top = chkKeyMap.Top + num;
+        int rowPitch = chkFitToXAxis.Top - chkRulerOn.Top;
+        chkThickHGL.Top = chkFitToXAxis.Top + rowPitch;
+        chkLabelLines.Top = chkThickHGL.Top + rowPitch;
+        chkShowWideNodes.Top = chkLabelLines.Top + rowPitch;
+        chkMaxOn.Top = chkShowWideNodes.Top + rowPitch;
+        chkKeyMap.Top = chkMaxOn.Top + rowPitch;
+        txtYMax.Top = chkKeyMap.Top + rowPitch;
         // Centres the caption on its text box. With designer heights, (18 - 13) / 2 = 2 px.
         lblYMax.Top = txtYMax.Top + (txtYMax.Height - lblYMax.Height) / 2;
-        txtYMin.Top = txtYMax.Top + num;
+        txtYMin.Top = txtYMax.Top + rowPitch;
         lblYMin.Top = txtYMin.Top + (txtYMin.Height - lblYMin.Height) / 2;
     }
 
@@ -871,7 +871,7 @@ public class DHGLProperties : MyPopup
 
     private void SaveNodeSettings()
     {
-        bool flag = false;
+        bool obsHeadTurnedOn = false;
         properties.NodeRowsVisible[0] = chkNodeStat1.Checked;
         properties.NodeRowsVisible[1] = chkNodeStat2.Checked;
         properties.NodeRowsVisible[2] = chkNodeStat3.Checked;
@@ -887,10 +887,10 @@ public class DHGLProperties : MyPopup
         // leaving it unchanged, does not call it.
         if (properties.ShowObsHead != chkObsHead.Checked && chkObsHead.Checked)
         {
-            flag = true;
+            obsHeadTurnedOn = true;
         }
         properties.ShowObsHead = chkObsHead.Checked;
-        if (flag)
+        if (obsHeadTurnedOn)
         {
             properties.method_14();
         }
@@ -969,51 +969,51 @@ public class DHGLProperties : MyPopup
         cmbNodeLabel.Items.Add("TAG");
         try
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            Dictionary<string, string> dictionary2 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            foreach (string text in formMain.MapPanel.method_137())
+            Dictionary<string, string> catalogFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, string> catalogFieldNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, string> labelFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            foreach (string layerName in formMain.MapPanel.method_137())
             {
-                TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(text);
+                TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerName);
                 if (layer != null)
                 {
-                    dictionary.Clear();
-                    FieldCatalog.smethod_74(layer, ref dictionary, true);
-                    dictionary2.Clear();
-                    foreach (KeyValuePair<string, string> keyValuePair in dictionary)
+                    catalogFields.Clear();
+                    FieldCatalog.smethod_74(layer, ref catalogFields, true);
+                    catalogFieldNames.Clear();
+                    foreach (KeyValuePair<string, string> keyValuePair in catalogFields)
                     {
                         // The map is reversed (value to key) so that field names can be looked up
                         // against the catalogue's values.
-                        dictionary2.Add(keyValuePair.Value, keyValuePair.Key);
+                        catalogFieldNames.Add(keyValuePair.Value, keyValuePair.Key);
                     }
                     for (int i = 0; i < layer.Fields.Count; i++)
                     {
                         TGIS_FieldInfo field = layer.FieldInfo(i);
                         // Keeps string fields that are not deleted and not catalogued. A name seen
                         // on an earlier layer is added only once.
-                        if (!field.Deleted && field.FieldType == TGIS_FieldType.String && !dictionary2.ContainsKey(field.Name) && !dictionary3.ContainsKey(field.Name))
+                        if (!field.Deleted && field.FieldType == TGIS_FieldType.String && !catalogFieldNames.ContainsKey(field.Name) && !labelFields.ContainsKey(field.Name))
                         {
-                            dictionary3.Add(field.Name, field.Name);
+                            labelFields.Add(field.Name, field.Name);
                         }
                     }
                 }
             }
-            foreach (string item in dictionary3.Keys)
+            foreach (string item in labelFields.Keys)
             {
                 cmbNodeLabel.Items.Add(item);
             }
             // Stored fields match ignoring case and surrounding spaces. With no match the loop
             // runs to the end, and item 0 (NONE) is selected.
-            int num;
-            for (num = 0; num < cmbNodeLabel.Items.Count; num++)
+            int index;
+            for (index = 0; index < cmbNodeLabel.Items.Count; index++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbNodeLabel.Items[num].Text, properties.NodeLabelField))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbNodeLabel.Items[index].Text, properties.NodeLabelField))
                 {
-                    cmbNodeLabel.SelectedIndex = num;
+                    cmbNodeLabel.SelectedIndex = index;
                     break;
                 }
             }
-            if (num >= cmbNodeLabel.Items.Count)
+            if (index >= cmbNodeLabel.Items.Count)
             {
                 cmbNodeLabel.SelectedIndex = 0;
             }
@@ -1036,45 +1036,45 @@ public class DHGLProperties : MyPopup
         try
         {
             FormMain formMain = AppContext.MainForm;
-            Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            Dictionary<string, string> dictionary2 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            foreach (string text in formMain.MapPanel.method_140())
+            Dictionary<string, string> catalogFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, string> catalogFieldNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, string> labelFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            foreach (string layerName in formMain.MapPanel.method_140())
             {
-                TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(text);
+                TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerName);
                 if (layer != null)
                 {
-                    dictionary.Clear();
-                    FieldCatalog.smethod_74(layer, ref dictionary, true);
-                    dictionary2.Clear();
-                    foreach (KeyValuePair<string, string> keyValuePair in dictionary)
+                    catalogFields.Clear();
+                    FieldCatalog.smethod_74(layer, ref catalogFields, true);
+                    catalogFieldNames.Clear();
+                    foreach (KeyValuePair<string, string> keyValuePair in catalogFields)
                     {
-                        dictionary2.Add(keyValuePair.Value, keyValuePair.Key);
+                        catalogFieldNames.Add(keyValuePair.Value, keyValuePair.Key);
                     }
                     for (int i = 0; i < layer.Fields.Count; i++)
                     {
                         TGIS_FieldInfo field = layer.FieldInfo(i);
-                        if (!field.Deleted && field.FieldType == TGIS_FieldType.String && !dictionary2.ContainsKey(field.Name) && !dictionary3.ContainsKey(field.Name))
+                        if (!field.Deleted && field.FieldType == TGIS_FieldType.String && !catalogFieldNames.ContainsKey(field.Name) && !labelFields.ContainsKey(field.Name))
                         {
-                            dictionary3.Add(field.Name, field.Name);
+                            labelFields.Add(field.Name, field.Name);
                         }
                     }
                 }
             }
-            foreach (string item in dictionary3.Keys)
+            foreach (string item in labelFields.Keys)
             {
                 cmbLinkLabel.items.method_5(item);
             }
-            int num;
-            for (num = 0; num < cmbLinkLabel.items.method_2(); num++)
+            int index;
+            for (index = 0; index < cmbLinkLabel.items.method_2(); index++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbLinkLabel.items.method_10(num).method_0(), properties.LinkLabelField))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(cmbLinkLabel.items.method_10(index).method_0(), properties.LinkLabelField))
                 {
-                    cmbLinkLabel.SelectedIndex(num);
+                    cmbLinkLabel.SelectedIndex(index);
                     break;
                 }
             }
-            if (num >= cmbLinkLabel.items.method_2())
+            if (index >= cmbLinkLabel.items.method_2())
             {
                 cmbLinkLabel.SelectedIndex(0);
             }

@@ -312,7 +312,7 @@ public class DownloadTask : IDisposable
     }
     // The file name comes from the destination and content type. If it is null or empty, nothing
     // is saved.
-    string responseDiskFileName = GClass164.smethod_0(this.destination, webResponse.ContentType);
+    string responseDiskFileName = GClass164.WithContentExtension(this.destination, webResponse.ContentType);
     long responseContentLength = webResponse.ContentLength;
     string responseContentType = webResponse.ContentType;
     try

@@ -68,16 +68,16 @@ public class DssImporter
 	}
 	public bool ExportSeries(FileType fileType, string filePath)
 	{
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder messages = new StringBuilder();
 		try
 		{
 			if (fileType != null && !string.IsNullOrEmpty(filePath))
 			{
 				FilePath = filePath;
-				CollectExportItems(fileType, stringBuilder);
+				CollectExportItems(fileType, messages);
 				if (ExportItems.Count == 0)
 				{
-					stringBuilder.AppendLine(Localizer2.GetLocalizedString("5470"));
+					messages.AppendLine(Localizer2.GetLocalizedString("5470"));
 					return false;
 				}
 				FormExportDSS formExportDss = new FormExportDSS(formMain, this);
@@ -96,26 +96,26 @@ public class DssImporter
 				{
 					for (int i = 0; i < ExportItems.Count; i++)
 					{
-						WriteItem(ExportItems[i], stringBuilder);
+						WriteItem(ExportItems[i], messages);
 					}
 					return true;
 				}
 				return false;
 			}
-			stringBuilder.AppendLine(Localizer2.GetLocalizedString("5468"));
+			messages.AppendLine(Localizer2.GetLocalizedString("5468"));
 			return false;
 		}
 		catch (Exception ex)
 		{
-			stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(ex));
+			messages.AppendLine(AppHelpers.GetExceptionDetails(ex));
 		}
 		finally
 		{
 			// Collected warnings are written even on success, so skipped series are reported
 			// alongside the written ones.
-			if (stringBuilder.Length > 0 && formMain != null)
+			if (messages.Length > 0 && formMain != null)
 			{
-				formMain.WriteLogMessage(stringBuilder.ToString(), AppConstants.ApplicationTitle);
+				formMain.WriteLogMessage(messages.ToString(), AppConstants.ApplicationTitle);
 			}
 		}
 		return false;
@@ -164,12 +164,12 @@ public class DssImporter
 		{
 			string category = item.Category;
 			string type = item.Type;
-			string text = item.LocationId;
+			string locationId = item.LocationId;
 			DssPath dssPath = item.DssPath;
 			// Units are "?" here because they are only known once the data is read; the import
 			// passes the real units.
 			FunctionType function = fileType.GetOrAddFunction(category, type, "?");
-			TimeSeriesType series = function.GetOrAddLocation(text);
+			TimeSeriesType series = function.GetOrAddLocation(locationId);
 			series.DSSPath = dssPath;
 			// Only the path is recorded here; data is read later by ImportSeriesFromDss.
 			series.IsLoaded = false;
@@ -207,45 +207,45 @@ public class DssImporter
 				string filePath = fileType.FilePath;
 				if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
 				{
-					List<DateTime> list = new List<DateTime>();
-					List<float> list2 = new List<float>();
+					List<DateTime> times = new List<DateTime>();
+					List<float> values = new List<float>();
 					string units = null;
 					using (DssReader dssReader = new DssReader(filePath))
 					{
 						var timeSeries = dssReader.GetTimeSeries(dssPath);
 						units = timeSeries.Units?.Trim();
 						int firstIndex = 0;
-						int num = 0;
+						int index = 0;
 						// -901 and -902 are skipped as missing-value markers. Leading and trailing
 						// runs are trimmed first; if all values are missing, the import fails.
-						while (num < timeSeries.Values.Length && (timeSeries.Values[num] == -901.0 || timeSeries.Values[num] == -902.0)) {
-							num++;
+						while (index < timeSeries.Values.Length && (timeSeries.Values[index] == -901.0 || timeSeries.Values[index] == -902.0)) {
+							index++;
 						}
-						firstIndex = num;
-						if (num >= timeSeries.Values.Length) {
+						firstIndex = index;
+						if (index >= timeSeries.Values.Length) {
       						return false;
 						}
 						int lastIndex = timeSeries.Values.Length - 1;
-						num = lastIndex;
-						while (num > firstIndex && (timeSeries.Values[num] == -901.0 || timeSeries.Values[num] == -902.0))
+						index = lastIndex;
+						while (index > firstIndex && (timeSeries.Values[index] == -901.0 || timeSeries.Values[index] == -902.0))
 						{
-							num--;
+							index--;
 						}
-						lastIndex = num;
-						num = firstIndex;
-						while (num <= lastIndex)
+						lastIndex = index;
+						index = firstIndex;
+						while (index <= lastIndex)
 						{
 							// Inside the trimmed range markers and the float minimum are dropped,
 							// so the result can have gaps in time.
-							if (timeSeries.Values[num] != -901.0 && timeSeries.Values[num] != -902.0 && timeSeries.Values[num] != -3.4028234663852886E+38)
+							if (timeSeries.Values[index] != -901.0 && timeSeries.Values[index] != -902.0 && timeSeries.Values[index] != -3.4028234663852886E+38)
 							{
-								list.Add(timeSeries.Times[num]);
-								list2.Add((float)timeSeries.Values[num]);
+								times.Add(timeSeries.Times[index]);
+								values.Add((float)timeSeries.Values[index]);
 							}
-							num++;
+							index++;
 						}
 					}
-					if (list.Count == 0)
+					if (times.Count == 0)
 					{
 						return false;
 					}
@@ -256,21 +256,21 @@ public class DssImporter
 					// The series is removed from its old function before being put in the new one;
 					// an entry with the same ID is replaced, so IDs stay unique.
 					series.Fn.RemoveLocation(series);
-					int num3 = 0;
-					while (num3 < fn.Locations.Count && series.ID != fn.Locations[num3].ID)
+					int locationIndex = 0;
+					while (locationIndex < fn.Locations.Count && series.ID != fn.Locations[locationIndex].ID)
 					{
-						num3++;
+						locationIndex++;
 					}
-					if (num3 < fn.Locations.Count)
+					if (locationIndex < fn.Locations.Count)
 					{
-						fn.Locations[num3] = series;
+						fn.Locations[locationIndex] = series;
 					}
-					if (num3 >= fn.Locations.Count)
+					if (locationIndex >= fn.Locations.Count)
 					{
 						fn.Locations.Add(series);
 					}
 					series.Fn = fn;
-					series.SetData(list, list2, true);
+					series.SetData(times, values, true);
 					series.IsSelected = true;
 					if (refreshGraph)
 					{
@@ -378,21 +378,21 @@ public class DssImporter
 							Time.DateTimeToHecDateTime(prevTime, out string hecDate, out string hecTime);
 							nextTime = Time.ConvertFromHecDateTime(hecDate, hecTime);
 							nextTime = new DateTime(nextTime.Year, nextTime.Month, nextTime.Day, nextTime.Hour, nextTime.Minute, nextTime.Second);
-							int num = -1;
+							int missingLead = -1;
 							while (prevTime > nextTime)
 							{
 								nextTime = nextTime.AddSeconds(val);
-								num++;
+								missingLead++;
 								if (prevTime.ToOADate() == nextTime.ToOADate())
 								{
 									break;
 								}
 							}
-							if (num < 0)
+							if (missingLead < 0)
 							{
-								num = 0;
+								missingLead = 0;
 							}
-							info.MissingLeadCount = num;
+							info.MissingLeadCount = missingLead;
 							// A start still off the step grid triggers a yes/no prompt. "To all"
 							// answers are remembered for later series, and declined series are
 							// skipped.
@@ -516,9 +516,9 @@ public class DssExportItem
 		timeSeries.Units = SeriesInfo.Units;
 		timeSeries.DataType = SeriesInfo.DataType;
 		timeSeries.Path = SeriesInfo.DssPath;
-		var num = SeriesInfo.MissingLeadCount + SeriesInfo.Source.Value.Length;
-		timeSeries.Times = new DateTime[num];
-		timeSeries.Values = new double[num];
+		var length = SeriesInfo.MissingLeadCount + SeriesInfo.Source.Value.Length;
+		timeSeries.Times = new DateTime[length];
+		timeSeries.Values = new double[length];
 		var n = 0;
 		while (n < SeriesInfo.MissingLeadCount) {
 			timeSeries.Values[n] = -901.0;

@@ -7,7 +7,7 @@ internal partial class ExceedanceEvaluator
   /// </summary>
   internal void Run(List<DisaggregationEngine.StormEvent> events)
   {
-    list_0 = events;
+    stormEvents = events;
     RunAsync();
   }
 }

@@ -1248,10 +1248,10 @@ public partial class ExceedancePlot : UserControl
 	private void ShowReportEditor(string reportText, string title)
 	{
 		FormTextEditor formTextEditor = new FormTextEditor(AppContext.MainForm, true, title);
-		formTextEditor.bool_4 = true;
-		formTextEditor.method_7(reportText);
-		formTextEditor.method_14("PDF");
-		formTextEditor.method_15(AppConstants.WarningDialogTitle);
+		formTextEditor.showActionButton = true;
+		formTextEditor.SetEditorText(reportText);
+		formTextEditor.SetActionCaption("PDF");
+		formTextEditor.SetHeading(AppConstants.WarningDialogTitle);
 		DialogResult dialogResult = formTextEditor.ShowDialog();
 		formTextEditor.Dispose();
 		if (dialogResult != DialogResult.OK)

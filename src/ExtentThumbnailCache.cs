@@ -212,7 +212,7 @@ internal class ExtentThumbnailCache : ThumbnailCache
         OleDbConnection oleDbConnection = null;
         try
         {
-            oleDbConnection = FormImport.smethod_9(ExtentThumbnailCache.DatabasePath());
+            oleDbConnection = FormImport.OpenDatabaseFile(ExtentThumbnailCache.DatabasePath());
 
             if (oleDbConnection != null)
             {

@@ -114,19 +114,19 @@ public class FormBuildQuery : HelpAwareForm
             // Delete, Down, Up and Add shift left by the same amount, each separated by the
             // control gap. Example: a needed width of 70 with Clear at X 314 and width 58 moves
             // Clear to X 302. Layout errors are ignored, so the designer positions stay in place.
-            int num = AppHelpers.MeasureTextWidth(this.btnClear.Text, this.btnClear.Font) + (int)LayoutHelpers.ControlGap;
-            if (num > this.btnClear.Width)
+            int width = AppHelpers.MeasureTextWidth(this.btnClear.Text, this.btnClear.Font) + (int)LayoutHelpers.ControlGap;
+            if (width > this.btnClear.Width)
             {
-                this.btnClear.Location = new Point(this.btnClear.Location.X - num + this.btnClear.Width, this.btnClear.Location.Y);
-                this.btnClear.Width = num;
-                num = this.btnClear.Location.X - (int)LayoutHelpers.ControlGap - this.btnDelete.Width;
-                this.btnDelete.Location = new Point(num, this.btnDelete.Location.Y);
-                num = num - this.btnDown.Width - (int)LayoutHelpers.ControlGap;
-                this.btnDown.Location = new Point(num, this.btnDown.Location.Y);
-                num = num - this.btnUp.Width - (int)LayoutHelpers.ControlGap;
-                this.btnUp.Location = new Point(num, this.btnUp.Location.Y);
-                num = num - this.btnAdd.Width - (int)LayoutHelpers.ControlGap;
-                this.btnAdd.Location = new Point(num, this.btnAdd.Location.Y);
+                this.btnClear.Location = new Point(this.btnClear.Location.X - width + this.btnClear.Width, this.btnClear.Location.Y);
+                this.btnClear.Width = width;
+                width = this.btnClear.Location.X - (int)LayoutHelpers.ControlGap - this.btnDelete.Width;
+                this.btnDelete.Location = new Point(width, this.btnDelete.Location.Y);
+                width = width - this.btnDown.Width - (int)LayoutHelpers.ControlGap;
+                this.btnDown.Location = new Point(width, this.btnDown.Location.Y);
+                width = width - this.btnUp.Width - (int)LayoutHelpers.ControlGap;
+                this.btnUp.Location = new Point(width, this.btnUp.Location.Y);
+                width = width - this.btnAdd.Width - (int)LayoutHelpers.ControlGap;
+                this.btnAdd.Location = new Point(width, this.btnAdd.Location.Y);
             }
         }
         catch
@@ -248,67 +248,67 @@ public class FormBuildQuery : HelpAwareForm
 
     internal static List<QueryCondition> ParseQuery(string query)
     {
-        int num;
+        int index;
         List<QueryCondition> list = new List<QueryCondition>();
-        List<string> list2 = new List<string>();
-        int num2;
-        int num3;
+        List<string> pieces = new List<string>();
+        int andIndex;
+        int orIndex;
         string value = " AND";
         string value2 = " OR";
         // The split searches for " AND" and " OR" with the leading space, and only a match after
         // position 0 counts, so a query that starts with a connector is not split at its own
         // start. The match is case-sensitive.
-        num2 = query.IndexOf(value);
-        num3 = query.IndexOf(value2);
-        while (num2 > 0 || num3 > 0)
+        andIndex = query.IndexOf(value);
+        orIndex = query.IndexOf(value2);
+        while (andIndex > 0 || orIndex > 0)
         {
             string item;
-            if (num2 > 0 && num3 > 0)
+            if (andIndex > 0 && orIndex > 0)
             {
-                if (num2 < num3)
+                if (andIndex < orIndex)
                 {
-                    item = query.Substring(0, num2);
-                    query = query.Substring(num2);
+                    item = query.Substring(0, andIndex);
+                    query = query.Substring(andIndex);
                 }
                 else
                 {
-                    item = query.Substring(0, num3);
-                    query = query.Substring(num3);
+                    item = query.Substring(0, orIndex);
+                    query = query.Substring(orIndex);
                 }
             }
-            else if (num2 > 0)
+            else if (andIndex > 0)
             {
-                item = query.Substring(0, num2);
-                query = query.Substring(num2);
+                item = query.Substring(0, andIndex);
+                query = query.Substring(andIndex);
             }
             else
             {
-                item = query.Substring(0, num3);
-                query = query.Substring(num3);
+                item = query.Substring(0, orIndex);
+                query = query.Substring(orIndex);
             }
-            list2.Add(item);
+            pieces.Add(item);
             // The remainder now begins with the connector just found. Searching from 3 for " AND"
             // and from 2 for " OR" skips that connector so the next split point is found instead.
             // Example: for "A = 1 AND B = 2 OR C = 3", the first piece is "A = 1" and the
             // remainder is " AND B = 2 OR C = 3". " OR" is then found at 10, giving the piece "
             // AND B = 2" and the remainder " OR C = 3".
-            num2 = query.IndexOf(value, 3);
-            num3 = query.IndexOf(value2, 2);
+            andIndex = query.IndexOf(value, 3);
+            orIndex = query.IndexOf(value2, 2);
         }
         // Whatever is left after the last connector becomes the final piece. An empty query gives
         // no pieces and so an empty list.
         if (!string.IsNullOrEmpty(query))
         {
-            list2.Add(query);
+            pieces.Add(query);
         }
-        for (num = 0; num < list2.Count; num++)
+        for (index = 0; index < pieces.Count; index++)
         {
             // Each piece keeps its leading connector, for example "AND B = 2". TryParseCondition
             // reads that connector back from the start of the piece. Pieces that do not parse are
             // dropped.
-            list2[num] = list2[num].Trim();
+            pieces[index] = pieces[index].Trim();
             QueryCondition item2;
-            if (FormBuildQuery.TryParseCondition(list2[num], out item2))
+            if (FormBuildQuery.TryParseCondition(pieces[index], out item2))
             {
                 list.Add(item2);
             }
@@ -326,12 +326,12 @@ public class FormBuildQuery : HelpAwareForm
 
         if (selectForm.cmbField.Items.Count > 0)
         {
-            object[] array = new object[selectForm.cmbField.Items.Count];
+            object[] fields = new object[selectForm.cmbField.Items.Count];
             for (int i = 0; i < selectForm.cmbField.Items.Count; i++)
             {
-                array[i] = selectForm.cmbField.Items[i];
+                fields[i] = selectForm.cmbField.Items[i];
             }
-            this.cmbFieldValues.AddItems(array);
+            this.cmbFieldValues.AddItems(fields);
         }
 
         // The selection index is copied first. The text is set after it so that typed text not in
@@ -466,9 +466,9 @@ public class FormBuildQuery : HelpAwareForm
             else
             {
                 int index = this.layer.FindField(fieldName);
-                TGIS_FieldInfo tGIS_FieldInfo = this.layer.FieldInfo(index);
+                TGIS_FieldInfo fieldInfo = this.layer.FieldInfo(index);
                 // A null field info is treated as not a string field.
-                if (tGIS_FieldInfo != null && tGIS_FieldInfo.FieldType == TGIS_FieldType.String)
+                if (fieldInfo != null && fieldInfo.FieldType == TGIS_FieldType.String)
                 {
                     result = true;
                 }
@@ -491,30 +491,30 @@ public class FormBuildQuery : HelpAwareForm
         {
             return;
         }
-        TGIS_Shape tGIS_Shape;
+        TGIS_Shape shape;
         string text;
-        string text2 = FormSelect.GetSelectedAttributeName(this.cmbAttribute);
-        if (text2 != null && !(text2 == ""))
+        string attribute = FormSelect.GetSelectedAttributeName(this.cmbAttribute);
+        if (attribute != null && !(attribute == ""))
         {
             // Distinct values are compared case-insensitively, so values that differ only in
             // letter case appear once.
-            Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, string> distinctValues = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
             if (this.layer != null)
             {
-                if (this.layer.FindField(text2) >= 0)
+                if (this.layer.FindField(attribute) >= 0)
                 {
                     // Only shapes inside the layer's display extent are scanned, so the value list
                     // reflects the visible area.
-                    tGIS_Shape = this.layer.FindFirst(VectorLayerExtensions.GetDisplayExtent(this.layer));
-                    while (tGIS_Shape != null)
+                    shape = this.layer.FindFirst(VectorLayerExtensions.GetDisplayExtent(this.layer));
+                    while (shape != null)
                     {
-                        tGIS_Shape = tGIS_Shape.MakeEditable();
-                        text = tGIS_Shape.GetField(text2).ToString();
-                        if (!dictionary.ContainsKey(text))
+                        shape = shape.MakeEditable();
+                        text = shape.GetField(attribute).ToString();
+                        if (!distinctValues.ContainsKey(text))
                         {
-                            dictionary.Add(text, text);
+                            distinctValues.Add(text, text);
                         }
-                        tGIS_Shape = this.layer.FindNext();
+                        shape = this.layer.FindNext();
                     }
                 }
             }
@@ -523,7 +523,7 @@ public class FormBuildQuery : HelpAwareForm
                 int i = 0;
                 while (i < this.dataTable.Columns.Count)
                 {
-                    if (!(this.dataTable.Columns[i].ColumnName == text2))
+                    if (!(this.dataTable.Columns[i].ColumnName == attribute))
                     {
                         i++;
                         continue;
@@ -531,9 +531,9 @@ public class FormBuildQuery : HelpAwareForm
                     for (int j = 0; j < this.dataTable.Rows.Count; j++)
                     {
                         text = this.dataTable.Rows[j].ItemArray[i].ToString();
-                        if (!dictionary.ContainsKey(text))
+                        if (!distinctValues.ContainsKey(text))
                         {
-                            dictionary.Add(text, text);
+                            distinctValues.Add(text, text);
                         }
                     }
                     break;
@@ -552,12 +552,12 @@ public class FormBuildQuery : HelpAwareForm
                 try
                 {
                     this.cmbFieldValues.Items.Clear();
-                    if ((this.IsStringField(text2) || this.IsDateField(text2)) || this.IsBooleanField(text2))
+                    if ((this.IsStringField(attribute) || this.IsDateField(attribute)) || this.IsBooleanField(attribute))
                     {
                         List<string> list = new List<string>();
-                        foreach (string text3 in dictionary.Keys)
+                        foreach (string textKey in distinctValues.Keys)
                         {
-                            list.Add(text3);
+                            list.Add(textKey);
                         }
                         list.Sort();
                         ComboBoxWithDefaultText comboBox = this.cmbFieldValues;
@@ -566,18 +566,18 @@ public class FormBuildQuery : HelpAwareForm
                     }
                     else
                     {
-                        List<double> list2 = new List<double>();
-                        foreach (string text3 in dictionary.Keys)
+                        List<double> numericValues = new List<double>();
+                        foreach (string numberKey in distinctValues.Keys)
                         {
                             // Non-text fields are sorted as numbers. A value that does not convert
                             // throws and is only logged, leaving the value list as filled up to
                             // that point.
-                            list2.Add(Convert.ToDouble(text3));
+                            numericValues.Add(Convert.ToDouble(numberKey));
                         }
-                        list2.Sort();
-                        for (int k = 0; k < list2.Count; k++)
+                        numericValues.Sort();
+                        for (int k = 0; k < numericValues.Count; k++)
                         {
-                            this.cmbFieldValues.Items.Add(list2[k]);
+                            this.cmbFieldValues.Items.Add(numericValues[k]);
                         }
                     }
                 }
@@ -600,7 +600,7 @@ public class FormBuildQuery : HelpAwareForm
                 this.cmbOperator.items.method_5("<");
                 this.cmbOperator.items.method_5(">=");
                 this.cmbOperator.items.method_5("<=");
-                if (this.IsStringField(text2))
+                if (this.IsStringField(attribute))
                 {
                     this.cmbOperator.items.method_5("like");
                 }
@@ -707,20 +707,20 @@ public class FormBuildQuery : HelpAwareForm
         {
             // This is recorded before removal. If the first item is deleted, the new first item
             // must lose its AND or OR prefix.
-            bool flag = this.lstQuery.SelectedIndex == 0;
-            int num = this.lstQuery.SelectedIndex;
-            this.lstQuery.Items.RemoveAt(num);
+            bool firstSelected = this.lstQuery.SelectedIndex == 0;
+            int index = this.lstQuery.SelectedIndex;
+            this.lstQuery.Items.RemoveAt(index);
             // When the last item is deleted, the selection moves to the one before it. If the list
             // becomes empty, this is -1.
-            if (num >= this.lstQuery.Items.Count)
+            if (index >= this.lstQuery.Items.Count)
             {
-                num--;
+                index--;
             }
-            if (flag)
+            if (firstSelected)
             {
                 this.StripFirstConnector();
             }
-            this.lstQuery.SelectedIndex = num;
+            this.lstQuery.SelectedIndex = index;
             return;
         }
         this.btnDelete.Enabled = false;
@@ -739,13 +739,13 @@ public class FormBuildQuery : HelpAwareForm
         {
             result = this.lstQuery.Items[0].Text;
             result = result.Trim();
-            int num = result.IndexOf(' ');
-            if (num > 0)
+            int spaceIndex = result.IndexOf(' ');
+            if (spaceIndex > 0)
             {
                 if (result.StartsWith(FormBuildQuery.AndKeyword) || result.StartsWith(FormBuildQuery.OrKeyword))
                 {
-                    x = result.Substring(0, num + 1);
-                    result = result.Substring(num + 1);
+                    x = result.Substring(0, spaceIndex + 1);
+                    result = result.Substring(spaceIndex + 1);
                     result = result.Trim();
                     this.lstQuery.Items[0].Text = result;
                 }
@@ -756,10 +756,10 @@ public class FormBuildQuery : HelpAwareForm
 
     private void lstQuery_SelectedIndexChanged(object sender, EventArgs e)
     {
-        bool flag = this.lstQuery.SelectedIndex >= 0;
+        bool hasSelection = this.lstQuery.SelectedIndex >= 0;
         try
         {
-            if (flag)
+            if (hasSelection)
             {
                 this.btnDelete.Enabled = true;
                 this.btnClear.Enabled = true;
@@ -797,12 +797,12 @@ public class FormBuildQuery : HelpAwareForm
                 // The "(" button shows as checked only if a "(" appears before the attribute name
                 // in the item text. Likewise, ")" shows as checked only if the last ")" comes
                 // after the operator.
-                int num = text.IndexOf(condition.string_0);
-                int num2 = text.IndexOf("(");
-                this.btnLeft.Checked = (num2 >= 0 && num2 < num);
-                num = text.IndexOf(condition.string_1);
-                num2 = text.LastIndexOf(")");
-                this.btnRight.Checked = (num2 > num);
+                int attributeIndex = text.IndexOf(condition.string_0);
+                int parenIndex = text.IndexOf("(");
+                this.btnLeft.Checked = (parenIndex >= 0 && parenIndex < attributeIndex);
+                attributeIndex = text.IndexOf(condition.string_1);
+                parenIndex = text.LastIndexOf(")");
+                this.btnRight.Checked = (parenIndex > attributeIndex);
                 // This blocks the editor change handlers while the editors are loaded from the
                 // selected condition. Without it, setting the editors would rebuild the condition
                 // being read.
@@ -856,10 +856,10 @@ public class FormBuildQuery : HelpAwareForm
         {
             this.btnAdd_Click(null, null);
         }
-        string text = "";
+        string query = "";
         for (int i = 0; i < this.lstQuery.Items.Count; i++)
         {
-            string text2 = this.lstQuery.Items[i].Text.Trim();
+            string itemText = this.lstQuery.Items[i].Text.Trim();
             QueryCondition condition = (QueryCondition)this.lstQuery.Items[i].Tag;
             if (string.IsNullOrEmpty(condition.string_0))
             {
@@ -885,17 +885,17 @@ public class FormBuildQuery : HelpAwareForm
             }
             if (i == 0)
             {
-                text = text2;
+                query = itemText;
             }
             else
             {
                 // The item texts already carry their own AND, OR, NOT and brackets, so they are
                 // joined with single spaces only.
-                text = text + " " + text2;
+                query = query + " " + itemText;
             }
         }
         // applied is set before Close so that FormClosing reports OK.
-        this.ResultQuery = text;
+        this.ResultQuery = query;
         this.applied = true;
         base.Close();
     }
@@ -1293,7 +1293,7 @@ public class FormBuildQuery : HelpAwareForm
 
     internal static bool TryParseCondition(string conditionText, out QueryCondition result)
     {
-        string[] array = new string[]
+        string[] operators = new string[]
         {
             ">=",
             "<=",
@@ -1305,7 +1305,7 @@ public class FormBuildQuery : HelpAwareForm
         };
         // For each operator, this holds its first index in the text, or -1 when it is absent or
         // sits at position 0. An operator at position 0 would leave no attribute before it.
-        int[] array2 = new int[array.Length];
+        int[] operatorIndexes = new int[operators.Length];
         string attribute;
         string op;
         string value;
@@ -1325,41 +1325,41 @@ public class FormBuildQuery : HelpAwareForm
             conditionText = conditionText.Substring(FormBuildQuery.OrKeyword.Length).Trim();
             flags.method_3(true);
         }
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < operators.Length; i++)
         {
-            int num = conditionText.IndexOf(array[i]);
-            if (num > 0)
+            int index = conditionText.IndexOf(operators[i]);
+            if (index > 0)
             {
-                array2[i] = num;
+                operatorIndexes[i] = index;
             }
             else
             {
-                array2[i] = -1;
+                operatorIndexes[i] = -1;
             }
         }
-        int num2 = -1;
+        int operatorIndex = -1;
         // The start value is larger than any possible index, so the first operator found always
         // replaces it.
-        int num3 = conditionText.Length * 2;
-        for (int i = 0; i < array2.Length; i++)
+        int earliest = conditionText.Length * 2;
+        for (int i = 0; i < operatorIndexes.Length; i++)
         {
             // The earliest operator wins. On a tie the entry listed first wins, which is why ">=",
             // "<=" and "<>" come before ">", "<" and "=". In "Depth >= 2", both ">=" and ">" are
             // at 6, and ">=" is chosen.
-            if (array2[i] >= 0 && array2[i] < num3)
+            if (operatorIndexes[i] >= 0 && operatorIndexes[i] < earliest)
             {
-                num3 = array2[i];
-                num2 = i;
+                earliest = operatorIndexes[i];
+                operatorIndex = i;
             }
         }
-        if (num2 < 0)
+        if (operatorIndex < 0)
         {
             return false;
         }
-        op = array[num2];
+        op = operators[operatorIndex];
         // Example: "[Depth] >= 2" gives "[Depth]" here. The brackets are removed just below,
         // leaving "Depth", and the value becomes "2".
-        attribute = conditionText.Substring(0, array2[num2]).Trim();
+        attribute = conditionText.Substring(0, operatorIndexes[operatorIndex]).Trim();
         // Every whole-word occurrence of NOT in the attribute text is removed, not only a leading one.
         if (Regex.IsMatch(attribute, @"\b" + FormBuildQuery.NotKeyword + @"\b"))
         {
@@ -1376,7 +1376,7 @@ public class FormBuildQuery : HelpAwareForm
             attribute = attribute.Substring(1, attribute.Length - 2);
             flags.method_13(true);
         }
-        value = conditionText.Substring(array2[num2] + op.Length).Trim();
+        value = conditionText.Substring(operatorIndexes[operatorIndex] + op.Length).Trim();
         // A trailing ")" is taken off the value and noted as a closing bracket before any quotes
         // are removed. This means "'abc')" still yields abc.
         if (value.EndsWith(")"))

@@ -48,11 +48,11 @@ public class FormCopy : MyPopup
 		// The slide button is widened to fit its localized text plus 12 pixels of padding. It is
 		// then moved left to keep a 6-pixel gap before btnCopy, which keeps the button row aligned
 		// on the right.
-		int num = AppHelpers.MeasureTextWidth(this.btnCopyPPT.Text, this.btnCopyPPT.Font) + 12;
-		if (this.btnCopyPPT.Width < num)
+		int width = AppHelpers.MeasureTextWidth(this.btnCopyPPT.Text, this.btnCopyPPT.Font) + 12;
+		if (this.btnCopyPPT.Width < width)
 		{
-			this.btnCopyPPT.Width = num;
-			this.btnCopyPPT.Location = new System.Drawing.Point(this.btnCopy.Location.X - 6 - num, this.btnCopy.Location.Y);
+			this.btnCopyPPT.Width = width;
+			this.btnCopyPPT.Location = new System.Drawing.Point(this.btnCopy.Location.X - 6 - width, this.btnCopy.Location.Y);
 		}
 		FormMain.smethod_37(this);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
@@ -311,34 +311,34 @@ public class FormCopy : MyPopup
 		{
 			MemoryStream memoryStream = new MemoryStream();
 			bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
-			byte[] array = memoryStream.ToArray();
+			byte[] bmpBytes = memoryStream.ToArray();
 			memoryStream.Close();
 			// A BMP file starts with "BM" (66, 77), and a 40 at offset 14 marks the 40-byte
 			// BITMAPINFOHEADER. Only that layout has the resolution fields at the offsets written
 			// below, so any other layout leaves result false and the caller falls back to a plain
 			// copy.
-			if (array[0] == 66 && array[1] == 77 && array[14] == 40)
+			if (bmpBytes[0] == 66 && bmpBytes[1] == 77 && bmpBytes[14] == 40)
 			{
 				// The DIB header stores resolution in pixels per metre, so 300 dpi becomes
 				// (int)(300 * 39.37) = 11811.
 				byte[] bytes = BitConverter.GetBytes((int)((double)dpi * 39.37));
 				// Offset 38 is the horizontal resolution (14-byte file header + 24) and offset 42
 				// is the vertical one (14 + 28). Both get the same value so pixels stay square.
-				Array.Copy(bytes, 0, array, 38, 4);
-				Array.Copy(bytes, 0, array, 42, 4);
+				Array.Copy(bytes, 0, bmpBytes, 38, 4);
+				Array.Copy(bytes, 0, bmpBytes, 42, 4);
 				if (NativeMethods.OpenClipboard(IntPtr.Zero))
 				{
 					// Clipboard DIB data has no file header, so the first 14 bytes are skipped and
 					// everything from the info header on is copied.
-					IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(array.Length - 14);
-					System.Runtime.InteropServices.Marshal.Copy(array, 14, intPtr, array.Length - 14);
-					array = null;
+					IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(bmpBytes.Length - 14);
+					System.Runtime.InteropServices.Marshal.Copy(bmpBytes, 14, intPtr, bmpBytes.Length - 14);
+					bmpBytes = null;
 					NativeMethods.EmptyClipboard();
 					// Format 8 is the standard CF_DIB clipboard format, which keeps the edited
 					// resolution fields that Clipboard.SetImage would not carry.
-					bool flag = NativeMethods.SetClipboardData(8u, intPtr) != IntPtr.Zero;
+					bool dataSet = NativeMethods.SetClipboardData(8u, intPtr) != IntPtr.Zero;
 					NativeMethods.CloseClipboard();
-					if (!flag)
+					if (!dataSet)
 					{
 						System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 					}

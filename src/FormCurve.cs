@@ -2826,10 +2826,10 @@ public class FormCurve : HelpAwareForm
 		if (curve != null)
 		{
 			FormTextEditor formTextEditor = new FormTextEditor(formMain, false, FieldCatalog.smethod_16() + " for " + LocalizedCurveKindNames()[currentKindIndex] + ": " + curve.ID);
-			formTextEditor.method_7(((Control)txtDesc).Text);
+			formTextEditor.SetEditorText(((Control)txtDesc).Text);
 			if (formTextEditor.ShowDialog() == DialogResult.OK)
 			{
-				((Control)txtDesc).Text = formTextEditor.method_6();
+				((Control)txtDesc).Text = formTextEditor.GetEditorText();
 				isDirty = true;
 			}
 			formTextEditor.Dispose();

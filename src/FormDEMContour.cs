@@ -117,11 +117,11 @@ public class FormDEMContour : HelpAwareForm
 		// The text width plus 18 px of padding. When that is wider than the button, the button
 		// grows leftward and keeps a 6 px gap to Cancel. For example, text of 80 px gives a width
 		// of 98 and X = 520 - 6 - 98 = 416.
-		int num = AppHelpers.MeasureTextWidth(btnCreate.Text, btnCreate.Font) + 18;
-		if (num > btnCreate.Width)
+		int width = AppHelpers.MeasureTextWidth(btnCreate.Text, btnCreate.Font) + 18;
+		if (width > btnCreate.Width)
 		{
-			btnCreate.Width = num;
-			btnCreate.Location = new Point(btnCancel.Location.X - 6 - num, btnCancel.Location.Y);
+			btnCreate.Width = width;
+			btnCreate.Location = new Point(btnCancel.Location.X - 6 - width, btnCancel.Location.Y);
 		}
 		attachEventHandlers();
 	}
@@ -196,16 +196,16 @@ public class FormDEMContour : HelpAwareForm
 	{
 		try
 		{
-			TGIS_LayerPixel tGIS_LayerPixel = (TGIS_LayerPixel)(object)formMain.tgis_ViewerWnd_0.Get(cmbDEM.Text);
-			if ((object)tGIS_LayerPixel != null)
+			TGIS_LayerPixel demLayer = (TGIS_LayerPixel)(object)formMain.tgis_ViewerWnd_0.Get(cmbDEM.Text);
+			if ((object)demLayer != null)
 			{
 				// A max height below the min height is treated as a range not yet computed.
 				// Recalculate runs first so the intervals get a real range.
-				if (tGIS_LayerPixel.MaxHeight < tGIS_LayerPixel.MinHeight)
+				if (demLayer.MaxHeight < demLayer.MinHeight)
 				{
-					tGIS_LayerPixel.Recalculate();
+					demLayer.Recalculate();
 				}
-				intervalControl.SetMinMaxValues(tGIS_LayerPixel.MinHeight, tGIS_LayerPixel.MaxHeight);
+				intervalControl.SetMinMaxValues(demLayer.MinHeight, demLayer.MaxHeight);
 			}
 		}
 		catch
@@ -327,17 +327,17 @@ public class FormDEMContour : HelpAwareForm
 		cmbContourLyr.items.method_11();
 		for (int i = 0; i < formMain.tgis_ViewerWnd_0.Items.Count; i++)
 		{
-			TGIS_Layer tGIS_Layer = (TGIS_Layer)(object)formMain.tgis_ViewerWnd_0.Items.get_Items(i);
+			TGIS_Layer layer = (TGIS_Layer)(object)formMain.tgis_ViewerWnd_0.Items.get_Items(i);
 			// Only file-backed vector layers qualify. Names that formMain recognises as known
 			// layers are left out.
-			if (string.IsNullOrEmpty(tGIS_Layer.Path) || formMain.IsKnownLayerName(tGIS_Layer.Name) || !(tGIS_Layer is TGIS_LayerVector))
+			if (string.IsNullOrEmpty(layer.Path) || formMain.IsKnownLayerName(layer.Name) || !(layer is TGIS_LayerVector))
 			{
 				continue;
 			}
-			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)(object)tGIS_Layer;
-			if ((lineLayers && tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Arc) || (!lineLayers && tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon))
+			TGIS_LayerVector vectorLayer = (TGIS_LayerVector)(object)layer;
+			if ((lineLayers && vectorLayer.DefaultShapeType == TGIS_ShapeType.Arc) || (!lineLayers && vectorLayer.DefaultShapeType == TGIS_ShapeType.Polygon))
 			{
-				cmbContourLyr.items.method_5(((TGIS_Layer)tGIS_LayerVector).Name);
+				cmbContourLyr.items.method_5(((TGIS_Layer)vectorLayer).Name);
 			}
 		}
 		cmbContourLyr.DisplayText(text);

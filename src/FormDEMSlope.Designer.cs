@@ -818,9 +818,9 @@ public class FormDEMSlope : HelpAwareForm
         if (report.Length > 0)
         {
             FormTextEditor editor = new FormTextEditor(this.formMain, true, this.Text) {
-                bool_4 = false
+                showActionButton = false
             };
-            editor.method_7(report.ToString());
+            editor.SetEditorText(report.ToString());
             editor.ShowDialog();
             editor.Dispose();
         }

@@ -433,7 +433,7 @@ public class FormDatePicker : System.Windows.Forms.Form
         }
         try
         {
-            System.Data.OleDb.OleDbConnection oleDbConnection = FormImport.smethod_8(manager.ConnectionString);
+            System.Data.OleDb.OleDbConnection oleDbConnection = FormImport.OpenDatabase(manager.ConnectionString);
             if (oleDbConnection == null)
             {
                 return result;

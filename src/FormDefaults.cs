@@ -174,7 +174,7 @@ public class FormDefaults : HelpAwareForm
 		properties.SetValue += OnSetValue;
 		grid.PropertySort = PropertySort.NoSort;
 		layerSync = owner.gclass27_0;
-		AppContext.bool_0 = true;
+		AppContext.DefaultsDialogOpen = true;
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			Font = formMain.Font;
@@ -344,29 +344,29 @@ public class FormDefaults : HelpAwareForm
 		// to the shared AppContext values. The grid rules are then reapplied for that shape.
 		if (e.method_0().method_18() == shapeLabel)
 		{
-			AppContext.string_6 = tabValues[2][5];
-			tabValues[2][6] = AppContext.string_2;
-			tabValues[2][7] = AppContext.string_3;
-			tabValues[2][8] = AppContext.string_4;
-			tabValues[2][9] = AppContext.string_5;
+			AppContext.XsectShapeDefault = tabValues[2][5];
+			tabValues[2][6] = AppContext.XsectGeom1Default;
+			tabValues[2][7] = AppContext.XsectGeom2Default;
+			tabValues[2][8] = AppContext.XsectGeom3Default;
+			tabValues[2][9] = AppContext.XsectGeom4Default;
 			layerSync.ApplyXsectRules(properties, e.method_1().ToString());
 			grid.Refresh();
 		}
 		else if (e.method_0().method_18() == SharedKeyOne)
 		{
-			AppContext.string_2 = e.method_1().ToString();
+			AppContext.XsectGeom1Default = e.method_1().ToString();
 		}
 		else if (e.method_0().method_18() == SharedKeyTwo)
 		{
-			AppContext.string_3 = e.method_1().ToString();
+			AppContext.XsectGeom2Default = e.method_1().ToString();
 		}
 		else if (e.method_0().method_18() == SharedKeyThree)
 		{
-			AppContext.string_4 = e.method_1().ToString();
+			AppContext.XsectGeom3Default = e.method_1().ToString();
 		}
 		else if (e.method_0().method_18() == SharedKeyFour)
 		{
-			AppContext.string_5 = e.method_1().ToString();
+			AppContext.XsectGeom4Default = e.method_1().ToString();
 		}
 		else if (e.method_0().method_18() == flowUnitsLabel)
 		{
@@ -980,11 +980,11 @@ public class FormDefaults : HelpAwareForm
 		grid.SelectedObject = properties;
 		layerSync.ApplyXsectRules(properties, tabValues[2][5]);
 		grid.Refresh();
-		AppContext.string_6 = tabValues[2][5];
-		AppContext.string_2 = tabValues[2][6];
-		AppContext.string_3 = tabValues[2][7];
-		AppContext.string_4 = tabValues[2][8];
-		AppContext.string_5 = tabValues[2][9];
+		AppContext.XsectShapeDefault = tabValues[2][5];
+		AppContext.XsectGeom1Default = tabValues[2][6];
+		AppContext.XsectGeom2Default = tabValues[2][7];
+		AppContext.XsectGeom3Default = tabValues[2][8];
+		AppContext.XsectGeom4Default = tabValues[2][9];
 		AppContext.customProperty_0 = properties;
 	}
 
@@ -993,7 +993,7 @@ public class FormDefaults : HelpAwareForm
 	/// </summary>
 	private void FormDefaults_FormClosing(object sender, FormClosingEventArgs e)
 	{
-		AppContext.bool_0 = false;
+		AppContext.DefaultsDialogOpen = false;
 	}
 
 	protected override void Dispose(bool disposing)

@@ -616,7 +616,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 	private void LoadNevada() {
 		txtNevadaDepth.Text = lastNevadaDepth;
-		FillCombo(cmbNevadaType, NevadaStorm.string_7, lastNevadaTypeIndex);
+		FillCombo(cmbNevadaType, NevadaStorm.DistributionNames, lastNevadaTypeIndex);
 	}
 
 	private void LoadCalifornia() {
@@ -1761,7 +1761,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			}
 			break;
 			case ProfileKind.const_15: // Nevada
-			storm.imethod_9(NevadaStorm.string_7);
+			storm.imethod_9(NevadaStorm.DistributionNames);
 			NevadaStorm nevadaStorm = storm as NevadaStorm;
 			if (nevadaStorm != null) {
 				nevadaStorm.method_11(cmbNevadaType.Text);
@@ -2545,8 +2545,8 @@ public partial class FormDesignStorm : HelpAwareForm {
 			txtR.Text = "0.35";
 		}
 
-		chicagoStorm.method_12(a, b, c, r, duration, interval);
-		chicagoStorm.method_11(GetChicagoTimeUnits());
+		chicagoStorm.SetIdfCoefficients(a, b, c, r, duration, interval);
+		chicagoStorm.ApplyTimeUnits(GetChicagoTimeUnits());
 
 		return true;
 	}

@@ -449,7 +449,7 @@ public class FormENDefaults : Form {
 
     private void FormENDefaults_FormClosing(object sender, FormClosingEventArgs e) {
         // Clears a shared flag when the dialog closes, whether it closes by OK or by Cancel.
-        AppContext.bool_0 = false;
+        AppContext.DefaultsDialogOpen = false;
     }
 
     protected override void Dispose(bool disposing) {

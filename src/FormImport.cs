@@ -62,7 +62,7 @@ public class FormImport : Form
 	/// <summary>
 	/// Called by the import page when its state changed: OK is enabled once there is something to import.
 	/// </summary>
-	internal void method_6()
+	internal void EnableOk()
 	{
 		this.btnOK.Enabled = true;
 	}
@@ -245,7 +245,7 @@ public class FormImport : Form
 	/// <summary>
 	/// Opens a database or workbook (a path or a connection string) for reading; null when it fails.
 	/// </summary>
-	internal static OleDbConnection smethod_8(string pathOrConnection)
+	internal static OleDbConnection OpenDatabase(string pathOrConnection)
 	{
 		return FormImport.Open(pathOrConnection, false);
 	}
@@ -253,30 +253,30 @@ public class FormImport : Form
 	/// <summary>
 	/// Opens a database or workbook file for writing; null when it fails.
 	/// </summary>
-	internal static OleDbConnection smethod_9(string path)
+	internal static OleDbConnection OpenDatabaseFile(string path)
 	{
 		return FormImport.Open(path, false);
 	}
 
 	internal static OleDbConnection OpenConnection(string connectionString)
 	{
-		return FormImport.smethod_8(connectionString);
+		return FormImport.OpenDatabase(connectionString);
 	}
 
 	internal static OleDbConnection OpenWriteConnection(string connectionString)
 	{
-		return FormImport.smethod_9(connectionString);
+		return FormImport.OpenDatabaseFile(connectionString);
 	}
 
 	internal static OleDbConnection OpenAccessConnection(string connectionString)
 	{
-		return FormImport.smethod_8(connectionString);
+		return FormImport.OpenDatabase(connectionString);
 	}
 
 	/// <summary>
 	/// Creates an Excel workbook holding one empty sheet of the given name.
 	/// </summary>
-	internal static void smethod_3(string fileName, string sheetName)
+	internal static void CreateWorkbook(string fileName, string sheetName)
 	{
 		using (OleDbConnection connection = new OleDbConnection(FormImport.ConnectionStringFor(fileName, false)))
 		{
@@ -293,7 +293,7 @@ public class FormImport : Form
 	{
 		try
 		{
-			FormImport.smethod_3(fileName, sheetName);
+			FormImport.CreateWorkbook(fileName, sheetName);
 		}
 		catch (Exception ex)
 		{
@@ -310,7 +310,7 @@ public class FormImport : Form
 	/// The fields of a model layer that hold object IDs (the name and the editable object
 	/// references), keyed by field name. Their values may not contain separators.
 	/// </summary>
-	internal static Dictionary<string, string> smethod_10(TatukGIS.NDK.TGIS_LayerVector layer)
+	internal static Dictionary<string, string> GetIdFields(TatukGIS.NDK.TGIS_LayerVector layer)
 	{
 		Dictionary<string, string> result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(AppContext.MainForm.GetLayerTypeIndex(layer));
@@ -335,7 +335,7 @@ public class FormImport : Form
 	/// <summary>
 	/// Texts of the checked nodes of the tree, top level and below.
 	/// </summary>
-	internal static List<string> smethod_11(NTreeViewEx treeView)
+	internal static List<string> GetCheckedNodeTexts(NTreeViewEx treeView)
 	{
 		List<string> result = new List<string>();
 		if (treeView != null)
@@ -360,7 +360,7 @@ public class FormImport : Form
 	/// <summary>
 	/// Accepts a tag text that holds no separators; otherwise says so and returns false.
 	/// </summary>
-	internal static bool smethod_12(Control textBox, string caption)
+	internal static bool ValidateTagText(Control textBox, string caption)
 	{
 		string text = textBox.Text;
 		if (string.IsNullOrEmpty(text) || !AppHelpers.ContainsSeparatorChars(text))

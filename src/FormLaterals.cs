@@ -463,9 +463,9 @@ public class FormLaterals : HelpAwareForm
 		string defaultStr = stringBuilder.ToString();
 		FormTextEditor formTextEditor = new FormTextEditor(this, true, string.Format(Localizer2.GetLocalizedString("6736"), this.Text))
 		{
-			bool_4 = false
+			showActionButton = false
 		};
-		formTextEditor.method_7(defaultStr);
+		formTextEditor.SetEditorText(defaultStr);
 		formTextEditor.ShowDialog();
 		formTextEditor.Dispose();
 	}

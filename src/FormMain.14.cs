@@ -11,23 +11,23 @@ public partial class FormMain {
   internal bool RunSimulation(bool silent, bool reload, bool modal = true, Action completed = null) {
     // long_0 starts at -1 and the method reports success only when it equals 0 at the end, so any
     // early exit or failure returns false.
-    var context = new ProjectLoadContext {formMain_0 = this, bool_0 = reload, bool_1 = silent, action_0 = completed, long_0 = -1};
+    var context = new ProjectLoadContext {mainForm = this, reload = reload, silent = silent, completed = completed, exitCode = -1};
 
     // A modal run needs the form to take focus; a silent run goes ahead anyway.
-    if (modal && !CanFocus && !context.bool_1) {
-      context.method_0();
+    if (modal && !CanFocus && !context.silent) {
+      context.RestoreAfterRun();
       return false;
     }
 
-    context.list_0          = new List<long>();
-    context.bool_3          = false;
-    context.tgis_LayerVector_0 = null;
+    context.selectedShapeIds          = new List<long>();
+    context.selectionSaved          = false;
+    context.selectionLayer = null;
     // SWMM runs need a loaded project and project file; when those are missing, running is still
     // allowed if the engine is EPANET.
     if (!IsSwmmEngine() || GetProject() == null || gclass1_0 == null)
       if (!IsEpanetEngine()) {
         FormMessage.ShowTextWithIcon(KeyStore.FirstKey, MessageBoxIcon.Hand);
-        context.method_0();
+        context.RestoreAfterRun();
         return false;
       }
 
@@ -36,12 +36,12 @@ public partial class FormMain {
       if (form is FormSensitivity) {
         var text = ModelConstants.ToShortTitle(Localizer2.GetLocalizedString("741"), false);
         FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
-        context.method_0();
+        context.RestoreAfterRun();
         return false;
       }
 
     if (!GIStable.TryCommitGridEdit() || HasPendingEdits()) {
-      context.method_0();
+      context.RestoreAfterRun();
       return false;
     }
 
@@ -50,21 +50,21 @@ public partial class FormMain {
       // triggers.
       var elapsed = DateTime.Now - LastActivity;
       if (elapsed.TotalSeconds < 1) {
-        context.method_0();
+        context.RestoreAfterRun();
         return false;
       }
 
-      context.bool_2 = Graph.IsShowScenariosChecked();
-      context.bool_5 = ProjectCtrl.SaveEnabled;
-      context.bool_4 = false;
+      context.graphTimerPaused = Graph.IsShowScenariosChecked();
+      context.saveCommandEnabled = ProjectCtrl.SaveEnabled;
+      context.commandsDisabled = false;
       var formShown = false;
 
       try {
-        var handler = new RunCompletionHandler {class123_0 = context};
+        var handler = new RunCompletionHandler {context = context};
         AppHelpers.ShowWaitCursor();
 
         // The graph refresh timer is paused for the run when scenarios are shown.
-        if (handler.class123_0.bool_2) Graph.SetRefreshTimerEnabled(false);
+        if (handler.context.graphTimerPaused) Graph.SetRefreshTimerEnabled(false);
 
         if (modal && !ValidateRunPrerequisites()) return false;
 
@@ -72,15 +72,15 @@ public partial class FormMain {
         // after the results reload.
         var layer = GetCurrentLayer() as TGIS_LayerVector;
         if (layer != null) {
-          handler.class123_0.tgis_LayerVector_0 = layer;
-          handler.class123_0.list_0             = AppHelpers.GetSelectedShapeIds(
-            handler.class123_0.tgis_LayerVector_0);
-          handler.class123_0.bool_3 = true;
+          handler.context.selectionLayer = layer;
+          handler.context.selectedShapeIds             = AppHelpers.GetSelectedShapeIds(
+            handler.context.selectionLayer);
+          handler.context.selectionSaved = true;
         }
 
         HydraulicPanel.CancelRender();
         StopMapAndDhglTasks();
-        if (!handler.class123_0.bool_1 && FormPrefers.bool_3)
+        if (!handler.context.silent && FormPrefers.bool_3)
           if (IsSwmmEngine() || IsEpanetEngine()) {
             if (!gclass1_0.ShowRunConfirm(out var choice))
               return false;
@@ -90,7 +90,7 @@ public partial class FormMain {
               return false;
           }
 
-        handler.class123_0.bool_5 = false;
+        handler.context.saveCommandEnabled = false;
         if (IsSwmmEngine() && method_11().imethod_0()) {
           var exporter = method_11().GetValidator();
 
@@ -112,7 +112,7 @@ public partial class FormMain {
           var message = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("742"), false);
           message = message + "\r\n\r\n" + Localizer2.GetLocalizedString("743");
           // Silent runs write the failure to the log panel instead of showing a message box.
-          if (handler.class123_0.bool_1)
+          if (handler.context.silent)
             method_6().method_38(message);
           else
             FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
@@ -120,38 +120,38 @@ public partial class FormMain {
           return false;
         }
 
-        handler.class123_0.bool_4 = ProjectCtrl.DisableCommandsTemporarily();
+        handler.context.commandsDisabled = ProjectCtrl.DisableCommandsTemporarily();
         method_12().method_15();
-        handler.bool_0            = false;
-        handler.formRunSWMM5_0 = new FormRunSWMM5(this, GetActiveProject(), gclass1_0, handler.class123_0.bool_1);
+        handler.handled            = false;
+        handler.runForm = new FormRunSWMM5(this, GetActiveProject(), gclass1_0, handler.context.silent);
 
         if (modal) {
-          handler.formRunSWMM5_0.ShowDialog();
-          handler.method_1();
+          handler.runForm.ShowDialog();
+          handler.HandleRunEnd();
         } else {
-          handler.formRunSWMM5_0.FormClosed += handler.method_0;
-          handler.formRunSWMM5_0.Show();
+          handler.runForm.FormClosed += handler.runForm_FormClosed;
+          handler.runForm.Show();
           formShown = true;
           // Non-modal runs wait for the run form to close and let handler.method_0 finish the
           // work; only modal runs finish here after ShowDialog returns.
-          handler.formRunSWMM5_0.Top = 0 - handler.formRunSWMM5_0.Height * 2;
+          handler.runForm.Top = 0 - handler.runForm.Height * 2;
         }
       } catch (Exception ex) {
         // In silent runs, exceptions go to the log panel with the stack trace; in interactive runs
         // they are only written to the console.
         Console.Write(ex.Message);
-        if (context.bool_1)
+        if (context.silent)
           method_6().method_38(Localizer2.GetLocalizedString("742") + "\r\n" + ex.Message + ex.StackTrace);
       } finally {
         // The context's finish step is called here for modal runs and for non-modal runs that end
         // before the run form is shown; otherwise the form-closed handler calls it.
-        if (modal || !formShown) context.method_0();
+        if (modal || !formShown) context.RestoreAfterRun();
       }
 
-      return context.long_0 == 0;
+      return context.exitCode == 0;
     }
 
-    context.method_0();
+    context.RestoreAfterRun();
     return false;
   }
 

@@ -937,7 +937,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			KmlExporter.InitializeStatics();
 			KMLOptions.smethod_1();
 			GalleryGroupHost.smethod_0();
-			InpReaderBase.smethod_0();
+			InpReaderBase.ForgetLastFolder();
 			LidSection.ClearCaches();
 			AccessDatabase.smethod_0();
 			RadarDataManager.ResetCaches();

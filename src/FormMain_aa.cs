@@ -85,7 +85,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             // Imported fields get an extra text check before they are written. Non-imported fields
             // skip it.
-            bool isImported = FormImport.smethod_10(layer).ContainsKey(fieldName);
+            bool isImported = FormImport.GetIdFields(layer).ContainsKey(fieldName);
             if (IsLayerTypeEnabled(layerType) && ChartFieldWriter.smethod_4(fieldName))
             {
                 if (isImported && !ShapeAttributeValidator.ValidateTextAttribute(name, fieldName, value, ref validator.lastError))

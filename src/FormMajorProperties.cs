@@ -69,11 +69,11 @@ public class FormMajorProperties : Form
     /// </summary>
     private void UpdateSizeLabel(object sender, EventArgs e)
     {
-        double num = barSize.TrackBarElement.Value;
-        num = num * 10.0 / 20.0;
-        num += 0.01;
-        num = Math.Round(num, 1);
-        lblSizeValue.Text = string.Format(Localizer2.GetLocalizedString("6763"), num);
+        double size = barSize.TrackBarElement.Value;
+        size = size * 10.0 / 20.0;
+        size += 0.01;
+        size = Math.Round(size, 1);
+        lblSizeValue.Text = string.Format(Localizer2.GetLocalizedString("6763"), size);
     }
 
     /// <summary>
@@ -82,19 +82,19 @@ public class FormMajorProperties : Form
     /// </summary>
     private void LoadSettings()
     {
-        int num = formMain.gclass1_0.int_16;
-        num /= WidthScale;
+        int trackValue = formMain.gclass1_0.int_16;
+        trackValue /= WidthScale;
         // Clamps stored widths outside the track bar range so assigning Value cannot fail.
-        if (num > barSize.TrackBarElement.Maximum)
+        if (trackValue > barSize.TrackBarElement.Maximum)
         {
-            num = barSize.TrackBarElement.Maximum;
+            trackValue = barSize.TrackBarElement.Maximum;
         }
-        if (num < barSize.TrackBarElement.Minimum)
+        if (trackValue < barSize.TrackBarElement.Minimum)
         {
-            num = barSize.TrackBarElement.Minimum;
+            trackValue = barSize.TrackBarElement.Minimum;
         }
         btnColor.Color = Color.FromArgb(formMain.gclass1_0.int_15);
-        barSize.TrackBarElement.Value = num;
+        barSize.TrackBarElement.Value = trackValue;
         chkOutlines.Checked = formMain.gclass1_0.bool_5;
         BaseLayerProperties.PopulatePenStyles(formMain.gclass1_0.string_132, cmbStyle);
     }
@@ -116,35 +116,35 @@ public class FormMajorProperties : Form
         {
             int argb = btnColor.Color.ToArgb();
             int width = barSize.TrackBarElement.Value * WidthScale;
-            bool flag = false;
-            string text = cmbStyle.Text;
+            bool changed = false;
+            string styleName = cmbStyle.Text;
             // Parsed before anything is saved, so a style name that is not a TGIS_PenStyle member
             // throws into the catch, shows the error and leaves the dialog open with settings
             // unchanged.
-            TGIS_PenStyle tGIS_PenStyle = (TGIS_PenStyle)Enum.Parse(typeof(TGIS_PenStyle), text);
+            TGIS_PenStyle penStyle = (TGIS_PenStyle)Enum.Parse(typeof(TGIS_PenStyle), styleName);
             if (argb != formMain.gclass1_0.int_15)
             {
-                flag = true;
+                changed = true;
             }
             else if (width != formMain.gclass1_0.int_16)
             {
-                flag = true;
+                changed = true;
             }
             else if (chkOutlines.Checked != formMain.gclass1_0.bool_5)
             {
-                flag = true;
+                changed = true;
             }
-            else if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, formMain.gclass1_0.string_132))
+            else if (!AppHelpers.EqualsIgnoreCaseTrimmed(styleName, formMain.gclass1_0.string_132))
             {
-                flag = true;
+                changed = true;
             }
             // Settings are written and saved only when some value differs; the layer style and map
             // refresh below run either way.
-            if (flag)
+            if (changed)
             {
                 formMain.gclass1_0.int_15 = argb;
                 formMain.gclass1_0.bool_5 = chkOutlines.Checked;
-                formMain.gclass1_0.string_132 = text;
+                formMain.gclass1_0.string_132 = styleName;
                 formMain.gclass1_0.int_16 = width;
                 formMain.gclass1_0.method_115();
             }
@@ -179,27 +179,27 @@ public class FormMajorProperties : Form
             FormMain mainForm = AppContext.MainForm;
             // Selects the section whose filter reads TAG = '<major tag>' AND XSection = 'STREET'
             // (or 'IRREGULAR'), creating it when absent.
-            TGIS_ParamsSectionVector tGIS_ParamsSectionVector = VectorLayerExtensions.GetOrCreateParamsSection((TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]), string.Format("{0} = '{1}' AND {2} = '{3}'", new object[]
+            TGIS_ParamsSectionVector section = VectorLayerExtensions.GetOrCreateParamsSection((TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]), string.Format("{0} = '{1}' AND {2} = '{3}'", new object[]
             {
                 "TAG",
                 FormCreateMajor.MajorSystemTag,
                 "XSection",
                 xSection
             }));
-            tGIS_ParamsSectionVector.Legend = Localizer2.GetLocalizedString("6764");
-            tGIS_ParamsSectionVector.Line.Color = ConversionExtensions.ToTatukColor(Color.FromArgb(mainForm.gclass1_0.int_15));
+            section.Legend = Localizer2.GetLocalizedString("6764");
+            section.Line.Color = ConversionExtensions.ToTatukColor(Color.FromArgb(mainForm.gclass1_0.int_15));
             // The outline option is stored as a flag; on the layer it becomes an outline width of
             // 2, or 0 for none.
             if (mainForm.gclass1_0.bool_5)
             {
-                tGIS_ParamsSectionVector.Line.OutlineWidth = 2;
+                section.Line.OutlineWidth = 2;
             }
             else
             {
-                tGIS_ParamsSectionVector.Line.OutlineWidth = 0;
+                section.Line.OutlineWidth = 0;
             }
-            tGIS_ParamsSectionVector.Line.Width = mainForm.gclass1_0.int_16;
-            tGIS_ParamsSectionVector.Line.Style = (TGIS_PenStyle)Enum.Parse(typeof(TGIS_PenStyle), mainForm.gclass1_0.string_132);
+            section.Line.Width = mainForm.gclass1_0.int_16;
+            section.Line.Style = (TGIS_PenStyle)Enum.Parse(typeof(TGIS_PenStyle), mainForm.gclass1_0.string_132);
         }
         catch
         {

@@ -129,7 +129,7 @@ public class FormOpenSqlLayer : Form
                 int i;
                 OleDbConnection connection;
                 allTableNames = new List<string>();
-                connection = FormImport.smethod_8(pathToOpen);// connect method will return null if connection fails.
+                connection = FormImport.OpenDatabase(pathToOpen);// connect method will return null if connection fails.
                 if (connection == null)
                     return false;
 

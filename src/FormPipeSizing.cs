@@ -743,8 +743,8 @@ public class FormPipeSizing : HelpAwareForm
 
         // The report opens modally in the text editor, built from the current grid contents rather
         // than from the sizing results, so it reflects any sorting the user applied.
-        FormTextEditor formTextEditor = new FormTextEditor(this, true, Text) { bool_4 = false };
-        formTextEditor.method_7(stringBuilder.ToString());
+        FormTextEditor formTextEditor = new FormTextEditor(this, true, Text) { showActionButton = false };
+        formTextEditor.SetEditorText(stringBuilder.ToString());
         formTextEditor.ShowDialog();
     }
 

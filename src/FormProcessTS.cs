@@ -393,7 +393,7 @@ public class FormProcessTS : Form
     {
         TMultiProcessingTS mts = (TMultiProcessingTS)object_0;
         MultiProcessingTSWorker _Task = new MultiProcessingTSWorker(this.formMain, mts);
-        _Task.method_0();
+        _Task.Run();
     }
 
     //formed as server

@@ -126,9 +126,9 @@ public partial class FormReplace : HelpAwareForm
 			{
 				FormTextEditor formTextEditor = new FormTextEditor(mainForm, true, Text)
 				{
-					bool_4 = false
+					showActionButton = false
 				};
-				formTextEditor.method_7(stringBuilder.ToString());
+				formTextEditor.SetEditorText(stringBuilder.ToString());
 				formTextEditor.ShowDialog();
 			}
 		}

@@ -132,12 +132,12 @@ public class FormReplaceInTable : HelpAwareForm
 		{
 			return;
 		}
-		List<int> list = formMain.GIStable.GetSelectedRowIndexes();
-		chkSelectedOnly.Enabled = ((list.Count > 0) ? true : false);
+		List<int> selectedRows = formMain.GIStable.GetSelectedRowIndexes();
+		chkSelectedOnly.Enabled = ((selectedRows.Count > 0) ? true : false);
 		// Selected-only is offered only when rows are selected, and it is pre-checked only if it
 		// was checked last time.
-		chkSelectedOnly.Checked = (list.Count > 0 && lastSelectedOnly);
-		chkSelectedOnly.Tag = list;
+		chkSelectedOnly.Checked = (selectedRows.Count > 0 && lastSelectedOnly);
+		chkSelectedOnly.Tag = selectedRows;
 		txtValue.Text = lastValue;
 		foreach (DataGridViewColumn column in grid.Columns)
 		{
@@ -149,18 +149,18 @@ public class FormReplaceInTable : HelpAwareForm
 		}
 		// The GIS table's own current attribute takes priority over the one remembered from the
 		// last session.
-		string text = formMain.GIStable.method_233();
-		if (string.IsNullOrEmpty(text))
+		string attribute = formMain.GIStable.method_233();
+		if (string.IsNullOrEmpty(attribute))
 		{
-			text = lastAttribute;
+			attribute = lastAttribute;
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(attribute))
 		{
-			for (int num = 0; num < cmbAttribute.items.method_2(); num++)
+			for (int index = 0; index < cmbAttribute.items.method_2(); index++)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(text, cmbAttribute.items.method_10(num).method_0()))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(attribute, cmbAttribute.items.method_10(index).method_0()))
 				{
-					cmbAttribute.SelectedIndex(num);
+					cmbAttribute.SelectedIndex(index);
 					break;
 				}
 			}
@@ -227,27 +227,27 @@ public class FormReplaceInTable : HelpAwareForm
 					return;
 				}
 			}
-			string text2 = cmbAttribute.Text;
-			List<int> list;
+			string attributeName = cmbAttribute.Text;
+			List<int> rowIndexes;
 			if (chkSelectedOnly.Enabled && chkSelectedOnly.Checked)
 			{
 				// The Tag holds the selected row indexes captured when the attributes were loaded,
 				// not the current selection.
-				list = (List<int>)chkSelectedOnly.Tag;
+				rowIndexes = (List<int>)chkSelectedOnly.Tag;
 			}
 			else
 			{
-				list = GetAllRowIndexes();
+				rowIndexes = GetAllRowIndexes();
 			}
-			if (string.IsNullOrEmpty(text2) || list.Count < 1)
+			if (string.IsNullOrEmpty(attributeName) || rowIndexes.Count < 1)
 			{
 				return;
 			}
-			int num = -1;
-			DataGridViewColumn dataGridViewColumn = grid.Columns[text2];
-			num = dataGridViewColumn.Index;
-			double num2 = 0.0;
-			if (IsNumericColumn(dataGridViewColumn))
+			int columnIndex = -1;
+			DataGridViewColumn column = grid.Columns[attributeName];
+			columnIndex = column.Index;
+			double operand = 0.0;
+			if (IsNumericColumn(column))
 			{
 				// For numeric columns the typed value is checked before any row is touched, so a
 				// bad value changes no rows.
@@ -257,8 +257,8 @@ public class FormReplaceInTable : HelpAwareForm
 					{
 						// Round takes a digit count; anything outside 0 to 9 or not an integer is
 						// thrown and reported by the outer catch.
-						int num3 = Convert.ToInt32(txtValue.Text);
-						if (num3 < 0 || num3 > 9)
+						int digits = Convert.ToInt32(txtValue.Text);
+						if (digits < 0 || digits > 9)
 						{
 							throw new Exception();
 						}
@@ -267,11 +267,11 @@ public class FormReplaceInTable : HelpAwareForm
 					{
 						try
 						{
-							num2 = Convert.ToDouble(txtValue.Text);
+							operand = Convert.ToDouble(txtValue.Text);
 						}
 						catch
 						{
-							FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1111"), text2, txtValue.Text), MessageBoxIcon.Hand);
+							FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1111"), attributeName, txtValue.Text), MessageBoxIcon.Hand);
 							txtValue.SelectAll();
 							txtValue.Focus();
 							return;
@@ -289,37 +289,37 @@ public class FormReplaceInTable : HelpAwareForm
 			}
 			// Digits for Round; the default of 3 is only a placeholder because the Round branch
 			// always overwrites it.
-			int num4 = 3;
+			int roundDigits = 3;
 			if (cmbOperator.Text == opRound)
 			{
-				num4 = Convert.ToInt32(txtValue.Text);
+				roundDigits = Convert.ToInt32(txtValue.Text);
 			}
-			bool flag = IsStringColumn();
-			int num5 = -1;
+			bool isStringColumn = IsStringColumn();
+			int idColumnIndex = -1;
 			// The column named by GISTable.GetTableName identifies the object behind each row;
 			// when it is present, that object is made active before its cell is edited.
-			dataGridViewColumn = grid.Columns[GISTable.GetTableName()];
-			if (dataGridViewColumn != null)
+			column = grid.Columns[GISTable.GetTableName()];
+			if (column != null)
 			{
-				num5 = dataGridViewColumn.Index;
+				idColumnIndex = column.Index;
 			}
-			int num6 = 0;
-			string text3 = "";
-			double num7 = 0.0;
+			int failedCount = 0;
+			string newValue = "";
+			double cellValue = 0.0;
 			context.DecimalPlaces = 2;
 			text = txtValue.Text;
 			// The per-row call below overwrites this count for every operator except Round.
 			UpdateDecimalPlaces(text, ref context);
-			List<string> list2 = new List<string>();
-			for (int i = 0; i < list.Count; i++)
+			List<string> writtenValues = new List<string>();
+			for (int i = 0; i < rowIndexes.Count; i++)
 			{
-				object obj = GetCellValue(list[i], num);
-				if (flag)
+				object oldValue = GetCellValue(rowIndexes[i], columnIndex);
+				if (isStringColumn)
 				{
 					// For string columns, Replace writes the typed text unchanged. Format writes
 					// the text with "#" swapped for the old value, or the text as-is when it has
 					// no "#".
-					text3 = ((!(cmbOperator.Text == opReplace)) ? ((text.IndexOf("#") < 0) ? text : text.Replace("#", obj?.ToString())) : text);
+					newValue = ((!(cmbOperator.Text == opReplace)) ? ((text.IndexOf("#") < 0) ? text : text.Replace("#", oldValue?.ToString())) : text);
 				}
 				else
 				{
@@ -329,19 +329,19 @@ public class FormReplaceInTable : HelpAwareForm
 					{
 						try
 						{
-							num7 = Convert.ToDouble(obj);
+							cellValue = Convert.ToDouble(oldValue);
 						}
 						catch
 						{
-							errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1111"), text2, obj));
-							num6++;
+							errors.AppendLine(string.Format(Localizer2.GetLocalizedString("1111"), attributeName, oldValue));
+							failedCount++;
 							continue;
 						}
 					}
-					double num8;
+					double result;
 					if (cmbOperator.Text == opRound)
 					{
-						num8 = Math.Round(num7, num4);
+						result = Math.Round(cellValue, roundDigits);
 					}
 					else
 					{
@@ -349,43 +349,43 @@ public class FormReplaceInTable : HelpAwareForm
 						// whichever has more decimals. For example, "12.345"
 						// gives 3 places, Divide raises that to 5, and the result is capped at 15
 						// because Math.Round accepts no more.
-						UpdateDecimalPlaces(grid.Rows[list[i]].Cells[num].Value?.ToString(), ref context);
+						UpdateDecimalPlaces(grid.Rows[rowIndexes[i]].Cells[columnIndex].Value?.ToString(), ref context);
 						if (cmbOperator.Text == opAdd)
 						{
-							num8 = num2 + num7;
+							result = operand + cellValue;
 						}
 						else if (cmbOperator.Text == opSubtract)
 						{
 							// Operand order matters: Subtract and Divide take the cell value first
 							// (cell - value, cell / value), while Add and Multiply are symmetric.
-							num8 = num7 - num2;
+							result = cellValue - operand;
 						}
 						else if (cmbOperator.Text == opMultiply)
 						{
-							num8 = num2 * num7;
+							result = operand * cellValue;
 						}
 						else if (cmbOperator.Text == opDivide)
 						{
-							num8 = num7 / num2;
+							result = cellValue / operand;
 						}
 						else
 						{
 							// Replace on a numeric column writes the typed number, rounded to the
 							// cell's precision or its own, whichever is finer.
-							num8 = num2;
+							result = operand;
 						}
-						num8 = Math.Round(num8, context.DecimalPlaces);
+						result = Math.Round(result, context.DecimalPlaces);
 					}
-					text3 = num8.ToString() ?? "";
+					newValue = result.ToString() ?? "";
 				}
-				if (num5 >= 0)
+				if (idColumnIndex >= 0)
 				{
-					string text4 = grid.Rows[list[i]].Cells[num5].Value.ToString();
-					formMain.GIStable.ResolveActiveObject(text4);
+					string objectId = grid.Rows[rowIndexes[i]].Cells[idColumnIndex].Value.ToString();
+					formMain.GIStable.ResolveActiveObject(objectId);
 				}
 				// The old value is passed as context so the edit can be judged against it.
-				formMain.GIStable.SetContextObject(obj);
-				if (!formMain.GIStable.TryEditCell(list[i], num, ref text3, false, out var errorMsg))
+				formMain.GIStable.SetContextObject(oldValue);
+				if (!formMain.GIStable.TryEditCell(rowIndexes[i], columnIndex, ref newValue, false, out var errorMsg))
 				{
 					if (!string.IsNullOrEmpty(errorMsg))
 					{
@@ -393,20 +393,20 @@ public class FormReplaceInTable : HelpAwareForm
 					}
 					// On a failed edit the grid shows the old value again; a null cell comes back
 					// as an empty string, because GetCellValue maps null to that.
-					grid.Rows[list[i]].Cells[num].Value = obj;
-					num6++;
+					grid.Rows[rowIndexes[i]].Cells[columnIndex].Value = oldValue;
+					failedCount++;
 				}
 				else
 				{
-					grid.Rows[list[i]].Cells[num].Value = text3;
+					grid.Rows[rowIndexes[i]].Cells[columnIndex].Value = newValue;
 					// Successful results are kept so the zero-demand check below can look for
 					// written zeros.
-					list2.Add(text3);
+					writtenValues.Add(newValue);
 				}
 			}
-			if (num6 > 0)
+			if (failedCount > 0)
 			{
-				text = string.Format(Localizer2.GetLocalizedString("1119"), num6, list.Count);
+				text = string.Format(Localizer2.GetLocalizedString("1119"), failedCount, rowIndexes.Count);
 				string message = text + "\r\n\r\n" + Localizer2.GetLocalizedString("1120");
 				// Failures are written to the log only if the user asks for that.
 				if (FormMessage.ShowTextWithKindAndIcon(message, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
@@ -422,16 +422,16 @@ public class FormReplaceInTable : HelpAwareForm
 			formMain.RefreshStatusSafe(true);
 			// The changed count is the number of target rows minus the failures, including rows
 			// skipped because their value wasn't numeric.
-			ShowChangedCount(list.Count - num6);
+			ShowChangedCount(rowIndexes.Count - failedCount);
 			// On the EPANET engine, table 13 edits can leave zero entries; when a numeric column
 			// received a "0", the affected junctions drop their zero demands and the table state
 			// is reapplied.
 			if (formMain.IsEpanetEngine() && formMain.GIStable.currentTableId == 13)
 			{
 				formMain.RefreshAttributesAsync();
-				if (grid.Columns[num].ValueType.IsValueType && list2.Any((string value) => value == "0"))
+				if (grid.Columns[columnIndex].ValueType.IsValueType && writtenValues.Any((string value) => value == "0"))
 				{
-					RemoveZeroDemandsForRows(list);
+					RemoveZeroDemandsForRows(rowIndexes);
 					formMain.ApplyStableStateAt(formMain.GIStable.currentTableId);
 				}
 			}
@@ -457,26 +457,26 @@ public class FormReplaceInTable : HelpAwareForm
 	/// </summary>
 	private int CountDecimals(string value)
 	{
-		int num = 0;
+		int decimals = 0;
 		try
 		{
 			if (value != null)
 			{
-				int num2 = value.IndexOf('.');
-				if (num2 > 0)
+				int pointIndex = value.IndexOf('.');
+				if (pointIndex > 0)
 				{
-					num = value.Length - num2 - 1;
+					decimals = value.Length - pointIndex - 1;
 				}
 			}
 		}
 		catch
 		{
 		}
-		if (num < 2)
+		if (decimals < 2)
 		{
-			num++;
+			decimals++;
 		}
-		return num;
+		return decimals;
 	}
 
 	/// <summary>
@@ -683,45 +683,45 @@ public class FormReplaceInTable : HelpAwareForm
 		if (!string.IsNullOrEmpty(cmbAttribute.Text))
 		{
 			string text = Localizer2.GetLocalizedString("108");
-			string text2 = txtValue.Text;
+			string typedValue = txtValue.Text;
 			txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1089"), cmbOperator.Text, cmbAttribute.Text);
 			if (cmbOperator.Text == opReplace)
 			{
-				txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1090"), cmbOperator.Text, cmbAttribute.Text, text2);
+				txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1090"), cmbOperator.Text, cmbAttribute.Text, typedValue);
 			}
 			else if (cmbOperator.Text == opAdd)
 			{
-				txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1091"), cmbOperator.Text, cmbAttribute.Text, text2);
+				txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1091"), cmbOperator.Text, cmbAttribute.Text, typedValue);
 			}
 			else if (cmbOperator.Text == opSubtract)
 			{
 				if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 				{
-					txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1092"), string.Empty, cmbAttribute.Text, string.Empty) + cmbOperator.Text + text2;
+					txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1092"), string.Empty, cmbAttribute.Text, string.Empty) + cmbOperator.Text + typedValue;
 				}
 				else
 				{
-					txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1092"), cmbOperator.Text, cmbAttribute.Text, text2);
+					txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1092"), cmbOperator.Text, cmbAttribute.Text, typedValue);
 				}
 			}
 			else if (cmbOperator.Text == opMultiply || cmbOperator.Text == opDivide)
 			{
 				if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 				{
-					txtSummary.Text = cmbAttribute.Text + text + cmbOperator.Text + Resources.byCN + text2 + AppConstants.SentenceEnd();
+					txtSummary.Text = cmbAttribute.Text + text + cmbOperator.Text + Resources.byCN + typedValue + AppConstants.SentenceEnd();
 				}
 				else
 				{
-					txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1093"), cmbOperator.Text, cmbAttribute.Text, text2);
+					txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1093"), cmbOperator.Text, cmbAttribute.Text, typedValue);
 				}
 			}
 			else if (cmbOperator.Text == opFormat)
 			{
-				txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1090"), cmbOperator.Text, cmbAttribute.Text, text2);
+				txtSummary.Text = string.Format(Localizer2.GetLocalizedString("1090"), cmbOperator.Text, cmbAttribute.Text, typedValue);
 			}
 			else if (cmbOperator.Text == opRound)
 			{
-				txtSummary.Text += string.Format(Localizer2.GetLocalizedString("1095"), text2);
+				txtSummary.Text += string.Format(Localizer2.GetLocalizedString("1095"), typedValue);
 			}
 			if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese && txtSummary.Text[txtSummary.Text.Length - 1] != AppConstants.SentenceEnd()[0])
 			{

@@ -58,12 +58,12 @@ public class FormRiskmap : HelpAwareForm
         this.btnCreate.Click += this.btnCreate_Click;
         this.pageCommandOne.Click += this.pageCommandOne_Click;
         this.optionsPopupCommand.Click += this.optionsPopupCommand_Click;
-        int num = this.lblBounding.Bounds.Right + 6;
+        int comboX = this.lblBounding.Bounds.Right + 6;
         // The combo only moves right, never left, so a long localized label keeps a 6-pixel gap.
         // The toolbar is then realigned after it.
-        if (num > this.cmbRiskmap.Location.X)
+        if (comboX > this.cmbRiskmap.Location.X)
         {
-            this.cmbRiskmap.Location = new Point(num, this.cmbRiskmap.Location.Y);
+            this.cmbRiskmap.Location = new Point(comboX, this.cmbRiskmap.Location.Y);
         }
         LayoutHelpers.AlignRightOf(this.barRiskmap, this.cmbRiskmap);
         LayoutHelpers.AlignAboveRight(this.barGrid, this.grid);
@@ -93,12 +93,12 @@ public class FormRiskmap : HelpAwareForm
         for (int i = 0; i < this.formMain.tgis_ViewerWnd_0.Items.Count; i++)
         {
             TatukGIS.NDK.TGIS_Layer tgis_Layer = (TatukGIS.NDK.TGIS_Layer)this.formMain.tgis_ViewerWnd_0.Items.get_Items(i);
-            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = this.formMain.tgis_ViewerWnd_0.Items.get_Items(i) as TatukGIS.NDK.TGIS_LayerVector;
+            TatukGIS.NDK.TGIS_LayerVector vectorLayer = this.formMain.tgis_ViewerWnd_0.Items.get_Items(i) as TatukGIS.NDK.TGIS_LayerVector;
             // Only polygon vector layers that have a file path and are not cell layers are
             // offered.
-            if (tgis_LayerVector != null && !string.IsNullOrEmpty(tgis_LayerVector.Path) && !VectorLayerExtensions.IsCellLayerType(tgis_LayerVector) && tgis_LayerVector.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon)
+            if (vectorLayer != null && !string.IsNullOrEmpty(vectorLayer.Path) && !VectorLayerExtensions.IsCellLayerType(vectorLayer) && vectorLayer.DefaultShapeType == TatukGIS.NDK.TGIS_ShapeType.Polygon)
             {
-                this.cmbRiskmap.class232_0.method_5(tgis_LayerVector.Name);
+                this.cmbRiskmap.class232_0.method_5(vectorLayer.Name);
             }
         }
         this.cmbRiskmap.method_5(FormRiskmap.lastRiskmapName);
@@ -150,38 +150,38 @@ public class FormRiskmap : HelpAwareForm
         // The grid always gets nine numbered rows, even for an empty list. A longer list gets
         // extra rows so that every step has one.
         this.grid.Rows.Clear();
-        int num = 0;
-        while (num < 9)
+        int row = 0;
+        while (row < 9)
         {
             this.grid.Rows.Add();
-            this.grid.Rows[num].Cells[0].Value = num + 1;
-            num++;
+            this.grid.Rows[row].Cells[0].Value = row + 1;
+            row++;
         }
         // With user row adding on, this is the trailing new-row line, numbered 10.
-        if (num < this.grid.Rows.Count)
+        if (row < this.grid.Rows.Count)
         {
-            this.grid.Rows[num].Cells[0].Value = num + 1;
+            this.grid.Rows[row].Cells[0].Value = row + 1;
         }
         int count = this.grid.AllowUserToAddRows ? this.grid.Rows.Count - 1 : this.grid.Rows.Count;
         if (count < steps.Count)
         {
-            num = count;
-            while (num < steps.Count)
+            row = count;
+            while (row < steps.Count)
             {
                 this.grid.Rows.Add();
-                this.grid.Rows[num].Cells[0].Value = num + 1;
-                num++;
+                this.grid.Rows[row].Cells[0].Value = row + 1;
+                row++;
             }
         }
-        num = 0;
-        while (num < steps.Count)
+        row = 0;
+        while (row < steps.Count)
         {
-            this.grid.Rows[num].Cells[2].Value = steps[num].ZoneName;
-            this.grid.Rows[num].Cells[3].Value = steps[num].Sql;
-            this.grid.Rows[num].Cells[4].Value = steps[num].Filter;
-            this.grid.Rows[num].Cells[1].Style.BackColor = steps[num].FillColor;
-            this.grid.Rows[num].Cells[1].Style.SelectionBackColor = steps[num].FillColor;
-            num++;
+            this.grid.Rows[row].Cells[2].Value = steps[row].ZoneName;
+            this.grid.Rows[row].Cells[3].Value = steps[row].Sql;
+            this.grid.Rows[row].Cells[4].Value = steps[row].Filter;
+            this.grid.Rows[row].Cells[1].Style.BackColor = steps[row].FillColor;
+            this.grid.Rows[row].Cells[1].Style.SelectionBackColor = steps[row].FillColor;
+            row++;
         }
     }
 
@@ -223,20 +223,20 @@ public class FormRiskmap : HelpAwareForm
             {
                 if (this.grid.Columns[e.ColumnIndex] is DataGridViewButtonColumn)
                 {
-                    string text = string.Empty;
+                    string filter = string.Empty;
                     // The current filter is the builder's starting query. An empty cell starts it
                     // blank.
                     if (this.grid.Rows[e.RowIndex].Cells[4].Value != null)
                     {
-                        text = this.grid.Rows[e.RowIndex].Cells[4].Value.ToString();
+                        filter = this.grid.Rows[e.RowIndex].Cells[4].Value.ToString();
                     }
                     FormBuildQuery formBuildQuery = new FormBuildQuery(this.formMain);
-                    formBuildQuery.ResultQuery = text;
+                    formBuildQuery.ResultQuery = filter;
                     formBuildQuery.Owner = this;
                     // The query builder always works against the layer named "2D cells". A layer
                     // of another type makes this cast throw, and the catch below reports it.
-                    TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get("2D cells");
-                    formBuildQuery.InitializeForLayer(tgis_LayerVector);
+                    TatukGIS.NDK.TGIS_LayerVector cellsLayer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get("2D cells");
+                    formBuildQuery.InitializeForLayer(cellsLayer);
                     if (formBuildQuery.ShowDialog() == DialogResult.OK)
                     {
                         this.grid.Rows[e.RowIndex].Cells[4].Value = formBuildQuery.ResultQuery;
@@ -268,12 +268,12 @@ public class FormRiskmap : HelpAwareForm
 
     private void pageCommandOne_Click(object sender, CommandEventArgs e)
     {
-        string text = "RiskMap";
-        TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector;
+        string layerName = "RiskMap";
+        TatukGIS.NDK.TGIS_LayerVector newLayer;
         // The new layer is added to the combo only when the prompt returns true.
-        if (MeshBuilder.PromptNewLayer(TatukGIS.NDK.TGIS_ShapeType.Polygon, text, Localizer2.GetLocalizedString("1814"), out tgis_LayerVector, true))
+        if (MeshBuilder.PromptNewLayer(TatukGIS.NDK.TGIS_ShapeType.Polygon, layerName, Localizer2.GetLocalizedString("1814"), out newLayer, true))
         {
-            this.cmbRiskmap.class232_0.method_5(tgis_LayerVector.Name);
+            this.cmbRiskmap.class232_0.method_5(newLayer.Name);
             this.cmbRiskmap.method_3(this.cmbRiskmap.class232_0.method_2() - 1);
         }
     }
@@ -397,42 +397,42 @@ public class FormRiskmap : HelpAwareForm
         List<AnalysisStep> list = new List<AnalysisStep>();
         for (int i = 0; i < this.grid.Rows.Count; i++)
         {
-            string text;
+            string zoneName;
             if (this.grid.Rows[i].Cells[2].Value == null)
             {
-                text = null;
+                zoneName = null;
             }
             else
             {
-                text = this.grid.Rows[i].Cells[2].Value.ToString();
+                zoneName = this.grid.Rows[i].Cells[2].Value.ToString();
             }
-            string text2;
+            string sql;
             if (this.grid.Rows[i].Cells[3].Value == null)
             {
-                text2 = null;
+                sql = null;
             }
             else
             {
-                text2 = this.grid.Rows[i].Cells[3].Value.ToString();
+                sql = this.grid.Rows[i].Cells[3].Value.ToString();
             }
-            string text3;
+            string filter;
             if (this.grid.Rows[i].Cells[4].Value == null)
             {
-                text3 = null;
+                filter = null;
             }
             else
             {
-                text3 = this.grid.Rows[i].Cells[4].Value.ToString();
+                filter = this.grid.Rows[i].Cells[4].Value.ToString();
             }
             // A row becomes a step only if it has both a name and a filter. The SQL cell may be
             // null. Blank rows, including the new-row line, are skipped, and row order is kept.
-            if (text != null && text3 != null)
+            if (zoneName != null && filter != null)
             {
                 AnalysisStep item = new AnalysisStep
                 {
-                    ZoneName = text,
-                    Sql = text2,
-                    Filter = text3,
+                    ZoneName = zoneName,
+                    Sql = sql,
+                    Filter = filter,
                     FillColor = this.grid.Rows[i].Cells[1].Style.BackColor
                 };
                 list.Add(item);

@@ -409,9 +409,9 @@ public class FormSelectNegativeSlope : HelpAwareForm
 			{
 				FormTextEditor formTextEditor = new FormTextEditor(this, true, Localizer2.GetLocalizedString("1216"))
 				{
-					bool_4 = false
+					showActionButton = false
 				};
-				formTextEditor.method_7(text);
+				formTextEditor.SetEditorText(text);
 				formTextEditor.ShowDialog();
 				formTextEditor.Dispose();
 			}
@@ -459,9 +459,9 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		string text2 = stringBuilder.ToString();
 		FormTextEditor formTextEditor = new FormTextEditor(this, true, Localizer2.GetLocalizedString("6870"))
 		{
-			bool_4 = false
+			showActionButton = false
 		};
-		formTextEditor.method_7(text2);
+		formTextEditor.SetEditorText(text2);
 		formTextEditor.ShowDialog();
 		formTextEditor.Dispose();
 	}

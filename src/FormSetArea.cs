@@ -257,15 +257,15 @@ public class FormSetArea : HelpAwareForm
 	{
 		if (this.formMain.IsEpanetEngine())
 		{
-			string text = AppConstants.DisplayLabels()[5];
-			string text2 = ModelConstants.InletLabelList()[3];
-			if (text != text2)
+			string oldTerm = AppConstants.DisplayLabels()[5];
+			string newTerm = ModelConstants.InletLabelList()[3];
+			if (oldTerm != newTerm)
 			{
-				this.Text = this.Text.Replace(text, text2);
-				text = text.ToLower();
-				text2 = text2.ToLower();
-				this.lblTitle.Text = this.lblTitle.Text.Replace(text, text2);
-				this.lblSpec.Text = this.lblSpec.Text.Replace(text, text2);
+				this.Text = this.Text.Replace(oldTerm, newTerm);
+				oldTerm = oldTerm.ToLower();
+				newTerm = newTerm.ToLower();
+				this.lblTitle.Text = this.lblTitle.Text.Replace(oldTerm, newTerm);
+				this.lblSpec.Text = this.lblSpec.Text.Replace(oldTerm, newTerm);
 			}
 		}
 	}
@@ -307,29 +307,29 @@ public class FormSetArea : HelpAwareForm
 	/// </summary>
 	private void AddColumns(string units)
 	{
-		string[] array;
+		string[] headers;
 		if (this.isLengthMode)
 		{
-			array = this.lengthColumnHeaders;
+			headers = this.lengthColumnHeaders;
 		}
 		else
 		{
-			array = this.areaColumnHeaders;
+			headers = this.areaColumnHeaders;
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < headers.Length; i++)
 		{
 			string text;
 			if (i == 0)
 			{
-				text = array[i];
+				text = headers[i];
 			}
 			else if (i == 2)
 			{
-				text = string.Format(array[i], this.valueUnits);
+				text = string.Format(headers[i], this.valueUnits);
 			}
 			else
 			{
-				text = string.Format(array[i], units);
+				text = string.Format(headers[i], units);
 			}
 			this.grid.Columns.Add("col" + i, text);
 			if (i == 0)
@@ -371,7 +371,7 @@ public class FormSetArea : HelpAwareForm
 		if (updateHeader)
 		{
 			string arg;
-			string[] array;
+			string[] headers;
 			if (this.isLengthMode)
 			{
 				if (this.mapUnits == 1)
@@ -390,7 +390,7 @@ public class FormSetArea : HelpAwareForm
 				{
 					arg = "unknown";
 				}
-				array = this.lengthColumnHeaders;
+				headers = this.lengthColumnHeaders;
 			}
 			else
 			{
@@ -410,10 +410,10 @@ public class FormSetArea : HelpAwareForm
 				{
 					arg = "unknown";
 				}
-				array = this.areaColumnHeaders;
+				headers = this.areaColumnHeaders;
 			}
 			// For example a length header with map units in feet gets "ft".
-			arg = string.Format(array[2], arg);
+			arg = string.Format(headers[2], arg);
 			this.grid.Columns[2].Text = arg;
 		}
 	}
@@ -582,21 +582,21 @@ public class FormSetArea : HelpAwareForm
 		List<PCSWMM.LyrProp.TField> lengthFields = LayerFieldConfig.GetFieldsByAttribute(vectorLayer, "Length");
 		List<PCSWMM.LyrProp.TField> slopeFields = LayerFieldConfig.GetFieldsByAttribute(vectorLayer, "Slope");
 		bool isFirst = true;
-		List<long> list;
+		List<long> shapeIds;
 		if (this.chkSelectedOnly.Enabled && this.chkSelectedOnly.Checked)
 		{
-			list = AppHelpers.GetSelectedShapeIds(vectorLayer);
+			shapeIds = AppHelpers.GetSelectedShapeIds(vectorLayer);
 		}
 		else
 		{
-			list = AppHelpers.GetAllShapeIds(vectorLayer);
+			shapeIds = AppHelpers.GetAllShapeIds(vectorLayer);
 		}
 		bool hasValidConduits = this.formMain.HasValidConduits();
-		ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6915"), list.Count, false);
+		ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6915"), shapeIds.Count, false);
 		index = 0;
-		while (index < list.Count)
+		while (index < shapeIds.Count)
 		{
-			TatukGIS.NDK.TGIS_Shape shape = vectorLayer.GetShape(list[index]);
+			TatukGIS.NDK.TGIS_Shape shape = vectorLayer.GetShape(shapeIds[index]);
 			shape = shape.MakeEditable();
 			// Shapes tagged 2D or 2D OUT are skipped here and get no row, so the row count can be
 			// less than the shape count.
@@ -631,12 +631,12 @@ public class FormSetArea : HelpAwareForm
 				measured = System.Math.Round(measured, 2);
 			}
 			string value = (shape != null) ? ShapeExtensions.GetName(shape) : null;
-			string text = AppHelpers.GetShapeFieldString(shape, "Length");
+			string storedValue = AppHelpers.GetShapeFieldString(shape, "Length");
 			string unitsText = ShapeMeasures.FormatLength(shape);
 			// Sub-item order is name, stored, measured, new. ApplyResults reads the name at 0 and
 			// the new value at 3 by position, so this order must not change.
 			ListViewItem listViewItem = new ListViewItem(value);
-			listViewItem.SubItems.Add(text);
+			listViewItem.SubItems.Add(storedValue);
 			listViewItem.SubItems.Add(measured.ToString());
 			listViewItem.SubItems.Add(unitsText);
 			this.grid.Items.Add(listViewItem);
@@ -690,19 +690,19 @@ public class FormSetArea : HelpAwareForm
 		bool isFirst = true;
 		ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6916"), this.formMain.GetProject().Lists[3].Count, false);
 		List<PCSWMM.LyrProp.TField> areaFields = LayerFieldConfig.GetFieldsByAttribute(vectorLayer, "Area");
-		List<long> list;
+		List<long> shapeIds;
 		if (this.chkSelectedOnly.Enabled && this.chkSelectedOnly.Checked)
 		{
-			list = AppHelpers.GetSelectedShapeIds(vectorLayer);
+			shapeIds = AppHelpers.GetSelectedShapeIds(vectorLayer);
 		}
 		else
 		{
-			list = AppHelpers.GetAllShapeIds(vectorLayer);
+			shapeIds = AppHelpers.GetAllShapeIds(vectorLayer);
 		}
 		index = 0;
-		while (index < list.Count)
+		while (index < shapeIds.Count)
 		{
-			TatukGIS.NDK.TGIS_Shape shape = vectorLayer.GetShape(list[index]);
+			TatukGIS.NDK.TGIS_Shape shape = vectorLayer.GetShape(shapeIds[index]);
 			shape = shape.MakeEditable();
 			bool unitsChanged;
 			double measured = AppHelpers.GetShapeArea(shape, out unitsChanged);
@@ -725,10 +725,10 @@ public class FormSetArea : HelpAwareForm
 				measured = System.Math.Round(measured, 2);
 			}
 			string value = (shape != null) ? ShapeExtensions.GetName(shape) : null;
-			string text = AppHelpers.GetShapeFieldString(shape, "Area");
+			string storedValue = AppHelpers.GetShapeFieldString(shape, "Area");
 			string unitsText = ShapeMeasures.FormatArea(shape);
 			ListViewItem listViewItem = new ListViewItem(value);
-			listViewItem.SubItems.Add(text);
+			listViewItem.SubItems.Add(storedValue);
 			listViewItem.SubItems.Add(measured.ToString());
 			listViewItem.SubItems.Add(unitsText);
 			this.grid.Items.Add(listViewItem);
@@ -773,10 +773,10 @@ public class FormSetArea : HelpAwareForm
 			this.formMain.method_6().method_40();
 			return;
 		}
-		StringBuilder stringBuilder = new StringBuilder();
-		FormCheckOutlet.AppendColumnHeaders(this.grid, stringBuilder);
-		FormCheckOutlet.AppendRowValues(this.grid, stringBuilder);
-		System.Windows.Forms.Clipboard.SetText(stringBuilder.ToString());
+		StringBuilder clipboardText = new StringBuilder();
+		FormCheckOutlet.AppendColumnHeaders(this.grid, clipboardText);
+		FormCheckOutlet.AppendRowValues(this.grid, clipboardText);
+		System.Windows.Forms.Clipboard.SetText(clipboardText.ToString());
 		this.grid.Focus();
 	}
 
@@ -852,12 +852,12 @@ public class FormSetArea : HelpAwareForm
 		// An empty grid shows a message instead of an empty report.
 		if (this.grid.Items.Count > 0)
 		{
-			StringBuilder stringBuilder = new StringBuilder();
-			this.AppendReportHeader(stringBuilder);
-			FormCheckOutlet.AppendColumnHeaders(this.grid, stringBuilder);
-			stringBuilder.AppendLine("----------------------------------------------------------------------");
-			FormCheckOutlet.AppendRowValues(this.grid, stringBuilder);
-			this.ShowReportText(stringBuilder);
+			StringBuilder report = new StringBuilder();
+			this.AppendReportHeader(report);
+			FormCheckOutlet.AppendColumnHeaders(this.grid, report);
+			report.AppendLine("----------------------------------------------------------------------");
+			FormCheckOutlet.AppendRowValues(this.grid, report);
+			this.ShowReportText(report);
 			return;
 		}
 		FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6921"), System.Windows.Forms.MessageBoxIcon.Hand);
@@ -867,9 +867,9 @@ public class FormSetArea : HelpAwareForm
 	{
 		FormTextEditor formTextEditor = new FormTextEditor(this.formMain, true, this.Text)
 		{
-			bool_4 = false
+			showActionButton = false
 		};
-		formTextEditor.method_7(builder.ToString());
+		formTextEditor.SetEditorText(builder.ToString());
 		formTextEditor.ShowDialog();
 	}
 
@@ -907,7 +907,7 @@ public class FormSetArea : HelpAwareForm
         List<PCSWMM.LyrProp.TField> valueFields = null;
         List<PCSWMM.LyrProp.TField> slopeFields = null;
         TatukGIS.NDK.TGIS_LayerVector targetLayer = null;
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder log = new StringBuilder();
         ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6416"), this.grid.Items.Count, false);
         slopeFields = null;
         if (this.isLengthMode)
@@ -925,7 +925,7 @@ public class FormSetArea : HelpAwareForm
                 shape = this.formMain.gclass27_0.method_64(name);
                 if (shape == null)
                 {
-                    stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6417"), name));
+                    log.AppendLine(string.Format(Localizer2.GetLocalizedString("6417"), name));
                     continue;
                 }
                 // The first shape found fixes the layer used for the field expression after the
@@ -941,7 +941,7 @@ public class FormSetArea : HelpAwareForm
                     valueFields = LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "Length");
                 }
                 this.formMain.SetShapeAttribute(shape, "Length", newValue, true, valueFields, false);
-                this.formMain.AppendSlopeForShape(shape, stringBuilder, hasValidConduits, slopeFields);
+                this.formMain.AppendSlopeForShape(shape, log, hasValidConduits, slopeFields);
             }
             else{
                 // Area rows are looked up in the overlay layer or in the project by name, matching
@@ -956,7 +956,7 @@ public class FormSetArea : HelpAwareForm
                 }
                 if (shape == null)
                 {
-                    stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2658"), name));
+                    log.AppendLine(string.Format(Localizer2.GetLocalizedString("2658"), name));
                     continue;
                 }
                 if (targetLayer == null)
@@ -987,10 +987,10 @@ public class FormSetArea : HelpAwareForm
         {
             this.formMain.HydraulicPanel.method_131();
         }
-        string text3 = stringBuilder.ToString();
-        if (!string.IsNullOrEmpty(text3))
+        string logText = log.ToString();
+        if (!string.IsNullOrEmpty(logText))
         {
-            this.formMain.WriteLogMessage(text3, Localizer2.GetLocalizedString("1223"));
+            this.formMain.WriteLogMessage(logText, Localizer2.GetLocalizedString("1223"));
         }
     }
 

@@ -125,11 +125,11 @@ public class FormSetConduitOffset : HelpAwareForm
         TGIS_FieldInfo o;
         // Case-insensitive, so a layer field differing only in case from a catalog name is still
         // excluded.
-        Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> excludedFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < FieldCatalog.smethod_47().Length; i++)
         {
             item = FieldCatalog.smethod_47()[i].method_7();
-            dictionary.Add(item, item);
+            excludedFields.Add(item, item);
         }
         this.conduitLayer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
         if (this.conduitLayer == null)
@@ -141,17 +141,17 @@ public class FormSetConduitOffset : HelpAwareForm
         }
         else
         {
-            Dictionary<string, string> dictionary2 = null;
-            // The loop below assumes this call leaves dictionary2 non-null; otherwise the foreach
+            Dictionary<string, string> mappedFields = null;
+            // The loop below assumes this call leaves mappedFields non-null; otherwise the foreach
             // throws.
-            FieldCatalog.smethod_82(this.conduitLayer, ref dictionary2);
-            foreach (KeyValuePair<string, string> pair2 in dictionary2)
+            FieldCatalog.smethod_82(this.conduitLayer, ref mappedFields);
+            foreach (KeyValuePair<string, string> pair2 in mappedFields)
             {
                 // Keys are the mapped layer field names (the pair's Value). The ContainsKey check
                 // avoids a duplicate-key exception when a mapped name equals a catalog name.
-                if (!dictionary.ContainsKey(pair2.Value))
+                if (!excludedFields.ContainsKey(pair2.Value))
                 {
-                    dictionary.Add(pair2.Value, pair2.Key);
+                    excludedFields.Add(pair2.Value, pair2.Key);
                 }
             }
             if (this.formMain.GetCurrentLayer() != this.conduitLayer)
@@ -176,7 +176,7 @@ public class FormSetConduitOffset : HelpAwareForm
                 {
                     o = this.conduitLayer.FieldInfo(i);
                     item = o.Name;
-                    if (!dictionary.ContainsKey(item) && ((o.FieldType == TGIS_FieldType.Float) || (o.FieldType == TGIS_FieldType.Number)))
+                    if (!excludedFields.ContainsKey(item) && ((o.FieldType == TGIS_FieldType.Float) || (o.FieldType == TGIS_FieldType.Number)))
                     {
                         list.Add(item);
                     }
@@ -240,16 +240,16 @@ public class FormSetConduitOffset : HelpAwareForm
         {
             this.setInlet = true;
             this.setOutlet = true;
-            string str = this.cmbInlet.Text;
-            string str2 = this.cmbOutlet.Text;
+            string inletField = this.cmbInlet.Text;
+            string outletField = this.cmbOutlet.Text;
             // An empty text or the localized "none" entry means that side is skipped. The two
             // flags are reset to true on each call, so a re-run reflects the current combo
             // choices.
-            if (((str == null) || (str == "")) || AppHelpers.EqualsIgnoreCaseTrimmed(str, this.noneText))
+            if (((inletField == null) || (inletField == "")) || AppHelpers.EqualsIgnoreCaseTrimmed(inletField, this.noneText))
             {
                 this.setInlet = false;
             }
-            if (((str2 == null) || (str2 == "")) || AppHelpers.EqualsIgnoreCaseTrimmed(str2, this.noneText))
+            if (((outletField == null) || (outletField == "")) || AppHelpers.EqualsIgnoreCaseTrimmed(outletField, this.noneText))
             {
                 this.setOutlet = false;
             }
@@ -259,18 +259,18 @@ public class FormSetConduitOffset : HelpAwareForm
                 this.cmbInlet.Focus();
                 return false;
             }
-            List<string> list = new List<string>();
+            List<string> offsetFields = new List<string>();
             if (this.setInlet)
             {
-                list.Add("InOffset");
+                offsetFields.Add("InOffset");
             }
             if (this.setOutlet)
             {
-                list.Add("OutOffset");
+                offsetFields.Add("OutOffset");
             }
             // A true return here means the user stopped because offset fields are driven by
             // expressions, so the analysis is abandoned.
-            if (this.formMain.PromptExpressionFields(this.Text, this.conduitLayer, list.ToArray(), this))
+            if (this.formMain.PromptExpressionFields(this.Text, this.conduitLayer, offsetFields.ToArray(), this))
             {
                 return false;
             }
@@ -491,13 +491,13 @@ public class FormSetConduitOffset : HelpAwareForm
         TGIS_Shape shape;
         TGIS_Shape shape2;
         StringBuilder builder = new StringBuilder();
-        double num;
-        double num2;
-        string str;
-        string str2 = this.cmbInlet.Text;
-        string str3 = this.cmbOutlet.Text;
+        double offset;
+        double nodeInvert;
+        string nodeName;
+        string inletField = this.cmbInlet.Text;
+        string outletField = this.cmbOutlet.Text;
         ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6929"), shapeIds.Count, false);
-        string text;
+        string logText;
         for (int i = 0; i < shapeIds.Count; i++)
         {
             progress.Increment(0);
@@ -514,49 +514,49 @@ public class FormSetConduitOffset : HelpAwareForm
             }
             if (this.setInlet)
             {
-                str = AppHelpers.GetShapeFieldString(shape, "InletNode");
-                shape2 = this.formMain.gclass27_0.method_61(str);
+                nodeName = AppHelpers.GetShapeFieldString(shape, "InletNode");
+                shape2 = this.formMain.gclass27_0.method_61(nodeName);
                 if (shape2 != null)
                 {
-                    num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "InvertElev"));
-                    num = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, str2));
-                    num -= num2;
-                    num = Math.Round(num, 3);
-                    item.SubItems[2].Text = num.ToString();
+                    nodeInvert = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "InvertElev"));
+                    offset = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, inletField));
+                    offset -= nodeInvert;
+                    offset = Math.Round(offset, 3);
+                    item.SubItems[2].Text = offset.ToString();
                     item.SubItems[1].Text = AppHelpers.GetShapeFieldString(shape, "InOffset");
                 }
                 else
                 {
                     // Unknown end nodes are collected and logged once after the loop, not shown
                     // per conduit.
-                    builder.AppendLine(string.Format(Localizer2.GetLocalizedString("2630"), str));
+                    builder.AppendLine(string.Format(Localizer2.GetLocalizedString("2630"), nodeName));
                 }
             }
             if (this.setOutlet)
             {
-                str = AppHelpers.GetShapeFieldString(shape, "OutletNode");
-                shape2 = this.formMain.gclass27_0.method_61(str);
+                nodeName = AppHelpers.GetShapeFieldString(shape, "OutletNode");
+                shape2 = this.formMain.gclass27_0.method_61(nodeName);
                 if (shape2 != null)
                 {
-                    num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "InvertElev"));
-                    num = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, str3));
-                    num -= num2;
-                    num = Math.Round(num, 3);
-                    item.SubItems[4].Text = num.ToString();
+                    nodeInvert = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "InvertElev"));
+                    offset = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, outletField));
+                    offset -= nodeInvert;
+                    offset = Math.Round(offset, 3);
+                    item.SubItems[4].Text = offset.ToString();
                     item.SubItems[3].Text = AppHelpers.GetShapeFieldString(shape, "OutOffset");
                 }
                 else
                 {
-                    builder.AppendLine(string.Format(Localizer2.GetLocalizedString("2631"), str));
+                    builder.AppendLine(string.Format(Localizer2.GetLocalizedString("2631"), nodeName));
                 }
             }
             this.grid.Items.Add(item);
         }
         progress.Finish();
-        text = builder.ToString();
-        if (!string.IsNullOrEmpty(text))
+        logText = builder.ToString();
+        if (!string.IsNullOrEmpty(logText))
         {
-            this.formMain.WriteLogMessage(text, Localizer2.GetLocalizedString("1223"));
+            this.formMain.WriteLogMessage(logText, Localizer2.GetLocalizedString("1223"));
         }
     }
 
@@ -567,16 +567,16 @@ public class FormSetConduitOffset : HelpAwareForm
     private void ApplyOffsets()
     {
         TGIS_Shape shape;
-        string str2;
+        string cellText;
         StringBuilder builder = new StringBuilder();
-        List<PCSWMM.LyrProp.TField> list;
-        List<PCSWMM.LyrProp.TField> list2;
-        List<PCSWMM.LyrProp.TField> list3;
+        List<PCSWMM.LyrProp.TField> inOffsetFields;
+        List<PCSWMM.LyrProp.TField> outOffsetFields;
+        List<PCSWMM.LyrProp.TField> slopeFields;
         ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("6416"), this.grid.Items.Count, false);
         TGIS_LayerVector vector = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-        list = LayerFieldConfig.GetFieldsByAttribute(vector, "InOffset");
-        list2 = LayerFieldConfig.GetFieldsByAttribute(vector, "OutOffset");
-        list3 = LayerFieldConfig.GetFieldsByAttribute(vector, "Slope");
+        inOffsetFields = LayerFieldConfig.GetFieldsByAttribute(vector, "InOffset");
+        outOffsetFields = LayerFieldConfig.GetFieldsByAttribute(vector, "OutOffset");
+        slopeFields = LayerFieldConfig.GetFieldsByAttribute(vector, "Slope");
         List<string> fieldNames = new List<string>();
         if (this.setInlet)
         {
@@ -590,13 +590,13 @@ public class FormSetConduitOffset : HelpAwareForm
         bool flagbulk = this.formMain.HasValidConduits();
         for (int i = 0; i < this.grid.Items.Count; i++)
         {
-            str2 = this.grid.Items[i].SubItems[0].Text;
+            cellText = this.grid.Items[i].SubItems[0].Text;
             // Conduits are found again by name from the first column, so a conduit renamed or
             // deleted since analysis is logged and skipped.
-            shape = this.formMain.gclass27_0.method_64(str2);
+            shape = this.formMain.gclass27_0.method_64(cellText);
             if (shape == null)
             {
-                builder.AppendLine(string.Format(Localizer2.GetLocalizedString("6417"), str2));
+                builder.AppendLine(string.Format(Localizer2.GetLocalizedString("6417"), cellText));
             }
             else
             {
@@ -605,16 +605,16 @@ public class FormSetConduitOffset : HelpAwareForm
                 {
                     // A blank cell (end node not found during analysis) is not written, so the
                     // existing attribute value is kept.
-                    str2 = this.grid.Items[i].SubItems[2].Text;
-                    this.formMain.SetShapeAttribute(shape, "InOffset", str2, false, list, false);
+                    cellText = this.grid.Items[i].SubItems[2].Text;
+                    this.formMain.SetShapeAttribute(shape, "InOffset", cellText, false, inOffsetFields, false);
                 }
                 if (this.setOutlet && (this.grid.Items[i].SubItems[4].Text != ""))
                 {
-                    str2 = this.grid.Items[i].SubItems[4].Text;
-                    this.formMain.SetShapeAttribute(shape, "OutOffset", str2, false, list2, false);
+                    cellText = this.grid.Items[i].SubItems[4].Text;
+                    this.formMain.SetShapeAttribute(shape, "OutOffset", cellText, false, outOffsetFields, false);
                 }
                 // Slope is recalculated after the offsets change, because it depends on them.
-                this.formMain.AppendSlopeForShape(shape, builder, flagbulk, list3);
+                this.formMain.AppendSlopeForShape(shape, builder, flagbulk, slopeFields);
                 progress.Increment(0);
             }
         }
@@ -635,7 +635,7 @@ public class FormSetConduitOffset : HelpAwareForm
 
     private void ShowReport()
     {
-        string str;
+        string line;
         StringBuilder builder = new StringBuilder();
         if (this.grid.Items.Count > 0)
         {
@@ -645,52 +645,52 @@ public class FormSetConduitOffset : HelpAwareForm
             {
                 // Header text depends on which sides were computed. Row building below uses the
                 // same three branches, and both must stay in step.
-                str = "          \tOld inlet   \tNew inlet   \tOld outlet  \tNew outlet";
-                str = str + string.Format("\r\nName        \toffset ({0})\toffset ({0})\toffset ({0})\toffset ({0})", this.unitSuffix);
-                str = str + "\r\n----------------------------------------------------------------------------";
+                line = "          \tOld inlet   \tNew inlet   \tOld outlet  \tNew outlet";
+                line = line + string.Format("\r\nName        \toffset ({0})\toffset ({0})\toffset ({0})\toffset ({0})", this.unitSuffix);
+                line = line + "\r\n----------------------------------------------------------------------------";
             }
             else if (this.setInlet)
             {
-                str = "          \tOld inlet   \tNew inlet ";
-                str = str + string.Format("\r\nName        \toffset ({0})\toffset ({0})  ", this.unitSuffix);
-                str = str + "\r\n-----------------------------------------------------";
+                line = "          \tOld inlet   \tNew inlet ";
+                line = line + string.Format("\r\nName        \toffset ({0})\toffset ({0})  ", this.unitSuffix);
+                line = line + "\r\n-----------------------------------------------------";
             }
             else
             {
-                str = "          \tOld outlet  \tNew outlet";
-                str = str + string.Format("\r\nName        \toffset ({0})\toffset ({0})", this.unitSuffix);
-                str = str + "\r\n------------------------------------------------------";
+                line = "          \tOld outlet  \tNew outlet";
+                line = line + string.Format("\r\nName        \toffset ({0})\toffset ({0})", this.unitSuffix);
+                line = line + "\r\n------------------------------------------------------";
             }
-            builder.AppendLine(str);
+            builder.AppendLine(line);
             for (int i = 0; i < this.grid.Items.Count; i++)
             {
                 if (this.setInlet && this.setOutlet)
                 {
                     // Each column except the last is padded to 10 characters. The last column is
                     // left unpadded because nothing follows it on the line.
-                    str = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[1].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[2].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[3].Text) + "\t" + this.grid.Items[i].SubItems[4].Text;
+                    line = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[1].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[2].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[3].Text) + "\t" + this.grid.Items[i].SubItems[4].Text;
                 }
                 else if (this.setInlet)
                 {
-                    str = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[1].Text) + "\t" + this.grid.Items[i].SubItems[2].Text;
+                    line = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[1].Text) + "\t" + this.grid.Items[i].SubItems[2].Text;
                 }
                 else
                 {
-                    str = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[3].Text) + "\t" + this.grid.Items[i].SubItems[4].Text;
+                    line = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[3].Text) + "\t" + this.grid.Items[i].SubItems[4].Text;
                 }
-                builder.AppendLine(str);
+                builder.AppendLine(line);
             }
         }
-        str = builder.ToString();
+        line = builder.ToString();
         // The builder stays empty only when the grid has no rows, and that case shows the
         // no-conduits message.
-        if ((str != null) && (str != ""))
+        if ((line != null) && (line != ""))
         {
             FormTextEditor editor = new FormTextEditor(this.formMain, true, this.Text)
             {
-                bool_4 = false
+                showActionButton = false
             };
-            editor.method_7(str);
+            editor.SetEditorText(line);
             editor.ShowDialog();
         }
         else

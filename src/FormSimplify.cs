@@ -705,10 +705,10 @@ public class FormSimplify : HelpAwareForm
 		{
 			FormTextEditor formTextEditor = new FormTextEditor(formMain, true, Text)
 			{
-				bool_4 = true
+				showActionButton = true
 			};
-			formTextEditor.method_7(log.ToString());
-			formTextEditor.method_14(Localizer2.GetLocalizedString("7150"));
+			formTextEditor.SetEditorText(log.ToString());
+			formTextEditor.SetActionCaption(Localizer2.GetLocalizedString("7150"));
 			DialogResult dialogResult = formTextEditor.ShowDialog();
 			formTextEditor.Dispose();
 			if (dialogResult == DialogResult.OK)

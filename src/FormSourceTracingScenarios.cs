@@ -88,16 +88,16 @@ public class FormSourceTracingScenarios : HelpAwareForm
         // When the notes label overruns the form, the form is widened and the three buttons are
         // placed right to left with a 12 px margin and 6 px gaps. For example, with the label
         // ending at 600 the width becomes 612, Cancel starts at 525, Create at 444 and Run at 328.
-        int num = lblNotes.Bounds.Right + 12;
-        if (num > base.Width)
+        int x = lblNotes.Bounds.Right + 12;
+        if (x > base.Width)
         {
-            base.ClientSize = new Size(num, base.ClientSize.Height);
-            num = num - 12 - btnCancel.Width;
-            this.btnCancel.Location = new Point(num, btnCancel.Location.Y);
-            num = num - 6 - btnCreate.Width;
-            this.btnCreate.Location = new Point(num, btnCreate.Location.Y);
-            num = num - 6 - btnRun.Width;
-            this.btnRun.Location = new Point(num, btnRun.Location.Y);
+            base.ClientSize = new Size(x, base.ClientSize.Height);
+            x = x - 12 - btnCancel.Width;
+            this.btnCancel.Location = new Point(x, btnCancel.Location.Y);
+            x = x - 6 - btnCreate.Width;
+            this.btnCreate.Location = new Point(x, btnCreate.Location.Y);
+            x = x - 6 - btnRun.Width;
+            this.btnRun.Location = new Point(x, btnRun.Location.Y);
         }
     }
 
@@ -133,12 +133,12 @@ public class FormSourceTracingScenarios : HelpAwareForm
     {
         if (ValidateDestination())
         {
-            List<string> list = new List<string>();
-            if (CreateScenarios(list))
+            List<string> createdScenarios = new List<string>();
+            if (CreateScenarios(createdScenarios))
             {
                 // Run and Create differ only here: Tag carries the indices found for the created
                 // scenarios so the caller can start them.
-                Tag = FormDesignStormScenario.FindRaingageIndices(list);
+                Tag = FormDesignStormScenario.FindRaingageIndices(createdScenarios);
                 DialogResult = DialogResult.OK;
                 Close();
             }
@@ -149,8 +149,8 @@ public class FormSourceTracingScenarios : HelpAwareForm
     {
         if (ValidateDestination())
         {
-            List<string> list = new List<string>();
-            if (CreateScenarios(list))
+            List<string> createdScenarios = new List<string>();
+            if (CreateScenarios(createdScenarios))
             {
                 DialogResult = DialogResult.OK;
                 Close();
@@ -195,7 +195,7 @@ public class FormSourceTracingScenarios : HelpAwareForm
 
     private bool CreateScenarios(List<string> scenarios)
     {
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder log = new StringBuilder();
         try
         {
             // The form is disabled for the whole run so no second click or edit can start another
@@ -218,7 +218,7 @@ public class FormSourceTracingScenarios : HelpAwareForm
             {
                 // Each row writes one scenario and calls ResetScenarioLayers on its path; problems
                 // are added to the string builder and written to the log in the finally below.
-                gridBinder.ExecuteRows(scenarios, stringBuilder, this, ResetScenarioLayers);
+                gridBinder.ExecuteRows(scenarios, log, this, ResetScenarioLayers);
             }
             finally
             {
@@ -234,17 +234,17 @@ public class FormSourceTracingScenarios : HelpAwareForm
         {
             // A failure is logged, not rethrown, and the method then returns false, so the dialog
             // stays open.
-            stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(ex));
+            log.AppendLine(AppHelpers.GetExceptionDetails(ex));
         }
         finally
         {
             Enabled = true;
             // The log is written only when there is text, which covers row messages as well as
             // exceptions.
-            if (stringBuilder.Length > 0)
+            if (log.Length > 0)
             {
                 string set = string.Format(Localizer2.GetLocalizedString("6736"), Text);
-                formMain.WriteLogMessage(stringBuilder.ToString(), set);
+                formMain.WriteLogMessage(log.ToString(), set);
             }
         }
         return false;
@@ -254,16 +254,16 @@ public class FormSourceTracingScenarios : HelpAwareForm
     {
         // Opens a written scenario and zeroes the quality field in each of its first three
         // object-group shapefiles; a group with no file is skipped.
-        ProjectFile gClass = new ProjectFile(scenarioPath, false);
+        ProjectFile scenarioProject = new ProjectFile(scenarioPath, false);
         // LayerDirectory is joined to file names by plain concatenation, so it needs a trailing
         // backslash.
-        if (!gClass.LayerDirectory.EndsWith("\\"))
+        if (!scenarioProject.LayerDirectory.EndsWith("\\"))
         {
-            gClass.LayerDirectory += "\\";
+            scenarioProject.LayerDirectory += "\\";
         }
         for (int i = 0; i <= 2; i++)
         {
-            scenarioPath = gClass.LayerDirectory + ModelConstants.ObjectGroupNames[i] + ".shp";
+            scenarioPath = scenarioProject.LayerDirectory + ModelConstants.ObjectGroupNames[i] + ".shp";
             if (File.Exists(scenarioPath))
             {
                 TGIS_Layer layer = TGIS_Utils.GisCreateLayer(ModelConstants.ObjectGroupNames[i], scenarioPath);
@@ -278,21 +278,21 @@ public class FormSourceTracingScenarios : HelpAwareForm
 
     private void ResetQualityField(string layerName)
     {
-        TGIS_LayerVector tGIS_LayerVector = hiddenViewer.Get(layerName) as TGIS_LayerVector;
-        if (tGIS_LayerVector == null)
+        TGIS_LayerVector layer = hiddenViewer.Get(layerName) as TGIS_LayerVector;
+        if (layer == null)
         {
             return;
         }
         // The same column name is zeroed in every group layer, so each layer is expected to carry
         // that field.
-        string text = ModelConstants.JunctionColumnList()[10].method_7();
-        List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-        for (int i = 0; i < list.Count; i++)
+        string qualityField = ModelConstants.JunctionColumnList()[10].method_7();
+        List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < shapeIds.Count; i++)
         {
-            TGIS_Shape shape = tGIS_LayerVector.GetShape(list[i]);
-            shape.MakeEditable().SetField(text, 0);
+            TGIS_Shape shape = layer.GetShape(shapeIds[i]);
+            shape.MakeEditable().SetField(qualityField, 0);
         }
-        ProjectFile.SaveLayerSafely(tGIS_LayerVector);
+        ProjectFile.SaveLayerSafely(layer);
     }
 
     private void ResetInitialQuality()
@@ -371,10 +371,10 @@ public class FormSourceTracingScenarios : HelpAwareForm
         {
             list.Add(key);
         }
-        Dictionary<string, int> dictionary = formMain.GetEpanetProject().GetPatternIndex();
+        Dictionary<string, int> patternIndex = formMain.GetEpanetProject().GetPatternIndex();
         foreach (KeyValuePair<string, TObject> item in formMain.GetEpanetProject().Lists[0])
         {
-            if ((item.Value as TJunc).HasValidPattern(dictionary))
+            if ((item.Value as TJunc).HasValidPattern(patternIndex))
             {
                 list.Add(item.Key);
             }

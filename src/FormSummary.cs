@@ -1716,9 +1716,9 @@ public class FormSummary : Form
 				{
 					fileName = Path.ChangeExtension(fileName, ".xls");
 				}
-				FormImport.smethod_3(fileName, text3);
+				FormImport.CreateWorkbook(fileName, text3);
 			}
-			oleDbConnection = FormImport.smethod_9(fileName);
+			oleDbConnection = FormImport.OpenDatabaseFile(fileName);
 			if (oleDbConnection == null)
 			{
 				FormMessage.ShowTextWithIcon("Failed open file:\r\n\r\n" + fileName, MessageBoxIcon.Hand);

@@ -142,7 +142,7 @@ public partial class FormTemplate : Form, INamedForm
 
 	public FormTemplate(TemplateMode templateMode)
 	{
-		AppContext.string_1 = AppHelpers.GetApplicationTitle();
+		AppContext.ApplicationTitle = AppHelpers.GetApplicationTitle();
 		PrintableMap.InitializeSharedMap();
 		mainForm = AppContext.MainForm;
 		mode = templateMode;

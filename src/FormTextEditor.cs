@@ -4,13 +4,13 @@ using System.Windows.Forms;
 
 /// <summary>
 /// Shows a text: a report or log to read (readOnly), or a description to edit and hand back with
-/// OK (method_6/GetText). With bool_4 a report also gets an action button (caption method_14),
+/// OK (GetEditorText/GetText). With showActionButton a report also gets an action button (caption SetActionCaption),
 /// whose OK result the caller acts on, for example by saving the report.
 /// </summary>
 public class FormTextEditor : Form
 {
 	/// <summary>Shows the action button beside Close on a read-only text.</summary>
-	public bool bool_4;
+	public bool showActionButton;
 
 	private readonly bool readOnly;
 
@@ -78,11 +78,11 @@ public class FormTextEditor : Form
 		set { IsEditable = value; }
 	}
 
-	/// <summary>Same as bool_4: the action button (such as saving the report) is offered.</summary>
+	/// <summary>Same as showActionButton: the action button (such as saving the report) is offered.</summary>
 	public bool AllowSave
 	{
-		get { return bool_4; }
-		set { bool_4 = value; }
+		get { return showActionButton; }
+		set { showActionButton = value; }
 	}
 
 	/// <summary>Shows a check box with this text under the text.</summary>
@@ -106,38 +106,38 @@ public class FormTextEditor : Form
 	{
 		base.OnLoad(e);
 		// A read-only text has only Close, unless the caller asked for the action button.
-		btnOK.Visible = !readOnly || bool_4;
+		btnOK.Visible = !readOnly || showActionButton;
 		txtText.Select(0, 0);
 	}
 
-	public string method_6()
+	public string GetEditorText()
 	{
 		return txtText.Text;
 	}
 
 	public string GetText()
 	{
-		return method_6();
+		return GetEditorText();
 	}
 
-	public void method_7(string text)
+	public void SetEditorText(string text)
 	{
 		txtText.Text = text;
 	}
 
 	public void SetText(string text)
 	{
-		method_7(text);
+		SetEditorText(text);
 	}
 
 	/// <summary>Caption of the action button.</summary>
-	public void method_14(string caption)
+	public void SetActionCaption(string caption)
 	{
 		btnOK.Text = caption;
 	}
 
 	/// <summary>Heading shown above the text.</summary>
-	public void method_15(string heading)
+	public void SetHeading(string heading)
 	{
 		lblHeading.Text = heading;
 		lblHeading.Visible = !string.IsNullOrEmpty(heading);

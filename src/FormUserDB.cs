@@ -327,7 +327,7 @@ public class FormUserDB : HelpAwareForm
 		string text = TableNames[1];
 		try
 		{
-			oleDbConnection = FormImport.smethod_9(txtUser.Text);
+			oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
 			if (oleDbConnection == null)
 			{
 				return 0;
@@ -398,7 +398,7 @@ public class FormUserDB : HelpAwareForm
 		bool flag = tableName == TableNames[0];
 		try
 		{
-			oleDbConnection = FormImport.smethod_9(txtUser.Text);
+			oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
 			if (oleDbConnection == null)
 			{
 				return false;
@@ -489,7 +489,7 @@ public class FormUserDB : HelpAwareForm
 			}
 			AppHelpers.EnsureDatabaseFile(arg);
 		}
-		OleDbConnection val = FormImport.smethod_9(arg);
+		OleDbConnection val = FormImport.OpenDatabaseFile(arg);
 		if (val == null)
 		{
 			txtUser.Focus();
@@ -509,7 +509,7 @@ public class FormUserDB : HelpAwareForm
 			if (gridUser.SelectedRows != null && gridUser.SelectedRows.Count != 0)
 			{
 				bool flag = cmbTable.SelectedIndex() == 0;
-				oleDbConnection = FormImport.smethod_9(txtUser.Text);
+				oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
 				if (oleDbConnection == null)
 				{
 					return;
@@ -709,7 +709,7 @@ public class FormUserDB : HelpAwareForm
 		bool flag = tableName == TableNames[0];
 		try
 		{
-			oleDbConnection = FormImport.smethod_9(txtUser.Text);
+			oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
 			if (oleDbConnection == null)
 			{
 				return false;
@@ -982,7 +982,7 @@ public class FormUserDB : HelpAwareForm
 		bool flag = tableName == TableNames[0];
 		try
 		{
-			oleDbConnection = FormImport.smethod_9(txtUser.Text);
+			oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
 			if (oleDbConnection == null)
 			{
 				return false;

@@ -624,8 +624,8 @@ public class FormValidation : HelpAwareForm
 		if (!string.IsNullOrEmpty(text))
 		{
 			FormTextEditor formTextEditor = new FormTextEditor(formMain, true, Localizer2.GetLocalizedString("3553"));
-			formTextEditor.method_7(text);
-			formTextEditor.bool_4 = false;
+			formTextEditor.SetEditorText(text);
+			formTextEditor.showActionButton = false;
 			formTextEditor.ShowDialog();
 			formTextEditor.Dispose();
 		}
@@ -895,8 +895,8 @@ public class FormValidation : HelpAwareForm
 		tabControl.SelectedIndex = selectedIndex;
 		string reportText = report.ToString();
 		FormTextEditor formTextEditor = new FormTextEditor(this, true, Localizer2.GetLocalizedString("7210"));
-		formTextEditor.bool_4 = false;
-		formTextEditor.method_7(reportText);
+		formTextEditor.showActionButton = false;
+		formTextEditor.SetEditorText(reportText);
 		formTextEditor.ShowDialog();
 		formTextEditor.Dispose();
 	}

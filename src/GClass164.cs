@@ -11,7 +11,7 @@ internal static class GClass164
 	/// "image/png" gives ".png" and any XML type ".xml". Parameters after ';' are ignored, and an
 	/// unknown type or an extension the destination already has leaves it unchanged.
 	/// </summary>
-	internal static string smethod_0(string destination, string contentType)
+	internal static string WithContentExtension(string destination, string contentType)
 	{
 		if (string.IsNullOrEmpty(destination) || string.IsNullOrEmpty(contentType))
 		{

@@ -479,7 +479,7 @@ public partial class GigaChart : UserControl
         if (stringBuilder.Length > 0)
         {
             FormTextEditor formTextEditor = new FormTextEditor(this.mainForm, true, AppConstants.ApplicationTitle);
-            formTextEditor.method_7(stringBuilder.ToString());
+            formTextEditor.SetEditorText(stringBuilder.ToString());
             formTextEditor.ShowDialog();
         }
         return dataTableArray;
@@ -834,8 +834,8 @@ public partial class GigaChart : UserControl
             }
         }
         string str3 = stringBuilder.ToString();
-        FormTextEditor formTextEditor = new FormTextEditor(this.mainForm, true, Localizer2.GetLocalizedString("5226")) { bool_4 = false };
-        formTextEditor.method_7(str3);
+        FormTextEditor formTextEditor = new FormTextEditor(this.mainForm, true, Localizer2.GetLocalizedString("5226")) { showActionButton = false };
+        formTextEditor.SetEditorText(str3);
         formTextEditor.ShowDialog();
         ((System.ComponentModel.Component)formTextEditor).Dispose();
         return true;

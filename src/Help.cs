@@ -113,7 +113,7 @@ public class Help : UserControl, IFlushable
 		this.browser.Visible = false;
 		this.browser.Navigating += this.browser_Navigating;
 		this.browser.Navigated += this.browser_Navigated;
-		this.browser.method_1(this.OnBrowserReset);
+		this.browser.AddResetHandler(this.OnBrowserReset);
 		this.browser.PreviewKeyDown += this.browser_PreviewKeyDown;
 		this.contentPanel.Visible = false;
 		base.Load += this.Help_Load;

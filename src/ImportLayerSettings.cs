@@ -67,22 +67,22 @@ internal class ImportLayerSettings : BaseFavorite
 
 	internal override bool AllowsGroup(string name)
 	{
-		string text = GetFilePath(name);
-		if (File.Exists(text) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(Path.GetFileName(text)), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+		string filePath = GetFilePath(name);
+		if (File.Exists(filePath) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(Path.GetFileName(filePath)), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
 		{
 			return false;
 		}
-		SaveFile(text);
+		SaveFile(filePath);
 		return true;
 	}
 
 	internal override void OnLoaded()
 	{
 		base.OnLoaded();
-		string text = GetFilePath(Name);
+		string filePath = GetFilePath(Name);
 		try
 		{
-			File.Delete(text);
+			File.Delete(filePath);
 		}
 		catch
 		{
@@ -95,16 +95,16 @@ internal class ImportLayerSettings : BaseFavorite
 		{
 			return;
 		}
-		string text = GetFilePath(Name);
+		string oldPath = GetFilePath(Name);
 		base.Rename(name);
-		string text2 = GetFilePath(Name);
+		string newPath = GetFilePath(Name);
 		try
 		{
-			if (File.Exists(text2))
+			if (File.Exists(newPath))
 			{
-				File.Delete(text2);
+				File.Delete(newPath);
 			}
-			File.Move(text, text2);
+			File.Move(oldPath, newPath);
 		}
 		catch
 		{
@@ -113,8 +113,8 @@ internal class ImportLayerSettings : BaseFavorite
 
 	internal void LoadFile(string path)
 	{
-		using StreamReader streamReader = new StreamReader(path, AppHelpers.DefaultEncoding());
-		ReadFrom(streamReader);
+		using StreamReader reader = new StreamReader(path, AppHelpers.DefaultEncoding());
+		ReadFrom(reader);
 	}
 
 	internal void ReadFrom(StreamReader reader)
@@ -125,28 +125,28 @@ internal class ImportLayerSettings : BaseFavorite
 			_ = reader.ReadLine();
 			_ = reader.ReadLine();
 			LayerImportEntry entry = null;
-			string text;
-			while ((text = reader.ReadLine()) != null)
+			string line;
+			while ((line = reader.ReadLine()) != null)
 			{
-				if (text.StartsWith(TypePrefix))
+				if (line.StartsWith(TypePrefix))
 				{
-					ReadTypeLine(text);
+					ReadTypeLine(line);
 				}
-				else if (text.StartsWith(NamePrefix))
+				else if (line.StartsWith(NamePrefix))
 				{
-					Name = text.Substring(NamePrefix.Length);
+					Name = line.Substring(NamePrefix.Length);
 				}
-				else if (text.StartsWith(ConnectionPrefix))
+				else if (line.StartsWith(ConnectionPrefix))
 				{
-					ReadConnectionLine(text);
+					ReadConnectionLine(line);
 				}
-				else if (text.Length > 0 && text[0] == '[')
+				else if (line.Length > 0 && line[0] == '[')
 				{
-					entry = AddEntryFromHeader(text);
+					entry = AddEntryFromHeader(line);
 				}
 				else
 				{
-					entry?.ReadSettingLine(text);
+					entry?.ReadSettingLine(line);
 				}
 			}
 			SetLoaded(true);
@@ -266,21 +266,21 @@ internal class ImportLayerSettings : BaseFavorite
 
 	internal static string GetFolderPath(ImportToLayerType type)
 	{
-		string text = AppHelpers.GetAppDataDirectory();
+		string folder = AppHelpers.GetAppDataDirectory();
 		switch (type)
 		{
 		case ImportToLayerType.FromGIS:
-			text += "Import Layers";
+			folder += "Import Layers";
 			break;
 		case ImportToLayerType.FromDataFile:
-			text += "Import Datafile";
+			folder += "Import Datafile";
 			break;
 		case ImportToLayerType.FromDatabase:
-			text += "Import Database";
+			folder += "Import Database";
 			break;
 		}
-		ProjectFile.EnsureDirectory(text, true);
-		return text;
+		ProjectFile.EnsureDirectory(folder, true);
+		return folder;
 	}
 
 	internal void AddLayers(List<LayerImportItem> items)
@@ -303,10 +303,10 @@ internal class ImportLayerSettings : BaseFavorite
 			entry.SetSourceLayer(((TGIS_Layer)item.tgis_LayerVector_1)?.Name);
 			if (item.tgis_LayerVector_1 is TGIS_LayerSqlGpkgSqlite gpkgLayer && ((TGIS_Layer)gpkgLayer).CustomData.Count >= 2)
 			{
-				int num = entry.GetSourceLayer().LastIndexOf(((TGIS_Layer)gpkgLayer).CustomData[1]);
-				if (num > 0)
+				int layerNameIndex = entry.GetSourceLayer().LastIndexOf(((TGIS_Layer)gpkgLayer).CustomData[1]);
+				if (layerNameIndex > 0)
 				{
-					entry.SetLayerPrefix(entry.GetSourceLayer().Substring(0, num));
+					entry.SetLayerPrefix(entry.GetSourceLayer().Substring(0, layerNameIndex));
 				}
 				entry.SetLayerPath(((TGIS_Layer)gpkgLayer).CustomData[0]);
 			}

@@ -246,7 +246,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
                 {
                     // The wizard is told the state may have changed, because at least one layer
                     // now has a source.
-                    this.formImport.method_6();
+                    this.formImport.EnableOk();
                     // Clear the favourite selection first, so the favourite about to be saved is
                     // not mistaken for an existing one.
                     this.favoritesControl.SelectedIndex(-1);
@@ -529,7 +529,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
         this.ShowCurrentItem();
         if (this.HasImportableItems())
         {
-            this.formImport.method_6();
+            this.formImport.EnableOk();
         }
 
         this.Refresh();
@@ -844,14 +844,14 @@ public class ImportToLayers : UserControl, IFavoriteStore
     }
 
     /// <summary>
-    /// The tag text is stored on the item only when FormImport.smethod_12 accepts it. Otherwise the
+    /// The tag text is stored on the item only when FormImport.ValidateTagText accepts it. Otherwise the
     /// box is reset to the item's last accepted text.
     /// </summary>
     private void txtTag_TextChanged(object sender, EventArgs e)
     {
         if (this.currentItem != null && this.chkTag.Checked)
         {
-            if (FormImport.smethod_12(this.txtTag, null))
+            if (FormImport.ValidateTagText(this.txtTag, null))
             {
                 this.currentItem.Options.Text = this.txtTag.Text;
                 return;
@@ -1401,7 +1401,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             }
             else if (this.importType == ImportToLayerType.FromDataFile)
             {
-                oleDbConnection = FormImport.smethod_8(item.SourceXColumn);
+                oleDbConnection = FormImport.OpenDatabase(item.SourceXColumn);
             }
             else
             {
@@ -1696,14 +1696,14 @@ public class ImportToLayers : UserControl, IFavoriteStore
                 FormTextEditor formTextEditor = new FormTextEditor(this.formMain, true, Localizer2.GetLocalizedString("364"));
                 if (flag)
                 {
-                    formTextEditor.method_7(text2 + text3);
+                    formTextEditor.SetEditorText(text2 + text3);
                 }
                 else
                 {
-                    formTextEditor.method_7(text2);
+                    formTextEditor.SetEditorText(text2);
                 }
 
-                formTextEditor.bool_4 = false;
+                formTextEditor.showActionButton = false;
                 formTextEditor.ShowDialog();
                 formTextEditor.Dispose();
                 text3 = null;
@@ -1878,7 +1878,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
     /// </summary>
     private void LoadDataFileTables(string fileName)
     {
-        OleDbConnection oleDbConnection = FormImport.smethod_8(fileName);
+        OleDbConnection oleDbConnection = FormImport.OpenDatabase(fileName);
         if (oleDbConnection == null)
         {
             // Without OLE DB a text table is read as FormOpenDatabase reads it, named like the
@@ -2210,7 +2210,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             {
                 if (this.importType == ImportToLayerType.FromDataFile)
                 {
-                    oleDbConnection = FormImport.smethod_8(item.SourceXColumn);
+                    oleDbConnection = FormImport.OpenDatabase(item.SourceXColumn);
                 }
                 else if (this.importType == ImportToLayerType.FromDatabase)
                 {
@@ -2262,7 +2262,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
         this.currentItem?.UpdateLayerNames();
         this.FillMappingGrid(this.currentItem);
         this.RefreshAddFieldCommands();
-        this.formImport.method_6();
+        this.formImport.EnableOk();
     }
 
 

@@ -132,41 +132,41 @@ internal class InflowImporter
     private void WriteReport()
     {
         string text;
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder report = new StringBuilder();
         if (nodesToDelete.Count > 0)
         {
             text = Localizer2.GetLocalizedString("1888");
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("10881") + AppConstants.ColonSeparator());
+            report.AppendLine(Localizer2.GetLocalizedString("10881") + AppConstants.ColonSeparator());
             // One conduit goes with each deleted inflow node, so the node count is reported a
             // second time as the conduit count.
-            stringBuilder.AppendLine(string.Format(text, nodesToDelete.Count, AppConstants.ToolbarLabels()[1]));
-            stringBuilder.AppendLine(string.Format(text, nodesToDelete.Count, AppConstants.ToolbarLabels()[5]));
-            stringBuilder.AppendLine();
+            report.AppendLine(string.Format(text, nodesToDelete.Count, AppConstants.ToolbarLabels()[1]));
+            report.AppendLine(string.Format(text, nodesToDelete.Count, AppConstants.ToolbarLabels()[5]));
+            report.AppendLine();
         }
         if (nodesCreated > 0 || nodesUpdated > 0)
         {
-            stringBuilder.AppendLine(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("10875")) + AppConstants.ColonSeparator());
-            stringBuilder.Append("\t" + string.Format(Localizer2.GetLocalizedString("423"), nodesCreated, nodesUpdated));
+            report.AppendLine(AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("10875")) + AppConstants.ColonSeparator());
+            report.Append("\t" + string.Format(Localizer2.GetLocalizedString("423"), nodesCreated, nodesUpdated));
         }
         if (linksCreated > 0)
         {
-            stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("1893"), linksCreated, AppConstants.ToolbarLabels()[5].ToLower()));
+            report.AppendLine(string.Format(Localizer2.GetLocalizedString("1893"), linksCreated, AppConstants.ToolbarLabels()[5].ToLower()));
         }
         if (errors.Length > 0)
         {
-            stringBuilder.AppendLine();
-            stringBuilder.Append(string.Format(Localizer2.GetLocalizedString("6415"), errorCount));
-            stringBuilder.AppendLine(errors.ToString());
+            report.AppendLine();
+            report.Append(string.Format(Localizer2.GetLocalizedString("6415"), errorCount));
+            report.AppendLine(errors.ToString());
             errors.Clear();
         }
-        if (stringBuilder.Length == 0)
+        if (report.Length == 0)
         {
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("10882"));
+            report.AppendLine(Localizer2.GetLocalizedString("10882"));
         }
         string title = Localizer2.GetLocalizedString("10883");
         text = AppHelpers.BuildCopyrightLine(title, formMain.gclass1_0.string_124);
-        formMain.WriteLogMessage(text + "\r\n" + stringBuilder.ToString(), title);
-        stringBuilder.Clear();
+        formMain.WriteLogMessage(text + "\r\n" + report.ToString(), title);
+        report.Clear();
     }
 
     private TGIS_LayerVector GetInflowNodeLayer()

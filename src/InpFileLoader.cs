@@ -39,8 +39,8 @@ internal class InpFileLoader : InpReaderBase
     public InpFileLoader(FormMain mainForm)
         : base(mainForm)
     {
-        string_11 = ModelConstants.SectionHeaders;
-        tbaseProject_0 = epanetProject = new TProject2();
+        sectionHeaders = ModelConstants.SectionHeaders;
+        inputProject = epanetProject = new TProject2();
     }
 
 
@@ -58,8 +58,8 @@ internal class InpFileLoader : InpReaderBase
     internal bool LoadInpFile(string fileName, StringBuilder errors, bool reportErrors)
     {
         bool loaded = false;
-        this.int_26 = 0;
-        this.string_8 = fileName;
+        this.currentSection = 0;
+        this.inputFilePath = fileName;
         this.Project().FilePath = fileName;
         int result;
         string text;
@@ -95,10 +95,10 @@ internal class InpFileLoader : InpReaderBase
             // progress can lag behind the true byte position.
             int step = (int)bytesPerStep;
             loaded = true;
-            this.long_1 = 0L;
-            this.long_0 = 0L;
-            this.string_6 = string.Empty;
-            this.vmethod_1();
+            this.errorLineCount = 0L;
+            this.lineCount = 0L;
+            this.lineComment = string.Empty;
+            this.ClearState();
             if (this.formMain != null)
             {
                 this.formMain.SetProgressBar(Localizer2.GetLocalizedString("2776") + "...", 100);
@@ -110,10 +110,10 @@ internal class InpFileLoader : InpReaderBase
             {
                 while (!streamReader.EndOfStream)
                 {
-                    this.string_5 = streamReader.ReadLine();
+                    this.currentLine = streamReader.ReadLine();
                     // This counts characters, not encoded bytes, so for multi-byte encodings the
                     // progress value is approximate.
-                    bytesRead += (long)this.string_5.Length;
+                    bytesRead += (long)this.currentLine.Length;
                     if (bytesRead > (long)nextProgress)
                     {
                         nextProgress += step;
@@ -122,49 +122,49 @@ internal class InpFileLoader : InpReaderBase
                             this.formMain.Step((int)((double)bytesRead / bytesPerStep));
                         }
                     }
-                    this.long_0 += 1L;
-                    this.string_5 = this.string_5.Trim();
-                    if (!string.IsNullOrEmpty(this.string_5))
+                    this.lineCount += 1L;
+                    this.currentLine = this.currentLine.Trim();
+                    if (!string.IsNullOrEmpty(this.currentLine))
                     {
                         // The comment of the line before is kept so that pattern and curve parsers
                         // can use a comment line that precedes their first data line.
-                        this.previousComment = this.string_6;
-                        this.SplitComment(this.string_5, out text);
+                        this.previousComment = this.lineComment;
+                        this.SplitComment(this.currentLine, out text);
                         // A line whose data starts with "[" is a section header. Once vmethod_3
                         // returns 0 for one header, the file counts as a valid input file.
                         if (text.IndexOf("[") == 0)
                         {
-                            result = this.vmethod_3(text);
+                            result = this.ReadSectionHeader(text);
                             if (result == 0)
                             {
                                 sectionFound = true;
                             }
                         }
-                        else if (this.int_26 == 0)
+                        else if (this.currentSection == 0)
                         {
-                            AppHelpers.SplitQuotedFields(text, ref this.list_1, ref this.int_25);
-                            if (this.int_25 > 0)
+                            AppHelpers.SplitQuotedFields(text, ref this.lineFields, ref this.lineFieldCount);
+                            if (this.lineFieldCount > 0)
                             {
-                                result = this.vmethod_4(this.string_5);
+                                result = this.ReadTitleLine(this.currentLine);
                             }
                         }
-                        else if (this.int_26 == 7)
+                        else if (this.currentSection == 7)
                         {
-                            result = this.ParseControl(this.string_5);
+                            result = this.ParseControl(this.currentLine);
                         }
                         else if (this.IsVerticesSection())
                         {
-                            result = this.method_6(this.string_5);
+                            result = this.AddControlRuleLine(this.currentLine);
                         }
-                        else if (this.int_26 > 0)
+                        else if (this.currentSection > 0)
                         {
-                            AppHelpers.SplitQuotedFields(text, ref this.list_1, ref this.int_25);
-                            if (this.int_25 > 0)
+                            AppHelpers.SplitQuotedFields(text, ref this.lineFields, ref this.lineFieldCount);
+                            if (this.lineFieldCount > 0)
                             {
                                 result = this.ParseSection(text);
                                 // The comment is cleared after a data row is parsed so it cannot
                                 // carry into previousComment for the next row.
-                                this.string_6 = string.Empty;
+                                this.lineComment = string.Empty;
                             }
                         }
                         // Any positive parser result counts as one error. The result variable is
@@ -172,7 +172,7 @@ internal class InpFileLoader : InpReaderBase
                         // place.
                         if (result > 0)
                         {
-                            this.long_1 += 1L;
+                            this.errorLineCount += 1L;
                         }
                     }
                 }
@@ -184,9 +184,9 @@ internal class InpFileLoader : InpReaderBase
             this.FinalizeDemands();
             // Only the first 200 errors get individual entries; this adds one summary line with
             // the count beyond that. For 250 errors, 50 is reported.
-            if (this.long_1 > 200L)
+            if (this.errorLineCount > 200L)
             {
-                this.list_0.Add(string.Empty + (this.long_1 - 200L).ToString() + InpReaderBase.smethod_4());
+                this.errorMessages.Add(string.Empty + (this.errorLineCount - 200L).ToString() + InpReaderBase.GetMoreErrorsSuffix());
             }
         }
         catch (Exception ex)
@@ -213,12 +213,12 @@ internal class InpFileLoader : InpReaderBase
             // Errors are reported only if the file was actually opened and the caller asked for
             // reporting. The header line is inserted at index 0 so it comes before the collected
             // messages.
-            if (loaded & reportErrors && this.list_0.Count > 0)
+            if (loaded & reportErrors && this.errorMessages.Count > 0)
             {
                 text = Localizer2.GetLocalizedString("5722") + "\r\n";
                 text = string.Format(text, ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("875"), false), fileName);
-                this.list_0.Insert(0, text);
-                this.method_3();
+                this.errorMessages.Insert(0, text);
+                this.ShowErrors();
             }
         }
 
@@ -264,7 +264,7 @@ internal class InpFileLoader : InpReaderBase
 
     protected override bool IsVerticesSection()
     {
-        return this.int_26 == 8;
+        return this.currentSection == 8;
     }
 
     #endregion
@@ -352,12 +352,12 @@ internal class InpFileLoader : InpReaderBase
     /// </summary>
     internal override void SplitComment(string line, out string data)
     {
-        this.string_6 = string.Empty;
+        this.lineComment = string.Empty;
         data = line;
         int index = data.IndexOf(";");
         if (index >= 0)
         {
-            this.string_6 = data.Substring(index + 1);
+            this.lineComment = data.Substring(index + 1);
             data = data.Substring(0, index);
         }
     }
@@ -369,7 +369,7 @@ internal class InpFileLoader : InpReaderBase
     protected override int ParseSection(string line)
     {
         int result;
-        switch (this.int_26)
+        switch (this.currentSection)
         {
             case 1:
                 result = this.ParseJunction();
@@ -430,16 +430,16 @@ internal class InpFileLoader : InpReaderBase
                 result = this.ParseOption();
                 break;
             case 24:
-                result = this.method_7();
+                result = this.ReadCoordinates();
                 break;
             case 25:
-                result = this.method_8();
+                result = this.ReadVertices();
                 break;
             case 26:
-                result = this.method_9();
+                result = this.ReadLabel();
                 break;
             case 27:
-                result = this.method_10();
+                result = this.ReadBackdrop();
                 break;
             case 29:
                 result = this.ParseTag();
@@ -453,11 +453,11 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseJunction()
     {
-        if (this.int_25 < 1)
+        if (this.lineFieldCount < 1)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string text = this.lineFields[0];
         int index;
         TNode2 tnode;
         try
@@ -465,19 +465,19 @@ internal class InpFileLoader : InpReaderBase
             // A duplicate ID throws from the dictionary Add and is reported as error 13.
             tnode = this.AddJunction(text);
             AppHelpers.CopyStringArray(this.Project().DefProp[0].Data, tnode.Data);
-            tnode.Data[3] = this.string_6;
+            tnode.Data[3] = this.lineComment;
             // Fields after the ID are stored from Data[5] onward in file order, starting from the
             // default junction properties.
             index = 5;
-            for (int i = 1; i < this.int_25; i++)
+            for (int i = 1; i < this.lineFieldCount; i++)
             {
-                tnode.Data[index] = this.list_1[i];
+                tnode.Data[index] = this.lineFields[i];
                 index++;
             }
         }
         catch
         {
-            return this.method_4(13, text);
+            return this.AddError(13, text);
         }
         return 0;
     }
@@ -491,20 +491,20 @@ internal class InpFileLoader : InpReaderBase
             Y = 0.0
         };
         this.Project().Lists[0].Add(id, tnode);
-        this.dictionary_0.Add(id, tnode);
+        this.nodesById.Add(id, tnode);
         return tnode;
     }
 
     private int ParseReservoirOrTank()
     {
-        if (this.int_25 < 1)
+        if (this.lineFieldCount < 1)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string text = this.lineFields[0];
         TNode2 tnode;
         // A row with at most three fields is a reservoir; a longer row is a tank.
-        if (this.int_25 <= 3)
+        if (this.lineFieldCount <= 3)
         {
             tnode = new TNode2(1);
             AppHelpers.CopyStringArray(this.Project().DefProp[1].Data, tnode.Data);
@@ -517,13 +517,13 @@ internal class InpFileLoader : InpReaderBase
         tnode.ID = text;
         tnode.X = 0.0;
         tnode.Y = 0.0;
-        tnode.Data[3] = this.string_6;
+        tnode.Data[3] = this.lineComment;
         int index = 5;
         // At most seven fields after the ID are copied, into Data[5] through Data[11]. Field 8,
         // the overflow flag, is handled on its own below.
-        for (int i = 1; i < Math.Min(this.int_25, 8); i++)
+        for (int i = 1; i < Math.Min(this.lineFieldCount, 8); i++)
         {
-            tnode.Data[index] = this.list_1[i];
+            tnode.Data[index] = this.lineFields[i];
             index++;
         }
         // A "*" in the tank volume-curve position means no curve, so it is stored empty.
@@ -531,9 +531,9 @@ internal class InpFileLoader : InpReaderBase
         {
             tnode.Data[11] = string.Empty;
         }
-        if (this.int_25 > 8)
+        if (this.lineFieldCount > 8)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[8], "Yes"))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[8], "Yes"))
             {
                 tnode.Data[19] = "Yes";
             }
@@ -544,7 +544,7 @@ internal class InpFileLoader : InpReaderBase
         }
         try
         {
-            if (this.int_25 <= 3)
+            if (this.lineFieldCount <= 3)
             {
                 this.Project().Lists[1].Add(text, tnode);
             }
@@ -552,62 +552,62 @@ internal class InpFileLoader : InpReaderBase
             {
                 this.Project().Lists[2].Add(text, tnode);
             }
-            this.dictionary_0.Add(text, tnode);
+            this.nodesById.Add(text, tnode);
         }
         catch
         {
-            return this.method_4(13, text);
+            return this.AddError(13, text);
         }
         return 0;
     }
 
     private int ParsePipe()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink2 tlink = new TLink2(3);
         // method_2 sets the ID and end nodes from the first three fields, and its code becomes
         // this parser's result.
-        int result = this.method_2(3, tlink);
-        tlink.Data[3] = this.string_6;
-        if (this.int_25 > 3)
+        int result = this.AddLink(3, tlink);
+        tlink.Data[3] = this.lineComment;
+        if (this.lineFieldCount > 3)
         {
             // Fields 3 to 5 go to Data[5] through Data[7]. With a 5-field row, lastField is 4, so
             // only fields 3 and 4 are copied.
             int lastField = 5;
-            if (5 >= this.int_25)
+            if (5 >= this.lineFieldCount)
             {
-                lastField = this.int_25 - 1;
+                lastField = this.lineFieldCount - 1;
             }
             int index = 5;
             int i = 3;
             while (i <= lastField)
             {
-                tlink.Data[index] = this.list_1[i];
+                tlink.Data[index] = this.lineFields[i];
                 index++;
                 i++;
             }
             // With 7 fields, the last one is either a status keyword, which goes to Data[9], or a
             // minor loss, which goes to Data[8]. With 8 fields, both are present, in the order
             // minor loss then status.
-            if (this.int_25 == 7)
+            if (this.lineFieldCount == 7)
             {
-                i = AppHelpers.FindPrefixIndex(this.list_1[6], ModelConstants.PipeStatusValues, 4);
+                i = AppHelpers.FindPrefixIndex(this.lineFields[6], ModelConstants.PipeStatusValues, 4);
                 if (i >= 0)
                 {
                     tlink.Data[9] = ModelConstants.PipeStatusValues[i];
                 }
                 else
                 {
-                    tlink.Data[8] = this.list_1[6];
+                    tlink.Data[8] = this.lineFields[6];
                 }
             }
-            else if (this.int_25 == 8)
+            else if (this.lineFieldCount == 8)
             {
-                tlink.Data[8] = this.list_1[6];
-                i = AppHelpers.FindPrefixIndex(this.list_1[7], ModelConstants.PipeStatusValues, 4);
+                tlink.Data[8] = this.lineFields[6];
+                i = AppHelpers.FindPrefixIndex(this.lineFields[7], ModelConstants.PipeStatusValues, 4);
                 if (i >= 0)
                 {
                     tlink.Data[9] = ModelConstants.PipeStatusValues[i];
@@ -619,19 +619,19 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParsePump()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink2 tlink = new TLink2(4);
-        int result = this.method_2(4, tlink);
-        tlink.Data[3] = this.string_6;
-        if (this.int_25 > 3)
+        int result = this.AddLink(4, tlink);
+        tlink.Data[3] = this.lineComment;
+        if (this.lineFieldCount > 3)
         {
             float value;
             // A number in the fourth field marks the older pump form with curve coefficients.
             // Otherwise the row uses keyword/value pairs.
-            if (AppHelpers.TryParseFloat(this.list_1[3], out value))
+            if (AppHelpers.TryParseFloat(this.lineFields[3], out value))
             {
                 this.ParseLegacyPumpCurve(tlink);
             }
@@ -646,39 +646,39 @@ internal class InpFileLoader : InpReaderBase
     private void ParseLegacyPumpCurve(TLink2 pump)
     {
         // A single number is stored directly as the pump power value.
-        if (this.int_25 == 4)
+        if (this.lineFieldCount == 4)
         {
-            pump.Data[6] = this.list_1[3];
+            pump.Data[6] = this.lineFields[3];
             return;
         }
-        if (this.int_25 >= 5)
+        if (this.lineFieldCount >= 5)
         {
             TCurve value = new TCurve();
             // The new curve gets a generated ID and is added to the curve list before the pump
             // refers to it.
             string key = this.epanetProject.CreateNewId(7, false);
             value.ID = key;
-            value.Comment = "Pump curve for Pump " + this.list_1[0];
+            value.Comment = "Pump curve for Pump " + this.lineFields[0];
             value.CurveType = "PUMP";
             // Five fields make a one-point curve: head, then flow. Eight or more make three
             // points. Shutoff head is stored at flow 0, and a ninth field that differs from field
             // 7 adds a point with head 0. Six or seven fields create a curve with no points.
-            if (this.int_25 == 5)
+            if (this.lineFieldCount == 5)
             {
-                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[3]));
-                value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[4]));
+                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[3]));
+                value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[4]));
             }
-            else if (this.int_25 >= 8)
+            else if (this.lineFieldCount >= 8)
             {
-                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[3]));
+                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[3]));
                 value.Xdata.Add(0.0);
-                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[4]));
-                value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[5]));
-                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[6]));
-                value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[7]));
-                if (this.int_25 > 8 && this.list_1[7] != this.list_1[8])
+                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[4]));
+                value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[5]));
+                value.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[6]));
+                value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[7]));
+                if (this.lineFieldCount > 8 && this.lineFields[7] != this.lineFields[8])
                 {
-                    value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[8]));
+                    value.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[8]));
                     value.Ydata.Add(0.0);
                 }
             }
@@ -691,12 +691,12 @@ internal class InpFileLoader : InpReaderBase
     {
         // Keywords sit at odd positions and their values follow them. Unknown keywords are
         // skipped. A trailing keyword with no value is never read.
-        for (int i = 4; i < this.list_1.Count; i += 2)
+        for (int i = 4; i < this.lineFields.Count; i += 2)
         {
             int fieldIndex;
-            if (TryGetLinkFieldIndex(this.list_1[i - 1], out fieldIndex))
+            if (TryGetLinkFieldIndex(this.lineFields[i - 1], out fieldIndex))
             {
-                pump.Data[fieldIndex] = this.list_1[i];
+                pump.Data[fieldIndex] = this.lineFields[i];
             }
         }
     }
@@ -726,28 +726,28 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseValve()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink2 tlink = new TLink2(5);
-        int result = this.method_2(5, tlink);
-        tlink.Data[3] = this.string_6;
-        if (this.int_25 > 3)
+        int result = this.AddLink(5, tlink);
+        tlink.Data[3] = this.lineComment;
+        if (this.lineFieldCount > 3)
         {
-            tlink.Data[5] = this.list_1[3];
+            tlink.Data[5] = this.lineFields[3];
         }
-        if (this.int_25 > 4)
+        if (this.lineFieldCount > 4)
         {
-            tlink.Data[6] = this.list_1[4];
+            tlink.Data[6] = this.lineFields[4];
         }
-        if (this.int_25 > 5)
+        if (this.lineFieldCount > 5)
         {
-            this.SetValveSetting(tlink, this.list_1[5]);
+            this.SetValveSetting(tlink, this.lineFields[5]);
         }
-        if (this.int_25 > 6)
+        if (this.lineFieldCount > 6)
         {
-            tlink.Data[9] = this.list_1[6];
+            tlink.Data[9] = this.lineFields[6];
         }
         return result;
     }
@@ -766,29 +766,29 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseDemand()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         // A demand for an unknown ID creates a junction. An ID that is in the junction list but
         // not in the node lookup is reported as error 4.
-        if (!this.dictionary_0.ContainsKey(this.list_1[0]))
+        if (!this.nodesById.ContainsKey(this.lineFields[0]))
         {
-            if (!this.Project().Lists[0].ContainsKey(this.list_1[0]))
+            if (!this.Project().Lists[0].ContainsKey(this.lineFields[0]))
             {
-                this.AddJunction(this.list_1[0]);
+                this.AddJunction(this.lineFields[0]);
             }
             else
             {
-                int result = this.method_4(4, this.list_1[0]);
+                int result = this.AddError(4, this.lineFields[0]);
                 return result;
             }
         }
         TBaseNode tbaseNode;
-        this.dictionary_0.TryGetValue(this.list_1[0], out tbaseNode);
+        this.nodesById.TryGetValue(this.lineFields[0], out tbaseNode);
         if (tbaseNode.ObjType == 0)
         {
-            ((TJunc)tbaseNode).AddDemandFromLine(this.list_1, this.string_6);
+            ((TJunc)tbaseNode).AddDemandFromLine(this.lineFields, this.lineComment);
         }
         return 0;
     }
@@ -803,22 +803,22 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseRoughness()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         // With two fields, the first is an ID. With three, the first two form a numeric ID range.
         // In every form, the value comes from the last field.
-        if (this.int_25 == 2)
+        if (this.lineFieldCount == 2)
         {
-            this.SetPipeRoughness(this.list_1[0]);
+            this.SetPipeRoughness(this.lineFields[0]);
             return 0;
         }
-        int first = AppHelpers.ToIntOrZero(this.list_1[0]);
+        int first = AppHelpers.ToIntOrZero(this.lineFields[0]);
         int last;
-        if (this.int_25 == 3)
+        if (this.lineFieldCount == 3)
         {
-            last = AppHelpers.ToIntOrZero(this.list_1[1]);
+            last = AppHelpers.ToIntOrZero(this.lineFields[1]);
         }
         else
         {
@@ -835,7 +835,7 @@ internal class InpFileLoader : InpReaderBase
             }
             else
             {
-                id = this.list_1[0];
+                id = this.lineFields[0];
             }
             this.SetPipeRoughness(id);
         }
@@ -844,38 +844,38 @@ internal class InpFileLoader : InpReaderBase
 
     private void SetPipeRoughness(string id)
     {
-        if (this.dictionary_1.ContainsKey(id))
+        if (this.linksById.ContainsKey(id))
         {
             TLink tlink;
-            this.dictionary_1.TryGetValue(id, out tlink);
+            this.linksById.TryGetValue(id, out tlink);
             if (tlink.ObjType == 3)
             {
-                tlink.Data[7] = this.list_1[this.int_25 - 1];
+                tlink.Data[7] = this.lineFields[this.lineFieldCount - 1];
             }
         }
     }
 
     private int ParseEnergy()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         // Keyword 5 sets the demand charge, keyword 1 sets a single pump's energy field, and
         // keyword 0 sets a global energy option.
-        int keywordIndex = AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.TimeKeywordsGroup, 4);
+        int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[0], ModelConstants.TimeKeywordsGroup, 4);
         if (keywordIndex == 5)
         {
-            this.Project().Options.Data[35] = this.list_1[2];
+            this.Project().Options.Data[35] = this.lineFields[2];
         }
         else if (keywordIndex == 1)
         {
             int result = this.ParsePumpEnergy();
             return result;
         }
-        else if (keywordIndex == 0 && !TryParseQualityOption(this.Project(), this.list_1))
+        else if (keywordIndex == 0 && !TryParseQualityOption(this.Project(), this.lineFields))
         {
-            int result = this.method_4(2, this.list_1[1]);
+            int result = this.AddError(2, this.lineFields[1]);
             return result;
         }
         return 0;
@@ -883,26 +883,26 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParsePumpEnergy()
     {
-        if (this.int_25 < 4)
+        if (this.lineFieldCount < 4)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        if (!this.dictionary_1.ContainsKey(this.list_1[1]))
+        if (!this.linksById.ContainsKey(this.lineFields[1]))
         {
-            return this.method_4(5, this.list_1[1]);
+            return this.AddError(5, this.lineFields[1]);
         }
         // This uses the third field. The index is 10, 11 or 12 for its three recognised keywords
         // and -1 for anything else.
-        int fieldIndex = GetReactionIndex(this.list_1);
+        int fieldIndex = GetReactionIndex(this.lineFields);
         if (fieldIndex < 0)
         {
-            return this.method_4(2, this.list_1[2]);
+            return this.AddError(2, this.lineFields[2]);
         }
         TLink tlink;
-        this.dictionary_1.TryGetValue(this.list_1[1], out tlink);
+        this.linksById.TryGetValue(this.lineFields[1], out tlink);
         if (tlink.ObjType == 4)
         {
-            tlink.Data[fieldIndex] = this.list_1[3];
+            tlink.Data[fieldIndex] = this.lineFields[3];
         }
         return 0;
     }
@@ -962,40 +962,40 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseEmitter()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TBaseNode tbaseNode;
-        this.dictionary_0.TryGetValue(this.list_1[0], out tbaseNode);
+        this.nodesById.TryGetValue(this.lineFields[0], out tbaseNode);
         if (tbaseNode == null)
         {
-            return this.method_4(4, this.list_1[0]);
+            return this.AddError(4, this.lineFields[0]);
         }
         if (tbaseNode.ObjType == 0)
         {
-            tbaseNode.Data[9] = this.list_1[1];
+            tbaseNode.Data[9] = this.lineFields[1];
         }
         return 0;
     }
 
     private int ParseSource()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TBaseNode tbaseNode;
-        this.dictionary_0.TryGetValue(this.list_1[0], out tbaseNode);
+        this.nodesById.TryGetValue(this.lineFields[0], out tbaseNode);
         if (tbaseNode == null)
         {
-            return this.method_4(4, this.list_1[0]);
+            return this.AddError(4, this.lineFields[0]);
         }
         int valueIndex = 2;
         // If the second field is not a source-type keyword, the first type is assumed and the
         // value is read from the second field.
         string sourceType = ModelConstants.QualityParamNames[0];
-        int typeIndex = AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.SourceTypeNames, 4);
+        int typeIndex = AppHelpers.FindPrefixIndex(this.lineFields[1], ModelConstants.SourceTypeNames, 4);
         if (typeIndex >= 0)
         {
             sourceType = ModelConstants.QualityParamNames[typeIndex];
@@ -1005,19 +1005,19 @@ internal class InpFileLoader : InpReaderBase
             valueIndex = 1;
         }
         float value;
-        if (!AppHelpers.TryParseFloat(this.list_1[valueIndex], out value))
+        if (!AppHelpers.TryParseFloat(this.lineFields[valueIndex], out value))
         {
-            return this.method_4(8, this.list_1[valueIndex]);
+            return this.AddError(8, this.lineFields[valueIndex]);
         }
         // The source value, an optional pattern, and the type are stored in three consecutive node
         // fields. A non-positive index means the node takes no source.
         int dataIndex = tbaseNode.GetSecondaryIndex();
         if (dataIndex > 0)
         {
-            tbaseNode.Data[dataIndex] = this.list_1[valueIndex];
-            if (this.int_25 > valueIndex + 1)
+            tbaseNode.Data[dataIndex] = this.lineFields[valueIndex];
+            if (this.lineFieldCount > valueIndex + 1)
             {
-                tbaseNode.Data[dataIndex + 1] = this.list_1[valueIndex + 1];
+                tbaseNode.Data[dataIndex + 1] = this.lineFields[valueIndex + 1];
             }
             tbaseNode.Data[dataIndex + 2] = sourceType;
         }
@@ -1030,7 +1030,7 @@ internal class InpFileLoader : InpReaderBase
     /// </summary>
     private int ParsePattern()
     {
-        string text = this.list_1[0];
+        string text = this.lineFields[0];
         TPattern tpattern = this.Project().GetPattern(text);
         if (tpattern == null)
         {
@@ -1045,26 +1045,26 @@ internal class InpFileLoader : InpReaderBase
             }
             catch
             {
-                this.method_4(13, text);
+                this.AddError(13, text);
             }
             // A duplicate add is only reported as an error. The pattern is still filled, but it is
             // not in the list.
             tpattern.PatternType = 2;
         }
-        for (int i = 1; i < this.list_1.Count; i++)
+        for (int i = 1; i < this.lineFields.Count; i++)
         {
-            tpattern.Multipliers.Add(this.list_1[i]);
+            tpattern.Multipliers.Add(this.lineFields[i]);
         }
         return 0;
     }
 
     private int ParseCurve()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, string.Empty);
+            return this.AddError(1, string.Empty);
         }
-        string text = this.list_1[0];
+        string text = this.lineFields[0];
         TCurve tcurve = this.Project().GetCurve(7, text);
         if (tcurve == null)
         {
@@ -1079,7 +1079,7 @@ internal class InpFileLoader : InpReaderBase
             }
             catch
             {
-                this.method_4(13, text);
+                this.AddError(13, text);
             }
             tcurve.CurveType = "PUMP";
             // A comment such as "TYPE: text" before the first row sets the curve type and leaves
@@ -1095,29 +1095,29 @@ internal class InpFileLoader : InpReaderBase
                 }
             }
         }
-        tcurve.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[1]));
-        tcurve.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[2]));
+        tcurve.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[1]));
+        tcurve.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[2]));
         return 0;
     }
 
     private int ParseQuality()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, string.Empty);
+            return this.AddError(1, string.Empty);
         }
-        if (this.int_25 == 2)
+        if (this.lineFieldCount == 2)
         {
-            this.SetInitialQuality(this.list_1[0]);
+            this.SetInitialQuality(this.lineFields[0]);
             return 0;
         }
         // Same ID or range forms as roughness. Initial quality goes to the node field given by
         // GetPrimaryIndex.
-        int first = AppHelpers.ToIntOrZero(this.list_1[0]);
+        int first = AppHelpers.ToIntOrZero(this.lineFields[0]);
         int last;
-        if (this.int_25 == 3)
+        if (this.lineFieldCount == 3)
         {
-            last = AppHelpers.ToIntOrZero(this.list_1[1]);
+            last = AppHelpers.ToIntOrZero(this.lineFields[1]);
         }
         else
         {
@@ -1132,7 +1132,7 @@ internal class InpFileLoader : InpReaderBase
             }
             else
             {
-                id = this.list_1[0];
+                id = this.lineFields[0];
             }
             this.SetInitialQuality(id);
         }
@@ -1141,52 +1141,52 @@ internal class InpFileLoader : InpReaderBase
 
     private void SetInitialQuality(string id)
     {
-        if (this.dictionary_0.ContainsKey(id))
+        if (this.nodesById.ContainsKey(id))
         {
             TBaseNode tbaseNode;
-            this.dictionary_0.TryGetValue(id, out tbaseNode);
+            this.nodesById.TryGetValue(id, out tbaseNode);
             int dataIndex = tbaseNode.GetPrimaryIndex();
             if (dataIndex > 0)
             {
-                tbaseNode.Data[dataIndex] = this.list_1[this.int_25 - 1];
+                tbaseNode.Data[dataIndex] = this.lineFields[this.lineFieldCount - 1];
             }
         }
     }
 
     private int ParseStatus()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, string.Empty);
+            return this.AddError(1, string.Empty);
         }
         // The last field is a status keyword or a number. Anything else is reported as error 2
         // before any link is changed.
-        int statusIndex = AppHelpers.FindPrefixIndex(this.list_1[this.int_25 - 1], ModelConstants.PipeStatusValues, 4);
+        int statusIndex = AppHelpers.FindPrefixIndex(this.lineFields[this.lineFieldCount - 1], ModelConstants.PipeStatusValues, 4);
         bool isNumber = false;
         if (statusIndex < 0)
         {
             float value;
-            isNumber = AppHelpers.TryParseFloat(this.list_1[this.int_25 - 1], out value);
+            isNumber = AppHelpers.TryParseFloat(this.lineFields[this.lineFieldCount - 1], out value);
             if (!isNumber)
             {
-                return this.method_4(2, this.list_1[this.int_25 - 1]);
+                return this.AddError(2, this.lineFields[this.lineFieldCount - 1]);
             }
         }
         int first;
         int last;
         // Two fields mean one ID, from the first field. Three fields mean a numeric range, and
         // more than three fields mean a single numeric ID.
-        if (this.int_25 == 2)
+        if (this.lineFieldCount == 2)
         {
             first = 0;
             last = 0;
         }
         else
         {
-            first = AppHelpers.ToIntOrZero(this.list_1[0]);
-            if (this.int_25 == 3)
+            first = AppHelpers.ToIntOrZero(this.lineFields[0]);
+            if (this.lineFieldCount == 3)
             {
-                last = AppHelpers.ToIntOrZero(this.list_1[1]);
+                last = AppHelpers.ToIntOrZero(this.lineFields[1]);
             }
             else
             {
@@ -1202,12 +1202,12 @@ internal class InpFileLoader : InpReaderBase
             }
             else
             {
-                text = this.list_1[0];
+                text = this.lineFields[0];
             }
-            if (this.dictionary_1.ContainsKey(text))
+            if (this.linksById.ContainsKey(text))
             {
                 TLink tlink;
-                this.dictionary_1.TryGetValue(text, out tlink);
+                this.linksById.TryGetValue(text, out tlink);
                 switch (tlink.ObjType)
                 {
                     // For pipes, keyword 1 means closed, keyword 2 means a check valve, and
@@ -1231,7 +1231,7 @@ internal class InpFileLoader : InpReaderBase
                         // Data[10].
                         if (isNumber)
                         {
-                            tlink.Data[7] = this.list_1[this.int_25 - 1];
+                            tlink.Data[7] = this.lineFields[this.lineFieldCount - 1];
                             continue;
                         }
                         if (statusIndex == 1)
@@ -1248,7 +1248,7 @@ internal class InpFileLoader : InpReaderBase
                 }
                 if (isNumber)
                 {
-                    tlink.Data[7] = this.list_1[this.int_25 - 1];
+                    tlink.Data[7] = this.lineFields[this.lineFieldCount - 1];
                 }
                 else if (statusIndex == 1)
                 {
@@ -1265,32 +1265,32 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseReaction()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, string.Empty);
+            return this.AddError(1, string.Empty);
         }
-        int keywordIndex = AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.QualityKeywords, 4);
+        int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[0], ModelConstants.QualityKeywords, 4);
         if (keywordIndex == -1)
         {
-            return this.method_4(2, this.list_1[0]);
+            return this.AddError(2, this.lineFields[0]);
         }
         // The value is always the last field and must be numeric, even for keywords that store it
         // as text.
-        string text = this.list_1[this.int_25 - 1];
+        string text = this.lineFields[this.lineFieldCount - 1];
         float value;
         if (!AppHelpers.TryParseFloat(text, out value))
         {
-            return this.method_4(8, text);
+            return this.AddError(8, text);
         }
         switch (keywordIndex)
         {
             case 0:
-                if (this.list_1[1].ToUpper() == ModelConstants.QualityKeywords[4])
+                if (this.lineFields[1].ToUpper() == ModelConstants.QualityKeywords[4])
                 {
                     this.Project().Options.Data[17] = text;
                     return 0;
                 }
-                if (this.list_1[1].ToUpper() == ModelConstants.QualityKeywords[5])
+                if (this.lineFields[1].ToUpper() == ModelConstants.QualityKeywords[5])
                 {
                     // Only 0 and 1 are accepted here; they map to the two entries of string_36.
                     if (value == 0f)
@@ -1303,26 +1303,26 @@ internal class InpFileLoader : InpReaderBase
                         this.Project().Options.Data[18] = ModelConstants.ReactionOrderNames[1];
                         return 0;
                     }
-                    return this.method_4(2, this.list_1[1]);
+                    return this.AddError(2, this.lineFields[1]);
                 }
                 else
                 {
-                    if (this.list_1[1].ToUpper() != ModelConstants.QualityKeywords[6])
+                    if (this.lineFields[1].ToUpper() != ModelConstants.QualityKeywords[6])
                     {
-                        return this.method_4(2, this.list_1[1]);
+                        return this.AddError(2, this.lineFields[1]);
                     }
                 }
                 break;
             case 1:
-                if (this.list_1[1].ToUpper() == ModelConstants.QualityKeywords[4])
+                if (this.lineFields[1].ToUpper() == ModelConstants.QualityKeywords[4])
                 {
                     this.Project().Options.Data[19] = text;
                 }
                 else
                 {
-                    if (!(this.list_1[1].ToUpper() == ModelConstants.QualityKeywords[5]))
+                    if (!(this.lineFields[1].ToUpper() == ModelConstants.QualityKeywords[5]))
                     {
-                        return this.method_4(2, this.list_1[1]);
+                        return this.AddError(2, this.lineFields[1]);
                     }
                     this.Project().Options.Data[20] = text;
                 }
@@ -1350,16 +1350,16 @@ internal class InpFileLoader : InpReaderBase
     {
         // With three fields, the second field is the tank ID. With four, the second and third form
         // a numeric range. Only tanks are changed.
-        if (this.int_25 == 3)
+        if (this.lineFieldCount == 3)
         {
-            this.SetTankReaction(this.list_1[1]);
+            this.SetTankReaction(this.lineFields[1]);
             return;
         }
-        int first = AppHelpers.ToIntOrZero(this.list_1[1]);
+        int first = AppHelpers.ToIntOrZero(this.lineFields[1]);
         int last;
-        if (this.int_25 == 4)
+        if (this.lineFieldCount == 4)
         {
-            last = AppHelpers.ToIntOrZero(this.list_1[2]);
+            last = AppHelpers.ToIntOrZero(this.lineFields[2]);
         }
         else
         {
@@ -1374,7 +1374,7 @@ internal class InpFileLoader : InpReaderBase
             }
             else
             {
-                id = this.list_1[1];
+                id = this.lineFields[1];
             }
             this.SetTankReaction(id);
         }
@@ -1382,13 +1382,13 @@ internal class InpFileLoader : InpReaderBase
 
     private void SetTankReaction(string id)
     {
-        if (this.dictionary_0.ContainsKey(id))
+        if (this.nodesById.ContainsKey(id))
         {
             TBaseNode tbaseNode;
-            this.dictionary_0.TryGetValue(id, out tbaseNode);
+            this.nodesById.TryGetValue(id, out tbaseNode);
             if (tbaseNode.ObjType == 2)
             {
-                tbaseNode.Data[14] = this.list_1[this.int_25 - 1];
+                tbaseNode.Data[14] = this.lineFields[this.lineFieldCount - 1];
             }
         }
     }
@@ -1398,16 +1398,16 @@ internal class InpFileLoader : InpReaderBase
     /// </summary>
     private void ParsePipeReactions(int fieldIndex)
     {
-        if (this.int_25 == 3)
+        if (this.lineFieldCount == 3)
         {
-            this.SetPipeReaction(fieldIndex, this.list_1[1]);
+            this.SetPipeReaction(fieldIndex, this.lineFields[1]);
             return;
         }
-        int first = AppHelpers.ToIntOrZero(this.list_1[1]);
+        int first = AppHelpers.ToIntOrZero(this.lineFields[1]);
         int last;
-        if (this.int_25 == 4)
+        if (this.lineFieldCount == 4)
         {
-            last = AppHelpers.ToIntOrZero(this.list_1[2]);
+            last = AppHelpers.ToIntOrZero(this.lineFields[2]);
         }
         else
         {
@@ -1422,7 +1422,7 @@ internal class InpFileLoader : InpReaderBase
             }
             else
             {
-                id = this.list_1[1];
+                id = this.lineFields[1];
             }
             this.SetPipeReaction(fieldIndex, id);
         }
@@ -1430,42 +1430,42 @@ internal class InpFileLoader : InpReaderBase
 
     private void SetPipeReaction(int fieldIndex, string id)
     {
-        if (this.dictionary_1.ContainsKey(id))
+        if (this.linksById.ContainsKey(id))
         {
             TLink tlink;
-            this.dictionary_1.TryGetValue(id, out tlink);
+            this.linksById.TryGetValue(id, out tlink);
             if (tlink.ObjType == 3)
             {
-                tlink.Data[fieldIndex] = this.list_1[this.int_25 - 1];
+                tlink.Data[fieldIndex] = this.lineFields[this.lineFieldCount - 1];
             }
         }
     }
 
     private int ParseMixing()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        if (!this.dictionary_0.ContainsKey(this.list_1[0]))
+        if (!this.nodesById.ContainsKey(this.lineFields[0]))
         {
-            return this.method_4(4, this.list_1[0]);
+            return this.AddError(4, this.lineFields[0]);
         }
         TBaseNode tbaseNode;
-        this.dictionary_0.TryGetValue(this.list_1[0], out tbaseNode);
+        this.nodesById.TryGetValue(this.lineFields[0], out tbaseNode);
         if (tbaseNode.ObjType == 2)
         {
             // The mixing model is checked against known keywords, but the text as written is
             // stored. The fraction is kept only if it is numeric.
-            if (AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.MixingModelNames, 4) < 0)
+            if (AppHelpers.FindPrefixIndex(this.lineFields[1], ModelConstants.MixingModelNames, 4) < 0)
             {
-                return this.method_4(2, this.list_1[1]);
+                return this.AddError(2, this.lineFields[1]);
             }
-            tbaseNode.Data[12] = this.list_1[1];
+            tbaseNode.Data[12] = this.lineFields[1];
             float value;
-            if (this.int_25 >= 3 && AppHelpers.TryParseFloat(this.list_1[2], out value))
+            if (this.lineFieldCount >= 3 && AppHelpers.TryParseFloat(this.lineFields[2], out value))
             {
-                tbaseNode.Data[13] = this.list_1[2];
+                tbaseNode.Data[13] = this.lineFields[2];
             }
         }
         return 0;
@@ -1475,13 +1475,13 @@ internal class InpFileLoader : InpReaderBase
     {
         // Only the STATUS line is read; other report lines are ignored. Any value other than YES
         // or FULL is stored as "No".
-        if (this.list_1[0].ToUpper() == "STATUS")
+        if (this.lineFields[0].ToUpper() == "STATUS")
         {
-            if (this.list_1[1].ToUpper() == "YES")
+            if (this.lineFields[1].ToUpper() == "YES")
             {
                 this.Project().Options.Data[10] = "Yes";
             }
-            else if (this.list_1[1].ToUpper() == "FULL")
+            else if (this.lineFields[1].ToUpper() == "FULL")
             {
                 this.Project().Options.Data[10] = "Full";
             }
@@ -1495,13 +1495,13 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseTime()
     {
-        if (this.int_25 <= 1)
+        if (this.lineFieldCount <= 1)
         {
             return 0;
         }
-        if (this.list_1[0].ToUpper() == "STATISTIC")
+        if (this.lineFields[0].ToUpper() == "STATISTIC")
         {
-            int statisticIndex = AppHelpers.FindPrefixIndex(this.list_1[1], ModelConstants.StatisticKeywords, 4);
+            int statisticIndex = AppHelpers.FindPrefixIndex(this.lineFields[1], ModelConstants.StatisticKeywords, 4);
             if (statisticIndex >= 0)
             {
                 this.Project().Options.Data[31] = ModelConstants.StatisticKeywords[statisticIndex];
@@ -1509,14 +1509,14 @@ internal class InpFileLoader : InpReaderBase
             return 0;
         }
         // Keyword 5 is a clock start time, stored as text with an optional AM/PM field appended.
-        if (AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.TimeKeywords, 4) == 5)
+        if (AppHelpers.FindPrefixIndex(this.lineFields[0], ModelConstants.TimeKeywords, 4) == 5)
         {
-            if (this.int_25 >= 3)
+            if (this.lineFieldCount >= 3)
             {
-                this.Project().Options.Data[30] = this.list_1[2];
-                if (this.int_25 >= 4)
+                this.Project().Options.Data[30] = this.lineFields[2];
+                if (this.lineFieldCount >= 4)
                 {
-                    this.Project().Options.Data[30] = this.Project().Options.Data[30] + " " + this.list_1[3];
+                    this.Project().Options.Data[30] = this.Project().Options.Data[30] + " " + this.lineFields[3];
                 }
             }
         }
@@ -1526,14 +1526,14 @@ internal class InpFileLoader : InpReaderBase
             // as a unit, and the one before it is a number converted to hours. For example, "2
             // DAYS" gives 48 hours and "30 MIN" gives 0.5. Values written with a colon are not
             // scaled.
-            double hours = AppHelpers.ParseDegreesMinutesSeconds(this.list_1[this.int_25 - 1]);
+            double hours = AppHelpers.ParseDegreesMinutesSeconds(this.lineFields[this.lineFieldCount - 1]);
             if (hours < 0.0)
             {
-                hours = AppHelpers.ParseDegreesMinutesSeconds(this.list_1[this.int_25 - 2]);
-                int unitIndex = AppHelpers.FindPrefixIndex(this.list_1[this.int_25 - 1], ModelConstants.TimeUnitKeywords, 4);
+                hours = AppHelpers.ParseDegreesMinutesSeconds(this.lineFields[this.lineFieldCount - 2]);
+                int unitIndex = AppHelpers.FindPrefixIndex(this.lineFields[this.lineFieldCount - 1], ModelConstants.TimeUnitKeywords, 4);
                 if (unitIndex >= 0 && hours >= 0.0)
                 {
-                    if (this.list_1[this.int_25 - 2].IndexOf(':') < 0)
+                    if (this.lineFields[this.lineFieldCount - 2].IndexOf(':') < 0)
                     {
                         if (unitIndex == 0)
                         {
@@ -1557,7 +1557,7 @@ internal class InpFileLoader : InpReaderBase
             }
             // Hours are rounded to whole seconds and stored in clock form.
             string text = AppHelpers.FormatSecondsAsShortClock((int)Math.Round(hours * 3600.0));
-            int keywordIndex = AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.TimeKeywords, 4);
+            int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[0], ModelConstants.TimeKeywords, 4);
             switch (keywordIndex)
             {
                 case 0:
@@ -1572,9 +1572,9 @@ internal class InpFileLoader : InpReaderBase
                 // For keywords 3 and 4, a second word containing "START" selects the start-time
                 // slot. Otherwise the step slot is used.
                 case 3:
-                    if (this.int_25 > 2)
+                    if (this.lineFieldCount > 2)
                     {
-                        if (this.list_1[1].ToUpper().Contains("START"))
+                        if (this.lineFields[1].ToUpper().Contains("START"))
                         {
                             this.Project().Options.Data[27] = text;
                             return 0;
@@ -1584,9 +1584,9 @@ internal class InpFileLoader : InpReaderBase
                     }
                     return 0;
                 case 4:
-                    if (this.int_25 > 2)
+                    if (this.lineFieldCount > 2)
                     {
-                        if (this.list_1[1].ToUpper().Contains("START"))
+                        if (this.lineFields[1].ToUpper().Contains("START"))
                         {
                             this.Project().Options.Data[29] = text;
                             return 0;
@@ -1602,40 +1602,40 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseOption()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        int keywordIndex = AppHelpers.FindPrefixIndex(this.list_1[0], ModelConstants.OptionKeywords, 4);
+        int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[0], ModelConstants.OptionKeywords, 4);
         switch (keywordIndex)
         {
             case 0:
                 // SI units are stored as LPS, and other unit names are upper-cased.
-                if (this.list_1[1].ToUpper() == "SI")
+                if (this.lineFields[1].ToUpper() == "SI")
                 {
                     this.Project().Options.Data[0] = "LPS";
                 }
                 else
                 {
-                    this.Project().Options.Data[0] = this.list_1[1].ToUpper();
+                    this.Project().Options.Data[0] = this.lineFields[1].ToUpper();
                 }
                 break;
             case 1:
                 // HEADERROR shares its prefix with keyword 1, so it is checked by its full name
                 // first.
-                if (this.list_1[0].ToUpper() == "HEADERROR")
+                if (this.lineFields[0].ToUpper() == "HEADERROR")
                 {
-                    this.Project().Options.Data[39] = this.list_1[1];
+                    this.Project().Options.Data[39] = this.lineFields[1];
                 }
                 else
                 {
-                    this.Project().Options.Data[1] = this.list_1[1].ToUpper();
+                    this.Project().Options.Data[1] = this.lineFields[1].ToUpper();
                 }
                 break;
             case 2:
-                if (this.int_25 >= 3)
+                if (this.lineFieldCount >= 3)
                 {
-                    this.Project().Options.Data[2] = this.list_1[2];
+                    this.Project().Options.Data[2] = this.lineFields[2];
                 }
                 break;
             case 3:
@@ -1647,59 +1647,59 @@ internal class InpFileLoader : InpReaderBase
             case 15:
             case 16:
                 // For these keywords, the option slot has the same number as the keyword index.
-                this.Project().Options.Data[keywordIndex] = this.list_1[1];
+                this.Project().Options.Data[keywordIndex] = this.lineFields[1];
                 break;
             case 8:
-                if (this.int_25 >= 3)
+                if (this.lineFieldCount >= 3)
                 {
-                    if (this.list_1[1].ToUpper() == "MODEL")
+                    if (this.lineFields[1].ToUpper() == "MODEL")
                     {
-                        this.Project().Options.Data[41] = this.list_1[2];
+                        this.Project().Options.Data[41] = this.lineFields[2];
                     }
                     else
                     {
-                        this.Project().Options.Data[8] = this.list_1[2];
+                        this.Project().Options.Data[8] = this.lineFields[2];
                     }
                 }
                 break;
             case 9:
-                if (this.int_25 >= 3)
+                if (this.lineFieldCount >= 3)
                 {
-                    this.Project().Options.Data[9] = this.list_1[2];
+                    this.Project().Options.Data[9] = this.lineFields[2];
                 }
                 break;
             case 11:
-                InpFileLoader.TryParseHydraulicFlag(this.Project(), this.list_1, this.int_25);
+                InpFileLoader.TryParseHydraulicFlag(this.Project(), this.lineFields, this.lineFieldCount);
                 break;
             case 12:
-                if (this.int_25 >= 3 && this.list_1[1].ToUpper() == "EXPONENT")
+                if (this.lineFieldCount >= 3 && this.lineFields[1].ToUpper() == "EXPONENT")
                 {
-                    this.Project().Options.Data[44] = this.list_1[2];
+                    this.Project().Options.Data[44] = this.lineFields[2];
                 }
                 break;
             case 18:
-                this.Project().Options.Data[40] = this.list_1[1];
+                this.Project().Options.Data[40] = this.lineFields[1];
                 break;
             case 19:
-                if (this.int_25 >= 3)
+                if (this.lineFieldCount >= 3)
                 {
-                    this.Project().Options.Data[42] = this.list_1[2];
+                    this.Project().Options.Data[42] = this.lineFields[2];
                 }
                 break;
             case 20:
-                if (this.int_25 >= 3)
+                if (this.lineFieldCount >= 3)
                 {
-                    this.Project().Options.Data[43] = this.list_1[2];
+                    this.Project().Options.Data[43] = this.lineFields[2];
                 }
                 break;
             case 21:
-                this.Project().Options.Data[36] = this.list_1[1];
+                this.Project().Options.Data[36] = this.lineFields[1];
                 break;
             case 22:
-                this.Project().Options.Data[37] = this.list_1[1];
+                this.Project().Options.Data[37] = this.lineFields[1];
                 break;
             case 23:
-                this.Project().Options.Data[38] = this.list_1[1];
+                this.Project().Options.Data[38] = this.lineFields[1];
                 break;
         }
         return 0;
@@ -1732,25 +1732,25 @@ internal class InpFileLoader : InpReaderBase
 
     private int ParseTag()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         // Tags for unknown node or link IDs, or of other kinds, are skipped silently.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], "NODE"))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], "NODE"))
         {
-            if (this.dictionary_0.ContainsKey(this.list_1[1]))
+            if (this.nodesById.ContainsKey(this.lineFields[1]))
             {
                 TBaseNode tbaseNode;
-                this.dictionary_0.TryGetValue(this.list_1[1], out tbaseNode);
-                tbaseNode.Data[4] = this.list_1[2];
+                this.nodesById.TryGetValue(this.lineFields[1], out tbaseNode);
+                tbaseNode.Data[4] = this.lineFields[2];
             }
         }
-        else if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], "LINK") && this.dictionary_1.ContainsKey(this.list_1[1]))
+        else if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], "LINK") && this.linksById.ContainsKey(this.lineFields[1]))
         {
             TLink tlink;
-            this.dictionary_1.TryGetValue(this.list_1[1], out tlink);
-            tlink.Data[4] = this.list_1[2];
+            this.linksById.TryGetValue(this.lineFields[1], out tlink);
+            tlink.Data[4] = this.lineFields[2];
         }
         return 0;
     }

@@ -306,7 +306,7 @@ public class InpFileReader
 		}
 		string text = stringBuilder.ToString();
 		FormTextEditor formTextEditor = new FormTextEditor(formMain, true, AppConstants.ApplicationTitle);
-		formTextEditor.method_7(text);
+		formTextEditor.SetEditorText(text);
 		formTextEditor.ShowDialog();
 	}
 

@@ -30,89 +30,89 @@ public class InpReaderBase
 	internal FormMain formMain;
 
 	/// <summary>The model being read into.</summary>
-	internal TBaseProject tbaseProject_0;
+	internal TBaseProject inputProject;
 
 	/// <summary>The section headers of the format, each starting with '['.</summary>
-	internal string[] string_11;
+	internal string[] sectionHeaders;
 
-	/// <summary>The index of the current section in string_11; 0 is the title.</summary>
-	internal int int_26;
+	/// <summary>The index of the current section in sectionHeaders; 0 is the title.</summary>
+	internal int currentSection;
 
-	/// <summary>The number of fields of the current line, in list_1.</summary>
-	internal int int_25;
+	/// <summary>The number of fields of the current line, in lineFields.</summary>
+	internal int lineFieldCount;
 
 	/// <summary>The fields of the current line.</summary>
-	internal List<string> list_1;
+	internal List<string> lineFields;
 
-	/// <summary>The list index of the curve named in string_7.</summary>
-	internal int int_27;
+	/// <summary>The list index of the curve named in lastCurveId.</summary>
+	internal int curveIndex;
 
 	/// <summary>The ID of the last curve read, whose continuation lines repeat it.</summary>
-	internal string string_7;
+	internal string lastCurveId;
 
 	/// <summary>The current line, trimmed.</summary>
-	internal string string_5;
+	internal string currentLine;
 
 	/// <summary>The comment of the current line (after ';').</summary>
-	internal string string_6;
+	internal string lineComment;
 
 	/// <summary>The file being read.</summary>
-	internal string string_8;
+	internal string inputFilePath;
 
 	/// <summary>The number of lines read.</summary>
-	internal long long_0;
+	internal long lineCount;
 
 	/// <summary>The number of lines with errors.</summary>
-	internal long long_1;
+	internal long errorLineCount;
 
 	/// <summary>The error messages.</summary>
-	internal List<string> list_0;
+	internal List<string> errorMessages;
 
 	/// <summary>The nodes read, by ID.</summary>
-	internal Dictionary<string, TBaseNode> dictionary_0;
+	internal Dictionary<string, TBaseNode> nodesById;
 
 	/// <summary>The links read, by ID.</summary>
-	internal Dictionary<string, TLink> dictionary_1;
+	internal Dictionary<string, TLink> linksById;
 
 	/// <summary>The culture of the numbers and dates of input files.</summary>
-	internal CultureInfo cultureInfo_0 = CultureInfo.InvariantCulture;
+	internal CultureInfo numberCulture = CultureInfo.InvariantCulture;
 
 	private string folder = string.Empty;
 
 	public InpReaderBase(FormMain mainForm)
 	{
 		formMain = mainForm;
-		string_11 = new string[0];
-		list_0 = new List<string>();
-		list_1 = new List<string>();
-		string_5 = string.Empty;
-		string_6 = string.Empty;
-		string_7 = string.Empty;
+		sectionHeaders = new string[0];
+		errorMessages = new List<string>();
+		lineFields = new List<string>();
+		currentLine = string.Empty;
+		lineComment = string.Empty;
+		lastCurveId = string.Empty;
 		ResetCollections();
 	}
 
 	#region Reader state
 
 	/// <summary>Forgets the folder of the last file read.</summary>
-	internal static void smethod_0()
+	internal static void ForgetLastFolder()
 	{
 		lastFolder = null;
 	}
 
 	/// <summary>The end of the summary line of the errors beyond those listed.</summary>
-	internal static string smethod_4()
+	internal static string GetMoreErrorsSuffix()
 	{
 		return " more errors not listed.";
 	}
 
 	/// <summary>The folder that relative file names are resolved against.</summary>
-	internal string method_0()
+	internal string GetFolder()
 	{
 		return string.IsNullOrEmpty(folder) ? (lastFolder ?? string.Empty) : folder;
 	}
 
 	/// <summary>Sets the folder that relative file names are resolved against.</summary>
-	internal void method_1(string path)
+	internal void SetFolder(string path)
 	{
 		folder = path ?? string.Empty;
 		lastFolder = folder;
@@ -121,12 +121,12 @@ public class InpReaderBase
 	/// <summary>Clears the reading state before a file is read.</summary>
 	internal virtual void ResetState()
 	{
-		if (Overrides(nameof(vmethod_1))) vmethod_1();
+		if (Overrides(nameof(ClearState))) ClearState();
 		else ResetCollections();
 	}
 
 	/// <summary>Clears the reading state before a file is read.</summary>
-	internal virtual void vmethod_1()
+	internal virtual void ClearState()
 	{
 		if (Overrides(nameof(ResetState))) ResetState();
 		else ResetCollections();
@@ -134,32 +134,32 @@ public class InpReaderBase
 
 	private void ResetCollections()
 	{
-		list_0 = new List<string>();
-		dictionary_0 = new Dictionary<string, TBaseNode>(StringComparer.OrdinalIgnoreCase);
-		dictionary_1 = new Dictionary<string, TLink>(StringComparer.OrdinalIgnoreCase);
-		int_27 = 0;
-		string_7 = string.Empty;
+		errorMessages = new List<string>();
+		nodesById = new Dictionary<string, TBaseNode>(StringComparer.OrdinalIgnoreCase);
+		linksById = new Dictionary<string, TLink>(StringComparer.OrdinalIgnoreCase);
+		curveIndex = 0;
+		lastCurveId = string.Empty;
 	}
 
 	/// <summary>
 	/// Records an error of the current line and returns its code. Codes: 1 too few fields,
 	/// 2 unknown keyword, 3 undefined object, 4 invalid number, 13 duplicate ID.
 	/// </summary>
-	internal int method_4(int code, string text)
+	internal int AddError(int code, string text)
 	{
-		if (long_1 < MaxListedErrors)
+		if (errorLineCount < MaxListedErrors)
 		{
-			string section = (int_26 >= 0 && int_26 < string_11.Length) ? string_11[int_26] + "]" : string.Empty;
-			list_0.Add(string.Format(CultureInfo.InvariantCulture, "Error {0} at line {1} {2}: {3}\r\n  {4}", code, long_0, section, text, string_5));
+			string section = (currentSection >= 0 && currentSection < sectionHeaders.Length) ? sectionHeaders[currentSection] + "]" : string.Empty;
+			errorMessages.Add(string.Format(CultureInfo.InvariantCulture, "Error {0} at line {1} {2}: {3}\r\n  {4}", code, lineCount, section, text, currentLine));
 		}
 		return code;
 	}
 
 	/// <summary>Shows the error messages.</summary>
-	internal void method_3()
+	internal void ShowErrors()
 	{
-		if (list_0.Count == 0) return;
-		FormMessage.ShowTextWithIcon(string.Join("\r\n", list_0), MessageBoxIcon.Exclamation);
+		if (errorMessages.Count == 0) return;
+		FormMessage.ShowTextWithIcon(string.Join("\r\n", errorMessages), MessageBoxIcon.Exclamation);
 	}
 
 	#endregion
@@ -180,15 +180,15 @@ public class InpReaderBase
 		return false;
 	}
 
-	/// <summary>Splits a line into its data and its comment, which goes to string_6.</summary>
+	/// <summary>Splits a line into its data and its comment, which goes to lineComment.</summary>
 	internal virtual void SplitComment(string line, out string data)
 	{
-		if (Overrides(nameof(vmethod_2), typeof(string), typeof(string).MakeByRefType())) vmethod_2(line, out data);
+		if (Overrides(nameof(SplitLineComment), typeof(string), typeof(string).MakeByRefType())) SplitLineComment(line, out data);
 		else SplitAtSemicolon(line, out data);
 	}
 
-	/// <summary>Splits a line into its data and its comment, which goes to string_6.</summary>
-	internal virtual void vmethod_2(string line, out string data)
+	/// <summary>Splits a line into its data and its comment, which goes to lineComment.</summary>
+	internal virtual void SplitLineComment(string line, out string data)
 	{
 		if (Overrides(nameof(SplitComment), typeof(string), typeof(string).MakeByRefType())) SplitComment(line, out data);
 		else SplitAtSemicolon(line, out data);
@@ -196,8 +196,8 @@ public class InpReaderBase
 
 	/// <summary>
 	/// Everything after the first ';' outside quotes is the comment. A comment-only line is the
-	/// description of the object below it, added to string_6 on a line of its own; a line with no ';'
-	/// (or a ";;" header) keeps string_6.
+	/// description of the object below it, added to lineComment on a line of its own; a line with no ';'
+	/// (or a ";;" header) keeps lineComment.
 	/// </summary>
 	private void SplitAtSemicolon(string line, out string data)
 	{
@@ -210,7 +210,7 @@ public class InpReaderBase
 			{
 				data = line.Substring(0, i).Trim();
 				string comment = line.Substring(i + 1).Trim();
-				if (!line.StartsWith(";;", StringComparison.Ordinal)) string_6 = data.Length == 0 && string_6.Length > 0 ? string_6 + "\r\n" + comment : comment;
+				if (!line.StartsWith(";;", StringComparison.Ordinal)) lineComment = data.Length == 0 && lineComment.Length > 0 ? lineComment + "\r\n" + comment : comment;
 				return;
 			}
 		}
@@ -222,12 +222,12 @@ public class InpReaderBase
 	/// </summary>
 	protected virtual int ParseSectionHeader(string line)
 	{
-		if (Overrides(nameof(vmethod_3), typeof(string))) return vmethod_3(line);
+		if (Overrides(nameof(ReadSectionHeader), typeof(string))) return ReadSectionHeader(line);
 		return FindSection(line);
 	}
 
 	/// <summary>Makes the section of a header line current (see ParseSectionHeader).</summary>
-	protected virtual int vmethod_3(string line)
+	protected virtual int ReadSectionHeader(string line)
 	{
 		if (Overrides(nameof(ParseSectionHeader), typeof(string))) return ParseSectionHeader(line);
 		return FindSection(line);
@@ -236,27 +236,27 @@ public class InpReaderBase
 	private int FindSection(string line)
 	{
 		string header = line.ToUpperInvariant().Trim();
-		for (int i = 0; i < string_11.Length; i++)
+		for (int i = 0; i < sectionHeaders.Length; i++)
 		{
-			if (header.StartsWith(string_11[i], StringComparison.Ordinal))
+			if (header.StartsWith(sectionHeaders[i], StringComparison.Ordinal))
 			{
-				int_26 = i;
+				currentSection = i;
 				return 0;
 			}
 		}
-		int_26 = -1;
-		return method_4(2, header);
+		currentSection = -1;
+		return AddError(2, header);
 	}
 
 	/// <summary>Reads a line of the title section into the title of the model.</summary>
 	protected virtual int SkipTitleNote(string line)
 	{
-		if (Overrides(nameof(vmethod_4), typeof(string))) return vmethod_4(line);
+		if (Overrides(nameof(ReadTitleLine), typeof(string))) return ReadTitleLine(line);
 		return AddTitleLine(line);
 	}
 
 	/// <summary>Reads a line of the title section (see SkipTitleNote).</summary>
-	protected virtual int vmethod_4(string line)
+	protected virtual int ReadTitleLine(string line)
 	{
 		if (Overrides(nameof(SkipTitleNote), typeof(string))) return SkipTitleNote(line);
 		return AddTitleLine(line);
@@ -264,7 +264,7 @@ public class InpReaderBase
 
 	private int AddTitleLine(string line)
 	{
-		TBaseProject project = tbaseProject_0;
+		TBaseProject project = inputProject;
 		if (string.IsNullOrEmpty(project.Title)) project.Title = line;
 		else project.Title = project.Title + "\r\n" + line;
 		project.NotesObj.Lines.Add(line);
@@ -285,7 +285,7 @@ public class InpReaderBase
 		return 0;
 	}
 
-	/// <summary>True in the section of control rules, whose lines are kept as they are (method_6).</summary>
+	/// <summary>True in the section of control rules, whose lines are kept as they are (AddControlRuleLine).</summary>
 	protected virtual bool IsVerticesSection()
 	{
 		if (Overrides(nameof(IsInGwfSection))) return IsInGwfSection();
@@ -323,9 +323,9 @@ public class InpReaderBase
 	#region Shared sections
 
 	/// <summary>Keeps a line of the control rules section.</summary>
-	internal int method_6(string line)
+	internal int AddControlRuleLine(string line)
 	{
-		tbaseProject_0.ControlRules.Add(line);
+		inputProject.ControlRules.Add(line);
 		return 0;
 	}
 
@@ -333,84 +333,84 @@ public class InpReaderBase
 	/// Sets the ID and end nodes of a new link from the first three fields and adds it to its list;
 	/// returns an error code or 0.
 	/// </summary>
-	internal int method_2(int listIndex, TLink link)
+	internal int AddLink(int listIndex, TLink link)
 	{
-		string id = list_1[0];
-		AppHelpers.CopyStringArray(tbaseProject_0.DefProp[listIndex].Data, link.Data);
+		string id = lineFields[0];
+		AppHelpers.CopyStringArray(inputProject.DefProp[listIndex].Data, link.Data);
 		link.ID = id;
 		link.ObjType = listIndex;
-		link.Node1 = list_1[1];
-		link.Node2 = list_1[2];
-		if (dictionary_1.ContainsKey(id) || tbaseProject_0.Lists[listIndex].ContainsKey(id)) return method_4(13, id);
-		if (!dictionary_0.ContainsKey(link.Node1) && tbaseProject_0.FindNode(link.Node1) == null) return method_4(3, link.Node1);
-		if (!dictionary_0.ContainsKey(link.Node2) && tbaseProject_0.FindNode(link.Node2) == null) return method_4(3, link.Node2);
-		tbaseProject_0.Lists[listIndex].Add(id, link);
-		dictionary_1.Add(id, link);
-		link.AddToNodes(tbaseProject_0);
+		link.Node1 = lineFields[1];
+		link.Node2 = lineFields[2];
+		if (linksById.ContainsKey(id) || inputProject.Lists[listIndex].ContainsKey(id)) return AddError(13, id);
+		if (!nodesById.ContainsKey(link.Node1) && inputProject.FindNode(link.Node1) == null) return AddError(3, link.Node1);
+		if (!nodesById.ContainsKey(link.Node2) && inputProject.FindNode(link.Node2) == null) return AddError(3, link.Node2);
+		inputProject.Lists[listIndex].Add(id, link);
+		linksById.Add(id, link);
+		link.AddToNodes(inputProject);
 		return 0;
 	}
 
 	/// <summary>[COORDINATES]: node x y.</summary>
-	internal int method_7()
+	internal int ReadCoordinates()
 	{
-		if (int_25 < 3) return method_4(1, string.Empty);
-		TBaseNode node = FindNode(list_1[0]);
-		if (node == null) return method_4(3, list_1[0]);
-		if (!TryParse(list_1[1], out double x) || !TryParse(list_1[2], out double y)) return method_4(4, string_5);
+		if (lineFieldCount < 3) return AddError(1, string.Empty);
+		TBaseNode node = FindNode(lineFields[0]);
+		if (node == null) return AddError(3, lineFields[0]);
+		if (!TryParse(lineFields[1], out double x) || !TryParse(lineFields[2], out double y)) return AddError(4, currentLine);
 		node.X = x;
 		node.Y = y;
 		return 0;
 	}
 
 	/// <summary>[VERTICES]: link x y, one vertex a line, in order.</summary>
-	internal int method_8()
+	internal int ReadVertices()
 	{
-		if (int_25 < 3) return method_4(1, string.Empty);
-		TLink link = FindLink(list_1[0]);
-		if (link == null) return method_4(3, list_1[0]);
-		if (!TryParse(list_1[1], out double x) || !TryParse(list_1[2], out double y)) return method_4(4, string_5);
+		if (lineFieldCount < 3) return AddError(1, string.Empty);
+		TLink link = FindLink(lineFields[0]);
+		if (link == null) return AddError(3, lineFields[0]);
+		if (!TryParse(lineFields[1], out double x) || !TryParse(lineFields[2], out double y)) return AddError(4, currentLine);
 		link.AddVertex(x, y);
 		return 0;
 	}
 
 	/// <summary>[LABELS]: x y "text" [anchor node [font [size [bold [italic]]]]].</summary>
-	internal int method_9()
+	internal int ReadLabel()
 	{
-		if (int_25 < 3) return method_4(1, string.Empty);
-		if (!TryParse(list_1[0], out double x) || !TryParse(list_1[1], out double y)) return method_4(4, string_5);
-		TMapLabel label = new TMapLabel { X = x, Y = y, Text = list_1[2] };
-		if (int_25 > 3 && !string.IsNullOrEmpty(list_1[3])) label.AnchorNode = list_1[3];
-		if (int_25 > 4 && !string.IsNullOrEmpty(list_1[4])) label.FontName = list_1[4];
-		if (int_25 > 5 && int.TryParse(list_1[5], NumberStyles.Integer, CultureInfo.InvariantCulture, out int size)) label.FontSize = size;
-		if (int_25 > 6) label.FontBold = IsYes(list_1[6]);
-		if (int_25 > 7) label.FontItalic = IsYes(list_1[7]);
-		tbaseProject_0.AddLabel(label);
+		if (lineFieldCount < 3) return AddError(1, string.Empty);
+		if (!TryParse(lineFields[0], out double x) || !TryParse(lineFields[1], out double y)) return AddError(4, currentLine);
+		TMapLabel label = new TMapLabel { X = x, Y = y, Text = lineFields[2] };
+		if (lineFieldCount > 3 && !string.IsNullOrEmpty(lineFields[3])) label.AnchorNode = lineFields[3];
+		if (lineFieldCount > 4 && !string.IsNullOrEmpty(lineFields[4])) label.FontName = lineFields[4];
+		if (lineFieldCount > 5 && int.TryParse(lineFields[5], NumberStyles.Integer, CultureInfo.InvariantCulture, out int size)) label.FontSize = size;
+		if (lineFieldCount > 6) label.FontBold = IsYes(lineFields[6]);
+		if (lineFieldCount > 7) label.FontItalic = IsYes(lineFields[7]);
+		inputProject.AddLabel(label);
 		return 0;
 	}
 
 	/// <summary>[BACKDROP]: FILE "name", DIMENSIONS x1 y1 x2 y2, or OFFSET dx dy.</summary>
-	internal int method_10()
+	internal int ReadBackdrop()
 	{
-		if (int_25 < 2) return method_4(1, string.Empty);
-		TMapBackDrop backdrop = tbaseProject_0.Backdrop;
-		string keyword = list_1[0].ToUpperInvariant();
+		if (lineFieldCount < 2) return AddError(1, string.Empty);
+		TMapBackDrop backdrop = inputProject.Backdrop;
+		string keyword = lineFields[0].ToUpperInvariant();
 		if (keyword.StartsWith("FILE", StringComparison.Ordinal))
 		{
-			backdrop.Filename = list_1[1];
+			backdrop.Filename = lineFields[1];
 			return 0;
 		}
 		if (keyword.StartsWith("DIME", StringComparison.Ordinal))
 		{
-			if (int_25 < 5) return method_4(1, string.Empty);
-			if (!TryParse(list_1[1], out double x1) || !TryParse(list_1[2], out double y1) || !TryParse(list_1[3], out double x2) || !TryParse(list_1[4], out double y2)) return method_4(4, string_5);
+			if (lineFieldCount < 5) return AddError(1, string.Empty);
+			if (!TryParse(lineFields[1], out double x1) || !TryParse(lineFields[2], out double y1) || !TryParse(lineFields[3], out double x2) || !TryParse(lineFields[4], out double y2)) return AddError(4, currentLine);
 			backdrop.LowerLeft = new Vertex(x1, y1);
 			backdrop.UpperRight = new Vertex(x2, y2);
 			return 0;
 		}
 		if (keyword.StartsWith("OFFS", StringComparison.Ordinal))
 		{
-			if (int_25 < 3) return method_4(1, string.Empty);
-			if (!TryParse(list_1[1], out double dx) || !TryParse(list_1[2], out double dy)) return method_4(4, string_5);
+			if (lineFieldCount < 3) return AddError(1, string.Empty);
+			if (!TryParse(lineFields[1], out double dx) || !TryParse(lineFields[2], out double dy)) return AddError(4, currentLine);
 			backdrop.LowerLeft = new Vertex(backdrop.LowerLeft.X + dx, backdrop.LowerLeft.Y + dy);
 			backdrop.UpperRight = new Vertex(backdrop.UpperRight.X + dx, backdrop.UpperRight.Y + dy);
 			return 0;
@@ -420,19 +420,19 @@ public class InpReaderBase
 
 	private TBaseNode FindNode(string id)
 	{
-		if (dictionary_0.TryGetValue(id, out TBaseNode node)) return node;
-		return tbaseProject_0.FindNode(id);
+		if (nodesById.TryGetValue(id, out TBaseNode node)) return node;
+		return inputProject.FindNode(id);
 	}
 
 	private TLink FindLink(string id)
 	{
-		if (dictionary_1.TryGetValue(id, out TLink link)) return link;
-		return tbaseProject_0.FindAnyLink(id);
+		if (linksById.TryGetValue(id, out TLink link)) return link;
+		return inputProject.FindAnyLink(id);
 	}
 
 	private bool TryParse(string text, out double value)
 	{
-		return double.TryParse(text, NumberStyles.Float, cultureInfo_0, out value);
+		return double.TryParse(text, NumberStyles.Float, numberCulture, out value);
 	}
 
 	private static bool IsYes(string text)

@@ -159,14 +159,14 @@ internal class LayerAreaCalculator
     /// </summary>
     private void RunSequential()
     {
-        int num = -1;
+        int index = -1;
         int chunkCount = project.CountChunks(project.Lists[3].Count);
         ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("8833"), project.Lists[3].Count, false);
         foreach (TObject dictValue in project.Lists[3].Values)
         {
-            num++;
-            int num2 = num / 8;
-            int num3 = num % 8;
+            index++;
+            int chunk = index / 8;
+            int slot = index % 8;
             SubcatchmentArea subcatchment = this.CreateArea(dictValue);
             // Subcatchments with zero or unparsable area contribute nothing, so their downstream
             // walk is skipped.
@@ -181,9 +181,9 @@ internal class LayerAreaCalculator
                     node.method_4(chunkCount);
                     // The (chunk, slot) mark makes each object receive a given subcatchment's area
                     // once, even where flow paths split and rejoin.
-                    if (!node.method_6(num2, num3))
+                    if (!node.method_6(chunk, slot))
                     {
-                        node.method_5(num2, num3);
+                        node.method_5(chunk, slot);
                         node.method_11(subcatchment);
                         node.method_16(nodeStack, false);
                     }
@@ -269,36 +269,36 @@ internal class LayerAreaCalculator
     /// </summary>
     private List<SubcatchmentArea>[] BuildChunks()
     {
-        List<SubcatchmentArea>[] list = new List<SubcatchmentArea>[this.project.CountChunks(this.project.Lists[3].Count)];
-        int num = -1;
+        List<SubcatchmentArea>[] chunks = new List<SubcatchmentArea>[this.project.CountChunks(this.project.Lists[3].Count)];
+        int index = -1;
         foreach (TObject dictValue in project.Lists[3].Values)
         {
-            num++;
-            int num2 = num / 8;
+            index++;
+            int chunk = index / 8;
             SubcatchmentArea item = this.CreateArea(dictValue);
-            if (list[num2] == null)
+            if (chunks[chunk] == null)
             {
-                list[num2] = new List<SubcatchmentArea>();
+                chunks[chunk] = new List<SubcatchmentArea>();
             }
             if (item.area > 0.0)
             {
-                list[num2].Add(item);
+                chunks[chunk].Add(item);
             }
         }
-        return list;
+        return chunks;
     }
 
     private SubcatchmentArea CreateArea(TObject subcatchment)
     {
-        SubcatchmentArea @class = new SubcatchmentArea(subcatchment)
+        SubcatchmentArea subcatchmentArea = new SubcatchmentArea(subcatchment)
         {
             id = subcatchment.ID,
             area = AppHelpers.ParseDoubleOrZero(subcatchment.Data[7])
         };
         // The second value is a percentage; an area of 12 with 40 gives an impervious area of 4.8.
-        double num = AppHelpers.ParseDoubleOrZero(subcatchment.Data[10]);
-        @class.imperviousArea = @class.area * num / 100.0;
-        return @class;
+        double imperviousPercent = AppHelpers.ParseDoubleOrZero(subcatchment.Data[10]);
+        subcatchmentArea.imperviousArea = subcatchmentArea.area * imperviousPercent / 100.0;
+        return subcatchmentArea;
     }
 
     /// <summary>
@@ -316,37 +316,37 @@ internal class LayerAreaCalculator
         }
         int part = this.formMain.AdjustTypeIndex(typeIndex);
         List<TField> list = this.Unused(layer);
-        string text = LayerAreaCalculator.GetTotalConservedAreaField().string_1;
-        string text2 = LayerAreaCalculator.GetImperviousAreaField().string_1;
-        string text3 = LayerAreaCalculator.GetUnitFlowField().string_1;
+        string conservedAreaField = LayerAreaCalculator.GetTotalConservedAreaField().string_1;
+        string imperviousAreaField = LayerAreaCalculator.GetImperviousAreaField().string_1;
+        string unitFlowField = LayerAreaCalculator.GetUnitFlowField().string_1;
         string inflowField = this.GetInflowFieldName(typeIndex);
-        List<long> list2 = AppHelpers.GetAllShapeIds(layer);
-        ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3556"), AppConstants.ObjectTypeNames[typeIndex]), list2.Count, false);
-        for (int i = 0; i < list2.Count; i++)
+        List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+        ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3556"), AppConstants.ObjectTypeNames[typeIndex]), shapeIds.Count, false);
+        for (int i = 0; i < shapeIds.Count; i++)
         {
-            TGIS_Shape tgis_Shape = layer.GetShape(list2[i]);
-            tgis_Shape = tgis_Shape.MakeEditable();
-            string key = ShapeExtensions.GetName(tgis_Shape);
+            TGIS_Shape shape = layer.GetShape(shapeIds[i]);
+            shape = shape.MakeEditable();
+            string key = ShapeExtensions.GetName(shape);
             TObject tobject = this.FindObject(part, key);
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double conservedArea = 0.0;
+            double imperviousArea = 0.0;
+            double unitFlow = 0.0;
             if (tobject != null)
             {
-                tobject.method_12(out num, out num2);
+                tobject.method_12(out conservedArea, out imperviousArea);
                 // Unit flow is inflow divided by total conserved area, left at 0 when there is no
                 // area to avoid dividing by zero; for example 3.0 inflow over 1.5 area gives 2.0.
-                if (num > 0.0)
+                if (conservedArea > 0.0)
                 {
-                    num3 = AppHelpers.ToDoubleOrZero(tgis_Shape.GetField(inflowField));
-                    num3 /= num;
+                    unitFlow = AppHelpers.ToDoubleOrZero(shape.GetField(inflowField));
+                    unitFlow /= conservedArea;
                 }
             }
             // Shapes with no matching object still have all three attributes written, as zero.
-            formMain.SetShapeAttribute(tgis_Shape, text, num, false, null, false);
-            formMain.SetShapeAttribute(tgis_Shape, text2, num2, false, null, false);
-            formMain.SetShapeAttribute(tgis_Shape, text3, num3, false, null, false);
-            ShapeExtensions.ApplyExpressionFields(tgis_Shape, list);
+            formMain.SetShapeAttribute(shape, conservedAreaField, conservedArea, false, null, false);
+            formMain.SetShapeAttribute(shape, imperviousAreaField, imperviousArea, false, null, false);
+            formMain.SetShapeAttribute(shape, unitFlowField, unitFlow, false, null, false);
+            ShapeExtensions.ApplyExpressionFields(shape, list);
             progress.Increment(0);
         }
         progress.Finish();
@@ -383,35 +383,35 @@ internal class LayerAreaCalculator
         {
             if (this.formMain.IsSwmmEngine() && this.formMain.GetProject() != null && layer != null)
             {
-                string text = "IRREGULAR".ToLower();
-                string text2 = "STREET".ToLower();
-                List<long> list = AppHelpers.GetAllShapeIds(layer);
-                string text3 = SwmmReportImporter.GetNodeInflowColumns()[4].string_1;
+                string irregularName = "IRREGULAR".ToLower();
+                string streetName = "STREET".ToLower();
+                List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+                string depthField = SwmmReportImporter.GetNodeInflowColumns()[4].string_1;
                 string spreadField = LayerAreaCalculator.GetMaxSpreadField().string_1;
-                List<TField> list2 = LayerFieldConfig.GetFieldsByAttribute(layer, spreadField);
-                ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("9761"), list.Count, false);
-                for (int i = 0; i < list.Count; i++)
+                List<TField> spreadFields = LayerFieldConfig.GetFieldsByAttribute(layer, spreadField);
+                ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("9761"), shapeIds.Count, false);
+                for (int i = 0; i < shapeIds.Count; i++)
                 {
-                    TGIS_Shape tgis_Shape = layer.GetShape(list[i]);
-                    tgis_Shape = tgis_Shape.MakeEditable();
-                    string text4 = AppHelpers.GetShapeFieldString(tgis_Shape, "XSection")?.ToLower().Trim();
-                    double num = 0.0;
-                    if (text4 == text)
+                    TGIS_Shape shape = layer.GetShape(shapeIds[i]);
+                    shape = shape.MakeEditable();
+                    string xsection = AppHelpers.GetShapeFieldString(shape, "XSection")?.ToLower().Trim();
+                    double spread = 0.0;
+                    if (xsection == irregularName)
                     {
                         // This value is treated as a depth ratio by GetTransectWidth; zero or
                         // negative values leave the width at 0.
-                        double x = Convert.ToDouble(tgis_Shape.GetField(text3));
+                        double x = Convert.ToDouble(shape.GetField(depthField));
                         if (x > 0.0)
                         {
-                            string transectName = AppHelpers.GetShapeFieldString(tgis_Shape, "Transect");
-                            num = LayerAreaCalculator.GetTransectWidth(transectName, x);
+                            string transectName = AppHelpers.GetShapeFieldString(shape, "Transect");
+                            spread = LayerAreaCalculator.GetTransectWidth(transectName, x);
                         }
                     }
-                    else if (text4 == text2)
+                    else if (xsection == streetName)
                     {
-                        num = this.GetStreetWidth(tgis_Shape);
+                        spread = this.GetStreetWidth(shape);
                     }
-                    this.formMain.SetShapeAttribute(tgis_Shape, spreadField, num, false, list2, false);
+                    this.formMain.SetShapeAttribute(shape, spreadField, spread, false, spreadFields, false);
                     progress.Increment(0);
                 }
                 progress.Finish();
@@ -456,76 +456,76 @@ internal class LayerAreaCalculator
         {
             double minValue = 0.0;
             double maxValue = 0.0;
-            List<TGIS_Point> list = new List<TGIS_Point>();
+            List<TGIS_Point> profile = new List<TGIS_Point>();
             for (int i = 0; i < transect.Xdata.Count; i++)
             {
                 double x = Convert.ToDouble(transect.Xdata[i]);
-                double num = Convert.ToDouble(transect.Ydata[i]);
+                double elevation = Convert.ToDouble(transect.Ydata[i]);
                 if (i == 0)
                 {
-                    minValue = num;
-                    maxValue = num;
+                    minValue = elevation;
+                    maxValue = elevation;
                 }
                 else
                 {
                     // Despite their names, minValue ends as the highest elevation and maxValue as
                     // the lowest.
-                    if (num > minValue)
+                    if (elevation > minValue)
                     {
-                        minValue = num;
+                        minValue = elevation;
                     }
-                    if (num < maxValue)
+                    if (elevation < maxValue)
                     {
-                        maxValue = num;
+                        maxValue = elevation;
                     }
                 }
-                list.Add(new TGIS_Point(x, num));
+                profile.Add(new TGIS_Point(x, elevation));
             }
             // Water level interpolated between lowest and highest points; with lowest 10, highest
             // 14 and ratio 0.5 the level is 12.
-            double num2 = (minValue - maxValue) * depthRatio + maxValue;
-            if (num2 <= maxValue)
+            double waterLevel = (minValue - maxValue) * depthRatio + maxValue;
+            if (waterLevel <= maxValue)
             {
                 return 0.0;
             }
             // At or above the top the whole section is wet, so the width is the span between the
             // first and last stations.
-            if (num2 >= minValue)
+            if (waterLevel >= minValue)
             {
-                return list[list.Count - 1].X - list[0].X;
+                return profile[profile.Count - 1].X - profile[0].X;
             }
             // Closing the profile at the top elevation at both ends makes a polygon the water line
             // can be clipped against.
-            double x2 = list[0].X;
-            list.Insert(0, new TGIS_Point(x2, minValue));
-            double num3 = x2;
-            x2 = list[list.Count - 1].X;
-            list.Add(new TGIS_Point(x2, minValue));
-            double num4 = x2;
-            TGIS_ShapePolygon tgis_ShapePolygon = new TGIS_ShapePolygon();
-            tgis_ShapePolygon.Reset();
-            tgis_ShapePolygon.Lock(TGIS_Lock.Extent);
-            tgis_ShapePolygon.AddPart();
-            for (int j = 0; j < list.Count; j++)
+            double x2 = profile[0].X;
+            profile.Insert(0, new TGIS_Point(x2, minValue));
+            double firstStation = x2;
+            x2 = profile[profile.Count - 1].X;
+            profile.Add(new TGIS_Point(x2, minValue));
+            double lastStation = x2;
+            TGIS_ShapePolygon polygon = new TGIS_ShapePolygon();
+            polygon.Reset();
+            polygon.Lock(TGIS_Lock.Extent);
+            polygon.AddPart();
+            for (int j = 0; j < profile.Count; j++)
             {
-                tgis_ShapePolygon.AddPoint(list[j]);
+                polygon.AddPoint(profile[j]);
             }
-            tgis_ShapePolygon.Unlock();
-            TGIS_Shape tgis_ShapeArc = new TGIS_ShapeArc();
-            tgis_ShapeArc.Reset();
-            tgis_ShapeArc.Lock(TGIS_Lock.Extent);
-            tgis_ShapeArc.AddPart();
+            polygon.Unlock();
+            TGIS_Shape waterLine = new TGIS_ShapeArc();
+            waterLine.Reset();
+            waterLine.Lock(TGIS_Lock.Extent);
+            waterLine.AddPart();
             // The line is extended a tenth of the span beyond each end so it fully crosses the
             // polygon.
-            double num5 = (num4 - num3) / 10.0;
-            tgis_ShapeArc.AddPoint(new TGIS_Point(num3 - num5, num2));
-            tgis_ShapeArc.AddPoint(new TGIS_Point(num4 + num5, num2));
-            tgis_ShapeArc.Unlock();
+            double overhang = (lastStation - firstStation) / 10.0;
+            waterLine.AddPoint(new TGIS_Point(firstStation - overhang, waterLevel));
+            waterLine.AddPoint(new TGIS_Point(lastStation + overhang, waterLevel));
+            waterLine.Unlock();
             // Intersection can yield several wet segments; Length sums them.
-            tgis_ShapeArc = tgis_ShapeArc.Intersection(tgis_ShapePolygon, true);
-            if (tgis_ShapeArc != null)
+            waterLine = waterLine.Intersection(polygon, true);
+            if (waterLine != null)
             {
-                result = tgis_ShapeArc.Length();
+                result = waterLine.Length();
             }
             return result;
         }
@@ -546,9 +546,9 @@ internal class LayerAreaCalculator
 
     internal static void AddFieldKeys(int typeIndex, Dictionary<string, string> fields, Dictionary<string, int> fieldIndices)
     {
-        foreach (FieldCatalog.FieldDefinition @class in LayerAreaCalculator.GetFieldDefinitions(typeIndex))
+        foreach (FieldCatalog.FieldDefinition definition in LayerAreaCalculator.GetFieldDefinitions(typeIndex))
         {
-            @class.method_19(fields, fieldIndices);
+            definition.method_19(fields, fieldIndices);
         }
     }
 
@@ -569,8 +569,8 @@ internal class LayerAreaCalculator
         fieldConfig.ResolveCategory(ref text);
         for (int i = 0; i < varsFor.Length; i++)
         {
-            FieldCatalog.FieldDefinition gclass = varsFor[i];
-            string key = gclass.method_7();
+            FieldCatalog.FieldDefinition definition = varsFor[i];
+            string key = definition.method_7();
             if (fieldKeys.ContainsKey(key))
             {
                 fieldKeys.Remove(key);
@@ -578,14 +578,14 @@ internal class LayerAreaCalculator
                 // type; other cases always show them.
                 if (!formMain.IsEpanetEngine() || (varsFor != PcswmmResultUpdater.GetLinkColumns()) || PcswmmVectorLayer.IsFieldVisible(typeNumFromLyrName, i))
                 {
-                    string text2 = AppHelpers.GetShapeFieldString(shape, key);
-                    string text3 = gclass.string_5[typenum];
+                    string fieldValue = AppHelpers.GetShapeFieldString(shape, key);
+                    string units = definition.string_5[typenum];
                     // Units are wrapped in parentheses unless the unit text already ends with one.
-                    if (!String.IsNullOrEmpty(text3) && text3[text3.Length - 1] != ')')
+                    if (!String.IsNullOrEmpty(units) && units[units.Length - 1] != ')')
                     {
-                        text3 = " (" + text3 + ")";
+                        units = " (" + units + ")";
                     }
-                    CustomPropertyItem item = new CustomPropertyItem(gclass.string_0 + text3, key, type, text, gclass.string_4 + text3, text2, true);
+                    CustomPropertyItem item = new CustomPropertyItem(definition.string_0 + units, key, type, text, definition.string_4 + units, fieldValue, true);
                     customProperty.Properties.Add(item);
                 }
             }

@@ -153,11 +153,11 @@ internal class LayerEntry {
 	/// sets and the state the parser keeps from TryParse.
 	/// </summary>
 	internal void Refresh() {
-		ExternalLayerParser gClass = new ExternalLayerParser();
-		this.DetectLayerKind(gClass);
+		ExternalLayerParser parser = new ExternalLayerParser();
+		this.DetectLayerKind(parser);
 		this.UpdateIcon();
-		this.UpdateLabel(gClass);
-		this.UpdateTooltipAndName(gClass);
+		this.UpdateLabel(parser);
+		this.UpdateTooltipAndName(parser);
 	}
 
 	private void DetectLayerKind(ExternalLayerParser parser) {
@@ -168,22 +168,22 @@ internal class LayerEntry {
 		this.isFileGeodatabase = false;
 		this.IsVector = false;
 		try {
-			string strA = this.Source;
-			if (strA.Contains("<---->")) {
-				this.isCompound = parser.TryParse(strA);
+			string source = this.Source;
+			if (source.Contains("<---->")) {
+				this.isCompound = parser.TryParse(source);
 				this.isGeoPackage = parser.IsGeoPackage();
 				this.isFileGeodatabase = parser.IsFileGeodatabase();
 				this.IsVector = this.isGeoPackage || this.isFileGeodatabase || parser.IsWebVector();
 			} else {
 				// Only the last four characters are compared. A source shorter than four
 				// characters throws here, and the catch below leaves IsVector false.
-				string text = strA.Substring(strA.Length - 4, 4).ToLower();
-				if (!(text == ".shp") && !(text == ".dwg") && !(text == ".dgn") && !(text == ".xyz") && !(text == ".las") && !(text == ".csv") && !(text == ".kml") && !(text == ".xml") && !(text == ".e00") && !(text == ".dlg") && !(text == ".mif") && !(text == ".tab") && !(text == ".dxf")) {
-					if (!(text == ".jpeg") && !(text == ".jpg") && !(text == ".png") && !(text == ".bmp") && !(text == ".tif") && !(text == ".tiff") && !(text == ".sid") && !(text == ".ecw") && !(text == ".flt") && !(text == ".adf") && !(text == ".dem") && !(text == ".grd") && !(text == ".agr") && !(text == ".img") && !(text == ".bt") && !(text == ".jp2")) {
+				string extension = source.Substring(source.Length - 4, 4).ToLower();
+				if (!(extension == ".shp") && !(extension == ".dwg") && !(extension == ".dgn") && !(extension == ".xyz") && !(extension == ".las") && !(extension == ".csv") && !(extension == ".kml") && !(extension == ".xml") && !(extension == ".e00") && !(extension == ".dlg") && !(extension == ".mif") && !(extension == ".tab") && !(extension == ".dxf")) {
+					if (!(extension == ".jpeg") && !(extension == ".jpg") && !(extension == ".png") && !(extension == ".bmp") && !(extension == ".tif") && !(extension == ".tiff") && !(extension == ".sid") && !(extension == ".ecw") && !(extension == ".flt") && !(extension == ".adf") && !(extension == ".dem") && !(extension == ".grd") && !(extension == ".agr") && !(extension == ".img") && !(extension == ".bt") && !(extension == ".jp2")) {
 						// An extension not in either list is opened through the kernel, only to
 						// test whether the resulting layer is vector.
-						TGIS_Layer tGIS_Layer = TGIS_Utils.GisCreateLayer(text, strA);
-						IsVector = tGIS_Layer is TGIS_LayerVector;
+						TGIS_Layer probeLayer = TGIS_Utils.GisCreateLayer(extension, source);
+						IsVector = probeLayer is TGIS_LayerVector;
 					} else {
 						IsVector = false;
 					}
@@ -232,17 +232,17 @@ internal class LayerEntry {
 	}
 
 	private string ShortenFileName(string path) {
-		string str;
+		string name;
 		try {
-			str = System.IO.Path.GetFileNameWithoutExtension(path);
+			name = System.IO.Path.GetFileNameWithoutExtension(path);
 		} catch {
-			str = this.Source;
+			name = this.Source;
 		}
 		// The same kind of cut at 20 characters: 17 characters plus "...".
-		if (str.Length > 20) {
-			str = str.Substring(0, 17) + "...";
+		if (name.Length > 20) {
+			name = name.Substring(0, 17) + "...";
 		}
-		return str;
+		return name;
 	}
 
 	private void UpdateTooltipAndName(ExternalLayerParser parser) {

@@ -128,16 +128,16 @@ internal partial class LayerExporter
 
     internal Dictionary<string, int> CountUniqueLayers()
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>();
+        Dictionary<string, int> uniqueNames = new Dictionary<string, int>();
         foreach (string current in layerNames)
         {
-            if (!string.IsNullOrEmpty(current) && !dictionary.ContainsKey(current))
+            if (!string.IsNullOrEmpty(current) && !uniqueNames.ContainsKey(current))
             {
                 // Only the keys are used; the value is a placeholder.
-                dictionary.Add(current, 8);
+                uniqueNames.Add(current, 8);
             }
         }
-        return dictionary;
+        return uniqueNames;
     }
 
     internal string JoinLayerNames()
@@ -149,11 +149,11 @@ internal partial class LayerExporter
     {
         // The inverse of JoinLayerNames. An empty string still yields one empty name, which later
         // lookups will not find.
-        string[] array = text.Split(new char[] { '\t' });
+        string[] names = text.Split(new char[] { '\t' });
         layerNames.Clear();
-        if (array != null && array.Length != 0)
+        if (names != null && names.Length != 0)
         {
-            layerNames.AddRange(array);
+            layerNames.AddRange(names);
         }
     }
 
@@ -165,20 +165,20 @@ internal partial class LayerExporter
             TGIS_LayerVector target;
             if (path.EndsWith(".gpkg", StringComparison.InvariantCultureIgnoreCase))
             {
-                string text = source.Name;
-                string str = Localizer2.GetLocalizedString("165") + AppConstants.WordSpacing() + text;
-                ArmLayerController.ReplaceSpacesInLayerName(ref text);
+                string layerName = source.Name;
+                string prompt = Localizer2.GetLocalizedString("165") + AppConstants.WordSpacing() + layerName;
+                ArmLayerController.ReplaceSpacesInLayerName(ref layerName);
                 // Keeps prompting while the name fails validation; cancelling returns null and
                 // skips this layer.
-                while (GpkgLayerImporter.ValidateLayerName(text))
+                while (GpkgLayerImporter.ValidateLayerName(layerName))
                 {
-                    text = FormInput.smethod_0(str, Localizer2.GetLocalizedString("8254"), text);
-                    if (text == null)
+                    layerName = FormInput.smethod_0(prompt, Localizer2.GetLocalizedString("8254"), layerName);
+                    if (layerName == null)
                     {
                         return null;
                     }
                 }
-                target = GpkgLayerImporter.CreateGpkgLayer(path, text, null);
+                target = GpkgLayerImporter.CreateGpkgLayer(path, layerName, null);
             }
             else
             {
@@ -302,16 +302,16 @@ internal partial class LayerExporter
         // file.
         if (requireFeatures)
         {
-            List<long> list;
+            List<long> shapeIds;
             if (selectedOnly)
             {
-                list = AppHelpers.GetSelectedShapeIds(layer);
+                shapeIds = AppHelpers.GetSelectedShapeIds(layer);
             }
             else
             {
-                list = AppHelpers.GetAllShapeIds(layer);
+                shapeIds = AppHelpers.GetAllShapeIds(layer);
             }
-            if (list.Count == 0)
+            if (shapeIds.Count == 0)
             {
                 return null;
             }
@@ -365,20 +365,20 @@ internal partial class LayerExporter
         {
             return geoPackagePath;
         }
-        string text = layer.Name;
+        string fileName = layer.Name;
         char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
-        if (text.IndexOfAny(invalidFileNameChars) >= 0)
+        if (fileName.IndexOfAny(invalidFileNameChars) >= 0)
         {
             foreach (char c in invalidFileNameChars)
             {
-                if (text.IndexOf(c) >= 0)
+                if (fileName.IndexOf(c) >= 0)
                 {
                     // Example: layer "A/B" becomes "A_B.shp".
-                    text = text.Replace(c, '_');
+                    fileName = fileName.Replace(c, '_');
                 }
             }
         }
-        return Path.Combine(outputFolder, text + extension);
+        return Path.Combine(outputFolder, fileName + extension);
     }
 
     private void PrepareGeoPackageTarget()

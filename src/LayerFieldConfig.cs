@@ -91,7 +91,7 @@ internal class LayerFieldConfig
   /// </summary>
   internal static void InitFavorites()
   {
-    double num = LayerFieldConfig.GetAreaFactor();
+    double areaFactor = LayerFieldConfig.GetAreaFactor();
     if (LayerFieldConfig.LengthFavorite == null)
       LayerFieldConfig.LengthFavorite = new TExpressionFavorite();
     else
@@ -99,7 +99,7 @@ internal class LayerFieldConfig
     LayerFieldConfig.LengthFavorite.ExprType = LevelKind.Option3;
     // The CONDITION guard means nothing is computed when Width is 0 or negative, which avoids
     // division by zero.
-    LayerFieldConfig.LengthFavorite.Expression = "CONDITION([Width]\r\n>0: [Area]*" + num.ToString() + "/[Width])";
+    LayerFieldConfig.LengthFavorite.Expression = "CONDITION([Width]\r\n>0: [Area]*" + areaFactor.ToString() + "/[Width])";
     LayerFieldConfig.LengthFavorite.AttrAndUnits.Clear();
     LayerFieldConfig.LengthFavorite.AttrAndUnits.Add("Area", string.Empty);
     LayerFieldConfig.LengthFavorite.AttrAndUnits.Add("Width", string.Empty);
@@ -108,7 +108,7 @@ internal class LayerFieldConfig
     else
       LayerFieldConfig.WidthFavorite.Attribute = "Width";
     LayerFieldConfig.WidthFavorite.ExprType = LevelKind.Option4;
-    LayerFieldConfig.WidthFavorite.Expression = "CONDITION([Length]\r\n>0: [Area]*" + num.ToString() + "/[Length])";
+    LayerFieldConfig.WidthFavorite.Expression = "CONDITION([Length]\r\n>0: [Area]*" + areaFactor.ToString() + "/[Length])";
     LayerFieldConfig.WidthFavorite.AttrAndUnits.Clear();
     LayerFieldConfig.WidthFavorite.AttrAndUnits.Add("Area", string.Empty);
     LayerFieldConfig.WidthFavorite.AttrAndUnits.Add("Length", string.Empty);
@@ -348,13 +348,13 @@ internal class LayerFieldConfig
     // ResetNodes then clears the marks and levels left by the previous walk.
     config.RebuildFieldNodes();
     config.ResetNodes();
-    Dictionary<string, FieldTreeNode> dictionary = config.IndexNodes(config.nodes);
+    Dictionary<string, FieldTreeNode> nodesByName = config.IndexNodes(config.nodes);
     for (int index = 0; index < attributes.Length; ++index)
     {
       FieldTreeNode node;
       // A name with no node (unknown or misspelled) leaves node null, and VisitNode ignores it.
       // Unknown attributes are therefore skipped silently.
-      dictionary.TryGetValue(attributes[index], out node);
+      nodesByName.TryGetValue(attributes[index], out node);
       config.VisitNode(node, 0);
     }
     config.CollectOrderedFields(list, vectorLayer);
@@ -520,13 +520,13 @@ internal class LayerFieldConfig
 
   internal Dictionary<string, TField> GetFieldDictionary()
   {
-    Dictionary<string, TField> dictionary = new Dictionary<string, TField>();
+    Dictionary<string, TField> fieldsByName = new Dictionary<string, TField>();
     if (this.fieldList.Count > 0)
     {
       foreach (TField tfield in this.fieldList)
-        dictionary[tfield.Name] = tfield;
+        fieldsByName[tfield.Name] = tfield;
     }
-    return dictionary;
+    return fieldsByName;
   }
 
   internal bool IsExpressionField(string name)
@@ -634,9 +634,9 @@ internal class LayerFieldConfig
   {
     if (this.categoryIndex == null || this.categoryOrder.Count == 0)
       this.BuildCategoryIndex();
-    string[] array = this.categoryOrder.ToArray();
-    Array.Sort<string>(array);
-    return array;
+    string[] categories = this.categoryOrder.ToArray();
+    Array.Sort<string>(categories);
+    return categories;
   }
 
   /// <summary>
@@ -705,11 +705,11 @@ internal class LayerFieldConfig
   {
     try
     {
-      string[] array = this.GetSortedCategories();
+      string[] categories = this.GetSortedCategories();
       category = category.Trim().ToLower();
-      for (int index = 0; index < array.Length; ++index)
+      for (int index = 0; index < categories.Length; ++index)
       {
-        if (array[index]?.ToLower().Trim() == category)
+        if (categories[index]?.ToLower().Trim() == category)
           return index + 1;
       }
     }
@@ -759,27 +759,27 @@ internal class LayerFieldConfig
     else if (isLinkLayer)
       labelStyleField = AppContext.MainForm.HydraulicPanel.GetActiveStyle()?.GetLabelStyles().LinkLabelStyleField;
     bool[] handled = new bool[fieldInfos.Count];
-    Dictionary<string, int> dictionary = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
+    Dictionary<string, int> fieldIndexes = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
     for (int index = 0; index < fieldInfos.Count; ++index)
     {
       TGIS_FieldInfo fieldInfo = fieldInfos[index];
-      if (fieldInfo.Hidden && fieldInfo.ReadOnly || dictionary.ContainsKey(fieldInfos[index].Name))
+      if (fieldInfo.Hidden && fieldInfo.ReadOnly || fieldIndexes.ContainsKey(fieldInfos[index].Name))
       {
         handled[index] = true;
       }
       else
       {
-        dictionary.Add(fieldInfos[index].Name, index);
+        fieldIndexes.Add(fieldInfos[index].Name, index);
         handled[index] = false;
       }
     }
     for (int index = 0; index < config.fieldOrder.Count; ++index)
     {
       string key = config.fieldOrder[index];
-      if (dictionary.ContainsKey(key))
+      if (fieldIndexes.ContainsKey(key))
       {
         int infoIndex;
-        dictionary.TryGetValue(key, out infoIndex);
+        fieldIndexes.TryGetValue(key, out infoIndex);
         TField tfield = config.GetOrAddField(fieldInfos[infoIndex]);
         handled[infoIndex] = true;
         orderedFields.Add(tfield);
@@ -975,13 +975,13 @@ internal class LayerFieldConfig
   /// </summary>
   private void WriteExpressions(StreamWriter writer)
   {
-    int num = 1;
+    int expressionNumber = 1;
     foreach (TField tfield in this.systemFields.Values)
     {
       if (tfield.DataEntryType == 2 && tfield.Expression != null && tfield.Expression.ExprType == default (LevelKind))
       {
-        tfield.Expression.WriteExpressionSection(writer, num);
-        ++num;
+        tfield.Expression.WriteExpressionSection(writer, expressionNumber);
+        ++expressionNumber;
       }
     }
     for (int index = 0; index < this.fieldList.Count; ++index)
@@ -993,8 +993,8 @@ internal class LayerFieldConfig
         // renamed since loading therefore saves under its new name.
         tfield.Expression.Attribute = tfield.Name;
         tfield.Expression.AttrUnits = tfield.Units;
-        tfield.Expression.WriteExpressionSection(writer, num);
-        ++num;
+        tfield.Expression.WriteExpressionSection(writer, expressionNumber);
+        ++expressionNumber;
       }
     }
   }
@@ -1060,12 +1060,12 @@ internal class LayerFieldConfig
     for (int index1 = 0; index1 < this.categoryOrder.Count; ++index1)
     {
       string category = this.categoryOrder[index1];
-      int num = 0;
+      int tabCount = 0;
       for (int index2 = 0; index2 < category.Length && (int) category[index2] == 9; ++index2)
-        ++num;
-      if (num > 0)
+        ++tabCount;
+      if (tabCount > 0)
         category = category.Trim();
-      writer.WriteLine(string.Format("{0}={1},{2}", (object) index1, (object) num, (object) category));
+      writer.WriteLine(string.Format("{0}={1},{2}", (object) index1, (object) tabCount, (object) category));
     }
   }
 
@@ -1195,7 +1195,7 @@ internal class LayerFieldConfig
       node.Up2.Clear();
       node.Down.Clear();
     }
-    Dictionary<string, FieldTreeNode> dictionary = this.IndexNodes(fieldNodes);
+    Dictionary<string, FieldTreeNode> nodesByName = this.IndexNodes(fieldNodes);
     for (int index = 0; index < fieldNodes.Count; ++index)
     {
       FieldTreeNode node = fieldNodes[index];
@@ -1211,14 +1211,14 @@ internal class LayerFieldConfig
           // missing-field message.
           if (!AppHelpers.EqualsIgnoreCaseTrimmed(attribute, "GIS_Area") && !AppHelpers.EqualsIgnoreCaseTrimmed(attribute, "GIS_Length"))
           {
-            if (!dictionary.ContainsKey(attribute))
+            if (!nodesByName.ContainsKey(attribute))
             {
               missing = missing + "\t" + string.Format(Localizer2.GetLocalizedString("1108"), (object) attribute, (object) this.layer.Caption) + "\r\n";
             }
             else
             {
               FieldTreeNode dependency;
-              dictionary.TryGetValue(attribute, out dependency);
+              nodesByName.TryGetValue(attribute, out dependency);
               node.Down.Add(dependency);
               dependency.Up2.Add(node);
             }
@@ -1240,13 +1240,13 @@ internal class LayerFieldConfig
   /// </summary>
   private Dictionary<string, FieldTreeNode> IndexNodes(List<FieldTreeNode> fieldNodes)
   {
-    Dictionary<string, FieldTreeNode> dictionary = new Dictionary<string, FieldTreeNode>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
+    Dictionary<string, FieldTreeNode> nodesByName = new Dictionary<string, FieldTreeNode>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
     for (int index = 0; index < fieldNodes.Count; ++index)
     {
-      if (!dictionary.ContainsKey(fieldNodes[index].Name))
-        dictionary.Add(fieldNodes[index].Name, fieldNodes[index]);
+      if (!nodesByName.ContainsKey(fieldNodes[index].Name))
+        nodesByName.Add(fieldNodes[index].Name, fieldNodes[index]);
     }
-    return dictionary;
+    return nodesByName;
   }
 
   internal void ResetNodes()
@@ -1268,7 +1268,7 @@ internal class LayerFieldConfig
   /// </summary>
   internal bool TryGetDependencyError(out string message)
   {
-    bool flag = false;
+    bool hasCycle = false;
     message = (string) null;
     List<FieldTreeNode> fieldNodes = new List<FieldTreeNode>();
     this.BuildFieldNodes(fieldNodes, (StringBuilder) null);
@@ -1277,7 +1277,7 @@ internal class LayerFieldConfig
     this.RemoveLeafNodes(fieldNodes);
     if (fieldNodes.Count > 0)
     {
-      flag = true;
+      hasCycle = true;
       // Only runs when a cycle exists. It trims the acyclic fields that feed into the cycle so
       // they don't clutter the message.
       this.RemoveRootNodes(fieldNodes);
@@ -1290,7 +1290,7 @@ internal class LayerFieldConfig
       }
       message = "\t" + Localizer2.GetLocalizedString("800") + AppConstants.ColonSeparator() + message;
     }
-    return flag;
+    return hasCycle;
   }
 
   /// <summary>
@@ -1461,9 +1461,9 @@ internal class LayerFieldConfig
   private string[] ReadLines(string path)
   {
     List<string> stringList = new List<string>();
-    using (StreamReader streamReader = new StreamReader(path, AppHelpers.DefaultEncoding(), false))
+    using (StreamReader reader = new StreamReader(path, AppHelpers.DefaultEncoding(), false))
     {
-      for (string line = streamReader.ReadLine(); line != null; line = streamReader.ReadLine())
+      for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
         stringList.Add(line);
     }
     return stringList.ToArray();
@@ -1642,12 +1642,12 @@ internal class LayerFieldConfig
   private void RemoveDuplicateOrder()
   {
     List<string> stringList = new List<string>();
-    Dictionary<string, int> dictionary = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
+    Dictionary<string, int> seen = new Dictionary<string, int>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
     for (int index = 0; index < this.fieldOrder.Count; ++index)
     {
-      if (!string.IsNullOrEmpty(this.fieldOrder[index]) && !dictionary.ContainsKey(this.fieldOrder[index]))
+      if (!string.IsNullOrEmpty(this.fieldOrder[index]) && !seen.ContainsKey(this.fieldOrder[index]))
       {
-        dictionary.Add(this.fieldOrder[index], index);
+        seen.Add(this.fieldOrder[index], index);
         stringList.Add(this.fieldOrder[index]);
       }
     }
@@ -1855,8 +1855,8 @@ internal class LayerFieldConfig
     this.EnsureResultFields();
     FormMain formMain = AppContext.MainForm;
     this.isSpecialLayer = formMain.IsKnownLayerName(this.layer.Name);
-    int num = formMain.GetLayerNameIndex(this.layer.Name);
-    this.SetLayerIndex(num);
+    int layerIndex = formMain.GetLayerNameIndex(this.layer.Name);
+    this.SetLayerIndex(layerIndex);
     if (formMain.IsEpanetEngine())
     {
       if (this.GetIsSpecialLayer())
@@ -2140,10 +2140,10 @@ internal class LayerFieldConfig
   {
     FormMain formMain = AppContext.MainForm;
     int unitIndex = (int) formMain.GetProject().UnitSystem;
-    int num = formMain.GetLayerNameIndex(this.layer.Name);
+    int layerIndex = formMain.GetLayerNameIndex(this.layer.Name);
     string unitSystemName = formMain.GetProject().GetUnitSystemName();
-    FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(num);
-    bool flag = num == 5;
+    FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerIndex);
+    bool isConduitLayer = layerIndex == 5;
     string category = AppConstants.DeepIndentText;
     for (int index = 0; index < definitions.Length; ++index)
     {
@@ -2162,27 +2162,27 @@ internal class LayerFieldConfig
           string units = definition.Units[unitIndex];
           // On layer index 5, entries 9 and 10 fill the unit-system name into the description
           // instead of appending units.
-          string description = !flag ? definition.Description + units : (index != 9 && index != 10 ? definition.Description + units : string.Format(definition.Description, (object) unitSystemName));
+          string description = !isConduitLayer ? definition.Description + units : (index != 9 && index != 10 ? definition.Description + units : string.Format(definition.Description, (object) unitSystemName));
           TField tfield = this.AddOrUpdateField(name, longName, description, units, category);
           tfield.DefDigits = definition.Digits;
           tfield.FracDigits = definition.Digits;
-          if (flag && (index == 9 || index == 10) && string.IsNullOrEmpty(tfield.Units))
+          if (isConduitLayer && (index == 9 || index == 10) && string.IsNullOrEmpty(tfield.Units))
             tfield.Units = unitSystemName;
           if (definition.EditStyle == FieldCatalog.TEditStyle.esComboList || definition.EditStyle == FieldCatalog.TEditStyle.esComboEdit)
           {
-            if (flag)
+            if (isConduitLayer)
             {
               if (index == 15)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.PollutantUnitValues);
               else if (index == 27)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.PollutantUnitValues);
             }
-            else if (num == 6)
+            else if (layerIndex == 6)
             {
               if (index == 6)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.PumpTypeNames);
             }
-            else if (num == 7)
+            else if (layerIndex == 7)
             {
               if (index == 11)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.PollutantUnitValues);
@@ -2191,7 +2191,7 @@ internal class LayerFieldConfig
               else if (index == 6)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.OrificeShapeNames);
             }
-            else if (num == 8)
+            else if (layerIndex == 8)
             {
               if (index == 5)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.WeirTypeNames);
@@ -2202,7 +2202,7 @@ internal class LayerFieldConfig
               else if (index == 17)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.RoadSurfaceNames);
             }
-            else if (num == 9)
+            else if (layerIndex == 9)
             {
               if (index == 6)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.PollutantUnitValues);
@@ -2217,19 +2217,19 @@ internal class LayerFieldConfig
     }
     if (formMain.ModelBridge.EventAnalysis.UpdateColumns((TGIS_Shape) null, AppConstants.PrintMenuTitle))
       this.AddDefinedFields(EventAnalysis2.GetColumnDefinitions(), EventAnalysis2.GetGroupName(), true);
-    this.AddReportFields(SwmmReportImporter.GetColumnsForSection(num), SwmmReportImporter.GetLabelsForSection(num), SwmmReportImporter.GetUnitsForSection(num));
-    if (flag)
+    this.AddReportFields(SwmmReportImporter.GetColumnsForSection(layerIndex), SwmmReportImporter.GetLabelsForSection(layerIndex), SwmmReportImporter.GetUnitsForSection(layerIndex));
+    if (isConduitLayer)
     {
       this.AddDefinedFields(FormInletUsage.GetInletProperties(), ProjectControl.ExportFolderLabel, false);
       this.AddReportFields(SwmmReportImporter.GetLinkFlowColumns(), SwmmReportImporter.GetLinkFlowLabels(), SwmmReportImporter.SurchargeUnits);
       this.AddReportFields(FlowRegimeFields.GetDefinitions(), FlowRegimeFields.GetLabels(), FlowRegimeFields.GetDefaultValues());
       this.AddSummaryFields(SpreadFields.GetDefinitions(), AppConstants.ItemIndentText.Trim());
     }
-    if (num == 6)
+    if (layerIndex == 6)
       this.AddReportFields(SwmmReportImporter.GetPumpColumns(), SwmmReportImporter.GetPumpLabels(), SwmmReportImporter.GetPumpUnits());
     if (formMain.GetProject().Lists[26].Count > 0)
       this.AddReportFields(formMain.LayerSync.LidUsageFields, (string[]) null, formMain.LayerSync.LidFieldDefaults);
-    this.AddAreaResultFields(LayerAreaCalculator.GetFieldDefinitions(num));
+    this.AddAreaResultFields(LayerAreaCalculator.GetFieldDefinitions(layerIndex));
     this.AddResultFields(formMain.MapPanel.LinkResultFields, true);
   }
 
@@ -2243,13 +2243,13 @@ internal class LayerFieldConfig
   {
     FormMain formMain = AppContext.MainForm;
     int unitIndex = (int) formMain.GetProject().UnitSystem;
-    int num = formMain.GetLayerNameIndex(this.layer.Name);
+    int layerIndex = formMain.GetLayerNameIndex(this.layer.Name);
     string category = AppConstants.DeepIndentText;
     string lengthUnits = formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI ? AppConstants.ApplyLabel : AppConstants.CancelLabel;
-    FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(num);
+    FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerIndex);
     // Layers in a geographic coordinate system store degrees, so X and Y (entries 1 and 2) keep at
     // least 6 decimals.
-    bool flag = this.layer.CS != null && this.layer.CS is TGIS_CSGeographicCoordinateSystem;
+    bool isGeographic = this.layer.CS != null && this.layer.CS is TGIS_CSGeographicCoordinateSystem;
     string name;
     string longName;
     string units;
@@ -2270,12 +2270,12 @@ internal class LayerFieldConfig
           longName = definition.LongName;
           units = definition.Units[unitIndex];
           description = definition.Description;
-          if (num == 4)
+          if (layerIndex == 4)
           {
             if (index == 15 || index == 16 || index == 17)
               description += formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI ? AppConstants.ApplyLabel : AppConstants.CancelLabel;
           }
-          else if (num == 3)
+          else if (layerIndex == 3)
           {
             if (index == 16 || index == 14)
               units = lengthUnits;
@@ -2285,23 +2285,23 @@ internal class LayerFieldConfig
           tfield = this.AddOrUpdateField(name, longName, description, units, category);
           tfield.DefDigits = definition.Digits;
           tfield.FracDigits = definition.Digits;
-          if (flag && (index == 1 || index == 2) && tfield.FracDigits < 6)
+          if (isGeographic && (index == 1 || index == 2) && tfield.FracDigits < 6)
             tfield.FracDigits = 6;
           if (definition.EditStyle == FieldCatalog.TEditStyle.esComboList || definition.EditStyle == FieldCatalog.TEditStyle.esComboEdit)
           {
-            if (num == 2)
+            if (layerIndex == 2)
             {
               if (index == 8)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.PollutantUnitValues);
               else if (index == 10)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.NodeOptionNames);
             }
-            else if (num == 4)
+            else if (layerIndex == 4)
             {
               if (index == 14)
                 tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.StorageCurveTypeNames);
             }
-            else if (num == 3 && index == 13)
+            else if (layerIndex == 3 && index == 13)
               tfield.Lookups.AddRange((IEnumerable<string>) FieldCatalog.OutfallTypeNames);
             if (tfield.Lookups.Count > 0)
               tfield.DataEntryType = 1;
@@ -2314,8 +2314,8 @@ internal class LayerFieldConfig
     FieldCatalog.FieldDefinition pondedField = FieldCatalog.PondedAreaField();
     units = pondedField.Units[unitIndex];
     longName = pondedField.LongName;
-    description = string.Format(pondedField.Description, (object) AppConstants.DisplayLabels()[num].ToLower()) + units + ".";
-    if (num != 2)
+    description = string.Format(pondedField.Description, (object) AppConstants.DisplayLabels()[layerIndex].ToLower()) + units + ".";
+    if (layerIndex != 2)
       description = description + "\r\n" + Localizer2.GetLocalizedString("2668");
     name = pondedField.Name;
     tfield = this.AddOrUpdateField(name, longName, description, units, category);
@@ -2324,7 +2324,7 @@ internal class LayerFieldConfig
     // The rim elevation, which AssignDefaultExpressions computes from Depth or Depth from it.
     FieldCatalog.FieldDefinition rimField = FieldCatalog.smethod_34();
     units = rimField.Units[unitIndex];
-    description = string.Format(rimField.Description, (object) AppConstants.DisplayLabels()[num].ToLower()) + units + ".";
+    description = string.Format(rimField.Description, (object) AppConstants.DisplayLabels()[layerIndex].ToLower()) + units + ".";
     tfield = this.AddOrUpdateField(rimField.Name, rimField.LongName, description, units, category);
     tfield.DefDigits = rimField.Digits;
     tfield.FracDigits = rimField.Digits;
@@ -2364,7 +2364,7 @@ internal class LayerFieldConfig
         this.AddOrUpdateField(name, longName, description, units, category);
       }
     }
-    if (num == 4)
+    if (layerIndex == 4)
     {
       definitions = FieldCatalog.StorageExtraFields();
       category = "\t\t" + FieldCatalog.StorageExtraCategory();
@@ -2383,15 +2383,15 @@ internal class LayerFieldConfig
     if (formMain.ModelBridge.EventAnalysis.UpdateColumns((TGIS_Shape) null, AppConstants.SaveMenuLabel))
       this.AddDefinedFields(EventAnalysis2.GetColumnDefinitions(), EventAnalysis2.GetGroupName(), true);
     this.AddSummaryFields(HydraulicFields.GetDefinitions(), AppConstants.ItemIndentText.Trim());
-    if (num == 4)
+    if (layerIndex == 4)
       this.AddReportFields(StorageReportFormat.GetFieldDefinitions(), StorageReportFormat.GetHeaders(), StorageReportFormat.GetUnitLabels());
-    if (num == 2)
+    if (layerIndex == 2)
     {
       this.AddReportFields(SwmmReportImporter.GetRunoffColumns(), SwmmReportImporter.GetRunoffLabels(), SwmmReportImporter.GetRunoffUnits());
       if (formMain.GetProject().Lists[26].Count > 0)
         this.AddReportFields(formMain.LayerSync.LidUsageFields, formMain.LayerSync.LidFieldLabels, formMain.LayerSync.LidFieldDefaults);
     }
-    this.AddAreaResultFields(LayerAreaCalculator.GetFieldDefinitions(num));
+    this.AddAreaResultFields(LayerAreaCalculator.GetFieldDefinitions(layerIndex));
     this.AddResultFields(formMain.MapPanel.NodeResultFields, true);
   }
 
@@ -2399,7 +2399,7 @@ internal class LayerFieldConfig
   {
     FormMain formMain = AppContext.MainForm;
     int unitIndex = (int) formMain.GetProject().UnitSystem;
-    bool flag = this.layer.CS != null && this.layer.CS is TGIS_CSGeographicCoordinateSystem;
+    bool isGeographic = this.layer.CS != null && this.layer.CS is TGIS_CSGeographicCoordinateSystem;
     string category = AppConstants.DeepIndentText;
     for (int index = 0; index < formMain.LayerSync.SubcatchmentFields.Length; ++index)
     {
@@ -2435,7 +2435,7 @@ internal class LayerFieldConfig
           TField tfield = this.AddOrUpdateField(name, longName, description, units, category);
           tfield.DefDigits = definition.Digits;
           tfield.FracDigits = definition.Digits;
-          if (flag && (index == 1 || index == 2) && tfield.FracDigits < 6)
+          if (isGeographic && (index == 1 || index == 2) && tfield.FracDigits < 6)
             tfield.FracDigits = 6;
           if (definition.EditStyle == FieldCatalog.TEditStyle.esComboEdit || definition.EditStyle == FieldCatalog.TEditStyle.esComboList)
           {
@@ -2537,7 +2537,7 @@ internal class LayerFieldConfig
   {
     if (definitions == null || definitions.Length == 0)
       return;
-    bool flag = definitions == HydraulicFields.GetDefinitions();
+    bool isHydraulic = definitions == HydraulicFields.GetDefinitions();
     FormMain formMain = AppContext.MainForm;
     double version = SwmmVersions.ToVersionNumber(AppContext.MainForm.Settings.SwmmVersion);
     int unitIndex = (int) AppContext.MainForm.GetProject().UnitSystem;
@@ -2559,7 +2559,7 @@ internal class LayerFieldConfig
         string resolvedUnits = ProjectLayerSync.ResolveFieldName(rawUnits, timeUnits, index, layerNameIndex, definitions);
         // For entry 16 of the hydraulic list, under a SWMM version above 50018, the units and
         // wording depend on the routing model and the unit system.
-        if (flag && index == 16 && version > 50018.0)
+        if (isHydraulic && index == 16 && version > 50018.0)
         {
           if (AppHelpers.EqualsIgnoreCaseTrimmed(formMain.GetProject().Options.Data[2], FieldCatalog.RoutingModelNames[2]))
           {
@@ -2595,7 +2595,7 @@ internal class LayerFieldConfig
   {
     if (definitions == null || definitions.Length == 0)
       return;
-    bool flag = definitions == HydraulicFields.GetDefinitions();
+    bool isHydraulic = definitions == HydraulicFields.GetDefinitions();
     FormMain formMain = AppContext.MainForm;
     double version = SwmmVersions.ToVersionNumber(AppContext.MainForm.Settings.SwmmVersion);
     int unitIndex = (int) AppContext.MainForm.GetActiveProject().UnitSystem;
@@ -2614,7 +2614,7 @@ internal class LayerFieldConfig
         description = definition.Description == null ? string.Format(descriptionFormat, (object) definition.Title) : definition.Description;
         string rawUnits = definition.Units[unitIndex];
         string resolvedUnits = ProjectLayerSync.ResolveFieldName(rawUnits, timeUnits, index, layerNameIndex, definitions);
-        if (flag && index == 16 && version > 50018.0)
+        if (isHydraulic && index == 16 && version > 50018.0)
         {
           if (AppHelpers.EqualsIgnoreCaseTrimmed(formMain.GetProject().Options.Data[2], FieldCatalog.RoutingModelNames[2]))
           {
@@ -2850,14 +2850,14 @@ internal class LayerFieldConfig
     LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(vectorLayer);
     if (config.fieldList == null || config.fieldList.Count == 0)
       return;
-    Dictionary<string, ColumnInfo2> dictionary = GISTable.GetColumnInfos(vectorLayer);
+    Dictionary<string, ColumnInfo2> columnInfos = GISTable.GetColumnInfos(vectorLayer);
     for (int index = 0; index < config.fieldList.Count; ++index)
     {
       TField tfield = config.fieldList[index];
-      if (!tfield.IsExpression && (tfield.FieldType == TGIS_FieldType.Float || tfield.FieldType == TGIS_FieldType.Number) && dictionary.ContainsKey(tfield.Name))
+      if (!tfield.IsExpression && (tfield.FieldType == TGIS_FieldType.Float || tfield.FieldType == TGIS_FieldType.Number) && columnInfos.ContainsKey(tfield.Name))
       {
         ColumnInfo2 columnInfo;
-        dictionary.TryGetValue(tfield.Name, out columnInfo);
+        columnInfos.TryGetValue(tfield.Name, out columnInfo);
         if (!string.IsNullOrEmpty(tfield.LongName))
           columnInfo.caption = tfield.LongName;
         indexes.Add(columnInfo.name, index);

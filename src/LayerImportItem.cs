@@ -554,7 +554,7 @@ internal partial class LayerImportItem
 		}
 		HasImported = true;
 		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("356"), text), table.Rows.Count, false);
-		existingFields = FormImport.smethod_10(TargetLayer);
+		existingFields = FormImport.GetIdFields(TargetLayer);
 		cachedFields = LayerFieldConfig.GetCachedFields(TargetLayer);
 		BuildRowMappings();
 		for (i = 0; i < table.Rows.Count; i++)
@@ -675,7 +675,7 @@ internal partial class LayerImportItem
 		{
 			return;
 		}
-		existingFields = FormImport.smethod_10(TargetLayer);
+		existingFields = FormImport.GetIdFields(TargetLayer);
 		BuildActiveMappings(errors);
 		if (SourceLayer != null && TargetLayer != null && !((TGIS_Layer)TargetLayer).CS.IsSame(((TGIS_Layer)SourceLayer).CS))
 		{

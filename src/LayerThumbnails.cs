@@ -107,43 +107,43 @@ internal class LayerThumbnails
     {
         await Task.Run(() =>
         {
-            string text;
-            int num = 128;
-            int num2 = 128;
-            text = layer?.Path;
-            if (!LayerThumbnails.NeedsThumbnail(text))
+            string path;
+            int width = 128;
+            int height = 128;
+            path = layer?.Path;
+            if (!LayerThumbnails.NeedsThumbnail(path))
             {
                 return;
             }
             try
             {
-                TatukGIS.NDK.WinForms.TGIS_ViewerBmp tGIS_ViewerBmp = new TatukGIS.NDK.WinForms.TGIS_ViewerBmp();
+                TatukGIS.NDK.WinForms.TGIS_ViewerBmp viewerBmp = new TatukGIS.NDK.WinForms.TGIS_ViewerBmp();
                 // Both dimensions use the main viewer's width, so the off-screen render is square
                 // before it is shrunk to 128x128.
-                tGIS_ViewerBmp.SetSize(AppContext.MainForm.tgis_ViewerWnd_0.Width, AppContext.MainForm.tgis_ViewerWnd_0.Width);
+                viewerBmp.SetSize(AppContext.MainForm.tgis_ViewerWnd_0.Width, AppContext.MainForm.tgis_ViewerWnd_0.Width);
                 // A fresh layer is opened from the file, so the layer shown in the main viewer is
                 // never activated or zoomed by this render.
-                TatukGIS.NDK.TGIS_Layer tGIS_Layer = TatukGIS.NDK.TGIS_Utils.GisCreateLayer(System.IO.Path.GetFileNameWithoutExtension(text), text);
-                VectorLayerExtensions.CopyParamsFrom(tGIS_Layer, layer);
-                if (tGIS_Layer == null)
+                TatukGIS.NDK.TGIS_Layer freshLayer = TatukGIS.NDK.TGIS_Utils.GisCreateLayer(System.IO.Path.GetFileNameWithoutExtension(path), path);
+                VectorLayerExtensions.CopyParamsFrom(freshLayer, layer);
+                if (freshLayer == null)
                 {
                     return;
                 }
-                tGIS_ViewerBmp.Add(tGIS_Layer);
-                tGIS_Layer.Active = true;
+                viewerBmp.Add(freshLayer);
+                freshLayer.Active = true;
                 // The visible extent is set after the layer is added and activated, so the whole
                 // layer fits the bitmap.
-                tGIS_ViewerBmp.VisibleExtent = tGIS_Layer.Extent;
-                Image image = (tGIS_ViewerBmp.GIS_Bitmap.NativeBitmap as Image);
+                viewerBmp.VisibleExtent = freshLayer.Extent;
+                Image image = (viewerBmp.GIS_Bitmap.NativeBitmap as Image);
                 if (image != null)
                 {
-                    image = POIList.ResizeImage(image, num, num2, true);
-                    image.Save(LayerThumbnails.GetThumbnailPath(text), ImageFormat.Png);
+                    image = POIList.ResizeImage(image, width, height, true);
+                    image.Save(LayerThumbnails.GetThumbnailPath(path), ImageFormat.Png);
                     // Only layers off a fixed drive are also passed to Thumbnail.SaveThumbnail.
                     // The .thm file beside the layer is written in every case.
-                    if (!AppHelpers.IsOnFixedDrive(text))
+                    if (!AppHelpers.IsOnFixedDrive(path))
                     {
-                        Thumbnail.SaveThumbnail(text, image, false);
+                        Thumbnail.SaveThumbnail(path, image, false);
                     }
                 }
             }
@@ -166,25 +166,25 @@ internal class LayerThumbnails
         Image result = null;
         int width = 128;
         int height = 128;
-        bool[] array = null;
+        bool[] activeStates = null;
         if (layer != null && layer.Viewer.Ref != null)
         {
-            TatukGIS.NDK.IGIS_Viewer ref_ = layer.Viewer.Ref;
-            TatukGIS.NDK.TGIS_Extent visibleExtent = ref_.VisibleExtent;
+            TatukGIS.NDK.IGIS_Viewer viewer = layer.Viewer.Ref;
+            TatukGIS.NDK.TGIS_Extent visibleExtent = viewer.VisibleExtent;
             TatukGIS.NDK.WinForms.TGIS_ViewerWnd viewerWnd;
             try
             {
-                viewerWnd = (TatukGIS.NDK.WinForms.TGIS_ViewerWnd)ref_.ViewerParent;
+                viewerWnd = (TatukGIS.NDK.WinForms.TGIS_ViewerWnd)viewer.ViewerParent;
                 // Active states are saved before anything changes; the finally block uses them to
                 // restore the viewer.
-                array = ViewerExtensions.GetLayerActiveStates(ref_);
-                ref_.VisibleExtent = layer.ProjectedExtent;
+                activeStates = ViewerExtensions.GetLayerActiveStates(viewer);
+                viewer.VisibleExtent = layer.ProjectedExtent;
                 // Every other layer is switched off so the image shows this layer alone.
-                ViewerExtensions.DeactivateAllLayers(ref_);
+                ViewerExtensions.DeactivateAllLayers(viewer);
                 layer.Active = true;
-                TatukGIS.NDK.TGIS_Bitmap tGIS_Bitmap = new TatukGIS.NDK.TGIS_Bitmap(viewerWnd.Width, viewerWnd.Height);
-                viewerWnd.PrintBmp(ref tGIS_Bitmap);
-                Bitmap bitmap = tGIS_Bitmap.NativeBitmap as Bitmap;
+                TatukGIS.NDK.TGIS_Bitmap bitmapCapture = new TatukGIS.NDK.TGIS_Bitmap(viewerWnd.Width, viewerWnd.Height);
+                viewerWnd.PrintBmp(ref bitmapCapture);
+                Bitmap bitmap = bitmapCapture.NativeBitmap as Bitmap;
                 if (bitmap != null)
                 {
                     result = bitmap;
@@ -211,10 +211,10 @@ internal class LayerThumbnails
             {
                 // The restore runs only once the states were captured. If the cast on the line
                 // above fails, nothing has been changed yet, so nothing needs restoring.
-                if (array != null)
+                if (activeStates != null)
                 {
-                    ViewerExtensions.SetLayerActiveStates(ref_, array);
-                    ref_.VisibleExtent = visibleExtent;
+                    ViewerExtensions.SetLayerActiveStates(viewer, activeStates);
+                    viewer.VisibleExtent = visibleExtent;
                 }
             }
         }

@@ -188,14 +188,14 @@ internal class LidSection
         int err = 0;
         if (count < 2)
         {
-            err = reader.method_4(1, string.Empty);
+            err = reader.AddError(1, string.Empty);
         }
         else if (count == 2)
         {
             TLID lid = new TLID(tokens[0]);
             if (!lid.TryParseProcessType(tokens[1]))
             {
-                return reader.method_4(2, tokens[1]);
+                return reader.AddError(2, tokens[1]);
             }
             try
             {
@@ -205,14 +205,14 @@ internal class LidSection
             }
             catch
             {
-                reader.method_4(13, lid.ID);
+                reader.AddError(13, lid.ID);
             }
         }
         else
         {
             if (!reader.Project().Lists[(int)ObjectType.LID].ContainsKey(tokens[0]))
             {
-                return reader.method_4(14, tokens[0]);
+                return reader.AddError(14, tokens[0]);
             }
             TObject obj;
             reader.Project().Lists[(int)ObjectType.LID].TryGetValue(tokens[0], out obj);
@@ -222,7 +222,7 @@ internal class LidSection
             int layer = SwmmInputWriter.IndexOfOption(LayerKeywords, tokens[1].ToUpper());
             if (layer < 0)
             {
-                return reader.method_4(2, tokens[1]);
+                return reader.AddError(2, tokens[1]);
             }
 
             switch (layer)
@@ -249,7 +249,7 @@ internal class LidSection
                     err = ParseRemovals(tokens, count, lid, reader);
                     break;
                 default:
-                    err = reader.method_4(2, tokens[1]);
+                    err = reader.AddError(2, tokens[1]);
                     break;
             }
         }
@@ -266,7 +266,7 @@ internal class LidSection
             float value;
             if (!AppHelpers.TryParseFloat(text, out value))
             {
-                return reader.method_4(8, text);
+                return reader.AddError(8, text);
             }
             lid.DrainRemovals.Add(tokens[i], value);
         }
@@ -278,7 +278,7 @@ internal class LidSection
         int err = 0;
         if (count - 2 < SurfaceDefaults.Length)
         {
-            err = reader.method_4(1, string.Empty);
+            err = reader.AddError(1, string.Empty);
         }
         else
         {
@@ -295,7 +295,7 @@ internal class LidSection
         int err = 0;
         if (count < 3)
         {
-            err = reader.method_4(1, string.Empty);
+            err = reader.AddError(1, string.Empty);
         }
         else
         {
@@ -315,7 +315,7 @@ internal class LidSection
         int err = 0;
         if (count - 2 < SoilDefaults.Length)
         {
-            err = reader.method_4(1, string.Empty);
+            err = reader.AddError(1, string.Empty);
         }
         else
         {
@@ -332,7 +332,7 @@ internal class LidSection
         int err = 0;
         if (count < 6)
         {
-            err = reader.method_4(1, string.Empty);
+            err = reader.AddError(1, string.Empty);
         }
         else
         {
@@ -356,7 +356,7 @@ internal class LidSection
         int stop = Math.Min(count - 2, DrainDefaults.Length);
         if (stop < 3)
         {
-            err = reader.method_4(1, string.Empty);
+            err = reader.AddError(1, string.Empty);
         }
         else
         {
@@ -373,7 +373,7 @@ internal class LidSection
         int err = 0;
         if (count - 2 < DrainMatDefaults.Length)
         {
-            err = reader.method_4(1, string.Empty);
+            err = reader.AddError(1, string.Empty);
         }
         else
         {
@@ -394,7 +394,7 @@ internal class LidSection
     {
         if (count < 8)
         {
-            return reader.method_4(1, string.Empty);
+            return reader.AddError(1, string.Empty);
         }
 
         TLIDUnit unit = new TLIDUnit(tokens[1], sub);
@@ -417,7 +417,7 @@ internal class LidSection
             }
             else
             {
-                unit.SetFileName(tokens[8], reader.string_8);
+                unit.SetFileName(tokens[8], reader.inputFilePath);
             }
         }
 

@@ -78,20 +78,20 @@ class LineSeries
             this.SetMaxY(num = this.elevations[0]);
             this.SetMinY(num);
             // The scan starts at index 1 because index 0 has already seeded both max and min.
-            int num2 = 1;
+            int index = 1;
             do
             {
-                if (this.GetMinY() > this.elevations[num2])
+                if (this.GetMinY() > this.elevations[index])
                 {
-                    this.SetMinY(this.elevations[num2]);
+                    this.SetMinY(this.elevations[index]);
                 }
-                if (this.GetMaxY() < this.elevations[num2])
+                if (this.GetMaxY() < this.elevations[index])
                 {
-                    this.SetMaxY(this.elevations[num2]);
+                    this.SetMaxY(this.elevations[index]);
                 }
-                num2++;
+                index++;
             }
-            while (num2 < this.elevations.Count);
+            while (index < this.elevations.Count);
             // This scales profile distances onto the link's float_0. For example, float_0 = 120
             // and a last distance of 100 give a ratio of 1.2. A last distance of 0 makes the ratio
             // infinite or NaN.

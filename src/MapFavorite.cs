@@ -158,7 +158,7 @@ public class MapFavorite : BaseFavorite
     /// </summary>
     internal List<TGIS_Layer> ResolveLayers(IGIS_Viewer viewer)
     {
-        List<TGIS_Layer> list = new List<TGIS_Layer>();
+        List<TGIS_Layer> appliedLayers = new List<TGIS_Layer>();
         for (int i = 0; i < this.snapshots.Count; i++)
         {
             // A snapshot with null ParamsText came from a record set that had no "2," record, so
@@ -169,11 +169,11 @@ public class MapFavorite : BaseFavorite
                 if (layerByName != null)
                 {
                     this.snapshots[i].ApplyTo(layerByName);
-                    list.Add(layerByName);
+                    appliedLayers.Add(layerByName);
                 }
             }
         }
-        return list;
+        return appliedLayers;
     }
 
     private void ApplySnapshots(TGIS_ViewerWnd viewer)
@@ -225,23 +225,23 @@ public class MapFavorite : BaseFavorite
         }
         // Names are matched without regard to case. For a duplicate layer name, the first
         // snapshot's draw order wins.
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, int> drawOrders = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < this.snapshots.Count; i++)
         {
             LayerSnapshot snapshot = this.snapshots[i];
-            if (!dictionary.ContainsKey(snapshot.LayerName))
+            if (!drawOrders.ContainsKey(snapshot.LayerName))
             {
-                dictionary.Add(snapshot.LayerName, snapshot.DrawOrder);
+                drawOrders.Add(snapshot.LayerName, snapshot.DrawOrder);
             }
         }
         for (int i = 0; i < activeLayers.Count; i++)
         {
             LayerSnapshot snapshot = activeLayers[i];
-            if (dictionary.ContainsKey(snapshot.LayerName))
+            if (drawOrders.ContainsKey(snapshot.LayerName))
             {
                 // Active layers that are not named in the favorite keep DrawOrder -1 from the
                 // name-only constructor, so they sort ahead of every saved layer.
-                dictionary.TryGetValue(snapshot.LayerName, out snapshot.DrawOrder);
+                drawOrders.TryGetValue(snapshot.LayerName, out snapshot.DrawOrder);
             }
         }
         MapFavorite.SortByDrawOrder(activeLayers);
@@ -256,7 +256,7 @@ public class MapFavorite : BaseFavorite
 
     internal string SerializeToLines()
     {
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder records = new StringBuilder();
         // Collects the layer names in list order for the "3," record, which ParseLines reads back
         // as the draw order.
         string layerNames = null;
@@ -265,7 +265,7 @@ public class MapFavorite : BaseFavorite
         {
             if (this.snapshots[i] != null)
             {
-                stringBuilder.AppendLine(string.Concat(new object[]
+                records.AppendLine(string.Concat(new object[]
                 {
                     "Location",
                     recordIndex,
@@ -274,7 +274,7 @@ public class MapFavorite : BaseFavorite
                     string.Format("=2,{0},{1}", this.snapshots[i].LayerName, this.snapshots[i].GetEncodedParams())
                 }));
                 recordIndex++;
-                stringBuilder.AppendLine(string.Concat(new object[]
+                records.AppendLine(string.Concat(new object[]
                 {
                     "Location",
                     recordIndex,
@@ -287,7 +287,7 @@ public class MapFavorite : BaseFavorite
                 // Visible keeps its default of true.
                 if (!this.snapshots[i].Visible)
                 {
-                    stringBuilder.AppendLine(string.Concat(new object[]
+                    records.AppendLine(string.Concat(new object[]
                     {
                         "Location",
                         recordIndex,
@@ -309,7 +309,7 @@ public class MapFavorite : BaseFavorite
                 }
             }
         }
-        stringBuilder.AppendLine(string.Concat(new object[]
+        records.AppendLine(string.Concat(new object[]
         {
             "Location",
             recordIndex,
@@ -321,7 +321,7 @@ public class MapFavorite : BaseFavorite
         string stringCS = this.ToRecord();
         if (stringCS != null)
         {
-            stringBuilder.AppendLine(string.Concat(new object[]
+            records.AppendLine(string.Concat(new object[]
             {
                 "Location",
                 recordIndex,
@@ -331,7 +331,7 @@ public class MapFavorite : BaseFavorite
                 stringCS
             }));
         }
-        return stringBuilder.ToString();
+        return records.ToString();
     }
 
     /// <summary>
@@ -358,49 +358,49 @@ public class MapFavorite : BaseFavorite
                 favorites.Clear();
                 for (int i = 0; i < lines.Length; i++)
                 {
-                    string text = lines[i];
+                    string line = lines[i];
                     char separator = '=';
-                    int index = text.IndexOf(separator);
+                    int index = line.IndexOf(separator);
                     // The key part before the first '=' is discarded. The favorite name runs up to
                     // the second '=', so a favorite name that contains '=' is cut short at that
                     // point.
                     if (index > 0)
                     {
-                        text = text.Substring(index + 1);
-                        index = text.IndexOf(separator);
+                        line = line.Substring(index + 1);
+                        index = line.IndexOf(separator);
                         if (index > 0)
                         {
-                            string favoriteName = text.Substring(0, index);
-                            text = text.Substring(index + 1);
+                            string favoriteName = line.Substring(0, index);
+                            line = line.Substring(index + 1);
                             // A payload needs the two-character type code plus at least one
                             // character; anything shorter is skipped. Unknown type codes are
                             // ignored silently.
-                            if (text.Length < 3)
+                            if (line.Length < 3)
                             {
                                 continue;
                             }
                             // Record types: 1 path, 2 encrypted params, 3 layer order, 4
                             // coordinate record, 5 legacy basemap flags, 6 basemap layer name, 7
                             // transparency, 8 visibility.
-                            string recordType = text.Substring(0, 2);
-                            text = text.Substring(2);
+                            string recordType = line.Substring(0, 2);
+                            line = line.Substring(2);
                             switch (recordType)
                             {
                                 case "1,":
                                     {
-                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref text);
+                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref line);
                                         if (snapshot != null)
                                         {
-                                            snapshot.LayerPath = text;
+                                            snapshot.LayerPath = line;
                                         }
                                         break;
                                     }
                                 case "2,":
                                     {
-                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref text);
+                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref line);
                                         if (snapshot != null)
                                         {
-                                            snapshot.SetEncodedParams(text);
+                                            snapshot.SetEncodedParams(line);
                                         }
                                         break;
                                     }
@@ -408,44 +408,44 @@ public class MapFavorite : BaseFavorite
                                     // Records can arrive in any order, because snapshots are
                                     // created on first mention and the "3," record only sets their
                                     // draw order and re-sorts them.
-                                    MapFavorite.ApplyLayerOrder(favorites, favoriteName, text);
+                                    MapFavorite.ApplyLayerOrder(favorites, favoriteName, line);
                                     break;
                                 case "4,":
                                     {
                                         MapFavorite favorite = MapFavorite.GetOrAddFavorite(favorites, favoriteName);
                                         if (favorite != null)
                                         {
-                                            favorite.ReadRecord(text);
+                                            favorite.ReadRecord(line);
                                         }
                                         break;
                                     }
                                 case "5,":
-                                    MapFavorite.ApplyLegacyBasemap(favorites, favoriteName, text);
+                                    MapFavorite.ApplyLegacyBasemap(favorites, favoriteName, line);
                                     break;
                                 case "6,":
                                     {
                                         MapFavorite favorite = MapFavorite.GetOrAddFavorite(favorites, favoriteName);
                                         if (favorite != null)
                                         {
-                                            favorite.basemapLayerName = text;
+                                            favorite.basemapLayerName = line;
                                         }
                                         break;
                                     }
                                 case "7,":
                                     {
-                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref text);
+                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref line);
                                         if (snapshot != null)
                                         {
-                                            snapshot.Transparency = AppHelpers.ToIntOrZero(text);
+                                            snapshot.Transparency = AppHelpers.ToIntOrZero(line);
                                         }
                                         break;
                                     }
                                 case "8,":
                                     {
-                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref text);
+                                        LayerSnapshot snapshot = MapFavorite.GetSnapshot(favorites, favoriteName, ref line);
                                         if (snapshot != null)
                                         {
-                                            snapshot.Visible = AppHelpers.ToBoolOrFalse(text);
+                                            snapshot.Visible = AppHelpers.ToBoolOrFalse(line);
                                         }
                                         break;
                                     }

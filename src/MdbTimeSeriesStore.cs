@@ -275,7 +275,7 @@ public class MdbTimeSeriesStore
         bool result;
         try
         {
-            oleDbConnection = FormImport.smethod_8(timeSeries.Fn.TSFile.FilePath);
+            oleDbConnection = FormImport.OpenDatabase(timeSeries.Fn.TSFile.FilePath);
             if (oleDbConnection == null)
             {
                 result = false;
@@ -608,7 +608,7 @@ public class MdbTimeSeriesStore
             catch
             {
             }
-            this.connection = FormImport.smethod_9(filePath);
+            this.connection = FormImport.OpenDatabaseFile(filePath);
             if (!this.CreateContentTable())
             {
                 return false;
@@ -616,7 +616,7 @@ public class MdbTimeSeriesStore
         }
         else
         {
-            this.connection = FormImport.smethod_9(filePath);
+            this.connection = FormImport.OpenDatabaseFile(filePath);
         }
         if (this.connection == null)
         {
@@ -998,7 +998,7 @@ public class MdbTimeSeriesStore
             }
             else
             {
-                oleDbConnection = FormImport.smethod_8(filePath);
+                oleDbConnection = FormImport.OpenDatabase(filePath);
                 if (oleDbConnection == null)
                 {
                     result = false;
@@ -1117,7 +1117,7 @@ public class MdbTimeSeriesStore
         OleDbConnection oleDbConnection = null;
         try
         {
-            oleDbConnection = FormImport.smethod_8(timeSeries.Fn.TSFile.FilePath);
+            oleDbConnection = FormImport.OpenDatabase(timeSeries.Fn.TSFile.FilePath);
             if (oleDbConnection == null)
             {
                 return;
@@ -1261,7 +1261,7 @@ public class MdbTimeSeriesStore
         try
         {
             AppHelpers.ShowWaitCursor();
-            oleDbConnection = FormImport.smethod_8(filePath);
+            oleDbConnection = FormImport.OpenDatabase(filePath);
             if (oleDbConnection == null)
             {
                 return false;

@@ -115,7 +115,7 @@ internal partial class MeshBuilder {
                         // current elevation is used as the fallback when sampling gives nothing.
                         if (tGIS_Shape.Intersect(tGIS_ShapeArc) && !py2DCreateMesh_0.IsOldCell(tGIS_Shape.Uid)) {
                             var point = tGIS_Shape.Centroid();
-                            point = snapper.method_6(point);
+                            point = snapper.GetNearestPoint(point);
                             var num = AppHelpers.ToDoubleOrZero(tGIS_Shape.GetField(ElevationField));
                             num = SampleRasterOrDefault(py2DCreateMesh_0.lyrDEM, point, num);
                             tGIS_Shape.SetField(ElevationField, num);

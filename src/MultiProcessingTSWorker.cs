@@ -29,7 +29,7 @@ internal class MultiProcessingTSWorker
 		threadId = FormRunScenario.GetLocalIPAddress();
 	}
 
-	internal void method_0()
+	internal void Run()
 	{
 		Interlocked.Increment(ref running);
 		string name = job.TSName;

@@ -20,12 +20,12 @@ class MultiSelectTreeView : Nevron.UI.WinForm.Controls.NTreeView {
 		return SelectedNodes;
 	}
 
-	public void SetSelectedNodes(System.Collections.ArrayList arrayList_1) {
+	public void SetSelectedNodes(System.Collections.ArrayList nodes) {
 		// The old nodes are uncoloured before the list is swapped, and then the new list is
 		// coloured.
 		ClearHighlight();
 		SelectedNodes.Clear();
-		SelectedNodes = arrayList_1;
+		SelectedNodes = nodes;
 		HighlightSelection();
 	}
 
@@ -33,8 +33,8 @@ class MultiSelectTreeView : Nevron.UI.WinForm.Controls.NTreeView {
 		return multiSelect;
 	}
 
-	public void SetMultiSelect(bool bool_1) {
-		multiSelect = bool_1;
+	public void SetMultiSelect(bool enabled) {
+		multiSelect = enabled;
 	}
 
 	public MultiSelectTreeView() {
@@ -46,59 +46,59 @@ class MultiSelectTreeView : Nevron.UI.WinForm.Controls.NTreeView {
 		base.UpdateStyles();
 	}
 
-	protected override void OnBeforeSelect(System.Windows.Forms.TreeViewCancelEventArgs treeViewCancelEventArgs_0) {
-		base.OnBeforeSelect(treeViewCancelEventArgs_0);
+	protected override void OnBeforeSelect(System.Windows.Forms.TreeViewCancelEventArgs e) {
+		base.OnBeforeSelect(e);
 		if (GetMultiSelect()) {
 			// An exact comparison means Ctrl+Shift counts as neither modifier.
-			bool flag = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Control;
-			bool flag2 = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Shift;
+			bool ctrlDown = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Control;
+			bool shiftDown = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Shift;
 			// Ctrl on a node that is already selected cancels the native selection and removes the
 			// node instead.
-			if (flag && SelectedNodes.Contains(treeViewCancelEventArgs_0.Node)) {
-				treeViewCancelEventArgs_0.Cancel = true;
+			if (ctrlDown && SelectedNodes.Contains(e.Node)) {
+				e.Cancel = true;
 				ClearHighlight();
-				SelectedNodes.Remove(treeViewCancelEventArgs_0.Node);
+				SelectedNodes.Remove(e.Node);
 				HighlightSelection();
 				return;
 			}
-			PendingNode = treeViewCancelEventArgs_0.Node;
+			PendingNode = e.Node;
 			// A Shift click keeps the previous anchor, so the range grows from it.
-			if (!flag2 || RangeAnchorNode == null) {
-				RangeAnchorNode = treeViewCancelEventArgs_0.Node;
+			if (!shiftDown || RangeAnchorNode == null) {
+				RangeAnchorNode = e.Node;
 			}
 		}
 	}
 
-	protected override void OnAfterSelect(System.Windows.Forms.TreeViewEventArgs treeViewEventArgs_0) {
-		base.OnAfterSelect(treeViewEventArgs_0);
+	protected override void OnAfterSelect(System.Windows.Forms.TreeViewEventArgs e) {
+		base.OnAfterSelect(e);
 		if (GetMultiSelect()) {
-			bool flag = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Control;
-			bool flag2 = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Shift;
-			if (flag) {
-				if (!SelectedNodes.Contains(treeViewEventArgs_0.Node)) {
-					SelectedNodes.Add(treeViewEventArgs_0.Node);
+			bool ctrlDown = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Control;
+			bool shiftDown = System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Shift;
+			if (ctrlDown) {
+				if (!SelectedNodes.Contains(e.Node)) {
+					SelectedNodes.Add(e.Node);
 				} else {
 					ClearHighlight();
-					SelectedNodes.Remove(treeViewEventArgs_0.Node);
+					SelectedNodes.Remove(e.Node);
 				}
 				HighlightSelection();
 				return;
 			}
-			if (flag2) {
+			if (shiftDown) {
 				System.Collections.Queue queue = new System.Collections.Queue();
 				System.Windows.Forms.TreeNode treeNode = RangeAnchorNode;
-				System.Windows.Forms.TreeNode treeNode2 = treeViewEventArgs_0.Node;
-				bool flag3;
+				System.Windows.Forms.TreeNode treeNode2 = e.Node;
+				bool isAncestor;
 				// When one node is an ancestor of the other, they are swapped so treeNode is the
 				// ancestor, and the path is walked up from the descendant.
-				if (!(flag3 = IsAncestorOrSelf(RangeAnchorNode, treeViewEventArgs_0.Node))) {
-					if (flag3 = IsAncestorOrSelf(treeNode2, treeNode)) {
+				if (!(isAncestor = IsAncestorOrSelf(RangeAnchorNode, e.Node))) {
+					if (isAncestor = IsAncestorOrSelf(treeNode2, treeNode)) {
 						System.Windows.Forms.TreeNode treeNode3 = treeNode;
 						treeNode = treeNode2;
 						treeNode2 = treeNode3;
 					}
 				}
-				if (flag3) {
+				if (isAncestor) {
 					for (System.Windows.Forms.TreeNode treeNode3 = treeNode2; treeNode3 != treeNode.Parent; treeNode3 = treeNode3.Parent) {
 						if (!SelectedNodes.Contains(treeNode3)) {
 							queue.Enqueue(treeNode3);
@@ -133,32 +133,32 @@ class MultiSelectTreeView : Nevron.UI.WinForm.Controls.NTreeView {
 				SelectedNodes.AddRange(queue);
 				HighlightSelection();
 				// The clicked node becomes the anchor for the next Shift click.
-				RangeAnchorNode = treeViewEventArgs_0.Node;
+				RangeAnchorNode = e.Node;
 				return;
 			}
 			if (SelectedNodes != null && SelectedNodes.Count > 0) {
 				ClearHighlight();
 				SelectedNodes.Clear();
 			}
-			SelectedNodes.Add(treeViewEventArgs_0.Node);
+			SelectedNodes.Add(e.Node);
 		}
 	}
 
 	/// <summary>
 	/// True when the first node is the second node or one of its ancestors.
 	/// </summary>
-	private bool IsAncestorOrSelf(System.Windows.Forms.TreeNode treeNode_2, System.Windows.Forms.TreeNode treeNode_3) {
-		if (treeNode_2 == treeNode_3) {
+	private bool IsAncestorOrSelf(System.Windows.Forms.TreeNode ancestor, System.Windows.Forms.TreeNode node) {
+		if (ancestor == node) {
 			return true;
 		}
-		System.Windows.Forms.TreeNode treeNode = treeNode_3;
+		System.Windows.Forms.TreeNode treeNode = node;
 		bool flag = false;
 		while (!flag) {
 			if (treeNode == null) {
 				break;
 			}
 			treeNode = treeNode.Parent;
-			flag = (treeNode == treeNode_2);
+			flag = (treeNode == ancestor);
 		}
 		return flag;
 	}

@@ -5,18 +5,18 @@ using PCSWMM;
 /// </summary>
 internal class NevadaStorm : RegionalTableStorm
 {
-	internal static readonly string[] string_7 = new string[] { "NV_1", "NV_2", "NV_3", "NV_4" };
+	internal static readonly string[] DistributionNames = new string[] { "NV_1", "NV_2", "NV_3", "NV_4" };
 
 	internal static string[] StormTypes
 	{
 		get
 		{
-			return string_7;
+			return DistributionNames;
 		}
 	}
 
 	internal NevadaStorm(string name, ProfileKind kind)
-		: base(name, kind, string_7)
+		: base(name, kind, DistributionNames)
 	{
 	}
 }

@@ -155,10 +155,10 @@ public class NewPage : MyPopup, IToggle
 		// Buttons stay 9 pixels above the bottom, the tab control ends 6 pixels above the buttons,
 		// and each gallery ends 3 pixels above its tab page bottom. For example, a client height
 		// of 600 with 23 pixel buttons puts the buttons at y=568.
-		int num = ClientSize.Height - 9 - btnCancel.Height;
-		btnCancel.Location = new Point(btnCancel.Location.X, num);
-		btnCreate.Location = new Point(btnCreate.Location.X, num);
-		tabControl.Height = num - 6 - tabControl.Location.Y;
+		int buttonTop = ClientSize.Height - 9 - btnCancel.Height;
+		btnCancel.Location = new Point(btnCancel.Location.X, buttonTop);
+		btnCreate.Location = new Point(btnCreate.Location.X, buttonTop);
+		tabControl.Height = buttonTop - 6 - tabControl.Location.Y;
 		lstSystem.Height = ntpSystem.Height - 3 - lstSystem.Location.Y;
 		lstCustom.Height = ntpCustom.Height - 3 - lstCustom.Location.Y;
 	}
@@ -167,16 +167,16 @@ public class NewPage : MyPopup, IToggle
 	{
 		try
 		{
-			string text = breadCrumb.GetCurrentPath();
+			string path = breadCrumb.GetCurrentPath();
 			LayerExporter exporter = new LayerExporter();
-            if (exporter.SelectFile(null, null, text, formTemplate, null))
+            if (exporter.SelectFile(null, null, path, formTemplate, null))
 			{
-				text = exporter.CurrentFile();
+				path = exporter.CurrentFile();
 				// Navigation and the button refresh happen only if the chosen file differs from
 				// the current path.
-				if (text != breadCrumb.GetCurrentPath())
+				if (path != breadCrumb.GetCurrentPath())
 				{
-					breadCrumb.NavigateTo(text, false);
+					breadCrumb.NavigateTo(path, false);
 					UpdateCommandStates();
 				}
 			}
@@ -217,24 +217,24 @@ public class NewPage : MyPopup, IToggle
 			{
 				return;
 			}
-			string text = formInput.string_0.Trim();
+			string templateName = formInput.string_0.Trim();
 			// Input that is empty or only whitespace is ignored without a message.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(templateName))
 			{
 				return;
 			}
-			if (AppHelpers.HasInvalidFileNameChars(text))
+			if (AppHelpers.HasInvalidFileNameChars(templateName))
 			{
-				FormMessage.ShowTextWithIcon(string.Format(KeyStore.ThirdKey, text), MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(string.Format(KeyStore.ThirdKey, templateName), MessageBoxIcon.Hand);
 				return;
 			}
-			string text2 = GetTemplatePath(text);
+			string templatePath = GetTemplatePath(templateName);
 			// Overwriting an existing template needs a Yes; any other answer cancels the save.
-			if (File.Exists(text2) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(text2), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+			if (File.Exists(templatePath) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(templatePath), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
 			{
 				return;
 			}
-			printPage.SaveFile(text2);
+			printPage.SaveFile(templatePath);
 			((IToggle)this).SetState(true);
 			UpdateCommandStates();
 		}
@@ -250,9 +250,9 @@ public class NewPage : MyPopup, IToggle
 	/// </summary>
 	private void pageCommandThree_Click(object sender, CommandEventArgs e)
 	{
-		int num = 0;
+		int index = 0;
 		FileStream[] array = null;
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder errors = new StringBuilder();
 		try
 		{
 			NGalleryItem selectedItem = null;
@@ -272,66 +272,66 @@ public class NewPage : MyPopup, IToggle
 				{
 					return;
 				}
-				string text2 = formInput.string_0.Trim();
-				if (string.IsNullOrEmpty(text2))
+				string newName = formInput.string_0.Trim();
+				if (string.IsNullOrEmpty(newName))
 				{
 					return;
 				}
 				// Names that match after trimming, ignoring case, count as no change, so a
 				// case-only rename is skipped.
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, text))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(newName, text))
 				{
 					return;
 				}
-				string text3 = GetTemplatePath(text2);
+				string newPath = GetTemplatePath(newName);
 				// The rename never overwrites: a .tpl with the new name stops it before any file
 				// is touched.
-				if (File.Exists(text3))
+				if (File.Exists(newPath))
 				{
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2388"), text2 + ".tpl"), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2388"), newName + ".tpl"), MessageBoxIcon.Hand);
 					return;
 				}
 				// The .thm target is worked out even when no source thumbnail exists; it is added
 				// to the move list only if the old .thm file is there.
-				string text4 = Path.ChangeExtension(text3, ".thm");
+				string newThumbnailPath = Path.ChangeExtension(newPath, ".thm");
 				List<string> sourceFiles = new List<string>();
 				List<string> targetFiles = new List<string>();
-				string text5 = selectedItem.Label.Tag as string;
-				sourceFiles.Add(text5);
-				targetFiles.Add(text3);
-				text5 = Path.ChangeExtension(text5, ".thm");
-				if (File.Exists(text5))
+				string sourcePath = selectedItem.Label.Tag as string;
+				sourceFiles.Add(sourcePath);
+				targetFiles.Add(newPath);
+				sourcePath = Path.ChangeExtension(sourcePath, ".thm");
+				if (File.Exists(sourcePath))
 				{
-					sourceFiles.Add(text5);
-					targetFiles.Add(text4);
+					sourceFiles.Add(sourcePath);
+					targetFiles.Add(newThumbnailPath);
 				}
 				// sourceFiles and targetFiles stay index-aligned, and the stream array has one
 				// slot per source file.
 				array = new FileStream[sourceFiles.Count];
 				// When Backstage.smethod_24 returns true, the handler returns early and no file is
 				// moved; the streams it opened are passed to smethod_23.
-				if (Backstage.smethod_24(stringBuilder, sourceFiles, array))
+				if (Backstage.smethod_24(errors, sourceFiles, array))
 				{
 					Backstage.smethod_23(array);
 					return;
 				}
-				for (num = 0; num < sourceFiles.Count; num++)
+				for (index = 0; index < sourceFiles.Count; index++)
 				{
 					// Each stream is closed just before its own file is moved, since an open
 					// stream on that file would block File.Move.
-					if (array[num] != null)
+					if (array[index] != null)
 					{
-						array[num].Close();
-						array[num] = null;
+						array[index].Close();
+						array[index] = null;
 					}
-					File.Move(sourceFiles[num], targetFiles[num]);
+					File.Move(sourceFiles[index], targetFiles[index]);
 				}
 				// Clearing array here stops the finally block from closing streams a second time.
 				array = null;
 				// The item is updated in place rather than reloaded, so the Tag, which holds the
 				// full path, must follow the new .tpl path.
-				selectedItem.Label.Text = text2;
-				selectedItem.Label.Tag = text3;
+				selectedItem.Label.Text = newName;
+				selectedItem.Label.Tag = newPath;
 				lstCustom.Refresh();
 			}
 		}
@@ -339,26 +339,26 @@ public class NewPage : MyPopup, IToggle
 		{
 			// Errors are added to the log text, not shown in a dialog; a move that fails partway
 			// can leave the .tpl renamed and the .thm not, or the reverse.
-			stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(ex));
+			errors.AppendLine(AppHelpers.GetExceptionDetails(ex));
 		}
 		finally
 		{
 			// Any streams still open after an early return or an exception are closed here.
 			if (array != null)
 			{
-				for (num = 0; num < array.Length; num++)
+				for (index = 0; index < array.Length; index++)
 				{
-					if (array[num] != null)
+					if (array[index] != null)
 					{
-						array[num].Close();
-						array[num] = null;
+						array[index].Close();
+						array[index] = null;
 					}
 				}
 			}
-			string text6 = stringBuilder.ToString();
-			if (!string.IsNullOrEmpty(text6))
+			string errorLog = errors.ToString();
+			if (!string.IsNullOrEmpty(errorLog))
 			{
-				AppContext.MainForm.WriteLogMessage(text6, pageCommandThree.Properties.Text);
+				AppContext.MainForm.WriteLogMessage(errorLog, pageCommandThree.Properties.Text);
 			}
 		}
 	}
@@ -369,9 +369,9 @@ public class NewPage : MyPopup, IToggle
 	/// </summary>
 	private void editShapeCommand_Click(object sender, CommandEventArgs e)
 	{
-		int num = 0;
+		int index = 0;
 		FileStream[] array = null;
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder errors = new StringBuilder();
 		try
 		{
 			NGalleryItem selectedItem = null;
@@ -382,16 +382,16 @@ public class NewPage : MyPopup, IToggle
 			if (selectedItem != null && selectedItem.Index >= 0)
 			{
 				List<string> files = new List<string>();
-				string text = selectedItem.Label.Tag as string;
-				if (File.Exists(text))
+				string path = selectedItem.Label.Tag as string;
+				if (File.Exists(path))
 				{
-					files.Add(text);
+					files.Add(path);
 				}
 				// Path.ChangeExtension keeps the folder and base name, so "X.tpl" maps to "X.thm".
-				text = Path.ChangeExtension(text, ".thm");
-				if (File.Exists(text))
+				path = Path.ChangeExtension(path, ".thm");
+				if (File.Exists(path))
 				{
-					files.Add(text);
+					files.Add(path);
 				}
 				if (files.Count > 0)
 				{
@@ -402,19 +402,19 @@ public class NewPage : MyPopup, IToggle
 					array = new FileStream[files.Count];
 					// A true result cancels the delete before any file is removed, the same way as
 					// in the rename.
-					if (Backstage.smethod_24(stringBuilder, files, array))
+					if (Backstage.smethod_24(errors, files, array))
 					{
 						Backstage.smethod_23(array);
 						return;
 					}
-					for (num = 0; num < files.Count; num++)
+					for (index = 0; index < files.Count; index++)
 					{
-						if (array[num] != null)
+						if (array[index] != null)
 						{
-							array[num].Close();
-							array[num] = null;
+							array[index].Close();
+							array[index] = null;
 						}
-						File.Delete(files[num]);
+						File.Delete(files[index]);
 					}
 					array = null;
 					((IToggle)this).SetState(true);
@@ -424,25 +424,25 @@ public class NewPage : MyPopup, IToggle
 		}
 		catch (Exception ex)
 		{
-			stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(ex));
+			errors.AppendLine(AppHelpers.GetExceptionDetails(ex));
 		}
 		finally
 		{
 			if (array != null)
 			{
-				for (num = 0; num < array.Length; num++)
+				for (index = 0; index < array.Length; index++)
 				{
-					if (array[num] != null)
+					if (array[index] != null)
 					{
-						array[num].Close();
-						array[num] = null;
+						array[index].Close();
+						array[index] = null;
 					}
 				}
 			}
-			string text2 = stringBuilder.ToString();
-			if (!string.IsNullOrEmpty(text2))
+			string errorLog = errors.ToString();
+			if (!string.IsNullOrEmpty(errorLog))
 			{
-				AppContext.MainForm.WriteLogMessage(text2, editShapeCommand.Properties.Text);
+				AppContext.MainForm.WriteLogMessage(errorLog, editShapeCommand.Properties.Text);
 			}
 		}
 	}
@@ -472,7 +472,7 @@ public class NewPage : MyPopup, IToggle
 			lstSystem.SuspendLayout();
 			lstSystem.Items.Clear();
 			string text = Localizer2.GetLocalizedString("473");
-            string[] array = new string[]
+            string[] captions = new string[]
 			{
 				Localizer2.GetLocalizedString("1337"),
 				Localizer2.GetLocalizedString("471") + " (1)",
@@ -487,7 +487,7 @@ public class NewPage : MyPopup, IToggle
 				Localizer2.GetLocalizedString("5700"),
 				Localizer2.GetLocalizedString("5701")
 			};
-			string[] array2 = new string[]
+			string[] resourceNames = new string[]
 			{
 				"Blank",
                 "Map1",
@@ -502,13 +502,13 @@ public class NewPage : MyPopup, IToggle
                 "Map11x17",
                 "LargeMap"
 			};
-			for (i = 0; i < array.Length; i++)
+			for (i = 0; i < captions.Length; i++)
 			{
 				item = new NGalleryItem();
 				label = item.Label;
 				label.Suspend();
 				// A missing resource image leaves the item with text only.
-				image = (Image)resourceManager.GetObject(array2[i]);
+				image = (Image)resourceManager.GetObject(resourceNames[i]);
 				if (image != null)
 				{
 					label.ImageSize = new NSize(AppHelpers.ScaleDimensions(image.Width, image.Height));
@@ -519,7 +519,7 @@ public class NewPage : MyPopup, IToggle
 				label.ImageAlign = ContentAlignment.TopCenter;
 				label.TextAlign = ContentAlignment.BottomCenter;
 				label.ImageTextRelation = ImageTextRelation.ImageAboveTextCentered;
-				label.Text = array[i];
+				label.Text = captions[i];
 				label.Tag = i;
 				label.Resume(false);
 				label.Animatable = false;
@@ -553,11 +553,11 @@ public class NewPage : MyPopup, IToggle
 				{
 					NGalleryItem nGalleryItem = lstSystem.SelectedItems[0];
 					int typeID = nGalleryItem.Index;
-					string text = nGalleryItem.Label.Text;
+					string caption = nGalleryItem.Label.Text;
 					// The popup is closed before the page is built, so any error from CreatePage
 					// or OpenPage is shown after it has gone.
 					ClosePopup();
-					formTemplate.CreatePage(typeID, text);
+					formTemplate.CreatePage(typeID, caption);
 				}
 			}
 			else if (tabControl.SelectedTab == ntpCustom && lstCustom.SelectedItems != null && lstCustom.SelectedItems.Length == 1)
@@ -594,7 +594,7 @@ public class NewPage : MyPopup, IToggle
 	{
 		// Gap between stacked or tiled objects in page units: 0.2 in imperial, or 0.2 × 25.4 =
 		// 5.08 in SI.
-		float num = 0.2f;
+		float gap = 0.2f;
 		FormMain mainForm = AppContext.MainForm;
 		if (page == null || layoutIndex < 0)
 		{
@@ -638,17 +638,17 @@ public class NewPage : MyPopup, IToggle
 			{
 				page.SetLandscape(false);
 				float width = page.RealSize.Width;
-				float num2 = num;
+				float profileGap = gap;
 				if (page.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 				{
-					num2 *= 25.4f;
+					profileGap *= 25.4f;
 				}
 				// Two equal bands with one gap between them. For example, an 11 high page gives
 				// (11 − 0.2) / 2 = 5.4 each, and the second band starts at 5.6.
-				float num3 = (page.RealSize.Height - num2) / 2f;
+				float profileHeight = (page.RealSize.Height - profileGap) / 2f;
                 ProfileObject profile2 = new ProfileObject(page, ProfileView.GetReservedName());
 				profile2.SetRealLoc = new FloatPoint(0f, 0f);
-				profile2.SetRealSize = new FloatSize(width, num3);
+				profile2.SetRealSize = new FloatSize(width, profileHeight);
 				profile2.Name = TPrintObject.GetUniqueName(profile2.Name, page);
 				profile2.Canvas = page.Canvas;
 				profile2.Border.Style = TBorderStyle.Solid;
@@ -656,8 +656,8 @@ public class NewPage : MyPopup, IToggle
 				profile2.SetProfileSource(mainForm.HydraulicPanel.GetActivePanel());
 				page.Controls.Add(profile2);
 				profile2 = new ProfileObject(page, ProfileView.GetReservedName());
-				profile2.SetRealLoc = new FloatPoint(0f, num3 + num2);
-				profile2.SetRealSize = new FloatSize(width, num3);
+				profile2.SetRealLoc = new FloatPoint(0f, profileHeight + profileGap);
+				profile2.SetRealSize = new FloatSize(width, profileHeight);
 				profile2.Name = TPrintObject.GetUniqueName(profile2.Name, page);
 				profile2.Canvas = page.Canvas;
 				profile2.Border.Style = TBorderStyle.Solid;
@@ -669,23 +669,23 @@ public class NewPage : MyPopup, IToggle
 			{
 				page.SetLandscape(false);
 				float width2 = page.RealSize.Width;
-				float num4 = num;
+				float graphGap = gap;
 				if (page.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 				{
-					num4 *= 25.4f;
+					graphGap *= 25.4f;
 				}
-				float num5 = (page.RealSize.Height - num4) / 2f;
+				float graphHeight = (page.RealSize.Height - graphGap) / 2f;
                 GraphObject graph2 = new GraphObject(page, GigaChart.UnitsLabel());
 				graph2.SetRealLoc = new FloatPoint(0f, 0f);
-				graph2.SetRealSize = new FloatSize(width2, num5);
+				graph2.SetRealSize = new FloatSize(width2, graphHeight);
 				graph2.Name = TPrintObject.GetUniqueName(graph2.Name, page);
 				graph2.Canvas = page.Canvas;
 				graph2.Border.Style = TBorderStyle.Solid;
 				graph2.FontStyle.SetFontSize(TFontSize.Small);
 				page.Controls.Add(graph2);
 				graph2 = new GraphObject(page, GigaChart.UnitsLabel());
-				graph2.SetRealLoc = new FloatPoint(0f, num5 + num4);
-				graph2.SetRealSize = new FloatSize(width2, num5);
+				graph2.SetRealLoc = new FloatPoint(0f, graphHeight + graphGap);
+				graph2.SetRealSize = new FloatSize(width2, graphHeight);
 				graph2.Name = TPrintObject.GetUniqueName(graph2.Name, page);
 				graph2.Canvas = page.Canvas;
 				graph2.Border.Style = TBorderStyle.Solid;
@@ -695,29 +695,29 @@ public class NewPage : MyPopup, IToggle
 			else if (layoutIndex == 6)
 			{
 				page.SetLandscape(true);
-				float num6;
-				float num7 = (num6 = num);
+				float columnGap;
+				float rowGap = (columnGap = gap);
 				if (page.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 				{
-					num6 = (num7 *= 25.4f);
+					columnGap = (rowGap *= 25.4f);
 				}
 				// A 2×2 grid with one gap between columns and one between rows. For example, an 11
 				// × 8.5 page gives 5.4 × 4.15 cells. The values are rounded to 2 decimals so the
 				// cells stay aligned.
-				float width3 = (float)Math.Round((double)(page.RealSize.Width - num6) / 2.0, 2);
-				float num8 = (float)Math.Round((double)(page.RealSize.Height - num7) / 2.0, 2);
-				float num9 = 0f;
-				int num10 = 2;
-				int num11 = 2;
-				int num12 = num10;
-				for (int i = 0; i < num12; i++)
+				float cellWidth = (float)Math.Round((double)(page.RealSize.Width - columnGap) / 2.0, 2);
+				float cellHeight = (float)Math.Round((double)(page.RealSize.Height - rowGap) / 2.0, 2);
+				float cellTop = 0f;
+				int rowCount = 2;
+				int columnCount = 2;
+				int rowLimit = rowCount;
+				for (int i = 0; i < rowLimit; i++)
 				{
-					float num13 = 0f;
-					for (int j = 0; j < num11; j++)
+					float cellLeft = 0f;
+					for (int j = 0; j < columnCount; j++)
 					{
                         GraphObject graph3 = new GraphObject(page, GigaChart.UnitsLabel());
-						graph3.SetRealLoc = new FloatPoint(num13, num9);
-						graph3.SetRealSize = new FloatSize(width3, num8);
+						graph3.SetRealLoc = new FloatPoint(cellLeft, cellTop);
+						graph3.SetRealSize = new FloatSize(cellWidth, cellHeight);
 						graph3.Name = TPrintObject.GetUniqueName(graph3.Name, page);
 						graph3.Canvas = page.Canvas;
 						graph3.Border.Style = TBorderStyle.Solid;
@@ -725,67 +725,67 @@ public class NewPage : MyPopup, IToggle
 						page.Controls.Add(graph3);
 						// Each next column starts after the cell width plus one gap; rounding
 						// keeps float drift from adding up.
-						num13 = (float)Math.Round(num13 + width3 + num6, 2);
+						cellLeft = (float)Math.Round(cellLeft + cellWidth + columnGap, 2);
 					}
-					num9 = (float)Math.Round(num9 + num8 + num7, 2);
+					cellTop = (float)Math.Round(cellTop + cellHeight + rowGap, 2);
 				}
 			}
 			else if (layoutIndex == 7)
 			{
 				page.SetLandscape(false);
-				float num14;
-				float num15 = (num14 = num);
+				float sixColumnGap;
+				float sixRowGap = (sixColumnGap = gap);
 				if (page.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 				{
-					num14 = (num15 *= 25.4f);
+					sixColumnGap = (sixRowGap *= 25.4f);
 				}
-				float width4 = (float)Math.Round((double)(page.RealSize.Width - num14) / 2.0, 2);
+				float sixCellWidth = (float)Math.Round((double)(page.RealSize.Width - sixColumnGap) / 2.0, 2);
 				// Three rows need two vertical gaps. For example, 11 high gives (11 − 0.4) / 3 ≈
 				// 3.53 per row, and the columns are (width − gap) / 2.
-				float num16 = (float)Math.Round((double)((page.RealSize.Height - num15 * 2f) / 3f), 2);
-				float num17 = 0f;
-				int num18 = 3;
-				int num19 = 2;
-				int num20 = num18;
+				float sixCellHeight = (float)Math.Round((double)((page.RealSize.Height - sixRowGap * 2f) / 3f), 2);
+				float sixCellTop = 0f;
+				int sixRowCount = 3;
+				int sixColumnCount = 2;
+				int sixRowLimit = sixRowCount;
                 GraphObject graph4;
-				for (int i = 0; i < num20; i++)
+				for (int i = 0; i < sixRowLimit; i++)
 				{
-					float num21 = 0f;
-					for (int j = 0; j < num19; j++)
+					float sixCellLeft = 0f;
+					for (int j = 0; j < sixColumnCount; j++)
 					{
 						graph4 = new GraphObject(page, GigaChart.UnitsLabel());
-						graph4.SetRealLoc = new FloatPoint(num21, num17);
-						graph4.SetRealSize = new FloatSize(width4, num16);
+						graph4.SetRealLoc = new FloatPoint(sixCellLeft, sixCellTop);
+						graph4.SetRealSize = new FloatSize(sixCellWidth, sixCellHeight);
 						graph4.Name = TPrintObject.GetUniqueName(graph4.Name, page);
 						graph4.Canvas = page.Canvas;
 						graph4.Border.Style = TBorderStyle.Solid;
 						graph4.FontStyle.SetFontSize(TFontSize.Small);
 						page.Controls.Add(graph4);
-						num21 = (float)Math.Round(num21 + width4 + num14, 2);
+						sixCellLeft = (float)Math.Round(sixCellLeft + sixCellWidth + sixColumnGap, 2);
 					}
-					num17 = (float)Math.Round(num17 + num16 + num15, 2);
+					sixCellTop = (float)Math.Round(sixCellTop + sixCellHeight + sixRowGap, 2);
 				}
 			}
 			else if (layoutIndex == 8)
 			{
 				page.SetLandscape(false);
 				float width5 = page.RealSize.Width;
-				float num22 = num;
+				float mapGap = gap;
 				if (page.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 				{
-					num22 *= 25.4f;
+					mapGap *= 25.4f;
 				}
-				float num23 = (page.RealSize.Height - num22) / 2f;
+				float mapHeight = (page.RealSize.Height - mapGap) / 2f;
                 PrintableMap map = new PrintableMap(page);
 				map.SetRealLoc = new FloatPoint(0f, 0f);
-				map.SetRealSize = new FloatSize(width5, num23);
+				map.SetRealSize = new FloatSize(width5, mapHeight);
 				map.Name = TPrintObject.GetUniqueName(map.Name, page);
 				map.Canvas = page.Canvas;
 				map.Border.Style = TBorderStyle.Solid;
 				page.Controls.Add(map);
                 ProfileObject profile3 = new ProfileObject(page, ProfileView.GetReservedName());
-				profile3.SetRealLoc = new FloatPoint(0f, num23 + num22);
-				profile3.SetRealSize = new FloatSize(width5, num23);
+				profile3.SetRealLoc = new FloatPoint(0f, mapHeight + mapGap);
+				profile3.SetRealSize = new FloatSize(width5, mapHeight);
 				profile3.Name = TPrintObject.GetUniqueName(profile3.Name, page);
 				profile3.Canvas = page.Canvas;
 				profile3.Border.Style = TBorderStyle.Solid;
@@ -797,23 +797,23 @@ public class NewPage : MyPopup, IToggle
 			{
 				page.SetLandscape(false);
 				float width6 = page.RealSize.Width;
-				float num24 = num;
+				float graphMapGap = gap;
 				if (page.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 				{
-					num24 *= 25.4f;
+					graphMapGap *= 25.4f;
 				}
-				float num25 = (page.RealSize.Height - num24) / 2f;
+				float graphMapHeight = (page.RealSize.Height - graphMapGap) / 2f;
                 GraphObject graph5 = new GraphObject(page, GigaChart.UnitsLabel());
 				graph5.SetRealLoc = new FloatPoint(0f, 0f);
-				graph5.SetRealSize = new FloatSize(width6, num25);
+				graph5.SetRealSize = new FloatSize(width6, graphMapHeight);
 				graph5.Name = TPrintObject.GetUniqueName(graph5.Name, page);
 				graph5.Canvas = page.Canvas;
 				graph5.Border.Style = TBorderStyle.Solid;
 				graph5.FontStyle.SetFontSize(TFontSize.Small);
 				page.Controls.Add(graph5);
                 PrintableMap map2 = new PrintableMap(page);
-				map2.SetRealLoc = new FloatPoint(0f, num25 + num24);
-				map2.SetRealSize = new FloatSize(width6, num25);
+				map2.SetRealLoc = new FloatPoint(0f, graphMapHeight + graphMapGap);
+				map2.SetRealSize = new FloatSize(width6, graphMapHeight);
 				map2.Name = TPrintObject.GetUniqueName(map2.Name, page);
 				map2.Canvas = page.Canvas;
 				map2.Border.Style = TBorderStyle.Solid;
@@ -874,9 +874,9 @@ public class NewPage : MyPopup, IToggle
 	{
 		if (editShapeCommand != null)
 		{
-			bool flag = lstCustom.SelectedItems != null && lstCustom.SelectedItems.Length == 1;
-			editShapeCommand.Enabled = flag;
-			pageCommandThree.Enabled = flag;
+			bool singleSelection = lstCustom.SelectedItems != null && lstCustom.SelectedItems.Length == 1;
+			editShapeCommand.Enabled = singleSelection;
+			pageCommandThree.Enabled = singleSelection;
 		}
 	}
 
@@ -886,28 +886,28 @@ public class NewPage : MyPopup, IToggle
 	/// </summary>
 	void IToggle.SetState(bool reload)
 	{
-		string[] array = null;
+		string[] templates = null;
 		string text = null;
 		lstCustom.Items.Clear();
-		string text2 = null;
+		string folderLabel = null;
 		try
 		{
 			text = breadCrumb.GetCurrentPath();
 			if (text != null)
 			{
-				int num = text.IndexOf('\\');
+				int slashIndex = text.IndexOf('\\');
 				// The label shows only the last folder name, except for a bare root such as "C:"
 				// or "C:\", which is shown as it is. A "\\server\share" path also shows only its
 				// last part.
-				text2 = ((num <= 0 || num >= text.Length - 1) ? ((!text.StartsWith("\\\\")) ? text : Path.GetFileName(text)) : Path.GetFileName(text));
+				folderLabel = ((slashIndex <= 0 || slashIndex >= text.Length - 1) ? ((!text.StartsWith("\\\\")) ? text : Path.GetFileName(text)) : Path.GetFileName(text));
 			}
 			List<string> list = new List<string>();
 			try
 			{
-				array = Directory.GetFiles(text, "*.tpl");
-				if (array != null && array.Length != 0)
+				templates = Directory.GetFiles(text, "*.tpl");
+				if (templates != null && templates.Length != 0)
 				{
-					list.AddRange(array);
+					list.AddRange(templates);
 				}
 			}
 			catch (Exception ex)
@@ -917,22 +917,22 @@ public class NewPage : MyPopup, IToggle
 				FormMessage.ShowTextWithIcon(ex.Message, MessageBoxIcon.Hand);
 			}
 			list.Sort();
-			array = list.ToArray();
-			if (array != null && array.Length != 0)
+			templates = list.ToArray();
+			if (templates != null && templates.Length != 0)
 			{
 				int height = lstCustom.ScrollAmount.Height;
 				AppHelpers.ScaleVertical(72);
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < templates.Length; i++)
 				{
 					// Each template's thumbnail is the .thm file next to it; if it is missing, the
 					// app logo is used.
-					Image image = PrintPage.LoadThumbnail(Path.ChangeExtension(array[i], ".thm"));
+					Image image = PrintPage.LoadThumbnail(Path.ChangeExtension(templates[i], ".thm"));
 					if (image == null)
 					{
 						image = Resources.logo_icon_72;
 					}
-					NGalleryItem nGalleryItem = FormTemplate.CreateGalleryItem(image, Path.GetFileNameWithoutExtension(array[i]), FormTemplate.ConfigureGalleryLabel);
-					nGalleryItem.Label.Tag = array[i];
+					NGalleryItem nGalleryItem = FormTemplate.CreateGalleryItem(image, Path.GetFileNameWithoutExtension(templates[i]), FormTemplate.ConfigureGalleryLabel);
+					nGalleryItem.Label.Tag = templates[i];
 					lstCustom.Items.Add(nGalleryItem);
 				}
 				// The scroll step height is read before the items are added and set back
@@ -950,20 +950,20 @@ public class NewPage : MyPopup, IToggle
 		}
 		finally
 		{
-			if (text2 != null && array != null)
+			if (folderLabel != null && templates != null)
 			{
-				int num3 = AppHelpers.MeasureTextWidth(text2, timeLabel.Font);
+				int labelWidth = AppHelpers.MeasureTextWidth(folderLabel, timeLabel.Font);
 				// Room for the label is the gallery width minus the toolbar and an 88 pixel
 				// margin. Text that is too wide is cut in proportion to its characters: if it is
 				// 300 pixels wide with 400 available, it keeps 400·len/300 of them, which is less
 				// than its length only when the text is wider than the room.
 				int val = lstCustom.Width - 88 - barCustom.Width;
-				if (num3 > val)
+				if (labelWidth > val)
 				{
-					num3 = val * text2.Length / num3;
-					text2 = text2.Substring(0, num3) + "...";
+					labelWidth = val * folderLabel.Length / labelWidth;
+					folderLabel = folderLabel.Substring(0, labelWidth) + "...";
 				}
-				timeLabel.Text = string.Format(Localizer2.GetLocalizedString("8388"), text2, array.Length);
+				timeLabel.Text = string.Format(Localizer2.GetLocalizedString("8388"), folderLabel, templates.Length);
 			}
 			else
 			{

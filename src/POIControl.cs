@@ -207,15 +207,15 @@ public class POIControl : MyPopup
 		// The layout saved by SaveLayout is read back, with designer defaults when no value is
 		// stored.
 		frameWidth = AppHelpers.ReadRegistryInt(null, "Documentation", "Frame Width", 352);
-		int[] array = new int[ColumnHeaders().Length];
-		array[0] = 266;
-		array[1] = 66;
-		array[2] = 99;
-		array[3] = 99;
-		array[4] = 199;
-		for (int i = 0; i < array.Length; i++)
+		int[] widths = new int[ColumnHeaders().Length];
+		widths[0] = 266;
+		widths[1] = 66;
+		widths[2] = 99;
+		widths[3] = 99;
+		widths[4] = 199;
+		for (int i = 0; i < widths.Length; i++)
 		{
-			array[i] = AppHelpers.ReadRegistryInt(null, "Documentation\\Columns", i.ToString(), array[i]);
+			widths[i] = AppHelpers.ReadRegistryInt(null, "Documentation\\Columns", i.ToString(), widths[i]);
 		}
 		formMain = AppContext.MainForm;
 		originalTags = new Dictionary<string, int>();
@@ -247,7 +247,7 @@ public class POIControl : MyPopup
 		for (int k = 0; k < grid.Columns.Count; k++)
 		{
 			grid.Columns[k].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleLeft;
-			grid.Columns[k].Width = array[k];
+			grid.Columns[k].Width = widths[k];
 		}
 		AppHelpers.StyleGridWithHeader(grid, 32);
 		grid.RowHeadersVisible = false;
@@ -262,10 +262,10 @@ public class POIControl : MyPopup
 		// Column 4 keeps data but is never shown.
 		grid.Columns[4].Visible = false;
 		// The saved frame width is capped so that at least 100 pixels stay for the preview side.
-		int num = ClientSize.Width - 100;
-		if (frameWidth > num)
+		int maxWidth = ClientSize.Width - 100;
+		if (frameWidth > maxWidth)
 		{
-			frameWidth = num;
+			frameWidth = maxWidth;
 		}
 		pnlLeft.Width = frameWidth;
 		picBox.Dock = DockStyle.Fill;
@@ -295,24 +295,24 @@ public class POIControl : MyPopup
 		loadImageCommand.Click += loadImageCommand_Click;
 		// The edit boxes start 6 pixels right of the widest label. Tags and its box follow the
 		// link box at 6-pixel gaps.
-		int num2 = lblName.Width;
-		if (lblComments.Width > num2)
+		int labelWidth = lblName.Width;
+		if (lblComments.Width > labelWidth)
 		{
-			num2 = lblComments.Width;
+			labelWidth = lblComments.Width;
 		}
-		if (lblLinkto.Width > num2)
+		if (lblLinkto.Width > labelWidth)
 		{
-			num2 = lblLinkto.Width;
+			labelWidth = lblLinkto.Width;
 		}
-		num2 = num2 + lblLinkto.Location.X + 6;
-		txtName.Location = new Point(num2, txtName.Location.Y);
-		txtComments.Location = new Point(num2, txtComments.Location.Y);
-		lblMultiple1.Location = new Point(num2, lblMultiple1.Location.Y);
-		txtEntity.Location = new Point(num2, txtEntity.Location.Y);
-		num2 = num2 + txtEntity.Width + 6;
-		lblTags.Location = new Point(num2, lblTags.Location.Y);
-		num2 = num2 + lblTags.Width + 6;
-		txtTags.Location = new Point(num2, txtTags.Location.Y);
+		labelWidth = labelWidth + lblLinkto.Location.X + 6;
+		txtName.Location = new Point(labelWidth, txtName.Location.Y);
+		txtComments.Location = new Point(labelWidth, txtComments.Location.Y);
+		lblMultiple1.Location = new Point(labelWidth, lblMultiple1.Location.Y);
+		txtEntity.Location = new Point(labelWidth, txtEntity.Location.Y);
+		labelWidth = labelWidth + txtEntity.Width + 6;
+		lblTags.Location = new Point(labelWidth, lblTags.Location.Y);
+		labelWidth = labelWidth + lblTags.Width + 6;
+		txtTags.Location = new Point(labelWidth, txtTags.Location.Y);
 		fixCommand.Click += fixCommand_Click;
 		barFix.BackgroundType = BackgroundType.Solid;
 		contextMenu = new TimedContextMenu();
@@ -392,15 +392,15 @@ public class POIControl : MyPopup
 		openFolderCommand.Properties.Text = Localizer2.GetLocalizedString("2483");
 		// Localized labels may be wider than the designer text. The boxes are moved right only
 		// when a label would overlap them.
-		int num = AppHelpers.GetMaxRightEdge(new Control[] { lblName, lblComments, lblLinkto });
-		if (num > txtComments.Location.X)
+		int rightEdge = AppHelpers.GetMaxRightEdge(new Control[] { lblName, lblComments, lblLinkto });
+		if (rightEdge > txtComments.Location.X)
 		{
-			AppHelpers.AlignControlsLeft(new Control[] { txtName, txtComments, txtEntity }, num, true);
+			AppHelpers.AlignControlsLeft(new Control[] { txtName, txtComments, txtEntity }, rightEdge, true);
 		}
-		num = AppHelpers.GetMaxRightEdge(new Control[] { lblTags });
-		if (num > txtTags.Location.X)
+		rightEdge = AppHelpers.GetMaxRightEdge(new Control[] { lblTags });
+		if (rightEdge > txtTags.Location.X)
 		{
-			AppHelpers.AlignControlsLeft(new Control[] { txtTags }, num, true);
+			AppHelpers.AlignControlsLeft(new Control[] { txtTags }, rightEdge, true);
 		}
 	}
 
@@ -419,12 +419,12 @@ public class POIControl : MyPopup
 		List<string> list = new List<string>();
 		// File paths are deduplicated without regard to case, keeping the order of first
 		// appearance. Two entries for the same file are passed on once.
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> seen = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 0; i < selectedPois.Count; i++)
 		{
-			if (!dictionary.ContainsKey(selectedPois[i].FilePath))
+			if (!seen.ContainsKey(selectedPois[i].FilePath))
 			{
-				dictionary.Add(selectedPois[i].FilePath, i);
+				seen.Add(selectedPois[i].FilePath, i);
 				list.Add(selectedPois[i].FilePath);
 			}
 		}
@@ -447,12 +447,12 @@ public class POIControl : MyPopup
 	private void addLayersCommand_Click(object sender, CommandEventArgs e)
 	{
 		List<string> list = new List<string>();
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> seen = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		for (int i = 0; i < selectedPois.Count; i++)
 		{
-			if (!dictionary.ContainsKey(selectedPois[i].FilePath))
+			if (!seen.ContainsKey(selectedPois[i].FilePath))
 			{
-				dictionary.Add(selectedPois[i].FilePath, i);
+				seen.Add(selectedPois[i].FilePath, i);
 				list.Add(selectedPois[i].FilePath);
 			}
 		}
@@ -503,7 +503,7 @@ public class POIControl : MyPopup
 		// Raster formats with a common world file (.bmp, .jpg, .png, .tif) are handled before this
 		// list. They count only when that file sits beside them. Every other listed extension
 		// counts by its name alone.
-		string[] array = new string[57]
+		string[] layerExtensions = new string[57]
 		{
 			".csv", ".dgn", ".dxf", ".e00", ".gml", ".xml", ".gpx", ".kml", ".mif", ".rt1",
 			".shp", ".tab", ".ttkls", ".xml", ".000", ".ddf", ".DWG", ".ffs", ".gdf", ".json",
@@ -538,9 +538,9 @@ public class POIControl : MyPopup
 			}
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".tif") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".tiff"))
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < layerExtensions.Length; i++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, array[i]))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, layerExtensions[i]))
 					{
 						return true;
 					}
@@ -584,7 +584,7 @@ public class POIControl : MyPopup
 
 	internal static bool IsTimeseriesFile(string path)
 	{
-		string[] array = new string[13]
+		string[] timeseriesExtensions = new string[13]
 		{
 			".tsb", ".desbordes", ".tsf", ".tsd", ".tsl", ".ndc", ".inp", ".out", ".rpt", ".dat",
 			".dss", ".mdb", ".accdb"
@@ -600,9 +600,9 @@ public class POIControl : MyPopup
 		}
 		// Timeseries extensions are matched in lower case, so ".OUT" matches ".out".
 		text = text.ToLower();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < timeseriesExtensions.Length; i++)
 		{
-			if (!(text != array[i]))
+			if (!(text != timeseriesExtensions[i]))
 			{
 				return true;
 			}
@@ -736,14 +736,14 @@ public class POIControl : MyPopup
 					string documentText = $"<table width=100% height=100%><tr><td align=\"center\"><OBJECT ID=\"WMP\" CLASSID=\"CLSID:6BF52A52-394A-11d3-B153-00C04F79FAA6\">');<PARAM name=\"autoStart\" value=\"true\"/>');<PARAM name=\"UIMode\" value=\"full\"/><PARAM name=\"URL\" value=\"{WebUtility.HtmlEncode(filePath)}\"/></td></tr></table>";
 					webPOI.Visible = true;
 					webPOI.DocumentText = documentText;
-					int num = 0;
+					int attempts = 0;
 					// The same bounded retry as the HTML preview: at most about 101 assignments
 					// while messages are pumped.
 					while (webPOI.DocumentText != documentText)
 					{
 						webPOI.DocumentText = documentText;
-						num++;
-						if (num > 100)
+						attempts++;
+						if (attempts > 100)
 						{
 							break;
 						}
@@ -755,12 +755,12 @@ public class POIControl : MyPopup
 				{
 					string documentText2 = $"<table width=100% height=100%><tr><td align=\"center\"><object width=\"{webPOI.Width - 17}\" type=\"application/x-shockwave-flash\" id=\"FLASH\"><param value=\"{WebUtility.HtmlEncode(filePath)}\" name=\"movie\" /><param value=\"transparent\" name=\"wmode\" /><param value=\"reg\" name=\"version\" /></object></td></tr></table>";
 					webPOI.Visible = true;
-					int num2 = 0;
+					int attempts2 = 0;
 					while (webPOI.DocumentText != documentText2)
 					{
 						webPOI.DocumentText = documentText2;
-						num2++;
-						if (num2 > 100)
+						attempts2++;
+						if (attempts2 > 100)
 						{
 							break;
 						}
@@ -781,14 +781,14 @@ public class POIControl : MyPopup
 				{
 					// Entries that can be map layers show their side-car .thm picture, or the app
 					// logo if there is none. The full image is not loaded for them.
-					bool num3 = CanAddAsLayers();
+					bool canAddAsLayers = CanAddAsLayers();
 					Image image;
 					try
 					{
-						if (num3)
+						if (canAddAsLayers)
 						{
-							string text2 = Path.ChangeExtension(filePath, ".thm");
-							image = ((!File.Exists(text2)) ? Resources.logo_icon_72 : AppHelpers.LoadImageFromFile(text2));
+							string thumbnailPath = Path.ChangeExtension(filePath, ".thm");
+							image = ((!File.Exists(thumbnailPath)) ? Resources.logo_icon_72 : AppHelpers.LoadImageFromFile(thumbnailPath));
 						}
 						else
 						{
@@ -824,7 +824,7 @@ public class POIControl : MyPopup
 					}
 					picBox.PanEnabled = true;
 					lblNoImg.Visible = false;
-					if (num3)
+					if (canAddAsLayers)
 					{
 						ShowAddLayersCommand();
 						// The add-layers link goes 6 pixels below an image that is centred
@@ -878,10 +878,10 @@ public class POIControl : MyPopup
 			FileInfo fileInfo = new FileInfo(path);
 			// Bytes are turned into megabytes. For example, 15,728,640 bytes is 15.0 MB. Anything
 			// over 10 MB is offered as a load link and not read at once, and null is returned.
-			double num = (double)fileInfo.Length / 1024.0 / 1024.0;
-			if (num > 10.0)
+			double sizeMegabytes = (double)fileInfo.Length / 1024.0 / 1024.0;
+			if (sizeMegabytes > 10.0)
 			{
-				loadImageCommand.Properties.Text = string.Format(Localizer2.GetLocalizedString("9213"), Math.Round(num, 1));
+				loadImageCommand.Properties.Text = string.Format(Localizer2.GetLocalizedString("9213"), Math.Round(sizeMegabytes, 1));
 				loadImageCommand.Properties.Tag = path;
 				barFix.Commands.Clear();
 				barFix.Commands.Add(loadImageCommand);
@@ -924,8 +924,8 @@ public class POIControl : MyPopup
 			Image image;
 			if (HasGeoReference(text))
 			{
-				string text2 = Path.ChangeExtension(text, ".thm");
-				image = ((!File.Exists(text2)) ? POIList.GetFileIcon(text) : AppHelpers.LoadImageFromFile(text2));
+				string thumbnailPath = Path.ChangeExtension(text, ".thm");
+				image = ((!File.Exists(thumbnailPath)) ? POIList.GetFileIcon(text) : AppHelpers.LoadImageFromFile(thumbnailPath));
 			}
 			else
 			{
@@ -1013,7 +1013,7 @@ public class POIControl : MyPopup
 
 	private bool SaveChanges()
 	{
-		bool flag = false;
+		bool changed = false;
 		bool result = false;
 		try
 		{
@@ -1039,19 +1039,19 @@ public class POIControl : MyPopup
 					{
 						selectedPois[0].Name = text;
 						originalName = text;
-						flag = true;
+						changed = true;
 					}
 				}
-				string text2 = txtComments.Text;
-				text2 = ((text2 != null) ? text2.Trim() : null);
-				if (originalComments != text2)
+				string fieldText = txtComments.Text;
+				fieldText = ((fieldText != null) ? fieldText.Trim() : null);
+				if (originalComments != fieldText)
 				{
-					originalComments = text2;
-					flag = true;
+					originalComments = fieldText;
+					changed = true;
 					for (int i = 0; i < selectedPois.Count; i++)
 					{
 						PoiEntry tPOI = selectedPois[i];
-						tPOI.Comments = text2;
+						tPOI.Comments = fieldText;
 					}
 				}
 				value = datReceived.Value;
@@ -1060,53 +1060,53 @@ public class POIControl : MyPopup
 				if (value.Year != originalDate.Year || value.Month != originalDate.Month || value.Day != originalDate.Day)
 				{
 					originalDate = value;
-					flag = true;
+					changed = true;
 					for (int j = 0; j < selectedPois.Count; j++)
 					{
 						PoiEntry tPOI2 = selectedPois[j];
 						tPOI2.DateReceived = value;
 					}
 				}
-				text2 = txtEntity.Text;
-				text2 = ((text2 != null) ? text2.Trim() : null);
-				if (originalEntity != text2)
+				fieldText = txtEntity.Text;
+				fieldText = ((fieldText != null) ? fieldText.Trim() : null);
+				if (originalEntity != fieldText)
 				{
-					originalEntity = text2;
-					flag = true;
+					originalEntity = fieldText;
+					changed = true;
 					// Only an entity-link change needs the links and the map refreshed below.
 					// Other edits just update the rows and mark the project dirty.
 					result = true;
 					for (int k = 0; k < selectedPois.Count; k++)
 					{
 						PoiEntry tPOI3 = selectedPois[k];
-						tPOI3.EntityID = text2;
+						tPOI3.EntityID = fieldText;
 					}
 				}
-				text2 = txtTags.Text;
+				fieldText = txtTags.Text;
 				// This dictionary uses the default, case-sensitive comparer. "Pipe" and "pipe" are
 				// kept as two tags here.
 				dictionary = new Dictionary<string, int>();
-				if (text2 != null)
+				if (fieldText != null)
 				{
 					char[] separator = new char[2] { ';', ',' };
 					// Both ';' and ',' split tags. Empty pieces and pieces that are only spaces
 					// are dropped. For example, "a; ,b,,a" yields the two tags a and b.
-					string[] array = text2.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-					for (int l = 0; l < array.Length; l++)
+					string[] tagParts = fieldText.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+					for (int l = 0; l < tagParts.Length; l++)
 					{
-						array[l] = array[l].Trim();
-						if (!string.IsNullOrEmpty(array[l]) && !dictionary.ContainsKey(array[l]))
+						tagParts[l] = tagParts[l].Trim();
+						if (!string.IsNullOrEmpty(tagParts[l]) && !dictionary.ContainsKey(tagParts[l]))
 						{
-							dictionary.Add(array[l], l);
+							dictionary.Add(tagParts[l], l);
 						}
 					}
 				}
-				bool flag2 = false;
+				bool tagsChanged = false;
 				// Tags are compared as sets. A different count, or any new key missing from the
 				// original, counts as a change. Order and repeated entries do not.
 				if (dictionary.Count != originalTags.Count)
 				{
-					flag2 = true;
+					tagsChanged = true;
 				}
 				else if (dictionary.Count > 0)
 				{
@@ -1116,16 +1116,16 @@ public class POIControl : MyPopup
 						{
 							if (!originalTags.ContainsKey(enumerator.Current))
 							{
-								flag2 = true;
+								tagsChanged = true;
 								break;
 							}
 						}
 					}
 				}
-				if (flag2)
+				if (tagsChanged)
 				{
 					originalTags = dictionary;
-					flag = true;
+					changed = true;
 					for (int m = 0; m < selectedPois.Count; m++)
 					{
 						PoiEntry tPOI4 = selectedPois[m];
@@ -1140,7 +1140,7 @@ public class POIControl : MyPopup
 					// This runs only when the tags changed.
 					formMain.Documentation.GetDocumentList().RefreshTypeList();
 				}
-				if (flag)
+				if (changed)
 				{
 					RefreshSelectedRows();
 					if (result)
@@ -1249,16 +1249,16 @@ public class POIControl : MyPopup
 			}
 			FormMain formMain = AppContext.MainForm;
 			NUIPanel nUIPanel = new NUIPanel();
-			int num = Control.MousePosition.Y;
+			int pickerHeight = Control.MousePosition.Y;
 			// The picker is three quarters of the cursor's screen Y in height, but no less than a
 			// scaled 390. For example, a cursor at y = 800 gives 600.
-			num = num * 3 / 4;
-			if (num < AppHelpers.ScaleVertical(390))
+			pickerHeight = pickerHeight * 3 / 4;
+			if (pickerHeight < AppHelpers.ScaleVertical(390))
 			{
-				num = AppHelpers.ScaleVertical(390);
+				pickerHeight = AppHelpers.ScaleVertical(390);
 			}
 			nUIPanel.SuspendLayout();
-			nUIPanel.Size = new Size(AppHelpers.ScaleHorizontal(200), num);
+			nUIPanel.Size = new Size(AppHelpers.ScaleHorizontal(200), pickerHeight);
 			nUIPanel.FillInfo.FillStyle = FillStyle.Solid;
 			nUIPanel.Border.Style = BorderStyle3D.Flat;
 			Label label = new Label
@@ -1283,17 +1283,17 @@ public class POIControl : MyPopup
 				{
 					if (e.Item.Label.Tag == null)
 					{
-						string text = e.Item.Label.Text;
+						string tag = e.Item.Label.Text;
 						if (tagsBox.Text == null)
 						{
-							tagsBox.Text = text;
+							tagsBox.Text = tag;
 						}
-						else if (tagsBox.Text.IndexOf(text) < 0)
+						else if (tagsBox.Text.IndexOf(tag) < 0)
 						{
-							string text2 = tagsBox.Text.Trim();
+							string currentTags = tagsBox.Text.Trim();
 							// Tags are appended with "; ", and an empty box gets the bare tag.
-							text2 = ((text2.Length != 0) ? (text2 + "; " + text) : text);
-							tagsBox.Text = text2;
+							currentTags = ((currentTags.Length != 0) ? (currentTags + "; " + tag) : tag);
+							tagsBox.Text = currentTags;
 						}
 					}
 				}
@@ -1313,12 +1313,12 @@ public class POIControl : MyPopup
 			galleryPanel.ItemLayout = GalleryPanelLayout.SingleRow;
 			// The list's keys are given to method_12, case-insensitive and with the first index of
 			// each. Items after the separator are built from the list after that call.
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, int> seen = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			for (int i = 0; i < list.Count; i++)
 			{
-				if (!dictionary.ContainsKey(list[i]))
+				if (!seen.ContainsKey(list[i]))
 				{
-					dictionary.Add(list[i], i);
+					seen.Add(list[i], i);
 				}
 			}
 			for (int j = 0; j < list.Count; j++)
@@ -1327,7 +1327,7 @@ public class POIControl : MyPopup
 				nGalleryItem.Label.Text = list[j];
 				galleryPanel.Items.Add(nGalleryItem);
 			}
-			formMain.Documentation.GetDocumentList().CollectNewTypeNames(list, dictionary);
+			formMain.Documentation.GetDocumentList().CollectNewTypeNames(list, seen);
 			if (list.Count > 0)
 			{
 				// The separator goes after the first group.
@@ -1341,11 +1341,11 @@ public class POIControl : MyPopup
 			}
 			// The item rows plus one spare row give the height needed. The panel shrinks by any
 			// excess once the label, button and margins are allowed for, and it never grows.
-			num = (galleryPanel.Items.Count + 1) * galleryPanel.ItemSize.Height;
-			num = nUIPanel.Height - 11 - 23 - galleryPanel.Location.Y - 6 - num;
-			if (num > 0)
+			pickerHeight = (galleryPanel.Items.Count + 1) * galleryPanel.ItemSize.Height;
+			pickerHeight = nUIPanel.Height - 11 - 23 - galleryPanel.Location.Y - 6 - pickerHeight;
+			if (pickerHeight > 0)
 			{
-				nUIPanel.Height -= num;
+				nUIPanel.Height -= pickerHeight;
 			}
 			NButton nButton = new NButton();
 			nButton.Renderer = new ButtonThemeRenderer(nButton);
@@ -1385,35 +1385,35 @@ public class POIControl : MyPopup
 
 	private List<string> GetTagSuggestions()
 	{
-		List<string> list = new List<string>();
+		List<string> names = new List<string>();
 		if (AppContext.MainForm.IsEpanetEngine())
 		{
-			list.AddRange(ModelConstants.OutletLabelList());
-			list.Add(ProjectControl.KeyLegend);
-			list.Add(ProjectControl.KeyCalibration);
+			names.AddRange(ModelConstants.OutletLabelList());
+			names.Add(ProjectControl.KeyLegend);
+			names.Add(ProjectControl.KeyCalibration);
 		}
 		else
 		{
-			list.Add(ProjectControl.FileExtension);
-			list.Add(ProjectControl.FileNameColumn);
-			list.Add(ProjectControl.DateColumn);
-			list.Add(ProjectControl.KeyJunctions);
-			list.Add(ProjectControl.DurationColumn);
-			list.AddRange(AppConstants.ToolbarLabels());
-			list.Add(ProjectControl.KeyStorage);
+			names.Add(ProjectControl.FileExtension);
+			names.Add(ProjectControl.FileNameColumn);
+			names.Add(ProjectControl.DateColumn);
+			names.Add(ProjectControl.KeyJunctions);
+			names.Add(ProjectControl.DurationColumn);
+			names.AddRange(AppConstants.ToolbarLabels());
+			names.Add(ProjectControl.KeyStorage);
 			if (formMain.IsSwmmVersionAtLeast())
 			{
-				list.Add(ProjectControl.ExportFileFilter);
-				list.Add(ProjectControl.ExportFolderLabel);
-				list.Add(ProjectControl.RadarGridLabel);
+				names.Add(ProjectControl.ExportFileFilter);
+				names.Add(ProjectControl.ExportFolderLabel);
+				names.Add(ProjectControl.RadarGridLabel);
 			}
-			list.Add(ProjectControl.KeyPatterns);
-			list.Add(ProjectControl.EndDateLabel);
-			list.AddRange(FormCurve.LocalizedCurveKindNames());
-			list.Add(ProjectControl.KeyMapBackdrop);
-			list.Add(ProjectControl.KeyRainGages);
+			names.Add(ProjectControl.KeyPatterns);
+			names.Add(ProjectControl.EndDateLabel);
+			names.AddRange(FormCurve.LocalizedCurveKindNames());
+			names.Add(ProjectControl.KeyMapBackdrop);
+			names.Add(ProjectControl.KeyRainGages);
 		}
-		return list;
+		return names;
 	}
 
 	private void pnlLeft_Resize(object sender, EventArgs e)
@@ -1493,15 +1493,15 @@ public class POIControl : MyPopup
 			}
 		}
 		// Nothing is selected, so no confirmation is shown.
-		int num = list.Count;
-		if (num <= 0)
+		int count = list.Count;
+		if (count <= 0)
 		{
 			return;
 		}
-		TatukGIS.NDK.TGIS_LayerVector tGIS_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("__PCSWMM_POI_Layer__");
-		bool flag = false;
-		bool flag2 = false;
-		if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("8065"), num), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+		TatukGIS.NDK.TGIS_LayerVector poiLayer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get("__PCSWMM_POI_Layer__");
+		bool mapChanged = false;
+		bool skippedFlickr = false;
+		if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("8065"), count), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
 		{
 			return;
 		}
@@ -1512,16 +1512,16 @@ public class POIControl : MyPopup
 			// the loop.
 			if (tPOI2.Source == PoiEntry.PoiSource.Flickr)
 			{
-				flag2 = true;
+				skippedFlickr = true;
 				continue;
 			}
-			int num2;
+			int poiIndex;
 			// The entry is found by reference in the project list. An entry that is no longer
 			// there is skipped, not removed.
-			for (num2 = 0; num2 < formMain.GetPOIs().Count && formMain.GetPOIs()[num2] != tPOI2; num2++)
+			for (poiIndex = 0; poiIndex < formMain.GetPOIs().Count && formMain.GetPOIs()[poiIndex] != tPOI2; poiIndex++)
 			{
 			}
-			if (num2 >= formMain.GetPOIs().Count)
+			if (poiIndex >= formMain.GetPOIs().Count)
 			{
 				continue;
 			}
@@ -1532,24 +1532,24 @@ public class POIControl : MyPopup
 				formMain.gclass35_0.RemovePoiFromGroup(tPOI2.EntityID, tPOI2, out var removed);
 				if (removed)
 				{
-					flag = true;
+					mapChanged = true;
 				}
 			}
 			// Entries with a coordinate also have a shape on the POI map layer, keyed by the
 			// entry's Uid, which is deleted too.
-			if (tPOI2.HasCoordinate && tGIS_LayerVector != null)
+			if (tPOI2.HasCoordinate && poiLayer != null)
 			{
-				tGIS_LayerVector.Delete(tPOI2.Uid);
-				flag = true;
+				poiLayer.Delete(tPOI2.Uid);
+				mapChanged = true;
 			}
-			formMain.GetPOIs().RemoveAt(num2);
+			formMain.GetPOIs().RemoveAt(poiIndex);
 		}
-		if (flag)
+		if (mapChanged)
 		{
 			formMain.RefreshViewer();
 			formMain.RefreshAttributesAsync();
 		}
-		if (flag2)
+		if (skippedFlickr)
 		{
 			FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("8066"), MessageBoxIcon.Asterisk);
 		}
@@ -1569,10 +1569,10 @@ public class POIControl : MyPopup
 		if (grid.Rows.Count > 0)
 		{
 			grid.ClearSelection();
-			int num = grid.Rows.Count - 1;
-			grid.Rows[num].Selected = true;
+			int lastRow = grid.Rows.Count - 1;
+			grid.Rows[lastRow].Selected = true;
 			// The last row is scrolled to the top so the newly selected item is in view.
-			grid.FirstDisplayedScrollingRowIndex = num;
+			grid.FirstDisplayedScrollingRowIndex = lastRow;
 		}
 	}
 
@@ -1649,13 +1649,13 @@ public class POIControl : MyPopup
 			}
 			// The current selection is kept before the grid is rebuilt and restored afterwards.
 			// Items filtered out of the new list just stay unselected.
-			List<PoiEntry> list2 = new List<PoiEntry>();
-			CopySelection(list2);
+			List<PoiEntry> previousSelection = new List<PoiEntry>();
+			CopySelection(previousSelection);
 			PopulateGrid(list);
 			ReadSelection();
-			if (list2.Count > 0)
+			if (previousSelection.Count > 0)
 			{
-				ReselectPois(list2);
+				ReselectPois(previousSelection);
 			}
 			// If nothing from the old selection survives the filter, the first row is selected so
 			// a detail view still appears.
@@ -1746,33 +1746,33 @@ public class POIControl : MyPopup
 				{
 					continue;
 				}
-				object[] array = new object[gridTable.Columns.Count];
-				FillRow(array, tPOI);
-				gridTable.Rows.Add(array);
+				object[] rowValues = new object[gridTable.Columns.Count];
+				FillRow(rowValues, tPOI);
+				gridTable.Rows.Add(rowValues);
 			}
 		}
 		// Clearing the columns and resetting DataSource drops the sort. The column index and
 		// direction are captured first and reapplied to the new columns. SortOrder.None leaves the
 		// rows in list order.
-		int num = -1;
+		int sortColumn = -1;
 		SortOrder sortOrder = grid.SortOrder;
 		if (grid.SortedColumn != null)
 		{
-			num = grid.SortedColumn.Index;
+			sortColumn = grid.SortedColumn.Index;
 		}
 		// The designer-added columns are removed so the DataTable's columns replace them, not sit
 		// beside them.
 		grid.Columns.Clear();
 		grid.DataSource = gridTable;
-		if (num >= 0)
+		if (sortColumn >= 0)
 		{
 			if (sortOrder == SortOrder.Ascending)
 			{
-				grid.Sort(grid.Columns[num], ListSortDirection.Ascending);
+				grid.Sort(grid.Columns[sortColumn], ListSortDirection.Ascending);
 			}
 			else if (sortOrder == SortOrder.Descending)
 			{
-				grid.Sort(grid.Columns[num], ListSortDirection.Descending);
+				grid.Sort(grid.Columns[sortColumn], ListSortDirection.Descending);
 			}
 		}
 		grid.AutoResizeColumns();
@@ -1796,15 +1796,15 @@ public class POIControl : MyPopup
 		// Column 4 is hidden, so only the first four widths count. 18 is extra room added to that
 		// sum. For example, widths 100, 50, 40 and 30 plus 18 give 238. With a MinSize of 258,
 		// column 0 grows by 20 so the visible columns fill the left pane.
-		int num = 18;
+		int totalWidth = 18;
 		for (int j = 0; j < 4; j++)
 		{
-			num += grid.Columns[j].Width;
+			totalWidth += grid.Columns[j].Width;
 		}
 		grid.Columns[4].Visible = false;
-		if (num < splitter.MinSize)
+		if (totalWidth < splitter.MinSize)
 		{
-			grid.Columns[0].Width += splitter.MinSize - num;
+			grid.Columns[0].Width += splitter.MinSize - totalWidth;
 		}
 	}
 
@@ -1883,9 +1883,9 @@ public class POIControl : MyPopup
 					return true;
 				}
 			}
-			string text2 = txtComments.Text;
-			text2 = ((text2 != null) ? text2.Trim() : null);
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(originalComments, text2))
+			string fieldText = txtComments.Text;
+			fieldText = ((fieldText != null) ? fieldText.Trim() : null);
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(originalComments, fieldText))
 			{
 				return true;
 			}
@@ -1894,26 +1894,26 @@ public class POIControl : MyPopup
 			{
 				return true;
 			}
-			text2 = txtEntity.Text;
-			text2 = ((text2 != null) ? text2.Trim() : null);
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(originalEntity, text2))
+			fieldText = txtEntity.Text;
+			fieldText = ((fieldText != null) ? fieldText.Trim() : null);
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(originalEntity, fieldText))
 			{
 				return true;
 			}
-			text2 = txtTags.Text;
+			fieldText = txtTags.Text;
 			// Here the comparison ignores case. Tags that differ only in case do not count as
 			// unsaved.
 			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-			if (text2 != null)
+			if (fieldText != null)
 			{
 				char[] separator = new char[2] { ';', ',' };
-				string[] array = text2.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-				for (int i = 0; i < array.Length; i++)
+				string[] tagParts = fieldText.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+				for (int i = 0; i < tagParts.Length; i++)
 				{
-					array[i] = array[i].Trim();
-					if (!string.IsNullOrEmpty(array[i]) && !dictionary.ContainsKey(array[i]))
+					tagParts[i] = tagParts[i].Trim();
+					if (!string.IsNullOrEmpty(tagParts[i]) && !dictionary.ContainsKey(tagParts[i]))
 					{
-						dictionary.Add(array[i], i);
+						dictionary.Add(tagParts[i], i);
 					}
 				}
 			}
@@ -1980,19 +1980,19 @@ public class POIControl : MyPopup
 			// reselection with the flag muted never asks.
 			if (selectionChangedByUser && HasUnsavedChanges())
 			{
-				string text;
+				string question;
 				if (selectedPois.Count == 1)
 				{
-					text = string.Format(Localizer2.GetLocalizedString("8072"), selectedPois[0].Name);
+					question = string.Format(Localizer2.GetLocalizedString("8072"), selectedPois[0].Name);
 				}
 				else
 				{
-					text = string.Format(Localizer2.GetLocalizedString("8073"), selectedPois.Count);
+					question = string.Format(Localizer2.GetLocalizedString("8073"), selectedPois.Count);
 				}
 				// "Yes" saves. If the save fails, the previous items are selected again so the
 				// unsaved edits stay on screen. "No" lets the new selection through and the edits
 				// are lost.
-				if (FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes && !SaveChanges())
+				if (FormMessage.ShowTextWithKindAndIcon(question, MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes && !SaveChanges())
 				{
 					suppressSelectionChanged = true;
 					ReselectPois(selectedPois);
@@ -2192,20 +2192,20 @@ public class POIControl : MyPopup
 					originalTags.Clear();
 					break;
 				}
-				bool flag = true;
+				bool sameTags = true;
 				using (Dictionary<string, int>.KeyCollection.Enumerator enumerator2 = tPOI6.Tags.Keys.GetEnumerator())
 				{
 					while (enumerator2.MoveNext())
 					{
 						if (!originalTags.ContainsKey(enumerator2.Current))
 						{
-							flag = false;
+							sameTags = false;
 							originalTags.Clear();
 							break;
 						}
 					}
 				}
-				if (!flag)
+				if (!sameTags)
 				{
 					break;
 				}
@@ -2374,15 +2374,15 @@ public class POIControl : MyPopup
 			{
 				webPOI.Visible = true;
 				string documentText = $"<html><body>{poi.HTML}</body></html>";
-				int num = 0;
+				int attempts = 0;
 				// Setting DocumentText does not take effect at once. The loop sets it again and
 				// pumps messages until the browser reports the same text. It gives up after about
 				// 100 tries so it can never hang.
 				while (webPOI.DocumentText != documentText)
 				{
 					webPOI.DocumentText = documentText;
-					num++;
-					if (num > 100)
+					attempts++;
+					if (attempts > 100)
 					{
 						break;
 					}
@@ -2402,12 +2402,12 @@ public class POIControl : MyPopup
 				if (AppHelpers.IsScriptFile(text))
 				{
 					string documentText2 = $"<table width=100% height=100%><tr><td align=\"center\"><OBJECT ID=\"WMP\" CLASSID=\"CLSID:6BF52A52-394A-11d3-B153-00C04F79FAA6\">');<PARAM name=\"autoStart\" value=\"true\"/>');<PARAM name=\"UIMode\" value=\"full\"/><PARAM name=\"URL\" value=\"{WebUtility.HtmlEncode(text)}\"/></td></tr></table>";
-					int num2 = 0;
+					int attempts2 = 0;
 					while (webPOI.DocumentText != documentText2)
 					{
 						webPOI.DocumentText = documentText2;
-						num2++;
-						if (num2 > 100)
+						attempts2++;
+						if (attempts2 > 100)
 						{
 							break;
 						}
@@ -2419,14 +2419,14 @@ public class POIControl : MyPopup
 					webPOI.Stop();
 					webPOI.AllowNavigation = true;
 					Uri url = new Uri(text);
-					int num3 = 0;
+					int attempts3 = 0;
 					// This repeats the navigation until Url reads back the target, capped at about
 					// 100 tries.
 					while (webPOI.Url != url)
 					{
 						webPOI.Url = url;
-						num3++;
-						if (num3 > 100)
+						attempts3++;
+						if (attempts3 > 100)
 						{
 							break;
 						}
@@ -2444,14 +2444,14 @@ public class POIControl : MyPopup
 				CenterMessage(true);
 				Refresh();
 			}
-			bool flag = false;
+			bool showPdf = false;
 			// The extension match is exact. ".PDF" does not use the built-in PDF view and goes to
 			// the normal preview.
 			if (poi.Source == PoiEntry.PoiSource.File && Path.GetExtension(poi.FilePath) == ".pdf" && formMain.Documentation.IsShowPdfChecked())
 			{
-				flag = true;
+				showPdf = true;
 			}
-			if (!flag)
+			if (!showPdf)
 			{
 				await ShowPreviewAsync(poi);
 			}
@@ -2493,30 +2493,30 @@ public class POIControl : MyPopup
 	{
 		// The message is centred across the panel but never placed closer than 20 pixels to the
 		// left edge. For example, a 300 wide label in a 320 wide panel gets x = 20, not 10.
-		int num = (pnlRight.Width - lblNoImg.Width) / 2;
-		int num2;
+		int x = (pnlRight.Width - lblNoImg.Width) / 2;
+		int y;
 		if (centerVertically)
 		{
-			num2 = (pnlRight.Height - lblNoImg.Height) / 2;
+			y = (pnlRight.Height - lblNoImg.Height) / 2;
 		}
 		else
 		{
 			// Without vertical centring, the message sits 43 pixels below the middle, under the
 			// centred icon.
-			num2 = pnlRight.Height / 2 + 43;
+			y = pnlRight.Height / 2 + 43;
 		}
-		if (num < 20)
+		if (x < 20)
 		{
-			num = 20;
+			x = 20;
 		}
-		lblNoImg.Location = new Point(num, num2);
+		lblNoImg.Location = new Point(x, y);
 		// The link bar goes 6 pixels under the message when it shows, or at the message position
 		// when it is hidden.
 		if (lblNoImg.Visible)
 		{
-			num2 = lblNoImg.Location.Y + lblNoImg.Height + 6;
+			y = lblNoImg.Location.Y + lblNoImg.Height + 6;
 		}
-		barFix.Location = new Point((pnlRight.Width - barFix.Width) / 2, num2);
+		barFix.Location = new Point((pnlRight.Width - barFix.Width) / 2, y);
 	}
 
 	internal void PromptSaveRtf()
@@ -2578,14 +2578,14 @@ public class POIControl : MyPopup
 	{
 		// On a very narrow control, width minus 100 would be tiny or negative. In that case the
 		// left pane is capped at half the width instead.
-		int num = ClientSize.Width - 100;
-		if (num < 10)
+		int maxLeftWidth = ClientSize.Width - 100;
+		if (maxLeftWidth < 10)
 		{
-			num = ClientSize.Width / 2;
+			maxLeftWidth = ClientSize.Width / 2;
 		}
-		if (pnlLeft.Width > num)
+		if (pnlLeft.Width > maxLeftWidth)
 		{
-			pnlLeft.Width = num;
+			pnlLeft.Width = maxLeftWidth;
 		}
 		int num2 = pnlLeft.Width + splitter.Width;
 		pnlRight.Location = new Point(num2, 0);
@@ -2628,20 +2628,20 @@ public class POIControl : MyPopup
 		lblDate2.Location = new Point(num2, lblFilename.Location.Y);
 		num2 = pnlNonEdit.Width - 6 - lblLinkto2.Width;
 		lblLinkto2.Location = new Point(num2, lblLinkto2.Location.Y);
-		num = 0;
+		maxLeftWidth = 0;
 		for (int i = 0; i < grid.Columns.Count; i++)
 		{
-			num += grid.Columns[i].Width;
+			maxLeftWidth += grid.Columns[i].Width;
 		}
 		// The last column takes up the slack between the pane width and the sum of all column
 		// widths. For example, a 352 pane with columns totalling 320 adds 32 to it. The change is
 		// skipped if it would leave that column at 50 or narrower.
-		int num4 = pnlLeft.Width - num;
+		int num4 = pnlLeft.Width - maxLeftWidth;
 		int index = grid.Columns.Count - 1;
-		num = grid.Columns[index].Width + num4;
-		if (num > 50)
+		maxLeftWidth = grid.Columns[index].Width + num4;
+		if (maxLeftWidth > 50)
 		{
-			grid.Columns[index].Width = num;
+			grid.Columns[index].Width = maxLeftWidth;
 		}
 	}
 
@@ -2716,7 +2716,7 @@ public class POIControl : MyPopup
 
 	private void HandleDrop(DragEventArgs dragEventArgs)
 	{
-		int num = 0;
+		int duplicateCount = 0;
 		List<PoiEntry> list = new List<PoiEntry>();
 		try
 		{
@@ -2747,13 +2747,13 @@ public class POIControl : MyPopup
 			}
 			if (dragEventArgs.Data.GetDataPresent(DataFormats.FileDrop))
 			{
-				string[] array = (string[])dragEventArgs.Data.GetData(DataFormats.FileDrop);
-				if (array != null && array.Length != 0)
+				string[] files = (string[])dragEventArgs.Data.GetData(DataFormats.FileDrop);
+				if (files != null && files.Length != 0)
 				{
-					bool flag = false;
-					for (int i = 0; i < array.Length; i++)
+					bool anyAdded = false;
+					for (int i = 0; i < files.Length; i++)
 					{
-						string text = array[i];
+						string text = files[i];
 						// Empty names and paths that do not exist on disk are skipped.
 						if (text == null || !(text != "") || !File.Exists(text))
 						{
@@ -2779,19 +2779,19 @@ public class POIControl : MyPopup
 								continue;
 							}
 						}
-						bool flag2 = false;
+						bool alreadyPresent = false;
 						for (int j = 0; j < formMain.GetPOIs().Count; j++)
 						{
 							if (AppHelpers.EqualsIgnoreCaseTrimmed(formMain.GetPOIs()[j].FilePath, text))
 							{
 								// Paths already in the project are counted and reported together.
 								// They are not added again.
-								num++;
-								flag2 = true;
+								duplicateCount++;
+								alreadyPresent = true;
 								break;
 							}
 						}
-						if (!flag2)
+						if (!alreadyPresent)
 						{
 							// The folder of the dropped file is remembered under slot 7.
 							formMain.method_5().method_6(7, Path.GetDirectoryName(text));
@@ -2802,23 +2802,23 @@ public class POIControl : MyPopup
 							list.Add(tPOI);
 							formMain.Documentation.GetDocumentList().AddSelectedTypeTag(tPOI);
 							formMain.GetPOIs().Add(tPOI);
-							flag = true;
+							anyAdded = true;
 						}
 					}
-					if (num > 0)
+					if (duplicateCount > 0)
 					{
-						string text2;
-						if (num == 1)
+						string message;
+						if (duplicateCount == 1)
 						{
-							text2 = Localizer2.GetLocalizedString("7767");
+							message = Localizer2.GetLocalizedString("7767");
 						}
 						else
 						{
-							text2 = string.Format(Localizer2.GetLocalizedString("8078"), num);
+							message = string.Format(Localizer2.GetLocalizedString("8078"), duplicateCount);
 						}
-						FormMessage.ShowTextWithIcon(text2, MessageBoxIcon.Asterisk);
+						FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Asterisk);
 					}
-					if (flag)
+					if (anyAdded)
 					{
 						formMain.Documentation.GetDocumentList().RefreshTypeList();
 						ApplyFilter();
@@ -2832,21 +2832,21 @@ public class POIControl : MyPopup
 				{
 					return;
 				}
-				string text3;
+				string droppedText;
 				try
 				{
-					text3 = (string)dragEventArgs.Data.GetData(DataFormats.Text);
+					droppedText = (string)dragEventArgs.Data.GetData(DataFormats.Text);
 				}
 				catch (Exception ex)
 				{
 					FormMessage.ShowText(ex.Message);
 					return;
 				}
-				if (text3 == null)
+				if (droppedText == null)
 				{
 					return;
 				}
-				text3 = text3.Trim();
+				droppedText = droppedText.Trim();
 				PoiEntry tPOI2 = new PoiEntry
 				{
 					EntityID = string.Empty,
@@ -2855,16 +2855,16 @@ public class POIControl : MyPopup
 				// Dropped text that starts with a known scheme becomes a link entry. Text starting
 				// with '<' becomes HTML that the user can review. Any other text must first be
 				// saved as a new .rtf file.
-				if (text3.StartsWith("http://") || text3.StartsWith("https://") || text3.StartsWith("ftp://") || text3.StartsWith("file:///"))
+				if (droppedText.StartsWith("http://") || droppedText.StartsWith("https://") || droppedText.StartsWith("ftp://") || droppedText.StartsWith("file:///"))
 				{
 					tPOI2.Source = PoiEntry.PoiSource.File;
-					tPOI2.FilePath = text3;
-					tPOI2.Name = text3;
+					tPOI2.FilePath = droppedText;
+					tPOI2.Name = droppedText;
 				}
-				else if (text3.StartsWith("<"))
+				else if (droppedText.StartsWith("<"))
 				{
 					tPOI2.Source = PoiEntry.PoiSource.Html;
-					tPOI2.HTML = text3;
+					tPOI2.HTML = droppedText;
 					FormAddPOI formAddPOI = new FormAddPOI(formMain)
 					{
 						poi = tPOI2
@@ -2883,7 +2883,7 @@ public class POIControl : MyPopup
 						return;
 					}
 				}
-				else if (!SaveRtfAsNewFile(tPOI2, text3, txtRTF))
+				else if (!SaveRtfAsNewFile(tPOI2, droppedText, txtRTF))
 				{
 					return;
 				}

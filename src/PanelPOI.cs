@@ -1098,8 +1098,8 @@ public class PanelPOI : UserControl
         this.picBox.BackColor = Color.White;
         this.toolBar.BackgroundType = BackgroundType.Gradient;
         this.toolBar.BackColor = Color.White;
-        this.pnlOut.method_1(NUIManager.Palette.HighlightDark);
-        this.pnlPOI.method_9(NUIManager.Palette.ControlBorder);
+        this.pnlOut.SetFillColor(NUIManager.Palette.HighlightDark);
+        this.pnlPOI.SetBorderColor(NUIManager.Palette.ControlBorder);
     }
 
     /// <summary>
@@ -2294,13 +2294,13 @@ public class PanelPOI : UserControl
         this.setColorCommand.Properties.Text = "Set Color...";
         this.insertImageCommand.Properties.BeginGroup = true;
         this.insertImageCommand.Properties.Text = "Insert Image...";
-        this.pnlPOI.method_7(BorderStyle.FixedSingle);
+        this.pnlPOI.SetBorderLine(BorderStyle.FixedSingle);
         this.pnlPOI.Controls.Add(this.btnClose);
         this.pnlPOI.Controls.Add(this.picLogo);
         this.pnlPOI.Controls.Add(this.split);
         this.pnlPOI.Controls.Add(this.toolBar);
         this.pnlPOI.Controls.Add(this.lblPOI);
-        this.pnlPOI.method_13(6);
+        this.pnlPOI.SetCornerRadius(6);
         this.pnlPOI.Location = new Point(39, 3);
         this.pnlPOI.Name = "pnlPOI";
         this.pnlPOI.Size = new Size(443, 407);
@@ -2415,10 +2415,10 @@ public class PanelPOI : UserControl
         this.lblPOI.MouseMove += this.pnlOut_MouseMove;
         this.lblPOI.MouseDown += this.pnlOut_MouseDown;
         this.lblPOI.MouseUp += this.pnlOut_MouseUp;
-        this.pnlOut.method_7(BorderStyle.FixedSingle);
-        this.pnlOut.method_11(0);
+        this.pnlOut.SetBorderLine(BorderStyle.FixedSingle);
+        this.pnlOut.SetBorderWidth(0);
         this.pnlOut.Controls.Add(this.pnlPOI);
-        this.pnlOut.method_13(9);
+        this.pnlOut.SetCornerRadius(9);
         this.pnlOut.Location = new Point(19, 12);
         this.pnlOut.Name = "pnlOut";
         this.pnlOut.Size = new Size(610, 462);

@@ -163,8 +163,8 @@ internal class PdfReportBuilder : IExporter
     {
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
-            XPdfFontOptions options_ = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
-            return new XFont("KaiTi", size, XFontStyleEx.Regular, options_);
+            XPdfFontOptions options = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
+            return new XFont("KaiTi", size, XFontStyleEx.Regular, options);
         }
         return new XFont("Verdana", size);
     }
@@ -178,8 +178,8 @@ internal class PdfReportBuilder : IExporter
     {
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
-            XPdfFontOptions options_ = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
-            return new XFont(font.Name2, font.Size, XFontStyleEx.Bold, options_);
+            XPdfFontOptions options = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
+            return new XFont(font.Name2, font.Size, XFontStyleEx.Bold, options);
         }
         return new XFont(font.Name2, font.Size, XFontStyleEx.Bold);
     }
@@ -197,39 +197,39 @@ internal class PdfReportBuilder : IExporter
     {
         PdfPage pdfPage = document.InsertPage(0);
         XGraphics xGraphics = XGraphics.FromPdfPage(pdfPage);
-        double num = 100.0;
-        XRect layoutRectangle = new XRect(50.0, num, (double)pdfPage.Width - 100.0, num);
+        double top = 100.0;
+        XRect layoutRectangle = new XRect(50.0, top, (double)pdfPage.Width - 100.0, top);
         XFont xFont = CreateTitleFont(18);
         XTextFormatter xTextFormatter = new XTextFormatter(xGraphics);
-        string fileStr_;
+        string projectFileLine;
         FormMain formMain = AppContext.MainForm;
         if ((formMain.IsSwmmEngine() || formMain.IsEpanetEngine()) && formMain.gclass1_0 != null && !string.IsNullOrEmpty(formMain.gclass1_0.ProjectName))
         {
-            fileStr_ = Localizer2.GetLocalizedString("6481") + " " + formMain.gclass1_0.ProjectName + ".inp";
+            projectFileLine = Localizer2.GetLocalizedString("6481") + " " + formMain.gclass1_0.ProjectName + ".inp";
         }
         else
         {
-            fileStr_ = string.Empty;
+            projectFileLine = string.Empty;
         }
         // The rectangle is tall enough for ten title lines. Each line's real height comes from
         // MeasureTextHeight, not from this rectangle.
         layoutRectangle.Height = xFont.Height * 10.0;
         xTextFormatter.Alignment = XParagraphAlignment.Center;
-        DrawCoverLine(Localizer2.GetLocalizedString("9948"), xGraphics, xTextFormatter, xFont, layoutRectangle, ref num);
+        DrawCoverLine(Localizer2.GetLocalizedString("9948"), xGraphics, xTextFormatter, xFont, layoutRectangle, ref top);
         // The report title starts just above the vertical middle of the page.
-        num = (double)pdfPage.Height / 2.0 - xFont.Height - 6.0;
-        DrawCoverLine(title, xGraphics, xTextFormatter, xFont, layoutRectangle, ref num);
+        top = (double)pdfPage.Height / 2.0 - xFont.Height - 6.0;
+        DrawCoverLine(title, xGraphics, xTextFormatter, xFont, layoutRectangle, ref top);
         xFont = CreateTitleFont(16);
-        DrawCoverLine(fileStr_, xGraphics, xTextFormatter, xFont, layoutRectangle, ref num);
+        DrawCoverLine(projectFileLine, xGraphics, xTextFormatter, xFont, layoutRectangle, ref top);
         // The licence text and date are placed above a 100-point bottom margin. The reserved
         // height is taken from the file line's measured height.
-        num = (double)pdfPage.Height - 100.0 - xFont.Height - 6.0 - MeasureTextHeight(xGraphics, fileStr_, xFont, layoutRectangle.Width);
+        top = (double)pdfPage.Height - 100.0 - xFont.Height - 6.0 - MeasureTextHeight(xGraphics, projectFileLine, xFont, layoutRectangle.Width);
         string fileStr_2 = LicenseManager.CurrentLicense?.method_13();
         if (!string.IsNullOrEmpty(fileStr_2))
         {
-            DrawCoverLine(fileStr_2, xGraphics, xTextFormatter, xFont, layoutRectangle, ref num);
+            DrawCoverLine(fileStr_2, xGraphics, xTextFormatter, xFont, layoutRectangle, ref top);
         }
-        DrawCoverLine(DateTime.Now.ToString("MMMM d, yyyy"), xGraphics, xTextFormatter, xFont, layoutRectangle, ref num);
+        DrawCoverLine(DateTime.Now.ToString("MMMM d, yyyy"), xGraphics, xTextFormatter, xFont, layoutRectangle, ref top);
         PdfExtensions.CreateOutline(pdfPage, "Cover Page");
         xGraphics.Dispose();
     }
@@ -272,15 +272,15 @@ internal class PdfReportBuilder : IExporter
     /// </summary>
     private void AddFooters(int pageOffset)
     {
-        int num = pageOffset + 1;
-        int num2 = document.Pages.Count + pageOffset;
+        int pageNumber = pageOffset + 1;
+        int pageCount = document.Pages.Count + pageOffset;
         // This is the gap below the 50-point content margin. The footer box is 50 - 12 = 38 points
         // high and starts 50 points above the page bottom.
-        int num3 = 12;
-        XFont xFont_ = CreateFooterFont();
+        int topGap = 12;
+        XFont footerFont = CreateFooterFont();
         foreach (PdfPage page in document.Pages)
         {
-            string string_ = string.Format(Localizer2.GetLocalizedString("9949"), num, num2);
+            string pageText = string.Format(Localizer2.GetLocalizedString("9949"), pageNumber, pageCount);
             XGraphics xGraphics = XGraphics.FromPdfPage(page);
             XRect layoutRectangle;
             if (page.Orientation == PdfSharp.PageOrientation.Landscape)
@@ -290,15 +290,15 @@ internal class PdfReportBuilder : IExporter
                 RotateAroundCenter(page, xGraphics, 90.0);
                 // This compensates for rotating about the centre. For a landscape A4 page of 842 x
                 // 595 the shift is (842 - 595) / 2 = 123.5 points.
-                double num4 = ((double)page.Width - (double)page.Height) / 2.0;
-                layoutRectangle = new XRect(50.0 + num4, (double)page.Height + num4 + (double)num3 - 62.0, (double)page.Height - 100.0, 50 - num3);
+                double rotationShift = ((double)page.Width - (double)page.Height) / 2.0;
+                layoutRectangle = new XRect(50.0 + rotationShift, (double)page.Height + rotationShift + (double)topGap - 62.0, (double)page.Height - 100.0, 50 - topGap);
             }
             else
             {
-                layoutRectangle = new XRect(50.0, (double)page.Height + (double)num3 - 62.0, (double)page.Width - 100.0, 50 - num3);
+                layoutRectangle = new XRect(50.0, (double)page.Height + (double)topGap - 62.0, (double)page.Width - 100.0, 50 - topGap);
             }
-            DrawFooter(xGraphics, layoutRectangle, xFont_, string_);
-            num++;
+            DrawFooter(xGraphics, layoutRectangle, footerFont, pageText);
+            pageNumber++;
         }
     }
 
@@ -309,48 +309,48 @@ internal class PdfReportBuilder : IExporter
     /// </summary>
     private void DrawFooter(XGraphics graphics, XRect rect, XFont font, string pageText)
     {
-        string text = projectName + "\r\n" + DateTime.Now.ToString("MMMM d, yyyy");
-        string text2 = ReportTitle + "\r\n" + pageText;
-        string text3 = "PCSWMM " + FormWelcome.GetFileVersion() + "\r\n";
-        ProjectFile gClass = AppContext.MainForm.gclass1_0;
+        string leftText = projectName + "\r\n" + DateTime.Now.ToString("MMMM d, yyyy");
+        string centerText = ReportTitle + "\r\n" + pageText;
+        string rightText = "PCSWMM " + FormWelcome.GetFileVersion() + "\r\n";
+        ProjectFile project = AppContext.MainForm.gclass1_0;
         if (AppContext.MainForm.IsEpanetEngine())
         {
-            text3 += "EPANET " + EngineWrapper.GetVersionName(PCSWMM.EPANET.VEPANET.EPANET2_2);
+            rightText += "EPANET " + EngineWrapper.GetVersionName(PCSWMM.EPANET.VEPANET.EPANET2_2);
         }
-        else if (useProjectSwmmVersion && gClass != null)
+        else if (useProjectSwmmVersion && project != null)
         {
-            text3 = text3 + "SWMM " + SwmmVersions.smethod_3(gClass.swmmVersion);
+            rightText = rightText + "SWMM " + SwmmVersions.smethod_3(project.swmmVersion);
         }
         else
         {
             // Without an EPANET engine or the project's own version, the footer names a fixed SWMM
             // version.
-            text3 = text3 + "SWMM " + SwmmVersions.smethod_3(SwmmVersions.SwmmVersion.SWMM5_2_4);
+            rightText = rightText + "SWMM " + SwmmVersions.smethod_3(SwmmVersions.SwmmVersion.SWMM5_2_4);
         }
         XTextFormatter xTextFormatter = new XTextFormatter(graphics)
         {
             Alignment = XParagraphAlignment.Left
         };
-        xTextFormatter.DrawString(text, font, XBrushes.Black, rect, XStringFormats.TopLeft);
+        xTextFormatter.DrawString(leftText, font, XBrushes.Black, rect, XStringFormats.TopLeft);
         xTextFormatter.Alignment = XParagraphAlignment.Center;
-        xTextFormatter.DrawString(text2, font, XBrushes.Black, rect, XStringFormats.TopLeft);
+        xTextFormatter.DrawString(centerText, font, XBrushes.Black, rect, XStringFormats.TopLeft);
         xTextFormatter.Alignment = XParagraphAlignment.Right;
-        xTextFormatter.DrawString(text3, font, XBrushes.Black, rect, XStringFormats.TopLeft);
+        xTextFormatter.DrawString(rightText, font, XBrushes.Black, rect, XStringFormats.TopLeft);
         graphics.Dispose();
     }
 
     private void DrawWatermark(PdfPage page, string text)
     {
-        XFont xFont_ = CreateFont(128.0);
+        XFont watermarkFont = CreateFont(128.0);
         XGraphics xGraphics = XGraphics.FromPdfPage(page);
-        XSize xSize = xGraphics.MeasureString(text, xFont_);
+        XSize xSize = xGraphics.MeasureString(text, watermarkFont);
         // The rotation follows the page diagonal. For 595 x 842 this is about -54.8 degrees, so
         // the text runs from bottom-left to top-right.
         RotateAroundCenter(page, xGraphics, -Math.Atan((double)page.Height / (double)page.Width) * 180.0 / Math.PI);
         XGraphicsPath xGraphicsPath = new XGraphicsPath();
         // The text is centred using the unrotated measurement, and the rotation about the page
         // centre keeps it centred.
-        xGraphicsPath.AddString(text, xFont_.FontFamily, XFontStyleEx.BoldItalic, 128.0, new XPoint(((double)page.Width - xSize.Width) / 2.0, ((double)page.Height - xSize.Height) / 2.0), XStringFormats.TopLeft);
+        xGraphicsPath.AddString(text, watermarkFont.FontFamily, XFontStyleEx.BoldItalic, 128.0, new XPoint(((double)page.Width - xSize.Width) / 2.0, ((double)page.Height - xSize.Height) / 2.0), XStringFormats.TopLeft);
         Color gray = Color.Gray;
         // Only the outline is stroked, with alpha 64 of 255, so page content stays readable
         // underneath.

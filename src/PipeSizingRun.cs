@@ -528,26 +528,26 @@ internal class PipeSizingRun
 			bool exists = conduit != null;
 			if (exists)
 			{
-				string text = conduit.InletNode();
-				bool isNew = !this.nodeModels.ContainsKey(text);
+				string inletId = conduit.InletNode();
+				bool isNew = !this.nodeModels.ContainsKey(inletId);
 				if (isNew)
 				{
-					TNode tnode = this.formMain.GetProject().method_105(text);
+					TNode tnode = this.formMain.GetProject().method_105(inletId);
 					bool found = tnode != null;
 					if (found)
 					{
-						this.nodeModels.Add(text, new NodeModel(tnode));
+						this.nodeModels.Add(inletId, new NodeModel(tnode));
 					}
 				}
-				text = conduit.OutletNode();
-				bool isNewOutlet = !this.nodeModels.ContainsKey(text);
+				inletId = conduit.OutletNode();
+				bool isNewOutlet = !this.nodeModels.ContainsKey(inletId);
 				if (isNewOutlet)
 				{
-					TNode tnode = this.formMain.GetProject().method_105(text);
+					TNode tnode = this.formMain.GetProject().method_105(inletId);
 					bool found = tnode != null;
 					if (found)
 					{
-						this.nodeModels.Add(text, new NodeModel(tnode));
+						this.nodeModels.Add(inletId, new NodeModel(tnode));
 					}
 				}
 			}
@@ -803,29 +803,29 @@ internal class PipeSizingRun
 	/// </summary>
 	private void PropagateDiameters()
 	{
-		List<NodeCandidate> list = this.GetStartNodes();
-		StringBuilder stringBuilder = new StringBuilder();
+		List<NodeCandidate> startNodes = this.GetStartNodes();
+		StringBuilder log = new StringBuilder();
 		int pass = 1;
 		Dictionary<string, int> reportedLoops = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		List<NodeCandidate> nextNodes = new List<NodeCandidate>();
 		List<ConduitCandidate> conduits = new List<ConduitCandidate>();
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < startNodes.Count; i++)
 		{
-			list[i].UpstreamPath = list[i].NodeId;
+			startNodes[i].UpstreamPath = startNodes[i].NodeId;
 		}
-		while (list.Count != 0)
+		while (startNodes.Count != 0)
 		{
-			int stepSize = list.Count;
+			int stepSize = startNodes.Count;
 			this.formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("6793"), pass), stepSize);
 			stepSize /= 100;
 			int counter = 0;
 			conduits.Clear();
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < startNodes.Count; i++)
 			{
-				for (int j = 0; j < list[i].Node.Links.Count; j++)
+				for (int j = 0; j < startNodes[i].Node.Links.Count; j++)
 				{
-					TLink tlink = list[i].Node.Links[j];
-					bool leavesNode = AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, list[i].Node.ID);
+					TLink tlink = startNodes[i].Node.Links[j];
+					bool leavesNode = AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, startNodes[i].Node.ID);
 					if (leavesNode)
 					{
 						bool unselectedConduit = tlink.ObjType == 8 && !this.conduitModels.ContainsKey(tlink.ID);
@@ -842,9 +842,9 @@ internal class PipeSizingRun
 								{
 									candidate.CurrentDiameter = conduit.Diameter2();
 								}
-								candidate.RequiredDiameter = list[i].MaxDiameter;
-								candidate.GoverningLink = list[i].ParentLink;
-								candidate.PathNodes = list[i].UpstreamPath;
+								candidate.RequiredDiameter = startNodes[i].MaxDiameter;
+								candidate.GoverningLink = startNodes[i].ParentLink;
+								candidate.PathNodes = startNodes[i].UpstreamPath;
 								conduits.Add(candidate);
 							}
 						}
@@ -895,7 +895,7 @@ internal class PipeSizingRun
 				bool selfLoop = AppHelpers.EqualsIgnoreCaseTrimmed(conduits[k].Link.Node1, conduits[k].Link.Node2);
 				if (selfLoop)
 				{
-					stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6429"), conduits[k].Link.ID, conduits[k].Link.Node1));
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("6429"), conduits[k].Link.ID, conduits[k].Link.Node1));
 				}
 				else
 				{
@@ -903,7 +903,7 @@ internal class PipeSizingRun
 					bool nodeMissing = tnode == null;
 					if (nodeMissing)
 					{
-						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6795"), conduits[k].Link.Node2));
+						log.AppendLine(string.Format(Localizer2.GetLocalizedString("6795"), conduits[k].Link.Node2));
 					}
 					else
 					{
@@ -919,7 +919,7 @@ internal class PipeSizingRun
 							if (notReported)
 							{
 								reportedLoops.Add(loop, position);
-								stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6796"), tnode.ID, loop));
+								log.AppendLine(string.Format(Localizer2.GetLocalizedString("6796"), tnode.ID, loop));
 							}
 						}
 						else
@@ -962,10 +962,10 @@ internal class PipeSizingRun
 				}
 			}
 			this.formMain.CloseBar();
-			list = nextNodes;
+			startNodes = nextNodes;
 			pass++;
 		}
-		string messages = stringBuilder.ToString();
+		string messages = log.ToString();
 		bool hasMessages = !string.IsNullOrEmpty(messages);
 		if (hasMessages)
 		{
@@ -979,7 +979,7 @@ internal class PipeSizingRun
 	/// </summary>
 	private List<NodeCandidate> GetStartNodes()
 	{
-		List<NodeCandidate> list = new List<NodeCandidate>();
+		List<NodeCandidate> startNodes = new List<NodeCandidate>();
 		for (int i = 0; i < 37; i++)
 		{
 			bool isNodeList = this.formMain.GetProject().vmethod_23(i);
@@ -1005,13 +1005,13 @@ internal class PipeSizingRun
 						bool isStart = !hasInflowLink;
 						if (isStart)
 						{
-							list.Add(new NodeCandidate(tnode));
+							startNodes.Add(new NodeCandidate(tnode));
 						}
 					}
 				}
 			}
 		}
-		return list;
+		return startNodes;
 	}
 
 	/// <summary>
@@ -1055,20 +1055,20 @@ internal class PipeSizingRun
 					// always writes RimElev.
 					int index = node.Node().ObjType - 3;
 					TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[index]);
-					string text;
+					string fieldName;
 					bool useDepth = this.formMain.ShowNotes && index != 2;
 					if (useDepth)
 					{
-						text = "Depth";
+						fieldName = "Depth";
 					}
 					else
 					{
-						text = "RimElev";
+						fieldName = "RimElev";
 					}
 					bool cancelled = this.formMain.PromptExpressionFields(this.title, layer, new string[]
 					{
 						"InvertElev",
-						text
+						fieldName
 					}, this.formMain);
 					if (cancelled)
 					{
@@ -1082,7 +1082,7 @@ internal class PipeSizingRun
 
 	private void WriteConduits()
 	{
-		TGIS_LayerVector tgis_LayerVector = null;
+		TGIS_LayerVector layer = null;
 		List<TField> fields = null;
 		List<string> fieldNames = new List<string>();
 		for (int i = 0; i < this.ConduitShapes.Count; i++)
@@ -1091,30 +1091,30 @@ internal class PipeSizingRun
 			bool isDirty = conduit.IsDirty2();
 			if (isDirty)
 			{
-				TGIS_Shape tgis_Shape = this.formMain.FindShape(5, conduit.Name());
-				bool found = tgis_Shape != null;
+				TGIS_Shape shape = this.formMain.FindShape(5, conduit.Name());
+				bool found = shape != null;
 				if (found)
 				{
-					tgis_Shape = tgis_Shape.MakeEditable();
+					shape = shape.MakeEditable();
 					// The field list is resolved from the first written shape. All conduits are
 					// assumed to be on that layer.
 					bool firstShape = fields == null;
 					if (firstShape)
 					{
-						tgis_LayerVector = (tgis_Shape.Layer as TGIS_LayerVector);
+						layer = (shape.Layer as TGIS_LayerVector);
 						fieldNames.Add("Geom1");
 						fieldNames.Add("InOffset");
 						fieldNames.Add("OutOffset");
-						fields = LayerFieldConfig.GetFieldsByNames(tgis_Shape.Layer, fieldNames.ToArray());
+						fields = LayerFieldConfig.GetFieldsByNames(shape.Layer, fieldNames.ToArray());
 					}
-					this.formMain.SetShapeAttribute(tgis_Shape, "Geom1", conduit.Diameter2(), false, null, false);
-					this.formMain.SetShapeAttribute(tgis_Shape, "InOffset", conduit.InletOffset2(), false, null, false);
-					this.formMain.SetShapeAttribute(tgis_Shape, "OutOffset", conduit.OutletOffset2(), false, fields, false);
-					this.formMain.HydraulicPanel.method_130(tgis_Shape, false);
+					this.formMain.SetShapeAttribute(shape, "Geom1", conduit.Diameter2(), false, null, false);
+					this.formMain.SetShapeAttribute(shape, "InOffset", conduit.InletOffset2(), false, null, false);
+					this.formMain.SetShapeAttribute(shape, "OutOffset", conduit.OutletOffset2(), false, fields, false);
+					this.formMain.HydraulicPanel.method_130(shape, false);
 				}
 			}
 		}
-		this.formMain.TryAddExpressionFields(tgis_LayerVector, fieldNames);
+		this.formMain.TryAddExpressionFields(layer, fieldNames);
 	}
 
 	private void WriteNodes()
@@ -1125,12 +1125,12 @@ internal class PipeSizingRun
 			bool isDirty = node.IsDirty2();
 			if (isDirty)
 			{
-				TGIS_Shape tgis_Shape = this.formMain.gclass27_0.method_61(node.Name());
-				bool found = tgis_Shape != null;
+				TGIS_Shape shape = this.formMain.gclass27_0.method_61(node.Name());
+				bool found = shape != null;
 				if (found)
 				{
-					tgis_Shape = tgis_Shape.MakeEditable();
-					int index = this.formMain.GetLayerNameIndex(tgis_Shape.Layer.Name);
+					shape = shape.MakeEditable();
+					int index = this.formMain.GetLayerNameIndex(shape.Layer.Name);
 					double invert = node.InvertElevation2();
 					double rim;
 					bool keepRims = this.keepRimElevations;
@@ -1144,23 +1144,23 @@ internal class PipeSizingRun
 					{
 						rim = node.RimElevation2();
 					}
-					string text;
-					string obj;
+					string fieldName;
+					string value;
 					bool useDepth = this.formMain.ShowNotes && index != 2;
 					if (useDepth)
 					{
-						text = "Depth";
+						fieldName = "Depth";
 						double depth = rim - invert;
-						obj = string.Empty + Math.Round(depth, 3).ToString();
+						value = string.Empty + Math.Round(depth, 3).ToString();
 					}
 					else
 					{
-						text = "RimElev";
-						obj = string.Empty + Math.Round(rim, 3).ToString();
+						fieldName = "RimElev";
+						value = string.Empty + Math.Round(rim, 3).ToString();
 					}
-					this.formMain.SetShapeAttribute(tgis_Shape, "InvertElev", node.InvertElevation2(), false, LayerFieldConfig.GetFieldsByAttribute(tgis_Shape.Layer, "InvertElev"), false);
-					this.formMain.SetShapeAttribute(tgis_Shape, text, obj, true, LayerFieldConfig.GetFieldsByAttribute(tgis_Shape.Layer, text), false);
-					this.formMain.HydraulicPanel.method_127(tgis_Shape, false);
+					this.formMain.SetShapeAttribute(shape, "InvertElev", node.InvertElevation2(), false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "InvertElev"), false);
+					this.formMain.SetShapeAttribute(shape, fieldName, value, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, fieldName), false);
+					this.formMain.HydraulicPanel.method_127(shape, false);
 				}
 			}
 		}

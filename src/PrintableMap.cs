@@ -515,19 +515,19 @@ public class PrintableMap : TPrintObject, IMapView
     return ZoomForTextFit(bounds);
   }
 
-  private float ZoomForTextFit(RectangleF rectangleF_0)
+  private float ZoomForTextFit(RectangleF bounds)
   {
     float lesserDimension;
     float bestRelativeResolution;
 
     FormMain formMain = AppContext.MainForm;
-    if (rectangleF_0.Width > rectangleF_0.Height)
+    if (bounds.Width > bounds.Height)
     {
-      lesserDimension = rectangleF_0.Height;
+      lesserDimension = bounds.Height;
     }
     else
     {
-      lesserDimension = rectangleF_0.Width;
+      lesserDimension = bounds.Width;
     }
     if (formMain.tgis_ViewerWnd_0.Width > formMain.tgis_ViewerWnd_0.Height)
     {
@@ -561,9 +561,9 @@ public class PrintableMap : TPrintObject, IMapView
     return map;
   }
 
-  public override void RenderObject(Graphics graphics_0, DpiScale dpiScale)
+  public override void RenderObject(Graphics graphics, DpiScale dpiScale)
   {
-    base.RenderObject(graphics_0, dpiScale);
+    base.RenderObject(graphics, dpiScale);
     RectangleF bounds;
     RectangleF floatBounds = GetBoundsFor(dpiScale);
     // The cached image is drawn into whole-pixel bounds to avoid resampling seams.
@@ -571,20 +571,20 @@ public class PrintableMap : TPrintObject, IMapView
     if (FImage != null)
     {
       bounds = new RectangleF(0f, 0f, FImage.Width, FImage.Height);
-      graphics_0.DrawImage(FImage, floatBounds, bounds, GraphicsUnit.Pixel);
+      graphics.DrawImage(FImage, floatBounds, bounds, GraphicsUnit.Pixel);
     }
     floatBounds = GetDrawBounds(dpiScale);
-    DrawBorderOutline(graphics_0, floatBounds, dpiScale.DpiX());
-    DrawHighlight(graphics_0, floatBounds, dpiScale.DpiX());
+    DrawBorderOutline(graphics, floatBounds, dpiScale.DpiX());
+    DrawHighlight(graphics, floatBounds, dpiScale.DpiX());
     if (HasErrorMessage())
     {
       Font font = dpiScale.ScaleFont(Font);
-      DrawMapText(graphics_0, font, floatBounds);
+      DrawMapText(graphics, font, floatBounds);
     }
-    DrawSequenceLink(graphics_0, dpiScale);
+    DrawSequenceLink(graphics, dpiScale);
   }
 
-  private void DrawMapText(Graphics graphics_0, Font font_0, RectangleF rectangleF_0)
+  private void DrawMapText(Graphics graphics, Font font, RectangleF bounds)
   {
     if (string.IsNullOrEmpty(GetErrorMessage()))
     {
@@ -594,12 +594,12 @@ public class PrintableMap : TPrintObject, IMapView
     StringFormat format = new StringFormat(StringFormatFlags.LineLimit);
     format.Alignment = StringAlignment.Center;
     format.LineAlignment = StringAlignment.Center;
-    graphics_0.DrawString(GetErrorMessage(), font_0, brush, rectangleF_0, format);
+    graphics.DrawString(GetErrorMessage(), font, brush, bounds, format);
   }
 
-  private void DrawHighlight(Graphics graphics_0, RectangleF rectangleF_0, float float_1)
+  private void DrawHighlight(Graphics graphics, RectangleF bounds, float dpi)
   {
-    if (graphics_0 == null)
+    if (graphics == null)
     {
       return;
     }
@@ -607,17 +607,17 @@ public class PrintableMap : TPrintObject, IMapView
     {
       // The highlight is placed relative to the extent of the last render, so it follows the
       // extent actually drawn rather than the requested one.
-      RectangleF rectangleF = ConvertToRectangle(GetRenderer().GetRenderExtent(), rectangleF_0);
-      if (rectangleF.IntersectsWith(rectangleF_0))
+      RectangleF rectangleF = ConvertToRectangle(GetRenderer().GetRenderExtent(), bounds);
+      if (rectangleF.IntersectsWith(bounds))
       {
-        rectangleF.Intersect(rectangleF_0);
+        rectangleF.Intersect(bounds);
         // After intersecting, the highlight is drawn only when it lies fully inside the frame.
-        if (rectangleF.Top >= rectangleF_0.Top &&
-          rectangleF.Left >= rectangleF_0.Left &&
-          rectangleF.Right <= rectangleF_0.Right &&
-          rectangleF.Bottom <= rectangleF_0.Bottom)
+        if (rectangleF.Top >= bounds.Top &&
+          rectangleF.Left >= bounds.Left &&
+          rectangleF.Right <= bounds.Right &&
+          rectangleF.Bottom <= bounds.Bottom)
         {
-          graphics_0.SetClip(rectangleF_0);
+          graphics.SetClip(bounds);
           Pen pen = new Pen(HighlightBorder.Color);
           switch (HighlightBorder.Style)
           {
@@ -639,31 +639,31 @@ public class PrintableMap : TPrintObject, IMapView
           }
           // The border width is in twips (1440 per inch); for example 20 twips at 96 DPI gives a
           // 1.33 pixel pen.
-          pen.Width = HighlightBorder.Width / 1440f * float_1;
-          graphics_0.DrawRectangle(pen, rectangleF.X, rectangleF.Y, rectangleF.Width, rectangleF.Height);
-          graphics_0.ResetClip();
+          pen.Width = HighlightBorder.Width / 1440f * dpi;
+          graphics.DrawRectangle(pen, rectangleF.X, rectangleF.Y, rectangleF.Width, rectangleF.Height);
+          graphics.ResetClip();
         }
       }
     }
   }
 
-  private RectangleF ConvertToRectangle(TGIS_Extent tgis_Extent_0, RectangleF rectangleF_0)
+  private RectangleF ConvertToRectangle(TGIS_Extent renderExtent, RectangleF bounds)
   {
     // The highlight is converted into the coordinate system that was current when the map was last
     // drawn.
     TGIS_Extent extent = FHighlightExtent.GetExtentForCs(FCoordinateSystem);
-    float num = (float)((extent.XMax - extent.XMin) * rectangleF_0.Width / (tgis_Extent_0.XMax - tgis_Extent_0.XMin));
-    float num2 = (float)((extent.YMax - extent.YMin) * rectangleF_0.Height / (tgis_Extent_0.YMax - tgis_Extent_0.YMin));
-    float num3 = (float)(rectangleF_0.Width * (extent.XMin - tgis_Extent_0.XMin) / (tgis_Extent_0.XMax - tgis_Extent_0.XMin) + rectangleF_0.X);
+    float width = (float)((extent.XMax - extent.XMin) * bounds.Width / (renderExtent.XMax - renderExtent.XMin));
+    float height = (float)((extent.YMax - extent.YMin) * bounds.Height / (renderExtent.YMax - renderExtent.YMin));
+    float left = (float)(bounds.Width * (extent.XMin - renderExtent.XMin) / (renderExtent.XMax - renderExtent.XMin) + bounds.X);
     // Y is measured down from the top of the extent because screen Y grows downward while map Y
     // grows upward.
-    float num4 = (float)(rectangleF_0.Height * (tgis_Extent_0.YMax - extent.YMax) / (tgis_Extent_0.YMax - tgis_Extent_0.YMin) + rectangleF_0.Y);
-    return new RectangleF(num3, num4, num, num2);
+    float top = (float)(bounds.Height * (renderExtent.YMax - extent.YMax) / (renderExtent.YMax - renderExtent.YMin) + bounds.Y);
+    return new RectangleF(left, top, width, height);
   }
 
-  public override void DrawBody(Graphics graphics_0, DpiScale dpiScale)
+  public override void DrawBody(Graphics graphics, DpiScale dpiScale)
   {
-    base.DrawBody(graphics_0, dpiScale);
+    base.DrawBody(graphics, dpiScale);
     if (AppContext.MainForm == null)
     {
       return;
@@ -675,7 +675,7 @@ public class PrintableMap : TPrintObject, IMapView
       float emSize = Font.SizeInPoints / 72f;
       emSize *= dpiScale.DpiY();
       Font font2 = new Font(Font.Name, emSize, Font.Style);
-      DrawMapText(graphics_0, font2, floatBounds);
+      DrawMapText(graphics, font2, floatBounds);
     }
     else
     {
@@ -698,7 +698,7 @@ public class PrintableMap : TPrintObject, IMapView
         {
           ShapeArrowRenderer.DefaultDpi = screenDPI;
         }
-        GetRenderer().DrawMap(graphics_0, formMain.tgis_ViewerWnd_0, rect2, (int)dpiScale.DpiX());
+        GetRenderer().DrawMap(graphics, formMain.tgis_ViewerWnd_0, rect2, (int)dpiScale.DpiX());
       }
       catch (Exception exception)
       {
@@ -715,132 +715,132 @@ public class PrintableMap : TPrintObject, IMapView
       }
 
       floatBounds = GetDrawBounds(dpiScale);
-      DrawBorderOutline(graphics_0, floatBounds, dpiScale.DpiX());
-      DrawHighlight(graphics_0, floatBounds, dpiScale.DpiX());
+      DrawBorderOutline(graphics, floatBounds, dpiScale.DpiX());
+      DrawHighlight(graphics, floatBounds, dpiScale.DpiX());
     }
-    DrawSequenceLink(graphics_0, dpiScale);
+    DrawSequenceLink(graphics, dpiScale);
   }
 
-  public override void WriteXml(XmlWriter xmlWriter_0)
+  public override void WriteXml(XmlWriter writer)
   {
-    xmlWriter_0.WriteStartElement("Map");
-    base.WriteXml(xmlWriter_0);
+    writer.WriteStartElement("Map");
+    base.WriteXml(writer);
 
     // Saved Map
     if (!string.IsNullOrEmpty(SavedMap))
     {
-      xmlWriter_0.WriteStartElement(attr_savedMap);
-      xmlWriter_0.WriteString(SavedMap);
-      xmlWriter_0.WriteEndElement();
+      writer.WriteStartElement(attr_savedMap);
+      writer.WriteString(SavedMap);
+      writer.WriteEndElement();
     }
 
     // Map extent /////////////////////////////
     if (MapExtent != null)
     {
-      xmlWriter_0.WriteStartElement(attr_extent);
-      xmlWriter_0.WriteString(MapExtent.ToLineString());
-      xmlWriter_0.WriteEndElement();
+      writer.WriteStartElement(attr_extent);
+      writer.WriteString(MapExtent.ToLineString());
+      writer.WriteEndElement();
     }
 
     // Map scale text ////////////////////////////////
     if (!string.IsNullOrEmpty(MapScaleText))
     {
-      xmlWriter_0.WriteStartElement(attr_mapScale);
-      xmlWriter_0.WriteString(MapScaleText);
-      xmlWriter_0.WriteEndElement();
+      writer.WriteStartElement(attr_mapScale);
+      writer.WriteString(MapScaleText);
+      writer.WriteEndElement();
     }
 
     // Highlighted map extent /////////////////////////////
     if (FHighlightExtent != null)
     {
-      xmlWriter_0.WriteStartElement(attr_highlight);
-      xmlWriter_0.WriteString(FHighlightExtent.ToLineString());
-      xmlWriter_0.WriteEndElement();
+      writer.WriteStartElement(attr_highlight);
+      writer.WriteString(FHighlightExtent.ToLineString());
+      writer.WriteEndElement();
     }
 
     // Highlight border ///////////////////////////////
-    xmlWriter_0.WriteStartElement(attr_border);
-    xmlWriter_0.WriteString(HighlightBorder.ToPlainString());
-    xmlWriter_0.WriteEndElement();
+    writer.WriteStartElement(attr_border);
+    writer.WriteString(HighlightBorder.ToPlainString());
+    writer.WriteEndElement();
 
     // Autoscale:
-    xmlWriter_0.WriteStartElement(attr_autoScale);
-    xmlWriter_0.WriteString(AutoScale.ToString());
-    xmlWriter_0.WriteEndElement();
+    writer.WriteStartElement(attr_autoScale);
+    writer.WriteString(AutoScale.ToString());
+    writer.WriteEndElement();
 
-    xmlWriter_0.WriteEndElement();
+    writer.WriteEndElement();
   }
 
-  private bool TryExtentWithString(string string_8, out ExtentThumbnail newmapExtent)
+  private bool TryExtentWithString(string text, out ExtentThumbnail newmapExtent)
   {
-    int int0;
-    int num3;
-    string[] strArray;
+    int reservedIndex;
+    int epsg;
+    string[] parts;
     char[] separator = new char[] { ',' };
     newmapExtent = null;
     try
     {
-      TGIS_Extent tgis_Extent_ = new TGIS_Extent();
-      TGIS_CSCoordinateSystem cs_;
+      TGIS_Extent extent = new TGIS_Extent();
+      TGIS_CSCoordinateSystem coordinateSystem;
       // The expected form is name, a tab, then "XMax,XMin,YMax,YMin" and an optional EPSG code; a
       // missing name or tab gives false.
-      int num = string_8.IndexOf('\t');
-      if (num <= 0)
+      int tabIndex = text.IndexOf('\t');
+      if (tabIndex <= 0)
       {
         return false;
       }
-      string string12 = string_8.Substring(0, num).Trim();
-      string_8 = string_8.Substring(num + 1);
-      strArray = string_8.Split(separator);
-      if (strArray.Length >= 4)
+      string extentName = text.Substring(0, tabIndex).Trim();
+      text = text.Substring(tabIndex + 1);
+      parts = text.Split(separator);
+      if (parts.Length >= 4)
       {
-        tgis_Extent_.XMax = Convert.ToDouble(strArray[0]);
-        tgis_Extent_.XMin = Convert.ToDouble(strArray[1]);
-        tgis_Extent_.YMax = Convert.ToDouble(strArray[2]);
-        tgis_Extent_.YMin = Convert.ToDouble(strArray[3]);
-        if (strArray.Length > 4)
+        extent.XMax = Convert.ToDouble(parts[0]);
+        extent.XMin = Convert.ToDouble(parts[1]);
+        extent.YMax = Convert.ToDouble(parts[2]);
+        extent.YMin = Convert.ToDouble(parts[3]);
+        if (parts.Length > 4)
         {
-          num3 = AppHelpers.ToIntOrZero(strArray[4]);
+          epsg = AppHelpers.ToIntOrZero(parts[4]);
         }
         else
         {
-          num3 = 0;
+          epsg = 0;
         }
         // A stored extent that already matches these coordinates is reused instead of creating a
         // new one.
-        if (ExtentSelectorEditor.TryFindExtent(tgis_Extent_, out newmapExtent))
+        if (ExtentSelectorEditor.TryFindExtent(extent, out newmapExtent))
         {
           return true;
         }
         // The default extent with no EPSG code takes the viewer's current extent and, when the
         // helper accepts the system, its EPSG code.
-        if (string12 == ExtentManager.DefaultExtentName() && num3 == 0)
+        if (extentName == ExtentManager.DefaultExtentName() && epsg == 0)
         {
-          tgis_Extent_ = AppContext.MainForm.tgis_ViewerWnd_0.VisibleExtent;
-          cs_ = AppContext.MainForm.tgis_ViewerWnd_0.CS;
-          if (cs_ != null && CoordinateHelper.IsProjectedOrGeographic(cs_))
+          extent = AppContext.MainForm.tgis_ViewerWnd_0.VisibleExtent;
+          coordinateSystem = AppContext.MainForm.tgis_ViewerWnd_0.CS;
+          if (coordinateSystem != null && CoordinateHelper.IsProjectedOrGeographic(coordinateSystem))
           {
-            num3 = cs_.EPSG;
+            epsg = coordinateSystem.EPSG;
           }
         }
-        ExtentThumbnailCache f = new ExtentThumbnailCache();
-        newmapExtent = new ExtentThumbnail(tgis_Extent_, num3, f);
-        newmapExtent.ThumbName = string12;
-        int0 = 0;
-        while (int0 < ExtentManager.ReservedNames().Length)
+        ExtentThumbnailCache thumbnailCache = new ExtentThumbnailCache();
+        newmapExtent = new ExtentThumbnail(extent, epsg, thumbnailCache);
+        newmapExtent.ThumbName = extentName;
+        reservedIndex = 0;
+        while (reservedIndex < ExtentManager.ReservedNames().Length)
         {
-          if (AppHelpers.EqualsIgnoreCaseTrimmed(string12, ExtentManager.ReservedNames()[int0]))
+          if (AppHelpers.EqualsIgnoreCaseTrimmed(extentName, ExtentManager.ReservedNames()[reservedIndex]))
           {
             break;
           }
-          int0++;
+          reservedIndex++;
         }
         // Only names that are not reserved are added to the persisted thumbnail cache.
-        if (int0 >= ExtentManager.ReservedNames().Length)
+        if (reservedIndex >= ExtentManager.ReservedNames().Length)
         {
-          f.Load();
-          f.AddThumbnail(newmapExtent);
-          f.Save();
+          thumbnailCache.Load();
+          thumbnailCache.AddThumbnail(newmapExtent);
+          thumbnailCache.Save();
         }
         return true;
       }
@@ -857,13 +857,13 @@ public class PrintableMap : TPrintObject, IMapView
   /// Method that reads map settings from the template XML file.
   /// </summary>
   /// <param name="xmlReaderParam">Xml reader with the map specification.</param>
-  /// <param name="stringBuilder_0">Collects the errors found while reading.</param>
-  public override void ReadXml(XmlReader xmlReaderParam, StringBuilder stringBuilder_0)
+  /// <param name="errors">Collects the errors found while reading.</param>
+  public override void ReadXml(XmlReader xmlReaderParam, StringBuilder errors)
   {
     if (xmlReaderParam.NodeType == XmlNodeType.Element && xmlReaderParam.Name == "Map")
     {
       xmlReaderParam.Read();
-      base.ReadXml(xmlReaderParam, stringBuilder_0);
+      base.ReadXml(xmlReaderParam, errors);
       // The loop runs while the reader is on an element; each case must consume its element, or
       // the same element would be read forever.
       while (xmlReaderParam.NodeType == XmlNodeType.Element)
@@ -913,13 +913,13 @@ public class PrintableMap : TPrintObject, IMapView
               }
               catch
               {
-                stringBuilder_0.AppendFormat(err_badValue, "Map", Name, value, attr_autoScale);
+                errors.AppendFormat(err_badValue, "Map", Name, value, attr_autoScale);
               }
               break;
             }
           default:
             {
-              stringBuilder_0.AppendFormat(err_badAttr, "Map", Name, xmlReaderParam.Name);
+              errors.AppendFormat(err_badAttr, "Map", Name, xmlReaderParam.Name);
               // Unknown elements are logged and their content skipped so reading can go on.
               xmlReaderParam.ReadElementContentAsString();
               break;

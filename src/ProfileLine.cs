@@ -95,7 +95,7 @@ internal class ProfileLine : ArcPointSnapper
 			formMain.tgis_ViewerWnd_0.Lock();
 			formMain.tgis_ViewerWnd_0.CS = demLayer.CS;
 			isReprojected = true;
-			method_2(method_0());
+			SetArc(GetArc());
 		}
 	}
 
@@ -111,7 +111,7 @@ internal class ProfileLine : ArcPointSnapper
 		try
 		{
 			ReprojectViewer();
-			List<TGIS_Point> points = method_5(sampleSpacing, false);
+			List<TGIS_Point> points = CollectSpacedPoints(sampleSpacing, false);
 			elevations = new List<double>();
 			ElevationSampler sampler = new ElevationSampler(demLayer);
 			sampler.GetElevations(points, elevations, GetInterpolate());
@@ -132,7 +132,7 @@ internal class ProfileLine : ArcPointSnapper
 
 	internal void Refresh()
 	{
-		List<TGIS_Point> points = method_5(sampleSpacing, false);
+		List<TGIS_Point> points = CollectSpacedPoints(sampleSpacing, false);
 		ComputeDistances(sampleSpacing, points);
 	}
 
@@ -157,10 +157,10 @@ internal class ProfileLine : ArcPointSnapper
 		{
 			return;
 		}
-		if (double_0 != null && double_0.Length != 0)
+		if (vertexDistances != null && vertexDistances.Length != 0)
 		{
-			last = double_0.Length - 1;
-			distance = double_0[last];
+			last = vertexDistances.Length - 1;
+			distance = vertexDistances[last];
 		}
 		else
 		{
@@ -183,15 +183,15 @@ internal class ProfileLine : ArcPointSnapper
 			return;
 		}
 		interpolatedElevations.Add(elevations[0]);
-		for (int i = 1; i < list_0.Count - 1; i++)
+		for (int i = 1; i < vertices.Count - 1; i++)
 		{
 			for (int j = 1; j < distances.Count; j++)
 			{
 				// A vertex lying exactly on a sample distance matches two brackets, so it can add
 				// more than one value; AnnotateGraph skips drawing when the counts disagree.
-				if (distances[j - 1] <= double_0[i] && double_0[i] <= distances[j])
+				if (distances[j - 1] <= vertexDistances[i] && vertexDistances[i] <= distances[j])
 				{
-					double item = elevations[j - 1] + (elevations[j] - elevations[j - 1]) * (double_0[i] - distances[j - 1]) / (distances[j] - distances[j - 1]);
+					double item = elevations[j - 1] + (elevations[j] - elevations[j - 1]) * (vertexDistances[i] - distances[j - 1]) / (distances[j] - distances[j - 1]);
 					interpolatedElevations.Add(item);
 				}
 			}
@@ -208,14 +208,14 @@ internal class ProfileLine : ArcPointSnapper
 	{
 		int selectedIndex = GetEditedPointIndex();
 		// Annotations require exactly one elevation per vertex; otherwise nothing is drawn.
-		if (double_0 == null || interpolatedElevations == null || double_0.Length != interpolatedElevations.Count)
+		if (vertexDistances == null || interpolatedElevations == null || vertexDistances.Length != interpolatedElevations.Count)
 		{
 			return;
 		}
-		for (int i = 0; i < double_0.Length; i++)
+		for (int i = 0; i < vertexDistances.Length; i++)
 		{
 			graph.PeAnnotation.Graph.Axis[annotationIndex] = 0;
-			graph.PeAnnotation.Graph.X[annotationIndex] = double_0[i];
+			graph.PeAnnotation.Graph.X[annotationIndex] = vertexDistances[i];
 			graph.PeAnnotation.Graph.Y[annotationIndex] = interpolatedElevations[i];
 			graph.PeAnnotation.Graph.Type[annotationIndex] = 6;
 			if (i == selectedIndex)

@@ -29,16 +29,16 @@ public class ProjectInputReader : InpReaderBase
 
     public ProjectInputReader(FormMain mainForm) : base(mainForm)
     {
-        this.string_11 = AppConstants.SectionHeaders;
-        this.tbaseProject_0 = (this.project = new TProject());
+        this.sectionHeaders = AppConstants.SectionHeaders;
+        this.inputProject = (this.project = new TProject());
     }
 
     internal void SetSwmmVersion(SwmmVersions.SwmmVersion version)
     {
-        double num = SwmmVersions.smethod_4(version);
+        double versionNumber = SwmmVersions.smethod_4(version);
         // Versions above 51012 use the newer field layout; this decides where the storage value
         // after the shape data goes.
-        this.newerFormat = (num > 51012.0);
+        this.newerFormat = (versionNumber > 51012.0);
         TProject tproject = this.project;
         if (tproject != null)
         {
@@ -77,7 +77,7 @@ public class ProjectInputReader : InpReaderBase
             }
         }
         this.Project().FilePath = fileName;
-        this.method_1(Path.GetDirectoryName(fileName));
+        this.SetFolder(Path.GetDirectoryName(fileName));
         return this.LoadSnippet(text.ToString(), header);
     }
 
@@ -90,9 +90,9 @@ public class ProjectInputReader : InpReaderBase
     public static string ReadTitleLines(string fileName, int maxLines)
     {
         FileStream fileStream = null;
-        StreamReader streamReader = null;
-        List<string> list = new List<string>();
-        bool flag = false;
+        StreamReader reader = null;
+        List<string> titleLines = new List<string>();
+        bool inTitle = false;
         string result = string.Empty;
         try
         {
@@ -100,21 +100,21 @@ public class ProjectInputReader : InpReaderBase
             if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
             {
                 fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                streamReader = AppHelpers.CreateStreamReader(fileStream);
-                while (!streamReader.EndOfStream)
+                reader = AppHelpers.CreateStreamReader(fileStream);
+                while (!reader.EndOfStream)
                 {
-                    string text = streamReader.ReadLine();
-                    if (text != null && (text = text.Trim()) != null)
+                    string line = reader.ReadLine();
+                    if (line != null && (line = line.Trim()) != null)
                     {
-                        if (!flag)
+                        if (!inTitle)
                         {
-                            if (text.StartsWith("[TITLE]", StringComparison.InvariantCultureIgnoreCase))
+                            if (line.StartsWith("[TITLE]", StringComparison.InvariantCultureIgnoreCase))
                             {
-                                flag = true;
+                                inTitle = true;
                                 continue;
                             }
                             // Reaching OPTIONS before TITLE means there is no title section.
-                            if (text.StartsWith("[OPTIONS]", StringComparison.InvariantCultureIgnoreCase))
+                            if (line.StartsWith("[OPTIONS]", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 break;
                             }
@@ -122,20 +122,20 @@ public class ProjectInputReader : InpReaderBase
                         }
                         else
                         {
-                            if (text.StartsWith("["))
+                            if (line.StartsWith("["))
                             {
                                 break;
                             }
                             // The editor's own header comment is not part of the title.
-                            if (!(text == ";;Project Title/Notes"))
+                            if (!(line == ";;Project Title/Notes"))
                             {
-                                list.Add(text);
+                                titleLines.Add(line);
                             }
                         }
                     }
                 }
-                string text2 = "";
-                for (int i = 0; i < list.Count; i++)
+                string title = "";
+                for (int i = 0; i < titleLines.Count; i++)
                 {
                     // At most maxLines lines are joined with CRLF; maxLines 2 on a four-line title
                     // keeps the first two.
@@ -145,14 +145,14 @@ public class ProjectInputReader : InpReaderBase
                     }
                     if (i == 0)
                     {
-                        text2 = list[i];
+                        title = titleLines[i];
                     }
                     else
                     {
-                        text2 = text2 + "\r\n" + list[i];
+                        title = title + "\r\n" + titleLines[i];
                     }
                 }
-                result = text2;
+                result = title;
             }
             else
             {
@@ -167,9 +167,9 @@ public class ProjectInputReader : InpReaderBase
         }
         finally
         {
-            if (streamReader != null)
+            if (reader != null)
             {
-                streamReader.Close();
+                reader.Close();
             }
             if (fileStream != null)
             {
@@ -194,76 +194,76 @@ public class ProjectInputReader : InpReaderBase
         if (sourceIndex == 0)
         {
             raingage.Data[8] = TRaingage.RaingageDataSource[0];
-            if (this.int_25 > 2)
+            if (this.lineFieldCount > 2)
             {
-                raingage.Data[10] = this.list_1[2];
+                raingage.Data[10] = this.lineFields[2];
             }
-            if (this.int_25 > 3)
+            if (this.lineFieldCount > 3)
             {
-                raingage.Data[5] = this.list_1[3];
+                raingage.Data[5] = this.lineFields[3];
             }
-            if (this.int_25 > 4)
+            if (this.lineFieldCount > 4)
             {
-                raingage.Data[6] = this.list_1[4];
+                raingage.Data[6] = this.lineFields[4];
                 return;
             }
         }
         else if (sourceIndex == 1)
         {
             raingage.Data[8] = TRaingage.RaingageDataSource[1];
-            if (this.int_25 > 2)
+            if (this.lineFieldCount > 2)
             {
-                raingage.Data[12] = this.list_1[2];
+                raingage.Data[12] = this.lineFields[2];
             }
-            if (this.int_25 > 3)
+            if (this.lineFieldCount > 3)
             {
-                raingage.Data[13] = this.list_1[3];
+                raingage.Data[13] = this.lineFields[3];
             }
         }
     }
 
     private void ApplyLegacyRaingage(TRaingage raingage)
     {
-        if (this.int_25 > 1)
+        if (this.lineFieldCount > 1)
         {
-            raingage.Data[5] = this.list_1[1];
+            raingage.Data[5] = this.lineFields[1];
         }
-        if (this.int_25 > 2)
+        if (this.lineFieldCount > 2)
         {
-            raingage.Data[6] = this.list_1[2];
+            raingage.Data[6] = this.lineFields[2];
         }
-        if (this.int_25 > 3)
+        if (this.lineFieldCount > 3)
         {
-            raingage.Data[7] = this.list_1[3];
+            raingage.Data[7] = this.lineFields[3];
         }
-        if (this.int_25 > 4)
+        if (this.lineFieldCount > 4)
         {
-            int num = AppHelpers.FindPrefixIndex(this.list_1[4], TRaingage.RaingageDataSource, 4);
-            if (num == 0)
+            int sourceIndex = AppHelpers.FindPrefixIndex(this.lineFields[4], TRaingage.RaingageDataSource, 4);
+            if (sourceIndex == 0)
             {
                 raingage.Data[8] = TRaingage.RaingageDataSource[0];
-                if (this.int_25 > 5)
+                if (this.lineFieldCount > 5)
                 {
-                    raingage.Data[10] = this.list_1[5];
+                    raingage.Data[10] = this.lineFields[5];
                     return;
                 }
             }
-            else if (num == 1)
+            else if (sourceIndex == 1)
             {
                 raingage.Data[8] = TRaingage.RaingageDataSource[1];
-                if (this.int_25 > 5)
+                if (this.lineFieldCount > 5)
                 {
-                    string fileName = this.list_1[5];
+                    string fileName = this.lineFields[5];
                     this.MakePathAbsolute(ref fileName);
                     raingage.Data[12] = fileName;
                 }
-                if (this.int_25 > 6)
+                if (this.lineFieldCount > 6)
                 {
-                    raingage.Data[13] = this.list_1[6];
+                    raingage.Data[13] = this.lineFields[6];
                 }
-                if (this.int_25 > 7)
+                if (this.lineFieldCount > 7)
                 {
-                    raingage.Data[14] = this.list_1[7];
+                    raingage.Data[14] = this.lineFields[7];
                 }
             }
         }
@@ -271,22 +271,22 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseRaingage()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TRaingage traingage = new TRaingage();
         // Defaults are copied first, so fields missing from the line keep their default values.
         AppHelpers.CopyStringArray(this.Project().DefProp[2].Data, traingage.Data);
         traingage.X = 0.0;
         traingage.Y = 0.0;
-        traingage.Data[3] = this.string_6;
-        traingage.ID = text;
+        traingage.Data[3] = this.lineComment;
+        traingage.ID = id;
         // Duplicate gage IDs are reported and the first gage is kept.
-        if (this.Project().Lists[2].ContainsKey(text))
+        if (this.Project().Lists[2].ContainsKey(id))
         {
-            return this.method_4(13, text);
+            return this.AddError(13, id);
         }
         try
         {
@@ -294,14 +294,14 @@ public class ProjectInputReader : InpReaderBase
         }
         catch
         {
-            this.method_4(13, text);
+            this.AddError(13, id);
         }
         // A source keyword in the second field selects the current layout. Otherwise the older
         // layout is assumed, with the source keyword in the fifth field.
-        int num = AppHelpers.FindPrefixIndex(this.list_1[1], TRaingage.RaingageDataSource, 4);
-        if (num >= 0)
+        int sourceIndex = AppHelpers.FindPrefixIndex(this.lineFields[1], TRaingage.RaingageDataSource, 4);
+        if (sourceIndex >= 0)
         {
-            this.ApplyRaingageSource(num, traingage);
+            this.ApplyRaingageSource(sourceIndex, traingage);
         }
         else
         {
@@ -313,9 +313,9 @@ public class ProjectInputReader : InpReaderBase
     private int FillHydrographParams(int month, THydrograph hydrograph)
     {
         int result = 0;
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            result = this.method_4(1, "");
+            result = this.AddError(1, "");
         }
         else
         {
@@ -327,7 +327,7 @@ public class ProjectInputReader : InpReaderBase
                     // Nine values starting at field 2 fill the month's parameters three at a time:
                     // fields 2–4 go to j = 0..2 with i = 0, fields 5–7 with i = 1, and fields 8–10
                     // with i = 2.
-                    hydrograph.Params[month, j, i] = this.list_1[num];
+                    hydrograph.Params[month, j, i] = this.lineFields[num];
                     num++;
                 }
             }
@@ -336,9 +336,9 @@ public class ProjectInputReader : InpReaderBase
             for (int k = 0; k < 3; k++)
             {
                 hydrograph.InitAbs[month, k, 0] = "";
-                if (this.int_25 > num)
+                if (this.lineFieldCount > num)
                 {
-                    hydrograph.InitAbs[month, k, 0] = this.list_1[num];
+                    hydrograph.InitAbs[month, k, 0] = this.lineFields[num];
                 }
                 num++;
                 for (int i = 1; i < 3; i++)
@@ -353,54 +353,54 @@ public class ProjectInputReader : InpReaderBase
     private int ParseHydrograph()
     {
         int result = 0;
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            result = this.method_4(1, "");
+            result = this.AddError(1, "");
         }
         else
         {
-            string text = this.list_1[0];
+            string id = this.lineFields[0];
 
-            if (this.Project().Lists[25].TryGetValue(text, out var hydrobj))
+            if (this.Project().Lists[25].TryGetValue(id, out var hydrobj))
                 _ = (THydrograph)hydrobj;
             if (hydrobj == null)
             {
                 hydrobj = new THydrograph
                 {
-                    ID = text
+                    ID = id
                 };
                 try
                 {
-                    this.Project().Lists[25].Add(text, hydrobj);
+                    this.Project().Lists[25].Add(id, hydrobj);
                 }
                 catch
                 {
-                    this.method_4(13, text);
+                    this.AddError(13, id);
                 }
-                this.string_7 = text;
+                this.lastCurveId = id;
             }
             THydrograph thydrograph = (THydrograph)hydrobj;
 
             // A two-field line names only the gage for the hydrograph.
-            if (this.int_25 == 2)
+            if (this.lineFieldCount == 2)
             {
-                thydrograph.Raingage = this.list_1[1];
+                thydrograph.Raingage = this.lineFields[1];
             }
-            else if (this.int_25 < 6)
+            else if (this.lineFieldCount < 6)
             {
-                result = this.method_4(1, "");
+                result = this.AddError(1, "");
             }
             else
             {
-                int num = AppHelpers.FindPrefixIndex(this.list_1[1], FieldCatalog.string_90, 3);
+                int num = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_90, 3);
                 if (num < 0)
                 {
-                    return this.method_4(2, this.list_1[1]);
+                    return this.AddError(2, this.lineFields[1]);
                 }
-                int num2 = AppHelpers.FindPrefixIndex(this.list_1[2], FieldCatalog.string_28, 3);
+                int responseIndex = AppHelpers.FindPrefixIndex(this.lineFields[2], FieldCatalog.string_28, 3);
                 // Without a recognized response keyword, the line is read as holding all three
                 // responses for the month.
-                if (num2 < 0)
+                if (responseIndex < 0)
                 {
                     result = this.FillHydrographParams(num, thydrograph);
                 }
@@ -410,15 +410,15 @@ public class ProjectInputReader : InpReaderBase
                     // initial-abstraction values are stored for that response only.
                     for (int i = 3; i < 6; i++)
                     {
-                        thydrograph.Params[num, i - 3, num2] = this.list_1[i];
+                        thydrograph.Params[num, i - 3, responseIndex] = this.lineFields[i];
                     }
                     for (int j = 6; j < 9; j++)
                     {
-                        if (j >= this.int_25)
+                        if (j >= this.lineFieldCount)
                         {
                             break;
                         }
-                        thydrograph.InitAbs[num, j - 6, num2] = this.list_1[j];
+                        thydrograph.InitAbs[num, j - 6, responseIndex] = this.lineFields[j];
                     }
                 }
             }
@@ -428,241 +428,241 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseTemperature()
     {
-        int num = 0;
-        if (this.int_25 < 2)
+        int errorCode = 0;
+        if (this.lineFieldCount < 2)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            int num2 = AppHelpers.FindPrefixIndex(this.list_1[0], FieldCatalog.string_70, 10);
-            if (num2 < 0)
+            int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[0], FieldCatalog.string_70, 10);
+            if (keywordIndex < 0)
             {
-                num = this.method_4(2, this.list_1[0]);
+                errorCode = this.AddError(2, this.lineFields[0]);
             }
             else
             {
-                switch (num2)
+                switch (keywordIndex)
                 {
                     case 0:
                         this.Project().Climatology.TempDataSource = 1;
-                        this.Project().Climatology.TempTseries = this.list_1[1];
+                        this.Project().Climatology.TempTseries = this.lineFields[1];
                         break;
                     case 1:
                         {
                             this.Project().Climatology.TempDataSource = 2;
-                            string fileName = this.list_1[1];
+                            string fileName = this.lineFields[1];
                             this.MakePathAbsolute(ref fileName);
                             this.Project().Climatology.TempFile = fileName;
-                            if (this.int_25 >= 3)
+                            if (this.lineFieldCount >= 3)
                             {
-                                this.Project().Climatology.TempStartDate = this.list_1[2];
+                                this.Project().Climatology.TempStartDate = this.lineFields[2];
                             }
-                            if (this.int_25 >= 4)
+                            if (this.lineFieldCount >= 4)
                             {
-                                this.Project().Climatology.TempUnitsType = AppHelpers.FindPrefixIndex(this.list_1[3], FieldCatalog.string_71, 3);
+                                this.Project().Climatology.TempUnitsType = AppHelpers.FindPrefixIndex(this.lineFields[3], FieldCatalog.string_71, 3);
                                 break;
                             }
                             break;
                         }
                     case 2:
                         {
-                            bool flag = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "MONTHLY");
-                            if (flag)
+                            bool isMonthly = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "MONTHLY");
+                            if (isMonthly)
                             {
-                                if (this.int_25 < 14)
+                                if (this.lineFieldCount < 14)
                                 {
-                                    num = this.method_4(1, "");
+                                    errorCode = this.AddError(1, "");
                                     break;
                                 }
                                 this.Project().Climatology.WindType = 1;
-                                for (int i = 2; i < this.list_1.Count; i++)
+                                for (int i = 2; i < this.lineFields.Count; i++)
                                 {
-                                    this.Project().Climatology.WindSpeed[i - 2] = this.list_1[i];
+                                    this.Project().Climatology.WindSpeed[i - 2] = this.lineFields[i];
                                 }
                                 break;
                             }
                             else
                             {
-                                bool flag2 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "FILE");
-                                if (flag2)
+                                bool isFile = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "FILE");
+                                if (isFile)
                                 {
                                     this.Project().Climatology.WindType = 0;
                                     break;
                                 }
-                                num = this.method_4(2, this.list_1[1]);
+                                errorCode = this.AddError(2, this.lineFields[1]);
                                 break;
                             }
                         }
                     case 3:
-                        if (this.int_25 < 7)
+                        if (this.lineFieldCount < 7)
                         {
-                            num = this.method_4(1, "");
+                            errorCode = this.AddError(1, "");
                             break;
                         }
-                        for (int i = 1; i < this.list_1.Count; i++)
+                        for (int i = 1; i < this.lineFields.Count; i++)
                         {
-                            this.Project().Climatology.SnowMelt[i - 1] = this.list_1[i];
+                            this.Project().Climatology.SnowMelt[i - 1] = this.lineFields[i];
                         }
                         break;
                     case 4:
-                        if (this.int_25 < 12)
+                        if (this.lineFieldCount < 12)
                         {
-                            num = this.method_4(1, "");
+                            errorCode = this.AddError(1, "");
                             break;
                         }
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "IMPERVIOUS"))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "IMPERVIOUS"))
                         {
-                            for (int i = 2; i < this.list_1.Count; i++)
+                            for (int i = 2; i < this.lineFields.Count; i++)
                             {
-                                this.Project().Climatology.ADCurve[0, i - 2] = this.list_1[i];
+                                this.Project().Climatology.ADCurve[0, i - 2] = this.lineFields[i];
                             }
                             break;
                         }
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "PERVIOUS"))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "PERVIOUS"))
                         {
-                            for (int i = 2; i < this.list_1.Count; i++)
+                            for (int i = 2; i < this.lineFields.Count; i++)
                             {
-                                this.Project().Climatology.ADCurve[1, i - 2] = this.list_1[i];
+                                this.Project().Climatology.ADCurve[1, i - 2] = this.lineFields[i];
                             }
                             break;
                         }
-                        num = this.method_4(2, this.list_1[1]);
+                        errorCode = this.AddError(2, this.lineFields[1]);
                         break;
                 }
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseEvaporation()
     {
-        int num = 0;
-        int num2 = AppHelpers.FindPrefixIndex(this.list_1[0], FieldCatalog.string_72, 4);
-        if (num2 < 0)
+        int errorCode = 0;
+        int evapType = AppHelpers.FindPrefixIndex(this.lineFields[0], FieldCatalog.string_72, 4);
+        if (evapType < 0)
         {
-            num = this.method_4(2, this.list_1[0]);
+            errorCode = this.AddError(2, this.lineFields[0]);
         }
-        else if (num2 != 5 && this.int_25 < 2)
+        else if (evapType != 5 && this.lineFieldCount < 2)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            switch (num2)
+            switch (evapType)
             {
                 case 0:
                     {
-                        this.Project().Climatology.EvapType = num2;
+                        this.Project().Climatology.EvapType = evapType;
                         for (int i = 0; i < this.Project().Climatology.EvapData.Length; i++)
                         {
-                            this.Project().Climatology.EvapData[i] = this.list_1[1];
+                            this.Project().Climatology.EvapData[i] = this.lineFields[1];
                         }
                         break;
                     }
                 case 1:
-                    this.Project().Climatology.EvapType = num2;
-                    this.Project().Climatology.EvapTseries = this.list_1[1];
+                    this.Project().Climatology.EvapType = evapType;
+                    this.Project().Climatology.EvapTseries = this.lineFields[1];
                     break;
                 case 2:
                     {
-                        this.Project().Climatology.EvapType = num2;
-                        for (int i = 1; i < this.list_1.Count; i++)
+                        this.Project().Climatology.EvapType = evapType;
+                        for (int i = 1; i < this.lineFields.Count; i++)
                         {
-                            if (i >= this.int_25)
+                            if (i >= this.lineFieldCount)
                             {
                                 break;
                             }
-                            this.Project().Climatology.PanData[i - 1] = this.list_1[i];
+                            this.Project().Climatology.PanData[i - 1] = this.lineFields[i];
                         }
                         break;
                     }
                 case 3:
                     {
-                        this.Project().Climatology.EvapType = num2;
-                        for (int i = 1; i < this.list_1.Count; i++)
+                        this.Project().Climatology.EvapType = evapType;
+                        for (int i = 1; i < this.lineFields.Count; i++)
                         {
-                            if (i >= this.int_25)
+                            if (i >= this.lineFieldCount)
                             {
                                 break;
                             }
-                            this.Project().Climatology.EvapData[i - 1] = this.list_1[i];
+                            this.Project().Climatology.EvapData[i - 1] = this.lineFields[i];
                         }
                         break;
                     }
                 case 4:
-                    this.Project().Climatology.RecoveryPat = this.list_1[1];
+                    this.Project().Climatology.RecoveryPat = this.lineFields[1];
                     break;
                 case 5:
-                    this.Project().Climatology.EvapType = num2;
+                    this.Project().Climatology.EvapType = evapType;
                     break;
                 case 6:
                     {
-                        bool flag = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "NO");
-                        if (flag)
+                        bool isNo = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "NO");
+                        if (isNo)
                         {
                             this.Project().Climatology.EvapDryOnly = false;
                         }
                         else
                         {
-                            bool flag2 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "YES");
-                            if (flag2)
+                            bool isYes = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "YES");
+                            if (isYes)
                             {
                                 this.Project().Climatology.EvapDryOnly = true;
                             }
                             else
                             {
-                                num = this.method_4(2, this.list_1[0]);
+                                errorCode = this.AddError(2, this.lineFields[0]);
                             }
                         }
                         break;
                     }
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseSubcatchment()
     {
-        if (this.int_25 < 8)
+        if (this.lineFieldCount < 8)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TSubcatch tsubcatch = new TSubcatch(this.Project())
         {
-            ID = text
+            ID = id
         };
         try
         {
             // The subcatchment is indexed here first so later sections can find it by name, even
             // when the project list rejects it as a duplicate.
-            this.subcatchments.Add(text, tsubcatch);
+            this.subcatchments.Add(id, tsubcatch);
         }
         catch
         {
         }
         tsubcatch.X = 0.0;
         tsubcatch.Y = 0.0;
-        tsubcatch.Data[5] = this.list_1[1];
-        tsubcatch.Data[6] = this.list_1[2];
-        tsubcatch.Data[7] = this.list_1[3];
-        tsubcatch.Data[10] = this.list_1[4];
-        tsubcatch.Data[8] = this.list_1[5];
-        tsubcatch.Data[9] = this.list_1[6];
-        tsubcatch.Data[18] = this.list_1[7];
-        if (this.int_25 >= 9)
+        tsubcatch.Data[5] = this.lineFields[1];
+        tsubcatch.Data[6] = this.lineFields[2];
+        tsubcatch.Data[7] = this.lineFields[3];
+        tsubcatch.Data[10] = this.lineFields[4];
+        tsubcatch.Data[8] = this.lineFields[5];
+        tsubcatch.Data[9] = this.lineFields[6];
+        tsubcatch.Data[18] = this.lineFields[7];
+        if (this.lineFieldCount >= 9)
         {
-            tsubcatch.Data[22] = this.list_1[8];
+            tsubcatch.Data[22] = this.lineFields[8];
         }
-        tsubcatch.Data[3] = this.string_6;
+        tsubcatch.Data[3] = this.lineComment;
         try
         {
-            this.Project().Lists[3].Add(text, tsubcatch);
+            this.Project().Lists[3].Add(id, tsubcatch);
         }
         catch
         {
-            int result = this.method_4(13, text);
+            int result = this.AddError(13, id);
             return result;
         }
         return 0;
@@ -670,43 +670,43 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseSubarea()
     {
-        if (this.int_25 < 7)
+        if (this.lineFieldCount < 7)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
-        this.subcatchments.TryGetValue(text, out var subcatch);
+        string id = this.lineFields[0];
+        this.subcatchments.TryGetValue(id, out var subcatch);
         if (subcatch == null)
         {
-            return this.method_4(3, text);
+            return this.AddError(3, id);
         }
-        subcatch.Data[11] = this.list_1[1];
-        subcatch.Data[12] = this.list_1[2];
-        subcatch.Data[13] = this.list_1[3];
-        subcatch.Data[14] = this.list_1[4];
-        subcatch.Data[15] = this.list_1[5];
-        subcatch.Data[16] = this.list_1[6];
-        if (this.int_25 >= 8)
+        subcatch.Data[11] = this.lineFields[1];
+        subcatch.Data[12] = this.lineFields[2];
+        subcatch.Data[13] = this.lineFields[3];
+        subcatch.Data[14] = this.lineFields[4];
+        subcatch.Data[15] = this.lineFields[5];
+        subcatch.Data[16] = this.lineFields[6];
+        if (this.lineFieldCount >= 8)
         {
-            subcatch.Data[17] = this.list_1[7];
+            subcatch.Data[17] = this.lineFields[7];
         }
         return 0;
     }
 
     private int ParseInfiltration()
     {
-        this.subcatchments.TryGetValue(this.list_1[0], out var subcatch);
+        this.subcatchments.TryGetValue(this.lineFields[0], out var subcatch);
         if (subcatch == null)
         {
-            return this.method_4(3, this.list_1[0]);
+            return this.AddError(3, this.lineFields[0]);
         }
         // The last field is tried as the model keyword; if it does not match, the project's
         // default infiltration model is used.
-        int num = this.int_25 - 1;
-        int num2 = AppHelpers.FindPrefixIndex(this.list_1[num], FieldCatalog.string_68, 10);
-        if (num2 >= 0)
+        int lastField = this.lineFieldCount - 1;
+        int modelIndex = AppHelpers.FindPrefixIndex(this.lineFields[lastField], FieldCatalog.string_68, 10);
+        if (modelIndex >= 0)
         {
-            subcatch.InfilModel = FieldCatalog.string_68[num2];
+            subcatch.InfilModel = FieldCatalog.string_68[modelIndex];
         }
         else
         {
@@ -715,92 +715,92 @@ public class ProjectInputReader : InpReaderBase
         int[] array = subcatch.GetInfilParams(this.Project());
         for (int i = 0; i < array.Length; i++)
         {
-            if (i + 1 >= this.list_1.Count)
+            if (i + 1 >= this.lineFields.Count)
             {
                 break;
             }
             // Values fill the model's parameter slots in order until the fields run out.
-            subcatch.InfilData[array[i]] = this.list_1[i + 1];
+            subcatch.InfilData[array[i]] = this.lineFields[i + 1];
         }
         return 0;
     }
 
     private int ParseAquifer()
     {
-        if (this.int_25 < 13)
+        if (this.lineFieldCount < 13)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TAquifer taquifer = new TAquifer
         {
-            ID = text
+            ID = id
         };
-        if (this.Project().Lists[28].ContainsKey(text))
+        if (this.Project().Lists[28].ContainsKey(id))
         {
-            return this.method_4(13, text);
+            return this.AddError(13, id);
         }
         try
         {
-            this.Project().Lists[28].Add(text, taquifer);
+            this.Project().Lists[28].Add(id, taquifer);
         }
         catch
         {
-            int result = this.method_4(13, text);
+            int result = this.AddError(13, id);
             return result;
         }
         // At most 14 fields, the ID included, are copied, and never more than Data holds.
         for (int i = 0; i < 14; i++)
         {
-            if (i >= this.list_1.Count || i >= taquifer.Data.Length)
+            if (i >= this.lineFields.Count || i >= taquifer.Data.Length)
             {
                 break;
             }
-            taquifer.Data[i] = this.list_1[i];
+            taquifer.Data[i] = this.lineFields[i];
         }
         return 0;
     }
 
     private int ParseGroundwater()
     {
-        this.subcatchments.TryGetValue(this.list_1[0], out var subcatch);
+        this.subcatchments.TryGetValue(this.lineFields[0], out var subcatch);
         if (subcatch == null)
         {
-            return this.method_4(3, this.list_1[0]);
+            return this.AddError(3, this.lineFields[0]);
         }
-        if (this.int_25 < 10)
+        if (this.lineFieldCount < 10)
         {
-            return this.method_4(1, string.Empty);
+            return this.AddError(1, string.Empty);
         }
         subcatch.HasGroundWater = true;
         // All fields after the ID are copied, so a long line can write past GWData's length.
-        for (int i = 1; i < this.int_25; i++)
+        for (int i = 1; i < this.lineFieldCount; i++)
         {
-            subcatch.GWData[i - 1] = this.list_1[i];
+            subcatch.GWData[i - 1] = this.lineFields[i];
         }
         return 0;
     }
 
     private int ParseGroundwaterFlow(string line)
     {
-        this.subcatchments.TryGetValue(this.list_1[0], out var subcatch);
+        this.subcatchments.TryGetValue(this.lineFields[0], out var subcatch);
         if (subcatch == null)
         {
-            return this.method_4(3, this.list_1[0]);
+            return this.AddError(3, this.lineFields[0]);
         }
-        int num = 0;
-        bool flag = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "LATERAL");
-        if (flag)
+        int fieldIndex = 0;
+        bool isLateral = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "LATERAL");
+        if (isLateral)
         {
             // The ID and the keyword are stripped in turn from the raw line, so the rest of the
             // line, spaces included, becomes the equation. One field after the keyword gives a
             // null equation.
-            line = line.Substring(this.list_1[num].Length).Trim();
-            num++;
-            bool flag2 = this.list_1.Count > 2;
-            if (flag2)
+            line = line.Substring(this.lineFields[fieldIndex].Length).Trim();
+            fieldIndex++;
+            bool hasLateralEquation = this.lineFields.Count > 2;
+            if (hasLateralEquation)
             {
-                subcatch.GwLatFlowEqn = line.Substring(this.list_1[num].Length).Trim();
+                subcatch.GwLatFlowEqn = line.Substring(this.lineFields[fieldIndex].Length).Trim();
             }
             else
             {
@@ -809,15 +809,15 @@ public class ProjectInputReader : InpReaderBase
         }
         else
         {
-            bool flag3 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "DEEP");
-            if (flag3)
+            bool isDeep = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "DEEP");
+            if (isDeep)
             {
-                line = line.Substring(this.list_1[num].Length).Trim();
-                num++;
-                bool flag4 = this.list_1.Count > 2;
-                if (flag4)
+                line = line.Substring(this.lineFields[fieldIndex].Length).Trim();
+                fieldIndex++;
+                bool hasDeepEquation = this.lineFields.Count > 2;
+                if (hasDeepEquation)
                 {
-                    subcatch.GwDeepFlowEqn = line.Substring(this.list_1[num].Length).Trim();
+                    subcatch.GwDeepFlowEqn = line.Substring(this.lineFields[fieldIndex].Length).Trim();
                 }
                 else
                 {
@@ -828,10 +828,10 @@ public class ProjectInputReader : InpReaderBase
             {
                 // Without LATERAL or DEEP, everything after the ID is taken as the lateral
                 // equation.
-                bool flag5 = this.list_1.Count > 1;
-                if (flag5)
+                bool hasEquation = this.lineFields.Count > 1;
+                if (hasEquation)
                 {
-                    subcatch.GwLatFlowEqn = line.Substring(this.list_1[num].Length).Trim();
+                    subcatch.GwLatFlowEqn = line.Substring(this.lineFields[fieldIndex].Length).Trim();
                 }
                 else
                 {
@@ -844,112 +844,112 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseSnowpack()
     {
-        int num = 0;
+        int errorCode = 0;
         TSnowpack tsnowpack = null;
-        if (this.int_25 < 8)
+        if (this.lineFieldCount < 8)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            int num2 = AppHelpers.FindPrefixIndex(this.list_1[1], FieldCatalog.string_73, 7);
-            if (num2 < 0)
+            int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_73, 7);
+            if (keywordIndex < 0)
             {
-                num = this.method_4(2, this.list_1[1]);
+                errorCode = this.AddError(2, this.lineFields[1]);
             }
             else
             {
-                string text = this.list_1[0];
+                string id = this.lineFields[0];
 
                 // Snowpack parameters span several lines under one ID; only the first line creates
                 // the object.
-                if (this.Project().Lists[31].TryGetValue(text, out var snowobj))
+                if (this.Project().Lists[31].TryGetValue(id, out var snowobj))
                     tsnowpack = (TSnowpack)snowobj;
                 if (tsnowpack == null)
                 {
                     tsnowpack = new TSnowpack(this.Project().UnitSystem == FieldCatalog.TUnitSystem.usUS)
                     {
-                        ID = text
+                        ID = id
                     };
                     try
                     {
-                        this.Project().Lists[31].Add(text, tsnowpack);
+                        this.Project().Lists[31].Add(id, tsnowpack);
                     }
                     catch
                     {
-                        this.method_4(13, text);
+                        this.AddError(13, id);
                     }
-                    this.string_7 = text;
+                    this.lastCurveId = id;
                 }
-                switch (num2)
+                switch (keywordIndex)
                 {
                     case 0:
                         {
-                            if (this.int_25 < 9)
+                            if (this.lineFieldCount < 9)
                             {
-                                num = this.method_4(1, "");
+                                errorCode = this.AddError(1, "");
                                 break;
                             }
                             for (int i = 0; i < 6; i++)
                             {
-                                tsnowpack.Data[0, i] = this.list_1[i + 2];
+                                tsnowpack.Data[0, i] = this.lineFields[i + 2];
                             }
                             // This check repeats the one above, so FracPlowable is always set when
                             // this point is reached.
-                            if (this.int_25 < 9)
+                            if (this.lineFieldCount < 9)
                             {
                                 break;
                             }
-                            tsnowpack.FracPlowable = this.list_1[8];
+                            tsnowpack.FracPlowable = this.lineFields[8];
                             break;
                         }
                     case 1:
                     case 2:
                         {
-                            if (this.int_25 < 9)
+                            if (this.lineFieldCount < 9)
                             {
-                                num = this.method_4(1, "");
+                                errorCode = this.AddError(1, "");
                                 break;
                             }
                             for (int i = 0; i < 7; i++)
                             {
-                                tsnowpack.Data[num2, i] = this.list_1[i + 2];
+                                tsnowpack.Data[keywordIndex, i] = this.lineFields[i + 2];
                             }
                             break;
                         }
                     case 3:
                         for (int i = 0; i < 6; i++)
                         {
-                            tsnowpack.Plowing[i] = this.list_1[i + 2];
+                            tsnowpack.Plowing[i] = this.lineFields[i + 2];
                         }
                         // The seventh plowing value is optional.
-                        if (this.int_25 >= 9)
+                        if (this.lineFieldCount >= 9)
                         {
-                            tsnowpack.Plowing[6] = this.list_1[8];
+                            tsnowpack.Plowing[6] = this.lineFields[8];
                         }
                         break;
                 }
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseJunction()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TNode tnode = new TNode(4)
         {
-            ID = text
+            ID = id
         };
         try
         {
             // The node is indexed by name before the project list accepts it, so later sections
             // can find it even when it is a duplicate.
-            this.dictionary_0.Add(text, tnode);
+            this.nodesById.Add(id, tnode);
         }
         catch
         {
@@ -957,31 +957,31 @@ public class ProjectInputReader : InpReaderBase
         tnode.X = 0.0;
         tnode.Y = 0.0;
         this.Project().method_9(tnode);
-        tnode.Data[7] = this.list_1[1];
-        if (this.int_25 > 2)
+        tnode.Data[7] = this.lineFields[1];
+        if (this.lineFieldCount > 2)
         {
-            tnode.Data[8] = this.list_1[2];
+            tnode.Data[8] = this.lineFields[2];
         }
-        if (this.int_25 > 3)
+        if (this.lineFieldCount > 3)
         {
-            tnode.Data[9] = this.list_1[3];
+            tnode.Data[9] = this.lineFields[3];
         }
-        if (this.int_25 > 4)
+        if (this.lineFieldCount > 4)
         {
-            tnode.Data[10] = this.list_1[4];
+            tnode.Data[10] = this.lineFields[4];
         }
-        if (this.int_25 > 5)
+        if (this.lineFieldCount > 5)
         {
-            tnode.Data[11] = this.list_1[5];
+            tnode.Data[11] = this.lineFields[5];
         }
-        tnode.Data[3] = this.string_6;
+        tnode.Data[3] = this.lineComment;
         try
         {
             this.Project().Lists[4].Add(tnode.ID, tnode);
         }
         catch
         {
-            int result = this.method_4(13, text);
+            int result = this.AddError(13, id);
             return result;
         }
         return 0;
@@ -989,19 +989,19 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseOutfall()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         int num = 4;
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TNode tnode = new TNode(5)
         {
-            ID = text
+            ID = id
         };
         try
         {
-            this.dictionary_0.Add(text, tnode);
+            this.nodesById.Add(id, tnode);
         }
         catch
         {
@@ -1009,56 +1009,56 @@ public class ProjectInputReader : InpReaderBase
         tnode.X = 0.0;
         tnode.Y = 0.0;
         this.Project().method_9(tnode);
-        tnode.Data[7] = this.list_1[1];
+        tnode.Data[7] = this.lineFields[1];
         // An unrecognized outfall type falls back to the first type.
-        int num2 = AppHelpers.FindPrefixIndex(this.list_1[2], FieldCatalog.string_86, 4);
-        if (num2 < 0)
+        int outfallType = AppHelpers.FindPrefixIndex(this.lineFields[2], FieldCatalog.string_86, 4);
+        if (outfallType < 0)
         {
-            num2 = 0;
+            outfallType = 0;
         }
         // Only the types at index 2 and above carry an extra value in field 3. That moves the next
         // field to 4 and the last optional field to 5.
-        if (num2 > 1 && this.int_25 >= 4)
+        if (outfallType > 1 && this.lineFieldCount >= 4)
         {
-            switch (num2)
+            switch (outfallType)
             {
                 case 2:
-                    tnode.Data[11] = this.list_1[3];
+                    tnode.Data[11] = this.lineFields[3];
                     break;
                 case 3:
-                    tnode.Data[12] = this.list_1[3];
+                    tnode.Data[12] = this.lineFields[3];
                     break;
                 case 4:
-                    tnode.Data[13] = this.list_1[3];
+                    tnode.Data[13] = this.lineFields[3];
                     break;
                 case 5:
-                    tnode.Data[14] = this.list_1[3];
+                    tnode.Data[14] = this.lineFields[3];
                     break;
             }
             num = 5;
-            if (this.int_25 >= 5)
+            if (this.lineFieldCount >= 5)
             {
-                tnode.Data[8] = this.list_1[4];
+                tnode.Data[8] = this.lineFields[4];
             }
         }
-        else if (this.int_25 >= 4)
+        else if (this.lineFieldCount >= 4)
         {
-            tnode.Data[8] = this.list_1[3];
+            tnode.Data[8] = this.lineFields[3];
         }
-        if (this.int_25 > num)
+        if (this.lineFieldCount > num)
         {
-            tnode.Data[9] = this.list_1[num];
+            tnode.Data[9] = this.lineFields[num];
         }
         // The type is stored as its catalog spelling, not as written in the file.
-        tnode.Data[10] = FieldCatalog.string_86[num2];
-        tnode.Data[3] = this.string_6;
+        tnode.Data[10] = FieldCatalog.string_86[outfallType];
+        tnode.Data[3] = this.lineComment;
         try
         {
             this.Project().Lists[5].Add(tnode.ID, tnode);
         }
         catch
         {
-            int result = this.method_4(13, text);
+            int result = this.AddError(13, id);
             return result;
         }
         return 0;
@@ -1068,19 +1068,19 @@ public class ProjectInputReader : InpReaderBase
     {
         // Storage needs at least six fields; shape-specific checks below may require seven or
         // eight.
-        int num = 6;
-        if (this.int_25 < 6)
+        int nextField = 6;
+        if (this.lineFieldCount < 6)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TNode tnode = new TNode(7)
         {
-            ID = text
+            ID = id
         };
         try
         {
-            this.dictionary_0.Add(text, tnode);
+            this.nodesById.Add(id, tnode);
         }
         catch
         {
@@ -1096,121 +1096,121 @@ public class ProjectInputReader : InpReaderBase
         }
         catch
         {
-            int result = this.method_4(13, text);
+            int result = this.AddError(13, id);
             return result;
         }
-        tnode.Data[7] = this.list_1[1];
-        tnode.Data[8] = this.list_1[2];
-        tnode.Data[9] = this.list_1[3];
-        tnode.Data[14] = this.list_1[4];
+        tnode.Data[7] = this.lineFields[1];
+        tnode.Data[8] = this.lineFields[2];
+        tnode.Data[9] = this.lineFields[3];
+        tnode.Data[14] = this.lineFields[4];
         // The shape keyword decides how many fields follow. num ends at 6 for the one-field shape
         // and at 8 for the others, where the optional fields start. An unrecognized shape leaves
         // num at 6.
-        int num2 = SwmmInputWriter.IndexOfOption(FieldCatalog.string_40, this.list_1[4]);
-        if (num2 == 1)
+        int shapeIndex = SwmmInputWriter.IndexOfOption(FieldCatalog.string_40, this.lineFields[4]);
+        if (shapeIndex == 1)
         {
-            tnode.Data[18] = this.list_1[5];
+            tnode.Data[18] = this.lineFields[5];
         }
-        else if (num2 == 0)
+        else if (shapeIndex == 0)
         {
-            if (this.int_25 < 7)
+            if (this.lineFieldCount < 7)
             {
-                return this.method_4(1, "");
+                return this.AddError(1, "");
             }
-            tnode.Data[15] = this.list_1[5];
-            tnode.Data[16] = this.list_1[6];
-            if (this.int_25 >= 8)
+            tnode.Data[15] = this.lineFields[5];
+            tnode.Data[16] = this.lineFields[6];
+            if (this.lineFieldCount >= 8)
             {
-                tnode.Data[17] = this.list_1[7];
+                tnode.Data[17] = this.lineFields[7];
             }
-            num = 8;
+            nextField = 8;
         }
-        else if (num2 == 2)
+        else if (shapeIndex == 2)
         {
-            if (this.int_25 < 7)
+            if (this.lineFieldCount < 7)
             {
-                return this.method_4(1, "");
+                return this.AddError(1, "");
             }
-            tnode.Data[19] = this.list_1[5];
-            tnode.Data[20] = this.list_1[6];
-            num = 8;
+            tnode.Data[19] = this.lineFields[5];
+            tnode.Data[20] = this.lineFields[6];
+            nextField = 8;
         }
-        else if (num2 == 3 || num2 == 5)
+        else if (shapeIndex == 3 || shapeIndex == 5)
         {
-            if (this.int_25 < 8)
+            if (this.lineFieldCount < 8)
             {
-                return this.method_4(1, "");
+                return this.AddError(1, "");
             }
-            tnode.Data[19] = this.list_1[5];
-            tnode.Data[20] = this.list_1[6];
-            tnode.Data[21] = this.list_1[7];
-            num = 8;
+            tnode.Data[19] = this.lineFields[5];
+            tnode.Data[20] = this.lineFields[6];
+            tnode.Data[21] = this.lineFields[7];
+            nextField = 8;
         }
-        else if (num2 == 4)
+        else if (shapeIndex == 4)
         {
-            if (this.int_25 < 8)
+            if (this.lineFieldCount < 8)
             {
-                return this.method_4(1, "");
+                return this.AddError(1, "");
             }
-            tnode.Data[19] = this.list_1[5];
-            tnode.Data[20] = this.list_1[6];
-            tnode.Data[22] = this.list_1[7];
-            num = 8;
+            tnode.Data[19] = this.lineFields[5];
+            tnode.Data[20] = this.lineFields[6];
+            tnode.Data[22] = this.lineFields[7];
+            nextField = 8;
         }
-        if (this.int_25 > num)
+        if (this.lineFieldCount > nextField)
         {
             // In the newer layout, the field after the shape data goes to Data[10]; in the older
             // layout it goes to Data[11].
             if (this.newerFormat)
             {
-                tnode.Data[10] = this.list_1[num];
+                tnode.Data[10] = this.lineFields[nextField];
             }
             else
             {
-                tnode.Data[11] = this.list_1[num];
+                tnode.Data[11] = this.lineFields[nextField];
             }
-            if (this.int_25 > num + 1)
+            if (this.lineFieldCount > nextField + 1)
             {
-                tnode.Data[12] = this.list_1[num + 1];
+                tnode.Data[12] = this.lineFields[nextField + 1];
             }
             // With three more fields, all three seepage values are kept and the middle one is also
             // copied to Data[13]. With only one more field, that single value fills both Data[13]
             // and InfilData[1].
-            if (this.int_25 > num + 4)
+            if (this.lineFieldCount > nextField + 4)
             {
-                tnode.InfilData[0] = this.list_1[num + 2];
-                tnode.InfilData[1] = this.list_1[num + 3];
-                tnode.InfilData[2] = this.list_1[num + 4];
-                tnode.Data[13] = this.list_1[num + 3];
+                tnode.InfilData[0] = this.lineFields[nextField + 2];
+                tnode.InfilData[1] = this.lineFields[nextField + 3];
+                tnode.InfilData[2] = this.lineFields[nextField + 4];
+                tnode.Data[13] = this.lineFields[nextField + 3];
             }
-            else if (this.int_25 > num + 2)
+            else if (this.lineFieldCount > nextField + 2)
             {
-                tnode.Data[13] = this.list_1[num + 2];
-                tnode.InfilData[1] = this.list_1[num + 2];
+                tnode.Data[13] = this.lineFields[nextField + 2];
+                tnode.InfilData[1] = this.lineFields[nextField + 2];
             }
         }
-        tnode.Data[3] = this.string_6;
+        tnode.Data[3] = this.lineComment;
         return 0;
     }
 
     private int ParseDivider()
     {
-        int num;
-        if (this.int_25 < 4)
+        int errorCode;
+        if (this.lineFieldCount < 4)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            num = 0;
-            string text = this.list_1[0];
+            errorCode = 0;
+            string id = this.lineFields[0];
             TNode tnode = new TNode(6)
             {
-                ID = text
+                ID = id
             };
             try
             {
-                this.dictionary_0.Add(text, tnode);
+                this.nodesById.Add(id, tnode);
             }
             catch
             {
@@ -1224,88 +1224,88 @@ public class ProjectInputReader : InpReaderBase
             }
             catch
             {
-                num = this.method_4(13, text);
+                errorCode = this.AddError(13, id);
             }
-            string text2 = this.list_1[3].ToUpper();
-            tnode.Data[3] = this.string_6;
-            tnode.Data[7] = this.list_1[1];
-            tnode.Data[12] = this.list_1[2];
-            tnode.Data[13] = text2;
+            string dividerType = this.lineFields[3].ToUpper();
+            tnode.Data[3] = this.lineComment;
+            tnode.Data[7] = this.lineFields[1];
+            tnode.Data[12] = this.lineFields[2];
+            tnode.Data[13] = dividerType;
             int i = 5;
-            if (text2 == "OVERFLOW")
+            if (dividerType == "OVERFLOW")
             {
                 i = 4;
             }
-            else if (text2 == "CUTOFF")
+            else if (dividerType == "CUTOFF")
             {
-                tnode.Data[14] = this.list_1[4];
+                tnode.Data[14] = this.lineFields[4];
             }
-            else if (text2 == "TABULAR")
+            else if (dividerType == "TABULAR")
             {
-                tnode.Data[15] = this.list_1[4];
+                tnode.Data[15] = this.lineFields[4];
             }
-            else if (text2 == "WEIR" && this.int_25 >= 7)
+            else if (dividerType == "WEIR" && this.lineFieldCount >= 7)
             {
-                tnode.Data[16] = this.list_1[4];
-                tnode.Data[17] = this.list_1[5];
-                tnode.Data[18] = this.list_1[6];
+                tnode.Data[16] = this.lineFields[4];
+                tnode.Data[17] = this.lineFields[5];
+                tnode.Data[18] = this.lineFields[6];
                 i = 7;
             }
             else
             {
-                num = this.method_4(2, this.list_1[3]);
+                errorCode = this.AddError(2, this.lineFields[3]);
             }
             // Trailing fields are skipped once any problem, including a duplicate ID, has been
             // reported.
-            if (num == 0 && this.int_25 > i)
+            if (errorCode == 0 && this.lineFieldCount > i)
             {
-                for (int j = i; j < this.int_25; j++)
+                for (int j = i; j < this.lineFieldCount; j++)
                 {
                     // Fields after the type-specific ones fill Data[8] onward. For WEIR, i = 7, so
                     // field 7 goes to Data[8] and field 8 to Data[9]. OVERFLOW starts one field
                     // earlier, at field 4.
-                    tnode.Data[8 + j - i] = this.list_1[j];
+                    tnode.Data[8 + j - i] = this.lineFields[j];
                 }
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseConduit()
     {
-        if (this.int_25 < 7)
+        if (this.lineFieldCount < 7)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink tlink = new TLink(8);
-        int num = this.method_2(8, tlink);
-        tlink.Data[5] = this.list_1[3];
-        tlink.Data[6] = this.list_1[4];
-        tlink.Data[7] = this.list_1[5];
-        tlink.Data[8] = this.list_1[6];
-        if (this.int_25 > 7)
+        int errorCode = this.AddLink(8, tlink);
+        tlink.Data[5] = this.lineFields[3];
+        tlink.Data[6] = this.lineFields[4];
+        tlink.Data[7] = this.lineFields[5];
+        tlink.Data[8] = this.lineFields[6];
+        if (this.lineFieldCount > 7)
         {
-            tlink.Data[9] = this.list_1[7];
+            tlink.Data[9] = this.lineFields[7];
         }
-        if (this.int_25 > 8)
+        if (this.lineFieldCount > 8)
         {
-            tlink.Data[10] = this.list_1[8];
+            tlink.Data[10] = this.lineFields[8];
         }
-        tlink.Data[3] = this.string_6;
-        return num;
+        tlink.Data[3] = this.lineComment;
+        return errorCode;
     }
 
     private int ParsePump()
     {
-        if (this.int_25 < 4)
+        if (this.lineFieldCount < 4)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink tlink = new TLink(9);
-        int result = this.method_2(9, tlink);
+        int result = this.AddLink(9, tlink);
         int num;
         // An optional keyword in field 3 shifts the remaining pump fields one place to the right.
-        if (AppHelpers.FindPrefixIndex(this.list_1[3], FieldCatalog.string_79, 5) >= 0)
+        if (AppHelpers.FindPrefixIndex(this.lineFields[3], FieldCatalog.string_79, 5) >= 0)
         {
             num = 4;
         }
@@ -1313,145 +1313,145 @@ public class ProjectInputReader : InpReaderBase
         {
             num = 3;
         }
-        tlink.Data[5] = this.list_1[num];
-        if (this.int_25 > num + 1)
+        tlink.Data[5] = this.lineFields[num];
+        if (this.lineFieldCount > num + 1)
         {
-            tlink.Data[6] = this.list_1[num + 1];
+            tlink.Data[6] = this.lineFields[num + 1];
         }
-        if (this.int_25 > num + 2)
+        if (this.lineFieldCount > num + 2)
         {
-            tlink.Data[7] = this.list_1[num + 2];
+            tlink.Data[7] = this.lineFields[num + 2];
         }
-        if (this.int_25 > num + 3)
+        if (this.lineFieldCount > num + 3)
         {
-            tlink.Data[8] = this.list_1[num + 3];
+            tlink.Data[8] = this.lineFields[num + 3];
         }
-        tlink.Data[3] = this.string_6;
+        tlink.Data[3] = this.lineComment;
         return result;
     }
 
     private int ParseOrifice()
     {
-        if (this.int_25 < 6)
+        if (this.lineFieldCount < 6)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink tlink = new TLink(10);
-        int result = this.method_2(10, tlink);
-        tlink.Data[5] = this.list_1[3];
-        tlink.Data[9] = this.list_1[4];
-        tlink.Data[10] = this.list_1[5];
-        if (this.int_25 >= 7)
+        int result = this.AddLink(10, tlink);
+        tlink.Data[5] = this.lineFields[3];
+        tlink.Data[9] = this.lineFields[4];
+        tlink.Data[10] = this.lineFields[5];
+        if (this.lineFieldCount >= 7)
         {
-            tlink.Data[11] = this.list_1[6];
+            tlink.Data[11] = this.lineFields[6];
         }
-        if (this.int_25 >= 8)
+        if (this.lineFieldCount >= 8)
         {
-            tlink.Data[12] = this.list_1[7];
+            tlink.Data[12] = this.lineFields[7];
         }
-        tlink.Data[3] = this.string_6;
+        tlink.Data[3] = this.lineComment;
         return result;
     }
 
     private int ParseWeir()
     {
-        if (this.int_25 < 6)
+        if (this.lineFieldCount < 6)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink tlink = new TLink(11);
-        int result = this.method_2(11, tlink);
-        tlink.Data[5] = this.list_1[3].ToUpper();
-        tlink.Data[9] = this.list_1[4];
-        tlink.Data[10] = this.list_1[5];
-        if (this.int_25 >= 7)
+        int result = this.AddLink(11, tlink);
+        tlink.Data[5] = this.lineFields[3].ToUpper();
+        tlink.Data[9] = this.lineFields[4];
+        tlink.Data[10] = this.lineFields[5];
+        if (this.lineFieldCount >= 7)
         {
-            tlink.Data[11] = this.list_1[6];
+            tlink.Data[11] = this.lineFields[6];
         }
-        if (this.int_25 >= 8)
+        if (this.lineFieldCount >= 8)
         {
-            tlink.Data[12] = this.list_1[7];
+            tlink.Data[12] = this.lineFields[7];
         }
-        if (this.int_25 >= 9)
+        if (this.lineFieldCount >= 9)
         {
-            tlink.Data[13] = this.list_1[8];
+            tlink.Data[13] = this.lineFields[8];
         }
-        if (this.int_25 >= 10)
+        if (this.lineFieldCount >= 10)
         {
             // "*" marks a field left at its default and is not stored.
-            bool flag = !AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[9], "*");
-            if (flag)
+            bool hasValue = !AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[9], "*");
+            if (hasValue)
             {
-                tlink.Data[14] = this.list_1[9];
+                tlink.Data[14] = this.lineFields[9];
             }
         }
-        if (this.int_25 >= 12)
+        if (this.lineFieldCount >= 12)
         {
-            if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[10], "*"))
+            if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[10], "*"))
             {
-                tlink.Data[16] = this.list_1[10];
+                tlink.Data[16] = this.lineFields[10];
             }
-            if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[11], "*"))
+            if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[11], "*"))
             {
-                tlink.Data[17] = this.list_1[11];
+                tlink.Data[17] = this.lineFields[11];
             }
         }
-        if (this.int_25 >= 13 && !AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[12], "*"))
+        if (this.lineFieldCount >= 13 && !AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[12], "*"))
         {
-            tlink.Data[15] = this.list_1[12];
+            tlink.Data[15] = this.lineFields[12];
         }
-        tlink.Data[3] = this.string_6;
+        tlink.Data[3] = this.lineComment;
         return result;
     }
 
     private int ParseOutlet()
     {
-        if (this.int_25 < 6)
+        if (this.lineFieldCount < 6)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink tlink = new TLink(12);
-        int num = this.method_2(12, tlink);
-        tlink.Data[5] = this.list_1[3];
+        int errorCode = this.AddLink(12, tlink);
+        tlink.Data[5] = this.lineFields[3];
         // The bare TABULAR and FUNCTIONAL keywords are rewritten to the /DEPTH forms before
         // storage.
-        bool flag = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[4], "TABULAR");
-        if (flag)
+        bool isTabular = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[4], "TABULAR");
+        if (isTabular)
         {
             this.Project().method_20(false);
-            this.list_1[4] = "TABULAR/DEPTH";
+            this.lineFields[4] = "TABULAR/DEPTH";
         }
-        bool flag2 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[4], "FUNCTIONAL");
-        if (flag2)
+        bool isFunctional = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[4], "FUNCTIONAL");
+        if (isFunctional)
         {
             this.Project().method_20(false);
-            this.list_1[4] = "FUNCTIONAL/DEPTH";
+            this.lineFields[4] = "FUNCTIONAL/DEPTH";
         }
-        tlink.Data[7] = this.list_1[4];
-        int num2;
+        tlink.Data[7] = this.lineFields[4];
+        int nextField;
         // Tabular outlets need one field after the type; other outlets need two.
-        if (this.list_1[4].IndexOf("TABULAR", StringComparison.InvariantCultureIgnoreCase) >= 0)
+        if (this.lineFields[4].IndexOf("TABULAR", StringComparison.InvariantCultureIgnoreCase) >= 0)
         {
-            tlink.Data[10] = this.list_1[5];
-            num2 = 6;
+            tlink.Data[10] = this.lineFields[5];
+            nextField = 6;
         }
         else
         {
-            if (this.int_25 < 7)
+            if (this.lineFieldCount < 7)
             {
-                num = this.method_4(1, "");
-                return num;
+                errorCode = this.AddError(1, "");
+                return errorCode;
             }
-            tlink.Data[8] = this.list_1[5];
-            tlink.Data[9] = this.list_1[6];
-            num2 = 7;
+            tlink.Data[8] = this.lineFields[5];
+            tlink.Data[9] = this.lineFields[6];
+            nextField = 7;
         }
-        if (this.int_25 > num2)
+        if (this.lineFieldCount > nextField)
         {
-            tlink.Data[6] = this.list_1[num2];
+            tlink.Data[6] = this.lineFields[nextField];
         }
-        tlink.Data[3] = this.string_6;
-        return num;
+        tlink.Data[3] = this.lineComment;
+        return errorCode;
     }
 
     private bool SameKeyword(string first, string second)
@@ -1472,74 +1472,74 @@ public class ProjectInputReader : InpReaderBase
                 this.xsectShapes.Add(FormXsect.smethod_6()[i].values[0], i);
             }
         }
-        int num;
-        if (this.int_25 < 3)
+        int errorCode;
+        if (this.lineFieldCount < 3)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            string text = this.list_1[0];
-            dictionary_1.TryGetValue(text, out var tlink);
+            string id = this.lineFields[0];
+            linksById.TryGetValue(id, out var tlink);
             if (tlink == null)
             {
-                num = this.method_4(5, this.list_1[0]);
+                errorCode = this.AddError(5, this.lineFields[0]);
             }
-            else if (!this.xsectShapes.ContainsKey(this.list_1[1]))
+            else if (!this.xsectShapes.ContainsKey(this.lineFields[1]))
             {
-                num = this.method_4(2, this.list_1[1]);
+                errorCode = this.AddError(2, this.lineFields[1]);
             }
             else
             {
-                this.xsectShapes.TryGetValue(this.list_1[1], out var b);
+                this.xsectShapes.TryGetValue(this.lineFields[1], out var b);
                 switch (tlink.ObjType)
                 {
                     case 8:
-                        tlink.Data[16] = this.list_1[1];
+                        tlink.Data[16] = this.lineFields[1];
                         // Shapes 5 and 6 take a single name field, stored in Data[22] or Data[26]
                         // instead of the geometry fields.
                         if (b == 5)
                         {
-                            tlink.Data[22] = this.list_1[2];
+                            tlink.Data[22] = this.lineFields[2];
                             tlink.Data[17] = "0";
-                            num = 0;
+                            errorCode = 0;
                         }
                         else
                         {
                             if (b == 6)
                             {
-                                tlink.Data[26] = this.list_1[2];
+                                tlink.Data[26] = this.lineFields[2];
                                 tlink.Data[17] = "0";
-                                num = 0;
+                                errorCode = 0;
                             }
                             else
                             {
-                                if (this.int_25 < 6)
+                                if (this.lineFieldCount < 6)
                                 {
-                                    num = this.method_4(1, "");
+                                    errorCode = this.AddError(1, "");
                                 }
                                 else
                                 {
-                                    tlink.Data[17] = this.list_1[2];
-                                    tlink.Data[18] = this.list_1[3];
-                                    tlink.Data[19] = this.list_1[4];
-                                    tlink.Data[20] = this.list_1[5];
-                                    if (this.int_25 > 6)
+                                    tlink.Data[17] = this.lineFields[2];
+                                    tlink.Data[18] = this.lineFields[3];
+                                    tlink.Data[19] = this.lineFields[4];
+                                    tlink.Data[20] = this.lineFields[5];
+                                    if (this.lineFieldCount > 6)
                                     {
-                                        tlink.Data[21] = this.list_1[6];
+                                        tlink.Data[21] = this.lineFields[6];
                                     }
-                                    if (this.int_25 > 7)
+                                    if (this.lineFieldCount > 7)
                                     {
-                                        tlink.Data[24] = this.list_1[7];
+                                        tlink.Data[24] = this.lineFields[7];
                                     }
                                     // For shape 24, the second geometry value moves to Data[23]
                                     // and Data[18] is set to "0".
                                     if (b == 24)
                                     {
-                                        tlink.Data[23] = this.list_1[3];
+                                        tlink.Data[23] = this.lineFields[3];
                                         tlink.Data[18] = "0";
                                     }
-                                    num = 0;
+                                    errorCode = 0;
                                 }
                             }
                         }
@@ -1551,13 +1551,13 @@ public class ProjectInputReader : InpReaderBase
                         {
                             case 7:
                             case 10:
-                                tlink.Data[6] = this.list_1[1];
-                                tlink.Data[7] = this.list_1[2];
-                                tlink.Data[8] = this.list_1[3];
-                                num = 0;
+                                tlink.Data[6] = this.lineFields[1];
+                                tlink.Data[7] = this.lineFields[2];
+                                tlink.Data[8] = this.lineFields[3];
+                                errorCode = 0;
                                 break;
                             default:
-                                num = this.method_4(9, this.list_1[0]);
+                                errorCode = this.AddError(9, this.lineFields[0]);
                                 break;
                         }
                         break;
@@ -1565,69 +1565,69 @@ public class ProjectInputReader : InpReaderBase
                         {
                             if (b == 0 || b == 1 || b == 2)
                             {
-                                tlink.Data[6] = this.list_1[2];
-                                tlink.Data[7] = this.list_1[3];
-                                tlink.Data[8] = this.list_1[4];
-                                num = 0;
+                                tlink.Data[6] = this.lineFields[2];
+                                tlink.Data[7] = this.lineFields[3];
+                                tlink.Data[8] = this.lineFields[4];
+                                errorCode = 0;
                             }
                             else
                             {
-                                num = this.method_4(9, this.list_1[0]);
+                                errorCode = this.AddError(9, this.lineFields[0]);
                             }
                             break;
                         }
                     // Cross sections for other link types are accepted and ignored.
                     default:
-                        num = 0;
+                        errorCode = 0;
                         break;
                 }
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseStreet()
     {
-        if (this.int_25 < 8)
+        if (this.lineFieldCount < 8)
         {
-            return this.method_4(1, string.Empty);
+            return this.AddError(1, string.Empty);
         }
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TStreet tstreet;
-        if (this.Project().Lists[35].ContainsKey(text))
+        if (this.Project().Lists[35].ContainsKey(id))
         {
-            this.Project().Lists[35].TryGetValue(text, out var tObj);
+            this.Project().Lists[35].TryGetValue(id, out var tObj);
             tstreet = (TStreet)tObj;
         }
         else
         {
             tstreet = new TStreet();
-            tstreet.ID = text;
-            tstreet.Comment = this.string_6;
+            tstreet.ID = id;
+            tstreet.Comment = this.lineComment;
             // A repeated street ID updates the existing street instead of being reported.
-            this.Project().Lists[35].Add(text, tstreet);
+            this.Project().Lists[35].Add(id, tstreet);
         }
         for (int i = 1; i < 7; i++)
         {
-            tstreet.Data[i] = this.list_1[i];
+            tstreet.Data[i] = this.lineFields[i];
         }
         // Field 7 goes to Data[0]; fields 8–10, where given, go to Data[7]–Data[9].
-        tstreet.Data[0] = this.list_1[7];
-        for (int i = 7; i < 10 && i + 1 < this.int_25; i++)
+        tstreet.Data[0] = this.lineFields[7];
+        for (int i = 7; i < 10 && i + 1 < this.lineFieldCount; i++)
         {
-            tstreet.Data[i] = this.list_1[i + 1];
+            tstreet.Data[i] = this.lineFields[i + 1];
         }
         return 0;
     }
 
     private int ParseTransect()
     {
-        int num = 0;
-        if (this.SameKeyword(this.list_1[0], "NC"))
+        int errorCode = 0;
+        if (this.SameKeyword(this.lineFields[0], "NC"))
         {
-            if (this.int_25 < 4)
+            if (this.lineFieldCount < 4)
             {
-                num = this.method_4(1, "");
+                errorCode = this.AddError(1, "");
             }
             else
             {
@@ -1635,73 +1635,73 @@ public class ProjectInputReader : InpReaderBase
                 // line replaces them.
                 for (int i = 1; i < 4; i++)
                 {
-                    this.transectNcValues[i - 1] = this.list_1[i];
+                    this.transectNcValues[i - 1] = this.lineFields[i];
                 }
             }
             // An NC line's comment becomes the default comment for following transects; an X1 line
             // with its own comment overrides it.
-            this.transectComment = this.string_6;
-            return num;
+            this.transectComment = this.lineComment;
+            return errorCode;
         }
-        if (this.SameKeyword(this.list_1[0], "X1"))
+        if (this.SameKeyword(this.lineFields[0], "X1"))
         {
-            if (this.int_25 < 2)
+            if (this.lineFieldCount < 2)
             {
-                return num;
+                return errorCode;
             }
-            string text = this.list_1[1];
+            string transectId = this.lineFields[1];
             TTransect ttransect = new TTransect();
-            ttransect.ID = text;
-            this.lastTransectId = text;
-            if (this.string_6.Length > 0)
+            ttransect.ID = transectId;
+            this.lastTransectId = transectId;
+            if (this.lineComment.Length > 0)
             {
-                this.transectComment = this.string_6;
+                this.transectComment = this.lineComment;
             }
             ttransect.Comment = this.transectComment;
-            if (this.Project().Lists[24].ContainsKey(text))
+            if (this.Project().Lists[24].ContainsKey(transectId))
             {
-                num = this.method_4(13, text);
-                return num;
+                errorCode = this.AddError(13, transectId);
+                return errorCode;
             }
             try
             {
-                this.Project().Lists[24].Add(text, ttransect);
+                this.Project().Lists[24].Add(transectId, ttransect);
             }
             catch
             {
-                this.method_4(13, text);
+                this.AddError(13, transectId);
             }
             ttransect.Data[0] = this.transectNcValues[0];
             ttransect.Data[1] = this.transectNcValues[1];
             ttransect.Data[2] = this.transectNcValues[2];
             // The transect is added, with its NC values, before the field-count check, so a short
             // X1 line still leaves the transect in place.
-            if (this.int_25 < 10)
+            if (this.lineFieldCount < 10)
             {
-                num = this.method_4(1, "");
+                errorCode = this.AddError(1, "");
             }
             else
             {
                 // X1 fields are stored out of order: fields 3 and 4 go to Data[3] and Data[4],
                 // field 7 to Data[7], and fields 8 and 9 to Data[5] and Data[6]. Fields 2, 5 and 6
                 // are not kept.
-                ttransect.Data[3] = this.list_1[3];
-                ttransect.Data[4] = this.list_1[4];
-                ttransect.Data[7] = this.list_1[7];
-                ttransect.Data[5] = this.list_1[8];
-                ttransect.Data[6] = this.list_1[9];
+                ttransect.Data[3] = this.lineFields[3];
+                ttransect.Data[4] = this.lineFields[4];
+                ttransect.Data[7] = this.lineFields[7];
+                ttransect.Data[5] = this.lineFields[8];
+                ttransect.Data[6] = this.lineFields[9];
             }
-            return num;
+            return errorCode;
         }
         else
         {
-            if (this.SameKeyword(this.list_1[0], "GR"))
+            if (this.SameKeyword(this.lineFields[0], "GR"))
             {
                 // GR data before any X1 line is reported, because there is no transect to attach
                 // it to.
                 if (this.Project().Lists[24].Count == 0)
                 {
-                    num = this.method_4(10, "");
+                    errorCode = this.AddError(10, "");
                 }
                 else
                 {
@@ -1712,151 +1712,151 @@ public class ProjectInputReader : InpReaderBase
                         // Fields after GR come in pairs, elevation then station. The first of each
                         // pair goes to Ydata and the second to Xdata. A trailing unpaired field is
                         // ignored.
-                        for (int i = 1; i + 1 < this.int_25; i += 2)
+                        for (int i = 1; i + 1 < this.lineFieldCount; i += 2)
                         {
                             double y;
                             double x;
-                            if (AppHelpers.TryParseDouble(this.list_1[i], out y) && AppHelpers.TryParseDouble(this.list_1[i + 1], out x))
+                            if (AppHelpers.TryParseDouble(this.lineFields[i], out y) && AppHelpers.TryParseDouble(this.lineFields[i + 1], out x))
                             {
                                 ttransect.Ydata.Add(y);
                                 ttransect.Xdata.Add(x);
                             }
                             else
                             {
-                                this.method_4(10, "Invalid staion/elevation pair for transect " + this.lastTransectId);
+                                this.AddError(10, "Invalid staion/elevation pair for transect " + this.lastTransectId);
                             }
                         }
                     }
                     else
                     {
-                        num = this.method_4(10, Localizer2.GetLocalizedString("2770") + this.lastTransectId);
+                        errorCode = this.AddError(10, Localizer2.GetLocalizedString("2770") + this.lastTransectId);
                     }
                 }
-                return num;
+                return errorCode;
             }
 
-            return num;
+            return errorCode;
         }
     }
 
     private int ParseLoss()
     {
-        int num;
-        if (this.int_25 < 4)
+        int errorCode;
+        if (this.lineFieldCount < 4)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            string text = this.list_1[0];
-            this.dictionary_1.TryGetValue(text, out var tlink);
+            string id = this.lineFields[0];
+            this.linksById.TryGetValue(id, out var tlink);
             if (tlink == null)
             {
-                num = this.method_4(5, text);
+                errorCode = this.AddError(5, id);
             }
             else if (tlink.ObjType != 8)
             {
-                num = 0;
+                errorCode = 0;
             }
             else
             {
-                tlink.Data[11] = this.list_1[1];
-                tlink.Data[12] = this.list_1[2];
-                tlink.Data[13] = this.list_1[3];
-                if (this.int_25 >= 5)
+                tlink.Data[11] = this.lineFields[1];
+                tlink.Data[12] = this.lineFields[2];
+                tlink.Data[13] = this.lineFields[3];
+                if (this.lineFieldCount >= 5)
                 {
-                    tlink.Data[15] = this.list_1[4];
+                    tlink.Data[15] = this.lineFields[4];
                 }
-                if (this.int_25 >= 6)
+                if (this.lineFieldCount >= 6)
                 {
-                    tlink.Data[14] = this.list_1[5];
+                    tlink.Data[14] = this.lineFields[5];
                 }
-                num = 0;
+                errorCode = 0;
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParsePollutant()
     {
-        if (this.int_25 < 5)
+        if (this.lineFieldCount < 5)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TPollutant Pollutant = new TPollutant
         {
-            ID = text
+            ID = id
         };
-        if (this.Project().Lists[26].ContainsKey(text))
+        if (this.Project().Lists[26].ContainsKey(id))
         {
-            return this.method_4(13, text);
+            return this.AddError(13, id);
         }
         AppHelpers.CopyStringArray(this.Project().DefProp[26].Data, Pollutant.Data);
         try
         {
-            this.Project().Lists[26].Add(text, Pollutant);
+            this.Project().Lists[26].Add(id, Pollutant);
         }
         catch
         {
-            this.method_4(13, text);
+            this.AddError(13, id);
         }
-        Pollutant.Data[1] = this.list_1[1];
-        Pollutant.Data[2] = this.list_1[2];
-        Pollutant.Data[3] = this.list_1[3];
+        Pollutant.Data[1] = this.lineFields[1];
+        Pollutant.Data[2] = this.lineFields[2];
+        Pollutant.Data[3] = this.lineFields[3];
         // A five-field line, or a seven-field line whose last field is a number, is read in the
         // short layout below. Every other length uses the full layout.
-        if (this.int_25 != 5)
+        if (this.lineFieldCount != 5)
         {
-            double num;
-            if (this.int_25 != 7 || !AppHelpers.TryParseDouble(this.list_1[6], out num))
+            double value;
+            if (this.lineFieldCount != 7 || !AppHelpers.TryParseDouble(this.lineFields[6], out value))
             {
-                Pollutant.Data[4] = this.list_1[4];
-                if (this.int_25 >= 6)
+                Pollutant.Data[4] = this.lineFields[4];
+                if (this.lineFieldCount >= 6)
                 {
-                    Pollutant.Data[7] = this.list_1[5];
+                    Pollutant.Data[7] = this.lineFields[5];
                 }
-                if (this.int_25 >= 7)
+                if (this.lineFieldCount >= 7)
                 {
-                    Pollutant.Data[8] = this.list_1[6];
+                    Pollutant.Data[8] = this.lineFields[6];
                 }
-                if (this.int_25 >= 9)
+                if (this.lineFieldCount >= 9)
                 {
-                    Pollutant.Data[9] = this.list_1[7];
-                    Pollutant.Data[10] = this.list_1[8];
+                    Pollutant.Data[9] = this.lineFields[7];
+                    Pollutant.Data[10] = this.lineFields[8];
                 }
-                if (this.int_25 >= 10)
+                if (this.lineFieldCount >= 10)
                 {
-                    Pollutant.Data[5] = this.list_1[9];
+                    Pollutant.Data[5] = this.lineFields[9];
                 }
-                if (this.int_25 >= 11)
+                if (this.lineFieldCount >= 11)
                 {
-                    Pollutant.Data[6] = this.list_1[10];
+                    Pollutant.Data[6] = this.lineFields[10];
                 }
                 return 0;
             }
         }
 
         // In the short layout, field 4 goes to Data[7] and fields 5 and 6 to Data[9] and Data[10].
-        Pollutant.Data[7] = this.list_1[4];
-        if (this.int_25 >= 7)
+        Pollutant.Data[7] = this.lineFields[4];
+        if (this.lineFieldCount >= 7)
         {
-            Pollutant.Data[9] = this.list_1[5];
-            Pollutant.Data[10] = this.list_1[6];
+            Pollutant.Data[9] = this.lineFields[5];
+            Pollutant.Data[10] = this.lineFields[6];
         }
         return 0;
     }
 
     private int ParseLanduse()
     {
-        string text = this.list_1[0];
+        string id = this.lineFields[0];
         TLanduse lu = new TLanduse
         {
-            ID = text
+            ID = id
         };
-        if (this.Project().Lists[27].ContainsKey(text))
+        if (this.Project().Lists[27].ContainsKey(id))
         {
-            return this.method_4(13, text);
+            return this.AddError(13, id);
         }
         // Every land use gets an entry for each pollutant already read, so pollutants must come
         // before land uses.
@@ -1870,112 +1870,112 @@ public class ProjectInputReader : InpReaderBase
         }
         try
         {
-            this.Project().Lists[27].Add(text, lu);
+            this.Project().Lists[27].Add(id, lu);
         }
         catch
         {
-            this.method_4(13, text);
+            this.AddError(13, id);
         }
-        if (this.int_25 > 1)
+        if (this.lineFieldCount > 1)
         {
-            lu.Data[0] = this.list_1[1];
+            lu.Data[0] = this.lineFields[1];
         }
-        if (this.int_25 > 2)
+        if (this.lineFieldCount > 2)
         {
-            lu.Data[1] = this.list_1[2];
+            lu.Data[1] = this.lineFields[2];
         }
-        if (this.int_25 > 3)
+        if (this.lineFieldCount > 3)
         {
-            lu.Data[2] = this.list_1[3];
+            lu.Data[2] = this.lineFields[3];
         }
-        lu.Data[3] = this.string_6;
+        lu.Data[3] = this.lineComment;
         return 0;
     }
 
     private int ParseBuildup()
     {
-        int num;
-        if (this.int_25 < 7)
+        int errorCode;
+        if (this.lineFieldCount < 7)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            TLanduse landUse = this.Project().FindLanduse(this.list_1[0]);
-            TPollutant basePollutant = this.Project().FindPollutant(this.list_1[1]);
+            TLanduse landUse = this.Project().FindLanduse(this.lineFields[0]);
+            TPollutant basePollutant = this.Project().FindPollutant(this.lineFields[1]);
             if (landUse == null)
             {
-                num = this.method_4(6, this.list_1[0]);
+                errorCode = this.AddError(6, this.lineFields[0]);
             }
             else if (basePollutant == null)
             {
-                num = this.method_4(7, this.list_1[1]);
+                errorCode = this.AddError(7, this.lineFields[1]);
             }
             else
             {
                 TNonpointSource npsinfo = landUse.GetOrAddNonpointSource(basePollutant.ID);
                 for (int i = 2; i < 7; i++)
                 {
-                    npsinfo.BuildupData[i - 2] = this.list_1[i];
+                    npsinfo.BuildupData[i - 2] = this.lineFields[i];
                 }
-                num = 0;
+                errorCode = 0;
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseWashoff()
     {
-        int num;
-        if (this.int_25 < 7)
+        int errorCode;
+        if (this.lineFieldCount < 7)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            TLanduse landUse = this.Project().FindLanduse(this.list_1[0]);
-            TPollutant basePollutant = this.Project().FindPollutant(this.list_1[1]);
+            TLanduse landUse = this.Project().FindLanduse(this.lineFields[0]);
+            TPollutant basePollutant = this.Project().FindPollutant(this.lineFields[1]);
             if (landUse == null)
             {
-                num = this.method_4(6, this.list_1[0]);
+                errorCode = this.AddError(6, this.lineFields[0]);
             }
             else if (basePollutant == null)
             {
-                num = this.method_4(7, this.list_1[1]);
+                errorCode = this.AddError(7, this.lineFields[1]);
             }
             else
             {
                 // Washoff looks up the entry by the name as written, while buildup uses the stored
                 // pollutant ID.
-                TNonpointSource npsinfo = landUse.GetOrAddNonpointSource(this.list_1[1]);
+                TNonpointSource npsinfo = landUse.GetOrAddNonpointSource(this.lineFields[1]);
                 for (int i = 2; i < 7; i++)
                 {
-                    npsinfo.WashoffData[i - 2] = this.list_1[i];
+                    npsinfo.WashoffData[i - 2] = this.lineFields[i];
                 }
-                num = 0;
+                errorCode = 0;
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseCoverage()
     {
-        this.subcatchments.TryGetValue(this.list_1[0], out var subcatch);
+        this.subcatchments.TryGetValue(this.lineFields[0], out var subcatch);
         if (ReferenceEquals(subcatch, null))
         {
-            return this.method_4(3, this.list_1[0]);
+            return this.AddError(3, this.lineFields[0]);
         }
         // Fields after the ID are land-use/percent pairs. "S1 Res 40 Com 60" adds (Res, 40) and
         // (Com, 60). A percent that is not a number stops at that pair; pairs before it are
         // already added.
-        for (int i = 3; i <= this.int_25; i += 2)
+        for (int i = 3; i <= this.lineFieldCount; i += 2)
         {
             double key;
-            if (!AppHelpers.TryParseDouble(this.list_1[i - 1], out key))
+            if (!AppHelpers.TryParseDouble(this.lineFields[i - 1], out key))
             {
-                return this.method_4(8, this.list_1[i - 1]);
+                return this.AddError(8, this.lineFields[i - 1]);
             }
-            TSubcatch.TCoverage cov = new TSubcatch.TCoverage(this.list_1[i - 2], this.list_1[i - 1]);
+            TSubcatch.TCoverage cov = new TSubcatch.TCoverage(this.lineFields[i - 2], this.lineFields[i - 1]);
             subcatch.LandUses.Add(cov);
         }
         return 0;
@@ -1983,35 +1983,35 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseTreatment(string line)
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        this.dictionary_0.TryGetValue(this.list_1[0], out var basenode);
+        this.nodesById.TryGetValue(this.lineFields[0], out var basenode);
         if (basenode is null)
         {
-            return this.method_4(4, this.list_1[0]);
+            return this.AddError(4, this.lineFields[0]);
         }
-        if (!this.Project().Lists[26].ContainsKey(this.list_1[1]))
+        if (!this.Project().Lists[26].ContainsKey(this.lineFields[1]))
         {
-            return this.method_4(7, this.list_1[1]);
+            return this.AddError(7, this.lineFields[1]);
         }
         TNode tnode = (TNode)basenode;
         // A later treatment for the same pollutant replaces the earlier one.
-        if (tnode.Treatment.ContainsKey(this.list_1[1]))
+        if (tnode.Treatment.ContainsKey(this.lineFields[1]))
         {
-            tnode.Treatment.Remove(this.list_1[1]);
+            tnode.Treatment.Remove(this.lineFields[1]);
         }
         // The treatment text is everything after the first occurrence of the pollutant name in the
         // raw line. This assumes the name does not appear earlier in the line.
-        string text = line.Substring(line.IndexOf(this.list_1[1]) + this.list_1[1].Length).Trim();
+        string text = line.Substring(line.IndexOf(this.lineFields[1]) + this.lineFields[1].Length).Trim();
         try
         {
-            tnode.Treatment.Add(this.list_1[1], text);
+            tnode.Treatment.Add(this.lineFields[1], text);
         }
         catch
         {
-            this.method_4(13, this.list_1[1]);
+            this.AddError(13, this.lineFields[1]);
         }
         basenode.Data[6] = "YES";
         return 0;
@@ -2019,60 +2019,60 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseInflow()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        this.dictionary_0.TryGetValue(this.list_1[0], out var basenode);
+        this.nodesById.TryGetValue(this.lineFields[0], out var basenode);
         if (basenode is null)
         {
-            return this.method_4(4, this.list_1[0]);
+            return this.AddError(4, this.lineFields[0]);
         }
         TInflow tinflow = new TInflow(true);
-        tinflow.Data[0] = this.list_1[1];
-        tinflow.Data[1] = this.list_1[2];
+        tinflow.Data[0] = this.lineFields[1];
+        tinflow.Data[1] = this.lineFields[2];
         tinflow.Data[2] = "FLOW";
         tinflow.Data[3] = "1.0";
         // FLOW inflows always use type FLOW and factor 1.0. Other constituents default to CONCEN
         // and 1.0 when those fields are missing.
         if (!this.SameKeyword(tinflow.Data[0], "FLOW"))
         {
-            if (this.int_25 >= 4)
+            if (this.lineFieldCount >= 4)
             {
-                tinflow.Data[2] = this.list_1[3];
+                tinflow.Data[2] = this.lineFields[3];
             }
             else
             {
                 tinflow.Data[2] = "CONCEN";
             }
-            if (this.int_25 >= 5)
+            if (this.lineFieldCount >= 5)
             {
-                tinflow.Data[3] = this.list_1[4];
+                tinflow.Data[3] = this.lineFields[4];
             }
             else
             {
                 tinflow.Data[3] = "1.0";
             }
         }
-        if (this.int_25 >= 6)
+        if (this.lineFieldCount >= 6)
         {
-            tinflow.Data[4] = this.list_1[5];
+            tinflow.Data[4] = this.lineFields[5];
         }
         else
         {
             tinflow.Data[4] = "1.0";
         }
-        if (this.int_25 >= 7)
+        if (this.lineFieldCount >= 7)
         {
-            tinflow.Data[5] = this.list_1[6];
+            tinflow.Data[5] = this.lineFields[6];
         }
         else
         {
             tinflow.Data[5] = "";
         }
-        if (this.int_25 >= 8)
+        if (this.lineFieldCount >= 8)
         {
-            tinflow.Data[6] = this.list_1[7];
+            tinflow.Data[6] = this.lineFields[7];
         }
         else
         {
@@ -2093,7 +2093,7 @@ public class ProjectInputReader : InpReaderBase
             }
             catch
             {
-                this.method_4(13, tinflow.Data[0]);
+                this.AddError(13, tinflow.Data[0]);
             }
         }
         basenode.Data[5] = "YES";
@@ -2103,19 +2103,19 @@ public class ProjectInputReader : InpReaderBase
     private int ParseDryWeatherFlow()
     {
         // At most six fields after the node ID are copied; extra fields are ignored.
-        int num = 7;
-        if (7 > this.int_25)
+        int fieldLimit = 7;
+        if (7 > this.lineFieldCount)
         {
-            num = this.int_25;
+            fieldLimit = this.lineFieldCount;
         }
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        this.dictionary_0.TryGetValue(this.list_1[0], out var basenode);
+        this.nodesById.TryGetValue(this.lineFields[0], out var basenode);
         if (basenode == null)
         {
-            return this.method_4(4, this.list_1[0]);
+            return this.AddError(4, this.lineFields[0]);
         }
         TInflow tinflow = new TInflow(false)
         {
@@ -2123,31 +2123,31 @@ public class ProjectInputReader : InpReaderBase
         };
         try
         {
-            for (int i = 1; i < num; i++)
+            for (int i = 1; i < fieldLimit; i++)
             {
-                tinflow.Data[i - 1] = this.list_1[i];
+                tinflow.Data[i - 1] = this.lineFields[i];
             }
         }
         catch
         {
         }
-        string text = this.list_1[1];
+        string constituent = this.lineFields[1];
         TNode tnode = (TNode)basenode;
         // A second dry-weather line for the same constituent does not replace the first. The
         // earlier entry is chained behind the new one, so both are kept.
-        if (tnode.DWInflow.ContainsKey(text))
+        if (tnode.DWInflow.ContainsKey(constituent))
         {
-            tnode.DWInflow.TryGetValue(text, out var inflow);
-            tnode.DWInflow.Remove(text);
+            tnode.DWInflow.TryGetValue(constituent, out var inflow);
+            tnode.DWInflow.Remove(constituent);
             tinflow.chainedInflow = inflow;
         }
         try
         {
-            tnode.DWInflow.Add(text, tinflow);
+            tnode.DWInflow.Add(constituent, tinflow);
         }
         catch
         {
-            this.method_4(13, text);
+            this.AddError(13, constituent);
         }
         basenode.Data[5] = "YES";
         return 0;
@@ -2155,57 +2155,57 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParsePattern()
     {
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
-        TPattern pattern = this.Project().FindPattern(text);
+        string id = this.lineFields[0];
+        TPattern pattern = this.Project().FindPattern(id);
         if (pattern == null)
         {
             pattern = new TPattern(23)
             {
-                ID = text
+                ID = id
             };
-            if (this.string_6.Length > 0)
+            if (this.lineComment.Length > 0)
             {
-                pattern.Comment = this.string_6;
+                pattern.Comment = this.lineComment;
             }
             try
             {
-                this.Project().Lists[23].Add(text, pattern);
+                this.Project().Lists[23].Add(id, pattern);
             }
             catch
             {
-                this.method_4(13, text);
+                this.AddError(13, id);
             }
             // An invalid pattern type is reported after the pattern has already been added.
-            int num = AppHelpers.FindPrefixIndex(this.list_1[1], FieldCatalog.string_82, 7);
-            if (num < 0)
+            int patternType = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_82, 7);
+            if (patternType < 0)
             {
-                return this.method_4(2, this.list_1[1]);
+                return this.AddError(2, this.lineFields[1]);
             }
-            pattern.PatternType = num;
+            pattern.PatternType = patternType;
             // Values beyond the pattern's capacity are dropped silently.
-            for (int i = 2; i < this.int_25; i++)
+            for (int i = 2; i < this.lineFieldCount; i++)
             {
                 if (pattern.Count >= pattern.Data.Length)
                 {
                     break;
                 }
-                pattern.Data[pattern.Count] = this.list_1[i];
+                pattern.Data[pattern.Count] = this.lineFields[i];
                 pattern.Count++;
             }
         }
         else
         {
-            for (int i = 1; i < this.int_25; i++)
+            for (int i = 1; i < this.lineFieldCount; i++)
             {
                 if (pattern.Count >= pattern.Data.Length)
                 {
                     break;
                 }
-                pattern.Data[pattern.Count] = this.list_1[i];
+                pattern.Data[pattern.Count] = this.lineFields[i];
                 pattern.Count++;
             }
         }
@@ -2214,40 +2214,40 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseRdii()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        this.dictionary_0.TryGetValue(this.list_1[0], out var basenode);
+        this.nodesById.TryGetValue(this.lineFields[0], out var basenode);
         if (basenode == null)
         {
-            return this.method_4(4, this.list_1[0]);
+            return this.AddError(4, this.lineFields[0]);
         }
         // An RDII area that is not a number is stored as 0.
         TNode tnode = (TNode)basenode;
-        tnode.IIGroup = this.list_1[1];
-        tnode.IIArea = AppHelpers.ParseDoubleOrZero(this.list_1[2]);
+        tnode.IIGroup = this.lineFields[1];
+        tnode.IIArea = AppHelpers.ParseDoubleOrZero(this.lineFields[2]);
         basenode.Data[5] = "YES";
         return 0;
     }
 
     private int ParseLoading()
     {
-        this.subcatchments.TryGetValue(this.list_1[0], out var subcatch);
+        this.subcatchments.TryGetValue(this.lineFields[0], out var subcatch);
         if (ReferenceEquals(subcatch, null))
         {
-            return this.method_4(3, this.list_1[0]);
+            return this.AddError(3, this.lineFields[0]);
         }
-        if (this.Project().FindPollutant(this.list_1[1]) == null)
+        if (this.Project().FindPollutant(this.lineFields[1]) == null)
         {
-            return this.method_4(7, this.list_1[1]);
+            return this.AddError(7, this.lineFields[1]);
         }
-        double num;
-        if (!AppHelpers.TryParseDouble(this.list_1[2], out num))
+        double load;
+        if (!AppHelpers.TryParseDouble(this.lineFields[2], out load))
         {
-            return this.method_4(8, this.list_1[2]);
+            return this.AddError(8, this.lineFields[2]);
         }
-        TSubcatch.TLoadings cov = new TSubcatch.TLoadings(this.list_1[1], this.list_1[2]);
+        TSubcatch.TLoadings cov = new TSubcatch.TLoadings(this.lineFields[1], this.lineFields[2]);
         subcatch.Loadings.Add(cov);
         return 0;
     }
@@ -2255,79 +2255,79 @@ public class ProjectInputReader : InpReaderBase
     private int ParseCurve()
     {
         int result;
-        int num = 0;
-        if (this.int_25 < 2)
+        int listIndex = 0;
+        if (this.lineFieldCount < 2)
         {
-            result = this.method_4(1, "");
+            result = this.AddError(1, "");
         }
         else
         {
-            string tokenName = this.list_1[0];
+            string tokenName = this.lineFields[0];
             // A continuation line repeats the previous curve ID, so it reuses that curve's list
             // number. Otherwise num stays 0 for the lookup.
-            if (tokenName == this.string_7)
+            if (tokenName == this.lastCurveId)
             {
-                num = this.int_27;
+                listIndex = this.curveIndex;
             }
-            TCurve baseCurve = this.Project().FindCurve(num, tokenName);
-            int num2 = 2;
+            TCurve baseCurve = this.Project().FindCurve(listIndex, tokenName);
+            int yField = 2;
             if (baseCurve == null)
             {
-                int num3 = -1;
+                int curveType = -1;
                 for (int i = 0; i < FieldCatalog.string_88.Length; i++)
                 {
-                    if (this.SameKeyword(this.list_1[1], FieldCatalog.string_88[i]))
+                    if (this.SameKeyword(this.lineFields[1], FieldCatalog.string_88[i]))
                     {
-                        num3 = i;
+                        curveType = i;
                         break;
                     }
                 }
-                if (num3 < 0)
+                if (curveType < 0)
                 {
-                    return this.method_4(2, this.list_1[1]);
+                    return this.AddError(2, this.lineFields[1]);
                 }
                 // The keyword position maps to a project list number. Positions 2 to 6 share list
                 // 16 and are told apart by CurveCode, 0 to 4.
-                switch (num3)
+                switch (curveType)
                 {
                     case 0:
-                        num = 14;
+                        listIndex = 14;
                         break;
                     case 1:
-                        num = 15;
+                        listIndex = 15;
                         break;
                     case 2:
                     case 3:
                     case 4:
                     case 5:
                     case 6:
-                        num = 16;
+                        listIndex = 16;
                         break;
                     case 7:
-                        num = 17;
+                        listIndex = 17;
                         break;
                     case 8:
-                        num = 18;
+                        listIndex = 18;
                         break;
                     case 9:
-                        num = 19;
+                        listIndex = 19;
                         break;
                     case 10:
-                        num = 20;
+                        listIndex = 20;
                         break;
                     case 11:
-                        num = 21;
+                        listIndex = 21;
                         break;
                 }
-                baseCurve = new TCurve(num)
+                baseCurve = new TCurve(listIndex)
                 {
                     ID = tokenName,
-                    Comment = this.string_6,
-                    CurveType = this.list_1[1]
+                    Comment = this.lineComment,
+                    CurveType = this.lineFields[1]
                 };
-                if (num == 16)
+                if (listIndex == 16)
                 {
-                    baseCurve.CurveCode = num3 - 2;
+                    baseCurve.CurveCode = curveType - 2;
                 }
                 else
                 {
@@ -2335,40 +2335,40 @@ public class ProjectInputReader : InpReaderBase
                 }
                 // A new curve whose ID is already in that list is reported as a duplicate, and its
                 // points are not added.
-                if (this.Project().Lists[num].ContainsKey(tokenName))
+                if (this.Project().Lists[listIndex].ContainsKey(tokenName))
                 {
-                    return this.method_4(13, tokenName);
+                    return this.AddError(13, tokenName);
                 }
                 try
                 {
-                    this.Project().Lists[num].Add(tokenName, baseCurve);
+                    this.Project().Lists[listIndex].Add(tokenName, baseCurve);
                 }
                 catch
                 {
-                    this.method_4(13, tokenName);
+                    this.AddError(13, tokenName);
                 }
                 // Remembering the ID and list lets the following lines of the same curve be found.
-                this.string_7 = tokenName;
-                this.int_27 = num;
-                num2 = 3;
+                this.lastCurveId = tokenName;
+                this.curveIndex = listIndex;
+                yField = 3;
             }
             if (baseCurve != null)
             {
-                while (num2 <= this.int_25 - 1)
+                while (yField <= this.lineFieldCount - 1)
                 {
-                    // Each point takes the token before num2 as X and the token at num2 as Y. Text
+                    // Each point takes the token before yField as X and the token at yField as Y. Text
                     // that is not a number becomes 0. On a new curve's first line, "C1 STORAGE 0
-                    // 10 1 20" starts at num2 = 3 and yields (0,10) and (1,20). Continuation lines
+                    // 10 1 20" starts at yField = 3 and yields (0,10) and (1,20). Continuation lines
                     // start at 2 because they have no type keyword.
-                    baseCurve.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[num2 - 1]));
-                    baseCurve.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.list_1[num2]));
-                    num2 += 2;
+                    baseCurve.Xdata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[yField - 1]));
+                    baseCurve.Ydata.Add(AppHelpers.ParseDoubleOrZero(this.lineFields[yField]));
+                    yField += 2;
                 }
                 result = 0;
             }
             else
             {
-                result = this.method_4(-1, tokenName);
+                result = this.AddError(-1, tokenName);
             }
         }
         return result;
@@ -2377,17 +2377,17 @@ public class ProjectInputReader : InpReaderBase
     private int ParseTimeseries()
     {
         int num = -1;
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            num = this.method_4(1, "");
+            num = this.AddError(1, "");
             return num;
         }
-        string text4 = this.list_1[0];
+        string seriesId = this.lineFields[0];
         TTimeseries ttimeseries;
         // Consecutive lines with the same ID extend the series created by the first of them. The
         // same ID appearing again after another series starts a new object, and adding it is
         // reported as a duplicate.
-        if (text4 == this.string_7)
+        if (seriesId == this.lastCurveId)
         {
             ttimeseries = this.lastTimeseries;
         }
@@ -2395,39 +2395,39 @@ public class ProjectInputReader : InpReaderBase
         {
             ttimeseries = new TTimeseries
             {
-                ID = text4,
-                Comment = this.string_6
+                ID = seriesId,
+                Comment = this.lineComment
             };
             try
             {
-                this.Project().Lists[22].Add(text4, ttimeseries);
+                this.Project().Lists[22].Add(seriesId, ttimeseries);
             }
             catch
             {
-                this.method_4(13, text4);
+                this.AddError(13, seriesId);
             }
-            this.string_7 = text4;
+            this.lastCurveId = seriesId;
             this.lastTimeseries = ttimeseries;
         }
         // A FILE entry only records the path and reads no data points.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "FILE"))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "FILE"))
         {
-            string fName = this.list_1[2];
+            string fName = this.lineFields[2];
             this.MakePathAbsolute(ref fName);
             ttimeseries.Filename = fName;
             num = 0;
             return 0;
         }
-        int num2 = 1;
-        int num3 = 1;
-        string text = "";
-        string text2 = text;
-        string text3 = text;
+        int slot = 1;
+        int field = 1;
+        string date = "";
+        string time = date;
+        string value = date;
         // Fields are read in a cycle of date, time, value. With exactly three fields there is no
         // date: the line is ID, time, value. Only the last triple read on a line is added.
-        while (num3 < this.int_25)
+        while (field < this.lineFieldCount)
         {
-            switch (num2)
+            switch (slot)
             {
                 case 1:
                     {
@@ -2435,11 +2435,11 @@ public class ProjectInputReader : InpReaderBase
                         {
                             // The date slot is filled only from the first field positions; later
                             // cycles keep the earlier date.
-                            if (this.list_1.Count != 3 && num3 <= 3)
+                            if (this.lineFields.Count != 3 && field <= 3)
                             {
-                                text = this.list_1[num3];
-                                num3++;
-                                if (num3 >= this.int_25)
+                                date = this.lineFields[field];
+                                field++;
+                                if (field >= this.lineFieldCount)
                                 {
                                     break;
                                 }
@@ -2448,41 +2448,41 @@ public class ProjectInputReader : InpReaderBase
                         catch
                         {
                         }
-                        num2 = 2;
+                        slot = 2;
                         break;
                     }
                 case 2:
-                    text2 = this.list_1[num3];
-                    num3++;
-                    if (num3 < this.int_25)
+                    time = this.lineFields[field];
+                    field++;
+                    if (field < this.lineFieldCount)
                     {
-                        num2 = 3;
+                        slot = 3;
                     }
                     break;
                 case 3:
                     // A value that is not a number rejects the whole line; nothing from it is
                     // added.
-                    if (!AppHelpers.TryParseDouble(this.list_1[num3], out double num4))
+                    if (!AppHelpers.TryParseDouble(this.lineFields[field], out double number))
                     {
-                        return this.method_4(1, "");
+                        return this.AddError(1, "");
                     }
-                    text3 = this.list_1[num3];
+                    value = this.lineFields[field];
                     num = 0;
-                    num2 = 1;
-                    num3++;
+                    slot = 1;
+                    field++;
                     break;
             }
         }
         // num stays -1 until a value is parsed, so a line ending before its value is reported.
         if (num == -1)
         {
-            num = this.method_4(1, "");
+            num = this.AddError(1, "");
         }
         else
         {
-            ttimeseries.Dates.Add(text);
-            ttimeseries.Times.Add(text2);
-            ttimeseries.Values.Add(text3);
+            ttimeseries.Dates.Add(date);
+            ttimeseries.Times.Add(time);
+            ttimeseries.Values.Add(value);
         }
         return num;
     }
@@ -2490,8 +2490,8 @@ public class ProjectInputReader : InpReaderBase
     private void SetYesNoOption(int optionIndex)
     {
         // Anything other than YES, including a missing value, stores NO.
-        bool flag = this.int_25 >= 2 && this.SameKeyword(this.list_1[1], "YES");
-        if (flag)
+        bool isYes = this.lineFieldCount >= 2 && this.SameKeyword(this.lineFields[1], "YES");
+        if (isYes)
         {
             this.Project().Options.Data[optionIndex] = "YES";
         }
@@ -2503,17 +2503,17 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseReport()
     {
-        if (this.SameKeyword(this.list_1[0], "CONTROLS"))
+        if (this.SameKeyword(this.lineFields[0], "CONTROLS"))
         {
             this.SetYesNoOption(24);
         }
-        else if (this.SameKeyword(this.list_1[0], "INPUT"))
+        else if (this.SameKeyword(this.lineFields[0], "INPUT"))
         {
             this.SetYesNoOption(25);
         }
-        else if (this.SameKeyword(this.list_1[0], "AVERAGES"))
+        else if (this.SameKeyword(this.lineFields[0], "AVERAGES"))
         {
-            this.Project().Options.ReportAverage = (this.list_1.Count == 2 ? AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "YES") : false);
+            this.Project().Options.ReportAverage = (this.lineFields.Count == 2 ? AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "YES") : false);
         }
         else
         {
@@ -2524,69 +2524,69 @@ public class ProjectInputReader : InpReaderBase
 
     private void ParseReportObjects()
     {
-        string[] array = new string[]
+        string[] kinds = new string[]
         {
             "SUBCATCH",
             "NODE",
             "LINK"
         };
-        string key = this.list_1[0];
-        int num = -1;
+        string key = this.lineFields[0];
+        int kindIndex = -1;
         int i = 0;
-        while (i < array.Length)
+        while (i < kinds.Length)
         {
-            bool flag4 = key.IndexOf(array[i], StringComparison.InvariantCultureIgnoreCase) >= 0;
-            if (flag4)
+            bool matches = key.IndexOf(kinds[i], StringComparison.InvariantCultureIgnoreCase) >= 0;
+            if (matches)
             {
-                num = i;
+                kindIndex = i;
                 break;
             }
             i++;
         }
         // Unrecognized report keywords are kept as the whole raw line.
-        if (num < 0)
+        if (kindIndex < 0)
         {
-            this.Project().Options.Report.Add(this.string_5);
+            this.Project().Options.Report.Add(this.currentLine);
         }
-        else if (this.list_1.Count < 2)
+        else if (this.lineFields.Count < 2)
         {
-            this.method_4(1, "");
+            this.AddError(1, "");
         }
-        else if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "ALL"))
+        else if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "ALL"))
         {
-            if (num == 0)
+            if (kindIndex == 0)
             {
                 this.Project().ReportAllSub = true;
             }
-            else if (num == 1)
+            else if (kindIndex == 1)
             {
                 this.Project().ReportAllNodes = true;
             }
-            else if (num == 2)
+            else if (kindIndex == 2)
             {
                 this.Project().ReportAllLinks = true;
             }
         }
-        else if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "NONE"))
+        else if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "NONE"))
         {
-            if (num == 0)
+            if (kindIndex == 0)
             {
                 this.Project().ReportAllSub = false;
             }
-            else if (num == 1)
+            else if (kindIndex == 1)
             {
                 this.Project().ReportAllNodes = false;
             }
-            else if (num == 2)
+            else if (kindIndex == 2)
             {
                 this.Project().ReportAllLinks = false;
             }
         }
-        else if (num == 0)
+        else if (kindIndex == 0)
         {
-            for (i = 1; i < this.list_1.Count; i++)
+            for (i = 1; i < this.lineFields.Count; i++)
             {
-                this.Project().SubNames.Add(this.list_1[i]);
+                this.Project().SubNames.Add(this.lineFields[i]);
             }
             // Naming specific objects turns off "report all" for that object type.
             if (this.Project().SubNames.Count > 0)
@@ -2594,22 +2594,22 @@ public class ProjectInputReader : InpReaderBase
                 this.Project().ReportAllSub = false;
             }
         }
-        else if (num == 1)
+        else if (kindIndex == 1)
         {
-            for (i = 1; i < this.list_1.Count; i++)
+            for (i = 1; i < this.lineFields.Count; i++)
             {
-                this.Project().NodeNames.Add(this.list_1[i]);
+                this.Project().NodeNames.Add(this.lineFields[i]);
             }
             if (this.Project().NodeNames.Count > 0)
             {
                 this.Project().ReportAllNodes = false;
             }
         }
-        else if (num == 2)
+        else if (kindIndex == 2)
         {
-            for (i = 1; i < this.list_1.Count; i++)
+            for (i = 1; i < this.lineFields.Count; i++)
             {
-                this.Project().LinkNames.Add(this.list_1[i]);
+                this.Project().LinkNames.Add(this.lineFields[i]);
             }
             if (this.Project().LinkNames.Count > 0)
             {
@@ -2621,9 +2621,9 @@ public class ProjectInputReader : InpReaderBase
     private int ParseResidenceTimeNodes()
     {
         int result;
-        for (int i = 0; i < this.list_1.Count; i++)
+        for (int i = 0; i < this.lineFields.Count; i++)
         {
-            this.Project().ResidenceTimeNodes.Add(this.list_1[i]);
+            this.Project().ResidenceTimeNodes.Add(this.lineFields[i]);
         }
         result = 0;
         return result;
@@ -2631,13 +2631,13 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseInterfaceFile()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[2];
-        this.MakePathAbsolute(ref text);
-        this.Project().IfaceFiles.Add(this.list_1[0] + " " + this.list_1[1] + " \"" + text + "\"");
+        string fileName = this.lineFields[2];
+        this.MakePathAbsolute(ref fileName);
+        this.Project().IfaceFiles.Add(this.lineFields[0] + " " + this.lineFields[1] + " \"" + fileName + "\"");
         return 0;
     }
 
@@ -2645,174 +2645,174 @@ public class ProjectInputReader : InpReaderBase
     {
         int result = 0;
         // Lines with fewer than two fields are ignored without a message.
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
             return 0;
         }
-        string text = this.list_1[0];
+        string text = this.lineFields[0];
         // TEMPDIR is accepted but never stored.
         if (this.SameKeyword(text, "TEMPDIR"))
         {
             return 0;
         }
-        int num = AppHelpers.FindPrefixIndex(text, FieldCatalog.string_102, 17);
+        int optionIndex = AppHelpers.FindPrefixIndex(text, FieldCatalog.string_102, 17);
         // Seeing option 42 switches the reader to the newer layout for storage lines that follow
         // it.
-        if (num == 42)
+        if (optionIndex == 42)
         {
             this.newerFormat = true;
         }
-        string text2;
+        string dateText;
         string text3;
         int index;
         double value;
-        switch (num)
+        switch (optionIndex)
         {
             case -1:
-                result = this.method_4(2, text);
+                result = this.AddError(2, text);
                 break;
             case 2:
                 // Option 2 set to NONE also sets option 32 to YES and stores the catalog's second
                 // value instead of NONE.
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "NONE"))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "NONE"))
                 {
                     this.Project().Options.Data[32] = "YES";
-                    this.Project().Options.Data[num] = FieldCatalog.string_74[1];
+                    this.Project().Options.Data[optionIndex] = FieldCatalog.string_74[1];
                     return result;
                 }
-                index = AppHelpers.FindPrefixIndex(this.list_1[1], FieldCatalog.string_76, 3);
+                index = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_76, 3);
                 if (index >= 0)
                 {
-                    this.list_1[1] = FieldCatalog.string_74[index];
+                    this.lineFields[1] = FieldCatalog.string_74[index];
                 }
                 break;
             case 3:
             case 5:
             case 7:
-                text2 = AppHelpers.NormalizeDateSeparators(this.list_1[1]);
+                dateText = AppHelpers.NormalizeDateSeparators(this.lineFields[1]);
                 try
                 {
                     // Parsing only validates the value; the parsed date is discarded and the
                     // normalized text is stored.
-                    DateTime.Parse(text2, this.cultureInfo_0.DateTimeFormat, DateTimeStyles.NoCurrentDateDefault);
-                    this.list_1[1] = text2;
+                    DateTime.Parse(dateText, this.numberCulture.DateTimeFormat, DateTimeStyles.NoCurrentDateDefault);
+                    this.lineFields[1] = dateText;
                 }
                 catch
                 {
-                    result = this.method_4(12, "");
+                    result = this.AddError(12, "");
                 }
                 break;
             case 4:
             case 6:
             case 8:
-                text2 = this.list_1[1];
+                dateText = this.lineFields[1];
                 // Options 4, 6 and 8 are validated as written, without separator normalization.
                 try
                 {
-                    DateTime.Parse(text2, this.cultureInfo_0.DateTimeFormat, DateTimeStyles.NoCurrentDateDefault);
-                    this.list_1[1] = text2;
+                    DateTime.Parse(dateText, this.numberCulture.DateTimeFormat, DateTimeStyles.NoCurrentDateDefault);
+                    this.lineFields[1] = dateText;
                 }
                 catch
                 {
-                    result = this.method_4(12, "");
+                    result = this.AddError(12, "");
                 }
                 break;
             case 9:
             case 10:
-                text2 = AppHelpers.NormalizeDateSeparators(this.list_1[1]);
+                dateText = AppHelpers.NormalizeDateSeparators(this.lineFields[1]);
                 // Options 9 and 10 hold a month/day value. A year is appended only for the parse
                 // test, and only the normalized month/day is stored. "3/15" is tested as
                 // "3/15/1947", which is not a leap year, so "2/29" is rejected.
-                text3 = text2 + "/1947";
+                text3 = dateText + "/1947";
                 try
                 {
-                    DateTime.Parse(text3, this.cultureInfo_0.DateTimeFormat, DateTimeStyles.NoCurrentDateDefault);
-                    this.list_1[1] = text2;
+                    DateTime.Parse(text3, this.numberCulture.DateTimeFormat, DateTimeStyles.NoCurrentDateDefault);
+                    this.lineFields[1] = dateText;
                 }
                 catch (Exception)
                 {
-                    result = this.method_4(12, "");
+                    result = this.AddError(12, "");
                 }
                 break;
             case 15:
-                text2 = this.list_1[1];
+                dateText = this.lineFields[1];
                 // A plain number is stored as given. Anything else is read as a fraction of a day
                 // and stored as whole seconds: 0.25 becomes "21600".
-                if (!AppHelpers.TryParseDouble(text2, out value))
+                if (!AppHelpers.TryParseDouble(dateText, out value))
                 {
-                    value = AppHelpers.ParseDayFraction(text2) * 86400.0;
+                    value = AppHelpers.ParseDayFraction(dateText) * 86400.0;
                     // A zero or negative duration is reported and the option is not stored.
                     if (value <= 0.0)
                     {
-                        result = this.method_4(11, "");
+                        result = this.AddError(11, "");
                     }
                     else
                     {
-                        this.list_1[1] = Math.Round(value, 0).ToString();
+                        this.lineFields[1] = Math.Round(value, 0).ToString();
                     }
                 }
                 break;
             case 17:
-                text2 = this.list_1[1];
-                if (string.IsNullOrEmpty(text2))
+                dateText = this.lineFields[1];
+                if (string.IsNullOrEmpty(dateText))
                 {
-                    this.list_1[1] = "NONE";
+                    this.lineFields[1] = "NONE";
                 }
-                else if (text2.Length < 4 && AppHelpers.TryParseDouble(this.list_1[1], out value))
+                else if (dateText.Length < 4 && AppHelpers.TryParseDouble(this.lineFields[1], out value))
                 {
                     if (value == 0.0)
                     {
-                        this.list_1[1] = "NONE";
+                        this.lineFields[1] = "NONE";
                     }
                     else
                     {
-                        this.list_1[1] = "PARTIAL";
+                        this.lineFields[1] = "PARTIAL";
                     }
                 }
                 break;
             case 18:
-                if (AppHelpers.TryParseDouble(this.list_1[1], out value))
+                if (AppHelpers.TryParseDouble(this.lineFields[1], out value))
                 {
                     // A fraction is stored as a whole percentage: 0.25 becomes "25". Text that is
                     // not a number becomes "0".
-                    this.list_1[1] = Convert.ToString(Math.Round(100.0 * value));
+                    this.lineFields[1] = Convert.ToString(Math.Round(100.0 * value));
                 }
                 else
                 {
-                    this.list_1[1] = "0";
+                    this.lineFields[1] = "0";
                 }
                 break;
             case 21:
                 {
-                    bool isNo = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "NO");
-                    bool isYes = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "YES");
+                    bool isNo = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "NO");
+                    bool isYes = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "YES");
                     // YES and FROUDE both become FROUDE, NO and NONE both become NONE, SLOPE and
                     // BOTH stay. Anything else is reported.
-                    if (!isNo && !AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "NONE"))
+                    if (!isNo && !AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "NONE"))
                     {
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "SLOPE"))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "SLOPE"))
                         {
-                            this.list_1[1] = "SLOPE";
+                            this.lineFields[1] = "SLOPE";
                         }
-                        else if (!isYes && !AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "FROUDE"))
+                        else if (!isYes && !AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "FROUDE"))
                         {
-                            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "BOTH"))
+                            if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "BOTH"))
                             {
-                                this.list_1[1] = "BOTH";
+                                this.lineFields[1] = "BOTH";
                             }
                             else
                             {
-                                result = this.method_4(2, this.list_1[1]);
+                                result = this.AddError(2, this.lineFields[1]);
                             }
                         }
                         else
                         {
-                            this.list_1[1] = "FROUDE";
+                            this.lineFields[1] = "FROUDE";
                         }
                     }
                     else
                     {
-                        this.list_1[1] = "NONE";
+                        this.lineFields[1] = "NONE";
                     }
                     // Only the older YES/NO spellings trigger method_20(false).
                     if (isYes || isNo)
@@ -2823,12 +2823,12 @@ public class ProjectInputReader : InpReaderBase
                 }
             case 23:
                 // Option 23 is always stored as "4", whatever the file holds.
-                this.list_1[1] = "4";
+                this.lineFields[1] = "4";
                 break;
             case 26:
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "H-W") && !AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "D-W"))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "H-W") && !AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "D-W"))
                 {
-                    result = this.method_4(2, this.list_1[1]);
+                    result = this.AddError(2, this.lineFields[1]);
                 }
                 break;
             case 19:
@@ -2840,46 +2840,46 @@ public class ProjectInputReader : InpReaderBase
             case 38:
             case 39:
                 // Zero, negative or unparseable values for these options are stored as "0".
-                value = AppHelpers.ParseDoubleOrZero(this.list_1[1]);
+                value = AppHelpers.ParseDoubleOrZero(this.lineFields[1]);
                 if (value <= 0.0)
                 {
-                    this.list_1[1] = "0";
+                    this.lineFields[1] = "0";
                 }
                 break;
             case 40:
                 // A negative count becomes 1; zero becomes the number of processors reported by
                 // the options editor.
-                index = AppHelpers.ToIntOrZero(this.list_1[1]);
+                index = AppHelpers.ToIntOrZero(this.lineFields[1]);
                 if (index < 0)
                 {
-                    this.list_1[1] = "1";
+                    this.lineFields[1] = "1";
                 }
                 if (index == 0)
                 {
-                    this.list_1[1] = FormOptionsEditor.GetProcessorCount().ToString();
+                    this.lineFields[1] = FormOptionsEditor.GetProcessorCount().ToString();
                 }
                 break;
             case 41:
-                index = AppHelpers.FindPrefixIndex(this.list_1[1], FieldCatalog.string_92, 4);
+                index = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_92, 4);
                 if (index < 0)
                 {
-                    result = this.method_4(2, this.list_1[1]);
+                    result = this.AddError(2, this.lineFields[1]);
                 }
                 else
                 {
-                    this.list_1[1] = FieldCatalog.string_92[index];
+                    this.lineFields[1] = FieldCatalog.string_92[index];
                 }
                 break;
             case 12:
             case 13:
             case 14:
             case 42:
-                text2 = this.list_1[1];
+                dateText = this.lineFields[1];
                 // These options must parse as a day fraction; -1 from the parser means the value
                 // is invalid.
-                if (AppHelpers.ParseDayFraction(text2) == -1.0)
+                if (AppHelpers.ParseDayFraction(dateText) == -1.0)
                 {
-                    result = this.method_4(11, "");
+                    result = this.AddError(11, "");
                 }
                 break;
             case 29:
@@ -2889,9 +2889,9 @@ public class ProjectInputReader : InpReaderBase
             case 33:
             case 34:
             case 43:
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "YES") && !AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[1], "NO"))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "YES") && !AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "NO"))
                 {
-                    result = this.method_4(2, this.list_1[1]);
+                    result = this.AddError(2, this.lineFields[1]);
                 }
                 break;
         }
@@ -2899,7 +2899,7 @@ public class ProjectInputReader : InpReaderBase
         // never reaches here with a zero result.
         if (result == 0)
         {
-            this.Project().Options.Data[num] = this.list_1[1];
+            this.Project().Options.Data[optionIndex] = this.lineFields[1];
         }
         return result;
     }
@@ -2916,30 +2916,30 @@ public class ProjectInputReader : InpReaderBase
                 { "Link", 3 }
             };
         }
-        int num = 0;
-        if (this.int_25 < 3)
+        int errorCode = 0;
+        if (this.lineFieldCount < 3)
         {
-            num = this.method_4(1, "");
+            errorCode = this.AddError(1, "");
         }
         else
         {
-            int num2;
-            if (!this.tagTypes.ContainsKey(this.list_1[0]))
+            int tagType;
+            if (!this.tagTypes.ContainsKey(this.lineFields[0]))
             {
-                num2 = -1;
-                num = this.method_4(2, this.list_1[0]);
+                tagType = -1;
+                errorCode = this.AddError(2, this.lineFields[0]);
             }
             else
             {
-                this.tagTypes.TryGetValue(this.list_1[0], out num2);
-                if (num2 != -1)
+                this.tagTypes.TryGetValue(this.lineFields[0], out tagType);
+                if (tagType != -1)
                 {
-                    switch (num2)
+                    switch (tagType)
                     {
                         case 0:
                             {
                                 TObject tobject;
-                                this.Project().Lists[2].TryGetValue(this.list_1[1], out tobject);
+                                this.Project().Lists[2].TryGetValue(this.lineFields[1], out tobject);
                                 TRaingage raingage = null;
                                 if (tobject != null)
                                 {
@@ -2947,7 +2947,7 @@ public class ProjectInputReader : InpReaderBase
                                 }
                                 if (raingage != null)
                                 {
-                                    raingage.Data[4] = this.list_1[2];
+                                    raingage.Data[4] = this.lineFields[2];
                                     break;
                                 }
                                 break;
@@ -2955,7 +2955,7 @@ public class ProjectInputReader : InpReaderBase
                         case 1:
                             {
                                 TObject tobject;
-                                this.Project().Lists[3].TryGetValue(this.list_1[1], out tobject);
+                                this.Project().Lists[3].TryGetValue(this.lineFields[1], out tobject);
                                 TSubcatch subcatch = null;
                                 if (tobject != null)
                                 {
@@ -2963,27 +2963,27 @@ public class ProjectInputReader : InpReaderBase
                                 }
                                 if (subcatch != null)
                                 {
-                                    subcatch.Data[4] = this.list_1[2];
+                                    subcatch.Data[4] = this.lineFields[2];
                                     break;
                                 }
                                 break;
                             }
                         case 2:
                             {
-                                this.dictionary_0.TryGetValue(this.list_1[1], out var basenode);
+                                this.nodesById.TryGetValue(this.lineFields[1], out var basenode);
                                 if (basenode != null)
                                 {
-                                    basenode.Data[4] = this.list_1[2];
+                                    basenode.Data[4] = this.lineFields[2];
                                     break;
                                 }
                                 break;
                             }
                         case 3:
                             {
-                                this.dictionary_1.TryGetValue(this.list_1[1], out var tlink);
+                                this.linksById.TryGetValue(this.lineFields[1], out var tlink);
                                 if (tlink != null)
                                 {
-                                    tlink.Data[4] = this.list_1[2];
+                                    tlink.Data[4] = this.lineFields[2];
                                     break;
                                 }
                                 break;
@@ -2992,21 +2992,21 @@ public class ProjectInputReader : InpReaderBase
                 }
                 else
                 {
-                    num2 = -1;
-                    num = this.method_4(2, this.list_1[0]);
+                    tagType = -1;
+                    errorCode = this.AddError(2, this.lineFields[0]);
                 }
             }
         }
-        return num;
+        return errorCode;
     }
 
     private int ParseSymbol()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        this.Project().Lists[2].TryGetValue(this.list_1[0], out var tobject);
+        this.Project().Lists[2].TryGetValue(this.lineFields[0], out var tobject);
         TRaingage raingage = null;
         if (tobject != null)
         {
@@ -3015,57 +3015,57 @@ public class ProjectInputReader : InpReaderBase
         if (raingage != null)
         {
             double x;
-            if (!AppHelpers.TryParseDouble(this.list_1[1], out x))
+            if (!AppHelpers.TryParseDouble(this.lineFields[1], out x))
             {
-                return this.method_4(8, this.list_1[1]);
+                return this.AddError(8, this.lineFields[1]);
             }
             double y;
-            if (!AppHelpers.TryParseDouble(this.list_1[2], out y))
+            if (!AppHelpers.TryParseDouble(this.lineFields[2], out y))
             {
-                return this.method_4(8, this.list_1[2]);
+                return this.AddError(8, this.lineFields[2]);
             }
             raingage.X = x;
             raingage.Y = y;
-            raingage.Data[1] = this.list_1[1];
-            raingage.Data[2] = this.list_1[2];
+            raingage.Data[1] = this.lineFields[1];
+            raingage.Data[2] = this.lineFields[2];
         }
         return 0;
     }
 
     private int ParseMap()
     {
-        int num = 0;
-        double[] array = new double[4];
-        string a = this.list_1[0];
-        int num2 = AppHelpers.FindPrefixIndex(a, FieldCatalog.string_83, 4);
-        switch (num2)
+        int errorCode = 0;
+        double[] corners = new double[4];
+        string a = this.lineFields[0];
+        int keywordIndex = AppHelpers.FindPrefixIndex(a, FieldCatalog.string_83, 4);
+        switch (keywordIndex)
         {
             case 0:
                 {
-                    bool flag3 = this.int_25 < 5;
-                    if (flag3)
+                    bool tooFewFields = this.lineFieldCount < 5;
+                    if (tooFewFields)
                     {
-                        num = this.method_4(1, "");
+                        errorCode = this.AddError(1, "");
                     }
                     else
                     {
                         for (int i = 0; i < 4; i++)
                         {
-                            bool flag4 = !AppHelpers.TryParseDouble(this.list_1[i + 1], out array[i]);
-                            if (flag4)
+                            bool invalidNumber = !AppHelpers.TryParseDouble(this.lineFields[i + 1], out corners[i]);
+                            if (invalidNumber)
                             {
-                                num = this.method_4(8, this.list_1[i]);
+                                errorCode = this.AddError(8, this.lineFields[i]);
                             }
                         }
                         // Map dimensions are kept only when all four numbers parse and lower-left
                         // is below and left of upper-right.
-                        bool flag5 = num == 0 && array[0] < array[2] && array[1] < array[3];
-                        if (flag5)
+                        bool validExtent = errorCode == 0 && corners[0] < corners[2] && corners[1] < corners[3];
+                        if (validExtent)
                         {
-                            this.Project().MapDimension.LowerLeft.X = array[0];
-                            this.Project().MapDimension.LowerLeft.Y = array[1];
-                            this.Project().MapDimension.UpperRight.X = array[2];
-                            this.Project().MapDimension.UpperRight.Y = array[3];
+                            this.Project().MapDimension.LowerLeft.X = corners[0];
+                            this.Project().MapDimension.LowerLeft.Y = corners[1];
+                            this.Project().MapDimension.UpperRight.X = corners[2];
+                            this.Project().MapDimension.UpperRight.Y = corners[3];
                             this.Project().MapDimension.HasDimension = true;
                         }
                     }
@@ -3073,42 +3073,42 @@ public class ProjectInputReader : InpReaderBase
                 }
             case 1:
                 {
-                    bool flag = this.int_25 > 1;
-                    if (flag)
+                    bool hasUnits = this.lineFieldCount > 1;
+                    if (hasUnits)
                     {
                         // Units are matched on the first letter only.
-                        int num3 = AppHelpers.FindPrefixIndex(this.list_1[1].Substring(0, 1), FieldCatalog.string_54, 1);
-                        bool flag2 = num3 < 0;
-                        if (flag2)
+                        int unitIndex = AppHelpers.FindPrefixIndex(this.lineFields[1].Substring(0, 1), FieldCatalog.string_54, 1);
+                        bool unknownUnit = unitIndex < 0;
+                        if (unknownUnit)
                         {
-                            num = this.method_4(2, this.list_1[1]);
+                            errorCode = this.AddError(2, this.lineFields[1]);
                         }
                         else
                         {
-                            this.Project().MapDimension.method_0((FieldCatalog.MapUnitKind)num3);
+                            this.Project().MapDimension.method_0((FieldCatalog.MapUnitKind)unitIndex);
                         }
                     }
                     break;
                 }
             default:
-                num = this.method_4(2, a);
+                errorCode = this.AddError(2, a);
                 break;
         }
-        return num;
+        return errorCode;
     }
 
     private int ParsePolygon()
     {
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         // Consecutive coordinates for the same object skip the lookup.
-        if (this.lastPositioned != null && this.lastPositioned.ID == this.list_1[0])
+        if (this.lastPositioned != null && this.lastPositioned.ID == this.lineFields[0])
         {
             return this.ApplyCoordinates(this.lastPositioned);
         }
-        this.Project().Lists[3].TryGetValue(this.list_1[0], out var tobject);
+        this.Project().Lists[3].TryGetValue(this.lineFields[0], out var tobject);
         TSubcatch subcatch = tobject as TSubcatch;
         if (subcatch != null)
         {
@@ -3118,7 +3118,7 @@ public class ProjectInputReader : InpReaderBase
         // Storage nodes take polygon points only in 5.2 or later projects.
         if (this.Project().IsSWMM52OrLater())
         {
-            this.Project().Lists[7].TryGetValue(this.list_1[0], out tobject);
+            this.Project().Lists[7].TryGetValue(this.lineFields[0], out tobject);
             TNode tnode = tobject as TNode;
             if (tnode != null)
             {
@@ -3132,14 +3132,14 @@ public class ProjectInputReader : InpReaderBase
     private int ApplyCoordinates(IPositioned target)
     {
         double x;
-        if (!AppHelpers.TryParseDouble(this.list_1[1], out x))
+        if (!AppHelpers.TryParseDouble(this.lineFields[1], out x))
         {
-            return this.method_4(8, this.list_1[1]);
+            return this.AddError(8, this.lineFields[1]);
         }
         double y;
-        if (!AppHelpers.TryParseDouble(this.list_1[2], out y))
+        if (!AppHelpers.TryParseDouble(this.lineFields[2], out y))
         {
-            return this.method_4(8, this.list_1[2]);
+            return this.AddError(8, this.lineFields[2]);
         }
         target.MoveTo(x, y);
         return 0;
@@ -3147,45 +3147,45 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseProfile()
     {
-        int num = 0;
-        if (this.int_25 < 2)
+        int errorCode = 0;
+        if (this.lineFieldCount < 2)
         {
             return 0;
         }
-        string text = this.list_1[0].Trim();
+        string profileName = this.lineFields[0].Trim();
         TProfileFavorite profileFavorite;
-        if (!this.Project().Profiles.ContainsKey(text))
+        if (!this.Project().Profiles.ContainsKey(profileName))
         {
-            profileFavorite = new TProfileFavorite(text);
+            profileFavorite = new TProfileFavorite(profileName);
             this.Project().Profiles.Add(profileFavorite.Name, profileFavorite);
-            text = string.Empty;
+            profileName = string.Empty;
         }
         else
         {
-            this.Project().Profiles.TryGetValue(text, out profileFavorite);
+            this.Project().Profiles.TryGetValue(profileName, out profileFavorite);
             // Later lines for the same profile append their links to the earlier ones, separated
             // by "\r".
-            text = profileFavorite.ProfileLinks + "\r";
+            profileName = profileFavorite.ProfileLinks + "\r";
         }
-        for (int i = 1; i < this.int_25; i++)
+        for (int i = 1; i < this.lineFieldCount; i++)
         {
             if (i == 1)
             {
-                text += this.list_1[i];
+                profileName += this.lineFields[i];
             }
             else
             {
-                text = text + "\r" + this.list_1[i];
+                profileName = profileName + "\r" + this.lineFields[i];
             }
         }
-        profileFavorite.ProfileLinks = text;
-        return num;
+        profileFavorite.ProfileLinks = profileName;
+        return errorCode;
     }
 
     protected override int DispatchSection(string line)
     {
         int result;
-        switch (this.int_26)
+        switch (this.currentSection)
         {
             case 1:
                 result = this.ParseOption();
@@ -3298,10 +3298,10 @@ public class ProjectInputReader : InpReaderBase
                 result = this.ParseMap();
                 break;
             case 38:
-                result = this.method_7();
+                result = this.ReadCoordinates();
                 break;
             case 39:
-                result = this.method_8();
+                result = this.ReadVertices();
                 break;
             case 40:
                 result = this.ParsePolygon();
@@ -3310,10 +3310,10 @@ public class ProjectInputReader : InpReaderBase
                 result = this.ParseSymbol();
                 break;
             case 42:
-                result = this.method_9();
+                result = this.ReadLabel();
                 break;
             case 43:
-                this.method_10();
+                this.ReadBackdrop();
                 result = 0;
                 break;
             case 44:
@@ -3337,7 +3337,7 @@ public class ProjectInputReader : InpReaderBase
             case 50:
                 // LID definitions and LID usage are parsed by the LID section helper with the
                 // current fields.
-                result = LidSection.ParseLidLine(this.list_1, this.int_25, this);
+                result = LidSection.ParseLidLine(this.lineFields, this.lineFieldCount, this);
                 break;
             case 51:
                 result = this.ParseLidUsage();
@@ -3363,7 +3363,7 @@ public class ProjectInputReader : InpReaderBase
                 result = this.ParseInlet();
                 break;
             case 58:
-                result = SeasonalPatterns.ApplyImportedValue(this.list_1, this.int_25, this);
+                result = SeasonalPatterns.ApplyImportedValue(this.lineFields, this.lineFieldCount, this);
                 break;
             case 59:
                 result = this.ParseResidenceTimeNodes();
@@ -3384,7 +3384,7 @@ public class ProjectInputReader : InpReaderBase
         }
         // Rooted paths and empty names come back unchanged; others are combined with the reader's
         // base directory.
-        return Path.Combine(this.method_0(), fileName);
+        return Path.Combine(this.GetFolder(), fileName);
     }
 
     protected override int SkipTitleNote(string line)
@@ -3401,15 +3401,15 @@ public class ProjectInputReader : InpReaderBase
     {
         int result = 0;
         // Lines with fewer than two fields are ignored without a message.
-        if (this.int_25 < 2)
+        if (this.lineFieldCount < 2)
         {
             return result;
         }
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], "Temperature"))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], "Temperature"))
         {
-            if (this.int_25 < 13)
+            if (this.lineFieldCount < 13)
             {
-                result = this.method_4(1, string.Empty);
+                result = this.AddError(1, string.Empty);
             }
             else
             {
@@ -3418,136 +3418,136 @@ public class ProjectInputReader : InpReaderBase
                     // A zero temperature or evaporation adjustment is stored as empty. A 1.0
                     // rainfall or conductivity factor is stored as empty, so an empty entry stands
                     // for no change.
-                    bool flag = AppHelpers.ParseDoubleOrZero(this.list_1[i + 1]) == 0.0;
-                    if (flag)
+                    bool isZero = AppHelpers.ParseDoubleOrZero(this.lineFields[i + 1]) == 0.0;
+                    if (isZero)
                     {
                         this.Project().Climatology.TempAdjust[i] = string.Empty;
                     }
                     else
                     {
-                        this.Project().Climatology.TempAdjust[i] = this.list_1[i + 1];
+                        this.Project().Climatology.TempAdjust[i] = this.lineFields[i + 1];
                     }
                 }
             }
         }
         else
         {
-            bool flag2 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], "Evaporation");
-            if (flag2)
+            bool isEvaporation = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], "Evaporation");
+            if (isEvaporation)
             {
-                if (this.int_25 < 13)
+                if (this.lineFieldCount < 13)
                 {
-                    result = this.method_4(1, string.Empty);
+                    result = this.AddError(1, string.Empty);
                 }
                 else
                 {
                     for (int i = 0; i < 12; i++)
                     {
-                        bool flag3 = AppHelpers.ParseDoubleOrZero(this.list_1[i + 1]) == 0.0;
-                        if (flag3)
+                        bool evapIsZero = AppHelpers.ParseDoubleOrZero(this.lineFields[i + 1]) == 0.0;
+                        if (evapIsZero)
                         {
                             this.Project().Climatology.EvapAdjust[i] = string.Empty;
                         }
                         else
                         {
-                            this.Project().Climatology.EvapAdjust[i] = this.list_1[i + 1];
+                            this.Project().Climatology.EvapAdjust[i] = this.lineFields[i + 1];
                         }
                     }
                 }
             }
             else
             {
-                bool flag4 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], "Rainfall");
-                if (flag4)
+                bool isRainfall = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], "Rainfall");
+                if (isRainfall)
                 {
-                    if (this.int_25 < 13)
+                    if (this.lineFieldCount < 13)
                     {
-                        result = this.method_4(1, string.Empty);
+                        result = this.AddError(1, string.Empty);
                     }
                     else
                     {
                         for (int i = 0; i < 12; i++)
                         {
-                            bool flag5 = AppHelpers.ParseDoubleOrZero(this.list_1[i + 1]) == 1.0;
-                            if (flag5)
+                            bool rainIsOne = AppHelpers.ParseDoubleOrZero(this.lineFields[i + 1]) == 1.0;
+                            if (rainIsOne)
                             {
                                 this.Project().Climatology.RainAdjust[i] = string.Empty;
                             }
                             else
                             {
-                                this.Project().Climatology.RainAdjust[i] = this.list_1[i + 1];
+                                this.Project().Climatology.RainAdjust[i] = this.lineFields[i + 1];
                             }
                         }
                     }
                 }
                 else
                 {
-                    bool flag6 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], "Conductivity");
-                    if (flag6)
+                    bool isConductivity = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], "Conductivity");
+                    if (isConductivity)
                     {
-                        if (this.int_25 < 13)
+                        if (this.lineFieldCount < 13)
                         {
-                            result = this.method_4(1, string.Empty);
+                            result = this.AddError(1, string.Empty);
                         }
                         else
                         {
                             for (int i = 0; i < 12; i++)
                             {
-                                bool flag7 = AppHelpers.ParseDoubleOrZero(this.list_1[i + 1]) == 1.0;
-                                if (flag7)
+                                bool conductivityIsOne = AppHelpers.ParseDoubleOrZero(this.lineFields[i + 1]) == 1.0;
+                                if (conductivityIsOne)
                                 {
                                     this.Project().Climatology.CondAdjust[i] = string.Empty;
                                 }
                                 else
                                 {
-                                    this.Project().Climatology.CondAdjust[i] = this.list_1[i + 1];
+                                    this.Project().Climatology.CondAdjust[i] = this.lineFields[i + 1];
                                 }
                             }
                         }
                     }
                     else
                     {
-                        bool flag8 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], FieldCatalog.string_106[0]) && this.int_25 > 2;
+                        bool flag8 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.string_106[0]) && this.lineFieldCount > 2;
                         if (flag8)
                         {
-                            TSubcatch vobject = this.Project().FindSubcatch(this.list_1[1]);
+                            TSubcatch vobject = this.Project().FindSubcatch(this.lineFields[1]);
                             if (vobject is null)
                             {
-                                result = this.method_4(3, this.list_1[1]);
+                                result = this.AddError(3, this.lineFields[1]);
                             }
                             else
                             {
-                                vobject.Data[19] = this.list_1[2];
+                                vobject.Data[19] = this.lineFields[2];
                             }
                         }
                         else
                         {
-                            bool flag9 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], FieldCatalog.string_106[1]) && this.int_25 > 2;
+                            bool flag9 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.string_106[1]) && this.lineFieldCount > 2;
                             if (flag9)
                             {
-                                TSubcatch vobject = this.Project().FindSubcatch(this.list_1[1]);
+                                TSubcatch vobject = this.Project().FindSubcatch(this.lineFields[1]);
                                 if (vobject is null)
                                 {
-                                    result = this.method_4(3, this.list_1[1]);
+                                    result = this.AddError(3, this.lineFields[1]);
                                 }
                                 else
                                 {
-                                    vobject.Data[20] = this.list_1[2];
+                                    vobject.Data[20] = this.lineFields[2];
                                 }
                             }
                             else
                             {
-                                bool flag10 = AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[0], FieldCatalog.string_106[2]) && this.int_25 > 2;
+                                bool flag10 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.string_106[2]) && this.lineFieldCount > 2;
                                 if (flag10)
                                 {
-                                    TSubcatch vobject = this.Project().FindSubcatch(this.list_1[1]);
+                                    TSubcatch vobject = this.Project().FindSubcatch(this.lineFields[1]);
                                     if (vobject is null)
                                     {
-                                        result = this.method_4(3, this.list_1[1]);
+                                        result = this.AddError(3, this.lineFields[1]);
                                     }
                                     else
                                     {
-                                        vobject.Data[21] = this.list_1[2];
+                                        vobject.Data[21] = this.lineFields[2];
                                     }
                                 }
                             }
@@ -3581,8 +3581,8 @@ public class ProjectInputReader : InpReaderBase
         line = line.ToUpper().Trim();
         if (line == "[GWF]")
         {
-            this.int_26 = 52;
-            this.string_7 = string.Empty;
+            this.currentSection = 52;
+            this.lastCurveId = string.Empty;
             return 0;
         }
         return base.ParseSectionHeader(line);
@@ -3593,13 +3593,13 @@ public class ProjectInputReader : InpReaderBase
         // flag becomes true only after the file is opened, so a missing file returns false before
         // any state is reset.
         bool flag = false;
-        this.int_26 = 0;
-        this.string_8 = fileName;
+        this.currentSection = 0;
+        this.inputFilePath = fileName;
         this.Project().FilePath = fileName;
-        bool flag2 = false;
+        bool sectionFound = false;
         // The base directory is set from the file's folder before reading, so relative names in
         // the file resolve against it.
-        this.method_1(Path.GetDirectoryName(fileName));
+        this.SetFolder(Path.GetDirectoryName(fileName));
         try
         {
             string text;
@@ -3617,100 +3617,100 @@ public class ProjectInputReader : InpReaderBase
                 return false;
             }
             AppHelpers.ShowWaitCursor();
-            long num;
+            long charsRead;
             using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 // One progress step per hundredth of the file length, at least 1. A 25,000-byte
                 // file gives 250 per step; a file under 100 bytes gives 1.
-                double num2 = (double)(fileStream.Length / 100L);
-                if (num2 < 1.0)
+                double stepSize = (double)(fileStream.Length / 100L);
+                if (stepSize < 1.0)
                 {
-                    num2 = 1.0;
+                    stepSize = 1.0;
                 }
-                int num3 = (int)num2;
+                int step = (int)stepSize;
                 flag = true;
-                this.long_1 = 0L;
-                this.long_0 = 0L;
-                this.string_6 = string.Empty;
+                this.errorLineCount = 0L;
+                this.lineCount = 0L;
+                this.lineComment = string.Empty;
                 this.ResetState();
                 if (this.formMain != null)
                 {
                     this.formMain.SetProgressBar(Localizer2.GetLocalizedString("2776") + "...", 100);
                 }
-                int num4 = num3;
-                int num5 = 0;
-                num = 0L;
-                using (StreamReader streamReader = new StreamReader(fileStream, AppHelpers.DefaultEncoding()))
+                int nextStep = step;
+                int headerResult = 0;
+                charsRead = 0L;
+                using (StreamReader reader = new StreamReader(fileStream, AppHelpers.DefaultEncoding()))
                 {
-                    while (!streamReader.EndOfStream)
+                    while (!reader.EndOfStream)
                     {
-                        this.string_5 = streamReader.ReadLine();
+                        this.currentLine = reader.ReadLine();
                         // Progress counts characters per line, without line terminators, against a
                         // byte-based step size. The bar can therefore finish short of full.
-                        num += (long)this.string_5.Length;
-                        if (num > num4)
+                        charsRead += (long)this.currentLine.Length;
+                        if (charsRead > nextStep)
                         {
-                            num4 += num3;
+                            nextStep += step;
                             if (this.formMain != null)
                             {
                                 // The bar position is the characters read divided by the step
                                 // size: 12,500 characters / 250 = step 50.
-                                this.formMain.Step((int)((double)num / num2));
+                                this.formMain.Step((int)((double)charsRead / stepSize));
                             }
                         }
-                        this.long_0 += 1L;
-                        this.string_5 = this.string_5.Trim();
-                        if (!(this.string_5 == ""))
+                        this.lineCount += 1L;
+                        this.currentLine = this.currentLine.Trim();
+                        if (!(this.currentLine == ""))
                         {
                             // The line is passed through vmethod_2 before the section or field
                             // checks; the raw trimmed line stays in string_5.
-                            this.vmethod_2(this.string_5, out text);
+                            this.SplitLineComment(this.currentLine, out text);
                             // A line is a section header only when '[' is its first character
                             // after that pass.
                             if (text.IndexOf("[") == 0)
                             {
-                                num5 = this.ParseSectionHeader(text);
-                                if (num5 == 0)
+                                headerResult = this.ParseSectionHeader(text);
+                                if (headerResult == 0)
                                 {
-                                    flag2 = true;
+                                    sectionFound = true;
                                 }
                             }
-                            else if (this.int_26 == 0)
+                            else if (this.currentSection == 0)
                             {
-                                AppHelpers.SplitQuotedFields(text, ref this.list_1, ref this.int_25);
-                                if (this.int_25 > 0)
+                                AppHelpers.SplitQuotedFields(text, ref this.lineFields, ref this.lineFieldCount);
+                                if (this.lineFieldCount > 0)
                                 {
-                                    num5 = this.SkipTitleNote(this.string_5);
+                                    headerResult = this.SkipTitleNote(this.currentLine);
                                 }
                             }
                             else if (this.IsInGwfSection())
                             {
-                                num5 = this.method_6(this.string_5);
+                                headerResult = this.AddControlRuleLine(this.currentLine);
                             }
-                            else if (this.int_26 == 54)
+                            else if (this.currentSection == 54)
                             {
-                                num5 = this.ParseEvent(this.string_5);
+                                headerResult = this.ParseEvent(this.currentLine);
                             }
-                            else if (this.int_26 >= 0)
+                            else if (this.currentSection >= 0)
                             {
-                                AppHelpers.SplitQuotedFields(text, ref this.list_1, ref this.int_25);
-                                if (this.int_25 > 0)
+                                AppHelpers.SplitQuotedFields(text, ref this.lineFields, ref this.lineFieldCount);
+                                if (this.lineFieldCount > 0)
                                 {
                                     // A pending "Part" comment is applied before the line is
                                     // dispatched, so the new part exists when the coordinate is
                                     // added.
                                     this.ApplyPendingPart();
-                                    num5 = this.DispatchSection(text);
+                                    headerResult = this.DispatchSection(text);
                                     // The inline comment belongs only to the line just dispatched;
                                     // it is cleared so it does not attach to the next object.
-                                    this.string_6 = "";
+                                    this.lineComment = "";
                                 }
                             }
                             // Only positive results count as problems; zero means the line was
                             // accepted.
-                            if (num5 > 0)
+                            if (headerResult > 0)
                             {
-                                this.long_1 += 1L;
+                                this.errorLineCount += 1L;
                             }
                         }
                     }
@@ -3724,9 +3724,9 @@ public class ProjectInputReader : InpReaderBase
             this.Project().ClearInletReferences();
             // Only the count of problems beyond the first 200 is added as one summary line. 215
             // problems add "15" plus the summary text.
-            if (this.long_1 > 200L)
+            if (this.errorLineCount > 200L)
             {
-                this.list_0.Add((this.long_1 - 200L).ToString() + InpReaderBase.smethod_4());
+                this.errorMessages.Add((this.errorLineCount - 200L).ToString() + InpReaderBase.GetMoreErrorsSuffix());
             }
         }
         catch (Exception ex)
@@ -3747,12 +3747,12 @@ public class ProjectInputReader : InpReaderBase
             AppHelpers.ResetCursor();
             // Collected messages are shown only if reading began, the load was not cancelled, and
             // there is something to show.
-            if (flag && !this.Project().IsCanceled && this.list_0.Count > 0)
+            if (flag && !this.Project().IsCanceled && this.errorMessages.Count > 0)
             {
                 string text = Localizer2.GetLocalizedString("5722") + "\r\n";
                 text = string.Format(text, Localizer2.GetLocalizedString("875"), fileName);
-                this.list_0.Insert(0, text);
-                method_3();
+                this.errorMessages.Insert(0, text);
+                ShowErrors();
             }
         }
         this.Project().method_3();
@@ -3767,7 +3767,7 @@ public class ProjectInputReader : InpReaderBase
         }
         // A file with no recognized section header is reported as a failure, even if reading
         // raised no exception.
-        if (!flag2)
+        if (!sectionFound)
         {
             string text = Localizer2.GetLocalizedString("2773");
             if (errors == null)
@@ -3785,7 +3785,7 @@ public class ProjectInputReader : InpReaderBase
 
     protected override bool IsInGwfSection()
     {
-        bool flag = this.int_26 == 22;
+        bool flag = this.currentSection == 22;
         if (flag)
         {
             bool result = true;
@@ -3807,15 +3807,15 @@ public class ProjectInputReader : InpReaderBase
             // In the polygon section, a "Part: name" comment (the last of the pending comment
             // lines) starts a new part on the named subcatchment. An unknown name is ignored
             // through the empty catch.
-            bool flag = this.int_26 == 40 && this.string_6.Length > 0;
-            if (flag)
+            bool hasComment = this.currentSection == 40 && this.lineComment.Length > 0;
+            if (hasComment)
             {
-                string part = this.string_6.Substring(this.string_6.LastIndexOf('\n') + 1);
-                int num = part.IndexOf(':');
-                bool flag2 = num > 0 && part.StartsWith("Part");
-                if (flag2)
+                string part = this.lineComment.Substring(this.lineComment.LastIndexOf('\n') + 1);
+                int colonIndex = part.IndexOf(':');
+                bool isPart = colonIndex > 0 && part.StartsWith("Part");
+                if (isPart)
                 {
-                    string key = part.Substring(num + 1);
+                    string key = part.Substring(colonIndex + 1);
                     key = key.Trim();
                     this.Project().FindSubcatch(key).StartNewPart();
                 }
@@ -3829,96 +3829,96 @@ public class ProjectInputReader : InpReaderBase
     public bool LoadSnippet(string text, string sectionName)
     {
         bool result = false;
-        this.int_26 = 0;
+        this.currentSection = 0;
         bool inSection = false;
         try
         {
             this.ResetState();
             string value = text;
             result = true;
-            this.long_1 = 0L;
-            this.long_0 = 0L;
-            this.string_6 = "";
+            this.errorLineCount = 0L;
+            this.lineCount = 0L;
+            this.lineComment = "";
             this.formMain?.SetProgressBar(Localizer2.GetLocalizedString("2774"), value.Length + 1);
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
+            int charsRead = 0;
+            int lineStart = 0;
+            int linesSinceStep = 0;
             value = value.Trim();
-            int num4 = value.IndexOf("\r\n");
-            if (num4 > 0)
+            int lineEnd = value.IndexOf("\r\n");
+            if (lineEnd > 0)
             {
                 bool flag = false;
-                bool flag2 = false;
+                bool lastLine = false;
                 while (!flag)
                 {
-                    int num5 = 0;
-                    if (flag2)
+                    int lineResult = 0;
+                    if (lastLine)
                     {
                         // After the last CRLF, the rest of the text is taken as the final line.
                         // Text with no CRLF at all is not read.
-                        this.string_5 = value.Substring(num2 + 2);
+                        this.currentLine = value.Substring(lineStart + 2);
                         flag = true;
                     }
                     else
                     {
-                        this.string_5 = value.Substring(num2, num4 - num2);
+                        this.currentLine = value.Substring(lineStart, lineEnd - lineStart);
                     }
-                    num2 = num4;
-                    num4 = value.IndexOf("\r\n", num2 + 2);
-                    if (num4 < 0)
+                    lineStart = lineEnd;
+                    lineEnd = value.IndexOf("\r\n", lineStart + 2);
+                    if (lineEnd < 0)
                     {
-                        flag2 = true;
+                        lastLine = true;
                     }
-                    num += this.string_5.Length;
-                    num3++;
+                    charsRead += this.currentLine.Length;
+                    linesSinceStep++;
                     // Progress is stepped every 400 lines, with the character count so far.
-                    if (num3 > 400)
+                    if (linesSinceStep > 400)
                     {
-                        this.formMain?.Step(num);
-                        num3 = 0;
+                        this.formMain?.Step(charsRead);
+                        linesSinceStep = 0;
                     }
-                    this.long_0 += 1L;
-                    this.string_5 = this.string_5.Trim();
-                    if (!(this.string_5 == ""))
+                    this.lineCount += 1L;
+                    this.currentLine = this.currentLine.Trim();
+                    if (!(this.currentLine == ""))
                     {
                         string line;
-                        this.vmethod_2(this.string_5, out line);
+                        this.SplitLineComment(this.currentLine, out line);
                         if (line.IndexOf("[") == 0)
                         {
-                            num5 = this.ParseSectionHeader(line);
+                            lineResult = this.ParseSectionHeader(line);
                             // Reading starts at the first header that begins with sectionName and
                             // stays on through any later sections.
-                            if (this.string_5.StartsWith(sectionName))
+                            if (this.currentLine.StartsWith(sectionName))
                             {
                                 inSection = true;
                             }
                         }
                         else if (inSection)
                         {
-                            AppHelpers.SplitQuotedFields(line, ref this.list_1, ref this.int_25);
-                            if (this.int_26 == 0 && this.int_25 > 0)
+                            AppHelpers.SplitQuotedFields(line, ref this.lineFields, ref this.lineFieldCount);
+                            if (this.currentSection == 0 && this.lineFieldCount > 0)
                             {
-                                num5 = this.SkipTitleNote(this.string_5);
+                                lineResult = this.SkipTitleNote(this.currentLine);
                             }
                             else if (this.IsInGwfSection())
                             {
-                                num5 = this.method_6(this.string_5);
+                                lineResult = this.AddControlRuleLine(this.currentLine);
                             }
-                            else if (this.int_25 > 0 && this.int_26 >= 0)
+                            else if (this.lineFieldCount > 0 && this.currentSection >= 0)
                             {
                                 this.ApplyPendingPart();
-                                num5 = this.DispatchSection(line);
-                                this.string_6 = "";
+                                lineResult = this.DispatchSection(line);
+                                this.lineComment = "";
                             }
-                            else if (this.int_25 > 0)
+                            else if (this.lineFieldCount > 0)
                             {
                                 result = false;
                                 return false;
                             }
                         }
-                        if (num5 > 0)
+                        if (lineResult > 0)
                         {
-                            this.long_1 += 1L;
+                            this.errorLineCount += 1L;
                         }
                     }
                 }
@@ -3926,19 +3926,19 @@ public class ProjectInputReader : InpReaderBase
             if (!inSection)
             {
                 // Substring(1) drops the leading bracket from the section name in the message.
-                this.list_0.Add(string.Format(Localizer2.GetLocalizedString("2775"), sectionName.Substring(1)));
+                this.errorMessages.Add(string.Format(Localizer2.GetLocalizedString("2775"), sectionName.Substring(1)));
             }
-            if (this.long_1 > 200L)
+            if (this.errorLineCount > 200L)
             {
-                this.list_0.Add((this.long_1 - 200L).ToString() + InpReaderBase.smethod_4());
+                this.errorMessages.Add((this.errorLineCount - 200L).ToString() + InpReaderBase.GetMoreErrorsSuffix());
             }
         }
         finally
         {
             Cursor.Current = Cursors.Default;
-            if (result && this.list_0.Count > 0)
+            if (result && this.errorMessages.Count > 0)
             {
-                this.method_3();
+                this.ShowErrors();
             }
         }
         this.Project().method_3();
@@ -3954,12 +3954,12 @@ public class ProjectInputReader : InpReaderBase
             // are kept as given.
             if (!string.IsNullOrEmpty(fileName) && string.IsNullOrEmpty(Path.GetDirectoryName(fileName)))
             {
-                string text = Path.GetDirectoryName(this.Project().FilePath);
-                if (!text.EndsWith("\\"))
+                string folder = Path.GetDirectoryName(this.Project().FilePath);
+                if (!folder.EndsWith("\\"))
                 {
-                    text += "\\";
+                    folder += "\\";
                 }
-                fileName = text + fileName;
+                fileName = folder + fileName;
             }
         }
         catch (Exception ex)
@@ -3970,51 +3970,51 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseLidUsage()
     {
-        this.subcatchments.TryGetValue(this.list_1[0], out var subcatch);
+        this.subcatchments.TryGetValue(this.lineFields[0], out var subcatch);
         if (subcatch is null)
         {
-            return this.method_4(14, this.list_1[0]);
+            return this.AddError(14, this.lineFields[0]);
         }
 
-        return LidSection.ParseLidUnit(subcatch, this.list_1, this.int_25, this);
+        return LidSection.ParseLidUnit(subcatch, this.lineFields, this.lineFieldCount, this);
     }
 
     private int ParseInlet()
     {
         int result = 0;
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        string text = this.list_1[0];
-        int num = AppHelpers.FindPrefixIndex(this.list_1[1], FormInlet.InletTypeCodes, 8);
-        if (num < 0)
+        string id = this.lineFields[0];
+        int inletType = AppHelpers.FindPrefixIndex(this.lineFields[1], FormInlet.InletTypeCodes, 8);
+        if (inletType < 0)
         {
-            return this.method_4(2, this.list_1[1]);
+            return this.AddError(2, this.lineFields[1]);
         }
         TInlet tinlet;
-        if (this.Project().Lists[36].ContainsKey(text))
+        if (this.Project().Lists[36].ContainsKey(id))
         {
-            this.Project().Lists[36].TryGetValue(text, out var tObj);
+            this.Project().Lists[36].TryGetValue(id, out var tObj);
             tinlet = tObj as TInlet;
         }
         else
         {
             tinlet = new TInlet();
-            tinlet.ID = text;
+            tinlet.ID = id;
             // A new inlet starts at type -1 until a type-specific parser sets it.
             tinlet.InletType = -1;
-            this.Project().Lists[36].Add(text, tinlet);
+            this.Project().Lists[36].Add(id, tinlet);
         }
-        switch (num)
+        switch (inletType)
         {
             case 0:
             case 4:
-                result = this.ParseGrateInlet(tinlet, num);
+                result = this.ParseGrateInlet(tinlet, inletType);
                 break;
             case 1:
             case 5:
-                result = this.ParseCurbInlet(tinlet, num);
+                result = this.ParseCurbInlet(tinlet, inletType);
                 break;
             case 3:
                 result = this.ParseSlottedInlet(tinlet);
@@ -4028,22 +4028,22 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseGrateInlet(TInlet inlet, int inletType)
     {
-        if (this.int_25 < 5)
+        if (this.lineFieldCount < 5)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        inlet.Data[0] = this.list_1[4];
-        inlet.Data[1] = this.list_1[2];
-        inlet.Data[2] = this.list_1[3];
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.list_1[4], "GENERIC"))
+        inlet.Data[0] = this.lineFields[4];
+        inlet.Data[1] = this.lineFields[2];
+        inlet.Data[2] = this.lineFields[3];
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[4], "GENERIC"))
         {
-            if (this.int_25 > 5)
+            if (this.lineFieldCount > 5)
             {
-                inlet.Data[3] = this.list_1[5];
+                inlet.Data[3] = this.lineFields[5];
             }
-            if (this.int_25 > 6)
+            if (this.lineFieldCount > 6)
             {
-                inlet.Data[4] = this.list_1[6];
+                inlet.Data[4] = this.lineFields[6];
             }
         }
         // A grate entry after a curb entry on the same inlet, or a curb entry after a grate entry,
@@ -4061,15 +4061,15 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseCurbInlet(TInlet inlet, int inletType)
     {
-        if (this.int_25 < 4)
+        if (this.lineFieldCount < 4)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        inlet.Data[5] = this.list_1[2];
-        inlet.Data[6] = this.list_1[3];
-        if (this.int_25 > 4)
+        inlet.Data[5] = this.lineFields[2];
+        inlet.Data[6] = this.lineFields[3];
+        if (this.lineFieldCount > 4)
         {
-            inlet.Data[7] = this.list_1[4];
+            inlet.Data[7] = this.lineFields[4];
         }
         if (inlet.InletType == 0)
         {
@@ -4084,12 +4084,12 @@ public class ProjectInputReader : InpReaderBase
 
     private int ParseSlottedInlet(TInlet inlet)
     {
-        if (this.int_25 < 4)
+        if (this.lineFieldCount < 4)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
-        inlet.Data[8] = this.list_1[2];
-        inlet.Data[9] = this.list_1[3];
+        inlet.Data[8] = this.lineFields[2];
+        inlet.Data[9] = this.lineFields[3];
         inlet.InletType = 3;
         return 0;
     }
@@ -4097,8 +4097,8 @@ public class ProjectInputReader : InpReaderBase
     private int ParseCustomInlet(TInlet inlet)
     {
         // The same field is stored in both Data[10] and Data[11].
-        inlet.Data[10] = this.list_1[2];
-        inlet.Data[11] = this.list_1[2];
+        inlet.Data[10] = this.lineFields[2];
+        inlet.Data[11] = this.lineFields[2];
         inlet.InletType = 6;
         return 0;
     }
@@ -4106,125 +4106,125 @@ public class ProjectInputReader : InpReaderBase
     private int ParseInletUsage()
     {
         int num = 0;
-        if (this.int_25 < 3)
+        if (this.lineFieldCount < 3)
         {
-            return this.method_4(1, "");
+            return this.AddError(1, "");
         }
         TLink tlink = null;
         TNode tnode = null;
         TInlet tinlet = null;
-        if (!this.Project().Lists[8].ContainsKey(this.list_1[0]))
+        if (!this.Project().Lists[8].ContainsKey(this.lineFields[0]))
         {
-            num = this.method_4(5, this.list_1[0]);
+            num = this.AddError(5, this.lineFields[0]);
         }
         else
         {
-            this.Project().Lists[8].TryGetValue(this.list_1[0], out var tObj);
+            this.Project().Lists[8].TryGetValue(this.lineFields[0], out var tObj);
             tlink = tObj as TLink;
         }
         if (num == 0)
         {
-            if (!this.Project().Lists[36].ContainsKey(this.list_1[1]))
+            if (!this.Project().Lists[36].ContainsKey(this.lineFields[1]))
             {
-                num = this.method_4(16, this.list_1[1]);
+                num = this.AddError(16, this.lineFields[1]);
             }
             else
             {
-                this.Project().Lists[36].TryGetValue(this.list_1[1], out var tObj);
+                this.Project().Lists[36].TryGetValue(this.lineFields[1], out var tObj);
                 tinlet = tObj as TInlet;
             }
             if (num == 0)
             {
-                tnode = this.Project().FindNodeById(this.list_1[2]);
+                tnode = this.Project().FindNodeById(this.lineFields[2]);
                 if (tnode is null)
                 {
-                    num = this.method_4(4, this.list_1[2]);
+                    num = this.AddError(4, this.lineFields[2]);
                 }
             }
             if (num != 0)
             {
                 return num;
             }
-            string[] array = new string[8];
+            string[] usageFields = new string[8];
             // Defaults fill any usage fields the line leaves out.
-            Array.Copy(FormInletUsage.DefaultValues, array, array.Length);
-            if (num == 0 && this.int_25 > 3)
+            Array.Copy(FormInletUsage.DefaultValues, usageFields, usageFields.Length);
+            if (num == 0 && this.lineFieldCount > 3)
             {
-                float num2;
+                float count;
                 // The count must be positive; the other numeric fields may be zero.
-                if (AppHelpers.TryParseFloat(this.list_1[3], out num2) && num2 > 0f)
+                if (AppHelpers.TryParseFloat(this.lineFields[3], out count) && count > 0f)
                 {
-                    array[2] = this.list_1[3];
+                    usageFields[2] = this.lineFields[3];
                 }
                 else
                 {
-                    num = this.method_4(8, this.list_1[3]);
+                    num = this.AddError(8, this.lineFields[3]);
                 }
             }
-            if (num == 0 && this.int_25 > 4)
+            if (num == 0 && this.lineFieldCount > 4)
             {
                 float num3;
-                if (AppHelpers.TryParseFloat(this.list_1[4], out num3) && num3 >= 0f)
+                if (AppHelpers.TryParseFloat(this.lineFields[4], out num3) && num3 >= 0f)
                 {
-                    array[3] = this.list_1[4];
+                    usageFields[3] = this.lineFields[4];
                 }
                 else
                 {
-                    num = this.method_4(8, this.list_1[4]);
+                    num = this.AddError(8, this.lineFields[4]);
                 }
             }
-            if (num == 0 && this.int_25 > 5)
+            if (num == 0 && this.lineFieldCount > 5)
             {
                 float num4;
-                if (AppHelpers.TryParseFloat(this.list_1[5], out num4) && num4 >= 0f)
+                if (AppHelpers.TryParseFloat(this.lineFields[5], out num4) && num4 >= 0f)
                 {
-                    array[4] = this.list_1[5];
+                    usageFields[4] = this.lineFields[5];
                 }
                 else
                 {
-                    num = this.method_4(8, this.list_1[5]);
+                    num = this.AddError(8, this.lineFields[5]);
                 }
             }
-            if (num == 0 && this.int_25 > 6)
+            if (num == 0 && this.lineFieldCount > 6)
             {
                 // These two fields must come together; a line with seven fields is reported.
-                if (this.int_25 < 8)
+                if (this.lineFieldCount < 8)
                 {
-                    num = this.method_4(1, "");
+                    num = this.AddError(1, "");
                 }
                 else
                 {
                     float num5;
-                    if (AppHelpers.TryParseFloat(this.list_1[6], out num5) && num5 >= 0f)
+                    if (AppHelpers.TryParseFloat(this.lineFields[6], out num5) && num5 >= 0f)
                     {
-                        array[5] = this.list_1[6];
+                        usageFields[5] = this.lineFields[6];
                     }
                     else
                     {
-                        num = this.method_4(8, this.list_1[6]);
+                        num = this.AddError(8, this.lineFields[6]);
                     }
                     if (num == 0)
                     {
-                        if (AppHelpers.TryParseFloat(this.list_1[7], out num5) && num5 >= 0f)
+                        if (AppHelpers.TryParseFloat(this.lineFields[7], out num5) && num5 >= 0f)
                         {
-                            array[6] = this.list_1[7];
+                            usageFields[6] = this.lineFields[7];
                         }
                         else
                         {
-                            num = this.method_4(8, this.list_1[7]);
+                            num = this.AddError(8, this.lineFields[7]);
                         }
                     }
                 }
             }
-            if (num == 0 && this.int_25 > 8)
+            if (num == 0 && this.lineFieldCount > 8)
             {
-                if (AppHelpers.FindPrefixIndex(this.list_1[8], FormInletUsage.ModeNames, 6) < 0)
+                if (AppHelpers.FindPrefixIndex(this.lineFields[8], FormInletUsage.ModeNames, 6) < 0)
                 {
-                    num = this.method_4(2, this.list_1[8]);
+                    num = this.AddError(2, this.lineFields[8]);
                 }
                 else
                 {
-                    array[7] = this.list_1[8];
+                    usageFields[7] = this.lineFields[8];
                 }
             }
             if (num != 0)
@@ -4240,11 +4240,11 @@ public class ProjectInputReader : InpReaderBase
                 tlink.Inlet = tinletUsage;
             }
             tinletUsage.ID = tinlet.ID;
-            array[0] = tinlet.ID;
-            array[1] = tnode.ID;
+            usageFields[0] = tinlet.ID;
+            usageFields[1] = tnode.ID;
             for (int i = 0; i < 8; i++)
             {
-                tinletUsage.Data[i] = array[i];
+                tinletUsage.Data[i] = usageFields[i];
             }
         }
         return num;

@@ -1009,11 +1009,11 @@ public partial class ProjectLayerSync
 	internal void EditProjectTitle()
 	{
 		FormTextEditor formTextEditor = new FormTextEditor(this.formMain, false, ProjectLayerSync.titleEditorCaption);
-		formTextEditor.method_7(this.formMain.GetActiveProject().Title);
+		formTextEditor.SetEditorText(this.formMain.GetActiveProject().Title);
 		FormTextEditor formTextEditor2 = formTextEditor;
 		if (formTextEditor2.ShowDialog() == DialogResult.OK)
 		{
-			this.formMain.UpdateProjectTitleSafe(this.formMain.GetActiveProject(), formTextEditor2.method_6());
+			this.formMain.UpdateProjectTitleSafe(this.formMain.GetActiveProject(), formTextEditor2.GetEditorText());
 		}
 		formTextEditor2.Dispose();
 	}

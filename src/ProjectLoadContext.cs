@@ -4,58 +4,58 @@ using TatukGIS.NDK;
 
 /// <summary>
 /// What FormMain.RunSimulation keeps for the time after the run: the options it was called with,
-/// the state it changed before the run, and the run's exit code (long_0, -1 until the run ends).
+/// the state it changed before the run, and the run's exit code (exitCode, -1 until the run ends).
 /// </summary>
 internal class ProjectLoadContext
 {
-	internal FormMain formMain_0;
+	internal FormMain mainForm;
 
 	// Reload: passed by the callers that continue from a saved hot start.
-	internal bool bool_0;
+	internal bool reload;
 
 	// Silent: messages go to the log panel instead of message boxes.
-	internal bool bool_1;
+	internal bool silent;
 
 	// The graph's refresh timer was paused because scenarios are shown.
-	internal bool bool_2;
+	internal bool graphTimerPaused;
 
-	// The selected shapes of the current layer were saved (tgis_LayerVector_0, list_0).
-	internal bool bool_3;
+	// The selected shapes of the current layer were saved (selectionLayer, selectedShapeIds).
+	internal bool selectionSaved;
 
 	// The project panel's commands were disabled for the run.
-	internal bool bool_4;
+	internal bool commandsDisabled;
 
 	// The state of the project panel's save command to put back.
-	internal bool bool_5;
+	internal bool saveCommandEnabled;
 
-	internal Action action_0;
+	internal Action completed;
 
-	internal long long_0;
+	internal long exitCode;
 
-	internal List<long> list_0;
+	internal List<long> selectedShapeIds;
 
-	internal TGIS_LayerVector tgis_LayerVector_0;
+	internal TGIS_LayerVector selectionLayer;
 
 	/// <summary>
 	/// Puts back what the run changed: the graph timer, the project panel's commands and the
 	/// selection, then runs the completion action of the caller.
 	/// </summary>
-	internal void method_0()
+	internal void RestoreAfterRun()
 	{
 		try
 		{
-			if (bool_2)
+			if (graphTimerPaused)
 			{
-				formMain_0.Graph.SetRefreshTimerEnabled(true);
+				mainForm.Graph.SetRefreshTimerEnabled(true);
 			}
-			if (bool_4)
+			if (commandsDisabled)
 			{
-				formMain_0.ProjectCtrl.SetCommandsEnabled(bool_5);
+				mainForm.ProjectCtrl.SetCommandsEnabled(saveCommandEnabled);
 			}
-			if (bool_3 && tgis_LayerVector_0 != null && list_0 != null && list_0.Count > 0)
+			if (selectionSaved && selectionLayer != null && selectedShapeIds != null && selectedShapeIds.Count > 0)
 			{
-				VectorLayerExtensions.SetShapesSelected(tgis_LayerVector_0, list_0, true);
-				formMain_0.RefreshViewer();
+				VectorLayerExtensions.SetShapesSelected(selectionLayer, selectedShapeIds, true);
+				mainForm.RefreshViewer();
 			}
 		}
 		catch (Exception ex)
@@ -66,9 +66,9 @@ internal class ProjectLoadContext
 		{
 			AppHelpers.ResetCursor();
 		}
-		if (action_0 != null)
+		if (completed != null)
 		{
-			action_0();
+			completed();
 		}
 	}
 }

@@ -118,7 +118,7 @@ class ProjectMerger
 
 	internal void LoadSelectedItems(NTreeViewEx treeView)
 	{
-		selectedItems = FormImport.smethod_11(treeView);
+		selectedItems = FormImport.GetCheckedNodeTexts(treeView);
 	}
 
 

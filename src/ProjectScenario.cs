@@ -390,7 +390,7 @@ public partial class ProjectScenario : ProjectItem {
         {
             InpReaderBase reader = TBaseProject.smethod_0();
             reader.LoadFile(InputPath, log);
-            Project = reader.tbaseProject_0;
+            Project = reader.inputProject;
             result = Project;
             projectLoadTime = File.GetLastWriteTime(InputPath);
             TProject swmmProject = result as TProject;

@@ -23,7 +23,7 @@ public partial class RadarDataManager
 		OleDbConnection connection = null;
 		try
 		{
-			connection = FormImport.smethod_8(this.ConnectionString);
+			connection = FormImport.OpenDatabase(this.ConnectionString);
 			if (connection != null)
 			{
 				OleDbCommand command = new OleDbCommand("", connection);
@@ -83,11 +83,11 @@ public partial class RadarDataManager
 				return false;
 			}
 		}
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> existingTables = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		try
 		{
-			OleDbConnection connection = FormImport.smethod_8(this.ConnectionString);
-			StringBuilder stringBuilder = new StringBuilder();
+			OleDbConnection connection = FormImport.OpenDatabase(this.ConnectionString);
+			StringBuilder importLog = new StringBuilder();
 			if (connection != null)
 			{
 				DataTable schemaTable = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[]
@@ -101,19 +101,19 @@ public partial class RadarDataManager
 				{
 					// Table names are matched case-insensitively, so a table that differs only in
 					// case is not created again.
-					dictionary.Add(schemaTable.Rows[i].ItemArray.GetValue(2).ToString(), i);
+					existingTables.Add(schemaTable.Rows[i].ItemArray.GetValue(2).ToString(), i);
 				}
 				LookupItem[] products = this.GetProductList();
 				this.MainForm.SetProgressBar(Localizer2.GetLocalizedString("3419"), products.Length);
 				for (int i = 0; i < products.Length; i++)
 				{
 					string tableName = products[i].Description;
-					if (!dictionary.ContainsKey(tableName))
+					if (!existingTables.ContainsKey(tableName))
 					{
 						RainfallDataHelper.CreateTableCommand(connection, tableName).ExecuteNonQuery();
 						if (this.RadarType == RadarDataManager.TRadarType.Regular)
 						{
-							this.ImportRadarFiles(connection, i, stringBuilder);
+							this.ImportRadarFiles(connection, i, importLog);
 						}
 					}
 					this.MainForm.Step(i + 1);
@@ -121,7 +121,7 @@ public partial class RadarDataManager
 				this.MainForm.CloseBar();
 				connection.Close();
 			}
-			string log = stringBuilder.ToString();
+			string log = importLog.ToString();
 			if (!string.IsNullOrEmpty(log))
 			{
 				this.MainForm.WriteLogMessage(log, Localizer2.GetLocalizedString("3420"));
@@ -143,7 +143,7 @@ public partial class RadarDataManager
 	internal bool ConfirmOverwriteFiles()
 	{
 		DateTime now = System.DateTime.Now;
-		bool flag = false;
+		bool foundFiles = false;
 		try
 		{
 			if (this.RadarType != RadarDataManager.TRadarType.Regular)
@@ -162,11 +162,11 @@ public partial class RadarDataManager
 					{
 						if (RadarDataManager.TryParseFileDate(files[j], ref now))
 						{
-							flag = true;
+							foundFiles = true;
 							break;
 						}
 					}
-					if (flag)
+					if (foundFiles)
 					{
 						break;
 					}
@@ -177,17 +177,17 @@ public partial class RadarDataManager
 					{
 						if (RadarDataManager.TryParseFileDate(files[j], ref now))
 						{
-							flag = true;
+							foundFiles = true;
 							break;
 						}
 					}
-					if (flag)
+					if (foundFiles)
 					{
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (foundFiles)
 			{
 				if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("3422"), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
 				{
@@ -545,13 +545,13 @@ public partial class RadarDataManager
 	/// </summary>
 	public void ApplyShiftAndReload(string path)
 	{
-		List<AreaBasedShape> list = new List<AreaBasedShape>();
+		List<AreaBasedShape> gages = new List<AreaBasedShape>();
 		TGIS_LayerVector rainfallLayer = (TGIS_LayerVector)this.MainForm.tgis_ViewerWnd_0.Get(this.RainfallLayerName);
-		if (!this.LoadGages(rainfallLayer, list, true))
+		if (!this.LoadGages(rainfallLayer, gages, true))
 		{
 			return;
 		}
-		this.ShowShiftProgress(path, rainfallLayer, list);
+		this.ShowShiftProgress(path, rainfallLayer, gages);
 		for (int i = 0; i < this.MainForm.GetContext().list_0.Count; i++)
 		{
 			if (this.MainForm.GetContext().list_0[i].FilePath == this.AccessDatabasePath)
@@ -861,7 +861,7 @@ public partial class RadarDataManager
 	private Color[] BuildRainColorPalette()
 	{
 		int count = AverageRateSeriesIndex;
-		Color[] array = new Color[AverageRateSeriesIndex];
+		Color[] colors = new Color[AverageRateSeriesIndex];
 		Color startColor = Color.White;
 		Color endColor = Color.FromArgb(42, 102, 201);
 		double stepR = (double)((255 - endColor.R) / AverageRateSeriesIndex);
@@ -872,10 +872,10 @@ public partial class RadarDataManager
 			int red = (int)((double)startColor.R - stepR * (double)i);
 			int green = (int)((double)startColor.G - stepG * (double)i);
 			int blue = (int)((double)startColor.B - stepB * (double)i);
-			array[i] = Color.FromArgb(red, green, blue);
+			colors[i] = Color.FromArgb(red, green, blue);
 		}
-		array[count - 1] = endColor;
-		return array;
+		colors[count - 1] = endColor;
+		return colors;
 	}
 
 	/// <summary>
@@ -911,9 +911,9 @@ public partial class RadarDataManager
 	{
 		try
 		{
-			string text = this.BuildShapefilePath(path);
-			text += SupplementFileSuffix;
-			if (this.ReadStormSpeedDirection(text, ref direction, ref speed))
+			string supplementPath = this.BuildShapefilePath(path);
+			supplementPath += SupplementFileSuffix;
+			if (this.ReadStormSpeedDirection(supplementPath, ref direction, ref speed))
 			{
 				speed = speed * 1.852;
 				return true;
@@ -960,12 +960,12 @@ public partial class RadarDataManager
 	internal bool TryReadForecastWind(string path, ref double direction, ref double speed, out string report)
 	{
 		report = null;
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder reportText = new StringBuilder();
 		int found = 0;
-		stringBuilder.Append(Localizer2.GetLocalizedString("3432"));
+		reportText.Append(Localizer2.GetLocalizedString("3432"));
 		try
 		{
-			List<GaugeVelocityCalculator.VelocityVector> list = new List<GaugeVelocityCalculator.VelocityVector>();
+			List<GaugeVelocityCalculator.VelocityVector> vectors = new List<GaugeVelocityCalculator.VelocityVector>();
 			double readSpeed = 0.0;
 			double readDirection = (double)0f;
 			DateTime endTime = System.DateTime.Now;
@@ -974,19 +974,19 @@ public partial class RadarDataManager
 				return false;
 			}
 			DateTime startTime = endTime.AddHours(-this.ForecastHours);
-			DataTable dataTable = this.LoadTableForRange(startTime, endTime, RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Description);
-			if (dataTable != null && dataTable.Rows.Count != 0)
+			DataTable table = this.LoadTableForRange(startTime, endTime, RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Description);
+			if (table != null && table.Rows.Count != 0)
 			{
-				for (int i = dataTable.Rows.Count - 1; i >= 0; i--)
+				for (int i = table.Rows.Count - 1; i >= 0; i--)
 				{
-					string filePath = this.BuildShapefilePath(dataTable.Rows[i].ItemArray[0].ToString());
+					string filePath = this.BuildShapefilePath(table.Rows[i].ItemArray[0].ToString());
 					DateTime fileTime = System.DateTime.Now;
 					if (RadarDataManager.TryParseLocalFileDate(filePath, ref fileTime))
 					{
 						filePath += SupplementFileSuffix;
 						if (this.ReadStormSpeedDirection(filePath, ref readDirection, ref readSpeed))
 						{
-							stringBuilder.AppendLine(string.Format("\t{0}  \t{1} \t {2} \t{3}", new object[]
+							reportText.AppendLine(string.Format("\t{0}  \t{1} \t {2} \t{3}", new object[]
 							{
 								System.IO.Path.GetFileNameWithoutExtension(filePath),
 								fileTime,
@@ -998,7 +998,7 @@ public partial class RadarDataManager
 							vector.DirectionDeg = this.ToCompassAngle(readDirection);
 							vector.DirectionRad = vector.DirectionDeg * 3.1415926535897931 / 180.0;
 							vector.Speed = readSpeed;
-							list.Add(vector);
+							vectors.Add(vector);
 						}
 						if (found >= this.ForecastHours2)
 						{
@@ -1006,14 +1006,14 @@ public partial class RadarDataManager
 						}
 					}
 				}
-				if (list.Count == 0)
+				if (vectors.Count == 0)
 				{
 					return false;
 				}
-				if (list.Count == 1)
+				if (vectors.Count == 1)
 				{
-					direction = list[0].DirectionDeg;
-					speed = list[0].Speed;
+					direction = vectors[0].DirectionDeg;
+					speed = vectors[0].Speed;
 				}
 				else
 				{
@@ -1021,13 +1021,13 @@ public partial class RadarDataManager
 					// average to 0° rather than 180°.
 					double sumX = 0.0;
 					double sumY = 0.0;
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < vectors.Count; i++)
 					{
-						sumX += System.Math.Cos(list[i].DirectionRad) * list[i].Speed;
-						sumY += System.Math.Sin(list[i].DirectionRad) * list[i].Speed;
+						sumX += System.Math.Cos(vectors[i].DirectionRad) * vectors[i].Speed;
+						sumY += System.Math.Sin(vectors[i].DirectionRad) * vectors[i].Speed;
 					}
-					double meanX = sumX / (double)list.Count;
-					double meanY = sumY / (double)list.Count;
+					double meanX = sumX / (double)vectors.Count;
+					double meanY = sumY / (double)vectors.Count;
 					// Atan only returns -90°..90°. The code after it corrects the half-plane: a
 					// negative speed from meanY / sin(angle) flips the speed and adds 180°.
 					double angle = System.Math.Atan(meanY / meanX);
@@ -1054,8 +1054,8 @@ public partial class RadarDataManager
 				// becomes 37.04, which rounds to 37.
 				speed = System.Math.Round(speed * 1.852);
 				direction = System.Math.Round(direction);
-				stringBuilder.AppendLine(string.Format("\tSpeed:                    {0} km/hr", speed));
-				report = string.Format(Localizer2.GetLocalizedString("3433"), found) + stringBuilder.ToString();
+				reportText.AppendLine(string.Format("\tSpeed:                    {0} km/hr", speed));
+				report = string.Format(Localizer2.GetLocalizedString("3433"), found) + reportText.ToString();
 				return true;
 			}
 			return false;
@@ -1073,9 +1073,9 @@ public partial class RadarDataManager
 	/// </summary>
 	internal string[] FindForecastFilesForHour(double hour)
 	{
-		string[] array = null;
+		string[] files = null;
 		string path = this.BaseOutputFolder;
-		List<string> list = new List<string>();
+		List<string> matches = new List<string>();
 		char[] separator = new char[]
 		{
 			','
@@ -1091,15 +1091,15 @@ public partial class RadarDataManager
 		string folder = path + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Name + "\\Forecast";
 		if (System.IO.Directory.Exists(folder))
 		{
-			array = System.IO.Directory.GetFiles(folder, "*.shp");
+			files = System.IO.Directory.GetFiles(folder, "*.shp");
 		}
-		if (array == null)
+		if (files == null)
 		{
 			return null;
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < files.Length; i++)
 		{
-			string name = System.IO.Path.GetFileNameWithoutExtension(array[i]);
+			string name = System.IO.Path.GetFileNameWithoutExtension(files[i]);
 			int index = name.IndexOf("_FC[");
 			if (index > 0)
 			{
@@ -1113,12 +1113,12 @@ public partial class RadarDataManager
 					// for hour 0.
 					if (parts.Length == 2 && AppHelpers.ParseDoubleOrZero(parts[1]) == hour)
 					{
-						list.Add(array[i]);
+						matches.Add(files[i]);
 					}
 				}
 			}
 		}
-		array = list.ToArray();
-		return array;
+		files = matches.ToArray();
+		return files;
 	}
 }

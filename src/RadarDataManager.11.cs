@@ -21,9 +21,9 @@ public partial class RadarDataManager
       return (List<double>) null;
     if (!path.EndsWith("\\"))
       path += "\\";
-    string str = path + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Name + "\\Forecast";
-    if (Directory.Exists(str))
-      files = Directory.GetFiles(str, "*.shp");
+    string forecastFolder = path + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Name + "\\Forecast";
+    if (Directory.Exists(forecastFolder))
+      files = Directory.GetFiles(forecastFolder, "*.shp");
     if (files == null)
       return (List<double>) null;
     for (int index = 0; index < files.Length; ++index)
@@ -35,10 +35,10 @@ public partial class RadarDataManager
       if (startIndex > 0)
       {
         string s = withoutExtension.Substring(startIndex + 4);
-        int num = s.IndexOf("]");
-        if (num > 0)
+        int closeIndex = s.IndexOf("]");
+        if (closeIndex > 0)
         {
-          string[] strArray = s.Substring(0, num).Split(chArray);
+          string[] strArray = s.Substring(0, closeIndex).Split(chArray);
           if (strArray.Length == 2)
           {
             // A value that does not parse becomes 0, so bad names can add a 0 entry. Duplicate
@@ -108,14 +108,14 @@ public partial class RadarDataManager
 
   private string FindForecastShapeFile()
   {
-    string str1 = (string) null;
+    string result = (string) null;
     try
     {
       // Only the first six products can have forecasts. Any other index gives null without
       // touching the database.
       if (this.ForecastSourceIndex >= 0 && this.ForecastSourceIndex < 6)
       {
-        string str2 = this.BaseOutputFolder + "\\" + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Name + "\\";
+        string productFolder = this.BaseOutputFolder + "\\" + RadarDataManager.GetRadarProducts()[this.ForecastSourceIndex].Name + "\\";
         DateTime dateTime = this.GetRadarStartDate();
         OleDbConnection dbConnection = FormImport.OpenConnection(this.ConnectionString);
         if (dbConnection != null)
@@ -130,7 +130,7 @@ public partial class RadarDataManager
           {
             oleDbDataReader = oleDbCommand.ExecuteReader();
             if (oleDbDataReader.Read())
-              str1 = str2 + oleDbDataReader.GetString(0) + ".shp";
+              result = productFolder + oleDbDataReader.GetString(0) + ".shp";
           }
           finally
           {
@@ -149,7 +149,7 @@ public partial class RadarDataManager
     catch
     {
     }
-    return str1;
+    return result;
   }
 
   private void LoadKmlLayers()
@@ -175,10 +175,10 @@ public partial class RadarDataManager
   private void ReadKmlOptions(IniFile iniFile)
   {
     char[] chArray = new char[1]{ ',' };
-    string str = iniFile.ReadValue("KML Layers", "Radar Layer");
-    if (!string.IsNullOrEmpty(str))
+    string flags = iniFile.ReadValue("KML Layers", "Radar Layer");
+    if (!string.IsNullOrEmpty(flags))
     {
-      string[] strArray = str.Split(chArray);
+      string[] strArray = flags.Split(chArray);
       // This expects exactly five comma-separated flags in the order SaveKmlOptions writes them.
       // Any other count leaves the defaults in place.
       if (strArray.Length == 5)
@@ -192,19 +192,19 @@ public partial class RadarDataManager
     }
     // The extrude height is clamped to between 100 and 10000. A stored 50 becomes 100, and a
     // missing value gives 200.
-    int num1 = AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Extrude", 200);
-    if (num1 < 100)
-      num1 = 100;
-    if (num1 > 10000)
-      num1 = 10000;
-    this.KmlOptions.ExtrudeHeight = num1;
-    double num2 = (double) AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Min. Extrude", 0);
-    this.KmlOptions.MinExtrude = num2;
+    int extrudeHeight = AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Extrude", 200);
+    if (extrudeHeight < 100)
+      extrudeHeight = 100;
+    if (extrudeHeight > 10000)
+      extrudeHeight = 10000;
+    this.KmlOptions.ExtrudeHeight = extrudeHeight;
+    double minExtrude = (double) AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Min. Extrude", 0);
+    this.KmlOptions.MinExtrude = minExtrude;
     this.KmlOptions.LogScale = AppHelpers.ReadRegistryBool("Google", "Radar Layer", "Log Scale", false);
     // The label colour is stored in the registry as an ARGB integer, with yellow as the default.
-    int int32 = Color.Yellow.ToArgb();
-    int num3 = AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Label Color", int32);
-    this.KmlOptions.LabelColor = Color.FromArgb(num3);
+    int defaultLabelColor = Color.Yellow.ToArgb();
+    int labelColor = AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Label Color", defaultLabelColor);
+    this.KmlOptions.LabelColor = Color.FromArgb(labelColor);
     this.KmlOptions.AltitudeMode = AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Altitude Mode", 1);
     this.KmlOptions.AltitudeValue = AppHelpers.ReadRegistryInt("Google", "Radar Layer", "Altitude Value", 0);
     this.KmlOptions.ExtendToGround = AppHelpers.ReadRegistryBool("Google", "Radar Layer", "Extend to Ground", false);
@@ -234,8 +234,8 @@ public partial class RadarDataManager
       this.MainForm.GetKmlExporter().SaveSettings(new Action<string, string, string>(iniFile.WriteValue), "Google");
       this.MainForm.GetKmlExporter().SaveLayerOptions("KML Layers", new Func<string, bool>(this.IsRadarFile), new Action<string, string, string>(iniFile.WriteValue));
       // The order here must match the indexes read in ReadKmlOptions.
-      string str = string.Format("{0},{1},{2},{3},{4}", (object) this.KmlOptions.ExportLayer, (object) this.KmlOptions.ExportLabels, (object) this.KmlOptions.ExtrudeShapes, (object) this.KmlOptions.ExportLegend, (object) this.KmlOptions.ExportAnimation);
-      iniFile.WriteValue("KML Layers", "Radar Layer", str);
+      string flags = string.Format("{0},{1},{2},{3},{4}", (object) this.KmlOptions.ExportLayer, (object) this.KmlOptions.ExportLabels, (object) this.KmlOptions.ExtrudeShapes, (object) this.KmlOptions.ExportLegend, (object) this.KmlOptions.ExportAnimation);
+      iniFile.WriteValue("KML Layers", "Radar Layer", flags);
     }
     catch (Exception ex)
     {
@@ -246,10 +246,10 @@ public partial class RadarDataManager
   private bool TryGetSourceName(out string tableName)
   {
     tableName = (string) null;
-    int num = LookupArrayExtensions.IndexOfLookup(this.GetProductList(), this.AnimateProduct);
-    if (num < 0)
+    int productIndex = LookupArrayExtensions.IndexOfLookup(this.GetProductList(), this.AnimateProduct);
+    if (productIndex < 0)
       return false;
-    tableName = RadarDataManager.GetRadarProducts()[num].Description;
+    tableName = RadarDataManager.GetRadarProducts()[productIndex].Description;
     return true;
   }
 
@@ -315,22 +315,22 @@ public partial class RadarDataManager
   {
     string filename = (string) null;
     TGIS_LayerVector tgisLayerVector = new TGIS_LayerVector();
-    string str = this.GetRootFolder();
-    if (string.IsNullOrEmpty(str))
+    string rootFolder = this.GetRootFolder();
+    if (string.IsNullOrEmpty(rootFolder))
       return (string) null;
     string path;
     // Products below index 8 share "render_base", and the others share "render_other". A default
     // properties file is created on first use.
     if (productIndex < 8)
     {
-      path = str + "\\render_base";
+      path = rootFolder + "\\render_base";
       filename = path + ".ini";
       if (!File.Exists(filename))
         ProjectFile.WriteLayerPropertiesFile(tgisLayerVector, filename);
     }
     else
     {
-      path = str + "\\render_other";
+      path = rootFolder + "\\render_other";
       filename = path + ".ini";
       if (!File.Exists(filename))
         ProjectFile.WriteLayerPropertiesFile(tgisLayerVector, filename);
@@ -344,89 +344,89 @@ public partial class RadarDataManager
     {
       // Both lookups run from fromDate to this.EndDate, and toDate is not used. Product indexes 8
       // and 7 are the tables read here.
-      DataTable dataTable1 = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[8].Description);
-      int count1 = dataTable1.Rows.Count;
+      DataTable coefficientTable = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[8].Description);
+      int count1 = coefficientTable.Rows.Count;
       if (count1 > 0)
       {
         this.MainForm.SetProgressBar(Localizer2.GetLocalizedString("3434"), count1);
-        // The bar is stepped about every hundredth of the rows. For 250 rows, num1 is 2, so it
-        // steps every third row. Under 100 rows, num1 is 0 and it steps on every row.
-        int num1 = count1 / 100;
-        int num2 = 0;
-        string str1 = this.BaseOutputFolder;
-        if (!str1.EndsWith("\\"))
-          str1 += "\\";
-        string str2 = str1 + RadarDataManager.GetRadarProducts()[8].Name;
-        if (!str2.EndsWith("\\"))
-          str2 += "\\";
-        for (int index = 0; index < dataTable1.Rows.Count; ++index)
+        // The bar is stepped about every hundredth of the rows. For 250 rows, progressStep is 2, so it
+        // steps every third row. Under 100 rows, progressStep is 0 and it steps on every row.
+        int progressStep = count1 / 100;
+        int counter = 0;
+        string baseFolder = this.BaseOutputFolder;
+        if (!baseFolder.EndsWith("\\"))
+          baseFolder += "\\";
+        string productFolder = baseFolder + RadarDataManager.GetRadarProducts()[8].Name;
+        if (!productFolder.EndsWith("\\"))
+          productFolder += "\\";
+        for (int index = 0; index < coefficientTable.Rows.Count; ++index)
         {
-          string str3 = dataTable1.Rows[index].ItemArray[0].ToString();
-          DateTime dateTime = (DateTime) dataTable1.Rows[index].ItemArray[1];
+          string shapeName = coefficientTable.Rows[index].ItemArray[0].ToString();
+          DateTime dateTime = (DateTime) coefficientTable.Rows[index].ItemArray[1];
           // Supplement files are expected in a year-month subfolder named from the row's date,
           // next to the shapefile named in the first column, e.g. "...\200607\name.shp_sup.txt".
-          string str4 = str2 + dateTime.ToString("yyyyMM") + "\\" + str3 + ".shp_sup.txt";
-          float num3 = 0.0f;
-          float num4 = 0.0f;
-          float num5 = 0.0f;
-          float num6 = 0.0f;
-          float num7 = 0.0f;
-          if (this.ReadSupplementFile(str4, out num3, out num4, out num5, out num6, out num7))
+          string supplementPath = productFolder + dateTime.ToString("yyyyMM") + "\\" + shapeName + ".shp_sup.txt";
+          float bias = 0.0f;
+          float biasValue2 = 0.0f;
+          float biasValue3 = 0.0f;
+          float multiplier = 0.0f;
+          float power = 0.0f;
+          if (this.ReadSupplementFile(supplementPath, out bias, out biasValue2, out biasValue3, out multiplier, out power))
           {
             // These six buffers are added to together, so they stay the same length.
             // ExportTimeSeries pairs TimeStamps1 with Values1 to Values5 by position.
-            this.ImportBuffers.Values1.Add(num3);
-            this.ImportBuffers.Values2.Add(num4);
-            this.ImportBuffers.Values3.Add(num5);
+            this.ImportBuffers.Values1.Add(bias);
+            this.ImportBuffers.Values2.Add(biasValue2);
+            this.ImportBuffers.Values3.Add(biasValue3);
             this.ImportBuffers.TimeStamps1.Add(dateTime);
-            this.ImportBuffers.Values4.Add(num6);
-            this.ImportBuffers.Values5.Add(num7);
+            this.ImportBuffers.Values4.Add(multiplier);
+            this.ImportBuffers.Values5.Add(power);
           }
-          ++num2;
-          if (num2 > num1)
+          ++counter;
+          if (counter > progressStep)
           {
-            num2 = 0;
+            counter = 0;
             this.MainForm.Step(index);
           }
         }
       }
-      DataTable dataTable2 = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[7].Description);
-      int count2 = dataTable2.Rows.Count;
+      DataTable motionTable = this.LoadTableForRange(fromDate, this.EndDate, RadarDataManager.GetRadarProducts()[7].Description);
+      int count2 = motionTable.Rows.Count;
       if (count2 > 0)
       {
         // The bar total is the sum of both tables' row counts. Steps in this loop are offset by
         // count1 so the bar keeps moving forward after the first table.
-        this.MainForm.SetProgressBar(Localizer2.GetLocalizedString("3434"), count1 + dataTable2.Rows.Count);
-        int num1 = dataTable2.Rows.Count / 100;
-        int num2 = 0;
-        string str1 = this.BaseOutputFolder;
-        if (!str1.EndsWith("\\"))
-          str1 += "\\";
-        string str2 = str1 + RadarDataManager.GetRadarProducts()[7].Name;
-        if (!str2.EndsWith("\\"))
-          str2 += "\\";
-        for (int index = 0; index < dataTable2.Rows.Count; ++index)
+        this.MainForm.SetProgressBar(Localizer2.GetLocalizedString("3434"), count1 + motionTable.Rows.Count);
+        int motionProgressStep = motionTable.Rows.Count / 100;
+        int motionCounter = 0;
+        string motionBaseFolder = this.BaseOutputFolder;
+        if (!motionBaseFolder.EndsWith("\\"))
+          motionBaseFolder += "\\";
+        string motionProductFolder = motionBaseFolder + RadarDataManager.GetRadarProducts()[7].Name;
+        if (!motionProductFolder.EndsWith("\\"))
+          motionProductFolder += "\\";
+        for (int index = 0; index < motionTable.Rows.Count; ++index)
         {
-          string str3 = dataTable2.Rows[index].ItemArray[0].ToString();
-          DateTime dateTime = (DateTime) dataTable2.Rows[index].ItemArray[1];
-          string str4 = str2 + dateTime.ToString("yyyyMM") + "\\" + str3 + ".shp_sup.txt";
+          string motionShapeName = motionTable.Rows[index].ItemArray[0].ToString();
+          DateTime dateTime = (DateTime) motionTable.Rows[index].ItemArray[1];
+          string motionSupplementPath = motionProductFolder + dateTime.ToString("yyyyMM") + "\\" + motionShapeName + ".shp_sup.txt";
           double dst;
           // Both outputs start at zero, so if a read gives up early the values stay at zero
           // instead of holding leftover data.
-          double num3 = dst = 0.0;
-          if (this.ReadStormSpeedDirection(str4, ref dst, ref num3))
+          double speed = dst = 0.0;
+          if (this.ReadStormSpeedDirection(motionSupplementPath, ref dst, ref speed))
           {
             // The speed read from the file is scaled by 1.852 before it is stored, so 10 becomes
             // 18.52 in the time series.
-            double num5 = num3 * 1.852;
+            double speedKmh = speed * 1.852;
             this.ImportBuffers.Values12.Add((float) dst);
-            this.ImportBuffers.Values13.Add((float) num5);
+            this.ImportBuffers.Values13.Add((float) speedKmh);
             this.ImportBuffers.TimeStamps3.Add(dateTime);
           }
-          ++num2;
-          if (num2 > num1)
+          ++motionCounter;
+          if (motionCounter > motionProgressStep)
           {
-            num2 = 0;
+            motionCounter = 0;
             this.MainForm.Step(index + count1);
           }
         }
@@ -463,15 +463,15 @@ public partial class RadarDataManager
     out float multiplier,
     out float power)
   {
-    string str1 = "REFLECT-TO-PRECIP RATE CONVERSION MULTIPLICATIVE COEFFICIENT";
-    string str2 = "GAGE/RADAR BIAS ESTIMATE";
+    string coefficientKey = "REFLECT-TO-PRECIP RATE CONVERSION MULTIPLICATIVE COEFFICIENT";
+    string biasKey = "GAGE/RADAR BIAS ESTIMATE";
     bias = 0.0f;
     biasValue2 = 0.0f;
     biasValue3 = 0.0f;
     multiplier = 0.0f;
     power = 0.0f;
     char[] chArray = new char[1]{ ' ' };
-    bool flag = false;
+    bool biasFound = false;
     try
     {
       if (!File.Exists(filePath))
@@ -479,12 +479,12 @@ public partial class RadarDataManager
       string[] strArray1 = AppHelpers.ReadTextLines(filePath);
       for (int index = 0; index < strArray1.Length; ++index)
       {
-        string str3 = strArray1[index];
+        string line = strArray1[index];
         // The match ignores case and can sit anywhere in the line. The number is taken as the last
         // space-separated token, so text after the value would break the conversion.
-        if (str3.IndexOf(str1, StringComparison.InvariantCultureIgnoreCase) >= 0)
+        if (line.IndexOf(coefficientKey, StringComparison.InvariantCultureIgnoreCase) >= 0)
         {
-          string[] strArray2 = str3.Split(chArray, StringSplitOptions.RemoveEmptyEntries);
+          string[] strArray2 = line.Split(chArray, StringSplitOptions.RemoveEmptyEntries);
           multiplier = Convert.ToSingle(strArray2[strArray2.Length - 1]);
           // The power value is read from the last token of the line right after the coefficient
           // line. If the coefficient line is the file's last line, the index goes past the end and
@@ -492,11 +492,11 @@ public partial class RadarDataManager
           ++index;
           string[] strArray3 = strArray1[index].Split(chArray, StringSplitOptions.RemoveEmptyEntries);
           power = Convert.ToSingle(strArray3[strArray3.Length - 1]);
-          return flag;
+          return biasFound;
         }
-        if (str3.IndexOf(str2, StringComparison.InvariantCultureIgnoreCase) >= 0)
+        if (line.IndexOf(biasKey, StringComparison.InvariantCultureIgnoreCase) >= 0)
         {
-          string[] strArray2 = str3.Split(chArray, StringSplitOptions.RemoveEmptyEntries);
+          string[] strArray2 = line.Split(chArray, StringSplitOptions.RemoveEmptyEntries);
           bias = Convert.ToSingle(strArray2[strArray2.Length - 1]);
           // The bias block spans three lines in a row, each with its value as the last token. A
           // block cut short at the end of the file throws and ends up returning false.
@@ -506,7 +506,7 @@ public partial class RadarDataManager
           ++index;
           string[] strArray4 = strArray1[index].Split(chArray, StringSplitOptions.RemoveEmptyEntries);
           biasValue3 = Convert.ToSingle(strArray4[strArray4.Length - 1]);
-          flag = true;
+          biasFound = true;
         }
       }
     }
@@ -527,7 +527,7 @@ public partial class RadarDataManager
       this.MainForm.SetProgressBar(Localizer2.GetLocalizedString("3435"), RadarDataManager.ProductMetrics.Length);
       // The step counter starts at 1 and goes up once for each series written, so the bar advances
       // one step per series.
-      int num1 = 1;
+      int step = 1;
       FunctionType functionType = new FunctionType();
       functionType.Category = Localizer2.GetLocalizedString("998");
       // One function and one location object are reused for every series. Each write has to set
@@ -542,28 +542,28 @@ public partial class RadarDataManager
         timeSeriesType.ID = RadarDataManager.ProductMetrics[1].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps2, this.ImportBuffers.Values6, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[6].Code;
         functionType.Type = RadarDataManager.ProductMetrics[6].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[6].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[6].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps2, this.ImportBuffers.Values9, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[3].Code;
         functionType.Type = RadarDataManager.ProductMetrics[3].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[3].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[3].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps2, this.ImportBuffers.Values7, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[5].Code;
         functionType.Type = RadarDataManager.ProductMetrics[5].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[5].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[5].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps2, this.ImportBuffers.Values8, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
       }
       if (this.ImportBuffers.Values10.Count > 0)
       {
@@ -579,11 +579,11 @@ public partial class RadarDataManager
           this.ApplySeriesDescriptor(11, functionType, timeSeriesType);
           timeSeriesType.SetData(dateTimeList, this.ImportBuffers.Values10, false);
           store.WriteTimeSeries(timeSeriesType, functionType);
-          this.MainForm.Step(num1++);
+          this.MainForm.Step(step++);
           this.ApplySeriesDescriptor(12, functionType, timeSeriesType);
           timeSeriesType.SetData(dateTimeList, this.ImportBuffers.Values11, false);
           store.WriteTimeSeries(timeSeriesType, functionType);
-          this.MainForm.Step(num1++);
+          this.MainForm.Step(step++);
         }
       }
       if (this.ImportBuffers.TimeStamps1.Count > 0)
@@ -594,35 +594,35 @@ public partial class RadarDataManager
         timeSeriesType.ID = RadarDataManager.ProductMetrics[0].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps1, this.ImportBuffers.Values1, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[2].Code;
         functionType.Type = RadarDataManager.ProductMetrics[2].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[2].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[2].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps1, this.ImportBuffers.Values2, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[4].Code;
         functionType.Type = RadarDataManager.ProductMetrics[4].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[4].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[4].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps1, this.ImportBuffers.Values3, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[9].Code;
         functionType.Type = RadarDataManager.ProductMetrics[9].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[9].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[9].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps1, this.ImportBuffers.Values4, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[10].Code;
         functionType.Type = RadarDataManager.ProductMetrics[10].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[10].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[10].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps1, this.ImportBuffers.Values5, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
       }
       if (this.ImportBuffers.TimeStamps3.Count > 0)
       {
@@ -632,52 +632,52 @@ public partial class RadarDataManager
         timeSeriesType.ID = RadarDataManager.ProductMetrics[7].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps3, this.ImportBuffers.Values12, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         functionType.Category = RadarDataManager.ProductMetrics[8].Code;
         functionType.Type = RadarDataManager.ProductMetrics[8].Name;
         functionType.DataUnits = RadarDataManager.ProductMetrics[8].Path;
         timeSeriesType.ID = RadarDataManager.ProductMetrics[8].Description;
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps3, this.ImportBuffers.Values13, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
       }
       if (this.ImportBuffers.TimeStamps4.Count > 0)
       {
         this.ApplySeriesDescriptor(13, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps4, this.ImportBuffers.Values14, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         this.ApplySeriesDescriptor(14, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps4, this.ImportBuffers.Values15, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         this.ApplySeriesDescriptor(15, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps4, this.ImportBuffers.Values16, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         this.ApplySeriesDescriptor(16, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps4, this.ImportBuffers.Values17, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
       }
       if (this.ImportBuffers.TimeStamps5.Count > 0)
       {
         this.ApplySeriesDescriptor(17, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps5, this.ImportBuffers.Values18, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         this.ApplySeriesDescriptor(18, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps5, this.ImportBuffers.Values19, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         this.ApplySeriesDescriptor(19, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps5, this.ImportBuffers.Values20, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
         this.ApplySeriesDescriptor(20, functionType, timeSeriesType);
         timeSeriesType.SetData(this.ImportBuffers.TimeStamps5, this.ImportBuffers.Values21, false);
         store.WriteTimeSeries(timeSeriesType, functionType);
-        this.MainForm.Step(num1++);
+        this.MainForm.Step(step++);
       }
       FileType fileType = (FileType) null;
       // Scenarios are matched to the KML file path, ignoring case and surrounding spaces. Only

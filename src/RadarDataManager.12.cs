@@ -42,19 +42,19 @@ public partial class RadarDataManager
 		{
 			outputFolder += "\\";
 		}
-		DataTable dataTable = LoadTable();
-		if (dataTable == null || dataTable.Rows.Count == 0)
+		DataTable table = LoadTable();
+		if (table == null || table.Rows.Count == 0)
 		{
 			return;
 		}
 		DateTime timeLast;
 		DateTime timeFirst = timeLast = DateTime.Now;
-		string text = dataTable.Rows[0].ItemArray[0].ToString();
+		string text = table.Rows[0].ItemArray[0].ToString();
 		if (!TryParseFileDate(text, ref timeFirst))
 		{
 			return;
 		}
-		text = dataTable.Rows[dataTable.Rows.Count - 1].ItemArray[0].ToString();
+		text = table.Rows[table.Rows.Count - 1].ItemArray[0].ToString();
 		if (!TryParseFileDate(text, ref timeLast))
 		{
 			return;
@@ -100,7 +100,7 @@ public partial class RadarDataManager
 		string productFolder = MainForm.gclass309_0.GetProductFolder();
 		string renderConfig = GetRenderFolder(0);
 		bool hasConfig = File.Exists(renderConfig + ".ini");
-		int count = dataTable.Rows.Count;
+		int count = table.Rows.Count;
 		// Keeps the caller's four flags so they can be forced on for the export and restored in
 		// the finally block, even when the export fails.
 		ExportOptions.ExportSettings savedSettings = new ExportOptions.ExportSettings(100, 100);
@@ -113,39 +113,39 @@ public partial class RadarDataManager
 		reportItem.MapExportSettings.bool_5 = true;
 		reportItem.MapExportSettings.bool_4 = true;
 		viewerBmp.Close();
-		int num = 0;
+		int progressStep = 0;
 		try
 		{
 			viewerBmp.Color = ConversionExtensions.ToTatukColor(Color.Transparent);
 			viewerBmp.SetSize(reportItem.MapExportSettings.int_0, reportItem.MapExportSettings.int_1);
 			TGIS_LayerVector radarLayer;
 			CreateRadarLayer(viewerBmp, out radarLayer);
-			num = dataTable.Rows.Count;
-			MainForm.SetProgressBar(Localizer2.GetLocalizedString("3436"), num);
+			progressStep = table.Rows.Count;
+			MainForm.SetProgressBar(Localizer2.GetLocalizedString("3436"), progressStep);
 			// Progress is updated about every 1% of rows. With fewer than 100 rows num becomes 0
 			// and every row updates it.
-			num /= 100;
-			int num2 = 0;
-			string text3 = null;
+			progressStep /= 100;
+			int counter = 0;
+			string outputPath = null;
 			TGIS_LayerVector shapeLayer = null;
-			for (int j = 0; j < dataTable.Rows.Count; j++)
+			for (int j = 0; j < table.Rows.Count; j++)
 			{
-				num2++;
-				if (num2 > num)
+				counter++;
+				if (counter > progressStep)
 				{
-					num2 = 0;
+					counter = 0;
 					MainForm.SetRange(j + 1, 1);
 				}
-				text = dataTable.Rows[j].ItemArray[0].ToString();
+				text = table.Rows[j].ItemArray[0].ToString();
 				if (reportItem.MapExportSettings.bool_7)
 				{
 					// In skip mode a frame is skipped when both its PNG and PGW already exist, or
 					// when it falls outside the age window used for pruning above.
-					text3 = outputFolder + text + ".png";
-					if (File.Exists(text3))
+					outputPath = outputFolder + text + ".png";
+					if (File.Exists(outputPath))
 					{
-						text3 = outputFolder + text + ".pgw";
-						if (File.Exists(text3))
+						outputPath = outputFolder + text + ".pgw";
+						if (File.Exists(outputPath))
 						{
 							continue;
 						}
@@ -164,19 +164,19 @@ public partial class RadarDataManager
 				// Other radar types load a separate shapefile for each frame.
 				if (MainForm.gclass309_0.RadarType == TRadarType.Grib2)
 				{
-					RadarRainfall.ApplyRainfallValues(dataTable.Rows[j].ItemArray[3], radarLayer);
+					RadarRainfall.ApplyRainfallValues(table.Rows[j].ItemArray[3], radarLayer);
 					viewerBmp.VisibleExtent = radarLayer.Extent;
 					SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
 				else if (MainForm.gclass309_0.RadarType == TRadarType.Grid)
 				{
-					GridHelper.smethod_41((byte[])dataTable.Rows[j].ItemArray[3], false, radarLayer);
+					GridHelper.smethod_41((byte[])table.Rows[j].ItemArray[3], false, radarLayer);
 					viewerBmp.VisibleExtent = radarLayer.Extent;
 					SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
-				else if (MainForm.gclass309_0.TryGetOutputFile(productFolder, text + ".shp", ref text3))
+				else if (MainForm.gclass309_0.TryGetOutputFile(productFolder, text + ".shp", ref outputPath))
 				{
-					if (File.Exists(text3))
+					if (File.Exists(outputPath))
 					{
 						// Only one frame shapefile stays in the viewer at a time, so the previous
 						// one is removed and disposed before the next is added.
@@ -192,7 +192,7 @@ public partial class RadarDataManager
 						{
 							viewerBmp.Delete(text);
 						}
-						shapeLayer = TGIS_Utils.GisCreateLayer(text, text3) as TGIS_LayerVector;
+						shapeLayer = TGIS_Utils.GisCreateLayer(text, outputPath) as TGIS_LayerVector;
 						if (hasConfig)
 						{
 							shapeLayer.ConfigName = renderConfig;
@@ -244,14 +244,14 @@ public partial class RadarDataManager
 		if (RadarType == TRadarType.Grid || RadarType == TRadarType.Grib2)
 		{
 			TGIS_LayerVector sourceLayer;
-			bool flag = ((RadarType == TRadarType.Grib2) ? RadarRainfall.TryGetRadarLayer(out sourceLayer) : GridHelper.smethod_44(out sourceLayer));
-			if (flag && sourceLayer != null)
+			bool found = ((RadarType == TRadarType.Grib2) ? RadarRainfall.TryGetRadarLayer(out sourceLayer) : GridHelper.smethod_44(out sourceLayer));
+			if (found && sourceLayer != null)
 			{
-				TGIS_Layer tGIS_Layer = TGIS_Utils.GisCreateLayer(sourceLayer.Name, sourceLayer.Path);
-				viewer.Add(tGIS_Layer);
-				viewer.VisibleExtent = tGIS_Layer.Extent;
+				TGIS_Layer layerCopy = TGIS_Utils.GisCreateLayer(sourceLayer.Name, sourceLayer.Path);
+				viewer.Add(layerCopy);
+				viewer.VisibleExtent = layerCopy.Extent;
 				ViewerExtensions.InvalidateMapSafe(viewer);
-				radarLayer = VectorLayerExtensions.FindLayerByName(viewer, tGIS_Layer.Name) as TGIS_LayerVector;
+				radarLayer = VectorLayerExtensions.FindLayerByName(viewer, layerCopy.Name) as TGIS_LayerVector;
 			}
 		}
 	}
@@ -263,30 +263,30 @@ public partial class RadarDataManager
 	/// </summary>
 	private void SaveWorldFileAndImage(TGIS_ViewerBmp viewer, ExportOptions.ExportSettings settings, string folder, string fileName, Action<string> onFileSaved)
 	{
-		string text = folder + fileName + ".pgw";
+		string worldFilePath = folder + fileName + ".pgw";
 		int width = settings.int_0;
 		int height = settings.int_1;
 		ViewerExtensions.InvalidateMapSafe(viewer);
-		using (StreamWriter writer = new StreamWriter(new FileStream(text, FileMode.Create, FileAccess.Write)))
+		using (StreamWriter writer = new StreamWriter(new FileStream(worldFilePath, FileMode.Create, FileAccess.Write)))
 		{
-			double num = (viewer.VisibleExtent.XMax - viewer.VisibleExtent.XMin) / (double)width;
-			writer.WriteLine(num.ToString(CultureInfo.InvariantCulture));
+			double pixelWidth = (viewer.VisibleExtent.XMax - viewer.VisibleExtent.XMin) / (double)width;
+			writer.WriteLine(pixelWidth.ToString(CultureInfo.InvariantCulture));
 			writer.WriteLine(0);
 			writer.WriteLine(0);
-			double num2 = (viewer.VisibleExtent.YMax - viewer.VisibleExtent.YMin) / (double)height;
-			writer.WriteLine((-num2).ToString(CultureInfo.InvariantCulture));
-			writer.WriteLine((viewer.VisibleExtent.XMin + num / 2.0).ToString(CultureInfo.InvariantCulture));
-			writer.WriteLine((viewer.VisibleExtent.YMax - num2 / 2.0).ToString(CultureInfo.InvariantCulture));
+			double pixelHeight = (viewer.VisibleExtent.YMax - viewer.VisibleExtent.YMin) / (double)height;
+			writer.WriteLine((-pixelHeight).ToString(CultureInfo.InvariantCulture));
+			writer.WriteLine((viewer.VisibleExtent.XMin + pixelWidth / 2.0).ToString(CultureInfo.InvariantCulture));
+			writer.WriteLine((viewer.VisibleExtent.YMax - pixelHeight / 2.0).ToString(CultureInfo.InvariantCulture));
 		}
 		if (onFileSaved != null)
 		{
-			onFileSaved(text);
+			onFileSaved(worldFilePath);
 		}
-		text = folder + fileName + ".png";
-		(viewer.GIS_Bitmap.NativeBitmap as Bitmap).Save(text, ImageFormat.Png);
+		worldFilePath = folder + fileName + ".png";
+		(viewer.GIS_Bitmap.NativeBitmap as Bitmap).Save(worldFilePath, ImageFormat.Png);
 		if (onFileSaved != null)
 		{
-			onFileSaved(text);
+			onFileSaved(worldFilePath);
 		}
 	}
 
@@ -328,14 +328,14 @@ public partial class RadarDataManager
 		ViewerLock viewerLock = new ViewerLock(MainForm.tgis_ViewerWnd_0);
 		try
 		{
-			TGIS_LayerVector tGIS_LayerVector = MainForm.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;
-			if (tGIS_LayerVector != null && tGIS_LayerVector.FindFieldInternal(fieldName) >= 0)
+			TGIS_LayerVector targetLayer = MainForm.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;
+			if (targetLayer != null && targetLayer.FindFieldInternal(fieldName) >= 0)
 			{
 				// A missing image means no rain data, so the field is zeroed rather than left
 				// holding stale values.
 				if (!File.Exists(imagePath))
 				{
-					ResetShapeFields(tGIS_LayerVector, fieldName);
+					ResetShapeFields(targetLayer, fieldName);
 					return;
 				}
 				path = Path.GetFileNameWithoutExtension(imagePath);
@@ -348,7 +348,7 @@ public partial class RadarDataManager
 					radarLayer = MainForm.tgis_ViewerWnd_0.Get(path) as TGIS_LayerVector;
 					if (radarLayer == null)
 					{
-						ResetShapeFields(tGIS_LayerVector, fieldName);
+						ResetShapeFields(targetLayer, fieldName);
 						return;
 					}
 				}
@@ -356,28 +356,28 @@ public partial class RadarDataManager
 				{
 					flag = false;
 				}
-				List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-				MainForm.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("2643"), path), list.Count);
-				int num = list.Count / 100;
-				int num2 = 0;
-				for (int i = 0; i < list.Count; i++)
+				List<long> shapeIds = AppHelpers.GetAllShapeIds(targetLayer);
+				MainForm.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("2643"), path), shapeIds.Count);
+				int progressStep = shapeIds.Count / 100;
+				int counter = 0;
+				for (int i = 0; i < shapeIds.Count; i++)
 				{
-					num2++;
-					if (num2 > num)
+					counter++;
+					if (counter > progressStep)
 					{
-						num2 = 0;
+						counter = 0;
 						MainForm.SetRadarProgressValue(i);
 					}
-					TGIS_Shape shape = tGIS_LayerVector.GetShape(list[i]);
+					TGIS_Shape shape = targetLayer.GetShape(shapeIds[i]);
 					if (shape != null)
 					{
 						shape = shape.MakeEditable();
-						double num3 = ComputeRainfallAverage(radarLayer, shape, false);
-						shape.SetField(fieldName, num3);
+						double average = ComputeRainfallAverage(radarLayer, shape, false);
+						shape.SetField(fieldName, average);
 					}
 				}
 				// Shape edits are persisted only once, after all shapes are updated.
-				ProjectFile.SaveLayerSafely(tGIS_LayerVector);
+				ProjectFile.SaveLayerSafely(targetLayer);
 				MainForm.HideRadarProgress();
 			}
 		}
@@ -397,10 +397,10 @@ public partial class RadarDataManager
 
 	private void ResetShapeFields(TGIS_LayerVector layer, string fieldName)
 	{
-		List<long> list = AppHelpers.GetAllShapeIds(layer);
-		for (int i = 0; i < list.Count; i++)
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape shape = layer.GetShape(list[i]);
+			TGIS_Shape shape = layer.GetShape(shapeIds[i]);
 			if (shape != null)
 			{
 				shape = shape.MakeEditable();
@@ -417,7 +417,7 @@ public partial class RadarDataManager
 	/// </summary>
 	internal List<FileType> GetRadarFileTypes()
 	{
-		TGIS_LayerVector tGIS_LayerVector;
+		TGIS_LayerVector rainfallLayer;
 		FileType fileType;
 		List<FileType> list = new List<FileType>();
 		AccessTableExporter exporter = new AccessTableExporter(MainForm, true);
@@ -436,12 +436,12 @@ public partial class RadarDataManager
 		}
 		else if (DatabaseKind == DatabaseType.Access)
 		{
-			tGIS_LayerVector = FindVectorLayer(RainfallLayerName);
+			rainfallLayer = FindVectorLayer(RainfallLayerName);
 			// When no Access path is set, it is taken from the rainfall layer's file with the .mdb
 			// extension.
-			if (string.IsNullOrEmpty(AccessDatabasePath) && tGIS_LayerVector != null)
+			if (string.IsNullOrEmpty(AccessDatabasePath) && rainfallLayer != null)
 			{
-				AccessDatabasePath = Path.ChangeExtension(tGIS_LayerVector.Path, ".mdb");
+				AccessDatabasePath = Path.ChangeExtension(rainfallLayer.Path, ".mdb");
 			}
 			if (File.Exists(AccessDatabasePath))
 			{
@@ -452,7 +452,7 @@ public partial class RadarDataManager
 					if (fileType.LoadContents(false))
 					{
 						fileType.LastCheckDate = DateTime.Now;
-						fileType.tgis_LayerVector_0 = tGIS_LayerVector;
+						fileType.tgis_LayerVector_0 = rainfallLayer;
 						list.Add(fileType);
 					}
 				}
@@ -477,10 +477,10 @@ public partial class RadarDataManager
 			}
 			else if (SecondaryDatabaseType == DatabaseType.Access)
 			{
-				tGIS_LayerVector = FindVectorLayer(ProductFileName);
-				if (string.IsNullOrEmpty(SecondaryAccessPath) && tGIS_LayerVector != null)
+				rainfallLayer = FindVectorLayer(ProductFileName);
+				if (string.IsNullOrEmpty(SecondaryAccessPath) && rainfallLayer != null)
 				{
-					SecondaryAccessPath = Path.ChangeExtension(tGIS_LayerVector.Path, ".mdb");
+					SecondaryAccessPath = Path.ChangeExtension(rainfallLayer.Path, ".mdb");
 				}
 				if (File.Exists(SecondaryAccessPath))
 				{
@@ -491,7 +491,7 @@ public partial class RadarDataManager
 						if (fileType.LoadContents(false))
 						{
 							fileType.LastCheckDate = DateTime.Now;
-							fileType.tgis_LayerVector_0 = tGIS_LayerVector;
+							fileType.tgis_LayerVector_0 = rainfallLayer;
 							list.Add(fileType);
 						}
 					}
@@ -507,10 +507,10 @@ public partial class RadarDataManager
 		{
 			return null;
 		}
-		TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(MainForm.tgis_ViewerWnd_0, layerName);
-		if (tGIS_Layer != null && tGIS_Layer is TGIS_LayerVector)
+		TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(MainForm.tgis_ViewerWnd_0, layerName);
+		if (layer != null && layer is TGIS_LayerVector)
 		{
-			return (TGIS_LayerVector)tGIS_Layer;
+			return (TGIS_LayerVector)layer;
 		}
 		return null;
 	}
@@ -549,10 +549,10 @@ public partial class RadarDataManager
 			filePath = filePath.Substring(0, filePath.Length - 4);
 			if (HasShapeFile())
 			{
-				TGIS_LayerVector tGIS_LayerVector = FindVectorLayer(RainfallLayerName);
-				if (tGIS_LayerVector != null)
+				TGIS_LayerVector rainfallLayer = FindVectorLayer(RainfallLayerName);
+				if (rainfallLayer != null)
 				{
-					string path = tGIS_LayerVector.Path;
+					string path = rainfallLayer.Path;
 					string extension = Path.GetExtension(path);
 					if (extension != null && extension.Length > 0)
 					{
@@ -560,12 +560,12 @@ public partial class RadarDataManager
 					}
 					if (AppHelpers.EqualsIgnoreCaseTrimmed(path, filePath))
 					{
-						List<AreaBasedShape> list2 = new List<AreaBasedShape>();
-						if (LoadGages(tGIS_LayerVector, list2, false))
+						List<AreaBasedShape> gages = new List<AreaBasedShape>();
+						if (LoadGages(rainfallLayer, gages, false))
 						{
-							for (int i = 0; i < list2.Count; i++)
+							for (int i = 0; i < gages.Count; i++)
 							{
-								list.Add(list2[i].Name);
+								list.Add(gages[i].Name);
 							}
 						}
 						// A match on the rainfall layer ends the search even when no gages load.
@@ -574,10 +574,10 @@ public partial class RadarDataManager
 				}
 				if (RadarType == TRadarType.Grid)
 				{
-					tGIS_LayerVector = FindVectorLayer(ProductFileName);
-					if (tGIS_LayerVector != null)
+					rainfallLayer = FindVectorLayer(ProductFileName);
+					if (rainfallLayer != null)
 					{
-						string path = tGIS_LayerVector.Path;
+						string path = rainfallLayer.Path;
 						string extension = Path.GetExtension(path);
 						if (extension != null && extension.Length > 0)
 						{
@@ -585,7 +585,7 @@ public partial class RadarDataManager
 						}
 						if (AppHelpers.EqualsIgnoreCaseTrimmed(path, filePath))
 						{
-							GridHelper.smethod_56(tGIS_LayerVector, list);
+							GridHelper.smethod_56(rainfallLayer, list);
 						}
 					}
 				}
@@ -778,9 +778,9 @@ public partial class RadarDataManager
 				// three characters of their third part. Other names skip this check.
 				if (strArray != null && strArray.Length == 4 && strArray[2].Length > 3)
 				{
-					string str = strArray[2].Substring(0, 3);
+					string productCode = strArray[2].Substring(0, 3);
 					int index = 0;
-					while (index < GetRadarProducts().Length && !AppHelpers.EqualsIgnoreCaseTrimmed(str, GetRadarProducts()[index].Code))
+					while (index < GetRadarProducts().Length && !AppHelpers.EqualsIgnoreCaseTrimmed(productCode, GetRadarProducts()[index].Code))
 						++index;
 					if (index >= GetRadarProducts().Length)
 					{
@@ -796,19 +796,19 @@ public partial class RadarDataManager
 				return null;
 			}
 			owner.MainForm.HideRadarWait();
-			StringBuilder stringBuilder = new StringBuilder();
+			StringBuilder archiveLog = new StringBuilder();
 			if (filePath.EndsWith(".gz", StringComparison.OrdinalIgnoreCase))
 			{
-				owner.ImportArchive(fileNameExt, Overwrite, FileIndex, stringBuilder, onFileSaved, ref HasErrors);
-				if (stringBuilder.Length > 0)
-					Reporter.AppendLog(stringBuilder.ToString());
+				owner.ImportArchive(fileNameExt, Overwrite, FileIndex, archiveLog, onFileSaved, ref HasErrors);
+				if (archiveLog.Length > 0)
+					Reporter.AppendLog(archiveLog.ToString());
 				return null;
 			}
 			int fileIndex;
-			if (!owner.TryValidateRadarFile(fileNameExt, out item, out fileIndex, stringBuilder))
+			if (!owner.TryValidateRadarFile(fileNameExt, out item, out fileIndex, archiveLog))
 			{
-				if (stringBuilder.Length > 0)
-					Reporter.AppendLog(stringBuilder.ToString());
+				if (archiveLog.Length > 0)
+					Reporter.AppendLog(archiveLog.ToString());
 				return null;
 			}
 			LookupItem lookup = owner.FindStationByCode(item);
@@ -817,10 +817,10 @@ public partial class RadarDataManager
 				Reporter.AppendLog(string.Format(Localizer2.GetLocalizedString("3348"), item));
 				return null;
 			}
-			string str1 = owner.GetOutputFolder(item);
+			string outputFolder = owner.GetOutputFolder(item);
 			item += ".shp";
-			string str2 = str1 + "\\";
-			if (!owner.TryGetOutputFile(str2, item, ref item))
+			string folderPath = outputFolder + "\\";
+			if (!owner.TryGetOutputFile(folderPath, item, ref item))
 			{
 				Reporter.AppendLog(string.Format(Localizer2.GetLocalizedString("3348"), item));
 				return null;

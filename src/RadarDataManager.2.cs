@@ -60,9 +60,9 @@ public partial class RadarDataManager {
     /// </summary>
     internal static bool TryParseFileDate(string fileName, ref DateTime date) {
         try {
-            int[] array = ParseFileNameParts(fileName);
-            if (array != null) {
-                date = new DateTime(array[0], array[1], array[2], array[3], array[4], 0);
+            int[] parts = ParseFileNameParts(fileName);
+            if (parts != null) {
+                date = new DateTime(parts[0], parts[1], parts[2], parts[3], parts[4], 0);
                 return true;
             }
         } catch {
@@ -105,9 +105,9 @@ public partial class RadarDataManager {
     /// </summary>
     internal static bool TryParseLocalFileDate(string fileName, ref DateTime date) {
         try {
-            int[] array = ParseFileNameParts(fileName);
-            if (array != null) {
-                date = new DateTime(array[0], array[1], array[2], array[3], array[4], 0, DateTimeKind.Utc);
+            int[] parts = ParseFileNameParts(fileName);
+            if (parts != null) {
+                date = new DateTime(parts[0], parts[1], parts[2], parts[3], parts[4], 0, DateTimeKind.Utc);
                 date = date.ToLocalTime();
                 return true;
             }
@@ -228,17 +228,17 @@ public partial class RadarDataManager {
             if (!EnsureDirectory(InputFolder2)) {
                 return false;
             }
-            string text = OutputRootFolder + "\\" + productFolder;
-            if (!EnsureDirectory(text)) {
+            string folder = OutputRootFolder + "\\" + productFolder;
+            if (!EnsureDirectory(folder)) {
                 return false;
             }
-            BaseOutputFolder = text;
+            BaseOutputFolder = folder;
             ConnectionString = BaseOutputFolder + "\\Index.mdb";
             if (RadarType == TRadarType.NEXRAD) {
                 if (FileList != null) {
                     for (int i = 0; i < FileList.Count; i++) {
-                        text = BaseOutputFolder + "\\" + FileList[i].Name;
-                        if (!EnsureDirectory(text)) {
+                        folder = BaseOutputFolder + "\\" + FileList[i].Name;
+                        if (!EnsureDirectory(folder)) {
                             return false;
                         }
                     }
@@ -303,9 +303,9 @@ public partial class RadarDataManager {
     }
 
     internal bool CopyToTempFolder(ExportSource source, string fileName) {
-        string text = InputFolder2 + "\\" + Path.GetFileName(fileName);
+        string tempPath = InputFolder2 + "\\" + Path.GetFileName(fileName);
         try {
-            source.DownloadFile(fileName, text, true);
+            source.DownloadFile(fileName, tempPath, true);
             return true;
         } catch (Exception ex) {
             Console.Write(ex.Message);
@@ -332,8 +332,8 @@ public partial class RadarDataManager {
             process.Close();
             return true;
         } catch (Exception ex) {
-            string text = ((!(ex is System.ComponentModel.Win32Exception)) ? AppHelpers.GetExceptionDetails(ex) : "This function requires Java to be installed. \r\n\r\nPlease install the latest Java and try again.");
-            MainForm.ShowError(text);
+            string message = ((!(ex is System.ComponentModel.Win32Exception)) ? AppHelpers.GetExceptionDetails(ex) : "This function requires Java to be installed. \r\n\r\nPlease install the latest Java and try again.");
+            MainForm.ShowError(message);
         }
         return false;
     }
@@ -350,7 +350,7 @@ public partial class RadarDataManager {
     private double ExportFileWithLog(string sourceFile, int productCode, string outputFile, string outputExtension, bool deletePrevious, LookupItem product, bool silent, bool biasEstimated, StringBuilder log, bool writeLog) {
         string errorText = null;
         string outputText = null;
-        double num = 0.0;
+        double rainfall = 0.0;
         if (productCode != 176 && productCode != -21 && productCode != 32) {
             MainForm.ShowStatus(string.Format(Localizer2.GetLocalizedString("3288"), Path.GetFileName(sourceFile)));
             // The exporter's configuration file is created with defaults when absent, because its
@@ -397,17 +397,17 @@ public partial class RadarDataManager {
         }
         if (AppHelpers.EqualsIgnoreCaseTrimmed(outputExtension, ShapeExtension)) {
             if (RadarType == TRadarType.UF) {
-                num = CalculateRainfall(outputFile, product.Id, biasEstimated, log, silent);
+                rainfall = CalculateRainfall(outputFile, product.Id, biasEstimated, log, silent);
             } else if (product.Id == 0) {
-                num = ApplyRadarBias(outputFile, biasEstimated, log, silent);
+                rainfall = ApplyRadarBias(outputFile, biasEstimated, log, silent);
             } else if (product.Id < 6) {
-                num = CalculateRainfall(outputFile, product.Id, biasEstimated, log, silent);
+                rainfall = CalculateRainfall(outputFile, product.Id, biasEstimated, log, silent);
             } else if (product.Id == 6) {
-                num = CalculateRainfallInches(outputFile);
+                rainfall = CalculateRainfallInches(outputFile);
             } else if (product.Id == 7) {
                 UpdateMaxRainfall(outputFile, 0.0);
             } else if (product.Id >= 8) {
-                num = CalculateRawRainfall(outputFile);
+                rainfall = CalculateRawRainfall(outputFile);
             }
         }
         // Projection and temporary sidecar files are removed after processing so only the main
@@ -437,7 +437,7 @@ public partial class RadarDataManager {
             }
             streamWriter.Close();
         }
-        return num;
+        return rainfall;
     }
 
     private void DeleteProjectFile(string fileName) {
@@ -522,7 +522,7 @@ public partial class RadarDataManager {
                 applyToLayer = false;
             }
             MainForm.ShowStatus(Localizer2.GetLocalizedString("3289"));
-            List<string> list = MainForm.ProjectCtrl.GetRadarFiles(false);
+            List<string> radarFiles = MainForm.ProjectCtrl.GetRadarFiles(false);
             MainForm.ProjectCtrl.SetActiveLayer(null);
             bool gagesLoaded;
             if (productIndex < 6) {
@@ -548,47 +548,47 @@ public partial class RadarDataManager {
                     MainForm.RadarManager.PrimaryTimeseriesLink.OpenConnection();
                 }
             }
-            int num = list.Count;
-            MainForm.StartProgress(string.Format(Localizer2.GetLocalizedString("3290"), AnimateProduct), num);
+            int progressStep = radarFiles.Count;
+            MainForm.StartProgress(string.Format(Localizer2.GetLocalizedString("3290"), AnimateProduct), progressStep);
             // Progress is updated about every 1% of files; with fewer than 100 files the step is
             // 0, so every file updates it.
-            num /= 100;
+            progressStep /= 100;
             int counter = 0;
-            for (int i = 0; i < list.Count; i++) {
+            for (int i = 0; i < radarFiles.Count; i++) {
                 // IsInitialized is reset before the loop and acts as a cancel flag checked once
                 // per file.
                 if (IsInitialized) {
                     break;
                 }
                 counter++;
-                if (counter > num) {
+                if (counter > progressStep) {
                     counter = 0;
                     MainForm.UpdateProgress(i);
                     Application.DoEvents();
                 }
-                StringBuilder stringBuilder = new StringBuilder();
+                StringBuilder biasLog = new StringBuilder();
                 bool biasEstimated;
                 if (productIndex < 6) {
-                    biasEstimated = TryEstimateBias(list[i], false, gagesLoaded, stringBuilder);
+                    biasEstimated = TryEstimateBias(radarFiles[i], false, gagesLoaded, biasLog);
                 } else {
                     biasEstimated = false;
                 }
                 if (RadarType == TRadarType.UF) {
-                    CalculateRainfall(list[i], productIndex, biasEstimated, stringBuilder, false);
+                    CalculateRainfall(radarFiles[i], productIndex, biasEstimated, biasLog, false);
                 } else if (productIndex < 6) {
                     if (productIndex == 0) {
-                        ApplyRadarBias(list[i], biasEstimated, stringBuilder, false);
+                        ApplyRadarBias(radarFiles[i], biasEstimated, biasLog, false);
                     } else {
-                        CalculateRainfall(list[i], productIndex, biasEstimated, stringBuilder, false);
+                        CalculateRainfall(radarFiles[i], productIndex, biasEstimated, biasLog, false);
                     }
                 } else if (productIndex >= 8) {
-                    CalculateRawRainfall(list[i]);
+                    CalculateRawRainfall(radarFiles[i]);
                 }
                 if (applyToLayer) {
-                    MainForm.ProjectCtrl.AddRainfallToLayer(list[i], layer, shapes, true);
+                    MainForm.ProjectCtrl.AddRainfallToLayer(radarFiles[i], layer, shapes, true);
                 }
                 if (BiasOptions.DataLoaded) {
-                    ImportRainfallShape(list[i]);
+                    ImportRainfallShape(radarFiles[i]);
                 }
             }
             MainForm.EndProgress();
@@ -660,11 +660,11 @@ public partial class RadarDataManager {
                     continue;
                 }
                 // The series grows by one point and the new point is written at the last index.
-                int num = timeSeriesType.NumPoints + 1;
-                timeSeriesType.ResizeData(num);
-                num--;
-                timeSeriesType.Time[num] = time;
-                timeSeriesType.Value[num] = result;
+                int lastIndex = timeSeriesType.NumPoints + 1;
+                timeSeriesType.ResizeData(lastIndex);
+                lastIndex--;
+                timeSeriesType.Time[lastIndex] = time;
+                timeSeriesType.Value[lastIndex] = result;
             }
             MainForm.CloseLayer(name);
         } catch (Exception ex) {
@@ -673,14 +673,14 @@ public partial class RadarDataManager {
     }
 
     internal string GetLogText() {
-        string text = string.Empty;
+        string logText = string.Empty;
         if (LogBuilder != null && LogBuilder.Length > 0) {
-            text = LogBuilder.ToString();
+            logText = LogBuilder.ToString();
         }
         if (ErrorBuilder != null && ErrorBuilder.Length > 0) {
-            text = text + "\r\n\r\n" + ErrorBuilder.ToString();
+            logText = logText + "\r\n\r\n" + ErrorBuilder.ToString();
         }
-        return text;
+        return logText;
     }
 
     /// <summary>
@@ -728,22 +728,22 @@ public partial class RadarDataManager {
         try {
             StartDate = from;
             EndDate = time;
-            DataTable dataTable = LoadTable();
-            int num = dataTable.Rows.Count;
+            DataTable table = LoadTable();
+            int progressStep = table.Rows.Count;
             int counter = 0;
-            MainForm.SetProgressBar(Localizer2.GetLocalizedString("3292"), num);
-            num /= 100;
-            for (int i = 0; i < dataTable.Rows.Count; i++) {
+            MainForm.SetProgressBar(Localizer2.GetLocalizedString("3292"), progressStep);
+            progressStep /= 100;
+            for (int i = 0; i < table.Rows.Count; i++) {
                 if (RadarType == TRadarType.Grid) {
-                    GridHelper.ImportRecord(dataTable.Rows[i].ItemArray);
+                    GridHelper.ImportRecord(table.Rows[i].ItemArray);
                 } else if (RadarType == TRadarType.NEXRAD || RadarType == TRadarType.UF) {
-                    string fileName = dataTable.Rows[i].ItemArray[0].ToString();
+                    string fileName = table.Rows[i].ItemArray[0].ToString();
                     if (TryGetOutputFile(GetProductFolder(), fileName + ".shp", ref fileName)) {
                         ImportRainfallShape(fileName);
                     }
                 }
                 counter++;
-                if (counter > num) {
+                if (counter > progressStep) {
                     counter = 0;
                     MainForm.SetProgress(i);
                 }
@@ -766,8 +766,8 @@ public partial class RadarDataManager {
         TGIS_Shape shape;
         string gageId;
         TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(MainForm.GisViewer, settings.GageLayerName);
-        StringBuilder stringBuilder = new StringBuilder();
-        Dictionary<string, MapLabel> dictionary = new Dictionary<string, MapLabel>(StringComparer.InvariantCultureIgnoreCase);
+        StringBuilder idList = new StringBuilder();
+        Dictionary<string, MapLabel> gagesById = new Dictionary<string, MapLabel>(StringComparer.InvariantCultureIgnoreCase);
         string duplicateFormat = null;
         string shortRecordFormat = null;
         string noDataFormat = null;
@@ -800,11 +800,11 @@ public partial class RadarDataManager {
                 startTime = settings.StartTime;
                 endTime = settings.EndTime;
             }
-            bool flag = false;
+            bool loadOnDemand = false;
             // PI Server series are loaded on demand for the window; in real-time mode the window
             // ends at the radar start time.
             if (gageFileType.Format == FileFormat.TimeSeriesLink && gageFileType.TSL.Type == TSLType.PIServer) {
-                flag = true;
+                loadOnDemand = true;
                 if (realtime) {
                     endTime = startTime;
                 }
@@ -812,13 +812,13 @@ public partial class RadarDataManager {
             startTime = startTime.AddHours(-settings.LagHours);
             for (int i = 0; i < functionType.Locations.Count; i++) {
                 timeSeriesType = functionType.Locations[i];
-                if (flag) {
+                if (loadOnDemand) {
                     timeSeriesType.SetPeriod(startTime, endTime);
                     timeSeriesType.EnsureLoaded();
                 }
                 // Ids are compared case-insensitively; a second series with the same id is
                 // reported and ignored.
-                if (dictionary.ContainsKey(timeSeriesType.ID)) {
+                if (gagesById.ContainsKey(timeSeriesType.ID)) {
                     if (duplicateFormat == null) {
                         duplicateFormat = "    " + Localizer2.GetLocalizedString("5235");
                     }
@@ -826,7 +826,7 @@ public partial class RadarDataManager {
                     continue;
                 }
                 MapLabel value = new MapLabel(timeSeriesType.ID, new TGIS_Point(0, 0));
-                dictionary.Add(timeSeriesType.ID, value);
+                gagesById.Add(timeSeriesType.ID, value);
                 if (timeSeriesType.Time != null && timeSeriesType.Time.Length != 0) {
                     DateTime firstTime = timeSeriesType.Time[0];
                     DateTime lastTime = timeSeriesType.Time[timeSeriesType.Time.Length - 1];
@@ -879,11 +879,11 @@ public partial class RadarDataManager {
                     ErrorBuilder.AppendLine(string.Format(missingIdFormat, gageLayer.Name) + string.Format("  UID={0}", shape.Uid));
                     continue;
                 }
-                if (!dictionary.ContainsKey(gageId)) {
-                    stringBuilder.Append("\r\n       " + gageId);
+                if (!gagesById.ContainsKey(gageId)) {
+                    idList.Append("\r\n       " + gageId);
                     continue;
                 }
-                dictionary.TryGetValue(gageId, out var value);
+                gagesById.TryGetValue(gageId, out var value);
                 // A gage already matched to a shape keeps its first shape; later shapes with the
                 // same id are only reported.
                 if (value.FirstShapeId > 0) {
@@ -896,26 +896,26 @@ public partial class RadarDataManager {
                 value.Location = shape.Centroid();
                 value.FirstShapeId = shape.Uid;
             }
-            if (stringBuilder.Length > 0) {
-                ErrorBuilder.AppendLine(Localizer2.GetLocalizedString("3295") + stringBuilder.ToString());
-                stringBuilder.Length = 0;
+            if (idList.Length > 0) {
+                ErrorBuilder.AppendLine(Localizer2.GetLocalizedString("3295") + idList.ToString());
+                idList.Length = 0;
             }
             // Series with no shape on the layer are marked, so the next loop excludes them.
-            foreach (MapLabel value2 in dictionary.Values) {
+            foreach (MapLabel value2 in gagesById.Values) {
                 if (value2.FirstShapeId < 0) {
-                    stringBuilder.Append("\r\n       " + value2.Text);
+                    idList.Append("\r\n       " + value2.Text);
                     value2.Tag = "Gage shape not found.";
                 }
             }
-            if (stringBuilder.Length > 0) {
-                ErrorBuilder.AppendLine(Localizer2.GetLocalizedString("3296") + stringBuilder.ToString());
+            if (idList.Length > 0) {
+                ErrorBuilder.AppendLine(Localizer2.GetLocalizedString("3296") + idList.ToString());
             }
             if (RadarRecords == null) {
                 RadarRecords = new List<MapLabel>();
             } else {
                 RadarRecords.Clear();
             }
-            foreach (MapLabel value3 in dictionary.Values) {
+            foreach (MapLabel value3 in gagesById.Values) {
                 if (value3.Tag != null) {
                     ErrorBuilder.AppendLine(value3.Tag);
                 } else {
@@ -925,12 +925,12 @@ public partial class RadarDataManager {
             // Too few usable gages fails validation; the message differs for zero, one and several
             // gages.
             if (RadarRecords.Count < settings.MinGageCount) {
-                stringBuilder.Length = 0;
+                idList.Length = 0;
                 for (int i = 0; i < RadarRecords.Count; i++) {
-                    stringBuilder.Append("\r\n       " + RadarRecords[i].Text);
+                    idList.Append("\r\n       " + RadarRecords[i].Text);
                 }
                 string report = Localizer2.GetLocalizedString("3298") + string.Format(Localizer2.GetLocalizedString("3299"), settings.MinGageCount);
-                report = ((RadarRecords.Count <= 1) ? ((RadarRecords.Count != 1) ? (report + Localizer2.GetLocalizedString("3302")) : (report + Localizer2.GetLocalizedString("3301") + stringBuilder.ToString())) : (report + string.Format(Localizer2.GetLocalizedString("3300"), RadarRecords.Count) + stringBuilder.ToString()));
+                report = ((RadarRecords.Count <= 1) ? ((RadarRecords.Count != 1) ? (report + Localizer2.GetLocalizedString("3302")) : (report + Localizer2.GetLocalizedString("3301") + idList.ToString())) : (report + string.Format(Localizer2.GetLocalizedString("3300"), RadarRecords.Count) + idList.ToString()));
                 LogBuilder.AppendLine(report);
                 return false;
             }
@@ -958,9 +958,9 @@ public partial class RadarDataManager {
                 return false;
             }
             count = 0;
-            float num = 0f;
+            float total = 0f;
             FunctionType functionType = gageFileType.Fns[LogLevel];
-            bool flag = functionType.UnitsAre("mm");
+            bool isMillimetres = functionType.UnitsAre("mm");
             for (int i = 0; i < functionType.Locations.Count; i++) {
                 TimeSeriesType timeSeriesType = functionType.Locations[i];
                 if (timeSeriesType.Time == null || timeSeriesType.Value == null || timeSeriesType.Time.Length < 2) {
@@ -968,27 +968,27 @@ public partial class RadarDataManager {
                 }
                 float value;
                 if (time <= timeSeriesType.Time[0]) {
-                    if (!TryGetFirstRainfall(timeSeriesType, time, interval, flag, out value)) {
+                    if (!TryGetFirstRainfall(timeSeriesType, time, interval, isMillimetres, out value)) {
                         continue;
                     }
                 } else {
                     if (time >= timeSeriesType.Time[timeSeriesType.Time.Length - 1]) {
-                        if (!TryGetLastRainfall(timeSeriesType, time, interval, flag, out value)) {
+                        if (!TryGetLastRainfall(timeSeriesType, time, interval, isMillimetres, out value)) {
                             continue;
                         }
                     } else {
-                        if (!TryGetInterpolatedRainfall(timeSeriesType, time, interval, flag, out value)) {
+                        if (!TryGetInterpolatedRainfall(timeSeriesType, time, interval, isMillimetres, out value)) {
                             continue;
                         }
                     }
                 }
                 count++;
-                num += value;
+                total += value;
             }
             // For example, values 2, 4 and 6 from three gages with minCount 3 give an average of
             // 4.
             if (count >= minCount) {
-                average = num / count;
+                average = total / count;
                 return true;
             }
         } catch {

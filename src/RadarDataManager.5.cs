@@ -36,8 +36,8 @@ public partial class RadarDataManager
 				MainForm.ProjectCtrl.StatusMessage = Localizer2.GetLocalizedString("5435");
 				return;
 			}
-			bool flag6 = false;
-			bool flag7 = false;
+			bool reloadLinkedSeries = false;
+			bool graphRefreshWasOn = false;
 			try
 			{
 				ImportBuffers = new BiasHistoryLog();
@@ -62,41 +62,41 @@ public partial class RadarDataManager
 						break;
 					}
 				}
-				bool flag = false;
-				bool flag2 = false;
+				bool anyNewFiles = false;
+				bool includeAll = false;
 				// Products are walked from last to first. The loop stops as soon as IsConnected is
 				// set, which RequestStop and StopAndReset do, so a stop request also abandons the
 				// products not yet reached.
-				for (int num = FileList.Count - 1; num >= 0; num--)
+				for (int productIndex = FileList.Count - 1; productIndex >= 0; productIndex--)
 				{
 					if (IsConnected)
 					{
 						break;
 					}
-					string text = BaseOutputFolder + "\\" + FileList[num].Name;
-					if (!EnsureDirectory(text))
+					string productFolder = BaseOutputFolder + "\\" + FileList[productIndex].Name;
+					if (!EnsureDirectory(productFolder))
 					{
 						continue;
 					}
-					DateTime dateTime = ReadMaxDate(FileList[num].Description);
+					DateTime dateTime = ReadMaxDate(FileList[productIndex].Description);
 					// A year of 1000 from ReadMaxDate means no date is recorded for this product,
 					// so the newest local file decides instead. A null result means the folder is
 					// missing and the product is skipped. An empty result, or a file name whose
 					// date cannot be read, sets includeAll so every listed remote file is fetched.
 					if (dateTime.Year == 1000)
 					{
-						string text2 = FindLatestLocalFile(text, FileList[num].Id);
-						if (text2 == null)
+						string latestFile = FindLatestLocalFile(productFolder, FileList[productIndex].Id);
+						if (latestFile == null)
 						{
 							continue;
 						}
-						if (text2 == "")
+						if (latestFile == "")
 						{
-							flag2 = true;
+							includeAll = true;
 						}
-						else if (!TryParseFileDate(text2, ref dateTime))
+						else if (!TryParseFileDate(latestFile, ref dateTime))
 						{
-							flag2 = true;
+							includeAll = true;
 						}
 					}
 					else
@@ -113,120 +113,120 @@ public partial class RadarDataManager
 						// unchanged.
 						dateTime = dateTime.ToUniversalTime();
 					}
-					ExportFileName = NwsRadarPath + FileList[num].Unit + "/" + DataSource + "/";
-					List<string> list2 = GetNewFiles(flag2, dateTime);
-					if (list2.Count == 0)
+					ExportFileName = NwsRadarPath + FileList[productIndex].Unit + "/" + DataSource + "/";
+					List<string> newFiles = GetNewFiles(includeAll, dateTime);
+					if (newFiles.Count == 0)
 					{
 						continue;
 					}
-					bool flag3 = AppHelpers.EqualsIgnoreCaseTrimmed(FileList[num].Name, AnimateProduct);
-					if (ExtendToGround && flag3 && FileList[num].Id == ForecastSourceIndex)
+					bool isAnimated = AppHelpers.EqualsIgnoreCaseTrimmed(FileList[productIndex].Name, AnimateProduct);
+					if (ExtendToGround && isAnimated && FileList[productIndex].Id == ForecastSourceIndex)
 					{
 						MainForm.ProjectCtrl.ClearForecast();
 					}
-					flag = true;
-					bool flag4 = false;
+					anyNewFiles = true;
+					bool biasEstimated = false;
 					// Only products with an id below 6 take part in bias estimation. Gauge data is
 					// appended once per product, before its files are processed, so the estimates
 					// see the latest readings.
-					bool flag5 = FileList[num].Id < 6 && MainForm.ProjectCtrl.CanEstimateBias(true);
-					if (flag5)
+					bool estimateBias = FileList[productIndex].Id < 6 && MainForm.ProjectCtrl.CanEstimateBias(true);
+					if (estimateBias)
 					{
 						AppendRecentGageData();
 					}
-					if (arg && FileList[num].Id == ForecastSourceIndex)
+					if (arg && FileList[productIndex].Id == ForecastSourceIndex)
 					{
 						// This is an assignment, not a comparison. It records whether graph
 						// refresh was on so that the finally block re-enables it only in that
 						// case.
-						if (flag7 = MainForm.Graph.IsRefreshEnabled())
+						if (graphRefreshWasOn = MainForm.Graph.IsRefreshEnabled())
 						{
 							MainForm.Graph.SetRefreshEnabled(false);
 						}
-						// flag6 makes the finally block reload the linked SQL or Access series
+						// reloadLinkedSeries makes the finally block reload the linked SQL or Access series
 						// even if a later step throws.
-						flag6 = true;
+						reloadLinkedSeries = true;
 						SaveToDatabase();
 					}
 					// The progress maximum is this product's file count. SetProgress reports i +
 					// 1, so the bar reaches the maximum on the last file.
-					MainForm.BeginProgress(string.Format(Localizer2.GetLocalizedString("3321"), FileList[num].Name), list2.Count);
-					for (int i = 0; i < list2.Count; i++)
+					MainForm.BeginProgress(string.Format(Localizer2.GetLocalizedString("3321"), FileList[productIndex].Name), newFiles.Count);
+					for (int i = 0; i < newFiles.Count; i++)
 					{
 						if (IsConnected)
 						{
 							break;
 						}
-						string fileName = Path.GetFileName(list2[i]);
+						string fileName = Path.GetFileName(newFiles[i]);
 						MainForm.ShowStatus(string.Format(Localizer2.GetLocalizedString("3322"), fileName));
 						// The file is copied into the temporary input folder and then read from
 						// InputFolder2 under the same file name.
-						CopyToTempFolder(exportSource, list2[i]);
+						CopyToTempFolder(exportSource, newFiles[i]);
 						MainForm.ClearStatus();
-						string text3 = InputFolder2 + "\\" + fileName;
-						if (!TryValidateRadarFile(text3, out var shapeFile, out var productCode, null))
+						string inputPath = InputFolder2 + "\\" + fileName;
+						if (!TryValidateRadarFile(inputPath, out var shapeFile, out var productCode, null))
 						{
 							continue;
 						}
 						shapeFile += ".shp";
-						string text4 = text + "\\";
-						if (!TryGetOutputFile(text4, shapeFile, ref shapeFile))
+						string outputFolder = productFolder + "\\";
+						if (!TryGetOutputFile(outputFolder, shapeFile, ref shapeFile))
 						{
 							continue;
 						}
-						StringBuilder stringBuilder = new StringBuilder();
+						StringBuilder biasLog = new StringBuilder();
 						// Products with id 6 and above are exported without bias, whatever the
 						// settings.
-						if (FileList[num].Id < 6)
+						if (FileList[productIndex].Id < 6)
 						{
-							flag4 = TryEstimateBias(shapeFile, true, flag5, stringBuilder);
+							biasEstimated = TryEstimateBias(shapeFile, true, estimateBias, biasLog);
 						}
 						else
 						{
-							flag4 = false;
+							biasEstimated = false;
 						}
-						double num2 = ExportFile(text3, productCode, shapeFile, ShapeExtension, true, FileList[num], true, flag4, stringBuilder);
+						double rainfall = ExportFile(inputPath, productCode, shapeFile, ShapeExtension, true, FileList[productIndex], true, biasEstimated, biasLog);
 						if (BiasOptions.DataLoaded)
 						{
 							ImportRainfallShape(shapeFile);
 						}
-						stringBuilder.Length = 0;
-						stringBuilder = null;
+						biasLog.Length = 0;
+						biasLog = null;
 						// Frames are added to the animation only for the product named in
 						// AnimateProduct, compared case-insensitively after trimming.
-						if (flag3)
+						if (isAnimated)
 						{
-							MainForm.ProjectCtrl.AddRadarFrame(shapeFile, num2, null);
+							MainForm.ProjectCtrl.AddRadarFrame(shapeFile, rainfall, null);
 						}
-						if (flag3 && MainForm.RadarManager.AfterDownload == TAfterDownload.DisplayLast)
+						if (isAnimated && MainForm.RadarManager.AfterDownload == TAfterDownload.DisplayLast)
 						{
 							MainForm.ProjectCtrl.DisplayLastFrame();
 						}
-						if (flag6 && FileList[num].Id == ForecastSourceIndex)
+						if (reloadLinkedSeries && FileList[productIndex].Id == ForecastSourceIndex)
 						{
 							MainForm.ProjectCtrl.UpdateGageRainfall(shapeFile, gageLayer, gages, false);
 							// The forecast is rebuilt only from the newest file of the batch.
 							// Earlier files only update the gauge rainfall.
-							if (ExtendToGround && i == list2.Count - 1)
+							if (ExtendToGround && i == newFiles.Count - 1)
 							{
 								MainForm.ProjectCtrl.UpdateForecast(shapeFile, gageLayer, gages);
 							}
 						}
 						// Linked layers are refreshed once per product, from its last and newest
 						// file.
-						if (i == list2.Count - 1)
+						if (i == newFiles.Count - 1)
 						{
-							UpdateLinkedLayers(shapeFile, FileList[num].Id);
+							UpdateLinkedLayers(shapeFile, FileList[productIndex].Id);
 						}
-						int num3 = i + 1;
-						MainForm.SetProgress(num3);
+						int progress = i + 1;
+						MainForm.SetProgress(progress);
 						// DoEvents keeps the window responsive and lets a stop request set
 						// IsConnected between files.
 						Application.DoEvents();
 					}
 					MainForm.EndProgress();
 				}
-				if (!flag)
+				if (!anyNewFiles)
 				{
 					MainForm.ProjectCtrl.StatusMessage = Localizer2.GetLocalizedString("3323");
 				}
@@ -247,7 +247,7 @@ public partial class RadarDataManager
 			}
 			finally
 			{
-				if (flag6)
+				if (reloadLinkedSeries)
 				{
 					if (DatabaseKind == DatabaseType.SQL)
 					{
@@ -257,7 +257,7 @@ public partial class RadarDataManager
 					{
 						MainForm.Graph.ReloadAccessSeries(AccessDatabasePath, false);
 					}
-					if (flag7)
+					if (graphRefreshWasOn)
 					{
 						MainForm.Graph.SetRefreshEnabled(true);
 					}
@@ -307,25 +307,25 @@ public partial class RadarDataManager
 	/// </summary>
 	internal void AppendRecentGageData()
 	{
-		TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(MainForm.Viewer, LayerName2);
-		if (!MainForm.TryGetFileType(tGIS_Layer, out var fileType))
+		TGIS_Layer gageLayer = VectorLayerExtensions.FindLayerByName(MainForm.Viewer, LayerName2);
+		if (!MainForm.TryGetFileType(gageLayer, out var fileType))
 		{
 			return;
 		}
-		DataTable dataTable = null;
+		DataTable newValues = null;
 		SqlConnection sqlConnection = null;
-		bool flag = false;
+		bool useLink = false;
 		try
 		{
 			// A database-format file with a timeseries link reads through that link. Any other
 			// file reads from the Access file at fileType.FilePath.
-			flag = fileType.Format == FileFormat.Database && fileType.TSL != null;
-			AccessTableExporter gClass = new AccessTableExporter(MainForm, false);
-			if (flag && fileType.TSL.UsesSql())
+			useLink = fileType.Format == FileFormat.Database && fileType.TSL != null;
+			AccessTableExporter tableExporter = new AccessTableExporter(MainForm, false);
+			if (useLink && fileType.TSL.UsesSql())
 			{
 				sqlConnection = fileType.TSL.OpenConnection();
 			}
-			int num2;
+			int pointIndex;
 			FunctionType functionType;
 			int i;
 			for (i = 0; i < fileType.Fns.Count; i++)
@@ -361,37 +361,37 @@ public partial class RadarDataManager
 					continue;
 				}
 				DateTime dateTime = timeSeriesLocation.Time[timeSeriesLocation.Time.Length - 1];
-				if (flag)
+				if (useLink)
 				{
 					if (fileType.TSL.Type == TSLType.PIServer)
 					{
-						dataTable = fileType.TSL.PiServer.GetValuesTable(timeSeriesLocation, dateTime);
+						newValues = fileType.TSL.PiServer.GetValuesTable(timeSeriesLocation, dateTime);
 					}
 					else
 					{
-						dataTable = gClass.ReadValuesAfter(sqlConnection, timeSeriesLocation.ID, dateTime, fileType.TSL);
+						newValues = tableExporter.ReadValuesAfter(sqlConnection, timeSeriesLocation.ID, dateTime, fileType.TSL);
 					}
 				}
 				else
 				{
-					dataTable = AccessDatabase.ReadValuesAfter(fileType.FilePath, timeSeriesLocation.ID, dateTime);
+					newValues = AccessDatabase.ReadValuesAfter(fileType.FilePath, timeSeriesLocation.ID, dateTime);
 				}
-				if (dataTable == null || dataTable.Rows.Count <= 0)
+				if (newValues == null || newValues.Rows.Count <= 0)
 				{
 					continue;
 				}
 				// The arrays grow by the row count and new points are written from the old count
 				// onward. For example, 100 points plus 3 rows gives 103, with indexes 100 to 102
 				// filled. Column 0 must hold a DateTime and column 1 a number.
-				num2 = timeSeriesLocation.NumPoints;
-				timeSeriesLocation.ResizeData(num2 + dataTable.Rows.Count);
-				for (int j = 0; j < dataTable.Rows.Count; j++)
+				pointIndex = timeSeriesLocation.NumPoints;
+				timeSeriesLocation.ResizeData(pointIndex + newValues.Rows.Count);
+				for (int j = 0; j < newValues.Rows.Count; j++)
 				{
-					DateTime dateTime2 = (DateTime)dataTable.Rows[j].ItemArray[0];
-					float num = Convert.ToSingle(dataTable.Rows[j].ItemArray[1]);
-					timeSeriesLocation.Time[num2] = dateTime2;
-					timeSeriesLocation.Value[num2] = num;
-					num2++;
+					DateTime dateTime2 = (DateTime)newValues.Rows[j].ItemArray[0];
+					float value = Convert.ToSingle(newValues.Rows[j].ItemArray[1]);
+					timeSeriesLocation.Time[pointIndex] = dateTime2;
+					timeSeriesLocation.Value[pointIndex] = value;
+					pointIndex++;
 				}
 			}
 		}
@@ -401,7 +401,7 @@ public partial class RadarDataManager
 			{
 				sqlConnection.Close();
 			}
-			dataTable?.Dispose();
+			newValues?.Dispose();
 		}
 	}
 
@@ -413,62 +413,62 @@ public partial class RadarDataManager
 	{
 		gageLayer = null;
 		gages = new List<AreaBasedShape>();
-		bool flag = false;
+		bool available = false;
 		switch (DatabaseKind)
 		{
 		case DatabaseType.SQL:
-			flag = true;
+			available = true;
 			break;
 		case DatabaseType.Access:
 		{
 			// Access counts as reachable only if the file opens.
 			if (AccessDatabase.TryOpen(AccessDatabasePath, MainForm, true, out var _))
 			{
-				flag = true;
+				available = true;
 			}
 			break;
 		}
 		}
-		if (flag)
+		if (available)
 		{
 			if (string.IsNullOrEmpty(RainfallLayerName))
 			{
-				flag = false;
+				available = false;
 			}
 			else
 			{
-				TGIS_Layer tGIS_Layer = MainForm.Viewer.Get(RainfallLayerName);
-				if (tGIS_Layer != null && !(tGIS_Layer is TGIS_LayerPixel))
+				TGIS_Layer layer = MainForm.Viewer.Get(RainfallLayerName);
+				if (layer != null && !(layer is TGIS_LayerPixel))
 				{
-					gageLayer = (TGIS_LayerVector)tGIS_Layer;
+					gageLayer = (TGIS_LayerVector)layer;
 				}
 				else
 				{
-					flag = false;
+					available = false;
 				}
 				if ((object)gageLayer == null)
 				{
-					flag = false;
+					available = false;
 				}
 				else
 				{
 					if (gageLayer.DefaultShapeType != TGIS_ShapeType.Point)
 					{
-						flag = false;
+						available = false;
 					}
 					if (!LoadGages(gageLayer, gages, reload))
 					{
-						flag = false;
+						available = false;
 					}
 				}
 			}
 			// CHI SQL links get their default function only after every gauge check has passed.
-			if (flag && DatabaseKind == DatabaseType.SQL && PrimaryTimeseriesLink != null && PrimaryTimeseriesLink.Type == TSLType.CHI_SQL)
+			if (available && DatabaseKind == DatabaseType.SQL && PrimaryTimeseriesLink != null && PrimaryTimeseriesLink.Type == TSLType.CHI_SQL)
 			{
 				PrimaryTimeseriesLink.SetDefaultGalveviaFunction();
 			}
 		}
-		return flag;
+		return available;
 	}
 
 	internal void StopAndReset()
@@ -498,18 +498,18 @@ public partial class RadarDataManager
 	/// </summary>
 	private List<string> GetNewFiles(bool includeAll, DateTime lastTime)
 	{
-		ExportResult gClass = ReadExportData();
-		List<string> list = new List<string>();
+		ExportResult remoteFiles = ReadExportData();
+		List<string> newFiles = new List<string>();
 		SortedList<DateTime, FileEntry> sortedList = new SortedList<DateTime, FileEntry>();
 		try
 		{
-			for (int i = 0; i < gClass.Count; i++)
+			for (int i = 0; i < remoteFiles.Count; i++)
 			{
-				if (!sortedList.ContainsKey(gClass[i].GetTime()))
+				if (!sortedList.ContainsKey(remoteFiles[i].GetTime()))
 				{
 					try
 					{
-						sortedList.Add(gClass[i].GetTime(), gClass[i]);
+						sortedList.Add(remoteFiles[i].GetTime(), remoteFiles[i]);
 					}
 					catch
 					{
@@ -522,7 +522,7 @@ public partial class RadarDataManager
 				{
 					if (!AppHelpers.EqualsIgnoreCaseTrimmed(item.Value.GetName(), "sn.last"))
 					{
-						list.Add(item.Value.GetPath());
+						newFiles.Add(item.Value.GetPath());
 					}
 				}
 			}
@@ -538,7 +538,7 @@ public partial class RadarDataManager
 						TimeSpan timeSpan = item2.Key - lastTime;
 						if (timeSpan.TotalMinutes > 6.0)
 						{
-							list.Add(item2.Value.GetPath());
+							newFiles.Add(item2.Value.GetPath());
 						}
 					}
 				}
@@ -548,7 +548,7 @@ public partial class RadarDataManager
 		{
 			sortedList.Clear();
 		}
-		return list;
+		return newFiles;
 	}
 
 	/// <summary>
@@ -564,29 +564,29 @@ public partial class RadarDataManager
 			return result;
 		}
 		MainForm.ShowStatus(Localizer2.GetLocalizedString("3324"));
-		string[] array;
+		string[] files;
 		if (productId < 6)
 		{
-			array = Directory.GetFiles(folder, "*.shp", SearchOption.TopDirectoryOnly);
+			files = Directory.GetFiles(folder, "*.shp", SearchOption.TopDirectoryOnly);
 		}
 		else
 		{
-			array = Directory.GetFiles(folder, "*.txt", SearchOption.TopDirectoryOnly);
+			files = Directory.GetFiles(folder, "*.txt", SearchOption.TopDirectoryOnly);
 		}
-		if (array.Length == 0)
+		if (files.Length == 0)
 		{
 			return "";
 		}
 		DateTime fileDate = DateTime.Now;
 		int i;
-		for (i = 0; i < array.Length && !TryParseFileDate(array[i], ref fileDate); i++)
+		for (i = 0; i < files.Length && !TryParseFileDate(files[i], ref fileDate); i++)
 		{
 		}
-		if (i >= array.Length)
+		if (i >= files.Length)
 		{
 			return "";
 		}
-		result = Path.GetFileNameWithoutExtension(array[i]);
+		result = Path.GetFileNameWithoutExtension(files[i]);
 		// A name that still holds a dot after one extension is removed loses one more, so both
 		// x.a.shp and x.a.txt yield x.
 		if (result.IndexOf('.') > 0)
@@ -595,11 +595,11 @@ public partial class RadarDataManager
 		}
 		i++;
 		DateTime nextDate = fileDate;
-		for (; i < array.Length; i++)
+		for (; i < files.Length; i++)
 		{
-			if (TryParseFileDate(array[i], ref nextDate) && nextDate > fileDate)
+			if (TryParseFileDate(files[i], ref nextDate) && nextDate > fileDate)
 			{
-				result = Path.GetFileNameWithoutExtension(array[i]);
+				result = Path.GetFileNameWithoutExtension(files[i]);
 				if (result.IndexOf('.') > 0)
 				{
 					result = Path.GetFileNameWithoutExtension(result);
@@ -617,16 +617,16 @@ public partial class RadarDataManager
 		{
 			return false;
 		}
-		string text = GridFolder;
-		if (string.IsNullOrEmpty(text))
+		string gridFolder = GridFolder;
+		if (string.IsNullOrEmpty(gridFolder))
 		{
 			return false;
 		}
-		if (!Directory.Exists(text))
+		if (!Directory.Exists(gridFolder))
 		{
 			try
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(gridFolder);
 			}
 			catch
 			{
@@ -649,14 +649,14 @@ public partial class RadarDataManager
 	{
 		if (RadarType == TRadarType.NEXRAD)
 		{
-			string text = GetStateCode();
+			string stateCode = GetStateCode();
 			int length = FormOptions.RadarStations.GetLength(0);
 			int i;
 			for (i = 0; i < length; i++)
 			{
 				// A NEXRAD station must match both its id and the state code resolved from
 				// RadarLayerPath.
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(station, FormOptions.RadarStations[i, 0]) && text == FormOptions.RadarStations[i, 2])
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(station, FormOptions.RadarStations[i, 0]) && stateCode == FormOptions.RadarStations[i, 2])
 				{
 					break;
 				}
@@ -690,32 +690,32 @@ public partial class RadarDataManager
 	{
 		string result = null;
 		int length = FormOptions.StateCodes.GetLength(0);
-		int num = 0;
-		while (num < length && !AppHelpers.EqualsIgnoreCaseTrimmed(FormOptions.StateCodes[num, 0], RadarLayerPath))
+		int index = 0;
+		while (index < length && !AppHelpers.EqualsIgnoreCaseTrimmed(FormOptions.StateCodes[index, 0], RadarLayerPath))
 		{
-			num++;
+			index++;
 		}
-		if (num < length)
+		if (index < length)
 		{
-			result = FormOptions.StateCodes[num, 1];
+			result = FormOptions.StateCodes[index, 1];
 		}
 		return result;
 	}
 
 	internal void LoadGeneralSettings(IniFile ini, StringBuilder errors)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, string> products = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		TRadarType tRadarType = TRadarType.NEXRAD;
-		string text;
+		string value;
 		try
 		{
-			text = ini.ReadValue(GeneralCategory, RadarTypeKey, tRadarType.ToString());
+			value = ini.ReadValue(GeneralCategory, RadarTypeKey, tRadarType.ToString());
 			// The stored value Canada is read as Grid. Unparsable values fall back to NEXRAD.
-			if (text == "Canada")
+			if (value == "Canada")
 			{
-				text = "Grid";
+				value = "Grid";
 			}
-			tRadarType = (TRadarType)Enum.Parse(typeof(TRadarType), text);
+			tRadarType = (TRadarType)Enum.Parse(typeof(TRadarType), value);
 		}
 		catch
 		{
@@ -731,34 +731,34 @@ public partial class RadarDataManager
 		OutputPath = ini.FilePath;
 		CopyPath = Path.ChangeExtension(ini.FilePath, RapTempExtension);
 		GridFolder = ini.ReadValue(DownloadSection, LocationKey, "");
-		int num = 1;
+		int productNumber = 1;
 		// Product keys are read from 1 upward until the first empty value. Names repeated with
 		// different case are kept once.
-		while (!string.IsNullOrEmpty(text = ini.ReadValue(DownloadSection, ProductKey + num, "")))
+		while (!string.IsNullOrEmpty(value = ini.ReadValue(DownloadSection, ProductKey + productNumber, "")))
 		{
-			if (!dictionary.ContainsKey(text))
+			if (!products.ContainsKey(value))
 			{
-				dictionary.Add(text, text);
+				products.Add(value, value);
 			}
-			num++;
+			productNumber++;
 		}
-		SetProducts(dictionary);
+		SetProducts(products);
 		MainForm.LayerSettings.ReadSection(ini, string.Empty);
 		AnimateProduct = ini.ReadValue(VisualizeSection, AnimateProductKey, "");
 		// This parse has no fallback, so an unknown value throws.
 		AfterDownload = (TAfterDownload)Enum.Parse(typeof(TAfterDownload), ini.ReadValue(GeneralCategory, AfterDownloadKey, TAfterDownload.DisplayLast.ToString()));
-		double num2 = StartDate.ToOADate();
-		num2 = AppHelpers.ParseDoubleOrZero(ini.ReadValue(VisualizeSection, StartDateKey, num2.ToString()));
-		StartDate = DateTime.FromOADate(num2);
+		double oaDate = StartDate.ToOADate();
+		oaDate = AppHelpers.ParseDoubleOrZero(ini.ReadValue(VisualizeSection, StartDateKey, oaDate.ToString()));
+		StartDate = DateTime.FromOADate(oaDate);
 		StartDate = DateTime.SpecifyKind(StartDate, DateTimeKind.Local);
-		num2 = EndDate.ToOADate();
-		num2 = AppHelpers.ParseDoubleOrZero(ini.ReadValue(VisualizeSection, EndDateKey, num2.ToString()));
-		EndDate = DateTime.FromOADate(num2);
+		oaDate = EndDate.ToOADate();
+		oaDate = AppHelpers.ParseDoubleOrZero(ini.ReadValue(VisualizeSection, EndDateKey, oaDate.ToString()));
+		EndDate = DateTime.FromOADate(oaDate);
 		EndDate = DateTime.SpecifyKind(EndDate, DateTimeKind.Local);
-		text = ini.ReadValue(VisualizeSection, RefreshTypeKey, FormDatePicker.TRefresh.Hour3.ToString());
+		value = ini.ReadValue(VisualizeSection, RefreshTypeKey, FormDatePicker.TRefresh.Hour3.ToString());
 		try
 		{
-			RefreshType = (FormDatePicker.TRefresh)Enum.Parse(typeof(FormDatePicker.TRefresh), text);
+			RefreshType = (FormDatePicker.TRefresh)Enum.Parse(typeof(FormDatePicker.TRefresh), value);
 		}
 		catch
 		{
@@ -776,16 +776,16 @@ public partial class RadarDataManager
 		LastFileName = ini.ReadValue(GeneralCategory, "Restart Day", "Day");
 		// Only the time of day matters here. The fixed date lets a bare time such as 1:00 parse,
 		// and a failed parse keeps 1:00.
-		text = ini.ReadValue(GeneralCategory, "Restart Time", "1:00");
-		text = "01/01/2012 " + text;
+		value = ini.ReadValue(GeneralCategory, "Restart Time", "1:00");
+		value = "01/01/2012 " + value;
 		LastRadarTime = new DateTime(2012, 1, 1, 1, 0, 0);
-		AppHelpers.TryParseUsDate(text, ref LastRadarTime);
+		AppHelpers.TryParseUsDate(value, ref LastRadarTime);
 		RainfallLayerName = ini.ReadValue(GeneralCategory, IxrarixSubcatchmentLayerKey, "");
 		AccessDatabasePath = ini.ReadValue(GeneralCategory, RealtimeDatabaseKey, "");
-		text = ini.ReadValue(GeneralCategory, SubDatabaseTypeOption, DatabaseType.None.ToString());
+		value = ini.ReadValue(GeneralCategory, SubDatabaseTypeOption, DatabaseType.None.ToString());
 		try
 		{
-			DatabaseKind = (DatabaseType)Enum.Parse(typeof(DatabaseType), text);
+			DatabaseKind = (DatabaseType)Enum.Parse(typeof(DatabaseType), value);
 		}
 		catch
 		{
@@ -799,32 +799,32 @@ public partial class RadarDataManager
 			{
 				PrimaryTimeseriesLink = new TimeseriesLink();
 			}
-			TGIS_LayerVector tGIS_LayerVector = FindVectorLayer(RainfallLayerName);
-			if ((object)tGIS_LayerVector != null)
+			TGIS_LayerVector sqlRainfallLayer = FindVectorLayer(RainfallLayerName);
+			if ((object)sqlRainfallLayer != null)
 			{
-				text = Path.ChangeExtension(tGIS_LayerVector.Path, ".tsl");
-				PrimaryTimeseriesLink.FilePath = text;
-				PrimaryTimeseriesLink.LoadFromFile(text);
+				value = Path.ChangeExtension(sqlRainfallLayer.Path, ".tsl");
+				PrimaryTimeseriesLink.FilePath = value;
+				PrimaryTimeseriesLink.LoadFromFile(value);
 			}
 		}
 		else if (DatabaseKind == DatabaseType.Access)
 		{
-			TGIS_LayerVector tGIS_LayerVector2 = FindVectorLayer(RainfallLayerName);
-			if ((object)tGIS_LayerVector2 != null)
+			TGIS_LayerVector accessRainfallLayer = FindVectorLayer(RainfallLayerName);
+			if ((object)accessRainfallLayer != null)
 			{
-				text = Path.ChangeExtension(tGIS_LayerVector2.Path, ".mdb");
-				if (AccessDatabasePath != text)
+				value = Path.ChangeExtension(accessRainfallLayer.Path, ".mdb");
+				if (AccessDatabasePath != value)
 				{
-					AccessDatabasePath = text;
+					AccessDatabasePath = value;
 				}
 			}
 		}
-		text = ini.ReadValue(GeneralCategory, UseLimitsKey, "true");
-		ClampRainfall = AppHelpers.ToBoolOrFalse(text);
-		text = ini.ReadValue(GeneralCategory, MinValidRainfallKey, "0");
-		MinRainfall = AppHelpers.ParseDoubleOrZero(text);
-		text = ini.ReadValue(GeneralCategory, MaxValidRainfallKey, "75");
-		MaxRainfall = AppHelpers.ParseDoubleOrZero(text);
+		value = ini.ReadValue(GeneralCategory, UseLimitsKey, "true");
+		ClampRainfall = AppHelpers.ToBoolOrFalse(value);
+		value = ini.ReadValue(GeneralCategory, MinValidRainfallKey, "0");
+		MinRainfall = AppHelpers.ParseDoubleOrZero(value);
+		value = ini.ReadValue(GeneralCategory, MaxValidRainfallKey, "75");
+		MaxRainfall = AppHelpers.ParseDoubleOrZero(value);
 		LoadKmlLayers();
 	}
 
@@ -835,17 +835,17 @@ public partial class RadarDataManager
 	private void SetProducts(Dictionary<string, string> products)
 	{
 		FileList = new List<LookupItem>();
-		LookupItem[] array = GetProductList();
+		LookupItem[] productList = GetProductList();
 		foreach (KeyValuePair<string, string> item in products)
 		{
-			int num = 0;
-			while (num < array.Length && (array[num].IsDefault || !AppHelpers.EqualsIgnoreCaseTrimmed(item.Key, array[num].Name)))
+			int index = 0;
+			while (index < productList.Length && (productList[index].IsDefault || !AppHelpers.EqualsIgnoreCaseTrimmed(item.Key, productList[index].Name)))
 			{
-				num++;
+				index++;
 			}
-			if (num < array.Length)
+			if (index < productList.Length)
 			{
-				FileList.Add(array[num]);
+				FileList.Add(productList[index]);
 			}
 		}
 	}
@@ -858,11 +858,11 @@ public partial class RadarDataManager
 		LayerName = ValidateLongitude(ini.ReadValue(DownloadSection, MaxLongitudeKey, "NONE"));
 		InputFolder = ValidateLatitude(ini.ReadValue(DownloadSection, MinLatitudeKey, "NONE"));
 		MinLongitude = ValidateLongitude(ini.ReadValue(DownloadSection, MinLongitudeKey, "NONE"));
-		string text;
+		string value;
 		try
 		{
-			text = ini.ReadValue(GeneralCategory, GridTypeOption, GridTypeSetting.ToString());
-			GridTypeSetting = (TGridType)Enum.Parse(typeof(TGridType), text);
+			value = ini.ReadValue(GeneralCategory, GridTypeOption, GridTypeSetting.ToString());
+			GridTypeSetting = (TGridType)Enum.Parse(typeof(TGridType), value);
 		}
 		catch
 		{
@@ -873,41 +873,41 @@ public partial class RadarDataManager
 			BiasOptions = new BiasSettings();
 		}
 		BiasOptions.BiasApplied = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, BiasOnKey, "false"));
-		text = ini.ReadValue(DownloadSection, DefaultBiasKey, "1");
-		BiasOptions.Scale = AppHelpers.ParseFloatOrZero(text);
+		value = ini.ReadValue(DownloadSection, DefaultBiasKey, "1");
+		BiasOptions.Scale = AppHelpers.ParseFloatOrZero(value);
 		BiasOptions.DataLoaded = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, CalculateBiasKey, "false"));
 		LayerName2 = ini.ReadValue(GeneralCategory, IxrarixRaingaugeLayerKey, "");
-		text = ini.ReadValue(DownloadSection, MinGagesKey, "3");
-		BiasOptions.MinGageCount = AppHelpers.ToIntOrZero(text);
-		text = ini.ReadValue(DownloadSection, MinRainfallKey, "0");
-		BiasOptions.Offset = AppHelpers.ParseFloatOrZero(text);
-		text = ini.ReadValue(DownloadSection, MinBiasKey, "0.5");
-		BiasOptions.MinWeight = AppHelpers.ParseFloatOrZero(text);
-		text = ini.ReadValue(DownloadSection, MaxBiasKey, "2.5");
-		BiasOptions.MaxRatio = AppHelpers.ParseFloatOrZero(text);
-		text = ini.ReadValue(DownloadSection, BiasHoursKey, "10");
-		BiasOptions.LagHours = AppHelpers.ToIntOrZero(text);
+		value = ini.ReadValue(DownloadSection, MinGagesKey, "3");
+		BiasOptions.MinGageCount = AppHelpers.ToIntOrZero(value);
+		value = ini.ReadValue(DownloadSection, MinRainfallKey, "0");
+		BiasOptions.Offset = AppHelpers.ParseFloatOrZero(value);
+		value = ini.ReadValue(DownloadSection, MinBiasKey, "0.5");
+		BiasOptions.MinWeight = AppHelpers.ParseFloatOrZero(value);
+		value = ini.ReadValue(DownloadSection, MaxBiasKey, "2.5");
+		BiasOptions.MaxRatio = AppHelpers.ParseFloatOrZero(value);
+		value = ini.ReadValue(DownloadSection, BiasHoursKey, "10");
+		BiasOptions.LagHours = AppHelpers.ToIntOrZero(value);
 		BiasOptions.IsEnabled = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, UsePreviousBiasKey, "false"));
 		ForecastSourceIndex = AppHelpers.ToIntOrZero(ini.ReadValue(GeneralCategory, RealtimeProductKey, "0"));
 	}
 
 	internal void LoadSettings(string path)
 	{
-		string text3;
-		StringBuilder stringBuilder = new StringBuilder();
+		string setting;
+		StringBuilder errors = new StringBuilder();
 		AppHelpers.ShowWaitCursor();
 		try
 		{
-			IniFile gClass = new IniFile(path);
-			LoadGeneralSettings(gClass, stringBuilder);
+			IniFile ini = new IniFile(path);
+			LoadGeneralSettings(ini, errors);
 			if (RadarType == TRadarType.Grib2)
 			{
-				RadarRainfall.LoadSettings(gClass);
+				RadarRainfall.LoadSettings(ini);
 			}
 			else if (RadarType == TRadarType.Grid)
 			{
-				LoadDownloadSettings(gClass);
-				GridHelper.LoadSettings(gClass);
+				LoadDownloadSettings(ini);
+				GridHelper.LoadSettings(ini);
 			}
 			else
 			{
@@ -915,20 +915,20 @@ public partial class RadarDataManager
 				LastGageTime = new DateTime(1500, 1, 1);
 				LastFileTime = new DateTime(1500, 1, 1);
 				LastCoefficientTime = new DateTime(1500, 1, 1);
-				RadarLayerPath = gClass.ReadValue(DownloadSection, StateKey, "");
-				LoadDownloadSettings(gClass);
+				RadarLayerPath = ini.ReadValue(DownloadSection, StateKey, "");
+				LoadDownloadSettings(ini);
 				if (ResolveStation(StationId))
 				{
 					PrepareWorkFolders(GridFolder, DataSource, DataDestination);
 				}
-				text3 = gClass.ReadValue(DownloadSection, CoefficientAKey, "300");
-				ScaleFactor = AppHelpers.ParseDoubleOrZero(text3);
-				text3 = gClass.ReadValue(DownloadSection, CoefficientBKey, "1.4");
-				BaseArea = AppHelpers.ParseDoubleOrZero(text3);
-				AutoRefresh2 = AppHelpers.ToBoolOrFalse(gClass.ReadValue(DownloadSection, UseOneHourZrKey, "false"));
-				ExportEnabled2 = AppHelpers.ToBoolOrFalse(gClass.ReadValue(DownloadSection, UseOneHourBiasKey, "false"));
-				text3 = gClass.ReadValue(DownloadSection, ReducePolygonsKey, "false");
-				ImportEnabled = AppHelpers.ToBoolOrFalse(text3);
+				setting = ini.ReadValue(DownloadSection, CoefficientAKey, "300");
+				ScaleFactor = AppHelpers.ParseDoubleOrZero(setting);
+				setting = ini.ReadValue(DownloadSection, CoefficientBKey, "1.4");
+				BaseArea = AppHelpers.ParseDoubleOrZero(setting);
+				AutoRefresh2 = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, UseOneHourZrKey, "false"));
+				ExportEnabled2 = AppHelpers.ToBoolOrFalse(ini.ReadValue(DownloadSection, UseOneHourBiasKey, "false"));
+				setting = ini.ReadValue(DownloadSection, ReducePolygonsKey, "false");
+				ImportEnabled = AppHelpers.ToBoolOrFalse(setting);
 				BuildProject();
 				// An existing data file is loaded, and a missing one is first created with
 				// defaults; with no station resolved yet there is no data file.
@@ -940,59 +940,59 @@ public partial class RadarDataManager
 				{
 					FormOptions.SaveDefaults(GetDataFolder(), this);
 				}
-				AnimationHours = AppHelpers.ToIntOrZero(gClass.ReadValue(GeneralCategory, AnimationHoursKey, "0"));
-				ExportEnabled = AppHelpers.ToBoolOrFalse(gClass.ReadValue(GeneralCategory, OverlayStormTrackingKey, "false"));
-				BiasEnabled = AppHelpers.ToBoolOrFalse(gClass.ReadValue(GeneralCategory, ShowVelocityKey, "false"));
-				IsEnabled = AppHelpers.ToBoolOrFalse(gClass.ReadValue(GeneralCategory, ShowPcswmmVelocityKey, "true"));
-				IsDirty = AppHelpers.ToBoolOrFalse(gClass.ReadValue(GeneralCategory, ShowVectorsKey, "false"));
-				LayerSharedName = gClass.ReadValue(GeneralCategory, LayerSharedNameKey, "");
-				RealtimeProductName = gClass.ReadValue(GeneralCategory, ReportSharedNameKey, "");
-				SubDatabaseName = gClass.ReadValue(GeneralCategory, TimeSeriesLayerKey, "");
-				text3 = gClass.ReadValue(ForecastCategory, ConeOptionKey, "None");
+				AnimationHours = AppHelpers.ToIntOrZero(ini.ReadValue(GeneralCategory, AnimationHoursKey, "0"));
+				ExportEnabled = AppHelpers.ToBoolOrFalse(ini.ReadValue(GeneralCategory, OverlayStormTrackingKey, "false"));
+				BiasEnabled = AppHelpers.ToBoolOrFalse(ini.ReadValue(GeneralCategory, ShowVelocityKey, "false"));
+				IsEnabled = AppHelpers.ToBoolOrFalse(ini.ReadValue(GeneralCategory, ShowPcswmmVelocityKey, "true"));
+				IsDirty = AppHelpers.ToBoolOrFalse(ini.ReadValue(GeneralCategory, ShowVectorsKey, "false"));
+				LayerSharedName = ini.ReadValue(GeneralCategory, LayerSharedNameKey, "");
+				RealtimeProductName = ini.ReadValue(GeneralCategory, ReportSharedNameKey, "");
+				SubDatabaseName = ini.ReadValue(GeneralCategory, TimeSeriesLayerKey, "");
+				setting = ini.ReadValue(ForecastCategory, ConeOptionKey, "None");
 				// ConeOption has no fallback, so an unknown value throws, and the error is
 				// reported below.
-				ConeOption = (TCone)Enum.Parse(typeof(TCone), text3);
+				ConeOption = (TCone)Enum.Parse(typeof(TCone), setting);
 				MainForm.ProjectCtrl.RefreshConeSettings();
-				LayerFilePath = gClass.ReadValue(VelocityCategory, UtmGageLayerKey, "");
-				IntervalHours = AppHelpers.ToIntOrZero(gClass.ReadValue(VelocityCategory, TimeSpanKey, "10"));
-				UseStandardDeviation = AppHelpers.ToBoolOrFalse(gClass.ReadValue(VelocityCategory, UseStandardDeviationKey, "true"));
-				DeviationRange2 = AppHelpers.ToIntOrZero(gClass.ReadValue(VelocityCategory, DeviationRangeKey, "1"));
-				MaxLagFraction = AppHelpers.ParseDoubleOrZero(gClass.ReadValue(VelocityCategory, MaxLagFractionKey, "0.5"));
-				DeviationRange = AppHelpers.ParseDoubleOrZero(gClass.ReadValue(VelocityCategory, MinimumRcoefKey, "0.8"));
-				AnimationHourCount = AppHelpers.ToIntOrZero(gClass.ReadValue(VelocityCategory, TimeStepKey, "5"));
-				ForecastLength = AppHelpers.ToIntOrZero(gClass.ReadValue(ForecastCategory, ForecastLengthKey, "120"));
-				ForecastInterval = AppHelpers.ToIntOrZero(gClass.ReadValue(ForecastCategory, "Interval", "5"));
-				ConeAngle = AppHelpers.ToIntOrZero(gClass.ReadValue(ForecastCategory, ForecastSpeedKey, "50"));
-				DefaultDirection = AppHelpers.ToIntOrZero(gClass.ReadValue(ForecastCategory, DirectionOption, "0"));
-				ExtendToGround = AppHelpers.ToBoolOrFalse(gClass.ReadValue(ForecastCategory, IsForecastKey, "false"));
-				text3 = gClass.ReadValue(ForecastCategory, ForecastLengthTypeKey, "Manual");
+				LayerFilePath = ini.ReadValue(VelocityCategory, UtmGageLayerKey, "");
+				IntervalHours = AppHelpers.ToIntOrZero(ini.ReadValue(VelocityCategory, TimeSpanKey, "10"));
+				UseStandardDeviation = AppHelpers.ToBoolOrFalse(ini.ReadValue(VelocityCategory, UseStandardDeviationKey, "true"));
+				DeviationRange2 = AppHelpers.ToIntOrZero(ini.ReadValue(VelocityCategory, DeviationRangeKey, "1"));
+				MaxLagFraction = AppHelpers.ParseDoubleOrZero(ini.ReadValue(VelocityCategory, MaxLagFractionKey, "0.5"));
+				DeviationRange = AppHelpers.ParseDoubleOrZero(ini.ReadValue(VelocityCategory, MinimumRcoefKey, "0.8"));
+				AnimationHourCount = AppHelpers.ToIntOrZero(ini.ReadValue(VelocityCategory, TimeStepKey, "5"));
+				ForecastLength = AppHelpers.ToIntOrZero(ini.ReadValue(ForecastCategory, ForecastLengthKey, "120"));
+				ForecastInterval = AppHelpers.ToIntOrZero(ini.ReadValue(ForecastCategory, "Interval", "5"));
+				ConeAngle = AppHelpers.ToIntOrZero(ini.ReadValue(ForecastCategory, ForecastSpeedKey, "50"));
+				DefaultDirection = AppHelpers.ToIntOrZero(ini.ReadValue(ForecastCategory, DirectionOption, "0"));
+				ExtendToGround = AppHelpers.ToBoolOrFalse(ini.ReadValue(ForecastCategory, IsForecastKey, "false"));
+				setting = ini.ReadValue(ForecastCategory, ForecastLengthTypeKey, "Manual");
 				try
 				{
-					ForecastLengthType = (TForecastLength)Enum.Parse(typeof(TForecastLength), text3);
+					ForecastLengthType = (TForecastLength)Enum.Parse(typeof(TForecastLength), setting);
 				}
 				catch
 				{
 					ForecastLengthType = TForecastLength.Manual;
 				}
-				UseCone = AppHelpers.ToBoolOrFalse(gClass.ReadValue(ForecastCategory, UseVectorKey, "false"));
-				ForecastHours = AppHelpers.ParseDoubleOrZero(gClass.ReadValue(ForecastCategory, LimitHoursKey, "6"));
-				ForecastHours2 = AppHelpers.ToIntOrZero(gClass.ReadValue(ForecastCategory, NumAverageVectorsKey, "3"));
-				ShowPcswmmVelocity = AppHelpers.ToBoolOrFalse(gClass.ReadValue(ForecastCategory, UseConeKey, "false"));
-				ConeAngle2 = AppHelpers.ToIntOrZero(gClass.ReadValue(ForecastCategory, ConeAngleKey, "10"));
-				AlwaysShift = AppHelpers.ToBoolOrFalse(gClass.ReadValue(ForecastCategory, ManualForecastKey, "true"));
+				UseCone = AppHelpers.ToBoolOrFalse(ini.ReadValue(ForecastCategory, UseVectorKey, "false"));
+				ForecastHours = AppHelpers.ParseDoubleOrZero(ini.ReadValue(ForecastCategory, LimitHoursKey, "6"));
+				ForecastHours2 = AppHelpers.ToIntOrZero(ini.ReadValue(ForecastCategory, NumAverageVectorsKey, "3"));
+				ShowPcswmmVelocity = AppHelpers.ToBoolOrFalse(ini.ReadValue(ForecastCategory, UseConeKey, "false"));
+				ConeAngle2 = AppHelpers.ToIntOrZero(ini.ReadValue(ForecastCategory, ConeAngleKey, "10"));
+				AlwaysShift = AppHelpers.ToBoolOrFalse(ini.ReadValue(ForecastCategory, ManualForecastKey, "true"));
 				ForecastNames.Clear();
 				// Forecast layer names are read as Layer0, Layer1 and so on, up to the first blank
 				// entry.
 				for (int i = 0; ; i++)
 				{
 					string key = string.Format("Layer{0}", i);
-					text3 = gClass.ReadValue(AccumulationOption, key, "");
-					text3 = text3.Trim();
-					if (string.IsNullOrEmpty(text3))
+					setting = ini.ReadValue(AccumulationOption, key, "");
+					setting = setting.Trim();
+					if (string.IsNullOrEmpty(setting))
 					{
 						break;
 					}
-					ForecastNames.Add(text3);
+					ForecastNames.Add(setting);
 				}
 			}
 			MainForm.GetRadarPanel().Refresh(null);
@@ -1002,26 +1002,26 @@ public partial class RadarDataManager
 		{
 			// Errors are collected and shown only after the cursor is restored, so the message box
 			// never appears under a wait cursor.
-			stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(value));
+			errors.AppendLine(AppHelpers.GetExceptionDetails(value));
 		}
 		finally
 		{
 			IsWriting = false;
 		}
 		AppHelpers.ResetCursor();
-		if (stringBuilder.Length > 0)
+		if (errors.Length > 0)
 		{
-			text3 = stringBuilder.ToString();
-			FormMessage.ShowTextWithIcon(text3, MessageBoxIcon.Hand);
+			setting = errors.ToString();
+			FormMessage.ShowTextWithIcon(setting, MessageBoxIcon.Hand);
 		}
 	}
 
 	internal void SaveDateRange()
 	{
-		IniFile gClass = new IniFile(OutputPath);
+		IniFile ini = new IniFile(OutputPath);
 		// Dates are stored as OLE Automation numbers in the current culture's format, matching how
 		// they are parsed on load.
-		gClass.WriteValue(VisualizeSection, StartDateKey, StartDate.ToOADate().ToString() ?? "");
-		gClass.WriteValue(VisualizeSection, EndDateKey, EndDate.ToOADate().ToString() ?? "");
+		ini.WriteValue(VisualizeSection, StartDateKey, StartDate.ToOADate().ToString() ?? "");
+		ini.WriteValue(VisualizeSection, EndDateKey, EndDate.ToOADate().ToString() ?? "");
 	}
 }

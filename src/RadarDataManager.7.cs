@@ -17,11 +17,11 @@ public partial class RadarDataManager
     internal void BuildRainfallTable(string layerName, bool shiftTime, int smoothingSteps, bool writeFields, bool applyGageBias, StringBuilder log)
     {
         FileType iFileType;
-        List<string> list = MainForm.ProjectCtrl.method_117(true);
-        string text;
-        TGIS_LayerVector tGIS_LayerVector;
-        TGIS_Layer tGIS_Layer;
-        TGIS_Shape tGIS_Shape;
+        List<string> radarFiles = MainForm.ProjectCtrl.method_117(true);
+        string radarLayerName;
+        TGIS_LayerVector radarLayer;
+        TGIS_Layer openedLayer;
+        TGIS_Shape areaShape;
         double rainfall;
         DateTime now = DateTime.Now;
         List<AreaBasedShape> areaShapes = new List<AreaBasedShape>();
@@ -42,7 +42,7 @@ public partial class RadarDataManager
                 return;
             }
         }
-        DataTable dataTable = new DataTable();
+        DataTable table = new DataTable();
         TGIS_CSCoordinateSystem currentCS = MainForm.tgis_ViewerWnd_0.CS;
         bool csChanged;
         TGIS_Extent visibleExtent = MainForm.tgis_ViewerWnd_0.VisibleExtent;
@@ -51,14 +51,14 @@ public partial class RadarDataManager
         try
         {
             AppHelpers.ShowWaitCursor();
-            dataTable.Columns.Add("date", typeof(DateTime));
+            table.Columns.Add("date", typeof(DateTime));
             int k;
             for (k = 0; k < areaShapes.Count; k++)
             {
-                dataTable.Columns.Add(areaShapes[k].Name, typeof(double));
+                table.Columns.Add(areaShapes[k].Name, typeof(double));
             }
-            object[] array = new object[dataTable.Columns.Count];
-            int step = list.Count;
+            object[] array = new object[table.Columns.Count];
+            int step = radarFiles.Count;
             MainForm.SetProgressBar(Localizer2.GetLocalizedString("3333"), step);
             // Progress is reported roughly every 1% of files; with fewer than 100 files step
             // becomes 0 and every file reports.
@@ -68,28 +68,28 @@ public partial class RadarDataManager
             int innerCounter;
             int item;
             int index;
-            for (k = 0; k < list.Count; k++)
+            for (k = 0; k < radarFiles.Count; k++)
             {
                 counter++;
-                if (counter > step || k == list.Count - 1)
+                if (counter > step || k == radarFiles.Count - 1)
                 {
                     counter = 0;
                     MainForm.Step(k);
                 }
                 // Files without a parsable date are skipped silently and add no row; a missing
                 // file is treated the same way.
-                if (!File.Exists(list[k]) || !RainfallDataHelper.TryGetDate(list[k], out now))
+                if (!File.Exists(radarFiles[k]) || !RainfallDataHelper.TryGetDate(radarFiles[k], out now))
                 {
                     continue;
                 }
-                text = Path.GetFileNameWithoutExtension(list[k]);
+                radarLayerName = Path.GetFileNameWithoutExtension(radarFiles[k]);
                 try
                 {
-                    tGIS_Layer = TGIS_Utils.GisCreateLayer(text, list[k]);
+                    openedLayer = TGIS_Utils.GisCreateLayer(radarLayerName, radarFiles[k]);
                     // A layer left over from an earlier run under the same name is removed first
                     // so the viewer holds only the freshly opened grid.
-                    MainForm.RemoveLayerIfPresent(text);
-                    MainForm.AddLayerWithRefresh(tGIS_Layer, false);
+                    MainForm.RemoveLayerIfPresent(radarLayerName);
+                    MainForm.AddLayerWithRefresh(openedLayer, false);
                 }
                 catch (Exception ex)
                 {
@@ -101,17 +101,17 @@ public partial class RadarDataManager
                     {
                         array[j + 1] = 0;
                     }
-                    dataTable.Rows.Add(array);
+                    table.Rows.Add(array);
                     continue;
                 }
                 // The finally below always deletes the temporary grid layer, including when
                 // clipping fails and the loop continues.
                 try
                 {
-                    tGIS_LayerVector = (TGIS_LayerVector)MainForm.tgis_ViewerWnd_0.Get(text);
+                    radarLayer = (TGIS_LayerVector)MainForm.tgis_ViewerWnd_0.Get(radarLayerName);
                     // ClipLayerToExtent may replace the layer reference, so the clipped copy is
                     // what gets sampled from here on.
-                    if (!ClipLayerToExtent(MainForm.tgis_ViewerWnd_0, ((TGIS_Layer)areaLayer).Extent, ref tGIS_LayerVector, out var multiPart))
+                    if (!ClipLayerToExtent(MainForm.tgis_ViewerWnd_0, ((TGIS_Layer)areaLayer).Extent, ref radarLayer, out var multiPart))
                     {
                         continue;
                     }
@@ -127,11 +127,11 @@ public partial class RadarDataManager
                         {
                             array[l + 1] = 0;
                         }
-                        dataTable.Rows.Add(array);
+                        table.Rows.Add(array);
                         // The same array is added twice; DataTable copies the values on each
                         // Rows.Add, so reusing it after changing only the date is enough.
                         array[0] = now.AddMinutes(-5.0);
-                        dataTable.Rows.Add(array);
+                        table.Rows.Add(array);
                     }
                     // dateTime is only advanced for grids that were opened and clipped, so a
                     // failed grid does not hide a gap.
@@ -143,8 +143,8 @@ public partial class RadarDataManager
                     {
                         TGIS_Topology topology = new TGIS_Topology();
                         ShapeExtensions.ConfigureToleranceForCS(topology, ((TGIS_Layer)areaLayer)?.CS);
-                        List<long> cellIds = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-                        MainForm.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("2643"), ((TGIS_Layer)tGIS_LayerVector).Name), cellIds.Count);
+                        List<long> cellIds = AppHelpers.GetAllShapeIds(radarLayer);
+                        MainForm.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("2643"), ((TGIS_Layer)radarLayer).Name), cellIds.Count);
                         innerStep = cellIds.Count / 100;
                         counter = 0;
                         // The per-catchment sample lists are emptied before each grid, because
@@ -170,7 +170,7 @@ public partial class RadarDataManager
                         }
                         for (item = 0; item < cellIds.Count; item++)
                         {
-                            TGIS_Shape shape = tGIS_LayerVector.GetShape(cellIds[item]);
+                            TGIS_Shape shape = radarLayer.GetShape(cellIds[item]);
                             rainfall = Convert.ToSingle(shape.GetField("Rainfall"));
                             // Cell values are clamped before weighting: values below MinRainfall
                             // count as 0 and values above MaxRainfall are capped.
@@ -194,15 +194,15 @@ public partial class RadarDataManager
                             // "T********" is a DE-9IM pattern requiring the interiors to
                             // intersect, so catchments that only touch the cell's edge are not
                             // returned.
-                            for (tGIS_Shape = areaLayer.FindFirst(shape.Extent, "", shape, "T********", true); tGIS_Shape != null; tGIS_Shape = areaLayer.FindNext())
+                            for (areaShape = areaLayer.FindFirst(shape.Extent, "", shape, "T********", true); areaShape != null; areaShape = areaLayer.FindNext())
                             {
-                                tGIS_Shape = tGIS_Shape.MakeEditable();
-                                TGIS_Shape overlap = topology.Combine(tGIS_Shape, shape, TGIS_TopologyCombineType.Intersection, false);
+                                areaShape = areaShape.MakeEditable();
+                                TGIS_Shape overlap = topology.Combine(areaShape, shape, TGIS_TopologyCombineType.Intersection, false);
                                 if (overlap != null)
                                 {
                                     // This relies on the Uid = index + 1 rule checked at the
                                     // start.
-                                    index = (int)(tGIS_Shape.Uid - 1);
+                                    index = (int)(areaShape.Uid - 1);
                                     areaShapes[index].Samples.Add(overlap.Area());
                                     areaShapes[index].Levels.Add(rainfall);
                                 }
@@ -253,14 +253,14 @@ public partial class RadarDataManager
                                 MainForm.SetRadarProgressValue(item + 1);
                             }
                         }
-                        dataTable.Rows.Add(array);
+                        table.Rows.Add(array);
                         MainForm.HideRadarProgress();
                         continue;
                     }
                     // The general path averages each catchment separately against the clipped
                     // grid.
                     int count = areaShapes.Count;
-                    MainForm.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("2643"), text), count);
+                    MainForm.ShowRadarProgress(string.Format(Localizer2.GetLocalizedString("2643"), radarLayerName), count);
                     array[0] = now;
                     innerStep = count / 100;
                     innerCounter = 0;
@@ -274,20 +274,20 @@ public partial class RadarDataManager
                         }
                         // A catchment whose shape is not found keeps whatever value the array held
                         // from the previous row, so its last value carries forward.
-                        tGIS_Shape = areaLayer.GetShape(areaShapes[item].Uid);
-                        if (tGIS_Shape != null)
+                        areaShape = areaLayer.GetShape(areaShapes[item].Uid);
+                        if (areaShape != null)
                         {
-                            tGIS_Shape = tGIS_Shape.MakeEditable();
-                            rainfall = ComputeRainfallAverage(tGIS_LayerVector, tGIS_Shape, ClampRainfall);
+                            areaShape = areaShape.MakeEditable();
+                            rainfall = ComputeRainfallAverage(radarLayer, areaShape, ClampRainfall);
                             array[item + 1] = rainfall;
                         }
                     }
-                    dataTable.Rows.Add(array);
+                    table.Rows.Add(array);
                     MainForm.HideRadarProgress();
                 }
                 finally
                 {
-                    MainForm.DeleteLayerByName(text);
+                    MainForm.DeleteLayerByName(radarLayerName);
                 }
             }
             List<long> ids = new List<long>();
@@ -300,12 +300,12 @@ public partial class RadarDataManager
             // raw radar values are written unchanged.
             if (applyGageBias && TryPrepareRainGage(rainGageLayer, false, out var _))
             {
-                ReportWeightedRainfall(areaShapes, dataTable);
+                ReportWeightedRainfall(areaShapes, table);
             }
             iFileType = GetOrCreateRainfallFile(ids, areaLayer, true);
-            WriteRainfallToLocations(iFileType, dataTable);
+            WriteRainfallToLocations(iFileType, table);
             // Shifting and smoothing need at least two time steps.
-            if (dataTable.Rows.Count > 1)
+            if (table.Rows.Count > 1)
             {
                 ShiftTimeSeriesForward(iFileType, shiftTime);
                 if (smoothingSteps > 0)
@@ -330,7 +330,7 @@ public partial class RadarDataManager
             }
             viewerLock.ReleaseLock();
             AppHelpers.ResetCursor();
-            dataTable.Dispose();
+            table.Dispose();
         }
     }
 
@@ -350,8 +350,8 @@ public partial class RadarDataManager
             // Ratio is each catchment's share of the total area, so the ratios sum to 1.
             shapes[i].Ratio = shapes[i].ShapeArea / totalArea;
         }
-        StringBuilder stringBuilder = new StringBuilder();
-        stringBuilder.AppendLine("Time \t# Raingage Used\tBase Avg. Rainfall (mm/hr)\tArea-weighted Hyetograph Rainfall (mm/hr)\tDifference");
+        StringBuilder report = new StringBuilder();
+        report.AppendLine("Time \t# Raingage Used\tBase Avg. Rainfall (mm/hr)\tArea-weighted Hyetograph Rainfall (mm/hr)\tDifference");
         for (int i = 0; i < table.Rows.Count; i++)
         {
             object[] itemArray = table.Rows[i].ItemArray;
@@ -376,11 +376,11 @@ public partial class RadarDataManager
                         itemArray[j] = (double)itemArray[j] * factor;
                     }
                     table.Rows[i].ItemArray = itemArray;
-                    stringBuilder.AppendLine(time.ToString("MM/dd/yyyy HH:mm") + "\t" + gageCount.ToString() + "\t" + baseRainfall.ToString() + "\t" + weighted.ToString() + "\t" + factor.ToString());
+                    report.AppendLine(time.ToString("MM/dd/yyyy HH:mm") + "\t" + gageCount.ToString() + "\t" + baseRainfall.ToString() + "\t" + weighted.ToString() + "\t" + factor.ToString());
                 }
             }
         }
-        MainForm.WriteLogMessage(stringBuilder.ToString(), "Report");
+        MainForm.WriteLogMessage(report.ToString(), "Report");
     }
 
     /// <summary>
@@ -390,34 +390,34 @@ public partial class RadarDataManager
     private void WriteRainfallToLocations(FileType fileType, DataTable table)
     {
         FunctionType functionType = fileType.Fns[0];
-        List<DateTime> list = new List<DateTime>();
+        List<DateTime> times = new List<DateTime>();
         List<float> values = new List<float>();
         for (int i = 0; i < table.Rows.Count; i++)
         {
-            list.Add((DateTime)table.Rows[i].ItemArray[0]);
+            times.Add((DateTime)table.Rows[i].ItemArray[0]);
         }
         for (int i = 0; i < functionType.Locations.Count; i++)
         {
             values.Clear();
             for (int j = 0; j < table.Rows.Count; j++)
             {
-                double num = (double)table.Rows[j].ItemArray[i + 1];
+                double value = (double)table.Rows[j].ItemArray[i + 1];
                 // Clamping repeats here because gauge correction may push values beyond the
                 // bounds.
                 if (ClampRainfall)
                 {
-                    if (num < MinRainfall)
+                    if (value < MinRainfall)
                     {
-                        num = 0.0;
+                        value = 0.0;
                     }
-                    if (num > MaxRainfall)
+                    if (value > MaxRainfall)
                     {
-                        num = MaxRainfall;
+                        value = MaxRainfall;
                     }
                 }
-                values.Add((float)num);
+                values.Add((float)value);
             }
-            functionType.Locations[i].SetData(list, values, false);
+            functionType.Locations[i].SetData(times, values, false);
         }
     }
 
@@ -450,13 +450,13 @@ public partial class RadarDataManager
 
         try
         {
-            List<long> list = AppHelpers.GetAllShapeIds(layer);
+            List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
             int i;
-            for (i = 0; i < list.Count; i++)
+            for (i = 0; i < shapeIds.Count; i++)
             {
                 // Only about the first dozen shapes are inspected to decide whether the grid is
                 // multipart.
-                if (layer.GetShape(list[i]).GetNumParts() > 1)
+                if (layer.GetShape(shapeIds[i]).GetNumParts() > 1)
                 {
                     multiPart = true;
                     break;
@@ -474,15 +474,15 @@ public partial class RadarDataManager
                     todayBackupPath += "\\";
                 }
                 string StructureName = layer.Name;
-                string text = todayBackupPath + StructureName + ".shp";
-                TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(layer.Name, text);
-                tGIS_LayerVector.Path = text;
-                tGIS_LayerVector.ImportLayer(layer, extent, TGIS_ShapeType.Polygon, "", false);
+                string backupPath = todayBackupPath + StructureName + ".shp";
+                TGIS_LayerVector backupLayer = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(layer.Name, backupPath);
+                backupLayer.Path = backupPath;
+                backupLayer.ImportLayer(layer, extent, TGIS_ShapeType.Polygon, "", false);
                 // The new layer is released before the viewer entry is deleted and the shapefile
                 // is reopened from disk under the same name.
-                tGIS_LayerVector = null;
+                backupLayer = null;
                 viewer.Delete(StructureName);
-                TGIS_Layer tempLayer = TGIS_Utils.GisCreateLayer(StructureName, text);
+                TGIS_Layer tempLayer = TGIS_Utils.GisCreateLayer(StructureName, backupPath);
                 MainForm.AddLayerMarshalled(viewer, tempLayer, false);
                 layer = (TGIS_LayerVector)viewer.Get(StructureName);
                 if (layer == null)
@@ -503,14 +503,14 @@ public partial class RadarDataManager
                 boundary.AddPoint(new TGIS_Point(extent.XMax, extent.YMin));
                 boundary.AddPoint(corner);
                 boundary.Unlock();
-                for (i = 0; i < list.Count; i++)
+                for (i = 0; i < shapeIds.Count; i++)
                 {
-                    TGIS_Shape shape = layer.GetShape(list[i]);
+                    TGIS_Shape shape = layer.GetShape(shapeIds[i]);
                     shape = shape.MakeEditable();
                     TGIS_Shape clipped = shape.Intersection(boundary, true);
                     // Each original shape is removed; only its clipped part, with the original
                     // attributes, is added back. Shapes fully outside the extent disappear.
-                    layer.Delete(list[i]);
+                    layer.Delete(shapeIds[i]);
                     if (clipped != null)
                     {
                         clipped = layer.AddShape(clipped);
@@ -521,7 +521,7 @@ public partial class RadarDataManager
                 // before anything is sampled.
                 layer.Delete(boundary.Uid);
             }
-            list = AppHelpers.GetAllShapeIds(layer);
+            shapeIds = AppHelpers.GetAllShapeIds(layer);
             TGIS_LayerVector copyLayer = new TGIS_LayerVector();
             // The thread id suffix keeps the copy's name from clashing with the layer it replaces
             // until that layer is deleted.
@@ -530,9 +530,9 @@ public partial class RadarDataManager
             MainForm.AddLayerMarshalled(viewer, copyLayer, true);
             copyLayer = (TGIS_LayerVector)viewer.Get(copyLayer.Name);
             copyLayer.ImportStructure(layer);
-            for (i = 0; i < list.Count; i++)
+            for (i = 0; i < shapeIds.Count; i++)
             {
-                TGIS_Shape shape = layer.GetShape(list[i]);
+                TGIS_Shape shape = layer.GetShape(shapeIds[i]);
                 shape = shape.MakeEditable();
                 copyLayer.AddShape(shape).CopyFields(shape);
             }
@@ -557,14 +557,14 @@ public partial class RadarDataManager
     private void WriteRainfallFields(TGIS_LayerVector layer, FileType fileType)
     {
         string item;
-        TGIS_Shape tGIS_Shape;
+        TGIS_Shape shape;
         if (!EnsureRainfallFields(layer))
         {
             return;
         }
         // IDs are matched without regard to case, like in LoadGages.
-        Dictionary<string, long> dictionary = new Dictionary<string, long>(StringComparer.InvariantCultureIgnoreCase);
-        if (!CheckUniqueGageIds(layer, dictionary))
+        Dictionary<string, long> shapeIdsByGage = new Dictionary<string, long>(StringComparer.InvariantCultureIgnoreCase);
+        if (!CheckUniqueGageIds(layer, shapeIdsByGage))
         {
             return;
         }
@@ -575,21 +575,21 @@ public partial class RadarDataManager
         for (int i = 0; i < fn.Locations.Count; i++)
         {
             item = fn.Locations[i].ID;
-            if (!dictionary.ContainsKey(item))
+            if (!shapeIdsByGage.ContainsKey(item))
             {
                 continue;
             }
-            dictionary.TryGetValue(item, out var value);
-            tGIS_Shape = layer.GetShape(value);
-            if (tGIS_Shape != null)
+            shapeIdsByGage.TryGetValue(item, out var value);
+            shape = layer.GetShape(value);
+            if (shape != null)
             {
-                tGIS_Shape = tGIS_Shape.MakeEditable();
-                string text = Math.Round(info.values[0, i], 3).ToString() ?? "";
-                MainForm.SetShapeAttribute(tGIS_Shape, MaxPrecip, text, false, null, false);
-                text = Math.Round(info.values[1, i], 3).ToString() ?? "";
-                MainForm.SetShapeAttribute(tGIS_Shape, MinPrecip, text, false, null, false);
-                text = Math.Round(info.values[9, i], 3).ToString() ?? "";
-                MainForm.SetShapeAttribute(tGIS_Shape, TotalDepth, text, false, fields, false);
+                shape = shape.MakeEditable();
+                string formatted = Math.Round(info.values[0, i], 3).ToString() ?? "";
+                MainForm.SetShapeAttribute(shape, MaxPrecip, formatted, false, null, false);
+                formatted = Math.Round(info.values[1, i], 3).ToString() ?? "";
+                MainForm.SetShapeAttribute(shape, MinPrecip, formatted, false, null, false);
+                formatted = Math.Round(info.values[9, i], 3).ToString() ?? "";
+                MainForm.SetShapeAttribute(shape, TotalDepth, formatted, false, fields, false);
             }
         }
     }
@@ -603,10 +603,10 @@ public partial class RadarDataManager
         string idField = null;
         if (TryFindIdField(layer, out idField))
         {
-            List<long> list = AppHelpers.GetAllShapeIds(layer);
-            for (int i = 0; i < list.Count; i++)
+            List<long> uids = AppHelpers.GetAllShapeIds(layer);
+            for (int i = 0; i < uids.Count; i++)
             {
-                TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
+                TGIS_Shape shape = layer.GetShape(uids[i]).MakeEditable();
                 string id = AppHelpers.GetShapeFieldString(shape, idField);
                 if (string.IsNullOrEmpty(id))
                 {
@@ -627,16 +627,16 @@ public partial class RadarDataManager
     internal bool EnsureRainfallFields(TGIS_LayerVector layer)
     {
         bool result = true;
-        Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(layer);
-        if (!dictionary.ContainsKey(MaxPrecip))
+        Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
+        if (!fieldIndexes.ContainsKey(MaxPrecip))
         {
             result = false;
         }
-        if (!dictionary.ContainsKey(MinPrecip))
+        if (!fieldIndexes.ContainsKey(MinPrecip))
         {
             result = false;
         }
-        if (!dictionary.ContainsKey(TotalDepth))
+        if (!fieldIndexes.ContainsKey(TotalDepth))
         {
             result = false;
         }
@@ -648,15 +648,15 @@ public partial class RadarDataManager
         }
         if (!result)
         {
-            if (!dictionary.ContainsKey(MaxPrecip))
+            if (!fieldIndexes.ContainsKey(MaxPrecip))
             {
                 layer.AddField(MaxPrecip, TGIS_FieldType.Float, 32, 5);
             }
-            if (!dictionary.ContainsKey(MinPrecip))
+            if (!fieldIndexes.ContainsKey(MinPrecip))
             {
                 layer.AddField(MinPrecip, TGIS_FieldType.Float, 32, 5);
             }
-            if (!dictionary.ContainsKey(TotalDepth))
+            if (!fieldIndexes.ContainsKey(TotalDepth))
             {
                 layer.AddField(TotalDepth, TGIS_FieldType.Float, 32, 5);
             }
@@ -671,9 +671,9 @@ public partial class RadarDataManager
     /// </summary>
     public bool LoadGages(TGIS_LayerVector layer, List<AreaBasedShape> shapes, bool showErrors)
     {
-        Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> seenIds = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         string id;
-        string text = Localizer2.GetLocalizedString("3338");
+        string layerNote = Localizer2.GetLocalizedString("3338");
         try
         {
             string idField = null;
@@ -681,43 +681,43 @@ public partial class RadarDataManager
             {
                 if (showErrors)
                 {
-                    MainForm.ShowErrorSafe(Localizer2.GetLocalizedString("3339") + text);
+                    MainForm.ShowErrorSafe(Localizer2.GetLocalizedString("3339") + layerNote);
                 }
                 return false;
             }
-            List<long> list = AppHelpers.GetAllShapeIds(layer);
+            List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
             shapes.Clear();
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < shapeIds.Count; i++)
             {
-                TGIS_Shape tGIS_Shape = layer.GetShape(list[i]);
-                tGIS_Shape = tGIS_Shape.MakeEditable();
-                id = AppHelpers.GetShapeFieldString(tGIS_Shape, idField);
+                TGIS_Shape shape = layer.GetShape(shapeIds[i]);
+                shape = shape.MakeEditable();
+                id = AppHelpers.GetShapeFieldString(shape, idField);
                 if (string.IsNullOrEmpty(id))
                 {
                     if (showErrors)
                     {
-                        MainForm.ShowErrorSafe(Localizer2.GetLocalizedString("3340") + text);
+                        MainForm.ShowErrorSafe(Localizer2.GetLocalizedString("3340") + layerNote);
                     }
                     return false;
                 }
-                if (dictionary.ContainsKey(id))
+                if (seenIds.ContainsKey(id))
                 {
                     if (showErrors)
                     {
-                        MainForm.ShowErrorSafe(string.Format(Localizer2.GetLocalizedString("3341"), id) + text);
+                        MainForm.ShowErrorSafe(string.Format(Localizer2.GetLocalizedString("3341"), id) + layerNote);
                     }
                     return false;
                 }
-                dictionary.Add(id, id);
-                AreaBasedShape item = new AreaBasedShape(tGIS_Shape, idField);
-                item.Centroid = tGIS_Shape.Centroid();
+                seenIds.Add(id, id);
+                AreaBasedShape item = new AreaBasedShape(shape, idField);
+                item.Centroid = shape.Centroid();
                 shapes.Add(item);
             }
             if (shapes.Count == 0)
             {
                 if (showErrors)
                 {
-                    MainForm.ShowErrorSafe(Localizer2.GetLocalizedString("3342") + text);
+                    MainForm.ShowErrorSafe(Localizer2.GetLocalizedString("3342") + layerNote);
                 }
                 return false;
             }
@@ -726,7 +726,7 @@ public partial class RadarDataManager
         {
             if (showErrors)
             {
-                MainForm.ShowErrorSafe(AppHelpers.GetExceptionDetails(ex) + text);
+                MainForm.ShowErrorSafe(AppHelpers.GetExceptionDetails(ex) + layerNote);
             }
             return false;
         }
@@ -739,7 +739,7 @@ public partial class RadarDataManager
         context.owner = this;
         int i;
         string rainFileName = string.Empty;
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder archiveLog = new StringBuilder();
         bool archiveFlag = false;
         bool graphWasShown = false;
         // Only one archive type is imported per run: .gz when gzipFiles is set, otherwise .tar.
@@ -773,7 +773,7 @@ public partial class RadarDataManager
                         break;
                     }
                     rainFileName = files[i];
-                    ImportArchive(files[i], updateExisting, radarIds, stringBuilder, context.ApplyProjectUpdate, ref archiveFlag);
+                    ImportArchive(files[i], updateExisting, radarIds, archiveLog, context.ApplyProjectUpdate, ref archiveFlag);
                     MainForm.Step(i + 1);
                 }
                 MainForm.CloseBar();
@@ -793,9 +793,9 @@ public partial class RadarDataManager
             {
                 // An exception stops the remaining files; it is logged with the name of the file
                 // being processed when it happened.
-                stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3346"), rainFileName, ex.Message));
-                stringBuilder.AppendLine();
-                stringBuilder.AppendLine(ex.StackTrace);
+                archiveLog.AppendLine(string.Format(Localizer2.GetLocalizedString("3346"), rainFileName, ex.Message));
+                archiveLog.AppendLine();
+                archiveLog.AppendLine(ex.StackTrace);
             }
             finally
             {
@@ -805,10 +805,10 @@ public partial class RadarDataManager
                 {
                     MainForm.Graph.method_324(true);
                 }
-                if (stringBuilder.Length > 0)
+                if (archiveLog.Length > 0)
                 {
-                    MainForm.WriteLogMessage(stringBuilder.ToString(), Localizer2.GetLocalizedString("3349"));
-                    stringBuilder.Length = 0;
+                    MainForm.WriteLogMessage(archiveLog.ToString(), Localizer2.GetLocalizedString("3349"));
+                    archiveLog.Length = 0;
                 }
             }
         }

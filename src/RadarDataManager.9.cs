@@ -93,8 +93,8 @@ public partial class RadarDataManager
 			}
 			return null;
 		}
-		TGIS_Layer tgis_Layer = VectorLayerExtensions.FindLayerByName(this.MainForm.GisViewer, this.LayerName2);
-		if (tgis_Layer == null)
+		TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(this.MainForm.GisViewer, this.LayerName2);
+		if (layer == null)
 		{
 			if (showMessages)
 			{
@@ -102,7 +102,7 @@ public partial class RadarDataManager
 			}
 			return null;
 		}
-		if (tgis_Layer is TGIS_LayerPixel)
+		if (layer is TGIS_LayerPixel)
 		{
 			if (showMessages)
 			{
@@ -110,14 +110,14 @@ public partial class RadarDataManager
 			}
 			return null;
 		}
-		return (TGIS_LayerVector)tgis_Layer;
+		return (TGIS_LayerVector)layer;
 	}
 
 	internal void ImportRadarLayer(bool interactive)
 	{
 		FileType fileType = null;
-		TGIS_LayerVector tgis_LayerVector = this.GetSelectedVectorLayer(true);
-		if (tgis_LayerVector == null)
+		TGIS_LayerVector vectorLayer = this.GetSelectedVectorLayer(true);
+		if (vectorLayer == null)
 		{
 			return;
 		}
@@ -142,7 +142,7 @@ public partial class RadarDataManager
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3394"), this.IntervalHours), MessageBoxIcon.Hand);
 			return;
 		}
-		string layerName = this.BuildRainfallLayerName(tgis_LayerVector, true);
+		string layerName = this.BuildRainfallLayerName(vectorLayer, true);
 		int i;
 		// Looks for an in-memory rainfall series with the layer's name, meaning an entry with no
 		// file path. If none is found, the user is offered to create one and the search runs
@@ -177,20 +177,20 @@ public partial class RadarDataManager
 				return;
 			}
 		}
-		string text = Path.GetFileNameWithoutExtension(this.LayerFilePath);
-		TGIS_Layer tgis_Layer = TGIS_Utils.GisCreateLayer(text, this.LayerFilePath);
-		if (tgis_Layer is TGIS_LayerPixel)
+		string stationLayerName = Path.GetFileNameWithoutExtension(this.LayerFilePath);
+		TGIS_Layer stationLayer = TGIS_Utils.GisCreateLayer(stationLayerName, this.LayerFilePath);
+		if (stationLayer is TGIS_LayerPixel)
 		{
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3393"), this.LayerFilePath), MessageBoxIcon.Hand);
 			return;
 		}
-		tgis_LayerVector = (TGIS_LayerVector)tgis_Layer;
+		vectorLayer = (TGIS_LayerVector)stationLayer;
 		List<GaugeVelocityCalculator.GaugeRecord> records = new List<GaugeVelocityCalculator.GaugeRecord>();
-		if (!this.CollectStationShapes(tgis_LayerVector, records, false))
+		if (!this.CollectStationShapes(vectorLayer, records, false))
 		{
 			return;
 		}
-		GaugeVelocityCalculator.GaugeRecord[] array = records.ToArray();
+		GaugeVelocityCalculator.GaugeRecord[] gauges = records.ToArray();
 		int firstIndex = -1;
 		int lastIndex = -1;
 		DateTime fileDate = startDate;
@@ -219,24 +219,24 @@ public partial class RadarDataManager
 				break;
 			}
 		}
-		GaugeVelocityCalculator calculator = new GaugeVelocityCalculator(this, array);
+		GaugeVelocityCalculator calculator = new GaugeVelocityCalculator(this, gauges);
 		FunctionType functionType = fileType.Fns[0];
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder missingIds = new StringBuilder();
 		// Every gauge in the station layer must already exist as a location in the rainfall
 		// series. Otherwise the missing IDs are logged and nothing is analysed.
-		for (i = 0; i < array.Length; i++)
+		for (i = 0; i < gauges.Length; i++)
 		{
-			string gaugeId = array[i].Id;
+			string gaugeId = gauges[i].Id;
 			if (!functionType.HasLocation(gaugeId))
 			{
-				stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("3396"), gaugeId));
+				missingIds.AppendLine(string.Format(Localizer2.GetLocalizedString("3396"), gaugeId));
 			}
 		}
-		string text2 = stringBuilder.ToString();
-		if (!string.IsNullOrEmpty(text2))
+		string missingLog = missingIds.ToString();
+		if (!string.IsNullOrEmpty(missingLog))
 		{
-			text2 = Localizer2.GetLocalizedString("3397") + Localizer2.GetLocalizedString("3398") + text2;
-			this.MainForm.WriteLogMessage(text2, AppConstants.ApplicationTitle);
+			missingLog = Localizer2.GetLocalizedString("3397") + Localizer2.GetLocalizedString("3398") + missingLog;
+			this.MainForm.WriteLogMessage(missingLog, AppConstants.ApplicationTitle);
 			return;
 		}
 		// Files outside the analysable range only have earlier velocity vector lines stripped from
@@ -281,16 +281,16 @@ public partial class RadarDataManager
 			FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("3400"), MessageBoxIcon.Hand);
 			return;
 		}
-		string text = Path.GetFileNameWithoutExtension(this.LayerFilePath);
-		TGIS_Layer tgis_Layer = TGIS_Utils.GisCreateLayer(text, this.LayerFilePath);
-		if (tgis_Layer is TGIS_LayerPixel)
+		string stationLayerName = Path.GetFileNameWithoutExtension(this.LayerFilePath);
+		TGIS_Layer stationLayer = TGIS_Utils.GisCreateLayer(stationLayerName, this.LayerFilePath);
+		if (stationLayer is TGIS_LayerPixel)
 		{
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3393"), this.LayerFilePath), MessageBoxIcon.Hand);
 			return;
 		}
-		TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)tgis_Layer;
+		TGIS_LayerVector stationVectorLayer = (TGIS_LayerVector)stationLayer;
 		List<GaugeVelocityCalculator.GaugeRecord> records = new List<GaugeVelocityCalculator.GaugeRecord>();
-		if (!this.CollectStationShapes(tgis_LayerVector, records, false))
+		if (!this.CollectStationShapes(stationVectorLayer, records, false))
 		{
 			return;
 		}
@@ -305,10 +305,10 @@ public partial class RadarDataManager
 			StreamWriter output = AppHelpers.CreateStreamWriter(stream);
 			// Extent coordinates are converted to kilometres, rounded to 3 decimals and padded by
 			// 10 km on every side. For example, XMin 512345.6 m becomes 512.346 - 10 = 502.346.
-			double minE = Math.Round(tgis_LayerVector.Extent.XMin / 1000.0, 3) - 10.0;
-			double maxE = Math.Round(tgis_LayerVector.Extent.XMax / 1000.0, 3) + 10.0;
-			double minN = Math.Round(tgis_LayerVector.Extent.YMin / 1000.0, 3) - 10.0;
-			double maxN = Math.Round(tgis_LayerVector.Extent.YMax / 1000.0, 3) + 10.0;
+			double minE = Math.Round(stationVectorLayer.Extent.XMin / 1000.0, 3) - 10.0;
+			double maxE = Math.Round(stationVectorLayer.Extent.XMax / 1000.0, 3) + 10.0;
+			double minN = Math.Round(stationVectorLayer.Extent.YMin / 1000.0, 3) - 10.0;
+			double maxN = Math.Round(stationVectorLayer.Extent.YMax / 1000.0, 3) + 10.0;
 			output.WriteLine("\"MinE\", \"MinN\", \"MaxE\", \"MaxN\"");
 			// The format string already ends with two CRLFs and WriteLine adds another, so two
 			// blank lines separate the header from the station rows.
@@ -360,17 +360,17 @@ public partial class RadarDataManager
 
 	internal void SaveRainfallSeries(string filePath, TGIS_LayerVector subcatchmentLayer, List<AreaBasedShape> shapes, bool append)
 	{
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder rainfallList = new StringBuilder();
 		string text = Localizer2.GetLocalizedString("3401");
-		string text2 = Localizer2.GetLocalizedString("3402");
-		string text3;
+		string writeErrorPrefix = Localizer2.GetLocalizedString("3402");
+		string message;
 		DateTime dateTime;
 		// Work happens only when a date can be read from the path and the file exists. Otherwise
 		// control falls through to the error log at the end.
 		if (RainfallDataHelper.TryGetDate(filePath, out dateTime) && File.Exists(filePath))
 		{
 			ViewerLock viewerLock = new ViewerLock(this.MainForm.GisViewer);
-			DataTable dataTable = null;
+			DataTable rainfallTable = null;
 			try
 			{
 				AppHelpers.ShowWaitCursor();
@@ -384,23 +384,23 @@ public partial class RadarDataManager
 						TGIS_Layer layer = TGIS_Utils.GisCreateLayer(name, filePath);
 						this.MainForm.AddLayerWithRefresh(layer, false);
 					}
-					stringBuilder.AppendLine(string.Format("\t{0}\tRainfall ({1})", AppHelpers.PadWithSpaces(30, "Subcatchment ID"), RadarDataManager.RainfallUnit));
-					dataTable = new DataTable();
-					dataTable.Columns.Add("Sub_ID", typeof(string));
-					dataTable.Columns.Add("Rainfall", typeof(double));
+					rainfallList.AppendLine(string.Format("\t{0}\tRainfall ({1})", AppHelpers.PadWithSpaces(30, "Subcatchment ID"), RadarDataManager.RainfallUnit));
+					rainfallTable = new DataTable();
+					rainfallTable.Columns.Add("Sub_ID", typeof(string));
+					rainfallTable.Columns.Add("Rainfall", typeof(double));
 					// One values buffer is reused for every row. Rows.Add copies the array
 					// contents into the new row, so overwriting the buffer afterwards does not
 					// change rows already added.
-					object[] values = new object[dataTable.Columns.Count];
-					TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)this.MainForm.GisViewer.Get(name);
+					object[] values = new object[rainfallTable.Columns.Count];
+					TGIS_LayerVector fullLayer = (TGIS_LayerVector)this.MainForm.GisViewer.Get(name);
 					// Shapes are clipped to the subcatchment extent. When clipping returns a new
 					// layer, the full layer is removed from the viewer, and the clipped layer is
 					// the one deleted after the loop.
-					TGIS_LayerVector tgis_LayerVector2 = LayerUtils.CopyShapesToNewLayer(tgis_LayerVector, subcatchmentLayer.ProjectedExtent);
-					if (tgis_LayerVector2 != null)
+					TGIS_LayerVector clippedLayer = LayerUtils.CopyShapesToNewLayer(fullLayer, subcatchmentLayer.ProjectedExtent);
+					if (clippedLayer != null)
 					{
-						this.MainForm.DeleteLayerByName(tgis_LayerVector.Name);
-						tgis_LayerVector = tgis_LayerVector2;
+						this.MainForm.DeleteLayerByName(fullLayer.Name);
+						fullLayer = clippedLayer;
 					}
 					this.MainForm.SetProgressBar(string.Format(Localizer2.GetLocalizedString("3404"), name), shapes.Count);
 					// Progress is reported about every 1% of shapes. With fewer than 100 shapes,
@@ -424,11 +424,11 @@ public partial class RadarDataManager
 							// Sub_ID key in storage.
 							if (!string.IsNullOrEmpty(name))
 							{
-								double rainfall = this.ComputeRainfallAverage(tgis_LayerVector, shape, this.ClampRainfall);
-								stringBuilder.AppendLine(string.Format("\t{0}\t{1}", AppHelpers.PadWithSpaces(30, name), rainfall));
+								double rainfall = this.ComputeRainfallAverage(fullLayer, shape, this.ClampRainfall);
+								rainfallList.AppendLine(string.Format("\t{0}\t{1}", AppHelpers.PadWithSpaces(30, name), rainfall));
 								values[0] = name;
 								values[1] = rainfall;
-								dataTable.Rows.Add(values);
+								rainfallTable.Rows.Add(values);
 							}
 						}
 					}
@@ -436,36 +436,36 @@ public partial class RadarDataManager
 					{
 						// A non-null message from the SQL write is treated as a failure and
 						// logged. Access storage reports problems only through exceptions.
-						this.PrimaryTimeseriesLink.WriteRadarData(dataTable, dateTime, true, true, out text3);
-						if (text3 != null)
+						this.PrimaryTimeseriesLink.WriteRadarData(rainfallTable, dateTime, true, true, out message);
+						if (message != null)
 						{
-							text3 = text2 + Localizer2.GetLocalizedString("3406") + text3;
-							this.AppendLog(filePath, text3);
+							message = writeErrorPrefix + Localizer2.GetLocalizedString("3406") + message;
+							this.AppendLog(filePath, message);
 						}
 					}
 					else if (this.DatabaseKind == RadarDataManager.DatabaseType.Access)
 					{
 						if (append)
 						{
-							AccessDatabase.AppendRainfall(this.AccessDatabasePath, dataTable, dateTime);
+							AccessDatabase.AppendRainfall(this.AccessDatabasePath, rainfallTable, dateTime);
 						}
 						else
 						{
-							AccessDatabase.WriteRainfall(this.AccessDatabasePath, dataTable, dateTime);
+							AccessDatabase.WriteRainfall(this.AccessDatabasePath, rainfallTable, dateTime);
 						}
 					}
 					this.MainForm.CloseBar();
-					this.MainForm.DeleteLayerByName(tgis_LayerVector.Name);
-					text3 = text + string.Format(Localizer2.GetLocalizedString("3405"), dateTime.ToString());
-					this.AppendLog(filePath, text3 + stringBuilder.ToString());
+					this.MainForm.DeleteLayerByName(fullLayer.Name);
+					message = text + string.Format(Localizer2.GetLocalizedString("3405"), dateTime.ToString());
+					this.AppendLog(filePath, message + rainfallList.ToString());
 					// Both the success path and the catch path return, so the trailing error log
 					// runs only when the date or file check failed.
 					return;
 				}
 				catch (Exception ex)
 				{
-					text3 = text2 + Localizer2.GetLocalizedString("3406") + ex.Message;
-					this.AppendLog(filePath, text3);
+					message = writeErrorPrefix + Localizer2.GetLocalizedString("3406") + ex.Message;
+					this.AppendLog(filePath, message);
 					Console.Write(ex.ToString());
 					return;
 				}
@@ -476,14 +476,14 @@ public partial class RadarDataManager
 				// exceptions.
 				viewerLock.ReleaseLock();
 				AppHelpers.ResetCursor();
-				if (dataTable != null)
+				if (rainfallTable != null)
 				{
-					dataTable.Dispose();
+					rainfallTable.Dispose();
 				}
 			}
 		}
-		text3 = text + text2 + Localizer2.GetLocalizedString("3403") + filePath;
-		this.AppendLog(filePath, text3);
+		message = text + writeErrorPrefix + Localizer2.GetLocalizedString("3403") + filePath;
+		this.AppendLog(filePath, message);
 	}
 
 	/// <summary>
@@ -535,15 +535,15 @@ public partial class RadarDataManager
 					TGIS_Point location = this.RadarRecords[i].Location;
 					// A record location that falls outside every radar shape counts as 0 rainfall
 					// rather than being skipped, so all series stay the same length.
-					TGIS_Shape tgis_Shape = AppHelpers.FindShapeAtPoint(rainfallLayer, location);
+					TGIS_Shape cell = AppHelpers.FindShapeAtPoint(rainfallLayer, location);
 					float rainfall;
-					if (tgis_Shape == null)
+					if (cell == null)
 					{
 						rainfall = 0f;
 					}
 					else
 					{
-						rainfall = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(tgis_Shape, "Rainfall"));
+						rainfall = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(cell, "Rainfall"));
 					}
 					// When clamping is on, values below MinRainfall are zeroed, not raised to the
 					// minimum, while values above MaxRainfall are capped. For example, with a min
@@ -671,26 +671,26 @@ public partial class RadarDataManager
 		this.Events.Clear();
 		try
 		{
-			string text = this.GetRootFolder() + "\\Events.ini";
-			if (!File.Exists(text))
+			string eventsPath = this.GetRootFolder() + "\\Events.ini";
+			if (!File.Exists(eventsPath))
 			{
 				return;
 			}
-			string[] array = AppHelpers.ReadTextLines(text);
+			string[] lines = AppHelpers.ReadTextLines(eventsPath);
 			char[] separator = new char[]
 			{
 				'\t'
 			};
-			if (array.Length < 3)
+			if (lines.Length < 3)
 			{
 				return;
 			}
 			// Parsing starts at line index 2 to skip the two header lines written by SaveEvents.
 			// Lines that do not split into exactly three fields, or that do not parse, are dropped
 			// quietly.
-			for (int i = 2; i < array.Length; i++)
+			for (int i = 2; i < lines.Length; i++)
 			{
-				string[] parts = array[i].Split(separator);
+				string[] parts = lines[i].Split(separator);
 				if (parts.Length == 3)
 				{
 					try
@@ -725,22 +725,22 @@ public partial class RadarDataManager
 		{
 			try
 			{
-				string[] array = AppHelpers.ReadTextLines(text);
-				for (int i = 0; i < array.Length; i++)
+				string[] lines = AppHelpers.ReadTextLines(text);
+				for (int i = 0; i < lines.Length; i++)
 				{
-					string text2 = array[i].Trim();
-					if (text2.StartsWith("Max radar rainfall intensity:"))
+					string line = lines[i].Trim();
+					if (line.StartsWith("Max radar rainfall intensity:"))
 					{
 						// The extra +1 skips one character after the colon. The number then ends
 						// at the first space, so a value with no trailing unit text leaves
 						// spaceIndex at -1 and the result stays 0.
-						text2 = text2.Substring("Max radar rainfall intensity:".Length + 1);
-						text2 = text2.Trim();
-						int spaceIndex = text2.IndexOf(' ');
+						line = line.Substring("Max radar rainfall intensity:".Length + 1);
+						line = line.Trim();
+						int spaceIndex = line.IndexOf(' ');
 						if (spaceIndex > 0)
 						{
-							text2 = text2.Substring(0, spaceIndex);
-							result = Convert.ToDouble(text2);
+							line = line.Substring(0, spaceIndex);
+							result = Convert.ToDouble(line);
 						}
 						break;
 					}
@@ -857,9 +857,9 @@ public partial class RadarDataManager
 	private void UpdateMaxRainfall(string filePath, double maxRainfall)
 	{
 		OleDbConnection oleDbConnection = null;
-		string text = Path.GetFileNameWithoutExtension(filePath);
+		string fileName = Path.GetFileNameWithoutExtension(filePath);
 		DateTime dateTime;
-		if (!RainfallDataHelper.TryGetDate(text, out dateTime))
+		if (!RainfallDataHelper.TryGetDate(fileName, out dateTime))
 		{
 			return;
 		}
@@ -883,7 +883,7 @@ public partial class RadarDataManager
 				string sql = string.Format("UPDATE [{0}] SET [{1}] = ? ", tableName, RadarDataManager.MaxRainfallColumn) + string.Format(" WHERE [{0}] = ?", "Name");
 				OleDbCommand oleDbCommand = new OleDbCommand(sql, oleDbConnection);
 				oleDbCommand.Parameters.AddWithValue("@p1", maxRainfall);
-				oleDbCommand.Parameters.AddWithValue("@p2", text);
+				oleDbCommand.Parameters.AddWithValue("@p2", fileName);
 				// Upsert: the row is updated if one exists, and inserted with the parsed date if
 				// no row was affected.
 				int updated = oleDbCommand.ExecuteNonQuery();
@@ -898,7 +898,7 @@ public partial class RadarDataManager
 					}) + "VALUES (?, ?, ?)";
 					oleDbCommand.CommandText = sql;
 					oleDbCommand.Parameters.Clear();
-					oleDbCommand.Parameters.AddWithValue("@p1", text);
+					oleDbCommand.Parameters.AddWithValue("@p1", fileName);
 					oleDbCommand.Parameters.AddWithValue("@p2", dateTime);
 					oleDbCommand.Parameters.AddWithValue("@p3", maxRainfall);
 					oleDbCommand.ExecuteNonQuery();
@@ -927,15 +927,15 @@ public partial class RadarDataManager
 			return;
 		}
 		DateTime fileDate = DateTime.Now;
-		string str = productNodes[0].Tag.ToString();
-		str = Path.GetDirectoryName(str) + "\\Index.mdb";
+		string indexPath = productNodes[0].Tag.ToString();
+		indexPath = Path.GetDirectoryName(indexPath) + "\\Index.mdb";
 		OleDbConnection sourceConnection;
 		OleDbConnection targetConnection;
 		OleDbCommand sourceCommand;
 		OleDbCommand targetCommand;
 		try
 		{
-			sourceConnection = FormImport.OpenConnection(str);
+			sourceConnection = FormImport.OpenConnection(indexPath);
 			targetConnection = FormImport.OpenWriteConnection(this.ConnectionString);
 			sourceCommand = new OleDbCommand();
 			sourceCommand.Connection = sourceConnection;
@@ -1061,26 +1061,26 @@ public partial class RadarDataManager
 	/// </summary>
 	internal void StripVelocityVectorLines(string filePath)
 	{
-		string text = "PCSWMM velocity vector";
+		string marker = "PCSWMM velocity vector";
 		if (!File.Exists(filePath))
 		{
 			return;
 		}
 		try
 		{
-			string[] array = AppHelpers.ReadTextLines(filePath);
-			StringBuilder stringBuilder = new StringBuilder();
-			for (int i = 0; i < array.Length; i++)
+			string[] lines = AppHelpers.ReadTextLines(filePath);
+			StringBuilder kept = new StringBuilder();
+			for (int i = 0; i < lines.Length; i++)
 			{
-				if (array[i].StartsWith(text))
+				if (lines[i].StartsWith(marker))
 				{
 					break;
 				}
-				stringBuilder.AppendLine(array[i]);
+				kept.AppendLine(lines[i]);
 			}
 			FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
 			StreamWriter streamWriter = AppHelpers.CreateStreamWriter(stream);
-			streamWriter.WriteLine(stringBuilder.ToString());
+			streamWriter.WriteLine(kept.ToString());
 			streamWriter.Close();
 			stream.Close();
 		}

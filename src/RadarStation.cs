@@ -216,9 +216,9 @@ internal class RadarStation
 		{
 			throw new ArgumentOutOfRangeException("TStation.GetIndex()", string.Format("Cannot find radar cell index (lat={0}, lon={1}).", latitude, longitude));
 		}
-		int num = FindIndex(latitudes, 0, height, latitude);
-		int num2 = FindIndex(longitudes, 0, width, longitude);
-		return num * width + num2;
+		int row = FindIndex(latitudes, 0, height, latitude);
+		int column = FindIndex(longitudes, 0, width, longitude);
+		return row * width + column;
 	}
 
 	/// <summary>
@@ -237,16 +237,16 @@ internal class RadarStation
 		}
 		if (low < high)
 		{
-			int num = (high + low) / 2;
-			if (value < axis[num])
+			int middle = (high + low) / 2;
+			if (value < axis[middle])
 			{
-				return FindIndex(axis, low, num, value);
+				return FindIndex(axis, low, middle, value);
 			}
-			if (num <= low || num >= high)
+			if (middle <= low || middle >= high)
 			{
 				throw new ArgumentOutOfRangeException("TStation.findIndex()", string.Format("Cannot find radar cell index (lat/lon={0}).", value));
 			}
-			return FindIndex(axis, num, high, value);
+			return FindIndex(axis, middle, high, value);
 		}
 		throw new ArgumentOutOfRangeException("TStation.findIndex()", string.Format("Cannot find radar cell index (lat/lon={0}).", value));
 	}
@@ -260,30 +260,30 @@ internal class RadarStation
 		latitudes = new double[height + 1];
 		longitudes = new double[width + 1];
 		extent = default(TGIS_Extent);
-		double num = CentreLatitude;
-		double num2 = CentreLongitude;
-		double num3 = LatitudeIncrement;
-		double num4 = LongitudeIncrement;
-		num2 -= num4 / 2.0;
-		num -= num3 / 2.0;
+		double latitude = CentreLatitude;
+		double longitude = CentreLongitude;
+		double latitudeStep = LatitudeIncrement;
+		double longitudeStep = LongitudeIncrement;
+		longitude -= longitudeStep / 2.0;
+		latitude -= latitudeStep / 2.0;
 		// The 240-cell offset matches the 480 default only. Other sizes keep the same start, so
 		// the centre is no longer in the middle.
-		num2 -= num4 * 240.0;
-		num -= num3 * 240.0;
-		extent.XMin = num2;
-		extent.YMin = num;
+		longitude -= longitudeStep * 240.0;
+		latitude -= latitudeStep * 240.0;
+		extent.XMin = longitude;
+		extent.YMin = latitude;
 		for (int i = 0; i < latitudes.Length; i++)
 		{
-			latitudes[i] = num;
-			num += num3;
+			latitudes[i] = latitude;
+			latitude += latitudeStep;
 		}
 		for (int j = 0; j < longitudes.Length; j++)
 		{
-			longitudes[j] = num2;
-			num2 += num4;
+			longitudes[j] = longitude;
+			longitude += longitudeStep;
 		}
-		extent.XMax = num2;
-		extent.YMax = num;
+		extent.XMax = longitude;
+		extent.YMax = latitude;
 	}
 
 	/// <summary>
@@ -292,18 +292,18 @@ internal class RadarStation
 	/// </summary>
 	internal void UpdateExtent()
 	{
-		double num = CentreLatitude;
-		double num2 = CentreLongitude;
-		double num3 = LatitudeIncrement;
-		double num4 = LongitudeIncrement;
-		num2 -= num4 / 2.0;
-		num -= num3 / 2.0;
-		num2 -= num4 * 240.0;
-		num -= num3 * 240.0;
-		extent.XMin = num2;
-		extent.YMin = num;
-		extent.XMax = num2 + num4 * (double)width;
-		extent.YMax = num + num3 * (double)height;
+		double latitude = CentreLatitude;
+		double longitude = CentreLongitude;
+		double latitudeStep = LatitudeIncrement;
+		double longitudeStep = LongitudeIncrement;
+		longitude -= longitudeStep / 2.0;
+		latitude -= latitudeStep / 2.0;
+		longitude -= longitudeStep * 240.0;
+		latitude -= latitudeStep * 240.0;
+		extent.XMin = longitude;
+		extent.YMin = latitude;
+		extent.XMax = longitude + longitudeStep * (double)width;
+		extent.YMax = latitude + latitudeStep * (double)height;
 	}
 
 	/// <summary>
@@ -313,79 +313,79 @@ internal class RadarStation
 	/// </summary>
 	internal bool LoadFromFile(string path)
 	{
-		bool[] array = new bool[8];
-		for (int i = 0; i < array.Length; i++)
+		bool[] keysFound = new bool[8];
+		for (int i = 0; i < keysFound.Length; i++)
 		{
-			array[i] = false;
+			keysFound[i] = false;
 		}
 		RadarStation station;
-		string text = "SiteID ";
-		string text2 = "SiteName ";
-		string text3 = "LatCentre ";
-		string text4 = "LonCentre ";
-		string text5 = "LatitudeIncrement ";
-		string text6 = "LongitudeIncrement ";
-		string text7 = "Height ";
-		string text8 = "Width ";
+		string siteIdKey = "SiteID ";
+		string siteNameKey = "SiteName ";
+		string latCentreKey = "LatCentre ";
+		string lonCentreKey = "LonCentre ";
+		string latIncrementKey = "LatitudeIncrement ";
+		string lonIncrementKey = "LongitudeIncrement ";
+		string heightKey = "Height ";
+		string widthKey = "Width ";
 		try
 		{
 			station = new RadarStation();
 			using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
 			{
-				using (StreamReader streamReader = new StreamReader(stream))
+				using (StreamReader reader = new StreamReader(stream))
 				{
-					for (string text9 = streamReader.ReadLine(); text9 != null; text9 = streamReader.ReadLine())
+					for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
 					{
-						if (text9.StartsWith(text))
+						if (line.StartsWith(siteIdKey))
 						{
-							station.SiteId = text9.Substring(text.Length);
-							array[0] = true;
+							station.SiteId = line.Substring(siteIdKey.Length);
+							keysFound[0] = true;
 						}
-						else if (text9.StartsWith(text2))
+						else if (line.StartsWith(siteNameKey))
 						{
-							station.Name = text9.Substring(text2.Length);
-							array[1] = true;
+							station.Name = line.Substring(siteNameKey.Length);
+							keysFound[1] = true;
 						}
-						else if (text9.StartsWith(text3))
+						else if (line.StartsWith(latCentreKey))
 						{
-							station.CentreLatitude = Convert.ToDouble(text9.Substring(text3.Length));
-							array[2] = true;
+							station.CentreLatitude = Convert.ToDouble(line.Substring(latCentreKey.Length));
+							keysFound[2] = true;
 						}
-						else if (text9.StartsWith(text4))
+						else if (line.StartsWith(lonCentreKey))
 						{
-							station.CentreLongitude = Convert.ToDouble(text9.Substring(text4.Length));
-							array[3] = true;
+							station.CentreLongitude = Convert.ToDouble(line.Substring(lonCentreKey.Length));
+							keysFound[3] = true;
 						}
-						else if (text9.StartsWith(text5))
+						else if (line.StartsWith(latIncrementKey))
 						{
-							station.LatitudeIncrement = Convert.ToDouble(text9.Substring(text5.Length));
-							array[4] = true;
+							station.LatitudeIncrement = Convert.ToDouble(line.Substring(latIncrementKey.Length));
+							keysFound[4] = true;
 						}
-						else if (text9.StartsWith(text6))
+						else if (line.StartsWith(lonIncrementKey))
 						{
-							station.LongitudeIncrement = Convert.ToDouble(text9.Substring(text6.Length));
-							array[5] = true;
+							station.LongitudeIncrement = Convert.ToDouble(line.Substring(lonIncrementKey.Length));
+							keysFound[5] = true;
 						}
-						else if (text9.StartsWith(text7))
+						else if (line.StartsWith(heightKey))
 						{
-							station.height = Convert.ToInt32(text9.Substring(text7.Length));
-							array[6] = true;
+							station.height = Convert.ToInt32(line.Substring(heightKey.Length));
+							keysFound[6] = true;
 						}
-						else if (text9.StartsWith(text8))
+						else if (line.StartsWith(widthKey))
 						{
-							station.width = Convert.ToInt32(text9.Substring(text8.Length));
-							array[7] = true;
+							station.width = Convert.ToInt32(line.Substring(widthKey.Length));
+							keysFound[7] = true;
 						}
-						else if (text9.StartsWith("Data "))
+						else if (line.StartsWith("Data "))
 						{
 							break;
 						}
 					}
 				}
 			}
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < keysFound.Length; i++)
 			{
-				if (!array[i])
+				if (!keysFound[i])
 				{
 					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3413"), Path.GetFileName(path)), MessageBoxIcon.Hand);
 					return false;
@@ -412,8 +412,8 @@ internal class RadarStation
 			int numPoints = shape.GetNumPoints();
 			for (int i = 0; i < numPoints; i++)
 			{
-				TGIS_Point tGIS_Point = shape.GetPoint(0, i);
-				item.list_0.Add(tGIS_Point);
+				TGIS_Point point = shape.GetPoint(0, i);
+				item.list_0.Add(point);
 			}
 		}
 		item.point_0 = new System.Drawing.Point[item.list_0.Count];

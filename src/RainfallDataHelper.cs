@@ -161,7 +161,7 @@ internal class RainfallDataHelper
     FormMain formMain = AppContext.MainForm;
     try
     {
-      conn = FormImport.smethod_8(formMain.gclass309_0.ConnectionString);
+      conn = FormImport.OpenDatabase(formMain.gclass309_0.ConnectionString);
       if (conn == null)
       {
         // Returns null when no connection can be opened; query errors also give null, with

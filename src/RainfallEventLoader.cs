@@ -21,32 +21,32 @@ internal class RainfallEventLoader : ExceedanceEvaluator
 
     seriesList = series;
     // One event per series, in the same order, so RunAsync can pair list_0[i] with seriesList[i].
-    list_0 = BuildEvents();
+    stormEvents = BuildEvents();
   }
 
   protected override async void RunAsync()
   {
     // Each parallel worker writes only its own slot, so the loops below need no locking.
-    float[][] ret = new float[list_0.Count][];
+    float[][] ret = new float[stormEvents.Count][];
 
     await System.Threading.Tasks.Task.Run(() =>
     {
       if (seriesList.Count == 1)
       {
-        ret[0] = method_3(class450_0.list_4.Count);
+        ret[0] = CreateEmptyValues(idfCurve.list_4.Count);
 
         if (seriesList[0].GetMinStepMinutes(out double minStep))
         {
 
-          double scale = class450_0.method_94(seriesList[0]);
+          double scale = idfCurve.method_94(seriesList[0]);
 
-          Parallel.For(0, class450_0.list_4.Count, index =>
+          Parallel.For(0, idfCurve.list_4.Count, index =>
           {
             // A duration is skipped if it is shorter than the series' smallest step or longer than
             // the event span. It then keeps the value method_3 put there.
-            if (class450_0.list_4[index] >= minStep
-            && list_0[0].Duration.TotalMinutes >= class450_0.list_4[index]
-            && method_4(seriesList[0], list_0[0], class450_0.list_4[index], out double value))
+            if (idfCurve.list_4[index] >= minStep
+            && stormEvents[0].Duration.TotalMinutes >= idfCurve.list_4[index]
+            && TryGetMaxIntensity(seriesList[0], stormEvents[0], idfCurve.list_4[index], out double value))
               ret[0][index] = (float)Math.Round(value * scale, 3);
           }
           );
@@ -64,16 +64,16 @@ internal class RainfallEventLoader : ExceedanceEvaluator
           _ = seriesList[i].IsDepthRainfall;
         }
 
-        Parallel.For(0, list_0.Count, index =>
+        Parallel.For(0, stormEvents.Count, index =>
         {
-          ret[index] = method_2(list_0[index], seriesList[index], minSteps[index]);
+          ret[index] = RateEvent(stormEvents[index], seriesList[index], minSteps[index]);
         }
         );
       }
     }
     );
 
-    method_1(ret, true);
+    ShowResults(ret, true);
   }
 
   private List<DisaggregationEngine.StormEvent> BuildEvents()

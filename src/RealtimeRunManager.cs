@@ -348,27 +348,27 @@ public partial class RealtimeRunManager
 		char[] separator = new char[1] { '|' };
 		for (int i = 0; i < locationLines.Count; i++)
 		{
-			int num = locationLines[i].IndexOf("=");
-			if (num <= 0)
+			int equalsIndex = locationLines[i].IndexOf("=");
+			if (equalsIndex <= 0)
 			{
 				continue;
 			}
-			string text = locationLines[i].Substring(num + 1);
+			string text = locationLines[i].Substring(equalsIndex + 1);
 			if (string.IsNullOrEmpty(text))
 			{
 				continue;
 			}
-			string[] array = text.Split(separator);
-			if (array.Length != 5)
+			string[] parts = text.Split(separator);
+			if (parts.Length != 5)
 			{
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6052"), text));
 				continue;
 			}
-			text = array[0];
-			string category = array[1];
-			string type = array[2];
-			string units = array[3];
-			string station = array[4];
+			text = parts[0];
+			string category = parts[1];
+			string type = parts[2];
+			string units = parts[3];
+			string station = parts[4];
 			if (string.IsNullOrEmpty(text) || missingFiles.ContainsKey(text))
 			{
 				continue;
@@ -456,20 +456,20 @@ public partial class RealtimeRunManager
 	internal static List<string> ReadSection(string filePath, string section)
 	{
 		List<string> list = new List<string>();
-		using (System.IO.StreamReader streamReader = OpenSection(filePath, section))
+		using (System.IO.StreamReader reader = OpenSection(filePath, section))
 		{
-			if (streamReader != null)
+			if (reader != null)
 			{
-				while (!streamReader.EndOfStream)
+				while (!reader.EndOfStream)
 				{
-					string text = streamReader.ReadLine();
-					if (!string.IsNullOrEmpty(text))
+					string line = reader.ReadLine();
+					if (!string.IsNullOrEmpty(line))
 					{
-						if (text.StartsWith("["))
+						if (line.StartsWith("["))
 						{
 							break;
 						}
-						list.Add(text);
+						list.Add(line);
 					}
 				}
 				return list;
@@ -493,16 +493,16 @@ public partial class RealtimeRunManager
 		{
 			section = "[" + section;
 		}
-		System.IO.StreamReader streamReader = new System.IO.StreamReader(filePath);
-		while (!streamReader.EndOfStream)
+		System.IO.StreamReader reader = new System.IO.StreamReader(filePath);
+		while (!reader.EndOfStream)
 		{
-			string text = streamReader.ReadLine();
-			if (text != null && text.StartsWith(section))
+			string line = reader.ReadLine();
+			if (line != null && line.StartsWith(section))
 			{
-				return streamReader;
+				return reader;
 			}
 		}
-		streamReader.Close();
+		reader.Close();
 		return null;
 	}
 
@@ -603,11 +603,11 @@ public partial class RealtimeRunManager
 				project.AddRecord(section, "Grid Layer", GridLayerName);
 				project.AddRecord(section, "Grid Datasource", GridLink.FilePath);
 			}
-			string text = "realtime_location";
+			string keyPrefix = "realtime_location";
 			for (int i = 0; i < locations.Count; i++)
 			{
 				string value = locations[i].Id + "|" + locations[i].Name + "|" + locations[i].Description + "|" + locations[i].Path + "|" + locations[i].DisplayText;
-				project.AddRecord(locationSection, text + i, value);
+				project.AddRecord(locationSection, keyPrefix + i, value);
 			}
 			if (StartAfterReboot)
 			{
@@ -859,15 +859,15 @@ public partial class RealtimeRunManager
 			{
 				// A warm-up run starts cold. Only a continuation run loads the state saved at its
 				// own start hour.
-				string text = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + start.ToString("yyyy.MM.dd HH") + ".00].HSF";
-				if (System.IO.File.Exists(text))
+				string hotstartPath = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + start.ToString("yyyy.MM.dd HH") + ".00].HSF";
+				if (System.IO.File.Exists(hotstartPath))
 				{
-					mainForm.GetProject().IfaceFiles.Add("USE HOTSTART \"" + text + "\"");
-					messages.AppendLine(Localizer2.GetLocalizedString("6057") + "\r\n" + text);
+					mainForm.GetProject().IfaceFiles.Add("USE HOTSTART \"" + hotstartPath + "\"");
+					messages.AppendLine(Localizer2.GetLocalizedString("6057") + "\r\n" + hotstartPath);
 				}
 				else
 				{
-					log.AppendLine(Localizer2.GetLocalizedString("6058") + text);
+					log.AppendLine(Localizer2.GetLocalizedString("6058") + hotstartPath);
 				}
 			}
 			string savePath = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + endTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
@@ -892,11 +892,11 @@ public partial class RealtimeRunManager
 		}
 		RemoveHotstartLines();
 		ShowPopup(Localizer2.GetLocalizedString("6061"), true);
-		string text2 = log.ToString();
-		if (!string.IsNullOrEmpty(text2))
+		string logText = log.ToString();
+		if (!string.IsNullOrEmpty(logText))
 		{
-			text2 = "\r\n" + Localizer2.GetLocalizedString("6062") + DateTime.Now.ToString() + " (createHotstartFile)\r\n" + text2;
-			WriteLog(text2);
+			logText = "\r\n" + Localizer2.GetLocalizedString("6062") + DateTime.Now.ToString() + " (createHotstartFile)\r\n" + logText;
+			WriteLog(logText);
 			log.Length = 0;
 		}
 		return false;
@@ -916,8 +916,8 @@ public partial class RealtimeRunManager
 			runTimer.Enabled = false;
 			log = new StringBuilder();
 			DateTime now = DateTime.Now;
-			bool flag;
-			if (flag = (now - lastTickTime).TotalMinutes > 1.0)
+			bool minutePassed;
+			if (minutePassed = (now - lastTickTime).TotalMinutes > 1.0)
 			{
 				lastTickTime = now;
 			}
@@ -931,11 +931,11 @@ public partial class RealtimeRunManager
 				// The log file name carries month and year, so each calendar month writes to a new
 				// file.
 				logFilePath = logFilePath + "Real-time run log for " + mainForm.gclass1_0.ProjectName + "(" + DateTime.Now.ToString("MMM yyyy") + ").log";
-				RunScheduled(flag);
+				RunScheduled(minutePassed);
 			}
 			else
 			{
-				if (flag)
+				if (minutePassed)
 				{
 					ShowPopup(KeyStore.FirstKey, true);
 				}
@@ -952,8 +952,8 @@ public partial class RealtimeRunManager
 		{
 			if (log.Length > 0)
 			{
-				string text = "\r\n" + Localizer2.GetLocalizedString("1223") + AppConstants.ColonSeparator() + DateTime.Now.ToString() + "\r\n" + log.ToString();
-				WriteLog(text);
+				string logText = "\r\n" + Localizer2.GetLocalizedString("1223") + AppConstants.ColonSeparator() + DateTime.Now.ToString() + "\r\n" + log.ToString();
+				WriteLog(logText);
 				log.Length = 0;
 			}
 			// When the application restarts itself to resume, the timer stays off and IsTicking
@@ -982,11 +982,11 @@ public partial class RealtimeRunManager
 	{
 		FileType fileType = null;
 		DateTime now = DateTime.Now;
-		string text = Localizer2.GetLocalizedString("6061");
+		string failedMessage = Localizer2.GetLocalizedString("6061");
 		if (!PrepareGrid())
 		{
 			runTimer.Enabled = false;
-			ShowPopup(text, true);
+			ShowPopup(failedMessage, true);
 			return;
 		}
 		if (gridCellIds == null)
@@ -1011,7 +1011,7 @@ public partial class RealtimeRunManager
 		if (!RefreshGridSeries(out var dateTime, out var functionType))
 		{
 			runTimer.Enabled = false;
-			ShowPopup(text, true);
+			ShowPopup(failedMessage, true);
 			return;
 		}
 		// Nothing new in the database, so the tick ends without a run or a log entry.
@@ -1025,11 +1025,11 @@ public partial class RealtimeRunManager
 		}
 		lastDataTime = dateTime;
 		DateTime startTime = dateTime.AddHours(0.0 - RunPeriodHours);
-		StringBuilder stringBuilder = new StringBuilder();
-		PrepareHotstart(false, now, dateTime, ref startTime, ref stringBuilder);
-		if (stringBuilder.Length > 0)
+		StringBuilder hotstartLog = new StringBuilder();
+		PrepareHotstart(false, now, dateTime, ref startTime, ref hotstartLog);
+		if (hotstartLog.Length > 0)
 		{
-			WriteLog(stringBuilder.ToString());
+			WriteLog(hotstartLog.ToString());
 		}
 		fileType = BuildGridFile(functionType, startTime, dateTime);
 		if (fileType != null)
@@ -1045,7 +1045,7 @@ public partial class RealtimeRunManager
 		}
 		else
 		{
-			ShowPopup(text, true);
+			ShowPopup(failedMessage, true);
 		}
 	}
 
@@ -1053,14 +1053,14 @@ public partial class RealtimeRunManager
 	{
 		FileType fileType = null;
 		StringBuilder incomplete = new StringBuilder();
-		int num = 0;
+		int incompleteCount = 0;
 		try
 		{
 			if (start >= end)
 			{
 				return null;
 			}
-			List<TimeSeriesType> list = new List<TimeSeriesType>();
+			List<TimeSeriesType> extractedSeries = new List<TimeSeriesType>();
 			for (int i = 0; i < rainfall.Locations.Count; i++)
 			{
 				TimeSeriesType timeSeriesType = rainfall.Locations[i];
@@ -1075,25 +1075,25 @@ public partial class RealtimeRunManager
 				TimeSeriesType extracted = new TimeSeriesType();
 				if (TryExtractWindow(timeSeriesType, ref extracted, start, end, end, rainfall, true, out var status))
 				{
-					list.Add(extracted);
+					extractedSeries.Add(extracted);
 				}
 				if (status == 6081)
 				{
 					incomplete.Append("\t" + timeSeriesType.ID);
-					num++;
+					incompleteCount++;
 					// Starts a new line after every 8 IDs in the log.
-					if (num % 8 == 0)
+					if (incompleteCount % 8 == 0)
 					{
 						incomplete.AppendLine();
 					}
 				}
 			}
-			if (num > 0)
+			if (incompleteCount > 0)
 			{
 				string message = string.Format(Localizer2.GetLocalizedString("6081"), string.Empty, start, end) + "\r\n" + incomplete.ToString();
 				WriteLog(message);
 			}
-			if (list.Count == 0)
+			if (extractedSeries.Count == 0)
 			{
 				log.AppendLine(string.Format(Localizer2.GetLocalizedString("6064"), start, end));
 				return null;
@@ -1102,7 +1102,7 @@ public partial class RealtimeRunManager
 			combined.Category = rainfall.Category;
 			combined.Type = rainfall.Type;
 			combined.DataUnits = rainfall.DataUnits;
-			foreach (TimeSeriesType item in list)
+			foreach (TimeSeriesType item in extractedSeries)
 			{
 				combined.AddLocation(item);
 			}
@@ -1123,13 +1123,13 @@ public partial class RealtimeRunManager
 	/// </summary>
 	internal static void ValidateLocations(FunctionType function, AreaBasedShape[] shapes, System.Text.StringBuilder messages, bool checkModel)
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> locationIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		Dictionary<string, int> cellIds = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		FormMain form = AppContext.MainForm;
 		for (int i = 0; i < function.Locations.Count; i++)
 		{
 			// Location IDs must be unique; a duplicate throws here.
-			dictionary.Add(function.Locations[i].ID, i);
+			locationIndexes.Add(function.Locations[i].ID, i);
 		}
 		for (int j = 0; j < shapes.Length; j++)
 		{
@@ -1143,15 +1143,15 @@ public partial class RealtimeRunManager
 			}
 		}
 		string progressText = string.Format(Localizer2.GetLocalizedString("6385"), function.Type);
-		int num = 0;
+		int processed = 0;
 		foreach (string key in cellIds.Keys)
 		{
-			if (!dictionary.ContainsKey(key))
+			if (!locationIndexes.ContainsKey(key))
 			{
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("3396"), key));
 				continue;
 			}
-			dictionary.TryGetValue(key, out var value);
+			locationIndexes.TryGetValue(key, out var value);
 			TimeSeriesType timeSeriesType = function.Locations[value];
 			if (!timeSeriesType.IsLoaded && function.TSFile != null)
 			{
@@ -1167,9 +1167,9 @@ public partial class RealtimeRunManager
 				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6067"), function.Type, key));
 				continue;
 			}
-			num++;
+			processed++;
 			form.SetProgressBar(progressText, cellIds.Count);
-			form.SetRange(num, 1);
+			form.SetRange(processed, 1);
 		}
 		form.CloseBar();
 		for (int l = 0; l < shapes.Length; l++)
@@ -1182,9 +1182,9 @@ public partial class RealtimeRunManager
 				{
 					messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6068"), shapes[l].Name, m));
 				}
-				else if (dictionary.ContainsKey(cellId))
+				else if (locationIndexes.ContainsKey(cellId))
 				{
-					dictionary.TryGetValue(cellId, out var value2);
+					locationIndexes.TryGetValue(cellId, out var value2);
 					TimeSeriesType timeSeriesType2 = function.Locations[value2];
 					if (timeSeriesType2.Time != null && timeSeriesType2.Value != null)
 					{
@@ -1242,18 +1242,18 @@ public partial class RealtimeRunManager
 		FileType fileType = null;
 		fileType = FileType.smethod_0(null);
 		target = fileType.GetOrAddFunction(function.Category, function.Type, function.DataUnits);
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		List<TimeSeriesType> list = new List<TimeSeriesType>();
+		Dictionary<string, int> locationIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		List<TimeSeriesType> accumulatedSeries = new List<TimeSeriesType>();
 		for (int i = 0; i < function.Locations.Count; i++)
 		{
-			dictionary.Add(function.Locations[i].ID, i);
+			locationIndexes.Add(function.Locations[i].ID, i);
 		}
 		FormMain instance = AppContext.MainForm;
-		int num = shapes.Length;
-		instance.SetProgressBar(Localizer2.GetLocalizedString("4326"), num);
+		int progressStep = shapes.Length;
+		instance.SetProgressBar(Localizer2.GetLocalizedString("4326"), progressStep);
 		// Progress is updated about every 1% of shapes. With fewer than 100 shapes the step is 0,
 		// so it updates on every shape.
-		num /= 100;
+		progressStep /= 100;
 		int counter = 0;
 		List<DateTime> times = new List<DateTime>();
 		List<float> values = new List<float>();
@@ -1261,23 +1261,23 @@ public partial class RealtimeRunManager
 		{
 			TimeSeriesType timeSeriesType = target.GetOrAddLocation(shapes[j].Name);
 			values.Clear();
-			list.Clear();
+			accumulatedSeries.Clear();
 			for (int k = 0; k < shapes[j].Parts.Count; k++)
 			{
-				if (dictionary.ContainsKey(shapes[j].Parts[k].Name))
+				if (locationIndexes.ContainsKey(shapes[j].Parts[k].Name))
 				{
-					dictionary.TryGetValue(shapes[j].Parts[k].Name, out var value);
+					locationIndexes.TryGetValue(shapes[j].Parts[k].Name, out var value);
 					TimeSeriesType item = function.Locations[value];
-					list.Add(item);
+					accumulatedSeries.Add(item);
 				}
 			}
-			if (list.Count == 0)
+			if (accumulatedSeries.Count == 0)
 			{
 				continue;
 			}
 			if (!TryBuildRaingageTimes(start, end, timeSeriesType.ID, out var timeline))
 			{
-				times = GridHelper.smethod_52(list);
+				times = GridHelper.smethod_52(accumulatedSeries);
 				timeline = new TimeSeriesType();
 				timeline.Time = times.ToArray();
 			}
@@ -1286,18 +1286,18 @@ public partial class RealtimeRunManager
 				times.Clear();
 				times.AddRange(timeline.Time);
 			}
-			for (int l = 0; l < list.Count; l++)
+			for (int l = 0; l < accumulatedSeries.Count; l++)
 			{
-				GigaChart.AccumulateRainfallSeries(list[l], 0, timeline, target, true);
+				GigaChart.AccumulateRainfallSeries(accumulatedSeries[l], 0, timeline, target, true);
 			}
 			for (int m = 0; m < times.Count; m++)
 			{
 				double sum = 0.0;
 				for (int n = 0; n < shapes[j].Parts.Count; n++)
 				{
-					if (dictionary.ContainsKey(shapes[j].Parts[n].Name))
+					if (locationIndexes.ContainsKey(shapes[j].Parts[n].Name))
 					{
-						dictionary.TryGetValue(shapes[j].Parts[n].Name, out var value2);
+						locationIndexes.TryGetValue(shapes[j].Parts[n].Name, out var value2);
 						TimeSeriesType cellSeries = function.Locations[value2];
 						// Indexing by m assumes that every cell series was accumulated onto the
 						// same timeline as times.
@@ -1309,7 +1309,7 @@ public partial class RealtimeRunManager
 			}
 			timeSeriesType.SetData(times, values, true);
 			counter++;
-			if (counter > num)
+			if (counter > progressStep)
 			{
 				instance.SetRange(j, 1);
 				counter = 0;
@@ -1335,17 +1335,17 @@ public partial class RealtimeRunManager
 		{
 			return false;
 		}
-		int num = FormRaingage.smethod_14(tRaingage);
-		if (num <= 0)
+		int intervalMinutes = FormRaingage.smethod_14(tRaingage);
+		if (intervalMinutes <= 0)
 		{
 			return false;
 		}
-		List<DateTime> list = new List<DateTime>();
-		for (DateTime dateTime = start; dateTime <= end; dateTime = dateTime.AddMinutes(num))
+		List<DateTime> times = new List<DateTime>();
+		for (DateTime dateTime = start; dateTime <= end; dateTime = dateTime.AddMinutes(intervalMinutes))
 		{
-			list.Add(dateTime);
+			times.Add(dateTime);
 		}
-		timeline.Time = list.ToArray();
+		timeline.Time = times.ToArray();
 		return true;
 	}
 
@@ -1428,7 +1428,7 @@ public partial class RealtimeRunManager
 			}
 			string progressText = string.Format(Localizer2.GetLocalizedString("6385"), rainfall.Type);
 			mainForm.SetProgressBar(progressText, rainfall.Locations.Count);
-			int num = rainfall.Locations.Count / 100;
+			int progressStep = rainfall.Locations.Count / 100;
 			int counter = 0;
 			for (int i = 0; i < rainfall.Locations.Count; i++)
 			{
@@ -1456,7 +1456,7 @@ public partial class RealtimeRunManager
 						latest = timeSeriesType.Time[timeSeriesType.Time.Length - 1];
 					}
 					counter++;
-					if (counter > num)
+					if (counter > progressStep)
 					{
 						counter = 0;
 						mainForm.SetRange(i, 1);
@@ -1504,15 +1504,15 @@ public partial class RealtimeRunManager
 		{
 			mainForm.Graph.CheckFilesForChanges(true);
 		}
-		bool flag = false;
+		bool scenariosShown = false;
 		try
 		{
-			if (flag = mainForm.Graph.IsShowScenariosChecked())
+			if (scenariosShown = mainForm.Graph.IsShowScenariosChecked())
 			{
 				mainForm.Graph.SetRefreshTimerEnabled(false);
 			}
-			StringBuilder stringBuilder = BuildRunHeader();
-			WriteLog(stringBuilder.ToString());
+			StringBuilder header = BuildRunHeader();
+			WriteLog(header.ToString());
 			RunScript(PreScript);
 			if (mainForm.IsEpanetEngine())
 			{
@@ -1530,7 +1530,7 @@ public partial class RealtimeRunManager
 		}
 		finally
 		{
-			if (flag)
+			if (scenariosShown)
 			{
 				mainForm.Graph.SetRefreshTimerEnabled(true);
 			}
@@ -1555,11 +1555,11 @@ public partial class RealtimeRunManager
 		}
 		if (showMessages)
 		{
-			string text = GetNextRunMessage(now);
-			if (text != null)
+			string nextRunMessage = GetNextRunMessage(now);
+			if (nextRunMessage != null)
 			{
-				ShowPopup(text + AppConstants.SentenceEnd(), false);
-				mainForm.SetRealtimeStatus(text);
+				ShowPopup(nextRunMessage + AppConstants.SentenceEnd(), false);
+				mainForm.SetRealtimeStatus(nextRunMessage);
 			}
 		}
 		return false;
@@ -1580,18 +1580,18 @@ public partial class RealtimeRunManager
 				dateTime = dateTime.AddDays(1.0);
 			}
 			TimeSpan timeSpan = dateTime - now;
-			double num = Math.Max(1.0, Math.Round(timeSpan.TotalMinutes));
+			double minutes = Math.Max(1.0, Math.Round(timeSpan.TotalMinutes));
 			if ((now - lastDailyRun).TotalHours > 24.0)
 			{
-				num = 1.0;
+				minutes = 1.0;
 			}
 			if (timeSpan.TotalHours > 0.0)
 			{
-				if (num >= 100.0)
+				if (minutes >= 100.0)
 				{
 					return string.Format(Localizer2.GetLocalizedString("9610"), Math.Round(timeSpan.TotalHours, 1));
 				}
-				return string.Format(Localizer2.GetLocalizedString("9611"), num);
+				return string.Format(Localizer2.GetLocalizedString("9611"), minutes);
 			}
 		}
 		return null;
@@ -1599,12 +1599,12 @@ public partial class RealtimeRunManager
 
 	internal int GetRunDuration()
 	{
-		int num = AppHelpers.ScaleHorizontal(100);
+		int duration = AppHelpers.ScaleHorizontal(100);
 		if (RunDaily)
 		{
-			num *= 2;
+			duration *= 2;
 		}
-		return num;
+		return duration;
 	}
 
 	/// <summary>
@@ -1617,31 +1617,31 @@ public partial class RealtimeRunManager
 		{
 			return;
 		}
-		string text;
+		string format;
 		if (isPreScript)
 		{
-			text = Localizer2.GetLocalizedString("9705") + AppConstants.ColonSeparator();
+			format = Localizer2.GetLocalizedString("9705") + AppConstants.ColonSeparator();
 		}
 		else
 		{
-			text = "\r\n" + Localizer2.GetLocalizedString("9706") + AppConstants.ColonSeparator();
+			format = "\r\n" + Localizer2.GetLocalizedString("9706") + AppConstants.ColonSeparator();
 		}
-		WriteLog(string.Format(text, script));
-		StringBuilder stringBuilder = new StringBuilder();
+		WriteLog(string.Format(format, script));
+		StringBuilder output = new StringBuilder();
 		try
 		{
-			new PCSWMM.Scripts.ScriptExec(new PCSWMM.Scripts.PCSWMMpy(), stringBuilder).Run(script, null, false);
+			new PCSWMM.Scripts.ScriptExec(new PCSWMM.Scripts.PCSWMMpy(), output).Run(script, null, false);
 		}
 		catch (Exception ex)
 		{
-			stringBuilder.AppendLine(ex.Message);
+			output.AppendLine(ex.Message);
 		}
-		if (stringBuilder.Length > 0)
+		if (output.Length > 0)
 		{
-			text = Localizer2.GetLocalizedString("9707");
-			WriteLog(text + " - " + script + AppConstants.ColonSeparator() + "\r\n" + stringBuilder.ToString());
-			text = text + AppConstants.SentenceEnd() + "<br/>" + Localizer2.GetLocalizedString("9708");
-			ShowPopup(text, false);
+			format = Localizer2.GetLocalizedString("9707");
+			WriteLog(format + " - " + script + AppConstants.ColonSeparator() + "\r\n" + output.ToString());
+			format = format + AppConstants.SentenceEnd() + "<br/>" + Localizer2.GetLocalizedString("9708");
+			ShowPopup(format, false);
 		}
 	}
 
@@ -1657,10 +1657,10 @@ public partial class RealtimeRunManager
 	private void RunNexrad(bool showMessages)
 	{
 		mainForm.Graph.ReloadTimeseriesLinks(log);
-		StringBuilder stringBuilder = new StringBuilder();
-		if (!TryGetLastDates(out var dateTime, out var dateTime2, out var hasForecast, stringBuilder))
+		StringBuilder errors = new StringBuilder();
+		if (!TryGetLastDates(out var dateTime, out var dateTime2, out var hasForecast, errors))
 		{
-			WriteLog(stringBuilder.ToString() + "\r\n" + log.ToString());
+			WriteLog(errors.ToString() + "\r\n" + log.ToString());
 			if (showMessages)
 			{
 				ShowPopup(Localizer2.GetLocalizedString("6075"), true);
@@ -1672,10 +1672,10 @@ public partial class RealtimeRunManager
 			hasForecast = false;
 		}
 		DateTime startTime = dateTime.AddHours(0.0 - RunPeriodHours);
-		PrepareHotstart(hasForecast, dateTime2, dateTime, ref startTime, ref stringBuilder);
-		if (stringBuilder.Length > 0)
+		PrepareHotstart(hasForecast, dateTime2, dateTime, ref startTime, ref errors);
+		if (errors.Length > 0)
 		{
-			WriteLog(stringBuilder.ToString());
+			WriteLog(errors.ToString());
 		}
 		DateTime cutoff = ((!hasForecast) ? dateTime : dateTime2);
 		FileType fileType = BuildSensorFile(startTime, dateTime, cutoff);
@@ -1766,22 +1766,22 @@ public partial class RealtimeRunManager
 
 	private StringBuilder BuildRunHeader()
 	{
-		StringBuilder stringBuilder = new StringBuilder();
-		stringBuilder.AppendLine();
-		stringBuilder.AppendLine("-------------------------------------------------------------------------------------------------------------------------------------------------------------");
-		stringBuilder.AppendLine($"PCSWMM last run time: {mainForm.LastCheckTime}.");
-		stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6076"), mainForm.gclass1_0.ProjectName, DateTime.Now.ToString()));
+		StringBuilder header = new StringBuilder();
+		header.AppendLine();
+		header.AppendLine("-------------------------------------------------------------------------------------------------------------------------------------------------------------");
+		header.AppendLine($"PCSWMM last run time: {mainForm.LastCheckTime}.");
+		header.AppendLine(string.Format(Localizer2.GetLocalizedString("6076"), mainForm.gclass1_0.ProjectName, DateTime.Now.ToString()));
 		if (RunDaily)
 		{
-			string text = Localizer2.GetLocalizedString("9709");
-			text = "\t" + text + AppConstants.ColonSeparator() + "\t" + Localizer2.GetLocalizedString("9704") + AppConstants.WordSpacing() + FormatTimeOfDay(RunEveryDayAt);
-			stringBuilder.AppendLine(text);
+			string dailyLine = Localizer2.GetLocalizedString("9709");
+			dailyLine = "\t" + dailyLine + AppConstants.ColonSeparator() + "\t" + Localizer2.GetLocalizedString("9704") + AppConstants.WordSpacing() + FormatTimeOfDay(RunEveryDayAt);
+			header.AppendLine(dailyLine);
 		}
 		else if (!RunOnPeriod || !UseNexrad)
 		{
-			stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6077"), RunIntervalMinutes));
+			header.AppendLine(string.Format(Localizer2.GetLocalizedString("6077"), RunIntervalMinutes));
 		}
-		return stringBuilder;
+		return header;
 	}
 
 	/// <summary>
@@ -1794,7 +1794,7 @@ public partial class RealtimeRunManager
 	private void PrepareHotstart(bool useForecast, DateTime forecastDate, DateTime endTime, ref DateTime startTime, ref StringBuilder messages)
 	{
 		DateTime originalStart = startTime;
-		bool flag = false;
+		bool hotstartFound = false;
 		DateTime hotstartTime = DateTime.Now;
 		if (UseHotstart)
 		{
@@ -1805,18 +1805,18 @@ public partial class RealtimeRunManager
 			{
 				dateTime = forecastDate;
 			}
-			FindLatestHotstart(dateTime, out hotstartTime, out flag);
-			if (flag)
+			FindLatestHotstart(dateTime, out hotstartTime, out hotstartFound);
+			if (hotstartFound)
 			{
 				TimeSpan timeSpan = (useForecast ? (forecastDate - hotstartTime) : (endTime - hotstartTime));
 				// A state dated after the point it must feed, either the forecast date or the end
 				// of the run, cannot be used.
 				if (timeSpan.TotalHours < 0.0)
 				{
-					flag = false;
+					hotstartFound = false;
 				}
 			}
-			if (!flag && !string.IsNullOrEmpty(InitialHotstartFile) && System.IO.File.Exists(InitialHotstartFile))
+			if (!hotstartFound && !string.IsNullOrEmpty(InitialHotstartFile) && System.IO.File.Exists(InitialHotstartFile))
 			{
 				// The initial file is only taken when the stored HotstartTime lies at least an
 				// hour before the run start. It is copied under the hourly file name so that later
@@ -1824,21 +1824,21 @@ public partial class RealtimeRunManager
 				TimeSpan timeSpan = startTime - HotstartTime;
 				if (timeSpan.TotalHours >= 1.0)
 				{
-					flag = true;
-					string text = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + HotstartTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
+					hotstartFound = true;
+					string initialCopyPath = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + HotstartTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
 					try
 					{
-						System.IO.File.Copy(InitialHotstartFile, text, overwrite: true);
+						System.IO.File.Copy(InitialHotstartFile, initialCopyPath, overwrite: true);
 						dateTime = HotstartTime;
 						hotstartTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, 0, 0);
 					}
 					catch
 					{
-						flag = false;
+						hotstartFound = false;
 					}
 				}
 			}
-			if (!flag)
+			if (!hotstartFound)
 			{
 				// No usable state was found, so a warm-up run covers the 24 hours before the top
 				// of the start hour. A false return means no input file could be built, and the
@@ -1851,12 +1851,12 @@ public partial class RealtimeRunManager
 				}
 				if (created)
 				{
-					flag = true;
+					hotstartFound = true;
 					hotstartTime = dateTime;
 				}
 			}
 		}
-		if (UseHotstart & flag)
+		if (UseHotstart & hotstartFound)
 		{
 			TimeSpan timeSpan = endTime - hotstartTime;
 			// If the state is older than the run period plus one hour, it is advanced to endTime
@@ -1868,8 +1868,8 @@ public partial class RealtimeRunManager
 			{
 				int hours = (int)(timeSpan.TotalHours - RunPeriodHours);
 				DateTime dateTime = hotstartTime.AddHours(hours);
-				string text = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + dateTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
-				if (System.IO.File.Exists(text))
+				string laterHotstartPath = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + dateTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
+				if (System.IO.File.Exists(laterHotstartPath))
 				{
 					startTime = dateTime;
 					hotstartTime = dateTime;
@@ -1893,10 +1893,10 @@ public partial class RealtimeRunManager
 		messages.AppendLine(string.Format(Localizer2.GetLocalizedString("6078"), Math.Round(runSpan.TotalHours, 2), startTime, endTime));
 		messages.AppendLine();
 		// Only an hour-aligned state can match a file name, which always uses minute ":00".
-		if (flag && hotstartTime != startTime && hotstartTime.Minute == 0)
+		if (hotstartFound && hotstartTime != startTime && hotstartTime.Minute == 0)
 		{
-			string text = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + hotstartTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
-			if (System.IO.File.Exists(text))
+			string startHotstartPath = HotstartFolder + mainForm.gclass1_0.ProjectName + "[" + hotstartTime.ToString("yyyy.MM.dd HH") + ".00].HSF";
+			if (System.IO.File.Exists(startHotstartPath))
 			{
 				startTime = hotstartTime;
 			}
@@ -1908,7 +1908,7 @@ public partial class RealtimeRunManager
 		// Old USE or SAVE HOTSTART lines are cleared even when no state was found, so that a stale
 		// file from an earlier tick is never applied.
 		RemoveHotstartLines();
-		if (!flag)
+		if (!hotstartFound)
 		{
 			return;
 		}
@@ -1938,7 +1938,7 @@ public partial class RealtimeRunManager
 		Dictionary<string, FunctionType> dictionary = new Dictionary<string, FunctionType>(StringComparer.InvariantCultureIgnoreCase);
 		FileType fileType = null;
 		StringBuilder incomplete = new StringBuilder();
-		int num = 0;
+		int incompleteCount = 0;
 		try
 		{
 			if (start >= end)
@@ -1947,7 +1947,7 @@ public partial class RealtimeRunManager
 			}
 			for (int i = 0; i < locations.Count; i++)
 			{
-				string text = locations[i].Id;
+				string locationId = locations[i].Id;
 				string category = locations[i].Name;
 				string type = locations[i].Description;
 				string units = locations[i].Path;
@@ -1955,14 +1955,14 @@ public partial class RealtimeRunManager
 				int j;
 				for (j = 0; j < mainForm.GetContext().list_0.Count; j++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, mainForm.GetContext().list_0[j].FilePath))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(locationId, mainForm.GetContext().list_0[j].FilePath))
 					{
 						break;
 					}
 				}
 				if (j >= mainForm.GetContext().list_0.Count)
 				{
-					log.AppendLine(string.Format(Localizer2.GetLocalizedString("3396"), text));
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("3396"), locationId));
 					continue;
 				}
 				int k;
@@ -1976,7 +1976,7 @@ public partial class RealtimeRunManager
 				}
 				if (k >= mainForm.GetContext().list_0[j].Fns.Count)
 				{
-					log.AppendLine(string.Format(Localizer2.GetLocalizedString("1906"), type, text));
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("1906"), type, locationId));
 					continue;
 				}
 				FunctionType function = mainForm.GetContext().list_0[j].Fns[k];
@@ -1991,7 +1991,7 @@ public partial class RealtimeRunManager
 				}
 				if (l >= function.Locations.Count)
 				{
-					log.AppendLine(string.Format(Localizer2.GetLocalizedString("5255"), station, text, type));
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("5255"), station, locationId, type));
 					continue;
 				}
 				fileType = mainForm.GetContext().list_0[j];
@@ -2031,25 +2031,25 @@ public partial class RealtimeRunManager
 				if (status == 6081)
 				{
 					incomplete.Append("\t" + series.ID);
-					num++;
-					if (num % 8 == 0)
+					incompleteCount++;
+					if (incompleteCount % 8 == 0)
 					{
 						incomplete.AppendLine();
 					}
 				}
 			}
-			if (num > 0)
+			if (incompleteCount > 0)
 			{
-				string text3 = $"({num})";
-				text3 = string.Format(Localizer2.GetLocalizedString("6081"), text3, start, end);
+				string message = $"({incompleteCount})";
+				message = string.Format(Localizer2.GetLocalizedString("6081"), message, start, end);
 				// Replaces the message's last character with the colon separator before the
 				// station list follows.
-				if (text3.Length > 8)
+				if (message.Length > 8)
 				{
-					text3 = text3.Substring(0, text3.Length - 1) + AppConstants.ColonSeparator();
+					message = message.Substring(0, message.Length - 1) + AppConstants.ColonSeparator();
 				}
-				text3 = text3 + "\r\n" + incomplete.ToString();
-				WriteLog(text3);
+				message = message + "\r\n" + incomplete.ToString();
+				WriteLog(message);
 			}
 			if (dictionary.Count == 0)
 			{
@@ -2278,19 +2278,19 @@ public partial class RealtimeRunManager
 		try
 		{
 			AppHelpers.ShowWaitCursor();
-			int num = locations.Count;
-			mainForm.SetProgressBar(Localizer2.GetLocalizedString("4362"), num);
-			num /= 100;
+			int progressStep = locations.Count;
+			mainForm.SetProgressBar(Localizer2.GetLocalizedString("4362"), progressStep);
+			progressStep /= 100;
 			int counter = 0;
 			for (int i = 0; i < locations.Count; i++)
 			{
 				counter++;
-				if (counter > num)
+				if (counter > progressStep)
 				{
 					counter = 0;
 					mainForm.SetRange(i, 1);
 				}
-				string text = locations[i].Id;
+				string locationId = locations[i].Id;
 				string category = locations[i].Name;
 				string type = locations[i].Description;
 				string units = locations[i].Path;
@@ -2298,7 +2298,7 @@ public partial class RealtimeRunManager
 				int j;
 				for (j = 0; j < mainForm.GetContext().list_0.Count; j++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, mainForm.GetContext().list_0[j].FilePath))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(locationId, mainForm.GetContext().list_0[j].FilePath))
 					{
 						break;
 					}
@@ -2388,8 +2388,8 @@ public partial class RealtimeRunManager
 			dateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, 0, 0);
 			int maxAgeHours = HotstartDays * 24;
 			string pattern = mainForm.gclass1_0.ProjectName + "[????.??.?? ??.??].HSF";
-			string[] array = System.IO.Directory.GetFiles(HotstartFolder, pattern, System.IO.SearchOption.TopDirectoryOnly);
-			if (array == null || array.Length == 0)
+			string[] files = System.IO.Directory.GetFiles(HotstartFolder, pattern, System.IO.SearchOption.TopDirectoryOnly);
+			if (files == null || files.Length == 0)
 			{
 				return;
 			}
@@ -2397,27 +2397,27 @@ public partial class RealtimeRunManager
 			// bracket are split into fields at fixed positions.
 			int offset = mainForm.gclass1_0.ProjectName.Length + 1;
 			latest = default(DateTime);
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < files.Length; i++)
 			{
-				string text = array[i];
-				text = System.IO.Path.GetFileNameWithoutExtension(text);
-				text = text.Substring(offset, 16);
-				int year = Convert.ToInt32(text.Substring(0, 4));
-				text = text.Substring(5);
-				int month = Convert.ToInt32(text.Substring(0, 2));
-				text = text.Substring(3);
-				int day = Convert.ToInt32(text.Substring(0, 2));
-				text = text.Substring(3);
-				int hour = Convert.ToInt32(text.Substring(0, 2));
-				text = text.Substring(3);
-				int minute = Convert.ToInt32(text);
+				string stamp = files[i];
+				stamp = System.IO.Path.GetFileNameWithoutExtension(stamp);
+				stamp = stamp.Substring(offset, 16);
+				int year = Convert.ToInt32(stamp.Substring(0, 4));
+				stamp = stamp.Substring(5);
+				int month = Convert.ToInt32(stamp.Substring(0, 2));
+				stamp = stamp.Substring(3);
+				int day = Convert.ToInt32(stamp.Substring(0, 2));
+				stamp = stamp.Substring(3);
+				int hour = Convert.ToInt32(stamp.Substring(0, 2));
+				stamp = stamp.Substring(3);
+				int minute = Convert.ToInt32(stamp);
 				DateTime fileTime = new DateTime(year, month, day, hour, minute, 0);
 				try
 				{
 					TimeSpan timeSpan = time - fileTime;
 					if (maxAgeHours > 0 && timeSpan.TotalHours > (double)maxAgeHours)
 					{
-						System.IO.File.Delete(array[i]);
+						System.IO.File.Delete(files[i]);
 						continue;
 					}
 					if (fileTime > dateTime)
@@ -2452,29 +2452,29 @@ public partial class RealtimeRunManager
 		{
 			return;
 		}
-		for (int num = mainForm.GetProject().IfaceFiles.Count - 1; num >= 0; num--)
+		for (int index = mainForm.GetProject().IfaceFiles.Count - 1; index >= 0; index--)
 		{
-			string text = mainForm.GetProject().IfaceFiles[num];
-			if (text == null || text.Length < 10)
+			string line = mainForm.GetProject().IfaceFiles[index];
+			if (line == null || line.Length < 10)
 			{
 				continue;
 			}
-			if (text.StartsWith("USE ", StringComparison.InvariantCultureIgnoreCase))
+			if (line.StartsWith("USE ", StringComparison.InvariantCultureIgnoreCase))
 			{
-				text = text.Substring(4);
+				line = line.Substring(4);
 			}
 			else
 			{
-				if (!text.StartsWith("SAVE ", StringComparison.InvariantCultureIgnoreCase))
+				if (!line.StartsWith("SAVE ", StringComparison.InvariantCultureIgnoreCase))
 				{
 					continue;
 				}
-				text = text.Substring(5);
+				line = line.Substring(5);
 			}
-			text = text.Trim();
-			if (text.StartsWith("HOTSTART ", StringComparison.InvariantCultureIgnoreCase))
+			line = line.Trim();
+			if (line.StartsWith("HOTSTART ", StringComparison.InvariantCultureIgnoreCase))
 			{
-				mainForm.GetProject().IfaceFiles.RemoveAt(num);
+				mainForm.GetProject().IfaceFiles.RemoveAt(index);
 			}
 		}
 	}
@@ -2527,25 +2527,25 @@ public partial class RealtimeRunManager
 
 	private void LoadSubcatchments()
 	{
-		TatukGIS.NDK.TGIS_LayerVector tGIS_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-		if (tGIS_LayerVector.DefaultShapeType != TatukGIS.NDK.TGIS_ShapeType.Polygon)
+		TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
+		if (layer.DefaultShapeType != TatukGIS.NDK.TGIS_ShapeType.Polygon)
 		{
-			log.AppendLine(string.Format(Localizer2.GetLocalizedString("6035"), tGIS_LayerVector.Name));
+			log.AppendLine(string.Format(Localizer2.GetLocalizedString("6035"), layer.Name));
 			return;
 		}
-		List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-		if (list.Count == 0)
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+		if (shapeIds.Count == 0)
 		{
 			log.AppendLine(Localizer2.GetLocalizedString("4330"));
 			return;
 		}
-		subcatchments = new AreaBasedShape[list.Count];
-		for (int i = 0; i < list.Count; i++)
+		subcatchments = new AreaBasedShape[shapeIds.Count];
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape tGIS_Shape = tGIS_LayerVector.GetShape(list[i]);
-			tGIS_Shape = tGIS_Shape.MakeEditable();
+			TGIS_Shape shape = layer.GetShape(shapeIds[i]);
+			shape = shape.MakeEditable();
 			// Shapes are made editable copies before they are wrapped.
-			subcatchments[i] = new AreaBasedShape(tGIS_Shape, "Name");
+			subcatchments[i] = new AreaBasedShape(shape, "Name");
 		}
 	}
 

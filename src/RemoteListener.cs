@@ -393,7 +393,7 @@ internal class RemoteListener
 	private void RunTimeSeriesJob(object state)
 	{
 		TMultiProcessingTS multiProcessingTS = (TMultiProcessingTS)state;
-		new MultiProcessingTSWorker(formMain, multiProcessingTS).method_0();
+		new MultiProcessingTSWorker(formMain, multiProcessingTS).Run();
 	}
 
 	internal void Start2()

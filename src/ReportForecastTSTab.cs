@@ -130,10 +130,10 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		AppHelpers.ApplyPaletteToGrid(grid);
 		// Three equal columns share the grid width less 18 pixels, likely room for a vertical
 		// scrollbar; with the designer width of 389 each column gets (389 - 18) / 3 = 123 pixels.
-		int num = (grid.Width - 18) / 3;
+		int columnWidth = (grid.Width - 18) / 3;
 		for (int i = 0; i < grid.Columns.Count; i++)
 		{
-			grid.Columns[i].Width = num;
+			grid.Columns[i].Width = columnWidth;
 		}
 		grid.BackgroundColor = Color.White;
 	}
@@ -142,22 +142,22 @@ public class ReportForecastTSTab : UserControl, IReportHost
 	{
 		// Forecast offsets in minutes; the Tag holds the number saved to OffsetMinutes and matched
 		// by CheckRangeItems. 60 and 120 get their own hour labels instead of the minutes format.
-		int[] array = new int[6] { 5, 10, 15, 30, 60, 120 };
-		for (int i = 0; i < array.Length; i++)
+		int[] rangeMinutes = new int[6] { 5, 10, 15, 30, 60, 120 };
+		for (int i = 0; i < rangeMinutes.Length; i++)
 		{
 			NListBoxItem nListBoxItem = new NListBoxItem();
-			nListBoxItem.Tag = array[i];
-			if (array[i] == 60)
+			nListBoxItem.Tag = rangeMinutes[i];
+			if (rangeMinutes[i] == 60)
 			{
 				nListBoxItem.Text = Localizer2.GetLocalizedString("6153");
 			}
-			else if (array[i] == 120)
+			else if (rangeMinutes[i] == 120)
 			{
 				nListBoxItem.Text = Localizer2.GetLocalizedString("6154");
 			}
 			else
 			{
-				nListBoxItem.Text = string.Format(Localizer2.GetLocalizedString("1247"), array[i]);
+				nListBoxItem.Text = string.Format(Localizer2.GetLocalizedString("1247"), rangeMinutes[i]);
 			}
 			lstRange.Items.Add(nListBoxItem);
 		}
@@ -194,17 +194,17 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			{
 				return;
 			}
-			List<int> list = new List<int>();
+			List<int> rowIndexes = new List<int>();
 			for (int i = 0; i < selectedRows.Count; i++)
 			{
-				list.Add(selectedRows[i].Index);
+				rowIndexes.Add(selectedRows[i].Index);
 			}
-			list.Sort();
+			rowIndexes.Sort();
 			// Rows are removed from the highest index down so that earlier removals never shift
 			// the indices still waiting to be removed.
-			for (int num = list.Count - 1; num >= 0; num--)
+			for (int index = rowIndexes.Count - 1; index >= 0; index--)
 			{
-				grid.Rows.RemoveAt(list[num]);
+				grid.Rows.RemoveAt(rowIndexes[index]);
 			}
 			grid.Refresh();
 			locationsChanged = true;
@@ -264,32 +264,32 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			typeCombo.Location = new Point(panel.Width - 12 - typeCombo.Width, label.Location.Y - (typeCombo.Height - label.Height) / 2);
 			typeCombo.SelectedIndexChanged(typeCombo_SelectedIndexChanged);
 			typeCombo.Tag = fileType;
-			int num = typeCombo.Bounds.Bottom + 6 + (typeCombo.Height - label.Height) / 2;
+			int labelTop = typeCombo.Bounds.Bottom + 6 + (typeCombo.Height - label.Height) / 2;
 			Label label2 = new Label();
 			label2.Text = Localizer2.GetLocalizedString("4043") + AppConstants.ColonSeparator();
-			label2.Location = new Point(label.Location.X, num);
+			label2.Location = new Point(label.Location.X, labelTop);
 			label2.AutoSize = true;
 			panel.Controls.Add(label2);
 			variableCombo = new ItemGridControl();
 			variableCombo.Width = typeCombo.Width;
-			variableCombo.Location = new Point(typeCombo.Location.X, num - (variableCombo.Height - label2.Height) / 2);
+			variableCombo.Location = new Point(typeCombo.Location.X, labelTop - (variableCombo.Height - label2.Height) / 2);
 			panel.Controls.Add(variableCombo);
-			num = variableCombo.Bounds.Bottom + 6;
+			labelTop = variableCombo.Bounds.Bottom + 6;
 			Label label3 = new Label();
 			label3.Text = Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator();
-			label3.Location = new Point(label.Location.X, num);
+			label3.Location = new Point(label.Location.X, labelTop);
 			label3.AutoSize = true;
 			panel.Controls.Add(label3);
-			num = num + label3.Height + 6;
+			labelTop = labelTop + label3.Height + 6;
 			nameList = new ThemedListBox();
 			nameList.ShowFocusRect = false;
-			nameList.Location = new Point(label3.Location.X, num);
+			nameList.Location = new Point(label3.Location.X, labelTop);
 			nameList.Width = panel.Width - 12 - nameList.Location.X;
 			nameList.IntegralHeight = false;
 			nameList.CheckBoxes = true;
 			// Leaves room under the list for the 25 pixel button row, its 6 pixel gap and the 12
 			// pixel bottom margin.
-			nameList.Height = panel.Height - 12 - 25 - 6 - num;
+			nameList.Height = panel.Height - 12 - 25 - 6 - labelTop;
 			panel.Controls.Add(nameList);
 			NButton nButton = new NButton();
 			nButton.Text = Localizer2.GetLocalizedString("199");
@@ -342,11 +342,11 @@ public class ReportForecastTSTab : UserControl, IReportHost
 		{
 			variableCombo.items.method_11();
 			nameList.Items.Clear();
-			ItemGridControl obj = (ItemGridControl)sender;
-			FileType fileType = (FileType)obj.Tag;
+			ItemGridControl combo = (ItemGridControl)sender;
+			FileType fileType = (FileType)combo.Tag;
 			for (int i = 0; i < fileType.Fns.Count; i++)
 			{
-				if (fileType.Fns[i].CategoryIs(obj.Text))
+				if (fileType.Fns[i].CategoryIs(combo.Text))
 				{
 					variableCombo.items.method_5(fileType.Fns[i].Type);
 				}
@@ -359,27 +359,27 @@ public class ReportForecastTSTab : UserControl, IReportHost
 			{
 				fileType.LoadObjectNames();
 			}
-			List<string> list = null;
-			if (obj.Text == AppConstants.OpenMenuLabel)
+			List<string> names = null;
+			if (combo.Text == AppConstants.OpenMenuLabel)
 			{
-				list = fileType.subNames;
+				names = fileType.subNames;
 			}
-			else if (obj.Text == AppConstants.SaveMenuLabel)
+			else if (combo.Text == AppConstants.SaveMenuLabel)
 			{
-				list = fileType.nodeNames;
+				names = fileType.nodeNames;
 			}
 			else
 			{
-				if (!(obj.Text == AppConstants.PrintMenuTitle))
+				if (!(combo.Text == AppConstants.PrintMenuTitle))
 				{
 					nameList.Items.Add("System");
 					return;
 				}
-				list = fileType.linkNames;
+				names = fileType.linkNames;
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < names.Count; j++)
 			{
-				nameList.Items.Add(list[j]);
+				nameList.Items.Add(names[j]);
 			}
 		}
 		catch (Exception ex)
@@ -641,11 +641,11 @@ public class ReportForecastTSTab : UserControl, IReportHost
 
 	private void CheckRangeItems()
 	{
-		Dictionary<int, int> dictionary = reportItem.GetRangeOffsets();
+		Dictionary<int, int> rangeOffsets = reportItem.GetRangeOffsets();
 		for (int i = 0; i < lstRange.Items.Count; i++)
 		{
 			int key = (int)lstRange.Items[i].Tag;
-			lstRange.Items[i].Checked = dictionary.ContainsKey(key);
+			lstRange.Items[i].Checked = rangeOffsets.ContainsKey(key);
 		}
 	}
 
@@ -679,27 +679,27 @@ public class ReportForecastTSTab : UserControl, IReportHost
 				{
 					return true;
 				}
-				string text = txtFileFTS.Text;
-				string extension = Path.GetExtension(text);
+				string filePath = txtFileFTS.Text;
+				string extension = Path.GetExtension(filePath);
 				// A missing file is created, but only for the .accdb or .mdb extensions; any other
 				// missing path fails. An existing file of any extension is accepted.
-				if (!File.Exists(text))
+				if (!File.Exists(filePath))
 				{
 					if (!AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".accdb") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".mdb"))
 					{
 						formReporting.ShowValidationError(Localizer2.GetLocalizedString("6166"), GetReportId(), txtFileFTS);
 						return false;
 					}
-					AppHelpers.EnsureDatabaseFile(text);
+					AppHelpers.EnsureDatabaseFile(filePath);
 				}
 			}
 			// At least one time range must be checked.
-			int num = 0;
-			while (num < lstRange.Items.Count && !lstRange.Items[num].Checked)
+			int index = 0;
+			while (index < lstRange.Items.Count && !lstRange.Items[index].Checked)
 			{
-				num++;
+				index++;
 			}
-			if (num >= lstRange.Items.Count)
+			if (index >= lstRange.Items.Count)
 			{
 				formReporting.ShowValidationError(Localizer2.GetLocalizedString("6167"), GetReportId(), lstRange);
 				return false;

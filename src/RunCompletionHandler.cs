@@ -6,36 +6,36 @@ using System.Windows.Forms;
 /// </summary>
 internal class RunCompletionHandler
 {
-	internal ProjectLoadContext class123_0;
+	internal ProjectLoadContext context;
 
-	internal FormRunSWMM5 formRunSWMM5_0;
+	internal FormRunSWMM5 runForm;
 
 	// Set once the run's ending has been handled, so it is handled only once.
-	internal bool bool_0;
+	internal bool handled;
 
 	/// <summary>The run form of a run that is not modal has closed.</summary>
-	internal void method_0(object sender, FormClosedEventArgs e)
+	internal void runForm_FormClosed(object sender, FormClosedEventArgs e)
 	{
-		method_1();
-		class123_0.method_0();
+		HandleRunEnd();
+		context.RestoreAfterRun();
 	}
 
-	internal void method_1()
+	internal void HandleRunEnd()
 	{
-		if (bool_0 || formRunSWMM5_0 == null)
+		if (handled || runForm == null)
 		{
 			return;
 		}
-		bool_0 = true;
-		FormMain formMain = class123_0.formMain_0;
-		class123_0.long_0 = formRunSWMM5_0.ExitCode;
-		if (class123_0.long_0 == 0L && !formRunSWMM5_0.RolledBack)
+		handled = true;
+		FormMain formMain = context.mainForm;
+		context.exitCode = runForm.ExitCode;
+		if (context.exitCode == 0L && !runForm.RolledBack)
 		{
-			formMain.RunSuccessful(class123_0.bool_1);
+			formMain.RunSuccessful(context.silent);
 		}
 		else
 		{
-			formMain.ResetAfterRun(class123_0.bool_1);
+			formMain.ResetAfterRun(context.silent);
 		}
 	}
 }

@@ -66,12 +66,12 @@ internal class ScatterChartSeries
     /// </summary>
     public int TotalPairCount()
     {
-        int num = 0;
+        int total = 0;
         for (int i = 0; i < this.seriesGroups.Count; i++)
         {
-            num += this.seriesGroups[i].Pairs.Count;
+            total += this.seriesGroups[i].Pairs.Count;
         }
-        return num;
+        return total;
     }
 
     internal bool IsEventAggregate()
@@ -332,18 +332,18 @@ internal class ScatterChartSeries
                 this.isObserved = false;
             }
             this.seriesGroups.Clear();
-            Dictionary<string, List<TimeSeriesType>> dictionary;
+            Dictionary<string, List<TimeSeriesType>> observedGroups;
             SeriesData xData;
             TimeSeriesType xSeries;
             if (this.isObserved)
             {
-                dictionary = this.GroupObservedSeries();
+                observedGroups = this.GroupObservedSeries();
                 xData = null;
                 xSeries = null;
             }
             else
             {
-                dictionary = null;
+                observedGroups = null;
                 xSeries = (TimeSeriesType)selectedItem.Value;
                 if (!xSeries.IsLoaded)
                 {
@@ -379,7 +379,7 @@ internal class ScatterChartSeries
                         {
                             continue;
                         }
-                        TimeSeriesType observed = this.FindObservedSeries(location, dictionary, false);
+                        TimeSeriesType observed = this.FindObservedSeries(location, observedGroups, false);
                         if (observed == null)
                         {
                             this.errorMessage = Localizer2.GetLocalizedString("8944");
@@ -418,12 +418,12 @@ internal class ScatterChartSeries
             // series has a computed partner.
             if (this.isObserved)
             {
-                int num = 0;
-                foreach (List<TimeSeriesType> current in dictionary.Values)
+                int unmatchedCount = 0;
+                foreach (List<TimeSeriesType> current in observedGroups.Values)
                 {
-                    num += current.Count;
+                    unmatchedCount += current.Count;
                 }
-                if (num > 0)
+                if (unmatchedCount > 0)
                 {
                     this.errorMessage = Localizer2.GetLocalizedString("8944");
                     return false;
@@ -454,10 +454,10 @@ internal class ScatterChartSeries
                     for (int j = 0; j < group.Pairs.Count; j++)
                     {
                         // BuildRanges returns the number of event ranges found for that series.
-                        int num2 = group.Pairs[j].GetFirst().BuildRanges(events);
-                        if (num2 > this.maxPointCount)
+                        int rangeCount = group.Pairs[j].GetFirst().BuildRanges(events);
+                        if (rangeCount > this.maxPointCount)
                         {
-                            this.maxPointCount = num2;
+                            this.maxPointCount = rangeCount;
                         }
                     }
                 }
@@ -585,31 +585,31 @@ internal class ScatterChartSeries
     /// </summary>
     private void FillEventsGrid(List<DisaggregationEngine.StormEvent> events, ScrollableDataGridView grid)
     {
-        List<SeriesData> list = new List<SeriesData>();
+        List<SeriesData> firstSeries = new List<SeriesData>();
         if (this.ScatterType() == PCSWMM.Enums.ScatterType.EventScatter)
         {
-            list.Add(this.seriesGroups[0].Pairs[0].GetFirst());
+            firstSeries.Add(this.seriesGroups[0].Pairs[0].GetFirst());
         }
         else if (this.isObserved)
         {
             for (int i = 0; i < this.seriesGroups[0].Pairs.Count; i++)
             {
-                list.Add(this.seriesGroups[0].Pairs[i].GetSecond());
-                list.Add(this.seriesGroups[0].Pairs[i].GetFirst());
+                firstSeries.Add(this.seriesGroups[0].Pairs[i].GetSecond());
+                firstSeries.Add(this.seriesGroups[0].Pairs[i].GetFirst());
             }
             if (this.formMain.Graph.IsAutoRefreshChecked())
             {
                 // With auto-refresh, the same series can appear in several pairs. Earlier
                 // duplicates by reference are removed so each series gets one column, with j moved
                 // back to follow the shift.
-                for (int j = list.Count - 1; j > 0; j--)
+                for (int j = firstSeries.Count - 1; j > 0; j--)
                 {
-                    TimeSeriesType series = list[j].GetTimeSeries();
+                    TimeSeriesType series = firstSeries[j].GetTimeSeries();
                     for (int k = j - 1; k >= 0; k--)
                     {
-                        if (ReferenceEquals(series, list[k].GetTimeSeries()))
+                        if (ReferenceEquals(series, firstSeries[k].GetTimeSeries()))
                         {
-                            list.RemoveAt(k);
+                            firstSeries.RemoveAt(k);
                             j--;
                         }
                     }
@@ -618,12 +618,12 @@ internal class ScatterChartSeries
         }
         else
         {
-            list.Add(this.seriesGroups[0].Pairs[0].GetFirst());
+            firstSeries.Add(this.seriesGroups[0].Pairs[0].GetFirst());
             for (int i = 0; i < this.seriesGroups.Count; i++)
             {
                 for (int j = 0; j < this.seriesGroups[i].Pairs.Count; j++)
                 {
-                    list.Add(this.seriesGroups[i].Pairs[j].GetSecond());
+                    firstSeries.Add(this.seriesGroups[i].Pairs[j].GetSecond());
                 }
             }
         }
@@ -632,39 +632,39 @@ internal class ScatterChartSeries
         mainEventTable.Columns.Add(EventsManager.GridColumnHeaders()[1], typeof(string));
         mainEventTable.Columns.Add(EventsManager.GridColumnHeaders()[2], typeof(DateTime));
         mainEventTable.Columns.Add(EventsManager.GridColumnHeaders()[3], typeof(double));
-        // num3 is where series columns start, after the fixed columns.
-        int num3 = mainEventTable.Columns.Count;
+        // firstSeriesColumn is where series columns start, after the fixed columns.
+        int firstSeriesColumn = mainEventTable.Columns.Count;
         if (this.ScatterType() == PCSWMM.Enums.ScatterType.EventScatter)
         {
             mainEventTable.Columns.Add(Localizer2.GetLocalizedString("4565"), typeof(int));
         }
         else
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < firstSeries.Count; i++)
             {
                 string caption;
                 if (this.seriesGroups.Count > 1)
                 {
-                    caption = list[i].GetTimeSeries().ID + "\r" + list[i].GetDisplayName(this.ScatterType());
+                    caption = firstSeries[i].GetTimeSeries().ID + "\r" + firstSeries[i].GetDisplayName(this.ScatterType());
                 }
                 else if (PCSWMM.Enums.ScatterType.EventTotal == this.ScatterType())
                 {
-                    if (string.IsNullOrEmpty(list[i].EventUnits))
+                    if (string.IsNullOrEmpty(firstSeries[i].EventUnits))
                     {
-                        caption = list[i].GetTimeSeries().ID;
+                        caption = firstSeries[i].GetTimeSeries().ID;
                     }
                     else
                     {
-                        caption = list[i].GetTimeSeries().ID + string.Format(" ({0})", list[i].EventUnits);
+                        caption = firstSeries[i].GetTimeSeries().ID + string.Format(" ({0})", firstSeries[i].EventUnits);
                     }
                 }
-                else if (string.IsNullOrEmpty(list[i].GetTimeSeries().Fn.DataUnits))
+                else if (string.IsNullOrEmpty(firstSeries[i].GetTimeSeries().Fn.DataUnits))
                 {
-                    caption = list[i].GetTimeSeries().ID;
+                    caption = firstSeries[i].GetTimeSeries().ID;
                 }
                 else
                 {
-                    caption = list[i].GetTimeSeries().ID + string.Format(" ({0})", list[i].GetTimeSeries().Fn.DataUnits);
+                    caption = firstSeries[i].GetTimeSeries().ID + string.Format(" ({0})", firstSeries[i].GetTimeSeries().Fn.DataUnits);
                 }
                 DataColumn dataColumn = new DataColumn("Col" + i.ToString(), typeof(float));
                 dataColumn.Caption = caption;
@@ -673,33 +673,33 @@ internal class ScatterChartSeries
         }
         for (int i = 0; i < events.Count; i++)
         {
-            object[] array = new object[mainEventTable.Columns.Count];
+            object[] row = new object[mainEventTable.Columns.Count];
             DisaggregationEngine.StormEvent stormEvent = events[i];
-            array[0] = stormEvent.GetNumericId();
-            array[1] = stormEvent.Group;
-            array[2] = stormEvent.StartTime;
-            array[3] = Math.Round(stormEvent.Duration.TotalHours, 2);
+            row[0] = stormEvent.GetNumericId();
+            row[1] = stormEvent.Group;
+            row[2] = stormEvent.StartTime;
+            row[3] = Math.Round(stormEvent.Duration.TotalHours, 2);
             int j = 0;
-            while (j < list.Count)
+            while (j < firstSeries.Count)
             {
                 if (PCSWMM.Enums.ScatterType.EventScatter == this.ScatterType())
                 {
-                    Point range = list[j].IndexRanges[i];
+                    Point range = firstSeries[j].IndexRanges[i];
                     // EventScatter shows how many samples fall in the event, as range end minus
                     // start.
-                    array[num3 + j] = range.Y - range.X;
+                    row[firstSeriesColumn + j] = range.Y - range.X;
                 }
                 else
                 {
-                    array[num3 + j] = list[j].Values[i];
+                    row[firstSeriesColumn + j] = firstSeries[j].Values[i];
                 }
                 j++;
             }
-            mainEventTable.Rows.Add(array);
+            mainEventTable.Rows.Add(row);
         }
         // Selected keys are read before the data source is replaced, so the selection can be
         // restored afterward by column 0 value.
-        Dictionary<string, int> dictionary = this.formMain.Graph.GetSelectedNameIndices(grid);
+        Dictionary<string, int> selectedNames = this.formMain.Graph.GetSelectedNameIndices(grid);
         if (grid.DataSource != null)
         {
             ((DataTable)grid.DataSource).Dispose();
@@ -724,20 +724,20 @@ internal class ScatterChartSeries
         }
         if (this.IsEventAggregate())
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < firstSeries.Count; i++)
             {
-                grid.Columns[i + num3].Tag = list[i].GetTimeSeries().ID;
-                grid.Columns[i + num3].HeaderText = mainEventTable.Columns[i + num3].Caption;
+                grid.Columns[i + firstSeriesColumn].Tag = firstSeries[i].GetTimeSeries().ID;
+                grid.Columns[i + firstSeriesColumn].HeaderText = mainEventTable.Columns[i + firstSeriesColumn].Caption;
             }
         }
         this.formMain.Graph.EventsManager.ApplySortModes(grid);
         grid.ClearSelection();
-        if (dictionary != null && dictionary.Count > 0)
+        if (selectedNames != null && selectedNames.Count > 0)
         {
             for (int i = 0; i < grid.Rows.Count; i++)
             {
                 string key = grid.Rows[i].Cells[0].Value.ToString();
-                if (dictionary.ContainsKey(key))
+                if (selectedNames.ContainsKey(key))
                 {
                     this.formMain.Graph.SetIsRefreshing(true);
                     grid.Rows[i].Selected = true;
@@ -760,17 +760,17 @@ internal class ScatterChartSeries
     /// </summary>
     internal void ApplyDataToChart(bool skipZeros, DeltaMode mode)
     {
-        float num = 0f;
-        float num2 = 0f;
-        float num3 = -99999f;
+        float xDummy = 0f;
+        float yDummy = 0f;
+        float missingValue = -99999f;
         float[] array = new float[this.maxPointCount];
-        float[] array2 = new float[this.maxPointCount];
+        float[] yValues = new float[this.maxPointCount];
         Dictionary<string, int> legendLabels = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         this.deltaMode = mode;
         this.chart.PeLegend.SubsetsToLegend.Clear();
-        int num4 = 0;
-        int num5 = 0;
-        int num6 = 0;
+        int subsetOffset = 0;
+        int subsetIndex = 0;
+        int legendIndex = 0;
         for (int i = 0; i < this.seriesGroups.Count; i++)
         {
             FunctionLink group = this.seriesGroups[i];
@@ -788,19 +788,19 @@ internal class ScatterChartSeries
                 {
                     text = text + " " + scenario.DisplayName;
                 }
-                this.chart.PeColor.SubsetColors[num5] = style.Color;
-                this.chart.PePlot.SubsetPointTypes[num5] = style.PointType;
-                this.chart.PeString.SubsetLabels[num5] = text;
-                this.chart.PePlot.SubsetLineTypes[num5] = style.LineType;
+                this.chart.PeColor.SubsetColors[subsetIndex] = style.Color;
+                this.chart.PePlot.SubsetPointTypes[subsetIndex] = style.PointType;
+                this.chart.PeString.SubsetLabels[subsetIndex] = text;
+                this.chart.PePlot.SubsetLineTypes[subsetIndex] = style.LineType;
                 // The legend lists each label once, case-insensitively. Repeated labels still get
                 // their own subset and colour.
                 if (!legendLabels.ContainsKey(text))
                 {
                     legendLabels.Add(text, j);
-                    this.chart.PeLegend.SubsetsToLegend[num6] = num5;
-                    num6++;
+                    this.chart.PeLegend.SubsetsToLegend[legendIndex] = subsetIndex;
+                    legendIndex++;
                 }
-                num5++;
+                subsetIndex++;
                 int k = 0;
                 while (k < xData.Values.Length)
                 {
@@ -808,20 +808,20 @@ internal class ScatterChartSeries
                     // is also stored as missing in SecondaryValues.
                     if (skipZeros && (xData.Values[k] == 0f || yData.Values[k] == 0f))
                     {
-                        array2[k] = num3;
-                        array[k] = (yData.SecondaryValues[k] = num3);
+                        yValues[k] = missingValue;
+                        array[k] = (yData.SecondaryValues[k] = missingValue);
                     }
                     else
                     {
                         array[k] = xData.Values[k];
-                        array2[k] = (yData.SecondaryValues[k] = this.ApplyDelta(group.Pairs[j], array[k], yData.Values[k]));
+                        yValues[k] = (yData.SecondaryValues[k] = this.ApplyDelta(group.Pairs[j], array[k], yData.Values[k]));
                     }
                     k++;
                 }
                 while (k < array.Length)
                 {
-                    array[k] = num3;
-                    array2[k] = num3;
+                    array[k] = missingValue;
+                    yValues[k] = missingValue;
                     k++;
                 }
                 // For event aggregates with a selection, unselected events are hidden from the
@@ -832,16 +832,16 @@ internal class ScatterChartSeries
                     {
                         if (!this.selectedRows.ContainsKey(l))
                         {
-                            array[l] = num3;
-                            array2[l] = num3;
+                            array[l] = missingValue;
+                            yValues[l] = missingValue;
                         }
                     }
                 }
                 // The first call sends the X array and the second the Y array, each into the block
-                // starting at offset num4.
-                Api.PEvsetEx(this.chart.PeSpecial.HObject, 2135, num4, this.maxPointCount, array, ref num);
-                Api.PEvsetEx(this.chart.PeSpecial.HObject, 2140, num4, this.maxPointCount, array2, ref num2);
-                num4 += this.maxPointCount;
+                // starting at offset subsetOffset.
+                Api.PEvsetEx(this.chart.PeSpecial.HObject, 2135, subsetOffset, this.maxPointCount, array, ref xDummy);
+                Api.PEvsetEx(this.chart.PeSpecial.HObject, 2140, subsetOffset, this.maxPointCount, yValues, ref yDummy);
+                subsetOffset += this.maxPointCount;
             }
         }
     }
@@ -933,59 +933,59 @@ internal class ScatterChartSeries
     /// </summary>
     private double ComputeFitCoefficient(float[] actual, float[] fitted, bool throughOrigin = false)
     {
-        float num = 0f;
-        float num2 = 0f;
-        int num3 = 0;
-        float num4 = 0f;
-        float num5 = 0f;
+        float mean = 0f;
+        float rawSumSquares = 0f;
+        int count = 0;
+        float residualSumSquares = 0f;
+        float totalSumSquares = 0f;
         int j = 0;
         while (j < actual.Length)
         {
             if (actual[j] != -99999f && (this.selectedRows == null || this.selectedRows.Count == 0 || !this.IsEventAggregate() || this.selectedRows.ContainsKey(j)))
             {
-                num3++;
-                num += actual[j];
+                count++;
+                mean += actual[j];
             }
             j++;
         }
 
         // The mean is taken before the zero-count check below. When no point counts, the result is
         // forced to 0 further down.
-        num = num / num3;
+        mean = mean / count;
         for (j = 0; j < actual.Length; j++)
         {
             if (actual[j] != -99999f && (this.selectedRows == null || this.selectedRows.Count == 0 || !this.IsEventAggregate() || this.selectedRows.ContainsKey(j)))
             {
-                num4 += (actual[j] - fitted[j]) * (actual[j] - fitted[j]);
+                residualSumSquares += (actual[j] - fitted[j]) * (actual[j] - fitted[j]);
                 if (throughOrigin)
                 {
-                    num2 += actual[j] * actual[j];
+                    rawSumSquares += actual[j] * actual[j];
                 }
                 else
                 {
-                    num5 += (actual[j] - num) * (actual[j] - num);
+                    totalSumSquares += (actual[j] - mean) * (actual[j] - mean);
                 }
             }
         }
-        double num6;
-        if (num3 == 0)
+        double result;
+        if (count == 0)
         {
-            num6 = 0.0;
+            result = 0.0;
         }
         else
         {
             if (throughOrigin)
             {
-                num6 = (double)(1f - num4 / num2);
+                result = (double)(1f - residualSumSquares / rawSumSquares);
             }
             else
             {
-                num6 = (double)(1f - num4 / num5);
+                result = (double)(1f - residualSumSquares / totalSumSquares);
             }
             // Rounded to three places because the value is shown directly in trendline text.
-            num6 = Math.Round(num6, 3);
+            result = Math.Round(result, 3);
         }
-        return num6;
+        return result;
     }
 
     /// <summary>
@@ -1006,10 +1006,10 @@ internal class ScatterChartSeries
         // scenario copy reuse the observed series already matched by the base run.
         if (isRetry && series.Fn != null && series.Fn.TSFile != null && series.Fn.TSFile.IsScenario)
         {
-            int num = iD.IndexOf(' ');
-            if (num > 0)
+            int spaceIndex = iD.IndexOf(' ');
+            if (spaceIndex > 0)
             {
-                iD = iD.Substring(0, num);
+                iD = iD.Substring(0, spaceIndex);
             }
         }
         observedByFunction.TryGetValue(name, out List<TimeSeriesType> candidates);
@@ -1032,17 +1032,17 @@ internal class ScatterChartSeries
             // can find them again on retry.
             if (this.formMain.Graph.IsAutoRefreshChecked() && !isRetry && observedByFunction != this.usedObserved)
             {
-                List<TimeSeriesType> list2;
+                List<TimeSeriesType> used;
                 if (this.usedObserved.ContainsKey(name))
                 {
-                    this.usedObserved.TryGetValue(name, out list2);
+                    this.usedObserved.TryGetValue(name, out used);
                 }
                 else
                 {
-                    list2 = new List<TimeSeriesType>();
-                    this.usedObserved.Add(name, list2);
+                    used = new List<TimeSeriesType>();
+                    this.usedObserved.Add(name, used);
                 }
-                list2.Add(result);
+                used.Add(result);
             }
             if (!isRetry)
             {
@@ -1064,10 +1064,10 @@ internal class ScatterChartSeries
     /// </summary>
     private Dictionary<string, List<TimeSeriesType>> GroupObservedSeries()
     {
-        Dictionary<string, List<TimeSeriesType>> dictionary = new Dictionary<string, List<TimeSeriesType>>(StringComparer.InvariantCultureIgnoreCase);
-        for (int num = 0; num < this.formMain.Graph.functionTypes.Count; num++)
+        Dictionary<string, List<TimeSeriesType>> seriesByFunction = new Dictionary<string, List<TimeSeriesType>>(StringComparer.InvariantCultureIgnoreCase);
+        for (int functionIndex = 0; functionIndex < this.formMain.Graph.functionTypes.Count; functionIndex++)
         {
-            FunctionType functionType = this.formMain.Graph.functionTypes[num];
+            FunctionType functionType = this.formMain.Graph.functionTypes[functionIndex];
             if (functionType.Locations != null)
             {
                 for (int i = 0; i < functionType.Locations.Count; i++)
@@ -1076,56 +1076,56 @@ internal class ScatterChartSeries
                     if (item.ID.EndsWith("(obs)"))
                     {
                         string iD = functionType.Name;
-                        List<TimeSeriesType> list;
-                        if (dictionary.ContainsKey(iD))
+                        List<TimeSeriesType> series;
+                        if (seriesByFunction.ContainsKey(iD))
                         {
-                            dictionary.TryGetValue(iD, out list);
+                            seriesByFunction.TryGetValue(iD, out series);
                         }
                         else
                         {
-                            list = new List<TimeSeriesType>();
-                            dictionary.Add(iD, list);
+                            series = new List<TimeSeriesType>();
+                            seriesByFunction.Add(iD, series);
                         }
-                        list.Add(item);
+                        series.Add(item);
                     }
                 }
             }
         }
-        return dictionary;
+        return seriesByFunction;
     }
 
     private void MakeAxesSquare()
     {
         this.chart.PeGrid.WorkingAxis = 0;
-        double num = this.chart.PeGrid.Configure.ManualMaxX;
-        double num2 = this.chart.PeGrid.Configure.ManualMinX;
+        double max = this.chart.PeGrid.Configure.ManualMaxX;
+        double min = this.chart.PeGrid.Configure.ManualMinX;
         // If Y reaches further than X, Y's maximum sets the shared range, so both axes end up with
         // the same limits and a 1:1 line runs corner to corner.
-        double num3 = 0.0;
-        if (((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY > num)
+        double padding = 0.0;
+        if (((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY > max)
         {
-            num = ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY;
+            max = ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY;
         }
         // Padding is a tenth of the span. For example, with min X 20, max X 80 and max Y 100: pad
         // = (100 - 20) / 10 = 8, giving both axes 0 to 108.
-        num3 = (num - num2) / 10.0;
+        padding = (max - min) / 10.0;
         // A zero span falls back to a tenth of the maximum. If the maximum is also 0, the check
         // below widens the range to 0..1 so the scale is never empty.
-        if (num3 == 0.0)
+        if (padding == 0.0)
         {
-            num3 = num / 10.0;
+            padding = max / 10.0;
         }
-        num += num3;
+        max += padding;
         // Both axes always start at zero, whatever the data minimum was.
-        num2 = 0;
-        if (num2 == num)
+        min = 0;
+        if (min == max)
         {
-            num = num2 + 1.0;
+            max = min + 1.0;
         }
-        this.chart.PeGrid.Configure.ManualMaxX = num;
-        this.chart.PeGrid.Configure.ManualMinX = num2;
-        ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY = num2;
-        ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY = num;
+        this.chart.PeGrid.Configure.ManualMaxX = max;
+        this.chart.PeGrid.Configure.ManualMinX = min;
+        ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY = min;
+        ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY = max;
         // MinMax scale control keeps the chart from rescaling over the limits just set.
         this.chart.PeGrid.Configure.ManualScaleControlX = ManualScaleControl.MinMax;
         ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualScaleControlY = ManualScaleControl.MinMax;
@@ -1161,13 +1161,13 @@ internal class ScatterChartSeries
             this.chart.Refresh();
             this.chart.PeGrid.WorkingAxis = 0;
             this.annotationIndex = -1;
-            List<float> list = this.formMain.Graph.GetSelectedPercentiles(out var highlightMode, out var skipZeroPoints);
+            List<float> percentiles = this.formMain.Graph.GetSelectedPercentiles(out var highlightMode, out var skipZeroPoints);
             // The 1:1 line runs from (0,0) to (maxX, maxX). It assumes square axes for a true
             // diagonal.
             if (this.isObserved && this.seriesGroups.Count == 1)
             {
-                float num = 0f;
-                float num2 = (float)this.chart.PeGrid.Configure.ManualMaxX;
+                float start = 0f;
+                float end = (float)this.chart.PeGrid.Configure.ManualMaxX;
                 this.annotationIndex++;
                 this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = 0;
                 this.chart.PeAnnotation.Graph.X[this.annotationIndex] = 0.0;
@@ -1185,17 +1185,17 @@ internal class ScatterChartSeries
                 this.chart.PeAnnotation.Graph.InFront[this.annotationIndex] = (AnnotationInFront)1;
                 this.annotationIndex++;
                 this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = 0;
-                this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)num2;
-                this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)num2;
+                this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)end;
+                this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)end;
                 this.chart.PeAnnotation.Graph.Type[this.annotationIndex] = 45;
                 this.chart.PeAnnotation.Graph.Text[this.annotationIndex] = "";
                 this.chart.PeAnnotation.Graph.Color[this.annotationIndex] = Color.DarkGray;
                 ((AnnotationItems)this.chart.PeAnnotation).Show = true;
                 this.chart.PeAnnotation.Graph.Show = true;
                 this.chart.PeAnnotation.Graph.InFront[this.annotationIndex] = (AnnotationInFront)1;
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < percentiles.Count; i++)
                 {
-                    FormSensitivity.AddRangeAnnotations(this.chart, ref this.annotationIndex, forExport, list[i], num, num2);
+                    FormSensitivity.AddRangeAnnotations(this.chart, ref this.annotationIndex, forExport, percentiles[i], start, end);
                 }
             }
             if (forExport)
@@ -1220,133 +1220,133 @@ internal class ScatterChartSeries
                     this.seriesGroups[i].Pairs[j].IsFlagged = false;
                 }
             }
-            int num3 = 0;
+            int axis = 0;
             // Statistics are shown only for one observed group. Values of -999999 print as N/A in
             // the report.
             if (this.formMain.Graph.GetIsDeriveEnabled() && this.seriesGroups.Count == 1 && this.isObserved)
             {
-                ChartLabels[] array = this.BuildPlotData();
-                if (array != null && array.Length != 0)
+                ChartLabels[] labels = this.BuildPlotData();
+                if (labels != null && labels.Length != 0)
                 {
                     if (this.exportText == null)
                     {
                         this.exportText = new StringBuilder();
                     }
                     this.exportText.Append(Localizer2.GetLocalizedString("5315") + ((BaseGraphTextItems)this.chart.PeString).SubTitle + "\r\n");
-                    string text = null;
-                    text = string.Empty;
-                    for (int i = 0; i < array.Length; i++)
+                    string line = null;
+                    line = string.Empty;
+                    for (int i = 0; i < labels.Length; i++)
                     {
-                        text = text + "\t" + array[i].label;
+                        line = line + "\t" + labels[i].label;
                     }
-                    this.exportText.Append(text);
-                    for (int i = 0; i < array[0].displayLabels.Length; i++)
+                    this.exportText.Append(line);
+                    for (int i = 0; i < labels[0].displayLabels.Length; i++)
                     {
-                        text = "\r\n" + array[0].displayLabels[i];
-                        for (int j = 0; j < array.Length; j++)
+                        line = "\r\n" + labels[0].displayLabels[i];
+                        for (int j = 0; j < labels.Length; j++)
                         {
                             if (i == 0)
                             {
-                                text = text + "\t" + ErrFunction.GetErrorLabel(array[j].values[i]);
+                                line = line + "\t" + ErrFunction.GetErrorLabel(labels[j].values[i]);
                             }
                             else
                             {
-                                text = text + "\t" + array[j].values[i];
+                                line = line + "\t" + labels[j].values[i];
                             }
                         }
-                        this.exportText.Append(text);
+                        this.exportText.Append(line);
                     }
-                    List<string>[] list2 = new List<string>[array.Length + 1];
-                    list2[0] = FormSensitivity.BuildReportHeaders();
-                    for (int i = 0; i < array.Length; i++)
+                    List<string>[] reportColumns = new List<string>[labels.Length + 1];
+                    reportColumns[0] = FormSensitivity.BuildReportHeaders();
+                    for (int i = 0; i < labels.Length; i++)
                     {
-                        list2[i + 1] = new List<string>();
-                        list2[i + 1].Add(array[i].label);
-                        for (int j = 0; j < array[i].values.Length; j++)
+                        reportColumns[i + 1] = new List<string>();
+                        reportColumns[i + 1].Add(labels[i].label);
+                        for (int j = 0; j < labels[i].values.Length; j++)
                         {
-                            text = array[i].values[j].ToString();
-                            if (text == "-999999")
+                            line = labels[i].values[j].ToString();
+                            if (line == "-999999")
                             {
-                                text = "N/A";
+                                line = "N/A";
                             }
                             else if (j == 0)
                             {
-                                text = ErrFunction.GetErrorLabel(array[i].values[j]);
+                                line = ErrFunction.GetErrorLabel(labels[i].values[j]);
                             }
-                            list2[i + 1].Add(text);
+                            reportColumns[i + 1].Add(line);
                         }
                     }
-                    double num4 = 0.0;
-                    double num5 = 0.0;
-                    GraphLabelPlacer.Place(this.chart, list2, forExport, false, ref this.annotationIndex, num3, ref num4, ref num5, this.formMain.Graph.ScaleFactor);
+                    double lastX = 0.0;
+                    double lastWidth = 0.0;
+                    GraphLabelPlacer.Place(this.chart, reportColumns, forExport, false, ref this.annotationIndex, axis, ref lastX, ref lastWidth, this.formMain.Graph.ScaleFactor);
                 }
             }
-            List<PointF[]> list3 = new List<PointF[]>();
-            List<int> list4 = new List<int>();
-            this.CollectHighlightPoints(highlightMode, list3, list4);
-            if (list3.Count > 0)
+            List<PointF[]> highlights = new List<PointF[]>();
+            List<int> highlightAxes = new List<int>();
+            this.CollectHighlightPoints(highlightMode, highlights, highlightAxes);
+            if (highlights.Count > 0)
             {
-                int num6;
+                int markerSize;
                 if (this.chart.PePlot.PointSize == PointSize.Large)
                 {
-                    num6 = 15;
+                    markerSize = 15;
                 }
                 else
                 {
-                    num6 = 10;
+                    markerSize = 10;
                 }
                 // The highlight marker offset in pixels scales with point size and font scale. For
                 // exports above 200 DPI it scales with DPI instead; for example, 10 × 300 / 96 =
                 // 31.
-                int num7 = (int)((float)num6 * this.chart.PeFont.SizeGlobalCntl);
+                int markerOffset = (int)((float)markerSize * this.chart.PeFont.SizeGlobalCntl);
                 if (forExport && ((FunctionItems)this.chart.PeFunction).Image.ExportImageDpi > 200)
                 {
-                    num7 = num6 * ((FunctionItems)this.chart.PeFunction).Image.ExportImageDpi / 96;
+                    markerOffset = markerSize * ((FunctionItems)this.chart.PeFunction).Image.ExportImageDpi / 96;
                 }
-                for (int i = 0; i < list3.Count; i++)
+                for (int i = 0; i < highlights.Count; i++)
                 {
-                    this.chart.PeGrid.WorkingAxis = num3 = list4[i];
+                    this.chart.PeGrid.WorkingAxis = axis = highlightAxes[i];
                     Rectangle rectAxis = this.chart.PeFunction.GetRectAxis();
-                    int num8 = rectAxis.X + rectAxis.Width / 2;
-                    int num9 = rectAxis.Y + rectAxis.Height / 2;
-                    double num11 = 0.0;
-                    double num12 = 0.0;
-                    int num13 = num3;
-                    // The axis-centre pixel and a point offset by num7 are converted to graph
+                    int pixelX = rectAxis.X + rectAxis.Width / 2;
+                    int pixelY = rectAxis.Y + rectAxis.Height / 2;
+                    double graphY = 0.0;
+                    double graphX = 0.0;
+                    int axisIndex = axis;
+                    // The axis-centre pixel and a point offset by markerOffset are converted to graph
                     // units. The difference becomes the marker offset in data space.
-                    this.chart.PeFunction.ConvPixelToGraph(ref num13, ref num8, ref num9, ref num12, ref num11, false, false, false);
-                    double num14 = num12;
-                    double num15 = num11;
-                    num8 += num7;
-                    num9 -= num7;
-                    this.chart.PeFunction.ConvPixelToGraph(ref num13, ref num8, ref num9, ref num12, ref num11, false, false, false);
-                    num12 -= num14;
-                    num11 -= num15;
+                    this.chart.PeFunction.ConvPixelToGraph(ref axisIndex, ref pixelX, ref pixelY, ref graphX, ref graphY, false, false, false);
+                    double centerX = graphX;
+                    double centerY = graphY;
+                    pixelX += markerOffset;
+                    pixelY -= markerOffset;
+                    this.chart.PeFunction.ConvPixelToGraph(ref axisIndex, ref pixelX, ref pixelY, ref graphX, ref graphY, false, false, false);
+                    graphX -= centerX;
+                    graphY -= centerY;
                     Color color = this.formMain.Graph.GetSeriesColor();
-                    for (int j = 0; j < list3[i].Length; j++)
+                    for (int j = 0; j < highlights[i].Length; j++)
                     {
-                        if (!skipZeroPoints || (list3[i][j].X != 0f && list3[i][j].Y != 0f))
+                        if (!skipZeroPoints || (highlights[i][j].X != 0f && highlights[i][j].Y != 0f))
                         {
                             this.annotationIndex++;
-                            this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = num3;
-                            this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)(list3[i][j].X - num12);
-                            this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)(list3[i][j].Y + num11);
+                            this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = axis;
+                            this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)(highlights[i][j].X - graphX);
+                            this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)(highlights[i][j].Y + graphY);
                             this.chart.PeAnnotation.Graph.Type[this.annotationIndex] = 46;
                             this.chart.PeAnnotation.Graph.Color[this.annotationIndex] = Color.Black;
                             this.chart.PeAnnotation.Graph.Text[this.annotationIndex] = string.Empty;
                             this.chart.PeAnnotation.Graph.InFront[this.annotationIndex] = (AnnotationInFront)2;
                             this.annotationIndex++;
-                            this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = num3;
-                            this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)(list3[i][j].X + num12);
-                            this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)(list3[i][j].Y - num11);
+                            this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = axis;
+                            this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)(highlights[i][j].X + graphX);
+                            this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)(highlights[i][j].Y - graphY);
                             this.chart.PeAnnotation.Graph.Type[this.annotationIndex] = 47;
                             this.chart.PeAnnotation.Graph.Color[this.annotationIndex] = Color.Black;
                             this.chart.PeAnnotation.Graph.Text[this.annotationIndex] = string.Empty;
                             this.chart.PeAnnotation.Graph.InFront[this.annotationIndex] = (AnnotationInFront)2;
                             this.annotationIndex++;
-                            this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = num3;
-                            this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)(list3[i][j].X + num12);
-                            this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)(list3[i][j].Y - num11);
+                            this.chart.PeAnnotation.Graph.Axis[this.annotationIndex] = axis;
+                            this.chart.PeAnnotation.Graph.X[this.annotationIndex] = (double)(highlights[i][j].X + graphX);
+                            this.chart.PeAnnotation.Graph.Y[this.annotationIndex] = (double)(highlights[i][j].Y - graphY);
                             this.chart.PeAnnotation.Graph.Type[this.annotationIndex] = 69;
                             this.chart.PeAnnotation.Graph.Color[this.annotationIndex] = color;
                             this.chart.PeAnnotation.Graph.Text[this.annotationIndex] = string.Empty;
@@ -1355,19 +1355,19 @@ internal class ScatterChartSeries
                     }
                 }
             }
-            int num16 = -1;
+            int captionIndex = -1;
             for (int i = 0; i < this.seriesGroups.Count; i++)
             {
                 if (!string.IsNullOrEmpty(this.seriesGroups[i].Caption))
                 {
-                    num16++;
+                    captionIndex++;
                     this.chart.PeGrid.WorkingAxis = i;
                     // Group captions sit at mid-height of their own axis.
-                    this.chart.PeAnnotation.Line.YAxis[num16] = (((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY + ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY) / 2.0;
-                    this.chart.PeAnnotation.Line.YAxisType[num16] = (LineAnnotationType)(-1);
-                    this.chart.PeAnnotation.Line.YAxisColor[num16] = Color.Black;
-                    this.chart.PeAnnotation.Line.YAxisText[num16] = "|c" + this.seriesGroups[i].Caption;
-                    this.chart.PeAnnotation.Line.YAxisAxis[num16] = i;
+                    this.chart.PeAnnotation.Line.YAxis[captionIndex] = (((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY + ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY) / 2.0;
+                    this.chart.PeAnnotation.Line.YAxisType[captionIndex] = (LineAnnotationType)(-1);
+                    this.chart.PeAnnotation.Line.YAxisColor[captionIndex] = Color.Black;
+                    this.chart.PeAnnotation.Line.YAxisText[captionIndex] = "|c" + this.seriesGroups[i].Caption;
+                    this.chart.PeAnnotation.Line.YAxisAxis[captionIndex] = i;
                 }
             }
             this.chart.PeAnnotation.Line.TextSize = 110;
@@ -1405,10 +1405,10 @@ internal class ScatterChartSeries
             {
                 return;
             }
-            Dictionary<int, int> dictionary = this.formMain.Graph.GetSelectedEventIndices();
+            Dictionary<int, int> selectedEvents = this.formMain.Graph.GetSelectedEventIndices();
             for (int i = 0; i < this.seriesGroups.Count; i++)
             {
-                List<PointF> list = new List<PointF>();
+                List<PointF> eventPoints = new List<PointF>();
                 for (int j = 0; j < this.seriesGroups[i].Pairs.Count; j++)
                 {
                     SeriesPair pair = this.seriesGroups[i].Pairs[j];
@@ -1417,17 +1417,17 @@ internal class ScatterChartSeries
                     {
                         for (int k = 0; k < pair.GetSecond().Values.Length; k++)
                         {
-                            if (dictionary.ContainsKey(pair.GetSecond().Ids[k]))
+                            if (selectedEvents.ContainsKey(pair.GetSecond().Ids[k]))
                             {
                                 PointF item = new PointF(pair.GetFirst().Values[k], this.ApplyDelta(pair, pair.GetFirst().Values[k], pair.GetSecond().Values[k]));
-                                list.Add(item);
+                                eventPoints.Add(item);
                             }
                         }
                     }
                 }
-                if (list.Count > 0)
+                if (eventPoints.Count > 0)
                 {
-                    highlights.Add(list.ToArray());
+                    highlights.Add(eventPoints.ToArray());
                     axes.Add(i);
                 }
             }
@@ -1458,13 +1458,13 @@ internal class ScatterChartSeries
                     SeriesPair pair = this.seriesGroups[num].Pairs[k];
                     if (ReferenceEquals(pair.GetSecond().GetTimeSeries(), selected))
                     {
-                        List<PointF> list = new List<PointF>();
+                        List<PointF> pairPoints = new List<PointF>();
                         for (int i = 0; i < pair.GetSecond().Values.Length; i++)
                         {
                             PointF item2 = new PointF(pair.GetFirst().Values[i], this.ApplyDelta(pair, pair.GetFirst().Values[i], pair.GetSecond().Values[i]));
-                            list.Add(item2);
+                            pairPoints.Add(item2);
                         }
-                        highlights.Add(list.ToArray());
+                        highlights.Add(pairPoints.ToArray());
                         axes.Add(num);
                         return;
                     }
@@ -1486,42 +1486,42 @@ internal class ScatterChartSeries
             if (this.isObserved && this.IsEventAggregate() && this.formMain.Graph.HasEventSelection())
             {
                 result = new ChartLabels[1];
-                SeriesValuePair[] array = new SeriesValuePair[this.TotalPairCount()];
-                int num = 0;
+                SeriesValuePair[] pairValues = new SeriesValuePair[this.TotalPairCount()];
+                int index = 0;
                 for (int i = 0; i < this.seriesGroups.Count; i++)
                 {
                     for (int j = 0; j < this.seriesGroups[i].Pairs.Count; j++)
                     {
                         SeriesPair pair = this.seriesGroups[i].Pairs[j];
-                        array[num].Desired = pair.GetFirst().Values[0];
-                        array[num].Computed = pair.GetSecond().Values[0];
-                        num++;
+                        pairValues[index].Desired = pair.GetFirst().Values[0];
+                        pairValues[index].Computed = pair.GetSecond().Values[0];
+                        index++;
                     }
                 }
                 result[0] = new ChartLabels
                 {
                     label = Localizer2.GetLocalizedString("4724") + " " + this.formMain.Graph.SelectedEventName()
                 };
-                result[0].LoadValues(array);
+                result[0].LoadValues(pairValues);
             }
             else
             {
                 result = new ChartLabels[this.TotalPairCount()];
-                int num2 = 0;
+                int labelIndex = 0;
                 for (int i = 0; i < this.seriesGroups.Count; i++)
                 {
                     for (int j = 0; j < this.seriesGroups[i].Pairs.Count; j++)
                     {
                         SeriesPair pair = this.seriesGroups[i].Pairs[j];
-                        result[num2] = this.BuildChartLabels(pair);
+                        result[labelIndex] = this.BuildChartLabels(pair);
                         if (this.trendlineType == TrendlineType.BestFitLine0)
                         {
                             // For through-origin trendlines, entry 3 of the statistics is stored
                             // in Upper and the pair is flagged.
-                            pair.Upper = result[num2].values[3];
+                            pair.Upper = result[labelIndex].values[3];
                             pair.IsFlagged = true;
                         }
-                        num2++;
+                        labelIndex++;
                     }
                 }
             }
@@ -1539,20 +1539,20 @@ internal class ScatterChartSeries
 
     private ChartLabels BuildChartLabels(SeriesPair pair)
     {
-        SeriesValuePair[] array;
+        SeriesValuePair[] values;
         if (this.selectedRows != null && this.IsEventAggregate())
         {
-            array = pair.ToValueArrayFiltered(this.selectedRows);
+            values = pair.ToValueArrayFiltered(this.selectedRows);
         }
         else
         {
-            array = pair.ToValueArray();
+            values = pair.ToValueArray();
         }
         ChartLabels result = new ChartLabels
         {
             label = pair.GetSecond().GetTimeSeries().ID
         };
-        result.LoadValues(array);
+        result.LoadValues(values);
         return result;
     }
 
@@ -1613,13 +1613,13 @@ internal class ScatterChartSeries
         // Trendline labels are placed at the right edge of the X range and walked left in steps of
         // a twentieth of the range until the curve value fits inside the Y limits. For example, X
         // 0..100 gives steps of 5.
-        double num3 = this.chart.PeGrid.Configure.ManualMaxX;
-        double num4 = this.chart.PeGrid.Configure.ManualMinX;
-        double num5 = (num3 - num4) / 20.0;
+        double maxX = this.chart.PeGrid.Configure.ManualMaxX;
+        double minX = this.chart.PeGrid.Configure.ManualMinX;
+        double labelStep = (maxX - minX) / 20.0;
         this.chart.PeAnnotation.Graph.BackColor = ((ColorItems)this.chart.PeColor).Desk;
         // With a single pair on a single axis, trendline text uses only the Y axis label.
         // Otherwise it is prefixed with the subset label.
-        bool flag = this.seriesGroups.Count == 1 && this.seriesGroups[0].Pairs.Count == 1;
+        bool singlePair = this.seriesGroups.Count == 1 && this.seriesGroups[0].Pairs.Count == 1;
         if (trendline == TrendlineType.BestFitLine0)
         {
             if (!this.slopesComputed)
@@ -1638,50 +1638,50 @@ internal class ScatterChartSeries
                     {
                         SeriesPair pair = this.seriesGroups[i].Pairs[j];
                         // Lower holds the origin slope from ComputeOriginSlopes.
-                        double num6 = pair.Lower;
-                        double num7 = num3;
+                        double slope = pair.Lower;
+                        double endX = maxX;
                         LocationStyle style = this.formMain.Graph.FindGraphItem(pair.GetSecond().GetTimeSeries().ID);
                         // The slope is printed with six decimals and then trailing zeros are cut.
                         // For example, "2.500000" keeps up to the last nonzero digit and becomes
                         // "2.5". "2.000000" stops at the point, whose index equals the point's
                         // own, and becomes "2".
-                        string text = num6.ToString("F6");
-                        int num8 = -1;
+                        string text = slope.ToString("F6");
+                        int lastDigit = -1;
                         for (int k = text.Length - 1; k > 0; k--)
                         {
                             if (text[k] != '0')
                             {
-                                num8 = k;
+                                lastDigit = k;
                                 break;
                             }
                         }
-                        if (num8 > 0 && num8 < text.Length - 1)
+                        if (lastDigit > 0 && lastDigit < text.Length - 1)
                         {
-                            int num9 = text.IndexOf('.');
-                            if (num9 <= num8)
+                            int pointIndex = text.IndexOf('.');
+                            if (pointIndex <= lastDigit)
                             {
                                 // The extra position is kept only when the last nonzero character
                                 // lies after the decimal point, so that digit survives Substring.
-                                if (num9 < num8)
+                                if (pointIndex < lastDigit)
                                 {
-                                    num8++;
+                                    lastDigit++;
                                 }
-                                text = text.Substring(0, num8);
+                                text = text.Substring(0, lastDigit);
                             }
                         }
-                        string text2 = string.Format("y = {0}x", text);
-                        float[] array = new float[pair.GetFirst().Values.Length];
-                        for (int k = 0; k < array.Length; k++)
+                        string label = string.Format("y = {0}x", text);
+                        float[] fitted = new float[pair.GetFirst().Values.Length];
+                        for (int k = 0; k < fitted.Length; k++)
                         {
-                            float num10 = pair.GetFirst().Values[k];
-                            array[k] = (float)(num6 * (double)num10);
+                            float x = pair.GetFirst().Values[k];
+                            fitted[k] = (float)(slope * (double)x);
                         }
-                        string text3 = this.FormatRSquared(pair.GetSecond().Values, array);
-                        text3 += this.FormatOriginFit(pair.GetSecond().Values, array);
-                        text2 += string.Format(" ({0})", text3);
+                        string fitText = this.FormatRSquared(pair.GetSecond().Values, fitted);
+                        fitText += this.FormatOriginFit(pair.GetSecond().Values, fitted);
+                        label += string.Format(" ({0})", fitText);
                         // End point of the through-origin line at the right edge of X. With slope
                         // 2 and max X 50 it is (50, 100).
-                        double num11 = num6 * num7;
+                        double endY = slope * endX;
                         index++;
                         this.chart.PeAnnotation.Graph.Axis[index] = i;
                         // The line annotation starts at (0,0). Its style follows the series line
@@ -1788,63 +1788,63 @@ internal class ScatterChartSeries
                         this.chart.PeAnnotation.Graph.InFront[index] = (AnnotationInFront)2;
                         index++;
                         this.chart.PeAnnotation.Graph.Axis[index] = i;
-                        this.chart.PeAnnotation.Graph.X[index] = num7;
-                        this.chart.PeAnnotation.Graph.Y[index] = num11;
+                        this.chart.PeAnnotation.Graph.X[index] = endX;
+                        this.chart.PeAnnotation.Graph.Y[index] = endY;
                         this.chart.PeAnnotation.Graph.Type[index] = 45;
                         this.chart.PeAnnotation.Graph.Color[index] = style.Color;
                         this.chart.PeAnnotation.Graph.InFront[index] = (AnnotationInFront)2;
                         // A zero or negative X range gives no step, so the label stays at the edge
                         // rather than looping.
-                        if (num5 > 0.0)
+                        if (labelStep > 0.0)
                         {
-                            if (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                            if (endY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                             {
-                                while (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                                while (endY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    endX -= labelStep;
+                                    if (endX < minX)
                                     {
                                         // Past the left X limit the search stops and leaves the
                                         // label at the last tried position.
                                         break;
                                     }
-                                    num11 = num6 * num7;
+                                    endY = slope * endX;
                                 }
                             }
-                            else if (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                            else if (endY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                             {
-                                while (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                                while (endY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    endX -= labelStep;
+                                    if (endX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num6 * num7;
+                                    endY = slope * endX;
                                 }
                             }
                         }
                         // Formatted negatives would read "+ -"; they are shown as plain
                         // subtraction.
-                        if (text2.Contains(" + -"))
+                        if (label.Contains(" + -"))
                         {
-                            text2 = text2.Replace(" + -", " - ");
+                            label = label.Replace(" + -", " - ");
                         }
-                        if (flag)
+                        if (singlePair)
                         {
-                            this.trendlineText.AppendLine(((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + text2);
+                            this.trendlineText.AppendLine(((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + label);
                         }
                         else
                         {
-                            this.trendlineText.AppendLine(((TextItems)this.chart.PeString).SubsetLabels[subsetStart + j] + AppConstants.WordSpacing() + ((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + text2);
+                            this.trendlineText.AppendLine(((TextItems)this.chart.PeString).SubsetLabels[subsetStart + j] + AppConstants.WordSpacing() + ((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + label);
                         }
                         index++;
                         this.chart.PeAnnotation.Graph.Axis[index] = i;
-                        this.chart.PeAnnotation.Graph.X[index] = num7;
-                        this.chart.PeAnnotation.Graph.Y[index] = num11;
+                        this.chart.PeAnnotation.Graph.X[index] = endX;
+                        this.chart.PeAnnotation.Graph.Y[index] = endY;
                         this.chart.PeAnnotation.Graph.Type[index] = 37;
                         this.chart.PeAnnotation.Graph.Color[index] = ((ColorItems)this.chart.PeColor).SubsetColors[subsetStart + j];
-                        this.chart.PeAnnotation.Graph.Text[index] = text2;
+                        this.chart.PeAnnotation.Graph.Text[index] = label;
                         this.chart.PeAnnotation.Graph.InFront[index] = (AnnotationInFront)2;
                     }
                 }
@@ -1854,7 +1854,7 @@ internal class ScatterChartSeries
         }
         // Pairs are gathered in the same order as subsets were loaded, so index i lines up with
         // BestFitCoeffs and SubsetLabels.
-        List<SeriesPair> list = new List<SeriesPair>();
+        List<SeriesPair> pairs = new List<SeriesPair>();
         for (int groupIndex = 0; groupIndex < this.seriesGroups.Count; groupIndex++)
         {
             if (PCSWMM.Enums.ScatterType.EventTotal != this.ScatterType() || string.IsNullOrEmpty(this.seriesGroups[groupIndex].Caption))
@@ -1863,35 +1863,35 @@ internal class ScatterChartSeries
                 while (j < this.seriesGroups[groupIndex].Pairs.Count)
                 {
                     SeriesPair pair = this.seriesGroups[groupIndex].Pairs[j];
-                    list.Add(pair);
+                    pairs.Add(pair);
                     j++;
                 }
             }
         }
         // Coefficients come per chart subset. If the pair count differs from the subset count,
         // indices would not match, so no trendline text is produced.
-        if (list.Count != subsets)
+        if (pairs.Count != subsets)
         {
             return;
         }
-        // num12 is the axis holding subset i. num13 counts subsets already labelled on that axis
+        // axis is the axis holding subset i. labelledOnAxis counts subsets already labelled on that axis
         // and moves to the next axis once it reaches that axis's MultiAxesSubsets count.
-        int num12 = 0;
-        int num13 = 0;
+        int axis = 0;
+        int labelledOnAxis = 0;
         for (int i = 0; i < subsets; i++)
         {
             int digits0;
             // Powers 0, 1 and 2 are the constant, linear and quadratic terms. Higher powers are
             // read only by the curve types that use them.
-            double num = this.GetBestFitCoefficient(i, 0, out digits0);
-            int num14;
-            double num6 = this.GetBestFitCoefficient(i, 1, out num14);
-            int num15;
-            double num16 = this.GetBestFitCoefficient(i, 2, out num15);
-            this.chart.PeGrid.WorkingAxis = num12;
-            SeriesPair pair = list[i];
-            double num7 = num3;
-            double num11 = 0.0;
+            double constant = this.GetBestFitCoefficient(i, 0, out digits0);
+            int linearDigits;
+            double linear = this.GetBestFitCoefficient(i, 1, out linearDigits);
+            int quadraticDigits;
+            double quadratic = this.GetBestFitCoefficient(i, 2, out quadraticDigits);
+            this.chart.PeGrid.WorkingAxis = axis;
+            SeriesPair pair = pairs[i];
+            double curveEndX = maxX;
+            double curveEndY = 0.0;
             string text;
             switch (trendline)
             {
@@ -1901,36 +1901,36 @@ internal class ScatterChartSeries
                         for (int k = 0; k < array.Length; k++)
                         {
                             float num10 = pair.GetFirst().Values[k];
-                            array[k] = (float)(num6 * (double)num10 + num);
+                            array[k] = (float)(linear * (double)num10 + constant);
                         }
                         // Each coefficient is printed with the digits chosen for it by
                         // GetBestFitCoefficient.
-                        text = string.Format("y = {1:F" + num14.ToString() + "}x + {0:F" + digits0.ToString() + "}", num, num6) + string.Format(" ({0})", this.FormatRSquared(pair.GetSecond().Values, array));
-                        num11 = num6 * num7 + num;
-                        if (num5 > 0.0)
+                        text = string.Format("y = {1:F" + linearDigits.ToString() + "}x + {0:F" + digits0.ToString() + "}", constant, linear) + string.Format(" ({0})", this.FormatRSquared(pair.GetSecond().Values, array));
+                        curveEndY = linear * curveEndX + constant;
+                        if (labelStep > 0.0)
                         {
-                            if (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                            if (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                             {
-                                while (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                                while (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num6 * num7 + num;
+                                    curveEndY = linear * curveEndX + constant;
                                 }
                             }
-                            else if (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                            else if (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                             {
-                                while (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                                while (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num6 * num7 + num;
+                                    curveEndY = linear * curveEndX + constant;
                                 }
                             }
                         }
@@ -1946,35 +1946,35 @@ internal class ScatterChartSeries
                         for (int k = 0; k < array.Length; k++)
                         {
                             float num10 = pair.GetFirst().Values[k];
-                            array[k] = (float)(num16 * (double)num10 * (double)num10 + num6 * (double)num10 + num);
+                            array[k] = (float)(quadratic * (double)num10 * (double)num10 + linear * (double)num10 + constant);
                         }
                         string text3 = this.FormatRSquared(pair.GetSecond().Values, array);
-                        text = string.Format("y = {2:F" + num15.ToString() + "}x² + {1:F" + num14.ToString() + "}x + {0:F" + digits0.ToString() + "}", num, num6, num16) + string.Format(" ({0})", text3);
-                        num11 = num16 * num7 * num7 + num6 * num7 + num;
-                        if (num5 > 0.0)
+                        text = string.Format("y = {2:F" + quadraticDigits.ToString() + "}x² + {1:F" + linearDigits.ToString() + "}x + {0:F" + digits0.ToString() + "}", constant, linear, quadratic) + string.Format(" ({0})", text3);
+                        curveEndY = quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
+                        if (labelStep > 0.0)
                         {
-                            if (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                            if (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                             {
-                                while (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                                while (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num16 * num7 * num7 + num6 * num7 + num;
+                                    curveEndY = quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
                                 }
                             }
-                            else if (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                            else if (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                             {
-                                while (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                                while (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num16 * num7 * num7 + num6 * num7 + num;
+                                    curveEndY = quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
                                 }
                             }
                         }
@@ -1982,41 +1982,41 @@ internal class ScatterChartSeries
                     }
                 case TrendlineType.BestFitCurve3:
                     {
-                        int num17;
-                        double num18 = this.GetBestFitCoefficient(i, 3, out num17);
+                        int cubicDigits;
+                        double cubic = this.GetBestFitCoefficient(i, 3, out cubicDigits);
                         float[] array = new float[pair.GetFirst().Values.Length];
                         for (int k = 0; k < array.Length; k++)
                         {
                             float num10 = pair.GetFirst().Values[k];
-                            array[k] = (float)(num18 * (double)num10 * (double)num10 * (double)num10 + num16 * (double)num10 * (double)num10 + num6 * (double)num10 + num);
+                            array[k] = (float)(cubic * (double)num10 * (double)num10 * (double)num10 + quadratic * (double)num10 * (double)num10 + linear * (double)num10 + constant);
                         }
                         string text3 = this.FormatRSquared(pair.GetSecond().Values, array);
-                        text = string.Format("y = {3:F" + num17.ToString() + "}x³ + {2:F" + num15.ToString() + "}x² + {1:F" + num14.ToString() + "}x + {0:F" + digits0.ToString() + "}", num, num6, num16, num18) + string.Format(" ({0})", text3);
-                        num11 = num18 * num7 * num7 * num7 + num16 * num7 * num7 + num6 * num7 + num;
-                        if (num5 > 0.0)
+                        text = string.Format("y = {3:F" + cubicDigits.ToString() + "}x³ + {2:F" + quadraticDigits.ToString() + "}x² + {1:F" + linearDigits.ToString() + "}x + {0:F" + digits0.ToString() + "}", constant, linear, quadratic, cubic) + string.Format(" ({0})", text3);
+                        curveEndY = cubic * curveEndX * curveEndX * curveEndX + quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
+                        if (labelStep > 0.0)
                         {
-                            if (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                            if (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                             {
-                                while (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                                while (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num18 * num7 * num7 * num7 + num16 * num7 * num7 + num6 * num7 + num;
+                                    curveEndY = cubic * curveEndX * curveEndX * curveEndX + quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
                                 }
                             }
-                            else if (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                            else if (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                             {
-                                while (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                                while (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num18 * num7 * num7 * num7 + num16 * num7 * num7 + num6 * num7 + num;
+                                    curveEndY = cubic * curveEndX * curveEndX * curveEndX + quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
                                 }
                             }
                         }
@@ -2024,50 +2024,50 @@ internal class ScatterChartSeries
                     }
                 case TrendlineType.BestFitCurve4:
                     {
-                        int num17;
-                        double num18 = this.GetBestFitCoefficient(i, 3, out num17);
-                        int num19;
-                        double num20 = this.GetBestFitCoefficient(i, 4, out num19);
+                        int cubicTermDigits;
+                        double cubicTerm = this.GetBestFitCoefficient(i, 3, out cubicTermDigits);
+                        int quarticDigits;
+                        double quartic = this.GetBestFitCoefficient(i, 4, out quarticDigits);
                         float[] array = new float[pair.GetFirst().Values.Length];
                         for (int k = 0; k < array.Length; k++)
                         {
                             float num10 = pair.GetFirst().Values[k];
-                            array[k] = (float)(num20 * (double)num10 * (double)num10 * (double)num10 * (double)num10 + num18 * (double)num10 * (double)num10 * (double)num10 + num16 * (double)num10 * (double)num10 + num6 * (double)num10 + num);
+                            array[k] = (float)(quartic * (double)num10 * (double)num10 * (double)num10 * (double)num10 + cubicTerm * (double)num10 * (double)num10 * (double)num10 + quadratic * (double)num10 * (double)num10 + linear * (double)num10 + constant);
                         }
                         string text3 = this.FormatRSquared(pair.GetSecond().Values, array);
-                        text = string.Format("y = {4:F" + num19.ToString() + "}x^4 + {3:F" + num17.ToString() + "}x³ + {2:F" + num15.ToString() + "}x² + {1:F" + num14.ToString() + "}x + {0:F" + digits0.ToString() + "}", new object[]
+                        text = string.Format("y = {4:F" + quarticDigits.ToString() + "}x^4 + {3:F" + cubicTermDigits.ToString() + "}x³ + {2:F" + quadraticDigits.ToString() + "}x² + {1:F" + linearDigits.ToString() + "}x + {0:F" + digits0.ToString() + "}", new object[]
 						{
-							num,
-							num6,
-							num16,
-							num18,
-							num20
+							constant,
+							linear,
+							quadratic,
+							cubicTerm,
+							quartic
 						}) + string.Format(" ({0})", text3);
-                        num11 = num20 * num7 * num7 * num7 * num7 + num18 * num7 * num7 * num7 + num16 * num7 * num7 + num6 * num7 + num;
-                        if (num5 > 0.0)
+                        curveEndY = quartic * curveEndX * curveEndX * curveEndX * curveEndX + cubicTerm * curveEndX * curveEndX * curveEndX + quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
+                        if (labelStep > 0.0)
                         {
-                            if (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                            if (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                             {
-                                while (num11 > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
+                                while (curveEndY > ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMaxY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num20 * num7 * num7 * num7 * num7 + num18 * num7 * num7 * num7 + num16 * num7 * num7 + num6 * num7 + num;
+                                    curveEndY = quartic * curveEndX * curveEndX * curveEndX * curveEndX + cubicTerm * curveEndX * curveEndX * curveEndX + quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
                                 }
                             }
-                            else if (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                            else if (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                             {
-                                while (num11 < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
+                                while (curveEndY < ((ConfigureGridItems)this.chart.PeGrid.Configure).ManualMinY)
                                 {
-                                    num7 -= num5;
-                                    if (num7 < num4)
+                                    curveEndX -= labelStep;
+                                    if (curveEndX < minX)
                                     {
                                         break;
                                     }
-                                    num11 = num20 * num7 * num7 * num7 * num7 + num18 * num7 * num7 * num7 + num16 * num7 * num7 + num6 * num7 + num;
+                                    curveEndY = quartic * curveEndX * curveEndX * curveEndX * curveEndX + cubicTerm * curveEndX * curveEndX * curveEndX + quadratic * curveEndX * curveEndX + linear * curveEndX + constant;
                                 }
                             }
                         }
@@ -2080,7 +2080,7 @@ internal class ScatterChartSeries
                 {
                     text = text.Replace(" + -", " - ");
                 }
-                if (flag)
+                if (singlePair)
                 {
                     this.trendlineText.AppendLine(((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + text);
                 }
@@ -2089,18 +2089,18 @@ internal class ScatterChartSeries
                     this.trendlineText.AppendLine(((TextItems)this.chart.PeString).SubsetLabels[i] + AppConstants.WordSpacing() + ((BaseGraphTextItems)this.chart.PeString).YAxisLabel + AppConstants.ColonSeparator() + text);
                 }
                 index++;
-                this.chart.PeAnnotation.Graph.Axis[index] = num12;
-                this.chart.PeAnnotation.Graph.X[index] = num7;
-                this.chart.PeAnnotation.Graph.Y[index] = num11;
+                this.chart.PeAnnotation.Graph.Axis[index] = axis;
+                this.chart.PeAnnotation.Graph.X[index] = curveEndX;
+                this.chart.PeAnnotation.Graph.Y[index] = curveEndY;
                 this.chart.PeAnnotation.Graph.Type[index] = 37;
                 this.chart.PeAnnotation.Graph.Color[index] = ((ColorItems)this.chart.PeColor).SubsetColors[i];
                 this.chart.PeAnnotation.Graph.Text[index] = text;
                 this.chart.PeAnnotation.Graph.InFront[index] = (AnnotationInFront)2;
-                num13++;
-                if (num13 >= this.chart.PeGrid.MultiAxesSubsets[num12])
+                labelledOnAxis++;
+                if (labelledOnAxis >= this.chart.PeGrid.MultiAxesSubsets[axis])
                 {
-                    num12++;
-                    num13 = 0;
+                    axis++;
+                    labelledOnAxis = 0;
                 }
             }
         }
@@ -2123,8 +2123,8 @@ internal class ScatterChartSeries
         {
             for (int j = 0; j < this.seriesGroups[i].Pairs.Count; j++)
             {
-                float[] array;
-                double[] array2;
+                float[] xs;
+                double[] ys;
                 // With a selection on an event aggregate, only selected event indices are fitted.
                 // The two lists are built in step, so x and y stay aligned.
                 if (this.IsEventAggregate() && selectedRows != null && selectedRows.Count > 0)
@@ -2139,37 +2139,37 @@ internal class ScatterChartSeries
                             yValues.Add(this.seriesGroups[i].Pairs[j].GetSecond().Values[k]);
                         }
                     }
-                    array = xValues.ToArray();
-                    array2 = yValues.ToArray();
+                    xs = xValues.ToArray();
+                    ys = yValues.ToArray();
                     xValues.Clear();
                     yValues.Clear();
                 }
                 else
                 {
-                    array = this.seriesGroups[i].Pairs[j].GetFirst().Values;
-                    array2 = new double[this.seriesGroups[i].Pairs[j].GetSecond().Values.Length];
+                    xs = this.seriesGroups[i].Pairs[j].GetFirst().Values;
+                    ys = new double[this.seriesGroups[i].Pairs[j].GetSecond().Values.Length];
                     for (int k = 0; k < this.seriesGroups[i].Pairs[j].GetSecond().Values.Length; k++)
                     {
                         // Y is rounded to six places before the sums. The x values are used as
                         // they are.
-                        array2[k] = System.Math.Round(this.seriesGroups[i].Pairs[j].GetSecond().Values[k], 6);
+                        ys[k] = System.Math.Round(this.seriesGroups[i].Pairs[j].GetSecond().Values[k], 6);
                     }
                 }
-                double num2 = 0.0;
-                double num3 = 0.0;
-                for (int k = 0; k < array.Length; k++)
+                double sumXX = 0.0;
+                double sumXY = 0.0;
+                for (int k = 0; k < xs.Length; k++)
                 {
-                    if (array[k] != missing && array2[k] != missing)
+                    if (xs[k] != missing && ys[k] != missing)
                     {
-                        num3 += array[k] * array2[k];
-                        num2 += array[k] * array[k];
+                        sumXY += xs[k] * ys[k];
+                        sumXX += xs[k] * xs[k];
                     }
                 }
                 // When all x are zero or missing the slope has no meaning, so 1 is used, which
                 // draws the 1:1 line.
-                if (num2 != 0)
+                if (sumXX != 0)
                 {
-                    this.seriesGroups[i].Pairs[j].Lower = num3 / num2;
+                    this.seriesGroups[i].Pairs[j].Lower = sumXY / sumXX;
                 }
                 else
                 {
@@ -2233,8 +2233,8 @@ internal class ScatterChartSeries
     /// </summary>
     internal string BuildExportText()
     {
-        StringBuilder stringBuilder = new StringBuilder();
-        string str;
+        StringBuilder output = new StringBuilder();
+        string columnName;
         if (this.isObserved)
         {
             for (int i = 0; i < this.seriesGroups.Count; i++)
@@ -2245,23 +2245,23 @@ internal class ScatterChartSeries
                     SeriesPair pair = group.Pairs[j];
                     if (pair.GetFirst().Values != null && pair.GetSecond().Values != null)
                     {
-                        stringBuilder.AppendLine("X(Observed) \tY(Computed)");
-                        stringBuilder.AppendLine(string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().Fn.Name, pair.GetSecond().GetTimeSeries().Fn.Name));
-                        stringBuilder.AppendLine(string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().ID, pair.GetSecond().GetTimeSeries().ID));
+                        output.AppendLine("X(Observed) \tY(Computed)");
+                        output.AppendLine(string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().Fn.Name, pair.GetSecond().GetTimeSeries().Fn.Name));
+                        output.AppendLine(string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().ID, pair.GetSecond().GetTimeSeries().ID));
                         for (int k = 0; k < pair.GetFirst().Values.Length; k++)
                         {
-                            stringBuilder.AppendLine(string.Format("{0} \t{1}", pair.GetFirst().Values[k], pair.GetSecond().Values[k]));
+                            output.AppendLine(string.Format("{0} \t{1}", pair.GetFirst().Values[k], pair.GetSecond().Values[k]));
                         }
-                        stringBuilder.AppendLine();
+                        output.AppendLine();
                     }
                 }
             }
         }
         else
         {
-            List<SeriesData> list = new List<SeriesData>();
-            string str2 = null;
-            string text = null;
+            List<SeriesData> columns = new List<SeriesData>();
+            string nameRow = null;
+            string idRow = null;
             for (int i = 0; i < this.seriesGroups.Count; i++)
             {
                 FunctionLink group = this.seriesGroups[i];
@@ -2270,59 +2270,59 @@ internal class ScatterChartSeries
                     SeriesPair pair = group.Pairs[j];
                     if (pair.GetFirst().Values != null && pair.GetSecond().Values != null)
                     {
-                        if (str2 == null)
+                        if (nameRow == null)
                         {
-                            str = this.GetValueColumnName(pair);
-                            str2 = string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().Fn.Name, str);
-                            text = string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().ID, pair.GetSecond().GetTimeSeries().ID);
-                            list.Add(pair.GetFirst());
-                            list.Add(pair.GetSecond());
+                            columnName = this.GetValueColumnName(pair);
+                            nameRow = string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().Fn.Name, columnName);
+                            idRow = string.Format("{0} \t {1}", pair.GetFirst().GetTimeSeries().ID, pair.GetSecond().GetTimeSeries().ID);
+                            columns.Add(pair.GetFirst());
+                            columns.Add(pair.GetSecond());
                         }
                         else
                         {
-                            str2 += string.Format("\t {0}", this.GetValueColumnName(pair));
-                            text += string.Format("\t {0}", pair.GetSecond().GetTimeSeries().ID);
-                            list.Add(pair.GetSecond());
+                            nameRow += string.Format("\t {0}", this.GetValueColumnName(pair));
+                            idRow += string.Format("\t {0}", pair.GetSecond().GetTimeSeries().ID);
+                            columns.Add(pair.GetSecond());
                         }
                     }
                 }
             }
-            stringBuilder.AppendLine(str2);
-            stringBuilder.AppendLine(text);
-            object[] array = new object[list.Count];
+            output.AppendLine(nameRow);
+            output.AppendLine(idRow);
+            object[] row = new object[columns.Count];
             for (int k = 0; k < this.maxPointCount; k++)
             {
-                for (int l = 0; l < list.Count; l++)
+                for (int l = 0; l < columns.Count; l++)
                 {
-                    float[] array2;
+                    float[] columnValues;
                     if (l == 0)
                     {
-                        array2 = list[l].Values;
+                        columnValues = columns[l].Values;
                     }
                     else
                     {
-                        array2 = list[l].SecondaryValues;
+                        columnValues = columns[l].SecondaryValues;
                     }
-                    if (k >= array2.Length)
+                    if (k >= columnValues.Length)
                     {
-                        array[l] = FormMain.string_46;
+                        row[l] = FormMain.string_46;
                     }
-                    else if (array2[k] == -99999f)
+                    else if (columnValues[k] == -99999f)
                     {
-                        array[l] = FormMain.string_46;
+                        row[l] = FormMain.string_46;
                     }
                     else
                     {
-                        array[l] = array2[k];
+                        row[l] = columnValues[k];
                     }
                 }
-                str = string.Join("\t", array);
-                stringBuilder.AppendLine(str);
+                columnName = string.Join("\t", row);
+                output.AppendLine(columnName);
             }
         }
-        str = stringBuilder.ToString();
-        stringBuilder.Length = 0;
-        return str;
+        columnName = output.ToString();
+        output.Length = 0;
+        return columnName;
     }
 
     /// <summary>
@@ -2331,18 +2331,18 @@ internal class ScatterChartSeries
     /// </summary>
     private string GetValueColumnName(SeriesPair pair)
     {
-        string text = pair.GetSecond().GetTimeSeries().Fn.Name;
+        string columnName = pair.GetSecond().GetTimeSeries().Fn.Name;
         if (pair.HasSameFunction())
         {
             if (this.deltaMode == DeltaMode.Delta)
             {
-                text = PCSWMM.Properties.Resources.strDelta + " " + text;
+                columnName = PCSWMM.Properties.Resources.strDelta + " " + columnName;
             }
             else if (this.deltaMode == DeltaMode.DeltaPercent)
             {
-                text = string.Format("%{0} ", PCSWMM.Properties.Resources.strDelta) + text;
+                columnName = string.Format("%{0} ", PCSWMM.Properties.Resources.strDelta) + columnName;
             }
         }
-        return text;
+        return columnName;
     }
 }

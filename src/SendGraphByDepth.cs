@@ -72,12 +72,12 @@ class ShapePickTool
 		for (int i = 0; i < shapeUids.Count; i++)
 		{
 			TGIS_Shape shape = layer.GetShape(shapeUids[i]).MakeEditable();
-			string text = ShapeExtensions.GetName(shape);
+			string name = ShapeExtensions.GetName(shape);
 			// Only the first index of each name is kept. Shapes with no name are left out, so
 			// clicking on them can never be rejected.
-			if (!string.IsNullOrEmpty(text) && !selectedNames.ContainsKey(text))
+			if (!string.IsNullOrEmpty(name) && !selectedNames.ContainsKey(name))
 			{
-				selectedNames.Add(text, i);
+				selectedNames.Add(name, i);
 			}
 		}
 	}
@@ -171,30 +171,30 @@ class ShapePickTool
 		string text = null;
 		string result = null;
 		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		Dictionary<string, int> dictionary2 = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, int> unfilteredNames = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		if (layer != null && shapeUids != null && shapeUids.Count != 0)
 		{
 			List<TField> fields = LayerFieldConfig.GetFieldsByAttribute(layer, fieldName);
-			int num = 0;
+			int filteredCount = 0;
 			for (int i = 0; i < shapeUids.Count; i++)
 			{
-				TGIS_Shape obj = layer.GetShape(shapeUids[i]);
-				obj = obj.MakeEditable();
-				if (IsFiltered(obj, fields))
+				TGIS_Shape shape = layer.GetShape(shapeUids[i]);
+				shape = shape.MakeEditable();
+				if (IsFiltered(shape, fields))
 				{
-					num++;
+					filteredCount++;
 				}
 				else
 				{
-					text = ShapeExtensions.GetName(obj);
-					if (!dictionary2.ContainsKey(text))
+					text = ShapeExtensions.GetName(shape);
+					if (!unfilteredNames.ContainsKey(text))
 					{
-						dictionary2.Add(text, i);
+						unfilteredNames.Add(text, i);
 					}
 				}
 				// Field values are gathered from every shape, filtered or not. dictionary ends up
 				// with one entry per distinct current value.
-				text = AppHelpers.GetShapeFieldString(obj, fieldName);
+				text = AppHelpers.GetShapeFieldString(shape, fieldName);
 				if (!dictionary.ContainsKey(text))
 				{
 					dictionary.Add(text, i);
@@ -204,7 +204,7 @@ class ShapePickTool
 			// otherwise the user gets a message and null is returned.
 			if (shapeUids.Count == 1)
 			{
-				if (num == 1)
+				if (filteredCount == 1)
 				{
 					result = text;
 				}
@@ -216,13 +216,13 @@ class ShapePickTool
 			}
 			// When every shape passed the filter, an information message is shown; otherwise the
 			// unfiltered names are listed as an error.
-			if (shapeUids.Count == num)
+			if (shapeUids.Count == filteredCount)
 			{
-				FormMessage.ShowTextWithIcon(GetMultipleShapesMessage(num), MessageBoxIcon.Asterisk);
+				FormMessage.ShowTextWithIcon(GetMultipleShapesMessage(filteredCount), MessageBoxIcon.Asterisk);
 			}
 			else
 			{
-				FormMessage.ShowTextWithIcon(BuildMismatchMessage(num, dictionary2), MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(BuildMismatchMessage(filteredCount, unfilteredNames), MessageBoxIcon.Hand);
 			}
 			// With several shapes, text holds the value of the last shape. It is returned only
 			// when all shapes share that one value; mixed values give an empty string.
@@ -245,9 +245,9 @@ class ShapePickTool
 
 	protected virtual string GetSingleShapeMessage()
 	{
-		TGIS_Shape obj = layer.GetShape(shapeUids[0]);
-		obj = obj.MakeEditable();
-		return string.Format(Localizer2.GetLocalizedString("594"), ShapeExtensions.GetName(obj));
+		TGIS_Shape shape = layer.GetShape(shapeUids[0]);
+		shape = shape.MakeEditable();
+		return string.Format(Localizer2.GetLocalizedString("594"), ShapeExtensions.GetName(shape));
 	}
 
 	protected virtual string GetMultipleShapesMessage(int count)
@@ -265,13 +265,13 @@ class ShapePickTool
 		// The header format gets the filtered count as {0} and the number of distinct unfiltered
 		// names as {1}.
 		string stringValue = string.Format(GetListHeaderFormat(), count, names.Count);
-		int num = 0;
+		int listed = 0;
 		foreach (string item in names.Keys)
 		{
-			num++;
+			listed++;
 			stringValue = stringValue + "\r\n    " + item;
 			// The list stops at 10 names and a localized suffix is added after them.
-			if (num == 10)
+			if (listed == 10)
 			{
 				stringValue += Localizer2.GetLocalizedString("597");
 				break;
@@ -363,18 +363,18 @@ public class CustomPropertyEditor : System.Drawing.Design.UITypeEditor
 	private void ApplyDurationToSelection(TGIS_LayerVector layerVector, double duration)
 	{
 		FormMain formMain = AppContext.MainForm;
-		List<long> list = AppHelpers.GetSelectedShapeIds(layerVector);
-		if (list.Count == 0)
+		List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layerVector);
+		if (shapeIds.Count == 0)
 		{
 			return;
 		}
-		string text = RunoffOptions.FieldDefinitions()[15].method_7();
-		List<TField> fields = LayerFieldConfig.GetFieldsByAttribute(layerVector, text);
-		for (int i = 0; i < list.Count; i++)
+		string durationField = RunoffOptions.FieldDefinitions()[15].method_7();
+		List<TField> fields = LayerFieldConfig.GetFieldsByAttribute(layerVector, durationField);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape obj = layerVector.GetShape(list[i]);
-			obj = obj.MakeEditable();
-			formMain.SetShapeAttribute(obj, text, duration, false, fields, false);
+			TGIS_Shape shape = layerVector.GetShape(shapeIds[i]);
+			shape = shape.MakeEditable();
+			formMain.SetShapeAttribute(shape, durationField, duration, false, fields, false);
 		}
 	}
 }
@@ -508,11 +508,11 @@ internal class UnitTokenExpander
 			return;
 		}
 		// Matching ignores case, so "<depth>" and "<DEPTH>" are replaced just like "<Depth>".
-		for (int num = text.IndexOf(token, StringComparison.OrdinalIgnoreCase); num >= 0; num = text.IndexOf(token, StringComparison.OrdinalIgnoreCase))
+		for (int tokenIndex = text.IndexOf(token, StringComparison.OrdinalIgnoreCase); tokenIndex >= 0; tokenIndex = text.IndexOf(token, StringComparison.OrdinalIgnoreCase))
 		{
 			// The rebuilt string is searched again from the start, so a replacement value that
 			// itself contains the token would loop without end.
-			text = (((num == 0) ? string.Empty : text.Substring(0, num)) + getValue() + text.Substring(num + token.Length));
+			text = (((tokenIndex == 0) ? string.Empty : text.Substring(0, tokenIndex)) + getValue() + text.Substring(tokenIndex + token.Length));
 		}
 	}
 }
@@ -586,10 +586,10 @@ public class AdvanceAnimateProperties : MyPopup
 		}
 		// Buttons are anchored to the right edge: Close sits 9 pixels in, Apply 6 pixels to its
 		// left. For example, width 615 gives Close at 531 and Apply at 450.
-		int num = width - 9 - btnClose.Width;
-		btnClose.Location = new Point(num, btnClose.Location.Y);
-		num = num - 6 - btnApply.Width;
-		btnApply.Location = new Point(num, btnApply.Location.Y);
+		int x = width - 9 - btnClose.Width;
+		btnClose.Location = new Point(x, btnClose.Location.Y);
+		x = x - 6 - btnApply.Width;
+		btnApply.Location = new Point(x, btnApply.Location.Y);
 		layerProperties.Width = btnClose.Bounds.Right - layerProperties.Location.X;
 	}
 

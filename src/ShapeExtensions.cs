@@ -831,7 +831,7 @@ internal static class ShapeExtensions
 	internal static void ResampleArc(this TGIS_ShapeArc arc, double spacing)
 	{
 		ArcPointSnapper snapper = new ArcPointSnapper(arc);
-		List<TGIS_Point> points = snapper.method_4(spacing);
+		List<TGIS_Point> points = snapper.GetSpacedPoints(spacing);
 		AppHelpers.SetShapePoints(arc, points.ToArray());
 	}
 

@@ -89,7 +89,7 @@ internal class ShapeListController
 
 	private void BuildAndShowReport(string title, System.Windows.Forms.Form owner)
 	{
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder report = new StringBuilder();
 		// When this check passes, its own handling runs instead of the report and no dialog is
 		// shown.
 		if (formMain.method_6().method_0())
@@ -97,27 +97,27 @@ internal class ShapeListController
 			formMain.method_6().method_40();
 			return;
 		}
-		stringBuilder.AppendLine(title);
-		stringBuilder.AppendLine();
+		report.AppendLine(title);
+		report.AppendLine();
 		if (listView.Items.Count > 0)
 		{
 			// Header and rows are padded to 10 characters and tab-separated so the two columns
 			// line up in the plain-text report.
 			string value = AppHelpers.PadWithSpaces(10, listView.Columns[0].Text) + "\t" + listView.Columns[1].Text;
-			stringBuilder.AppendLine(value);
-			stringBuilder.AppendLine("------------------------------");
+			report.AppendLine(value);
+			report.AppendLine("------------------------------");
 			for (int i = 0; i < listView.Items.Count; i++)
 			{
 				value = AppHelpers.PadWithSpaces(10, listView.Items[i].SubItems[0].Text) + "\t" + AppHelpers.PadWithSpaces(10, listView.Items[i].SubItems[1].Text);
-				stringBuilder.AppendLine(value);
+				report.AppendLine(value);
 			}
 		}
-		string input = stringBuilder.ToString();
+		string input = report.ToString();
 		FormTextEditor formTextEditor = new FormTextEditor(owner, true, Localizer2.GetLocalizedString("1312"))
 		{
-			bool_4 = false
+			showActionButton = false
 		};
-		formTextEditor.method_7(input);
+		formTextEditor.SetEditorText(input);
 		formTextEditor.ShowDialog();
 		formTextEditor.Dispose();
 	}
@@ -168,63 +168,63 @@ internal class ShapeListController
 	{
 		// Returns null when no layer in the viewer has the name in the row's layer column, and the
 		// caller gets no shape for that row.
-		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(item.SubItems[1].Text);
-		if (tGIS_LayerVector == null)
+		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(item.SubItems[1].Text);
+		if (layer == null)
 		{
 			return null;
 		}
 		// Tag always holds the shape's Uid as a long, set in CreateListItem; the unboxing cast
 		// needs that exact type.
-		long num = (long)item.Tag;
-		return tGIS_LayerVector.GetShape(num);
+		long uid = (long)item.Tag;
+		return layer.GetShape(uid);
 	}
 
 	private void zoomCheckBox_CheckedChanged(object sender, EventArgs e)
 	{
 		// Caches the last layer looked up, so consecutive rows from the same layer reuse it
 		// instead of calling Get again.
-		TGIS_LayerVector tGIS_LayerVector = null;
-		TGIS_Extent tGIS_Extent = formMain.tgis_ViewerWnd_0.Extent;
-		List<ListViewItem> list = ShapeSelection.GetSelectedItems(listView);
+		TGIS_LayerVector layer = null;
+		TGIS_Extent zoomExtent = formMain.tgis_ViewerWnd_0.Extent;
+		List<ListViewItem> selectedItems = ShapeSelection.GetSelectedItems(listView);
 		try
 		{
-			if (list.Count != 0 && zoomCheckBox.Checked)
+			if (selectedItems.Count != 0 && zoomCheckBox.Checked)
 			{
-				int num = list.Count;
-				formMain.SetProgressBar(Localizer2.GetLocalizedString("1307"), num);
+				int progressStep = selectedItems.Count;
+				formMain.SetProgressBar(Localizer2.GetLocalizedString("1307"), progressStep);
 				// Steps the bar about every 1% of rows; e.g. 250 rows gives 2, so a step is sent
 				// every third shape. Below 100 rows this is 0 and every shape steps.
-				num /= 100;
-				int num2 = 0;
-				for (int i = 0; i < list.Count; i++)
+				progressStep /= 100;
+				int counter = 0;
+				for (int i = 0; i < selectedItems.Count; i++)
 				{
-					string text = list[i].SubItems[1].Text;
-					if (tGIS_LayerVector == null || tGIS_LayerVector.Name != text)
+					string layerName = selectedItems[i].SubItems[1].Text;
+					if (layer == null || layer.Name != layerName)
 					{
-						tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(text);
+						layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerName);
 					}
-					if (tGIS_LayerVector != null)
+					if (layer != null)
 					{
-						long num3 = (long)list[i].Tag;
-						TGIS_Shape tGIS_Shape = tGIS_LayerVector.GetShape(num3);
-						tGIS_Shape = tGIS_Shape.MakeEditable();
+						long uid = (long)selectedItems[i].Tag;
+						TGIS_Shape shape = layer.GetShape(uid);
+						shape = shape.MakeEditable();
 						// Shapes on layers whose coordinate system differs from the viewer's use
 						// the projected extent, so all extents are in viewer coordinates before
 						// they are merged.
-						TGIS_Extent extent = (tGIS_LayerVector.CS.Equals(formMain.tgis_ViewerWnd_0.CS) ? tGIS_Shape.Extent : tGIS_Shape.ProjectedExtent);
+						TGIS_Extent extent = (layer.CS.Equals(formMain.tgis_ViewerWnd_0.CS) ? shape.Extent : shape.ProjectedExtent);
 						// The first row (i == 0) replaces the viewer's current extent. If that
 						// row's layer is missing, the viewer extent stays in the union.
-						tGIS_Extent = ((i != 0) ? TGIS_Utils.GisMaxExtent(tGIS_Extent, extent) : extent);
-						num2++;
-						if (num2 > num)
+						zoomExtent = ((i != 0) ? TGIS_Utils.GisMaxExtent(zoomExtent, extent) : extent);
+						counter++;
+						if (counter > progressStep)
 						{
-							num2 = 0;
+							counter = 0;
 							formMain.Step(i + 1);
 						}
 					}
 				}
 				formMain.CloseBar();
-				formMain.RestoreExtent(!showPropertiesCheckBox.Checked, formMain.AddQuarterExtentPadding(tGIS_Extent));
+				formMain.RestoreExtent(!showPropertiesCheckBox.Checked, formMain.AddQuarterExtentPadding(zoomExtent));
 				listView.Focus();
 			}
 			else
@@ -255,37 +255,37 @@ internal class ShapeListController
 		{
 			return;
 		}
-		string text = listView.SelectedItems[0].SubItems[0].Text;
-		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(listView.SelectedItems[0].SubItems[1].Text);
-		if (tGIS_LayerVector == null)
+		string objectId = listView.SelectedItems[0].SubItems[0].Text;
+		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(listView.SelectedItems[0].SubItems[1].Text);
+		if (layer == null)
 		{
 			return;
 		}
-		int num = formMain.GetLayerNameIndex(tGIS_LayerVector.Name);
-		int key = formMain.AdjustTypeIndex(num);
+		int layerIndex = formMain.GetLayerNameIndex(layer.Name);
+		int key = formMain.AdjustTypeIndex(layerIndex);
 		// Extended layer types are opened as links and enabled types as nodes; other types leave
 		// the panel unchanged. With no active project, a null item is passed.
-		if (formMain.IsLayerTypeExtended(num))
+		if (formMain.IsLayerTypeExtended(layerIndex))
 		{
-			TLink value = (formMain.GetActiveProject())?.vmethod_13(key, text);
+			TLink value = (formMain.GetActiveProject())?.vmethod_13(key, objectId);
 			formMain.HydraulicPanel.method_160(value);
 		}
-		else if (formMain.IsLayerTypeEnabled(num))
+		else if (formMain.IsLayerTypeEnabled(layerIndex))
 		{
-			TBaseNode value2 = (formMain.GetActiveProject())?.vmethod_11(key, text);
+			TBaseNode value2 = (formMain.GetActiveProject())?.vmethod_11(key, objectId);
 			formMain.HydraulicPanel.method_165(value2);
 		}
 	}
 
 	internal void SetColumnLayout(bool showNames)
 	{
-		string[] array = (showNames ? nameColumnHeaders : idColumnHeaders);
+		string[] headers = (showNames ? nameColumnHeaders : idColumnHeaders);
 		listView.Columns.Clear();
 		listView.ExtendedColumns.Clear();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < headers.Length; i++)
 		{
-			string text = array[i];
-			listView.Columns.Add("col" + i.ToString(), text);
+			string header = headers[i];
+			listView.Columns.Add("col" + i.ToString(), header);
 			// Only the Uid column sorts with SortMode.Both; the name column and the layer column
 			// use IntegerValue sorting.
 			if (i == 0 && !showNames)
@@ -299,9 +299,9 @@ internal class ShapeListController
 		}
 		// Splits the width left after 22 pixels evenly between the two columns; e.g. a width of
 		// 222 gives each column 100.
-		int num = (listView.Width - 22) / 2;
-		listView.Columns[0].Width = num;
-		listView.Columns[1].Width = num;
+		int columnWidth = (listView.Width - 22) / 2;
+		listView.Columns[0].Width = columnWidth;
+		listView.Columns[1].Width = columnWidth;
 	}
 
 	internal ListViewItem CreateListItem(TGIS_Shape shape, bool showNames)

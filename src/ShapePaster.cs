@@ -567,7 +567,7 @@ internal class ShapePaster
             isTypeExtended = formMain.IsLayerTypeExtended(layerIndex);
             // Layer index 0 counts as the first SWMM layer only under the SWMM engine.
             isFirstSwmmLayer = (formMain.IsSwmmEngine() && layerIndex == 0);
-            fieldMap = FormImport.smethod_10(targetLayer);
+            fieldMap = FormImport.GetIdFields(targetLayer);
         }
     }
 

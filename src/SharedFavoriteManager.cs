@@ -253,19 +253,19 @@ internal class SharedFavoriteManager
     {
         // Local items whose names are not in the shared file lose their shared flag, since nobody
         // shares them any more.
-        Dictionary<string, FavoriteTable> dictionary = this.formMain.GetDefaultSettings();
+        Dictionary<string, FavoriteTable> localTables = this.formMain.GetDefaultSettings();
         using (Dictionary<string, FavoriteTable>.Enumerator enumerator = this.tableFavorites.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
                 KeyValuePair<string, FavoriteTable> current = enumerator.Current;
-                if (dictionary.ContainsKey(current.Key))
+                if (localTables.ContainsKey(current.Key))
                 {
-                    dictionary.Remove(current.Key);
+                    localTables.Remove(current.Key);
                 }
             }
         }
-        using (Dictionary<string, FavoriteTable>.ValueCollection.Enumerator enumerator2 = dictionary.Values.GetEnumerator())
+        using (Dictionary<string, FavoriteTable>.ValueCollection.Enumerator enumerator2 = localTables.Values.GetEnumerator())
         {
             while (enumerator2.MoveNext())
             {
@@ -277,19 +277,19 @@ internal class SharedFavoriteManager
             }
         }
 
-        Dictionary<string, GraphFavorite> dictionary2 = this.formMain.method_26();
+        Dictionary<string, GraphFavorite> localGraphs = this.formMain.method_26();
         using (Dictionary<string, GraphFavorite>.Enumerator enumerator3 = this.graphFavorites.GetEnumerator())
         {
             while (enumerator3.MoveNext())
             {
                 KeyValuePair<string, GraphFavorite> current3 = enumerator3.Current;
-                if (dictionary2.ContainsKey(current3.Key))
+                if (localGraphs.ContainsKey(current3.Key))
                 {
-                    dictionary2.Remove(current3.Key);
+                    localGraphs.Remove(current3.Key);
                 }
             }
         }
-        using (Dictionary<string, GraphFavorite>.ValueCollection.Enumerator enumerator4 = dictionary2.Values.GetEnumerator())
+        using (Dictionary<string, GraphFavorite>.ValueCollection.Enumerator enumerator4 = localGraphs.Values.GetEnumerator())
         {
             while (enumerator4.MoveNext())
             {
@@ -403,21 +403,21 @@ internal class SharedFavoriteManager
             this.tableFavorites.Clear();
             this.profileFavorites.Clear();
             string text = this.GetSharedFilePath();
-            TBaseProject tBaseProject;
+            TBaseProject profileProject;
             if (AppContext.MainForm.IsEpanetEngine())
             {
-                tBaseProject = new TBaseProject();
-                ProjectFile.LoadProfileSection(text, tBaseProject);
+                profileProject = new TBaseProject();
+                ProjectFile.LoadProfileSection(text, profileProject);
             }
             else
             {
-                string text2 = Path.ChangeExtension(text, ".txt");
+                string profilesPath = Path.ChangeExtension(text, ".txt");
                 ProjectInputReader reader = new ProjectInputReader(AppContext.MainForm);
-                reader.method_11(text2, 44, false);
-                tBaseProject = reader.Project();
+                reader.method_11(profilesPath, 44, false);
+                profileProject = reader.Project();
             }
-            ProjectFile.LoadSavedProfiles(text, tBaseProject);
-            foreach (TProfileFavorite current in tBaseProject.Profiles.Values)
+            ProjectFile.LoadSavedProfiles(text, profileProject);
+            foreach (TProfileFavorite current in profileProject.Profiles.Values)
             {
                 current.IsShared = true;
                 if (!this.profileFavorites.ContainsKey(current.Name))
@@ -450,8 +450,8 @@ internal class SharedFavoriteManager
             streamWriter.WriteLine(Localizer2.GetLocalizedString("2553"));
             streamWriter.WriteLine(Localizer2.GetLocalizedString("2554"));
             streamWriter.Close();
-            List<TProfileFavorite> list_ = this.profileFavorites.Values.ToList<TProfileFavorite>();
-            ProjectFile.SaveProfiles(text, list_);
+            List<TProfileFavorite> profiles = this.profileFavorites.Values.ToList<TProfileFavorite>();
+            ProjectFile.SaveProfiles(text, profiles);
             // Only the SWMM engine writes the profile text file beside the shared file, which
             // LoadShared reads back for that engine via the ".txt" extension.
             if (AppContext.MainForm.IsSwmmEngine())
@@ -481,18 +481,18 @@ internal class SharedFavoriteManager
     /// </summary>
     private string GetSharedFilePath()
     {
-        string text = AppHelpers.GetAppDataDirectory();
+        string path = AppHelpers.GetAppDataDirectory();
 
         if (AppContext.MainForm.IsEpanetEngine())
         {
-            text = Path.Combine(text, "sharedEPANETfavorites.chi");
+            path = Path.Combine(path, "sharedEPANETfavorites.chi");
         }
         else
         {
-            text = Path.Combine(text, "sharedfavorites.chi");
+            path = Path.Combine(path, "sharedfavorites.chi");
         }
 
-        return text;
+        return path;
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ public class SideSplitter : NSplitter
 	/// <summary>
 	/// Overrides the on paint method and sets a custom back color and optionally draws the separation line.
 	/// </summary>
-	protected override void OnPaint(PaintEventArgs paintEventArgs_0)
+	protected override void OnPaint(PaintEventArgs e)
 	{
 		// When set, nothing is painted, not even the base splitter.
 		if (!this.paintSuppressed)
@@ -28,12 +28,12 @@ public class SideSplitter : NSplitter
 			// The colour is read from the current palette on every paint, so palette changes apply
 			// on the next repaint.
 			this.BackColor = NUIManager.Palette.ControlDark;
-			base.OnPaint(paintEventArgs_0);
+			base.OnPaint(e);
 			if (this.drawTopBorder)
 			{
 				// The line runs across the full width at y = 0, in the palette's border colour.
 				Pen pen = new Pen(NUIManager.Palette.ControlBorder);
-				paintEventArgs_0.Graphics.DrawLine(pen, new Point(0, 0), new Point(this.Width, 0));
+				e.Graphics.DrawLine(pen, new Point(0, 0), new Point(this.Width, 0));
 			}
 		}
 	}

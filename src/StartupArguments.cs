@@ -781,7 +781,7 @@ internal class StartupArguments
                 // "-rn" turns off message boxes, so messages appear only when a console is
                 // attached.
                 SetShowMessageBoxes(false);
-                AppContext.bool_1 = false;
+                AppContext.ModalMessages = false;
                 runCommand = new StartupCommand(this, CommandKind.RunWithoutResume, null);
             }
             else if (option == "--resume")

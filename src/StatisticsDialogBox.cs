@@ -270,8 +270,8 @@ internal class ExceedanceSeries
 			Math.Round(100.0 * aboveCount / ratios.Length),
 			Math.Round(100.0 * belowCount / ratios.Length)
 		};
-		object obj = Localizer2.GetLocalizedString("10355");
-		Summary = string.Format("{0} = {1}%", obj, percent);
+		object label = Localizer2.GetLocalizedString("10355");
+		Summary = string.Format("{0} = {1}%", label, percent);
 		PercentText = string.Format("{0}%", percent);
 	}
 

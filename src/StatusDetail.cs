@@ -1049,21 +1049,21 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 	{
 		InputLine projSection = theInfo == null ? null : theInfo.FindEntryByCode(iLine);
 
-		PCSWMM.TObject obj = null;
+		PCSWMM.TObject clickedObject = null;
 		if(projSection != null)
 		{
 			string sClickItemName;
-			obj = projSection.ResolveObject(formMain.GetActiveProject(), out sClickItemName);
+			clickedObject = projSection.ResolveObject(formMain.GetActiveProject(), out sClickItemName);
 		}
 
-		if(obj != null && !(obj is PCSWMM.TRaingage))
+		if(clickedObject != null && !(clickedObject is PCSWMM.TRaingage))
 		{
 			theInfo = new ComparisonGroup(theInfo.SectionName, theInfo.Key, 0, theInfo.TypeCode);
 			if(formMain.IsEpanetEngine())
-				theInfo.MatchIndex = obj.ObjType;
+				theInfo.MatchIndex = clickedObject.ObjType;
 			else
-				theInfo.MatchIndex = obj.ObjType - 3;
-			PrjSection_JumpToShape(theInfo, obj.ID, false);
+				theInfo.MatchIndex = clickedObject.ObjType - 3;
+			PrjSection_JumpToShape(theInfo, clickedObject.ID, false);
 		}
 	}
 
@@ -1757,25 +1757,25 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		cmbScenarios.Visible = false;
 
 		int toobarHeight = toolbarDecorator.Height - 2;
-		int num3 = -1;
+		int panelLeft = -1;
 		if(!formMain.gclass309_0.method_8() && _bListDocked)
 		{
-			num3 = _iMinPanelHeight + formMain.OuterSplitterWidth() - 1;
+			panelLeft = _iMinPanelHeight + formMain.OuterSplitterWidth() - 1;
 		}
 
-		pnlProject.Location = new System.Drawing.Point(num3, toobarHeight);
-		pnlProject.Size = new System.Drawing.Size(this.Width + 1 - num3, this.Height - toobarHeight + 1);
+		pnlProject.Location = new System.Drawing.Point(panelLeft, toobarHeight);
+		pnlProject.Size = new System.Drawing.Size(this.Width + 1 - panelLeft, this.Height - toobarHeight + 1);
 
 		if(_bEditable)
 		{
 			lblProject.Visible = false;
 			picCurrent.Visible = false;
-			picVerify.Location = new System.Drawing.Point(Math.Max(num3, 1),
+			picVerify.Location = new System.Drawing.Point(Math.Max(panelLeft, 1),
 				Math.Max(1, toobarHeight - 6 - picVerify.Height));
-			num3 = picVerify.Location.X + picVerify.Width + 6;
+			panelLeft = picVerify.Location.X + picVerify.Width + 6;
 			if(!toolbarDecorator.Controls.Contains(lblVerify))
 				toolbarDecorator.Controls.Add(lblVerify);
-			lblVerify.Location = new System.Drawing.Point(num3,
+			lblVerify.Location = new System.Drawing.Point(panelLeft,
 				picVerify.Location.Y + (picVerify.Height - lblVerify.Height) / 2);
 			lblVerify.Visible = true;
 		}
@@ -1785,11 +1785,11 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			lblVerify.Visible = false;
 			lblProject.Visible = true;
 
-			if(num3 < 0)
-				lblProject.Location = new System.Drawing.Point(num3 + 6,
+			if(panelLeft < 0)
+				lblProject.Location = new System.Drawing.Point(panelLeft + 6,
 					toobarHeight - 6 - lblProject.Height);
 			else
-				lblProject.Location = new System.Drawing.Point(num3,
+				lblProject.Location = new System.Drawing.Point(panelLeft,
 					toobarHeight - 6 - lblProject.Height);
 
 			if(bScenarioVisible)
@@ -1833,10 +1833,10 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				{
 					pnlScenario.Visible = true;
 				}
-				bool flag;
-				string currentFilePath = GetScenarioFilePath(out flag);
+				bool noScenarioSelected;
+				string currentFilePath = GetScenarioFilePath(out noScenarioSelected);
 
-				if(flag)
+				if(noScenarioSelected)
 				{
 					BrowseExternalReport();
 					return;
@@ -1978,7 +1978,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 	{
 		ListItem comboboxScenarioItem = null;
 
-		string text = null;
+		string fileName = null;
 		OpenFileDialog dlg = new OpenFileDialog();
 		try
 		{
@@ -1987,21 +1987,21 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			dlg.Title = Localizer2.GetLocalizedString("542");
 			if(dlg.ShowDialog() == DialogResult.OK)
 			{
-				text = dlg.FileName;
+				fileName = dlg.FileName;
 				dlg.Dispose();
 				dlg = null;
-				string sFolderName = Path.GetDirectoryName(text);
+				string sFolderName = Path.GetDirectoryName(fileName);
 				if(sFolderName != formMain.StatusText2)
 				{
 					formMain.StatusText2 = sFolderName;
 					AppHelpers.WriteRegistryString(null, "General", "Open Project Folder", formMain.StatusText2);
 				}
 
-				if(!formMain.UnpackageIfNeeded(ref text))
-					text = null;
+				if(!formMain.UnpackageIfNeeded(ref fileName))
+					fileName = null;
 			}
 
-			if(!string.IsNullOrEmpty(text) && File.Exists(text))
+			if(!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
 			{
 				bool bFound = false;
 				for(int num = 0; num < cmbScenarios.Items.Count; num++)
@@ -2010,7 +2010,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 					if(comboboxScenarioItem.Value is string)
 					{
 						string sFilePath = comboboxScenarioItem.Value as string;
-						if(AppHelpers.EqualsIgnoreCaseTrimmed(sFilePath, text))
+						if(AppHelpers.EqualsIgnoreCaseTrimmed(sFilePath, fileName))
 						{
 							bFound = true;
 							break;
@@ -2019,8 +2019,8 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				}
 				if(!bFound)
 				{
-					comboboxScenarioItem = new ListItem(Path.GetFileNameWithoutExtension(text));
-					comboboxScenarioItem.Value = text;
+					comboboxScenarioItem = new ListItem(Path.GetFileNameWithoutExtension(fileName));
+					comboboxScenarioItem.Value = fileName;
 					// Inserted before the final browse item, so that item stays last.
 					cmbScenarios.Items.Insert(cmbScenarios.Items.Count - 1, comboboxScenarioItem);
 				}
@@ -2142,24 +2142,24 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 					{
 						try
 						{
-							int num3 = index2 - 100;
-							if(num3 < 0)
+							int searchStart = index2 - 100;
+							if(searchStart < 0)
 							{
-								num3 = 0;
+								searchStart = 0;
 							}
-							int num4 = txtScenario.Text.IndexOf(ITEM_QUESTION, num3);
+							int bannerIndex = txtScenario.Text.IndexOf(ITEM_QUESTION, searchStart);
 							// Moves to the last banner before the title. The loop ends once
 							// IndexOf returns -1, since -1 is below any found index.
-							while(num4 < index2)
+							while(bannerIndex < index2)
 							{
-								num3 = num4;
-								num4 = txtScenario.Text.IndexOf(ITEM_QUESTION, num3 + ITEM_QUESTION.Length);
-								if(num3 == -1)
+								searchStart = bannerIndex;
+								bannerIndex = txtScenario.Text.IndexOf(ITEM_QUESTION, searchStart + ITEM_QUESTION.Length);
+								if(searchStart == -1)
 								{
 									break;
 								}
 							}
-							index2 = num3;
+							index2 = searchStart;
 						}
 						catch
 						{
@@ -2432,12 +2432,12 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 	private void ReloadPlainReports(bool bReload)
 	{
-		string text3;
+		string projectText;
 		int iLineCount;
-		text3 = ProjectTextExporter.JoinLines(_projectLines, out iLineCount);
+		projectText = ProjectTextExporter.JoinLines(_projectLines, out iLineCount);
 
 		formMain.SetProgressBar(Localizer2.GetLocalizedString("8200"), 3);
-		LoadProjectText(text3, iLineCount);
+		LoadProjectText(projectText, iLineCount);
 		if(pnlScenario.Visible)
 		{
 			BeginCompare(bReload);
@@ -2446,7 +2446,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		{
 			BeginSpanScan();
 		}
-		text3 = null;
+		projectText = null;
 	}
 
 	private void LoadProjectText(string sText, int iLineCount)
@@ -2455,7 +2455,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		{
 			return;
 		}
-		int num = txtProject.SelectionStart;
+		int selectionStart = txtProject.SelectionStart;
 		try
 		{
 			NativeMethods.LockWindowUpdate(txtProject.Handle);
@@ -2466,9 +2466,9 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		finally
 		{
 			NativeMethods.LockWindowUpdate(IntPtr.Zero);
-			if(num >= 0 && num < sText.Length)
+			if(selectionStart >= 0 && selectionStart < sText.Length)
 			{
-				txtProject.Select(num, 0);
+				txtProject.Select(selectionStart, 0);
 			}
 			else
 			{
@@ -2503,14 +2503,14 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			{
 				string sBuffer = rtbOutput.Text;
 
-				string[] array;
+				string[] sectionHeaders;
 				if(formMain.IsEpanetEngine())
 				{
-					array = ModelConstants.SectionHeaders;
+					sectionHeaders = ModelConstants.SectionHeaders;
 				}
 				else
 				{
-					array = AppConstants.SectionHeaders;
+					sectionHeaders = AppConstants.SectionHeaders;
 				}
 				int i = sBuffer.IndexOf('[');
 				int index2 = i;
@@ -2531,7 +2531,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 					}
 					else
 					{
-						i = AppHelpers.FindPrefixIndex(sSectionName, array, 5);
+						i = AppHelpers.FindPrefixIndex(sSectionName, sectionHeaders, 5);
 					}
 					if(i >= 0)
 					{
@@ -2544,13 +2544,13 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				formMain.Step(2);
 				if(iLineCount < 1000)
 				{
-					string text2 = "\n";
+					string newline = "\n";
 					i = sBuffer.IndexOf(';');
 					index2 = i;
 
 					while(index2 >= 0)
 					{
-						int j2 = sBuffer.IndexOf(text2, index2 + 1);
+						int j2 = sBuffer.IndexOf(newline, index2 + 1);
 						if(j2 <= index2)
 						{
 							break;
@@ -2599,11 +2599,11 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 	private void EmphasizeLine(RichTextBox rtbOutput, string sText, string sMarker)
 	{
-		string text = "\n";
+		string newline = "\n";
 		int index = sText.IndexOf(sMarker, 0);
 		if(index < 0)
 			return;
-		int index2 = sText.IndexOf(text, index + 1);
+		int index2 = sText.IndexOf(newline, index + 1);
 		if(index2 <= index)
 			return;
 		rtbOutput.SelectionStart = index;
@@ -2613,42 +2613,42 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 	private void HighlightMessageCodes(RichTextBox rtbOutput, string sText, string sMarker, bool bWarnings)
 	{
-		string text = "\n";
-		string text2 = "line ";
+		string newline = "\n";
+		string lineWord = "line ";
 		int red = 0;
-		int num = sText.IndexOf(sMarker, 0);
-		while(num >= 0)
+		int start = sText.IndexOf(sMarker, 0);
+		while(start >= 0)
 		{
-			int num2 = sText.IndexOf(text, num + 1);
-			if(num2 <= num)
+			int lineEnd = sText.IndexOf(newline, start + 1);
+			if(lineEnd <= start)
 			{
 				break;
 			}
 			// Skips the two leading spaces of the title, so the highlight starts at the word
 			// itself.
-			num += 2;
-			int num3 = sText.IndexOf(':', num - 2 + sMarker.Length);
-			if(num < num3 && num3 < num2)
+			start += 2;
+			int colonIndex = sText.IndexOf(':', start - 2 + sMarker.Length);
+			if(start < colonIndex && colonIndex < lineEnd)
 			{
-				rtbOutput.SelectionStart = num;
-				rtbOutput.SelectionLength = num3 - num;
+				rtbOutput.SelectionStart = start;
+				rtbOutput.SelectionLength = colonIndex - start;
 				NativeWindowHelper.SendComboBoxInfo(rtbOutput.Handle);
 				if(bWarnings)
 				{
-					string text3 = sText.Substring(num, num3 - num);
+					string code = sText.Substring(start, colonIndex - start);
 					// Only these warning codes end with an object name. Its last word on the line
 					// is highlighted.
-					if(text3.EndsWith(" 02") || text3.EndsWith(" 03") || text3.EndsWith(" 04") || text3.EndsWith(" 05") || text3.EndsWith(" 08"))
+					if(code.EndsWith(" 02") || code.EndsWith(" 03") || code.EndsWith(" 04") || code.EndsWith(" 05") || code.EndsWith(" 08"))
 					{
-						num2 = sText.IndexOf(text, num3);
-						if(num2 > num3)
+						lineEnd = sText.IndexOf(newline, colonIndex);
+						if(lineEnd > colonIndex)
 						{
-							num3 = sText.LastIndexOf(' ', num2);
-							if(num < num3)
+							colonIndex = sText.LastIndexOf(' ', lineEnd);
+							if(start < colonIndex)
 							{
-								num = num3 + 1;
-								rtbOutput.SelectionStart = num;
-								rtbOutput.SelectionLength = num2 - num;
+								start = colonIndex + 1;
+								rtbOutput.SelectionStart = start;
+								rtbOutput.SelectionLength = lineEnd - start;
 								NativeWindowHelper.SendComboBoxInfo(rtbOutput.Handle);
 								red++;
 							}
@@ -2657,21 +2657,21 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				}
 				else
 				{
-					num = sText.IndexOf(text2, num3);
-					if(num3 < num && num < num2)
+					start = sText.IndexOf(lineWord, colonIndex);
+					if(colonIndex < start && start < lineEnd)
 					{
-						num3 = sText.IndexOf(" of", num);
-						if(num < num3 && num3 < num2)
+						colonIndex = sText.IndexOf(" of", start);
+						if(start < colonIndex && colonIndex < lineEnd)
 						{
-							rtbOutput.SelectionStart = num;
-							rtbOutput.SelectionLength = num3 - num;
+							rtbOutput.SelectionStart = start;
+							rtbOutput.SelectionLength = colonIndex - start;
 							NativeWindowHelper.SendComboBoxInfo(rtbOutput.Handle);
 							red++;
 						}
 					}
 				}
 			}
-			num = sText.IndexOf(sMarker, num2 + 1);
+			start = sText.IndexOf(sMarker, lineEnd + 1);
 			if(red > 100 && bWarnings)
 			{
 				break;
@@ -2802,12 +2802,12 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 		int index = GetTopCharIndex(txtProject);
 		string[] strInfos = AppHelpers.ReadTextLines(sFilePath);
-		string str2 = "";
+		string text = "";
 		for(int i = 0; i < strInfos.Length; i++)
 		{
-			str2 = str2 + strInfos[i] + "\r\n";
+			text = text + strInfos[i] + "\r\n";
 		}
-		txtProject.Text = str2;
+		txtProject.Text = text;
 
 		txtProject.SelectionLength = 0;
 
@@ -2816,7 +2816,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			txtProject.SelectionStart = 0;
 			return;
 		}
-		if(index >= 0 && index < str2.Length)
+		if(index >= 0 && index < text.Length)
 		{
 			txtProject.SelectionStart = index;
 		}
@@ -3436,24 +3436,24 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			{
 				if(!_bDynamicWave)
 				{
-					int num3 = index - 100;
-					if(num3 < 0)
+					int searchStart = index - 100;
+					if(searchStart < 0)
 					{
-						num3 = 0;
+						searchStart = 0;
 					}
-					int num4 = txtProject.Text.IndexOf(ITEM_QUESTION, num3);
-					if(num4 > 0)
+					int bannerIndex = txtProject.Text.IndexOf(ITEM_QUESTION, searchStart);
+					if(bannerIndex > 0)
 					{
-						while(num4 < index)
+						while(bannerIndex < index)
 						{
-							num3 = num4;
-							num4 = txtProject.Text.IndexOf(ITEM_QUESTION, num3 + ITEM_QUESTION.Length);
-							if(num3 == -1)
+							searchStart = bannerIndex;
+							bannerIndex = txtProject.Text.IndexOf(ITEM_QUESTION, searchStart + ITEM_QUESTION.Length);
+							if(searchStart == -1)
 							{
 								break;
 							}
 						}
-						index = num3;
+						index = searchStart;
 					}
 					else
 					{
@@ -3688,7 +3688,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 	private void LoadSwmmSections(string sText, ref bool bHasMessages)
 	{
-		int num;
+		int index;
 		Nevron.UI.WinForm.Controls.NGalleryItem old = null;
 		formMain.SetProgressBar(Localizer2.GetLocalizedString("8202"), reportSectionTitles.Length);
 
@@ -3699,15 +3699,15 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			// does not count.
 			if(i != INDEX_ERROR && i != INDEX_WARNING)
 			{
-				num = sText.IndexOf(reportSectionTitles[i], StringComparison.InvariantCultureIgnoreCase);
+				index = sText.IndexOf(reportSectionTitles[i], StringComparison.InvariantCultureIgnoreCase);
 			}
 			else
 			{
-				num = sText.IndexOf(reportSectionTitles[i]);
+				index = sText.IndexOf(reportSectionTitles[i]);
 			}
 			// A match at position 0 is ignored. Titles are indented, so a real one never starts
 			// the text.
-			if(num > 0)
+			if(index > 0)
 			{
 				AddSectionItem(SectionLabels()[i], reportSectionTitles[i], ref old);
 				if(i == INDEX_ERROR || i == INDEX_WARNING)
@@ -3733,16 +3733,16 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 	private void LoadArmSections(string sText, ref Nevron.UI.WinForm.Controls.NGalleryItem old)
 	{
-		int num = sText.IndexOf("ALTERNATIVE RUNOFF METHOD (ARM) - PCSWMM VERSION ");
+		int index = sText.IndexOf("ALTERNATIVE RUNOFF METHOD (ARM) - PCSWMM VERSION ");
 		// The ARM banner is only taken near the start of the text, which is where AppendArmReport
 		// puts it.
-		if(num > 0 && num < 5)
+		if(index > 0 && index < 5)
 		{
 			AddSectionItem(ArmSectionLabel(), ArmSectionLabel(), ref old);
 			for(int j = 0; j < ReportWriter.SectionTitles.Length; j++)
 			{
-				num = sText.IndexOf(ReportWriter.SectionTitles[j]);
-				if(num > 0)
+				index = sText.IndexOf(ReportWriter.SectionTitles[j]);
+				if(index > 0)
 				{
 					AddSectionItem(ReportWriter.GetLabels()[j],
 						ReportWriter.SectionTitles[j], ref old);

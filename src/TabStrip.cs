@@ -76,12 +76,12 @@ public partial class TabStrip : System.Windows.Forms.Control
     {
         // Width left for tabs after the left margin and the scroll offset; with close buttons on,
         // the overflow arrow area is also reserved.
-        int num = ((base.ClientRectangle.Width - this.margin) - this.ScrollOffset);
+        int width = ((base.ClientRectangle.Width - this.margin) - this.ScrollOffset);
         if (this.ShowCloseButtons)
         {
-            num -= this.GetArrowAreaWidth();
+            width -= this.GetArrowAreaWidth();
         }
-        return num;
+        return width;
     }
 
     internal int ScrollOffset
@@ -340,7 +340,7 @@ public partial class TabStrip : System.Windows.Forms.Control
         this.overflowMenu = new TimedContextMenu();
     }
 
-    protected override void OnMouseEnter(EventArgs eventArgs_0)
+    protected override void OnMouseEnter(EventArgs e)
     {
         this.playTimer.Enabled = true;
     }
@@ -354,15 +354,15 @@ public partial class TabStrip : System.Windows.Forms.Control
         return base.IsInputKey(keyData);
     }
 
-    protected override void OnKeyDown(KeyEventArgs keyEventArgs_0)
+    protected override void OnKeyDown(KeyEventArgs e)
     {
-        base.OnKeyDown(keyEventArgs_0);
+        base.OnKeyDown(e);
         // Arrow keys cycle with wrap-around: right from the last tab goes to the first and left
         // from the first goes to the last; with fewer than two tabs they do nothing.
         if ((this.tabs != null) && (this.tabs.Count >= 2))
         {
             int index;
-            if (keyEventArgs_0.KeyCode == Keys.Right)
+            if (e.KeyCode == Keys.Right)
             {
                 // With no selection the index is -1, so Right goes to tab 0 and Left to the last
                 // tab.
@@ -378,7 +378,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                     this.Focus();
                 }
             }
-            else if (keyEventArgs_0.KeyCode == Keys.Left)
+            else if (e.KeyCode == Keys.Left)
             {
                 index = this.GetSelectedIndex();
                 index--;
@@ -419,10 +419,10 @@ public partial class TabStrip : System.Windows.Forms.Control
         if (Control.MouseButtons == System.Windows.Forms.MouseButtons.None)
         {
             Point point = Control.MousePosition;
-            bool flag = false;
+            bool mouseStill = false;
             if ((point.X == this.lastMousePosition.X) && (point.Y == this.lastMousePosition.Y))
             {
-                flag = true;
+                mouseStill = true;
             }
             this.lastMousePosition = point;
             point = this.PointToClient(point);
@@ -431,7 +431,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             {
                 if (this.tooltip.Content.Text != tab.Tooltips)
                 {
-                    if (flag)
+                    if (mouseStill)
                     {
                         this.tooltip.Content.Text = tab.Tooltips;
                         this.tooltip.SetTooltip(this);
@@ -508,9 +508,9 @@ public partial class TabStrip : System.Windows.Forms.Control
         this.UpdateTabBounds();
     }
 
-    protected override void OnSizeChanged(EventArgs eventArgs_0)
+    protected override void OnSizeChanged(EventArgs e)
     {
-        base.OnSizeChanged(eventArgs_0);
+        base.OnSizeChanged(e);
         if (this.MultiRow)
         {
             this.UpdateVisibleTabs();
@@ -549,7 +549,7 @@ public partial class TabStrip : System.Windows.Forms.Control
 
     private void EnsureSelectedVisible()
     {
-        int num;
+        int availableWidth;
         this.UpdateVisibleTabs();
         int index = this.IndexOfSelected(this.visibleTabs);
         if (index >= 0)
@@ -578,13 +578,13 @@ public partial class TabStrip : System.Windows.Forms.Control
                 this.firstVisibleIndex = index;
                 return;
             }
-            num = this.GetAvailableWidth();
+            availableWidth = this.GetAvailableWidth();
             int x = 0;
-            int num3 = LayoutHelpers.ControlGap / 2;
+            int gap = LayoutHelpers.ControlGap / 2;
             for (int i = index; i >= this.hiddenBeforeCount; i--)
             {
-                x += this.hiddenTabs[i].bounds.Width + num3;
-                if (x >= num)
+                x += this.hiddenTabs[i].bounds.Width + gap;
+                if (x >= availableWidth)
                 {
                     // Scrolls right so the selected hidden tab ends the visible run: the count
                     // already shown plus the hidden index walked back to, plus one, becomes the
@@ -597,8 +597,8 @@ public partial class TabStrip : System.Windows.Forms.Control
             // over the visible tabs to find the new first index.
             for (int j = this.visibleTabs.Count - 1; j >= 0; j--)
             {
-                x += this.visibleTabs[j].bounds.Width + num3;
-                if (x >= num)
+                x += this.visibleTabs[j].bounds.Width + gap;
+                if (x >= availableWidth)
                 {
                     this.firstVisibleIndex = (this.hiddenBeforeCount + j) + 1;
                     return;
@@ -692,12 +692,12 @@ public partial class TabStrip : System.Windows.Forms.Control
 
     private void LayoutVisibleTabs()
     {
-        int num = this.margin;
-        int num2 = LayoutHelpers.ControlGap / 2;
+        int x = this.margin;
+        int gap = LayoutHelpers.ControlGap / 2;
         for (int i = 0; i < this.visibleTabs.Count; i++)
         {
-            this.visibleTabs[i].bounds.X = num;
-            num = (num + this.visibleTabs[i].bounds.Width) + num2;
+            this.visibleTabs[i].bounds.X = x;
+            x = (x + this.visibleTabs[i].bounds.Width) + gap;
         }
     }
 
@@ -723,7 +723,7 @@ public partial class TabStrip : System.Windows.Forms.Control
     private void LayoutDraggedTab()
     {
         int x = this.margin;
-        int num2 = LayoutHelpers.ControlGap / 2;
+        int gap = LayoutHelpers.ControlGap / 2;
         for (int i = 0; i < this.visibleTabs.Count; i++)
         {
             if (this.visibleTabs[i] == this.pressedTab)
@@ -736,7 +736,7 @@ public partial class TabStrip : System.Windows.Forms.Control
             else
             {
                 this.visibleTabs[i].bounds.X = x;
-                x = (x + this.visibleTabs[i].bounds.Width) + num2;
+                x = (x + this.visibleTabs[i].bounds.Width) + gap;
             }
         }
         if (this.visibleTabs.Count != 0)
@@ -791,21 +791,21 @@ public partial class TabStrip : System.Windows.Forms.Control
             {
                 x = this.margin;
             }
-            int num4 = this.GetAvailableWidth() + this.margin;
+            int maxX = this.GetAvailableWidth() + this.margin;
             if (this.hiddenTabs.Count > 0)
             {
-                num4 = (num4 - num2) - this.GetArrowAreaWidth();
+                maxX = (maxX - gap) - this.GetArrowAreaWidth();
             }
-            if ((x + this.pressedTab.bounds.Width) > num4)
+            if ((x + this.pressedTab.bounds.Width) > maxX)
             {
-                x = num4 - this.pressedTab.bounds.Width;
+                x = maxX - this.pressedTab.bounds.Width;
             }
             this.pressedTab.bounds.X = x;
             // Tabs from the insertion point onward shift right by the dragged tab's width plus a
             // gap to open room for it.
             for (int i = index; i < this.visibleTabs.Count; i++)
             {
-                this.visibleTabs[i].bounds.X += this.pressedTab.bounds.Width + num2;
+                this.visibleTabs[i].bounds.X += this.pressedTab.bounds.Width + gap;
             }
             // The dragged tab goes back into the visible list only while this strip still owns it
             // or it is this strip's incoming tab; a tab taken by another strip stays out.
@@ -821,7 +821,7 @@ public partial class TabStrip : System.Windows.Forms.Control
         this.RemoveForeignTabs();
         // A tab stays visible only if its right edge plus half a gap stays below this limit; the
         // margin is added back because X starts at the margin.
-        int num = this.GetAvailableWidth() + this.margin;
+        int maxX = this.GetAvailableWidth() + this.margin;
         // When every tab fits there is nothing to scroll, so the first visible index resets to 0.
         if (this.GetTotalTabsWidth() < this.GetAvailableWidth())
         {
@@ -834,7 +834,7 @@ public partial class TabStrip : System.Windows.Forms.Control
         this.visibleTabs.Clear();
         this.CollectHiddenBefore();
         int x = this.margin;
-        int num2 = LayoutHelpers.ControlGap / 2;
+        int gap = LayoutHelpers.ControlGap / 2;
         int first = this.firstVisibleIndex;
         int i = first;
         int count = this.tabs.Count;
@@ -843,8 +843,8 @@ public partial class TabStrip : System.Windows.Forms.Control
         for (i = first; i < count; i++)
         {
             this.tabs[i].bounds.X = x;
-            x = (x + this.tabs[i].bounds.Width) + num2;
-            if (x >= num)
+            x = (x + this.tabs[i].bounds.Width) + gap;
+            if (x >= maxX)
             {
                 break;
             }
@@ -860,16 +860,16 @@ public partial class TabStrip : System.Windows.Forms.Control
     /// </summary>
     private void AdjustFirstVisibleIndex()
     {
-        int num = this.GetAvailableWidth() + this.margin;
+        int maxX = this.GetAvailableWidth() + this.margin;
         int x = this.margin;
-        int num2 = LayoutHelpers.ControlGap / 2;
+        int gap = LayoutHelpers.ControlGap / 2;
         int first = this.firstVisibleIndex;
         int i = first;
         int count = this.tabs.Count;
         for (i = first; i < count; i++)
         {
-            x = (x + this.tabs[i].bounds.Width) + num2;
-            if (x >= num)
+            x = (x + this.tabs[i].bounds.Width) + gap;
+            if (x >= maxX)
             {
                 return;
             }
@@ -880,8 +880,8 @@ public partial class TabStrip : System.Windows.Forms.Control
             // Guards against a first visible index left past the end after tabs were removed.
             if (i < this.tabs.Count)
             {
-                x = (x + this.tabs[i].bounds.Width) + num2;
-                if (x >= num)
+                x = (x + this.tabs[i].bounds.Width) + gap;
+                if (x >= maxX)
                 {
                     return;
                 }
@@ -892,13 +892,13 @@ public partial class TabStrip : System.Windows.Forms.Control
 
     private int GetTotalTabsWidth()
     {
-        int num = LayoutHelpers.ControlGap / 2;
-        int num2 = 0;
+        int gap = LayoutHelpers.ControlGap / 2;
+        int total = 0;
         for (int i = 0; i < this.tabs.Count; i++)
         {
-            num2 += this.tabs[i].bounds.Width + num;
+            total += this.tabs[i].bounds.Width + gap;
         }
-        return num2;
+        return total;
     }
 
     private void AddHiddenTabsFrom(int start)
@@ -927,16 +927,16 @@ public partial class TabStrip : System.Windows.Forms.Control
     /// </summary>
     private void RemoveForeignTabs()
     {
-        bool flag = false;
+        bool removed = false;
         for (int i = this.tabs.Count - 1; i >= 0; i--)
         {
             if (this.tabs[i].gcontrol11_0 != this)
             {
                 this.tabs.RemoveAt(i);
-                flag = true;
+                removed = true;
             }
         }
-        if (flag)
+        if (removed)
         {
             this.UpdateTabBounds();
         }
@@ -955,23 +955,23 @@ public partial class TabStrip : System.Windows.Forms.Control
                 }
                 LinearGradientBrush brush;
                 SolidBrush brush2 = new SolidBrush(Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight);
-                bool flag = false;
+                bool isActive = false;
                 int highlightKind;
                 if (!this.suppressHighlight)
                 {
                     if (this.incomingTab == null)
                     {
-                        flag = tab == this.selectedTab;
+                        isActive = tab == this.selectedTab;
                     }
                     else
                     {
-                        flag = tab == this.incomingTab;
+                        isActive = tab == this.incomingTab;
                     }
                 }
                 StringFormat format;
-                int num6;
+                int textInset;
                 ScriptEditor editor;
-                if (flag)
+                if (isActive)
                 {
                     if (this.IsTabHighlighted(tab, tabBounds, mouse, out highlightKind))
                     {
@@ -1013,7 +1013,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                     graphics.DrawRectangle(pen2, tabBounds);
                     pen2.Dispose();
                 }
-                if (flag)
+                if (isActive)
                 {
                     brush2.Color = Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlText;
                 }
@@ -1035,16 +1035,16 @@ public partial class TabStrip : System.Windows.Forms.Control
                 }
                 // Text inset is half the height left over after 16 pixels, never below 3; for a
                 // height of 24 that is 4 pixels.
-                num6 = Math.Max(3, (this.Height - 0x10) / 2);
+                textInset = Math.Max(3, (this.Height - 0x10) / 2);
                 editor = tab.content as ScriptEditor;
                 if ((editor != null) && editor.IsPyb)
                 {
-                    graphics.DrawImage(PCSWMM.Properties.Resources._16_lock, tabBounds.Left + num6, tabBounds.Top + num6, this.Font.Height, this.Font.Height);
+                    graphics.DrawImage(PCSWMM.Properties.Resources._16_lock, tabBounds.Left + textInset, tabBounds.Top + textInset, this.Font.Height, this.Font.Height);
                     // The lock icon takes 16 more pixels of inset before the text.
-                    num6 += 0x10;
+                    textInset += 0x10;
                 }
-                tabBounds.Width -= num6;
-                tabBounds.X += num6;
+                tabBounds.Width -= textInset;
+                tabBounds.X += textInset;
                 graphics.DrawString(tab.header, this.Font, brush2, tabBounds, format);
                 brush2.Dispose();
             }
@@ -1077,11 +1077,11 @@ public partial class TabStrip : System.Windows.Forms.Control
     {
         if (this.hiddenTabs.Count != 0)
         {
-            int num = this.GetArrowAreaWidth();
+            int arrowSize = this.GetArrowAreaWidth();
             // The arrow box is square, arrow-area wide, centred vertically and inset from the
             // right by the same gap as from the top.
-            int num2 = (this.Height - num) / 2;
-            Rectangle rectangle = new Rectangle(base.ClientRectangle.Width - num2 - num, num2, num, num);
+            int inset = (this.Height - arrowSize) / 2;
+            Rectangle rectangle = new Rectangle(base.ClientRectangle.Width - inset - arrowSize, inset, arrowSize, arrowSize);
             if (this.ScrollOffset > 0)
             {
                 rectangle.X -= this.ScrollOffset;
@@ -1092,8 +1092,8 @@ public partial class TabStrip : System.Windows.Forms.Control
                     ? System.Drawing.Color.Black
                     : System.Drawing.Color.Gray;
 
-            num2 = (num - LayoutHelpers.ControlGap) / 2;
-            rectangle.Inflate(-num2, -num2);
+            inset = (arrowSize - LayoutHelpers.ControlGap) / 2;
+            rectangle.Inflate(-inset, -inset);
             // An odd width is widened by one pixel to the left so the triangle has a centre pixel;
             // its height is half its width.
             if ((rectangle.Width % 2) > 0)
@@ -1121,33 +1121,33 @@ public partial class TabStrip : System.Windows.Forms.Control
             graphics.DrawRectangle(pen, buttonBounds);
         }
         brush.Color = color;
-        int num = this.Font.Height;
+        int crossSize = this.Font.Height;
         // Each stroke of the cross spans the font height divided by root two, so the cross's
         // diagonal equals the font height; for a font height of 14 the side is 9.
-        num = (int)Math.Sqrt((double)((num * num) / 2));
-        int num2 = (buttonBounds.Height - num) / 2;
-        int x = buttonBounds.X + num2;
-        int y = buttonBounds.Y + num2;
+        crossSize = (int)Math.Sqrt((double)((crossSize * crossSize) / 2));
+        int offset = (buttonBounds.Height - crossSize) / 2;
+        int x = buttonBounds.X + offset;
+        int y = buttonBounds.Y + offset;
         pen.Color = color;
         SmoothingMode smoothingMode = graphics.SmoothingMode;
         graphics.SmoothingMode = SmoothingMode.AntiAlias;
-        graphics.DrawLine(pen, x, y, x + num, y + num);
-        graphics.DrawLine(pen, x, y + num, x + num, y);
+        graphics.DrawLine(pen, x, y, x + crossSize, y + crossSize);
+        graphics.DrawLine(pen, x, y + crossSize, x + crossSize, y);
         pen.Dispose();
         graphics.SmoothingMode = smoothingMode;
     }
 
     private Rectangle GetCloseButtonBounds(Rectangle tabBounds)
     {
-        int num = 3;
+        int inset = 3;
         // The close button is a square 6 pixels shorter than the tab, 3 pixels in from the top and
         // right edges; never below zero size.
-        int num2 = tabBounds.Height - 6;
-        if (num2 < 0)
+        int size = tabBounds.Height - 6;
+        if (size < 0)
         {
-            num2 = 0;
+            size = 0;
         }
-        return new Rectangle((tabBounds.Right - num) - num2, tabBounds.Y + num, num2, num2);
+        return new Rectangle((tabBounds.Right - inset) - size, tabBounds.Y + inset, size, size);
     }
 
     private StringFormat CreateTextFormat()
@@ -1173,15 +1173,15 @@ public partial class TabStrip : System.Windows.Forms.Control
             }
             int width;
             num = this.GetArrowAreaWidth();
-            int num2 = (this.Height - num) / 2;
-            int num3 = LayoutHelpers.FormMargin;
-            int num4 = LayoutHelpers.ControlGap / 2;
-            num = this.Height - num2;
+            int top = (this.Height - num) / 2;
+            int textPadding = LayoutHelpers.FormMargin;
+            int gap = LayoutHelpers.ControlGap / 2;
+            num = this.Height - top;
             for (int i = 0; i < this.tabs.Count; i++)
             {
                 // Tab width is text width plus a form margin, plus one tab height for a close
                 // button and another for the lock icon.
-                width = AppHelpers.MeasureTextWidth(this.tabs[i].header, this.Font) + num3;
+                width = AppHelpers.MeasureTextWidth(this.tabs[i].header, this.Font) + textPadding;
                 if (this.ShowCloseButtons)
                 {
                     width += num;
@@ -1191,47 +1191,47 @@ public partial class TabStrip : System.Windows.Forms.Control
                 {
                     width += num;
                 }
-                this.tabs[i].bounds = new Rectangle(x, num2, width, num);
-                x = (x + width) + num4;
+                this.tabs[i].bounds = new Rectangle(x, top, width, num);
+                x = (x + width) + gap;
             }
             this.UpdateVisibleTabs();
         }
     }
 
-    protected override void OnMouseMove(MouseEventArgs mouseEventArgs_0)
+    protected override void OnMouseMove(MouseEventArgs e)
     {
-        base.OnMouseMove(mouseEventArgs_0);
+        base.OnMouseMove(e);
         this.Invalidate();
         try
         {
-            if ((this.pressedTab != null) && (mouseEventArgs_0.Button == System.Windows.Forms.MouseButtons.Left))
+            if ((this.pressedTab != null) && (e.Button == System.Windows.Forms.MouseButtons.Left))
             {
-                bool flag;
+                bool startDrag;
                 // A tab in a single-row strip that is not alone starts dragging only when the
                 // mouse leaves the strip vertically by more than a form margin plus a gap; other
                 // cases use a gap-sized move in any direction.
                 if (!this.pressedTab.IsSingleTab && !this.MultiRow)
                 {
-                    int num;
-                    if (mouseEventArgs_0.Y > base.ClientRectangle.Bottom)
+                    int distance;
+                    if (e.Y > base.ClientRectangle.Bottom)
                     {
-                        num = mouseEventArgs_0.Y - base.ClientRectangle.Bottom;
+                        distance = e.Y - base.ClientRectangle.Bottom;
                     }
-                    else if (mouseEventArgs_0.Y < base.ClientRectangle.Y)
+                    else if (e.Y < base.ClientRectangle.Y)
                     {
-                        num = base.ClientRectangle.Y - mouseEventArgs_0.Y;
+                        distance = base.ClientRectangle.Y - e.Y;
                     }
                     else
                     {
-                        num = 0;
+                        distance = 0;
                     }
-                    flag = num > (LayoutHelpers.FormMargin + LayoutHelpers.ControlGap);
+                    startDrag = distance > (LayoutHelpers.FormMargin + LayoutHelpers.ControlGap);
                 }
                 else
                 {
-                    flag = (Math.Abs((int)(mouseEventArgs_0.X - this.mouseDownLocation.X)) > LayoutHelpers.ControlGap) || (Math.Abs((int)(mouseEventArgs_0.Y - this.mouseDownLocation.Y)) > LayoutHelpers.ControlGap);
+                    startDrag = (Math.Abs((int)(e.X - this.mouseDownLocation.X)) > LayoutHelpers.ControlGap) || (Math.Abs((int)(e.Y - this.mouseDownLocation.Y)) > LayoutHelpers.ControlGap);
                 }
-                if (flag)
+                if (startDrag)
                 {
                     // Reordering applies only in multi-row strips.
                     this.isReordering = this.MultiRow;
@@ -1247,9 +1247,9 @@ public partial class TabStrip : System.Windows.Forms.Control
                     }
                 }
             }
-            else if (mouseEventArgs_0.Button == System.Windows.Forms.MouseButtons.None)
+            else if (e.Button == System.Windows.Forms.MouseButtons.None)
             {
-                DraggableTab tab = this.GetTabAt(mouseEventArgs_0.Location);
+                DraggableTab tab = this.GetTabAt(e.Location);
                 if ((tab != null) && !string.IsNullOrEmpty(tab.Tooltips))
                 {
                     if (this.tooltip.Content.Text != tab.Tooltips)
@@ -1348,36 +1348,36 @@ public partial class TabStrip : System.Windows.Forms.Control
         }
     }
 
-    protected override void OnMouseLeave(EventArgs eventArgs_0)
+    protected override void OnMouseLeave(EventArgs e)
     {
         this.playTimer.Enabled = false;
         this.tooltip.Content.Text = null;
-        base.OnMouseLeave(eventArgs_0);
+        base.OnMouseLeave(e);
         this.Refresh();
     }
 
-    protected override void OnMouseUp(MouseEventArgs mouseEventArgs_0)
+    protected override void OnMouseUp(MouseEventArgs e)
     {
-        base.OnMouseUp(mouseEventArgs_0);
+        base.OnMouseUp(e);
         this.ResetDrag();
     }
 
-    protected override void OnMouseDown(MouseEventArgs mouseEventArgs_0)
+    protected override void OnMouseDown(MouseEventArgs mouseEvent)
     {
         try
         {
-            this.mouseDownLocation = mouseEventArgs_0.Location;
+            this.mouseDownLocation = mouseEvent.Location;
             this.isReordering = false;
             // Only multi-row strips have the overflow drop-down; a click on its arrow opens the
             // menu instead of pressing a tab.
-            if ((this.MultiRow && (System.Windows.Forms.MouseButtons.Left == mouseEventArgs_0.Button) && this.arrowBounds.Contains(this.mouseDownLocation)))
+            if ((this.MultiRow && (System.Windows.Forms.MouseButtons.Left == mouseEvent.Button) && this.arrowBounds.Contains(this.mouseDownLocation)))
             {
                 this.ShowOverflowMenu();
             }
             else
             {
-                this.pressedTab = this.GetTabAt(mouseEventArgs_0.Location);
-                if (this.IsOnCloseButton(this.pressedTab, mouseEventArgs_0.Location))
+                this.pressedTab = this.GetTabAt(mouseEvent.Location);
+                if (this.IsOnCloseButton(this.pressedTab, mouseEvent.Location))
                 {
                     if (this.TabPressed != null)
                     {
@@ -1410,7 +1410,7 @@ public partial class TabStrip : System.Windows.Forms.Control
                         this.Focus();
                     }
 
-                    base.OnMouseDown(mouseEventArgs_0);
+                    base.OnMouseDown(mouseEvent);
                 }
             }
         }
@@ -1574,12 +1574,12 @@ public partial class TabStrip : System.Windows.Forms.Control
 
     internal void WriteTabNames(XmlWriter writer)
     {
-        string str = "Tab";
+        string elementName = "Tab";
         for (int i = 0; i < this.tabs.Count; i++)
         {
             if (!string.IsNullOrEmpty(this.tabs[i].editorName))
             {
-                writer.WriteStartElement(str);
+                writer.WriteStartElement(elementName);
                 writer.WriteAttributeString("Name", this.tabs[i].editorName);
                 writer.WriteEndElement();
             }
@@ -1609,8 +1609,8 @@ public partial class TabStrip : System.Windows.Forms.Control
     /// </summary>
     internal static Dictionary<string, int> ReadTabNames(XmlReader reader)
     {
-        string str;
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(System.StringComparer.InvariantCultureIgnoreCase);
+        string name;
+        Dictionary<string, int> names = new Dictionary<string, int>(System.StringComparer.InvariantCultureIgnoreCase);
         while (reader.Read())
         {
             if (reader.NodeType == XmlNodeType.Element)
@@ -1621,10 +1621,10 @@ public partial class TabStrip : System.Windows.Forms.Control
                     {
                         if (reader.Name == "Name")
                         {
-                            str = reader.Value;
-                            if (!(string.IsNullOrEmpty(str) || dictionary.ContainsKey(str)))
+                            name = reader.Value;
+                            if (!(string.IsNullOrEmpty(name) || names.ContainsKey(name)))
                             {
-                                dictionary.Add(str, 8);
+                                names.Add(name, 8);
                             }
                         }
                     }
@@ -1632,10 +1632,10 @@ public partial class TabStrip : System.Windows.Forms.Control
             }
             else if (reader.NodeType == XmlNodeType.EndElement)
             {
-                return dictionary;
+                return names;
             }
         }
-        return dictionary;
+        return names;
     }
 
     internal void SetTabs(DraggableTab[] newTabs)
@@ -1643,30 +1643,30 @@ public partial class TabStrip : System.Windows.Forms.Control
         // Nothing changes when the same tabs come in the same order.
         if (!this.HasSameTabs(newTabs))
         {
-            int num;
+            int index;
             DraggableTab current = this.SelectedTab;
             this.Clear2();
             if (newTabs.Length != 0)
             {
-                for (num = 0; num < newTabs.Length; num++)
+                for (index = 0; index < newTabs.Length; index++)
                 {
-                    if (newTabs[num] == current)
+                    if (newTabs[index] == current)
                     {
                         break;
                     }
                 }
                 // The old selection is kept if it is among the new tabs, else the first new tab is
                 // selected.
-                if ((current == null) || (num >= newTabs.Length))
+                if ((current == null) || (index >= newTabs.Length))
                 {
                     current = newTabs[0];
                 }
-                for (num = 0; num < newTabs.Length; num++)
+                for (index = 0; index < newTabs.Length; index++)
                 {
                     // Tabs owned by another strip are detached from it before being added here.
-                    if (newTabs[num].gcontrol11_0 != this)
+                    if (newTabs[index].gcontrol11_0 != this)
                     {
-                        newTabs[num].DetachFromStrips();
+                        newTabs[index].DetachFromStrips();
                     }
                 }
                 this.AddTabs(newTabs);
@@ -1735,42 +1735,42 @@ public partial class TabStrip : System.Windows.Forms.Control
         FormMain mainForm = AppContext.MainForm;
         if (mainForm.gclass280_0.Visible && (mainForm.gclass280_0.gcontrol11_0 == this))
         {
-            int num2 = mainForm.MapPanel.method_68();
-            if (iconSize > num2)
+            int mapLimit = mainForm.MapPanel.method_68();
+            if (iconSize > mapLimit)
             {
-                iconSize = num2;
+                iconSize = mapLimit;
             }
         }
         if (mainForm.gclass280_1.Visible && (mainForm.gclass280_1.gcontrol11_0 == this))
         {
-            int num3 = mainForm.HydraulicPanel.method_32();
-            if (iconSize > num3)
+            int hydraulicLimit = mainForm.HydraulicPanel.method_32();
+            if (iconSize > hydraulicLimit)
             {
-                iconSize = num3;
+                iconSize = hydraulicLimit;
             }
         }
         if (mainForm.gclass280_2.Visible && (mainForm.gclass280_2.gcontrol11_0 == this))
         {
-            int num4 = mainForm.Graph.method_119();
-            if (iconSize > num4)
+            int graphLimit = mainForm.Graph.method_119();
+            if (iconSize > graphLimit)
             {
-                iconSize = num4;
+                iconSize = graphLimit;
             }
         }
         if (mainForm.gclass280_3.Visible && (mainForm.gclass280_3.gcontrol11_0 == this))
         {
-            int num5 = mainForm.GIStable.method_207();
-            if (iconSize > num5)
+            int tableLimit = mainForm.GIStable.method_207();
+            if (iconSize > tableLimit)
             {
-                iconSize = num5;
+                iconSize = tableLimit;
             }
         }
         if (mainForm.gclass280_7.Visible && (mainForm.gclass280_7.gcontrol11_0 == this))
         {
-            int num6 = mainForm.ScriptsForm().method_17();
-            if (iconSize > num6)
+            int scriptsLimit = mainForm.ScriptsForm().method_17();
+            if (iconSize > scriptsLimit)
             {
-                iconSize = num6;
+                iconSize = scriptsLimit;
             }
         }
         if (iconSize >= 0x20)

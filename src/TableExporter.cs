@@ -22,7 +22,7 @@ internal class TableExporter
 		try
 		{
 			AppHelpers.ShowWaitCursor();
-			oleDbConnection = FormImport.smethod_9(context.databasePath);
+			oleDbConnection = FormImport.OpenDatabaseFile(context.databasePath);
 			if (oleDbConnection == null)
 			{
 				result = false;

@@ -58,9 +58,9 @@ internal class ThumbnailCache
     #region Thumbnail Directory
     internal string GetFolderPath()
     {
-        string text = AppHelpers.GetAppDataDirectory() + this.folderName + "\\";
-        ProjectFile.EnsureDirectory(text, true);
-        return text;
+        string folder = AppHelpers.GetAppDataDirectory() + this.folderName + "\\";
+        ProjectFile.EnsureDirectory(folder, true);
+        return folder;
     }
 
     protected string GetXmlPath()
@@ -78,14 +78,14 @@ internal class ThumbnailCache
     internal void Load()
     {
         this.SetDirty(false);
-        string text = this.GetXmlPath();
-        if (File.Exists(text))
+        string xmlPath = this.GetXmlPath();
+        if (File.Exists(xmlPath))
         {
             XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
             xmlReaderSettings.IgnoreComments = true;
             xmlReaderSettings.IgnoreWhitespace = true;
             Dictionary<int, int> usedIds = new Dictionary<int, int>();
-            using (FileStream stream = new FileStream(text, FileMode.Open, FileAccess.Read))
+            using (FileStream stream = new FileStream(xmlPath, FileMode.Open, FileAccess.Read))
             {
                 XmlReader reader = XmlReader.Create(stream, xmlReaderSettings);
                 while (reader.Read())
@@ -145,23 +145,23 @@ internal class ThumbnailCache
         image = null;
         try
         {
-            Thumbnail @class = this.FindByPath(filePath);
-            filePath = @class?.GetThumbFilePath();
-            if (null != @class && File.Exists(filePath))
+            Thumbnail thumbnail = this.FindByPath(filePath);
+            filePath = thumbnail?.GetThumbFilePath();
+            if (null != thumbnail && File.Exists(filePath))
             {
-                double num = @class.GetLastWriteTime();
+                double lastWriteTime = thumbnail.GetLastWriteTime();
                 // The image is used only when the source file is no newer than the stored time by
                 // 0.001 of a day (about 86 seconds) or less; an older source file also counts as
                 // current.
-                if (num < fileTime)
+                if (lastWriteTime < fileTime)
                 {
-                    num = fileTime - num;
+                    lastWriteTime = fileTime - lastWriteTime;
                 }
                 else
                 {
-                    num = 0.0;
+                    lastWriteTime = 0.0;
                 }
-                if (num < 0.001)
+                if (lastWriteTime < 0.001)
                 {
                     // Image.FromFile keeps the file locked until the image is disposed.
                     image = Image.FromFile(filePath);
@@ -183,17 +183,17 @@ internal class ThumbnailCache
             // the file's write time.
             if (!string.IsNullOrEmpty(filePath) && null != image && File.Exists(filePath))
             {
-                Thumbnail @class = this.FindByPath(filePath);
-                if (null == @class)
+                Thumbnail thumbnail = this.FindByPath(filePath);
+                if (null == thumbnail)
                 {
-                    @class = this.AddEntry(filePath);
+                    thumbnail = this.AddEntry(filePath);
                 }
                 else
                 {
-                    @class.SetLastWriteTime(File.GetLastWriteTime(filePath).ToOADate());
+                    thumbnail.SetLastWriteTime(File.GetLastWriteTime(filePath).ToOADate());
                 }
                 this.SetDirty(true);
-                filePath = @class.GetThumbFilePath();
+                filePath = thumbnail.GetThumbFilePath();
                 image.Save(filePath, ImageFormat.Png);
             }
         }
@@ -205,13 +205,13 @@ internal class ThumbnailCache
 
     private Thumbnail AddEntry(string filePath)
     {
-        Thumbnail @class = new Thumbnail(this);
-        @class.SetPath(filePath);
+        Thumbnail thumbnail = new Thumbnail(this);
+        thumbnail.SetPath(filePath);
         // Stored as an OLE Automation date, in days, which is the unit TryGetImage compares with.
-        @class.SetLastWriteTime(File.GetLastWriteTime(filePath).ToOADate());
-        @class.SetId(this.NextId());
-        this.items.Add(@class);
-        return @class;
+        thumbnail.SetLastWriteTime(File.GetLastWriteTime(filePath).ToOADate());
+        thumbnail.SetId(this.NextId());
+        this.items.Add(thumbnail);
+        return thumbnail;
     }
 
     /// <summary>
@@ -219,9 +219,9 @@ internal class ThumbnailCache
     /// </summary>
     protected int NextId()
     {
-        Dictionary<int, int> dictionary = this.GetIdIndex();
+        Dictionary<int, int> idIndex = this.GetIdIndex();
         int i = 1;
-        while (dictionary.ContainsKey(i))
+        while (idIndex.ContainsKey(i))
         {
             i++;
         }
@@ -230,13 +230,13 @@ internal class ThumbnailCache
 
     private Dictionary<int, int> GetIdIndex()
     {
-        Dictionary<int, int> dictionary = new Dictionary<int, int>();
+        Dictionary<int, int> idIndex = new Dictionary<int, int>();
         for (int i = 0; i < this.items.Count; i++)
         {
             // Throws if two items share an id, which Load and NextId prevent.
-            dictionary.Add(this.items[i].GetId(), i);
+            idIndex.Add(this.items[i].GetId(), i);
         }
-        return dictionary;
+        return idIndex;
     }
 
     private Thumbnail FindByPath(string filePath)
@@ -244,10 +244,10 @@ internal class ThumbnailCache
         Thumbnail result = null;
         // The lowered and trimmed path is compared case-insensitively, so paths that differ only
         // in case or outer spaces match.
-        string text = filePath?.ToLower().Trim();
+        string path = filePath?.ToLower().Trim();
         for (int i = 0; i < this.items.Count; i++)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.items[i].GetPath()))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(path, this.items[i].GetPath()))
             {
                 result = this.items[i];
                 break;
@@ -272,17 +272,17 @@ internal class ThumbnailCache
     {
         if (File.Exists(ExtentThumbnailCache.DatabasePath()))
         {
-            ThumbnailCache @class = ThumbnailCache.CreateLayerCache();
-            if (!File.Exists(@class.GetXmlPath()))
+            ThumbnailCache cache = ThumbnailCache.CreateLayerCache();
+            if (!File.Exists(cache.GetXmlPath()))
             {
-                @class.ImportFromDatabase(LayerThumbnailsTable);
-                @class.Save();
+                cache.ImportFromDatabase(LayerThumbnailsTable);
+                cache.Save();
             }
-            @class = ThumbnailCache.CreatePoiCache();
-            if (!File.Exists(@class.GetXmlPath()))
+            cache = ThumbnailCache.CreatePoiCache();
+            if (!File.Exists(cache.GetXmlPath()))
             {
-                @class.ImportFromDatabase(PoiThumbnailsTable);
-                @class.Save();
+                cache.ImportFromDatabase(PoiThumbnailsTable);
+                cache.Save();
             }
         }
     }
@@ -292,7 +292,7 @@ internal class ThumbnailCache
         OleDbConnection oleDbConnection = null;
         try
         {
-            oleDbConnection = FormImport.smethod_9(ExtentThumbnailCache.DatabasePath());
+            oleDbConnection = FormImport.OpenDatabaseFile(ExtentThumbnailCache.DatabasePath());
             if (null != oleDbConnection)
             {
                 OleDbCommand oleDbCommand = new OleDbCommand(string.Format("Select [{0}], [{2}], [{3}] from [{1}]", new object[]
@@ -305,20 +305,20 @@ internal class ThumbnailCache
                 OleDbDataReader oleDbDataReader = oleDbCommand.ExecuteReader();
                 // Ids are numbered by row order from 1, and a row whose image fails to load still
                 // uses up its id.
-                int num = 1;
+                int nextId = 1;
                 while (oleDbDataReader.Read())
                 {
-                    Thumbnail @class = new Thumbnail(this);
-                    @class.SetPath(oleDbDataReader.GetString(0));
-                    @class.SetId(num);
+                    Thumbnail thumbnail = new Thumbnail(this);
+                    thumbnail.SetPath(oleDbDataReader.GetString(0));
+                    thumbnail.SetId(nextId);
                     // Column 2 is LastDate in this query.
-                    @class.SetLastWriteTime(oleDbDataReader.GetDouble(2));
-                    num++;
+                    thumbnail.SetLastWriteTime(oleDbDataReader.GetDouble(2));
+                    nextId++;
                     Image image = ExtentThumbnailCache.LoadImageFromReader(oleDbDataReader);
                     if (null != image)
                     {
-                        image.Save(@class.GetThumbFilePath(), ImageFormat.Png);
-                        this.items.Add(@class);
+                        image.Save(thumbnail.GetThumbFilePath(), ImageFormat.Png);
+                        this.items.Add(thumbnail);
                     }
                 }
                 oleDbDataReader.Close();

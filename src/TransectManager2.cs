@@ -160,14 +160,14 @@ public partial class TransectManager2
             if (crossings != null && crossings.Count > 0)
             {
                 TGIS_Point closest = crossings.get_Items(0);
-                double num = TGIS_Utils.GisPoint2Point(closest, MidPoint);
+                double nearest = TGIS_Utils.GisPoint2Point(closest, MidPoint);
                 int i = 1;
                 while (i < crossings.Count)
                 {
                     double candidate = TGIS_Utils.GisPoint2Point(crossings.get_Items(i), MidPoint);
-                    if (candidate < num)
+                    if (candidate < nearest)
                     {
-                        num = candidate;
+                        nearest = candidate;
                         closest = crossings.get_Items(i);
                     }
                     i++;
@@ -175,8 +175,8 @@ public partial class TransectManager2
                 MidPoint = closest;
                 int partIndex = 2;
                 int pointIndex = 0;
-                num = SegmentLength;
-                return othergeometry.GetDistanceOnLine(MidPoint, ref partIndex, ref pointIndex, ref num);
+                nearest = SegmentLength;
+                return othergeometry.GetDistanceOnLine(MidPoint, ref partIndex, ref pointIndex, ref nearest);
             }
             return 0.0;
         }
@@ -965,7 +965,7 @@ public partial class TransectManager2
     private void ComputeMissingTransects(TransectManager manager)
     {
         StringBuilder log = new StringBuilder();
-        string text;
+        string message;
         try
         {
             TGIS_LayerPixel demLayer;
@@ -1000,8 +1000,8 @@ public partial class TransectManager2
                         // skipped.
                         if (arc.GetNumPoints() < 2)
                         {
-                            text = arc.Uid + AppConstants.ColonSeparator() + Localizer2.GetLocalizedString("2008");
-                            log.AppendLine(text);
+                            message = arc.Uid + AppConstants.ColonSeparator() + Localizer2.GetLocalizedString("2008");
+                            log.AppendLine(message);
                             continue;
                         }
                         // The old "Distance" and "Conduit" are read before TryComputeTransect
@@ -1014,12 +1014,12 @@ public partial class TransectManager2
                         string error;
                         if (!this.TryComputeTransect(arc, out distance, out conduitName, out error))
                         {
-                            text = Localizer2.GetLocalizedString("2009") + string.Format(Localizer2.GetLocalizedString("2010"), AppHelpers.GetShapeFieldString(arc, "Name"), oldConduit);
+                            message = Localizer2.GetLocalizedString("2009") + string.Format(Localizer2.GetLocalizedString("2010"), AppHelpers.GetShapeFieldString(arc, "Name"), oldConduit);
                             if (error != null)
                             {
-                                text = text + "\r\n\t" + error;
+                                message = message + "\r\n\t" + error;
                             }
-                            log.AppendLine(text);
+                            log.AppendLine(message);
                             continue;
                         }
                         this.formMain.SetShapeAttribute(arc, "Distance", distance, false, LayerFieldConfig.GetFieldsByAttribute(transectLayer, "Distance"), false);
@@ -1070,10 +1070,10 @@ public partial class TransectManager2
         {
             log.AppendLine(AppHelpers.GetExceptionDetails(ex));
         }
-        text = log.ToString();
-        if (!string.IsNullOrEmpty(text))
+        message = log.ToString();
+        if (!string.IsNullOrEmpty(message))
         {
-            this.formMain.WriteLogMessage(text, AppConstants.ApplicationTitle);
+            this.formMain.WriteLogMessage(message, AppConstants.ApplicationTitle);
         }
     }
     public void RefreshAll()
@@ -1416,10 +1416,10 @@ public partial class TransectManager2
         {
             log.AppendLine(AppHelpers.GetExceptionDetails(ex));
         }
-        string text = log.ToString();
-        if (!string.IsNullOrEmpty(text))
+        string logText = log.ToString();
+        if (!string.IsNullOrEmpty(logText))
         {
-            this.formMain.WriteLogMessage(text, AppConstants.ApplicationTitle);
+            this.formMain.WriteLogMessage(logText, AppConstants.ApplicationTitle);
         }
     }
     /// <summary>
@@ -1477,7 +1477,7 @@ public partial class TransectManager2
     }
     private Dictionary<string, List<long>> GroupShapesByConduit(TGIS_LayerVector layer)
     {
-        Dictionary<string, List<long>> dictionary = new Dictionary<string, List<long>>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, List<long>> shapesByConduit = new Dictionary<string, List<long>>(StringComparer.InvariantCultureIgnoreCase);
         List<long> uids;
         List<long> ids = AppHelpers.GetAllShapeIds(layer);
         for (int i = 0; i < ids.Count; i++)
@@ -1487,19 +1487,19 @@ public partial class TransectManager2
             var conduitName = AppHelpers.GetShapeFieldString(shape, "Conduit");
             if (!string.IsNullOrEmpty(conduitName))
             {
-                if (dictionary.ContainsKey(conduitName))
+                if (shapesByConduit.ContainsKey(conduitName))
                 {
-                    dictionary.TryGetValue(conduitName, out uids);
+                    shapesByConduit.TryGetValue(conduitName, out uids);
                 }
                 else
                 {
                     uids = new List<long>();
-                    dictionary.Add(conduitName, uids);
+                    shapesByConduit.Add(conduitName, uids);
                 }
                 uids.Add(shape.Uid);
             }
         }
-        return dictionary;
+        return shapesByConduit;
     }
     /// <summary>
     /// Follows one run of street or irregular links downstream and collects a Transect per link
@@ -3202,12 +3202,12 @@ public partial class TransectManager2
         {
             return;
         }
-        string text = ShapeExtensions.GetName(shape);
-        if (string.IsNullOrEmpty(text))
+        string name = ShapeExtensions.GetName(shape);
+        if (string.IsNullOrEmpty(name))
         {
             return;
         }
-        manager.TryGetTransect(text, out ChannelSection section);
+        manager.TryGetTransect(name, out ChannelSection section);
         if (section == null)
         {
             return;
@@ -3247,10 +3247,10 @@ public partial class TransectManager2
             section.Elevations.Clear();
             section.Elevations = elevations;
         }
-        text = AppHelpers.GetShapeFieldString(shape, "Conduit");
+        name = AppHelpers.GetShapeFieldString(shape, "Conduit");
         // The crossing station must be found again, since the stations it was measured on were
         // just reversed.
-        this.UpdateTransectGeometry(section, shape, text);
+        this.UpdateTransectGeometry(section, shape, name);
     }
     /// <summary>
     /// Recomputes the section's lowest point and the station where the conduit crosses it.

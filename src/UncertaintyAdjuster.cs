@@ -111,14 +111,14 @@ internal class UncertaintyAdjuster
 		// Factor is 1 + uncertainty% × magnitude% / 10000. Example: uncertainty 20 and magnitude
 		// 50 give 1 + 20×50/10000 = 1.1, so 10 becomes 11 on increase and 10/1.1 ≈ 9.0909 on
 		// decrease.
-		double num = 1.0 + uncertainty * this.Magnitude() / 100.0 / 100.0;
+		double factor = 1.0 + uncertainty * this.Magnitude() / 100.0 / 100.0;
 		if (this.IsIncrease())
 		{
-			value *= num;
+			value *= factor;
 		}
 		else
 		{
-			value /= num;
+			value /= factor;
 		}
 		return value;
 	}
@@ -156,28 +156,28 @@ internal class UncertaintyAdjuster
 		FormMain formMain = AppContext.MainForm;
 		// ObjectTypeNames is indexed from 0 for category 3, so this path needs a category of 3 or
 		// more.
-		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[this.Category() - 3]);
-		List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-		string text = this.SelectedNode().Text;
-		List<TField> list2 = LayerFieldConfig.GetFieldsByAttribute(tGIS_LayerVector, text);
-		edit = new ShapeEdit2(tGIS_LayerVector.Name, text, list2);
-		for (int i = 0; i < list.Count; i++)
+		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[this.Category() - 3]);
+		List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
+		string attribute = this.SelectedNode().Text;
+		List<TField> fields = LayerFieldConfig.GetFieldsByAttribute(layer, attribute);
+		edit = new ShapeEdit2(layer.Name, attribute, fields);
+		for (int i = 0; i < shapeIds.Count; i++)
 		{
-			TGIS_Shape shape = tGIS_LayerVector.GetShape(list[i]);
+			TGIS_Shape shape = layer.GetShape(shapeIds[i]);
 			shape = shape.MakeEditable();
 			string name = ShapeExtensions.GetName(shape);
 			TEntity tentity = this.project.FindEntity(this.Category(), name);
-			int num;
+			int uncertainty;
 			// A shape is changed only when its entity has a positive user uncertainty for this
 			// attribute. edit records the field value read before the change.
-			if (tentity != null && tentity.UserUncertainty.ContainsKey(text))
+			if (tentity != null && tentity.UserUncertainty.ContainsKey(attribute))
 			{
-				tentity.UserUncertainty.TryGetValue(text, out num);
-				if (num > 0)
+				tentity.UserUncertainty.TryGetValue(attribute, out uncertainty);
+				if (uncertainty > 0)
 				{
-					object field = shape.GetField(text);
-					double value = this.AdjustValue(Convert.ToDouble(field), (double)num);
-					formMain.SetShapeAttribute(shape, text, value, true, list2, false);
+					object field = shape.GetField(attribute);
+					double value = this.AdjustValue(Convert.ToDouble(field), (double)uncertainty);
+					formMain.SetShapeAttribute(shape, attribute, value, true, fields, false);
 					edit.AddValue(shape.Uid, field);
 				}
 			}
@@ -271,9 +271,9 @@ internal class UncertaintyAdjuster
 				TEntity inlet = ((TLink)keyValuePair.Value).Inlet;
 				if (inlet != null && inlet.UncertainData[uncertaintyIndex] > 0)
 				{
-					double num = this.AdjustValue(Convert.ToDouble(inlet.Data[dataIndex]), (double)inlet.UncertainData[uncertaintyIndex]);
-					num = Math.Round(num, decimals);
-					inlet.Data[dataIndex] = num.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(inlet.Data[dataIndex]), (double)inlet.UncertainData[uncertaintyIndex]);
+					adjusted = Math.Round(adjusted, decimals);
+					inlet.Data[dataIndex] = adjusted.ToString();
 				}
 			}
 			return true;
@@ -294,9 +294,9 @@ internal class UncertaintyAdjuster
 				TEntity tentity = keyValuePair.Value as TEntity;
 				if (tentity != null && tentity.UncertainData[uncertaintyIndex] > 0)
 				{
-					double num = this.AdjustValue(Convert.ToDouble(tentity.Data[dataIndex]), (double)tentity.UncertainData[uncertaintyIndex]);
-					num = Math.Round(num, decimals);
-					tentity.Data[dataIndex] = num.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(tentity.Data[dataIndex]), (double)tentity.UncertainData[uncertaintyIndex]);
+					adjusted = Math.Round(adjusted, decimals);
+					tentity.Data[dataIndex] = adjusted.ToString();
 				}
 			}
 			return true;
@@ -306,17 +306,17 @@ internal class UncertaintyAdjuster
 
 	private bool AdjustRaingages()
 	{
-		int num = 0;
+		int uncertaintySlot = 0;
 		// Rain gauges always adjust data field 7 using uncertainty slot 0.
-		int num2 = 7;
+		int dataIndex = 7;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[2])
 		{
 			TRaingage traingage = (TRaingage)keyValuePair.Value;
-			if (traingage.UncertainData[num] > 0)
+			if (traingage.UncertainData[uncertaintySlot] > 0)
 			{
-				double num3 = this.AdjustValue(Convert.ToDouble(traingage.Data[num2]), (double)traingage.UncertainData[num]);
-				num3 = Math.Round(num3, 4);
-				traingage.Data[num2] = num3.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(traingage.Data[dataIndex]), (double)traingage.UncertainData[uncertaintySlot]);
+				adjusted = Math.Round(adjusted, 4);
+				traingage.Data[dataIndex] = adjusted.ToString();
 			}
 		}
 		return true;
@@ -371,24 +371,24 @@ internal class UncertaintyAdjuster
 			TSubcatch tsubcatch = (TSubcatch)keyValuePair.Value;
 			if (tsubcatch.UncertainData[uncertaintyIndex] > 0)
 			{
-				double num = this.AdjustValue(Convert.ToDouble(tsubcatch.Data[dataIndex]), (double)tsubcatch.UncertainData[uncertaintyIndex]);
-				num = Math.Round(num, this.parameterNode.Decimals);
-				tsubcatch.Data[dataIndex] = num.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tsubcatch.Data[dataIndex]), (double)tsubcatch.UncertainData[uncertaintyIndex]);
+				adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+				tsubcatch.Data[dataIndex] = adjusted.ToString();
 			}
 		}
 	}
 
 	private bool AdjustInfiltration()
 	{
-		int num = -1;
-		int num2 = -1;
+		int uncertaintyIndex = -1;
+		int valueIndex = -1;
 		ParameterNode node = this.SelectedNode() as ParameterNode;
 		if (node != null)
 		{
-			num = node.EndIndex;
-			num2 = node.StartIndex;
+			uncertaintyIndex = node.EndIndex;
+			valueIndex = node.StartIndex;
 		}
-		if (num < 0)
+		if (uncertaintyIndex < 0)
 		{
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6281"), this.SelectedNode().Text, AppConstants.ToolbarLabels()[0]), MessageBoxIcon.Hand);
 			return false;
@@ -398,11 +398,11 @@ internal class UncertaintyAdjuster
 			TSubcatch tsubcatch = (TSubcatch)keyValuePair.Value;
 			// Infiltration values are indexed separately: EndIndex selects the uncertainty and
 			// StartIndex the value.
-			if (tsubcatch.InfilUncertainData[num] > 0)
+			if (tsubcatch.InfilUncertainData[uncertaintyIndex] > 0)
 			{
-				double num3 = this.AdjustValue(Convert.ToDouble(tsubcatch.InfilData[num2]), (double)tsubcatch.InfilUncertainData[num]);
-				num3 = Math.Round(num3, this.parameterNode.Decimals);
-				tsubcatch.InfilData[num2] = num3.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tsubcatch.InfilData[valueIndex]), (double)tsubcatch.InfilUncertainData[uncertaintyIndex]);
+				adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+				tsubcatch.InfilData[valueIndex] = adjusted.ToString();
 			}
 		}
 		return true;
@@ -411,19 +411,19 @@ internal class UncertaintyAdjuster
 	private void AdjustGroundwater()
 	{
 		int uncertaintyIndex = this.parameterNode.EndIndex;
-		int num = this.parameterNode.StartIndex;
+		int valueIndex = this.parameterNode.StartIndex;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[3])
 		{
 			TSubcatch tsubcatch = (TSubcatch)keyValuePair.Value;
-			if (tsubcatch.GWUncertainData[uncertaintyIndex] > 0 && tsubcatch.HasGroundWater && num < tsubcatch.GWData.Length && (num + 35 < 44 || (!string.IsNullOrEmpty(tsubcatch.GWData[num]) && !(tsubcatch.GWData[num] == "*"))))
+			if (tsubcatch.GWUncertainData[uncertaintyIndex] > 0 && tsubcatch.HasGroundWater && valueIndex < tsubcatch.GWData.Length && (valueIndex + 35 < 44 || (!string.IsNullOrEmpty(tsubcatch.GWData[valueIndex]) && !(tsubcatch.GWData[valueIndex] == "*"))))
 			{
-				double num2 = this.AdjustValue(Convert.ToDouble(tsubcatch.GWData[num]), (double)tsubcatch.GWUncertainData[uncertaintyIndex]);
+				double adjusted = this.AdjustValue(Convert.ToDouble(tsubcatch.GWData[valueIndex]), (double)tsubcatch.GWUncertainData[uncertaintyIndex]);
 				// For the same upper fields a result of exactly -99 is not written back, so the
 				// entry keeps its prior text.
-				if (num + 35 < 44 || num2 != -99.0)
+				if (valueIndex + 35 < 44 || adjusted != -99.0)
 				{
-					num2 = Math.Round(num2, this.parameterNode.Decimals);
-					tsubcatch.GWData[num] = num2.ToString();
+					adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+					tsubcatch.GWData[valueIndex] = adjusted.ToString();
 				}
 			}
 		}
@@ -440,9 +440,9 @@ internal class UncertaintyAdjuster
 				// Only land-use entries whose name matches the selected node's text are scaled.
 				if (tsubcatch.LandUses[i].landuseName == text && tsubcatch.LandUses[i].Uncertain > 0)
 				{
-					double num = this.AdjustValue(Convert.ToDouble(tsubcatch.LandUses[i].Percent), (double)tsubcatch.LandUses[i].Uncertain);
-					num = Math.Round(num, this.parameterNode.Decimals);
-					tsubcatch.LandUses[i].Percent = num.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(tsubcatch.LandUses[i].Percent), (double)tsubcatch.LandUses[i].Uncertain);
+					adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+					tsubcatch.LandUses[i].Percent = adjusted.ToString();
 				}
 			}
 		}
@@ -458,9 +458,9 @@ internal class UncertaintyAdjuster
 			{
 				if (tsubcatch.Loadings[i].PollutName == text && tsubcatch.Loadings[i].Uncertain > 0)
 				{
-					double num = this.AdjustValue(Convert.ToDouble(tsubcatch.Loadings[i].Loadings), (double)tsubcatch.Loadings[i].Uncertain);
-					num = Math.Round(num, this.parameterNode.Decimals);
-					tsubcatch.Loadings[i].Loadings = num.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(tsubcatch.Loadings[i].Loadings), (double)tsubcatch.Loadings[i].Uncertain);
+					adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+					tsubcatch.Loadings[i].Loadings = adjusted.ToString();
 				}
 			}
 		}
@@ -479,9 +479,9 @@ internal class UncertaintyAdjuster
 				TAquifer taquifer = (TAquifer)keyValuePair.Value;
 				if (taquifer.UncertainData[uncertaintyIndex] > 0)
 				{
-					double num = this.AdjustValue(Convert.ToDouble(taquifer.Data[dataIndex]), (double)taquifer.UncertainData[uncertaintyIndex]);
-					num = Math.Round(num, 4);
-					taquifer.Data[dataIndex] = num.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(taquifer.Data[dataIndex]), (double)taquifer.UncertainData[uncertaintyIndex]);
+					adjusted = Math.Round(adjusted, 4);
+					taquifer.Data[dataIndex] = adjusted.ToString();
 				}
 			}
 			return true;
@@ -491,18 +491,18 @@ internal class UncertaintyAdjuster
 
 	private bool AdjustSnowpacks()
 	{
-		int num = (int)this.SelectedNode().Tag;
-		if (num == 1)
+		int parameter = (int)this.SelectedNode().Tag;
+		if (parameter == 1)
 		{
 			this.AdjustFractionPlowable();
 		}
-		else if (num == 2)
+		else if (parameter == 2)
 		{
 			return this.AdjustSnowpackData();
 		}
 		else
 		{
-			if (num == 3)
+			if (parameter == 3)
 			{
 				return this.AdjustPlowing();
 			}
@@ -514,23 +514,23 @@ internal class UncertaintyAdjuster
 
 	private void AdjustFractionPlowable()
 	{
-		int num = 0;
+		int uncertaintySlot = 0;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[31])
 		{
 			TSnowpack tsnowpack = (TSnowpack)keyValuePair.Value;
-			if (tsnowpack.UncertainData[num] > 0)
+			if (tsnowpack.UncertainData[uncertaintySlot] > 0)
 			{
-				double num2 = this.AdjustValue(Convert.ToDouble(tsnowpack.FracPlowable), (double)tsnowpack.UncertainData[num]);
-				num2 = Math.Round(num2, 4);
-				tsnowpack.FracPlowable = num2.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tsnowpack.FracPlowable), (double)tsnowpack.UncertainData[uncertaintySlot]);
+				adjusted = Math.Round(adjusted, 4);
+				tsnowpack.FracPlowable = adjusted.ToString();
 			}
 		}
 	}
 
 	private bool AdjustSnowpackData()
 	{
-		bool flag = false;
-		string text = this.SelectedNode().Text;
+		bool found = false;
+		string attribute = this.SelectedNode().Text;
 		int num = 0;
 		int i;
 		int j = 0;
@@ -547,19 +547,19 @@ internal class UncertaintyAdjuster
 					break;
 				}
 				num++;
-				string text2 = FormSnowPack.smethod_5()[i + 1] + " " + FormSnowPack.smethod_3()[j];
-				if (text == text2)
+				string label = FormSnowPack.smethod_5()[i + 1] + " " + FormSnowPack.smethod_3()[j];
+				if (attribute == label)
 				{
-					flag = true;
+					found = true;
 					break;
 				}
 			}
-			if (flag)
+			if (found)
 			{
 				break;
 			}
 		}
-		if (!flag)
+		if (!found)
 		{
 			FormMessage.ShowTextWithIcon(this.BuildErrorMessage(ProjectControl.DateColumn), MessageBoxIcon.Hand);
 			return false;
@@ -569,9 +569,9 @@ internal class UncertaintyAdjuster
 			TSnowpack tsnowpack = (TSnowpack)keyValuePair.Value;
 			if (tsnowpack.UncertainData[num] > 0)
 			{
-				double num2 = this.AdjustValue(Convert.ToDouble(tsnowpack.Data[i, j]), (double)tsnowpack.UncertainData[num]);
-				num2 = Math.Round(num2, 4);
-				tsnowpack.Data[i, j] = num2.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tsnowpack.Data[i, j]), (double)tsnowpack.UncertainData[num]);
+				adjusted = Math.Round(adjusted, 4);
+				tsnowpack.Data[i, j] = adjusted.ToString();
 			}
 		}
 		return true;
@@ -579,21 +579,21 @@ internal class UncertaintyAdjuster
 
 	private bool AdjustPlowing()
 	{
-		string text = this.SelectedNode().Text;
+		string attribute = this.SelectedNode().Text;
 		// Plowing uncertainty slots start at 21, so tooltip i uses slot 21 + i. The last tooltip
 		// is never matched.
-		int num = 21;
-		int num2 = -1;
+		int uncertaintySlot = 21;
+		int plowingIndex = -1;
 		for (int i = 0; i < GISTable.GetToolTipTexts().Length - 1; i++)
 		{
-			if (text == GISTable.GetToolTipTexts()[i])
+			if (attribute == GISTable.GetToolTipTexts()[i])
 			{
-				num2 = i;
+				plowingIndex = i;
 				break;
 			}
-			num++;
+			uncertaintySlot++;
 		}
-		if (num2 < 0)
+		if (plowingIndex < 0)
 		{
 			FormMessage.ShowTextWithIcon(this.BuildErrorMessage(ProjectControl.DateColumn), MessageBoxIcon.Hand);
 			return false;
@@ -601,11 +601,11 @@ internal class UncertaintyAdjuster
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[31])
 		{
 			TSnowpack tsnowpack = (TSnowpack)keyValuePair.Value;
-			if (tsnowpack.UncertainData[num] > 0)
+			if (tsnowpack.UncertainData[uncertaintySlot] > 0)
 			{
-				double num3 = this.AdjustValue(Convert.ToDouble(tsnowpack.Plowing[num2]), (double)tsnowpack.UncertainData[num]);
-				num3 = Math.Round(num3, 4);
-				tsnowpack.Plowing[num2] = num3.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tsnowpack.Plowing[plowingIndex]), (double)tsnowpack.UncertainData[uncertaintySlot]);
+				adjusted = Math.Round(adjusted, 4);
+				tsnowpack.Plowing[plowingIndex] = adjusted.ToString();
 			}
 		}
 		return true;
@@ -640,27 +640,27 @@ internal class UncertaintyAdjuster
 
 	private void AdjustHydrographParams(int index)
 	{
-		// Hydrograph entries 2..10 are flattened into 9 cells of a 3×3 grid, with num3 as the
-		// outer index and num as the inner one. Example: index 7 gives 5, so num3 = 1 and num = 2.
+		// Hydrograph entries 2..10 are flattened into 9 cells of a 3×3 grid, with outerIndex as the
+		// outer index and num as the inner one. Example: index 7 gives 5, so outerIndex = 1 and num = 2.
 		// The uncertainty slot is index − 2, which is 5 here.
-		int num = index - 2;
-		int num2 = num;
-		int num3 = num / 3;
-		num -= num3 * 3;
+		int innerIndex = index - 2;
+		int uncertaintySlot = innerIndex;
+		int outerIndex = innerIndex / 3;
+		innerIndex -= outerIndex * 3;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[25])
 		{
 			THydrograph thydrograph = (THydrograph)keyValuePair.Value;
-			if (thydrograph.UncertainData[num2] > 0)
+			if (thydrograph.UncertainData[uncertaintySlot] > 0)
 			{
 				// All 13 rows at that grid cell share one uncertainty value, and null cells are
 				// skipped.
 				for (int i = 0; i < 13; i++)
 				{
-					if (thydrograph.Params[i, num, num3] != null)
+					if (thydrograph.Params[i, innerIndex, outerIndex] != null)
 					{
-						double num4 = this.AdjustValue(Convert.ToDouble(thydrograph.Params[i, num, num3]), (double)thydrograph.UncertainData[num2]);
-						num4 = Math.Round(num4, 4);
-						thydrograph.Params[i, num, num3] = num4.ToString();
+						double adjusted = this.AdjustValue(Convert.ToDouble(thydrograph.Params[i, innerIndex, outerIndex]), (double)thydrograph.UncertainData[uncertaintySlot]);
+						adjusted = Math.Round(adjusted, 4);
+						thydrograph.Params[i, innerIndex, outerIndex] = adjusted.ToString();
 					}
 				}
 			}
@@ -669,24 +669,24 @@ internal class UncertaintyAdjuster
 
 	private void AdjustInitialAbstraction(int index)
 	{
-		// Initial-abstraction entries start at 11, so index 14 gives 3, which maps to num3 = 1 and
+		// Initial-abstraction entries start at 11, so index 14 gives 3, which maps to outerIndex = 1 and
 		// num = 0, with uncertainty slot 12 following the nine hydrograph parameter slots.
-		int num = index - 11;
-		int num2 = index - 2;
-		int num3 = num / 3;
-		num -= num3 * 3;
+		int innerIndex = index - 11;
+		int uncertaintySlot = index - 2;
+		int outerIndex = innerIndex / 3;
+		innerIndex -= outerIndex * 3;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[25])
 		{
 			THydrograph thydrograph = (THydrograph)keyValuePair.Value;
-			if (thydrograph.UncertainData[num2] > 0)
+			if (thydrograph.UncertainData[uncertaintySlot] > 0)
 			{
 				for (int i = 0; i < 13; i++)
 				{
-					if (thydrograph.InitAbs[i, num, num3] != null)
+					if (thydrograph.InitAbs[i, innerIndex, outerIndex] != null)
 					{
-						double num4 = this.AdjustValue(Convert.ToDouble(thydrograph.InitAbs[i, num, num3]), (double)thydrograph.UncertainData[num2]);
-						num4 = Math.Round(num4, 4);
-						thydrograph.InitAbs[i, num, num3] = num4.ToString();
+						double adjusted = this.AdjustValue(Convert.ToDouble(thydrograph.InitAbs[i, innerIndex, outerIndex]), (double)thydrograph.UncertainData[uncertaintySlot]);
+						adjusted = Math.Round(adjusted, 4);
+						thydrograph.InitAbs[i, innerIndex, outerIndex] = adjusted.ToString();
 					}
 				}
 			}
@@ -716,7 +716,7 @@ internal class UncertaintyAdjuster
 
 	private void AdjustNodeInflows()
 	{
-		int num = this.parameterNode.StartIndex;
+		int parameterIndex = this.parameterNode.StartIndex;
 		int uncertaintyIndex = this.parameterNode.EndIndex;
 		foreach (TNode tnode in this.project.Lists[this.Category()].Values)
 		{
@@ -725,7 +725,7 @@ internal class UncertaintyAdjuster
 				// Inflow parameters are chosen by StartIndex. 0 and 3 change direct FLOW fields 5
 				// and 4, 4 changes the dry-weather FLOW field 1, and 10 changes the RDII area. Any
 				// other index changes nothing.
-				switch (num)
+				switch (parameterIndex)
 				{
 				case 0:
 				{
@@ -733,9 +733,9 @@ internal class UncertaintyAdjuster
 					if (tnode.DXInflow.ContainsKey("FLOW"))
 					{
 						tnode.DXInflow.TryGetValue("FLOW", out tinflow);
-						double num2 = this.AdjustValue(Convert.ToDouble(tinflow.Data[5]), (double)tnode.UncertainData[uncertaintyIndex]);
-						num2 = Math.Round(num2, this.parameterNode.Decimals);
-						tinflow.Data[5] = num2.ToString();
+						double adjustedDirectFlow = this.AdjustValue(Convert.ToDouble(tinflow.Data[5]), (double)tnode.UncertainData[uncertaintyIndex]);
+						adjustedDirectFlow = Math.Round(adjustedDirectFlow, this.parameterNode.Decimals);
+						tinflow.Data[5] = adjustedDirectFlow.ToString();
 					}
 					continue;
 				}
@@ -745,9 +745,9 @@ internal class UncertaintyAdjuster
 					if (tnode.DWInflow.ContainsKey("FLOW"))
 					{
 						tnode.DWInflow.TryGetValue("FLOW", out tinflow);
-						double num2 = this.AdjustValue(Convert.ToDouble(tinflow.Data[1]), (double)tnode.UncertainData[uncertaintyIndex]);
-						num2 = Math.Round(num2, this.parameterNode.Decimals);
-						tinflow.Data[1] = num2.ToString();
+						double adjustedDryWeatherFlow = this.AdjustValue(Convert.ToDouble(tinflow.Data[1]), (double)tnode.UncertainData[uncertaintyIndex]);
+						adjustedDryWeatherFlow = Math.Round(adjustedDryWeatherFlow, this.parameterNode.Decimals);
+						tinflow.Data[1] = adjustedDryWeatherFlow.ToString();
 					}
 					continue;
 				}
@@ -757,18 +757,18 @@ internal class UncertaintyAdjuster
 					if (tnode.DXInflow.ContainsKey("FLOW"))
 					{
 						tnode.DXInflow.TryGetValue("FLOW", out tinflow);
-						double num2 = this.AdjustValue(Convert.ToDouble(tinflow.Data[4]), (double)tnode.UncertainData[uncertaintyIndex]);
-						num2 = Math.Round(num2, this.parameterNode.Decimals);
-						tinflow.Data[4] = num2.ToString();
+						double adjustedBaseline = this.AdjustValue(Convert.ToDouble(tinflow.Data[4]), (double)tnode.UncertainData[uncertaintyIndex]);
+						adjustedBaseline = Math.Round(adjustedBaseline, this.parameterNode.Decimals);
+						tinflow.Data[4] = adjustedBaseline.ToString();
 					}
 					continue;
 				}
 				case 10:
 					if (tnode.HasRDII)
 					{
-						double num2 = this.AdjustValue(tnode.IIArea, (double)tnode.UncertainData[uncertaintyIndex]);
-						num2 = Math.Round(num2, this.parameterNode.Decimals);
-						tnode.IIArea = num2;
+						double adjustedArea = this.AdjustValue(tnode.IIArea, (double)tnode.UncertainData[uncertaintyIndex]);
+						adjustedArea = Math.Round(adjustedArea, this.parameterNode.Decimals);
+						tnode.IIArea = adjustedArea;
 					}
 					continue;
 				}
@@ -784,9 +784,9 @@ internal class UncertaintyAdjuster
 		{
 			if (tnode.UncertainData[uncertaintyIndex] > 0)
 			{
-				double num = this.AdjustValue(Convert.ToDouble(tnode.Data[dataIndex]), (double)tnode.UncertainData[uncertaintyIndex]);
-				num = Math.Round(num, this.parameterNode.Decimals);
-				tnode.Data[dataIndex] = num.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tnode.Data[dataIndex]), (double)tnode.UncertainData[uncertaintyIndex]);
+				adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+				tnode.Data[dataIndex] = adjusted.ToString();
 			}
 		}
 	}
@@ -799,9 +799,9 @@ internal class UncertaintyAdjuster
 		{
 			if (tnode.UncertainData[uncertaintyIndex] > 0)
 			{
-				double num = this.AdjustValue(Convert.ToDouble(tnode.InfilData[dataIndex]), (double)tnode.UncertainData[uncertaintyIndex]);
-				num = Math.Round(num, this.parameterNode.Decimals);
-				tnode.InfilData[dataIndex] = num.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tnode.InfilData[dataIndex]), (double)tnode.UncertainData[uncertaintyIndex]);
+				adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+				tnode.InfilData[dataIndex] = adjusted.ToString();
 			}
 		}
 	}
@@ -818,9 +818,9 @@ internal class UncertaintyAdjuster
 		{
 			if (tlink.UncertainData[uncertaintyIndex] > 0)
 			{
-				double num = this.AdjustValue(Convert.ToDouble(tlink.Data[dataIndex]), (double)tlink.UncertainData[uncertaintyIndex]);
-				num = Math.Round(num, this.parameterNode.Decimals);
-				tlink.Data[dataIndex] = num.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tlink.Data[dataIndex]), (double)tlink.UncertainData[uncertaintyIndex]);
+				adjusted = Math.Round(adjusted, this.parameterNode.Decimals);
+				tlink.Data[dataIndex] = adjusted.ToString();
 			}
 		}
 		return true;
@@ -828,22 +828,22 @@ internal class UncertaintyAdjuster
 
 	private bool AdjustTransects()
 	{
-		int num = (int)this.SelectedNode().Tag;
-		int num2 = num;
+		int dataIndex = (int)this.SelectedNode().Tag;
+		int uncertaintySlot = dataIndex;
 		// Tag values above 2 share uncertainty slots with a 2 offset: tag 3 uses slot 1 and tag 4
 		// uses slot 2.
-		if (num2 > 2)
+		if (uncertaintySlot > 2)
 		{
-			num2 -= 2;
+			uncertaintySlot -= 2;
 		}
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[24])
 		{
 			TTransect ttransect = (TTransect)keyValuePair.Value;
-			if (ttransect.UncertainData[num2] > 0)
+			if (ttransect.UncertainData[uncertaintySlot] > 0)
 			{
-				double num3 = this.AdjustValue(Convert.ToDouble(ttransect.Data[num]), (double)ttransect.UncertainData[num2]);
-				num3 = Math.Round(num3, 4);
-				ttransect.Data[num] = num3.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(ttransect.Data[dataIndex]), (double)ttransect.UncertainData[uncertaintySlot]);
+				adjusted = Math.Round(adjusted, 4);
+				ttransect.Data[dataIndex] = adjusted.ToString();
 			}
 		}
 		return true;
@@ -862,9 +862,9 @@ internal class UncertaintyAdjuster
 				TPollutant tpollutant = (TPollutant)keyValuePair.Value;
 				if (tpollutant.UncertainData[uncertaintyIndex] > 0)
 				{
-					double num = this.AdjustValue(Convert.ToDouble(tpollutant.Data[dataIndex]), (double)tpollutant.UncertainData[uncertaintyIndex]);
-					num = Math.Round(num, 4);
-					tpollutant.Data[dataIndex] = num.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(tpollutant.Data[dataIndex]), (double)tpollutant.UncertainData[uncertaintyIndex]);
+					adjusted = Math.Round(adjusted, 4);
+					tpollutant.Data[dataIndex] = adjusted.ToString();
 				}
 			}
 			return true;
@@ -874,46 +874,46 @@ internal class UncertaintyAdjuster
 
 	private bool AdjustLanduses()
 	{
-		int num = (int)this.SelectedNode().Tag;
+		int dataIndex = (int)this.SelectedNode().Tag;
 		// Non-negative tags index land-use data directly, -5 selects buildup and -6 selects
 		// washoff. Any other value returns false without a message.
-		if (num >= 0)
+		if (dataIndex >= 0)
 		{
-			int uncertaintyIndex = num;
+			int uncertaintyIndex = dataIndex;
 			foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[27])
 			{
 				TLanduse tlanduse = (TLanduse)keyValuePair.Value;
 				if (tlanduse.UncertainData[uncertaintyIndex] > 0)
 				{
-					double num2 = this.AdjustValue(Convert.ToDouble(tlanduse.Data[num]), (double)tlanduse.UncertainData[uncertaintyIndex]);
-					num2 = Math.Round(num2, 4);
-					tlanduse.Data[num] = num2.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(tlanduse.Data[dataIndex]), (double)tlanduse.UncertainData[uncertaintyIndex]);
+					adjusted = Math.Round(adjusted, 4);
+					tlanduse.Data[dataIndex] = adjusted.ToString();
 				}
 			}
 			return true;
 		}
-		if (num == -5)
+		if (dataIndex == -5)
 		{
 			return this.AdjustBuildup();
 		}
-		return num == -6 && this.AdjustWashoff();
+		return dataIndex == -6 && this.AdjustWashoff();
 	}
 
 	private bool AdjustBuildup()
 	{
-		int num = -1;
-		int num2 = -1;
+		int buildupIndex = -1;
+		int uncertaintySlot = -1;
 		for (int i = 1; i < 4; i++)
 		{
 			if (GISTable.GetMenuItemTexts()[i] == this.SelectedNode().Text)
 			{
-				num = i;
+				buildupIndex = i;
 				// Menu entries 1..3 map to buildup columns 1..3 and to uncertainty slots 0..2.
-				num2 = i - 1;
+				uncertaintySlot = i - 1;
 				break;
 			}
 		}
-		if (num < 0)
+		if (buildupIndex < 0)
 		{
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6283"), this.SelectedNode().Text, ProjectControl.EndDateLabel), MessageBoxIcon.Hand);
 			return false;
@@ -921,18 +921,18 @@ internal class UncertaintyAdjuster
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[27])
 		{
 			TLanduse tlanduse = (TLanduse)keyValuePair.Value;
-			if (tlanduse.UncertainNonData[num2] > 0)
+			if (tlanduse.UncertainNonData[uncertaintySlot] > 0)
 			{
 				for (int i = 0; i < tlanduse.NonpointSources.Count; i++)
 				{
 					TNonpointSource tnonpointSource = tlanduse.NonpointSources[i];
 					// For buildup column 3, sources whose first buildup field is "EXT" are
 					// skipped, with case and surrounding spaces ignored.
-					if (num != 3 || !AppHelpers.EqualsIgnoreCaseTrimmed(tnonpointSource.BuildupData[0], "EXT"))
+					if (buildupIndex != 3 || !AppHelpers.EqualsIgnoreCaseTrimmed(tnonpointSource.BuildupData[0], "EXT"))
 					{
-						double num3 = this.AdjustValue(Convert.ToDouble(tnonpointSource.BuildupData[num]), (double)tlanduse.UncertainNonData[num2]);
-						num3 = Math.Round(num3, 4);
-						tnonpointSource.BuildupData[num] = num3.ToString();
+						double adjusted = this.AdjustValue(Convert.ToDouble(tnonpointSource.BuildupData[buildupIndex]), (double)tlanduse.UncertainNonData[uncertaintySlot]);
+						adjusted = Math.Round(adjusted, 4);
+						tnonpointSource.BuildupData[buildupIndex] = adjusted.ToString();
 					}
 				}
 			}
@@ -942,20 +942,20 @@ internal class UncertaintyAdjuster
 
 	private bool AdjustWashoff()
 	{
-		int num = -1;
-		int num2 = -1;
+		int washoffIndex = -1;
+		int uncertaintySlot = -1;
 		for (int i = 6; i < GISTable.GetMenuItemTexts().Length; i++)
 		{
 			if (GISTable.GetMenuItemTexts()[i] == this.SelectedNode().Text)
 			{
 				// Menu entry i maps to washoff column i − 5 and to uncertainty slot i − 3, so
 				// entry 6 gives column 1 and slot 3, following the three buildup slots 0..2.
-				num = i - 5;
-				num2 = i - 3;
+				washoffIndex = i - 5;
+				uncertaintySlot = i - 3;
 				break;
 			}
 		}
-		if (num < 0)
+		if (washoffIndex < 0)
 		{
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6283"), this.SelectedNode().Text, ProjectControl.EndDateLabel), MessageBoxIcon.Hand);
 			return false;
@@ -963,14 +963,14 @@ internal class UncertaintyAdjuster
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[27])
 		{
 			TLanduse tlanduse = (TLanduse)keyValuePair.Value;
-			if (tlanduse.UncertainNonData[num2] > 0)
+			if (tlanduse.UncertainNonData[uncertaintySlot] > 0)
 			{
 				for (int i = 0; i < tlanduse.NonpointSources.Count; i++)
 				{
 					TNonpointSource tnonpointSource = tlanduse.NonpointSources[i];
-					double num3 = this.AdjustValue(Convert.ToDouble(tnonpointSource.WashoffData[num]), (double)tlanduse.UncertainNonData[num2]);
-					num3 = Math.Round(num3, 4);
-					tnonpointSource.WashoffData[num] = num3.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(tnonpointSource.WashoffData[washoffIndex]), (double)tlanduse.UncertainNonData[uncertaintySlot]);
+					adjusted = Math.Round(adjusted, 4);
+					tnonpointSource.WashoffData[washoffIndex] = adjusted.ToString();
 				}
 			}
 		}
@@ -980,17 +980,17 @@ internal class UncertaintyAdjuster
 	private bool AdjustPatterns()
 	{
 		int patternType = (int)this.SelectedNode().Parent.Tag;
-		int num = (int)this.SelectedNode().Tag;
-		int num2 = num;
+		int dataIndex = (int)this.SelectedNode().Tag;
+		int uncertaintySlot = dataIndex;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[23])
 		{
 			TPattern tpattern = (TPattern)keyValuePair.Value;
 			// Only patterns of the type given by the parent node's tag are changed.
-			if (tpattern.PatternType == patternType && tpattern.UncertainData[num2] > 0)
+			if (tpattern.PatternType == patternType && tpattern.UncertainData[uncertaintySlot] > 0)
 			{
-				double num3 = this.AdjustValue(Convert.ToDouble(tpattern.Data[num]), (double)tpattern.UncertainData[num2]);
-				num3 = Math.Round(num3, 4);
-				tpattern.Data[num] = num3.ToString();
+				double adjusted = this.AdjustValue(Convert.ToDouble(tpattern.Data[dataIndex]), (double)tpattern.UncertainData[uncertaintySlot]);
+				adjusted = Math.Round(adjusted, 4);
+				tpattern.Data[dataIndex] = adjusted.ToString();
 			}
 		}
 		return true;
@@ -1033,43 +1033,43 @@ internal class UncertaintyAdjuster
 
 	internal static double EncroachLeft(double bank, double encroach, bool increase, double factor)
 	{
-		double num;
+		double result;
 		if (increase)
 		{
 			// The encroachment moves by factor × (bank − encroach). Here factor is the raw
 			// magnitude, not a percentage. Example: bank 10, encroach 4 and factor 0.5 give 7 on
 			// increase and 1 on decrease.
-			num = bank - encroach;
-			num *= factor;
-			num = encroach + num;
+			result = bank - encroach;
+			result *= factor;
+			result = encroach + result;
 		}
 		else
 		{
-			num = bank - encroach;
-			num *= factor;
-			num = encroach - num;
+			result = bank - encroach;
+			result *= factor;
+			result = encroach - result;
 		}
-		return num;
+		return result;
 	}
 
 	internal static double EncroachRight(double bank, double encroach, bool increase, double factor)
 	{
-		double num;
+		double result;
 		if (increase)
 		{
 			// Mirror of the left side: bank 20, encroach 26 and factor 0.5 give 23 on increase and
 			// 29 on decrease.
-			num = encroach - bank;
-			num *= factor;
-			num = encroach - num;
+			result = encroach - bank;
+			result *= factor;
+			result = encroach - result;
 		}
 		else
 		{
-			num = encroach - bank;
-			num *= factor;
-			num = encroach + num;
+			result = encroach - bank;
+			result *= factor;
+			result = encroach + result;
 		}
-		return num;
+		return result;
 	}
 
 	private bool AdjustLids()
@@ -1102,26 +1102,26 @@ internal class UncertaintyAdjuster
 
 	private void AdjustLidLayer(LayerNode layerNode)
 	{
-		int num = (int)layerNode.Parent.Tag;
-		int num2 = (int)layerNode.Tag;
-		int num3 = num2;
+		int processType = (int)layerNode.Parent.Tag;
+		int layerIndex = (int)layerNode.Tag;
+		int uncertaintySlot = layerIndex;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[32])
 		{
 			LidSection.TLID tlid = (LidSection.TLID)keyValuePair.Value;
 			// Only LIDs whose process type matches the parent node's tag are changed.
-			if (tlid.ProcessType == num && tlid.UncertainData[num3] > 0)
+			if (tlid.ProcessType == processType && tlid.UncertainData[uncertaintySlot] > 0)
 			{
-				double value = this.AdjustValue(layerNode.GetLayerValue(tlid, num2), (double)tlid.UncertainData[num3]);
+				double value = this.AdjustValue(layerNode.GetLayerValue(tlid, layerIndex), (double)tlid.UncertainData[uncertaintySlot]);
 				value = Math.Round(value, 4);
-				layerNode.SetLayerValue(tlid, num2, value.ToString());
+				layerNode.SetLayerValue(tlid, layerIndex, value.ToString());
 			}
 		}
 	}
 
 	private bool AdjustLidUnits()
 	{
-		int num = (int)this.SelectedNode().Tag;
-		int i = num;
+		int dataIndex = (int)this.SelectedNode().Tag;
+		int i = dataIndex;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.project.Lists[3])
 		{
 			TSubcatch tsubcatch = (TSubcatch)keyValuePair.Value;
@@ -1132,9 +1132,9 @@ internal class UncertaintyAdjuster
 				// unit.
 				if (tlidunit.UncertainData[i] > 0)
 				{
-					double num2 = this.AdjustValue(Convert.ToDouble(tlidunit.Data[num]), (double)tlidunit.UncertainData[i]);
-					num2 = Math.Round(num2, 4);
-					tlidunit.Data[num] = num2.ToString();
+					double adjusted = this.AdjustValue(Convert.ToDouble(tlidunit.Data[dataIndex]), (double)tlidunit.UncertainData[i]);
+					adjusted = Math.Round(adjusted, 4);
+					tlidunit.Data[dataIndex] = adjusted.ToString();
 				}
 			}
 		}

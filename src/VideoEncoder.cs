@@ -207,13 +207,13 @@ public class VideoEncoder
         BitmapInfoHeader header = default(BitmapInfoHeader);
         // The first field carries the structure's own marshalled size, which is also passed as the
         // format length.
-        header.int_0 = Marshal.SizeOf<BitmapInfoHeader>(header);
-        header.int_1 = this.width;
-        header.int_2 = this.height;
-        header.short_0 = 1;
-        header.short_1 = this.bitCount;
-        header.int_4 = this.frameSize;
-        int num = NativeMethods.AVIStreamSetFormat(stream, 0, ref header, header.int_0);
+        header.Size = Marshal.SizeOf<BitmapInfoHeader>(header);
+        header.Width = this.width;
+        header.Height = this.height;
+        header.Planes = 1;
+        header.BitCount = this.bitCount;
+        header.SizeImage = this.frameSize;
+        int num = NativeMethods.AVIStreamSetFormat(stream, 0, ref header, header.Size);
         if (num != 0)
         {
             throw new Exception("Error in VideoStreamSetFormat: " + num.ToString());
@@ -233,19 +233,19 @@ public class VideoEncoder
             binaryReader = new BinaryReader(fileStream);
             // Skips the 14-byte BMP file header; the info header fields follow in this order.
             binaryReader.BaseStream.Seek(14L, SeekOrigin.Begin);
-            header.int_0 = binaryReader.ReadInt32();
-            header.int_1 = binaryReader.ReadInt32();
-            header.int_2 = binaryReader.ReadInt32();
-            header.short_0 = binaryReader.ReadInt16();
-            header.short_1 = binaryReader.ReadInt16();
-            header.int_3 = binaryReader.ReadInt32();
-            header.int_4 = binaryReader.ReadInt32();
-            header.int_5 = binaryReader.ReadInt32();
-            header.int_6 = binaryReader.ReadInt32();
-            header.int_7 = binaryReader.ReadInt32();
-            header.int_8 = binaryReader.ReadInt32();
+            header.Size = binaryReader.ReadInt32();
+            header.Width = binaryReader.ReadInt32();
+            header.Height = binaryReader.ReadInt32();
+            header.Planes = binaryReader.ReadInt16();
+            header.BitCount = binaryReader.ReadInt16();
+            header.Compression = binaryReader.ReadInt32();
+            header.SizeImage = binaryReader.ReadInt32();
+            header.XPelsPerMeter = binaryReader.ReadInt32();
+            header.YPelsPerMeter = binaryReader.ReadInt32();
+            header.ColorsUsed = binaryReader.ReadInt32();
+            header.ColorsImportant = binaryReader.ReadInt32();
             // Image size is replaced with the locked frame size used when frames are written.
-            header.int_4 = this.frameSize;
+            header.SizeImage = this.frameSize;
             binaryReader.Close();
             binaryReader = null;
             fileStream = null;
@@ -261,12 +261,12 @@ public class VideoEncoder
         {
             // On any read failure, the header is built from the stored bitmap values instead.
             Console.Write(ex.ToString());
-            header.int_0 = Marshal.SizeOf<BitmapInfoHeader>(header);
-            header.int_1 = this.width;
-            header.int_2 = this.height;
-            header.short_0 = 1;
-            header.short_1 = this.bitCount;
-            header.int_4 = this.frameSize;
+            header.Size = Marshal.SizeOf<BitmapInfoHeader>(header);
+            header.Width = this.width;
+            header.Height = this.height;
+            header.Planes = 1;
+            header.BitCount = this.bitCount;
+            header.SizeImage = this.frameSize;
         }
         finally
         {
@@ -280,7 +280,7 @@ public class VideoEncoder
             }
             // Runs on both paths, so the format is set from either the file header or the fallback
             // values.
-            int num = NativeMethods.AVIStreamSetFormat(stream, 0, ref header, header.int_0);
+            int num = NativeMethods.AVIStreamSetFormat(stream, 0, ref header, header.Size);
             if (num != 0)
             {
                 throw new Exception("Error in VideoStreamSetFormat: " + num.ToString());

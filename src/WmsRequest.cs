@@ -63,6 +63,6 @@ internal class WmsRequest : ITreeBuilder
     // Items that are not a CapabilityLayer are ignored.
     if (!(item is CapabilityLayer capabilityLayer))
       return;
-    FormWS.AddServerLayer(capabilityLayer.method_1().GetUri().AbsoluteUri, capabilityLayer.Name, capabilityLayer.method_4());
+    FormWS.AddServerLayer(capabilityLayer.GetCapabilities().GetUri().AbsoluteUri, capabilityLayer.Name, capabilityLayer.GetLayerCaption());
   }
 }

@@ -104,9 +104,9 @@ internal class ZipHelper
 		{
 			FormTextEditor formTextEditor = new FormTextEditor(null, true, progress?.Caption)
 			{
-				bool_4 = false
+				showActionButton = false
 			};
-			formTextEditor.method_7(stringBuilder.ToString());
+			formTextEditor.SetEditorText(stringBuilder.ToString());
 			formTextEditor.ShowDialog();
 			formTextEditor.Dispose();
 			stringBuilder.Clear();

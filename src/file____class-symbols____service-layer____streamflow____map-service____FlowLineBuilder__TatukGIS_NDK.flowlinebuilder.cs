@@ -326,11 +326,11 @@ internal class FlowLineBuilder {
     }
 
     internal TatukGIS.NDK.TGIS_Point ProjectLeft(TatukGIS.NDK.TGIS_Point point) {
-        return leftSnapper.method_6(point);
+        return leftSnapper.GetNearestPoint(point);
     }
 
     internal TatukGIS.NDK.TGIS_Point ProjectRight(TatukGIS.NDK.TGIS_Point point) {
-        return rightSnapper.method_6(point);
+        return rightSnapper.GetNearestPoint(point);
     }
 
     private void BuildWithReferenceLine() {

@@ -306,25 +306,25 @@ public class Filter : MyPopup
     /// </summary>
     private void ResetOrder_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
-        int num;
+        int index;
         ColumnListItem item;
         // Column names are matched without regard to case. Add throws if two checked items share a
         // name under that comparison.
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-        for (num = 0; num < this.lstColumns.Items.Count; num++)
+        Dictionary<string, int> checkedColumns = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        for (index = 0; index < this.lstColumns.Items.Count; index++)
         {
-            if (this.lstColumns.Items[num].Checked)
+            if (this.lstColumns.Items[index].Checked)
             {
-                item = (ColumnListItem)this.lstColumns.Items[num];
-                dictionary.Add(item.ColumnName, num);
+                item = (ColumnListItem)this.lstColumns.Items[index];
+                checkedColumns.Add(item.ColumnName, index);
             }
         }
         this.lstColumns.Items.Clear();
-        for (num = 0; num < this.table.Columns.Count; num++)
+        for (index = 0; index < this.table.Columns.Count; index++)
         {
-            item = this.CreateItem(this.table.Columns[num]);
+            item = this.CreateItem(this.table.Columns[index]);
             // A table column that was not in the list, or was unchecked, comes back unchecked.
-            item.Checked = dictionary.ContainsKey(item.ColumnName);
+            item.Checked = checkedColumns.ContainsKey(item.ColumnName);
             this.lstColumns.Items.Add(item);
         }
     }
@@ -348,23 +348,23 @@ public class Filter : MyPopup
             // With the SWMM engine, the column whose caption equals toFind is hidden by default.
             // For a query view this happens only when the query text is a known layer name; for
             // other views it always happens.
-            bool flag = false;
+            bool hideColumn = false;
             if (this.formMain.IsSwmmEngine())
             {
                 if (this.favorite.IsQuery)
                 {
-                    flag = this.formMain.IsKnownLayerName(this.favorite.QueryText);
+                    hideColumn = this.formMain.IsKnownLayerName(this.favorite.QueryText);
                 }
                 else
                 {
-                    flag = true;
+                    hideColumn = true;
                 }
             }
             this.lstColumns.Items.Clear();
             for (int i = 0; i < this.table.Columns.Count; i++)
             {
                 item = this.CreateItem(this.table.Columns[i]);
-                if (flag && (this.table.Columns[i].Caption == toFind))
+                if (hideColumn && (this.table.Columns[i].Caption == toFind))
                 {
                     item.Checked = false;
                 }

@@ -331,12 +331,12 @@ namespace PCSWMM
 
 		private void FormLanduse_Load(object sender, System.EventArgs e)
 		{
-			System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<string> ids = new System.Collections.Generic.List<string>();
 			foreach (PCSWMM.TObject current in this.formMain.GetProject().Lists[22].Values)
 			{
-				list.Add(current.ID);
+				ids.Add(current.ID);
 			}
-			this.timeSeriesIds = list.ToArray();
+			this.timeSeriesIds = ids.ToArray();
 			this.BackColor = NUIManager.Palette.Control;
 			this.grid.BackColor = NUIManager.Palette.Control;
 			this.tabControl.TabPages.Clear();
@@ -406,17 +406,17 @@ namespace PCSWMM
 
 		private void OnSetValue(object sender, PropertyEventArgs e)
 		{
-			string text = e.method_1().ToString();
-			if (text != null)
+			string value = e.method_1().ToString();
+			if (value != null)
 			{
-				text = text.Trim();
+				value = value.Trim();
 			}
 			// Name validation applies only to the ID row (index -1) on the General tab. On
 			// rejection, the old ID is written back into the grid and the list selection is
 			// restored.
 			if (this.editMode == 0 && e.method_0().method_13() == -1)
 			{
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(value))
 				{
 					e.method_2(this.currentId);
 					this.grid.Refresh();
@@ -424,7 +424,7 @@ namespace PCSWMM
 					FormAquifer.SelectListItem(this.lstLanduse, this.currentId);
 					return;
 				}
-				if (AppHelpers.ContainsSeparatorChars(text))
+				if (AppHelpers.ContainsSeparatorChars(value))
 				{
 					e.method_2(this.currentId);
 					this.grid.Refresh();
@@ -434,8 +434,8 @@ namespace PCSWMM
 				}
 			}
 			TLanduse tLanduse = (TLanduse)this.tabControl.Tag;
-			string text2 = this.cmbPollut.Text;
-			TNonpointSource tNonpointSource = tLanduse.GetOrAddNonpointSource(text2);
+			string pollutant = this.cmbPollut.Text;
+			TNonpointSource tNonpointSource = tLanduse.GetOrAddNonpointSource(pollutant);
 			// With no nonpoint source for the chosen pollutant, there is nowhere to store buildup
 			// or washoff values. General edits still go through, since they touch only the land
 			// use.
@@ -443,19 +443,19 @@ namespace PCSWMM
 			{
 				return;
 			}
-			int num = this.editMode;
-			if (num != 0)
+			int mode = this.editMode;
+			if (mode != 0)
 			{
-				if (num != 1)
+				if (mode != 1)
 				{
-					if (num == 2)
+					if (mode == 2)
 					{
-						tNonpointSource.WashoffData[e.method_0().method_13()] = text;
+						tNonpointSource.WashoffData[e.method_0().method_13()] = value;
 					}
 				}
 				else
 				{
-					tNonpointSource.BuildupData[e.method_0().method_13()] = text;
+					tNonpointSource.BuildupData[e.method_0().method_13()] = value;
 					// Changing the buildup function, which is index 0, can switch between the
 					// normal and external field layouts, so the grid is rebuilt.
 					if (e.method_0().method_13() == 0)
@@ -472,7 +472,7 @@ namespace PCSWMM
 					// Names are checked against current IDs and compared exactly.
 					// ValidateUniqueIds later catches clashes that differ only in case or in the
 					// shortened field key.
-					if (!string.Equals(text, this.currentId) && this.originalIdsByCurrent.ContainsKey(text))
+					if (!string.Equals(value, this.currentId) && this.originalIdsByCurrent.ContainsKey(value))
 					{
 						e.method_2(this.currentId);
 						this.grid.Refresh();
@@ -482,22 +482,22 @@ namespace PCSWMM
 					}
 					// The land use object, the list item and both ID maps are renamed together.
 					// currentId changes last so that RenameListItem can still find the old entry.
-					tLanduse.ID = text;
-					FormAquifer.RenameListItem(this.lstLanduse, this.currentId, text, this.originalIdsByCurrent, this.idsByOriginal);
-					this.currentId = text;
+					tLanduse.ID = value;
+					FormAquifer.RenameListItem(this.lstLanduse, this.currentId, value, this.originalIdsByCurrent, this.idsByOriginal);
+					this.currentId = value;
 				}
 				else
 				{
-					tLanduse.Data[e.method_0().method_13()] = text;
+					tLanduse.Data[e.method_0().method_13()] = value;
 				}
 			}
-			e.method_0().method_15(text);
+			e.method_0().method_15(value);
 			this.isModified = true;
 		}
 
 		private void OnGetValue(object sender, PropertyEventArgs e)
 		{
-			string[] array = null;
+			string[] choices = null;
 			CustomPropertyItem field = e.method_0();
 			TLanduse tLanduse = (TLanduse)this.tabControl.Tag;
 			if (tLanduse == null)
@@ -512,44 +512,44 @@ namespace PCSWMM
 				{
 					if (this.editMode == 1)
 					{
-						array = FormLanduse.BuildupFunctionNames;
+						choices = FormLanduse.BuildupFunctionNames;
 					}
 					else
 					{
-						array = FormLanduse.WashoffFunctionNames;
+						choices = FormLanduse.WashoffFunctionNames;
 					}
 				}
 				else
 				{
 					if (field.method_18() == Localizer2.GetLocalizedName("4047"))
 					{
-						array = FormLanduse.CurbTypeNames;
+						choices = FormLanduse.CurbTypeNames;
 					}
 					else
 					{
 						if (field.method_18() == Localizer2.GetLocalizedName("299"))
 						{
-							array = this.timeSeriesIds;
+							choices = this.timeSeriesIds;
 						}
 					}
 				}
 				// Combo rows publish their choice list through shared static state before the
 				// value is read. The list depends on the editor mode and on which field label is
 				// asked for.
-				AppContext.string_0 = array;
+				AppContext.string_0 = choices;
 			}
-			int num = e.method_0().method_13();
-			string text = this.cmbPollut.Text;
-			TNonpointSource tNonpointSource = tLanduse.GetOrAddNonpointSource(text);
+			int row = e.method_0().method_13();
+			string pollutant = this.cmbPollut.Text;
+			TNonpointSource tNonpointSource = tLanduse.GetOrAddNonpointSource(pollutant);
 			switch (this.editMode)
 			{
 			case 0:
-				if (num == -1)
+				if (row == -1)
 				{
 					e.method_2(tLanduse.ID);
 					return;
 				}
-				e.method_2(tLanduse.Data[num]);
+				e.method_2(tLanduse.Data[row]);
 				return;
 			case 1:
 				if (tNonpointSource != null)
@@ -602,12 +602,12 @@ namespace PCSWMM
 			}
 			string text = Localizer2.GetLocalizedString("477");
 			this.customProperty.Properties.Clear();
-			string text2 = this.cmbPollut.Text;
-			if (string.IsNullOrEmpty(text2))
+			string pollutant = this.cmbPollut.Text;
+			if (string.IsNullOrEmpty(pollutant))
 			{
 				return;
 			}
-			TNonpointSource tNonpointSource = landuse.GetOrAddNonpointSource(text2);
+			TNonpointSource tNonpointSource = landuse.GetOrAddNonpointSource(pollutant);
 			string[] descriptions;
 			FieldCatalog.FieldDefinition[] fields;
 			// The first buildup value picks the field set: "EXT" (any case, trimmed) swaps in the
@@ -797,10 +797,10 @@ namespace PCSWMM
 					FormAquifer.SaveAquifers(this.lstLanduse, 27);
 					this.formMain.gclass27_0.RebuildFieldDefinitions();
 					this.formMain.GIStable.method_255(AppConstants.ObjectTypeNames[0]);
-					TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-					if (tGIS_LayerVector != null)
+					TGIS_LayerVector subcatchLayer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
+					if (subcatchLayer != null)
 					{
-						ProjectFile.SaveLayerProperties(tGIS_LayerVector, true);
+						ProjectFile.SaveLayerProperties(subcatchLayer, true);
 					}
 					if (this.formMain.GetSelectedLayerIndex() == 0)
 					{
@@ -940,8 +940,8 @@ namespace PCSWMM
 			{
 				return;
 			}
-			bool flag = System.Windows.Forms.Control.ModifierKeys == Keys.Control;
-			if (e.KeyCode == Keys.A & flag)
+			bool ctrlDown = System.Windows.Forms.Control.ModifierKeys == Keys.Control;
+			if (e.KeyCode == Keys.A & ctrlDown)
 			{
 				this.lstLanduse.SelectAll();
 			}
@@ -963,29 +963,29 @@ namespace PCSWMM
 		/// </summary>
 		private bool ConfirmRemovedLanduses()
 		{
-			string text = null;
-			Dictionary<string, int> dictionary = FormAquifer.FindRemovedIds(27, this.idsByOriginal, out text);
-			if (dictionary.Count == 0)
+			string message = null;
+			Dictionary<string, int> removedIds = FormAquifer.FindRemovedIds(27, this.idsByOriginal, out message);
+			if (removedIds.Count == 0)
 			{
 				return true;
 			}
-			if (dictionary.Count == 1)
+			if (removedIds.Count == 1)
 			{
-				text = string.Format(Localizer2.GetLocalizedString("4074"), text);
+				message = string.Format(Localizer2.GetLocalizedString("4074"), message);
 			}
 			else
 			{
-				text = string.Format(Localizer2.GetLocalizedString("4075"), dictionary.Count);
+				message = string.Format(Localizer2.GetLocalizedString("4075"), removedIds.Count);
 			}
 			// The message names the single removed land use, or gives only a count when several
 			// are removed.
-			if (FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.YesNo, MessageBoxIcon.Question) == Utility.DlgResult.No)
+			if (FormMessage.ShowTextWithKindAndIcon(message, MessageButtons.YesNo, MessageBoxIcon.Question) == Utility.DlgResult.No)
 			{
 				return false;
 			}
 			try
 			{
-				foreach (string key in dictionary.Keys)
+				foreach (string key in removedIds.Keys)
 				{
 					this.formMain.GetProject().RenameLanduse(key, string.Empty, true, false);
 				}
@@ -999,8 +999,8 @@ namespace PCSWMM
 
 		private void SyncLayerFields()
 		{
-			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-			Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(tGIS_LayerVector);
+			TGIS_LayerVector subcatchLayer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
+			Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(subcatchLayer);
 			// For each current ID: a renamed entry (key differs from value) renames the project's
 			// field from the original ID to the new one. An entry that was not renamed gets a
 			// field added if it is missing. The map is updated after a rename so that a later
@@ -1010,15 +1010,15 @@ namespace PCSWMM
 				string fieldKey = ProjectLayerSync.BuildShortFieldKey("LU_", current.Key);
 				if (!current.Key.Equals(current.Value))
 				{
-					if (!dictionary.ContainsKey(fieldKey))
+					if (!fieldIndexes.ContainsKey(fieldKey))
 					{
 						this.formMain.GetProject().RenameLanduse(current.Value, current.Key, true, false);
-						dictionary.Add(fieldKey, 0);
+						fieldIndexes.Add(fieldKey, 0);
 					}
 				}
 				else
 				{
-					if (!dictionary.ContainsKey(fieldKey))
+					if (!fieldIndexes.ContainsKey(fieldKey))
 					{
 						this.formMain.gclass27_0.EnsureLayerField("LU_", current.Key);
 					}
@@ -1031,14 +1031,14 @@ namespace PCSWMM
 			// Uniqueness is judged on the shortened layer field key, ignoring case. Two distinct
 			// names that shorten to the same "LU_" key would collide as layer columns. The first
 			// duplicate is selected and shown.
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(System.StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, int> seenKeys = new Dictionary<string, int>(System.StringComparer.InvariantCultureIgnoreCase);
 			int i = 0;
 			while (i < this.lstLanduse.Items.Count)
 			{
 				string fieldKey = ProjectLayerSync.BuildShortFieldKey("LU_", this.lstLanduse.Items[i].Text);
-				if (!dictionary.ContainsKey(fieldKey))
+				if (!seenKeys.ContainsKey(fieldKey))
 				{
-					dictionary.Add(fieldKey, i);
+					seenKeys.Add(fieldKey, i);
 					i++;
 					continue;
 				}

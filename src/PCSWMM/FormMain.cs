@@ -281,7 +281,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			Color controlDark = NUIManager.Palette.ControlDark;
 			Color color = controlDark;
 			splitOuter.BackColor = (splitInner.BackColor = controlDark);
-			control.method_7(color);
+			control.SetLineColor(color);
 			ProjectCtrl.method_122();
 			layerCtrl.method_15();
 			Graph.method_36();

@@ -530,7 +530,7 @@ using Properties = PCSWMM.Properties;
 		/// without waiting and echoes the message to the console.
 		/// </summary>
 		static private void ShowForm(Form form) {
-			if (AppContext.bool_1) {
+			if (AppContext.ModalMessages) {
 				form.ShowDialog();
 				form.Dispose();
 			}

@@ -1275,7 +1275,7 @@ public class FormOpenDatabase : HelpAwareForm
         {
             return list;
         }
-        OleDbConnection oleDbConnection = FormImport.smethod_8(path);
+        OleDbConnection oleDbConnection = FormImport.OpenDatabase(path);
         if (oleDbConnection == null)
         {
             return list;
@@ -1327,7 +1327,7 @@ public class FormOpenDatabase : HelpAwareForm
             }
             if (!TryLoadExcelSheet(filePath, text))
             {
-                oleDbConnection = FormImport.smethod_8(filePath);
+                oleDbConnection = FormImport.OpenDatabase(filePath);
                 if (oleDbConnection == null)
                 {
                     grid.DataSource = null;
@@ -2308,9 +2308,9 @@ public class FormOpenDatabase : HelpAwareForm
     private bool ConfirmMessages(string messages)
     {
         FormTextEditor formTextEditor = new FormTextEditor(this, true, this.Text);
-        formTextEditor.method_14(Localizer2.GetLocalizedString("963"));
-        formTextEditor.bool_4 = true;
-        formTextEditor.method_7(messages);
+        formTextEditor.SetActionCaption(Localizer2.GetLocalizedString("963"));
+        formTextEditor.showActionButton = true;
+        formTextEditor.SetEditorText(messages);
         DialogResult dialogResult = formTextEditor.ShowDialog();
         formTextEditor.Dispose();
         if (dialogResult != DialogResult.OK)

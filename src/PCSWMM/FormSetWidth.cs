@@ -655,8 +655,8 @@ namespace PCSWMM
         private void OpenReport(StringBuilder report)
         {
             FormTextEditor formTextEditor = new FormTextEditor(this.formMain, true, this.Text);
-            formTextEditor.bool_4 = false;
-            formTextEditor.method_7(report.ToString());
+            formTextEditor.showActionButton = false;
+            formTextEditor.SetEditorText(report.ToString());
             formTextEditor.ShowDialog();
         }
 

@@ -378,7 +378,7 @@ namespace PCSWMM
                             text += ".xls";
                             txtTablePath.Text = text;
                         }
-                        FormImport.smethod_3(text, "Report");
+                        FormImport.CreateWorkbook(text, "Report");
                     }
                     else
                     {

@@ -414,23 +414,23 @@ namespace PCSWMM
         internal override void RemoveOutletLinks()
         {
             base.RemoveOutletLinks();
-            string text;
+            string subcatchId;
             if (this.ObjType == ObjectType.Outfall)
             {
-                text = this.Data[9];
-                if (!string.IsNullOrEmpty(text))
+                subcatchId = this.Data[9];
+                if (!string.IsNullOrEmpty(subcatchId))
                 {
-                    TSubcatch subcatch = AppContext.MainForm.GetProject().vmethod_30(text);
+                    TSubcatch subcatch = AppContext.MainForm.GetProject().vmethod_30(subcatchId);
                     base.method_15(subcatch);
                     return;
                 }
             }
             else if (this.ObjType == ObjectType.Divider)
             {
-                text = this.Data[12];
-                if (!string.IsNullOrEmpty(text))
+                subcatchId = this.Data[12];
+                if (!string.IsNullOrEmpty(subcatchId))
                 {
-                    TLink link = AppContext.MainForm.GetProject().vmethod_12(text);
+                    TLink link = AppContext.MainForm.GetProject().vmethod_12(subcatchId);
                     base.method_15(link);
                 }
             }
@@ -483,14 +483,14 @@ namespace PCSWMM
 
         internal override void WriteShapeFields(TatukGIS.NDK.TGIS_Shape shape, List<LyrProp.TField> fields)
         {
-            FieldCatalog.FieldDefinition[] array = this.GetFieldDefinitions();
+            FieldCatalog.FieldDefinition[] definitions = this.GetFieldDefinitions();
             FormMain frm = AppContext.MainForm;
-            if (shape != null && array != null)
+            if (shape != null && definitions != null)
             {
                 // Fields are written to the editable copy returned here, not to the shape that was
                 // passed in.
                 shape = shape.MakeEditable();
-                this.WriteFieldsToShape(array, shape);
+                this.WriteFieldsToShape(definitions, shape);
 
                 this.WriteInflowFields(shape, null);
                 List<LyrProp.TField> list = new List<LyrProp.TField>();
@@ -776,22 +776,22 @@ namespace PCSWMM
             if (DWInflowBase != 0f)
             {
                 name = FieldCatalog.smethod_32()[5].string_1;
-                string str3 = AppHelpers.GetShapeFieldString(shape, name);
+                string pattern1 = AppHelpers.GetShapeFieldString(shape, name);
                 name = FieldCatalog.smethod_32()[6].string_1;
-                string str4 = AppHelpers.GetShapeFieldString(shape, name);
+                string pattern2 = AppHelpers.GetShapeFieldString(shape, name);
                 name = FieldCatalog.smethod_32()[7].string_1;
-                string str5 = AppHelpers.GetShapeFieldString(shape, name);
+                string pattern3 = AppHelpers.GetShapeFieldString(shape, name);
                 name = FieldCatalog.smethod_32()[8].string_1;
-                string str6 = AppHelpers.GetShapeFieldString(shape, name);
+                string pattern4 = AppHelpers.GetShapeFieldString(shape, name);
                 TInflow tInflow = new TInflow(false);
                 tInflow.Data[0] = "FLOW";
                 // Catalog fields 4 through 8 map, in order, onto Data[1] through Data[5].
                 // WriteInflowFields depends on this same mapping.
                 tInflow.Data[1] = inflowBaseValue;
-                tInflow.Data[2] = str3;
-                tInflow.Data[3] = str4;
-                tInflow.Data[4] = str5;
-                tInflow.Data[5] = str6;
+                tInflow.Data[2] = pattern1;
+                tInflow.Data[3] = pattern2;
+                tInflow.Data[4] = pattern3;
+                tInflow.Data[5] = pattern4;
                 DWInflow.Add("FLOW", tInflow);
                 return true;
             }
@@ -1131,11 +1131,11 @@ namespace PCSWMM
 
         private void AddVertexPart(List<TatukGIS.NDK.TGIS_Point> points)
         {
-            List<Vertex> list = new List<Vertex>();
-            this.Vertices.Add(list);
+            List<Vertex> part = new List<Vertex>();
+            this.Vertices.Add(part);
             for (int i = 0; i < points.Count; i++)
             {
-                list.Add(new Vertex(points[i]));
+                part.Add(new Vertex(points[i]));
             }
         }
 
@@ -1148,10 +1148,10 @@ namespace PCSWMM
             if (shape != null && shape.GetNumPoints() > 2)
             {
 
-                List<TGIS_Point>[] array = AppHelpers.GetShapeParts(shape);
-                for (int i = 0; i < array.Length; i++)
+                List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
+                for (int i = 0; i < parts.Length; i++)
                 {
-                    AddVertexPart(array[i]);
+                    AddVertexPart(parts[i]);
                 }
 
             }
@@ -1234,18 +1234,18 @@ namespace PCSWMM
 
             if (shape.ShapeType == TGIS_ShapeType.Polygon)
             {
-                List<TGIS_Point>[] array = new List<TGIS_Point>[this.Vertices.Count];
-                for (int i = 0; i < array.Length; i++)
+                List<TGIS_Point>[] parts = new List<TGIS_Point>[this.Vertices.Count];
+                for (int i = 0; i < parts.Length; i++)
                 {
-                    array[i] = new List<TGIS_Point>();
+                    parts[i] = new List<TGIS_Point>();
                     for (int j = 0; j < this.Vertices[i].Count; j++)
                     {
-                        array[i].Add(this.Vertices[i][j].ToPoint());
+                        parts[i].Add(this.Vertices[i][j].ToPoint());
                     }
                 }
                 // Only polygon shapes get the stored outline. The position is then re-synced from
                 // the shape without rebuilding Vertices.
-                AppHelpers.SetShapeParts(shape, array);
+                AppHelpers.SetShapeParts(shape, parts);
                 base.SyncPositionFromShape(shape);
                 return;
             }

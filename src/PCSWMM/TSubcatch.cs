@@ -100,9 +100,9 @@ namespace PCSWMM
 
         internal override void SetVertices(object value)
         {
-            var list = ToVertexList(value);
-            if (list != null)
-                Vertices = list;
+            var vertices = ToVertexList(value);
+            if (vertices != null)
+                Vertices = vertices;
         }
 
         /// <summary>
@@ -337,8 +337,8 @@ namespace PCSWMM
             var lyr = VectorLayerExtensions.FindLayerByName(shape.Layer.Viewer.Ref, AppConstants.ObjectTypeNames[1]);
             if (lyr != null) ext = lyr.Extent;
 
-            var str = Data[6];
-            DrawSymbol(shape, str, ext, pct);
+            var outletId = Data[6];
+            DrawSymbol(shape, outletId, ext, pct);
         }
 
         /// <summary>
@@ -350,38 +350,38 @@ namespace PCSWMM
         internal static void DrawSymbol(TGIS_Shape shape, string nodeId, TGIS_Extent extent, double percent)
         {
 
-            double num;
-            double num2;
-            TBaseNode obj;
+            double halfWidth;
+            double halfHeight;
+            TBaseNode outletNode;
             if (string.IsNullOrEmpty(nodeId))
-                obj = null;
+                outletNode = null;
             else
-                obj = AppContext.MainForm.GetProject().FindNodeById(nodeId);
-            // With a 2000 by 1000 extent and percent 1, num is 20 and num2 is 10, so both become
+                outletNode = AppContext.MainForm.GetProject().FindNodeById(nodeId);
+            // With a 2000 by 1000 extent and percent 1, num is 20 and halfHeight is 10, so both become
             // 10.
-            num = extent.XMax - extent.XMin;
-            num = num * percent / 100.0;
-            if (num <= 0.0)
+            halfWidth = extent.XMax - extent.XMin;
+            halfWidth = halfWidth * percent / 100.0;
+            if (halfWidth <= 0.0)
             {
-                num = 5.0;
+                halfWidth = 5.0;
             }
 
-            num2 = extent.YMax - extent.YMin;
-            num2 = num2 * percent / 100.0;
-            if (num2 <= 0.0)
+            halfHeight = extent.YMax - extent.YMin;
+            halfHeight = halfHeight * percent / 100.0;
+            if (halfHeight <= 0.0)
             {
-                num2 = 5.0;
+                halfHeight = 5.0;
             }
 
             // Using the smaller side keeps a long, narrow extent from stretching the symbol.
-            if (num > num2)
-                num = num2;
+            if (halfWidth > halfHeight)
+                halfWidth = halfHeight;
             else
-                num2 = num;
+                halfHeight = halfWidth;
             TGIS_Point point;
-            if (obj != null)
+            if (outletNode != null)
             {
-                point = new TGIS_Point(obj.X, obj.Y);
+                point = new TGIS_Point(outletNode.X, outletNode.Y);
             }
 
             else
@@ -400,10 +400,10 @@ namespace PCSWMM
             shape.Lock(TGIS_Lock.Extent);
             shape.AddPart();
             shape.AddPoint(point);
-            shape.AddPoint(new TGIS_Point(x - num, y + num2));
-            shape.AddPoint(new TGIS_Point(x - num, y + num2 * 3));
-            shape.AddPoint(new TGIS_Point(x + num, y + num2 * 3));
-            shape.AddPoint(new TGIS_Point(x + num, y + num2));
+            shape.AddPoint(new TGIS_Point(x - halfWidth, y + halfHeight));
+            shape.AddPoint(new TGIS_Point(x - halfWidth, y + halfHeight * 3));
+            shape.AddPoint(new TGIS_Point(x + halfWidth, y + halfHeight * 3));
+            shape.AddPoint(new TGIS_Point(x + halfWidth, y + halfHeight));
             shape.AddPoint(point);
             shape.Unlock();
         }
@@ -592,19 +592,19 @@ namespace PCSWMM
             i = FieldCatalog.SubcatchFields().Length;
             while (i < n)
             {
-                string str = mapper.LayerSync.FieldDefinitions[i].GetShapeFieldName();
-                string s = AppHelpers.GetShapeFieldString(shape, str);
-                double num;
+                string fieldName = mapper.LayerSync.FieldDefinitions[i].GetShapeFieldName();
+                string s = AppHelpers.GetShapeFieldString(shape, fieldName);
+                double value;
                 try
                 {
-                    num = Convert.ToDouble(s);
+                    value = Convert.ToDouble(s);
                 }
                 catch
                 {
-                    num = 0.0;
+                    value = 0.0;
                 }
 
-                if (num != 0)
+                if (value != 0)
                 {
                     TCoverage item = new TCoverage(mapper.LayerSync.FieldDefinitions[i].Name, s);
                     if (list.ContainsKey(item.landuseName))
@@ -647,25 +647,25 @@ namespace PCSWMM
             {
                 string nm = mapper.LayerSync.FieldDefinitions[i].GetShapeFieldName();
                 string s = AppHelpers.GetShapeFieldString(shape, nm);
-                double num;
+                double value;
                 try
                 {
-                    num = Convert.ToDouble(s);
+                    value = Convert.ToDouble(s);
                 }
                 catch
                 {
-                    num = 0.0;
+                    value = 0.0;
                 }
 
                 // Only nonzero loadings are kept; a blank or unparsable field counts as zero and
                 // is dropped.
-                if (num != 0)
+                if (value != 0)
                 {
                     TLoadings item = new TLoadings(mapper.LayerSync.FieldDefinitions[i].Name, s);
                     if (dict.ContainsKey(item.PollutName))
                     {
-                        dict.TryGetValue(item.PollutName, out int num3);
-                        item.Uncertain = num3;
+                        dict.TryGetValue(item.PollutName, out int uncertainty);
+                        item.Uncertain = uncertainty;
                     }
                     Loadings.Add(item);
                 }
@@ -806,10 +806,10 @@ namespace PCSWMM
         {
             if (shape == null) return;
             Vertices.Clear();
-            var list = AppHelpers.GetShapeParts(shape);
+            var parts = AppHelpers.GetShapeParts(shape);
 
-            for (int i = 0; i < list.Length; i++)
-                AddPart(list[i]);
+            for (int i = 0; i < parts.Length; i++)
+                AddPart(parts[i]);
             WriteCentroidFields(shape);
         }
 
@@ -919,16 +919,16 @@ namespace PCSWMM
 
         internal void WriteGeometry(TGIS_Shape shape)
         {
-            List<TGIS_Point>[] array = new List<TGIS_Point>[Vertices.Count];
-            for (int i = 0; i < array.Length; i++)
+            List<TGIS_Point>[] parts = new List<TGIS_Point>[Vertices.Count];
+            for (int i = 0; i < parts.Length; i++)
             {
-                array[i] = new List<TGIS_Point>();
+                parts[i] = new List<TGIS_Point>();
                 for (int j = 0; j < Vertices[i].Count; j++)
                 {
-                    array[i].Add(Vertices[i][j].ToPoint());
+                    parts[i].Add(Vertices[i][j].ToPoint());
                 }
             }
-            AppHelpers.SetShapeParts(shape, array);
+            AppHelpers.SetShapeParts(shape, parts);
         }
 
         /// <summary>
@@ -972,8 +972,8 @@ namespace PCSWMM
         internal void LoadInfiltration(TGIS_Shape shape)
         {
             var m = FieldCatalog.InfilModelField.FieldName;
-            var str = AppHelpers.GetShapeFieldString(shape, m);
-            var n = ResolveInfilModel(str, AppContext.MainForm.GetProject());
+            var infilModel = AppHelpers.GetShapeFieldString(shape, m);
+            var n = ResolveInfilModel(infilModel, AppContext.MainForm.GetProject());
 
             for (var i = 0; i <= 8; i++)
             {

@@ -87,7 +87,7 @@ O1  50  21
     public void ModelReadAndWrittenBackKeepsSectionsObjectsAndValues()
     {
         Display.Ensure();
-        AppContext.bool_1 = false; // as the program's "-rn" start: messages are not modal, so a fault fails instead of waiting
+        AppContext.ModalMessages = false; // as the program's "-rn" start: messages are not modal, so a fault fails instead of waiting
         string folder = Path.Combine(Path.GetTempPath(), "inp-rt-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         string source = Path.Combine(folder, "model.inp"), copy = Path.Combine(folder, "copy.inp");
@@ -100,7 +100,7 @@ O1  50  21
             var errors = new StringBuilder();
             Assert.True(reader.LoadFile(source, errors), errors.ToString());
             Assert.Equal(string.Empty, errors.ToString());
-            Assert.Empty(reader.list_0);
+            Assert.Empty(reader.errorMessages);
             Assert.True(new SwmmInputWriter(reader.Project(), SwmmVersions.SwmmVersion.SWMM5_2_4).ShouldSkipLine(copy));
 
             var expected = Sections(File.ReadAllLines(source));

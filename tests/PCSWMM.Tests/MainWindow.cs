@@ -31,7 +31,7 @@ internal static class MainWindow
         var ui = new Thread(() =>
         {
             SetProgramFolder();
-            AppContext.bool_1 = true; // messages are modal, as in the program (an earlier test may have set the "-rn" state)
+            AppContext.ModalMessages = true; // messages are modal, as in the program (an earlier test may have set the "-rn" state)
             // Mono's file dialogs open in the folder the last one showed, which an earlier test may
             // have deleted; there they refuse any name. Each test starts them in an empty folder of its
             // own (a crowded one such as the temp folder makes their file list fail to paint).

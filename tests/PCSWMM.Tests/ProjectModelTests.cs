@@ -65,7 +65,7 @@ RG1  90  210
         MainWindow.Run(main =>
         {
             TProject project = ReadModel(out ProjectInputReader reader);
-            Assert.Empty(reader.list_0);
+            Assert.Empty(reader.errorMessages);
             Assert.NotNull(project.FindRaingage("RG1"));
             Assert.Equal("O1", project.FindNode(5, "O1").ID);
             TLink conduit = project.FindLink(8, "C1");
@@ -109,7 +109,7 @@ RG1  90  210
     private static FormMain OpenNewModel(string folder)
     {
         Display.Ensure();
-        AppContext.bool_1 = false;
+        AppContext.ModalMessages = false;
         MainWindow.SetProgramFolder();
         FormMain main = AppContext.MainForm ?? new FormMain(null);
         main.tgis_ViewerWnd_0.Close();

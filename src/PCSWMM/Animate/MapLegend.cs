@@ -456,17 +456,17 @@ namespace PCSWMM.Animate
             {
                 // Uses a shared application brush; its colour is overwritten on every call, so it
                 // must not be cached anywhere else.
-                AppContext.solidBrush_0.Color = formMain.color_3;
+                AppContext.SharedBrush.Color = formMain.color_3;
             }
             else
             {
-                AppContext.solidBrush_0.Color = NUIManager.Palette.Control;
+                AppContext.SharedBrush.Color = NUIManager.Palette.Control;
             }
             // The bounds passed in are ignored: the fill always covers the client area inset 5 px
             // on each side.
             bounds = base.ClientRectangle;
             bounds.Inflate(-5f, -5f);
-            graphics.FillRectangle(AppContext.solidBrush_0, bounds);
+            graphics.FillRectangle(AppContext.SharedBrush, bounds);
         }
 
         protected override void OnPaint(PaintEventArgs pevent)

@@ -112,10 +112,10 @@ namespace PCSWMM.Scripts
 
 		protected override void setText()
 		{
-			string text = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("10541"));
+			string gotoText = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("10541"));
 			((Control)ntpFind).Text = Localizer2.GetLocalizedString("2052");
 			((Control)ntpReplace).Text = Localizer2.GetLocalizedString("1062");
-			Text = ((Control)ntpFind).Text + "/" + ((Control)ntpReplace).Text + "/" + text;
+			Text = ((Control)ntpFind).Text + "/" + ((Control)ntpReplace).Text + "/" + gotoText;
 			lblFind1.Text = (lblFind2.Text = ((Control)ntpFind).Text + AppConstants.ColonSeparator());
 			lblReplace.Text = Localizer2.GetLocalizedString("10042") + AppConstants.ColonSeparator();
 			((Control)btnFind1).Text = (((Control)btnFind2).Text = Localizer2.GetLocalizedString("10043"));
@@ -124,8 +124,8 @@ namespace PCSWMM.Scripts
 			((Control)btnReplaceAll).Text = Localizer2.GetLocalizedString("8640");
 			((Control)chkMatchCase1).Text = (((Control)chkMatchCase2).Text = Localizer2.GetLocalizedString("10044"));
 			((Control)chkMatchWholeWord1).Text = (((Control)chkMatchWholeWord2).Text = Localizer2.GetLocalizedString("10045"));
-			((Control)ntpGoto).Text = text;
-			((Control)btnGoto).Text = AppHelpers.CapitalizeFirstLetter(text);
+			((Control)ntpGoto).Text = gotoText;
+			((Control)btnGoto).Text = AppHelpers.CapitalizeFirstLetter(gotoText);
 			((Control)btnClose3).Text = ((Control)btnClose2).Text;
 			checkFrenchVersion();
 		}
@@ -136,22 +136,22 @@ namespace PCSWMM.Scripts
 			// example, with a needed width of 95 on a 75-wide button, it grows by 20 and moves 20
 			// to the left. btnFind2 shares the width, and the buttons to the left shift too, so
 			// they do not overlap.
-			int num = AppHelpers.MeasureTextWidth(((Control)btnFind1).Text, ((Control)btnFind1).Font) + LayoutHelpers.FormMargin;
-			int num2 = num - ((Control)btnFind1).Width;
-			if (num2 > 0)
+			int neededWidth = AppHelpers.MeasureTextWidth(((Control)btnFind1).Text, ((Control)btnFind1).Font) + LayoutHelpers.FormMargin;
+			int extraWidth = neededWidth - ((Control)btnFind1).Width;
+			if (extraWidth > 0)
 			{
-				((Control)btnFind1).Width = (((Control)btnFind2).Width = num);
-				((Control)btnFind1).Location = new Point(((Control)btnFind1).Location.X - num2, ((Control)btnFind1).Location.Y);
-				((Control)btnFind2).Location = new Point(((Control)btnFind2).Location.X - num2, ((Control)btnFind2).Location.Y);
+				((Control)btnFind1).Width = (((Control)btnFind2).Width = neededWidth);
+				((Control)btnFind1).Location = new Point(((Control)btnFind1).Location.X - extraWidth, ((Control)btnFind1).Location.Y);
+				((Control)btnFind2).Location = new Point(((Control)btnFind2).Location.X - extraWidth, ((Control)btnFind2).Location.Y);
 			}
-			num = AppHelpers.MeasureTextWidth(((Control)btnReplaceAll).Text, ((Control)btnReplaceAll).Font) + LayoutHelpers.FormMargin;
-			num2 = num - ((Control)btnReplaceAll).Width;
-			if (num2 > 0)
+			neededWidth = AppHelpers.MeasureTextWidth(((Control)btnReplaceAll).Text, ((Control)btnReplaceAll).Font) + LayoutHelpers.FormMargin;
+			extraWidth = neededWidth - ((Control)btnReplaceAll).Width;
+			if (extraWidth > 0)
 			{
-				((Control)btnReplaceAll).Width = num;
-				((Control)btnReplaceAll).Location = new Point(((Control)btnReplaceAll).Location.X - num2, ((Control)btnReplaceAll).Location.Y);
-				((Control)btnReplace).Location = new Point(((Control)btnReplace).Location.X - num2, ((Control)btnReplace).Location.Y);
-				((Control)btnFind2).Location = new Point(((Control)btnFind2).Location.X - num2, ((Control)btnFind2).Location.Y);
+				((Control)btnReplaceAll).Width = neededWidth;
+				((Control)btnReplaceAll).Location = new Point(((Control)btnReplaceAll).Location.X - extraWidth, ((Control)btnReplaceAll).Location.Y);
+				((Control)btnReplace).Location = new Point(((Control)btnReplace).Location.X - extraWidth, ((Control)btnReplace).Location.Y);
+				((Control)btnFind2).Location = new Point(((Control)btnFind2).Location.X - extraWidth, ((Control)btnFind2).Location.Y);
 			}
 		}
 
@@ -178,12 +178,12 @@ namespace PCSWMM.Scripts
 			{
 				// Empty or non-numeric input leaves 0, which disables Goto. Only 1 to Lines
 				// enables it.
-				int num = 0;
+				int lineNumber = 0;
 				if (!string.IsNullOrEmpty(((Control)txtGoto).Text))
 				{
-					num = AppHelpers.ToIntOrZero(((Control)txtGoto).Text);
+					lineNumber = AppHelpers.ToIntOrZero(((Control)txtGoto).Text);
 				}
-				if (num >= 1 && num <= Lines)
+				if (lineNumber >= 1 && lineNumber <= Lines)
 				{
 					((Control)btnGoto).Enabled = true;
 				}
@@ -214,13 +214,13 @@ namespace PCSWMM.Scripts
 			{
 				// The box is 1-based and GotoLine takes 0-based values. With Lines = 50, typing 1
 				// gives 0, 50 gives 49, and 51 is ignored.
-				int num = AppHelpers.ToIntOrZero(((Control)txtGoto).Text) - 1;
-				if (num >= 0 && num < Lines)
+				int lineIndex = AppHelpers.ToIntOrZero(((Control)txtGoto).Text) - 1;
+				if (lineIndex >= 0 && lineIndex < Lines)
 				{
 					// Close goes through formFindReplace_FormClosing, which hides the form instead
 					// of disposing it when the reason is UserClosing.
 					Close();
-					frmScript.GotoLine(num);
+					frmScript.GotoLine(lineIndex);
 				}
 			}
 			catch (Exception error)

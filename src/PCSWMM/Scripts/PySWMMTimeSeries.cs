@@ -10,10 +10,10 @@ namespace PCSWMM.Scripts
         private TTimeseries timeseries;
 
         /// <inheritdoc cref="IPySWMMTimeSeries.SetObject()" />
-        internal override void SetObject(TObject tobject_0, TBaseProject project = null)
+        internal override void SetObject(TObject obj, TBaseProject project = null)
         {
-            timeseries = tobject_0 as TTimeseries;
-            base.SetObject(tobject_0, project);
+            timeseries = obj as TTimeseries;
+            base.SetObject(obj, project);
         }
 
         /// <inheritdoc cref="IPySWMMTimeSeries.Description" />

@@ -30,13 +30,13 @@ namespace PCSWMM.Scripts
 					FileType fileType = Series.method_4(this.regex, this.fileName, this.functionName);
 					if (fileType != null && fileType.Fns != null && fileType.Fns.Count != 0)
 					{
-						System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-						var list = fileType?.BuildTimeseriesList(stringBuilder);
+						System.Text.StringBuilder errors = new System.Text.StringBuilder();
+						var list = fileType?.BuildTimeseriesList(errors);
 						// Any text collected while building the series is treated as a failure,
 						// and then nothing is imported.
-						if (stringBuilder.Length > 0)
+						if (errors.Length > 0)
 						{
-							base.SetError(stringBuilder.ToString());
+							base.SetError(errors.ToString());
 						}
 						else
 						{
@@ -57,14 +57,14 @@ namespace PCSWMM.Scripts
 
 		private void addToTSeditor(System.Collections.Generic.List<TTimeseries> lstTimeseries)
 		{
-			bool bool_ = true;
+			bool replaceAll = true;
 			// An empty list is skipped, so NumAdded stays 0.
 			if (lstTimeseries == null || lstTimeseries.Count == 0)
 			{
 				return;
 			}
 			string text;
-			this.NumAdded = ScriptBase.mainForm.GetProject().ImportTimeseries(lstTimeseries, bool_, out text);
+			this.NumAdded = ScriptBase.mainForm.GetProject().ImportTimeseries(lstTimeseries, replaceAll, out text);
 			FormMain formMain = ScriptBase.mainForm as FormMain;
 			if (formMain != null)
 			{
