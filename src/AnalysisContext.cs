@@ -26,13 +26,13 @@ internal class AnalysisContext
 		this.roughnessField = roughnessField;
 	}
 
-	internal void method_14(TGIS_LayerVector transectLines)
+	internal void SetTransectLayer(TGIS_LayerVector transectLines)
 	{
 		transectLayer = transectLines;
 	}
 
 	/// <summary>Samples the transect profile of the line from the DEM.</summary>
-	internal TTransect method_12(TGIS_Shape shape)
+	internal TTransect SampleTransect(TGIS_Shape shape)
 	{
 		TTransect transect = new TTransect();
 		transect.LoadFromShape(shape, demLayer);
@@ -44,7 +44,7 @@ internal class AnalysisContext
 	/// profile stations that lie inside an overbank polygon. Without overbank polygons, or when no
 	/// station lies inside one, both stay 0 ("no banks").
 	/// </summary>
-	internal void method_0(ChannelSection section, TGIS_Shape shape)
+	internal void SetBankStations(ChannelSection section, TGIS_Shape shape)
 	{
 		section.LeftRoughness = 0.0;
 		section.RightRoughness = 0.0;
@@ -70,7 +70,7 @@ internal class AnalysisContext
 	}
 
 	/// <summary>Releases the layers of the run.</summary>
-	internal void method_13()
+	internal void ReleaseLayers()
 	{
 		demLayer = null;
 		overbankLayer = null;

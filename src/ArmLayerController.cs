@@ -88,12 +88,12 @@ public class ArmLayerController
 		int num2 = mainForm.FindLayerIndex(AppConstants.ObjectTypeNames[0]);
 		if (num2 >= 0 && num > num2)
 		{
-			TGIS_LayerAbstract tGIS_LayerAbstract = mainForm.tgis_ViewerWnd_0.Items[num];
+			TGIS_LayerAbstract layer = mainForm.tgis_ViewerWnd_0.Items[num];
 			for (int num3 = num; num3 > num2; num3--)
 			{
 				mainForm.tgis_ViewerWnd_0.Items[num3] = mainForm.tgis_ViewerWnd_0.Items[num3 - 1];
 			}
-			mainForm.tgis_ViewerWnd_0.Items[num2] = (TGIS_Layer)tGIS_LayerAbstract;
+			mainForm.tgis_ViewerWnd_0.Items[num2] = (TGIS_Layer)layer;
 			mainForm.layerCtrl.gclass283_0.method_9();
 		}
 	}
@@ -160,11 +160,11 @@ public class ArmLayerController
 		{
 			if (mainForm.IsSwmmEngine() && IsEnabled())
 			{
-				TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("ARM Subcatchments");
-				List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
+				TGIS_LayerVector layer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("ARM Subcatchments");
+				List<long> list = AppHelpers.GetAllShapeIds(layer);
 				for (int i = 0; i < list.Count; i++)
 				{
-					TGIS_Shape shape = tGIS_LayerVector.GetShape(list[i]).MakeEditable();
+					TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
 					string key = (shape != null) ? ShapeExtensions.GetName(shape) : null;
 					if (!dictionary.ContainsKey(key))
 					{
@@ -188,13 +188,13 @@ public class ArmLayerController
 			{
 				return;
 			}
-			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("ARM Subcatchments");
-			List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
+			TGIS_LayerVector layer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("ARM Subcatchments");
+			List<long> list = AppHelpers.GetAllShapeIds(layer);
 			string value = null;
-			List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetFieldsByAttribute(tGIS_LayerVector, "RainGage");
+			List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetFieldsByAttribute(layer, "RainGage");
 			for (int i = 0; i < list.Count; i++)
 			{
-				TGIS_Shape shape = tGIS_LayerVector.GetShape(list[i]).MakeEditable();
+				TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
 				string key = (shape != null) ? ShapeExtensions.GetName(shape) : null;
 				if (rainGages.ContainsKey(key))
 				{
@@ -216,12 +216,12 @@ public class ArmLayerController
 			{
 				return;
 			}
-			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("ARM Subcatchments");
-			List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-			List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetFieldsByAttribute(tGIS_LayerVector, "RainGage");
+			TGIS_LayerVector layer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get("ARM Subcatchments");
+			List<long> list = AppHelpers.GetAllShapeIds(layer);
+			List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetFieldsByAttribute(layer, "RainGage");
 			for (int i = 0; i < list.Count; i++)
 			{
-				TGIS_Shape shape = tGIS_LayerVector.GetShape(list[i]).MakeEditable();
+				TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
 				mainForm.SetShapeAttribute(shape, "RainGage", rainGage, false, fields, false);
 			}
 		}

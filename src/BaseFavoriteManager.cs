@@ -163,15 +163,15 @@ internal partial class BaseFavoriteManager : MyPopup, IViewHost
 		// Each gallery row spans the panel width less 2 pixels; once the rows no longer fit (count
 		// above height / row height), a further 18 is taken off so a vertical scrollbar does not
 		// cover the row's right edge.
-		int num = galleryPanel.Width - 2;
+		int itemWidth = galleryPanel.Width - 2;
 		// Assumes GetRowHeight() is non-zero; a row height of 0 throws a DivideByZeroException
 		// here.
-		int num2 = galleryPanel.Height / GetRowHeight();
-		if (galleryPanel.Items.Count > num2)
+		int visibleRows = galleryPanel.Height / GetRowHeight();
+		if (galleryPanel.Items.Count > visibleRows)
 		{
-			num -= 18;
+			itemWidth -= 18;
 		}
-		galleryPanel.ItemSize = new Nevron.GraphicsCore.NSize(num, GetRowHeight());
+		galleryPanel.ItemSize = new Nevron.GraphicsCore.NSize(itemWidth, GetRowHeight());
 		barCommands.Location = new Point(btnClose.Bounds.Right - barCommands.Width + 2, barCommands.Location.Y);
 	}
 
@@ -436,17 +436,17 @@ internal partial class BaseFavoriteManager : MyPopup, IViewHost
 		// Text is cut to the panel width less 2 pixels, then HTML-encoded, because the label
 		// renders markup and a name containing characters such as < or & would otherwise be read
 		// as tags.
-		int num = galleryPanel.Width - 2;
+		int maxWidth = galleryPanel.Width - 2;
 		// Needs the window handle, so labels can only be built once the handle exists.
 		Graphics graphics = Graphics.FromHwnd(base.Handle);
 		string text = favorite.GetDisplayName();
-		text = System.Web.HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text, num, galleryPanel.Font));
-		string text2 = favorite.GetDetails();
-		if (!string.IsNullOrEmpty(text2))
+		text = System.Web.HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text, maxWidth, galleryPanel.Font));
+		string details = favorite.GetDetails();
+		if (!string.IsNullOrEmpty(details))
 		{
-			text2 = System.Web.HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(text2, num, galleryPanel.Font));
+			details = System.Web.HttpUtility.HtmlEncode(AppHelpers.TruncateWithEllipsis(details, maxWidth, galleryPanel.Font));
 		}
-		return toolsBrowser.FormatToolLabel(text, text2);
+		return toolsBrowser.FormatToolLabel(text, details);
 	}
 
 	private void UpdateItem(int index, BaseFavorite favorite)

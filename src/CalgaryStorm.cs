@@ -2,24 +2,24 @@ using PCSWMM;
 
 /// <summary>
 /// The Calgary and Edmonton design storms. A Calgary storm is chosen by return period
-/// (method_13) and lasts 1 hour or 24 hours (string_6); "All" takes every return period at the
+/// (ChooseReturnPeriod) and lasts 1 hour or 24 hours (calgaryDurations); "All" takes every return period at the
 /// 1-hour duration. An Edmonton storm is chosen by type (method_11): AES, 4 hours at 5 minutes,
-/// or SCS, 24 hours at 15 minutes; and by return period (method_13). The series is in the fixed
+/// or SCS, 24 hours at 15 minutes; and by return period (ChooseReturnPeriod). The series is in the fixed
 /// intensity format.
 /// </summary>
 internal class CalgaryStorm : DesignStormTypeModel
 {
 	/// <summary>The Calgary storm durations.</summary>
-	internal static readonly string[] string_6 = new string[] { "1 hour", "24 hours" };
+	internal static readonly string[] calgaryDurations = new string[] { "1 hour", "24 hours" };
 
 	/// <summary>The Calgary return periods; index 9 is all of them.</summary>
-	internal static readonly string[] string_7 = new string[] { "2 Year", "5 Year", "10 Year", "25 Year", "50 Year", "100 Year", "200 Year", "500 Year", "1000 Year", "All" };
+	internal static readonly string[] calgaryReturnPeriods = new string[] { "2 Year", "5 Year", "10 Year", "25 Year", "50 Year", "100 Year", "200 Year", "500 Year", "1000 Year", "All" };
 
 	/// <summary>The Edmonton return periods.</summary>
-	internal static readonly string[] string_8 = new string[] { "2 Year", "5 Year", "10 Year", "25 Year", "50 Year", "100 Year" };
+	internal static readonly string[] edmontonReturnPeriods = new string[] { "2 Year", "5 Year", "10 Year", "25 Year", "50 Year", "100 Year" };
 
 	/// <summary>The Edmonton storm types.</summary>
-	internal static readonly string[] string_9 = new string[] { "AES", "SCS" };
+	internal static readonly string[] edmontonTypes = new string[] { "AES", "SCS" };
 
 	private string returnPeriod;
 
@@ -27,7 +27,7 @@ internal class CalgaryStorm : DesignStormTypeModel
 	{
 		get
 		{
-			return string_7;
+			return calgaryReturnPeriods;
 		}
 	}
 
@@ -35,7 +35,7 @@ internal class CalgaryStorm : DesignStormTypeModel
 	{
 		get
 		{
-			return string_8;
+			return edmontonReturnPeriods;
 		}
 	}
 
@@ -43,7 +43,7 @@ internal class CalgaryStorm : DesignStormTypeModel
 	{
 		get
 		{
-			return string_9;
+			return edmontonTypes;
 		}
 	}
 
@@ -52,7 +52,7 @@ internal class CalgaryStorm : DesignStormTypeModel
 	{
 		if (kind == ProfileKind.Edmonton)
 		{
-			this.imethod_9(string_9);
+			this.imethod_9(edmontonTypes);
 			this.imethod_5(4.0);
 		}
 		else
@@ -63,7 +63,7 @@ internal class CalgaryStorm : DesignStormTypeModel
 	}
 
 	/// <summary>Chooses the return period by its name.</summary>
-	internal void method_13(string period)
+	internal void ChooseReturnPeriod(string period)
 	{
 		this.returnPeriod = period;
 	}
@@ -76,7 +76,7 @@ internal class CalgaryStorm : DesignStormTypeModel
 	/// <summary>The name carries the type (Edmonton) and the return period.</summary>
 	protected override string BuildLabel()
 	{
-		this.SeriesName = this.Kind == ProfileKind.Edmonton ? string_9[this.method_12() == 1 ? 1 : 0] + "_" + this.returnPeriod : this.returnPeriod;
+		this.SeriesName = this.Kind == ProfileKind.Edmonton ? edmontonTypes[this.method_12() == 1 ? 1 : 0] + "_" + this.returnPeriod : this.returnPeriod;
 		return base.BuildLabel();
 	}
 

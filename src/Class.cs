@@ -125,13 +125,13 @@ public class LookupTables
 
 	private static System.Data.DataTable CreateTable(string headerLine)
 	{
-		string[] array = headerLine.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+		string[] headers = headerLine.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 
 		System.Data.DataTable dataTable = new System.Data.DataTable();
 
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < headers.Length; i++)
 		{
-			string empty = array[i].Trim();
+			string empty = headers[i].Trim();
 			DataColumn dataColumn = new DataColumn(empty);
 
 			dataColumn.Caption = empty;
@@ -155,15 +155,15 @@ public class LookupTables
 	{
 		// Empty entries are removed, so a blank cell shifts the values left. A row whose field
 		// count differs from the header is dropped without a message.
-		string[] array = line.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+		string[] cells = line.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 
-		if (array.Length == table.Columns.Count)
+		if (cells.Length == table.Columns.Count)
 		{
 			DataRowCollection rows = table.Rows;
 
 			// The strings are converted to double by DataTable under the current culture. A value
 			// that cannot be converted throws, and the whole load fails.
-			object[] values = array;
+			object[] values = cells;
 
 			rows.Add(values);
 		}
@@ -275,11 +275,11 @@ public class LookupTables
 		{
 			// A leading space gives index 0, which is not greater than 0, so the text is returned
 			// unchanged and untrimmed.
-			int num = result.IndexOf(' ');
+			int spaceIndex = result.IndexOf(' ');
 
-			if (num > 0)
+			if (spaceIndex > 0)
 			{
-				result = result.Substring(0, num).Trim();
+				result = result.Substring(0, spaceIndex).Trim();
 			}
 		}
 
@@ -296,24 +296,24 @@ public class LookupTables
 
 		if (value != null)
 		{
-			int num = value.IndexOf(' ');
+			int spaceIndex = value.IndexOf(' ');
 
-			if (num > 0)
+			if (spaceIndex > 0)
 			{
-				text = value.Substring(num).Trim();
-				num = text.IndexOf('(');
+				text = value.Substring(spaceIndex).Trim();
+				spaceIndex = text.IndexOf('(');
 
-				if (num >= 0)
+				if (spaceIndex >= 0)
 				{
-					text = text.Substring(num + 1);
+					text = text.Substring(spaceIndex + 1);
 				}
 
-				num = text.IndexOf(')');
+				spaceIndex = text.IndexOf(')');
 
 				// A ')' at index 0, as in "x ()", leaves the text ")" as it is.
-				if (num > 0)
+				if (spaceIndex > 0)
 				{
-					text = text.Substring(0, num);
+					text = text.Substring(0, spaceIndex);
 				}
 			}
 		}
@@ -384,20 +384,20 @@ internal class ProjectObjectList : LinkGridBuilder
     {
         grid.Rows.Add();
 
-        int num = grid.Rows.Count - 1;
+        int rowIndex = grid.Rows.Count - 1;
 
         if (this.GetLayerName() == "ARM Subcatchments")
         {
-            grid.Rows[num].Cells[0].Value = ArmLayerController.savedLayerName;
+            grid.Rows[rowIndex].Cells[0].Value = ArmLayerController.savedLayerName;
         }
         else
         {
-            grid.Rows[num].Cells[0].Value = this.mainForm.GetShortNameAt(this.GetLayerIndex());
+            grid.Rows[rowIndex].Cells[0].Value = this.mainForm.GetShortNameAt(this.GetLayerIndex());
         }
 
-        grid.Rows[num].Cells[1].Value = this.Prefix;
-        grid.Rows[num].Cells[2].Value = this.Suffix;
-        grid.Rows[num].Cells[4].Value = this;
+        grid.Rows[rowIndex].Cells[1].Value = this.Prefix;
+        grid.Rows[rowIndex].Cells[2].Value = this.Suffix;
+        grid.Rows[rowIndex].Cells[4].Value = this;
     }
 
     internal void AddItem(ListViewItem item)
@@ -538,33 +538,33 @@ internal class ProjectObjectList : LinkGridBuilder
 
         string text = this.mainForm.GetShortNameAt(this.GetLayerIndex());
 
-        int num = this.mainForm.AdjustTypeIndex(this.GetLayerIndex());
+        int layerType = this.mainForm.AdjustTypeIndex(this.GetLayerIndex());
 
         for (int i = 0; i < ((ListView)this.shapeListView).Items.Count; i++)
         {
-            string text2 = ((ListView)this.shapeListView).Items[i].SubItems[0].Text;
+            string itemId = ((ListView)this.shapeListView).Items[i].SubItems[0].Text;
 
-            PCSWMM.TBaseNode node = project.vmethod_11(num, text2);
+            PCSWMM.TBaseNode node = project.vmethod_11(layerType, itemId);
 
             if ((shape = ((node != null) ? node.GetShape() : null)) != null && node != null)
             {
-                string key = text2;
+                string key = itemId;
 
                 shape = shape.MakeEditable();
 
-                text2 = ((ListView)this.shapeListView).Items[i].SubItems[1].Text;
+                itemId = ((ListView)this.shapeListView).Items[i].SubItems[1].Text;
 
-                shape.SetField("Name", text2);
+                shape.SetField("Name", itemId);
 
-                node.ID = text2;
+                node.ID = itemId;
 
                 if (this.mainForm.IsSwmmEngine() && this.GetLayerIndex() == 3)
                 {
-                    text2 = ((ListView)this.shapeListView).Items[i].SubItems[3].Text;
+                    itemId = ((ListView)this.shapeListView).Items[i].SubItems[3].Text;
 
-                    shape.SetField("Link", text2);
+                    shape.SetField("Link", itemId);
 
-                    node.Data[12] = text2;
+                    node.Data[12] = itemId;
                 }
 
                 // The check compares the new ID with the new IDs already collected, ignoring case.
@@ -583,7 +583,7 @@ internal class ProjectObjectList : LinkGridBuilder
             }
             else
             {
-                messages.AppendLine(string.Format(Localizer2.GetLocalizedString("2874"), text, text2));
+                messages.AppendLine(string.Format(Localizer2.GetLocalizedString("2874"), text, itemId));
             }
         }
 
@@ -762,13 +762,13 @@ internal class ProjectObjectList : LinkGridBuilder
 
         for (int i = 0; i < ((ListView)this.shapeListView).Items.Count; i++)
         {
-            string text2 = ((ListView)this.shapeListView).Items[i].SubItems[0].Text;
+            string itemId = ((ListView)this.shapeListView).Items[i].SubItems[0].Text;
 
-            shape = base.mainForm.method_11().method_17(text2);
+            shape = base.mainForm.method_11().method_17(itemId);
 
             if (shape == null)
             {
-                messages.AppendLine(string.Format(Localizer2.GetLocalizedString("2874"), layerTitle, text2));
+                messages.AppendLine(string.Format(Localizer2.GetLocalizedString("2874"), layerTitle, itemId));
             }
             else
             {
@@ -994,7 +994,7 @@ internal class LayerIdAssigner
                 return;
             }
 
-            int selectionMode = this.mainForm.GetProject().method_116();
+            int selectionMode = this.mainForm.GetProject().GetCurveCount();
 
             this.layerSettings = new FloatGrid(pixelLayer);
 

@@ -49,14 +49,14 @@ internal partial class LayerGallery : CollapsiblePanel
             this.hoverLockImage = new Bitmap(16, 0x10);
         }
         // The Graphics object is not disposed here, unlike the pen and the brush.
-        Graphics graphics_ = Graphics.FromImage(this.hoverLockImage);
+        Graphics graphics = Graphics.FromImage(this.hoverLockImage);
         SolidBrush brush = new SolidBrush(NUIManager.Palette.HighlightDark);
-        graphics_.FillRectangle(brush, 0, 0, 0x10, 0x10);
-        graphics_.DrawImage(Resources._16_lock, 0, 0);
+        graphics.FillRectangle(brush, 0, 0, 0x10, 0x10);
+        graphics.DrawImage(Resources._16_lock, 0, 0);
         Pen pen = new Pen(Color.Black);
         pen.DashStyle = DashStyle.Dot;
         // A 15 by 15 outline keeps the right and bottom edges inside the 16-pixel bitmap.
-        graphics_.DrawRectangle(pen, 0, 0, 15, 15);
+        graphics.DrawRectangle(pen, 0, 0, 15, 15);
         pen.Dispose();
         brush.Dispose();
     }
@@ -125,11 +125,11 @@ internal partial class LayerGallery : CollapsiblePanel
         {
             for (int layerIndex = 0; layerIndex < this.layersPanel.Items.Count; layerIndex++)
             {
-                string str = (string)((NLabelElement)this.layersPanel.Items[layerIndex].Label).Tag;
+                string layerName = (string)((NLabelElement)this.layersPanel.Items[layerIndex].Label).Tag;
                 // Only the first item whose tag equals the layer name is refreshed.
-                if (str == layer.Name)
+                if (layerName == layer.Name)
                 {
-                    this.ApplyLockState(this.layersPanel.Items[layerIndex], str);
+                    this.ApplyLockState(this.layersPanel.Items[layerIndex], layerName);
                     LayerGalleryPanel.ApplyLayerLabel(this.layersPanel, this.layersPanel.Items[layerIndex].Label, layer, this.formMain.GetLayerDisplayName(layer));
                     LayerGalleryPanel.ConfigureLabel(this.layersPanel.Items[layerIndex].Label);
                     return;

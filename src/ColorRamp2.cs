@@ -10,15 +10,15 @@ using System.Drawing;
 public class ColorRamp2
 {
 	/// <summary>The id of the ramp's linear gradient.</summary>
-	public string string_0;
+	public string gradientId;
 
-	public List<ColorStop> list_0 = new List<ColorStop>();
+	public List<ColorStop> stops = new List<ColorStop>();
 
 	public List<ColorStop> Stops
 	{
 		get
 		{
-			return this.list_0;
+			return this.stops;
 		}
 	}
 
@@ -26,12 +26,12 @@ public class ColorRamp2
 	public static ColorRamp2 CreateDefault()
 	{
 		ColorRamp2 ramp = new ColorRamp2();
-		ramp.string_0 = "Elevation";
-		ramp.list_0.Add(new ColorStop(Color.FromArgb(0, 128, 64), 0f));
-		ramp.list_0.Add(new ColorStop(Color.FromArgb(128, 192, 64), 25f));
-		ramp.list_0.Add(new ColorStop(Color.FromArgb(255, 255, 128), 50f));
-		ramp.list_0.Add(new ColorStop(Color.FromArgb(160, 96, 32), 75f));
-		ramp.list_0.Add(new ColorStop(Color.FromArgb(255, 255, 255), 100f));
+		ramp.gradientId = "Elevation";
+		ramp.stops.Add(new ColorStop(Color.FromArgb(0, 128, 64), 0f));
+		ramp.stops.Add(new ColorStop(Color.FromArgb(128, 192, 64), 25f));
+		ramp.stops.Add(new ColorStop(Color.FromArgb(255, 255, 128), 50f));
+		ramp.stops.Add(new ColorStop(Color.FromArgb(160, 96, 32), 75f));
+		ramp.stops.Add(new ColorStop(Color.FromArgb(255, 255, 255), 100f));
 		return ramp;
 	}
 
@@ -42,7 +42,7 @@ public class ColorRamp2
 	}
 
 	/// <summary>The default elevation ramp (see CreateDefault).</summary>
-	public static ColorRamp2 smethod_0()
+	public static ColorRamp2 CreateElevationRamp()
 	{
 		return CreateDefault();
 	}
@@ -56,11 +56,11 @@ public class ColorRamp2
 	/// <summary>Replaces the stops by the colours, spread evenly from 0 to 100 percent.</summary>
 	public void SetColors(Color[] colors)
 	{
-		this.list_0.Clear();
+		this.stops.Clear();
 		for (int i = 0; i < colors.Length; i++)
 		{
 			float position = colors.Length == 1 ? 0f : 100f * i / (colors.Length - 1);
-			this.list_0.Add(new ColorStop(colors[i], position));
+			this.stops.Add(new ColorStop(colors[i], position));
 		}
 	}
 
@@ -77,18 +77,18 @@ public class ColorRamp2
 	}
 
 	/// <summary>Count colours sampled evenly along the ramp (see GetColors).</summary>
-	public Color[] method_1(int count)
+	public Color[] SampleColors(int count)
 	{
 		return this.GetColors(count);
 	}
 
 	private Color GetColorAt(float position)
 	{
-		if (this.list_0.Count == 0)
+		if (this.stops.Count == 0)
 		{
 			return Color.Black;
 		}
-		List<ColorStop> stops = new List<ColorStop>(this.list_0);
+		List<ColorStop> stops = new List<ColorStop>(this.stops);
 		stops.Sort((a, b) => a.position.CompareTo(b.position));
 		if (position <= stops[0].position)
 		{

@@ -426,7 +426,7 @@ public class ColorRampManager : MyPopup
                             {
                                 if (xmlReader.Name == "id")
                                 {
-                                    ramp.string_0 = xmlReader.Value;
+                                    ramp.gradientId = xmlReader.Value;
                                 }
                             }
                         }
@@ -483,7 +483,7 @@ public class ColorRampManager : MyPopup
                             }
                             // Color.FromArgb throws for a component outside 0 to 255. That ends
                             // parsing through the catch below, with the ramps read so far.
-                            ramp.list_0.Add(new ColorStop(Color.FromArgb(r, g, b), pos2));
+                            ramp.stops.Add(new ColorStop(Color.FromArgb(r, g, b), pos2));
                         }
                     }
                 }
@@ -679,20 +679,20 @@ public class ColorRampManager : MyPopup
             {
                 ColorRamp2 ramp = ramps[i];
                 writer.WriteStartElement("linearGradient");
-                writer.WriteAttributeString("id", ramp.string_0);
+                writer.WriteAttributeString("id", ramp.gradientId);
                 writer.WriteAttributeString("gradientUnits", "objectBoundingBox");
                 writer.WriteAttributeString("spreadMethod", "pad");
                 writer.WriteAttributeString("x1", "0%");
                 writer.WriteAttributeString("x2", "100%");
                 writer.WriteAttributeString("y1", "0%");
                 writer.WriteAttributeString("y2", "0%");
-                for (int j = 0; j < ramp.list_0.Count; j = j + 1)
+                for (int j = 0; j < ramp.stops.Count; j = j + 1)
                 {
                     writer.WriteStartElement("stop");
                     // The offset is written with a trailing percent sign, which the parser strips
                     // off again.
-                    writer.WriteAttributeString("offset", ramp.list_0[j].position.ToString() + "%");
-                    writer.WriteAttributeString("stop-color", string.Format("rgb({0},{1},{2})", ramp.list_0[j].color.R, ramp.list_0[j].color.G, ramp.list_0[j].color.B));
+                    writer.WriteAttributeString("offset", ramp.stops[j].position.ToString() + "%");
+                    writer.WriteAttributeString("stop-color", string.Format("rgb({0},{1},{2})", ramp.stops[j].color.R, ramp.stops[j].color.G, ramp.stops[j].color.B));
                     writer.WriteAttributeString("stop-opacity", "1.0000");
                     writer.WriteEndElement();
                 }
@@ -799,9 +799,9 @@ public class ColorRampManager : MyPopup
         label.ImageAlign = ContentAlignment.MiddleLeft;
         label.Tag = ramp;
         label.ItemStyle = ItemStyle.Button;
-        if (!string.IsNullOrEmpty(ramp.string_0))
+        if (!string.IsNullOrEmpty(ramp.gradientId))
         {
-            label.TooltipText = ramp.string_0;
+            label.TooltipText = ramp.gradientId;
         }
         return ngalleryItem;
     }

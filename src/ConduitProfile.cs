@@ -679,7 +679,7 @@ class ConduitProfile
         }
         foreach (TLink item2 in list)
         {
-            node = AppContext.MainForm.GetProject().method_105(item2.Node1);
+            node = AppContext.MainForm.GetProject().GetNodeById(item2.Node1);
             CollectUpstreamLinks(links, node, depth + 1);
         }
     }
@@ -722,7 +722,7 @@ class ConduitProfile
 
     private TNode FindNode(string nodeId)
     {
-        return AppContext.MainForm.GetProject().method_105(nodeId);
+        return AppContext.MainForm.GetProject().GetNodeById(nodeId);
     }
 
     private bool MoveDown()
@@ -787,7 +787,7 @@ class ConduitProfile
         }
         foreach (TLink item2 in list)
         {
-            node = AppContext.MainForm.GetProject().method_105(item2.Node2);
+            node = AppContext.MainForm.GetProject().GetNodeById(item2.Node2);
             CollectDownstreamLinks(links, node, depth + 1);
         }
     }

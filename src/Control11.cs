@@ -228,12 +228,12 @@ class Control11 : Control
         bool basemapVisible;
         TGIS_LayerWebTiles basemapLayer = renderer.DetachBasemap(out basemapVisible);
 
-        TGIS_Bitmap tgis_Bitmap = new TGIS_Bitmap(targetViewer.Width, targetViewer.Height);
-        tgis_Bitmap.Transparent = true;
-        targetViewer.PrintBmp(ref tgis_Bitmap);
+        TGIS_Bitmap bitmap = new TGIS_Bitmap(targetViewer.Width, targetViewer.Height);
+        bitmap.Transparent = true;
+        targetViewer.PrintBmp(ref bitmap);
 
 
-        Bitmap nativeBitmap = tgis_Bitmap.NativeBitmap as Bitmap;
+        Bitmap nativeBitmap = bitmap.NativeBitmap as Bitmap;
 
         if (nativeBitmap != null)
         {

@@ -529,7 +529,7 @@ public class CreateTimeSeriesForm : Form
 			}
 			string text = array[0];
 			int num = 0;
-			while (num < computers.Count && computers[num].string_1 != text)
+			while (num < computers.Count && computers[num].ipAddress != text)
 			{
 				num++;
 			}
@@ -545,29 +545,29 @@ public class CreateTimeSeriesForm : Form
 			}
 			catch
 			{
-				if (computers[num].stringBuilder_0 == null)
+				if (computers[num].messages == null)
 				{
-					computers[num].stringBuilder_0 = new StringBuilder();
+					computers[num].messages = new StringBuilder();
 				}
 				string value = message.Substring(array[0].Length + 1);
-				computers[num].stringBuilder_0.AppendLine(value);
+				computers[num].messages.AppendLine(value);
 				lstComputers.Items[num].Label.Image = Resources.error;
 				lstComputers.Items[num].Label.TooltipText = value;
-				computers[num].int_2--;
-				lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, computers[num].string_1, computers[num].int_2, computers[num].int_1, computers[num].int_3) + " - " + Localizer2.GetLocalizedString("7350");
+				computers[num].activeRuns--;
+				lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, computers[num].ipAddress, computers[num].activeRuns, computers[num].processorCount, computers[num].finishedRuns) + " - " + Localizer2.GetLocalizedString("7350");
 				lstComputers.Refresh();
 				return;
 			}
-			computers[num].int_2 = activeCount;
+			computers[num].activeRuns = activeCount;
 			if (array.Length < 3)
 			{
-				lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, text, activeCount, computers[num].int_1, computers[num].int_3);
+				lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, text, activeCount, computers[num].processorCount, computers[num].finishedRuns);
 				lstComputers.Refresh();
 				return;
 			}
 			message = array[2];
 			finishedFiles.Add(message);
-			computers[num].int_3++;
+			computers[num].finishedRuns++;
 			lblFinishedFiles.Text = finishedFiles.Count.ToString();
 			if (finishedFiles.Count <= barTotal.Properties.Maximum)
 			{
@@ -582,12 +582,12 @@ public class CreateTimeSeriesForm : Form
 				num = 0;
 				for (; num < computers.Count; num++)
 				{
-					lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, computers[num].string_1, 0, computers[num].int_1, computers[num].int_3);
+					lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, computers[num].ipAddress, 0, computers[num].processorCount, computers[num].finishedRuns);
 				}
 			}
 			else
 			{
-				lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, text, activeCount, computers[num].int_1, computers[num].int_3);
+				lstComputers.Items[num].Label.Text = string.Format(computerLabelFormat, text, activeCount, computers[num].processorCount, computers[num].finishedRuns);
 			}
 			lstComputers.Refresh();
 			TimeSpan timeSpan = DateTime.Now - timeArray;
@@ -621,9 +621,9 @@ public class CreateTimeSeriesForm : Form
 		int num = Environment.ProcessorCount;
 		List<TMultiProcessing> list = new List<TMultiProcessing>();
 		CreateJobs(list, num, useSharedFolders: false);
-		localAddress = FormRunScenario.smethod_0();
+		localAddress = FormRunScenario.FindLocalIPv4Address();
 		FormRunScenario.ComputerEntry entry = new FormRunScenario.ComputerEntry(localAddress, port);
-		entry.int_1 = Environment.ProcessorCount;
+		entry.processorCount = Environment.ProcessorCount;
 		computers = new List<FormRunScenario.ComputerEntry>();
 		computers.Add(entry);
 		FillComputerList();
@@ -635,10 +635,10 @@ public class CreateTimeSeriesForm : Form
 				IsBackground = true
 			}.Start(list[i]);
 		}
-		if (i < entry.int_1)
+		if (i < entry.processorCount)
 		{
-			entry.int_2 = i;
-			lstComputers.Items[0].Label.Text = string.Format(computerLabelFormat, entry.string_1, entry.int_2, entry.int_1, entry.int_3);
+			entry.activeRuns = i;
+			lstComputers.Items[0].Label.Text = string.Format(computerLabelFormat, entry.ipAddress, entry.activeRuns, entry.processorCount, entry.finishedRuns);
 			lstComputers.Refresh();
 		}
 	}
@@ -661,7 +661,7 @@ public class CreateTimeSeriesForm : Form
 			label.TreatAsOneEntity = false;
 			label.ImageAlign = ContentAlignment.MiddleLeft;
 			label.TextAlign = ContentAlignment.MiddleLeft;
-			label.Text = string.Format(computerLabelFormat, computers[i].string_1, computers[i].int_1, computers[i].int_1, computers[i].int_3);
+			label.Text = string.Format(computerLabelFormat, computers[i].ipAddress, computers[i].processorCount, computers[i].processorCount, computers[i].finishedRuns);
 			label.Animatable = false;
 			label.Tag = i;
 			lstComputers.Items.Add(nGalleryItem);
@@ -759,7 +759,7 @@ public class CreateTimeSeriesForm : Form
 		}
 		for (int i = 0; i < computers.Count; i++)
 		{
-			lblCheck.Text = string.Format(Localizer2.GetLocalizedString("7352"), computers[i].string_1);
+			lblCheck.Text = string.Format(Localizer2.GetLocalizedString("7352"), computers[i].ipAddress);
 			lblCheck.Refresh();
 			if (!ConnectComputer(computers[i], stringBuilder))
 			{
@@ -787,64 +787,64 @@ public class CreateTimeSeriesForm : Form
 			try
 			{
 				socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(computer.string_1, localAddress))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(computer.ipAddress, localAddress))
 				{
 					formMain.GetProgressStep();
 				}
-				socket.Connect(IPAddress.Parse(computer.string_1), computer.int_0);
+				socket.Connect(IPAddress.Parse(computer.ipAddress), computer.listenPort);
 			}
 			catch (Exception ex)
 			{
-				log.AppendLine(string.Format(Localizer2.GetLocalizedString("1224"), computer.string_1, computer.int_0));
+				log.AppendLine(string.Format(Localizer2.GetLocalizedString("1224"), computer.ipAddress, computer.listenPort));
 				Console.Write(ex.Message);
 				return false;
 			}
 			if (socket != null && socket.Connected)
 			{
 				socket.ReceiveTimeout = 1000;
-				FormRunScenario.smethod_1(socket, "REQ");
+				FormRunScenario.SendText(socket, "REQ");
 				int num = 0;
 				try
 				{
-					string text = FormRunScenario.smethod_2(socket);
+					string text = FormRunScenario.ReceiveText(socket);
 					if (text != "OK")
 					{
 						if (text == "NO")
 						{
-							log.AppendLine(string.Format(Localizer2.GetLocalizedString("1225"), computer.string_1));
+							log.AppendLine(string.Format(Localizer2.GetLocalizedString("1225"), computer.ipAddress));
 						}
 						else
 						{
-							log.AppendLine(string.Format(Localizer2.GetLocalizedString("1227"), computer.string_1));
+							log.AppendLine(string.Format(Localizer2.GetLocalizedString("1227"), computer.ipAddress));
 						}
 						return false;
 					}
-					FormRunScenario.smethod_1(socket, "OK");
-					text = FormRunScenario.smethod_2(socket);
-					FormRunScenario.smethod_1(socket, "OK");
-					text = FormRunScenario.smethod_2(socket);
+					FormRunScenario.SendText(socket, "OK");
+					text = FormRunScenario.ReceiveText(socket);
+					FormRunScenario.SendText(socket, "OK");
+					text = FormRunScenario.ReceiveText(socket);
 					num = Convert.ToInt32(text);
-					FormRunScenario.smethod_1(socket, localAddress);
-					text = FormRunScenario.smethod_2(socket);
-					FormRunScenario.smethod_1(socket, port.ToString());
-					text = FormRunScenario.smethod_2(socket);
+					FormRunScenario.SendText(socket, localAddress);
+					text = FormRunScenario.ReceiveText(socket);
+					FormRunScenario.SendText(socket, port.ToString());
+					text = FormRunScenario.ReceiveText(socket);
 				}
 				catch
 				{
-					log.AppendLine(string.Format(Localizer2.GetLocalizedString("1229"), computer.string_1));
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("1229"), computer.ipAddress));
 					return false;
 				}
 				if (num == 0)
 				{
-					log.AppendLine(string.Format(Localizer2.GetLocalizedString("1230"), computer.string_1));
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("1230"), computer.ipAddress));
 					return false;
 				}
 				socket.Shutdown(SocketShutdown.Both);
 				socket.Close();
-				computer.int_1 = num;
-				computer.int_2 = num;
-				computer.stringBuilder_0 = new StringBuilder();
-				computer.int_3 = 0;
+				computer.processorCount = num;
+				computer.activeRuns = num;
+				computer.messages = new StringBuilder();
+				computer.finishedRuns = 0;
 				return true;
 			}
 			return false;
@@ -866,7 +866,7 @@ public class CreateTimeSeriesForm : Form
 		List<TMultiProcessing> list = new List<TMultiProcessing>();
 		try
 		{
-			localAddress = FormRunScenario.smethod_0();
+			localAddress = FormRunScenario.FindLocalIPv4Address();
 			while (true)
 			{
 				try
@@ -886,11 +886,11 @@ public class CreateTimeSeriesForm : Form
 			CheckGridComputers();
 			for (int i = 0; i < computers.Count; i++)
 			{
-				num += computers[i].int_1;
+				num += computers[i].processorCount;
 			}
 			CreateJobs(list, num, useSharedFolders: true);
 			FormRunScenario.ComputerEntry entry = new FormRunScenario.ComputerEntry(localAddress, port);
-			entry.int_1 = Environment.ProcessorCount;
+			entry.processorCount = Environment.ProcessorCount;
 			computers.Insert(0, entry);
 			FillComputerList();
 			int num2 = Environment.ProcessorCount;
@@ -904,8 +904,8 @@ public class CreateTimeSeriesForm : Form
 			}
 			if (jobIndex < num2)
 			{
-				computers[0].int_2 = jobIndex;
-				lstComputers.Items[0].Label.Text = string.Format(computerLabelFormat, computers[0].string_1, computers[0].int_2, computers[0].int_1, computers[0].int_3);
+				computers[0].activeRuns = jobIndex;
+				lstComputers.Items[0].Label.Text = string.Format(computerLabelFormat, computers[0].ipAddress, computers[0].activeRuns, computers[0].processorCount, computers[0].finishedRuns);
 				lstComputers.Refresh();
 			}
 			Socket socket = null;
@@ -918,7 +918,7 @@ public class CreateTimeSeriesForm : Form
 				try
 				{
 					socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-					socket.Connect(IPAddress.Parse(computers[k].string_1), computers[k].int_0);
+					socket.Connect(IPAddress.Parse(computers[k].ipAddress), computers[k].listenPort);
 				}
 				catch (Exception ex)
 				{
@@ -930,36 +930,36 @@ public class CreateTimeSeriesForm : Form
 					return;
 				}
 				socket.ReceiveTimeout = 10000;
-				FormRunScenario.smethod_1(socket, localAddress);
-				string reply = FormRunScenario.smethod_2(socket);
+				FormRunScenario.SendText(socket, localAddress);
+				string reply = FormRunScenario.ReceiveText(socket);
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
 				if (reply == "OK")
 				{
-					FormRunScenario.smethod_1(socket, "GRID");
-					FormRunScenario.smethod_2(socket);
-					for (int j = 0; j < computers[k].int_1; j++)
+					FormRunScenario.SendText(socket, "GRID");
+					FormRunScenario.ReceiveText(socket);
+					for (int j = 0; j < computers[k].processorCount; j++)
 					{
 						if (jobIndex >= list.Count)
 						{
 							break;
 						}
-						FormRunScenario.smethod_1(socket, "OK");
-						FormRunScenario.smethod_2(socket);
+						FormRunScenario.SendText(socket, "OK");
+						FormRunScenario.ReceiveText(socket);
 						MemoryStream memoryStream = new MemoryStream();
 						list[jobIndex].LyrPath = list[jobIndex].LyrPath.Replace(list[jobIndex].RealLyrFolder, list[jobIndex].SharedLyrFolder);
 						binaryFormatter.Serialize(memoryStream, list[jobIndex]);
 						byte[] array = memoryStream.ToArray();
-						FormRunScenario.smethod_1(socket, array.Length.ToString());
-						FormRunScenario.smethod_2(socket);
+						FormRunScenario.SendText(socket, array.Length.ToString());
+						FormRunScenario.ReceiveText(socket);
 						socket.Send(array, array.Length, SocketFlags.None);
-						FormRunScenario.smethod_2(socket);
+						FormRunScenario.ReceiveText(socket);
 						jobIndex++;
 						if (jobIndex >= list.Count)
 						{
 							break;
 						}
 					}
-					FormRunScenario.smethod_1(socket, "END");
+					FormRunScenario.SendText(socket, "END");
 				}
 				if (jobIndex >= list.Count)
 				{
@@ -1007,7 +1007,7 @@ public class CreateTimeSeriesForm : Form
 	private void HandleClient(object client)
 	{
 		Socket socket = (Socket)client;
-		string text = FormRunScenario.smethod_2(socket);
+		string text = FormRunScenario.ReceiveText(socket);
 		if (!string.IsNullOrEmpty(text))
 		{
 			ReportProgress(text);
@@ -1016,10 +1016,10 @@ public class CreateTimeSeriesForm : Form
 		{
 			text = "END";
 		}
-		FormRunScenario.smethod_1(socket, text);
+		FormRunScenario.SendText(socket, text);
 		if (text == "END")
 		{
-			text = FormRunScenario.smethod_2(socket);
+			text = FormRunScenario.ReceiveText(socket);
 			if (!string.IsNullOrEmpty(text))
 			{
 				ReportProgress(text);
@@ -1200,9 +1200,9 @@ public class CreateTimeSeriesForm : Form
 	private void lstComputers_ItemClick(object sender, NGalleryItemEventArgs e)
 	{
 		int num = (int)e.Item.Label.Tag;
-		if (num >= 0 && num < computers.Count && computers[num].stringBuilder_0 != null)
+		if (num >= 0 && num < computers.Count && computers[num].messages != null)
 		{
-			string text = computers[num].stringBuilder_0.ToString();
+			string text = computers[num].messages.ToString();
 			if (!string.IsNullOrEmpty(text))
 			{
 				formMain.WriteLogMessage(text, AppConstants.ApplicationTitle);

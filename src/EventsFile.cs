@@ -148,7 +148,7 @@ internal class EventsFile
 			else if (line.StartsWith("Group"))
 			{
 				string group = this.GetValue(line);
-				stormEvent.Group.method_4(group);
+				stormEvent.Group.SetGroupsFromText(group);
 			}
 			else if (line.StartsWith("TreatmentType"))
 			{

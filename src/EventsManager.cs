@@ -579,21 +579,21 @@ public partial class EventsManager : UserControl
 					item.SetText(string.Format(Localizer2.GetLocalizedString("4651"), formMain.Graph.functionTypes[i].Name));
 					list2.Add(item);
 				}
-				formSelectEvents.method_19(list2);
+				formSelectEvents.SetSeriesItems(list2);
 			}
 			if (formSelectEvents.ShowDialog() != DialogResult.OK)
 			{
 				return;
 			}
-			if (formSelectEvents.int_6 > 0)
+			if (formSelectEvents.addedEventCount > 0)
 			{
-				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4736"), formSelectEvents.int_6), MessageBoxIcon.Asterisk);
+				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4736"), formSelectEvents.addedEventCount), MessageBoxIcon.Asterisk);
 			}
 			else
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4737"), MessageBoxIcon.Asterisk);
 			}
-			if (formSelectEvents.bool_8)
+			if (formSelectEvents.eventsAdded)
 			{
 				RenumberEvents(null, true, true);
 				if (isGraphMode)
@@ -1470,7 +1470,7 @@ public partial class EventsManager : UserControl
 				object[] row = new object[table.Columns.Count];
 				foreach (DisaggregationEngine.StormEvent value in events.Values)
 				{
-					if (value.Group.method_0(group))
+					if (value.Group.IsInGroup(group))
 					{
 						row[0] = value.GetNumericId();
 						row[1] = value.Group;
@@ -3547,7 +3547,7 @@ public partial class EventsManager : UserControl
 		List<DisaggregationEngine.StormEvent> list = new List<DisaggregationEngine.StormEvent>();
 		foreach (DisaggregationEngine.StormEvent value in events.Values)
 		{
-			if (groups == null || value.Group.method_1(groups))
+			if (groups == null || value.Group.IsInAnyGroup(groups))
 			{
 				list.Add(value);
 			}
@@ -3588,7 +3588,7 @@ public partial class EventsManager : UserControl
 		}
 		foreach (DisaggregationEngine.StormEvent value2 in events.Values)
 		{
-			if (!flag || value2.Group.method_0(text))
+			if (!flag || value2.Group.IsInGroup(text))
 			{
 				selectedEvents.Add(value2);
 			}
@@ -3642,7 +3642,7 @@ public partial class EventsManager : UserControl
 			FunctionType function;
 			if (TryBuildFunction(series, value, out function, ref flag) && ObjFunction.ComputeSeries(info, function, flag) && info.values[row, 0] >= minimum && info.values[row, 0] < maximum)
 			{
-				value.Group.method_4(group);
+				value.Group.SetGroupsFromText(group);
 			}
 		}
 	}
@@ -3666,7 +3666,7 @@ public partial class EventsManager : UserControl
 			endDate = new DateTime(year, month2, Math.Min(day2, DateTime.DaysInMonth(year, month2)));
 			if (value.StartTime >= startDate && value.StartTime < endDate)
 			{
-				value.Group.method_4(group);
+				value.Group.SetGroupsFromText(group);
 			}
 		}
 	}
@@ -3680,7 +3680,7 @@ public partial class EventsManager : UserControl
 		{
 			if (value.Duration.TotalHours >= minimumHours && value.Duration.TotalHours < maximumHours)
 			{
-				value.Group.method_4(group);
+				value.Group.SetGroupsFromText(group);
 			}
 		}
 	}
@@ -3689,7 +3689,7 @@ public partial class EventsManager : UserControl
 	{
 		foreach (DisaggregationEngine.StormEvent value in events.Values)
 		{
-			value.Group.method_4(null);
+			value.Group.SetGroupsFromText(null);
 		}
 		RebuildGroupList();
 		MarkChanged();
@@ -3754,7 +3754,7 @@ public partial class EventsManager : UserControl
 		List<DisaggregationEngine.StormEvent> list = new List<DisaggregationEngine.StormEvent>();
 		foreach (DisaggregationEngine.StormEvent value in events.Values)
 		{
-			if (value.Group.method_0(groupName))
+			if (value.Group.IsInGroup(groupName))
 			{
 				list.Add(value);
 			}

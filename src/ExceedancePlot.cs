@@ -141,18 +141,18 @@ public partial class ExceedancePlot : UserControl
 	{
 		System.Windows.Forms.Label label = lblX;
 		System.Windows.Forms.Label label2 = lbly;
-		bool flag;
-		txtx.Enabled = (flag = (txty.Enabled = chkQCustom.Checked && chkQCustom.Enabled));
-		label2.Enabled = flag;
-		label.Enabled = flag;
+		bool enabled;
+		txtx.Enabled = (enabled = (txty.Enabled = chkQCustom.Checked && chkQCustom.Enabled));
+		label2.Enabled = enabled;
+		label.Enabled = enabled;
 		DrawReturnPeriodLines();
 	}
 
 	private void txty_TextChanged(object sender, EventArgs e)
 	{
-		double num;
-		double num2;
-		chkQCustom.Text = Localizer2.GetLocalizedString("10737") + AppConstants.WordSpacing() + GetCustomQuantileLabel(out num, out num2);
+		double percent;
+		double years;
+		chkQCustom.Text = Localizer2.GetLocalizedString("10737") + AppConstants.WordSpacing() + GetCustomQuantileLabel(out percent, out years);
 		AppHelpers.ResizeCheckBoxToText(chkQCustom);
 		DrawReturnPeriodLines();
 	}
@@ -160,30 +160,30 @@ public partial class ExceedancePlot : UserControl
 	private string GetCustomQuantileLabel(out double percent, out double years)
 	{
 		percent = 100.0;
-		double num = AppHelpers.ParseDoubleOrZero(txtx.Text);
+		double fraction = AppHelpers.ParseDoubleOrZero(txtx.Text);
 		string text = txty.Text.ToLower();
-		double num2 = 1.0;
+		double divisor = 1.0;
 		// A trailing "m" means the value is in months and is converted to years, so "6m" becomes
 		// 0.5 years. A trailing "y", or no suffix at all, means years. The result is rounded to 3
 		// decimals because DrawReturnPeriodLines matches it exactly against
 		// ReturnPeriodCalculator.ReturnPeriods.
 		if (text.EndsWith("m"))
 		{
-			num2 = 12.0;
+			divisor = 12.0;
 			text = text.Substring(0, text.Length - 1);
 		}
 		else if (text.EndsWith("y"))
 		{
 			text = text.Substring(0, text.Length - 1);
 		}
-		years = Math.Round(AppHelpers.ParseDoubleOrZero(text) / num2, 3);
+		years = Math.Round(AppHelpers.ParseDoubleOrZero(text) / divisor, 3);
 		// Only a fraction strictly between 0 and 1 scales the quantile; 0.1 with "5" gives percent
 		// 10 and the label "0.1Q5y". Any other x is rewritten to "1" here. That rewrite raises
 		// txtx.TextChanged, which re-enters this method through txty_TextChanged once more; the
 		// second pass sees 1 and writes "1" again, which raises no further change.
-		if (num > 0.0 && num < 1.0)
+		if (fraction > 0.0 && fraction < 1.0)
 		{
-			percent = num * 100.0;
+			percent = fraction * 100.0;
 			return string.Format("{0}Q{1}y", txtx.Text, years);
 		}
 		txtx.Text = "1";
@@ -575,7 +575,7 @@ public partial class ExceedancePlot : UserControl
 			return null;
 		}
 		string text = null;
-		string text2 = null;
+		string headerLine = null;
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.AppendLine(formMain.Graph.functionTypes[0].Name + " " + formMain.Graph.ntpDuration.Text);
 		for (int i = 0; i < seriesGroups.Length; i++)
@@ -589,23 +589,23 @@ public partial class ExceedancePlot : UserControl
 					if (j == 0)
 					{
 						text = "\t" + list[j].BaseId;
-						text2 = chart.PeString.YAxisLabel + "\t" + chart.PeString.XAxisLabel;
+						headerLine = chart.PeString.YAxisLabel + "\t" + chart.PeString.XAxisLabel;
 					}
 					else
 					{
 						text = text + "\t\t" + list[j].BaseId;
-						text2 = text2 + "\t" + chart.PeString.YAxisLabel + "\t" + chart.PeString.XAxisLabel;
+						headerLine = headerLine + "\t" + chart.PeString.YAxisLabel + "\t" + chart.PeString.XAxisLabel;
 					}
 				}
 				else if (j == 0)
 				{
 					text = "\t" + list[j].BaseId;
-					text2 = chart.PeString.XAxisLabel + "\t" + chart.PeString.YAxisLabel;
+					headerLine = chart.PeString.XAxisLabel + "\t" + chart.PeString.YAxisLabel;
 				}
 				else
 				{
 					text = text + "\t\t" + list[j].BaseId;
-					text2 = text2 + "\t" + chart.PeString.XAxisLabel + "\t" + chart.PeString.YAxisLabel;
+					headerLine = headerLine + "\t" + chart.PeString.XAxisLabel + "\t" + chart.PeString.YAxisLabel;
 				}
 				if (list[j].Thresholds.Length > num2)
 				{
@@ -614,7 +614,7 @@ public partial class ExceedancePlot : UserControl
 			}
 			stringBuilder.AppendLine();
 			stringBuilder.AppendLine(text);
-			stringBuilder.AppendLine(text2);
+			stringBuilder.AppendLine(headerLine);
 			for (int k = 0; k < num2; k++)
 			{
 				for (int l = 0; l < list.Count; l++)
@@ -675,8 +675,8 @@ public partial class ExceedancePlot : UserControl
 			{
 				return;
 			}
-			float num = AppHelpers.ParseFloatOrZero(txtInterval.Text);
-			if (optByInterval.Checked && num <= 0f)
+			float interval = AppHelpers.ParseFloatOrZero(txtInterval.Text);
+			if (optByInterval.Checked && interval <= 0f)
 			{
 				formMain.Graph.ShowErrorMessage(Localizer2.GetLocalizedString("4792"));
 				txtInterval.Focus();
@@ -709,18 +709,18 @@ public partial class ExceedancePlot : UserControl
 					list = TimeSeriesTreatment.MergeRanges(list, PCSWMM.Enums.DataType.Missing, false);
 				}
 			}
-			int num2;
+			int pointCount;
 			if (optByNumber.Checked)
 			{
-				num2 = AppHelpers.ToIntOrZero(txtNumber.Text);
+				pointCount = AppHelpers.ToIntOrZero(txtNumber.Text);
 			}
 			else
 			{
-				num2 = GetPointCountForInterval(num);
+				pointCount = GetPointCountForInterval(interval);
 			}
 			// This rejects a point count of zero or less, and also rejects the case where no time
 			// series is selected.
-			if (formMain.Graph.timeSeriesTypes.Count * num2 <= 0)
+			if (formMain.Graph.timeSeriesTypes.Count * pointCount <= 0)
 			{
 				formMain.Graph.ShowErrorMessage(Localizer2.GetLocalizedString("3903"));
 				return;
@@ -729,8 +729,8 @@ public partial class ExceedancePlot : UserControl
 			{
 				return;
 			}
-			BuildSeries(list, num2, num);
-			LoadChartData(num2);
+			BuildSeries(list, pointCount, interval);
+			LoadChartData(pointCount);
 			// Only the first function's location count is assigned to axis 0. Earlier in this
 			// method, more than one function type makes the method return, so this count covers
 			// every location.
@@ -1119,19 +1119,19 @@ public partial class ExceedancePlot : UserControl
 		{
 			return;
 		}
-		double num = AppHelpers.ParseDoubleOrZero(txtLow.Text);
-		double num2 = AppHelpers.ParseDoubleOrZero(txtHigh.Text);
+		double low = AppHelpers.ParseDoubleOrZero(txtLow.Text);
+		double high = AppHelpers.ParseDoubleOrZero(txtHigh.Text);
 		// A high factor that does not exceed the low one leaves the series with no summary, so it
 		// drops out of the summary box, the table and the report.
-		if (num2 <= num)
+		if (high <= low)
 		{
 			return;
 		}
-		double num3 = AppHelpers.ParseDoubleOrZero(txtControlLevel.Text);
+		double controlLevel = AppHelpers.ParseDoubleOrZero(txtControlLevel.Text);
 		// The report receives the factors as percentages, so the defaults 0.75 and 1.25 are passed
 		// as 75 and 125.
-		series.WriteComparison(baseline, num * 100.0, num2 * 100.0);
-		int num4 = 0;
+		series.WriteComparison(baseline, low * 100.0, high * 100.0);
+		int withinCount = 0;
 		int num5 = 0;
 		// Counts only points where the series has data (the -99999 sentinel marks a missing value)
 		// and the baseline is positive, so the ratio below never divides by zero. A point counts
@@ -1142,10 +1142,10 @@ public partial class ExceedancePlot : UserControl
 			if (series.Values[i] != -99999f && baseline.Values[i] > 0f)
 			{
 				num5++;
-				double num6 = series.Values[i] / baseline.Values[i];
-				if (num6 >= num && num6 <= num2)
+				double ratio = series.Values[i] / baseline.Values[i];
+				if (ratio >= low && ratio <= high)
 				{
-					num4++;
+					withinCount++;
 				}
 			}
 		}
@@ -1153,9 +1153,9 @@ public partial class ExceedancePlot : UserControl
 		// level. Example: 45 of 50 points within the range gives 90, which passes the default
 		// level of 90. If no point qualifies, num5 is zero, the division yields NaN, and the
 		// comparison below is false, so the series is marked as failing.
-		double num7 = Math.Round(num4 * 100.0 / num5);
+		double percentWithin = Math.Round(withinCount * 100.0 / num5);
 		string result;
-		if (num7 >= num3)
+		if (percentWithin >= controlLevel)
 		{
 			series.PlotColor = formMain.color_6;
 			result = Localizer2.GetLocalizedString("8998");
@@ -1165,8 +1165,8 @@ public partial class ExceedancePlot : UserControl
 			series.PlotColor = formMain.color_4;
 			result = Localizer2.GetLocalizedString("8999");
 		}
-		series.Summary = string.Format("{0}% {1}", num7, result);
-		series.PercentText = string.Format("{0}%", num7);
+		series.Summary = string.Format("{0}% {1}", percentWithin, result);
+		series.PercentText = string.Format("{0}%", percentWithin);
 	}
 
 	private void ShowDurationControlReport()
@@ -1639,21 +1639,21 @@ public partial class ExceedancePlot : UserControl
 			try
 			{
 				string text = functionType.Locations[0].ID;
-				int num = text.IndexOf(' ');
-				if (num > 0)
+				int spaceIndex = text.IndexOf(' ');
+				if (spaceIndex > 0)
 				{
-					text = text.Substring(0, num);
+					text = text.Substring(0, spaceIndex);
 				}
 				int i;
 				for (i = 1; i < functionType.Locations.Count; i++)
 				{
-					string text2 = functionType.Locations[i].ID;
-					num = text2.IndexOf(' ');
-					if (num > 0)
+					string prefix = functionType.Locations[i].ID;
+					spaceIndex = prefix.IndexOf(' ');
+					if (spaceIndex > 0)
 					{
-						text2 = text2.Substring(0, num);
+						prefix = prefix.Substring(0, spaceIndex);
 					}
-					if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, text2))
+					if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, prefix))
 					{
 						break;
 					}
@@ -1713,18 +1713,18 @@ public partial class ExceedancePlot : UserControl
 		state.Events = events;
 		state.Interval = interval;
 		state.PointCount = pointCount;
-		int num = formMain.Graph.timeSeriesTypes.Count;
+		int subsetCount = formMain.Graph.timeSeriesTypes.Count;
 		// Per-event curves are built only when events are selected and the event type is not 0;
 		// otherwise the events only trim and join the continuous series. Example: 3 series over 4
 		// events gives 12 subsets.
 		if (state.Events.Count > 0 && cmbEventType.SelectedIndex() != 0)
 		{
-			num *= state.Events.Count;
+			subsetCount *= state.Events.Count;
 		}
-		int num2 = num * state.PointCount;
+		int totalPoints = subsetCount * state.PointCount;
 		// The hourglass threshold is set just above the total point count.
-		chart.PeUserInterface.Cursor.HourGlassThreshold = num2 + 1;
-		chart.PeData.Subsets = num;
+		chart.PeUserInterface.Cursor.HourGlassThreshold = totalPoints + 1;
+		chart.PeData.Subsets = subsetCount;
 		chart.PeData.Points = state.PointCount;
 		if (state.Events.Count > 0 && cmbEventType.SelectedIndex() != 0)
 		{
@@ -1742,11 +1742,11 @@ public partial class ExceedancePlot : UserControl
 		{
 			return;
 		}
-		bool num = HasCommonLocationPrefix();
-		bool flag = formMain.Graph.functionTypes.Count == 1 && num && formMain.gclass1_0 != null;
+		bool commonPrefix = HasCommonLocationPrefix();
+		bool useLocationTitle = formMain.Graph.functionTypes.Count == 1 && commonPrefix && formMain.gclass1_0 != null;
 		// The title is the location label when all locations share a prefix, or when only one
 		// series is plotted.
-		if (formMain.Graph.IsAutoRefreshChecked() && flag)
+		if (formMain.Graph.IsAutoRefreshChecked() && useLocationTitle)
 		{
 			chart.PeString.MainTitle = series.Fn.GetLocationLabel(series);
 		}
@@ -1799,7 +1799,7 @@ public partial class ExceedancePlot : UserControl
 
 	private int GetPointCountForInterval(float interval)
 	{
-		int num = 0;
+		int maxCount = 0;
 		for (int i = 0; i < formMain.Graph.timeSeriesTypes.Count; i++)
 		{
 			TimeSeriesType timeSeriesType = formMain.Graph.timeSeriesTypes[i];
@@ -1815,14 +1815,14 @@ public partial class ExceedancePlot : UserControl
 			{
 				// The point count is the largest number of whole intervals spanned by any loaded
 				// series. Example: a range of 0 to 12.5 with an interval of 1 gives 12.
-				int num2 = (int)((timeSeriesType.MaxValue - timeSeriesType.MinValue) / interval);
-				if (num2 > num)
+				int count = (int)((timeSeriesType.MaxValue - timeSeriesType.MinValue) / interval);
+				if (count > maxCount)
 				{
-					num = num2;
+					maxCount = count;
 				}
 			}
 		}
-		return num;
+		return maxCount;
 	}
 
 	internal void GetValueRange(TimeSeriesType series, out float minValue, out float maxValue)

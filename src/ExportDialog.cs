@@ -14,7 +14,7 @@ public class ExportDialog : Form {
     /// </summary>
     internal int exportWidth; // Width
     internal int exportHeight; // Height
-    private IContainer icontainer_0;
+    private IContainer components;
     private Label lbl1;
     private Label lbl2;
     private Label label7;
@@ -221,8 +221,8 @@ public class ExportDialog : Form {
 
     #region "Windows Form Designer generated code "
     protected override void Dispose(bool disposing) {
-        if (disposing && (icontainer_0 != null)) {
-            icontainer_0.Dispose();
+        if (disposing && (components != null)) {
+            components.Dispose();
         }
         base.Dispose(disposing);
 

@@ -17,68 +17,68 @@ internal class ExportOptions : UserControl
 	internal class ExportSettings
 	{
 		/// <summary>Image width and height in pixels.</summary>
-		internal int int_0;
-		internal int int_1;
+		internal int imageWidth;
+		internal int imageHeight;
 		/// <summary>Resolution (DPI).</summary>
-		internal int int_2;
+		internal int dpi;
 		/// <summary>JPEG quality, percent.</summary>
-		internal int int_3;
+		internal int jpegQuality;
 		/// <summary>Hours of radar frames to export.</summary>
-		internal int int_4;
-		internal bool bool_0;
+		internal int radarHours;
+		internal bool userSpecifiedDpi;
 		/// <summary>Keep the map's proportions: the height follows the width.</summary>
-		internal bool bool_1;
+		internal bool keepProportions;
 		/// <summary>Use the map's current scale.</summary>
-		internal bool bool_2;
+		internal bool useMapScale;
 		/// <summary>Write a world file beside the image.</summary>
-		internal bool bool_3;
+		internal bool writeWorldFile;
 		/// <summary>Transparent background.</summary>
-		internal bool bool_4;
-		internal bool bool_5;
+		internal bool transparent;
+		internal bool recordSetting;
 		/// <summary>Export the radar frames, and only the new ones.</summary>
-		internal bool bool_6;
-		internal bool bool_7;
+		internal bool exportRadar;
+		internal bool newRadarOnly;
 		internal bool ExportPoints;
 		private bool jpeg;
 
 		internal ExportSettings(int width, int height)
 		{
-			int_0 = width;
-			int_1 = height;
-			int_2 = 96;
-			int_3 = 90;
-			int_4 = 2;
-			bool_1 = true;
-			bool_2 = true;
-			bool_7 = true;
+			imageWidth = width;
+			imageHeight = height;
+			dpi = 96;
+			jpegQuality = 90;
+			radarHours = 2;
+			keepProportions = true;
+			useMapScale = true;
+			newRadarOnly = true;
 		}
 
-		internal int Width { get => int_0; set => int_0 = value; }
-		internal int Height { get => int_1; set => int_1 = value; }
-		internal int Dpi { get => int_2; set => int_2 = value; }
-		internal bool SaveWorldFile { get => bool_3; set => bool_3 = value; }
-		internal bool EnableWorldFile => bool_3;
-		internal bool Transparent { get => bool_4; set => bool_4 = value; }
-		internal int MapWidth { get => int_0; set => int_0 = value; }
-		internal int MapHeight { get => int_1; set => int_1 = value; }
-		internal bool UserSpecifiedDpi { get => bool_0; set => bool_0 = value; }
-		internal bool AutoFeatureScale { get => bool_2; set => bool_2 = value; }
-		internal bool GeoReference { get => bool_3; set => bool_3 = value; }
-		internal bool RecordSetting { get => bool_5; set => bool_5 = value; }
-		internal bool ExportRadar { get => bool_6; set => bool_6 = value; }
-		internal bool NewRadarOnly { get => bool_7; set => bool_7 = value; }
-		internal int RadarHours { get => int_4; set => int_4 = value; }
+		internal int Width { get => imageWidth; set => imageWidth = value; }
+		internal int Height { get => imageHeight; set => imageHeight = value; }
+		internal int Dpi { get => dpi; set => dpi = value; }
+		internal bool SaveWorldFile { get => writeWorldFile; set => writeWorldFile = value; }
+		internal bool EnableWorldFile => writeWorldFile;
+		internal bool Transparent { get => transparent; set => transparent = value; }
+		internal int MapWidth { get => imageWidth; set => imageWidth = value; }
+		internal int MapHeight { get => imageHeight; set => imageHeight = value; }
+		internal bool UserSpecifiedDpi { get => userSpecifiedDpi; set => userSpecifiedDpi = value; }
+		internal bool AutoFeatureScale { get => useMapScale; set => useMapScale = value; }
+		internal bool GeoReference { get => writeWorldFile; set => writeWorldFile = value; }
+		internal bool RecordSetting { get => recordSetting; set => recordSetting = value; }
+		internal bool ExportRadar { get => exportRadar; set => exportRadar = value; }
+		internal bool NewRadarOnly { get => newRadarOnly; set => newRadarOnly = value; }
+		internal int RadarHours { get => radarHours; set => radarHours = value; }
 
 		internal void SetJpeg(bool value)
 		{
 			jpeg = value;
 		}
 
-		internal void method_1(bool value) => SetJpeg(value);
+		internal void SetJpegFormat(bool value) => SetJpeg(value);
 
 		internal bool IsJpeg() => jpeg;
 
-		internal void method_2(TGIS_ViewerWnd viewer, string path, bool overwrite) => Export(viewer, path, overwrite);
+		internal void ExportImage(TGIS_ViewerWnd viewer, string path, bool overwrite) => Export(viewer, path, overwrite);
 
 		internal ExportSettings Clone()
 		{
@@ -97,8 +97,8 @@ internal class ExportOptions : UserControl
 				File.Delete(path);
 			}
 			TGIS_Extent extent = viewer.VisibleExtent;
-			int width = Math.Max(1, int_0);
-			int height = bool_1 ? 0 : Math.Max(1, int_1);
+			int width = Math.Max(1, imageWidth);
+			int height = keepProportions ? 0 : Math.Max(1, imageHeight);
 			if (height == 0)
 			{
 				height = (int)Math.Round(Math.Abs(extent.YMax - extent.YMin) * width / Math.Abs(extent.XMax - extent.XMin));
@@ -107,8 +107,8 @@ internal class ExportOptions : UserControl
 			{
 				extent.XMax = extent.XMin + Math.Abs(extent.YMax - extent.YMin) * width / height;
 			}
-			new ImageExporter(viewer).ExportLayerToImage(path, extent, width, height, Math.Max(1, int_2), jpeg ? int_3 : 0);
-			if (bool_3)
+			new ImageExporter(viewer).ExportLayerToImage(path, extent, width, height, Math.Max(1, dpi), jpeg ? jpegQuality : 0);
+			if (writeWorldFile)
 			{
 				WriteWorldFile(path, extent, width, height);
 			}
@@ -145,9 +145,9 @@ internal class ExportOptions : UserControl
 	internal ExportSettings Settings;
 
 	/// <summary>Set for a raster layer export: the image keeps the map's proportions.</summary>
-	internal bool bool_1;
+	internal bool isRasterExport;
 
-	internal ExportSettings gclass111_0 { get => Settings; set => Settings = value; }
+	internal ExportSettings CurrentSettings { get => Settings; set => Settings = value; }
 
 	public ExportOptions()
 	{
@@ -205,16 +205,16 @@ internal class ExportOptions : UserControl
 		{
 			aspect = (double)owner.GisViewer.Height / owner.GisViewer.Width;
 		}
-		numWidth.Value = Clamp(numWidth, Settings.int_0);
-		numHeight.Value = Clamp(numHeight, Settings.int_1);
-		numDpi.Value = Clamp(numDpi, Settings.int_2);
-		numQuality.Value = Clamp(numQuality, Settings.int_3);
+		numWidth.Value = Clamp(numWidth, Settings.imageWidth);
+		numHeight.Value = Clamp(numHeight, Settings.imageHeight);
+		numDpi.Value = Clamp(numDpi, Settings.dpi);
+		numQuality.Value = Clamp(numQuality, Settings.jpegQuality);
 		numQuality.Enabled = Settings.IsJpeg();
-		chkProportions.Checked = Settings.bool_1 || bool_1;
-		chkProportions.Enabled = !bool_1;
+		chkProportions.Checked = Settings.keepProportions || isRasterExport;
+		chkProportions.Enabled = !isRasterExport;
 		numHeight.Enabled = !chkProportions.Checked;
-		chkWorldFile.Checked = Settings.bool_3;
-		chkTransparent.Checked = Settings.bool_4;
+		chkWorldFile.Checked = Settings.writeWorldFile;
+		chkTransparent.Checked = Settings.transparent;
 	}
 
 	internal bool ValidateOptions()
@@ -224,12 +224,12 @@ internal class ExportOptions : UserControl
 
 	internal void ApplyOptions()
 	{
-		Settings.int_0 = (int)numWidth.Value;
-		Settings.int_1 = (int)numHeight.Value;
-		Settings.int_2 = (int)numDpi.Value;
-		Settings.int_3 = (int)numQuality.Value;
-		Settings.bool_1 = chkProportions.Checked;
-		Settings.bool_3 = chkWorldFile.Checked;
-		Settings.bool_4 = chkTransparent.Checked;
+		Settings.imageWidth = (int)numWidth.Value;
+		Settings.imageHeight = (int)numHeight.Value;
+		Settings.dpi = (int)numDpi.Value;
+		Settings.jpegQuality = (int)numQuality.Value;
+		Settings.keepProportions = chkProportions.Checked;
+		Settings.writeWorldFile = chkWorldFile.Checked;
+		Settings.transparent = chkTransparent.Checked;
 	}
 }

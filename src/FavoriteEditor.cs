@@ -327,7 +327,7 @@ public class FavoriteEditor : MyPopup
 					baseFavorite.IsShared = chkShare.Checked;
 					list.Add(baseFavorite);
 				}
-				baseFavorite.Group.method_4(text);
+				baseFavorite.Group.SetGroupsFromText(text);
 				if (isNew)
 				{
 					baseFavorite.CreateBy = BaseFavorite.Licensee;
@@ -344,7 +344,7 @@ public class FavoriteEditor : MyPopup
 			{
 				for (int i = 0; i < favorites.Count; i++)
 				{
-					favorites[i].Group.method_4(text);
+					favorites[i].Group.SetGroupsFromText(text);
 					if (chkShare.CheckState != CheckState.Indeterminate && favorites[i].IsShared != chkShare.Checked)
 					{
 						favorites[i].IsShared = chkShare.Checked;

@@ -17,7 +17,7 @@ internal class FlowAccumulator
 	/// The accumulation grid of the flow directions. The stream grid of the first pass is not
 	/// needed here: the outfalls have already been moved onto it.
 	/// </summary>
-	internal FloatGrid method_0(FloatGrid flowDirection, string outfallLayerName, FloatGrid streams)
+	internal FloatGrid ComputeAccumulation(FloatGrid flowDirection, string outfallLayerName, FloatGrid streams)
 	{
 		int columns = flowDirection.Columns();
 		int rows = flowDirection.Rows();

@@ -9,7 +9,7 @@ using TatukGIS.NDK;
 /// </summary>
 internal class FlowLine
 {
-	/// <summary>Flow Lines layer of the current line, looked up again for each line (smethod_0).</summary>
+	/// <summary>Flow Lines layer of the current line, looked up again for each line (ResetFlowLinesLayer).</summary>
 	private static TGIS_LayerVector flowLinesLayer;
 
 	private static bool flowLinesLayerRead;
@@ -24,7 +24,7 @@ internal class FlowLine
 
 	private readonly double upstreamLength;
 
-	/// <summary>The line as it was before method_20 moved it.</summary>
+	/// <summary>The line as it was before OffsetLine moved it.</summary>
 	private TGIS_Shape referenceLine;
 
 	private FlowLine upstream;
@@ -47,49 +47,49 @@ internal class FlowLine
 	}
 
 	/// <summary>Forgets the Flow Lines layer, so the next line looks it up again.</summary>
-	internal static void smethod_0()
+	internal static void ResetFlowLinesLayer()
 	{
 		flowLinesLayer = null;
 		flowLinesLayerRead = false;
 	}
 
-	internal TGIS_Shape method_0()
+	internal TGIS_Shape GetLine()
 	{
 		return line;
 	}
 
 	/// <summary>First point of the line.</summary>
-	internal TGIS_Point method_2()
+	internal TGIS_Point GetStartPoint()
 	{
 		return line.GetPoint(0, 0);
 	}
 
 	/// <summary>Last point of the line.</summary>
-	internal TGIS_Point method_3()
+	internal TGIS_Point GetEndPoint()
 	{
 		return line.GetPoint(0, line.GetNumPoints() - 1);
 	}
 
 	/// <summary>Station of the line: the downstream length of its links.</summary>
-	internal double method_10()
+	internal double GetDownstreamLength()
 	{
 		return downstreamLength;
 	}
 
 	/// <summary>The upstream length of the line's links, used in the second depth mode.</summary>
-	internal double method_12()
+	internal double GetUpstreamLength()
 	{
 		return upstreamLength;
 	}
 
-	/// <summary>The line before it was moved by method_20, or null when it was not moved.</summary>
-	internal TGIS_Shape method_14()
+	/// <summary>The line before it was moved by OffsetLine, or null when it was not moved.</summary>
+	internal TGIS_Shape GetReferenceLine()
 	{
 		return referenceLine;
 	}
 
 	/// <summary>Upstream neighbour, set by FlowLineIndex.</summary>
-	internal FlowLine method_16()
+	internal FlowLine GetUpstream()
 	{
 		return upstream;
 	}
@@ -100,7 +100,7 @@ internal class FlowLine
 	}
 
 	/// <summary>Downstream neighbour, set by FlowLineIndex.</summary>
-	internal FlowLine method_18()
+	internal FlowLine GetDownstream()
 	{
 		return downstream;
 	}
@@ -114,7 +114,7 @@ internal class FlowLine
 	/// Moves the line sideways by offset (to the left of its direction for a positive offset),
 	/// keeping the original as the reference line.
 	/// </summary>
-	internal void method_20(double offset)
+	internal void OffsetLine(double offset)
 	{
 		List<TGIS_Point> points = AppHelpers.GetShapePoints(line);
 		if (points.Count < 2 || offset == 0.0)
@@ -152,7 +152,7 @@ internal class FlowLine
 	/// transect runs from bank to bank when the banks were built, else straight across; it is
 	/// snapped to its neighbours and then passed to applyFields.
 	/// </summary>
-	internal void method_21(Action<TGIS_Shape> applyFields)
+	internal void AddTransects(Action<TGIS_Shape> applyFields)
 	{
 		TGIS_LayerVector layer = owner.GetFlowLinesLayer();
 		double interval = AppContext.MainForm.method_7().IntervalValue;
@@ -184,7 +184,7 @@ internal class FlowLine
 	}
 
 	/// <summary>Names of the links the line was joined from.</summary>
-	internal void method_27(string[] names)
+	internal void SetLinkNames(string[] names)
 	{
 		linkNames = names;
 	}
@@ -193,7 +193,7 @@ internal class FlowLine
 	/// Smoothed channel: builds the two bank lines half a transect length either side of the line
 	/// (FlowLineBuilder), draws them and the centre line on the Flow Lines layer, and adds the line.
 	/// </summary>
-	internal void method_28(List<FlowLine> lines, TGIS_ShapeArc centerline)
+	internal void AddWithBanks(List<FlowLine> lines, TGIS_ShapeArc centerline)
 	{
 		banks = new FlowLineBuilder(this, GetTransectLength() / 2.0, AppContext.MainForm.method_7().parameterSet.Straightening);
 		TGIS_LayerVector layer = GetFlowLinesOutput();
@@ -206,7 +206,7 @@ internal class FlowLine
 	}
 
 	/// <summary>Straight transects: draws the centre line on the Flow Lines layer and adds the line.</summary>
-	internal void method_33(List<FlowLine> lines, TGIS_ShapeArc centerline)
+	internal void AddWithoutBanks(List<FlowLine> lines, TGIS_ShapeArc centerline)
 	{
 		AddCenterline(GetFlowLinesOutput(), centerline);
 		lines.Add(this);
@@ -220,9 +220,9 @@ internal class FlowLine
 	{
 		if (owner.GetMode() == BorderStyle2.Value2)
 		{
-			return owner.InterpolateElevation(method_12());
+			return owner.InterpolateElevation(GetUpstreamLength());
 		}
-		return owner.InterpolateStation(method_10());
+		return owner.InterpolateStation(GetDownstreamLength());
 	}
 
 	private static TGIS_LayerVector GetFlowLinesOutput()
@@ -292,7 +292,7 @@ internal class FlowLineIndex
 	/// Links each merged line to its neighbours and derives its output lines as for network
 	/// centre lines (moved centre line, smoothed channel or straight transects).
 	/// </summary>
-	internal List<FlowLine> method_0(List<FlowLine> merged)
+	internal List<FlowLine> BuildOutputLines(List<FlowLine> merged)
 	{
 		LineToolOptions options = AppContext.MainForm.method_7().parameterSet;
 		List<FlowLine> result = new List<FlowLine>();
@@ -302,18 +302,18 @@ internal class FlowLineIndex
 			FlowLine flowLine = merged[i];
 			flowLine.SetUpstream(Find(flowLine, true));
 			flowLine.SetDownstream(Find(flowLine, false));
-			FlowLine.smethod_0();
+			FlowLine.ResetFlowLinesLayer();
 			if (options.JoinLines)
 			{
-				centerline = flowLine.method_0().AsArc();
+				centerline = flowLine.GetLine().AsArc();
 			}
 			if (options.SmoothFlowPath)
 			{
-				flowLine.method_28(result, centerline);
+				flowLine.AddWithBanks(result, centerline);
 			}
 			else
 			{
-				flowLine.method_33(result, centerline);
+				flowLine.AddWithoutBanks(result, centerline);
 			}
 		}
 		return result;
@@ -321,14 +321,14 @@ internal class FlowLineIndex
 
 	private FlowLine Find(FlowLine flowLine, bool upstream)
 	{
-		TGIS_Point point = upstream ? flowLine.method_2() : flowLine.method_3();
+		TGIS_Point point = upstream ? flowLine.GetStartPoint() : flowLine.GetEndPoint();
 		for (int i = 0; i < lines.Count; i++)
 		{
 			if (lines[i] == flowLine)
 			{
 				continue;
 			}
-			if (FlowLine.SamePoint(upstream ? lines[i].method_3() : lines[i].method_2(), point))
+			if (FlowLine.SamePoint(upstream ? lines[i].GetEndPoint() : lines[i].GetStartPoint(), point))
 			{
 				return lines[i];
 			}
@@ -338,9 +338,9 @@ internal class FlowLineIndex
 }
 
 /// <summary>
-/// Joins lines that meet end to end: method_1 merges the given flow lines into chains through
-/// points where exactly two of them meet; method_3 extends a bank line with the pieces touching
-/// its ends, and method_0 gives the pieces left over.
+/// Joins lines that meet end to end: MergeChains merges the given flow lines into chains through
+/// points where exactly two of them meet; JoinPiecesToBank extends a bank line with the pieces touching
+/// its ends, and GetRemainingPieces gives the pieces left over.
 /// </summary>
 internal class FlowLineMerger
 {
@@ -354,12 +354,12 @@ internal class FlowLineMerger
 		pieces = new List<TGIS_Shape>();
 		for (int i = 0; i < lines.Count; i++)
 		{
-			pieces.Add(lines[i].method_0());
+			pieces.Add(lines[i].GetLine());
 		}
 	}
 
 	/// <summary>The pieces not joined to a bank.</summary>
-	internal List<TGIS_Shape> method_0()
+	internal List<TGIS_Shape> GetRemainingPieces()
 	{
 		return pieces;
 	}
@@ -369,7 +369,7 @@ internal class FlowLineMerger
 	/// taking the first line's builder, its name only when it stands alone, and the largest
 	/// lengths of the chain.
 	/// </summary>
-	internal List<FlowLine> method_1()
+	internal List<FlowLine> MergeChains()
 	{
 		List<FlowLine> result = new List<FlowLine>();
 		bool[] used = new bool[lines.Count];
@@ -380,7 +380,7 @@ internal class FlowLineMerger
 				continue;
 			}
 			used[i] = true;
-			List<TGIS_Point> points = AppHelpers.GetShapePoints(lines[i].method_0());
+			List<TGIS_Point> points = AppHelpers.GetShapePoints(lines[i].GetLine());
 			List<FlowLine> chain = new List<FlowLine> { lines[i] };
 			bool joined = true;
 			while (joined)
@@ -392,7 +392,7 @@ internal class FlowLineMerger
 					{
 						continue;
 					}
-					List<TGIS_Point> other = AppHelpers.GetShapePoints(lines[j].method_0());
+					List<TGIS_Point> other = AppHelpers.GetShapePoints(lines[j].GetLine());
 					if (IsSimpleJoint(points[0], other) && Append(points, other) || IsSimpleJoint(points[points.Count - 1], other) && Append(points, other))
 					{
 						used[j] = true;
@@ -412,8 +412,8 @@ internal class FlowLineMerger
 			double upstreamLength = 0.0;
 			for (int k = 0; k < chain.Count; k++)
 			{
-				downstreamLength = Math.Max(downstreamLength, chain[k].method_10());
-				upstreamLength = Math.Max(upstreamLength, chain[k].method_12());
+				downstreamLength = Math.Max(downstreamLength, chain[k].GetDownstreamLength());
+				upstreamLength = Math.Max(upstreamLength, chain[k].GetUpstreamLength());
 			}
 			result.Add(new FlowLine(chain[0].Owner, arc, null, downstreamLength, upstreamLength));
 		}
@@ -421,7 +421,7 @@ internal class FlowLineMerger
 	}
 
 	/// <summary>Joins to the bank, in place, every piece that touches one of its ends.</summary>
-	internal void method_3(TGIS_Shape bank)
+	internal void JoinPiecesToBank(TGIS_Shape bank)
 	{
 		List<TGIS_Point> points = AppHelpers.GetShapePoints(bank);
 		bool changed = false;
@@ -455,11 +455,11 @@ internal class FlowLineMerger
 		int count = 0;
 		for (int i = 0; i < lines.Count; i++)
 		{
-			if (FlowLine.SamePoint(point, lines[i].method_2()))
+			if (FlowLine.SamePoint(point, lines[i].GetStartPoint()))
 			{
 				count++;
 			}
-			if (FlowLine.SamePoint(point, lines[i].method_3()))
+			if (FlowLine.SamePoint(point, lines[i].GetEndPoint()))
 			{
 				count++;
 			}

@@ -126,16 +126,16 @@ internal class FlowLineBuilder2
     /// </summary>
     private void ComputeStationRange(List<FlowLine> flowLines)
     {
-        maxStation = minStation = flowLines[0].method_10();
+        maxStation = minStation = flowLines[0].GetDownstreamLength();
         for (int i = 0; i < flowLines.Count; i++)
         {
-            if (flowLines[i].method_10() > maxStation)
+            if (flowLines[i].GetDownstreamLength() > maxStation)
             {
-                maxStation = flowLines[i].method_10();
+                maxStation = flowLines[i].GetDownstreamLength();
             }
-            if (flowLines[i].method_10() < minStation)
+            if (flowLines[i].GetDownstreamLength() < minStation)
             {
-                minStation = flowLines[i].method_10();
+                minStation = flowLines[i].GetDownstreamLength();
             }
         }
 
@@ -171,16 +171,16 @@ internal class FlowLineBuilder2
     /// </summary>
     private void ComputeElevationRange(List<FlowLine> flowLines)
     {
-        maxElevation = minElevation = flowLines[0].method_12();
+        maxElevation = minElevation = flowLines[0].GetUpstreamLength();
         for (int i = 0; i < flowLines.Count; i++)
         {
-            if (flowLines[i].method_12() > maxElevation)
+            if (flowLines[i].GetUpstreamLength() > maxElevation)
             {
-                maxElevation = flowLines[i].method_12();
+                maxElevation = flowLines[i].GetUpstreamLength();
             }
-            if (flowLines[i].method_12() < minElevation)
+            if (flowLines[i].GetUpstreamLength() < minElevation)
             {
-                minElevation = flowLines[i].method_12();
+                minElevation = flowLines[i].GetUpstreamLength();
             }
         }
 
@@ -281,7 +281,7 @@ internal class FlowLineBuilder2
             {
                 // flowLineIndex is set only by CollectFlowLines, which is the only path taken when
                 // useNetworkCenterline is false.
-                list = flowLineIndex.method_0(list);
+                list = flowLineIndex.BuildOutputLines(list);
             }
 
             // Station or elevation ranges are computed on the final list, so the interpolation
@@ -300,13 +300,13 @@ internal class FlowLineBuilder2
             {
                 for (int i = 0; i < list.Count; i++)
                 {
-                    manager.RemoveOverlappingTransects(list[i].method_0(), transectLayer, transects);
+                    manager.RemoveOverlappingTransects(list[i].GetLine(), transectLayer, transects);
                 }
             }
 
             for (int i = 0; i < list.Count; i++)
             {
-                list[i].method_21(new Action<TatukGIS.NDK.TGIS_Shape>(fieldApplier.ApplyFields));
+                list[i].AddTransects(new Action<TatukGIS.NDK.TGIS_Shape>(fieldApplier.ApplyFields));
                 progress.Increment(1);
             }
 
@@ -364,20 +364,20 @@ internal class FlowLineBuilder2
         for (int i = 0; i < flowLines.Count; i++)
         {
             // smethod_0 runs once per flow line, before its derived lines are added.
-            FlowLine.smethod_0();
+            FlowLine.ResetFlowLinesLayer();
             if (manager.parameterSet.JoinLines)  // 'OffsetCenterline'
             {
                 // centerline keeps the last value it was given. When bool_0 is off it stays null
                 // for every line.
-                centerline = flowLines[i].method_0().AsArc();
+                centerline = flowLines[i].GetLine().AsArc();
             }
             if (manager.parameterSet.SmoothFlowPath)   // 'Smoothing Channel'
             {
-                flowLines[i].method_28(list, centerline);
+                flowLines[i].AddWithBanks(list, centerline);
             }
             else
             {
-                flowLines[i].method_33(list, centerline);
+                flowLines[i].AddWithoutBanks(list, centerline);
             }
         }
         return list;
@@ -391,7 +391,7 @@ internal class FlowLineBuilder2
             double offset = manager.IntervalValue * manager.parameterSet.SpaceFactor;
             for (int i = 0; i < flowLines.Count; i++)
             {
-                flowLines[i].method_20(offset);
+                flowLines[i].OffsetLine(offset);
             }
         }
     }
@@ -421,7 +421,7 @@ internal class FlowLineBuilder2
         if (flowLines.Count > 1)
         {
             FlowLineMerger merger = new FlowLineMerger(flowLines);
-            flowLines = merger.method_1();
+            flowLines = merger.MergeChains();
         }
         return flowLines;
     }
@@ -612,7 +612,7 @@ internal class FlowLineBuilder2
             {
                 return;
             }
-            flowLine.method_27(array);
+            flowLine.SetLinkNames(array);
             return;
         }
     }

@@ -1144,7 +1144,7 @@ public class FormAlignConduit : HelpAwareForm
             return;
         }
 
-        nextNode = this.formMain.GetProject().method_105(tmpLink.Node1);
+        nextNode = this.formMain.GetProject().GetNodeById(tmpLink.Node1);
         if (nextNode == null)
         {
             AddError(Localizer2.GetLocalizedString("6428") + tmpLink.ID);
@@ -1176,7 +1176,7 @@ public class FormAlignConduit : HelpAwareForm
             {
                 AlignLinks(tmpLink, theDLink);
             }
-            nextNode = this.formMain.GetProject().method_105(theDLink.Node1);
+            nextNode = this.formMain.GetProject().GetNodeById(theDLink.Node1);
             if (nextNode == null)
             {
                 AddError(Localizer2.GetLocalizedString("6428") + theDLink.ID);
@@ -1305,7 +1305,7 @@ public class FormAlignConduit : HelpAwareForm
         }
 
         offsets.Width = link.GetMaxDepth();
-        TNode headNode = this.formMain.GetProject().method_105(link.Node1);
+        TNode headNode = this.formMain.GetProject().GetNodeById(link.Node1);
         if (headNode == null)
         {
             AddError(Localizer2.GetLocalizedString("6428") + link.ID);
@@ -1323,7 +1323,7 @@ public class FormAlignConduit : HelpAwareForm
             offsets.Roughness = 0;   //set to 0.
         }
 
-        TNode tailNode = this.formMain.GetProject().method_105(link.Node2);
+        TNode tailNode = this.formMain.GetProject().GetNodeById(link.Node2);
         if (tailNode == null)
         {
             AddError(Localizer2.GetLocalizedString("1319") + link.ID);
@@ -1529,7 +1529,7 @@ public class FormAlignConduit : HelpAwareForm
                                     offsets.Comment = linkObj.ID;
                                     offsets.LoadOffsets(isSurcharged, linkObj, this.formMain.GetProject());
                                     offsets.Width = linkObj.GetMaxDepth();
-                                    TNode node2 = this.formMain.GetProject().method_105(linkObj.Node1);
+                                    TNode node2 = this.formMain.GetProject().GetNodeById(linkObj.Node1);
                                     if (node2 == null)
                                     {
                                         AddError(Localizer2.GetLocalizedString("6428") + linkObj.ID);
@@ -1545,7 +1545,7 @@ public class FormAlignConduit : HelpAwareForm
                                         {
                                             offsets.Roughness = 0;
                                         }
-                                        TNode node3 = this.formMain.GetProject().method_105(linkObj.Node2);
+                                        TNode node3 = this.formMain.GetProject().GetNodeById(linkObj.Node2);
                                         if (node3 == null)
                                         {
                                             AddError(Localizer2.GetLocalizedString("1319") + linkObj.ID);

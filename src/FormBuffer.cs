@@ -121,13 +121,13 @@ public class FormBuffer: HelpAwareForm
             this.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
             for (int i = 0; i < this.formMain.tgis_ViewerWnd_0.Items.Count; i++)
             {
-                TGIS_Layer tGIS_Layer = (TGIS_Layer)this.formMain.tgis_ViewerWnd_0.Items[i];
-                if (tGIS_Layer is TGIS_LayerVector && !string.IsNullOrEmpty(tGIS_Layer.Path))
+                TGIS_Layer layer = (TGIS_Layer)this.formMain.tgis_ViewerWnd_0.Items[i];
+                if (layer is TGIS_LayerVector && !string.IsNullOrEmpty(layer.Path))
                 {
-                    TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)tGIS_Layer;
-                    if (tGIS_LayerVector.DefaultShapeType == TGIS_ShapeType.Polygon)
+                    TGIS_LayerVector vectorLayer = (TGIS_LayerVector)layer;
+                    if (vectorLayer.DefaultShapeType == TGIS_ShapeType.Polygon)
                     {
-                        this.cmbPolygon.AddVectorLayer(tGIS_LayerVector);
+                        this.cmbPolygon.AddVectorLayer(vectorLayer);
                     }
                 }
             }
@@ -150,17 +150,17 @@ public class FormBuffer: HelpAwareForm
         {
             // Suggested name for the new layer, e.g. a source layer "Roads" gives "Roads buffer ".
             string text = string.Format("{0} buffer ", this.sourceLayer.Name);
-            string text2 = this.formMain.AddNewPatchLayer(text);
-            if (!string.IsNullOrEmpty(text2))
+            string layerName = this.formMain.AddNewPatchLayer(text);
+            if (!string.IsNullOrEmpty(layerName))
             {
-                this.cmbPolygon.Items.Add(text2);
+                this.cmbPolygon.Items.Add(layerName);
                 this.cmbPolygon.SelectedIndex = this.cmbPolygon.Items.Count - 1;
-                TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(text2);
-                if (tGIS_LayerVector != null)
+                TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(layerName);
+                if (layer != null)
                 {
                     // Copies the source layer's fields so CopyShapeAttributes can fill matching
                     // attributes on the new polygons.
-                    tGIS_LayerVector.ImportStructure(this.sourceLayer);
+                    layer.ImportStructure(this.sourceLayer);
                 }
             }
         }
@@ -174,21 +174,21 @@ public class FormBuffer: HelpAwareForm
             string text = null;
             string text2;
             bool flag = false;
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(this.cmbPolygon.Text);
-            double num = AppHelpers.ParseDoubleOrZero(this.txtDistance.Text);
+            TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(this.cmbPolygon.Text);
+            double distance = AppHelpers.ParseDoubleOrZero(this.txtDistance.Text);
             // flag2 marks the target as the model layer at name index 0 of the engine layers;
             // flag3 marks a layer accepted by method_3. Either one turns on naming, outlet and
             // rain gage assignment.
-            bool flag2 = this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(tGIS_LayerVector.Name) == 0;
-            LayerFieldConfig fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(tGIS_LayerVector);
-            List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetCachedFields(tGIS_LayerVector);
-            bool flag3 = this.formMain.method_11().method_3(tGIS_LayerVector);
+            bool flag2 = this.formMain.IsSwmmEngine() && this.formMain.GetLayerNameIndex(layer.Name) == 0;
+            LayerFieldConfig fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
+            List<PCSWMM.LyrProp.TField> fields = LayerFieldConfig.GetCachedFields(layer);
+            bool flag3 = this.formMain.method_11().method_3(layer);
             List<PCSWMM.LyrProp.TField> rainGageFields = null;
             if (flag2 || flag3)
             {
                 bool flag4;
-                this.formMain.ConfirmLayerUpdate(tGIS_LayerVector, false, out flag4);
-                rainGageFields = LayerFieldConfig.GetFieldsByAttribute(tGIS_LayerVector, "RainGage");
+                this.formMain.ConfirmLayerUpdate(layer, false, out flag4);
+                rainGageFields = LayerFieldConfig.GetFieldsByAttribute(layer, "RainGage");
             }
             TGIS_CSCoordinateSystem cS = this.formMain.tgis_ViewerWnd_0.CS;
             TGIS_Extent visibleExtent = this.formMain.tgis_ViewerWnd_0.VisibleExtent;
@@ -198,7 +198,7 @@ public class FormBuffer: HelpAwareForm
             {
                 // Returns without buffering when the check fails; flag can still be set, and the
                 // finally block then restores the saved coordinate system and extent.
-                if (!this.formMain.CheckLayerCoordinateSystems(tGIS_LayerVector, layersToCheck, out flag))
+                if (!this.formMain.CheckLayerCoordinateSystems(layer, layersToCheck, out flag))
                 {
                     return;
                 }
@@ -207,7 +207,7 @@ public class FormBuffer: HelpAwareForm
                 // it is still locked.
                 this.formMain.tgis_ViewerWnd_0.Lock();
                 this.sourceLayer.DeselectAll();
-                tGIS_LayerVector.DeselectAll();
+                layer.DeselectAll();
                 for (int i = 0; i < this.selectedShapeIds.Count; i++)
                 {
                     TGIS_Shape shape = this.sourceLayer.GetShape(this.selectedShapeIds[i]);
@@ -216,13 +216,13 @@ public class FormBuffer: HelpAwareForm
                     TGIS_Shape sourceShape = shape.MakeEditable();
                     // MakeBuffer can return null; that shape is skipped and nothing is added to
                     // the target layer for it.
-                    shape = this.topology.MakeBuffer(sourceShape, num);
+                    shape = this.topology.MakeBuffer(sourceShape, distance);
                     if (shape != null)
                     {
-                        shape = tGIS_LayerVector.AddShape(shape);
+                        shape = layer.AddShape(shape);
                         ShapeExtensions.Select(shape);
                         fieldConfig.RefreshShape(shape, fields);
-                        VectorLayerExtensions.CopyShapeAttributes(tGIS_LayerVector, sourceShape, shape);
+                        VectorLayerExtensions.CopyShapeAttributes(layer, sourceShape, shape);
                         if (flag2 | flag3)
                         {
                             if (i == 0)
@@ -257,12 +257,12 @@ public class FormBuffer: HelpAwareForm
                 this.formMain.RefreshViewer();
                 this.formMain.RefreshStatusSafe(flag2);
                 this.formMain.RefreshStableView();
-                this.formMain.layerCtrl.gclass283_0.method_22(tGIS_LayerVector);
+                this.formMain.layerCtrl.gclass283_0.method_22(layer);
                 // Closing here removes the preview before the target layer becomes current and its
                 // attributes refresh.
                 this.Enabled = true;
                 this.Close();
-                this.formMain.SetCurrentLayer(tGIS_LayerVector);
+                this.formMain.SetCurrentLayer(layer);
                 this.formMain.RefreshAttributesAsync();
             }
             catch (Exception ex)
@@ -386,9 +386,9 @@ public class FormBuffer: HelpAwareForm
 
         private TGIS_Shape CreatePolygon(List<TGIS_Point>[] parts)
         {
-            TGIS_ShapePolygon tGIS_ShapePolygon = new TGIS_ShapePolygon();
-            AppHelpers.SetShapeParts(tGIS_ShapePolygon, parts);
-            return tGIS_ShapePolygon;
+            TGIS_ShapePolygon polygon = new TGIS_ShapePolygon();
+            AppHelpers.SetShapeParts(polygon, parts);
+            return polygon;
         }
 
         private void UpdatePreview()
@@ -411,12 +411,12 @@ public class FormBuffer: HelpAwareForm
                         // Locked to projection while buffering so the geometry stays in layer
                         // coordinates.
                         sourceShape.Lock(TGIS_Lock.Projection);
-                        TGIS_Shape tGIS_Shape = this.topology.MakeBuffer(sourceShape, distance);
+                        TGIS_Shape shape = this.topology.MakeBuffer(sourceShape, distance);
                         sourceShape.Unlock();
                         List<TGIS_Point>[] array;
-                        if (tGIS_Shape != null)
+                        if (shape != null)
                         {
-                            array = AppHelpers.GetShapeParts(tGIS_Shape);
+                            array = AppHelpers.GetShapeParts(shape);
                         }
                         else
                         {

@@ -103,7 +103,7 @@ public class FormCheckPollutant : Form
 	}
 
 	/// <summary>True when names of the list give the same short field name.</summary>
-	internal static bool smethod_2(TProject project, int listIndex)
+	internal static bool HasNameClashes(TProject project, int listIndex)
 	{
 		return FormCheckPollutant.FindClashes(project, listIndex).Count > 0;
 	}

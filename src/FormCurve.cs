@@ -1804,7 +1804,7 @@ public class FormCurve : HelpAwareForm
 		ConfigureGraph(curve);
 		if (formMain.IsEpanetEngine())
 		{
-			FormTSEditor.smethod_12(Graph);
+			FormTSEditor.ClearChart(Graph);
 			PlotCurveFromGrid(curve);
 		}
 		else
@@ -1813,7 +1813,7 @@ public class FormCurve : HelpAwareForm
 			// reset is skipped for them.
 			if (CurrentObjectType != 18)
 			{
-				FormTSEditor.smethod_12(Graph);
+				FormTSEditor.ClearChart(Graph);
 			}
 			if (CurrentObjectType == 19)
 			{
@@ -3579,7 +3579,7 @@ public class FormCurve : HelpAwareForm
 			((Control)Graph).Enabled = true;
 			ConfigureGraph(null);
 			((Gigasoft.ProEssentials.TextItems)Graph.PeString).SubTitle = string.Empty;
-			FormTSEditor.smethod_12(Graph);
+			FormTSEditor.ClearChart(Graph);
 			PlotCurves(Graph, curves, CurrentObjectType, true);
 		}
 	}

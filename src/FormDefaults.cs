@@ -277,18 +277,18 @@ public class FormDefaults : HelpAwareForm
 		{
 			areaFactor = 43560.0;
 		}
-		if (e.method_1() == null)
+		if (e.GetChangedValue() == null)
 		{
 			return;
 		}
 		// The coordinate system row stores its value in the static field and shows only a
 		// description, so it returns before the generic write below.
-		if (e.method_0().type_1 != null && e.method_0().type_1 == typeof(CoordinateSystemEditor))
+		if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor))
 		{
-			if (e.method_1() is TGIS_CSCoordinateSystem)
+			if (e.GetChangedValue() is TGIS_CSCoordinateSystem)
 			{
-				coordinateSystem = (TGIS_CSCoordinateSystem)e.method_1();
-				e.method_0().method_15(formMain.GetCsDescription(GetCoordinateSystem()));
+				coordinateSystem = (TGIS_CSCoordinateSystem)e.GetChangedValue();
+				e.GetPropertyItem().method_15(formMain.GetCsDescription(GetCoordinateSystem()));
 			}
 			return;
 		}
@@ -298,9 +298,9 @@ public class FormDefaults : HelpAwareForm
 			double width;
 			// Index -1 is the flow length row. It has no slot in tabValues, so the width is
 			// recomputed from it and the method returns before the generic write at the end.
-			if (e.method_0().method_13() == -1)
+			if (e.GetPropertyItem().method_13() == -1)
 			{
-				flowLength = (double)e.method_1();
+				flowLength = (double)e.GetChangedValue();
 				area = AppHelpers.ParseDoubleOrZero(tabValues[1][0]);
 				width = area * areaFactor / flowLength;
 				tabValues[1][1] = width.ToString();
@@ -310,17 +310,17 @@ public class FormDefaults : HelpAwareForm
 			}
 			// Row 1 is the width. Editing it recomputes the flow length while the area stays
 			// fixed.
-			if (e.method_0().method_13() == 1)
+			if (e.GetPropertyItem().method_13() == 1)
 			{
 				area = AppHelpers.ParseDoubleOrZero(tabValues[1][0]);
-				width = (double)e.method_1();
+				width = (double)e.GetChangedValue();
 				flowLength = area * areaFactor / width;
 				properties.Properties[2].method_15(flowLength);
 				grid.Refresh();
 			}
-			else if (e.method_0().method_13() == 0)
+			else if (e.GetPropertyItem().method_13() == 0)
 			{
-				area = (double)e.method_1();
+				area = (double)e.GetChangedValue();
 				if (formMain.IsMapReady)
 				{
 					width = AppHelpers.ParseDoubleOrZero(tabValues[1][1]);
@@ -337,43 +337,43 @@ public class FormDefaults : HelpAwareForm
 				}
 			}
 		}
-		tabValues[currentTab][e.method_0().method_13()] = e.method_1().ToString();
-		e.method_0().method_15(e.method_1());
+		tabValues[currentTab][e.GetPropertyItem().method_13()] = e.GetChangedValue().ToString();
+		e.GetPropertyItem().method_15(e.GetChangedValue());
 		isModified = true;
 		// A new cross-section shape resets the four dependent geometry rows (tab 2, rows 6 to 9)
 		// to the shared AppContext values. The grid rules are then reapplied for that shape.
-		if (e.method_0().method_18() == shapeLabel)
+		if (e.GetPropertyItem().method_18() == shapeLabel)
 		{
 			AppContext.XsectShapeDefault = tabValues[2][5];
 			tabValues[2][6] = AppContext.XsectGeom1Default;
 			tabValues[2][7] = AppContext.XsectGeom2Default;
 			tabValues[2][8] = AppContext.XsectGeom3Default;
 			tabValues[2][9] = AppContext.XsectGeom4Default;
-			layerSync.ApplyXsectRules(properties, e.method_1().ToString());
+			layerSync.ApplyXsectRules(properties, e.GetChangedValue().ToString());
 			grid.Refresh();
 		}
-		else if (e.method_0().method_18() == SharedKeyOne)
+		else if (e.GetPropertyItem().method_18() == SharedKeyOne)
 		{
-			AppContext.XsectGeom1Default = e.method_1().ToString();
+			AppContext.XsectGeom1Default = e.GetChangedValue().ToString();
 		}
-		else if (e.method_0().method_18() == SharedKeyTwo)
+		else if (e.GetPropertyItem().method_18() == SharedKeyTwo)
 		{
-			AppContext.XsectGeom2Default = e.method_1().ToString();
+			AppContext.XsectGeom2Default = e.GetChangedValue().ToString();
 		}
-		else if (e.method_0().method_18() == SharedKeyThree)
+		else if (e.GetPropertyItem().method_18() == SharedKeyThree)
 		{
-			AppContext.XsectGeom3Default = e.method_1().ToString();
+			AppContext.XsectGeom3Default = e.GetChangedValue().ToString();
 		}
-		else if (e.method_0().method_18() == SharedKeyFour)
+		else if (e.GetPropertyItem().method_18() == SharedKeyFour)
 		{
-			AppContext.XsectGeom4Default = e.method_1().ToString();
+			AppContext.XsectGeom4Default = e.GetChangedValue().ToString();
 		}
-		else if (e.method_0().method_18() == flowUnitsLabel)
+		else if (e.GetPropertyItem().method_18() == flowUnitsLabel)
 		{
 			// A flow unit found among the first three entries of the unit list selects unit index
 			// 0. Any other unit selects index 1. This index picks the unit suffix shown in the
 			// field descriptions.
-			string text = e.method_1().ToString();
+			string text = e.GetChangedValue().ToString();
 			int index = 0;
 			while (true)
 			{
@@ -399,37 +399,37 @@ public class FormDefaults : HelpAwareForm
 	/// </summary>
 	private void OnGetValue(object sender, PropertyEventArgs e)
 	{
-		if (e.method_0().method_13() == -1 && currentTab == 1)
+		if (e.GetPropertyItem().method_13() == -1 && currentTab == 1)
 		{
-			e.method_2(flowLength);
+			e.SetChangedValue(flowLength);
 			return;
 		}
-		if (e.method_0().type_1 != null && e.method_0().type_1 == typeof(CoordinateSystemEditor))
+		if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor))
 		{
-			e.method_2(formMain.GetCsDescription(GetCoordinateSystem()));
+			e.SetChangedValue(formMain.GetCsDescription(GetCoordinateSystem()));
 			return;
 		}
-		if (e.method_0().method_18() == infiltrationLabel)
+		if (e.GetPropertyItem().method_18() == infiltrationLabel)
 		{
 			AppContext.string_0 = FieldCatalog.string_68;
 		}
-		else if (e.method_0().method_18() == flowUnitsLabel)
+		else if (e.GetPropertyItem().method_18() == flowUnitsLabel)
 		{
 			AppContext.string_0 = FieldCatalog.string_65;
 		}
-		else if (e.method_0().method_18() == routingLabel)
+		else if (e.GetPropertyItem().method_18() == routingLabel)
 		{
 			AppContext.string_0 = FieldCatalog.smethod_67();
 		}
-		else if (e.method_0().method_18() == forceMainLabel)
+		else if (e.GetPropertyItem().method_18() == forceMainLabel)
 		{
 			AppContext.string_0 = ForceMainEquations;
 		}
-		else if (e.method_0().method_18() == flowOptionLabel)
+		else if (e.GetPropertyItem().method_18() == flowOptionLabel)
 		{
 			AppContext.string_0 = FieldCatalog.string_104;
 		}
-		e.method_2(tabValues[currentTab][e.method_0().method_13()]);
+		e.SetChangedValue(tabValues[currentTab][e.GetPropertyItem().method_13()]);
 	}
 
 	/// <summary>

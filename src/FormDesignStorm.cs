@@ -696,7 +696,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 			txtSCSDepth.Text = lastScsDepth;
 			FillCombo(cmbSCSDuration, GetScsDurations(), lastScsDurationIndex);
-			FillCombo(cmbSCSType, ScsStorm.string_7, lastScsTypeIndex);
+			FillCombo(cmbSCSType, ScsStorm.typeNames, lastScsTypeIndex);
 
 			FillScsIntervals();
 		} catch {
@@ -749,8 +749,8 @@ public partial class FormDesignStorm : HelpAwareForm {
 		bool tempb = isUpdating;
 		try {
 			isUpdating = true;
-			FillCombo(cmbCalgaryType, CalgaryStorm.string_7, lastCalgaryTypeIndex);
-			FillCombo(cmbCalgaryDuration, CalgaryStorm.string_6, lastCalgaryDurationIndex);
+			FillCombo(cmbCalgaryType, CalgaryStorm.calgaryReturnPeriods, lastCalgaryTypeIndex);
+			FillCombo(cmbCalgaryDuration, CalgaryStorm.calgaryDurations, lastCalgaryDurationIndex);
 			UpdateCalgaryDuration();
 		} catch {
 		}
@@ -761,8 +761,8 @@ public partial class FormDesignStorm : HelpAwareForm {
 		bool tempb = isUpdating;
 		try {
 			isUpdating = true;
-			FillCombo(cmbEdmontonReturnPeriods, CalgaryStorm.string_8, lastEdmontonReturnPeriodIndex);
-			FillCombo(cmbEdmontonType, CalgaryStorm.string_9, lastEdmontonTypeIndex);
+			FillCombo(cmbEdmontonReturnPeriods, CalgaryStorm.edmontonReturnPeriods, lastEdmontonReturnPeriodIndex);
+			FillCombo(cmbEdmontonType, CalgaryStorm.edmontonTypes, lastEdmontonTypeIndex);
 		} catch {
 		}
 		isUpdating = tempb;
@@ -896,7 +896,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 			IdfStorm idfStorm = GetSelectedStorm() as IdfStorm;
 			if (idfStorm != null) {
-				idfStorm.method_16();
+				idfStorm.ReleaseCurve();
 			}
 
 			applyDefaults = true;
@@ -1641,7 +1641,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			case ProfileKind.const_0: // custom
 			return ApplyCustomInputs(storm);
 			case ProfileKind.const_1: // SCS
-			storm.imethod_9(ScsStorm.string_7);
+			storm.imethod_9(ScsStorm.typeNames);
 			depthBox = txtSCSDepth;
 			ScsStorm scsStorm = storm as ScsStorm;
 			if (scsStorm != null) {
@@ -1707,7 +1707,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			case ProfileKind.const_8: // Calgary
 			CalgaryStorm calgaryStorm = storm as CalgaryStorm;
 			if (calgaryStorm != null) {
-				calgaryStorm.method_13(cmbCalgaryType.Text);
+				calgaryStorm.ChooseReturnPeriod(cmbCalgaryType.Text);
 
 				// Calgary duration 0 or 9 maps to a 1-hour storm; any other choice gives 24 hours.
 				if (cmbCalgaryDuration.SelectedIndex == 0
@@ -1719,11 +1719,11 @@ public partial class FormDesignStorm : HelpAwareForm {
 			}
 			break;
 			case ProfileKind.const_9: // Edmonton
-			storm.imethod_9(CalgaryStorm.string_9);
+			storm.imethod_9(CalgaryStorm.edmontonTypes);
 			CalgaryStorm edmontonStorm = storm as CalgaryStorm;
 			if (edmontonStorm != null) {
 				edmontonStorm.method_11(cmbEdmontonType.Text);
-				edmontonStorm.method_13(cmbEdmontonReturnPeriods.Text);
+				edmontonStorm.ChooseReturnPeriod(cmbEdmontonReturnPeriods.Text);
 			}
 			break;
 			case ProfileKind.const_10: // IDF
@@ -2277,7 +2277,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 		List<double> list = new List<double>();
 		List<float> list2 = new List<float>();
 		DateTime startDate =
-			FormTSEditor.smethod_13(formMain.GetProject());
+			FormTSEditor.GetSimulationStart(formMain.GetProject());
 		int num = 0;
 		for (int i = 0; i < gridTS.Rows.Count; i++) {
 			try {
@@ -2581,9 +2581,9 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 		IdfStorm idfStorm = storm as IdfStorm;
 		if (idfStorm != null) {
-			idfStorm.method_11(idfCurve);
-			idfStorm.method_13(returnPeriod);
-			idfStorm.method_15(chkSmooth.Checked);
+			idfStorm.UseIdfCurve(idfCurve);
+			idfStorm.ChooseReturnPeriod(returnPeriod);
+			idfStorm.UseSmoothing(chkSmooth.Checked);
 
 			if (!storm.imethod_14()) {
 				ShowMessage(storm.imethod_12());

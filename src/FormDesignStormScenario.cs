@@ -550,7 +550,7 @@ public class FormDesignStormScenario : HelpAwareForm
 
         stormEvent = null;
 
-        if (!FormTSEditor.smethod_11(series, series.Fn.IsRainfall, series.Fn.Name, out tsOne))
+        if (!FormTSEditor.ToProjectTimeseries(series, series.Fn.IsRainfall, series.Fn.Name, out tsOne))
         {
             string text = string.Format(Localizer2.GetLocalizedString("8430"), Localizer2.GetLocalizedString("299").ToLower()) + ": ";
             log.AppendLine(text + series.ID);
@@ -648,10 +648,10 @@ public class FormDesignStormScenario : HelpAwareForm
 
             saved.TryGetValue(tSubcatch.ID, out string s);
             tSubcatch.Data[5] = s;
-            TatukGIS.NDK.TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_55(current.ID);
-            if (tGIS_Shape != null)
+            TatukGIS.NDK.TGIS_Shape shape = formMain.gclass27_0.method_55(current.ID);
+            if (shape != null)
             {
-                tGIS_Shape.SetField("RainGage", s);
+                shape.SetField("RainGage", s);
             }
         }
     }
@@ -662,10 +662,10 @@ public class FormDesignStormScenario : HelpAwareForm
         {
             TSubcatch tSubcatch = (TSubcatch)current;
             tSubcatch.Data[5] = raingageId;
-            TatukGIS.NDK.TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_55(current.ID);
-            if (tGIS_Shape != null)
+            TatukGIS.NDK.TGIS_Shape shape = formMain.gclass27_0.method_55(current.ID);
+            if (shape != null)
             {
-                tGIS_Shape.SetField("RainGage", raingageId);
+                shape.SetField("RainGage", raingageId);
             }
         }
     }
@@ -775,7 +775,7 @@ public class FormDesignStormScenario : HelpAwareForm
                 t = t2;
             }
         }
-        return FormTSEditor.smethod_10(t.TotalMinutes);
+        return FormTSEditor.FormatMinutes(t.TotalMinutes);
     }
 
     /// <summary>
@@ -887,11 +887,11 @@ public class FormDesignStormScenario : HelpAwareForm
         {
             lineCount = 10;
         }
-        int num = lineCount * LayoutHelpers.ButtonHeight;
-        if (txtFile.Height != num)
+        int height = lineCount * LayoutHelpers.ButtonHeight;
+        if (txtFile.Height != height)
         {
             txtFile.Multiline = (lineCount > 1);
-            txtFile.Height = num;
+            txtFile.Height = height;
             pnl.Location = new Point(pnl.Location.X, txtFile.Bounds.Bottom + 6);
             ClientSize = new Size(ClientSize.Width, pnl.Bounds.Bottom);
         }
@@ -918,24 +918,24 @@ public class FormDesignStormScenario : HelpAwareForm
                 SetFileLineCount(1);
                 return;
             }
-            string[] array = txtFile.Text.Split(arr, StringSplitOptions.RemoveEmptyEntries);
-            this.SetFileLineCount(array.Length);
-            for (i = 0; i < array.Length; i++)
+            string[] paths = txtFile.Text.Split(arr, StringSplitOptions.RemoveEmptyEntries);
+            this.SetFileLineCount(paths.Length);
+            for (i = 0; i < paths.Length; i++)
             {
-                if (!File.Exists(array[i]))
+                if (!File.Exists(paths[i]))
                 {
-                    stringBuilder.AppendLine(string.Format(text, array[i]));
+                    stringBuilder.AppendLine(string.Format(text, paths[i]));
                 }
                 else
                 {
-                    FileType fileType = PCSWMM.FileType.smethod_0(array[i]);
+                    FileType fileType = PCSWMM.FileType.smethod_0(paths[i]);
                     if (fileType.LoadContents(false))
                     {
                         loadedFiles.Add(fileType);
                     }
                     else
                     {
-                        stringBuilder.AppendLine(text2 + "\t" + array[i]);
+                        stringBuilder.AppendLine(text2 + "\t" + paths[i]);
                     }
                 }
             }

@@ -126,16 +126,16 @@ public class FormENDefaults : Form {
     /// static field directly.
     /// </summary>
     private void Properties_SetValue(object sender, PropertyEventArgs e) {
-        if (e.method_1() != null) {
-            if (e.method_0().type_1 != null && e.method_0().type_1 == typeof(CoordinateSystemEditor)) {
-                if (e.method_1() is TatukGIS.NDK.TGIS_CSCoordinateSystem) {
-                    coordinateSystem = (TatukGIS.NDK.TGIS_CSCoordinateSystem)e.method_1();
-                    e.method_0().method_15(formMain.GetCsDescription(GetCoordinateSystem()));
+        if (e.GetChangedValue() != null) {
+            if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor)) {
+                if (e.GetChangedValue() is TatukGIS.NDK.TGIS_CSCoordinateSystem) {
+                    coordinateSystem = (TatukGIS.NDK.TGIS_CSCoordinateSystem)e.GetChangedValue();
+                    e.GetPropertyItem().method_15(formMain.GetCsDescription(GetCoordinateSystem()));
                 }
             } else {
                 // Marks the dialog as modified only for buffered edits, not coordinate system
                 // changes.
-                e.method_0().method_15(values[currentTab][e.method_0().method_13()] = e.method_1().ToString());
+                e.GetPropertyItem().method_15(values[currentTab][e.GetPropertyItem().method_13()] = e.GetChangedValue().ToString());
                 modified = true;
             }
         }
@@ -144,13 +144,13 @@ public class FormENDefaults : Form {
     private void ApplyDefaults(object sender, PropertyEventArgs e) {
         // Edit styles 3 and 4 are given their choice list through a shared static before the grid
         // reads the value.
-        if (e.method_0().GetEditStyle() == 3 || e.method_0().GetEditStyle() == 4) {
-            AppContext.string_0 = optionGroup.GetChoices(e.method_0().method_13());
+        if (e.GetPropertyItem().GetEditStyle() == 3 || e.GetPropertyItem().GetEditStyle() == 4) {
+            AppContext.string_0 = optionGroup.GetChoices(e.GetPropertyItem().method_13());
         }
-        if (e.method_0().type_1 != null && e.method_0().type_1 == typeof(CoordinateSystemEditor)) {
-            e.method_2(formMain.GetCsDescription(GetCoordinateSystem()));
+        if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor)) {
+            e.SetChangedValue(formMain.GetCsDescription(GetCoordinateSystem()));
         } else {
-            e.method_2(values[currentTab][e.method_0().method_13()]);
+            e.SetChangedValue(values[currentTab][e.GetPropertyItem().method_13()]);
         }
     }
 

@@ -158,13 +158,13 @@ public class FormENOptions : HelpAwareForm
     /// </summary>
     private void OnSetValue(object sender, PropertyEventArgs e)
     {
-        string str = e.method_1().ToString();
+        string str = e.GetChangedValue().ToString();
         if (str != null)
         {
             str = str.Trim();
         }
         OptionGroup tag = (OptionGroup)this.propGrid.Tag;
-        if (tag.IsExtraProperty(e.method_0().method_13()))
+        if (tag.IsExtraProperty(e.GetPropertyItem().method_13()))
         {
             if (!this.formMain.gclass1_0.method_6(str))
             {
@@ -176,13 +176,13 @@ public class FormENOptions : HelpAwareForm
         }
         else
         {
-            if (!tag.ValidateValue(e.method_0().method_13(), str))
+            if (!tag.ValidateValue(e.GetPropertyItem().method_13(), str))
             {
                 return;
             }
-            tag.GetValues()[e.method_0().method_13()] = str;
+            tag.GetValues()[e.GetPropertyItem().method_13()] = str;
         }
-        e.method_0().method_15(str);
+        e.GetPropertyItem().method_15(str);
         this.isModified = true;
     }
 
@@ -193,17 +193,17 @@ public class FormENOptions : HelpAwareForm
     private void OnGetValue(object sender, PropertyEventArgs e)
     {
         OptionGroup tag = (OptionGroup)this.propGrid.Tag;
-        if ((e.method_0().GetEditStyle() == 3) || (e.method_0().GetEditStyle() == 4))
+        if ((e.GetPropertyItem().GetEditStyle() == 3) || (e.GetPropertyItem().GetEditStyle() == 4))
         {
-            AppContext.string_0 = tag.GetChoices(e.method_0().method_13());
+            AppContext.string_0 = tag.GetChoices(e.GetPropertyItem().method_13());
         }
-        if (tag.IsExtraProperty(e.method_0().method_13()))
+        if (tag.IsExtraProperty(e.GetPropertyItem().method_13()))
         {
-            e.method_2(this.formMain.gclass1_0.string_139);
+            e.SetChangedValue(this.formMain.gclass1_0.string_139);
         }
         else
         {
-            e.method_2(tag.GetValues()[e.method_0().method_13()]);
+            e.SetChangedValue(tag.GetValues()[e.GetPropertyItem().method_13()]);
         }
     }
 

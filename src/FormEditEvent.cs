@@ -230,13 +230,13 @@ public class FormEditEvent : HelpAwareForm
 			this.events[0].EndTime = dateTime2;
 			// The duration is kept consistent with the times just set.
 			this.events[0].Duration = this.events[0].EndTime - this.events[0].StartTime;
-			this.events[0].Group.method_4(this.cmbGroup.Text);
+			this.events[0].Group.SetGroupsFromText(this.cmbGroup.Text);
 		}
 		else
 		{
 			for (int i = 0; i < this.events.Count; i++)
 			{
-				this.events[i].Group.method_4(this.cmbGroup.Text);
+				this.events[i].Group.SetGroupsFromText(this.cmbGroup.Text);
 			}
 		}
 		// This must be set before Close, because FormEditEvent_FormClosing reads it to choose OK

@@ -594,8 +594,8 @@ public class FormEventScenario : HelpAwareForm
                 // measured against a neighbouring event.
                 if (this.optFixed.Checked || i != 0)
                 {
-                    string s_ = this.events[i].StartTime.ToString(FormEventScenario.TimestampFormat);
-                    this.scenarioBinder.AddRow(string.Format(format, s_), this.events[i]);
+                    string startText = this.events[i].StartTime.ToString(FormEventScenario.TimestampFormat);
+                    this.scenarioBinder.AddRow(string.Format(format, startText), this.events[i]);
                 }
             }
         }

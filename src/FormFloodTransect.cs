@@ -1027,7 +1027,7 @@ public class FormFloodTransect : HelpAwareForm
             StringBuilder builder = new StringBuilder();
             this.AddResultColumns();
             this.ResetAnalysisState(transectLines);
-            context.method_14(transectLines);
+            context.SetTransectLayer(transectLines);
             this.formMain.SetProgressBar(Localizer2.GetLocalizedString("6702"), conduitIds.Count);
             // Steps the progress bar about 100 times at most. For 250 conduits the interval is 2,
             // so it steps on every third conduit. Under 100 conduits the interval is 0 and it
@@ -1100,7 +1100,7 @@ public class FormFloodTransect : HelpAwareForm
             // Releases the context even when the run fails or is cancelled.
             if (context != null)
             {
-                context.method_13();
+                context.ReleaseLayers();
             }
         }
         return false;
@@ -1291,7 +1291,7 @@ public class FormFloodTransect : HelpAwareForm
                             PCSWMM.TTransect transect = this.formMain.method_7().CreateTransectObject(editableShape);
                             if (transect == null)
                             {
-                                transect = context.method_12(editableShape);
+                                transect = context.SampleTransect(editableShape);
                             }
                             // A profile needs at least two points. Shorter ones are logged with
                             // their count and produce no section.
@@ -1312,7 +1312,7 @@ public class FormFloodTransect : HelpAwareForm
                                 section.ConduitName = conduitName;
                                 section.SectionId = sectionName;
                                 section.Length = Math.Round(editableShape.Length(), 3);
-                                context.method_0(section, editableShape);
+                                context.SetBankStations(section, editableShape);
                                 // In split mode Slope holds the distance along the conduit, not a
                                 // slope. SplitConduits sorts the cuts by it. If that distance
                                 // cannot be computed, the line is logged and left out.

@@ -161,13 +161,13 @@ public class FormGridComputers : HelpAwareForm
 					// The exchange is: send STATUS, expect "OK", answer "OK", then read a number
 					// shown in the info column. Any other first reply marks the computer
 					// unavailable.
-					FormRunScenario.smethod_1(socket, "STATUS");
-					string text2 = FormRunScenario.smethod_2(socket);
+					FormRunScenario.SendText(socket, "STATUS");
+					string text2 = FormRunScenario.ReceiveText(socket);
 					flag = text2 == "OK";
 					if (flag)
 					{
-						FormRunScenario.smethod_1(socket, "OK");
-						text2 = FormRunScenario.smethod_2(socket);
+						FormRunScenario.SendText(socket, "OK");
+						text2 = FormRunScenario.ReceiveText(socket);
 						int num2 = AppHelpers.ToIntOrZero(text2);
 						lstComputers.Items[i].SubItems[3].Text = string.Format(Localizer2.GetLocalizedString("250"), num2);
 					}

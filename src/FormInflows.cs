@@ -16,10 +16,10 @@ public class FormInflows : Form
 	{
 		FormMain mainForm = AppContext.MainForm;
 		FormTSEditor form = new FormTSEditor(mainForm, true, title, null);
-		form.string_8 = combo.Text;
-		if (form.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(form.string_8))
+		form.InitialSeriesId = combo.Text;
+		if (form.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(form.InitialSeriesId))
 		{
-			string id = form.string_8;
+			string id = form.InitialSeriesId;
 			combo.Items.Clear();
 			foreach (string key in mainForm.GetProject().Lists[22].Keys)
 			{

@@ -361,7 +361,7 @@ public class FormLaterals : HelpAwareForm
 					double num4 = AppHelpers.ParseDoubleOrZero(tLink.Data[5]);
 					num3 += num4;
 				}
-				tNode2 = this.formMain.GetProject().method_105(tLink.Node2);
+				tNode2 = this.formMain.GetProject().GetNodeById(tLink.Node2);
 				// When the downstream node ID cannot be resolved, the chain is dropped from the
 				// results and reported once in the log after the scan.
 				if (tNode2 == null)

@@ -710,7 +710,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		shape.AddPart();
 		shape.AddPoint(point);
 		shape.Unlock();
-		TNode node = GetProject().method_105(ShapeExtensions.GetName(shape));
+		TNode node = GetProject().GetNodeById(ShapeExtensions.GetName(shape));
 		if (node == null)
 		{
 			return;

@@ -80,7 +80,7 @@ public partial class FormMain {
 
         HydraulicPanel.CancelRender();
         StopMapAndDhglTasks();
-        if (!handler.context.silent && FormPrefers.bool_3)
+        if (!handler.context.silent && FormPrefers.confirmRun)
           if (IsSwmmEngine() || IsEpanetEngine()) {
             if (!gclass1_0.ShowRunConfirm(out var choice))
               return false;

@@ -603,7 +603,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 }
                 if (GetActiveProject() != null)
                 {
-                    if (FormPrefers.bool_2)
+                    if (FormPrefers.showMapTooltips)
                     {
                         int x = Cursor.Position.X;
                         int y = Cursor.Position.Y;

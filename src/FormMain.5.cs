@@ -561,7 +561,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         bool changed = false;
         // Each pollutant check opens a dialog; cancelling either one aborts the open, and the
         // input file is rewritten only when at least one dialog was accepted.
-        if (semiAutoFixingInconsistentNamesOnProjectOpening && FormCheckPollutant.smethod_2(GetProject(), 26))
+        if (semiAutoFixingInconsistentNamesOnProjectOpening && FormCheckPollutant.HasNameClashes(GetProject(), 26))
         {
             FormCheckPollutant f = new FormCheckPollutant(this, 26);
             if (f.ShowDialog() != DialogResult.OK)
@@ -570,7 +570,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             changed = true;
         }
-        if (semiAutoFixingInconsistentNamesOnProjectOpening && FormCheckPollutant.smethod_2(GetProject(), 27))
+        if (semiAutoFixingInconsistentNamesOnProjectOpening && FormCheckPollutant.HasNameClashes(GetProject(), 27))
         {
             FormCheckPollutant f2 = new FormCheckPollutant(this, 27);
             if (f2.ShowDialog() != DialogResult.OK)

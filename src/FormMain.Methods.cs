@@ -580,7 +580,7 @@ public partial class FormMain
 	internal bool ConfirmDeleteLayers(List<TGIS_LayerVector> layers, List<int> counts, int totalCount)
 	{
 		// With the confirmation preference off, deletions go ahead without asking.
-		if (FormPrefers.bool_1)
+		if (FormPrefers.confirmDelete)
 		{
 			string message;
 			string caption;

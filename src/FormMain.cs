@@ -956,7 +956,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormRaingage.smethod_2();
 			FormSnowPack.smethod_2();
 			FormTransect.smethod_2();
-			FormTSEditor.smethod_2();
+			FormTSEditor.ResetCache();
 			FormXsect.smethod_2();
 			FormReplace.ResetCachedTables();
 			ErosionLabels.smethod_0();

@@ -863,13 +863,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             formPrefers.ShowDialog();
             // The chosen language is read before Dispose. The language change is applied last,
             // after the other refreshes.
-            Localizer2.Languages language = formPrefers.languages_0;
+            Localizer2.Languages language = formPrefers.selectedLanguage;
             formPrefers.Dispose();
             if (poiWasVisible != MapPanel.method_12().Filled2)
             {
                 UpdatePoiLayerState();
             }
-            if (formPrefers.bool_4)
+            if (formPrefers.tagColumnChanged)
             {
                 RefreshViewer();
             }

@@ -476,13 +476,13 @@ public partial class FormOpenLayer : MyPopup
     /// </summary>
     private Dictionary<string, string> GetExistingKeys()
     {
-        Dictionary<string, string> dictionary = new Dictionary<string, string>();
+        Dictionary<string, string> keys = new Dictionary<string, string>();
         for (int index = 0; index < entries.Count; index++)
         {
-            if (!dictionary.ContainsKey(entries[index].Group))
-                dictionary.Add(entries[index].Group, string.Empty);
+            if (!keys.ContainsKey(entries[index].Group))
+                keys.Add(entries[index].Group, string.Empty);
         }
-        return dictionary;
+        return keys;
     }
 
     private bool ContainsPath(string path)
@@ -574,14 +574,14 @@ public partial class FormOpenLayer : MyPopup
     /// </summary>
     internal static void RemoveRecentLayer(string path)
     {
-        string[] array = AppHelpers.ListRegistryValueNames(null, "Recent Layers");
-        if (array == null)
+        string[] valueNames = AppHelpers.ListRegistryValueNames(null, "Recent Layers");
+        if (valueNames == null)
             return;
-        for (int defaultIndex = 0; defaultIndex < array.Length; ++defaultIndex)
+        for (int defaultIndex = 0; defaultIndex < valueNames.Length; ++defaultIndex)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.ReadRegistryString(null, "Recent Layers", array[defaultIndex], ""), path))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.ReadRegistryString(null, "Recent Layers", valueNames[defaultIndex], ""), path))
             {
-                AppHelpers.DeleteRegistryValue(null, "Recent Layers", array[defaultIndex]);
+                AppHelpers.DeleteRegistryValue(null, "Recent Layers", valueNames[defaultIndex]);
                 return;
             }
         }
@@ -596,7 +596,7 @@ public partial class FormOpenLayer : MyPopup
     private void RemoveEntry(int entryIndex)
     {
         int index1;
-        string str = entries[entryIndex].Source;
+        string source = entries[entryIndex].Source;
         // The entry is read and handled before RemoveAt, because afterwards entryIndex names the
         // next entry.
         entries[entryIndex].SaveToRecent();
@@ -629,7 +629,7 @@ public partial class FormOpenLayer : MyPopup
             projectGallery.Items.RemoveAt(index1);
             // Only entries shown on the project tab are taken out of the project's own layer list,
             // and that is done by path.
-            formMain.gclass1_0.list_1.Remove(str);
+            formMain.gclass1_0.list_1.Remove(source);
         }
         ShiftIndices(entryIndex, projectIndices, projectGallery);
     }
@@ -834,16 +834,16 @@ public partial class FormOpenLayer : MyPopup
         {
             StringBuilder stringBuilder = new StringBuilder();
             List<string> stringList;
-            ExternalLayerParser gclass1580;
+            ExternalLayerParser parser;
             stringList = new List<string>();
-            gclass1580 = new ExternalLayerParser();
+            parser = new ExternalLayerParser();
             for (index1 = 0; index1 < nvGalleryPanel.SelectedItems.Length; ++index1)
             {
                 int index2 = (int)nvGalleryPanel.SelectedItems[index1].Label.Tag;
                 string prefix = entries[index2].Source;
                 if (prefix.Contains("<---->"))
                 {
-                    if (gclass1580.TryParse(prefix))
+                    if (parser.TryParse(prefix))
                     {
                         stringList.Add(entries[index2].Source);
                     }

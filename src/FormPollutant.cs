@@ -126,7 +126,7 @@ public class FormPollutant : HelpAwareForm
 
 	private void OnSetPropertyValue(object sender, PropertyEventArgs e)
 	{
-		string text = e.method_1().ToString();
+		string text = e.GetChangedValue().ToString();
 		if (text != null)
 		{
 			text = text.Trim();
@@ -134,11 +134,11 @@ public class FormPollutant : HelpAwareForm
 		TPollutant pollutant = (TPollutant)propGrid.Tag;
 		// Property index 0 is the ID, which is stored outside Data. Every other index maps
 		// straight into pollutant.Data at that same position.
-		if (e.method_0().method_13() == 0)
+		if (e.GetPropertyItem().method_13() == 0)
 		{
 			if (string.IsNullOrEmpty(text))
 			{
-				e.method_2(originalId);
+				e.SetChangedValue(originalId);
 				propGrid.Refresh();
 				FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4242"), Text, MessageBoxIcon.Hand);
 				FormAquifer.SelectListItem(lstPollutant, originalId);
@@ -146,7 +146,7 @@ public class FormPollutant : HelpAwareForm
 			}
 			if (AppHelpers.ContainsSeparatorChars(text))
 			{
-				e.method_2(originalId);
+				e.SetChangedValue(originalId);
 				propGrid.Refresh();
 				AppHelpers.ShowFailureMessage();
 				FormAquifer.SelectListItem(lstPollutant, originalId);
@@ -158,7 +158,7 @@ public class FormPollutant : HelpAwareForm
 			// in step.
 			if (text != originalId && currentToOriginal.ContainsKey(text))
 			{
-				e.method_2(originalId);
+				e.SetChangedValue(originalId);
 				propGrid.Refresh();
 				FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4243"), Text, MessageBoxIcon.Hand);
 				FormAquifer.SelectListItem(lstPollutant, originalId);
@@ -172,9 +172,9 @@ public class FormPollutant : HelpAwareForm
 		}
 		else
 		{
-			pollutant.Data[e.method_0().method_13()] = text;
+			pollutant.Data[e.GetPropertyItem().method_13()] = text;
 		}
-		e.method_0().method_15(text);
+		e.GetPropertyItem().method_15(text);
 		isModified = true;
 	}
 
@@ -187,26 +187,26 @@ public class FormPollutant : HelpAwareForm
 			// Edit styles 3 and 4 are the combo editors. Their choice list is passed through the
 			// shared AppContext.string_0 before the editor opens. That list is null for any combo
 			// index other than 1 or 8.
-			if (e.method_0().GetEditStyle() == 3 || e.method_0().GetEditStyle() == 4)
+			if (e.GetPropertyItem().GetEditStyle() == 3 || e.GetPropertyItem().GetEditStyle() == 4)
 			{
-				if (e.method_0().method_13() == 1)
+				if (e.GetPropertyItem().method_13() == 1)
 				{
 					choices = FieldCatalog.PollutantYesNoValues;
 				}
-				else if (e.method_0().method_13() == 8)
+				else if (e.GetPropertyItem().method_13() == 8)
 				{
 					choices = FieldCatalog.PollutantUnitValues;
 				}
 				AppContext.string_0 = choices;
 			}
-			int index = e.method_0().method_13();
+			int index = e.GetPropertyItem().method_13();
 			if (index == 0)
 			{
-				e.method_2(pollutant.ID);
+				e.SetChangedValue(pollutant.ID);
 			}
 			else
 			{
-				e.method_2(pollutant.Data[index]);
+				e.SetChangedValue(pollutant.Data[index]);
 			}
 		}
 	}

@@ -291,7 +291,7 @@ public class FormPolygon2Raster : HelpAwareForm
 			{
 				minEle = maxEle - Math.Min(maxEle / 10f, 1f);
 			}
-			GridInterpolator.SaveLayer(txtDEMPath.Text, ColorRamp2.smethod_0(), maxEle, minEle);
+			GridInterpolator.SaveLayer(txtDEMPath.Text, ColorRamp2.CreateElevationRamp(), maxEle, minEle);
 			LayerContext.Instance.Initialize(txtDEMPath.Text, polygonLayer);
 			LayerContext.Instance.SaveAndRefresh(null);
 			this.Close();

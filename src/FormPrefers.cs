@@ -12,13 +12,13 @@ public class FormPrefers : Form
 	private const string RegistryKey = "Preferences";
 
 	/// <summary>Ask before shapes or layers are deleted.</summary>
-	internal static bool bool_1 = true;
+	internal static bool confirmDelete = true;
 
 	/// <summary>Show the tooltip of the object under the mouse on the map.</summary>
-	internal static bool bool_2 = true;
+	internal static bool showMapTooltips = true;
 
 	/// <summary>Ask before a simulation is run.</summary>
-	internal static bool bool_3 = false;
+	internal static bool confirmRun = false;
 
 	private static bool hideTagColumn;
 
@@ -32,10 +32,10 @@ public class FormPrefers : Form
 	internal bool bool_7;
 
 	/// <summary>Set when a change needs the map to be redrawn.</summary>
-	internal bool bool_4;
+	internal bool tagColumnChanged;
 
 	/// <summary>The language chosen.</summary>
-	internal Localizer2.Languages languages_0;
+	internal Localizer2.Languages selectedLanguage;
 
 	private readonly FormMain formMain;
 
@@ -54,21 +54,21 @@ public class FormPrefers : Form
 	public FormPrefers(FormMain mainForm)
 	{
 		this.formMain = mainForm;
-		this.languages_0 = Localizer2.GetLanguage();
+		this.selectedLanguage = Localizer2.GetLanguage();
 		this.Text = "Preferences";
 		this.FormBorderStyle = FormBorderStyle.FixedDialog;
 		this.MaximizeBox = false;
 		this.MinimizeBox = false;
 		this.StartPosition = FormStartPosition.CenterParent;
 		this.ClientSize = new Size(400, 230);
-		this.chkConfirmDelete = new CheckBox { Text = "Confirm deletions", Location = new Point(12, 12), AutoSize = true, Checked = FormPrefers.bool_1 };
-		this.chkTooltips = new CheckBox { Text = "Show map tooltips", Location = new Point(12, 38), AutoSize = true, Checked = FormPrefers.bool_2 };
-		this.chkConfirmRun = new CheckBox { Text = "Confirm before running", Location = new Point(12, 64), AutoSize = true, Checked = FormPrefers.bool_3 };
+		this.chkConfirmDelete = new CheckBox { Text = "Confirm deletions", Location = new Point(12, 12), AutoSize = true, Checked = FormPrefers.confirmDelete };
+		this.chkTooltips = new CheckBox { Text = "Show map tooltips", Location = new Point(12, 38), AutoSize = true, Checked = FormPrefers.showMapTooltips };
+		this.chkConfirmRun = new CheckBox { Text = "Confirm before running", Location = new Point(12, 64), AutoSize = true, Checked = FormPrefers.confirmRun };
 		this.chkHideTag = new CheckBox { Text = "Hide the tag column in tables", Location = new Point(12, 90), AutoSize = true, Checked = FormPrefers.hideTagColumn };
 		this.txtWorkbook = new TextBox { Location = new Point(130, 120), Width = 258, Text = FormPrefers.workbookFolder };
 		this.cmbLanguage = new ComboBox { Location = new Point(130, 150), Width = 150, DropDownStyle = ComboBoxStyle.DropDownList };
 		this.cmbLanguage.Items.AddRange(Enum.GetNames(typeof(Localizer2.Languages)));
-		this.cmbLanguage.SelectedIndex = (int)this.languages_0;
+		this.cmbLanguage.SelectedIndex = (int)this.selectedLanguage;
 		Button btnOK = new Button { Text = "OK", Location = new Point(232, 194) };
 		btnOK.Click += new EventHandler(this.btnOK_Click);
 		Button btnCancel = new Button { Text = "Cancel", Location = new Point(314, 194), DialogResult = DialogResult.Cancel };
@@ -84,16 +84,16 @@ public class FormPrefers : Form
 
 	private void btnOK_Click(object sender, EventArgs e)
 	{
-		this.bool_4 = FormPrefers.hideTagColumn != this.chkHideTag.Checked;
-		FormPrefers.bool_1 = this.chkConfirmDelete.Checked;
-		FormPrefers.bool_2 = this.chkTooltips.Checked;
-		FormPrefers.bool_3 = this.chkConfirmRun.Checked;
+		this.tagColumnChanged = FormPrefers.hideTagColumn != this.chkHideTag.Checked;
+		FormPrefers.confirmDelete = this.chkConfirmDelete.Checked;
+		FormPrefers.showMapTooltips = this.chkTooltips.Checked;
+		FormPrefers.confirmRun = this.chkConfirmRun.Checked;
 		FormPrefers.hideTagColumn = this.chkHideTag.Checked;
 		FormPrefers.workbookFolder = this.txtWorkbook.Text.Trim();
-		this.languages_0 = (Localizer2.Languages)this.cmbLanguage.SelectedIndex;
-		AppHelpers.WriteRegistryString(null, RegistryKey, "ConfirmDelete", FormPrefers.bool_1.ToString());
-		AppHelpers.WriteRegistryString(null, RegistryKey, "MapTooltips", FormPrefers.bool_2.ToString());
-		AppHelpers.WriteRegistryString(null, RegistryKey, "ConfirmRun", FormPrefers.bool_3.ToString());
+		this.selectedLanguage = (Localizer2.Languages)this.cmbLanguage.SelectedIndex;
+		AppHelpers.WriteRegistryString(null, RegistryKey, "ConfirmDelete", FormPrefers.confirmDelete.ToString());
+		AppHelpers.WriteRegistryString(null, RegistryKey, "MapTooltips", FormPrefers.showMapTooltips.ToString());
+		AppHelpers.WriteRegistryString(null, RegistryKey, "ConfirmRun", FormPrefers.confirmRun.ToString());
 		AppHelpers.WriteRegistryString(null, RegistryKey, "HideTagColumn", FormPrefers.hideTagColumn.ToString());
 		AppHelpers.WriteRegistryString(null, RegistryKey, "WorkbookFolder", FormPrefers.workbookFolder);
 		this.DialogResult = DialogResult.OK;
@@ -101,15 +101,15 @@ public class FormPrefers : Form
 
 	internal static bool ConfirmBeforeRun
 	{
-		get { return FormPrefers.bool_3; }
+		get { return FormPrefers.confirmRun; }
 	}
 
 	/// <summary>Reads the preferences from the registry.</summary>
 	internal static void LoadDefaults()
 	{
-		FormPrefers.bool_1 = AppHelpers.ReadRegistryBool(null, RegistryKey, "ConfirmDelete", true);
-		FormPrefers.bool_2 = AppHelpers.ReadRegistryBool(null, RegistryKey, "MapTooltips", true);
-		FormPrefers.bool_3 = AppHelpers.ReadRegistryBool(null, RegistryKey, "ConfirmRun", false);
+		FormPrefers.confirmDelete = AppHelpers.ReadRegistryBool(null, RegistryKey, "ConfirmDelete", true);
+		FormPrefers.showMapTooltips = AppHelpers.ReadRegistryBool(null, RegistryKey, "MapTooltips", true);
+		FormPrefers.confirmRun = AppHelpers.ReadRegistryBool(null, RegistryKey, "ConfirmRun", false);
 		FormPrefers.hideTagColumn = AppHelpers.ReadRegistryBool(null, RegistryKey, "HideTagColumn", false);
 		FormPrefers.workbookFolder = AppHelpers.ReadRegistryString(null, RegistryKey, "WorkbookFolder", string.Empty);
 	}
@@ -125,7 +125,7 @@ public class FormPrefers : Form
 	}
 
 	/// <summary>The fields of a model layer that are shown by default, all enabled.</summary>
-	internal static Dictionary<string, bool> smethod_5(int layerIndex)
+	internal static Dictionary<string, bool> GetDefaultFieldVisibility(int layerIndex)
 	{
 		Dictionary<string, bool> result = new Dictionary<string, bool>(StringComparer.InvariantCultureIgnoreCase);
 		FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerIndex);
@@ -144,7 +144,7 @@ public class FormPrefers : Form
 	}
 
 	/// <summary>A checkable tree node for each field of the layer that the filter accepts.</summary>
-	internal static List<NTreeNode> smethod_9(TatukGIS.NDK.TGIS_LayerVector layer, Func<TField, bool> filter)
+	internal static List<NTreeNode> CreateFieldNodes(TatukGIS.NDK.TGIS_LayerVector layer, Func<TField, bool> filter)
 	{
 		List<NTreeNode> result = new List<NTreeNode>();
 		foreach (TField field in LayerFieldConfig.GetCachedFields(layer))

@@ -195,7 +195,7 @@ public class FormProcessTS : Form
             int index = 0;
             for (; index < this.computers.Count; index++)
             {
-                if (this.computers[index].string_1 == str)
+                if (this.computers[index].ipAddress == str)
                 {
                     break;
                 }
@@ -210,36 +210,36 @@ public class FormProcessTS : Form
                 catch
                 {
                     //record message
-                    if (this.computers[index].stringBuilder_0 == null)
+                    if (this.computers[index].messages == null)
                     {
-                        this.computers[index].stringBuilder_0 = new StringBuilder();
+                        this.computers[index].messages = new StringBuilder();
                     }
 
                     //the error message comes as "{computer};-1;Error msg;-1;Error msg"
                     //so the computer name is removed
                     string msg = string_6.Substring((arry[0]).Length + 1);
-                    this.computers[index].stringBuilder_0.AppendLine(msg);
+                    this.computers[index].messages.AppendLine(msg);
 
                     //display basic error message
                     this.lstComputers.Items[index].Label.Image = Resources.error;
                     this.lstComputers.Items[index].Label.TooltipText = msg;
-                    this.computers[index].int_2--; //an error occurred, reduce the usable cores
-                    this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, this.computers[index].string_1, this.computers[index].int_2, this.computers[index].int_1, this.computers[index].int_3) + " - click to view error report.";
+                    this.computers[index].activeRuns--; //an error occurred, reduce the usable cores
+                    this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, this.computers[index].ipAddress, this.computers[index].activeRuns, this.computers[index].processorCount, this.computers[index].finishedRuns) + " - click to view error report.";
                     this.lstComputers.Refresh();
                     return;
                 }
 
-                this.computers[index].int_2 = result;
+                this.computers[index].activeRuns = result;
 
                 if (arry.Length < 3)
                 {
-                    this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, str, result, this.computers[index].int_1, this.computers[index].int_3);
+                    this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, str, result, this.computers[index].processorCount, this.computers[index].finishedRuns);
                     this.lstComputers.Refresh();
                     return;
                 }
                 string_6 = arry[2];
                 completedSeries.Add(string_6);
-                this.computers[index].int_3++;
+                this.computers[index].finishedRuns++;
                 lblFinishedFiles.Text = completedSeries.Count.ToString();
                 if (completedSeries.Count <= barTotal.Properties.Maximum)
                 {
@@ -253,12 +253,12 @@ public class FormProcessTS : Form
                     lblProgress.Text = "Operation is finished!";
                     for (index = 0; index < this.computers.Count; index++)
                     {
-                        this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, this.computers[index].string_1, 0, this.computers[index].int_1, this.computers[index].int_3);
+                        this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, this.computers[index].ipAddress, 0, this.computers[index].processorCount, this.computers[index].finishedRuns);
                     }
                 }
                 else
                 {
-                    this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, str, result, this.computers[index].int_1, this.computers[index].int_3);
+                    this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, str, result, this.computers[index].processorCount, this.computers[index].finishedRuns);
                 }
                 this.lstComputers.Refresh();
                 TimeSpan timeSpan0 = DateTime.Now - this.timeArray;
@@ -301,9 +301,9 @@ public class FormProcessTS : Form
         List<TMultiProcessingTS> list0 = new List<TMultiProcessingTS>();
         Init_parallel(list0, defClients);
 
-        this.ipAddress = FormRunScenario.smethod_0();
+        this.ipAddress = FormRunScenario.FindLocalIPv4Address();
         FormRunScenario.ComputerEntry localComputer = new FormRunScenario.ComputerEntry(this.ipAddress, this.port);
-        localComputer.int_1 = Environment.ProcessorCount;
+        localComputer.processorCount = Environment.ProcessorCount;
         computers = new List<FormRunScenario.ComputerEntry>();
         computers.Add(localComputer);
         Init_ListView();
@@ -317,10 +317,10 @@ public class FormProcessTS : Form
             };
             thread.Start(list0[i_0]);
         }
-        if (i_0 < localComputer.int_1)
+        if (i_0 < localComputer.processorCount)
         {
-            localComputer.int_2 = i_0;
-            this.lstComputers.Items[0].Label.Text = string.Format(RUN_STATUS, localComputer.string_1, localComputer.int_2, localComputer.int_1, localComputer.int_3);
+            localComputer.activeRuns = i_0;
+            this.lstComputers.Items[0].Label.Text = string.Format(RUN_STATUS, localComputer.ipAddress, localComputer.activeRuns, localComputer.processorCount, localComputer.finishedRuns);
             this.lstComputers.Refresh();
         }
     }
@@ -343,7 +343,7 @@ public class FormProcessTS : Form
             label.TreatAsOneEntity = false;
             label.ImageAlign = ContentAlignment.MiddleLeft;
             label.TextAlign = ContentAlignment.MiddleLeft;
-            label.Text = string.Format(RUN_STATUS, computers[i_0].string_1, computers[i_0].int_1, computers[i_0].int_1, computers[i_0].int_3);
+            label.Text = string.Format(RUN_STATUS, computers[i_0].ipAddress, computers[i_0].processorCount, computers[i_0].processorCount, computers[i_0].finishedRuns);
             label.Animatable = false;
             label.Tag = i_0;
             this.lstComputers.Items.Add(item);
@@ -403,7 +403,7 @@ public class FormProcessTS : Form
         List<TMultiProcessingTS> list0 = new List<TMultiProcessingTS>();
         try
         {
-            this.ipAddress = FormRunScenario.smethod_0();
+            this.ipAddress = FormRunScenario.FindLocalIPv4Address();
             while (true)
             {
                 try
@@ -425,12 +425,12 @@ public class FormProcessTS : Form
             int i = 0;
             for (; i < this.computers.Count; i++)
             {
-                defClients += this.computers[i].int_1;
+                defClients += this.computers[i].processorCount;
             }
             Init_parallel(list0, defClients);
 
             FormRunScenario.ComputerEntry localComputer = new FormRunScenario.ComputerEntry(this.ipAddress, this.port);
-            localComputer.int_1 = Environment.ProcessorCount;
+            localComputer.processorCount = Environment.ProcessorCount;
             this.computers.Insert(0, localComputer);
             Init_ListView();
 
@@ -450,8 +450,8 @@ public class FormProcessTS : Form
             }
             if (i < maxRunsOnLocal)
             {
-                this.computers[0].int_2 = i;
-                this.lstComputers.Items[0].Label.Text = string.Format(RUN_STATUS, this.computers[0].string_1, this.computers[0].int_2, this.computers[0].int_1, this.computers[0].int_3);
+                this.computers[0].activeRuns = i;
+                this.lstComputers.Items[0].Label.Text = string.Format(RUN_STATUS, this.computers[0].ipAddress, this.computers[0].activeRuns, this.computers[0].processorCount, this.computers[0].finishedRuns);
                 this.lstComputers.Refresh();
             }
 
@@ -464,7 +464,7 @@ public class FormProcessTS : Form
                     try
                     {
                         sk = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                        sk.Connect(IPAddress.Parse(this.computers[index].string_1), this.computers[index].int_0);
+                        sk.Connect(IPAddress.Parse(this.computers[index].ipAddress), this.computers[index].listenPort);
                     }
                     catch (Exception exception2)
                     {
@@ -476,29 +476,29 @@ public class FormProcessTS : Form
                         return;
                     }
                     sk.ReceiveTimeout = 10000;
-                    FormRunScenario.smethod_1(sk, ipAddress);
-                    string msg = FormRunScenario.smethod_2(sk);
+                    FormRunScenario.SendText(sk, ipAddress);
+                    string msg = FormRunScenario.ReceiveText(sk);
                     BinaryFormatter binaryformatter0 = new BinaryFormatter();
                     if (msg == "OK")
                     {
-                        FormRunScenario.smethod_1(sk, "PropTS");
-                        FormRunScenario.smethod_2(sk);
-                        for (int j = 0; j < this.computers[index].int_1; j++)
+                        FormRunScenario.SendText(sk, "PropTS");
+                        FormRunScenario.ReceiveText(sk);
+                        for (int j = 0; j < this.computers[index].processorCount; j++)
                         {
                             if (i >= list0.Count)
                             {
                                 break;
                             }
-                            FormRunScenario.smethod_1(sk, "OK");
-                            FormRunScenario.smethod_2(sk);
+                            FormRunScenario.SendText(sk, "OK");
+                            FormRunScenario.ReceiveText(sk);
 
                             MemoryStream serializationStream0 = new MemoryStream();
                             binaryformatter0.Serialize(serializationStream0, list0[i]);
                             byte[] buffer = serializationStream0.ToArray();
-                            FormRunScenario.smethod_1(sk, buffer.Length.ToString());
-                            FormRunScenario.smethod_2(sk);
+                            FormRunScenario.SendText(sk, buffer.Length.ToString());
+                            FormRunScenario.ReceiveText(sk);
                             sk.Send(buffer, buffer.Length, SocketFlags.None);
-                            FormRunScenario.smethod_2(sk);
+                            FormRunScenario.ReceiveText(sk);
                             i++;
                             if (i >= list0.Count)
                             {
@@ -506,7 +506,7 @@ public class FormProcessTS : Form
                             }
                         }
 
-                        FormRunScenario.smethod_1(sk, "END");
+                        FormRunScenario.SendText(sk, "END");
                     }
                     if (i >= list0.Count)
                     {
@@ -539,7 +539,7 @@ public class FormProcessTS : Form
         }
         for (i = 0; i < computers.Count; i++)
         {
-            lblCheck.Text = string.Format("Checking connection with {0}...", computers[i].string_1);
+            lblCheck.Text = string.Format("Checking connection with {0}...", computers[i].ipAddress);
             this.lblCheck.Refresh();
             if (!getClientIp(computers[i], stringBuilder0))
             {
@@ -570,15 +570,15 @@ public class FormProcessTS : Form
             try
             {
                 sk = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(computer.string_1, ipAddress))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(computer.ipAddress, ipAddress))
                 {
                     formMain.GetProgressStep();
                 }
-                sk.Connect(IPAddress.Parse(computer.string_1), computer.int_0);
+                sk.Connect(IPAddress.Parse(computer.ipAddress), computer.listenPort);
             }
             catch (Exception exception0)
             {
-                stringBuilder_0.AppendLine(string.Format("Failed to connect to {0} at port {1}.", computer.string_1, computer.int_0));
+                stringBuilder_0.AppendLine(string.Format("Failed to connect to {0} at port {1}.", computer.ipAddress, computer.listenPort));
                 Console.Write(exception0.Message);
                 return false;
             }
@@ -586,49 +586,49 @@ public class FormProcessTS : Form
             if (sk != null && sk.Connected)
             {
                 sk.ReceiveTimeout = 1000;
-                FormRunScenario.smethod_1(sk, "REQ");
+                FormRunScenario.SendText(sk, "REQ");
                 int_1 = 0;
                 try
                 {
-                    str = FormRunScenario.smethod_2(sk);
+                    str = FormRunScenario.ReceiveText(sk);
                     if (str != "OK")
                     {
                         if (str == "NO")
                         {
-                            stringBuilder_0.AppendLine(string.Format("Client {0} is not set as volunteer for SWMM runs and rejects your request.", computer.string_1));
+                            stringBuilder_0.AppendLine(string.Format("Client {0} is not set as volunteer for SWMM runs and rejects your request.", computer.ipAddress));
                         }
                         else
                         {
-                            stringBuilder_0.AppendLine(string.Format("Client {0} is not available.", computer.string_1));
+                            stringBuilder_0.AppendLine(string.Format("Client {0} is not available.", computer.ipAddress));
                         }
                         return false;
                     }
-                    FormRunScenario.smethod_1(sk, "OK");
-                    str = FormRunScenario.smethod_2(sk);
-                    FormRunScenario.smethod_1(sk, "OK");
-                    str = FormRunScenario.smethod_2(sk);
+                    FormRunScenario.SendText(sk, "OK");
+                    str = FormRunScenario.ReceiveText(sk);
+                    FormRunScenario.SendText(sk, "OK");
+                    str = FormRunScenario.ReceiveText(sk);
                     int_1 = Convert.ToInt32(str);
-                    FormRunScenario.smethod_1(sk, ipAddress);
-                    str = FormRunScenario.smethod_2(sk);
-                    FormRunScenario.smethod_1(sk, port.ToString());
-                    str = FormRunScenario.smethod_2(sk);
+                    FormRunScenario.SendText(sk, ipAddress);
+                    str = FormRunScenario.ReceiveText(sk);
+                    FormRunScenario.SendText(sk, port.ToString());
+                    str = FormRunScenario.ReceiveText(sk);
                 }
                 catch
                 {
-                    stringBuilder_0.AppendLine(string.Format("Error occured while communicating with client {0}.", computer.string_1));
+                    stringBuilder_0.AppendLine(string.Format("Error occured while communicating with client {0}.", computer.ipAddress));
                     return false;
                 }
                 if (int_1 == 0)
                 {
-                    stringBuilder_0.AppendLine(string.Format("Client {0} does not have free cores to run the scenario.", computer.string_1));
+                    stringBuilder_0.AppendLine(string.Format("Client {0} does not have free cores to run the scenario.", computer.ipAddress));
                     return false;
                 }
                 sk.Shutdown(SocketShutdown.Both);
                 sk.Close();
-                computer.int_1 = int_1;
-                computer.int_2 = int_1;
-                computer.stringBuilder_0 = new StringBuilder();
-                computer.int_3 = 0;
+                computer.processorCount = int_1;
+                computer.activeRuns = int_1;
+                computer.messages = new StringBuilder();
+                computer.finishedRuns = 0;
                 return true;
             }
             return false;
@@ -667,17 +667,17 @@ public class FormProcessTS : Form
         Socket socket = (Socket)object_0;
         try
         {
-        String str = FormRunScenario.smethod_2(socket);
+        String str = FormRunScenario.ReceiveText(socket);
         if (!string.IsNullOrEmpty(str))
         {
             ReportStatus(str);
         }
         if (!TryTakeNextFile(out str) || str == null)
             str = "END";
-        FormRunScenario.smethod_1(socket, str);
+        FormRunScenario.SendText(socket, str);
         if (str == "END")
         {
-            str = FormRunScenario.smethod_2(socket);
+            str = FormRunScenario.ReceiveText(socket);
             if (!string.IsNullOrEmpty(str))
             {
                 ReportStatus(str);

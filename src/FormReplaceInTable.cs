@@ -149,7 +149,7 @@ public class FormReplaceInTable : HelpAwareForm
 		}
 		// The GIS table's own current attribute takes priority over the one remembered from the
 		// last session.
-		string attribute = formMain.GIStable.method_233();
+		string attribute = formMain.GIStable.GetCurrentColumnName();
 		if (string.IsNullOrEmpty(attribute))
 		{
 			attribute = lastAttribute;

@@ -897,13 +897,13 @@ public class FormRestructure : HelpAwareForm
 	/// </summary>
 	private void LoadLookupsAndExpression(LyrProp.TField field)
 	{
-		bool flag = !field.IsNew && this.fieldConfig.HasField(field.Name);
+		bool existingField = !field.IsNew && this.fieldConfig.HasField(field.Name);
 		this.lstLookup.Items.Clear();
 		if (field.DataEntryType == 1 && field.Lookups.Count > 0)
 		{
 			this.RefreshLookupList(field);
 		}
-		if (this.lstLookup.Visible && this.lstLookup.Enabled && flag)
+		if (this.lstLookup.Visible && this.lstLookup.Enabled && existingField)
 		{
 			this.lookupToolbar.Enabled = (this.lstLookup.Enabled = false);
 			this.clearSelectionCommand.Enabled = (this.selectAllCommand.Enabled = (this.gridCommand.Enabled = false));
@@ -927,7 +927,7 @@ public class FormRestructure : HelpAwareForm
 	{
 		this.cmbDataEntry.class232_0.method_11();
 		this.cmbDataEntry.class232_0.method_5(this.manualEntryText);
-		bool flag = !field.IsNew && this.fieldConfig.HasField(field.Name);
+		bool existingField = !field.IsNew && this.fieldConfig.HasField(field.Name);
 		if (field.IsResults)
 		{
 			this.cmbDataEntry.class232_0.method_11();
@@ -942,7 +942,7 @@ public class FormRestructure : HelpAwareForm
 			this.lblDecimal.Visible = (this.numDecimal.Visible = (field.FieldType != TGIS_FieldType.String));
 			return;
 		}
-		if (flag && field.DataEntryType == 1)
+		if (existingField && field.DataEntryType == 1)
 		{
 			this.cmbDataEntry.class232_0.method_5(this.valueListText);
 			this.cmbDataEntry.method_3(field.DataEntryType);
@@ -950,7 +950,7 @@ public class FormRestructure : HelpAwareForm
 			return;
 		}
 		bool locked = false;
-		if (flag)
+		if (existingField)
 		{
 			// Fields named by IsProtectedField are locked to manual entry.
 			if (locked = FormRestructure.IsProtectedField(this.layer.Name, field.Name))
@@ -972,15 +972,15 @@ public class FormRestructure : HelpAwareForm
 				// are also locked, after the expression item has been added.
 				if (this.formMain.IsSwmmEngine())
 				{
-					int num = this.formMain.GetLayerNameIndex(this.layer.Name);
-					if (num == 0)
+					int layerIndex = this.formMain.GetLayerNameIndex(this.layer.Name);
+					if (layerIndex == 0)
 					{
 						if (field.LongName == FieldCatalog.smethod_30()[23].string_0)
 						{
 							locked = true;
 						}
 					}
-					else if (num == 5 && field.LongName == FieldCatalog.smethod_47()[28].string_0)
+					else if (layerIndex == 5 && field.LongName == FieldCatalog.smethod_47()[28].string_0)
 					{
 						locked = true;
 					}
@@ -1012,9 +1012,9 @@ public class FormRestructure : HelpAwareForm
 	private void ShowField(LyrProp.TField field)
 	{
 		this.ShowFieldControls(true, field);
-		bool flag = !field.IsNew && this.fieldConfig.HasField(field.Name);
+		bool existingField = !field.IsNew && this.fieldConfig.HasField(field.Name);
 		this.txtName.Text = field.NewName;
-		this.SetEditingEnabled(!flag);
+		this.SetEditingEnabled(!existingField);
 		this.SelectDataType(field);
 		if (field.IsNew)
 		{
@@ -1023,11 +1023,11 @@ public class FormRestructure : HelpAwareForm
 		}
 		else
 		{
-			this.cmbDataType.Enabled = !flag;
-			this.lblDataType.Enabled = !flag;
+			this.cmbDataType.Enabled = !existingField;
+			this.lblDataType.Enabled = !existingField;
 		}
 		string text = field.Description;
-		string text2 = field.Units;
+		string units = field.Units;
 		// On SWMM projects with an editable tree, the first three smethod_44 fields of layer
 		// ObjectTypeNames[4] show a description from smethod_45. Where it applies, that
 		// description is picked by UnitSystem.
@@ -1045,7 +1045,7 @@ public class FormRestructure : HelpAwareForm
 			else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.smethod_44()[2].string_1))
 			{
 				text = FieldCatalog.smethod_45()[2];
-				text2 = string.Empty;
+				units = string.Empty;
 			}
 		}
 		// Both values are brought into the spinners' ranges first, because setting a NumericUpDown
@@ -1062,11 +1062,11 @@ public class FormRestructure : HelpAwareForm
 		this.txtDesc.Text = text;
 		if (field.IsCurrency)
 		{
-			this.SelectCurrency(text2);
+			this.SelectCurrency(units);
 		}
 		else
 		{
-			this.txtUnits.Text = text2;
+			this.txtUnits.Text = units;
 		}
 		this.txtDefault.Text = field.Default;
 	}
@@ -1092,14 +1092,14 @@ public class FormRestructure : HelpAwareForm
 	internal static bool IsProtectedField(string layerName, string fieldName)
 	{
 		FormMain formMain = AppContext.MainForm;
-		int num = formMain.GetLayerNameIndex(layerName);
-		if (formMain.IsValidLayerType(num))
+		int layerIndex = formMain.GetLayerNameIndex(layerName);
+		if (formMain.IsValidLayerType(layerIndex))
 		{
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
 			{
 				return true;
 			}
-			if (formMain.IsLayerTypeExtended(num))
+			if (formMain.IsLayerTypeExtended(layerIndex))
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletNode"))
 				{
@@ -1110,7 +1110,7 @@ public class FormRestructure : HelpAwareForm
 					return true;
 				}
 			}
-			else if (formMain.IsSwmmEngine() && num == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Outlet"))
+			else if (formMain.IsSwmmEngine() && layerIndex == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Outlet"))
 			{
 				return true;
 			}
@@ -1331,8 +1331,8 @@ public class FormRestructure : HelpAwareForm
 			// included.
 			if (this.formMain.IsSwmmEngine() && this.lstFields.IsEditable)
 			{
-				int num = this.formMain.GetLayerTypeIndex(this.layer);
-				this.formMain.ModelBridge.method_15(num);
+				int layerTypeIndex = this.formMain.GetLayerTypeIndex(this.layer);
+				this.formMain.ModelBridge.method_15(layerTypeIndex);
 			}
 		}
 		if (stringBuilder.Length > 0)
@@ -1423,7 +1423,7 @@ public class FormRestructure : HelpAwareForm
 	private bool ApplyFieldChanges(List<TreeNode> fieldNodes, StringBuilder errors)
 	{
 		bool flag = false;
-		bool flag2 = this.layer is PcswmmVectorLayer;
+		bool isPcswmmLayer = this.layer is PcswmmVectorLayer;
 		this.fieldConfig.ClearFields();
 		for (int i = 0; i < fieldNodes.Count; i++)
 		{
@@ -1448,7 +1448,7 @@ public class FormRestructure : HelpAwareForm
 		}
 		// For PcswmmVectorLayer a refresh is requested and false is returned, so the caller skips
 		// the save.
-		if (flag && flag2)
+		if (flag && isPcswmmLayer)
 		{
 			this.formMain.gclass1_0.RequestRefresh();
 			flag = false;
@@ -1464,7 +1464,7 @@ public class FormRestructure : HelpAwareForm
 	private bool DeleteRemovedFields(StringBuilder errors)
 	{
 		bool flag = false;
-		bool flag2 = this.layer is PcswmmVectorLayer;
+		bool isPcswmmLayer = this.layer is PcswmmVectorLayer;
 		bool flag3 = false;
 		bool flag4 = false;
 		for (int i = 0; i < this.deletedFields.Count; i++)
@@ -1502,7 +1502,7 @@ public class FormRestructure : HelpAwareForm
 				flag = true;
 			}
 		}
-		if (flag && flag2)
+		if (flag && isPcswmmLayer)
 		{
 			this.formMain.gclass1_0.RequestRefresh();
 			flag = false;
@@ -1518,8 +1518,8 @@ public class FormRestructure : HelpAwareForm
 	private bool RenameField(LyrProp.TField field, StringBuilder errors)
 	{
 		bool result = false;
-		int num = this.layer.FindFieldInternal(field.Name);
-		if (num >= 0)
+		int fieldIndex = this.layer.FindFieldInternal(field.Name);
+		if (fieldIndex >= 0)
 		{
 			try
 			{
@@ -1527,7 +1527,7 @@ public class FormRestructure : HelpAwareForm
 				// PcswmmVectorLayer also gets the new name written directly into its FieldInfo.
 				if (this.layer is PcswmmVectorLayer)
 				{
-					this.layer.FieldInfo(num).Name = field.NewName;
+					this.layer.FieldInfo(fieldIndex).Name = field.NewName;
 				}
 				result = true;
 			}
@@ -1552,7 +1552,7 @@ public class FormRestructure : HelpAwareForm
 	private bool ApplyTypeChanges(List<TreeNode> fieldNodes, StringBuilder errors)
 	{
 		bool result = false;
-		bool flag = this.layer is PcswmmVectorLayer;
+		bool isPcswmmLayer = this.layer is PcswmmVectorLayer;
 		for (int i = 0; i < fieldNodes.Count; i++)
 		{
 			LyrProp.TField field = fieldNodes[i].Tag as LyrProp.TField;
@@ -1565,7 +1565,7 @@ public class FormRestructure : HelpAwareForm
 				// PcswmmVectorLayer gets the temporary field renamed back at once. Other layers
 				// are renamed in ApplyFieldChanges, where FieldType now equals NewType and the Fld
 				// name differs from NewName.
-				if (flag)
+				if (isPcswmmLayer)
 				{
 					this.RenameField(field, errors);
 				}
@@ -1574,7 +1574,7 @@ public class FormRestructure : HelpAwareForm
 		}
 		// For PcswmmVectorLayer a refresh is requested here and false is returned, so btnOK_Click
 		// skips SaveLayerSafely for this step.
-		if (result && flag)
+		if (result && isPcswmmLayer)
 		{
 			this.formMain.gclass1_0.RequestRefresh();
 			result = false;
@@ -1594,10 +1594,10 @@ public class FormRestructure : HelpAwareForm
 		string text = null;
 		foreach (TreeNode treeNode in this.lstFields.Nodes)
 		{
-			bool flag = this.IsBuiltInCategory(treeNode);
+			bool isBuiltIn = this.IsBuiltInCategory(treeNode);
 			// text keeps the current category's name for its user fields below.
 			text = treeNode.Text.Trim();
-			if (!flag)
+			if (!isBuiltIn)
 			{
 				if (string.IsNullOrEmpty(text))
 				{
@@ -1665,7 +1665,7 @@ public class FormRestructure : HelpAwareForm
 	{
 		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		Dictionary<string, string> dictionary2 = this.formMain.MapPanel.method_211();
-		bool flag = this.layer is TGIS_LayerSHP;
+		bool isShapefile = this.layer is TGIS_LayerSHP;
 		for (int i = 0; i < fieldNodes.Count; i++)
 		{
 			TreeNode treeNode = fieldNodes[i];
@@ -1760,7 +1760,7 @@ public class FormRestructure : HelpAwareForm
 			}
 			// This backs the MaxLength of 10 set in the constructor for shapefiles, whose dBase
 			// tables allow at most 10 characters per field name.
-			if (flag && text.Length > 10)
+			if (isShapefile && text.Length > 10)
 			{
 				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1170"), text, text.Length), System.Windows.Forms.MessageBoxIcon.Hand);
 				this.lstFields.SelectedNode = treeNode;
@@ -1941,13 +1941,13 @@ public class FormRestructure : HelpAwareForm
 	{
 		string text = "NAME";
 		int i = 1;
-		string text2 = text + i.ToString();
-		while (this.FieldNameExists(text2))
+		string candidate = text + i.ToString();
+		while (this.FieldNameExists(candidate))
 		{
 			i++;
-			text2 = text + i.ToString();
+			candidate = text + i.ToString();
 		}
-		return text2;
+		return candidate;
 	}
 
 	/// <summary>
@@ -2102,14 +2102,14 @@ public class FormRestructure : HelpAwareForm
 		this.TryGetEditableField(out field);
 		if (field != null)
 		{
-			int num = (int)this.numDecimal.Value;
+			int decimals = (int)this.numDecimal.Value;
 			if (field.NewType == TGIS_FieldType.Number)
 			{
-				field.NewDecimal = num;
+				field.NewDecimal = decimals;
 			}
-			if (num != field.FracDigits)
+			if (decimals != field.FracDigits)
 			{
-				field.FracDigits = num;
+				field.FracDigits = decimals;
 				this.btnOK.Enabled = true;
 			}
 		}
@@ -2130,11 +2130,11 @@ public class FormRestructure : HelpAwareForm
 		{
 			return;
 		}
-		int num = (int)this.numWidth.Value;
-		if (num != field.NewWidth)
+		int width = (int)this.numWidth.Value;
+		if (width != field.NewWidth)
 		{
 			int newWidth = field.NewWidth;
-			field.NewWidth = num;
+			field.NewWidth = width;
 			this.btnOK.Enabled = true;
 			bool flag;
 			this.ValidateDefaults(field, out flag);
@@ -2444,29 +2444,29 @@ public class FormRestructure : HelpAwareForm
 			if (treeNode != null)
 			{
 				TreeNode treeNode2 = treeNode;
-				int num = treeNode.Index;
+				int index = treeNode.Index;
 				if (treeNode.Level == 0)
 				{
-					if (num >= this.lstFields.Nodes.Count - 1)
+					if (index >= this.lstFields.Nodes.Count - 1)
 					{
 						return;
 					}
 					treeNode.Remove();
-					num++;
-					this.lstFields.Nodes.Insert(num, treeNode);
+					index++;
+					this.lstFields.Nodes.Insert(index, treeNode);
 					this.lstFields.SelectedNode = treeNode2;
 					treeNode2.EnsureVisible();
 				}
 				else if (treeNode.Level == 1)
 				{
 					TreeNode parent = treeNode.Parent;
-					if (num >= parent.Nodes.Count - 1)
+					if (index >= parent.Nodes.Count - 1)
 					{
 						return;
 					}
 					treeNode.Remove();
-					num++;
-					parent.Nodes.Insert(num, treeNode);
+					index++;
+					parent.Nodes.Insert(index, treeNode);
 					this.lstFields.SelectedNode = treeNode2;
 					treeNode2.EnsureVisible();
 				}
@@ -2558,16 +2558,16 @@ public class FormRestructure : HelpAwareForm
 			{
 				if (this.lstLookup.SelectedIndices != null && this.lstLookup.SelectedIndices.Count == 1)
 				{
-					int num = this.lstLookup.SelectedIndices[0];
-					if (num > 0 && num < field.Lookups.Count)
+					int selectedIndex = this.lstLookup.SelectedIndices[0];
+					if (selectedIndex > 0 && selectedIndex < field.Lookups.Count)
 					{
-						string value = field.Lookups[num];
-						field.Lookups.RemoveAt(num);
-						num--;
-						field.Lookups.Insert(num, value);
+						string value = field.Lookups[selectedIndex];
+						field.Lookups.RemoveAt(selectedIndex);
+						selectedIndex--;
+						field.Lookups.Insert(selectedIndex, value);
 						this.RefreshLookupList(field);
 						this.btnOK.Enabled = true;
-						this.panRightCommand.Enabled = (this.panLeftCommand.Enabled = num > 0);
+						this.panRightCommand.Enabled = (this.panLeftCommand.Enabled = selectedIndex > 0);
 						this.panUpCommand.Enabled = (this.panDownCommand.Enabled = true);
 					}
 				}
@@ -2588,25 +2588,25 @@ public class FormRestructure : HelpAwareForm
 			{
 				if (this.lstLookup.SelectedIndices != null && this.lstLookup.SelectedIndices.Count == 1)
 				{
-					int num = this.lstLookup.SelectedIndices[0];
-					if (num < field.Lookups.Count)
+					int selectedIndex = this.lstLookup.SelectedIndices[0];
+					if (selectedIndex < field.Lookups.Count)
 					{
-						string text = field.Lookups[num];
-						field.Lookups.RemoveAt(num);
+						string text = field.Lookups[selectedIndex];
+						field.Lookups.RemoveAt(selectedIndex);
 						// After RemoveAt the list is one shorter, so an index equal to Count means
 						// append.
-						num++;
-						if (num >= field.Lookups.Count)
+						selectedIndex++;
+						if (selectedIndex >= field.Lookups.Count)
 						{
 							field.Lookups.Add(text);
 						}
 						else
 						{
-							field.Lookups.Insert(num, text);
+							field.Lookups.Insert(selectedIndex, text);
 						}
 						this.RefreshLookupList(field);
 						this.btnOK.Enabled = true;
-						this.panUpCommand.Enabled = (this.panDownCommand.Enabled = (num < field.Lookups.Count - 1));
+						this.panUpCommand.Enabled = (this.panDownCommand.Enabled = (selectedIndex < field.Lookups.Count - 1));
 						this.panRightCommand.Enabled = (this.panLeftCommand.Enabled = true);
 					}
 				}
@@ -2630,11 +2630,11 @@ public class FormRestructure : HelpAwareForm
 			{
 				if (this.lstLookup.SelectedIndices != null && this.lstLookup.SelectedIndices.Count == 1)
 				{
-					int num = this.lstLookup.SelectedIndices[0];
-					if (num < field.Lookups.Count)
+					int selectedIndex = this.lstLookup.SelectedIndices[0];
+					if (selectedIndex < field.Lookups.Count)
 					{
-						string value = field.Lookups[num];
-						field.Lookups.RemoveAt(num);
+						string value = field.Lookups[selectedIndex];
+						field.Lookups.RemoveAt(selectedIndex);
 						field.Lookups.Add(value);
 						this.RefreshLookupList(field);
 						this.btnOK.Enabled = true;
@@ -2662,11 +2662,11 @@ public class FormRestructure : HelpAwareForm
 			{
 				if (this.lstLookup.SelectedIndices != null && this.lstLookup.SelectedIndices.Count == 1)
 				{
-					int num = this.lstLookup.SelectedIndices[0];
-					if (num > 0 && num < field.Lookups.Count)
+					int selectedIndex = this.lstLookup.SelectedIndices[0];
+					if (selectedIndex > 0 && selectedIndex < field.Lookups.Count)
 					{
-						string value = field.Lookups[num];
-						field.Lookups.RemoveAt(num);
+						string value = field.Lookups[selectedIndex];
+						field.Lookups.RemoveAt(selectedIndex);
 						field.Lookups.Insert(0, value);
 						this.RefreshLookupList(field);
 						this.btnOK.Enabled = true;
@@ -2733,22 +2733,22 @@ public class FormRestructure : HelpAwareForm
 				if (this.TryGetEditableField(out field))
 				{
 					ListViewItem listViewItem = this.lstLookup.SelectedItems[0];
-					int num = listViewItem.Index;
+					int itemIndex = listViewItem.Index;
 					listViewItem.Remove();
-					if (num >= this.lstLookup.Items.Count)
+					if (itemIndex >= this.lstLookup.Items.Count)
 					{
-						num = this.lstLookup.Items.Count - 1;
+						itemIndex = this.lstLookup.Items.Count - 1;
 					}
-					if (num >= 0)
+					if (itemIndex >= 0)
 					{
-						this.lstLookup.Items[num].Selected = true;
+						this.lstLookup.Items[itemIndex].Selected = true;
 					}
 					field.Lookups.Clear();
-					num = 0;
-					while (num < this.lstLookup.Items.Count)
+					itemIndex = 0;
+					while (itemIndex < this.lstLookup.Items.Count)
 					{
-						field.Lookups.Add(this.lstLookup.Items[num].Text);
-						num++;
+						field.Lookups.Add(this.lstLookup.Items[itemIndex].Text);
+						itemIndex++;
 					}
 					this.UpdateCommandStates();
 					this.btnOK.Enabled = true;
@@ -3103,9 +3103,9 @@ public class FormRestructure : HelpAwareForm
 			this.gridCommand.Enabled = (this.selectAllCommand.Enabled = (this.lstLookup.SelectedIndices != null && this.lstLookup.SelectedIndices.Count == 1));
 			if (this.selectAllCommand.Enabled)
 			{
-				int num2 = this.lstLookup.SelectedIndices[0];
-				this.panUpCommand.Enabled = (this.panDownCommand.Enabled = (num2 < this.lstLookup.Items.Count - 1));
-				this.panRightCommand.Enabled = (this.panLeftCommand.Enabled = (num2 > 0));
+				int selectedIndex = this.lstLookup.SelectedIndices[0];
+				this.panUpCommand.Enabled = (this.panDownCommand.Enabled = (selectedIndex < this.lstLookup.Items.Count - 1));
+				this.panRightCommand.Enabled = (this.panLeftCommand.Enabled = (selectedIndex > 0));
 				return;
 			}
 		}

@@ -226,7 +226,7 @@ public class FormRunSWMM5Client : Form
             this.requestSocket = this.ConnectSocket();
             this.ReceiveMessage(this.requestSocket);
             this.SendAndReceive(this.requestSocket, this.scenarioIndex.ToString());
-            this.SendAndReceive(this.requestSocket, FormRunScenario.smethod_0());
+            this.SendAndReceive(this.requestSocket, FormRunScenario.FindLocalIPv4Address());
             this.SendMessage(this.requestSocket, "REQ");
             this.listener = new Thread(new ParameterizedThreadStart(this.ListenForCancel));
             this.listener.Name = "listener";
@@ -255,7 +255,7 @@ public class FormRunSWMM5Client : Form
             this.ReceiveMessage(this.statusSocket);
             this.AppendLog("ACK received from server.\r\nSend selected scenario index to server.");
             this.SendStatusWithAck(this.scenarioIndex.ToString());
-            this.SendStatusWithAck(FormRunScenario.smethod_0());
+            this.SendStatusWithAck(FormRunScenario.FindLocalIPv4Address());
             this.AppendLog(Localizer2.GetLocalizedString("1270"));
         }
         catch (Exception ex)
@@ -390,9 +390,9 @@ public class FormRunSWMM5Client : Form
                 else if (num != 0L && num != -1111L && num != -111L)
                 {
                     this.hasError = true;
-                    string text3 = FormRunScenario.smethod_3(Path.ChangeExtension(this.inputFile, ".rpt"), "<br/>") +
+                    string text3 = FormRunScenario.ReadReportErrors(Path.ChangeExtension(this.inputFile, ".rpt"), "<br/>") +
                                    string.Format(Localizer2.GetLocalizedString("1215"), fileNameWithoutExtension + ".rpt",
-                                                 FormRunScenario.smethod_0(),
+                                                 FormRunScenario.FindLocalIPv4Address(),
                                                  Path.GetDirectoryName(this.inputFile) + "\\");
                     this.AppendLog(text3);
                     this.SendToStatusSocket("5," + text3);

@@ -18,27 +18,27 @@ public class FormRunScenario : Form
 	internal class ComputerEntry
 	{
 		/// <summary>Port the computer listens on.</summary>
-		internal int int_0;
+		internal int listenPort;
 
 		/// <summary>Number of processors (runs it takes at once).</summary>
-		internal int int_1;
+		internal int processorCount;
 
 		/// <summary>Runs active on it now.</summary>
-		internal int int_2;
+		internal int activeRuns;
 
 		/// <summary>Runs it has finished.</summary>
-		internal int int_3;
+		internal int finishedRuns;
 
 		/// <summary>IP address of the computer.</summary>
-		internal string string_1;
+		internal string ipAddress;
 
 		/// <summary>Messages it reported.</summary>
-		internal StringBuilder stringBuilder_0;
+		internal StringBuilder messages;
 
 		internal ComputerEntry(string address, int port)
 		{
-			string_1 = address;
-			int_0 = port;
+			ipAddress = address;
+			listenPort = port;
 		}
 	}
 
@@ -112,20 +112,20 @@ public class FormRunScenario : Form
 	}
 
 	/// <summary>Address this computer listens on.</summary>
-	internal string method_0()
+	internal string GetListenAddress()
 	{
-		return smethod_0();
+		return FindLocalIPv4Address();
 	}
 
 	/// <summary>Handles a client that connected to the grid listener: reads its message and
 	/// acknowledges it.</summary>
-	internal void method_33(object client)
+	internal void HandleGridClient(object client)
 	{
 		Socket socket = (Socket)client;
 		try
 		{
-			smethod_2(socket);
-			smethod_1(socket, "OK");
+			ReceiveText(socket);
+			SendText(socket, "OK");
 		}
 		finally
 		{
@@ -134,7 +134,7 @@ public class FormRunScenario : Form
 	}
 
 	/// <summary>First IPv4 address of this computer, or the loopback address when it has none.</summary>
-	internal static string smethod_0()
+	internal static string FindLocalIPv4Address()
 	{
 		foreach (IPAddress address in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
 		{
@@ -148,11 +148,11 @@ public class FormRunScenario : Form
 
 	internal static string GetLocalIPAddress()
 	{
-		return smethod_0();
+		return FindLocalIPv4Address();
 	}
 
 	/// <summary>Sends a text message.</summary>
-	internal static void smethod_1(Socket socket, string message)
+	internal static void SendText(Socket socket, string message)
 	{
 		byte[] bytes = AppHelpers.DefaultEncoding().GetBytes(message);
 		socket.Send(bytes, bytes.Length, SocketFlags.None);
@@ -160,11 +160,11 @@ public class FormRunScenario : Form
 
 	internal static void SendMessageToSocket(Socket socket, string message)
 	{
-		smethod_1(socket, message);
+		SendText(socket, message);
 	}
 
 	/// <summary>Receives a text message; empty when the other side closed the connection.</summary>
-	internal static string smethod_2(Socket socket)
+	internal static string ReceiveText(Socket socket)
 	{
 		byte[] buffer = new byte[BufferSize];
 		int size = socket.Receive(buffer, buffer.Length, SocketFlags.None);
@@ -173,12 +173,12 @@ public class FormRunScenario : Form
 
 	internal static string GetMessageFromSocket(Socket socket)
 	{
-		return smethod_2(socket);
+		return ReceiveText(socket);
 	}
 
 	/// <summary>The ERROR lines of a report file, each followed by lineBreak; empty when the file
 	/// is missing or has none.</summary>
-	internal static string smethod_3(string reportPath, string lineBreak)
+	internal static string ReadReportErrors(string reportPath, string lineBreak)
 	{
 		StringBuilder text = new StringBuilder();
 		if (File.Exists(reportPath))

@@ -19,10 +19,10 @@ public class FormSelectEvents : Form
 	private NumericUpDown numMinTotal;
 
 	/// <summary>The number of events added.</summary>
-	internal int int_6;
+	internal int addedEventCount;
 
 	/// <summary>Set when events were added, so the caller renumbers and redraws them.</summary>
-	internal bool bool_8;
+	internal bool eventsAdded;
 
 	public FormSelectEvents(FormMain mainForm, List<TimeSeriesType> series, TimeSeriesType selected)
 	{
@@ -57,7 +57,7 @@ public class FormSelectEvents : Form
 	}
 
 	/// <summary>Offers these entries (series or whole functions) instead of the series.</summary>
-	internal void method_19(List<ListItem> items)
+	internal void SetSeriesItems(List<ListItem> items)
 	{
 		this.cmbSeries.Items.Clear();
 		this.cmbSeries.Items.AddRange(items.ToArray());
@@ -104,11 +104,11 @@ public class FormSelectEvents : Form
 				}
 			}
 		}
-		this.int_6 = events.Count;
+		this.addedEventCount = events.Count;
 		if (events.Count > 0 && this.formMain.Graph.EventsManager != null)
 		{
 			this.formMain.Graph.EventsManager.AddEvents(events);
-			this.bool_8 = true;
+			this.eventsAdded = true;
 		}
 		this.DialogResult = DialogResult.OK;
 	}

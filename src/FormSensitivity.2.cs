@@ -67,7 +67,7 @@ public partial class FormSensitivity : Form
             this.ReportCommand.Click += new CommandEventHandler(this.ReportCommand_Click);
             this.RetryCommand.Checked = backupObservedFlag;
             this.RetryCommand.Click += new CommandEventHandler(this.RetryCommand_Click);
-            this.MoveDownCommand.Click += new CommandEventHandler(this.ncommand_47_Click);
+            this.MoveDownCommand.Click += new CommandEventHandler(this.MoveDownCommand_Click);
             this.PauseCommand.Properties.Text = Localizer2.GetLocalizedString("6251");
             this.PauseCommand.Properties.TooltipText = Localizer2.GetLocalizedString("6252");
             this.PauseCommand.Click += new CommandEventHandler(this.PauseCommand_Click);
@@ -79,12 +79,12 @@ public partial class FormSensitivity : Form
             this.ApplyCommand = new NCommand();
             this.ApplyCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.undo24;
             this.ApplyCommand.Properties.Text = Localizer2.GetLocalizedString("5854");
-            this.ApplyCommand.Click += new CommandEventHandler(this.ncommand_24_Click);
+            this.ApplyCommand.Click += new CommandEventHandler(this.ApplyCommand_Click);
             this.ApplyCommand.Properties.BeginGroup = true;
             this.CloseCommand = new NCommand();
             this.CloseCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.redo24;
             this.CloseCommand.Properties.Text = Localizer2.GetLocalizedString("6255");
-            this.CloseCommand.Click += new CommandEventHandler(this.ncommand_25_Click);
+            this.CloseCommand.Click += new CommandEventHandler(this.CloseCommand_Click);
             this.GraphCommand.Properties.BeginGroup = true;
             this.RebuildOptionsBar();
             this.InitializeGraphCommands();
@@ -119,7 +119,7 @@ public partial class FormSensitivity : Form
             this.AddCommand.Properties.BeginGroup = true;
             this.AddCommand.Properties.TooltipHeading = false;
             this.AddCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.AddCommand.Properties.Text) + Localizer2.GetLocalizedString("6257");
-            this.AddCommand.Click += new CommandEventHandler(this.ncommand_2_Click);
+            this.AddCommand.Click += new CommandEventHandler(this.AddCommand_Click);
             this.barOptions.Commands.Add(this.AddCommand);
             this.RemoveCommand = new NCommand();
             this.RemoveCommand.Checked = UseDefaultObjective;
@@ -127,7 +127,7 @@ public partial class FormSensitivity : Form
             this.RemoveCommand.Properties.Style = (CommandStyle)3;
             this.RemoveCommand.Properties.TooltipHeading = false;
             this.RemoveCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.RemoveCommand.Properties.Text) + Localizer2.GetLocalizedString("6258");
-            this.RemoveCommand.Click += new CommandEventHandler(this.ncommand_3_Click);
+            this.RemoveCommand.Click += new CommandEventHandler(this.RemoveCommand_Click);
             this.barOptions.Commands.Add(this.RemoveCommand);
             this.EditCommand = new NCommand();
             this.EditCommand.Checked = UseDefaultErrors;
@@ -136,7 +136,7 @@ public partial class FormSensitivity : Form
             this.EditCommand.Properties.Style = (CommandStyle)3;
             this.EditCommand.Properties.TooltipHeading = false;
             this.EditCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.EditCommand.Properties.Text) + Localizer2.GetLocalizedString("6259");
-            this.EditCommand.Click += new CommandEventHandler(this.ncommand_4_Click);
+            this.EditCommand.Click += new CommandEventHandler(this.EditCommand_Click);
             this.barOptions.Commands.Add(this.EditCommand);
             this.SaveCommand = new NCommand();
             this.SaveCommand.Checked = UseDefaultEvents;
@@ -144,31 +144,31 @@ public partial class FormSensitivity : Form
             this.SaveCommand.Properties.Style = (CommandStyle)3;
             this.SaveCommand.Properties.TooltipHeading = false;
             this.SaveCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", this.SaveCommand.Properties.Text) + Localizer2.GetLocalizedString("6260");
-            this.SaveCommand.Click += new CommandEventHandler(this.ncommand_5_Click);
+            this.SaveCommand.Click += new CommandEventHandler(this.SaveCommand_Click);
             this.barOptions.Commands.Add(this.SaveCommand);
             this.LoadCommand = new NCommand();
             this.LoadCommand.Properties.MenuOptions.Shadow = false;
             this.LoadCommand.Properties.Text = Localizer2.GetLocalizedString("5199");
             this.ResetCommand = new NCommand();
             this.ResetCommand.Properties.Text = Localizer2.GetLocalizedString("5200");
-            this.ResetCommand.Click += new CommandEventHandler(this.ncommand_11_Click);
+            this.ResetCommand.Click += new CommandEventHandler(this.ToggleOptionCommand_Click);
             this.LoadCommand.Commands.Add(this.ResetCommand);
             this.RunCommand2 = new NCommand();
             this.RunCommand2.Properties.Text = Localizer2.GetLocalizedString("5201");
-            this.RunCommand2.Click += new CommandEventHandler(this.ncommand_11_Click);
+            this.RunCommand2.Click += new CommandEventHandler(this.ToggleOptionCommand_Click);
             this.LoadCommand.Commands.Add(this.RunCommand2);
             this.StopCommand = new NCommand();
             this.StopCommand.Properties.Text = Localizer2.GetLocalizedString("5202");
-            this.StopCommand.Click += new CommandEventHandler(this.ncommand_11_Click);
+            this.StopCommand.Click += new CommandEventHandler(this.ToggleOptionCommand_Click);
             this.LoadCommand.Commands.Add(this.StopCommand);
             this.ExportCommand = new NCommand();
             this.ExportCommand.Properties.Text = Localizer2.GetLocalizedString("5203");
             this.LoadCommand.Commands.Add(this.ExportCommand);
-            this.ExportCommand.Click += new CommandEventHandler(this.ncommand_11_Click);
+            this.ExportCommand.Click += new CommandEventHandler(this.ToggleOptionCommand_Click);
             this.ImportCommand = new NCommand();
             this.ImportCommand.Properties.Text = Localizer2.GetLocalizedString("5204");
             this.LoadCommand.Commands.Add(this.ImportCommand);
-            this.ImportCommand.Click += new CommandEventHandler(this.ncommand_11_Click);
+            this.ImportCommand.Click += new CommandEventHandler(this.ToggleOptionCommand_Click);
             this.MenuCommand.Commands.Clear();
             this.MenuCommand.Properties.MenuOptions.Shadow = false;
             this.MenuCommand.Commands.AddRange(new NCommand[]
@@ -203,7 +203,7 @@ public partial class FormSensitivity : Form
             this.barCommands.ImageTextRelation = (ImageTextRelation)2;
             this.AddCommand2.Properties.TooltipHeading = false;
             this.AddCommand2.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", Localizer2.GetLocalizedString("6261")) + Localizer2.GetLocalizedString("6262");
-            this.AddCommand2.Click += new CommandEventHandler(this.ncommand_48_Click);
+            this.AddCommand2.Click += new CommandEventHandler(this.AddCommand2_Click);
             this.AddItemCommand.Properties.Text = Localizer2.GetLocalizedString("244");
             this.AddItemCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources.remove16;
             this.AddItemCommand.Click += new CommandEventHandler(this.DeleteCommand_Click);
@@ -408,12 +408,12 @@ public partial class FormSensitivity : Form
             }
             // The section is cleared before writing so entries removed during the session do not
             // survive in the file; the shared counter numbers the keys across all saved entries.
-            IniFile gclass = new IniFile(text);
-            gclass.method_2("Verifications");
+            IniFile ini = new IniFile(text);
+            ini.method_2("Verifications");
             int num = 0;
             foreach (Verification rtc in this.savedEntries)
             {
-                rtc.Save(gclass, ref num);
+                rtc.Save(ini, ref num);
             }
         }
         catch (Exception ex)
@@ -504,8 +504,8 @@ public partial class FormSensitivity : Form
 
     private void PopulateAttributeTree()
     {
-        UncertaintyTreeBuilder @class = new UncertaintyTreeBuilder(this.lstAttributes);
-        @class.PopulateTree();
+        UncertaintyTreeBuilder treeBuilder = new UncertaintyTreeBuilder(this.lstAttributes);
+        treeBuilder.PopulateTree();
         this.lstAttributes.ExpandAll();
     }
 
@@ -559,57 +559,57 @@ public partial class FormSensitivity : Form
             {
                 return;
             }
-            IniFile gclass = new IniFile(text);
-            List<string> list = gclass.method_0("Verifications", 327670L);
-            Dictionary<string, Verification> dictionary = new Dictionary<string, Verification>(StringComparer.InvariantCultureIgnoreCase);
+            IniFile ini = new IniFile(text);
+            List<string> list = ini.method_0("Verifications", 327670L);
+            Dictionary<string, Verification> declared = new Dictionary<string, Verification>(StringComparer.InvariantCultureIgnoreCase);
             char[] separator = new char[]{'\t'};
             for (int i = 0; i < list.Count; i++)
             {
-                string text2 = list[i];
-                if (!string.IsNullOrEmpty(text2))
+                string line = list[i];
+                if (!string.IsNullOrEmpty(line))
                 {
-                    int num = text2.IndexOf('=');
-                    if (num >= 0)
+                    int equalsIndex = line.IndexOf('=');
+                    if (equalsIndex >= 0)
                     {
-                        text2 = text2.Substring(num + 1);
+                        line = line.Substring(equalsIndex + 1);
                         // Empty fields are dropped before counting, so two tabs in a row never
                         // produce an empty value and the field count reflects only non-blank
                         // entries.
-                        string[] array = text2.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-                        if (array != null && array.Length >= 2)
+                        string[] fields = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+                        if (fields != null && fields.Length >= 2)
                         {
-                            string text3 = array[0];
+                            string name = fields[0];
                             // A line with exactly two fields declares a verification (name and a
                             // positive count); any longer line carries values for a name declared
                             // earlier. Declarations must therefore come before their value lines,
                             // or those values are silently ignored.
-                            if (array.Length == 2)
+                            if (fields.Length == 2)
                             {
                                 // The first declaration of a name wins; later duplicates are
                                 // ignored, and names are compared without regard to case.
-                                if (!dictionary.ContainsKey(text3))
+                                if (!declared.ContainsKey(name))
                                 {
-                                    int num2 = AppHelpers.ToIntOrZero(array[1]);
+                                    int count = AppHelpers.ToIntOrZero(fields[1]);
                                     // A count that is missing, non-numeric or zero is read as zero
                                     // by ToIntOrZero and the declaration is dropped, so none of
                                     // its value lines are loaded either.
-                                    if (num2 > 0)
+                                    if (count > 0)
                                     {
-                                        Verification gclass2 = new Verification(text3);
+                                        Verification verification = new Verification(name);
                                         // Only entries that initialize successfully are kept,
                                         // which in turn makes them the only targets for later
                                         // value lines.
-                                        if (gclass2.Initialize(num2))
+                                        if (verification.Initialize(count))
                                         {
-                                            dictionary.Add(text3, gclass2);
+                                            declared.Add(name, verification);
                                         }
                                     }
                                 }
                             }
-                            else if (dictionary.ContainsKey(text3))
+                            else if (declared.ContainsKey(name))
                             {
-                                dictionary.TryGetValue(text3, out Verification @class);
-                                @class.LoadValues(array);
+                                declared.TryGetValue(name, out Verification existing);
+                                existing.LoadValues(fields);
                             }
                         }
                     }
@@ -617,11 +617,11 @@ public partial class FormSensitivity : Form
             }
             // With no usable declarations the saved list and the combo box are left exactly as
             // they were.
-            if (dictionary.Count == 0)
+            if (declared.Count == 0)
             {
                 return;
             }
-            foreach (Verification item in dictionary.Values)
+            foreach (Verification item in declared.Values)
             {
                 this.savedEntries.Add(item);
             }

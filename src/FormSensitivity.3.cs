@@ -492,8 +492,8 @@ public partial class FormSensitivity : Form
         {
             if (!string.IsNullOrEmpty(text) && text.StartsWith(key))
             {
-                string str = text.Substring(key.Length + 1);
-                return str.Substring(0, str.Length - 1).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string listText = text.Substring(key.Length + 1);
+                return listText.Substring(0, listText.Length - 1).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             }
         }
         catch
@@ -874,10 +874,10 @@ public partial class FormSensitivity : Form
         this.ChartOptions.LoadSourceTree(this.tvwProject);
         this.ResetImageKeys();
         this.ChartOptions.FilterTree();
-        bool flag = this.ChartOptions.HasSelectedNames;
-        this.ApplyCommand3.Enabled = flag;
-        this.FilterTreeCommand.Enabled = flag;
-        this.BackStepCommand.Enabled = flag;
+        bool hasSelection = this.ChartOptions.HasSelectedNames;
+        this.ApplyCommand3.Enabled = hasSelection;
+        this.FilterTreeCommand.Enabled = hasSelection;
+        this.BackStepCommand.Enabled = hasSelection;
         if (!this.ChartOptions.HasSelectedNames)
         {
             this.BackStepCommand.Checked = false;

@@ -180,9 +180,9 @@ public partial class FormSensitivity : Form
         try
         {
             PictureBox pictureBox = (PictureBox)sender;
-            int num = (int)pictureBox.Tag;
+            int trackIndex = (int)pictureBox.Tag;
             NTooltip nTooltip = new NTooltip();
-            ((NImageAndTextItem)nTooltip.Content).Text = string.Format(Localizer2.GetLocalizedString("6276"), tabOrderIndices[num]);
+            ((NImageAndTextItem)nTooltip.Content).Text = string.Format(Localizer2.GetLocalizedString("6276"), tabOrderIndices[trackIndex]);
             nTooltip.SetTooltip((Control)pictureBox);
         }
         catch
@@ -194,8 +194,8 @@ public partial class FormSensitivity : Form
     {
         try
         {
-            int num = (int)((PictureBox)sender).Tag;
-            ((NRangeElement)trackBars[num].TrackBarElement).Value = tabOrderIndices[num];
+            int trackIndex = (int)((PictureBox)sender).Tag;
+            ((NRangeElement)trackBars[trackIndex].TrackBarElement).Value = tabOrderIndices[trackIndex];
         }
         catch
         {
@@ -316,15 +316,15 @@ public partial class FormSensitivity : Form
         try
         {
             NCommand nCommand = (NCommand)sender;
-            int num = (int)nCommand.Properties.Tag;
-            if (((NRangeElement)trackBars[num].TrackBarElement).Value == 0)
+            int trackIndex = (int)nCommand.Properties.Tag;
+            if (((NRangeElement)trackBars[trackIndex].TrackBarElement).Value == 0)
             {
-                ChartOptions.runs[num].Percent = 0f;
+                ChartOptions.runs[trackIndex].Percent = 0f;
             }
             else
             {
                 nCommand.Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_lock;
-                ((NRangeElement)trackBars[num].TrackBarElement).Value = 0;
+                ((NRangeElement)trackBars[trackIndex].TrackBarElement).Value = 0;
             }
         }
         catch (Exception ex)
@@ -337,15 +337,15 @@ public partial class FormSensitivity : Form
     {
         try
         {
-            int num = (int)((NCommand)sender).Properties.Tag;
+            int trackIndex = (int)((NCommand)sender).Properties.Tag;
             // The search is started from a zero slider. Resetting it first also sets the lock
             // image, matching the value.
-            if (((NRangeElement)trackBars[num].TrackBarElement).Value != 0)
+            if (((NRangeElement)trackBars[trackIndex].TrackBarElement).Value != 0)
             {
-                navCommands[num].Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_lock;
-                ((NRangeElement)trackBars[num].TrackBarElement).Value = 0;
+                navCommands[trackIndex].Properties.ImageInfo.Image = PCSWMM.Properties.Resources._16_lock;
+                ((NRangeElement)trackBars[trackIndex].TrackBarElement).Value = 0;
             }
-            OptimizeParameter(num);
+            OptimizeParameter(trackIndex);
         }
         catch (Exception ex)
         {
@@ -672,13 +672,13 @@ public partial class FormSensitivity : Form
                 fileExtension = Path.ChangeExtension(fileName, ".chi");
                 if (File.Exists(fileExtension))
                 {
-                    string[] array = File.ReadAllLines(fileExtension);
+                    string[] lines = File.ReadAllLines(fileExtension);
                     // Reading the fourth line needs at least 4 lines, and more than 8 lines means
                     // the file is not this kind of sidecar.
-                    if (array.Length >= 4)
+                    if (lines.Length >= 4)
                     {
-                        int num = array.Length;
-                        if (num <= 8 && array[3].StartsWith("SWMM5 Version="))
+                        int num = lines.Length;
+                        if (num <= 8 && lines[3].StartsWith("SWMM5 Version="))
                         {
                             return true;
                         }

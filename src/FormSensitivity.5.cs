@@ -239,44 +239,44 @@ public partial class FormSensitivity : Form
 			double rightBank = AppHelpers.ParseDoubleOrZero(tTransect2.Data[4]);
 			double leftEncroach = tTransect2.LeftEncroach;
 			double rightEncroach = tTransect2.RightEncroach;
-			string text2 = string.Format(Localizer2.GetLocalizedString("6290"), tTransect2.ID);
-			string text3 = string.Format(Localizer2.GetLocalizedString("6291"), tTransect2.ID);
+			string leftSuffix = string.Format(Localizer2.GetLocalizedString("6290"), tTransect2.ID);
+			string rightSuffix = string.Format(Localizer2.GetLocalizedString("6291"), tTransect2.ID);
 			// Sliders are matched by label suffix, not by index, so their order in the panel does
 			// not matter. Slider values are in percent, for example -25 becomes 0.25 with flag
 			// false, meaning the encroachment is reduced.
 			for (int j = 0; j < trackBars.Length; j++)
 			{
 				text = labelCells[j].Text;
-				if (text.EndsWith(text2))
+				if (text.EndsWith(leftSuffix))
 				{
-					double num = (double)((NRangeElement)trackBars[j].TrackBarElement).Value / 100.0;
+					double leftFraction = (double)((NRangeElement)trackBars[j].TrackBarElement).Value / 100.0;
 					bool flag = true;
-					if (num < 0.0)
+					if (leftFraction < 0.0)
 					{
 						flag = false;
-						num = 0.0 - num;
+						leftFraction = 0.0 - leftFraction;
 					}
 					// The adjustment always starts from the transect's stored encroachment, so
 					// repeated redraws do not accumulate.
-					leftEncroach = UncertaintyAdjuster.EncroachLeft(leftBank, tTransect2.LeftEncroach, flag, num);
+					leftEncroach = UncertaintyAdjuster.EncroachLeft(leftBank, tTransect2.LeftEncroach, flag, leftFraction);
 				}
-				else if (text.EndsWith(text3))
+				else if (text.EndsWith(rightSuffix))
 				{
-					double num2 = (double)((NRangeElement)trackBars[j].TrackBarElement).Value / 100.0;
-					bool flag2 = true;
-					if (num2 < 0.0)
+					double rightFraction = (double)((NRangeElement)trackBars[j].TrackBarElement).Value / 100.0;
+					bool increaseRight = true;
+					if (rightFraction < 0.0)
 					{
-						flag2 = false;
-						num2 = 0.0 - num2;
+						increaseRight = false;
+						rightFraction = 0.0 - rightFraction;
 					}
-					rightEncroach = UncertaintyAdjuster.EncroachRight(rightBank, tTransect2.RightEncroach, flag2, num2);
+					rightEncroach = UncertaintyAdjuster.EncroachRight(rightBank, tTransect2.RightEncroach, increaseRight, rightFraction);
 				}
 			}
 			// The lowest bed elevation is the floor for water levels. A peak at or below it is not
 			// drawn.
 			double minElevation = FindMinimum(elevations);
-			double num3 = ComputeRemainingRange(minElevation, fn);
-			int num4 = FormTransect.PlotTransect(pesgo, tTransect2, leftEncroach, rightEncroach, stations.ToArray(), elevations.ToArray(), num3, false, false);
+			double range = ComputeRemainingRange(minElevation, fn);
+			int num4 = FormTransect.PlotTransect(pesgo, tTransect2, leftEncroach, rightEncroach, stations.ToArray(), elevations.ToArray(), range, false, false);
 			// Water levels are computed on an adjusted clone so the project's transect keeps its
 			// original encroachments.
 			TTransect adjustedTransect = (TTransect)tTransect2.Clone();
@@ -315,17 +315,17 @@ public partial class FormSensitivity : Form
 				}
 				// The peak is a linear scan. It assumes every series has at least one value,
 				// otherwise Value[0] throws.
-				double num5 = timeSeriesType.Value[0];
+				double peak = timeSeriesType.Value[0];
 				for (int l = 1; l < timeSeriesType.Value.Length; l++)
 				{
-					if (timeSeriesType.Value[l] > num5)
+					if (timeSeriesType.Value[l] > peak)
 					{
-						num5 = timeSeriesType.Value[l];
+						peak = timeSeriesType.Value[l];
 					}
 				}
-				if (num5 > minElevation)
+				if (peak > minElevation)
 				{
-					FormTransect.AddWaterLevel(pesgo, adjustedTransect, num5, color3, ref num4);
+					FormTransect.AddWaterLevel(pesgo, adjustedTransect, peak, color3, ref num4);
 				}
 			}
 			string xAxisLabel = Localizer2.GetLocalizedString("4459");
@@ -367,15 +367,15 @@ public partial class FormSensitivity : Form
 	{
 		if (values != null && values.Count != 0)
 		{
-			double num = values[0];
+			double min = values[0];
 			for (int i = 1; i < values.Count; i++)
 			{
-				if (values[i] < num)
+				if (values[i] < min)
 				{
-					num = values[i];
+					min = values[i];
 				}
 			}
-			return num;
+			return min;
 		}
 		return 0.0;
 	}
@@ -903,31 +903,31 @@ public partial class FormSensitivity : Form
 	{
 		for (int i = 0; i < pictureBoxes.Length; i++)
 		{
-			int num = trackBars[i].Location.X + trackBars[i].Width;
-			int num2 = ComputeMarkerY(trackBars[i]);
+			int x = trackBars[i].Location.X + trackBars[i].Width;
+			int y = ComputeMarkerY(trackBars[i]);
 			tabOrderIndices[i] = ((NRangeElement)trackBars[i].TrackBarElement).Value;
 			pictureBoxes[i].Tag = i;
-			pictureBoxes[i].Location = new Point(num, num2);
+			pictureBoxes[i].Location = new Point(x, y);
 			pictureBoxes[i].Visible = true;
 		}
 	}
 
 	private int ComputeMarkerY(ClickJumpTrackBar trackBar)
 	{
-		int num = 12;
+		int y = 12;
 		try
 		{
-			int num2 = trackBar.Height - 20;
+			int trackHeight = trackBar.Height - 20;
 			// Slider range -100 to 100 maps linearly onto the usable track height. Value -100
 			// gives the bottom and 100 gives the top, measured from the top after the subtraction
 			// below.
-			num = (int)(((double)((NRangeElement)trackBar.TrackBarElement).Value + 100.0) * (double)(num2 - 12) / 200.0);
-			num = trackBar.Location.Y + num2 - num;
+			y = (int)(((double)((NRangeElement)trackBar.TrackBarElement).Value + 100.0) * (double)(trackHeight - 12) / 200.0);
+			y = trackBar.Location.Y + trackHeight - y;
 		}
 		catch
 		{
 		}
-		return num;
+		return y;
 	}
 
 	/// <summary>

@@ -462,7 +462,7 @@ public partial class FormSensitivity : Form
 
             // One flag per object type; tree tags 3 through 12 map to slots 0 through 9, e.g. tag
             // 5 sets slot 2. Tags outside that range are ignored.
-            bool[] array = new bool[AppConstants.ObjectTypeNames.Length];
+            bool[] selectedTypes = new bool[AppConstants.ObjectTypeNames.Length];
             pass = 0;
             for (; pass < objFnTrackBars.Length; pass++)
             {
@@ -477,18 +477,18 @@ public partial class FormSensitivity : Form
                         if (nSeries >= 3 && nSeries <= 12)
                         {
                             int index = nSeries - 3;
-                            array[index] = true;
+                            selectedTypes[index] = true;
                         }
                     }
                 }
             }
 
-            for (pass = 0; pass < array.Length; pass++)
+            for (pass = 0; pass < selectedTypes.Length; pass++)
             {
                 // A fresh builder each pass, so a type with no flag yields empty text and shows
                 // nothing.
                 StringBuilder stringBuilder = new StringBuilder();
-                if (array[pass])
+                if (selectedTypes[pass])
                 {
                     nSeries = pass + 3;
                     MainForm.class26_0.method_23(nSeries, stringBuilder);
@@ -1146,15 +1146,15 @@ public partial class FormSensitivity : Form
             if (zoom)
             {
                 //zoom
-                double num = range.StartTime.ToOADate();
-                double num2 = range.EndTime.ToOADate();
+                double start = range.StartTime.ToOADate();
+                double end = range.EndTime.ToOADate();
                 // Pads the zoom by a tenth of the event length on each side; a 10-hour event shows
                 // from 1 hour before to 1 hour after.
-                double num3 = (num2 - num) / 10;
-                num -= num3;
-                num2 += num3;
-                chartPanel.PrimaryChart.PeGrid.Zoom.MinX = num;
-                chartPanel.PrimaryChart.PeGrid.Zoom.MaxX = num2;
+                double margin = (end - start) / 10;
+                start -= margin;
+                end += margin;
+                chartPanel.PrimaryChart.PeGrid.Zoom.MinX = start;
+                chartPanel.PrimaryChart.PeGrid.Zoom.MaxX = end;
                 chartPanel.PrimaryChart.PeGrid.Zoom.Mode = true;
 
                 // The chart is refreshed before clamping so the range is read back from the

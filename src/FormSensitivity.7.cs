@@ -82,7 +82,7 @@ public partial class FormSensitivity : Form
         }
     }
 
-    private void ncommand_46_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void MoveUpCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         if (WarnIfBusy()) return;
         UpdateCommandStates();
@@ -102,7 +102,7 @@ public partial class FormSensitivity : Form
         return false;
     }
 
-    private void ncommand_47_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void MoveDownCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         if (WarnIfBusy()) return;
         UpdateCommandStates();
@@ -193,31 +193,31 @@ public partial class FormSensitivity : Form
         }
     }
 
-    private void ncommand_5_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void SaveCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         SaveCommand.Checked = !SaveCommand.Checked;
         RefreshAllViews(true);
     }
 
-    private void ncommand_4_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void EditCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         EditCommand.Checked = !EditCommand.Checked;
         RefreshAllViews(true);
     }
 
-    private void ncommand_3_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void RemoveCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         RemoveCommand.Checked = !RemoveCommand.Checked;
         RefreshAllViews(true);
     }
 
-    private void ncommand_2_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void AddCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         AddCommand.Checked = !AddCommand.Checked;
         RefreshAllViews(true);
     }
 
-    private void ncommand_11_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void ToggleOptionCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         // Each of these menu items toggles its own check state. Only panels in Value2 mode are
         // redrawn.
@@ -738,7 +738,7 @@ public partial class FormSensitivity : Form
     /// value. isDirtyFlag stays true while the value is set, so the slider change handler can tell
     /// this is a replay.
     /// </summary>
-    private void ncommand_25_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void CloseCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         try
         {
@@ -762,7 +762,7 @@ public partial class FormSensitivity : Form
     /// Undo sets the slider back to the entry's low value and moves the entry onto the redo stack;
     /// the flag is always cleared in finally, even when an exception is swallowed.
     /// </summary>
-    private void ncommand_24_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void ApplyCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         try
         {
@@ -923,7 +923,7 @@ public partial class FormSensitivity : Form
     /// Saving is refused when no file type is loaded, or when any slider differs from its entry in
     /// tabOrderIndices.
     /// </summary>
-    private void ncommand_48_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+    private void AddCommand2_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
     {
         try
         {

@@ -13,8 +13,8 @@ public partial class FormSensitivity : Form{
 	{
 		for (int i = 0; i < this.savedEntries.Count; i++)
 		{
-			bool flag = AppHelpers.EqualsIgnoreCaseTrimmed(name, this.savedEntries[i].Name);
-			if (flag)
+			bool matches = AppHelpers.EqualsIgnoreCaseTrimmed(name, this.savedEntries[i].Name);
+			if (matches)
 			{
 				return true;
 			}
@@ -41,41 +41,41 @@ public partial class FormSensitivity : Form{
 		string text = System.IO.Path.ChangeExtension(filePath, ".rpt");
 		this.isTuningCanceled = true;
 		Verification verification = new Verification(name, this.trackBars);
-		string text2 = this.MainForm.gclass1_0.AnalysisFolder + this.MainForm.gclass1_0.ProjectName + " - Test_" + name + ".out";
+		string testOutputPath = this.MainForm.gclass1_0.AnalysisFolder + this.MainForm.gclass1_0.ProjectName + " - Test_" + name + ".out";
 		verification.LoadedFileType = this.currentFileType;
 		// The copy is skipped when the loaded file already is the target. Deleting it first would
 		// remove the source before the copy.
-		if (!AppHelpers.EqualsIgnoreCaseTrimmed(filePath, text2))
+		if (!AppHelpers.EqualsIgnoreCaseTrimmed(filePath, testOutputPath))
 		{
 			// File.Copy does not overwrite here, so an existing file of the same name has to be
 			// deleted first.
-			if (File.Exists(text2))
+			if (File.Exists(testOutputPath))
 			{
-				File.Delete(text2);
+				File.Delete(testOutputPath);
 			}
-			File.Copy(filePath, text2);
+			File.Copy(filePath, testOutputPath);
 		}
-		text2 = System.IO.Path.ChangeExtension(text2, ".rpt");
-		if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, text2))
+		testOutputPath = System.IO.Path.ChangeExtension(testOutputPath, ".rpt");
+		if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, testOutputPath))
 		{
-			if (File.Exists(text2))
+			if (File.Exists(testOutputPath))
 			{
-				File.Delete(text2);
+				File.Delete(testOutputPath);
 			}
-			File.Copy(text, text2);
+			File.Copy(text, testOutputPath);
 		}
 		// Names are matched ignoring case and surrounding spaces. A matching entry is replaced in
 		// place so the list order is kept; otherwise the entry is appended.
-		int num = 0;
-		while (num < this.savedEntries.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(name, this.savedEntries[num].Name))
+		int index = 0;
+		while (index < this.savedEntries.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(name, this.savedEntries[index].Name))
 		{
-			num++;
+			index++;
 		}
-		if (num < this.savedEntries.Count)
+		if (index < this.savedEntries.Count)
 		{
-			this.savedEntries[num] = verification;
+			this.savedEntries[index] = verification;
 		}
-		if (num >= this.savedEntries.Count)
+		if (index >= this.savedEntries.Count)
 		{
 			this.savedEntries.Add(verification);
 		}
@@ -114,8 +114,8 @@ public partial class FormSensitivity : Form{
 					int i = 0;
 					while (i < this.savedEntries.Count)
 					{
-						bool flag = AppHelpers.EqualsIgnoreCaseTrimmed(this.cmbSavedLocations.Text, this.savedEntries[i].Name);
-						if (flag)
+						bool matches = AppHelpers.EqualsIgnoreCaseTrimmed(this.cmbSavedLocations.Text, this.savedEntries[i].Name);
+						if (matches)
 						{
 							this.savedEntries.RemoveAt(i);
 							this.isTuningCanceled = true;
@@ -136,8 +136,8 @@ public partial class FormSensitivity : Form{
 								}
 							}
 							this.RefreshSavedLocations(name);
-							bool flag2 = !string.IsNullOrEmpty(name);
-							if (flag2)
+							bool hasName = !string.IsNullOrEmpty(name);
+							if (hasName)
 							{
 								this.cmbSavedLocations_SelectedIndexChanged(null, null);
 							}
@@ -162,12 +162,12 @@ public partial class FormSensitivity : Form{
 	{
 		for (int i = 0; i < this.gclass135_0.Length; i++)
 		{
-			bool flag = panel == this.gclass135_0[i];
-			if (flag)
+			bool isThisPanel = panel == this.gclass135_0[i];
+			if (isThisPanel)
 			{
 				panel.SetActive(true);
-				bool flag2 = panel.GetViewMode() == ScaleUnit.Value4 || panel.GetViewMode() == ScaleUnit.Value5;
-				if (flag2)
+				bool isSensitivityMode = panel.GetViewMode() == ScaleUnit.Value4 || panel.GetViewMode() == ScaleUnit.Value5;
+				if (isSensitivityMode)
 				{
 					this.gradientTab.LoadSensitivity(panel.ChartBinder);
 				}
@@ -214,11 +214,11 @@ public partial class FormSensitivity : Form{
 	/// </summary>
 	private void RebuildPanels(bool refreshAll)
 	{
-		int num = (int)this.enum10_0;
+		int panelCount = (int)this.enum10_0;
 		try
 		{
-			bool flag = this.gclass135_0 != null && this.gclass135_0.Length != 0;
-			if (flag)
+			bool hasPanels = this.gclass135_0 != null && this.gclass135_0.Length != 0;
+			if (hasPanels)
 			{
 				int i = 0;
 				while (i < this.gclass135_0.Length)
@@ -229,7 +229,7 @@ public partial class FormSensitivity : Form{
 			}
 			// Old host panels are removed from the splitter before the array is replaced;
 			// otherwise they would stay on screen with their handlers still attached.
-			this.gclass135_0 = new SensitivityChartPanel[num];
+			this.gclass135_0 = new SensitivityChartPanel[panelCount];
 			for (int j = 0; j < this.gclass135_0.Length; j++)
 			{
 				NUIPanel nuipanel = new NUIPanel();
@@ -290,27 +290,27 @@ public partial class FormSensitivity : Form{
 	{
 		Pesgo pesgo = (Pesgo)sender;
 		SensitivityChartPanel panel = this.FindChartOf(pesgo);
-		bool flag = false;
-		bool flag2 = panel.GetViewMode() == ScaleUnit.Value0;
-		if (flag2)
+		bool rangeChanged = false;
+		bool isDateView = panel.GetViewMode() == ScaleUnit.Value0;
+		if (isDateView)
 		{
-			GigaChart.ClampDateRange(pesgo, ref this.timeRange, out flag);
+			GigaChart.ClampDateRange(pesgo, ref this.timeRange, out rangeChanged);
 		}
-		bool flag3 = this.control4_0.SelectedTab == this.ntpObjFn;
-		if (flag3)
+		bool onObjectiveTab = this.control4_0.SelectedTab == this.ntpObjFn;
+		if (onObjectiveTab)
 		{
 			this.UpdateObjectiveFunctionChart(panel);
 		}
 		else
 		{
-			bool flag4 = this.control4_0.SelectedTab == this.ntpErrFn;
-			if (flag4)
+			bool onErrorTab = this.control4_0.SelectedTab == this.ntpErrFn;
+			if (onErrorTab)
 			{
 				this.UpdateErrorFunctionChart(panel);
 			}
 		}
-		bool flag5 = this.BackStepCommand.Checked || flag;
-		if (flag5)
+		bool needsRefresh = this.BackStepCommand.Checked || rangeChanged;
+		if (needsRefresh)
 		{
 			this.RefreshGraphPanel(panel, false);
 		}
@@ -323,38 +323,38 @@ public partial class FormSensitivity : Form{
 	/// </summary>
 	private void LayoutPanels()
 	{
-		bool flag = this.gclass135_0 != null && this.gclass135_0.Length != 0;
-		if (flag)
+		bool hasPanels = this.gclass135_0 != null && this.gclass135_0.Length != 0;
+		if (hasPanels)
 		{
-			int num = 2;
+			int columns = 2;
 			int gap = LayoutHelpers.ControlGap;
-			bool flag2 = this.gclass135_0.Length == 1;
-			if (flag2)
+			bool singlePanel = this.gclass135_0.Length == 1;
+			if (singlePanel)
 			{
-				num = 1;
+				columns = 1;
 			}
-			int num2 = this.gclass135_0.Length / num;
+			int rows = this.gclass135_0.Length / columns;
 			// Rows share the height left after the options bar, the tab control, one gap and the
 			// form margin.
-			int num3 = this.ClientSize.Height - gap - this.barOptions.Height - this.control4_0.Height - LayoutHelpers.FormMargin;
-			int width = (int)(((double)this.spltMain.Panel2.ClientSize.Width - (double)gap * 2.0 - ((double)num - 1.0) * (double)gap) / (double)num);
-			int height = (int)(((double)num3 - ((double)num2 - 1.0) * (double)gap) / (double)num2);
-			for (int i = 0; i < num2; i++)
+			int availableHeight = this.ClientSize.Height - gap - this.barOptions.Height - this.control4_0.Height - LayoutHelpers.FormMargin;
+			int width = (int)(((double)this.spltMain.Panel2.ClientSize.Width - (double)gap * 2.0 - ((double)columns - 1.0) * (double)gap) / (double)columns);
+			int height = (int)(((double)availableHeight - ((double)rows - 1.0) * (double)gap) / (double)rows);
+			for (int i = 0; i < rows; i++)
 			{
-				int num4 = gap;
+				int x = gap;
 				// The first row starts at y = 0. Only columns are indented by the gap.
-				int num5 = i * (height + gap);
-				for (int j = 0; j < num; j++)
+				int y = i * (height + gap);
+				for (int j = 0; j < columns; j++)
 				{
-					int num6 = i * num + j;
-					bool flag3 = num6 >= this.gclass135_0.Length;
-					if (flag3)
+					int panelIndex = i * columns + j;
+					bool pastEnd = panelIndex >= this.gclass135_0.Length;
+					if (pastEnd)
 					{
 						break;
 					}
-					this.gclass135_0[num6].HostPanel.Location = new Point(num4, num5);
-					this.gclass135_0[num6].HostPanel.Size = new Size(width, height);
-					num4 = num4 + width + gap;
+					this.gclass135_0[panelIndex].HostPanel.Location = new Point(x, y);
+					this.gclass135_0[panelIndex].HostPanel.Size = new Size(width, height);
+					x = x + width + gap;
 				}
 			}
 		}
@@ -365,15 +365,15 @@ public partial class FormSensitivity : Form{
 	/// </summary>
 	public SensitivityChartPanel GetSelectedPanel()
 	{
-		bool flag = this.gclass135_0 != null;
+		bool hasPanels = this.gclass135_0 != null;
 		SensitivityChartPanel result;
-		if (flag)
+		if (hasPanels)
 		{
 			int i = 0;
 			while (i < this.gclass135_0.Length)
 			{
-				bool flag2 = this.gclass135_0[i].GetActive();
-				if (flag2)
+				bool isActive = this.gclass135_0[i].GetActive();
+				if (isActive)
 				{
 					return this.gclass135_0[i];
 				}
@@ -390,8 +390,8 @@ public partial class FormSensitivity : Form{
 	/// </summary>
 	public void ShowPanelMode(SensitivityChartPanel panel)
 	{
-		bool flag = panel == null;
-		if (!flag)
+		bool noPanel = panel == null;
+		if (!noPanel)
 		{
 			this.SetToolbarImages(panel.GetViewMode() == ScaleUnit.Value0);
 			this.ClearViewModeChecks();
@@ -420,8 +420,8 @@ public partial class FormSensitivity : Form{
 				this.CancelRealizationCommand.Checked = true;
 				break;
 			}
-			bool flag2 = this.GetSelectedPanel() == panel;
-			if (!flag2)
+			bool isSelected = this.GetSelectedPanel() == panel;
+			if (!isSelected)
 			{
 				this.RefreshView(panel, false);
 			}
@@ -493,11 +493,11 @@ public partial class FormSensitivity : Form{
 	{
 		try
 		{
-			bool flag = project == null;
-			if (!flag)
+			bool noProject = project == null;
+			if (!noProject)
 			{
-				bool flag2 = Directory.Exists(project.AnalysisFolder);
-				if (flag2)
+				bool folderExists = Directory.Exists(project.AnalysisFolder);
+				if (folderExists)
 				{
 					string text = project.ProjectName + " - Test";
 					string[] files = Directory.GetFiles(project.AnalysisFolder, "*.out", SearchOption.TopDirectoryOnly);
@@ -640,8 +640,8 @@ public partial class FormSensitivity : Form{
 		if (!flag)
 		{
 			TreeNode selectedNode = this.tvwProject.SelectedNode;
-			bool flag2 = e.KeyCode == Keys.Space;
-			if (flag2)
+			bool spacePressed = e.KeyCode == Keys.Space;
+			if (spacePressed)
 			{
 				this.ToggleTreeNodeSelection(selectedNode);
 			}
@@ -654,16 +654,16 @@ public partial class FormSensitivity : Form{
 	/// </summary>
 	private void ToggleTreeNodeSelection(TreeNode node)
 	{
-		bool flag = node == null;
-		if (!flag)
+		bool noNode = node == null;
+		if (!noNode)
 		{
-			bool flag2 = node.ImageKey == "Selected";
-			if (flag2)
+			bool wasSelected = node.ImageKey == "Selected";
+			if (wasSelected)
 			{
 				node.ImageKey = "Unselected";
 				node.SelectedImageKey = "Unselected";
-				bool flag3 = this.SelectedNode == node;
-				if (flag3)
+				bool isCurrent = this.SelectedNode == node;
+				if (isCurrent)
 				{
 					this.SelectedNode = null;
 					this.RefreshAllViews(true);
@@ -682,8 +682,8 @@ public partial class FormSensitivity : Form{
 
 	private void ClearTreeNodeSelection()
 	{
-		bool flag = this.SelectedNode != null;
-		if (flag)
+		bool hasSelection = this.SelectedNode != null;
+		if (hasSelection)
 		{
 			this.SelectedNode.ImageKey = "Unselected";
 			this.SelectedNode.SelectedImageKey = "Unselected";
@@ -696,9 +696,9 @@ public partial class FormSensitivity : Form{
 	/// </summary>
 	public string GetReportPath()
 	{
-		bool flag = this.currentFileType != null;
+		bool hasFile = this.currentFileType != null;
 		string result;
-		if (flag)
+		if (hasFile)
 		{
 			result = System.IO.Path.ChangeExtension(this.currentFileType.FilePath, ".rpt");
 		}
@@ -711,8 +711,8 @@ public partial class FormSensitivity : Form{
 
 	protected override void Dispose(bool disposing)
 	{
-		bool flag = disposing && this.components != null;
-		if (flag)
+		bool disposeComponents = disposing && this.components != null;
+		if (disposeComponents)
 		{
 			this.components.Dispose();
 		}

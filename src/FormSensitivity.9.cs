@@ -380,7 +380,7 @@ public partial class FormSensitivity : System.Windows.Forms.Form
 		// MoveUpCommand
 		// 
 		this.MoveUpCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.openProject24;
-		this.MoveUpCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.ncommand_46_Click);
+		this.MoveUpCommand.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(this.MoveUpCommand_Click);
 		// 
 		// CopyCommand2
 		// 

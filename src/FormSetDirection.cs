@@ -317,8 +317,8 @@ public class FormSetDirection : HelpAwareForm
                     stringBuilder.AppendLine(text);
                 }
             }
-            string text2 = stringBuilder.ToString();
-            this.formMain.WriteLogMessage(text2, Localizer2.GetLocalizedString("6940"));
+            string report = stringBuilder.ToString();
+            this.formMain.WriteLogMessage(report, Localizer2.GetLocalizedString("6940"));
         }
         catch (Exception ex)
         {
@@ -347,21 +347,21 @@ public class FormSetDirection : HelpAwareForm
                 // already pointed toward the traced node carry an empty string there and are
                 // skipped.
                 text = this.grid.Items[i].SubItems[0].Text;
-                string text2 = this.grid.Items[i].SubItems[1].Text;
-                int num = this.formMain.FindTypeIndexByName(text2);
-                TGIS_Shape shape = this.formMain.gclass27_0.method_62(num, text);
+                string typeName = this.grid.Items[i].SubItems[1].Text;
+                int typeIndex = this.formMain.FindTypeIndexByName(typeName);
+                TGIS_Shape shape = this.formMain.gclass27_0.method_62(typeIndex, text);
                 if (shape == null)
                 {
-                    stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6567"), text, text2));
+                    stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6567"), text, typeName));
                 }
                 else
                 {
                     // An editable shape is taken before the attributes are changed.
                     shape = shape.MakeEditable();
-                    TLink tlink = this.formMain.GetProject().vmethod_13(num + 3, text);
+                    TLink tlink = this.formMain.GetProject().vmethod_13(typeIndex + 3, text);
                     if (tlink == null)
                     {
-                        stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6567"), text, text2));
+                        stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6567"), text, typeName));
                     }
                     else
                     {
@@ -371,7 +371,7 @@ public class FormSetDirection : HelpAwareForm
                         // so the row is only reported and the link is left unchanged.
                         if (text3 == text4)
                         {
-                            stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6568"), text, text2) + " " + Localizer2.GetLocalizedString("3653"));
+                            stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6568"), text, typeName) + " " + Localizer2.GetLocalizedString("3653"));
                         }
                         else
                         {
@@ -396,10 +396,10 @@ public class FormSetDirection : HelpAwareForm
         this.formMain.RefreshStatusSafe(true);
         this.formMain.RefreshAttributesAsync();
         ViewerExtensions.InvalidateMapSafe(this.formMain.tgis_ViewerWnd_0);
-        string text5 = stringBuilder.ToString();
-        if (!string.IsNullOrEmpty(text5))
+        string message = stringBuilder.ToString();
+        if (!string.IsNullOrEmpty(message))
         {
-            this.formMain.WriteLogMessage(text5, AppConstants.ApplicationTitle);
+            this.formMain.WriteLogMessage(message, AppConstants.ApplicationTitle);
         }
     }
 
@@ -421,7 +421,7 @@ public class FormSetDirection : HelpAwareForm
             // The start node is deselected so only the traced links end up selected on the map.
             shape.IsSelected = false;
             Queue<TNode> queue = new Queue<TNode>();
-            TNode tnode = this.formMain.GetProject().method_106(5, AppHelpers.GetShapeFieldString(shape, "Name"));
+            TNode tnode = this.formMain.GetProject().GetNodeInList(5, AppHelpers.GetShapeFieldString(shape, "Name"));
             queue.Enqueue(tnode);
             List<ListViewItem> list = new List<ListViewItem>();
             while (queue.Count > 0)
@@ -451,7 +451,7 @@ public class FormSetDirection : HelpAwareForm
                             listViewItem.SubItems.Add(tlink.Node2);
                             listViewItem.SubItems.Add(tlink.Node2);
                             listViewItem.SubItems.Add(string.Empty);
-                            tnode2 = this.formMain.GetProject().method_105(tlink.Node1);
+                            tnode2 = this.formMain.GetProject().GetNodeById(tlink.Node1);
                         }
                         else
                         {
@@ -462,7 +462,7 @@ public class FormSetDirection : HelpAwareForm
                             listViewItem.SubItems.Add(tlink.Node2);
                             listViewItem.SubItems.Add(tlink.Node1);
                             listViewItem.SubItems.Add(Localizer2.GetLocalizedName("6941"));
-                            tnode2 = this.formMain.GetProject().method_105(tlink.Node2);
+                            tnode2 = this.formMain.GetProject().GetNodeById(tlink.Node2);
                         }
                         shape = tlink.GetLinkShape();
                         if (shape != null)

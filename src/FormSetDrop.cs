@@ -1183,7 +1183,7 @@ public class FormSetDrop : HelpAwareForm
             return;
         }
         TNode node;
-        if ((node = formMain.GetProject().method_105(link.Node1)) == null)
+        if ((node = formMain.GetProject().GetNodeById(link.Node1)) == null)
         {
             AddWarning(Localizer2.GetLocalizedString("6428") + link.ID);
             return;
@@ -1215,7 +1215,7 @@ public class FormSetDrop : HelpAwareForm
             {
                 ProcessJunction(link, link2);
             }
-            node = formMain.GetProject().method_105(link2.Node1);
+            node = formMain.GetProject().GetNodeById(link2.Node1);
             if (node == null)
             {
                 AddWarning(Localizer2.GetLocalizedString("6428") + link2.ID);
@@ -1411,7 +1411,7 @@ public class FormSetDrop : HelpAwareForm
         // Raising the outlet offset without moving the upstream node would change the slope. So
         // the conduit's upstream node and everything upstream of it are shifted by the same
         // amount.
-        TNode node = formMain.GetProject().method_105(upstreamLink.Node1);
+        TNode node = formMain.GetProject().GetNodeById(upstreamLink.Node1);
         ShiftNodeInvert(node, shift);
         Queue<TLink> queue = new Queue<TLink>();
         // The visited set stops a node from being shifted twice when several paths reach it, and
@@ -1437,7 +1437,7 @@ public class FormSetDrop : HelpAwareForm
                 AddWarning(string.Format(Localizer2.GetLocalizedString("6429"), link_2.ID, link_2.Node2));
                 continue;
             }
-            node = formMain.GetProject().method_105(link_2.Node1);
+            node = formMain.GetProject().GetNodeById(link_2.Node1);
             if (node == null)
             {
                 AddWarning(Localizer2.GetLocalizedString("6428") + link_2.ID);
@@ -1481,7 +1481,7 @@ public class FormSetDrop : HelpAwareForm
         offsets.Width = link_0.GetMaxDepth();
         offsets.Velocity = Convert.ToDouble(link_0.Data[12]);
         TNode node;
-        if ((node = formMain.GetProject().method_105(link_0.Node1)) == null)
+        if ((node = formMain.GetProject().GetNodeById(link_0.Node1)) == null)
         {
             AddWarning(Localizer2.GetLocalizedString("6428") + link_0.ID);
             return false;
@@ -1497,7 +1497,7 @@ public class FormSetDrop : HelpAwareForm
             offsets.Roughness = 0.0;
         }
         TNode node2;
-        if ((node2 = formMain.GetProject().method_105(link_0.Node2)) == null)
+        if ((node2 = formMain.GetProject().GetNodeById(link_0.Node2)) == null)
         {
             AddWarning(Localizer2.GetLocalizedString("1319") + link_0.ID);
             return false;

@@ -48,7 +48,7 @@ public partial class FormSetInverts : HelpAwareForm
                 {
                     continue;
                 }
-                neighborNode = owner.formMain.GetProject().method_105(tLink.Node2);
+                neighborNode = owner.formMain.GetProject().GetNodeById(tLink.Node2);
                 if (neighborNode != null)
                 {
                     neighborInvert = AppHelpers.ParseDoubleOrZero(neighborNode.Data[7]);
@@ -103,7 +103,7 @@ public partial class FormSetInverts : HelpAwareForm
                 {
                     continue;
                 }
-                neighborNode = owner.formMain.GetProject().method_105(tLink.Node1);
+                neighborNode = owner.formMain.GetProject().GetNodeById(tLink.Node1);
                 if (neighborNode != null)
                 {
                     neighborInvert = AppHelpers.ParseDoubleOrZero(neighborNode.Data[7]);

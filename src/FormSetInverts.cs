@@ -587,7 +587,7 @@ public partial class FormSetInverts : HelpAwareForm
             return null;
         }
         LinkPair value;
-        TNode tNode = ((!towardNode1) ? formMain.GetProject().method_105(link.Node2) : formMain.GetProject().method_105(link.Node1));
+        TNode tNode = ((!towardNode1) ? formMain.GetProject().GetNodeById(link.Node2) : formMain.GetProject().GetNodeById(link.Node1));
         if (tNode == null)
         {
             return null;
@@ -657,7 +657,7 @@ public partial class FormSetInverts : HelpAwareForm
                 progress.Increment(0);
                 if (!computedInverts.ContainsKey(nodeIds[i]))
                 {
-                    TNode node = formMain.GetProject().method_105(nodeIds[i]);
+                    TNode node = formMain.GetProject().GetNodeById(nodeIds[i]);
                     if (node == null)
                     {
                         stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("1998"), nodeIds[i]));
@@ -1068,7 +1068,7 @@ public partial class FormSetInverts : HelpAwareForm
     private double GetNodeInvert(string nodeId)
     {
         double result = 0.0;
-        TNode tNode = formMain.GetProject().method_105(nodeId);
+        TNode tNode = formMain.GetProject().GetNodeById(nodeId);
         if (tNode == null)
         {
             return result;
@@ -1281,7 +1281,7 @@ public partial class FormSetInverts : HelpAwareForm
                 // Marker value for "nothing found yet"; if it is still set after the scan, the
                 // result falls back to 0 before the drop is applied.
                 double lowest = 1E+25;
-                TNode tNode = formMain.GetProject().method_105(nodeIds[i]);
+                TNode tNode = formMain.GetProject().GetNodeById(nodeIds[i]);
                 if (tNode == null)
                 {
                     stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("1998"), nodeIds[i]));

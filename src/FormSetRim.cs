@@ -278,10 +278,10 @@ public class FormSetRim : HelpAwareForm
 					this.lblResults.Text = Localizer2.GetLocalizedString("7048");
 					this.btnCancel.Text = AppConstants.WarningDialogTitle;
 					this.btnAnalyze.Enabled = false;
-					string str = this.interpolatedReport.ToString();
-					if (!string.IsNullOrEmpty(str))
+					string report = this.interpolatedReport.ToString();
+					if (!string.IsNullOrEmpty(report))
 					{
-						this.formMain.WriteLogMessage(str, AppConstants.ApplicationTitle);
+						this.formMain.WriteLogMessage(report, AppConstants.ApplicationTitle);
 					}
 				}
 				else
@@ -441,7 +441,7 @@ public class FormSetRim : HelpAwareForm
 		LinkPair linkPair;
 		Stack<TLink> linkStack = new Stack<TLink>();
 
-		TNode tNode = this.formMain.GetProject().method_105(profileSettingKey);
+		TNode tNode = this.formMain.GetProject().GetNodeById(profileSettingKey);
 		if (tNode == null)
 		{
 			this.errorReport.AppendLine(string.Format(Localizer2.GetLocalizedString("1998"), profileSettingKey));
@@ -460,7 +460,7 @@ public class FormSetRim : HelpAwareForm
 			{
 				continue;
 			}
-			TNode upstreamNode = this.formMain.GetProject().method_105(item.Node1);
+			TNode upstreamNode = this.formMain.GetProject().GetNodeById(item.Node1);
 			if (upstreamNode == null)
 			{
 				continue;
@@ -485,7 +485,7 @@ public class FormSetRim : HelpAwareForm
 				{
 					continue;
 				}
-				TNode downstreamNode = this.formMain.GetProject().method_105(tLink.Node2);
+				TNode downstreamNode = this.formMain.GetProject().GetNodeById(tLink.Node2);
 				if (downstreamNode == null)
 				{
 					continue;
@@ -591,14 +591,14 @@ public class FormSetRim : HelpAwareForm
 				}
 				else
 				{
-					TNode downNode = this.formMain.GetProject().method_105(item4.Node2);
+					TNode downNode = this.formMain.GetProject().GetNodeById(item4.Node2);
 					if (downNode == null || downNode.ObjType == ObjectType.Outfall)
 					{
 						this.errorReport.AppendLine(string.Format(Localizer2.GetLocalizedString("7050"), item4.Node2, item4.ID));
 					}
 					float downInvert = AppHelpers.ParseFloatOrZero(downNode.Data[7]);
 					float downDepth = AppHelpers.ParseFloatOrZero(downNode.Data[8]);
-					TNode upNode = this.formMain.GetProject().method_105(item4.Node1);
+					TNode upNode = this.formMain.GetProject().GetNodeById(item4.Node1);
 					if (upNode == null || upNode.ObjType == ObjectType.Outfall)
 					{
 						this.errorReport.AppendLine(string.Format(Localizer2.GetLocalizedString("7051"), item4.Node1, item4.ID));
@@ -685,7 +685,7 @@ public class FormSetRim : HelpAwareForm
 				}
 				else
 				{
-					TNode downNode = this.formMain.GetProject().method_105(tLink2.Node2);
+					TNode downNode = this.formMain.GetProject().GetNodeById(tLink2.Node2);
 					if (downNode == null)
 					{
 						this.errorReport.AppendLine(string.Format(Localizer2.GetLocalizedString("7050"), tLink2.Node2, tLink2.ID));
@@ -709,7 +709,7 @@ public class FormSetRim : HelpAwareForm
 						this.computedRims.TryGetValue(tLink2.Node2, out rim);
 					}
 					double toRim = Math.Round(rim, 3);
-					TNode upNode = this.formMain.GetProject().method_105(tLink2.Node1);
+					TNode upNode = this.formMain.GetProject().GetNodeById(tLink2.Node1);
 					if (upNode == null)
 					{
 						this.errorReport.AppendLine(string.Format(Localizer2.GetLocalizedString("7051"), tLink2.Node1, tLink2.ID));
@@ -790,7 +790,7 @@ public class FormSetRim : HelpAwareForm
 		{
 			this.linkPairs.Add(link.ID, new LinkPair(link, null));
 		}
-		TNode tNode = (upstream ? this.formMain.GetProject().method_105(link.Node1) : this.formMain.GetProject().method_105(link.Node2));
+		TNode tNode = (upstream ? this.formMain.GetProject().GetNodeById(link.Node1) : this.formMain.GetProject().GetNodeById(link.Node2));
 		if (tNode == null)
 		{
 			return null;
@@ -966,7 +966,7 @@ public class FormSetRim : HelpAwareForm
 	/// </summary>
 	private void ApplyResults()
 	{
-		TGIS_Shape tgis_Shape;
+		TGIS_Shape shape;
 		string name;
 		string value;
 		string str;
@@ -985,14 +985,14 @@ public class FormSetRim : HelpAwareForm
 		for (int i = 0; i < this.grid.Items.Count; i++)
 		{
 			name = this.grid.Items[i].SubItems[0].Text;
-			tgis_Shape = this.formMain.gclass27_0.method_61(name);
-			if (tgis_Shape == null)
+			shape = this.formMain.gclass27_0.method_61(name);
+			if (shape == null)
 			{
 				stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("1998"), name));
 			}
 			else
 			{
-				tgis_Shape = tgis_Shape.MakeEditable();
+				shape = shape.MakeEditable();
 				if (this.formMain.ShowNotes)
 				{
 					value = this.grid.Items[i].SubItems[9].Text;
@@ -1001,11 +1001,11 @@ public class FormSetRim : HelpAwareForm
 				{
 					value = this.grid.Items[i].SubItems[7].Text;
 				}
-				this.formMain.SetShapeAttribute(tgis_Shape, str, value, true, tFields, false);
+				this.formMain.SetShapeAttribute(shape, str, value, true, tFields, false);
 				// Hydraulic data is refreshed only for nodes the hydraulic panel reports on.
 				if (this.formMain.HydraulicPanel.method_128(name))
 				{
-					this.formMain.HydraulicPanel.method_126(tgis_Shape);
+					this.formMain.HydraulicPanel.method_126(shape);
 				}
 				progress.Increment(0);
 			}
@@ -1028,32 +1028,32 @@ public class FormSetRim : HelpAwareForm
 	/// </summary>
 	private void ShowReport()
 	{
-		string str = AppHelpers.BuildCopyrightLine(this.Text, this.formMain.gclass1_0.string_124);
+		string report = AppHelpers.BuildCopyrightLine(this.Text, this.formMain.gclass1_0.string_124);
 		if (this.positiveDepthCount <= 0 && this.interpolatedCount <= 0 && this.negativeDepthCount <= 0)
 		{
-			str += Localizer2.GetLocalizedString("7054");
+			report += Localizer2.GetLocalizedString("7054");
 		}
 		else
 		{
 			if (this.positiveDepthCount > 0)
 			{
-				str = string.Concat(str, string.Format(this.matchedTitleFormat, this.positiveDepthCount, FieldCatalog.smethod_34().string_0), string.Format(this.matchedHeaderFormat, this.flagSettingKey), this.positiveDepthReport.ToString());
+				report = string.Concat(report, string.Format(this.matchedTitleFormat, this.positiveDepthCount, FieldCatalog.smethod_34().string_0), string.Format(this.matchedHeaderFormat, this.flagSettingKey), this.positiveDepthReport.ToString());
 			}
 			if (this.interpolatedCount > 0)
 			{
-				str = string.Concat(str, string.Format(this.interpolatedTitleFormat, this.interpolatedCount, FieldCatalog.smethod_34().string_0), string.Format(this.interpolatedHeaderFormat, this.flagSettingKey), this.interpolatedReport.ToString());
+				report = string.Concat(report, string.Format(this.interpolatedTitleFormat, this.interpolatedCount, FieldCatalog.smethod_34().string_0), string.Format(this.interpolatedHeaderFormat, this.flagSettingKey), this.interpolatedReport.ToString());
 			}
 			if (this.negativeDepthCount > 0)
 			{
-				str = string.Concat(str, string.Format(this.negativeDepthTitleFormat, this.negativeDepthCount, FieldCatalog.smethod_34().string_0), string.Format(this.negativeDepthHeaderFormat, this.flagSettingKey), this.negativeDepthReport.ToString());
+				report = string.Concat(report, string.Format(this.negativeDepthTitleFormat, this.negativeDepthCount, FieldCatalog.smethod_34().string_0), string.Format(this.negativeDepthHeaderFormat, this.flagSettingKey), this.negativeDepthReport.ToString());
 			}
-			string str1 = this.errorReport.ToString();
-			if (!string.IsNullOrEmpty(str1))
+			string errors = this.errorReport.ToString();
+			if (!string.IsNullOrEmpty(errors))
 			{
-				str = string.Concat(str, str1);
+				report = string.Concat(report, errors);
 			}
 		}
-		this.formMain.WriteLogMessage(str, this.Text);
+		this.formMain.WriteLogMessage(report, this.Text);
 	}
 
 	private void optionsPopupCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)

@@ -195,7 +195,7 @@ public class FormSubSchematic : HelpAwareForm
 					}
 					else
 					{
-						outlet = this.formMain.GetProject().method_105(outletName);
+						outlet = this.formMain.GetProject().GetNodeById(outletName);
 					}
 					// An empty or blank outlet field lands here too, so the log line is written
 					// with an empty outlet name.

@@ -20,7 +20,7 @@ public class FormTSEditor : ProjectObjectEditorForm
 	private bool clearing;
 
 	/// <summary>ID of the time series selected when the form opens.</summary>
-	internal string string_8
+	internal string InitialSeriesId
 	{
 		get { return this.SelectedId; }
 		set { this.SelectedId = value; }
@@ -100,41 +100,41 @@ public class FormTSEditor : ProjectObjectEditorForm
 	}
 
 	/// <summary>Nothing is cached; kept for the language change that resets all editors.</summary>
-	internal static void smethod_2()
+	internal static void ResetCache()
 	{
 	}
 
 	/// <summary>Header line of an exported time series file.</summary>
-	internal static string smethod_7()
+	internal static string BuildExportHeader()
 	{
 		return "Time series data exported " + DateTime.Now.ToString("g");
 	}
 
 	internal static string GetFileHeader()
 	{
-		return FormTSEditor.smethod_7();
+		return FormTSEditor.BuildExportHeader();
 	}
 
 	/// <summary>The project's simulation start; today when there is no project.</summary>
-	internal static DateTime smethod_13(TProject project)
+	internal static DateTime GetSimulationStart(TProject project)
 	{
 		return project == null ? DateTime.Today : project.GetStartDateTime();
 	}
 
 	internal static DateTime GetStartDate(TProject project)
 	{
-		return FormTSEditor.smethod_13(project);
+		return FormTSEditor.GetSimulationStart(project);
 	}
 
 	/// <summary>An interval in minutes as H:MM, rounded to the minute.</summary>
-	internal static string smethod_10(double minutes)
+	internal static string FormatMinutes(double minutes)
 	{
 		return FormRaingage.smethod_10((int)Math.Round(minutes));
 	}
 
 	internal static string FormatInterval(double minutes)
 	{
-		return FormTSEditor.smethod_10(minutes);
+		return FormTSEditor.FormatMinutes(minutes);
 	}
 
 	/// <summary>
@@ -162,7 +162,7 @@ public class FormTSEditor : ProjectObjectEditorForm
 	/// <summary>
 	/// A project time series holding the values of a loaded series; false when it has none.
 	/// </summary>
-	internal static bool smethod_11(TimeSeriesType series, bool isRainfall, string source, out TTimeseries result)
+	internal static bool ToProjectTimeseries(TimeSeriesType series, bool isRainfall, string source, out TTimeseries result)
 	{
 		result = null;
 		if (series == null || series.Time == null || series.Time.Length == 0)
@@ -179,11 +179,11 @@ public class FormTSEditor : ProjectObjectEditorForm
 
 	internal static bool TryCreateTimeseries(TimeSeriesType series, bool isRainfall, string source, out TTimeseries result)
 	{
-		return FormTSEditor.smethod_11(series, isRainfall, source, out result);
+		return FormTSEditor.ToProjectTimeseries(series, isRainfall, source, out result);
 	}
 
 	/// <summary>Clears a chart's data and annotations before it is drawn again.</summary>
-	internal static void smethod_12(Pesgo chart)
+	internal static void ClearChart(Pesgo chart)
 	{
 		chart.PeData.Subsets = 0;
 		chart.PeData.Points = 0;

@@ -77,7 +77,7 @@ public class FormTreatment : HelpAwareForm
 				for (int i = 0; i < shapeIds.Count; i++)
 				{
 					string name = ShapeExtensions.GetName(layer.GetShape(shapeIds[i]).MakeEditable());
-					TNode node = formMain.GetProject().method_106(layerIndex, name);
+					TNode node = formMain.GetProject().GetNodeInList(layerIndex, name);
 					if (node == null)
 					{
 						FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1881"), name), MessageBoxIcon.Hand);

@@ -1607,7 +1607,7 @@ public class FormValidation : HelpAwareForm
 			objectType += 3;
 			if (formMain.GetProject().vmethod_23(objectType))
 			{
-				PCSWMM.TNode node = formMain.GetProject().method_106(objectType, shapeName);
+				PCSWMM.TNode node = formMain.GetProject().GetNodeInList(objectType, shapeName);
 				formMain.HydraulicPanel.method_165(node);
 			}
 			else if (formMain.GetProject().vmethod_25(objectType))

@@ -386,7 +386,7 @@ public partial class GISTable
         return false;
     }
 
-    private void ncommand_17_Click(object sender, CommandEventArgs e)
+    private void commandFilter_Click(object sender, CommandEventArgs e)
     {
         this.commandFilter.Checked = !this.commandFilter.Checked;
         AppHelpers.WriteRegistryObject(null, "General", "Synchronize Table", this.commandFilter.Checked);

@@ -220,18 +220,18 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		{
 			// These are list indices in the EPANET project, paired by position with columnKeys, so
 			// index 0 goes with columnKeys[0].
-			int[] array = new int[]
+			int[] listIndexes = new int[]
 			{
 				0,
 				6,
 				7
 			};
 			string foreColor = AppHelpers.ColorToHex(Color.Gray);
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < listIndexes.Length; i++)
 			{
-				int num = this.mainForm.GetEpanetProject().Lists[array[i]].Count;
+				int count = this.mainForm.GetEpanetProject().Lists[listIndexes[i]].Count;
 				NGalleryItem ngalleryItem = this.CreateGalleryItem(this.columnKeys[i]);
-				ProjectControl.FormatItemLabel(ngalleryItem.Label, this.columnKeys[i], num, foreColor, this.Font);
+				ProjectControl.FormatItemLabel(ngalleryItem.Label, this.columnKeys[i], count, foreColor, this.Font);
 				this.galleryPanel.Items.Add(ngalleryItem);
 			}
 		}
@@ -596,7 +596,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	private void DefineDemandColumns()
 	{
-		Type[] array = new Type[]
+		Type[] columnTypes = new Type[]
 		{
 			typeof(TDemand),
 			typeof(double),
@@ -605,7 +605,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		};
 		// The column types here must line up, position for position, with the names from
 		// NodeLabelList and with the values each demand returns from GetCellValues.
-		this.DefineColumns(ModelConstants.NodeLabelList(), array, false);
+		this.DefineColumns(ModelConstants.NodeLabelList(), columnTypes, false);
 	}
 	private void FillDemandRows()
 	{
@@ -643,19 +643,19 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	private void DefinePatternColumns()
 	{
-		string[] array = new string[]
+		string[] columnNames = new string[]
 		{
 			GetTableName(),
 			GetCancelCaption(),
 			GetSortLabel()
 		};
-		Type[] array2 = new Type[]
+		Type[] columnTypes = new Type[]
 		{
 			typeof(string),
 			typeof(string),
 			typeof(int)
 		};
-		this.DefineColumns(array, array2, true);
+		this.DefineColumns(columnNames, columnTypes, true);
 	}
 	private void FillPatternRows()
 	{
@@ -664,22 +664,22 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		{
 			// The row is sized from the table, which has four columns because DefineColumns adds
 			// the usage column at index 3.
-			object[] array = new object[this.dataTable.Columns.Count];
+			object[] row = new object[this.dataTable.Columns.Count];
 			TPattern tenPattern = (TPattern)keyValuePair.Value;
-			array[0] = tenPattern.ID;
-			array[1] = tenPattern.Comment;
-			array[2] = tenPattern.Multipliers.Count;
+			row[0] = tenPattern.ID;
+			row[1] = tenPattern.Comment;
+			row[2] = tenPattern.Multipliers.Count;
 			// Patterns that appear in the usage dictionary are marked with the footer label, and
 			// unused ones with the note label.
 			if (dictionary.ContainsKey(tenPattern.ID))
 			{
-				array[3] = AppConstants.FooterLabel;
+				row[3] = AppConstants.FooterLabel;
 			}
 			else
 			{
-				array[3] = AppConstants.NoteLabel;
+				row[3] = AppConstants.NoteLabel;
 			}
-			this.dataTable.Rows.Add(array);
+			this.dataTable.Rows.Add(row);
 		}
 	}
 	private void LoadCurveTable2()
@@ -731,50 +731,50 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	{
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetEpanetProject().Lists[7])
 		{
-			object[] array = new object[this.dataTable.Columns.Count];
+			object[] row = new object[this.dataTable.Columns.Count];
 			TCurve tCurve = (TCurve)keyValuePair.Value;
-			array[0] = tCurve.ID;
-			array[1] = tCurve.Comment;
-			array[2] = tCurve.CurveType;
+			row[0] = tCurve.ID;
+			row[1] = tCurve.Comment;
+			row[2] = tCurve.CurveType;
 			// A curve with no X data counts as zero points.
 			if (tCurve.Xdata == null)
 			{
-				array[3] = 0;
+				row[3] = 0;
 			}
 			else
 			{
-				array[3] = tCurve.Xdata.Count;
+				row[3] = tCurve.Xdata.Count;
 			}
 			// The usage column here is index 4, because curves have one more leading column than
 			// patterns.
 			if (ProjectEditHelper.IsCurveInUse(tCurve))
 			{
-				array[4] = AppConstants.FooterLabel;
+				row[4] = AppConstants.FooterLabel;
 			}
 			else
 			{
-				array[4] = AppConstants.NoteLabel;
+				row[4] = AppConstants.NoteLabel;
 			}
-			this.dataTable.Rows.Add(array);
+			this.dataTable.Rows.Add(row);
 		}
 	}
 	private void DefineCurveColumns()
 	{
-		string[] array = new string[]
+		string[] columnNames = new string[]
 		{
 			GetTableName(),
 			GetCancelCaption(),
 			GetFilterLabel(),
 			GetSortLabel()
 		};
-		Type[] array2 = new Type[]
+		Type[] columnTypes = new Type[]
 		{
 			typeof(string),
 			typeof(string),
 			typeof(string),
 			typeof(int)
 		};
-		this.DefineColumns(array, array2, true);
+		this.DefineColumns(columnNames, columnTypes, true);
 	}
 	/// <summary>
 	/// names and types are parallel arrays, so types needs at least as many entries as names. Any
@@ -970,10 +970,10 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	private int[] CountHydrographData()
 	{
-		int[] array = new int[FormHydrograph.smethod_10().Length];
-		for (int i = 0; i < array.Length; i++)
+		int[] counts = new int[FormHydrograph.smethod_10().Length];
+		for (int i = 0; i < counts.Length; i++)
 		{
-			array[i] = 0;
+			counts[i] = 0;
 		}
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetProject().Lists[25])
 		{
@@ -982,15 +982,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			{
 				tHydrograph.RefreshHasData();
 			}
-			for (int j = 0; j < array.Length; j++)
+			for (int j = 0; j < counts.Length; j++)
 			{
 				if (tHydrograph.HasData[j])
 				{
-					array[j]++;
+					counts[j]++;
 				}
 			}
 		}
-		return array;
+		return counts;
 	}
 	private int[] CountLidControls()
 	{
@@ -1000,13 +1000,13 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		array[0] = this.mainForm.GetProject().Lists[32].Count;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetProject().Lists[32])
 		{
-			int num = ((LidSection.TLID)keyValuePair.Value).ProcessType + 1;
-			array[num]++;
+			int typeIndex = ((LidSection.TLID)keyValuePair.Value).ProcessType + 1;
+			array[typeIndex]++;
 		}
 		// The last slot holds the LID count of the first subcatchment that has any LIDs, not a sum
 		// over all subcatchments.
-		int num2 = array.Length - 1;
-		array[num2] = 0;
+		int lastIndex = array.Length - 1;
+		array[lastIndex] = 0;
 		if (array[0] > 0)
 		{
 			using (Dictionary<string, TObject>.ValueCollection.Enumerator enumerator2 = this.mainForm.GetProject().Lists[3].Values.GetEnumerator())
@@ -1016,7 +1016,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 					TSubcatch tSubcatch = (TSubcatch)enumerator2.Current;
 					if (tSubcatch.LIDs.Count > 0)
 					{
-						array[num2] = tSubcatch.LIDs.Count;
+						array[lastIndex] = tSubcatch.LIDs.Count;
 						break;
 					}
 				}
@@ -1026,23 +1026,23 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	}
 	private int[] CountInletData()
 	{
-		int[] array = new int[FormInlet.GetInletTypeNames().Length + 2];
-		array[0] = this.mainForm.GetProject().Lists[36].Count;
+		int[] counts = new int[FormInlet.GetInletTypeNames().Length + 2];
+		counts[0] = this.mainForm.GetProject().Lists[36].Count;
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetProject().Lists[36])
 		{
-			int num;
+			int typeIndex;
 			if (keyValuePair.Value is TInlet)
 			{
 				TInlet tinlet = (TInlet)keyValuePair.Value;
-				num = tinlet.InletType + 1;
-				array[num]++;
+				typeIndex = tinlet.InletType + 1;
+				counts[typeIndex]++;
 			}
 		}
 		// The last slot is at most 1, because the loop stops at the first link with a qualifying
 		// inlet.
-		int num2 = array.Length - 1;
-		array[num2] = 0;
-		if (array[0] > 0)
+		int lastIndex = counts.Length - 1;
+		counts[lastIndex] = 0;
+		if (counts[0] > 0)
 		{
 			foreach (TObject current2 in this.mainForm.GetProject().Lists[8].Values)
 			{
@@ -1051,33 +1051,33 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 					TLink tlink = (TLink)current2;
 					if (tlink.Inlet != null && tlink.Inlet.IsValid())
 					{
-						array[num2]++;
+						counts[lastIndex]++;
 						break;
 					}
 				}
 			}
 		}
-		return array;
+		return counts;
 	}
 	private int[] CountPatternTypes()
 	{
 		// There are four slots, so PatternType must be between 0 and 3.
-		int[] array = new int[4];
+		int[] counts = new int[4];
 		foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetProject().Lists[23])
 		{
 			TPattern tenPattern = (TPattern)keyValuePair.Value;
-			array[tenPattern.PatternType]++;
+			counts[tenPattern.PatternType]++;
 		}
-		return array;
+		return counts;
 	}
 	private int[] CountCurveData()
 	{
-		int[] array = new int[FormCurve.CurveKindNames.Length];
-		for (int i = 0; i < array.Length; i++)
+		int[] counts = new int[FormCurve.CurveKindNames.Length];
+		for (int i = 0; i < counts.Length; i++)
 		{
-			array[i] = this.mainForm.GetProject().Lists[14 + i].Count;
+			counts[i] = this.mainForm.GetProject().Lists[14 + i].Count;
 		}
-		return array;
+		return counts;
 	}
 	private int[] CountRecordsByKey()
 	{
@@ -1094,14 +1094,14 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			}
 		}
 		this.columnNames = list.ToArray();
-		int[] array = new int[list.Count];
+		int[] counts = new int[list.Count];
 		// Every tab reports the same count, the size of list 27.
-		array[0] = this.mainForm.GetProject().Lists[27].Count;
-		for (int i = 1; i < array.Length; i++)
+		counts[0] = this.mainForm.GetProject().Lists[27].Count;
+		for (int i = 1; i < counts.Length; i++)
 		{
-			array[i] = array[0];
+			counts[i] = counts[0];
 		}
-		return array;
+		return counts;
 	}
 	public bool TryCommitGridEdit()
 	{

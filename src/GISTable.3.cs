@@ -20,21 +20,21 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			{
 				return;
 			}
-			int num = mainForm.GetLayerTypeIndex(currentLayer);
-			if (num == 0)
+			int layerType = mainForm.GetLayerTypeIndex(currentLayer);
+			if (layerType == 0)
 			{
 				columnIndexByName = mainForm.lookupTables.GetPrimaryLookups();
 			}
-			else if (mainForm.IsLayerTypeEnabled(num))
+			else if (mainForm.IsLayerTypeEnabled(layerType))
 			{
-				columnIndexByName = mainForm.lookupTables.GetLookups(num);
+				columnIndexByName = mainForm.lookupTables.GetLookups(layerType);
 			}
-			else if (mainForm.IsLayerTypeExtended(num))
+			else if (mainForm.IsLayerTypeExtended(layerType))
 			{
-				columnIndexByName = mainForm.lookupTables.GetExtendedLookups(num);
+				columnIndexByName = mainForm.lookupTables.GetExtendedLookups(layerType);
 			}
 			// Everything below applies only to layer type 0 under the SWMM engine.
-			if (!mainForm.IsSwmmEngine() || num != 0)
+			if (!mainForm.IsSwmmEngine() || layerType != 0)
 			{
 				return;
 			}
@@ -82,13 +82,13 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 	private void FillTableRows(TGIS_LayerVector layer, List<ColumnInfo2> columns)
 	{
 		List<long> list = null;
-		int num = mainForm.GetLayerTypeIndex(layer);
+		int layerType = mainForm.GetLayerTypeIndex(layer);
 		// When command 5 is on and the layer type is enabled or extended, the hydraulic panel's
 		// filter decides the rows. Otherwise the right panel command chooses between the selected
 		// shapes and all shapes.
-		if (IsCommand5On() && (mainForm.IsLayerTypeEnabled(num) || mainForm.IsLayerTypeExtended(num)))
+		if (IsCommand5On() && (mainForm.IsLayerTypeEnabled(layerType) || mainForm.IsLayerTypeExtended(layerType)))
 		{
-			list = mainForm.HydraulicPanel.GetFilteredShapeIds(num);
+			list = mainForm.HydraulicPanel.GetFilteredShapeIds(layerType);
 		}
 		else
 		{
@@ -103,7 +103,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			object[] array = new object[dataTable.Columns.Count];
 			// Length and area are rounded to 3 decimal places. For example, 12.34567 is stored as
 			// 12.346.
-			int num2 = 3;
+			int decimals = 3;
 			for (int i = 0; i < list.Count; i++)
 			{
 				TGIS_Shape shape = layer.GetShape(list[i]);
@@ -112,28 +112,28 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 				// The index advances in the same order BuildDataTable adds columns: layer fields
 				// first, then length, area, parts and uid. If the column order changes there, this
 				// fill order must change with it, or values land in the wrong columns.
-				int num3 = 0;
+				int column = 0;
 				for (int j = 0; j < columns.Count; j++)
 				{
-					array[num3++] = shape.GetField(columns[j].name);
+					array[column++] = shape.GetField(columns[j].name);
 				}
-				double num4 = AppHelpers.GetShapeLength(shape, out var converted);
+				double length = AppHelpers.GetShapeLength(shape, out var converted);
 				// Caption suffixes are added only while filling the first row, so a later row
 				// cannot append the label a second time. Which row gets labelled depends on the
 				// order of the id list, not on which shapes were converted.
 				if (i == 0 && converted)
 				{
-					dataTable.Columns[num3].Caption += $" ({AppConstants.ApplyLabel})";
+					dataTable.Columns[column].Caption += $" ({AppConstants.ApplyLabel})";
 				}
-				array[num3++] = Math.Round(num4, num2);
-				double num5 = AppHelpers.GetShapeArea(shape, out converted);
+				array[column++] = Math.Round(length, decimals);
+				double area = AppHelpers.GetShapeArea(shape, out converted);
 				if (i == 0 && converted)
 				{
-					dataTable.Columns[num3].Caption += $" ({AppConstants.NoLabel.Trim()})";
+					dataTable.Columns[column].Caption += $" ({AppConstants.NoLabel.Trim()})";
 				}
-				array[num3++] = Math.Round(num5, num2);
-				array[num3++] = shape.GetNumParts();
-				array[num3++] = shape.Uid;
+				array[column++] = Math.Round(area, decimals);
+				array[column++] = shape.GetNumParts();
+				array[column++] = shape.Uid;
 				dataTable.Rows.Add(array);
 			}
 		}
@@ -214,26 +214,26 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		{
 			unitSystem = (int)formMain.GetActiveProject().UnitSystem;
 		}
-		int num = formMain.GetLayerTypeIndex(layer);
+		int layerType = formMain.GetLayerTypeIndex(layer);
 		// isEditing is set here as a side effect. HideInternalColumns, GetSpecialFieldNames and
 		// RefreshAvailability all read it, so this method must run before they do.
 		isEditing = formMain.IsKnownLayerName(layer.Name);
 		if (isEditing)
 		{
-			if (formMain.IsSwmmEngine() && num == 0)
+			if (formMain.IsSwmmEngine() && layerType == 0)
 			{
 				BuildColumnList(layer, ref list, includeHidden, includeExtra);
 			}
-			else if (formMain.IsLayerTypeEnabled(num))
+			else if (formMain.IsLayerTypeEnabled(layerType))
 			{
-				LoadColumns(layer, num, ref list, includeHidden, includeExtra);
+				LoadColumns(layer, layerType, ref list, includeHidden, includeExtra);
 				MoveRimElevation(list, unitSystem);
 			}
 			else
 			{
-				LoadColumnsForType(layer, num, ref list, includeHidden, includeExtra);
+				LoadColumnsForType(layer, layerType, ref list, includeHidden, includeExtra);
 			}
-			AppendUnitsToHeaders(ref list, num);
+			AppendUnitsToHeaders(ref list, layerType);
 		}
 		else if (formMain.IsSwmmEngine() && formMain.GetTransectManager().IsTransectLayer(layer))
 		{
@@ -344,8 +344,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 
 	private void MarkLinkedFields(List<ColumnInfo2> columns, TGIS_LayerVector layer)
 	{
-		int num = mainForm.GetLayerTypeIndex(layer);
-		Dictionary<string, int> dictionary = GetSpecialFieldNames(num);
+		int layerType = mainForm.GetLayerTypeIndex(layer);
+		Dictionary<string, int> specialNames = GetSpecialFieldNames(layerType);
 		List<PCSWMM.LyrProp.TField> list = LayerFieldConfig.GetCachedFields(layer);
 		// The layer's cached fields are merged into the special names. If a name is already
 		// present, the debugger breaks (when attached) and the earlier entry is kept. Lookups
@@ -353,7 +353,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		for (int i = 0; i < list.Count; i++)
 		{
 			string name = list[i].Name;
-			if (dictionary.ContainsKey(name))
+			if (specialNames.ContainsKey(name))
 			{
 				if (Debugger.IsAttached)
 				{
@@ -362,16 +362,16 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			}
 			else
 			{
-				dictionary.Add(name, i);
+				specialNames.Add(name, i);
 			}
 		}
-		if (dictionary.Count <= 0)
+		if (specialNames.Count <= 0)
 		{
 			return;
 		}
 		for (int j = 0; j < columns.Count; j++)
 		{
-			if (dictionary.ContainsKey(columns[j].name))
+			if (specialNames.ContainsKey(columns[j].name))
 			{
 				columns[j].isRequired = true;
 			}
@@ -577,23 +577,23 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			}
 			// Each column is widened to fit at least its longest header word, so the header can
 			// wrap at spaces without splitting a word.
-			string[] array = text.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			if (array.Length == 0)
+			string[] words = text.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
 			{
 				continue;
 			}
-			text = array[0];
-			for (int j = 1; j < array.Length; j++)
+			text = words[0];
+			for (int j = 1; j < words.Length; j++)
 			{
-				if (array[j].Length > text.Length)
+				if (words[j].Length > text.Length)
 				{
-					text = array[j];
+					text = words[j];
 				}
 			}
-			int num = AppHelpers.MeasureTextWidth(text, grid.Font) + LayoutHelpers.ControlGap;
-			if (num > grid.Columns[i].Width)
+			int width = AppHelpers.MeasureTextWidth(text, grid.Font) + LayoutHelpers.ControlGap;
+			if (width > grid.Columns[i].Width)
 			{
-				grid.Columns[i].Width = num;
+				grid.Columns[i].Width = width;
 			}
 		}
 	}
@@ -683,17 +683,17 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		{
 			return;
 		}
-		bool flag = HasSelection();
-		commandOpen.Enabled = flag;
+		bool hasSelection = HasSelection();
+		commandOpen.Enabled = hasSelection;
 		commandSave.Enabled = CanCopySelection();
-		commandClose.Enabled = flag;
-		commandSynchronize.Enabled = flag;
+		commandClose.Enabled = hasSelection;
+		commandSynchronize.Enabled = hasSelection;
 		bool flag2 = false;
 		// flag2 stays false unless a layer is bound. When it becomes true, the layer is a known
 		// model layer and its delete commands are kept disabled.
-		bool flag3 = TryGetSingleRow(out var _);
-		bool flag4;
-		if (flag4 = IsGisLayerBound())
+		bool singleRow = TryGetSingleRow(out var _);
+		bool layerBound;
+		if (layerBound = IsGisLayerBound())
 		{
 			if (flag2 = mainForm.ContainsLayerName(currentLayer.Name))
 			{
@@ -701,8 +701,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			}
 			else
 			{
-				beginGroupCommand.Enabled = flag3;
-				commandDeleteRow.Enabled = flag;
+				beginGroupCommand.Enabled = singleRow;
+				commandDeleteRow.Enabled = hasSelection;
 			}
 			commandMoveDown.Properties.TooltipText = GetDeleteHelpHtml();
 		}
@@ -716,11 +716,11 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 			}
 			else
 			{
-				commandDeleteRow.Enabled = flag;
-				beginGroupCommand.Enabled = flag3;
+				commandDeleteRow.Enabled = hasSelection;
+				beginGroupCommand.Enabled = singleRow;
 			}
 		}
-		centerSelectionCommand.Enabled = flag4;
+		centerSelectionCommand.Enabled = layerBound;
 		if (flag2)
 		{
 			commandMoveDown.Enabled = false;
@@ -729,11 +729,11 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 		{
 			commandMoveDown.Enabled = grid.Visible;
 		}
-		commandPanelRight.Enabled = flag4;
-		commandPanelDouble.Enabled = flag4;
+		commandPanelRight.Enabled = layerBound;
+		commandPanelDouble.Enabled = layerBound;
 		// Table ids 29 and 30 are excluded, as are all ids below 2.
 		cellAlignCommand.Enabled = currentLayer != null || (currentTableId >= 2 && currentTableId != 30 && currentTableId != 29);
-		addRecordCommand.Enabled = flag3 && currentLayer == null;
+		addRecordCommand.Enabled = singleRow && currentLayer == null;
 		commandExport.Enabled = grid.Rows.Count > 0;
 		commandCopy.Enabled = mainForm.IsSwmmEngine();
 		commandPaste.Enabled = mainForm.IsSwmmEngine();

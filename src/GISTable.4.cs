@@ -246,7 +246,7 @@ public partial class GISTable : UserControl
 
   private string BuildSelectionSummary(DataGridViewSelectedCellCollection cells)
   {
-    string str1 = this.GetColumnUnit(cells[0].ColumnIndex);
+    string unit = this.GetColumnUnit(cells[0].ColumnIndex);
     // Six decimal places by default, or the field's fractional digits for numeric vector layer
     // fields.
     int certainty = 6;
@@ -262,31 +262,31 @@ public partial class GISTable : UserControl
     }
     // Running maximum starts at the lowest double and minimum at the highest, so the first cell
     // sets both.
-    double num1 = double.MinValue;
-    double num2 = double.MaxValue;
-    double num3 = 0.0;
+    double max = double.MinValue;
+    double min = double.MaxValue;
+    double sum = 0.0;
     int count = cells.Count;
     for (int index = 0; index < cells.Count; ++index)
     {
-      double num4 = System.Convert.ToDouble(cells[index].Value);
-      if (num4 > num1)
-        num1 = num4;
-      if (num4 < num2)
-        num2 = num4;
-      num3 += num4;
+      double value = System.Convert.ToDouble(cells[index].Value);
+      if (value > max)
+        max = value;
+      if (value < min)
+        min = value;
+      sum += value;
     }
     // Mean of the selected cells, e.g. 2, 4 and 9 give a sum of 15 and a mean of 5. Null cells
     // convert to 0 and still count.
-    double num5 = num3 / (double) count;
-    string str2 = "  ";
+    double mean = sum / (double) count;
+    string spacer = "  ";
     return string.Format(Localizer2.GetLocalizedString("9212"), new object[6]
     {
-      (object) (count.ToString() + str2),
-      (object) System.Math.Round(num3, certainty),
-      (object) (str1 + str2),
-      (object) System.Math.Round(num5, certainty),
-      (object) System.Math.Round(num1, certainty),
-      (object) System.Math.Round(num2, certainty)
+      (object) (count.ToString() + spacer),
+      (object) System.Math.Round(sum, certainty),
+      (object) (unit + spacer),
+      (object) System.Math.Round(mean, certainty),
+      (object) System.Math.Round(max, certainty),
+      (object) System.Math.Round(min, certainty)
     });
   }
 
@@ -295,13 +295,13 @@ public partial class GISTable : UserControl
     string headerText = this.grid.Columns[columnIndex].HeaderText;
     // The unit is the text inside the last parenthesis of the header, e.g. "Area (ha)" gives "ha";
     // a header with no parenthesis, or starting with one, gives no unit.
-    int num = headerText.LastIndexOf('(');
-    if (num <= 0)
+    int parenIndex = headerText.LastIndexOf('(');
+    if (parenIndex <= 0)
       return string.Empty;
-    string str = headerText.Substring(num + 1).Trim();
-    if (str.EndsWith(")"))
-      str = str.Substring(0, str.Length - 1);
-    return AppConstants.WordSpacing() + str;
+    string unit = headerText.Substring(parenIndex + 1).Trim();
+    if (unit.EndsWith(")"))
+      unit = unit.Substring(0, unit.Length - 1);
+    return AppConstants.WordSpacing() + unit;
   }
 
   private bool TryGetNumericSelection(out DataGridViewSelectedCellCollection cells)
@@ -351,7 +351,7 @@ public partial class GISTable : UserControl
     return this.tgis_Layer_0 != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.tgis_Layer_0.Name, name);
   }
 
-  private void ncommand_19_Click(object sender, CommandEventArgs e)
+  private void SelectShapesCommand_Click(object sender, CommandEventArgs e)
   {
     // Does nothing if the pending edit can't be committed, or if the layer's name is in the main
     // form's layer name list.
@@ -432,7 +432,7 @@ public partial class GISTable : UserControl
 
   private Dictionary<string, int> BuildKeyIndex(string columnName)
   {
-    Dictionary<string, int> dictionary = new Dictionary<string, int>();
+    Dictionary<string, int> rowsByKey = new Dictionary<string, int>();
     List<int> selectedViewRowIndexes = this.GetSelectedRowIndexes();
     for (int index = 0; index < selectedViewRowIndexes.Count; ++index)
     {
@@ -441,11 +441,11 @@ public partial class GISTable : UserControl
         string key = this.grid.Rows[selectedViewRowIndexes[index]].Cells[columnName].Value.ToString();
         // Duplicate key values keep the first row; the stored value is the position in the
         // selection list, not the grid row index.
-        if (!dictionary.ContainsKey(key))
-          dictionary.Add(key, index);
+        if (!rowsByKey.ContainsKey(key))
+          rowsByKey.Add(key, index);
       }
     }
-    return dictionary;
+    return rowsByKey;
   }
 
       internal void SyncSelectionToMap(bool selectAll)
@@ -525,7 +525,7 @@ public partial class GISTable : UserControl
           }
       }
 
-  private void ncommand_8_Click(object sender, CommandEventArgs e)
+  private void beginGroupCommand_Click(object sender, CommandEventArgs e)
   {
     if (!this.TryCommitGridEdit())
       return;

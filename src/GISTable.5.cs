@@ -437,7 +437,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             ((Control)this.tabControl.SelectedTab).Controls.Add((Control)this.grid);
             this.grid.Dock = DockStyle.Fill;
             this.DisableInfo();
-            int num = (int)((Control)this.tabControl.SelectedTab).Tag;
+            int tabIndex = (int)((Control)this.tabControl.SelectedTab).Tag;
             switch (this.currentTableId)
             {
                 case 14:
@@ -449,27 +449,27 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 case 20:
                 case 21:
                     this.LoadCurveTable();
-                    this.LastTabIndexes[4] = num;
+                    this.LastTabIndexes[4] = tabIndex;
                     break;
                 case 23:
                     this.LoadPatternGrid();
-                    this.LastTabIndexes[0] = num;
+                    this.LastTabIndexes[0] = tabIndex;
                     break;
                 case 25:
                     this.LoadHydrographGrid();
-                    this.LastTabIndexes[1] = num;
+                    this.LastTabIndexes[1] = tabIndex;
                     break;
                 case 27:
                     this.LoadLandUseGrid();
-                    this.LastTabIndexes[2] = num;
+                    this.LastTabIndexes[2] = tabIndex;
                     break;
                 case 32:
                     this.LoadLidGrid();
-                    this.LastTabIndexes[3] = num;
+                    this.LastTabIndexes[3] = tabIndex;
                     break;
                 case 36:
                     this.LoadInletGrid();
-                    this.LastTabIndexes[5] = num;
+                    this.LastTabIndexes[5] = tabIndex;
                     break;
                 default:
                     ((Control)this.tabControl).Visible = false;
@@ -480,15 +480,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             if ((this.currentTableId == 25 || this.currentTableId == 27) && !string.IsNullOrEmpty(text))
             {
                 this.grid.ClearSelection();
-                num = 0;
-                while (num < this.grid.Rows.Count)
+                tabIndex = 0;
+                while (tabIndex < this.grid.Rows.Count)
                 {
-                    if (this.grid.Rows[num].Cells[GetTableName()] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.grid.Rows[num].Cells[GetTableName()].Value.ToString(), text))
+                    if (this.grid.Rows[tabIndex].Cells[GetTableName()] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.grid.Rows[tabIndex].Cells[GetTableName()].Value.ToString(), text))
                     {
-                        this.grid.Rows[num].Selected = true;
+                        this.grid.Rows[tabIndex].Selected = true;
                         break;
                     }
-                    num++;
+                    tabIndex++;
                 }
             }
             this.DisableColumnSorting();
@@ -940,7 +940,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             DateTime startTime;
             DateTime endTime;
             startTime = endTime = DateTime.Now;
-            string[] array = new string[6]
+            string[] columnNames = new string[6]
             {
                 GetTableName(),
                 GetCancelCaption(),
@@ -950,7 +950,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 Localizer2.GetLocalizedString("4301")
             };
             bool[] array2 = new bool[6] { false, false, true, true, true, true };
-            Type[] array3 = new Type[6]
+            Type[] columnTypes = new Type[6]
             {
                 typeof(string),
                 typeof(string),
@@ -960,12 +960,12 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 typeof(string)
             };
             this.ResetDataTable();
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < columnNames.Length; i++)
             {
-                this.dataTable.Columns.Add(array[i], array3[i]);
+                this.dataTable.Columns.Add(columnNames[i], columnTypes[i]);
             }
             this.dataTable.Columns.Add(GetDialogTitle(), typeof(string));
-            int num = this.dataTable.Columns.Count - 1;
+            int inUseColumn = this.dataTable.Columns.Count - 1;
             Dictionary<string, int> dictionary = this.mainForm.GetProject().GetReferencedNames();
             DateTime dateTime = default(DateTime);
             AppHelpers.TryParseDateTimeWithFormat(this.mainForm.GetProject().Options.Data[3], this.mainForm.dateTimeFormatInfo_0, ref dateTime);
@@ -978,17 +978,17 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[22])
             {
                 progress.Increment(0);
-                object[] array4 = new object[this.dataTable.Columns.Count];
+                object[] row = new object[this.dataTable.Columns.Count];
                 TTimeseries tTimeseries = (TTimeseries)(object)item.Value;
-                array4[0] = tTimeseries.ID;
-                array4[1] = tTimeseries.Comment;
+                row[0] = tTimeseries.ID;
+                row[1] = tTimeseries.Comment;
                 if (tTimeseries.Values == null)
                 {
-                    array4[2] = 0;
+                    row[2] = 0;
                 }
                 else
                 {
-                    array4[2] = tTimeseries.Values.Count;
+                    row[2] = tTimeseries.Values.Count;
                 }
                 if (tTimeseries.Dates != null && tTimeseries.Times != null && tTimeseries.Dates.Count > 0 && tTimeseries.Times.Count > 0)
                 {
@@ -999,22 +999,22 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     {
                         DateTime dateTime2 = dateTime;
                         cache.format = this.mainForm.GetProject().Options.Data[4];
-                        int num2 = cache.format.IndexOf(":");
+                        int colonIndex = cache.format.IndexOf(":");
                         // Needs at least one ':' after a non-empty hour part; otherwise the start
                         // date is used alone.
-                        if (num2 > 0)
+                        if (colonIndex > 0)
                         {
-                            int num3 = AppHelpers.ToIntOrZero(cache.format.Substring(0, num2));
-                            dateTime2 = dateTime2.AddHours(num3);
-                            cache.format = cache.format.Substring(num2 + 1);
-                            num2 = cache.format.IndexOf(":");
-                            if (num2 > 0)
+                            int startHours = AppHelpers.ToIntOrZero(cache.format.Substring(0, colonIndex));
+                            dateTime2 = dateTime2.AddHours(startHours);
+                            cache.format = cache.format.Substring(colonIndex + 1);
+                            colonIndex = cache.format.IndexOf(":");
+                            if (colonIndex > 0)
                             {
-                                num3 = AppHelpers.ToIntOrZero(cache.format.Substring(0, num2));
-                                dateTime2 = dateTime2.AddMinutes(num3);
-                                cache.format = cache.format.Substring(num2 + 1);
-                                num3 = AppHelpers.ToIntOrZero(cache.format);
-                                dateTime2 = dateTime2.AddSeconds(num3);
+                                startHours = AppHelpers.ToIntOrZero(cache.format.Substring(0, colonIndex));
+                                dateTime2 = dateTime2.AddMinutes(startHours);
+                                cache.format = cache.format.Substring(colonIndex + 1);
+                                startHours = AppHelpers.ToIntOrZero(cache.format);
+                                dateTime2 = dateTime2.AddSeconds(startHours);
                             }
                         }
                         cache.format = tTimeseries.Times[0];
@@ -1022,13 +1022,13 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         startTime = dateTime2.AddHours(hours);
                         startTime = startTime.AddMinutes(minutes);
                         startTime = startTime.AddSeconds(seconds);
-                        array4[3] = startTime;
+                        row[3] = startTime;
                         cache.format = tTimeseries.Times[tTimeseries.Times.Count - 1];
                         AppHelpers.TryParseDms(cache.format, out hours, out minutes, out seconds);
                         endTime = dateTime2.AddHours(hours);
                         endTime = endTime.AddMinutes(minutes);
                         endTime = endTime.AddSeconds(seconds);
-                        array4[4] = endTime;
+                        row[4] = endTime;
                         TimeSpan timeSpan = endTime - startTime;
                         // Spans over 72 hours show as days, otherwise hours, both to one decimal:
                         // 96 hours shows 4.0 days.
@@ -1040,7 +1040,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         {
                             cache.format = string.Format(hoursFormat, Math.Round(timeSpan.TotalHours, 1));
                         }
-                        array4[5] = cache.format;
+                        row[5] = cache.format;
                     }
                     else
                     {
@@ -1048,14 +1048,14 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         bool flag = false;
                         if (TryGetCachedDate(cache.format, out startTime, ref cache))
                         {
-                            array4[3] = startTime;
+                            row[3] = startTime;
                             flag = true;
                         }
                         int lastIndex = tTimeseries.Dates.Count - 1;
                         cache.format = tTimeseries.Dates[lastIndex] + " " + tTimeseries.Times[lastIndex];
                         if (TryGetCachedDate(cache.format, out endTime, ref cache))
                         {
-                            array4[4] = endTime;
+                            row[4] = endTime;
                             // A duration is shown only when both start and end parsed.
                             if (flag)
                             {
@@ -1068,15 +1068,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                                 {
                                     cache.format = string.Format(hoursFormat, Math.Round(timeSpan2.TotalHours, 1));
                                 }
-                                array4[5] = cache.format;
+                                row[5] = cache.format;
                             }
                         }
                     }
                 }
                 // The last column flags whether the series ID appears in the project's in-use
                 // dictionary.
-                array4[num] = (dictionary.ContainsKey(tTimeseries.ID) ? AppConstants.FooterLabel : AppConstants.NoteLabel);
-                this.dataTable.Rows.Add(array4);
+                row[inUseColumn] = (dictionary.ContainsKey(tTimeseries.ID) ? AppConstants.FooterLabel : AppConstants.NoteLabel);
+                this.dataTable.Rows.Add(row);
             }
             progress.Finish();
             cache.dates.Clear();
@@ -1084,7 +1084,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             this.columnSelectionActive = true;
             this.grid.Columns.Clear();
             this.ApplySortFromState(this.dataTable);
-            this.MakeColumnReadOnlyAt(num);
+            this.MakeColumnReadOnlyAt(inUseColumn);
             this.AddTextButtonColumn();
             this.ResetSelectionState();
             // Column 1 is widened to the space the other columns leave, capped at 500 px, and
@@ -1163,27 +1163,27 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     /// </summary>
     private void BuildCurveColumns()
     {
-        string[] array = new string[3]
+        string[] columnNames = new string[3]
         {
             GetTableName(),
             GetCancelCaption(),
             GetSortLabel()
         };
-        Type[] array2 = new Type[3]
+        Type[] columnTypes = new Type[3]
         {
             typeof(string),
             typeof(string),
             typeof(int)
         };
         int kindIndex = (int)((Control)this.tabControl.SelectedTab).Tag;
-        int num = FormCurve.ObjectTypeFromKindIndex(kindIndex);
-        this.currentTableId = num;
+        int objectType = FormCurve.ObjectTypeFromKindIndex(kindIndex);
+        this.currentTableId = objectType;
         this.ResetDataTable();
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < columnNames.Length; i++)
         {
-            this.dataTable.Columns.Add(array[i], array2[i]);
+            this.dataTable.Columns.Add(columnNames[i], columnTypes[i]);
         }
-        if (num == 16)
+        if (objectType == 16)
         {
             this.dataTable.Columns.Add(GetApplyCaption(), typeof(string));
         }
@@ -1195,7 +1195,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     /// </summary>
     private void FillCurveRows()
     {
-        int num = this.dataTable.Columns.Count - 1;
+        int inUseColumn = this.dataTable.Columns.Count - 1;
         foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[this.currentTableId])
         {
             object[] values = new object[this.dataTable.Columns.Count];
@@ -1216,7 +1216,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 string text = FormCurve.PumpTypeNames[tCurve.CurveCode];
                 values[3] = text;
             }
-            values[num] = ((!FormCurve.IsCurveInUse(this.mainForm.GetProject(), this.currentTableId, tCurve)) ? AppConstants.NoteLabel : AppConstants.FooterLabel);
+            values[inUseColumn] = ((!FormCurve.IsCurveInUse(this.mainForm.GetProject(), this.currentTableId, tCurve)) ? AppConstants.NoteLabel : AppConstants.FooterLabel);
             this.dataTable.Rows.Add(values);
         }
     }

@@ -26,7 +26,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 
     private void grid_KeyUp(object sender, KeyEventArgs e)
     {
-        bool flag = Control.ModifierKeys == Keys.Control;
+        bool ctrlDown = Control.ModifierKeys == Keys.Control;
         if (e.KeyCode == Keys.Delete)
         {
             DeleteSelectedRows();
@@ -35,7 +35,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             RefreshHeaderStyles();
         }
-        else if (e.KeyCode == Keys.V && flag && mainForm.gclass280_3.Visible)
+        else if (e.KeyCode == Keys.V && ctrlDown && mainForm.gclass280_3.Visible)
         {
             PasteFromClipboard();
         }
@@ -77,8 +77,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         // The grid selection is pushed to the map first, because the shape delete
                         // acts on the layer's selected shapes.
                         SyncSelectionToMap(false);
-                        TGIS_LayerVector gis_LayerVector = (TGIS_LayerVector)tgis_Layer_0;
-                        mainForm.DeleteShapesFromLayer(gis_LayerVector, true, true);
+                        TGIS_LayerVector layer = (TGIS_LayerVector)tgis_Layer_0;
+                        mainForm.DeleteShapesFromLayer(layer, true, true);
                     }
                 }
             }
@@ -516,7 +516,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             if (tlidunit != null)
             {
                 FormLIDUsage formLIDUsage = new FormLIDUsage(AppContext.MainForm, null);
-                formLIDUsage.method_5(tlidunit);
+                formLIDUsage.SetLidUnit(tlidunit);
                 formLIDUsage.ShowDialog();
                 formLIDUsage.Dispose();
                 grid.ClearSelection();
@@ -605,15 +605,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         string text = GetKeyColumnName();
         // The key is read before the edit, because the edit and reload can reorder or replace
         // rows.
-        string text2 = grid.Rows[rowIndex].Cells[text].Value.ToString();
-        int num = grid.Rows.Count;
+        string key = grid.Rows[rowIndex].Cells[text].Value.ToString();
+        int rowCount = grid.Rows.Count;
         if (mainForm.IsEpanetEngine())
         {
-            ApplyProjectEdit(text2);
+            ApplyProjectEdit(key);
         }
         else
         {
-            ApplyEdit(text2);
+            ApplyEdit(key);
         }
         if (isSynchronized)
         {
@@ -623,7 +623,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         int i;
         for (i = 0; i < grid.Rows.Count; i++)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, grid.Rows[i].Cells[text].Value.ToString()))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(key, grid.Rows[i].Cells[text].Value.ToString()))
             {
                 break;
             }
@@ -639,7 +639,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             grid.Rows[i].Cells[GetDefaultName()].Selected = true;
             grid.CurrentCell = grid.Rows[i].Cells[GetDefaultName()];
         }
-        RefreshProjectState(num);
+        RefreshProjectState(rowCount);
     }
 
     private string GetKeyColumnName()
@@ -653,14 +653,14 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 
     private void RefreshProjectState(int previousCount)
     {
-        int num = GetRowCount(currentTableId);
+        int rowCount = GetRowCount(currentTableId);
         if (grid.Rows.Count == 0)
         {
             UpdateEmptyState();
         }
         // The side gallery only changes when the table becomes empty or stops being empty. Other
         // count changes leave it alone.
-        if (previousCount == 0 || num == 0)
+        if (previousCount == 0 || rowCount == 0)
         {
             string text = baseViewName;
             if (IsLidTabSelected())
@@ -674,13 +674,13 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             // EPANET always refreshes the gallery entry, even when the count did not change.
             if (mainForm.IsEpanetEngine())
             {
-                UpdateGalleryItemCount(text, num);
-                mainForm.ProjectCtrl.AddGalleryItem(text, num);
+                UpdateGalleryItemCount(text, rowCount);
+                mainForm.ProjectCtrl.AddGalleryItem(text, rowCount);
                 return;
             }
-            if (previousCount != num && !string.IsNullOrEmpty(text))
+            if (previousCount != rowCount && !string.IsNullOrEmpty(text))
             {
-                if (num == 0)
+                if (rowCount == 0)
                 {
                     if (isPanelVisible)
                     {
@@ -689,7 +689,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     }
                     else
                     {
-                        UpdateGalleryItemCount(text, num);
+                        UpdateGalleryItemCount(text, rowCount);
                     }
                     // In compact mode an empty table's entry is removed from the project gallery,
                     // not kept with a count of zero.
@@ -698,18 +698,18 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         mainForm.ProjectCtrl.RemoveGalleryItem(text);
                         return;
                     }
-                    mainForm.ProjectCtrl.AddGalleryItem(text, num);
+                    mainForm.ProjectCtrl.AddGalleryItem(text, rowCount);
                     return;
                 }
                 if (previousCount == 0)
                 {
-                    UpdateGalleryItemCount(text, num);
+                    UpdateGalleryItemCount(text, rowCount);
                     if (mainForm.ProjectCtrl.CompactMode)
                     {
                         mainForm.ProjectCtrl.PopulateGallery(true);
                         return;
                     }
-                    mainForm.ProjectCtrl.AddGalleryItem(text, num);
+                    mainForm.ProjectCtrl.AddGalleryItem(text, rowCount);
                 }
             }
         }
@@ -839,16 +839,16 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 RefreshHeaderStyles();
                 grid.Refresh();
             }
-            bool flag = HasSelection();
-            commandAddFavorite.Enabled = (flag && tgis_Layer_0 != null);
-            commandRemoveFavorite.Enabled = flag;
+            bool hasSelection = HasSelection();
+            commandAddFavorite.Enabled = (hasSelection && tgis_Layer_0 != null);
+            commandRemoveFavorite.Enabled = hasSelection;
             commandRenameFavorite.Enabled = CanCopySelection();
-            centerViewCommand.Enabled = flag;
+            centerViewCommand.Enabled = hasSelection;
             gclass84_0.Show(Control.MousePosition);
         }
     }
 
-    private void ncommand_13_Click(object sender, CommandEventArgs e)
+    private void addRecordCommand_Click(object sender, CommandEventArgs e)
     {
         try
         {
@@ -868,7 +868,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         }
     }
 
-    private void ncommand_12_Click(object sender, CommandEventArgs e)
+    private void commandExport_Click(object sender, CommandEventArgs e)
     {
         if (!TryCommitGridEdit())
         {

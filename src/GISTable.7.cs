@@ -119,8 +119,8 @@ public partial class GISTable : UserControl
 				{
 					return;
 				}
-				int num4 = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
-				this.mainForm.class344_0.method_43(num4, this.grid);
+				int layerIndex = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
+				this.mainForm.class344_0.method_43(layerIndex, this.grid);
 				return;
 			}
 			else
@@ -207,13 +207,13 @@ public partial class GISTable : UserControl
 			AppHelpers.ShowErrorDialog(ex, null);
 		}
 	}
-	public static void SetControlDoubleBuffered(Control control_2, bool bool_9)
+	public static void SetControlDoubleBuffered(Control control, bool enabled)
 	{
 		// Sets the non-public Control.DoubleBuffered property through reflection, because it is
 		// protected and cannot be assigned from outside the control's own class.
-		typeof(Control).InvokeMember("DoubleBuffered", System.Reflection.BindingFlags.SetProperty | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, control_2, new object[]
+		typeof(Control).InvokeMember("DoubleBuffered", System.Reflection.BindingFlags.SetProperty | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, control, new object[]
 		{
-			bool_9
+			enabled
 		});
 	}
 	private void grid_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
@@ -223,27 +223,27 @@ public partial class GISTable : UserControl
 			this.columnSelectionActive = true;
 			// These tests use equality, so Ctrl+Shift together counts as neither Ctrl nor Shift
 			// and behaves as a plain click.
-			bool flag = Control.ModifierKeys == Keys.Control;
-			int num;
-			bool flag2 = Control.ModifierKeys == Keys.Shift;
-			if (!flag)
+			bool ctrlDown = Control.ModifierKeys == Keys.Control;
+			int row;
+			bool shiftDown = Control.ModifierKeys == Keys.Shift;
+			if (!ctrlDown)
 			{
 				grid.ClearSelection();
 			}
 			// Shift extends from the anchor column, so the anchor only moves on a plain or Ctrl
 			// click, or when no anchor has been set yet.
-			if (!flag2 || this.activeGroupIndex < 0)
+			if (!shiftDown || this.activeGroupIndex < 0)
 			{
 				this.activeGroupIndex = e.ColumnIndex;
 			}
 			selectedRowIndexes.Clear();
-			if (!flag2)
+			if (!shiftDown)
 			{
-				num = 0;
-				while (num < grid.Rows.Count)
+				row = 0;
+				while (row < grid.Rows.Count)
 				{
-					grid.Rows[num].Cells[e.ColumnIndex].Selected = true;
-					num++;
+					grid.Rows[row].Cells[e.ColumnIndex].Selected = true;
+					row++;
 				}
 			}
 			else
@@ -251,36 +251,36 @@ public partial class GISTable : UserControl
 				// Orders the anchor and the clicked column into an inclusive low to high range, so
 				// Shift-clicks to the left and to the right select the same block of columns.
 				int columnIndex = e.ColumnIndex;
-				int num2;
-				int num3;
+				int firstColumn;
+				int lastColumn;
 				if (this.activeGroupIndex > columnIndex)
 				{
-					num2 = columnIndex;
-					num3 = this.activeGroupIndex;
+					firstColumn = columnIndex;
+					lastColumn = this.activeGroupIndex;
 				}
 				else
 				{
-					num2 = this.activeGroupIndex;
-					num3 = columnIndex;
+					firstColumn = this.activeGroupIndex;
+					lastColumn = columnIndex;
 				}
-				num = 0;
-				while (num < grid.Rows.Count)
+				row = 0;
+				while (row < grid.Rows.Count)
 				{
-					int num4 = num2;
-					while (num4 <= num3)
+					int column = firstColumn;
+					while (column <= lastColumn)
 					{
-						grid.Rows[num].Cells[num4].Selected = true;
-						num4++;
+						grid.Rows[row].Cells[column].Selected = true;
+						column++;
 					}
-					num++;
+					row++;
 				}
 			}
 			this.ResetSelectionState();
 		}
 	}
-	internal void RefreshIfCurrent(FavoritePage class82_1)
+	internal void RefreshIfCurrent(FavoritePage page)
 	{
-		if (rowLayout.SelectedPage() == class82_1)
+		if (rowLayout.SelectedPage() == page)
 		{
 			rowLayout.RefreshDisplay();
 		}
@@ -321,14 +321,14 @@ public partial class GISTable : UserControl
 			}
 			rowLayout.Enabled = true;
 			ApplyColumnStyles();
-			int num = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
-			this.mainForm.ModelBridge.method_23(num, this.grid);
+			int layerIndex = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
+			this.mainForm.ModelBridge.method_23(layerIndex, this.grid);
 			ResetEditor();
 		}
 	}
-	private void SetViewMode(AlignMode genum21_1, bool bool_9 = false)
+	private void SetViewMode(AlignMode mode, bool reloadData = false)
 	{
-		SetDisplayMode(genum21_1);
+		SetDisplayMode(mode);
 		headerLabel.Visible = (cellColorPalette.Visible = GetDisplayMode() == AlignMode.Value1);
 		rowLayout.Visible = (GetDisplayMode() == AlignMode.Value2);
 		secondaryInfoLabel.Visible = (rowLayout.Visible && IsLargeIconSize());
@@ -337,7 +337,7 @@ public partial class GISTable : UserControl
 		LayoutInfoControls();
 		// Only a user-driven switch reloads data. The summary mode, neither Value1 nor Value2,
 		// just restyles the columns.
-		if (bool_9)
+		if (reloadData)
 		{
 			if ((GetDisplayMode() == AlignMode.Value2))
 			{
@@ -410,10 +410,10 @@ public partial class GISTable : UserControl
 		// Without pending changes the main panel starts at X -1, overlapping the left edge by one
 		// pixel. With pending changes it starts right of the side list and the splitter, and moves
 		// up one pixel to share the border.
-		int num = -1;
+		int left = -1;
 		if ((this.hasPendingChanges))
 		{
-			num = this.pnlLeft.Bounds.Right + this.mainForm.OuterSplitterWidth();
+			left = this.pnlLeft.Bounds.Right + this.mainForm.OuterSplitterWidth();
 			this.gclass49_0.Visible = true;
 			top--;
 		}
@@ -421,8 +421,8 @@ public partial class GISTable : UserControl
 		{
 			this.gclass49_0.Visible = false;
 		}
-		pnlMain.Location = new Point(num, top);
-		this.pnlMain.Width = this.Width + 1 - num;
+		pnlMain.Location = new Point(left, top);
+		this.pnlMain.Width = this.Width + 1 - left;
 		this.pnlMain.Height = this.Height - top + 1;
 		// Toolbars are laid out again only when the header height no longer matches the panel top
 		// plus 2.
@@ -445,20 +445,20 @@ public partial class GISTable : UserControl
 	{
 		if ((this.hasPendingChanges))
 		{
-			int num = -1;
-			int num2;
+			int left = -1;
+			int top;
 			if (galleryPanel.Items.Count > 0 && hasPendingChanges && (mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine()))
 			{
 				// The gallery sits under the gallery panel's items: item count times item height,
 				// plus 1 and the panel's Y. Example: 3 items of 20 pixels at Y 0 give 61.
-				num2 = galleryPanel.Items.Count * galleryPanel.ItemSize.Height + 1 + galleryPanel.Location.Y;
+				top = galleryPanel.Items.Count * galleryPanel.ItemSize.Height + 1 + galleryPanel.Location.Y;
 			}
 			else
 			{
-				num2 = -1;
+				top = -1;
 			}
-			layerGallery.Location = new Point(num, num2);
-			layerGallery.Height = pnlLeft.ClientSize.Height + 1 - num2;
+			layerGallery.Location = new Point(left, top);
+			layerGallery.Height = pnlLeft.ClientSize.Height + 1 - top;
 		}
 	}
 	/// <summary>
@@ -478,27 +478,27 @@ public partial class GISTable : UserControl
 		}
 		Size clientSize = this.ClientSize;
 		int width = clientSize.Width;
-		int num = 658;
+		int minWidth = 658;
 		if (!this.Visible)
 		{
 			return 32;
 		}
-		int num2;
+		int toolsEnd;
 		if (GetDisplayMode() == AlignMode.Value1)
 		{
 			Point location = cellColorPalette.Location;
-			num2 = (location.X + cellColorPalette.Width + 6);
+			toolsEnd = (location.X + cellColorPalette.Width + 6);
 		}
 		else if (GetDisplayMode() == AlignMode.Value2)
 		{
-			num2 = (rowLayout.Bounds.Right + 6);
+			toolsEnd = (rowLayout.Bounds.Right + 6);
 		}
 		else
 		{
 			Point location2 = gclass113_0.Location;
-			num2 = (location2.X + gclass113_0.Width + 6);
+			toolsEnd = (location2.X + gclass113_0.Width + 6);
 		}
-		int toolsRight = num2;
+		int toolsRight = toolsEnd;
 		Point location3 = gcontrol7_0.Location;
 		// When the tools in the current mode reach past the search box, the search box is laid out
 		// again so they do not overlap.
@@ -506,17 +506,17 @@ public partial class GISTable : UserControl
 		{
 			LayoutSearchBox();
 		}
-		if (width >= num)
+		if (width >= minWidth)
 		{
 			return 32;
 		}
 		return 16;
 	}
-	internal void ApplyIconSize(FormMain.ExportMode genum4_1)
+	internal void ApplyIconSize(FormMain.ExportMode mode)
 	{
 		// When the size is unchanged and method_69 reports true, only the search box is laid out
 		// again, and the full toolbar rebuild is skipped.
-		if (this.Width == this.lastWidth && this.Height == this.lastHeight && Tab.gcontrol11_0.method_69(this.gclass113_0, genum4_1))
+		if (this.Width == this.lastWidth && this.Height == this.lastHeight && Tab.gcontrol11_0.method_69(this.gclass113_0, mode))
 		{
 			this.LayoutSearchBox();
 			return;
@@ -525,7 +525,7 @@ public partial class GISTable : UserControl
 		this.lastWidth = this.Width;
 		// The first test is redundant, because Alternate is already not const_0; only Alternate
 		// takes the method_227 path.
-		if (genum4_1 != FormMain.ExportMode.Standard && genum4_1 == FormMain.ExportMode.Alternate)
+		if (mode != FormMain.ExportMode.Standard && mode == FormMain.ExportMode.Alternate)
 		{
 			this.method_227();
 		}
@@ -613,10 +613,10 @@ public partial class GISTable : UserControl
 		this.centerSelectionCommand.Checked = AppHelpers.ReadRegistryBool(null, "General", "Center Selection", false);
 		this.commandExport = new NCommand();
 		this.commandExport.Properties.BeginGroup = true;
-		this.commandExport.Click += ncommand_12_Click;
+		this.commandExport.Click += commandExport_Click;
 		this.addRecordCommand = new NCommand();
 		this.addRecordCommand.Properties.BeginGroup = true;
-		this.addRecordCommand.Click += ncommand_13_Click;
+		this.addRecordCommand.Click += addRecordCommand_Click;
 		this.commandRefresh = new NCommand();
 		this.commandRefresh.Properties.BeginGroup = true;
 		this.commandRefresh.Checked = true;
@@ -625,11 +625,11 @@ public partial class GISTable : UserControl
 		{
 			Checked = AppHelpers.ReadRegistryBool(null, "General", "Synchronize Table", true)
 		};
-		this.commandFilter.Click += ncommand_17_Click;
+		this.commandFilter.Click += commandFilter_Click;
 		this.commandSort = new NCommand();
 		this.commandSort.Click += commandSort_Click;
-		this.beginGroupCommand.Click += ncommand_8_Click;
-		this.commandDeleteRow.Click += ncommand_19_Click;
+		this.beginGroupCommand.Click += beginGroupCommand_Click;
+		this.commandDeleteRow.Click += SelectShapesCommand_Click;
 		this.commandMoveDown.Click += ncommand_9_Click;
 		this.commandPaste.Click += ncommand_11_Click;
 		ListBoxExtensions.AddCommands(this.commandMenu.Commands, new NCommand[]
@@ -648,7 +648,7 @@ public partial class GISTable : UserControl
 		this.commandAddFavorite = new NCommand();
 		// The favourites menu reuses the click handlers of the table commands with the same
 		// numbers.
-		this.commandAddFavorite.Click += ncommand_19_Click;
+		this.commandAddFavorite.Click += SelectShapesCommand_Click;
 		this.commandRemoveFavorite = new NCommand();
 		this.commandRemoveFavorite.Properties.BeginGroup = true;
 		this.commandRemoveFavorite.Click += ncommand_20_Click;
@@ -785,23 +785,23 @@ public partial class GISTable : UserControl
 			// top. A position is assigned only when it has changed, because this runs inside Paint
 			// and moving a control there causes another repaint.
 			this.leftSeparator.Height = (this.bottomSeparator.Height = this.gclass113_0.Height - 9);
-			int num = this.gclass113_2.Location.X - this.leftSeparator.Width;
-			if (num != this.leftSeparator.Location.X)
+			int separatorX = this.gclass113_2.Location.X - this.leftSeparator.Width;
+			if (separatorX != this.leftSeparator.Location.X)
 			{
-				this.leftSeparator.Location = new Point(num, 4);
+				this.leftSeparator.Location = new Point(separatorX, 4);
 			}
 			this.leftSeparator.Visible = true;
 			if (this.gclass113_4.Visible)
 			{
-				num = this.gclass113_4.Location.X - this.bottomSeparator.Width;
+				separatorX = this.gclass113_4.Location.X - this.bottomSeparator.Width;
 			}
 			else
 			{
-				num = this.gclass113_3.Bounds.Right + 6;
+				separatorX = this.gclass113_3.Bounds.Right + 6;
 			}
-			if (num != this.bottomSeparator.Location.X)
+			if (separatorX != this.bottomSeparator.Location.X)
 			{
-				this.bottomSeparator.Location = new Point(num, 4);
+				this.bottomSeparator.Location = new Point(separatorX, 4);
 			}
 			this.bottomSeparator.Visible = true;
 		}
@@ -872,41 +872,41 @@ public partial class GISTable : UserControl
 			}
 		}
 	}
-	internal bool TrySelectLayer(string string_35, StringBuilder stringBuilder_0)
+	internal bool TrySelectLayer(string favoriteName, StringBuilder messages)
 	{
-		FavoriteTable gClass = null;
+		FavoriteTable favorite = null;
 		// Returns false on a null, empty or unknown name. An unknown name is also appended to the
 		// optional message builder.
-		if (string.IsNullOrEmpty(string_35))
+		if (string.IsNullOrEmpty(favoriteName))
 		{
 			return false;
 		}
-		if (this.mainForm.GetDefaultSettings().ContainsKey(string_35))
+		if (this.mainForm.GetDefaultSettings().ContainsKey(favoriteName))
 		{
-			this.mainForm.GetDefaultSettings().TryGetValue(string_35, out gClass);
+			this.mainForm.GetDefaultSettings().TryGetValue(favoriteName, out favorite);
 		}
-		if (gClass == null)
+		if (favorite == null)
 		{
-			if (stringBuilder_0 != null)
+			if (messages != null)
 			{
-				stringBuilder_0.AppendLine(string.Format(Localizer2.GetLocalizedString("7909"), string_35));
+				messages.AppendLine(string.Format(Localizer2.GetLocalizedString("7909"), favoriteName));
 			}
 			return false;
 		}
 		// A clone is stored so that changes made while the view is in use do not alter the saved
 		// favourite.
-		this.gclass44_0 = gClass.Clone();
-		if (gClass.IsQuery)
+		this.gclass44_0 = favorite.Clone();
+		if (favorite.IsQuery)
 		{
-			string_35 = gClass.QueryText;
+			favoriteName = favorite.QueryText;
 			this.mainForm.ProjectCtrl.SelectGalleryItem(null);
-			if (this.mainForm.GetCurrentLayer() != null && this.mainForm.GetCurrentLayer().Name == string_35)
+			if (this.mainForm.GetCurrentLayer() != null && this.mainForm.GetCurrentLayer().Name == favoriteName)
 			{
 				this.RefreshLayerAsync(this.mainForm.GetCurrentLayer());
 			}
 			else
 			{
-				this.mainForm.SetCurrentLayer(VectorLayerExtensions.FindLayerByName(this.mainForm.tgis_ViewerWnd_0, string_35));
+				this.mainForm.SetCurrentLayer(VectorLayerExtensions.FindLayerByName(this.mainForm.tgis_ViewerWnd_0, favoriteName));
 				if (!this.mainForm.gclass280_3.Visible || !this.IsCommand17On())
 				{
 					this.RefreshLayerAsync(this.mainForm.GetCurrentLayer());
@@ -915,15 +915,15 @@ public partial class GISTable : UserControl
 		}
 		else
 		{
-			string_35 = ProjectControl.GetKeyForCode(gClass.TableKind);
-			this.mainForm.ProjectCtrl.SelectGalleryItem(string_35);
+			favoriteName = ProjectControl.GetKeyForCode(favorite.TableKind);
+			this.mainForm.ProjectCtrl.SelectGalleryItem(favoriteName);
 			// The saved tab index is restored only when LayoutMode is a valid index into
 			// LastTabIndexes; otherwise it is ignored.
-			if (gClass.LayoutMode >= 0 && gClass.LayoutMode < this.LastTabIndexes.Length)
+			if (favorite.LayoutMode >= 0 && favorite.LayoutMode < this.LastTabIndexes.Length)
 			{
-				this.LastTabIndexes[gClass.LayoutMode] = gClass.LayoutValue;
+				this.LastTabIndexes[favorite.LayoutMode] = favorite.LayoutValue;
 			}
-			this.LoadTable(gClass.TableKind);
+			this.LoadTable(favorite.TableKind);
 		}
 		return true;
 	}

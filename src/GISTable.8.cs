@@ -666,7 +666,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             if (columns.Count > 0 && rows.Count > 0)
             {
                 this.mainForm.class344_0.method_129();
-                int colorIndex = e.int_0;
+                int colorIndex = e.ColorIndex;
                 bool isLayer = false;
                 if (this.tgis_Layer_0 != null)
                 {

@@ -289,7 +289,7 @@ public partial class GISTable
     private List<int> method_235() => this.GetSelectedColumnIndexes();
 
     /// <summary>The name of the column holding the current cell, or null.</summary>
-    internal string method_233()
+    internal string GetCurrentColumnName()
     {
         if (this.grid.CurrentCell == null || this.grid.CurrentCell.ColumnIndex < 0)
         {

@@ -26,7 +26,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
         // Stops with an error message if the series cannot be converted. Nothing in the project
         // has changed at that point.
-        if (!FormTSEditor.smethod_11(series, series.Fn.IsRainfall, series.Fn.Name, out TTimeseries tTimeseries))
+        if (!FormTSEditor.ToProjectTimeseries(series, series.Fn.IsRainfall, series.Fn.Name, out TTimeseries tTimeseries))
         {
             string text2 = string.Format(Localizer2.GetLocalizedString("8430"), Localizer2.GetLocalizedString("299").ToLower()) + ": ";
             FormMessage.ShowTextWithIcon(text2 + series.ID, MessageBoxIcon.Hand);
@@ -81,7 +81,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             }
         }
 
-        string text4 = FormTSEditor.smethod_10(timeSpan.TotalMinutes);
+        string text4 = FormTSEditor.FormatMinutes(timeSpan.TotalMinutes);
         int num2 = series.Time.Length - 1;
         DateTime dateTime2 = series.Time[num2];
         timeSpan = dateTime2 - series.Time[0];

@@ -151,134 +151,134 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         int zone = 0;
         int x = e.X;
         int y = e.Y;
-        double num = 0.0;
-        double num2 = 0.0;
-        bool flag = ModifierKeys == Keys.Shift;
-        bool flag2 = ModifierKeys == Keys.Control;
-        chart.PeFunction.ConvPixelToGraph(ref zone, ref x, ref y, ref num, ref num2, false, false, false);
+        double mouseX = 0.0;
+        double mouseY = 0.0;
+        bool shiftDown = ModifierKeys == Keys.Shift;
+        bool ctrlDown = ModifierKeys == Keys.Control;
+        chart.PeFunction.ConvPixelToGraph(ref zone, ref x, ref y, ref mouseX, ref mouseY, false, false, false);
         // The X extent is taken from subset 0 only, and points equal to -99999 are skipped as
         // missing values.
         int length = chart.PeData.X.GetLength(1);
-        double num3 = double.MinValue;
-        double num4 = double.MaxValue;
+        double dataMax = double.MinValue;
+        double dataMin = double.MaxValue;
         for (int i = 0; i < length; i++)
         {
 
-            double num5 = chart.PeData.X[0, i];
-            if (num5 != -99999.0)
+            double pointX = chart.PeData.X[0, i];
+            if (pointX != -99999.0)
             {
-                if (num5 > num3)
+                if (pointX > dataMax)
                 {
-                    num3 = num5;
+                    dataMax = pointX;
                 }
 
                 double num6 = chart.PeData.X[0, i];
-                if (num6 < num4)
+                if (num6 < dataMin)
                 {
-                    num4 = num6;
+                    dataMin = num6;
                 }
             }
         }
         // Pads the maximum by 10% of the range so the last point is not drawn on the right edge.
         // For example, data from 0 to 50 gives a clamp ceiling of 55.
-        if (num3 > num4)
+        if (dataMax > dataMin)
         {
 
-            num3 += (num3 - num4) * 0.1;
+            dataMax += (dataMax - dataMin) * 0.1;
         }
 
         // A MaxX of 100 or a MinX of 0 is treated as "not zoomed", and the data extent is used
         // instead. An out-of-range value is also pulled back inside the extent.
-        double num7 = chart.PeGrid.Zoom.MaxX;
-        if (num7 == 100.0 || num7 > num3)
+        double zoomMax = chart.PeGrid.Zoom.MaxX;
+        if (zoomMax == 100.0 || zoomMax > dataMax)
         {
-            num7 = num3;
+            zoomMax = dataMax;
         }
 
-        double num8 = chart.PeGrid.Zoom.MinX;
-        if (num8 == 0.0 || num8 < num4)
+        double zoomMin = chart.PeGrid.Zoom.MinX;
+        if (zoomMin == 0.0 || zoomMin < dataMin)
         {
-            num8 = num4;
+            zoomMin = dataMin;
         }
 
-        double num9;
+        double step;
         if (e.Delta == 0)
         {
-            num9 = 0.0;
+            step = 0.0;
         }
         else
         {
 
             // Only the sign of Delta is used, so every notch moves the window by the same amount
             // whatever the wheel resolution is.
-            num9 = (double)e.Delta / Math.Abs(e.Delta);
+            step = (double)e.Delta / Math.Abs(e.Delta);
         }
 
         // The step is half the current width. For example, a window of 10 to 30 gives a step of
         // ±10.
-        num9 = num9 * (num7 - num8) / 2.0;
-        double num10;
-        double num11;
+        step = step * (zoomMax - zoomMin) / 2.0;
+        double newMax;
+        double newMin;
         // With Shift or Control held, the window pans instead of zooming. It keeps its width
         // unless one edge would pass the data extent, in which case only the other edge moves.
-        if (flag | flag2)
+        if (shiftDown | ctrlDown)
         {
-            if (num9 > 0.0)
+            if (step > 0.0)
             {
-                num10 = num7 + num9;
+                newMax = zoomMax + step;
 
-                num11 = ((!(num10 < num3)) ? num8 : (num8 + num9));
+                newMin = ((!(newMax < dataMax)) ? zoomMin : (zoomMin + step));
             }
             else
             {
 
-                num11 = num8 + num9;
-                if (num11 > num4)
+                newMin = zoomMin + step;
+                if (newMin > dataMin)
                 {
-                    num10 = num7 + num9;
+                    newMax = zoomMax + step;
                 }
                 else
                 {
 
-                    num10 = num7;
+                    newMax = zoomMax;
                 }
             }
         }
-        else if (num < num8)
+        else if (mouseX < zoomMin)
         {
-            num11 = num8;
+            newMin = zoomMin;
 
-            num10 = num7 - num9;
+            newMax = zoomMax - step;
         }
-        else if (num > num7)
+        else if (mouseX > zoomMax)
         {
-            num11 = num8 + num9;
+            newMin = zoomMin + step;
 
-            num10 = num7;
+            newMax = zoomMax;
         }
         else
         {
 
-            double num12 = (num - num8) / (num7 - num8);
+            double fraction = (mouseX - zoomMin) / (zoomMax - zoomMin);
 
-            num10 = num7 - num9 * (1.0 - num12);
+            newMax = zoomMax - step * (1.0 - fraction);
 
-            num11 = num8 + num9 * num12;
+            newMin = zoomMin + step * fraction;
         }
 
-        if (num10 > num3)
+        if (newMax > dataMax)
         {
-            num10 = num3;
+            newMax = dataMax;
         }
 
-        if (num11 < num4)
+        if (newMin < dataMin)
         {
-            num11 = num4;
+            newMin = dataMin;
         }
 
         // When the zoom covers the full extent, zoom mode is turned off, so the chart shows its
         // natural scale and not a zoom exactly equal to it.
-        if (num11 == num4 && num10 == num3)
+        if (newMin == dataMin && newMax == dataMax)
         {
             chart.PeGrid.Zoom.Mode = false;
         }
@@ -291,10 +291,10 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         chart.PeUserInterface.Scrollbar.MouseWheelFunction = MouseWheelFunction.HorizontalVerticalZoom;
         // Only an ordered window that actually changed is applied. A collapsed or inverted result,
         // or one with no change, leaves the chart as it is and disables Zoom Reset.
-        if (num10 > num11 && (num10 != num7 || num11 != num8))
+        if (newMax > newMin && (newMax != zoomMax || newMin != zoomMin))
         {
-            chart.PeGrid.Zoom.MaxX = num10;
-            chart.PeGrid.Zoom.MinX = num11;
+            chart.PeGrid.Zoom.MaxX = newMax;
+            chart.PeGrid.Zoom.MinX = newMin;
             chart.Refresh();
             CommandZoomReset.Enabled = true;
         }
@@ -317,126 +317,126 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         int zone = 0;
         int x = e.X;
         int y = e.Y;
-        double num = 0.0;
-        double num2 = 0.0;
-        bool flag = ModifierKeys == Keys.Shift;
-        bool flag2 = ModifierKeys == Keys.Control;
-        Graph.PeFunction.ConvPixelToGraph(ref zone, ref x, ref y, ref num, ref num2, false, false, false);
+        double mouseX = 0.0;
+        double mouseY = 0.0;
+        bool shiftDown = ModifierKeys == Keys.Shift;
+        bool ctrlDown = ModifierKeys == Keys.Control;
+        Graph.PeFunction.ConvPixelToGraph(ref zone, ref x, ref y, ref mouseX, ref mouseY, false, false, false);
         // Scans all subsets for the extent. For each subset the last point is found by walking
         // back past trailing -99999 values. If a subset is entirely missing, num8 stays at -99999
         // and cannot raise the maximum. The first point is assumed to be valid.
-        int num3 = Graph.PeData.Xii.GetLength(1) - 1;
-        double num4 = Graph.PeData.Xii[0, num3];
-        double num7 = Graph.PeData.Xii[0, 0];
+        int lastIndex = Graph.PeData.Xii.GetLength(1) - 1;
+        double dataMax = Graph.PeData.Xii[0, lastIndex];
+        double dataMin = Graph.PeData.Xii[0, 0];
         int length = Graph.PeData.Xii.GetLength(0);
         for (int i = 0; i < length; i++)
         {
-            num3 = Graph.PeData.Xii.GetLength(1) - 1;
-            double num8 = Graph.PeData.Xii[i, num3];
+            lastIndex = Graph.PeData.Xii.GetLength(1) - 1;
+            double num8 = Graph.PeData.Xii[i, lastIndex];
             while (num8 == -99999.0)
             {
-                num3--;
-                if (num3 < 0)
+                lastIndex--;
+                if (lastIndex < 0)
                 {
                     break;
                 }
-                num8 = Graph.PeData.Xii[i, num3];
+                num8 = Graph.PeData.Xii[i, lastIndex];
             }
 
-            if (num8 > num4)
+            if (num8 > dataMax)
             {
-                num4 = num8;
+                dataMax = num8;
             }
 
             num8 = Graph.PeData.Xii[i, 0];
-            if (num8 < num7)
+            if (num8 < dataMin)
             {
-                num7 = num8;
+                dataMin = num8;
             }
         }
 
-        double num5 = Graph.PeGrid.Zoom.MaxX;
-        if (num5 == 100.0 || num5 > num4)
+        double zoomMax = Graph.PeGrid.Zoom.MaxX;
+        if (zoomMax == 100.0 || zoomMax > dataMax)
         {
-            num5 = num4;
+            zoomMax = dataMax;
         }
 
-        double num6 = Graph.PeGrid.Zoom.MinX;
-        if (num6 == 0.0 || num6 < num7)
+        double zoomMin = Graph.PeGrid.Zoom.MinX;
+        if (zoomMin == 0.0 || zoomMin < dataMin)
         {
-            num6 = num7;
+            zoomMin = dataMin;
         }
 
-        double num9;
+        double step;
         if (e.Delta == 0)
         {
-            num9 = 0.0;
+            step = 0.0;
         }
         else
         {
 
-            num9 = (double)e.Delta / Math.Abs(e.Delta);
+            step = (double)e.Delta / Math.Abs(e.Delta);
         }
 
-        num9 = num9 * (num5 - num6) / 2.0;
-        double num10;
-        double num11;
-        if (flag | flag2)
+        step = step * (zoomMax - zoomMin) / 2.0;
+        double newMax;
+        double newMin;
+        if (shiftDown | ctrlDown)
         {
-            if (num9 > 0.0)
+            if (step > 0.0)
             {
-                num10 = num5 + num9;
+                newMax = zoomMax + step;
 
-                num11 = ((!(num10 < num4)) ? num6 : (num6 + num9));
+                newMin = ((!(newMax < dataMax)) ? zoomMin : (zoomMin + step));
             }
             else
             {
 
-                num11 = num6 + num9;
-                if (num11 > num7)
+                newMin = zoomMin + step;
+                if (newMin > dataMin)
                 {
-                    num10 = num5 + num9;
+                    newMax = zoomMax + step;
                 }
                 else
                 {
 
-                    num10 = num5;
+                    newMax = zoomMax;
                 }
             }
         }
-        else if (num < num6)
+        else if (mouseX < zoomMin)
         {
-            num11 = num6;
+            newMin = zoomMin;
 
-            num10 = num5 - num9;
+            newMax = zoomMax - step;
         }
-        else if (num > num5)
+        else if (mouseX > zoomMax)
         {
-            num11 = num6 + num9;
+            newMin = zoomMin + step;
 
-            num10 = num5;
+            newMax = zoomMax;
         }
         else
         {
 
-            double num12 = (num - num6) / (num5 - num6);
+            double fraction = (mouseX - zoomMin) / (zoomMax - zoomMin);
 
-            num10 = num5 - num9 * (1.0 - num12);
+            newMax = zoomMax - step * (1.0 - fraction);
 
-            num11 = num6 + num9 * num12;
+            newMin = zoomMin + step * fraction;
         }
 
-        if (num10 > num4)
+        if (newMax > dataMax)
         {
-            num10 = num4;
+            newMax = dataMax;
         }
 
-        if (num11 < num7)
+        if (newMin < dataMin)
         {
-            num11 = num7;
+            newMin = dataMin;
         }
 
-        if (num11 == num7 && num10 == num4)
+        if (newMin == dataMin && newMax == dataMax)
         {
             Graph.PeGrid.Zoom.Mode = false;
         }
@@ -447,10 +447,10 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         }
 
         Graph.PeUserInterface.Scrollbar.MouseWheelFunction = MouseWheelFunction.HorizontalVerticalZoom;
-        if (num10 > num11 && (num10 != num5 || num11 != num6))
+        if (newMax > newMin && (newMax != zoomMax || newMin != zoomMin))
         {
-            Graph.PeGrid.Zoom.MaxX = num10;
-            Graph.PeGrid.Zoom.MinX = num11;
+            Graph.PeGrid.Zoom.MaxX = newMax;
+            Graph.PeGrid.Zoom.MinX = newMin;
             // After a zoom, annotations are cleared and the status is set to Loading. The delay
             // timer then handles the heavier redraw, so rapid wheel notches are coalesced instead
             // of each one reloading.
@@ -528,7 +528,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
     {
         EnvelopePoint items;
         EnvelopePoint item;
-        int num;
+        int position;
         List<EnvelopePoint> list;
         if (IsScatterTabSelected())
         {
@@ -537,19 +537,19 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
             // return to the full view.
             items = new EnvelopePoint(100.0, 0.0, 100.0, 0.0);
             item = new EnvelopePoint(graphScatter.PeGrid.Zoom.MaxX, graphScatter.PeGrid.Zoom.MinX, graphScatter.PeGrid.Zoom.MaxY, graphScatter.PeGrid.Zoom.MinY);
-            num = envelopeEnd;
+            position = envelopeEnd;
             list = envelopeListSecondary;
         }
         else
         {
             items = new EnvelopePoint(100.0, 0.0);
             item = new EnvelopePoint(Graph.PeGrid.Zoom.MaxX, Graph.PeGrid.Zoom.MinX);
-            num = envelopeStart;
+            position = envelopeStart;
             list = envelopeList;
         }
         // At index 0 the whole list is rebuilt, so pushing from the start clears any forward
         // history.
-        if (num == 0)
+        if (position == 0)
         {
             list.Clear();
         }
@@ -563,30 +563,30 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         }
         else
         {
-            bool flag = false;
-            for (int num2 = list.Count - 1; num2 > num; num2--)
+            bool sameAsLast = false;
+            for (int index = list.Count - 1; index > position; index--)
             {
-                list.RemoveAt(num2);
+                list.RemoveAt(index);
             }
-            int num3 = list.Count - 1;
-            if (num3 >= 0 && list[num3].IsSameRange(item))
+            int lastIndex = list.Count - 1;
+            if (lastIndex >= 0 && list[lastIndex].IsSameRange(item))
             {
-                flag = true;
+                sameAsLast = true;
             }
-            if (!flag)
+            if (!sameAsLast)
             {
                 list.Add(item);
             }
         }
         // The index always ends on the newly pushed or matched last entry.
-        num = list.Count - 1;
+        position = list.Count - 1;
         if (IsScatterTabSelected())
         {
-            envelopeEnd = num;
+            envelopeEnd = position;
         }
         else
         {
-            envelopeStart = num;
+            envelopeStart = position;
         }
         mainForm.RefreshCurrentView();
         UpdateCommandStates();
@@ -778,42 +778,42 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
         if (IsIdfTabSelected())
         {
             int length = Graph.PeData.X.GetLength(0);
-            int num = Graph.PeData.X.GetLength(1) - 1;
-            maxX = Graph.PeData.X[0, num];
+            int lastIndex = Graph.PeData.X.GetLength(1) - 1;
+            maxX = Graph.PeData.X[0, lastIndex];
             minX = Graph.PeData.X[0, 0];
             for (int i = 0; i < length; i++)
             {
-                double num2 = Graph.PeData.X[i, num];
-                if (num2 > maxX)
+                double value = Graph.PeData.X[i, lastIndex];
+                if (value > maxX)
                 {
-                    maxX = num2;
+                    maxX = value;
                 }
 
-                num2 = Graph.PeData.X[i, 0];
-                if (num2 < minX)
+                value = Graph.PeData.X[i, 0];
+                if (value < minX)
                 {
-                    minX = num2;
+                    minX = value;
                 }
             }
             return;
         }
 
         int length2 = Graph.PeData.Xii.GetLength(0);
-        int num3 = Graph.PeData.Xii.GetLength(1) - 1;
-        maxX = Graph.PeData.Xii[0, num3];
+        int lastIndex2 = Graph.PeData.Xii.GetLength(1) - 1;
+        maxX = Graph.PeData.Xii[0, lastIndex2];
         minX = Graph.PeData.Xii[0, 0];
         for (int j = 0; j < length2; j++)
         {
-            double num4 = Graph.PeData.Xii[j, num3];
-            if (num4 > maxX)
+            double value2 = Graph.PeData.Xii[j, lastIndex2];
+            if (value2 > maxX)
             {
-                maxX = num4;
+                maxX = value2;
             }
 
-            num4 = Graph.PeData.Xii[j, 0];
-            if (num4 < minX)
+            value2 = Graph.PeData.Xii[j, 0];
+            if (value2 < minX)
             {
-                minX = num4;
+                minX = value2;
             }
         }
     }

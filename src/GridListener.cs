@@ -17,7 +17,7 @@ internal class GridListener
     internal GridListener(FormRunScenario owner)
     {
         this.form = owner;
-        this.address = owner.method_0();
+        this.address = owner.GetListenAddress();
         this.SetPort(5000);
         this.StartListenerThread();
     }
@@ -67,7 +67,7 @@ internal class GridListener
             try
             {
                 Socket client = this.listener.AcceptSocket();
-                new Thread(new ParameterizedThreadStart(this.form.method_33))
+                new Thread(new ParameterizedThreadStart(this.form.HandleGridClient))
                 {
                     IsBackground = true
                 }.Start(client);

@@ -24,7 +24,7 @@ internal class IdfStorm : RainfallStormModel
 	{
 	}
 
-	internal void method_11(IdfCurve idf)
+	internal void UseIdfCurve(IdfCurve idf)
 	{
 		this.curve = idf;
 	}
@@ -34,7 +34,7 @@ internal class IdfStorm : RainfallStormModel
 		this.curve = idf;
 	}
 
-	internal void method_13(double period)
+	internal void ChooseReturnPeriod(double period)
 	{
 		this.returnPeriod = period;
 	}
@@ -44,7 +44,7 @@ internal class IdfStorm : RainfallStormModel
 		this.returnPeriod = period;
 	}
 
-	internal void method_15(bool smooth)
+	internal void UseSmoothing(bool smooth)
 	{
 		this.smoothed = smooth;
 	}
@@ -55,7 +55,7 @@ internal class IdfStorm : RainfallStormModel
 	}
 
 	/// <summary>The IDF curve was reloaded: the one kept here is let go until it is set again.</summary>
-	internal void method_16()
+	internal void ReleaseCurve()
 	{
 		this.curve = null;
 	}

@@ -23,7 +23,7 @@ internal class InfiltrationLayer : NodeLayer
 			FormMain formMain = AppContext.MainForm;
 			// The object is looked up by shape name with group 7. A missing project or name does
 			// nothing.
-			TNode node = formMain.GetProject()?.method_106(7, name);
+			TNode node = formMain.GetProject()?.GetNodeInList(7, name);
 			if (node != null)
 			{
 				node.SyncPositionFromShape(shape);

@@ -259,10 +259,10 @@ public class InpFileReader
 	internal void StripComment(string line, ref string data)
 	{
 		data = line.Trim();
-		int num = data.IndexOf(";");
-		if (num >= 0)
+		int commentIndex = data.IndexOf(";");
+		if (commentIndex >= 0)
 		{
-			string text = data.Substring(num + 1);
+			string text = data.Substring(commentIndex + 1);
 			if (text.Length >= 1 && text[0] != ';')
 			{
 				if (comment.Length > 0)
@@ -271,7 +271,7 @@ public class InpFileReader
 				}
 				comment += text;
 			}
-			data = data.Substring(0, num);
+			data = data.Substring(0, commentIndex);
 		}
 	}
 
@@ -280,10 +280,10 @@ public class InpFileReader
 		int result;
 		// Matches the header against the known section prefixes, using 5 as the prefix-length
 		// argument to FindPrefixIndex.
-		int num = AppHelpers.FindPrefixIndex(header, SectionNames, 5);
-		if (num >= 0)
+		int matchIndex = AppHelpers.FindPrefixIndex(header, SectionNames, 5);
+		if (matchIndex >= 0)
 		{
-			sectionIndex = num;
+			sectionIndex = matchIndex;
 			result = 0;
 		}
 		else
@@ -393,10 +393,10 @@ public class InpFileReader
 				}
 				else
 				{
-					int num = formMain.GetLayerNameIndex(layer.Name);
-					if (!formMain.struct37_0[num].method_13(id))
+					int layerIndex = formMain.GetLayerNameIndex(layer.Name);
+					if (!formMain.struct37_0[layerIndex].method_13(id))
 					{
-						formMain.struct37_0[num].method_7(shape, id);
+						formMain.struct37_0[layerIndex].method_7(shape, id);
 					}
 				}
 			}
@@ -482,10 +482,10 @@ public class InpFileReader
 				}
 				else
 				{
-					int num = formMain.GetLayerNameIndex(layer.Name);
-					if (!formMain.struct37_0[num].method_13(id))
+					int layerIndex = formMain.GetLayerNameIndex(layer.Name);
+					if (!formMain.struct37_0[layerIndex].method_13(id))
 					{
-						formMain.struct37_0[num].method_7(shape, id);
+						formMain.struct37_0[layerIndex].method_7(shape, id);
 					}
 				}
 			}

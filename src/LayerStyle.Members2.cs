@@ -8,7 +8,7 @@ public partial class LayerStyle
     /// <summary>
     /// Applies the style to the EPANET network layers.
     /// </summary>
-    internal void method_59()
+    internal void ApplyToNetworkLayers()
     {
         for (int i = 0; i < ModelConstants.ObjectGroupNames.Length; i++)
         {
@@ -19,5 +19,5 @@ public partial class LayerStyle
     /// <summary>
     /// Called at each animation step, after the step's values were written to the layers.
     /// </summary>
-    internal void method_65(int timeIndex) => method_59();
+    internal void ApplyAnimationStep(int timeIndex) => ApplyToNetworkLayers();
 }

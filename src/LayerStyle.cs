@@ -329,13 +329,13 @@ public partial class LayerStyle
     internal void AddLayer()
     {
         string configPath;
-        TGIS_Layer gis_Layer = VectorLayerExtensions.FindLayerByName(AppContext.MainForm.tgis_ViewerWnd_0, layerSettings.LayerName);
-        configPath = GetAnimationConfigPath(gis_Layer);
-        TGIS_LayerVector tgis_LayerVector = new TGIS_LayerVector();
-        layerSettings.ApplyToLayer(tgis_LayerVector);
-        tgis_LayerVector.CS = layerSettings.tgis_CSCoordinateSystem_0;
-        tgis_LayerVector.Name = tgis_LayerVector.Caption = layerSettings.LayerName;
-        ProjectFile.WriteLayerPropertiesFile(tgis_LayerVector, configPath);
+        TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(AppContext.MainForm.tgis_ViewerWnd_0, layerSettings.LayerName);
+        configPath = GetAnimationConfigPath(layer);
+        TGIS_LayerVector vectorLayer = new TGIS_LayerVector();
+        layerSettings.ApplyToLayer(vectorLayer);
+        vectorLayer.CS = layerSettings.tgis_CSCoordinateSystem_0;
+        vectorLayer.Name = vectorLayer.Caption = layerSettings.LayerName;
+        ProjectFile.WriteLayerPropertiesFile(vectorLayer, configPath);
     }
 
     internal void AttachLayer(TGIS_Layer layer)
@@ -354,12 +354,12 @@ public partial class LayerStyle
 
     private void LoadAnimationConfig(string configPath)
     {
-        TGIS_LayerVector tgis_LayerVector = new TGIS_LayerVector();
+        TGIS_LayerVector layer = new TGIS_LayerVector();
         // Strips the trailing ".ini" from the path built by GetAnimationConfigPath, so ConfigName
         // holds the name without its extension.
-        tgis_LayerVector.ConfigName = configPath.Substring(0, configPath.Length - 4);
-        tgis_LayerVector.ReadConfig();
-        layerSettings = new LayerSettings(tgis_LayerVector, null);
+        layer.ConfigName = configPath.Substring(0, configPath.Length - 4);
+        layer.ReadConfig();
+        layerSettings = new LayerSettings(layer, null);
     }
 
     /// <summary>
@@ -378,8 +378,8 @@ public partial class LayerStyle
 
     internal void ApplyToLayerNamed(string layerName)
     {
-        TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName);
-        ApplyToLayer(tgis_LayerVector);
+        TGIS_LayerVector layer = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName);
+        ApplyToLayer(layer);
     }
 
     internal void ApplyToLayer(TGIS_LayerVector layer)
@@ -702,12 +702,12 @@ public partial class LayerStyle
         // they are neither drawn nor listed.
         if (layer != null)
         {
-            TGIS_ParamsSectionVector tgis_ParamsSectionVector = VectorLayerExtensions.GetOrCreateParamsSection(layer, $"{Expression} <= {threshold}");
-            tgis_ParamsSectionVector.Legend = "Invisible";
-            tgis_ParamsSectionVector.Visible = false;
-            tgis_ParamsSectionVector.Area.ShowLegend = false;
-            tgis_ParamsSectionVector.Area.Color = TGIS_Color.Red;
-            layerSettings?.CopyStyleToParams(tgis_ParamsSectionVector);
+            TGIS_ParamsSectionVector paramsSection = VectorLayerExtensions.GetOrCreateParamsSection(layer, $"{Expression} <= {threshold}");
+            paramsSection.Legend = "Invisible";
+            paramsSection.Visible = false;
+            paramsSection.Area.ShowLegend = false;
+            paramsSection.Area.Color = TGIS_Color.Red;
+            layerSettings?.CopyStyleToParams(paramsSection);
         }
     }
 
@@ -718,7 +718,7 @@ public partial class LayerStyle
     /// </summary>
     private void ApplyClassRanges(TGIS_LayerVector layer)
     {
-        TGIS_ParamsSectionVector tgis_ParamsSectionVector;
+        TGIS_ParamsSectionVector paramsSection;
         double span = GetMinValue() - GetMaxValue();
         if (span > 0.0 && ColorClasses != null && ColorClasses.Count > 0)
         {
@@ -734,40 +734,40 @@ public partial class LayerStyle
             index = 0;
             for (; index < ColorClasses.Count; index++)
             {
-                tgis_ParamsSectionVector = (TGIS_ParamsSectionVector)layer.ParamsList[index];
+                paramsSection = (TGIS_ParamsSectionVector)layer.ParamsList[index];
                 double lower;
                 double upper;
                 if (index == 0)
                 {
                     lower = GetMaxValue();
                     upper = Math.Round(GetMaxValue() + step, 3);
-                    tgis_ParamsSectionVector.Query = $"{Expression} < {upper}";
+                    paramsSection.Query = $"{Expression} < {upper}";
                 }
                 else if (index == ColorClasses.Count - 1)
                 {
                     lower = Math.Round(GetMaxValue() + step * (double)index, 3);
                     upper = GetMinValue();
-                    tgis_ParamsSectionVector.Query = $"{Expression} >= {lower}";
+                    paramsSection.Query = $"{Expression} >= {lower}";
                 }
                 else
                 {
                     lower = Math.Round(GetMaxValue() + step * (double)index, 3);
                     upper = Math.Round(GetMaxValue() + step * (double)(index + 1), 3);
-                    tgis_ParamsSectionVector.Query = $"{Expression} >= {lower} AND {Expression} < {upper}";
+                    paramsSection.Query = $"{Expression} >= {lower} AND {Expression} < {upper}";
                 }
                 // The query string also becomes the render expression and the legend text for the
                 // class.
-                tgis_ParamsSectionVector.Render.Expression = tgis_ParamsSectionVector.Query;
-                tgis_ParamsSectionVector.Legend = tgis_ParamsSectionVector.Query;
-                if (tgis_ParamsSectionVector.Render.Zones == 0)
+                paramsSection.Render.Expression = paramsSection.Query;
+                paramsSection.Legend = paramsSection.Query;
+                if (paramsSection.Render.Zones == 0)
                 {
-                    tgis_ParamsSectionVector.Render.Zones = 10;
+                    paramsSection.Render.Zones = 10;
                 }
-                tgis_ParamsSectionVector.Render.MinVal = lower;
-                tgis_ParamsSectionVector.Render.MaxVal = upper;
-                tgis_ParamsSectionVector.Render.StartColor = ConversionExtensions.ToTatukColor(ColorClasses[index].FirstColor);
-                tgis_ParamsSectionVector.Render.EndColor = ConversionExtensions.ToTatukColor(ColorClasses[index].SecondColor);
-                tgis_ParamsSectionVector.Render.ColorDefault = ConversionExtensions.ToTatukColor(DefaultColor);
+                paramsSection.Render.MinVal = lower;
+                paramsSection.Render.MaxVal = upper;
+                paramsSection.Render.StartColor = ConversionExtensions.ToTatukColor(ColorClasses[index].FirstColor);
+                paramsSection.Render.EndColor = ConversionExtensions.ToTatukColor(ColorClasses[index].SecondColor);
+                paramsSection.Render.ColorDefault = ConversionExtensions.ToTatukColor(DefaultColor);
             }
         }
     }
@@ -782,10 +782,10 @@ public partial class LayerStyle
         {
             if (!string.IsNullOrEmpty(Expression))
             {
-                TGIS_LayerVector tgis_LayerVector = AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;
-                if (tgis_LayerVector != null)
+                TGIS_LayerVector layer = AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector;
+                if (layer != null)
                 {
-                    PCSWMM.LyrProp.TField field = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector, Expression);
+                    PCSWMM.LyrProp.TField field = PCSWMM.LyrProp.TField.smethod_0(layer, Expression);
                     if (field != null)
                     {
                         string result = " - " + (string.IsNullOrEmpty(field.LongName) ? field.Name : field.LongName);
@@ -806,76 +806,76 @@ public partial class LayerStyle
 
     private void ApplyTwoRange(TGIS_LayerVector layer)
     {
-        TGIS_ParamsSectionVector tgis_ParamsSectionVector;
+        TGIS_ParamsSectionVector paramsSection;
         TGIS_ShapeType shapeType = layer.DefaultShapeType;
         // Adds one section next to the default one, so index 0 holds values below the threshold
         // and index 1 holds values at or above it.
         layer.ParamsList.Add();
-        tgis_ParamsSectionVector = (TGIS_ParamsSectionVector)layer.ParamsList[0];
+        paramsSection = (TGIS_ParamsSectionVector)layer.ParamsList[0];
         if (string.IsNullOrEmpty(Threshold))
         {
             // An empty threshold is stored back as "0", so the style keeps that value afterwards.
             Threshold = "0";
         }
-        tgis_ParamsSectionVector.Legend = $"{LowLabel} < {Threshold}";
-        tgis_ParamsSectionVector.Query = $"{Expression} < {Threshold}";
+        paramsSection.Legend = $"{LowLabel} < {Threshold}";
+        paramsSection.Query = $"{Expression} < {Threshold}";
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Polygon))
         {
-            tgis_ParamsSectionVector.Area.Color = ConversionExtensions.ToTatukColor(StartColor);
-            tgis_ParamsSectionVector.Area.ShowLegend = true;
+            paramsSection.Area.Color = ConversionExtensions.ToTatukColor(StartColor);
+            paramsSection.Area.ShowLegend = true;
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Point))
         {
-            tgis_ParamsSectionVector.Marker.Color = ConversionExtensions.ToTatukColor(StartColor);
-            tgis_ParamsSectionVector.Marker.ShowLegend = true;
+            paramsSection.Marker.Color = ConversionExtensions.ToTatukColor(StartColor);
+            paramsSection.Marker.ShowLegend = true;
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Arc))
         {
-            tgis_ParamsSectionVector.Line.Color = ConversionExtensions.ToTatukColor(StartColor);
-            tgis_ParamsSectionVector.Line.ShowLegend = true;
+            paramsSection.Line.Color = ConversionExtensions.ToTatukColor(StartColor);
+            paramsSection.Line.ShowLegend = true;
         }
-        layerSettings?.CopyStyleToParams(tgis_ParamsSectionVector);
+        layerSettings?.CopyStyleToParams(paramsSection);
         // With scaling, the two classes get fixed small and large sizes instead of a ramp. This
         // runs after CopyStyleToParams so the copied style does not override these sizes.
         if (UseSizeScaling)
         {
             if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Point))
             {
-                tgis_ParamsSectionVector.Marker.Size = MarkerSize;
+                paramsSection.Marker.Size = MarkerSize;
             }
             if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Arc))
             {
-                tgis_ParamsSectionVector.Line.Width = LineWidth;
+                paramsSection.Line.Width = LineWidth;
             }
         }
-        tgis_ParamsSectionVector = (TGIS_ParamsSectionVector)layer.ParamsList[1];
-        tgis_ParamsSectionVector.Legend = $"{LowLabel} >= {Threshold}";
-        tgis_ParamsSectionVector.Query = $"{Expression} >= {Threshold}";
+        paramsSection = (TGIS_ParamsSectionVector)layer.ParamsList[1];
+        paramsSection.Legend = $"{LowLabel} >= {Threshold}";
+        paramsSection.Query = $"{Expression} >= {Threshold}";
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Polygon))
         {
-            tgis_ParamsSectionVector.Area.Color = ConversionExtensions.ToTatukColor(EndColor);
-            tgis_ParamsSectionVector.Area.ShowLegend = true;
+            paramsSection.Area.Color = ConversionExtensions.ToTatukColor(EndColor);
+            paramsSection.Area.ShowLegend = true;
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Point))
         {
-            tgis_ParamsSectionVector.Marker.Color = ConversionExtensions.ToTatukColor(EndColor);
-            tgis_ParamsSectionVector.Marker.ShowLegend = true;
+            paramsSection.Marker.Color = ConversionExtensions.ToTatukColor(EndColor);
+            paramsSection.Marker.ShowLegend = true;
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Arc))
         {
-            tgis_ParamsSectionVector.Line.Color = ConversionExtensions.ToTatukColor(EndColor);
-            tgis_ParamsSectionVector.Line.ShowLegend = true;
+            paramsSection.Line.Color = ConversionExtensions.ToTatukColor(EndColor);
+            paramsSection.Line.ShowLegend = true;
         }
-        layerSettings?.CopyStyleToParams(tgis_ParamsSectionVector);
+        layerSettings?.CopyStyleToParams(paramsSection);
         if (UseSizeScaling)
         {
             if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Point))
             {
-                tgis_ParamsSectionVector.Marker.Size = MarkerSizeLarge;
+                paramsSection.Marker.Size = MarkerSizeLarge;
             }
             if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Arc))
             {
-                tgis_ParamsSectionVector.Line.Width = LineWidthLarge;
+                paramsSection.Line.Width = LineWidthLarge;
             }
         }
     }

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 public class LayoutIcon : UserControl
 {
-    private IContainer icontainer_0;
+    private IContainer components;
 
     private NUIPanel nuiPanel2;
 
@@ -56,9 +56,9 @@ public class LayoutIcon : UserControl
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing && icontainer_0 != null)
+        if (disposing && components != null)
         {
-            icontainer_0.Dispose();
+            components.Dispose();
         }
         base.Dispose(disposing);
     }

@@ -457,9 +457,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			// The first selected shape is only used to build the confirmation text.
 			TGIS_Shape shape = sourceLayer.GetShape(selectedIds[0]);
 			shape = shape.MakeEditable();
-			// Confirmation is asked only when FormPrefers.bool_1 is set. Answering No leaves the
+			// Confirmation is asked only when FormPrefers.confirmDelete is set. Answering No leaves the
 			// source layer untouched.
-			if (FormPrefers.bool_1)
+			if (FormPrefers.confirmDelete)
 			{
 				string message;
 				if (isModelLayer)

@@ -723,7 +723,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         }
         if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.class988_0.bool_0)
         {
-            mainForm.ModelBridge.class988_0.method_59();
+            mainForm.ModelBridge.class988_0.ApplyToNetworkLayers();
         }
     }
 

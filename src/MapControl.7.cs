@@ -1029,7 +1029,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			if (mainForm.ModelBridge.class988_0.bool_0)
 			{
-				mainForm.ModelBridge.class988_0.method_65(AnimateControl.GetCurrentValue());
+				mainForm.ModelBridge.class988_0.ApplyAnimationStep(AnimateControl.GetCurrentValue());
 			}
 		}
 		else

@@ -160,7 +160,7 @@ internal partial class MeshBuilder
 		{
 			// Without a junction the cell keeps whatever conduits it already has; the list is
 			// never cleared here.
-			PCSWMM.TNode junction = AppContext.MainForm.imethod_0()?.method_106(4, JunName);
+			PCSWMM.TNode junction = AppContext.MainForm.imethod_0()?.GetNodeInList(4, JunName);
 			if (junction == null)
 			{
 				if (throwIfMissing)

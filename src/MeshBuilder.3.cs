@@ -201,7 +201,7 @@ internal partial class MeshBuilder
     private bool IsTwoDNode(string nodeName)
     {
         // A name unknown to the project is not treated as a 2D node.
-        TNode node = formMain.GetProject().method_106(4, nodeName);
+        TNode node = formMain.GetProject().GetNodeInList(4, nodeName);
         return node != null && node.Is2DNode;
     }
 
@@ -253,7 +253,7 @@ internal partial class MeshBuilder
         if (names.Count > 0)
         {
             formMain.GetProject().method_62(8, names);
-            formMain.GetProject().method_99(names);
+            formMain.GetProject().RemoveLinkNames(names);
         }
     }
 
@@ -566,7 +566,7 @@ internal partial class MeshBuilder
                                     junction.AddPart();
                                     junction.AddPoint(centroid);
                                     junction.Unlock();
-                                    formMain.GetProject().method_106(4, state.GroupName)?.SyncPositionFromShape(junction);
+                                    formMain.GetProject().GetNodeInList(4, state.GroupName)?.SyncPositionFromShape(junction);
                                     if (py2DCreateMesh_0.UseDEMElevation)
                                     {
                                         elevation = SampleRasterOrDefault(py2DCreateMesh_0.lyrDEM, centroid, elevation);

@@ -58,11 +58,11 @@ internal partial class MeshBuilder
 		bool flag = node.ID == link.Node2;
 		if (flag)
 		{
-			tnode = mainForm.GetProject().method_106(4, link.Node1);
+			tnode = mainForm.GetProject().GetNodeInList(4, link.Node1);
 		}
 		else
 		{
-			tnode = mainForm.GetProject().method_106(4, link.Node2);
+			tnode = mainForm.GetProject().GetNodeInList(4, link.Node2);
 		}
 		bool flag2 = tnode != null;
 		if (flag2)
@@ -95,7 +95,7 @@ internal partial class MeshBuilder
 			for (int i = 0; i < list2.Count; i++)
 			{
 				string text = ShapeExtensions.GetName(tgis_LayerVector.GetShape(list2[i]).MakeEditable());
-				TNode tnode = mainForm.GetProject().method_106(4, text);
+				TNode tnode = mainForm.GetProject().GetNodeInList(4, text);
 				bool flag2 = tnode != null;
 				if (flag2)
 				{

@@ -108,9 +108,9 @@ public class MyPopup : UserControl
 		barTitle.Visible = false;
 	}
 
-	protected override void OnLoad(EventArgs eventArgs_0)
+	protected override void OnLoad(EventArgs e)
 	{
-		base.OnLoad(eventArgs_0);
+		base.OnLoad(e);
 		// HelpIndex must be set before the control loads. Otherwise the help button is never
 		// added.
 		AddHelpCommand();
@@ -177,9 +177,9 @@ public class MyPopup : UserControl
 		ClosePopup();
 	}
 
-	public virtual void SetPopup(NPopup npopup_1)
+	public virtual void SetPopup(NPopup newPopup)
 	{
-		popup = npopup_1;
+		popup = newPopup;
 	}
 
 	public void ClosePopup()
@@ -194,17 +194,17 @@ public class MyPopup : UserControl
 	/// Intercepts keys before child controls see them. 256 is WM_KEYDOWN, and WParam holds the
 	/// virtual-key code: 112 is F1, 9 is Tab, 13 is Enter.
 	/// </summary>
-	protected override bool ProcessKeyPreview(ref Message message_0)
+	protected override bool ProcessKeyPreview(ref Message msg)
 	{
-		if (message_0.Msg == 256)
+		if (msg.Msg == 256)
 		{
-			int num = (int)(IntPtr)message_0.WParam;
-			if (num == 112)
+			int keyCode = (int)(IntPtr)msg.WParam;
+			if (keyCode == 112)
 			{
 				ShowHelp();
 				return true;
 			}
-			if (num == 9)
+			if (keyCode == 9)
 			{
 				bool forward;
 				if (ModifierKeys == Keys.Shift)
@@ -221,12 +221,12 @@ public class MyPopup : UserControl
 			}
 			// Enter is not consumed. After OnEnterPressed runs, the base handler and the focused
 			// control still receive the key.
-			if ((int)(IntPtr)message_0.WParam == 13)
+			if ((int)(IntPtr)msg.WParam == 13)
 			{
 				OnEnterPressed();
 			}
 		}
-		return base.ProcessKeyPreview(ref message_0);
+		return base.ProcessKeyPreview(ref msg);
 	}
 
 	protected virtual void OnEnterPressed()

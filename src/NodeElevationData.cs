@@ -264,7 +264,7 @@ public partial class NodeElevationData : LabelLayout
     private float ComputeSideElevation(int nodeKind)
     {
         float elevation = this.SurchargeElevation;
-        TNode node = AppContext.MainForm.GetProject().method_106(nodeKind, this.Caption);
+        TNode node = AppContext.MainForm.GetProject().GetNodeInList(nodeKind, this.Caption);
         if (node != null)
         {
             float boundaryHeight = AppContext.MainForm.HydraulicPanel.GetMaxBoundaryHeight(node, this.InvertElevation);

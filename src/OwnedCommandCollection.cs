@@ -3,22 +3,22 @@
 /// </summary>
 class OwnedCommandCollection : Nevron.UI.WinForm.Controls.NCommandCollection {
     private StyledToolbar toolbar;
-    public OwnedCommandCollection(Nevron.UI.WinForm.Controls.NCommandParent ncommandParent_0) : base(ncommandParent_0) {
-        StyledToolbar gClass = ncommandParent_0 as StyledToolbar;
-        if (gClass != null) {
-            toolbar = gClass;
+    public OwnedCommandCollection(Nevron.UI.WinForm.Controls.NCommandParent parent) : base(parent) {
+        StyledToolbar styledToolbar = parent as StyledToolbar;
+        if (styledToolbar != null) {
+            toolbar = styledToolbar;
         }
     }
     /// <summary>
     /// Updates are suspended only when the owner is a StyledToolbar. An exception while adding
     /// skips ResumeUpdates.
     /// </summary>
-    public void AddCommands(Nevron.UI.WinForm.Controls.NCommand[] ncommand_0) {
+    public void AddCommands(Nevron.UI.WinForm.Controls.NCommand[] commands) {
         if (toolbar != null) {
             toolbar.SuspendUpdates();
         }
-        for (int i = 0; i < ncommand_0.Length; i++) {
-            base.List.Add(ncommand_0[i]);
+        for (int i = 0; i < commands.Length; i++) {
+            base.List.Add(commands[i]);
         }
         if (toolbar != null) {
             toolbar.ResumeUpdates();

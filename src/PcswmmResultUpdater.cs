@@ -280,14 +280,14 @@ internal class PcswmmResultUpdater
 
     private void ClearLayerResults(int groupIndex)
     {
-        TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[groupIndex]);
+        TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[groupIndex]);
         Dictionary<string, string> dictionary = null;
         // The dictionary is expected to be filled with the layer's result field names. Only its
         // values are used as field names.
-        FieldCatalog.smethod_82(tgis_LayerVector, ref dictionary);
+        FieldCatalog.smethod_82(layer, ref dictionary);
         foreach (string dataField in dictionary.Values)
         {
-            this.ApplyToLayer(tgis_LayerVector, dataField, null);
+            this.ApplyToLayer(layer, dataField, null);
         }
     }
 
@@ -411,9 +411,9 @@ internal class PcswmmResultUpdater
         List<TField> list2 = LayerFieldConfig.GetFieldsByAttribute(layer, fieldName);
         for (int i = 0; i < list.Count; i++)
         {
-            TGIS_Shape tgis_Shape = layer.GetShape(list[i]);
+            TGIS_Shape shape = layer.GetShape(list[i]);
             // Shapes must be made editable before SetShapeAttribute can change them.
-            tgis_Shape = tgis_Shape.MakeEditable();
+            shape = shape.MakeEditable();
             double value;
             if (values == null)
             {
@@ -421,7 +421,7 @@ internal class PcswmmResultUpdater
             }
             else
             {
-                string text = ShapeExtensions.GetName(tgis_Shape);
+                string text = ShapeExtensions.GetName(shape);
                 if (values.ContainsKey(text))
                 {
                     values.TryGetValue(text, out value);
@@ -431,7 +431,7 @@ internal class PcswmmResultUpdater
                     value = 0.0;
                 }
             }
-            this.formMain.SetShapeAttribute(tgis_Shape, fieldName, value, false, list2, false);
+            this.formMain.SetShapeAttribute(shape, fieldName, value, false, list2, false);
         }
     }
 
@@ -472,15 +472,15 @@ internal class PcswmmResultUpdater
         Dictionary<string, double> dictionary = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
         for (int i = 0; i < this.function.Locations.Count; i++)
         {
-            double num = Math.Abs(displayInfo.values[0, i]);
-            double num2 = Math.Abs(displayInfo.values[1, i]);
+            double first = Math.Abs(displayInfo.values[0, i]);
+            double second = Math.Abs(displayInfo.values[1, i]);
             if (useMaximum)
             {
-                dictionary.Add(this.function.Locations[i].ID, Math.Max(num, num2));
+                dictionary.Add(this.function.Locations[i].ID, Math.Max(first, second));
             }
             else
             {
-                dictionary.Add(this.function.Locations[i].ID, Math.Min(num, num2));
+                dictionary.Add(this.function.Locations[i].ID, Math.Min(first, second));
             }
         }
         return dictionary;

@@ -532,7 +532,7 @@ internal class PipeSizingRun
 				bool isNew = !this.nodeModels.ContainsKey(inletId);
 				if (isNew)
 				{
-					TNode tnode = this.formMain.GetProject().method_105(inletId);
+					TNode tnode = this.formMain.GetProject().GetNodeById(inletId);
 					bool found = tnode != null;
 					if (found)
 					{
@@ -543,7 +543,7 @@ internal class PipeSizingRun
 				bool isNewOutlet = !this.nodeModels.ContainsKey(inletId);
 				if (isNewOutlet)
 				{
-					TNode tnode = this.formMain.GetProject().method_105(inletId);
+					TNode tnode = this.formMain.GetProject().GetNodeById(inletId);
 					bool found = tnode != null;
 					if (found)
 					{
@@ -899,7 +899,7 @@ internal class PipeSizingRun
 				}
 				else
 				{
-					TNode tnode = this.formMain.GetProject().method_105(conduits[k].Link.Node2);
+					TNode tnode = this.formMain.GetProject().GetNodeById(conduits[k].Link.Node2);
 					bool nodeMissing = tnode == null;
 					if (nodeMissing)
 					{

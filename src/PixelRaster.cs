@@ -111,7 +111,7 @@ internal class PixelRaster
 		{
 			// Colours are spread over the layer's current height range, so Recalculate should have
 			// run after the last write.
-			LayerWizard.FillAltitudeZones(this.Layer.Params, ColorRamp2.smethod_0(), 108, this.Layer.MinHeight, this.Layer.MaxHeight);
+			LayerWizard.FillAltitudeZones(this.Layer.Params, ColorRamp2.CreateElevationRamp(), 108, this.Layer.MinHeight, this.Layer.MaxHeight);
 			string text = ((TGIS_Layer)this.Layer).Path + ".ini";
 			ProjectFile.WriteLayerPropertiesFile(this.Layer, text);
 		}

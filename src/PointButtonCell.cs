@@ -27,9 +27,9 @@ public class PointButtonCell : DataGridViewButtonCell
 		}
 	}
 
-	private void PaintPointButton(Graphics graphics_0, Rectangle rectangle_0, int int_0)
+	private void PaintPointButton(Graphics graphics, Rectangle cellBounds, int rowIndex)
 	{
-		Rectangle rect = rectangle_0;
+		Rectangle rect = cellBounds;
 		try
 		{
 			Pen pen = new Pen(NUIManager.Palette.Border);
@@ -37,13 +37,13 @@ public class PointButtonCell : DataGridViewButtonCell
 			rect.X -= 1;
 			using (SolidBrush solidBrush = new SolidBrush(Color.White))
 			{
-				graphics_0.FillRectangle(solidBrush, rect);
+				graphics.FillRectangle(solidBrush, rect);
 			}
-			graphics_0.DrawRectangle(pen, rect);
+			graphics.DrawRectangle(pen, rect);
 			// Expects the row Tag to be a ProjectScenario; any other Tag causes an exception that
 			// is caught and logged below.
-			ProjectScenario scenario = (ProjectScenario)base.DataGridView.Rows[int_0].Tag;
-			DataGridViewCell dataGridViewCell = base.DataGridView.Rows[int_0].Cells[base.ColumnIndex];
+			ProjectScenario scenario = (ProjectScenario)base.DataGridView.Rows[rowIndex].Tag;
+			DataGridViewCell dataGridViewCell = base.DataGridView.Rows[rowIndex].Cells[base.ColumnIndex];
 			Gigasoft.ProEssentials.Enums.PointType pointType = (Gigasoft.ProEssentials.Enums.PointType)dataGridViewCell.Value;
 			Image image;
 			// The icon is cached in the cell Tag and only built on first paint; changing the value
@@ -67,11 +67,11 @@ public class PointButtonCell : DataGridViewButtonCell
 			{
 				using (SolidBrush brush = new SolidBrush(NUIManager.Palette.Highlight))
 				{
-					graphics_0.FillRectangle(brush, rectangle);
+					graphics.FillRectangle(brush, rectangle);
 				}
-				graphics_0.DrawRectangle(pen, rectangle);
+				graphics.DrawRectangle(pen, rectangle);
 			}
-			graphics_0.DrawImage(image, rectangle, srcRect, GraphicsUnit.Pixel);
+			graphics.DrawImage(image, rectangle, srcRect, GraphicsUnit.Pixel);
 		}
 		catch (Exception ex)
 		{
@@ -79,25 +79,25 @@ public class PointButtonCell : DataGridViewButtonCell
 		}
 	}
 
-	internal Rectangle GetPointButtonBounds(int int_0)
+	internal Rectangle GetPointButtonBounds(int rowIndex)
 	{
-		Rectangle contentBounds = GetContentBounds(int_0);
+		Rectangle contentBounds = GetContentBounds(rowIndex);
 		// A 20 px high cell gives a 14 px square with 3 px top inset, centred horizontally.
-		int num = contentBounds.Height - 6;
-		return new Rectangle(contentBounds.X + (contentBounds.Width - num) / 2, contentBounds.Y + 3, num, num);
+		int size = contentBounds.Height - 6;
+		return new Rectangle(contentBounds.X + (contentBounds.Width - size) / 2, contentBounds.Y + 3, size, size);
 	}
 
-	protected override void OnMouseMove(DataGridViewCellMouseEventArgs dataGridViewCellMouseEventArgs_0)
+	protected override void OnMouseMove(DataGridViewCellMouseEventArgs e)
 	{
 		if (base.DataGridView != null)
 		{
-			bool flag = mouseOverButton;
-			mouseOverButton = GetPointButtonBounds(dataGridViewCellMouseEventArgs_0.RowIndex).Contains(dataGridViewCellMouseEventArgs_0.X, dataGridViewCellMouseEventArgs_0.Y);
-			if (flag != mouseOverButton)
+			bool wasOver = mouseOverButton;
+			mouseOverButton = GetPointButtonBounds(e.RowIndex).Contains(e.X, e.Y);
+			if (wasOver != mouseOverButton)
 			{
-				base.DataGridView.InvalidateCell(base.ColumnIndex, dataGridViewCellMouseEventArgs_0.RowIndex);
+				base.DataGridView.InvalidateCell(base.ColumnIndex, e.RowIndex);
 			}
-			base.OnMouseMove(dataGridViewCellMouseEventArgs_0);
+			base.OnMouseMove(e);
 		}
 	}
 }

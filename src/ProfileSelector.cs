@@ -145,7 +145,7 @@ public partial class ProfileSelector : PopupListControl
 			for (int i = 0; i < this.items.method_2(); i++)
 			{
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(i).Value;
-				if (favorite.Group.method_2(filter))
+				if (favorite.Group.IsCheckedIn(filter))
 				{
 					this.SelectedIndex(i);
 					return;
@@ -164,7 +164,7 @@ public partial class ProfileSelector : PopupListControl
 			while (index >= 0)
 			{
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(index).Value;
-				if (favorite.Group.method_2(filter))
+				if (favorite.Group.IsCheckedIn(filter))
 				{
 					this.SelectedIndex(index);
 					return;
@@ -185,7 +185,7 @@ public partial class ProfileSelector : PopupListControl
 			while (index >= 0)
 			{
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(index).Value;
-				if (favorite.Group.method_2(filter))
+				if (favorite.Group.IsCheckedIn(filter))
 				{
 					this.SelectedIndex(index);
 					return;
@@ -206,7 +206,7 @@ public partial class ProfileSelector : PopupListControl
 			while (index < this.items.method_2())
 			{
 				BaseFavorite favorite = (BaseFavorite)this.items.method_10(index).Value;
-				if (favorite.Group.method_2(filter))
+				if (favorite.Group.IsCheckedIn(filter))
 				{
 					this.SelectedIndex(index);
 					return;

@@ -152,7 +152,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 		this.AnimatePlayCommand.Properties.TooltipText = "";
 		this.AnimateStopCommand.Properties.TooltipText = "";
 		this.PlaybackTimer.Interval = 1;
-		this.PlaybackTimer.Tick += new EventHandler(timer_0_Tick);
+		this.PlaybackTimer.Tick += new EventHandler(PlaybackTimer_Tick);
 		this.lblLocation.AutoSize = true;
 		this.lblLocation.BackColor = System.Drawing.Color.Transparent;
 		this.lblLocation.Location = new System.Drawing.Point(484, 20);

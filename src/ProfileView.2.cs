@@ -282,7 +282,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         this.CommandOverview
       });
       this.CommandCopy = new NCommand();
-      this.CommandCopy.Click += new CommandEventHandler(this.ncommand_6_Click);
+      this.CommandCopy.Click += new CommandEventHandler(this.CommandCopy_Click);
       this.CommandPaste = new NCommand();
       this.CommandPaste.Click += new CommandEventHandler(this.ncommand_7_Click);
       this.CommandRename = new NCommand();

@@ -571,17 +571,17 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         }
         if (this.GIS.Items.Count == 1)
         {
-            TGIS_LayerDXF tgis_LayerDXF = this.GIS.Items.get_Items(0) as TGIS_LayerDXF;
-            if (tgis_LayerDXF != null)
+            TGIS_LayerDXF dxfLayer = this.GIS.Items.get_Items(0) as TGIS_LayerDXF;
+            if (dxfLayer != null)
             {
-                this.SaveLayerAs(tgis_LayerDXF);
+                this.SaveLayerAs(dxfLayer);
             }
         }
     }
 
     private void SaveLayerAs(TGIS_LayerVector sourceLayer)
     {
-        TGIS_LayerVector tgis_LayerVector = null;
+        TGIS_LayerVector layer = null;
         string fileName = string.Empty;
         SaveFileDialog saveFileDialog = new SaveFileDialog();
         try
@@ -597,14 +597,14 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             {
                 fileName = saveFileDialog.FileName;
                 this.mainForm.GetSettings().SetFolder(8, Path.GetDirectoryName(fileName));
-                tgis_LayerVector = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(sourceLayer.Name, fileName);
+                layer = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(sourceLayer.Name, fileName);
                 string scope = string.Empty;
                 TGIS_Extent extent = sourceLayer.Extent;
                 AppHelpers.ShowWaitCursor();
-                tgis_LayerVector.Path = fileName;
-                tgis_LayerVector.ImportLayer(sourceLayer, extent, TGIS_ShapeType.Point, scope, false);
+                layer.Path = fileName;
+                layer.ImportLayer(sourceLayer, extent, TGIS_ShapeType.Point, scope, false);
                 // Setting the local to null does not dispose the layer.
-                tgis_LayerVector = null;
+                layer = null;
             }
         }
         catch (Exception ex)
@@ -633,53 +633,53 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         // The GIS view is cleared before the layer is rebuilt, so each export starts from an empty
         // map.
         this.GIS.Close();
-        TGIS_LayerDXF tgis_LayerDXF = new TGIS_LayerDXF();
-        tgis_LayerDXF.Name = "test";
-        tgis_LayerDXF.DefaultShapeType = TGIS_ShapeType.Point;
-        tgis_LayerDXF.IgnoreShapeParams = false;
-        tgis_LayerDXF.AddField("Descript", TGIS_FieldType.String, 255, 0);
-        tgis_LayerDXF.AddField(DxfLabelAngleKey, TGIS_FieldType.Number, 64, 5);
-        tgis_LayerDXF.AddField(DxfColorKey, TGIS_FieldType.Number, 64, 5);
-        tgis_LayerDXF.AddField(DxfLabelHeightKey, TGIS_FieldType.Number, 64, 5);
-        tgis_LayerDXF.AddField(DxfLabelKey, TGIS_FieldType.String, 255, 0);
-        tgis_LayerDXF.AddField(DxfTypeKey, TGIS_FieldType.String, 255, 0);
-        tgis_LayerDXF.Params.Labels.Value = ":<:NAME>";
-        tgis_LayerDXF.Params.Labels.OutlineWidth = 0;
-        tgis_LayerDXF.Params.Labels.Pattern = TGIS_BrushStyle.Clear;
-        tgis_LayerDXF.Params.Labels.OutlineStyle = TGIS_PenStyle.Clear;
-        tgis_LayerDXF.Params.Labels.Color = TGIS_Color.White;
-        tgis_LayerDXF.Params.Labels.Alignment = TGIS_LabelAlignment.LeftJustify;
-        tgis_LayerDXF.Params.Labels.Position = TGIS_LabelPosition.DownLeft;
-        tgis_LayerDXF.Params.Labels.Font.Name = "Small Fonts";
-        tgis_LayerDXF.Params.Labels.Font.Size = 8;
-        tgis_LayerDXF.Params.Labels.Allocator = false;
+        TGIS_LayerDXF dxfLayer = new TGIS_LayerDXF();
+        dxfLayer.Name = "test";
+        dxfLayer.DefaultShapeType = TGIS_ShapeType.Point;
+        dxfLayer.IgnoreShapeParams = false;
+        dxfLayer.AddField("Descript", TGIS_FieldType.String, 255, 0);
+        dxfLayer.AddField(DxfLabelAngleKey, TGIS_FieldType.Number, 64, 5);
+        dxfLayer.AddField(DxfColorKey, TGIS_FieldType.Number, 64, 5);
+        dxfLayer.AddField(DxfLabelHeightKey, TGIS_FieldType.Number, 64, 5);
+        dxfLayer.AddField(DxfLabelKey, TGIS_FieldType.String, 255, 0);
+        dxfLayer.AddField(DxfTypeKey, TGIS_FieldType.String, 255, 0);
+        dxfLayer.Params.Labels.Value = ":<:NAME>";
+        dxfLayer.Params.Labels.OutlineWidth = 0;
+        dxfLayer.Params.Labels.Pattern = TGIS_BrushStyle.Clear;
+        dxfLayer.Params.Labels.OutlineStyle = TGIS_PenStyle.Clear;
+        dxfLayer.Params.Labels.Color = TGIS_Color.White;
+        dxfLayer.Params.Labels.Alignment = TGIS_LabelAlignment.LeftJustify;
+        dxfLayer.Params.Labels.Position = TGIS_LabelPosition.DownLeft;
+        dxfLayer.Params.Labels.Font.Name = "Small Fonts";
+        dxfLayer.Params.Labels.Font.Size = 8;
+        dxfLayer.Params.Labels.Allocator = false;
         // Deletes any layer with the same name so the add below does not create a duplicate.
-        if (this.GIS.Get(tgis_LayerDXF.Name) != null)
+        if (this.GIS.Get(dxfLayer.Name) != null)
         {
-            this.GIS.Delete(tgis_LayerDXF.Name);
+            this.GIS.Delete(dxfLayer.Name);
         }
-        this.mainForm.AddLayer(this.GIS, tgis_LayerDXF, false);
+        this.mainForm.AddLayer(this.GIS, dxfLayer, false);
         if (this.profileRenderers != null)
         {
             for (int i = 0; i < this.profileRenderers.Length; i++)
             {
-                this.profileRenderers[i].DrawProfile(tgis_LayerDXF);
+                this.profileRenderers[i].DrawProfile(dxfLayer);
             }
         }
         if (this.GetCurrentProfile() != null)
         {
             if (!string.IsNullOrEmpty(this.LastNodeId))
             {
-                this.GetCurrentProfile().DrawHotNode(tgis_LayerDXF, this.LastNodeId);
+                this.GetCurrentProfile().DrawHotNode(dxfLayer, this.LastNodeId);
             }
             else if (!string.IsNullOrEmpty(this.LastElementId))
             {
-                this.GetCurrentProfile().DrawHotLink(tgis_LayerDXF, this.LastElementId);
+                this.GetCurrentProfile().DrawHotLink(dxfLayer, this.LastElementId);
             }
         }
         // The layer extent is recalculated before the map extent, so FullExtent zooms to the
         // shapes that were just drawn.
-        tgis_LayerDXF.RecalcExtent();
+        dxfLayer.RecalcExtent();
         this.GIS.RecalcExtent();
         this.GIS.FullExtent();
     }

@@ -43,63 +43,63 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 		{
 			return;
 		}
-		int num = 0;
-		if (!this.TryGetSeriesValue(this.mainForm.gclass1_0.string_108, ref num))
+		int currentStep = 0;
+		if (!this.TryGetSeriesValue(this.mainForm.gclass1_0.string_108, ref currentStep))
 		{
 			return;
 		}
 		this.PlaybackTimer.Enabled = false;
-		int num2;
+		int startStep;
 		// When the current step is the last one, the search wraps around to step 1.
-		if (num == (int)this.ElapsedTicks)
+		if (currentStep == (int)this.ElapsedTicks)
 		{
-			num2 = 1;
+			startStep = 1;
 		}
 		else
 		{
-			num2 = num;
+			startStep = currentStep;
 		}
 		// Step 0 is never used as a start, so the search always begins at 1 or later.
-		if (num2 == 0)
+		if (startStep == 0)
 		{
-			num2 = 1;
+			startStep = 1;
 		}
 		// Marks nodes that are already at or above their threshold at the start step. Those nodes
 		// only count again after they first drop back to or below it. Without this, the search
 		// would stop at once on a node that is simply still flooded.
-		bool[] array = new bool[list.Count];
+		bool[] aboveAtStart = new bool[list.Count];
 		for (int k = 0; k < list.Count; k++)
 		{
-			NodeElevationData gclass = list[k];
-			if (gclass.WaterLevels != null && (double)gclass.WaterLevels[num2] >= list2[k])
+			NodeElevationData node = list[k];
+			if (node.WaterLevels != null && (double)node.WaterLevels[startStep] >= list2[k])
 			{
-				array[k] = true;
+				aboveAtStart[k] = true;
 			}
 		}
-		bool flag = false;
-		int l = num2;
+		bool found = false;
+		int l = startStep;
 		// Stops at the first step where a node that was below its threshold goes above it. A node
 		// at or below its threshold is disarmed here, so a later rise counts. Note the start test
 		// uses >= and this test uses >.
 		for (; l < (int)this.ElapsedTicks; l++)
 		{
-			for (int num3 = 0; num3 < list.Count; num3++)
+			for (int nodeIndex = 0; nodeIndex < list.Count; nodeIndex++)
 			{
-				NodeElevationData gclass2 = list[num3];
-				if (gclass2.WaterLevels != null && (double)gclass2.WaterLevels[l] > list2[num3])
+				NodeElevationData otherNode = list[nodeIndex];
+				if (otherNode.WaterLevels != null && (double)otherNode.WaterLevels[l] > list2[nodeIndex])
 				{
-					if (!array[num3])
+					if (!aboveAtStart[nodeIndex])
 					{
-						flag = true;
+						found = true;
 						break;
 					}
 				}
 				else
 				{
-					array[num3] = false;
+					aboveAtStart[nodeIndex] = false;
 				}
 			}
-			if (flag)
+			if (found)
 			{
 				// While playing, the result is moved back two steps. The running timer keeps
 				// advancing, so this leaves the rise visible when playback reaches it.
@@ -110,7 +110,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				break;
 			}
 		}
-		if (flag)
+		if (found)
 		{
 			// FrameTimes is indexed by step, but the slider is indexed by Timestamps. The matching
 			// timestamp is looked up, and if none is equal the slider does not move.
@@ -133,9 +133,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			this.RefreshProfilePanel();
 			this.pnlProfile.Focus();
 		}
-		else if (num2 > 1)
+		else if (startStep > 1)
 		{
-			if (this.FrameTimes != null && num < this.FrameTimes.Length && FormMessage.ShowTextWithKindCaption(string.Format(Localizer2.GetLocalizedString("5888"), this.FrameTimes[num2]) + Localizer2.GetLocalizedString("5889"), AppConstants.WaitCaption, MessageButtons.const_1, MessageBoxIcon.Question) == DlgResult.OK)
+			if (this.FrameTimes != null && currentStep < this.FrameTimes.Length && FormMessage.ShowTextWithKindCaption(string.Format(Localizer2.GetLocalizedString("5888"), this.FrameTimes[startStep]) + Localizer2.GetLocalizedString("5889"), AppConstants.WaitCaption, MessageButtons.const_1, MessageBoxIcon.Question) == DlgResult.OK)
 			{
 				this.AnimateControl.SetCurrentValue(this.gclass93_0.Timestamps.Length - 1);
 				this.SeekToNextChange();
@@ -171,7 +171,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// Advances one animation frame per tick. isAnimating blocks re-entry, because
 	/// Application.DoEvents can deliver another tick before this one finishes.
 	/// </summary>
-	private void timer_0_Tick(object sender, EventArgs e)
+	private void PlaybackTimer_Tick(object sender, EventArgs e)
 	{
 		try
 		{
@@ -201,10 +201,10 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 					}
 				}
 				this.isAnimating = true;
-				int num = this.AnimateControl.GetCurrentValue();
+				int frame = this.AnimateControl.GetCurrentValue();
 				// Setting the value it already has moves the slider on by one frame, since its
 				// increment happens inside SetCurrentValue.
-				this.AnimateControl.SetCurrentValue(num);
+				this.AnimateControl.SetCurrentValue(frame);
 				Application.DoEvents();
 				if (this.CommandShare.Checked)
 				{
@@ -327,21 +327,21 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 						// The range and the current frame are saved first because loading a
 						// profile can reset the slider. They are restored only when the load
 						// succeeds.
-						int int_ = this.AnimateControl.RangeStart;
-						int int_2 = this.AnimateControl.RangeEnd;
-						int num = this.AnimateControl.GetCurrentValue();
+						int rangeStart = this.AnimateControl.RangeStart;
+						int rangeEnd = this.AnimateControl.RangeEnd;
+						int currentFrame = this.AnimateControl.GetCurrentValue();
 						this.IsSavingProfile = true;
 						// If loading fails, the user may remove the profile. The entry is taken
 						// out of the project's profiles and the list is cleared.
 						if (!this.mainForm.gclass34_0.method_9(text, false, null))
 						{
-							string text2 = this.gcontrol7_0.Text.Trim();
+							string profileName = this.gcontrol7_0.Text.Trim();
 							if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("5891"), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
 							{
 								this.gcontrol7_0.method_2();
-								if (this.mainForm.GetActiveProject().Profiles.ContainsKey(text2))
+								if (this.mainForm.GetActiveProject().Profiles.ContainsKey(profileName))
 								{
-									this.mainForm.GetActiveProject().Profiles.Remove(text2);
+									this.mainForm.GetActiveProject().Profiles.Remove(profileName);
 								}
 								this.gcontrol7_0.class232_0.method_13(this.gcontrol7_0.Text);
 								this.mainForm.RefreshStatusSafe(false);
@@ -353,13 +353,13 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 						}
 						else
 						{
-							if (this.AnimateControl.RangeStart != int_ || this.AnimateControl.RangeEnd != int_2)
+							if (this.AnimateControl.RangeStart != rangeStart || this.AnimateControl.RangeEnd != rangeEnd)
 							{
-								this.AnimateControl.SetRange(int_, int_2);
+								this.AnimateControl.SetRange(rangeStart, rangeEnd);
 							}
-							if (this.AnimateControl.GetCurrentValue() != num)
+							if (this.AnimateControl.GetCurrentValue() != currentFrame)
 							{
-								this.AnimateControl.SetValueClamped(num);
+								this.AnimateControl.SetValueClamped(currentFrame);
 							}
 							this.mainForm.RefreshAttributesAsync();
 							this.RefreshProfileView2();
@@ -392,26 +392,26 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// The labels are joined in the same order. Input with fewer than two entries returns an empty
 	/// string.
 	/// </summary>
-	internal string BuildLinkStatusText(string string_27)
+	internal string BuildLinkStatusText(string ids)
 	{
 		string result = string.Empty;
 		char[] separator = new char[]
 		{
 			','
 		};
-		string[] array = string_27.Split(separator);
-		if (array.Length < 2)
+		string[] parts = ids.Split(separator);
+		if (parts.Length < 2)
 		{
 			return result;
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < parts.Length; i++)
 		{
-			if (array[i] != null)
+			if (parts[i] != null)
 			{
-				array[i] = array[i].Trim();
+				parts[i] = parts[i].Trim();
 			}
 			string text;
-			if (this.mainForm.GetActiveProject().vmethod_12(array[i]) != null)
+			if (this.mainForm.GetActiveProject().vmethod_12(parts[i]) != null)
 			{
 				text = AppConstants.PrintMenuTitle;
 			}
@@ -438,7 +438,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			if (!this.CommandShare.Checked)
 			{
 				this.ResetDragState(e);
-				ProfileRenderer gclass = null;
+				ProfileRenderer renderer = null;
 				// The profile under the cursor is chosen as the first whose bounds contain the
 				// point. gclass stays null when the click misses them all, and that null is passed
 				// to SelectPanel.
@@ -446,13 +446,13 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				{
 					if (this.gclass96_1[i] != null && this.gclass96_1[i].bounds.Contains(e.Location))
 					{
-						gclass = this.gclass96_1[i];
+						renderer = this.gclass96_1[i];
 						break;
 					}
 				}
-				if (gclass != this.GetCurrentProfile())
+				if (renderer != this.GetCurrentProfile())
 				{
-					this.SelectPanel(gclass);
+					this.SelectPanel(renderer);
 					this.SyncFavoriteSelection();
 				}
 				if (e.Button == MouseButtons.Left)
@@ -485,17 +485,17 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// Clears every drag flag and records where the press happened. Move handlers measure their
 	/// deltas from MouseDownPoint, so this must run before any drag starts.
 	/// </summary>
-	private void ResetDragState(MouseEventArgs mouseEventArgs_0)
+	private void ResetDragState(MouseEventArgs e)
 	{
-		this.MouseDownPoint = new Point(mouseEventArgs_0.X, mouseEventArgs_0.Y);
+		this.MouseDownPoint = new Point(e.X, e.Y);
 		this.gclass94_0.IsActive = false;
 		this.IsDraggingOverview = false;
 		this.IsPanning = false;
-		this.MouseDownX = (float)mouseEventArgs_0.X;
-		this.MouseDownY = (float)mouseEventArgs_0.Y;
-		this.LastMouseX = (float)mouseEventArgs_0.X;
-		this.LastMouseY = (float)mouseEventArgs_0.Y;
-		this.leftButtonDown = (mouseEventArgs_0.Button == MouseButtons.Left);
+		this.MouseDownX = (float)e.X;
+		this.MouseDownY = (float)e.Y;
+		this.LastMouseX = (float)e.X;
+		this.LastMouseY = (float)e.Y;
+		this.leftButtonDown = (e.Button == MouseButtons.Left);
 		this.IsDraggingInStart = false;
 		this.IsDraggingOutStart = false;
 		this.IsDraggingInElevation = false;
@@ -504,29 +504,29 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 		this.IsDraggingOutElevation = false;
 	}
 
-	private void BeginElementDrag(MouseEventArgs mouseEventArgs_0)
+	private void BeginElementDrag(MouseEventArgs e)
 	{
 		if (this.GetCurrentProfile() != null && this.GetCurrentProfile().gclass91_0 != null)
 		{
 			// Indices interleaves node and conduit entries, offset by startIndex. Node k is at
 			// startIndex + 2k and the conduit after it is at startIndex + 2k + 1. Example:
 			// startIndex 4 and HotIndex 3 give 10.
-			int int_ = (this.GetCurrentProfile().startIndex == 0) ? (this.GetCurrentProfile().HotIndex * 2) : (this.GetCurrentProfile().startIndex + this.GetCurrentProfile().HotIndex * 2);
-			if (int_ >= this.GetCurrentProfile().Indices.Count)
+			int entryIndex = (this.GetCurrentProfile().startIndex == 0) ? (this.GetCurrentProfile().HotIndex * 2) : (this.GetCurrentProfile().startIndex + this.GetCurrentProfile().HotIndex * 2);
+			if (entryIndex >= this.GetCurrentProfile().Indices.Count)
 			{
-				int_ = this.GetCurrentProfile().HotIndex * 2;
+				entryIndex = this.GetCurrentProfile().HotIndex * 2;
 			}
-			NodeElevationData gclass = null;
-			if (int_ >= 0 && int_ < this.GetCurrentProfile().Indices.Count)
+			NodeElevationData node = null;
+			if (entryIndex >= 0 && entryIndex < this.GetCurrentProfile().Indices.Count)
 			{
-				gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_]];
+				node = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[entryIndex]];
 			}
 			// A copy of the node or conduit is kept in gclass94_0 before editing starts, or null
 			// when nothing is under the cursor.
 			this.gclass94_0.gclass89_0 = new NodeElevationData();
-			if (gclass != null)
+			if (node != null)
 			{
-				this.gclass94_0.gclass89_0.CopyFrom(gclass);
+				this.gclass94_0.gclass89_0.CopyFrom(node);
 			}
 			else
 			{
@@ -534,13 +534,13 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			}
 			// These hit tests run in order and later matches overwrite genum15_0. When handles
 			// overlap, the last matching test decides the mode.
-			if (this.GetCurrentProfile().IsOnHotNodeX(mouseEventArgs_0.X, mouseEventArgs_0.Y))
+			if (this.GetCurrentProfile().IsOnHotNodeX(e.X, e.Y))
 			{
 				this.DragStartValue = (float)this.GetCurrentProfile().GetLabelExtent(true);
 				this.IsDraggingInStart = true;
 				this.gclass94_0.genum15_0 = ViewMode2.Value0;
 			}
-			if (this.GetCurrentProfile().IsOnHotNodeY(mouseEventArgs_0.X, mouseEventArgs_0.Y))
+			if (this.GetCurrentProfile().IsOnHotNodeY(e.X, e.Y))
 			{
 				this.DragStartValue = (float)this.GetCurrentProfile().GetLabelExtent(false);
 				this.IsDraggingOutStart = true;
@@ -548,50 +548,50 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			}
 			if (this.GetCurrentProfile().startIndex == 0)
 			{
-				int_ = this.GetCurrentProfile().ReservedIndex * 2 + 1;
+				entryIndex = this.GetCurrentProfile().ReservedIndex * 2 + 1;
 			}
 			else
 			{
-				int_ = this.GetCurrentProfile().ReservedIndex * 2 + this.GetCurrentProfile().startIndex + 1;
+				entryIndex = this.GetCurrentProfile().ReservedIndex * 2 + this.GetCurrentProfile().startIndex + 1;
 			}
-			ConduitLink gclass2 = null;
-			if (int_ > 0 && int_ < this.GetCurrentProfile().Indices.Count)
+			ConduitLink conduit = null;
+			if (entryIndex > 0 && entryIndex < this.GetCurrentProfile().Indices.Count)
 			{
-				gclass2 = this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[int_]];
+				conduit = this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[entryIndex]];
 				// The node just before the conduit in Indices. BeginOffsetDrag uses it to tell
 				// which end of the conduit it is.
-				gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_ - 1]];
+				node = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[entryIndex - 1]];
 			}
 			this.gclass94_0.gclass87_0 = new ConduitLink();
-			if (gclass2 != null)
+			if (conduit != null)
 			{
-				this.gclass94_0.gclass87_0.method_10(gclass2);
+				this.gclass94_0.gclass87_0.method_10(conduit);
 			}
 			else
 			{
 				this.gclass94_0.gclass87_0 = null;
 			}
-			if (this.GetCurrentProfile().HitTestMiddleHandle(mouseEventArgs_0.X, mouseEventArgs_0.Y))
+			if (this.GetCurrentProfile().HitTestMiddleHandle(e.X, e.Y))
 			{
-				// gclass2 is not null-checked here, unlike in the two tests below.
-				this.ElevationAtDragStart = gclass2.method_27();
+				// conduit is not null-checked here, unlike in the two tests below.
+				this.ElevationAtDragStart = conduit.method_27();
 				this.IsDraggingInElevation = true;
 				this.gclass94_0.genum15_0 = ViewMode2.Value4;
 			}
-			if (this.GetCurrentProfile().HitTestStartHandle(mouseEventArgs_0.X, mouseEventArgs_0.Y))
+			if (this.GetCurrentProfile().HitTestStartHandle(e.X, e.Y))
 			{
 				this.IsDraggingOutOffset = true;
-				this.BeginOffsetDrag(gclass2, gclass, true);
+				this.BeginOffsetDrag(conduit, node, true);
 			}
-			if (gclass2 != null && gclass != null && this.GetCurrentProfile().HitTestEndHandle(mouseEventArgs_0.X, mouseEventArgs_0.Y))
+			if (conduit != null && node != null && this.GetCurrentProfile().HitTestEndHandle(e.X, e.Y))
 			{
 				this.IsDraggingInOffset = true;
-				this.BeginOffsetDrag(gclass2, gclass, false);
+				this.BeginOffsetDrag(conduit, node, false);
 			}
-			if (gclass2 != null && gclass != null && this.GetCurrentProfile().HitTestCenterHandle(mouseEventArgs_0.X, mouseEventArgs_0.Y))
+			if (conduit != null && node != null && this.GetCurrentProfile().HitTestCenterHandle(e.X, e.Y))
 			{
 				this.IsDraggingOutElevation = true;
-				this.BeginOffsetDrag(gclass2, gclass, false);
+				this.BeginOffsetDrag(conduit, node, false);
 				this.gclass94_0.genum15_0 = ViewMode2.Value5;
 			}
 		}
@@ -602,15 +602,15 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// names this node, the node lies at segment ReservedIndex. Otherwise the two inverts are read
 	/// the other way round. The base offsets are captured once, at drag start.
 	/// </summary>
-	private void BeginOffsetDrag(ConduitLink gclass87_0, NodeElevationData gclass89_0, bool bool_32)
+	private void BeginOffsetDrag(ConduitLink conduit, NodeElevationData node, bool atStartHandle)
 	{
-		if (gclass87_0 != null && gclass89_0 != null)
+		if (conduit != null && node != null)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass87_0.string_4, gclass89_0.string_0))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(conduit.string_4, node.string_0))
 			{
 				this.InvertElevIn = this.ReadInvertElevation("InvertElev", this.GetCurrentProfile().ReservedIndex);
 				this.InvertElevOut = this.ReadInvertElevation("InvertElev", this.GetCurrentProfile().ReservedIndex + 1);
-				if (bool_32)
+				if (atStartHandle)
 				{
 					this.gclass94_0.genum15_0 = ViewMode2.Value2;
 				}
@@ -623,7 +623,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			{
 				this.InvertElevIn = this.ReadInvertElevation("InvertElev", this.GetCurrentProfile().ReservedIndex + 1);
 				this.InvertElevOut = this.ReadInvertElevation("InvertElev", this.GetCurrentProfile().ReservedIndex);
-				if (!bool_32)
+				if (!atStartHandle)
 				{
 					this.gclass94_0.genum15_0 = ViewMode2.Value2;
 				}
@@ -632,8 +632,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 					this.gclass94_0.genum15_0 = ViewMode2.Value3;
 				}
 			}
-			this.InOffsetBase = gclass87_0.method_28("InOffset");
-			this.OutOffsetBase = gclass87_0.method_28("OutOffset");
+			this.InOffsetBase = conduit.method_28("InOffset");
+			this.OutOffsetBase = conduit.method_28("OutOffset");
 		}
 	}
 
@@ -641,23 +641,23 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// Returns 0 when the node is virtual, its layer or shape is missing, or the field does not
 	/// parse.
 	/// </summary>
-	private float ReadInvertElevation(string string_27, int int_11)
+	private float ReadInvertElevation(string fieldName, int segmentIndex)
 	{
 		float result = 0f;
-		NodeElevationData gclass = this.GetCurrentProfile().GetNodeOfSegment(int_11);
-		if (gclass != null && !gclass.IsLabelHidden())
+		NodeElevationData node = this.GetCurrentProfile().GetNodeOfSegment(segmentIndex);
+		if (node != null && !node.IsLabelHidden())
 		{
-			TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)this.mainForm.tgis_ViewerWnd_0.Get(gclass.FontName);
-			TGIS_Shape tgis_Shape = null;
-			if (tgis_LayerVector != null)
+			TGIS_LayerVector layer = (TGIS_LayerVector)this.mainForm.tgis_ViewerWnd_0.Get(node.FontName);
+			TGIS_Shape shape = null;
+			if (layer != null)
 			{
-				tgis_Shape = tgis_LayerVector.GetShape(gclass.ShapeId);
+				shape = layer.GetShape(node.ShapeId);
 			}
-			if (tgis_Shape == null)
+			if (shape == null)
 			{
 				return result;
 			}
-			AppHelpers.TryParseFloat(AppHelpers.GetShapeFieldString(tgis_Shape, string_27), out result);
+			AppHelpers.TryParseFloat(AppHelpers.GetShapeFieldString(shape, fieldName), out result);
 		}
 		return result;
 	}
@@ -668,50 +668,50 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// up. Example: for entries 300 and 375 the midpoint is 337.5, so 330 gives 300 and 340 gives
 	/// 375. The EPANET engine and a missing project return the input unchanged.
 	/// </summary>
-	private float SnapToPipeSize(float float_28)
+	private float SnapToPipeSize(float size)
 	{
 		if (this.mainForm != null && this.mainForm.GetActiveProject() != null)
 		{
 			if (this.mainForm.IsEpanetEngine())
 			{
-				return float_28;
+				return size;
 			}
-			float result = float_28;
-			float[] array;
+			float result = size;
+			float[] diameters;
 			if (this.mainForm.GetActiveProject().UnitSystem == FieldCatalog.TUnitSystem.US)
 			{
-				array = FormPipeSizing.ImperialDiameters;
+				diameters = FormPipeSizing.ImperialDiameters;
 			}
 			else
 			{
-				array = FormPipeSizing.MetricDiameters;
+				diameters = FormPipeSizing.MetricDiameters;
 			}
-			if (float_28 < array[0])
+			if (size < diameters[0])
 			{
-				result = array[0];
+				result = diameters[0];
 			}
-			else if (float_28 > array[array.Length - 1])
+			else if (size > diameters[diameters.Length - 1])
 			{
-				result = array[array.Length - 1];
+				result = diameters[diameters.Length - 1];
 			}
 			else
 			{
 				int i = 0;
 				// The comparison is strict, so a value equal to a table entry matches no interval
 				// and is returned as it is.
-				while (i < array.Length - 1)
+				while (i < diameters.Length - 1)
 				{
-					if (array[i] < float_28 && float_28 < array[i + 1])
+					if (diameters[i] < size && size < diameters[i + 1])
 					{
-						float num = array[i + 1] - array[i];
-						num /= 2f;
-						num = array[i] + num;
-						if (float_28 < num)
+						float midpoint = diameters[i + 1] - diameters[i];
+						midpoint /= 2f;
+						midpoint = diameters[i] + midpoint;
+						if (size < midpoint)
 						{
-							result = array[i];
+							result = diameters[i];
 							break;
 						}
-						result = array[i + 1];
+						result = diameters[i + 1];
 						break;
 					}
 					else
@@ -722,7 +722,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 			}
 			return result;
 		}
-		return float_28;
+		return size;
 	}
 
 	private void pnlProfile_MouseMove(object sender, MouseEventArgs e)
@@ -792,32 +792,32 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 
 	/// <summary>
 	/// Copies the edited node's elevations onto every other appearance of the same node ID, then
-	/// lays out each profile that changed. With bool_32 set, the current profile is skipped because
+	/// lays out each profile that changed. With skipCurrent set, the current profile is skipped because
 	/// it was already updated. Virtual nodes are never changed.
 	/// </summary>
-	private void PropagateNodeChanges(NodeElevationData gclass89_0, bool bool_32)
+	private void PropagateNodeChanges(NodeElevationData node, bool skipCurrent)
 	{
-		if (gclass89_0 != null && this.gclass96_1 != null)
+		if (node != null && this.gclass96_1 != null)
 		{
 			for (int i = 0; i < this.gclass96_1.Length; i++)
 			{
 				if (this.gclass96_1[i] != null)
 				{
-					if (!bool_32 || this.gclass96_1[i] != this.GetCurrentProfile())
+					if (!skipCurrent || this.gclass96_1[i] != this.GetCurrentProfile())
 					{
-						bool flag = false;
+						bool changed = false;
 						for (int j = 0; j < this.gclass96_1[i].Nodes.Count; j++)
 						{
-							NodeElevationData gclass = this.gclass96_1[i].Nodes[j];
-							if (gclass != null && !gclass.IsLabelHidden() && gclass.string_0 == gclass89_0.string_0)
+							NodeElevationData other = this.gclass96_1[i].Nodes[j];
+							if (other != null && !other.IsLabelHidden() && other.string_0 == node.string_0)
 							{
-								flag = true;
-								gclass.TopElevation = gclass89_0.TopElevation;
-								gclass.DisplayElevation = gclass89_0.DisplayElevation;
-								gclass.InvertElevation = gclass89_0.InvertElevation;
+								changed = true;
+								other.TopElevation = node.TopElevation;
+								other.DisplayElevation = node.DisplayElevation;
+								other.InvertElevation = node.InvertElevation;
 							}
 						}
-						if (flag)
+						if (changed)
 						{
 							this.gclass96_1[i].LayoutPoints();
 							this.RefreshProfilePanel();
@@ -831,32 +831,32 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// <summary>
 	/// The same as PropagateNodeChanges, but for conduits, matched by string_0.
 	/// </summary>
-	private void PropagateLinkChanges(ConduitLink gclass87_0, bool bool_32)
+	private void PropagateLinkChanges(ConduitLink conduit, bool skipCurrent)
 	{
-		if (gclass87_0 != null && this.gclass96_1 != null)
+		if (conduit != null && this.gclass96_1 != null)
 		{
 			for (int i = 0; i < this.gclass96_1.Length; i++)
 			{
 				if (this.gclass96_1[i] != null)
 				{
-					if (!bool_32 || this.gclass96_1[i] != this.GetCurrentProfile())
+					if (!skipCurrent || this.gclass96_1[i] != this.GetCurrentProfile())
 					{
-						bool flag = false;
+						bool changed = false;
 						for (int j = 0; j < this.gclass96_1[i].Conduits.Count; j++)
 						{
-							ConduitLink gclass = this.gclass96_1[i].Conduits[j];
-							if (gclass.string_0 == gclass87_0.string_0)
+							ConduitLink other = this.gclass96_1[i].Conduits[j];
+							if (other.string_0 == conduit.string_0)
 							{
-								flag = true;
-								gclass.float_2 = gclass87_0.float_2;
-								gclass.float_3 = gclass87_0.float_3;
-								gclass.float_4 = gclass87_0.float_4;
-								gclass.float_5 = gclass87_0.float_5;
-								gclass.float_1 = gclass87_0.float_1;
-								gclass.double_0 = gclass87_0.double_0;
+								changed = true;
+								other.float_2 = conduit.float_2;
+								other.float_3 = conduit.float_3;
+								other.float_4 = conduit.float_4;
+								other.float_5 = conduit.float_5;
+								other.float_1 = conduit.float_1;
+								other.double_0 = conduit.double_0;
 							}
 						}
-						if (flag)
+						if (changed)
 						{
 							this.gclass96_1[i].LayoutPoints();
 							this.RefreshProfilePanel();
@@ -867,7 +867,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 		}
 	}
 
-	private void DragElement(MouseEventArgs mouseEventArgs_0)
+	private void DragElement(MouseEventArgs e)
 	{
 		if (!this.CanEditProfile())
 		{
@@ -891,20 +891,20 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 				}
 				index = this.GetCurrentProfile().Indices[index];
 			}
-			NodeElevationData gclass = this.GetCurrentProfile().Nodes[index];
-			if (gclass.IsLabelHidden())
+			NodeElevationData node = this.GetCurrentProfile().Nodes[index];
+			if (node.IsLabelHidden())
 			{
 				return;
 			}
-			this.LastNodeId = gclass.string_0;
+			this.LastNodeId = node.string_0;
 			if (this.IsDraggingInStart)
 			{
-				this.SetNodeDepth(gclass, this.GetCurrentProfile().GetValueAtX(mouseEventArgs_0.Y));
+				this.SetNodeDepth(node, this.GetCurrentProfile().GetValueAtX(e.Y));
 				return;
 			}
 			if (this.IsDraggingOutStart)
 			{
-				this.SetNodeLeftOffset(gclass, this.GetCurrentProfile().GetValueAtX(mouseEventArgs_0.Y));
+				this.SetNodeLeftOffset(node, this.GetCurrentProfile().GetValueAtX(e.Y));
 				return;
 			}
 		}
@@ -918,31 +918,31 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 		{
 			return;
 		}
-		ConduitLink gclass2 = this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[index]];
-		if (gclass2.IsClosed() && !gclass2.method_7() && !gclass2.vmethod_0())
+		ConduitLink conduit = this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[index]];
+		if (conduit.IsClosed() && !conduit.method_7() && !conduit.vmethod_0())
 		{
-			this.LastElementId = gclass2.string_0;
+			this.LastElementId = conduit.string_0;
 			// Screen Y grows downward, so the pixel delta is subtracted to raise a value. Dividing
 			// by OverbankScale turns pixels into length units, and the > 0 test guards against
 			// dividing by zero.
 			if (this.GetCurrentProfile().OverbankScale > 0f && this.IsDraggingInElevation)
 			{
-				this.ResizeSectionWidth(gclass2, this.ElevationAtDragStart - (float)(mouseEventArgs_0.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
+				this.ResizeSectionWidth(conduit, this.ElevationAtDragStart - (float)(e.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
 				return;
 			}
 			if (this.GetCurrentProfile().OverbankScale > 0f && this.IsDraggingOutElevation)
 			{
-				this.AdjustSectionOffset(gclass2, (float)(mouseEventArgs_0.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
+				this.AdjustSectionOffset(conduit, (float)(e.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
 				return;
 			}
 			if (this.GetCurrentProfile().OverbankScale > 0f && this.IsDraggingOutOffset)
 			{
-				this.DragOutOffset(gclass2, (float)(mouseEventArgs_0.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
+				this.DragOutOffset(conduit, (float)(e.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
 				return;
 			}
 			if (this.GetCurrentProfile().OverbankScale > 0f && this.IsDraggingInOffset)
 			{
-				this.DragInOffset(gclass2, (float)(mouseEventArgs_0.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
+				this.DragInOffset(conduit, (float)(e.Y - this.MouseDownPoint.Y) / this.GetCurrentProfile().OverbankScale, index);
 				return;
 			}
 		}
@@ -952,209 +952,209 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	{
 		if (this.GetCurrentProfile() != null && this.GetCurrentProfile().gclass91_0 != null)
 		{
-			bool flag = this.CommandPreview.Checked;
+			bool canEdit = this.CommandPreview.Checked;
 			if (this.mainForm.method_6().method_0() || this.mainForm.method_6().method_1())
 			{
-				flag = false;
+				canEdit = false;
 			}
-			return flag;
+			return canEdit;
 		}
 		return false;
 	}
 
 	/// <summary>
-	/// Sets the offset at the conduit end that lies at node int_11 + 1, clamped to 0 or more.
+	/// Sets the offset at the conduit end that lies at node index + 1, clamped to 0 or more.
 	/// Unless the node's int_0 is 2, offset plus float_1 may not exceed the node's top minus its
 	/// invert.
 	/// </summary>
-	private void DragInOffset(ConduitLink gclass87_0, float float_28, int int_11)
+	private void DragInOffset(ConduitLink conduit, float delta, int index)
 	{
 		TGIS_Shape shape;
-		if (!gclass87_0.TryGetShape(out shape))
+		if (!conduit.TryGetShape(out shape))
 		{
 			return;
 		}
-		bool flag = this.mainForm.HasValidConduits();
-		double num = (double)gclass87_0.float_3;
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]].string_0, gclass87_0.string_5))
+		bool offsetMode = this.mainForm.HasValidConduits();
+		double storedValue = (double)conduit.float_3;
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index + 1]].string_0, conduit.string_5))
 		{
 			// The attribute is written only when the value rounded to 3 decimals changes. This
 			// keeps one mouse move per pixel from writing an unchanged value.
-			string str = string.Empty + Math.Round((double)gclass87_0.float_3, 3).ToString();
-			if (flag)
+			string oldOutText = string.Empty + Math.Round((double)conduit.float_3, 3).ToString();
+			if (offsetMode)
 			{
-				gclass87_0.float_3 = this.OutOffsetBase - float_28;
+				conduit.float_3 = this.OutOffsetBase - delta;
 			}
 			else
 			{
-				gclass87_0.float_3 = this.OutOffsetBase - this.InvertElevOut - float_28;
+				conduit.float_3 = this.OutOffsetBase - this.InvertElevOut - delta;
 			}
-			string string_ = "OutOffset";
-			if (gclass87_0.float_3 < 0f)
+			string outOffsetField = "OutOffset";
+			if (conduit.float_3 < 0f)
 			{
-				gclass87_0.float_3 = 0f;
+				conduit.float_3 = 0f;
 			}
-			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];
-			if (gclass.Priority != 2 && gclass87_0.float_3 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			NodeElevationData outletNode = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index + 1]];
+			if (outletNode.Priority != 2 && conduit.float_3 + conduit.float_1 > outletNode.TopElevation - outletNode.InvertElevation)
 			{
-				gclass87_0.float_3 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
+				conduit.float_3 = outletNode.TopElevation - outletNode.InvertElevation - conduit.float_1;
 			}
-			string text = string.Empty + Math.Round((double)gclass87_0.float_3, 3).ToString();
-			if (!flag)
+			string text = string.Empty + Math.Round((double)conduit.float_3, 3).ToString();
+			if (!offsetMode)
 			{
-				num = (double)gclass87_0.float_3 + (double)gclass.InvertElevation;
+				storedValue = (double)conduit.float_3 + (double)outletNode.InvertElevation;
 			}
-			if (str != text)
+			if (oldOutText != text)
 			{
 				this.gclass94_0.IsActive = true;
-				if (!flag)
+				if (!offsetMode)
 				{
-					text = string.Empty + Math.Round(num, 3).ToString();
+					text = string.Empty + Math.Round(storedValue, 3).ToString();
 				}
-				this.mainForm.SetShapeAttribute(shape, string_, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, string_), false);
-				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[int_11]] = gclass87_0;
+				this.mainForm.SetShapeAttribute(shape, outOffsetField, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, outOffsetField), false);
+				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[index]] = conduit;
 				this.GetCurrentProfile().LayoutPoints();
 				this.RefreshProfilePanel();
-				this.PropagateLinkChanges(gclass87_0, true);
+				this.PropagateLinkChanges(conduit, true);
 				return;
 			}
 		}
 		else
 		{
-			string str2 = string.Empty + Math.Round((double)gclass87_0.float_2, 3).ToString();
-			if (flag)
+			string oldInText = string.Empty + Math.Round((double)conduit.float_2, 3).ToString();
+			if (offsetMode)
 			{
-				gclass87_0.float_2 = this.InOffsetBase - float_28;
+				conduit.float_2 = this.InOffsetBase - delta;
 			}
 			else
 			{
-				gclass87_0.float_2 = this.InOffsetBase - this.InvertElevIn - float_28;
+				conduit.float_2 = this.InOffsetBase - this.InvertElevIn - delta;
 			}
-			string string_ = "InOffset";
-			if (gclass87_0.float_2 < 0f)
+			string inOffsetField = "InOffset";
+			if (conduit.float_2 < 0f)
 			{
-				gclass87_0.float_2 = 0f;
+				conduit.float_2 = 0f;
 			}
-			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];
-			if (gclass.Priority != 2 && gclass87_0.float_2 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			NodeElevationData inletNode = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index + 1]];
+			if (inletNode.Priority != 2 && conduit.float_2 + conduit.float_1 > inletNode.TopElevation - inletNode.InvertElevation)
 			{
-				gclass87_0.float_2 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
+				conduit.float_2 = inletNode.TopElevation - inletNode.InvertElevation - conduit.float_1;
 			}
-			string text = string.Empty + Math.Round((double)gclass87_0.float_2, 3).ToString();
-			if (!flag)
+			string text = string.Empty + Math.Round((double)conduit.float_2, 3).ToString();
+			if (!offsetMode)
 			{
-				num = (double)gclass87_0.float_2 + (double)gclass.InvertElevation;
+				storedValue = (double)conduit.float_2 + (double)inletNode.InvertElevation;
 			}
-			if (str2 != text)
+			if (oldInText != text)
 			{
 				this.gclass94_0.IsActive = true;
-				if (!flag)
+				if (!offsetMode)
 				{
-					text = string.Empty + Math.Round(num, 3).ToString();
+					text = string.Empty + Math.Round(storedValue, 3).ToString();
 				}
-				this.mainForm.SetShapeAttribute(shape, string_, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, string_), false);
-				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[int_11]] = gclass87_0;
+				this.mainForm.SetShapeAttribute(shape, inOffsetField, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, inOffsetField), false);
+				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[index]] = conduit;
 				this.GetCurrentProfile().LayoutPoints();
 				this.RefreshProfilePanel();
-				this.PropagateLinkChanges(gclass87_0, true);
+				this.PropagateLinkChanges(conduit, true);
 			}
 		}
 	}
 
 	/// <summary>
-	/// The mirror of DragInOffset for the node before the conduit (int_11 - 1). In this method the
+	/// The mirror of DragInOffset for the node before the conduit (index - 1). In this method the
 	/// stored text is always rebuilt from d.
 	/// </summary>
-	private void DragOutOffset(ConduitLink gclass87_0, float float_28, int int_11)
+	private void DragOutOffset(ConduitLink conduit, float delta, int index)
 	{
 		TGIS_Shape shape;
-		if (!gclass87_0.TryGetShape(out shape))
+		if (!conduit.TryGetShape(out shape))
 		{
 			return;
 		}
-		bool flag = this.mainForm.HasValidConduits();
+		bool offsetMode = this.mainForm.HasValidConduits();
 		double d;
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 - 1]].string_0, gclass87_0.string_4))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index - 1]].string_0, conduit.string_4))
 		{
-			string str = string.Empty + Math.Round((double)gclass87_0.float_2, 3).ToString();
-			if (flag)
+			string oldInText = string.Empty + Math.Round((double)conduit.float_2, 3).ToString();
+			if (offsetMode)
 			{
-				gclass87_0.float_2 = this.InOffsetBase - float_28;
+				conduit.float_2 = this.InOffsetBase - delta;
 			}
 			else
 			{
-				gclass87_0.float_2 = this.InOffsetBase - this.InvertElevIn - float_28;
+				conduit.float_2 = this.InOffsetBase - this.InvertElevIn - delta;
 			}
-			string string_ = "InOffset";
-			if (gclass87_0.float_2 < 0f)
+			string inOffsetField = "InOffset";
+			if (conduit.float_2 < 0f)
 			{
-				gclass87_0.float_2 = 0f;
+				conduit.float_2 = 0f;
 			}
-			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 - 1]];
-			if (gclass.Priority != 2 && gclass87_0.float_2 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			NodeElevationData inletNode = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index - 1]];
+			if (inletNode.Priority != 2 && conduit.float_2 + conduit.float_1 > inletNode.TopElevation - inletNode.InvertElevation)
 			{
-				gclass87_0.float_2 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
+				conduit.float_2 = inletNode.TopElevation - inletNode.InvertElevation - conduit.float_1;
 			}
-			string text = string.Empty + Math.Round((double)gclass87_0.float_2, 3).ToString();
-			if (!flag)
+			string text = string.Empty + Math.Round((double)conduit.float_2, 3).ToString();
+			if (!offsetMode)
 			{
-				d = (double)gclass87_0.float_2 + (double)gclass.InvertElevation;
+				d = (double)conduit.float_2 + (double)inletNode.InvertElevation;
 			}
 			else
 			{
-				d = (double)gclass87_0.float_2;
+				d = (double)conduit.float_2;
 			}
-			if (str != text)
+			if (oldInText != text)
 			{
 				this.gclass94_0.IsActive = true;
 				text = string.Empty + Math.Round(d, 3).ToString();
-				this.mainForm.SetShapeAttribute(shape, string_, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, string_), false);
-				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[int_11]] = gclass87_0;
+				this.mainForm.SetShapeAttribute(shape, inOffsetField, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, inOffsetField), false);
+				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[index]] = conduit;
 				this.GetCurrentProfile().LayoutPoints();
 				this.RefreshProfilePanel();
-				this.PropagateLinkChanges(gclass87_0, true);
+				this.PropagateLinkChanges(conduit, true);
 				return;
 			}
 		}
 		else
 		{
-			string str2 = string.Empty + Math.Round((double)gclass87_0.float_3, 3).ToString();
-			if (flag)
+			string oldOutText = string.Empty + Math.Round((double)conduit.float_3, 3).ToString();
+			if (offsetMode)
 			{
-				gclass87_0.float_3 = this.OutOffsetBase - float_28;
+				conduit.float_3 = this.OutOffsetBase - delta;
 			}
 			else
 			{
-				gclass87_0.float_3 = this.OutOffsetBase - this.InvertElevOut - float_28;
+				conduit.float_3 = this.OutOffsetBase - this.InvertElevOut - delta;
 			}
-			string string_ = "OutOffset";
-			if (gclass87_0.float_3 < 0f)
+			string outOffsetField = "OutOffset";
+			if (conduit.float_3 < 0f)
 			{
-				gclass87_0.float_3 = 0f;
+				conduit.float_3 = 0f;
 			}
-			NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 - 1]];
-			if (gclass.Priority != 2 && gclass87_0.float_3 + gclass87_0.float_1 > gclass.TopElevation - gclass.InvertElevation)
+			NodeElevationData outletNode = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index - 1]];
+			if (outletNode.Priority != 2 && conduit.float_3 + conduit.float_1 > outletNode.TopElevation - outletNode.InvertElevation)
 			{
-				gclass87_0.float_3 = gclass.TopElevation - gclass.InvertElevation - gclass87_0.float_1;
+				conduit.float_3 = outletNode.TopElevation - outletNode.InvertElevation - conduit.float_1;
 			}
-			string text = string.Empty + Math.Round((double)gclass87_0.float_3, 3).ToString();
-			if (flag)
+			string text = string.Empty + Math.Round((double)conduit.float_3, 3).ToString();
+			if (offsetMode)
 			{
-				d = (double)gclass87_0.float_3;
+				d = (double)conduit.float_3;
 			}
 			else
 			{
-				d = (double)gclass87_0.float_3 + (double)gclass.InvertElevation;
+				d = (double)conduit.float_3 + (double)outletNode.InvertElevation;
 			}
-			if (str2 != text)
+			if (oldOutText != text)
 			{
 				this.gclass94_0.IsActive = true;
 				text = string.Empty + Math.Round(d, 3).ToString();
-				this.mainForm.SetShapeAttribute(shape, string_, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, string_), false);
-				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[int_11]] = gclass87_0;
+				this.mainForm.SetShapeAttribute(shape, outOffsetField, text, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, outOffsetField), false);
+				this.GetCurrentProfile().Conduits[this.GetCurrentProfile().Indices[index]] = conduit;
 				this.GetCurrentProfile().LayoutPoints();
 				this.RefreshProfilePanel();
-				this.PropagateLinkChanges(gclass87_0, true);
+				this.PropagateLinkChanges(conduit, true);
 			}
 		}
 	}
@@ -1164,47 +1164,47 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
 	/// the conduit top does not rise above either node's depth. Example: with an inlet offset of
 	/// 0.3 and a delta of 0.5, the minimum is -0.2, so the delta becomes 0.3.
 	/// </summary>
-	private void ClampDragOffset(ConduitLink gclass87_0, ref float float_28, int int_11)
+	private void ClampDragOffset(ConduitLink conduit, ref float delta, int index)
 	{
-		float num;
-		float num2;
+		float newInOffset;
+		float newOutOffset;
 		if (this.mainForm.HasValidConduits())
 		{
-			num = this.InOffsetBase - float_28;
-			num2 = this.OutOffsetBase - float_28;
+			newInOffset = this.InOffsetBase - delta;
+			newOutOffset = this.OutOffsetBase - delta;
 		}
 		else
 		{
-			num = (float)Math.Round((double)(this.InOffsetBase - this.InvertElevIn - float_28), 3);
-			num2 = (float)Math.Round((double)(this.OutOffsetBase - this.InvertElevOut - float_28), 3);
+			newInOffset = (float)Math.Round((double)(this.InOffsetBase - this.InvertElevIn - delta), 3);
+			newOutOffset = (float)Math.Round((double)(this.OutOffsetBase - this.InvertElevOut - delta), 3);
 		}
-		float num3 = Math.Min(num, num2);
-		if (num3 < 0f)
+		float minOffset = Math.Min(newInOffset, newOutOffset);
+		if (minOffset < 0f)
 		{
-			float_28 += num3;
+			delta += minOffset;
 		}
-		NodeElevationData gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 - 1]];
+		NodeElevationData endNode = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index - 1]];
 		float num4 = 0f;
-		float num5 = num4;
-		float num6 = 0f;
+		float firstExcess = num4;
+		float secondExcess = 0f;
 		// Which computed offset belongs to which node depends on whether the conduit starts at the
 		// node before it. This is the same orientation rule as in BeginOffsetDrag.
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass87_0.string_4, gclass.string_0) && !gclass.IsLabelHidden())
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(conduit.string_4, endNode.string_0) && !endNode.IsLabelHidden())
 		{
-			num5 = Math.Max(num + gclass87_0.float_1 - (gclass.TopElevation - gclass.InvertElevation), num5);
-			gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];
-			num6 = Math.Max(num2 + gclass87_0.float_1 - (gclass.TopElevation - gclass.InvertElevation), num6);
+			firstExcess = Math.Max(newInOffset + conduit.float_1 - (endNode.TopElevation - endNode.InvertElevation), firstExcess);
+			endNode = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index + 1]];
+			secondExcess = Math.Max(newOutOffset + conduit.float_1 - (endNode.TopElevation - endNode.InvertElevation), secondExcess);
 		}
-		else if (!gclass.IsLabelHidden())
+		else if (!endNode.IsLabelHidden())
 		{
-			num5 = Math.Max(num2 + gclass87_0.float_1 - (gclass.TopElevation - gclass.InvertElevation), num5);
-			gclass = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[int_11 + 1]];
-			num6 = Math.Max(num + gclass87_0.float_1 - (gclass.TopElevation - gclass.InvertElevation), num6);
+			firstExcess = Math.Max(newOutOffset + conduit.float_1 - (endNode.TopElevation - endNode.InvertElevation), firstExcess);
+			endNode = this.GetCurrentProfile().Nodes[this.GetCurrentProfile().Indices[index + 1]];
+			secondExcess = Math.Max(newInOffset + conduit.float_1 - (endNode.TopElevation - endNode.InvertElevation), secondExcess);
 		}
-		float num7 = Math.Max(num5, num6);
-		if (num7 > 0f)
+		float maxExcess = Math.Max(firstExcess, secondExcess);
+		if (maxExcess > 0f)
 		{
-			float_28 += num7;
+			delta += maxExcess;
 		}
 	}
 }

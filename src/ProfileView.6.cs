@@ -350,7 +350,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     /// </summary>
     private bool SelectItemAtPoint(MouseEventArgs args)
     {
-        bool flag = ModifierKeys == Keys.Shift;
+        bool shiftDown = ModifierKeys == Keys.Shift;
         Point point = new Point(args.X, args.Y);
         LastElementId = null;
         LastNodeId = null;
@@ -371,7 +371,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             }
             return false;
         }
-        if (flag)
+        if (shiftDown)
         {
             if (GetCurrentProfile().ContainsPoint(point))
             {
@@ -844,34 +844,34 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             return;
         }
-        bool flag = mainForm.CurrentProject != null && mainForm.GetProjectSettings() != null;
+        bool hasProject = mainForm.CurrentProject != null && mainForm.GetProjectSettings() != null;
         CommandSettings.Enabled = (editState != null && editState.HasChanges);
-        profileSelector.Enabled = flag;
-        if (!flag)
+        profileSelector.Enabled = hasProject;
+        if (!hasProject)
         {
-            CommandPaste.Enabled = flag;
-            CommandSave.Enabled = flag;
-            CommandExport.Enabled = flag;
-            ChangeStepToggle.Enabled = flag;
-            CommandRename.Enabled = flag;
-            CommandImport.Enabled = flag;
-            CommandOverview.Enabled = flag;
-            CommandOpenFile.Enabled = flag;
-            CommandPrint.Enabled = flag;
-            CommandSaveAs.Enabled = flag;
-            CommandCopy.Enabled = flag;
-            CommandDescribe.Enabled = flag;
-            CommandPreview.Enabled = flag;
-            CommandRefresh.Enabled = flag;
-            CommandHelp.Enabled = flag;
+            CommandPaste.Enabled = hasProject;
+            CommandSave.Enabled = hasProject;
+            CommandExport.Enabled = hasProject;
+            ChangeStepToggle.Enabled = hasProject;
+            CommandRename.Enabled = hasProject;
+            CommandImport.Enabled = hasProject;
+            CommandOverview.Enabled = hasProject;
+            CommandOpenFile.Enabled = hasProject;
+            CommandPrint.Enabled = hasProject;
+            CommandSaveAs.Enabled = hasProject;
+            CommandCopy.Enabled = hasProject;
+            CommandDescribe.Enabled = hasProject;
+            CommandPreview.Enabled = hasProject;
+            CommandRefresh.Enabled = hasProject;
+            CommandHelp.Enabled = hasProject;
             AnimatePlayCommand.Enabled = false;
             UpdateAnimationCommands();
             return;
         }
-        bool flag2 = HasAnyProfileLinks();
-        CommandOpen.Enabled = flag2;
+        bool hasLinks = HasAnyProfileLinks();
+        CommandOpen.Enabled = hasLinks;
         // Import and Help are enabled only when the view shows a sub-range of the full profile.
-        if (flag2 && GetCurrentProfile() != null && GetCurrentProfile().Indices.Count > 0 && (GetCurrentProfile().startIndex != 0 || GetCurrentProfile().endIndex != GetCurrentProfile().Indices.Count - 1))
+        if (hasLinks && GetCurrentProfile() != null && GetCurrentProfile().Indices.Count > 0 && (GetCurrentProfile().startIndex != 0 || GetCurrentProfile().endIndex != GetCurrentProfile().Indices.Count - 1))
         {
             CommandImport.Enabled = true;
         }
@@ -881,19 +881,19 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         }
         CommandHelp.Enabled = CommandImport.Enabled;
         CommandPaste.Enabled = (profileSelector.Enabled && mainForm != null && mainForm.GetProjectSettings() != null);
-        CommandOpenFile.Enabled = flag2;
-        CommandPreview.Enabled = flag2;
-        CommandDescribe.Enabled = flag2;
-        CommandRefresh.Enabled = flag2;
-        CommandSave.Enabled = (flag2 && mainForm.IsSwmmModel());
-        CommandExport.Enabled = flag2;
-        ChangeStepToggle.Enabled = flag2;
-        CommandPrint.Enabled = flag2;
-        CommandRename.Enabled = flag2;
-        CommandSaveAs.Enabled = flag2;
-        CommandEdit.Enabled = flag2;
-        CommandOverview.Enabled = flag2;
-        CommandClose.Enabled = flag2;
+        CommandOpenFile.Enabled = hasLinks;
+        CommandPreview.Enabled = hasLinks;
+        CommandDescribe.Enabled = hasLinks;
+        CommandRefresh.Enabled = hasLinks;
+        CommandSave.Enabled = (hasLinks && mainForm.IsSwmmModel());
+        CommandExport.Enabled = hasLinks;
+        ChangeStepToggle.Enabled = hasLinks;
+        CommandPrint.Enabled = hasLinks;
+        CommandRename.Enabled = hasLinks;
+        CommandSaveAs.Enabled = hasLinks;
+        CommandEdit.Enabled = hasLinks;
+        CommandOverview.Enabled = hasLinks;
+        CommandClose.Enabled = hasLinks;
         CommandCopy.Enabled = !string.IsNullOrEmpty(LastElementId);
         UpdateAnimationCommands();
     }
@@ -935,7 +935,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             AnimatePlayCommand_Click(null, null);
         }
         IsDirty = true;
-        int num = profileSelector.GetSelectedIndex();
+        int selectedIndex = profileSelector.GetSelectedIndex();
         if (mainForm.GetProjectSettings().Profiles.ContainsKey(text))
         {
             mainForm.GetProjectSettings().Profiles.Remove(text);
@@ -943,12 +943,12 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         profileSelector.Items.RemoveText(profileSelector.Text);
         mainForm.RefreshPanels(false);
         mainForm.StatusDetail.UpdateDisplay(true);
-        if (num >= profileSelector.Items.GetCount())
+        if (selectedIndex >= profileSelector.Items.GetCount())
         {
-            num = profileSelector.Items.GetCount() - 1;
+            selectedIndex = profileSelector.Items.GetCount() - 1;
         }
         LastSelectedIndex = -1;
-        profileSelector.SetSelectedIndex(num);
+        profileSelector.SetSelectedIndex(selectedIndex);
         if (profileSelector.GetSelectedIndex() < 0)
         {
             ResetSession(true);
@@ -1103,7 +1103,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
     /// </summary>
     internal void SyncFavoriteSelection()
     {
-        char[] array = { '\r' };
+        char[] separators = { '\r' };
         if (GetCurrentProfile() == null)
         {
             return;
@@ -1126,13 +1126,13 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                         continue;
                     }
 
-                    string[] array2 = item.ProfileLinks.Split(array);
-                    if (GetCurrentProfile().Conduits.Count == array2.Length)
+                    string[] linkNames = item.ProfileLinks.Split(separators);
+                    if (GetCurrentProfile().Conduits.Count == linkNames.Length)
                     {
                         int i;
                         for (i = 0; i < GetCurrentProfile().Conduits.Count; i++)
                         {
-                            if (!AppHelpers.EqualsIgnoreCaseTrimmed(GetCurrentProfile().Conduits[i].Name, array2[i]))
+                            if (!AppHelpers.EqualsIgnoreCaseTrimmed(GetCurrentProfile().Conduits[i].Name, linkNames[i]))
                             {
                                 break;
                             }

@@ -18,23 +18,23 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// Node2, or back upstream from Node2 when nothing continues. The result is a node chain with
     /// exactly one more node than links. On any failure it returns without changing the profile.
     /// </summary>
-    internal void ShowProfileForLink(TLink tlink_0)
+    internal void ShowProfileForLink(TLink link)
     {
-        if (tlink_0 == null)
+        if (link == null)
         {
             return;
         }
         try
         {
             List<ConduitLink> list = new List<ConduitLink>();
-            List<NodeElevationData> list2 = new List<NodeElevationData>();
-            List<int> list3 = new List<int>();
-            TatukGIS.NDK.TGIS_Layer tgis_Layer = VectorLayerExtensions.FindLayerByName(mainForm.tgis_ViewerWnd_0, tlink_0.GetTypeName());
-            if (tgis_Layer != null && mainForm.GetCurrentLayer() != tgis_Layer)
+            List<NodeElevationData> profileNodes = new List<NodeElevationData>();
+            List<int> segmentIndexes = new List<int>();
+            TatukGIS.NDK.TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(mainForm.tgis_ViewerWnd_0, link.GetTypeName());
+            if (layer != null && mainForm.GetCurrentLayer() != layer)
             {
-                mainForm.SetCurrentLayer(tgis_Layer);
+                mainForm.SetCurrentLayer(layer);
             }
-            TBaseNode tbaseNode = mainForm.GetActiveProject()?.vmethod_10(tlink_0.Node1);
+            TBaseNode tbaseNode = mainForm.GetActiveProject()?.vmethod_10(link.Node1);
             if (tbaseNode == null)
             {
                 return;
@@ -63,11 +63,11 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
             // link is registered first so the walk cannot pick it back up.
             if (stack.Count == 0 && !mainForm.bool_15)
             {
-                if (profileLinks.ContainsKey(tlink_0.ID))
+                if (profileLinks.ContainsKey(link.ID))
                 {
-                    profileLinks.Remove(tlink_0.ID);
+                    profileLinks.Remove(link.ID);
                 }
-                profileLinks.Add(tlink_0.ID, tlink_0);
+                profileLinks.Add(link.ID, link);
                 if (!WalkDownstreamStacks(tbaseNode, stack, stack2))
                 {
                     return;
@@ -81,120 +81,120 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     }
                 }
             }
-            List<TBaseNode> list4 = new List<TBaseNode>();
-            List<TLink> list5 = new List<TLink>();
+            List<TBaseNode> chainNodes = new List<TBaseNode>();
+            List<TLink> chainLinks = new List<TLink>();
             // Stacks pop newest-first, so the farthest upstream node comes first and the chain
             // runs upstream to downstream.
             while (stack.Count > 0)
             {
                 tbaseNode = stack.Pop();
-                list4.Add(tbaseNode);
+                chainNodes.Add(tbaseNode);
             }
             while (stack2.Count > 0)
             {
                 TLink tlink = stack2.Pop();
-                list5.Add(tlink);
+                chainLinks.Add(tlink);
             }
             // The selected link sits between its Node1 and its Node2, which are appended next.
-            list5.Add(tlink_0);
-            list4.Add(tbaseNode2);
-            if (profileLinks.ContainsKey(tlink_0.ID))
+            chainLinks.Add(link);
+            chainNodes.Add(tbaseNode2);
+            if (profileLinks.ContainsKey(link.ID))
             {
-                profileLinks.Remove(tlink_0.ID);
+                profileLinks.Remove(link.ID);
             }
-            profileLinks.Add(tlink_0.ID, tlink_0);
-            tbaseNode = mainForm.GetActiveProject()?.vmethod_10(tlink_0.Node2);
+            profileLinks.Add(link.ID, link);
+            tbaseNode = mainForm.GetActiveProject()?.vmethod_10(link.Node2);
             if (tbaseNode == null)
             {
                 return;
             }
             tbaseNode2 = tbaseNode;
-            list4.Add(tbaseNode);
-            if (!WalkDownstreamLists(tbaseNode, list4, list5))
+            chainNodes.Add(tbaseNode);
+            if (!WalkDownstreamLists(tbaseNode, chainNodes, chainLinks))
             {
                 return;
             }
             // When the last node is still Node2, nothing was added downstream, and the second walk
             // is skipped.
-            tbaseNode = list4[list4.Count - 1];
-            if (!AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode.ID, tbaseNode2.ID) && !WalkDownstreamLists(tbaseNode, list4, list5))
+            tbaseNode = chainNodes[chainNodes.Count - 1];
+            if (!AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode.ID, tbaseNode2.ID) && !WalkDownstreamLists(tbaseNode, chainNodes, chainLinks))
             {
                 return;
             }
-            tbaseNode = list4[list4.Count - 1];
+            tbaseNode = chainNodes[chainNodes.Count - 1];
             // With no downstream continuation, the chain is extended by walking upstream links
             // into Node2 instead.
             if (AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode.ID, tbaseNode2.ID) && !mainForm.bool_15)
             {
-                if (!WalkUpstreamLists(tbaseNode, list4, list5))
+                if (!WalkUpstreamLists(tbaseNode, chainNodes, chainLinks))
                 {
                     return;
                 }
-                tbaseNode = list4[list4.Count - 1];
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode.ID, tbaseNode2.ID) && !WalkUpstreamLists(tbaseNode, list4, list5))
+                tbaseNode = chainNodes[chainNodes.Count - 1];
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode.ID, tbaseNode2.ID) && !WalkUpstreamLists(tbaseNode, chainNodes, chainLinks))
                 {
                     return;
                 }
             }
             // A consistent chain has n nodes and n-1 links. Anything else means a walk branched or
             // failed, and nothing is drawn.
-            if (list4.Count != list5.Count + 1)
+            if (chainNodes.Count != chainLinks.Count + 1)
             {
                 return;
             }
-            Dictionary<string, ConduitLink> dictionary = new Dictionary<string, ConduitLink>(StringComparer.InvariantCultureIgnoreCase);
-            for (int i = 0; i < list5.Count; i++)
+            Dictionary<string, ConduitLink> conduitsById = new Dictionary<string, ConduitLink>(StringComparer.InvariantCultureIgnoreCase);
+            for (int i = 0; i < chainLinks.Count; i++)
             {
-                TatukGIS.NDK.TGIS_Shape tgis_Shape = list5[i].GetLinkShape();
-                if (tgis_Shape == null)
+                TatukGIS.NDK.TGIS_Shape linkShape = chainLinks[i].GetLinkShape();
+                if (linkShape == null)
                 {
                     return;
                 }
-                ConduitLink gclass = new ConduitLink();
-                if (!mainForm.gclass34_0.method_19(tgis_Shape, gclass))
+                ConduitLink conduit = new ConduitLink();
+                if (!mainForm.gclass34_0.method_19(linkShape, conduit))
                 {
                     return;
                 }
-                list.Add(gclass);
+                list.Add(conduit);
                 // Duplicate conduit keys are skipped here. The node version adds without this
                 // check and would throw on a repeated key.
-                if (!dictionary.ContainsKey(gclass.string_0))
+                if (!conduitsById.ContainsKey(conduit.string_0))
                 {
-                    dictionary.Add(gclass.string_0, gclass);
+                    conduitsById.Add(conduit.string_0, conduit);
                 }
             }
-            for (int i = 0; i < list4.Count; i++)
+            for (int i = 0; i < chainNodes.Count; i++)
             {
-                TatukGIS.NDK.TGIS_Shape tgis_Shape = list4[i]?.GetShape();
-                if (tgis_Shape == null)
+                TatukGIS.NDK.TGIS_Shape nodeShape = chainNodes[i]?.GetShape();
+                if (nodeShape == null)
                 {
                     return;
                 }
-                NodeElevationData gclass2 = new NodeElevationData();
-                if (!mainForm.gclass34_0.method_21(tgis_Shape, gclass2, true))
+                NodeElevationData nodeData = new NodeElevationData();
+                if (!mainForm.gclass34_0.method_21(nodeShape, nodeData, true))
                 {
                     return;
                 }
-                mainForm.gclass34_0.method_16(gclass2, dictionary);
-                list2.Add(gclass2);
+                mainForm.gclass34_0.method_16(nodeData, conduitsById);
+                profileNodes.Add(nodeData);
                 // Builds segment index pairs (i-1, i). Example: for 3 nodes the list is {0, 0,1,
                 // 1,2}.
                 if (i == 0)
                 {
-                    list3.Add(i);
+                    segmentIndexes.Add(i);
                 }
                 else
                 {
-                    list3.Add(i - 1);
-                    list3.Add(i);
+                    segmentIndexes.Add(i - 1);
+                    segmentIndexes.Add(i);
                 }
                 if (!mainForm.gclass280_1.Visible)
                 {
                     mainForm.gclass280_1.method_7();
                 }
             }
-            LoadProfile(list, list2, list3, false, null, null, null);
-            LastElementId = tlink_0.ID;
+            LoadProfile(list, profileNodes, segmentIndexes, false, null, null, null);
+            LastElementId = link.ID;
             LastNodeId = string.Empty;
             HoverItemName = null;
             RefreshProfilePanel();
@@ -211,16 +211,16 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// pushes the link and its upstream node. It returns false only when that node cannot be
     /// resolved. Finding no link leaves the stacks unchanged and still returns true.
     /// </summary>
-    private bool WalkUpstreamStacks(TBaseNode tbaseNode_0, Stack<TBaseNode> stack_0, Stack<TLink> stack_1)
+    private bool WalkUpstreamStacks(TBaseNode node, Stack<TBaseNode> nodes, Stack<TLink> links)
     {
         int i = 0;
-        int count = tbaseNode_0.Links.Count;
+        int count = node.Links.Count;
         while (i < count)
         {
-            TLink tlink = tbaseNode_0.Links[i];
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, tbaseNode_0.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
+            TLink tlink = node.Links[i];
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, node.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
             {
-                stack_1.Push(tlink);
+                links.Push(tlink);
                 if (!profileLinks.ContainsKey(tlink.ID))
                 {
                     profileLinks.Add(tlink.ID, tlink);
@@ -230,7 +230,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     return false;
                 }
-                stack_0.Push(tbaseNode2);
+                nodes.Push(tbaseNode2);
                 break;
             }
             i++;
@@ -239,12 +239,12 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         // to non-pipe links.
         if (i >= count)
         {
-            for (int j = 0; j < tbaseNode_0.Links.Count; j++)
+            for (int j = 0; j < node.Links.Count; j++)
             {
-                TLink tlink = tbaseNode_0.Links[j];
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, tbaseNode_0.ID) && !profileLinks.ContainsKey(tlink.ID))
+                TLink tlink = node.Links[j];
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, node.ID) && !profileLinks.ContainsKey(tlink.ID))
                 {
-                    stack_1.Push(tlink);
+                    links.Push(tlink);
                     if (!profileLinks.ContainsKey(tlink.ID))
                     {
                         profileLinks.Add(tlink.ID, tlink);
@@ -254,7 +254,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         return false;
                     }
-                    stack_0.Push(tbaseNode2);
+                    nodes.Push(tbaseNode2);
                     break;
                 }
             }
@@ -265,16 +265,16 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// <summary>
     /// Same as the stack version, but appends to the end of the chain lists.
     /// </summary>
-    private bool WalkUpstreamLists(TBaseNode tbaseNode_0, List<TBaseNode> list_1, List<TLink> list_2)
+    private bool WalkUpstreamLists(TBaseNode node, List<TBaseNode> nodes, List<TLink> links)
     {
         int i = 0;
-        int count = tbaseNode_0.Links.Count;
+        int count = node.Links.Count;
         while (i < count)
         {
-            TLink tlink = tbaseNode_0.Links[i];
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, tbaseNode_0.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
+            TLink tlink = node.Links[i];
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, node.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
             {
-                list_2.Add(tlink);
+                links.Add(tlink);
                 if (!profileLinks.ContainsKey(tlink.ID))
                 {
                     profileLinks.Add(tlink.ID, tlink);
@@ -284,19 +284,19 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     return false;
                 }
-                list_1.Add(tbaseNode2);
+                nodes.Add(tbaseNode2);
                 break;
             }
             i++;
         }
         if (i >= count)
         {
-            for (int j = 0; j < tbaseNode_0.Links.Count; j++)
+            for (int j = 0; j < node.Links.Count; j++)
             {
-                TLink tlink = tbaseNode_0.Links[j];
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, tbaseNode_0.ID) && !profileLinks.ContainsKey(tlink.ID))
+                TLink tlink = node.Links[j];
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node2, node.ID) && !profileLinks.ContainsKey(tlink.ID))
                 {
-                    list_2.Add(tlink);
+                    links.Add(tlink);
                     if (!profileLinks.ContainsKey(tlink.ID))
                     {
                         profileLinks.Add(tlink.ID, tlink);
@@ -306,7 +306,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         return false;
                     }
-                    list_1.Add(tbaseNode2);
+                    nodes.Add(tbaseNode2);
                     break;
                 }
             }
@@ -317,16 +317,16 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// <summary>
     /// Mirror of the upstream walk: follows links leaving this node (Node1) toward Node2.
     /// </summary>
-    private bool WalkDownstreamStacks(TBaseNode tbaseNode_0, Stack<TBaseNode> stack_0, Stack<TLink> stack_1)
+    private bool WalkDownstreamStacks(TBaseNode node, Stack<TBaseNode> nodes, Stack<TLink> links)
     {
         int i = 0;
-        int count = tbaseNode_0.Links.Count;
+        int count = node.Links.Count;
         while (i < count)
         {
-            TLink tlink = tbaseNode_0.Links[i];
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, tbaseNode_0.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
+            TLink tlink = node.Links[i];
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, node.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
             {
-                stack_1.Push(tlink);
+                links.Push(tlink);
                 if (!profileLinks.ContainsKey(tlink.ID))
                 {
                     profileLinks.Add(tlink.ID, tlink);
@@ -336,19 +336,19 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     return false;
                 }
-                stack_0.Push(tbaseNode2);
+                nodes.Push(tbaseNode2);
                 break;
             }
             i++;
         }
         if (i >= count)
         {
-            for (int j = 0; j < tbaseNode_0.Links.Count; j++)
+            for (int j = 0; j < node.Links.Count; j++)
             {
-                TLink tlink = tbaseNode_0.Links[j];
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, tbaseNode_0.ID) && !profileLinks.ContainsKey(tlink.ID))
+                TLink tlink = node.Links[j];
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, node.ID) && !profileLinks.ContainsKey(tlink.ID))
                 {
-                    stack_1.Push(tlink);
+                    links.Push(tlink);
                     if (!profileLinks.ContainsKey(tlink.ID))
                     {
                         profileLinks.Add(tlink.ID, tlink);
@@ -358,7 +358,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         return false;
                     }
-                    stack_0.Push(tbaseNode2);
+                    nodes.Push(tbaseNode2);
                     break;
                 }
             }
@@ -366,16 +366,16 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         return true;
     }
 
-    private bool WalkDownstreamLists(TBaseNode tbaseNode_0, List<TBaseNode> list_1, List<TLink> list_2)
+    private bool WalkDownstreamLists(TBaseNode node, List<TBaseNode> nodes, List<TLink> links)
     {
         int i = 0;
-        int count = tbaseNode_0.Links.Count;
+        int count = node.Links.Count;
         while (i < count)
         {
-            TLink tlink = tbaseNode_0.Links[i];
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, tbaseNode_0.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
+            TLink tlink = node.Links[i];
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, node.ID) && tlink.IsPipe && !profileLinks.ContainsKey(tlink.ID))
             {
-                list_2.Add(tlink);
+                links.Add(tlink);
                 if (!profileLinks.ContainsKey(tlink.ID))
                 {
                     profileLinks.Add(tlink.ID, tlink);
@@ -385,19 +385,19 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 {
                     return false;
                 }
-                list_1.Add(tbaseNode2);
+                nodes.Add(tbaseNode2);
                 break;
             }
             i++;
         }
         if (i >= count)
         {
-            for (int j = 0; j < tbaseNode_0.Links.Count; j++)
+            for (int j = 0; j < node.Links.Count; j++)
             {
-                TLink tlink = tbaseNode_0.Links[j];
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, tbaseNode_0.ID) && !profileLinks.ContainsKey(tlink.ID))
+                TLink tlink = node.Links[j];
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(tlink.Node1, node.ID) && !profileLinks.ContainsKey(tlink.ID))
                 {
-                    list_2.Add(tlink);
+                    links.Add(tlink);
                     if (!profileLinks.ContainsKey(tlink.ID))
                     {
                         profileLinks.Add(tlink.ID, tlink);
@@ -407,7 +407,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     {
                         return false;
                     }
-                    list_1.Add(tbaseNode2);
+                    nodes.Add(tbaseNode2);
                     break;
                 }
             }
@@ -420,134 +420,134 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// runs through it. When no links are found at all, a message naming the node is shown instead
     /// of a profile.
     /// </summary>
-    internal void ShowProfileForNode(TBaseNode tbaseNode_0)
+    internal void ShowProfileForNode(TBaseNode node)
     {
-        if (tbaseNode_0 == null)
+        if (node == null)
         {
             return;
         }
         List<ConduitLink> list = new List<ConduitLink>();
-        List<NodeElevationData> list2 = new List<NodeElevationData>();
-        List<int> list3 = new List<int>();
-        TatukGIS.NDK.TGIS_Layer tgis_Layer = VectorLayerExtensions.FindLayerByName(mainForm.tgis_ViewerWnd_0, tbaseNode_0.GetTableName());
-        if (tgis_Layer != null && mainForm.GetCurrentLayer() != tgis_Layer)
+        List<NodeElevationData> profileNodes = new List<NodeElevationData>();
+        List<int> segmentIndexes = new List<int>();
+        TatukGIS.NDK.TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(mainForm.tgis_ViewerWnd_0, node.GetTableName());
+        if (layer != null && mainForm.GetCurrentLayer() != layer)
         {
-            mainForm.SetCurrentLayer(tgis_Layer);
+            mainForm.SetCurrentLayer(layer);
         }
-        TBaseNode tbaseNode = tbaseNode_0;
+        TBaseNode tbaseNode = node;
         Stack<TBaseNode> stack = new Stack<TBaseNode>();
         Stack<TLink> stack2 = new Stack<TLink>();
         profileLinks = new Dictionary<string, TLink>(StringComparer.InvariantCultureIgnoreCase);
-        if (!WalkUpstreamStacks(tbaseNode_0, stack, stack2))
+        if (!WalkUpstreamStacks(node, stack, stack2))
         {
             return;
         }
         if (stack.Count > 0)
         {
-            tbaseNode_0 = stack.Peek();
-            if (!WalkUpstreamStacks(tbaseNode_0, stack, stack2))
+            node = stack.Peek();
+            if (!WalkUpstreamStacks(node, stack, stack2))
             {
                 return;
             }
         }
         if (stack.Count == 0 && !mainForm.bool_15)
         {
-            tbaseNode_0 = tbaseNode;
-            if (!WalkDownstreamStacks(tbaseNode_0, stack, stack2))
+            node = tbaseNode;
+            if (!WalkDownstreamStacks(node, stack, stack2))
             {
                 return;
             }
             if (stack.Count > 0)
             {
-                tbaseNode_0 = stack.Peek();
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode_0.ID, tbaseNode.ID) && !WalkDownstreamStacks(tbaseNode_0, stack, stack2))
+                node = stack.Peek();
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(node.ID, tbaseNode.ID) && !WalkDownstreamStacks(node, stack, stack2))
                 {
                     return;
                 }
             }
         }
-        List<TBaseNode> list4 = new List<TBaseNode>();
-        List<TLink> list5 = new List<TLink>();
+        List<TBaseNode> chainNodes = new List<TBaseNode>();
+        List<TLink> chainLinks = new List<TLink>();
         while (stack.Count > 0)
         {
-            tbaseNode_0 = stack.Pop();
-            list4.Add(tbaseNode_0);
+            node = stack.Pop();
+            chainNodes.Add(node);
         }
         while (stack2.Count > 0)
         {
             TLink tlink = stack2.Pop();
-            list5.Add(tlink);
+            chainLinks.Add(tlink);
         }
-        list4.Add(tbaseNode);
-        if (!WalkDownstreamLists(tbaseNode, list4, list5))
+        chainNodes.Add(tbaseNode);
+        if (!WalkDownstreamLists(tbaseNode, chainNodes, chainLinks))
         {
             return;
         }
-        tbaseNode_0 = list4[list4.Count - 1];
-        if (!AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode_0.ID, tbaseNode.ID) && !WalkDownstreamLists(tbaseNode_0, list4, list5))
+        node = chainNodes[chainNodes.Count - 1];
+        if (!AppHelpers.EqualsIgnoreCaseTrimmed(node.ID, tbaseNode.ID) && !WalkDownstreamLists(node, chainNodes, chainLinks))
         {
             return;
         }
-        tbaseNode_0 = list4[list4.Count - 1];
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode_0.ID, tbaseNode.ID) && !mainForm.bool_15)
+        node = chainNodes[chainNodes.Count - 1];
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(node.ID, tbaseNode.ID) && !mainForm.bool_15)
         {
-            if (!WalkUpstreamLists(tbaseNode_0, list4, list5))
+            if (!WalkUpstreamLists(node, chainNodes, chainLinks))
             {
                 return;
             }
-            tbaseNode_0 = list4[list4.Count - 1];
-            if (!AppHelpers.EqualsIgnoreCaseTrimmed(tbaseNode_0.ID, tbaseNode.ID) && !WalkUpstreamLists(tbaseNode_0, list4, list5))
+            node = chainNodes[chainNodes.Count - 1];
+            if (!AppHelpers.EqualsIgnoreCaseTrimmed(node.ID, tbaseNode.ID) && !WalkUpstreamLists(node, chainNodes, chainLinks))
             {
                 return;
             }
         }
-        if (list4.Count != list5.Count + 1)
+        if (chainNodes.Count != chainLinks.Count + 1)
         {
             return;
         }
-        Dictionary<string, ConduitLink> dictionary = new Dictionary<string, ConduitLink>(StringComparer.InvariantCultureIgnoreCase);
-        for (int i = 0; i < list5.Count; i++)
+        Dictionary<string, ConduitLink> conduitsById = new Dictionary<string, ConduitLink>(StringComparer.InvariantCultureIgnoreCase);
+        for (int i = 0; i < chainLinks.Count; i++)
         {
-            TatukGIS.NDK.TGIS_Shape tgis_Shape = list5[i].GetLinkShape();
-            if (tgis_Shape == null)
+            TatukGIS.NDK.TGIS_Shape linkShape = chainLinks[i].GetLinkShape();
+            if (linkShape == null)
             {
                 return;
             }
-            ConduitLink gclass = new ConduitLink();
-            if (!mainForm.gclass34_0.method_19(tgis_Shape, gclass))
+            ConduitLink conduit = new ConduitLink();
+            if (!mainForm.gclass34_0.method_19(linkShape, conduit))
             {
                 return;
             }
-            list.Add(gclass);
-            dictionary.Add(gclass.string_0, gclass);
+            list.Add(conduit);
+            conduitsById.Add(conduit.string_0, conduit);
         }
-        for (int i = 0; i < list4.Count; i++)
+        for (int i = 0; i < chainNodes.Count; i++)
         {
-            TatukGIS.NDK.TGIS_Shape tgis_Shape = list4[i]?.GetShape();
-            if (tgis_Shape == null)
+            TatukGIS.NDK.TGIS_Shape nodeShape = chainNodes[i]?.GetShape();
+            if (nodeShape == null)
             {
                 return;
             }
-            NodeElevationData gclass2 = new NodeElevationData();
-            if (!mainForm.gclass34_0.method_21(tgis_Shape, gclass2, true))
+            NodeElevationData nodeData = new NodeElevationData();
+            if (!mainForm.gclass34_0.method_21(nodeShape, nodeData, true))
             {
                 return;
             }
-            mainForm.gclass34_0.method_16(gclass2, dictionary);
-            list2.Add(gclass2);
+            mainForm.gclass34_0.method_16(nodeData, conduitsById);
+            profileNodes.Add(nodeData);
             if (i == 0)
             {
-                list3.Add(i);
+                segmentIndexes.Add(i);
             }
             else
             {
-                list3.Add(i - 1);
-                list3.Add(i);
+                segmentIndexes.Add(i - 1);
+                segmentIndexes.Add(i);
             }
         }
         if (list.Count > 0)
         {
-            LoadProfile(list, list2, list3, false, null, null, null);
+            LoadProfile(list, profileNodes, segmentIndexes, false, null, null, null);
             LastNodeId = tbaseNode.ID;
             LastElementId = string.Empty;
             HoverItemName = null;
@@ -560,11 +560,11 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         }
         else
         {
-            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("5898"), tbaseNode_0.ID), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("5898"), node.ID), MessageBoxIcon.Hand);
         }
     }
 
-    private void ncommand_6_Click(object sender, CommandEventArgs e)
+    private void CommandCopy_Click(object sender, CommandEventArgs e)
     {
         if (string.IsNullOrEmpty(LastElementId))
         {
@@ -587,18 +587,18 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         mainForm.RefreshAttributesAsync();
     }
 
-    internal bool TryGetLinkDepth(string string_27, out float float_28)
+    internal bool TryGetLinkDepth(string name, out float depth)
     {
-        TBaseNode tbaseNode = mainForm.GetActiveProject()?.vmethod_10(string_27);
-        float_28 = 0f;
+        TBaseNode tbaseNode = mainForm.GetActiveProject()?.vmethod_10(name);
+        depth = 0f;
         try
         {
-            TatukGIS.NDK.TGIS_Shape tgis_Shape = mainForm.gclass27_0.method_61(string_27);
-            if (tbaseNode != null && tgis_Shape != null)
+            TatukGIS.NDK.TGIS_Shape shape = mainForm.gclass27_0.method_61(name);
+            if (tbaseNode != null && shape != null)
             {
-                tgis_Shape = tgis_Shape.MakeEditable();
-                double double_ = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tgis_Shape, ModelConstants.GetElevationLabel(tbaseNode.GetShapeLayerType())));
-                float_28 = GetMaxBoundaryHeight(tbaseNode, double_);
+                shape = shape.MakeEditable();
+                double elevation = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, ModelConstants.GetElevationLabel(tbaseNode.GetShapeLayerType())));
+                depth = GetMaxBoundaryHeight(tbaseNode, elevation);
                 return true;
             }
         }
@@ -613,29 +613,29 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// of a pipe, or the top of structure types 10 and 11. The EPANET engine uses the node
     /// elevation plus diameter instead. The result is -100000 when nothing contributes.
     /// </summary>
-    internal float GetMaxBoundaryHeight(TBaseNode tbaseNode_0, double double_0)
+    internal float GetMaxBoundaryHeight(TBaseNode node, double elevation)
     {
         double num = -100000d;
-        for (int i = 0; i < tbaseNode_0.Links.Count; i++)
+        for (int i = 0; i < node.Links.Count; i++)
         {
-            if (tbaseNode_0.Links[i] != null)
+            if (node.Links[i] != null)
             {
-                TatukGIS.NDK.TGIS_Shape tgis_Shape = tbaseNode_0.Links[i].GetLinkShape();
-                if (tgis_Shape != null && !ShapeExtensions.IsAny2DTag(tgis_Shape))
+                TatukGIS.NDK.TGIS_Shape shape = node.Links[i].GetLinkShape();
+                if (shape != null && !ShapeExtensions.IsAny2DTag(shape))
                 {
-                    tgis_Shape = tgis_Shape.MakeEditable();
+                    shape = shape.MakeEditable();
                     double num2 = num;
                     if (mainForm.IsEpanetEngine())
                     {
-                        num2 = AddDiameterOffset(tbaseNode_0.Links[i], tgis_Shape, double_0);
+                        num2 = AddDiameterOffset(node.Links[i], shape, elevation);
                     }
-                    else if (tbaseNode_0.Links[i].IsPipe)
+                    else if (node.Links[i].IsPipe)
                     {
-                        num2 = GetConduitSectionHeight(tbaseNode_0.ID, tbaseNode_0.Links[i], tgis_Shape, double_0);
+                        num2 = GetConduitSectionHeight(node.ID, node.Links[i], shape, elevation);
                     }
-                    else if (tbaseNode_0.Links[i].ObjType == 11 || tbaseNode_0.Links[i].ObjType == 10)
+                    else if (node.Links[i].ObjType == 11 || node.Links[i].ObjType == 10)
                     {
-                        num2 = GetStructureHeight(tbaseNode_0.ID, tbaseNode_0.Links[i], tgis_Shape, double_0);
+                        num2 = GetStructureHeight(node.ID, node.Links[i], shape, elevation);
                     }
                     // Links of other types keep num2 equal to the running maximum, so they never
                     // raise it.
@@ -653,114 +653,114 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// Only link types 3 and 5 add their diameter to the elevation. Other types return the
     /// elevation unchanged.
     /// </summary>
-    private double AddDiameterOffset(TLink tlink_0, TatukGIS.NDK.TGIS_Shape tgis_Shape_0, double double_0)
+    private double AddDiameterOffset(TLink link, TatukGIS.NDK.TGIS_Shape shape, double elevation)
     {
-        double num = double_0;
-        if (tlink_0.ObjType == 3 || tlink_0.ObjType == 5)
+        double top = elevation;
+        if (link.ObjType == 3 || link.ObjType == 5)
         {
-            double double_ = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Diameter"));
-            num += ConvertDiameterUnits(double_);
+            double diameter = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Diameter"));
+            top += ConvertDiameterUnits(diameter);
         }
-        return num;
+        return top;
     }
 
     /// <summary>
     /// Inches become feet (/12) when the project check is true, and millimetres become metres
     /// (/1000) otherwise. Example: 300 mm gives 0.3.
     /// </summary>
-    private double ConvertDiameterUnits(double double_0)
+    private double ConvertDiameterUnits(double diameter)
     {
         if (AppContext.MainForm.GetEpanetProject().HasTimeBasedUnits())
         {
-            double_0 /= 12.0;
+            diameter /= 12.0;
         }
         else
         {
-            double_0 /= 1000.0;
+            diameter /= 1000.0;
         }
-        return double_0;
+        return diameter;
     }
 
     /// <summary>
     /// The offset applies only at the link's Node1; at the other end it is zero. A type 10 link
     /// whose Type matches the catalog entry has no height.
     /// </summary>
-    private double GetStructureHeight(string string_27, TLink tlink_0, TatukGIS.NDK.TGIS_Shape tgis_Shape_0, double double_0)
+    private double GetStructureHeight(string nodeName, TLink link, TatukGIS.NDK.TGIS_Shape shape, double invert)
     {
-        bool flag = mainForm.HasValidConduits();
-        double num;
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(string_27, tlink_0?.Node1))
+        bool offsetMode = mainForm.HasValidConduits();
+        double offset;
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(nodeName, link?.Node1))
         {
-            num = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "InOffset"));
+            offset = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "InOffset"));
         }
         else
         {
-            num = 0.0;
+            offset = 0.0;
         }
-        double num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Height"));
-        if (tlink_0.ObjType == 10)
+        double level = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Height"));
+        if (link.ObjType == 10)
         {
-            string type = AppHelpers.GetShapeFieldString(tgis_Shape_0, "Type");
+            string type = AppHelpers.GetShapeFieldString(shape, "Type");
             if (AppHelpers.EqualsIgnoreCaseTrimmed(type, FieldCatalog.string_47[1]))
             {
-                num2 = 0.0;
+                level = 0.0;
             }
         }
-        if (flag)
+        if (offsetMode)
         {
-            if (num < 0.0)
+            if (offset < 0.0)
             {
-                num = 0.0;
+                offset = 0.0;
             }
-            num2 = double_0 + num + num2;
+            level = invert + offset + level;
         }
         else
         {
-            if (double_0 > num)
+            if (invert > offset)
             {
-                num = double_0;
+                offset = invert;
             }
-            num2 = num + num2;
+            level = offset + level;
         }
-        return num2;
+        return level;
     }
 
-    private double GetConduitSectionHeight(string string_27, TLink tlink_0, TatukGIS.NDK.TGIS_Shape tgis_Shape_0, double double_0)
+    private double GetConduitSectionHeight(string nodeName, TLink link, TatukGIS.NDK.TGIS_Shape shape, double invert)
     {
-        bool flag = mainForm.HasValidConduits();
-        double num;
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(string_27, tlink_0.Node1))
+        bool offsetMode = mainForm.HasValidConduits();
+        double offset;
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(nodeName, link.Node1))
         {
-            num = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "InOffset"));
+            offset = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "InOffset"));
         }
         else
         {
-            num = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "OutOffset"));
+            offset = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "OutOffset"));
         }
-        string text = AppHelpers.GetShapeFieldString(tgis_Shape_0, "XSection");
-        double num2;
+        string text = AppHelpers.GetShapeFieldString(shape, "XSection");
+        double level;
         if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "IRREGULAR"))
         {
-            string string_ = AppHelpers.GetShapeFieldString(tgis_Shape_0, "Transect");
-            TTransect ttransect = mainForm.GetActiveProject().vmethod_39(string_);
+            string transectName = AppHelpers.GetShapeFieldString(shape, "Transect");
+            TTransect ttransect = mainForm.GetActiveProject().vmethod_39(transectName);
             // An unknown transect gives 0 rather than a level.
-            num2 = 0.0;
+            level = 0.0;
             if (ttransect != null)
             {
-                num2 = ttransect.CalculateRoundedDepth();
-                num2 = ComputeSectionLevel(flag, double_0, num, num2);
+                level = ttransect.CalculateRoundedDepth();
+                level = ComputeSectionLevel(offsetMode, invert, offset, level);
             }
         }
         else
         {
-            num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tgis_Shape_0, "Geom1"));
-            double cx = AppHelpers.ToDoubleOrZero(tgis_Shape_0.GetField("Geom2"));
+            level = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Geom1"));
+            double cx = AppHelpers.ToDoubleOrZero(shape.GetField("Geom2"));
             // Geom1 is adjusted by reference for the shape type, Geom2 and units before the level
             // is computed.
-            FormXsect.smethod_12(text, cx, mainForm.GetActiveProject().UnitSystem, ref num2);
-            num2 = ComputeSectionLevel(flag, double_0, num, num2);
+            FormXsect.smethod_12(text, cx, mainForm.GetActiveProject().UnitSystem, ref level);
+            level = ComputeSectionLevel(offsetMode, invert, offset, level);
         }
-        return num2;
+        return level;
     }
 
     /// <summary>
@@ -769,21 +769,21 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// at least the invert, and the result is max(invert, offset) + depth. Example: max(100, 99) +
     /// 1.2 = 101.2.
     /// </summary>
-    internal static double ComputeSectionLevel(bool bool_32, double double_0, double double_1, double double_2)
+    internal static double ComputeSectionLevel(bool offsetMode, double invert, double offset, double depth)
     {
-        if (bool_32)
+        if (offsetMode)
         {
-            if (double_1 < 0.0)
+            if (offset < 0.0)
             {
-                double_1 = 0.0;
+                offset = 0.0;
             }
-            return double_0 + double_1 + double_2;
+            return invert + offset + depth;
         }
-        if (double_0 > double_1)
+        if (invert > offset)
         {
-            double_1 = double_0;
+            offset = invert;
         }
-        return double_1 + double_2;
+        return offset + depth;
     }
 
     /// <summary>
@@ -805,11 +805,11 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                     gclass96_1[i].Flags[j] = false;
                     if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass1_0.string_110, mainForm.gclass1_0.list_0[j].gclass1_0.string_110) && mainForm.gclass1_0.list_0[j].bool_2)
                     {
-                        bool flag;
-                        float[,] array = mainForm.gclass1_0.list_0[j].BuildFloatGrid(mainForm, gclass96_1[i], out flag);
-                        if (flag)
+                        bool hasValues;
+                        float[,] grid = mainForm.gclass1_0.list_0[j].BuildFloatGrid(mainForm, gclass96_1[i], out hasValues);
+                        if (hasValues)
                         {
-                            gclass96_1[i].ValueSeries[j] = array;
+                            gclass96_1[i].ValueSeries[j] = grid;
                             gclass96_1[i].Flags[j] = true;
                         }
                     }
@@ -848,13 +848,13 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// <summary>
     /// Copies the sorted keys in ascending order, so Timestamps is strictly increasing.
     /// </summary>
-    private void StoreTimeSteps(SortedList<DateTime, DateTime> sortedList_0)
+    private void StoreTimeSteps(SortedList<DateTime, DateTime> timeSteps)
     {
-        gclass93_0.Timestamps = new DateTime[sortedList_0.Count];
-        int num = 0;
-        foreach (DateTime key in sortedList_0.Keys)
+        gclass93_0.Timestamps = new DateTime[timeSteps.Count];
+        int index = 0;
+        foreach (DateTime key in timeSteps.Keys)
         {
-            gclass93_0.Timestamps[num++] = key;
+            gclass93_0.Timestamps[index++] = key;
         }
     }
 
@@ -863,32 +863,32 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// series are skipped when playback is off, so entries then no longer line up one to one with
     /// the series list.
     /// </summary>
-    private void BuildFrameIndexes(int int_11)
+    private void BuildFrameIndexes(int frameCount)
     {
         gclass93_0.IndexGroups = new List<int[]>();
         for (int i = 0; i < mainForm.gclass1_0.list_0.Count; i++)
         {
-            DateTime[] dateTime_;
+            DateTime[] times;
             if (mainForm.gclass1_0.list_0[i].bool_1)
             {
                 if (!IsPlaybackEnabled)
                 {
                     continue;
                 }
-                dateTime_ = FrameTimes;
+                times = FrameTimes;
             }
             else
             {
-                dateTime_ = mainForm.gclass1_0.list_0[i].dateTime_0;
+                times = mainForm.gclass1_0.list_0[i].dateTime_0;
             }
-            if (dateTime_ == null)
+            if (times == null)
             {
                 gclass93_0.IndexGroups.Add(null);
             }
             else
             {
-                int[] array = MapFrameIndexes(dateTime_, int_11);
-                gclass93_0.IndexGroups.Add(array);
+                int[] frameIndexes = MapFrameIndexes(times, frameCount);
+                gclass93_0.IndexGroups.Add(frameIndexes);
             }
         }
     }
@@ -899,14 +899,14 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// second entry is read at once. Example: series times {t0,t2,t4} against global
     /// {t0,t1,t2,t3,t4} gives {0,0,1,1,2}.
     /// </summary>
-    private int[] MapFrameIndexes(DateTime[] dateTime_4, int int_11)
+    private int[] MapFrameIndexes(DateTime[] seriesTimes, int frameCount)
     {
-        int[] array = new int[int_11];
-        DateTime dateTime = dateTime_4[1];
-        array[0] = 0;
-        int num2 = 0;
+        int[] indexes = new int[frameCount];
+        DateTime dateTime = seriesTimes[1];
+        indexes[0] = 0;
+        int seriesIndex = 0;
         bool flag = false;
-        for (int i = 1; i < array.Length; i++)
+        for (int i = 1; i < indexes.Length; i++)
         {
             // Each match with the series' next time advances the index by one.
             if (gclass93_0.Timestamps[i] == dateTime)
@@ -917,28 +917,28 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
                 }
                 else
                 {
-                    num2++;
+                    seriesIndex++;
                 }
-                int num3 = num2 + 1;
+                int nextIndex = seriesIndex + 1;
                 // Past the end of the series, the last time is compared again so the index stops
                 // at the final entry.
-                dateTime = ((num3 >= dateTime_4.Length) ? dateTime_4[dateTime_4.Length - 1] : dateTime_4[num3]);
+                dateTime = ((nextIndex >= seriesTimes.Length) ? seriesTimes[seriesTimes.Length - 1] : seriesTimes[nextIndex]);
                 // Once the series is used up, every remaining global step takes the last valid
                 // index and the loop ends.
-                if (num2 >= dateTime_4.Length)
+                if (seriesIndex >= seriesTimes.Length)
                 {
-                    num2--;
-                    while (i < array.Length)
+                    seriesIndex--;
+                    while (i < indexes.Length)
                     {
-                        array[i] = num2;
+                        indexes[i] = seriesIndex;
                         i++;
                     }
                     break;
                 }
             }
-            array[i] = num2;
+            indexes[i] = seriesIndex;
         }
-        return array;
+        return indexes;
     }
 
     /// <summary>
@@ -980,57 +980,57 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
     /// list and in its own node's link list. The outlet end is updated only for type 5. A chart is
     /// redrawn only when something changed. A null renderer stops the whole loop.
     /// </summary>
-    private void ApplyBaseOffset(NodeElevationData gclass89_0)
+    private void ApplyBaseOffset(NodeElevationData node)
     {
         for (int i = 0; i < gclass96_1.Length; i++)
         {
-            ProfileRenderer gclass = gclass96_1[i];
-            if (gclass == null)
+            ProfileRenderer renderer = gclass96_1[i];
+            if (renderer == null)
             {
                 return;
             }
-            bool flag = false;
-            for (int j = 0; j < gclass.Conduits.Count; j++)
+            bool changed = false;
+            for (int j = 0; j < renderer.Conduits.Count; j++)
             {
-                ConduitLink gclass2 = gclass.Conduits[j];
-                if (gclass2 != null && !gclass2.vmethod_0())
+                ConduitLink conduit = renderer.Conduits[j];
+                if (conduit != null && !conduit.vmethod_0())
                 {
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass2.string_4, gclass89_0.string_0))
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(conduit.string_4, node.string_0))
                     {
-                        gclass2.float_2 = gclass2.float_4 - gclass89_0.InvertElevation;
-                        flag = true;
+                        conduit.float_2 = conduit.float_4 - node.InvertElevation;
+                        changed = true;
                     }
-                    else if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass2.string_5, gclass89_0.string_0) && gclass2.int_0 == 5)
+                    else if (AppHelpers.EqualsIgnoreCaseTrimmed(conduit.string_5, node.string_0) && conduit.int_0 == 5)
                     {
-                        gclass2.float_3 = gclass2.float_5 - gclass89_0.InvertElevation;
-                        flag = true;
+                        conduit.float_3 = conduit.float_5 - node.InvertElevation;
+                        changed = true;
                     }
                 }
             }
-            for (int k = 0; k < gclass.Nodes.Count; k++)
+            for (int k = 0; k < renderer.Nodes.Count; k++)
             {
-                NodeElevationData gclass3 = gclass.Nodes[k];
-                if (gclass3 != null && !gclass3.IsLabelHidden() && gclass3.string_0 == gclass89_0.string_0)
+                NodeElevationData otherNode = renderer.Nodes[k];
+                if (otherNode != null && !otherNode.IsLabelHidden() && otherNode.string_0 == node.string_0)
                 {
-                    for (int l = 0; l < gclass3.Links.Count; l++)
+                    for (int l = 0; l < otherNode.Links.Count; l++)
                     {
-                        ConduitLink gclass2 = gclass3.Links[l];
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass2.string_4, gclass89_0.string_0))
+                        ConduitLink link = otherNode.Links[l];
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(link.string_4, node.string_0))
                         {
-                            gclass2.float_2 = gclass2.float_4 - gclass89_0.InvertElevation;
-                            flag = true;
+                            link.float_2 = link.float_4 - node.InvertElevation;
+                            changed = true;
                         }
-                        else if (AppHelpers.EqualsIgnoreCaseTrimmed(gclass2.string_5, gclass89_0.string_0) && gclass2.int_0 == 5)
+                        else if (AppHelpers.EqualsIgnoreCaseTrimmed(link.string_5, node.string_0) && link.int_0 == 5)
                         {
-                            gclass2.float_3 = gclass2.float_5 - gclass89_0.InvertElevation;
-                            flag = true;
+                            link.float_3 = link.float_5 - node.InvertElevation;
+                            changed = true;
                         }
                     }
                 }
             }
-            if (flag)
+            if (changed)
             {
-                gclass.DrawChart(null);
+                renderer.DrawChart(null);
             }
         }
     }
@@ -1076,25 +1076,25 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         IsOverviewVisible = true;
     }
 
-    private void ncommand_32_Click(object sender, CommandEventArgs e)
+    private void AnimateRewindCommand_Click(object sender, CommandEventArgs e)
     {
         if (ChangeStepToggle.Checked)
         {
             ChangeStepToggle.Checked = false;
         }
         // Current value minus 2 is used as the step-back target.
-        int num = AnimateControl.GetCurrentValue() - 2;
-        AnimateControl.SetCurrentValue(num);
+        int frame = AnimateControl.GetCurrentValue() - 2;
+        AnimateControl.SetCurrentValue(frame);
     }
 
-    private void ncommand_33_Click(object sender, CommandEventArgs e)
+    private void AnimateStepCommand_Click(object sender, CommandEventArgs e)
     {
         if (ChangeStepToggle.Checked)
         {
             ChangeStepToggle.Checked = false;
         }
-        int num = AnimateControl.GetCurrentValue();
-        AnimateControl.SetCurrentValue(num);
+        int frame = AnimateControl.GetCurrentValue();
+        AnimateControl.SetCurrentValue(frame);
     }
 
     internal void ClearFollowCheck()

@@ -185,8 +185,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         int height;
 
         Boolean atFirst;
-        ProfileRenderer[] profileGL_Array_Exceptdisplay;
-        ProfileRenderer gClass96_SelectPanle;//选中Panle 可能为空
+        ProfileRenderer[] savedRenderers;
+        ProfileRenderer savedProfile;//选中Panle 可能为空
         int TblLayers;
 
         //初始化
@@ -197,8 +197,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         // The live panel array, the current profile and the tab selection are captured before the
         // export swaps in a temporary single panel; the finally block restores all three, so these
         // saves must stay ahead of the try.
-        profileGL_Array_Exceptdisplay = gclass96_1;
-        gClass96_SelectPanle = GetCurrentProfile();
+        savedRenderers = gclass96_1;
+        savedProfile = GetCurrentProfile();
         TblLayers = gcontrol7_0.method_2();
         Rendering = true;
         atFirst = true;
@@ -309,8 +309,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         {
             // Order matters: panels go back first so SetCurrentProfile selects within the restored
             // array, then rendering is cleared before the repaint.
-            gclass96_1 = profileGL_Array_Exceptdisplay;
-            SetCurrentProfile(gClass96_SelectPanle);
+            gclass96_1 = savedRenderers;
+            SetCurrentProfile(savedProfile);
             Rendering = false;
             RefreshProfilePanel();
             gcontrol7_0.method_3(TblLayers);
@@ -367,11 +367,11 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
                 graphics.DrawString(title, TitleFont, solidBrush, layout, stringFormat);
             }
         }
-        catch (Exception exception_)
+        catch (Exception ex)
         {
             if (graphics != null)
             {
-                DrawErrorMessage(graphics, exception_.Message, "drawTitle");
+                DrawErrorMessage(graphics, ex.Message, "drawTitle");
             }
         }
     }
@@ -694,9 +694,9 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
             nPopup.Dispose();
             nPopup = null;
         }
-        catch (Exception exception_)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception_, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
     }
 

@@ -570,7 +570,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       // Each tooltip takes its hint by a fixed index from GetTooltipHints, so the order of that
       // array must stay in step with these commands.
       AnimateRewindCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", AnimateRewindCommand.Properties.Text) + GetTooltipHints()[0];
-      AnimateRewindCommand.Click += new CommandEventHandler(ncommand_32_Click);
+      AnimateRewindCommand.Click += new CommandEventHandler(AnimateRewindCommand_Click);
 
       AnimatePlayCommand.Properties.Text = CaptionOptions;
       AnimatePlayCommand.Properties.TooltipHeading = false;
@@ -580,7 +580,7 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
       AnimateStepCommand.Properties.Text = CaptionStop;
       AnimateStepCommand.Properties.TooltipHeading = false;
       AnimateStepCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", AnimateStepCommand.Properties.Text) + GetTooltipHints()[2];
-      AnimateStepCommand.Click += new CommandEventHandler(ncommand_33_Click);
+      AnimateStepCommand.Click += new CommandEventHandler(AnimateStepCommand_Click);
 
       AnimateStopCommand.Properties.Text = CaptionLoop;
       AnimateStopCommand.Properties.TooltipHeading = false;

@@ -1243,7 +1243,7 @@ public partial class ProjectLayerSync
 	internal void ShowTimeSeriesForm(string selectedId)
 	{
 		FormTSEditor formTSEditor = new FormTSEditor(this.formMain, false, null, null);
-		formTSEditor.string_8 = selectedId;
+		formTSEditor.InitialSeriesId = selectedId;
 		formTSEditor.ShowDialog();
 		formTSEditor.Dispose();
 	}

@@ -223,18 +223,18 @@ class ProjectMerger
 	{
 		if (targetProject.UnitSystem != sourceProject.UnitSystem)
 		{
-			TaskDialog gClass = new TaskDialog(importForm);
+			TaskDialog dialog = new TaskDialog(importForm);
 			string str = null;
 			string str2 = Localizer2.GetLocalizedString("604");
 			string str3 = Localizer2.GetLocalizedString("9691");
-			gClass.method_8(1, Resources.greenCheckMark48, str2, str3);
+			dialog.method_8(1, Resources.greenCheckMark48, str2, str3);
 			str2 = Localizer2.GetLocalizedString("32");
 			str3 = Localizer2.GetLocalizedString("9692");
-			gClass.method_8(2, Resources.cancel48, str2, str3);
+			dialog.method_8(2, Resources.cancel48, str2, str3);
 			str = string.Format(Localizer2.GetLocalizedString("9693"), targetProject.method_7());
 			str3 = string.Format(Localizer2.GetLocalizedString("9694"), sourceProject.method_7());
-			gClass.method_10(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
-			if (gClass.method_11() != 1)
+			dialog.method_10(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
+			if (dialog.method_11() != 1)
 			{
 				return false;
 			}
@@ -248,18 +248,18 @@ class ProjectMerger
 		// Option 27 is compared ignoring case and surrounding spaces, and only for SWMM projects.
 		if (mainForm.IsSwmmEngine() && !AppHelpers.EqualsIgnoreCaseTrimmed(targetProject.Options.Data[27], sourceProject.Options.Data[27]))
 		{
-			TaskDialog gClass = new TaskDialog(importForm);
+			TaskDialog dialog = new TaskDialog(importForm);
 			string str = null;
 			string str2 = Localizer2.GetLocalizedString("604");
 			string str3 = Localizer2.GetLocalizedString("9691");
-			gClass.method_8(1, Resources.greenCheckMark48, str2, str3);
+			dialog.method_8(1, Resources.greenCheckMark48, str2, str3);
 			str2 = Localizer2.GetLocalizedString("32");
 			str3 = Localizer2.GetLocalizedString("9692");
-			gClass.method_8(2, Resources.cancel48, str2, str3);
+			dialog.method_8(2, Resources.cancel48, str2, str3);
 			str = string.Format(Localizer2.GetLocalizedString("9695"), targetProject.Options.Data[27]);
 			str3 = string.Format(Localizer2.GetLocalizedString("9696"), sourceProject.Options.Data[27]);
-			gClass.method_10(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
-			if (gClass.method_11() != 1)
+			dialog.method_10(Localizer2.GetLocalizedString("442"), str, str3, TaskDialogButtons.None, 2);
+			if (dialog.method_11() != 1)
 			{
 				return false;
 			}
@@ -273,17 +273,17 @@ class ProjectMerger
 		string text = logBuilder.ToString();
 		if (!string.IsNullOrEmpty(text))
 		{
-			string text2 = BuildReport();
-			string text3 = GetReportTitle();
-			text = text2 + "\r\n" + text;
-			mainForm.WriteLogMessage(text, text3);
+			string report = BuildReport();
+			string title = GetReportTitle();
+			text = report + "\r\n" + text;
+			mainForm.WriteLogMessage(text, title);
 		}
 	}
 
 	private void ImportSwmmItem(string itemName)
 	{
-		int num = mainForm.ProjectCtrl.GetItemCode(itemName);
-		switch (num)
+		int itemCode = mainForm.ProjectCtrl.GetItemCode(itemName);
+		switch (itemCode)
 		{
 		case 0:
 			mainForm.GetProject().NotesObj.ParseLines(sourceProject.NotesObj.Lines);
@@ -321,7 +321,7 @@ class ProjectMerger
 		case 10:
 		case 11:
 		case 12:
-			ImportLayerItems(num, itemName);
+			ImportLayerItems(itemCode, itemName);
 			break;
 		case 2:
 		case 14:
@@ -341,7 +341,7 @@ class ProjectMerger
 		case 32:
 		case 35:
 		case 36:
-			ImportListItems(num, itemName);
+			ImportListItems(itemCode, itemName);
 			break;
 		case 29:
 			if (MergeRules())
@@ -413,10 +413,10 @@ class ProjectMerger
 		{
 			for (int i = 0; i < selectedItems.Count; i++)
 			{
-				int num = mainForm.ProjectCtrl.GetItemCode(selectedItems[i]);
-				if (num == 27)
+				int itemCode = mainForm.ProjectCtrl.GetItemCode(selectedItems[i]);
+				if (itemCode == 27)
 				{
-					ObjectSyncChange importer = new ObjectSyncChange(num, selectedItems[i], this);
+					ObjectSyncChange importer = new ObjectSyncChange(itemCode, selectedItems[i], this);
 					RunImporter(importer);
 					// Removing at i is safe only because the loop breaks right after; only the
 					// first kind-27 item is handled.
@@ -433,10 +433,10 @@ class ProjectMerger
 		{
 			for (int i = 0; i < selectedItems.Count; i++)
 			{
-				int num = mainForm.ProjectCtrl.GetItemCode(selectedItems[i]);
-				if (num == 26)
+				int itemCode = mainForm.ProjectCtrl.GetItemCode(selectedItems[i]);
+				if (itemCode == 26)
 				{
-					ObjectSyncChange importer = new ObjectSyncChange(num, selectedItems[i], this);
+					ObjectSyncChange importer = new ObjectSyncChange(itemCode, selectedItems[i], this);
 					RunImporter(importer);
 					// Removing at i is safe only because the loop breaks right after; only the
 					// first kind-26 item is handled.
@@ -449,8 +449,8 @@ class ProjectMerger
 
 	private void ImportEpanetItem(string itemName)
 	{
-		int num = mainForm.ProjectCtrl.GetItemCode(itemName);
-		switch (num)
+		int itemCode = mainForm.ProjectCtrl.GetItemCode(itemName);
+		switch (itemCode)
 		{
 		case 0:
 		case 1:
@@ -458,11 +458,11 @@ class ProjectMerger
 		case 3:
 		case 4:
 		case 5:
-			ImportLayerItems(num, itemName);
+			ImportLayerItems(itemCode, itemName);
 			break;
 		case 6:
 		case 7:
-			ImportListItems(num, itemName);
+			ImportListItems(itemCode, itemName);
 			break;
 		case 8:
 			targetProject.Options	= sourceProject.Options;
@@ -603,22 +603,22 @@ class ProjectMerger
 		if (sourceProject != null && targetProject != null)
 		{
 			List<KeywordItem> list = targetProject.method_34(null, false);
-			List<KeywordItem> list2 = sourceProject.method_34(null, false);
-			for (int i = 0; i < list2.Count; i++)
+			List<KeywordItem> sourceRules = sourceProject.method_34(null, false);
+			for (int i = 0; i < sourceRules.Count; i++)
 			{
-				KeywordItem gClass = list2[i];
-				string ruleName = gClass.Name;
+				KeywordItem item = sourceRules[i];
+				string ruleName = item.Name;
 				if (overwriteAll)
 				{
-					if (!PremiseRule.ContainsDuplicate(list, gClass))
+					if (!PremiseRule.ContainsDuplicate(list, item))
 					{
 						str = str + string.Format(Localizer2.GetLocalizedString("409"), ruleName);
-						FormControl.InsertRule(list, gClass);
+						FormControl.InsertRule(list, item);
 						result = true;
 					}
-					else if (gClass is CompositeKeyword)
+					else if (item is CompositeKeyword)
 					{
-						((CompositeKeyword)gClass).Upsert(list);
+						((CompositeKeyword)item).Upsert(list);
 					}
 
 					continue;
@@ -626,27 +626,27 @@ class ProjectMerger
 
 				if (skipAll)
 				{
-					if (PremiseRule.ContainsDuplicate(list, gClass))
+					if (PremiseRule.ContainsDuplicate(list, item))
 					{
-						gClass.Upsert(list);
+						item.Upsert(list);
 						str = str + string.Format(Localizer2.GetLocalizedString("410"), ruleName);
 						result = true;
 					}
-					else if (gClass is CompositeKeyword)
+					else if (item is CompositeKeyword)
 					{
-						FormControl.InsertRule(list, gClass);
+						FormControl.InsertRule(list, item);
 					}
 
 					continue;
 				}
 
 				bool flag2 = false;
-				if (PremiseRule.ContainsDuplicate(list, gClass))
+				if (PremiseRule.ContainsDuplicate(list, item))
 				{
 					flag2 = true;
 					// Composite keywords are updated without a prompt, and once "Yes to all" is
 					// chosen no further prompts are shown.
-					if (!flag && !(gClass is CompositeKeyword))
+					if (!flag && !(item is CompositeKeyword))
 					{
 						DlgResult dlgResult = FormMessage.ShowTextWithKindCaption(string.Format(Localizer2.GetLocalizedString("408"), text, ruleName), ImportTitle, MessageButtons.YesYesToAllNoCancel, MessageBoxIcon.Question);
 						if (dlgResult == DlgResult.Yes2All)
@@ -665,11 +665,11 @@ class ProjectMerger
 						}
 					}
 
-                    gClass.Upsert(list);
+                    item.Upsert(list);
 				}
 				else
 				{
-					FormControl.InsertRule(list, gClass);
+					FormControl.InsertRule(list, item);
 				}
 
 				if (flag2)
@@ -712,10 +712,10 @@ class ProjectMerger
 
 		if (formMain.IsLayerTypeEnabled(y))
 		{
-            TGIS_Shape tGIS_Shape = ((TBaseNode)obj).GetShape();
-			if (tGIS_Shape != null)
+            TGIS_Shape nodeShape = ((TBaseNode)obj).GetShape();
+			if (nodeShape != null)
 			{
-				tGIS_Shape.Layer.Delete(tGIS_Shape.Uid);
+				nodeShape.Layer.Delete(nodeShape.Uid);
 				formMain.struct37_0[y].method_9(iD);
 			}
 			else
@@ -725,10 +725,10 @@ class ProjectMerger
 		}
 		else if (formMain.IsLayerTypeExtended(y))
 		{
-            TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_62(y, iD);
-			if (tGIS_Shape != null)
+            TGIS_Shape extendedShape = formMain.gclass27_0.method_62(y, iD);
+			if (extendedShape != null)
 			{
-				tGIS_Shape.Layer.Delete(tGIS_Shape.Uid);
+				extendedShape.Layer.Delete(extendedShape.Uid);
 				formMain.struct37_0[y].method_9(iD);
 			}
 			else
@@ -738,10 +738,10 @@ class ProjectMerger
 		}
 		else if (formMain.IsKindZeroIndex(y))
 		{
-			TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_55(obj.ID);
-			if (tGIS_Shape != null)
+			TGIS_Shape objectShape = formMain.gclass27_0.method_55(obj.ID);
+			if (objectShape != null)
 			{
-				tGIS_Shape.Layer.Delete(tGIS_Shape.Uid);
+				objectShape.Layer.Delete(objectShape.Uid);
 				// The index is recomputed with the SWMM offset here even when running under
 				// EPANET.
 				y = kind - 3;
@@ -871,8 +871,8 @@ class ProjectMerger
 
 	private static void PopulateEpanetTree(NTreeViewEx treeView)
 	{
-		string[] array = GetTreeItems();
-		foreach (string nLightUIItem in array)
+		string[] treeItems = GetTreeItems();
+		foreach (string nLightUIItem in treeItems)
 		{
 			NTreeNode nTreeNode = new NTreeNode();
 			nTreeNode.Text = nLightUIItem;

@@ -21,7 +21,7 @@ public class PropertyEventArgs : EventArgs
 		return property;
 	}
 
-	public CustomPropertyItem method_0()
+	public CustomPropertyItem GetPropertyItem()
 	{
 		return property;
 	}
@@ -36,7 +36,7 @@ public class PropertyEventArgs : EventArgs
 		return value;
 	}
 
-	public object method_1()
+	public object GetChangedValue()
 	{
 		return value;
 	}
@@ -46,7 +46,7 @@ public class PropertyEventArgs : EventArgs
 		this.value = value;
 	}
 
-	public void method_2(object value)
+	public void SetChangedValue(object value)
 	{
 		this.value = value;
 	}

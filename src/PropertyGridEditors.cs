@@ -198,8 +198,8 @@ public class ButtonEditor3 : ButtonEditor
 	{
 		using (FormTSEditor form = new FormTSEditor(AppContext.MainForm, true, Title(context), null))
 		{
-			form.string_8 = value?.ToString();
-			return Picked(context, form, () => form.string_8, value);
+			form.InitialSeriesId = value?.ToString();
+			return Picked(context, form, () => form.InitialSeriesId, value);
 		}
 	}
 }

@@ -79,7 +79,7 @@ public partial class RadarDataManager
 			// Deletes only files strictly older than int_4 hours before the newest frame. For
 			// example, with int_4 = 24 and the newest frame at 12:00, a file from 11:00 the
 			// previous day (25 h) is deleted and one from 12:00 (24 h) is kept.
-			if (!(timeSpan.TotalHours > (double)reportItem.MapExportSettings.int_4))
+			if (!(timeSpan.TotalHours > (double)reportItem.MapExportSettings.radarHours))
 			{
 				continue;
 			}
@@ -104,20 +104,20 @@ public partial class RadarDataManager
 		// Keeps the caller's four flags so they can be forced on for the export and restored in
 		// the finally block, even when the export fails.
 		ExportOptions.ExportSettings savedSettings = new ExportOptions.ExportSettings(100, 100);
-		savedSettings.bool_4 = reportItem.MapExportSettings.bool_4;
-		savedSettings.bool_5 = reportItem.MapExportSettings.bool_5;
-		savedSettings.bool_3 = reportItem.MapExportSettings.bool_3;
-		savedSettings.bool_0 = reportItem.MapExportSettings.bool_0;
-		reportItem.MapExportSettings.bool_0 = true;
-		reportItem.MapExportSettings.bool_3 = true;
-		reportItem.MapExportSettings.bool_5 = true;
-		reportItem.MapExportSettings.bool_4 = true;
+		savedSettings.transparent = reportItem.MapExportSettings.transparent;
+		savedSettings.recordSetting = reportItem.MapExportSettings.recordSetting;
+		savedSettings.writeWorldFile = reportItem.MapExportSettings.writeWorldFile;
+		savedSettings.userSpecifiedDpi = reportItem.MapExportSettings.userSpecifiedDpi;
+		reportItem.MapExportSettings.userSpecifiedDpi = true;
+		reportItem.MapExportSettings.writeWorldFile = true;
+		reportItem.MapExportSettings.recordSetting = true;
+		reportItem.MapExportSettings.transparent = true;
 		viewerBmp.Close();
 		int progressStep = 0;
 		try
 		{
 			viewerBmp.Color = ConversionExtensions.ToTatukColor(Color.Transparent);
-			viewerBmp.SetSize(reportItem.MapExportSettings.int_0, reportItem.MapExportSettings.int_1);
+			viewerBmp.SetSize(reportItem.MapExportSettings.imageWidth, reportItem.MapExportSettings.imageHeight);
 			TGIS_LayerVector radarLayer;
 			CreateRadarLayer(viewerBmp, out radarLayer);
 			progressStep = table.Rows.Count;
@@ -137,7 +137,7 @@ public partial class RadarDataManager
 					MainForm.SetRange(j + 1, 1);
 				}
 				text = table.Rows[j].ItemArray[0].ToString();
-				if (reportItem.MapExportSettings.bool_7)
+				if (reportItem.MapExportSettings.newRadarOnly)
 				{
 					// In skip mode a frame is skipped when both its PNG and PGW already exist, or
 					// when it falls outside the age window used for pruning above.
@@ -155,7 +155,7 @@ public partial class RadarDataManager
 						continue;
 					}
 					TimeSpan timeSpan = timeLast - timeFirst;
-					if (timeSpan.TotalHours > (double)reportItem.MapExportSettings.int_4)
+					if (timeSpan.TotalHours > (double)reportItem.MapExportSettings.radarHours)
 					{
 						continue;
 					}
@@ -226,10 +226,10 @@ public partial class RadarDataManager
 			// caller's flags, whatever happened in the loop.
 			viewerBmp.Close();
 			viewerBmp.Color = TGIS_Color.White;
-			reportItem.MapExportSettings.bool_0 = savedSettings.bool_0;
-			reportItem.MapExportSettings.bool_3 = savedSettings.bool_3;
-			reportItem.MapExportSettings.bool_5 = savedSettings.bool_5;
-			reportItem.MapExportSettings.bool_4 = savedSettings.bool_4;
+			reportItem.MapExportSettings.userSpecifiedDpi = savedSettings.userSpecifiedDpi;
+			reportItem.MapExportSettings.writeWorldFile = savedSettings.writeWorldFile;
+			reportItem.MapExportSettings.recordSetting = savedSettings.recordSetting;
+			reportItem.MapExportSettings.transparent = savedSettings.transparent;
 			MainForm.CloseBar();
 		}
 	}
@@ -264,8 +264,8 @@ public partial class RadarDataManager
 	private void SaveWorldFileAndImage(TGIS_ViewerBmp viewer, ExportOptions.ExportSettings settings, string folder, string fileName, Action<string> onFileSaved)
 	{
 		string worldFilePath = folder + fileName + ".pgw";
-		int width = settings.int_0;
-		int height = settings.int_1;
+		int width = settings.imageWidth;
+		int height = settings.imageHeight;
 		ViewerExtensions.InvalidateMapSafe(viewer);
 		using (StreamWriter writer = new StreamWriter(new FileStream(worldFilePath, FileMode.Create, FileAccess.Write)))
 		{

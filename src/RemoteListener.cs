@@ -34,7 +34,7 @@ internal class RemoteListener
 	{
 		formMain = mainForm;
 		port = DefaultPort;
-		hostAddress = FormRunScenario.smethod_0();
+		hostAddress = FormRunScenario.FindLocalIPv4Address();
 		Start2();
 	}
 

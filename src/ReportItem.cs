@@ -463,22 +463,22 @@ public class ReportItem : IFileItem, IReportOptions {
 
 	private void ReadMapSettings(Func<string, string, string, string> reader, string section) {
 		FormMain mainForm = AppContext.MainForm;
-		MapExportSettings.method_1(false);
-		MapExportSettings.bool_5 = true;
-		MapExportSettings.int_0 = AppHelpers.ToIntOrZero(reader(section, "Map Width", RoundDimension(mainForm.tgis_ViewerWnd_0.Width).ToString()));
-		MapExportSettings.int_1 = AppHelpers.ToIntOrZero(reader(section, "Map Height", RoundDimension(mainForm.tgis_ViewerWnd_0.Height).ToString()));
-		MapExportSettings.bool_1 = AppHelpers.ToBoolOrFalse(reader(section, "Keep Proportions", "true"));
+		MapExportSettings.SetJpegFormat(false);
+		MapExportSettings.recordSetting = true;
+		MapExportSettings.imageWidth = AppHelpers.ToIntOrZero(reader(section, "Map Width", RoundDimension(mainForm.tgis_ViewerWnd_0.Width).ToString()));
+		MapExportSettings.imageHeight = AppHelpers.ToIntOrZero(reader(section, "Map Height", RoundDimension(mainForm.tgis_ViewerWnd_0.Height).ToString()));
+		MapExportSettings.keepProportions = AppHelpers.ToBoolOrFalse(reader(section, "Keep Proportions", "true"));
 		int scale = AppHelpers.ToIntOrZero(reader(section, "Map Scale", "0"));
 		// Only the value 0 selects the default scale. Any other number is treated as a custom
 		// scale and is written back as 1.
-		MapExportSettings.bool_2 = scale == MapScaleDefault;
-		MapExportSettings.int_2 = AppHelpers.ToIntOrZero(reader(section, "Map DPI", "50"));
-		MapExportSettings.int_3 = AppHelpers.ToIntOrZero(reader(section, "Map Quality", "90"));
-		MapExportSettings.bool_3 = AppHelpers.ToBoolOrFalse(reader(section, "Map Georeference", "true"));
-		MapExportSettings.bool_4 = AppHelpers.ToBoolOrFalse(reader(section, "Map Transparency", "false"));
-		MapExportSettings.bool_6 = AppHelpers.ToBoolOrFalse(reader(section, "Export Radar", "false"));
-		MapExportSettings.bool_7 = AppHelpers.ToBoolOrFalse(reader(section, "New Radar Only", "true"));
-		MapExportSettings.int_4 = AppHelpers.ToIntOrZero(reader(section, "Radar Hours", "2"));
+		MapExportSettings.useMapScale = scale == MapScaleDefault;
+		MapExportSettings.dpi = AppHelpers.ToIntOrZero(reader(section, "Map DPI", "50"));
+		MapExportSettings.jpegQuality = AppHelpers.ToIntOrZero(reader(section, "Map Quality", "90"));
+		MapExportSettings.writeWorldFile = AppHelpers.ToBoolOrFalse(reader(section, "Map Georeference", "true"));
+		MapExportSettings.transparent = AppHelpers.ToBoolOrFalse(reader(section, "Map Transparency", "false"));
+		MapExportSettings.exportRadar = AppHelpers.ToBoolOrFalse(reader(section, "Export Radar", "false"));
+		MapExportSettings.newRadarOnly = AppHelpers.ToBoolOrFalse(reader(section, "New Radar Only", "true"));
+		MapExportSettings.radarHours = AppHelpers.ToIntOrZero(reader(section, "Radar Hours", "2"));
 		MapThumbnail = AppHelpers.ToBoolOrFalse(reader(section, "Map Thumbnail", "false"));
 		MapThumbWidth = AppHelpers.ToIntOrZero(reader(section, "Map TH Width", "300"));
 		MapThumbHeight = AppHelpers.ToIntOrZero(reader(section, "Map TH Height", "270"));
@@ -721,18 +721,18 @@ public class ReportItem : IFileItem, IReportOptions {
 	}
 
 	private void WriteMapSettings(Action<string, string, string> writer, string section) {
-		writer(section, "Map Width", MapExportSettings.int_0.ToString());
-		writer(section, "Map Height", MapExportSettings.int_1.ToString());
-		writer(section, "Keep Proportions", MapExportSettings.bool_1.ToString());
-		int scale = (MapExportSettings.bool_2 ? MapScaleDefault : MapScaleCustom);
+		writer(section, "Map Width", MapExportSettings.imageWidth.ToString());
+		writer(section, "Map Height", MapExportSettings.imageHeight.ToString());
+		writer(section, "Keep Proportions", MapExportSettings.keepProportions.ToString());
+		int scale = (MapExportSettings.useMapScale ? MapScaleDefault : MapScaleCustom);
 		writer(section, "Map Scale", scale.ToString());
-		writer(section, "Map DPI", MapExportSettings.int_2.ToString());
-		writer(section, "Map Quality", MapExportSettings.int_3.ToString());
-		writer(section, "Map Georeference", MapExportSettings.bool_3.ToString());
-		writer(section, "Map Transparency", MapExportSettings.bool_4.ToString());
-		writer(section, "Export Radar", MapExportSettings.bool_6.ToString());
-		writer(section, "New Radar Only", MapExportSettings.bool_7.ToString());
-		writer(section, "Radar Hours", MapExportSettings.int_4.ToString());
+		writer(section, "Map DPI", MapExportSettings.dpi.ToString());
+		writer(section, "Map Quality", MapExportSettings.jpegQuality.ToString());
+		writer(section, "Map Georeference", MapExportSettings.writeWorldFile.ToString());
+		writer(section, "Map Transparency", MapExportSettings.transparent.ToString());
+		writer(section, "Export Radar", MapExportSettings.exportRadar.ToString());
+		writer(section, "New Radar Only", MapExportSettings.newRadarOnly.ToString());
+		writer(section, "Radar Hours", MapExportSettings.radarHours.ToString());
 		writer(section, "Map Thumbnail", MapThumbnail.ToString());
 		writer(section, "Map TH Width", MapThumbWidth.ToString());
 		writer(section, "Map TH Height", MapThumbHeight.ToString());
@@ -1101,7 +1101,7 @@ public class ReportItem : IFileItem, IReportOptions {
 
 	private void ExportRadar(StringBuilder messages) {
 		FormMain mainForm = AppContext.MainForm;
-		if (mainForm.gclass309_0 != null && mainForm.gclass309_0.method_8() && MapExportSettings.bool_6) {
+		if (mainForm.gclass309_0 != null && mainForm.gclass309_0.method_8() && MapExportSettings.exportRadar) {
 			PrepareSubfolder("radar", out var folder);
 			if (UploadFtp) {
 				mainForm.gclass309_0.ExportRadarFrames(this, folder, messages, publisher.AddRadarFile);

@@ -247,12 +247,12 @@ internal class ReportWriter
 		}
 		WriteSectionTitle(SectionTitles[1]);
 		string text = PadToWidth("Subcatchment", 20) + " " + PadToWidth("of Conc. (min)", 20) + " " + PadToWidth("Coef. (hrs)", 20) + " # of iterations";
-		string text2 = new string('-', text.Length);
+		string underline = new string('-', text.Length);
 		string text3 = PadToWidth(null, 20) + " " + PadToWidth("Eq. Clark UH Time", 20) + " " + PadToWidth("Eq. Clark UH Storage", 20);
-		AppendLine(text2);
+		AppendLine(underline);
 		AppendLine(text3);
 		AppendLine(text);
-		AppendLine(text2);
+		AppendLine(underline);
 		for (int i = 0; i < list.Count; i++)
 		{
 			AppendLine(list[i].FormatResultLine());
@@ -286,12 +286,12 @@ internal class ReportWriter
 		}
 		WriteSectionTitle(SectionTitles[2]);
 		string text = PadToWidth(null, 20) + " " + PadToWidth("Area", 6) + " " + PadToWidth(null, 12) + " " + PadToWidth("Time of Concentration", 22) + " " + PadToWidth("Steady Duration", 16) + " " + PadToWidth(null, 20) + " " + PadToWidth("Return Period", 13) + " " + PadToWidth("Peak Rainfall", 13) + " Peak Flow";
-		string text2 = new string('-', text.Length);
-		AppendLine(text2);
+		string underline = new string('-', text.Length);
+		AppendLine(underline);
 		AppendLine(text);
 		text = PadToWidth("Subcatchment", 20) + " " + PadToWidth(AreaUnit(), 6) + " " + PadToWidth("Runoff Coef.", 12) + " " + PadToWidth("(min)", 22) + " " + PadToWidth("(min)", 16) + " " + PadToWidth("IDF File", 20) + " " + PadToWidth("(years)", 13) + " " + PadToWidth(DepthOrRateUnit(depth: false), 13) + " " + FlowUnit();
 		AppendLine(text);
-		AppendLine(text2);
+		AppendLine(underline);
 		WriteSubcatchmentLabels(list);
 	}
 
@@ -376,7 +376,7 @@ internal class ReportWriter
 	{
 		// Sums are divided by 1000 (SI) or 12 before printing as volume. For example, a sum of
 		// 2400 prints as 200.
-		double num = ((project.UnitSystem == FieldCatalog.TUnitSystem.SI) ? 1000 : 12);
+		double volumeDivisor = ((project.UnitSystem == FieldCatalog.TUnitSystem.SI) ? 1000 : 12);
 		double precipSum = 0.0;
 		double lossSum = 0.0;
 		double runoffSum = 0.0;
@@ -386,13 +386,13 @@ internal class ReportWriter
 		ComputeContinuityTotals(out precipSum, out lossSum, out runoffSum, out precipDepth, out lossDepth, out runoffDepth);
 		int labelWidth = WriteContinuityHeader();
 		string fmt = "N3";
-		AppendLine(PadToWidth("Total precipitation", labelWidth) + " " + PadToWidth((precipSum / num).ToString(fmt), 13) + " " + PadToWidth(precipDepth.ToString(fmt), 13));
-		AppendLine(PadToWidth("Infiltration loss", labelWidth) + " " + PadToWidth((lossSum / num).ToString(fmt), 13) + " " + PadToWidth(lossDepth.ToString(fmt), 13));
-		AppendLine(PadToWidth("Surface runoff", labelWidth) + " " + PadToWidth((runoffSum / num).ToString(fmt), 13) + " " + PadToWidth(runoffDepth.ToString(fmt), 13));
+		AppendLine(PadToWidth("Total precipitation", labelWidth) + " " + PadToWidth((precipSum / volumeDivisor).ToString(fmt), 13) + " " + PadToWidth(precipDepth.ToString(fmt), 13));
+		AppendLine(PadToWidth("Infiltration loss", labelWidth) + " " + PadToWidth((lossSum / volumeDivisor).ToString(fmt), 13) + " " + PadToWidth(lossDepth.ToString(fmt), 13));
+		AppendLine(PadToWidth("Surface runoff", labelWidth) + " " + PadToWidth((runoffSum / volumeDivisor).ToString(fmt), 13) + " " + PadToWidth(runoffDepth.ToString(fmt), 13));
 		// Continuity error is the percentage of precipitation not accounted for by losses and
 		// runoff. For example, precip 100, loss 30 and runoff 65 give 5.
-		double num3 = (precipSum - lossSum - runoffSum) * 100.0 / precipSum;
-		AppendLine(PadToWidth("Continuity error", labelWidth) + " " + PadToWidth(num3.ToString(fmt), 13));
+		double continuityError = (precipSum - lossSum - runoffSum) * 100.0 / precipSum;
+		AppendLine(PadToWidth("Continuity error", labelWidth) + " " + PadToWidth(continuityError.ToString(fmt), 13));
 	}
 
 	/// <summary>
@@ -447,12 +447,12 @@ internal class ReportWriter
 		}
 		WriteSectionTitle(SectionTitles[4]);
 		string text = PadToWidth(null, 20) + " " + PadToWidth("Area", 8) + " " + PadToWidth("Imperv.", 8) + " " + PadToWidth("Time of Concentration", 22) + " " + PadToWidth(null, 8) + " " + PadToWidth("", 36) + " " + PadToWidth("Return Period", 13) + " " + PadToWidth("Soil", 10) + " Hydrograph";
-		string text2 = new string('-', text.Length);
-		AppendLine(text2);
+		string underline = new string('-', text.Length);
+		AppendLine(underline);
 		AppendLine(text);
 		text = PadToWidth("Subcatchment", 20) + " " + PadToWidth("(ac)", 8) + " " + PadToWidth("(%)", 8) + " " + PadToWidth("(min)", 22) + " " + PadToWidth("Version", 8) + " " + PadToWidth("Rainfall Zone", 36) + " " + PadToWidth("(years)", 13) + " " + PadToWidth("Type", 10) + " Fattening";
 		AppendLine(text);
-		AppendLine(text2);
+		AppendLine(underline);
 		WriteSubcatchmentLabels(list);
 	}
 
@@ -465,12 +465,12 @@ internal class ReportWriter
 		}
 		WriteSectionTitle(SectionTitles[5]);
 		string text = PadToWidth(null, 20) + " " + PadToWidth("Area", 8) + " " + PadToWidth("Imperv.", 8) + " " + PadToWidth("Time of Concentration", 22) + " " + PadToWidth("Soil", 6) + " " + PadToWidth("50-year Total", 13) + " " + PadToWidth("Return Period", 13) + " Fire  ";
-		string text2 = new string('-', text.Length);
-		AppendLine(text2);
+		string underline = new string('-', text.Length);
+		AppendLine(underline);
 		AppendLine(text);
 		text = PadToWidth("Subcatchment", 20) + " " + PadToWidth("(ac)", 8) + " " + PadToWidth("(%)", 8) + " " + PadToWidth("(min)", 22) + " " + PadToWidth("Type", 6) + " " + PadToWidth("Rain (in)", 13) + " " + PadToWidth("(years)", 13) + " Factor";
 		AppendLine(text);
-		AppendLine(text2);
+		AppendLine(underline);
 		WriteSubcatchmentLabels(list);
 	}
 
@@ -483,12 +483,12 @@ internal class ReportWriter
 		}
 		WriteSectionTitle(SectionTitles[6]);
 		string text = PadToWidth(null, 20) + " " + PadToWidth("Area", 8) + " " + PadToWidth("Imperv.", 8) + " " + PadToWidth("Time of Concentration", 22);
-		string text2 = new string('-', text.Length);
-		AppendLine(text2);
+		string underline = new string('-', text.Length);
+		AppendLine(underline);
 		AppendLine(text);
 		text = PadToWidth("Subcatchment", 20) + " " + PadToWidth("(ha)", 8) + " " + PadToWidth("(%)", 8) + " " + PadToWidth("(min)", 22);
 		AppendLine(text);
-		AppendLine(text2);
+		AppendLine(underline);
 		WriteSubcatchmentLabels(list);
 	}
 

@@ -519,13 +519,13 @@ public class ScatterProperties : MyPopup
 
 	private void OnGetPropertyValue(object sender, PropertyEventArgs e)
 	{
-		if (e.method_0().method_18() == FormGraphProperties.smethod_8())
+		if (e.GetPropertyItem().method_18() == FormGraphProperties.smethod_8())
 		{
 			// Sets a shared list that the grid's editors read for the current property. It is
 			// reset to null for other properties so a stale list is not reused.
 			AppContext.string_0 = typeNames;
 		}
-		else if (e.method_0().method_18() == FormGraphProperties.smethod_9())
+		else if (e.GetPropertyItem().method_18() == FormGraphProperties.smethod_9())
 		{
 			AppContext.string_0 = categoryNames;
 		}
@@ -533,7 +533,7 @@ public class ScatterProperties : MyPopup
 		{
 			AppContext.string_0 = null;
 		}
-		e.method_2(e.method_0().method_14());
+		e.SetChangedValue(e.GetPropertyItem().method_14());
 	}
 
 	private void OnSetPropertyValue(object sender, PropertyEventArgs e)
@@ -542,12 +542,12 @@ public class ScatterProperties : MyPopup
 		// smethod_47 does not handle. It becomes false only when smethod_47 returns true, so that
 		// the location style is not saved.
 		bool flag = true;
-		int method_ = e.method_0().method_13();
-		string method_2 = e.method_0().method_18();
-		string value = e.method_1().ToString();
+		int method_ = e.GetPropertyItem().method_13();
+		string method_2 = e.GetPropertyItem().method_18();
+		string value = e.GetChangedValue().ToString();
 		if (method_2 == FormGraphProperties.smethod_31())
 		{
-			locationStyles[method_].Color = (Color)e.method_1();
+			locationStyles[method_].Color = (Color)e.GetChangedValue();
 		}
 		else if (method_2 == FormGraphProperties.smethod_32())
 		{
@@ -568,7 +568,7 @@ public class ScatterProperties : MyPopup
 			locationStyles[method_].SaveStyle();
 		}
 		formMain.Graph.method_102(true);
-		e.method_0().method_15(e.method_1());
+		e.GetPropertyItem().method_15(e.GetChangedValue());
 		propGrid.Refresh();
 	}
 

@@ -9,13 +9,13 @@ using System;
 /// </summary>
 internal class ScsStorm : DesignStormTypeModel
 {
-	internal static readonly string[] string_7 = new string[] { "Type I", "Type IA", "Type II", "Type III" };
+	internal static readonly string[] typeNames = new string[] { "Type I", "Type IA", "Type II", "Type III" };
 
 	internal static string[] StormTypes
 	{
 		get
 		{
-			return string_7;
+			return typeNames;
 		}
 	}
 
@@ -40,7 +40,7 @@ internal class ScsStorm : DesignStormTypeModel
 	internal ScsStorm(string name, ProfileKind kind)
 		: base(name, kind)
 	{
-		this.imethod_9(string_7);
+		this.imethod_9(typeNames);
 		this.imethod_5(24.0);
 		this.method_5(6);
 	}
@@ -54,14 +54,14 @@ internal class ScsStorm : DesignStormTypeModel
 	/// <summary>The name carries the chosen type.</summary>
 	protected override string BuildLabel()
 	{
-		this.SeriesName = string_7[this.TypeIndex()];
+		this.SeriesName = typeNames[this.TypeIndex()];
 		return base.BuildLabel();
 	}
 
 	private int TypeIndex()
 	{
 		int type = this.method_12();
-		return type >= 0 && type < string_7.Length ? type : 2;
+		return type >= 0 && type < typeNames.Length ? type : 2;
 	}
 
 	/// <summary>The profile is a cumulative fraction per step, not a percentage.</summary>

@@ -99,7 +99,7 @@ internal class ShapeInfoBuilder
             string[] array = AppHelpers.ListRegistryValueNames("Google", layerName);
             if (array == null)
             {
-                Dictionary<string, bool> dictionary2 = FormPrefers.smethod_5(layerIndex);
+                Dictionary<string, bool> dictionary2 = FormPrefers.GetDefaultFieldVisibility(layerIndex);
                 List<string> list = new List<string>();
                 foreach (string item in dictionary2.Keys)
                 {

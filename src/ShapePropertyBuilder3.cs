@@ -428,54 +428,54 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 	/// </summary>
 	internal static bool IsPropertyAllowed(string typeName, int fieldIndex)
 	{
-		bool flag = true;
-		int num = SwmmInputWriter.IndexOfOption(FieldCatalog.StorageTypes, typeName);
-		switch (num)
+		bool allowed = true;
+		int storageType = SwmmInputWriter.IndexOfOption(FieldCatalog.StorageTypes, typeName);
+		switch (storageType)
 		{
 		case 0:
 			if (fieldIndex == 18 || fieldIndex == 19 || fieldIndex == 20 || fieldIndex == 21 || fieldIndex == 22)
 			{
-				flag = false;
+				allowed = false;
 			}
 			break;
 		case 1:
 			if (fieldIndex == 15 || fieldIndex == 16 || fieldIndex == 17 || fieldIndex == 19 || fieldIndex == 20 || fieldIndex == 21 || fieldIndex == 22)
 			{
-				flag = false;
+				allowed = false;
 			}
 			break;
 		case 2:
 			if (fieldIndex == 18 || fieldIndex == 15 || fieldIndex == 16 || fieldIndex == 17 || fieldIndex == 21 || fieldIndex == 22)
 			{
-				flag = false;
+				allowed = false;
 			}
 			break;
 		case 3:
 			if (fieldIndex == 18 || fieldIndex == 15 || fieldIndex == 16 || fieldIndex == 17 || fieldIndex == 22)
 			{
-				flag = false;
+				allowed = false;
 			}
 			break;
 		case 4:
 			if (fieldIndex == 18 || fieldIndex == 15 || fieldIndex == 16 || fieldIndex == 17 || fieldIndex == 21)
 			{
-				flag = false;
+				allowed = false;
 			}
 			break;
 		case 5:
 			if (fieldIndex == 18 || fieldIndex == 15 || fieldIndex == 16 || fieldIndex == 17 || fieldIndex == 22)
 			{
-				flag = false;
+				allowed = false;
 			}
 			break;
 		default:
 			if (fieldIndex == 18 || fieldIndex == 19 || fieldIndex == 20 || fieldIndex == 21 || fieldIndex == 22)
 			{
-				flag = false;
+				allowed = false;
 			}
 			break;
 		}
-		return flag;
+		return allowed;
 	}
 
 	private void AddExtraFieldProperties(CustomProperty customProperty)
@@ -483,8 +483,8 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 		if (MainForm.LayerSync.CustomFieldDefinitions != null)
 		{
 			string text = Localizer2.GetLocalizedString("6515");
-			string text2 = "\t\t\t\t" + Localizer2.GetLocalizedString("347");
-			LayerHelper.ResolveCategory(ref text2);
+			string category = "\t\t\t\t" + Localizer2.GetLocalizedString("347");
+			LayerHelper.ResolveCategory(ref category);
 			CustomPropertyItem property;
 			int i = 0;
 			while (i < MainForm.LayerSync.CustomFieldDefinitions.Length)
@@ -493,7 +493,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 				stLocStruc.Index = i;
 				// A custom field whose row is not editable keeps its default editor instead of the
 				// list editor.
-				if (TryAddProperty(stLocStruc, text2, out property))
+				if (TryAddProperty(stLocStruc, category, out property))
 				{
 					property.SetDescription(string.Format(text, stLocStruc.Label));
 					if (!property.IsReadOnly())
@@ -511,11 +511,11 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 	{
 		string text = "\t\t\t\t" + FieldCatalog.GetNodeFields()[5].Caption;
 		LayerHelper.ResolveCategory(ref text);
-		FieldCatalog.FieldDefinition[] array = FieldCatalog.GetInflowFields();
-		for (int i = 0; i < array.Length; i++)
+		FieldCatalog.FieldDefinition[] inflowFields = FieldCatalog.GetInflowFields();
+		for (int i = 0; i < inflowFields.Length; i++)
 		{
 			FieldCatalog.FieldDefinition stLocStruc;
-			stLocStruc = array[i];
+			stLocStruc = inflowFields[i];
 			stLocStruc.Index = i;
 			CustomPropertyItem property;
 			if (!TryAddProperty(stLocStruc, text, out property))

@@ -114,7 +114,7 @@ class ShapeSelection
          return;
       }
       string text = listView.SelectedItems[0].SubItems[0].Text;
-      TNode node = formMain.GetProject().method_105(text);
+      TNode node = formMain.GetProject().GetNodeById(text);
       formMain.HydraulicPanel.method_165(node);
    }
 

@@ -77,17 +77,17 @@ internal class SimulationClient
 	private void RunLoop()
 	{
 		// Result codes: 0 success, -111 cancelled, -1111 input missing, -1 other failure.
-		long num = -1L;
+		long resultCode = -1L;
 		// Every path through the body sets running to false, so this loop runs at most once.
 		while (running)
 		{
 			try
 			{
-				num = RunSimulation();
+				resultCode = RunSimulation();
 				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(inputPath);
 				// Copying .out and .rpt onto themselves happens only when useLocalCopy is set,
 				// which the constructor clears.
-				if (num == 0L && useLocalCopy)
+				if (resultCode == 0L && useLocalCopy)
 				{
 					try
 					{
@@ -104,13 +104,13 @@ internal class SimulationClient
 						Send(statusSocket, "5," + Localizer2.GetLocalizedString("1273") + ex2.Message);
 					}
 				}
-				else if (num != 0L && num != -1111L && num != -111L)
+				else if (resultCode != 0L && resultCode != -1111L && resultCode != -111L)
 				{
-					string text = FormRunScenario.smethod_3(Path.ChangeExtension(inputPath, ".rpt"), "<br/>") + string.Format(Localizer2.GetLocalizedString("1215"), fileNameWithoutExtension + ".rpt", FormRunScenario.smethod_0(), Path.GetDirectoryName(inputPath) + "\\");
+					string text = FormRunScenario.ReadReportErrors(Path.ChangeExtension(inputPath, ".rpt"), "<br/>") + string.Format(Localizer2.GetLocalizedString("1215"), fileNameWithoutExtension + ".rpt", FormRunScenario.FindLocalIPv4Address(), Path.GetDirectoryName(inputPath) + "\\");
 					Send(statusSocket, "5," + text);
 				}
 				// Success already sent "4" inside RunSimulation, and a cancel sends none.
-				if (num != 0L && num != -111L)
+				if (resultCode != 0L && resultCode != -111L)
 				{
 					statusSocket.ReceiveTimeout = 2000;
 					SendAndWait(statusSocket, "4");
@@ -137,7 +137,7 @@ internal class SimulationClient
 
 	private long RunSimulation()
 	{
-		long num = 0L;
+		long resultCode = 0L;
 		try
 		{
 			if (!File.Exists(inputPath))
@@ -160,7 +160,7 @@ internal class SimulationClient
 			}
 			// Progress is reported at each twentieth of the simulated span. For example, a 1-day
 			// run (86400 s) gives steps of 4320 s.
-			double num2 = durationSeconds / 20.0;
+			double reportStep = durationSeconds / 20.0;
 			ProjectFile projectFile = new ProjectFile(inputPath, false);
 			string reportPath = projectFile.ReportFilePath;
 			string outputPath = projectFile.OutputFilePath;
@@ -168,37 +168,37 @@ internal class SimulationClient
 			float num3 = 0f;
 			float num4 = 0f;
 			float num5 = 0f;
-			num = -1L;
+			resultCode = -1L;
 			if (DeleteOutputFiles(projectFile))
 			{
 				DateTime time = DateTime.Now;
 				SwmmVersions engine = new SwmmVersions(swmmVersion);
-				num = engine.method_0(inputPath, reportPath, outputPath);
-				if (num == 0L)
+				resultCode = engine.method_0(inputPath, reportPath, outputPath);
+				if (resultCode == 0L)
 				{
-					num = engine.method_1(1);
-					if (num == 0L)
+					resultCode = engine.method_1(1);
+					if (resultCode == 0L)
 					{
 						runStartTime = DateTime.Now;
 						do
 						{
-							num = engine.method_2(ref elapsedDays);
+							resultCode = engine.method_2(ref elapsedDays);
 							dateTime = DateTime.Now;
 							timeSpan = dateTime - time;
-							double num6 = num2 * (double)progressCount;
+							double nextReport = reportStep * (double)progressCount;
 							// The report also fires after 10 s of wall time, so slow models still
 							// show activity between steps.
-							if (elapsedDays * 86400.0 > num6 || timeSpan.TotalSeconds > 10.0)
+							if (elapsedDays * 86400.0 > nextReport || timeSpan.TotalSeconds > 10.0)
 							{
 								time = dateTime;
 								ReportProgress(elapsedDays);
 							}
 						}
-						while (elapsedDays > 0.0 && num == 0L && !cancelRequested);
+						while (elapsedDays > 0.0 && resultCode == 0L && !cancelRequested);
 					}
 					if (cancelRequested)
 					{
-						num = -111L;
+						resultCode = -111L;
 					}
 					// End and stats calls run only after a successful open, but close runs after
 					// any open attempt.
@@ -206,14 +206,14 @@ internal class SimulationClient
 					engine.method_4(ref num3, ref num4, ref num5);
 				}
 				engine.method_5();
-				if (num == 0L)
+				if (resultCode == 0L)
 				{
 					FormRunSWMM5Client.RunModel(projectFile);
 					string value = "0," + durationSeconds.ToString();
 					SendAndWait(statusSocket, value);
 					SendAndWait(statusSocket, "4");
 				}
-				else if (num == -111L)
+				else if (resultCode == -111L)
 				{
 					// A cancelled run removes its partial .rpt and .out files.
 					DeleteOutputFiles(projectFile);
@@ -223,9 +223,9 @@ internal class SimulationClient
 		catch (Exception ex)
 		{
 			Send(statusSocket, "5," + ex.Message);
-			num = -1L;
+			resultCode = -1L;
 		}
-		return num;
+		return resultCode;
 	}
 
 	private bool DeleteOutputFiles(ProjectFile projectFile)
@@ -269,21 +269,21 @@ internal class SimulationClient
 	/// </summary>
 	private void ReportProgress(double elapsedDays)
 	{
-		double num = elapsedDays * 86400.0;
+		double elapsedSeconds = elapsedDays * 86400.0;
 		string text = ",";
 		progressCount++;
 		if (durationSeconds > 0.0)
 		{
-			int num2 = (int)num;
-			text = "0," + num2;
+			int wholeSeconds = (int)elapsedSeconds;
+			text = "0," + wholeSeconds;
 		}
 		DateTime dateTime = simulationStart.AddDays(elapsedDays);
 		text = ((text != null) ? (text + "\r\n1," + dateTime.ToString()) : ("1," + dateTime));
 		TimeSpan timeSpan = DateTime.Now - runStartTime;
 		int num3 = (int)timeSpan.TotalSeconds;
 		text = text + "\r\n2," + num3;
-		double num4 = durationSeconds / 86400.0 - elapsedDays;
-		num3 = (int)(timeSpan.TotalSeconds / elapsedDays * num4);
+		double remainingDays = durationSeconds / 86400.0 - elapsedDays;
+		num3 = (int)(timeSpan.TotalSeconds / elapsedDays * remainingDays);
 		text = text + "\r\n3," + num3;
 		SendAndWait(statusSocket, text);
 	}
@@ -297,7 +297,7 @@ internal class SimulationClient
 			statusSocket.ReceiveTimeout = 10000;
 			Receive(statusSocket);
 			SendAndWait(statusSocket, clientId.ToString());
-			SendAndWait(statusSocket, FormRunScenario.smethod_0());
+			SendAndWait(statusSocket, FormRunScenario.FindLocalIPv4Address());
 		}
 		catch (Exception ex)
 		{
@@ -312,7 +312,7 @@ internal class SimulationClient
 			listenerSocket = OpenSocket();
 			Receive(listenerSocket);
 			SendAndWait(listenerSocket, clientId.ToString());
-			SendAndWait(listenerSocket, FormRunScenario.smethod_0());
+			SendAndWait(listenerSocket, FormRunScenario.FindLocalIPv4Address());
 			// "REQ" is sent without waiting for a reply. The listener thread reads the next
 			// message itself.
 			Send(listenerSocket, "REQ");
@@ -337,13 +337,13 @@ internal class SimulationClient
 		{
 			return;
 		}
-		byte[] array = new byte[256];
+		byte[] buffer = new byte[256];
 		int size;
 		string text = null;
 		try
 		{
-			size = socket.Receive(array, array.Length, SocketFlags.None);
-			text = AppHelpers.DefaultEncoding().GetString(array, 0, size);
+			size = socket.Receive(buffer, buffer.Length, SocketFlags.None);
+			text = AppHelpers.DefaultEncoding().GetString(buffer, 0, size);
 		}
 		catch (Exception ex)
 		{
@@ -371,12 +371,12 @@ internal class SimulationClient
 	/// </summary>
 	private string Receive(Socket socket)
 	{
-		byte[] array = new byte[256];
+		byte[] buffer = new byte[256];
 		string result = null;
 		try
 		{
-			int size = socket.Receive(array, array.Length, SocketFlags.None);
-			result = Encoding.Default.GetString(array, 0, size);
+			int size = socket.Receive(buffer, buffer.Length, SocketFlags.None);
+			result = Encoding.Default.GetString(buffer, 0, size);
 		}
 		catch
 		{

@@ -288,22 +288,22 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatRaingage(string[] data, char separator)
     {
-        string str = PadField(9, data[5], 0, 0);
-        str = str + separator.ToString() + PadField(8, data[6], 0, 0);
-        str = str + separator.ToString() + PadField(8, data[7], 0, 0);
-        str = str + separator.ToString() + PadField(10, data[8], 0, 0);
+        string line = PadField(9, data[5], 0, 0);
+        line = line + separator.ToString() + PadField(8, data[6], 0, 0);
+        line = line + separator.ToString() + PadField(8, data[7], 0, 0);
+        line = line + separator.ToString() + PadField(10, data[8], 0, 0);
         // Gages whose source matches the first data source choice write one field, field 10. All
         // others write a quoted file name followed by two more fields.
         if (AppHelpers.EqualsIgnoreCaseTrimmed(data[8], PCSWMM.TRaingage.RaingageDataSource[0]))
         {
-            return (str + separator.ToString() + PadField(0x10, data[10], 0, 0));
+            return (line + separator.ToString() + PadField(0x10, data[10], 0, 0));
         }
         string fileName = data[12];
         // The file name is quoted so paths with spaces stay one field.
         fileName = "\"" + fileName + "\"";
-        str = str + separator.ToString() + PadField(0x10, fileName, 0, 0);
-        str = str + separator.ToString() + PadField(10, data[13], 0, 0);
-        return (str + separator.ToString() + PadField(5, data[14], 0, 0));
+        line = line + separator.ToString() + PadField(0x10, fileName, 0, 0);
+        line = line + separator.ToString() + PadField(10, data[13], 0, 0);
+        return (line + separator.ToString() + PadField(5, data[14], 0, 0));
     }
 
     /// <summary>
@@ -834,23 +834,23 @@ public class SwmmInputWriter : ProjectTextExporter
     {
         // The expected column starts at 0 and the actual column is the offset, so only an overlong
         // ID shrinks this first field.
-        string str = PadField(0x10, data[5], 0, offset);
+        string line = PadField(0x10, data[5], 0, offset);
         // Track where the next field should start relative to the data part. Each step adds the
         // field width plus one for the separator: 16 + 1 = 17, and 8 + 1 = 9.
         int column = 0x10 - offset;
-        str = str + separator.ToString() + PadField(0x10, data[6], column, str.Length);
+        line = line + separator.ToString() + PadField(0x10, data[6], column, line.Length);
         column += 0x11;
-        str = str + separator.ToString() + PadField(8, data[7], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[7], column, line.Length);
         column += 9;
-        str = str + separator.ToString() + PadField(8, data[10], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[10], column, line.Length);
         column += 9;
-        str = str + separator.ToString() + PadField(8, data[8], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[8], column, line.Length);
         column += 9;
-        str = str + separator.ToString() + PadField(8, data[9], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[9], column, line.Length);
         column += 9;
-        str = str + separator.ToString() + PadField(8, data[0x12], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[0x12], column, line.Length);
         // The last field gets no column compensation, since nothing after it needs to line up.
-        return (str + separator.ToString() + PadField(0x10, data[0x16], 0, 0));
+        return (line + separator.ToString() + PadField(0x10, data[0x16], 0, 0));
     }
 
     private void WriteSubareas(bool truncate)
@@ -889,22 +889,22 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatSubarea(string[] data, char separator, int offset = 0)
     {
-        string str = PadField(10, data[11], 0, offset);
+        string line = PadField(10, data[11], 0, offset);
         int column = 10 - offset;
-        str = str + separator.ToString() + PadField(10, data[12], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[12], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[13], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[13], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[14], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[14], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[15], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[15], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[0x10], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[0x10], column, line.Length);
         if (!(data[0x10] == "OUTLET"))
         {
-            str = str + separator.ToString() + PadField(10, data[0x11], 0, 0);
+            line = line + separator.ToString() + PadField(10, data[0x11], 0, 0);
         }
-        return str;
+        return line;
     }
 
     private void WriteInfiltration(bool truncate)
@@ -1031,14 +1031,14 @@ public class SwmmInputWriter : ProjectTextExporter
     {
         // Aquifer values start at data index 1; the loop adds indexes 2 up to columnCount - 1,
         // each 6 wide plus a separator.
-        string str = PadField(6, data[1], 0, offset);
+        string line = PadField(6, data[1], 0, offset);
         int column = 6 - offset;
         for (int i = 2; i < columnCount; i++)
         {
-            str = str + separator.ToString() + PadField(6, data[i], column, str.Length);
+            line = line + separator.ToString() + PadField(6, data[i], column, line.Length);
             column += 7;
         }
-        return str;
+        return line;
     }
 
     private void WriteGroundwater(bool truncate)
@@ -1299,15 +1299,15 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatJunction(string[] data, char separator, int offset = 0)
     {
-        string str = PadField(10, data[7], 0, offset);
+        string line = PadField(10, data[7], 0, offset);
         // Each junction field is 10 wide plus a separator, so columns advance by 11.
         int column = 10 - offset;
-        str = str + separator.ToString() + PadField(10, data[8], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[8], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[9], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[9], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[10], column, str.Length);
-        return (str + separator.ToString() + PadField(10, data[11], 0, 0));
+        line = line + separator.ToString() + PadField(10, data[10], column, line.Length);
+        return (line + separator.ToString() + PadField(10, data[11], 0, 0));
     }
 
     private void WriteOutfalls()
@@ -1357,10 +1357,10 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatOutfall(string[] data, char separator, bool includeRouteTo, int offset = 0)
     {
-        string str = PadField(10, data[7], 0, offset);
+        string line = PadField(10, data[7], 0, offset);
 
         int column = 10 - offset;
-        str = str + separator.ToString() + PadField(10, data[10], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[10], column, line.Length);
         column += 11;
         // The outfall type picks which data field holds the stage value. Types 2 to 5 each read
         // their own field (11 to 14). Any other type writes a blank 16-character placeholder so
@@ -1369,35 +1369,35 @@ public class SwmmInputWriter : ProjectTextExporter
         switch (outfallType)
         {
             case 2:
-                str = str + separator.ToString() + PadField(0x10, data[11], column, str.Length);
+                line = line + separator.ToString() + PadField(0x10, data[11], column, line.Length);
                 break;
 
             case 3:
-                str = str + separator.ToString() + PadField(0x10, data[12], column, str.Length);
+                line = line + separator.ToString() + PadField(0x10, data[12], column, line.Length);
                 break;
 
             case 4:
-                str = str + separator.ToString() + PadField(0x10, data[13], column, str.Length);
+                line = line + separator.ToString() + PadField(0x10, data[13], column, line.Length);
                 break;
 
             case 5:
-                str = str + separator.ToString() + PadField(0x10, data[14], column, str.Length);
+                line = line + separator.ToString() + PadField(0x10, data[14], column, line.Length);
                 break;
             default:
-                str = str + separator.ToString() + "                ";
+                line = line + separator.ToString() + "                ";
                 break;
         }
         // The column advances past the 16-wide stage field whether or not a value was written,
         // which keeps the following column aligned.
         column += 0x11;
-        str = str + separator.ToString() + PadField(8, data[8], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[8], column, line.Length);
         // Type 5 outfalls never get the route-to field, and it is only written for engine versions
         // 51009 and later.
         if ((outfallType != 5) & includeRouteTo)
         {
-            str = str + separator.ToString() + PadField(0x10, data[9], 0, 0);
+            line = line + separator.ToString() + PadField(0x10, data[9], 0, 0);
         }
-        return str;
+        return line;
     }
 
     private void WriteStorage()
@@ -1428,13 +1428,13 @@ public class SwmmInputWriter : ProjectTextExporter
     internal static string FormatStorage(PCSWMM.TNode node, char separator, double versionNumber, bool forceSeepage, int offset = 0)
     {
         double seepage;
-        string str = PadField(8, node.Data[7], 0, offset);
+        string line = PadField(8, node.Data[7], 0, offset);
         int column = 8 - offset;
-        str = str + separator.ToString() + PadField(10, node.Data[8], column, str.Length);
+        line = line + separator.ToString() + PadField(10, node.Data[8], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, node.Data[9], column, str.Length);
+        line = line + separator.ToString() + PadField(10, node.Data[9], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(11, node.Data[14], column, str.Length);
+        line = line + separator.ToString() + PadField(11, node.Data[14], column, line.Length);
         column += 12;
         // The storage shape type chooses which three data fields form the curve or coefficient
         // block. Unknown shapes (-1) fall through to the last branch, which uses fields 15 to 17.
@@ -1444,65 +1444,65 @@ public class SwmmInputWriter : ProjectTextExporter
             // Shape 1 writes one 16-wide name field and then an empty field between two
             // separators. The column jumps 29 so the following fields line up with the three-value
             // layouts.
-            str = str + separator.ToString() + PadField(0x10, node.Data[0x12], column, str.Length);
+            line = line + separator.ToString() + PadField(0x10, node.Data[0x12], column, line.Length);
             column += 0x1d;
-            str = str + separator.ToString() + separator.ToString() + "          ";
+            line = line + separator.ToString() + separator.ToString() + "          ";
         }
         else if (shapeType == 2)
         {
-            str = str + separator.ToString() + PadField(8, node.Data[0x13], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[0x13], column, line.Length) + " ";
             column += 10;
-            str = str + separator.ToString() + PadField(8, node.Data[20], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[20], column, line.Length) + " ";
             column += 10;
             // Shape 2 has only two coefficients, so the third slot is filled with "0" to keep the
             // column count fixed.
-            str = str + separator.ToString() + PadField(8, "0", column, str.Length);
+            line = line + separator.ToString() + PadField(8, "0", column, line.Length);
             column += 9;
         }
         else if (shapeType == 3 || shapeType == 5)
         {
-            str = str + separator.ToString() + PadField(8, node.Data[0x13], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[0x13], column, line.Length) + " ";
             column += 10;
-            str = str + separator.ToString() + PadField(8, node.Data[20], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[20], column, line.Length) + " ";
             column += 10;
-            str = str + separator.ToString() + PadField(8, node.Data[0x15], column, str.Length);
+            line = line + separator.ToString() + PadField(8, node.Data[0x15], column, line.Length);
             column += 9;
         }
         else if (shapeType == 4)
         {
-            str = str + separator.ToString() + PadField(8, node.Data[0x13], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[0x13], column, line.Length) + " ";
             column += 10;
-            str = str + separator.ToString() + PadField(8, node.Data[20], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[20], column, line.Length) + " ";
             column += 10;
-            str = str + separator.ToString() + PadField(8, node.Data[0x16], column, str.Length);
+            line = line + separator.ToString() + PadField(8, node.Data[0x16], column, line.Length);
             column += 9;
         }
         else
         {
-            str = str + separator.ToString() + PadField(8, node.Data[15], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[15], column, line.Length) + " ";
             column += 10;
-            str = str + separator.ToString() + PadField(8, node.Data[0x10], column, str.Length) + " ";
+            line = line + separator.ToString() + PadField(8, node.Data[0x10], column, line.Length) + " ";
             column += 10;
-            str = str + separator.ToString() + PadField(8, node.Data[0x11], column, str.Length);
+            line = line + separator.ToString() + PadField(8, node.Data[0x11], column, line.Length);
             column += 9;
         }
         // From version 51013 the value here comes from field 10. Older versions take it from field
         // 11.
         if (versionNumber >= 51013.0)
         {
-            str = str + separator.ToString() + PadField(8, node.Data[10], column, str.Length);
+            line = line + separator.ToString() + PadField(8, node.Data[10], column, line.Length);
         }
         else
         {
-            str = str + separator.ToString() + PadField(8, node.Data[11], column, str.Length);
+            line = line + separator.ToString() + PadField(8, node.Data[11], column, line.Length);
         }
         column += 9;
-        str = str + separator.ToString() + PadField(8, node.Data[12], column, str.Length);
+        line = line + separator.ToString() + PadField(8, node.Data[12], column, line.Length);
         // Exactly 51006 writes field 13 here. Later versions instead append the three seepage
         // values, and only when the seepage value is positive and all three values exist.
         if (versionNumber == 51006.0)
         {
-            str = str + separator.ToString() + PadField(8, node.Data[13], 0, 0);
+            line = line + separator.ToString() + PadField(8, node.Data[13], 0, 0);
         }
         else if (versionNumber >= 50015.0)
         {
@@ -1520,12 +1520,12 @@ public class SwmmInputWriter : ProjectTextExporter
             // ParseDoubleOrZero turns bad text into 0, so such nodes write no seepage either.
             if ((seepage > 0.0) && (node.InfilData.Length > 2))
             {
-                str = str + separator.ToString() + PadField(8, node.InfilData[0], 0, 0);
-                str = str + separator.ToString() + PadField(8, node.InfilData[1], 0, 0);
-                str = str + separator.ToString() + PadField(8, node.InfilData[2], 0, 0);
+                line = line + separator.ToString() + PadField(8, node.InfilData[0], 0, 0);
+                line = line + separator.ToString() + PadField(8, node.InfilData[1], 0, 0);
+                line = line + separator.ToString() + PadField(8, node.InfilData[2], 0, 0);
             }
         }
-        return str;
+        return line;
     }
 
     private void WriteDividers()
@@ -1555,31 +1555,31 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatDivider(string[] data, char separator)
     {
-        string str = PadField(10, data[7], 0, 0) + separator.ToString() + PadField(0x10, data[12], 0, 0) + separator.ToString() + PadField(10, data[13], 0, 0);
+        string line = PadField(10, data[7], 0, 0) + separator.ToString() + PadField(0x10, data[12], 0, 0) + separator.ToString() + PadField(10, data[13], 0, 0);
         // Divider types 0 to 2 add one, one or three type-specific fields. Unlisted types add
         // none. The four fields 8 to 11 always follow, regardless of type.
         int dividerType = IndexOfOption(FieldCatalog.string_87, data[13]);
         switch (dividerType)
         {
             case 0:
-                str = str + separator.ToString() + PadField(10, data[14], 0, 0);
+                line = line + separator.ToString() + PadField(10, data[14], 0, 0);
                 break;
 
             case 1:
-                str = str + separator.ToString() + PadField(0x10, data[15], 0, 0);
+                line = line + separator.ToString() + PadField(0x10, data[15], 0, 0);
                 break;
 
             case 2:
-                str = str + separator.ToString() + PadField(10, data[0x10], 0, 0);
-                str = str + separator.ToString() + PadField(10, data[0x11], 0, 0);
-                str = str + separator.ToString() + PadField(10, data[0x12], 0, 0);
+                line = line + separator.ToString() + PadField(10, data[0x10], 0, 0);
+                line = line + separator.ToString() + PadField(10, data[0x11], 0, 0);
+                line = line + separator.ToString() + PadField(10, data[0x12], 0, 0);
                 break;
         }
         for (int i = 8; i <= 0xb; i++)
         {
-            str = str + separator.ToString() + PadField(10, data[i], 0, 0);
+            line = line + separator.ToString() + PadField(10, data[i], 0, 0);
         }
-        return str;
+        return line;
     }
 
     private void WriteConduits(bool truncate)
@@ -1675,24 +1675,24 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatPump(string fromNode, string toNode, string[] data, char separator, int offset = 0)
     {
-        string str = PadField(0x10, fromNode, 0, offset);
+        string line = PadField(0x10, fromNode, 0, offset);
         int column = 0x10 - offset;
-        str = str + separator.ToString() + PadField(0x10, toNode, column, str.Length);
+        line = line + separator.ToString() + PadField(0x10, toNode, column, line.Length);
         column += 0x11;
         // An empty pump curve is written as "*" in a 16-wide field for the same reason.
         if (data[5].Length == 0)
         {
-            str = str + separator.ToString() + "*               ";
+            line = line + separator.ToString() + "*               ";
         }
         else
         {
-            str = str + separator.ToString() + PadField(0x10, data[5], column, str.Length);
+            line = line + separator.ToString() + PadField(0x10, data[5], column, line.Length);
         }
         column += 0x11;
-        str = str + separator.ToString() + PadField(8, data[6], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[6], column, line.Length);
         column += 9;
-        str = str + separator.ToString() + PadField(8, data[7], column, str.Length);
-        return (str + separator.ToString() + PadField(8, data[8], 0, 0));
+        line = line + separator.ToString() + PadField(8, data[7], column, line.Length);
+        return (line + separator.ToString() + PadField(8, data[8], 0, 0));
     }
 
     private void WriteOrifices()
@@ -1721,18 +1721,18 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatOrifice(string fromNode, string toNode, string[] data, char separator, int offset = 0)
     {
-        string str = PadField(0x10, fromNode, 0, offset);
+        string line = PadField(0x10, fromNode, 0, offset);
         int column = 0x10 - offset;
-        str = str + separator.ToString() + PadField(0x10, toNode, column, str.Length);
+        line = line + separator.ToString() + PadField(0x10, toNode, column, line.Length);
         column += 0x11;
-        str = str + separator.ToString() + PadField(12, data[5], column, str.Length);
+        line = line + separator.ToString() + PadField(12, data[5], column, line.Length);
         column += 13;
-        str = str + separator.ToString() + PadField(10, data[9], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[9], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[10], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[10], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(8, data[11], column, str.Length) + separator.ToString() + PadField(10, data[12], 0, 0);
-        return str;
+        line = line + separator.ToString() + PadField(8, data[11], column, line.Length) + separator.ToString() + PadField(10, data[12], 0, 0);
+        return line;
     }
 
     private void WriteWeirs()
@@ -1761,33 +1761,33 @@ public class SwmmInputWriter : ProjectTextExporter
 
     internal static string FormatWeir(string fromNode, string toNode, string[] data, char separator, double versionNumber, bool includeAll, int offset = 0)
     {
-        string str;
+        string line;
         bool roadColumnsWritten = false;
-        str = PadField(0x10, fromNode, 0, offset);
+        line = PadField(0x10, fromNode, 0, offset);
         int column = 0x10 - offset;
-        str = str + separator.ToString() + PadField(0x10, toNode, column, str.Length);
+        line = line + separator.ToString() + PadField(0x10, toNode, column, line.Length);
         column += 0x11;
-        str = str + separator.ToString() + PadField(12, data[5], column, str.Length);
+        line = line + separator.ToString() + PadField(12, data[5], column, line.Length);
         column += 13;
-        str = str + separator.ToString() + PadField(10, data[9], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[9], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(10, data[10], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[10], column, line.Length);
         column += 11;
-        str = str + separator.ToString() + PadField(8, data[11], column, str.Length);
+        line = line + separator.ToString() + PadField(8, data[11], column, line.Length);
         column += 9;
-        str = str + separator.ToString() + PadField(8, data[12], column, str.Length) + separator.ToString() + PadField(10, data[13], 0, 0);
+        line = line + separator.ToString() + PadField(8, data[12], column, line.Length) + separator.ToString() + PadField(10, data[13], 0, 0);
         // The extra field 14 is written for versions after 51006, or always when includeAll is
         // set.
         if (includeAll || (versionNumber > 51006.0))
         {
-            str = str + separator.ToString() + PadField(10, data[14], 0, 0);
+            line = line + separator.ToString() + PadField(10, data[14], 0, 0);
         }
         // The two road fields are written only for weirs whose type matches catalog entry 4 on
         // versions 51010 and up, or when includeAll is set.
         bool isRoadway = (versionNumber >= 51010.0) && (data[5] == FieldCatalog.string_80[4]);
         if (includeAll | isRoadway)
         {
-            str = str + separator.ToString() + PadField(10, data[0x10], 0, 0) + separator.ToString() + PadField(10, data[0x11], 0, 0);
+            line = line + separator.ToString() + PadField(10, data[0x10], 0, 0) + separator.ToString() + PadField(10, data[0x11], 0, 0);
             roadColumnsWritten = true;
         }
         if (includeAll || (versionNumber >= 51013.0))
@@ -1799,12 +1799,12 @@ public class SwmmInputWriter : ProjectTextExporter
             {
                 if (!roadColumnsWritten)
                 {
-                    str = str + separator.ToString() + "*         " + separator.ToString() + "*         ";
+                    line = line + separator.ToString() + "*         " + separator.ToString() + "*         ";
                 }
-                str = str + separator.ToString() + data[15];
+                line = line + separator.ToString() + data[15];
             }
         }
-        return str;
+        return line;
     }
 
     private void WriteOutlets()
@@ -2104,13 +2104,13 @@ public class SwmmInputWriter : ProjectTextExporter
     internal static string FormatLoss(string[] data, char separator, double versionNumber, int offset = 0)
     {
         string result;
-        string str = PadField(10, data[11], 0, offset);
+        string line = PadField(10, data[11], 0, offset);
         int column = 10 - offset;
-        str = str + separator.ToString() + PadField(10, data[12], column, str.Length);
+        line = line + separator.ToString() + PadField(10, data[12], column, line.Length);
         column += 11;
         // The third field is padded against the column before the second was added, so its
         // compensation uses the shorter string's length.
-        result = str + separator.ToString() + PadField(10, data[13], column, str.Length) + separator.ToString() + PadField(10, data[15], 0, 0);
+        result = line + separator.ToString() + PadField(10, data[13], column, line.Length) + separator.ToString() + PadField(10, data[15], 0, 0);
         if (versionNumber >= 51006.0)
         {
             result = result + separator.ToString() + data[14];
@@ -3567,10 +3567,10 @@ public class SwmmInputWriter : ProjectTextExporter
         // The font name is quoted so names with spaces stay one field. Bold and italic are written
         // as 1 or 0.
         string item = this.ColumnSeparator().ToString() + "\"" + label.FontName + "\"" + this.ColumnSeparator().ToString() + PadField(1, label.FontSize.ToString() ?? "", 0, 0);
-        int flag = label.FontBold ? 1 : 0;
-        item = item + this.ColumnSeparator().ToString() + Convert.ToString(flag);
-        flag = label.FontItalic ? 1 : 0;
-        return (item + this.ColumnSeparator().ToString() + Convert.ToString(flag));
+        int styleFlag = label.FontBold ? 1 : 0;
+        item = item + this.ColumnSeparator().ToString() + Convert.ToString(styleFlag);
+        styleFlag = label.FontItalic ? 1 : 0;
+        return (item + this.ColumnSeparator().ToString() + Convert.ToString(styleFlag));
     }
 
     private void WriteInlets()

@@ -1409,9 +1409,9 @@ public class SwmmReportImporter {
 			int days = Convert.ToInt32(dayText);
 			int hours;
 			int minutes;
-			int num = clockText.IndexOf(":");
-			hours = Convert.ToInt32(clockText.Substring(0, num));
-			minutes = Convert.ToInt32(clockText.Substring(num + 1));
+			int colonIndex = clockText.IndexOf(":");
+			hours = Convert.ToInt32(clockText.Substring(0, colonIndex));
+			minutes = Convert.ToInt32(clockText.Substring(colonIndex + 1));
 			if (days > 0) {
 				result = result.AddDays(days);
 			}
@@ -1466,12 +1466,12 @@ public class SwmmReportImporter {
 		// digits past the first point and insert the remainder as token 3. Example: "1.234.56"
 		// with flowDecimals 2 becomes "1.23" and "4.56".
 		if (tokens.Length == widths.Length - 1 && widths == NodeInflowWidths) {
-			int num = tokens[2].IndexOf('.');
-			if (num > 0 && tokens[2].IndexOf('.', num + 1) > 0) {
+			int dotIndex = tokens[2].IndexOf('.');
+			if (dotIndex > 0 && tokens[2].IndexOf('.', dotIndex + 1) > 0) {
 				// Slices by flowDecimals, so ParseAnalysisOption must have set it to 3 for MGD or
 				// CMS before this section is read, or the split lands one digit off.
-				text = tokens[2].Substring(num + flowDecimals + 1);
-				tokens[2] = tokens[2].Substring(0, num + flowDecimals + 1);
+				text = tokens[2].Substring(dotIndex + flowDecimals + 1);
+				tokens[2] = tokens[2].Substring(0, dotIndex + flowDecimals + 1);
 				list.AddRange(tokens);
 				list.Insert(3, text);
 				tokens = list.ToArray();
@@ -1522,8 +1522,8 @@ public class SwmmReportImporter {
 	}
 
 	private void ParseStorageVolume() {
-		int num = GetStorageColumnCount();
-		if (tokens.Length < num) {
+		int columnCount = GetStorageColumnCount();
+		if (tokens.Length < columnCount) {
 			AddError(1, string.Empty);
 			return;
 		}

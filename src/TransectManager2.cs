@@ -1520,7 +1520,7 @@ public partial class TransectManager2
         }
         while (true)
         {
-            PCSWMM.TNode downstreamNode = this.formMain.GetProject().method_105(link.Node2);
+            PCSWMM.TNode downstreamNode = this.formMain.GetProject().GetNodeById(link.Node2);
             // Marked visited before anything else so a loop in the network cannot revisit this
             // link.
             visitedLinks.Add(link.ID, link.ObjType);
@@ -1557,7 +1557,7 @@ public partial class TransectManager2
             // MergeProfiles can later join the two.
             if (visitedLinks.ContainsKey(link.ID))
             {
-                profile.Node = this.formMain.GetProject().method_105(link.Node1);
+                profile.Node = this.formMain.GetProject().GetNodeById(link.Node1);
                 break;
             }
         }
@@ -1737,7 +1737,7 @@ public partial class TransectManager2
             {
                 return link;
             }
-            PCSWMM.TNode downstreamNode = this.formMain.GetProject().method_105(link.Node2);
+            PCSWMM.TNode downstreamNode = this.formMain.GetProject().GetNodeById(link.Node2);
             if (downstreamNode == null)
             {
                 return null;

@@ -363,7 +363,7 @@ internal class WatershedDelineator
 			if (hasOutfalls)
 			{
 				OutfallPlacer placer = new OutfallPlacer();
-				accumulation = accumulator.method_0(flowDirection, string.Empty, null);
+				accumulation = accumulator.ComputeAccumulation(flowDirection, string.Empty, null);
 				streams = thresholder.Threshold(accumulation, thresholdCells);
 				placer.PlaceOutfalls(flowDirection, streams, accumulation, outfallLayerName);
 			}
@@ -372,7 +372,7 @@ internal class WatershedDelineator
 				accumulation = null;
 				streams = null;
 			}
-			accumulation = accumulator.method_0(flowDirection, outfallLayerName, streams);
+			accumulation = accumulator.ComputeAccumulation(flowDirection, outfallLayerName, streams);
 			elapsed = DateTime.Now - stepStart;
 			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8833")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			pixelLayer = GetOrCreatePixelLayer(accumulation, ContributingAreaLayerName, outputFolder);
@@ -899,7 +899,7 @@ internal class WatershedDelineator
 	{
 		ColorRamp2 ramp = CreateFlowRamp();
 		layer.Params.Pixel.GridShadow = false;
-		Color[] array = ramp.method_1(10);
+		Color[] array = ramp.SampleColors(10);
 		layer.Params.Pixel.AltitudeMapZones.Clear();
 		string value = FormatZone(0.0, 1.5, array[2]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
@@ -931,7 +931,7 @@ internal class WatershedDelineator
 	{
 		return new ColorRamp2
 		{
-			list_0 = 
+			stops = 
 			{
 				new ColorStop(Color.FromArgb(150, 150, 150), 0f),
 				new ColorStop(Color.FromArgb(150, 150, 150), 11.11111f),
@@ -951,7 +951,7 @@ internal class WatershedDelineator
 	{
 		return new ColorRamp2
 		{
-			list_0 = 
+			stops = 
 			{
 				new ColorStop(Color.FromArgb(102, 51, 0), 0f),
 				new ColorStop(Color.FromArgb(255, 204, 0), 3f),
@@ -965,7 +965,7 @@ internal class WatershedDelineator
 	{
 		return new ColorRamp2
 		{
-			list_0 = 
+			stops = 
 			{
 				new ColorStop(Color.FromArgb(134, 45, 11), 0f),
 				new ColorStop(Color.FromArgb(242, 132, 57), 13.99f),
@@ -988,7 +988,7 @@ internal class WatershedDelineator
 	{
 		return new ColorRamp2
 		{
-			list_0 = 
+			stops = 
 			{
 				new ColorStop(Color.FromArgb(255, 204, 102), 0f),
 				new ColorStop(Color.FromArgb(102, 51, 0), 100f)

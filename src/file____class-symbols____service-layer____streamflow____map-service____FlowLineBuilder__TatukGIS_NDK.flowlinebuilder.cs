@@ -15,10 +15,10 @@ internal class FlowLineBuilder {
 
     internal FlowLineBuilder(FlowLine line, double offsetDistance, int smoothing) {
         flowLine = line;
-        centerLine = line.method_0();
+        centerLine = line.GetLine();
         offset = offsetDistance;
         if (!TryBuildFromJoinedLine(smoothing)) {
-            if (line.method_14() == null) {
+            if (line.GetReferenceLine() == null) {
                 AssignBanks(SplitBufferByCenterLine(centerLine));
             } else {
                 BuildWithReferenceLine();
@@ -131,11 +131,11 @@ internal class FlowLineBuilder {
             lines.Add(new FlowLine(null, pieces[i].AsArc(), null, 0d, 0d));
         }
         FlowLineMerger merger = new FlowLineMerger(lines);
-        merger.method_3(leftBank);
-        merger.method_3(rightBank);
+        merger.JoinPiecesToBank(leftBank);
+        merger.JoinPiecesToBank(rightBank);
         // The leftover pieces are merged with the two banks. Whatever still stands apart is
         // checked below.
-        pieces = merger.method_0();
+        pieces = merger.GetRemainingPieces();
         if (pieces.Count > 0) {
             AbsorbContainedPieces(pieces, true);
             AbsorbContainedPieces(pieces, false);
@@ -334,7 +334,7 @@ internal class FlowLineBuilder {
     }
 
     private void BuildWithReferenceLine() {
-        TatukGIS.NDK.TGIS_ShapeArc outline = CreateBufferOutline(flowLine.method_0());
+        TatukGIS.NDK.TGIS_ShapeArc outline = CreateBufferOutline(flowLine.GetLine());
         System.Collections.Generic.List<TatukGIS.NDK.TGIS_Shape> pieces = SplitOutlineByEndCuts(outline);
         AssignBanks(pieces);
     }
@@ -359,7 +359,7 @@ internal class FlowLineBuilder {
     }
 
     private TatukGIS.NDK.TGIS_ShapeArc CreateEndCuts() {
-        System.Collections.Generic.List<TatukGIS.NDK.TGIS_Point> reference = AppHelpers.GetShapePoints(flowLine.method_14());
+        System.Collections.Generic.List<TatukGIS.NDK.TGIS_Point> reference = AppHelpers.GetShapePoints(flowLine.GetReferenceLine());
         TatukGIS.NDK.TGIS_Point end = centerLine.GetPoint(0, 0);
         TatukGIS.NDK.TGIS_Point next = centerLine.GetPoint(0, 1);
         next = FindNearestVertexOnSegment(end, reference, next);
@@ -396,7 +396,7 @@ internal class FlowLineBuilder {
     }
 
     private bool TryBuildFromJoinedLine(int smoothing) {
-        if (flowLine.method_16() != null || flowLine.method_18() != null) {
+        if (flowLine.GetUpstream() != null || flowLine.GetDownstream() != null) {
             try {
                 TatukGIS.NDK.TGIS_Shape joined;
                 if (TryJoinNeighbours(out joined)) {
@@ -409,7 +409,7 @@ internal class FlowLineBuilder {
                     if (pieces.Count > 1) {
                         // AssignBanks reads centerLine for trimming and orientation, so the
                         // reach's own line is restored first.
-                        centerLine = flowLine.method_0();
+                        centerLine = flowLine.GetLine();
                         AssignBanks(pieces);
                         if (leftBank != null && rightBank != null) {
                             return true;
@@ -421,7 +421,7 @@ internal class FlowLineBuilder {
                 System.Console.Write(ex.Message);
                 return false;
             } finally {
-                centerLine = flowLine.method_0();
+                centerLine = flowLine.GetLine();
             }
         }
         return false;
@@ -434,12 +434,12 @@ internal class FlowLineBuilder {
     }
 
     private bool TryJoinNeighbours(out TatukGIS.NDK.TGIS_Shape joined) {
-        joined = flowLine.method_0();
-        if (flowLine.method_16() != null) {
-            joined = flowLine.method_16().method_0().Join(joined, true);
+        joined = flowLine.GetLine();
+        if (flowLine.GetUpstream() != null) {
+            joined = flowLine.GetUpstream().GetLine().Join(joined, true);
         }
-        if (flowLine.method_18() != null) {
-            joined = joined.Join(flowLine.method_18().method_0(), true);
+        if (flowLine.GetDownstream() != null) {
+            joined = joined.Join(flowLine.GetDownstream().GetLine(), true);
         }
         // The join succeeds only when the neighbours connect into a single part.
         return joined.GetNumParts() == 1;
@@ -451,11 +451,11 @@ internal class FlowLineBuilder {
         System.Collections.Generic.List<TatukGIS.NDK.TGIS_ShapeArc> arcs = SplitIntoArcs(outline);
         if (arcs.Count > 1) {
             double maxDistance = offset * 2d;
-            System.Collections.Generic.List<TatukGIS.NDK.TGIS_Point> points = AppHelpers.GetShapePoints(flowLine.method_0());
+            System.Collections.Generic.List<TatukGIS.NDK.TGIS_Point> points = AppHelpers.GetShapePoints(flowLine.GetLine());
             TatukGIS.NDK.TGIS_Point middle = points[points.Count / 2];
             cuts = CreateCutLines(arcs);
             System.Collections.Generic.List<TatukGIS.NDK.TGIS_Shape> pieces = SplitByArc(outline, cuts);
-            TatukGIS.NDK.TGIS_ShapePolygon buffer = (TatukGIS.NDK.TGIS_ShapePolygon)AppHelpers.SharedTopology().MakeBuffer(flowLine.method_0(), offset * 1.2);
+            TatukGIS.NDK.TGIS_ShapePolygon buffer = (TatukGIS.NDK.TGIS_ShapePolygon)AppHelpers.SharedTopology().MakeBuffer(flowLine.GetLine(), offset * 1.2);
             TatukGIS.NDK.TGIS_Shape extended = CreateExtendedArc(centerLine);
             TatukGIS.NDK.TGIS_Point crossing;
             // When the two cuts meet on the outline and fewer than five pieces came out, a
@@ -551,18 +551,18 @@ internal class FlowLineBuilder {
         TatukGIS.NDK.TGIS_Point next;
         System.Collections.Generic.List<TatukGIS.NDK.TGIS_ShapeArc> arcsCopy = new System.Collections.Generic.List<TatukGIS.NDK.TGIS_ShapeArc>();
         arcsCopy.AddRange(arcs);
-        if (flowLine.method_16() != null) {
+        if (flowLine.GetUpstream() != null) {
             // At a joined neighbour the cut is built at the junction point from the nearest bank
             // arcs instead of as a straight cross line.
-            startCut = CreateCutAtPoint(flowLine.method_2(), arcs);
+            startCut = CreateCutAtPoint(flowLine.GetStartPoint(), arcs);
         } else {
             TatukGIS.NDK.TGIS_Point start = centerLine.GetPoint(0, 0);
             next = centerLine.GetPoint(0, 1);
             startCut = CreateArcFromPoints(start, next, offset * 2d, true);
         }
-        if (flowLine.method_18() != null) {
+        if (flowLine.GetDownstream() != null) {
             // Uses a copy of the list, because TakeClosestPoint removes the arcs it picks.
-            endCut = CreateCutAtPoint(flowLine.method_3(), arcsCopy);
+            endCut = CreateCutAtPoint(flowLine.GetEndPoint(), arcsCopy);
         } else {
             int count = centerLine.GetNumPoints();
             TatukGIS.NDK.TGIS_Point end = centerLine.GetPoint(0, count - 1);

@@ -389,8 +389,8 @@ internal class WeightFunction : FieldBase
 			errorMessage = string.Format(Localizer2.GetLocalizedString("1924"), Localizer2.GetLocalizedString("6140"));
 			return;
 		}
-		int num = layer.FindField(attributeName);
-		if (num < 0)
+		int fieldIndex = layer.FindField(attributeName);
+		if (fieldIndex < 0)
 		{
 			errorMessage = string.Format(Localizer2.GetLocalizedString("1108"), attributeName, layer.Name);
 			return;
@@ -399,13 +399,13 @@ internal class WeightFunction : FieldBase
 		// construction.
 		System.Collections.Generic.List<long> list = (UseSelection ? AppHelpers.GetSelectedShapeIds(layer) : AppHelpers.GetAllShapeIds(layer));
 		totalWeight = 0.0;
-		num = 0;
-		while (num < list.Count)
+		fieldIndex = 0;
+		while (fieldIndex < list.Count)
 		{
-			TGIS_Shape shape = layer.GetShape(list[num]);
+			TGIS_Shape shape = layer.GetShape(list[fieldIndex]);
 			shape = shape.MakeEditable();
 			totalWeight += GetWeight(shape);
-			num++;
+			fieldIndex++;
 		}
 		// A zero total sets an error, but GetValueAt still divides by it. The result then follows
 		// IEEE rules: NaN, or ±Infinity.
@@ -424,15 +424,15 @@ internal class WeightFunction : FieldBase
 
 	private double GetWeight(TGIS_Shape shape)
 	{
-		double num = AppHelpers.ToDoubleOrZero(shape.GetField(attributeName));
+		double rawValue = AppHelpers.ToDoubleOrZero(shape.GetField(attributeName));
 		// Exponents of 0 and 1 both leave the raw value unchanged, so an exponent of 0 means
 		// "none" rather than x^0 = 1. With exponent 2, values 3 and 4 give weights 9 and 16, so
 		// the total is 25 and the shares are 0.36 and 0.64.
 		if ((exponent != 0.0) && (exponent != 1.0))
 		{
-			num = Math.Pow(num, exponent);
+			rawValue = Math.Pow(rawValue, exponent);
 		}
-		return num;
+		return rawValue;
 	}
 
 	internal override double GetValueAt(int row)
@@ -856,14 +856,14 @@ internal class ReadingsXmlFile : FileType
 		{
 			return false;
 		}
-		int num = line.IndexOf('=');
+		int equalsIndex = line.IndexOf('=');
 		// A line that starts with "=" or has no "=" at all is skipped.
-		if (num <= 0)
+		if (equalsIndex <= 0)
 		{
 			return false;
 		}
-		target = line.Substring(0, num).Trim();
-		line = line.Substring(num + 1);
+		target = line.Substring(0, equalsIndex).Trim();
+		line = line.Substring(equalsIndex + 1);
 		sources = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 		return sources != null && sources.Length > 0;
 	}

@@ -264,10 +264,10 @@ internal class LayoutManager
             }
             formLayout.Bounds = empty;
             formLayout.FormNames.Clear();
-            Dictionary<string, int> dictionary = TabStrip.ReadTabNames(xmlReader);
-            if (dictionary.Count > 0)
+            Dictionary<string, int> tabNames = TabStrip.ReadTabNames(xmlReader);
+            if (tabNames.Count > 0)
             {
-                foreach (string key in dictionary.Keys)
+                foreach (string key in tabNames.Keys)
                 {
                     formLayout.FormNames.Add(key);
                 }
@@ -402,9 +402,9 @@ internal class LayoutManager
 
     internal bool IsKnownLayout()
     {
-        Dictionary<string, int> dictionary = FormMain.BuildFileIndexMap();
+        Dictionary<string, int> fileIndex = FormMain.BuildFileIndexMap();
         string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(FilePath);
-        return dictionary.ContainsKey(fileNameWithoutExtension);
+        return fileIndex.ContainsKey(fileNameWithoutExtension);
     }
 
     internal void ClampWidth(bool projectPanel, int minWidth, int maxWidth)

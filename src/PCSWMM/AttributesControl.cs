@@ -408,7 +408,7 @@ namespace PCSWMM
                 Brush textBrush = new SolidBrush(NUIManager.Palette.WindowText);
                 float maxArrow = 0f;
                 string nodeName = tgis_Shape_0 == null ? null : ShapeExtensions.GetName(tgis_Shape_0);
-                TNode node = formMain.GetProject().method_105(nodeName);
+                TNode node = formMain.GetProject().GetNodeById(nodeName);
                 if (node == null)
                 {
                     return;
@@ -837,7 +837,7 @@ namespace PCSWMM
                 string invertLabel = System.Math.Round(invert, 1).ToString() ?? "";
                 invertLabel = invertLabel + " " + string_5;
                 string nodeName = tgis_Shape_0 == null ? null : ShapeExtensions.GetName(tgis_Shape_0);
-                TNode node = formMain.GetProject().method_105(nodeName);
+                TNode node = formMain.GetProject().GetNodeById(nodeName);
                 if (node == null)
                 {
                     return;

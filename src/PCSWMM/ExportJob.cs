@@ -198,8 +198,8 @@ internal class ExportJob
 						eventFile = projectFile.IniFilePath;
 						// Builds "<settings file name without extension> events.evt" next to the
 						// settings file so the events have a file to be saved to.
-						int num2 = eventFile.LastIndexOf('.');
-						eventFile = eventFile.Substring(0, num2);
+						int dotIndex = eventFile.LastIndexOf('.');
+						eventFile = eventFile.Substring(0, dotIndex);
 						eventFile += " events.evt";
 						File.WriteAllText(eventFile, ";test");
 						mainForm.ModelBridge.string_7 = eventFile;

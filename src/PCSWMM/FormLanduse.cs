@@ -406,7 +406,7 @@ namespace PCSWMM
 
 		private void OnSetValue(object sender, PropertyEventArgs e)
 		{
-			string value = e.method_1().ToString();
+			string value = e.GetChangedValue().ToString();
 			if (value != null)
 			{
 				value = value.Trim();
@@ -414,11 +414,11 @@ namespace PCSWMM
 			// Name validation applies only to the ID row (index -1) on the General tab. On
 			// rejection, the old ID is written back into the grid and the list selection is
 			// restored.
-			if (this.editMode == 0 && e.method_0().method_13() == -1)
+			if (this.editMode == 0 && e.GetPropertyItem().method_13() == -1)
 			{
 				if (string.IsNullOrEmpty(value))
 				{
-					e.method_2(this.currentId);
+					e.SetChangedValue(this.currentId);
 					this.grid.Refresh();
 					FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4035"), base.Text, MessageBoxIcon.Hand);
 					FormAquifer.SelectListItem(this.lstLanduse, this.currentId);
@@ -426,7 +426,7 @@ namespace PCSWMM
 				}
 				if (AppHelpers.ContainsSeparatorChars(value))
 				{
-					e.method_2(this.currentId);
+					e.SetChangedValue(this.currentId);
 					this.grid.Refresh();
 					AppHelpers.ShowFailureMessage();
 					FormAquifer.SelectListItem(this.lstLanduse, this.currentId);
@@ -450,15 +450,15 @@ namespace PCSWMM
 				{
 					if (mode == 2)
 					{
-						tNonpointSource.WashoffData[e.method_0().method_13()] = value;
+						tNonpointSource.WashoffData[e.GetPropertyItem().method_13()] = value;
 					}
 				}
 				else
 				{
-					tNonpointSource.BuildupData[e.method_0().method_13()] = value;
+					tNonpointSource.BuildupData[e.GetPropertyItem().method_13()] = value;
 					// Changing the buildup function, which is index 0, can switch between the
 					// normal and external field layouts, so the grid is rebuilt.
-					if (e.method_0().method_13() == 0)
+					if (e.GetPropertyItem().method_13() == 0)
 					{
 						this.LoadPollutantProperties(1, tLanduse);
 						this.grid.SelectedObject = this.customProperty;
@@ -467,14 +467,14 @@ namespace PCSWMM
 			}
 			else
 			{
-				if (e.method_0().method_13() == -1)
+				if (e.GetPropertyItem().method_13() == -1)
 				{
 					// Names are checked against current IDs and compared exactly.
 					// ValidateUniqueIds later catches clashes that differ only in case or in the
 					// shortened field key.
 					if (!string.Equals(value, this.currentId) && this.originalIdsByCurrent.ContainsKey(value))
 					{
-						e.method_2(this.currentId);
+						e.SetChangedValue(this.currentId);
 						this.grid.Refresh();
 						FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4036"), MessageBoxIcon.Hand);
 						FormAquifer.SelectListItem(this.lstLanduse, this.currentId);
@@ -488,17 +488,17 @@ namespace PCSWMM
 				}
 				else
 				{
-					tLanduse.Data[e.method_0().method_13()] = value;
+					tLanduse.Data[e.GetPropertyItem().method_13()] = value;
 				}
 			}
-			e.method_0().method_15(value);
+			e.GetPropertyItem().method_15(value);
 			this.isModified = true;
 		}
 
 		private void OnGetValue(object sender, PropertyEventArgs e)
 		{
 			string[] choices = null;
-			CustomPropertyItem field = e.method_0();
+			CustomPropertyItem field = e.GetPropertyItem();
 			TLanduse tLanduse = (TLanduse)this.tabControl.Tag;
 			if (tLanduse == null)
 			{
@@ -538,7 +538,7 @@ namespace PCSWMM
 				// asked for.
 				AppContext.string_0 = choices;
 			}
-			int row = e.method_0().method_13();
+			int row = e.GetPropertyItem().method_13();
 			string pollutant = this.cmbPollut.Text;
 			TNonpointSource tNonpointSource = tLanduse.GetOrAddNonpointSource(pollutant);
 			switch (this.editMode)
@@ -546,22 +546,22 @@ namespace PCSWMM
 			case 0:
 				if (row == -1)
 				{
-					e.method_2(tLanduse.ID);
+					e.SetChangedValue(tLanduse.ID);
 					return;
 				}
-				e.method_2(tLanduse.Data[row]);
+				e.SetChangedValue(tLanduse.Data[row]);
 				return;
 			case 1:
 				if (tNonpointSource != null)
 				{
-					e.method_2(tNonpointSource.BuildupData[e.method_0().method_13()]);
+					e.SetChangedValue(tNonpointSource.BuildupData[e.GetPropertyItem().method_13()]);
 					return;
 				}
 				break;
 			case 2:
 				if (tNonpointSource != null)
 				{
-					e.method_2(tNonpointSource.WashoffData[e.method_0().method_13()]);
+					e.SetChangedValue(tNonpointSource.WashoffData[e.GetPropertyItem().method_13()]);
 				}
 				break;
 			default:

@@ -735,11 +735,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".bmp"))
 				{
-					exportSettings.method_1(false);
+					exportSettings.SetJpegFormat(false);
 				}
 				else if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".png"))
 				{
-					exportSettings.method_1(false);
+					exportSettings.SetJpegFormat(false);
 				}
 				else
 				{
@@ -748,24 +748,24 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("615"), MessageBoxIcon.Hand);
 						return;
 					}
-					exportSettings.method_1(false);
+					exportSettings.SetJpegFormat(false);
 				}
 			}
 			else
 			{
-				exportSettings.method_1(true);
+				exportSettings.SetJpegFormat(true);
 			}
 			formExportImage = new FormExportImage(this)
 			{
 				Text = text
 			};
-			formExportImage.exportOptions.gclass111_0 = exportSettings;
-			formExportImage.exportOptions.bool_1 = true;
+			formExportImage.exportOptions.CurrentSettings = exportSettings;
+			formExportImage.exportOptions.isRasterExport = true;
 			if (formExportImage.ShowDialog() != DialogResult.OK)
 			{
 				return;
 			}
-			exportSettings = formExportImage.exportOptions.gclass111_0;
+			exportSettings = formExportImage.exportOptions.CurrentSettings;
 			// When method_6 reports true, the export stops after calling method_40.
 			if (method_6().method_0())
 			{
@@ -788,7 +788,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 					layer.Active = true;
 				}
 			}
-			exportSettings.method_2(tgis_ViewerWnd_0, fileName, false);
+			exportSettings.ExportImage(tgis_ViewerWnd_0, fileName, false);
 			AddLayerFromPath(fileName, true);
 			MoveLayerAfter(Path.GetFileNameWithoutExtension(fileName), pixelLayer.Name);
 		}

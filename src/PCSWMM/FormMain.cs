@@ -783,7 +783,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			return;
 		}
 		StringBuilder messages = new StringBuilder();
-		TBaseNode node = GetProject()?.method_105(nodeId);
+		TBaseNode node = GetProject()?.GetNodeById(nodeId);
 		if (node == null)
 		{
 			return;

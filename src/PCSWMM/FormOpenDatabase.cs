@@ -1883,7 +1883,7 @@ public class FormOpenDatabase : HelpAwareForm
                     // An event runs from its start for as many hours as its value. A value of 2.5
                     // at 10:00 ends at 12:30.
                     stormEvent.Duration = stormEvent.EndTime - stormEvent.StartTime;
-                    stormEvent.Group.method_4(keys[i]);
+                    stormEvent.Group.SetGroupsFromText(keys[i]);
                     mainForm.Graph.EventsManager.method_71(stormEvent);
                     importedEventCount++;
                 }

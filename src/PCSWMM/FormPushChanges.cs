@@ -1516,7 +1516,7 @@ namespace PCSWMM
             }
             // Only fields that exist, are not result fields, and that the task says it can import
             // become pickable child nodes.
-            List<NTreeNode> list = FormPrefers.smethod_9(layer, new Func<TField, bool>(delegate (TField field)
+            List<NTreeNode> list = FormPrefers.CreateFieldNodes(layer, new Func<TField, bool>(delegate (TField field)
             {
                 if (field == null)
                     return false;

@@ -524,7 +524,7 @@ using PCSWMM;
     private static void WriteTimeSeriesFile(PCSWMM.TimeSeriesType series, string path, ref GigaChart.ExportRequest request)
     {
       StringBuilder stringBuilder = new StringBuilder();
-      stringBuilder.AppendLine(";;" + FormTSEditor.smethod_7());
+      stringBuilder.AppendLine(";;" + FormTSEditor.BuildExportHeader());
       stringBuilder.AppendLine(string.Format(";;{0} {1}", series.ID, request.Kind.Name));
       using (FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
       {

@@ -1499,22 +1499,22 @@ namespace PCSWMM
 
         }
         /// <summary>The node with this ID, see FindNodeById.</summary>
-        public TNode method_105(string id)
+        public TNode GetNodeById(string id)
         {
             return FindNodeById(id);
         }
         /// <summary>The node with this ID in one list, see FindNodeInList.</summary>
-        public TNode method_106(int listIndex, string id)
+        public TNode GetNodeInList(int listIndex, string id)
         {
             return FindNodeInList(listIndex, id);
         }
         /// <summary>Drops removed links from the link name list, see MergeLinkNames.</summary>
-        public void method_99(List<string> removedNames)
+        public void RemoveLinkNames(List<string> removedNames)
         {
             MergeLinkNames(removedNames);
         }
         /// <summary>The number of curves in the curve lists, see CountCurveEntries.</summary>
-        internal int method_116()
+        internal int GetCurveCount()
         {
             return CountCurveEntries();
         }

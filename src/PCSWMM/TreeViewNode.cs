@@ -115,22 +115,22 @@ namespace PCSWMM
             groups.Add(grp);
         }
         /// <summary>True when the item is in this group, see ContainsGroup.</summary>
-        internal bool method_0(string grp)
+        internal bool IsInGroup(string grp)
         {
             return ContainsGroup(grp);
         }
         /// <summary>True when one of the item's groups is included, see HasAnyGroupIn.</summary>
-        internal bool method_1(Dictionary<string, SeriesStyle> includedGrps)
+        internal bool IsInAnyGroup(Dictionary<string, SeriesStyle> includedGrps)
         {
             return HasAnyGroupIn(includedGrps);
         }
         /// <summary>True when the item passes the checked groups, see IsVisibleIn.</summary>
-        internal bool method_2(Dictionary<string, bool> dctChecked)
+        internal bool IsCheckedIn(Dictionary<string, bool> dctChecked)
         {
             return IsVisibleIn(dctChecked);
         }
         /// <summary>Replaces the groups with those of a text, see ParseGroups.</summary>
-        internal void method_4(string ss)
+        internal void SetGroupsFromText(string ss)
         {
             ParseGroups(ss);
         }

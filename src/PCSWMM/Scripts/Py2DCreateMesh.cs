@@ -868,7 +868,7 @@ namespace PCSWMM.Scripts
                     cellShape = quadTree.GetShapeAtPoint(location);
                     if (cellShape != null)
                     {
-                        node = mainForm.imethod_0().method_106(4 /*JUNCTIONS*/, AppHelpers.GetShapeFieldString(cellShape, "JunName"/*JunName*/));
+                        node = mainForm.imethod_0().GetNodeInList(4 /*JUNCTIONS*/, AppHelpers.GetShapeFieldString(cellShape, "JunName"/*JunName*/));
                         if (node != null)
                         {
                             node.X = location.X;

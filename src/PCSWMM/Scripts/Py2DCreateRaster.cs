@@ -492,7 +492,7 @@ namespace PCSWMM.Scripts
             string anotherNode, name = AppHelpers.GetShapeFieldString(junctionShape, "JunName");
             try
             {
-                TNode junction = mainForm.GetProject().method_106(4, name);
+                TNode junction = mainForm.GetProject().GetNodeInList(4, name);
                 if (junction == null)
                 {
                     return;
@@ -605,7 +605,7 @@ namespace PCSWMM.Scripts
             cells = new List<long>();
             try
             {
-                TNode junctionNode = mainForm.GetProject().method_106(4, name);
+                TNode junctionNode = mainForm.GetProject().GetNodeInList(4, name);
                 if (junctionNode == null)
                 {
                     return false;

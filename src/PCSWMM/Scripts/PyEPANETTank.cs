@@ -11,7 +11,7 @@ namespace PCSWMM.Scripts
     {
         private TNode2 TheNode;
 
-        internal PyEPANETTank(TBaseNode node, TBaseProject tbaseProject_0) : base(node, tbaseProject_0)
+        internal PyEPANETTank(TBaseNode node, TBaseProject project) : base(node, project)
         {
             this.TheNode = node as TNode2;
         }

@@ -192,7 +192,7 @@ namespace PCSWMM.Scripts
             // The SWMM project numbers its layers 3 above the viewer layer-type index, so layer
             // type 0 becomes 3; the EPANET lookups use the index as it is.
             int ipclLayerNumber = 3 + lyrIndex;
-            TNode node = AppContext.MainForm?.GetProject()?.method_106(ipclLayerNumber, name);
+            TNode node = AppContext.MainForm?.GetProject()?.GetNodeInList(ipclLayerNumber, name);
             if (node != null)
             { return node.CreatePyVisualObject(AppContext.MainForm.GetProject()); }
 

@@ -120,16 +120,16 @@ namespace PCSWMM.Scripts
         /// Grows the form to fit each added control: 20 pixels right of it and 24 below, plus room
         /// for the close button when it shows. The form is never shrunk here.
         /// </summary>
-        protected override void checkFormWidth(Control control_0)
+        protected override void checkFormWidth(Control control)
         {
-            if (control_0 != null)
+            if (control != null)
             {
-                if (control_0.Bounds.Right + 20 > this.formWidth)
+                if (control.Bounds.Right + 20 > this.formWidth)
                 {
-                    this.formWidth = control_0.Bounds.Right + 20;
+                    this.formWidth = control.Bounds.Right + 20;
                 }
 
-                int num = control_0.Bounds.Bottom + 24;
+                int num = control.Bounds.Bottom + 24;
                 if (this.btnClose != null && this.btnClose.Visible)
                 {
                     num += this.btnClose.Height;
@@ -627,16 +627,16 @@ namespace PCSWMM.Scripts
         /// A thread abort is reset so the UI thread survives it, and the form closes instead of
         /// showing an error.
         /// </summary>
-        private void handleError(Exception exception_0)
+        private void handleError(Exception ex)
         {
-            if (exception_0 is ThreadAbortException)
+            if (ex is ThreadAbortException)
             {
                 Thread.ResetAbort();
                 this.form.Close();
                 return;
             }
 
-            this.show_error("Run error: " + exception_0.Message);
+            this.show_error("Run error: " + ex.Message);
         }
 
         #endregion

@@ -114,11 +114,11 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Fields are set before the base call so that they are ready whenever the base setup runs.
         /// </summary>
-        internal override void SetObject(TObject tobject_0, TBaseProject project)
+        internal override void SetObject(TObject obj, TBaseProject project)
         {
             this.project = project as TProject;
-            Landuse = tobject_0 as TLanduse;
-            base.SetObject(tobject_0, project);
+            Landuse = obj as TLanduse;
+            base.SetObject(obj, project);
         }
 
     }

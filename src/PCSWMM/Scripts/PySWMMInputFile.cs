@@ -102,9 +102,9 @@ namespace PCSWMM.Scripts
         /// Wraps the given project, which may be null. For a new project, the version is copied
         /// from the application's current project file when one is open.
         /// </summary>
-        public PySWMMInputFile(TProject tproject_0) : base(tproject_0)
+        public PySWMMInputFile(TProject swmmProject) : base(swmmProject)
         {
-            project = tproject_0;
+            project = swmmProject;
             Options = new PySWMMOption(project, project?.Options);
             Climatology = new PyClimatology(project);
             status = new PySWMMRunStatus();
@@ -155,7 +155,7 @@ namespace PCSWMM.Scripts
         /// dictionary unchanged without throwing. Nodes whose script wrapper comes back null are
         /// left out.
         /// </summary>
-        void addNodes(int nodeType, IronPython.Runtime.PythonDictionary pythonDictionary_0)
+        void addNodes(int nodeType, IronPython.Runtime.PythonDictionary nodes)
         {
             if ((project != null) && (nodeType >= 4) && (nodeType <= 7))
             {
@@ -165,7 +165,7 @@ namespace PCSWMM.Scripts
                     {
                         PyVisualObject obj = node.CreatePyVisualObject(project);
                         if (obj != null)
-                            pythonDictionary_0.Add(node.ID, obj);
+                            nodes.Add(node.ID, obj);
                     }
                 }
             }
@@ -188,7 +188,7 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Same contract as addNodes, for link list indexes 8 to 12.
         /// </summary>
-        void addLinks(int linkType, IronPython.Runtime.PythonDictionary pythonDictionary_0)
+        void addLinks(int linkType, IronPython.Runtime.PythonDictionary links)
         {
             if ((project != null) && (linkType >= 8) && (linkType <= 12))
             {
@@ -198,7 +198,7 @@ namespace PCSWMM.Scripts
                     {
                         PyLink obj = link.CreatePyLink(project);
                         if (obj != null)
-                            pythonDictionary_0.Add(link.ID, obj);
+                            links.Add(link.ID, obj);
                     }
                 }
             }
@@ -686,7 +686,7 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Collect input files
         /// </summary>
-        private string getInputFilesForRun(TProject tproject_0, List<string> input_files)
+        private string getInputFilesForRun(TProject runProject, List<string> input_files)
         {
             bool flag = false;
 
@@ -696,13 +696,13 @@ namespace PCSWMM.Scripts
 
             // Data-file paths are gathered before RelocateDataFiles rewrites them. The written
             // input file then refers to the relocated paths, not the gathered ones.
-            List<string> files = tproject_0.GetExistingDataFiles();
+            List<string> files = runProject.GetExistingDataFiles();
             input_files.AddRange(files);
-            tproject_0.RelocateDataFiles(string.Empty, string.Empty, ref flag);
+            runProject.RelocateDataFiles(string.Empty, string.Empty, ref flag);
             
             // The temporary file takes the project file's name, so a second call overwrites the
             // earlier one.
-            new SwmmInputWriter(tproject_0, SWMM5Version).ShouldSkipLine(inpFile);
+            new SwmmInputWriter(runProject, SWMM5Version).ShouldSkipLine(inpFile);
 
             // Ensures inpFile is first
             input_files.Insert(0, inpFile);
@@ -713,10 +713,10 @@ namespace PCSWMM.Scripts
         /// <summary>
         /// Collect output files
         /// </summary>
-        private void getOutputFiles(TProject tproject_0, List<(string, string)> output_files)
+        private void getOutputFiles(TProject runProject, List<(string, string)> output_files)
         {
             // Collect output files: out and report
-            List<string> outputs = tproject_0.GetFilesToSave();
+            List<string> outputs = runProject.GetFilesToSave();
             // After both inserts the order is .out, .rpt, then the files returned by
             // GetFilesToSave. Each pair is (file name, full path).
             outputs.Insert(0, Path.ChangeExtension(FilePath, ".rpt"));
@@ -734,22 +734,22 @@ namespace PCSWMM.Scripts
         /// side in one folder. For example, C:\a\X.dat and D:\b\x.DAT clash. The first repeat
         /// throws and reports the later entry's full path.
         /// </summary>
-        private void checkDuplicateFiles(List<string> list_0)
+        private void checkDuplicateFiles(List<string> paths)
         {
             string s;
             Dictionary<string, int> pathToIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             int i = 0;
-            for (; i < list_0.Count; i++)
+            for (; i < paths.Count; i++)
             {
-                s = Path.GetFileName(list_0[i]);
+                s = Path.GetFileName(paths[i]);
                 if (pathToIndex.ContainsKey(s))
                     break;
                 else
                     pathToIndex.Add(s, i);
             }
 
-            if (i< list_0.Count)
-                throw new Exception($"{list_0[i]}: referred multiple times in the input file.");
+            if (i< paths.Count)
+                throw new Exception($"{paths[i]}: referred multiple times in the input file.");
         }
 
         private void copyToFolder(List<string> filesToCopy, string dest_folder)

@@ -299,7 +299,7 @@ namespace PCSWMM.Scripts
             }
             else
             {
-                datNode = mainForm.imethod_0().method_105(datLink.Node2);
+                datNode = mainForm.imethod_0().GetNodeById(datLink.Node2);
                 if (datNode == null)
                 {
                     logErrorMsg(Localizer2.GetLocalizedString("1319") + datLink.ID);
@@ -309,7 +309,7 @@ namespace PCSWMM.Scripts
             }
             invElev2 = Convert.ToDouble(datLink.Data[8]);
 
-            datNode = mainForm.imethod_0().method_105(datLink.Node1);
+            datNode = mainForm.imethod_0().GetNodeById(datLink.Node1);
             if (datNode == null)
             {
                 logErrorMsg(Localizer2.GetLocalizedString("6428") + datLink.ID);
@@ -375,7 +375,7 @@ namespace PCSWMM.Scripts
                     logErrorMsg(string.Format(Localizer2.GetLocalizedString("6429"), datLink.ID, datLink.Node2));
                     continue;
                 }
-                datNode = mainForm.imethod_0().method_105(datLink.Node1);
+                datNode = mainForm.imethod_0().GetNodeById(datLink.Node1);
                 if (datNode == null)
                 {
                     logErrorMsg(Localizer2.GetLocalizedString("6428") + datLink.ID);
@@ -463,7 +463,7 @@ namespace PCSWMM.Scripts
             {
                 foreach (KeyValuePair<string, int> kv in divNodes)
                 {
-                    TNode node = mainForm.imethod_0().method_106(kv.Value, kv.Key);
+                    TNode node = mainForm.imethod_0().GetNodeInList(kv.Value, kv.Key);
                     if (node == null || nodes.ContainsKey(node.ID) == false)
                         continue;
                     ShapeRecord2 id;
@@ -487,7 +487,7 @@ namespace PCSWMM.Scripts
                         }
                         else
                         {
-                            TNode downNode = mainForm.imethod_0().method_105(link.Node2);
+                            TNode downNode = mainForm.imethod_0().GetNodeById(link.Node2);
                             if (downNode == null)
                                 continue;
                             invDown = Convert.ToDouble(downNode.Data[7]);

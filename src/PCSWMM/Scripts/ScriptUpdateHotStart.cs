@@ -117,40 +117,40 @@ namespace PCSWMM.Scripts
 
 		private void checkOneLinkLayer(string lyrName)
 		{
-			if (this.getLayer(lyrName, out TGIS_LayerVector tGIS_LayerVector))
+			if (this.getLayer(lyrName, out TGIS_LayerVector layer))
 			{
-				List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
+				List<long> list = AppHelpers.GetAllShapeIds(layer);
 				for (int i = 0; i < list.Count; i++)
 				{
-					TGIS_Shape tGIS_Shape = tGIS_LayerVector.GetShape(list[i]).MakeEditable();
-					string text = ShapeExtensions.GetName(tGIS_Shape);
-					float num = AppHelpers.ToFloatOrZero(tGIS_Shape.GetField("SETTINGS"));
+					TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
+					string text = ShapeExtensions.GetName(shape);
+					float setting = AppHelpers.ToFloatOrZero(shape.GetField("SETTINGS"));
 					// A value of -99 means no setting and is left out of the lookup. A blank or
 					// unparsable field becomes 0, which is kept.
-					if (num != -99f)
+					if (setting != -99f)
 					{
 						// Add throws on a name already present, so a link name repeated across
 						// these layers fails the whole run.
-						this.linkSettingLookup.Add(text, num);
+						this.linkSettingLookup.Add(text, setting);
 					}
 				}
 			}
 		}
 
-		private bool getLayer(string lyrName, out TGIS_LayerVector tgis_LayerVector_0)
+		private bool getLayer(string lyrName, out TGIS_LayerVector layer)
 		{
-			tgis_LayerVector_0 = null;
-			TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(AppContext.MainForm.tgis_ViewerWnd_0, lyrName);
-			if (tGIS_Layer != null && tGIS_Layer is TGIS_LayerVector)
+			layer = null;
+			TGIS_Layer found = VectorLayerExtensions.FindLayerByName(AppContext.MainForm.tgis_ViewerWnd_0, lyrName);
+			if (found != null && found is TGIS_LayerVector)
 			{
-				tgis_LayerVector_0 = (TGIS_LayerVector)tGIS_Layer;
-				int num = tgis_LayerVector_0.FindFieldInternal("SETTINGS");
+				layer = (TGIS_LayerVector)found;
+				int fieldIndex = layer.FindFieldInternal("SETTINGS");
 				// The check is num > 0, so a SETTINGS field found at index 0 is treated as
 				// missing.
-				if (num > 0)
+				if (fieldIndex > 0)
 				{
-					TGIS_FieldInfo tGIS_FieldInfo = tgis_LayerVector_0.FieldInfo(num);
-					if (tGIS_FieldInfo.FieldType == TGIS_FieldType.Float || tGIS_FieldInfo.FieldType == TGIS_FieldType.Number)
+					TGIS_FieldInfo fieldInfo = layer.FieldInfo(fieldIndex);
+					if (fieldInfo.FieldType == TGIS_FieldType.Float || fieldInfo.FieldType == TGIS_FieldType.Number)
 					{
 						return true;
 					}
@@ -194,59 +194,59 @@ namespace PCSWMM.Scripts
 			return true;
 		}
 
-		private bool readFileVersion(BinaryReader binaryReader_0)
+		private bool readFileVersion(BinaryReader reader)
 		{
-			int num = 0;
+			int version = 0;
 			string text = "SWMM5-HOTSTART";
-			string text2 = "SWMM5-HOTSTART2";
-			string text3 = "SWMM5-HOTSTART3";
-			string text4 = "SWMM5-HOTSTART4";
-			string text5 = "";
+			string tag2 = "SWMM5-HOTSTART2";
+			string tag3 = "SWMM5-HOTSTART3";
+			string tag4 = "SWMM5-HOTSTART4";
+			string fileTag = "";
 			// Reads as many chars as the longer tags have. Only when none of them match does it
 			// rewind and try the shorter version-1 tag.
-			char[] array = new char[text2.Length];
-			binaryReader_0.Read(array, 0, array.Length);
-			text5 = new string(array);
-			if (text5 == text4)
+			char[] chars = new char[tag2.Length];
+			reader.Read(chars, 0, chars.Length);
+			fileTag = new string(chars);
+			if (fileTag == tag4)
 			{
-				num = 4;
+				version = 4;
 			}
-			else if (text5 == text3)
+			else if (fileTag == tag3)
 			{
-				num = 3;
+				version = 3;
 			}
-			else if (text5 == text2)
+			else if (fileTag == tag2)
 			{
-				num = 2;
+				version = 2;
 			}
 			else
 			{
-				binaryReader_0.BaseStream.Position = 0L;
-				array = new char[text.Length];
-				binaryReader_0.Read(array, 0, array.Length);
-				if (new string(array) == text)
+				reader.BaseStream.Position = 0L;
+				chars = new char[text.Length];
+				reader.Read(chars, 0, chars.Length);
+				if (new string(chars) == text)
 				{
-					num = 1;
+					version = 1;
 				}
 			}
 			// Only version 4 is accepted, because the per-object layouts below follow that version
 			// and the writer always stamps version 4.
-			if (num < 4)
+			if (version < 4)
 			{
-				this.SetError("Invalid hotstart file version: " + num.ToString());
+				this.SetError("Invalid hotstart file version: " + version.ToString());
 				return false;
 			}
 			return true;
 		}
 
-		private bool readHeader(BinaryReader binaryReader_0)
+		private bool readHeader(BinaryReader reader)
 		{
-			this.nSubcatch = binaryReader_0.ReadInt32();
-			this.nLandUses = binaryReader_0.ReadInt32();
-			this.nNodes = binaryReader_0.ReadInt32();
-			this.nLinks = binaryReader_0.ReadInt32();
-			this.nPollut = binaryReader_0.ReadInt32();
-			this.flowUnits = binaryReader_0.ReadInt32();
+			this.nSubcatch = reader.ReadInt32();
+			this.nLandUses = reader.ReadInt32();
+			this.nNodes = reader.ReadInt32();
+			this.nLinks = reader.ReadInt32();
+			this.nPollut = reader.ReadInt32();
+			this.flowUnits = reader.ReadInt32();
 			// Every count and the flow-unit index must match the open project, because each record
 			// is given its meaning only by its position in that project's lists.
 			if (this.nSubcatch == this.project.Lists[3].Count)
@@ -282,12 +282,12 @@ namespace PCSWMM.Scripts
 			return count;
 		}
 
-		private void readRunoff(BinaryReader binaryReader_0)
+		private void readRunoff(BinaryReader reader)
 		{
 			this.getSubcatchments();
 			for (int i = 0; i < this.subs.Count; i++)
 			{
-				this.subs[i].Read(binaryReader_0);
+				this.subs[i].Read(reader);
 			}
 		}
 
@@ -302,27 +302,27 @@ namespace PCSWMM.Scripts
 			}
 		}
 
-		private void readRouting(BinaryReader binaryReader_0)
+		private void readRouting(BinaryReader reader)
 		{
-			this.readNodes(binaryReader_0);
-			this.readLinks(binaryReader_0);
+			this.readNodes(reader);
+			this.readLinks(reader);
 		}
 
-		private void readNodes(BinaryReader binaryReader_0)
+		private void readNodes(BinaryReader reader)
 		{
 			this.getNodes();
 			for (int i = 0; i < this.nodes.Count; i++)
 			{
-				this.nodes[i].Read(binaryReader_0);
+				this.nodes[i].Read(reader);
 			}
 		}
 
-		private void readLinks(BinaryReader binaryReader_0)
+		private void readLinks(BinaryReader reader)
 		{
 			this.getLinks();
 			for (int i = 0; i < this.links.Count; i++)
 			{
-				this.links[i].Read(binaryReader_0);
+				this.links[i].Read(reader);
 			}
 		}
 
@@ -479,38 +479,38 @@ namespace PCSWMM.Scripts
 			}
 		}
 
-		private void writeHeader(BinaryWriter binaryWriter_0)
+		private void writeHeader(BinaryWriter writer)
 		{
 			string value = "SWMM5-HOTSTART4";
 			// Writing a char array emits only its characters, with no length prefix, which matches
 			// how readFileVersion reads them back.
-			binaryWriter_0.Write(value.ToCharArray());
-			binaryWriter_0.Write(this.nSubcatch);
-			binaryWriter_0.Write(this.nLandUses);
-			binaryWriter_0.Write(this.nNodes);
-			binaryWriter_0.Write(this.nLinks);
-			binaryWriter_0.Write(this.nPollut);
-			binaryWriter_0.Write(this.flowUnits);
+			writer.Write(value.ToCharArray());
+			writer.Write(this.nSubcatch);
+			writer.Write(this.nLandUses);
+			writer.Write(this.nNodes);
+			writer.Write(this.nLinks);
+			writer.Write(this.nPollut);
+			writer.Write(this.flowUnits);
 		}
 
-		private void saveRunoff(BinaryWriter binaryWriter_0)
+		private void saveRunoff(BinaryWriter writer)
 		{
 			for (int i = 0; i < this.subs.Count; i++)
 			{
-				this.subs[i].Save(binaryWriter_0);
+				this.subs[i].Save(writer);
 			}
 		}
 
-		private void saveRouting(BinaryWriter binaryWriter_0)
+		private void saveRouting(BinaryWriter writer)
 		{
 			// All nodes must be written before any link, the same order in which they were read.
 			foreach (THotstartNode node in this.nodes)
 			{
-				node.Save(binaryWriter_0);
+				node.Save(writer);
 			}
 			foreach (THotstartLink link in this.links)
 			{
-				link.Save(binaryWriter_0);
+				link.Save(writer);
 			}
 		}
 	}
@@ -542,15 +542,15 @@ namespace PCSWMM.Scripts
 			this.setting = newSetting;
 		}
 
-		internal void Save(BinaryWriter binaryWriter_0)
+		internal void Save(BinaryWriter writer)
 		{
-			binaryWriter_0.Write(this.newFlow);
-			binaryWriter_0.Write(this.newDepth);
-			binaryWriter_0.Write(this.setting);
-			THotstartLink.SaveArray(binaryWriter_0, this.newQuality);
+			writer.Write(this.newFlow);
+			writer.Write(this.newDepth);
+			writer.Write(this.setting);
+			THotstartLink.SaveArray(writer, this.newQuality);
 		}
 
-		internal static void SaveArray(BinaryWriter binaryWriter_0, float[] data)
+		internal static void SaveArray(BinaryWriter writer, float[] data)
 		{
 			if (data != null)
 			{
@@ -558,21 +558,21 @@ namespace PCSWMM.Scripts
 				{
 					for (int i = 0; i < data.Length; i++)
 					{
-						binaryWriter_0.Write(data[i]);
+						writer.Write(data[i]);
 					}
 				}
 			}
 		}
 
-		internal void Read(BinaryReader binaryReader_0)
+		internal void Read(BinaryReader reader)
 		{
-			this.newFlow = binaryReader_0.ReadSingle();
-			this.newDepth = binaryReader_0.ReadSingle();
-			this.setting = binaryReader_0.ReadSingle();
-			THotstartLink.ReadArray(binaryReader_0, this.newQuality);
+			this.newFlow = reader.ReadSingle();
+			this.newDepth = reader.ReadSingle();
+			this.setting = reader.ReadSingle();
+			THotstartLink.ReadArray(reader, this.newQuality);
 		}
 
-		internal static void ReadArray(BinaryReader binaryReader_0, float[] data)
+		internal static void ReadArray(BinaryReader reader, float[] data)
 		{
 			if (data != null)
 			{
@@ -580,7 +580,7 @@ namespace PCSWMM.Scripts
 				{
 					for (int i = 0; i < data.Length; i++)
 					{
-						data[i] = binaryReader_0.ReadSingle();
+						data[i] = reader.ReadSingle();
 					}
 				}
 			}
@@ -607,26 +607,26 @@ namespace PCSWMM.Scripts
 			}
 		}
 
-		internal void Read(BinaryReader binaryReader_0)
+		internal void Read(BinaryReader reader)
 		{
-			this.newDepth = binaryReader_0.ReadSingle();
-			this.newLatFlow = binaryReader_0.ReadSingle();
+			this.newDepth = reader.ReadSingle();
+			this.newLatFlow = reader.ReadSingle();
 			if (this.NType == 7)
 			{
-				this.storageHRT = binaryReader_0.ReadSingle();
+				this.storageHRT = reader.ReadSingle();
 			}
-			THotstartLink.ReadArray(binaryReader_0, this.newQuality);
+			THotstartLink.ReadArray(reader, this.newQuality);
 		}
 
-		internal void Save(BinaryWriter binaryWriter_0)
+		internal void Save(BinaryWriter writer)
 		{
-			binaryWriter_0.Write(this.newDepth);
-			binaryWriter_0.Write(this.newLatFlow);
+			writer.Write(this.newDepth);
+			writer.Write(this.newLatFlow);
 			if (this.NType == 7)
 			{
-				binaryWriter_0.Write(this.storageHRT);
+				writer.Write(this.storageHRT);
 			}
-			THotstartLink.SaveArray(binaryWriter_0, this.newQuality);
+			THotstartLink.SaveArray(writer, this.newQuality);
 		}
 
 		internal void UpdateDepth(float newDepth)
@@ -678,42 +678,42 @@ namespace PCSWMM.Scripts
 			}
 		}
 
-		internal void Save(BinaryWriter binaryWriter_0)
+		internal void Save(BinaryWriter writer)
 		{
-			this.saveArray(binaryWriter_0, this.subAreaDepth);
-			binaryWriter_0.Write(this.newRunoff);
-			this.saveArray(binaryWriter_0, this.infilState);
+			this.saveArray(writer, this.subAreaDepth);
+			writer.Write(this.newRunoff);
+			this.saveArray(writer, this.infilState);
 			if (this.GWState != null)
 			{
-				this.saveArray(binaryWriter_0, this.GWState);
+				this.saveArray(writer, this.GWState);
 			}
 			if (this.snowState != null)
 			{
-				this.saveSnowState(binaryWriter_0);
+				this.saveSnowState(writer);
 			}
 			if (this.newQuality != null)
 			{
-				this.saveArray(binaryWriter_0, this.newQuality);
-				this.saveArray(binaryWriter_0, this.pondedQuality);
+				this.saveArray(writer, this.newQuality);
+				this.saveArray(writer, this.pondedQuality);
 				if (this.buildup != null)
 				{
-					this.saveBuildup(binaryWriter_0);
+					this.saveBuildup(writer);
 				}
 			}
 		}
 
-		private void saveSnowState(BinaryWriter binaryWriter_0)
+		private void saveSnowState(BinaryWriter writer)
 		{
 			for (int i = 0; i < 3; i++)
 			{
 				for (int j = 0; j < 5; j++)
 				{
-					binaryWriter_0.Write(this.snowState[i, j]);
+					writer.Write(this.snowState[i, j]);
 				}
 			}
 		}
 
-		private void saveBuildup(BinaryWriter binaryWriter_0)
+		private void saveBuildup(BinaryWriter writer)
 		{
 			// The loop bounds come from the lastSwept and newQuality lengths, so they stay equal
 			// to the buildup dimensions.
@@ -721,13 +721,13 @@ namespace PCSWMM.Scripts
 			{
 				for (int j = 0; j < this.newQuality.Length; j++)
 				{
-					binaryWriter_0.Write(this.buildup[i, j]);
+					writer.Write(this.buildup[i, j]);
 				}
-				binaryWriter_0.Write(this.lastSwept[i]);
+				writer.Write(this.lastSwept[i]);
 			}
 		}
 
-		private void saveArray(BinaryWriter binaryWriter_0, double[] data)
+		private void saveArray(BinaryWriter writer, double[] data)
 		{
 			if (data != null)
 			{
@@ -735,43 +735,43 @@ namespace PCSWMM.Scripts
 				{
 					for (int i = 0; i < data.Length; i++)
 					{
-						binaryWriter_0.Write(data[i]);
+						writer.Write(data[i]);
 					}
 				}
 			}
 		}
 
-		internal void Read(BinaryReader binaryReader_0)
+		internal void Read(BinaryReader reader)
 		{
-			this.readArray(binaryReader_0, this.subAreaDepth);
-			this.newRunoff = binaryReader_0.ReadDouble();
-			this.readArray(binaryReader_0, this.infilState);
-			this.readArray(binaryReader_0, this.GWState);
-			this.readSnowpackState(binaryReader_0);
+			this.readArray(reader, this.subAreaDepth);
+			this.newRunoff = reader.ReadDouble();
+			this.readArray(reader, this.infilState);
+			this.readArray(reader, this.GWState);
+			this.readSnowpackState(reader);
 			if (this.newQuality != null)
 			{
-				this.readArray(binaryReader_0, this.newQuality);
-				this.readArray(binaryReader_0, this.pondedQuality);
+				this.readArray(reader, this.newQuality);
+				this.readArray(reader, this.pondedQuality);
 				if (this.lastSwept != null)
 				{
-					this.readBuildup(binaryReader_0);
+					this.readBuildup(reader);
 				}
 			}
 		}
 
-		private void readBuildup(BinaryReader binaryReader_0)
+		private void readBuildup(BinaryReader reader)
 		{
 			for (int i = 0; i < this.lastSwept.Length; i++)
 			{
 				for (int j = 0; j < this.newQuality.Length; j++)
 				{
-					this.buildup[i, j] = binaryReader_0.ReadDouble();
+					this.buildup[i, j] = reader.ReadDouble();
 				}
-				this.lastSwept[i] = binaryReader_0.ReadDouble();
+				this.lastSwept[i] = reader.ReadDouble();
 			}
 		}
 
-		private void readSnowpackState(BinaryReader binaryReader_0)
+		private void readSnowpackState(BinaryReader reader)
 		{
 			if (this.snowState == null)
 			{
@@ -781,12 +781,12 @@ namespace PCSWMM.Scripts
 			{
 				for (int j = 0; j < 5; j++)
 				{
-					this.snowState[i, j] = binaryReader_0.ReadDouble();
+					this.snowState[i, j] = reader.ReadDouble();
 				}
 			}
 		}
 
-		private void readArray(BinaryReader binaryReader_0, double[] data)
+		private void readArray(BinaryReader reader, double[] data)
 		{
 			if (data == null)
 			{
@@ -794,7 +794,7 @@ namespace PCSWMM.Scripts
 			}
 			for (int i = 0; i < data.Length; i++)
 			{
-				data[i] = binaryReader_0.ReadDouble();
+				data[i] = reader.ReadDouble();
 			}
 		}
 	}
