@@ -26,14 +26,14 @@ internal static class AccessDatabase
 	private static Dictionary<string, string> tableNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 	/// <summary>A date for an Access date literal (#...#), month first whatever the culture.</summary>
-	internal static string smethod_26(DateTime date)
+	internal static string FormatAccessDate(DateTime date)
 	{
 		return date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 	}
 
 	internal static string ToSqlDate(DateTime date)
 	{
-		return smethod_26(date);
+		return FormatAccessDate(date);
 	}
 
 	/// <summary>A date as SQL Server reads it in any language setting.</summary>
@@ -43,7 +43,7 @@ internal static class AccessDatabase
 	}
 
 	/// <summary>Forgets the databases checked so far.</summary>
-	internal static void smethod_0()
+	internal static void ClearTableCache()
 	{
 		tableNames.Clear();
 	}
@@ -54,7 +54,7 @@ internal static class AccessDatabase
 		return (string[])RequiredColumns.Clone();
 	}
 
-	internal static string[] smethod_22()
+	internal static string[] GetReadingColumns()
 	{
 		return GetRequiredColumns();
 	}
@@ -121,7 +121,7 @@ internal static class AccessDatabase
 		return true;
 	}
 
-	internal static bool smethod_23(string path, FormMain mainForm, bool showMessages, out bool isActiveDB)
+	internal static bool CheckDatabase(string path, FormMain mainForm, bool showMessages, out bool isActiveDB)
 	{
 		return IsSupportedDatabase(path, mainForm, showMessages, out isActiveDB);
 	}
@@ -192,7 +192,7 @@ internal static class AccessDatabase
 		ReadSeries(series, null);
 	}
 
-	internal static void smethod_10(TimeSeriesType series)
+	internal static void ReadAllValues(TimeSeriesType series)
 	{
 		ReadSeries(series, null);
 	}
@@ -341,13 +341,13 @@ internal static class AccessDatabase
 		WriteReadings(path, table, time, "RADAR", "T", true);
 	}
 
-	internal static void smethod_27(string path, DataTable table, DateTime time)
+	internal static void ReplaceRainfall(string path, DataTable table, DateTime time)
 	{
 		WriteRainfall(path, table, time);
 	}
 
 	/// <summary>Writes the forecast rainfall (columns Name, Date, MaxPrecip) of one cone.</summary>
-	internal static void smethod_34(string path, DataTable table, RadarDataManager.TCone cone)
+	internal static void WriteForecast(string path, DataTable table, RadarDataManager.TCone cone)
 	{
 		string source = (cone == RadarDataManager.TCone.Plus) ? "P" : ((cone == RadarDataManager.TCone.Minus) ? "M" : "T");
 		WriteReadings(path, table, null, "FORECAST", source, true);
@@ -397,7 +397,7 @@ internal static class AccessDatabase
 	}
 
 	/// <summary>Records one processed radar file or forecast run in the runs table.</summary>
-	internal static void smethod_35(string path, string fileName, DateTime start, DateTime end, int steps, double interval, double hours, double direction, double speed, bool useVelocity, double coneAngle)
+	internal static void RecordForecastRun(string path, string fileName, DateTime start, DateTime end, int steps, double interval, double hours, double direction, double speed, bool useVelocity, double coneAngle)
 	{
 		using (OleDbConnection connection = Open(path))
 		{
@@ -421,7 +421,7 @@ internal static class AccessDatabase
 	}
 
 	/// <summary>Makes sure the database has its readings table.</summary>
-	internal static void smethod_33(string path)
+	internal static void EnsureReadingsTable(string path)
 	{
 		using (OleDbConnection connection = Open(path))
 		{
@@ -433,7 +433,7 @@ internal static class AccessDatabase
 	/// The newest reading time of each sensor (as OLE automation dates), and the newest of all;
 	/// null when the database cannot be read.
 	/// </summary>
-	internal static List<double> smethod_36(string path, out DateTime latest)
+	internal static List<double> GetLatestReadingTimes(string path, out DateTime latest)
 	{
 		latest = DateTime.MinValue;
 		try
@@ -469,7 +469,7 @@ internal static class AccessDatabase
 	}
 
 	/// <summary>Writes the grid's columns (columnIds, headers as names) to a table of the Access file.</summary>
-	internal static void smethod_38(string path, string tableName, DataGridView grid, List<int> columnIds, StringBuilder log)
+	internal static void ExportGridColumns(string path, string tableName, DataGridView grid, List<int> columnIds, StringBuilder log)
 	{
 		try
 		{
@@ -499,7 +499,7 @@ internal static class AccessDatabase
 	}
 
 	/// <summary>Writes the file's series to a workbook, one sheet per function (a time column, then a column per location).</summary>
-	internal static bool smethod_50(FileType file, string path)
+	internal static bool ExportSeriesToWorkbook(FileType file, string path)
 	{
 		try
 		{
@@ -548,7 +548,7 @@ internal static class AccessDatabase
 	}
 
 	/// <summary>Writes the forecast table of the report (columns id, sensor, time, value) to its FTS database.</summary>
-	internal static void smethod_55(ReportItem item, DataTable table, StringBuilder messages)
+	internal static void WriteReportForecast(ReportItem item, DataTable table, StringBuilder messages)
 	{
 		try
 		{

@@ -28,7 +28,7 @@ internal class AreaWeightingFavoriteControl : FavoriteControl
 		{
 			return null;
 		}
-		return this.formAreaWeighting.imethod_9();
+		return this.formAreaWeighting.CreateCurrentFavorite();
 	}
 
 	/// <summary>

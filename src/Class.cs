@@ -1204,11 +1204,11 @@ internal class LayerIdAssigner
         // name is added to usedNames so the next call skips it as well.
         this.mainForm.GetProject().IDPrefix[7].NextID = 1;
 
-        string text = this.mainForm.GetProject().IDPrefix[7].method_1(1);
+        string text = this.mainForm.GetProject().IDPrefix[7].GetNextId(1);
 
         while (usedNames.ContainsKey(text))
         {
-            text = this.mainForm.GetProject().IDPrefix[7].method_1(1);
+            text = this.mainForm.GetProject().IDPrefix[7].GetNextId(1);
         }
 
         usedNames.Add(text, 0);

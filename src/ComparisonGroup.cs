@@ -276,7 +276,7 @@ internal class ComparisonGroup
                 span = sectionRange_[i];
                 // This only advances otherIndex to the span start in the other group, clamped to
                 // its length.
-                while (otherIndex < span.int_3)
+                while (otherIndex < span.firstLineB)
                 {
                     if (otherIndex >= other.entries.Count)
                     {
@@ -284,11 +284,11 @@ internal class ComparisonGroup
                     }
                     otherIndex++;
                 }
-                for (int j = 0; j < span.int_4; j++)
+                for (int j = 0; j < span.lineCountA; j++)
                 {
-                    entries[span.int_2 + j].SetState(DragState.Value3);
+                    entries[span.firstLineA + j].SetState(DragState.Value3);
                 }
-                while (otherIndex < span.int_3 + span.int_5)
+                while (otherIndex < span.firstLineB + span.lineCountB)
                 {
                     other.entries[otherIndex].SetState(DragState.Value3);
                     otherIndex++;
@@ -339,10 +339,10 @@ internal class ComparisonGroup
             if (startA < i || startB < j)
             {
                 span = new LineSpan(0, 0, 0);
-                span.int_2 = startA;
-                span.int_3 = startB;
-                span.int_4 = i - startA;
-                span.int_5 = j - startB;
+                span.firstLineA = startA;
+                span.firstLineB = startB;
+                span.lineCountA = i - startA;
+                span.lineCountB = j - startB;
                 arrayList.Add(span);
             }
         }

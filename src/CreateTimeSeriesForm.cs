@@ -381,7 +381,7 @@ public class CreateTimeSeriesForm : Form
 			}
 			if (optGraph.Checked && chkFixStep.Checked)
 			{
-				if (!FormOptions.smethod_7(txtTimeStep, true))
+				if (!FormOptions.IsValidTimeStep(txtTimeStep, true))
 				{
 					return;
 				}
@@ -1136,31 +1136,31 @@ public class CreateTimeSeriesForm : Form
 
 	private string FindSharedPath(string localPath)
 	{
-		string text = null;
+		string sharedPath = null;
 		using ManagementClass managementClass = new ManagementClass("Win32_Share");
-		string text2 = "\\\\" + Dns.GetHostName();
+		string uncPrefix = "\\\\" + Dns.GetHostName();
 		using ManagementObjectCollection.ManagementObjectEnumerator enumerator = managementClass.GetInstances().GetEnumerator();
 		while (enumerator.MoveNext())
 		{
 			ManagementObject managementObject = (ManagementObject)enumerator.Current;
-			string text3 = managementObject["Name"].ToString();
-			if (!text3.EndsWith("$"))
+			string shareName = managementObject["Name"].ToString();
+			if (!shareName.EndsWith("$"))
 			{
-				string text4 = managementObject["Path"].ToString();
-				if (!string.IsNullOrEmpty(text4) && text4.Length >= 4 && localPath.StartsWith(text4, StringComparison.InvariantCultureIgnoreCase))
+				string sharePath = managementObject["Path"].ToString();
+				if (!string.IsNullOrEmpty(sharePath) && sharePath.Length >= 4 && localPath.StartsWith(sharePath, StringComparison.InvariantCultureIgnoreCase))
 				{
-					text2 = text2 + "\\" + text3;
-					if (text4.Length < localPath.Length)
+					uncPrefix = uncPrefix + "\\" + shareName;
+					if (sharePath.Length < localPath.Length)
 					{
-						text = text2 + localPath.Substring(text4.Length);
-						return text;
+						sharedPath = uncPrefix + localPath.Substring(sharePath.Length);
+						return sharedPath;
 					}
-					text = text2;
-					return text;
+					sharedPath = uncPrefix;
+					return sharedPath;
 				}
 			}
 		}
-		return text;
+		return sharedPath;
 	}
 
 	private void optGraph_CheckedChanged(object sender, EventArgs e)

@@ -43,7 +43,7 @@ namespace PCSWMM
 		{
 			if (GetValue == null)
 			{
-				return item.method_14();
+				return item.GetCurrentValue();
 			}
 			PropertyEventArgs e = new PropertyEventArgs(item, null);
 			GetValue(this, e);
@@ -143,7 +143,7 @@ namespace PCSWMM
 
 			// A row is named by its caption; a row whose caption (a localized text) is empty, by its position.
 			public LayerFieldDescriptor(CustomProperty owner, CustomPropertyItem item, Attribute[] attributes, int position)
-				: base(string.IsNullOrEmpty(item.method_18()) ? "#" + position : item.method_18(), BuildAttributes(item, attributes))
+				: base(string.IsNullOrEmpty(item.GetCaption()) ? "#" + position : item.GetCaption(), BuildAttributes(item, attributes))
 			{
 				this.owner = owner;
 				this.item = item;

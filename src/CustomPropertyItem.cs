@@ -7,52 +7,52 @@ using System;
 /// </summary>
 public class CustomPropertyItem
 {
-	public string string_0;
+	public string caption;
 
-	public string string_1;
+	public string key;
 
-	public string string_2;
+	public string categoryName;
 
-	public string string_3;
+	public string descriptionText;
 
 	/// <summary>Units of the value, appended to the caption as given (e.g. " (m)").</summary>
-	public string string_4;
+	public string unitsText;
 
 	/// <summary>Choices of a drop-down list row, or null.</summary>
-	public string[] string_5;
+	public string[] choiceList;
 
-	public object object_0;
+	public object currentValue;
 
-	public bool bool_0;
+	public bool isReadOnly;
 
 	/// <summary>Set on rows of computed (expression) fields.</summary>
-	public bool bool_1;
+	public bool isComputed;
 
-	public Type type_0;
+	public Type propertyType;
 
 	/// <summary>Editor of the row, or null for the grid's own.</summary>
-	public Type type_1;
+	public Type editor;
 
 	/// <summary>Second editor (or a type converter) of the row, or null.</summary>
-	public Type type_2;
+	public Type secondEditor;
 
-	public int int_0;
+	public int editStyleCode;
 
-	public int int_1;
+	public int rowIndex;
 
 	public CustomPropertyItem(string displayName, string name, Type valueType, string category, string description, object value, bool readOnly, Type editorType, Type converterType, int editStyle, int index)
 	{
-		string_0 = displayName;
-		string_1 = name;
-		type_0 = valueType;
-		string_2 = category;
-		string_3 = description;
-		object_0 = value;
-		bool_0 = readOnly;
-		type_1 = editorType;
-		type_2 = converterType;
-		int_0 = editStyle;
-		int_1 = index;
+		caption = displayName;
+		key = name;
+		propertyType = valueType;
+		categoryName = category;
+		descriptionText = description;
+		currentValue = value;
+		isReadOnly = readOnly;
+		editor = editorType;
+		secondEditor = converterType;
+		editStyleCode = editStyle;
+		rowIndex = index;
 	}
 
 	public CustomPropertyItem(string displayName, Type valueType, string category, string description, object value, bool readOnly, Type editorType, Type converterType, int editStyle, int index)
@@ -75,164 +75,164 @@ public class CustomPropertyItem
 
 	public bool IsComputed
 	{
-		get { return bool_1; }
-		set { bool_1 = value; }
+		get { return isComputed; }
+		set { isComputed = value; }
 	}
 
 	public bool IsExpression
 	{
-		get { return bool_1; }
-		set { bool_1 = value; }
+		get { return isComputed; }
+		set { isComputed = value; }
 	}
 
 	public bool Locked { get; set; }
 
 	public Type EditorType
 	{
-		get { return type_1; }
-		set { type_1 = value; }
+		get { return editor; }
+		set { editor = value; }
 	}
 
 	public string[] Choices
 	{
-		get { return string_5; }
-		set { string_5 = value; }
+		get { return choiceList; }
+		set { choiceList = value; }
 	}
 
 	/// <summary>Editor used when the row is edited in the viewer.</summary>
 	public Type ViewerEditorType { get; set; }
 
 	/// <summary>Field or key name of the row.</summary>
-	public string method_7()
+	public string GetKey()
 	{
-		return string_1;
+		return key;
 	}
 
-	public void method_6(string category)
+	public void SetCategory(string category)
 	{
-		string_2 = category;
+		categoryName = category;
 	}
 
-	public void method_10(bool readOnly)
+	public void ChangeReadOnly(bool readOnly)
 	{
-		bool_0 = readOnly;
+		isReadOnly = readOnly;
 	}
 
 	public void SetReadOnly(bool readOnly)
 	{
-		bool_0 = readOnly;
+		isReadOnly = readOnly;
 	}
 
-	public int method_13()
+	public int GetRowIndex()
 	{
-		return int_1;
+		return rowIndex;
 	}
 
-	public object method_14()
+	public object GetCurrentValue()
 	{
-		return object_0;
+		return currentValue;
 	}
 
-	public void method_15(object value)
+	public void SetCurrentValue(object value)
 	{
-		object_0 = value;
+		currentValue = value;
 	}
 
 	/// <summary>Description of the row, shown under the grid.</summary>
-	public string method_16()
+	public string GetDescriptionText()
 	{
-		return string_3;
+		return descriptionText;
 	}
 
-	public void method_17(string description)
+	public void ChangeDescription(string description)
 	{
-		string_3 = description;
+		descriptionText = description;
 	}
 
 	public void SetDescription(string description)
 	{
-		string_3 = description;
+		descriptionText = description;
 	}
 
 	/// <summary>Caption of the row.</summary>
-	public string method_18()
+	public string GetCaption()
 	{
-		return string_0;
+		return caption;
 	}
 
-	public void method_19(string displayName)
+	public void ChangeDisplayName(string displayName)
 	{
-		string_0 = displayName;
+		caption = displayName;
 	}
 
 	public void SetDisplayName(string displayName)
 	{
-		string_0 = displayName;
+		caption = displayName;
 	}
 
-	public void method_23(string units)
+	public void ChangeUnits(string units)
 	{
-		string_4 = units;
+		unitsText = units;
 	}
 
 	public void SetUnits(string units)
 	{
-		string_4 = units;
+		unitsText = units;
 	}
 
 	/// <summary>Caption followed by the units, as the grid shows it.</summary>
 	public string GetDisplayName()
 	{
-		return string_0 + string_4;
+		return caption + unitsText;
 	}
 
 	public string GetCategory()
 	{
-		return string_2;
+		return categoryName;
 	}
 
 	public string GetDescription()
 	{
-		return string_3;
+		return descriptionText;
 	}
 
 	public Type GetValueType()
 	{
-		return type_0;
+		return propertyType;
 	}
 
 	public Type GetEditorType()
 	{
-		return type_1;
+		return editor;
 	}
 
 	public Type GetSecondEditorType()
 	{
-		return type_2;
+		return secondEditor;
 	}
 
 	public bool IsReadOnly()
 	{
-		return bool_0;
+		return isReadOnly;
 	}
 
 	public int GetEditStyle()
 	{
-		return int_0;
+		return editStyleCode;
 	}
 
 	public int GetIndex()
 	{
-		return int_1;
+		return rowIndex;
 	}
 
 	public object GetValue()
 	{
-		return object_0;
+		return currentValue;
 	}
 
 	public void SetValue(object value)
 	{
-		object_0 = value;
+		currentValue = value;
 	}
 }

@@ -20,13 +20,13 @@ internal class DisplayDialog
 	}
 
 	/// <summary>The nodes and links next to the shape in the given direction (one step).</summary>
-	internal List<PyEntity> method_16(TGIS_Shape shape, TGIS_LayerVector layer, bool upstream)
+	internal List<PyEntity> TraceNextStep(TGIS_Shape shape, TGIS_LayerVector layer, bool upstream)
 	{
 		return ToEntities(Trace(ShapeExtensions.GetName(shape), upstream, false));
 	}
 
 	/// <summary>Every node and link connected to the shape in the given direction.</summary>
-	internal List<PyEntity> method_18(TGIS_Shape shape, TGIS_LayerVector layer, bool upstream)
+	internal List<PyEntity> TraceConnected(TGIS_Shape shape, TGIS_LayerVector layer, bool upstream)
 	{
 		return ToEntities(Trace(ShapeExtensions.GetName(shape), upstream, true));
 	}
@@ -36,7 +36,7 @@ internal class DisplayDialog
 	/// layer: all of it when connected, else the next step only. keepSelection adds to the
 	/// current selection instead of replacing it.
 	/// </summary>
-	internal void method_11(bool upstream, bool connected, bool keepSelection)
+	internal void SelectTraced(bool upstream, bool connected, bool keepSelection)
 	{
 		List<string> ids = new List<string>();
 		foreach (string start in SelectedNames())
@@ -50,7 +50,7 @@ internal class DisplayDialog
 	/// Selects on the map the network connected to the selected shapes in both directions: the
 	/// whole connected network when wholeNetwork, else the next step up and down.
 	/// </summary>
-	internal void method_0(bool wholeNetwork, bool keepSelection)
+	internal void SelectConnectedNetwork(bool wholeNetwork, bool keepSelection)
 	{
 		List<string> ids = new List<string>();
 		foreach (string start in SelectedNames())

@@ -54,23 +54,23 @@ internal class EpanetPropertyBuilder : ShapePropertyBuilder
                 // cannot give every shape the same name or endpoints.
                 if (flag && definition.teditStyle_0 == FieldCatalog.TEditStyle.esEdit && IsKeyField(definition.string_1))
                 {
-                    item.method_10(true);
-                    item.method_15(string.Empty);
+                    item.ChangeReadOnly(true);
+                    item.SetCurrentValue(string.Empty);
                 }
-                if (item.type_1 != null && flag && array == ModelConstants.JunctionColumnList() && definition.int_2 == 8)
+                if (item.editor != null && flag && array == ModelConstants.JunctionColumnList() && definition.int_2 == 8)
                 {
-                    item.type_1 = null;
-                    item.method_10(true);
+                    item.editor = null;
+                    item.ChangeReadOnly(true);
                 }
                 // Below version code 20201, field 19 of layer 2 is locked and its tooltip points
                 // to EPANET 2.2.
                 if (LayerIndex == 2 && double_ < 20201 && i == 19)
                 {
-                    item.method_10(true);
-                    item.method_17(item.method_16() + versionNote);
+                    item.ChangeReadOnly(true);
+                    item.ChangeDescription(item.GetDescriptionText() + versionNote);
                 }
                 string text2 = definition.string_5[UnitSystemIndex];
-                item.method_23(text2);
+                item.ChangeUnits(text2);
                 list.Add(item);
             }
         }

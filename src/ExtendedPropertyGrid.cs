@@ -325,7 +325,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 			PCSWMM.LyrProp.TField tField = null;
 			if (descriptor != null)
 			{
-				string fieldName = descriptor.method_0().method_7();
+				string fieldName = descriptor.method_0().GetKey();
 				tField = PCSWMM.LyrProp.TField.smethod_0(tGIS_LayerVector, fieldName);
 				if (formMain.IsSwmmEngine() && formMain.IsKnownLayerName(tGIS_LayerVector.Name) && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
 				{
@@ -351,7 +351,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 			{
 				return;
 			}
-			if (newSelection.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)newSelection.PropertyDescriptor).method_0().bool_1)
+			if (newSelection.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)newSelection.PropertyDescriptor).method_0().isComputed)
 			{
 				replaceButton.Location = GetReplaceButtonLocation();
 				flag = true;
@@ -428,7 +428,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 				{
 					continue;
 				}
-				PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.smethod_0(tGIS_LayerVector, descriptor.method_0().method_7());
+				PCSWMM.LyrProp.TField tField = PCSWMM.LyrProp.TField.smethod_0(tGIS_LayerVector, descriptor.method_0().GetKey());
 				if (tField != null)
 				{
 					FieldEditorService instance = new FieldEditorService(tField);
@@ -459,7 +459,7 @@ public class ExtendedPropertyGrid : PropertyGrid
 			}
 			foreach (GridItem item in gridItemCollection)
 			{
-				if (item.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)item.PropertyDescriptor).method_0().bool_1)
+				if (item.PropertyDescriptor is PCSWMM.CustomProperty.LayerFieldDescriptor && ((PCSWMM.CustomProperty.LayerFieldDescriptor)item.PropertyDescriptor).method_0().isComputed)
 				{
 					list.Add(item);
 				}

@@ -667,8 +667,8 @@ public class FavoriteManager : MyPopup, IViewHost
                 list.Add(favorite);
             }
             FavoriteEditor favoriteEditor = new FavoriteEditor(this, list, true, true);
-            Control control_ = GetHostControl();
-            NPopup nPopup = formMain.CreatePopupForCommand(control_, favoriteEditor, horizontalPanelsCommand);
+            Control host = GetHostControl();
+            NPopup nPopup = formMain.CreatePopupForCommand(host, favoriteEditor, horizontalPanelsCommand);
             nPopup.Display();
             // The time of the popup close is recorded so MyPopup.CanActivate can ignore a click
             // that arrives right after it.
@@ -702,10 +702,10 @@ public class FavoriteManager : MyPopup, IViewHost
             {
                 return;
             }
-            Dictionary<string, bool> dictionary_ = formMain.GetFilterDictionary(mode);
-            FavoriteFilter favoriteFilter = new FavoriteFilter(groupNames, dictionary_, this);
-            Control control_ = GetHostControl();
-            NPopup nPopup = formMain.CreatePopup(control_);
+            Dictionary<string, bool> filters = formMain.GetFilterDictionary(mode);
+            FavoriteFilter favoriteFilter = new FavoriteFilter(groupNames, filters, this);
+            Control host = GetHostControl();
+            NPopup nPopup = formMain.CreatePopup(host);
             nPopup.PlacementTarget = barCommands;
             favoriteFilter.popup = nPopup;
             nPopup.PlacementInfo.Offset = new NPoint(editShapeCommand.VisualState.Bounds.Left, -2f);
@@ -764,8 +764,8 @@ public class FavoriteManager : MyPopup, IViewHost
                 return;
             }
             FavoriteEditor favoriteEditor = new FavoriteEditor(this, GetSelectedFavorites(), false, true);
-            Control control_ = GetHostControl();
-            NPopup nPopup = AppContext.MainForm.CreatePopupForCommand(control_, favoriteEditor, pageCommandThree);
+            Control host = GetHostControl();
+            NPopup nPopup = AppContext.MainForm.CreatePopupForCommand(host, favoriteEditor, pageCommandThree);
             nPopup.Display();
             MyPopup.lastClickTime = DateTime.Now;
             if (nPopup.CloseResult == PopupCloseResult.Ok)
@@ -911,8 +911,8 @@ public class FavoriteManager : MyPopup, IViewHost
             // Group names are collected case-insensitively, so "Pipes" and "pipes" count as one
             // filter entry. The stored value is the item index where the group was first seen and
             // is never read.
-            Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-            Dictionary<string, bool> dictionary2 = formMain.GetFilterDictionary(mode);
+            Dictionary<string, int> groupIndex = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, bool> groupFilter = formMain.GetFilterDictionary(mode);
             for (int i = 0; i < profileSelector.items.method_2(); i++)
             {
                 BaseFavorite baseFavorite = (BaseFavorite)profileSelector.items.method_10(i).object_0;
@@ -924,7 +924,7 @@ public class FavoriteManager : MyPopup, IViewHost
                 {
                     if (groups == null || groups.Count == 0)
                     {
-                        if (dictionary2.ContainsKey(FormMain.HelpCaption()))
+                        if (groupFilter.ContainsKey(FormMain.HelpCaption()))
                         {
                             list.Add(baseFavorite);
                         }
@@ -932,11 +932,11 @@ public class FavoriteManager : MyPopup, IViewHost
                     }
                     for (int j = 0; j < groups.Count; j++)
                     {
-                        if (!dictionary.ContainsKey(groups[j]))
+                        if (!groupIndex.ContainsKey(groups[j]))
                         {
-                            dictionary.Add(groups[j], i);
+                            groupIndex.Add(groups[j], i);
                         }
-                        if (dictionary2.ContainsKey(groups[j]) && !addedNames.ContainsKey(baseFavorite.Name))
+                        if (groupFilter.ContainsKey(groups[j]) && !addedNames.ContainsKey(baseFavorite.Name))
                         {
                             addedNames.Add(baseFavorite.Name, i);
                             list.Add(baseFavorite);
@@ -949,13 +949,13 @@ public class FavoriteManager : MyPopup, IViewHost
                     list.Add(baseFavorite);
                 }
             }
-            foreach (string key in dictionary.Keys)
+            foreach (string key in groupIndex.Keys)
             {
                 groupNames.Add(key);
             }
             groupNames.Sort();
-            dictionary.Clear();
-            dictionary = null;
+            groupIndex.Clear();
+            groupIndex = null;
             addedNames.Clear();
             addedNames = null;
             // The filter button shows as checked whenever at least one known group is missing from
@@ -963,7 +963,7 @@ public class FavoriteManager : MyPopup, IViewHost
             editShapeCommand.Checked = false;
             for (int i = 0; i < groupNames.Count; i++)
             {
-                if (dictionary2.ContainsKey(groupNames[i]))
+                if (groupFilter.ContainsKey(groupNames[i]))
                 {
                     continue;
                 }
@@ -1011,21 +1011,21 @@ public class FavoriteManager : MyPopup, IViewHost
                         dataTable.Rows.Add(values);
                     }
                     dataTable.DefaultView.Sort = "Group ASC, Name ASC";
-                    DataTable dataTable2 = dataTable.DefaultView.ToTable();
-                    List<BaseFavorite> list2 = new List<BaseFavorite>();
-                    for (int i = 0; i < dataTable2.Rows.Count; i++)
+                    DataTable sortedTable = dataTable.DefaultView.ToTable();
+                    List<BaseFavorite> sortedFavorites = new List<BaseFavorite>();
+                    for (int i = 0; i < sortedTable.Rows.Count; i++)
                     {
-                        int num4 = (int)dataTable2.Rows[i].ItemArray[2];
-                        list2.Add(list[num4]);
+                        int itemIndex = (int)sortedTable.Rows[i].ItemArray[2];
+                        sortedFavorites.Add(list[itemIndex]);
                     }
                     list.Clear();
                     list = null;
-                    dataTable2.Dispose();
-                    dataTable2 = null;
+                    sortedTable.Dispose();
+                    sortedTable = null;
                     dataTable.Dispose();
                     dataTable = null;
-                    list = list2;
-                    list2 = null;
+                    list = sortedFavorites;
+                    sortedFavorites = null;
                 }
                 else if (selectAllCommand.Checked)
                 {
@@ -1088,25 +1088,25 @@ public class FavoriteManager : MyPopup, IViewHost
             // grid top, the button height and an 18 px margin, with a floor of 188. For example,
             // with 400 px free the popup is 266 px, and with 5 rows of 28 px, a grid top of 57 and
             // a 23 px button the need is 266 px, so 266 px is used. An empty list still gets 188.
-            int num6 = (workingArea.Height - point.Y) * 2 / 3;
+            int popupHeight = (workingArea.Height - point.Y) * 2 / 3;
             num = (grid.Rows.Count + 1) * GetRowHeight() + pnlFavorite.Location.Y + btnClose.Height + 18;
-            if (num6 > num)
+            if (popupHeight > num)
             {
-                num6 = num;
+                popupHeight = num;
             }
-            if (num6 < 188)
+            if (popupHeight < 188)
             {
-                num6 = 188;
+                popupHeight = 188;
             }
             // While the popup is open, the height has to go through the selector so the hosting
             // popup resizes too. Setting Height only resizes this control.
             if (profileSelector.IsPopupDisplayed)
             {
-                profileSelector.SetPopupHeight(num6);
+                profileSelector.SetPopupHeight(popupHeight);
             }
             else
             {
-                Height = num6;
+                Height = popupHeight;
             }
             grid.ClearSelection();
             if (num5 >= 0 && num5 < grid.Rows.Count)
@@ -1128,8 +1128,8 @@ public class FavoriteManager : MyPopup, IViewHost
             // Once rows overflow and the columns would reach under the vertical scroll bar, the
             // name column is narrowed by the scroll bar width, a 4 px margin, one pixel per column
             // and the 30 px shared column.
-            num6 = grid.Rows.Count * GetRowHeight();
-            if (num6 >= grid.Height)
+            popupHeight = grid.Rows.Count * GetRowHeight();
+            if (popupHeight >= grid.Height)
             {
                 num5 = 0;
                 for (num3 = 0; num3 < grid.Columns.Count; num3++)

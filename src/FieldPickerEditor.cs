@@ -28,7 +28,7 @@ internal class FieldPickerEditor : System.Drawing.Design.UITypeEditor
             CustomProperty.LayerFieldDescriptor descriptor = context.PropertyDescriptor as CustomProperty.LayerFieldDescriptor;
             if (descriptor != null)
             {
-                descriptor.method_0().method_15(value);
+                descriptor.method_0().SetCurrentValue(value);
             }
         }
         catch

@@ -52,19 +52,19 @@ internal struct FieldSpec
         switch (this.AggregateKind)
         {
           case 0:
-            num = FormAreaWeighting.smethod_5(values);
+            num = FormAreaWeighting.GetSum(values);
             break;
           case 1:
-            num = FormAreaWeighting.smethod_8(values);
+            num = FormAreaWeighting.GetMaximum(values);
             break;
           case 2:
-            num = FormAreaWeighting.smethod_7(values);
+            num = FormAreaWeighting.GetMinimum(values);
             break;
           case 3:
-            num = FormAreaWeighting.smethod_9(values);
+            num = FormAreaWeighting.GetMostFrequent(values);
             break;
           case 4:
-            num = FormAreaWeighting.smethod_6(values);
+            num = FormAreaWeighting.GetMean(values);
             break;
           default:
             errors.Append(Localizer2.GetLocalizedString("6462") + this.AggregateKind.ToString());

@@ -310,7 +310,7 @@ internal class FieldTree : ProjectTreeView
       }
       TreeNodeEventArgs eventArgs1 = new TreeNodeEventArgs(node);
       eventArgs1.TargetIndex = node.Index;
-      this.vmethod_0((EventArgs) eventArgs1);
+      this.OnFieldChanged((EventArgs) eventArgs1);
     }
     else
     {
@@ -340,7 +340,7 @@ internal class FieldTree : ProjectTreeView
             treeNode1.Nodes.Add(node);
           TreeNodeEventArgs eventArgs1 = new TreeNodeEventArgs(node);
           eventArgs1.TargetIndex = node.Index;
-          this.vmethod_0((EventArgs) eventArgs1);
+          this.OnFieldChanged((EventArgs) eventArgs1);
         }
         return true;
       }
@@ -352,7 +352,7 @@ internal class FieldTree : ProjectTreeView
         treeNode1.Nodes.Add(node);
       TreeNodeEventArgs eventArgs1_1 = new TreeNodeEventArgs(node);
       eventArgs1_1.TargetIndex = node.Index;
-      this.vmethod_0((EventArgs) eventArgs1_1);
+      this.OnFieldChanged((EventArgs) eventArgs1_1);
     }
     return true;
   }

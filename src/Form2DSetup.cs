@@ -542,7 +542,7 @@ public class Form2DSetup : HelpAwareForm
     {
       string filename;
       // Only a successful open adds the returned name to the DEM row.
-      if (FormFloodTransect.smethod_2(out filename))
+      if (FormFloodTransect.BrowseDemLayer(out filename))
       {
         cmbDEM.Items.Add(filename);
         cmbDEM.SetSelectedIndex(cmbDEM.Items.GetCount() - 1);

@@ -1597,25 +1597,25 @@ public class FormAlignConduit : HelpAwareForm
         {
             if (this.gridNodes.Items.Count != 0)
             {
-                int num2;
+                int layerIndex;
                 for (int i = 0; i < this.gridNodes.Items.Count; i++)
                 {
                     TGIS_Shape shape;
                     string text2;
-                    string str2 = this.gridNodes.Items[i].SubItems[0].Text;
-                    shape = this.formMain.gclass27_0.method_61(str2);
+                    string nodeName = this.gridNodes.Items[i].SubItems[0].Text;
+                    shape = this.formMain.gclass27_0.method_61(nodeName);
                     if (shape != null)
                     {
                         shape = shape.MakeEditable();
-                        num2 = this.formMain.GetLayerNameIndex(shape.Layer.Name);
+                        layerIndex = this.formMain.GetLayerNameIndex(shape.Layer.Name);
                         string text3;
                         double num9, inputHeight;
-                        double num22 = AppHelpers.ParseDoubleOrZero(this.gridNodes.Items[i].SubItems[3].Text);
+                        double invert = AppHelpers.ParseDoubleOrZero(this.gridNodes.Items[i].SubItems[3].Text);
                         if (this.chkKeepRim.Checked)
                         {
                             // Keep Rim stores the rim height in column 6, so the rim elevation is
                             // rebuilt as invert plus height.
-                            inputHeight = (num22 + AppHelpers.ParseDoubleOrZero(this.gridNodes.Items[i].SubItems[6].Text));
+                            inputHeight = (invert + AppHelpers.ParseDoubleOrZero(this.gridNodes.Items[i].SubItems[6].Text));
                         }
                         else
                         {
@@ -1623,10 +1623,10 @@ public class FormAlignConduit : HelpAwareForm
                         }
                         // On depth-based layers, the stored value is the rim minus the new invert,
                         // not the rim itself.
-                        if (this.formMain.ShowNotes && num2 != 2)
+                        if (this.formMain.ShowNotes && layerIndex != 2)
                         {
                             text2 = "Depth";
-                            num9 = inputHeight - num22;
+                            num9 = inputHeight - invert;
                             text3 = string.Empty + System.Math.Round(num9, 3).ToString();
                         }
                         else

@@ -418,7 +418,7 @@ public class FormAquifer : HelpAwareForm {
 		int num = 0;
 		// Finds the column by matching the grid property's caption, so captions must be unique. An
 		// unmatched property is ignored.
-		while (num < EditorColumns().Length && !(EditorColumns()[num].Caption == e.GetProperty().method_18()))
+		while (num < EditorColumns().Length && !(EditorColumns()[num].Caption == e.GetProperty().GetCaption()))
 		{
 			num++;
 		}
@@ -456,7 +456,7 @@ public class FormAquifer : HelpAwareForm {
 			return;
 		}
 		int num = 0;
-		while (num < EditorColumns().Length && !(EditorColumns()[num].Caption == e.GetProperty().method_18()))
+		while (num < EditorColumns().Length && !(EditorColumns()[num].Caption == e.GetProperty().GetCaption()))
 		{
 			num++;
 		}

@@ -11,14 +11,14 @@ using TatukGIS.NDK;
 /// The area-weighting dialog: a source and a target polygon layer of the map, and a grid that
 /// pairs each number field of the source with a number field of the target. OK overlays the
 /// target polygons (all or the selected ones) with the source polygons and writes the
-/// area-weighted source values into the paired target fields (smethod_15, smethod_16, smethod_14),
+/// area-weighted source values into the paired target fields (GetAreaShapes, FindOverlappingSources, TransferWeightedValues),
 /// then shows the log. The field pairings are the favourites of the dialog (AreaWeightingFavorite,
 /// .ini files of the AreaWeighting folder); the dialog is their store.
 /// </summary>
 public partial class FormAreaWeighting : Form, IFavoriteStore
 {
 	/// <summary>Class name of the part of a shape that no class covers.</summary>
-	internal static string string_8 = "Other";
+	internal static string otherClassName = "Other";
 
 	private readonly FormMain mainForm;
 
@@ -96,7 +96,7 @@ public partial class FormAreaWeighting : Form, IFavoriteStore
 			if (layer != null && (layer.DefaultShapeType & TGIS_ShapeType.Polygon) != 0)
 			{
 				layers.Add(layer);
-				string name = smethod_13(layer);
+				string name = GetLayerLabel(layer);
 				cmbSource.Items.Add(name);
 				cmbTarget.Items.Add(name);
 			}
@@ -164,11 +164,11 @@ public partial class FormAreaWeighting : Form, IFavoriteStore
 			{
 				return;
 			}
-			AreaBasedShape[] shapes = smethod_15(target, chkSelectedOnly.Checked);
+			AreaBasedShape[] shapes = GetAreaShapes(target, chkSelectedOnly.Checked);
 			AppHelpers.TryGetNameField(source, out string nameField);
 			StringBuilder log = new StringBuilder();
-			smethod_16(shapes, source, target, nameField, chkNormalize.Checked, log);
-			smethod_14(shapes, source, target, sourceFields, targetFields, sourceFields, nameField, chkNormalize.Checked, log, out int count);
+			FindOverlappingSources(shapes, source, target, nameField, chkNormalize.Checked, log);
+			TransferWeightedValues(shapes, source, target, sourceFields, targetFields, sourceFields, nameField, chkNormalize.Checked, log, out int count);
 			mainForm.RefreshMap();
 			using (FormTextEditor report = new FormTextEditor(this, true, Text))
 			{
@@ -184,7 +184,7 @@ public partial class FormAreaWeighting : Form, IFavoriteStore
 	}
 
 	/// <summary>The favourite of the current pairings (unsaved, named like the selected one).</summary>
-	internal BaseFavorite imethod_9()
+	internal BaseFavorite CreateCurrentFavorite()
 	{
 		AreaWeightingFavorite favorite = new AreaWeightingFavorite(selectedFavorite?.Name ?? string.Empty);
 		List<string> sourceFields = new List<string>();
@@ -198,7 +198,7 @@ public partial class FormAreaWeighting : Form, IFavoriteStore
 	}
 
 	/// <summary>The query favourite of the dialog; it has no query box, so none.</summary>
-	internal BaseFavorite method_72()
+	internal BaseFavorite GetQueryFavorite()
 	{
 		return null;
 	}
@@ -250,7 +250,7 @@ public partial class FormAreaWeighting : Form, IFavoriteStore
 		{
 			return false;
 		}
-		AreaWeightingFavorite favorite = (AreaWeightingFavorite)imethod_9();
+		AreaWeightingFavorite favorite = (AreaWeightingFavorite)CreateCurrentFavorite();
 		favorite.Name = name;
 		if (overwrite)
 		{

@@ -14,7 +14,7 @@ using TatukGIS.NDK;
 public partial class FormAreaWeighting
 {
 	/// <summary>Sum of the values.</summary>
-	internal static float smethod_5(List<float> values)
+	internal static float GetSum(List<float> values)
 	{
 		float sum = 0f;
 		foreach (float value in values)
@@ -25,13 +25,13 @@ public partial class FormAreaWeighting
 	}
 
 	/// <summary>Mean of the values (0 for none).</summary>
-	internal static float smethod_6(List<float> values)
+	internal static float GetMean(List<float> values)
 	{
-		return values.Count == 0 ? 0f : smethod_5(values) / values.Count;
+		return values.Count == 0 ? 0f : GetSum(values) / values.Count;
 	}
 
 	/// <summary>Smallest value (0 for none).</summary>
-	internal static float smethod_7(List<float> values)
+	internal static float GetMinimum(List<float> values)
 	{
 		if (values.Count == 0)
 		{
@@ -49,7 +49,7 @@ public partial class FormAreaWeighting
 	}
 
 	/// <summary>Largest value (0 for none).</summary>
-	internal static float smethod_8(List<float> values)
+	internal static float GetMaximum(List<float> values)
 	{
 		if (values.Count == 0)
 		{
@@ -67,7 +67,7 @@ public partial class FormAreaWeighting
 	}
 
 	/// <summary>Most frequent value; of equally frequent ones the first met (0 for none).</summary>
-	internal static float smethod_9(List<float> values)
+	internal static float GetMostFrequent(List<float> values)
 	{
 		Dictionary<float, int> counts = new Dictionary<float, int>();
 		foreach (float value in values)
@@ -75,11 +75,11 @@ public partial class FormAreaWeighting
 			counts.TryGetValue(value, out int count);
 			counts[value] = count + 1;
 		}
-		return values.Count == 0 ? 0f : smethod_10(counts, values[0]);
+		return values.Count == 0 ? 0f : GetMostCounted(counts, values[0]);
 	}
 
 	/// <summary>The value counted most often; defaultValue when there are no counts.</summary>
-	internal static float smethod_10(Dictionary<float, int> counts, float defaultValue)
+	internal static float GetMostCounted(Dictionary<float, int> counts, float defaultValue)
 	{
 		float result = defaultValue;
 		int best = 0;
@@ -95,31 +95,31 @@ public partial class FormAreaWeighting
 	}
 
 	/// <summary>Decimals of each field, in the order given.</summary>
-	internal static int[] smethod_11(TGIS_LayerVector layer, List<string> fieldNames)
+	internal static int[] GetDecimalsOfFields(TGIS_LayerVector layer, List<string> fieldNames)
 	{
 		int[] decimals = new int[fieldNames.Count];
 		for (int i = 0; i < decimals.Length; i++)
 		{
-			decimals[i] = smethod_12(layer, fieldNames[i]);
+			decimals[i] = GetDecimals(layer, fieldNames[i]);
 		}
 		return decimals;
 	}
 
 	/// <summary>Decimals a value of the field is rounded to.</summary>
-	internal static int smethod_12(TGIS_LayerVector layer, string fieldName)
+	internal static int GetDecimals(TGIS_LayerVector layer, string fieldName)
 	{
 		return VectorLayerExtensions.GetFieldDecimals(layer, fieldName);
 	}
 
 	/// <summary>Name of the layer as the program shows it, for the log.</summary>
-	internal static string smethod_13(TGIS_LayerVector layer)
+	internal static string GetLayerLabel(TGIS_LayerVector layer)
 	{
 		return AppContext.MainForm.GetLayerDisplayName(layer);
 	}
 
 	/// <summary>Table of class shares: a text column named after the layer for the shape label,
 	/// then one number column per class, in the order of the classes.</summary>
-	internal static DataTable smethod_17(Dictionary<string, float[]> classVectors, string layerLabel)
+	internal static DataTable CreateClassShareTable(Dictionary<string, float[]> classVectors, string layerLabel)
 	{
 		DataTable table = new DataTable();
 		table.Columns.Add(layerLabel, typeof(string));
@@ -132,7 +132,7 @@ public partial class FormAreaWeighting
 
 	/// <summary>The polygons of the layer (all, or the selected ones) that have an area, each
 	/// named by the layer's name field.</summary>
-	internal static AreaBasedShape[] smethod_15(TGIS_LayerVector layer, bool selectedOnly)
+	internal static AreaBasedShape[] GetAreaShapes(TGIS_LayerVector layer, bool selectedOnly)
 	{
 		AppHelpers.TryGetNameField(layer, out string nameField);
 		List<long> uids = selectedOnly ? AppHelpers.GetSelectedShapeIds(layer) : AppHelpers.GetAllShapeIds(layer);
@@ -157,7 +157,7 @@ public partial class FormAreaWeighting
 	/// Fills the parts of each target shape with the source shapes overlapping it and their shares;
 	/// with normalize the shares are rescaled to sum to 1 over the covered part. Problems go to log.
 	/// </summary>
-	internal static void smethod_16(ShapeSplit[] shapes, TGIS_LayerVector sourceLayer, TGIS_LayerVector targetLayer, string nameField, bool normalize, StringBuilder log)
+	internal static void FindOverlappingSources(ShapeSplit[] shapes, TGIS_LayerVector sourceLayer, TGIS_LayerVector targetLayer, string nameField, bool normalize, StringBuilder log)
 	{
 		foreach (ShapeSplit item in shapes)
 		{
@@ -176,15 +176,15 @@ public partial class FormAreaWeighting
 
 	/// <summary>
 	/// Writes into each target shape the area-weighted value of each source field (over the parts
-	/// found by smethod_16), rounded to the target field's decimals; with normalize the weights are
+	/// found by FindOverlappingSources), rounded to the target field's decimals; with normalize the weights are
 	/// taken over the covered part only. The log lists each shape and field (labelled by labels)
 	/// with the old and new value; count is the number of shapes written.
 	/// </summary>
-	internal static void smethod_14(ShapeSplit[] shapes, TGIS_LayerVector sourceLayer, TGIS_LayerVector targetLayer, List<string> sourceFields, List<string> targetFields, List<string> labels, string nameField, bool normalize, StringBuilder log, out int count)
+	internal static void TransferWeightedValues(ShapeSplit[] shapes, TGIS_LayerVector sourceLayer, TGIS_LayerVector targetLayer, List<string> sourceFields, List<string> targetFields, List<string> labels, string nameField, bool normalize, StringBuilder log, out int count)
 	{
 		count = 0;
-		string layerLabel = smethod_13(targetLayer);
-		int[] decimals = smethod_11(targetLayer, targetFields);
+		string layerLabel = GetLayerLabel(targetLayer);
+		int[] decimals = GetDecimalsOfFields(targetLayer, targetFields);
 		foreach (ShapeSplit item in shapes)
 		{
 			TGIS_Shape shape = targetLayer.GetShape(item.Uid);

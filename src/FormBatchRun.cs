@@ -208,7 +208,7 @@ public class FormBatchRun : Form
 						return false;
 					}
 				}
-				if (this.chkFixStep.Checked && !FormOptions.smethod_7(this.txtTimeStep, true))
+				if (this.chkFixStep.Checked && !FormOptions.IsValidTimeStep(this.txtTimeStep, true))
 				{
 					return false;
 				}
@@ -371,19 +371,19 @@ public class FormBatchRun : Form
 		if (fileType != null && fileType.Fns.Count != 0)
 		{
 			FunctionType functionType = fileType.Fns[0];
-			string text2 = this.txtLocation.Text + "\\" + text;
+			string outputPath = this.txtLocation.Text + "\\" + text;
 			if (asTimeSeriesFile)
 			{
-				string text3 = this.formMain.Graph.method_231(fileType);
+				string seriesText = this.formMain.Graph.method_231(fileType);
 				// Empty text from the graph means there is nothing to write, so no .tsf file is
 				// created.
-				if (text3 == "")
+				if (seriesText == "")
 				{
 					return;
 				}
 				// FileMode.Create overwrites an existing .tsf with the same name.
-				StreamWriter streamWriter = new StreamWriter(new FileStream(text2 + ".tsf", FileMode.Create, FileAccess.Write), AppHelpers.DefaultEncoding());
-				streamWriter.Write(text3);
+				StreamWriter streamWriter = new StreamWriter(new FileStream(outputPath + ".tsf", FileMode.Create, FileAccess.Write), AppHelpers.DefaultEncoding());
+				streamWriter.Write(seriesText);
 				streamWriter.Close();
 				return;
 			}
@@ -392,7 +392,7 @@ public class FormBatchRun : Form
 				// The per-location files go into a folder named after the layer. If the folder
 				// cannot be created, this event's files are skipped and the error goes only to the
 				// console.
-				Directory.CreateDirectory(text2);
+				Directory.CreateDirectory(outputPath);
 			}
 			catch (Exception ex)
 			{
@@ -406,8 +406,8 @@ public class FormBatchRun : Form
 				// the next. Only the locations for which an interval is obtained get a .stm file.
 				if (this.formMain.gclass309_0.TryGetRainfallInterval(functionType, location, ref flag, ref num, sb))
 				{
-					string text3 = text2 + "\\" + location.ID + ".stm";
-					this.formMain.gclass309_0.WriteTimeseriesFile(text3, location, flag, num, false);
+					string stormFile = outputPath + "\\" + location.ID + ".stm";
+					this.formMain.gclass309_0.WriteTimeseriesFile(stormFile, location, flag, num, false);
 				}
 			}
 		}

@@ -272,14 +272,14 @@ public class FormConfigureSub : Form
 			openFileDialog.Filter = Localizer2.GetLocalizedString("6103");
 			openFileDialog.InitialDirectory = formMain.method_5().method_5(37);
 			// A path that does not exist yet is allowed here, but OK still rejects it later. The
-			// path is accepted only if AccessDatabase.smethod_23 returns true.
+			// path is accepted only if AccessDatabase.CheckDatabase returns true.
 			openFileDialog.CheckFileExists = false;
 			if (openFileDialog.ShowDialog() != DialogResult.Cancel)
 			{
 				// The folder is remembered under key 37 even when the chosen file is then
 				// rejected.
 				formMain.method_5().method_6(37, System.IO.Path.GetDirectoryName(openFileDialog.FileName));
-				if (AccessDatabase.smethod_23(openFileDialog.FileName, formMain, true, out var _))
+				if (AccessDatabase.CheckDatabase(openFileDialog.FileName, formMain, true, out var _))
 				{
 					txtRealtimeDB.Text = openFileDialog.FileName;
 					settingsChanged = true;

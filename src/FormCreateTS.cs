@@ -208,9 +208,9 @@ public class FormCreateTS : HelpAwareForm
 				}
 			}
 		}
-		catch (Exception exception_)
+		catch (Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 		}
 		finally
 		{
@@ -248,7 +248,7 @@ public class FormCreateTS : HelpAwareForm
 								continue;
 							}
 						}
-						else if (this.formMain.gclass309_0.HasShapeFile() && this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.smethod_35(tgis_LayerVector))
+						else if (this.formMain.gclass309_0.HasShapeFile() && this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.IsRadarGridLayer(tgis_LayerVector))
 						{
 							LayerLinks layerLinks = new LayerLinks(tgis_LayerVector, false);
 							if (layerLinks.Links.Count > 0)
@@ -368,9 +368,9 @@ public class FormCreateTS : HelpAwareForm
 			this.cmbSrcFn_SelectedIndexChanged(null, null);
 			base.Owner = this.formMain;
 		}
-		catch (Exception exception_)
+		catch (Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 		}
 	}
 
@@ -660,9 +660,9 @@ public class FormCreateTS : HelpAwareForm
 			this.datEnd.Value = value;
 			this.timEnd.Value = value;
 		}
-		catch (Exception exception_)
+		catch (Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 		}
 	}
 
@@ -859,9 +859,9 @@ public class FormCreateTS : HelpAwareForm
 				}
 			}
 		}
-		catch (Exception exception_)
+		catch (Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 		}
 	}
 

@@ -1279,23 +1279,23 @@ public class FormCurve : HelpAwareForm
 							grid.Rows[i].Cells[1].Value = null;
 							grid.Rows[i].Cells[2].Value = null;
 						}
-						int num = array.Length - 2;
+						int pointCount = array.Length - 2;
 						// The grid grows to fit the file but is not shrunk, and leftover rows stay
 						// cleared.
-						if (grid.Rows.Count < num)
+						if (grid.Rows.Count < pointCount)
 						{
-							grid.Rows.Add(num - grid.Rows.Count);
+							grid.Rows.Add(pointCount - grid.Rows.Count);
 						}
-						int num2 = 0;
+						int rowIndex = 0;
 						char[] separator = new char[2] { '\t', ' ' };
 						for (int i = 2; i < array.Length; i++)
 						{
-							string[] array2 = array[i].Split(separator, StringSplitOptions.RemoveEmptyEntries);
-							if (array2.Length >= 2)
+							string[] fields = array[i].Split(separator, StringSplitOptions.RemoveEmptyEntries);
+							if (fields.Length >= 2)
 							{
-								grid.Rows[num2].Cells[1].Value = array2[0];
-								grid.Rows[num2].Cells[2].Value = array2[1];
-								num2++;
+								grid.Rows[rowIndex].Cells[1].Value = fields[0];
+								grid.Rows[rowIndex].Cells[2].Value = fields[1];
+								rowIndex++;
 							}
 						}
 						// Loaded points are only in the grid until committed; the curve object is
@@ -1961,8 +1961,8 @@ public class FormCurve : HelpAwareForm
 		}
 		// Holds the raw entered points, so they can be marked on the graph after the fitted curve
 		// replaces tCurve's data. They stay null when no fit is attempted.
-		double[] array2 = null;
-		double[] array = null;
+		double[] enteredY = null;
+		double[] enteredX = null;
 		if (formMain.IsEpanetEngine())
 		{
 			bool isPumpFit = false;
@@ -1972,8 +1972,8 @@ public class FormCurve : HelpAwareForm
 			{
 				if (tCurve.Xdata.Count == 1 || tCurve.Xdata.Count == 3)
 				{
-					array = tCurve.Xdata.ToArray();
-					array2 = tCurve.Ydata.ToArray();
+					enteredX = tCurve.Xdata.ToArray();
+					enteredY = tCurve.Ydata.ToArray();
 					isPumpFit = true;
 					FitPumpCurve(tCurve.Xdata.Count, tCurve);
 				}
@@ -1985,7 +1985,7 @@ public class FormCurve : HelpAwareForm
 		List<TCurve> list = new List<TCurve>();
 		list.Add(tCurve);
 		PlotCurves(Graph, list, CurrentObjectType, true);
-		AddPumpPointAnnotations(array, array2);
+		AddPumpPointAnnotations(enteredX, enteredY);
 	}
 
 	/// <summary>
@@ -3188,103 +3188,103 @@ public class FormCurve : HelpAwareForm
 				FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
 				return;
 			}
-			string text2 = Clipboard.GetText();
-			string[] array = text2.Split(new string[1] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-			if (array.Length < 1)
+			string line = Clipboard.GetText();
+			string[] lines = line.Split(new string[1] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+			if (lines.Length < 1)
 			{
 				FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
 				return;
 			}
-			List<int> list = new List<int>();
+			List<int> selectedRows = new List<int>();
 			for (int num = 0; num < grid.Rows.Count; num++)
 			{
 				if (grid.Rows[num].Selected)
 				{
-					list.Add(num);
+					selectedRows.Add(num);
 				}
 			}
-			text2 = array[0];
-			char[] array2 = new char[1];
-			if (text2.IndexOf('\t') >= 0)
+			line = lines[0];
+			char[] separator = new char[1];
+			if (line.IndexOf('\t') >= 0)
 			{
-				array2[0] = '\t';
+				separator[0] = '\t';
 			}
-			else if (text2.IndexOf(',') >= 0)
+			else if (line.IndexOf(',') >= 0)
 			{
-				array2[0] = ',';
+				separator[0] = ',';
 			}
-			else if (text2.IndexOf(' ') >= 0)
+			else if (line.IndexOf(' ') >= 0)
 			{
-				array2[0] = ' ';
+				separator[0] = ' ';
 			}
 			else
 			{
-				array2[0] = '\t';
+				separator[0] = '\t';
 			}
-			int lineIndex = list.Count;
-			if (lineIndex > array.Length)
+			int lineIndex = selectedRows.Count;
+			if (lineIndex > lines.Length)
 			{
-				lineIndex = array.Length;
+				lineIndex = lines.Length;
 			}
 			grid.ClearSelection();
 			for (int i = 0; i < lineIndex; i++)
 			{
-				text2 = array[i];
-				if (text2.StartsWith(";"))
+				line = lines[i];
+				if (line.StartsWith(";"))
 				{
 					continue;
 				}
-				string[] array3 = text2.Split(array2);
+				string[] fields = line.Split(separator);
 				// A line of exactly two fields fills x and y. Other lines fill from column 0,
 				// which overwrites the row number until RenumberRows runs, and use at most three
 				// fields.
-				if (array3.Length == 2)
+				if (fields.Length == 2)
 				{
-					grid.Rows[list[i]].Cells[1].Value = array3[0];
-					grid.Rows[list[i]].Cells[2].Value = array3[1];
+					grid.Rows[selectedRows[i]].Cells[1].Value = fields[0];
+					grid.Rows[selectedRows[i]].Cells[2].Value = fields[1];
 				}
 				else
 				{
-					for (int j = 0; j < array3.Length; j++)
+					for (int j = 0; j < fields.Length; j++)
 					{
 						if (j > 2)
 						{
 							break;
 						}
-						grid.Rows[list[i]].Cells[j].Value = array3[j];
+						grid.Rows[selectedRows[i]].Cells[j].Value = fields[j];
 					}
 				}
-				grid.Rows[list[i]].Selected = true;
+				grid.Rows[selectedRows[i]].Selected = true;
 			}
-			int num3 = ((list.Count != 0) ? (list[list.Count - 1] + 1) : grid.Rows.Count);
+			int insertRow = ((selectedRows.Count != 0) ? (selectedRows[selectedRows.Count - 1] + 1) : grid.Rows.Count);
 			try
 			{
-				for (; lineIndex < array.Length; lineIndex++)
+				for (; lineIndex < lines.Length; lineIndex++)
 				{
-					text2 = array[lineIndex];
-					if (text2.StartsWith(";"))
+					line = lines[lineIndex];
+					if (line.StartsWith(";"))
 					{
 						continue;
 					}
-					string[] array4 = text2.Split(array2);
+					string[] extraFields = line.Split(separator);
 					DataGridViewRow row = new DataGridViewRow();
-					int index = num3;
-					num3++;
+					int index = insertRow;
+					insertRow++;
 					grid.Rows.Insert(index, row);
-					if (array4.Length == 2)
+					if (extraFields.Length == 2)
 					{
-						grid.Rows[index].Cells[1].Value = array4[0];
-						grid.Rows[index].Cells[2].Value = array4[1];
+						grid.Rows[index].Cells[1].Value = extraFields[0];
+						grid.Rows[index].Cells[2].Value = extraFields[1];
 					}
 					else
 					{
-						for (int j = 0; j < array4.Length; j++)
+						for (int j = 0; j < extraFields.Length; j++)
 						{
 							if (j > 2)
 							{
 								break;
 							}
-							grid.Rows[index].Cells[j].Value = array4[j];
+							grid.Rows[index].Cells[j].Value = extraFields[j];
 						}
 					}
 					grid.Rows[index].Selected = true;
@@ -3316,71 +3316,71 @@ public class FormCurve : HelpAwareForm
 			FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
 			return;
 		}
-		string text2 = Clipboard.GetText();
-		string[] array = text2.Split(new string[1] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-		if (array.Length < 1)
+		string line = Clipboard.GetText();
+		string[] lines = line.Split(new string[1] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+		if (lines.Length < 1)
 		{
 			FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
 			return;
 		}
-		int num = 0;
-		List<int> list = new List<int>();
-		for (; num < grid.Rows.Count; num++)
+		int insertRow = 0;
+		List<int> rows = new List<int>();
+		for (; insertRow < grid.Rows.Count; insertRow++)
 		{
-			if (grid.Rows[num].Selected)
+			if (grid.Rows[insertRow].Selected)
 			{
-				list.Add(num);
+				rows.Add(insertRow);
 			}
 		}
-		text2 = array[0];
-		char[] array2 = new char[1];
-		if (text2.IndexOf('\t') >= 0)
+		line = lines[0];
+		char[] separator = new char[1];
+		if (line.IndexOf('\t') >= 0)
 		{
-			array2[0] = '\t';
+			separator[0] = '\t';
 		}
-		else if (text2.IndexOf(',') >= 0)
+		else if (line.IndexOf(',') >= 0)
 		{
-			array2[0] = ',';
+			separator[0] = ',';
 		}
-		else if (text2.IndexOf(' ') >= 0)
+		else if (line.IndexOf(' ') >= 0)
 		{
-			array2[0] = ' ';
+			separator[0] = ' ';
 		}
 		else
 		{
-			array2[0] = '\t';
+			separator[0] = '\t';
 		}
-		num = ((list.Count != 0) ? list[list.Count - 1] : grid.Rows.Count);
-		list.Clear();
+		insertRow = ((rows.Count != 0) ? rows[rows.Count - 1] : grid.Rows.Count);
+		rows.Clear();
 		try
 		{
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				text2 = array[i];
-				if (text2.StartsWith(";"))
+				line = lines[i];
+				if (line.StartsWith(";"))
 				{
 					continue;
 				}
-				string[] array3 = text2.Split(array2);
+				string[] fields = line.Split(separator);
 				DataGridViewRow row = new DataGridViewRow();
-				int num2 = num;
-				num++;
-				list.Add(num2);
-				grid.Rows.Insert(num2, row);
-				grid.Rows[num2].Cells[0].Style = indexCellStyle;
-				if (array3.Length == 2)
+				int rowIndex = insertRow;
+				insertRow++;
+				rows.Add(rowIndex);
+				grid.Rows.Insert(rowIndex, row);
+				grid.Rows[rowIndex].Cells[0].Style = indexCellStyle;
+				if (fields.Length == 2)
 				{
-					grid.Rows[num2].Cells[1].Value = array3[0];
-					grid.Rows[num2].Cells[2].Value = array3[1];
+					grid.Rows[rowIndex].Cells[1].Value = fields[0];
+					grid.Rows[rowIndex].Cells[2].Value = fields[1];
 					continue;
 				}
-				for (int j = 0; j < array3.Length; j++)
+				for (int j = 0; j < fields.Length; j++)
 				{
 					if (j > 2)
 					{
 						break;
 					}
-					grid.Rows[num2].Cells[j].Value = array3[j];
+					grid.Rows[rowIndex].Cells[j].Value = fields[j];
 				}
 			}
 		}
@@ -3392,9 +3392,9 @@ public class FormCurve : HelpAwareForm
 		RenumberRows();
 		RefreshGraph();
 		grid.ClearSelection();
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < rows.Count; i++)
 		{
-			grid.Rows[list[i]].Selected = true;
+			grid.Rows[rows[i]].Selected = true;
 		}
 	}
 

@@ -171,7 +171,7 @@ public partial class FormDEM2Polygons : HelpAwareForm
             void toolstripNewDEM_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
             {
                 string newDEM;
-                if (FormFloodTransect.smethod_2(out newDEM) == true)
+                if (FormFloodTransect.BrowseDemLayer(out newDEM) == true)
                 {
                     cmbDEM.items.method_5(newDEM);
                     cmbDEM.SelectedIndex(cmbDEM.items.method_2() - 1);

@@ -345,7 +345,7 @@ public class FormDEMContour : HelpAwareForm
 
 	private void pageCommandOne_Click(object sender, CommandEventArgs e)
 	{
-		if (FormFloodTransect.smethod_2(out var layerName))
+		if (FormFloodTransect.BrowseDemLayer(out var layerName))
 		{
 			cmbDEM.items.method_5(layerName);
 			// Selects the item just appended, which is at the last index.

@@ -887,7 +887,7 @@ public class FormDEMSlope : HelpAwareForm
     private void pageCommandOne_Click(object sender, CommandEventArgs e)
     {
         string str;
-        if (FormFloodTransect.smethod_2(out str))
+        if (FormFloodTransect.BrowseDemLayer(out str))
         {
             if (this.GetReservedLayerNames().ContainsKey(str))
             {

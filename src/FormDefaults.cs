@@ -283,12 +283,12 @@ public class FormDefaults : HelpAwareForm
 		}
 		// The coordinate system row stores its value in the static field and shows only a
 		// description, so it returns before the generic write below.
-		if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor))
+		if (e.GetPropertyItem().editor != null && e.GetPropertyItem().editor == typeof(CoordinateSystemEditor))
 		{
 			if (e.GetChangedValue() is TGIS_CSCoordinateSystem)
 			{
 				coordinateSystem = (TGIS_CSCoordinateSystem)e.GetChangedValue();
-				e.GetPropertyItem().method_15(formMain.GetCsDescription(GetCoordinateSystem()));
+				e.GetPropertyItem().SetCurrentValue(formMain.GetCsDescription(GetCoordinateSystem()));
 			}
 			return;
 		}
@@ -298,51 +298,51 @@ public class FormDefaults : HelpAwareForm
 			double width;
 			// Index -1 is the flow length row. It has no slot in tabValues, so the width is
 			// recomputed from it and the method returns before the generic write at the end.
-			if (e.GetPropertyItem().method_13() == -1)
+			if (e.GetPropertyItem().GetRowIndex() == -1)
 			{
 				flowLength = (double)e.GetChangedValue();
 				area = AppHelpers.ParseDoubleOrZero(tabValues[1][0]);
 				width = area * areaFactor / flowLength;
 				tabValues[1][1] = width.ToString();
-				properties.Properties[1].method_15(width);
+				properties.Properties[1].SetCurrentValue(width);
 				grid.Refresh();
 				return;
 			}
 			// Row 1 is the width. Editing it recomputes the flow length while the area stays
 			// fixed.
-			if (e.GetPropertyItem().method_13() == 1)
+			if (e.GetPropertyItem().GetRowIndex() == 1)
 			{
 				area = AppHelpers.ParseDoubleOrZero(tabValues[1][0]);
 				width = (double)e.GetChangedValue();
 				flowLength = area * areaFactor / width;
-				properties.Properties[2].method_15(flowLength);
+				properties.Properties[2].SetCurrentValue(flowLength);
 				grid.Refresh();
 			}
-			else if (e.GetPropertyItem().method_13() == 0)
+			else if (e.GetPropertyItem().GetRowIndex() == 0)
 			{
 				area = (double)e.GetChangedValue();
 				if (formMain.IsMapReady)
 				{
 					width = AppHelpers.ParseDoubleOrZero(tabValues[1][1]);
 					flowLength = area * areaFactor / width;
-					properties.Properties[2].method_15(flowLength);
+					properties.Properties[2].SetCurrentValue(flowLength);
 					grid.Refresh();
 				}
 				else
 				{
 					width = area * areaFactor / flowLength;
 					tabValues[1][1] = width.ToString();
-					properties.Properties[1].method_15(width);
+					properties.Properties[1].SetCurrentValue(width);
 					grid.Refresh();
 				}
 			}
 		}
-		tabValues[currentTab][e.GetPropertyItem().method_13()] = e.GetChangedValue().ToString();
-		e.GetPropertyItem().method_15(e.GetChangedValue());
+		tabValues[currentTab][e.GetPropertyItem().GetRowIndex()] = e.GetChangedValue().ToString();
+		e.GetPropertyItem().SetCurrentValue(e.GetChangedValue());
 		isModified = true;
 		// A new cross-section shape resets the four dependent geometry rows (tab 2, rows 6 to 9)
 		// to the shared AppContext values. The grid rules are then reapplied for that shape.
-		if (e.GetPropertyItem().method_18() == shapeLabel)
+		if (e.GetPropertyItem().GetCaption() == shapeLabel)
 		{
 			AppContext.XsectShapeDefault = tabValues[2][5];
 			tabValues[2][6] = AppContext.XsectGeom1Default;
@@ -352,23 +352,23 @@ public class FormDefaults : HelpAwareForm
 			layerSync.ApplyXsectRules(properties, e.GetChangedValue().ToString());
 			grid.Refresh();
 		}
-		else if (e.GetPropertyItem().method_18() == SharedKeyOne)
+		else if (e.GetPropertyItem().GetCaption() == SharedKeyOne)
 		{
 			AppContext.XsectGeom1Default = e.GetChangedValue().ToString();
 		}
-		else if (e.GetPropertyItem().method_18() == SharedKeyTwo)
+		else if (e.GetPropertyItem().GetCaption() == SharedKeyTwo)
 		{
 			AppContext.XsectGeom2Default = e.GetChangedValue().ToString();
 		}
-		else if (e.GetPropertyItem().method_18() == SharedKeyThree)
+		else if (e.GetPropertyItem().GetCaption() == SharedKeyThree)
 		{
 			AppContext.XsectGeom3Default = e.GetChangedValue().ToString();
 		}
-		else if (e.GetPropertyItem().method_18() == SharedKeyFour)
+		else if (e.GetPropertyItem().GetCaption() == SharedKeyFour)
 		{
 			AppContext.XsectGeom4Default = e.GetChangedValue().ToString();
 		}
-		else if (e.GetPropertyItem().method_18() == flowUnitsLabel)
+		else if (e.GetPropertyItem().GetCaption() == flowUnitsLabel)
 		{
 			// A flow unit found among the first three entries of the unit list selects unit index
 			// 0. Any other unit selects index 1. This index picks the unit suffix shown in the
@@ -399,37 +399,37 @@ public class FormDefaults : HelpAwareForm
 	/// </summary>
 	private void OnGetValue(object sender, PropertyEventArgs e)
 	{
-		if (e.GetPropertyItem().method_13() == -1 && currentTab == 1)
+		if (e.GetPropertyItem().GetRowIndex() == -1 && currentTab == 1)
 		{
 			e.SetChangedValue(flowLength);
 			return;
 		}
-		if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor))
+		if (e.GetPropertyItem().editor != null && e.GetPropertyItem().editor == typeof(CoordinateSystemEditor))
 		{
 			e.SetChangedValue(formMain.GetCsDescription(GetCoordinateSystem()));
 			return;
 		}
-		if (e.GetPropertyItem().method_18() == infiltrationLabel)
+		if (e.GetPropertyItem().GetCaption() == infiltrationLabel)
 		{
 			AppContext.string_0 = FieldCatalog.string_68;
 		}
-		else if (e.GetPropertyItem().method_18() == flowUnitsLabel)
+		else if (e.GetPropertyItem().GetCaption() == flowUnitsLabel)
 		{
 			AppContext.string_0 = FieldCatalog.string_65;
 		}
-		else if (e.GetPropertyItem().method_18() == routingLabel)
+		else if (e.GetPropertyItem().GetCaption() == routingLabel)
 		{
 			AppContext.string_0 = FieldCatalog.smethod_67();
 		}
-		else if (e.GetPropertyItem().method_18() == forceMainLabel)
+		else if (e.GetPropertyItem().GetCaption() == forceMainLabel)
 		{
 			AppContext.string_0 = ForceMainEquations;
 		}
-		else if (e.GetPropertyItem().method_18() == flowOptionLabel)
+		else if (e.GetPropertyItem().GetCaption() == flowOptionLabel)
 		{
 			AppContext.string_0 = FieldCatalog.string_104;
 		}
-		e.SetChangedValue(tabValues[currentTab][e.GetPropertyItem().method_13()]);
+		e.SetChangedValue(tabValues[currentTab][e.GetPropertyItem().GetRowIndex()]);
 	}
 
 	/// <summary>
@@ -901,7 +901,7 @@ public class FormDefaults : HelpAwareForm
 			// read-only when it is. At any time only one of the two can be edited.
 			if (i == 8 && !formMain.IsMapReady)
 			{
-				item.method_10(true);
+				item.ChangeReadOnly(true);
 			}
 			properties.Properties.Add(item);
 			if (index == 1)
@@ -910,7 +910,7 @@ public class FormDefaults : HelpAwareForm
 				item = new CustomPropertyItem(definition.string_0, definition.string_1, typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], flowLength, false, null, null, (int)definition.teditStyle_0, -1);
 				if (formMain.IsMapReady)
 				{
-					item.method_10(true);
+					item.ChangeReadOnly(true);
 				}
 				properties.Properties.Add(item);
 			}

@@ -127,15 +127,15 @@ public class FormENDefaults : Form {
     /// </summary>
     private void Properties_SetValue(object sender, PropertyEventArgs e) {
         if (e.GetChangedValue() != null) {
-            if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor)) {
+            if (e.GetPropertyItem().editor != null && e.GetPropertyItem().editor == typeof(CoordinateSystemEditor)) {
                 if (e.GetChangedValue() is TatukGIS.NDK.TGIS_CSCoordinateSystem) {
                     coordinateSystem = (TatukGIS.NDK.TGIS_CSCoordinateSystem)e.GetChangedValue();
-                    e.GetPropertyItem().method_15(formMain.GetCsDescription(GetCoordinateSystem()));
+                    e.GetPropertyItem().SetCurrentValue(formMain.GetCsDescription(GetCoordinateSystem()));
                 }
             } else {
                 // Marks the dialog as modified only for buffered edits, not coordinate system
                 // changes.
-                e.GetPropertyItem().method_15(values[currentTab][e.GetPropertyItem().method_13()] = e.GetChangedValue().ToString());
+                e.GetPropertyItem().SetCurrentValue(values[currentTab][e.GetPropertyItem().GetRowIndex()] = e.GetChangedValue().ToString());
                 modified = true;
             }
         }
@@ -145,12 +145,12 @@ public class FormENDefaults : Form {
         // Edit styles 3 and 4 are given their choice list through a shared static before the grid
         // reads the value.
         if (e.GetPropertyItem().GetEditStyle() == 3 || e.GetPropertyItem().GetEditStyle() == 4) {
-            AppContext.string_0 = optionGroup.GetChoices(e.GetPropertyItem().method_13());
+            AppContext.string_0 = optionGroup.GetChoices(e.GetPropertyItem().GetRowIndex());
         }
-        if (e.GetPropertyItem().type_1 != null && e.GetPropertyItem().type_1 == typeof(CoordinateSystemEditor)) {
+        if (e.GetPropertyItem().editor != null && e.GetPropertyItem().editor == typeof(CoordinateSystemEditor)) {
             e.SetChangedValue(formMain.GetCsDescription(GetCoordinateSystem()));
         } else {
-            e.SetChangedValue(values[currentTab][e.GetPropertyItem().method_13()]);
+            e.SetChangedValue(values[currentTab][e.GetPropertyItem().GetRowIndex()]);
         }
     }
 

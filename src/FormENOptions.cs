@@ -164,7 +164,7 @@ public class FormENOptions : HelpAwareForm
             str = str.Trim();
         }
         OptionGroup tag = (OptionGroup)this.propGrid.Tag;
-        if (tag.IsExtraProperty(e.GetPropertyItem().method_13()))
+        if (tag.IsExtraProperty(e.GetPropertyItem().GetRowIndex()))
         {
             if (!this.formMain.gclass1_0.method_6(str))
             {
@@ -176,13 +176,13 @@ public class FormENOptions : HelpAwareForm
         }
         else
         {
-            if (!tag.ValidateValue(e.GetPropertyItem().method_13(), str))
+            if (!tag.ValidateValue(e.GetPropertyItem().GetRowIndex(), str))
             {
                 return;
             }
-            tag.GetValues()[e.GetPropertyItem().method_13()] = str;
+            tag.GetValues()[e.GetPropertyItem().GetRowIndex()] = str;
         }
-        e.GetPropertyItem().method_15(str);
+        e.GetPropertyItem().SetCurrentValue(str);
         this.isModified = true;
     }
 
@@ -195,15 +195,15 @@ public class FormENOptions : HelpAwareForm
         OptionGroup tag = (OptionGroup)this.propGrid.Tag;
         if ((e.GetPropertyItem().GetEditStyle() == 3) || (e.GetPropertyItem().GetEditStyle() == 4))
         {
-            AppContext.string_0 = tag.GetChoices(e.GetPropertyItem().method_13());
+            AppContext.string_0 = tag.GetChoices(e.GetPropertyItem().GetRowIndex());
         }
-        if (tag.IsExtraProperty(e.GetPropertyItem().method_13()))
+        if (tag.IsExtraProperty(e.GetPropertyItem().GetRowIndex()))
         {
             e.SetChangedValue(this.formMain.gclass1_0.string_139);
         }
         else
         {
-            e.SetChangedValue(tag.GetValues()[e.GetPropertyItem().method_13()]);
+            e.SetChangedValue(tag.GetValues()[e.GetPropertyItem().GetRowIndex()]);
         }
     }
 
@@ -260,8 +260,8 @@ public class FormENOptions : HelpAwareForm
             // read-only and annotated when the version code is below 20201.
             if ((num < 20201.0) && (i >= 11) && (i <= 0x10))
             {
-                gclass2.method_10(true);
-                gclass2.method_17("\r\n" + string.Format(Localizer2.GetLocalizedString("9975"), "EPANET2.2"));
+                gclass2.ChangeReadOnly(true);
+                gclass2.ChangeDescription("\r\n" + string.Format(Localizer2.GetLocalizedString("9975"), "EPANET2.2"));
             }
             this.customProperty.Properties.Add(gclass2);
             // The extra property is inserted right after report row 7. Matching uses reference

@@ -354,21 +354,21 @@ public class FormEventDurationAnalysis : HelpAwareForm
 	/// </summary>
 	private void CenterOnScreen()
 	{
-		int num = 1130;
-		int num2 = 888;
+		int width = 1130;
+		int height = 888;
 		Rectangle workingArea = Screen.GetWorkingArea(this);
-		if (num > workingArea.Width)
+		if (width > workingArea.Width)
 		{
-			num = workingArea.Width;
+			width = workingArea.Width;
 		}
-		if (num2 > workingArea.Height - 22)
+		if (height > workingArea.Height - 22)
 		{
-			num2 = workingArea.Height - 22;
+			height = workingArea.Height - 22;
 		}
-		base.Size = new Size(num, num2);
-		num = (workingArea.Width - num) / 2;
-		num2 = (workingArea.Height - 22 - num2) / 2;
-		base.Location = new Point(num, num2);
+		base.Size = new Size(width, height);
+		width = (workingArea.Width - width) / 2;
+		height = (workingArea.Height - 22 - height) / 2;
+		base.Location = new Point(width, height);
 	}
 
 	private void SetupTabsAndToolbar()
@@ -610,23 +610,23 @@ public class FormEventDurationAnalysis : HelpAwareForm
 				curveBuilder.PlotResults(graphLogIFD, num);
 				graphLogIFD.PeGrid.WorkingAxis = 0;
 				graphLogIFD.PeString.SubTitle = string.Format(Localizer2.GetLocalizedString("4918"), timeSeries.ID);
-				int num2 = 0;
-				int num3 = periodAnalysis.GetSelectedIndex();
-				while (num3 < array.Length)
+				int labelIndex = 0;
+				int durationIndex = periodAnalysis.GetSelectedIndex();
+				while (durationIndex < array.Length)
 				{
 					// The first half of the subsets is labelled with the plain duration text.
-					graphLogIFD.PeString.SubsetLabels[num2] = string.Format("{0}", array[num3]);
-					num2++;
-					num3++;
+					graphLogIFD.PeString.SubsetLabels[labelIndex] = string.Format("{0}", array[durationIndex]);
+					labelIndex++;
+					durationIndex++;
 				}
-				num3 = periodAnalysis.GetSelectedIndex();
-				while (num3 < array.Length)
+				durationIndex = periodAnalysis.GetSelectedIndex();
+				while (durationIndex < array.Length)
 				{
 					// The second half repeats the same durations with a different label format, in
 					// the same order.
-					graphLogIFD.PeString.SubsetLabels[num2] = string.Format(Localizer2.GetLocalizedString("4919"), array[num3]);
-					num2++;
-					num3++;
+					graphLogIFD.PeString.SubsetLabels[labelIndex] = string.Format(Localizer2.GetLocalizedString("4919"), array[durationIndex]);
+					labelIndex++;
+					durationIndex++;
 				}
 				ApplyGraphDefaults(graphLogIFD);
 				// The toolbar toggle picks log or linear axes, and the graph is redrawn each time
@@ -674,20 +674,20 @@ public class FormEventDurationAnalysis : HelpAwareForm
 		{
 			num += observed[i];
 		}
-		double num2 = num / (double)observed.Length;
-		double num3 = 0.0;
+		double mean = num / (double)observed.Length;
+		double totalSquares = 0.0;
 		for (int i = 0; i < observed.Length; i++)
 		{
-			num = observed[i] - num2;
-			num3 += num * num;
+			num = observed[i] - mean;
+			totalSquares += num * num;
 		}
-		double num4 = 0.0;
+		double residualSquares = 0.0;
 		for (int i = 0; i < observed.Length; i++)
 		{
 			num = observed[i] - predicted[i];
-			num4 += num * num;
+			residualSquares += num * num;
 		}
-		return 1.0 - num4 / num3;
+		return 1.0 - residualSquares / totalSquares;
 	}
 
 	/// <summary>
@@ -916,18 +916,18 @@ public class FormEventDurationAnalysis : HelpAwareForm
 	/// </summary>
 	private void GetExportSize(Gigasoft.ProEssentials.Pesgo graph, out int width, out int height)
 	{
-		int num = graph.PeFunction.Image.DpiX;
-		if (num == 0)
+		int dpiX = graph.PeFunction.Image.DpiX;
+		if (dpiX == 0)
 		{
-			num = graph.PeFunction.Image.ExportImageDpi;
+			dpiX = graph.PeFunction.Image.ExportImageDpi;
 		}
-		int num2 = graph.PeFunction.Image.DpiY;
-		if (num2 == 0)
+		int dpiY = graph.PeFunction.Image.DpiY;
+		if (dpiY == 0)
 		{
-			num2 = graph.PeFunction.Image.ExportImageDpi;
+			dpiY = graph.PeFunction.Image.ExportImageDpi;
 		}
-		width = 9 * num;
-		height = (int)(6.5 * (double)num2);
+		width = 9 * dpiX;
+		height = (int)(6.5 * (double)dpiY);
 		if (width < 1024)
 		{
 			width = 1024;

@@ -91,14 +91,14 @@ public class FormEventsAnalysis : HelpAwareForm
 		this.btnCancel.Text = Localizer2.GetLocalizedString("3");
 	}
 
-	internal static void ConfigureDefaultLabel(NRichTextLabel nrichTextLabel_0)
+	internal static void ConfigureDefaultLabel(NRichTextLabel label)
 	{
-		((Control)nrichTextLabel_0).Text = Localizer2.GetLocalizedString("10585");
-		((Control)nrichTextLabel_0).Width = AppHelpers.MeasureTextWidth(((Control)nrichTextLabel_0).Text, ((Control)nrichTextLabel_0).Font);
-		((Control)nrichTextLabel_0).Text = "<a href='blank'>" + ((Control)nrichTextLabel_0).Text + "</a>";
-		((Nevron.UI.WinForm.Controls.NRenderInfo)((Nevron.UI.WinForm.Controls.NDecorator)nrichTextLabel_0).FillInfo).Draw = false;
-		((Nevron.UI.WinForm.Controls.NRenderInfo)((Nevron.UI.WinForm.Controls.NShadowDecorator)nrichTextLabel_0).ShadowInfo).Draw = false;
-		((Nevron.UI.WinForm.Controls.NRenderInfo)((Nevron.UI.WinForm.Controls.NDecorator)nrichTextLabel_0).StrokeInfo).Draw = false;
+		((Control)label).Text = Localizer2.GetLocalizedString("10585");
+		((Control)label).Width = AppHelpers.MeasureTextWidth(((Control)label).Text, ((Control)label).Font);
+		((Control)label).Text = "<a href='blank'>" + ((Control)label).Text + "</a>";
+		((Nevron.UI.WinForm.Controls.NRenderInfo)((Nevron.UI.WinForm.Controls.NDecorator)label).FillInfo).Draw = false;
+		((Nevron.UI.WinForm.Controls.NRenderInfo)((Nevron.UI.WinForm.Controls.NShadowDecorator)label).ShadowInfo).Draw = false;
+		((Nevron.UI.WinForm.Controls.NRenderInfo)((Nevron.UI.WinForm.Controls.NDecorator)label).StrokeInfo).Draw = false;
 	}
 
 	protected override void attachEventHandlers()
@@ -176,9 +176,9 @@ public class FormEventsAnalysis : HelpAwareForm
 			// on OK.
 			this.settingsChanged = false;
 		}
-		catch (System.Exception exception_)
+		catch (System.Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 		}
 	}
 
@@ -186,7 +186,7 @@ public class FormEventsAnalysis : HelpAwareForm
 	{
 		// This array and the display-name array below are paired by position. Reordering one
 		// without the other attaches the wrong method to a name.
-		FormIDFOptions.TPlottingPositions[] array_2 = new FormIDFOptions.TPlottingPositions[8]
+		FormIDFOptions.TPlottingPositions[] positions = new FormIDFOptions.TPlottingPositions[8]
 		{
 			FormIDFOptions.TPlottingPositions.Cunnane, FormIDFOptions.TPlottingPositions.Gringorten, FormIDFOptions.TPlottingPositions.Blom, FormIDFOptions.TPlottingPositions.Weibull, FormIDFOptions.TPlottingPositions.Chegodayev, FormIDFOptions.TPlottingPositions.Hazen, FormIDFOptions.TPlottingPositions.Unknown, FormIDFOptions.TPlottingPositions.California
 		};
@@ -194,19 +194,19 @@ public class FormEventsAnalysis : HelpAwareForm
 		{
 			Localizer2.GetLocalizedString("8918"), Localizer2.GetLocalizedString("4772"), Localizer2.GetLocalizedString("4771"), Localizer2.GetLocalizedString("4770"), Localizer2.GetLocalizedString("4769"), Localizer2.GetLocalizedString("4768"), Localizer2.GetLocalizedString("4767"), Localizer2.GetLocalizedString("4766")
 		};
-		for (int i = 0; i < array_2.Length; i++)
+		for (int i = 0; i < positions.Length; i++)
 		{
 			int index = cmbPP.Items.Add(array[i]);
-			this.cmbPP.Items[index].Tag = array_2[i];
+			this.cmbPP.Items[index].Tag = positions[i];
 			// Preselects the model's stored method. If none matches, the first entry is used
 			// below.
-			if (array_2[i] == this.formMain.ModelBridge.class702_0.PlottingPosition)
+			if (positions[i] == this.formMain.ModelBridge.class702_0.PlottingPosition)
 			{
 				this.cmbPP.SelectedIndex = index;
 			}
 		}
 		// Shows all eight entries in the drop-down without scrolling.
-		this.cmbPP.DropDownItems = array_2.Length;
+		this.cmbPP.DropDownItems = positions.Length;
 		if (this.cmbPP.SelectedIndex < 0)
 		{
 			this.cmbPP.SelectedIndex = 0;
@@ -235,16 +235,16 @@ public class FormEventsAnalysis : HelpAwareForm
 
 	private void LoadSettings()
 	{
-		EventAnalysis2 class_ = this.formMain.ModelBridge.class702_0;
-		this.chkEventsAnalysis.Checked = class_.IsEnabled;
-		this.txtEventFile.Text = class_.EventFilePath;
-		this.optIDF.Checked = class_.UseIdf;
-		this.optPP.Checked = !class_.UseIdf;
+		EventAnalysis2 settings = this.formMain.ModelBridge.class702_0;
+		this.chkEventsAnalysis.Checked = settings.IsEnabled;
+		this.txtEventFile.Text = settings.EventFilePath;
+		this.optIDF.Checked = settings.UseIdf;
+		this.optPP.Checked = !settings.UseIdf;
 		// The IDF path is held in btnIdfFile.Text, not in txtIDF, which setText hides.
 		// SaveSettings and ValidateInput read the button text, so the two must stay in step.
-		this.txtIDF.Text = (this.btnIdfFile.Text = class_.IdfFilePath);
+		this.txtIDF.Text = (this.btnIdfFile.Text = settings.IdfFilePath);
 		this.btnIdfFile.Refresh();
-		this.txtIntervals.Text = class_.IntervalsText;
+		this.txtIntervals.Text = settings.IntervalsText;
 	}
 
 	private void SaveSettings()
@@ -255,19 +255,19 @@ public class FormEventsAnalysis : HelpAwareForm
 		{
 			return;
 		}
-		EventAnalysis2 class_ = this.formMain.ModelBridge.class702_0;
-		class_.IsEnabled = this.chkEventsAnalysis.Checked;
-		class_.EventFilePath = this.txtEventFile.Text;
-		class_.UseIdf = this.optIDF.Checked;
+		EventAnalysis2 settings = this.formMain.ModelBridge.class702_0;
+		settings.IsEnabled = this.chkEventsAnalysis.Checked;
+		settings.EventFilePath = this.txtEventFile.Text;
+		settings.UseIdf = this.optIDF.Checked;
 		// The saved IDF path comes from the button text, which is also what the IDF picker writes
 		// to.
-		class_.IdfFilePath = this.btnIdfFile.Text;
-		class_.PlottingPosition = (FormIDFOptions.TPlottingPositions)this.cmbPP.Items[this.cmbPP.SelectedIndex].Tag;
-		class_.IntervalsText = this.txtIntervals.Text;
+		settings.IdfFilePath = this.btnIdfFile.Text;
+		settings.PlottingPosition = (FormIDFOptions.TPlottingPositions)this.cmbPP.Items[this.cmbPP.SelectedIndex].Tag;
+		settings.IntervalsText = this.txtIntervals.Text;
 		// Columns are added before the layers are cleared, and then the main form refreshes. Every
 		// saved change therefore discards the existing layer results.
-		class_.AddColumnsToLayers();
-		class_.ClearAllLayers();
+		settings.AddColumnsToLayers();
+		settings.ClearAllLayers();
 		this.formMain.gclass1_0.method_115();
 		this.formMain.RefreshAttributesAsync();
 	}
@@ -313,9 +313,9 @@ public class FormEventsAnalysis : HelpAwareForm
 			this.SaveSettings();
 			return true;
 		}
-		catch (System.Exception exception_)
+		catch (System.Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 			return false;
 		}
 	}
@@ -352,10 +352,10 @@ public class FormEventsAnalysis : HelpAwareForm
 			}
 			// ParseIntervals reports a problem only through the out message, and null means the
 			// text parsed. The durations are checked even when the IDF method is chosen.
-			EventAnalysis2.ParseIntervals(this.txtIntervals.Text, out string string_);
-			if (string_ != null)
+			EventAnalysis2.ParseIntervals(this.txtIntervals.Text, out string message);
+			if (message != null)
 			{
-				FormMessage.ShowTextWithCaptionAndIcon(string_, this.Text, MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithCaptionAndIcon(message, this.Text, MessageBoxIcon.Hand);
 				this.txtIntervals.Focus();
 				return false;
 			}
@@ -385,9 +385,9 @@ public class FormEventsAnalysis : HelpAwareForm
 			}
 			formIDF.Dispose();
 		}
-		catch (System.Exception exception_)
+		catch (System.Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 		}
 		finally
 		{
@@ -410,11 +410,11 @@ public class FormEventsAnalysis : HelpAwareForm
 			{
 				arg = Localizer2.GetLocalizedString("218") + " " + Localizer2.GetLocalizedString("5104");
 			}
-			FileDialogs.smethod_6(arg, this.txtEventFile, GigaChart.SectionLabelC(), this.formMain.method_5().method_5(26), this, out string string_, false);
+			FileDialogs.smethod_6(arg, this.txtEventFile, GigaChart.SectionLabelC(), this.formMain.method_5().method_5(26), this, out string fileName, false);
 		}
-		catch (System.Exception exception_)
+		catch (System.Exception exception)
 		{
-			AppHelpers.ShowErrorDialog(exception_, null);
+			AppHelpers.ShowErrorDialog(exception, null);
 		}
 	}
 

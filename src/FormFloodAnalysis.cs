@@ -236,7 +236,7 @@ public class FormFloodAnalysis : HelpAwareForm
 	{
 		// A picked DEM name is appended without checking for a duplicate, so the same name can
 		// appear twice in the list.
-		if (FormFloodTransect.smethod_2(out var demLayerName))
+		if (FormFloodTransect.BrowseDemLayer(out var demLayerName))
 		{
 			cmbDEM.items.AddItem(demLayerName);
 			cmbDEM.SelectedIndex(cmbDEM.items.GetCount() - 1);

@@ -714,7 +714,7 @@ public class FormFloodTransect : HelpAwareForm
     private void OpenDem_Click(object sender, CommandEventArgs e)
     {
         string layerName;
-        if (smethod_2(out layerName))
+        if (BrowseDemLayer(out layerName))
         {
             this.cmbDEM.items.method_5(layerName);
             this.cmbDEM.SelectedIndex(this.cmbDEM.items.method_2() - 1);
@@ -727,7 +727,7 @@ public class FormFloodTransect : HelpAwareForm
     /// Opens a grid file dialog and remembers its folder under setting 0x16. Returns true only when
     /// a grid layer with the returned name is available.
     /// </summary>
-    public static bool smethod_2(out string layerName)
+    public static bool BrowseDemLayer(out string layerName)
     {
         layerName = null;
         OpenFileDialog dialog = null;

@@ -75,7 +75,7 @@ public class FormGraphProperties : UserControl
 		CustomPropertyItem item = e.GetProperty();
 		object value = e.GetValue();
 		item.SetValue(value);
-		if (smethod_47(chart.gclass69_0, item.method_18(), value?.ToString() ?? string.Empty, stage))
+		if (smethod_47(chart.gclass69_0, item.GetCaption(), value?.ToString() ?? string.Empty, stage))
 		{
 			chart.SaveSettings();
 			chart.RefreshView(true);

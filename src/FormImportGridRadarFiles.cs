@@ -104,11 +104,11 @@ public class FormImportGridRadarFiles : Form
 			((ListView)lstProducts).Columns.Clear();
 			((ListView)lstProducts).Columns.Add(Localizer2.GetLocalizedString("5437"));
 			((ListView)lstProducts).Columns[0].Width = ((Control)lstProducts).Width - 5;
-			// List rows are added in the same order as GridHelper.smethod_6(), so btnImport_Click
+			// List rows are added in the same order as GridHelper.GetProductList(), so btnImport_Click
 			// can map a checked row index back to the product array by index.
-			for (int i = 0; i < GridHelper.smethod_6().Length; i++)
+			for (int i = 0; i < GridHelper.GetProductList().Length; i++)
 			{
-				((ListView)lstProducts).Items.Add(GridHelper.smethod_6()[i].Name);
+				((ListView)lstProducts).Items.Add(GridHelper.GetProductList()[i].Name);
 				if (i == 0)
 				{
 					((ListView)lstProducts).Items[i].Checked = true;
@@ -180,7 +180,7 @@ public class FormImportGridRadarFiles : Form
 			{
 				if (((ListView)lstProducts).Items[i].Checked)
 				{
-					selectedProduct = GridHelper.smethod_6()[i].Name;
+					selectedProduct = GridHelper.GetProductList()[i].Name;
 					break;
 				}
 			}
@@ -212,16 +212,16 @@ public class FormImportGridRadarFiles : Form
 		bool missingOnly = (bool)args[5];
 		if ((bool)args[1])
 		{
-			GridHelper.smethod_46(folder, selectedProduct, includeSubfolder, missingOnly);
+			GridHelper.ImportZipFiles(folder, selectedProduct, includeSubfolder, missingOnly);
 		}
 		else if ((bool)args[2])
 		{
-			GridHelper.smethod_48(folder, selectedProduct, includeSubfolder, missingOnly);
+			GridHelper.ImportGzipFiles(folder, selectedProduct, includeSubfolder, missingOnly);
 		}
 		else
 		{
 			// Only the plain-file path passes the delete-source option.
-			GridHelper.smethod_45(folder, selectedProduct, includeSubfolder, deleteSrcFile, missingOnly);
+			GridHelper.ImportPlainFiles(folder, selectedProduct, includeSubfolder, deleteSrcFile, missingOnly);
 		}
 	}
 

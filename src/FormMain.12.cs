@@ -668,7 +668,7 @@ public partial class FormMain
             {
                 ToggleMeasureMode(false);
             }
-            MapPanel.method_102();
+            MapPanel.CheckDrawTool();
             ResetViewer();
             IsDirty = true;
             if (tgis_ViewerWnd_0.Mode != TGIS_ViewerMode.Edit)

@@ -787,13 +787,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
     internal void OpenDisplayDialog()
     {
-        new DisplayDialog().method_0(false, false);
+        new DisplayDialog().SelectConnectedNetwork(false, false);
     }
 
     internal void OpenDisplayDialogAll()
     {
         DisplayDialog dialog = new DisplayDialog();
-        dialog.method_0(true, false);
+        dialog.SelectConnectedNetwork(true, false);
     }
 
     internal void SetGraphTime(double time)

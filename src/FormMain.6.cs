@@ -70,7 +70,7 @@ public partial class FormMain {
 			}
 			if (this.IsEditingShape) {
 				this.IsEditingShape = false;
-				this.MapPanel.method_106();
+				this.MapPanel.CheckSelectTool();
 				this.tgis_ViewerWnd_0.Mode = TatukGIS.NDK.TGIS_ViewerMode.Select;
 				this.tgis_ViewerWnd_0.InvalidateSelection();
 			}

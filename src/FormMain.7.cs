@@ -108,7 +108,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 									gclass280_0.Activate();
 						}
 						tgis_ViewerWnd_0.Mode = TGIS_ViewerMode.Select;
-						MapPanel.method_106();
+						MapPanel.CheckSelectTool();
 						((Control) tgis_ViewerWnd_0).Refresh();
 						if (navigatorChecked)
 						{
@@ -138,7 +138,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						{
 									tgis_ViewerWnd_0.Mode = TGIS_ViewerMode.Zoom;
 						}
-						MapPanel.method_101();
+						MapPanel.CheckZoomTool();
 						ShowLayerPanel();
 			}
 
@@ -286,7 +286,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 						{
 									return;
 						}
-						MapPanel.method_103(resetViewer);
+						MapPanel.CheckEditOrDrawTool(resetViewer);
 						if (tgis_ViewerWnd_0.Mode != TGIS_ViewerMode.Edit)
 						{
 									tgis_ViewerWnd_0.Mode = TGIS_ViewerMode.Edit;

@@ -61,7 +61,7 @@ public partial class FormMain
 
 	// Map selection menu, "Save selection...": keeps the current selection so that it can be
 	// picked again later; nothing is kept when no shape is selected.
-	internal void method_530() => SelectionStore.smethod_1();
+	internal void method_530() => SelectionStore.SaveCurrentSelection();
 
 	internal void method_554(bool firstOption, bool secondOption, bool thirdOption) => ShowPreferences(firstOption, secondOption, thirdOption);
 

@@ -939,7 +939,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			GalleryGroupHost.smethod_0();
 			InpReaderBase.ForgetLastFolder();
 			LidSection.ClearCaches();
-			AccessDatabase.smethod_0();
+			AccessDatabase.ClearTableCache();
 			RadarDataManager.ResetCaches();
 			ProjectFile.ClearCachedKey();
 			ShapeMeasures.ResetCache();
@@ -961,7 +961,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormReplace.ResetCachedTables();
 			ErosionLabels.smethod_0();
 			SeasonalPatterns.Reset();
-			GridHelper.smethod_3();
+			GridHelper.ResetCache();
 			RadarRainfall.ResetCaches();
 			FormIconSelector.ClearCaches();
 			TPrintObject.ResetCachedProps();

@@ -9,8 +9,8 @@ using System.Windows.Forms;
 // configuration file.
 public class FormOptions : Form
 {
-	/// <summary>Names of the Z-R relation presets; string_4 holds their a and b, row for row.</summary>
-	internal static readonly string[] string_3 = new string[]
+	/// <summary>Names of the Z-R relation presets; presetCoefficients holds their a and b, row for row.</summary>
+	internal static readonly string[] presetNames = new string[]
 	{
 		"Marshall-Palmer (Z = 200R^1.6)",
 		"WSR-88D Convective (Z = 300R^1.4)",
@@ -19,7 +19,7 @@ public class FormOptions : Form
 		"West-Cool Stratiform (Z = 75R^2.0)"
 	};
 
-	internal static readonly string[,] string_4 = new string[,]
+	internal static readonly string[,] presetCoefficients = new string[,]
 	{
 		{ "200", "1.6" },
 		{ "300", "1.4" },
@@ -112,7 +112,7 @@ public class FormOptions : Form
 		this.StartPosition = FormStartPosition.CenterParent;
 		this.ClientSize = new Size(380, 170);
 		this.cmbPreset = new ComboBox { Location = new Point(120, 12), Width = 250, DropDownStyle = ComboBoxStyle.DropDownList };
-		this.cmbPreset.Items.AddRange(FormOptions.string_3);
+		this.cmbPreset.Items.AddRange(FormOptions.presetNames);
 		this.cmbPreset.SelectedIndexChanged += new EventHandler(this.cmbPreset_SelectedIndexChanged);
 		this.txtA = new TextBox { Location = new Point(120, 42), Width = 80 };
 		this.txtB = new TextBox { Location = new Point(290, 42), Width = 80 };
@@ -141,8 +141,8 @@ public class FormOptions : Form
 		int index = this.cmbPreset.SelectedIndex;
 		if (index >= 0)
 		{
-			this.txtA.Text = FormOptions.string_4[index, 0];
-			this.txtB.Text = FormOptions.string_4[index, 1];
+			this.txtA.Text = FormOptions.presetCoefficients[index, 0];
+			this.txtB.Text = FormOptions.presetCoefficients[index, 1];
 		}
 	}
 
@@ -167,7 +167,7 @@ public class FormOptions : Form
 	/// <summary>
 	/// Checks that a time step box holds a whole number of minutes greater than zero.
 	/// </summary>
-	internal static bool smethod_7(Control box, bool showMessage)
+	internal static bool IsValidTimeStep(Control box, bool showMessage)
 	{
 		int value;
 		if (int.TryParse(box.Text.Trim(), out value) && value > 0)

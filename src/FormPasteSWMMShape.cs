@@ -5,14 +5,14 @@ using TatukGIS.NDK;
 
 /// <summary>
 /// Asked when a pasted shape's name is already taken in the target layer: Yes renames it, No keeps
-/// the name, "to all" repeats the answer for the rest of the paste (dlgResult_0). The offsets in
+/// the name, "to all" repeats the answer for the rest of the paste (answer). The offsets in
 /// pixels (txtOffsetX, txtOffsetY) move the pasted shapes; the paster reads them whatever the
 /// answer.
 /// </summary>
 public class FormPasteSWMMShape : Form
 {
 	/// <summary>The answer: Yes, Yes2All, No, No2All, or Cancel when closed otherwise.</summary>
-	internal DlgResult dlgResult_0 = DlgResult.Cancel;
+	internal DlgResult answer = DlgResult.Cancel;
 
 	internal readonly TextBox txtOffsetX;
 
@@ -43,7 +43,7 @@ public class FormPasteSWMMShape : Form
 		Button button = new Button { Text = text, Location = new Point(x, 90), Width = 96 };
 		button.Click += delegate
 		{
-			dlgResult_0 = result;
+			answer = result;
 			DialogResult = DialogResult.OK;
 		};
 		Controls.Add(button);

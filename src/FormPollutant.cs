@@ -134,7 +134,7 @@ public class FormPollutant : HelpAwareForm
 		TPollutant pollutant = (TPollutant)propGrid.Tag;
 		// Property index 0 is the ID, which is stored outside Data. Every other index maps
 		// straight into pollutant.Data at that same position.
-		if (e.GetPropertyItem().method_13() == 0)
+		if (e.GetPropertyItem().GetRowIndex() == 0)
 		{
 			if (string.IsNullOrEmpty(text))
 			{
@@ -172,9 +172,9 @@ public class FormPollutant : HelpAwareForm
 		}
 		else
 		{
-			pollutant.Data[e.GetPropertyItem().method_13()] = text;
+			pollutant.Data[e.GetPropertyItem().GetRowIndex()] = text;
 		}
-		e.GetPropertyItem().method_15(text);
+		e.GetPropertyItem().SetCurrentValue(text);
 		isModified = true;
 	}
 
@@ -189,17 +189,17 @@ public class FormPollutant : HelpAwareForm
 			// index other than 1 or 8.
 			if (e.GetPropertyItem().GetEditStyle() == 3 || e.GetPropertyItem().GetEditStyle() == 4)
 			{
-				if (e.GetPropertyItem().method_13() == 1)
+				if (e.GetPropertyItem().GetRowIndex() == 1)
 				{
 					choices = FieldCatalog.PollutantYesNoValues;
 				}
-				else if (e.GetPropertyItem().method_13() == 8)
+				else if (e.GetPropertyItem().GetRowIndex() == 8)
 				{
 					choices = FieldCatalog.PollutantUnitValues;
 				}
 				AppContext.string_0 = choices;
 			}
-			int index = e.GetPropertyItem().method_13();
+			int index = e.GetPropertyItem().GetRowIndex();
 			if (index == 0)
 			{
 				e.SetChangedValue(pollutant.ID);

@@ -987,7 +987,7 @@ public class FormProcessTS : Form
             string[] list0;
             if (link.Type == TSLType.IXRARIX_SQL)
             {
-                list0 = AccessDatabase.smethod_22();
+                list0 = AccessDatabase.GetReadingColumns();
             }
             else
             {

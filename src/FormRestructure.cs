@@ -653,7 +653,7 @@ public class FormRestructure : HelpAwareForm
 		this.fieldConfig = this.lstFields.catalog;
 		this.lstFields.HideSelection = false;
 		this.lstFields.AfterSelect += new TreeViewEventHandler(this.lstFields_AfterSelect);
-		this.lstFields.method_2(new ProjectTreeView.FieldChangedHandler(this.lstFields_FieldChanged));
+		this.lstFields.AddFieldChangedHandler(new ProjectTreeView.FieldChangedHandler(this.lstFields_FieldChanged));
 		this.txtCategory.TextChanged += new EventHandler(this.txtCategory_TextChanged);
 		this.txtName.TextChanged += new EventHandler(this.txtName_TextChanged);
 		this.txtLongName.TextChanged += new EventHandler(this.txtLongName_TextChanged);

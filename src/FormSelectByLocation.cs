@@ -469,7 +469,7 @@ public class FormSelectByLocation : HelpAwareForm
         AppHelpers.ResizeCheckAndRadioButtons(pnlAnalyze);
 
         //
-        SelectionStore.smethod_3(btnShowSaved);
+        SelectionStore.FillSavedSelectionMenu(btnShowSaved);
     }
 
     private void LoadLayers()
@@ -700,7 +700,7 @@ public class FormSelectByLocation : HelpAwareForm
 
             // The snapshot is taken before any change, so Revert restores the state from before
             // this run.
-            savedSelection = SelectionStore.smethod_2();
+            savedSelection = SelectionStore.TakeSnapshot();
             btnRevert.Enabled = true;
 
             ApplySelection();
@@ -1708,7 +1708,7 @@ public class FormSelectByLocation : HelpAwareForm
         try
         {
             // Revert does nothing until a run has taken a snapshot.
-            savedSelection?.method_0();
+            savedSelection?.Restore();
         }
         catch (Exception ex) { AppHelpers.ShowErrorDialog(ex, null); }
     }
@@ -1718,9 +1718,9 @@ public class FormSelectByLocation : HelpAwareForm
         try
         {
             // The saved-selection drop-down is rebuilt only when a selection was stored.
-            if (SelectionStore.smethod_1())
+            if (SelectionStore.SaveCurrentSelection())
             {
-                SelectionStore.smethod_3(btnShowSaved);
+                SelectionStore.FillSavedSelectionMenu(btnShowSaved);
             }
         }
         catch (Exception ex) { AppHelpers.ShowErrorDialog(ex, null); }

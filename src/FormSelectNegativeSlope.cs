@@ -149,18 +149,18 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		// the button row with its gaps. The close button then sits 12 pixels from the right edge,
 		// Select and Back follow with 6-pixel gaps, and the grid stretches to the panel's right
 		// edge.
-		int num2 = lblNote.Location.X * 2 + lblNote.Width;
-		if (num2 < 588)
+		int clientWidth = lblNote.Location.X * 2 + lblNote.Width;
+		if (clientWidth < 588)
 		{
-			num2 = 588;
+			clientWidth = 588;
 		}
 		num = btnSelectAll.Bounds.Right + 28 + 28 + btnBack.Width + btnSelect.Width + btnClose.Width;
-		if (num2 < num)
+		if (clientWidth < num)
 		{
-			num2 = num;
+			clientWidth = num;
 		}
-		ClientSize = new System.Drawing.Size(num2, btnClose.Bounds.Bottom + 12);
-		num = num2 - 12 - btnClose.Width;
+		ClientSize = new System.Drawing.Size(clientWidth, btnClose.Bounds.Bottom + 12);
+		num = clientWidth - 12 - btnClose.Width;
 		btnClose.Location = new Point(num, btnClose.Location.Y);
 		pnlMain.Width = num + btnClose.Width;
 		pnlMain.SendToBack();
@@ -169,16 +169,16 @@ public class FormSelectNegativeSlope : HelpAwareForm
 		btnSelect.Location = new Point(num, btnSelect.Location.Y);
 		num = num - 6 - btnBack.Width;
 		btnBack.Location = new Point(num, btnBack.Location.Y);
-		num2 = pnlMain.Width - grid.Location.X;
-		grid.Width = num2;
-		num2 = AppHelpers.MeasureTextWidth(chkShowProfile.Text, chkShowProfile.Font);
+		clientWidth = pnlMain.Width - grid.Location.X;
+		grid.Width = clientWidth;
+		clientWidth = AppHelpers.MeasureTextWidth(chkShowProfile.Text, chkShowProfile.Font);
 		// 22 leaves room for the check box glyph beside the text. Both check boxes share the
 		// larger width and are right-aligned to the grid.
-		num = num2 + 22;
-		num2 = AppHelpers.MeasureTextWidth(chkCenterSelection.Text, chkCenterSelection.Font);
-		if (num2 + 22 > num)
+		num = clientWidth + 22;
+		clientWidth = AppHelpers.MeasureTextWidth(chkCenterSelection.Text, chkCenterSelection.Font);
+		if (clientWidth + 22 > num)
 		{
-			num = num2 + 22;
+			num = clientWidth + 22;
 		}
 		chkCenterSelection.Width = num;
 		chkShowProfile.Width = num;
@@ -456,12 +456,12 @@ public class FormSelectNegativeSlope : HelpAwareForm
 				stringBuilder.AppendLine(text);
 			}
 		}
-		string text2 = stringBuilder.ToString();
+		string reportText = stringBuilder.ToString();
 		FormTextEditor formTextEditor = new FormTextEditor(this, true, Localizer2.GetLocalizedString("6870"))
 		{
 			showActionButton = false
 		};
-		formTextEditor.SetEditorText(text2);
+		formTextEditor.SetEditorText(reportText);
 		formTextEditor.ShowDialog();
 		formTextEditor.Dispose();
 	}

@@ -1089,7 +1089,7 @@ public class FormShapeUnion : HelpAwareForm
     private void AggregateFieldValues(TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds, TatukGIS.NDK.TGIS_Shape targetShape, System.Collections.Generic.List<string> fields)
     {
         System.Collections.Generic.Dictionary<string, string> layerProp = FieldCatalog.smethod_81(layer);
-        int[] numericRoundFract = FormAreaWeighting.smethod_11(layer, fields);
+        int[] numericRoundFract = FormAreaWeighting.GetDecimalsOfFields(layer, fields);
         double[] array = this.GetShapeWeights(layer, shapeIds);
         System.Collections.Generic.Dictionary<string, int> dictPct = this.GetPercentFields();
 
@@ -1683,7 +1683,7 @@ public class FormShapeUnion : HelpAwareForm
         {
             baseShape.Layer = layer;
         }
-        int[] decimals = FormAreaWeighting.smethod_11(layer, fields);
+        int[] decimals = FormAreaWeighting.GetDecimalsOfFields(layer, fields);
         VectorLayerExtensions.CopyShapeAttributes(layer, longestShape, baseShape);
         System.Collections.Generic.List<string> list = FormShapeUnion.GetShapeNames(layer, shapeIds);
         string text;
@@ -1837,7 +1837,7 @@ public class FormShapeUnion : HelpAwareForm
         }
         // The total is rounded to the decimals of the index-13 field and then capped, so 1.04 ends
         // up as 1.
-        num = FormAreaWeighting.smethod_12(layer, text4);
+        num = FormAreaWeighting.GetDecimals(layer, text4);
         num2 = Math.Round(num2, num);
         if (num2 > 1.0)
         {

@@ -455,7 +455,7 @@ public class FormStorageCreator : HelpAwareForm
 
 	private void browseDem_Click(object sender, CommandEventArgs e)
 	{
-		if (FormFloodTransect.smethod_2(out string layerName))
+		if (FormFloodTransect.BrowseDemLayer(out string layerName))
 		{
 			cmbDEM.AddItem(layerName);
 			cmbDEM2.AddItem(layerName);

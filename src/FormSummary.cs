@@ -360,42 +360,42 @@ public class FormSummary : Form
 		{
 			return;
 		}
-		int num = AppHelpers.ScaleHorizontal(290);
-		this.lstSummary.Columns[1].Width = num;
-		int num2;
+		int firstColumnWidth = AppHelpers.ScaleHorizontal(290);
+		this.lstSummary.Columns[1].Width = firstColumnWidth;
+		int scenarioColumns;
 		if (this.SummaryState.ScenarioCount() > 0)
 		{
-			num2 = this.SummaryState.ScenarioCount();
+			scenarioColumns = this.SummaryState.ScenarioCount();
 		}
 		else
 		{
-			num2 = 1;
+			scenarioColumns = 1;
 		}
-		int num3 = this.lstSummary.Width - num - 4;
+		int remainingWidth = this.lstSummary.Width - firstColumnWidth - 4;
 		if (this.lstSummary.ScrollSize.Height >= this.lstSummary.Size.Height)
 		{
-			num3 -= SystemInformation.VerticalScrollBarWidth;
+			remainingWidth -= SystemInformation.VerticalScrollBarWidth;
 		}
 		if (this.SummaryState.HasTwoScenarios && this.onePanelCommand.Checked)
 		{
 			this.lstSummary.Columns[this.SummaryState.PercentColumnIndex].Width = AppHelpers.ScaleHorizontal(100);
-			num3 = (num3 - AppHelpers.ScaleHorizontal(100)) / num2;
+			remainingWidth = (remainingWidth - AppHelpers.ScaleHorizontal(100)) / scenarioColumns;
 		}
 		else
 		{
-			num3 /= num2;
+			remainingWidth /= scenarioColumns;
 		}
 		this.lstSummary.AutoSizeColumns = false;
-		num2 = AppHelpers.ScaleHorizontal(60);
-		if (num3 < num2)
+		scenarioColumns = AppHelpers.ScaleHorizontal(60);
+		if (remainingWidth < scenarioColumns)
 		{
-			num3 = num2;
+			remainingWidth = scenarioColumns;
 		}
-		num = 3;
-		while (num < this.lstSummary.Columns.Count - 1)
+		firstColumnWidth = 3;
+		while (firstColumnWidth < this.lstSummary.Columns.Count - 1)
 		{
-			this.lstSummary.Columns[num].Width = num3;
-			num++;
+			this.lstSummary.Columns[firstColumnWidth].Width = remainingWidth;
+			firstColumnWidth++;
 		}
 	}
 	private void FormSummary_FormClosing(object sender, FormClosingEventArgs e)
@@ -617,15 +617,15 @@ public class FormSummary : Form
 			this.ResizeColumns();
 			for (int i = 0; i < this.lstSummary.Nodes.Count; i++)
 			{
-				string text2 = this.lstSummary.Nodes[i].Text;
-				text2 = text2.Substring(text2.IndexOf(':') + 1);
-				text2 = text2.Trim();
+				string nodeLabel = this.lstSummary.Nodes[i].Text;
+				nodeLabel = nodeLabel.Substring(nodeLabel.IndexOf(':') + 1);
+				nodeLabel = nodeLabel.Trim();
 				NTreeNode nTreeNode = this.lstSummary.Nodes[i];
-				if (text2 == FormMain.TitleSuffix())
+				if (nodeLabel == FormMain.TitleSuffix())
 				{
-					text2 = FormMain.StatusLabelPrefix();
+					nodeLabel = FormMain.StatusLabelPrefix();
 				}
-				nTreeNode.Text = text2;
+				nTreeNode.Text = nodeLabel;
 			}
 			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			for (int i = 0; i < this.lstSummary.Nodes.Count; i++)
@@ -1166,17 +1166,17 @@ public class FormSummary : Form
 				}
 				if (tablesAdded)
 				{
-					string text2 = null;
+					string selectedTable = null;
 					if (this.lstTables.GetDownList().SelectedItems != null && this.lstTables.GetDownList().SelectedItems.Length == 1)
 					{
-						text2 = this.lstTables.GetDownList().SelectedItems[0].Label.Text;
+						selectedTable = this.lstTables.GetDownList().SelectedItems[0].Label.Text;
 					}
 					this.FillCustomTableList();
-					if (text2 != null)
+					if (selectedTable != null)
 					{
 						for (int i = 0; i < this.lstTables.GetDownList().Items.Count; i++)
 						{
-							if (this.lstTables.GetDownList().Items[i].Label.Text == text2)
+							if (this.lstTables.GetDownList().Items[i].Label.Text == selectedTable)
 							{
 								this.lstTables.GetDownList().Items[i].Selected = true;
 								break;
@@ -1691,23 +1691,23 @@ public class FormSummary : Form
 			int num;
 			string text;
 			string text2;
-			string text3 = "Summary";
-			string text4 = this.lstSummary.Tag as string;
-			if (text4 != null)
+			string tableName = "Summary";
+			string taggedName = this.lstSummary.Tag as string;
+			if (taggedName != null)
 			{
-				text3 = text4;
+				tableName = taggedName;
 			}
-			if (text3.IndexOf(' ') > 0)
+			if (tableName.IndexOf(' ') > 0)
 			{
-				text3 = text3.Replace(' ', '_');
+				tableName = tableName.Replace(' ', '_');
 			}
-			if (text3.IndexOf('.') > 0)
+			if (tableName.IndexOf('.') > 0)
 			{
-				text3 = text3.Replace('.', '_');
+				tableName = tableName.Replace('.', '_');
 			}
-			if (text3.IndexOf(']') >= 0)
+			if (tableName.IndexOf(']') >= 0)
 			{
-				text3 = text3.Replace(']', '_');
+				tableName = tableName.Replace(']', '_');
 			}
 			if (!File.Exists(fileName))
 			{
@@ -1716,7 +1716,7 @@ public class FormSummary : Form
 				{
 					fileName = Path.ChangeExtension(fileName, ".xls");
 				}
-				FormImport.CreateWorkbook(fileName, text3);
+				FormImport.CreateWorkbook(fileName, tableName);
 			}
 			oleDbConnection = FormImport.OpenDatabaseFile(fileName);
 			if (oleDbConnection == null)
@@ -1726,49 +1726,49 @@ public class FormSummary : Form
 			else
 			{
 				DataTable schema = oleDbConnection.GetSchema("Tables");
-				Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+				Dictionary<string, int> existingTables = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 				foreach (DataRow dataRow in schema.Rows)
 				{
 					text2 = dataRow["TABLE_NAME"].ToString();
-					if (!dictionary.ContainsKey(text2))
+					if (!existingTables.ContainsKey(text2))
 					{
-						dictionary.Add(text2, 0);
+						existingTables.Add(text2, 0);
 					}
 				}
 				bool isNewTable = false;
-				if (dictionary.ContainsKey(text3))
+				if (existingTables.ContainsKey(tableName))
 				{
-					oleDbCommand = new OleDbCommand(string.Format("Drop table [{0}]", text3), oleDbConnection);
+					oleDbCommand = new OleDbCommand(string.Format("Drop table [{0}]", tableName), oleDbConnection);
 					num = oleDbCommand.ExecuteNonQuery();
 				}
 				else
 				{
-					if (dictionary.ContainsKey(text3 + "$"))
+					if (existingTables.ContainsKey(tableName + "$"))
 					{
-						FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1648"), text3), MessageBoxIcon.Hand);
+						FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1648"), tableName), MessageBoxIcon.Hand);
 						return;
 					}
 					isNewTable = true;
 				}
 				StringBuilder stringBuilder = new StringBuilder();
-				stringBuilder.AppendFormat("Create Table [{0}] ([Attributes] Text", text3);
-				string text5 = "[Attributes]";
-				int num2 = 1;
+				stringBuilder.AppendFormat("Create Table [{0}] ([Attributes] Text", tableName);
+				string columnList = "[Attributes]";
+				int columnCount = 1;
 				num = 0;
 				while (num < this.SummaryState.ScenarioCount())
 				{
 					text2 = string.Format("[Scenario{0}] Text", num + 1);
-					text5 = text5 + ", " + string.Format("[Scenario{0}]", num + 1);
-					num2++;
+					columnList = columnList + ", " + string.Format("[Scenario{0}]", num + 1);
+					columnCount++;
 					stringBuilder.Append(", " + text2);
 					num++;
 				}
 				if (this.SummaryState.HasTwoScenarios && this.onePanelCommand.Checked)
 				{
 					text2 = "[Difference]";
-					text5 = text5 + ", " + text2;
+					columnList = columnList + ", " + text2;
 					stringBuilder.Append(", " + text2 + " Text");
-					num2++;
+					columnCount++;
 				}
 				stringBuilder.Append(")");
 				text2 = stringBuilder.ToString();
@@ -1783,18 +1783,18 @@ public class FormSummary : Form
 					{
 						throw;
 					}
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1649"), text3, fileName), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1649"), tableName, fileName), MessageBoxIcon.Hand);
 					return;
 				}
 				List<string> list = new List<string>();
 				foreach (object obj in this.lstSummary.Nodes)
 				{
-					string text6 = ((NTreeListNode)obj).Text;
-					if (text6 == FormMain.StatusLabelPrefix())
+					string rowLabel = ((NTreeListNode)obj).Text;
+					if (rowLabel == FormMain.StatusLabelPrefix())
 					{
-						text6 = FormMain.TitleSuffix();
+						rowLabel = FormMain.TitleSuffix();
 					}
-					list.Add(text6);
+					list.Add(rowLabel);
 				}
 				text2 = "?";
 				oleDbCommand.Parameters.AddWithValue("@p0", string.Empty);
@@ -1810,19 +1810,19 @@ public class FormSummary : Form
 					text2 += ", ?";
 					oleDbCommand.Parameters.AddWithValue("@difference", "Difference (%)");
 				}
-				text2 = string.Format("INSERT INTO [{0}] ({1}) Values ({2})", text3, text5, text2);
+				text2 = string.Format("INSERT INTO [{0}] ({1}) Values ({2})", tableName, columnList, text2);
 				oleDbCommand.CommandText = text2;
 				oleDbCommand.ExecuteNonQuery();
 				num = 0;
 				while (num < list.Count)
 				{
-					text2 = string.Format("INSERT INTO [{0}] ([Attributes]) Values (?)", text3);
+					text2 = string.Format("INSERT INTO [{0}] ([Attributes]) Values (?)", tableName);
 					oleDbCommand.CommandText = text2;
 					oleDbCommand.Parameters.Clear();
 					oleDbCommand.Parameters.AddWithValue("@attributes", list[num] ?? string.Empty);
 					oleDbCommand.ExecuteNonQuery();
 					oleDbCommand.Parameters.Clear();
-					this.SummaryState.InsertIntoDatabase(oleDbCommand, list[num], text3, text5, num2);
+					this.SummaryState.InsertIntoDatabase(oleDbCommand, list[num], tableName, columnList, columnCount);
 					num++;
 				}
 			}

@@ -1034,7 +1034,7 @@ public class FormVoronoi : HelpAwareForm
 			{
 				do
 				{
-					text = formMain.GetProject().IDPrefixRunoff.method_1(formMain.GetProject().IDincrement);
+					text = formMain.GetProject().IDPrefixRunoff.GetNextId(formMain.GetProject().IDincrement);
 				}
 				while (usedNames.ContainsKey(text) || formMain.method_11().method_37(text));
 			}
@@ -1042,7 +1042,7 @@ public class FormVoronoi : HelpAwareForm
 			{
 				do
 				{
-					text = formMain.GetProject().IDPrefix[3].method_1(formMain.GetProject().IDincrement);
+					text = formMain.GetProject().IDPrefix[3].GetNextId(formMain.GetProject().IDincrement);
 				}
 				while (usedNames.ContainsKey(text) || formMain.GetProject().method_36(text));
 			}

@@ -691,7 +691,7 @@ public class BiasSettings
 			}
 			// The combined time base is built from all loaded series. AccumulateRainfallSeries
 			// then accumulates each one onto it.
-			List<DateTime> list2 = GridHelper.smethod_52(list);
+			List<DateTime> list2 = GridHelper.GetAllTimeSteps(list);
 			combined = new TimeSeriesType();
 			combined.Time = list2.ToArray();
 			for (int k = 0; k < list.Count; k++)

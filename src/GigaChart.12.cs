@@ -736,7 +736,7 @@ public partial class GigaChart : UserControl
             }
             else if (format == 9)
             {
-                if (!AccessDatabase.smethod_50(fileType, path))
+                if (!AccessDatabase.ExportSeriesToWorkbook(fileType, path))
                     return false;
             }
             else if (format == 3)

@@ -214,7 +214,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         fileTree.AfterSelect += new TreeViewEventHandler (fileTree_AfterSelect);
         fileTree.DragEnter += new DragEventHandler(fileTree_DragEnter);
         fileTree.DragDrop += new DragEventHandler(fileTree_DragDrop);
-        fileTree.method_2(new ProjectTreeView.FieldChangedHandler(OnFileNodeChanged));
+        fileTree.AddFieldChangedHandler(new ProjectTreeView.FieldChangedHandler(OnFileNodeChanged));
     }
 
     internal static ImageList CreateTreeImageList()

@@ -122,7 +122,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     private void MoveSelectedFile(bool moveUp)
     {
         TreeNode treeNode = this.fileTree.SelectedNode;
-        if (treeNode == null || treeNode.Level != 0 || this.fileTree.method_0())
+        if (treeNode == null || treeNode.Level != 0 || this.fileTree.IsBusy())
             return;
         int index1 = treeNode.Index;
         int num1;
@@ -258,7 +258,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     {
         try
         {
-            if (this.fileTree.method_0() || file == null)
+            if (this.fileTree.IsBusy() || file == null)
                 return;
             if (file.HasChanged)
             {

@@ -23,19 +23,19 @@ internal class GridHelper : ImportFormatBase
 	/// <summary>One grid cell polygon of the radar layer, prepared for direct drawing.</summary>
 	internal class ShapeEntry
 	{
-		internal long long_0;
-		internal int int_0;
-		internal bool bool_0;
-		internal bool bool_1;
-		internal List<TGIS_Point> list_0;
-		internal Point[] point_0;
-		internal HandleRef handleRef_0;
+		internal long shapeUid;
+		internal int cell;
+		internal bool isVisible;
+		internal bool isSelected;
+		internal List<TGIS_Point> mapPoints;
+		internal Point[] screenPoints;
+		internal HandleRef brush;
 
 		internal ShapeEntry(long uid, int cellIndex)
 		{
-			long_0 = uid;
-			int_0 = cellIndex;
-			list_0 = new List<TGIS_Point>();
+			shapeUid = uid;
+			cell = cellIndex;
+			mapPoints = new List<TGIS_Point>();
 		}
 	}
 
@@ -47,13 +47,13 @@ internal class GridHelper : ImportFormatBase
 
 	private static List<ColumnInfo2> gridFields;
 
-	internal static void smethod_3()
+	internal static void ResetCache()
 	{
 		products = null;
 		gridFields = null;
 	}
 
-	internal static LookupItem[] smethod_6()
+	internal static LookupItem[] GetProductList()
 	{
 		if (products == null)
 		{
@@ -62,7 +62,7 @@ internal class GridHelper : ImportFormatBase
 		return products;
 	}
 
-	internal static LookupItem[] GetGridProducts() => smethod_6();
+	internal static LookupItem[] GetGridProducts() => GetProductList();
 
 	/// <summary>Products of the GRIB2 model rainfall, which shares this table layout.</summary>
 	internal static LookupItem[] GetProducts() => RadarRainfall.GetRadarProducts();
@@ -133,12 +133,12 @@ internal class GridHelper : ImportFormatBase
 		{
 			return null;
 		}
-		int index = LookupArrayExtensions.IndexOfLookup(smethod_6(), radar.AnimateProduct);
+		int index = LookupArrayExtensions.IndexOfLookup(GetProductList(), radar.AnimateProduct);
 		if (index < 0 || !radar.EnsureTablesImported())
 		{
 			return null;
 		}
-		return QueryGridTable(radar.StartDate, radar.EndDate, smethod_6()[index].Description);
+		return QueryGridTable(radar.StartDate, radar.EndDate, GetProductList()[index].Description);
 	}
 
 	internal static DataTable QueryGridTable(DateTime startTime, DateTime endTime, string tableName)
@@ -172,20 +172,20 @@ internal class GridHelper : ImportFormatBase
 		return true;
 	}
 
-	internal static bool IsGridLayer(TGIS_Layer layer) => smethod_35(layer);
+	internal static bool IsGridLayer(TGIS_Layer layer) => IsRadarGridLayer(layer);
 
 	/// <summary>True for the radar grid layer: the product layer with ID and Rainfall fields.</summary>
-	internal static bool smethod_35(TGIS_Layer layer)
+	internal static bool IsRadarGridLayer(TGIS_Layer layer)
 	{
 		TGIS_LayerVector vector = layer as TGIS_LayerVector;
 		return vector != null && AppHelpers.EqualsIgnoreCaseTrimmed(vector.Name, Radar.ProductFileName)
 			&& vector.FindField(IdField) >= 0 && vector.FindField(RainfallField) >= 0;
 	}
 
-	internal static bool smethod_44(out TGIS_LayerVector layer)
+	internal static bool TryFindGridLayer(out TGIS_LayerVector layer)
 	{
 		layer = VectorLayerExtensions.FindLayerByName(AppContext.MainForm.Viewer, Radar.ProductFileName) as TGIS_LayerVector;
-		if (layer != null && !smethod_35(layer))
+		if (layer != null && !IsRadarGridLayer(layer))
 		{
 			layer = null;
 		}
@@ -196,7 +196,7 @@ internal class GridHelper : ImportFormatBase
 	/// Builds the grid layer from the station (one polygon per cell, ID = cell index) when the map
 	/// has none, and registers the cells with the station for direct drawing.
 	/// </summary>
-	internal static void smethod_36()
+	internal static void BuildGridLayer()
 	{
 		RadarDataManager radar = Radar;
 		RadarStation station = Station;
@@ -205,7 +205,7 @@ internal class GridHelper : ImportFormatBase
 		{
 			return;
 		}
-		if (!smethod_44(out layer))
+		if (!TryFindGridLayer(out layer))
 		{
 			station.UpdateExtent();
 			layer = new TGIS_LayerVector();
@@ -244,7 +244,7 @@ internal class GridHelper : ImportFormatBase
 	/// Shows one stored frame: the values go to the station for direct drawing, or else into the
 	/// Rainfall field of each cell.
 	/// </summary>
-	internal static void smethod_41(byte[] data, bool drawDirect, TGIS_LayerVector layer)
+	internal static void ShowFrame(byte[] data, bool drawDirect, TGIS_LayerVector layer)
 	{
 		float[] values = RadarRainfall.ToFloatArray(data);
 		if (values == null)
@@ -265,7 +265,7 @@ internal class GridHelper : ImportFormatBase
 	}
 
 	/// <summary>Fills the cells of the current frame as rectangles, origin at the grid's lower-left screen corner.</summary>
-	internal static void smethod_43(Point origin, float scaleX, float scaleY, HandleRef graphics, RadarStation station, BrushCache brushes, int maxWidth, int maxHeight)
+	internal static void DrawFrameCells(Point origin, float scaleX, float scaleY, HandleRef graphics, RadarStation station, BrushCache brushes, int maxWidth, int maxHeight)
 	{
 		if (station == null || station.values == null || brushes == null)
 		{
@@ -299,7 +299,7 @@ internal class GridHelper : ImportFormatBase
 		}
 	}
 
-	internal static CustomProperty smethod_40(TGIS_Shape shape, CustomProperty property)
+	internal static CustomProperty GetShapeProperties(TGIS_Shape shape, CustomProperty property)
 	{
 		return RadarRainfall.FillShapeProperties(shape, property);
 	}
@@ -317,7 +317,7 @@ internal class GridHelper : ImportFormatBase
 	}
 
 	/// <summary>Detail text of a stored frame: its name, time and the station.</summary>
-	internal static string smethod_16(string name)
+	internal static string GetFrameDetails(string name)
 	{
 		RadarStation station = Station;
 		StringBuilder builder = new StringBuilder();
@@ -341,7 +341,7 @@ internal class GridHelper : ImportFormatBase
 	}
 
 	/// <summary>Sorted union of the time steps of the series.</summary>
-	internal static List<DateTime> smethod_52(List<TimeSeriesType> series)
+	internal static List<DateTime> GetAllTimeSteps(List<TimeSeriesType> series)
 	{
 		SortedSet<DateTime> times = new SortedSet<DateTime>();
 		foreach (TimeSeriesType item in series)
@@ -358,9 +358,9 @@ internal class GridHelper : ImportFormatBase
 	}
 
 	/// <summary>Names of the stored frames whose values the grid layer can show.</summary>
-	internal static void smethod_56(TGIS_LayerVector layer, List<string> names)
+	internal static void AddFrameNames(TGIS_LayerVector layer, List<string> names)
 	{
-		if (!smethod_35(layer))
+		if (!IsRadarGridLayer(layer))
 		{
 			return;
 		}
@@ -424,7 +424,7 @@ internal class GridHelper : ImportFormatBase
 	{
 		message = null;
 		TGIS_LayerVector layer;
-		if (!smethod_44(out layer))
+		if (!TryFindGridLayer(out layer))
 		{
 			message = Radar.ProductFileName;
 			return false;
@@ -499,12 +499,12 @@ internal class GridHelper : ImportFormatBase
 		string folder = Radar.InputFolder2;
 		if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
 		{
-			smethod_45(folder, smethod_6()[0].Name, false, false, true);
+			ImportPlainFiles(folder, GetProductList()[0].Name, false, false, true);
 		}
 	}
 
 	/// <summary>Imports plain grid files.</summary>
-	internal static void smethod_45(string folder, string product, bool includeSubfolders, bool deleteSource, bool missingOnly)
+	internal static void ImportPlainFiles(string folder, string product, bool includeSubfolders, bool deleteSource, bool missingOnly)
 	{
 		ImportFiles(folder, product, includeSubfolders, missingOnly, "*.*", delegate(string file, Action<string, Stream> import)
 		{
@@ -520,7 +520,7 @@ internal class GridHelper : ImportFormatBase
 	}
 
 	/// <summary>Imports the grid files held in zip archives.</summary>
-	internal static void smethod_46(string folder, string product, bool includeSubfolders, bool missingOnly)
+	internal static void ImportZipFiles(string folder, string product, bool includeSubfolders, bool missingOnly)
 	{
 		ImportFiles(folder, product, includeSubfolders, missingOnly, "*.zip", delegate(string file, Action<string, Stream> import)
 		{
@@ -541,7 +541,7 @@ internal class GridHelper : ImportFormatBase
 	}
 
 	/// <summary>Imports gzip-compressed grid files.</summary>
-	internal static void smethod_48(string folder, string product, bool includeSubfolders, bool missingOnly)
+	internal static void ImportGzipFiles(string folder, string product, bool includeSubfolders, bool missingOnly)
 	{
 		ImportFiles(folder, product, includeSubfolders, missingOnly, "*.gz", delegate(string file, Action<string, Stream> import)
 		{
@@ -560,8 +560,8 @@ internal class GridHelper : ImportFormatBase
 		FormMain formMain = AppContext.MainForm;
 		RadarDataManager radar = Radar;
 		StringBuilder log = new StringBuilder();
-		int index = Math.Max(0, LookupArrayExtensions.IndexOfLookup(smethod_6(), product));
-		string tableName = smethod_6()[index].Description;
+		int index = Math.Max(0, LookupArrayExtensions.IndexOfLookup(GetProductList(), product));
+		string tableName = GetProductList()[index].Description;
 		string[] files = Directory.GetFiles(folder, pattern, includeSubfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
 		HashSet<string> existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		if (missingOnly)

@@ -1433,9 +1433,9 @@ public class HecRasImporter {
             this.formMain.GetProject().IDPrefix[5].Prefix = "O_";
         }
         this.formMain.GetProject().IDPrefix[5].NextID = nextId;
-        string str = this.formMain.GetProject().IDPrefix[5].method_1(this.formMain.GetProject().IDincrement);
+        string str = this.formMain.GetProject().IDPrefix[5].GetNextId(this.formMain.GetProject().IDincrement);
         while (this.formMain.GetProject().vmethod_32(str) || this.formMain.GetProject().method_36(str) || this.outfallIds.ContainsKey(str)) {
-            str = this.formMain.GetProject().IDPrefix[5].method_1(this.formMain.GetProject().IDincrement);
+            str = this.formMain.GetProject().IDPrefix[5].GetNextId(this.formMain.GetProject().IDincrement);
         }
         this.outfallIds.Add(str, str);
         return str;

@@ -110,7 +110,7 @@ internal class InputLine
 			for (int i = 0; i < Spans.Count; i++)
 			{
 				LineSpan span = Spans[i];
-				if (span.method_0() <= offset && offset < span.method_0() + span.method_1())
+				if (span.GetOffset() <= offset && offset < span.GetOffset() + span.GetLength())
 				{
 					index = i;
 					return span;
@@ -324,7 +324,7 @@ internal class InputLine
 			for (int i = 0; i < Spans.Count; i++)
 			{
 				span = Spans[i];
-				textBox.Select(span.method_0(), span.method_1());
+				textBox.Select(span.GetOffset(), span.GetLength());
 				textBox.SelectionBackColor = ChangedSpanColor;
 			}
 			break;
@@ -334,7 +334,7 @@ internal class InputLine
 				for (int j = 0; j < Spans.Count; j++)
 				{
 					span = Spans[j];
-					textBox.Select(span.method_0(), span.method_1());
+					textBox.Select(span.GetOffset(), span.GetLength());
 					textBox.SelectionBackColor = MatchColor;
 				}
 			}
@@ -684,7 +684,7 @@ internal class InputLine
 		string key = ReadLeadingKey(out index).Trim();
 		// span offsets are positions in the text box, so subtracting the line's start offset gives
 		// the position within the line.
-		string value = GetText().Substring(span.method_0() - GetStartOffset(), span.method_1()).Trim();
+		string value = GetText().Substring(span.GetOffset() - GetStartOffset(), span.GetLength()).Trim();
 		switch (Section.TypeCode)
 		{
 		case 1:
@@ -698,38 +698,38 @@ internal class InputLine
 			break;
 		}
 		case 2:
-			changed = SwmmFieldWriter.SetRaingageField(project.FindRaingage(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetRaingageField(project.FindRaingage(key), span.GetField(), value);
 			break;
 		case 3:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			changed = SwmmFieldWriter.SetHydrographField(project.FindHydrograph(fields[0]), fields, span.method_2(), value);
+			changed = SwmmFieldWriter.SetHydrographField(project.FindHydrograph(fields[0]), fields, span.GetField(), value);
 			break;
 		}
 		case 4:
-			changed = SwmmFieldWriter.SetEvaporationField(project.Climatology, key, span.method_2(), value);
+			changed = SwmmFieldWriter.SetEvaporationField(project.Climatology, key, span.GetField(), value);
 			break;
 		case 5:
-			changed = SwmmFieldWriter.SetSubcatchMainField(project.FindSubcatch(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetSubcatchMainField(project.FindSubcatch(key), span.GetField(), value);
 			break;
 		case 6:
-			changed = SwmmFieldWriter.SetSubcatchParameterField(project.FindSubcatch(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetSubcatchParameterField(project.FindSubcatch(key), span.GetField(), value);
 			break;
 		case 7:
-			changed = SwmmFieldWriter.SetSubcatchInfiltrationField(project.FindSubcatch(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetSubcatchInfiltrationField(project.FindSubcatch(key), span.GetField(), value);
 			break;
 		case 8:
-			changed = SwmmFieldWriter.SetAquiferField(project.FindAquifer(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetAquiferField(project.FindAquifer(key), span.GetField(), value);
 			break;
 		case 9:
-			changed = SwmmFieldWriter.SetSubcatchGroundwaterField(project.FindSubcatch(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetSubcatchGroundwaterField(project.FindSubcatch(key), span.GetField(), value);
 			break;
 		case 10:
 		{
 			node = project.FindNodeInList(4, key);
 			if (node != null)
 			{
-				changed = node.SetFieldValue(span.method_2(), value, null);
+				changed = node.SetFieldValue(span.GetField(), value, null);
 			}
 			break;
 		}
@@ -739,7 +739,7 @@ internal class InputLine
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
 			if (node != null)
 			{
-				changed = node.SetFieldValue(span.method_2(), value, fields);
+				changed = node.SetFieldValue(span.GetField(), value, fields);
 			}
 			break;
 		}
@@ -749,7 +749,7 @@ internal class InputLine
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
 			if (node != null)
 			{
-				changed = node.SetFieldValue(span.method_2(), value, fields);
+				changed = node.SetFieldValue(span.GetField(), value, fields);
 			}
 			break;
 		}
@@ -759,7 +759,7 @@ internal class InputLine
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
 			if (node != null)
 			{
-				changed = node.SetFieldValue(span.method_2(), value, fields);
+				changed = node.SetFieldValue(span.GetField(), value, fields);
 			}
 			break;
 		}
@@ -767,28 +767,28 @@ internal class InputLine
 			link = project.FindLink(8, key);
 			if (link != null)
 			{
-				changed = link.TrySetField(span.method_2(), value, null);
+				changed = link.TrySetField(span.GetField(), value, null);
 			}
 			break;
 		case 15:
 			link = project.FindLink(9, key);
 			if (link != null)
 			{
-				changed = link.TrySetField(span.method_2(), value, null);
+				changed = link.TrySetField(span.GetField(), value, null);
 			}
 			break;
 		case 16:
 			link = project.FindLink(10, key);
 			if (link != null)
 			{
-				changed = link.TrySetField(span.method_2(), value, null);
+				changed = link.TrySetField(span.GetField(), value, null);
 			}
 			break;
 		case 17:
 			link = project.FindLink(11, key);
 			if (link != null)
 			{
-				changed = link.TrySetField(span.method_2(), value, null);
+				changed = link.TrySetField(span.GetField(), value, null);
 			}
 			break;
 		case 18:
@@ -797,35 +797,35 @@ internal class InputLine
 			if (link != null)
 			{
 				fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-				changed = link.TrySetField(span.method_2(), value, fields[4]);
+				changed = link.TrySetField(span.GetField(), value, fields[4]);
 			}
 			break;
 		}
 		case 19:
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
 			link = project.FindAnyLink(key);
-			changed = SwmmFieldWriter.SetLinkTypeField(link, fields[1], span.method_2(), value);
+			changed = SwmmFieldWriter.SetLinkTypeField(link, fields[1], span.GetField(), value);
 			break;
 		case 21:
 			link = project.FindLink(8, key);
-			changed = SwmmFieldWriter.SetLinkSecondaryField(link, span.method_2(), value);
+			changed = SwmmFieldWriter.SetLinkSecondaryField(link, span.GetField(), value);
 			break;
 		case 23:
-			changed = SwmmFieldWriter.SetPollutantField(project.FindPollutant(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetPollutantField(project.FindPollutant(key), span.GetField(), value);
 			break;
 		case 24:
-			changed = SwmmFieldWriter.SetLanduseField(project.FindLanduse(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetLanduseField(project.FindLanduse(key), span.GetField(), value);
 			break;
 		case 25:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			changed = SwmmFieldWriter.SetLanduseBuildupField(project.FindLanduse(fields[0]), fields[1], span.method_2(), value);
+			changed = SwmmFieldWriter.SetLanduseBuildupField(project.FindLanduse(fields[0]), fields[1], span.GetField(), value);
 			break;
 		}
 		case 26:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			changed = SwmmFieldWriter.SetLanduseWashoffField(project.FindLanduse(fields[0]), fields[1], span.method_2(), value);
+			changed = SwmmFieldWriter.SetLanduseWashoffField(project.FindLanduse(fields[0]), fields[1], span.GetField(), value);
 			break;
 		}
 		case 27:
@@ -839,14 +839,14 @@ internal class InputLine
 			AppHelpers.SplitQuotedFields(GetText(), ref tokens, ref index);
 			node = project.FindNodeById(tokens[0]);
 			key = tokens[1];
-			changed = SwmmFieldWriter.SetNodeInflow(node, key, span.method_2(), value);
+			changed = SwmmFieldWriter.SetNodeInflow(node, key, span.GetField(), value);
 			break;
 		}
 		case 29:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
 			node = project.FindNodeById(fields[0]);
-			changed = SwmmFieldWriter.SetNodeDryWeatherInflow(node, fields[1], span.method_2(), value);
+			changed = SwmmFieldWriter.SetNodeDryWeatherInflow(node, fields[1], span.GetField(), value);
 			break;
 		}
 		case 31:
@@ -865,31 +865,31 @@ internal class InputLine
 		case 37:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			changed = SwmmFieldWriter.SetMapDimensionField(project, fields[0], span.method_2(), value);
+			changed = SwmmFieldWriter.SetMapDimensionField(project, fields[0], span.GetField(), value);
 			break;
 		}
 		case 38:
 		{
 			node = project.FindNodeById(key);
-			changed = SwmmFieldWriter.SetBaseNodeField(node, span.method_2(), value);
+			changed = SwmmFieldWriter.SetBaseNodeField(node, span.GetField(), value);
 			break;
 		}
 		case 41:
-			changed = SwmmFieldWriter.SetRaingageCoordinate(project.FindRaingage(key), span.method_2(), value);
+			changed = SwmmFieldWriter.SetRaingageCoordinate(project.FindRaingage(key), span.GetField(), value);
 			break;
 		case 43:
-			changed = SwmmFieldWriter.SetMapBackdropField(project.Backdrop, key, span.method_2(), value);
+			changed = SwmmFieldWriter.SetMapBackdropField(project.Backdrop, key, span.GetField(), value);
 			break;
 		case 46:
 		{
 			AppHelpers.SplitQuotedFields(GetText(), ref tokens, ref index);
-			changed = SwmmFieldWriter.SetClimatologyTimeseries(project.Climatology, tokens, span.method_2(), value);
+			changed = SwmmFieldWriter.SetClimatologyTimeseries(project.Climatology, tokens, span.GetField(), value);
 			break;
 		}
 		case 47:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			changed = SwmmFieldWriter.SetSnowpackField(project.FindSnowpack(fields[0]), fields[1], span.method_2(), value);
+			changed = SwmmFieldWriter.SetSnowpackField(project.FindSnowpack(fields[0]), fields[1], span.GetField(), value);
 			break;
 		}
 		case 48:
@@ -906,13 +906,13 @@ internal class InputLine
 		case 50:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			changed = SwmmFieldWriter.SetLidLayerField(project.FindLidControl(fields[0]), fields, span.method_2(), value);
+			changed = SwmmFieldWriter.SetLidLayerField(project.FindLidControl(fields[0]), fields, span.GetField(), value);
 			break;
 		}
 		case 51:
 		{
 			AppHelpers.SplitQuotedFields(GetText(), ref tokens, ref index);
-			changed = SwmmFieldWriter.SetLidUnitField(project.FindSubcatch(tokens[0]), tokens[1], span.method_2(), value);
+			changed = SwmmFieldWriter.SetLidUnitField(project.FindSubcatch(tokens[0]), tokens[1], span.GetField(), value);
 			break;
 		}
 		case 52:
@@ -924,7 +924,7 @@ internal class InputLine
 		case 53:
 		{
 			fields = GetText().Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			changed = SwmmFieldWriter.SetClimatologyAdjustment(project, fields, span.method_2(), value);
+			changed = SwmmFieldWriter.SetClimatologyAdjustment(project, fields, span.GetField(), value);
 			break;
 		}
 		case 55:
@@ -932,7 +932,7 @@ internal class InputLine
 			TStreet street = project.FindStreet(key);
 			if (street != null)
 			{
-				changed = street.SetDataField(span.method_2(), value);
+				changed = street.SetDataField(span.GetField(), value);
 			}
 			break;
 		}
@@ -940,7 +940,7 @@ internal class InputLine
 			link = project.FindLink(8, key);
 			if (link != null && link.Inlet != null)
 			{
-				index = span.method_2() - 1;
+				index = span.GetField() - 1;
 				changed = SwmmFieldWriter.ApplyLinkValue(5, link, FormInletUsage.GetInletProperties()[index], index, value, true);
 			}
 			break;
@@ -950,7 +950,7 @@ internal class InputLine
 			TInlet inlet = project.FindInlet(fields[0]);
 			if (inlet != null)
 			{
-				changed = inlet.SetParameter(fields, span.method_2(), value);
+				changed = inlet.SetParameter(fields, span.GetField(), value);
 			}
 			break;
 		}
@@ -1021,7 +1021,7 @@ internal class InputLine
 		}
 		int keyCount = default(int);
 		string key = ReadLeadingKey(out keyCount).Trim();
-		string value = GetText().Substring(span.method_0() - GetStartOffset(), span.method_1()).Trim();
+		string value = GetText().Substring(span.GetOffset() - GetStartOffset(), span.GetLength()).Trim();
 		switch (Section.TypeCode)
 		{
 		case 99:
@@ -1031,28 +1031,28 @@ internal class InputLine
 			node = project.vmethod_11(0, key);
 			if (node != null)
 			{
-				changed = node.SetFieldValue(span.method_2(), value, null);
+				changed = node.SetFieldValue(span.GetField(), value, null);
 			}
 			break;
 		case 2:
 			node = project.vmethod_11(1, key);
 			if (node != null)
 			{
-				changed = node.SetFieldValue(span.method_2(), value, null);
+				changed = node.SetFieldValue(span.GetField(), value, null);
 			}
 			break;
 		case 3:
 			node = project.vmethod_11(2, key);
 			if (node != null)
 			{
-				changed = node.SetFieldValue(span.method_2(), value, null);
+				changed = node.SetFieldValue(span.GetField(), value, null);
 			}
 			break;
 		case 4:
 			link = project.FindLink(3, key);
 			if (link != null)
 			{
-				changed = link.TrySetField(span.method_2(), value, null);
+				changed = link.TrySetField(span.GetField(), value, null);
 			}
 			break;
 		case 5:
@@ -1061,7 +1061,7 @@ internal class InputLine
 			{
 				// Pump columns up to 2 are fixed fields. Later columns are keyword/value pairs,
 				// such as HEAD or SPEED, which are parsed by ApplyPumpOption.
-				changed = ((span.method_2() <= 2) ? link.TrySetField(span.method_2(), value, null) : ApplyPumpOption(link, span));
+				changed = ((span.GetField() <= 2) ? link.TrySetField(span.GetField(), value, null) : ApplyPumpOption(link, span));
 			}
 			break;
 		case 6:
@@ -1069,8 +1069,8 @@ internal class InputLine
 			if (link != null)
 			{
 				// Valve column 5 needs the token before it as context.
-				key = ((span.method_2() == 5) ? GetPrecedingToken(span) : null);
-				changed = link.TrySetField(span.method_2(), value, key);
+				key = ((span.GetField() == 5) ? GetPrecedingToken(span) : null);
+				changed = link.TrySetField(span.GetField(), value, key);
 			}
 			break;
 		case 11:
@@ -1087,7 +1087,7 @@ internal class InputLine
 			break;
 		}
 		case 13:
-			changed = ApplyNodeSecondaryField(project, span.method_2(), key, value);
+			changed = ApplyNodeSecondaryField(project, span.GetField(), key, value);
 			break;
 		case 16:
 			changed = ApplyNodePrimaryField(project, key, value);
@@ -1099,7 +1099,7 @@ internal class InputLine
 			changed = ApplyQualityField(project);
 			break;
 		case 19:
-			changed = ApplyTankField(project, span.method_2(), key, value);
+			changed = ApplyTankField(project, span.GetField(), key, value);
 			break;
 		case 21:
 			changed = ApplyKeyedOption(project);
@@ -1109,7 +1109,7 @@ internal class InputLine
 			break;
 		case 24:
 			node = project.vmethod_10(key);
-			changed = SwmmFieldWriter.SetBaseNodeField(node, span.method_2(), value);
+			changed = SwmmFieldWriter.SetBaseNodeField(node, span.GetField(), value);
 			break;
 		case 29:
 			changed = ApplyObjectValue(project);
@@ -1283,13 +1283,13 @@ internal class InputLine
 	/// </summary>
 	private bool ApplyPumpOption(TLink link, LineSpan span)
 	{
-		int position = span.method_0() - GetStartOffset();
-		string fieldValue = GetText().Substring(position, span.method_1()).Trim();
+		int position = span.GetOffset() - GetStartOffset();
+		string fieldValue = GetText().Substring(position, span.GetLength()).Trim();
 		string rest;
 		int fieldIndex;
 		if (InpFileLoader.TryGetLinkFieldIndex(fieldValue, out fieldIndex))
 		{
-			rest = GetText().Substring(position + span.method_1())?.Trim();
+			rest = GetText().Substring(position + span.GetLength())?.Trim();
 			position = SkipToken(rest, 0);
 			if (position > 0)
 			{
@@ -1318,7 +1318,7 @@ internal class InputLine
 	/// </summary>
 	private string GetPrecedingToken(LineSpan span)
 	{
-		string before = GetText().Substring(0, span.method_0() - GetStartOffset())?.Trim();
+		string before = GetText().Substring(0, span.GetOffset() - GetStartOffset())?.Trim();
 		int spaceIndex = before.LastIndexOf(' ');
 		if (spaceIndex > 0)
 		{

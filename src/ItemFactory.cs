@@ -334,13 +334,13 @@ internal class ItemFactory
 		string lineColor = (state == DragState.Value1) ? "\\highlight3 " : "\\highlight1 ";
 		string spanColor = (state == DragState.Value1) ? "\\highlight4 " : "\\highlight5 ";
 		List<LineSpan> spans = new List<LineSpan>(entry.Spans);
-		spans.Sort((a, b) => a.method_0().CompareTo(b.method_0()));
+		spans.Sort((a, b) => a.GetOffset().CompareTo(b.GetOffset()));
 		int position = 0;
 		rtf.Append(lineColor);
 		foreach (LineSpan span in spans)
 		{
-			int start = Math.Max(position, Math.Min(text.Length, span.method_0() - entry.GetStartOffset()));
-			int end = Math.Max(start, Math.Min(text.Length, start + span.method_1()));
+			int start = Math.Max(position, Math.Min(text.Length, span.GetOffset() - entry.GetStartOffset()));
+			int end = Math.Max(start, Math.Min(text.Length, start + span.GetLength()));
 			AppendText(rtf, text.Substring(position, start - position));
 			rtf.Append(spanColor);
 			AppendText(rtf, text.Substring(start, end - start));

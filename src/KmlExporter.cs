@@ -2041,7 +2041,7 @@ public class KmlExporter
         if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
           RadarRainfall.TryGetRadarLayer(out radarLayer);
         else
-          GridHelper.smethod_44(out radarLayer);
+          GridHelper.TryFindGridLayer(out radarLayer);
         if (radarLayer == null)
           return false;
       }
@@ -2053,7 +2053,7 @@ public class KmlExporter
           TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(options.string_0);
           if (layer != null)
           {
-            if (isGrid && GridHelper.smethod_35(layer) && options.bool_7)
+            if (isGrid && GridHelper.IsRadarGridLayer(layer) && options.bool_7)
             {
               this.formMain.gclass309_0.KmlOptions.bool_6 = true;
               this.formMain.gclass309_0.KmlOptions.bool_7 = true;
@@ -2182,7 +2182,7 @@ public class KmlExporter
               if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
                 RadarRainfall.ApplyRainfallValues(fromDataBaseBlob, radarLayer);
               else
-                GridHelper.smethod_41(fromDataBaseBlob, drawDirect, radarLayer);
+                GridHelper.ShowFrame(fromDataBaseBlob, drawDirect, radarLayer);
               imageFile = this.formMain.gclass309_0.InputFolder2 + "\\" + frameName + ".png";
               Bitmap bitmap;
               if (drawDirect)
@@ -2195,7 +2195,7 @@ public class KmlExporter
                 // drawing needs it.
                 IntPtr nativeGraphics = (IntPtr) graphics.GetType().GetProperty("NativeGraphics", BindingFlags.Instance | BindingFlags.NonPublic).GetValue((object) graphics, (object[]) null);
                 HandleRef hdc = new HandleRef((object) graphics, nativeGraphics);
-                GridHelper.smethod_43(origin, scaleX, scaleY, hdc, this.formMain.gclass309_0.LayerStyleInstance, brushCache, image.Width + 5, image.Height + 5);
+                GridHelper.DrawFrameCells(origin, scaleX, scaleY, hdc, this.formMain.gclass309_0.LayerStyleInstance, brushCache, image.Width + 5, image.Height + 5);
                 bitmap = image;
               }
               else

@@ -20,21 +20,21 @@ internal class Legend : Control
 	private Color fillColor;
 
 	/// <summary>Sets the fill colour of the badge.</summary>
-	internal void method_1(Color color)
+	internal void SetFillColor(Color color)
 	{
 		fillColor = color;
 		Invalidate();
 	}
 
 	/// <summary>Sets the colour of the text.</summary>
-	internal void method_3(Color color)
+	internal void SetTextColor(Color color)
 	{
 		ForeColor = color;
 		Invalidate();
 	}
 
 	/// <summary>Sets the text and sizes the badge to it.</summary>
-	internal void method_5(string text)
+	internal void SetBadgeText(string text)
 	{
 		Text = text;
 		Size textSize = TextRenderer.MeasureText(text ?? string.Empty, Font);

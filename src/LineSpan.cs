@@ -1,8 +1,8 @@
 /// <summary>
 /// A highlighted stretch of an input line: its start offset, its length, and the index of the
-/// field it covers (method_0, method_1, method_2). When two section groups are compared, a span
-/// also marks one block of changed lines: int_2 and int_4 are its first line and line count in
-/// the first group, int_3 and int_5 in the second.
+/// field it covers (GetOffset, GetLength, GetField). When two section groups are compared, a span
+/// also marks one block of changed lines: firstLineA and lineCountA are its first line and line count in
+/// the first group, firstLineB and lineCountB in the second.
 /// </summary>
 public class LineSpan
 {
@@ -12,13 +12,13 @@ public class LineSpan
 
 	private readonly int field;
 
-	public int int_2;
+	public int firstLineA;
 
-	public int int_3;
+	public int firstLineB;
 
-	public int int_4;
+	public int lineCountA;
 
-	public int int_5;
+	public int lineCountB;
 
 	public LineSpan(int offset, int length, int field)
 	{
@@ -27,17 +27,17 @@ public class LineSpan
 		this.field = field;
 	}
 
-	public int method_0()
+	public int GetOffset()
 	{
 		return this.offset;
 	}
 
-	public int method_1()
+	public int GetLength()
 	{
 		return this.length;
 	}
 
-	public int method_2()
+	public int GetField()
 	{
 		return this.field;
 	}

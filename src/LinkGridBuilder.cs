@@ -399,18 +399,18 @@ internal class LinkGridBuilder
         string text;
         if (mainForm.IsEpanetEngine())
         {
-            text = mainForm.GetEpanetProject().IDPrefix[0].method_1(mainForm.GetEpanetProject().IDincrement);
+            text = mainForm.GetEpanetProject().IDPrefix[0].GetNextId(mainForm.GetEpanetProject().IDincrement);
             while (nodeLocations.ContainsKey(text))
             {
-                text = mainForm.GetEpanetProject().IDPrefix[0].method_1(mainForm.GetEpanetProject().IDincrement);
+                text = mainForm.GetEpanetProject().IDPrefix[0].GetNextId(mainForm.GetEpanetProject().IDincrement);
             }
         }
         else
         {
-            text = mainForm.GetProject().IDPrefix[4].method_1(mainForm.GetProject().IDincrement);
+            text = mainForm.GetProject().IDPrefix[4].GetNextId(mainForm.GetProject().IDincrement);
             while (nodeLocations.ContainsKey(text))
             {
-                text = mainForm.GetProject().IDPrefix[4].method_1(mainForm.GetProject().IDincrement);
+                text = mainForm.GetProject().IDPrefix[4].GetNextId(mainForm.GetProject().IDincrement);
             }
         }
         return text;

@@ -23,11 +23,11 @@ public class LocationFile
 		}
 	}
 
-	internal LocationFile(FileType fileType_1)
+	internal LocationFile(FileType file)
 	{
-		this.fileType = fileType_1;
+		this.fileType = file;
 		this.locations = new List<TimeSeriesTreatment>();
-		this.dptPath = System.IO.Path.ChangeExtension(fileType_1.FilePath, ".dpt");
+		this.dptPath = System.IO.Path.ChangeExtension(file.FilePath, ".dpt");
 	}
 
 	/// <summary>
@@ -77,33 +77,33 @@ public class LocationFile
 				binaryReader.BaseStream.Seek(-24L, System.IO.SeekOrigin.End);
 				long offset = binaryReader.ReadInt64();
 				binaryReader.ReadInt64();
-				int num2 = binaryReader.ReadInt32();
+				int entryCount = binaryReader.ReadInt32();
 				// The index is read only when both copies of the signature match and the count is
 				// positive. Otherwise the location list stays empty and isDirty keeps its value.
-				if (binaryReader.ReadInt32() == num && num == 518528598 && num2 > 0)
+				if (binaryReader.ReadInt32() == num && num == 518528598 && entryCount > 0)
 				{
 					binaryReader.BaseStream.Seek(offset, System.IO.SeekOrigin.Begin);
-					for (encodeValue = 0; encodeValue < num2; encodeValue++)
+					for (encodeValue = 0; encodeValue < entryCount; encodeValue++)
 					{
-						string text = BinaryFileStore.ReadString(binaryReader, encoding);
-						string text2 = BinaryFileStore.ReadString(binaryReader, encoding);
-						string text3 = BinaryFileStore.ReadString(binaryReader, encoding);
-						string text4 = BinaryFileStore.ReadString(binaryReader, encoding);
-						long num3 = binaryReader.ReadInt64();
+						string category = BinaryFileStore.ReadString(binaryReader, encoding);
+						string type = BinaryFileStore.ReadString(binaryReader, encoding);
+						string dataUnits = BinaryFileStore.ReadString(binaryReader, encoding);
+						string locationId = BinaryFileStore.ReadString(binaryReader, encoding);
+						long dataOffset = binaryReader.ReadInt64();
 						FunctionType functionType;
 						// Index entries whose function or location no longer exists in the project
 						// are skipped without any message. They disappear at the next Save.
-						this.fileType.TryGetFunction(text, text2, text3, out functionType);
+						this.fileType.TryGetFunction(category, type, dataUnits, out functionType);
 						if (functionType != null)
 						{
 							TimeSeriesType timeSeriesType;
-							functionType.TryGetLocation(text4, out timeSeriesType);
+							functionType.TryGetLocation(locationId, out timeSeriesType);
 							if (timeSeriesType != null)
 							{
 								// Only the offset of each treatment block is kept here. The block
 								// itself is read later through LoadFromFile, which is why Save
 								// loads every location first.
-								this.AddLocation(timeSeriesType).FileOffset = num3;
+								this.AddLocation(timeSeriesType).FileOffset = dataOffset;
 							}
 						}
 					}
@@ -202,21 +202,21 @@ public class LocationFile
 				// 3 records add 54 bytes.
 				num += (long)(18 * gclass.Records.Count);
 			}
-			// num2 is where the index starts, and the trailer stores it so Load can seek there.
-			long num2 = num;
+			// indexOffset is where the index starts, and the trailer stores it so Load can seek there.
+			long indexOffset = num;
 			for (int m = 0; m < this.locations.Count; m++)
 			{
-				TimeSeriesTreatment gclass2 = this.locations[m];
-				TimeSeriesType timeSeriesType = gclass2.TimeSeries;
+				TimeSeriesTreatment treatment = this.locations[m];
+				TimeSeriesType timeSeriesType = treatment.TimeSeries;
 				BinaryFileStore.WriteString(encoding, timeSeriesType.Fn.Category, binaryWriter, ref num);
 				BinaryFileStore.WriteString(encoding, timeSeriesType.Fn.Type, binaryWriter, ref num);
 				BinaryFileStore.WriteString(encoding, timeSeriesType.Fn.DataUnits, binaryWriter, ref num);
 				BinaryFileStore.WriteString(encoding, timeSeriesType.ID, binaryWriter, ref num);
-				binaryWriter.Write(gclass2.FileOffset);
+				binaryWriter.Write(treatment.FileOffset);
 				num += 8L;
 			}
 			long value = num;
-			binaryWriter.Write(num2);
+			binaryWriter.Write(indexOffset);
 			binaryWriter.Write(value);
 			binaryWriter.Write(this.locations.Count);
 			binaryWriter.Write(518528598);

@@ -10,30 +10,30 @@ public partial class MapControl
 {
     /// <summary>
     /// Removes unused objects list by list and writes two reports. reportBuilder gets "kept of
-    /// total" counts. stringBuilder_1 gets the kept IDs. A list that starts empty adds nothing to
+    /// total" counts. log gets the kept IDs. A list that starts empty adds nothing to
     /// either report.
     /// </summary>
-    private void PurgeUnusedObjects(PCSWMM.TProject tproject_0, StringBuilder stringBuilder_1)
+    private void PurgeUnusedObjects(PCSWMM.TProject project, StringBuilder log)
     {
         int iLoop;
 
         this.reportBuilder.AppendLine(Localizer2.GetLocalizedString("2332"));
         
-        stringBuilder_1.AppendLine(Localizer2.GetLocalizedString("2333"));
+        log.AppendLine(Localizer2.GetLocalizedString("2333"));
 
-        if (tproject_0.Lists[2].Count > 0)
+        if (project.Lists[2].Count > 0)
         {
             List<string> list = new List<string>();
 
             // The count is taken before removal, because both report lines depend on it.
-            var tempInt = tproject_0.Lists[2].Count;
+            var tempInt = project.Lists[2].Count;
             string str2 = "";
 
             // IDs are gathered first and removed after the scan, so the collection is not changed
             // while its Values are enumerated.
-            foreach (PCSWMM.TRaingage raingage in tproject_0.Lists[2].Values)
+            foreach (PCSWMM.TRaingage raingage in project.Lists[2].Values)
             {
-                if (!FormRaingage.smethod_13(tproject_0, raingage))
+                if (!FormRaingage.smethod_13(project, raingage))
                 {
                     list.Add(raingage.ID);
                 }
@@ -48,7 +48,7 @@ public partial class MapControl
             iLoop = 0;
             while (iLoop < list.Count)
             {
-                tproject_0.Lists[2].Remove(list[iLoop]);
+                project.Lists[2].Remove(list[iLoop]);
 
                 iLoop++;
             }
@@ -56,21 +56,21 @@ public partial class MapControl
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2334"), tempInt - list.Count, tempInt));
             if (tempInt > list.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2335"), tempInt - list.Count));
-                stringBuilder_1.AppendLine(str2);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2335"), tempInt - list.Count));
+                log.AppendLine(str2);
             }
         }
 
-        if (tproject_0.Lists[28].Count > 0)
+        if (project.Lists[28].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[28].Count;
+            var num2 = project.Lists[28].Count;
             string str3 = "";
 
-            foreach (PCSWMM.TAquifer aquifer in tproject_0.Lists[28].Values)
+            foreach (PCSWMM.TAquifer aquifer in project.Lists[28].Values)
             {
-                if (!FormAquifer.IsAquiferInUse(tproject_0, aquifer))
+                if (!FormAquifer.IsAquiferInUse(project, aquifer))
                 {
                     i.Add(aquifer.ID);
                 }
@@ -83,7 +83,7 @@ public partial class MapControl
             iLoop = 0;
             while (iLoop < i.Count)
             {
-                tproject_0.Lists[28].Remove(i[iLoop]);
+                project.Lists[28].Remove(i[iLoop]);
 
                 iLoop++;
             }
@@ -92,21 +92,21 @@ public partial class MapControl
 
             if (num2 > i.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2337"), num2 - i.Count));
-                stringBuilder_1.AppendLine(str3);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2337"), num2 - i.Count));
+                log.AppendLine(str3);
             }
         }
 
-        if (tproject_0.Lists[31].Count > 0)
+        if (project.Lists[31].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[31].Count;
+            var num2 = project.Lists[31].Count;
             string str4 = "";
 
-            foreach (PCSWMM.TSnowpack pack in tproject_0.Lists[31].Values)
+            foreach (PCSWMM.TSnowpack pack in project.Lists[31].Values)
             {
-                if (!FormSnowPack.smethod_6(tproject_0, pack))
+                if (!FormSnowPack.smethod_6(project, pack))
                 {
                     i.Add(pack.ID);
                 }
@@ -119,7 +119,7 @@ public partial class MapControl
             iLoop = 0;
             while (iLoop < i.Count)
             {
-                tproject_0.Lists[31].Remove(i[iLoop]);
+                project.Lists[31].Remove(i[iLoop]);
 
                 iLoop++;
             }
@@ -128,21 +128,21 @@ public partial class MapControl
 
             if (num2 > i.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2339"), num2 - i.Count));
-                stringBuilder_1.AppendLine(str4);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2339"), num2 - i.Count));
+                log.AppendLine(str4);
             }
         }
 
-        if (tproject_0.Lists[25].Count > 0)
+        if (project.Lists[25].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[25].Count;
+            var num2 = project.Lists[25].Count;
             string str5 = "";
 
-            foreach (PCSWMM.THydrograph hydrograph in tproject_0.Lists[25].Values)
+            foreach (PCSWMM.THydrograph hydrograph in project.Lists[25].Values)
             {
-                if (!FormHydrograph.smethod_12(tproject_0, hydrograph))
+                if (!FormHydrograph.smethod_12(project, hydrograph))
                 {
                     i.Add(hydrograph.ID);
                 }
@@ -155,7 +155,7 @@ public partial class MapControl
             iLoop = 0;
             while (iLoop < i.Count)
             {
-                tproject_0.Lists[25].Remove(i[iLoop]);
+                project.Lists[25].Remove(i[iLoop]);
 
                 iLoop++;
             }
@@ -164,21 +164,21 @@ public partial class MapControl
 
             if (num2 > i.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2341"), num2 - i.Count));
-                stringBuilder_1.AppendLine(str5);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2341"), num2 - i.Count));
+                log.AppendLine(str5);
             }
         }
 
-        if (tproject_0.Lists[32].Count > 0)
+        if (project.Lists[32].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[32].Count;
+            var num2 = project.Lists[32].Count;
             string str6 = "";
 
-            foreach (LidSection.TLID tlid in tproject_0.Lists[32].Values)
+            foreach (LidSection.TLID tlid in project.Lists[32].Values)
             {
-                if (!FormLID.smethod_2(tproject_0, tlid))
+                if (!FormLID.smethod_2(project, tlid))
                 {
                     i.Add(tlid.ID);
                 }
@@ -188,31 +188,31 @@ public partial class MapControl
                 }
             }
 
-            for (var int_4 = 0; int_4 < i.Count; int_4++)
+            for (var unusedIdIndex = 0; unusedIdIndex < i.Count; unusedIdIndex++)
             {
-                tproject_0.Lists[32].Remove(i[int_4]);
+                project.Lists[32].Remove(i[unusedIdIndex]);
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("9102"), num2 - i.Count, num2));
 
             if (num2 > i.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("9103"), num2 - i.Count));
-                stringBuilder_1.AppendLine(str6);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("9103"), num2 - i.Count));
+                log.AppendLine(str6);
             }
         }
 
-        if (tproject_0.Lists[24].Count > 0)
+        if (project.Lists[24].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[24].Count;
+            var num2 = project.Lists[24].Count;
             string str7 = "";
 
             // The referenced transect IDs are built once, not once per transect.
-            var dictionary = FormTransect.smethod_13(tproject_0);
+            var dictionary = FormTransect.smethod_13(project);
 
-            foreach (PCSWMM.TTransect transect in tproject_0.Lists[24].Values)
+            foreach (PCSWMM.TTransect transect in project.Lists[24].Values)
             {
                 if (!dictionary.ContainsKey(transect.ID))
                 {
@@ -227,7 +227,7 @@ public partial class MapControl
             iLoop = 0;
             while (iLoop < i.Count)
             {
-                tproject_0.Lists[24].Remove(i[iLoop]);
+                project.Lists[24].Remove(i[iLoop]);
 
                 iLoop++;
             }
@@ -236,33 +236,33 @@ public partial class MapControl
 
             if (num2 > i.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2343"), num2 - i.Count));
-                stringBuilder_1.AppendLine(str7);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2343"), num2 - i.Count));
+                log.AppendLine(str7);
             }
         }
 
-        if (tproject_0.Lists[14].Count > 0)
+        if (project.Lists[14].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[14].Count;
+            var num2 = project.Lists[14].Count;
 
             // Curves in list 14 count as used only through control rules. With no rules, every
             // curve in the list is dropped, only the total is reported, and none are listed.
-            if (tproject_0.ControlRules.Count > 0)
+            if (project.ControlRules.Count > 0)
             {
                 var str8 = "";
 
                 iLoop = 0;
-                while (iLoop < tproject_0.ControlRules.Count)
+                while (iLoop < project.ControlRules.Count)
                 {
-                    str8 = str8 + tproject_0.ControlRules[iLoop] + "\r\n";
+                    str8 = str8 + project.ControlRules[iLoop] + "\r\n";
                     iLoop++;
                 }
 
                 var str9 = "";
 
-                foreach (PCSWMM.TCurve curve in tproject_0.Lists[14].Values)
+                foreach (PCSWMM.TCurve curve in project.Lists[14].Values)
                 {
                     // A curve is kept when its ID appears anywhere in the joined rule text as a
                     // substring.
@@ -279,7 +279,7 @@ public partial class MapControl
                 iLoop = 0;
                 while (iLoop < i.Count)
                 {
-                    tproject_0.Lists[14].Remove(i[iLoop]);
+                    project.Lists[14].Remove(i[iLoop]);
 
                     iLoop++;
                 }
@@ -288,13 +288,13 @@ public partial class MapControl
 
                 if (num2 > i.Count)
                 {
-                    stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2345"), num2 - i.Count));
-                    stringBuilder_1.AppendLine(str9);
+                    log.AppendLine(string.Format(Localizer2.GetLocalizedString("2345"), num2 - i.Count));
+                    log.AppendLine(str9);
                 }
             }
             else
             {
-                tproject_0.Lists[14].Clear();
+                project.Lists[14].Clear();
 
                 reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2346"), num2));
             }
@@ -305,16 +305,16 @@ public partial class MapControl
         iLoop = 15;
         while (iLoop <= 21)
         {
-            if (tproject_0.Lists[iLoop].Count > 0)
+            if (project.Lists[iLoop].Count > 0)
             {
                 List<string> i = new List<string>();
 
-                var num2 = tproject_0.Lists[iLoop].Count;
+                var num2 = project.Lists[iLoop].Count;
                 string str10 = "";
 
-                foreach (PCSWMM.TCurve curve2 in tproject_0.Lists[iLoop].Values)
+                foreach (PCSWMM.TCurve curve2 in project.Lists[iLoop].Values)
                 {
-                    if (!FormCurve.IsCurveInUse(tproject_0, iLoop, curve2))
+                    if (!FormCurve.IsCurveInUse(project, iLoop, curve2))
                     {
                         i.Add(curve2.ID);
                     }
@@ -324,16 +324,16 @@ public partial class MapControl
                     }
                 }
 
-                for (var int_7 = 0; int_7 < i.Count; int_7++)
+                for (var curveIndex = 0; curveIndex < i.Count; curveIndex++)
                 {
-                    tproject_0.Lists[iLoop].Remove(i[int_7]);
+                    project.Lists[iLoop].Remove(i[curveIndex]);
                 }
 
                 this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2347"), num2 - i.Count, num2, FormCurve.CurveKindNames[iLoop - 14]));
                 if (num2 > i.Count)
                 {
-                    stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2348"), num2 - i.Count, FormCurve.CurveKindNames[iLoop - 14]));
-                    stringBuilder_1.AppendLine(str10);
+                    log.AppendLine(string.Format(Localizer2.GetLocalizedString("2348"), num2 - i.Count, FormCurve.CurveKindNames[iLoop - 14]));
+                    log.AppendLine(str10);
                 }
 
             }
@@ -341,17 +341,17 @@ public partial class MapControl
             iLoop++;
         }
 
-        if (tproject_0.Lists[22].Count > 0)
+        if (project.Lists[22].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[22].Count;
+            var num2 = project.Lists[22].Count;
             var str11 = "";
 
             // The referenced names are gathered once for all time series.
-            var dictionary2 = tproject_0.GetReferencedNames();
+            var dictionary2 = project.GetReferencedNames();
 
-            foreach (PCSWMM.TTimeseries timeseries in tproject_0.Lists[22].Values)
+            foreach (PCSWMM.TTimeseries timeseries in project.Lists[22].Values)
             {
                 if (!dictionary2.ContainsKey(timeseries.ID))
                 {
@@ -363,30 +363,30 @@ public partial class MapControl
                 }
             }
 
-            for (var int_8 = 0; int_8 < i.Count; int_8++)
+            for (var seriesIndex = 0; seriesIndex < i.Count; seriesIndex++)
             {
-                tproject_0.Lists[22].Remove(i[int_8]);
+                project.Lists[22].Remove(i[seriesIndex]);
             }
 
             reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2349"), num2 - i.Count, num2));
 
             if (num2 > i.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2350"), num2 - i.Count));
-                stringBuilder_1.AppendLine(str11);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2350"), num2 - i.Count));
+                log.AppendLine(str11);
             }
         }
 
-        if (tproject_0.Lists[23].Count > 0)
+        if (project.Lists[23].Count > 0)
         {
             List<string> i = new List<string>();
 
-            var num2 = tproject_0.Lists[23].Count;
+            var num2 = project.Lists[23].Count;
             string str12 = "";
 
-            foreach (PCSWMM.TPattern pattern in tproject_0.Lists[23].Values)
+            foreach (PCSWMM.TPattern pattern in project.Lists[23].Values)
             {
-                if (!FormPattern.smethod_17(tproject_0, pattern))
+                if (!FormPattern.smethod_17(project, pattern))
                 {
                     i.Add(pattern.ID);
                 }
@@ -396,17 +396,17 @@ public partial class MapControl
                 }
             }
 
-            for (var int_9 = 0; int_9 < i.Count; int_9++)
+            for (var patternIndex = 0; patternIndex < i.Count; patternIndex++)
             {
-                tproject_0.Lists[23].Remove(i[int_9]);
+                project.Lists[23].Remove(i[patternIndex]);
             }
 
             reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2351"), num2 - i.Count, num2));
 
             if (num2 > i.Count)
             {
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2352"), num2 - i.Count));
-                stringBuilder_1.AppendLine(str12);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2352"), num2 - i.Count));
+                log.AppendLine(str12);
             }
         }
     }
@@ -415,117 +415,117 @@ public partial class MapControl
     /// Uses the same message keys and layout as PurgeUnusedObjects, but passes each list's full
     /// count into both placeholders and lists every ID.
     /// </summary>
-    private void ReportObjectCounts(PCSWMM.TProject tproject_0, StringBuilder stringBuilder_1)
+    private void ReportObjectCounts(PCSWMM.TProject project, StringBuilder log)
     {
         int iLoop;
 
         this.reportBuilder.AppendLine(Localizer2.GetLocalizedString("2332"));
         
-        stringBuilder_1.AppendLine(Localizer2.GetLocalizedString("2333"));
+        log.AppendLine(Localizer2.GetLocalizedString("2333"));
 
-        if (tproject_0.Lists[2].Count > 0)
+        if (project.Lists[2].Count > 0)
         {
-            var num2 = tproject_0.Lists[2].Count;
+            var num2 = project.Lists[2].Count;
             string str = "";
-            foreach (PCSWMM.TRaingage raingage in tproject_0.Lists[2].Values)
+            foreach (PCSWMM.TRaingage raingage in project.Lists[2].Values)
             {
                 str = str + "\t" + raingage.ID + "\r\n";
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2334"), num2, num2));
-            stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2335"), num2));
-            stringBuilder_1.AppendLine(str);
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("2335"), num2));
+            log.AppendLine(str);
         }
 
-        if (tproject_0.Lists[28].Count > 0)
+        if (project.Lists[28].Count > 0)
         {
-            var num2 = tproject_0.Lists[28].Count;
+            var num2 = project.Lists[28].Count;
             string str2 = "";
 
-            foreach (PCSWMM.TAquifer aquifer in tproject_0.Lists[28].Values)
+            foreach (PCSWMM.TAquifer aquifer in project.Lists[28].Values)
             {
                 str2 = str2 + "\t" + aquifer.ID + "\r\n";
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2336"), num2, num2));
-            stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2337"), num2));
-            stringBuilder_1.AppendLine(str2);
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("2337"), num2));
+            log.AppendLine(str2);
         }
 
-        if (tproject_0.Lists[31].Count > 0)
+        if (project.Lists[31].Count > 0)
         {
-            var num2 = tproject_0.Lists[31].Count;
+            var num2 = project.Lists[31].Count;
             string str3 = "";
 
-            foreach (PCSWMM.TSnowpack pack in tproject_0.Lists[31].Values)
+            foreach (PCSWMM.TSnowpack pack in project.Lists[31].Values)
             {
                 str3 = str3 + "\t" + pack.ID + "\r\n";
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2338"), num2, num2));
-            stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2339"), num2));
-            stringBuilder_1.AppendLine(str3);
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("2339"), num2));
+            log.AppendLine(str3);
         }
 
-        if (tproject_0.Lists[25].Count > 0)
+        if (project.Lists[25].Count > 0)
         {
-            var num2 = tproject_0.Lists[25].Count;
+            var num2 = project.Lists[25].Count;
             string str4 = "";
 
-            foreach (PCSWMM.THydrograph hydrograph in tproject_0.Lists[25].Values)
+            foreach (PCSWMM.THydrograph hydrograph in project.Lists[25].Values)
             {
                 str4 = str4 + "\t" + hydrograph.ID + "\r\n";
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2340"), num2, num2));
-            stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2341"), num2));
-            stringBuilder_1.AppendLine(str4);
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("2341"), num2));
+            log.AppendLine(str4);
         }
 
-        if (tproject_0.Lists[24].Count > 0)
+        if (project.Lists[24].Count > 0)
         {
-            var num2 = tproject_0.Lists[24].Count;
+            var num2 = project.Lists[24].Count;
             string str5 = "";
 
-            foreach (PCSWMM.TTransect transect in tproject_0.Lists[24].Values)
+            foreach (PCSWMM.TTransect transect in project.Lists[24].Values)
             {
                 str5 = str5 + "\t" + transect.ID + "\r\n";
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2342"), num2, num2));
-            stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2343"), num2));
-            stringBuilder_1.AppendLine(str5);
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("2343"), num2));
+            log.AppendLine(str5);
         }
 
-        if (tproject_0.Lists[14].Count > 0)
+        if (project.Lists[14].Count > 0)
         {
-            var num2 = tproject_0.Lists[14].Count;
+            var num2 = project.Lists[14].Count;
 
-            if (tproject_0.ControlRules.Count > 0)
+            if (project.ControlRules.Count > 0)
             {
                 var str6 = "";
                 iLoop = 0;
-                while (iLoop < tproject_0.ControlRules.Count)
+                while (iLoop < project.ControlRules.Count)
                 {
-                    str6 = str6 + tproject_0.ControlRules[iLoop] + "\r\n";
+                    str6 = str6 + project.ControlRules[iLoop] + "\r\n";
                     iLoop++;
                 }
 
                 var str7 = "";
 
-                foreach (PCSWMM.TCurve curve in tproject_0.Lists[14].Values)
+                foreach (PCSWMM.TCurve curve in project.Lists[14].Values)
                 {
                     str7 = str7 + "\t" + curve.ID + "\r\n";
                 }
 
                 this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2344"), num2, num2));
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2345"), num2));
-                stringBuilder_1.AppendLine(str7);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2345"), num2));
+                log.AppendLine(str7);
             }
             else
             {
                 // As in PurgeUnusedObjects, list 14 is cleared when there are no control rules.
-                tproject_0.Lists[14].Clear();
+                project.Lists[14].Clear();
 
                 this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2346"), num2));
             }
@@ -534,52 +534,52 @@ public partial class MapControl
         iLoop = 15;
         while (iLoop <= 21)
         {
-            if (tproject_0.Lists[iLoop].Count > 0)
+            if (project.Lists[iLoop].Count > 0)
             {
-                var num2 = tproject_0.Lists[iLoop].Count;
+                var num2 = project.Lists[iLoop].Count;
                 string str8 = "";
 
-                foreach (PCSWMM.TCurve curve2 in tproject_0.Lists[iLoop].Values)
+                foreach (PCSWMM.TCurve curve2 in project.Lists[iLoop].Values)
                 {
                     str8 = str8 + "\t" + curve2.ID + "\r\n";
                 }
 
                 this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2347"), num2, num2, FormCurve.CurveKindNames[iLoop - 14]));
-                stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2348"), num2, FormCurve.CurveKindNames[iLoop - 14]));
-                stringBuilder_1.AppendLine(str8);
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2348"), num2, FormCurve.CurveKindNames[iLoop - 14]));
+                log.AppendLine(str8);
             }
 
             iLoop++;
         }
 
-        if (tproject_0.Lists[22].Count > 0)
+        if (project.Lists[22].Count > 0)
         {
-            var num2 = tproject_0.Lists[22].Count;
+            var num2 = project.Lists[22].Count;
             string str9 = "";
 
-            foreach (PCSWMM.TTimeseries timeseries in tproject_0.Lists[22].Values)
+            foreach (PCSWMM.TTimeseries timeseries in project.Lists[22].Values)
             {
                 str9 = str9 + "\t" + timeseries.ID + "\r\n";
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2349"), num2, num2));
-            stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2350"), num2));
-            stringBuilder_1.AppendLine(str9);
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("2350"), num2));
+            log.AppendLine(str9);
         }
 
-        if (tproject_0.Lists[23].Count > 0)
+        if (project.Lists[23].Count > 0)
         {
-            var num2 = tproject_0.Lists[23].Count;
+            var num2 = project.Lists[23].Count;
             string str10 = "";
 
-            foreach (PCSWMM.TPattern pattern in tproject_0.Lists[23].Values)
+            foreach (PCSWMM.TPattern pattern in project.Lists[23].Values)
             {
                 str10 = str10 + "\t" + pattern.ID + "\r\n";
             }
 
             this.reportBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2351"), num2, num2));
-            stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2352"), num2));
-            stringBuilder_1.AppendLine(str10);
+            log.AppendLine(string.Format(Localizer2.GetLocalizedString("2352"), num2));
+            log.AppendLine(str10);
         }
     }
 
@@ -588,7 +588,7 @@ public partial class MapControl
     /// GetOrCreateNode(5, ...). Each node type is handled under its own try, so a failure is
     /// reported and the remaining types still run.
     /// </summary>
-    private void RelocateOrphanNodes(PCSWMM.TProject tproject_0, LayerOverrides class983_0, StringBuilder stringBuilder_1)
+    private void RelocateOrphanNodes(PCSWMM.TProject project, LayerOverrides overrides, StringBuilder log)
     {
         int i;
         int num4;
@@ -598,11 +598,11 @@ public partial class MapControl
         // catch below then ends that node type.
         var dictionaryNodes = new Dictionary<string, PCSWMM.TNode>(StringComparer.InvariantCultureIgnoreCase);
 
-        stringBuilder_1.AppendLine(Localizer2.GetLocalizedString("2353"));
+        log.AppendLine(Localizer2.GetLocalizedString("2353"));
 
-        if (tproject_0 != null)
+        if (project != null)
         {
-            tproject_0.PrepareForRun();
+            project.PrepareForRun();
         }
 
         // i runs over 1, 3 and 4. It indexes ToolbarLabels() and maps to project list i + 3.
@@ -614,7 +614,7 @@ public partial class MapControl
                 {
                     dictionaryNodes.Clear();
 
-                    foreach (var unprocessedNodeKeyValue in tproject_0.Lists[i + 3])
+                    foreach (var unprocessedNodeKeyValue in project.Lists[i + 3])
                     {
                         node = (PCSWMM.TNode)unprocessedNodeKeyValue.Value;
 
@@ -636,7 +636,7 @@ public partial class MapControl
 
                     if (dictionaryNodes.Count == 0)
                     {
-                        stringBuilder_1.AppendLine(string.Format(Localizer2.GetLocalizedString("2354"), AppConstants.ToolbarLabels()[i]));
+                        log.AppendLine(string.Format(Localizer2.GetLocalizedString("2354"), AppConstants.ToolbarLabels()[i]));
                     }
                     else
                     {
@@ -648,11 +648,11 @@ public partial class MapControl
                         {
                             dictionaryNodes.TryGetValue(dictionaryNodesKey, out var node2);
 
-                            node = (PCSWMM.TNode)tproject_0.GetOrCreateNode(5, dictionaryNodesKey);
+                            node = (PCSWMM.TNode)project.GetOrCreateNode(5, dictionaryNodesKey);
 
                             // The defaults are copied first so that the values copied from node2
                             // below overwrite them, not the other way round.
-                            AppHelpers.CopyStringArray(tproject_0.DefProp[5].Data, node.Data);
+                            AppHelpers.CopyStringArray(project.DefProp[5].Data, node.Data);
                             node.X = node2.X;
                             node.Y = node2.Y;
                             node.Data[7] = node2.Data[7];
@@ -664,16 +664,16 @@ public partial class MapControl
 
                             // Removing from the project list is safe here because the loop runs
                             // over dictionaryNodes, not over the project list.
-                            tproject_0.Lists[i + 3].Remove(dictionaryNodesKey);
+                            project.Lists[i + 3].Remove(dictionaryNodesKey);
 
                             str = str + "\t\t" + dictionaryNodesKey + "\r\n";
 
                             tempInt++;
 
                             shape = node2.GetShape();
-                            if (class983_0 != null)
+                            if (overrides != null)
                             {
-                                class983_0.AddShape(shape);
+                                overrides.AddShape(shape);
                             }
 
                             flagConverted = true;
@@ -681,154 +681,154 @@ public partial class MapControl
 
                         if (flagConverted)
                         {
-                            stringBuilder_1.AppendLine($"\t{tempInt} {AppConstants.ToolbarLabels()[i]}");
-                            stringBuilder_1.AppendLine(str);
+                            log.AppendLine($"\t{tempInt} {AppConstants.ToolbarLabels()[i]}");
+                            log.AppendLine(str);
                         }
                     }
                 }
                 catch (Exception exception)
                 {
-                    stringBuilder_1.AppendLine(Localizer2.GetLocalizedString("2355") + exception.Message + AppConstants.ColonSeparator() + AppConstants.ToolbarLabels()[i]);
+                    log.AppendLine(Localizer2.GetLocalizedString("2355") + exception.Message + AppConstants.ColonSeparator() + AppConstants.ToolbarLabels()[i]);
                 }
             }
         }
     }
     
     /// <summary>
-    /// Converts a node shape from type int_25 to type int_26, moving its project object with it. It
+    /// Converts a node shape from type fromType to type toType, moving its project object with it. It
     /// returns null when an argument or the active project is missing, when both types are equal,
     /// or when a type is out of range.
     /// </summary>
-    internal TGIS_Shape ConvertShapeToObject(TGIS_Shape tgis_Shape_1, int int_25, TGIS_LayerVector tgis_LayerVector_1, int int_26, bool bool_12)
+    internal TGIS_Shape ConvertShapeToObject(TGIS_Shape nodeShape, int fromType, TGIS_LayerVector targetLayer, int toType, bool keepSource)
     {
         var projectObj = this.mainForm.GetActiveProject();
-        if ((tgis_Shape_1 == null) || (tgis_LayerVector_1 == null) || (projectObj == null))
+        if ((nodeShape == null) || (targetLayer == null) || (projectObj == null))
         {
             return null;
         }
 
-        if (int_26 == int_25)
+        if (toType == fromType)
         {
             return null;
         }
 
-        var layer = tgis_Shape_1.Layer;
-        int i;
-        int num5;
+        var layer = nodeShape.Layer;
+        int targetList;
+        int sourceList;
 
         if (this.mainForm.IsEpanetEngine())
         {
-            if ((int_26 > 2) || (int_25 > 2))
+            if ((toType > 2) || (fromType > 2))
             {
                 return null;
             }
 
-            i = int_26;
-            num5 = int_25;
+            targetList = toType;
+            sourceList = fromType;
         }
         else
         {
             // SWMM accepts types 0..4 and shifts them by 3 to reach the project list. For example,
             // type 1 maps to Lists[4]. EPANET accepts 0..2 and uses them unchanged.
-            if ((int_26 > 4) || (int_25 > 4))
+            if ((toType > 4) || (fromType > 4))
             {
                 return null;
             }
 
-            i = int_26 + 3;
-            num5 = int_25 + 3;
+            targetList = toType + 3;
+            sourceList = fromType + 3;
         }
 
-        var str = ShapeExtensions.GetName(tgis_Shape_1);
-        var shape = VectorLayerExtensions.CreateCentroidShape(tgis_LayerVector_1, tgis_Shape_1);
-        this.mainForm.SetShapeAttribute(shape, "Name", str, false, null, false);
-        this.mainForm.gclass27_0.method_10(shape, i, bool_12, true);
+        var shapeName = ShapeExtensions.GetName(nodeShape);
+        var newShape = VectorLayerExtensions.CreateCentroidShape(targetLayer, nodeShape);
+        this.mainForm.SetShapeAttribute(newShape, "Name", shapeName, false, null, false);
+        this.mainForm.gclass27_0.method_10(newShape, targetList, keepSource, true);
         // The new shape must be fully filled before the old one is deleted, because the attributes
-        // are read from tgis_Shape_1.
-        this.mainForm.CopyShapeAttributes(tgis_Shape_1, shape, tgis_LayerVector_1);
+        // are read from nodeShape.
+        this.mainForm.CopyShapeAttributes(nodeShape, newShape, targetLayer);
         if (this.mainForm.IsEpanetEngine())
         {
             // The value in the reservoir column field is carried to or from "Elevation" whenever
             // type 1 is on either side of the conversion.
-            if (int_25 == 1)
+            if (fromType == 1)
             {
                 var name = ModelConstants.ReservoirColumnList()[5].method_7();
-                shape.SetField("Elevation", tgis_Shape_1.GetField(name));
+                newShape.SetField("Elevation", nodeShape.GetField(name));
             }
-            else if (int_26 == 1)
+            else if (toType == 1)
             {
-                var str3 = ModelConstants.ReservoirColumnList()[5].method_7();
-                shape.SetField(str3, tgis_Shape_1.GetField("Elevation"));
+                var columnName = ModelConstants.ReservoirColumnList()[5].method_7();
+                newShape.SetField(columnName, nodeShape.GetField("Elevation"));
             }
         }
 
-        layer.Delete(tgis_Shape_1.Uid);
+        layer.Delete(nodeShape.Uid);
         // The old object is looked up by shape name, so the shape name and the project ID must
         // match.
-        projectObj.Lists[num5].TryGetValue(str, out var obj2);
-        PCSWMM.TBaseNode node = (PCSWMM.TBaseNode)obj2;
+        projectObj.Lists[sourceList].TryGetValue(shapeName, out var oldObject);
+        PCSWMM.TBaseNode oldNode = (PCSWMM.TBaseNode)oldObject;
         // UserNotes are kept before the old object is removed, then given to the new object.
-        var userNotes = node.UserNotes;
+        var userNotes = oldNode.UserNotes;
 
-        projectObj.Lists[num5].Remove(str);
+        projectObj.Lists[sourceList].Remove(shapeName);
 
-        if (!bool_12)
+        if (!keepSource)
         {
-            this.mainForm.struct37_0[int_25].method_9(str);
+            this.mainForm.struct37_0[fromType].method_9(shapeName);
         }
 
-        var tbaseNode_ = projectObj.vmethod_11(i, str);
-        tbaseNode_.UserNotes = userNotes;
+        var newNode = projectObj.vmethod_11(targetList, shapeName);
+        newNode.UserNotes = userNotes;
 
         if (this.mainForm.IsSwmmEngine())
         {
-            this.CopyNodeProperties(node, tbaseNode_);
+            this.CopyNodeProperties(oldNode, newNode);
         }
         else if (this.mainForm.IsEpanetEngine())
         {
-            this.CopyNodeElevation(node, tbaseNode_);
+            this.CopyNodeElevation(oldNode, newNode);
         }
 
         // The link references are carried over so the new node keeps the old node's connections.
-        for (var num8 = 0; num8 < node.Links.Count; num8++)
+        for (var linkIndex = 0; linkIndex < oldNode.Links.Count; linkIndex++)
         {
-            tbaseNode_.Links.Add(node.Links[num8]);
+            newNode.Links.Add(oldNode.Links[linkIndex]);
         }
 
-        return shape;
+        return newShape;
     }
     
     /// <summary>
     /// Only types 0 and 2 carry a value in Data[5]. Any other source or target type leaves the
     /// target unchanged.
     /// </summary>
-    private void CopyNodeElevation(PCSWMM.TBaseNode tbaseNode_0, PCSWMM.TBaseNode tbaseNode_1)
+    private void CopyNodeElevation(PCSWMM.TBaseNode source, PCSWMM.TBaseNode target)
     {
-        string text1;
+        string elevation;
 
-        if (tbaseNode_0.ObjType == 0)
+        if (source.ObjType == 0)
         {
-            text1 = tbaseNode_0.Data[5];
+            elevation = source.Data[5];
         }
         else
         {
-            if (tbaseNode_0.ObjType != 2)
+            if (source.ObjType != 2)
             {
                 return;
             }
 
-            text1 = tbaseNode_0.Data[5];
+            elevation = source.Data[5];
         }
 
-        if (tbaseNode_1.ObjType == 0)
+        if (target.ObjType == 0)
         {
-            tbaseNode_1.Data[5] = text1;
+            target.Data[5] = elevation;
         }
         else
         {
-            if (tbaseNode_1.ObjType == 2)
+            if (target.ObjType == 2)
             {
-                tbaseNode_1.Data[5] = text1;
+                target.Data[5] = elevation;
             }
         }
     }
@@ -836,13 +836,13 @@ public partial class MapControl
     /// <summary>
     /// Copies only when both nodes are TNode. Otherwise nothing is copied.
     /// </summary>
-    private void CopyNodeProperties(PCSWMM.TBaseNode tbaseNode_0, PCSWMM.TBaseNode tbaseNode_1)
+    private void CopyNodeProperties(PCSWMM.TBaseNode source, PCSWMM.TBaseNode target)
     {
-        var node = tbaseNode_0 as PCSWMM.TNode;
+        var node = source as PCSWMM.TNode;
 
         if (node != null)
         {
-            var node2 = tbaseNode_1 as PCSWMM.TNode;
+            var node2 = target as PCSWMM.TNode;
 
             if (node2 != null)
             {
@@ -859,13 +859,13 @@ public partial class MapControl
     /// rule runs from a line starting with RULE up to the line before the next RULE line. Lines
     /// before the first RULE are never examined.
     /// </summary>
-    private void RemoveInvalidControlRules(PCSWMM.TProject tproject_0)
+    private void RemoveInvalidControlRules(PCSWMM.TProject project)
     {
-        int int_0;
+        int ruleIndex;
         int index;
         int num5;
 
-        if ((tproject_0.ControlRules != null) && (tproject_0.ControlRules.Count != 0))
+        if ((project.ControlRules != null) && (project.ControlRules.Count != 0))
         {
             var list = new List<int>();
             var flag = false;
@@ -874,10 +874,10 @@ public partial class MapControl
             int num4 = 0;
 
             var strArray = new string[] { "PUMP", "ORIFICE", "WEIR", "OUTLET" };
-            int_0 = 0;
-            while (int_0 < tproject_0.ControlRules.Count)
+            ruleIndex = 0;
+            while (ruleIndex < project.ControlRules.Count)
             {
-                text1 = tproject_0.ControlRules[int_0];
+                text1 = project.ControlRules[ruleIndex];
                 if (!string.IsNullOrEmpty(text1))
                 {
                     text1 = text1.Trim();
@@ -885,7 +885,7 @@ public partial class MapControl
                     {
                         flag = true;
                         flag2 = false;
-                        num4 = int_0;
+                        num4 = ruleIndex;
                     }
 
                     // Once THEN has been seen inside a rule, flag2 stays set, so every later line
@@ -925,16 +925,16 @@ public partial class MapControl
                             {
                                 var text2 = text1.Substring(0, num5);
                                 text2 = text2.Trim();
-                                if (tproject_0.FindAnyLink(text2) == null)
+                                if (project.FindAnyLink(text2) == null)
                                 {
                                     // The whole rule is marked, from its RULE line through every
                                     // following line before the next RULE line, including blank
                                     // ones.
                                     list.Add(num4);
-                                    int_0 = num4 + 1;
-                                    while (int_0 < tproject_0.ControlRules.Count)
+                                    ruleIndex = num4 + 1;
+                                    while (ruleIndex < project.ControlRules.Count)
                                     {
-                                        text1 = tproject_0.ControlRules[int_0];
+                                        text1 = project.ControlRules[ruleIndex];
                                         if (!string.IsNullOrEmpty(text1))
                                         {
                                             text1 = text1.Trim();
@@ -944,14 +944,14 @@ public partial class MapControl
                                             }
                                         }
 
-                                        list.Add(int_0);
-                                        int_0++;
+                                        list.Add(ruleIndex);
+                                        ruleIndex++;
                                     }
 
                                     // Steps back one line so the outer increment lands on the next
                                     // RULE line and starts the next rule fresh. Resetting both
                                     // flags keeps a rule from being marked twice.
-                                    int_0--;
+                                    ruleIndex--;
                                     flag = false;
                                     flag2 = false;
                                 }
@@ -960,36 +960,36 @@ public partial class MapControl
                     }
                 }
 
-                int_0++;
+                ruleIndex++;
             }
 
             // Indices were collected in ascending order. Removing from the end keeps the earlier
             // indices pointing at the same lines.
-            int_0 = list.Count - 1;
-            while (int_0 >= 0)
+            ruleIndex = list.Count - 1;
+            while (ruleIndex >= 0)
             {
-                if (list[int_0] < tproject_0.ControlRules.Count)
+                if (list[ruleIndex] < project.ControlRules.Count)
                 {
-                    tproject_0.ControlRules.RemoveAt(list[int_0]);
+                    project.ControlRules.RemoveAt(list[ruleIndex]);
                 }
 
-                int_0--;
+                ruleIndex--;
             }
         }
     }
     
-    internal void DrawTransect(TGIS_RendererAbstract tgis_RendererAbstract_0, TGIS_Shape tgis_Shape_1, PCSWMM.TTransect ttransect_0)
+    internal void DrawTransect(TGIS_RendererAbstract renderer, TGIS_Shape shape, PCSWMM.TTransect transect)
     {
         // An exception is written to the console and the transect is skipped, so the rest of the
         // map still renders.
         try
         {
-            if (tgis_RendererAbstract_0 != null && tgis_Shape_1 != null && ttransect_0 != null)
+            if (renderer != null && shape != null && transect != null)
             {
                 // Nothing is drawn when the shape yields no middle points.
-                if (ShapeArrowRenderer.GetInstance().TryGetMiddlePoints(tgis_Shape_1, out TGIS_Point tgis_Point_, out TGIS_Point tgis_Point_2))
+                if (ShapeArrowRenderer.GetInstance().TryGetMiddlePoints(shape, out TGIS_Point firstMiddle, out TGIS_Point secondMiddle))
                 {
-                    this.DrawTransectMarkers(tgis_RendererAbstract_0, tgis_Point_, tgis_Point_2, ttransect_0);
+                    this.DrawTransectMarkers(renderer, firstMiddle, secondMiddle, transect);
                 }
             }
         }
@@ -1000,89 +1000,89 @@ public partial class MapControl
     }
     
     /// <summary>
-    /// Draws the cross-section across the shape, centred on tgis_Point_4. It draws two line
+    /// Draws the cross-section across the shape, centred on center. It draws two line
     /// segments, a filled dot at each bank station, and, when this is the only highlighted
     /// transect, a ring around the whole line.
     /// </summary>
-    private void DrawTransectMarkers(TGIS_RendererAbstract tgis_RendererAbstract_0, TGIS_Point tgis_Point_3, TGIS_Point tgis_Point_4, PCSWMM.TTransect ttransect_0)
+    private void DrawTransectMarkers(TGIS_RendererAbstract renderer, TGIS_Point fromPoint, TGIS_Point center, PCSWMM.TTransect transect)
     {
         int i;
-        bool eventOccured = false;
+        bool isHighlighted = false;
 
-        if (this.highlightedTransects.ContainsKey(ttransect_0.ID))
+        if (this.highlightedTransects.ContainsKey(transect.ID))
         {
-            tgis_RendererAbstract_0.CanvasPen.Color = TGIS_Color.Red;
-            tgis_RendererAbstract_0.CanvasPen.Width = 2;
+            renderer.CanvasPen.Color = TGIS_Color.Red;
+            renderer.CanvasPen.Width = 2;
 
-            eventOccured = true;
+            isHighlighted = true;
         }
         else
         {
-            tgis_RendererAbstract_0.CanvasPen.Color = ConversionExtensions.ToTatukColor(this.GetEditStateInfo().HeadColor);
-            tgis_RendererAbstract_0.CanvasPen.Width = 1;
+            renderer.CanvasPen.Color = ConversionExtensions.ToTatukColor(this.GetEditStateInfo().HeadColor);
+            renderer.CanvasPen.Width = 1;
         }
 
-        tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Solid;
-        tgis_RendererAbstract_0.CanvasBrush.Color = TGIS_Color.Red;
-        tgis_RendererAbstract_0.CanvasBrush.Style = TGIS_BrushStyle.Solid;
+        renderer.CanvasPen.Style = TGIS_PenStyle.Solid;
+        renderer.CanvasBrush.Color = TGIS_Color.Red;
+        renderer.CanvasBrush.Style = TGIS_BrushStyle.Solid;
         
         // The dot radius is twice the pen width: 2 px normally, 4 px when highlighted.
-        var tempInt = tgis_RendererAbstract_0.CanvasPen.Width * 2;
+        var dotRadius = renderer.CanvasPen.Width * 2;
 
-        var list = new List<double>();
-        list.AddRange(ttransect_0.Xdata);
+        var stations = new List<double>();
+        stations.AddRange(transect.Xdata);
 
         var flag = false;
-        var flag2 = false;
-        var flag3 = flag;
+        var hasRightBank = false;
+        var hasLeftBank = flag;
         var num3 = 0;
-        var num4 = 0;
-        var num5 = num3;
+        var rightIndex = 0;
+        var leftIndex = num3;
 
-        var num2 = Convert.ToDouble(ttransect_0.Data[3]);
-        if (num2 == 0.0)
+        var leftStation = Convert.ToDouble(transect.Data[3]);
+        if (leftStation == 0.0)
         {
-            num5 = 0;
-            flag3 = false;
+            leftIndex = 0;
+            hasLeftBank = false;
         }
         else
         {
-            for (i = 0; i < list.Count; i++)
+            for (i = 0; i < stations.Count; i++)
             {
-                if (list[i] == num2)
+                if (stations[i] == leftStation)
                 {
-                    num5 = i;
-                    flag3 = true;
+                    leftIndex = i;
+                    hasLeftBank = true;
                     break;
                 }
             }
 
-            if (i >= list.Count)
+            if (i >= stations.Count)
             {
                 return;
             }
         }
 
         // Same rule as the left station, except that 0 falls back to the last station.
-        var num6 = Convert.ToDouble(ttransect_0.Data[4]);
-        if (num6 == 0.0)
+        var rightStationValue = Convert.ToDouble(transect.Data[4]);
+        if (rightStationValue == 0.0)
         {
-            num4 = list.Count - 1;
-            flag2 = false;
+            rightIndex = stations.Count - 1;
+            hasRightBank = false;
         }
         else
         {
-            for (i = 0; i < list.Count; i++)
+            for (i = 0; i < stations.Count; i++)
             {
-                if (list[i] == num6)
+                if (stations[i] == rightStationValue)
                 {
-                    num4 = i;
-                    flag2 = true;
+                    rightIndex = i;
+                    hasRightBank = true;
                     break;
                 }
             }
 
-            if (i >= list.Count)
+            if (i >= stations.Count)
             {
                 return;
             }
@@ -1090,78 +1090,78 @@ public partial class MapControl
 
         // A missing, unparsable, zero or negative factor becomes 1. The stations are scaled before
         // any distance is taken.
-        var num7 = AppHelpers.ParseDoubleOrZero(ttransect_0.Data[5]);
-        if (num7 <= 0.0)
+        var stationFactor = AppHelpers.ParseDoubleOrZero(transect.Data[5]);
+        if (stationFactor <= 0.0)
         {
-            num7 = 1.0;
+            stationFactor = 1.0;
         }
 
-        if (num7 != 1.0)
+        if (stationFactor != 1.0)
         {
-            for (i = 0; i < list.Count; i++)
+            for (i = 0; i < stations.Count; i++)
             {
-                list[i] *= num7;
+                stations[i] *= stationFactor;
             }
         }
 
-        var num8 = list[num4];
-        num2 = list[num5];
+        var rightStation = stations[rightIndex];
+        leftStation = stations[leftIndex];
 
         // These are the span between the two stations and its midpoint, rounded to 6 places. For
         // example, stations 0..100 with left 20 and right 80 give a span of 60 and a midpoint of
-        // 50. The segments then run 50 either way from tgis_Point_4, and the dots sit 30 from it.
-        var num9 = Math.Round(num8 - num2, 6);
-        var num10 = Math.Round(num2 + (num9 / 2.0), 6);
+        // 50. The segments then run 50 either way from center, and the dots sit 30 from it.
+        var span = Math.Round(rightStation - leftStation, 6);
+        var midStation = Math.Round(leftStation + (span / 2.0), 6);
 
-        var num11 = this.GetBearing(tgis_Point_3, tgis_Point_4);
-        var point = this.GisViewer.MapToScreen(tgis_Point_4);
-        var point2 = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(tgis_Point_4, num11, num10 - list[0], true, false));
+        var bearing = this.GetBearing(fromPoint, center);
+        var centerScreen = this.GisViewer.MapToScreen(center);
+        var endScreen = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(center, bearing, midStation - stations[0], true, false));
 
-        ViewerExtensions.DrawCanvasLine(tgis_RendererAbstract_0, point2, point);
+        ViewerExtensions.DrawCanvasLine(renderer, endScreen, centerScreen);
 
-        var tempPoint1 = point2;
-        point2 = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(tgis_Point_4, num11, list[list.Count - 1] - num10, false, false));
-        ViewerExtensions.DrawCanvasLine(tgis_RendererAbstract_0, point2, point);
+        var lineStart = endScreen;
+        endScreen = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(center, bearing, stations[stations.Count - 1] - midStation, false, false));
+        ViewerExtensions.DrawCanvasLine(renderer, endScreen, centerScreen);
 
-        var tempPoint2 = point2;
+        var lineEnd = endScreen;
 
         // Pen off so the dots are filled with the red brush and drawn without an outline.
-        tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Clear;
-        if (flag3)
+        renderer.CanvasPen.Style = TGIS_PenStyle.Clear;
+        if (hasLeftBank)
         {
-            point2 = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(tgis_Point_4, num11, num10 - num2, true, false));
-            tgis_RendererAbstract_0.CanvasDrawEllipse(point2.X - tempInt, point2.Y - tempInt, tempInt + tempInt, tempInt + tempInt);
+            endScreen = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(center, bearing, midStation - leftStation, true, false));
+            renderer.CanvasDrawEllipse(endScreen.X - dotRadius, endScreen.Y - dotRadius, dotRadius + dotRadius, dotRadius + dotRadius);
         }
 
-        if (flag2)
+        if (hasRightBank)
         {
-            point2 = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(tgis_Point_4, num11, num8 - num10, false, false));
-            tgis_RendererAbstract_0.CanvasDrawEllipse(point2.X - tempInt, point2.Y - tempInt, tempInt + tempInt, tempInt + tempInt);
+            endScreen = this.GisViewer.MapToScreen(this.ComputeDestinationPoint(center, bearing, rightStation - midStation, false, false));
+            renderer.CanvasDrawEllipse(endScreen.X - dotRadius, endScreen.Y - dotRadius, dotRadius + dotRadius, dotRadius + dotRadius);
         }
 
         // The ring is drawn only when exactly one transect is highlighted. Its radius is half the
         // on-screen line length plus 6 px, so ends 100 px apart give a radius of 56.
-        if (eventOccured && (this.highlightedTransects.Count == 1))
+        if (isHighlighted && (this.highlightedTransects.Count == 1))
         {
-            var point4 = new Point((tempPoint2.X + tempPoint1.X) / 2, (tempPoint2.Y + tempPoint1.Y) / 2);
-            double num14 = tempPoint2.X - tempPoint1.X;
-            double num15 = tempPoint2.Y - tempPoint1.Y;
+            var ringCenter = new Point((lineEnd.X + lineStart.X) / 2, (lineEnd.Y + lineStart.Y) / 2);
+            double lineDx = lineEnd.X - lineStart.X;
+            double lineDy = lineEnd.Y - lineStart.Y;
 
-            var num16 = (int)((Math.Sqrt((num14 * num14) + (num15 * num15)) / 2.0) + 6.0);
+            var ringRadius = (int)((Math.Sqrt((lineDx * lineDx) + (lineDy * lineDy)) / 2.0) + 6.0);
 
-            tgis_RendererAbstract_0.CanvasBrush.Style = TGIS_BrushStyle.Clear;
-            tgis_RendererAbstract_0.CanvasPen.Color = TGIS_Color.Red;
-            tgis_RendererAbstract_0.CanvasPen.Style = TGIS_PenStyle.Solid;
-            tgis_RendererAbstract_0.CanvasDrawEllipse(point4.X - num16, point4.Y - num16, num16 + num16, num16 + num16);
+            renderer.CanvasBrush.Style = TGIS_BrushStyle.Clear;
+            renderer.CanvasPen.Color = TGIS_Color.Red;
+            renderer.CanvasPen.Style = TGIS_PenStyle.Solid;
+            renderer.CanvasDrawEllipse(ringCenter.X - ringRadius, ringCenter.Y - ringRadius, ringRadius + ringRadius, ringRadius + ringRadius);
         }
     }
     
     /// <summary>
     /// Passes the edit state's Visible flag through to the static overload.
     /// </summary>
-    internal double GetBearing(TGIS_Point tgis_Point_3, TGIS_Point tgis_Point_4)
+    internal double GetBearing(TGIS_Point fromPoint, TGIS_Point toPoint)
     {
-        var num = MapControl.GetBearing(tgis_Point_3, tgis_Point_4, this.GetEditStateInfo().Visible);
+        var num = MapControl.GetBearing(fromPoint, toPoint, this.GetEditStateInfo().Visible);
 
         return num;
     }

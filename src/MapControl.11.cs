@@ -743,7 +743,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 	}
 
-	private void ncommand_50_Click(object sender, CommandEventArgs e)
+	private void OnOpenOverviewLayerClick(object sender, CommandEventArgs e)
 	{
 		OpenFileDialog openFileDialog = null;
 		try
@@ -790,12 +790,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 	}
 
-	private void ncommand_51_Click(object sender, CommandEventArgs e)
+	private void OnReloadLayerClick(object sender, CommandEventArgs e)
 	{
 		ReloadCurrentLayer();
 	}
 
-	private void ncommand_52_Click(object sender, CommandEventArgs e)
+	private void OnCloseOverviewClick(object sender, CommandEventArgs e)
 	{
 		try
 		{
@@ -1037,7 +1037,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		return fileName;
 	}
 
-	private void ncommand_0_Click(object sender, CommandEventArgs e)
+	private void OnOpenLayerClick(object sender, CommandEventArgs e)
 	{
 		ShowOpenLayerPopup();
 	}
@@ -1050,7 +1050,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		}
 	}
 
-	private void ncommand_1_Click(object sender, CommandEventArgs e)
+	private void OnLayerInfoClick(object sender, CommandEventArgs e)
 	{
 		mainForm.ShowLayerInfo(mainForm.GetCurrentLayer());
 		mainForm.RefreshUi();
@@ -1062,30 +1062,30 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		mainForm.RefreshUi();
 	}
 
-	private void ncommand_10_Click(object sender, CommandEventArgs e)
+	private void OnAddLayerClick(object sender, CommandEventArgs e)
 	{
 		mainForm.AddNewLayer();
 		mainForm.RefreshUi();
 	}
 
-	private void ncommand_6_Click(object sender, CommandEventArgs e)
+	private void OnDeleteLayerClick(object sender, CommandEventArgs e)
 	{
 		mainForm.DeleteLayer();
 		mainForm.RefreshUi();
 	}
 
-	private void ncommand_8_Click(object sender, CommandEventArgs e)
+	private void OnLayerToolsClick(object sender, CommandEventArgs e)
 	{
 		mainForm.ShowLayerTools();
 	}
 
-	private void ncommand_9_Click(object sender, CommandEventArgs e)
+	private void OnGeoreferenceClick(object sender, CommandEventArgs e)
 	{
 		mainForm.ShowDialogForm<FormGeoreference>();
 		mainForm.RefreshUi();
 	}
 
-	private void ncommand_7_Click(object sender, CommandEventArgs e)
+	private void OnAttributeTableClick(object sender, CommandEventArgs e)
 	{
 		mainForm.OpenAttributeTable(false, null);
 	}

@@ -21,9 +21,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// branches, forms a loop or splits into pieces, when a link points against the chain, or when
     /// a node has no shape.
     /// </summary>
-    private bool TryFindEditPath(out TGIS_LayerVector tgis_LayerVector_1)
+    private bool TryFindEditPath(out TGIS_LayerVector editLayer)
     {
-        tgis_LayerVector_1 = null;
+        editLayer = null;
         editState.TargetUid = -1L;
         editState.Points = null;
         editState.Offsets = null;
@@ -31,7 +31,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         editState.LinkMap.Clear();
         try
         {
-            List<TLink> list = new List<TLink>();
+            List<TLink> selectedLinks = new List<TLink>();
             TBaseProject project = mainForm.GetActiveProject();
             string[] layers = mainForm.GetLayerNames();
             for (int i = 0; i < layers.Length; ++i)
@@ -47,13 +47,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                         {
                             TGIS_Shape shape = layer.GetShape(selectedUids[j]).MakeEditable();
                             string id = ShapeExtensions.GetName(shape);
-                            TLink baseObject2 = project.vmethod_13(layerGroup, id);
-                            if (baseObject2 != null)
+                            TLink selectedLink = project.vmethod_13(layerGroup, id);
+                            if (selectedLink != null)
                             {
-                                list.Add(baseObject2);
-                                if (tgis_LayerVector_1 == null)
+                                selectedLinks.Add(selectedLink);
+                                if (editLayer == null)
                                 {
-                                    tgis_LayerVector_1 = layer;
+                                    editLayer = layer;
                                 }
                             }
                         }
@@ -61,14 +61,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 }
             }
 
-            if (list.Count == 0)
+            if (selectedLinks.Count == 0)
             {
                 return false;
             }
             Dictionary<string, int> nodeIdOccCnt = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-            for (int i = 0; i < list.Count; ++i)
+            for (int i = 0; i < selectedLinks.Count; ++i)
             {
-                TLink link = list[i];
+                TLink link = selectedLinks[i];
                 if (nodeIdOccCnt.ContainsKey(link.Node1))
                 {
                     int value;
@@ -105,114 +105,114 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     nodeIdOccCnt.Add(link.Node2, 1);
                 }
             }
-            List<string> list2 = new List<string>();
+            List<string> chainEnds = new List<string>();
             foreach (KeyValuePair<string, int> keyValuePair in nodeIdOccCnt)
             {
                 if (keyValuePair.Value == 1)
                 {
-                    list2.Add(keyValuePair.Key);
+                    chainEnds.Add(keyValuePair.Key);
                 }
             }
 
             // A simple chain has exactly two nodes that are used once, its two ends. A closed loop
             // has none and disjoint pieces have more than two, so both are rejected.
-            if (list2.Count != 2)
+            if (chainEnds.Count != 2)
             {
                 return false;
             }
-            string item = list2[0];
+            string startNodeId = chainEnds[0];
             int k;
             // Starts the walk from the end that is Node1 of some link. If the first end is never a
             // Node1, the other end is used.
-            for (k = 0; k < list.Count; ++k)
+            for (k = 0; k < selectedLinks.Count; ++k)
             {
-                TLink link2 = list[k];
-                if (link2.Node1 == item)
+                TLink link2 = selectedLinks[k];
+                if (link2.Node1 == startNodeId)
                 {
                     break;
                 }
             }
-            if (k >= list.Count)
+            if (k >= selectedLinks.Count)
             {
-                item = list2[1];
+                startNodeId = chainEnds[1];
             }
             nodeIdOccCnt.Clear();
-            for (k = 0; k < list.Count; ++k)
+            for (k = 0; k < selectedLinks.Count; ++k)
             {
-                TLink link3 = list[k];
+                TLink link3 = selectedLinks[k];
                 // A link ID that appears twice in the selection makes Add throw, and the catch
                 // below turns that into an error dialog.
                 nodeIdOccCnt.Add(link3.ID, k);
             }
-            TBaseNode object1 = project.vmethod_10(item);
-            double num = 0.0;
-            for (k = 0; k < list.Count; ++k)
+            TBaseNode node = project.vmethod_10(startNodeId);
+            double totalLength = 0.0;
+            for (k = 0; k < selectedLinks.Count; ++k)
             {
-                TGIS_Shape shape2 = (object1 != null) ? object1.GetShape() : null;
-                if (shape2 == null)
+                TGIS_Shape nodeShape = (node != null) ? node.GetShape() : null;
+                if (nodeShape == null)
                 {
                     return false;
                 }
-                TLink link4 = null;
+                TLink nextLink = null;
                 int i;
                 // Follows only a selected link that leaves this node as its Node1. The chain must
                 // therefore run Node1 to Node2 the whole way, or the walk stops and returns false.
-                for (i = 0; i < object1.Links.Count; ++i)
+                for (i = 0; i < node.Links.Count; ++i)
                 {
-                    link4 = object1.Links[i];
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(link4.Node1, object1.ID) && nodeIdOccCnt.ContainsKey(link4.ID))
+                    nextLink = node.Links[i];
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(nextLink.Node1, node.ID) && nodeIdOccCnt.ContainsKey(nextLink.ID))
                     {
                         break;
                     }
                 }
-                if (link4 == null || i >= object1.Links.Count)
+                if (nextLink == null || i >= node.Links.Count)
                 {
                     return false;
                 }
                 // Removing the visited link stops the walk from taking the same link twice.
-                nodeIdOccCnt.Remove(link4.ID);
-                MapControl.EditTarget @class = new MapControl.EditTarget(object1.ID);
-                shape2.Lock(TGIS_Lock.Extent);
-                @class.StartPoint = shape2.GetPoint(0, 0);
-                shape2.Unlock();
-                shape2 = link4.GetLinkShape();
-                @class.Description = link4.ID;
+                nodeIdOccCnt.Remove(nextLink.ID);
+                MapControl.EditTarget handle = new MapControl.EditTarget(node.ID);
+                nodeShape.Lock(TGIS_Lock.Extent);
+                handle.StartPoint = nodeShape.GetPoint(0, 0);
+                nodeShape.Unlock();
+                nodeShape = nextLink.GetLinkShape();
+                handle.Description = nextLink.ID;
                 // A missing or unparsable Length field counts as 0. That shortens the chain total
                 // and moves the Relocate spacing.
-                @class.Distance = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "Length"));
-                this.dragHandles.Add(@class);
-                object1 = project.vmethod_10(link4.Node2);
-                num += @class.Distance;
+                handle.Distance = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(nodeShape, "Length"));
+                this.dragHandles.Add(handle);
+                node = project.vmethod_10(nextLink.Node2);
+                totalLength += handle.Distance;
             }
             // Total length of the chain's links. SelectEditShape divides it by the reference line
             // length to space the handles.
-            editState.Scale = num;
-            if (object1 == null)
+            editState.Scale = totalLength;
+            if (node == null)
             {
                 return false;
             }
-            TGIS_Shape tgis_Shape = mainForm.gclass27_0.method_61(object1.ID);
-            if (tgis_Shape == null)
+            TGIS_Shape endShape = mainForm.gclass27_0.method_61(node.ID);
+            if (endShape == null)
             {
                 return false;
             }
-            tgis_Shape.Lock(TGIS_Lock.Extent);
-            this.editState.SecondPoint = tgis_Shape.GetPoint(0, 0);
-            tgis_Shape.Unlock();
+            endShape.Lock(TGIS_Lock.Extent);
+            this.editState.SecondPoint = endShape.GetPoint(0, 0);
+            endShape.Unlock();
             // The last handle belongs to the downstream end node. It has no outgoing link, so its
             // Description and Distance are never set.
-            MapControl.EditTarget class2 = new MapControl.EditTarget(object1.ID);
-            class2.StartPoint = this.editState.SecondPoint;
-            dragHandles.Add(class2);
+            MapControl.EditTarget endHandle = new MapControl.EditTarget(node.ID);
+            endHandle.StartPoint = this.editState.SecondPoint;
+            dragHandles.Add(endHandle);
             this.editState.FirstPoint = dragHandles[0].StartPoint;
             int selectedIndex = cmbSnapLayers.SelectedIndex;
             cmbSnapLayers.Items.Clear();
             for (int i = 0; i < this.GisViewer.Items.Count; ++i)
             {
-                TGIS_LayerVector tgis_LayerVector2 = this.GisViewer.Items[i] as TGIS_LayerVector;
-                if (tgis_LayerVector2 != null && tgis_LayerVector2.DefaultShapeType == TGIS_ShapeType.Arc && !mainForm.IsKnownLayerName(((TGIS_Layer)tgis_LayerVector2).Name))
+                TGIS_LayerVector vectorLayer = this.GisViewer.Items[i] as TGIS_LayerVector;
+                if (vectorLayer != null && vectorLayer.DefaultShapeType == TGIS_ShapeType.Arc && !mainForm.IsKnownLayerName(((TGIS_Layer)vectorLayer).Name))
                 {
-                    cmbSnapLayers.Items.Add(((TGIS_Layer)tgis_LayerVector2).Name);
+                    cmbSnapLayers.Items.Add(((TGIS_Layer)vectorLayer).Name);
                 }
             }
             // Restores the earlier snap layer choice when it is still in range, or else falls back
@@ -225,14 +225,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             this.lblLayer.Text = Localizer2.GetLocalizedString("2366");
             return true;
         }
-        catch (Exception exception_)
+        catch (Exception exception)
         {
-            AppHelpers.ShowErrorDialog(exception_, null);
+            AppHelpers.ShowErrorDialog(exception, null);
         }
         return false;
     }
 
-    internal TGIS_Shape LocateShapeAt(TGIS_Point tgis_Point_3)
+    internal TGIS_Shape LocateShapeAt(TGIS_Point mapPoint)
     {
         TGIS_LayerVector gis_LayerVector = this.GetEditLayer();
         if (gis_LayerVector == null)
@@ -240,21 +240,21 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             return null;
         }
         // The search tolerance is five screen pixels turned into map units by the current zoom.
-        return gis_LayerVector.Locate(tgis_Point_3, 5.0 / this.GisViewer.Zoom, true);
+        return gis_LayerVector.Locate(mapPoint, 5.0 / this.GisViewer.Zoom, true);
     }
 
     /// <summary>
     /// Snaps the handles to the given reference shape and commits only if every handle snapped.
     /// Otherwise nothing is changed, and a message is shown in Snap and Insert modes.
     /// </summary>
-    internal bool TryCommitEdit(TGIS_Shape tgis_Shape_1)
+    internal bool TryCommitEdit(TGIS_Shape referenceShape)
     {
-        if (tgis_Shape_1 == null)
+        if (referenceShape == null)
         {
             return false;
         }
-        tgis_Shape_1 = tgis_Shape_1.MakeEditable();
-        this.SelectEditShape(tgis_Shape_1);
+        referenceShape = referenceShape.MakeEditable();
+        this.SelectEditShape(referenceShape);
         bool allSnapped = true;
         for (int i = 0; i < this.dragHandles.Count; i++)
         {
@@ -279,75 +279,75 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
     /// <summary>
     /// Moves each chain node to its snapped point, gives each chain link the new vertices, and
-    /// updates the other links attached to the moved nodes. Entry 0 of tlink_0 and list_3 is
+    /// updates the other links attached to the moved nodes. Entry 0 of links and linkVertices is
     /// unused, because link i joins node i-1 to node i.
     /// </summary>
-    private void ApplyEditedNodes(TBaseNode[] tbaseNode_0, TLink[] tlink_0, List<TGIS_Point>[] list_3)
+    private void ApplyEditedNodes(TBaseNode[] nodes, TLink[] links, List<TGIS_Point>[] linkVertices)
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-        Dictionary<string, TLink> dictionary2 = new Dictionary<string, TLink>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, int> chainLinks = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, TLink> outsideLinks = new Dictionary<string, TLink>(StringComparer.InvariantCultureIgnoreCase);
         // Starts at 1 to match the layout of the link array. Any link in this map counts as part
         // of the chain and is skipped by UpdateConnectedLinks.
-        for (int i = 1; i < tlink_0.Length; i++)
+        for (int i = 1; i < links.Length; i++)
         {
-            dictionary.Add(tlink_0[i].ID, i);
+            chainLinks.Add(links[i].ID, i);
         }
-        ChartFieldWriter @class = new ChartFieldWriter(mainForm);
-        for (int i = 0; i < tbaseNode_0.Length; i++)
+        ChartFieldWriter fieldWriter = new ChartFieldWriter(mainForm);
+        for (int i = 0; i < nodes.Length; i++)
         {
-            MapControl.EditTarget class2 = dragHandles[i];
-            TBaseNode tbaseNode = tbaseNode_0[i];
-            TGIS_Shape tgis_Shape = tbaseNode.GetShape();
-            TGIS_Point tgis_Point = class2.EndPoint;
+            MapControl.EditTarget handle = dragHandles[i];
+            TBaseNode movedNode = nodes[i];
+            TGIS_Shape nodeShape = movedNode.GetShape();
+            TGIS_Point newPoint = handle.EndPoint;
             // Handle points are in the viewer's coordinate system. They are converted to the node
             // layer's system only when the two differ and the shape is locked below Extent level.
-            if (!((TGIS_Layer)tgis_Shape.Layer).CS.Equals(this.GisViewer.CS) && tgis_Shape.LockLevel < TGIS_Lock.Extent)
+            if (!((TGIS_Layer)nodeShape.Layer).CS.Equals(this.GisViewer.CS) && nodeShape.LockLevel < TGIS_Lock.Extent)
             {
-                tgis_Point = ((TGIS_Layer)tgis_Shape.Layer).CS.FromCS(this.GisViewer.CS, tgis_Point);
+                newPoint = ((TGIS_Layer)nodeShape.Layer).CS.FromCS(this.GisViewer.CS, newPoint);
             }
             // A polygon node is shifted as a whole by the node's move before its X and Y are set,
             // so its outline follows it.
-            if (tgis_Shape is TGIS_ShapePolygon)
+            if (nodeShape is TGIS_ShapePolygon)
             {
-                tbaseNode.Offset(tgis_Point.X - tbaseNode.X, tgis_Point.Y - tbaseNode.Y);
+                movedNode.Offset(newPoint.X - movedNode.X, newPoint.Y - movedNode.Y);
             }
-            tbaseNode.X = tgis_Point.X;
-            tbaseNode.Y = tgis_Point.Y;
-            tbaseNode.WriteToShape(tgis_Shape);
+            movedNode.X = newPoint.X;
+            movedNode.Y = newPoint.Y;
+            movedNode.WriteToShape(nodeShape);
         }
         // Node 0 has no upstream handle, so no elbow or translation applies to it. Its other links
         // are only gathered for the write below.
-        this.UpdateConnectedLinks(tbaseNode_0[0], null, dictionary, dictionary2);
-        for (var i = 1; i < tlink_0.Length; ++i)
+        this.UpdateConnectedLinks(nodes[0], null, chainLinks, outsideLinks);
+        for (var i = 1; i < links.Length; ++i)
         {
-            var link = tlink_0[i];
+            var link = links[i];
             link.ClearVertices();
-            link.SetPoints(list_3[i]);
+            link.SetPoints(linkVertices[i]);
             var shape = link.GetLinkShape();
-            @class.method_26(shape, link);
-            var node = tbaseNode_0[i];
+            fieldWriter.method_26(shape, link);
+            var node = nodes[i];
             // Handle i-1 is the upstream end of link i. UpdateConnectedLinks uses it to find other
             // links that join the same two nodes.
-            var classMVar = this.dragHandles[i - 1];
-            this.UpdateConnectedLinks(node, classMVar, dictionary, dictionary2);
+            var upstreamHandle = this.dragHandles[i - 1];
+            this.UpdateConnectedLinks(node, upstreamHandle, chainLinks, outsideLinks);
         }
         // Links outside the chain are written once each, after all nodes have moved. That way a
         // link touching two moved nodes is saved with both ends updated.
-        foreach (var item in dictionary2.Values)
+        foreach (var item in outsideLinks.Values)
         {
             var baseObject = item;
             TGIS_Shape shape = baseObject?.GetLinkShape();
-            @class.method_26(shape, baseObject);
+            fieldWriter.method_26(shape, baseObject);
         }
-        if (@class.bool_0)
+        if (fieldWriter.bool_0)
         {
-            @class.method_4();
+            fieldWriter.method_4();
         }
         // The committed positions become the new base, so a later move or reset starts from them.
-        for (int i = 0; i < tbaseNode_0.Length; i++)
+        for (int i = 0; i < nodes.Length; i++)
         {
-            MapControl.EditTarget class6 = dragHandles[i];
-            class6.StartPoint = class6.EndPoint;
+            MapControl.EditTarget movedHandle = dragHandles[i];
+            movedHandle.StartPoint = movedHandle.EndPoint;
         }
         mainForm.RefreshViewer();
     }
@@ -356,38 +356,38 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Handles links at the node that are not in the chain. A link running from the previous
     /// handle's node to this node is bent into an elbow when LinkInfo is found for it, or else its
     /// vertices are shifted by the previous handle's move. Every such link is queued in
-    /// dictionary_7 to be written.
+    /// linksToWrite to be written.
     /// </summary>
-    private void UpdateConnectedLinks(TBaseNode tbaseNode_0, MapControl.EditTarget class1049_0, Dictionary<string, int> dictionary_6, Dictionary<string, TLink> dictionary_7)
+    private void UpdateConnectedLinks(TBaseNode node, MapControl.EditTarget previousHandle, Dictionary<string, int> chainLinkIds, Dictionary<string, TLink> linksToWrite)
     {
-        for (int i = 0; i < tbaseNode_0.Links.Count; ++i)
+        for (int i = 0; i < node.Links.Count; ++i)
         {
-            TLink link = tbaseNode_0.Links[i];
-            if (!dictionary_6.ContainsKey(link.ID))
+            TLink link = node.Links[i];
+            if (!chainLinkIds.ContainsKey(link.ID))
             {
-                if (class1049_0 != null && AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, class1049_0.Name) && AppHelpers.EqualsIgnoreCaseTrimmed(link.Node2, tbaseNode_0.ID))
+                if (previousHandle != null && AppHelpers.EqualsIgnoreCaseTrimmed(link.Node1, previousHandle.Name) && AppHelpers.EqualsIgnoreCaseTrimmed(link.Node2, node.ID))
                 {
-                    bool flag;
-                    MapControl.LinkInfo class2;
+                    bool hasLinkInfo;
+                    MapControl.LinkInfo linkInfo;
                     if (editState.LinkMap.ContainsKey(link.ID))
                     {
-                        flag = true;
-                        editState.LinkMap.TryGetValue(link.ID, out class2);
+                        hasLinkInfo = true;
+                        editState.LinkMap.TryGetValue(link.ID, out linkInfo);
                     }
                     else
                     {
-                        flag = this.method_275(link, out class2);
+                        hasLinkInfo = this.method_275(link, out linkInfo);
                     }
-                    if (flag)
+                    if (hasLinkInfo)
                     {
-                        TGIS_Point p_ = class1049_0.EndPoint;
-                        MapControl.EditTarget class3 = null;
+                        TGIS_Point endPoint = previousHandle.EndPoint;
+                        MapControl.EditTarget nodeHandle = null;
                         int j = 0;
                         while (j < this.dragHandles.Count)
                         {
-                            if (this.dragHandles[j].Name == tbaseNode_0.ID)
+                            if (this.dragHandles[j].Name == node.ID)
                             {
-                                class3 = this.dragHandles[j];
+                                nodeHandle = this.dragHandles[j];
                                 break;
                             }
                             else
@@ -395,124 +395,124 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                                 j++;
                             }
                         }
-                        if (class3 != null)
+                        if (nodeHandle != null)
                         {
-                            TGIS_Point tgis_Point = class3.EndPoint;
-                            this.BuildElbowLink(p_, tgis_Point, link, class2);
+                            TGIS_Point nodePoint = nodeHandle.EndPoint;
+                            this.BuildElbowLink(endPoint, nodePoint, link, linkInfo);
                         }
                     }
                     else
                     {
-                        link.TranslateVertices(class1049_0.EndPoint.X - class1049_0.StartPoint.X, class1049_0.EndPoint.Y - class1049_0.StartPoint.Y);
+                        link.TranslateVertices(previousHandle.EndPoint.X - previousHandle.StartPoint.X, previousHandle.EndPoint.Y - previousHandle.StartPoint.Y);
                     }
                 }
-                if (!dictionary_7.ContainsKey(link.ID))
+                if (!linksToWrite.ContainsKey(link.ID))
                 {
-                    dictionary_7.Add(link.ID, link);
+                    linksToWrite.Add(link.ID, link);
                 }
             }
         }
     }
 
     /// <summary>
-    /// Replaces the link's vertices with two points offset by class1050_0.Length at right angles to
-    /// the segment from tgis_Point_3 to tgis_Point_4. This keeps a parallel link visibly apart from
+    /// Replaces the link's vertices with two points offset by linkInfo.Length at right angles to
+    /// the segment from segmentStart to segmentEnd. This keeps a parallel link visibly apart from
     /// the chain link.
     /// </summary>
-    private void BuildElbowLink(TGIS_Point tgis_Point_3, TGIS_Point tgis_Point_4, TLink tlink_0, MapControl.LinkInfo class1050_0)
+    private void BuildElbowLink(TGIS_Point segmentStart, TGIS_Point segmentEnd, TLink link, MapControl.LinkInfo linkInfo)
     {
-        tlink_0.ClearVertices();
+        link.ClearVertices();
         
-        TGIS_Layer tgis_Layer = VectorLayerExtensions.FindLayerByName(this.GisViewer, AppConstants.ObjectTypeNames[5]);
-        if (!((TGIS_Layer)tgis_Layer).CS.Equals(this.GisViewer.CS))
+        TGIS_Layer linkLayer = VectorLayerExtensions.FindLayerByName(this.GisViewer, AppConstants.ObjectTypeNames[5]);
+        if (!((TGIS_Layer)linkLayer).CS.Equals(this.GisViewer.CS))
         {
-            tgis_Point_3 = ((TGIS_Layer)tgis_Layer).CS.FromCS(this.GisViewer.CS, tgis_Point_3);
-            tgis_Point_4 = ((TGIS_Layer)tgis_Layer).CS.FromCS(this.GisViewer.CS, tgis_Point_4);
+            segmentStart = ((TGIS_Layer)linkLayer).CS.FromCS(this.GisViewer.CS, segmentStart);
+            segmentEnd = ((TGIS_Layer)linkLayer).CS.FromCS(this.GisViewer.CS, segmentEnd);
         }
         
-        var num5 = TGIS_Utils.GisPoint2Point(tgis_Point_3, tgis_Point_4);
+        var segmentLength = TGIS_Utils.GisPoint2Point(segmentStart, segmentEnd);
 
-        double d = Math.Abs(tgis_Point_4.X - tgis_Point_3.X);
+        double deltaX = Math.Abs(segmentEnd.X - segmentStart.X);
         // The x offset is |dy|·L/dist and the y offset is |dx|·L/dist, so the offset always has
         // length L. For example, (0,0) to (10,0) with L = 2 gives offsets 0 and 2.
-        double num3 = Math.Abs(tgis_Point_4.Y - tgis_Point_3.Y) * class1050_0.Length / num5;
-        double num6 = d * class1050_0.Length / num5;
-        double d2;
-        double num4;
+        double offsetX = Math.Abs(segmentEnd.Y - segmentStart.Y) * linkInfo.Length / segmentLength;
+        double offsetY = deltaX * linkInfo.Length / segmentLength;
+        double vertexX;
+        double vertexY;
         // Selected links go to the right of the travel direction and the rest to the left. The
         // example above gives (0,-2),(10,-2) when selected and (0,2),(10,2) otherwise.
-        if (class1050_0.IsSelected)
+        if (linkInfo.IsSelected)
         {
-            if (tgis_Point_4.Y > tgis_Point_3.Y)
+            if (segmentEnd.Y > segmentStart.Y)
             {
-                d2 = tgis_Point_3.X + num3;
+                vertexX = segmentStart.X + offsetX;
             }
             else
             {
-                d2 = tgis_Point_3.X - num3;
+                vertexX = segmentStart.X - offsetX;
             }
-            if (tgis_Point_4.X > tgis_Point_3.X)
+            if (segmentEnd.X > segmentStart.X)
             {
-                num4 = tgis_Point_3.Y - num6;
+                vertexY = segmentStart.Y - offsetY;
             }
             else
             {
-                num4 = tgis_Point_3.Y + num6;
+                vertexY = segmentStart.Y + offsetY;
             }
-            tlink_0.AddVertex(d2, num4);
-            if (tgis_Point_4.Y > tgis_Point_3.Y)
+            link.AddVertex(vertexX, vertexY);
+            if (segmentEnd.Y > segmentStart.Y)
             {
-                d2 = tgis_Point_4.X + num3;
+                vertexX = segmentEnd.X + offsetX;
             }
             else
             {
-                d2 = tgis_Point_4.X - num3;
+                vertexX = segmentEnd.X - offsetX;
             }
-            if (tgis_Point_4.X > tgis_Point_3.X)
+            if (segmentEnd.X > segmentStart.X)
             {
-                num4 = tgis_Point_4.Y - num6;
+                vertexY = segmentEnd.Y - offsetY;
             }
             else
             {
-                num4 = tgis_Point_4.Y + num6;
+                vertexY = segmentEnd.Y + offsetY;
             }
-            tlink_0.AddVertex(d2, num4);
+            link.AddVertex(vertexX, vertexY);
             return;
         }
-        if (tgis_Point_4.Y > tgis_Point_3.Y)
+        if (segmentEnd.Y > segmentStart.Y)
         {
-            d2 = tgis_Point_3.X - num3;
+            vertexX = segmentStart.X - offsetX;
         }
         else
         {
-            d2 = tgis_Point_3.X + num3;
+            vertexX = segmentStart.X + offsetX;
         }
-        if (tgis_Point_4.X > tgis_Point_3.X)
+        if (segmentEnd.X > segmentStart.X)
         {
-            num4 = tgis_Point_3.Y + num6;
+            vertexY = segmentStart.Y + offsetY;
         }
         else
         {
-            num4 = tgis_Point_3.Y - num6;
+            vertexY = segmentStart.Y - offsetY;
         }
-        tlink_0.AddVertex(d2, num4);
-        if (tgis_Point_4.Y > tgis_Point_3.Y)
+        link.AddVertex(vertexX, vertexY);
+        if (segmentEnd.Y > segmentStart.Y)
         {
-            d2 = tgis_Point_4.X - num3;
+            vertexX = segmentEnd.X - offsetX;
         }
         else
         {
-            d2 = tgis_Point_4.X + num3;
+            vertexX = segmentEnd.X + offsetX;
         }
-        if (tgis_Point_4.X > tgis_Point_3.X)
+        if (segmentEnd.X > segmentStart.X)
         {
-            num4 = tgis_Point_4.Y + num6;
+            vertexY = segmentEnd.Y + offsetY;
         }
         else
         {
-            num4 = tgis_Point_4.Y - num6;
+            vertexY = segmentEnd.Y - offsetY;
         }
-        tlink_0.AddVertex(d2, num4);
+        link.AddVertex(vertexX, vertexY);
     }
 
     /// <summary>
@@ -523,9 +523,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     private bool CommitPath()
     {
         bool result = false;
-        TBaseNode[] objs = new TBaseNode[dragHandles.Count];
-        TLink[] link = new TLink[dragHandles.Count];
-        List<TGIS_Point>[] objList = new List<TGIS_Point>[dragHandles.Count];
+        TBaseNode[] nodes = new TBaseNode[dragHandles.Count];
+        TLink[] links = new TLink[dragHandles.Count];
+        List<TGIS_Point>[] linkVertices = new List<TGIS_Point>[dragHandles.Count];
         TBaseProject project = mainForm.GetActiveProject();
         try
         {
@@ -537,71 +537,71 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             {
                 return false;
             }
-            MapControl.EditTarget class2 = this.dragHandles[0];
-            TBaseNode item = project.vmethod_10(class2.Name);
-            if (item == null)
+            MapControl.EditTarget previousHandle = this.dragHandles[0];
+            TBaseNode node = project.vmethod_10(previousHandle.Name);
+            if (node == null)
             {
-                FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, class2.Name, string.Empty), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, previousHandle.Name, string.Empty), MessageBoxIcon.Hand);
                 return false;
             }
-            objs[0] = item;
+            nodes[0] = node;
             for (int i = 1; i < dragHandles.Count; i++)
             {
-                MapControl.EditTarget class3 = this.dragHandles[i];
-                item = project.vmethod_10(class3.Name);
-                objs[i] = item;
-                if (item == null)
+                MapControl.EditTarget currentHandle = this.dragHandles[i];
+                node = project.vmethod_10(currentHandle.Name);
+                nodes[i] = node;
+                if (node == null)
                 {
-                    FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, class3.Name, string.Empty), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(8, currentHandle.Name, string.Empty), MessageBoxIcon.Hand);
                     return false;
                 }
-                var link1 = project.vmethod_12(class2.Description);
-                var obj3 = link1?.GetLinkShape();
-                if (link1 == null || obj3 == null)
+                var chainLink = project.vmethod_12(previousHandle.Description);
+                var linkShape = chainLink?.GetLinkShape();
+                if (chainLink == null || linkShape == null)
                 {
-                    FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(9, class2.Description, string.Empty), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(ChartFieldWriter.smethod_1(9, previousHandle.Description, string.Empty), MessageBoxIcon.Hand);
                     return false;
                 }
-                link[i] = link1;
-                objList[i] = new List<TGIS_Point>();
+                links[i] = chainLink;
+                linkVertices[i] = new List<TGIS_Point>();
                 // When the handle order runs against the vertex order, the vertices are taken
                 // backwards so the link still runs from handle i-1 to handle i.
-                if (class3.EndIndex + 1 <= class2.StartIndex)
+                if (currentHandle.EndIndex + 1 <= previousHandle.StartIndex)
                 {
-                    for (int j = class2.StartIndex - 1; j >= class3.EndIndex; j--)
+                    for (int j = previousHandle.StartIndex - 1; j >= currentHandle.EndIndex; j--)
                     {
-                        TGIS_Point p_ = editState.Points[j];
-                        if (!((TGIS_Layer)obj3.Layer).CS.Equals(GisViewer.CS) && obj3.LockLevel < TGIS_Lock.Extent)
+                        TGIS_Point vertex = editState.Points[j];
+                        if (!((TGIS_Layer)linkShape.Layer).CS.Equals(GisViewer.CS) && linkShape.LockLevel < TGIS_Lock.Extent)
                         {
-                            p_ = ((TGIS_Layer)obj3.Layer).CS.FromCS(GisViewer.CS, p_);
+                            vertex = ((TGIS_Layer)linkShape.Layer).CS.FromCS(GisViewer.CS, vertex);
                         }
-                        objList[i].Add(p_);
+                        linkVertices[i].Add(vertex);
                     }
                 }
                 else
                 {
-                    for (int j = class2.StartIndex; j < class3.EndIndex; j++)
+                    for (int j = previousHandle.StartIndex; j < currentHandle.EndIndex; j++)
                     {
-                        TGIS_Point p_ = editState.Points[j];
-                        if (!((TGIS_Layer)obj3.Layer).CS.Equals(GisViewer.CS) && obj3.LockLevel < TGIS_Lock.Extent)
+                        TGIS_Point vertexPoint = editState.Points[j];
+                        if (!((TGIS_Layer)linkShape.Layer).CS.Equals(GisViewer.CS) && linkShape.LockLevel < TGIS_Lock.Extent)
                         {
-                            p_ = ((TGIS_Layer)obj3.Layer).CS.FromCS(GisViewer.CS, p_);
+                            vertexPoint = ((TGIS_Layer)linkShape.Layer).CS.FromCS(GisViewer.CS, vertexPoint);
                         }
-                        objList[i].Add(p_);
+                        linkVertices[i].Add(vertexPoint);
                     }
                 }
-                class2 = class3;
+                previousHandle = currentHandle;
             }
-            ApplyEditedNodes(objs, link, objList);
+            ApplyEditedNodes(nodes, links, linkVertices);
             if (editMode == EditModes.Insert)
             {
                 CreateSplitLinks();
             }
             return true;
         }
-        catch (Exception exception_)
+        catch (Exception exception)
         {
-            AppHelpers.ShowErrorDialog(exception_, null);
+            AppHelpers.ShowErrorDialog(exception, null);
         }
         // After an exception the method returns false, because result is never set to true.
         return result;
@@ -617,55 +617,55 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     {
         bool hasConduits = mainForm.HasValidConduits();
         TBaseProject project = mainForm.GetActiveProject();
-        int num;
+        int linkObjectType;
         if (mainForm.IsEpanetEngine())
         {
-            num = 3;
+            linkObjectType = 3;
         }
         else
         {
-            num = 8;
+            linkObjectType = 8;
         }
-        TGIS_LayerVector gis_LayerVector = this.GetEditLayer();
-        TGIS_Shape shape = gis_LayerVector.GetShape(editState.TargetUid);
-        TGIS_Shape shape2 = shape.MakeEditable();
-        string text = ShapeExtensions.GetName(shape2);
-        double num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "Length"));
-        mainForm.gclass27_0.method_53(shape2);
-        MapControl.EditTarget class2 = dragHandles[0];
+        TGIS_LayerVector editLayer = this.GetEditLayer();
+        TGIS_Shape referenceShape = editLayer.GetShape(editState.TargetUid);
+        TGIS_Shape editableReference = referenceShape.MakeEditable();
+        string referenceName = ShapeExtensions.GetName(editableReference);
+        double referenceLength = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(editableReference, "Length"));
+        mainForm.gclass27_0.method_53(editableReference);
+        MapControl.EditTarget handle = dragHandles[0];
 
-        TGIS_Shape tgis_Shape = gis_LayerVector.CreateShape(TGIS_ShapeType.Arc, gis_LayerVector.DefaultDimension);
-        tgis_Shape.Reset();
-        tgis_Shape.Lock(TGIS_Lock.Internal);
-        tgis_Shape.AddPart();
+        TGIS_Shape firstPiece = editLayer.CreateShape(TGIS_ShapeType.Arc, editLayer.DefaultDimension);
+        firstPiece.Reset();
+        firstPiece.Lock(TGIS_Lock.Internal);
+        firstPiece.AddPart();
         // tgis_Point_2 is set from the first reference vertex, so a zero distance means the start
         // point is skipped rather than added twice.
-        double gisPoint2Point = TGIS_Utils.GisPoint2Point(editState.ThirdPoint, editState.Points[0]);
-        if (gisPoint2Point > 0.0)
+        double distance = TGIS_Utils.GisPoint2Point(editState.ThirdPoint, editState.Points[0]);
+        if (distance > 0.0)
         {
-            tgis_Shape.AddPoint(editState.ThirdPoint);
+            firstPiece.AddPoint(editState.ThirdPoint);
         }
-        for (int object2 = 0; object2 < class2.EndIndex; object2++)
+        for (int vertexIndex = 0; vertexIndex < handle.EndIndex; vertexIndex++)
         {
-            tgis_Shape.AddPoint(editState.Points[object2]);
+            firstPiece.AddPoint(editState.Points[vertexIndex]);
         }
-        tgis_Shape.AddPoint(class2.EndPoint);
-        tgis_Shape.Unlock();
-        VectorLayerExtensions.CopyShapeAttributes(gis_LayerVector, shape2, tgis_Shape);
-        tgis_Shape.SetField("OutletNode", class2.Name);
-        string text2 = ArcSplitTask.GetUniqueName(project, text, num);
-        tgis_Shape.SetField("Name", text2);
+        firstPiece.AddPoint(handle.EndPoint);
+        firstPiece.Unlock();
+        VectorLayerExtensions.CopyShapeAttributes(editLayer, editableReference, firstPiece);
+        firstPiece.SetField("OutletNode", handle.Name);
+        string pieceName = ArcSplitTask.GetUniqueName(project, referenceName, linkObjectType);
+        firstPiece.SetField("Name", pieceName);
         if (mainForm.GetSettingsFlag())
         {
-            ShapeMeasures.UpdateShapeLength(tgis_Shape, null);
+            ShapeMeasures.UpdateShapeLength(firstPiece, null);
         }
         else
         {
             // The length is the original Length field scaled by the ratio of the piece's geometry
             // to the whole. For example, a field of 120 on a 100-unit line gives 48.000 for a
             // 40-unit piece.
-            gisPoint2Point = Math.Round(num2 * tgis_Shape.Length() / shape2.Length(), 3);
-            tgis_Shape.SetField("Length", gisPoint2Point);
+            distance = Math.Round(referenceLength * firstPiece.Length() / editableReference.Length(), 3);
+            firstPiece.SetField("Length", distance);
         }
         if (mainForm.IsSwmmEngine())
         {
@@ -673,59 +673,59 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // InvertElev field as text.
             if (hasConduits)
             {
-                tgis_Shape.SetField("OutOffset", 0);
+                firstPiece.SetField("OutOffset", 0);
             }
             else
             {
-                TGIS_Shape tgis_Shape2 = mainForm.gclass27_0.method_61(class2.Name);
-                tgis_Shape.SetField("OutOffset", AppHelpers.GetShapeFieldString(tgis_Shape2, "InvertElev"));
+                TGIS_Shape outletNodeShape = mainForm.gclass27_0.method_61(handle.Name);
+                firstPiece.SetField("OutOffset", AppHelpers.GetShapeFieldString(outletNodeShape, "InvertElev"));
             }
         }
-        mainForm.gclass27_0.method_13(tgis_Shape, false, null, null);
-        class2 = dragHandles[dragHandles.Count - 1];
+        mainForm.gclass27_0.method_13(firstPiece, false, null, null);
+        handle = dragHandles[dragHandles.Count - 1];
 
-        TGIS_Shape tgis_Shape3 = gis_LayerVector.CreateShape(TGIS_ShapeType.Arc, gis_LayerVector.DefaultDimension);
-        tgis_Shape3.Reset();
-        tgis_Shape3.Lock(TGIS_Lock.Internal);
-        tgis_Shape3.AddPart();
+        TGIS_Shape secondPiece = editLayer.CreateShape(TGIS_ShapeType.Arc, editLayer.DefaultDimension);
+        secondPiece.Reset();
+        secondPiece.Lock(TGIS_Lock.Internal);
+        secondPiece.AddPart();
         // The first vertex is skipped when the last handle sits exactly on the vertex where the
         // copy starts.
-        gisPoint2Point = TGIS_Utils.GisPoint2Point(class2.EndPoint, editState.Points[class2.StartIndex]);
-        if (gisPoint2Point > 0.0)
+        distance = TGIS_Utils.GisPoint2Point(handle.EndPoint, editState.Points[handle.StartIndex]);
+        if (distance > 0.0)
         {
-            tgis_Shape3.AddPoint(class2.EndPoint);
+            secondPiece.AddPoint(handle.EndPoint);
         }
-        for (int object2 = class2.StartIndex; object2 < editState.Points.Length; ++object2)
+        for (int index = handle.StartIndex; index < editState.Points.Length; ++index)
         {
-            tgis_Shape3.AddPoint(editState.Points[object2]);
+            secondPiece.AddPoint(editState.Points[index]);
         }
-        tgis_Shape3.Unlock();
-        VectorLayerExtensions.CopyShapeAttributes(gis_LayerVector, shape2, tgis_Shape3);
-        text2 = ArcSplitTask.GetUniqueName(project, text, num);
-        tgis_Shape3.SetField("Name", text2);
-        tgis_Shape3.SetField("InletNode", class2.Name);
+        secondPiece.Unlock();
+        VectorLayerExtensions.CopyShapeAttributes(editLayer, editableReference, secondPiece);
+        pieceName = ArcSplitTask.GetUniqueName(project, referenceName, linkObjectType);
+        secondPiece.SetField("Name", pieceName);
+        secondPiece.SetField("InletNode", handle.Name);
         if (mainForm.GetSettingsFlag())
         {
-            ShapeMeasures.UpdateShapeLength(tgis_Shape3, null);
+            ShapeMeasures.UpdateShapeLength(secondPiece, null);
         }
         else
         {
-            gisPoint2Point = Math.Round(num2 * tgis_Shape3.Length() / shape2.Length(), 3);
-            tgis_Shape3.SetField("Length", gisPoint2Point);
+            distance = Math.Round(referenceLength * secondPiece.Length() / editableReference.Length(), 3);
+            secondPiece.SetField("Length", distance);
         }
         if (mainForm.IsSwmmEngine())
         {
             if (hasConduits)
             {
-                tgis_Shape3.SetField("InOffset", 0);
+                secondPiece.SetField("InOffset", 0);
             }
             else
             {
-                TGIS_Shape tgis_Shape2 = mainForm.gclass27_0.method_61(class2.Name);
-                tgis_Shape3.SetField("InOffset", AppHelpers.GetShapeFieldString(tgis_Shape2, "InvertElev"));
+                TGIS_Shape inletNodeShape = mainForm.gclass27_0.method_61(handle.Name);
+                secondPiece.SetField("InOffset", AppHelpers.GetShapeFieldString(inletNodeShape, "InvertElev"));
             }
         }
-        mainForm.gclass27_0.method_13(tgis_Shape3, false, null, null);
+        mainForm.gclass27_0.method_13(secondPiece, false, null, null);
     }
 
     /// <summary>
@@ -750,15 +750,15 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Moves of two screen pixels or less are ignored so the view is not redrawn on every tiny
     /// move.
     /// </summary>
-    internal void OnMouseMoveMap(TGIS_Point tgis_Point_3)
+    internal void OnMouseMoveMap(TGIS_Point mapPoint)
     {
-        Point point = this.GisViewer.MapToScreen(tgis_Point_3);
+        Point point = this.GisViewer.MapToScreen(mapPoint);
         if (AppHelpers.GetPointDistance(point, this.lastScreenPoint) > 2.0)
         {
             this.lastScreenPoint = point;
             if (this.IsSlideModeActive())
             {
-                this.method_278(tgis_Point_3);
+                this.method_278(mapPoint);
             }
             else if (this.IsSnapModeActive())
             {
@@ -767,7 +767,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 {
                     return;
                 }
-                TGIS_Shape shape = gis_LayerVector.Locate(tgis_Point_3, 5.0 / this.GisViewer.Zoom, true);
+                TGIS_Shape shape = gis_LayerVector.Locate(mapPoint, 5.0 / this.GisViewer.Zoom, true);
                 if (shape == null)
                 {
                     this.SelectEditShape(shape);
@@ -791,26 +791,26 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Draws the start and end labels of the chain (light blue) and, when there is a reference
     /// shape and not in slide mode, labels at its ends (white), followed by the handle markers.
     /// </summary>
-    public void DrawOverlay(Graphics graphics_0)
+    public void DrawOverlay(Graphics graphics)
     {
         SolidBrush solidBrush = new SolidBrush(Color.White);
         Pen pen = new Pen(Color.Black, 1f);
-        string string_ = Localizer2.GetLocalizedString("2368");
-        Color color_ = Color.LightBlue;
-        SizeF sizeF_ = graphics_0.MeasureString(string_, this.GisViewer.Font);
-        List<RectangleF> list_ = new List<RectangleF>();
-        this.DrawLabel(graphics_0, string_, sizeF_, this.editState.FirstPoint, color_, list_);
+        string labelText = Localizer2.GetLocalizedString("2368");
+        Color labelColor = Color.LightBlue;
+        SizeF labelSize = graphics.MeasureString(labelText, this.GisViewer.Font);
+        List<RectangleF> placedBoxes = new List<RectangleF>();
+        this.DrawLabel(graphics, labelText, labelSize, this.editState.FirstPoint, labelColor, placedBoxes);
         // TargetUid is -1 when there is no reference shape, so > 0 stands for "a shape is picked".
         if (this.editState.TargetUid > 0L && !this.IsSlideModeActive())
         {
-            this.DrawLabel(graphics_0, string_, sizeF_, this.editState.ThirdPoint, Color.White, list_);
+            this.DrawLabel(graphics, labelText, labelSize, this.editState.ThirdPoint, Color.White, placedBoxes);
         }
-        string_ = Localizer2.GetLocalizedString("2369");
-        sizeF_ = graphics_0.MeasureString(string_, this.GisViewer.Font);
-        this.DrawLabel(graphics_0, string_, sizeF_, this.editState.SecondPoint, color_, list_);
+        labelText = Localizer2.GetLocalizedString("2369");
+        labelSize = graphics.MeasureString(labelText, this.GisViewer.Font);
+        this.DrawLabel(graphics, labelText, labelSize, this.editState.SecondPoint, labelColor, placedBoxes);
         if (this.editState.TargetUid > 0L && !this.IsSlideModeActive())
         {
-            this.DrawLabel(graphics_0, string_, sizeF_, this.editState.FourthPoint, Color.White, list_);
+            this.DrawLabel(graphics, labelText, labelSize, this.editState.FourthPoint, Color.White, placedBoxes);
         }
         for (int i = 0; i < this.dragHandles.Count; i++)
         {
@@ -819,26 +819,26 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             // Marker colour: blue means dirty, white means snapped and red means not snapped.
             if (this.dragHandles[i].IsDirty)
             {
-                graphics_0.FillEllipse(Brushes.Blue, rectangle);
+                graphics.FillEllipse(Brushes.Blue, rectangle);
             }
             else if (this.dragHandles[i].IsSnapped)
             {
-                graphics_0.FillEllipse(solidBrush, rectangle);
+                graphics.FillEllipse(solidBrush, rectangle);
             }
             else
             {
-                graphics_0.FillEllipse(Brushes.Red, rectangle);
+                graphics.FillEllipse(Brushes.Red, rectangle);
             }
-            graphics_0.DrawEllipse(pen, rectangle);
+            graphics.DrawEllipse(pen, rectangle);
         }
         if (this.editState.TargetUid > 0L)
         {
             Point point = this.GisViewer.MapToScreen(this.editState.ThirdPoint);
             Rectangle rectangle = new Rectangle(point.X - 4, point.Y - 4, 8, 8);
-            graphics_0.FillEllipse(Brushes.Blue, rectangle);
+            graphics.FillEllipse(Brushes.Blue, rectangle);
             point = this.GisViewer.MapToScreen(this.editState.FourthPoint);
             rectangle = new Rectangle(point.X - 4, point.Y - 4, 8, 8);
-            graphics_0.FillEllipse(Brushes.Blue, rectangle);
+            graphics.FillEllipse(Brushes.Blue, rectangle);
         }
         solidBrush.Dispose();
         pen.Dispose();
@@ -849,28 +849,28 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// The label box sits six pixels below and to the right of the point with eight pixels of
     /// padding. It is drawn at alpha 196 so the map shows through.
     /// </summary>
-    private void DrawLabel(Graphics graphics_0, string string_52, SizeF sizeF_0, TGIS_Point tgis_Point_3, Color color_0, List<RectangleF> list_3)
+    private void DrawLabel(Graphics graphics, string text, SizeF textSize, TGIS_Point mapPoint, Color color, List<RectangleF> placedBoxes)
     {
-        SolidBrush solidBrush = new SolidBrush(Color.FromArgb(196, (int)color_0.R, (int)color_0.G, (int)color_0.B));
+        SolidBrush solidBrush = new SolidBrush(Color.FromArgb(196, (int)color.R, (int)color.G, (int)color.B));
         StringFormat stringFormat = new StringFormat();
         Pen pen = new Pen(Color.Black, 1f);
         stringFormat.Alignment = StringAlignment.Center;
         stringFormat.LineAlignment = StringAlignment.Center;
-        Point point = this.GisViewer.MapToScreen(tgis_Point_3);
-        RectangleF rectangleF = new RectangleF((float)(point.X + 6), (float)(point.Y + 6), sizeF_0.Width + 8f, sizeF_0.Height + 8f);
+        Point point = this.GisViewer.MapToScreen(mapPoint);
+        RectangleF labelBox = new RectangleF((float)(point.X + 6), (float)(point.Y + 6), textSize.Width + 8f, textSize.Height + 8f);
         // Each box already drawn that overlaps pushes this one down by its height plus three
         // pixels. The box is then recorded so later labels avoid it.
-        for (int i = 0; i < list_3.Count; i++)
+        for (int i = 0; i < placedBoxes.Count; i++)
         {
-            if (list_3[i].IntersectsWith(rectangleF))
+            if (placedBoxes[i].IntersectsWith(labelBox))
             {
-                rectangleF.Offset(0f, rectangleF.Height + 3f);
+                labelBox.Offset(0f, labelBox.Height + 3f);
             }
         }
-        list_3.Add(rectangleF);
-        graphics_0.FillRectangle(solidBrush, rectangleF);
-        graphics_0.DrawRectangle(pen, rectangleF.X, rectangleF.Y, rectangleF.Width, rectangleF.Height);
-        graphics_0.DrawString(string_52, this.GisViewer.Font, Brushes.Black, rectangleF, stringFormat);
+        placedBoxes.Add(labelBox);
+        graphics.FillRectangle(solidBrush, labelBox);
+        graphics.DrawRectangle(pen, labelBox.X, labelBox.Y, labelBox.Width, labelBox.Height);
+        graphics.DrawString(text, this.GisViewer.Font, Brushes.Black, labelBox, stringFormat);
         solidBrush.Dispose();
         pen.Dispose();
     }
@@ -879,9 +879,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Caches the shape's vertices and the running distance along it. In Relocate mode with Reverse
     /// checked the vertex order is flipped, so the line's start becomes its last vertex.
     /// </summary>
-    private void LoadPointsFromShape(TGIS_Shape tgis_Shape_1)
+    private void LoadPointsFromShape(TGIS_Shape shape)
     {
-        int numPoints = tgis_Shape_1.GetNumPoints();
+        int numPoints = shape.GetNumPoints();
         editState.Points = null;
         editState.Offsets = null;
         editState.Points = new TGIS_Point[numPoints];
@@ -890,95 +890,95 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             for (int i = 0; i < numPoints; i++)
             {
-                editState.Points[i] = tgis_Shape_1.GetPoint(0, numPoints - 1 - i);
+                editState.Points[i] = shape.GetPoint(0, numPoints - 1 - i);
             }
         }
         else
         {
             for (int i = 0; i < numPoints; i++)
             {
-                editState.Points[i] = tgis_Shape_1.GetPoint(0, i);
+                editState.Points[i] = shape.GetPoint(0, i);
             }
         }
         editState.ThirdPoint = editState.Points[0];
         editState.FourthPoint = editState.Points[numPoints - 1];
-        editState.TargetUid = tgis_Shape_1.Uid;
-        double double_ = 0.0;
-        TGIS_Point tgis_Point_3 = editState.ThirdPoint;
+        editState.TargetUid = shape.Uid;
+        double distance = 0.0;
+        TGIS_Point previousPoint = editState.ThirdPoint;
         editState.Offsets[0] = 0.0;
         // The offsets are running distances. For example, (0,0),(3,4),(3,10) gives 0, 5 and 11,
         // and Tolerance becomes the full length of 11.
         for (int i = 1; i < numPoints; i++)
         {
-            TGIS_Point tgis_Point = editState.Points[i];
-            double_ += TGIS_Utils.GisPoint2Point(tgis_Point_3, tgis_Point);
-            editState.Offsets[i] = double_;
-            tgis_Point_3 = tgis_Point;
+            TGIS_Point point = editState.Points[i];
+            distance += TGIS_Utils.GisPoint2Point(previousPoint, point);
+            editState.Offsets[i] = distance;
+            previousPoint = point;
         }
-        editState.Tolerance = double_;
+        editState.Tolerance = distance;
     }
 
-    private void SelectEditShape(TGIS_Shape tgis_Shape_1)
+    private void SelectEditShape(TGIS_Shape shape)
     {
-        if (tgis_Shape_1 == null)
+        if (shape == null)
         {
             // A null shape clears the target and puts every handle back at its base point as not
             // snapped.
             editState.TargetUid = -1L;
             for (int i = 0; i < dragHandles.Count; i++)
             {
-                MapControl.EditTarget class1049 = dragHandles[i];
-                class1049.EndPoint = class1049.StartPoint;
-                class1049.IsSnapped = false;
+                MapControl.EditTarget handle = dragHandles[i];
+                handle.EndPoint = handle.StartPoint;
+                handle.IsSnapped = false;
             }
             return;
         }
-        tgis_Shape_1 = tgis_Shape_1.MakeEditable();
-        LoadPointsFromShape(tgis_Shape_1);
+        shape = shape.MakeEditable();
+        LoadPointsFromShape(shape);
         if (FormMain.IsNetworkLoaded)
         {
             if (editMode == EditModes.Relocate)
             {
                 // Ratio of chain length to reference length. With links of 30, 50 and 20 (total
                 // 100) on a 200-unit line the ratio is 0.5, so the inner handles get 60 and 160.
-                double num = editState.Scale / editState.Tolerance;
-                int num2 = dragHandles.Count - 1;
+                double scale = editState.Scale / editState.Tolerance;
+                int lastHandle = dragHandles.Count - 1;
                 // The end handles are pinned to the two ends of the reference line and always
                 // count as snapped.
                 dragHandles[0].EndPoint = editState.ThirdPoint;
                 dragHandles[0].IsSnapped = true;
                 dragHandles[0].StartIndex = 1;
-                dragHandles[num2].EndPoint = editState.FourthPoint;
-                dragHandles[num2].IsSnapped = true;
-                double num3 = dragHandles[0].Distance;
-                for (int i = 1; i < num2; i++)
+                dragHandles[lastHandle].EndPoint = editState.FourthPoint;
+                dragHandles[lastHandle].IsSnapped = true;
+                double chainDistance = dragHandles[0].Distance;
+                for (int i = 1; i < lastHandle; i++)
                 {
-                    MapControl.EditTarget class1049 = this.dragHandles[i];
-                    double position = num3 / num;
-                    this.method_279(class1049, position);
-                    num3 += class1049.Distance;
+                    MapControl.EditTarget innerHandle = this.dragHandles[i];
+                    double position = chainDistance / scale;
+                    this.method_279(innerHandle, position);
+                    chainDistance += innerHandle.Distance;
                 }
-                MapControl.EditTarget class2 = dragHandles[num2];
-                int num4 = editState.Points.Length - 1;
-                class2.EndIndex = num4;
-                class2.StartIndex = num4;
+                MapControl.EditTarget endHandle = dragHandles[lastHandle];
+                int lastPointIndex = editState.Points.Length - 1;
+                endHandle.EndIndex = lastPointIndex;
+                endHandle.StartIndex = lastPointIndex;
             }
             else if (editMode == EditModes.Snap || editMode == EditModes.Insert)
             {
                 // An empty or unparsable snap distance reads as 0, and then no handle counts as
                 // snapped, because the distance must be strictly less.
-                double num5 = AppHelpers.ParseDoubleOrZero(txtSnapDist.Text);
+                double snapDistance = AppHelpers.ParseDoubleOrZero(txtSnapDist.Text);
                 for (int i = 0; i < dragHandles.Count; i++)
                 {
-                    MapControl.EditTarget class3 = dragHandles[i];
-                    int num4;
-                    int num6;
-                    double num7;
-                    int num8;
-                    class3.EndPoint = method_271(editState.Points, class3.StartPoint, out num4, out num6, out num7, out num8);
-                    class3.StartIndex = num4;
-                    class3.EndIndex = num6;
-                    class3.IsSnapped = (num7 < num5);
+                    MapControl.EditTarget snapHandle = dragHandles[i];
+                    int nextIndex;
+                    int segmentIndex;
+                    double distance;
+                    int pathPosition;
+                    snapHandle.EndPoint = method_271(editState.Points, snapHandle.StartPoint, out nextIndex, out segmentIndex, out distance, out pathPosition);
+                    snapHandle.StartIndex = nextIndex;
+                    snapHandle.EndIndex = segmentIndex;
+                    snapHandle.IsSnapped = (distance < snapDistance);
                 }
             }
         }

@@ -57,7 +57,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				txtDeg.Text = "0";
 				if (editState.HasCandidates)
 				{
-					this.method_99();
+					this.MovePivotToCentroid();
 				}
 			}
 			catch (Exception ex)
@@ -79,7 +79,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// and arms the target pick; the second sets the target. In Rotate mode a click sets the pivot.
     /// Both differences are always shown as target minus base.
     /// </summary>
-    internal void HandleEditClick(TatukGIS.NDK.TGIS_Point tgis_Point_3)
+    internal void HandleEditClick(TatukGIS.NDK.TGIS_Point mapPoint)
 	{
 		try
 		{
@@ -87,7 +87,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			double num;
 			if (pickOriginCommand.Checked && editMode == MapControl.EditModes.Translate)
 			{
-				tgis_Point_0 = GetSnappedPoint(tgis_Point_3, 10);
+				tgis_Point_0 = GetSnappedPoint(mapPoint, 10);
 				txtBaseX.Text = method_286(tgis_Point_0.X);
 				txtBaseY.Text = method_286(tgis_Point_0.Y);
 				num = tgis_Point_1.X - tgis_Point_0.X;
@@ -100,7 +100,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			else if (lineSnapCommand.Checked && editMode == MapControl.EditModes.Translate)
 			{
-				tgis_Point_1 = GetSnappedPoint(tgis_Point_3, 10);
+				tgis_Point_1 = GetSnappedPoint(mapPoint, 10);
 				txtTargetX.Text = method_286(tgis_Point_1.X);
 				txtTargetY.Text = method_286(tgis_Point_1.Y);
 				num = tgis_Point_1.X - tgis_Point_0.X;
@@ -112,7 +112,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			else if (pickRotateCommand.Checked && editMode == MapControl.EditModes.Rotate)
 			{
-				editState.ReferencePoint = GetSnappedPoint(tgis_Point_3, 10);
+				editState.ReferencePoint = GetSnappedPoint(mapPoint, 10);
 				txtX.Text = this.method_286(editState.ReferencePoint.X);
 				txtY.Text = this.method_286(editState.ReferencePoint.Y);
 				pickRotateCommand.Checked = false;
@@ -127,84 +127,84 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	}
 
     /// <summary>
-    /// Returns the nearest snap point within int_25 screen pixels. The current layer is tried
+    /// Returns the nearest snap point within tolerancePixels screen pixels. The current layer is tried
     /// first, then every other vector layer from the last item to the first. Holding Shift alone
     /// skips snapping and returns the raw point.
     /// </summary>
-    private TatukGIS.NDK.TGIS_Point GetSnappedPoint(TatukGIS.NDK.TGIS_Point tgis_Point_3, int int_25)
+    private TatukGIS.NDK.TGIS_Point GetSnappedPoint(TatukGIS.NDK.TGIS_Point mapPoint, int tolerancePixels)
 	{
-        TatukGIS.NDK.TGIS_Point tgis_Point = tgis_Point_3;
-		bool flag;
+        TatukGIS.NDK.TGIS_Point snapPoint = mapPoint;
+		bool snapped;
 		string layerName = null;
 		if (Control.ModifierKeys == Keys.Shift)
 		{
-			return tgis_Point_3;
+			return mapPoint;
 		}
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = mainForm.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector;
-		if (tgis_LayerVector != null)
+		TatukGIS.NDK.TGIS_LayerVector currentLayer = mainForm.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector;
+		if (currentLayer != null)
 		{
-			layerName = tgis_LayerVector.Name;
-			tgis_Point = FindSnapPointOnLayer(tgis_LayerVector, tgis_Point_3, int_25, out flag);
-			if (flag)
+			layerName = currentLayer.Name;
+			snapPoint = FindSnapPointOnLayer(currentLayer, mapPoint, tolerancePixels, out snapped);
+			if (snapped)
 			{
 				// In Adjust mode a snap on the current layer is accepted only when it differs from
 				// tgis_Point_7 in both X and Y. Otherwise the search goes on to the other layers.
 				if (this.IsAdjustModeActive())
 				{
-					if (tgis_Point.X != editState.PreviousHitPoint.X && tgis_Point.Y != editState.PreviousHitPoint.Y)
+					if (snapPoint.X != editState.PreviousHitPoint.X && snapPoint.Y != editState.PreviousHitPoint.Y)
 					{
-						return tgis_Point;
+						return snapPoint;
 					}
 				}
 				else
 				{
-					return tgis_Point;
+					return snapPoint;
 				}
 			}
 		}
 		for (int i = GisViewer.Items.Count - 1; i >= 0; i--)
 		{
-			TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector2 = GisViewer.Items[i] as TatukGIS.NDK.TGIS_LayerVector;
-			if (tgis_LayerVector2 != null)
+			TatukGIS.NDK.TGIS_LayerVector layer = GisViewer.Items[i] as TatukGIS.NDK.TGIS_LayerVector;
+			if (layer != null)
 			{
 				// The current layer was already tried above, so it is skipped here by name.
-				if (layerName == null || tgis_LayerVector2.Name != layerName)
+				if (layerName == null || layer.Name != layerName)
 				{
-					tgis_Point = FindSnapPointOnLayer(tgis_LayerVector2, tgis_Point_3, int_25, out flag);
-					if (flag)
+					snapPoint = FindSnapPointOnLayer(layer, mapPoint, tolerancePixels, out snapped);
+					if (snapped)
 					{
-						return tgis_Point;
+						return snapPoint;
 					}
 				}
 			}
 		}
-		return tgis_Point;
+		return snapPoint;
 	}
 
 
     /// <summary>
-    /// bool_12 is set only when a shape is found and its snap point differs from the input. In
+    /// snapped is set only when a shape is found and its snap point differs from the input. In
     /// every other case, including an exception, the input point is returned unchanged.
     /// </summary>
-    internal TatukGIS.NDK.TGIS_Point FindSnapPointOnLayer(TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector_1, TatukGIS.NDK.TGIS_Point tgis_Point_3, int int_25, out bool bool_12)
+    internal TatukGIS.NDK.TGIS_Point FindSnapPointOnLayer(TatukGIS.NDK.TGIS_LayerVector layer, TatukGIS.NDK.TGIS_Point mapPoint, int tolerancePixels, out bool snapped)
 	{
-		bool_12 = false;
-        TatukGIS.NDK.TGIS_Point tgis_Point = tgis_Point_3;
+		snapped = false;
+        TatukGIS.NDK.TGIS_Point snapPoint = mapPoint;
 		try
 		{
-			if (tgis_LayerVector_1 != null)
+			if (layer != null)
 			{
 				// Converts the pixel tolerance to map units. At zoom 2, 10 px becomes 5 map units.
-				double num = (double)int_25 / this.GisViewer.Zoom;
-				TatukGIS.NDK.TGIS_Shape tgis_Shape = tgis_LayerVector_1.Locate(tgis_Point_3, num, true);
-				if (tgis_Shape != null)
+				double tolerance = (double)tolerancePixels / this.GisViewer.Zoom;
+				TatukGIS.NDK.TGIS_Shape shape = layer.Locate(mapPoint, tolerance, true);
+				if (shape != null)
 				{
-					tgis_Shape = tgis_Shape.MakeEditable();
-					double num2 = 0.0;
-					tgis_Point = tgis_Shape.GetSnapPoint(tgis_Point_3, num, ref num2);
-					if ((tgis_Point_3.X != tgis_Point.X) || (tgis_Point_3.Y != tgis_Point.Y))
+					shape = shape.MakeEditable();
+					double snapDistance = 0.0;
+					snapPoint = shape.GetSnapPoint(mapPoint, tolerance, ref snapDistance);
+					if ((mapPoint.X != snapPoint.X) || (mapPoint.Y != snapPoint.Y))
 					{
-						bool_12 = true;
+						snapped = true;
 					}
 				}
 			}
@@ -214,22 +214,22 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			Console.Write(ex.Message);
 		}
 
-		return tgis_Point;
+		return snapPoint;
     }
 
-    internal void SnapPoint(ref TatukGIS.NDK.TGIS_Point tgis_Point_3)
+    internal void SnapPoint(ref TatukGIS.NDK.TGIS_Point point)
 	{
-		this.snapControl.ApplySnapToPoint(ref tgis_Point_3);
+		this.snapControl.ApplySnapToPoint(ref point);
 	}
 
-    internal void RegisterSnapShape(TatukGIS.NDK.TGIS_Shape tgis_Shape_1)
+    internal void RegisterSnapShape(TatukGIS.NDK.TGIS_Shape shape)
 	{
-		this.snapControl.HandleShapeEdited(tgis_Shape_1);
+		this.snapControl.HandleShapeEdited(shape);
 	}
 
-    internal void UnregisterSnapShape(TatukGIS.NDK.TGIS_Shape tgis_Shape_1)
+    internal void UnregisterSnapShape(TatukGIS.NDK.TGIS_Shape shape)
 	{
-		this.snapControl.HandleShapeRemoved(tgis_Shape_1);
+		this.snapControl.HandleShapeRemoved(shape);
 	}
 
 	internal void CommitTranslation()
@@ -245,7 +245,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			shapeDrag.BeginDrag(tgis_Point);
 			editState.IsEditing = true;
 			this.isProcessingMouse = true;
-			this.method_98();
+			this.ResetTranslateBoxes();
 			this.GisViewer.Refresh();
 			if (!this.mainForm.IsSplitEditActive)
 			{
@@ -267,37 +267,37 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Returns false when there is nothing to move. The current layer must be a vector layer, or
     /// the cast throws.
     /// </summary>
-    private bool TryGetTranslationVector(out TatukGIS.NDK.TGIS_Point tgis_Point_3)
+    private bool TryGetTranslationVector(out TatukGIS.NDK.TGIS_Point vector)
 	{
-		double num = tgis_Point_1.X - tgis_Point_0.X;
-		double num2 = tgis_Point_1.Y - tgis_Point_0.Y;
-        tgis_Point_3 = default(TatukGIS.NDK.TGIS_Point);
-		if (num == 0.0 && num2 == 0.0)
+		double deltaX = tgis_Point_1.X - tgis_Point_0.X;
+		double deltaY = tgis_Point_1.Y - tgis_Point_0.Y;
+        vector = default(TatukGIS.NDK.TGIS_Point);
+		if (deltaX == 0.0 && deltaY == 0.0)
 		{
 			return false;
 		}
-		TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = (TatukGIS.NDK.TGIS_LayerVector)mainForm.GetCurrentLayer();
-		if (!tgis_LayerVector.CS.Equals(this.GisViewer.CS))
+		TatukGIS.NDK.TGIS_LayerVector currentLayer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.GetCurrentLayer();
+		if (!currentLayer.CS.Equals(this.GisViewer.CS))
 		{
 			// The stored base and target stay in viewer coordinates; only local copies are
 			// converted to the layer's system.
-			TatukGIS.NDK.TGIS_Point layerBase = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_0);
-			TatukGIS.NDK.TGIS_Point layerTarget = tgis_LayerVector.CS.FromCS(this.GisViewer.CS, tgis_Point_1);
-			num = layerTarget.X - layerBase.X;
-			num2 = layerTarget.Y - layerBase.Y;
+			TatukGIS.NDK.TGIS_Point layerBase = currentLayer.CS.FromCS(this.GisViewer.CS, tgis_Point_0);
+			TatukGIS.NDK.TGIS_Point layerTarget = currentLayer.CS.FromCS(this.GisViewer.CS, tgis_Point_1);
+			deltaX = layerTarget.X - layerBase.X;
+			deltaY = layerTarget.Y - layerBase.Y;
 		}
 		else
 		{
-			num = tgis_Point_1.X - tgis_Point_0.X;
-			num2 = tgis_Point_1.Y - tgis_Point_0.Y;
+			deltaX = tgis_Point_1.X - tgis_Point_0.X;
+			deltaY = tgis_Point_1.Y - tgis_Point_0.Y;
 		}
 		// The check is repeated because the difference is recomputed after the conversion.
-		if (num == 0.0 && num2 == 0.0)
+		if (deltaX == 0.0 && deltaY == 0.0)
 		{
 			return false;
 		}
-		tgis_Point_3.X = num;
-		tgis_Point_3.Y = num2;
+		vector.X = deltaX;
+		vector.Y = deltaY;
 		return true;
 	}
 
@@ -306,13 +306,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// hit test drives the handle. The viewer is redrawn only when the hit state flips, or while
     /// the pointer stays on an active handle.
     /// </summary>
-    internal void HandleMouseMove(TatukGIS.NDK.TGIS_Point tgis_Point_3, Point point_1)
+    internal void HandleMouseMove(TatukGIS.NDK.TGIS_Point mapPoint, Point screenPoint)
 	{
 		if (this.editMode == MapControl.EditModes.Rotate)
 		{
 			if (this.pickRotateCommand.Checked)
 			{
-				this.tgis_Point_2 = this.GetSnappedPoint(tgis_Point_3, 10);
+				this.tgis_Point_2 = this.GetSnappedPoint(mapPoint, 10);
 				this.UpdateCursorOverlay();
 				return;
 			}
@@ -321,23 +321,23 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			if (this.pickOriginCommand.Checked || this.lineSnapCommand.Checked)
 			{
-				this.tgis_Point_2 = this.GetSnappedPoint(tgis_Point_3, 10);
+				this.tgis_Point_2 = this.GetSnappedPoint(mapPoint, 10);
                 this.UpdateCursorOverlay();
                 return;
 			}
 		}
 		else if (this.editMode == MapControl.EditModes.Adjust)
 		{
-            TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector = editState.TargetLayer;
+            TatukGIS.NDK.TGIS_LayerVector targetLayer = editState.TargetLayer;
 
-			bool flag2;
-			TatukGIS.NDK.TGIS_Point tgis_Point = this.FindSnapPointOnLayer(tgis_LayerVector, tgis_Point_3, 5, out flag2);
+			bool snapped;
+			TatukGIS.NDK.TGIS_Point hitPoint = this.FindSnapPointOnLayer(targetLayer, mapPoint, 5, out snapped);
 			bool needsRefresh;
-			if (flag2)
+			if (snapped)
 			{
 				needsRefresh = !editState.IsHitActive;
-				editState.HitPoint = tgis_Point;
-				editState.PreviousHitPoint = tgis_Point;
+				editState.HitPoint = hitPoint;
+				editState.PreviousHitPoint = hitPoint;
 				editState.IsHitActive = true;
 			}
 			else
@@ -351,7 +351,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			}
 			else if (editState.IsHitActive)
 			{
-				if (editState.IsHitAt(point_1))
+				if (editState.IsHitAt(screenPoint))
 				{
 					this.GisViewer.Refresh();
 				}
@@ -369,7 +369,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// <summary>
     /// Draws a 10 x 10 px half-transparent square centred on the handle point.
     /// </summary>
-    private void DrawAdjustHandle(Graphics graphics_0)
+    private void DrawAdjustHandle(Graphics graphics)
     {
         if (editState.IsHitActive)
         {
@@ -377,8 +377,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             SolidBrush solidBrush = new SolidBrush(Color.FromArgb(200, Color.White.R, Color.White.G, Color.White.B));
             Point point = GisViewer.MapToScreen(editState.HitPoint);
             Rectangle rect = new Rectangle(point.X - 5, point.Y - 5, 10, 10);
-            graphics_0.FillRectangle(solidBrush, rect);
-            graphics_0.DrawRectangle(pen, rect);
+            graphics.FillRectangle(solidBrush, rect);
+            graphics.DrawRectangle(pen, rect);
             solidBrush.Dispose();
             pen.Dispose();
         }
@@ -388,7 +388,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Draws the translate arrow from base to target in screen space. It runs only in Translate
     /// mode.
     /// </summary>
-    private void DrawTranslateVector(Graphics graphics_0)
+    private void DrawTranslateVector(Graphics graphics)
     {
         if (!mainForm.IsSplitEditActive)
         {
@@ -417,14 +417,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             {
                 double clipTolerance;
                 TatukGIS.NDK.TGIS_ShapePolygon clipPolygon = AppHelpers.CreateSurroundingPolygon(GisViewer.VisibleExtent, 36, out clipTolerance);
-                TatukGIS.NDK.TGIS_Point point5 = tgis_Point_0;
-                TatukGIS.NDK.TGIS_Point point6 = tgis_Point_1;
-                if (!AppHelpers.ClipSegmentToPolygon(ref point5, ref point6, clipPolygon))
+                TatukGIS.NDK.TGIS_Point clippedStart = tgis_Point_0;
+                TatukGIS.NDK.TGIS_Point clippedEnd = tgis_Point_1;
+                if (!AppHelpers.ClipSegmentToPolygon(ref clippedStart, ref clippedEnd, clipPolygon))
                 {
                     return;
                 }
-                startPoint = GisViewer.MapToScreen(point5);
-                endPoint = GisViewer.MapToScreen(point6);
+                startPoint = GisViewer.MapToScreen(clippedStart);
+                endPoint = GisViewer.MapToScreen(clippedEnd);
             }
             Pen arrowPen = new Pen(Color.Black, 1f);
             int screenDistance = 16;
@@ -441,20 +441,20 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 // division truncates, so it can be off by one pixel.
                 tailPoint = new Point(endPoint.X - (endPoint.X - startPoint.X) * (distance + screenDistance) / distance, endPoint.Y - (endPoint.Y - startPoint.Y) * (distance + screenDistance) / distance);
             }
-            DrawPointMarker(graphics_0, startPoint);
+            DrawPointMarker(graphics, startPoint);
             // The shaft stops 25 px (16 + 9) short of the end to leave room for the head. Arrows
             // of 25 px or less get only the stub from tail to start and no head.
             if (distance > (screenDistance + 9))
             {
                 Point lineEnd = new Point(endPoint.X - (endPoint.X - startPoint.X) * (screenDistance + 9) / distance, endPoint.Y - (endPoint.Y - startPoint.Y) * (screenDistance + 9) / distance);
-                graphics_0.DrawLine(arrowPen, tailPoint, lineEnd);
+                graphics.DrawLine(arrowPen, tailPoint, lineEnd);
             }
             else
             {
-                graphics_0.DrawLine(arrowPen, tailPoint, startPoint);
+                graphics.DrawLine(arrowPen, tailPoint, startPoint);
             }
-            DrawPointMarker(graphics_0, endPoint);
-            method_283(tailPoint, endPoint, startPoint, graphics_0);
+            DrawPointMarker(graphics, endPoint);
+            method_283(tailPoint, endPoint, startPoint, graphics);
             if (distance > (screenDistance + 9))
             {
                 // The tip sits 8 px back from the end, on the rim of the 16 px end marker.
@@ -478,8 +478,8 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                 GraphicsPath path = new GraphicsPath();
                 path.AddPolygon(points);
                 SolidBrush brush = new SolidBrush(Color.FromArgb(200, Color.White.R, Color.White.G, Color.White.B));
-                graphics_0.FillPath(brush, path);
-                graphics_0.DrawPath(arrowPen, path);
+                graphics.FillPath(brush, path);
+                graphics.DrawPath(arrowPen, path);
                 brush.Dispose();
                 arrowPen.Dispose();
             }
@@ -494,15 +494,15 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Draws a 16 px half-transparent circle centred on the point. Points outside the viewer's
     /// client area are skipped.
     /// </summary>
-    private void DrawPointMarker(Graphics graphics_0, Point point_1)
+    private void DrawPointMarker(Graphics graphics, Point screenPoint)
     {
-        if (point_1.X < 0 || point_1.X > GisViewer.Width || point_1.Y < 0 || point_1.Y > GisViewer.Height)
+        if (screenPoint.X < 0 || screenPoint.X > GisViewer.Width || screenPoint.Y < 0 || screenPoint.Y > GisViewer.Height)
             return;
         Pen pen = new Pen(Color.Black);
         SolidBrush brush = new SolidBrush(Color.FromArgb(200, Color.White.R, Color.White.G, Color.White.B));
-        Rectangle rect = new Rectangle((point_1.X - 8), (point_1.Y - 8), 16, 16);
-        graphics_0.FillEllipse(brush, rect);
-        graphics_0.DrawEllipse(pen, rect);
+        Rectangle rect = new Rectangle((screenPoint.X - 8), (screenPoint.Y - 8), 16, 16);
+        graphics.FillEllipse(brush, rect);
+        graphics.DrawEllipse(pen, rect);
         brush.Dispose();
         pen.Dispose();
     }
@@ -511,23 +511,23 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// While dragging, IsSplit moves the target and IsChanged moves the base. Both refresh the text
     /// boxes and the viewer.
     /// </summary>
-    internal void HandleMouseDrag(TGIS_Point tgis_Point_3) {
+    internal void HandleMouseDrag(TGIS_Point mapPoint) {
         if (editState.IsSplit) {
             try {
                 isProcessingMouse = true;
-                tgis_Point_1 = GetSnappedPoint(tgis_Point_3, 10);
+                tgis_Point_1 = GetSnappedPoint(mapPoint, 10);
                 if (ModifierKeys != Keys.Shift) {
-                    TGIS_Point tgis_Point_4 = tgis_Point_0;
+                    TGIS_Point basePoint = tgis_Point_0;
                     // Angle snapping uses the distance from the base to the raw cursor, so the
                     // target keeps the cursor's distance rather than the snapped point's.
-                    double gisPoint2Point = TGIS_Utils.GisPoint2Point(tgis_Point_4, tgis_Point_3);
-                    double num2 = Math.Sqrt(((tgis_Point_3.X - tgis_Point_4.X) * (tgis_Point_3.X - tgis_Point_4.X)) + ((tgis_Point_3.Y - tgis_Point_4.Y) * (tgis_Point_3.Y - tgis_Point_4.Y)));
-                    num2 = (tgis_Point_4.Y - tgis_Point_3.Y) / num2;
+                    double cursorDistance = TGIS_Utils.GisPoint2Point(basePoint, mapPoint);
+                    double angleValue = Math.Sqrt(((mapPoint.X - basePoint.X) * (mapPoint.X - basePoint.X)) + ((mapPoint.Y - basePoint.Y) * (mapPoint.Y - basePoint.Y)));
+                    angleValue = (basePoint.Y - mapPoint.Y) / angleValue;
                     // Gives the angle in degrees, counter-clockwise from +X, in the range -180 to
                     // 180. Cursor at (1,1) from the base gives 45; at (-1,1) it gives 135.
-                    double angleBySine = Math.Asin(num2);
+                    double angleBySine = Math.Asin(angleValue);
                     angleBySine = Math.Round(((angleBySine * 180.0) / 3.1415926535897931), 3);
-                    if (tgis_Point_3.X < tgis_Point_4.X) {
+                    if (mapPoint.X < basePoint.X) {
                         if (angleBySine < 0.0) {
                             angleBySine = -(180.0 + angleBySine);
                         }
@@ -538,31 +538,31 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     angleBySine = -angleBySine;
                     // Rounds half away from zero to the nearest multiple of 45. For example, 47
                     // becomes 1.04, then 1.54, truncates to 1, giving 45.
-                    num2 = angleBySine / 45.0;
-                    if (num2 > 0.0) {
-                        num2 += 0.5;
+                    angleValue = angleBySine / 45.0;
+                    if (angleValue > 0.0) {
+                        angleValue += 0.5;
                     }
                     else {
-                        num2 -= 0.5;
+                        angleValue -= 0.5;
                     }
-                    num2 = ((int)num2) * 0x2d;
+                    angleValue = ((int)angleValue) * 0x2d;
                     // Within 3 degrees of a multiple of 45, the target is replaced by a point on
                     // that exact bearing. This overrides any object snap found above.
-                    if (Math.Abs((num2 - angleBySine)) < 3.0) {
-                        if (num2 < 0.0) {
-                            num2 += 360.0;
+                    if (Math.Abs((angleValue - angleBySine)) < 3.0) {
+                        if (angleValue < 0.0) {
+                            angleValue += 360.0;
                         }
-                        num2 = (num2 * 3.1415926535897931) / 180.0;
-                        secondPoint.Y = (tgis_Point_4.Y + (gisPoint2Point * Math.Sin(num2)));
-                        secondPoint.X = (tgis_Point_4.X + (gisPoint2Point * Math.Cos(num2)));
+                        angleValue = (angleValue * 3.1415926535897931) / 180.0;
+                        secondPoint.Y = (basePoint.Y + (cursorDistance * Math.Sin(angleValue)));
+                        secondPoint.X = (basePoint.X + (cursorDistance * Math.Cos(angleValue)));
                     }
                 }
                 txtTargetX.Text = method_286(tgis_Point_1.X);
                 txtTargetY.Text = method_286(tgis_Point_1.Y);
-                double num3 = tgis_Point_1.X - tgis_Point_0.X;
-                txtDifferenceX.Text = method_286(num3);
-                num3 = tgis_Point_1.Y - tgis_Point_0.Y;
-                txtDifferenceY.Text = method_286(num3);
+                double difference = tgis_Point_1.X - tgis_Point_0.X;
+                txtDifferenceX.Text = method_286(difference);
+                difference = tgis_Point_1.Y - tgis_Point_0.Y;
+                txtDifferenceY.Text = method_286(difference);
                 pnlTranslate.Refresh();
                 GisViewer.Refresh();
             }
@@ -573,13 +573,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         else if (editState.IsChanged) {
             try {
                 isProcessingMouse = true;
-                tgis_Point_0 = GetSnappedPoint(tgis_Point_3, 10);
+                tgis_Point_0 = GetSnappedPoint(mapPoint, 10);
                 txtBaseX.Text = method_286(tgis_Point_0.X);
                 txtBaseY.Text = method_286(tgis_Point_0.Y);
-                double num = tgis_Point_1.X - tgis_Point_0.X;
-                txtDifferenceX.Text = method_286(num);
-                num = tgis_Point_1.Y - tgis_Point_0.Y;
-                txtDifferenceY.Text = method_286(num);
+                double offset = tgis_Point_1.X - tgis_Point_0.X;
+                txtDifferenceX.Text = method_286(offset);
+                offset = tgis_Point_1.Y - tgis_Point_0.Y;
+                txtDifferenceY.Text = method_286(offset);
                 pnlTranslate.Refresh();
                 GisViewer.Refresh();
             }
@@ -629,7 +629,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             }
         }
         UpdateAnimatedShapes();
-        method_112(true);
+        UpdateAnimationBar(true);
         if (AllowEdit)
         {
             StopAnimation();
@@ -667,7 +667,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                         AppConstants.ObjectTypeNames[1]
                     });
             }
-            method_112(false);
+            UpdateAnimationBar(false);
             CaptureLayers();
             ApplyLayerFilters();
             if (mainForm.ModelBridge.bool_1)
@@ -820,62 +820,62 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// A negative series index means the shape has no series of that kind, and its fields are left
     /// alone.
     /// </summary>
-    private void UpdateAnimatedShape(TatukGIS.NDK.TGIS_LayerVector tgis_LayerVector_1, CellSource class1057_1, Dictionary<string, MeshBuilder.MeshCell> dictionary_6 = null)
+    private void UpdateAnimatedShape(TatukGIS.NDK.TGIS_LayerVector layer, CellSource source, Dictionary<string, MeshBuilder.MeshCell> cells = null)
     {
-        TatukGIS.NDK.TGIS_Shape tgis_Shape = tgis_LayerVector_1.GetShape(class1057_1.Id);
+        TatukGIS.NDK.TGIS_Shape tgis_Shape = layer.GetShape(source.Id);
         tgis_Shape = tgis_Shape.MakeEditable();
         PCSWMM.TimeSeriesType locationType;
-        if (class1057_1.UpstreamIndex >= 0)
+        if (source.UpstreamIndex >= 0)
         {
-            locationType = depthFunction.Locations[class1057_1.UpstreamIndex];
-            float num = mainForm.method_10().method_236(class1057_1.Label, class1057_1.GetDepth(), locationType.Value[AnimateControl.GetCurrentValue()]);
+            locationType = depthFunction.Locations[source.UpstreamIndex];
+            float num = mainForm.method_10().method_236(source.Label, source.GetDepth(), locationType.Value[AnimateControl.GetCurrentValue()]);
             tgis_Shape.SetField("Depth", Convert.ToDouble(Math.Round((double)num, 3)));
             tgis_Shape.SetField("Time", locationType.Time[AnimateControl.GetCurrentValue()].ToString("yyyy/MM/dd h:mm tt"));
 			// Volume is the displayed depth times the shape's Elevation, rounded to 3 decimals.
-			tgis_Shape.SetField("Volume", Convert.ToDouble(Math.Round(num * class1057_1.Elevation, 3)));
+			tgis_Shape.SetField("Volume", Convert.ToDouble(Math.Round(num * source.Elevation, 3)));
         }
         // Velocity and Angle fall back to 0 when no mesh cell matches. Every frame therefore
         // overwrites them, so values from an earlier frame never linger.
-        double num2 = 0.0;
-        double num3 = 0.0;
-        if (dictionary_6 != null && dictionary_6.Count > 0)
+        double velocity = 0.0;
+        double angle = 0.0;
+        if (cells != null && cells.Count > 0)
         {
             string text = ShapeExtensions.GetName(tgis_Shape);
-            if (dictionary_6.ContainsKey(text))
+            if (cells.ContainsKey(text))
             {
-                MeshBuilder.MeshCell cell = dictionary_6[text];
+                MeshBuilder.MeshCell cell = cells[text];
                 if (cell.XCoordinates != null)
                 {
-                    num2 = Math.Round((double)cell.XCoordinates[AnimateControl.GetCurrentValue()], 3);
+                    velocity = Math.Round((double)cell.XCoordinates[AnimateControl.GetCurrentValue()], 3);
                 }
                 if (cell.YCoordinates != null)
                 {
                     // The stored direction is in radians and is written out in degrees.
-                    num3 = Math.Round(cell.YCoordinates[AnimateControl.GetCurrentValue()] * 180f / 3.1415926535897931, 3);
+                    angle = Math.Round(cell.YCoordinates[AnimateControl.GetCurrentValue()] * 180f / 3.1415926535897931, 3);
                 }
             }
         }
-        tgis_Shape.SetField("Velocity", num2);
-        tgis_Shape.SetField("Angle", num3);
-        if (class1057_1.DownstreamIndex >= 0 && outflowFunction != null)
+        tgis_Shape.SetField("Velocity", velocity);
+        tgis_Shape.SetField("Angle", angle);
+        if (source.DownstreamIndex >= 0 && outflowFunction != null)
         {
-            locationType = outflowFunction.Locations[class1057_1.DownstreamIndex];
+            locationType = outflowFunction.Locations[source.DownstreamIndex];
             tgis_Shape.SetField("WSE", Math.Round((double)locationType.Value[AnimateControl.GetCurrentValue()], 3));
         }
         // The extra field is written only when more than two functions are loaded. Its name comes
         // from the filter settings.
-        if (functionCount > 2 && class1057_1.OutletIndex >= 0)
+        if (functionCount > 2 && source.OutletIndex >= 0)
         {
-            locationType = activeFunction.Locations[class1057_1.OutletIndex];
+            locationType = activeFunction.Locations[source.OutletIndex];
             tgis_Shape.SetField(mainForm.ModelBridge.gclass313_4.string_2, Math.Round((double)locationType.Value[AnimateControl.GetCurrentValue()], 3));
         }
     }
 
     /// <summary>
     /// Adds at most one property, for the first definition from index 3 onward whose field is still
-    /// in dictionary_6. The field is removed from the dictionary so it is not added again.
+    /// in fieldIndex. The field is removed from the dictionary so it is not added again.
     /// </summary>
-    internal void AddCustomProperties(PCSWMM.CustomProperty customProperty_0, TatukGIS.NDK.TGIS_Shape tgis_Shape_1, Dictionary<string, int> dictionary_6)
+    internal void AddCustomProperties(PCSWMM.CustomProperty customProperty, TatukGIS.NDK.TGIS_Shape shape, Dictionary<string, int> fieldIndex)
     {
         int i = 3;
         while (i < gclass38_10.Length)
@@ -884,16 +884,16 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             string fieldName = definition.string_1;
             // When the selected quantity starts with "Mass ", only definitions whose name also
             // starts with "Mass " qualify.
-            if (dictionary_6.ContainsKey(fieldName) && (!mainForm.ModelBridge.gclass313_4.string_1.StartsWith("Mass ") || definition.string_0.StartsWith("Mass ")))
+            if (fieldIndex.ContainsKey(fieldName) && (!mainForm.ModelBridge.gclass313_4.string_1.StartsWith("Mass ") || definition.string_0.StartsWith("Mass ")))
             {
-                dictionary_6.Remove(fieldName);
-                string text = AppHelpers.GetShapeFieldString(tgis_Shape_1, fieldName);
+                fieldIndex.Remove(fieldName);
+                string fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
                 Type dataType = typeof(float);
-                string text2 = AppConstants.ListIndentText;
+                string category = AppConstants.ListIndentText;
                 // Picks the unit suffix for the project's unit system.
-                string text3 = definition.string_5[(int)mainForm.GetProject().UnitSystem];
-                CustomPropertyItem property = new CustomPropertyItem(definition.string_0, fieldName, dataType, text2, definition.string_4 + text3, text, true);
-                customProperty_0.Properties.Add(property);
+                string unitSuffix = definition.string_5[(int)mainForm.GetProject().UnitSystem];
+                CustomPropertyItem property = new CustomPropertyItem(definition.string_0, fieldName, dataType, category, definition.string_4 + unitSuffix, fieldValue, true);
+                customProperty.Properties.Add(property);
                 return;
             }
             i++;
@@ -904,7 +904,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// Clicks within 0.8 s of the last accepted click are ignored. Only accepted clicks move
     /// lastClickTime forward.
     /// </summary>
-    internal void HandleThrottledClick(Point point_1)
+    internal void HandleThrottledClick(Point screenPoint)
     {
         DateTime now = DateTime.Now;
         if ((now - lastClickTime).TotalSeconds < 0.8)
@@ -916,7 +916,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             editState.Candidates.Clear();
         }
-        if (editState.IsHitAt(point_1) && editState.FindCandidates())
+        if (editState.IsHitAt(screenPoint) && editState.FindCandidates())
         {
             // The viewer switches to user-defined mode only when the click lands on the handle and
             // candidates are found.
@@ -928,26 +928,26 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	/// Moves every drag candidate to the same point, snapped with a 5 px tolerance. Does nothing
 	/// outside Adjust mode or when there are no candidates.
 	/// </summary>
-	internal void MoveDragHandles(TGIS_Point tgis_Point_3)  {
+	internal void MoveDragHandles(TGIS_Point mapPoint)  {
 		int i;
-		bool flag5;
-		bool flag4 = false;
+		bool isSwmmNodeLayer;
+		bool refreshAttributes = false;
 		if (!IsAdjustModeActive())
 			return;
-		flag5 = mainForm.IsSwmmEngine() && mainForm.IsValidLayerType(editState.TargetLayerIndex);
+		isSwmmNodeLayer = mainForm.IsSwmmEngine() && mainForm.IsValidLayerType(editState.TargetLayerIndex);
 		if (mainForm.GetSettingsFlag())
-			flag4 = flag5 || mainForm.method_11().method_3(editState.TargetLayer);
-		tgis_Point_3 = GetSnappedPoint(tgis_Point_3, 5);
+			refreshAttributes = isSwmmNodeLayer || mainForm.method_11().method_3(editState.TargetLayer);
+		mapPoint = GetSnappedPoint(mapPoint, 5);
 		if (editState.Candidates != null && editState.Candidates.Count > 0) {
 			for (i = 0; i < editState.Candidates.Count; i++) {
-				editState.Candidates[i].MoveReferencedVertices(tgis_Point_3);
+				editState.Candidates[i].MoveReferencedVertices(mapPoint);
 				editState.Candidates[i].WriteBack();
 			}
-			editState.HitPoint = tgis_Point_3;
+			editState.HitPoint = mapPoint;
 			ViewerExtensions.InvalidateMapSafe(GisViewer);
-			if (flag4)
+			if (refreshAttributes)
 				mainForm.RefreshAttributesAsync();
-			mainForm.RefreshStatusSafe(flag5);
+			mainForm.RefreshStatusSafe(isSwmmNodeLayer);
 			// Apply is enabled only while at least one candidate group exists.
 			applyEditCommand.Enabled = editState.HasCandidateGroups();
 		}
@@ -956,14 +956,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
     /// <summary>
     /// A click on the handle commits pending edits. A click anywhere else inserts a vertex there.
     /// </summary>
-    internal void HandleAdjustClick(Point point_1)
+    internal void HandleAdjustClick(Point screenPoint)
     {
-        TGIS_Point point = GisViewer.ScreenToMap(point_1);
-        if (editState.IsHitAt(point_1))
+        TGIS_Point point = GisViewer.ScreenToMap(screenPoint);
+        if (editState.IsHitAt(screenPoint))
         {
             this.CommitPendingEdits();
             return;
         }
-        this.InsertVertexAtClick(point_1, point);
+        this.InsertVertexAtClick(screenPoint, point);
     }
 }

@@ -735,14 +735,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		if (timer_1 == null) {
 			timer_1 = new Timer();
 			timer_1.Interval = 200;
-			timer_1.Tick += new EventHandler(timer_1_Tick);
+			timer_1.Tick += new EventHandler(hoverTimer_Tick);
 		}
 		if (timer_1.Enabled)
 			timer_1.Stop();
 		timer_1.Start();
 	}
 
-	private void timer_1_Tick(object sender, EventArgs e) {
+	private void hoverTimer_Tick(object sender, EventArgs e) {
 		timer_1.Stop();
 		ApplyStraightenValues();
 	}

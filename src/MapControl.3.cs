@@ -267,7 +267,7 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			// moveCommand is disabled on every refresh, whatever state it had before.
 			moveCommand.Enabled = false;
 			compactToolbarWidth = 248;
-			NCommand[] array2 = new NCommand[14]
+			NCommand[] measuredCommands = new NCommand[14]
 			{
 				exitEditCommand,
 				command39,
@@ -285,12 +285,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				command29
 			};
 			Graphics graphics = Graphics.FromHwnd(Commands.Handle);
-			for (int num = 0; num < array2.Length; num++)
+			for (int num = 0; num < measuredCommands.Length; num++)
 			{
 				// Widths are measured only after every caption is final (French shortening,
 				// trimmed "..." captions, English title case), because each width depends on the
 				// text.
-				compactToolbarWidth += MeasureCommandWidth(graphics, array2[num]);
+				compactToolbarWidth += MeasureCommandWidth(graphics, measuredCommands[num]);
 			}
 			// The full width starts 12 pixels below the compact width (plus 12, minus 24), then
 			// adds the two commands that only the full toolbar shows. For example, a compact width
@@ -449,12 +449,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 				command97.Enabled = true;
 				command98.Enabled = true;
 				command99.Enabled = true;
-				bool flag2 = mainForm.IsLayerTypeEnabled(mainForm.GetLayerNameIndex(vectorLayer.Name));
+				bool isModelLayer = mainForm.IsLayerTypeEnabled(mainForm.GetLayerNameIndex(vectorLayer.Name));
 				// command103 and the closeSplitCommand/command105 pair are never enabled together:
-				// flag2 turns on one and off the other. The pair also requires a non-empty
+				// isModelLayer turns on one and off the other. The pair also requires a non-empty
 				// GisViewer.
-				command103.Enabled = flag2;
-				closeSplitCommand.Enabled = (command105.Enabled = (!GisViewer.IsEmpty && !flag2));
+				command103.Enabled = isModelLayer;
+				closeSplitCommand.Enabled = (command105.Enabled = (!GisViewer.IsEmpty && !isModelLayer));
 				// Straighten needs a selection on a line layer. Simplify and densify accept arc
 				// or polygon layers and need no selection.
 				straightenCommand.Enabled = flag && vectorLayer.DefaultShapeType == TGIS_ShapeType.Arc;

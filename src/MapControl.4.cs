@@ -66,11 +66,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         this.closeSplitCommand = new NCommand();
         this.closeSplitCommand.Properties.Tag = EditModes.Split;
         this.closeSplitCommand.Properties.ImageInfo.Image = Resources._16_split;
-        this.closeSplitCommand.Click += new CommandEventHandler(this.ncommand_104_Click);
+        this.closeSplitCommand.Click += new CommandEventHandler(this.OnSplitCommandClick);
         this.ncommand_105 = new NCommand();
         this.ncommand_105.Properties.Tag = EditModes.Union;
         this.ncommand_105.Properties.ImageInfo.Image = Resources._16_union;
-        this.ncommand_105.Click += new CommandEventHandler(this.ncommand_105_Click);
+        this.ncommand_105.Click += new CommandEventHandler(this.OnShapeUnionClick);
         this.editCommand.Popup += new CommandEventHandler(this.ncommand_16_Popup);
         // A registry flag, defaulting to true, decides whether clicking the edit button executes
         // directly or only opens its drop-down. The choice persists across sessions.

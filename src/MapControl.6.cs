@@ -335,21 +335,21 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
     public void ApplyLayerChanges()
     {
-        bool flag = false;
+        bool hasSubcatchmentField = false;
 
-        bool flag2 = false;
+        bool hasNodeField = false;
 
-        bool flag3 = false;
+        bool needsRange = false;
 
-        bool flag4 = false;
+        bool hasLinkField = false;
 
-        bool flag5 = false;
+        bool hasCellField = false;
 
-        bool flag6 = false;
+        bool showDirection = false;
 
-        int num = 0;
+        int objectCount = 0;
 
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder log = new StringBuilder();
 
         TBaseProject tBaseProject = mainForm.GetActiveProject();
 
@@ -400,11 +400,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             {
                 if (TryAssignField(subcatchmentName, SubcatchmentItems, subcatchmentStyle))
                 {
-                    flag = true;
+                    hasSubcatchmentField = true;
 
-                    num += tBaseProject.Lists[3].Count;
+                    objectCount += tBaseProject.Lists[3].Count;
 
-                    flag3 = true;
+                    needsRange = true;
                 }
             }
 
@@ -412,11 +412,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             {
                 if (TryAssignField(nodeName, NodeItems, nodeStyle))
                 {
-                    flag2 = true;
+                    hasNodeField = true;
 
-                    num += tBaseProject.GetNodeCount();
+                    objectCount += tBaseProject.GetNodeCount();
 
-                    flag3 = true;
+                    needsRange = true;
                 }
             }
 
@@ -424,11 +424,11 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
             {
                 if (TryAssignField(linkName, LinkItems, linkStyle))
                 {
-                    flag4 = true;
+                    hasLinkField = true;
 
-                    num += tBaseProject.GetLinkCount();
+                    objectCount += tBaseProject.GetLinkCount();
 
-                    flag3 = true;
+                    needsRange = true;
                 }
             }
 
@@ -452,106 +452,106 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 
                 if (mainForm.ModelBridge.AnimateFlooding || directionStyle.IsEnabled)
                 {
-                    flag3 = true;
+                    needsRange = true;
 
-                    flag6 = true;
+                    showDirection = true;
                 }
 
                 if (!string.IsNullOrEmpty(cellName) || AppHelpers.EqualsIgnoreCaseTrimmed(cellName, Localizer2.GetLocalizedName("202")))
                 {
                     if (TryAssignField(cellName, CellItems, cellStyle))
                     {
-                        flag5 = true;
+                        hasCellField = true;
 
-                        flag3 = true;
+                        needsRange = true;
 
-                        num += mainForm.GetProject().GetNodeCount();
+                        objectCount += mainForm.GetProject().GetNodeCount();
                     }
                 }
 
                 if (mainForm.ModelBridge.SurfaceStyle.IsEnabled)
                 {
-                    flag3 = true;
+                    needsRange = true;
                 }
             }
 
             if (mainForm.IsEpanetEngine() && mainForm.ModelBridge.EpanetStyle.IsEnabled)
             {
-                flag3 = true;
+                needsRange = true;
             }
 
-            if (flag3)
+            if (needsRange)
             {
-                if (flag)
+                if (hasSubcatchmentField)
                 {
                     int subcatchmentDigits = GetFieldDecimalDigits(AppConstants.ObjectTypeNames[0], subcatchmentStyle.Expression);
 
-                    LoadTimeSeriesRange(AppConstants.OpenMenuLabel, subcatchmentStyle, subcatchmentDigits, stringBuilder);
+                    LoadTimeSeriesRange(AppConstants.OpenMenuLabel, subcatchmentStyle, subcatchmentDigits, log);
                 }
 
-                if (flag2)
+                if (hasNodeField)
                 {
                     int nodeDigits = ((!mainForm.IsEpanetEngine()) ? GetFieldDecimalDigits(AppConstants.ObjectTypeNames[1], nodeStyle.Expression) : GetFieldDecimalDigits(ModelConstants.ObjectGroupNames[0], nodeStyle.Expression));
 
-                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, nodeStyle, nodeDigits, stringBuilder);
+                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, nodeStyle, nodeDigits, log);
                 }
 
-                if (flag4)
+                if (hasLinkField)
                 {
                     int linkDigits = ((!mainForm.IsEpanetEngine()) ? GetFieldDecimalDigits(AppConstants.ObjectTypeNames[5], linkStyle.Expression) : GetFieldDecimalDigits(ModelConstants.ObjectGroupNames[3], linkStyle.Expression));
 
-                    LoadTimeSeriesRange(AppConstants.PrintMenuTitle, linkStyle, linkDigits, stringBuilder);
+                    LoadTimeSeriesRange(AppConstants.PrintMenuTitle, linkStyle, linkDigits, log);
                 }
 
                 // Direction, path and cell ranges always use 5 decimals, the same as the Float
                 // fields these methods add with width 32 and 5 decimals.
-                int num2 = 5;
+                int rangeDecimals = 5;
 
-                if (flag6)
+                if (showDirection)
                 {
                     LayerStyle messageStyle = new LayerStyle(string.Empty);
 
                     messageStyle.LowLabel = AppConstants.MessageTitleText;
 
-                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, messageStyle, num2, stringBuilder);
+                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, messageStyle, rangeDecimals, log);
                 }
 
                 // Cells are rebuilt before the cell range is loaded, because the range step reads
                 // the cell layer.
-                if (mainForm.ModelBridge.SurfaceStyle.IsEnabled || flag5)
+                if (mainForm.ModelBridge.SurfaceStyle.IsEnabled || hasCellField)
                 {
                     mainForm.GetMeshBuilder().RebuildCells(false);
                 }
 
-                if (flag5)
+                if (hasCellField)
                 {
-                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, cellStyle, num2, stringBuilder);
+                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, cellStyle, rangeDecimals, log);
 
                     LayerStyle extraStyle = new LayerStyle(string.Empty);
 
                     extraStyle.LowLabel = AppConstants.MessageTitleText;
 
-                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, extraStyle, num2, stringBuilder);
+                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, extraStyle, rangeDecimals, log);
 
                     extraStyle.LowLabel = AppConstants.ConnectionLabel;
 
-                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, extraStyle, num2, stringBuilder);
+                    LoadTimeSeriesRange(AppConstants.SaveMenuLabel, extraStyle, rangeDecimals, log);
                 }
 
-                ValidateAndStart(stringBuilder);
+                ValidateAndStart(log);
             }
         }
         catch (Exception exception)
         {
-            stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(exception));
+            log.AppendLine(AppHelpers.GetExceptionDetails(exception));
         }
         finally
         {
-            if (stringBuilder.Length > 0)
+            if (log.Length > 0)
             {
-                mainForm.WriteLogMessage(stringBuilder.ToString(), AppConstants.ApplicationTitle);
+                mainForm.WriteLogMessage(log.ToString(), AppConstants.ApplicationTitle);
 
-                stringBuilder.Length = 0;
+                log.Length = 0;
             }
         }
     }
@@ -692,9 +692,9 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             Dictionary<string, int> dictionary = VectorLayerExtensions.BuildValueCounts(cellLayer, style.IsDirty ? "Name" : "JunName");
 
-            double num = max;
+            double cellMin = max;
 
-            double num2 = min;
+            double cellMax = min;
 
             for (int i = 0; i < functionType.Locations.Count; i++)
             {
@@ -710,62 +710,62 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
                     timeSeriesType.UpdateMinMax();
                 }
 
-                if (timeSeriesType.MinValue < num)
+                if (timeSeriesType.MinValue < cellMin)
                 {
-                    num = timeSeriesType.MinValue;
+                    cellMin = timeSeriesType.MinValue;
                 }
 
-                if (timeSeriesType.MaxValue > num2)
+                if (timeSeriesType.MaxValue > cellMax)
                 {
-                    num2 = timeSeriesType.MaxValue;
+                    cellMax = timeSeriesType.MaxValue;
                 }
             }
 
-            if (num2 > num)
+            if (cellMax > cellMin)
             {
-                min = num;
+                min = cellMin;
 
-                max = num2;
+                max = cellMax;
             }
         }
 
         // The upper bound is rounded up and the lower bound down to the given decimals. With 2
         // decimals, max 3.14159 rounds to 3.14, then becomes 3.15, and min 0.126 rounds to 0.13,
         // then becomes 0.12. Math.Round uses banker's rounding, so the comparisons decide the
-        // direction. num3 is an int, so this holds for decimals up to 9.
+        // direction. scale is an int, so this holds for decimals up to 9.
         if (max >= min)
         {
-            int num3 = 1;
+            int scale = 1;
 
             for (int j = 0; j < decimals; j++)
             {
-                num3 *= 10;
+                scale *= 10;
             }
 
-            double num4 = 1.0 / (double)num3;
+            double step = 1.0 / (double)scale;
 
-            double num5 = Math.Round(max, decimals);
+            double rounded = Math.Round(max, decimals);
 
-            if (num5 < max)
+            if (rounded < max)
             {
-                num5 += num4;
+                rounded += step;
             }
 
-            if (num5 >= max)
+            if (rounded >= max)
             {
-                max = num5;
+                max = rounded;
             }
 
-            num5 = Math.Round(min, decimals);
+            rounded = Math.Round(min, decimals);
 
-            if (num5 > min)
+            if (rounded > min)
             {
-                num5 -= num4;
+                rounded -= step;
             }
 
-            if (num5 <= min)
+            if (rounded <= min)
             {
-                min = num5;
+                min = rounded;
             }
 
             style.SetRange(max, min);

@@ -332,20 +332,20 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	/// </summary>
 	private bool ApplyFlowLayers(FileType fileType)
 	{
-		int num;
-		int num2;
+		int firstLayer;
+		int lastLayer;
 		if (mainForm.IsEpanetEngine())
 		{
-			num = 0;
-			num2 = 2;
+			firstLayer = 0;
+			lastLayer = 2;
 		}
 		else
 		{
-			num = 1;
-			num2 = 4;
+			firstLayer = 1;
+			lastLayer = 4;
 		}
 		LayerStyle nodeStyle = mainForm.ModelBridge.gclass313_1;
-		for (int i = num; i <= num2; i++)
+		for (int i = firstLayer; i <= lastLayer; i++)
 		{
 			TGIS_LayerVector tGIS_DataModel = mainForm.GetLayerByIndex(i);
 			if (nodeStyle.IsLocked)
@@ -365,20 +365,20 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	/// </summary>
 	private bool ApplyLinkLayers(FileType fileType)
 	{
-		int num;
-		int num2;
+		int firstLayer;
+		int lastLayer;
 		if (mainForm.IsEpanetEngine())
 		{
-			num = 3;
-			num2 = 5;
+			firstLayer = 3;
+			lastLayer = 5;
 		}
 		else
 		{
-			num = 5;
-			num2 = 9;
+			firstLayer = 5;
+			lastLayer = 9;
 		}
 		LayerStyle linkStyle = mainForm.ModelBridge.gclass313_2;
-		for (int i = num; i <= num2; i++)
+		for (int i = firstLayer; i <= lastLayer; i++)
 		{
 			TGIS_LayerVector tGIS_DataModel = mainForm.GetLayerByIndex(i);
 			if (linkStyle.IsLocked)
@@ -603,22 +603,22 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			// becomes (3.0, 0). A result of 0 leaves the range unchanged.
 			if (functionCount == 2 && depthFunction != null)
 			{
-				double num2 = 0.0;
+				double maxRange = 0.0;
 				for (int j = 0; j < animatedShapes.Count; j++)
 				{
 					if (0 <= animatedShapes[j].UpstreamIndex)
 					{
 						TimeSeriesType timeSeriesType2 = depthFunction.Locations[animatedShapes[j].UpstreamIndex];
-						double num3 = animatedShapes[j].Elevation * timeSeriesType2.MaxValue;
-						if (num3 > num2)
+						double cellRange = animatedShapes[j].Elevation * timeSeriesType2.MaxValue;
+						if (cellRange > maxRange)
 						{
-							num2 = num3;
+							maxRange = cellRange;
 						}
 					}
 				}
-				if (num2 > 0.0)
+				if (maxRange > 0.0)
 				{
-					mainForm.ModelBridge.gclass313_4.SetRange(num2, 0.0);
+					mainForm.ModelBridge.gclass313_4.SetRange(maxRange, 0.0);
 				}
 			}
 			tgis_LayerVector_0 = tGIS_DataModel;

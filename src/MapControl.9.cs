@@ -19,28 +19,28 @@ public partial class MapControl
 	/// </summary>
 	internal static string CommonPrefix(string first, string second)
 	{
-		string text = "";
-		char[] array = first.ToCharArray();
-		char[] array2 = second.ToCharArray();
-		int num = array.Length;
-		if (num > array2.Length)
+		string prefix = "";
+		char[] firstChars = first.ToCharArray();
+		char[] secondChars = second.ToCharArray();
+		int length = firstChars.Length;
+		if (length > secondChars.Length)
 		{
-			num = array2.Length;
+			length = secondChars.Length;
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < length; i++)
 		{
-			if (!array2[i].Equals(array[i]))
+			if (!secondChars[i].Equals(firstChars[i]))
 			{
 				break;
 			}
-			text += array[i];
+			prefix += firstChars[i];
 		}
-		int num2 = text.IndexOf(' ');
-		if (num2 > 0)
+		int spaceIndex = prefix.IndexOf(' ');
+		if (spaceIndex > 0)
 		{
-			text = text.Substring(0, num2);
+			prefix = prefix.Substring(0, spaceIndex);
 		}
-		return text.Trim();
+		return prefix.Trim();
 	}
 
 	/// <summary>
@@ -49,19 +49,19 @@ public partial class MapControl
 	/// </summary>
 	internal static string CommonSuffix(string first, string second)
 	{
-		string text = "";
-		char[] array = first.ToCharArray();
-		char[] array2 = second.ToCharArray();
-		int num = array.Length - 1;
-		int num2 = array2.Length - 1;
-		while (num >= 0 && num2 >= 0 && array2[num2].Equals(array[num]))
+		string suffix = "";
+		char[] firstChars = first.ToCharArray();
+		char[] secondChars = second.ToCharArray();
+		int firstIndex = firstChars.Length - 1;
+		int secondIndex = secondChars.Length - 1;
+		while (firstIndex >= 0 && secondIndex >= 0 && secondChars[secondIndex].Equals(firstChars[firstIndex]))
 		{
-			text = array[num] + text;
-			num--;
-			num2--;
+			suffix = firstChars[firstIndex] + suffix;
+			firstIndex--;
+			secondIndex--;
 		}
-		text = text.Trim();
-		return text;
+		suffix = suffix.Trim();
+		return suffix;
 	}
 
 	internal bool IsCommandEnabled()
@@ -306,11 +306,11 @@ public partial class MapControl
 	{
 		if (TimeSteps != null)
 		{
-			int num = FindDateIndex(start, 0, TimeSteps.Length - 1);
-			int num2 = FindDateIndex(end, 0, TimeSteps.Length - 1);
-			if (num >= 0 && num2 >= 0 && num2 >= num)
+			int startIndex = FindDateIndex(start, 0, TimeSteps.Length - 1);
+			int endIndex = FindDateIndex(end, 0, TimeSteps.Length - 1);
+			if (startIndex >= 0 && endIndex >= 0 && endIndex >= startIndex)
 			{
-				AnimateControl.SetRange(num, num2);
+				AnimateControl.SetRange(startIndex, endIndex);
 			}
 		}
 	}
@@ -744,10 +744,10 @@ public partial class MapControl
 			// Released in finally so the viewer is unlocked even when the scan throws.
 			viewerLock.ReleaseLock();
 		}
-		string text2 = stringBuilder.ToString();
-		if (!string.IsNullOrEmpty(text2))
+		string log = stringBuilder.ToString();
+		if (!string.IsNullOrEmpty(log))
 		{
-			mainForm.WriteLogMessage(text2, FormMain.WarningCaption());
+			mainForm.WriteLogMessage(log, FormMain.WarningCaption());
 		}
 	}
 

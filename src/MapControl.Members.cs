@@ -191,34 +191,34 @@ public partial class MapControl
 	internal NLineControl separatorLine3 { get { return separator3; } set { separator3 = value; } }
 
 	// The command handlers under the names the commands are wired to.
-	private void saveCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_0_Click(sender, e); }
-	private void pageCommandOne_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_1_Click(sender, e); }
-	private void selectAllCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_10_Click(sender, e); }
-	private void zoomOutCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_7_Click(sender, e); }
-	private void fitCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_8_Click(sender, e); }
-	private void clearSelectionCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_9_Click(sender, e); }
-	private void zoomInCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_6_Click(sender, e); }
+	private void saveCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnOpenLayerClick(sender, e); }
+	private void pageCommandOne_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnLayerInfoClick(sender, e); }
+	private void selectAllCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnAddLayerClick(sender, e); }
+	private void zoomOutCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnAttributeTableClick(sender, e); }
+	private void fitCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnLayerToolsClick(sender, e); }
+	private void clearSelectionCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnGeoreferenceClick(sender, e); }
+	private void zoomInCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnDeleteLayerClick(sender, e); }
 	private void defaultProfileCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_21_Click(sender, e); }
 	private void profileGroupCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_22_Click(sender, e); }
 	private void resetFlagCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_23_Click(sender, e); }
 	private void profileOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_24_Click(sender, e); }
 	private void profileTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_25_Click(sender, e); }
-	private void profileFourCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_27_Click(sender, e); }
-	private void recordCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_28_Click(sender, e); }
-	private void playCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_29_Click(sender, e); }
-	private void stopCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_30_Click(sender, e); }
-	private void clipboardCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_32_Click(sender, e); }
-	private void nextCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_33_Click(sender, e); }
-	private void discardCommand_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_34_Popup(sender, e); }
-	private void exportCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_35_Click(sender, e); }
-	private void printCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_36_Click(sender, e); }
-	private void firstMenuCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_41_Click(sender, e); }
-	private void extraCommandTwo_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_42_Click(sender, e); }
-	private void exportImageCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_44_Click(sender, e); }
-	private void extraCommandOne_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_46_Click(sender, e); }
-	private void labelOptionOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_50_Click(sender, e); }
-	private void labelOptionTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_51_Click(sender, e); }
-	private void labelOptionThreeCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_52_Click(sender, e); }
+	private void profileFourCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnPreviousExtentClick(sender, e); }
+	private void recordCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnNextExtentClick(sender, e); }
+	private void playCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnExtentsClick(sender, e); }
+	private void stopCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnPasteShapesClick(sender, e); }
+	private void clipboardCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnClipboardCommandClick(sender, e); }
+	private void nextCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnDeleteSelectionClick(sender, e); }
+	private void discardCommand_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnSelectionMenuPopup(sender, e); }
+	private void exportCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnTimeSeriesCommandClick(sender, e); }
+	private void printCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnLayerPropertiesClick(sender, e); }
+	private void firstMenuCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnCoordinateSystemClick(sender, e); }
+	private void extraCommandTwo_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnPreferencesClick(sender, e); }
+	private void exportImageCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnExportImageClick(sender, e); }
+	private void extraCommandOne_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnReservedCommandClick(sender, e); }
+	private void labelOptionOneCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnOpenOverviewLayerClick(sender, e); }
+	private void labelOptionTwoCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnReloadLayerClick(sender, e); }
+	private void labelOptionThreeCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnCloseOverviewClick(sender, e); }
 	private void ncommand_16_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { editCommand_Popup(sender, e); }
 	private void ncommand_76_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { finishShapeCommand_Click(sender, e); }
 	private void ncommand_77_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { cancelShapeCommand_Click(sender, e); }
@@ -503,9 +503,9 @@ public partial class MapControl
 		drawCommand.Checked = tool == drawCommand;
 		horizontalPanelsCommand.Checked = tool == horizontalPanelsCommand;
 	}
-	internal void method_101() { CheckTool(horizontalPanelsCommand); }
-	internal void method_103(bool draw) { CheckTool(draw ? drawCommand : editCommand); }
-	internal void method_106() { CheckTool(gridCommand); }
+	internal void CheckZoomTool() { CheckTool(horizontalPanelsCommand); }
+	internal void CheckEditOrDrawTool(bool draw) { CheckTool(draw ? drawCommand : editCommand); }
+	internal void CheckSelectTool() { CheckTool(gridCommand); }
 	internal void SetToolEnabled(bool enabled) { editCommand.Enabled = enabled; }
 
 	// The map as other panels drive it.
@@ -532,7 +532,7 @@ public partial class MapControl
 	internal void RefreshLayers() { ApplyLayerChanges(); }
 	internal string FormatResultUnits(string units, string suffix, int index, int layerType, FieldCatalog.FieldDefinition[] items) { return GetLabelForItem(units, suffix, index, layerType, items); }
 	internal void BuildResultFields() { RebuildParameterLists(); }
-	internal void method_116(Func<string, string, string> readSetting, Func<string, string, string> readArrowSetting)
+	internal void LoadDisplaySettings(Func<string, string, string> readSetting, Func<string, string, string> readArrowSetting)
 	{
 		LoadSettings(readSetting);
 		LoadArrowSettings(readArrowSetting);
@@ -541,7 +541,7 @@ public partial class MapControl
 	internal BaseFavorite imethod_9() { return ((IFavoriteStore)this).GetSelected(); }
 
 	// The translate and rotate boxes of the edit panel back at their start.
-	internal void method_98()
+	internal void ResetTranslateBoxes()
 	{
 		tgis_Point_0 = tgis_Point_1;
 		txtBaseX.Text = method_286(tgis_Point_0.X);
@@ -551,23 +551,23 @@ public partial class MapControl
 		txtDifferenceX.Text = method_286(0.0);
 		txtDifferenceY.Text = method_286(0.0);
 	}
-	internal void method_100()
+	internal void ResetReferenceBoxes()
 	{
 		editState.Distance = 0.0;
 		txtX.Text = method_286(editState.ReferencePoint.X);
 		txtY.Text = method_286(editState.ReferencePoint.Y);
 	}
 	// After a rotation the pivot moves to the centroid of the selected shape, where there is one.
-	internal void method_99()
+	internal void MovePivotToCentroid()
 	{
 		TGIS_Point centroid;
 		if (TryGetLayerCentroid(out centroid))
 		{
 			editState.ReferencePoint = centroid;
 		}
-		method_100();
+		ResetReferenceBoxes();
 	}
-	private void HandleLargeRotateSelection() { method_99(); }
+	private void HandleLargeRotateSelection() { MovePivotToCentroid(); }
 
 	/// <summary>
 	/// Names of the map layers now shown.
@@ -616,7 +616,7 @@ public partial class MapControl
 	internal bool TryGet2DLayer(out TGIS_LayerVector layer) { return mainForm.GetMeshBuilder().TryGetCellLayer(out layer); }
 	internal void Prepare2DResults() { RebuildParameterLists(); }
 
-	internal void method_102() { CheckTool(drawCommand); }
+	internal void CheckDrawTool() { CheckTool(drawCommand); }
 	internal void method_104() { UpdateEditPanel(true); }
 	internal void method_105() { LayoutEditPanel(); }
 
@@ -627,7 +627,7 @@ public partial class MapControl
 	/// toolbar then no longer fits in the panel, the commands go back to text beside the image and
 	/// false is returned.
 	/// </summary>
-	internal static bool smethod_19(StyledToolbar toolbar, NCommand first, NCommand second, StyledToolbar lastToolbar, Control panel)
+	internal static bool TryLargeCommandStyle(StyledToolbar toolbar, NCommand first, NCommand second, StyledToolbar lastToolbar, Control panel)
 	{
 		first.Properties.Style = CommandStyle.ImageRelativeToBarWithPopupTextUnderImage;
 		second.Properties.Style = CommandStyle.ImageRelativeToBarWithPopupTextUnderImage;
@@ -754,7 +754,7 @@ public partial class MapControl
 	internal StyledToolbar flowLayoutPanel3 { get { return editToolbar; } set { editToolbar = value; } }
 	private void DrawRotateHandle(Graphics graphics) { DrawRotationHandles(graphics); }
 	// The legend entries stored in the project, and the legend menu's hide command.
-	internal void method_117(List<string> legendLines) { legend.LoadEntries(legendLines); }
+	internal void LoadLegendEntries(List<string> legendLines) { legend.LoadEntries(legendLines); }
 	internal void method_1() { HideMapLegend(); }
 
 	// The tools as the main form's mouse handlers ask for them: the zoom tool keeps the extent a
@@ -786,7 +786,7 @@ public partial class MapControl
 	/// The animation bar runs along the bottom of the map while the results are animated: it is
 	/// shown when the animation starts and hidden when it ends.
 	/// </summary>
-	private void method_112(bool hide)
+	private void UpdateAnimationBar(bool hide)
 	{
 		if (hide)
 		{

@@ -329,25 +329,25 @@ public class MdbTimeSeriesStore
                         DateTime dateTime = (DateTime)dataTable.Rows[i].ItemArray[1];
                         timeSeries.Time[i] = dateTime;
                         string text = dataTable.Rows[i].ItemArray[2].ToString();
-                        float num4;
+                        float value;
                         try
                         {
                             // Empty or unconvertible values are stored as 0 rather than skipped,
                             // so Time and Value keep the same length as the row count.
                             if (string.IsNullOrEmpty(text))
                             {
-                                num4 = 0f;
+                                value = 0f;
                             }
                             else
                             {
-                                num4 = Convert.ToSingle(text);
+                                value = Convert.ToSingle(text);
                             }
                         }
                         catch
                         {
-                            num4 = 0f;
+                            value = 0f;
                         }
-                        timeSeries.Value[i] = num4;
+                        timeSeries.Value[i] = value;
                         num3++;
                         if (num3 > num2)
                         {
@@ -442,8 +442,8 @@ public class MdbTimeSeriesStore
             "DataID",
             num,
             "TS_Time",
-            AccessDatabase.smethod_26(dateTime),
-            AccessDatabase.smethod_26(dateTime2)
+            AccessDatabase.FormatAccessDate(dateTime),
+            AccessDatabase.FormatAccessDate(dateTime2)
         });
         OleDbCommand oleDbCommand = new OleDbCommand(text, this.connection);
         oleDbCommand.ExecuteNonQuery();
@@ -462,14 +462,14 @@ public class MdbTimeSeriesStore
         for (int i = 0; i < timeSeries.Time.Length; i++)
         {
             DateTime dateTime3 = timeSeries.Time[i];
-            float num4 = timeSeries.Value[i];
+            float value = timeSeries.Value[i];
             text = string.Format("INSERT INTO [{0}] ([{1}], [{2}],[{3}]) ", new object[]
             {
                 tableName,
                 "DataID",
                 "TS_Time",
                 "TS_Value"
-            }) + string.Format("VALUES ('{0}', #{1}#, '{2}')", num, AccessDatabase.smethod_26(dateTime3), num4);
+            }) + string.Format("VALUES ('{0}', #{1}#, '{2}')", num, AccessDatabase.FormatAccessDate(dateTime3), value);
             oleDbCommand.CommandText = text;
             oleDbCommand.ExecuteNonQuery();
             if (flag)
@@ -929,11 +929,11 @@ public class MdbTimeSeriesStore
                     int j;
                     for (j = 0; j < dataTable.Rows.Count; j++)
                     {
-                        string text = (string)dataTable.Rows[j].ItemArray[0];
-                        string text2 = (string)dataTable.Rows[j].ItemArray[1];
-                        string text3 = (string)dataTable.Rows[j].ItemArray[2];
-                        string text4 = (string)dataTable.Rows[j].ItemArray[3];
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(text, RadarDataManager.ProductMetrics[i].Code) && AppHelpers.EqualsIgnoreCaseTrimmed(text2, RadarDataManager.ProductMetrics[i].Name) && AppHelpers.EqualsIgnoreCaseTrimmed(text3, RadarDataManager.ProductMetrics[i].Path) && AppHelpers.EqualsIgnoreCaseTrimmed(text4, RadarDataManager.ProductMetrics[i].Description))
+                        string code = (string)dataTable.Rows[j].ItemArray[0];
+                        string name = (string)dataTable.Rows[j].ItemArray[1];
+                        string path = (string)dataTable.Rows[j].ItemArray[2];
+                        string description = (string)dataTable.Rows[j].ItemArray[3];
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(code, RadarDataManager.ProductMetrics[i].Code) && AppHelpers.EqualsIgnoreCaseTrimmed(name, RadarDataManager.ProductMetrics[i].Name) && AppHelpers.EqualsIgnoreCaseTrimmed(path, RadarDataManager.ProductMetrics[i].Path) && AppHelpers.EqualsIgnoreCaseTrimmed(description, RadarDataManager.ProductMetrics[i].Description))
                         {
                             break;
                         }
@@ -1140,26 +1140,26 @@ public class MdbTimeSeriesStore
             if (dataTable.Rows.Count > 0)
             {
                 ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("2790"), timeSeries.ID), dataTable.Rows.Count, false);
-                List<DateTime> list = new List<DateTime>();
-                List<float> list2 = new List<float>();
+                List<DateTime> times = new List<DateTime>();
+                List<float> values = new List<float>();
                 for (int i = 0; i < dataTable.Rows.Count; i++)
                 {
                     DateTime time = (DateTime)dataTable.Rows[i].ItemArray[0];
-                    int num;
-                    float num2;
+                    int flags;
+                    float value;
                     // Rows with an empty or unparsable value are skipped without touching the
                     // progress counter, so the bar may finish short of the row count.
-                    if (MdbTimeSeriesStore.TryParseValue(dataTable.Rows[i].ItemArray[1], out num2, dataTable.Rows[i].ItemArray[2], out num))
+                    if (MdbTimeSeriesStore.TryParseValue(dataTable.Rows[i].ItemArray[1], out value, dataTable.Rows[i].ItemArray[2], out flags))
                     {
                         // Rows whose flag has bit 0x8000 (32768) or bit 0x2000 (8192) set are
                         // dropped entirely and do not advance the progress counter; a flag of 8192
                         // alone is enough to skip the row.
-                        if ((num & 32768) != 0 || (num & 8192) != 0)
+                        if ((flags & 32768) != 0 || (flags & 8192) != 0)
                         {
                             continue;
                         }
-                        list.Add(time);
-                        list2.Add(num2);
+                        times.Add(time);
+                        values.Add(value);
                     }
                     progress.Increment(0);
                 }
@@ -1167,18 +1167,18 @@ public class MdbTimeSeriesStore
                 // negative factor read from the unit table leaves values unscaled.
                 if (timeSeries.Fn.Factor > 0f && timeSeries.Fn.Factor != 1f)
                 {
-                    for (int i = 0; i < list2.Count; i++)
+                    for (int i = 0; i < values.Count; i++)
                     {
-                        List<float> list3 = list2;
+                        List<float> list3 = values;
                         int index = i;
                         list3[index] *= timeSeries.Fn.Factor;
                     }
                 }
                 // When every row was filtered out the series keeps whatever data it had before;
                 // SetData is not called with empty lists.
-                if (list.Count > 0)
+                if (times.Count > 0)
                 {
-                    timeSeries.SetData(list, list2, true);
+                    timeSeries.SetData(times, values, true);
                 }
                 progress.Finish();
             }

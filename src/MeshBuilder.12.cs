@@ -452,7 +452,7 @@ internal partial class MeshBuilder
             }
             if (isExpression)
             {
-                propertyItem.bool_1 = isExpression;
+                propertyItem.isComputed = isExpression;
             }
             customProperty.Properties.Add(propertyItem);
         }
@@ -519,20 +519,20 @@ internal partial class MeshBuilder
             propertyIndex = 0;
             for (; propertyIndex < customProperty.Properties.Count; propertyIndex++)
             {
-                string fieldName = customProperty.Properties[propertyIndex].method_7();
+                string fieldName = customProperty.Properties[propertyIndex].GetKey();
                 if (fieldName == SampleFields()[1].string_1)
                 {
                     // Field 1 is shown only for mesh type 2. Fields 4 and 5 are hidden only for
                     // mesh type 3.
-                    customProperty.Properties[propertyIndex].method_10(meshType == 2);
+                    customProperty.Properties[propertyIndex].ChangeReadOnly(meshType == 2);
                 }
                 else if (fieldName == SampleFields()[4].string_1)
                 {
-                    customProperty.Properties[propertyIndex].method_10(meshType != 3);
+                    customProperty.Properties[propertyIndex].ChangeReadOnly(meshType != 3);
                 }
                 else if (fieldName == SampleFields()[5].string_1)
                 {
-                    customProperty.Properties[propertyIndex].method_10(meshType != 3);
+                    customProperty.Properties[propertyIndex].ChangeReadOnly(meshType != 3);
                 }
             }
         }
@@ -594,7 +594,7 @@ internal partial class MeshBuilder
             propertyItem = new CustomPropertyItem(fieldDefinition.string_0 + fieldDefinition.string_5[unitSystem], fieldName, valueType, category, fieldDefinition.string_4 + fieldDefinition.string_5[unitSystem], (object)fieldValue, isReadOnly, null, null, editStyle, index);
             if (isExpression)
             {
-                propertyItem.bool_1 = isExpression;
+                propertyItem.isComputed = isExpression;
             }
             customProperty.Properties.Add(propertyItem);
         }
@@ -752,7 +752,7 @@ internal partial class MeshBuilder
             // the bare name prefix. Example: "J1" becomes "J". Name clashes are then left to
             // existingNames.
             this.mainForm.GetProject().IDPrefix[4].NextID = 1;
-            prefix = this.mainForm.GetProject().IDPrefix[4].method_1(1);
+            prefix = this.mainForm.GetProject().IDPrefix[4].GetNextId(1);
             prefix = prefix.Substring(0, prefix.Length - 1);
             index = 0;
             for (; index < boundaryUids.Count; index++)

@@ -111,11 +111,11 @@ internal partial class MeshBuilder
 			CustomPropertyItem property = new CustomPropertyItem(field.string_0 + unitsLabel, text, type, category, field.string_4 + unitsLabel, fieldValue, flag, editorType, null, editStyle, i);
 			if (field.teditStyle_0 == FieldCatalog.TEditStyle.esButton && i == 2 && fields == FlowSeriesFields())
 			{
-				property.type_1 = typeof(ButtonEditor3);
+				property.editor = typeof(ButtonEditor3);
 			}
 			if (isExpression)
 			{
-				property.bool_1 = isExpression;
+				property.isComputed = isExpression;
 			}
 			customProperty.Properties.Add(property);
 		}

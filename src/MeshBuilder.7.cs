@@ -184,7 +184,7 @@ internal partial class MeshBuilder
 			int num2 = 1;
 			// The last character of the generated ID is dropped, leaving only the prefix for
 			// MakeUniqueName.
-			string text = this.mainForm.GetProject().IDPrefix[8].method_1(1);
+			string text = this.mainForm.GetProject().IDPrefix[8].GetNextId(1);
 			text = text.Substring(0, text.Length - 1);
 			TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
 			foreach (CellShape cellShape in this.py2DCreateMesh_0.SurroundingCells.Values)
@@ -252,7 +252,7 @@ internal partial class MeshBuilder
 		this.SetTopologyTolerance(AppHelpers.SharedTopology(), lyr2D.CS);
 		Dictionary<string, int> dictionary = this.BuildNodeIndex();
 		int num2 = 1;
-		string text = this.mainForm.GetProject().IDPrefix[8].method_1(1);
+		string text = this.mainForm.GetProject().IDPrefix[8].GetNextId(1);
 		text = text.Substring(0, text.Length - 1);
 		TGIS_LayerVector lyrJunction = this.py2DCreateMesh_0.lyrJunction;
 		List<long> list = AppHelpers.GetAllShapeIds(lyr2D);

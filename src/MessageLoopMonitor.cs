@@ -65,13 +65,13 @@ class MessageLoopMonitor {
 		}
 	}
 
-	public bool FilterMessage(ref System.Windows.Forms.Message message_0) {
+	public bool FilterMessage(ref System.Windows.Forms.Message message) {
 		System.Drawing.Point mousePosition = default(System.Drawing.Point);
-		switch (message_0.Msg) {
+		switch (message.Msg) {
 			// WM_KEYDOWN: the Windows keys (91, 92), the Apps key (93), Enter and Escape cancel
 			// the drag but are still dispatched.
 			case 256: {
-				int num = message_0.WParam.ToInt32();
+				int num = message.WParam.ToInt32();
 				switch (num) {
 					case 91:
 					case 92:
@@ -115,8 +115,8 @@ class MessageLoopMonitor {
 		}
 		// Other keyboard messages (256–262) are swallowed except Enter and Escape, which cancel
 		// the drag.
-		if (message_0.Msg >= 256 && message_0.Msg <= 262) {
-			int num2 = message_0.WParam.ToInt32();
+		if (message.Msg >= 256 && message.Msg <= 262) {
+			int num2 = message.WParam.ToInt32();
 			if (num2 != 13 && num2 != 27) {
 				return true;
 			}

@@ -1328,7 +1328,7 @@ internal partial class ModelConstants
 	/// </summary>
 	internal static string[] GetLayerChoices(TatukGIS.NDK.TGIS_LayerVector layer, CustomPropertyItem property)
 	{
-		return GetChoicesForGroup(GetObjectGroupIndex(layer.Name), property.method_13());
+		return GetChoicesForGroup(GetObjectGroupIndex(layer.Name), property.GetRowIndex());
 	}
 
 	/// <summary>

@@ -173,20 +173,20 @@ internal class PixelRaster
 
 	private PhaseKind[,] ClassifyCells(TGIS_LayerVector vectorLayer, bool selectedOnly, double bufferDistance, Action<int> progressCallback)
 	{
-		int num = 0;
-		PhaseKind[,] array = new PhaseKind[this.Width, this.Height];
+		int doneColumns = 0;
+		PhaseKind[,] phases = new PhaseKind[this.Width, this.Height];
 		// Cell size comes from the extent; a 1000-unit extent over 200 columns gives 5 units per
 		// cell.
-		double num2 = Math.Abs(this.Extent.XMax - this.Extent.XMin) / (double)this.Width;
-		double num3 = Math.Abs(this.Extent.YMax - this.Extent.YMin) / (double)this.Height;
+		double cellWidth = Math.Abs(this.Extent.XMax - this.Extent.XMin) / (double)this.Width;
+		double cellHeight = Math.Abs(this.Extent.YMax - this.Extent.YMin) / (double)this.Height;
 		ParallelOptions parallelOptions = new ParallelOptions
 		{
 			MaxDegreeOfParallelism = Environment.ProcessorCount
 		};
 		List<TGIS_ShapePolygon> polygons = new List<TGIS_ShapePolygon>();
 		List<TGIS_ShapeArc> arcs = new List<TGIS_ShapeArc>();
-		double x2 = num2 / 2.0;
-		double y = num3 / 2.0;
+		double halfCellWidth = cellWidth / 2.0;
+		double halfCellHeight = cellHeight / 2.0;
 		using (TGIS_Topology tgis_Topology = new TGIS_Topology())
 		{
 			foreach (object obj in vectorLayer.Loop())
@@ -226,32 +226,32 @@ internal class PixelRaster
 		// is needed on the array.
 		Task taskWork = Task.Run<ParallelLoopResult>(() => Parallel.For(this.Left, this.Right + 1, parallelOptions, delegate(int column)
 		{
-			double x3 = this.Extent.XMin + (double)(column - this.Left) * num2 + num2 / 2.0;
+			double centerX = this.Extent.XMin + (double)(column - this.Left) * cellWidth + cellWidth / 2.0;
 			// Rows start at the top edge and step down one cell height, sampling each cell's
 			// centre.
-			double num6 = this.Extent.YMax - (double)this.Top * num3 - num3 / 2.0;
+			double centerY = this.Extent.YMax - (double)this.Top * cellHeight - cellHeight / 2.0;
 			for (int j = this.Top; j <= this.Bottom; j++)
 			{
-				TGIS_Point point = new TGIS_Point(x3, num6);
-				array[column, j] = this.ClassifyPoint(polygons, arcs, point, x2, y);
-				num6 -= num3;
+				TGIS_Point point = new TGIS_Point(centerX, centerY);
+				phases[column, j] = this.ClassifyPoint(polygons, arcs, point, halfCellWidth, halfCellHeight);
+				centerY -= cellHeight;
 			}
-			Interlocked.Increment(ref num);
+			Interlocked.Increment(ref doneColumns);
 		}));
-		int num5 = 0;
+		int reportedColumns = 0;
 		// Polls every 200 ms to report finished columns until the task ends; a fault is then
 		// passed on to the caller.
 		do
 		{
-			if (num > num5 && progressCallback != null)
+			if (doneColumns > reportedColumns && progressCallback != null)
 			{
-				progressCallback(num5 = num);
+				progressCallback(reportedColumns = doneColumns);
 			}
 			Thread.Sleep(200);
 		}
 		while (!taskWork.IsCompleted);
 		taskWork.Wait();
-		return array;
+		return phases;
 	}
 
 	private PhaseKind ClassifyPoint(List<TGIS_ShapePolygon> polygons, List<TGIS_ShapeArc> arcs, TGIS_Point point, double halfCellWidth, double halfCellHeight)

@@ -46,11 +46,11 @@ internal class PolygonRing
         children = list;
     }
 
-    internal PolygonRing(List<TGIS_Point> list_2, int int_1)
+    internal PolygonRing(List<TGIS_Point> ringPoints, int ringStatus)
     {
         this.SetChildren(new List<PolygonRing>());
-        this.points = list_2;
-        this.status = int_1;
+        this.points = ringPoints;
+        this.status = ringStatus;
         this.SetParent(null);
     }
 
@@ -73,34 +73,34 @@ internal class PolygonRing
     /// afterwards; nested calls only append parts. Rings with no points write nothing, children
     /// included.
     /// </summary>
-    internal void WriteTo(TGIS_Shape tgis_Shape_0, bool bool_0 = false)
+    internal void WriteTo(TGIS_Shape shape, bool resetShape = false)
     {
         if (this.points == null || this.points.Count == 0)
         {
             return;
         }
-        if (Parent() == null | bool_0)
+        if (Parent() == null | resetShape)
         {
-            tgis_Shape_0.Reset();
-            tgis_Shape_0.Lock(TGIS_Lock.Projection);
+            shape.Reset();
+            shape.Lock(TGIS_Lock.Projection);
         }
-        AddRing(tgis_Shape_0);
+        AddRing(shape);
         for (int i = 0; i < Children().Count; i++)
         {
-            Children()[i].WriteTo(tgis_Shape_0, false);
+            Children()[i].WriteTo(shape, false);
         }
-        if (Parent() == null | bool_0)
+        if (Parent() == null | resetShape)
         {
-            tgis_Shape_0.Unlock();
+            shape.Unlock();
         }
     }
 
-    private void AddRing(TGIS_Shape tgis_Shape_0)
+    private void AddRing(TGIS_Shape shape)
     {
-        tgis_Shape_0.AddPart();
+        shape.AddPart();
         for (int i = 0; i < this.points.Count; i++)
         {
-            tgis_Shape_0.AddPoint(this.points[i]);
+            shape.AddPoint(this.points[i]);
         }
     }
 
@@ -108,7 +108,7 @@ internal class PolygonRing
     /// Removes direct children whose area is below the given threshold; the index steps back after
     /// each removal so the next child is not skipped.
     /// </summary>
-    internal bool RemoveSmallHoles(double double_0)
+    internal bool RemoveSmallHoles(double minArea)
     {
         bool result = false;
         TGIS_Shape tGIS_Shape = new TGIS_ShapePolygon();
@@ -117,7 +117,7 @@ internal class PolygonRing
             // Each child is written as a root ring, so the scratch shape is reset and holds only
             // that child and its descendants.
             Children()[i].WriteTo(tGIS_Shape, true);
-            if (tGIS_Shape.Area() < double_0)
+            if (tGIS_Shape.Area() < minArea)
             {
                 Children().RemoveAt(i);
                 i--;
@@ -131,7 +131,7 @@ internal class PolygonRing
     /// Collects marked descendants, stopping the descent at each marked ring; unmarked rings are
     /// searched further down.
     /// </summary>
-    internal void CollectOuterRings(List<PolygonRing> list_2)
+    internal void CollectOuterRings(List<PolygonRing> outerRings)
     {
         for (int i = 0; i < this.Children().Count; i++)
         {
@@ -139,11 +139,11 @@ internal class PolygonRing
             {
                 if (this.Children()[i].IsMarked())
                 {
-                    list_2.Add(this.Children()[i]);
+                    outerRings.Add(this.Children()[i]);
                 }
                 else
                 {
-                    this.Children()[i].CollectOuterRings(list_2);
+                    this.Children()[i].CollectOuterRings(outerRings);
                 }
             }
         }

@@ -103,7 +103,7 @@ public partial class ProjectControl : UserControl, ITabHost
     this.pnlRadarProject.Controls.Add((Control) this.gclass199_0);
     this.pnlRadarProject.SizeChanged += new EventHandler(this.pnlRadarProject_SizeChanged);
     this.refreshTimer.Tick += new EventHandler(this.refreshTimer_Tick);
-    this.ImportWorker.DoWork += new DoWorkEventHandler(this.backgroundWorker_0_DoWork);
+    this.ImportWorker.DoWork += new DoWorkEventHandler(this.ImportWorker_DoWork);
     this.ImportWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.ImportWorker_RunWorkerCompleted);
     this.stopCommand.Click += new CommandEventHandler(this.stopCommand_Click);
     this.playCommand.Click += new CommandEventHandler(this.playCommand_Click);
@@ -164,8 +164,8 @@ public partial class ProjectControl : UserControl, ITabHost
 
   private void LayoutGridMode()
   {
-    int num1 = this.pnlRadarProject.Height;
-    this.lstFiles.Height = num1 - this.lstFiles.Location.Y - AppHelpers.ScaleVertical(12) - 3 - this.barPlay.Height;
+    int panelHeight = this.pnlRadarProject.Height;
+    this.lstFiles.Height = panelHeight - this.lstFiles.Location.Y - AppHelpers.ScaleVertical(12) - 3 - this.barPlay.Height;
     int y1 = this.lstFiles.Location.Y + this.lstFiles.Height + AppHelpers.ScaleVertical(5);
     this.barPlay.Location = new Point(AppHelpers.ScaleHorizontal(7), y1);
     this.btnProperty.Visible = false;
@@ -189,7 +189,7 @@ public partial class ProjectControl : UserControl, ITabHost
 
   private void LayoutUfMode()
   {
-    int num1 = this.pnlRadarProject.Height;
+    int panelHeight = this.pnlRadarProject.Height;
     this.btnProperty.Visible = true;
     this.chkComponentVectors.Visible = false;
     this.chkVelocityVector.Visible = false;
@@ -199,12 +199,12 @@ public partial class ProjectControl : UserControl, ITabHost
     ((Control) this.gclass199_0).Visible = false;
     this.lblStation.Text = this.mainForm.gclass309_0.DataDestination;
     this.lblStationLbl.Text = Localizer2.GetLocalizedString("7459");
-    int num5 = num1;
+    int availableHeight = panelHeight;
     Point location = this.lstFiles.Location;
     int y1 = location.Y;
-    int num6 = AppHelpers.ScaleVertical(6);
+    int gap = AppHelpers.ScaleVertical(6);
     int height = this.barPlay.Height;
-    int y2 = num5 - y1 - num6 - height;
+    int y2 = availableHeight - y1 - gap - height;
     this.lstFiles.Height = y2;
     location = this.lstFiles.Location;
     int y3 = location.Y + this.lstFiles.Height + AppHelpers.ScaleVertical(5);
@@ -214,7 +214,7 @@ public partial class ProjectControl : UserControl, ITabHost
 
   private void LayoutStandardMode()
   {
-    int num1 = this.pnlRadarProject.Height;
+    int panelHeight = this.pnlRadarProject.Height;
     this.btnProperty.Visible = true;
     this.chkOverLayST.Visible = true;
     this.chkShowVelocity.Visible = true;
@@ -223,23 +223,23 @@ public partial class ProjectControl : UserControl, ITabHost
     this.lblStation.Text = this.mainForm.gclass309_0.DataDestination;
     this.lblStationLbl.Text = Localizer2.GetLocalizedString("7459");
     this.gclass199_0.SelectMatchingItem((object) this.mainForm.gclass309_0.ConeOption);
-    int num2 = num1;
+    int availableHeight = panelHeight;
     Point location1 = this.lstFiles.Location;
     int y1 = location1.Y;
-    int num3 = AppHelpers.ScaleVertical(6);
+    int gap = AppHelpers.ScaleVertical(6);
     int height1 = this.chkOverLayST.Height;
-    int num5 = height1 + AppHelpers.ScaleVertical(6);
-    int num6 = 3 * num5;
+    int checkRowHeight = height1 + AppHelpers.ScaleVertical(6);
+    int checkRowsHeight = 3 * checkRowHeight;
     int height2 = this.barPlay.Height;
     // The list takes the panel height minus the play bar and three rows of check boxes, each one
     // box high plus a scaled 6-pixel gap.
-    int y2 = num2 - y1 - num3 - num6 - height2;
+    int y2 = availableHeight - y1 - gap - checkRowsHeight - height2;
     // When the degree combo may be shown, room is also kept for the combo and a 10-pixel gap.
     if (this.mainForm.gclass309_0.ExtendToGround && this.mainForm.gclass309_0.ShowPcswmmVelocity)
     {
       int height3 = this.gclass199_0.Height;
-      int num7 = AppHelpers.ScaleVertical(10);
-      y2 = y2 - height3 - num7;
+      int comboGap = AppHelpers.ScaleVertical(10);
+      y2 = y2 - height3 - comboGap;
     }
     this.lstFiles.Height = y2;
     Point point = this.lstFiles.Location;
@@ -247,8 +247,8 @@ public partial class ProjectControl : UserControl, ITabHost
     if (this.mainForm.gclass309_0.GetSourceIndex() == this.mainForm.gclass309_0.ForecastSourceIndex && this.mainForm.gclass309_0.ShowPcswmmVelocity && this.mainForm.gclass309_0.ExtendToGround)
     {
       this.detailLabel.Location = new Point(this.lstFiles.Location.X, y3 + 2);
-      int num7 = this.detailLabel.Location.X + this.detailLabel.Width + 6;
-      ((Control) this.gclass199_0).Location = new Point(num7, y3);
+      int comboX = this.detailLabel.Location.X + this.detailLabel.Width + 6;
+      ((Control) this.gclass199_0).Location = new Point(comboX, y3);
       this.gclass199_0.Width = this.cmbProduct.Width + this.cmbProduct.Location.X - this.gclass199_0.Location.X;
       this.detailLabel.Visible = true;
       ((Control) this.gclass199_0).Visible = true;
@@ -263,10 +263,10 @@ public partial class ProjectControl : UserControl, ITabHost
     int y4 = y3 + this.chkOverLayST.Height + 5;
     this.chkShowVelocity.Location = new Point(this.chkShowVelocity.Location.X, y4);
     this.lblTracking.Location = new Point(this.lblTracking.Location.X, y4 + 3);
-    int num8 = y4 + this.chkShowVelocity.Height + 5;
-    this.chkVelocityVector.Location = new Point(this.chkVelocityVector.Location.X, num8);
-    this.lblTracking2.Location = new Point(this.lblTracking2.Location.X, num8 + 3);
-    int y5 = num8 + this.chkVelocityVector.Height + 5;
+    int velocityVectorY = y4 + this.chkShowVelocity.Height + 5;
+    this.chkVelocityVector.Location = new Point(this.chkVelocityVector.Location.X, velocityVectorY);
+    this.lblTracking2.Location = new Point(this.lblTracking2.Location.X, velocityVectorY + 3);
+    int y5 = velocityVectorY + this.chkVelocityVector.Height + 5;
     this.chkComponentVectors.Location = new Point(this.chkComponentVectors.Location.X, y5);
     ((Control) this.chkComponentVectors).Visible = false;
     this.barPlay.Location = new Point(AppHelpers.ScaleHorizontal(7), y5);
@@ -314,7 +314,7 @@ public partial class ProjectControl : UserControl, ITabHost
       if (this.lstFiles.HasSingleSelectedRow())
         this.lstFiles_SelectionChanged((object) null, (EventArgs) null);
       if (this.mainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
-        GridHelper.smethod_36();
+        GridHelper.BuildGridLayer();
       List<FileType> fileTypeList = this.mainForm.gclass309_0.GetRadarFileTypes();
       for (int index = 0; index < fileTypeList.Count; ++index)
         this.mainForm.GetContext().method_13(fileTypeList[index]);
@@ -372,7 +372,7 @@ public partial class ProjectControl : UserControl, ITabHost
     }
   }
 
-  internal void timer_2_Tick(object sender, EventArgs e)
+  internal void OnRefreshTimerTick(object sender, EventArgs e)
   {
     if (this.IsProjectReady && this.mainForm.gclass309_0 != null)
     {
@@ -516,44 +516,44 @@ public partial class ProjectControl : UserControl, ITabHost
         if (this.mainForm.gclass309_0.RadarType == default (RadarDataManager.TRadarType) && this.mainForm.gclass309_0.GetSourceIndex() == this.mainForm.gclass309_0.ForecastSourceIndex && this.mainForm.gclass309_0.ExtendToGround)
         {
           double result = 0.0;
-          bool flag1 = false;
+          bool hasAngle = false;
           if (((Control) this.gclass199_0).Visible && !string.IsNullOrEmpty(((Control) this.gclass199_0).Text))
           {
-            string str = ((Control) this.gclass199_0).Text;
-            if (str != null)
+            string comboText = ((Control) this.gclass199_0).Text;
+            if (comboText != null)
             {
               // The combo text holds a number followed by the degree string; only the part before
               // it is parsed. A text that starts with the degree sign, or has none, gives no
               // value.
-              int num = str.IndexOf(Resources.strDeg);
-              if (num > 0)
+              int degreeIndex = comboText.IndexOf(Resources.strDeg);
+              if (degreeIndex > 0)
               {
-                str = str.Substring(0, num);
-                if (AppHelpers.TryParseDouble(str, out result))
-                  flag1 = true;
+                comboText = comboText.Substring(0, degreeIndex);
+                if (AppHelpers.TryParseDouble(comboText, out result))
+                  hasAngle = true;
               }
             }
           }
           else
           {
-            List<double> infoValue = this.mainForm.gclass309_0.GetForecastTimes();
-            if (infoValue != null)
+            List<double> forecastTimes = this.mainForm.gclass309_0.GetForecastTimes();
+            if (forecastTimes != null)
             {
               // With three forecast times the middle one is used; with one, that one. Any other
               // count adds no forecast files.
-              if (infoValue.Count == 3)
+              if (forecastTimes.Count == 3)
               {
-                result = infoValue[1];
-                flag1 = true;
+                result = forecastTimes[1];
+                hasAngle = true;
               }
-              else if (infoValue.Count == 1)
+              else if (forecastTimes.Count == 1)
               {
-                result = infoValue[0];
-                flag1 = true;
+                result = forecastTimes[0];
+                hasAngle = true;
               }
             }
           }
-          if (flag1)
+          if (hasAngle)
           {
             string[] forecastFilesFromForecastTime = this.mainForm.gclass309_0.FindForecastFilesForHour(result);
             if (forecastFilesFromForecastTime != null)
@@ -746,7 +746,7 @@ public partial class ProjectControl : UserControl, ITabHost
     }
   }
 
-  internal void backgroundWorker_0_DoWork(object sender, DoWorkEventArgs e)
+  internal void ImportWorker_DoWork(object sender, DoWorkEventArgs e)
   {
     // The worker returns straight away unless a project is loaded, the type is Grid and the grid
     // default applies; only then does it fetch new data.

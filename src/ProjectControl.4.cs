@@ -190,13 +190,13 @@ public partial class ProjectControl : UserControl, ITabHost
     /// Rows may be ascending or descending, so each pair is compared after ordering it. Expects at
     /// least one row.
     /// </summary>
-    private void SelectRowNearestTime(DateTime dateTime_2)
+    private void SelectRowNearestTime(DateTime time)
     {
         DateTime dateTime1 = DateTime.Now;
         int index = 0;
         for (; index < lstFiles.Rows.Count; ++index)
         {
-            if (RadarDataManager.TryParseLocalFileDate(lstFiles.Rows[index].Cells[0].Value.ToString(), ref dateTime1) && dateTime1 == dateTime_2)
+            if (RadarDataManager.TryParseLocalFileDate(lstFiles.Rows[index].Cells[0].Value.ToString(), ref dateTime1) && dateTime1 == time)
             {
                 lstFiles.Rows[index].Selected = true;
                 int indexScrollingRowIndex = lstFiles.FirstDisplayedScrollingRowIndex;
@@ -211,7 +211,7 @@ public partial class ProjectControl : UserControl, ITabHost
         }
         DateTime dateTime2;
         int num = lstFiles.Rows.Count;
-        dateTime1 = dateTime2 = dateTime_2;
+        dateTime1 = dateTime2 = time;
         RadarDataManager.TryParseLocalFileDate(lstFiles.Rows[0].Cells[0].Value.ToString(), ref dateTime1);
         RadarDataManager.TryParseLocalFileDate(lstFiles.Rows[num - 1].Cells[0].Value.ToString(), ref dateTime2);
         if (dateTime1 > dateTime2)
@@ -220,14 +220,14 @@ public partial class ProjectControl : UserControl, ITabHost
             dateTime1 = dateTime2;
             dateTime2 = dateTime3;
         }
-        if (dateTime_2 < dateTime1)
+        if (time < dateTime1)
         {
             lstFiles.FirstDisplayedScrollingRowIndex = 0;
             lstFiles.Rows[0].Selected = true;
         }
         else
         {
-            if (dateTime_2 > dateTime2)
+            if (time > dateTime2)
             {
                 lstFiles.Rows[num - 1].Selected = true;
                 int val2 = num - ScrollMargin;
@@ -251,7 +251,7 @@ public partial class ProjectControl : UserControl, ITabHost
                 }
                 // The comparisons are strict, so a time that equals a row boundary is not matched
                 // here. Exact matches are already handled by the first loop.
-                if (dateTime_2 > dateTime1 && dateTime_2 < dateTime2)
+                if (time > dateTime1 && time < dateTime2)
                 {
                     lstFiles.Rows[index].Selected = true;
                     int indexScrollingRowIndex = lstFiles.FirstDisplayedScrollingRowIndex;
@@ -369,12 +369,12 @@ public partial class ProjectControl : UserControl, ITabHost
             return;
         FillFileTable(mainForm.RadarManager.LoadTable(), true);
     }
-    internal void SetRefreshEnabled(bool bool_8)
+    internal void SetRefreshEnabled(bool enabled)
     {
         pnlRadarProject.Enabled = true;
-        refreshTimer2.Enabled = bool_8;
+        refreshTimer2.Enabled = enabled;
         UpdateStationLabel();
-        if (!bool_8 || !GridToggleCommand.Enabled)
+        if (!enabled || !GridToggleCommand.Enabled)
             return;
         refreshTimer2_Tick(null, null);
     }
@@ -393,11 +393,11 @@ public partial class ProjectControl : UserControl, ITabHost
     /// With the second flag set, products and the view are reloaded and a full table reload is
     /// forced. IsReady stays set during the reload so that product-change events are ignored.
     /// </summary>
-    internal void ReloadRadarSelection(bool bool_8, bool bool_9)
+    internal void ReloadRadarSelection(bool reloadTable, bool reloadProducts)
     {
-        if (bool_9)
+        if (reloadProducts)
         {
-            bool_8 = true;
+            reloadTable = true;
             try
             {
                 IsReady = true;
@@ -434,7 +434,7 @@ public partial class ProjectControl : UserControl, ITabHost
             this.mainForm.staRadarWait.Text = "";
             this.mainForm.staRadarWait.BackColor = NUIManager.Palette.Control;
         }
-        if (!bool_8)
+        if (!reloadTable)
             return;
         this.FillFileTable(this.mainForm.RadarManager.LoadTable(), true);
     }
@@ -477,12 +477,12 @@ public partial class ProjectControl : UserControl, ITabHost
 
 
 
-    private void SetProductControlsEnabled(bool bool_8)
+    private void SetProductControlsEnabled(bool enabled)
     {
-        cmbProduct.Enabled = bool_8;
-        btnSelect.Enabled = bool_8;
-        btnOptions.Enabled = bool_8;
-        btnProperty.Enabled = bool_8;
+        cmbProduct.Enabled = enabled;
+        btnSelect.Enabled = enabled;
+        btnOptions.Enabled = enabled;
+        btnProperty.Enabled = enabled;
         // Columns are switched to programmatic sorting so that the user cannot click-sort and
         // reorder the rows while playback is running.
         for (int index = 0; index < lstFiles.Columns.Count; ++index)
@@ -691,7 +691,7 @@ public partial class ProjectControl : UserControl, ITabHost
         return true;
     }
 
-    internal void ClearMapLayersExcept(string string_28)
+    internal void ClearMapLayersExcept(string keepLayerName)
     {
         // For Grib2 and Grid sources, nothing is removed here.
         if (mainForm.RadarManager.RadarType != RadarDataManager.TRadarType.Grib2 && mainForm.RadarManager.RadarType != RadarDataManager.TRadarType.Grid)
@@ -713,7 +713,7 @@ public partial class ProjectControl : UserControl, ITabHost
             for (; dex < list.Count; dex++)
             {
                 Console.WriteLine("CurrentLayerName1 " + list[dex]);
-                if (!AppHelpers.EqualsIgnoreCaseTrimmed(string_28, list[dex]))
+                if (!AppHelpers.EqualsIgnoreCaseTrimmed(keepLayerName, list[dex]))
                     mainForm.DeleteLayerByName(list[dex]);
             }
             ResetTrackingLabel();
@@ -782,26 +782,26 @@ public partial class ProjectControl : UserControl, ITabHost
     /// Adds one downloaded file to the table. Files outside the open StartDate to EndDate range are
     /// dropped, and so are files whose time matches the first or last row.
     /// </summary>
-    private void AddFileRow(string string_28, double double_1, object object_0)
+    private void AddFileRow(string filePath, double maxRainfall, object data)
     {
         object[] objArray = new object[this.fileTable.Columns.Count];
         try
         {
             if (!this.mainForm.RadarManager.HasShapeFile())
                 return;
-            objArray[0] = Path.GetFileNameWithoutExtension(string_28);
+            objArray[0] = Path.GetFileNameWithoutExtension(filePath);
             DateTime dateTime1;
-            if (RainfallDataHelper.TryGetDate(string_28, out dateTime1))
+            if (RainfallDataHelper.TryGetDate(filePath, out dateTime1))
             {
                 objArray[1] = dateTime1;
                 if (this.mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Grib2 || this.mainForm.RadarManager.RadarType == RadarDataManager.TRadarType.Grid)
                 {
                     if (objArray.Length > 4)
-                        objArray[4] = object_0;
+                        objArray[4] = data;
                 }
             }
-            objArray[2] = string_28;
-            objArray[3] = double_1;
+            objArray[2] = filePath;
+            objArray[3] = maxRainfall;
             // If the date could not be parsed, dateTime1 holds the default value and the file is
             // rejected as falling before StartDate.
             if (dateTime1 <= this.mainForm.RadarManager.StartDate || dateTime1 >= this.mainForm.RadarManager.EndDate)
@@ -826,9 +826,9 @@ public partial class ProjectControl : UserControl, ITabHost
             // A new row goes at the top when the list is sorted descending and at the bottom
             // otherwise. The row that matches that order is the one colored.
             if (this.lstFiles.Columns[1].HeaderCell.SortGlyphDirection == SortOrder.Descending)
-                this.ColorRow(0, double_1);
+                this.ColorRow(0, maxRainfall);
             else
-                this.ColorRow(this.lstFiles.Rows.Count - 1, double_1);
+                this.ColorRow(this.lstFiles.Rows.Count - 1, maxRainfall);
             // The first row, or rows under a different data source, trigger a full reload.
             // Otherwise only the count label is updated.
             if (this.lstFiles.DataSource == this.fileTable && this.fileTable.Rows.Count != 1)
@@ -845,19 +845,19 @@ public partial class ProjectControl : UserControl, ITabHost
     /// Only the first and last rows are checked. That is enough because new files arrive at one end
     /// of the time-sorted list.
     /// </summary>
-    private bool RowExistsForTime(DateTime dateTime_2)
+    private bool RowExistsForTime(DateTime time)
     {
         if (this.lstFiles.Rows.Count > 0)
         {
-            if ((DateTime)this.lstFiles.Rows[0].Cells[1].Value == dateTime_2)
+            if ((DateTime)this.lstFiles.Rows[0].Cells[1].Value == time)
                 return true;
             int index = this.lstFiles.Rows.Count;
-            if (index > 1 && (DateTime)this.lstFiles.Rows[--index].Cells[1].Value == dateTime_2)
+            if (index > 1 && (DateTime)this.lstFiles.Rows[--index].Cells[1].Value == time)
                 return true;
         }
         return false;
     }
-    internal void AddFileRowSafe(string string_28, double double_1, object object_0)
+    internal void AddFileRowSafe(string filePath, double maxRainfall, object data)
     {
         if(!IsProjectReady)
         {
@@ -866,9 +866,9 @@ public partial class ProjectControl : UserControl, ITabHost
 
         // Called from download threads, so the call is marshalled onto the UI thread.
         if (this.InvokeRequired)
-            this.Invoke(new ProjectControl.AddFileDelegate(this.AddFileRow), string_28, double_1, object_0);
+            this.Invoke(new ProjectControl.AddFileDelegate(this.AddFileRow), filePath, maxRainfall, data);
         else if (this.mainForm.IsPcswmmThread())
-            this.AddFileRow(string_28, double_1, object_0);
+            this.AddFileRow(filePath, maxRainfall, data);
     }
     private void ScrollToLatestRow()
     {
@@ -904,19 +904,19 @@ public partial class ProjectControl : UserControl, ITabHost
         else if (this.mainForm.IsPcswmmThread())
             this.ScrollToLatestRow();
     }
-    private void StyleMarkerLayer(TGIS_LayerVector tgis_LayerVector_1)
+    private void StyleMarkerLayer(TGIS_LayerVector layer)
     {
-        tgis_LayerVector_1.Params.Marker.Style = TGIS_MarkerStyle.Box;
+        layer.Params.Marker.Style = TGIS_MarkerStyle.Box;
         // A negative size is in pixels rather than map units.
-        tgis_LayerVector_1.Params.Marker.Size = -8;
-        tgis_LayerVector_1.Params.Marker.Color = TGIS_Color.Red;
-        tgis_LayerVector_1.Params.Marker.OutlineWidth = 1;
+        layer.Params.Marker.Size = -8;
+        layer.Params.Marker.Color = TGIS_Color.Red;
+        layer.Params.Marker.OutlineWidth = 1;
     }
-    private void StyleLineLayer(TGIS_LayerVector tgis_LayerVector_1)
+    private void StyleLineLayer(TGIS_LayerVector layer)
     {
-        tgis_LayerVector_1.Params.Line.Color = TGIS_Color.FromRGB(0, 128, byte.MaxValue);
-        tgis_LayerVector_1.Params.Line.Width = -3;
-        tgis_LayerVector_1.Params.Line.OutlineWidth = 1;
+        layer.Params.Line.Color = TGIS_Color.FromRGB(0, 128, byte.MaxValue);
+        layer.Params.Line.Width = -3;
+        layer.Params.Line.OutlineWidth = 1;
     }
 
 

@@ -63,11 +63,11 @@ public partial class ProjectControl : UserControl, ITabHost
                     // this cast throw, and the outer catch then shows the error.
                     byte[] buffer = (byte[])this.lstFiles.SelectedRows[0].Cells[4].Value;
                     TGIS_LayerVector gridLayer;
-                    if (GridHelper.smethod_44(out gridLayer))
+                    if (GridHelper.TryFindGridLayer(out gridLayer))
                     {
-                        GridHelper.smethod_41(buffer, false, gridLayer);
+                        GridHelper.ShowFrame(buffer, false, gridLayer);
                     }
-                    string detailText = GridHelper.smethod_16(this.lstFiles.SelectedRows[0].Cells[0].Value.ToString());
+                    string detailText = GridHelper.GetFrameDetails(this.lstFiles.SelectedRows[0].Cells[0].Value.ToString());
                     this.mainForm.DetailsPanel.method_67(detailText, this.IsVelocityVisible);
                     this.mainForm.RefreshAttributesAsync();
                     this.mainForm.RefreshStableView();

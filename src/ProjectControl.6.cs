@@ -907,40 +907,40 @@ public partial class ProjectControl : System.Windows.Forms.UserControl
                 {
                     // The selected row's time is remembered so it can be found again after the
                     // rows move.
-                    bool flag2 = false;
-                    DateTime dt = System.DateTime.Now;
+                    bool hadSelection = false;
+                    DateTime selectedTime = System.DateTime.Now;
                     if (this.lstFiles.HasSingleSelectedRow())
                     {
-                        flag2 = true;
-                        dt = (DateTime)lstFiles.SelectedRows[0].Cells[1].Value;
+                        hadSelection = true;
+                        selectedTime = (DateTime)lstFiles.SelectedRows[0].Cells[1].Value;
                     }
                     lstFiles.Sort(item, ListSortDirection.Descending);
                     item.HeaderCell.SortGlyphDirection = System.Windows.Forms.SortOrder.Descending;
-                    if (flag2)
+                    if (hadSelection)
                     {
                         this.lstFiles.ClearSelection();
-                        int num2;
-                        for (num2 = 0; num2 < this.lstFiles.Rows.Count; num2++)
+                        int rowIndex;
+                        for (rowIndex = 0; rowIndex < this.lstFiles.Rows.Count; rowIndex++)
                         {
                             // The first row with an equal time is reselected.
-                            if ((DateTime)this.lstFiles.Rows[num2].Cells[1].Value == dt)
+                            if ((DateTime)this.lstFiles.Rows[rowIndex].Cells[1].Value == selectedTime)
                             {
-                                this.lstFiles.Rows[num2].Selected = true;
+                                this.lstFiles.Rows[rowIndex].Selected = true;
                                 // Number of rows that fit. For example, a height of 320, a header
                                 // of 20 and rows of 20 give 15.
-                                int num3 = (this.lstFiles.Height - this.lstFiles.ColumnHeadersHeight) / Convert.ToInt32(this.lstFiles.Rows[num2].Height);
-                                if ((long)num2 > Convert.ToInt64(this.lstFiles.FirstDisplayedScrollingRowIndex))
+                                int visibleRows = (this.lstFiles.Height - this.lstFiles.ColumnHeadersHeight) / Convert.ToInt32(this.lstFiles.Rows[rowIndex].Height);
+                                if ((long)rowIndex > Convert.ToInt64(this.lstFiles.FirstDisplayedScrollingRowIndex))
                                 {
                                     // Scrolls only when the row lies outside the visible block, so
                                     // a visible row does not jump.
-                                    if ((long)num2 - Convert.ToInt64(this.lstFiles.FirstDisplayedScrollingRowIndex) > Convert.ToInt64(num3))
+                                    if ((long)rowIndex - Convert.ToInt64(this.lstFiles.FirstDisplayedScrollingRowIndex) > Convert.ToInt64(visibleRows))
                                     {
-                                        this.lstFiles.FirstDisplayedScrollingRowIndex = Convert.ToInt32(unchecked((long)num2 - Convert.ToInt64(num3)));
+                                        this.lstFiles.FirstDisplayedScrollingRowIndex = Convert.ToInt32(unchecked((long)rowIndex - Convert.ToInt64(visibleRows)));
                                     }
                                 }
-                                else if (Convert.ToInt64(this.lstFiles.FirstDisplayedScrollingRowIndex) - (long)num2 > Convert.ToInt64(num3))
+                                else if (Convert.ToInt64(this.lstFiles.FirstDisplayedScrollingRowIndex) - (long)rowIndex > Convert.ToInt64(visibleRows))
                                 {
-                                    this.lstFiles.FirstDisplayedScrollingRowIndex = num2;
+                                    this.lstFiles.FirstDisplayedScrollingRowIndex = rowIndex;
                                 }
                                 break;
                             }

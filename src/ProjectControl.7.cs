@@ -410,12 +410,12 @@ public class RasterExpression : MyPopup
 		Title = nameOnly ? Localizer2.GetLocalizedString("5952") : Localizer2.GetLocalizedString("324");
 		// Lays the buttons out from the right edge of the name box: Close flush right, Save 6 px
 		// to its left, both 6 px below the text box, with a 9 px client margin right and below.
-		int num = txtExpression.Bounds.Bottom + 6;
-		int num2 = cmbName.Bounds.Right;
-		num2 -= btnClose.Width;
-		btnClose.Location = new Point(num2, num);
-		num2 -= btnSave.Width + 6;
-		btnSave.Location = new Point(num2, num);
+		int buttonY = txtExpression.Bounds.Bottom + 6;
+		int buttonX = cmbName.Bounds.Right;
+		buttonX -= btnClose.Width;
+		btnClose.Location = new Point(buttonX, buttonY);
+		buttonX -= btnSave.Width + 6;
+		btnSave.Location = new Point(buttonX, buttonY);
 		int width = btnClose.Bounds.Right + 9;
 		ClientSize = new Size(width, btnClose.Bounds.Bottom + 9);
 		btnSave.Click += btnSave_Click;
@@ -523,28 +523,28 @@ public class RasterExpression : MyPopup
 			}
 			// Bracketed names are keyed case-insensitively, so "[Depth]" and "[depth]" count once;
 			// each key keeps the index of its first "[", e.g. "[a]+[b]*[a]" gives a=0, b=4.
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-			string text2 = expressionText;
-			if (text2 != null)
+			Dictionary<string, int> names = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			string expression = expressionText;
+			if (expression != null)
 			{
-				int num = text2.IndexOf('[');
+				int openIndex = expression.IndexOf('[');
 				// A "[" with no closing "]" after it ends the whole method here, so the combo text
 				// is then not set from the current expression.
-				while (0 <= num)
+				while (0 <= openIndex)
 				{
-					int num2 = text2.IndexOf(']', num + 1);
-					if (num2 < num)
+					int closeIndex = expression.IndexOf(']', openIndex + 1);
+					if (closeIndex < openIndex)
 					{
 						return;
 					}
-					string key = text2.Substring(num + 1, num2 - num - 1);
-					if (!dictionary.ContainsKey(key))
+					string key = expression.Substring(openIndex + 1, closeIndex - openIndex - 1);
+					if (!names.ContainsKey(key))
 					{
-						dictionary.Add(key, num);
+						names.Add(key, openIndex);
 					}
 					// The next search starts one past the previous "[", not past its "]", so
 					// "[x[y]]" yields keys "x[y" and "y".
-					num = text2.IndexOf('[', num + 1);
+					openIndex = expression.IndexOf('[', openIndex + 1);
 				}
 			}
 			if (current != null)

@@ -43,7 +43,7 @@ public partial class ProjectControl
 
 	private TGIS_LayerVector trackingLayer => this.markerLayer;
 
-	private void refreshTimer2_Tick(object sender, System.EventArgs e) => this.timer_2_Tick(sender, e);
+	private void refreshTimer2_Tick(object sender, System.EventArgs e) => this.OnRefreshTimerTick(sender, e);
 
 	/// <summary>The radar project's path, shown before the panel's status texts.</summary>
 	internal void SetProjectPath(string path) => this.ActiveFilePath = path;

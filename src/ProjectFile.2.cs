@@ -686,9 +686,9 @@ public partial class ProjectFile
 			mainForm.method_11().ApplySettings((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
 			mainForm.method_7().method_22((string section, string key) => iniFile.method_5(section, key, string.Empty));
 		}
-		mainForm.MapPanel.method_116((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
+		mainForm.MapPanel.LoadDisplaySettings((string section, string key) => iniFile.method_5(section, key, string.Empty), (string section, string key) => iniFile.method_5(section, key, string.Empty));
 		List<string> legendLines = iniFile.method_0("Map Legend", 327670L);
-		mainForm.MapPanel.method_117(legendLines);
+		mainForm.MapPanel.LoadLegendEntries(legendLines);
 		mainForm.method_8().Load(IniFilePath);
 		string text = iniFile.method_5("General", "Version", "2");
 		version = Convert.ToInt32(text);

@@ -654,21 +654,21 @@ public partial class ProjectFile
 			for (int i = 0; i < authors.Count; i++)
 			{
 				AuthorEntry author = authors[i];
-				if (string.IsNullOrEmpty(author.string_0) || AppHelpers.EqualsIgnoreCaseTrimmed(author.string_0, FormMain.string_48))
+				if (string.IsNullOrEmpty(author.userName) || AppHelpers.EqualsIgnoreCaseTrimmed(author.userName, FormMain.string_48))
 				{
 					continue;
 				}
-				if (dictionary.ContainsKey(author.string_0))
+				if (dictionary.ContainsKey(author.userName))
 				{
-					dictionary.TryGetValue(author.string_0, out var value);
-					if (value.dateTime_0 < author.dateTime_0)
+					dictionary.TryGetValue(author.userName, out var value);
+					if (value.savedAt < author.savedAt)
 					{
-						dictionary[author.string_0] = author;
+						dictionary[author.userName] = author;
 					}
 				}
 				else
 				{
-					dictionary.Add(author.string_0, author);
+					dictionary.Add(author.userName, author);
 				}
 			}
 			authors.Clear();
@@ -680,16 +680,16 @@ public partial class ProjectFile
 			// this order. A blank user name adds nothing.
 			AuthorEntry item = new AuthorEntry
 			{
-				string_0 = FormMain.string_48,
-				dateTime_0 = DateTime.Now
+				userName = FormMain.string_48,
+				savedAt = DateTime.Now
 			};
-			if (!string.IsNullOrWhiteSpace(item.string_0))
+			if (!string.IsNullOrWhiteSpace(item.userName))
 			{
 				authors.Add(item);
 			}
 			for (int j = 0; j < authors.Count; j++)
 			{
-				iniFile.method_3("Authors", "Author" + j, authors[j].method_0());
+				iniFile.method_3("Authors", "Author" + j, authors[j].ToIniEntry());
 			}
 		}
 		catch (Exception ex)
@@ -744,8 +744,8 @@ public partial class ProjectFile
 			double d = Convert.ToDouble(array[1]);
 			AuthorEntry item = new AuthorEntry
 			{
-				string_0 = array[0],
-				dateTime_0 = DateTime.FromOADate(d)
+				userName = array[0],
+				savedAt = DateTime.FromOADate(d)
 			};
 			authors.Add(item);
 		}

@@ -1755,65 +1755,65 @@ public partial class ProjectLayerSync
 		num = 0;
 		while (num < customProperty.Properties.Count)
 		{
-			int num2 = customProperty.Properties[num].method_13();
+			int num2 = customProperty.Properties[num].GetRowIndex();
 			if (num2 == 17)
 			{
 				// The row receives the negation of its flag.
-				customProperty.Properties[num].method_10(flag ^ true);
+				customProperty.Properties[num].ChangeReadOnly(flag ^ true);
 			}
 			else if (num2 == 18)
 			{
-				customProperty.Properties[num].method_10(flag2 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(flag2 ^ true);
 			}
 			else if (num2 == 19)
 			{
-				customProperty.Properties[num].method_10(flag3 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(flag3 ^ true);
 			}
 			else if (num2 == 20)
 			{
-				customProperty.Properties[num].method_10(flag4 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(flag4 ^ true);
 			}
 			else if (num2 == 21)
 			{
-				customProperty.Properties[num].method_10(flag5 ^ true);
+				customProperty.Properties[num].ChangeReadOnly(flag5 ^ true);
 			}
 			else if (num2 == 22)
 			{
 				if (!flag6)
 				{
-					customProperty.Properties[num].method_10(true);
-					customProperty.Properties[num].type_1 = null;
+					customProperty.Properties[num].ChangeReadOnly(true);
+					customProperty.Properties[num].editor = null;
 				}
 				else
 				{
-					customProperty.Properties[num].method_10(false);
-					customProperty.Properties[num].type_1 = typeof(ChoiceEditorType);
+					customProperty.Properties[num].ChangeReadOnly(false);
+					customProperty.Properties[num].editor = typeof(ChoiceEditorType);
 				}
 			}
 			else if (num2 == 26)
 			{
 				if (!flag8)
 				{
-					customProperty.Properties[num].method_10(true);
-					customProperty.Properties[num].type_1 = null;
+					customProperty.Properties[num].ChangeReadOnly(true);
+					customProperty.Properties[num].editor = null;
 				}
 				else
 				{
-					customProperty.Properties[num].method_10(false);
-					customProperty.Properties[num].type_1 = typeof(PatternEditorType);
+					customProperty.Properties[num].ChangeReadOnly(false);
+					customProperty.Properties[num].editor = typeof(PatternEditorType);
 				}
 			}
 			else if (num2 == 23)
 			{
 				if (flag7)
 				{
-					customProperty.Properties[num].method_10(false);
-					customProperty.Properties[num].type_1 = typeof(CurveEditorType);
+					customProperty.Properties[num].ChangeReadOnly(false);
+					customProperty.Properties[num].editor = typeof(CurveEditorType);
 				}
 				else
 				{
-					customProperty.Properties[num].method_10(true);
-					customProperty.Properties[num].type_1 = null;
+					customProperty.Properties[num].ChangeReadOnly(true);
+					customProperty.Properties[num].editor = null;
 				}
 			}
 			num++;
@@ -1828,9 +1828,9 @@ public partial class ProjectLayerSync
 		int num = 0;
 		while (num < customProperty.Properties.Count)
 		{
-			if (customProperty.Properties[num].method_18().StartsWith(namePrefix))
+			if (customProperty.Properties[num].GetCaption().StartsWith(namePrefix))
 			{
-				customProperty.Properties[num].method_15(value);
+				customProperty.Properties[num].SetCurrentValue(value);
 				return;
 			}
 			num++;

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 /// <summary>
 /// Tree of the project's files (and, through FieldTree, of a layer's fields) whose nodes can be
 /// dragged to a new place. A node dropped on another is put before it, a node dropped below the
-/// last goes to the end; the FieldChanged handlers are then told (vmethod_0) with the node and
+/// last goes to the end; the FieldChanged handlers are then told (OnFieldChanged) with the node and
 /// the node it was put before (null at the end). Subclasses decide through CanDragNode,
 /// CanDropNode, PrepareDrag and MoveNode. While busy (loading), nothing is dragged.
 /// </summary>
@@ -23,7 +23,7 @@ internal class ProjectTreeView : MultiSelectTreeView
 	}
 
 	/// <summary>True while the tree is busy loading.</summary>
-	internal bool method_0()
+	internal bool IsBusy()
 	{
 		return busy;
 	}
@@ -33,18 +33,18 @@ internal class ProjectTreeView : MultiSelectTreeView
 		busy = value;
 	}
 
-	internal void method_2(FieldChangedHandler handler)
+	internal void AddFieldChangedHandler(FieldChangedHandler handler)
 	{
 		fieldChanged += handler;
 	}
 
 	internal void SetFieldChangedHandler(FieldChangedHandler handler)
 	{
-		method_2(handler);
+		AddFieldChangedHandler(handler);
 	}
 
 	/// <summary>Tells the FieldChanged handlers that a node moved; e is a TreeNodeEventArgs.</summary>
-	protected virtual void vmethod_0(EventArgs e)
+	protected virtual void OnFieldChanged(EventArgs e)
 	{
 		fieldChanged?.Invoke(this, (TreeNodeEventArgs)e);
 	}
@@ -105,7 +105,7 @@ internal class ProjectTreeView : MultiSelectTreeView
 		TreeNodeEventArgs e = new TreeNodeEventArgs(node);
 		e.TargetIndex = node.Index;
 		e.TargetNode = toEnd ? null : targetNode;
-		vmethod_0(e);
+		OnFieldChanged(e);
 		return true;
 	}
 

@@ -225,60 +225,60 @@ internal class QuartileRainfallSeries : RainfallStormModel
 
         // Storm length in minutes; the step count is rounded up so a partial last step is still
         // emitted, e.g. 60 min at a 7-min step gives 8 steps.
-        int num = (int)(this.imethod_4() * 60.0);
-        int num2 = num / this.method_4();
-        if (num % this.method_4() > 0)
+        int durationMinutes = (int)(this.imethod_4() * 60.0);
+        int stepCount = durationMinutes / this.method_4();
+        if (durationMinutes % this.method_4() > 0)
         {
-            num2++;
+            stepCount++;
         }
         // More than 1000 steps yields no series at all rather than a truncated one.
-        if (num2 > 1000)
+        if (stepCount > 1000)
         {
             return null;
         }
         // Each table entry marks the cumulative percent at the end of one 5% slice of the storm,
         // so the 19 entries cover 5% to 95% and 100% is implied.
-        double num3 = (double)num * 5.0 / 100.0;
-        for (int i = 0; i < num2; i++)
+        double sliceMinutes = (double)durationMinutes * 5.0 / 100.0;
+        for (int i = 0; i < stepCount; i++)
         {
-            int num4 = i * this.method_4();
+            int stepStart = i * this.method_4();
             int j;
             // Finds the first 5% slice whose end lies past this step's start time; j equal to the
             // table length means the step falls in the final slice.
             for (j = 0; j < array.Length; j++)
             {
-                if ((double)(j + 1) * num3 > (double)num4)
+                if ((double)(j + 1) * sliceMinutes > (double)stepStart)
                 {
                     break;
                 }
             }
-            double num5;
+            double lowerDepth;
             // Before the first slice ends the lower bound is zero depth, since the tables start at
             // the 5% point.
             if (j == 0)
             {
-                num5 = 0.0;
+                lowerDepth = 0.0;
             }
             else
             {
-                num5 = array[j - 1] * this.method_2() / 100.0;
+                lowerDepth = array[j - 1] * this.method_2() / 100.0;
             }
-            double num6;
+            double upperDepth;
             // Past the last tabulated point the upper bound is the full storm depth, i.e. the
             // implied 100%.
             if (j >= array.Length)
             {
-                num6 = this.method_2();
+                upperDepth = this.method_2();
             }
             else
             {
-                num6 = array[j] * this.method_2() / 100.0;
+                upperDepth = array[j] * this.method_2() / 100.0;
             }
             // Linear interpolation inside the slice, e.g. with a 60-min storm (3-min slices) and
             // the small first-quartile curve, minute 2 gives 0 + 16% of depth times 2/3.
-            double value = num5 + (num6 - num5) * ((double)num4 - (double)j * num3) / num3;
+            double value = lowerDepth + (upperDepth - lowerDepth) * ((double)stepStart - (double)j * sliceMinutes) / sliceMinutes;
             tTimeseries.Dates.Add("");
-            tTimeseries.Times.Add(FormRaingage.smethod_10(num4));
+            tTimeseries.Times.Add(FormRaingage.smethod_10(stepStart));
             tTimeseries.Values.Add(value.ToString() ?? "");
         }
         // Values are shifted one step earlier and the full depth appended, so each time carries

@@ -70,7 +70,7 @@ internal class QueryFavoriteControl : FavoriteControl
 
     internal override BaseFavorite GetActiveFavorite()
     {
-        return areaWeightingForm?.method_72();
+        return areaWeightingForm?.GetQueryFavorite();
     }
 
     internal override void OnPopupOpening()

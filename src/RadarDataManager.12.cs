@@ -170,7 +170,7 @@ public partial class RadarDataManager
 				}
 				else if (MainForm.gclass309_0.RadarType == TRadarType.Grid)
 				{
-					GridHelper.smethod_41((byte[])table.Rows[j].ItemArray[3], false, radarLayer);
+					GridHelper.ShowFrame((byte[])table.Rows[j].ItemArray[3], false, radarLayer);
 					viewerBmp.VisibleExtent = radarLayer.Extent;
 					SaveWorldFileAndImage(viewerBmp, reportItem.MapExportSettings, outputFolder, text, onFileSaved);
 				}
@@ -244,7 +244,7 @@ public partial class RadarDataManager
 		if (RadarType == TRadarType.Grid || RadarType == TRadarType.Grib2)
 		{
 			TGIS_LayerVector sourceLayer;
-			bool found = ((RadarType == TRadarType.Grib2) ? RadarRainfall.TryGetRadarLayer(out sourceLayer) : GridHelper.smethod_44(out sourceLayer));
+			bool found = ((RadarType == TRadarType.Grib2) ? RadarRainfall.TryGetRadarLayer(out sourceLayer) : GridHelper.TryFindGridLayer(out sourceLayer));
 			if (found && sourceLayer != null)
 			{
 				TGIS_Layer layerCopy = TGIS_Utils.GisCreateLayer(sourceLayer.Name, sourceLayer.Path);
@@ -585,7 +585,7 @@ public partial class RadarDataManager
 						}
 						if (AppHelpers.EqualsIgnoreCaseTrimmed(path, filePath))
 						{
-							GridHelper.smethod_56(rainfallLayer, list);
+							GridHelper.AddFrameNames(rainfallLayer, list);
 						}
 					}
 				}

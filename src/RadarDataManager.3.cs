@@ -145,7 +145,7 @@ public partial class RadarDataManager
                 {
                     if (gageFileType.IsRealtimeDB)
                     {
-                        AccessDatabase.smethod_10(series);
+                        AccessDatabase.ReadAllValues(series);
                     }
                     else
                     {

@@ -762,13 +762,13 @@ public partial class RadarDataManager
 		string text = Localizer2.GetLocalizedString("110");
 		// This looks up a named preset whose a and b match the configured values exactly. If none
 		// matches, the localized default label is kept.
-		for (int i = 0; i < FormOptions.string_3.Length; i++)
+		for (int i = 0; i < FormOptions.presetNames.Length; i++)
 		{
-			double presetMultiplier = Convert.ToDouble(FormOptions.string_4[i, 0]);
-			double presetPower = Convert.ToDouble(FormOptions.string_4[i, 1]);
+			double presetMultiplier = Convert.ToDouble(FormOptions.presetCoefficients[i, 0]);
+			double presetPower = Convert.ToDouble(FormOptions.presetCoefficients[i, 1]);
 			if (this.ScaleFactor == presetMultiplier && this.BaseArea == presetPower)
 			{
-				text = FormOptions.string_3[i];
+				text = FormOptions.presetNames[i];
 				break;
 			}
 		}
@@ -1013,7 +1013,7 @@ public partial class RadarDataManager
 			}
 			else if (this.DatabaseKind == RadarDataManager.DatabaseType.Access)
 			{
-				AccessDatabase.smethod_33(this.AccessDatabasePath);
+				AccessDatabase.EnsureReadingsTable(this.AccessDatabasePath);
 			}
 		}
 		catch

@@ -208,7 +208,7 @@ internal class RadarForecastExporter
             }
             else if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.Access)
             {
-                AccessDatabase.smethod_34(formMain.gclass309_0.AccessDatabasePath, dataTable, cone);
+                AccessDatabase.WriteForecast(formMain.gclass309_0.AccessDatabasePath, dataTable, cone);
             }
             // Files are written to a temp folder first, then moved into the forecast folder only
             // after the database insert.
@@ -225,7 +225,7 @@ internal class RadarForecastExporter
                 }
                 else if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.Access)
                 {
-                    AccessDatabase.smethod_35(formMain.gclass309_0.AccessDatabasePath, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.gclass309_0.ForecastInterval, hours, baseDirection, speed, formMain.gclass309_0.ShowPcswmmVelocity, formMain.gclass309_0.ConeAngle2);
+                    AccessDatabase.RecordForecastRun(formMain.gclass309_0.AccessDatabasePath, Path.GetFileName(radarFile), startDate, scanDate, stepCount, formMain.gclass309_0.ForecastInterval, hours, baseDirection, speed, formMain.gclass309_0.ShowPcswmmVelocity, formMain.gclass309_0.ConeAngle2);
                 }
             }
             formMain.HideRadarProgress();

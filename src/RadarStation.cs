@@ -100,27 +100,27 @@ internal class RadarStation
 		layer.IgnoreShapeParams = false;
 		for (int i = 0; i < shapes.Count; i++)
 		{
-			if (!shapes[i].bool_0)
+			if (!shapes[i].isVisible)
 			{
 				continue;
 			}
-			if (shapes[i].bool_1)
+			if (shapes[i].isSelected)
 			{
-				TGIS_Shape shape = layer.GetShape(shapes[i].long_0);
+				TGIS_Shape shape = layer.GetShape(shapes[i].shapeUid);
 				if (shape.Params == null)
 				{
 					shape.Params = sectionParams;
 				}
 				// Each visible entry's handle wraps a SolidBrush from BrushCache, and its colour
 				// is copied onto the shape's area params.
-				System.Drawing.SolidBrush brush = (System.Drawing.SolidBrush)shapes[i].handleRef_0.Wrapper;
+				System.Drawing.SolidBrush brush = (System.Drawing.SolidBrush)shapes[i].brush.Wrapper;
 				shape.Params.Area.Color = ConversionExtensions.ToTatukColor(brush.Color);
 				shape.Draw();
 			}
-			else if (shapes[i].point_0 != null && shapes[i].point_0.Length > 2)
+			else if (shapes[i].screenPoints != null && shapes[i].screenPoints.Length > 2)
 			{
-				IntPtr intPtr = NativeMethods.smethod_0(shapes[i].point_0);
-				NativeMethods.GdipFillPolygonI(graphics, shapes[i].handleRef_0, intPtr, shapes[i].point_0.Length, fillMode);
+				IntPtr intPtr = NativeMethods.smethod_0(shapes[i].screenPoints);
+				NativeMethods.GdipFillPolygonI(graphics, shapes[i].brush, intPtr, shapes[i].screenPoints.Length, fillMode);
 				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}
 		}
@@ -147,40 +147,40 @@ internal class RadarStation
 		Parallel.For(0, shapes.Count, delegate(int index)
 		{
 			GridHelper.ShapeEntry entry = shapes[index];
-			entry.bool_0 = false;
-			entry.bool_1 = false;
+			entry.isVisible = false;
+			entry.isSelected = false;
 			// Cells below 0.01 are left hidden, so near-zero rainfall is not shaded.
-			if (values[entry.int_0] >= 0.01f)
+			if (values[entry.cell] >= 0.01f)
 			{
 				int maxY = 0;
 				int minY = 0;
 				int minX = 0;
 				int maxX = 0;
-				for (int j = 0; j < entry.list_0.Count; j++)
+				for (int j = 0; j < entry.mapPoints.Count; j++)
 				{
-					entry.point_0[j] = AppContext.MainForm.tgis_ViewerWnd_0.MapToScreen(entry.list_0[j]);
+					entry.screenPoints[j] = AppContext.MainForm.tgis_ViewerWnd_0.MapToScreen(entry.mapPoints[j]);
 					if (j == 0)
 					{
-						minX = (maxX = entry.point_0[j].X);
-						minY = (maxY = entry.point_0[j].Y);
+						minX = (maxX = entry.screenPoints[j].X);
+						minY = (maxY = entry.screenPoints[j].Y);
 					}
 					else
 					{
-						if (entry.point_0[j].X < minX)
+						if (entry.screenPoints[j].X < minX)
 						{
-							minX = entry.point_0[j].X;
+							minX = entry.screenPoints[j].X;
 						}
-						if (entry.point_0[j].X > maxX)
+						if (entry.screenPoints[j].X > maxX)
 						{
-							maxX = entry.point_0[j].X;
+							maxX = entry.screenPoints[j].X;
 						}
-						if (entry.point_0[j].Y < minY)
+						if (entry.screenPoints[j].Y < minY)
 						{
-							minY = entry.point_0[j].Y;
+							minY = entry.screenPoints[j].Y;
 						}
-						if (entry.point_0[j].Y > maxY)
+						if (entry.screenPoints[j].Y > maxY)
 						{
-							maxY = entry.point_0[j].Y;
+							maxY = entry.screenPoints[j].Y;
 						}
 					}
 				}
@@ -190,13 +190,13 @@ internal class RadarStation
 				{
 					return;
 				}
-				if (selectedIndices.ContainsKey(entry.long_0))
+				if (selectedIndices.ContainsKey(entry.shapeUid))
 				{
-					entry.bool_1 = true;
+					entry.isSelected = true;
 				}
-				float value = values[entry.int_0];
-				entry.handleRef_0 = brushes.GetBrush(value);
-				entry.bool_0 = true;
+				float value = values[entry.cell];
+				entry.brush = brushes.GetBrush(value);
+				entry.isVisible = true;
 			}
 		});
 	}
@@ -413,10 +413,10 @@ internal class RadarStation
 			for (int i = 0; i < numPoints; i++)
 			{
 				TGIS_Point point = shape.GetPoint(0, i);
-				item.list_0.Add(point);
+				item.mapPoints.Add(point);
 			}
 		}
-		item.point_0 = new System.Drawing.Point[item.list_0.Count];
+		item.screenPoints = new System.Drawing.Point[item.mapPoints.Count];
 		shapes.Add(item);
 	}
 
@@ -428,16 +428,16 @@ internal class RadarStation
 	{
 		for (int i = 0; i < shapes.Count; i++)
 		{
-			if (shapes[i].handleRef_0.Wrapper == null)
+			if (shapes[i].brush.Wrapper == null)
 			{
 				continue;
 			}
-			System.Drawing.SolidBrush solidBrush = (System.Drawing.SolidBrush)shapes[i].handleRef_0.Wrapper;
+			System.Drawing.SolidBrush solidBrush = (System.Drawing.SolidBrush)shapes[i].brush.Wrapper;
 			KmlExporter.ShapeStyle style = new KmlExporter.ShapeStyle();
 			style.FillColor = ConversionExtensions.ToTatukColor(solidBrush.Color);
 			style.OutlineWidth = sectionParams.Area.OutlineWidth;
 			style.Pattern = sectionParams.Area.Pattern;
-			styles.Add(shapes[i].long_0, style);
+			styles.Add(shapes[i].shapeUid, style);
 		}
 	}
 }

@@ -115,7 +115,7 @@ class RainfallBatchWriter
         }
         if (this.radarManager.DatabaseKind == RadarDataManager.DatabaseType.Access)
         {
-          AccessDatabase.smethod_35(this.radarManager.AccessDatabasePath, Path.GetFileName(fileName), dateTime, dateTime, count, 0.0, 0.0, 0.0, 0.0, false, 0.0);
+          AccessDatabase.RecordForecastRun(this.radarManager.AccessDatabasePath, Path.GetFileName(fileName), dateTime, dateTime, count, 0.0, 0.0, 0.0, 0.0, false, 0.0);
         }
       }
     }
@@ -199,7 +199,7 @@ class RainfallBatchWriter
         {
           if (manager.DatabaseKind == RadarDataManager.DatabaseType.Access)
           {
-            AccessDatabase.smethod_27(manager.AccessDatabasePath, dataTable, dateTime);
+            AccessDatabase.ReplaceRainfall(manager.AccessDatabasePath, dataTable, dateTime);
           }
         }
         // The bar is closed only on success; after an exception it stays open.

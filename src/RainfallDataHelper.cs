@@ -77,12 +77,12 @@ internal class RainfallDataHelper
     if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
     {
       TGIS_LayerVector gribLayer = layer as TGIS_LayerVector;
-      return gribLayer != null && GridHelper.smethod_35(gribLayer);
+      return gribLayer != null && GridHelper.IsRadarGridLayer(gribLayer);
     }
     if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
     {
       TGIS_LayerVector gridLayer = layer as TGIS_LayerVector;
-      return gridLayer != null && GridHelper.smethod_35(gridLayer);
+      return gridLayer != null && GridHelper.IsRadarGridLayer(gridLayer);
     }
     if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
     {
@@ -99,7 +99,7 @@ internal class RainfallDataHelper
     FormMain formMain = AppContext.MainForm;
     if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
     {
-      if (GridHelper.smethod_35(shape.Layer))
+      if (GridHelper.IsRadarGridLayer(shape.Layer))
       {
         property = RadarRainfall.FillShapeProperties(shape, property);
         return true;
@@ -107,9 +107,9 @@ internal class RainfallDataHelper
     }
     else if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
     {
-      if (GridHelper.smethod_35(shape.Layer))
+      if (GridHelper.IsRadarGridLayer(shape.Layer))
       {
-        property = GridHelper.smethod_40(shape, property);
+        property = GridHelper.GetShapeProperties(shape, property);
         return true;
       }
     }
@@ -141,7 +141,7 @@ internal class RainfallDataHelper
     if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
     {
       table = RadarRainfall.LoadRadarTable();
-      tableName = LookupArrayExtensions.FindLookupText(GridHelper.smethod_6(), formMain.gclass309_0.AnimateProduct);
+      tableName = LookupArrayExtensions.FindLookupText(GridHelper.GetProductList(), formMain.gclass309_0.AnimateProduct);
       return;
     }
     if (AppContext.MainForm.gclass309_0.RadarType == RadarDataManager.TRadarType.UF)
@@ -260,14 +260,14 @@ internal class RainfallDataHelper
         {
           if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
           {
-            if (!(GridHelper.smethod_35(layerVector)))
+            if (!(GridHelper.IsRadarGridLayer(layerVector)))
             {
               continue;
             }
           }
           else if (formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
           {
-            if (!(GridHelper.smethod_35(layerVector)))
+            if (!(GridHelper.IsRadarGridLayer(layerVector)))
             {
               continue;
             }

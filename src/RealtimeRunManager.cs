@@ -440,7 +440,7 @@ public partial class RealtimeRunManager
 			locations.Add(item);
 			if (mainForm.GetContext().list_0[j].IsRealtimeDB)
 			{
-				AccessDatabase.smethod_10(function.Locations[l]);
+				AccessDatabase.ReadAllValues(function.Locations[l]);
 			}
 		}
 		if (messages.Length > 0)
@@ -1277,7 +1277,7 @@ public partial class RealtimeRunManager
 			}
 			if (!TryBuildRaingageTimes(start, end, timeSeriesType.ID, out var timeline))
 			{
-				times = GridHelper.smethod_52(accumulatedSeries);
+				times = GridHelper.GetAllTimeSteps(accumulatedSeries);
 				timeline = new TimeSeriesType();
 				timeline.Time = times.ToArray();
 			}
@@ -1742,7 +1742,7 @@ public partial class RealtimeRunManager
 				return false;
 			}
 			lastDataTime = fileInfo.LastWriteTime;
-			list = AccessDatabase.smethod_36(RealtimeDatabase, out latest);
+			list = AccessDatabase.GetLatestReadingTimes(RealtimeDatabase, out latest);
 		}
 		if (list != null && !(latest <= LastFileTime))
 		{
@@ -2556,7 +2556,7 @@ public partial class RealtimeRunManager
 		{
 			return;
 		}
-		FormAreaWeighting.smethod_16(subcatchments, gridLayer, lv, nameField, false, log);
+		FormAreaWeighting.FindOverlappingSources(subcatchments, gridLayer, lv, nameField, false, log);
 		for (int i = 0; i < subcatchments.Length; i++)
 		{
 			if (subcatchments[i].Parts == null || subcatchments[i].Parts.Count == 0)

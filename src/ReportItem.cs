@@ -1231,7 +1231,7 @@ public class ReportItem : IFileItem, IReportOptions {
 			}
 			if (dataTable.Rows.Count > 0) {
 				if (TableFormat == TableFormat.MDB) {
-					AccessDatabase.smethod_55(this, dataTable, messages);
+					AccessDatabase.WriteReportForecast(this, dataTable, messages);
 				} else {
 					AccessTableExporter exporter = new AccessTableExporter(AppContext.MainForm, false);
 					exporter.method_17(this, dataTable, messages);

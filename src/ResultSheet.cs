@@ -101,13 +101,13 @@ internal class ResultSheet
 	private object[][] SplitContent()
 	{
 		// Because lines end with "\r\n", the last element is always an empty line.
-		string[] array = Content.Split(new string[1] { "\r\n" }, StringSplitOptions.None);
-		object[][] array2 = new object[array.Length][];
-		for (int i = 0; i < array.Length; i++)
+		string[] lines = Content.Split(new string[1] { "\r\n" }, StringSplitOptions.None);
+		object[][] rows = new object[lines.Length][];
+		for (int i = 0; i < lines.Length; i++)
 		{
-			array2[i] = array[i]?.Split(new char[1] { '\t' });
+			rows[i] = lines[i]?.Split(new char[1] { '\t' });
 		}
-		return array2;
+		return rows;
 	}
 
 	private int GetMaxColumnCount(object[][] rows)
@@ -227,42 +227,42 @@ internal class ResultSheet
 			}
 			for (int j = 0; j < captionRow.Length; j++)
 			{
-				string text2 = $"Column{j + 1}";
-				DataColumn dataColumn2;
+				string columnName = $"Column{j + 1}";
+				DataColumn column;
 				if (tableIndex == 0)
 				{
-					dataColumn2 = ((!array[j]) ? table.Columns.Add(text2) : table.Columns.Add(text2, numberType));
+					column = ((!array[j]) ? table.Columns.Add(columnName) : table.Columns.Add(columnName, numberType));
 				}
 				else if (j > 0)
 				{
-					dataColumn2 = table.Columns.Add(text2, typeof(double));
+					column = table.Columns.Add(columnName, typeof(double));
 				}
 				else
 				{
-					dataColumn2 = table.Columns.Add(text2);
+					column = table.Columns.Add(columnName);
 				}
-				SetColumnCaption(dataColumn2, (j < headerRow.Length) ? headerRow[j] : null, captionRow[j]);
+				SetColumnCaption(column, (j < headerRow.Length) ? headerRow[j] : null, captionRow[j]);
 			}
 		}
 		else
 		{
 			for (int k = 0; k < captionRow.Length; k++)
 			{
-				string text3 = $"Column{k + 1}";
-				DataColumn dataColumn3;
+				string resultColumnName = $"Column{k + 1}";
+				DataColumn resultColumn;
 				if (k == 1)
 				{
-					dataColumn3 = table.Columns.Add(text3);
+					resultColumn = table.Columns.Add(resultColumnName);
 				}
 				else if (k == 0 && !analysis.PerYear)
 				{
-					dataColumn3 = table.Columns.Add(text3, dateType);
+					resultColumn = table.Columns.Add(resultColumnName, dateType);
 				}
 				else
 				{
-					dataColumn3 = table.Columns.Add(text3, typeof(double));
+					resultColumn = table.Columns.Add(resultColumnName, typeof(double));
 				}
-				SetColumnCaption(dataColumn3, (k < headerRow.Length) ? headerRow[k] : null, captionRow[k]);
+				SetColumnCaption(resultColumn, (k < headerRow.Length) ? headerRow[k] : null, captionRow[k]);
 			}
 		}
 	}

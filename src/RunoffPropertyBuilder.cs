@@ -359,32 +359,32 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
         CustomPropertyItem item;
         if (TryAddProperty(field, category, out item))
         {
-          item.type_1 = GetRunoffEditorType(field);
+          item.editor = GetRunoffEditorType(field);
           // Method 2 forces field 6 to "284" as read-only and writes it back to the shape. Method
           // 1 changes a leftover "284" to the standard value.
           if (field.int_2 == 6 && runoffMethod == 2)
           {
-            item.method_10(true);
-            if (item.method_14()?.ToString() != "284")
+            item.ChangeReadOnly(true);
+            if (item.GetCurrentValue()?.ToString() != "284")
             {
-              item.method_15("284");
-              shape.SetField(field.method_7(), item.method_14());
+              item.SetCurrentValue("284");
+              shape.SetField(field.method_7(), item.GetCurrentValue());
             }
           }
           else
           {
-            item.method_10(IsReadOnly(field.int_2));
+            item.ChangeReadOnly(IsReadOnly(field.int_2));
           }
           if (field.int_2 == 6 && runoffMethod == 1)
           {
-            if (item.method_14()?.ToString() == "284")
+            if (item.GetCurrentValue()?.ToString() == "284")
             {
-              item.method_15("Standard (483.4)");
-              shape.SetField(field.method_7(), item.method_14());
+              item.SetCurrentValue("Standard (483.4)");
+              shape.SetField(field.method_7(), item.GetCurrentValue());
             }
           }
           SetChoices(item, field.int_2);
-          item.method_23(field.string_5[UnitSystemIndex]);
+          item.ChangeUnits(field.string_5[UnitSystemIndex]);
           customProperty.Properties.Add(item);
         }
       }
@@ -395,51 +395,51 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
   {
     if (fieldIndex == 18)
     {
-      item.string_5 = RunoffOptions.UnitHydrographMethods;
+      item.choiceList = RunoffOptions.UnitHydrographMethods;
       return;
     }
     if (fieldIndex == 2)
     {
-      item.string_5 = InfiltrationModel.MethodNames;
+      item.choiceList = InfiltrationModel.MethodNames;
       return;
     }
     if (fieldIndex == 3)
     {
-      item.string_5 = InfiltrationValues.ChoiceLabels;
+      item.choiceList = InfiltrationValues.ChoiceLabels;
       return;
     }
     if (fieldIndex == 0)
     {
-      item.string_5 = GetUnitChoices(runoffMethod);
+      item.choiceList = GetUnitChoices(runoffMethod);
       return;
     }
     if (fieldIndex == 6)
     {
-      item.string_5 = DimensionlessUnitHydrograph.PrfLabels;
+      item.choiceList = DimensionlessUnitHydrograph.PrfLabels;
       return;
     }
     if (fieldIndex == 15)
     {
-      item.string_5 = MainForm.gclass27_0.string_20;
+      item.choiceList = MainForm.gclass27_0.string_20;
       return;
     }
     if (fieldIndex == 20)
     {
-      item.string_5 = RunoffOptions.YearVersions;
+      item.choiceList = RunoffOptions.YearVersions;
       return;
     }
     if (fieldIndex == 21)
     {
-      item.string_5 = useRevisedZones ? RunoffOptions.WatershedNames : RunoffOptions.SoilGroupCodes;
+      item.choiceList = useRevisedZones ? RunoffOptions.WatershedNames : RunoffOptions.SoilGroupCodes;
       return;
     }
     if (fieldIndex == 22)
     {
-      item.string_5 = GetZoneChoices();
+      item.choiceList = GetZoneChoices();
       return;
     }
     if (fieldIndex == 23)
-      item.string_5 = RunoffOptions.RunoffModes;
+      item.choiceList = RunoffOptions.RunoffModes;
   }
 
   internal static string[] GetUnitChoices(int method)

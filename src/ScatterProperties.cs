@@ -519,13 +519,13 @@ public class ScatterProperties : MyPopup
 
 	private void OnGetPropertyValue(object sender, PropertyEventArgs e)
 	{
-		if (e.GetPropertyItem().method_18() == FormGraphProperties.smethod_8())
+		if (e.GetPropertyItem().GetCaption() == FormGraphProperties.smethod_8())
 		{
 			// Sets a shared list that the grid's editors read for the current property. It is
 			// reset to null for other properties so a stale list is not reused.
 			AppContext.string_0 = typeNames;
 		}
-		else if (e.GetPropertyItem().method_18() == FormGraphProperties.smethod_9())
+		else if (e.GetPropertyItem().GetCaption() == FormGraphProperties.smethod_9())
 		{
 			AppContext.string_0 = categoryNames;
 		}
@@ -533,7 +533,7 @@ public class ScatterProperties : MyPopup
 		{
 			AppContext.string_0 = null;
 		}
-		e.SetChangedValue(e.GetPropertyItem().method_14());
+		e.SetChangedValue(e.GetPropertyItem().GetCurrentValue());
 	}
 
 	private void OnSetPropertyValue(object sender, PropertyEventArgs e)
@@ -542,8 +542,8 @@ public class ScatterProperties : MyPopup
 		// smethod_47 does not handle. It becomes false only when smethod_47 returns true, so that
 		// the location style is not saved.
 		bool flag = true;
-		int method_ = e.GetPropertyItem().method_13();
-		string method_2 = e.GetPropertyItem().method_18();
+		int method_ = e.GetPropertyItem().GetRowIndex();
+		string method_2 = e.GetPropertyItem().GetCaption();
 		string value = e.GetChangedValue().ToString();
 		if (method_2 == FormGraphProperties.smethod_31())
 		{
@@ -568,7 +568,7 @@ public class ScatterProperties : MyPopup
 			locationStyles[method_].SaveStyle();
 		}
 		formMain.Graph.method_102(true);
-		e.GetPropertyItem().method_15(e.GetChangedValue());
+		e.GetPropertyItem().SetCurrentValue(e.GetChangedValue());
 		propGrid.Refresh();
 	}
 

@@ -51,29 +51,29 @@ class ScriptEditor2 : CommentableScintilla
     #endregion
 
     #region Menu Items
-    private void UpdateCommentMenuItem(ContextMenuStrip contextMenuStrip_1, ScintillaNET.Line line_0)
+    private void UpdateCommentMenuItem(ContextMenuStrip menu, ScintillaNET.Line line)
     {
-        if(contextMenuStrip_1.Items.ContainsKey("ADDCMT"))
+        if(menu.Items.ContainsKey("ADDCMT"))
         {
-            contextMenuStrip_1.Items.RemoveByKey("ADDCMT");
+            menu.Items.RemoveByKey("ADDCMT");
         }
-        else if(contextMenuStrip_1.Items.ContainsKey("RMCMT"))
+        else if(menu.Items.ContainsKey("RMCMT"))
         {
-            contextMenuStrip_1.Items.RemoveByKey("RMCMT");
+            menu.Items.RemoveByKey("RMCMT");
         }
         EventHandler eventHandler = this.ToggleCommentMenuItem_Click;
-        if(this.IsCommentLine(line_0))
+        if(this.IsCommentLine(line))
         {
-            contextMenuStrip_1.Items.Add(Localizer2.GetLocalizedString("10107"), null, eventHandler).Name = "RMCMT";
+            menu.Items.Add(Localizer2.GetLocalizedString("10107"), null, eventHandler).Name = "RMCMT";
         }
         else
         {
-            contextMenuStrip_1.Items.Add(Localizer2.GetLocalizedString("10106"), null, eventHandler).Name = "ADDCMT";
+            menu.Items.Add(Localizer2.GetLocalizedString("10106"), null, eventHandler).Name = "ADDCMT";
         }
     }
-    private void AddSeparatorItem(ContextMenuStrip contextMenuStrip_1)
+    private void AddSeparatorItem(ContextMenuStrip menu)
     {
-        contextMenuStrip_1.Items.Add(new ToolStripSeparator());
+        menu.Items.Add(new ToolStripSeparator());
     }
     #endregion
 
@@ -528,7 +528,7 @@ class ScriptEditor2 : CommentableScintilla
 
         return PCSWMM.Scripts.PythonParser.GetKeywords(line.Text.Substring(0, num2), false);
     }
-    protected virtual string BuildCompletionText(ScintillaNET.Line caretLine, string[] words, bool bool_1)
+    protected virtual string BuildCompletionText(ScintillaNET.Line caretLine, string[] words, bool propertyHintEnabled)
     {
         return null;
     }

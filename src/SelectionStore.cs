@@ -5,8 +5,8 @@ using TatukGIS.NDK;
 
 /// <summary>
 /// Snapshots of the map selection: the selected shapes of every vector layer. A snapshot can be
-/// taken (smethod_2) and put back (method_0). The user can also save the current selection
-/// (smethod_1) and pick a saved one again from the drop-down of a button (smethod_3); saved
+/// taken (TakeSnapshot) and put back (Restore). The user can also save the current selection
+/// (SaveCurrentSelection) and pick a saved one again from the drop-down of a button (FillSavedSelectionMenu); saved
 /// selections belong to the open project and are dropped when another project opens (Clear).
 /// </summary>
 internal class SelectionStore
@@ -29,7 +29,7 @@ internal class SelectionStore
 	}
 
 	/// <summary>Saves the current selection; false when nothing is selected.</summary>
-	internal static bool smethod_1()
+	internal static bool SaveCurrentSelection()
 	{
 		SelectionStore selection = Capture(DateTime.Now.ToString("G"));
 		if (selection.selectedIds.Count == 0)
@@ -40,14 +40,14 @@ internal class SelectionStore
 		return true;
 	}
 
-	/// <summary>The current selection, to be put back later with method_0.</summary>
-	internal static SelectionStore smethod_2()
+	/// <summary>The current selection, to be put back later with Restore.</summary>
+	internal static SelectionStore TakeSnapshot()
 	{
 		return Capture(null);
 	}
 
 	/// <summary>Lists the saved selections in the button's drop-down; choosing one selects it again.</summary>
-	internal static void smethod_3(CommandOptionButton button)
+	internal static void FillSavedSelectionMenu(CommandOptionButton button)
 	{
 		button.Commands.Clear();
 		foreach (SelectionStore selection in savedSelections)
@@ -55,14 +55,14 @@ internal class SelectionStore
 			NCommand command = new NCommand();
 			command.Properties.Text = selection.label;
 			SelectionStore chosen = selection;
-			command.Click += (sender, e) => chosen.method_0();
+			command.Click += (sender, e) => chosen.Restore();
 			button.Commands.Add(command);
 		}
 		button.Enabled = savedSelections.Count > 0;
 	}
 
 	/// <summary>Selects exactly the shapes of the snapshot again, on the layers still open.</summary>
-	internal void method_0()
+	internal void Restore()
 	{
 		FormMain mainForm = AppContext.MainForm;
 		if (mainForm?.tgis_ViewerWnd_0 == null)

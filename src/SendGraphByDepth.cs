@@ -321,7 +321,7 @@ public class CustomPropertyEditor : System.Drawing.Design.UITypeEditor
 				{
 					// num keeps the starting duration so that a change can be detected after the
 					// dialog closes. When there is no duration property, num stays 0.
-					formIDF.selectedDuration = (num = AppHelpers.ToDoubleOrZero(durationItem.method_14()));
+					formIDF.selectedDuration = (num = AppHelpers.ToDoubleOrZero(durationItem.GetCurrentValue()));
 				}
 				formIDF.ShowDialog();
 				string newName = formIDF.selectedName;
@@ -336,7 +336,7 @@ public class CustomPropertyEditor : System.Drawing.Design.UITypeEditor
 				if (durationItem != null && num != newDuration)
 				{
 					this.ApplyDurationToSelection(tgisLayerVector, newDuration);
-					durationItem.method_15(newDuration);
+					durationItem.SetCurrentValue(newDuration);
 				}
 			}
 		}
@@ -351,7 +351,7 @@ public class CustomPropertyEditor : System.Drawing.Design.UITypeEditor
 		CustomPropertyItem result = null;
 		for (int i = 0; i < AppContext.customProperty_0.Properties.Count; i++)
 		{
-			if (AppContext.customProperty_0.Properties[i].method_18() == propertyName)
+			if (AppContext.customProperty_0.Properties[i].GetCaption() == propertyName)
 			{
 				result = AppContext.customProperty_0.Properties[i];
 				break;

@@ -1328,7 +1328,7 @@ internal static class ShapeExtensions
 			CustomPropertyItem item = new CustomPropertyItem(displayName, fieldName, valueType, category, field.string_4 + unitSuffix, fieldValue, propertyFlag, null, null, editStyle, i);
 			if (isExpression)
 			{
-				item.bool_1 = isExpression;
+				item.isComputed = isExpression;
 			}
 			customProperty.Properties.Add(item);
 		}

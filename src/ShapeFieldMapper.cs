@@ -445,7 +445,7 @@ internal class ShapeFieldMapper
 						item.FieldType = this.get_TargetLayer().FieldInfo(fieldIndex).FieldType;
 						if (item.IsNumber)
 						{
-							item.Decimals = FormAreaWeighting.smethod_12(this.get_TargetLayer(), text);
+							item.Decimals = FormAreaWeighting.GetDecimals(this.get_TargetLayer(), text);
 						}
 					}
 					// Cell 1 is the aggregation column only when aggregation is shown; otherwise
@@ -519,7 +519,7 @@ internal class ShapeFieldMapper
 		}
 		List<ShapeMetrics> targetItems = this.CreateMetrics(this.get_TargetLayer(), this.selectedOnly);
 		this.formMain.GetLayerNameIndex(this.get_TargetLayer().Name);
-		string layerLabel = FormAreaWeighting.smethod_13(this.get_TargetLayer());
+		string layerLabel = FormAreaWeighting.GetLayerLabel(this.get_TargetLayer());
 		string header = Localizer2.GetLocalizedString("6458");
 		List<PCSWMM.LyrProp.TField> expressionFields = LayerFieldConfig.GetFieldsByNames(this.get_TargetLayer(), mappings.Select((FieldSpec spec) => spec.Tag).ToArray<string>());
 		string nameField;
@@ -675,7 +675,7 @@ internal class ShapeFieldMapper
 		log = new StringBuilder();
 		count = 0;
 		this.formMain.GetLayerNameIndex(this.get_TargetLayer().Name);
-		string layerLabel = FormAreaWeighting.smethod_13(this.get_TargetLayer());
+		string layerLabel = FormAreaWeighting.GetLayerLabel(this.get_TargetLayer());
 		string header = Localizer2.GetLocalizedString("6458");
 		List<PCSWMM.LyrProp.TField> expressionFields = LayerFieldConfig.GetFieldsByNames(this.get_TargetLayer(), mappings.Select((FieldSpec spec) => spec.Tag).ToArray<string>());
 		string nameField;
@@ -792,13 +792,13 @@ internal class ShapeFieldMapper
 		count = 0;
 		List<ShapeMetrics> items = this.CreateMetrics(this.get_TargetLayer(), this.selectedOnly);
 		this.formMain.GetLayerNameIndex(this.get_TargetLayer().Name);
-		string layerLabel = FormAreaWeighting.smethod_13(this.get_TargetLayer());
+		string layerLabel = FormAreaWeighting.GetLayerLabel(this.get_TargetLayer());
 		string header = Localizer2.GetLocalizedString("6458");
 		List<PCSWMM.LyrProp.TField> expressionFields = LayerFieldConfig.GetFieldsByNames(this.get_TargetLayer(), fieldNames.ToArray());
-		int[] decimals = FormAreaWeighting.smethod_11(this.get_TargetLayer(), fieldNames);
+		int[] decimals = FormAreaWeighting.GetDecimalsOfFields(this.get_TargetLayer(), fieldNames);
 		string nameField;
 		AppHelpers.TryGetNameField(this.get_TargetLayer(), out nameField);
-		table = FormAreaWeighting.smethod_17(classVectors, layerLabel);
+		table = FormAreaWeighting.CreateClassShareTable(classVectors, layerLabel);
 		int index = 0;
 		// Class index follows the enumeration order of classVectors' keys, and that order must
 		// match the weight order in ClassWeights. Two keys that differ only in case would make Add

@@ -136,7 +136,7 @@ internal class ShapeMetrics
             mean = sum / (double)count;
         }
         // Only the last cell value read is passed on; with no valid cells it stays 0.
-        weightedValue = FormAreaWeighting.smethod_10(valueCounts, value);
+        weightedValue = FormAreaWeighting.GetMostCounted(valueCounts, value);
     }
 
     /// <summary>
@@ -172,11 +172,11 @@ internal class ShapeMetrics
         {
             total = matched;
         }
-        else if (classIndices.ContainsKey(FormAreaWeighting.string_8))
+        else if (classIndices.ContainsKey(FormAreaWeighting.otherClassName))
         {
-            classIndices.TryGetValue(FormAreaWeighting.string_8, out var otherIndex);
+            classIndices.TryGetValue(FormAreaWeighting.otherClassName, out var otherIndex);
             ClassWeights[otherIndex] = total - matched;
-            classNames[otherIndex] = FormAreaWeighting.string_8;
+            classNames[otherIndex] = FormAreaWeighting.otherClassName;
         }
         // When total is zero the weights stay as raw counts, which are all zero here, so the blend
         // is zero.

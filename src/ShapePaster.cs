@@ -613,7 +613,7 @@ internal class ShapePaster
     {
         FormPasteSWMMShape formPasteSWMMShape = new FormPasteSWMMShape(layer, shapeName);
         _ = formPasteSWMMShape.ShowDialog();
-        PCSWMM.Utility.DlgResult dlgResult = formPasteSWMMShape.dlgResult_0;
+        PCSWMM.Utility.DlgResult dlgResult = formPasteSWMMShape.answer;
         // The offsets are read from the dialog whatever button was pressed, and they replace any
         // earlier offsets.
         offsetX = PixelsToMapDistance(formPasteSWMMShape.txtOffsetX.Text);

@@ -121,7 +121,7 @@ internal class ShapePropertyBuilder
         item = new CustomPropertyItem(definition.string_0, text, type3, category, definition.string_4, pVal, pbEditEnabled, type2, type, psPickList, definition.int_2);
         if (flag)
         {
-            item.bool_1 = flag;
+            item.isComputed = flag;
         }
         return true;
     }
@@ -223,9 +223,9 @@ internal class ShapePropertyBuilder
                             }
                             displayName += SwmmReportImporter.GetSwmm5101Header();
                         }
-                        item.method_19(text);
-                        item.method_17(displayName);
-                        item.method_10(true);
+                        item.ChangeDisplayName(text);
+                        item.ChangeDescription(displayName);
+                        item.ChangeReadOnly(true);
                         customProperty.Properties.Add(item);
                     }
                 }
@@ -302,9 +302,9 @@ internal class ShapePropertyBuilder
                         text += str;
                         input += str;
                     }
-                    item.method_19(text);
-                    item.method_17(input);
-                    item.method_10(true);
+                    item.ChangeDisplayName(text);
+                    item.ChangeDescription(input);
+                    item.ChangeReadOnly(true);
                     customProperty.Properties.Add(item);
                 }
             }
@@ -333,7 +333,7 @@ internal class ShapePropertyBuilder
                 {
                     if (definition.teditStyle_0 == FieldCatalog.TEditStyle.esComboList && definition.string_8 != null)
                     {
-                        item.string_5 = definition.string_8;
+                        item.choiceList = definition.string_8;
                     }
                     displayName = definition.string_0;
                     toolTip = definition.string_4;
@@ -365,7 +365,7 @@ internal class ShapePropertyBuilder
                         }
                         if (i == 7)
                         {
-                            item.string_5 = FormInletUsage.ModeNames;
+                            item.choiceList = FormInletUsage.ModeNames;
                         }
                         else if (i == 0)
                         {
@@ -377,12 +377,12 @@ internal class ShapePropertyBuilder
                         }
                         else if(i == 1)
                         {
-                            item.string_5 = MainForm.GetProject().GetNodeIndex(true).Keys.ToArray();
+                            item.choiceList = MainForm.GetProject().GetNodeIndex(true).Keys.ToArray();
                         }
                     }
-                    item.method_19(displayName);
-                    item.method_17(toolTip);
-                    item.method_10(definition.method_3());
+                    item.ChangeDisplayName(displayName);
+                    item.ChangeDescription(toolTip);
+                    item.ChangeReadOnly(definition.method_3());
                     customProperty.Properties.Add(item);
                 }
             }
@@ -401,7 +401,7 @@ internal class ShapePropertyBuilder
         }
         var list = AppContext.MainForm.GetProject().GetInletIds(TLink.ParseShapeCode(shapeCode));
         list.Insert(0, string.Empty);
-        linkChoicesItem.string_5 = list.ToArray();
+        linkChoicesItem.choiceList = list.ToArray();
     }
 
     /// <summary>
@@ -436,8 +436,8 @@ internal class ShapePropertyBuilder
                 var text = " (" + MainForm.HydraulicPanel.method_138() + ")";
                 string text2 = definition.string_5[UnitSystemIndex];
                 text2 = MainForm.MapPanel.method_125(text2, text, i, LayerIndex, definitions);
-                item.method_23(text2);
-                item.method_10(true);
+                item.ChangeUnits(text2);
+                item.ChangeReadOnly(true);
                 customProperty.Properties.Add(item);
                 if (stopAfterFirst)
                 {
@@ -462,7 +462,7 @@ internal class ShapePropertyBuilder
             CustomPropertyItem item;
             if (TryAddProperty(definition, category, out item) && !string.IsNullOrEmpty(definition.string_0))
             {
-                item.method_10(true);
+                item.ChangeReadOnly(true);
                 customProperty.Properties.Add(item);
             }
         }

@@ -370,19 +370,19 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       }
       else if (TryAddProperty(field, category, out item))
       {
-        item.type_1 = GetEditorType(field);
+        item.editor = GetEditorType(field);
         if (multiSelect && field.teditStyle_0 == FieldCatalog.TEditStyle.esEdit)
         {
           // With several shapes selected, Name and X/Y are made read-only and blanked, because one
           // value cannot apply to all of them.
           if (AppHelpers.EqualsIgnoreCaseTrimmed(field.string_0, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(field.string_1, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(field.string_1, "Y"))
           {
-            item.method_10(true);
-            item.method_15(string.Empty);
+            item.ChangeReadOnly(true);
+            item.SetCurrentValue(string.Empty);
           }
         }
         if (field.int_2 == 23)
-          item.type_0 = typeof(FileEditorType);
+          item.propertyType = typeof(FileEditorType);
         string unit = field.string_5[UnitSystemIndex];
         string description;
         // Descriptions for fields 43 and 44 contain a format placeholder for the unit. Other
@@ -392,13 +392,13 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
         else
           description = field.string_4 + unit;
         if (swmmVersion >= 51015d && field.string_1 == FieldCatalog.gclass38_1.string_1)
-          isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(item.method_14()?.ToString(), FieldCatalog.string_68[2]);
+          isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(item.GetCurrentValue()?.ToString(), FieldCatalog.string_68[2]);
         if (isSecondMethod && field.int_2 == 31)
         {
           if (swmmVersion < 50014d)
-            item.method_10(false);
+            item.ChangeReadOnly(false);
           else
-            item.method_10(true);
+            item.ChangeReadOnly(true);
           description = Localizer2.GetLocalizedString("150");
         }
         if (field.int_2 >= 45 && field.int_2 < 48)
@@ -417,8 +417,8 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
           // Below version 51013, fields 19..21 are still shown but read-only, with no editor.
           if (swmmVersion < 51013d)
           {
-            item.method_10(true);
-            item.type_1 = null;
+            item.ChangeReadOnly(true);
+            item.editor = null;
           }
           description += SwmmReportImporter.GetSwmm5101Header();
         }
@@ -428,19 +428,19 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
           // grid.
           if (swmmVersion < 51015d)
           {
-            item.method_10(true);
-            item.type_1 = null;
+            item.ChangeReadOnly(true);
+            item.editor = null;
             description += SwmmReportImporter.GetSwmm5103Header();
             continue;
           }
-          item.string_5 = FieldCatalog.string_68;
+          item.choiceList = FieldCatalog.string_68;
         }
-        item.method_23(unit);
-        item.method_17(description);
+        item.ChangeUnits(unit);
+        item.ChangeDescription(description);
         if (field.int_2 == 5)
-          item.string_5 = MainForm.imethod_0()?.GetRaingageIds();
+          item.choiceList = MainForm.imethod_0()?.GetRaingageIds();
         else if (field.int_2 == 6)
-          item.string_5 = MainForm.gclass27_0.string_19;
+          item.choiceList = MainForm.gclass27_0.string_19;
         customProperty.Properties.Add(item);
       }
     }

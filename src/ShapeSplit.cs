@@ -59,10 +59,10 @@ public class ShapeSplit
         }
         // Any uncovered remainder below 1 goes to the string_8 entry when present. Example:
         // covered shares of 0.6 and 0.3 add 0.1 there.
-        if (indexByName.ContainsKey(FormAreaWeighting.string_8) && num < 1.0)
+        if (indexByName.ContainsKey(FormAreaWeighting.otherClassName) && num < 1.0)
         {
             int index;
-            if (indexByName.TryGetValue(FormAreaWeighting.string_8, out index))
+            if (indexByName.TryGetValue(FormAreaWeighting.otherClassName, out index))
             {
                 array[index] += 1.0 - num;
             }

@@ -179,9 +179,9 @@ public class StatusButton : UserControl
 		Tooltip = new NTooltipInfo();
 	}
 
-	protected override void OnMouseEnter(EventArgs eventArgs_0)
+	protected override void OnMouseEnter(EventArgs e)
 	{
-		base.OnMouseEnter(eventArgs_0);
+		base.OnMouseEnter(e);
 		// OnPaint reads the live mouse position rather than tracking state, so a full repaint on
 		// enter and leave is what switches the hover colour on and off.
 		Refresh();
@@ -193,22 +193,22 @@ public class StatusButton : UserControl
 		Cursor = Cursors.Hand;
 	}
 
-	protected override void OnMouseLeave(EventArgs eventArgs_0)
+	protected override void OnMouseLeave(EventArgs e)
 	{
-		base.OnMouseLeave(eventArgs_0);
+		base.OnMouseLeave(e);
 		Refresh();
 		Cursor = Cursors.Default;
 	}
 
-	protected override void OnEnter(EventArgs eventArgs_0)
+	protected override void OnEnter(EventArgs e)
 	{
-		base.OnEnter(eventArgs_0);
+		base.OnEnter(e);
 		Invalidate();
 	}
 
-	protected override void OnLeave(EventArgs eventArgs_0)
+	protected override void OnLeave(EventArgs e)
 	{
-		base.OnLeave(eventArgs_0);
+		base.OnLeave(e);
 		Invalidate();
 	}
 
@@ -424,12 +424,12 @@ public class StatusButton : UserControl
 		}
 	}
 
-	private void DrawDropDownArrow(Graphics graphics_0, Rectangle rectangle_0, Nevron.UI.WinForm.Controls.InteractiveState interactiveState_0)
+	private void DrawDropDownArrow(Graphics graphics, Rectangle bounds, Nevron.UI.WinForm.Controls.InteractiveState state)
 	{
-		// rectangle_0 is a copy, so inflating it does not change the caller's rectangle.
-		rectangle_0.Inflate(-6, -6);
+		// bounds is a copy, so inflating it does not change the caller's rectangle.
+		bounds.Inflate(-6, -6);
 		Rectangle empty = Rectangle.Empty;
-		int num = rectangle_0.Width;
+		int num = bounds.Width;
 		// Arrow width is kept even so that its height of half the width is whole and the tip stays
 		// centred; a 7 px width gives a 6x3 arrow.
 		if (num % 2 != 0)
@@ -438,22 +438,22 @@ public class StatusButton : UserControl
 		}
 		empty.Width = num;
 		empty.Height = num / 2;
-		empty.X = rectangle_0.X;
-		int num2 = rectangle_0.Height - empty.Height;
+		empty.X = bounds.X;
+		int num2 = bounds.Height - empty.Height;
 		if (num2 % 2 != 0)
 		{
 			num2++;
 		}
-		empty.Y = rectangle_0.Top + num2 / 2;
+		empty.Y = bounds.Top + num2 / 2;
 		bool isWindowsClassicThemeEnabled = NUIManager.Palette.IsWindowsClassicThemeEnabled;
 		Color controlText = NUIManager.Palette.ControlText;
 		Color color = Color.Black;
-		if (interactiveState_0 != Nevron.UI.WinForm.Controls.InteractiveState.Normal)
+		if (state != Nevron.UI.WinForm.Controls.InteractiveState.Normal)
 		{
-			if (interactiveState_0 == Nevron.UI.WinForm.Controls.InteractiveState.MouseOver || interactiveState_0 == Nevron.UI.WinForm.Controls.InteractiveState.Pressed)
+			if (state == Nevron.UI.WinForm.Controls.InteractiveState.MouseOver || state == Nevron.UI.WinForm.Controls.InteractiveState.Pressed)
 			{
 				color = ((!isWindowsClassicThemeEnabled) ? NUIManager.Palette.HighlightText : NUIManager.Palette.ControlText);
-				if (isWindowsClassicThemeEnabled && interactiveState_0 == Nevron.UI.WinForm.Controls.InteractiveState.Pressed)
+				if (isWindowsClassicThemeEnabled && state == Nevron.UI.WinForm.Controls.InteractiveState.Pressed)
 				{
 					// Under the classic theme, the pressed state nudges the arrow by one pixel to
 					// look pushed in.
@@ -465,7 +465,7 @@ public class StatusButton : UserControl
 		{
 			color = ((!Enabled) ? NColorHelper.IncreaseBrightness(controlText, -100) : controlText);
 		}
-		NUIRenderer.DrawArrow(graphics_0, empty, Direction.Down, color, true);
+		NUIRenderer.DrawArrow(graphics, empty, Direction.Down, color, true);
 	}
 
 	private string GetDisplayText(out bool isDefaultText)
@@ -527,30 +527,30 @@ public class StatusButton : UserControl
 	}
 
 	/// <summary>
-	/// Cuts the text at a word boundary that fits int_0 pixels and appends "..."; a space or
+	/// Cuts the text at a word boundary that fits maxWidth pixels and appends "..."; a space or
 	/// punctuation other than ')' or ']' counts as a boundary. Text that already ends with "..." is
 	/// returned unchanged, so it is never shortened twice.
 	/// </summary>
-	private string TruncateText(string string_1, Graphics graphics_0, Font font_0, int int_0)
+	private string TruncateText(string text, Graphics graphics, Font font, int maxWidth)
 	{
 		int num = 0;
 		int num2 = 0;
 		int i;
 		try
 		{
-			if (string_1.EndsWith("..."))
+			if (text.EndsWith("..."))
 			{
-				return string_1;
+				return text;
 			}
-			char[] array = string_1.ToCharArray();
+			char[] array = text.ToCharArray();
 			while (true)
 			{
 				// Moves i to the next boundary after num, or to the end of the text.
 				for (i = num + 1; i < array.Length && !(array[i] == ' ' || (char.IsPunctuation(array[i]) && array[i] != ')' && array[i] != ']')); i++)
 				{
 				}
-				string s = string_1.Substring(0, i);
-				if (graphics_0.MeasureString(s, font_0).Width > (float)int_0 || i == array.Length)
+				string s = text.Substring(0, i);
+				if (graphics.MeasureString(s, font).Width > (float)maxWidth || i == array.Length)
 				{
 					break;
 				}
@@ -569,8 +569,8 @@ public class StatusButton : UserControl
 				num = 1;
 				while (num < num2)
 				{
-					string s2 = string_1.Substring(0, num);
-					if (graphics_0.MeasureString(s2, font_0).Width > (float)int_0)
+					string s2 = text.Substring(0, num);
+					if (graphics.MeasureString(s2, font).Width > (float)maxWidth)
 					{
 						break;
 					}
@@ -581,13 +581,13 @@ public class StatusButton : UserControl
 			// When no cut position is found, the text is returned unchanged.
 			if (num > 0)
 			{
-				string_1 = string_1.Substring(0, num) + "...";
+				text = text.Substring(0, num) + "...";
 			}
 		}
 		catch
 		{
 		}
-		return string_1;
+		return text;
 	}
 
 	protected override void Dispose(bool disposing)

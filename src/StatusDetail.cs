@@ -486,9 +486,9 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		List = _panel;
 
 		_legend = new Legend();
-		_legend.method_1(Color.FromArgb(251, 236, 168));
+		_legend.SetFillColor(Color.FromArgb(251, 236, 168));
 		_legend.Visible = false;
-		_legend.method_3(lblProject.ForeColor);
+		_legend.SetTextColor(lblProject.ForeColor);
 		lblProject.Parent.Controls.Add(_legend);
 		lblProject.LocationChanged += new EventHandler(lblProject_SizeChanged);
 		lblProject.SizeChanged += new EventHandler(lblProject_SizeChanged);
@@ -682,7 +682,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 		progressCaption = Localizer2.GetLocalizedString("8200");
 
-		_legend.method_5(Localizer2.GetLocalizedString("9039"));
+		_legend.SetBadgeText(Localizer2.GetLocalizedString("9039"));
 		lblProject_SizeChanged(null, null);
 		_btnVTC.method_2();
 
@@ -1184,11 +1184,11 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				}
 				if(theFindInfo != null)
 				{
-					rtbClicked.Select(theFindInfo.method_0(), theFindInfo.method_1());
+					rtbClicked.Select(theFindInfo.GetOffset(), theFindInfo.GetLength());
 					theFindInfo = prjSection2.SpanAt(iSpanIndex);
 					if(theFindInfo != null)
 					{
-						rtbOther.Select(theFindInfo.method_0(), theFindInfo.method_1());
+						rtbOther.Select(theFindInfo.GetOffset(), theFindInfo.GetLength());
 					}
 					bJumped = true;
 				}

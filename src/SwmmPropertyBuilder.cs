@@ -77,8 +77,8 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                             }
                             if (AppHelpers.EqualsIgnoreCaseTrimmed(definition.string_1, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(definition.string_1, "OutletNode") || AppHelpers.EqualsIgnoreCaseTrimmed(definition.string_1, "InletNode"))
                             {
-                                item.method_10(true);
-                                item.method_15(string.Empty);
+                                item.ChangeReadOnly(true);
+                                item.SetCurrentValue(string.Empty);
                             }
                             break;
                         }
@@ -88,23 +88,23 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                             // smethod_28 gives), so its field name picks its editor.
                             if (definition.method_7() == "PumpCurve")
                             {
-                                item.type_1 = typeof(CurveEditorType);
+                                item.editor = typeof(CurveEditorType);
                             }
                             else if (definition.string_0 == FieldCatalog.smethod_28())
                             {
-                                item.type_1 = typeof(StringEditor);
+                                item.editor = typeof(StringEditor);
                             }
                             else if (definition.string_0 == FieldCatalog.smethod_16())
                             {
-                                item.type_1 = typeof(ButtonEditorType);
+                                item.editor = typeof(ButtonEditorType);
                             }
                             else if(definition.string_0 == FieldCatalog.smethod_22() || definition.string_0 == FieldCatalog.smethod_23() || definition.string_0 == FieldCatalog.smethod_24())
                             {
-                                item.type_1 = typeof(CurveEditorType);
+                                item.editor = typeof(CurveEditorType);
                             }
                             else if(definition.string_0 == FieldCatalog.smethod_47()[24].string_0)
                             {
-                                item.type_1 = typeof(GClass4);
+                                item.editor = typeof(GClass4);
                             }
                             break;
                         }
@@ -113,11 +113,11 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                             // The conduit's Transect and Street rows (ApplyXsectRules keeps them for those shapes).
                             if (definition.string_0 == FieldCatalog.smethod_47()[22].string_0)
                             {
-                                item.type_1 = typeof(ChoiceEditorType);
+                                item.editor = typeof(ChoiceEditorType);
                             }
                             else if (definition.string_0 == FieldCatalog.smethod_47()[26].string_0)
                             {
-                                item.type_1 = typeof(PatternEditorType);
+                                item.editor = typeof(PatternEditorType);
                             }
                             break;
                         }
@@ -159,14 +159,14 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                         if (i == 17 || i == 16)
                         {
                             string text7 = AppHelpers.GetShapeFieldString(shape, FieldCatalog.smethod_53()[5].string_1);
-                            item.method_10(!AppHelpers.EqualsIgnoreCaseTrimmed(text7, FieldCatalog.string_80[4]));
+                            item.ChangeReadOnly(!AppHelpers.EqualsIgnoreCaseTrimmed(text7, FieldCatalog.string_80[4]));
                         }
                         if (definition.int_2 == 15)
                         {
                             if (swmm_version < 51013)
                             {
-                                item.method_10(true);
-                                item.type_1 = null;
+                                item.ChangeReadOnly(true);
+                                item.editor = null;
                             }
                             text5 += SwmmReportImporter.GetSwmm5101Header();
                         }
@@ -187,8 +187,8 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                         {
                             if (swmm_version < 52002)
                             {
-                                item.method_10(true);
-                                item.type_1 = null;
+                                item.ChangeReadOnly(true);
+                                item.editor = null;
                                 text5 += SwmmReportImporter.GetSwmm52Header();
                             }
                         }
@@ -201,17 +201,17 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                             text5 = text5 + AppConstants.SentenceEnd() + SwmmReportImporter.GetSwmm52Header();
                         }
                     }
-                    item.method_19(displayName);
-                    item.method_17(text5);
+                    item.ChangeDisplayName(displayName);
+                    item.ChangeDescription(text5);
                     // Slope is moved out of the indented category and locked, and it is blanked
                     // when several shapes are selected.
-                    if (isSWMM && AppHelpers.EqualsIgnoreCaseTrimmed(item.method_7(), "Slope"))
+                    if (isSWMM && AppHelpers.EqualsIgnoreCaseTrimmed(item.GetKey(), "Slope"))
                     {
-                        item.method_6(AppConstants.UnindentedText);
-                        item.method_10(true);
+                        item.SetCategory(AppConstants.UnindentedText);
+                        item.ChangeReadOnly(true);
                         if (multiSelect)
                         {
-                            item.method_15(string.Empty);
+                            item.SetCurrentValue(string.Empty);
                         }
                     }
                     customProperty.Properties.Add(item);

@@ -86,7 +86,7 @@ internal abstract class TableExportBase
                 if (format == TableFormat.SQL)
                     exporter.method_4(link, tableName, table, sqlColumnIds, log);
                 else if (format == TableFormat.MDB)
-                    AccessDatabase.smethod_38(outputPath, tableName, table, sqlColumnIds, log);
+                    AccessDatabase.ExportGridColumns(outputPath, tableName, table, sqlColumnIds, log);
                 else
                     StoreAsRrmTextTable(tableFolderPath, tableName, table, sqlColumnIds, log, action);
 

@@ -2946,10 +2946,10 @@ public partial class TransectManager2
         {
             foreach (CustomPropertyItem item in properties.Properties)
             {
-                if (item.method_13() == 1)
+                if (item.GetRowIndex() == 1)
                 {
-                    item.string_5 = FieldCatalog.PollutantUnitValues;
-                    item.type_0 = typeof(ComboEditEditor);
+                    item.choiceList = FieldCatalog.PollutantUnitValues;
+                    item.propertyType = typeof(ComboEditEditor);
                 }
             }
         }

@@ -211,7 +211,7 @@ internal class TsExportOptions
 					}
 					if (reportItem.PendingCount == 3)
 					{
-						if (AccessDatabase.smethod_50(fileType, text2))
+						if (AccessDatabase.ExportSeriesToWorkbook(fileType, text2))
 						{
 							continue;
 						}

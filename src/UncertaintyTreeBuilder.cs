@@ -592,10 +592,10 @@ internal class UncertaintyTreeBuilder
 			{
 				return;
 			}
-			List<string> list = new List<string>();
-			List<int> list2 = new List<int>();
-			list.Add(GISTable.GetFileLabel());
-			list2.Add(1);
+			List<string> labels = new List<string>();
+			List<int> tags = new List<int>();
+			labels.Add(GISTable.GetFileLabel());
+			tags.Add(1);
 			for (int i = 0; i < 3; i++)
 			{
 				for (int j = 0; j < 7; j++)
@@ -608,8 +608,8 @@ internal class UncertaintyTreeBuilder
 						break;
 					}
 					string item = FormSnowPack.smethod_5()[i + 1] + " " + FormSnowPack.smethod_3()[j];
-					list.Add(item);
-					list2.Add(2);
+					labels.Add(item);
+					tags.Add(2);
 				}
 			}
 			for (int k = 0; k < 7; k++)
@@ -618,29 +618,29 @@ internal class UncertaintyTreeBuilder
 				{
 					break;
 				}
-				list.Add(GISTable.GetToolTipTexts()[k]);
-				list2.Add(3);
+				labels.Add(GISTable.GetToolTipTexts()[k]);
+				tags.Add(3);
 			}
-			List<string> list3 = new List<string>();
-			List<int> list4 = new List<int>();
+			List<string> usedLabels = new List<string>();
+			List<int> usedTags = new List<int>();
 			// Each label's position l is its uncertainty slot, so labels must be added in exactly
 			// slot order.
-			for (int l = 0; l < list.Count; l++)
+			for (int l = 0; l < labels.Count; l++)
 			{
 				foreach (KeyValuePair<string, TObject> item2 in formMain.GetProject().Lists[31])
 				{
 					if (((TSnowpack)item2.Value).UncertainData[l] > 0)
 					{
-						list3.Add(list[l]);
-						list4.Add(list2[l]);
+						usedLabels.Add(labels[l]);
+						usedTags.Add(tags[l]);
 						break;
 					}
 				}
 			}
-			if (list3.Count > 0)
+			if (usedLabels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode = AddRootNode(ProjectControl.DateColumn, 31);
-				AddTextNodes(treeNode, list3, list4);
+				AddTextNodes(treeNode, usedLabels, usedTags);
 			}
 		}
 		catch (Exception ex)
@@ -657,7 +657,7 @@ internal class UncertaintyTreeBuilder
 			{
 				return;
 			}
-			List<string> list = new List<string>();
+			List<string> labels = new List<string>();
 			// The dictionary value is the uncertainty slot, and only the key is shown and kept, so
 			// nodes carry no tag.
 			foreach (KeyValuePair<string, int> item in FormHydrograph.smethod_13())
@@ -668,15 +668,15 @@ internal class UncertaintyTreeBuilder
 				{
 					if (((THydrograph)item2.Value).UncertainData[value] > 0)
 					{
-						list.Add(key);
+						labels.Add(key);
 						break;
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode = AddRootNode(ProjectControl.KeyJunctions, 25);
-				AddTextNodes(treeNode, list);
+				AddTextNodes(treeNode, labels);
 			}
 		}
 		catch (Exception ex)
@@ -824,9 +824,9 @@ internal class UncertaintyTreeBuilder
 			{
 				return;
 			}
-			List<string> list = new List<string>();
-			List<int> list2 = new List<int>();
-			int num = 0;
+			List<string> labels = new List<string>();
+			List<int> tags = new List<int>();
+			int slot = 0;
 			for (int i = 0; i < FormTransect.smethod_3().Length; i++)
 			{
 				if (!FormTransect.smethod_3()[i].bool_1)
@@ -836,21 +836,21 @@ internal class UncertaintyTreeBuilder
 				string label = FormTransect.smethod_3()[i].string_0;
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[24])
 				{
-					if (((TTransect)item.Value).UncertainData[num] > 0)
+					if (((TTransect)item.Value).UncertainData[slot] > 0)
 					{
-						list.Add(label);
+						labels.Add(label);
 						// The tag is the column index minus 2, while num counts only the
 						// uncertain-capable columns, so the two numbering schemes differ.
-						list2.Add(i - 2);
+						tags.Add(i - 2);
 						break;
 					}
 				}
-				num++;
+				slot++;
 			}
-			if (list.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode = AddRootNode(ProjectControl.KeyStorage, 24);
-				AddTextNodes(treeNode, list, list2);
+				AddTextNodes(treeNode, labels, tags);
 			}
 		}
 		catch (Exception ex)
@@ -913,8 +913,8 @@ internal class UncertaintyTreeBuilder
 			{
 				return;
 			}
-			List<string> list = new List<string>();
-			List<int> list2 = new List<int>();
+			List<string> labels = new List<string>();
+			List<int> tags = new List<int>();
 			for (int i = 1; i < GISTable.GetColumnNames().Length; i++)
 			{
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[27])
@@ -923,8 +923,8 @@ internal class UncertaintyTreeBuilder
 					// slot.
 					if (((TLanduse)item.Value).UncertainData[i - 1] > 0)
 					{
-						list.Add(GISTable.GetColumnNames()[i]);
-						list2.Add(i - 1);
+						labels.Add(GISTable.GetColumnNames()[i]);
+						tags.Add(i - 1);
 						break;
 					}
 				}
@@ -945,27 +945,27 @@ internal class UncertaintyTreeBuilder
 				{
 					if (((TLanduse)item2.Value).UncertainNonData[num] > 0)
 					{
-						list.Add(GISTable.GetMenuItemTexts()[j]);
+						labels.Add(GISTable.GetMenuItemTexts()[j]);
 						// Items from index 5 onward are tagged -6 and earlier ones -5, which
 						// matches OffsetMinusSix and OffsetMinusFive. Item 5 itself never reaches
 						// here.
 						if (j >= 5)
 						{
-							list2.Add(-6);
+							tags.Add(-6);
 						}
 						else
 						{
-							list2.Add(-5);
+							tags.Add(-5);
 						}
 						break;
 					}
 				}
 				num++;
 			}
-			if (list.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode = AddRootNode(ProjectControl.EndDateLabel, 27);
-				AddTextNodes(treeNode, list, list2);
+				AddTextNodes(treeNode, labels, tags);
 			}
 		}
 		catch (Exception ex)
@@ -982,11 +982,11 @@ internal class UncertaintyTreeBuilder
 			{
 				return;
 			}
-			List<string> list = new List<string>();
+			List<string> labels = new List<string>();
 			System.Windows.Forms.TreeNode treeNode = new System.Windows.Forms.TreeNode();
 			treeNode.Text = ProjectControl.KeyMapBackdrop;
 			treeNode.Tag = 23;
-			List<int> list2 = new List<int>();
+			List<int> tags = new List<int>();
 			int num;
 			for (num = 0; num < FormPattern.smethod_3().Length; num++)
 			{
@@ -997,22 +997,22 @@ internal class UncertaintyTreeBuilder
 					// numbers restart at 0 for every type.
 					if (tPattern.PatternType == 0 && tPattern.UncertainData[num] > 0)
 					{
-						list.Add(FormPattern.smethod_3()[num]);
-						list2.Add(num);
+						labels.Add(FormPattern.smethod_3()[num]);
+						tags.Add(num);
 						break;
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode2 = new System.Windows.Forms.TreeNode();
 				treeNode2.Text = GISTable.GetColumnTitles()[0];
 				treeNode2.Tag = 0;
-				AddTextNodes(treeNode2, list, list2);
+				AddTextNodes(treeNode2, labels, tags);
 				treeNode.Nodes.Add(treeNode2);
 			}
-			list.Clear();
-			list2.Clear();
+			labels.Clear();
+			tags.Clear();
 			for (num = 0; num < FormPattern.smethod_4().Length; num++)
 			{
 				foreach (KeyValuePair<string, TObject> item3 in formMain.GetProject().Lists[23])
@@ -1020,75 +1020,75 @@ internal class UncertaintyTreeBuilder
 					TPattern tPattern2 = (TPattern)item3.Value;
 					if (tPattern2.PatternType == 1 && tPattern2.UncertainData[num] > 0)
 					{
-						list.Add(FormPattern.smethod_4()[num]);
-						list2.Add(num);
+						labels.Add(FormPattern.smethod_4()[num]);
+						tags.Add(num);
 						break;
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode3 = new System.Windows.Forms.TreeNode();
 				treeNode3.Text = GISTable.GetColumnTitles()[1];
 				treeNode3.Tag = 1;
-				AddTextNodes(treeNode3, list, list2);
+				AddTextNodes(treeNode3, labels, tags);
 				treeNode.Nodes.Add(treeNode3);
 			}
-			List<string> list3 = new List<string>();
+			List<string> hourLabels = new List<string>();
 			// Pattern types 2 and 3 share the same AM labels followed by PM labels, so slot n
 			// below string_6.Length is an AM entry and later slots are PM entries.
 			for (num = 0; num < FormPattern.string_6.Length; num++)
 			{
-				list3.Add(FormPattern.string_6[num] + "AM");
+				hourLabels.Add(FormPattern.string_6[num] + "AM");
 			}
 			for (num = 0; num < FormPattern.string_6.Length; num++)
 			{
-				list3.Add(FormPattern.string_6[num] + "PM");
+				hourLabels.Add(FormPattern.string_6[num] + "PM");
 			}
-			list.Clear();
-			list2.Clear();
-			for (num = 0; num < list3.Count; num++)
+			labels.Clear();
+			tags.Clear();
+			for (num = 0; num < hourLabels.Count; num++)
 			{
 				foreach (KeyValuePair<string, TObject> item4 in formMain.GetProject().Lists[23])
 				{
 					TPattern tPattern3 = (TPattern)item4.Value;
 					if (tPattern3.PatternType == 2 && tPattern3.UncertainData[num] > 0)
 					{
-						list.Add(list3[num]);
-						list2.Add(num);
+						labels.Add(hourLabels[num]);
+						tags.Add(num);
 						break;
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode4 = new System.Windows.Forms.TreeNode();
 				treeNode4.Text = GISTable.GetColumnTitles()[2];
 				treeNode4.Tag = 2;
-				AddTextNodes(treeNode4, list, list2);
+				AddTextNodes(treeNode4, labels, tags);
 				treeNode.Nodes.Add(treeNode4);
 			}
-			list.Clear();
-			list2.Clear();
-			for (num = 0; num < list3.Count; num++)
+			labels.Clear();
+			tags.Clear();
+			for (num = 0; num < hourLabels.Count; num++)
 			{
 				foreach (KeyValuePair<string, TObject> item5 in formMain.GetProject().Lists[23])
 				{
 					TPattern tPattern4 = (TPattern)item5.Value;
 					if (tPattern4.PatternType == 3 && tPattern4.UncertainData[num] > 0)
 					{
-						list.Add(list3[num]);
-						list2.Add(num);
+						labels.Add(hourLabels[num]);
+						tags.Add(num);
 						break;
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode5 = new System.Windows.Forms.TreeNode();
 				treeNode5.Text = GISTable.GetColumnTitles()[3];
 				treeNode5.Tag = 3;
-				AddTextNodes(treeNode5, list, list2);
+				AddTextNodes(treeNode5, labels, tags);
 				treeNode.Nodes.Add(treeNode5);
 			}
 			// The pattern root is added only if at least one pattern-type group produced children.
@@ -1185,8 +1185,8 @@ internal class UncertaintyTreeBuilder
 			{
 				return;
 			}
-			List<string> list2 = new List<string>();
-			List<int> list3 = new List<int>();
+			List<string> labels = new List<string>();
+			List<int> tags = new List<int>();
 			// Only LID unit slots 1 to 5 are offered, and the tag is the slot number itself.
 			for (int j = 1; j < 6; j++)
 			{
@@ -1196,16 +1196,16 @@ internal class UncertaintyTreeBuilder
 					// Only units that passed HasUncertainty are scanned here.
 					if (list[k].UncertainData[j] > 0)
 					{
-						list2.Add(item);
-						list3.Add(j);
+						labels.Add(item);
+						tags.Add(j);
 						break;
 					}
 				}
 			}
-			if (list2.Count > 0)
+			if (labels.Count > 0)
 			{
 				System.Windows.Forms.TreeNode treeNode = AddRootNode(ProjectControl.RadarFolderPath, 34);
-				AddTextNodes(treeNode, list2, list3);
+				AddTextNodes(treeNode, labels, tags);
 			}
 		}
 		catch (Exception ex)

@@ -15,20 +15,20 @@ public class VideoEncoder
         NativeMethods.AVIFileInit();
 
         // opens a avi file (create new file)
-        int num;
+        int result;
         if (FormMain.FilledOptionEnabled)
         {
-            long num2 = 0L;
+            long handle64 = 0L;
             // 4097 is OpenCreate (4096) plus OpenWrite (1): the file is created or truncated and
             // opened for writing.
-            num = NativeMethods.AVIFileOpen(ref num2, fileName, 4097, 0);
-            this.fileHandle = new IntPtr(num2);
+            result = NativeMethods.AVIFileOpen(ref handle64, fileName, 4097, 0);
+            this.fileHandle = new IntPtr(handle64);
         }
         else
         {
-            int num3 = 0;
-            num = NativeMethods.AVIFileOpen(ref num3, fileName, 4097, 0);
-            this.fileHandle = new IntPtr(num3);
+            int handle32 = 0;
+            result = NativeMethods.AVIFileOpen(ref handle32, fileName, 4097, 0);
+            this.fileHandle = new IntPtr(handle32);
         }
 
         this.rate = frameRate;
@@ -38,9 +38,9 @@ public class VideoEncoder
         this.useCompression = (compressor < 2);
         // Rate and compressor are stored before the result is checked, so a failed open still
         // throws after those assignments.
-        if (num != 0 || this.fileHandle == IntPtr.Zero)
+        if (result != 0 || this.fileHandle == IntPtr.Zero)
         {
-            throw new Exception("Exception in AVIFileOpen: " + num.ToString());
+            throw new Exception("Exception in AVIFileOpen: " + result.ToString());
         }
     }
 

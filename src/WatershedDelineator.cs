@@ -2440,16 +2440,16 @@ internal class WatershedDelineator
             }
         }
 
-        AreaBasedShape[] array = FormAreaWeighting.smethod_15(targetLayer, false);
+        AreaBasedShape[] array = FormAreaWeighting.GetAreaShapes(targetLayer, false);
         if (array.Length == 0)
         {
             return;
         }
         ShapeSplit[] array3 = array;
-        FormAreaWeighting.smethod_16(array3, sourceLayer, targetLayer, "Name", true, log);
+        FormAreaWeighting.FindOverlappingSources(array3, sourceLayer, targetLayer, "Name", true, log);
         StringBuilder stringBuilder = new StringBuilder();
         array3 = array;
-        FormAreaWeighting.smethod_14(array3, sourceLayer, targetLayer, list, list, list, "Name", true, stringBuilder, out int _);
+        FormAreaWeighting.TransferWeightedValues(array3, sourceLayer, targetLayer, list, list, list, "Name", true, stringBuilder, out int _);
     }
 
     private void MergeSmallSubcatchments(double minimumSharedLength)

@@ -1044,12 +1044,12 @@ namespace PCSWMM
 
         /// <summary>Whether the field is an outfall's the property builder made rows without: a stage row its type does not use.</summary>
         private static bool Hidden(CustomProperty built, TGIS_LayerVector layer, string fieldName) => AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, AppConstants.ObjectTypeNames[2]) && built.Properties.Count > 0
-            && !built.Properties.Exists(item => string.Equals(item.method_7(), fieldName, StringComparison.OrdinalIgnoreCase));
+            && !built.Properties.Exists(item => string.Equals(item.GetKey(), fieldName, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>Fields whose rows the shape's property builder locks (method_10), e.g. the computed Slope.</summary>
         private static HashSet<string> LockedFields(CustomProperty built)
         {
-            return new HashSet<string>(built.Properties.FindAll(item => item.IsReadOnly()).ConvertAll(item => item.method_7()), StringComparer.OrdinalIgnoreCase);
+            return new HashSet<string>(built.Properties.FindAll(item => item.IsReadOnly()).ConvertAll(item => item.GetKey()), StringComparer.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -1058,16 +1058,16 @@ namespace PCSWMM
         /// </summary>
         private static CustomPropertyItem TakeEditor(CustomProperty built, CustomPropertyItem row)
         {
-            CustomPropertyItem item = built.Properties.Find(b => b.type_1 != null && string.Equals(b.method_7(), row.method_7(), StringComparison.OrdinalIgnoreCase));
-            row.type_1 = item?.type_1;
-            row.string_5 = item?.string_5;
+            CustomPropertyItem item = built.Properties.Find(b => b.editor != null && string.Equals(b.GetKey(), row.GetKey(), StringComparison.OrdinalIgnoreCase));
+            row.editor = item?.editor;
+            row.choiceList = item?.choiceList;
             return row;
         }
 
         /// <summary>Publishes the row's choices for its drop-down list editor, which reads them when it opens.</summary>
         private static void OnGetShapeValue(object sender, PropertyEventArgs e)
         {
-            AppContext.string_0 = e.GetProperty().string_5;
+            AppContext.string_0 = e.GetProperty().choiceList;
             e.SetValue(e.GetProperty().GetValue());
         }
 
@@ -1083,7 +1083,7 @@ namespace PCSWMM
             }
             foreach (CustomPropertyItem item in properties.Properties)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(item.method_7(), fieldName))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(item.GetKey(), fieldName))
                 {
                     item.SetValue(GetCommonValue(layer, ids, fieldName));
                 }
@@ -1119,7 +1119,7 @@ namespace PCSWMM
             }
             if (this.tgis_Shape_0 != null)
             {
-                if (this.formMain.UpdateShapeField(this.tgis_Shape_0, item.method_7(), ref text, false, true))
+                if (this.formMain.UpdateShapeField(this.tgis_Shape_0, item.GetKey(), ref text, false, true))
                 {
                     item.SetValue(text);
                     this.MarkChanged(this.tgis_Shape_0.Layer);
@@ -1133,7 +1133,7 @@ namespace PCSWMM
                 {
                     string value = text;
                     TGIS_Shape shape = this.selectionLayer.GetShape(id);
-                    if (shape != null && this.formMain.UpdateShapeField(shape, item.method_7(), ref value, false, false))
+                    if (shape != null && this.formMain.UpdateShapeField(shape, item.GetKey(), ref value, false, false))
                     {
                         changed = true;
                     }

@@ -671,7 +671,7 @@ public class FormDEM2Points : HelpAwareForm
 
     private void pageCommandOne_Click(object sender, CommandEventArgs e)
     {
-        if (FormFloodTransect.smethod_2(out var layerName))
+        if (FormFloodTransect.BrowseDemLayer(out var layerName))
         {
             cmbDEM.items.method_5(layerName);
             cmbDEM.SelectedIndex(cmbDEM.items.method_2() - 1);

@@ -479,7 +479,7 @@ namespace PCSWMM
         private void optionsPopupCommand_Click( object sender, CommandEventArgs e )
         {
             // A browsed grid file is appended to the list and selected at once.
-            if ( FormFloodTransect.smethod_2( out string str ) ) {
+            if ( FormFloodTransect.BrowseDemLayer( out string str ) ) {
                 this.cmbDEM.items.AddText( str );
                 this.cmbDEM.SelectedIndex( this.cmbDEM.items.GetCount() - 1);
             }

@@ -298,7 +298,7 @@ namespace PCSWMM
         private void pageCommandThree_Click(object sender, CommandEventArgs e)
         {
             string sPath;
-            if (FormFloodTransect.smethod_2(out sPath))
+            if (FormFloodTransect.BrowseDemLayer(out sPath))
               cmbDEM.AddItem(sPath);
         }
 

@@ -414,7 +414,7 @@ namespace PCSWMM
 			// Name validation applies only to the ID row (index -1) on the General tab. On
 			// rejection, the old ID is written back into the grid and the list selection is
 			// restored.
-			if (this.editMode == 0 && e.GetPropertyItem().method_13() == -1)
+			if (this.editMode == 0 && e.GetPropertyItem().GetRowIndex() == -1)
 			{
 				if (string.IsNullOrEmpty(value))
 				{
@@ -450,15 +450,15 @@ namespace PCSWMM
 				{
 					if (mode == 2)
 					{
-						tNonpointSource.WashoffData[e.GetPropertyItem().method_13()] = value;
+						tNonpointSource.WashoffData[e.GetPropertyItem().GetRowIndex()] = value;
 					}
 				}
 				else
 				{
-					tNonpointSource.BuildupData[e.GetPropertyItem().method_13()] = value;
+					tNonpointSource.BuildupData[e.GetPropertyItem().GetRowIndex()] = value;
 					// Changing the buildup function, which is index 0, can switch between the
 					// normal and external field layouts, so the grid is rebuilt.
-					if (e.GetPropertyItem().method_13() == 0)
+					if (e.GetPropertyItem().GetRowIndex() == 0)
 					{
 						this.LoadPollutantProperties(1, tLanduse);
 						this.grid.SelectedObject = this.customProperty;
@@ -467,7 +467,7 @@ namespace PCSWMM
 			}
 			else
 			{
-				if (e.GetPropertyItem().method_13() == -1)
+				if (e.GetPropertyItem().GetRowIndex() == -1)
 				{
 					// Names are checked against current IDs and compared exactly.
 					// ValidateUniqueIds later catches clashes that differ only in case or in the
@@ -488,10 +488,10 @@ namespace PCSWMM
 				}
 				else
 				{
-					tLanduse.Data[e.GetPropertyItem().method_13()] = value;
+					tLanduse.Data[e.GetPropertyItem().GetRowIndex()] = value;
 				}
 			}
-			e.GetPropertyItem().method_15(value);
+			e.GetPropertyItem().SetCurrentValue(value);
 			this.isModified = true;
 		}
 
@@ -508,7 +508,7 @@ namespace PCSWMM
 			{
 				// Fields are recognised by their localized labels, so the comparisons here must
 				// use the same string keys as the field definitions.
-				if (field.method_18() == Localizer2.GetLocalizedName("4043"))
+				if (field.GetCaption() == Localizer2.GetLocalizedName("4043"))
 				{
 					if (this.editMode == 1)
 					{
@@ -521,13 +521,13 @@ namespace PCSWMM
 				}
 				else
 				{
-					if (field.method_18() == Localizer2.GetLocalizedName("4047"))
+					if (field.GetCaption() == Localizer2.GetLocalizedName("4047"))
 					{
 						choices = FormLanduse.CurbTypeNames;
 					}
 					else
 					{
-						if (field.method_18() == Localizer2.GetLocalizedName("299"))
+						if (field.GetCaption() == Localizer2.GetLocalizedName("299"))
 						{
 							choices = this.timeSeriesIds;
 						}
@@ -538,7 +538,7 @@ namespace PCSWMM
 				// asked for.
 				AppContext.string_0 = choices;
 			}
-			int row = e.GetPropertyItem().method_13();
+			int row = e.GetPropertyItem().GetRowIndex();
 			string pollutant = this.cmbPollut.Text;
 			TNonpointSource tNonpointSource = tLanduse.GetOrAddNonpointSource(pollutant);
 			switch (this.editMode)
@@ -554,14 +554,14 @@ namespace PCSWMM
 			case 1:
 				if (tNonpointSource != null)
 				{
-					e.SetChangedValue(tNonpointSource.BuildupData[e.GetPropertyItem().method_13()]);
+					e.SetChangedValue(tNonpointSource.BuildupData[e.GetPropertyItem().GetRowIndex()]);
 					return;
 				}
 				break;
 			case 2:
 				if (tNonpointSource != null)
 				{
-					e.SetChangedValue(tNonpointSource.WashoffData[e.GetPropertyItem().method_13()]);
+					e.SetChangedValue(tNonpointSource.WashoffData[e.GetPropertyItem().GetRowIndex()]);
 				}
 				break;
 			default:

@@ -238,7 +238,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			fileType = GetContext().method_3(gclass1_0?.ArmFilePath);
 			return fileType != null;
 		}
-		if (gclass309_0 != null && gclass309_0.HasShapeFile() && gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.smethod_35((TatukGIS.NDK.TGIS_LayerVector)layer) && gclass309_0.PlotTimeSeriesLink != null)
+		if (gclass309_0 != null && gclass309_0.HasShapeFile() && gclass309_0.RadarType == RadarDataManager.TRadarType.Grid && GridHelper.IsRadarGridLayer((TatukGIS.NDK.TGIS_LayerVector)layer) && gclass309_0.PlotTimeSeriesLink != null)
 		{
 			PCSWMM.FileType linkedFileType = new AccessTableExporter(this, true).method_1(gclass309_0.PlotTimeSeriesLink);
 			if (linkedFileType == null)

@@ -769,14 +769,14 @@ using PCSWMM;
 				{
 					if (this.CopyCommand.Properties.Style != CommandStyle.ImageRelativeToBarWithPopupTextUnderImage)
 					{
-						if (MapControl.smethod_19(this.outputBar, this.CopyCommand, this.ExportCommand, this.deleteBar, this.pnlToolbar) && this.CutCommand.Properties.Style != CommandStyle.ImageRelativeToBarWithPopupTextUnderImage)
+						if (MapControl.TryLargeCommandStyle(this.outputBar, this.CopyCommand, this.ExportCommand, this.deleteBar, this.pnlToolbar) && this.CutCommand.Properties.Style != CommandStyle.ImageRelativeToBarWithPopupTextUnderImage)
 						{
-							MapControl.smethod_19(this.clipboardBar, this.CopyEditCommand, this.CutCommand, this.deleteBar, this.pnlToolbar);
+							MapControl.TryLargeCommandStyle(this.clipboardBar, this.CopyEditCommand, this.CutCommand, this.deleteBar, this.pnlToolbar);
 						}
 					}
 					else if (this.CutCommand.Properties.Style != CommandStyle.ImageRelativeToBarWithPopupTextUnderImage)
 					{
-						MapControl.smethod_19(this.clipboardBar, this.CopyEditCommand, this.CutCommand, this.deleteBar, this.pnlToolbar);
+						MapControl.TryLargeCommandStyle(this.clipboardBar, this.CopyEditCommand, this.CutCommand, this.deleteBar, this.pnlToolbar);
 					}
 				}
 				else

@@ -23,7 +23,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
     public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteStore, IMessageFilter, IGraphicsPainter, INamedLayer
     {
-        private void ncommand_32_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnClipboardCommandClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             try
             {
@@ -60,22 +60,22 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             }
         }
 
-        private void ncommand_46_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnReservedCommandClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
            
         }
 
-        private void ncommand_45_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnUndoEditClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.method_427();
         }
 
-        private void ncommand_105_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnShapeUnionClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
            mainForm.method_518();
         }
 
-        private void ncommand_104_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSplitCommandClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             // Validation runs first, and the edit mode is set to Split only when it is accepted.
             if (ValidateSplitLayer())
@@ -136,7 +136,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             return false;
         }
 
-        private void ncommand_36_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnLayerPropertiesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             ShowLayerPropertiesPopup();
         }
@@ -247,59 +247,59 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             ncommand_55 = new Nevron.UI.WinForm.Controls.NCommand();
             ncommand_55.Properties.Shortcut = new Nevron.UI.WinForm.Controls.NShortcut(Keys.F, Keys.Control);
          
-            ncommand_55.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_55_Click);
+            ncommand_55.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSelectDialogClick);
             ncommand_57 = new Nevron.UI.WinForm.Controls.NCommand();
            
-            ncommand_57.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_57_Click);
+            ncommand_57.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSelectByAngleClick);
             ncommand_58 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_58.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_58_Click);
+            ncommand_58.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnChooseProfileClick);
             ncommand_56 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_56.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_56_Click);
+            ncommand_56.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSelectByLocationClick);
             ncommand_59 = new Nevron.UI.WinForm.Controls.NCommand();
             // BeginGroup on ncommand_59, ncommand_68 and ncommand_72 starts a new group in the
             // menu.
             ncommand_59.Properties.BeginGroup = true;
-            ncommand_59.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_59_Click);
+            ncommand_59.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnOpenDisplayDialogAllClick);
             ncommand_60 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_60.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_60_Click);
+            ncommand_60.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnOpenDisplayDialogClick);
             ncommand_61 = new DefaultSizeCommand();
             ncommand_61.Properties.MenuOptions.Shadow = false;
             ncommand_62 = new Nevron.UI.WinForm.Controls.NCommand();
          
-            ncommand_62.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_62_Click);
+            ncommand_62.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSelectUpstreamStepClick);
             // ncommand_61 is a submenu, and its items appear in the order added: 62, 63, 64, 66,
             // 67, 65.
             ncommand_61.Commands.Add(ncommand_62);
             ncommand_63 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_63.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_63_Click);
+            ncommand_63.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSelectDownstreamStepClick);
             ncommand_61.Commands.Add(ncommand_63);
             ncommand_64 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_64.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_64_Click);
+            ncommand_64.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSelectUpstreamNetworkClick);
             ncommand_61.Commands.Add(ncommand_64);
             ncommand_66 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_66.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_66_Click);
+            ncommand_66.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnAddConnectedNetworkClick);
             ncommand_61.Commands.Add(ncommand_66);
             ncommand_67 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_67.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_67_Click);
+            ncommand_67.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnAddNeighboursClick);
             ncommand_61.Commands.Add(ncommand_67);
             ncommand_65 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_65.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_65_Click);
+            ncommand_65.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnAddUpstreamNetworkClick);
             ncommand_61.Commands.Add(ncommand_65);
             ncommand_68 = new Nevron.UI.WinForm.Controls.NCommand();
             ncommand_68.Properties.Shortcut = new Nevron.UI.WinForm.Controls.NShortcut(Keys.A, Keys.Control);
             ncommand_68.Properties.BeginGroup = true;
-            ncommand_68.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_68_Click);
+            ncommand_68.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSelectAllShapesClick);
             ncommand_69 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_69.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_69_Click);
+            ncommand_69.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnDeselectShapesClick);
             ncommand_71 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_71.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_71_Click);
+            ncommand_71.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnDeselectOtherLayersClick);
             ncommand_70 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_70.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_70_Click);
+            ncommand_70.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnDeleteSelectedShapesClick);
             ncommand_72 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_72.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_72_Click);
+            ncommand_72.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnDhglOptionsClick);
             ncommand_72.Properties.BeginGroup = true;
             ncommand_73 = new Nevron.UI.WinForm.Controls.NCommand();
-            ncommand_73.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(ncommand_73_Click);
+            ncommand_73.Click += new Nevron.UI.WinForm.Controls.CommandEventHandler(OnSaveSelectionClick);
             // The array order sets the menu order, so ncommand_56 appears before 57 even though it
             // was created later.
             ListBoxExtensions.AddCommands(discardCommand.Commands, new NCommand[]
@@ -321,7 +321,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             });
         }
 
-        private void ncommand_56_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectByLocationClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             try
             {
@@ -333,7 +333,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             }
         }
 
-        private void ncommand_57_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectByAngleClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             try
             {
@@ -359,7 +359,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         /// delete items stay disabled. The lock is checked by the name of method_19's layer, not
         /// the layer returned here.
         /// </summary>
-        private void ncommand_34_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectionMenuPopup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             bool isLocked = true;
             bool hasLayer = false;
@@ -386,12 +386,12 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             ncommand_57.Enabled = hasNetwork;
         }
 
-        private void ncommand_68_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectAllShapesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.mainForm.method_521();
         }
 
-        private void ncommand_69_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnDeselectShapesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.mainForm.method_522();
         }
@@ -401,7 +401,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         /// is deleted. A single layer is deleted without asking, and several layers go through
         /// ConfirmDeleteAcrossLayers first.
         /// </summary>
-        private void ncommand_70_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnDeleteSelectedShapesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             try
             {
@@ -508,17 +508,17 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             return choice == 0 || choice == 1;
         }
 
-        private void ncommand_71_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnDeselectOtherLayersClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             ViewerExtensions.DeselectOtherVectorLayers(GisViewer, mainForm.method_19());
         }
 
-        private void ncommand_59_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnOpenDisplayDialogAllClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.method_661();
         }
 
-        private void ncommand_60_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnOpenDisplayDialogClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.method_660();
         }
@@ -527,70 +527,70 @@ using Microsoft.WindowsAPICodePack.Dialogs;
         /// These display handlers each build a new DisplayDialog and differ only in the flags
         /// passed.
         /// </summary>
-        private void ncommand_62_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectUpstreamStepClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             DisplayDialog dialog = new DisplayDialog();
-            dialog.method_11(true, false, false);
+            dialog.SelectTraced(true, false, false);
         }
 
-        private void ncommand_63_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectDownstreamStepClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             DisplayDialog dialog = new DisplayDialog();
-            dialog.method_11(false, false, false);
+            dialog.SelectTraced(false, false, false);
         }
 
-        private void ncommand_65_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnAddUpstreamNetworkClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             DisplayDialog dialog = new DisplayDialog();
-            dialog.method_11(true, true, true);
+            dialog.SelectTraced(true, true, true);
         }
 
-        private void ncommand_67_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnAddNeighboursClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             DisplayDialog dialog = new DisplayDialog();
-            dialog.method_0(false, true);
+            dialog.SelectConnectedNetwork(false, true);
         }
 
-        private void ncommand_66_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnAddConnectedNetworkClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             DisplayDialog dialog = new DisplayDialog();
-            dialog.method_0(true, true);
+            dialog.SelectConnectedNetwork(true, true);
         }
 
-        private void ncommand_64_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectUpstreamNetworkClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             DisplayDialog dialog = new DisplayDialog();
-            dialog.method_11(true, true, false);
+            dialog.SelectTraced(true, true, false);
         }
 
-        private void ncommand_58_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnChooseProfileClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.dhgl_0.ShowChooseProfileDialog();
         }
 
-        private void ncommand_73_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSaveSelectionClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.method_530();
         }
 
-        private void ncommand_72_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnDhglOptionsClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             frmDHGLOptions dhglDlg = new frmDHGLOptions(this.mainForm);
             dhglDlg.ShowDialog();
             dhglDlg.Dispose();
         }
 
-        private void ncommand_44_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnExportImageClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.method_281();
         }
 
-        private void ncommand_42_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnPreferencesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.method_554(true, false, false);
         }
 
-        private void ncommand_41_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnCoordinateSystemClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             ShowCoordinateSystemDialog();
         }
@@ -801,7 +801,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             return result;
         }
 
-        private void ncommand_35_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnTimeSeriesCommandClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             if (!mainForm.bool_33)
             {
@@ -810,25 +810,25 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             ShowTimeSeriesPopup(ncommand_35);
         }
 
-        private void ncommand_55_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnSelectDialogClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             mainForm.method_529();
             RefreshCommandStatesFromForm();
         }
 
-        private void ncommand_33_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnDeleteSelectionClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.mainForm.method_491();
             this.RefreshCommandStatesFromForm();
         }
 
-        private void ncommand_30_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnPasteShapesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             PasteClipboardShapes();
             RefreshCommandStatesFromForm();
         }
 
-        private void ncommand_29_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnExtentsClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             ShowExtentPopup();
         }
@@ -893,13 +893,13 @@ using Microsoft.WindowsAPICodePack.Dialogs;
             }
         }
 
-        private void ncommand_28_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnNextExtentClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.mainForm.method_552();
             this.RefreshCommandStatesFromForm();
         }
 
-        private void ncommand_27_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
+        private void OnPreviousExtentClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
             this.mainForm.method_551();
             this.RefreshCommandStatesFromForm();
@@ -1009,8 +1009,8 @@ using Microsoft.WindowsAPICodePack.Dialogs;
                 try
                 {
                     this.isProcessingMouse = true;
-                    this.method_100();
-                    this.method_98();
+                    this.ResetReferenceBoxes();
+                    this.ResetTranslateBoxes();
                     this.txtDeg.Text = "0";
                     this.pickOriginCommand.Checked = false;
                     this.pickRotateCommand.Checked = false;

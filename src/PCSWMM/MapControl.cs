@@ -653,11 +653,11 @@ using Properties = PCSWMM.Properties;
 					ShowKmlOptionsPopup();
 				}
 				else {
-					Point point_0 = Control.MousePosition;
+					Point mousePoint = Control.MousePosition;
 					// The mouse position is converted to the parent toolbar's coordinates so it
 					// can be compared with the button's bounds.
-					point_0 = ((Control)layoutCommand.Parent).PointToClient(point_0);
-					int mouseX = point_0.X;
+					mousePoint = ((Control)layoutCommand.Parent).PointToClient(mousePoint);
+					int mouseX = mousePoint.X;
 					// The last ArrowWidth pixels of the button are the arrow area. A click left of
 					// it runs the model, and a click on it opens the popup.
 					int num = layoutCommand.VisualState.Bounds.Right - StyledToolbar.ArrowWidth;
@@ -698,8 +698,8 @@ using Properties = PCSWMM.Properties;
 				else {
 					// This is the same split-button test as in layoutCommand_Click: left of the
 					// arrow area toggles off, and the arrow area opens the popup.
-					Point point_0 = ((Control)animateCommand.Parent).PointToClient(Control.MousePosition);
-					int mouseX = point_0.X;
+					Point mousePoint = ((Control)animateCommand.Parent).PointToClient(Control.MousePosition);
+					int mouseX = mousePoint.X;
 					int num = animateCommand.VisualState.Bounds.Right - StyledToolbar.ArrowWidth;
 					if (mouseX < num) {
 						if (mainForm.ToggleMeasureMode(true) && !IsCommandEnabled() && animateCommand.Checked) {

@@ -102,7 +102,7 @@ namespace PCSWMM
         }
 
         /// <summary>The next ID, see GenerateId.</summary>
-        public string method_1(int step)
+        public string GetNextId(int step)
         {
             return this.GenerateId(step);
         }

@@ -1932,10 +1932,10 @@ namespace PCSWMM
         {
             if (IDincrement <= 0) IDincrement = 1;
             if (restart) IDPrefix[3].NextID = 1;
-            string id = IDPrefix[3].method_1(IDincrement);
+            string id = IDPrefix[3].GetNextId(IDincrement);
             while (IsIdUsed(id) || method_36(id))
             {
-                id = IDPrefix[3].method_1(IDincrement);
+                id = IDPrefix[3].GetNextId(IDincrement);
             }
             return id;
         }
@@ -1969,8 +1969,8 @@ namespace PCSWMM
             if (String.IsNullOrEmpty(IDPrefix[23].Prefix)) IDPrefix[listIndex].Prefix = "Pattern";
             if (IDincrement <= 0) IDincrement = 1;
             IDPrefix[listIndex].NextID = 1;
-            id = IDPrefix[listIndex].method_1(IDincrement);
-            while (Lists[listIndex].ContainsKey(id)) id = IDPrefix[listIndex].method_1(IDincrement);
+            id = IDPrefix[listIndex].GetNextId(IDincrement);
+            while (Lists[listIndex].ContainsKey(id)) id = IDPrefix[listIndex].GetNextId(IDincrement);
             return id;
         }
         /// <summary>
@@ -1996,8 +1996,8 @@ namespace PCSWMM
             if (String.IsNullOrEmpty(IDPrefix[24].Prefix)) IDPrefix[listIndex].Prefix = "Transect";
             if (IDincrement <= 0) IDincrement = 1;
             IDPrefix[listIndex].NextID = 1;
-            id = IDPrefix[listIndex].method_1(IDincrement);
-            while (Lists[listIndex].ContainsKey(id)) id = IDPrefix[listIndex].method_1(IDincrement);
+            id = IDPrefix[listIndex].GetNextId(IDincrement);
+            while (Lists[listIndex].ContainsKey(id)) id = IDPrefix[listIndex].GetNextId(IDincrement);
             return id;
         }
         internal void ApplyDefaultsToSubcatch(TSubcatch subcatch)
@@ -2107,8 +2107,8 @@ namespace PCSWMM
             if (String.IsNullOrEmpty(IDPrefix[listIndex].Prefix)) IDPrefix[listIndex].Prefix = "Curve";
             if (IDincrement <= 0) IDincrement = 1;
             IDPrefix[listIndex].NextID = 1;
-            string id = IDPrefix[listIndex].method_1(IDincrement);
-            while (CurveExists(id)) id = IDPrefix[listIndex].method_1(IDincrement);
+            string id = IDPrefix[listIndex].GetNextId(IDincrement);
+            while (CurveExists(id)) id = IDPrefix[listIndex].GetNextId(IDincrement);
             return id;
         }
         public override bool IsNodeCategory(int listIndex)

@@ -94,7 +94,7 @@ namespace PCSWMM.Scripts
         #endregion
 
         #region Events
-        public delegate void DeletedEventHandler(object sender, FileItemDeletedEventsArgs fileItemDeletedEventsArgs_0);
+        public delegate void DeletedEventHandler(object sender, FileItemDeletedEventsArgs e);
         public event DeletedEventHandler Deleted;
         protected virtual void OnDeleted(string itemDeleted)
         {
@@ -102,7 +102,7 @@ namespace PCSWMM.Scripts
                 Deleted(this, new FileItemDeletedEventsArgs(itemDeleted));
         }
 
-        public delegate void UpdateNameEventHandler(object sender, FileItemNameChangedEventsArgs fileItemNameChangedEventsArgs_0);
+        public delegate void UpdateNameEventHandler(object sender, FileItemNameChangedEventsArgs e);
         public event UpdateNameEventHandler NameChanged;
         protected virtual void OnNameChanged(string oldName, string newName)
         {
@@ -357,9 +357,9 @@ namespace PCSWMM.Scripts
 
         #region UI Control
 
-        protected override void OnLoad(EventArgs eventArgs_0)
+        protected override void OnLoad(EventArgs e)
         {
-            base.OnLoad(eventArgs_0);
+            base.OnLoad(e);
             this.pnlFilter.Location = new System.Drawing.Point(pnlFilter.Location.X, 0);
 
             // The list overlaps the filter panel by one pixel, so with the panel at Y 0 and 36
@@ -950,10 +950,10 @@ namespace PCSWMM.Scripts
         /// Must run before the list is used, because the filter, save and move code all use the
         /// host and list set here. The list is held, not copied.
         /// </summary>
-        internal void LoadFiles(IFileManagerParent ifileManagerParent_0)
+        internal void LoadFiles(IFileManagerParent parent)
         {
-            parentHost = ifileManagerParent_0;
-            fileItems = ifileManagerParent_0.GetFileList();
+            parentHost = parent;
+            fileItems = parent.GetFileList();
             refreshList();
             FormTemplate.ConfigureGallery(galFiles);
             // Rows are four pixels narrower than the gallery, at the host's item height.

@@ -663,7 +663,7 @@ namespace PCSWMM.Scripts
             DirectionalCells.Clear();
             areaThreshold.Clear();
 
-            root = mainForm.imethod_0().IDPrefix[4] /*Junction*/.method_1(1);
+            root = mainForm.imethod_0().IDPrefix[4] /*Junction*/.GetNextId(1);
             // The junction ID prefix is produced for number 1, and its last character is then cut
             // off to leave only the root.
             root = root.Substring(0, root.Length - 1);

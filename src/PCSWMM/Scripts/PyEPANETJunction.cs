@@ -10,7 +10,7 @@ namespace PCSWMM.Scripts
     public class PyEPANETJunction : PyBaseNode
     {
         TJunc TheNode;
-        internal PyEPANETJunction(TBaseNode node, TBaseProject tbaseProject_0):base(node, tbaseProject_0)
+        internal PyEPANETJunction(TBaseNode node, TBaseProject project):base(node, project)
         {
             TheNode = node as TJunc;
         }

@@ -9,10 +9,10 @@ namespace PCSWMM.Scripts
     public class PyEPANETPattern:PyNonVisualObject
     {
         TPattern pattern;
-        internal override void SetObject(TObject tobject_0, TBaseProject project)
+        internal override void SetObject(TObject obj, TBaseProject project)
         {
-            pattern = tobject_0 as TPattern;
-            base.SetObject(tobject_0, project);
+            pattern = obj as TPattern;
+            base.SetObject(obj, project);
         }
 
         public string Description

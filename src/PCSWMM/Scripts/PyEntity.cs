@@ -265,12 +265,12 @@ namespace PCSWMM.Scripts
         public List<PyEntity> get_upstream_entities(PyLayer pyLayer)
         {
             // The boolean picks the direction: true traces upstream and false downstream.
-            return new DisplayDialog().method_16(shape, pyLayer.Layer, true);
+            return new DisplayDialog().TraceNextStep(shape, pyLayer.Layer, true);
         }
 
         public List<PyEntity> get_downstream_entities(PyLayer pyLayer)
         {
-            return new DisplayDialog().method_16(shape, pyLayer.Layer, false);
+            return new DisplayDialog().TraceNextStep(shape, pyLayer.Layer, false);
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace PCSWMM.Scripts
         /// </summary>
         public List<PyEntity> get_connected_upstream_entities(PyLayer pyLayer)
         {
-            return new DisplayDialog().method_18(shape, pyLayer.Layer, true);
+            return new DisplayDialog().TraceConnected(shape, pyLayer.Layer, true);
         }
 
         private readonly TGIS_Shape shape;
@@ -288,7 +288,7 @@ namespace PCSWMM.Scripts
 
         public List<PyEntity> get_connected_downstream_entities(PyLayer pyLayer)
         {
-            return new DisplayDialog().method_18(shape, pyLayer.Layer, false);
+            return new DisplayDialog().TraceConnected(shape, pyLayer.Layer, false);
         }
     }
 

@@ -70,25 +70,25 @@ namespace PCSWMM.GUI.Components
       return true;
     }
 
-    public override void PaintValue(PaintValueEventArgs paintValueEventArgs_0)
+    public override void PaintValue(PaintValueEventArgs e)
     {
-      if (paintValueEventArgs_0.Value != null && paintValueEventArgs_0.Value is IconEntry)
+      if (e.Value != null && e.Value is IconEntry)
       {
-        Image image = ((IconEntry) paintValueEventArgs_0.Value).Picture;
+        Image image = ((IconEntry) e.Value).Picture;
         if (image != null)
         {
-          Rectangle bounds = paintValueEventArgs_0.Bounds;
+          Rectangle bounds = e.Bounds;
           // In a wide cell the icon is drawn as a square the height of the cell, centred
           // horizontally. For example, a 40x20 cell draws at x+10 with size 20x20.
           if (bounds.Width > bounds.Height)
             bounds = new Rectangle(bounds.Left + (bounds.Width - bounds.Height) / 2, bounds.Top, bounds.Height, bounds.Height);
           // This is the source rectangle, the whole image, scaled into the cell bounds.
           Rectangle destRect = new Rectangle(0, 0, image.Width, image.Height);
-          paintValueEventArgs_0.Graphics.DrawImage(image, bounds, destRect, GraphicsUnit.Pixel);
+          e.Graphics.DrawImage(image, bounds, destRect, GraphicsUnit.Pixel);
         }
       }
       else
-        base.PaintValue(paintValueEventArgs_0);
+        base.PaintValue(e);
     }
   }
 }
