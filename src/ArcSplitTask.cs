@@ -178,8 +178,8 @@ internal class ArcSplitTask
 	/// </summary>
 	private void AddSplitParts(TGIS_Shape sourceShape, ArrayList parts, bool isManagedLayer)
 	{
-		string text = AppHelpers.GetShapeFieldString(sourceShape, "Area");
-		double sourceArea = AppHelpers.ParseDoubleOrZero(text);
+		string areaText = AppHelpers.GetShapeFieldString(sourceShape, "Area");
+		double sourceArea = AppHelpers.ParseDoubleOrZero(areaText);
 		string baseName;
 		if (sourceShape != null)
 		{
@@ -210,13 +210,13 @@ internal class ArcSplitTask
 			this.formMain.SetShapeAttribute(part, "Area", area, true, null, false);
 			if (isManagedLayer)
 			{
-				text = this.GetUniqueManagedName(baseName);
+				areaText = this.GetUniqueManagedName(baseName);
 			}
 			else
 			{
-				text = ArcSplitTask.GetUniqueName(this.formMain.GetProject(), baseName, 3);
+				areaText = ArcSplitTask.GetUniqueName(this.formMain.GetProject(), baseName, 3);
 			}
-			this.formMain.SetShapeAttribute(part, "Name", text, false, null, false);
+			this.formMain.SetShapeAttribute(part, "Name", areaText, false, null, false);
 			this.formMain.SetShapeAttribute(part, "X", part.Centroid().X, false, null, false);
 			this.formMain.SetShapeAttribute(part, "Y", part.Centroid().Y, false, null, false);
 			if (this.formMain.MapPanel.method_13())
@@ -240,13 +240,13 @@ internal class ArcSplitTask
 	/// </summary>
 	private string GetUniqueManagedName(string name)
 	{
-		string text = ArcSplitTask.GetNamePrefix(name);
-		int num = 1;
-		while (this.formMain.method_11().method_37(text + num.ToString()))
+		string prefix = ArcSplitTask.GetNamePrefix(name);
+		int suffix = 1;
+		while (this.formMain.method_11().method_37(prefix + suffix.ToString()))
 		{
-			num++;
+			suffix++;
 		}
-		return text + num.ToString();
+		return prefix + suffix.ToString();
 	}
 
 	internal void CopyFieldValues(Dictionary<string, TGIS_FieldType> fieldTypes, TGIS_Shape targetShape, TGIS_Shape sourceShape)
@@ -269,11 +269,11 @@ internal class ArcSplitTask
 					if (lay.DefaultShapeType == TGIS_ShapeType.Polygon)
 					{
 						string text = AppHelpers.GetShapeFieldString(sourceShape, keyValuePair.Key);
-						double num = AppHelpers.ParseDoubleOrZero(text);
+						double scaledByArea = AppHelpers.ParseDoubleOrZero(text);
 						// On polygon layers the value is scaled by area share; a part covering
 						// half the source gets half the value.
-						num = num * targetShape.Area() / sourceShape.Area();
-						this.formMain.SetShapeAttribute(targetShape, keyValuePair.Key, num, false, null, false);
+						scaledByArea = scaledByArea * targetShape.Area() / sourceShape.Area();
+						this.formMain.SetShapeAttribute(targetShape, keyValuePair.Key, scaledByArea, false, null, false);
 						continue;
 					}
 					if (lay.DefaultShapeType != TGIS_ShapeType.Arc)
@@ -282,11 +282,11 @@ internal class ArcSplitTask
 						continue;
 					}
 					string text2 = AppHelpers.GetShapeFieldString(sourceShape, keyValuePair.Key);
-					double num2 = AppHelpers.ParseDoubleOrZero(text2);
+					double scaledByLength = AppHelpers.ParseDoubleOrZero(text2);
 					// On arc layers the value is scaled by length share, in the same way as the
 					// area case.
-					num2 = num2 * targetShape.Length() / sourceShape.Length();
-					this.formMain.SetShapeAttribute(targetShape, keyValuePair.Key, num2, false, null, false);
+					scaledByLength = scaledByLength * targetShape.Length() / sourceShape.Length();
+					this.formMain.SetShapeAttribute(targetShape, keyValuePair.Key, scaledByLength, false, null, false);
 					continue;
 				}
 				else
@@ -313,23 +313,23 @@ internal class ArcSplitTask
 	/// </summary>
 	public static string GetUniqueName(TBaseProject project, string name, int kind)
 	{
-		string text = ArcSplitTask.GetNamePrefix(name);
-		int num = 1;
+		string prefix = ArcSplitTask.GetNamePrefix(name);
+		int suffix = 1;
 		if (AppContext.MainForm.IsSwmmEngine() && kind == 3)
 		{
-			while (project.vmethod_32(text + num.ToString()) || project.method_36(text + num.ToString()))
+			while (project.vmethod_32(prefix + suffix.ToString()) || project.method_36(prefix + suffix.ToString()))
 			{
-				num++;
+				suffix++;
 			}
 		}
 		else
 		{
-			while (project.vmethod_17(text + num.ToString()))
+			while (project.vmethod_17(prefix + suffix.ToString()))
 			{
-				num++;
+				suffix++;
 			}
 		}
-		return text + num.ToString();
+		return prefix + suffix.ToString();
 	}
 
 	/// <summary>
@@ -339,21 +339,21 @@ internal class ArcSplitTask
 	/// </summary>
 	private static string GetNamePrefix(string name)
 	{
-		int num = name.LastIndexOf('_');
+		int underscore = name.LastIndexOf('_');
 		// An underscore at index 0 is never treated as a suffix separator.
-		if (num > 0)
+		if (underscore > 0)
 		{
-			bool flag = true;
-			for (int i = num + 1; i < name.Length; i++)
+			bool allDigits = true;
+			for (int i = underscore + 1; i < name.Length; i++)
 			{
 				if (!char.IsNumber(name[i]))
 				{
-					flag = false;
+					allDigits = false;
 				}
 			}
-			if (flag)
+			if (allDigits)
 			{
-				name = name.Substring(0, num);
+				name = name.Substring(0, underscore);
 			}
 		}
 		return name + "_";

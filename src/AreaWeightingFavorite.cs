@@ -103,7 +103,7 @@ internal class AreaWeightingFavorite : BaseFavorite
 	internal override bool AllowsGroup(string name)
 	{
 		string text = this.GetFilePath(name);
-		if (File.Exists(text) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(Path.GetFileName(text)), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+		if (File.Exists(text) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(Path.GetFileName(text)), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
 		{
 			return false;
 		}

@@ -351,7 +351,7 @@ public class ArmInterfaceExporter
     {
       // The binary file's time array is the report grid, so every function added here must already
       // be resampled to reportTimes.
-      FileType classAfileType = FileType.smethod_0(this.InterfaceSettings().ArmFilePath);
+      FileType classAfileType = FileType.FromPath(this.InterfaceSettings().ArmFilePath);
       classAfileType.HasChanged = false;
       classAfileType.Format = FileFormat.Swmm5;
       classAfileType.AddFunction(function);

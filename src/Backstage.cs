@@ -374,7 +374,7 @@ public partial class Backstage : UserControl
         }
         if (this.importPage != null)
         {
-            this.importPage.method_1();
+            this.importPage.FillItems();
         }
         if (this.printPage != null)
         {

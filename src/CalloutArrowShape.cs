@@ -82,8 +82,8 @@ internal class CalloutArrowShape : CalloutShape
 	public override void ApplyStyle(StyleInfo style)
 	{
 		base.ApplyStyle(style);
-		this.ShowLeader = style.bool_3;
-		this.ArrowType = style.arrowType_0;
+		this.ShowLeader = style.verticalLeader;
+		this.ArrowType = style.arrowType;
 	}
 
 	/// <summary>

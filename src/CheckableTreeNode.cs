@@ -6,16 +6,16 @@ using Color = System.Drawing.Color;
 /// false.
 /// </summary>
 class CheckableTreeNode : Nevron.UI.WinForm.Controls.NTreeNode {
-internal CheckableTreeNode(System.String string_0) {
-		this.Text = string_0;
+internal CheckableTreeNode(System.String text) {
+		this.Text = text;
 	}
 
 	public System.Boolean GetChecked() {
 		return base.CheckState == Nevron.UI.WinForm.Controls.ItemCheckState.Checked;
 	}
 
-	internal void SetChecked(System.Boolean bool_0) {
-		if (bool_0) {
+	internal void SetChecked(System.Boolean isChecked) {
+		if (isChecked) {
 			base.CheckState = Nevron.UI.WinForm.Controls.ItemCheckState.Checked;
 			return;
 		}

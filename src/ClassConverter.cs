@@ -411,7 +411,7 @@ internal class ReportOptionCheck : UpgradeStep
     {
         // Applies only when smethod_0 is true for the source version and false for the target, and
         // option 43 is currently YES (case-insensitive, trimmed).
-        if ((SwmmVersions.smethod_0(fromVersion) && !SwmmVersions.smethod_0(toVersion)) && AppHelpers.EqualsIgnoreCaseTrimmed(this.Project().Project().Options.Data[43], "YES"))
+        if ((SwmmVersions.IsCustomBuild(fromVersion) && !SwmmVersions.IsCustomBuild(toVersion)) && AppHelpers.EqualsIgnoreCaseTrimmed(this.Project().Project().Options.Data[43], "YES"))
         {
             this.Project().AddItem(this);
             string message = string.Format(this.Project().Header(), AppConstants.MapLabel, this.Project().Title());
@@ -479,7 +479,7 @@ internal class SwmmVersionSwitcher : ReportBuilder
         TGIS_Shape shape;
         string str;
         
-        string str2 = FormXsect.smethod_6()[0].values[0];
+        string str2 = FormXsect.GetShapes()[0].values[0];
         FormMain mainWindow = (FormMain)AppContext.MainForm;
         TGIS_LayerVector layer = (TGIS_LayerVector)mainWindow.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
         List<long> list = AppHelpers.GetAllShapeIds(layer);
@@ -538,9 +538,9 @@ internal class SwmmVersionSwitcher : ReportBuilder
             // TopMargin holds the numeric current version and LeftMargin the numeric target
             // version; every check compares against these two, so they must be set before any
             // check runs.
-            TopMargin(SwmmVersions.smethod_4(version));
-            this.Title(SwmmVersions.smethod_3(tswmm_0));
-            LeftMargin(SwmmVersions.smethod_4(tswmm_0));
+            TopMargin(SwmmVersions.GetNumber(version));
+            this.Title(SwmmVersions.GetName(tswmm_0));
+            LeftMargin(SwmmVersions.GetNumber(tswmm_0));
             // Runs each upgrade check in a fixed order against the current and target version
             // numbers set just above; a check that finds nothing adds no item to the report.
             new RoutingModelCheck(this).Execute();
@@ -558,7 +558,7 @@ internal class SwmmVersionSwitcher : ReportBuilder
             new NonpointSourceCheck(this).Execute();
 
             // SubcatchmentValidation runs only when smethod_1 is false for the target version.
-            if (SwmmVersions.smethod_1(tswmm_0) == false)
+            if (SwmmVersions.IsVersion52(tswmm_0) == false)
             {
                 new SubcatchmentValidation(this).Execute();
             }

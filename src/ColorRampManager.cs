@@ -161,21 +161,21 @@ public class ColorRampManager : MyPopup
     /// </summary>
     private void UpdateLayout()
     {
-        int num = galleryPanel.Items.Count * itemHeight + 5;
-        if (num < 168)
+        int galleryHeight = galleryPanel.Items.Count * itemHeight + 5;
+        if (galleryHeight < 168)
         {
-            num = 168;
+            galleryHeight = 168;
         }
-        num = num + galleryPanel.Location.Y + LayoutHelpers.ControlGap + btnClose.Height + LayoutHelpers.FormMargin;
-        if (num > maxHeight)
+        galleryHeight = galleryHeight + galleryPanel.Location.Y + LayoutHelpers.ControlGap + btnClose.Height + LayoutHelpers.FormMargin;
+        if (galleryHeight > maxHeight)
         {
-            num = maxHeight;
+            galleryHeight = maxHeight;
         }
         // Buttons, gallery and toolbar are moved only when the height changes. A call that leaves
         // the height the same also leaves the item widths as they were.
-        if (num != Height)
+        if (galleryHeight != Height)
         {
-            Height = num;
+            Height = galleryHeight;
             LayoutHelpers.PositionButtonCorner(btnClose, this);
             int x = btnClose.Location.X - LayoutHelpers.ControlGap - btnApply.Width;
             btnApply.Location = new Point(x, btnClose.Location.Y);
@@ -184,7 +184,7 @@ public class ColorRampManager : MyPopup
             // space below it.
             if (Parent != null)
             {
-                Parent.Height = num;
+                Parent.Height = galleryHeight;
             }           
             galleryPanel.Width = btnClose.Bounds.Right - galleryPanel.Location.X;
             galleryPanel.Height = btnClose.Location.Y - LayoutHelpers.ControlGap - galleryPanel.Location.Y;
@@ -450,15 +450,15 @@ public class ColorRampManager : MyPopup
                                     // gives 10, 20 and 30. A value without exactly three
                                     // comma-separated parts leaves the colour black.
                                     string text = xmlReader.Value;
-                                    int num = text.IndexOf('(');
-                                    if (num > 0)
+                                    int openParen = text.IndexOf('(');
+                                    if (openParen > 0)
                                     {
-                                        text = text.Substring(num + 1);
+                                        text = text.Substring(openParen + 1);
                                     }
-                                    num = text.IndexOf(')');
-                                    if (num > 0)
+                                    openParen = text.IndexOf(')');
+                                    if (openParen > 0)
                                     {
-                                        text = text.Substring(0, num);
+                                        text = text.Substring(0, openParen);
                                     }
                                     string[] array = text.Split(separator);
                                     if (array.Length == 3)
@@ -473,10 +473,10 @@ public class ColorRampManager : MyPopup
                                     // "50%" gives 50. An offset written without a percent sign is
                                     // parsed as given.
                                     string text = xmlReader.Value;
-                                    int num = text.IndexOf('%');
-                                    if (num > 0)
+                                    int percent = text.IndexOf('%');
+                                    if (percent > 0)
                                     {
-                                        text = text.Substring(0, num);
+                                        text = text.Substring(0, percent);
                                     }
                                     pos2 = AppHelpers.ParseFloatOrZero(text);
                                 }
@@ -516,7 +516,7 @@ public class ColorRampManager : MyPopup
             }
             if (FormMessage.ShowTextWithKindAndIcon(text, MessageButtons.const_1, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.OK)
             {
-                int num = galleryPanel.SelectedItems[0].Index;
+                int firstSelected = galleryPanel.SelectedItems[0].Index;
                 // Walking backwards keeps the indices of items not yet visited valid as items are
                 // removed.
                 for (int i = galleryPanel.Items.Count - 1; i >= 0; i = i - 1)
@@ -531,11 +531,11 @@ public class ColorRampManager : MyPopup
                 {
                     // When the removed items were at the end, the selection moves to the new last
                     // item.
-                    if (num >= galleryPanel.Items.Count)
+                    if (firstSelected >= galleryPanel.Items.Count)
                     {
-                        num = galleryPanel.Items.Count - 1;
+                        firstSelected = galleryPanel.Items.Count - 1;
                     }
-                    galleryPanel.Items[num].Selected = true;
+                    galleryPanel.Items[firstSelected].Selected = true;
                 }
                 else
                 {

@@ -894,7 +894,7 @@ internal class ComparisonGroup
         string text;
         string[] natTypeDefaultsReference_ = AppContext.MainForm.GetProject().DefProp[8].Data;
         string[] sectionSeq_ = new string[5];
-        for (int i = 0; i < FormXsect.smethod_6().Length; i++)
+        for (int i = 0; i < FormXsect.GetShapes().Length; i++)
         {
             if (i != 25)
             {
@@ -908,7 +908,7 @@ internal class ComparisonGroup
                         sectionSeq_[3] = natTypeDefaultsReference_[20];
                         sectionSeq_[4] = natTypeDefaultsReference_[21];
 
-                        ImportRecord xsect_ = FormXsect.smethod_6()[i];
+                        ImportRecord xsect_ = FormXsect.GetShapes()[i];
                         if (string.IsNullOrEmpty(xsect_.values[1]))
                         {
                             sectionSeq_[1] = "*";
@@ -1126,7 +1126,7 @@ internal class ComparisonGroup
     private void BuildStorageDefaults(string[] defaults, char separator)
     {
         defaultLines = new InputLine[FieldCatalog.string_40.Length];
-        double num = SwmmVersions.smethod_4(AppContext.MainForm.gclass1_0.tswmm_0);
+        double num = SwmmVersions.GetNumber(AppContext.MainForm.gclass1_0.tswmm_0);
         PCSWMM.TNode TNode_ = new PCSWMM.TNode(7);
         Array.Copy(defaults, TNode_.Data, defaults.Length);
         for (int i = 0; i < defaultLines.Length; i++)

@@ -435,7 +435,7 @@ public partial class ConduitLink : LabelLayout
 				Depth = (float)tStreet.GetTransectMaxDepth();
 			}
 		}
-		else if (AppHelpers.EqualsIgnoreCaseTrimmed(xsectype, FormXsect.smethod_15(9)))
+		else if (AppHelpers.EqualsIgnoreCaseTrimmed(xsectype, FormXsect.GetShapeKeyword(9)))
 		{
 			IsCustomXsection = true;
 			Depth = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, "Geom1"));
@@ -447,7 +447,7 @@ public partial class ConduitLink : LabelLayout
 			double geom2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Geom2"));
 			// Passes Geom1 by reference, so it may come back changed according to the section
 			// type, Geom2 and the unit system.
-			FormXsect.smethod_12(xsectype, geom2, formMain.GetProject().UnitSystem, ref geom1);
+			FormXsect.SubtractSedimentDepth(xsectype, geom2, formMain.GetProject().UnitSystem, ref geom1);
 			Depth = (float)geom1;
 		}
 		if (AppHelpers.EqualsIgnoreCaseTrimmed(xsectype, "RECT_CLOSED") || AppHelpers.EqualsIgnoreCaseTrimmed(xsectype, "RECT_OPEN"))

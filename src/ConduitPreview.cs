@@ -470,7 +470,7 @@ public class ConduitPreview : UserControl
 				{
 					double shapeWidth = AppHelpers.ParseDoubleOrZero(geom2);
 					double shapeHeight = AppHelpers.ParseDoubleOrZero(geom1);
-					if (FormXsect.smethod_9(shapeIndex, ref shapeWidth, ref shapeHeight, ref shapeNote, project.UnitSystem))
+					if (FormXsect.TryApplyStandardSize(shapeIndex, ref shapeWidth, ref shapeHeight, ref shapeNote, project.UnitSystem))
 					{
 						geom2 = shapeWidth.ToString() ?? "";
 						geom1 = shapeHeight.ToString() ?? "";

@@ -192,12 +192,12 @@ class ConduitProfile
             return;
         }
         conduitShape = transectManager.FindCrossingConduit(shape, out var _, null);
-        string text = conduitShape == null ? null : ShapeExtensions.GetName(conduitShape);
+        string name = conduitShape == null ? null : ShapeExtensions.GetName(conduitShape);
         // The node tree is kept while the conduit name stays the same and rebuilt only after a
         // switch to another conduit.
-        if (text != conduitName)
+        if (name != conduitName)
         {
-            conduitName = text;
+            conduitName = name;
             rootNode = null;
         }
     }
@@ -333,12 +333,12 @@ class ConduitProfile
             {
                 return 0f;
             }
-            float num = (float)(target - transect.WaterStation);
+            float shift = (float)(target - transect.WaterStation);
             for (int i = 0; i < values.Count; i++)
             {
-                values[i] += num;
+                values[i] += shift;
             }
-            return num;
+            return shift;
         }
         return 0f;
     }
@@ -355,27 +355,27 @@ class ConduitProfile
             {
                 return 0f;
             }
-            float num = (float)(target - transect.MinStation);
+            float shift = (float)(target - transect.MinStation);
             for (int i = 0; i < values.Count; i++)
             {
-                values[i] += num;
+                values[i] += shift;
             }
-            return num;
+            return shift;
         }
         return 0f;
     }
 
     private double GetMaxWaterStation()
     {
-        double num = CurrentTransect.WaterStation;
+        double maxStation = CurrentTransect.WaterStation;
         for (int i = 0; i < branches.Count; i++)
         {
-            if (branches[i].WaterStation > num)
+            if (branches[i].WaterStation > maxStation)
             {
-                num = branches[i].WaterStation;
+                maxStation = branches[i].WaterStation;
             }
         }
-        return num;
+        return maxStation;
     }
 
     private double GetMaxMinStation()
@@ -383,16 +383,16 @@ class ConduitProfile
         // Min stations are recomputed before comparing, so the shared target uses current
         // geometry.
         CurrentTransect.UpdateMinStation();
-        double num = CurrentTransect.MinStation;
+        double maxMinStation = CurrentTransect.MinStation;
         for (int i = 0; i < branches.Count; i++)
         {
             branches[i].UpdateMinStation();
-            if (branches[i].MinStation > num)
+            if (branches[i].MinStation > maxMinStation)
             {
-                num = branches[i].MinStation;
+                maxMinStation = branches[i].MinStation;
             }
         }
-        return num;
+        return maxMinStation;
     }
 
     private void UpdateRange(List<float> values)
@@ -439,8 +439,8 @@ class ConduitProfile
         {
             return;
         }
-        string text = AppContext.MainForm.GetUnitsText();
-        AttributesControl.smethod_6(chart, CurrentTransect.SectionId, text);
+        string units = AppContext.MainForm.GetUnitsText();
+        AttributesControl.smethod_6(chart, CurrentTransect.SectionId, units);
         FormTransect.smethod_6(chart);
         LoadSeries(chart);
         chart.PeLegend.Show = false;
@@ -501,10 +501,10 @@ class ConduitProfile
         Api.PEvsetW(targetChart.PeSpecial.HObject, 2135, xValues.ToArray(), xValues.Count);
         Api.PEvsetW(targetChart.PeSpecial.HObject, 2140, yValues.ToArray(), yValues.Count);
         // Subset 0 is the current section; subset i is branches[i - 1].
-        int num = branches.Count + 1;
-        targetChart.PeData.Subsets = num;
+        int subsetCount = branches.Count + 1;
+        targetChart.PeData.Subsets = subsetCount;
         targetChart.PeData.Points = pointCount;
-        ApplySubsetStyles(targetChart, num);
+        ApplySubsetStyles(targetChart, subsetCount);
     }
 
     private void ApplySubsetStyles(Pesgo targetChart, int subsetCount)
@@ -624,15 +624,15 @@ class ConduitProfile
     private bool MoveUp()
     {
         EnsureNodeTree();
-        int num = IndexOfCurrent();
-        if (num >= 0)
+        int currentIndex = IndexOfCurrent();
+        if (currentIndex >= 0)
         {
             // Going up means the previous node in distance order; before the first node the search
             // moves to an upstream conduit.
-            num--;
-            if (num >= 0 && num < orderedNodes.Count)
+            currentIndex--;
+            if (currentIndex >= 0 && currentIndex < orderedNodes.Count)
             {
-                orderedNodes[num].ShowOnMap(layer);
+                orderedNodes[currentIndex].ShowOnMap(layer);
             }
             else
             {
@@ -728,15 +728,15 @@ class ConduitProfile
     private bool MoveDown()
     {
         EnsureNodeTree();
-        int num = IndexOfCurrent();
-        if (num >= 0)
+        int currentIndex = IndexOfCurrent();
+        if (currentIndex >= 0)
         {
             // Past the last node the search moves to a downstream conduit and shows its first
             // node.
-            num++;
-            if (num < orderedNodes.Count)
+            currentIndex++;
+            if (currentIndex < orderedNodes.Count)
             {
-                orderedNodes[num].ShowOnMap(layer);
+                orderedNodes[currentIndex].ShowOnMap(layer);
             }
             else
             {

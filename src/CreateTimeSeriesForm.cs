@@ -349,7 +349,7 @@ public class CreateTimeSeriesForm : Form
 				if (optSQL.Checked && finishedFiles.Count > 0)
 				{
 					TimeseriesLink timeseriesLink = new TimeseriesLink(true);
-					FileType fileType = FileType.smethod_0(null);
+					FileType fileType = FileType.FromPath(null);
 					fileType.FilePath = txtSQL.Text;
 					if (timeseriesLink.LoadTimeseries(fileType))
 					{
@@ -1227,7 +1227,7 @@ public class CreateTimeSeriesForm : Form
 			{
 				TimeseriesSqlLoader loader = new TimeseriesSqlLoader(formMain, true);
 				txtSQL.Text = selectedLink.FilePath;
-				FileType fileType = FileType.smethod_0(null);
+				FileType fileType = FileType.FromPath(null);
 				if (loader.LoadTimeseries(selectedLink, fileType))
 				{
 					formMain.GetContext().method_13(fileType);

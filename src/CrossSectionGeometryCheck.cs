@@ -37,7 +37,7 @@ internal class CrossSectionGeometryCheck : ShapeLayerOperation
 		fieldName = "Geom3";
 		// This is the shape name being checked; the XSection field is upper-cased before it is
 		// compared with it.
-		string text = FormXsect.smethod_6()[0].values[0];
+		string text = FormXsect.GetShapes()[0].values[0];
 		List<long> list = AppHelpers.GetAllShapeIds(layer);
 		for (int i = 0; i < list.Count; i++)
 		{

@@ -276,8 +276,8 @@ public class DHGLProperties : MyPopup
         {
             // The chosen name is read as "Style" followed by a one-based number. For example,
             // "Style3" gives index 2. A suffix that is not a number gives 0 - 1 = -1.
-            properties.LinkLabelStyle = AppHelpers.ToIntOrZero(style.string_1.Substring("Style".Length)) - 1;
-            linkStyleButton.Text = style.string_1;
+            properties.LinkLabelStyle = AppHelpers.ToIntOrZero(style.key.Substring("Style".Length)) - 1;
+            linkStyleButton.Text = style.key;
             linkStyleButton.Refresh();
             ApplyChanges();
         }
@@ -307,8 +307,8 @@ public class DHGLProperties : MyPopup
         {
             // Same parsing as for links: "Style3" gives 2, and a suffix that is not a number gives
             // -1.
-            properties.NodeLabelStyle = AppHelpers.ToIntOrZero(style.string_1.Substring("Style".Length)) - 1;
-            nodeStyleButton.Text = style.string_1;
+            properties.NodeLabelStyle = AppHelpers.ToIntOrZero(style.key.Substring("Style".Length)) - 1;
+            nodeStyleButton.Text = style.key;
             nodeStyleButton.Refresh();
             ApplyChanges();
         }

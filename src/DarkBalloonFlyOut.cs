@@ -57,7 +57,7 @@ internal Nevron.UI.NLabelElement HeaderLabel;
 	/// Puts a popup of the given size just under the cursor, clamped horizontally to the virtual
 	/// screen, and flips it above the cursor when it would run past the bottom.
 	/// </summary>
-	internal System.Drawing.Rectangle GetPopupLocation(System.Drawing.Size size_0) {
+	internal System.Drawing.Rectangle GetPopupLocation(System.Drawing.Size popupSize) {
 		System.Drawing.Size size;
 		System.Drawing.Rectangle virtualScreen = NUIManager.VirtualScreen;
 		System.Windows.Forms.Cursor current = System.Windows.Forms.Cursor.Current;
@@ -75,12 +75,12 @@ internal Nevron.UI.NLabelElement HeaderLabel;
 		int num2 = mousePosition.Y + num;
 		// Clamping to the right edge comes first and the left edge wins, so a popup wider than the
 		// screen starts at the left edge.
-		x = System.Math.Min(virtualScreen.Right - size_0.Width - 1, x);
+		x = System.Math.Min(virtualScreen.Right - popupSize.Width - 1, x);
 		x = System.Math.Max(virtualScreen.Left, x);
-		if (num2 + size_0.Height > virtualScreen.Bottom) {
-			num2 = mousePosition.Y - size_0.Height - 2;
+		if (num2 + popupSize.Height > virtualScreen.Bottom) {
+			num2 = mousePosition.Y - popupSize.Height - 2;
 		}
-		return new System.Drawing.Rectangle(new System.Drawing.Point(x, num2), size_0);
+		return new System.Drawing.Rectangle(new System.Drawing.Point(x, num2), popupSize);
 	}
 
 	internal void LayoutLabels() {
@@ -97,19 +97,19 @@ internal Nevron.UI.NLabelElement HeaderLabel;
 	/// Returns Empty when both labels measure empty. Otherwise it is the wider label plus 10, by
 	/// the summed heights plus 10.
 	/// </summary>
-	internal System.Drawing.Size ComputeContentSize(Nevron.GraphicsCore.NSize nsize_0) {
+	internal System.Drawing.Size ComputeContentSize(Nevron.GraphicsCore.NSize availableSize) {
 		((Nevron.UI.NVisualElement)HeaderLabel).ClearRenderCache();
 		((Nevron.UI.NVisualElement)FooterLabel).ClearRenderCache();
-		Nevron.GraphicsCore.NSize preferredSize = ((Nevron.UI.NBoundableElement)HeaderLabel).GetPreferredSize(nsize_0);
-		Nevron.GraphicsCore.NSize preferredSize2 = ((Nevron.UI.NBoundableElement)FooterLabel).GetPreferredSize(nsize_0);
+		Nevron.GraphicsCore.NSize preferredSize = ((Nevron.UI.NBoundableElement)HeaderLabel).GetPreferredSize(availableSize);
+		Nevron.GraphicsCore.NSize preferredSize2 = ((Nevron.UI.NBoundableElement)FooterLabel).GetPreferredSize(availableSize);
 		if (preferredSize.IsEmpty && preferredSize2.IsEmpty) {
 			return System.Drawing.Size.Empty;
 		}
 		return new System.Drawing.Size(System.Math.Max(preferredSize.Width, preferredSize2.Width) + 10, preferredSize.Height + preferredSize2.Height + 10);
 	}
 
-	protected override void OnPaint(System.Windows.Forms.PaintEventArgs paintEventArgs_0) {
-		System.Drawing.Graphics graphics = paintEventArgs_0.Graphics;
+	protected override void OnPaint(System.Windows.Forms.PaintEventArgs e) {
+		System.Drawing.Graphics graphics = e.Graphics;
 		Nevron.UI.NPaintContext paintContext = Nevron.UI.NPaintContext.Default;
 		paintContext.Initialize(graphics);
 		// The shared device is attached to this Graphics for the paint and detached at the end, so
@@ -140,11 +140,11 @@ internal Nevron.UI.NLabelElement HeaderLabel;
 	/// With no anchor control the current bounds are returned unchanged. Otherwise the popup sits
 	/// along the anchor's bottom edge, 9 pixels narrower than the anchor.
 	/// </summary>
-	internal System.Drawing.Rectangle ApplyAnchoredBounds(Nevron.GraphicsCore.NSize nsize_0) {
+	internal System.Drawing.Rectangle ApplyAnchoredBounds(Nevron.GraphicsCore.NSize availableSize) {
 		System.Drawing.Rectangle result;
 		if (AnchorControl != null) {
 			System.Drawing.Point point;
-			System.Drawing.Size size = ComputeContentSize(nsize_0);
+			System.Drawing.Size size = ComputeContentSize(availableSize);
 			ContentWidth = size.Width + 9;
 			System.Drawing.Size size2 = new System.Drawing.Size(AnchorControl.Width - 9, size.Height + base.ShadowInfo.OffsetY);
 			point = new System.Drawing.Point(6 + AnchorOffset.X, AnchorControl.Bounds.Bottom - size2.Height + base.ShadowInfo.OffsetY + AnchorOffset.Y);
@@ -165,13 +165,13 @@ internal Nevron.UI.NLabelElement HeaderLabel;
 	/// A rounding of 0 removes the region and leaves a plain rectangle. Any other value clips the
 	/// corners with small fixed arcs, whatever its size.
 	/// </summary>
-	internal void ApplyRoundedRegion(System.Drawing.Size size_0) {
+	internal void ApplyRoundedRegion(System.Drawing.Size regionSize) {
 		if (base.StrokeInfo.Rounding == 0) {
 			((System.Windows.Forms.Control)this).Region = null;
 			return;
 		}
-		int width = size_0.Width;
-		int height = size_0.Height;
+		int width = regionSize.Width;
+		int height = regionSize.Height;
 		System.Drawing.Drawing2D.GraphicsPath graphicsPath = new System.Drawing.Drawing2D.GraphicsPath();
 		System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, 4, 4);
 		graphicsPath.AddArc(rect, 180f, 90f);
@@ -205,7 +205,7 @@ class SharedDeviceHost : Nevron.UI.WinForm.NUIElementHost {
         return sharedDevice;
     }
 
-    protected override NPaintContext CreatePaintContext(System.Drawing.Graphics graphics_0, Nevron.GraphicsCore.NRectangle paintRect, Nevron.GraphicsCore.NRectangle clipRect) {
-        return base.CreatePaintContext(graphics_0, paintRect, clipRect);
+    protected override NPaintContext CreatePaintContext(System.Drawing.Graphics graphics, Nevron.GraphicsCore.NRectangle paintRect, Nevron.GraphicsCore.NRectangle clipRect) {
+        return base.CreatePaintContext(graphics, paintRect, clipRect);
     }
 }

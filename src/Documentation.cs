@@ -569,7 +569,7 @@ public class Documentation : UserControl, ITabHost, IListHost
 					text = saveFileDialog.FileName;
 					if (File.Exists(text))
 					{
-						if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+						if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
 						{
 							return;
 						}
@@ -1138,7 +1138,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                     text = saveFileDialog.FileName;
                     if (File.Exists(text))
                     {
-                        if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+                        if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
                         {
                             return;
                         }
@@ -1200,7 +1200,7 @@ public class Documentation : UserControl, ITabHost, IListHost
                 text = saveFileDialog.FileName;
                 if (File.Exists(text))
                 {
-                    if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+                    if (FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(text), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
                     {
                         return;
                     }

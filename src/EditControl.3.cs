@@ -67,17 +67,17 @@ public partial class EditControl : UserControl {
   }
 
   public void UpdateEditPanel() {
-    bool flag = false;
-    bool flag2 = false;
+    bool hasTimeRange = false;
+    bool hasSeries = false;
     EditControl.EditType editType = this.GetEditType();
     string titleText = Localizer2.GetLocalizedString("4653");
     string rangeTitleText = Localizer2.GetLocalizedString("4654");
     if (this.mainForm != null && this.mainForm.Graph != null) {
-      flag = this.mainForm.Graph.IsTimeRangeSet();
-      flag2 = (this.mainForm.Graph.timeSeriesTypes.Count > 0);
+      hasTimeRange = this.mainForm.Graph.IsTimeRangeSet();
+      hasSeries = (this.mainForm.Graph.timeSeriesTypes.Count > 0);
     }
-    this.chkSelectedEventsOnly.Enabled = flag;
-    if (!flag2) {
+    this.chkSelectedEventsOnly.Enabled = hasTimeRange;
+    if (!hasSeries) {
       this.ShowError(Localizer2.GetLocalizedString("4655"));
       return;
     }
@@ -105,17 +105,17 @@ public partial class EditControl : UserControl {
         case EditControl.EditType.MaxMin:
         case EditControl.EditType.Crop:
         // Crop needs a selected time range. The other arithmetic edits use it when it is present.
-        if (!flag && editType == EditControl.EditType.Crop) {
+        if (!hasTimeRange && editType == EditControl.EditType.Crop) {
           this.ShowError(EditControl.GetSumCaption());
           return;
         }
-        if (flag) {
+        if (hasTimeRange) {
           this.lblTitle.Text = rangeTitleText;
         }
         else {
           this.lblTitle.Text = titleText;
         }
-        if (flag) {
+        if (hasTimeRange) {
           DateTime startTime = this.mainForm.Graph.SelectedRange.StartTime;
           DateTime dateTime = this.mainForm.Graph.SelectedRange.EndTime;
           // The selected range may be dragged backwards, so start and end are swapped before the
@@ -125,18 +125,18 @@ public partial class EditControl : UserControl {
             dateTime = this.mainForm.Graph.SelectedRange.StartTime;
           }
           TimeSpan timeSpan = dateTime - startTime;
-          string text = string.Format(Localizer2.GetLocalizedString("4656"), AppHelpers.FormatDateTime(startTime), AppHelpers.FormatDateTime(dateTime));
+          string rangeText = string.Format(Localizer2.GetLocalizedString("4656"), AppHelpers.FormatDateTime(startTime), AppHelpers.FormatDateTime(dateTime));
           // Duration is shown in days above 72 h, in minutes under 1 h, and in hours otherwise.
           if (timeSpan.TotalHours > 72.0) {
-            text += string.Format(Localizer2.GetLocalizedString("4657"), Math.Round(timeSpan.TotalDays, 2));
+            rangeText += string.Format(Localizer2.GetLocalizedString("4657"), Math.Round(timeSpan.TotalDays, 2));
           }
           else if (timeSpan.TotalHours < 1.0) {
-            text += string.Format(Localizer2.GetLocalizedString("4658"), Math.Round(timeSpan.TotalMinutes, 2));
+            rangeText += string.Format(Localizer2.GetLocalizedString("4658"), Math.Round(timeSpan.TotalMinutes, 2));
           }
           else {
-            text += string.Format(Localizer2.GetLocalizedString("4659"), Math.Round(timeSpan.TotalHours, 2));
+            rangeText += string.Format(Localizer2.GetLocalizedString("4659"), Math.Round(timeSpan.TotalHours, 2));
           }
-          this.lblDuration.Text = text;
+          this.lblDuration.Text = rangeText;
           this.lblDuration.Visible = true;
         }
         break;
@@ -146,7 +146,7 @@ public partial class EditControl : UserControl {
         case EditControl.EditType.Convert:
         // Resampling and similar edits are blocked while a time range is set and split-by-value is
         // on.
-        if (flag && this.optSplitByValue.Checked) {
+        if (hasTimeRange && this.optSplitByValue.Checked) {
           this.ShowError(EditControl.GetTimestepCaption());
           return;
         }
@@ -155,19 +155,19 @@ public partial class EditControl : UserControl {
       }
       this.cmbLocation.Visible = true;
       this.btnEdit.Visible = true;
-      int num = this.lblTitle.Location.X + this.lblTitle.Width + 6;
-      this.cmbLocation.Location = new Point(num, this.cmbLocation.Location.Y);
+      int comboX = this.lblTitle.Location.X + this.lblTitle.Width + 6;
+      this.cmbLocation.Location = new Point(comboX, this.cmbLocation.Location.Y);
       this.picTitle.BackgroundImage = Resources.editTool32;
       // The edit button sits 9 px right of the location combo, but never further right than the
       // panel's right margin allows.
-      int num2 = this.pnlMain.Width - 9 - this.btnEdit.Width;
-      int num3 = this.cmbLocation.Location.X + this.cmbLocation.Width + 9;
-      if (num3 < num2) {
-        num2 = num3;
+      int buttonX = this.pnlMain.Width - 9 - this.btnEdit.Width;
+      int besideComboX = this.cmbLocation.Location.X + this.cmbLocation.Width + 9;
+      if (besideComboX < buttonX) {
+        buttonX = besideComboX;
       }
       // Vertically centres the button on the combo.
-      int num4 = this.cmbLocation.Location.Y - (this.btnEdit.Height - this.cmbLocation.Height) / 2;
-      this.btnEdit.Location = new Point(num2, num4);
+      int buttonY = this.cmbLocation.Location.Y - (this.btnEdit.Height - this.cmbLocation.Height) / 2;
+      this.btnEdit.Location = new Point(buttonX, buttonY);
     }
   }
 
@@ -184,43 +184,43 @@ public partial class EditControl : UserControl {
       // The flag is set for the whole edit and cleared in finally, even on error or early return.
       this.conversionPending = true;
       EditControl.EditType editType = this.GetEditType();
-      object obj;
+      object selectedTag;
       bool flag = false;
-      List<TimeSeriesType> list = null;
+      List<TimeSeriesType> seriesList = null;
       if (this.cmbLocation.GetSelectedIndex() >= 0 && this.cmbLocation.GetSelectedIndex() < this.cmbLocation.ItemList.GetCount()) {
-        obj = this.cmbLocation.ItemList.GetItem(this.cmbLocation.GetSelectedIndex()).Tag;
-        PCSWMM.FunctionType functionType = obj as PCSWMM.FunctionType;
+        selectedTag = this.cmbLocation.ItemList.GetItem(this.cmbLocation.GetSelectedIndex()).Tag;
+        PCSWMM.FunctionType functionType = selectedTag as PCSWMM.FunctionType;
         if (functionType != null) {
-          list = functionType.Locations;
+          seriesList = functionType.Locations;
         }
         else {
-          TimeSeriesType timeSeriesType = obj as TimeSeriesType;
+          TimeSeriesType timeSeriesType = selectedTag as TimeSeriesType;
           if (timeSeriesType != null) {
-            list = new List<TimeSeriesType> {
+            seriesList = new List<TimeSeriesType> {
               timeSeriesType
             };
           }
         }
-        if (list != null && list.Count != 0) {
-          bool flag2 = true;
+        if (seriesList != null && seriesList.Count != 0) {
+          bool checkWritable = true;
           // Summing makes a new series and leaves its sources untouched, so the output and
           // read-only checks do not apply. Duplicate is exempt for the same reason.
           if (editType == EditControl.EditType.Add && this.optAddSum.Checked) {
-            flag2 = false;
+            checkWritable = false;
           }
-          if (flag2 && editType != EditControl.EditType.Duplicate) {
-            for (int i = 0; i < list.Count; i++) {
-              if (list[i].Fn != null && list[i].Fn.TSFile != null) {
-                if (list[i].Fn.TSFile.IsOutput) {
-                  string text = Localizer2.GetLocalizedString("4661");
-                  if (list[i].Fn.TSFile.Format == FileFormat.Epanet2) {
-                    text = text.Replace("SWMM5", "EPANET2");
+          if (checkWritable && editType != EditControl.EditType.Duplicate) {
+            for (int i = 0; i < seriesList.Count; i++) {
+              if (seriesList[i].Fn != null && seriesList[i].Fn.TSFile != null) {
+                if (seriesList[i].Fn.TSFile.IsOutput) {
+                  string message = Localizer2.GetLocalizedString("4661");
+                  if (seriesList[i].Fn.TSFile.Format == FileFormat.Epanet2) {
+                    message = message.Replace("SWMM5", "EPANET2");
                   }
-                  FormMessage.ShowTextWithCaptionAndIcon(text, EditControl.GetCaptionText(), MessageBoxIcon.Hand);
+                  FormMessage.ShowTextWithCaptionAndIcon(message, EditControl.GetCaptionText(), MessageBoxIcon.Hand);
                   return;
                 }
-                if (list[i].Fn.TSFile.ReadOnly) {
-                  FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("8457"), list[i].Fn.TSFile.Name), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
+                if (seriesList[i].Fn.TSFile.ReadOnly) {
+                  FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("8457"), seriesList[i].Fn.TSFile.Name), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
                   return;
                 }
               }
@@ -228,42 +228,42 @@ public partial class EditControl : UserControl {
           }
           switch (editType) {
             case EditControl.EditType.Duplicate:
-              this.DuplicateSeries(list, out flag);
+              this.DuplicateSeries(seriesList, out flag);
               break;
             case EditControl.EditType.Timestep:
-              this.ApplyTimestep(list, out flag);
+              this.ApplyTimestep(seriesList, out flag);
               break;
             case EditControl.EditType.Add:
-              this.ApplyAdd(list, out flag);
+              this.ApplyAdd(seriesList, out flag);
               break;
             case EditControl.EditType.Subtract:
-              this.ApplySubtract(list, out flag);
+              this.ApplySubtract(seriesList, out flag);
               break;
             case EditControl.EditType.Multiply:
-              this.ApplyMultiply(list, out flag);
+              this.ApplyMultiply(seriesList, out flag);
               break;
             case EditControl.EditType.Divide:
-              this.ApplyDivide(list, out flag);
+              this.ApplyDivide(seriesList, out flag);
               break;
             case EditControl.EditType.MaxMin:
-              this.ApplyMinMax(list, out flag);
+              this.ApplyMinMax(seriesList, out flag);
               break;
             case EditControl.EditType.Split:
-              this.SplitSeries(list, out flag);
+              this.SplitSeries(seriesList, out flag);
               break;
             case EditControl.EditType.Stitch:
               // Stitch with one selected location falls back to every location of the only
               // function shown.
-              if (list.Count < 2 && this.mainForm.Graph.functionTypes.Count == 1) {
-                list = this.mainForm.Graph.functionTypes[0].Locations;
+              if (seriesList.Count < 2 && this.mainForm.Graph.functionTypes.Count == 1) {
+                seriesList = this.mainForm.Graph.functionTypes[0].Locations;
               }
-              this.StitchSeries(list, out flag);
+              this.StitchSeries(seriesList, out flag);
               break;
             case EditControl.EditType.Crop:
-              this.CropOrInterpolate(list, out flag);
+              this.CropOrInterpolate(seriesList, out flag);
               break;
             case EditControl.EditType.Convert:
-              this.ApplySeriesChanges(list, out flag);
+              this.ApplySeriesChanges(seriesList, out flag);
               break;
           }
           // The chart is refreshed only when an edit reports a change.
@@ -303,12 +303,12 @@ public partial class EditControl : UserControl {
     this.CopyToClipboard(fileType);
   }
   private void ApplyTimestep(List<TimeSeriesType> seriesList, out bool changed) {
-    int num = seriesList.Count;
+    int seriesCount = seriesList.Count;
     changed = false;
     if (this.optTimestep0.Checked) {
-      int num2;
+      int timestep;
       try {
-        num2 = Convert.ToInt32(this.txtTimestep.Text);
+        timestep = Convert.ToInt32(this.txtTimestep.Text);
       }
       catch (Exception ex) {
         FormMessage.ShowTextWithCaptionAndIcon(ex.Message + Localizer2.GetLocalizedString("4662"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
@@ -316,13 +316,13 @@ public partial class EditControl : UserControl {
         this.txtTimestep.Focus();
         return;
       }
-      if (num2 <= 0) {
+      if (timestep <= 0) {
         FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4663"), EditControl.GetCaptionText(), MessageBoxIcon.Asterisk);
         return;
       }
-      for (int i = 0; i < num; i++) {
+      for (int i = 0; i < seriesCount; i++) {
         TimeSeriesType timeSeriesType = seriesList[i];
-        GigaChart.AccumulateRainfallSeries(timeSeriesType, num2, timeSeriesType, timeSeriesType.Fn, false);
+        GigaChart.AccumulateRainfallSeries(timeSeriesType, timestep, timeSeriesType, timeSeriesType.Fn, false);
         timeSeriesType.IsLoaded = true;
         timeSeriesType.Fn.TSFile.HasChanged = true;
       }
@@ -331,31 +331,31 @@ public partial class EditControl : UserControl {
     }
     else {
       if (this.optTimestep1.Checked) {
-        TimeSeriesType timeSeriesType = null;
+        TimeSeriesType baseSeries = null;
         if (this.cmbBaseLocation.GetSelectedIndex() >= 0 && this.cmbBaseLocation.GetSelectedIndex() < this.cmbBaseLocation.ItemList.GetCount()) {
-          timeSeriesType = (TimeSeriesType)this.cmbBaseLocation.ItemList.GetItem(this.cmbBaseLocation.GetSelectedIndex()).Tag;
+          baseSeries = (TimeSeriesType)this.cmbBaseLocation.ItemList.GetItem(this.cmbBaseLocation.GetSelectedIndex()).Tag;
         }
-        if (timeSeriesType == null) {
+        if (baseSeries == null) {
           FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4664"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
           return;
         }
-        for (int j = 0; j < num; j++) {
+        for (int j = 0; j < seriesCount; j++) {
           // The base series is skipped because it is the resampling template. Resampling it onto
           // itself is pointless.
-          if (seriesList[j] != timeSeriesType) {
-            TimeSeriesType timeSeriesType2 = seriesList[j];
-            GigaChart.AccumulateRainfallSeries(timeSeriesType2, 0, timeSeriesType, timeSeriesType2.Fn, false);
+          if (seriesList[j] != baseSeries) {
+            TimeSeriesType resampledSeries = seriesList[j];
+            GigaChart.AccumulateRainfallSeries(resampledSeries, 0, baseSeries, resampledSeries.Fn, false);
             changed = true;
-            timeSeriesType2.IsLoaded = true;
-            timeSeriesType2.Fn.TSFile.HasChanged = true;
+            resampledSeries.IsLoaded = true;
+            resampledSeries.Fn.TSFile.HasChanged = true;
           }
         }
         return;
       }
       if (this.optTimestep2.Checked) {
-        double num3;
+        double shift;
         try {
-          num3 = Convert.ToDouble(this.txtShift.Text);
+          shift = Convert.ToDouble(this.txtShift.Text);
         }
         catch (Exception ex2) {
           FormMessage.ShowTextWithCaptionAndIcon(ex2.Message + Localizer2.GetLocalizedString("4665"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
@@ -363,20 +363,20 @@ public partial class EditControl : UserControl {
           this.txtShift.Focus();
           return;
         }
-        if (num3 == 0.0) {
+        if (shift == 0.0) {
           FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4666"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
           return;
         }
         // The shift is entered in minutes and converted to seconds. The limit of 2e9 s is checked
         // after this conversion.
-        num3 *= 60.0;
-        if (Math.Abs(num3) > 2E+09) {
+        shift *= 60.0;
+        if (Math.Abs(shift) > 2E+09) {
           FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4667"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
           return;
         }
-        for (int k = 0; k < num; k++) {
+        for (int k = 0; k < seriesCount; k++) {
           TimeSeriesType shiftedSeries = seriesList[k];
-          shiftedSeries.ShiftTime(num3);
+          shiftedSeries.ShiftTime(shift);
         }
         changed = true;
         return;
@@ -395,7 +395,7 @@ public partial class EditControl : UserControl {
           this.txtShiftDate.Focus();
           return;
         }
-        for (int l = 0; l < num; l++) {
+        for (int l = 0; l < seriesCount; l++) {
           TimeSeriesType shiftedSeries = seriesList[l];
           shiftedSeries.ShiftStartTime(shiftDate);
           changed = true;
@@ -403,9 +403,9 @@ public partial class EditControl : UserControl {
         return;
       }
       else if (this.optTimestep4.Checked) {
-        for (int m = 0; m < num; m++) {
-          TimeSeriesType timeSeriesType3 = seriesList[m];
-          if (timeSeriesType3.TrimZeroEnds()) {
+        for (int m = 0; m < seriesCount; m++) {
+          TimeSeriesType trimmedSeries = seriesList[m];
+          if (trimmedSeries.TrimZeroEnds()) {
             changed = true;
           }
         }
@@ -414,40 +414,40 @@ public partial class EditControl : UserControl {
       else if (this.optMakeStep.Checked) {
         // Each step edge is placed 1 s before the next sample, so a value holds until just before
         // the time it changes.
-        double num4 = -1.0;
-        for (int n = 0; n < num; n++) {
+        double edgeOffsetSeconds = -1.0;
+        for (int n = 0; n < seriesCount; n++) {
           TimeSeriesType timeSeriesType = seriesList[n];
-          float num5 = timeSeriesType.Value[0];
+          float previousValue = timeSeriesType.Value[0];
           DateTime previousTime = timeSeriesType.Time[0];
-          List<DateTime> list = new List<DateTime>();
-          List<float> list2 = new List<float>();
-          int num6;
-          for (num6 = 1; num6 < timeSeriesType.Time.Length; num6++) {
-            DateTime dateTime = timeSeriesType.Time[num6];
-            DateTime dateTime2 = dateTime.AddSeconds(num4);
+          List<DateTime> stepTimes = new List<DateTime>();
+          List<float> stepValues = new List<float>();
+          int pointIndex;
+          for (pointIndex = 1; pointIndex < timeSeriesType.Time.Length; pointIndex++) {
+            DateTime sampleTime = timeSeriesType.Time[pointIndex];
+            DateTime edgeTime = sampleTime.AddSeconds(edgeOffsetSeconds);
             // The shift of -1 s would land before the previous sample when samples are under 1 s
-            // apart. The loop stops, and because num6 then stays below the length, SetData is
+            // apart. The loop stops, and because pointIndex then stays below the length, SetData is
             // skipped and the series is left unchanged.
-            if (dateTime2 < previousTime) {
+            if (edgeTime < previousTime) {
               FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4669"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
               break;
             }
-            list.Add(previousTime);
-            list2.Add(num5);
-            float nextValue = timeSeriesType.Value[num6];
+            stepTimes.Add(previousTime);
+            stepValues.Add(previousValue);
+            float nextValue = timeSeriesType.Value[pointIndex];
             // The extra point is added only where the value changes and there is room. Example:
             // values 3 and 5 at 10:00 and 10:05 become 3@10:00, 3@10:04:59, 5@10:05.
-            if (dateTime2 > previousTime && num5 != nextValue) {
-              list.Add(dateTime2);
-              list2.Add(num5);
+            if (edgeTime > previousTime && previousValue != nextValue) {
+              stepTimes.Add(edgeTime);
+              stepValues.Add(previousValue);
             }
-            previousTime = dateTime;
-            num5 = nextValue;
+            previousTime = sampleTime;
+            previousValue = nextValue;
           }
-          list.Add(previousTime);
-          list2.Add(num5);
-          if (num6 >= timeSeriesType.Time.Length) {
-            timeSeriesType.SetData(list, list2, true);
+          stepTimes.Add(previousTime);
+          stepValues.Add(previousValue);
+          if (pointIndex >= timeSeriesType.Time.Length) {
+            timeSeriesType.SetData(stepTimes, stepValues, true);
             changed = true;
             timeSeriesType.Fn.TSFile.HasChanged = true;
           }
@@ -456,16 +456,16 @@ public partial class EditControl : UserControl {
       }
       else {
         if (this.optConsolidate.Checked) {
-          List<DisaggregationEngine.StormEvent> list3 = this.mainForm.Graph.EventsManager.GetEvents();
-          if (list3.Count < 2) {
+          List<DisaggregationEngine.StormEvent> stormEvents = this.mainForm.Graph.EventsManager.GetEvents();
+          if (stormEvents.Count < 2) {
             FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4670"), MessageBoxIcon.Hand);
             return;
           }
-          int num8 = (int)this.numConsolidate.Value;
-          for (int num9 = 0; num9 < num; num9++) {
-            TimeSeriesType timeSeriesType = seriesList[num9];
+          int gapHours = (int)this.numConsolidate.Value;
+          for (int seriesIndex = 0; seriesIndex < seriesCount; seriesIndex++) {
+            TimeSeriesType timeSeriesType = seriesList[seriesIndex];
             bool isRainfall = timeSeriesType.Fn.IsRainfall;
-            this.ConsolidateSeries(ref timeSeriesType, list3, num8, isRainfall, this.chkSetZero.Checked);
+            this.ConsolidateSeries(ref timeSeriesType, stormEvents, gapHours, isRainfall, this.chkSetZero.Checked);
             timeSeriesType.IsLoaded = true;
             timeSeriesType.Fn.TSFile.HasChanged = true;
           }
@@ -474,15 +474,15 @@ public partial class EditControl : UserControl {
           // same gap, so they still line up with the rewritten series. Each event keeps its
           // duration.
           if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("4671"), MessageButtons.YesNo, MessageBoxIcon.Question) == Utility.DlgResult.Yes) {
-            DateTime dateTime = list3[0].EndTime;
-            for (int num10 = 1; num10 < list3.Count; num10++) {
-              if (num8 > 0) {
-                dateTime = dateTime.AddHours((double)num8);
+            DateTime eventTime = stormEvents[0].EndTime;
+            for (int eventIndex = 1; eventIndex < stormEvents.Count; eventIndex++) {
+              if (gapHours > 0) {
+                eventTime = eventTime.AddHours((double)gapHours);
               }
-              TimeSpan timeSpan2 = list3[num10].EndTime - list3[num10].StartTime;
-              list3[num10].StartTime = dateTime;
-              dateTime = dateTime.AddHours(timeSpan2.TotalHours);
-              list3[num10].EndTime = dateTime;
+              TimeSpan eventDuration = stormEvents[eventIndex].EndTime - stormEvents[eventIndex].StartTime;
+              stormEvents[eventIndex].StartTime = eventTime;
+              eventTime = eventTime.AddHours(eventDuration.TotalHours);
+              stormEvents[eventIndex].EndTime = eventTime;
             }
           }
         }
@@ -499,48 +499,48 @@ public partial class EditControl : UserControl {
   /// </summary>
   private void SampleSeriesAt(TimeSeriesType series, DateTime targetTime, DateTime sourceTime, int index, List<DateTime> times, List<float> values, double stepSeconds, bool leading, bool padZeros) {
     if (index >= 0 && index < series.Time.Length) {
-      DateTime dateTime = series.Time[index];
+      DateTime sampleTime = series.Time[index];
       DateTime nextTime;
       if (index + 1 < series.Time.Length) {
         nextTime = series.Time[index + 1];
       }
       else {
-        nextTime = dateTime;
+        nextTime = sampleTime;
       }
-      if (sourceTime == dateTime) {
-        float num = series.Value[index];
+      if (sourceTime == sampleTime) {
+        float sampleValue = series.Value[index];
         // With padZeros, a non-zero value gets a zero one step away: before it when leading is
         // set, after it otherwise. This makes the consolidated trace start or end at zero.
-        if (padZeros && num != 0f && leading) {
+        if (padZeros && sampleValue != 0f && leading) {
           DateTime item = targetTime.AddSeconds(-stepSeconds);
           times.Add(item);
           values.Add(0f);
         }
         times.Add(targetTime);
-        values.Add(num);
-        if (padZeros && num != 0f && !leading) {
+        values.Add(sampleValue);
+        if (padZeros && sampleValue != 0f && !leading) {
           DateTime item = targetTime.AddSeconds(stepSeconds);
           times.Add(item);
           values.Add(0f);
           return;
         }
       }
-      else if (sourceTime > dateTime && sourceTime < nextTime) {
+      else if (sourceTime > sampleTime && sourceTime < nextTime) {
         float value = series.Value[index];
         float value2 = series.Value[index + 1];
-        TimeSpan timeSpan = sourceTime - dateTime;
-        TimeSpan timeSpan2 = nextTime - dateTime;
+        TimeSpan timeSpan = sourceTime - sampleTime;
+        TimeSpan timeSpan2 = nextTime - sampleTime;
         // Linear interpolation between samples. Example: values 2 and 6 at 10:00 and 10:10, with
         // sourceTime 10:05, give 2 + 4 × 300/600 = 4.
-        float num = (float)(value + (value2 - value) * timeSpan.TotalSeconds / timeSpan2.TotalSeconds);
-        if (padZeros && num != 0f && leading) {
+        float interpolatedValue = (float)(value + (value2 - value) * timeSpan.TotalSeconds / timeSpan2.TotalSeconds);
+        if (padZeros && interpolatedValue != 0f && leading) {
           DateTime item = targetTime.AddSeconds(-stepSeconds);
           times.Add(item);
           values.Add(0f);
         }
         times.Add(targetTime);
-        values.Add(num);
-        if (padZeros && num != 0f && !leading) {
+        values.Add(interpolatedValue);
+        if (padZeros && interpolatedValue != 0f && !leading) {
           DateTime item = targetTime.AddSeconds(stepSeconds);
           times.Add(item);
           values.Add(0f);
@@ -559,37 +559,37 @@ public partial class EditControl : UserControl {
     if (series.Time != null && series.Value != null) {
       if (events != null && events.Count != 0) {
         List<DateTime> list = new List<DateTime>();
-        List<float> list2 = new List<float>();
-        DateTime dateTime = events[0].StartTime;
+        List<float> outValues = new List<float>();
+        DateTime outTime = events[0].StartTime;
         // The step is the smallest spacing between samples and is used for zero padding and
         // default gaps. Example: times 0, 5 and 3 minutes apart give 180 s. It stays 1 s when
         // there are three or fewer samples, or when duplicate times make the spacing non-positive.
-        double num = 1.0;
+        double stepSeconds = 1.0;
         if (series.Time.Length > 2) {
-          DateTime dateTime2 = series.Time[0];
-          DateTime dateTime3 = series.Time[1];
-          TimeSpan timeSpan = dateTime3 - dateTime2;
-          num = timeSpan.TotalSeconds;
+          DateTime previousTime = series.Time[0];
+          DateTime currentTime = series.Time[1];
+          TimeSpan timeSpan = currentTime - previousTime;
+          stepSeconds = timeSpan.TotalSeconds;
           for (int i = 2; i < series.Time.Length; i++) {
-            dateTime2 = series.Time[i - 1];
-            dateTime3 = series.Time[i];
-            timeSpan = dateTime3 - dateTime2;
-            if (timeSpan.TotalSeconds < num) {
-              num = timeSpan.TotalSeconds;
+            previousTime = series.Time[i - 1];
+            currentTime = series.Time[i];
+            timeSpan = currentTime - previousTime;
+            if (timeSpan.TotalSeconds < stepSeconds) {
+              stepSeconds = timeSpan.TotalSeconds;
             }
           }
-          if (num <= 0.0) {
-            num = 1.0;
+          if (stepSeconds <= 0.0) {
+            stepSeconds = 1.0;
           }
         }
         for (int i = 0; i < events.Count; i++) {
-          int num2 = 0;
-          DateTime dateTime2 = series.Time[0];
-          int num3 = series.Time.Length - 1;
-          DateTime dateTime3 = series.Time[num3];
+          int startIndex = 0;
+          DateTime seriesStart = series.Time[0];
+          int lastIndex = series.Time.Length - 1;
+          DateTime seriesEnd = series.Time[lastIndex];
           // Only events that overlap the series' time span contribute points. The others only
           // advance the output clock by their duration plus the gap.
-          if (events[i].StartTime <= dateTime3 && events[i].EndTime >= dateTime2) {
+          if (events[i].StartTime <= seriesEnd && events[i].EndTime >= seriesStart) {
             int j;
             for (j = 0; j < series.Time.Length; j++) {
               DateTime dateTime4 = series.Time[j];
@@ -597,15 +597,15 @@ public partial class EditControl : UserControl {
                 break;
               }
             }
-            num2 = j;
-            // num4 is the exclusive end index: the first sample after the event end, or the series
+            startIndex = j;
+            // endIndex is the exclusive end index: the first sample after the event end, or the series
             // length when the event runs past the last sample.
-            int num4 = series.Time.Length;
-            if (events[i].EndTime < dateTime3) {
+            int endIndex = series.Time.Length;
+            if (events[i].EndTime < seriesEnd) {
               for (; j < series.Time.Length; j++) {
                 DateTime dateTime4 = series.Time[j];
                 if (dateTime4 > events[i].EndTime) {
-                  num4 = j;
+                  endIndex = j;
                   break;
                 }
               }
@@ -613,130 +613,130 @@ public partial class EditControl : UserControl {
             // With fewer than two samples inside the event, non-rainfall series are sampled at the
             // event edges so the level across the event is kept. Rainfall here only moves the
             // clock.
-            if (num4 - num2 < 2) {
+            if (endIndex - startIndex < 2) {
               if (gapHours > 0 && i > 0) {
-                dateTime = dateTime.AddHours((double)gapHours);
+                outTime = outTime.AddHours((double)gapHours);
               }
-              bool flag = true;
+              bool advanceByDuration = true;
               if (!isRainfall) {
-                if (series.Time[num2] == events[i].StartTime) {
-                  this.SampleSeriesAt(series, dateTime, events[i].StartTime, num2, list, list2, num, true, padZeros);
+                if (series.Time[startIndex] == events[i].StartTime) {
+                  this.SampleSeriesAt(series, outTime, events[i].StartTime, startIndex, list, outValues, stepSeconds, true, padZeros);
                 }
-                else if (num2 > 0) {
-                  this.SampleSeriesAt(series, dateTime, events[i].StartTime, num2 - 1, list, list2, num, true, padZeros);
-                  if (num2 < num4) {
-                    DateTime dateTime4 = series.Time[num2];
+                else if (startIndex > 0) {
+                  this.SampleSeriesAt(series, outTime, events[i].StartTime, startIndex - 1, list, outValues, stepSeconds, true, padZeros);
+                  if (startIndex < endIndex) {
+                    DateTime dateTime4 = series.Time[startIndex];
                     TimeSpan timeSpan = dateTime4 - events[i].StartTime;
                     if (timeSpan.TotalSeconds > 0.0) {
-                      dateTime = dateTime.AddSeconds(timeSpan.TotalSeconds);
-                      list.Add(dateTime);
-                      list2.Add(series.Value[num2]);
-                      flag = false;
+                      outTime = outTime.AddSeconds(timeSpan.TotalSeconds);
+                      list.Add(outTime);
+                      outValues.Add(series.Value[startIndex]);
+                      advanceByDuration = false;
                       // The clock has already moved to the inner sample. It now advances only by
                       // the rest of the event after that sample, so the total stays equal to the
                       // event duration.
                       timeSpan = events[i].EndTime - dateTime4;
-                      dateTime = dateTime.AddHours(timeSpan.TotalHours);
+                      outTime = outTime.AddHours(timeSpan.TotalHours);
                     }
                   }
                 }
               }
-              if (flag) {
+              if (advanceByDuration) {
                 TimeSpan timeSpan = events[i].EndTime - events[i].StartTime;
-                dateTime = dateTime.AddHours(timeSpan.TotalHours);
+                outTime = outTime.AddHours(timeSpan.TotalHours);
               }
-              if (!isRainfall && num4 < series.Time.Length && num4 > 0) {
-                this.SampleSeriesAt(series, dateTime, events[i].EndTime, num4 - 1, list, list2, num, false, padZeros);
+              if (!isRainfall && endIndex < series.Time.Length && endIndex > 0) {
+                this.SampleSeriesAt(series, outTime, events[i].EndTime, endIndex - 1, list, outValues, stepSeconds, false, padZeros);
               }
             }
             else {
               if (i > 0) {
                 if (gapHours > 0) {
-                  dateTime = dateTime.AddHours((double)gapHours);
+                  outTime = outTime.AddHours((double)gapHours);
                 }
                 else if (list.Count > 2) {
                   TimeSpan timeSpan = list[list.Count - 1] - list[list.Count - 2];
-                  dateTime = dateTime.AddSeconds(timeSpan.TotalSeconds);
+                  outTime = outTime.AddSeconds(timeSpan.TotalSeconds);
                 }
                 else {
-                  dateTime = dateTime.AddSeconds(num);
+                  outTime = outTime.AddSeconds(stepSeconds);
                 }
               }
-              bool flag2 = false;
+              bool startSampled = false;
               if (!isRainfall) {
-                if (series.Time[num2] == events[i].StartTime) {
-                  this.SampleSeriesAt(series, dateTime, events[i].StartTime, num2, list, list2, num, true, padZeros);
-                  flag2 = true;
+                if (series.Time[startIndex] == events[i].StartTime) {
+                  this.SampleSeriesAt(series, outTime, events[i].StartTime, startIndex, list, outValues, stepSeconds, true, padZeros);
+                  startSampled = true;
                 }
-                else if (num2 > 0) {
-                  this.SampleSeriesAt(series, dateTime, events[i].StartTime, num2 - 1, list, list2, num, true, padZeros);
+                else if (startIndex > 0) {
+                  this.SampleSeriesAt(series, outTime, events[i].StartTime, startIndex - 1, list, outValues, stepSeconds, true, padZeros);
                 }
               }
-              DateTime dateTime4 = series.Time[num2];
+              DateTime dateTime4 = series.Time[startIndex];
               TimeSpan timeSpan2 = dateTime4 - events[i].StartTime;
               if (timeSpan2.TotalSeconds > 0.0) {
-                dateTime = dateTime.AddSeconds(timeSpan2.TotalSeconds);
+                outTime = outTime.AddSeconds(timeSpan2.TotalSeconds);
               }
-              float num5 = series.Value[num2];
+              float edgeValue = series.Value[startIndex];
               // For padded rainfall, a zero is placed one step before a non-zero first value. It
               // is added only if it comes after the last output time, so output times stay
               // increasing.
-              if (gapHours > 0 && num5 != 0f && isRainfall && padZeros) {
-                dateTime4 = dateTime.AddSeconds(-num);
+              if (gapHours > 0 && edgeValue != 0f && isRainfall && padZeros) {
+                dateTime4 = outTime.AddSeconds(-stepSeconds);
                 if (list.Count == 0 || dateTime4 > list[list.Count - 1]) {
                   list.Add(dateTime4);
-                  list2.Add(0f);
+                  outValues.Add(0f);
                 }
               }
               // The edge sample was already written by SampleSeriesAt. Skip it and move the clock
               // by its interval so that it is not written twice.
-              if (flag2) {
-                num2++;
-                int k = num2;
+              if (startSampled) {
+                startIndex++;
+                int k = startIndex;
                 timeSpan2 = series.Time[k] - series.Time[k - 1];
-                dateTime = dateTime.AddSeconds(timeSpan2.TotalSeconds);
+                outTime = outTime.AddSeconds(timeSpan2.TotalSeconds);
               }
               // Samples inside the event are copied with their original spacing. Only the absolute
               // times move.
-              for (int k = num2; k < num4; k++) {
-                if (k == num2) {
-                  list.Add(dateTime);
+              for (int k = startIndex; k < endIndex; k++) {
+                if (k == startIndex) {
+                  list.Add(outTime);
                 }
                 else {
                   timeSpan2 = series.Time[k] - series.Time[k - 1];
-                  dateTime = dateTime.AddSeconds(timeSpan2.TotalSeconds);
-                  list.Add(dateTime);
+                  outTime = outTime.AddSeconds(timeSpan2.TotalSeconds);
+                  list.Add(outTime);
                 }
-                list2.Add(series.Value[k]);
+                outValues.Add(series.Value[k]);
               }
-              num5 = list2[list2.Count - 1];
-              if (gapHours > 0 && num5 != 0f && isRainfall && padZeros) {
-                dateTime4 = dateTime.AddSeconds(num);
+              edgeValue = outValues[outValues.Count - 1];
+              if (gapHours > 0 && edgeValue != 0f && isRainfall && padZeros) {
+                dateTime4 = outTime.AddSeconds(stepSeconds);
                 list.Add(dateTime4);
-                list2.Add(0f);
+                outValues.Add(0f);
               }
               // The clock is stretched to the event end when the last sample inside the event
               // comes before it. This keeps event lengths in the output equal to their real
               // durations.
-              dateTime4 = series.Time[num4 - 1];
+              dateTime4 = series.Time[endIndex - 1];
               timeSpan2 = events[i].EndTime - dateTime4;
               if (timeSpan2.TotalSeconds > 0.0) {
-                dateTime = dateTime.AddSeconds(timeSpan2.TotalSeconds);
+                outTime = outTime.AddSeconds(timeSpan2.TotalSeconds);
               }
               if (!isRainfall) {
-                if (num4 < series.Time.Length && num4 > 0) {
+                if (endIndex < series.Time.Length && endIndex > 0) {
                   // When the event ends exactly on a sample, that value is already written and
                   // only padding is needed. Otherwise the end is interpolated into the next
                   // interval.
-                  if (events[i].EndTime == series.Time[num4 - 1]) {
-                    if (padZeros && num5 != 0f) {
-                      dateTime4 = dateTime.AddSeconds(num);
+                  if (events[i].EndTime == series.Time[endIndex - 1]) {
+                    if (padZeros && edgeValue != 0f) {
+                      dateTime4 = outTime.AddSeconds(stepSeconds);
                       list.Add(dateTime4);
-                      list2.Add(0f);
+                      outValues.Add(0f);
                     }
                   }
                   else {
-                    this.SampleSeriesAt(series, dateTime, events[i].EndTime, num4 - 1, list, list2, num, false, padZeros);
+                    this.SampleSeriesAt(series, outTime, events[i].EndTime, endIndex - 1, list, outValues, stepSeconds, false, padZeros);
                   }
                 }
               }
@@ -744,18 +744,18 @@ public partial class EditControl : UserControl {
           }
           else {
             if (gapHours > 0 && i > 0) {
-              dateTime = dateTime.AddHours((double)gapHours);
+              outTime = outTime.AddHours((double)gapHours);
             }
             TimeSpan timeSpan2 = events[i].EndTime - events[i].StartTime;
-            dateTime = dateTime.AddHours(timeSpan2.TotalHours);
+            outTime = outTime.AddHours(timeSpan2.TotalHours);
           }
         }
         if (list.Count > 0) {
           series.Time = list.ToArray();
-          series.Value = list2.ToArray();
+          series.Value = outValues.ToArray();
           series.IsLoaded = true;
           list.Clear();
-          list2.Clear();
+          outValues.Clear();
         }
         return;
       }
@@ -778,9 +778,9 @@ public partial class EditControl : UserControl {
 
   private void AddConstant(List<TimeSeriesType> seriesList, ref bool changed) {
     StringBuilder stringBuilder = new StringBuilder();
-    float num;
+    float constant;
     try {
-      num = Convert.ToSingle(this.txtAdd.Text);
+      constant = Convert.ToSingle(this.txtAdd.Text);
     }
     catch (Exception ex) {
       FormMessage.ShowTextWithCaptionAndIcon(ex.Message + Localizer2.GetLocalizedString("4672"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
@@ -798,19 +798,19 @@ public partial class EditControl : UserControl {
         stringBuilder.AppendLine(timeSeriesType.ID + ": " + EditControl.GetShiftCaption());
       }
       else {
-        timeSeriesType.AddConstant(startIndex, endIndex, num);
+        timeSeriesType.AddConstant(startIndex, endIndex, constant);
         changed = true;
       }
     }
-    string text = stringBuilder.ToString();
-    if (!string.IsNullOrEmpty(text)) {
-      this.mainForm.ShowMessageLog(text, EditControl.GetCaptionText());
+    string log = stringBuilder.ToString();
+    if (!string.IsNullOrEmpty(log)) {
+      this.mainForm.ShowMessageLog(log, EditControl.GetCaptionText());
     }
   }
 
   private void AddSum(List<TimeSeriesType> seriesList, ref bool changed) {
-    int num = this.mainForm.Graph.functionTypes.Count;
-    List<PCSWMM.FunctionType> list = this.mainForm.Graph.functionTypes;
+    int functionCount = this.mainForm.Graph.functionTypes.Count;
+    List<PCSWMM.FunctionType> functions = this.mainForm.Graph.functionTypes;
     // Summing works on whole series, so it refuses to run while a time range is selected.
     if (this.mainForm.Graph.IsTimeRangeSet()) {
       FormMessage.ShowTextWithCaptionAndIcon(EditControl.GetTimestepCaption().Replace(". ", ". \r\n\r\n"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
@@ -820,52 +820,52 @@ public partial class EditControl : UserControl {
       FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4673"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
       return;
     }
-    TimeSeriesType timeSeriesType = null;
+    TimeSeriesType baseSeries = null;
     if (this.cmbSum.GetSelectedIndex() >= 0 && this.cmbSum.GetSelectedIndex() < this.cmbSum.ItemList.GetCount()) {
       object selectedItem = this.cmbSum.ItemList.GetItem(this.cmbSum.GetSelectedIndex()).Tag;
       if (selectedItem is TimeSeriesType) {
-        timeSeriesType = (TimeSeriesType)selectedItem;
+        baseSeries = (TimeSeriesType)selectedItem;
       }
     }
-    if (timeSeriesType == null) {
+    if (baseSeries == null) {
       FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("3396"), this.cmbSum.Text), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
       return;
     }
-    string text = this.txtSumID.Text;
-    if (text != null) {
-      text = text.Trim();
+    string sumId = this.txtSumID.Text;
+    if (sumId != null) {
+      sumId = sumId.Trim();
     }
-    if (string.IsNullOrEmpty(text)) {
+    if (string.IsNullOrEmpty(sumId)) {
       FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("4674"), EditControl.GetCaptionText(), MessageBoxIcon.Hand);
       this.txtSumID.Focus();
       return;
     }
     // The sum starts from a copy of the chosen series. Every other location with a matching type
     // and units is then added to it. The ID comparison leaves out the base series.
-    TimeSeriesType timeSeriesType2 = timeSeriesType.Clone();
-    timeSeriesType2.ID = text;
-    timeSeriesType2.IsLoaded = true;
-    timeSeriesType2.IsSelected = true;
-    timeSeriesType2.Fn = null;
-    PCSWMM.FunctionType functionType = timeSeriesType.Fn;
+    TimeSeriesType sum = baseSeries.Clone();
+    sum.ID = sumId;
+    sum.IsLoaded = true;
+    sum.IsSelected = true;
+    sum.Fn = null;
+    PCSWMM.FunctionType functionType = baseSeries.Fn;
     int i;
-    for (i = 0; i < num; i++) {
-      if (list[i].MatchesTypeAndUnits(functionType)) {
+    for (i = 0; i < functionCount; i++) {
+      if (functions[i].MatchesTypeAndUnits(functionType)) {
         break;
       }
     }
-    if (i < num) {
+    if (i < functionCount) {
       this.mainForm.Graph.GetSelectedFunction(out PCSWMM.FunctionType functionType2, i, true, true, false);
-      text = timeSeriesType.ID;
+      sumId = baseSeries.ID;
       for (i = 0; i < functionType2.Locations.Count; i++) {
-        TimeSeriesType timeSeriesType3 = functionType2.Locations[i];
-        if (timeSeriesType3.ID != text) {
-          timeSeriesType2.AddSeries(timeSeriesType3, this.chkExtendSum.Checked);
+        TimeSeriesType location = functionType2.Locations[i];
+        if (location.ID != sumId) {
+          sum.AddSeries(location, this.chkExtendSum.Checked);
         }
       }
       // The result is placed in a new file on the clipboard. Existing series are not modified.
       PCSWMM.FileType fileType = PCSWMM.FileType.Create(null);
-      fileType.GetOrAddFunction(functionType.Category, functionType.Type, functionType.DataUnits).AddLocation(timeSeriesType2);
+      fileType.GetOrAddFunction(functionType.Category, functionType.Type, functionType.DataUnits).AddLocation(sum);
       changed = true;
       this.CopyToClipboard(fileType);
       return;

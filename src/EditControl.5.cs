@@ -10,16 +10,16 @@ public partial class EditControl : UserControl
 {
 	/// <summary>
 	/// All series are judged by the first one's function, so the selection should share one
-	/// function type and units. bool_2 becomes true once any series is changed. A refused operation
+	/// function type and units. changed becomes true once any series is changed. A refused operation
 	/// returns at once, and any notes gathered so far are not logged.
 	/// </summary>
-	private void ApplySeriesChanges(List<TimeSeriesType> list_1, out bool bool_2)
+	private void ApplySeriesChanges(List<TimeSeriesType> seriesList, out bool changed)
 	{
 		StringBuilder stringBuilder = new StringBuilder();
-		bool_2 = false;
-		if (list_1 != null && list_1.Count != 0)
+		changed = false;
+		if (seriesList != null && seriesList.Count != 0)
 		{
-			TimeSeriesType timeSeriesType = list_1[0];
+			TimeSeriesType timeSeriesType = seriesList[0];
 			FunctionType functionType = timeSeriesType.Fn;
 			if (optRainfallFollowing.Checked)
 			{
@@ -28,9 +28,9 @@ public partial class EditControl : UserControl
 					FormMessage.ShowTextWithCaptionAndIcon(GetUnitsCaption(), GetCaptionText(), MessageBoxIcon.Hand);
 					return;
 				}
-				for (int i = 0; i < list_1.Count; i++)
+				for (int i = 0; i < seriesList.Count; i++)
 				{
-					timeSeriesType = list_1[i];
+					timeSeriesType = seriesList[i];
 					// A series with one point or none cannot lose a step. It is left as it is and
 					// noted in the log instead.
 					if (timeSeriesType.NumPoints <= 1)
@@ -43,7 +43,7 @@ public partial class EditControl : UserControl
 						// moves to the next time. Compare RemoveFirstPoint in the preceding
 						// branch.
 						timeSeriesType.RemoveFirstValue();
-						bool_2 = true;
+						changed = true;
 					}
 				}
 			}
@@ -54,9 +54,9 @@ public partial class EditControl : UserControl
 					FormMessage.ShowTextWithCaptionAndIcon(GetUnitsCaption(), GetCaptionText(), MessageBoxIcon.Hand);
 					return;
 				}
-				for (int j = 0; j < list_1.Count; j++)
+				for (int j = 0; j < seriesList.Count; j++)
 				{
-					timeSeriesType = list_1[j];
+					timeSeriesType = seriesList[j];
 					if (timeSeriesType.NumPoints <= 1)
 					{
 						stringBuilder.AppendLine(timeSeriesType.ID + ": " + Localizer2.GetLocalizedString("4687"));
@@ -66,7 +66,7 @@ public partial class EditControl : UserControl
 						// Preceding step: the first whole point is removed instead of only its
 						// value.
 						timeSeriesType.RemoveFirstPoint();
-						bool_2 = true;
+						changed = true;
 					}
 				}
 			}
@@ -101,8 +101,8 @@ public partial class EditControl : UserControl
 					newUnits = "mm/hr";
 				}
 				// false selects VolumeToRate, which turns depths into intensities.
-				this.MoveSeriesToUnitFiles(list_1, newUnits, false, stringBuilder);
-				bool_2 = true;
+				this.MoveSeriesToUnitFiles(seriesList, newUnits, false, stringBuilder);
+				changed = true;
 				this.conversionPending = false;
 			}
 			else if (optRainfallDepth.Checked)
@@ -134,8 +134,8 @@ public partial class EditControl : UserControl
 					newUnits = "mm";
 				}
 				// true selects RateToVolume, which turns intensities into depths.
-				this.MoveSeriesToUnitFiles(list_1, newUnits, true, stringBuilder);
-				bool_2 = true;
+				this.MoveSeriesToUnitFiles(seriesList, newUnits, true, stringBuilder);
+				changed = true;
 				this.conversionPending = false;
 			}
 			else if (optMetric.Checked || optUSUnits.Checked)
@@ -163,9 +163,9 @@ public partial class EditControl : UserControl
 					return;
 				}
 				List<FileType> list = new List<FileType>();
-				for (int k = 0; k < list_1.Count; k++)
+				for (int k = 0; k < seriesList.Count; k++)
 				{
-					timeSeriesType = list_1[k];
+					timeSeriesType = seriesList[k];
 					if (timeSeriesType.Value == null)
 					{
 						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("4694"), timeSeriesType.ID));
@@ -180,12 +180,12 @@ public partial class EditControl : UserControl
 						functionType = timeSeriesType.Fn;
 						functionType.RemoveLocation(timeSeriesType);
 						FunctionType functionType2 = timeSeriesType.Fn.TSFile.GetOrAddFunction(functionType.Category, functionType.Type, dataUnits);
-						string @string = functionType2.MakeUniqueId(timeSeriesType.ID);
-						if (@string != timeSeriesType.ID)
+						string uniqueId = functionType2.MakeUniqueId(timeSeriesType.ID);
+						if (uniqueId != timeSeriesType.ID)
 						{
-							stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("4695"), timeSeriesType.ID, functionType2.Name, @string));
+							stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("4695"), timeSeriesType.ID, functionType2.Name, uniqueId));
 						}
-						timeSeriesType.ID = @string;
+						timeSeriesType.ID = uniqueId;
 						timeSeriesType.IsSelected = true;
 						functionType2.AddLocation(timeSeriesType);
 						functionType.TSFile.HasChanged = true;
@@ -209,7 +209,7 @@ public partial class EditControl : UserControl
 				{
 					this.mainForm.Graph.method_96(this.mainForm.Graph.class194_0, list[k], true);
 				}
-				bool_2 = true;
+				changed = true;
 				this.conversionPending = false;
 			}
 			string text = stringBuilder.ToString();
@@ -222,20 +222,20 @@ public partial class EditControl : UserControl
 
 	/// <summary>
 	/// This converts each series between depth and rate, then moves it into the function in the
-	/// same file, category and type that carries string_6. A series missing its times or values is
+	/// same file, category and type that carries units. A series missing its times or values is
 	/// skipped and logged by ID.
 	/// </summary>
-	private void MoveSeriesToUnitFiles(List<TimeSeriesType> list_1, string string_6, bool bool_2, StringBuilder stringBuilder_0)
+	private void MoveSeriesToUnitFiles(List<TimeSeriesType> seriesList, string units, bool toVolume, StringBuilder log)
 	{
 		List<FileType> list = new List<FileType>();
-		for (int i = 0; i < list_1.Count; i++)
+		for (int i = 0; i < seriesList.Count; i++)
 		{
-			TimeSeriesType timeSeriesType = list_1[i];
+			TimeSeriesType timeSeriesType = seriesList[i];
 			FunctionType functionType = timeSeriesType.Fn;
 			FileType tsfile = timeSeriesType.Fn.TSFile;
 			if (timeSeriesType.Time != null && timeSeriesType.Value != null)
 			{
-				if (bool_2)
+				if (toVolume)
 				{
 					timeSeriesType.RateToVolume();
 				}
@@ -243,16 +243,16 @@ public partial class EditControl : UserControl
 				{
 					timeSeriesType.VolumeToRate();
 				}
-				FunctionType functionType2 = functionType.TSFile.GetOrAddFunction(functionType.Category, functionType.Type, string_6);
+				FunctionType functionType2 = functionType.TSFile.GetOrAddFunction(functionType.Category, functionType.Type, units);
 				timeSeriesType.Fn.RemoveLocation(timeSeriesType);
 				// If the ID is already taken in the target group, it is changed, and the rename is
 				// logged.
-				string @string = functionType2.MakeUniqueId(timeSeriesType.ID);
-				if (@string != timeSeriesType.ID)
+				string uniqueId = functionType2.MakeUniqueId(timeSeriesType.ID);
+				if (uniqueId != timeSeriesType.ID)
 				{
-					stringBuilder_0.AppendLine(string.Format(Localizer2.GetLocalizedString("4695"), timeSeriesType.ID, functionType2.Name, @string));
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("4695"), timeSeriesType.ID, functionType2.Name, uniqueId));
 				}
-				timeSeriesType.ID = @string;
+				timeSeriesType.ID = uniqueId;
 				timeSeriesType.IsSelected = true;
 				functionType2.AddLocation(timeSeriesType);
 				tsfile.HasChanged = true;
@@ -271,7 +271,7 @@ public partial class EditControl : UserControl
 			}
 			else
 			{
-				stringBuilder_0.AppendLine(Localizer2.GetLocalizedString("4696") + timeSeriesType.ID);
+				log.AppendLine(Localizer2.GetLocalizedString("4696") + timeSeriesType.ID);
 			}
 		}
 		// Files are redrawn only after every series has been moved.
@@ -282,52 +282,52 @@ public partial class EditControl : UserControl
 	}
 
 	/// <summary>
-	/// This multiplies each value by float_0 and rounds the result. Lengths ("ft" or "m") are
+	/// This multiplies each value by factor and rounds the result. Lengths ("ft" or "m") are
 	/// rounded to 3 decimals. For example, 10 × 0.3048 gives 3.048. Other units are rounded to
 	/// significant figures.
 	/// </summary>
-	private void ScaleSeriesValues(TimeSeriesType timeSeriesType_0, string string_6, float float_0)
+	private void ScaleSeriesValues(TimeSeriesType series, string units, float factor)
 	{
 		// Temperatures also need an offset of 32 as well as the factor.
-		if (string_6 == "°C")
+		if (units == "°C")
 		{
-			for (int i = 0; i < timeSeriesType_0.NumPoints; i++)
+			for (int i = 0; i < series.NumPoints; i++)
 			{
-				float num = timeSeriesType_0.Value[i];
-				num = (num - 32f) * float_0;
+				float num = series.Value[i];
+				num = (num - 32f) * factor;
 				num = StitchUtilities.RoundToSignificant(num);
-				timeSeriesType_0.Value[i] = num;
+				series.Value[i] = num;
 			}
 			return;
 		}
-		if (string_6 == "°F")
+		if (units == "°F")
 		{
-			for (int j = 0; j < timeSeriesType_0.NumPoints; j++)
+			for (int j = 0; j < series.NumPoints; j++)
 			{
-				float num = timeSeriesType_0.Value[j];
-				num = num * float_0 + 32f;
+				float num = series.Value[j];
+				num = num * factor + 32f;
 				num = StitchUtilities.RoundToSignificant(num);
-				timeSeriesType_0.Value[j] = num;
+				series.Value[j] = num;
 			}
 			return;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(string_6, "ft") || AppHelpers.EqualsIgnoreCaseTrimmed(string_6, "m"))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(units, "ft") || AppHelpers.EqualsIgnoreCaseTrimmed(units, "m"))
 		{
-			for (int k = 0; k < timeSeriesType_0.NumPoints; k++)
+			for (int k = 0; k < series.NumPoints; k++)
 			{
-				float num = timeSeriesType_0.Value[k];
-				num *= float_0;
+				float num = series.Value[k];
+				num *= factor;
 				num = (float)Math.Round((double)num, 3);
-				timeSeriesType_0.Value[k] = num;
+				series.Value[k] = num;
 			}
 			return;
 		}
-		for (int l = 0; l < timeSeriesType_0.NumPoints; l++)
+		for (int l = 0; l < series.NumPoints; l++)
 		{
-			float num = timeSeriesType_0.Value[l];
-			num *= float_0;
+			float num = series.Value[l];
+			num *= factor;
 			num = StitchUtilities.RoundToSignificant(num);
-			timeSeriesType_0.Value[l] = num;
+			series.Value[l] = num;
 		}
 	}
 

@@ -50,8 +50,8 @@ public class EditStyle : HelpAwareForm
         // These alignment and flag values are forced on any passed-in style, overriding what the
         // caller set.
         this.style.bool_2 = true;
-        this.style.horizontalAlignment_0 = HorizontalAlignment.Center;
-        this.style.valign_0 = VAlign.Middle;
+        this.style.horizontalAlignment = HorizontalAlignment.Center;
+        this.style.verticalAlignment = VAlign.Middle;
         this.InitializeComponent();
         // The designer button is replaced by one from the main form factory, taking over its
         // bounds, so later code must use the field, not the designer instance.
@@ -96,16 +96,16 @@ public class EditStyle : HelpAwareForm
     private StyleInfo CreateDefaultStyle()
     {
         StyleInfo defaultStyle = new StyleInfo {
-            tborderStyle_0 = TBorderStyle.Solid,
-            color_1 = Color.Black,
-            int_0 = 10,
-            color_0 = Color.White,
-            bool_0 = false
+            borderStyle = TBorderStyle.Solid,
+            borderColor = Color.Black,
+            borderWidth = 10,
+            backColor = Color.White,
+            dropShadow = false
         };
-        defaultStyle.method_3(TShape.Callout);
-        defaultStyle.color_2 = Color.Black;
-        defaultStyle.font_0 = new Font("Microsoft Sans Serif", 7f);
-        defaultStyle.method_1(Localizer2.GetLocalizedString("10945"));
+        defaultStyle.SetShape(TShape.Callout);
+        defaultStyle.textColor = Color.Black;
+        defaultStyle.font = new Font("Microsoft Sans Serif", 7f);
+        defaultStyle.SetName(Localizer2.GetLocalizedString("10945"));
         return defaultStyle;
     }
 
@@ -121,9 +121,9 @@ public class EditStyle : HelpAwareForm
         this.lblFontSize.Text = Localizer2.GetLocalizedString("4986") + AppConstants.ColonSeparator();
         this.chkShadow.Text = Localizer2.GetLocalizedString("5718");
         this.Text = Localizer2.GetLocalizedString("10947");
-        if ((this.style != null) && !string.IsNullOrEmpty(this.style.string_1))
+        if ((this.style != null) && !string.IsNullOrEmpty(this.style.key))
         {
-            this.Text = this.Text + " - " + this.style.string_1;
+            this.Text = this.Text + " - " + this.style.key;
         }
     }
 
@@ -161,9 +161,9 @@ public class EditStyle : HelpAwareForm
                 // dismissing it leaves everything as is.
                 if (form2.Accepted)
                 {
-                    this.style.method_8(form2.SelectedStyle, false);
-                    this.btnLabelStyle.Tag = this.style.method_2();
-                    this.btnLabelStyle.Text = this.style.method_0();
+                    this.style.CopyStyleFrom(form2.SelectedStyle, false);
+                    this.btnLabelStyle.Tag = this.style.GetShape();
+                    this.btnLabelStyle.Text = this.style.GetDisplayName();
                     this.btnLabelStyle.Refresh();
                     this.UpdatePreview();
                 }
@@ -217,7 +217,7 @@ public class EditStyle : HelpAwareForm
 
     private void chkShadow_CheckedChanged(object sender, EventArgs e)
     {
-        this.style.bool_0 = this.chkShadow.Checked;
+        this.style.dropShadow = this.chkShadow.Checked;
         this.UpdatePreview();
     }
 
@@ -231,7 +231,7 @@ public class EditStyle : HelpAwareForm
             {
                 // A size that does not parse as a number, or an unknown font name, throws and is
                 // ignored, leaving the previous font in place.
-                this.style.font_0 = new Font(this.cmbFont.Text, float.Parse(this.cmbFontSize.Text));
+                this.style.font = new Font(this.cmbFont.Text, float.Parse(this.cmbFontSize.Text));
                 this.UpdatePreview();
             }
             catch
@@ -451,7 +451,7 @@ public class EditStyle : HelpAwareForm
     {
         // The trackbar runs 0 to 20 and the stored width is twenty times the step, so step 3
         // stores 60; LoadControls divides by 20 to map back.
-        this.style.int_0 = this.barBorderWidth.TrackBarElement.Value * 20;
+        this.style.borderWidth = this.barBorderWidth.TrackBarElement.Value * 20;
         this.UpdatePreview();
     }
 
@@ -461,7 +461,7 @@ public class EditStyle : HelpAwareForm
         {
             // The border style list is filled from the enum names, so the display text parses back
             // to the same value; a blank or foreign text throws and is ignored.
-            this.style.tborderStyle_0 = (TBorderStyle) Enum.Parse(typeof(TBorderStyle), this.cmbBorderStyle.DisplayText().ToString());
+            this.style.borderStyle = (TBorderStyle) Enum.Parse(typeof(TBorderStyle), this.cmbBorderStyle.DisplayText().ToString());
             this.UpdatePreview();
         }
         catch
@@ -477,7 +477,7 @@ public class EditStyle : HelpAwareForm
         graphics.Clear(Color.Transparent);
         // Only the arrow callout style uses the arrow shape; every other shape style is drawn with
         // the plain callout.
-        CalloutShape shape = (this.style.method_2() == TShape.CalloutA) ? this.calloutArrowShape : this.calloutShape;
+        CalloutShape shape = (this.style.GetShape() == TShape.CalloutA) ? this.calloutArrowShape : this.calloutShape;
         shape.ApplyStyle(this.style);
         shape.RenderObject(graphics, this.dpiScale);
         this.pictureBox1.Refresh();
@@ -490,23 +490,23 @@ public class EditStyle : HelpAwareForm
         {
             this.cmbBorderStyle.items.method_11();
             this.cmbBorderStyle.items.method_7(Enum.GetNames(typeof(TBorderStyle)));
-            this.cmbBorderStyle.DisplayText(this.style.tborderStyle_0.ToString());
-            this.btnLabelStyle.Tag = this.style.method_2();
-            this.btnLabelStyle.Text = this.style.method_0();
+            this.cmbBorderStyle.DisplayText(this.style.borderStyle.ToString());
+            this.btnLabelStyle.Tag = this.style.GetShape();
+            this.btnLabelStyle.Text = this.style.GetDisplayName();
             this.btnLabelStyle.Refresh();
-            this.btnBorderColor.SetSelectedColor(this.style.color_1);
+            this.btnBorderColor.SetSelectedColor(this.style.borderColor);
             // Integer division drops any remainder, so a stored width of 65 shows as step 3 and is
             // saved as 60 if the bar is moved.
-            this.barBorderWidth.TrackBarElement.Value = this.style.int_0 / 20;
-            this.btnBGColor.SetSelectedColor(this.style.color_0);
-            this.chkShadow.Checked = this.style.bool_0;
-            this.btnTextColor.SetSelectedColor(this.style.color_2);
+            this.barBorderWidth.TrackBarElement.Value = this.style.borderWidth / 20;
+            this.btnBGColor.SetSelectedColor(this.style.backColor);
+            this.chkShadow.Checked = this.style.dropShadow;
+            this.btnTextColor.SetSelectedColor(this.style.textColor);
             this.cmbFontSize.Items.Clear();
             this.cmbFontSize.Items.AddRange(new object[] { "7", "8", "9", "10", "11", "12", "14", "16", "18", "20", "22", "24", "26", "28", "36", "48", "72" });
-            this.cmbFontSize.Text = this.style.font_0.Size.ToString();
+            this.cmbFontSize.Text = this.style.font.Size.ToString();
             this.cmbFont.DisplayStyle = FontDisplayStyle.FontType;
             this.cmbFont.AutoSizeDropDown = false;
-            string fontName = this.style.font_0.Name.ToLower();
+            string fontName = this.style.font.Name.ToLower();
             // Font names are matched case-insensitively; if none matches, the selection is left
             // unchanged.
             for (int i = 0; i < this.cmbFont.Items.Count; i++)
@@ -529,19 +529,19 @@ public class EditStyle : HelpAwareForm
 
     private void BorderColor_Changed(object sender, EventArgs e)
     {
-        this.style.color_1 = this.btnBorderColor.GetSelectedColor();
+        this.style.borderColor = this.btnBorderColor.GetSelectedColor();
         this.UpdatePreview();
     }
 
     private void BackgroundColor_Changed(object sender, EventArgs e)
     {
-        this.style.color_0 = this.btnBGColor.GetSelectedColor();
+        this.style.backColor = this.btnBGColor.GetSelectedColor();
         this.UpdatePreview();
     }
 
     private void TextColor_Changed(object sender, EventArgs e)
     {
-        this.style.color_2 = this.btnTextColor.GetSelectedColor();
+        this.style.textColor = this.btnTextColor.GetSelectedColor();
         this.UpdatePreview();
     }
 }

@@ -381,11 +381,11 @@ public partial class EventsManager : UserControl
 		lblGroup.Text = Localizer2.GetLocalizedString("904") + AppConstants.ColonSeparator();
 		// A translated title can be wider than the designer layout; the list is moved right and
 		// narrowed so its right edge stays put.
-		int num = lblTitle.Bounds.Right + 6;
-		if (num > cmbList.Location.X)
+		int comboX = lblTitle.Bounds.Right + 6;
+		if (comboX > cmbList.Location.X)
 		{
-			cmbList.Width = cmbList.Bounds.Right - num;
-			cmbList.Location = new System.Drawing.Point(num, cmbList.Location.Y);
+			cmbList.Width = cmbList.Bounds.Right - comboX;
+			cmbList.Location = new System.Drawing.Point(comboX, cmbList.Location.Y);
 		}
 		addCommand.Properties.Text = Localizer2.GetLocalizedString("37");
 		addCommand.Properties.TooltipText = Localizer2.GetLocalizedString("4745");
@@ -414,11 +414,11 @@ public partial class EventsManager : UserControl
 		controlSeriesCommand.Properties.Text = AutoGroupName() + "...";
 		ShowChartCommand.Properties.Text = Localizer2.GetLocalizedString("4756");
 		ClearTitleCommand.Properties.Text = Localizer2.GetLocalizedString("4758");
-		string text = Localizer2.GetLocalizedString("1247");
-		round5Command.Properties.Text = string.Format(text, 5);
-		round10Command.Properties.Text = string.Format(text, 10);
-		round15Command.Properties.Text = string.Format(text, 15);
-		round30Command.Properties.Text = string.Format(text, 30);
+		string roundFormat = Localizer2.GetLocalizedString("1247");
+		round5Command.Properties.Text = string.Format(roundFormat, 5);
+		round10Command.Properties.Text = string.Format(roundFormat, 10);
+		round15Command.Properties.Text = string.Format(roundFormat, 15);
+		round30Command.Properties.Text = string.Format(roundFormat, 30);
 		round60Command.Properties.Text = string.Format(Localizer2.GetLocalizedString("4759"), 1);
 		roundDayCommand.Properties.Text = Localizer2.GetLocalizedString("913");
 		returnPeriodCommand.Properties.Text = Localizer2.GetLocalizedString("4763");
@@ -694,42 +694,42 @@ public partial class EventsManager : UserControl
 		{
 			// Rounding step in minutes. When no rounding command is checked the 5-minute step
 			// applies, matching the registry default in CreateCommands.
-			int num;
+			int interval;
 			if (round60Command.Checked)
 			{
-				num = 60;
+				interval = 60;
 			}
 			else if (round30Command.Checked)
 			{
-				num = 30;
+				interval = 30;
 			}
 			else if (round15Command.Checked)
 			{
-				num = 15;
+				interval = 15;
 			}
 			else if (round10Command.Checked)
 			{
-				num = 10;
+				interval = 10;
 			}
 			else
 			{
-				num = 5;
+				interval = 5;
 			}
 			// The hourly step uses RoundToHour because RoundToMinutes would give the same result
 			// but only for minute values below 60; this path keeps the hour rounding in one place.
-			if (num == 60)
+			if (interval == 60)
 			{
 				stormEvent.StartTime = RoundToHour(stormEvent.StartTime);
 				stormEvent.EndTime = RoundToHour(stormEvent.EndTime);
 			}
 			else
 			{
-				stormEvent.StartTime = RoundToMinutes(stormEvent.StartTime, num);
-				stormEvent.EndTime = RoundToMinutes(stormEvent.EndTime, num);
+				stormEvent.StartTime = RoundToMinutes(stormEvent.StartTime, interval);
+				stormEvent.EndTime = RoundToMinutes(stormEvent.EndTime, interval);
 			}
 			if (stormEvent.EndTime == stormEvent.StartTime)
 			{
-				stormEvent.EndTime = stormEvent.StartTime.AddMinutes(num);
+				stormEvent.EndTime = stormEvent.StartTime.AddMinutes(interval);
 			}
 		}
 		stormEvent.Duration = stormEvent.EndTime - stormEvent.StartTime;
@@ -772,24 +772,24 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	private DateTime RoundToMinutes(DateTime time, int interval)
 	{
-		int num = time.Minute;
-		num /= interval;
-		num *= interval;
+		int minute = time.Minute;
+		minute /= interval;
+		minute *= interval;
 		double half = interval / 2.0;
-		if (time.Minute + time.Second / 60.0 - num > half)
+		if (time.Minute + time.Second / 60.0 - minute > half)
 		{
-			num += interval;
+			minute += interval;
 		}
 		// Set when rounding reached 60 minutes. The DateTime constructor rejects minute 60, so the
 		// hour is added afterwards instead.
-		bool flag = false;
-		if (num > 59)
+		bool addHour = false;
+		if (minute > 59)
 		{
-			num = 0;
-			flag = true;
+			minute = 0;
+			addHour = true;
 		}
-		DateTime result = new DateTime(time.Year, time.Month, time.Day, time.Hour, num, 0);
-		if (flag)
+		DateTime result = new DateTime(time.Year, time.Month, time.Day, time.Hour, minute, 0);
+		if (addHour)
 		{
 			result = result.AddHours(1.0);
 		}
@@ -820,10 +820,10 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal bool SaveEvents(bool saveAs = false)
 	{
-		int num = 0;
-		string text = null;
-		string text2 = string.Empty;
-		string str = Localizer2.GetLocalizedString("4724");
+		int fileNumber = 0;
+		string path = null;
+		string projectName = string.Empty;
+		string fileLabel = Localizer2.GetLocalizedString("4724");
 		SaveFileDialog saveFileDialog = null;
 		try
 		{
@@ -839,7 +839,7 @@ public partial class EventsManager : UserControl
 			}
 			if (!saveAs && !string.IsNullOrEmpty(formMain.ModelBridge.string_7) && File.Exists(formMain.ModelBridge.string_7))
 			{
-				text = formMain.ModelBridge.string_7;
+				path = formMain.ModelBridge.string_7;
 			}
 			else
 			{
@@ -848,36 +848,36 @@ public partial class EventsManager : UserControl
 				saveFileDialog.InitialDirectory = formMain.method_5().method_5(26);
 				if (formMain.gclass1_0 != null)
 				{
-					text2 = formMain.gclass1_0.string_124;
+					projectName = formMain.gclass1_0.string_124;
 				}
-				text = saveFileDialog.InitialDirectory;
-				num = 0;
+				path = saveFileDialog.InitialDirectory;
+				fileNumber = 0;
 				// Suggests the first file name of the form "<name> <label><n>.evt" that does not
 				// exist yet, starting at n = 0.
-				if (text != "" && text2 != "")
+				if (path != "" && projectName != "")
 				{
-					if (!text.EndsWith("\\"))
+					if (!path.EndsWith("\\"))
 					{
-						text += "\\";
+						path += "\\";
 					}
-					string text3 = text + text2 + " " + str + num + ".evt";
-					while (File.Exists(text3))
+					string suggestedPath = path + projectName + " " + fileLabel + fileNumber + ".evt";
+					while (File.Exists(suggestedPath))
 					{
-						num++;
-						text3 = text + text2 + " " + str + num + ".evt";
+						fileNumber++;
+						suggestedPath = path + projectName + " " + fileLabel + fileNumber + ".evt";
 					}
-					saveFileDialog.FileName = text3;
+					saveFileDialog.FileName = suggestedPath;
 				}
-				text = null;
+				path = null;
 				if (saveFileDialog.ShowDialog() != DialogResult.Cancel)
 				{
-					text = saveFileDialog.FileName;
-					formMain.method_5().method_6(26, Path.GetDirectoryName(text));
+					path = saveFileDialog.FileName;
+					formMain.method_5().method_6(26, Path.GetDirectoryName(path));
 				}
 			}
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(path))
 			{
-				return SaveToFile(text, saveAs);
+				return SaveToFile(path, saveAs);
 			}
 			return false;
 		}
@@ -997,7 +997,7 @@ public partial class EventsManager : UserControl
 	{
 		try
 		{
-			bool flag = false;
+			bool removed = false;
 			if (dgvEvents.SelectedRows.Count == 0)
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4740"), MessageBoxIcon.Hand);
@@ -1013,14 +1013,14 @@ public partial class EventsManager : UserControl
 				{
 					continue;
 				}
-				string text = dgvEvents.Rows[i].Cells[0].Value.ToString();
-				if (events.ContainsKey(text))
+				string key = dgvEvents.Rows[i].Cells[0].Value.ToString();
+				if (events.ContainsKey(key))
 				{
-					events.Remove(text);
-					flag = true;
+					events.Remove(key);
+					removed = true;
 				}
 			}
-			if (flag)
+			if (removed)
 			{
 				RefreshAfterChange();
 			}
@@ -1175,7 +1175,7 @@ public partial class EventsManager : UserControl
 	{
 		// The suppression state is saved because BindTable and the reselection loop change it and
 		// it must survive the call.
-		bool flag = suppressSelection;
+		bool previousSuppress = suppressSelection;
 		try
 		{
 			infoPanel.Hide();
@@ -1184,7 +1184,7 @@ public partial class EventsManager : UserControl
 			BindTable(table);
 			if (selection != null && selection.Count > 0)
 			{
-				int num = -1;
+				int lastSelectedRow = -1;
 				for (int i = 0; i < dgvEvents.Rows.Count; i++)
 				{
 					string key = dgvEvents.Rows[i].Cells[0].Value.ToString();
@@ -1192,7 +1192,7 @@ public partial class EventsManager : UserControl
 					{
 						suppressSelection = true;
 						dgvEvents.Rows[i].Selected = true;
-						num = i;
+						lastSelectedRow = i;
 					}
 					else if (dgvEvents.Rows[i].Selected)
 					{
@@ -1202,9 +1202,9 @@ public partial class EventsManager : UserControl
 				}
 				// Only rows past the first need scrolling; row 0 is already in view after a
 				// rebind.
-				if (num > 0)
+				if (lastSelectedRow > 0)
 				{
-					ScrollToRow(dgvEvents, num);
+					ScrollToRow(dgvEvents, lastSelectedRow);
 				}
 				formMain.Graph.ApplySelectionByNames(null, selection);
 			}
@@ -1220,7 +1220,7 @@ public partial class EventsManager : UserControl
 		}
 		finally
 		{
-			suppressSelection = flag;
+			suppressSelection = previousSuppress;
 			// When events exist but nothing is selected and the grid is empty, the note tells the
 			// user to choose an item rather than to add events.
 			if (cmbList.SelectedIndex() < 0 && EventCount() > 0 && dgvEvents.Rows.Count == 0)
@@ -1494,7 +1494,7 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	private void BindTable(DataTable table)
 	{
-		bool flag = suppressSelection;
+		bool previousSuppress = suppressSelection;
 		try
 		{
 			if (table == null)
@@ -1570,7 +1570,7 @@ public partial class EventsManager : UserControl
 		}
 		finally
 		{
-			suppressSelection = flag;
+			suppressSelection = previousSuppress;
 		}
 	}
 
@@ -1581,7 +1581,7 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal void SelectEventRow(ScrollableDataGridView grid, string key, bool suppress)
 	{
-		bool flag = suppressSelection;
+		bool previousSuppress = suppressSelection;
 		try
 		{
 			if (grid == null)
@@ -1608,7 +1608,7 @@ public partial class EventsManager : UserControl
 		}
 		finally
 		{
-			suppressSelection = flag;
+			suppressSelection = previousSuppress;
 		}
 	}
 
@@ -1623,22 +1623,22 @@ public partial class EventsManager : UserControl
 		{
 			return;
 		}
-		int num = 0;
+		int row = 0;
 		while (true)
 		{
-			if (num < grid.Rows.Count)
+			if (row < grid.Rows.Count)
 			{
-				if (grid.Rows[num].Cells[0].Value != null && grid.Rows[num].Cells[0].Value.ToString() == key)
+				if (grid.Rows[row].Cells[0].Value != null && grid.Rows[row].Cells[0].Value.ToString() == key)
 				{
 					break;
 				}
-				num++;
+				row++;
 				continue;
 			}
 			return;
 		}
-		grid.Rows[num].Selected = true;
-		ScrollToRow(grid, num);
+		grid.Rows[row].Selected = true;
+		ScrollToRow(grid, row);
 	}
 
 	/// <summary>
@@ -1657,9 +1657,9 @@ public partial class EventsManager : UserControl
 				{
 					continue;
 				}
-				float num = Convert.ToSingle(dgvEvents.Rows[i].Cells[firstColumn].Value);
-				float num2 = Convert.ToSingle(dgvEvents.Rows[i].Cells[secondColumn].Value);
-				if (num == firstValue && num2 == secondValue)
+				float firstCell = Convert.ToSingle(dgvEvents.Rows[i].Cells[firstColumn].Value);
+				float secondCell = Convert.ToSingle(dgvEvents.Rows[i].Cells[secondColumn].Value);
+				if (firstCell == firstValue && secondCell == secondValue)
 				{
 					dgvEvents.Rows[i].Selected = true;
 					ScrollToRow(dgvEvents, i);
@@ -1680,21 +1680,21 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal static void ScrollToRow(DataGridView grid, int rowIndex)
 	{
-		int num = rowIndex - grid.FirstDisplayedScrollingRowIndex;
-		if (num < 0)
+		int offset = rowIndex - grid.FirstDisplayedScrollingRowIndex;
+		if (offset < 0)
 		{
 			grid.FirstDisplayedScrollingRowIndex = rowIndex;
 			return;
 		}
-		num -= grid.DisplayedRowCount(includePartialRow: false);
-		if (num >= 0)
+		offset -= grid.DisplayedRowCount(includePartialRow: false);
+		if (offset >= 0)
 		{
-			num = grid.FirstDisplayedScrollingRowIndex + num + 1;
-			if (num >= grid.Rows.Count)
+			offset = grid.FirstDisplayedScrollingRowIndex + offset + 1;
+			if (offset >= grid.Rows.Count)
 			{
-				num = grid.Rows.Count - 1;
+				offset = grid.Rows.Count - 1;
 			}
-			grid.FirstDisplayedScrollingRowIndex = num;
+			grid.FirstDisplayedScrollingRowIndex = offset;
 		}
 	}
 
@@ -1704,7 +1704,7 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal void AddEvents(List<DisaggregationEngine.StormEvent> newEvents)
 	{
-		bool flag = false;
+		bool added = false;
 		int key = 1;
 		Dictionary<string, int> existing = GetExistingRangeKeys();
 		for (int i = 0; i < newEvents.Count; i++)
@@ -1714,10 +1714,10 @@ public partial class EventsManager : UserControl
 			{
 				stormEvent.Label = NextEventKey(ref key);
 				events.Add(stormEvent.Label, stormEvent);
-				flag = true;
+				added = true;
 			}
 		}
-		if (flag)
+		if (added)
 		{
 			RenumberEvents(null, false, false);
 		}
@@ -1746,24 +1746,24 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal void RenumberEvents(string selectedKey, bool rebuildGroups, bool refreshGrid)
 	{
-		bool flag = false;
-		string text;
+		bool keyTranslated = false;
+		string keyToSelect;
 		// Without an explicit key, the single selected row's key is kept so the same event can be
 		// reselected after relabelling. With several or no rows selected nothing is reselected.
 		if (string.IsNullOrEmpty(selectedKey))
 		{
 			if (dgvEvents.SelectedRows.Count == 1 && dgvEvents.SelectedRows[0].Cells[0].Value != null)
 			{
-				text = dgvEvents.SelectedRows[0].Cells[0].Value.ToString();
+				keyToSelect = dgvEvents.SelectedRows[0].Cells[0].Value.ToString();
 			}
 			else
 			{
-				text = null;
+				keyToSelect = null;
 			}
 		}
 		else
 		{
-			text = selectedKey;
+			keyToSelect = selectedKey;
 		}
 		if (events != null && events.Count > 1)
 		{
@@ -1791,24 +1791,24 @@ public partial class EventsManager : UserControl
 					}
 				}
 			}
-			int num = 1;
+			int number = 1;
 			// The dictionary is cleared before re-adding because the new labels overlap the old
 			// ones; adding in place would collide on Add.
 			events.Clear();
 			foreach (DisaggregationEngine.StormEvent item in list)
 			{
-				string text2 = string.Format("{0}", num);
+				string label = string.Format("{0}", number);
 				// The flag makes only the first match translate the key. Once translated, the key
 				// holds a new label, and without the flag it could match an unrelated event still
 				// carrying that old label later in the list.
-				if (item.Label == text && text != null && !flag)
+				if (item.Label == keyToSelect && keyToSelect != null && !keyTranslated)
 				{
-					text = text2;
-					flag = true;
+					keyToSelect = label;
+					keyTranslated = true;
 				}
-				item.Label = text2;
-				events.Add(text2, item);
-				num++;
+				item.Label = label;
+				events.Add(label, item);
+				number++;
 			}
 		}
 		if (rebuildGroups)
@@ -1824,9 +1824,9 @@ public partial class EventsManager : UserControl
 		}
 		// Reselection runs after the grid refresh, since refreshing rebuilds the rows and clears
 		// any earlier selection.
-		if (text != null)
+		if (keyToSelect != null)
 		{
-			SelectEventRow(null, text, false);
+			SelectEventRow(null, keyToSelect, false);
 		}
 	}
 
@@ -1919,21 +1919,21 @@ public partial class EventsManager : UserControl
 		{
 			return;
 		}
-		int num = 0;
+		int row = 0;
 		while (true)
 		{
-			if (num < dgvEvents.Rows.Count)
+			if (row < dgvEvents.Rows.Count)
 			{
-				if (dgvEvents.Rows[num].Selected && dgvEvents.Rows[num].Cells[0].Value != null && dgvEvents.Rows[num].Cells[0].Value.ToString() == key)
+				if (dgvEvents.Rows[row].Selected && dgvEvents.Rows[row].Cells[0].Value != null && dgvEvents.Rows[row].Cells[0].Value.ToString() == key)
 				{
 					break;
 				}
-				num++;
+				row++;
 				continue;
 			}
 			return;
 		}
-		dgvEvents.Rows[num].Selected = false;
+		dgvEvents.Rows[row].Selected = false;
 	}
 
 	internal DisaggregationEngine.StormEvent GetSelectedEvent()
@@ -2010,24 +2010,24 @@ public partial class EventsManager : UserControl
 		ListBoxExtensions.AddCommands(roundingMenu.Commands, new NCommand[] { round5Command, round10Command, round15Command, round30Command, round60Command, roundDayCommand });
 		// Restores the saved rounding step. Any value other than 1440, 60, 30, 15 or 10 selects
 		// the 5-minute step.
-		int num = AppHelpers.ReadRegistryInt(null, "General", "Round Event", 5);
-		if (num == 1440)
+		int roundMinutes = AppHelpers.ReadRegistryInt(null, "General", "Round Event", 5);
+		if (roundMinutes == 1440)
 		{
 			roundDayCommand.Checked = true;
 		}
-		else if (num == 60)
+		else if (roundMinutes == 60)
 		{
 			round60Command.Checked = true;
 		}
-		else if (num == 30)
+		else if (roundMinutes == 30)
 		{
 			round30Command.Checked = true;
 		}
-		else if (num == 15)
+		else if (roundMinutes == 15)
 		{
 			round15Command.Checked = true;
 		}
-		else if (num == 10)
+		else if (roundMinutes == 10)
 		{
 			round10Command.Checked = true;
 		}
@@ -2107,7 +2107,7 @@ public partial class EventsManager : UserControl
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("4670"), MessageBoxIcon.Hand);
 				return;
 			}
-			string text = null;
+			string title = null;
 			// One buffer is reused for every location; each pass overwrites all rows before
 			// Calculate is called.
 			double[] array = new double[dgvEvents.Rows.Count];
@@ -2116,15 +2116,15 @@ public partial class EventsManager : UserControl
 			FunctionType functionType = selected as FunctionType;
 			if (functionType != null)
 			{
-				text = cmbType.Text + AppConstants.WordSpacing() + functionType.Name;
-				int num = 0;
+				title = cmbType.Text + AppConstants.WordSpacing() + functionType.Name;
+				int extraColumns = 0;
 				if (returnPeriodCommand.Checked)
 				{
-					num++;
+					extraColumns++;
 				}
 				if (frequencyCommand.Checked)
 				{
-					num++;
+					extraColumns++;
 				}
 				for (int i = 0; i < functionType.Locations.Count; i++)
 				{
@@ -2132,7 +2132,7 @@ public partial class EventsManager : UserControl
 					// Column of the value for location i. Values start at column 4 and each
 					// location also has one column for each enabled return period or frequency
 					// option. Example: with both enabled, locations use columns 4, 7, 10.
-					int index = i + 4 + i * num;
+					int index = i + 4 + i * extraColumns;
 					for (int j = 0; j < dgvEvents.Rows.Count; j++)
 					{
 						array[j] = AppHelpers.ToDoubleOrZero(dgvEvents.Rows[j].Cells[index].Value);
@@ -2146,7 +2146,7 @@ public partial class EventsManager : UserControl
 				TimeSeriesType series = selected as TimeSeriesType;
 				if (series != null)
 				{
-					text = dgvEvents.Columns[4].HeaderText;
+					title = dgvEvents.Columns[4].HeaderText;
 					for (int k = 0; k < dgvEvents.Rows.Count; k++)
 					{
 						array[k] = AppHelpers.ToDoubleOrZero(dgvEvents.Rows[k].Cells[4].Value);
@@ -2158,7 +2158,7 @@ public partial class EventsManager : UserControl
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendLine(Localizer2.GetLocalizedString("4594") + "\t" + dgvEvents.Rows.Count);
 			stringBuilder.AppendLine(Localizer2.GetLocalizedString("4935") + AppConstants.ColonSeparator() + "\t" + formMain.ModelBridge.tplottingPositions_0);
-			stringBuilder.AppendLine(Localizer2.GetLocalizedString("4043") + AppConstants.ColonSeparator() + "\t" + text);
+			stringBuilder.AppendLine(Localizer2.GetLocalizedString("4043") + AppConstants.ColonSeparator() + "\t" + title);
 			stringBuilder.AppendLine();
 			string line = Localizer2.GetLocalizedString("4742");
 			for (int l = 0; l < seriesIds.Count; l++)
@@ -2392,7 +2392,7 @@ public partial class EventsManager : UserControl
 					}
 					if (fileType == null)
 					{
-						fileType = FileType.smethod_0(null);
+						fileType = FileType.FromPath(null);
 						fileType.Name = AutoGroupName();
 						formMain.GetContext().list_0.Add(fileType);
 					}
@@ -2713,7 +2713,7 @@ public partial class EventsManager : UserControl
 		try
 		{
 			NCommand nCommand = (NCommand)sender;
-			int num = (int)nCommand.Properties.Tag;
+			int roundMinutes = (int)nCommand.Properties.Tag;
 			if (nCommand != round5Command)
 			{
 				round5Command.Checked = false;
@@ -2739,7 +2739,7 @@ public partial class EventsManager : UserControl
 				roundDayCommand.Checked = false;
 			}
 			nCommand.Checked = true;
-			AppHelpers.WriteRegistryInt(null, "General", "Round Event", num);
+			AppHelpers.WriteRegistryInt(null, "General", "Round Event", roundMinutes);
 		}
 		catch (Exception ex)
 		{
@@ -2750,7 +2750,7 @@ public partial class EventsManager : UserControl
 	private void editCommand_Click(object sender, CommandEventArgs e)
 	{
 		List<DisaggregationEngine.StormEvent> list = null;
-		string text = null;
+		string key = null;
 		try
 		{
 			list = new List<DisaggregationEngine.StormEvent>();
@@ -2759,10 +2759,10 @@ public partial class EventsManager : UserControl
 			{
 				for (int i = 0; i < selectedRows.Count; i++)
 				{
-					text = selectedRows[i].Cells[0].Value.ToString();
-					if (events.ContainsKey(text))
+					key = selectedRows[i].Cells[0].Value.ToString();
+					if (events.ContainsKey(key))
 					{
-						events.TryGetValue(text, out var value);
+						events.TryGetValue(key, out var value);
 						list.Add(value);
 					}
 				}
@@ -2774,7 +2774,7 @@ public partial class EventsManager : UserControl
 			}
 			if (list.Count > 1)
 			{
-				text = null;
+				key = null;
 			}
 			FormEditEvent formEditEvent = new FormEditEvent(formMain, list);
 			DialogResult dialogResult = formEditEvent.ShowDialog();
@@ -2784,7 +2784,7 @@ public partial class EventsManager : UserControl
 				MarkChanged();
 				if (list.Count == 1)
 				{
-					RenumberEvents(text, false, false);
+					RenumberEvents(key, false, false);
 				}
 				RebuildGroupList();
 				RefreshEventGrid();
@@ -2825,8 +2825,8 @@ public partial class EventsManager : UserControl
 			}
 			if (pesgo != null)
 			{
-				string text = ((Gigasoft.ProEssentials.TextItems)pesgo.PeString).MainTitle;
-				if (!string.IsNullOrEmpty(text) && text.StartsWith(Localizer2.GetLocalizedString("4724")))
+				string mainTitle = ((Gigasoft.ProEssentials.TextItems)pesgo.PeString).MainTitle;
+				if (!string.IsNullOrEmpty(mainTitle) && mainTitle.StartsWith(Localizer2.GetLocalizedString("4724")))
 				{
 					((Gigasoft.ProEssentials.TextItems)pesgo.PeString).MainTitle = null;
 					((Gigasoft.ProEssentials.TextItems)pesgo.PeString).SubTitle = null;
@@ -2886,26 +2886,26 @@ public partial class EventsManager : UserControl
 				return;
 			}
 			name = dgvEvents.Columns[7].HeaderText;
-			int num = name.IndexOf(' ');
-			if (num > 0)
+			int position = name.IndexOf(' ');
+			if (position > 0)
 			{
-				name = name.Substring(num).Trim();
+				name = name.Substring(position).Trim();
 			}
-			num = name.IndexOf(" (");
-			if (num > 0)
+			position = name.IndexOf(" (");
+			if (position > 0)
 			{
-				value = name.Substring(num + 2);
-				name = name.Substring(0, num);
-				num = value.IndexOf(")");
-				if (num > 0)
+				value = name.Substring(position + 2);
+				name = name.Substring(0, position);
+				position = value.IndexOf(")");
+				if (position > 0)
 				{
-					value = value.Substring(0, num);
+					value = value.Substring(0, position);
 				}
 			}
-			num = dgvEvents.SelectedRows[0].Index;
-			if (dgvEvents.Rows[num].Cells[7].Value != null)
+			position = dgvEvents.SelectedRows[0].Index;
+			if (dgvEvents.Rows[position].Cells[7].Value != null)
 			{
-				value = ((value != null) ? (dgvEvents.Rows[num].Cells[7].Value.ToString() + " " + value) : dgvEvents.Rows[num].Cells[7].Value.ToString());
+				value = ((value != null) ? (dgvEvents.Rows[position].Cells[7].Value.ToString() + " " + value) : dgvEvents.Rows[position].Cells[7].Value.ToString());
 			}
 		}
 		catch
@@ -3039,7 +3039,7 @@ public partial class EventsManager : UserControl
 	{
 		try
 		{
-			string text = cmbList.Text;
+			string previousText = cmbList.Text;
 			cmbList.Text = null;
 			cmbList.items.method_11();
 			if (formMain.GetContext() != null && formMain.GetContext().list_0.Count != 0 && seriesItems != null)
@@ -3057,11 +3057,11 @@ public partial class EventsManager : UserControl
 					}
 				}
 				cmbList.items.method_8(seriesItems.ToArray());
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(previousText))
 				{
 					for (int j = 0; j < cmbList.items.method_2(); j++)
 					{
-						if (cmbList.items.method_10(j).GetText() == text)
+						if (cmbList.items.method_10(j).GetText() == previousText)
 						{
 							suppressSelection = true;
 							cmbList.SelectedIndex(j);
@@ -3190,7 +3190,7 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal void RebuildGroupList()
 	{
-		bool flag = suppressSelection;
+		bool previousSuppress = suppressSelection;
 		try
 		{
 			suppressSelection = true;
@@ -3221,29 +3221,29 @@ public partial class EventsManager : UserControl
 					}
 				}
 			}
-			string text2 = null;
+			string selectedGroup = null;
 			if (cmbGroup.SelectedIndex > 0)
 			{
 				NListBoxItem nListBoxItem = cmbGroup.Items[cmbGroup.SelectedIndex];
-				text2 = nListBoxItem.Tag as string;
+				selectedGroup = nListBoxItem.Tag as string;
 			}
-			int num = 0;
-			string text3 = " ({0})";
+			int selectedIndex = 0;
+			string countFormat = " ({0})";
 			cmbGroup.Items.Clear();
 			NListBoxItem nListBoxItem2 = new NListBoxItem(AllGroupsLabel());
 			// The tag keeps the bare name because the text gets a count appended, and selection is
 			// compared by tag.
 			nListBoxItem2.Tag = nListBoxItem2.Text;
-			nListBoxItem2.Text += string.Format(text3, events.Count);
+			nListBoxItem2.Text += string.Format(countFormat, events.Count);
 			cmbGroup.Items.Add(nListBoxItem2);
 			NListBoxItem nListBoxItem3 = new NListBoxItem(GroupedByLabel());
 			nListBoxItem3.Tag = nListBoxItem3.Text;
 			cmbGroup.Items.Add(nListBoxItem3);
 			foreach (KeyValuePair<string, int> item in groupCounts)
 			{
-				if (text2 == item.Key)
+				if (selectedGroup == item.Key)
 				{
-					num = cmbGroup.Items.Count;
+					selectedIndex = cmbGroup.Items.Count;
 				}
 				SeriesStyle value;
 				if (previousGroups.ContainsKey(item.Key))
@@ -3258,15 +3258,15 @@ public partial class EventsManager : UserControl
 				EventGroups.Add(item.Key, value);
 				NListBoxItem nListBoxItem4 = new NListBoxItem(item.Key);
 				nListBoxItem4.Tag = nListBoxItem4.Text;
-				nListBoxItem4.Text += string.Format(text3, item.Value);
+				nListBoxItem4.Text += string.Format(countFormat, item.Value);
 				cmbGroup.Items.Add(nListBoxItem4);
 			}
-			cmbGroup.SelectedIndex = num;
+			cmbGroup.SelectedIndex = selectedIndex;
 			formMain.Graph.RefreshEventLists();
 		}
 		finally
 		{
-			suppressSelection = flag;
+			suppressSelection = previousSuppress;
 		}
 	}
 
@@ -3324,37 +3324,37 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal void LayoutControls()
 	{
-		int num;
+		int x;
 		if (cmbType.Visible)
 		{
-			num = cmbType.Bounds.Right + 6;
+			x = cmbType.Bounds.Right + 6;
 		}
 		else
 		{
-			num = cmbList.Bounds.Right + 6;
+			x = cmbList.Bounds.Right + 6;
 		}
-		int num2 = barCommand.Location.X - (num + lblGroup.Width + 6 + 6);
-		if (num2 > 188)
+		int groupWidth = barCommand.Location.X - (x + lblGroup.Width + 6 + 6);
+		if (groupWidth > 188)
 		{
-			if (num2 > cmbList.Width)
+			if (groupWidth > cmbList.Width)
 			{
-				num2 = cmbList.Width;
+				groupWidth = cmbList.Width;
 			}
-			cmbGroup.Width = num2;
-			lblGroup.Location = new System.Drawing.Point(num, lblTitle.Location.Y);
-			num += lblGroup.Width + 6;
-			cmbGroup.Location = new System.Drawing.Point(num, cmbList.Location.Y);
-			num2 = cmbList.Bounds.Bottom + 6;
-			dgvEvents.Location = new System.Drawing.Point(dgvEvents.Location.X, num2);
+			cmbGroup.Width = groupWidth;
+			lblGroup.Location = new System.Drawing.Point(x, lblTitle.Location.Y);
+			x += lblGroup.Width + 6;
+			cmbGroup.Location = new System.Drawing.Point(x, cmbList.Location.Y);
+			groupWidth = cmbList.Bounds.Bottom + 6;
+			dgvEvents.Location = new System.Drawing.Point(dgvEvents.Location.X, groupWidth);
 		}
 		else
 		{
-			num2 = cmbList.Bounds.Bottom + 6;
-			cmbGroup.Location = new System.Drawing.Point(cmbList.Location.X, num2);
+			groupWidth = cmbList.Bounds.Bottom + 6;
+			cmbGroup.Location = new System.Drawing.Point(cmbList.Location.X, groupWidth);
 			cmbGroup.Width = cmbList.Width;
-			lblGroup.Location = new System.Drawing.Point(lblTitle.Location.X, num2 + lblTitle.Location.Y - cmbList.Location.Y);
-			num2 = num2 + cmbGroup.Height + 6;
-			dgvEvents.Location = new System.Drawing.Point(dgvEvents.Location.X, num2);
+			lblGroup.Location = new System.Drawing.Point(lblTitle.Location.X, groupWidth + lblTitle.Location.Y - cmbList.Location.Y);
+			groupWidth = groupWidth + cmbGroup.Height + 6;
+			dgvEvents.Location = new System.Drawing.Point(dgvEvents.Location.X, groupWidth);
 		}
 		dgvEvents.Height = base.Height - dgvEvents.Location.Y - 6;
 	}
@@ -3385,36 +3385,36 @@ public partial class EventsManager : UserControl
 		}
 		foreach (DisaggregationEngine.StormEvent stormEvent in events.Values)
 		{
-			List<string> list = stormEvent.Group.Groups;
-			if (list == null || list.Count == 0)
+			List<string> groupNames = stormEvent.Group.Groups;
+			if (groupNames == null || groupNames.Count == 0)
 			{
 				continue;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < groupNames.Count; i++)
 			{
-				string text = list[i];
-				if (string.IsNullOrEmpty(text))
+				string group = groupNames[i];
+				if (string.IsNullOrEmpty(group))
 				{
 					continue;
 				}
-				if (dictionary.ContainsKey(text))
+				if (dictionary.ContainsKey(group))
 				{
-					dictionary.TryGetValue(text, out var value);
+					dictionary.TryGetValue(group, out var value);
 					value.Index++;
 					continue;
 				}
 				SeriesStyle groupStyle;
-				if (EventGroups.ContainsKey(text))
+				if (EventGroups.ContainsKey(group))
 				{
-					EventGroups.TryGetValue(text, out groupStyle);
+					EventGroups.TryGetValue(group, out groupStyle);
 				}
 				else
 				{
-					groupStyle = new SeriesStyle(text);
-					EventGroups.Add(text, groupStyle);
+					groupStyle = new SeriesStyle(group);
+					EventGroups.Add(group, groupStyle);
 				}
 				groupStyle.Index = 1;
-				dictionary.Add(text, groupStyle);
+				dictionary.Add(group, groupStyle);
 			}
 		}
 		if (selectedOnly)
@@ -3502,12 +3502,12 @@ public partial class EventsManager : UserControl
 		{
 			key = 1;
 		}
-		string text;
-		for (text = key.ToString(); events.ContainsKey(text); text = key.ToString())
+		string label;
+		for (label = key.ToString(); events.ContainsKey(label); label = key.ToString())
 		{
 			key++;
 		}
-		return text;
+		return label;
 	}
 
 	internal bool IsDuplicatePeriod(DisaggregationEngine.StormEvent stormEvent)
@@ -3562,12 +3562,12 @@ public partial class EventsManager : UserControl
 	/// </summary>
 	internal void UpdateSelectedEvents()
 	{
-		bool flag = cmbGroup.SelectedIndex > 1;
-		string text = null;
-		if (flag)
+		bool groupSelected = cmbGroup.SelectedIndex > 1;
+		string selectedGroup = null;
+		if (groupSelected)
 		{
 			NListBoxItem nListBoxItem = cmbGroup.Items[cmbGroup.SelectedIndex];
-			text = nListBoxItem.Tag as string;
+			selectedGroup = nListBoxItem.Tag as string;
 		}
 		selectedEvents.Clear();
 		if (cmbGroup.SelectedIndex == 1)
@@ -3588,7 +3588,7 @@ public partial class EventsManager : UserControl
 		}
 		foreach (DisaggregationEngine.StormEvent value2 in events.Values)
 		{
-			if (!flag || value2.Group.IsInGroup(text))
+			if (!groupSelected || value2.Group.IsInGroup(selectedGroup))
 			{
 				selectedEvents.Add(value2);
 			}

@@ -11,55 +11,55 @@ using PCSWMM;
 /// </summary>
 internal class FavoritePage : BaseFavorite
 {
-    private int int_0;
-    private int int_1;
-    private string string_0;
-    private string string_1;
-    private Color color_0;
-    private DataGridViewCellStyle dataGridViewCellStyle_0;
-    private DataGridViewCellStyle dataGridViewCellStyle_1;
+    private int favoriteId;
+    private int colorCode;
+    private string title;
+    private string description;
+    private Color color;
+    private DataGridViewCellStyle generalStyle;
+    private DataGridViewCellStyle numericStyle;
     internal int FavoriteId
     {
         get
         {
-            return this.int_0;
+            return this.favoriteId;
         }
         set
         {
-            this.int_0 = value;
+            this.favoriteId = value;
         }
     }
     internal int ColorCode
     {
         get
         {
-            return this.int_1;
+            return this.colorCode;
         }
         set
         {
-            this.int_1 = value;
+            this.colorCode = value;
         }
     }
     internal string Title
     {
         get
         {
-            return this.string_0;
+            return this.title;
         }
         set
         {
-            this.string_0 = value;
+            this.title = value;
         }
     }
     internal string Description
     {
         get
         {
-            return this.string_1;
+            return this.description;
         }
         set
         {
-            this.string_1 = value;
+            this.description = value;
         }
     }
     /// <summary>
@@ -70,42 +70,42 @@ internal class FavoritePage : BaseFavorite
     {
         get
         {
-            return this.color_0;
+            return this.color;
         }
         set
         {
-            this.color_0 = value;
+            this.color = value;
             // ColorTranslator.ToWin32 keeps only RGB, so alpha is lost when the value is stored.
-            this.ColorCode = ColorTranslator.ToWin32(this.color_0);
-            this.dataGridViewCellStyle_0.BackColor = this.Color;
-            this.dataGridViewCellStyle_1.BackColor = this.Color;
+            this.ColorCode = ColorTranslator.ToWin32(this.color);
+            this.generalStyle.BackColor = this.Color;
+            this.numericStyle.BackColor = this.Color;
         }
     }
 
     public DataGridViewCellStyle GeneralStyle {
         get
         {
-            return this.dataGridViewCellStyle_0;
+            return this.generalStyle;
         }
         // Both style setters read the Color field, which is still default(Color) when the
         // constructors call them, so the tint really comes from the later Color assignment.
         private set
         {
-            this.dataGridViewCellStyle_0 = value;
-            this.dataGridViewCellStyle_0.BackColor = this.Color;
+            this.generalStyle = value;
+            this.generalStyle.BackColor = this.Color;
         }
     }
     public DataGridViewCellStyle NumericStyle
     {
         get
         {
-            return this.dataGridViewCellStyle_1;
+            return this.numericStyle;
         }
         private set
         {
-            this.dataGridViewCellStyle_1 = value;
-            this.dataGridViewCellStyle_1.BackColor = this.Color;
-            this.dataGridViewCellStyle_1.Alignment = DataGridViewContentAlignment.MiddleRight;
+            this.numericStyle = value;
+            this.numericStyle.BackColor = this.Color;
+            this.numericStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
         }
     }
 

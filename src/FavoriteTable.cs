@@ -182,70 +182,70 @@ public class FavoriteTable : PCSWMM.BaseFavorite
         {
             if (iniFile != null)
             {
-                int num = 0;
+                int keyIndex = 0;
                 foreach (FavoriteTable table in tables)
                 {
                     // The header (code 1) always comes first for each table, because ParseEntries
                     // only creates a view from a code 1 line and drops other codes for unknown
                     // names.
-                    string text = table.Name + "=1," + table.IsQuery.ToString() + "," + table.TableKind.ToString() + "," + table.QueryText;
-                    iniFile.method_3("Saved Tables", "Location" + num.ToString(), text);
-                    num++;
+                    string entry = table.Name + "=1," + table.IsQuery.ToString() + "," + table.TableKind.ToString() + "," + table.QueryText;
+                    iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                    keyIndex++;
                     if (!string.IsNullOrEmpty(table.FilterText))
                     {
-                        text = table.Name + "=2," + table.FilterText;
-                        iniFile.method_3("Saved Tables", "Location" + num.ToString(), text);
-                        num++;
+                        entry = table.Name + "=2," + table.FilterText;
+                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                        keyIndex++;
                     }
                     if (!string.IsNullOrEmpty(table.SortText))
                     {
-                        text = table.Name + "=3," + table.SortText;
-                        iniFile.method_3("Saved Tables", "Location" + num.ToString(), text);
-                        num++;
+                        entry = table.Name + "=3," + table.SortText;
+                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                        keyIndex++;
                     }
                     // Only modes 0 to 4 are written; mode 5 and -1 are not saved.
                     if (table.LayoutMode >= 0 && table.LayoutMode <= 4)
                     {
                         // Example: mode 2 with value 37 is written as "Name=4,2-37".
-                        text = table.Name + "=4," + table.LayoutMode.ToString() + "-" + table.LayoutValue.ToString();
-                        iniFile.method_3("Saved Tables", "Location" + num.ToString(), text);
-                        num++;
+                        entry = table.Name + "=4," + table.LayoutMode.ToString() + "-" + table.LayoutValue.ToString();
+                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), entry);
+                        keyIndex++;
                     }
                     string text2 = table.ToRecord();
                     if (text2 != null)
                     {
-                        iniFile.method_3("Saved Tables", "Location" + num.ToString(), table.Name + "=5," + text2);
-                        num++;
+                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), table.Name + "=5," + text2);
+                        keyIndex++;
                     }
                     text2 = null;
-                    int num2 = 0;
+                    int namesInLine = 0;
                     // Column names are written in batches of up to 10 per line; 23 columns give
                     // three code 6 lines of 10, 10 and 3 names.
-                    foreach (string text3 in table.ColumnOrder.Keys)
+                    foreach (string column in table.ColumnOrder.Keys)
                     {
                         if (text2 == null)
                         {
-                            text2 = text3;
+                            text2 = column;
                         }
                         else
                         {
-                            text2 = text2 + "," + text3;
+                            text2 = text2 + "," + column;
                         }
-                        num2++;
-                        if (num2 >= 10)
+                        namesInLine++;
+                        if (namesInLine >= 10)
                         {
                             text2 = table.Name + "=6," + text2;
-                            iniFile.method_3("Saved Tables", "Location" + num.ToString(), text2);
-                            num++;
+                            iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), text2);
+                            keyIndex++;
                             text2 = null;
-                            num2 = 0;
+                            namesInLine = 0;
                         }
                     }
                     if (text2 != null)
                     {
                         text2 = table.Name + "=6," + text2;
-                        iniFile.method_3("Saved Tables", "Location" + num.ToString(), text2);
-                        num++;
+                        iniFile.method_3("Saved Tables", "Location" + keyIndex.ToString(), text2);
+                        keyIndex++;
                     }
                 }
             }
@@ -279,19 +279,19 @@ public class FavoriteTable : PCSWMM.BaseFavorite
                 for (int i = 0; i < lines.Count; i++)
                 {
                     string text = lines[i];
-                    int num = text.IndexOf(c);
-                    if (num <= 0)
+                    int separator = text.IndexOf(c);
+                    if (separator <= 0)
                     {
                         continue;
                     }
-                    text = text.Substring(num + 1);
-                    num = text.IndexOf(c);
-                    if (num <= 0)
+                    text = text.Substring(separator + 1);
+                    separator = text.IndexOf(c);
+                    if (separator <= 0)
                     {
                         continue;
                     }
-                    string text2 = text.Substring(0, num);
-                    text = text.Substring(num + 1);
+                    string name = text.Substring(0, separator);
+                    text = text.Substring(separator + 1);
                     // At least the two-character code plus one payload character is needed, so a
                     // code with an empty payload is skipped.
                     if (text.Length >= 3)
@@ -300,39 +300,39 @@ public class FavoriteTable : PCSWMM.BaseFavorite
                         FavoriteTable table;
                         if (a == "1,")
                         {
-                            FavoriteTable.ParseHeader(tables, isShared, text2, text.Substring(2));
+                            FavoriteTable.ParseHeader(tables, isShared, name, text.Substring(2));
                         }
                         else if (a == "2,")
                         {
-                            if (tables.ContainsKey(text2))
+                            if (tables.ContainsKey(name))
                             {
-                                tables.TryGetValue(text2, out table);
+                                tables.TryGetValue(name, out table);
                                 table.FilterText = text.Substring(2);
                             }
                         }
                         else if (a == "3,")
                         {
-                            if (tables.ContainsKey(text2))
+                            if (tables.ContainsKey(name))
                             {
-                                tables.TryGetValue(text2, out table);
+                                tables.TryGetValue(name, out table);
                                 table.SortText = text.Substring(2);
                             }
                         }
                         else if (a == "4,")
                         {
-                            FavoriteTable.ParseLayout(tables, text2, text.Substring(2));
+                            FavoriteTable.ParseLayout(tables, name, text.Substring(2));
                         }
                         else if (a == "5,")
                         {
-                            if (tables.ContainsKey(text2))
+                            if (tables.ContainsKey(name))
                             {
-                                tables.TryGetValue(text2, out table);
+                                tables.TryGetValue(name, out table);
                                 table.ReadRecord(text.Substring(2));
                             }
                         }
                         else if (a == "6,")
                         {
-                            FavoriteTable.ParseColumns(tables, text2, text.Substring(2));
+                            FavoriteTable.ParseColumns(tables, name, text.Substring(2));
                         }
                     }
                 }
@@ -462,15 +462,15 @@ public class FavoriteTable : PCSWMM.BaseFavorite
         }
         else
         {
-            int num = 0;
+            int visibleCount = 0;
             for (int i = 0; i < dataGridView.Columns.Count; i++)
             {
                 if (dataGridView.Columns[i].Visible)
                 {
-                    num++;
+                    visibleCount++;
                 }
             }
-            result = (num < this.MinVisibleColumns);
+            result = (visibleCount < this.MinVisibleColumns);
         }
         return result;
     }

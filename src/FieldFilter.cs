@@ -111,18 +111,18 @@ internal class FieldFilter : FieldBase
 				{
 					// Flow length is filled in only when it is missing or zero and the width is
 					// positive, so a zero width never divides.
-					double num = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Length"));
-					if (num == 0.0)
+					double length = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Length"));
+					if (length == 0.0)
 					{
-						double num2 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Width"));
-						double num3 = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Area"));
-						if (num2 > 0.0)
+						double width = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Width"));
+						double area = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, "Area"));
+						if (width > 0.0)
 						{
 							// Area is in hectares or acres, so SI gives area*10000/width and US
 							// gives area*43560/width. For example, 2 ha and 50 m give 400 m.
-							num = ((tProject.UnitSystem != FieldCatalog.TUnitSystem.SI) ? (num3 * 43560.0 / num2) : (num3 * 10000.0 / num2));
-							num = Math.Round(num, 3);
-							shape.SetField("Length", num);
+							length = ((tProject.UnitSystem != FieldCatalog.TUnitSystem.SI) ? (area * 43560.0 / width) : (area * 10000.0 / width));
+							length = Math.Round(length, 3);
+							shape.SetField("Length", length);
 						}
 					}
 				}
@@ -216,19 +216,19 @@ internal class FieldFilter : FieldBase
 		lineEnd = definition.IndexOf("\r\n");
 		if (lineEnd > 0)
 		{
-			string text = definition.Substring(0, lineEnd).Trim();
+			string header = definition.Substring(0, lineEnd).Trim();
 			// A header containing "Condition" or "if" anywhere, in any case, is rejected. This
 			// includes words that merely contain these letters.
-			if (text.IndexOf("Condition", StringComparison.InvariantCultureIgnoreCase) >= 0)
+			if (header.IndexOf("Condition", StringComparison.InvariantCultureIgnoreCase) >= 0)
 			{
 				return false;
 			}
-			if (text.IndexOf("if", StringComparison.InvariantCultureIgnoreCase) >= 0)
+			if (header.IndexOf("if", StringComparison.InvariantCultureIgnoreCase) >= 0)
 			{
 				return false;
 			}
 			Parser = new AttributeNode(FileKind);
-			Parser.ParseText(text);
+			Parser.ParseText(header);
 			if (Parser.HasError())
 			{
 				return false;
@@ -298,9 +298,9 @@ internal class FieldFilter : FieldBase
 		{
 			condition = condition.Substring(num);
 		}
-		bool flag;
+		bool isDefault;
 		// A "default" condition has no operand. A later default replaces an earlier one.
-		if (!(flag = AppHelpers.EqualsIgnoreCaseTrimmed(condition, "default")))
+		if (!(isDefault = AppHelpers.EqualsIgnoreCaseTrimmed(condition, "default")))
 		{
 			AttributeNode termParser = new AttributeNode(FileKind);
 			clause.Operand = termParser.ParseTerm(condition, FileKind);
@@ -326,7 +326,7 @@ internal class FieldFilter : FieldBase
 			error = clause.Value.ErrorMessage();
 			return false;
 		}
-		if (flag)
+		if (isDefault)
 		{
 			DefaultClause = clause;
 		}

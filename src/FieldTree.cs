@@ -350,9 +350,9 @@ internal class FieldTree : ProjectTreeView
         treeNode1.Nodes.Insert(index, node);
       else
         treeNode1.Nodes.Add(node);
-      TreeNodeEventArgs eventArgs1_1 = new TreeNodeEventArgs(node);
-      eventArgs1_1.TargetIndex = node.Index;
-      this.OnFieldChanged((EventArgs) eventArgs1_1);
+      TreeNodeEventArgs moveArgs = new TreeNodeEventArgs(node);
+      moveArgs.TargetIndex = node.Index;
+      this.OnFieldChanged((EventArgs) moveArgs);
     }
     return true;
   }

@@ -85,7 +85,7 @@ public sealed partial class FileRegistry
 	/// </summary>
 	internal FileType CollectMatchingFunctions(Regex pattern, string name, string functionKey)
 	{
-		FileType fileType = FileType.smethod_0(null);
+		FileType fileType = FileType.FromPath(null);
 		bool matched = false;
 		for (int i = 0; i < FileTypes.Count; i++)
 		{
@@ -239,7 +239,7 @@ public sealed partial class FileRegistry
 		}
 		if (i >= FileTypes.Count)
 		{
-			fileType = FileType.smethod_0(path);
+			fileType = FileType.FromPath(path);
 			if (!fileType.LoadContents(isScenario))
 			{
 				return false;
@@ -440,7 +440,7 @@ public sealed partial class FileRegistry
 			TGIS_LayerVector layer = fileType.tgis_LayerVector_0;
 			Dictionary<string, int> selection = fileType.GetSelectedKeys();
 			DateTime lastLoad = fileType.LastLoad;
-			FileType reloaded = FileType.smethod_0(fileType.FilePath);
+			FileType reloaded = FileType.FromPath(fileType.FilePath);
 			reloaded.tgis_LayerVector_0 = layer;
 			if (!reloaded.CanOpenForRead())
 			{

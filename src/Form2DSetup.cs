@@ -119,13 +119,13 @@ public class Form2DSetup : HelpAwareForm
 
         FormMain.ApplyUiFont(this);
         // Labels are measured after ApplyUiFont, because their AutoSize width depends on the font.
-        int num = AppHelpers.GetMaxRightEdge(new Control[] { lblBounding, lblPoints, lblBlock, lblEdge, lblDownstream, lblCenterline, lblDEM, lblElevation, lblHydro,lblBreakline,lblWSE,lblDownspouts,lblInflow,lblProfile});
+        int labelRight = AppHelpers.GetMaxRightEdge(new Control[] { lblBounding, lblPoints, lblBlock, lblEdge, lblDownstream, lblCenterline, lblDEM, lblElevation, lblHydro,lblBreakline,lblWSE,lblDownspouts,lblInflow,lblProfile});
         // The combos move only when the widest label's right edge, less 3 pixels, passes the
         // combos' left edge. With the designer's combo X of 133, a label edge at 140 gives 137,
         // which is past 133, so every combo is shifted.
-        if (num - 3 > this.cmbBlock.Location.X)
+        if (labelRight - 3 > this.cmbBlock.Location.X)
         {
-            AppHelpers.AlignControlsLeft(new Control[] { cmbBoundary, cmbPoints, cmbBlock, cmbCenterline, cmbDEM, cmbEdge,cmbElevation,cmbHydrograph,cmbDownstream,cmbBreakline,cmbWSE,cmbProfile,cmbInflow,cmbDownspouts }, num, true);
+            AppHelpers.AlignControlsLeft(new Control[] { cmbBoundary, cmbPoints, cmbBlock, cmbCenterline, cmbDEM, cmbEdge,cmbElevation,cmbHydrograph,cmbDownstream,cmbBreakline,cmbWSE,cmbProfile,cmbInflow,cmbDownspouts }, labelRight, true);
         }
     }
 
@@ -445,10 +445,10 @@ public class Form2DSetup : HelpAwareForm
 
     private void newInflowCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Inflows";
-        string text2 = Localizer2.GetLocalizedString("10868");
+        string layerName = "Inflows";
+        string description = Localizer2.GetLocalizedString("10868");
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, text2, out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, layerName, description, out layerVector, true))
         {
             // New layers get the same field set that ValidateInputs checks this row against:
             // FlowSeriesFields here, BuildingFields for downspouts, NameFields for profiles,
@@ -474,10 +474,10 @@ public class Form2DSetup : HelpAwareForm
 
     private void newDownspoutsCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Downspouts";
-        string text2 = Localizer2.GetLocalizedString("10871");
+        string layerName = "Downspouts";
+        string description = Localizer2.GetLocalizedString("10871");
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, text2, out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, layerName, description, out layerVector, true))
         {
             MeshBuilder.AddLayerFields(layerVector, TGIS_ShapeType.Point, MeshBuilder.BuildingFields());
             cmbDownspouts.AddItem(layerVector.Name);
@@ -498,10 +498,10 @@ public class Form2DSetup : HelpAwareForm
 
     private void newProfileCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Profiles";
-        string text2 = Localizer2.GetLocalizedString("10874");
+        string layerName = "Profiles";
+        string description = Localizer2.GetLocalizedString("10874");
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, text2, out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, layerName, description, out layerVector, true))
         {
             MeshBuilder.AddLayerFields(layerVector, TGIS_ShapeType.Arc, MeshBuilder.NameFields());
             MeshBuilder.ApplyOrangeLineStyle(layerVector);
@@ -524,12 +524,12 @@ public class Form2DSetup : HelpAwareForm
         ItemGridControl gControl;
         if ((gControl = (sender as ItemGridControl)) != null && gControl != null && gControl.GetSelectedIndex() >= 0)
         {
-            string text = gControl.Text;
-            if (string.IsNullOrWhiteSpace(text))
+            string name = gControl.Text;
+            if (string.IsNullOrWhiteSpace(name))
             {
                 return;
             }
-            TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(this.formMain.MapViewer, text);
+            TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(this.formMain.MapViewer, name);
             if (layer == null)
             {
                 return;
@@ -563,9 +563,9 @@ public class Form2DSetup : HelpAwareForm
 
     private void newCenterlineCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Centerlines";
+        string layerName = "Centerlines";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("1758"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, layerName, Localizer2.GetLocalizedString("1758"), out layerVector, true))
         {
             MeshBuilder.ApplyGreenLineStyle(layerVector);
             cmbCenterline.AddItem(layerVector.Name);
@@ -678,10 +678,10 @@ public class Form2DSetup : HelpAwareForm
     private void newBoundaryCommand_Click(object sender, CommandEventArgs e)
     {
         // An empty result means no layer was created, and the row is left unchanged.
-        string text = this.formMain.GetMeshBuilder().CreateCellLayer();
-        if (!string.IsNullOrEmpty(text))
+        string layerName = this.formMain.GetMeshBuilder().CreateCellLayer();
+        if (!string.IsNullOrEmpty(layerName))
         {
-            cmbBoundary.Items.Add(text);
+            cmbBoundary.Items.Add(layerName);
             cmbBoundary.SetSelectedIndex(cmbBoundary.Items.GetCount() - 1);
         }
     }
@@ -740,10 +740,10 @@ public class Form2DSetup : HelpAwareForm
     private void newObstructionCommand_Click(object sender, CommandEventArgs e)
     {
         // An empty result means no layer was created, and the row is left unchanged.
-        string text = this.formMain.GetMeshBuilder().CreateObstructionLayer();
-        if (!string.IsNullOrEmpty(text))
+        string layerName = this.formMain.GetMeshBuilder().CreateObstructionLayer();
+        if (!string.IsNullOrEmpty(layerName))
         {
-            cmbBlock.AddItem(text);
+            cmbBlock.AddItem(layerName);
         }
     }
 
@@ -756,9 +756,9 @@ public class Form2DSetup : HelpAwareForm
 
     private void newPointsCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "2D Nodes";
+        string layerName = "2D Nodes";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, Localizer2.GetLocalizedString("1765"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, layerName, Localizer2.GetLocalizedString("1765"), out layerVector, true))
         {
             MeshBuilder.InitializeLayer(layerVector, Color.Red);
             cmbPoints.AddItem(layerVector.Name);
@@ -844,9 +844,9 @@ public class Form2DSetup : HelpAwareForm
 
     private void newEdgeCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Edge";
+        string layerName = "Edge";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("1768"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, layerName, Localizer2.GetLocalizedString("1768"), out layerVector, true))
         {
             MeshBuilder.ApplyDarkRedLineStyle(layerVector);
             cmbEdge.AddItem(layerVector.Name);
@@ -907,10 +907,10 @@ public class Form2DSetup : HelpAwareForm
     private void newDownstreamCommand_Click(object sender, CommandEventArgs e)
     {
         // An empty result adds nothing to the downstream row.
-        string text = this.formMain.GetMeshBuilder().GetBoundaryLayerName();
-        if (!string.IsNullOrEmpty(text))
+        string layerName = this.formMain.GetMeshBuilder().GetBoundaryLayerName();
+        if (!string.IsNullOrEmpty(layerName))
         {
-            cmbDownstream.AddItem(text);
+            cmbDownstream.AddItem(layerName);
         }
     }
 
@@ -1301,9 +1301,9 @@ public class Form2DSetup : HelpAwareForm
 
     private void newElevationCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Elevations";
+        string layerName = "Elevations";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, Localizer2.GetLocalizedString("1776"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, layerName, Localizer2.GetLocalizedString("1776"), out layerVector, true))
         {
             MeshBuilder.InitializeLayer(layerVector, Color.Blue);
             cmbElevation.AddItem(layerVector.Name);
@@ -1324,9 +1324,9 @@ public class Form2DSetup : HelpAwareForm
 
     private void newHydrographCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Hydrographs";
+        string layerName = "Hydrographs";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("1779"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, layerName, Localizer2.GetLocalizedString("1779"), out layerVector, true))
         {
             MeshBuilder.AddLayerFields(layerVector, TGIS_ShapeType.Arc, MeshBuilder.FlowFields());
             cmbHydrograph.AddItem(layerVector.Name);
@@ -1348,9 +1348,9 @@ public class Form2DSetup : HelpAwareForm
 
     private void newBreaklineCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Breaklines";
+        string layerName = "Breaklines";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, text, Localizer2.GetLocalizedString("3745"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Arc, layerName, Localizer2.GetLocalizedString("3745"), out layerVector, true))
         {
             cmbBreakline.AddItem(layerVector.Name);
         }
@@ -1369,9 +1369,9 @@ public class Form2DSetup : HelpAwareForm
 
     private void newWseCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = "Water surface elevations";
+        string layerName = "Water surface elevations";
         TGIS_LayerVector layerVector;
-        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, text, Localizer2.GetLocalizedString("5361"), out layerVector, true))
+        if (MeshBuilder.PromptNewLayer(TGIS_ShapeType.Point, layerName, Localizer2.GetLocalizedString("5361"), out layerVector, true))
         {
             MeshBuilder.AddLayerFields(layerVector, TGIS_ShapeType.Point, MeshBuilder.HeadFields());
             cmbWSE.AddItem(layerVector.Name);

@@ -1297,7 +1297,7 @@ public class FormAlignConduit : HelpAwareForm
         offsets.Comment = link.ID;
         offsets.LoadOffsets(hasTimeArray, link, this.formMain.GetProject());
 
-        ImportRecord xsect = FormXsect.smethod_14(link.Data[16]);
+        ImportRecord xsect = FormXsect.FindShapeRecord(link.Data[16]);
         if (xsect != null && xsect.isActive)
         {
             _lstLinksEx.Add(offsets);

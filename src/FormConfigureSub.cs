@@ -331,7 +331,7 @@ public class FormConfigureSub : Form
 				TimeseriesSqlLoader loader = new TimeseriesSqlLoader(formMain, true);
 				txtSQL.Text = link.FilePath;
 				settingsChanged = true;
-				FileType fileType = FileType.smethod_0(null);
+				FileType fileType = FileType.FromPath(null);
 				if (loader.LoadTimeseries(link, fileType))
 				{
 					formMain.GetContext().method_13(fileType);

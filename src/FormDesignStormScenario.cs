@@ -928,7 +928,7 @@ public class FormDesignStormScenario : HelpAwareForm
                 }
                 else
                 {
-                    FileType fileType = PCSWMM.FileType.smethod_0(paths[i]);
+                    FileType fileType = PCSWMM.FileType.FromPath(paths[i]);
                     if (fileType.LoadContents(false))
                     {
                         loadedFiles.Add(fileType);

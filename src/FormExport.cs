@@ -275,7 +275,7 @@ public class FormExport : HelpAwareForm
                 }
                 else
                 {
-                    FileType newFile = FileType.smethod_0(text);
+                    FileType newFile = FileType.FromPath(text);
                     for (int i = 0; i < list.Count; i++)
                     {
                         FunctionType functionType = list[i];

@@ -136,7 +136,7 @@ public class FormHRAPGrid : Form
 				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1719"), AppHelpers.StripUnitSuffix(this.lblDst.Text)), MessageBoxIcon.Hand);
 				this.txtDst.Focus();
 			}
-			else if (!System.IO.File.Exists(this.txtDst.Text) || FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(this.txtDst.Text), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
+			else if (!System.IO.File.Exists(this.txtDst.Text) || FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(this.txtDst.Text), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
 			{
 				// outputPath is set only when Matches returns true, so callers can treat a null
 				// outputPath after closing as cancel or failure.

@@ -232,29 +232,29 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void AlignUnitCombos()
 	{
-		int num = AppHelpers.GetMaxRightEdge(new Control[]
+		int labelRight = AppHelpers.GetMaxRightEdge(new Control[]
 		{
 			this.lblRainUnits,
 			this.lblTimeUnits
 		});
-		if (num > this.cmbRainUnits.Location.X)
+		if (labelRight > this.cmbRainUnits.Location.X)
 		{
-			this.cmbRainUnits.Location = new System.Drawing.Point(num, this.cmbRainUnits.Location.Y);
-			this.cmbTimeUnits.Location = new System.Drawing.Point(num, this.cmbTimeUnits.Location.Y);
+			this.cmbRainUnits.Location = new System.Drawing.Point(labelRight, this.cmbRainUnits.Location.Y);
+			this.cmbTimeUnits.Location = new System.Drawing.Point(labelRight, this.cmbTimeUnits.Location.Y);
 		}
 	}
 
 	internal void LoadFromAttributes()
 	{
 		string defaultValue = RunoffOptions.FieldDefinitions()[14].string_0;
-		string text;
-		string text2;
-		this.formMain.attrCtrl.method_107(defaultValue, out text, out text2);
-		if (!string.IsNullOrEmpty(text))
+		string title;
+		string okText;
+		this.formMain.attrCtrl.method_107(defaultValue, out title, out okText);
+		if (!string.IsNullOrEmpty(title))
 		{
-			this.Text = text;
+			this.Text = title;
 		}
-		FormPattern.smethod_5(this.btnOK, text2, this.GetOkButtonMaxWidth(), true);
+		FormPattern.smethod_5(this.btnOK, okText, this.GetOkButtonMaxWidth(), true);
 		this.EnableSelection();
 		this.selectRowOnOpen = true;
 	}
@@ -482,17 +482,17 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		// "Duration (min", so pasted text that starts with the grid's own header, with any closing
 		// unit, is read as headed. Text that starts with the plain word "Duration" is also read as
 		// headed.
-		string text2 = this.GetDurationHeaderPrefix();
-		bool flag;
+		string headerPrefix = this.GetDurationHeaderPrefix();
+		bool hasPrefix;
 		DataTable dataTable;
-		if (!(flag = text.StartsWith(text2)) && !text.StartsWith("Duration"))
+		if (!(hasPrefix = text.StartsWith(headerPrefix)) && !text.StartsWith("Duration"))
 		{
 			dataTable = this.ReadClipboardValues();
 		}
 		else
 		{
 			dataTable = this.ReadClipboardTableWithHeader();
-			if (flag && dataTable != null && dataTable.Columns.Count > 0)
+			if (hasPrefix && dataTable != null && dataTable.Columns.Count > 0)
 			{
 				dataTable.Columns[0].Caption = this.grid.Columns[0].HeaderText;
 			}
@@ -502,13 +502,13 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private string GetDurationHeaderPrefix()
 	{
-		string text = this.grid.Columns[0].HeaderText;
-		int num = text.IndexOf(')');
-		if (num > 0)
+		string prefix = this.grid.Columns[0].HeaderText;
+		int closeParen = prefix.IndexOf(')');
+		if (closeParen > 0)
 		{
-			text = text.Substring(0, num);
+			prefix = prefix.Substring(0, closeParen);
 		}
-		return text;
+		return prefix;
 	}
 
 	private DataTable ReadClipboardValues()
@@ -522,21 +522,21 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		// way. Empty fields are removed, so repeated delimiters count as one.
 		char[] separators = this.gridCommands.DetectDelimiter(array[0]);
 		string[] array2 = array[0].Split(separators, System.StringSplitOptions.RemoveEmptyEntries);
-		bool flag;
-		DataTable dataTable = this.CreateTableFromHeader(array2, out flag);
+		bool hasDuration;
+		DataTable dataTable = this.CreateTableFromHeader(array2, out hasDuration);
 		// No rows right after header parsing means the first line was text headers, not numbers.
 		// Grid captions are then not applied over those headers.
-		bool flag2 = dataTable != null && dataTable.Rows.Count == 0;
+		bool headerOnly = dataTable != null && dataTable.Rows.Count == 0;
 		// A single line whose field count differs from the first line rejects the whole paste
 		// (null). Finish then falls back to the generic grid paste.
 		if (dataTable != null && dataTable.Columns.Count != 0 && this.TryAddRows(dataTable, array, separators))
 		{
-			if (!flag)
+			if (!hasDuration)
 			{
 				this.InsertDurationColumn(dataTable);
 			}
 			this.InsertMissingColumns(dataTable);
-			if (!flag2)
+			if (!headerOnly)
 			{
 				this.ApplyGridCaptions(dataTable);
 			}
@@ -547,8 +547,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void ApplyGridCaptions(DataTable table)
 	{
-		int num = System.Math.Min(table.Columns.Count, this.grid.Columns.Count);
-		for (int i = 0; i < num; i++)
+		int count = System.Math.Min(table.Columns.Count, this.grid.Columns.Count);
+		for (int i = 0; i < count; i++)
 		{
 			table.Columns[i].Caption = this.grid.Columns[i].HeaderText;
 		}
@@ -562,12 +562,12 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		if (values != null && values.Length >= 2)
 		{
 			DataTable result = this.CreateTable(values);
-			string text = this.StripYearSuffix(values[0]);
+			string firstValue = this.StripYearSuffix(values[0]);
 			// A first value that carried a year suffix such as "-yr" marks the data as having its
 			// own duration/return-period column.
-			if (values[0].Length > text.Length)
+			if (values[0].Length > firstValue.Length)
 			{
-				values[0] = text;
+				values[0] = firstValue;
 				hasDuration = true;
 			}
 			// The first line becomes a data row only when every field parses as a number under the
@@ -606,7 +606,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void InsertColumnIfNumeric(DataTable table, int columnIndex)
 	{
-		bool flag = true;
+		bool allParse = true;
 		// A blank column is inserted at this index only when every row's value there parses. With
 		// no rows at all, the check passes and the column is inserted. A row too short to have
 		// this index throws, which is caught and counts as a failure.
@@ -618,10 +618,10 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			}
 			catch
 			{
-				flag = false;
+				allParse = false;
 			}
 		}
-		if (flag)
+		if (allParse)
 		{
 			// SetOrdinal moves the new column into place and shifts later columns right. Index 1
 			// must be done before index 2 for both to end up where the grid expects.
@@ -635,8 +635,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		table.Columns.Add(this.grid.Columns[0].HeaderText).SetOrdinal(0);
 		// Only as many durations as both the table and the grid have rows are copied. Extra pasted
 		// rows keep an empty duration.
-		int num = System.Math.Min(table.Rows.Count, this.grid.Rows.Count);
-		for (int i = 0; i < num; i++)
+		int count = System.Math.Min(table.Rows.Count, this.grid.Rows.Count);
+		for (int i = 0; i < count; i++)
 		{
 			table.Rows[i][0] = this.grid.Rows[i].Cells[0].Value;
 		}
@@ -704,10 +704,10 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		else
 		{
-			int num = value.ToLower().IndexOf("-y");
-			if (num > 0)
+			int suffixIndex = value.ToLower().IndexOf("-y");
+			if (suffixIndex > 0)
 			{
-				value = value.Substring(0, num);
+				value = value.Substring(0, suffixIndex);
 			}
 		}
 		return value;
@@ -718,16 +718,16 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		DataTable dataTable = new DataTable();
 		for (int i = 0; i < headers.Length; i++)
 		{
-			string text = headers[i];
-			if (text == "Duration")
+			string header = headers[i];
+			if (header == "Duration")
 			{
-				text = this.grid.Columns[0].HeaderText;
+				header = this.grid.Columns[0].HeaderText;
 			}
 			else
 			{
-				text = this.NormalizeDurationHeader(text);
+				header = this.NormalizeDurationHeader(header);
 			}
-			dataTable.Columns.Add(text);
+			dataTable.Columns.Add(header);
 		}
 		return dataTable;
 	}
@@ -750,14 +750,14 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		else
 		{
-			string text;
-			if (this.TryNormalizeMinutes(header, out text))
+			string normalized;
+			if (this.TryNormalizeMinutes(header, out normalized))
 			{
-				header = text;
+				header = normalized;
 			}
-			else if (this.TryNormalizeHours(header, out text))
+			else if (this.TryNormalizeHours(header, out normalized))
 			{
-				header = text;
+				header = normalized;
 			}
 		}
 		return header;
@@ -773,10 +773,10 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		result = header;
 		if (match.Success)
 		{
-			int num = header.IndexOf("min");
-			if (num > 0)
+			int unitIndex = header.IndexOf("min");
+			if (unitIndex > 0)
 			{
-				result = header.Substring(0, num);
+				result = header.Substring(0, unitIndex);
 				if (!char.IsDigit(result[result.Length - 1]))
 				{
 					result = result.Substring(0, result.Length - 1);
@@ -795,10 +795,10 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		result = header;
 		if (match.Success)
 		{
-			int num = header.IndexOf("hr");
-			if (num > 0)
+			int unitIndex = header.IndexOf("hr");
+			if (unitIndex > 0)
 			{
-				result = header.Substring(0, num);
+				result = header.Substring(0, unitIndex);
 				if (!char.IsDigit(result[result.Length - 1]))
 				{
 					result = result.Substring(0, result.Length - 1);
@@ -880,23 +880,23 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			{
 				// The new duration is labelled in the same format the grid uses, so the duplicate
 				// check below compares like with like.
-				string text = IdfCurve.FormatDurationLabel(formAddIDFDuration.durationMinutes);
-				int num;
+				string durationLabel = IdfCurve.FormatDurationLabel(formAddIDFDuration.durationMinutes);
+				int columnIndex;
 				// FindColumn compares headers trimmed and case-insensitive. An existing duration
 				// is reported and nothing is inserted.
-				if (this.FindColumn(text, out num))
+				if (this.FindColumn(durationLabel, out columnIndex))
 				{
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4876"), text), System.Windows.Forms.MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4876"), durationLabel), System.Windows.Forms.MessageBoxIcon.Hand);
 				}
-				else if (this.TryInsertDuration(text, out num))
+				else if (this.TryInsertDuration(durationLabel, out columnIndex))
 				{
 					DataGridViewTextBoxColumn dataGridViewTextBoxColumn = new DataGridViewTextBoxColumn();
 					dataGridViewTextBoxColumn.Name = "col" + this.grid.Columns.Count;
-					dataGridViewTextBoxColumn.HeaderText = text;
+					dataGridViewTextBoxColumn.HeaderText = durationLabel;
 					dataGridViewTextBoxColumn.ValueType = typeof(double);
 					// The curve decides the insert position. The grid column goes to the same
 					// index so grid columns stay aligned with the curve's durations.
-					this.grid.Columns.Insert(num, dataGridViewTextBoxColumn);
+					this.grid.Columns.Insert(columnIndex, dataGridViewTextBoxColumn);
 					IdfCurve.AutoSizeColumns(this.grid);
 					this.Pause();
 				}
@@ -930,26 +930,26 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void RemoveDurationColumns(List<string> names)
 	{
-		bool flag = false;
+		bool removed = false;
 		// The first name with no matching column stops the loop with a message. Columns removed
 		// before it stay removed, and in that case the curve is neither marked dirty nor refit.
 		for (int i = 0; i < names.Count; i++)
 		{
-			string text = names[i];
-			int num;
-			if (!this.FindColumn(text, out num))
+			string name = names[i];
+			int columnIndex;
+			if (!this.FindColumn(name, out columnIndex))
 			{
-				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4877"), text), System.Windows.Forms.MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("4877"), name), System.Windows.Forms.MessageBoxIcon.Hand);
 				return;
 			}
-			if (this.RemoveDurationColumn(text))
+			if (this.RemoveDurationColumn(name))
 			{
-				this.grid.Columns.RemoveAt(num);
+				this.grid.Columns.RemoveAt(columnIndex);
 				IdfCurve.AutoSizeColumns(this.grid);
-				flag = true;
+				removed = true;
 			}
 		}
-		if (flag)
+		if (removed)
 		{
 			this.Pause();
 			this.RecalculateFit();
@@ -982,8 +982,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		this.GetCurrentIdf(out idf);
 		if (idf != null)
 		{
-			double num = IdfCurve.ParseDurationMinutes(header);
-			return idf.RemoveDuration(num);
+			double minutes = IdfCurve.ParseDurationMinutes(header);
+			return idf.RemoveDuration(minutes);
 		}
 		return false;
 	}
@@ -1011,8 +1011,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		this.GetCurrentIdf(out idf);
 		if (idf != null)
 		{
-			double num = IdfCurve.ParseDurationMinutes(header);
-			return idf.InsertDuration(num, out columnIndex);
+			double minutes = IdfCurve.ParseDurationMinutes(header);
+			return idf.InsertDuration(minutes, out columnIndex);
 		}
 		return false;
 	}
@@ -1099,13 +1099,13 @@ public class FormIDF : HelpAwareForm, IWorkflow
 				// The copy shares no state with the source, and the temporary file is deleted
 				// afterwards.
 				string copyName = idf.Name + " - Copy";
-				string text = System.IO.Path.GetTempFileName();
-				idf.SaveToFile(text);
+				string tempPath = System.IO.Path.GetTempFileName();
+				idf.SaveToFile(tempPath);
 				idf = new IdfCurve();
-				idf.Load(text);
+				idf.Load(tempPath);
 				idf.Name = this.GetUniqueName(copyName);
 				this.AddToList(idf);
-				System.IO.File.Delete(text);
+				System.IO.File.Delete(tempPath);
 				return;
 			}
 			FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("9651"), System.Windows.Forms.MessageBoxIcon.Hand);
@@ -1289,8 +1289,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void graph_PeDataHotSpot(object sender, Gigasoft.ProEssentials.EventArg.DataHotSpotEventArgs e)
 	{
-		string text = IDFTab.smethod_0(this.graph.PeString.SubsetLabels[e.SubsetIndex]);
-		EventsManager.SelectRowByName(this.grid, text);
+		string name = IDFTab.smethod_0(this.graph.PeString.SubsetLabels[e.SubsetIndex]);
+		EventsManager.SelectRowByName(this.grid, name);
 	}
 
 	private void graph_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -1347,12 +1347,12 @@ public class FormIDF : HelpAwareForm, IWorkflow
 	{
 		// Layout works upward from the buttons: 12 px margin, 6 px between OK and Cancel, 8 px
 		// gaps elsewhere.
-		int num = this.ClientSize.Height - 12 - this.btnCancel.Height;
-		int num2 = this.ClientSize.Width - 12 - this.btnCancel.Width;
-		this.btnCancel.Location = new System.Drawing.Point(num2, num);
-		num2 = num2 - 6 - this.btnOK.Width;
-		this.btnOK.Location = new System.Drawing.Point(num2, num);
-		this.lstIDF.Height = num - 8 - this.lstIDF.Location.Y;
+		int buttonY = this.ClientSize.Height - 12 - this.btnCancel.Height;
+		int buttonX = this.ClientSize.Width - 12 - this.btnCancel.Width;
+		this.btnCancel.Location = new System.Drawing.Point(buttonX, buttonY);
+		buttonX = buttonX - 6 - this.btnOK.Width;
+		this.btnOK.Location = new System.Drawing.Point(buttonX, buttonY);
+		this.lstIDF.Height = buttonY - 8 - this.lstIDF.Location.Y;
 		this.gridPanel.Width = this.btnCancel.Bounds.Right - this.gridPanel.Location.X;
 		int height;
 		if (this.grid.Rows.Count > 0)
@@ -1367,12 +1367,12 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		// 6 rows of 22 px gives 167 px. When the form is too short, the grid top stops at
 		// minGridTop and the grid scrolls.
 		height = System.Math.Max(this.grid.ColumnHeadersHeight + this.grid.Rows.Count * height, 100);
-		num = System.Math.Max(num - 8 - height, this.minGridTop);
-		this.gridPanel.Location = new System.Drawing.Point(this.gridPanel.Location.X, num);
+		buttonY = System.Math.Max(buttonY - 8 - height, this.minGridTop);
+		this.gridPanel.Location = new System.Drawing.Point(this.gridPanel.Location.X, buttonY);
 		this.gridPanel.Height = this.btnCancel.Location.Y - 8 - this.gridPanel.Location.Y;
 		// The graph gets whatever height is left above the grid. The description box is then
 		// stretched to the graph's bottom edge.
-		this.graphPanel.Size = new System.Drawing.Size(this.btnCancel.Bounds.Right - this.graphPanel.Location.X, num - 8 - this.graphPanel.Location.Y);
+		this.graphPanel.Size = new System.Drawing.Size(this.btnCancel.Bounds.Right - this.graphPanel.Location.X, buttonY - 8 - this.graphPanel.Location.Y);
 		this.grid.Size = new System.Drawing.Size(this.gridPanel.Width, this.gridPanel.Height);
 		this.txtDesc.Height = this.graphPanel.Bounds.Bottom - this.txtDesc.Location.Y;
 		LayoutHelpers.AlignAboveRight(this.graphToolbar, this.graphPanel);
@@ -1473,8 +1473,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void FitRow(DataGridViewRow row, IdfCurve idf)
 	{
-		bool flag = FormIDF.IsValueTypeColumn(this.grid);
-		CurveSeries series = idf.CreateRowFromGridRow(row, flag);
+		bool isValueType = FormIDF.IsValueTypeColumn(this.grid);
+		CurveSeries series = idf.CreateRowFromGridRow(row, isValueType);
 		series.Fit(null);
 		row.Cells[idf.FixedColumnCount].Value = series.Curve.Coefficient;
 		row.Cells[idf.FixedColumnCount + 1].Value = series.Curve.Offset;
@@ -1530,8 +1530,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 		}
 		// Colours are applied row by row until either the palette or the rows run out. Rows past
 		// the end of the palette keep their old colour.
-		int num = System.Math.Min(array.Length, this.grid.Rows.Count);
-		for (int i = 0; i < num; i++)
+		int count = System.Math.Min(array.Length, this.grid.Rows.Count);
+		for (int i = 0; i < count; i++)
 		{
 			this.grid.Rows[i].Cells[1].Value = array[i];
 		}
@@ -1617,14 +1617,14 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			num--;
 			// Byte fields widen to int before subtracting, so a falling channel gives a negative
 			// step instead of wrapping around.
-			int num2 = (int)(endColor.R - startColor.R) / num;
-			int num3 = (int)(endColor.G - startColor.G) / num;
-			int num4 = (int)(endColor.B - startColor.B) / num;
+			int redStep = (int)(endColor.R - startColor.R) / num;
+			int greenStep = (int)(endColor.G - startColor.G) / num;
+			int blueStep = (int)(endColor.B - startColor.B) / num;
 			System.Drawing.Color current = startColor;
 			for (int i = 0; i < num; i++)
 			{
 				list.Add(current);
-				current = System.Drawing.Color.FromArgb(this.ClampColor((int)current.R + num2), this.ClampColor((int)current.G + num3), this.ClampColor((int)current.B + num4));
+				current = System.Drawing.Color.FromArgb(this.ClampColor((int)current.R + redStep), this.ClampColor((int)current.G + greenStep), this.ClampColor((int)current.B + blueStep));
 			}
 			list.Add(endColor);
 		}
@@ -1714,7 +1714,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private static void PlotTabularCurves(Gigasoft.ProEssentials.Pesgo pesgo, List<PowerCurveFit> curves, DataGridView dataGridView, int[] columns, List<float> xValues, List<float> yValues, string labelSuffix, ref int subsetIndex, Gigasoft.ProEssentials.Enums.LineType lineType, bool convertDepth, bool transparent)
 	{
-		string text = FormIDF.GetLabelFormat();
+		string labelFormat = FormIDF.GetLabelFormat();
 		for (int i = 0; i < curves.Count; i++)
 		{
 			for (int j = 0; j < FormEventDurationAnalysis.DurationMinutes.Length; j++)
@@ -1724,14 +1724,14 @@ public class FormIDF : HelpAwareForm, IWorkflow
 				xValues.Add((float)FormEventDurationAnalysis.DurationMinutes[j] / 60f);
 				if (columns[j] > 0)
 				{
-					float num = AppHelpers.ToFloatOrZero(dataGridView.Rows[curves[i].Ordinal].Cells[columns[j]].Value);
+					float value = AppHelpers.ToFloatOrZero(dataGridView.Rows[curves[i].Ordinal].Cells[columns[j]].Value);
 					if (convertDepth)
 					{
 						// Tabular depths are turned into intensities per hour. Example: 25 mm over
 						// a 30-minute duration gives 25 * 60 / 30 = 50 mm/hr.
-						num = num * 60f / (float)FormEventDurationAnalysis.DurationMinutes[j];
+						value = value * 60f / (float)FormEventDurationAnalysis.DurationMinutes[j];
 					}
-					yValues.Add(num);
+					yValues.Add(value);
 				}
 				else
 				{
@@ -1740,7 +1740,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			}
 			pesgo.PeColor.SubsetColors[subsetIndex] = FormIDF.GetSubsetColor(curves[i].Color, transparent);
 			pesgo.PePlot.SubsetLineTypes[subsetIndex] = lineType;
-			pesgo.PeString.SubsetLabels[subsetIndex] = string.Format(text, curves[i].Year) + labelSuffix;
+			pesgo.PeString.SubsetLabels[subsetIndex] = string.Format(labelFormat, curves[i].Year) + labelSuffix;
 			subsetIndex++;
 		}
 	}
@@ -1757,20 +1757,20 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private static void PlotFittedCurves(Gigasoft.ProEssentials.Pesgo pesgo, List<PowerCurveFit> curves, bool hourly, List<float> xValues, List<float> yValues, string labelSuffix, ref int subsetIndex, Gigasoft.ProEssentials.Enums.LineType lineType, bool transparent)
 	{
-		string text = FormIDF.GetLabelFormat();
+		string labelFormat = FormIDF.GetLabelFormat();
 		for (int i = 0; i < curves.Count; i++)
 		{
 			for (int j = 0; j < FormEventDurationAnalysis.DurationMinutes.Length; j++)
 			{
-				float num = (float)FormEventDurationAnalysis.DurationMinutes[j] / 60f;
-				xValues.Add(num);
+				float hours = (float)FormEventDurationAnalysis.DurationMinutes[j] / 60f;
+				xValues.Add(hours);
 				// Fitted intensity is Coefficient / (t + Offset)^Exponent. t is in hours when the
 				// curve is hourly and in minutes otherwise, so the coefficients must match the
 				// chosen time units. Example: coefficient 1000, offset 10, exponent 0.8, t = 60
 				// min gives 1000 / 70^0.8.
 				if (hourly)
 				{
-					yValues.Add((float)(curves[i].Coefficient / System.Math.Pow((double)num + curves[i].Offset, curves[i].Exponent)));
+					yValues.Add((float)(curves[i].Coefficient / System.Math.Pow((double)hours + curves[i].Offset, curves[i].Exponent)));
 				}
 				else
 				{
@@ -1779,7 +1779,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 			}
 			pesgo.PeColor.SubsetColors[subsetIndex] = FormIDF.GetSubsetColor(curves[i].Color, transparent);
 			pesgo.PePlot.SubsetLineTypes[subsetIndex] = lineType;
-			pesgo.PeString.SubsetLabels[subsetIndex] = string.Format(text, curves[i].Year) + labelSuffix;
+			pesgo.PeString.SubsetLabels[subsetIndex] = string.Format(labelFormat, curves[i].Year) + labelSuffix;
 			subsetIndex++;
 		}
 	}
@@ -1799,8 +1799,8 @@ public class FormIDF : HelpAwareForm, IWorkflow
 	{
 		// The keyboard path reuses the mouse handler, so Ctrl+A and Delete update the editor state
 		// the same way a click does.
-		bool flag = System.Windows.Forms.Control.ModifierKeys == Keys.Control;
-		if (e.KeyCode == Keys.A && flag)
+		bool ctrlDown = System.Windows.Forms.Control.ModifierKeys == Keys.Control;
+		if (e.KeyCode == Keys.A && ctrlDown)
 		{
 			this.lstIDF.SelectAll();
 		}

@@ -89,7 +89,7 @@ public class FormLID : ProjectObjectEditorForm
 	}
 
 	/// <summary>True when a subcatchment of the project uses the LID control.</summary>
-	internal static bool smethod_2(TProject project, LidSection.TLID lid)
+	internal static bool IsLidInUse(TProject project, LidSection.TLID lid)
 	{
 		foreach (TObject item in project.Lists[3].Values)
 		{

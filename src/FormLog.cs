@@ -2,8 +2,8 @@ using System.Drawing;
 using System.Windows.Forms;
 
 /// <summary>
-/// Shows a log (method_1) with a question below it (method_3); the accept button (its text set
-/// by method_2) closes with OK, Cancel with Cancel.
+/// Shows a log (SetLogText) with a question below it (SetQuestionText); the accept button (its text set
+/// by SetAcceptButtonText) closes with OK, Cancel with Cancel.
 /// </summary>
 public class FormLog : Form
 {
@@ -45,19 +45,19 @@ public class FormLog : Form
 	}
 
 	/// <summary>The log text.</summary>
-	internal void method_1(string text)
+	internal void SetLogText(string text)
 	{
 		txtLog.Text = text;
 	}
 
 	/// <summary>The text of the accept button.</summary>
-	internal void method_2(string text)
+	internal void SetAcceptButtonText(string text)
 	{
 		btnOK.Text = text;
 	}
 
 	/// <summary>The question asked below the log.</summary>
-	internal void method_3(string text)
+	internal void SetQuestionText(string text)
 	{
 		lblQuestion.Text = text;
 	}

@@ -334,7 +334,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		_isSplitStarted = false;
 		IsDraggingShape = false;
-		method_398(mapPoint);
+		SelectShapeAtClick(mapPoint);
 	}
 
 	/// <summary>
@@ -423,11 +423,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 					}
 					else if (MapPanel.ncommand_16.Checked)
 					{
-						// The edit click order matters: method_409 runs before the edit is
+						// The edit click order matters: SaveDraggedPointPositions runs before the edit is
 						// applied, and the viewer is then kept in Edit mode.
 						if (MapPanel.method_15())
 						{
-							method_409(mapPoint);
+							SaveDraggedPointPositions(mapPoint);
 							HandleEditClick(ref mapPoint);
 							if (tgis_ViewerWnd_0.Mode != TGIS_ViewerMode.Edit)
 							{
@@ -446,7 +446,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 					}
 					else if (MapPanel.ncommand_17.Checked)
 					{
-						method_409(mapPoint);
+						SaveDraggedPointPositions(mapPoint);
 						HandleSnapEditClick(ref mapPoint);
 						MapPanel.method_53();
 					}

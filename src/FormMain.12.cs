@@ -142,17 +142,17 @@ public partial class FormMain
     /// <summary>
     /// Builds a link ID from the inlet node's ID by stripping the node prefix and applying the link
     /// prefix. It returns true only when vmethod_17 reports false for that ID. Any exception, or no
-    /// active project, yields false with string_66 left null or partly built.
+    /// active project, yields false with linkId left null or partly built.
     /// </summary>
-    private bool TryBuildLinkId(string string_65, int int_22, out string string_66)
+    private bool TryBuildLinkId(string nodeId, int nodeTypeIndex, out string linkId)
     {
         TBaseProject pBaseProject = GetActiveProject();
-        string_66 = null;
+        linkId = null;
         try
         {
             if (pBaseProject != null)
             {
-                string_65 = StripIdPrefix(string_65, int_22);
+                nodeId = StripIdPrefix(nodeId, nodeTypeIndex);
                 TIDPrefix tIDPrefix;
                 if (IsEpanetEngine())
                     tIDPrefix = pBaseProject.IDPrefix[3];
@@ -162,10 +162,10 @@ public partial class FormMain
                 // example, prefix "L{n}" with placeholder "{n}" and ID "12" gives "L12". Without a
                 // format, the ID is simply appended, so prefix "C" gives "C12".
                 if (tIDPrefix.HasFormat)
-                    string_66 = tIDPrefix.Prefix.Replace(tIDPrefix.FormatStr, string_65);
+                    linkId = tIDPrefix.Prefix.Replace(tIDPrefix.FormatStr, nodeId);
                 else
-                    string_66 = (tIDPrefix.Prefix + string_65);
-                return !pBaseProject.vmethod_17(string_66);
+                    linkId = (tIDPrefix.Prefix + nodeId);
+                return !pBaseProject.vmethod_17(linkId);
             }
         }
         catch
@@ -179,10 +179,10 @@ public partial class FormMain
     /// without a format turns "J12" into "12". Prefix "N{n}_A" with placeholder "{n}" turns "N7_A"
     /// into "7": the leading "N" is cut first, then everything from "_A" onward.
     /// </summary>
-    private string StripIdPrefix(string string_65, int int_22)
+    private string StripIdPrefix(string id, int typeIndex)
     {
         int num;
-        TIDPrefix tIDPrefix = GetActiveProject().IDPrefix[int_22];
+        TIDPrefix tIDPrefix = GetActiveProject().IDPrefix[typeIndex];
         if (tIDPrefix.HasFormat)
             num = tIDPrefix.Prefix.IndexOf(tIDPrefix.FormatStr);
         else if (tIDPrefix.Prefix != null)
@@ -191,22 +191,22 @@ public partial class FormMain
             num = -1;
         // num must be positive, so a placeholder at position 0 or an empty prefix strips nothing.
         // The ID must also be longer than the prefix, otherwise it is returned as given.
-        if (num > 0 && num < string_65.Length)
+        if (num > 0 && num < id.Length)
         {
-            string_65 = string_65.Substring(num);
+            id = id.Substring(num);
             if (tIDPrefix.HasFormat && tIDPrefix.FormatStr != null)
             {
                 string anyOtherSuffix = tIDPrefix.Prefix.Substring(num + tIDPrefix.FormatStr.Length);
-                num = string_65.IndexOf(anyOtherSuffix);
+                num = id.IndexOf(anyOtherSuffix);
                 // The suffix is cut only when it appears after the first character of the
                 // remaining text.
                 if (num > 0)
                 {
-                    string_65 = string_65.Substring(0, num);
+                    id = id.Substring(0, num);
                 }
             }
         }
-        return string_65;
+        return id;
     }
 
     /// <summary>
@@ -529,7 +529,7 @@ public partial class FormMain
         return false;
     }
 
-    public void AppendStateToTitle(Form form_1)
+    public void AppendStateToTitle(Form form)
     {
         TGIS_LayerVector tGIS_LayerVector = null;
         TGIS_LayerVector layerVector = GetCurrentLayer() as TGIS_LayerVector;
@@ -541,11 +541,11 @@ public partial class FormMain
         TGIS_Shape osingleTLine;
         if (AppHelpers.TryGetSingleSelectedShape(tGIS_LayerVector, out osingleTLine) && osingleTLine != null)
         {
-            form_1.Text = (form_1.Text + AppConstants.ColonSeparator() + ShapeExtensions.GetName(osingleTLine));
+            form.Text = (form.Text + AppConstants.ColonSeparator() + ShapeExtensions.GetName(osingleTLine));
         }
         else if (AppHelpers.HasMultipleSelectedShapes(tGIS_LayerVector))
         {
-            form_1.Text = (form_1.Text + AppConstants.LogFolder() + GetLayerTypeSuffix());
+            form.Text = (form.Text + AppConstants.LogFolder() + GetLayerTypeSuffix());
         }
     }
 

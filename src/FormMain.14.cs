@@ -34,8 +34,8 @@ public partial class FormMain {
     // A run is refused while a sensitivity form is open.
     foreach (var form in OwnedForms)
       if (form is FormSensitivity) {
-        var text = ModelConstants.ToShortTitle(Localizer2.GetLocalizedString("741"), false);
-        FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+        var warning = ModelConstants.ToShortTitle(Localizer2.GetLocalizedString("741"), false);
+        FormMessage.ShowTextWithIcon(warning, MessageBoxIcon.Hand);
         context.RestoreAfterRun();
         return false;
       }
@@ -174,12 +174,12 @@ public partial class FormMain {
       if (IsSwmmEngine() && File.Exists(gclass1_0.ReportFilePath) &&
           AppHelpers.EqualsIgnoreCaseTrimmed(GetProject().Options.Data[24], "YES") &&
           GetContext().method_12(gclass1_0.ReportFilePath, true, false, out fileType)) {
-        var flag = Graph.SuppressRefresh;
+        var previousSuppress = Graph.SuppressRefresh;
         // Refresh is suppressed while the node is added, and the previous setting is put back
         // afterwards.
         Graph.SuppressRefresh = true;
         Graph.AddFileNode(Graph.fileTree, fileType, true);
-        Graph.SuppressRefresh = flag;
+        Graph.SuppressRefresh = previousSuppress;
       }
 
       Graph.ReloadFileData();
@@ -319,8 +319,8 @@ public partial class FormMain {
     var viewerLock = new ViewerLock(tgis_ViewerWnd_0);
     var messages = new System.Text.StringBuilder();
     try {
-      var list = AppHelpers.GetSelectedShapeIds(sourceLayer);
-      foreach (var uid in list) {
+      var uids = AppHelpers.GetSelectedShapeIds(sourceLayer);
+      foreach (var uid in uids) {
         var shape = sourceLayer.GetShape(uid);
         if (shape == null) continue;
 
@@ -328,16 +328,16 @@ public partial class FormMain {
         if (isExtendedType)
           ReplaceShape(shape, targetLayer, sourceType, targetType, messages);
         else if (isEnabledType) {
-          var text = ShapeExtensions.GetName(shape);
+          var shapeName = ShapeExtensions.GetName(shape);
           var newShape = MapPanel.method_225(shape, sourceType, targetLayer,
                                                      targetType, false);
 
           // A failed conversion adds a line to the message log and does not stop the loop.
           if (newShape == null) {
-            var text2 = string.Format(Localizer2.GetLocalizedString("747"), text,
+            var message = string.Format(Localizer2.GetLocalizedString("747"), shapeName,
                                       targetLayer.Name.ToLower());
 
-            messages.AppendLine(text2);
+            messages.AppendLine(message);
           }
           else {
             ShapeExtensions.Select(newShape);
@@ -430,9 +430,9 @@ public partial class FormMain {
     shape.Lock(TGIS_Lock.Extent);
     shape.Reset();
     shape.AddPart();
-    var num = source.GetNumPoints();
+    var pointCount = source.GetNumPoints();
     // Only points of part 0 are copied, so a multi-part source arrives as one part.
-    for (var i = 0; i < num; i++)
+    for (var i = 0; i < pointCount; i++)
       shape.AddPoint(source.GetPoint(0, i));
 
     shape.Unlock();
@@ -539,15 +539,15 @@ public partial class FormMain {
     // Converting a layer to its own type is refused.
     if (type == currentType) return false;
 
-    var flag  = IsLayerTypeExtended(currentType);
-    var flag2 = IsLayerTypeEnabled(currentType);
-    var num   = flag ? 1 : 0;
+    var isExtended  = IsLayerTypeExtended(currentType);
+    var isEnabled = IsLayerTypeEnabled(currentType);
+    var num   = isExtended ? 1 : 0;
 
     // Extended types convert only to extended types, and enabled types only to enabled types.
     if (num != 0 && !IsLayerTypeExtended(type))
       return false;
 
-    var num2 = flag2 ? 1 : 0;
+    var num2 = isEnabled ? 1 : 0;
     if (num2 != 0 && !IsLayerTypeEnabled(type)) return false;
 
     return true;
@@ -663,10 +663,10 @@ public partial class FormMain {
     try {
       var source = ModelConstants.GetTsFilePath();
       if (File.Exists(source)) {
-        var text = Path.ChangeExtension(path, ".ini");
+        var iniPath = Path.ChangeExtension(path, ".ini");
         // The ini template is copied next to the new input file and overwrites any file already
         // there; copy errors are ignored, so the project is still created without it.
-        File.Copy(source, text, true);
+        File.Copy(source, iniPath, true);
       }
     }
     catch {

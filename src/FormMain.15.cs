@@ -60,24 +60,24 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
     internal void UpdateTitle(string path)
     {
-        string text = "";
+        string caption = "";
         try
         {
             // The caption value is shown as it stands rather than being parsed as a file path.
             if (path == AppConstants.ConfirmDialogCaption)
             {
-                text = AppConstants.ConfirmDialogCaption;
+                caption = AppConstants.ConfirmDialogCaption;
             }
             else
             {
-                text = Path.GetFileNameWithoutExtension(path);
+                caption = Path.GetFileNameWithoutExtension(path);
             }
         }
         catch
         {
-            text = path;
+            caption = path;
         }
-        Text = "PCSWMM 2024 Professional 2D -- " + text;
+        Text = "PCSWMM 2024 Professional 2D -- " + caption;
     }
 
     internal void RenameScenarioItem(string scenarioPath, string oldName, string newName)
@@ -106,15 +106,15 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 if (fileType != null && fileType.IsScenario && fileType.Fns != null)
                 {
                     int length = oldName.Length;
-                    int num = fileType.Fns.Count - 1;
+                    int lastFunction = fileType.Fns.Count - 1;
                     int i = 0;
-                    while (i <= num)
+                    while (i <= lastFunction)
                     {
                         if (fileType.Fns[i].Locations != null)
                         {
-                            int num2 = fileType.Fns[i].Locations.Count - 1;
+                            int lastLocation = fileType.Fns[i].Locations.Count - 1;
                             int j = 0;
-                            while (j <= num2)
+                            while (j <= lastLocation)
                             {
                                 PCSWMM.TimeSeriesType timeSeriesType = fileType.Fns[i].Locations[j];
                                 // Keeps the first (ID length − old name length) characters and
@@ -122,13 +122,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                                 // name. Example: ID "J1_Base" (7), old "Base" (4), new "Wet" gives
                                 // "J1_" + "Wet" = "J1_Wet". The tail itself is never compared with
                                 // oldName.
-                                int num3 = timeSeriesType.ID.Length - length;
+                                int keepLength = timeSeriesType.ID.Length - length;
                                 // An ID no longer than the old name is left as is, so Substring
                                 // never gets a negative length and an ID that is exactly the old
                                 // name is not replaced.
-                                if (num3 > 0)
+                                if (keepLength > 0)
                                 {
-                                    timeSeriesType.ID = timeSeriesType.ID.Substring(0, num3) + newName;
+                                    timeSeriesType.ID = timeSeriesType.ID.Substring(0, keepLength) + newName;
                                 }
                                 j++;
                             }
@@ -202,8 +202,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         checked
         {
-            int num = ModelConstants.ObjectGroupNames.Length - 1;
-            for (int i = 0; i <= num; i++)
+            int lastIndex = ModelConstants.ObjectGroupNames.Length - 1;
+            for (int i = 0; i <= lastIndex; i++)
             {
                 // Get returns null when no layer has that name; ApplyLayerStyle skips null. A
                 // layer that is not vector makes the cast throw.
@@ -219,8 +219,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             return;
         }
-        int num = ModelConstants.GetObjectGroupIndex(layer.Name);
-        ApplyVectorStyle(layer.Params, num);
+        int groupIndex = ModelConstants.GetObjectGroupIndex(layer.Name);
+        ApplyVectorStyle(layer.Params, groupIndex);
     }
 
     /// <summary>
@@ -270,8 +270,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         }
         checked
         {
-            int num = AppConstants.ObjectTypeNames.Length - 1;
-            for (int i = 0; i <= num; i++)
+            int lastIndex = AppConstants.ObjectTypeNames.Length - 1;
+            for (int i = 0; i <= lastIndex; i++)
             {
                 TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
                 ApplyDefaultLayerStyle(tGIS_LayerVector);
@@ -285,11 +285,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             return;
         }
-        int num = GetLayerNameIndex(layer.Name);
-        ApplyDefaultStyleByIndex(layer.Params, num);
+        int layerIndex = GetLayerNameIndex(layer.Name);
+        ApplyDefaultStyleByIndex(layer.Params, layerIndex);
         // Index 0 is the area layer with its solid fill; half transparency keeps the features
         // beneath it visible.
-        if (num == 0)
+        if (layerIndex == 0)
         {
             layer.Transparency = 50;
         }
@@ -303,8 +303,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     {
         checked
         {
-            int num = 0x28;
-            int num2 = 0x8C;
+            int lineWidth = 0x28;
+            int markerSize = 0x8C;
             parameters.Query = string.Empty;
             parameters.Legend = string.Empty;
             switch (index)
@@ -335,7 +335,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     break;
                 case 3:
                     parameters.Marker.Style = TGIS_MarkerStyle.Cross;
-                    parameters.Marker.Size = num2;
+                    parameters.Marker.Size = markerSize;
                     parameters.Marker.Color = TGIS_Color.Blue;
                     parameters.Marker.OutlineWidth = 2;
                     parameters.Marker.OutlineColor = TGIS_Color.Black;
@@ -355,14 +355,14 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                     break;
                 case 8:
                     parameters.Line.Color = TGIS_Color.FromRGB(0, 255, 255);
-                    parameters.Line.Width = num;
+                    parameters.Line.Width = lineWidth;
                     parameters.Line.OutlineWidth = 2;
                     parameters.Line.OutlineColor = TGIS_Color.Black;
                     parameters.Line.ShowLegend = true;
                     break;
                 case 9:
                     parameters.Line.Color = ConversionExtensions.ToTatukColor(Color.Plum);
-                    parameters.Line.Width = num;
+                    parameters.Line.Width = lineWidth;
                     parameters.Line.OutlineWidth = 2;
                     parameters.Line.OutlineColor = TGIS_Color.Black;
                     parameters.Line.ShowLegend = true;
@@ -481,8 +481,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         List<TGIS_LayerVector> layers = new List<TGIS_LayerVector>();
         checked
         {
-            int num = tgis_ViewerWnd_0.Items.Count - 1;
-            for (int i = 0; i <= num; i++)
+            int lastIndex = tgis_ViewerWnd_0.Items.Count - 1;
+            for (int i = 0; i <= lastIndex; i++)
             {
                 if (tgis_ViewerWnd_0.Items[i] is TGIS_LayerPixel)
                 {
@@ -511,8 +511,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             checked
             {
-                int num = layers.Count - 1;
-                for (int i = 0; i <= num; i++)
+                int lastLayer = layers.Count - 1;
+                for (int i = 0; i <= lastLayer; i++)
                 {
                     TGIS_LayerVector tGIS_LayerVector2 = layers[i];
                     // Only the last polygon layer in order is remembered and probed after all line
@@ -537,31 +537,31 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         if (tGIS_Shape != null)
         {
             string text = GetLayerDisplayName(tGIS_Shape.Layer);
-            string text2 = ShapeExtensions.GetName(tGIS_Shape);
+            string shapeName = ShapeExtensions.GetName(tGIS_Shape);
             checked
             {
                 // Bold markup is added only when the name has no '&', '<' or '>', which could
                 // break the tooltip markup.
-                if (text2.IndexOf('&') < 0)
+                if (shapeName.IndexOf('&') < 0)
                 {
-                    if (text2.IndexOf('<') < 0)
+                    if (shapeName.IndexOf('<') < 0)
                     {
-                        if (text2.IndexOf('>') < 0)
+                        if (shapeName.IndexOf('>') < 0)
                         {
-                            text2 = string.Format("<b>{0}</b>", text2);
+                            shapeName = string.Format("<b>{0}</b>", shapeName);
                         }
                     }
                 }
                 // Same shape as the tooltip already shown: it is shown again only after the cursor
                 // moves more than 5 screen pixels from where it last appeared. Example: a move of
                 // (3,4) gives a distance of 5 and is ignored.
-                if (Tooltip.Content.Text == text && Tooltip.Heading.Text == text2)
+                if (Tooltip.Content.Text == text && Tooltip.Heading.Text == shapeName)
                 {
                     Point point = tgis_ViewerWnd_0.MapToScreen(tgis_Point_1);
                     Point point2 = tgis_ViewerWnd_0.MapToScreen(mapPoint);
-                    double num2 = Math.Sqrt((point.X - point2.X) * (point.X - point2.X) + (point.Y - point2.Y) * (point.Y - point2.Y));
-                    double num3 = 5.0;
-                    if (num2 > num3)
+                    double distance = Math.Sqrt((point.X - point2.X) * (point.X - point2.X) + (point.Y - point2.Y) * (point.Y - point2.Y));
+                    double threshold = 5.0;
+                    if (distance > threshold)
                     {
                         Tooltip.SetTooltip(tgis_ViewerWnd_0);
                         tgis_Point_1 = mapPoint;
@@ -569,7 +569,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 }
                 else
                 {
-                    Tooltip.Heading.Text = text2;
+                    Tooltip.Heading.Text = shapeName;
                     Tooltip.Content.Text = text;
                     Tooltip.SetTooltip(tgis_ViewerWnd_0);
                     tgis_Point_1 = mapPoint;
@@ -648,8 +648,8 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 // The progress bar range is the layer count; each step reports how many layers are
                 // done.
                 ShowProgress(Localizer2.GetLocalizedString("761"), array.Length);
-                int num = array.Length - 1;
-                for (int i = 0; i <= num; i++)
+                int lastIndex = array.Length - 1;
+                for (int i = 0; i <= lastIndex; i++)
                 {
                     TGIS_LayerVector layer = (TGIS_LayerVector)tgis_ViewerWnd_0.Get(array[i]);
                     RefreshLayerState(layer);
@@ -674,11 +674,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             if (layer != null)
             {
-                int num = GetLayerNameIndex(layer.Name);
+                int layerIndex = GetLayerNameIndex(layer.Name);
                 // A layer whose name is unknown or past the end of the state array is skipped.
-                if (num >= 0 && num < struct37_0.Length)
+                if (layerIndex >= 0 && layerIndex < struct37_0.Length)
                 {
-                    struct37_0[num].ReportUnnamedShapes(layer);
+                    struct37_0[layerIndex].ReportUnnamedShapes(layer);
                 }
             }
         }

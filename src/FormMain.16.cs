@@ -69,10 +69,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             return true;
         }
-        string text = TransectManager2.GetLayerNote();
+        string layerNote = TransectManager2.GetLayerNote();
         if (messages != null)
         {
-            messages.AppendLine(text);
+            messages.AppendLine(layerNote);
             return false;
         }
         int choice;
@@ -90,8 +90,8 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             TaskDialog dialog = new TaskDialog(owner);
             dialog.method_8(1, Resources.world48, Localizer2.GetLocalizedString("782"), Localizer2.GetLocalizedString("783"));
             dialog.method_8(2, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("784"));
-            text = text.Substring(0, text.Length - 1);
-            dialog.method_10(string.Empty, text, null, TaskDialogButtons.Yes, 2);
+            layerNote = layerNote.Substring(0, layerNote.Length - 1);
+            dialog.method_10(string.Empty, layerNote, null, TaskDialogButtons.Yes, 2);
             choice = dialog.method_11();
             if (choice == 1)
             {
@@ -310,7 +310,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
             else if (tgis_ViewerWnd_0 != null)
             {
                 UpdateItemSizes();
-                bool_49 = true;
+                isRefreshDeferred = true;
                 ApplyStatusMode(section);
                 if (section == default(ReportSection) || section == ReportSection.Value1)
                 {
@@ -335,10 +335,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
 
     private void RefreshDockedControls()
     {
-        bool wasDeferred = bool_49;
+        bool wasDeferred = isRefreshDeferred;
         try
         {
-            bool_49 = false;
+            isRefreshDeferred = false;
             if (!wasDeferred)
             {
                 gcontrol11_1.ApplyIconSize();
@@ -366,7 +366,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         finally
         {
-            bool_49 = wasDeferred;
+            isRefreshDeferred = wasDeferred;
         }
     }
 
@@ -522,7 +522,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         finally
         {
-            if (!bool_49)
+            if (!isRefreshDeferred)
             {
                 statusBar.Palette.BlendStyle = BlendStyle.GradientRegularHighlight;
                 statusBar.Refresh();
@@ -837,8 +837,8 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
 
         // check the user text and readjust for new available space
-        string text = string_41 + string_46 + "   " + string_42 + string_46 + string_43 + string_46;
-        int labelsWidth = AppHelpers.MeasureTextWidth(text, statusBar.Font) + 39;
+        string labelsText = string_41 + string_46 + "   " + string_42 + string_46 + string_43 + string_46;
+        int labelsWidth = AppHelpers.MeasureTextWidth(labelsText, statusBar.Font) + 39;
 
         if (labelsWidth < available - reserve)
         {
@@ -862,13 +862,13 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         {
             available = 0;
         }
-        text = StatusButtonPrimary.Text;
-        if (string.IsNullOrEmpty(text))
+        labelsText = StatusButtonPrimary.Text;
+        if (string.IsNullOrEmpty(labelsText))
         {
-            text = string_41 + string_46;
+            labelsText = string_41 + string_46;
         }
 
-        int buttonWidth = AppHelpers.MeasureTextWidth(text, StatusButtonPrimary.Font) + 12;
+        int buttonWidth = AppHelpers.MeasureTextWidth(labelsText, StatusButtonPrimary.Font) + 12;
 
         if (buttonWidth > available)
         {
@@ -880,10 +880,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staRunoff.Width = buttonWidth;
 
-        text = string_46;
+        labelsText = string_46;
         if (StatusButtonPrimary.Tag is string t)
         {
-            text = t;
+            labelsText = t;
         }
         if (buttonWidth < 7)
         {
@@ -891,7 +891,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         else
         {
-            StatusButtonPrimary.Visible = text != string_46;
+            StatusButtonPrimary.Visible = labelsText != string_46;
         }
         if (!StatusButtonPrimary.Visible)
         {
@@ -900,13 +900,13 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staRunoff.Visible = StatusButtonPrimary.Visible;
 
-        text = StatusButtonSecondary.Text;
-        if (string.IsNullOrEmpty(text))
+        labelsText = StatusButtonSecondary.Text;
+        if (string.IsNullOrEmpty(labelsText))
         {
-            text = string_42 + string_46;
+            labelsText = string_42 + string_46;
         }
 
-        buttonWidth = AppHelpers.MeasureTextWidth(text, statusBar.Font) + 12;
+        buttonWidth = AppHelpers.MeasureTextWidth(labelsText, statusBar.Font) + 12;
 
         if (buttonWidth > available)
         {
@@ -918,10 +918,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staRouting.Width = buttonWidth;
 
-        text = string_46;
+        labelsText = string_46;
         if (StatusButtonSecondary.Tag is string t2)
         {
-            text = t2;
+            labelsText = t2;
         }
         if (buttonWidth < 7)
         {
@@ -929,7 +929,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         else
         {
-            StatusButtonSecondary.Visible = text != string_46;
+            StatusButtonSecondary.Visible = labelsText != string_46;
         }
         if (!StatusButtonSecondary.Visible)
         {
@@ -938,13 +938,13 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staRouting.Visible = StatusButtonSecondary.Visible;
 
-        text = StatusButtonTertiary.Text;
-        if (string.IsNullOrEmpty(text))
+        labelsText = StatusButtonTertiary.Text;
+        if (string.IsNullOrEmpty(labelsText))
         {
-            text = string_43 + string_46;
+            labelsText = string_43 + string_46;
         }
 
-        buttonWidth = AppHelpers.MeasureTextWidth(text, statusBar.Font) + 12;
+        buttonWidth = AppHelpers.MeasureTextWidth(labelsText, statusBar.Font) + 12;
 
         if (buttonWidth > available)
         {
@@ -956,10 +956,10 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         staGW.Width = buttonWidth;
 
-        text = string_46;
+        labelsText = string_46;
         if (StatusButtonTertiary.Tag is string t3)
         {
-            text = t3;
+            labelsText = t3;
         }
         if (buttonWidth < 7)
         {
@@ -967,7 +967,7 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         }
         else
         {
-            StatusButtonTertiary.Visible = text != string_46;
+            StatusButtonTertiary.Visible = labelsText != string_46;
         }
         if (!StatusButtonTertiary.Visible)
         {
@@ -977,13 +977,13 @@ public partial class FormMain : System.Windows.Forms.Form, IProjectProvider, IPa
         staGW.Visible = StatusButtonTertiary.Visible;
         if (string.IsNullOrEmpty(statusButton_3.Text))
         {
-            text = string_44;
+            labelsText = string_44;
         }
         else
         {
-            text = statusButton_3.Text;
+            labelsText = statusButton_3.Text;
         }
-        buttonWidth = AppHelpers.MeasureTextWidth(text, statusButton_3.Font) + 12;
+        buttonWidth = AppHelpers.MeasureTextWidth(labelsText, statusButton_3.Font) + 12;
         if (nstatusBarPanel_0.MinWidth > buttonWidth)
         {
             nstatusBarPanel_0.MinWidth = buttonWidth;

@@ -109,8 +109,8 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
     /// </summary>
     private void ScanReportFlags(string reportPath, out bool hasFlooding, out bool hasSurcharge)
     {
-        string text = "Conduit Surcharge Summary";
-        string text2 = "Node Flooding Summary";
+        string surchargeTitle = "Conduit Surcharge Summary";
+        string floodingTitle = "Node Flooding Summary";
         FileStream fileStream = null;
         bool surchargeFound = false;
         bool floodingFound = false;
@@ -127,21 +127,21 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                         while (!streamReader.EndOfStream)
                         {
                             string item = streamReader.ReadLine();
-                            if (!floodingFound && item.IndexOf(text2) >= 0)
+                            if (!floodingFound && item.IndexOf(floodingTitle) >= 0)
                             {
                                 floodingFound = true;
                                 // Flooding rows are expected to have at least 7 space-separated
                                 // fields, and surcharge rows at least 6 (below), which tells a
                                 // data row apart from a "none" notice.
-                                if (this.HasSummaryRows(streamReader, text2, 7))
+                                if (this.HasSummaryRows(streamReader, floodingTitle, 7))
                                 {
                                     hasFlooding = true;
                                 }
                             }
-                            if (!surchargeFound && item.IndexOf(text) >= 0)
+                            if (!surchargeFound && item.IndexOf(surchargeTitle) >= 0)
                             {
                                 surchargeFound = true;
-                                if (this.HasSummaryRows(streamReader, text, 6))
+                                if (this.HasSummaryRows(streamReader, surchargeTitle, 6))
                                 {
                                     hasSurcharge = true;
                                 }
@@ -180,18 +180,18 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
         string text = reader.ReadLine();
         if (text.StartsWith(value))
         {
-            bool flag = false;
+            bool nextSectionFound = false;
             text = reader.ReadLine();
             while (text != null && !text.StartsWith(value2))
             {
                 if (text.StartsWith(value))
                 {
-                    flag = true;
+                    nextSectionFound = true;
                     break;
                 }
                 text = reader.ReadLine();
             }
-            if (!flag && text != null)
+            if (!nextSectionFound && text != null)
             {
                 // Skips the column headings up to the dashed rule that comes before the data.
                 text = reader.ReadLine();
@@ -215,15 +215,15 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
     /// </summary>
     internal static void ReadContinuityErrors(string reportPath, out double runoffError, out double routingError, out double groundwaterError, out double floodingLoss)
     {
-        string text = "Runoff Quantity Continuity";
-        string text2 = "Flow Routing Continuity";
-        string text3 = "Groundwater Continuity";
-        string text4 = "*****************";
-        string text5 = "Subcatchment Runoff Summary";
-        string text6 = "Node Depth Summary";
-        string text7 = "Continuity Error (%)";
-        string text8 = "Internal Outflow";
-        string text9 = "Flooding Loss";
+        string runoffTitle = "Runoff Quantity Continuity";
+        string routingTitle = "Flow Routing Continuity";
+        string groundwaterTitle = "Groundwater Continuity";
+        string asteriskRule = "*****************";
+        string subcatchmentRunoffTitle = "Subcatchment Runoff Summary";
+        string nodeDepthTitle = "Node Depth Summary";
+        string continuityErrorLabel = "Continuity Error (%)";
+        string internalOutflowLabel = "Internal Outflow";
+        string floodingLossLabel = "Flooding Loss";
         FileStream fileStream = null;
         StreamReader streamReader = null;
         char[] separator = new char[]
@@ -248,11 +248,11 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                     line = line.Trim();
                     // The continuity blocks come before these summary tables, so the scan stops
                     // here instead of reading the rest of a possibly large report.
-                    if (line.StartsWith(text5) || line.StartsWith(text6))
+                    if (line.StartsWith(subcatchmentRunoffTitle) || line.StartsWith(nodeDepthTitle))
                     {
                         break;
                     }
-                    if (line.StartsWith(text))
+                    if (line.StartsWith(runoffTitle))
                     {
                         // The line right after a section title must be the asterisk rule; if not,
                         // the block is skipped and the outer loop goes on from the next line.
@@ -262,7 +262,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                             break;
                         }
                         line = line.Trim();
-                        if (line.StartsWith(text4))
+                        if (line.StartsWith(asteriskRule))
                         {
                             // Scans the block until its first blank line; the last token of the
                             // "Continuity Error (%)" line is the value.
@@ -275,7 +275,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                                 {
                                     break;
                                 }
-                                if (line.StartsWith(text7))
+                                if (line.StartsWith(continuityErrorLabel))
                                 {
                                     string[] array = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
                                     if (array.Length > 0)
@@ -288,7 +288,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                             }
                         }
                     }
-                    else if (line.StartsWith(text2))
+                    else if (line.StartsWith(routingTitle))
                     {
                         line = streamReader.ReadLine();
                         if (line == null)
@@ -296,7 +296,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                             break;
                         }
                         line = line.Trim();
-                        if (line.StartsWith(text4))
+                        if (line.StartsWith(asteriskRule))
                         {
                             while (line != null)
                             {
@@ -308,7 +308,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                                 // Both labels write to floodingLoss, so when a block has both
                                 // lines the one further down wins. The scan keeps going until the
                                 // error line, which is always last read.
-                                if (line.StartsWith(text8) || line.StartsWith(text9))
+                                if (line.StartsWith(internalOutflowLabel) || line.StartsWith(floodingLossLabel))
                                 {
                                     string[] array = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
                                     if (array.Length > 0)
@@ -316,7 +316,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                                         floodingLoss = FormMain.ParseReportNumber(array[array.Length - 1]);
                                     }
                                 }
-                                else if (line.StartsWith(text7))
+                                else if (line.StartsWith(continuityErrorLabel))
                                 {
                                     string[] array2 = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
                                     if (array2.Length > 0)
@@ -329,7 +329,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                             }
                         }
                     }
-                    else if (line.StartsWith(text3))
+                    else if (line.StartsWith(groundwaterTitle))
                     {
                         line = streamReader.ReadLine();
                         if (line == null)
@@ -337,7 +337,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                             break;
                         }
                         line = line.Trim();
-                        if (line.StartsWith(text4))
+                        if (line.StartsWith(asteriskRule))
                         {
                             while (line != null)
                             {
@@ -346,7 +346,7 @@ public partial class FormMain : Form, IPanelHost, IProjectProvider, IProgressBar
                                 {
                                     break;
                                 }
-                                if (line.StartsWith(text7))
+                                if (line.StartsWith(continuityErrorLabel))
                                 {
                                     string[] array3 = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
                                     if (array3.Length > 0)

@@ -162,11 +162,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
 		gclass84_2 = new TimedContextMenu();
 
-		for (int intIdx = 0; intIdx < SwmmVersions.string_0.Length; intIdx++)
+		for (int intIdx = 0; intIdx < SwmmVersions.versionNames.Length; intIdx++)
 		{
 			NCommand nccmdSWMMEngine = new NCommand();
-			nccmdSWMMEngine.Properties.Text = SwmmVersions.string_0[intIdx];
-			nccmdSWMMEngine.Properties.Tag = SwmmVersions.string_0[intIdx];
+			nccmdSWMMEngine.Properties.Text = SwmmVersions.versionNames[intIdx];
+			nccmdSWMMEngine.Properties.Tag = SwmmVersions.versionNames[intIdx];
 			nccmdSWMMEngine.Click += new CommandEventHandler(OnVersionMenuCommand);
 
 			// Commands from index 20 onward start a new group, so a separator sits before the
@@ -265,7 +265,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		NCommand nccmdSWMMEngine = (NCommand)sender;
 
 		// EPANET commands are matched by display text and SWMM commands by Tag; both were filled
-		// from SwmmVersions.string_0 for SWMM.
+		// from SwmmVersions.versionNames for SWMM.
 		if (IsEpanetEngine())
 		{
 			ChangeEpanetVersion(nccmdSWMMEngine.Properties.Text);
@@ -333,7 +333,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	private void ChangeSwmmVersion(string versionText)
 	{
-		SwmmVersions.SwmmVersion tswmm = SwmmVersions.smethod_5(versionText);
+		SwmmVersions.SwmmVersion tswmm = SwmmVersions.GetVersionOrNewest(versionText);
 
 		// Same rule as for EPANET: only a real version change on a loaded model goes on to
 		// confirmation.
@@ -376,7 +376,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			return false;
 		}
 
-		return (SwmmVersions.smethod_4(this.gclass1_0.tswmm_0) >= 52002);
+		return (SwmmVersions.GetNumber(this.gclass1_0.tswmm_0) >= 52002);
 	}
 
 	internal string GetPolygonFilePath(string fileName)
@@ -390,23 +390,23 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	{
         // This warning appears only when results exist, bool_4 is set and the target's numeric
         // version is below 51006. Choice 0 continues; any other choice cancels the change.
-        if(HasResults && this.method_10().bool_4 && SwmmVersions.smethod_4(version) < 51006)
+        if(HasResults && this.method_10().bool_4 && SwmmVersions.GetNumber(version) < 51006)
         {
             string strHeading;
 			string strDescription;
 
-			string swmm5_2_4version = SwmmVersions.smethod_3(SwmmVersions.SwmmVersion.SWMM5_2_4);
+			string swmm5_2_4version = SwmmVersions.GetName(SwmmVersions.SwmmVersion.SWMM5_2_4);
 
 			string mainText = string.Format(Localizer2.GetLocalizedString("8736"), swmm5_2_4version);
 
 			TaskDialog formCustomDiag = new TaskDialog(this);
 
-			strHeading = string.Format(Localizer2.GetLocalizedString("8737"), SwmmVersions.smethod_3(version));
-			strDescription = string.Format(Localizer2.GetLocalizedString("8738"), SwmmVersions.smethod_3(version));
+			strHeading = string.Format(Localizer2.GetLocalizedString("8737"), SwmmVersions.GetName(version));
+			strDescription = string.Format(Localizer2.GetLocalizedString("8738"), SwmmVersions.GetName(version));
 
 			formCustomDiag.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, strHeading, strDescription);
 
-			strDescription = string.Format(Localizer2.GetLocalizedString("8739"), SwmmVersions.smethod_3(this.gclass1_0.tswmm_0));
+			strDescription = string.Format(Localizer2.GetLocalizedString("8739"), SwmmVersions.GetName(this.gclass1_0.tswmm_0));
 
 			formCustomDiag.method_8(1, PCSWMM.Properties.Resources.CancelOpen, Localizer2.GetLocalizedString("32"), strDescription);
 
@@ -423,7 +423,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 		// A second confirmation is shown for versions where smethod_1 is true; both dialogs may
 		// appear in turn and either can cancel.
-		if (SwmmVersions.smethod_1(version))
+		if (SwmmVersions.IsVersion52(version))
 		{
 			TaskDialog formCustomDiag2 = new TaskDialog(this);
 
@@ -437,7 +437,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			formCustomDiag2.method_10(this.gclass1_0.string_124, string.Format(Localizer2.GetLocalizedString("8743"), swmm_series), string.Empty, TaskDialogButtons.None, 0);
 
 			strCaption = string.Format(Localizer2.GetLocalizedString("8744"), swmm_series);
-			formCustomDiag2.method_12("https://www.vendor.example/PCSWMMredirect.aspx?item=pcswmm" + SwmmVersions.smethod_3(version), strCaption);
+			formCustomDiag2.method_12("https://www.vendor.example/PCSWMMredirect.aspx?item=pcswmm" + SwmmVersions.GetName(version), strCaption);
 
 			if (formCustomDiag2.method_11() != 0)
             {
@@ -524,11 +524,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		{
 			buttonColor = this.color_6;
 		}
-        else if (SwmmVersions.smethod_1(version))
+        else if (SwmmVersions.IsVersion52(version))
 		{
 			buttonColor = this.color_5;
 		}
-        else if (SwmmVersions.smethod_2(version))
+        else if (SwmmVersions.IsVersion51(version))
 		{
 			buttonColor = this.color_5;
 		}
@@ -550,13 +550,13 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		string text;
 
 		// Versions where smethod_1 is true use the string_25 prefix; all others use string_24.
-		if (SwmmVersions.smethod_1(version))
+		if (SwmmVersions.IsVersion52(version))
 		{
-			text = string_25 + SwmmVersions.smethod_3(version);
+			text = string_25 + SwmmVersions.GetName(version);
 		}
 		else
 		{
-			text = string_24 + SwmmVersions.smethod_3(version);
+			text = string_24 + SwmmVersions.GetName(version);
 		}
 
 		return text;
@@ -1422,12 +1422,12 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 	public bool IsRunning()
 	{
-		return this.bool_41;
+		return this.isBusy;
 	}
 
 	private void SetBusy(bool busy)
 	{
-		this.bool_41 = busy;
+		this.isBusy = busy;
 	}
 	
 	internal static void ConfigureProgressBar(NProgressBar progressBar, string text, int maximum)

@@ -369,7 +369,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                 // supports, only update or cancel is offered.
                 if (num == 0)
                 {
-                    BuildVersion otherVersion = new BuildVersion(SwmmVersions.smethod_3(SwmmVersions.SwmmVersion.SWMM5_2_4));
+                    BuildVersion otherVersion = new BuildVersion(SwmmVersions.GetName(SwmmVersions.SwmmVersion.SWMM5_2_4));
                     BuildVersion versionNumber = projectFile.GetSwmmVersionInfo();
                     string value = HttpUtility.HtmlEncode(Path.GetFileName(projectFile.InputFilePath));
                     string value2 = AppHelpers.ColorToHex(Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlText);
@@ -497,7 +497,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             {
                 string versionText;
                 string versionLine = SwmmReportImporter.ReadReportVersionLine(gclass1_0.ReportFilePath, out versionText);
-                gclass1_0.swmmVersion = SwmmVersions.smethod_5(versionLine);
+                gclass1_0.swmmVersion = SwmmVersions.GetVersionOrNewest(versionLine);
             }
             SetCoordinateSystem(FormDefaults.GetCoordinateSystem());
             SharedFavoriteManager.Instance().Reload();

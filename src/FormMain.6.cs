@@ -130,17 +130,17 @@ public partial class FormMain {
 	private void RemoveNearbyVertex(TatukGIS.NDK.TGIS_Point point) {
 		try {
 			int pointPos = this.tgis_ViewerWnd_0.Editor.PointPos;
-			double num = this.MapPanel.method_332();
+			double tolerance = this.MapPanel.method_332();
 			if (pointPos > 0) {
 				TatukGIS.NDK.TGIS_Point3D previous = this.tgis_ViewerWnd_0.Editor.get_Point(pointPos - 1);
 				TatukGIS.NDK.TGIS_Point previousPoint = new TatukGIS.NDK.TGIS_Point(previous.X, previous.Y);
-				if (TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, previousPoint) < num) {
+				if (TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, previousPoint) < tolerance) {
 					this.tgis_ViewerWnd_0.Editor.DeletePointEx(pointPos);
 					this.tgis_ViewerWnd_0.Editor.PointPos = pointPos - 1;
 				} else if (pointPos < this.tgis_ViewerWnd_0.Editor.PointCount - 1) {
 					TatukGIS.NDK.TGIS_Point3D next = this.tgis_ViewerWnd_0.Editor.get_Point(pointPos + 1);
 					TatukGIS.NDK.TGIS_Point nextPoint = new TatukGIS.NDK.TGIS_Point(next.X, next.Y);
-					if (TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, nextPoint) < num) {
+					if (TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, nextPoint) < tolerance) {
 						this.tgis_ViewerWnd_0.Editor.DeletePointEx(pointPos);
 						this.tgis_ViewerWnd_0.Editor.PointPos = pointPos;
 					}
@@ -148,7 +148,7 @@ public partial class FormMain {
 			} else if (pointPos < this.tgis_ViewerWnd_0.Editor.PointCount - 1) {
 				TatukGIS.NDK.TGIS_Point3D next = this.tgis_ViewerWnd_0.Editor.get_Point(pointPos + 1);
 				TatukGIS.NDK.TGIS_Point nextPoint = new TatukGIS.NDK.TGIS_Point(next.X, next.Y);
-				if (TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, nextPoint) < num) {
+				if (TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, nextPoint) < tolerance) {
 					this.tgis_ViewerWnd_0.Editor.DeletePointEx(pointPos);
 					this.tgis_ViewerWnd_0.Editor.PointPos = pointPos;
 				}
@@ -193,13 +193,13 @@ public partial class FormMain {
 		string caption;
 		string message;
 		string layerLabel = this.GetLayerDisplayName(shape.Layer);
-		string text = ShapeExtensions.GetName(shape);
+		string shapeName = ShapeExtensions.GetName(shape);
 		message = string.Format(Localizer2.GetLocalizedString("587"), shape.GetNumParts()) + "\r\n\r\n";
 		if (isNew) {
-			caption = string.Format(Localizer2.GetLocalizedString("588"), layerLabel, text);
+			caption = string.Format(Localizer2.GetLocalizedString("588"), layerLabel, shapeName);
 			message += string.Format(Localizer2.GetLocalizedString("589"), layerLabel.ToLower());
 		} else {
-			caption = string.Format(Localizer2.GetLocalizedString("599") + " {0}: {1}", layerLabel, text);
+			caption = string.Format(Localizer2.GetLocalizedString("599") + " {0}: {1}", layerLabel, shapeName);
 			message += string.Format(Localizer2.GetLocalizedString("591"), layerLabel.ToLower());
 		}
 		FormMessage formMessage = new FormMessage(message, caption, MessageButtons.OKCancel, MessageBoxIcon.Question);
@@ -228,19 +228,19 @@ public partial class FormMain {
 
 	private string GetLayerDisplayName(TatukGIS.NDK.TGIS_LayerVector layer) {
 		int num;
-		string text = layer.Name;
+		string layerName = layer.Name;
 		if (this.IsEpanetEngine()) {
-			num = ModelConstants.GetObjectGroupIndex(text);
+			num = ModelConstants.GetObjectGroupIndex(layerName);
 			if (num >= 0 && num < ModelConstants.InletLabelList().Length) {
-				text = ModelConstants.InletLabelList()[num];
+				layerName = ModelConstants.InletLabelList()[num];
 			}
 		} else {
-			num = FormMain.GetStandardTypeIndex(text);
+			num = FormMain.GetStandardTypeIndex(layerName);
 			if (num >= 0 && num < AppConstants.ObjectTypeNames.Length) {
-				text = AppConstants.DisplayLabels()[num];
+				layerName = AppConstants.DisplayLabels()[num];
 			}
 		}
-		return text;
+		return layerName;
 	}
 
 	/// <summary>
@@ -353,17 +353,17 @@ public partial class FormMain {
 					dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("580"), Localizer2.GetLocalizedString("581"));
 					dialog.method_10(FormMain.ProjectPrefix, instruction, null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 0);
 					dialog.method_6(Localizer2.GetLocalizedString("5551"));
-					int num = dialog.method_11();
-					alternativeChosen = (num == 8);
+					int result = dialog.method_11();
+					alternativeChosen = (result == 8);
 					// Any result other than 2 clears IsStartupComplete when the dialog's check is
 					// set.
-					if (dialog.method_0() && num != 2) {
+					if (dialog.method_0() && result != 2) {
 						FormMain.IsStartupComplete = false;
 						if (alternativeChosen) {
 							this.IsProjectSaved = true;
 						}
 					}
-					if (num == 0) {
+					if (result == 0) {
 						this.SetSettingsFlag(true);
 						this.UpdateAutoLengthButton();
 					}
@@ -393,18 +393,18 @@ public partial class FormMain {
 	/// regardless of what neighbouring shapes hold.
 	/// </summary>
 	internal string FindRainGageName(TatukGIS.NDK.TGIS_Shape shape) {
-		string text = null;
+		string gageName = null;
 		if (this.GetProject().Lists[2].Count == 0) {
 			return null;
 		}
 		if (this.GetProject().Lists[2].Count == 1) {
 			foreach (TObject tobject in this.GetProject().Lists[2].Values) {
-				text = tobject.ID;
+				gageName = tobject.ID;
 			}
 		} else {
-			text = this.FindSharedRainGage(shape.Layer, shape.Uid);
+			gageName = this.FindSharedRainGage(shape.Layer, shape.Uid);
 		}
-		return text;
+		return gageName;
 	}
 
 	/// <summary>
@@ -414,22 +414,22 @@ public partial class FormMain {
 	/// </summary>
 	private string FindSharedRainGage(TatukGIS.NDK.TGIS_LayerVector layer, long excludedUid) {
 		List<long> uids = AppHelpers.GetAllShapeIds(layer);
-		string text = null;
+		string sharedGage = null;
 		int i;
 		for (i = 0; i < uids.Count; i++) {
 			if (uids[i] != excludedUid) {
-				string text2 = AppHelpers.GetShapeFieldString(layer.GetShape(uids[i]).MakeEditable(), "RainGage");
-				if (!string.IsNullOrWhiteSpace(text2) && !(text2 == "*")) {
-					if (text == null) {
-						text = text2;
-					} else if (text != text2) {
-						text = null;
+				string gage = AppHelpers.GetShapeFieldString(layer.GetShape(uids[i]).MakeEditable(), "RainGage");
+				if (!string.IsNullOrWhiteSpace(gage) && !(gage == "*")) {
+					if (sharedGage == null) {
+						sharedGage = gage;
+					} else if (sharedGage != gage) {
+						sharedGage = null;
 						break;
 					}
 				}
 			}
 		}
-		return text;
+		return sharedGage;
 	}
 
 	internal string PickOutletName(TatukGIS.NDK.TGIS_LayerVector layer, List<long> uids) {
@@ -539,16 +539,16 @@ public partial class FormMain {
 		}
 		if (list.Count > 1) {
 			lowestValue = double.MaxValue;
-			int num = -1;
+			int nearestIndex = -1;
 			for (int j = 0; j < list.Count; j++) {
-				double num2 = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, list[j].Point);
-				if (num2 < lowestValue) {
-					num = j;
-					lowestValue = num2;
+				double distance = TatukGIS.NDK.TGIS_Utils.GisPoint2Point(point, list[j].Point);
+				if (distance < lowestValue) {
+					nearestIndex = j;
+					lowestValue = distance;
 				}
 			}
-			if (num >= 0) {
-				outlet = list[num].Label;
+			if (nearestIndex >= 0) {
+				outlet = list[nearestIndex].Label;
 				return true;
 			}
 		}
@@ -591,16 +591,16 @@ public partial class FormMain {
 				}
 			}
 		}
-		int num2 = -1;
+		int nearestIndex = -1;
 		num = double.MaxValue;
 		for (int j = 0; j < list.Count; j++) {
 			if (list[j].MaxX < num) {
-				num2 = j;
+				nearestIndex = j;
 				num = list[j].MaxX;
 			}
 		}
-		if (num2 >= 0) {
-			outlet = list[num2].Label;
+		if (nearestIndex >= 0) {
+			outlet = list[nearestIndex].Label;
 			return true;
 		}
 		return false;

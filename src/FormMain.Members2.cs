@@ -273,7 +273,7 @@ public partial class FormMain
 		{
 			return false;
 		}
-		return SwmmVersions.smethod_4(gclass1_0.swmmVersion) >= 52001;
+		return SwmmVersions.GetNumber(gclass1_0.swmmVersion) >= 52001;
 	}
 
 	// Messages: long texts go to the log window or a text viewer, errors to the error box.
@@ -308,22 +308,22 @@ public partial class FormMain
 
 	// Set while a remote computer's run request is served (RemoteListener) and while a
 	// sensitivity run holds the computer.
-	internal bool bool_27;
+	internal bool isServingRemoteRun;
 
 	// The number of jobs the remote computer asked for.
-	internal int int_12;
+	internal int remoteJobCount;
 
 	// Set by SetBusy while a run goes on; IsRunning reads it.
-	private bool bool_41;
+	private bool isBusy;
 
 	// Set while a map refresh is deferred; the refresh is made when it is cleared.
-	internal bool bool_49;
+	internal bool isRefreshDeferred;
 
 	// Whether a run is resumed, from the start-up arguments.
-	internal bool bool_36;
+	internal bool resumeRun;
 
 	// The tab page last shown by the open layer dialog.
-	internal int int_10;
+	internal int lastOpenLayerTab;
 
 	// The tab strips: the main strip of the top bar, the left panel's and the right panel's.
 	internal TabStrip mainTabStrip => tabStrip2;
@@ -730,7 +730,7 @@ public partial class FormMain
 	private StatusButton flowUnitsButton => statusButton_8;
 
 	// A click of the select tool selects the shape of the current vector layer under the point.
-	private void method_398(TGIS_Point point)
+	private void SelectShapeAtClick(TGIS_Point point)
 	{
 		TGIS_LayerVector layer = GetCurrentVectorLayer();
 		if (layer != null)
@@ -931,8 +931,8 @@ public partial class FormMain
 	internal Color color_1 => Nevron.UI.WinForm.Controls.NUIManager.Palette.Highlight;
 
 	// The grid-run requester sends its address (kept in SecondaryLockName) and then the port it
-	// listens on, which RemoteListener.HandleRequest stores in int_12; workers report back there.
-	internal int remote_port => int_12;
+	// listens on, which RemoteListener.HandleRequest stores in remoteJobCount; workers report back there.
+	internal int remote_port => remoteJobCount;
 
 	internal void method_827(Graphics graphics, ToolbarDecorator decorator) => PaintSplitterLines(graphics, decorator);
 
@@ -1076,7 +1076,7 @@ public partial class FormMain
 	}
 
 	// Map context menu, Ctrl+A: selects every shape of the current vector layer.
-	internal void method_521()
+	internal void SelectAllLayerShapes()
 	{
 		if (TryGetVectorLayer(out TGIS_LayerVector layer))
 		{
@@ -1088,7 +1088,7 @@ public partial class FormMain
 
 	// Map context menu: clears the selection of the current vector layer (enabled only while it
 	// has selected shapes).
-	internal void method_522()
+	internal void DeselectLayerShapes()
 	{
 		if (TryGetVectorLayer(out TGIS_LayerVector layer))
 		{
@@ -1107,7 +1107,7 @@ public partial class FormMain
 			GIStable.SelectAllRows();
 			return;
 		}
-		method_521();
+		SelectAllLayerShapes();
 	}
 
 	// Ctrl+F, F3 and the map context menu open the select-by-query dialog.

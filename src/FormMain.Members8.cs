@@ -29,7 +29,7 @@ public partial class FormMain
 	/// Keeps the position of the dragged point shapes before the move is applied, so that
 	/// UndoLastEdit can put each one back.
 	/// </summary>
-	private void method_409(TGIS_Point point)
+	private void SaveDraggedPointPositions(TGIS_Point point)
 	{
 		TGIS_LayerVector layer = GetCurrentVectorLayer();
 		if (layer == null || !IsDraggingShape || !MapPanel.ncommand_16.Checked || !VectorLayerExtensions.HasShapeTypeFlags(layer.DefaultShapeType, TGIS_ShapeType.Point))

@@ -233,9 +233,9 @@ public partial class FormMain
 			projectCoordinateSystem = null;
 			return true;
 		}
-		catch (Exception exception_2)
+		catch (Exception ex)
 		{
-			AppHelpers.ShowErrorDialog(exception_2, null);
+			AppHelpers.ShowErrorDialog(ex, null);
 		}
 		if (keepViewer)
 		{

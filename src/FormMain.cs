@@ -957,7 +957,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormSnowPack.smethod_2();
 			FormTransect.smethod_2();
 			FormTSEditor.ResetCache();
-			FormXsect.smethod_2();
+			FormXsect.ClearShapeCache();
 			FormReplace.ResetCachedTables();
 			ErosionLabels.smethod_0();
 			SeasonalPatterns.Reset();
@@ -1225,16 +1225,16 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 	/// </summary>
 	internal void SetCurrentLayer(TGIS_Layer layer)
 	{
-		LayerRemovalContext @class = new LayerRemovalContext();
-		@class.formMain_0 = this;
-		@class.tgis_Layer_0 = layer;
+		LayerRemovalContext context = new LayerRemovalContext();
+		context.mainForm = this;
+		context.layer = layer;
 		if (InvokeRequired)
 		{
-			Invoke(new Action(@class.method_0));
+			Invoke(new Action(context.MakeLayerCurrent));
 		}
 		else
 		{
-			layerCtrl.gclass283_0.method_3(@class.tgis_Layer_0);
+			layerCtrl.gclass283_0.method_3(context.layer);
 		}
 	}
 

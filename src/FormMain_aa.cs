@@ -987,7 +987,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             // is not awaited.
             if ((int)Localizer2.GetLanguage() != 0)
             {
-                Task.Run(() => GClass19.smethod_0());
+                Task.Run(() => GClass19.WarmUpLocalizedTexts());
             }
             Refresh();
         }

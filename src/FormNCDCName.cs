@@ -45,9 +45,9 @@ public class FormNCDCName : Form
         grid.Columns[0].ReadOnly = true;
         // Splits the grid width between the two columns after reserving 18 pixels, e.g. (302 - 18)
         // / 2 = 142 each.
-        int num = (grid.Width - 18) / 2;
-        grid.Columns[0].Width = num;
-        grid.Columns[1].Width = num;
+        int columnWidth = (grid.Width - 18) / 2;
+        grid.Columns[0].Width = columnWidth;
+        grid.Columns[1].Width = columnWidth;
         grid.SelectionMode = DataGridViewSelectionMode.CellSelect;
         grid.MultiSelect = false;
         object[] array = new object[2];
@@ -63,9 +63,9 @@ public class FormNCDCName : Form
             }
             else if (text.Length < 8)
             {
-                int num2 = 8 - text.Length;
+                int padding = 8 - text.Length;
                 text = "";
-                for (int i = 0; i < num2; i++)
+                for (int i = 0; i < padding; i++)
                 {
                     text += "0";
                 }
@@ -79,23 +79,23 @@ public class FormNCDCName : Form
             grid.Rows[j].Height = 19;
         }
         // At most ten rows are shown at once; longer lists scroll inside the grid.
-        int num3 = grid.Rows.Count;
-        if (num3 > 10)
+        int visibleRows = grid.Rows.Count;
+        if (visibleRows > 10)
         {
-            num3 = 10;
+            visibleRows = 10;
         }
         // 30 for the header plus 19 per row, e.g. 3 rows give 30 + 57 = 87 before scaling.
-        int num4 = AppHelpers.ScaleVertical(30 + num3 * 19);
-        grid.Height = num4;
-        num4 = grid.Location.Y + num4 + 12;
-        btnOK.Location = new Point(btnOK.Location.X, num4);
-        btnCancel.Location = new Point(btnCancel.Location.X, num4);
+        int gridHeight = AppHelpers.ScaleVertical(30 + visibleRows * 19);
+        grid.Height = gridHeight;
+        gridHeight = grid.Location.Y + gridHeight + 12;
+        btnOK.Location = new Point(btnOK.Location.X, gridHeight);
+        btnCancel.Location = new Point(btnCancel.Location.X, gridHeight);
         AppHelpers.StyleGridWithHeader(grid, 30);
         // The form height is grown or shrunk by the difference between the required bottom edge
         // and the current client height, leaving a 12-pixel margin below the buttons.
-        num4 = num4 + btnCancel.Height + 12;
-        num4 -= base.ClientRectangle.Height;
-        base.Height += num4;
+        gridHeight = gridHeight + btnCancel.Height + 12;
+        gridHeight -= base.ClientRectangle.Height;
+        base.Height += gridHeight;
         btnCancel.Renderer = new ButtonThemeRenderer(btnCancel);
         btnOK.Renderer = new ButtonThemeRenderer(btnOK);
     }
@@ -127,60 +127,60 @@ public class FormNCDCName : Form
 
     private void btnOK_Click(object sender, EventArgs e)
     {
-        int num = 0;
+        int row = 0;
         string text = null;
         grid.ClearSelection();
         try
         {
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            for (num = 0; num < grid.Rows.Count; num++)
+            for (row = 0; row < grid.Rows.Count; row++)
             {
-                string key = grid.Rows[num].Cells[0].Value.ToString().Trim();
-                string text2 = grid.Rows[num].Cells[1].Value.ToString().Trim();
+                string key = grid.Rows[row].Cells[0].Value.ToString().Trim();
+                string name = grid.Rows[row].Cells[1].Value.ToString().Trim();
                 // A repeated name stops validation at its second occurrence; the first row keeps
                 // its value and the duplicate row is selected.
-                if (dictionary.ContainsKey(text2))
+                if (dictionary.ContainsKey(name))
                 {
-                    grid.Rows[num].Cells[1].Selected = true;
-                    grid.Rows[num].Cells[1].ToolTipText = text = Localizer2.GetLocalizedString("4942");
+                    grid.Rows[row].Cells[1].Selected = true;
+                    grid.Rows[row].Cells[1].ToolTipText = text = Localizer2.GetLocalizedString("4942");
                     return;
                 }
                 // The name is recorded before the length and numeric checks, so a later row with
                 // the same invalid text is reported as a duplicate.
-                dictionary.Add(text2, text2);
-                if (text2.Length != 8)
+                dictionary.Add(name, name);
+                if (name.Length != 8)
                 {
-                    grid.Rows[num].Cells[1].Selected = true;
-                    grid.Rows[num].Cells[1].ToolTipText = text = Localizer2.GetLocalizedString("4943");
+                    grid.Rows[row].Cells[1].Selected = true;
+                    grid.Rows[row].Cells[1].ToolTipText = text = Localizer2.GetLocalizedString("4943");
                     return;
                 }
                 try
                 {
                     // Only used to test that the name parses as an Int32; eight digits such as
                     // "00001234" fit, and a leading sign or a value past Int32 range is rejected.
-                    Convert.ToInt32(text2);
+                    Convert.ToInt32(name);
                 }
                 catch
                 {
-                    grid.Rows[num].Cells[1].Selected = true;
-                    grid.Rows[num].Cells[1].ErrorText = text = Localizer2.GetLocalizedString("4943");
+                    grid.Rows[row].Cells[1].Selected = true;
+                    grid.Rows[row].Cells[1].ErrorText = text = Localizer2.GetLocalizedString("4943");
                     return;
                 }
             }
             // Built only after every row passed, so the caller never sees a partially filled
             // result; a repeated channel key would throw here and be reported on that row.
             locations = new Dictionary<string, string>();
-            for (num = 0; num < grid.Rows.Count; num++)
+            for (row = 0; row < grid.Rows.Count; row++)
             {
-                string key2 = grid.Rows[num].Cells[0].Value.ToString().Trim();
-                string value = grid.Rows[num].Cells[1].Value.ToString().Trim();
+                string key2 = grid.Rows[row].Cells[0].Value.ToString().Trim();
+                string value = grid.Rows[row].Cells[1].Value.ToString().Trim();
                 locations.Add(key2, value);
             }
         }
         catch (Exception ex)
         {
-            grid.Rows[num].Cells[1].Selected = true;
-            grid.Rows[num].Cells[1].ErrorText = ex.Message;
+            grid.Rows[row].Cells[1].Selected = true;
+            grid.Rows[row].Cells[1].ErrorText = ex.Message;
             return;
         }
         finally

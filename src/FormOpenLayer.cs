@@ -123,9 +123,9 @@ public partial class FormOpenLayer : MyPopup
         this.vectorGallery = this.CreateGalleryPanel(this.ntpVector);
         this.rasterGallery = this.CreateGalleryPanel(this.ntpRaster);
         this.projectGallery = this.CreateGalleryPanel(this.ntpProject);
-        if (formMain != null && formMain.int_10 >= 0 && formMain.int_10 < this.tabControl.TabPages.Count)
+        if (formMain != null && formMain.lastOpenLayerTab >= 0 && formMain.lastOpenLayerTab < this.tabControl.TabPages.Count)
         {
-            this.tabControl.SelectedIndex = formMain.int_10;
+            this.tabControl.SelectedIndex = formMain.lastOpenLayerTab;
         }
         else if (formMain != null && formMain.gclass1_0 != null && formMain.gclass1_0.list_1 != null && formMain.gclass1_0.list_1.Count > 0)
         {
@@ -808,7 +808,7 @@ public partial class FormOpenLayer : MyPopup
     private void tabControl_SelectedTabChanged(object sender, EventArgs e)
     {
         if (isLoading) return;
-        this.formMain.int_10 = this.tabControl.SelectedIndex;
+        this.formMain.lastOpenLayerTab = this.tabControl.SelectedIndex;
         NGalleryPanel nvGalleryPanel;
         List<int> list;
         nvGalleryPanel = this.GetActiveGallery(out list);

@@ -19,7 +19,7 @@ public class FormRainOnGrid : HelpAwareForm
     #region Variables
 
     FormMain formMain;
-    private System.ComponentModel.IContainer icontainer_0;
+    private System.ComponentModel.IContainer components;
     private ComboBoxWithDefaultText cmbTS;
     private System.Windows.Forms.Label lblTs;
     private NButton btnCreate;
@@ -178,9 +178,9 @@ public class FormRainOnGrid : HelpAwareForm
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing && (icontainer_0 != null))
+        if (disposing && (components != null))
         {
-            icontainer_0.Dispose();
+            components.Dispose();
         }
         base.Dispose(disposing);
     }

@@ -304,22 +304,22 @@ public class FormRasterCalculator : HelpAwareForm
         this.functionsPopup.HideTitleBar();
         this.functionsPopup.Controls.Add(this.tabControl);
         this.tabControl.Font = this.Font;
-        NTabPage ntabPage_ = new NTabPage();
-        ntabPage_.Text = Localizer2.GetLocalizedString("7944");
-        NTabPage ntabPage_2 = new NTabPage();
-        ntabPage_2.Text = Localizer2.GetLocalizedString("1070");
-        NTabPage ntabPage_3 = new NTabPage();
-        ntabPage_3.Text = Localizer2.GetLocalizedString("4043");
-        NTabPage ntabPage_4 = new NTabPage();
-        ntabPage_4.Text = Localizer2.GetLocalizedString("3787");
-        ntabPage_.Controls.Add(this.CreateFilesGallery());
-        ntabPage_2.Controls.Add(CreateFunctionsGallery());
-        ntabPage_3.Controls.Add(CreateNeighborhoodGallery());
-        ntabPage_4.Controls.Add(CreateZonalGallery());
-        this.tabControl.TabPages.Add(ntabPage_);
-        this.tabControl.TabPages.Add(ntabPage_2);
-        this.tabControl.TabPages.Add(ntabPage_3);
-        this.tabControl.TabPages.Add(ntabPage_4);
+        NTabPage filesPage = new NTabPage();
+        filesPage.Text = Localizer2.GetLocalizedString("7944");
+        NTabPage functionsPage = new NTabPage();
+        functionsPage.Text = Localizer2.GetLocalizedString("1070");
+        NTabPage neighborhoodPage = new NTabPage();
+        neighborhoodPage.Text = Localizer2.GetLocalizedString("4043");
+        NTabPage zonalPage = new NTabPage();
+        zonalPage.Text = Localizer2.GetLocalizedString("3787");
+        filesPage.Controls.Add(this.CreateFilesGallery());
+        functionsPage.Controls.Add(CreateFunctionsGallery());
+        neighborhoodPage.Controls.Add(CreateNeighborhoodGallery());
+        zonalPage.Controls.Add(CreateZonalGallery());
+        this.tabControl.TabPages.Add(filesPage);
+        this.tabControl.TabPages.Add(functionsPage);
+        this.tabControl.TabPages.Add(neighborhoodPage);
+        this.tabControl.TabPages.Add(zonalPage);
     }
 
     /// <summary>
@@ -415,10 +415,10 @@ public class FormRasterCalculator : HelpAwareForm
         if (formMain != null)
         {
             string text = this.cmbSnap.DisplayText();
-            string text2 = this.cmbMask.DisplayText();
-            if (string.IsNullOrEmpty(text2))
+            string maskLayer = this.cmbMask.DisplayText();
+            if (string.IsNullOrEmpty(maskLayer))
             {
-                text2 = FormMain.InfoCaption();
+                maskLayer = FormMain.InfoCaption();
             }
             if (string.IsNullOrEmpty(text))
             {
@@ -452,7 +452,7 @@ public class FormRasterCalculator : HelpAwareForm
                     }
                 }
             }
-            this.SelectComboBoxItem(this.cmbMask, text2);
+            this.SelectComboBoxItem(this.cmbMask, maskLayer);
             this.SelectComboBoxItem(this.cmbSnap, text);
             this.evaluator.LoadPixelLayers(formMain);
         }
@@ -546,9 +546,9 @@ public class FormRasterCalculator : HelpAwareForm
         if (!String.IsNullOrEmpty(path) && !Path.IsPathRooted(path))
         {
             CaptionTextBox textBox_ = this.txtOutput;
-            string text = AppContext.MainForm.Project != null ? Path.Combine(AppContext.MainForm.Project.BaseDirectory, path) : Path.GetFullPath(path);
-            path = text;
-            textBox_.Text = text;
+            string fullPath = AppContext.MainForm.Project != null ? Path.Combine(AppContext.MainForm.Project.BaseDirectory, path) : Path.GetFullPath(path);
+            path = fullPath;
+            textBox_.Text = fullPath;
         }
         return path;
     }
@@ -567,14 +567,14 @@ public class FormRasterCalculator : HelpAwareForm
         // case-sensitive.
         foreach (System.Text.RegularExpressions.Match item in Regex.Matches(scintilla.Text, "\\\".+?\\\"(?:@\\d+)?"))
         {
-            int num = item.Value.IndexOf('"', 1);
-            if (num > 1)
+            int closingQuote = item.Value.IndexOf('"', 1);
+            if (closingQuote > 1)
             {
-                string layerName = item.Value.Substring(1, num - 1);
-                int num2 = layerName.IndexOf('@');
-                if (num2 > 0)
+                string layerName = item.Value.Substring(1, closingQuote - 1);
+                int at = layerName.IndexOf('@');
+                if (at > 0)
                 {
-                    layerName = layerName.Substring(0, num2);
+                    layerName = layerName.Substring(0, at);
                 }
                 if (!this.evaluator.PixelLayers.Any((TGIS_LayerPixel pixelLayer) => layerName.Equals(pixelLayer.Name)))
                 {
@@ -708,22 +708,22 @@ public class FormRasterCalculator : HelpAwareForm
                 this.pageCommandThree.Enabled = false;
                 return;
             }
-            string text = this.lstFavorites.Items[this.lstFavorites.SelectedIndex].Text;
-            string text2 = this.ShowFavoriteEditor(true);
-            if (text2 != null)
+            string oldName = this.lstFavorites.Items[this.lstFavorites.SelectedIndex].Text;
+            string newName = this.ShowFavoriteEditor(true);
+            if (newName != null)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, text))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(newName, oldName))
                 {
                     return;
                 }
-                text2 = text2.Trim();
-                if (!string.IsNullOrEmpty(text2) && RasterExpression.RenameExpression(text, text2))
+                newName = newName.Trim();
+                if (!string.IsNullOrEmpty(newName) && RasterExpression.RenameExpression(oldName, newName))
                 {
-                    this.lstFavorites.Items[this.lstFavorites.SelectedIndex].Text = text2;
+                    this.lstFavorites.Items[this.lstFavorites.SelectedIndex].Text = newName;
                     RasterExpression2 expression = this.lstFavorites.Items[this.lstFavorites.SelectedIndex].Tag as RasterExpression2;
                     if (expression != null)
                     {
-                        expression.Rename(text2);
+                        expression.Rename(newName);
                     }
                     this.lstFavorites.Refresh();
                 }
@@ -750,14 +750,14 @@ public class FormRasterCalculator : HelpAwareForm
             else
             {
                 int selectedIndex = this.lstFavorites.SelectedIndex;
-                string text = this.lstFavorites.Items[selectedIndex].Text;
-                if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("1303"), text), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
+                string name = this.lstFavorites.Items[selectedIndex].Text;
+                if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("1303"), name), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
                 {
-                    if (RasterExpression.DeleteExpression(text))
+                    if (RasterExpression.DeleteExpression(name))
                     {
                         for (int i = 0; i < this.favorites.Count; i++)
                         {
-                            if (this.favorites[i].GetLabel().Equals(text))
+                            if (this.favorites[i].GetLabel().Equals(name))
                             {
                                 this.favorites.RemoveAt(i);
                                 break;
@@ -807,31 +807,31 @@ public class FormRasterCalculator : HelpAwareForm
                     {
                         nPopup_.Close();
                     }
-                    string text = string.Format(insertFormat, nGalleryItem.Label.Tag);
+                    string inserted = string.Format(insertFormat, nGalleryItem.Label.Tag);
                     // The start of the selection is captured before inserting, since the caret is
                     // placed relative to it.
                     int val = Math.Min(this.scintilla.CurrentPosition, this.scintilla.AnchorPosition);
                     if (this.scintilla.AnchorPosition != this.scintilla.CurrentPosition)
                     {
-                        this.scintilla.ReplaceSelection(text);
+                        this.scintilla.ReplaceSelection(inserted);
                     }
                     else
                     {
-                        this.scintilla.InsertText(this.scintilla.CurrentPosition, text);
+                        this.scintilla.InsertText(this.scintilla.CurrentPosition, inserted);
                     }
-                    int num = text.Length;
-                    bool flag = false;
+                    int caretOffset = inserted.Length;
+                    bool showCallTip = false;
                     // For function formats the caret lands inside the parentheses: inserting Max()
                     // at 10 puts the caret at 10+5-1=14, and the call tip is shown.
                     if (insertFormat.EndsWith(")"))
                     {
-                        num--;
-                        flag = true;
+                        caretOffset--;
+                        showCallTip = true;
                     }
-                    this.scintilla.CurrentPosition = val + num;
+                    this.scintilla.CurrentPosition = val + caretOffset;
                     this.scintilla.AnchorPosition = this.scintilla.CurrentPosition;
                     this.scintilla.Focus();
-                    if (flag)
+                    if (showCallTip)
                     {
                         RasterFunctionEditor.ShowCallTip(this.scintilla);
                     }
@@ -881,16 +881,16 @@ public class FormRasterCalculator : HelpAwareForm
     private string GetItemMetaData(NGalleryItem galleryItem)
     {
         StringBuilder stringBuilder = new StringBuilder();
-        string text = galleryItem.Label.Tag as string;
-        if (text != null)
+        string layerName = galleryItem.Label.Tag as string;
+        if (layerName != null)
         {
             FormMain formMain = this.Owner as FormMain;
             if (formMain != null)
             {
-                TGIS_LayerPixel pixelLayer = VectorLayerExtensions.FindLayerByName(formMain.Viewer, text) as TGIS_LayerPixel;
+                TGIS_LayerPixel pixelLayer = VectorLayerExtensions.FindLayerByName(formMain.Viewer, layerName) as TGIS_LayerPixel;
                 if (pixelLayer != null)
                 {
-                    string text2 = formMain.GetUnitsForCs(pixelLayer.CS);
+                    string units = formMain.GetUnitsForCs(pixelLayer.CS);
                     string sentence;
                     if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
                     {
@@ -910,15 +910,15 @@ public class FormRasterCalculator : HelpAwareForm
                     stringBuilder.AppendLine(Localizer2.GetLocalizedString("8636") + ": " + grid.Columns().ToString(format));
                     stringBuilder.AppendLine(AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("917")) + ": " + grid.Rows().ToString(format));
                     stringBuilder.AppendLine();
-                    stringBuilder.AppendLine(Localizer2.GetLocalizedString("1159") + ": " + ExtentExtensions.Width(extent).ToString(format) + " " + text2);
-                    stringBuilder.AppendLine(Localizer2.GetLocalizedString("3103") + ": " + ExtentExtensions.Height(extent).ToString(format) + " " + text2);
-                    stringBuilder.AppendLine(sentence + " X: " + extent.XMin.ToString(format) + " " + text2);
-                    stringBuilder.AppendLine(sentence + " Y: " + extent.YMin.ToString(format) + " " + text2);
-                    stringBuilder.AppendLine(sentence2 + " X: " + extent.XMax.ToString(format) + " " + text2);
-                    stringBuilder.AppendLine(sentence2 + " Y: " + extent.YMax.ToString(format) + " " + text2);
+                    stringBuilder.AppendLine(Localizer2.GetLocalizedString("1159") + ": " + ExtentExtensions.Width(extent).ToString(format) + " " + units);
+                    stringBuilder.AppendLine(Localizer2.GetLocalizedString("3103") + ": " + ExtentExtensions.Height(extent).ToString(format) + " " + units);
+                    stringBuilder.AppendLine(sentence + " X: " + extent.XMin.ToString(format) + " " + units);
+                    stringBuilder.AppendLine(sentence + " Y: " + extent.YMin.ToString(format) + " " + units);
+                    stringBuilder.AppendLine(sentence2 + " X: " + extent.XMax.ToString(format) + " " + units);
+                    stringBuilder.AppendLine(sentence2 + " Y: " + extent.YMax.ToString(format) + " " + units);
                     string sentence3 = Localizer2.GetLocalizedString("10165");
-                    stringBuilder.AppendLine(string.Format("{0} W: {1} {2}", sentence3, grid.CellWidth(), text2));
-                    stringBuilder.AppendLine(string.Format("{0} H: {1} {2}", sentence3, grid.CellHeight(), text2));
+                    stringBuilder.AppendLine(string.Format("{0} W: {1} {2}", sentence3, grid.CellWidth(), units));
+                    stringBuilder.AppendLine(string.Format("{0} H: {1} {2}", sentence3, grid.CellHeight(), units));
                     stringBuilder.AppendLine();
                     // A max below min is taken to mean the statistics were never computed, so they
                     // are recalculated before display.
@@ -944,9 +944,9 @@ public class FormRasterCalculator : HelpAwareForm
     {
         // Parse once up front against the current text so a bad expression is reported before any
         // path checks or UI locking; ParseExpression takes the text by ref, so it may rewrite it.
-        string text = this.scintilla.Text;
+        string expressionText = this.scintilla.Text;
         string message;
-        if (this.evaluator.ParseExpression(ref text, out message) == null)
+        if (this.evaluator.ParseExpression(ref expressionText, out message) == null)
         {
             FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
             this.scintilla.Focus();
@@ -955,7 +955,7 @@ public class FormRasterCalculator : HelpAwareForm
         // Reset to the editor text because the validation parse above may have rewritten text
         // through its ref parameter, and the second parse below must start from what the user
         // typed.
-        text = this.scintilla.Text;
+        expressionText = this.scintilla.Text;
         // Resolving here also writes the absolute path back into txtOutput, so ValidateDemPath
         // checks the rooted path rather than a relative one.
         this.ResolveOutputPath(this.txtOutput.Text);
@@ -1018,13 +1018,13 @@ public class FormRasterCalculator : HelpAwareForm
                 this.evaluator.CellSize = AppHelpers.ParseDoubleOrZero(this.txtDistance.Text);
                 // This second parse runs after snap and mask settings are set on the evaluator, so
                 // the parsed expression reflects them.
-                RasterExpression2 expression = this.evaluator.ParseExpression(ref text, out message);
+                RasterExpression2 expression = this.evaluator.ParseExpression(ref expressionText, out message);
                 TGIS_LayerPixel resultLayer = null;
                 int extentMode = 0;
                 string extentLayerName = null;
                 // When parsing or script validation fails, resultLayer stays null and message
                 // carries that step's error to the dialog below.
-                if (expression != null && this.evaluator.ValidateScript(text, out message))
+                if (expression != null && this.evaluator.ValidateScript(expressionText, out message))
                 {
                     resultLayer = this.evaluator.BuildMaskLayer(expression, out message, out extentMode, out extentLayerName);
                 }
@@ -1077,8 +1077,8 @@ public class FormRasterCalculator : HelpAwareForm
                             if (extentLayer != null)
                             {
                                 hasProperties = true;
-                                string text2 = path + ".ini";
-                                ProjectFile.WriteLayerPropertiesFile(extentLayer, text2);
+                                string iniPath = path + ".ini";
+                                ProjectFile.WriteLayerPropertiesFile(extentLayer, iniPath);
                             }
                         }
                         new PixelRaster(outputLayer, false, 0).SaveLayer(!hasProperties);

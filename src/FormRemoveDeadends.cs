@@ -273,7 +273,7 @@ public class FormRemoveDeadends : HelpAwareForm
 					{
 						text = text.Substring(0, text.Length - 1);
 					}
-					FileType fileType = FileType.smethod_0(text);
+					FileType fileType = FileType.FromPath(text);
 					if (fileType.LoadFromExternalFile(text, fileType))
 					{
 						for (int j = 0; j < fileType.Fns.Count; j++)

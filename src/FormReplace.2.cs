@@ -64,9 +64,9 @@ public partial class FormReplace : HelpAwareForm
             string[] array;
             double num2;
             if (mainForm.gclass1_0 != null)
-                num2 = SwmmVersions.smethod_4(mainForm.gclass1_0.tswmm_0);
+                num2 = SwmmVersions.GetNumber(mainForm.gclass1_0.tswmm_0);
             else
-                num2 = SwmmVersions.smethod_4(SwmmVersions.SwmmVersion.SWMM5_2_4);
+                num2 = SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4);
             // The version value picks which parameter names are offered: above 51007 the longest
             // list, above 51006 a middle list, otherwise three names. With no open model the
             // SWMM5_2_4 value is used.

@@ -1031,7 +1031,7 @@ public class FormRestructure : HelpAwareForm
 		// On SWMM projects with an editable tree, the first three smethod_44 fields of layer
 		// ObjectTypeNames[4] show a description from smethod_45. Where it applies, that
 		// description is picked by UnitSystem.
-		if (this.formMain.IsSwmmEngine() && this.formMain.gclass1_0 != null && this.formMain.GetProject() != null && this.lstFields.IsEditable && AppHelpers.EqualsIgnoreCaseTrimmed(this.layer.Name, AppConstants.ObjectTypeNames[4]) && SwmmVersions.smethod_4(this.formMain.gclass1_0.swmmVersion) > 51006.0)
+		if (this.formMain.IsSwmmEngine() && this.formMain.gclass1_0 != null && this.formMain.GetProject() != null && this.lstFields.IsEditable && AppHelpers.EqualsIgnoreCaseTrimmed(this.layer.Name, AppConstants.ObjectTypeNames[4]) && SwmmVersions.GetNumber(this.formMain.gclass1_0.swmmVersion) > 51006.0)
 		{
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.smethod_44()[0].string_1))
 			{

@@ -65,15 +65,15 @@ public class FormRunConfirm : Form
 
 	private void AlignValueLabels()
 	{
-		int num = AppHelpers.GetMaxRightEdge(lblRoutingMethod1, lblReportTS1, lblRoutingTS1);
+		int captionRight = AppHelpers.GetMaxRightEdge(lblRoutingMethod1, lblReportTS1, lblRoutingTS1);
 		// The value column is moved right only when a caption's right edge passes its current left
 		// edge. The button panel and the form widen by the same amount.
-		if (num > lblReportTS.Location.X)
+		if (captionRight > lblReportTS.Location.X)
 		{
-			int num2 = num - lblReportTS.Location.X;
-			AppHelpers.AlignControlsLeft(new Control[3] { lblRoutingMethod, lblReportTS, lblRoutingTS }, num, false);
-			lstButtons.Width += num2;
-			base.Width += num2;
+			int widening = captionRight - lblReportTS.Location.X;
+			AppHelpers.AlignControlsLeft(new Control[3] { lblRoutingMethod, lblReportTS, lblRoutingTS }, captionRight, false);
+			lstButtons.Width += widening;
+			base.Width += widening;
 		}
 	}
 
@@ -139,7 +139,7 @@ public class FormRunConfirm : Form
 		}
 		else
 		{
-			text = string.Format(text, SwmmVersions.smethod_3(formMain.gclass1_0.tswmm_0));
+			text = string.Format(text, SwmmVersions.GetName(formMain.gclass1_0.tswmm_0));
 			lblTitle.Text = text;
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(tBaseProject.Options.Data[2], "STEADY"))
 			{
@@ -166,7 +166,7 @@ public class FormRunConfirm : Form
 		}
 		text = Math.Round(routingStep, 5).ToString() ?? "";
 		lblRoutingTS.Text = text + Localizer2.GetLocalizedString("1186");
-		string text3 = AppHelpers.ColorToHex(NUIManager.Palette.ControlText);
+		string textColor = AppHelpers.ColorToHex(NUIManager.Palette.ControlText);
 		lstButtons.ItemLayout = GalleryPanelLayout.OneColumn;
 		// The two items split the panel height, with 1 pixel subtracted from each half.
 		lstButtons.ItemSize = new NSize(lstButtons.Width, lstButtons.Height / 2 - 1);
@@ -189,7 +189,7 @@ public class FormRunConfirm : Form
 			text2 = text2.Replace("<", "&lt;");
 		}
 		text2 = string.Format(Localizer2.GetLocalizedString("1190"), text2);
-		label.Text = string.Format("<font size='11' color='{0}'>{1}</font><br/><font color='{0}'>{2}</font>", text3, lblTitle.Text, text2);
+		label.Text = string.Format("<font size='11' color='{0}'>{1}</font><br/><font color='{0}'>{2}</font>", textColor, lblTitle.Text, text2);
 		label.Animatable = false;
 		lstButtons.Items.Add(nGalleryItem);
 		nGalleryItem = new NGalleryItem();
@@ -201,7 +201,7 @@ public class FormRunConfirm : Form
 		label2.ImageAlign = ContentAlignment.MiddleLeft;
 		label2.TextAlign = ContentAlignment.MiddleLeft;
 		label2.Tag = 2;
-		label2.Text = string.Format(Localizer2.GetLocalizedString("1191"), text3);
+		label2.Text = string.Format(Localizer2.GetLocalizedString("1191"), textColor);
 		label2.Animatable = false;
 		lstButtons.Items.Add(nGalleryItem);
 		lstButtons.ShowFocusRect = false;
@@ -278,12 +278,12 @@ public class FormRunConfirm : Form
 		string result = Localizer2.GetLocalizedString("500");
 		if (line != null)
 		{
-			string text = "Total elapsed time:";
-			int num = line.IndexOf(text);
-			if (num >= 0)
+			string marker = "Total elapsed time:";
+			int markerIndex = line.IndexOf(marker);
+			if (markerIndex >= 0)
 			{
 				// Everything after the marker is returned unchanged, including any leading space.
-				result = line.Substring(num + text.Length);
+				result = line.Substring(markerIndex + marker.Length);
 			}
 		}
 		return result;

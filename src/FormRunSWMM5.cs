@@ -191,7 +191,7 @@ public class FormRunSWMM5 : Form
 		}
 		else
 		{
-			lblVersion2.Text = lblVersion2.Text + " " + SwmmVersions.smethod_3(file.swmmVersion);
+			lblVersion2.Text = lblVersion2.Text + " " + SwmmVersions.GetName(file.swmmVersion);
 		}
 		FormMain.smethod_37(this);
 		ShowIcon = false;
@@ -636,7 +636,7 @@ public class FormRunSWMM5 : Form
 			ConfigureGraph();
 			InitializeGraphSeries(startDate);
 			lblTitle.Text = string.Format(Localizer2.GetLocalizedString("1242"), Path.GetFileName(projectFile.InputFilePath));
-			lblVersionNumber.Text = SwmmVersions.smethod_3(projectFile.swmmVersion);
+			lblVersionNumber.Text = SwmmVersions.GetName(projectFile.swmmVersion);
 			string format = "MMM d, yyyy";
 			if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 			{
@@ -660,7 +660,7 @@ public class FormRunSWMM5 : Form
 		{
 			if (projectFile.swmmVersion == SwmmVersions.SwmmVersion.SWMM5_1_013 && exception is DllNotFoundException)
 			{
-				string text = SwmmVersions.smethod_7();
+				string text = SwmmVersions.GetRedistInstallerPath();
 				if (File.Exists(text))
 				{
 					if (FormMessage.ShowTextWithKindAndIcon("SWMM5.1.013 requires Visual C++ Redistributable for Visual Studio 2015 to be installed.\r\n\r\n" + Localizer2.GetLocalizedString("9044"), MessageButtons.YesNo, MessageBoxIcon.Question) == Utility.DlgResult.Yes)
@@ -1179,22 +1179,22 @@ public class FormRunSWMM5 : Form
 		float num4 = 0f;
 		float num5 = 0f;
 		SwmmVersions engine = new SwmmVersions(file.swmmVersion);
-		num = engine.method_0(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
+		num = engine.Open(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
 		if (num == 0L)
 		{
-			num = engine.method_1(1);
+			num = engine.Start(1);
 			if (num == 0L)
 			{
 				do
 				{
-					num = engine.method_2(ref num2);
+					num = engine.Step(ref num2);
 				}
 				while (num2 > 0.0 && num == 0L);
 			}
-			engine.method_3();
-			engine.method_4(ref num3, ref num4, ref num5);
+			engine.End();
+			engine.GetMassBalanceErrors(ref num3, ref num4, ref num5);
 		}
-		engine.method_5();
+		engine.Close();
 		return num;
 	}
 
@@ -1215,10 +1215,10 @@ public class FormRunSWMM5 : Form
 				return;
 			}
 			SwmmVersions engine = new SwmmVersions(file.swmmVersion);
-			num = engine.method_0(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
+			num = engine.Open(file.InputFilePath, file.ReportFilePath, file.OutputFilePath);
 			if (num == 0L)
 			{
-				num = engine.method_1(1);
+				num = engine.Start(1);
 				if (num == 0L)
 				{
 					DateTime lastUpdate = DateTime.Now;
@@ -1234,7 +1234,7 @@ public class FormRunSWMM5 : Form
 								break;
 							}
 						}
-						num = engine.method_2(ref elapsedDays);
+						num = engine.Step(ref elapsedDays);
 						DateTime now = DateTime.Now;
 						if ((now - lastUpdate).TotalMilliseconds > 100.0)
 						{
@@ -1251,11 +1251,11 @@ public class FormRunSWMM5 : Form
 						lblPercentComplete.Text = string.Format(Localizer2.GetLocalizedString("1253"), 100);
 					}
 				}
-				engine.method_3();
-				engine.method_4(ref runoffError, ref flowError, ref qualityError);
+				engine.End();
+				engine.GetMassBalanceErrors(ref runoffError, ref flowError, ref qualityError);
 			}
 			ShowFinishing();
-			engine.method_5();
+			engine.Close();
 			if (stopRequested)
 			{
 				num = -100L;

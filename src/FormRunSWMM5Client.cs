@@ -605,18 +605,18 @@ public class FormRunSWMM5Client : Form
                         DateTime now = DateTime.Now;
                         this.AppendLog(string.Format("swmm_open {0} {1} {2}", this.inputFile, text2, text3));
                         SwmmVersions tswmm = new SwmmVersions(this.swmmVersion);
-                        result = tswmm.method_0(this.inputFile, text2, text3);
+                        result = tswmm.Open(this.inputFile, text2, text3);
                         if (result == 0L)
                         {
                             this.AppendLog(Localizer2.GetLocalizedString("1278"));
-                            result = tswmm.method_1(1);
+                            result = tswmm.Start(1);
                             if (result == 0L)
                             {
                                 this.runStartTime = DateTime.Now;
 
                                 do
                                 {
-                                    result = tswmm.method_2(ref num2);
+                                    result = tswmm.Step(ref num2);
                                     DateTime current = DateTime.Now;
                                     TimeSpan sinceReport = current - now;
                                     double nextReport = num * this.progressCount;
@@ -643,8 +643,8 @@ public class FormRunSWMM5Client : Form
 
                             // The engine's end and stats calls run only after a successful open.
                             // The close call below runs whenever the delete succeeded.
-                            tswmm.method_3();
-                            tswmm.method_4(ref num4, ref num5, ref num6);
+                            tswmm.End();
+                            tswmm.GetMassBalanceErrors(ref num4, ref num5, ref num6);
                         }
 
                         if (!this.cancelRequested)
@@ -656,7 +656,7 @@ public class FormRunSWMM5Client : Form
                             this.AppendLog(Localizer2.GetLocalizedString("1280"));
                         }
 
-                        tswmm.method_5();
+                        tswmm.Close();
                         if (result == -111L)
                         {
                             this.DeleteOutputFiles(gclass);

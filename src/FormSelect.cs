@@ -137,8 +137,8 @@ public class FormSelect : HelpAwareForm
             Owner = formMain;
         }
         // Moves the query label left when its measured text would overlap the query box.
-        int num = AppHelpers.MeasureTextWidth(lblQuery2.Text, lblQuery2.Font) + lblQuery2.Location.X + 6;
-        if (num > txtQuery.Location.X)
+        int labelRight = AppHelpers.MeasureTextWidth(lblQuery2.Text, lblQuery2.Font) + lblQuery2.Location.X + 6;
+        if (labelRight > txtQuery.Location.X)
         {
             lblQuery2.Location = new System.Drawing.Point(txtQuery.Location.X - lblQuery2.Width - 6, lblQuery2.Location.Y);
         }
@@ -154,24 +154,24 @@ public class FormSelect : HelpAwareForm
         }, cmbLayers.Location.X - 6);
         // All the action buttons are widened together, and the panel grows by the same amount,
         // when the translated "Select within" text does not fit.
-        num = AppHelpers.MeasureTextWidth(btnSelectIn.Text, btnSelectIn.Font) + 8;
-        if (num > btnSelectIn.Width)
+        labelRight = AppHelpers.MeasureTextWidth(btnSelectIn.Text, btnSelectIn.Font) + 8;
+        if (labelRight > btnSelectIn.Width)
         {
-            pnlFirst.Width += num - btnSelect.Width;
-            btnSelectIn.Width = num;
-            btnSelect.Width = num;
-            btnAnalyze.Width = num;
-            btnBuild.Width = num;
-            btnCancel.Width = num;
+            pnlFirst.Width += labelRight - btnSelect.Width;
+            btnSelectIn.Width = labelRight;
+            btnSelect.Width = labelRight;
+            btnAnalyze.Width = labelRight;
+            btnBuild.Width = labelRight;
+            btnCancel.Width = labelRight;
         }
         cmbLayers.Caption(Localizer2.GetLocalizedString("1295"));
         AcceptButton = btnSelect;
         CancelButton = btnCancel;
         cmbField.Height = cmbOperator.Height;
-        num = AppHelpers.MeasureTextWidth(btnSelectAll.Text, btnSelectAll.Font) + 12;
-        if (num > btnSelectAll.Width)
+        labelRight = AppHelpers.MeasureTextWidth(btnSelectAll.Text, btnSelectAll.Font) + 12;
+        if (labelRight > btnSelectAll.Width)
         {
-            btnSelectAll.Width = num;
+            btnSelectAll.Width = labelRight;
         }
         LayoutHelpers.AlignRightOf(barCommands, cmbSavedQuery);
     }
@@ -656,15 +656,15 @@ public class FormSelect : HelpAwareForm
         {
             btnSelect.Enabled = false;
             AppHelpers.ShowWaitCursor();
-            string text = txtQuery.Text;
+            string query = txtQuery.Text;
             // An empty query box is filled from the controls only for this run, then cleared
             // again, so the box keeps its empty state.
-            if (text == null || text == "")
+            if (query == null || query == "")
             {
                 UpdateQueryFromControls();
-                text = txtQuery.Text;
+                query = txtQuery.Text;
                 txtQuery.Text = "";
-                if (string.IsNullOrEmpty(text))
+                if (string.IsNullOrEmpty(query))
                 {
                     if (currentLayer == null)
                     {
@@ -680,17 +680,17 @@ public class FormSelect : HelpAwareForm
             UpdateLayerFromCombo();
             // A "Name IN (" query is matched by shape name rather than evaluated as an expression,
             // whatever the layer and checkbox settings.
-            if (text.StartsWith("Name IN (", StringComparison.InvariantCultureIgnoreCase))
+            if (query.StartsWith("Name IN (", StringComparison.InvariantCultureIgnoreCase))
             {
-                SelectByNames(text, ref found, toList: false);
+                SelectByNames(query, ref found, toList: false);
             }
             else if (isModelLayer && chkAllSWMM5.Enabled && chkAllSWMM5.Checked)
             {
-                SelectInAllModelLayers(text, ref found, false, withinSelection);
+                SelectInAllModelLayers(query, ref found, false, withinSelection);
             }
             else
             {
-                SelectInCurrentLayer(text, ref found, false, withinSelection);
+                SelectInCurrentLayer(query, ref found, false, withinSelection);
             }
             formMain.RefreshAttributesAsync();
             formMain.GIStable.method_78();
@@ -706,10 +706,10 @@ public class FormSelect : HelpAwareForm
             string message = Localizer2.GetLocalizedString("1305");
             if (chkAllSWMM5.Enabled && chkAllSWMM5.Checked)
             {
-                string text2 = message;
+                string originalMessage = message;
                 if (formMain.IsEpanetEngine())
                 {
-                    message = ModelConstants.ToLegacyTitle(text2, false);
+                    message = ModelConstants.ToLegacyTitle(originalMessage, false);
                 }
             }
             else
@@ -1040,37 +1040,37 @@ public class FormSelect : HelpAwareForm
     /// </summary>
     private void UpdateQueryFromControls()
     {
-        string text;
-        string text2 = GetSelectedAttributeName(cmbAttribute);
-        if (string.IsNullOrEmpty(text2))
+        string query;
+        string attributeName = GetSelectedAttributeName(cmbAttribute);
+        if (string.IsNullOrEmpty(attributeName))
         {
             return;
         }
-        string text3 = cmbField.Text;
-        if (text3 == null)
+        string value = cmbField.Text;
+        if (value == null)
         {
-            text3 = "";
+            value = "";
         }
-        text3 = text3.Trim();
+        value = value.Trim();
         if (cmbOperator.SelectedIndex() < 0)
         {
             cmbOperator.SelectedIndex(0);
         }
-        if (!IsStringField(text2) && !IsDateField(text2) && !IsBooleanField(text2))
+        if (!IsStringField(attributeName) && !IsDateField(attributeName) && !IsBooleanField(attributeName))
         {
-            if (string.IsNullOrEmpty(text3))
+            if (string.IsNullOrEmpty(value))
             {
-                text3 = "0";
-                cmbField.Text = text3;
+                value = "0";
+                cmbField.Text = value;
             }
-            text = text2 + " " + cmbOperator.Text + " " + text3;
+            query = attributeName + " " + cmbOperator.Text + " " + value;
         }
         else
         {
-            text = text2 + " " + cmbOperator.Text + " '" + text3 + "'";
+            query = attributeName + " " + cmbOperator.Text + " '" + value + "'";
         }
         isUpdating = true;
-        txtQuery.Text = text;
+        txtQuery.Text = query;
         int i;
         for (i = 0; i < cmbSavedQuery.items.method_2(); i++)
         {
@@ -1078,7 +1078,7 @@ public class FormSelect : HelpAwareForm
             if (savedQueries.ContainsKey(text4))
             {
                 savedQueries.TryGetValue(text4, out text4);
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(text4, text))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(text4, query))
                 {
                     break;
                 }
@@ -1135,18 +1135,18 @@ public class FormSelect : HelpAwareForm
     /// </summary>
     private void UpdateForCurrentLayer()
     {
-        bool flag = formMain.GetCurrentLayer() != null && formMain.GetCurrentLayer() is TGIS_LayerVector;
+        bool hasVectorLayer = formMain.GetCurrentLayer() != null && formMain.GetCurrentLayer() is TGIS_LayerVector;
         for (int i = 0; i < pnlFirst.Controls.Count; i++)
         {
-            pnlFirst.Controls[i].Enabled = flag;
+            pnlFirst.Controls[i].Enabled = hasVectorLayer;
         }
         lblLayer.Enabled = true;
         cmbLayers.Enabled = true;
         btnClose.Enabled = true;
         btnCancel.Enabled = true;
-        deleteQueryCommand.Enabled = flag;
-        saveQueryCommand.Enabled = flag;
-        if (!flag)
+        deleteQueryCommand.Enabled = hasVectorLayer;
+        saveQueryCommand.Enabled = hasVectorLayer;
+        if (!hasVectorLayer)
         {
             cmbField.Text = null;
             return;
@@ -1170,11 +1170,11 @@ public class FormSelect : HelpAwareForm
         txtQuery.Text = queryText;
         try
         {
-            int num = formMain.GetLayerNameIndex(currentLayer.Name);
-            if (num >= 0 && num < formMain.gclass125_0.Length)
+            int layerIndex = formMain.GetLayerNameIndex(currentLayer.Name);
+            if (layerIndex >= 0 && layerIndex < formMain.gclass125_0.Length)
             {
                 chkAllSWMM5.Enabled = true;
-                ApplyLayerSettings(formMain.gclass125_0[num]);
+                ApplyLayerSettings(formMain.gclass125_0[layerIndex]);
             }
             else
             {
@@ -1247,12 +1247,12 @@ public class FormSelect : HelpAwareForm
         {
             return;
         }
-        int num = formMain.GetLayerNameIndex(currentLayer.Name);
-        if (num >= 0 && num < formMain.gclass125_0.Length)
+        int layerIndex = formMain.GetLayerNameIndex(currentLayer.Name);
+        if (layerIndex >= 0 && layerIndex < formMain.gclass125_0.Length)
         {
-            formMain.gclass125_0[num].Header = txtQuery.Text;
-            formMain.gclass125_0[num].ShowHeader = chkAllSWMM5.Checked;
-            formMain.gclass125_0[num].ShowLineNumbers = chkCenterSelection.Checked;
+            formMain.gclass125_0[layerIndex].Header = txtQuery.Text;
+            formMain.gclass125_0[layerIndex].ShowHeader = chkAllSWMM5.Checked;
+            formMain.gclass125_0[layerIndex].ShowLineNumbers = chkCenterSelection.Checked;
             return;
         }
         PrintSettings value;
@@ -1469,12 +1469,12 @@ public class FormSelect : HelpAwareForm
         {
             Text = titlePrefix + chkAllSWMM5.Text;
         }
-        string text = txtQuery.Text;
-        if (text != null && text.Length > 50)
+        string query = txtQuery.Text;
+        if (query != null && query.Length > 50)
         {
-            text = text.Substring(0, 50) + "...";
+            query = query.Substring(0, 50) + "...";
         }
-        lblQuery.Text = text;
+        lblQuery.Text = query;
         CancelButton = btnClose;
     }
 
@@ -1486,25 +1486,25 @@ public class FormSelect : HelpAwareForm
             grid.Visible = true;
             Refresh();
             bool found = false;
-            string text = txtQuery.Text;
-            if (text == null || text == "")
+            string query = txtQuery.Text;
+            if (query == null || query == "")
             {
                 UpdateQueryFromControls();
-                text = txtQuery.Text;
+                query = txtQuery.Text;
                 txtQuery.Text = "";
             }
             UpdateLayerFromCombo();
-            if (text.StartsWith("Name IN (", StringComparison.InvariantCultureIgnoreCase))
+            if (query.StartsWith("Name IN (", StringComparison.InvariantCultureIgnoreCase))
             {
-                SelectByNames(text, ref found, toList: true);
+                SelectByNames(query, ref found, toList: true);
             }
             else if (isModelLayer && chkAllSWMM5.Enabled && chkAllSWMM5.Checked)
             {
-                SelectInAllModelLayers(text, ref found, toList: true, withinSelection: false);
+                SelectInAllModelLayers(query, ref found, toList: true, withinSelection: false);
             }
             else
             {
-                SelectInCurrentLayer(text, ref found, toList: true, withinSelection: false);
+                SelectInCurrentLayer(query, ref found, toList: true, withinSelection: false);
             }
             if (grid.Items.Count == 0)
             {
@@ -1533,18 +1533,18 @@ public class FormSelect : HelpAwareForm
     private void SelectByNames(string query, ref bool found, bool toList)
     {
         string[] array = null;
-        int num = query.IndexOf('(');
-        if (num < 0)
+        int position = query.IndexOf('(');
+        if (position < 0)
         {
             return;
         }
-        string text = query.Substring(num + 1);
-        num = text.IndexOf(')');
-        if (num > 0)
+        string argumentText = query.Substring(position + 1);
+        position = argumentText.IndexOf(')');
+        if (position > 0)
         {
-            text = text.Substring(0, num);
+            argumentText = argumentText.Substring(0, position);
         }
-        array = text.Split(new char[3] { ' ', ',', '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
+        array = argumentText.Split(new char[3] { ' ', ',', '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
         if (array.Length == 0)
         {
             return;
@@ -1580,17 +1580,17 @@ public class FormSelect : HelpAwareForm
         }
         // This reads currentLayer.Name without a null check, so currentLayer must already be set
         // before this point.
-        int num2 = formMain.GetLayerNameIndex(currentLayer.Name);
-        string[] array2 = formMain.GetLayerNames();
-        for (int j = 0; j < array2.Length; j++)
+        int layerIndex = formMain.GetLayerNameIndex(currentLayer.Name);
+        string[] layerNames = formMain.GetLayerNames();
+        for (int j = 0; j < layerNames.Length; j++)
         {
             // Unless all layers are searched, only the model layer whose index matches the current
             // layer is scanned.
-            if (!chkAllSWMM5.Checked && num2 != j)
+            if (!chkAllSWMM5.Checked && layerIndex != j)
             {
                 continue;
             }
-            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)(formMain.tgis_ViewerWnd_0.Get(array2[j]));
+            TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)(formMain.tgis_ViewerWnd_0.Get(layerNames[j]));
             if (tGIS_LayerVector == null)
             {
                 continue;
@@ -1619,10 +1619,10 @@ public class FormSelect : HelpAwareForm
         {
             for (int i = 0; i < names.Length; i++)
             {
-                string text = names[i];
-                if (!string.IsNullOrEmpty(text) && !dictionary.ContainsKey(text))
+                string name = names[i];
+                if (!string.IsNullOrEmpty(name) && !dictionary.ContainsKey(name))
                 {
-                    dictionary.Add(text, i);
+                    dictionary.Add(name, i);
                 }
             }
             List<long> list = AppHelpers.GetAllShapeIds(layer);
@@ -1632,13 +1632,13 @@ public class FormSelect : HelpAwareForm
                 if (tGIS_Shape != null)
                 {
                     tGIS_Shape = tGIS_Shape.MakeEditable();
-                    string text = ShapeExtensions.GetName(tGIS_Shape);
-                    if (!dictionary.ContainsKey(text))
+                    string shapeName = ShapeExtensions.GetName(tGIS_Shape);
+                    if (!dictionary.ContainsKey(shapeName))
                     {
                         continue;
                     }
-                    dictionary.Remove(text);
-                    AddNamedShape(tGIS_Shape, text, toList);
+                    dictionary.Remove(shapeName);
+                    AddNamedShape(tGIS_Shape, shapeName, toList);
                     found = true;
                     if (dictionary.Count == 0)
                     {
@@ -1680,8 +1680,8 @@ public class FormSelect : HelpAwareForm
 
     private void btnReport_Click(object sender, System.EventArgs e)
     {
-        string text = AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("1294"), formMain.gclass1_0.ProjectName) + "\r\n" + Localizer2.GetLocalizedString("6107") + AppConstants.ColonSeparator() + txtQuery.Text + "\r\n" + lblSummary.Text;
-        listController.ShowReport(text, this);
+        string report = AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("1294"), formMain.gclass1_0.ProjectName) + "\r\n" + Localizer2.GetLocalizedString("6107") + AppConstants.ColonSeparator() + txtQuery.Text + "\r\n" + lblSummary.Text;
+        listController.ShowReport(report, this);
     }
 
     protected override void Dispose(bool disposing)

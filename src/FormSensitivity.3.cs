@@ -739,9 +739,9 @@ public partial class FormSensitivity : Form
     {
         List<ProjectScenario> savedScenarios = this.MainForm.gclass1_0.list_0;
         bool wasPending = this.MainForm.IsScenarioPending;
-        bool savedFlag = this.MainForm.bool_27;
+        bool savedFlag = this.MainForm.isServingRemoteRun;
         this.MainForm.IsScenarioPending = true;
-        this.MainForm.bool_27 = false;
+        this.MainForm.isServingRemoteRun = false;
         try
         {
             List<int> list = this.BuildScenarioList();
@@ -765,7 +765,7 @@ public partial class FormSensitivity : Form
             this.MainForm.gclass1_0.list_0 = null;
             this.MainForm.gclass1_0.list_0 = savedScenarios;
             this.MainForm.IsScenarioPending = wasPending;
-            this.MainForm.bool_27 = savedFlag;
+            this.MainForm.isServingRemoteRun = savedFlag;
         }
     }
 
@@ -855,7 +855,7 @@ public partial class FormSensitivity : Form
     private void InitFileTypes()
     {
         this.inputFileType = this.MainForm.GetContext().method_1();
-        this.InputFile = FileType.smethod_0(null);
+        this.InputFile = FileType.FromPath(null);
         this.InputFile.GetOrAddFunction("General", GetExtension(), string.Empty);
     }
 

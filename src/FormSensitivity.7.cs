@@ -186,10 +186,10 @@ public partial class FormSensitivity : Form
     {
         // The observed-only option is switched back off and explained when the loaded engine
         // version number is below 50014.
-        if (chkObservedOnly.Checked && SwmmVersions.smethod_4(MainForm.gclass1_0.tswmm_0) < 50014)
+        if (chkObservedOnly.Checked && SwmmVersions.GetNumber(MainForm.gclass1_0.tswmm_0) < 50014)
         {
             chkObservedOnly.Checked = false;
-            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6307"), SwmmVersions.smethod_3(MainForm.gclass1_0.tswmm_0)), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("6307"), SwmmVersions.GetName(MainForm.gclass1_0.tswmm_0)), MessageBoxIcon.Hand);
         }
     }
 
@@ -354,7 +354,7 @@ public partial class FormSensitivity : Form
             // Returns without copying anything when the range check for FunctionTypes[0] is not
             // confirmed.
             if (!GigaChart.ConfirmLargeRange(timeRange, nColumns, out warningsCountFilter)) return;
-            PCSWMM.FileType ft = PCSWMM.FileType.smethod_0(null);
+            PCSWMM.FileType ft = PCSWMM.FileType.FromPath(null);
             PCSWMM.FunctionType function;
             this.RenderFunctionChart(out function, 0, true, true, warningsCountFilter);
             ft.AddFunction(function);

@@ -143,10 +143,10 @@ public class FormSetDrop : HelpAwareForm
 
     private static int lastOperation = 2;
 
-    public FormSetDrop(FormMain formMain_1)
+    public FormSetDrop(FormMain mainForm)
     {
         HelpTopic = 80;
-        formMain = formMain_1;
+        formMain = mainForm;
         Owner = formMain;
         hasWarnings = false;
         warningCount = 0;
@@ -154,7 +154,7 @@ public class FormSetDrop : HelpAwareForm
         selectedConduits = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         conduitOffsets = new Dictionary<string, LinkOffsets>(StringComparer.InvariantCultureIgnoreCase);
         nodeSlopes = new Dictionary<string, ShapeRecord2>(StringComparer.InvariantCultureIgnoreCase);
-        offsetsAsDepth = formMain_1.HasValidConduits();
+        offsetsAsDepth = mainForm.HasValidConduits();
         InitializeComponent();
         chkKeepRim.Text = Localizer2.GetLocalizedString("6411");
         chkSelectedOnly.Text = Localizer2.GetLocalizedString("6407");
@@ -1429,18 +1429,18 @@ public class FormSetDrop : HelpAwareForm
         }
         while (queue.Count > 0)
         {
-            TLink link_2 = queue.Dequeue();
+            TLink queuedLink = queue.Dequeue();
             // A conduit whose two ends are the same node is reported and skipped, because walking
             // it would revisit the same node.
-            if (link_2.Node1 == link_2.Node2)
+            if (queuedLink.Node1 == queuedLink.Node2)
             {
-                AddWarning(string.Format(Localizer2.GetLocalizedString("6429"), link_2.ID, link_2.Node2));
+                AddWarning(string.Format(Localizer2.GetLocalizedString("6429"), queuedLink.ID, queuedLink.Node2));
                 continue;
             }
-            node = formMain.GetProject().GetNodeById(link_2.Node1);
+            node = formMain.GetProject().GetNodeById(queuedLink.Node1);
             if (node == null)
             {
-                AddWarning(Localizer2.GetLocalizedString("6428") + link_2.ID);
+                AddWarning(Localizer2.GetLocalizedString("6428") + queuedLink.ID);
                 continue;
             }
             if (dictionary.ContainsKey(node.ID))
@@ -1451,10 +1451,10 @@ public class FormSetDrop : HelpAwareForm
             dictionary.Add(node.ID, 0);
             for (int j = 0; j < node.Links.Count; j++)
             {
-                TLink link_3 = node.Links[j];
-                if (link_3.Node2 == node.ID)
+                TLink inflowLink = node.Links[j];
+                if (inflowLink.Node2 == node.ID)
                 {
-                    queue.Enqueue(link_3);
+                    queue.Enqueue(inflowLink);
                 }
             }
         }
@@ -1464,26 +1464,26 @@ public class FormSetDrop : HelpAwareForm
     /// Builds the LinkOffsets entry for a conduit (ObjType 8) from the link and the data of both
     /// end nodes. It returns false if either end node cannot be found.
     /// </summary>
-    private bool TryCreateOffsets(TLink link_0, out LinkOffsets offsets)
+    private bool TryCreateOffsets(TLink link, out LinkOffsets offsets)
     {
         offsets = new LinkOffsets();
-        if (link_0 == null)
+        if (link == null)
         {
             return false;
         }
-        if (link_0.ObjType != 8)
+        if (link.ObjType != 8)
         {
             return false;
         }
-        offsets.Comment = link_0.ID;
-        offsets.LoadOffsets(offsetsAsDepth, link_0, formMain.GetProject());
+        offsets.Comment = link.ID;
+        offsets.LoadOffsets(offsetsAsDepth, link, formMain.GetProject());
         offsets.IsLocked = false;
-        offsets.Width = link_0.GetMaxDepth();
-        offsets.Velocity = Convert.ToDouble(link_0.Data[12]);
+        offsets.Width = link.GetMaxDepth();
+        offsets.Velocity = Convert.ToDouble(link.Data[12]);
         TNode node;
-        if ((node = formMain.GetProject().GetNodeById(link_0.Node1)) == null)
+        if ((node = formMain.GetProject().GetNodeById(link.Node1)) == null)
         {
-            AddWarning(Localizer2.GetLocalizedString("6428") + link_0.ID);
+            AddWarning(Localizer2.GetLocalizedString("6428") + link.ID);
             return false;
         }
         offsets.Length = Convert.ToDouble(node.Data[7]);
@@ -1497,9 +1497,9 @@ public class FormSetDrop : HelpAwareForm
             offsets.Roughness = 0.0;
         }
         TNode node2;
-        if ((node2 = formMain.GetProject().GetNodeById(link_0.Node2)) == null)
+        if ((node2 = formMain.GetProject().GetNodeById(link.Node2)) == null)
         {
-            AddWarning(Localizer2.GetLocalizedString("1319") + link_0.ID);
+            AddWarning(Localizer2.GetLocalizedString("1319") + link.ID);
             return false;
         }
         offsets.Diameter = Convert.ToDouble(node2.Data[7]);
@@ -2082,23 +2082,23 @@ public class FormSetDrop : HelpAwareForm
     /// Adds the shift to the node's MaxX, creating the node's record on first use. Repeated calls
     /// for the same node accumulate.
     /// </summary>
-    private void ShiftNodeInvert(TNode node_0, double double_0)
+    private void ShiftNodeInvert(TNode node, double shift)
     {
-        if (node_0 == null)
+        if (node == null)
         {
             return;
         }
         ShapeRecord2 setJunctionSlope;
-        if (nodeSlopes.ContainsKey(node_0.ID))
+        if (nodeSlopes.ContainsKey(node.ID))
         {
-            nodeSlopes.TryGetValue(node_0.ID, out setJunctionSlope);
+            nodeSlopes.TryGetValue(node.ID, out setJunctionSlope);
         }
         else
         {
-            setJunctionSlope = FormSetSlope.BuildNodeInfo(node_0);
-            nodeSlopes.Add(node_0.ID, setJunctionSlope);
+            setJunctionSlope = FormSetSlope.BuildNodeInfo(node);
+            nodeSlopes.Add(node.ID, setJunctionSlope);
         }
-        setJunctionSlope.MaxX += double_0;
+        setJunctionSlope.MaxX += shift;
     }
 
     /// <summary>

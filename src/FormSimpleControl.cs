@@ -5,7 +5,7 @@ using System.Windows.Forms;
 /// <summary>
 /// Editor of the simple control statements of an EPANET project, one statement a line (as
 /// TProject2.GetSimpleControlsText gives them and SetSimpleControlsText takes them back). OK
-/// accepts the text; bool_2 tells whether it differs from the text loaded by method_5.
+/// accepts the text; textChanged tells whether it differs from the text loaded by LoadControlsText.
 /// </summary>
 public class FormSimpleControl : Form
 {
@@ -14,7 +14,7 @@ public class FormSimpleControl : Form
 	private string loadedText = string.Empty;
 
 	/// <summary>Whether the accepted text differs from the loaded one.</summary>
-	internal bool bool_2;
+	internal bool textChanged;
 
 	public FormSimpleControl()
 	{
@@ -38,7 +38,7 @@ public class FormSimpleControl : Form
 		Button btnCancel = new Button { Text = Localizer2.GetLocalizedString("3"), DialogResult = DialogResult.Cancel, Location = new Point(437, 326), Width = 75, Anchor = AnchorStyles.Bottom | AnchorStyles.Right };
 		btnOK.Click += delegate
 		{
-			bool_2 = !string.Equals(method_4(), loadedText, StringComparison.Ordinal);
+			textChanged = !string.Equals(GetControlsText(), loadedText, StringComparison.Ordinal);
 			CloseModeless();
 		};
 		btnCancel.Click += delegate
@@ -63,21 +63,21 @@ public class FormSimpleControl : Form
 	}
 
 	/// <summary>The edited statements.</summary>
-	internal string method_4()
+	internal string GetControlsText()
 	{
 		return txtControls.Text;
 	}
 
 	/// <summary>Loads the statements to edit.</summary>
-	internal void method_5(string text)
+	internal void LoadControlsText(string text)
 	{
 		loadedText = text ?? string.Empty;
 		txtControls.Text = loadedText;
-		bool_2 = false;
+		textChanged = false;
 	}
 
 	/// <summary>Puts an object's name (the selected shape's) at the caret, for the statement being written.</summary>
-	internal void method_7(string name)
+	internal void InsertObjectName(string name)
 	{
 		if (string.IsNullOrEmpty(name))
 		{

@@ -222,23 +222,23 @@ public class FormSimplify : HelpAwareForm
 		btnAuto.Click += btnAuto_Click;
 		// Lays the length row out left to right with 6 px gaps, so a longer translated caption
 		// pushes the text box and units to the right.
-		int num = label1.Location.X + label1.Width + 6;
-		txtLength.Location = new Point(num, txtLength.Location.Y);
-		num += txtLength.Width + 6;
-		lblUnits.Location = new Point(num, lblUnits.Location.Y);
+		int x = label1.Location.X + label1.Width + 6;
+		txtLength.Location = new Point(x, txtLength.Location.Y);
+		x += txtLength.Width + 6;
+		lblUnits.Location = new Point(x, lblUnits.Location.Y);
 		// Lays out the setup page. No log exists yet, so the discard prompt inside is skipped.
 		btnBack_Click(null, null);
 		// Buttons only ever widen to fit their text (8 px padding) and never shrink below their
 		// designer width.
-		num = AppHelpers.MeasureTextWidth(btnAuto.Text, btnAuto.Font) + 8;
-		if (num > btnAuto.Width)
+		x = AppHelpers.MeasureTextWidth(btnAuto.Text, btnAuto.Font) + 8;
+		if (x > btnAuto.Width)
 		{
-			btnAuto.Width = num;
+			btnAuto.Width = x;
 		}
-		num = AppHelpers.MeasureTextWidth(btnSuggestions.Text, btnSuggestions.Font) + 8;
-		if (num > btnSuggestions.Width)
+		x = AppHelpers.MeasureTextWidth(btnSuggestions.Text, btnSuggestions.Font) + 8;
+		if (x > btnSuggestions.Width)
 		{
-			btnSuggestions.Width = num;
+			btnSuggestions.Width = x;
 		}
 		Load += FormSimplify_Load;
 		txtLength.KeyPress += AppHelpers.HandleDecimalKeyPress;
@@ -350,13 +350,13 @@ public class FormSimplify : HelpAwareForm
 			decSuggested.Size = new Size(pnlSuggested.Width, pnlSuggested.Height + 2);
 			// Places the three check boxes right to left from the right edge of the downstream
 			// panel, with 6 px gaps.
-			int num = pnlDown.Bounds.Right;
-			num -= chkShowProfile.Width;
-			chkShowProfile.Location = new Point(num, chkShowProfile.Location.Y);
-			num = num - 6 - chkCenterSelection.Width;
-			chkCenterSelection.Location = new Point(num, chkShowProfile.Location.Y);
-			num = num - 6 - chkPreview.Width;
-			chkPreview.Location = new Point(num, chkShowProfile.Location.Y);
+			int x = pnlDown.Bounds.Right;
+			x -= chkShowProfile.Width;
+			chkShowProfile.Location = new Point(x, chkShowProfile.Location.Y);
+			x = x - 6 - chkCenterSelection.Width;
+			chkCenterSelection.Location = new Point(x, chkShowProfile.Location.Y);
+			x = x - 6 - chkPreview.Width;
+			chkPreview.Location = new Point(x, chkShowProfile.Location.Y);
 		}
 		else
 		{
@@ -438,18 +438,18 @@ public class FormSimplify : HelpAwareForm
 		Nevron.GraphicsCore.NPoint location = new Nevron.GraphicsCore.NPoint(e.X, e.Y);
 		Nevron.UI.WinForm.Controls.NLightUIItem item = tree.ItemFromPoint(location, true);
 		// -1 means the pointer is over no row.
-		int num = (item != null) ? item.Index : (-1);
+		int rowIndex = (item != null) ? item.Index : (-1);
 		if (parent != upConduit)
 		{
-			upConduit.RaiseTreeMouseMove(num, e);
+			upConduit.RaiseTreeMouseMove(rowIndex, e);
 		}
 		if (parent != currConduit)
 		{
-			currConduit.RaiseTreeMouseMove(num, e);
+			currConduit.RaiseTreeMouseMove(rowIndex, e);
 		}
 		if (parent != downConduit)
 		{
-			downConduit.RaiseTreeMouseMove(num, e);
+			downConduit.RaiseTreeMouseMove(rowIndex, e);
 		}
 	}
 
@@ -465,24 +465,24 @@ public class FormSimplify : HelpAwareForm
 		}
 		// Width is the largest of the note width plus 35, a floor of 367, and the full button row.
 		// Example: a note ending at 300 gives 335, which is raised to 367.
-		int num = lblNote.Location.X + lblNote.Width + 35;
-		int num2 = btnSuggestions.Bounds.Right + 28 + btnOK.Width + 6 + btnCancel.Width + 12;
-		if (num < 367)
+		int width = lblNote.Location.X + lblNote.Width + 35;
+		int buttonRowWidth = btnSuggestions.Bounds.Right + 28 + btnOK.Width + 6 + btnCancel.Width + 12;
+		if (width < 367)
 		{
-			num = 367;
+			width = 367;
 		}
-		if (num < num2)
+		if (width < buttonRowWidth)
 		{
-			num = num2;
+			width = buttonRowWidth;
 		}
 		grid.Sort(1);
 		pnlMain.Visible = true;
-		pnlMain.Width = num;
-		ClientSize = new Size(num, btnOK.Bounds.Bottom + 12);
-		num = ClientSize.Width - btnCancel.Width - 12;
-		btnCancel.Location = new Point(num, btnOK.Location.Y);
-		num = num - 6 - btnOK.Width;
-		btnOK.Location = new Point(num, btnOK.Location.Y);
+		pnlMain.Width = width;
+		ClientSize = new Size(width, btnOK.Bounds.Bottom + 12);
+		width = ClientSize.Width - btnCancel.Width - 12;
+		btnCancel.Location = new Point(width, btnOK.Location.Y);
+		width = width - 6 - btnOK.Width;
+		btnOK.Location = new Point(width, btnOK.Location.Y);
 		pnlResults.Visible = false;
 		btnBack.Visible = false;
 		btnOK.Visible = true;
@@ -534,24 +534,24 @@ public class FormSimplify : HelpAwareForm
 		pnlMain.Visible = false;
 		pnlResults.Location = new Point(6, 6);
 		pnlResults.Visible = true;
-		int num = pnlResults.Bounds.Right + 2;
-		int num2 = pnlResults.Location.Y + pnlResults.Height + 6;
-		ClientSize = new Size(num, num2 + btnCancel.Height + 12);
+		int x = pnlResults.Bounds.Right + 2;
+		int buttonY = pnlResults.Location.Y + pnlResults.Height + 6;
+		ClientSize = new Size(x, buttonY + btnCancel.Height + 12);
 		// Buttons are placed right to left from Cancel, each 6 px from the previous one, all on
 		// the row just below the results panel.
-		num = num - btnCancel.Width - 12;
-		btnCancel.Location = new Point(num, num2);
-		num = num - 6 - btnLog.Width;
-		btnLog.Location = new Point(num, num2);
-		num = num - 6 - btnBack.Width;
-		btnSkip.Location = new Point(num, num2);
-		num = num - 6 - btnSkip.Width;
-		btnAcceptAll.Location = new Point(num, num2);
-		num = num - 6 - btnAccept.Width;
-		btnAccept.Location = new Point(num, num2);
-		num = num - 6 - btnBack.Width;
-		btnBack.Location = new Point(num, num2);
-		btnSuggestions.Location = new Point(btnSuggestions.Location.X, num2);
+		x = x - btnCancel.Width - 12;
+		btnCancel.Location = new Point(x, buttonY);
+		x = x - 6 - btnLog.Width;
+		btnLog.Location = new Point(x, buttonY);
+		x = x - 6 - btnBack.Width;
+		btnSkip.Location = new Point(x, buttonY);
+		x = x - 6 - btnSkip.Width;
+		btnAcceptAll.Location = new Point(x, buttonY);
+		x = x - 6 - btnAccept.Width;
+		btnAccept.Location = new Point(x, buttonY);
+		x = x - 6 - btnBack.Width;
+		btnBack.Location = new Point(x, buttonY);
+		btnSuggestions.Location = new Point(btnSuggestions.Location.X, buttonY);
 		btnSuggestions.Visible = true;
 		btnAccept.Visible = true;
 		btnAcceptAll.Visible = true;
@@ -562,9 +562,9 @@ public class FormSimplify : HelpAwareForm
 		grid.Focus();
 		// The dialog changes size a lot between pages, so it is re-centred on the primary screen's
 		// working area.
-		num = (Screen.PrimaryScreen.WorkingArea.Width - Width) / 2;
-		num2 = (Screen.PrimaryScreen.WorkingArea.Height - Height) / 2;
-		Location = new Point(num, num2);
+		x = (Screen.PrimaryScreen.WorkingArea.Width - Width) / 2;
+		buttonY = (Screen.PrimaryScreen.WorkingArea.Height - Height) / 2;
+		Location = new Point(x, buttonY);
 		grid.Sort(1);
 		grid.Refresh();
 		if (grid.Items.Count > 0)
@@ -585,7 +585,7 @@ public class FormSimplify : HelpAwareForm
 		char[] separators = new char[1] { ',' };
 		StringBuilder stringBuilder = new StringBuilder();
 		string text2;
-		bool flag = false;
+		bool anyJoined = false;
 		OpenFileDialog dialog = new OpenFileDialog();
 		try
 		{
@@ -595,61 +595,61 @@ public class FormSimplify : HelpAwareForm
 			dialog.InitialDirectory = formMain.gclass1_0.string_104;
 			if (dialog.ShowDialog() != DialogResult.Cancel)
 			{
-				string text = dialog.FileName;
-				if (!File.Exists(text))
+				string logPath = dialog.FileName;
+				if (!File.Exists(logPath))
 				{
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("376"), text), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("376"), logPath), MessageBoxIcon.Hand);
 					return;
 				}
-				string[] array = AppHelpers.ReadTextLines(text);
-				if (array == null || array.Length == 0)
+				string[] lines = AppHelpers.ReadTextLines(logPath);
+				if (lines == null || lines.Length == 0)
 				{
 					return;
 				}
 				AppHelpers.ShowWaitCursor();
-				formMain.SetProgressBar(Localizer2.GetLocalizedString("7147"), array.Length);
+				formMain.SetProgressBar(Localizer2.GetLocalizedString("7147"), lines.Length);
 				if (formMain.LayerSynchronizer == null)
 				{
 					formMain.LayerSynchronizer = new ChartFieldWriter(formMain);
 				}
-				for (int num = 0; num < array.Length; num++)
+				for (int lineIndex = 0; lineIndex < lines.Length; lineIndex++)
 				{
-					text2 = array[num];
+					text2 = lines[lineIndex];
 					if (string.IsNullOrEmpty(text2))
 					{
 						continue;
 					}
-					int num2 = text2.IndexOf(':');
+					int colon = text2.IndexOf(':');
 					// A line with no colon, or one that starts with a colon, is reported with its
 					// zero-based index and skipped.
-					if (num2 <= 0)
+					if (colon <= 0)
 					{
-						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6354"), num) + "\t" + array[num]);
+						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6354"), lineIndex) + "\t" + lines[lineIndex]);
 						continue;
 					}
-					string text5 = text2.Substring(num2 + 1).Trim();
-					text2 = text2.Substring(0, num2);
-					string[] array3 = text2.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+					string joinedName = text2.Substring(colon + 1).Trim();
+					text2 = text2.Substring(0, colon);
+					string[] ids = text2.Split(separators, StringSplitOptions.RemoveEmptyEntries);
 					// The part before the colon must hold exactly two non-empty comma-separated
 					// IDs; anything else is reported.
-					if (array3.Length != 2)
+					if (ids.Length != 2)
 					{
-						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6354"), num) + "\t" + array[num]);
+						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("6354"), lineIndex) + "\t" + lines[lineIndex]);
 						continue;
 					}
-					string text3 = array3[0].Trim();
-					string text4 = array3[1].Trim();
-					if (!JoinFromLog(text3, text4, text5, out text2))
+					string firstId = ids[0].Trim();
+					string secondId = ids[1].Trim();
+					if (!JoinFromLog(firstId, secondId, joinedName, out text2))
 					{
-						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("7148"), text2, num) + "\t" + array[num]);
+						stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("7148"), text2, lineIndex) + "\t" + lines[lineIndex]);
 					}
 					else
 					{
-						flag = true;
+						anyJoined = true;
 					}
 					// Progress advances only for lines that reached a join attempt; blank and
 					// badly formed lines are skipped without a step.
-					formMain.Step(num + 1);
+					formMain.Step(lineIndex + 1);
 				}
 			}
 		}
@@ -664,7 +664,7 @@ public class FormSimplify : HelpAwareForm
 			AppHelpers.ResetCursor();
 			formMain.CloseBar();
 			// Views are refreshed only when at least one join succeeded.
-			if (flag)
+			if (anyJoined)
 			{
 				formMain.RefreshStableView();
 				formMain.RefreshViewer();
@@ -830,22 +830,22 @@ public class FormSimplify : HelpAwareForm
 		// On the results page the message goes into the results label and the page stays open.
 		if (grid.Items.Count == 0)
 		{
-			string text = string.Format(Localizer2.GetLocalizedString("7152"), maxLength, lblUnits.Text);
+			string message = string.Format(Localizer2.GetLocalizedString("7152"), maxLength, lblUnits.Text);
 			if (formMain.IsEpanetEngine())
 			{
-				text = FormSetArea.ReplaceOutletTerm(text);
+				message = FormSetArea.ReplaceOutletTerm(message);
 			}
 			if (txtLength.Visible)
 			{
-				FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
 				txtLength.Focus();
 				return false;
 			}
-			lblResults.Text = text;
+			lblResults.Text = message;
 			return true;
 		}
-		string text2 = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7153"));
-		lblResults.Text = string.Format(text2, grid.Items.Count, list.Count, txtLength.Text + AppConstants.WordSpacing(), lblUnits.Text);
+		string resultFormat = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7153"));
+		lblResults.Text = string.Format(resultFormat, grid.Items.Count, list.Count, txtLength.Text + AppConstants.WordSpacing(), lblUnits.Text);
 		return true;
 	}
 
@@ -1070,26 +1070,26 @@ public class FormSimplify : HelpAwareForm
 		{
 		case PCSWMM.Enums.JoinPreference.ShorterConduit:
 		{
-			double num = AppHelpers.ToDoubleOrZero(upShape.GetField("Length"));
-			double num2 = AppHelpers.ToDoubleOrZero(downShape.GetField("Length"));
-			conduitPreview = ((num < num2) ? upConduit : downConduit);
+			double upLength = AppHelpers.ToDoubleOrZero(upShape.GetField("Length"));
+			double downLength = AppHelpers.ToDoubleOrZero(downShape.GetField("Length"));
+			conduitPreview = ((upLength < downLength) ? upConduit : downConduit);
 			break;
 		}
 		case PCSWMM.Enums.JoinPreference.LongerConduit:
 		{
-			double num5 = AppHelpers.ToDoubleOrZero(upShape.GetField("Length"));
-			double num6 = AppHelpers.ToDoubleOrZero(downShape.GetField("Length"));
-			conduitPreview = ((num5 > num6) ? upConduit : downConduit);
+			double upLength2 = AppHelpers.ToDoubleOrZero(upShape.GetField("Length"));
+			double downLength2 = AppHelpers.ToDoubleOrZero(downShape.GetField("Length"));
+			conduitPreview = ((upLength2 > downLength2) ? upConduit : downConduit);
 			break;
 		}
 		case PCSWMM.Enums.JoinPreference.ClosestSlope:
 		{
-			double num3 = AppHelpers.ToDoubleOrZero(currShape.GetField("Slope"));
-			double num4 = AppHelpers.ToDoubleOrZero(upShape.GetField("Slope"));
-			double num7 = AppHelpers.ToDoubleOrZero(downShape.GetField("Slope"));
-			double num8 = Math.Abs(num4 - num3);
-			double num9 = Math.Abs(num7 - num3);
-			conduitPreview = ((num8 < num9) ? upConduit : downConduit);
+			double slope = AppHelpers.ToDoubleOrZero(currShape.GetField("Slope"));
+			double upSlope = AppHelpers.ToDoubleOrZero(upShape.GetField("Slope"));
+			double downSlope = AppHelpers.ToDoubleOrZero(downShape.GetField("Slope"));
+			double upDifference = Math.Abs(upSlope - slope);
+			double downDifference = Math.Abs(downSlope - slope);
+			conduitPreview = ((upDifference < downDifference) ? upConduit : downConduit);
 			break;
 		}
 		case PCSWMM.Enums.JoinPreference.UpstreamConduit:
@@ -1191,33 +1191,33 @@ public class FormSimplify : HelpAwareForm
 		if (shapeUnionForm.hasChanges)
 		{
 			tGIS_Shape = shapeUnionForm.GetResultShape();
-			string text = (tGIS_Shape != null) ? ShapeExtensions.GetName(tGIS_Shape) : null;
-			log.AppendLine($"{upstreamLink.ID}, {downstreamLink.ID}: {text}");
-			UpdateCandidatesAfterJoin(upstreamLink.ID, downstreamLink.ID, text);
+			string joinedName = (tGIS_Shape != null) ? ShapeExtensions.GetName(tGIS_Shape) : null;
+			log.AppendLine($"{upstreamLink.ID}, {downstreamLink.ID}: {joinedName}");
+			UpdateCandidatesAfterJoin(upstreamLink.ID, downstreamLink.ID, joinedName);
 			btnLog.Enabled = true;
 			// The project link under the resulting name is reloaded from the merged shape so the
 			// model matches the map.
-			TLink tLink = project.vmethod_13(linkListIndex, text);
+			TLink tLink = project.vmethod_13(linkListIndex, joinedName);
 			if (tLink != null)
 			{
 				tLink.LoadFromShape(tGIS_Shape);
 			}
-			int num = 0;
+			int selectedRow = 0;
 			if (grid.SelectedIndices.Count == 1)
 			{
-				num = grid.SelectedIndices[0];
+				selectedRow = grid.SelectedIndices[0];
 			}
 			FillGrid();
 			// Keeps the selection at the same row position after the grid shrinks. Example: row 5
 			// selected and 5 rows left selects row 4; an empty grid gives -1 and nothing is
 			// selected.
-			if (num >= grid.Items.Count)
+			if (selectedRow >= grid.Items.Count)
 			{
-				num = grid.Items.Count - 1;
+				selectedRow = grid.Items.Count - 1;
 			}
-			if (num >= 0)
+			if (selectedRow >= 0)
 			{
-				grid.Items[num].Selected = true;
+				grid.Items[selectedRow].Selected = true;
 			}
 			grid.Focus();
 		}
@@ -1332,9 +1332,9 @@ public class FormSimplify : HelpAwareForm
 	/// </summary>
 	private void btnSimplify_Click(object sender, EventArgs e)
 	{
-		string text = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7156"));
+		string question = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7156"));
 		TaskDialog dialog = new TaskDialog(this);
-		dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("963"), text);
+		dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("963"), question);
 		dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7157"));
 		dialog.method_10(btnSimplify.Text, Localizer2.GetLocalizedString("7158"), string.Empty, (Nevron.UI.WinForm.Controls.TaskDialogButtons)0, 0);
 		if (dialog.method_11() != 0)
@@ -1372,10 +1372,10 @@ public class FormSimplify : HelpAwareForm
 		formMain.RefreshStableView();
 		formMain.RefreshStatusSafe(true);
 		formMain.RefreshAttributesAsync();
-		text = report.ToString();
-		if (!string.IsNullOrEmpty(text))
+		question = report.ToString();
+		if (!string.IsNullOrEmpty(question))
 		{
-			formMain.WriteLogMessage(text, AppConstants.ApplicationTitle);
+			formMain.WriteLogMessage(question, AppConstants.ApplicationTitle);
 		}
 		else
 		{
@@ -1440,22 +1440,22 @@ public class FormSimplify : HelpAwareForm
 		TLink tLink = link;
 		TGIS_Shape tGIS_Shape = link.GetLinkShape();
 		TGIS_Shape shape = tGIS_Shape.MakeEditable();
-		double num = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tGIS_Shape, "Length"));
-		string text = string.Empty;
+		double totalLength = AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(tGIS_Shape, "Length"));
+		string mergedIds = string.Empty;
 		for (int i = 1; i < list.Count; i++)
 		{
 			link = list[i];
 			TGIS_Shape shape2 = link.GetLinkShape();
 			shape2 = shape2.MakeEditable();
-			num += AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "Length"));
+			totalLength += AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape2, "Length"));
 			tGIS_Shape = tGIS_Shape.Union(shape2, true);
 			if (i == 1)
 			{
-				text = link.ID;
+				mergedIds = link.ID;
 			}
 			else
 			{
-				text = text + ", " + link.ID;
+				mergedIds = mergedIds + ", " + link.ID;
 			}
 			// Every merged link after the first is deleted from both the layer and the project;
 			// only the first link and its ID remain.
@@ -1475,9 +1475,9 @@ public class FormSimplify : HelpAwareForm
 		formMain.gclass27_0.method_8(shape, tLink.Node1);
 		tLink.Node2 = link.Node2;
 		formMain.SetShapeAttribute(shape, "OutletNode", link.Node2, true, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "OutletNode"), false);
-		formMain.SetShapeAttribute(shape, "Length", num, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "Length"), false);
-		report.AppendLine(string.Format(Localizer2.GetLocalizedString("7160"), text, tLink.ID));
-		text = string.Empty;
+		formMain.SetShapeAttribute(shape, "Length", totalLength, false, LayerFieldConfig.GetFieldsByAttribute(shape.Layer, "Length"), false);
+		report.AppendLine(string.Format(Localizer2.GetLocalizedString("7160"), mergedIds, tLink.ID));
+		mergedIds = string.Empty;
 		for (int i = 0; i < list2.Count; i++)
 		{
 			tBaseNode = list2[i];
@@ -1490,14 +1490,14 @@ public class FormSimplify : HelpAwareForm
 			project.Lists[tBaseNode.ObjType].Remove(tBaseNode.ID);
 			if (i == 0)
 			{
-				text = tBaseNode.ID;
+				mergedIds = tBaseNode.ID;
 			}
 			else
 			{
-				text = text + ", " + tBaseNode.ID;
+				mergedIds = mergedIds + ", " + tBaseNode.ID;
 			}
 		}
-		report.AppendLine(string.Format(Localizer2.GetLocalizedString("7161"), text));
+		report.AppendLine(string.Format(Localizer2.GetLocalizedString("7161"), mergedIds));
 		report.AppendLine();
 	}
 
@@ -1556,12 +1556,12 @@ public class FormSimplify : HelpAwareForm
 			btnAcceptAll.Text = acceptAllText;
 			return;
 		}
-		int num = 0;
+		int joinCount = 0;
 		try
 		{
 			TaskDialog dialog = new TaskDialog(this);
-			string text = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7163"));
-			dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("7162"), text);
+			string question = FormSetArea.ReplaceOutletTerm(Localizer2.GetLocalizedString("7163"));
+			dialog.method_8(0, Resources.greenCheckMark48, Localizer2.GetLocalizedString("7162"), question);
 			dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("7164"));
 			dialog.method_10(btnAcceptAll.Text, Localizer2.GetLocalizedString("7165"), string.Empty, (Nevron.UI.WinForm.Controls.TaskDialogButtons)0, 0);
 			if (dialog.method_11() != 0)
@@ -1574,42 +1574,42 @@ public class FormSimplify : HelpAwareForm
 			btnAcceptAll.Enabled = true;
 			btnAcceptAll.Text = stopText;
 			List<string> list = LayerUtils.GetNumericFieldNames(layer);
-			List<SeriesLinkTracker> list2 = candidates.Values.Where(t => t != null).ToList();
+			List<SeriesLinkTracker> trackers = candidates.Values.Where(t => t != null).ToList();
 			// Remembers neighbour groups that could not be joined, keyed by their ID string (for
 			// example "C1,C2,C3"), so they are not compared again in later passes.
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, int> failedGroups = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			stopRequested = false;
-			int num3 = 0;
-			formMain.SetProgressBar(Text + "...", list2.Count);
+			int progress = 0;
+			formMain.SetProgressBar(Text + "...", trackers.Count);
 			while (true)
 			{
-				int num2 = 0;
-				list2.Sort((a, b) => a.Length.CompareTo(b.Length));
-				for (int i = 0; i < list2.Count; i++)
+				int passJoins = 0;
+				trackers.Sort((a, b) => a.Length.CompareTo(b.Length));
+				for (int i = 0; i < trackers.Count; i++)
 				{
-					SeriesLinkTracker tracker = list2[i];
+					SeriesLinkTracker tracker = trackers[i];
 					if (tracker == null)
 					{
 						continue;
 					}
-					string text2;
+					string groupKey;
 					if (tracker.PreviousLink == null && tracker.NextLink == null)
 					{
-						text2 = tracker.CurrLinkId;
+						groupKey = tracker.CurrLinkId;
 					}
 					else if (tracker.PreviousLink == null)
 					{
-						text2 = tracker.CurrLinkId + "," + tracker.NextLink.ID;
+						groupKey = tracker.CurrLinkId + "," + tracker.NextLink.ID;
 					}
 					else if (tracker.NextLink == null)
 					{
-						text2 = tracker.PreviousLink.ID + "," + tracker.CurrLinkId;
+						groupKey = tracker.PreviousLink.ID + "," + tracker.CurrLinkId;
 					}
 					else
 					{
-						text2 = tracker.PreviousLink.ID + "," + tracker.CurrLinkId + "," + tracker.NextLink.ID;
+						groupKey = tracker.PreviousLink.ID + "," + tracker.CurrLinkId + "," + tracker.NextLink.ID;
 					}
-					if (dictionary.ContainsKey(text2))
+					if (failedGroups.ContainsKey(groupKey))
 					{
 						continue;
 					}
@@ -1657,34 +1657,34 @@ public class FormSimplify : HelpAwareForm
 					}
 					else
 					{
-						dictionary.Add(text2, i);
+						failedGroups.Add(groupKey, i);
 					}
 					if (conduitPreview != null)
 					{
-						bool flag = (conduitPreview == upConduit) ? JoinLinksQuietly(tracker.PreviousLink, tracker.Link, list) : JoinLinksQuietly(tracker.Link, tracker.NextLink, list);
-						if (flag)
+						bool joined = (conduitPreview == upConduit) ? JoinLinksQuietly(tracker.PreviousLink, tracker.Link, list) : JoinLinksQuietly(tracker.Link, tracker.NextLink, list);
+						if (joined)
 						{
-							num2++;
+							passJoins++;
 							break;
 						}
 						// Counts attempts whose join did not apply, for the progress bar.
 						// Successful joins are counted separately and end the pass.
-						num3++;
-						formMain.Step(num3);
+						progress++;
+						formMain.Step(progress);
 					}
 					if (stopRequested)
 					{
 						break;
 					}
 				}
-				num += num2;
-				if (num2 == 0 || stopRequested)
+				joinCount += passJoins;
+				if (passJoins == 0 || stopRequested)
 				{
 					break;
 				}
 				// Trackers removed from candidates drop out here, so a later pass works only with
 				// what is still in the network.
-				list2 = candidates.Values.Where(IsCandidatePresent).ToList();
+				trackers = candidates.Values.Where(IsCandidatePresent).ToList();
 			}
 			formMain.CloseBar();
 			btnAcceptAll.Text = acceptAllText;
@@ -1694,7 +1694,7 @@ public class FormSimplify : HelpAwareForm
 				grid.Items[0].Selected = true;
 				grid.Focus();
 			}
-			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7166"), num), MessageBoxIcon.Asterisk);
+			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("7166"), joinCount), MessageBoxIcon.Asterisk);
 		}
 		catch (Exception ex)
 		{
@@ -1705,7 +1705,7 @@ public class FormSimplify : HelpAwareForm
 			SetControlsEnabled(true);
 			// The suggestion from before the run decides whether Accept is enabled again.
 			btnAccept.Enabled = (btnAccept.Tag != null);
-			if (num > 0)
+			if (joinCount > 0)
 			{
 				formMain.RefreshStableView();
 				formMain.RefreshViewer();
@@ -1816,9 +1816,9 @@ public class FormSimplify : HelpAwareForm
 			shape.SetField("Length", ShapeMeasures.FormatLength(shape));
 		}
 		formMain.gclass27_0.method_13(shape, false, null, null);
-		string text = (shape != null) ? ShapeExtensions.GetName(shape) : null;
-		log.AppendLine($"{upstreamLink.ID}, {downstreamLink.ID}: {text}");
-		UpdateCandidatesAfterJoin(upstreamLink.ID, downstreamLink.ID, text);
+		string joinedName = (shape != null) ? ShapeExtensions.GetName(shape) : null;
+		log.AppendLine($"{upstreamLink.ID}, {downstreamLink.ID}: {joinedName}");
+		UpdateCandidatesAfterJoin(upstreamLink.ID, downstreamLink.ID, joinedName);
 		return true;
 	}
 
@@ -1827,21 +1827,21 @@ public class FormSimplify : HelpAwareForm
 	/// </summary>
 	private void btnSkip_Click(object sender, EventArgs e)
 	{
-		int num = -1;
+		int row = -1;
 		if (grid.SelectedIndices.Count == 1)
 		{
-			num = grid.SelectedIndices[0];
+			row = grid.SelectedIndices[0];
 		}
-		num++;
-		if (num >= grid.Items.Count)
+		row++;
+		if (row >= grid.Items.Count)
 		{
 			btnSkip.Enabled = false;
 			return;
 		}
-		if (num >= 0)
+		if (row >= 0)
 		{
-			grid.Items[num].Selected = true;
-			grid.Items[num].EnsureVisible();
+			grid.Items[row].Selected = true;
+			grid.Items[row].EnsureVisible();
 		}
 		grid.Focus();
 	}

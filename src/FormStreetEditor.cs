@@ -539,8 +539,8 @@ public class FormStreetEditor : HelpAwareForm
 
     private void lstStreet_KeyUp(object sender, KeyEventArgs e)
     {
-        bool flag = (Control.ModifierKeys == Keys.Control);
-        if ((e.KeyCode == Keys.A) && flag)
+        bool ctrlDown = (Control.ModifierKeys == Keys.Control);
+        if ((e.KeyCode == Keys.A) && ctrlDown)
         {
             this.lstStreet.SelectAll();
             this.lstStreet_MouseUp(this.lstStreet, null);
@@ -685,35 +685,35 @@ public class FormStreetEditor : HelpAwareForm
     /// </summary>
     private bool ValidateInputs(Pesgo chart)
     {
-        bool flag = true;
+        bool allFilled = true;
         if (string.IsNullOrEmpty(this.txtName.Text))
         {
-            flag = false;
+            allFilled = false;
         }
         if (string.IsNullOrEmpty(this.txtWidth.Text))
         {
-            flag = false;
+            allFilled = false;
         }
         if (string.IsNullOrEmpty(this.txtHeight.Text))
         {
-            flag = false;
+            allFilled = false;
         }
 
         if (string.IsNullOrEmpty(this.txtSlope.Text))
         {
-            flag = false;
+            allFilled = false;
         }
 
         float width = AppHelpers.ParseFloatOrZero(this.txtWidth.Text);
         float height = AppHelpers.ParseFloatOrZero(this.txtHeight.Text);
         if (((width <= 0.0) || (height <= 0.0)))
         {
-            flag = false;
+            allFilled = false;
         }
         chart.PeData.X.Clear();
         chart.PeData.Y.Clear();
         GigaChart.ClearGraphAnnotations(chart);
-        if (!flag)
+        if (!allFilled)
         {
             chart.Refresh();
             return false;
@@ -1056,12 +1056,12 @@ public class FormStreetEditor : HelpAwareForm
 
     private string GetValueText(Nevron.UI.WinForm.Controls.NTextBox textBox)
     {
-        string str = textBox.Text.Trim();
-        if (string.IsNullOrEmpty(str))
+        string value = textBox.Text.Trim();
+        if (string.IsNullOrEmpty(value))
         {
-            str = "0";
+            value = "0";
         }
-        return str;
+        return value;
     }
 
     /// <summary>

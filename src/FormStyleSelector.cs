@@ -77,7 +77,7 @@ public class FormStyleSelector : Form
 	/// <summary>Whether a style is the one selected when the gallery opens.</summary>
 	protected virtual bool IsSelected(StyleInfo style)
 	{
-		return style != null && this.selectedStyle != null && style.method_4(this.selectedStyle);
+		return style != null && this.selectedStyle != null && style.LooksLike(this.selectedStyle);
 	}
 
 	/// <summary>Fills the gallery with the styles, and selects the current one.</summary>
@@ -138,7 +138,7 @@ public class FormStyleSelector : Form
 		label.ImageAlign = ContentAlignment.MiddleCenter;
 		label.ContentAlign = ContentAlignment.MiddleCenter;
 		label.Text = null;
-		label.TooltipText = style.string_1;
+		label.TooltipText = style.key;
 	}
 
 	/// <summary>A gallery item showing a style (its thumbnail, unless an image is given).</summary>
@@ -189,13 +189,13 @@ public class FormStyleSelector : Form
 	/// </summary>
 	internal static void smethod_6(StyleInfo style)
 	{
-		style.method_5();
-		if (style.image_0 != null)
+		style.EnsurePrintObject();
+		if (style.thumbnail != null)
 		{
 			return;
 		}
 		DpiScale scale = new DpiScale(98f, 98f);
-		CalloutShape shape = (CalloutShape)style.tprintObject_0;
+		CalloutShape shape = (CalloutShape)style.printObject;
 		shape.Size = new Size(ItemSize - 8, ItemSize * 2 / 3);
 		FormStyleSelector.smethod_2(shape, scale);
 		shape.SetAnchorPoint(scale.ToInches(shape.Width / 3, shape.Height + 8));
@@ -205,7 +205,7 @@ public class FormStyleSelector : Form
 		{
 			shape.RenderObject(graphics, scale);
 		}
-		style.image_0 = bitmap;
+		style.thumbnail = bitmap;
 	}
 
 	/// <summary>The default text style: the first predefined style.</summary>

@@ -224,7 +224,7 @@ public partial class FormTemplate : Form, INamedLayer
       }
       TPrintObject.values[4] = "PCSWMM " + FormWelcome.GetFileVersion();
       if (mainForm.IsSwmmEngine() && mainForm.gclass1_0 != null)
-        TPrintObject.values[5] = "SWMM" + SwmmVersions.smethod_3(mainForm.gclass1_0.tswmm_0);
+        TPrintObject.values[5] = "SWMM" + SwmmVersions.GetName(mainForm.gclass1_0.tswmm_0);
       Graphics graphics = Graphics.FromHwnd(this.Handle);
       // Both the print DPI and the screen DPI are taken from the horizontal screen DPI. The
       // vertical DPI is not used.

@@ -380,10 +380,10 @@ public partial class FormTemplate : Form, INamedForm
 		// A saved default text style supplies both the button image and the print object; if it
 		// has no print object, a new text box with that style is used, so the style can still be
 		// null here.
-		if (defaultTextStyle != null && defaultTextStyle.image_0 != null)
+		if (defaultTextStyle != null && defaultTextStyle.thumbnail != null)
 		{
-			image = new Bitmap(defaultTextStyle.image_0);
-			tPrintObject = defaultTextStyle.tprintObject_0;
+			image = new Bitmap(defaultTextStyle.thumbnail);
+			tPrintObject = defaultTextStyle.printObject;
 		}
 		else
 		{

@@ -681,7 +681,7 @@ public class FormValidation : HelpAwareForm
 			fieldNamesByType[typeIndex].Clear();
 			table.Rows.Clear();
 			int flowDefault = formMain.GetProject().Options.method_19();
-			double version = SwmmVersions.smethod_4(formMain.gclass1_0.tswmm_0);
+			double version = SwmmVersions.GetNumber(formMain.gclass1_0.tswmm_0);
 			int[] fieldIndexes = FieldIndexesByType[typeIndex];
 			for (int i = 0; i < fieldIndexes.Length; i++)
 			{

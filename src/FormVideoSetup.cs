@@ -67,7 +67,7 @@ public class FormVideoSetup : Form
 			this.numX, this.numY, this.numWidth, this.numHeight, this.numFrameRate, this.txtFile, btnBrowse, btnRecord, btnClose
 		});
 		Rectangle region = video.Region.IsEmpty ? new Rectangle(Point.Empty, target.ClientSize) : video.Region;
-		this.method_10(region.X, region.Y, region.Width, region.Height);
+		this.SetRegion(region.X, region.Y, region.Width, region.Height);
 		if (target is TatukGIS.NDK.WinForms.TGIS_ViewerWnd)
 		{
 			this.regionEditor = new VideoRegionEditor(this);
@@ -92,18 +92,18 @@ public class FormVideoSetup : Form
 	}
 
 	/// <summary>Shows the size of the region while it is dragged.</summary>
-	internal void method_7(int width, int height)
+	internal void ShowRegionSize(int width, int height)
 	{
 		this.numWidth.Value = Math.Max(this.numWidth.Minimum, Math.Min(this.numWidth.Maximum, width));
 		this.numHeight.Value = Math.Max(this.numHeight.Minimum, Math.Min(this.numHeight.Maximum, height));
 	}
 
 	/// <summary>Takes the region drawn on the target.</summary>
-	internal void method_10(int x, int y, int width, int height)
+	internal void SetRegion(int x, int y, int width, int height)
 	{
 		this.numX.Value = Math.Max(0, Math.Min(this.numX.Maximum, x));
 		this.numY.Value = Math.Max(0, Math.Min(this.numY.Maximum, y));
-		this.method_7(width, height);
+		this.ShowRegionSize(width, height);
 		this.video.Region = new Rectangle(x, y, width, height);
 	}
 
@@ -134,7 +134,7 @@ public class FormVideoSetup : Form
 		{
 			return;
 		}
-		if (File.Exists(path) && MessageBox.Show(this, FormVideoSetup.smethod_2(path), this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+		if (File.Exists(path) && MessageBox.Show(this, FormVideoSetup.FormatOverwriteQuestion(path), this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
 		{
 			return;
 		}
@@ -162,18 +162,18 @@ public class FormVideoSetup : Form
 	}
 
 	/// <summary>The question asked before a file is overwritten.</summary>
-	internal static string smethod_2(string fileName)
+	internal static string FormatOverwriteQuestion(string fileName)
 	{
 		return string.Format("The file '{0}' already exists.\r\n\r\nDo you want to replace it?", fileName);
 	}
 
 	internal static string GetOverwritePrompt(string fileName)
 	{
-		return FormVideoSetup.smethod_2(fileName);
+		return FormVideoSetup.FormatOverwriteQuestion(fileName);
 	}
 
 	internal static string BuildOverwriteMessage(string fileName)
 	{
-		return FormVideoSetup.smethod_2(fileName);
+		return FormVideoSetup.FormatOverwriteQuestion(fileName);
 	}
 }

@@ -22,13 +22,13 @@ public class FormXsect : Form
 		}
 
 		/// <summary>Rise in project length units (feet or metres).</summary>
-		internal double method_0(FieldCatalog.TUnitSystem unitSystem)
+		internal double GetRise(FieldCatalog.TUnitSystem unitSystem)
 		{
 			return FormXsect.FromInches(this.rise, unitSystem);
 		}
 
 		/// <summary>Span in project length units (feet or metres).</summary>
-		internal double method_1(FieldCatalog.TUnitSystem unitSystem)
+		internal double GetSpan(FieldCatalog.TUnitSystem unitSystem)
 		{
 			return FormXsect.FromInches(this.span, unitSystem);
 		}
@@ -43,7 +43,7 @@ public class FormXsect : Form
 	}
 
 	/// <summary>Standard elliptical concrete pipe sizes (ASTM C507), rise x span in inches.</summary>
-	internal static readonly GStruct0[] gstruct0_0 = new GStruct0[]
+	internal static readonly GStruct0[] ellipticalSizes = new GStruct0[]
 	{
 		new GStruct0(14, 23), new GStruct0(19, 30), new GStruct0(22, 34), new GStruct0(24, 38),
 		new GStruct0(27, 42), new GStruct0(29, 45), new GStruct0(32, 49), new GStruct0(34, 53),
@@ -54,7 +54,7 @@ public class FormXsect : Form
 	};
 
 	/// <summary>Standard arch concrete pipe sizes (ASTM C506), rise x span in inches.</summary>
-	internal static readonly GStruct0[] gstruct0_1 = new GStruct0[]
+	internal static readonly GStruct0[] archSizes = new GStruct0[]
 	{
 		new GStruct0(11, 18), new GStruct0(13.5, 22), new GStruct0(15.5, 26), new GStruct0(18, 28.5),
 		new GStruct0(22.5, 36.25), new GStruct0(26.625, 43.75), new GStruct0(31.3125, 51.125), new GStruct0(36, 58.5),
@@ -111,7 +111,7 @@ public class FormXsect : Form
 	/// <summary>
 	/// Clears the cached shape records so they are built again (after a language change).
 	/// </summary>
-	internal static void smethod_2()
+	internal static void ClearShapeCache()
 	{
 		FormXsect.shapes = null;
 	}
@@ -120,7 +120,7 @@ public class FormXsect : Form
 	/// The cross-section shapes by index. values[0] is the keyword, values[1..3] the labels of
 	/// Geom2 to Geom4; the elliptical and arch shapes carry their index as status (size codes).
 	/// </summary>
-	internal static ImportRecord[] smethod_6()
+	internal static ImportRecord[] GetShapes()
 	{
 		if (FormXsect.shapes == null)
 		{
@@ -141,7 +141,7 @@ public class FormXsect : Form
 
 	internal static ShapeType[] GetShapeTypes()
 	{
-		ImportRecord[] records = FormXsect.smethod_6();
+		ImportRecord[] records = FormXsect.GetShapes();
 		ShapeType[] result = new ShapeType[records.Length];
 		for (int i = 0; i < records.Length; i++)
 		{
@@ -154,9 +154,9 @@ public class FormXsect : Form
 	/// <summary>
 	/// Index of the shape of the given keyword, ignoring case; -1 when unknown.
 	/// </summary>
-	internal static int smethod_13(string shapeName)
+	internal static int FindShapeIndex(string shapeName)
 	{
-		ImportRecord[] records = FormXsect.smethod_6();
+		ImportRecord[] records = FormXsect.GetShapes();
 		for (int i = 0; i < records.Length; i++)
 		{
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(records[i].values[0], shapeName))
@@ -169,40 +169,40 @@ public class FormXsect : Form
 
 	internal static int GetShapeIndex(string shapeName)
 	{
-		return FormXsect.smethod_13(shapeName);
+		return FormXsect.FindShapeIndex(shapeName);
 	}
 
 	/// <summary>
 	/// The shape record of the given keyword, or null.
 	/// </summary>
-	internal static ImportRecord smethod_14(string shapeName)
+	internal static ImportRecord FindShapeRecord(string shapeName)
 	{
-		int index = FormXsect.smethod_13(shapeName);
-		return index < 0 ? null : FormXsect.smethod_6()[index];
+		int index = FormXsect.FindShapeIndex(shapeName);
+		return index < 0 ? null : FormXsect.GetShapes()[index];
 	}
 
 	internal static ImportRecord GetOption(string shapeName)
 	{
-		return FormXsect.smethod_14(shapeName);
+		return FormXsect.FindShapeRecord(shapeName);
 	}
 
-	internal static string smethod_15(int index)
+	internal static string GetShapeKeyword(int index)
 	{
-		return FormXsect.smethod_6()[index].values[0];
+		return FormXsect.GetShapes()[index].values[0];
 	}
 
 	internal static string GetShapeName(int index)
 	{
-		return FormXsect.smethod_15(index);
+		return FormXsect.GetShapeKeyword(index);
 	}
 
 	/// <summary>
 	/// Turns Geom1 into the section's open depth: a filled circular pipe loses its sediment depth
 	/// (Geom2).
 	/// </summary>
-	internal static void smethod_12(string shapeName, double geom2, FieldCatalog.TUnitSystem unitSystem, ref double geom1)
+	internal static void SubtractSedimentDepth(string shapeName, double geom2, FieldCatalog.TUnitSystem unitSystem, ref double geom1)
 	{
-		if (FormXsect.smethod_13(shapeName) == 9)
+		if (FormXsect.FindShapeIndex(shapeName) == 9)
 		{
 			geom1 = Math.Max(0.0, geom1 - geom2);
 		}
@@ -210,15 +210,15 @@ public class FormXsect : Form
 
 	internal static void ComputeMaxDepth(string shapeName, double geom2, FieldCatalog.TUnitSystem unitSystem, ref double geom1)
 	{
-		FormXsect.smethod_12(shapeName, geom2, unitSystem, ref geom1);
+		FormXsect.SubtractSedimentDepth(shapeName, geom2, unitSystem, ref geom1);
 	}
 
 	private static int FindSize(GStruct0[] sizes, double rise, double span, FieldCatalog.TUnitSystem unitSystem)
 	{
 		for (int i = 0; i < sizes.Length; i++)
 		{
-			double r = sizes[i].method_0(unitSystem);
-			double s = sizes[i].method_1(unitSystem);
+			double r = sizes[i].GetRise(unitSystem);
+			double s = sizes[i].GetSpan(unitSystem);
 			if (Math.Abs(r - rise) <= 0.01 * r && Math.Abs(s - span) <= 0.01 * s)
 			{
 				return i;
@@ -230,26 +230,26 @@ public class FormXsect : Form
 	/// <summary>
 	/// Index of the standard elliptical size of the given rise and span; -1 for a size of its own.
 	/// </summary>
-	internal static int smethod_16(double rise, double span, FieldCatalog.TUnitSystem unitSystem)
+	internal static int FindEllipticalSize(double rise, double span, FieldCatalog.TUnitSystem unitSystem)
 	{
-		return FormXsect.FindSize(FormXsect.gstruct0_0, rise, span, unitSystem);
+		return FormXsect.FindSize(FormXsect.ellipticalSizes, rise, span, unitSystem);
 	}
 
 	/// <summary>
 	/// Index of the standard arch size of the given rise and span; -1 for a size of its own.
 	/// </summary>
-	internal static int smethod_17(double rise, double span, FieldCatalog.TUnitSystem unitSystem)
+	internal static int FindArchSize(double rise, double span, FieldCatalog.TUnitSystem unitSystem)
 	{
-		return FormXsect.FindSize(FormXsect.gstruct0_1, rise, span, unitSystem);
+		return FormXsect.FindSize(FormXsect.archSizes, rise, span, unitSystem);
 	}
 
 	/// <summary>
 	/// For the elliptical (11, 12) and arch (13) shapes: when width and height are a standard size,
 	/// sets them to the table's values and names the size in note.
 	/// </summary>
-	internal static bool smethod_9(int shapeIndex, ref double width, ref double height, ref string note, FieldCatalog.TUnitSystem unitSystem)
+	internal static bool TryApplyStandardSize(int shapeIndex, ref double width, ref double height, ref string note, FieldCatalog.TUnitSystem unitSystem)
 	{
-		GStruct0[] sizes = shapeIndex == 13 ? FormXsect.gstruct0_1 : FormXsect.gstruct0_0;
+		GStruct0[] sizes = shapeIndex == 13 ? FormXsect.archSizes : FormXsect.ellipticalSizes;
 		bool vertical = shapeIndex == 12;
 		double rise = vertical ? width : height;
 		double span = vertical ? height : width;
@@ -258,8 +258,8 @@ public class FormXsect : Form
 		{
 			return false;
 		}
-		rise = sizes[index].method_0(unitSystem);
-		span = sizes[index].method_1(unitSystem);
+		rise = sizes[index].GetRise(unitSystem);
+		span = sizes[index].GetSpan(unitSystem);
 		width = vertical ? rise : span;
 		height = vertical ? span : rise;
 		note = "Size code " + (index + 1);

@@ -933,7 +933,7 @@ public class BiasSettings
 					// When the layer has no time-series file yet, one named after the layer with a
 					// .tsb extension is created and registered.
 					string extension = Path.ChangeExtension(layer.Path, ".tsb");
-					fileType = FileType.smethod_0(extension);
+					fileType = FileType.FromPath(extension);
 					fileType.Format = FileFormat.const_0;
 					fileType.HasChanged = true;
 					fileType.tgis_LayerVector_0 = layer;

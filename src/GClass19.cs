@@ -4,7 +4,7 @@
 /// </summary>
 internal static class GClass19
 {
-	internal static void smethod_0()
+	internal static void WarmUpLocalizedTexts()
 	{
 		Localizer2.GetLocalizedString("AA03");
 	}

@@ -85,7 +85,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
     /// </summary>
     private string[] GetHiddenFieldNames()
     {
-        if (SwmmVersions.smethod_4(mainForm.gclass1_0.tswmm_0) > 51014.0)
+        if (SwmmVersions.GetNumber(mainForm.gclass1_0.tswmm_0) > 51014.0)
         {
             return null;
         }
@@ -114,7 +114,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 };
                 break;
             case 2:
-                if (SwmmVersions.smethod_4(mainForm.gclass1_0.tswmm_0) < 50014.0)
+                if (SwmmVersions.GetNumber(mainForm.gclass1_0.tswmm_0) < 50014.0)
                 {
                     indexes = new int[]
                     {
@@ -180,7 +180,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         // none of the index-specific branches below would ever match.
         bool isPumpColumns = definitions == SwmmReportImporter.GetPumpColumns();
         bool isHydraulicColumns = definitions == HydraulicFields.GetDefinitions();
-        double version = SwmmVersions.smethod_4(mainForm.gclass1_0.tswmm_0);
+        double version = SwmmVersions.GetNumber(mainForm.gclass1_0.tswmm_0);
         try
         {
             if (definitions == null)

@@ -248,7 +248,7 @@ public partial class GigaChart : UserControl
                     try
                     {
                         AppHelpers.ShowWaitCursor();
-                        FileType fileType = FileType.smethod_0(fileName);
+                        FileType fileType = FileType.FromPath(fileName);
                         for (int index = 0; index < this.functionTypes.Count; ++index)
                         {
                             FunctionType function;
@@ -381,7 +381,7 @@ public partial class GigaChart : UserControl
             AppHelpers.ShowWaitCursor();
             // A temporary FileType with no path wraps the single function so the shared table
             // builder can be reused.
-            FileType fileType = FileType.smethod_0((string)null);
+            FileType fileType = FileType.FromPath((string)null);
             fileType.AddFunction(function);
             DataTable[] dataTableArray = this.BuildDataTables(fileType);
             StringBuilder stringBuilder = new StringBuilder();

@@ -447,7 +447,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
 
         string filePath = GenerateClipboardFileName();
-        FileType fileType = FileType.smethod_0(filePath);
+        FileType fileType = FileType.FromPath(filePath);
 
         // If the user cancels the import dialog, nothing is added to the project.
         if (!fileType.ShowDatabaseImport(null, text, true))

@@ -250,7 +250,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
 
         idfTab.method_25();
 
-        if (control4_0.Visible && !mainForm.bool_49)
+        if (control4_0.Visible && !mainForm.isRefreshDeferred)
         {
             control4_0_SelectedTabChanged(null, null);
         }

@@ -662,7 +662,7 @@ public partial class GigaChart : UserControl
 			FileType target = this.mainForm.GetContext().method_3(targetPath);
 			if (target == null)
 			{
-				target = FileType.smethod_0(targetPath);
+				target = FileType.FromPath(targetPath);
 			}
 			else if (target.Format == FileFormat.const_2)
 			{
@@ -888,7 +888,7 @@ public partial class GigaChart : UserControl
 		// marked changed and added to the project's file list, so later calls find and reuse it.
 		if (file == null)
 		{
-			file = FileType.smethod_0(null);
+			file = FileType.FromPath(null);
 			file.Name = prefix + ".tmp";
 			file.FilePath = file.Name;
 			file.HasChanged = true;

@@ -270,7 +270,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             if (dialogResult == DialogResult.OK)
             {
                 new TimeseriesSqlLoader(mainForm, true);
-                FileType fileType = FileType.smethod_0(null);
+                FileType fileType = FileType.FromPath(null);
                 // Nothing is added or refreshed when loading fails.
                 if (timeseriesLink.LoadTimeseries(fileType))
                 {
@@ -429,7 +429,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// </summary>
     internal FileType BuildFileType(bool useSubset)
     {
-        FileType fileType = FileType.smethod_0(null);
+        FileType fileType = FileType.FromPath(null);
         for (int i = 0; i < functionTypes.Count; i++)
         {
             GetSelectedFunction(out FunctionType function, i, true, true, useSubset);

@@ -121,7 +121,7 @@ public class IconItem : TextBoxObject
 	}
 
 	/// <summary>The icon's picture turned by Rotation (degrees, clockwise); null without an icon.</summary>
-	internal Image method_40()
+	internal Image GetRotatedPicture()
 	{
 		Image picture = selectedIcon?.Picture;
 		if (picture == null || rotation % 360f == 0f)
@@ -147,7 +147,7 @@ public class IconItem : TextBoxObject
 	/// <summary>Draws the picture into the object's bounds; the base then draws the description.</summary>
 	protected override void DrawWithBorder(Graphics graphics, RectangleF bounds, DpiScale scale, float factor, ref float width, out float height)
 	{
-		Image image = method_40();
+		Image image = GetRotatedPicture();
 		if (image != null)
 		{
 			graphics.DrawImage(image, bounds);

@@ -41,14 +41,14 @@ public class ImportB : UserControl, IFlushable
 		galleryPanel = Help.CreateGalleryPanel(x, num2, headerImport.Bounds.Right - x - 6, num);
 		galleryPanel.ItemClick += GalleryPanel_ItemClick;
 		Controls.Add(galleryPanel);
-		method_1();
+		FillItems();
 		galleryPanel.Height = num * galleryPanel.Items.Count + 3;
 	}
 
 	/// <summary>
 	/// Fills the header and the items again, e.g. after the language changed.
 	/// </summary>
-	internal void method_1()
+	internal void FillItems()
 	{
 		headerImport.Text = Localizer2.GetLocalizedString("442");
 		galleryPanel.Items.Clear();
@@ -74,7 +74,7 @@ public class ImportB : UserControl, IFlushable
 	{
 		ApplyPaletteChanges();
 		List<ScriptFile> scripts = await CodeExplorer.GetScriptsByTagAsync(CodeExplorer.Tag_Import, AppContext.MainForm.GetEngineName());
-		method_1();
+		FillItems();
 		SaveSend.LoadScriptItems(scripts, galleryPanel);
 		galleryPanel.Height = galleryPanel.ItemSize.Height * galleryPanel.Items.Count + 3;
 	}

@@ -68,7 +68,7 @@ internal class ImportLayerSettings : BaseFavorite
 	internal override bool AllowsGroup(string name)
 	{
 		string filePath = GetFilePath(name);
-		if (File.Exists(filePath) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(Path.GetFileName(filePath)), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+		if (File.Exists(filePath) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(Path.GetFileName(filePath)), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
 		{
 			return false;
 		}

@@ -179,8 +179,8 @@ public class ImportToLayers : UserControl, IFavoriteStore
         context.extensionIndex = this.CreateExtensionIndex();
         string directory;
         string info;
-        bool flag = false;
-        List<LayerImportItem> list = new List<LayerImportItem>();
+        bool anySourceFound = false;
+        List<LayerImportItem> unmatchedItems = new List<LayerImportItem>();
         try
         {
             // Setting slot 13 holds the last import folder. It seeds the folder picker, and the
@@ -213,18 +213,18 @@ public class ImportToLayers : UserControl, IFavoriteStore
                         {
                             if (item.SetSourceFromPath(directory, item.tgis_LayerVector_0.Name, false))
                             {
-                                flag = true;
+                                anySourceFound = true;
                             }
                             else
                             {
                                 // Layers with no match, or whose matched file could not be
                                 // assigned, are collected here for the GeoPackage attempt below.
-                                list.Add(item);
+                                unmatchedItems.Add(item);
                             }
                         }
                         else
                         {
-                            list.Add(item);
+                            unmatchedItems.Add(item);
                         }
                     }
                 }
@@ -233,16 +233,16 @@ public class ImportToLayers : UserControl, IFavoriteStore
                 // The GeoPackage is tried only when no layer got a per-file source. When it is
                 // used, info is replaced by the GeoPackage name so the favourite is named after
                 // it.
-                if (!flag && this.TryImportFromGeoPackage(context.sourceFolder, list, ref info))
+                if (!anySourceFound && this.TryImportFromGeoPackage(context.sourceFolder, unmatchedItems, ref info))
                 {
-                    flag = true;
+                    anySourceFound = true;
                 }
 
                 this.lstLayers.Refresh();
                 // Reselecting the layer raises the selection event, which reloads the mapping grid
                 // for the restored layer.
                 this.lstLayers.Items[selectedIndex].Selected = true;
-                if (flag)
+                if (anySourceFound)
                 {
                     // The wizard is told the state may have changed, because at least one layer
                     // now has a source.
@@ -1070,8 +1070,8 @@ public class ImportToLayers : UserControl, IFavoriteStore
         ComboBoxWithDefaultText sourceLayerCombo = this.cmbSourceLayer;
         this.barOpenSource.Visible = true;
         sourceLayerCombo.Visible = true;
-        int num = this.cmbSourceLayer.Bottom + 6;
-        this.grpOptions.Location = new Point(this.grpOptions.Location.X, num);
+        int optionsY = this.cmbSourceLayer.Bottom + 6;
+        this.grpOptions.Location = new Point(this.grpOptions.Location.X, optionsY);
         this.ArrangeGroups();
         // With "remember" ticked, the settings the project keeps from the last import fill the page again.
         if (this.chkRememberSettings.Checked)
@@ -1090,17 +1090,17 @@ public class ImportToLayers : UserControl, IFavoriteStore
     private void ArrangeGroups()
     {
         this.grpAttributesMatching.Location = new Point(this.grpAttributesMatching.Location.X, this.grpOptions.Location.Y);
-        int num;
-        this.grpAttributesMatching.Height = (num = base.Height - this.grpAttributesMatching.Location.Y);
-        num = num - 3 - this.btnClearAll.Height;
-        this.btnClearAll.Location = new Point(this.btnClearAll.Location.X, num);
-        this.btnRestructure.Location = new Point(this.btnRestructure.Location.X, num);
-        this.gridAttributesMatching.Height = num - 6 - this.gridAttributesMatching.Location.Y;
-        num = this.btnClearAll.Bottom + this.grpAttributesMatching.Location.Y;
-        if (this.lstLayers.Bottom > num)
+        int y;
+        this.grpAttributesMatching.Height = (y = base.Height - this.grpAttributesMatching.Location.Y);
+        y = y - 3 - this.btnClearAll.Height;
+        this.btnClearAll.Location = new Point(this.btnClearAll.Location.X, y);
+        this.btnRestructure.Location = new Point(this.btnRestructure.Location.X, y);
+        this.gridAttributesMatching.Height = y - 6 - this.gridAttributesMatching.Location.Y;
+        y = this.btnClearAll.Bottom + this.grpAttributesMatching.Location.Y;
+        if (this.lstLayers.Bottom > y)
         {
-            this.lstLayers.Height = num - this.lstLayers.Top;
-            this.grpSummary.Height = num - this.grpSummary.Top;
+            this.lstLayers.Height = y - this.lstLayers.Top;
+            this.grpSummary.Height = y - this.grpSummary.Top;
         }
 
         this.UpdateSourceLabels();
@@ -1120,8 +1120,8 @@ public class ImportToLayers : UserControl, IFavoriteStore
         cmbSourceLayer.Visible = false;
         this.lblTable.Location = new Point(this.lblSource.Location.X, this.txtDataFile.Bounds.Bottom + 6);
         this.cmbTables.Location = new Point(this.txtDataFile.Location.X, this.lblTable.Bounds.Bottom + 3);
-        int num = this.cmbTables.Bottom + 6;
-        this.grpOptions.Location = new Point(this.grpOptions.Location.X, num);
+        int optionsY = this.cmbTables.Bottom + 6;
+        this.grpOptions.Location = new Point(this.grpOptions.Location.X, optionsY);
         this.ArrangeGroups();
     }
 
@@ -1139,8 +1139,8 @@ public class ImportToLayers : UserControl, IFavoriteStore
         ComboBoxWithDefaultText sourceLayerCombo = this.cmbSourceLayer;
         this.barOpenSource.Visible = false;
         sourceLayerCombo.Visible = false;
-        int num = this.cmbTables.Bottom + 6;
-        this.grpOptions.Location = new Point(this.grpOptions.Location.X, num);
+        int optionsY = this.cmbTables.Bottom + 6;
+        this.grpOptions.Location = new Point(this.grpOptions.Location.X, optionsY);
         this.ArrangeGroups();
     }
 
@@ -1309,18 +1309,18 @@ public class ImportToLayers : UserControl, IFavoriteStore
     {
         try
         {
-            string text = AppHelpers.GetShapefileFilter(false);
-            int num = text.IndexOf('|');
-            num = text.IndexOf('|', num + 1);
-            string text2 = text.Substring(0, num);
-            string text3 = text.Substring(num);
+            string filter = AppHelpers.GetShapefileFilter(false);
+            int position = filter.IndexOf('|');
+            position = filter.IndexOf('|', position + 1);
+            string text2 = filter.Substring(0, position);
+            string text3 = filter.Substring(position);
             text2 += ";*.mdb;*.gpkg;*.json";
             string searchString = "All Vector Files";
-            num = text3.IndexOf(searchString);
-            num = text3.IndexOf('|', num + 1);
-            num = text3.IndexOf('|', num + 1);
-            text2 += text3.Substring(0, num);
-            text3 = text3.Substring(num);
+            position = text3.IndexOf(searchString);
+            position = text3.IndexOf('|', position + 1);
+            position = text3.IndexOf('|', position + 1);
+            text2 += text3.Substring(0, position);
+            text3 = text3.Substring(position);
             text2 += ";*.mdb";
             return text2 + text3;
         }
@@ -1392,8 +1392,8 @@ public class ImportToLayers : UserControl, IFavoriteStore
         // In database mode, the connection string decides the driver: a string starting with
         // "Provider" uses OLE DB, anything else uses ODBC. In data-file mode, OLE DB is always
         // used.
-        bool flag = this.IsOleDbConnection();
-        if (this.importType == ImportToLayerType.FromDataFile || flag)
+        bool isOleDb = this.IsOleDbConnection();
+        if (this.importType == ImportToLayerType.FromDataFile || isOleDb)
         {
             if (this.importType == ImportToLayerType.FromDatabase)
             {
@@ -1418,8 +1418,8 @@ public class ImportToLayers : UserControl, IFavoriteStore
             odbcConnection = this.OpenOdbcConnection();
         }
 
-        string text = item.SourceYColumn;
-        if (string.IsNullOrEmpty(text))
+        string column = item.SourceYColumn;
+        if (string.IsNullOrEmpty(column))
         {
             return;
         }
@@ -1427,12 +1427,12 @@ public class ImportToLayers : UserControl, IFavoriteStore
         // Names ending in "$" or containing a space are wrapped in square brackets so the SQL
         // stays valid. For example, Sheet1$ becomes [Sheet1$]. A space only counts after the first
         // character, because the check is IndexOf(' ') > 0.
-        if (text.EndsWith("$") || text.IndexOf(' ') > 0)
+        if (column.EndsWith("$") || column.IndexOf(' ') > 0)
         {
-            text = "[" + text + "]";
+            column = "[" + column + "]";
         }
 
-        text = "Select * From " + text;
+        column = "Select * From " + column;
         DataTable dataTable = new DataTable();
         try
         {
@@ -1440,9 +1440,9 @@ public class ImportToLayers : UserControl, IFavoriteStore
             {
                 dataTable = FormImport.ReadTextTable(item.SourceXColumn) ?? dataTable;
             }
-            else if (this.importType == ImportToLayerType.FromDataFile || flag)
+            else if (this.importType == ImportToLayerType.FromDataFile || isOleDb)
             {
-                OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(new OleDbCommand(text, oleDbConnection));
+                OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(new OleDbCommand(column, oleDbConnection));
                 oleDbDataAdapter.Fill(dataTable);
                 // The connection is closed only after Fill succeeds. When Fill throws, the catch
                 // below returns without closing it.
@@ -1450,7 +1450,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             }
             else
             {
-                OdbcDataAdapter odbcDataAdapter = new OdbcDataAdapter(new OdbcCommand(text, odbcConnection));
+                OdbcDataAdapter odbcDataAdapter = new OdbcDataAdapter(new OdbcCommand(column, odbcConnection));
                 odbcDataAdapter.Fill(dataTable);
                 odbcConnection.Close();
             }
@@ -1502,7 +1502,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
     /// </summary>
     private void UpdateSummary()
     {
-        int num = 0;
+        int matchedCount = 0;
         if (this.gridAttributesMatching.Rows.Count == 0)
         {
             this.lblSummary.Text = "";
@@ -1524,7 +1524,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
                 string text = this.gridAttributesMatching.Rows[i].Cells[1].Value.ToString();
                 if (!string.IsNullOrEmpty(text) && !AppHelpers.EqualsIgnoreCaseTrimmed(text, this.NoMatchValue))
                 {
-                    num++;
+                    matchedCount++;
                     this.gridAttributesMatching.Rows[i].Cells[0].Style = this.matchedCellStyle;
                 }
                 else
@@ -1534,9 +1534,9 @@ public class ImportToLayers : UserControl, IFavoriteStore
             }
         }
 
-        if (num > 0)
+        if (matchedCount > 0)
         {
-            this.lblSummary.Text = string.Format(Localizer2.GetLocalizedString("387"), num);
+            this.lblSummary.Text = string.Format(Localizer2.GetLocalizedString("387"), matchedCount);
         }
         else
         {
@@ -1669,24 +1669,24 @@ public class ImportToLayers : UserControl, IFavoriteStore
 
         if (!string.IsNullOrEmpty(text))
         {
-            string text2 = string.Format("Import Data Report for {0} ({1})\r\n\r\n", this.formMain.gclass1_0.string_124, DateTime.Now.ToShortDateString()) + text + "\r\n";
-            string text3 = this.report.ToString();
+            string header = string.Format("Import Data Report for {0} ({1})\r\n\r\n", this.formMain.gclass1_0.string_124, DateTime.Now.ToShortDateString()) + text + "\r\n";
+            string details = this.report.ToString();
             // An empty detail report is replaced by a stock line so the editor never shows only
             // the header.
-            if (text3 == "")
+            if (details == "")
             {
-                text3 = Localizer2.GetLocalizedString("362");
+                details = Localizer2.GetLocalizedString("362");
             }
 
-            bool flag = true;
+            bool showDetails = true;
             // A detail text longer than 32767 characters triggers a question to the user.
             // Answering anything other than Yes shows only the summary lines and leaves out the
             // per-row details.
-            if (text3.Length > 32767)
+            if (details.Length > 32767)
             {
                 if (FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("363"), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
                 {
-                    flag = false;
+                    showDetails = false;
                 }
             }
 
@@ -1694,19 +1694,19 @@ public class ImportToLayers : UserControl, IFavoriteStore
             {
                 AppHelpers.ShowWaitCursor();
                 FormTextEditor formTextEditor = new FormTextEditor(this.formMain, true, Localizer2.GetLocalizedString("364"));
-                if (flag)
+                if (showDetails)
                 {
-                    formTextEditor.SetEditorText(text2 + text3);
+                    formTextEditor.SetEditorText(header + details);
                 }
                 else
                 {
-                    formTextEditor.SetEditorText(text2);
+                    formTextEditor.SetEditorText(header);
                 }
 
                 formTextEditor.showActionButton = false;
                 formTextEditor.ShowDialog();
                 formTextEditor.Dispose();
-                text3 = null;
+                details = null;
                 return;
             }
             catch (Exception ex)
@@ -1831,12 +1831,12 @@ public class ImportToLayers : UserControl, IFavoriteStore
         this.cmbTables.Items.Clear();
         for (int i = 0; i < oleDbSchemaTable.Rows.Count; i++)
         {
-            string text = oleDbSchemaTable.Rows[i].ItemArray.GetValue(2).ToString();
+            string tableName = oleDbSchemaTable.Rows[i].ItemArray.GetValue(2).ToString();
             // Names containing "$" after their first character are not listed. A name with "$"
             // only at position 0 is still listed.
-            if (text.IndexOf('$') <= 0)
+            if (tableName.IndexOf('$') <= 0)
             {
-                this.cmbTables.Items.Add(text);
+                this.cmbTables.Items.Add(tableName);
             }
         }
 
@@ -1860,10 +1860,10 @@ public class ImportToLayers : UserControl, IFavoriteStore
         this.cmbTables.Items.Clear();
         for (int i = 0; i < schema.Rows.Count; i++)
         {
-            string text = schema.Rows[i].ItemArray.GetValue(2).ToString();
-            if (text.IndexOf('$') <= 0)
+            string tableName = schema.Rows[i].ItemArray.GetValue(2).ToString();
+            if (tableName.IndexOf('$') <= 0)
             {
-                this.cmbTables.Items.Add(text);
+                this.cmbTables.Items.Add(tableName);
             }
         }
 
@@ -2189,22 +2189,22 @@ public class ImportToLayers : UserControl, IFavoriteStore
     {
         OleDbConnection oleDbConnection = null;
         OdbcConnection odbcConnection = null;
-        string text = item.SourceYColumn;
-        if (text.EndsWith("$") || text.IndexOf(' ') > 0)
+        string column = item.SourceYColumn;
+        if (column.EndsWith("$") || column.IndexOf(' ') > 0)
         {
-            text = "[" + text + "]";
+            column = "[" + column + "]";
         }
 
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(column))
         {
             return null;
         }
 
-        string cmdText = "Select * from " + text;
-        bool flag = this.IsOleDbConnection();
+        string cmdText = "Select * from " + column;
+        bool isOleDb = this.IsOleDbConnection();
         // OLE DB is used for data files and for database strings starting with "Provider". Every
         // other case goes through ODBC below.
-        if (this.importType == ImportToLayerType.FromDataFile || flag)
+        if (this.importType == ImportToLayerType.FromDataFile || isOleDb)
         {
             try
             {
@@ -2299,23 +2299,23 @@ public class ImportToLayers : UserControl, IFavoriteStore
                 columnName,
                 null
             });
-            int num = -1;
+            int columnNameIndex = -1;
             // The position of COLUMN_NAME is looked up by name rather than assumed, because schema
             // tables from different providers can order their columns differently.
             for (i = 0; i < oleDbSchemaTable.Columns.Count; i++)
             {
                 if (oleDbSchemaTable.Columns[i].ColumnName == "COLUMN_NAME")
                 {
-                    num = i;
+                    columnNameIndex = i;
                     break;
                 }
             }
 
-            if (num >= 0)
+            if (columnNameIndex >= 0)
             {
                 for (i = 0; i < oleDbSchemaTable.Rows.Count; i++)
                 {
-                    columnName = oleDbSchemaTable.Rows[i].ItemArray[num].ToString();
+                    columnName = oleDbSchemaTable.Rows[i].ItemArray[columnNameIndex].ToString();
                     list.Add(columnName);
                 }
             }
@@ -2348,16 +2348,16 @@ public class ImportToLayers : UserControl, IFavoriteStore
             tableName = "[" + tableName + "]";
         }
 
-        string text = "Select * from " + tableName;
-        OleDbCommand oleDbCommand = new OleDbCommand(text, connection);
+        string query = "Select * from " + tableName;
+        OleDbCommand oleDbCommand = new OleDbCommand(query, connection);
         OleDbDataReader oleDbDataReader = oleDbCommand.ExecuteReader();
         columnIndexes.Clear();
         for (i = 0; i < oleDbDataReader.FieldCount; i++)
         {
-            text = oleDbDataReader.GetName(i);
-            if (!columnIndexes.ContainsKey(text))
+            query = oleDbDataReader.GetName(i);
+            if (!columnIndexes.ContainsKey(query))
             {
-                columnIndexes.Add(text, i);
+                columnIndexes.Add(query, i);
             }
         }
 
@@ -2380,7 +2380,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             this.ResetReport();
             // The tolerance is computed once from the current zoom and shared by all layers, so
             // every layer is matched at the same scale.
-            double num = this.GetSearchTolerance();
+            double tolerance = this.GetSearchTolerance();
             for (int i = 0; i < this.importItems.Count; i++)
             {
                 if (this.importItems[i].CanImport())
@@ -2391,12 +2391,12 @@ public class ImportToLayers : UserControl, IFavoriteStore
                     }
                     else
                     {
-                        this.ImportTable(this.importItems[i], num);
+                        this.ImportTable(this.importItems[i], tolerance);
                     }
                 }
             }
 
-            this.ImportTable(deferredItem, num);
+            this.ImportTable(deferredItem, tolerance);
             this.ShowReport();
         }
         catch (Exception ex)
@@ -2516,8 +2516,8 @@ public class ImportToLayers : UserControl, IFavoriteStore
 
             if (this.report.Length > 0)
             {
-                string text = Localizer2.GetLocalizedString("538") + string.Format(" ({0})", this.formImport.Text) + AppConstants.ColonSeparator() + "\r\n\r\n" + this.report.ToString();
-                this.formMain.WriteLogMessage(text, AppConstants.ApplicationTitle);
+                string message = Localizer2.GetLocalizedString("538") + string.Format(" ({0})", this.formImport.Text) + AppConstants.ColonSeparator() + "\r\n\r\n" + this.report.ToString();
+                this.formMain.WriteLogMessage(message, AppConstants.ApplicationTitle);
                 return false;
             }
 
@@ -2563,7 +2563,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
     /// </summary>
     internal void FinalizeImport()
     {
-        bool flag = false;
+        bool hasWholeWorldShape = false;
         LayerImportItem slopeItem = null;
         try
         {
@@ -2571,7 +2571,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
             {
                 if (this.importItems[i].GetHasWholeWorldShape())
                 {
-                    flag = true;
+                    hasWholeWorldShape = true;
                 }
 
                 // Under the SWMM engine, the layer at index 5 triggers a slope recalculation over
@@ -2592,7 +2592,7 @@ public class ImportToLayers : UserControl, IFavoriteStore
 
         this.report = null;
         this.formMain.tgis_ViewerWnd_0.RecalcExtent();
-        if (!flag)
+        if (!hasWholeWorldShape)
         {
             this.formMain.tgis_ViewerWnd_0.FullExtent();
         }

@@ -160,7 +160,7 @@ internal class JunctionSeriesCheck : ProjectScenario
             AddError(string.Format(Localizer2.GetLocalizedString("5801"), gclass1_0.string_110));
             return null;
         }
-        FileType fileType = FileType.smethod_0(gclass1_0.string_110);
+        FileType fileType = FileType.FromPath(gclass1_0.string_110);
         fileType.LoadContents(false);
         FunctionType result;
         // Only a function found under this label and project key is used; anything else counts as

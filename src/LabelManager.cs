@@ -263,11 +263,11 @@ internal class LabelManager
 							if (state.CurrentLabel.GetIndex() >= 0 && state.CurrentLabel.GetIndex() < View.GetStyles().Length)
 							{
 								StyleInfo style = View.GetStyles()[state.CurrentLabel.GetIndex()];
-								if (style.bool_3)
+								if (style.verticalLeader)
 								{
 									margin = (lift = Math.Max(lift, state.spacing * 7f));
 								}
-								else if (style.method_2() == PCSWMM.Enums.TShape.ProfileLabel)
+								else if (style.GetShape() == PCSWMM.Enums.TShape.ProfileLabel)
 								{
 									margin = 0f;
 								}
@@ -439,8 +439,8 @@ internal class LabelManager
 		{
 			StyleInfo style = styles[styleIndex];
 			// Called before reading tprintObject_0 so the callout reflects the current style.
-			style.method_5();
-			if (style.tprintObject_0 is CalloutShape callout)
+			style.EnsurePrintObject();
+			if (style.printObject is CalloutShape callout)
 			{
 				callout.ApplyStyle(style);
 				return callout;

@@ -224,13 +224,13 @@ public partial class LayerControl : UserControl
     /// </summary>
     internal static string MakeUniqueKey(Dictionary<string, WebTileLayerInfo> tiles, string key)
     {
-        string text = key;
-        int num = 1;
-        key = text + num.ToString();
+        string baseKey = key;
+        int suffix = 1;
+        key = baseKey + suffix.ToString();
         while (tiles.ContainsKey(key))
         {
-            num++;
-            key = text + num.ToString();
+            suffix++;
+            key = baseKey + suffix.ToString();
         }
         return key;
     }
@@ -258,12 +258,12 @@ public partial class LayerControl : UserControl
     internal static string BuildTileFileText(List<WebTileLayerInfo> tiles)
     {
         StringBuilder stringBuilder = new StringBuilder();
-        string text = "[Web tiles {0}]";
-        int num = tiles.Count - 1;
-        for (int i = 0; i <= num; i++)
+        string captionFormat = "[Web tiles {0}]";
+        int lastIndex = tiles.Count - 1;
+        for (int i = 0; i <= lastIndex; i++)
         {
             WebTileLayerInfo info = tiles[i];
-            stringBuilder.AppendLine(string.Format(text, i + 1));
+            stringBuilder.AppendLine(string.Format(captionFormat, i + 1));
             // All three parts go on one line with no separator, so ToDescriptionLine and
             // ToOpacityLine must supply their own leading separators for ParseLine to read them
             // back.
@@ -469,24 +469,24 @@ public partial class LayerControl : UserControl
             LayerName = OsmTilesKey,
             UseCustomDescription = true
         };
-        string text = PCSWMM.Properties.Resources.BingMaps;
+        string bingSource = PCSWMM.Properties.Resources.BingMaps;
         bingTiles = new WebTileLayerInfo
         {
-            Source = text,
+            Source = bingSource,
             LayerName = BingMapTilesKey,
             UseCustomDescription = true
         };
-        string text2 = text.Replace("a{quads}", "h{quads}");
+        string hybridSource = bingSource.Replace("a{quads}", "h{quads}");
         bingHybridTiles = new WebTileLayerInfo
         {
-            Source = text2.Replace(BingMapTilesKey, BingMapAerialTilesKey),
+            Source = hybridSource.Replace(BingMapTilesKey, BingMapAerialTilesKey),
             LayerName = BingMapAerialTilesKey,
             UseCustomDescription = true
         };
-        text2 = text.Replace("a{quads}", "r{quads}");
+        hybridSource = bingSource.Replace("a{quads}", "r{quads}");
         bingRoadTiles = new WebTileLayerInfo
         {
-            Source = text2.Replace(BingMapTilesKey, BingMapRoadTilesKey),
+            Source = hybridSource.Replace(BingMapTilesKey, BingMapRoadTilesKey),
             LayerName = BingMapRoadTilesKey,
             UseCustomDescription = true
         };
@@ -566,7 +566,7 @@ public partial class LayerControl : UserControl
     /// </summary>
     private void ApplyTileCommand(NCommand command)
     {
-        bool flag = formMain.tgis_ViewerWnd_0.IsEmpty;
+        bool wasEmpty = formMain.tgis_ViewerWnd_0.IsEmpty;
         TGIS_Extent extent = formMain.tgis_ViewerWnd_0.VisibleExtent;
         TGIS_CSCoordinateSystem cs = formMain.tgis_ViewerWnd_0.CS;
         WebTileLayerInfo info = command.Properties.Tag as WebTileLayerInfo;
@@ -616,7 +616,7 @@ public partial class LayerControl : UserControl
                 // The non-short-circuit "|" evaluates both operands. When the tile layer is the
                 // only layer, or the map was empty before, the view zooms to full extent, because
                 // there is no earlier view worth keeping.
-                if (formMain.tgis_ViewerWnd_0.Items.Count == 1 | flag)
+                if (formMain.tgis_ViewerWnd_0.Items.Count == 1 | wasEmpty)
                 {
                     formMain.tgis_ViewerWnd_0.FullExtent();
                 }
@@ -831,24 +831,24 @@ public partial class LayerControl : UserControl
         BackColor = NUIManager.Palette.Control;
         // The main panel starts on the header's bottom row and is offset 1 px to the left. It is 2
         // px wider than the control, so its side borders fall outside the visible area.
-        int num = layerHeader.Location.Y + layerHeader.Height - 1;
-        pnlMain.Location = new Point(-1, num);
+        int mainTop = layerHeader.Location.Y + layerHeader.Height - 1;
+        pnlMain.Location = new Point(-1, mainTop);
         // The bottom panel follows the toolbar's height. The main panel takes the remaining
         // height, with the two panels overlapping by 1 px.
         pnlBottom.Height = tilesToolbar.Height;
-        pnlMain.Size = new Size(ClientSize.Width + 2, ClientSize.Height - num - pnlBottom.Height);
+        pnlMain.Size = new Size(ClientSize.Width + 2, ClientSize.Height - mainTop - pnlBottom.Height);
         layerGallery.Width = pnlMain.Width - 2;
         layerGallery.Height = pnlMain.Height - 2;
         // The bottom panel's left offset depends on the map panel state: 1 px in one state, 2 px
         // in the other.
         if (formMain != null && formMain.MapPanel.method_0())
         {
-            pnlBottom.Location = new Point(1, num + pnlMain.Height - 1);
+            pnlBottom.Location = new Point(1, mainTop + pnlMain.Height - 1);
             pnlBottom.Size = new Size(ClientSize.Width - 3, pnlBottom.Height);
         }
         else
         {
-            pnlBottom.Location = new Point(2, num + pnlMain.Height - 1);
+            pnlBottom.Location = new Point(2, mainTop + pnlMain.Height - 1);
             pnlBottom.Size = new Size(ClientSize.Width - 3, pnlBottom.Height);
         }
         // The toolbar re-measures its commands because the selector's width comes from
@@ -867,8 +867,8 @@ public partial class LayerControl : UserControl
         if (control != null)
         {
             control.MouseDown += Control_MouseDown;
-            int num = control.Controls.Count - 1;
-            for (int i = 0; i <= num; i++)
+            int lastIndex = control.Controls.Count - 1;
+            for (int i = 0; i <= lastIndex; i++)
             {
                 HookMouseDown(control.Controls[i]);
             }
@@ -886,18 +886,18 @@ public partial class LayerControl : UserControl
     private void LayerGallery_MouseUp(object sender, MouseEventArgs e)
     {
         // While the map-panel command ncommand_37 is checked, the right-click menu is suppressed.
-        bool flag = formMain != null && formMain.MapPanel != null && formMain.MapPanel.ncommand_37 != null && formMain.MapPanel.ncommand_37.Checked;
-        if (e.Button == MouseButtons.Right && !flag)
+        bool suppressMenu = formMain != null && formMain.MapPanel != null && formMain.MapPanel.ncommand_37 != null && formMain.MapPanel.ncommand_37.Checked;
+        if (e.Button == MouseButtons.Right && !suppressMenu)
         {
             Point point = MousePosition;
             Screen screen = Screen.FromControl(layerGallery);
             // The menu height is estimated as each item's height plus 4 px, plus 9 px overall. If
             // the menu would pass the bottom of the working area, it is shifted up by the
             // overflow. For example, 10 items of 20 px give 249 px.
-            int num = (layerContextMenu.Commands.Count * (layerContextMenu.MenuOptions.CommandSize.Height + 4)) + 9;
-            if ((screen.WorkingArea.Height - num - point.Y) < 0)
+            int menuHeight = (layerContextMenu.Commands.Count * (layerContextMenu.MenuOptions.CommandSize.Height + 4)) + 9;
+            if ((screen.WorkingArea.Height - menuHeight - point.Y) < 0)
             {
-                point = new Point(point.X, point.Y + (screen.WorkingArea.Height - num - point.Y));
+                point = new Point(point.X, point.Y + (screen.WorkingArea.Height - menuHeight - point.Y));
             }
             // A private field of the Nevron menu window is cleared by reflection before each show.
             // This depends on the internal field name of that library build.
@@ -1070,10 +1070,10 @@ public partial class LayerControl : UserControl
         {
             if (!(layerGallery.GetCurrentLayer() is PcswmmVectorLayer))
             {
-                string text = VectorLayerExtensions.GetLayerSourcePath(layerGallery.GetCurrentLayer(), true);
-                if (layerGallery.GetCurrentLayer() != null && !string.IsNullOrEmpty(text))
+                string sourcePath = VectorLayerExtensions.GetLayerSourcePath(layerGallery.GetCurrentLayer(), true);
+                if (layerGallery.GetCurrentLayer() != null && !string.IsNullOrEmpty(sourcePath))
                 {
-                    formMain.Documentation.AddPoiFromFile(text);
+                    formMain.Documentation.AddPoiFromFile(sourcePath);
                 }
             }
         }
@@ -1254,8 +1254,8 @@ public partial class LayerControl : UserControl
     {
         try
         {
-            int num = formMain.tgis_ViewerWnd_0.Items.Count - 1;
-            for (int i = 0; i <= num; i++)
+            int lastIndex = formMain.tgis_ViewerWnd_0.Items.Count - 1;
+            for (int i = 0; i <= lastIndex; i++)
             {
                 TGIS_LayerWebTiles layerWebTiles = formMain.tgis_ViewerWnd_0.Items.get_Items(i) as TGIS_LayerWebTiles;
                 if (layerWebTiles != null && VectorLayerExtensions.IsWebTileLayer(layerWebTiles))
@@ -1348,14 +1348,14 @@ public partial class LayerControl : UserControl
         NUIManager.ApplyPalette(form);
         form.BackColor = NUIManager.Palette.Control;
         NRectangle elementBounds = nRichTextLabel.ElementBounds;
-        int num = elementBounds.Height + 12;
-        int num2 = elementBounds.Width;
-        if (num2 > nRichTextLabel.Width || num > nRichTextLabel.Height)
+        int labelHeight = elementBounds.Height + 12;
+        int labelWidth = elementBounds.Width;
+        if (labelWidth > nRichTextLabel.Width || labelHeight > nRichTextLabel.Height)
         {
-            nRichTextLabel.Size = new Size(num2, num);
-            num = nRichTextLabel.Bounds.Bottom + 6;
-            nButton.Location = new Point(nButton.Location.X, num);
-            form.ClientSize = new Size(nRichTextLabel.Bounds.Right + 18, num + nButton.Height + 12);
+            nRichTextLabel.Size = new Size(labelWidth, labelHeight);
+            labelHeight = nRichTextLabel.Bounds.Bottom + 6;
+            nButton.Location = new Point(nButton.Location.X, labelHeight);
+            form.ClientSize = new Size(nRichTextLabel.Bounds.Right + 18, labelHeight + nButton.Height + 12);
         }
         form.Shown += AttributionForm_Shown;
         form.ShowDialog();
@@ -1379,19 +1379,19 @@ public partial class LayerControl : UserControl
             {
                 NRichTextLabel nRichTextLabel = (NRichTextLabel)form.Controls[0];
                 NRectangle elementBounds = nRichTextLabel.ElementBounds;
-                int num = elementBounds.Height + 12;
+                int labelHeight = elementBounds.Height + 12;
                 // CJK languages get 28 px of extra height, on top of the usual 12 px margin.
                 if (Localizer2.IsCjkLanguage())
                 {
-                    num += 28;
+                    labelHeight += 28;
                 }
-                int num2 = elementBounds.Width;
-                if (num2 > nRichTextLabel.Width || num > nRichTextLabel.Height)
+                int labelWidth = elementBounds.Width;
+                if (labelWidth > nRichTextLabel.Width || labelHeight > nRichTextLabel.Height)
                 {
-                    nRichTextLabel.Size = new Size(num2, num);
-                    num = nRichTextLabel.Bounds.Bottom + 6;
-                    nButton.Location = new Point(nButton.Location.X, num);
-                    form.ClientSize = new Size(nRichTextLabel.Bounds.Right + 18, num + nButton.Height + 12);
+                    nRichTextLabel.Size = new Size(labelWidth, labelHeight);
+                    labelHeight = nRichTextLabel.Bounds.Bottom + 6;
+                    nButton.Location = new Point(nButton.Location.X, labelHeight);
+                    form.ClientSize = new Size(nRichTextLabel.Bounds.Right + 18, labelHeight + nButton.Height + 12);
                 }
             }
         }

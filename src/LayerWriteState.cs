@@ -1,10 +1,10 @@
-/// <summary>The project ini file ProjectFile.WriteLayerList writes to; method_0 writes a value of the "GIS" section.</summary>
+/// <summary>The project ini file ProjectFile.WriteLayerList writes to; WriteGisValue writes a value of the "GIS" section.</summary>
 internal class LayerWriteState
 {
-	public IniFile gclass33_0;
+	public IniFile iniFile;
 
-	public void method_0(string key, string value)
+	public void WriteGisValue(string key, string value)
 	{
-		this.gclass33_0.method_3("GIS", key, value);
+		this.iniFile.method_3("GIS", key, value);
 	}
 }

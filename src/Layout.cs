@@ -42,9 +42,9 @@ public class Layout : UserControl, IFlushable
 		// exact hex string for the new palette colour in every gallery label.
 		lastTextColor = AppHelpers.ColorToHex(NUIManager.Palette.ControlText);
 		InitializeComponent();
-		int num = AppHelpers.ScaleHorizontal(98);
+		int themeItemWidth = AppHelpers.ScaleHorizontal(98);
 		int width = AppHelpers.ScaleHorizontal(142);
-		int num2 = AppHelpers.ScaleVertical(98);
+		int themeItemHeight = AppHelpers.ScaleVertical(98);
 		int height = AppHelpers.ScaleVertical(36);
 		NGalleryItem nGalleryItem = null;
 		// This array is indexed by the same counter as WindowsVersionNames() and
@@ -52,10 +52,10 @@ public class Layout : UserControl, IFlushable
 		// throws.
 		Image[] images = new Image[6] { Resources.default72, Resources.blue72, Resources.olive72, Resources.gray72, Resources.aqua72, Resources.Windows8 };
 		int x = headerTheme.Location.X;
-		int num3 = headerTheme.Location.Y + headerTheme.Height + 6;
-		themeGallery = Help.CreateGalleryPanel(x, num3, headerTheme.Bounds.Right - x - 6, num2);
+		int top = headerTheme.Location.Y + headerTheme.Height + 6;
+		themeGallery = Help.CreateGalleryPanel(x, top, headerTheme.Bounds.Right - x - 6, themeItemHeight);
 		themeGallery.ItemLayout = GalleryPanelLayout.Grid;
-		themeGallery.ItemSize = new NSize(num, num2);
+		themeGallery.ItemSize = new NSize(themeItemWidth, themeItemHeight);
 		for (int i = 0; i < AppConstants.WindowsVersionNames().Length; i++)
 		{
 			Backstage.AddGalleryItem(themeGallery, images[i], AppConstants.WindowsVersionNames()[i], AppConstants.DefaultColorSchemes[i]);
@@ -77,7 +77,7 @@ public class Layout : UserControl, IFlushable
 		}
 		// One row wide enough for every item plus 2 px each. For example, 6 items of 98 px give
 		// 600 wide and 104 tall when scaling returns the value unchanged.
-		themeGallery.Size = new Size(((System.Collections.CollectionBase)themeGallery.Items).Count * (themeGallery.ItemSize.Width + 2), num2 + 6);
+		themeGallery.Size = new Size(((System.Collections.CollectionBase)themeGallery.Items).Count * (themeGallery.ItemSize.Width + 2), themeItemHeight + 6);
 		themeGallery.SelectionMode = GalleryPanelSelectionMode.SelectOnlyOne;
 		themeGallery.DeselectAllButOne(nGalleryItem);
 		nGalleryItem.Selected = true;
@@ -88,12 +88,12 @@ public class Layout : UserControl, IFlushable
 		headerUser.Width = (headerDefault.Width = themeGallery.Width);
 		obj.Width = headerDefault.Width;
 		// The 18 px gap separates each gallery from the next header.
-		num3 += themeGallery.Height + 18;
-		headerDefault.Location = new Point(headerDefault.Location.X, num3);
-		num3 += headerDefault.Height;
-		defaultLayoutGallery = Help.CreateGalleryPanel(x, num3, themeGallery.Width, num2);
+		top += themeGallery.Height + 18;
+		headerDefault.Location = new Point(headerDefault.Location.X, top);
+		top += headerDefault.Height;
+		defaultLayoutGallery = Help.CreateGalleryPanel(x, top, themeGallery.Width, themeItemHeight);
 		defaultLayoutGallery.ItemLayout = GalleryPanelLayout.Grid;
-		defaultLayoutGallery.ItemSize = new NSize(width, num2);
+		defaultLayoutGallery.ItemSize = new NSize(width, themeItemHeight);
 		// Tag 1 means single and 2 means dual. The click handler treats only 2 as dual.
 		Backstage.AddGalleryItem(defaultLayoutGallery, Resources.default72, Localizer2.GetLocalizedString("2467"), 1);
 		Backstage.AddGalleryItem(defaultLayoutGallery, Resources.dual139, Localizer2.GetLocalizedString("2468"), 2);
@@ -105,14 +105,14 @@ public class Layout : UserControl, IFlushable
 			defaultLayoutGallery.Items[j].Label.ImageTextRelation = ImageTextRelation.ImageOnTop;
 			defaultLayoutGallery.Items[j].Label.ImageTextSpacing = AppHelpers.ScaleHorizontal(18);
 		}
-		defaultLayoutGallery.Size = new Size(((System.Collections.CollectionBase)defaultLayoutGallery.Items).Count * (defaultLayoutGallery.ItemSize.Width + 2), num2 + 6);
+		defaultLayoutGallery.Size = new Size(((System.Collections.CollectionBase)defaultLayoutGallery.Items).Count * (defaultLayoutGallery.ItemSize.Width + 2), themeItemHeight + 6);
 		// Nothing stays selected, so these items act as one-shot buttons.
 		defaultLayoutGallery.SelectionMode = GalleryPanelSelectionMode.None;
 		defaultLayoutGallery.ItemClick += defaultLayoutGallery_ItemClick;
 		Controls.Add(defaultLayoutGallery);
-		num3 += defaultLayoutGallery.Height + 18;
-		headerUser.Location = new Point(headerUser.Location.X, num3);
-		num3 += headerUser.Height;
+		top += defaultLayoutGallery.Height + 18;
+		headerUser.Location = new Point(headerUser.Location.X, top);
+		top += headerUser.Height;
 		layoutToolbar = new StyledToolbar();
 		((NCommandParent)layoutToolbar).CommandLayout = CommandLayout.Horizontal;
 		Controls.Add(layoutToolbar);
@@ -128,7 +128,7 @@ public class Layout : UserControl, IFlushable
 		removeLayoutCommand.Properties.TooltipHeading = false;
 		removeLayoutCommand.Click += removeLayoutCommand_Click;
 		((NCommandParent)layoutToolbar).Commands.Add(removeLayoutCommand);
-		userLayoutGallery = Help.CreateGalleryPanel(x, num3, themeGallery.Width, height);
+		userLayoutGallery = Help.CreateGalleryPanel(x, top, themeGallery.Width, height);
 		userLayoutGallery.SelectionMode = GalleryPanelSelectionMode.SelectOnlyOne;
 		// Item width equals gallery width, so each layout takes a full row.
 		userLayoutGallery.ItemSize = new NSize(userLayoutGallery.Width, height);
@@ -182,18 +182,18 @@ public class Layout : UserControl, IFlushable
 
 	private void SkinSelectionChanged(object sender, EventArgs e)
 	{
-		string text = FormMain.InfoCaption();
+		string caption = FormMain.InfoCaption();
 		ItemGridControl obj = sender as ItemGridControl;
 		// The caption name is kept unless the sender is an ItemGridControl whose method_2() is
 		// positive.
 		if (obj != null && obj.method_2() > 0)
 		{
-			text = ((Control)obj).Text;
+			caption = ((Control)obj).Text;
 		}
 		// The choice is stored before it is applied, so a skin that fails to load is still
 		// remembered.
-		AppHelpers.WriteRegistryString(null, "General", SkinKey, text);
-		ApplySkin(text);
+		AppHelpers.WriteRegistryString(null, "General", SkinKey, caption);
+		ApplySkin(caption);
 	}
 
 	private void ApplySkin(string skinName)
@@ -250,36 +250,36 @@ public class Layout : UserControl, IFlushable
 	void IFlushable.Flush()
 	{
 		LoadLayoutFiles();
-		int num = themeGallery.ItemSize.Height + 6;
-		int num2 = userLayoutGallery.ItemSize.Height * ((System.Collections.CollectionBase)userLayoutGallery.Items).Count + 3;
+		int themeHeight = themeGallery.ItemSize.Height + 6;
+		int userHeight = userLayoutGallery.ItemSize.Height * ((System.Collections.CollectionBase)userLayoutGallery.Items).Count + 3;
 		// The reposition pass is skipped only when the theme gallery's height equals its item
 		// height plus 6 and the user gallery already has the height for the current file count.
-		if (((Control)themeGallery).Height == num && userLayoutGallery.Height == num2)
+		if (((Control)themeGallery).Height == themeHeight && userLayoutGallery.Height == userHeight)
 		{
 			return;
 		}
-		themeGallery.Height = (defaultLayoutGallery.Height = num);
+		themeGallery.Height = (defaultLayoutGallery.Height = themeHeight);
 		// The user gallery grows one row per layout plus 3 px. For example, 4 layouts at a 36 px
 		// item height give 147.
-		userLayoutGallery.Height = num2;
-		num = headerTheme.Location.Y + headerTheme.Height;
-		((Control)themeGallery).Location = new Point(((Control)themeGallery).Location.X, num);
-		num += themeGallery.Height + 18;
-		headerDefault.Location = new Point(headerDefault.Location.X, num);
-		num += headerDefault.Height;
-		((Control)defaultLayoutGallery).Location = new Point(((Control)defaultLayoutGallery).Location.X, num);
-		num += defaultLayoutGallery.Height + 18;
-		headerUser.Location = new Point(headerUser.Location.X, num);
-		num += headerUser.Height;
-		((Control)userLayoutGallery).Location = new Point(((Control)userLayoutGallery).Location.X, num);
+		userLayoutGallery.Height = userHeight;
+		themeHeight = headerTheme.Location.Y + headerTheme.Height;
+		((Control)themeGallery).Location = new Point(((Control)themeGallery).Location.X, themeHeight);
+		themeHeight += themeGallery.Height + 18;
+		headerDefault.Location = new Point(headerDefault.Location.X, themeHeight);
+		themeHeight += headerDefault.Height;
+		((Control)defaultLayoutGallery).Location = new Point(((Control)defaultLayoutGallery).Location.X, themeHeight);
+		themeHeight += defaultLayoutGallery.Height + 18;
+		headerUser.Location = new Point(headerUser.Location.X, themeHeight);
+		themeHeight += headerUser.Height;
+		((Control)userLayoutGallery).Location = new Point(((Control)userLayoutGallery).Location.X, themeHeight);
 		PositionToolbar();
 	}
 
 	private void PositionToolbar()
 	{
 		// The toolbar's bottom sits 6 px above the bottom of the user header.
-		int num = headerUser.Bounds.Bottom - 6 - layoutToolbar.Height;
-		layoutToolbar.Location = new Point(userLayoutGallery.Bounds.Right - layoutToolbar.Width, num);
+		int toolbarY = headerUser.Bounds.Bottom - 6 - layoutToolbar.Height;
+		layoutToolbar.Location = new Point(userLayoutGallery.Bounds.Right - layoutToolbar.Width, toolbarY);
 	}
 
 	protected void LoadLayoutFiles()
@@ -325,12 +325,12 @@ public class Layout : UserControl, IFlushable
 		((System.Collections.CollectionBase)userLayoutGallery.Items).Clear();
 		for (int l = 0; l < list.Count; l++)
 		{
-			string text2 = Path.GetFileNameWithoutExtension(list[l]);
+			string label = Path.GetFileNameWithoutExtension(list[l]);
 			// Labels are markup, so the name is HTML-encoded first; otherwise a name containing
 			// '<' or '&' would be read as markup.
-			text2 = HttpUtility.HtmlEncode(text2);
+			label = HttpUtility.HtmlEncode(label);
 			// The tag holds the full file path, which remove and double-click rely on.
-			Backstage.AddGalleryItem(userLayoutGallery, null, TaskDialog.WrapWithFont(text2), list[l]);
+			Backstage.AddGalleryItem(userLayoutGallery, null, TaskDialog.WrapWithFont(label), list[l]);
 		}
 		removeLayoutCommand.Enabled = userLayoutGallery.SelectedItems != null && userLayoutGallery.SelectedItems.Length != 0;
 	}
@@ -367,38 +367,38 @@ public class Layout : UserControl, IFlushable
 			{
 				return;
 			}
-			string text = formInput.ResultText;
-			if (string.IsNullOrEmpty(text))
+			string layoutName = formInput.ResultText;
+			if (string.IsNullOrEmpty(layoutName))
 			{
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("2474"), MessageBoxIcon.Hand);
 				return;
 			}
-			text = text.Trim();
+			layoutName = layoutName.Trim();
 			// Names reserved by BuildFileIndexMap are refused, matching the filter in
 			// LoadLayoutFiles.
-			if (dictionary.ContainsKey(text))
+			if (dictionary.ContainsKey(layoutName))
 			{
-				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2475"), text), MessageBoxIcon.Hand);
+				FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2475"), layoutName), MessageBoxIcon.Hand);
 				return;
 			}
 			// A case-insensitive match asks before overwriting. Answering No cancels the whole
 			// save.
 			for (int k = 0; k < list.Count; k++)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(text, Path.GetFileNameWithoutExtension(list[k])) && FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("2476"), text), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.No)
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(layoutName, Path.GetFileNameWithoutExtension(list[k])) && FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("2476"), layoutName), MessageButtons.YesNo, MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.No)
 				{
 					return;
 				}
 			}
-			string text2 = AppHelpers.GetAppDataDirectory();
+			string layoutPath = AppHelpers.GetAppDataDirectory();
 			// Adds a separator so the file name is not glued onto the folder name.
-			if (!text2.EndsWith("\\"))
+			if (!layoutPath.EndsWith("\\"))
 			{
-				text2 += "\\";
+				layoutPath += "\\";
 			}
-			text2 = text2 + text + ".layout";
+			layoutPath = layoutPath + layoutName + ".layout";
 			// The following Flush reloads the file list so the new layout appears.
-			formMain.SaveLayoutState(text2);
+			formMain.SaveLayoutState(layoutPath);
 			((IFlushable)this).Flush();
 		}
 		catch (Exception ex)

@@ -92,7 +92,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 					// size code in Geom3; other shapes are left alone.
 					if (fieldIndex == 17 || fieldIndex == 18)
 					{
-						int shapeCode = FormXsect.smethod_13(AppHelpers.GetShapeFieldString(e.Shape, "XSection"));
+						int shapeCode = FormXsect.FindShapeIndex(AppHelpers.GetShapeFieldString(e.Shape, "XSection"));
 						double dimension1;
 						double dimension2;
 						int sizeCode;
@@ -109,13 +109,13 @@ internal class LinkLayer2 : TypedSwmmLayer
 								dimension1 = AppHelpers.GetShapeFieldDouble(e.Shape, "Geom2");
 								dimension2 = AppHelpers.GetShapeFieldDouble(e.Shape, "Geom1");
 							}
-							sizeCode = FormXsect.smethod_16(dimension1, dimension2, MainForm.imethod_0().UnitSystem) + 1;
+							sizeCode = FormXsect.FindEllipticalSize(dimension1, dimension2, MainForm.imethod_0().UnitSystem) + 1;
 						}
 						else if (shapeCode == 13)
 						{
 							dimension1 = AppHelpers.GetShapeFieldDouble(e.Shape, "Geom1");
 							dimension2 = AppHelpers.GetShapeFieldDouble(e.Shape, "Geom2");
-							sizeCode = FormXsect.smethod_17(dimension1, dimension2, MainForm.imethod_0().UnitSystem) + 1;
+							sizeCode = FormXsect.FindArchSize(dimension1, dimension2, MainForm.imethod_0().UnitSystem) + 1;
 						}
 						else
 						{
@@ -129,34 +129,34 @@ internal class LinkLayer2 : TypedSwmmLayer
 					}
 					else if (fieldIndex == 19)
 					{
-						int shapeCode = FormXsect.smethod_13(AppHelpers.GetShapeFieldString(e.Shape, "XSection"));
+						int shapeCode = FormXsect.FindShapeIndex(AppHelpers.GetShapeFieldString(e.Shape, "XSection"));
 						if (shapeCode == 11 || shapeCode == 12)
 						{
 							// Geom3 is 1-based; 0 or an unparsable value gives -1 and no change.
 							int sizeIndex = AppHelpers.ToIntOrZero(AppHelpers.GetShapeFieldString(e.Shape, "Geom3")) - 1;
-							if (sizeIndex >= 0 && sizeIndex < FormXsect.gstruct0_0.Length)
+							if (sizeIndex >= 0 && sizeIndex < FormXsect.ellipticalSizes.Length)
 							{
-								FormXsect.GStruct0 size = FormXsect.gstruct0_0[sizeIndex];
+								FormXsect.GStruct0 size = FormXsect.ellipticalSizes[sizeIndex];
 								if (shapeCode == 11)
 								{
-									e.Shape.SetField("Geom1", size.method_0(MainForm.imethod_0().UnitSystem));
-									e.Shape.SetField("Geom2", size.method_1(MainForm.imethod_0().UnitSystem));
+									e.Shape.SetField("Geom1", size.GetRise(MainForm.imethod_0().UnitSystem));
+									e.Shape.SetField("Geom2", size.GetSpan(MainForm.imethod_0().UnitSystem));
 								}
 								else
 								{
-									e.Shape.SetField("Geom1", size.method_1(MainForm.imethod_0().UnitSystem));
-									e.Shape.SetField("Geom2", size.method_0(MainForm.imethod_0().UnitSystem));
+									e.Shape.SetField("Geom1", size.GetSpan(MainForm.imethod_0().UnitSystem));
+									e.Shape.SetField("Geom2", size.GetRise(MainForm.imethod_0().UnitSystem));
 								}
 							}
 						}
 						else if (shapeCode == 13)
 						{
 							int sizeIndex = AppHelpers.ToIntOrZero(AppHelpers.GetShapeFieldString(e.Shape, "Geom3")) - 1;
-							if (sizeIndex >= 0 && sizeIndex < FormXsect.gstruct0_1.Length)
+							if (sizeIndex >= 0 && sizeIndex < FormXsect.archSizes.Length)
 							{
-								FormXsect.GStruct0 size = FormXsect.gstruct0_1[sizeIndex];
-								e.Shape.SetField("Geom1", size.method_0(MainForm.imethod_0().UnitSystem));
-								e.Shape.SetField("Geom2", size.method_1(MainForm.imethod_0().UnitSystem));
+								FormXsect.GStruct0 size = FormXsect.archSizes[sizeIndex];
+								e.Shape.SetField("Geom1", size.GetRise(MainForm.imethod_0().UnitSystem));
+								e.Shape.SetField("Geom2", size.GetSpan(MainForm.imethod_0().UnitSystem));
 							}
 						}
 					}

@@ -178,7 +178,7 @@ public partial class MapControl
 
             foreach (LidSection.TLID tlid in project.Lists[32].Values)
             {
-                if (!FormLID.smethod_2(project, tlid))
+                if (!FormLID.IsLidInUse(project, tlid))
                 {
                     i.Add(tlid.ID);
                 }

@@ -271,12 +271,12 @@ public partial class MapControl
 			double num;
 			if (form.gclass1_0 != null)
 			{
-				num = SwmmVersions.smethod_4(form.gclass1_0.swmmVersion);
+				num = SwmmVersions.GetNumber(form.gclass1_0.swmmVersion);
 			}
 			else
 			{
 				// With no project loaded, the check uses the SWMM5_2_4 version.
-				num = SwmmVersions.smethod_4(SwmmVersions.SwmmVersion.SWMM5_2_4);
+				num = SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4);
 			}
 			if (num >= 51006.0)
 			{

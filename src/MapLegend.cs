@@ -327,7 +327,7 @@ internal partial class MapLegend : BaseLegend
 			}
 			for (int k = 0; k < list.Count; k++)
 			{
-				if (list[k].method_40() != null)
+				if (list[k].GetRotatedPicture() != null)
 				{
 					SizeF textSize = this.MeasureDescription(graphics, column, list[k].Description, spacing, column.X + width + spacing, font);
 					// An entry that would pass the bottom starts a new column; when no column
@@ -340,7 +340,7 @@ internal partial class MapLegend : BaseLegend
 						}
 						currentY = columnTop;
 					}
-					Image image = list[k].method_40();
+					Image image = list[k].GetRotatedPicture();
 					RectangleF srcRect = new RectangleF(0f, 0f, (float)image.Width, (float)image.Height);
 					// Image height keeps the image's aspect ratio at the symbol width less
 					// spacing.

@@ -797,7 +797,7 @@ internal partial class MeshBuilder
 				}
 				if (!mainForm.TryGetFileType(nodeLayer, out var fileType))
 				{
-					fileType = FileType.smethod_0(mainForm.gclass1_0.GetScenarioTsbPath(nodeLayer.Path));
+					fileType = FileType.FromPath(mainForm.gclass1_0.GetScenarioTsbPath(nodeLayer.Path));
 					fileType.Format = FileFormat.const_0;
 				}
 				fileType.Fns.Clear();

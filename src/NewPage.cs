@@ -230,7 +230,7 @@ public class NewPage : MyPopup, IToggle
 			}
 			string templatePath = GetTemplatePath(templateName);
 			// Overwriting an existing template needs a Yes; any other answer cancels the save.
-			if (File.Exists(templatePath) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(templatePath), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+			if (File.Exists(templatePath) && FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(templatePath), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
 			{
 				return;
 			}

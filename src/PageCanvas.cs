@@ -2987,7 +2987,7 @@ public partial class PageCanvas : ImageViewer
 			}
 			if (printObject is TArrow arrow)
 			{
-				arrow.method_45(graphics, dashPen);
+				arrow.DrawSelectionOutline(graphics, dashPen);
 			}
 			if (drawHandles)
 			{

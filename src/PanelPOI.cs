@@ -320,48 +320,48 @@ public class PanelPOI : UserControl
         int width = parent.Width;
         // The panel may grow to 20 pixels less than the parent's height, which keeps its bottom
         // clear of the parent's lower edge.
-        int num = parent.Height - 20;
+        int maxHeight = parent.Height - 20;
         if (this.isMouseDown)
         {
             // Resizing works only when the event comes from a BorderedPanel. Presses on the logo
             // or title label always move the panel.
             if (this.isResizing && sender is BorderedPanel)
             {
-                int num2;
-                int num3;
+                int deltaX;
+                int deltaY;
                 if (this.resizeBottom && this.resizeRight)
                 {
                     // Bottom and right resizing use control-relative deltas, because that edge is
                     // the one under the mouse and the control's origin does not move.
-                    num2 = e.X - this.mouseDownPoint.X;
-                    num3 = e.Y - this.mouseDownPoint.Y;
+                    deltaX = e.X - this.mouseDownPoint.X;
+                    deltaY = e.Y - this.mouseDownPoint.Y;
                     // The limit checks the current size plus the delta, while the new size is
                     // built from the size at press time. Once it is reached, further growth in
                     // that direction stops.
-                    if (base.Size.Width + num2 < width)
+                    if (base.Size.Width + deltaX < width)
                     {
-                        base.Width = this.mouseDownSize.Width + num2;
+                        base.Width = this.mouseDownSize.Width + deltaX;
                     }
 
-                    if (base.Size.Height + num3 < num)
+                    if (base.Size.Height + deltaY < maxHeight)
                     {
-                        base.Height = this.mouseDownSize.Height + num3;
+                        base.Height = this.mouseDownSize.Height + deltaY;
                     }
                 }
                 else if (this.resizeRight)
                 {
-                    num2 = e.X - this.mouseDownPoint.X;
-                    if (base.Size.Width + num2 < width)
+                    deltaX = e.X - this.mouseDownPoint.X;
+                    if (base.Size.Width + deltaX < width)
                     {
-                        base.Width = this.mouseDownSize.Width + num2;
+                        base.Width = this.mouseDownSize.Width + deltaX;
                     }
                 }
                 else if (this.resizeBottom)
                 {
-                    num3 = e.Y - this.mouseDownPoint.Y;
-                    if (base.Size.Height + num3 < num)
+                    deltaY = e.Y - this.mouseDownPoint.Y;
+                    if (base.Size.Height + deltaY < maxHeight)
                     {
-                        base.Height = this.mouseDownSize.Height + num3;
+                        base.Height = this.mouseDownSize.Height + deltaY;
                     }
                 }
                 else if (this.resizeLeft && this.resizeTop)
@@ -369,49 +369,49 @@ public class PanelPOI : UserControl
                     // Left and top resizing move the panel's origin, so control-relative mouse
                     // positions would shift with it. Screen coordinates give a stable delta
                     // instead.
-                    num2 = position.X - this.mouseDownScreenPoint.X;
-                    num3 = position.Y - this.mouseDownScreenPoint.Y;
+                    deltaX = position.X - this.mouseDownScreenPoint.X;
+                    deltaY = position.Y - this.mouseDownScreenPoint.Y;
                     // Minimum size when dragging the left or top edge is 150 wide and 100 high.
                     // Reaching it ends this move event. With a top-left drag, this can leave the
                     // width changed and the location unchanged.
-                    if (this.mouseDownSize.Width - num2 < 150)
+                    if (this.mouseDownSize.Width - deltaX < 150)
                     {
                         return;
                     }
 
-                    base.Width = this.mouseDownSize.Width - num2;
-                    if (this.mouseDownSize.Height - num3 < 100)
+                    base.Width = this.mouseDownSize.Width - deltaX;
+                    if (this.mouseDownSize.Height - deltaY < 100)
                     {
                         return;
                     }
 
-                    base.Height = this.mouseDownSize.Height - num3;
+                    base.Height = this.mouseDownSize.Height - deltaY;
                     // The origin moves by the same delta the size shrinks by, so the opposite edge
                     // stays in place. For example, dragging the left edge right by 30 gives Width
                     // - 30 and X + 30.
-                    base.Location = new Point(this.mouseDownLocation.X + num2, this.mouseDownLocation.Y + num3);
+                    base.Location = new Point(this.mouseDownLocation.X + deltaX, this.mouseDownLocation.Y + deltaY);
                 }
                 else if (this.resizeLeft)
                 {
-                    num2 = position.X - this.mouseDownScreenPoint.X;
-                    if (this.mouseDownSize.Width - num2 < 150)
+                    deltaX = position.X - this.mouseDownScreenPoint.X;
+                    if (this.mouseDownSize.Width - deltaX < 150)
                     {
                         return;
                     }
 
-                    base.Width = this.mouseDownSize.Width - num2;
-                    base.Location = new Point(this.mouseDownLocation.X + num2, this.mouseDownLocation.Y);
+                    base.Width = this.mouseDownSize.Width - deltaX;
+                    base.Location = new Point(this.mouseDownLocation.X + deltaX, this.mouseDownLocation.Y);
                 }
                 else if (this.resizeTop)
                 {
-                    num3 = position.Y - this.mouseDownScreenPoint.Y;
-                    if (this.mouseDownSize.Height - num3 < 100)
+                    deltaY = position.Y - this.mouseDownScreenPoint.Y;
+                    if (this.mouseDownSize.Height - deltaY < 100)
                     {
                         return;
                     }
 
-                    base.Height = this.mouseDownSize.Height - num3;
-                    base.Location = new Point(this.mouseDownLocation.X, this.mouseDownLocation.Y + num3);
+                    base.Height = this.mouseDownSize.Height - deltaY;
+                    base.Location = new Point(this.mouseDownLocation.X, this.mouseDownLocation.Y + deltaY);
                 }
 
                 this.formMain.MapPanel.Refresh();
@@ -420,31 +420,31 @@ public class PanelPOI : UserControl
             {
                 // A move keeps the panel fully inside the parent. Negative positions are clamped
                 // to 0 and the far edges to parent size minus panel size.
-                int num2 = e.X - this.mouseDownPoint.X;
-                int num3 = e.Y - this.mouseDownPoint.Y;
-                num2 = base.Location.X + num2;
-                num3 = base.Location.Y + num3;
-                if (num2 < 0)
+                int left = e.X - this.mouseDownPoint.X;
+                int top = e.Y - this.mouseDownPoint.Y;
+                left = base.Location.X + left;
+                top = base.Location.Y + top;
+                if (left < 0)
                 {
-                    num2 = 0;
+                    left = 0;
                 }
 
-                if (num3 < 0)
+                if (top < 0)
                 {
-                    num3 = 0;
+                    top = 0;
                 }
 
-                if (num2 + base.Width > parent.Width)
+                if (left + base.Width > parent.Width)
                 {
-                    num2 = parent.Width - base.Width;
+                    left = parent.Width - base.Width;
                 }
 
-                if (num3 + base.Height > parent.Height)
+                if (top + base.Height > parent.Height)
                 {
-                    num3 = parent.Height - base.Height;
+                    top = parent.Height - base.Height;
                 }
 
-                base.Location = new Point(num2, num3);
+                base.Location = new Point(left, top);
                 this.formMain.MapPanel.Refresh();
             }
         }
@@ -501,12 +501,12 @@ public class PanelPOI : UserControl
 
     private void CheckResizeGrip(Point point)
     {
-        int num = base.Width - 30;
+        int gripLeft = base.Width - 30;
         int width = base.Width;
-        if (point.X > num && point.X < width)
+        if (point.X > gripLeft && point.X < width)
         {
-            int num2 = base.Height - point.Y;
-            if (num2 > 0 && num2 < 30)
+            int distanceFromBottom = base.Height - point.Y;
+            if (distanceFromBottom > 0 && distanceFromBottom < 30)
             {
                 this.resizeBottom = true;
                 this.resizeRight = true;
@@ -527,12 +527,12 @@ public class PanelPOI : UserControl
     {
         if (group != null && group.Pois != null)
         {
-            string str = Localizer2.GetLocalizedString("8022");
+            string groupLabel = Localizer2.GetLocalizedString("8022");
             this.poiGroup = group;
             this.isMouseDown = false;
             if (!string.IsNullOrEmpty(group.GroupKey))
             {
-                this.lblPOI.Text = str + " " + group.GroupKey;
+                this.lblPOI.Text = groupLabel + " " + group.GroupKey;
                 this.addPoiCommand.Enabled = true;
                 this.pasteClipboardCommand.Enabled = true;
             }
@@ -540,15 +540,15 @@ public class PanelPOI : UserControl
             {
                 // A group without a key is named by its map coordinate, plus the entry's name when
                 // it holds exactly one named entry.
-                string text = string.Format("X,Y: {0},{1}", group.Location.X,
+                string coordinates = string.Format("X,Y: {0},{1}", group.Location.X,
                     group.Location.Y);
                 if (group.Pois.Count == 1 && !string.IsNullOrEmpty(group.Pois[0].Name))
                 {
-                    this.lblPOI.Text = str + string.Format("{0} ({1})", group.Pois[0].Name, text);
+                    this.lblPOI.Text = groupLabel + string.Format("{0} ({1})", group.Pois[0].Name, coordinates);
                 }
                 else
                 {
-                    this.lblPOI.Text = str + text;
+                    this.lblPOI.Text = groupLabel + coordinates;
                 }
 
                 this.addPoiCommand.Enabled = false;
@@ -598,8 +598,8 @@ public class PanelPOI : UserControl
     {
         this.lstPOI.BackColor = Color.White;
         this.lstPOI.LoadPois(this.poiGroup);
-        int num = this.lstPOI.GetPoiCount();
-        if (num > 1)
+        int poiCount = this.lstPOI.GetPoiCount();
+        if (poiCount > 1)
         {
             this.split.Panel1Collapsed = false;
         }
@@ -608,13 +608,13 @@ public class PanelPOI : UserControl
             this.split.Panel1Collapsed = true;
         }
 
-        if (num > 0)
+        if (poiCount > 0)
         {
             try
             {
-                if (this.currentIndex >= num)
+                if (this.currentIndex >= poiCount)
                 {
-                    this.currentIndex = num - 1;
+                    this.currentIndex = poiCount - 1;
                 }
 
                 this.lstPOI.SelectItem(this.currentIndex);
@@ -731,13 +731,13 @@ public class PanelPOI : UserControl
         GC.Collect();
         int width = image.Width;
         int height = image.Height;
-        int num = pictureBox.Width;
-        int num2 = pictureBox.Height;
-        if (width <= num && height <= num2)
+        int boxWidth = pictureBox.Width;
+        int boxHeight = pictureBox.Height;
+        if (width <= boxWidth && height <= boxHeight)
         {
-            num = width;
-            num2 = height;
-            pictureBox.Size = new Size(num, num2);
+            boxWidth = width;
+            boxHeight = height;
+            pictureBox.Size = new Size(boxWidth, boxHeight);
             pictureBox.BackgroundImage = image;
             pictureBox.BackgroundImageLayout = ImageLayout.Center;
         }
@@ -746,20 +746,20 @@ public class PanelPOI : UserControl
             // Scale to the box width first. If the height that gives is too tall, scale to the box
             // height instead. For example, a 800x600 image in a 400x400 box gives height
             // 600*400/800 = 300, which fits, so the box becomes 400x300.
-            int num3 = height * num / width;
-            if (num3 < num2)
+            int scaledHeight = height * boxWidth / width;
+            if (scaledHeight < boxHeight)
             {
-                num2 = num3;
+                boxHeight = scaledHeight;
             }
             else
             {
-                num = width * num2 / height;
+                boxWidth = width * boxHeight / height;
             }
 
-            if (num != width || num2 != height)
+            if (boxWidth != width || boxHeight != height)
             {
-                pictureBox.Height = num2;
-                pictureBox.Width = num;
+                pictureBox.Height = boxHeight;
+                pictureBox.Width = boxWidth;
             }
 
             pictureBox.BackgroundImage = image;
@@ -773,12 +773,12 @@ public class PanelPOI : UserControl
             if (parent is SplitContainer)
             {
                 SplitContainer splitContainer = parent as SplitContainer;
-                pictureBox.Location = new Point((splitContainer.Panel2.Width - num) / 2,
-                    (splitContainer.Panel2.Height - num2) / 2);
+                pictureBox.Location = new Point((splitContainer.Panel2.Width - boxWidth) / 2,
+                    (splitContainer.Panel2.Height - boxHeight) / 2);
             }
             else
             {
-                pictureBox.Location = new Point((parent.Width - num) / 2, (parent.Height - num2) / 2);
+                pictureBox.Location = new Point((parent.Width - boxWidth) / 2, (parent.Height - boxHeight) / 2);
             }
         }
 
@@ -818,12 +818,12 @@ public class PanelPOI : UserControl
                 // Setting DocumentText does not take effect at once in the browser control. The
                 // loop sets it again and pumps messages until it reads back, giving up after 101
                 // tries so a page that never matches cannot hang the UI.
-                int num = 0;
+                int htmlTries = 0;
                 while (this.webPOI.DocumentText != text)
                 {
                     this.webPOI.DocumentText = text;
-                    num++;
-                    if (num > 100)
+                    htmlTries++;
+                    if (htmlTries > 100)
                     {
                         break;
                     }
@@ -843,20 +843,20 @@ public class PanelPOI : UserControl
                 string filePath = poi.FilePath.Trim();
                 if (!string.IsNullOrEmpty(filePath))
                 {
-                    string text2 = Path.GetExtension(filePath);
-                    text2 = text2.ToLower().Trim();
+                    string extension = Path.GetExtension(filePath);
+                    extension = extension.ToLower().Trim();
                     // The query string is cut from the extension, so for example ".jpg?size=2" is
                     // treated as ".jpg". Index 0 is excluded because the extension always begins
                     // with a dot.
-                    if (text2.IndexOf("?") > 0)
+                    if (extension.IndexOf("?") > 0)
                     {
-                        text2 = text2.Substring(0, text2.IndexOf("?"));
+                        extension = extension.Substring(0, extension.IndexOf("?"));
                     }
 
                     // Any unsaved edits to the RTF note shown before are offered for saving before
                     // another file can replace the text box contents.
                     this.SaveRtfIfModified();
-                    if (text2 == ".rtf")
+                    if (extension == ".rtf")
                     {
                         this.txtRTF.Visible = true;
                         this.txtRTF.BringToFront();
@@ -901,7 +901,7 @@ public class PanelPOI : UserControl
                                 this.isRtfFileLoaded = false;
                             }
                             else if (AppHelpers.IsImageFile(filePath) ||
-                                     (text2 == ".pdf" && this.formMain.Documentation.IsShowPdfChecked()))
+                                     (extension == ".pdf" && this.formMain.Documentation.IsShowPdfChecked()))
                             {
                                 // Project files are decoded by the entry itself and drawn in the
                                 // picture box. A load failure shows an error, then the logo image,
@@ -942,22 +942,22 @@ public class PanelPOI : UserControl
                             }
                             else if (AppHelpers.IsScriptFile(filePath))
                             {
-                                string text3 = string.Format(
+                                string playerHtml = string.Format(
                                     "<table width=100% height=100%><tr><td align=\"center\"><OBJECT ID=\"WMP\" CLASSID=\"CLSID:6BF52A52-394A-11d3-B153-00C04F79FAA6\">');<PARAM name=\"autoStart\" value=\"true\"/>');<PARAM name=\"UIMode\" value=\"full\"/><PARAM name=\"URL\" value=\"{0}\"/></td></tr></table>",
                                     filePath);
                                 this.webPOI.Visible = true;
-                                this.webPOI.DocumentText = text3;
-                                int num = 0;
-                                while (this.webPOI.DocumentText != text3)
+                                this.webPOI.DocumentText = playerHtml;
+                                int playerTries = 0;
+                                while (this.webPOI.DocumentText != playerHtml)
                                 {
-                                    this.webPOI.DocumentText = text3;
+                                    this.webPOI.DocumentText = playerHtml;
                                     // Pumped messages may deliver mouse events while the page
                                     // loads. Clearing the drag state on each pass keeps a stray
                                     // press from leaving the panel stuck in move or resize mode.
                                     this.isResizing = false;
                                     this.isMouseDown = false;
-                                    num++;
-                                    if (num > 100)
+                                    playerTries++;
+                                    if (playerTries > 100)
                                     {
                                         break;
                                     }
@@ -970,20 +970,20 @@ public class PanelPOI : UserControl
                                 this.webPOI.BringToFront();
                                 this.isRtfFileLoaded = false;
                             }
-                            else if (text2 != "" && AppHelpers.EqualsIgnoreCaseTrimmed(text2, ".swf"))
+                            else if (extension != "" && AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".swf"))
                             {
-                                string text4 = string.Format(
+                                string flashHtml = string.Format(
                                     "<table width=100% height=100%><tr><td align=\"center\"><object width=\"{0}\" type=\"application/x-shockwave-flash\" id=\"FLASH\"><param value=\"{1}\" name=\"movie\" /><param value=\"transparent\" name=\"wmode\" /><param value=\"reg\" name=\"version\" /></object></td></tr></table>",
                                     this.webPOI.Width - 17, filePath);
                                 this.webPOI.Visible = true;
-                                int num = 0;
-                                while (this.webPOI.DocumentText != text4)
+                                int flashTries = 0;
+                                while (this.webPOI.DocumentText != flashHtml)
                                 {
-                                    this.webPOI.DocumentText = text4;
+                                    this.webPOI.DocumentText = flashHtml;
                                     this.isResizing = false;
                                     this.isMouseDown = false;
-                                    num++;
-                                    if (num > 100)
+                                    flashTries++;
+                                    if (flashTries > 100)
                                     {
                                         break;
                                     }
@@ -1009,9 +1009,9 @@ public class PanelPOI : UserControl
                                 this.txtRTF.Visible = false;
                                 this.picBox.Visible = true;
                                 this.isRtfFileLoaded = false;
-                                string text5 = this.lblNoImg.Text + Path.GetFileName(filePath);
-                                int num2 = AppHelpers.MeasureTextWidth(text5, this.lblNoImg.Font);
-                                if (num2 > this.picBox.Width)
+                                string label = this.lblNoImg.Text + Path.GetFileName(filePath);
+                                int labelX = AppHelpers.MeasureTextWidth(label, this.lblNoImg.Font);
+                                if (labelX > this.picBox.Width)
                                 {
                                     this.lblNoImg.Text = this.lblNoImg.Text + "\r\n" + Path.GetFileName(filePath);
                                 }
@@ -1020,13 +1020,13 @@ public class PanelPOI : UserControl
                                     this.lblNoImg.Text += Path.GetFileName(filePath);
                                 }
 
-                                num2 = (this.picBox.Width - this.lblNoImg.Width) / 2;
-                                if (num2 < 20)
+                                labelX = (this.picBox.Width - this.lblNoImg.Width) / 2;
+                                if (labelX < 20)
                                 {
-                                    num2 = 20;
+                                    labelX = 20;
                                 }
 
-                                this.lblNoImg.Location = new Point(num2,
+                                this.lblNoImg.Location = new Point(labelX,
                                     this.picBox.Height / 2 + this.picBox.BackgroundImage.Height / 2);
                             }
 
@@ -1037,17 +1037,17 @@ public class PanelPOI : UserControl
                         this.webPOI.Visible = true;
                         if (AppHelpers.IsScriptFile(filePath))
                         {
-                            string text3 = string.Format(
+                            string mediaHtml = string.Format(
                                 "<table width=100% height=100%><tr><td align=\"center\"><OBJECT ID=\"WMP\" CLASSID=\"CLSID:6BF52A52-394A-11d3-B153-00C04F79FAA6\">');<PARAM name=\"autoStart\" value=\"true\"/>');<PARAM name=\"UIMode\" value=\"full\"/><PARAM name=\"URL\" value=\"{0}\"/></td></tr></table>",
                                 filePath);
-                            int num = 0;
-                            while (this.webPOI.DocumentText != text3)
+                            int mediaTries = 0;
+                            while (this.webPOI.DocumentText != mediaHtml)
                             {
-                                this.webPOI.DocumentText = text3;
+                                this.webPOI.DocumentText = mediaHtml;
                                 this.isResizing = false;
                                 this.isMouseDown = false;
-                                num++;
-                                if (num > 100)
+                                mediaTries++;
+                                if (mediaTries > 100)
                                 {
                                     break;
                                 }
@@ -1062,15 +1062,15 @@ public class PanelPOI : UserControl
                             this.webPOI.Stop();
                             this.webPOI.AllowNavigation = true;
                             Uri uri = new Uri(filePath);
-                            int num = 0;
+                            int urlTries = 0;
                             // Uri is compared by reference here, so this loop keeps setting Url
                             // until the control returns the same instance or the 101-try limit is
                             // reached.
                             while (this.webPOI.Url != uri)
                             {
                                 this.webPOI.Url = uri;
-                                num++;
-                                if (num > 100)
+                                urlTries++;
+                                if (urlTries > 100)
                                 {
                                     break;
                                 }
@@ -1122,36 +1122,36 @@ public class PanelPOI : UserControl
         // pnlPOI sits 5 pixels in and is 10 smaller than pnlOut, which leaves an even 5-pixel
         // frame used as the grab area for edge resizing.
         this.pnlPOI.Size = new Size(this.pnlOut.Width - Spacing, this.pnlOut.Height - Spacing);
-        int num = this.pnlPOI.Width;
-        int num2 = this.pnlPOI.Height;
-        this.innerWidth = num;
-        this.innerHeight = num2;
+        int width = this.pnlPOI.Width;
+        int height = this.pnlPOI.Height;
+        this.innerWidth = width;
+        this.innerHeight = height;
         // Child layout takes Spacing off again for the inner margin. With a 443x407 inner panel,
         // the split area becomes 443-10-20 = 413 wide and 407-10-20-42 = 335 high, for a 42-pixel
         // logo.
-        num -= Spacing;
-        num2 -= Spacing;
+        width -= Spacing;
+        height -= Spacing;
         int left = PanelInset;
         int top = PanelInset;
-        if (num > 0 && num2 > 0)
+        if (width > 0 && height > 0)
         {
             this.BackColor = Color.Transparent;
             this.picLogo.Location = new Point(left + 1, top + 1);
             // The close button is at least as tall as its font plus 2, so the glyph is not clipped
             // at large system font sizes.
-            int num5 = this.btnClose.Font.Height + 2;
-            if (this.btnClose.Width < num5)
+            int closeSize = this.btnClose.Font.Height + 2;
+            if (this.btnClose.Width < closeSize)
             {
-                this.btnClose.Size = new Size(num5, num5);
+                this.btnClose.Size = new Size(closeSize, closeSize);
             }
 
             this.lblPOI.Location = new Point(left + this.picLogo.Width, top + 1 + (this.picLogo.Height - this.lblPOI.Height) / 2);
             // The close button is right-aligned 6 pixels from the inner edge, and the toolbar sits
             // directly to its left.
-            num5 = this.pnlPOI.Width - 6 - this.btnClose.Width;
-            this.btnClose.Location = new Point(num5, 7);
-            num5 -= this.toolBar.Width;
-            this.toolBar.Location = new Point(num5, 5);
+            closeSize = this.pnlPOI.Width - 6 - this.btnClose.Width;
+            this.btnClose.Location = new Point(closeSize, 7);
+            closeSize -= this.toolBar.Width;
+            this.toolBar.Location = new Point(closeSize, 5);
             if (this.poiGroup != null)
             {
                 if (this.poiGroup.Pois.Count <= 1)
@@ -1164,20 +1164,20 @@ public class PanelPOI : UserControl
                 }
             }
 
-            this.split.Height = num2 - 20 - this.picLogo.Height;
-            this.split.Width = num - 20;
+            this.split.Height = height - 20 - this.picLogo.Height;
+            this.split.Width = width - 20;
             this.split.Location = new Point(left + Spacing, top + this.picLogo.Height + Spacing);
             this.lstPOI.BackColor = Color.White;
             if (this.picBox.BackgroundImage != null)
             {
-                num5 = (this.picBox.Width - this.lblNoImg.Width) / 2;
-                if (num5 < 20)
+                closeSize = (this.picBox.Width - this.lblNoImg.Width) / 2;
+                if (closeSize < 20)
                 {
-                    num5 = 20;
+                    closeSize = 20;
                 }
 
                 int labelTop = this.picBox.Height / 2 + this.picBox.BackgroundImage.Height / 2;
-                this.lblNoImg.Location = new Point(num5, labelTop);
+                this.lblNoImg.Location = new Point(closeSize, labelTop);
             }
             else
             {
@@ -1306,15 +1306,15 @@ public class PanelPOI : UserControl
         }
         else
         {
-            int num = 0;
+            int index = 0;
             // The list is matched by reference and not by path, so two entries with the same file
             // are told apart. The loop stops at the first match, and only that one entry is
             // removed.
-            while (num < this.formMain.GetPOIs().Count)
+            while (index < this.formMain.GetPOIs().Count)
             {
-                if (this.formMain.GetPOIs()[num] != poi)
+                if (this.formMain.GetPOIs()[index] != poi)
                 {
-                    num++;
+                    index++;
                 }
                 else
                 {
@@ -1343,7 +1343,7 @@ public class PanelPOI : UserControl
 
                     // Removal from the project list comes last, after the group and layer updates
                     // that still need the entry.
-                    this.formMain.GetPOIs().RemoveAt(num);
+                    this.formMain.GetPOIs().RemoveAt(index);
                     return;
                 }
             }
@@ -1529,34 +1529,34 @@ public class PanelPOI : UserControl
     /// </summary>
     private void contextMenu_CommandClick(object sender, CommandEventArgs e)
     {
-        string text = e.Command.Properties.Text;
+        string caption = e.Command.Properties.Text;
         try
         {
-            if (text == Localizer2.GetLocalizedString("5854"))
+            if (caption == Localizer2.GetLocalizedString("5854"))
             {
                 this.txtRTF.Undo();
             }
-            else if (text == Localizer2.GetLocalizedString("6255"))
+            else if (caption == Localizer2.GetLocalizedString("6255"))
             {
                 this.txtRTF.Redo();
             }
-            else if (text == Localizer2.GetLocalizedString("451"))
+            else if (caption == Localizer2.GetLocalizedString("451"))
             {
                 this.txtRTF.Copy();
             }
-            else if (text == Localizer2.GetLocalizedString("2288"))
+            else if (caption == Localizer2.GetLocalizedString("2288"))
             {
                 this.txtRTF.Cut();
             }
-            else if (text == Localizer2.GetLocalizedString("993"))
+            else if (caption == Localizer2.GetLocalizedString("993"))
             {
                 this.txtRTF.Paste();
             }
-            else if (text == Localizer2.GetLocalizedString("13"))
+            else if (caption == Localizer2.GetLocalizedString("13"))
             {
                 this.txtRTF.SelectAll();
             }
-            else if (text == Localizer2.GetLocalizedString("202"))
+            else if (caption == Localizer2.GetLocalizedString("202"))
             {
                 this.indentNoneCommand.Checked = true;
                 this.indent10Command.Checked = false;
@@ -1564,7 +1564,7 @@ public class PanelPOI : UserControl
                 this.indent5Command.Checked = false;
                 this.txtRTF.SelectionIndent = 0;
             }
-            else if (text == Localizer2.GetLocalizedString("8024"))
+            else if (caption == Localizer2.GetLocalizedString("8024"))
             {
                 this.indentNoneCommand.Checked = false;
                 this.indent10Command.Checked = false;
@@ -1572,7 +1572,7 @@ public class PanelPOI : UserControl
                 this.indent5Command.Checked = true;
                 this.txtRTF.SelectionIndent = 5;
             }
-            else if (text == Localizer2.GetLocalizedString("8025"))
+            else if (caption == Localizer2.GetLocalizedString("8025"))
             {
                 this.indentNoneCommand.Checked = false;
                 this.indent10Command.Checked = true;
@@ -1581,7 +1581,7 @@ public class PanelPOI : UserControl
                 // The 10-point indent uses Spacing, which is 10.
                 this.txtRTF.SelectionIndent = Spacing;
             }
-            else if (text == Localizer2.GetLocalizedString("8026"))
+            else if (caption == Localizer2.GetLocalizedString("8026"))
             {
                 this.indentNoneCommand.Checked = false;
                 this.indent10Command.Checked = false;
@@ -1589,28 +1589,28 @@ public class PanelPOI : UserControl
                 this.indent5Command.Checked = false;
                 this.txtRTF.SelectionIndent = 20;
             }
-            else if (text == Localizer2.GetLocalizedString("3214"))
+            else if (caption == Localizer2.GetLocalizedString("3214"))
             {
                 this.alignCenterCommand.Checked = false;
                 this.alignLeftCommand.Checked = true;
                 this.alignRightCommand.Checked = false;
                 this.txtRTF.SelectionAlignment = HorizontalAlignment.Left;
             }
-            else if (text == Localizer2.GetLocalizedString("8028"))
+            else if (caption == Localizer2.GetLocalizedString("8028"))
             {
                 this.alignCenterCommand.Checked = true;
                 this.alignLeftCommand.Checked = false;
                 this.alignRightCommand.Checked = false;
                 this.txtRTF.SelectionAlignment = HorizontalAlignment.Center;
             }
-            else if (text == Localizer2.GetLocalizedString("3215"))
+            else if (caption == Localizer2.GetLocalizedString("3215"))
             {
                 this.alignCenterCommand.Checked = false;
                 this.alignLeftCommand.Checked = false;
                 this.alignRightCommand.Checked = true;
                 this.txtRTF.SelectionAlignment = HorizontalAlignment.Right;
             }
-            else if (text == Localizer2.GetLocalizedString("8029"))
+            else if (caption == Localizer2.GetLocalizedString("8029"))
             {
                 // The bullet, bold, underline and italic checks are flipped on click, and
                 // UpdateContextMenuStates only ever sets them to true. Their state can therefore
@@ -1626,22 +1626,22 @@ public class PanelPOI : UserControl
                     this.txtRTF.SelectionBullet = false;
                 }
             }
-            else if (text == Localizer2.GetLocalizedString("8030"))
+            else if (caption == Localizer2.GetLocalizedString("8030"))
             {
                 this.boldCommand.Checked = !this.boldCommand.Checked;
                 this.ToggleBold();
             }
-            else if (text == Localizer2.GetLocalizedString("8031"))
+            else if (caption == Localizer2.GetLocalizedString("8031"))
             {
                 this.underlineCommand.Checked = !this.underlineCommand.Checked;
                 this.ToggleUnderline();
             }
-            else if (text == Localizer2.GetLocalizedString("8032"))
+            else if (caption == Localizer2.GetLocalizedString("8032"))
             {
                 this.italicCommand.Checked = !this.italicCommand.Checked;
                 this.ToggleItalic();
             }
-            else if (text == Localizer2.GetLocalizedString("8033"))
+            else if (caption == Localizer2.GetLocalizedString("8033"))
             {
                 Font selectionFont = this.txtRTF.SelectionFont;
                 if (selectionFont != null)
@@ -1656,7 +1656,7 @@ public class PanelPOI : UserControl
                     }
                 }
             }
-            else if (text == Localizer2.GetLocalizedString("8034"))
+            else if (caption == Localizer2.GetLocalizedString("8034"))
             {
                 ColorDialog colorDialog = new ColorDialog
                 {
@@ -1667,7 +1667,7 @@ public class PanelPOI : UserControl
                     this.txtRTF.SelectionColor = colorDialog.Color;
                 }
             }
-            else if (text == Localizer2.GetLocalizedString("8035"))
+            else if (caption == Localizer2.GetLocalizedString("8035"))
             {
                 this.InsertImage();
             }
@@ -1811,12 +1811,12 @@ public class PanelPOI : UserControl
             }
             else if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] array = (string[])e.Data.GetData(DataFormats.FileDrop);
-                if (array != null && array.Length != 0)
+                string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
+                if (files != null && files.Length != 0)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < files.Length; i++)
                     {
-                        string text = array[i];
+                        string text = files[i];
                         if (text != null && text != "")
                         {
                             if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(text), ".lnk"))
@@ -1838,7 +1838,7 @@ public class PanelPOI : UserControl
                                 }
                             }
 
-                            bool flag = false;
+                            bool alreadyListed = false;
                             for (int j = 0; j < this.poiGroup.Pois.Count; j++)
                             {
                                 PoiEntry existing = this.poiGroup.Pois[j];
@@ -1846,12 +1846,12 @@ public class PanelPOI : UserControl
                                 {
                                     FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2388"), text),
                                         MessageBoxIcon.Asterisk);
-                                    flag = true;
+                                    alreadyListed = true;
                                     break;
                                 }
                             }
 
-                            if (!flag)
+                            if (!alreadyListed)
                             {
                                 // The folder of each added file is passed on with the key 7,
                                 // before the entry is created.
@@ -1877,10 +1877,10 @@ public class PanelPOI : UserControl
             }
             else if (e.Data.GetDataPresent(DataFormats.Text))
             {
-                string text2;
+                string droppedText;
                 try
                 {
-                    text2 = (string)e.Data.GetData(DataFormats.Text);
+                    droppedText = (string)e.Data.GetData(DataFormats.Text);
                 }
                 catch (Exception ex)
                 {
@@ -1888,12 +1888,12 @@ public class PanelPOI : UserControl
                     return;
                 }
 
-                if (text2 == null)
+                if (droppedText == null)
                 {
                     return;
                 }
 
-                text2 = text2.Trim();
+                droppedText = droppedText.Trim();
                 PoiEntry newPoi = new PoiEntry
                 {
                     EntityID = this.poiGroup.GroupKey
@@ -1901,13 +1901,13 @@ public class PanelPOI : UserControl
                 // Dropped text is a link if it starts with a web or file scheme. Text starting
                 // with "<" becomes an HTML entry after the edit dialog confirms it. Any other text
                 // is saved as a new RTF note, and the drop is dropped when that fails.
-                if (!text2.StartsWith("http://") && !text2.StartsWith("https://") && !text2.StartsWith("ftp://") &&
-                    !text2.StartsWith("file:///"))
+                if (!droppedText.StartsWith("http://") && !droppedText.StartsWith("https://") && !droppedText.StartsWith("ftp://") &&
+                    !droppedText.StartsWith("file:///"))
                 {
-                    if (text2.StartsWith("<"))
+                    if (droppedText.StartsWith("<"))
                     {
                         newPoi.Source = PoiEntry.PoiSource.Html;
-                        newPoi.HTML = text2;
+                        newPoi.HTML = droppedText;
                         FormAddPOI formAddPOI = new FormAddPOI(this.formMain)
                         {
                             poi = newPoi
@@ -1922,7 +1922,7 @@ public class PanelPOI : UserControl
                             newPoi = formAddPOI.poi;
                         }
                     }
-                    else if (!POIControl.SaveRtfAsNewFile(newPoi, text2, this.txtRTF))
+                    else if (!POIControl.SaveRtfAsNewFile(newPoi, droppedText, this.txtRTF))
                     {
                         return;
                     }
@@ -1930,8 +1930,8 @@ public class PanelPOI : UserControl
                 else
                 {
                     newPoi.Source = PoiEntry.PoiSource.File;
-                    newPoi.FilePath = text2;
-                    newPoi.Name = text2;
+                    newPoi.FilePath = droppedText;
+                    newPoi.Name = droppedText;
                 }
 
                 newPoi.UpdateMediaType();
@@ -2008,17 +2008,17 @@ public class PanelPOI : UserControl
             if (Clipboard.ContainsFileDropList())
             {
                 StringCollection fileDropList = Clipboard.GetFileDropList();
-                string[] array = new string[fileDropList.Count];
+                string[] files = new string[fileDropList.Count];
                 for (int i = 0; i < fileDropList.Count; i++)
                 {
-                    array[i] = fileDropList[i];
+                    files[i] = fileDropList[i];
                 }
 
-                if (array != null && array.Length != 0)
+                if (files != null && files.Length != 0)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < files.Length; i++)
                     {
-                        string text = array[i];
+                        string text = files[i];
                         if (text != null && text != "")
                         {
                             if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(text), ".lnk"))
@@ -2040,7 +2040,7 @@ public class PanelPOI : UserControl
                                 }
                             }
 
-                            bool flag = false;
+                            bool alreadyListed = false;
                             for (int j = 0; j < this.poiGroup.Pois.Count; j++)
                             {
                                 PoiEntry existing = this.poiGroup.Pois[j];
@@ -2048,12 +2048,12 @@ public class PanelPOI : UserControl
                                 {
                                     FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2388"), text),
                                         MessageBoxIcon.Asterisk);
-                                    flag = true;
+                                    alreadyListed = true;
                                     break;
                                 }
                             }
 
-                            if (!flag)
+                            if (!alreadyListed)
                             {
                                 this.formMain.method_5().method_6(7,
                                     Path.GetDirectoryName(text));
@@ -2076,10 +2076,10 @@ public class PanelPOI : UserControl
             }
             else if (AppHelpers.ClipboardHasText())
             {
-                string text2;
+                string clipboardText;
                 try
                 {
-                    text2 = Clipboard.GetText();
+                    clipboardText = Clipboard.GetText();
                 }
                 catch (Exception ex)
                 {
@@ -2087,23 +2087,23 @@ public class PanelPOI : UserControl
                     return;
                 }
 
-                if (text2 == null)
+                if (clipboardText == null)
                 {
                     return;
                 }
 
-                text2 = text2.Trim();
+                clipboardText = clipboardText.Trim();
                 PoiEntry newPoi = new PoiEntry
                 {
                     EntityID = this.poiGroup.GroupKey
                 };
-                if (!text2.StartsWith("http://") && !text2.StartsWith("https://") && !text2.StartsWith("ftp://") &&
-                    !text2.StartsWith("file:///"))
+                if (!clipboardText.StartsWith("http://") && !clipboardText.StartsWith("https://") && !clipboardText.StartsWith("ftp://") &&
+                    !clipboardText.StartsWith("file:///"))
                 {
-                    if (text2.StartsWith("<"))
+                    if (clipboardText.StartsWith("<"))
                     {
                         newPoi.Source = PoiEntry.PoiSource.Html;
-                        newPoi.HTML = text2;
+                        newPoi.HTML = clipboardText;
                         FormAddPOI formAddPOI = new FormAddPOI(this.formMain)
                         {
                             poi = newPoi
@@ -2118,7 +2118,7 @@ public class PanelPOI : UserControl
                             newPoi = formAddPOI.poi;
                         }
                     }
-                    else if (!POIControl.SaveRtfAsNewFile(newPoi, text2, this.txtRTF))
+                    else if (!POIControl.SaveRtfAsNewFile(newPoi, clipboardText, this.txtRTF))
                     {
                         return;
                     }
@@ -2126,16 +2126,16 @@ public class PanelPOI : UserControl
                 else
                 {
                     newPoi.Source = PoiEntry.PoiSource.File;
-                    newPoi.FilePath = text2;
+                    newPoi.FilePath = clipboardText;
                     // A link with no file name part, such as a site root, uses the whole link as
                     // the entry name.
-                    string text3 = Path.GetFileNameWithoutExtension(text2);
-                    if (text3 == "")
+                    string entryName = Path.GetFileNameWithoutExtension(clipboardText);
+                    if (entryName == "")
                     {
-                        text3 = text2;
+                        entryName = clipboardText;
                     }
 
-                    newPoi.Name = text3;
+                    newPoi.Name = entryName;
                 }
 
                 newPoi.UpdateMediaType();

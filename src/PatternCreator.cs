@@ -610,7 +610,7 @@ public class PatternCreator : UserControl
             }
             if (ft == null)
             {
-                ft = FileType.smethod_0(null);
+                ft = FileType.FromPath(null);
                 ft.Name = "Pattern";
                 registry.FileTypes.Add(ft);
             }

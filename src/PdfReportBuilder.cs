@@ -319,13 +319,13 @@ internal class PdfReportBuilder : IExporter
         }
         else if (useProjectSwmmVersion && project != null)
         {
-            rightText = rightText + "SWMM " + SwmmVersions.smethod_3(project.swmmVersion);
+            rightText = rightText + "SWMM " + SwmmVersions.GetName(project.swmmVersion);
         }
         else
         {
             // Without an EPANET engine or the project's own version, the footer names a fixed SWMM
             // version.
-            rightText = rightText + "SWMM " + SwmmVersions.smethod_3(SwmmVersions.SwmmVersion.SWMM5_2_4);
+            rightText = rightText + "SWMM " + SwmmVersions.GetName(SwmmVersions.SwmmVersion.SWMM5_2_4);
         }
         XTextFormatter xTextFormatter = new XTextFormatter(graphics)
         {

@@ -757,7 +757,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
             double cx = AppHelpers.ToDoubleOrZero(shape.GetField("Geom2"));
             // Geom1 is adjusted by reference for the shape type, Geom2 and units before the level
             // is computed.
-            FormXsect.smethod_12(text, cx, mainForm.GetActiveProject().UnitSystem, ref level);
+            FormXsect.SubtractSedimentDepth(text, cx, mainForm.GetActiveProject().UnitSystem, ref level);
             level = ComputeSectionLevel(offsetMode, invert, offset, level);
         }
         return level;

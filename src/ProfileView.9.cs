@@ -840,8 +840,8 @@ public partial class ProfileView : UserControl, ITabHost, IListHost, IFavoriteSt
         SetStyles((styles != null) ? styles.ToArray() : null);
         for (int i = 0; GetStyles() != null && i < GetStyles().Length; i++)
         {
-            GetStyles()[i].string_1 = "Style" + (i + 1).ToString();
-            GetStyles()[i].method_1(GetStyles()[i].string_1);
+            GetStyles()[i].key = "Style" + (i + 1).ToString();
+            GetStyles()[i].SetName(GetStyles()[i].key);
         }
     }
 

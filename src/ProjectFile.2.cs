@@ -355,7 +355,7 @@ public partial class ProjectFile
 				{
 					return false;
 				}
-				swmmVersion = SwmmVersions.smethod_6(text, out var isValid);
+				swmmVersion = SwmmVersions.FindVersion(text, out var isValid);
 				return isValid;
 			}
 		}
@@ -458,8 +458,8 @@ public partial class ProjectFile
 			}
 			else
 			{
-				string value2 = iniFile.method_5("General", "SWMM5 Version", SwmmVersions.smethod_3(swmmVersion));
-				swmmVersion = SwmmVersions.smethod_5(value2);
+				string value2 = iniFile.method_5("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
+				swmmVersion = SwmmVersions.GetVersionOrNewest(value2);
 				LoadSubcatchArea();
 			}
 			isDatabaseOpen = false;

@@ -525,27 +525,27 @@ public partial class ProjectFile
 	private void SaveCustomRecord(string name, ref SectionCursor cursor)
 	{
 		StyleInfo[] styles = this.mainForm.HydraulicPanel.GetStyles();
-		StyleInfo style = styles == null ? null : styles.FirstOrDefault(s => s != null && (s.method_0() == name || s.string_1 == name));
+		StyleInfo style = styles == null ? null : styles.FirstOrDefault(s => s != null && (s.GetDisplayName() == name || s.key == name));
 		if (style == null)
 		{
 			return;
 		}
-		string font = style.font_0 == null ? string.Empty : new FontConverter().ConvertToInvariantString(style.font_0);
+		string font = style.font == null ? string.Empty : new FontConverter().ConvertToInvariantString(style.font);
 		string record = string.Join(StyleSeparator.ToString(), new string[]
 		{
-			style.method_0(),
-			style.color_0.ToArgb().ToString(),
-			style.color_1.ToArgb().ToString(),
-			style.color_2.ToArgb().ToString(),
-			style.int_0.ToString(),
-			style.tborderStyle_0.ToString(),
-			style.bool_0.ToString(),
-			style.bool_1.ToString(),
-			style.method_2().ToString(),
-			style.horizontalAlignment_0.ToString(),
-			style.valign_0.ToString(),
-			style.arrowType_0.ToString(),
-			style.bool_3.ToString(),
+			style.GetDisplayName(),
+			style.backColor.ToArgb().ToString(),
+			style.borderColor.ToArgb().ToString(),
+			style.textColor.ToArgb().ToString(),
+			style.borderWidth.ToString(),
+			style.borderStyle.ToString(),
+			style.dropShadow.ToString(),
+			style.transparent.ToString(),
+			style.GetShape().ToString(),
+			style.horizontalAlignment.ToString(),
+			style.verticalAlignment.ToString(),
+			style.arrowType.ToString(),
+			style.verticalLeader.ToString(),
 			font
 		});
 		cursor.owner.AddRecord(PrimaryShapeType, LocationKey + cursor.index.ToString(), record);
@@ -570,23 +570,23 @@ public partial class ProjectFile
 				int num = line.IndexOf('=');
 				string[] parts = line.Substring(num + 1).Split(StyleSeparator);
 				StyleInfo style = new StyleInfo();
-				style.method_1(parts[0]);
-				style.string_1 = parts[0];
-				style.color_0 = Color.FromArgb(int.Parse(parts[1]));
-				style.color_1 = Color.FromArgb(int.Parse(parts[2]));
-				style.color_2 = Color.FromArgb(int.Parse(parts[3]));
-				style.int_0 = int.Parse(parts[4]);
-				style.tborderStyle_0 = (TBorderStyle)Enum.Parse(typeof(TBorderStyle), parts[5]);
-				style.bool_0 = bool.Parse(parts[6]);
-				style.bool_1 = bool.Parse(parts[7]);
-				style.method_3((TShape)Enum.Parse(typeof(TShape), parts[8]));
-				style.horizontalAlignment_0 = (HorizontalAlignment)Enum.Parse(typeof(HorizontalAlignment), parts[9]);
-				style.valign_0 = (VAlign)Enum.Parse(typeof(VAlign), parts[10]);
-				style.arrowType_0 = (ArrowType)Enum.Parse(typeof(ArrowType), parts[11]);
-				style.bool_3 = bool.Parse(parts[12]);
+				style.SetName(parts[0]);
+				style.key = parts[0];
+				style.backColor = Color.FromArgb(int.Parse(parts[1]));
+				style.borderColor = Color.FromArgb(int.Parse(parts[2]));
+				style.textColor = Color.FromArgb(int.Parse(parts[3]));
+				style.borderWidth = int.Parse(parts[4]);
+				style.borderStyle = (TBorderStyle)Enum.Parse(typeof(TBorderStyle), parts[5]);
+				style.dropShadow = bool.Parse(parts[6]);
+				style.transparent = bool.Parse(parts[7]);
+				style.SetShape((TShape)Enum.Parse(typeof(TShape), parts[8]));
+				style.horizontalAlignment = (HorizontalAlignment)Enum.Parse(typeof(HorizontalAlignment), parts[9]);
+				style.verticalAlignment = (VAlign)Enum.Parse(typeof(VAlign), parts[10]);
+				style.arrowType = (ArrowType)Enum.Parse(typeof(ArrowType), parts[11]);
+				style.verticalLeader = bool.Parse(parts[12]);
 				if (!string.IsNullOrEmpty(parts[13]))
 				{
-					style.font_0 = (Font)new FontConverter().ConvertFromInvariantString(parts[13]);
+					style.font = (Font)new FontConverter().ConvertFromInvariantString(parts[13]);
 				}
 				style.bool_2 = true;
 				styles.Add(style);

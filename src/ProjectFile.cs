@@ -1090,7 +1090,7 @@ public partial class ProjectFile
 		}
 		else
 		{
-			iniFile.method_3("General", "SWMM5 Version", SwmmVersions.smethod_3(swmmVersion));
+			iniFile.method_3("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
 		}
 		iniFile.method_3("General", "Version", 3.ToString());
 		if (!string.IsNullOrEmpty(PackagePath))
@@ -1275,7 +1275,7 @@ public partial class ProjectFile
 	internal static void WriteLayerList(IniFile iniFile, bool exportData, bool writeExtent = false)
 	{
 		LayerWriteState state = new LayerWriteState();
-		state.gclass33_0 = iniFile;
+		state.iniFile = iniFile;
 		FormMain formMain = AppContext.MainForm;
 		ViewerLock viewerLock = new ViewerLock(formMain.tgis_ViewerWnd_0);
 		try
@@ -1292,7 +1292,7 @@ public partial class ProjectFile
 					{
 						ProjectFile.ExportLayerData(formMain, layer, stringBuilder);
 					}
-					state.gclass33_0.method_3("Layers", "layer" + i.ToString(), ProjectFile.GetLayerIdentifier(layer));
+					state.iniFile.method_3("Layers", "layer" + i.ToString(), ProjectFile.GetLayerIdentifier(layer));
 				}
 				formMain.Step(i + 1);
 			}
@@ -1300,7 +1300,7 @@ public partial class ProjectFile
 			if (writeExtent)
 			{
 				TGIS_CSCoordinateSystem projectCs = formMain.GetActiveCoordinateSystem();
-				Action<string, string> writeValue = state.method_0;
+				Action<string, string> writeValue = state.WriteGisValue;
 				ProjectFile.SaveVisibleExtent(formMain.tgis_ViewerWnd_0, projectCs, writeValue);
 			}
 			// Layer export failures are collected and logged once at the end rather than stopping

@@ -380,9 +380,9 @@ public class ProjectInfo : UserControl
        ((NDecorator)this.galleryPanelEx).FillInfo.Color = this.BackColor;
     }
 
-    internal void SetController(ProjectListController controller_1)
+    internal void SetController(ProjectListController listController)
     {
-        this.controller = controller_1;
+        this.controller = listController;
         this.commandContainer1.BringToFront();
     }
 
@@ -1279,46 +1279,46 @@ public class ProjectInfo : UserControl
         ((NTreeListNodeTextSubItem)outString).Text = value;
     }
 
-    internal static void AddRow(NTreeList nTreeList_0, string title, string Value, int category)
+    internal static void AddRow(NTreeList treeList, string title, string Value, int category)
     {
         NTreeListNode nTreeListNode2 = new NTreeListNode();
 
         NTreeListNodeStringSubItem nTreeListNodeStringSubItem1 = new NTreeListNodeStringSubItem();
         nTreeListNodeStringSubItem1.Text = title;
-        nTreeListNodeStringSubItem1.Column = ((NTreeList)nTreeList_0).Columns[0];
+        nTreeListNodeStringSubItem1.Column = ((NTreeList)treeList).Columns[0];
         nTreeListNodeStringSubItem1.TextFillInfo = new NFillInfo();
         nTreeListNodeStringSubItem1.TextFillInfo.Color = System.Drawing.Color.Gray;
         nTreeListNodeStringSubItem1.TextFillInfo.FillStyle = Nevron.UI.WinForm.Controls.FillStyle.Solid;
         nTreeListNode2.SubItems.Add(nTreeListNodeStringSubItem1);
         // Lists with a single column get only the title sub-item; Value and the second column are
         // ignored.
-        if (((System.Collections.CollectionBase)((NTreeList)nTreeList_0).Columns).Count > 1)  
+        if (((System.Collections.CollectionBase)((NTreeList)treeList).Columns).Count > 1)  
         {
             nTreeListNodeStringSubItem1 = new NTreeListNodeStringSubItem();
             nTreeListNodeStringSubItem1.Text = Value;
-            nTreeListNodeStringSubItem1.Column = ((NTreeList)nTreeList_0).Columns[1];
+            nTreeListNodeStringSubItem1.Column = ((NTreeList)treeList).Columns[1];
             nTreeListNode2.SubItems.Add(nTreeListNodeStringSubItem1);
         }
         nTreeListNode2.Tag = category;
-        ((NTreeViewEx)nTreeList_0).Nodes.Add(nTreeListNode2);
+        ((NTreeViewEx)treeList).Nodes.Add(nTreeListNode2);
     }
 
     /// <summary>
     /// Does nothing when there is no ini file. Continuity errors are written only when saveWait is
     /// true; compute time always is.
     /// </summary>
-    public static void WriteStatistics(ProjectFile gdFileHelper_1, bool saveWait)
+    public static void WriteStatistics(ProjectFile project, bool saveWait)
     {
-        if (gdFileHelper_1 == null){ return; }
+        if (project == null){ return; }
 
-        if (File.Exists(gdFileHelper_1.IniFilePath) == true)
+        if (File.Exists(project.IniFilePath) == true)
         {
-            IniFile helper = new IniFile(gdFileHelper_1.IniFilePath);
-            helper.WriteString(SummarySectionName, ComputeTimeKey, gdFileHelper_1.Summary.GetComputeTime());
+            IniFile helper = new IniFile(project.IniFilePath);
+            helper.WriteString(SummarySectionName, ComputeTimeKey, project.Summary.GetComputeTime());
             if (saveWait == true)
             {
-                helper.WriteString(SummarySectionName, ROUTING_ERROR, gdFileHelper_1.Summary.RoutingError);
-                helper.WriteString(SummarySectionName, RUNOFF_ERROR, gdFileHelper_1.Summary.RunoffError);
+                helper.WriteString(SummarySectionName, ROUTING_ERROR, project.Summary.RoutingError);
+                helper.WriteString(SummarySectionName, RUNOFF_ERROR, project.Summary.RunoffError);
             }
         }
     }
@@ -1326,17 +1326,17 @@ public class ProjectInfo : UserControl
     /// <summary>
     /// Missing keys read as "n/a". Without an ini file the summary values are left unchanged.
     /// </summary>
-    public static void ReadStatistics(ProjectFile gdFileHelper_1)
+    public static void ReadStatistics(ProjectFile project)
     {
-        if (gdFileHelper_1 == null) { return; }
+        if (project == null) { return; }
 
-        if (File.Exists(gdFileHelper_1.IniFilePath) == true)
+        if (File.Exists(project.IniFilePath) == true)
         {
-            IniFile ht = new IniFile(gdFileHelper_1.IniFilePath);
+            IniFile ht = new IniFile(project.IniFilePath);
 
-            gdFileHelper_1.Summary.ComputeTime = ht.ReadString(SummarySectionName, ComputeTimeKey, "n/a");
-            gdFileHelper_1.Summary.RoutingError = ht.ReadString(SummarySectionName, ROUTING_ERROR, "n/a");
-            gdFileHelper_1.Summary.RunoffError = ht.ReadString(SummarySectionName, RUNOFF_ERROR, "n/a");
+            project.Summary.ComputeTime = ht.ReadString(SummarySectionName, ComputeTimeKey, "n/a");
+            project.Summary.RoutingError = ht.ReadString(SummarySectionName, ROUTING_ERROR, "n/a");
+            project.Summary.RunoffError = ht.ReadString(SummarySectionName, RUNOFF_ERROR, "n/a");
         }
     }
 

@@ -35,7 +35,7 @@ public class ProjectInputReader : InpReaderBase
 
     internal void SetSwmmVersion(SwmmVersions.SwmmVersion version)
     {
-        double versionNumber = SwmmVersions.smethod_4(version);
+        double versionNumber = SwmmVersions.GetNumber(version);
         // Versions above 51012 use the newer field layout; this decides where the storage value
         // after the shape data goes.
         this.newerFormat = (versionNumber > 51012.0);
@@ -1467,9 +1467,9 @@ public class ProjectInputReader : InpReaderBase
         if (this.xsectShapes == null)
         {
             this.xsectShapes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-            for (int i = 0; i < FormXsect.smethod_6().Length; i++)
+            for (int i = 0; i < FormXsect.GetShapes().Length; i++)
             {
-                this.xsectShapes.Add(FormXsect.smethod_6()[i].values[0], i);
+                this.xsectShapes.Add(FormXsect.GetShapes()[i].values[0], i);
             }
         }
         int errorCode;

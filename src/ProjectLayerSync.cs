@@ -1711,12 +1711,12 @@ public partial class ProjectLayerSync
 	/// </summary>
 	public void ApplyXsectRules(CustomProperty customProperty, string shapeName)
 	{
-		int num = FormXsect.smethod_13(shapeName);
+		int num = FormXsect.FindShapeIndex(shapeName);
 		if (num < 0)
 		{
 			return;
 		}
-		ImportRecord record = FormXsect.smethod_6()[num];
+		ImportRecord record = FormXsect.GetShapes()[num];
 		bool flag = true;
 		bool flag2;
 		bool flag3;
@@ -1736,7 +1736,7 @@ public partial class ProjectLayerSync
 			flag4 = false;
 			flag5 = false;
 		}
-		else if (num == 0 && SwmmVersions.smethod_4(this.formMain.gclass1_0.tswmm_0) < 51006.0)
+		else if (num == 0 && SwmmVersions.GetNumber(this.formMain.gclass1_0.tswmm_0) < 51006.0)
 		{
 			flag3 = false;
 		}

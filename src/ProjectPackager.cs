@@ -1631,7 +1631,7 @@ internal class ProjectPackager
           report.AppendLine(path + Localizer2.GetLocalizedString("2841"));
           return false;
         }
-        PCSWMM.Utility.DlgResult dlgResult = FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.smethod_2(path), MessageButtons.const_8, MessageBoxIcon.Question);
+        PCSWMM.Utility.DlgResult dlgResult = FormMessage.ShowTextWithKindAndIcon(FormVideoSetup.FormatOverwriteQuestion(path), MessageButtons.const_8, MessageBoxIcon.Question);
         if (dlgResult == PCSWMM.Utility.DlgResult.Yes2All)
         {
           this.overwriteAll = true;

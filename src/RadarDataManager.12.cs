@@ -426,7 +426,7 @@ public partial class RadarDataManager
 			fileType = exporter.method_1(PrimaryTimeseriesLink);
 			if (fileType == null)
 			{
-				fileType = FileType.smethod_0(PrimaryTimeseriesLink.FilePath);
+				fileType = FileType.FromPath(PrimaryTimeseriesLink.FilePath);
 				if (PrimaryTimeseriesLink.LoadTimeseries(fileType))
 				{
 					fileType.tgis_LayerVector_0 = FindVectorLayer(RainfallLayerName);
@@ -448,7 +448,7 @@ public partial class RadarDataManager
 				fileType = MainForm.GetContext().method_3(AccessDatabasePath);
 				if (fileType == null)
 				{
-					fileType = FileType.smethod_0(AccessDatabasePath);
+					fileType = FileType.FromPath(AccessDatabasePath);
 					if (fileType.LoadContents(false))
 					{
 						fileType.LastCheckDate = DateTime.Now;
@@ -467,7 +467,7 @@ public partial class RadarDataManager
 				// same file is not added twice.
 				if (fileType == null && !IsTimeseriesLinkLoaded(PlotTimeSeriesLink, list))
 				{
-					fileType = FileType.smethod_0(PlotTimeSeriesLink.FilePath);
+					fileType = FileType.FromPath(PlotTimeSeriesLink.FilePath);
 					if (PlotTimeSeriesLink.LoadTimeseries(fileType))
 					{
 						fileType.tgis_LayerVector_0 = FindVectorLayer(ProductFileName);
@@ -487,7 +487,7 @@ public partial class RadarDataManager
 					fileType = MainForm.GetContext().method_3(SecondaryAccessPath);
 					if (fileType == null)
 					{
-						fileType = FileType.smethod_0(SecondaryAccessPath);
+						fileType = FileType.FromPath(SecondaryAccessPath);
 						if (fileType.LoadContents(false))
 						{
 							fileType.LastCheckDate = DateTime.Now;

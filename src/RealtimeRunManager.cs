@@ -297,7 +297,7 @@ public partial class RealtimeRunManager
 				FileType fileType = exporter.method_1(GridLink);
 				if (fileType == null)
 				{
-					fileType = FileType.smethod_0(GridLink.FilePath);
+					fileType = FileType.FromPath(GridLink.FilePath);
 					if (GridLink.LoadTimeseries(fileType))
 					{
 						mainForm.GetContext().method_13(fileType);
@@ -1240,7 +1240,7 @@ public partial class RealtimeRunManager
 	{
 		FunctionType target = null;
 		FileType fileType = null;
-		fileType = FileType.smethod_0(null);
+		fileType = FileType.FromPath(null);
 		target = fileType.GetOrAddFunction(function.Category, function.Type, function.DataUnits);
 		Dictionary<string, int> locationIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		List<TimeSeriesType> accumulatedSeries = new List<TimeSeriesType>();
@@ -1369,7 +1369,7 @@ public partial class RealtimeRunManager
 		}
 		if (i >= mainForm.GetContext().list_0.Count)
 		{
-			fileType = FileType.smethod_0(GridLink.FilePath);
+			fileType = FileType.FromPath(GridLink.FilePath);
 			if (GridLink.LoadTimeseries(fileType))
 			{
 				mainForm.GetContext().method_13(fileType);
@@ -2056,7 +2056,7 @@ public partial class RealtimeRunManager
 				log.AppendLine(string.Format(Localizer2.GetLocalizedString("6064"), start, end));
 				return null;
 			}
-			fileType = FileType.smethod_0(null);
+			fileType = FileType.FromPath(null);
 			foreach (FunctionType value2 in dictionary.Values)
 			{
 				fileType.AddFunction(value2);

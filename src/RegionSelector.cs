@@ -166,7 +166,7 @@ internal class RegionSelector : Control, IBounds
         }
         if (regionChanged)
         {
-            videoSetupForm.method_10(region.X, region.Y, region.Width, region.Height);
+            videoSetupForm.SetRegion(region.X, region.Y, region.Width, region.Height);
         }
     }
 
@@ -421,7 +421,7 @@ internal class RegionSelector : Control, IBounds
                 break;
         }
         // Sent on every resize step so the form can follow the size during the drag.
-        videoSetupForm.method_7(region.Width, region.Height);
+        videoSetupForm.ShowRegionSize(region.Width, region.Height);
         regionChanged = true;
     }
 

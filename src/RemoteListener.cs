@@ -170,7 +170,7 @@ internal class RemoteListener
 				{
 					if (message == "STATUS")
 					{
-						if (formMain.bool_27)
+						if (formMain.isServingRemoteRun)
 						{
 							SendMessage(socket, "NO");
 							return;
@@ -179,17 +179,17 @@ internal class RemoteListener
 						message = ReceiveMessage(socket);
 						SendMessage(socket, taskCount.ToString());
 					}
-					else if (message == "REQ" && !formMain.bool_27)
+					else if (message == "REQ" && !formMain.isServingRemoteRun)
 					{
 						HandleRequest(socket);
 					}
 					else
 					{
-						if (formMain.bool_27)
+						if (formMain.isServingRemoteRun)
 						{
 							if (message == "DONE")
 							{
-								formMain.bool_27 = false;
+								formMain.isServingRemoteRun = false;
 								SendMessage(socket, "OK");
 								return;
 							}
@@ -240,7 +240,7 @@ internal class RemoteListener
 
 	private void HandleRequest(Socket socket)
 	{
-		formMain.bool_27 = true;
+		formMain.isServingRemoteRun = true;
 		SendMessage(socket, "OK");
 		ReceiveMessage(socket);
 		SendMessage(socket, formMain.string_56);
@@ -251,12 +251,12 @@ internal class RemoteListener
 			formMain.SecondaryLockName = lockName;
 			SendMessage(socket, "OK");
 			int jobCount = Convert.ToInt32(ReceiveMessage(socket));
-			formMain.int_12 = jobCount;
+			formMain.remoteJobCount = jobCount;
 			SendMessage(socket, "OK");
 		}
 		else
 		{
-			formMain.bool_27 = false;
+			formMain.isServingRemoteRun = false;
 		}
 	}
 
@@ -353,7 +353,7 @@ internal class RemoteListener
 		}
 		GetSimulationPeriod(inputPath, out var startDate, out var durationSeconds);
 		string runnerPath = FormRunSWMM5.GetRunnerPath();
-		string arguments = string.Format(" -grid \"{0}\" \"{1}\" \"{2}\" \"{3}\" \"{4}\" \"{5}\" \"{6}\"", inputPath, SanitizeArgument(formMain.SecondaryLockName), formMain.int_12, index, version.ToString(), startDate, durationSeconds);
+		string arguments = string.Format(" -grid \"{0}\" \"{1}\" \"{2}\" \"{3}\" \"{4}\" \"{5}\" \"{6}\"", inputPath, SanitizeArgument(formMain.SecondaryLockName), formMain.remoteJobCount, index, version.ToString(), startDate, durationSeconds);
 		Process.Start(new ProcessStartInfo(runnerPath)
 		{
 			Arguments = arguments,

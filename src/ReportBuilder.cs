@@ -179,15 +179,15 @@ class ReportBuilder
 			message = ModelConstants.ToShortTitle(message, false);
 		}
 		message = string.Format(message, this.Title(), formMain.gclass1_0.string_124);
-		formLog.method_1(message + this.text.ToString());
-		formLog.method_2(Localizer2.GetLocalizedString("604"));
+		formLog.SetLogText(message + this.text.ToString());
+		formLog.SetAcceptButtonText(Localizer2.GetLocalizedString("604"));
 		message = Localizer2.GetLocalizedString("3625");
 		if (flag)
 		{
 			message = ModelConstants.ToShortTitle(message, false);
 		}
 		message = string.Format(message, this.Title());
-		formLog.method_3(message);
+		formLog.SetQuestionText(message);
 		// The dialog takes 75% of the primary screen's working area, capped at 1024x700. For
 		// example, a 1920-wide area gives 1440, which is capped to 1024.
 		int num = (int)((double)Screen.PrimaryScreen.WorkingArea.Width * 0.75);

@@ -685,12 +685,12 @@ public class ReportItem : IFileItem, IReportOptions {
 		writer(section, "FTS Password", FtsLink.Password);
 		writer(section, "FTS Table", FtsLink.TableName);
 		int index = 0;
-		string text = null;
+		string offsets = null;
 		for (index = 0; index < OffsetMinutes.Count; index++) {
 			// Offsets are joined with a bare comma, which is the form ParseOffsets splits on.
-			text = ((index != 0) ? (text + "," + OffsetMinutes[index]) : OffsetMinutes[index].ToString());
+			offsets = ((index != 0) ? (offsets + "," + OffsetMinutes[index]) : OffsetMinutes[index].ToString());
 		}
-		writer(section, "FTS Range", text);
+		writer(section, "FTS Range", offsets);
 		index = 0;
 		// Keys are written from index 0 in dictionary order, so reading them back gives new
 		// indexes without gaps.
@@ -706,8 +706,8 @@ public class ReportItem : IFileItem, IReportOptions {
 		writer(section, "Profile Height", ProfileHeight.ToString());
 		writer(section, "Profile TH Width", ProfileThumbWidth.ToString());
 		writer(section, "Profile TH Height", ProfileThumbHeight.ToString());
-		string text = JoinNames(ProfileNames);
-		writer(section, "Profiles", text);
+		string names = JoinNames(ProfileNames);
+		writer(section, "Profiles", names);
 	}
 
 	private void WriteGraphSettings(Action<string, string, string> writer, string section) {
@@ -716,8 +716,8 @@ public class ReportItem : IFileItem, IReportOptions {
 		writer(section, "Graph Height", GraphHeight.ToString());
 		writer(section, "Graph TH Width", GraphThumbWidth.ToString());
 		writer(section, "Graph TH Height", GraphThumbHeight.ToString());
-		string text = JoinNames(GraphNames);
-		writer(section, "Graphs", text);
+		string names = JoinNames(GraphNames);
+		writer(section, "Graphs", names);
 	}
 
 	private void WriteMapSettings(Action<string, string, string> writer, string section) {
@@ -741,11 +741,11 @@ public class ReportItem : IFileItem, IReportOptions {
 	}
 
 	private string GetMapExtentIds() {
-		string text = "";
+		string ids = "";
 		for (int i = 0; i < MapItems.Count; i++) {
-			text = ((i != 0) ? (text + ", " + MapItems[i].GetId()) : MapItems[i].GetId().ToString());
+			ids = ((i != 0) ? (ids + ", " + MapItems[i].GetId()) : MapItems[i].GetId().ToString());
 		}
-		return text;
+		return ids;
 	}
 
 	private string GetMapFavorites() {
@@ -807,11 +807,11 @@ public class ReportItem : IFileItem, IReportOptions {
 	}
 
 	internal string JoinNames(List<string> names) {
-		string text = "";
+		string joined = "";
 		for (int i = 0; i < names.Count; i++) {
-			text = ((i != 0) ? (text + ", " + names[i]) : names[i]);
+			joined = ((i != 0) ? (joined + ", " + names[i]) : names[i]);
 		}
-		return text;
+		return joined;
 	}
 
 	private void WriteFtpSettings(Action<string, string, string> writer, string section) {
@@ -957,35 +957,35 @@ public class ReportItem : IFileItem, IReportOptions {
 		string subfolderName = "kml";
 		PrepareSubfolder(subfolderName, out var kmlFolder);
 		mainForm.ExecuteRun(this, stringBuilder);
-		string text = stringBuilder.ToString();
-		if (!string.IsNullOrEmpty(text)) {
+		string runLog = stringBuilder.ToString();
+		if (!string.IsNullOrEmpty(runLog)) {
 			messages.AppendLine(Localizer2.GetLocalizedString("6200"));
 			messages.AppendLine();
-			messages.AppendLine(text);
+			messages.AppendLine(runLog);
 		}
 	}
 
 	internal void WriteKmlLinks(StringBuilder messages) {
 		FormMain mainForm = AppContext.MainForm;
-		string text;
+		string projectName;
 		KmlExporter exporter = new KmlExporter(mainForm);
-		text = ((mainForm.gclass1_0 != null) ? mainForm.gclass1_0.ProjectName : "Project");
+		projectName = ((mainForm.gclass1_0 != null) ? mainForm.gclass1_0.ProjectName : "Project");
 		PrepareSubfolder("kml", out var kmlFolder);
-		text = kmlFolder + text + ".kmz";
+		projectName = kmlFolder + projectName + ".kmz";
 		switch (TimeseriesConfig.KmlType) {
 			case TOutput.One:
 				TimeseriesConfig.IsCustom = false;
-				exporter.ExportVisibleLayers(this, text, mainForm.tgis_ViewerWnd_0, messages);
+				exporter.ExportVisibleLayers(this, projectName, mainForm.tgis_ViewerWnd_0, messages);
 				break;
 			case TOutput.Multiple:
 				TimeseriesConfig.IsCustom = true;
-				exporter.ExportVisibleLayers(this, text, mainForm.tgis_ViewerWnd_0, messages);
+				exporter.ExportVisibleLayers(this, projectName, mainForm.tgis_ViewerWnd_0, messages);
 				break;
 			case TOutput.Both:
 				TimeseriesConfig.IsCustom = false;
-				exporter.ExportVisibleLayers(this, text, mainForm.tgis_ViewerWnd_0, messages);
+				exporter.ExportVisibleLayers(this, projectName, mainForm.tgis_ViewerWnd_0, messages);
 				TimeseriesConfig.IsCustom = true;
-				exporter.ExportVisibleLayers(this, text, mainForm.tgis_ViewerWnd_0, messages);
+				exporter.ExportVisibleLayers(this, projectName, mainForm.tgis_ViewerWnd_0, messages);
 				break;
 		}
 		if (!CreateWebPage) {

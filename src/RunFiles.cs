@@ -88,7 +88,7 @@ internal class RunFiles
       return;
     // Returns without changing ProjectFile when the file is missing or fails to load, so a
     // previously loaded file stays in place.
-    PCSWMM.FileType fileType = PCSWMM.FileType.smethod_0(this.OutputPath);
+    PCSWMM.FileType fileType = PCSWMM.FileType.FromPath(this.OutputPath);
     if (!fileType.LoadContents(false))
       return;
     this.ProjectFile = fileType;

@@ -174,12 +174,12 @@ public class ScatterProperties : MyPopup
 		// num is the running y offset inside pnlGroup. It starts at 5 and grows by the button
 		// height plus a 6 px gap per row, so with 23 px buttons the rows sit at 5, 35, 65 and so
 		// on. The extra 1 px nudge below is applied only to the check box.
-		int num = 5;
+		int y = 5;
 		// Tab order runs on from chkUseGroups: the two panels first, then three stops per row,
 		// then chkAll and btnClose.
-		int num2 = chkUseGroups.TabIndex + 1;
-		pnlOut.TabIndex = num2++;
-		pnlGroup.TabIndex = num2++;
+		int tabIndex = chkUseGroups.TabIndex + 1;
+		pnlOut.TabIndex = tabIndex++;
+		pnlGroup.TabIndex = tabIndex++;
 		// Handlers attached in the loop are not raised while isUpdating is set, so the initial
 		// Checked assignment does not rewrite seriesStyles.
 		isUpdating = true;
@@ -187,42 +187,42 @@ public class ScatterProperties : MyPopup
 		pnlGroup.Controls.Clear();
 		for (int i = 0; i < count; i++)
 		{
-			SeriesStyle @class = seriesStyles[i];
+			SeriesStyle seriesStyle = seriesStyles[i];
 			NColorButton nColorButton = new NColorButton();
 			nColorButton.Tag = i;
 			pnlGroup.Controls.Add(nColorButton);
-			nColorButton.Color = @class.Color;
+			nColorButton.Color = seriesStyle.Color;
 			nColorButton.Size = new Size(41, 23);
-			int num3 = 6;
-			nColorButton.Location = new Point(6, num);
+			int x = 6;
+			nColorButton.Location = new Point(6, y);
 			nColorButton.ShowArrow = false;
-			nColorButton.TabIndex = num2++;
+			nColorButton.TabIndex = tabIndex++;
 			colorButtons[i] = nColorButton;
-			num3 = 6 + nColorButton.Width + 6;
+			x = 6 + nColorButton.Width + 6;
 			NButton nButton = new NButton();
 			nButton.Tag = i;
 			pnlGroup.Controls.Add(nButton);
 			nButton.Size = new Size(23, 23);
-			nButton.Location = new Point(num3, num);
+			nButton.Location = new Point(x, y);
 			nButton.Enabled = true;
 			nButton.ButtonProperties.ImageSize = new Size(20, 20);
 			nButton.ButtonProperties.BorderOffset = 1;
 			nButton.ImageAlign = ContentAlignment.MiddleCenter;
-			nButton.Image = ScenarioProperties.CreatePointTypeIcon(@class.PointType, @class.Color, 20);
-			nButton.TabIndex = num2++;
+			nButton.Image = ScenarioProperties.CreatePointTypeIcon(seriesStyle.PointType, seriesStyle.Color, 20);
+			nButton.TabIndex = tabIndex++;
 			pointTypeButtons[i] = nButton;
-			num3 = num3 + nButton.Width + 6;
-			num++;
+			x = x + nButton.Width + 6;
+			y++;
 			NCheckBox nCheckBox = new NCheckBox();
 			nCheckBox.Tag = i;
-			nCheckBox.Text = @class.Name;
+			nCheckBox.Text = seriesStyle.Name;
 			pnlGroup.Controls.Add(nCheckBox);
 			nCheckBox.AutoSize = false;
 			nCheckBox.Size = new Size(pnlGroup.Width, 20);
-			nCheckBox.Location = new Point(num3, num);
-			nCheckBox.Checked = @class.IsHidden;
+			nCheckBox.Location = new Point(x, y);
+			nCheckBox.Checked = seriesStyle.IsHidden;
 			nCheckBox.CheckedChanged += OnGroupCheckedChanged;
-			nCheckBox.TabIndex = num2++;
+			nCheckBox.TabIndex = tabIndex++;
 			groupCheckBoxes[i] = nCheckBox;
 			// A row's colour and symbol buttons start enabled only when its box is checked,
 			// matching the rule in OnGroupCheckedChanged.
@@ -230,7 +230,7 @@ public class ScatterProperties : MyPopup
 			nButton.Enabled = nCheckBox.Enabled && nCheckBox.Checked;
 			nColorButton.ColorChanged += OnGroupColorChanged;
 			nButton.Click += OnPointTypeButtonClick;
-			num += nColorButton.Height + 6;
+			y += nColorButton.Height + 6;
 		}
 		if (seriesStyles.Count == 0)
 		{
@@ -240,33 +240,33 @@ public class ScatterProperties : MyPopup
 		// Height is capped at 768 px scaled to the display. For example, with the panel at y 404
 		// and three rows ending at num 95, the desired height is 404 + 95 + title bar + button +
 		// scaled 22.
-		int num4 = AppHelpers.ScaleVertical(768);
-		int num5 = pnlOut.Location.Y + num + TitleBarBottom + btnClose.Height + AppHelpers.ScaleVertical(22);
-		if (num5 < num4)
+		int maxHeight = AppHelpers.ScaleVertical(768);
+		int desiredHeight = pnlOut.Location.Y + y + TitleBarBottom + btnClose.Height + AppHelpers.ScaleVertical(22);
+		if (desiredHeight < maxHeight)
 		{
-			base.Height = num5;
+			base.Height = desiredHeight;
 		}
 		else
 		{
-			base.Height = num4;
+			base.Height = maxHeight;
 		}
 		pnlGroup.Height = pnlOut.Height;
 		// When the rows overflow the visible panel, pnlGroup is made tall enough for every row and
 		// the scroll bar moves it. The Maximum carries 30 px of slack past the last row.
-		if (num > pnlOut.Height)
+		if (y > pnlOut.Height)
 		{
 			barV.Visible = true;
-			barV.Maximum = num + 30 - pnlOut.Height;
+			barV.Maximum = y + 30 - pnlOut.Height;
 			barV.LargeChange = 29;
-			pnlGroup.Height = num;
+			pnlGroup.Height = y;
 		}
 		// The handler is called directly because setting Checked to its current value raises no
 		// event, and the enabled state must be applied either way. isUpdating is still true here,
 		// so no redraw occurs.
 		chkUseGroups.Checked = renderOnGroups;
 		chkUseGroups_CheckedChanged(null, null);
-		chkAll.TabIndex = num2++;
-		btnClose.TabIndex = num2;
+		chkAll.TabIndex = tabIndex++;
+		btnClose.TabIndex = tabIndex;
 		AppHelpers.ResizeCheckAndRadioButtons(pnlGroup);
 		AppHelpers.ResizeCheckAndRadioButtons(this);
 		pnlGroup.ResumeLayout();
@@ -286,14 +286,14 @@ public class ScatterProperties : MyPopup
 		btnClose.Location = new Point(btnClose.Location.X, base.Height - 9 - btnClose.Height);
 		chkAll.Location = new Point(chkAll.Location.X, btnClose.Location.Y + (btnClose.Height - chkAll.Height) / 2);
 		pnlOut.Width = btnClose.Bounds.Right - pnlOut.Location.X;
-		int num = btnClose.Bounds.Top - pnlOut.Location.Y - 6;
+		int groupAreaHeight = btnClose.Bounds.Top - pnlOut.Location.Y - 6;
 		// The group area never shrinks below two rows (2 × (23 + 6) = 58 px with a 23 px button).
 		// When it would, the group area, the checkbox and the property grid are pushed up, and the
 		// grid shrinks instead.
-		if (num < (btnClose.Height + 6) * 2)
+		if (groupAreaHeight < (btnClose.Height + 6) * 2)
 		{
-			num = (btnClose.Height + 6) * 2;
-			pnlOut.Location = new Point(pnlOut.Location.X, btnClose.Location.Y - 6 - num);
+			groupAreaHeight = (btnClose.Height + 6) * 2;
+			pnlOut.Location = new Point(pnlOut.Location.X, btnClose.Location.Y - 6 - groupAreaHeight);
 			if (seriesStyles != null && seriesStyles.Count > 0)
 			{
 				chkUseGroups.Location = new Point(chkUseGroups.Location.X, pnlOut.Location.Y - 6 - chkUseGroups.Height);
@@ -306,7 +306,7 @@ public class ScatterProperties : MyPopup
 			}
 			propGrid.Height = chkUseGroups.Location.Y - 6 - propGrid.Location.Y;
 		}
-		pnlOut.Height = num;
+		pnlOut.Height = groupAreaHeight;
 		pnlGroup.Width = pnlOut.Width - barV.Width;
 		barV.Location = new Point(pnlOut.Width - barV.Width - 1, 0);
 		barV.Height = pnlOut.ClientRectangle.Height - 1;
@@ -380,11 +380,11 @@ public class ScatterProperties : MyPopup
 		{
 			NGalleryPanel nGalleryPanel = (NGalleryPanel)sender;
 			NGalleryItem item = e.Item;
-			int num = (int)nGalleryPanel.Tag;
+			int row = (int)nGalleryPanel.Tag;
 			// The label's Tag was set to the PointType when the gallery was built.
 			PointType aPointType_ = (PointType)item.Label.Tag;
-			pointTypeButtons[num].Image = ScenarioProperties.CreatePointTypeIcon(aPointType_, colorButtons[num].Color, 20);
-			seriesStyles[num].PointType = aPointType_;
+			pointTypeButtons[row].Image = ScenarioProperties.CreatePointTypeIcon(aPointType_, colorButtons[row].Color, 20);
+			seriesStyles[row].PointType = aPointType_;
 			if (galleryPopup != null)
 			{
 				galleryPopup.Close();
@@ -405,10 +405,10 @@ public class ScatterProperties : MyPopup
 		try
 		{
 			NColorButton nColorButton = (NColorButton)sender;
-			int num = (int)nColorButton.Tag;
+			int row = (int)nColorButton.Tag;
 			// The icon is redrawn because the symbol image is tinted with the row colour.
-			pointTypeButtons[num].Image = ScenarioProperties.CreatePointTypeIcon(seriesStyles[num].PointType, nColorButton.Color, 20);
-			seriesStyles[num].Color = nColorButton.Color;
+			pointTypeButtons[row].Image = ScenarioProperties.CreatePointTypeIcon(seriesStyles[row].PointType, nColorButton.Color, 20);
+			seriesStyles[row].Color = nColorButton.Color;
 			formMain.Graph.EventsManager.MarkChanged();
 			formMain.Graph.method_102(true);
 		}
@@ -429,10 +429,10 @@ public class ScatterProperties : MyPopup
 		try
 		{
 			NCheckBox nCheckBox = (NCheckBox)sender;
-			int num = (int)nCheckBox.Tag;
-			seriesStyles[num].IsHidden = nCheckBox.Checked;
-			colorButtons[num].Enabled = nCheckBox.Checked;
-			pointTypeButtons[num].Enabled = nCheckBox.Checked;
+			int row = (int)nCheckBox.Tag;
+			seriesStyles[row].IsHidden = nCheckBox.Checked;
+			colorButtons[row].Enabled = nCheckBox.Checked;
+			pointTypeButtons[row].Enabled = nCheckBox.Checked;
 			formMain.Graph.EventsManager.MarkChanged();
 			formMain.Graph.method_352();
 			formMain.Graph.method_102(true);
@@ -458,11 +458,11 @@ public class ScatterProperties : MyPopup
 	{
 		locationStyles = styles;
 		AddGroupProperties(customProperty);
-		int num = 688 - propGrid.Height;
+		int maxGrowth = 688 - propGrid.Height;
 		int num2 = (locationStyles.Count - 1) * 60;
-		if (num2 > num)
+		if (num2 > maxGrowth)
 		{
-			num2 = num;
+			num2 = maxGrowth;
 		}
 		if (num2 > 0)
 		{
@@ -472,16 +472,16 @@ public class ScatterProperties : MyPopup
 		}
 		chkUseGroups.Visible = false;
 		chkAll.Visible = false;
-		int num3 = AppHelpers.ScaleVertical(768);
+		int maxHeight = AppHelpers.ScaleVertical(768);
 		// The fixed 5 replaces the row extent because the group list is not used in this mode.
 		num2 = pnlOut.Location.Y + 5 + TitleBarBottom + btnClose.Height + AppHelpers.ScaleVertical(22);
-		if (num2 < num3)
+		if (num2 < maxHeight)
 		{
 			base.Height = num2;
 		}
 		else
 		{
-			base.Height = num3;
+			base.Height = maxHeight;
 		}
 	}
 
@@ -497,22 +497,22 @@ public class ScatterProperties : MyPopup
 		FormGraphProperties.smethod_46(properties, formMain.Graph.gclass69_0);
 		for (int i = 0; i < locationStyles.Count; i++)
 		{
-			string text = FormGraphProperties.smethod_2();
+			string category = FormGraphProperties.smethod_2();
 			// The location key is appended to the category only when there are several locations,
 			// so that each one gets its own category in the grid.
 			if (locationStyles.Count > 1)
 			{
-				text = text + AppConstants.ColonSeparator() + locationStyles[i].Key;
+				category = category + AppConstants.ColonSeparator() + locationStyles[i].Key;
 			}
 			// The last argument is the location index, which OnSetPropertyValue reads back through
 			// method_13 to find the style to update. Every entry built below carries it.
-			CustomPropertyItem item = new CustomPropertyItem(FormGraphProperties.smethod_22(), typeof(string), text, Localizer2.GetLocalizedString("5034"), (object)locationStyles[i].Key, true, null, null, 0, i);
+			CustomPropertyItem item = new CustomPropertyItem(FormGraphProperties.smethod_22(), typeof(string), category, Localizer2.GetLocalizedString("5034"), (object)locationStyles[i].Key, true, null, null, 0, i);
 			properties.Properties.Add(item);
-			item = new CustomPropertyItem(FormGraphProperties.smethod_31(), typeof(Color), text, Localizer2.GetLocalizedString("5325") + FormGraphProperties.smethod_7(), (object)locationStyles[i].Color, false, null, typeFromHandle, 0, i);
+			item = new CustomPropertyItem(FormGraphProperties.smethod_31(), typeof(Color), category, Localizer2.GetLocalizedString("5325") + FormGraphProperties.smethod_7(), (object)locationStyles[i].Color, false, null, typeFromHandle, 0, i);
 			properties.Properties.Add(item);
-			item = new CustomPropertyItem(FormGraphProperties.smethod_30(), typeof(LineType), text, Localizer2.GetLocalizedString("5036"), (object)locationStyles[i].LineType, false, null, null, 0, i);
+			item = new CustomPropertyItem(FormGraphProperties.smethod_30(), typeof(LineType), category, Localizer2.GetLocalizedString("5036"), (object)locationStyles[i].LineType, false, null, null, 0, i);
 			properties.Properties.Add(item);
-			item = new CustomPropertyItem(FormGraphProperties.smethod_32(), typeof(PointType), text, Localizer2.GetLocalizedString("5037") + FormGraphProperties.smethod_7(), (object)locationStyles[i].PointType, false, null, null, 0, i);
+			item = new CustomPropertyItem(FormGraphProperties.smethod_32(), typeof(PointType), category, Localizer2.GetLocalizedString("5037") + FormGraphProperties.smethod_7(), (object)locationStyles[i].PointType, false, null, null, 0, i);
 			properties.Properties.Add(item);
 		}
 	}
@@ -541,31 +541,31 @@ public class ScatterProperties : MyPopup
 		// flag stays true for the three location-style properties, and for any other property that
 		// smethod_47 does not handle. It becomes false only when smethod_47 returns true, so that
 		// the location style is not saved.
-		bool flag = true;
-		int method_ = e.GetPropertyItem().GetRowIndex();
-		string method_2 = e.GetPropertyItem().GetCaption();
+		bool saveStyle = true;
+		int styleIndex = e.GetPropertyItem().GetRowIndex();
+		string propertyName = e.GetPropertyItem().GetCaption();
 		string value = e.GetChangedValue().ToString();
-		if (method_2 == FormGraphProperties.smethod_31())
+		if (propertyName == FormGraphProperties.smethod_31())
 		{
-			locationStyles[method_].Color = (Color)e.GetChangedValue();
+			locationStyles[styleIndex].Color = (Color)e.GetChangedValue();
 		}
-		else if (method_2 == FormGraphProperties.smethod_32())
+		else if (propertyName == FormGraphProperties.smethod_32())
 		{
 			// Enum values reach this point as text, so they are parsed from the value's string
 			// form.
-			locationStyles[method_].PointType = (PointType)Enum.Parse(typeof(PointType), value);
+			locationStyles[styleIndex].PointType = (PointType)Enum.Parse(typeof(PointType), value);
 		}
-		else if (method_2 == FormGraphProperties.smethod_30())
+		else if (propertyName == FormGraphProperties.smethod_30())
 		{
-			locationStyles[method_].LineType = (LineType)Enum.Parse(typeof(LineType), value);
+			locationStyles[styleIndex].LineType = (LineType)Enum.Parse(typeof(LineType), value);
 		}
-		else if (FormGraphProperties.smethod_47(formMain.Graph.gclass69_0, method_2, value, ProcessStage.Value1))
+		else if (FormGraphProperties.smethod_47(formMain.Graph.gclass69_0, propertyName, value, ProcessStage.Value1))
 		{
-			flag = false;
+			saveStyle = false;
 		}
-		if (flag)
+		if (saveStyle)
 		{
-			locationStyles[method_].SaveStyle();
+			locationStyles[styleIndex].SaveStyle();
 		}
 		formMain.Graph.method_102(true);
 		e.GetPropertyItem().SetCurrentValue(e.GetChangedValue());

@@ -447,7 +447,7 @@ public partial class ShapeAttributeValidator
 		// record's canonical first value.
 		if (fieldIndex == 16)
 		{
-			ImportRecord section = FormXsect.smethod_14(value);
+			ImportRecord section = FormXsect.FindShapeRecord(value);
 			if (section != null)
 			{
 				value = section.values[0];

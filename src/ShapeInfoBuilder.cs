@@ -481,15 +481,15 @@ internal class ShapeInfoBuilder
         string text = AppHelpers.GetShapeFieldString(shape, "XSection");
         // The shape named at title index 25 gets no labels, so all six geometry fields are hidden
         // for it.
-        if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.smethod_6()[25].GetTitle()))
+        if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.GetShapes()[25].GetTitle()))
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.smethod_6()[24].GetTitle()))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.GetShapes()[24].GetTitle()))
             {
                 string value = Localizer2.GetLocalizedString("1788");
                 dictionary.Add("Geom1", value);
                 dictionary.Add("ShapeCurve", string.Empty);
             }
-            else if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.smethod_6()[5].GetTitle()))
+            else if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.GetShapes()[5].GetTitle()))
             {
                 dictionary.Add("Transect", string.Empty);
             }
@@ -497,7 +497,7 @@ internal class ShapeInfoBuilder
             {
                 // For other shapes, the record supplies labels for Geom2 to Geom4, and an empty
                 // entry hides that parameter.
-                ImportRecord shapeRecord = FormXsect.smethod_14(text);
+                ImportRecord shapeRecord = FormXsect.FindShapeRecord(text);
                 if (shapeRecord != null)
                 {
                     string value = Localizer2.GetLocalizedString("1788");

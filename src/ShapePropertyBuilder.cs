@@ -142,7 +142,7 @@ internal class ShapePropertyBuilder
         {
             bool flag = definitions == MainForm.gclass27_0.gclass38_1 && MainForm.IsLayerTypeExtended(LayerIndex);
             string flowUnits = MainForm.HydraulicPanel.method_138();
-            double num = SwmmVersions.smethod_4(MainForm.gclass1_0.tswmm_0);
+            double num = SwmmVersions.GetNumber(MainForm.gclass1_0.tswmm_0);
             string category = AppConstants.ItemIndentText;
             LayerHelper.ResolveCategory(ref category);
             for (var i = 0; i < definitions.Length; i++)
@@ -245,7 +245,7 @@ internal class ShapePropertyBuilder
         if (definitions != null && definitions.Length != 0)
         {
             string eksWithKsLdf = MainForm.HydraulicPanel.method_138();
-            double num = SwmmVersions.smethod_4(MainForm.gclass1_0.tswmm_0);
+            double num = SwmmVersions.GetNumber(MainForm.gclass1_0.tswmm_0);
             LayerHelper.ResolveCategory(ref category);
             for (var i = 0; i < definitions.Length; i++)
             {

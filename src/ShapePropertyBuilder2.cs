@@ -28,7 +28,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
   {
     // The version is read on every call and not cached in the constructor, because the project's
     // engine version can change between selections.
-    swmmVersion = SwmmVersions.smethod_4(MainForm.gclass1_0.tswmm_0);
+    swmmVersion = SwmmVersions.GetNumber(MainForm.gclass1_0.tswmm_0);
     // Refreshes the choice list that AddPropertyRows later assigns to rows with field index 6.
     MainForm.gclass27_0.string_19 = MainForm.imethod_0().GetNodeIds(true);
     // Must run before the rows are built, so the shape is registered with the project when the
@@ -144,7 +144,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     SwmmVersions.SwmmVersion version = SwmmVersions.SwmmVersion.SWMM5_2_4;
     if (MainForm.gclass1_0 != null)
       version = MainForm.gclass1_0.tswmm_0;
-    if (!SwmmVersions.smethod_1(version))
+    if (!SwmmVersions.IsVersion52(version))
       return;
     bool preview = SeasonalPatterns.IsPreviewMode();
     bool batch = SeasonalPatterns.IsBatchMode();

@@ -42,7 +42,7 @@ internal class ShapeValueEditor : UITypeEditor
 				if (AppHelpers.TryGetSingleSelectedShape(layer, out var shape))
 				{
 					shape = shape.MakeEditable();
-					formSimpleControl.method_7(ShapeExtensions.GetName(shape));
+					formSimpleControl.InsertObjectName(ShapeExtensions.GetName(shape));
 				}
 				formMain.GetEpanetProject().EditSimpleControls(formSimpleControl, out var accepted);
 				formSimpleControl = null;

@@ -173,16 +173,16 @@ internal class SimulationClient
 			{
 				DateTime time = DateTime.Now;
 				SwmmVersions engine = new SwmmVersions(swmmVersion);
-				resultCode = engine.method_0(inputPath, reportPath, outputPath);
+				resultCode = engine.Open(inputPath, reportPath, outputPath);
 				if (resultCode == 0L)
 				{
-					resultCode = engine.method_1(1);
+					resultCode = engine.Start(1);
 					if (resultCode == 0L)
 					{
 						runStartTime = DateTime.Now;
 						do
 						{
-							resultCode = engine.method_2(ref elapsedDays);
+							resultCode = engine.Step(ref elapsedDays);
 							dateTime = DateTime.Now;
 							timeSpan = dateTime - time;
 							double nextReport = reportStep * (double)progressCount;
@@ -202,10 +202,10 @@ internal class SimulationClient
 					}
 					// End and stats calls run only after a successful open, but close runs after
 					// any open attempt.
-					engine.method_3();
-					engine.method_4(ref num3, ref num4, ref num5);
+					engine.End();
+					engine.GetMassBalanceErrors(ref num3, ref num4, ref num5);
 				}
-				engine.method_5();
+				engine.Close();
 				if (resultCode == 0L)
 				{
 					FormRunSWMM5Client.RunModel(projectFile);

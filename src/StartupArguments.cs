@@ -324,16 +324,16 @@ internal class StartupArguments
 
     internal void ShowHelp()
     {
-        string text = "Usage: PCSWMM.exe [option [arg] ...] ...\r\nOptions and arguments, use double-quote if argument contains space:\r\n-f arg : open a project after PCSWMM start (also --filepath); arg is project file path (*.inp;*.pcz;*.rap;*.tsp)\r\n-s arg : run a script after PCSWMM start (also --script); arg is script name";
-        text = ((!FormMain.IsCompactMode) ? (text + "\r\n-r     : use it with -f option. if specified, start running the simulation after open a SWMM5/EPANET project (also --run)") : (text + "\r\n-r     : use it with -f option. if specified, start realtime run after open a SWMM5/EPANET project\r\n         or, start downloading radar files after open a RAP project (also --resume)"));
-        text += "\r\n-a arg : activate a license on this computer and exit (also --activate); arg is user email and license number\r\n-d     : deactivate a license on this computer and exit (also --deactivate)\r\n-e     : exit PCSWMM (also --exit)\r\n-v     : print the PCSWMM version number and exit (also --version)\r\n-h     : print this help message and exit (also --help)\r\n";
-        ShowMessage(text, MessageBoxIcon.Asterisk);
+        string usage = "Usage: PCSWMM.exe [option [arg] ...] ...\r\nOptions and arguments, use double-quote if argument contains space:\r\n-f arg : open a project after PCSWMM start (also --filepath); arg is project file path (*.inp;*.pcz;*.rap;*.tsp)\r\n-s arg : run a script after PCSWMM start (also --script); arg is script name";
+        usage = ((!FormMain.IsCompactMode) ? (usage + "\r\n-r     : use it with -f option. if specified, start running the simulation after open a SWMM5/EPANET project (also --run)") : (usage + "\r\n-r     : use it with -f option. if specified, start realtime run after open a SWMM5/EPANET project\r\n         or, start downloading radar files after open a RAP project (also --resume)"));
+        usage += "\r\n-a arg : activate a license on this computer and exit (also --activate); arg is user email and license number\r\n-d     : deactivate a license on this computer and exit (also --deactivate)\r\n-e     : exit PCSWMM (also --exit)\r\n-v     : print the PCSWMM version number and exit (also --version)\r\n-h     : print this help message and exit (also --help)\r\n";
+        ShowMessage(usage, MessageBoxIcon.Asterisk);
     }
 
     internal void ShowVersion()
     {
-        string text = Startup2.GetAppTitle();
-        ShowMessage(text, MessageBoxIcon.Asterisk);
+        string title = Startup2.GetAppTitle();
+        ShowMessage(title, MessageBoxIcon.Asterisk);
     }
 
     /// <summary>
@@ -349,10 +349,10 @@ internal class StartupArguments
             string commandLine = Environment.CommandLine;
             // Index 0 would be the executable itself, so only a later match is taken as the start
             // of the arguments.
-            int num = commandLine.IndexOf(args[0], StringComparison.OrdinalIgnoreCase);
-            if (num > 0)
+            int position = commandLine.IndexOf(args[0], StringComparison.OrdinalIgnoreCase);
+            if (position > 0)
             {
-                commandLine = commandLine.Substring(num);
+                commandLine = commandLine.Substring(position);
                 if (!AppHelpers.EqualsIgnoreCaseTrimmed(args[0], commandLine) && File.Exists(commandLine))
                 {
                     args = new string[1] { commandLine };
@@ -366,7 +366,7 @@ internal class StartupArguments
     {
         try
         {
-            AppContext.MainForm.bool_36 = resume;
+            AppContext.MainForm.resumeRun = resume;
             AttachToConsole();
             // Queued commands run in the order they appeared on the command line, so projects are
             // opened before the run command starts.
@@ -376,7 +376,7 @@ internal class StartupArguments
             }
             // Once the project is open, the resume flag starts a radar project's download and
             // refresh, or the real-time run of any other project (when its real-time run is on).
-            if (AppContext.MainForm.bool_36)
+            if (AppContext.MainForm.resumeRun)
             {
                 if (AppContext.MainForm.gclass309_0.HasShapeFile())
                     AppContext.MainForm.ProjectCtrl.StartDownload();
@@ -560,16 +560,16 @@ internal class StartupArguments
         {
             try
             {
-                string text = Arguments()[0];
+                string inputFile = Arguments()[0];
                 // The program id is parsed before the extension check, so a bad value throws even
                 // for a file that is not .inp.
                 int progId = Convert.ToInt32(Arguments()[3]);
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(".inp", Path.GetExtension(text)))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(".inp", Path.GetExtension(inputFile)))
                 {
                     string outputArgument = Arguments()[1];
-                    int num = Convert.ToInt32(Arguments()[2]);
+                    int portNumber = Convert.ToInt32(Arguments()[2]);
                     SwmmVersions.SwmmVersion dataExchangeOption = (SwmmVersions.SwmmVersion)Enum.Parse(typeof(SwmmVersions.SwmmVersion), Arguments()[4]);
-                    SimulationClient client = new SimulationClient(text, outputArgument, num, progId);
+                    SimulationClient client = new SimulationClient(inputFile, outputArgument, portNumber, progId);
                     client.Start(dataExchangeOption);
                 }
             }
@@ -611,10 +611,10 @@ internal class StartupArguments
         {
             if (array.Length == 1 || array.Length == 2)
             {
-                string text = array[0];
-                if (File.Exists(text))
+                string path = array[0];
+                if (File.Exists(path))
                 {
-                    FileInfo fileInfo = new FileInfo(text);
+                    FileInfo fileInfo = new FileInfo(path);
                     if (Startup2.ActivateExistingInstance(fileInfo.FullName))
                     {
                         return true;
@@ -720,22 +720,22 @@ internal class StartupArguments
             {
                 return;
             }
-            string text = Arguments()[0];
+            string path = Arguments()[0];
             FileInfo fileInfo = null;
-            if (File.Exists(text))
+            if (File.Exists(path))
             {
-                fileInfo = new FileInfo(text);
+                fileInfo = new FileInfo(path);
             }
             if (fileInfo != null)
             {
-                resume = IsResumeRequest(text, Arguments());
+                resume = IsResumeRequest(path, Arguments());
                 StartupCommand item = new StartupCommand(this, CommandKind.OpenProject, fileInfo.FullName);
                 commands.Add(item);
                 formMain.class189_0 = this;
             }
             else
             {
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("376"), text), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("376"), path), MessageBoxIcon.Hand);
             }
         }
     }
@@ -801,13 +801,13 @@ internal class StartupArguments
             else if (option == "-s" || option == "--script")
             {
                 index++;
-                string text2 = Arguments()[index];
+                string scriptName = Arguments()[index];
                 // Script names are passed without the ".py" extension, so "a.py" becomes "a".
-                if (text2.EndsWith(".py", StringComparison.OrdinalIgnoreCase))
+                if (scriptName.EndsWith(".py", StringComparison.OrdinalIgnoreCase))
                 {
-                    text2 = text2.Substring(0, text2.Length - 3);
+                    scriptName = scriptName.Substring(0, scriptName.Length - 3);
                 }
-                StartupCommand item = new StartupCommand(this, CommandKind.RunScript, text2);
+                StartupCommand item = new StartupCommand(this, CommandKind.RunScript, scriptName);
                 commands.Add(item);
             }
             else if (option == "-a" || option == "--activate")
@@ -855,11 +855,11 @@ internal class StartupArguments
     internal static bool IsResumeRequest(string filePath, string[] args)
     {
         bool result = false;
-        string text = Path.GetExtension(filePath);
-        bool flag = AppHelpers.EqualsIgnoreCaseTrimmed(".rap", text);
+        string extension = Path.GetExtension(filePath);
+        bool isRadarProject = AppHelpers.EqualsIgnoreCaseTrimmed(".rap", extension);
         if (args.Length == 2)
         {
-            if (flag)
+            if (isRadarProject)
             {
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(args[1], "-resumeDownload"))
                 {

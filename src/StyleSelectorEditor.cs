@@ -24,7 +24,7 @@ public class StyleSelectorEditor : UITypeEditor
             selectorForm.Height -= 4;
             windowsFormsEditorService.DropDownControl(selectorForm);
             // Returns the chosen style's name, or null when nothing was chosen.
-            value = selectorForm.SelectedStyle?.string_1;
+            value = selectorForm.SelectedStyle?.key;
         }
         return value;
     }

@@ -63,11 +63,11 @@ public class StyleSelectorForm : FormStyleSelector
         StyleInfo[] styles = GetStyles();
         if (style != null)
         {
-            selectedStyleName = style.string_1;
+            selectedStyleName = style.key;
         }
         else if (styles != null && styleIndex >= 0 && styleIndex < styles.Length)
         {
-            selectedStyleName = styles[styleIndex].string_1;
+            selectedStyleName = styles[styleIndex].key;
         }
         StyleSelectorHandlers handlers = new StyleSelectorHandlers { form = this, popup = popup };
         importCommand = new NCommand();
@@ -196,7 +196,7 @@ public class StyleSelectorForm : FormStyleSelector
             StyleInfo style = editStyle.GetLabelStyle();
             // The name is derived from the item count, e.g. twelve items give "Style13"; after a
             // deletion this can match a name already in use.
-            style.string_1 = "Style" + (lstIcons.Items.Count + 1);
+            style.key = "Style" + (lstIcons.Items.Count + 1);
             NGalleryItem nGalleryItem = method_8(style, null);
             method_6(nGalleryItem);
             SaveCustomStyles();
@@ -265,7 +265,7 @@ public class StyleSelectorForm : FormStyleSelector
             if (nGalleryItem.Index >= 8)
             {
                 StyleInfo style = nGalleryItem.Label.Tag as StyleInfo;
-                if (style != null && FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("1303"), style.string_1), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
+                if (style != null && FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("1303"), style.key), MessageButtons.YesNo, MessageBoxIcon.Question) == DlgResult.Yes)
                 {
                     lstIcons.Items.Remove(nGalleryItem);
                     SaveCustomStyles();
@@ -389,7 +389,7 @@ public class StyleSelectorForm : FormStyleSelector
         {
             return false;
         }
-        return style.string_1 == selectedStyleName;
+        return style.key == selectedStyleName;
     }
 
     public override StyleInfo[] GetStyles()
@@ -491,21 +491,21 @@ public class StyleSelectorForm : FormStyleSelector
         for (index = 0; index < array6.Length; index++)
         {
             StyleInfo style = new StyleInfo();
-            style.string_1 = "Style" + (index + 1);
-            style.method_1(array4[index]);
-            style.color_2 = array7[index];
-            style.color_1 = Color.Black;
-            style.color_0 = array6[index];
-            style.bool_0 = false;
-            style.method_3(array[index]);
-            style.tborderStyle_0 = array5[index];
-            style.horizontalAlignment_0 = HorizontalAlignment.Center;
-            style.valign_0 = VAlign.Middle;
-            style.font_0 = new Font("Microsoft Sans Serif", 7f);
-            style.bool_1 = false;
+            style.key = "Style" + (index + 1);
+            style.SetName(array4[index]);
+            style.textColor = array7[index];
+            style.borderColor = Color.Black;
+            style.backColor = array6[index];
+            style.dropShadow = false;
+            style.SetShape(array[index]);
+            style.borderStyle = array5[index];
+            style.horizontalAlignment = HorizontalAlignment.Center;
+            style.verticalAlignment = VAlign.Middle;
+            style.font = new Font("Microsoft Sans Serif", 7f);
+            style.transparent = false;
             style.bool_2 = true;
-            style.bool_3 = array2[index];
-            style.arrowType_0 = array3[index];
+            style.verticalLeader = array2[index];
+            style.arrowType = array3[index];
             list.Add(style);
         }
         return list;

@@ -283,7 +283,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 		{
 			return true;
 		}
-		if (SwmmVersions.smethod_1(MainForm.gclass1_0.swmmVersion) && SeasonalPatterns.TryFindPattern(fieldName, out _))
+		if (SwmmVersions.IsVersion52(MainForm.gclass1_0.swmmVersion) && SeasonalPatterns.TryFindPattern(fieldName, out _))
 		{
 			return true;
 		}

@@ -948,12 +948,12 @@ internal class SummaryTableBuilder
         strArray3[12] = string.Format(strArray3[12], (object) this.slopeUnit);
         this.SectionTitles.Add(SummaryTableBuilder.GetCategoryNames()[6]);
         this.sectionRows.Add(strArray3);
-        this.shapeCodes = new string[FormXsect.smethod_6().Length];
-        string[] strArray4 = new string[FormXsect.smethod_6().Length];
-        for (int index = 0; index < FormXsect.smethod_6().Length; ++index)
+        this.shapeCodes = new string[FormXsect.GetShapes().Length];
+        string[] strArray4 = new string[FormXsect.GetShapes().Length];
+        for (int index = 0; index < FormXsect.GetShapes().Length; ++index)
         {
-            this.shapeCodes[index] = FormXsect.smethod_6()[index].values[0];
-            strArray4[index] = FormXsect.smethod_6()[index].GetSubtitle();
+            this.shapeCodes[index] = FormXsect.GetShapes()[index].values[0];
+            strArray4[index] = FormXsect.GetShapes()[index].GetSubtitle();
         }
         for (int index = 0; index < strArray4.Length; ++index)
             strArray4[index] = string.Format("{0} ({1})", (object) strArray4[index], (object) this.lengthUnit);
@@ -2237,7 +2237,7 @@ internal class SummaryTableBuilder
                 int column = index1 + 3;
                 // Report values go only to the scenario's own column (index + 3). Scenarios with
                 // no report file keep "n/a".
-                double version = SwmmVersions.smethod_4(this.scenarios[index1].gclass1_0.tswmm_0);
+                double version = SwmmVersions.GetNumber(this.scenarios[index1].gclass1_0.tswmm_0);
                 // The report wording for these continuity lines depends on the engine version. The
                 // key is chosen per scenario before the key map is built.
                 if (version > 51007.0)
@@ -2859,7 +2859,7 @@ internal class SummaryTableBuilder
     private void FillShapeLengths(TProject project, int column)
     {
         bool flag = false;
-        double[] numArray = new double[FormXsect.smethod_6().Length];
+        double[] numArray = new double[FormXsect.GetShapes().Length];
         for (int index = 0; index < numArray.Length; ++index)
             numArray[index] = 0.0;
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[8])
@@ -2949,7 +2949,7 @@ internal class SummaryTableBuilder
     private int CountSubcatchmentParameters(TProject project)
     {
         int num1 = 0;
-        double num2 = SwmmVersions.smethod_4(project.SWMM5Version);
+        double num2 = SwmmVersions.GetNumber(project.SWMM5Version);
         int[] numArray1 = project.GetProcessIndexes();
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[3])
         {
@@ -3281,7 +3281,7 @@ internal class SummaryTableBuilder
         });
         // Without a main project descriptor, the version defaults to SWMM 5.2.4. Fields 5 and 6
         // are only counted from the versions shown.
-        double num2 = this.formMain.gclass1_0 == null ? SwmmVersions.smethod_4(SwmmVersions.SwmmVersion.SWMM5_2_4) : SwmmVersions.smethod_4(this.formMain.gclass1_0.tswmm_0);
+        double num2 = this.formMain.gclass1_0 == null ? SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4) : SwmmVersions.GetNumber(this.formMain.gclass1_0.tswmm_0);
         if (num2 >= 50017.0)
             intList.Add(5);
         if (num2 >= 51006.0)

@@ -343,7 +343,7 @@ internal class SwmmFieldWriter
 		{
 			layerType = 5;
 			fields = FieldCatalog.smethod_47();
-			int shapeCode = FormXsect.smethod_13(shapeName);
+			int shapeCode = FormXsect.FindShapeIndex(shapeName);
 			switch (column)
 			{
 			case 1:

@@ -26,7 +26,7 @@ public class SwmmInputWriter : ProjectTextExporter
             this.project = swmmProject;
         }
         this.swmmVersion = version;
-        this.swmmVersionNumber = SwmmVersions.smethod_4(version);
+        this.swmmVersionNumber = SwmmVersions.GetNumber(version);
         this.directInflowCount = 0;
         this.dryWeatherInflowCount = 0;
         this.rdiiCount = 0;
@@ -221,7 +221,7 @@ public class SwmmInputWriter : ProjectTextExporter
             {
                 this.WriteOption(0x22, values[0x22]);
             }
-            if (SwmmVersions.smethod_0(this.swmmVersion))
+            if (SwmmVersions.IsCustomBuild(this.swmmVersion))
             {
                 index = 0x2b;
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(values[0x2b], "YES"))

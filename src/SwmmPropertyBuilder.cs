@@ -21,11 +21,11 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
         double swmm_version;
         if (MainForm.IsSwmmEngine() && MainForm.gclass1_0 != null)
         {
-            swmm_version = SwmmVersions.smethod_4(MainForm.gclass1_0.tswmm_0);
+            swmm_version = SwmmVersions.GetNumber(MainForm.gclass1_0.tswmm_0);
         }
         else
         {
-            swmm_version = SwmmVersions.smethod_4(SwmmVersions.SwmmVersion.SWMM5_2_4);
+            swmm_version = SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4);
         }
         if (shape.Layer.DefaultShapeType != TGIS_ShapeType.Arc)
         {

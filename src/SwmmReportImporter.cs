@@ -906,11 +906,11 @@ public class SwmmReportImporter {
 		if (string.IsNullOrEmpty(version)) {
 			return;
 		}
-		SwmmVersions.SwmmVersion swmmVersion = SwmmVersions.smethod_5(version);
-		engineVersion = SwmmVersions.smethod_4(swmmVersion);
+		SwmmVersions.SwmmVersion swmmVersion = SwmmVersions.GetVersionOrNewest(version);
+		engineVersion = SwmmVersions.GetNumber(swmmVersion);
 		flowDecimals = 2;
 		if (applyResults) {
-			string projectVersion = SwmmVersions.smethod_3(formMain.gclass1_0.tswmm_0);
+			string projectVersion = SwmmVersions.GetName(formMain.gclass1_0.tswmm_0);
 			// The version prompt only appears when the report is the project's own report file and
 			// its engine version differs from the project's.
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(version, projectVersion) && AppHelpers.EqualsIgnoreCaseTrimmed(reportPath, formMain.gclass1_0.string_111)) {

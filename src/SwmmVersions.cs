@@ -24,7 +24,7 @@ public class SwmmVersions
 	}
 
 	/// <summary>The names of the versions, in the order of the enum.</summary>
-	internal static readonly string[] string_0 = new string[]
+	internal static readonly string[] versionNames = new string[]
 	{
 		"5.0.013",
 		"5.0.018",
@@ -62,64 +62,64 @@ public class SwmmVersions
 	#region Versions
 
 	/// <summary>True for the custom builds (5.1.907 and 5.1.912_v1), which have extra options.</summary>
-	internal static bool smethod_0(SwmmVersion version)
+	internal static bool IsCustomBuild(SwmmVersion version)
 	{
 		return version == SwmmVersion.SWMM5_1_907 || version == SwmmVersion.SWMM5_1_912_v1;
 	}
 
 	/// <summary>True for the 5.2 versions.</summary>
-	internal static bool smethod_1(SwmmVersion version)
+	internal static bool IsVersion52(SwmmVersion version)
 	{
-		return smethod_4(version) >= 52000.0;
+		return GetNumber(version) >= 52000.0;
 	}
 
 	/// <summary>True for the 5.1 versions.</summary>
-	internal static bool smethod_2(SwmmVersion version)
+	internal static bool IsVersion51(SwmmVersion version)
 	{
-		double number = smethod_4(version);
+		double number = GetNumber(version);
 		return number >= 51000.0 && number < 52000.0;
 	}
 
 	/// <summary>The name of a version, e.g. "5.2.4".</summary>
-	internal static string smethod_3(SwmmVersion version)
+	internal static string GetName(SwmmVersion version)
 	{
-		return string_0[(int)version];
+		return versionNames[(int)version];
 	}
 
 	/// <summary>The name of a version, e.g. "5.2.4".</summary>
 	internal static string GetVersionName(SwmmVersion version)
 	{
-		return smethod_3(version);
+		return GetName(version);
 	}
 
 	/// <summary>The name of a version, e.g. "5.2.4".</summary>
 	internal static string GetVersionText(SwmmVersion version)
 	{
-		return smethod_3(version);
+		return GetName(version);
 	}
 
 	/// <summary>The number of a version, e.g. 52004 for 5.2.4 and 51015 for 5.1.015.</summary>
-	internal static double smethod_4(SwmmVersion version)
+	internal static double GetNumber(SwmmVersion version)
 	{
 		return versionNumbers[(int)version];
 	}
 
-	/// <summary>The number of a version (see smethod_4).</summary>
+	/// <summary>The number of a version (see GetNumber).</summary>
 	internal static double GetVersionNumber(SwmmVersion version)
 	{
-		return smethod_4(version);
+		return GetNumber(version);
 	}
 
-	/// <summary>The number of a version (see smethod_4).</summary>
+	/// <summary>The number of a version (see GetNumber).</summary>
 	internal static double ToVersionNumber(SwmmVersion version)
 	{
-		return smethod_4(version);
+		return GetNumber(version);
 	}
 
-	/// <summary>The number of a version (see smethod_4).</summary>
+	/// <summary>The number of a version (see GetNumber).</summary>
 	internal static double GetEngineVersion(SwmmVersion version)
 	{
-		return smethod_4(version);
+		return GetNumber(version);
 	}
 
 	/// <summary>The number of a version as the engine reports it in its output files.</summary>
@@ -129,22 +129,22 @@ public class SwmmVersions
 	}
 
 	/// <summary>The version of a name, or the newest version when the name is not known.</summary>
-	internal static SwmmVersion smethod_5(string name)
+	internal static SwmmVersion GetVersionOrNewest(string name)
 	{
-		return smethod_6(name, out bool isValid);
+		return FindVersion(name, out bool isValid);
 	}
 
 	/// <summary>
 	/// The version of a name, with or without a leading "SWMM" and spaces; the newest version,
 	/// with isValid false, when the name is not known.
 	/// </summary>
-	internal static SwmmVersion smethod_6(string name, out bool isValid)
+	internal static SwmmVersion FindVersion(string name, out bool isValid)
 	{
 		string text = (name ?? string.Empty).Trim();
 		if (text.StartsWith("SWMM", StringComparison.OrdinalIgnoreCase)) text = text.Substring(4).Trim();
-		for (int i = 0; i < string_0.Length; i++)
+		for (int i = 0; i < versionNames.Length; i++)
 		{
-			if (string.Equals(string_0[i], text, StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(versionNames[i], text, StringComparison.OrdinalIgnoreCase))
 			{
 				isValid = true;
 				return (SwmmVersion)i;
@@ -154,10 +154,10 @@ public class SwmmVersions
 		return SwmmVersion.SWMM5_2_4;
 	}
 
-	/// <summary>The version of a name (see smethod_6).</summary>
+	/// <summary>The version of a name (see FindVersion).</summary>
 	internal static SwmmVersion ParseVersion(string name, out bool isValid)
 	{
-		return smethod_6(name, out isValid);
+		return FindVersion(name, out isValid);
 	}
 
 	/// <summary>
@@ -170,7 +170,7 @@ public class SwmmVersions
 		{
 			foreach (string word in line.Split(new char[] { ' ', '\t', '(', ')' }, StringSplitOptions.RemoveEmptyEntries))
 			{
-				SwmmVersion version = smethod_6(word, out isValid);
+				SwmmVersion version = FindVersion(word, out isValid);
 				if (isValid) return version;
 			}
 		}
@@ -179,7 +179,7 @@ public class SwmmVersions
 	}
 
 	/// <summary>The installer of the runtime that the 5.1.013 engine needs, beside the program.</summary>
-	internal static string smethod_7()
+	internal static string GetRedistInstallerPath()
 	{
 		return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "vc_redist.x86.exe");
 	}
@@ -210,37 +210,37 @@ public class SwmmVersions
 	private static extern int swmm_close();
 
 	/// <summary>Opens the engine on an input file, with the report and output files to write.</summary>
-	internal int method_0(string inputFile, string reportFile, string outputFile)
+	internal int Open(string inputFile, string reportFile, string outputFile)
 	{
 		return swmm_open(inputFile, reportFile, outputFile);
 	}
 
 	/// <summary>Starts the simulation; saveResults is 1 to write the output file.</summary>
-	internal int method_1(int saveResults)
+	internal int Start(int saveResults)
 	{
 		return swmm_start(saveResults);
 	}
 
 	/// <summary>Runs one routing step; elapsedDays becomes 0 when the simulation is over.</summary>
-	internal int method_2(ref double elapsedDays)
+	internal int Step(ref double elapsedDays)
 	{
 		return swmm_step(ref elapsedDays);
 	}
 
 	/// <summary>Ends the simulation.</summary>
-	internal int method_3()
+	internal int End()
 	{
 		return swmm_end();
 	}
 
 	/// <summary>The runoff, flow routing and quality continuity errors, in percent.</summary>
-	internal int method_4(ref float runoffError, ref float flowError, ref float qualityError)
+	internal int GetMassBalanceErrors(ref float runoffError, ref float flowError, ref float qualityError)
 	{
 		return swmm_getMassBalErr(ref runoffError, ref flowError, ref qualityError);
 	}
 
 	/// <summary>Closes the engine.</summary>
-	internal int method_5()
+	internal int Close()
 	{
 		return swmm_close();
 	}

@@ -105,7 +105,7 @@ public class TArrow : TPrintObject
 	}
 
 	/// <summary>The selection outline of the arrow: its line, in the given pen, over the screen bounds.</summary>
-	internal void method_45(Graphics graphics, Pen pen)
+	internal void DrawSelectionOutline(Graphics graphics, Pen pen)
 	{
 		this.DrawLine(graphics, pen, this.SelectBounds);
 	}

@@ -108,13 +108,13 @@ internal class TableExporter
 		string[] array = new string[table.Columns.Count];
 		bool[] array2 = new bool[table.Columns.Count];
 		formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("10513"), tableName), table.Rows.Count);
-		int num = 0;
+		int rowsDone = 0;
 		// Advances the progress bar about every 1% of rows; tables under 100 rows advance on every
 		// row.
-		int num2 = table.Rows.Count / 100;
-		if (num2 <= 0)
+		int progressStep = table.Rows.Count / 100;
+		if (progressStep <= 0)
 		{
-			num2 = 1;
+			progressStep = 1;
 		}
 		bool created = false;
 		try
@@ -185,11 +185,11 @@ internal class TableExporter
 					}
 				}
 				command.ExecuteNonQuery();
-				num++;
-				if (num > num2)
+				rowsDone++;
+				if (rowsDone > progressStep)
 				{
 					formMain.Step(j);
-					num = 0;
+					rowsDone = 0;
 				}
 			}
 			formMain.CloseBar();
@@ -224,18 +224,18 @@ internal class TableExporter
 		Type dataType = typeof(DateTime);
 		bool[] array = new bool[table.Columns.Count];
 		formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("10513"), tableName), table.Rows.Count);
-		int num = 0;
-		int num2 = table.Rows.Count / 100;
-		if (num2 <= 0)
+		int rowsDone = 0;
+		int progressStep = table.Rows.Count / 100;
+		if (progressStep <= 0)
 		{
-			num2 = 1;
+			progressStep = 1;
 		}
 		for (int i = 0; i < table.Columns.Count; i++)
 		{
-			string text = table.Columns[i].ColumnName;
-			if (text.Contains("."))
+			string columnName = table.Columns[i].ColumnName;
+			if (columnName.Contains("."))
 			{
-				text = text.Replace(".", "_");
+				columnName = columnName.Replace(".", "_");
 			}
 			string value;
 			// In this fallback, DateTime columns are created as Text and written as quoted
@@ -259,15 +259,15 @@ internal class TableExporter
 			string value2;
 			if (i == 0)
 			{
-				value2 = string.Format("[{0}] {1}", text, value);
+				value2 = string.Format("[{0}] {1}", columnName, value);
 				stringBuilder.Append(value2);
-				stringBuilder2.AppendFormat("[{0}]", text);
+				stringBuilder2.AppendFormat("[{0}]", columnName);
 			}
 			else
 			{
-				value2 = string.Format(", [{0}] {1}", text, value);
+				value2 = string.Format(", [{0}] {1}", columnName, value);
 				stringBuilder.Append(value2);
-				stringBuilder2.AppendFormat(", [{0}]", text);
+				stringBuilder2.AppendFormat(", [{0}]", columnName);
 			}
 		}
 		stringBuilder.Append(")");
@@ -335,11 +335,11 @@ internal class TableExporter
 			value2 = string.Format(text2, value2);
 			command.CommandText = value2;
 			command.ExecuteNonQuery();
-			num++;
-			if (num > num2)
+			rowsDone++;
+			if (rowsDone > progressStep)
 			{
 				formMain.Step(j);
-				num = 0;
+				rowsDone = 0;
 			}
 		}
 		formMain.CloseBar();

@@ -70,7 +70,7 @@ public class TextBoxObject : TPrintObject
 		set
 		{
 			// Arrow styles are ignored, because a text box cannot take the arrow shape.
-			if (value.method_2() != TShape.Arrow)
+			if (value.GetShape() != TShape.Arrow)
 			{
 				style = value;
 				ApplyStyle(style);
@@ -452,17 +452,17 @@ public class TextBoxObject : TPrintObject
 			// own invalidation and property-grid refresh, and a single UpdateBounds and repaint
 			// follow. The finally block restores the canvas even if a setter throws.
 			base.Canvas = null;
-			base.BGColor = newStyle.color_0;
-			base.Border.Color = newStyle.color_1;
-			base.Border.Width = newStyle.int_0;
-			base.Border.Style = newStyle.tborderStyle_0;
-			base.DropShadow = newStyle.bool_0;
-			ShapeType = newStyle.method_2();
-			HorizontalAlign = newStyle.horizontalAlignment_0;
-			VerticalAlign = newStyle.valign_0;
-			base.Font = newStyle.font_0;
-			FontColor = newStyle.color_2;
-			IsTransparent = newStyle.bool_1;
+			base.BGColor = newStyle.backColor;
+			base.Border.Color = newStyle.borderColor;
+			base.Border.Width = newStyle.borderWidth;
+			base.Border.Style = newStyle.borderStyle;
+			base.DropShadow = newStyle.dropShadow;
+			ShapeType = newStyle.GetShape();
+			HorizontalAlign = newStyle.horizontalAlignment;
+			VerticalAlign = newStyle.verticalAlignment;
+			base.Font = newStyle.font;
+			FontColor = newStyle.textColor;
+			IsTransparent = newStyle.transparent;
 			Style.bool_2 = newStyle.bool_2;
 		}
 		finally
@@ -479,24 +479,24 @@ public class TextBoxObject : TPrintObject
 	public StyleInfo CreateStyleSnapshot()
 	{
 		StyleInfo snapshot = new StyleInfo();
-		snapshot.color_0 = base.BGColor;
-		snapshot.color_1 = base.Border.Color;
-		snapshot.int_0 = base.Border.Width;
-		snapshot.tborderStyle_0 = base.Border.Style;
-		snapshot.bool_0 = base.DropShadow;
-		snapshot.method_3(ShapeType);
-		snapshot.horizontalAlignment_0 = HorizontalAlign;
-		snapshot.valign_0 = VerticalAlign;
-		snapshot.font_0 = base.Font;
-		snapshot.color_2 = FontColor;
-		snapshot.bool_1 = IsTransparent;
+		snapshot.backColor = base.BGColor;
+		snapshot.borderColor = base.Border.Color;
+		snapshot.borderWidth = base.Border.Width;
+		snapshot.borderStyle = base.Border.Style;
+		snapshot.dropShadow = base.DropShadow;
+		snapshot.SetShape(ShapeType);
+		snapshot.horizontalAlignment = HorizontalAlign;
+		snapshot.verticalAlignment = VerticalAlign;
+		snapshot.font = base.Font;
+		snapshot.textColor = FontColor;
+		snapshot.transparent = IsTransparent;
 		// When the snapshot matches a predefined style, that style object is returned, so the
 		// style selector recognises it as the same entry.
 		StyleInfo[] styles = FormStyleSelector.smethod_5();
 		if (styles != null)
 		{
 			int i;
-			for (i = 0; i < styles.Length && !snapshot.method_4(styles[i]); i++)
+			for (i = 0; i < styles.Length && !snapshot.LooksLike(styles[i]); i++)
 			{
 			}
 			if (i < styles.Length)

@@ -541,7 +541,7 @@ internal class TimeseriesSqlLoader
 		series = new TimeSeriesType();
 		try
 		{
-			FileType fileType = FileType.smethod_0(null);
+			FileType fileType = FileType.FromPath(null);
 			fileType.TSL = task.SrcSQL;
 			fileType.Format = FileFormat.const_5;
 			// The file name is shown as "<database>:<table>".

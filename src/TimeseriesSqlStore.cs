@@ -675,7 +675,7 @@ internal class TimeseriesSqlStore
 		bool result;
 		try
 		{
-			FileType fileType = FileType.smethod_0(null);
+			FileType fileType = FileType.FromPath(null);
 			fileType.TSL = source.SrcSQL;
 			fileType.Format = FileFormat.FileTSL;
 			fileType.Name = source.SrcSQL.Database + ":" + source.SrcSQL.TableName;

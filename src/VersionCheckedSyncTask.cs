@@ -12,9 +12,9 @@ internal class VersionCheckedSyncTask : ProjectSyncTask
 	{
 		// Types 35 and 36 need engine version 52002 or later; older targets get a logged warning
 		// and the item is rejected.
-		if ((this.GetObjectType() == 35 || this.GetObjectType() == 36) && SwmmVersions.smethod_4(version) < 52002.0)
+		if ((this.GetObjectType() == 35 || this.GetObjectType() == 36) && SwmmVersions.GetNumber(version) < 52002.0)
 		{
-			this.SetWarning(string.Format(Localizer2.GetLocalizedString("10845"), this.GetName(), SwmmVersions.smethod_3(version)));
+			this.SetWarning(string.Format(Localizer2.GetLocalizedString("10845"), this.GetName(), SwmmVersions.GetName(version)));
 			ProjectSyncTask.logger(this.GetWarning());
 			return false;
 		}

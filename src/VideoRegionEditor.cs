@@ -117,7 +117,7 @@ internal class VideoRegionEditor : IRendererHost, IBounds
 		{
 			if (regionChanged)
 			{
-				setupForm.method_10(region.X, region.Y, region.Width, region.Height);
+				setupForm.SetRegion(region.X, region.Y, region.Width, region.Height);
 			}
 		}
 	}
@@ -469,7 +469,7 @@ internal class VideoRegionEditor : IRendererHost, IBounds
 			break;
 		}
 		// Sends the live size to the form during the drag. The position is sent only at mouse-up.
-		setupForm.method_7(region.Width, region.Height);
+		setupForm.ShowRegionSize(region.Width, region.Height);
 		regionChanged = true;
 	}
 

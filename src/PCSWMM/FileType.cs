@@ -351,7 +351,7 @@ namespace PCSWMM
         }
 
         /// <summary>A file of this path, see Create.</summary>
-        public static FileType smethod_0(string path)
+        public static FileType FromPath(string path)
         {
             return Create(path);
         }
@@ -661,10 +661,10 @@ namespace PCSWMM
             functionType = FindFunctionByType(category, type);
             if (functionType != null) { return true; }
 
-            string type2_2 = LocalizedTerm.Translate(category, type);
-            if (type2_2 != type)
+            string translatedType = LocalizedTerm.Translate(category, type);
+            if (translatedType != type)
             {
-                functionType = FindFunctionByType(category, type2_2);
+                functionType = FindFunctionByType(category, translatedType);
 
                 if (functionType != null) { return true; }
             }
@@ -1235,7 +1235,7 @@ namespace PCSWMM
 
         private bool IsRptFile(string path)
         {
-            string str;
+            string line;
             string std1 = "EPA STORM WATER MANAGEMENT MODEL";
             string std2 = "OPEN STORM WATER MANAGEMENT MODEL";
 
@@ -1246,20 +1246,20 @@ namespace PCSWMM
                 if (File.Exists(path))
                 {
                     sreader = new StreamReader(path);
-                    str = sreader.ReadLine();
-                    str = sreader.ReadLine();
-                    if (str == null)
+                    line = sreader.ReadLine();
+                    line = sreader.ReadLine();
+                    if (line == null)
                     {
                         return false;
                     }
 
-                    str = str.Trim();
-                    if (str.StartsWith(std1))
+                    line = line.Trim();
+                    if (line.StartsWith(std1))
                     {
                         return true;
                     }
 
-                    if (str.StartsWith(std2))
+                    if (line.StartsWith(std2))
                     {
                         return true;
                     }
@@ -1938,8 +1938,8 @@ namespace PCSWMM
 
             string path;
             int index;
-            bool flag;
-            if (target.ShowSaveDialog(false, out path, out flag, out index))
+            bool outputFile;
+            if (target.ShowSaveDialog(false, out path, out outputFile, out index))
             {
                 target.FilePath = path;
 
@@ -2015,9 +2015,9 @@ namespace PCSWMM
                         if (tslfyl.Fns != null && tslfyl.Fns.Count != 0 && tslfyl.ContainsFunction(ct.Category, ct.Type, ct.DataUnits))
                         {
                             FunctionType ct2 = tslfyl.GetOrAddFunction(ct.Category, ct.Type, ct.DataUnits);
-                            for (int num3 = 0; num3 < ct.Locations.Count; num3++)
+                            for (int locationIndex = 0; locationIndex < ct.Locations.Count; locationIndex++)
                             {
-                                TimeSeriesType tt = ct.Locations[num3];
+                                TimeSeriesType tt = ct.Locations[locationIndex];
                                 location = 0;
                                 while (location < ct2.Locations.Count)
                                 {
@@ -2878,13 +2878,13 @@ namespace PCSWMM
                 {
                     sb.AppendLine(ErrList[i]);
                 }
-                string text = sb.ToString();
+                string report = sb.ToString();
                 if (TotalError > MaxErr)
                 {
-                    text += string.Format(Localizer2.GetLocalizedString("6350"), TotalError - MaxErr);
+                    report += string.Format(Localizer2.GetLocalizedString("6350"), TotalError - MaxErr);
                 }
                 FormTextEditor editor = new FormTextEditor(AppContext.MainForm, true, Localizer2.GetLocalizedString("6351"));
-                editor.SetText(text);
+                editor.SetText(report);
                 editor.AllowEdit = false;
                 editor.ShowDialog();
             }
@@ -3949,13 +3949,13 @@ namespace PCSWMM
 
         private static string ReadString(BinaryReader reader)
         {
-            string text = null;
+            string value = null;
             int length = reader.ReadInt32();
             if (length > 0)
             {
-                text = ReadStringOfLength(reader, length);
+                value = ReadStringOfLength(reader, length);
             }
-            return text;
+            return value;
         }
 
         internal static string ReadStringOfLength(BinaryReader reader, int length)
@@ -4620,19 +4620,19 @@ namespace PCSWMM
 
         internal bool ExportToFile(string path)
         {
-            string text;
+            string content;
             FileStream stream = null;
             StreamWriter writer = null;
             try
             {
-                text = AppContext.MainForm.Graph.ExportFileToText(this);
-                if (text == "")
+                content = AppContext.MainForm.Graph.ExportFileToText(this);
+                if (content == "")
                 {
                     return false;
                 }
                 stream = new FileStream(path, FileMode.Create, FileAccess.Write);
                 writer = new StreamWriter(stream, AppHelpers.DefaultEncoding());
-                writer.Write(text);
+                writer.Write(content);
                 writer.Close();
                 writer = null;
                 stream = null;

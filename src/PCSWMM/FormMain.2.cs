@@ -29,11 +29,11 @@ using ScintillaNET;
         {
             // The working copy sits beside the project with extension .~tsp. If one already
             // exists, the user must confirm overwriting it, and only answer 1 lets loading go on.
-            string text = Path.ChangeExtension(fileName, ".~tsp");
+            string workingCopyPath = Path.ChangeExtension(fileName, ".~tsp");
             int answer = -1;
-            if (File.Exists(text))
+            if (File.Exists(workingCopyPath))
             {
-                if (!ProjectFile.ConfirmOverwriteProject(ref answer, fileName, text))
+                if (!ProjectFile.ConfirmOverwriteProject(ref answer, fileName, workingCopyPath))
                 {
                     return;
                 }
@@ -51,7 +51,7 @@ using ScintillaNET;
             // A failed copy is ignored and loading continues.
             try
             {
-                File.Copy(fileName, text, true);
+                File.Copy(fileName, workingCopyPath, true);
             }
             catch
             {
@@ -447,21 +447,21 @@ using ScintillaNET;
                 {
                     TaskDialog taskDialog = new TaskDialog(this);
                     taskDialog.SetContent(Localizer2.GetLocalizedString("2058"), Localizer2.GetLocalizedString("782"), message, (TaskDialogButtons)2, 7);
-                    string text = Localizer2.GetLocalizedString("9843");
-                    string text2 = Localizer2.GetLocalizedString("500");
-                    taskDialog.AddButtonWithDetail(7, null, text2, text);
-                    string text3 = Localizer2.GetLocalizedString("8987");
-                    string text4 = Localizer2.GetLocalizedString("8988");
-                    taskDialog.AddButtonWithDetail(8, null, text3, text4);
-                    int num = taskDialog.Execute();
+                    string clearDetail = Localizer2.GetLocalizedString("9843");
+                    string clearCaption = Localizer2.GetLocalizedString("500");
+                    taskDialog.AddButtonWithDetail(7, null, clearCaption, clearDetail);
+                    string chooseCaption = Localizer2.GetLocalizedString("8987");
+                    string chooseDetail = Localizer2.GetLocalizedString("8988");
+                    taskDialog.AddButtonWithDetail(8, null, chooseCaption, chooseDetail);
+                    int choice = taskDialog.Execute();
                     // Button 7 clears the map system to unknown, button 8 opens the system dialog,
                     // and anything else leaves it unchanged.
-                    if (num == 7)
+                    if (choice == 7)
                     {
                         this.SetCoordinateSystem(new TatukGIS.NDK.TGIS_CSUnknownCoordinateSystem());
                         return;
                     }
-                    if (num != 8)
+                    if (choice != 8)
                     {
                         return;
                     }
@@ -483,7 +483,7 @@ using ScintillaNET;
             // system.
             if (this.mapViewer.IsEmpty && this.mapViewer.Items.Count > 0 && viewerCS != null && CoordinateHelper.IsProjectedOrGeographic(viewerCS))
             {
-                string text = "<br/>{0}: {1}";
+                string lineFormat = "<br/>{0}: {1}";
                 for (int i = 0; i < this.mapViewer.Items.Count; i++)
                 {
                     TatukGIS.NDK.TGIS_Layer layer = (TatukGIS.NDK.TGIS_Layer)this.mapViewer.Items[i];
@@ -494,14 +494,14 @@ using ScintillaNET;
                         // below 1), and their converted extent misses the validity extent.
                         if (!layer.CS.CanConvert(viewerCS))
                         {
-                            stringBuilder.AppendLine(string.Format(text, layer.Name, layer.CS.Description));
+                            stringBuilder.AppendLine(string.Format(lineFormat, layer.Name, layer.CS.Description));
                         }
                         else
                         {
                             TatukGIS.NDK.TGIS_LayerVector layerVector = layer as TatukGIS.NDK.TGIS_LayerVector;
                             if (layerVector != null && layerVector.GetLastUid() < 1L && !TatukGIS.NDK.TGIS_Utils.GisIsCommonExtent(layerVector.CS.ExtentToCS(viewerCS, layerVector.Extent), validityExtent))
                             {
-                                stringBuilder2.AppendLine(string.Format(text, layer.Name, layer.CS.Description));
+                                stringBuilder2.AppendLine(string.Format(lineFormat, layer.Name, layer.CS.Description));
                             }
                         }
                     }
@@ -609,14 +609,14 @@ using ScintillaNET;
                 taskDialog.SetContent(this.projectFile.ProjectName, text, null, buttons, 0);
                 text = Localizer2.GetLocalizedString("8740");
                 taskDialog.SetFooterLink("https://www.vendor.example/redirect.aspx?item=pcswmm2Dupdate" + Help.GetHashParameter(), text);
-                int num = taskDialog.Execute();
-                if (num == 0)
+                int choice = taskDialog.Execute();
+                if (choice == 0)
                 {
                     this.projectFile.swmmVersion = SwmmVersions.SwmmVersion.SWMM5_2_4;
                     this.RefreshVersionButton();
                     this.projectFile.RequestRefresh();
                 }
-                else if (num != 1)
+                else if (choice != 1)
                 {
                     return false;
                 }

@@ -243,7 +243,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			PCSWMM.FileType linkedFileType = new AccessTableExporter(this, true).method_1(gclass309_0.PlotTimeSeriesLink);
 			if (linkedFileType == null)
 			{
-				linkedFileType = PCSWMM.FileType.smethod_0(gclass309_0.PlotTimeSeriesLink.FilePath);
+				linkedFileType = PCSWMM.FileType.FromPath(gclass309_0.PlotTimeSeriesLink.FilePath);
 				if (gclass309_0.PlotTimeSeriesLink.LoadTimeseries(linkedFileType))
 				{
 					fileType = linkedFileType;

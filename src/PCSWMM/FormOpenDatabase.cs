@@ -698,7 +698,7 @@ public class FormOpenDatabase : HelpAwareForm
             grid.DefaultCellStyle = dataGridViewCellStyle;
             if (!importEvents && targetFileType == null)
             {
-                targetFileType = FileType.smethod_0(filePath);
+                targetFileType = FileType.FromPath(filePath);
             }
 
             cmdSave.Properties.TooltipText = Localizer2.GetLocalizedString("932") + "...";

@@ -195,7 +195,7 @@ using PCSWMM;
 			// help text.
 			if (this.mainForm.IsSwmmEngine() && this.mainForm.gclass1_0 != null)
 			{
-				version = SwmmVersions.smethod_4(this.mainForm.gclass1_0.tswmm_0);
+				version = SwmmVersions.GetNumber(this.mainForm.gclass1_0.tswmm_0);
 			}
 			else
 			{

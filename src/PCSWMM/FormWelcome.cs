@@ -191,7 +191,7 @@ namespace PCSWMM
 
 		internal static string GetSwmmVersionText()
 		{
-			return SwmmVersions.smethod_3(SwmmVersions.SwmmVersion.SWMM5_0_013) + " - " + SwmmVersions.smethod_3(SwmmVersions.SwmmVersion.SWMM5_2_4);
+			return SwmmVersions.GetName(SwmmVersions.SwmmVersion.SWMM5_0_013) + " - " + SwmmVersions.GetName(SwmmVersions.SwmmVersion.SWMM5_2_4);
 		}
 
 		private string GetRegisteredName()

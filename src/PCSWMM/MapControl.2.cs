@@ -388,12 +388,12 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
         private void OnSelectAllShapesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            this.mainForm.method_521();
+            this.mainForm.SelectAllLayerShapes();
         }
 
         private void OnDeselectShapesClick(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e)
         {
-            this.mainForm.method_522();
+            this.mainForm.DeselectLayerShapes();
         }
 
         /// <summary>

@@ -585,7 +585,7 @@ namespace PCSWMM
 			FormMain mainForm = AppContext.MainForm;
 			if (mainForm.IsSwmmEngine() && mainForm.gclass1_0 != null)
 			{
-				return SwmmVersions.smethod_4(mainForm.gclass1_0.tswmm_0) >= 51013.0;
+				return SwmmVersions.GetNumber(mainForm.gclass1_0.tswmm_0) >= 51013.0;
 			}
 			return false;
 		}

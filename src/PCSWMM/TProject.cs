@@ -39,7 +39,7 @@ namespace PCSWMM
         internal void SetSWMMVersion(SwmmVersions.SwmmVersion version)
         {
             SWMM5Version = version;
-            SWMM5VersionNum = SwmmVersions.smethod_4(SWMM5Version);
+            SWMM5VersionNum = SwmmVersions.GetNumber(SWMM5Version);
         }
         public TProject()
         {

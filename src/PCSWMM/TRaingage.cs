@@ -44,7 +44,7 @@ namespace PCSWMM
 			FileType filetype = null;
 			if (!string.IsNullOrEmpty(text) && File.Exists(text))
 			{
-				filetype = FileType.smethod_0(text);
+				filetype = FileType.FromPath(text);
 				if (!filetype.LoadContents(false))
 				{
 					filetype = null;

@@ -14,7 +14,7 @@ public class StartTests
         {
             MainWindow.Pump(500);
             opened = main.gclass27_0.FindShapeInLayer(1, "J1")?.GetName();
-            resume = main.bool_36;
+            resume = main.resumeRun;
         }, new[] { inp, "-resume" });
         Directory.Delete(Path.GetDirectoryName(inp), true);
         Assert.Equal("J1", opened);

@@ -1041,9 +1041,9 @@ namespace PCSWMM.EPANET
                 // unchanged.
                 frmControl_.FormClosed += (sender, e) =>
                 {
-                    if (frmControl_.DialogResult == DialogResult.OK && frmControl_.bool_2)
+                    if (frmControl_.DialogResult == DialogResult.OK && frmControl_.textChanged)
                     {
-                        SetSimpleControlsText(frmControl_.method_4());
+                        SetSimpleControlsText(frmControl_.GetControlsText());
                         int controlsCountAfter = frm.GetEpanetProject().SimpleControls.Count;
                         //Let the caller know how many changes have been made to the simple controls.
                         onChanged(controlsCountBefore, controlsCountAfter);
@@ -1068,9 +1068,9 @@ namespace PCSWMM.EPANET
             changed = false;
             if (controlsForm.ShowDialog() == DialogResult.OK)
             {
-                if (controlsForm.bool_2)
+                if (controlsForm.textChanged)
                 {
-                    SetSimpleControlsText(controlsForm.method_4());
+                    SetSimpleControlsText(controlsForm.GetControlsText());
                     changed = true;
                 }
             }
@@ -1080,7 +1080,7 @@ namespace PCSWMM.EPANET
         internal FormSimpleControl CreateSimpleControlsForm()
         {
             var formSimpleControl = new FormSimpleControl();
-            formSimpleControl.method_5(GetSimpleControlsText());
+            formSimpleControl.LoadControlsText(GetSimpleControlsText());
             return formSimpleControl;
         }
 

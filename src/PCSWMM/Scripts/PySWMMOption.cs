@@ -643,7 +643,7 @@ namespace PCSWMM.Scripts
                 //"SLOPE", "FROUDE", "BOTH", "NONE"
                 if (object.ReferenceEquals(project, AppContext.MainForm?.GetProject())
                     && AppHelpers.EqualsIgnoreCaseTrimmed(value, "NONE")
-                    && SwmmVersions.smethod_4(AppContext.MainForm.gclass1_0.tswmm_0) < 5.2002E+4)
+                    && SwmmVersions.GetNumber(AppContext.MainForm.gclass1_0.tswmm_0) < 5.2002E+4)
                 {
                     throw new Exception(string.Format("{0} is invalid value.", value));
                 }

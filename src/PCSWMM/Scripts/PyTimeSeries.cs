@@ -87,7 +87,7 @@ namespace PCSWMM.Scripts
             if (file != null)
                 throw new Exception("File already opened: " + filePath);
 
-            file = FileType.smethod_0(filePath);
+            file = FileType.FromPath(filePath);
             formMain.GetContext().list_0.Add(file);
             // The graph is updated through Invoke, which marshals the call onto the UI thread for
             // a caller on a script thread.

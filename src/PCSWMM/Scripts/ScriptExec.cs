@@ -609,9 +609,9 @@ namespace PCSWMM.Scripts
 			Dictionary<string, object> dict = new Dictionary<string, object>();
 			void addScriptMembers(object target)
 			{
-				foreach (string memberName in (from string_0 in engine.Operations.GetMemberNames(target)
-					where isNotSystemVariable(string_0)
-					select string_0).ToArray())
+				foreach (string memberName in (from name in engine.Operations.GetMemberNames(target)
+					where isNotSystemVariable(name)
+					select name).ToArray())
 				{
 					dict[memberName] = engine.Operations.GetMember(target, memberName);
 				}
@@ -903,10 +903,10 @@ namespace PCSWMM.Scripts
 				{
 					// Searches backwards from the header match so any code before a trailing
 					// comment is kept.
-					int num2 = array[i].LastIndexOf('#', length);
-					if (num2 > 0)
+					int commentStart = array[i].LastIndexOf('#', length);
+					if (commentStart > 0)
 					{
-						array[i] = array[i].Substring(0, num2);
+						array[i] = array[i].Substring(0, commentStart);
 					}
 					else
 					{

@@ -22,10 +22,10 @@ namespace PCSWMM.Scripts
         {
         }
 
-        protected void SetError(string string_0)
+        protected void SetError(string message)
         {
             // Stores the message before throwing so callers can read ErrorMsg after catching.
-            this.ErrorMsg = this.GetMethodBody() + ": " + string_0?.TrimEnd();
+            this.ErrorMsg = this.GetMethodBody() + ": " + message?.TrimEnd();
             throw new Exception(this.ErrorMsg);
         }
 
