@@ -184,7 +184,7 @@ internal partial class AnalysisState
 
     internal void method_23(int index, ScrollableDataGridView grid) => OpenPage(index, grid);
 
-    internal void method_23(int index, StringBuilder builder) => PageSlots[index].WriteTable(builder);
+    internal void WritePageTable(int index, StringBuilder builder) => PageSlots[index].WriteTable(builder);
 
     internal void method_24(int index, ScrollableDataGridView grid, FavoritePage page) => AssignPage(index, grid, page);
 }

@@ -213,35 +213,35 @@ internal partial class AnalysisState
         EventFilePath = ini.method_5("General", "Event File", "");
         ReadPlottingPosition((string key, string defaultValue) => ini.method_5("Graph", key, defaultValue));
         SourceFiles.Clear();
-        int num = 0;
+        int keyNumber = 0;
         while (true)
         {
-            string value = $"Path{num + 1}";
-            string text = ini.method_5("Graph", value, "");
+            string value = $"Path{keyNumber + 1}";
+            string path = ini.method_5("Graph", value, "");
             // num goes up before the checks run, so the value stored for a path is its 1-based key
             // number. For example, "Path3" is stored as 3.
-            num++;
-            if (string.IsNullOrEmpty(text))
+            keyNumber++;
+            if (string.IsNullOrEmpty(path))
             {
                 break;
             }
-            text = text.Trim();
-            if (SourceFiles.ContainsKey(text))
+            path = path.Trim();
+            if (SourceFiles.ContainsKey(path))
             {
                 continue;
             }
-            if (!File.Exists(text))
+            if (!File.Exists(path))
             {
                 if (errors != null)
                 {
-                    errors.AppendLine(string.Format(Localizer2.GetLocalizedString("376") + "\r\n", text));
+                    errors.AppendLine(string.Format(Localizer2.GetLocalizedString("376") + "\r\n", path));
                 }
             }
             else
             {
                 // Holds only files that exist at load time; their key numbers may have gaps where
                 // entries were skipped.
-                SourceFiles.Add(text, num);
+                SourceFiles.Add(path, keyNumber);
             }
         }
     }
@@ -256,7 +256,7 @@ internal partial class AnalysisState
         {
             return;
         }
-        int num = 1;
+        int step = 1;
         formMain.SetProgressBar(Localizer2.GetLocalizedString("2583"), formMain.ModelBridge.SourceFiles.Count);
         foreach (string key in formMain.ModelBridge.SourceFiles.Keys)
         {
@@ -270,8 +270,8 @@ internal partial class AnalysisState
                 continue;
             }
             formMain.Graph.method_89(key, false);
-            formMain.Step(num);
-            num++;
+            formMain.Step(step);
+            step++;
         }
         formMain.CloseBar();
     }
@@ -300,12 +300,12 @@ internal partial class AnalysisState
 
     internal List<string> GetSourceFileList()
     {
-        List<string> list = new List<string>();
+        List<string> paths = new List<string>();
         foreach (string key in formMain.ModelBridge.SourceFiles.Keys)
         {
-            list.Add(key);
+            paths.Add(key);
         }
-        return list;
+        return paths;
     }
 
     /// <summary>
@@ -350,15 +350,15 @@ internal partial class AnalysisState
     /// </summary>
     internal string GetLongestDescription()
     {
-        string text = AppContext.MainForm.GIStable.method_8().Description;
+        string currentDescription = AppContext.MainForm.GIStable.method_8().Description;
         foreach (FavoritePage value in Favorites.Values)
         {
-            if (value.Description.Length > text.Length)
+            if (value.Description.Length > currentDescription.Length)
             {
-                text = value.Description;
+                currentDescription = value.Description;
             }
         }
-        return text;
+        return currentDescription;
     }
 
     /// <summary>
@@ -506,12 +506,12 @@ internal partial class AnalysisState
     /// </summary>
     internal int NextFavoriteId()
     {
-        int num = 1;
-        while (formMain.ModelBridge.Favorites.ContainsKey(num))
+        int id = 1;
+        while (formMain.ModelBridge.Favorites.ContainsKey(id))
         {
-            num++;
+            id++;
         }
-        return num;
+        return id;
     }
 
     /// <summary>

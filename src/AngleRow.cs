@@ -1,9 +1,9 @@
-/// <summary>One row of the drop table of FormSetDrop: bend angle in degrees (0 to 180, double_0) and its two drop values.</summary>
+/// <summary>One row of the drop table of FormSetDrop: bend angle in degrees (0 to 180, Angle) and its two drop values.</summary>
 internal class AngleRow
 {
-	public double double_0;
+	public double Angle;
 
-	public double double_1;
+	public double Drop;
 
-	public double double_2;
+	public double Loss;
 }

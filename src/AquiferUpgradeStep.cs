@@ -23,8 +23,8 @@ internal class AquiferUpgradeStep : UpgradeStep
 			}
 			if (items.Count > 0)
 			{
-				string text = Project().Project().vmethod_42(28) + AppConstants.ColonSeparator() + string.Format(Project().Header(), FormAquifer.EditorColumns()[13].string_0, Project().Title());
-				Project().WriteTable(text, items);
+				string caption = Project().Project().vmethod_42(28) + AppConstants.ColonSeparator() + string.Format(Project().Header(), FormAquifer.EditorColumns()[13].CaptionText, Project().Title());
+				Project().WriteTable(caption, items);
 				Project().AddItem(this);
 			}
 		}

@@ -515,9 +515,9 @@ public class ArmInterfaceExporter
       List<PCSWMM.LyrProp.TField> lyrField = this.GetResultFields();
       FunctionType functionType = this.CreateRunoffFunction();
       if (this.project != null && this.project.UnitSystem == FieldCatalog.TUnitSystem.SI)
-        functionType.DataUnits = FieldCatalog.string_66[3];
+        functionType.DataUnits = FieldCatalog.FlowUnitLabelsLower[3];
       else
-        functionType.DataUnits = FieldCatalog.string_66[0];
+        functionType.DataUnits = FieldCatalog.FlowUnitLabelsLower[0];
       foreach (SubcatchmentModel subcatchment in this.subcatchments)
         functionType.Locations.Add(subcatchment.runoffSeries);
       ProgressCounter orDisableProgress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3556"), (object) ArmLayerController.savedLayerName), functionType.Locations.Count, false);
@@ -587,10 +587,10 @@ public class ArmInterfaceExporter
           return false;
         // When the gage data type matches string_63[2], the first value is removed and this is
         // logged when the removal succeeds.
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(gage.Data[5], FieldCatalog.string_63[2]) && gageSeries.ConvertCumulativeToIncremental())
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(gage.Data[5], FieldCatalog.RainFormatKeywords[2]) && gageSeries.ConvertCumulativeToIncremental())
           this.LogError(string.Format(Localizer2.GetLocalizedString("3570"), (object) gageSeries.ID, (object) gage.ID));
         // Any data type other than string_63[0] is converted from volume to rate.
-        if (!AppHelpers.EqualsIgnoreCaseTrimmed(gage.Data[5], FieldCatalog.string_63[0]))
+        if (!AppHelpers.EqualsIgnoreCaseTrimmed(gage.Data[5], FieldCatalog.RainFormatKeywords[0]))
           gageSeries.VolumeToRate();
         // At least two samples are needed to form an interval for intensity and interpolation.
         if (gageSeries.Time != null && gageSeries.Time.Length >= 2)
@@ -612,7 +612,7 @@ public class ArmInterfaceExporter
     private bool TryReadGageData(TRaingage gage, out TimeSeriesType series)
     {
       series = new TimeSeriesType();
-      DateTime start = this.project.Options.method_23(true);
+      DateTime start = this.project.Options.GetSimulationStart(true);
       TTimeseries ttimeseries;
       // The data source decides the input. A project timeseries is looked up by name in Data[10];
       // otherwise the gage's own series is read.
@@ -635,8 +635,8 @@ public class ArmInterfaceExporter
       }
       else
       {
-        FieldCatalog.FieldDefinition subject = FieldCatalog.smethod_30()[5];
-        this.LogError(subject.string_0 + " (" + gage.ID + "): " + string.Format(Localizer2.GetLocalizedString("3396"), (object) gage.Data[13]));
+        FieldCatalog.FieldDefinition subject = FieldCatalog.GetSubcatchmentFields()[5];
+        this.LogError(subject.CaptionText + " (" + gage.ID + "): " + string.Format(Localizer2.GetLocalizedString("3396"), (object) gage.Data[13]));
         return false;
       }
       return true;

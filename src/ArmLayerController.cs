@@ -40,7 +40,7 @@ public class ArmLayerController
 
 	public void ApplyShapeValue(TGIS_Shape shape, FieldCatalog.FieldDefinition field, object value)
 	{
-		string text = field.method_7();
+		string text = field.GetLayerFieldName();
 		List<PCSWMM.LyrProp.TField> list = LayerFieldConfig.GetFieldsByAttribute(shape.Layer, text);
 		mainForm.SetShapeAttribute(shape, text, value, false, list, false);
 	}

@@ -137,10 +137,10 @@ public partial class BaseLayerProperties : UserControl
 			definition = definitions[i];
 			// A definition with an empty key or a key already in the alias map is skipped; adding
 			// it to the map here also stops duplicates within the definitions array itself.
-			if (!string.IsNullOrEmpty(definition.string_0) && !dictionary.ContainsKey(definition.string_0))
+			if (!string.IsNullOrEmpty(definition.CaptionText) && !dictionary.ContainsKey(definition.CaptionText))
 			{
-				dictionary.Add(definition.string_0, definition.string_1);
-				ColumnInfo2 item = new ColumnInfo2(definition.string_1, definition.string_0, TatukGIS.NDK.TGIS_FieldType.Float, 3);
+				dictionary.Add(definition.CaptionText, definition.ShortName);
+				ColumnInfo2 item = new ColumnInfo2(definition.ShortName, definition.CaptionText, TatukGIS.NDK.TGIS_FieldType.Float, 3);
 				chartFields.Add(item);
 			}
 		}

@@ -763,7 +763,7 @@ public partial class BaseLayerProperties : UserControl
       }
       else
       {
-        value = fieldInfos[i].string_1;
+        value = fieldInfos[i].ShortName;
       }
       values = string.Concat(values, value, ":");
     }

@@ -52,14 +52,14 @@ internal class CalgaryStorm : DesignStormTypeModel
 	{
 		if (kind == ProfileKind.Edmonton)
 		{
-			this.imethod_9(edmontonTypes);
-			this.imethod_5(4.0);
+			this.SetStormTypes(edmontonTypes);
+			this.SetDurationHours(4.0);
 		}
 		else
 		{
-			this.imethod_5(1.0);
+			this.SetDurationHours(1.0);
 		}
-		this.method_5(5);
+		this.SetTimeStep(5);
 	}
 
 	/// <summary>Chooses the return period by its name.</summary>
@@ -76,14 +76,14 @@ internal class CalgaryStorm : DesignStormTypeModel
 	/// <summary>The name carries the type (Edmonton) and the return period.</summary>
 	protected override string BuildLabel()
 	{
-		this.SeriesName = this.Kind == ProfileKind.Edmonton ? edmontonTypes[this.method_12() == 1 ? 1 : 0] + "_" + this.returnPeriod : this.returnPeriod;
+		this.SeriesName = this.Kind == ProfileKind.Edmonton ? edmontonTypes[this.GetSelectedTypeIndex() == 1 ? 1 : 0] + "_" + this.returnPeriod : this.returnPeriod;
 		return base.BuildLabel();
 	}
 
 	// The Calgary and Edmonton design storm tables are published city data that are not available here, so this storm has no profile.
 	public override bool HasData()
 	{
-		this.SetTitle("The " + this.method_0() + " distribution table is not available.");
+		this.SetTitle("The " + this.GetStormName() + " distribution table is not available.");
 		return false;
 	}
 

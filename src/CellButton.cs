@@ -84,7 +84,7 @@ class CellButton
         // MousePosition is screen based.
         if (this.grid.RectangleToScreen(this.buttonBounds).Contains(Control.MousePosition))
         {
-            SolidBrush brush = ComboCellTemplate.smethod_2(NUIManager.Palette.Highlight, this.grid);
+            SolidBrush brush = ComboCellTemplate.GetCachedBrush(NUIManager.Palette.Highlight, this.grid);
             graphics.FillRectangle(brush, this.buttonBounds);
             Pen pen = new Pen(NUIManager.Palette.Border);
             graphics.DrawRectangle(pen, this.buttonBounds);

@@ -8,7 +8,7 @@ using Nevron.UI.WinForm.Controls;
 /// <summary>
 /// Swatch in the table header showing the uncertainty value (a percentage) of the selected cells,
 /// in its colour. A click opens an UncertaintyPicker with the known values; the value picked there
-/// is reported to the table through the handler given to method_0, which colours the cells.
+/// is reported to the table through the handler given to AddValuePickedHandler, which colours the cells.
 /// </summary>
 public class CellColorPalette : Control
 {
@@ -26,24 +26,24 @@ public class CellColorPalette : Control
 	}
 
 	/// <summary>Adds the handler told of each value picked.</summary>
-	internal void method_0(LegendCommandInvokedHandler handler)
+	internal void AddValuePickedHandler(LegendCommandInvokedHandler handler)
 	{
 		valuePicked += handler;
 	}
 
 	/// <summary>Name of the field the value belongs to, shown in the picker's title.</summary>
-	internal void method_19(string name)
+	internal void SetFieldName(string name)
 	{
 		fieldName = name;
 	}
 
 	/// <summary>The value shown, -1 for none.</summary>
-	internal int method_24()
+	internal int GetValue()
 	{
 		return currentValue;
 	}
 
-	internal void method_25(int value)
+	internal void SetValue(int value)
 	{
 		currentValue = value;
 		Invalidate();
@@ -53,7 +53,7 @@ public class CellColorPalette : Control
 	/// Colour of an uncertainty value: none for 0 (or less), else from pale yellow at 1 % to red
 	/// at 100 % and above.
 	/// </summary>
-	internal Color method_27(int value)
+	internal Color GetValueColor(int value)
 	{
 		if (value <= 0)
 		{
@@ -64,14 +64,14 @@ public class CellColorPalette : Control
 	}
 
 	/// <summary>Shows the value and tells the handlers it was picked.</summary>
-	internal void method_29(int value)
+	internal void PickValue(int value)
 	{
-		method_25(value);
+		SetValue(value);
 		valuePicked?.Invoke(this, new CellColorEventArgs(value));
 	}
 
 	/// <summary>Adds a value typed in the picker to the known values.</summary>
-	internal void method_30(int value)
+	internal void AddKnownValue(int value)
 	{
 		if (!values.Contains(value))
 		{
@@ -85,14 +85,14 @@ public class CellColorPalette : Control
 		values.Clear();
 		foreach (int value in items)
 		{
-			method_30(value);
+			AddKnownValue(value);
 		}
 	}
 
 	internal void Reset()
 	{
 		values.Clear();
-		method_25(-1);
+		SetValue(-1);
 	}
 
 	protected override void OnClick(EventArgs e)
@@ -118,7 +118,7 @@ public class CellColorPalette : Control
 	{
 		base.OnPaint(e);
 		Rectangle bounds = new Rectangle(0, 0, Width - 1, Height - 1);
-		Color color = method_27(currentValue);
+		Color color = GetValueColor(currentValue);
 		if (!color.IsEmpty && Enabled)
 		{
 			using (SolidBrush brush = new SolidBrush(color))

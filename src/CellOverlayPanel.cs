@@ -354,7 +354,7 @@ internal class CellOverlayPanel : Panel
         {
             // The points are copied to unmanaged memory; the buffer belongs to the cell and is
             // freed in Reset.
-            cell.pointsPtr = NativeMethods.smethod_0(points.ToArray());
+            cell.pointsPtr = NativeMethods.AllocPointArray(points.ToArray());
             cell.pointCount = points.Count;
         }
         points.Clear();

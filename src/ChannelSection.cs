@@ -55,7 +55,7 @@ internal class ChannelSection : ArcPointSnapper
 	internal void LoadFlag(TGIS_LayerVector layer)
 	{
 		string flagText;
-		string fieldName = TransectManager2.TransectFields()[1].string_1;
+		string fieldName = TransectManager2.TransectFields()[1].ShortName;
 		if (GetArc() != null)
 		{
 			if (((TGIS_Shape)GetArc()).Uid != Uid)
@@ -1048,7 +1048,7 @@ internal class ChannelSection : ArcPointSnapper
 			}
 			if (fieldName == null)
 			{
-				fieldName = TransectManager2.TransectFields()[4].string_1;
+				fieldName = TransectManager2.TransectFields()[4].ShortName;
 			}
 
 			if (fields == null)

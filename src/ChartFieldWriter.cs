@@ -265,10 +265,10 @@ internal class ChartFieldWriter
 	/// <summary>Whether the subcatchment field is a parameter of the infiltration model (its index in FieldCatalog.INFILTRATION_METHODS).</summary>
 	internal static bool smethod_2(int infiltrationModel, string fieldName)
 	{
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_30();
-		foreach (int index in IndexSetHelper.smethod_0(infiltrationModel))
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.GetSubcatchmentFields();
+		foreach (int index in IndexSetHelper.GetInfiltrationModelFields(infiltrationModel))
 		{
-			if (string.Equals(fields[index].string_1, fieldName, StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(fields[index].ShortName, fieldName, StringComparison.OrdinalIgnoreCase))
 			{
 				return true;
 			}
@@ -290,7 +290,7 @@ internal class ChartFieldWriter
 			{
 				continue;
 			}
-			layer.AddField(name, field.tgis_FieldType_0, field.int_0, field.int_1);
+			layer.AddField(name, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
 			fieldIndexes[name] = fieldIndexes.Count;
 		}
 	}
@@ -313,27 +313,27 @@ internal class ChartFieldWriter
 	/// <summary>Whether the layer field is one of the node inflow fields.</summary>
 	internal static bool smethod_4(string fieldName)
 	{
-		return FindByName(FieldCatalog.smethod_32(), fieldName) >= 0;
+		return FindByName(FieldCatalog.GetNodeInflowFields(), fieldName) >= 0;
 	}
 
 	/// <summary>The node inflow field with this caption.</summary>
 	internal static bool smethod_5(string caption, out int index)
 	{
-		index = FindByCaption(FieldCatalog.smethod_32(), caption);
+		index = FindByCaption(FieldCatalog.GetNodeInflowFields(), caption);
 		return index >= 0;
 	}
 
 	/// <summary>The storage seepage field with this layer field name.</summary>
 	internal static bool smethod_6(string fieldName, out int index)
 	{
-		index = FindByName(FieldCatalog.smethod_44(), fieldName);
+		index = FindByName(FieldCatalog.GetSeepageLossFields(), fieldName);
 		return index >= 0;
 	}
 
 	/// <summary>The storage seepage field with this caption.</summary>
 	internal static bool smethod_7(string caption, out int index)
 	{
-		index = FindByCaption(FieldCatalog.smethod_44(), caption);
+		index = FindByCaption(FieldCatalog.GetSeepageLossFields(), caption);
 		return index >= 0;
 	}
 
@@ -353,7 +353,7 @@ internal class ChartFieldWriter
 	{
 		for (int i = 0; i < fields.Length; i++)
 		{
-			if (fields[i].string_0 == caption)
+			if (fields[i].CaptionText == caption)
 			{
 				return i;
 			}

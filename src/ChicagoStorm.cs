@@ -35,13 +35,13 @@ internal class ChicagoStorm : RainfallStormModel
 		this.c = c;
 		this.r = r;
 		this.durationMinutes = duration;
-		this.method_5(interval);
+		this.SetTimeStep(interval);
 	}
 
 	internal void SetParameters(double a, double b, double c, double r, double duration, int interval)
 	{
 		this.SetIdfCoefficients(a, b, c, r, duration, interval);
-		this.imethod_5(duration / 60.0);
+		this.SetDurationHours(duration / 60.0);
 	}
 
 	/// <summary>The time unit of t in the IDF formula: 0 minutes, 1 hours.</summary>
@@ -69,8 +69,8 @@ internal class ChicagoStorm : RainfallStormModel
 
 	public override TTimeseries GenerateSeries()
 	{
-		int step = this.method_4();
-		double total = this.durationMinutes > 0.0 ? this.durationMinutes : this.imethod_4() * 60.0;
+		int step = this.GetTimeStep();
+		double total = this.durationMinutes > 0.0 ? this.durationMinutes : this.GetDurationHours() * 60.0;
 		if (step <= 0 || total <= step || this.r <= 0.0 || this.r >= 1.0)
 		{
 			return null;

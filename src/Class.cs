@@ -666,7 +666,7 @@ internal class ProjectObjectList : LinkGridBuilder
 
         PCSWMM.TSubcatch subcatch = null;
 
-        string groundwaterField = FieldCatalog.smethod_30()[36].string_1;
+        string groundwaterField = FieldCatalog.GetSubcatchmentFields()[36].ShortName;
 
         string layerTitle;
 

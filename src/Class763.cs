@@ -18,7 +18,7 @@ internal class Class763
 	}
 
 	/// <summary>Creates the link on the panel's toolbar strip.</summary>
-	internal void method_0(Control parent)
+	internal void CreateLink(Control parent)
 	{
 		link = new LinkLabel();
 		link.AutoSize = true;
@@ -29,7 +29,7 @@ internal class Class763
 	}
 
 	/// <summary>Sets the text in the current language.</summary>
-	internal void method_2()
+	internal void UpdateText()
 	{
 		if (link != null)
 		{
@@ -38,7 +38,7 @@ internal class Class763
 	}
 
 	/// <summary>Places the link at the given point of the toolbar strip.</summary>
-	internal void method_3(int x, int y)
+	internal void PlaceAt(int x, int y)
 	{
 		if (link != null)
 		{

@@ -61,10 +61,10 @@ internal class LegacyUpgradeRule : ShapeLayerOperation
         FieldCatalog.FieldDefinition field;
 
         rule = new LegacyUpgradeRule(this.Project());
-        field = FieldCatalog.smethod_42()[position];
-        rule.label = field.string_0;
+        field = FieldCatalog.GetStorageUnitFields()[position];
+        rule.label = field.CaptionText;
         rule.defaultValue = 0;
-        rule.SelectShapes(4, field.method_7(), KindOfItem.Option1, null);
+        rule.SelectShapes(4, field.GetLayerFieldName(), KindOfItem.Option1, null);
     }
 
 
@@ -72,17 +72,17 @@ internal class LegacyUpgradeRule : ShapeLayerOperation
     {
         FieldCatalog.FieldDefinition field;
         int num;
-        field = FieldCatalog.smethod_42()[14];
-        this.label = field.string_0;
+        field = FieldCatalog.GetStorageUnitFields()[14];
+        this.label = field.CaptionText;
         // The first two entries of string_40 are skipped, so a catalog of five strings gives three
         // tokens; entry 0 is still used as the default.
-        this.tokens = new string[FieldCatalog.string_40.Length - 2];
+        this.tokens = new string[FieldCatalog.StorageShapeValues.Length - 2];
         for (num = 0; num < this.tokens.Length; num++)
         {
-            this.tokens[num] = FieldCatalog.string_40[num + 2];
+            this.tokens[num] = FieldCatalog.StorageShapeValues[num + 2];
         }
-        this.defaultValue = FieldCatalog.string_40[0];
-        this.SelectShapes(4, field.method_7(), KindOfItem.Option5, null);
+        this.defaultValue = FieldCatalog.StorageShapeValues[0];
+        this.SelectShapes(4, field.GetLayerFieldName(), KindOfItem.Option5, null);
     }
 }
 
@@ -99,27 +99,27 @@ internal class FieldDefaultsUpdate : ShapeLayerOperation
         if (this.Project().LeftMargin() < 50015d || this.Project().LeftMargin() == 51006d)
         {
             FieldCatalog.FieldDefinition field;
-            FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_44();
+            FieldCatalog.FieldDefinition[] fields = FieldCatalog.GetSeepageLossFields();
             for (int index = 0; index < fields.Length; index++)
             {
                 field = fields[index];
                 // Each field gets its own operation instance so that every field keeps its own
                 // label and item list.
                 FieldDefaultsUpdate update = new FieldDefaultsUpdate(this.Project());
-                update.label = field.string_0;
-                update.SelectShapes(4, field.method_7(), KindOfItem.Option1, null);
+                update.label = field.CaptionText;
+                update.SelectShapes(4, field.GetLayerFieldName(), KindOfItem.Option1, null);
             }
         }
     }
 
     internal override void Undo()
     {
-        string str = FieldCatalog.smethod_44()[1].string_1;
+        string str = FieldCatalog.GetSeepageLossFields()[1].ShortName;
         // The values are copied into field 13 only when this operation handles catalog field 1;
         // base.Undo then resets the original field.
         if (AppHelpers.EqualsIgnoreCaseTrimmed(str, this.fieldName))
         {
-            str = FieldCatalog.smethod_42()[13].string_1;
+            str = FieldCatalog.GetStorageUnitFields()[13].ShortName;
             object value;
             for (int i = 0; i < this.items.Count; i++)
             {
@@ -147,9 +147,9 @@ internal class ShapeFieldCopy : ShapeLayerOperation
         // Runs only when switching to 51006 from a different version.
         if ((this.Project().LeftMargin() != 51006d) && (this.Project().TopMargin() == 51006d))
         {
-            FieldCatalog.FieldDefinition field = FieldCatalog.smethod_42()[13];
-            this.label = field.string_0;
-            this.SelectShapes(4, field.method_7(), KindOfItem.Option1, null);
+            FieldCatalog.FieldDefinition field = FieldCatalog.GetStorageUnitFields()[13];
+            this.label = field.CaptionText;
+            this.SelectShapes(4, field.GetLayerFieldName(), KindOfItem.Option1, null);
         }
     }
 
@@ -159,7 +159,7 @@ internal class ShapeFieldCopy : ShapeLayerOperation
         string str;
         // Each selected shape's value is copied into the field named by catalog entry 1 before
         // base.Undo resets it.
-        str = FieldCatalog.smethod_44()[1].string_1;
+        str = FieldCatalog.GetSeepageLossFields()[1].ShortName;
         for (int i = 0; i < this.items.Count; i++)
         {
             TGIS_Shape shape = this.layer.GetShape(this.items[i].index).MakeEditable();
@@ -192,10 +192,10 @@ internal class ObsoleteOptionCleanup : ShapeLayerOperation
         ObsoleteOptionCleanup cleanup;
         FieldCatalog.FieldDefinition field;
         cleanup = new ObsoleteOptionCleanup(this.Project());
-        field = FieldCatalog.smethod_30()[position];
-        cleanup.label = field.string_0;
+        field = FieldCatalog.GetSubcatchmentFields()[position];
+        cleanup.label = field.CaptionText;
         cleanup.defaultValue = string.Empty;
-        cleanup.SelectShapes(0, field.method_7(), KindOfItem.Option0, null);
+        cleanup.SelectShapes(0, field.GetLayerFieldName(), KindOfItem.Option0, null);
     }
 
 
@@ -216,10 +216,10 @@ internal class PostVersionOptionReset : ShapeLayerOperation
         // Runs only when leaving 51006 for a later version.
         if ((this.Project().LeftMargin() == 51006d) && (this.Project().TopMargin() > 51006d))
         {
-            FieldCatalog.FieldDefinition field = FieldCatalog.smethod_30()[0x31];
-            this.label = field.string_0;
+            FieldCatalog.FieldDefinition field = FieldCatalog.GetSubcatchmentFields()[0x31];
+            this.label = field.CaptionText;
             this.defaultValue = string.Empty;
-            this.SelectShapes(0, field.method_7(), KindOfItem.Option0, null);
+            this.SelectShapes(0, field.GetLayerFieldName(), KindOfItem.Option0, null);
         }
     }
 
@@ -246,16 +246,16 @@ internal class OptionDefaultsRange : ShapeLayerOperation
             for (position = 0x2d; position <= 0x31; position++)
             {
                 OptionDefaultsRange range;
-                field = FieldCatalog.smethod_30()[position];
+                field = FieldCatalog.GetSubcatchmentFields()[position];
                 range = new OptionDefaultsRange(this.Project());
-                range.label = field.string_0;
+                range.label = field.CaptionText;
                 if (position >= 0x30)
                 {
-                    range.SelectShapes(0, field.method_7(), KindOfItem.Option0, null);
+                    range.SelectShapes(0, field.GetLayerFieldName(), KindOfItem.Option0, null);
                 }
                 else
                 {
-                    range.SelectShapes(0, field.method_7(), KindOfItem.Option2, null);
+                    range.SelectShapes(0, field.GetLayerFieldName(), KindOfItem.Option2, null);
                 }
                 // A default is assigned only when some shapes were selected.
                 if (range.items.Count > 0)
@@ -371,12 +371,12 @@ internal class LegacyOptionDefaults : ShapeLayerOperation
         FieldCatalog.FieldDefinition field;
         if (this.Project().LeftMargin() < 51010d)
         {
-            field = FieldCatalog.smethod_53()[5];
+            field = FieldCatalog.WeirFields()[5];
             // The label combines the fifth string_80 entry with the field name; the same entry is
             // passed as the selection filter.
-            this.label = FieldCatalog.string_80[4] + AppConstants.WordSpacing() + field.string_0;
-            this.SelectShapes(8, field.method_7(), KindOfItem.Option4, FieldCatalog.string_80[4]);
-            this.defaultValue = FieldCatalog.string_80[0];
+            this.label = FieldCatalog.WeirTypeKeywords[4] + AppConstants.WordSpacing() + field.CaptionText;
+            this.SelectShapes(8, field.GetLayerFieldName(), KindOfItem.Option4, FieldCatalog.WeirTypeKeywords[4]);
+            this.defaultValue = FieldCatalog.WeirTypeKeywords[0];
         }
         if (this.Project().LeftMargin() < 51013d)
         {
@@ -389,10 +389,10 @@ internal class LegacyOptionDefaults : ShapeLayerOperation
         LegacyOptionDefaults defaults;
         FieldCatalog.FieldDefinition field;
         defaults = new LegacyOptionDefaults(this.Project());
-        field = FieldCatalog.smethod_53()[position];
-        defaults.label = field.string_0;
+        field = FieldCatalog.WeirFields()[position];
+        defaults.label = field.CaptionText;
         defaults.defaultValue = string.Empty;
-        defaults.SelectShapes(8, field.method_7(), KindOfItem.Option0, null);
+        defaults.SelectShapes(8, field.GetLayerFieldName(), KindOfItem.Option0, null);
     }
 
     internal override void WriteReport()

@@ -178,17 +178,17 @@ class SeasonalPatterns
         {
             SeasonalPatterns.patterns=new FieldCatalog.FieldDefinition[]
              {
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("5046"), "NPervP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("8053")),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("249"), "DSPervP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("5512")),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1891"), "SuctHeadP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("1196")),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("5218"), "ConductP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("153")),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("809"), "IDeficitP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("7074")),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9112"), "MaxInfrP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9113")),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9114"), "MinInfrP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9115")),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9116"), "DecayP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9117")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("5046"), "NPervP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("8053")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("249"), "DSPervP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("5512")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1891"), "SuctHeadP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("1196")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("5218"), "ConductP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("153")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("809"), "IDeficitP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("7074")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9112"), "MaxInfrP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9113")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9114"), "MinInfrP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9115")),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9116"), "DecayP", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9117")),
              };
              
-             FieldCatalog.smethod_10(SeasonalPatterns.patterns);
+             FieldCatalog.NumberFields(SeasonalPatterns.patterns);
         }
       return SeasonalPatterns.patterns;
    }
@@ -200,7 +200,7 @@ class SeasonalPatterns
         index = -1;
         for(int num = 0; num < SeasonalPatterns.Patterns().Length; num++)
         {
-            if(AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SeasonalPatterns.Patterns()[num].string_1))
+            if(AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SeasonalPatterns.Patterns()[num].ShortName))
             {
                 index = num;
                 return true;
@@ -224,7 +224,7 @@ class SeasonalPatterns
             string value;
             for(num = 0; num < SeasonalPatterns.Patterns().Length; num++)
             {
-                fieldName = SeasonalPatterns.Patterns()[num].string_1;
+                fieldName = SeasonalPatterns.Patterns()[num].ShortName;
                 value = AppHelpers.GetShapeFieldString(shape, fieldName);
                 // Blank field text is stored as null so unset and empty patterns look the same to
                 // the writer.
@@ -253,7 +253,7 @@ class SeasonalPatterns
             }
             for(int num = 0; num < SeasonalPatterns.Patterns().Length; num++)
             {
-                string text = SeasonalPatterns.Patterns()[num].string_1;
+                string text = SeasonalPatterns.Patterns()[num].ShortName;
                 mainForm.SetShapeAttribute(shape, text, subcatch.SeasonPatts[num], false, fields, false);
             }
             return;
@@ -310,7 +310,7 @@ class SeasonalPatterns
     internal static bool IsPreviewMode() {
         try
         {
-            switch(AppContext.MainForm.GetProject().Options.method_19()) {
+            switch(AppContext.MainForm.GetProject().Options.GetInfiltrationModelIndex()) {
                 case 1:
                 case 4:
                     return true;
@@ -328,7 +328,7 @@ class SeasonalPatterns
     internal static bool IsBatchMode() {
         try
         {
-            switch(AppContext.MainForm.GetProject().Options.method_19())
+            switch(AppContext.MainForm.GetProject().Options.GetInfiltrationModelIndex())
             {
                 case 0:
                 case 3:
@@ -348,7 +348,7 @@ class SeasonalPatterns
         for(int i = 0; i < SeasonalPatterns.Patterns().Length; i++)
         {
             FieldCatalog.FieldDefinition definition = SeasonalPatterns.Patterns()[i];
-            config.AddOrUpdateField(definition.string_1, definition.string_0, definition.string_4, null, category);
+            config.AddOrUpdateField(definition.ShortName, definition.CaptionText, definition.DescriptionText, null, category);
         }
     }
     /// <summary>
@@ -387,7 +387,7 @@ class SeasonalPatterns
                     idx = -1;
                     for(int i = 0; i < SeasonalPatterns.Patterns().Length; i++)
                     {
-                        if(AppHelpers.EqualsIgnoreCaseTrimmed(tokens[1], SeasonalPatterns.Patterns()[i].string_1))
+                        if(AppHelpers.EqualsIgnoreCaseTrimmed(tokens[1], SeasonalPatterns.Patterns()[i].ShortName))
                         {
                             idx = i;
                             break;
@@ -440,7 +440,7 @@ class SeasonalPatterns
                         if(index == 2 && double_0 < 51011.0)
                             str = SeasonalPatterns.LegacySuctionHeadKey;
                         else
-                            str = SeasonalPatterns.Patterns()[index].string_1;
+                            str = SeasonalPatterns.Patterns()[index].ShortName;
                         string stringref = SwmmInputWriter.PadField(16, tsubcatch1.ID, 0, 0) + char_0.ToString() + SwmmInputWriter.PadField(10, str, 0, 0) + char_0.ToString() + tsubcatch1.SeasonPatts[index];
                         list.Add(stringref);
                     }

@@ -6,8 +6,8 @@ using System.Windows.Forms.VisualStyles;
 
 /// <summary>
 /// The program's combo box grid cell: painted flat by DataGridViewComboBoxCellPainter, with a
-/// grey text shown while it has no value (string_0), and optionally edited in a shared combo box
-/// that accepts typed values (method_11). Its static helpers are shared by the other custom cells
+/// grey text shown while it has no value (emptyText), and optionally edited in a shared combo box
+/// that accepts typed values (SetEditingComboBox). Its static helpers are shared by the other custom cells
 /// (button and text cells): which paint parts to draw, cached brushes, text flags, error-icon and
 /// text bounds, and the combo box drawing the visual-style renderer does not offer directly.
 /// </summary>
@@ -29,10 +29,10 @@ internal class ComboCellTemplate : DataGridViewComboBoxCell
 	private static VisualStyleRenderer comboRenderer;
 
 	/// <summary>The text shown while the cell has no value.</summary>
-	internal string string_0;
+	internal string emptyText;
 
 	/// <summary>Whether the value area gets its flat frame.</summary>
-	internal bool bool_0 = true;
+	internal bool drawFrame = true;
 
 	private bool acceptsTypedValues;
 
@@ -63,33 +63,33 @@ internal class ComboCellTemplate : DataGridViewComboBoxCell
 	public override object Clone()
 	{
 		ComboCellTemplate cell = (ComboCellTemplate)base.Clone();
-		cell.string_0 = string_0;
-		cell.bool_0 = bool_0;
+		cell.emptyText = emptyText;
+		cell.drawFrame = drawFrame;
 		cell.acceptsTypedValues = acceptsTypedValues;
 		cell.editingComboBox = editingComboBox;
 		return cell;
 	}
 
 	/// <summary>Lets the cell keep values typed in that are not among its items.</summary>
-	internal void method_1(bool value)
+	internal void SetAcceptsTypedValues(bool value)
 	{
 		acceptsTypedValues = value;
 	}
 
 	/// <summary>The drop-down button's height for the cell's font.</summary>
-	internal int method_3(Graphics graphics, DataGridViewCellStyle cellStyle)
+	internal int GetButtonHeight(Graphics graphics, DataGridViewCellStyle cellStyle)
 	{
 		return TextRenderer.MeasureText(graphics, " ", cellStyle.Font).Height + 4;
 	}
 
 	/// <summary>The cell draws its own flat combo box rather than the themed one.</summary>
-	internal bool method_9()
+	internal bool DrawsFlatComboBox()
 	{
 		return true;
 	}
 
 	/// <summary>The combo box the cell is edited in (shared by cells that offer the same names).</summary>
-	internal void method_11(ComboBoxWithDefaultText comboBox)
+	internal void SetEditingComboBox(ComboBoxWithDefaultText comboBox)
 	{
 		editingComboBox = comboBox;
 	}
@@ -124,18 +124,18 @@ internal class ComboCellTemplate : DataGridViewComboBoxCell
 	}
 
 	/// <summary>Text flags for a cell style's alignment and wrap mode.</summary>
-	internal static TextFormatFlags smethod_0(bool rightToLeft, DataGridViewContentAlignment alignment, DataGridViewTriState wrapMode)
+	internal static TextFormatFlags GetTextFormatFlags(bool rightToLeft, DataGridViewContentAlignment alignment, DataGridViewTriState wrapMode)
 	{
 		return GroupedColumnHeaderGrid.GetTextFormatFlags(rightToLeft, alignment, wrapMode);
 	}
 
-	internal static bool smethod_1(DataGridViewPaintParts paintParts)
+	internal static bool PaintsBackground(DataGridViewPaintParts paintParts)
 	{
 		return (paintParts & DataGridViewPaintParts.Background) != DataGridViewPaintParts.None;
 	}
 
 	/// <summary>A brush of the colour, kept for reuse; callers must not dispose it.</summary>
-	internal static SolidBrush smethod_2(Color color, DataGridView grid)
+	internal static SolidBrush GetCachedBrush(Color color, DataGridView grid)
 	{
 		lock (brushes)
 		{
@@ -149,22 +149,22 @@ internal class ComboCellTemplate : DataGridViewComboBoxCell
 		}
 	}
 
-	internal static bool smethod_3(DataGridViewPaintParts paintParts)
+	internal static bool PaintsSelectionBackground(DataGridViewPaintParts paintParts)
 	{
 		return (paintParts & DataGridViewPaintParts.SelectionBackground) != DataGridViewPaintParts.None;
 	}
 
-	internal static bool smethod_4(DataGridViewPaintParts paintParts)
+	internal static bool PaintsBorder(DataGridViewPaintParts paintParts)
 	{
 		return (paintParts & DataGridViewPaintParts.Border) != DataGridViewPaintParts.None;
 	}
 
-	internal static bool smethod_5(DataGridViewPaintParts paintParts)
+	internal static bool PaintsErrorIcon(DataGridViewPaintParts paintParts)
 	{
 		return (paintParts & DataGridViewPaintParts.ErrorIcon) != DataGridViewPaintParts.None;
 	}
 
-	internal static bool smethod_6(DataGridViewPaintParts paintParts)
+	internal static bool PaintsFocus(DataGridViewPaintParts paintParts)
 	{
 		return (paintParts & DataGridViewPaintParts.Focus) != DataGridViewPaintParts.None;
 	}
@@ -173,7 +173,7 @@ internal class ComboCellTemplate : DataGridViewComboBoxCell
 	/// Where the error icon goes in the value bounds: at the right end (left end when right to
 	/// left), centred vertically; empty when the bounds are too small for it.
 	/// </summary>
-	internal static Rectangle smethod_7(Rectangle valueBounds, bool rightToLeft)
+	internal static Rectangle GetErrorIconRectangle(Rectangle valueBounds, bool rightToLeft)
 	{
 		if (valueBounds.Width >= IconMarginWidth * 2 + IconWidth && valueBounds.Height >= IconMarginHeight * 2 + IconHeight)
 		{
@@ -182,32 +182,32 @@ internal class ComboCellTemplate : DataGridViewComboBoxCell
 		return Rectangle.Empty;
 	}
 
-	internal static bool smethod_8(DataGridViewPaintParts paintParts)
+	internal static bool PaintsContentForeground(DataGridViewPaintParts paintParts)
 	{
 		return (paintParts & DataGridViewPaintParts.ContentForeground) != DataGridViewPaintParts.None;
 	}
 
-	internal static bool smethod_9(DataGridViewPaintParts paintParts)
+	internal static bool PaintsContentBackground(DataGridViewPaintParts paintParts)
 	{
 		return (paintParts & DataGridViewPaintParts.ContentBackground) != DataGridViewPaintParts.None;
 	}
 
 	/// <summary>The flat one-pixel frame of a custom-rendered combo box.</summary>
-	internal static void smethod_10(Graphics graphics, Rectangle bounds)
+	internal static void DrawFlatFrame(Graphics graphics, Rectangle bounds)
 	{
 		ControlPaint.DrawBorder(graphics, bounds, SystemColors.ControlDark, ButtonBorderStyle.Solid);
 	}
 
 	/// <summary>The body of a drop-down list combo box, which looks like a button.</summary>
-	internal static void smethod_11(Graphics graphics, Rectangle bounds, ComboBoxState state)
+	internal static void DrawDropDownListBody(Graphics graphics, Rectangle bounds, ComboBoxState state)
 	{
-		VisualStyleRenderer renderer = smethod_12();
+		VisualStyleRenderer renderer = GetComboRenderer();
 		renderer.SetParameters(VisualStyleElement.ComboBox.DropDownButton.Normal.ClassName, ReadOnlyButtonPart, (int)state);
 		renderer.DrawBackground(graphics, bounds);
 	}
 
 	/// <summary>The renderer of the drop-down list combo box (its colours give the text colour).</summary>
-	internal static VisualStyleRenderer smethod_12()
+	internal static VisualStyleRenderer GetComboRenderer()
 	{
 		if (comboRenderer == null)
 		{
@@ -217,7 +217,7 @@ internal class ComboCellTemplate : DataGridViewComboBoxCell
 	}
 
 	/// <summary>The bounds the text takes inside the cell bounds when drawn with these flags.</summary>
-	internal static Rectangle smethod_13(Rectangle bounds, string text, TextFormatFlags flags, DataGridViewCellStyle cellStyle)
+	internal static Rectangle GetTextBounds(Rectangle bounds, string text, TextFormatFlags flags, DataGridViewCellStyle cellStyle)
 	{
 		if ((flags & TextFormatFlags.SingleLine) != TextFormatFlags.Default)
 		{

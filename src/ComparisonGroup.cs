@@ -749,19 +749,19 @@ internal class ComparisonGroup
                 valid_ = true;
                 break;
             case 23:
-                defaultLine = new InputLine(SwmmInputWriter.FormatPollutant(FieldCatalog.string_57, fieldSep_, 51010.0, 0), DragState.Value0);
+                defaultLine = new InputLine(SwmmInputWriter.FormatPollutant(FieldCatalog.PollutantDefaults, fieldSep_, 51010.0, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 24:
-                defaultLine = new InputLine(SwmmInputWriter.FormatLanduse(FieldCatalog.string_95, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(SwmmInputWriter.FormatLanduse(FieldCatalog.LandUseDefaults, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 25:
-                defaultLine = new InputLine(SwmmInputWriter.FormatBuildup(FieldCatalog.string_96, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(SwmmInputWriter.FormatBuildup(FieldCatalog.BuildupDefaults, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 26:
-                defaultLine = new InputLine(SwmmInputWriter.FormatWashoff(FieldCatalog.string_97, fieldSep_, 0), DragState.Value0);
+                defaultLine = new InputLine(SwmmInputWriter.FormatWashoff(FieldCatalog.WashoffDefaults, fieldSep_, 0), DragState.Value0);
                 valid_ = true;
                 break;
             case 30:
@@ -987,10 +987,10 @@ internal class ComparisonGroup
     private void BuildTransectDefaults(char separator)
     {
         string line_;
-        line_ = SwmmInputWriter.PadField(8, FieldCatalog.string_59[0], 0, 0);
+        line_ = SwmmInputWriter.PadField(8, FieldCatalog.TransectRoughnessDefaults[0], 0, 0);
         for (int i = 1; i < 3; i++)
         {
-            line_ = line_ + separator + (SwmmInputWriter.PadField(8, FieldCatalog.string_59[i], 0, 0));
+            line_ = line_ + separator + (SwmmInputWriter.PadField(8, FieldCatalog.TransectRoughnessDefaults[i], 0, 0));
         }
 
         defaultLine = new InputLine(line_, DragState.Value0);
@@ -1060,15 +1060,15 @@ internal class ComparisonGroup
     private void BuildSnowpackDefaults(char separator)
     {
         bool isUS_ = AppContext.MainForm.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS;
-        defaultLines = new InputLine[FieldCatalog.string_73.Length];
+        defaultLines = new InputLine[FieldCatalog.SnowPackSurfaceKeywords.Length];
         string[] strArray;
         if (isUS_)
         {
-            strArray = FieldCatalog.string_109;
+            strArray = FieldCatalog.SnowSurfaceDefaultsUS;
         }
         else
         {
-            strArray = FieldCatalog.string_110;
+            strArray = FieldCatalog.SnowSurfaceDefaultsSI;
         }
         string text = SwmmInputWriter.PadField(10, "*", 0, 0);
         for (int i = 0; i < strArray.Length - 1; i++)
@@ -1086,8 +1086,8 @@ internal class ComparisonGroup
                 defaultLines[j] = new InputLine(text + separator + (SwmmInputWriter.PadField(10, strArray[strArray.Length - 1], 0, 0)), DragState.Value0);
             }
         }
-        strArray = new string[FieldCatalog.string_111.Length];
-        Array.Copy(FieldCatalog.string_111, strArray, FieldCatalog.string_111.Length);
+        strArray = new string[FieldCatalog.SnowRemovalDefaults.Length];
+        Array.Copy(FieldCatalog.SnowRemovalDefaults, strArray, FieldCatalog.SnowRemovalDefaults.Length);
         if (!isUS_)
         {
             strArray[0] = "25.4";
@@ -1109,61 +1109,61 @@ internal class ComparisonGroup
     /// </summary>
     private void BuildOutfallDefaults(string[] defaults, char separator)
     {
-        defaultLines = new InputLine[FieldCatalog.string_86.Length];
+        defaultLines = new InputLine[FieldCatalog.OutfallTypeKeywords.Length];
         string text;
         string[] array = new string[defaults.Length];
         // The project defaults are copied so that setting the type slot does not change them.
         Array.Copy(defaults, array, array.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
-            array[10] = FieldCatalog.string_86[i];
+            array[10] = FieldCatalog.OutfallTypeKeywords[i];
             text = SwmmInputWriter.FormatOutfall(array, separator, false, 0);
-            text = text.Replace(FieldCatalog.string_86[i], "*");
+            text = text.Replace(FieldCatalog.OutfallTypeKeywords[i], "*");
             defaultLines[i] = new InputLine(text, DragState.Value0);
         }
     }
 
     private void BuildStorageDefaults(string[] defaults, char separator)
     {
-        defaultLines = new InputLine[FieldCatalog.string_40.Length];
+        defaultLines = new InputLine[FieldCatalog.StorageShapeValues.Length];
         double num = SwmmVersions.GetNumber(AppContext.MainForm.gclass1_0.tswmm_0);
         PCSWMM.TNode TNode_ = new PCSWMM.TNode(7);
         Array.Copy(defaults, TNode_.Data, defaults.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
-            TNode_.Data[14] = FieldCatalog.string_40[i];
+            TNode_.Data[14] = FieldCatalog.StorageShapeValues[i];
             string text = SwmmInputWriter.FormatStorage(TNode_, separator, num, true, 0);
-            text = text.Replace(FieldCatalog.string_40[i], "*");
+            text = text.Replace(FieldCatalog.StorageShapeValues[i], "*");
             defaultLines[i] = new InputLine(text, DragState.Value0);
         }
     }
 
     private void BuildDividerDefaults(string[] defaults, char separator)
     {
-        defaultLines = new InputLine[FieldCatalog.string_87.Length];
+        defaultLines = new InputLine[FieldCatalog.DividerTypeKeywords.Length];
         string text;
         string[] array = new string[defaults.Length];
         Array.Copy(defaults, array, array.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
-            array[13] = FieldCatalog.string_87[i];
+            array[13] = FieldCatalog.DividerTypeKeywords[i];
             text = SwmmInputWriter.FormatDivider(array, separator);
-            text = text.Replace(FieldCatalog.string_87[i], "*");
+            text = text.Replace(FieldCatalog.DividerTypeKeywords[i], "*");
             defaultLines[i] = new InputLine(text, DragState.Value0);
         }
     }
 
     private void BuildOutletDefaults(string[] defaults, char separator)
     {
-        defaultLines = new InputLine[FieldCatalog.string_52.Length];
+        defaultLines = new InputLine[FieldCatalog.OutletRatingCurveKeywords.Length];
         string text;
         string[] array = new string[defaults.Length];
         Array.Copy(defaults, array, array.Length);
         for (int i = 0; i < defaultLines.Length; i++)
         {
-            array[7] = FieldCatalog.string_52[i];
+            array[7] = FieldCatalog.OutletRatingCurveKeywords[i];
             text = SwmmInputWriter.FormatOutlet("*", "*", array, separator, 51010.0, 0);
-            text = text.Replace(FieldCatalog.string_52[i], "*");
+            text = text.Replace(FieldCatalog.OutletRatingCurveKeywords[i], "*");
             defaultLines[i] = new InputLine(text, DragState.Value0);
         }
     }
@@ -1438,7 +1438,7 @@ internal class ComparisonGroup
             case 11:
                 {
                     var parts = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
-                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.string_86, parts[2]);
+                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.OutfallTypeKeywords, parts[2]);
                     if (idx < 0) idx = 0;
                     reference_ = defaultLines[idx];
                     break;
@@ -1447,7 +1447,7 @@ internal class ComparisonGroup
             case 12:
                 {
                     var parts = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
-                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.string_40, parts[4]);
+                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.StorageShapeValues, parts[4]);
                     if (idx < 0) idx = 0;
                     reference_ = defaultLines[idx];
                     break;
@@ -1456,7 +1456,7 @@ internal class ComparisonGroup
             case 13:
                 {
                     var parts = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
-                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.string_87, parts[3]);
+                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.DividerTypeKeywords, parts[3]);
                     if (idx < 0) idx = 0;
                     reference_ = defaultLines[idx];
                     break;
@@ -1465,7 +1465,7 @@ internal class ComparisonGroup
             case 18:
                 {
                     var parts = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
-                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.string_52, parts[4]);
+                    int idx = SwmmInputWriter.IndexOfOption(FieldCatalog.OutletRatingCurveKeywords, parts[4]);
                     if (idx < 0) idx = 0;
                     reference_ = defaultLines[idx];
                     break;
@@ -1509,7 +1509,7 @@ internal class ComparisonGroup
             case 47:
                 {
                     var tmp = line.Split(separator_, StringSplitOptions.RemoveEmptyEntries);
-                    int objectType_ = SwmmInputWriter.IndexOfOption(FieldCatalog.string_73, tmp[1]);
+                    int objectType_ = SwmmInputWriter.IndexOfOption(FieldCatalog.SnowPackSurfaceKeywords, tmp[1]);
                     if (objectType_ < 0) objectType_ = 0;
                     reference_ = defaultLines[objectType_];
                     break;

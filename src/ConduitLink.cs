@@ -469,7 +469,7 @@ public partial class ConduitLink : LabelLayout
 	private void ReadOrifice(TGIS_Shape shape)
 	{
 		// An orifice whose Type matches this catalog entry gets a depth of zero.
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "Type"), FieldCatalog.string_47[1]))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "Type"), FieldCatalog.OrificeTypeKeywords[1]))
 		{
 			Depth = 0f;
 		}
@@ -477,7 +477,7 @@ public partial class ConduitLink : LabelLayout
 		{
 			Depth = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, "Height"));
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "XSection"), FieldCatalog.string_48[1]))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, "XSection"), FieldCatalog.OrificeShapeKeywords[1]))
 		{
 			IsRectangular = true;
 		}

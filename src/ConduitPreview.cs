@@ -196,7 +196,7 @@ public class ConduitPreview : UserControl
 			// the Diameter field.
 			if (formMain.IsEpanetEngine())
 			{
-				lengthUnit = ModelConstants.PipeColumnList()[6].method_15(project.UnitSystem);
+				lengthUnit = ModelConstants.PipeColumnList()[6].GetUnitName(project.UnitSystem);
 				ShowGeometry(Resources.Force_Main, -1);
 				return;
 			}
@@ -230,7 +230,7 @@ public class ConduitPreview : UserControl
 				}
 				((Control)inpGraph).Visible = true;
 				picArea.Visible = false;
-				double lengthFactor = Convert.ToDouble(AppHelpers.GetShapeFieldString(shape, SwmmReportImporter.GetNodeInflowColumns()[4].string_1));
+				double lengthFactor = Convert.ToDouble(AppHelpers.GetShapeFieldString(shape, SwmmReportImporter.GetNodeInflowColumns()[4].ShortName));
 				AttributesControl.smethod_4(inpGraph, transect, lengthUnit, lengthFactor, false);
 			}
 			else if (AppHelpers.EqualsIgnoreCaseTrimmed(xSection, "CUSTOM"))
@@ -250,7 +250,7 @@ public class ConduitPreview : UserControl
 				// depth before they are plotted. It is never added to the form.
 				DataGridView grid = new DataGridView();
 				FormCurve.FillGridFromCurve(grid, curve, depth);
-				FormCurve.ConfigureGraphLayout(inpGraph, "", "", FieldCatalog.smethod_24() + " " + curve.ID, true, formMain);
+				FormCurve.ConfigureGraphLayout(inpGraph, "", "", FieldCatalog.GetShapeCurveCaption() + " " + curve.ID, true, formMain);
 				FormCurve.PlotGridData(inpGraph, grid, depth);
 			}
 			else
@@ -822,26 +822,26 @@ public class ConduitPreview : UserControl
 		}
 		else
 		{
-			fields = FieldCatalog.smethod_47();
+			fields = FieldCatalog.ConduitFields();
 		}
 		for (int i = 0; i < fields.Length; i++)
 		{
 			FieldCatalog.FieldDefinition field = fields[i];
 			// Fields with an edit style of 0, and the indices that IsFieldShown rejects, are left
 			// out of the tree.
-			if ((int)field.teditStyle_0 == 0 || !IsFieldShown(i))
+			if ((int)field.Style == 0 || !IsFieldShown(i))
 			{
 				continue;
 			}
-			string fieldName = field.method_7();
+			string fieldName = field.GetLayerFieldName();
 			if (fieldIndexMap.ContainsKey(fieldName))
 			{
 				// Removing the name means a field that appears twice in the list is added to the
 				// tree only once.
 				fieldIndexMap.Remove(fieldName);
 				string value = AppHelpers.GetShapeFieldString(shape, fieldName);
-				string unit = field.string_5[unitIndex];
-				string caption = field.string_0;
+				string unit = field.Suffixes[unitIndex];
+				string caption = field.CaptionText;
 				if (!string.IsNullOrEmpty(unit))
 				{
 					caption += unit;

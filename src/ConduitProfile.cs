@@ -148,7 +148,7 @@ class ConduitProfile
         {
             return;
         }
-        string abstractToModel_ReverseKey = TransectManager2.TransectFields()[1].string_1;
+        string abstractToModel_ReverseKey = TransectManager2.TransectFields()[1].ShortName;
         string text = AppHelpers.GetShapeFieldString(shape, abstractToModel_ReverseKey);
         // Only "YES" in any letter case sets the flag; "NO", empty or any other text clears it.
         IsFlagged = text.ToUpper() == "YES";
@@ -441,7 +441,7 @@ class ConduitProfile
         }
         string units = AppContext.MainForm.GetUnitsText();
         AttributesControl.smethod_6(chart, CurrentTransect.SectionId, units);
-        FormTransect.smethod_6(chart);
+        FormTransect.ApplyChartSettings(chart);
         LoadSeries(chart);
         chart.PeLegend.Show = false;
         // A 0.01 margin keeps the outermost points off the axis edges and avoids a zero-width
@@ -972,7 +972,7 @@ class ConduitProfile
             return;
         }
         FormMain formMain = AppContext.MainForm;
-        string dtgridview_FlowFrequencyForVelocity = TransectManager2.TransectFields()[1].string_1;
+        string dtgridview_FlowFrequencyForVelocity = TransectManager2.TransectFields()[1].ShortName;
         List<PCSWMM.LyrProp.TField> abstractToModel_ReverseKey = LayerFieldConfig.GetFieldsByAttribute(targetLayer, dtgridview_FlowFrequencyForVelocity);
         for (int i = 0; i < uids.Count; i++)
         {

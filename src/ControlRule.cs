@@ -37,18 +37,18 @@ public class ControlRule
 
 	public override string ToString()
 	{
-		string text = " ";
-		StringBuilder stringBuilder = new StringBuilder();
+		string separator = " ";
+		StringBuilder result = new StringBuilder();
 		if (Prefix != null)
 		{
-			stringBuilder.Append(Prefix + text);
+			result.Append(Prefix + separator);
 		}
 		if (!string.IsNullOrEmpty(Label))
 		{
-			stringBuilder.Append(Label + text);
+			result.Append(Label + separator);
 		}
-		stringBuilder.Append(Keyword + text + Value);
-		return stringBuilder.ToString();
+		result.Append(Keyword + separator + Value);
+		return result.ToString();
 	}
 
 	/// <summary>
@@ -184,25 +184,25 @@ public class ControlRule
 	/// </summary>
 	private bool IsValidSwmmObjectValue()
 	{
-		string text = Value?.ToUpper();
-		int num = CategoryCode;
-		switch (num)
+		string upperValue = Value?.ToUpper();
+		int category = CategoryCode;
+		switch (category)
 		{
 		case 1:
 		case 2:
 			if (Attribute == "STATUS")
 			{
-				if (!(text == "OPEN"))
+				if (!(upperValue == "OPEN"))
 				{
-					return text == "CLOSED";
+					return upperValue == "CLOSED";
 				}
 				return true;
 			}
 			if (Attribute == "TIMEOPEN" || Attribute == "TIMECLOSED")
 			{
-				return ScriptEditor2.IsNumberOrClockTime(text);
+				return ScriptEditor2.IsNumberOrClockTime(upperValue);
 			}
-			if (!AppHelpers.TryParseDouble(text, out var _))
+			if (!AppHelpers.TryParseDouble(upperValue, out var _))
 			{
 				return false;
 			}
@@ -210,26 +210,26 @@ public class ControlRule
 		case 3:
 			if (Attribute == "STATUS")
 			{
-				if (!(text == "ON"))
+				if (!(upperValue == "ON"))
 				{
-					return text == "OFF";
+					return upperValue == "OFF";
 				}
 				return true;
 			}
-			if (!AppHelpers.TryParseDouble(text, out var _))
+			if (!AppHelpers.TryParseDouble(upperValue, out var _))
 			{
 				return false;
 			}
 			return true;
 		case 4:
 		case 5:
-			if (!AppHelpers.TryParseDouble(text, out var _))
+			if (!AppHelpers.TryParseDouble(upperValue, out var _))
 			{
 				return false;
 			}
 			return true;
 		case 6:
-			if (!AppHelpers.TryParseDouble(text, out var _))
+			if (!AppHelpers.TryParseDouble(upperValue, out var _))
 			{
 				return false;
 			}
@@ -245,15 +245,15 @@ public class ControlRule
 	/// </summary>
 	private bool IsValidEpanetObjectValue()
 	{
-		string text = Value?.ToUpper();
-		int num = CategoryCode;
-		if (num >= 4 && num <= 7)
+		string upperValue = Value?.ToUpper();
+		int category = CategoryCode;
+		if (category >= 4 && category <= 7)
 		{
 			if (Attribute == "STATUS")
 			{
-				return text == "OPEN" || text == "CLOSED" || text == "ACTIVE";
+				return upperValue == "OPEN" || upperValue == "CLOSED" || upperValue == "ACTIVE";
 			}
-			if (!AppHelpers.TryParseDouble(text, out var _))
+			if (!AppHelpers.TryParseDouble(upperValue, out var _))
 			{
 				return false;
 			}
@@ -314,20 +314,20 @@ public class ControlRule
 	/// Expects month/day/year with a year of at least 1000, e.g. "7/4/2001". Day is capped at 31
 	/// for every month, so 2/30 passes.
 	/// </summary>
-	private bool IsValidDate(string text)
+	private bool IsValidDate(string value)
 	{
-		string[] array = text?.Split('/');
-		if (array != null && array.Length == 3)
+		string[] parts = value?.Split('/');
+		if (parts != null && parts.Length == 3)
 		{
-			if (!AppHelpers.TryToInt(array[0], out var result) || result < 1 || result > 12)
+			if (!AppHelpers.TryToInt(parts[0], out var result) || result < 1 || result > 12)
 			{
 				return false;
 			}
-			if (!AppHelpers.TryToInt(array[1], out result) || result < 1 || result > 31)
+			if (!AppHelpers.TryToInt(parts[1], out result) || result < 1 || result > 31)
 			{
 				return false;
 			}
-			if (!AppHelpers.TryToInt(array[2], out result) || result < 1000)
+			if (!AppHelpers.TryToInt(parts[2], out result) || result < 1000)
 			{
 				return false;
 			}
@@ -339,16 +339,16 @@ public class ControlRule
 	/// <summary>
 	/// Expects month/day with no year, e.g. "12/25".
 	/// </summary>
-	private bool IsValidDayOfYear(string text)
+	private bool IsValidDayOfYear(string value)
 	{
-		string[] array = text?.Split('/');
-		if (array != null && array.Length == 2)
+		string[] parts = value?.Split('/');
+		if (parts != null && parts.Length == 2)
 		{
-			if (!AppHelpers.TryToInt(array[0], out var result) || result < 1 || result > 12)
+			if (!AppHelpers.TryToInt(parts[0], out var result) || result < 1 || result > 12)
 			{
 				return false;
 			}
-			if (!AppHelpers.TryToInt(array[1], out result) || result < 1 || result > 31)
+			if (!AppHelpers.TryToInt(parts[1], out result) || result < 1 || result > 31)
 			{
 				return false;
 			}
@@ -361,20 +361,20 @@ public class ControlRule
 	/// Requires all three parts h:m:s. Hours up to 24 and minutes or seconds up to 60 are accepted
 	/// inclusive, so "24:60:60" passes.
 	/// </summary>
-	private bool IsValidClockTime(string text)
+	private bool IsValidClockTime(string value)
 	{
-		string[] array = text?.Split(':');
-		if (array != null && array.Length == 3)
+		string[] parts = value?.Split(':');
+		if (parts != null && parts.Length == 3)
 		{
-			if (!AppHelpers.TryToInt(array[0], out var result) || result < 0 || result > 24)
+			if (!AppHelpers.TryToInt(parts[0], out var result) || result < 0 || result > 24)
 			{
 				return false;
 			}
-			if (!AppHelpers.TryToInt(array[1], out result) || result < 0 || result > 60)
+			if (!AppHelpers.TryToInt(parts[1], out result) || result < 0 || result > 60)
 			{
 				return false;
 			}
-			if (!AppHelpers.TryToInt(array[2], out result) || result < 0 || result > 60)
+			if (!AppHelpers.TryToInt(parts[2], out result) || result < 0 || result > 60)
 			{
 				return false;
 			}
@@ -436,16 +436,16 @@ public class ControlRule
 				{
 					return true;
 				}
-				int num3 = 0;
-				while (num3 < attribute.Length && char.IsDigit(attribute[num3]))
+				int digitCount = 0;
+				while (digitCount < attribute.Length && char.IsDigit(attribute[digitCount]))
 				{
-					num3++;
+					digitCount++;
 				}
-				if (num3 == 0)
+				if (digitCount == 0)
 				{
 					return false;
 				}
-				if (!AppHelpers.TryToInt(attribute.Substring(0, num3), out var result))
+				if (!AppHelpers.TryToInt(attribute.Substring(0, digitCount), out var result))
 				{
 					return false;
 				}

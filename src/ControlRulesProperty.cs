@@ -68,9 +68,9 @@ internal class ControlRulesProperty
 		{
 
             controlRulesItem = new FieldCatalog.FieldDefinition(AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("1467")), "CtrlRules", FieldCatalog.TEditStyle.esButton,0);
-			controlRulesItem.int_0 = 8;
-            controlRulesItem.type_0 = typeof(FieldPickerEditor);
-            controlRulesItem.method_9(Localizer2.GetLocalizedString("9850"));
+			controlRulesItem.FieldWidth = 8;
+            controlRulesItem.EditorType = typeof(FieldPickerEditor);
+            controlRulesItem.WithDescriptionText(Localizer2.GetLocalizedString("9850"));
 		}
 		return controlRulesItem;
 	}

@@ -453,7 +453,7 @@ internal class ConveyanceGraphView
     private void ConfigureGraph()
     {
         AttributesControl.smethod_6(conveyanceGraph, string.Empty, string.Empty);
-        FormTransect.smethod_6(conveyanceGraph);
+        FormTransect.ApplyChartSettings(conveyanceGraph);
         SetLabels();
         LoadData();
         conveyanceGraph.PeLegend.Show = false;

@@ -48,8 +48,8 @@ internal class CoordinateWriter
     private static void CreateAttributeDefinitions()
     {
         attributeDefinitions = new FieldCatalog.FieldDefinition[] {
-            new FieldCatalog.FieldDefinition(IdnFieldName, IdnFieldName).method_9(Localizer2.GetLocalizedString("9557")),
-            new FieldCatalog.FieldDefinition(IchFieldName, IchFieldName).method_9(Localizer2.GetLocalizedString("9558"))
+            new FieldCatalog.FieldDefinition(IdnFieldName, IdnFieldName).WithDescriptionText(Localizer2.GetLocalizedString("9557")),
+            new FieldCatalog.FieldDefinition(IchFieldName, IchFieldName).WithDescriptionText(Localizer2.GetLocalizedString("9558"))
         };
     }
 
@@ -122,14 +122,14 @@ internal class CoordinateWriter
         for (int i = 0; i < CoordinateWriter.GetAttributeDefinitions().Length; i++)
         {
             FieldCatalog.FieldDefinition definition = CoordinateWriter.GetAttributeDefinitions()[i];
-            string item = definition.string_1;
+            string item = definition.ShortName;
             // Each field found is removed from the map, so it is not shown again; the values are
             // shown as float under the localized category.
             if (fieldIndexMap.ContainsKey(item))
             {
                 fieldIndexMap.Remove(item);
                 string sText = AppHelpers.GetShapeFieldString(shape, item);
-                CustomPropertyItem prop = new CustomPropertyItem(definition.string_0, item, typeFromHandle, text, definition.string_4, sText, true);
+                CustomPropertyItem prop = new CustomPropertyItem(definition.CaptionText, item, typeFromHandle, text, definition.DescriptionText, sText, true);
                 customProperty.Properties.Add(prop);
             }
         }

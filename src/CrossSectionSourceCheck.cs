@@ -18,10 +18,10 @@ internal class CrossSectionSourceCheck : ShapeLayerOperation
 	{
 		if (Project().LeftMargin() < 51006.0 && Project().TopMargin() >= 51006.0)
 		{
-			FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_47()[14];
-			label = definition.string_0;
+			FieldCatalog.FieldDefinition definition = FieldCatalog.ConduitFields()[14];
+			label = definition.CaptionText;
 			defaultValue = 0;
-			SelectShapes(5, definition.method_7(), KindOfItem.Option1, null);
+			SelectShapes(5, definition.GetLayerFieldName(), KindOfItem.Option1, null);
 		}
 	}
 }

@@ -10,7 +10,7 @@ internal class CurveOptions : SubcatchmentModel
 {
 	/// <summary>Return periods (years) offered in the return period field's list; the field also
 	/// accepts a typed value.</summary>
-	internal static readonly string[] string_2 = new string[6] { "2", "5", "10", "25", "50", "100" };
+	internal static readonly string[] ReturnPeriods = new string[6] { "2", "5", "10", "25", "50", "100" };
 
 	internal CurveOptions(TGIS_Shape shape, ArmInterfaceExporter exporter) : base(shape, exporter)
 	{

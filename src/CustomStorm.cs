@@ -42,16 +42,16 @@ internal class CustomStorm : RainfallStormModel
 
 	public override TTimeseries GenerateSeries()
 	{
-		int step = this.method_4();
-		double total = this.imethod_4() * 60.0;
+		int step = this.GetTimeStep();
+		double total = this.GetDurationHours() * 60.0;
 		double rest = total - this.blockMinutes;
-		if (step <= 0 || this.blockMinutes <= 0 || rest <= 0.0 || this.method_2() <= this.blockDepth)
+		if (step <= 0 || this.blockMinutes <= 0 || rest <= 0.0 || this.GetTotalDepth() <= this.blockDepth)
 		{
 			return null;
 		}
-		double scale = this.method_6() == "in" ? 1.0 / MillimetresPerInch : 1.0;
+		double scale = this.GetDepthUnit() == "in" ? 1.0 / MillimetresPerInch : 1.0;
 		double blockRate = this.blockDepth / this.blockMinutes;
-		double restRate = (this.method_2() - this.blockDepth) / rest;
+		double restRate = (this.GetTotalDepth() - this.blockDepth) / rest;
 		double blockEnd = this.blockStart + this.blockMinutes;
 		int steps = (int)Math.Ceiling(total / step);
 		int[] minutes = new int[steps + 1];

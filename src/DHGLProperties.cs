@@ -376,7 +376,7 @@ public class DHGLProperties : MyPopup
             myPopup.Controls.AddRange(list.ToArray());
             myPopup.Title = Localizer2.GetLocalizedString("10942");
             myPopup.Height += myPopup.TitleBarBottom;
-            myPopup.HelpIndex = selector.method_0();
+            myPopup.HelpIndex = selector.GetHelpPage();
             nPopup.PlacementTarget = anchor;
             nPopup.HostedControl = myPopup;
             nPopup.Size = new Nevron.GraphicsCore.NSize(myPopup.Size);
@@ -978,7 +978,7 @@ public class DHGLProperties : MyPopup
                 if (layer != null)
                 {
                     catalogFields.Clear();
-                    FieldCatalog.smethod_74(layer, ref catalogFields, true);
+                    FieldCatalog.GetLayerFieldNames(layer, ref catalogFields, true);
                     catalogFieldNames.Clear();
                     foreach (KeyValuePair<string, string> keyValuePair in catalogFields)
                     {
@@ -1045,7 +1045,7 @@ public class DHGLProperties : MyPopup
                 if (layer != null)
                 {
                     catalogFields.Clear();
-                    FieldCatalog.smethod_74(layer, ref catalogFields, true);
+                    FieldCatalog.GetLayerFieldNames(layer, ref catalogFields, true);
                     catalogFieldNames.Clear();
                     foreach (KeyValuePair<string, string> keyValuePair in catalogFields)
                     {

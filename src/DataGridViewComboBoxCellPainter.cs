@@ -87,7 +87,7 @@ internal class DataGridViewComboBoxCellPainter
 				{
 					dropDownButtonBounds = buttonBounds;
 				}
-				if (paint && ComboCellTemplate.smethod_9(paintParts))
+				if (paint && ComboCellTemplate.PaintsContentBackground(paintParts))
 				{
 					if (flags[9])
 					{
@@ -109,7 +109,7 @@ internal class DataGridViewComboBoxCellPainter
 								}
 								else
 								{
-									ComboCellTemplate.smethod_11(graphics, valueBounds, comboState);
+									ComboCellTemplate.DrawDropDownListBody(graphics, valueBounds, comboState);
 									ComboBoxRenderer.DrawDropDownButton(graphics, buttonBounds, ComboBoxState.Normal);
 								}
 							}
@@ -336,7 +336,7 @@ internal class DataGridViewComboBoxCellPainter
 		if (textBounds.Width > 1 && textBounds.Height > 1)
 		{
 			bool showFocusCues = AppHelpers.GetPrivatePropertyValue(this.cell.DataGridView, "ShowFocusCues", typeof(DataGridView)) as bool? ?? this.cell.DataGridView.Focused;
-			if (flags[5] && !flags[6] && (ComboCellTemplate.smethod_6(paintParts) & showFocusCues) && this.cell.DataGridView.Focused & paint)
+			if (flags[5] && !flags[6] && (ComboCellTemplate.PaintsFocus(paintParts) & showFocusCues) && this.cell.DataGridView.Focused & paint)
 			{
 				if (flags[1])
 				{
@@ -373,13 +373,13 @@ internal class DataGridViewComboBoxCellPainter
 				// the border inside the value area.
 				valueBounds.Width--;
 				valueBounds.Height--;
-				if (!flags[6] & paint && ComboCellTemplate.smethod_9(paintParts) && flags[8])
+				if (!flags[6] & paint && ComboCellTemplate.PaintsContentBackground(paintParts) && flags[8])
 				{
 					graphics.DrawRectangle(borderPen, valueBounds);
 				}
 			}
 			this.PaintText(graphics, textBounds, flags, value, cellStyle, rightToLeft);
-			if (this.cell.DataGridView.ShowCellErrors & paint && ComboCellTemplate.smethod_5(paintParts))
+			if (this.cell.DataGridView.ShowCellErrors & paint && ComboCellTemplate.PaintsErrorIcon(paintParts))
 			{
 				AppHelpers.InvokeNonPublicMethod(this.cellType, this.cell, "PaintErrorIcon", new object[]
 				{
@@ -403,7 +403,7 @@ internal class DataGridViewComboBoxCellPainter
 		}
 		if (!string.IsNullOrEmpty(errorText))
 		{
-			return ComboCellTemplate.smethod_7(errorIconBounds, rightToLeft);
+			return ComboCellTemplate.GetErrorIconRectangle(errorIconBounds, rightToLeft);
 		}
 		return Rectangle.Empty;
 	}
@@ -413,7 +413,7 @@ internal class DataGridViewComboBoxCellPainter
 		ComboCellTemplate comboCell = this.cell as ComboCellTemplate;
 		if (comboCell != null)
 		{
-			return comboCell.method_3(graphics, cellStyle);
+			return comboCell.GetButtonHeight(graphics, cellStyle);
 		}
 		// This 8 px height is used for cells that are not ComboCellTemplate.
 		return 8;
@@ -439,7 +439,7 @@ internal class DataGridViewComboBoxCellPainter
 			textBounds.Height -= verticalOffset;
 			if (textBounds.Width > 0 && textBounds.Height > 0)
 			{
-				TextFormatFlags textFormatFlags = ComboCellTemplate.smethod_0(rightToLeft, cellStyle.Alignment, cellStyle.WrapMode);
+				TextFormatFlags textFormatFlags = ComboCellTemplate.GetTextFormatFlags(rightToLeft, cellStyle.Alignment, cellStyle.WrapMode);
 				// While the cell is being edited, the editing control shows the text, so none is
 				// drawn here.
 				if (!flags[6])
@@ -451,7 +451,7 @@ internal class DataGridViewComboBoxCellPainter
 					Color color;
 					if (flags[4] && (flags[9] || flags[8]))
 					{
-						color = ComboCellTemplate.smethod_12().GetColor(ColorProperty.TextColor);
+						color = ComboCellTemplate.GetComboRenderer().GetColor(ColorProperty.TextColor);
 					}
 					else if (flags[7])
 					{
@@ -471,7 +471,7 @@ internal class DataGridViewComboBoxCellPainter
 						ComboCellTemplate comboCell = this.cell as ComboCellTemplate;
 						if (comboCell != null)
 						{
-							text = comboCell.string_0;
+							text = comboCell.emptyText;
 						}
 					}
 					TextRenderer.DrawText(graphics, text, cellStyle.Font, textBounds, color, textFormatFlags);
@@ -496,10 +496,10 @@ internal class DataGridViewComboBoxCellPainter
 		if (comboCell != null)
 		{
 			flatStyle = comboCell.FlatStyle;
-			customRendering = comboCell.method_9();
+			customRendering = comboCell.DrawsFlatComboBox();
 			displayStyle = comboCell.DisplayStyle;
 			currentCellOnly = comboCell.DisplayStyleForCurrentCellOnly;
-			paintFrame = comboCell.bool_0;
+			paintFrame = comboCell.drawFrame;
 		}
 		bool isFlatOrPopup = flatStyle == FlatStyle.Flat || flatStyle == FlatStyle.Popup;
 		bool isPopupHot = flatStyle == FlatStyle.Popup && mouseEnteredCell.Y == rowIndex && mouseEnteredCell.X == this.cell.ColumnIndex;
@@ -512,7 +512,7 @@ internal class DataGridViewComboBoxCellPainter
 		{
 			comboState = ComboBoxState.Hot;
 		}
-		if (paint && ComboCellTemplate.smethod_4(paintParts))
+		if (paint && ComboCellTemplate.PaintsBorder(paintParts))
 		{
 			AppHelpers.InvokeNonPublicMethod(this.cellType, this.cell, "PaintBorder", new object[]
 			{
@@ -543,18 +543,18 @@ internal class DataGridViewComboBoxCellPainter
 		// Cells with a button keep the normal back colour even when selected.
 		if (CellButton.HasButton(this.cell.DataGridView.Rows[rowIndex].Cells[this.cell.ColumnIndex]))
 		{
-			this.backgroundBrush = ComboCellTemplate.smethod_2(cellStyle.BackColor, this.cell.DataGridView);
+			this.backgroundBrush = ComboCellTemplate.GetCachedBrush(cellStyle.BackColor, this.cell.DataGridView);
 		}
-		else if ((ComboCellTemplate.smethod_3(paintParts) & isSelected) && !isEditing)
+		else if ((ComboCellTemplate.PaintsSelectionBackground(paintParts) & isSelected) && !isEditing)
 		{
-			this.backgroundBrush = ComboCellTemplate.smethod_2(cellStyle.SelectionBackColor, this.cell.DataGridView);
+			this.backgroundBrush = ComboCellTemplate.GetCachedBrush(cellStyle.SelectionBackColor, this.cell.DataGridView);
 		}
 		else
 		{
-			this.backgroundBrush = ComboCellTemplate.smethod_2(cellStyle.BackColor, this.cell.DataGridView);
+			this.backgroundBrush = ComboCellTemplate.GetCachedBrush(cellStyle.BackColor, this.cell.DataGridView);
 		}
 		// Padding and backgrounds are filled only with an opaque brush (alpha 255).
-		if (paint && ComboCellTemplate.smethod_1(paintParts) && this.backgroundBrush.Color.A == 255 && valueBounds.Width > 0 && valueBounds.Height > 0)
+		if (paint && ComboCellTemplate.PaintsBackground(paintParts) && this.backgroundBrush.Color.A == 255 && valueBounds.Width > 0 && valueBounds.Height > 0)
 		{
 			this.PaintPadding(graphics, valueBounds, cellStyle, this.backgroundBrush, rightToLeft);
 		}
@@ -576,17 +576,17 @@ internal class DataGridViewComboBoxCellPainter
 		{
 			if (renderVisualStyles && showComboBox)
 			{
-				if (customRender && ComboCellTemplate.smethod_1(paintParts) && this.backgroundBrush.Color.A == 255)
+				if (customRender && ComboCellTemplate.PaintsBackground(paintParts) && this.backgroundBrush.Color.A == 255)
 				{
 					graphics.FillRectangle(this.backgroundBrush, valueBounds.Left, valueBounds.Top, valueBounds.Width, valueBounds.Height);
 				}
-				if (ComboCellTemplate.smethod_9(paintParts))
+				if (ComboCellTemplate.PaintsContentBackground(paintParts))
 				{
 					if (customRender)
 					{
 						if (paintFrame)
 						{
-							ComboCellTemplate.smethod_10(graphics, valueBounds);
+							ComboCellTemplate.DrawFlatFrame(graphics, valueBounds);
 						}
 					}
 					else
@@ -594,14 +594,14 @@ internal class DataGridViewComboBoxCellPainter
 						ComboBoxRenderer.DrawTextBox(graphics, valueBounds, comboState);
 					}
 				}
-				if (!customRender && ComboCellTemplate.smethod_1(paintParts) && this.backgroundBrush.Color.A == 255 && valueBounds.Width > 2 && valueBounds.Height > 2)
+				if (!customRender && ComboCellTemplate.PaintsBackground(paintParts) && this.backgroundBrush.Color.A == 255 && valueBounds.Width > 2 && valueBounds.Height > 2)
 				{
 					// The renderer's text box frame is drawn first, then the inside is filled,
 					// leaving its 1 px frame.
 					graphics.FillRectangle(this.backgroundBrush, valueBounds.Left + 1, valueBounds.Top + 1, valueBounds.Width - 2, valueBounds.Height - 2);
 				}
 			}
-			else if (ComboCellTemplate.smethod_1(paintParts) && this.backgroundBrush.Color.A == 255)
+			else if (ComboCellTemplate.PaintsBackground(paintParts) && this.backgroundBrush.Color.A == 255)
 			{
 				if (customRender && showDropDownButton && !showComboBox)
 				{

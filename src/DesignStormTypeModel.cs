@@ -26,12 +26,12 @@ class DesignStormTypeModel : RainfallStormModel
 
     protected int ComputeKey()
     {
-        return AppHelpers.IndexOfTrimmedMatch(this.SeriesName, this.imethod_8());
+        return AppHelpers.IndexOfTrimmedMatch(this.SeriesName, this.GetStormTypes());
     }
 
     protected override string BuildLabel()
     {
-        return this.method_0() + "_" + this.SeriesName + "_" + this.method_2().ToString() + this.method_6();
+        return this.GetStormName() + "_" + this.SeriesName + "_" + this.GetTotalDepth().ToString() + this.GetDepthUnit();
     }
 
     protected virtual bool UseDirectValues()
@@ -47,13 +47,13 @@ class DesignStormTypeModel : RainfallStormModel
     public override TTimeseries CreateSeries()
         
     {
-        TTimeseries series = this.method_9();
-        double[] profile = this.vmethod_0();
-        this.imethod_7(FormRaingage.smethod_10(this.method_4()));
+        TTimeseries series = this.NewSeries();
+        double[] profile = this.GetStormProfile();
+        this.SetIntervalText(FormRaingage.MinutesToTimeText(this.GetTimeStep()));
 
         // A multiplier of zero or less yields no series, even though the step setting above has
         // already been applied.
-        if (this.method_2() <= 0.0)
+        if (this.GetTotalDepth() <= 0.0)
         {
             return null;
         }
@@ -77,14 +77,14 @@ class DesignStormTypeModel : RainfallStormModel
         {
             // Direct-value series are rounded to a fixed 5 decimals here, while the percentage
             // path leaves rounding to the series.
-            int num = 5;
+            int decimals = 5;
             {
-                double num2;
+                double value;
                 int i = 0;
                 for (; i < series.Values.Count; i++)
                 {
-                    num2 = AppHelpers.ParseDoubleOrZero(series.Values[i]);
-                    series.Values[i] = System.Math.Round(num2, num).ToString() ?? "";
+                    value = AppHelpers.ParseDoubleOrZero(series.Values[i]);
+                    series.Values[i] = System.Math.Round(value, decimals).ToString() ?? "";
                 }
             }
         }
@@ -103,24 +103,24 @@ class DesignStormTypeModel : RainfallStormModel
             return;
         }
 
-        series.Comment = series.Comment + Localizer2.GetLocalizedString("4339") + this.imethod_17() + ".";
+        series.Comment = series.Comment + Localizer2.GetLocalizedString("4339") + this.GetProfileSource() + ".";
 
         for (int j = 0; j < profile.Length; j++)
         {
             series.Dates.Add("");
             // Times start at zero and advance one step per entry. With a step of 5, entries land
             // at 0, 5, 10 and so on.
-            series.Times.Add(FormRaingage.smethod_10(i));
-            i += this.method_4();
+            series.Times.Add(FormRaingage.MinutesToTimeText(i));
+            i += this.GetTimeStep();
             // Profile entries are percentages of the multiplier, so 25 with a multiplier of 40
             // gives 25 * 40 / 100 = 10.
-            double num = profile[j] * this.method_2() / 100.0;
-            series.Values.Add(num.ToString() ?? "");
+            double depth = profile[j] * this.GetTotalDepth() / 100.0;
+            series.Values.Add(depth.ToString() ?? "");
         }
-        int mode = this.imethod_2();
+        int mode = this.GetRainFormat();
         if (mode == 0)
         {
-            series.ScaleFromPerMinute(this.method_4());
+            series.ScaleFromPerMinute(this.GetTimeStep());
         }
         if (mode == 2)
         {
@@ -135,24 +135,24 @@ class DesignStormTypeModel : RainfallStormModel
         for (int j = 0; j < profile.Length; j++)
         {
             series.Dates.Add("");
-            series.Times.Add(FormRaingage.smethod_10(i));
-            i += this.method_4();
+            series.Times.Add(FormRaingage.MinutesToTimeText(i));
+            i += this.GetTimeStep();
             // Entries here are used as plain fractions, so 0.25 with a multiplier of 40 gives 10.
-            double num = profile[j] * this.method_2();
-            series.Values.Add(num.ToString() ?? "");
+            double depth = profile[j] * this.GetTotalDepth();
+            series.Values.Add(depth.ToString() ?? "");
         }
         series.TrimEnds();
 
         // Mode 2 keeps the scaled values as they stand. Every other mode takes step differences
         // first, and mode 0 then rescales those differences by the step.
-        int mode = this.imethod_2();
+        int mode = this.GetRainFormat();
         if (mode != 2)
         {
             series.ComputeDifferences();
         }
         if (mode == 0)
         {
-            series.ScaleFromPerMinute(this.method_4());
+            series.ScaleFromPerMinute(this.GetTimeStep());
         }
     }
 }

@@ -32,7 +32,7 @@ public class DisabledAwareTextCell : DataGridViewTextBoxCell
         // grid has no such property: its own setting is taken); it decides which padding side is
         // applied first and how text is aligned.
         var rightToLeftInternal = AppHelpers.GetPrivatePropertyValue(DataGridView, "RightToLeftInternal", typeof(DataGridView)) as bool? ?? DataGridView.RightToLeft == RightToLeft.Yes;
-        if (paint && ComboCellTemplate.smethod_4(paintParts))
+        if (paint && ComboCellTemplate.PaintsBorder(paintParts))
         {
             PaintBorder(graphics, clipBounds, cellBounds, cellStyle, advancedBorderStyle);
         }
@@ -48,15 +48,15 @@ public class DisabledAwareTextCell : DataGridViewTextBoxCell
         var isSelected = (cellState & DataGridViewElementStates.Selected) != 0;
         if (PaintsSelectionBackground(paintParts) && isSelected && !isEditing)
         {
-            solidBrush = ComboCellTemplate.smethod_2(cellStyle.SelectionBackColor, DataGridView);
+            solidBrush = ComboCellTemplate.GetCachedBrush(cellStyle.SelectionBackColor, DataGridView);
         }
         else
         {
-            solidBrush = ComboCellTemplate.smethod_2(cellStyle.BackColor, DataGridView);
+            solidBrush = ComboCellTemplate.GetCachedBrush(cellStyle.BackColor, DataGridView);
         }
         // Only a fully opaque brush fills the background, and only when the border-trimmed area is
         // non-empty.
-        if (paint && ComboCellTemplate.smethod_1(paintParts) && solidBrush.Color.A == 255 && bounds.Width > 0 && bounds.Height > 0)
+        if (paint && ComboCellTemplate.PaintsBackground(paintParts) && solidBrush.Color.A == 255 && bounds.Width > 0 && bounds.Height > 0)
         {
             graphics.FillRectangle(solidBrush, bounds);
         }
@@ -86,10 +86,10 @@ public class DisabledAwareTextCell : DataGridViewTextBoxCell
             bounds.Height -= verticalOffset + 1;
             if (bounds.Width > 0 && bounds.Height > 0)
             {
-                var textFormatFlags = ComboCellTemplate.smethod_0(rightToLeftInternal, cellStyle.Alignment, cellStyle.WrapMode);
+                var textFormatFlags = ComboCellTemplate.GetTextFormatFlags(rightToLeftInternal, cellStyle.Alignment, cellStyle.WrapMode);
                 if (paint)
                 {
-                    if (ComboCellTemplate.smethod_8(paintParts))
+                    if (ComboCellTemplate.PaintsContentForeground(paintParts))
                     {
                         if ((textFormatFlags & TextFormatFlags.SingleLine) != 0)
                         {
@@ -109,15 +109,15 @@ public class DisabledAwareTextCell : DataGridViewTextBoxCell
                 }
                 else
                 {
-                    resultBounds = ComboCellTemplate.smethod_13(bounds, text, textFormatFlags, cellStyle);
+                    resultBounds = ComboCellTemplate.GetTextBounds(bounds, text, textFormatFlags, cellStyle);
                 }
             }
         }
         else if (computeErrorIconBounds && !string.IsNullOrEmpty(errorText))
         {
-            resultBounds = ComboCellTemplate.smethod_7(valueBounds, rightToLeftInternal);
+            resultBounds = ComboCellTemplate.GetErrorIconRectangle(valueBounds, rightToLeftInternal);
         }
-        if (DataGridView.ShowCellErrors && paint && ComboCellTemplate.smethod_5(paintParts))
+        if (DataGridView.ShowCellErrors && paint && ComboCellTemplate.PaintsErrorIcon(paintParts))
         {
             PaintCellErrorIcon(graphics, cellBounds, valueBounds, errorText);
         }

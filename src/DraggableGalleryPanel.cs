@@ -97,7 +97,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		{
 			get
 			{
-				return this.ownerControl.class986_0;
+				return this.ownerControl.DragHandler;
 			}
 		}
 
@@ -172,7 +172,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		{
 			if (base.Visible)
 			{
-				return this.ownerControl.method_57(this);
+				return this.ownerControl.GetPanelBounds(this);
 			}
 			return Rectangle.Empty;
 		}
@@ -198,11 +198,11 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					// A drop that misses every visible panel is first offered to DropOnGroup. Only
 					// if that declines does the item fall back to the in-panel handling below.
 					DraggableGalleryPanel drag_owner = null;
-					for (int i = 0; i < this.ownerControl.class979_0.Length; i++)
+					for (int i = 0; i < this.ownerControl.TilePanels.Length; i++)
 					{
-						if (this.ownerControl.class979_0[i].GetVisibleBounds().IntersectsWith(this.dragItem.hostGallery.DragInfo.method_8()))
+						if (this.ownerControl.TilePanels[i].GetVisibleBounds().IntersectsWith(this.dragItem.hostGallery.DragInfo.method_8()))
 						{
-							drag_owner = this.ownerControl.class979_0[i];
+							drag_owner = this.ownerControl.TilePanels[i];
 							break;
 						}
 					}
@@ -219,7 +219,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 						// scenario list is rebuilt.
 						if (base.Items.Count == 0)
 						{
-							this.ownerControl.method_55(this);
+							this.ownerControl.RemoveEmptyGroup(this);
 						}
 						else
 						{
@@ -272,10 +272,10 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 				{
 					return false;
 				}
-				if (!this.ownerControl.method_2())
+				if (!this.ownerControl.AllowsAnyFile())
 				{
 					string file_path = this.dragItem.GetEntry().FilePath;
-					if (!file_path.StartsWith(this.ownerControl.method_0()))
+					if (!file_path.StartsWith(this.ownerControl.GetProjectsFolder()))
 					{
 						// Files outside the method_0 folder need the user's confirmation. They are
 						// then added through method_25 instead of being moved by index.
@@ -300,22 +300,22 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 				if (gallery_indices.Length > 0)
 				{
 					index_new = gallery_indices.Length - 1;
-					Rectangle rectangle = ownerControl.class979_0[gallery_indices[index_new]].GetVisibleBounds();
+					Rectangle rectangle = ownerControl.TilePanels[gallery_indices[index_new]].GetVisibleBounds();
 					if (rect_drag.X > rectangle.Right)
 					{
-						index_found = ownerControl.class979_0.Length;
+						index_found = ownerControl.TilePanels.Length;
 						int x_group = rectangle.X;
 						int index = gallery_indices[index_new];
 						int num;
-						for (num = index + 1; num < ownerControl.class979_0.Length; num++)
+						for (num = index + 1; num < ownerControl.TilePanels.Length; num++)
 						{
-							rectangle = ownerControl.class979_0[num].GetVisibleBounds();
+							rectangle = ownerControl.TilePanels[num].GetVisibleBounds();
 							if (rectangle.X != x_group)
 							{
 								break;
 							}
 						}
-						if (num < ownerControl.class979_0.Length)
+						if (num < ownerControl.TilePanels.Length)
 						{
 							index_found = num;
 						}
@@ -329,7 +329,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					int pct_overlap = 0;
 					for (int i = 0; i < gallery_indices.Length; i++)
 					{
-						Rectangle rectangle = ownerControl.class979_0[gallery_indices[i]].GetVisibleBounds();
+						Rectangle rectangle = ownerControl.TilePanels[gallery_indices[i]].GetVisibleBounds();
 						rectangle.Height = ownerControl.Height;
 						Rectangle rect_intersect = Rectangle.Intersect(rectangle, rect_drag);
 						int pct_rect_intersect = rect_intersect.Width * rect_intersect.Height;
@@ -354,19 +354,19 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					if (index_found >= gallery_indices.Length - 1)
 					{
 						index_found = gallery_indices.Length - 1;
-						Rectangle rectangle = ownerControl.class979_0[gallery_indices[index_found]].GetVisibleBounds();
+						Rectangle rectangle = ownerControl.TilePanels[gallery_indices[index_found]].GetVisibleBounds();
 						int x_group = rectangle.X;
-						index_last = ownerControl.class979_0.Length;
+						index_last = ownerControl.TilePanels.Length;
 						int num2;
-						for (num2 = index_first + 1; num2 < ownerControl.class979_0.Length; num2++)
+						for (num2 = index_first + 1; num2 < ownerControl.TilePanels.Length; num2++)
 						{
-							rectangle = ownerControl.class979_0[num2].GetVisibleBounds();
+							rectangle = ownerControl.TilePanels[num2].GetVisibleBounds();
 							if (rectangle.X != x_group)
 							{
 								break;
 							}
 						}
-						if (num2 < ownerControl.class979_0.Length)
+						if (num2 < ownerControl.TilePanels.Length)
 						{
 							index_last = num2;
 						}
@@ -377,7 +377,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					}
 
 					// Get fixed group-width;
-					Rectangle rect_group = ownerControl.class979_0[index_first].GetVisibleBounds();
+					Rectangle rect_group = ownerControl.TilePanels[index_first].GetVisibleBounds();
 					int width = rect_group.Width;
 
 					// Find next gallery with correct fixed group-width;
@@ -385,7 +385,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					pct_overlap = 0;
 					for (int num3 = index_first; num3 < index_last; num3++)
 					{
-						rect_group = ownerControl.class979_0[num3].GetVisibleBounds();
+						rect_group = ownerControl.TilePanels[num3].GetVisibleBounds();
 						rect_group.Width = width;
 						Rectangle rect_intersect = Rectangle.Intersect(rect_group, rect_drag);
 						int pct_rect_intersect = rect_intersect.Width * rect_intersect.Height;
@@ -404,7 +404,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 					else
 					{
 						index_new = index_found;
-						rect_group = ownerControl.class979_0[index_new].GetVisibleBounds();
+						rect_group = ownerControl.TilePanels[index_new].GetVisibleBounds();
 						// A drag rectangle that extends past the right or bottom edge of the best
 						// panel inserts after it rather than before it.
 						if (rect_drag.Right > rect_group.Right || rect_drag.Bottom > rect_group.Bottom)
@@ -452,17 +452,17 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 				// Move/add-item;
 				if (!is_external)
 				{
-					ownerControl.method_56(this.dragItem, index_new);
+					ownerControl.InsertTileGroup(this.dragItem, index_new);
 				}
 				else
 				{
-					this.ownerControl.method_25();
+					this.ownerControl.ReloadGroups();
 				}
 
 				// Add group-item to empty gallery;
 				if (base.Items.Count == 0)
 				{
-					this.ownerControl.method_55(this);
+					this.ownerControl.RemoveEmptyGroup(this);
 				}
 
 				return true;
@@ -482,9 +482,9 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 		{
 			List<int> list = new List<int>();
 			int num = int.MinValue;
-			for (int i = 0; i < this.ownerControl.class979_0.Length; i++)
+			for (int i = 0; i < this.ownerControl.TilePanels.Length; i++)
 			{
-				Rectangle rectangle = this.ownerControl.class979_0[i].GetVisibleBounds();
+				Rectangle rectangle = this.ownerControl.TilePanels[i].GetVisibleBounds();
 				if (rectangle.X > num)
 				{
 					list.Add(i);
@@ -915,7 +915,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 			rectangle = dragInfo.method_8();
 			rectangle.Inflate(-2, -2);
 			this.dragItem.PaintItem(graphics, rectangle);
-			this.ownerControl.method_7();
+			this.ownerControl.OnTileDragStarted();
 			this.dragStartIndex = this.dragItem.Index;
 
 			//use this to allow Item drag into galleries;
@@ -924,7 +924,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 
 			if (GetGroupType() == ReportSection.Value0)
 			{
-				this.ownerControl.method_43(this, this.dragItem, image);
+				this.ownerControl.BeginTileDrag(this, this.dragItem, image);
 			}
 			else
 			{
@@ -933,7 +933,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 				var group = (GalleryGroupControl)(this.Parent);
 				this.dragItem.suppressPaint = false;
 				this.dragItem = null;
-				this.ownerControl.method_44(group, image);
+				this.ownerControl.StartGroupDrag(group, image);
 			}
 		}
 
@@ -1026,7 +1026,7 @@ internal class DraggableGalleryPanel : NGalleryPanel, IDraggable
 				{
 					base.Items.Insert(newIndex, droppedItem);
 				}
-				this.ownerControl.method_25();
+				this.ownerControl.ReloadGroups();
 			}
 		}
 

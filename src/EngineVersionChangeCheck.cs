@@ -21,16 +21,16 @@ internal class EngineVersionChangeCheck : ShapeLayerOperation
 		// 5_1_907.
 		if (formMain.gclass1_0 != null && formMain.gclass1_0.tswmm_0 == SwmmVersions.SwmmVersion.SWMM5_1_907 && newVersion != SwmmVersions.SwmmVersion.SWMM5_1_907)
 		{
-			FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_38()[10];
-			label = definition.string_0;
-			SelectShapes(2, definition.method_7(), KindOfItem.Option4, FieldCatalog.string_86[5]);
-			defaultValue = FieldCatalog.string_86[0];
+			FieldCatalog.FieldDefinition definition = FieldCatalog.OutfallFields()[10];
+			label = definition.CaptionText;
+			SelectShapes(2, definition.GetLayerFieldName(), KindOfItem.Option4, FieldCatalog.OutfallTypeKeywords[5]);
+			defaultValue = FieldCatalog.OutfallTypeKeywords[0];
 		}
 	}
 
 	internal override void WriteReport()
 	{
-		string text = AppConstants.DisplayLabels()[2] + AppConstants.ColonSeparator() + FieldCatalog.string_86[5] + AppConstants.WordSpacing() + string.Format(Project().Header(), label, Project().Title());
+		string text = AppConstants.DisplayLabels()[2] + AppConstants.ColonSeparator() + FieldCatalog.OutfallTypeKeywords[5] + AppConstants.WordSpacing() + string.Format(Project().Header(), label, Project().Title());
 		Project().WriteTable(text, items);
 	}
 }

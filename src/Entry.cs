@@ -80,24 +80,24 @@ public class Entry
 	/// </summary>
 	public override string ToString()
 	{
-		string str;
+		string record;
 		if (this.Owner == null)
 		{
-			str = "";
+			record = "";
 		}
 		else
 		{
-			str = string.Concat(this.Owner.Name, ";");
+			record = string.Concat(this.Owner.Name, ";");
 		}
 		if (!this.IsIndexed)
 		{
-			str = string.Concat(new string[] { str, this.Key, ";", this.Value });
+			record = string.Concat(new string[] { record, this.Key, ";", this.Value });
 		}
 		else
 		{
-			str = string.Concat(new string[] { str, this.Title(), ";", this.Column.ToString(), ";", this.ObjectId, ";", this.Value });
+			record = string.Concat(new string[] { record, this.Title(), ";", this.Column.ToString(), ";", this.ObjectId, ";", this.Value });
 		}
-		return str;
+		return record;
 	}
 
 	public string GetDisplayText()
@@ -153,7 +153,7 @@ public class Entry
 					{
 						this.Kind = ValueKind.const_2;
 					}
-					else if (this.Value == FieldCatalog.gclass38_1.string_0)
+					else if (this.Value == FieldCatalog.InfiltrationModelField.CaptionText)
 					{
 						this.Kind = ValueKind.const_22;
 					}
@@ -165,7 +165,7 @@ public class Entry
 					{
 						this.Kind = ValueKind.const_4;
 					}
-					else if (this.TryFindField(FieldCatalog.smethod_30(), out this.index))
+					else if (this.TryFindField(FieldCatalog.GetSubcatchmentFields(), out this.index))
 					{
 						this.Kind = ValueKind.const_1;
 					}
@@ -186,7 +186,7 @@ public class Entry
 			else if (this.TryFindField(hDFormMain.gclass27_0.gclass38_2, out num))
 			{
 				this.Kind = ValueKind.const_6;
-				this.TreatmentName = hDFormMain.gclass27_0.gclass38_2[num].string_3;
+				this.TreatmentName = hDFormMain.gclass27_0.gclass38_2[num].ModelObjectName;
 				this.index = num;
 				return;
 			}
@@ -331,16 +331,16 @@ public class Entry
 		foundIndex = -1;
 		if (definitions != null)
 		{
-			int num = 0;
-			while (num < (int)definitions.Length)
+			int index = 0;
+			while (index < (int)definitions.Length)
 			{
-				if (this.Value != definitions[num].string_0)
+				if (this.Value != definitions[index].CaptionText)
 				{
-					num++;
+					index++;
 				}
 				else
 				{
-					foundIndex = num;
+					foundIndex = index;
 					return true;
 				}
 			}
@@ -360,52 +360,52 @@ public class Entry
 		{
 			case 3:
 			{
-				definitions = FieldCatalog.smethod_30();
+				definitions = FieldCatalog.GetSubcatchmentFields();
 				break;
 			}
 			case 4:
 			{
-				definitions = FieldCatalog.smethod_35();
+				definitions = FieldCatalog.GetJunctionFields();
 				break;
 			}
 			case 5:
 			{
-				definitions = FieldCatalog.smethod_38();
+				definitions = FieldCatalog.OutfallFields();
 				break;
 			}
 			case 6:
 			{
-				definitions = FieldCatalog.smethod_40();
+				definitions = FieldCatalog.GetDividerFields();
 				break;
 			}
 			case 7:
 			{
-				definitions = FieldCatalog.smethod_42();
+				definitions = FieldCatalog.GetStorageUnitFields();
 				break;
 			}
 			case 8:
 			{
-				definitions = FieldCatalog.smethod_47();
+				definitions = FieldCatalog.ConduitFields();
 				break;
 			}
 			case 9:
 			{
-				definitions = FieldCatalog.smethod_49();
+				definitions = FieldCatalog.PumpFields();
 				break;
 			}
 			case 10:
 			{
-				definitions = FieldCatalog.smethod_51();
+				definitions = FieldCatalog.OrificeFields();
 				break;
 			}
 			case 11:
 			{
-				definitions = FieldCatalog.smethod_53();
+				definitions = FieldCatalog.WeirFields();
 				break;
 			}
 			case 12:
 			{
-				definitions = FieldCatalog.smethod_55();
+				definitions = FieldCatalog.OutletFields();
 				break;
 			}
 			default:
@@ -448,9 +448,9 @@ public class Entry
 				{
 					if (report.subcatchmentRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.SubcatchmentRecord item1;
-						report.subcatchmentRecords.TryGetValue(this.ObjectId, out item1);
-						value = item1.RunoffValues[this.Index()];
+						SwmmReportImporter.SubcatchmentRecord runoffRecord;
+						report.subcatchmentRecords.TryGetValue(this.ObjectId, out runoffRecord);
+						value = runoffRecord.RunoffValues[this.Index()];
 						return true;
 					}
 					break;
@@ -459,9 +459,9 @@ public class Entry
 				{
 					if (report.subcatchmentRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.SubcatchmentRecord item2;
-						report.subcatchmentRecords.TryGetValue(this.ObjectId, out item2);
-						value = item2.WashoffValues[this.Index()];
+						SwmmReportImporter.SubcatchmentRecord washoffRecord;
+						report.subcatchmentRecords.TryGetValue(this.ObjectId, out washoffRecord);
+						value = washoffRecord.WashoffValues[this.Index()];
 						return true;
 					}
 					break;
@@ -470,9 +470,9 @@ public class Entry
 				{
 					if (report.nodeRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.NodeRecord item3;
-						report.nodeRecords.TryGetValue(this.ObjectId, out item3);
-						value = item3.Values[this.Index()];
+						SwmmReportImporter.NodeRecord nodeRecord;
+						report.nodeRecords.TryGetValue(this.ObjectId, out nodeRecord);
+						value = nodeRecord.Values[this.Index()];
 						return true;
 					}
 					break;
@@ -481,9 +481,9 @@ public class Entry
 				{
 					if (report.outfallRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.OutfallRecord item4;
-						report.outfallRecords.TryGetValue(this.ObjectId, out item4);
-						value = item4.Values[this.Index()];
+						SwmmReportImporter.OutfallRecord outfallRecord;
+						report.outfallRecords.TryGetValue(this.ObjectId, out outfallRecord);
+						value = outfallRecord.Values[this.Index()];
 						return true;
 					}
 					break;
@@ -492,9 +492,9 @@ public class Entry
 				{
 					if (report.storageRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.StorageRecord item5;
-						report.storageRecords.TryGetValue(this.ObjectId, out item5);
-						value = item5.Values[this.Index()];
+						SwmmReportImporter.StorageRecord storageRecord;
+						report.storageRecords.TryGetValue(this.ObjectId, out storageRecord);
+						value = storageRecord.Values[this.Index()];
 						return true;
 					}
 					break;
@@ -503,9 +503,9 @@ public class Entry
 				{
 					if (report.linkRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.LinkRecord item6;
-						report.linkRecords.TryGetValue(this.ObjectId, out item6);
-						value = item6.Values[this.Index()];
+						SwmmReportImporter.LinkRecord linkResult;
+						report.linkRecords.TryGetValue(this.ObjectId, out linkResult);
+						value = linkResult.Values[this.Index()];
 						return true;
 					}
 					break;
@@ -525,9 +525,9 @@ public class Entry
 				{
 					if (report.outfallRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.OutfallRecord item7;
-						report.outfallRecords.TryGetValue(this.ObjectId, out item7);
-						value = item7.LoadingValues[this.Index()];
+						SwmmReportImporter.OutfallRecord loadingRecord;
+						report.outfallRecords.TryGetValue(this.ObjectId, out loadingRecord);
+						value = loadingRecord.LoadingValues[this.Index()];
 						return true;
 					}
 					break;
@@ -536,9 +536,9 @@ public class Entry
 				{
 					if (report.conduitRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.ConduitRecord item8;
-						report.conduitRecords.TryGetValue(this.ObjectId, out item8);
-						value = item8.ClassValues[this.Index()];
+						SwmmReportImporter.ConduitRecord classRecord;
+						report.conduitRecords.TryGetValue(this.ObjectId, out classRecord);
+						value = classRecord.ClassValues[this.Index()];
 						return true;
 					}
 					break;
@@ -547,9 +547,9 @@ public class Entry
 				{
 					if (report.conduitRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.ConduitRecord item9;
-						report.conduitRecords.TryGetValue(this.ObjectId, out item9);
-						value = item9.Values[this.Index()];
+						SwmmReportImporter.ConduitRecord conduitRecord;
+						report.conduitRecords.TryGetValue(this.ObjectId, out conduitRecord);
+						value = conduitRecord.Values[this.Index()];
 						return true;
 					}
 					break;
@@ -558,9 +558,9 @@ public class Entry
 				{
 					if (report.pumpRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.PumpRecord item10;
-						report.pumpRecords.TryGetValue(this.ObjectId, out item10);
-						value = item10.Values[this.Index()];
+						SwmmReportImporter.PumpRecord pumpRecord;
+						report.pumpRecords.TryGetValue(this.ObjectId, out pumpRecord);
+						value = pumpRecord.Values[this.Index()];
 						return true;
 					}
 					break;
@@ -569,9 +569,9 @@ public class Entry
 				{
 					if (report.conduitRecords.ContainsKey(this.ObjectId))
 					{
-						SwmmReportImporter.ConduitRecord item11;
-						report.conduitRecords.TryGetValue(this.ObjectId, out item11);
-						value = item11.SurchargeValues[this.Index()];
+						SwmmReportImporter.ConduitRecord surchargeRecord;
+						report.conduitRecords.TryGetValue(this.ObjectId, out surchargeRecord);
+						value = surchargeRecord.SurchargeValues[this.Index()];
 						return true;
 					}
 					break;
@@ -750,36 +750,36 @@ public class Entry
 	private bool TryGetLinkValue(PCSWMM.TProject project, out string value)
 	{
 		value = null;
-		int num = this.Column + 3;
+		int listIndex = this.Column + 3;
 		PCSWMM.TLink tLink = project.FindLink(this.Column + 3, this.ObjectId);
 		if (tLink == null)
 		{
 			return false;
 		}
-		int num1 = 0;
-		if (num == 8)
+		int maxIndex = 0;
+		if (listIndex == 8)
 		{
-			num1 = 24;
+			maxIndex = 24;
 		}
-		else if (num == 9)
+		else if (listIndex == 9)
 		{
-			num1 = 8;
+			maxIndex = 8;
 		}
-		else if (num == 10)
+		else if (listIndex == 10)
 		{
-			num1 = 12;
+			maxIndex = 12;
 		}
-		else if (num == 11)
+		else if (listIndex == 11)
 		{
-			num1 = 17;
+			maxIndex = 17;
 		}
 		else
 		{
-			if (num != 12)
+			if (listIndex != 12)
 			{
 				return false;
 			}
-			num1 = 10;
+			maxIndex = 10;
 		}
 		if (this.Index() == 0)
 		{
@@ -796,7 +796,7 @@ public class Entry
 		else
 		{
 			// Index equal to the limit is still read, so the limit is inclusive.
-			if (this.Index() > num1)
+			if (this.Index() > maxIndex)
 			{
 				return false;
 			}
@@ -811,32 +811,32 @@ public class Entry
 	private bool TryGetNodeValue(PCSWMM.TProject project, out string value)
 	{
 		value = null;
-		int num = this.Column + 3;
-		PCSWMM.TNode tNode = project.FindNodeInList(num, this.ObjectId);
+		int listIndex = this.Column + 3;
+		PCSWMM.TNode tNode = project.FindNodeInList(listIndex, this.ObjectId);
 		if (tNode == null)
 		{
 			return false;
 		}
-		int num1 = 0;
-		if (num == 4)
+		int maxIndex = 0;
+		if (listIndex == 4)
 		{
-			num1 = 11;
+			maxIndex = 11;
 		}
-		else if (num == 7)
+		else if (listIndex == 7)
 		{
-			num1 = 22;
+			maxIndex = 22;
 		}
-		else if (num == 6)
+		else if (listIndex == 6)
 		{
-			num1 = 18;
+			maxIndex = 18;
 		}
 		else
 		{
-			if (num != 5)
+			if (listIndex != 5)
 			{
 				return false;
 			}
-			num1 = 13;
+			maxIndex = 13;
 		}
 		if (this.Index() == 0)
 		{
@@ -852,7 +852,7 @@ public class Entry
 		}
 		else
 		{
-			if (this.Index() > num1)
+			if (this.Index() > maxIndex)
 			{
 				return false;
 			}
@@ -926,13 +926,13 @@ public class Entry
 			{
 				return false;
 			}
-			tNode.DWInflow.TryGetValue("FLOW", out var flow1);
-			if (flow1 == null)
+			tNode.DWInflow.TryGetValue("FLOW", out var dryWeatherFlow);
+			if (dryWeatherFlow == null)
 			{
 				return false;
 			}
 			// Index 4 maps to Data[1], so index 8 maps to Data[5].
-			value = flow1.Data[this.Index() - 4 + 1];
+			value = dryWeatherFlow.Data[this.Index() - 4 + 1];
 		}
 		return true;
 	}
@@ -1000,11 +1000,11 @@ public class Entry
 					value = string.Empty;
 				}
 				// Groundwater slot is Index minus 35; for example index 44 reads GWData[9].
-				int num = this.Index() - 35;
-				if (num < (int)tSubcatch.GWData.Length)
+				int gwIndex = this.Index() - 35;
+				if (gwIndex < (int)tSubcatch.GWData.Length)
 				{
-					value = tSubcatch.GWData[num];
-					if (num >= 9)
+					value = tSubcatch.GWData[gwIndex];
+					if (gwIndex >= 9)
 					{
 						// -99 in these slots is shown as "*".
 						if (AppHelpers.ParseDoubleOrZero(value) == -99)

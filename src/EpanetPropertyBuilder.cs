@@ -41,23 +41,23 @@ internal class EpanetPropertyBuilder : ShapePropertyBuilder
         for (var i = 0; i < array.Length; i++)
         {
             FieldDefinition definition = array[i];
-            definition.int_2 = i;
+            definition.Position = i;
             CustomPropertyItem item;
-            if (definition.teditStyle_0 == FieldCatalog.TEditStyle.esHeading)
+            if (definition.Style == FieldCatalog.TEditStyle.esHeading)
             {
-                category = definition.string_0;
+                category = definition.CaptionText;
                 LayerHelper.ResolveCategory(ref category);
             }
             else if (TryAddProperty(definition, category, out item))
             {
                 // With several shapes selected, key fields are locked and blanked, so a bulk edit
                 // cannot give every shape the same name or endpoints.
-                if (flag && definition.teditStyle_0 == FieldCatalog.TEditStyle.esEdit && IsKeyField(definition.string_1))
+                if (flag && definition.Style == FieldCatalog.TEditStyle.esEdit && IsKeyField(definition.ShortName))
                 {
                     item.ChangeReadOnly(true);
                     item.SetCurrentValue(string.Empty);
                 }
-                if (item.editor != null && flag && array == ModelConstants.JunctionColumnList() && definition.int_2 == 8)
+                if (item.editor != null && flag && array == ModelConstants.JunctionColumnList() && definition.Position == 8)
                 {
                     item.editor = null;
                     item.ChangeReadOnly(true);
@@ -69,7 +69,7 @@ internal class EpanetPropertyBuilder : ShapePropertyBuilder
                     item.ChangeReadOnly(true);
                     item.ChangeDescription(item.GetDescriptionText() + versionNote);
                 }
-                string text2 = definition.string_5[UnitSystemIndex];
+                string text2 = definition.Suffixes[UnitSystemIndex];
                 item.ChangeUnits(text2);
                 list.Add(item);
             }

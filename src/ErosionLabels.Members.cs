@@ -17,7 +17,7 @@ internal partial class ErosionLabels
 		for (int i = 0; i < list.Count; i++)
 		{
 			FieldCatalog.FieldDefinition definition = list[i];
-			config.AddOrUpdateField(definition.string_1, definition.string_0, definition.string_4, null, category);
+			config.AddOrUpdateField(definition.ShortName, definition.CaptionText, definition.DescriptionText, null, category);
 		}
 	}
 

@@ -214,7 +214,7 @@ internal partial class ErosionLabels
 				new FieldCatalog.FieldDefinition("P", "ErosionP", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
 				new FieldCatalog.FieldDefinition("LS", "ErosionLS", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float),
 			};
-			FieldCatalog.smethod_10(definitions);
+			FieldCatalog.NumberFields(definitions);
 			fields = new List<FieldCatalog.FieldDefinition>(definitions);
 		}
 		return fields;

@@ -307,19 +307,19 @@ internal partial class EventAnalysis2
             return;
         }
         this.RefreshFunctionNames();
-        string[] array = AppConstants.ObjectTypeNames;
-        for (int i = 0; i < array.Length; i++)
+        string[] layerNames = AppConstants.ObjectTypeNames;
+        for (int i = 0; i < layerNames.Length; i++)
         {
-            this.AddColumns(array[i], EventAnalysis2.GetColumnDefinitions());
+            this.AddColumns(layerNames[i], EventAnalysis2.GetColumnDefinitions());
         }
     }
 
     private void RemoveColumnsFromLayers()
     {
-        string[] array = AppConstants.ObjectTypeNames;
-        for (int i = 0; i < array.Length; i++)
+        string[] layerNames = AppConstants.ObjectTypeNames;
+        for (int i = 0; i < layerNames.Length; i++)
         {
-            this.RemoveColumns(array[i], EventAnalysis2.GetColumnDefinitions());
+            this.RemoveColumns(layerNames[i], EventAnalysis2.GetColumnDefinitions());
         }
     }
 
@@ -385,25 +385,25 @@ internal partial class EventAnalysis2
     internal static int[] ParseIntervals(string text, out string error)
     {
         error = null;
-        List<int> list = new List<int>();
+        List<int> intervals = new List<int>();
         int[] result;
         try
         {
-            Dictionary<int, int> dictionary = new Dictionary<int, int>();
-            string[] array = text.Split(new char[]
+            Dictionary<int, int> seen = new Dictionary<int, int>();
+            string[] parts = text.Split(new char[]
             {
                 ','
             });
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < parts.Length; i++)
             {
-                string item = array[i].Trim();
+                string item = parts[i].Trim();
                 if (!string.IsNullOrEmpty(item))
                 {
                     int factor = 1;
-                    char c = item[item.Length - 1];
-                    if (!char.IsDigit(c))
+                    char suffix = item[item.Length - 1];
+                    if (!char.IsDigit(suffix))
                     {
-                        if (c != 'h' && c != 'H')
+                        if (suffix != 'h' && suffix != 'H')
                         {
                             throw new Exception(item);
                         }
@@ -416,22 +416,22 @@ internal partial class EventAnalysis2
                         throw new Exception(item);
                     }
                     minutes *= factor;
-                    if (dictionary.ContainsKey(minutes))
+                    if (seen.ContainsKey(minutes))
                     {
-                        throw new Exception(string.Format(Localizer2.GetLocalizedString("4876"), array[i]));
+                        throw new Exception(string.Format(Localizer2.GetLocalizedString("4876"), parts[i]));
                     }
-                    dictionary.Add(minutes, i);
-                    list.Add(minutes);
+                    seen.Add(minutes, i);
+                    intervals.Add(minutes);
                 }
             }
-            if (list.Count == 0)
+            if (intervals.Count == 0)
             {
                 // The empty message means "no intervals", and callers fall back to printing the
                 // input text.
                 throw new Exception(string.Empty);
             }
-            list.Sort();
-            result = list.ToArray();
+            intervals.Sort();
+            result = intervals.ToArray();
         }
         catch (Exception ex)
         {
@@ -452,23 +452,23 @@ internal partial class EventAnalysis2
         bool result;
         try
         {
-            Dictionary<double, int> dictionary = new Dictionary<double, int>();
-            string[] array = this.DurationsText.Split(new char[]
+            Dictionary<double, int> seen = new Dictionary<double, int>();
+            string[] parts = this.DurationsText.Split(new char[]
             {
                 ','
             });
             string yearsText = Localizer2.GetLocalizedString("911").ToLower();
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < parts.Length; i++)
             {
-                string item = array[i].Trim();
+                string item = parts[i].Trim();
                 if (!string.IsNullOrEmpty(item))
                 {
                     double factor = 1.0;
                     string unit = yearsText;
-                    char c = item[item.Length - 1];
-                    if (!char.IsDigit(c))
+                    char suffix = item[item.Length - 1];
+                    if (!char.IsDigit(suffix))
                     {
-                        switch (c)
+                        switch (suffix)
                         {
                             case 'W':
                             case 'w':
@@ -494,11 +494,11 @@ internal partial class EventAnalysis2
                         throw new Exception(item);
                     }
                     value *= factor;
-                    if (dictionary.ContainsKey(value))
+                    if (seen.ContainsKey(value))
                     {
-                        throw new Exception(string.Format(Localizer2.GetLocalizedString("4876"), array[i]));
+                        throw new Exception(string.Format(Localizer2.GetLocalizedString("4876"), parts[i]));
                     }
-                    dictionary.Add(value, i);
+                    seen.Add(value, i);
                     // The label keeps the number as typed plus its unit word, so "6m" is labelled
                     // with the month unit, not as 0.5 years.
                     Interval interval = new Interval(value, string.Concat(new string[]
@@ -642,7 +642,7 @@ internal partial class EventAnalysis2
         string totalUnits;
         shapeEvent.GetFirstRecordLabels(out units, out totalUnits, out hasTotal);
         string str = AppHelpers.TitleCaseWords(Localizer2.GetLocalizedString("4337"));
-        List<string> list = new List<string>
+        List<string> headerRow = new List<string>
         {
             "",
             category,
@@ -653,7 +653,7 @@ internal partial class EventAnalysis2
             this.peakText,
             str
         };
-        List<string> list2 = new List<string>
+        List<string> unitRow = new List<string>
         {
             this.PerYear ? Localizer2.GetLocalizedString("911") : Localizer2.GetLocalizedString("912"),
             Localizer2.GetLocalizedString("119"),
@@ -667,16 +667,16 @@ internal partial class EventAnalysis2
         // In Chinese, the third column's caption moves to the unit row.
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
-            list[3] = string.Empty;
-            list2[3] = Localizer2.GetLocalizedString("5354");
+            headerRow[3] = string.Empty;
+            unitRow[3] = Localizer2.GetLocalizedString("5354");
         }
         if (hasTotal)
         {
-            list.Add(Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing() + functionName);
-            list2.Add(totalUnits);
+            headerRow.Add(Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing() + functionName);
+            unitRow.Add(totalUnits);
         }
-        this.periodSheet.AppendLine(string.Join("\t", list));
-        this.periodSheet.AppendLine(string.Join("\t", list2));
+        this.periodSheet.AppendLine(string.Join("\t", headerRow));
+        this.periodSheet.AppendLine(string.Join("\t", unitRow));
     }
 
     private void WritePeriodSheet()
@@ -698,20 +698,20 @@ internal partial class EventAnalysis2
     /// </summary>
     private List<DisaggregationEngine.StormEvent> CreatePeriods()
     {
-        List<DisaggregationEngine.StormEvent> list = new List<DisaggregationEngine.StormEvent>();
+        List<DisaggregationEngine.StormEvent> stormEvents = new List<DisaggregationEngine.StormEvent>();
         DateTime t = this.rainfallSeries.Time[0];
-        DateTime t2 = this.rainfallSeries.Time[this.rainfallSeries.Time.Length - 1];
+        DateTime lastTime = this.rainfallSeries.Time[this.rainfallSeries.Time.Length - 1];
         if (this.PerYear)
         {
             t = new DateTime(t.Year, 1, 1);
-            FormSelectEvents.CreatePeriodEvents(t, t2, EventType.Yearly, list);
+            FormSelectEvents.CreatePeriodEvents(t, lastTime, EventType.Yearly, stormEvents);
         }
         else
         {
             t = new DateTime(t.Year, t.Month, 1);
-            FormSelectEvents.CreatePeriodEvents(t, t2, EventType.Monthly, list);
+            FormSelectEvents.CreatePeriodEvents(t, lastTime, EventType.Monthly, stormEvents);
         }
-        return list;
+        return stormEvents;
     }
 
     /// <summary>
@@ -723,9 +723,9 @@ internal partial class EventAnalysis2
     {
         EventAnalysis2.ExtremesContext context;
         context.Owner = this;
-        List<Interval> list = this.GetDurationsInRange(out context.MaxValue);
+        List<Interval> inRange = this.GetDurationsInRange(out context.MaxValue);
         this.WriteDurationSummary(ref context);
-        this.durations = list;
+        this.durations = inRange;
         this.WriteDurationRows(this.subcatchEvents, AppConstants.DisplayLabels()[0], ref context);
         this.WriteDurationRows(this.nodeEvents, Localizer2.GetLocalizedString("5942"), ref context);
         this.WriteDurationRows(this.linkEvents, Localizer2.GetLocalizedString("5944"), ref context);
@@ -737,11 +737,11 @@ internal partial class EventAnalysis2
     /// </summary>
     private bool WriteDurationHeader(ShapeEvent shapeEvent, string category, string functionName)
     {
-        string str;
-        string str2;
-        bool flag;
-        shapeEvent.GetFirstRecordLabels(out str, out str2, out flag);
-        List<string> list = new List<string>
+        string units;
+        string totalUnits;
+        bool hasTotal;
+        shapeEvent.GetFirstRecordLabels(out units, out totalUnits, out hasTotal);
+        List<string> headerRow = new List<string>
         {
             category,
             functionName,
@@ -749,33 +749,33 @@ internal partial class EventAnalysis2
             "",
             this.peakText
         };
-        List<string> list2 = new List<string>
+        List<string> unitRow = new List<string>
         {
             Localizer2.GetLocalizedString("119"),
-            Localizer2.GetLocalizedString("2115") + str,
+            Localizer2.GetLocalizedString("2115") + units,
             Localizer2.GetLocalizedString("5126"),
             this.returnPeriodText,
-            functionName + str
+            functionName + units
         };
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
-            list[2] = string.Empty;
-            list2[2] = Localizer2.GetLocalizedString("5354");
+            headerRow[2] = string.Empty;
+            unitRow[2] = Localizer2.GetLocalizedString("5354");
         }
-        if (flag)
+        if (hasTotal)
         {
-            list.Add(this.peakText);
-            list2.Add(Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing() + functionName + str2);
+            headerRow.Add(this.peakText);
+            unitRow.Add(Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing() + functionName + totalUnits);
         }
         string value = Localizer2.GetLocalizedString("10501");
         for (int i = 0; i < this.durations.Count; i++)
         {
-            list.Add(string.Format(value, functionName, this.durations[i].Text));
-            list2.Add(str);
+            headerRow.Add(string.Format(value, functionName, this.durations[i].Text));
+            unitRow.Add(units);
         }
-        this.durationSheet.AppendLine(string.Join("\t", list));
-        this.durationSheet.AppendLine(string.Join("\t", list2));
-        return flag;
+        this.durationSheet.AppendLine(string.Join("\t", headerRow));
+        this.durationSheet.AppendLine(string.Join("\t", unitRow));
+        return hasTotal;
     }
 
     /// <summary>
@@ -784,23 +784,23 @@ internal partial class EventAnalysis2
     /// </summary>
     private Dictionary<string, List<ShapeEvent>> GroupByFunction(List<ShapeEvent> shapeEvents)
     {
-        Dictionary<string, List<ShapeEvent>> dictionary = new Dictionary<string, List<ShapeEvent>>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, List<ShapeEvent>> groups = new Dictionary<string, List<ShapeEvent>>(StringComparer.OrdinalIgnoreCase);
         for (int i = 0; i < shapeEvents.Count; i++)
         {
             string type = shapeEvents[i].seriesType.Fn.Type;
             List<ShapeEvent> group;
-            if (dictionary.ContainsKey(type))
+            if (groups.ContainsKey(type))
             {
-                dictionary.TryGetValue(type, out group);
+                groups.TryGetValue(type, out group);
             }
             else
             {
                 group = new List<ShapeEvent>();
-                dictionary.Add(type, group);
+                groups.Add(type, group);
             }
             group.Add(shapeEvents[i]);
         }
-        return dictionary;
+        return groups;
     }
 
     /// <summary>
@@ -812,13 +812,13 @@ internal partial class EventAnalysis2
         this.resultSheet.AppendLine(Localizer2.GetLocalizedString("10502"));
         if (this.EntityInRow)
         {
-            List<string> list = new List<string>
+            List<string> headerRow = new List<string>
             {
                 this.nameText,
                 this.nameText,
                 ""
             };
-            List<string> list2 = new List<string>
+            List<string> unitRow = new List<string>
             {
                 Localizer2.GetLocalizedString("119"),
                 Localizer2.GetLocalizedString("1158"),
@@ -826,28 +826,28 @@ internal partial class EventAnalysis2
             };
             for (int i = 0; i < this.events.Count; i++)
             {
-                list.Add(this.eventText + AppConstants.WordSpacing() + (i + 1).ToString());
-                list2.Add(this.peakText + AppConstants.WordSpacing() + this.unitText);
+                headerRow.Add(this.eventText + AppConstants.WordSpacing() + (i + 1).ToString());
+                unitRow.Add(this.peakText + AppConstants.WordSpacing() + this.unitText);
             }
-            this.resultSheet.AppendLine(string.Join("\t", list));
-            this.resultSheet.AppendLine(string.Join("\t", list2));
+            this.resultSheet.AppendLine(string.Join("\t", headerRow));
+            this.resultSheet.AppendLine(string.Join("\t", unitRow));
             this.ExportRows(this.subcatchEvents);
             this.ExportRows(this.nodeEvents);
             this.ExportRows(this.linkEvents);
             return;
         }
         this.resultSheet.BuildSeriesTable(this.subcatchEvents, this.nodeEvents, this.linkEvents, this.GetLeadingHeaders(), this.GetLeadingUnits(), this.peakText, this.secondText);
-        List<string> list3 = new List<string>();
+        List<string> row = new List<string>();
         // Rows follow curvePoints, which is in event order, so j also indexes events and each
         // shape's records.
         for (int j = 0; j < this.curvePoints.Count; j++)
         {
-            list3.Clear();
-            this.AddEventCells(list3, this.events[j]);
-            EventAnalysis2.AppendStatistics(list3, this.subcatchEvents, j);
-            EventAnalysis2.AppendStatistics(list3, this.nodeEvents, j);
-            EventAnalysis2.AppendStatistics(list3, this.linkEvents, j);
-            this.resultSheet.AddRow(list3);
+            row.Clear();
+            this.AddEventCells(row, this.events[j]);
+            EventAnalysis2.AppendStatistics(row, this.subcatchEvents, j);
+            EventAnalysis2.AppendStatistics(row, this.nodeEvents, j);
+            EventAnalysis2.AppendStatistics(row, this.linkEvents, j);
+            this.resultSheet.AddRow(row);
         }
     }
 
@@ -941,7 +941,7 @@ internal partial class EventAnalysis2
             {
                 // A header-only copy holds one location slot. Each event's extracted slice is
                 // swapped into slot 0 so Compute only sees that window.
-                FunctionType functionType2 = EventAnalysis2.CloneFunctionHeader(functionType);
+                FunctionType windowFunction = EventAnalysis2.CloneFunctionHeader(functionType);
                 TimeSeriesType timeSeriesType;
                 if (!functionType.TryGetLocation(shapeEvent.Name, out timeSeriesType))
                 {
@@ -954,7 +954,7 @@ internal partial class EventAnalysis2
                         timeSeriesType.EnsureLoaded();
                     }
                     shapeEvent.seriesType = timeSeriesType;
-                    bool flag = true;
+                    bool startsAtBeginning = true;
                     // With a single shape, progress is counted per event instead of per shape,
                     // under that series' ID.
                     if (shapeEvents.Count == 1)
@@ -963,11 +963,11 @@ internal partial class EventAnalysis2
                     }
                     for (int i = 0; i < this.events.Count; i++)
                     {
-                        functionType2.Locations[0] = timeSeriesType.ExtractPeriod(null, this.events[i].StartTime, this.events[i].EndTime, true, ref flag);
+                        windowFunction.Locations[0] = timeSeriesType.ExtractPeriod(null, this.events[i].StartTime, this.events[i].EndTime, true, ref startsAtBeginning);
                         // The shape's threshold becomes lowerLimit, and the event index is kept in
                         // lastIndex for SelectCriticalEvent.
                         FunctionDisplayInfo info = this.CreateDisplayInfo(shapeEvent, i);
-                        ObjFunction.ComputeSeries(info, functionType2, flag);
+                        ObjFunction.ComputeSeries(info, windowFunction, startsAtBeginning);
                         shapeEvent.AddRecord(info);
                         progress.Increment(1);
                     }
@@ -991,11 +991,11 @@ internal partial class EventAnalysis2
             this.LogError(Localizer2.GetLocalizedString("4580"));
             return false;
         }
-        string text;
-        this.intervals = EventAnalysis2.ParseIntervals(this.IntervalsText, out text);
-        if (text != null)
+        string error;
+        this.intervals = EventAnalysis2.ParseIntervals(this.IntervalsText, out error);
+        if (error != null)
         {
-            this.LogError(string.Format(Localizer2.GetLocalizedString("9608"), Localizer2.GetLocalizedString("1339")) + AppConstants.ColonSeparator() + this.IntervalsText + "\r\n" + text);
+            this.LogError(string.Format(Localizer2.GetLocalizedString("9608"), Localizer2.GetLocalizedString("1339")) + AppConstants.ColonSeparator() + this.IntervalsText + "\r\n" + error);
             return false;
         }
         this.resultsFile = this.mainForm.GetContext().GetResultsFile();
@@ -1039,15 +1039,15 @@ internal partial class EventAnalysis2
             }
             else
             {
-                int num = this.subcatchEvents.Count + this.nodeEvents.Count + this.linkEvents.Count;
-                if (num > 250)
+                int shapeCount = this.subcatchEvents.Count + this.nodeEvents.Count + this.linkEvents.Count;
+                if (shapeCount > 250)
                 {
                     this.LogError(string.Concat(new string[]
                     {
                         Localizer2.GetLocalizedString("10507"),
                         AppConstants.WordSpacing(),
                         "(",
-                        string.Format(Localizer2.GetLocalizedString("10508"), num),
+                        string.Format(Localizer2.GetLocalizedString("10508"), shapeCount),
                         ")",
                         AppConstants.SentenceEnd()
                     }));
@@ -1185,18 +1185,18 @@ internal partial class EventAnalysis2
     /// </summary>
     private void WriteEventHeader()
     {
-        List<string> list = this.GetLeadingHeaders();
-        list.Add(this.peakText);
-        list.Add(this.secondText);
+        List<string> row = this.GetLeadingHeaders();
+        row.Add(this.peakText);
+        row.Add(this.secondText);
         if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
         {
-            list.Add(Resources.totalCN);
+            row.Add(Resources.totalCN);
         }
         else
         {
-            list.Add(Localizer2.GetLocalizedString("4735"));
+            row.Add(Localizer2.GetLocalizedString("4735"));
         }
-        list.Add(string.Format(Localizer2.GetLocalizedString("10509"), this.LookbackDays));
+        row.Add(string.Format(Localizer2.GetLocalizedString("10509"), this.LookbackDays));
         ConfigEntry entry = ObjFunction.GetUnitDefinition(this.rainfallSeries?.Fn.DataUnits);
         string arg = Localizer2.GetLocalizedString("2179") + string.Format(this.unitsFormat, entry.Value);
         string arg2 = Localizer2.GetLocalizedString("4268") + string.Format(this.unitsFormat, this.rainfallSeries?.Fn.DataUnits);
@@ -1205,46 +1205,46 @@ internal partial class EventAnalysis2
         // Each duration takes two columns, depth then return period, matching AddIntervalCells.
         for (int i = 0; i < this.intervals.Length; i++)
         {
-            list.Add(analysis.durationLabels[i]);
-            list.Add(analysis.durationLabels[i]);
+            row.Add(analysis.durationLabels[i]);
+            row.Add(analysis.durationLabels[i]);
         }
-        list.Add(Localizer2.GetLocalizedString("4724"));
-        list.Add(Localizer2.GetLocalizedString("10510"));
+        row.Add(Localizer2.GetLocalizedString("4724"));
+        row.Add(Localizer2.GetLocalizedString("10510"));
         this.eventSheet.AppendLine(Localizer2.GetLocalizedString("10511"));
-        this.eventSheet.AppendLine(string.Join("\t", list));
-        string[] array = list.ToArray();
-        list = this.GetLeadingUnits();
-        list.Add(arg2);
-        list.Add(GigaChart.DefaultFileLabel());
-        list.Add(arg);
-        list.Add(arg);
+        this.eventSheet.AppendLine(string.Join("\t", row));
+        string[] headers = row.ToArray();
+        row = this.GetLeadingUnits();
+        row.Add(arg2);
+        row.Add(GigaChart.DefaultFileLabel());
+        row.Add(arg);
+        row.Add(arg);
         for (int j = 0; j < this.intervals.Length; j++)
         {
-            list.Add(arg2);
-            list.Add(this.returnPeriodText);
+            row.Add(arg2);
+            row.Add(this.returnPeriodText);
         }
-        list.Add(this.returnPeriodText);
-        list.Add(string.Format(this.unitsFormat, Localizer2.GetLocalizedString("4300")));
-        this.eventSheet.AppendLine(string.Join("\t", list));
-        string[] array2 = list.ToArray();
-        DataTable dataTable = this.eventSheet.StartLiveTable(this.eventSheet.Name);
+        row.Add(this.returnPeriodText);
+        row.Add(string.Format(this.unitsFormat, Localizer2.GetLocalizedString("4300")));
+        this.eventSheet.AppendLine(string.Join("\t", row));
+        string[] units = row.ToArray();
+        DataTable table = this.eventSheet.StartLiveTable(this.eventSheet.Name);
         // The column types matter for the live table, since dates and numbers must parse into
         // them.
-        Type typeFromHandle = typeof(double);
-        Type typeFromHandle2 = typeof(DateTime);
-        for (int k = 0; k < array2.Length; k++)
+        Type doubleType = typeof(double);
+        Type dateType = typeof(DateTime);
+        for (int k = 0; k < units.Length; k++)
         {
             string name = string.Format("Column{0}", k + 1);
             DataColumn dataColumn;
             if (k == 1 || k == 2 || k == 5)
             {
-                dataColumn = dataTable.Columns.Add(name, typeFromHandle2);
+                dataColumn = table.Columns.Add(name, dateType);
             }
             else
             {
-                dataColumn = dataTable.Columns.Add(name, typeFromHandle);
+                dataColumn = table.Columns.Add(name, doubleType);
             }
-            this.eventSheet.SetColumnCaption(dataColumn, array[k], array2[k]);
+            this.eventSheet.SetColumnCaption(dataColumn, headers[k], units[k]);
         }
     }
 
@@ -1287,14 +1287,14 @@ internal partial class EventAnalysis2
         curve.RefreshGrid(this.idfGrid);
         calculator.thresholdTable = new Dictionary<int, List<Tuple<double, double>>>();
         curve.FillSeriesData(calculator.thresholdTable, this.idfGrid);
-        List<int> list = new List<int>();
+        List<int> intervalKeys = new List<int>();
         foreach (int item in calculator.thresholdTable.Keys)
         {
-            list.Add(item);
+            intervalKeys.Add(item);
         }
         // intervals must line up index-for-index with the depths array given to CalculateReturns,
         // because ExceedanceCalculator looks up intervals[i] for depths[i].
-        this.intervals = list.ToArray();
+        this.intervals = intervalKeys.ToArray();
         ExceedanceEvaluator evaluator = new ExceedanceEvaluator(curve, series);
         this.returnPeriods = evaluator.ComputeReturnPeriods(this.events, new Func<int, float[], double>(calculator.CalculateReturns));
         return true;
@@ -1345,20 +1345,20 @@ internal partial class EventAnalysis2
         }
         // values[statisticIndex, 0] is compared with strict "<", so on equal values the first
         // event in list order is kept.
-        double num = records[0].values[statisticIndex, 0];
-        int num2 = records[0].lastIndex;
+        double lowestValue = records[0].values[statisticIndex, 0];
+        int lowestEvent = records[0].lastIndex;
         for (int i = 1; i < records.Count; i++)
         {
-            if (records[i].values[statisticIndex, 0] < num)
+            if (records[i].values[statisticIndex, 0] < lowestValue)
             {
-                num = records[i].values[statisticIndex, 0];
-                num2 = records[i].lastIndex;
+                lowestValue = records[i].values[statisticIndex, 0];
+                lowestEvent = records[i].lastIndex;
             }
         }
         // lastIndex holds the event index that CreateDisplayInfo recorded. It therefore indexes
         // both events and returnPeriods, which must stay aligned with events.
-        shapeEvent.ParentSeries = this.events[num2];
-        return this.returnPeriods[num2];
+        shapeEvent.ParentSeries = this.events[lowestEvent];
+        return this.returnPeriods[lowestEvent];
     }
 
     private FunctionDisplayInfo CreateDisplayInfo(ShapeEvent shapeEvent, int eventIndex)
@@ -1396,14 +1396,14 @@ internal partial class EventAnalysis2
         {
             lowerLimit = 0f
         };
-        bool flag = true;
+        bool startsAtBeginning = true;
         ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("4744"), this.events.Count * 2, true);
         for (int i = 0; i < this.events.Count; i++)
         {
             // ExtractPeriod shares one flag across all calls via ref, and that flag is passed on
             // to Compute.
-            functionType.Locations[0] = this.rainfallSeries.ExtractPeriod(null, this.events[i].StartTime, this.events[i].EndTime, true, ref flag);
-            ObjFunction.ComputeSeries(info, functionType, flag);
+            functionType.Locations[0] = this.rainfallSeries.ExtractPeriod(null, this.events[i].StartTime, this.events[i].EndTime, true, ref startsAtBeginning);
+            ObjFunction.ComputeSeries(info, functionType, startsAtBeginning);
             // info is reused for every call, so each field must be read right after Compute,
             // before the next window overwrites it.
             this.curvePoints[i].rawValue = info.values[0, 0];
@@ -1416,8 +1416,8 @@ internal partial class EventAnalysis2
             // The antecedent window ends at the event start and starts LookbackDays earlier. With
             // the default of 7 days, an event starting 10 May 00:00 uses 3 May 00:00 to 10 May
             // 00:00.
-            functionType.Locations[0] = this.rainfallSeries.ExtractPeriod(null, this.events[j].StartTime.AddDays(-this.LookbackDays), this.events[j].StartTime, true, ref flag);
-            ObjFunction.ComputeSeries(info, functionType, flag);
+            functionType.Locations[0] = this.rainfallSeries.ExtractPeriod(null, this.events[j].StartTime.AddDays(-this.LookbackDays), this.events[j].StartTime, true, ref startsAtBeginning);
+            ObjFunction.ComputeSeries(info, functionType, startsAtBeginning);
             // The event pass stores values[9, 0] as minimum, and the lookback pass stores the same
             // statistic as maximum. The event sheet lists these two in that order.
             this.curvePoints[j].maximum = info.values[9, 0];
@@ -1573,9 +1573,9 @@ internal partial class EventAnalysis2
     {
         if (shape != null)
         {
-            List<long> list = new List<long>();
-            list.Add(shape.Uid);
-            this.RecalculateLayer(shape.Layer, list);
+            List<long> uids = new List<long>();
+            uids.Add(shape.Uid);
+            this.RecalculateLayer(shape.Layer, uids);
         }
     }
 
@@ -1607,7 +1607,7 @@ internal partial class EventAnalysis2
     /// </summary>
     private void ClearResults(TGIS_LayerVector layer, List<long> uids)
     {
-        List<TField> list = LayerFieldConfig.GetFieldsByNames(layer, new string[]
+        List<TField> fields = LayerFieldConfig.GetFieldsByNames(layer, new string[]
         {
             "EA_Exceed",
             "EA_Return"
@@ -1617,22 +1617,22 @@ internal partial class EventAnalysis2
             TGIS_Shape shape = layer.GetShape(uids[i]);
             shape.SetField("EA_Exceed", 0);
             shape.SetField("EA_Return", 0);
-            ShapeExtensions.ApplyExpressionFields(shape, list);
+            ShapeExtensions.ApplyExpressionFields(shape, fields);
         }
     }
 
     internal void ClearAllLayers()
     {
-        string[] array = AppConstants.ObjectTypeNames;
-        for (int i = 0; i < array.Length; i++)
+        string[] layerNames = AppConstants.ObjectTypeNames;
+        for (int i = 0; i < layerNames.Length; i++)
         {
-            TGIS_LayerVector layer = this.mainForm.GisViewer.Get(array[i]) as TGIS_LayerVector;
+            TGIS_LayerVector layer = this.mainForm.GisViewer.Get(layerNames[i]) as TGIS_LayerVector;
             if (layer != null)
             {
-                List<long> list = AppHelpers.GetAllShapeIds(layer);
-                if (list.Count > 0)
+                List<long> ids = AppHelpers.GetAllShapeIds(layer);
+                if (ids.Count > 0)
                 {
-                    this.ClearResults(layer, list);
+                    this.ClearResults(layer, ids);
                 }
             }
         }
@@ -1644,20 +1644,20 @@ internal partial class EventAnalysis2
     /// </summary>
     private List<ShapeEvent> CollectEventsForLayer(TGIS_LayerVector layer, List<long> uids)
     {
-        int num = this.mainForm.GetLayerNameIndex(layer.Name);
+        int layerIndex = this.mainForm.GetLayerNameIndex(layer.Name);
         this.subcatchEvents = new List<ShapeEvent>();
         this.nodeEvents = new List<ShapeEvent>();
         this.linkEvents = new List<ShapeEvent>();
         List<ShapeEvent> result;
-        if (this.mainForm.IsKindZeroIndex(num))
+        if (this.mainForm.IsKindZeroIndex(layerIndex))
         {
             result = this.subcatchEvents;
         }
-        else if (this.mainForm.IsLayerTypeEnabled(num))
+        else if (this.mainForm.IsLayerTypeEnabled(layerIndex))
         {
             result = this.nodeEvents;
         }
-        else if (this.mainForm.IsLayerTypeExtended(num))
+        else if (this.mainForm.IsLayerTypeExtended(layerIndex))
         {
             result = this.linkEvents;
         }
@@ -1726,21 +1726,21 @@ internal partial class EventAnalysis2
     private void WriteInputFile(string path, List<string> lines, Dictionary<int, string> replacements)
     {
         FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.Write);
-        StreamWriter streamWriter = AppHelpers.CreateStreamWriter(fileStream);
+        StreamWriter writer = AppHelpers.CreateStreamWriter(fileStream);
         for (int i = 0; i < lines.Count; i++)
         {
             if (replacements.ContainsKey(i))
             {
                 string value;
                 replacements.TryGetValue(i, out value);
-                streamWriter.WriteLine(value);
+                writer.WriteLine(value);
             }
             else
             {
-                streamWriter.WriteLine(lines[i]);
+                writer.WriteLine(lines[i]);
             }
         }
-        streamWriter.Close();
+        writer.Close();
         fileStream.Close();
     }
 
@@ -1754,20 +1754,20 @@ internal partial class EventAnalysis2
         // The date is written as MM/dd/yyyy and the time as HH:mm:ss, so an event starting at
         // 14:30 on 3 July 2015 gives "07/03/2015" and "14:30:00". These use the invariant
         // culture's separators.
-        string format = "MM/dd/yyyy";
-        string format2 = "HH:mm:ss";
-        Dictionary<int, string> dictionary = new Dictionary<int, string>();
-        string text = stormEvent.StartTime.ToString(format, CultureInfo.InvariantCulture);
-        string text2 = stormEvent.StartTime.ToString(format2, CultureInfo.InvariantCulture);
-        dictionary.Add(lineIndexes[0], FieldCatalog.OptionKeywords[3] + "     " + text);
-        dictionary.Add(lineIndexes[1], FieldCatalog.OptionKeywords[4] + "     " + text2);
-        dictionary.Add(lineIndexes[2], FieldCatalog.OptionKeywords[5] + "     " + text);
-        dictionary.Add(lineIndexes[3], FieldCatalog.OptionKeywords[6] + "     " + text2);
-        text = stormEvent.EndTime.ToString(format, CultureInfo.InvariantCulture);
-        text2 = stormEvent.EndTime.ToString(format2, CultureInfo.InvariantCulture);
-        dictionary.Add(lineIndexes[4], FieldCatalog.OptionKeywords[7] + "     " + text);
-        dictionary.Add(lineIndexes[5], FieldCatalog.OptionKeywords[8] + "     " + text2);
-        return dictionary;
+        string dateFormat = "MM/dd/yyyy";
+        string timeFormat = "HH:mm:ss";
+        Dictionary<int, string> replacements = new Dictionary<int, string>();
+        string startDate = stormEvent.StartTime.ToString(dateFormat, CultureInfo.InvariantCulture);
+        string startTime = stormEvent.StartTime.ToString(timeFormat, CultureInfo.InvariantCulture);
+        replacements.Add(lineIndexes[0], FieldCatalog.OptionKeywords[3] + "     " + startDate);
+        replacements.Add(lineIndexes[1], FieldCatalog.OptionKeywords[4] + "     " + startTime);
+        replacements.Add(lineIndexes[2], FieldCatalog.OptionKeywords[5] + "     " + startDate);
+        replacements.Add(lineIndexes[3], FieldCatalog.OptionKeywords[6] + "     " + startTime);
+        startDate = stormEvent.EndTime.ToString(dateFormat, CultureInfo.InvariantCulture);
+        startTime = stormEvent.EndTime.ToString(timeFormat, CultureInfo.InvariantCulture);
+        replacements.Add(lineIndexes[4], FieldCatalog.OptionKeywords[7] + "     " + startDate);
+        replacements.Add(lineIndexes[5], FieldCatalog.OptionKeywords[8] + "     " + startTime);
+        return replacements;
     }
 
     /// <summary>
@@ -1852,12 +1852,12 @@ internal partial class EventAnalysis2
         TGIS_LayerVector layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, layerName) as TGIS_LayerVector;
         if (layer != null)
         {
-            List<FieldCatalog.FieldDefinition> list = VectorLayerExtensions.GetMissingFieldDefinitions(layer, definitions);
-            if (list.Count > 0)
+            List<FieldCatalog.FieldDefinition> missing = VectorLayerExtensions.GetMissingFieldDefinitions(layer, definitions);
+            if (missing.Count > 0)
             {
-                FieldCatalog.FieldDefinition[] array = list.ToArray();
-                this.mainForm.LayerSynchronizer.AddFields(layer, array);
-                this.InitializeColumns(layer, array);
+                FieldCatalog.FieldDefinition[] missingDefinitions = missing.ToArray();
+                this.mainForm.LayerSynchronizer.AddFields(layer, missingDefinitions);
+                this.InitializeColumns(layer, missingDefinitions);
             }
             new LayerFieldConfig(layer);
         }
@@ -1865,21 +1865,21 @@ internal partial class EventAnalysis2
 
     private void RemoveColumns(string layerName, FieldCatalog.FieldDefinition[] definitions)
     {
-        bool flag = false;
+        bool removedAny = false;
         TGIS_LayerVector layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, layerName) as TGIS_LayerVector;
         if (layer != null)
         {
-            Dictionary<string, int> dictionary = VectorLayerExtensions.GetFieldIndexMap(layer);
+            Dictionary<string, int> fieldIndexes = VectorLayerExtensions.GetFieldIndexMap(layer);
             for (int i = 0; i < definitions.Length; i++)
             {
-                string text = definitions[i].GetFieldName();
-                if (!string.IsNullOrEmpty(text) && dictionary.ContainsKey(text))
+                string fieldName = definitions[i].GetFieldName();
+                if (!string.IsNullOrEmpty(fieldName) && fieldIndexes.ContainsKey(fieldName))
                 {
-                    layer.DeleteField(text);
-                    flag = true;
+                    layer.DeleteField(fieldName);
+                    removedAny = true;
                 }
             }
-            if (flag)
+            if (removedAny)
             {
                 new LayerFieldConfig(layer);
             }
@@ -1897,64 +1897,64 @@ internal partial class EventAnalysis2
         {
             return;
         }
-        Dictionary<string, List<ShapeEvent>> dictionary = this.GroupByFunction(shapeEvents);
-        List<string> list = new List<string>();
-        foreach (KeyValuePair<string, List<ShapeEvent>> keyValuePair in dictionary)
+        Dictionary<string, List<ShapeEvent>> groups = this.GroupByFunction(shapeEvents);
+        List<string> row = new List<string>();
+        foreach (KeyValuePair<string, List<ShapeEvent>> group in groups)
         {
-            shapeEvents = keyValuePair.Value;
+            shapeEvents = group.Value;
             if (shapeEvents != null && shapeEvents.Count != 0)
             {
-                this.periodSheet.AppendLine(category + AppConstants.WordSpacing() + keyValuePair.Key);
-                bool flag;
-                this.WritePeriodHeader(shapeEvents[0], category, keyValuePair.Key, out flag);
+                this.periodSheet.AppendLine(category + AppConstants.WordSpacing() + group.Key);
+                bool hasTotal;
+                this.WritePeriodHeader(shapeEvents[0], category, group.Key, out hasTotal);
                 for (int i = 0; i < shapeEvents.Count; i++)
                 {
                     for (int j = 0; j < context.Periods.Count; j++)
                     {
-                        this.StartPeriodRow(list, context.Periods[j].StartTime, shapeEvents[i], ref context);
-                        List<int> list2 = EventAnalysis2.FilterPositive(shapeEvents[i], context.IntervalGroups[j]);
-                        if (list2.Count == 0)
+                        this.StartPeriodRow(row, context.Periods[j].StartTime, shapeEvents[i], ref context);
+                        List<int> eventIndexes = EventAnalysis2.FilterPositive(shapeEvents[i], context.IntervalGroups[j]);
+                        if (eventIndexes.Count == 0)
                         {
-                            list.Add("0");
-                            list.Add(FormMain.MissingValueText);
-                            list.Add(FormMain.MissingValueText);
-                            list.Add(FormMain.MissingValueText);
-                            list.Add(FormMain.MissingValueText);
-                            if (flag)
+                            row.Add("0");
+                            row.Add(FormMain.MissingValueText);
+                            row.Add(FormMain.MissingValueText);
+                            row.Add(FormMain.MissingValueText);
+                            row.Add(FormMain.MissingValueText);
+                            if (hasTotal)
                             {
-                                list.Add(FormMain.MissingValueText);
+                                row.Add(FormMain.MissingValueText);
                             }
                         }
-                        else if (list2.Count == 1)
+                        else if (eventIndexes.Count == 1)
                         {
-                            list.Add("1");
-                            FunctionDisplayInfo info = shapeEvents[i].records[list2[0]];
-                            list.Add(info.values[0, 0].ToString());
-                            list.Add(info.values[0, 0].ToString());
-                            list.Add(this.returnPeriods[list2[0]].ToString());
-                            list.Add(this.returnPeriods[list2[0]].ToString());
-                            if (flag)
+                            row.Add("1");
+                            FunctionDisplayInfo info = shapeEvents[i].records[eventIndexes[0]];
+                            row.Add(info.values[0, 0].ToString());
+                            row.Add(info.values[0, 0].ToString());
+                            row.Add(this.returnPeriods[eventIndexes[0]].ToString());
+                            row.Add(this.returnPeriods[eventIndexes[0]].ToString());
+                            if (hasTotal)
                             {
-                                list.Add(info.values[9, 0].ToString());
+                                row.Add(info.values[9, 0].ToString());
                             }
                         }
                         else
                         {
-                            list.Add(list2.Count.ToString());
-                            double value;
-                            double value2;
-                            EventAnalysis2.GetRange(shapeEvents[i], list2, 0, out value, out value2);
-                            list.Add(value.ToString());
-                            list.Add(value2.ToString());
-                            this.GetReturnRange(list2, out value, out value2, ref context);
-                            list.Add(value.ToString());
-                            list.Add(value2.ToString());
-                            if (flag)
+                            row.Add(eventIndexes.Count.ToString());
+                            double maximum;
+                            double minimum;
+                            EventAnalysis2.GetRange(shapeEvents[i], eventIndexes, 0, out maximum, out minimum);
+                            row.Add(maximum.ToString());
+                            row.Add(minimum.ToString());
+                            this.GetReturnRange(eventIndexes, out maximum, out minimum, ref context);
+                            row.Add(maximum.ToString());
+                            row.Add(minimum.ToString());
+                            if (hasTotal)
                             {
-                                list.Add(EventAnalysis2.FormatTotalDuration(shapeEvents[i], list2));
+                                row.Add(EventAnalysis2.FormatTotalDuration(shapeEvents[i], eventIndexes));
                             }
                         }
-                        this.periodSheet.AppendLine(string.Join("\t", list));
+                        this.periodSheet.AppendLine(string.Join("\t", row));
                     }
                     // Progress steps once per shape, not per period row.
                     context.Progress.Increment(8);
@@ -2023,12 +2023,12 @@ internal partial class EventAnalysis2
     /// </summary>
     internal static string FormatTotalDuration(ShapeEvent shapeEvent, List<int> indexes)
     {
-        double num = 0.0;
+        double total = 0.0;
         for (int i = 0; i < indexes.Count; i++)
         {
-            num += shapeEvent.records[indexes[i]].values[9, 0];
+            total += shapeEvent.records[indexes[i]].values[9, 0];
         }
-        return AppHelpers.FormatRounded(num);
+        return AppHelpers.FormatRounded(total);
     }
 
     /// <summary>
@@ -2059,23 +2059,23 @@ internal partial class EventAnalysis2
     /// </summary>
     private List<int>[] GroupEventsByPeriod(ref EventAnalysis2.ReportContext context)
     {
-        List<int>[] array = new List<int>[context.Periods.Count];
+        List<int>[] groups = new List<int>[context.Periods.Count];
         for (int i = 0; i < this.events.Count; i++)
         {
             for (int j = 0; j < context.Periods.Count; j++)
             {
                 if (context.Periods[j].Contains(this.events[i]) || context.Periods[j].Overlaps(this.events[i]))
                 {
-                    if (array[j] == null)
+                    if (groups[j] == null)
                     {
-                        array[j] = new List<int>();
+                        groups[j] = new List<int>();
                     }
-                    array[j].Add(i);
+                    groups[j].Add(i);
                     break;
                 }
             }
         }
-        return array;
+        return groups;
     }
 
     private void WriteDurationSummary(ref EventAnalysis2.ExtremesContext context)
@@ -2140,19 +2140,19 @@ internal partial class EventAnalysis2
         {
             return;
         }
-        Dictionary<string, List<ShapeEvent>> dictionary = this.GroupByFunction(shapeEvents);
-        List<string> list = new List<string>();
-        foreach (KeyValuePair<string, List<ShapeEvent>> keyValuePair in dictionary)
+        Dictionary<string, List<ShapeEvent>> groups = this.GroupByFunction(shapeEvents);
+        List<string> row = new List<string>();
+        foreach (KeyValuePair<string, List<ShapeEvent>> group in groups)
         {
-            List<ShapeEvent> list2 = keyValuePair.Value;
-            if (list2 != null && list2.Count != 0)
+            List<ShapeEvent> groupEvents = group.Value;
+            if (groupEvents != null && groupEvents.Count != 0)
             {
-                this.durationSheet.AppendLine(category + AppConstants.WordSpacing() + keyValuePair.Key);
-                bool flag = this.WriteDurationHeader(list2[0], category, keyValuePair.Key);
-                for (int i = 0; i < list2.Count; i++)
+                this.durationSheet.AppendLine(category + AppConstants.WordSpacing() + group.Key);
+                bool hasTotal = this.WriteDurationHeader(groupEvents[0], category, group.Key);
+                for (int i = 0; i < groupEvents.Count; i++)
                 {
-                    list2[i].ComputeInterpolatedRow(list, this.durations, flag);
-                    this.durationSheet.AppendLine(string.Join("\t", list));
+                    groupEvents[i].ComputeInterpolatedRow(row, this.durations, hasTotal);
+                    this.durationSheet.AppendLine(string.Join("\t", row));
                 }
                 this.durationSheet.AppendLine(null);
             }
@@ -2179,9 +2179,9 @@ internal partial class EventAnalysis2
         {
             return;
         }
-        foreach (ShapeEvent current in shapeEvents)
+        foreach (ShapeEvent shapeEvent in shapeEvents)
         {
-            current.ExportRow(this.resultSheet);
+            shapeEvent.ExportRow(this.resultSheet);
         }
     }
 
@@ -2367,32 +2367,32 @@ internal partial class EventAnalysis2
         /// </summary>
         internal double CalculateReturns(int eventIndex, float[] depths)
         {
-            double[] array = new double[depths.Length];
+            double[] periods = new double[depths.Length];
             for (int i = 0; i < depths.Length; i++)
             {
                 if (depths[i] < 0f)
                 {
-                    array[i] = 0.0;
+                    periods[i] = 0.0;
                 }
                 else
                 {
-                    array[i] = this.Interpolate(this.owner.intervals[i], (double)depths[i]);
+                    periods[i] = this.Interpolate(this.owner.intervals[i], (double)depths[i]);
                 }
             }
             // The maximum starts at duration 0, so if no later duration is strictly greater,
             // recordIndex stays 0. On a tie, the earlier, shorter duration wins because intervals
             // is sorted ascending.
-            double num = array[0];
-            double[] array2 = new double[array.Length];
-            array2[0] = (double)depths[0];
-            int num2 = 0;
-            for (int j = 1; j < array.Length; j++)
+            double maxPeriod = periods[0];
+            double[] depthValues = new double[periods.Length];
+            depthValues[0] = (double)depths[0];
+            int maxIndex = 0;
+            for (int j = 1; j < periods.Length; j++)
             {
-                array2[j] = (double)depths[j];
-                if (array[j] > num)
+                depthValues[j] = (double)depths[j];
+                if (periods[j] > maxPeriod)
                 {
-                    num = array[j];
-                    num2 = j;
+                    maxPeriod = periods[j];
+                    maxIndex = j;
                 }
             }
             // The per-duration detail is kept only during a report run.
@@ -2401,12 +2401,12 @@ internal partial class EventAnalysis2
             {
                 // recordIndex is the index of the governing duration in intervals. WriteEventRow
                 // later turns it back into minutes.
-                this.owner.curvePoints[eventIndex].recordIndex = num2;
-                this.owner.curvePoints[eventIndex].position = num;
-                this.owner.curvePoints[eventIndex].sampleValues = array2;
-                this.owner.curvePoints[eventIndex].sampleWeights = array;
+                this.owner.curvePoints[eventIndex].recordIndex = maxIndex;
+                this.owner.curvePoints[eventIndex].position = maxPeriod;
+                this.owner.curvePoints[eventIndex].sampleValues = depthValues;
+                this.owner.curvePoints[eventIndex].sampleWeights = periods;
             }
-            return num;
+            return maxPeriod;
         }
 
         /// <summary>
@@ -2418,39 +2418,39 @@ internal partial class EventAnalysis2
         {
             if (this.thresholdTable.ContainsKey(duration))
             {
-                List<Tuple<double, double>> list;
-                this.thresholdTable.TryGetValue(duration, out list);
-                int count = list.Count;
+                List<Tuple<double, double>> rows;
+                this.thresholdTable.TryGetValue(duration, out rows);
+                int count = rows.Count;
                 // Below the first tabulated depth, the period scales linearly down to zero. For
                 // example, with a first row of (2 yr, 20 mm), a 10 mm depth gives 10 * 2 / 20 =
                 // 1.0 yr.
-                if (depth < list[0].Item2)
+                if (depth < rows[0].Item2)
                 {
-                    return Math.Round(depth * list[0].Item1 / list[0].Item2, 3);
+                    return Math.Round(depth * rows[0].Item1 / rows[0].Item2, 3);
                 }
                 // Above the last tabulated depth, the result is capped at the largest return
                 // period in the table rather than extrapolated.
-                if (depth > list[count - 1].Item2)
+                if (depth > rows[count - 1].Item2)
                 {
-                    return list[count - 1].Item1;
+                    return rows[count - 1].Item1;
                 }
                 int i = 0;
-                while (i < list.Count)
+                while (i < rows.Count)
                 {
-                    if (list[i].Item2 == depth)
+                    if (rows[i].Item2 == depth)
                     {
-                        return list[i].Item1;
+                        return rows[i].Item1;
                     }
                     // This is linear interpolation between the bracketing rows. For example, rows
                     // (2 yr, 20 mm) and (5 yr, 30 mm) at 26 mm give 2 + 6 * 3 / 10 = 3.8 yr,
                     // rounded to 3 decimals.
-                    if (i > 0 && list[i - 1].Item2 < depth && depth < list[i].Item2)
+                    if (i > 0 && rows[i - 1].Item2 < depth && depth < rows[i].Item2)
                     {
-                        double item = list[i - 1].Item2;
-                        double item2 = list[i].Item2;
-                        double item3 = list[i - 1].Item1;
-                        double item4 = list[i].Item1;
-                        return Math.Round(item3 + (depth - item) * (item4 - item3) / (item2 - item), 3);
+                        double lowerDepth = rows[i - 1].Item2;
+                        double upperDepth = rows[i].Item2;
+                        double lowerPeriod = rows[i - 1].Item1;
+                        double upperPeriod = rows[i].Item1;
+                        return Math.Round(lowerPeriod + (depth - lowerDepth) * (upperPeriod - lowerPeriod) / (upperDepth - lowerDepth), 3);
                     }
                     else
                     {

@@ -47,13 +47,13 @@ public class ExportSource
     {
         FtpWebRequest ftpWebRequest = CreateRequest(BuildDirectoryUri(directory));
         ftpWebRequest.Method = "NLST";
-        string text = GetResponseText(ftpWebRequest);
+        string listing = GetResponseText(ftpWebRequest);
         // Lines end in CRLF. They are normalised to CR and trailing CRs dropped, so "a\r\nb\r\n"
         // gives ["a","b"]. An empty listing gives one empty string.
-        text = text.Replace("\r\n", "\r").TrimEnd('\r');
-        List<string> list = new List<string>();
-        list.AddRange(text.Split(new char[1] { '\r' }));
-        return list;
+        listing = listing.Replace("\r\n", "\r").TrimEnd('\r');
+        List<string> lines = new List<string>();
+        lines.AddRange(listing.Split(new char[1] { '\r' }));
+        return lines;
     }
 
     public ExportResult ListDetails(string directory)
@@ -100,20 +100,20 @@ public class ExportSource
         ftpWebRequest.UseBinary = true;
         // The server is told the exact byte count in advance.
         ftpWebRequest.ContentLength = fileInfo.Length;
-        byte[] array = new byte[2048];
+        byte[] buffer = new byte[2048];
         using (FileStream fileStream = fileInfo.OpenRead())
         {
             try
             {
                 using (Stream requestStream = ftpWebRequest.GetRequestStream())
                 {
-                    int num;
+                    int bytesRead;
                     do
                     {
-                        num = fileStream.Read(array, 0, 2048);
-                        requestStream.Write(array, 0, num);
+                        bytesRead = fileStream.Read(buffer, 0, 2048);
+                        requestStream.Write(buffer, 0, bytesRead);
                     }
-                    while (num >= 2048);
+                    while (bytesRead >= 2048);
                 }
             }
             catch (Exception)
@@ -173,14 +173,14 @@ public class ExportSource
                 {
                     try
                     {
-                        byte[] array = new byte[2048];
-                        int num = 0;
+                        byte[] buffer = new byte[2048];
+                        int bytesRead = 0;
                         do
                         {
-                            num = stream.Read(array, 0, array.Length);
-                            fileStream.Write(array, 0, num);
+                            bytesRead = stream.Read(buffer, 0, buffer.Length);
+                            fileStream.Write(buffer, 0, bytesRead);
                         }
-                        while (num != 0);
+                        while (bytesRead != 0);
                         fileStream.Flush();
                     }
                     catch (Exception)
@@ -267,26 +267,26 @@ public class ExportSource
     /// </summary>
     public bool RenameFile(string sourceFile, string targetFile)
     {
-        string text = ResolvePath(sourceFile);
-        if (!FileExists(text))
+        string sourcePath = ResolvePath(sourceFile);
+        if (!FileExists(sourcePath))
         {
-            throw new FileNotFoundException("File " + text + " not found");
+            throw new FileNotFoundException("File " + sourcePath + " not found");
         }
-        string text2 = ResolvePath(targetFile);
+        string targetPath = ResolvePath(targetFile);
         // Compared after resolving, so with root "/" both "a.txt" and "/a.txt" become "/a.txt" and
         // count as the same.
-        if (text2 == text)
+        if (targetPath == sourcePath)
         {
             throw new ApplicationException("Source and target are the same");
         }
-        if (FileExists(text2))
+        if (FileExists(targetPath))
         {
-            throw new ApplicationException("Target file " + text2 + " already exists");
+            throw new ApplicationException("Target file " + targetPath + " already exists");
         }
-        string requestUriString = GetServerUri() + text;
+        string requestUriString = GetServerUri() + sourcePath;
         FtpWebRequest ftpWebRequest = CreateRequest(requestUriString);
         ftpWebRequest.Method = "RENAME";
-        ftpWebRequest.RenameTo = text2;
+        ftpWebRequest.RenameTo = targetPath;
         try
         {
             GetResponseText(ftpWebRequest);
@@ -389,9 +389,9 @@ public class ExportSource
     private string GetResponseText(FtpWebRequest request)
     {
         string result = "";
-        using (StreamReader streamReader = new StreamReader(((FtpWebResponse)request.GetResponse()).GetResponseStream()))
+        using (StreamReader reader = new StreamReader(((FtpWebResponse)request.GetResponse()).GetResponseStream()))
         {
-            result = streamReader.ReadToEnd();
+            result = reader.ReadToEnd();
         }
         return result;
     }

@@ -221,7 +221,7 @@ internal class ExtentThumbnailCache : ThumbnailCache
 
                 OleDbDataReader oleDbDataReader = oleDbCommand.ExecuteReader();
                 // Ids are renumbered from 1 and ignore the database's own ID column.
-                int num = 1;
+                int id = 1;
                 while (oleDbDataReader.Read())
                 {
                     TGIS_Extent extent = default(TGIS_Extent);
@@ -236,8 +236,8 @@ internal class ExtentThumbnailCache : ThumbnailCache
                     int epsg = (int)oleDbDataReader[ExtentThumbnailCache.EpsgColumn];
                     ExtentThumbnail item = new ExtentThumbnail(extent, epsg, this);
                     item.ThumbName = oleDbDataReader.GetString(0);
-                    item.SetId(num);
-                    num++;
+                    item.SetId(id);
+                    id++;
                     item.SetImage(ExtentThumbnailCache.LoadImageFromReader(oleDbDataReader));
                     this.items.Add(item);
                 }
@@ -263,11 +263,11 @@ internal class ExtentThumbnailCache : ThumbnailCache
         Image result = null;
         try
         {
-            object obj = reader[ExtentThumbnailCache.ImageData];
+            object imageData = reader[ExtentThumbnailCache.ImageData];
             // Anything that is not a byte array, including DBNull, gives null.
-            if (null != obj && obj as byte[] != null)
+            if (null != imageData && imageData as byte[] != null)
             {
-                using (MemoryStream memoryStream = new MemoryStream((byte[])obj))
+                using (MemoryStream memoryStream = new MemoryStream((byte[])imageData))
                 {
                     // GDI+ expects the stream to stay open for the life of an image made from it,
                     // so the image is copied into a bitmap that does not depend on the stream.

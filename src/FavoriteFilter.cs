@@ -41,7 +41,7 @@ public class FavoriteFilter : MyPopup
         this.btnApply.Click += new EventHandler(this.btnApply_Click);
         this.lstColumns.ShowFocusRect = false;
         this.lstColumns.CheckBoxes = true;
-        bool flag = true;
+        bool allChecked = true;
         // The help caption group is always listed first, whether or not it is in groups, and a
         // duplicate in groups is skipped.
         this.lstColumns.Items.Add(FormMain.HelpCaption());
@@ -53,7 +53,7 @@ public class FavoriteFilter : MyPopup
         {
             this.lstColumns.Items[this.lstColumns.Items.Count - 1].Checked = false;
             // Any unchecked item leaves Select all unchecked at start.
-            flag = false;
+            allChecked = false;
         }
         for (int i = 0; i < groups.Count; i++)
         {
@@ -67,14 +67,14 @@ public class FavoriteFilter : MyPopup
                 else
                 {
                     this.lstColumns.Items[this.lstColumns.Items.Count - 1].Checked = false;
-                    flag = false;
+                    allChecked = false;
                 }
             }
         }
         // Handlers are attached only after the initial checks so filling the list does not fire
         // them.
         this.lstColumns.CheckedChanged += new NListBoxItemCheckedEventHandler(this.lstColumns_CheckedChanged);
-        this.chkAll.Checked = flag;
+        this.chkAll.Checked = allChecked;
         this.chkAll.CheckedChanged += new EventHandler(this.chkAll_CheckedChanged);
         base.Width = this.btnClose.Bounds.Right + 9;
         base.Height = this.btnClose.Bounds.Bottom + 9;
@@ -87,13 +87,13 @@ public class FavoriteFilter : MyPopup
 
     private void btnApply_Click(object sender, EventArgs e)
     {
-        bool flag = false;
-        List<string> list = new List<string>();
+        bool changed = false;
+        List<string> checkedGroups = new List<string>();
         for (int i = 0; i < this.lstColumns.Items.Count; i++)
         {
             if (this.lstColumns.Items[i].Checked)
             {
-                list.Add(this.lstColumns.Items[i].Text);
+                checkedGroups.Add(this.lstColumns.Items[i].Text);
             }
         }
         // The popup closes first; the selection is compared afterwards so an unchanged set does
@@ -101,27 +101,27 @@ public class FavoriteFilter : MyPopup
         this.ClosePopup();
         // Same count and every checked group already selected means the same set, since list holds
         // no duplicates.
-        if (this.selectedGroups.Count != list.Count)
+        if (this.selectedGroups.Count != checkedGroups.Count)
         {
-            flag = true;
+            changed = true;
         }
         else
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < checkedGroups.Count; i++)
             {
-                if (!this.selectedGroups.ContainsKey(list[i]))
+                if (!this.selectedGroups.ContainsKey(checkedGroups[i]))
                 {
-                    flag = true;
+                    changed = true;
                     break;
                 }
             }
         }
-        if (flag)
+        if (changed)
         {
             this.selectedGroups.Clear();
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < checkedGroups.Count; i++)
             {
-                this.selectedGroups.Add(list[i], true);
+                this.selectedGroups.Add(checkedGroups[i], true);
             }
             // After a real change the manager is closed and settings are persisted through
             // gclass1_0 when present, otherwise by saving everything.
@@ -158,17 +158,17 @@ public class FavoriteFilter : MyPopup
         // that change from re-checking all items.
         if (!this.updating)
         {
-            bool flag = true;
+            bool allChecked = true;
             for (int i = 0; i < this.lstColumns.Items.Count; i++)
             {
                 if (!this.lstColumns.Items[i].Checked)
                 {
-                    flag = false;
+                    allChecked = false;
                     break;
                 }
             }
             this.updating = true;
-            this.chkAll.Checked = flag;
+            this.chkAll.Checked = allChecked;
             this.updating = false;
         }
     }

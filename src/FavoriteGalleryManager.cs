@@ -96,16 +96,16 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     {
         try
         {
-            int num;
-            var g = GetSingleSelectedItem(out num);
+            int selectedIndex;
+            var g = GetSingleSelectedItem(out selectedIndex);
 
-            if (g != null && num > 1)
+            if (g != null && selectedIndex > 1)
             {
 
                 // The item is removed and reinserted instead of swapped. It is deselected during
                 // the move and reselected afterwards so the gallery ends with exactly this one
                 // item selected.
-                this.gclass201_0.Items.RemoveAt(num);
+                this.gclass201_0.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
                 this.gclass201_0.Items.Insert(1, g);
                 g.Selected = true;
@@ -125,18 +125,18 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         try
         {
 
-            int num;
-            var g = GetSingleSelectedItem(out num);
+            int selectedIndex;
+            var g = GetSingleSelectedItem(out selectedIndex);
 
             // num > 1 stops a view at row 1 from moving up into the pinned slot 0. For example,
             // index 2 becomes 1 and index 1 stays put.
-            if (g != null && num > 1)
+            if (g != null && selectedIndex > 1)
             {
 
-                this.gclass201_0.Items.RemoveAt(num);
+                this.gclass201_0.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
-                num--;
-                this.gclass201_0.Items.Insert(num, g);
+                selectedIndex--;
+                this.gclass201_0.Items.Insert(selectedIndex, g);
                 g.Selected = true;
                 formMain.ModelBridge.method_17(this.gclass201_0);
                 formMain.GIStable.ResetEditor();
@@ -152,17 +152,17 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         try
         {
 
-            int num;
-            var g = GetSingleSelectedItem(out num);
+            int selectedIndex;
+            var g = GetSingleSelectedItem(out selectedIndex);
 
             // The last row is Count - 1, so a view already at the bottom is left alone.
-            if (g != null && num < this.gclass201_0.Items.Count - 1)
+            if (g != null && selectedIndex < this.gclass201_0.Items.Count - 1)
             {
 
-                this.gclass201_0.Items.RemoveAt(num);
+                this.gclass201_0.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
-                num++;
-                this.gclass201_0.Items.Insert(num, g);
+                selectedIndex++;
+                this.gclass201_0.Items.Insert(selectedIndex, g);
                 g.Selected = true;
                 formMain.ModelBridge.method_17(this.gclass201_0);
                 formMain.GIStable.ResetEditor();
@@ -177,8 +177,8 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     {
         try
         {
-            int num;
-            var g = GetSingleSelectedItem(out num);
+            int selectedIndex;
+            var g = GetSingleSelectedItem(out selectedIndex);
 
             // No index guard here. Moving the last item removes it and appends it again at the
             // same position. The pinned row is kept out only by UpdateCommandStates disabling this
@@ -186,7 +186,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
             if (g != null)
             {
 
-                this.gclass201_0.Items.RemoveAt(num);
+                this.gclass201_0.Items.RemoveAt(selectedIndex);
                 TableGalleryItem.Deselect(g);
                 this.gclass201_0.Items.Add(g);
                 g.Selected = true;
@@ -398,28 +398,28 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         {
             // Deleting with nothing selected, or with only the pinned row selected, just disables
             // Delete.
-            List<FavoritePage> list = GetSelectedPages();
-            if (list.Count == 0)
+            List<FavoritePage> selectedPages = GetSelectedPages();
+            if (selectedPages.Count == 0)
             {
                 DeleteCommand.Enabled = false;
                 return;
             }
-            string text;
-            if (list.Count == 1)
+            string question;
+            if (selectedPages.Count == 1)
             {
-                text = string.Format(Localizer2.GetLocalizedString("1303"), list[0].Title);
+                question = string.Format(Localizer2.GetLocalizedString("1303"), selectedPages[0].Title);
             }
             else
             {
-                text = string.Format(Localizer2.GetLocalizedString("9532"), list.Count);
+                question = string.Format(Localizer2.GetLocalizedString("9532"), selectedPages.Count);
             }
             // Deletion only happens on an explicit Yes; any other answer leaves the list
             // unchanged.
-            if (FormMessage.ShowTextWithKindCaption(text, DeleteCommand.Properties.Text, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
+            if (FormMessage.ShowTextWithKindCaption(question, DeleteCommand.Properties.Text, MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes)
             {
                 return;
             }
-            formMain.ModelBridge.method_16(list);
+            formMain.ModelBridge.method_16(selectedPages);
             RefreshAfterChange();
         }
         catch (Exception ex)
@@ -440,7 +440,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     }
     private List<FavoritePage> GetSelectedPages()
     {
-        List<FavoritePage> list = new List<FavoritePage>();
+        List<FavoritePage> pages = new List<FavoritePage>();
         // Starts at 1 so the pinned current view is never gathered for deletion. Items whose tag
         // is null are skipped.
         for (int i = 1; i < this.gclass201_0.Items.Count; i++)
@@ -450,11 +450,11 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
                 FavoritePage page = (FavoritePage)this.gclass201_0.Items[i].Label.Tag;
                 if (page != null)
                 {
-                    list.Add(page);
+                    pages.Add(page);
                 }
             }
         }
-        return list;
+        return pages;
     }
     private void editCommand_Click(object sender, CommandEventArgs e)
     {
@@ -474,22 +474,22 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
                 {
                     // The title and colour are captured before the dialog edits the page in place,
                     // so the changes can be compared afterwards.
-                    string text = page.Title;
+                    string title = page.Title;
                     DataSourceTableEditor dataSourceTableEditor = new DataSourceTableEditor();
                     System.Drawing.Color color = page.Color;
                     dataSourceTableEditor.DataSource = page;
                     dataSourceTableEditor.ShowDialog();
                     dataSourceTableEditor.Dispose();
-                    bool flag = false;
+                    bool renamed = false;
                     // If TryRename succeeds, the layer table is fully refreshed. Otherwise only
                     // this item's text is updated, and the table is refreshed only if the colour
                     // changed by ARGB value; if not, a lighter editor reset is enough.
-                    if (this.dataSourceManager.TryRename(page, text))
+                    if (this.dataSourceManager.TryRename(page, title))
                     {
-                        flag = true;
+                        renamed = true;
                         formMain.GIStable.RefreshLayerTable();
                     }
-                    if (!flag)
+                    if (!renamed)
                     {
                         SetItemText(nGalleryItem, page);
                         if (!AppHelpers.SameArgbColor(color, page.Color))
@@ -530,27 +530,27 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     }
     protected override List<BaseFavorite> GetFavoriteList()
     {
-        List<BaseFavorite> list = base.GetFavoriteList();
-        formMain.ModelBridge.method_12(list);
+        List<BaseFavorite> favorites = base.GetFavoriteList();
+        formMain.ModelBridge.method_12(favorites);
         // The current view model always goes at index 0. This is what creates the pinned first row
         // the rest of the class relies on.
-        list.Insert(0, (BaseFavorite)formMain.GIStable.GetViewModel());
-        return list;
+        favorites.Insert(0, (BaseFavorite)formMain.GIStable.GetViewModel());
+        return favorites;
     }
     internal override void ResizeToFitContent()
     {
-        var num = CalculateWidth();
-        var num2 = CalculateHeight();
+        var width = CalculateWidth();
+        var height = CalculateHeight();
         var control = this.Parent;
         if (control != null)
         {
             // Keeps the parent's right edge fixed and grows it leftwards, with a 4-pixel margin
             // for the border. For example, a right edge of 1000 and a width of 300 gives a left
             // edge of 696 and a width of 304.
-            control.Bounds = new Rectangle(control.Bounds.Right - num - 4, control.Location.Y, num + 4, num2 + 4);
+            control.Bounds = new Rectangle(control.Bounds.Right - width - 4, control.Location.Y, width + 4, height + 4);
         }
 
-        Size = new Size(num, num2);
+        Size = new Size(width, height);
     }
     private int CalculateWidth()
     {
@@ -567,13 +567,13 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     {
         // Row count plus two extra rows. The total height is clamped to between 180 and 800
         // pixels, unscaled, unlike the width.
-        int num = formMain.ModelBridge.method_1() + 2;
+        int rowCount = formMain.ModelBridge.method_1() + 2;
         int minHeight = 180;
 
         Point location = this.gclass201_0.Location;
-        int num2 = location.Y + num * GetRowHeight() + 18 + this.btnSelect.Height;
+        int height = location.Y + rowCount * GetRowHeight() + 18 + this.btnSelect.Height;
 
-        return Math.Min(800, Math.Max(minHeight, num2));
+        return Math.Min(800, Math.Max(minHeight, height));
     }
     internal override void OnFavoriteSelected(BaseFavorite favorite)
     {
@@ -598,21 +598,21 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
     }
     private void ImportFromFile()
     {
-        string text = ChooseImportFile();
+        string path = ChooseImportFile();
 
-        if (text == null)
+        if (path == null)
         {
             return;
         }
-        List<FavoritePage> list = this.ReadPagesFrom(text);
-        if (list != null && list.Count != 0)
+        List<FavoritePage> pages = this.ReadPagesFrom(path);
+        if (pages != null && pages.Count != 0)
         {
-            this.dataSourceManager.ImportPages(list);
+            this.dataSourceManager.ImportPages(pages);
             this.RefreshAfterChange();
             return;
         }
         // Shown when the file yields no views, including when reading produced null.
-        FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("9533"), Path.GetFileNameWithoutExtension(text)), this.Title, MessageBoxIcon.Hand);
+        FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("9533"), Path.GetFileNameWithoutExtension(path)), this.Title, MessageBoxIcon.Hand);
     }
     private string ChooseImportFile()
     {
@@ -650,7 +650,7 @@ internal class FavoriteGalleryManager : BaseFavoriteManager
         // duplicate ids keep a single page.
         if (File.Exists(Path.ChangeExtension(path, ".db")))
         {
-            new ProjectFile(path, false).method_253(stream => this.dataSourceManager.ReadPages(stream, favoritesById));
+            new ProjectFile(path, false).ReadStoredRecord(stream => this.dataSourceManager.ReadPages(stream, favoritesById));
         }
         else
         {

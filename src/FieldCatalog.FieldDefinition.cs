@@ -12,56 +12,56 @@ public static partial class FieldCatalog
 	public class FieldDefinition
 	{
 		/// <summary>
-		/// When set, layers use the short attribute name (string_1) even where a long one exists.
+		/// When set, layers use the short attribute name (ShortName) even where a long one exists.
 		/// Set by default: LayerFieldMigrator renames the long names to these on every open.
 		/// </summary>
-		public static bool bool_0 = true;
+		public static bool UseShortNames = true;
 
 		/// <summary>Caption shown in the property editors and table headers.</summary>
-		public string string_0;
+		public string CaptionText;
 
 		/// <summary>Short attribute name (at most 10 characters, the shape-file limit).</summary>
-		public string string_1;
+		public string ShortName;
 
-		/// <summary>Long attribute name, used instead of string_1 unless bool_0 is set.</summary>
-		public string string_2;
+		/// <summary>Long attribute name, used instead of ShortName unless UseShortNames is set.</summary>
+		public string LongFieldName;
 
 		/// <summary>Name of the model object the field stands for (a pollutant, a LID, a land use).</summary>
-		public string string_3;
+		public string ModelObjectName;
 
 		/// <summary>Description shown under the property grid.</summary>
-		public string string_4;
+		public string DescriptionText;
 
 		/// <summary>Unit suffixes, indexed by TUnitSystem (US, SI).</summary>
-		public string[] string_5 = new string[2] { string.Empty, string.Empty };
+		public string[] Suffixes = new string[2] { string.Empty, string.Empty };
 
 		/// <summary>Group (category) the field is shown under, or null to keep the current one.</summary>
-		public string string_6;
+		public string CategoryName;
 
 		/// <summary>Choices of a combo-list field.</summary>
-		public string[] string_8;
+		public string[] Choices;
 
-		public TEditStyle teditStyle_0;
+		public TEditStyle Style;
 
-		public TGIS_FieldType tgis_FieldType_0;
+		public TGIS_FieldType LayerFieldType;
 
 		/// <summary>Width of the layer field.</summary>
-		public int int_0;
+		public int FieldWidth;
 
 		/// <summary>Decimals of the layer field.</summary>
-		public int int_1;
+		public int FieldDecimals;
 
 		/// <summary>Position of the field in its list (and in the object's Data array); set by Register.</summary>
-		public int int_2;
+		public int Position;
 
 		/// <summary>Digits shown for the value.</summary>
-		public int int_3;
+		public int ShownDigits;
 
 		/// <summary>Numeric input that takes part in uncertainty and sensitivity analysis.</summary>
-		public bool bool_1;
+		public bool IsAnalysed;
 
 		/// <summary>Editor type used by the property grid for button fields, or null.</summary>
-		public Type type_0;
+		public Type EditorType;
 
 		public string[] ListItems;
 
@@ -96,7 +96,7 @@ public static partial class FieldCatalog
 		public FieldDefinition(string caption, string name, TEditStyle style, TGIS_FieldType fieldType, bool analysed)
 			: this(caption, name, string.Empty, style, fieldType)
 		{
-			bool_1 = analysed;
+			IsAnalysed = analysed;
 		}
 
 		public FieldDefinition(string caption, string name, string longName, TEditStyle style, TGIS_FieldType fieldType)
@@ -106,14 +106,14 @@ public static partial class FieldCatalog
 
 		public FieldDefinition(string caption, string name, string longName, TEditStyle style, TGIS_FieldType fieldType, int width)
 		{
-			string_0 = caption;
-			string_1 = name;
-			string_2 = longName;
-			teditStyle_0 = style;
-			tgis_FieldType_0 = fieldType;
-			int_0 = width;
-			int_1 = (fieldType == TGIS_FieldType.Float) ? 6 : 0;
-			int_3 = (fieldType == TGIS_FieldType.Float) ? 2 : 0;
+			CaptionText = caption;
+			ShortName = name;
+			LongFieldName = longName;
+			Style = style;
+			LayerFieldType = fieldType;
+			FieldWidth = width;
+			FieldDecimals = (fieldType == TGIS_FieldType.Float) ? 6 : 0;
+			ShownDigits = (fieldType == TGIS_FieldType.Float) ? 2 : 0;
 		}
 
 		private static int DefaultWidth(TGIS_FieldType fieldType)
@@ -133,24 +133,24 @@ public static partial class FieldCatalog
 
 		public string Caption
 		{
-			get { return string_0; }
-			set { string_0 = value; }
+			get { return CaptionText; }
+			set { CaptionText = value; }
 		}
 
-		public string caption => string_0;
+		public string caption => CaptionText;
 
-		public string Label => string_0;
+		public string Label => CaptionText;
 
-		public string Title => string_0;
+		public string Title => CaptionText;
 
-		public string LongName => string_0;
+		public string LongName => CaptionText;
 
-		public string name => string_0;
+		public string name => CaptionText;
 
 		public string DisplayName
 		{
-			get { return string_0; }
-			set { string_0 = value; }
+			get { return CaptionText; }
+			set { CaptionText = value; }
 		}
 
 		/// <summary>Caption as it was first given, kept where a caller changes Caption.</summary>
@@ -159,95 +159,95 @@ public static partial class FieldCatalog
 		/// <summary>Attribute name of the field in a layer.</summary>
 		public string Name
 		{
-			get { return method_7(); }
-			set { string_1 = value; string_2 = string.Empty; }
+			get { return GetLayerFieldName(); }
+			set { ShortName = value; LongFieldName = string.Empty; }
 		}
 
 		public string FieldName
 		{
-			get { return method_7(); }
-			set { string_1 = value; string_2 = string.Empty; }
+			get { return GetLayerFieldName(); }
+			set { ShortName = value; LongFieldName = string.Empty; }
 		}
 
-		public string Key => method_7();
+		public string Key => GetLayerFieldName();
 
-		public string ObjectName => string_3;
+		public string ObjectName => ModelObjectName;
 
-		public string PollutantName => string_3;
+		public string PollutantName => ModelObjectName;
 
 		public string Description
 		{
-			get { return string_4; }
-			set { string_4 = value; }
+			get { return DescriptionText; }
+			set { DescriptionText = value; }
 		}
 
-		public string TypeName => string_4;
+		public string TypeName => DescriptionText;
 
-		public string[] Units => string_5;
+		public string[] Units => Suffixes;
 
-		public string[] UnitSuffixes => string_5;
+		public string[] UnitSuffixes => Suffixes;
 
-		public string[] UnitLabels => string_5;
+		public string[] UnitLabels => Suffixes;
 
-		public string[] Formats => string_5;
+		public string[] Formats => Suffixes;
 
-		public string Category => string_6;
+		public string Category => CategoryName;
 
 		public string Default => DefaultValue;
 
 		public string[] Lookups => ListItems;
 
-		public TEditStyle EditStyle => teditStyle_0;
+		public TEditStyle EditStyle => Style;
 
-		public TGIS_FieldType FieldType => tgis_FieldType_0;
+		public TGIS_FieldType FieldType => LayerFieldType;
 
-		public int Width => int_0;
+		public int Width => FieldWidth;
 
 		public int Decimals
 		{
-			get { return int_1; }
-			set { int_1 = value; }
+			get { return FieldDecimals; }
+			set { FieldDecimals = value; }
 		}
 
-		public int Digits => int_3;
+		public int Digits => ShownDigits;
 
 		public int Index
 		{
-			get { return int_2; }
-			set { int_2 = value; }
+			get { return Position; }
+			set { Position = value; }
 		}
 
-		public int DataIndex => int_2;
+		public int DataIndex => Position;
 
-		public int DecimalPlaces => int_2;
+		public int DecimalPlaces => Position;
 
 		/// <summary>
 		/// A result field whose caption is a function wrapped in bars, |f|, takes the absolute value.
 		/// </summary>
-		public bool method_0()
+		public bool IsAbsoluteValue()
 		{
-			return string_0 != null && string_0.Length > 1 && string_0[0] == '|' && string_0[string_0.Length - 1] == '|';
+			return CaptionText != null && CaptionText.Length > 1 && CaptionText[0] == '|' && CaptionText[CaptionText.Length - 1] == '|';
 		}
 
-		public bool method_3()
+		public bool IsReadOnlyStyle()
 		{
-			return teditStyle_0 == TEditStyle.esReadOnly;
+			return Style == TEditStyle.esReadOnly;
 		}
 
 		public bool IsReadOnly()
 		{
-			return method_3();
+			return IsReadOnlyStyle();
 		}
 
 		public bool IsResult()
 		{
-			return teditStyle_0 == TEditStyle.esEAResult;
+			return Style == TEditStyle.esEAResult;
 		}
 
 		/// <summary>Type of the value: text for string fields, else a number.</summary>
-		public Type method_4()
+		public Type GetDataType()
 		{
-			switch (tgis_FieldType_0)
+			switch (LayerFieldType)
 			{
 			case TGIS_FieldType.Float:
 				return typeof(double);
@@ -260,208 +260,208 @@ public static partial class FieldCatalog
 
 		public Type GetValueType()
 		{
-			return method_4();
+			return GetDataType();
 		}
 
 		public Type GetKey()
 		{
-			return method_4();
+			return GetDataType();
 		}
 
 		/// <summary>Editor of the property grid for this field, or null for the grid's own.</summary>
-		public Type method_5()
+		public Type GetEditorType()
 		{
-			return type_0;
+			return EditorType;
 		}
 
 		public Type GetIsNumeric()
 		{
-			return method_5();
+			return GetEditorType();
 		}
 
 		/// <summary>Attribute name used in layers: the long name unless short names are asked for.</summary>
-		public string method_7()
+		public string GetLayerFieldName()
 		{
-			if (!bool_0 && !string.IsNullOrEmpty(string_2))
+			if (!UseShortNames && !string.IsNullOrEmpty(LongFieldName))
 			{
-				return string_2;
+				return LongFieldName;
 			}
-			return string_1;
+			return ShortName;
 		}
 
 		public string GetFieldName()
 		{
-			return method_7();
+			return GetLayerFieldName();
 		}
 
 		public string GetAttributeName()
 		{
-			return method_7();
+			return GetLayerFieldName();
 		}
 
 		public string GetShapeFieldName()
 		{
-			return method_7();
+			return GetLayerFieldName();
 		}
 
 		public string GetName()
 		{
-			return method_7();
+			return GetLayerFieldName();
 		}
 
 		public string GetExpression()
 		{
-			return method_7();
+			return GetLayerFieldName();
 		}
 
 		public string GetLabel()
 		{
-			return string_0;
+			return CaptionText;
 		}
 
-		public FieldDefinition method_9(string description)
+		public FieldDefinition WithDescriptionText(string description)
 		{
-			string_4 = description;
+			DescriptionText = description;
 			return this;
 		}
 
 		public FieldDefinition WithDescription(string description)
 		{
-			return method_9(description);
+			return WithDescriptionText(description);
 		}
 
 		public FieldDefinition SetDescription(string description)
 		{
-			return method_9(description);
+			return WithDescriptionText(description);
 		}
 
 		public FieldDefinition WithHint(string hint)
 		{
-			return method_9(hint);
+			return WithDescriptionText(hint);
 		}
 
 		/// <summary>Sets the description of a field shown indented under a heading.</summary>
-		public FieldDefinition method_10(string description)
+		public FieldDefinition WithIndentedDescription(string description)
 		{
-			return method_9(description);
+			return WithDescriptionText(description);
 		}
 
-		public int method_11()
+		public int GetEditStyleValue()
 		{
-			return (int)teditStyle_0;
+			return (int)Style;
 		}
 
 		/// <summary>Sets the unit suffixes for US and SI units.</summary>
-		public FieldDefinition method_12(string usUnits, string siUnits)
+		public FieldDefinition WithUnitSuffixes(string usUnits, string siUnits)
 		{
-			string_5 = new string[2] { usUnits, siUnits };
+			Suffixes = new string[2] { usUnits, siUnits };
 			return this;
 		}
 
 		public FieldDefinition SetUnits(string usUnits, string siUnits)
 		{
-			return method_12(usUnits, siUnits);
+			return WithUnitSuffixes(usUnits, siUnits);
 		}
 
 		public FieldDefinition WithDependency(string usUnits, string siUnits)
 		{
-			return method_12(usUnits, siUnits);
+			return WithUnitSuffixes(usUnits, siUnits);
 		}
 
 		public FieldDefinition SetUnitOptions(string usUnits, string siUnits)
 		{
-			return method_12(usUnits, siUnits);
+			return WithUnitSuffixes(usUnits, siUnits);
 		}
 
 		public FieldDefinition WithUnits(string usUnits, string siUnits)
 		{
-			return method_12(usUnits, siUnits);
+			return WithUnitSuffixes(usUnits, siUnits);
 		}
 
 		/// <summary>Sets one unit suffix for both unit systems.</summary>
-		public FieldDefinition method_13(string units)
+		public FieldDefinition WithSameUnits(string units)
 		{
-			return method_12(units, units);
+			return WithUnitSuffixes(units, units);
 		}
 
 		public FieldDefinition SetUnits(string units)
 		{
-			return method_13(units);
+			return WithSameUnits(units);
 		}
 
 		public FieldDefinition SetUnitsText(string units)
 		{
-			return method_13(units);
+			return WithSameUnits(units);
 		}
 
 		public FieldDefinition WithSuffix(string units)
 		{
-			return method_13(units);
+			return WithSameUnits(units);
 		}
 
 		public FieldDefinition WithUnit(string units)
 		{
-			return method_13(units);
+			return WithSameUnits(units);
 		}
 
 		/// <summary>Sets the digits shown for the value.</summary>
-		public FieldDefinition method_17(int digits)
+		public FieldDefinition WithDigits(int digits)
 		{
-			int_3 = digits;
+			ShownDigits = digits;
 			return this;
 		}
 
-		public string method_14(int unitSystem)
+		public string GetUnitSuffixAt(int unitSystem)
 		{
-			return string_5[unitSystem];
+			return Suffixes[unitSystem];
 		}
 
-		public string method_14(TUnitSystem unitSystem)
+		public string GetUnitSuffix(TUnitSystem unitSystem)
 		{
-			return method_14((int)unitSystem);
+			return GetUnitSuffixAt((int)unitSystem);
 		}
 
 		public string GetUnits(TUnitSystem unitSystem)
 		{
-			return method_14((int)unitSystem);
+			return GetUnitSuffixAt((int)unitSystem);
 		}
 
 		public string GetUnitLabel(TUnitSystem unitSystem)
 		{
-			return method_14((int)unitSystem);
+			return GetUnitSuffixAt((int)unitSystem);
 		}
 
 		/// <summary>The unit alone, without the brackets of the suffix.</summary>
-		public string method_15(TUnitSystem unitSystem)
+		public string GetUnitName(TUnitSystem unitSystem)
 		{
-			return method_14((int)unitSystem).Trim().TrimStart('(').TrimEnd(')').Trim();
+			return GetUnitSuffixAt((int)unitSystem).Trim().TrimStart('(').TrimEnd(')').Trim();
 		}
 
-		public string method_18()
+		public string GetCaption()
 		{
-			return string_0;
+			return CaptionText;
 		}
 
 		/// <summary>Type converter of the property grid: none for these fields.</summary>
-		public Type method_18(int index)
+		public Type GetTypeConverter(int index)
 		{
 			return null;
 		}
 
 		/// <summary>Adds this field's attribute name, with its caption and position, to the lookups.</summary>
-		public void method_19(Dictionary<string, string> fields, Dictionary<string, int> fieldIndices)
+		public void AddToLookups(Dictionary<string, string> fields, Dictionary<string, int> fieldIndices)
 		{
-			string fieldName = method_7();
+			string fieldName = GetLayerFieldName();
 			if (!string.IsNullOrEmpty(fieldName) && !fields.ContainsKey(fieldName))
 			{
-				fields.Add(fieldName, string_0);
-				fieldIndices[fieldName] = int_2;
+				fields.Add(fieldName, CaptionText);
+				fieldIndices[fieldName] = Position;
 			}
 		}
 
 		public FieldDefinition WithCategory(string category)
 		{
-			string_6 = category;
+			CategoryName = category;
 			return this;
 		}
 

@@ -15,25 +15,25 @@ public static partial class FieldCatalog
 		switch (layerIndex)
 		{
 		case 0:
-			return smethod_30();
+			return GetSubcatchmentFields();
 		case 1:
-			return smethod_35();
+			return GetJunctionFields();
 		case 2:
-			return smethod_38();
+			return OutfallFields();
 		case 3:
-			return smethod_40();
+			return GetDividerFields();
 		case 4:
-			return smethod_42();
+			return GetStorageUnitFields();
 		case 5:
-			return smethod_47();
+			return ConduitFields();
 		case 6:
-			return smethod_49();
+			return PumpFields();
 		case 7:
-			return smethod_51();
+			return OrificeFields();
 		case 8:
-			return smethod_53();
+			return WeirFields();
 		case 9:
-			return smethod_55();
+			return OutletFields();
 		default:
 			return null;
 		}
@@ -52,7 +52,7 @@ public static partial class FieldCatalog
 	/// Maps the caption (or, without one, the attribute name) of each model field of the layer to its attribute name. Headings are left
 	/// out, and so are the read-only fields unless withReadOnly is set. Existing entries stay.
 	/// </summary>
-	public static void smethod_74(TGIS_LayerVector layer, ref Dictionary<string, string> fields, bool withReadOnly)
+	public static void GetLayerFieldNames(TGIS_LayerVector layer, ref Dictionary<string, string> fields, bool withReadOnly)
 	{
 		if (fields == null)
 		{
@@ -72,18 +72,18 @@ public static partial class FieldCatalog
 		AddFieldNames(definitions, fields, withReadOnly);
 	}
 
-	/// <summary>Adds the captions and attribute names of the definitions to fields, as smethod_74 does for a layer's.</summary>
+	/// <summary>Adds the captions and attribute names of the definitions to fields, as GetLayerFieldNames does for a layer's.</summary>
 	internal static void AddFieldNames(FieldDefinition[] definitions, Dictionary<string, string> fields, bool withReadOnly)
 	{
 		foreach (FieldDefinition definition in definitions ?? new FieldDefinition[0])
 		{
-			if (definition.teditStyle_0 == TEditStyle.esHeading || (!withReadOnly && definition.teditStyle_0 == TEditStyle.esReadOnly))
+			if (definition.Style == TEditStyle.esHeading || (!withReadOnly && definition.Style == TEditStyle.esReadOnly))
 			{
 				continue;
 			}
-			string name = definition.method_7();
+			string name = definition.GetLayerFieldName();
 			// A field whose caption text is absent goes by its attribute name.
-			string caption = string.IsNullOrEmpty(definition.string_0) ? name : definition.string_0;
+			string caption = string.IsNullOrEmpty(definition.CaptionText) ? name : definition.CaptionText;
 			if (!string.IsNullOrEmpty(name) && !fields.ContainsKey(caption))
 			{
 				fields.Add(caption, name);
@@ -93,26 +93,26 @@ public static partial class FieldCatalog
 
 	public static void FillStandardFieldNames(TGIS_LayerVector layer, ref Dictionary<string, string> fields, bool withReadOnly)
 	{
-		smethod_74(layer, ref fields, withReadOnly);
+		GetLayerFieldNames(layer, ref fields, withReadOnly);
 	}
 
 	/// <summary>
 	/// The read-only (computed) model fields of the layer, caption to attribute name: the fields
 	/// that imports leave out and that a new shape starts without.
 	/// </summary>
-	public static void smethod_82(TGIS_LayerVector layer, ref Dictionary<string, string> fields)
+	public static void GetReadOnlyFieldNames(TGIS_LayerVector layer, ref Dictionary<string, string> fields)
 	{
 		fields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		Dictionary<string, string> editable = null;
-		smethod_74(layer, ref editable, false);
-		smethod_74(layer, ref fields, true);
+		GetLayerFieldNames(layer, ref editable, false);
+		GetLayerFieldNames(layer, ref fields, true);
 		foreach (string caption in editable.Keys) fields.Remove(caption);
 	}
 
-	public static Dictionary<string, string> smethod_81(TGIS_LayerVector layer)
+	public static Dictionary<string, string> GetReadOnlyFields(TGIS_LayerVector layer)
 	{
 		Dictionary<string, string> fields = null;
-		smethod_82(layer, ref fields);
+		GetReadOnlyFieldNames(layer, ref fields);
 		return fields;
 	}
 
@@ -120,9 +120,9 @@ public static partial class FieldCatalog
 	/// Maps the attribute name of each model field of the layer to its unit suffixes (US and SI,
 	/// as "US|SI" when they differ).
 	/// </summary>
-	public static void smethod_77(int layerIndex, ref Dictionary<string, string> units) => AddFieldUnits(LayerFields(layerIndex), ref units);
+	public static void GetFieldUnits(int layerIndex, ref Dictionary<string, string> units) => AddFieldUnits(LayerFields(layerIndex), ref units);
 
-	/// <summary>Adds the unit suffixes of the definitions to units, as smethod_77 does for a layer's.</summary>
+	/// <summary>Adds the unit suffixes of the definitions to units, as GetFieldUnits does for a layer's.</summary>
 	internal static void AddFieldUnits(FieldDefinition[] definitions, ref Dictionary<string, string> units)
 	{
 		if (units == null)
@@ -131,19 +131,19 @@ public static partial class FieldCatalog
 		}
 		foreach (FieldDefinition definition in definitions ?? new FieldDefinition[0])
 		{
-			string name = definition.method_7();
+			string name = definition.GetLayerFieldName();
 			if (string.IsNullOrEmpty(name) || units.ContainsKey(name))
 			{
 				continue;
 			}
-			string us = definition.string_5[0];
-			string si = definition.string_5[1];
+			string us = definition.Suffixes[0];
+			string si = definition.Suffixes[1];
 			units.Add(name, us == si ? us : us + "|" + si);
 		}
 	}
 
 	/// <summary>Gives the layer columns of the model fields their catalog captions.</summary>
-	public static void smethod_71(int layerIndex, Dictionary<string, ColumnInfo2> columns)
+	public static void SetColumnCaptions(int layerIndex, Dictionary<string, ColumnInfo2> columns)
 	{
 		FieldDefinition[] definitions = LayerFields(layerIndex);
 		if (definitions == null || columns == null)
@@ -152,10 +152,10 @@ public static partial class FieldCatalog
 		}
 		foreach (FieldDefinition definition in definitions)
 		{
-			string name = definition.method_7();
+			string name = definition.GetLayerFieldName();
 			if (!string.IsNullOrEmpty(name) && columns.TryGetValue(name, out ColumnInfo2 column) && column != null)
 			{
-				column.caption = definition.string_0;
+				column.caption = definition.CaptionText;
 			}
 		}
 	}

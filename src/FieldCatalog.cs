@@ -6,7 +6,7 @@ using TatukGIS.NDK;
 /// junction, outfall, divider, storage unit, conduit, pump, orifice, weir, outlet, pollutant) the
 /// field list at the index of the object's Data array, as the input reader and writer use it, plus
 /// the keyword lists of the input file and the default data. The lists are built on first use in
-/// the current language and dropped by smethod_29.
+/// the current language and dropped by ClearFieldLists.
 /// </summary>
 public static partial class FieldCatalog
 {
@@ -62,9 +62,9 @@ public static partial class FieldCatalog
 	/// <summary>The unit systems under the name some callers give them.</summary>
 	public static class GEnum1
 	{
-		public const TUnitSystem const_0 = TUnitSystem.usUS;
+		public const TUnitSystem US = TUnitSystem.usUS;
 
-		public const TUnitSystem const_1 = TUnitSystem.SI;
+		public const TUnitSystem SI = TUnitSystem.SI;
 	}
 
 	private static FieldDefinition[] subcatchFields;
@@ -104,7 +104,7 @@ public static partial class FieldCatalog
 	/// <summary>
 	/// Drops the lists built so far, so that the next use builds them in the current language.
 	/// </summary>
-	public static void smethod_29()
+	public static void ClearFieldLists()
 	{
 		subcatchFields = null;
 		junctionFields = null;
@@ -125,26 +125,26 @@ public static partial class FieldCatalog
 		tagFieldDefinition = null;
 	}
 
-	/// <summary>Sets each field's position in its list (FieldDefinition.int_2).</summary>
-	public static void smethod_10(FieldDefinition[] fields)
+	/// <summary>Sets each field's position in its list (FieldDefinition.Position).</summary>
+	public static void NumberFields(FieldDefinition[] fields)
 	{
 		for (int i = 0; i < fields.Length; i++)
 		{
 			if (fields[i] != null)
 			{
-				fields[i].int_2 = i;
+				fields[i].Position = i;
 			}
 		}
 	}
 
 	public static void Register(FieldDefinition[] fields)
 	{
-		smethod_10(fields);
+		NumberFields(fields);
 	}
 
 	public static void RegisterFields(FieldDefinition[] fields)
 	{
-		smethod_10(fields);
+		NumberFields(fields);
 	}
 
 	private static string L(string key)
@@ -164,13 +164,13 @@ public static partial class FieldCatalog
 
 	private static FieldDefinition Real(string caption, string name, bool analysed = true)
 	{
-		return new FieldDefinition(caption, name, TEditStyle.esEdit, TGIS_FieldType.Float, analysed).method_17(6);
+		return new FieldDefinition(caption, name, TEditStyle.esEdit, TGIS_FieldType.Float, analysed).WithDigits(6);
 	}
 
 	/// <summary>A real field in feet or metres.</summary>
 	private static FieldDefinition Length(string caption, string name)
 	{
-		return Real(caption, name).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption);
+		return Real(caption, name).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption);
 	}
 
 	private static FieldDefinition Choice(string caption, string name)
@@ -180,7 +180,7 @@ public static partial class FieldCatalog
 
 	private static FieldDefinition Button(string caption, string name, Type editor = null)
 	{
-		return new FieldDefinition(caption, name, TEditStyle.esButton, TGIS_FieldType.String) { type_0 = editor };
+		return new FieldDefinition(caption, name, TEditStyle.esButton, TGIS_FieldType.String) { EditorType = editor };
 	}
 
 	private static FieldDefinition Name()
@@ -190,12 +190,12 @@ public static partial class FieldCatalog
 
 	private static FieldDefinition Description()
 	{
-		return new FieldDefinition(smethod_16(), "Descript", TEditStyle.esButton, TGIS_FieldType.String, 255).method_9(L("2921"));
+		return new FieldDefinition(GetDescriptionCaption(), "Descript", TEditStyle.esButton, TGIS_FieldType.String, 255).WithDescriptionText(L("2921"));
 	}
 
 	private static FieldDefinition Tag()
 	{
-		return new FieldDefinition(L("2881"), "Tag", TEditStyle.esEdit, TGIS_FieldType.String, 255).method_9(L("2922"));
+		return new FieldDefinition(L("2881"), "Tag", TEditStyle.esEdit, TGIS_FieldType.String, 255).WithDescriptionText(L("2922"));
 	}
 
 	/// <summary>Fields 0 to 4 of objects drawn as points or areas: name, X, Y, description, tag.</summary>
@@ -235,8 +235,8 @@ public static partial class FieldCatalog
 			common[2],
 			common[3],
 			common[4],
-			Field(smethod_19(), "Inflows", TEditStyle.esButton, TGIS_FieldType.String),
-			Field(smethod_20(), "Treatment", TEditStyle.esButton, TGIS_FieldType.String),
+			Field(GetInflowsCaption(), "Inflows", TEditStyle.esButton, TGIS_FieldType.String),
+			Field(GetTreatmentCaption(), "Treatment", TEditStyle.esButton, TGIS_FieldType.String),
 			Length("Invert Elevation", "InvertElev")
 		};
 	}
@@ -255,12 +255,12 @@ public static partial class FieldCatalog
 
 	private static FieldDefinition[] Finish(FieldDefinition[] fields)
 	{
-		smethod_10(fields);
+		NumberFields(fields);
 		foreach (FieldDefinition field in fields)
 		{
-			if (field.string_4 == null)
+			if (field.DescriptionText == null)
 			{
-				field.string_4 = field.string_0;
+				field.DescriptionText = field.CaptionText;
 			}
 		}
 		return fields;
@@ -269,61 +269,61 @@ public static partial class FieldCatalog
 	// Captions that callers compare with a field's caption to pick its editor.
 
 	/// <summary>Caption of the description fields (a text editor).</summary>
-	public static string smethod_16()
+	public static string GetDescriptionCaption()
 	{
 		return L("1811");
 	}
 
 	/// <summary>Caption of a time series field edited as text.</summary>
-	public static string smethod_28()
+	public static string GetTimeSeriesCaption()
 	{
 		return L("299");
 	}
 
 	/// <summary>Caption of a node's inflows field.</summary>
-	public static string smethod_19()
+	public static string GetInflowsCaption()
 	{
 		return "Inflows";
 	}
 
 	/// <summary>Caption of a node's treatment field.</summary>
-	public static string smethod_20()
+	public static string GetTreatmentCaption()
 	{
 		return "Treatment";
 	}
 
 	/// <summary>Caption of the storage curve field.</summary>
-	public static string smethod_22()
+	public static string GetStorageCurveCaption()
 	{
 		return "Storage Curve";
 	}
 
 	/// <summary>Caption of the tidal, diversion and rating curve fields.</summary>
-	public static string smethod_23()
+	public static string GetCurveNameCaption()
 	{
 		return "Curve Name";
 	}
 
 	/// <summary>Caption of a conduit's shape curve field.</summary>
-	public static string smethod_24()
+	public static string GetShapeCurveCaption()
 	{
 		return "Shape Curve";
 	}
 
 	/// <summary>Caption of the type fields whose value governs which fields apply.</summary>
-	public static string smethod_26()
+	public static string GetTypeCaption()
 	{
 		return L("1158");
 	}
 
 	public static string GetButtonCaption()
 	{
-		return smethod_16();
+		return GetDescriptionCaption();
 	}
 
 	public static string GetCurveCaption()
 	{
-		return smethod_23();
+		return GetCurveNameCaption();
 	}
 
 	public static string GetSeriesCaption()
@@ -342,69 +342,69 @@ public static partial class FieldCatalog
 	}
 
 	/// <summary>Close button text, and the base of the power buttons (x², x³).</summary>
-	public static string smethod_3()
+	public static string GetLetterX()
 	{
 		return "x";
 	}
 
-	public static string smethod_4()
+	public static string GetSquaredText()
 	{
 		return SquaredSymbol();
 	}
 
-	public static string smethod_5()
+	public static string GetCubedText()
 	{
 		return CubedSymbol();
 	}
 
 	/// <summary>Heading of a subcatchment's land use coverage fields (LU_ prefix).</summary>
-	public static string smethod_7()
+	public static string GetLandUseHeading()
 	{
 		return LandUseCategory();
 	}
 
 	/// <summary>Heading of a subcatchment's initial buildup fields (IB_ prefix).</summary>
-	public static string smethod_8()
+	public static string GetInitialBuildupHeading()
 	{
 		return InitialBuildupCategory();
 	}
 
 	/// <summary>Description of a land use coverage field; {0} is the land use.</summary>
-	public static string smethod_9()
+	public static string GetLandUseDescriptionFormat()
 	{
 		return "Percent of the subcatchment area covered by land use {0}";
 	}
 
 	/// <summary>Description of an initial buildup field; {0} is the pollutant.</summary>
-	public static string smethod_11()
+	public static string GetInitialBuildupDescriptionFormat()
 	{
 		return "Initial buildup of pollutant {0}";
 	}
 
 	/// <summary>Units of initial buildup, US and SI.</summary>
-	public static string smethod_12()
+	public static string GetBuildupUnitsUS()
 	{
 		return " (lbs/ac)";
 	}
 
-	public static string smethod_13()
+	public static string GetBuildupUnitsSI()
 	{
 		return " (kg/ha)";
 	}
 
 	/// <summary>Units of the LID drain fields, US and SI.</summary>
-	public static string smethod_14()
+	public static string GetLidDrainUnitsUS()
 	{
 		return " (%)";
 	}
 
-	public static string smethod_15()
+	public static string GetLidDrainUnitsSI()
 	{
 		return " (%)";
 	}
 
 	/// <summary>Arguments of the progress text shown while time series are read.</summary>
-	public static object[] smethod_62()
+	public static object[] GetReadingSeriesProgressArgs()
 	{
 		return new object[1] { L("299") };
 	}
@@ -415,21 +415,21 @@ public static partial class FieldCatalog
 	}
 
 	/// <summary>Subcatchment fields, at the index of TSubcatch.Data (0 to 23), infiltration (25 to 33) and groundwater (35 to 50).</summary>
-	public static FieldDefinition[] smethod_30()
+	public static FieldDefinition[] GetSubcatchmentFields()
 	{
 		if (subcatchFields == null)
 		{
 			subcatchFields = Build(PointCommon(),
 				Text("Rain Gage", "RainGage", TEditStyle.esComboEdit),
 				Text(L("384"), "Outlet", TEditStyle.esComboEdit),
-				Real(L("1827"), "Area").method_12(" (ac)", " (ha)"),
+				Real(L("1827"), "Area").WithUnitSuffixes(" (ac)", " (ha)"),
 				Length("Width", "Width"),
 				Real("% Slope", "Slope"),
 				Real("% Impervious", "Imperv"),
 				Real("N-Impervious", "NImperv"),
 				Real("N-Pervious", "NPerv"),
-				Real("Dstore-Impervious", "DSImperv").method_12(" (in)", " (mm)"),
-				Real("Dstore-Pervious", "DSPerv").method_12(" (in)", " (mm)"),
+				Real("Dstore-Impervious", "DSImperv").WithUnitSuffixes(" (in)", " (mm)"),
+				Real("Dstore-Pervious", "DSPerv").WithUnitSuffixes(" (in)", " (mm)"),
 				Real("% Zero-Impervious", "ZeroImperv"),
 				Choice("Subarea Routing", "RouteTo"),
 				Real("Percent Routed", "PctRouted"),
@@ -440,13 +440,13 @@ public static partial class FieldCatalog
 				Text("Snow Pack", "SnowPack", TEditStyle.esComboEdit),
 				Field("LID Controls", "LIDs", TEditStyle.esReadOnly, TGIS_FieldType.Number),
 				new FieldDefinition("LID List", "LIDList", TEditStyle.esReadOnly, TGIS_FieldType.String, 254),
-				Real("Max. Infil. Rate", "MaxRate").method_12(" (in/hr)", " (mm/hr)"),
-				Real("Min. Infil. Rate", "MinRate").method_12(" (in/hr)", " (mm/hr)"),
-				Real("Decay Constant", "Decay").method_12(" (1/hr)", " (1/hr)"),
-				Real("Drying Time", "DryTime").method_12(" (days)", " (days)"),
-				Real("Max. Infiltration Volume", "MaxInfil").method_12(" (in)", " (mm)"),
-				Real("Suction Head", "Suction").method_12(" (in)", " (mm)"),
-				Real("Conductivity", "Conductiv").method_12(" (in/hr)", " (mm/hr)"),
+				Real("Max. Infil. Rate", "MaxRate").WithUnitSuffixes(" (in/hr)", " (mm/hr)"),
+				Real("Min. Infil. Rate", "MinRate").WithUnitSuffixes(" (in/hr)", " (mm/hr)"),
+				Real("Decay Constant", "Decay").WithUnitSuffixes(" (1/hr)", " (1/hr)"),
+				Real("Drying Time", "DryTime").WithUnitSuffixes(" (days)", " (days)"),
+				Real("Max. Infiltration Volume", "MaxInfil").WithUnitSuffixes(" (in)", " (mm)"),
+				Real("Suction Head", "Suction").WithUnitSuffixes(" (in)", " (mm)"),
+				Real("Conductivity", "Conductiv").WithUnitSuffixes(" (in/hr)", " (mm/hr)"),
 				Real("Initial Deficit", "InitDef"),
 				Real("Curve Number", "CurveNum"),
 				Field("Infiltration Parameters", "InfilParam", TEditStyle.esReadOnly, TGIS_FieldType.String),
@@ -466,38 +466,38 @@ public static partial class FieldCatalog
 				Button("Lateral Flow Equation", "LFEquation"),
 				Button("Deep Flow Equation", "DFEquation"),
 				Choice("Groundwater", "GrndWater"),
-				Field(L("1340"), "Length", TEditStyle.esReadOnly, TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption));
+				Field(L("1340"), "Length", TEditStyle.esReadOnly, TGIS_FieldType.Float).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption));
 		}
 		return subcatchFields;
 	}
 
 	public static FieldDefinition[] SubcatchmentFields()
 	{
-		return smethod_30();
+		return GetSubcatchmentFields();
 	}
 
 	public static FieldDefinition[] SubcatchFields()
 	{
-		return smethod_30();
+		return GetSubcatchmentFields();
 	}
 
 	public static FieldDefinition[] GetSubcatchFields()
 	{
-		return smethod_30();
+		return GetSubcatchmentFields();
 	}
 
 	public static FieldDefinition[] GetFields()
 	{
-		return smethod_30();
+		return GetSubcatchmentFields();
 	}
 
 	public static FieldDefinition[] AllFields()
 	{
-		return smethod_30();
+		return GetSubcatchmentFields();
 	}
 
 	/// <summary>Infiltration model of a subcatchment, kept in a field of its own.</summary>
-	public static FieldDefinition gclass38_1
+	public static FieldDefinition InfiltrationModelField
 	{
 		get
 		{
@@ -509,10 +509,10 @@ public static partial class FieldCatalog
 		}
 	}
 
-	public static FieldDefinition InfilModelField => gclass38_1;
+	public static FieldDefinition InfilModelField => InfiltrationModelField;
 
 	/// <summary>Junction fields, at the index of the node's Data (12 entries).</summary>
-	public static FieldDefinition[] smethod_35()
+	public static FieldDefinition[] GetJunctionFields()
 	{
 		if (junctionFields == null)
 		{
@@ -520,38 +520,38 @@ public static partial class FieldCatalog
 				Length(L("1788"), "Depth"),
 				Length("Initial Depth", "InitDepth"),
 				Length("Surcharge Depth", "SurchDepth"),
-				Real("Ponded Area", "PondedArea").method_12(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"));
+				Real("Ponded Area", "PondedArea").WithUnitSuffixes(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"));
 		}
 		return junctionFields;
 	}
 
 	public static FieldDefinition[] JunctionFields()
 	{
-		return smethod_35();
+		return GetJunctionFields();
 	}
 
 	public static FieldDefinition[] NodeFields()
 	{
-		return smethod_35();
+		return GetJunctionFields();
 	}
 
 	public static FieldDefinition[] GetNodeFields()
 	{
-		return smethod_35();
+		return GetJunctionFields();
 	}
 
 	/// <summary>Outfall fields, at the index of the node's Data (15 entries).</summary>
-	public static FieldDefinition[] smethod_38()
+	public static FieldDefinition[] OutfallFields()
 	{
 		if (outfallFields == null)
 		{
 			outfallFields = Build(NodeCommon(),
 				Choice("Tide Gate", "FlapGate"),
 				Text("Route To", "RouteTo", TEditStyle.esComboEdit),
-				Choice(smethod_26(), "Type"),
+				Choice(GetTypeCaption(), "Type"),
 				Length("Fixed Stage", "FixedStage"),
-				Button(smethod_23(), "TidalCurve"),
-				// A field apart from the node's inflow series (smethod_32()[2], "TimeSeries") on the same layer.
+				Button(GetCurveNameCaption(), "TidalCurve"),
+				// A field apart from the node's inflow series (GetNodeInflowFields()[2], "TimeSeries") on the same layer.
 				Button(L("299"), "StageTS"),
 				Text("Stage Data", "StageData"));
 		}
@@ -560,11 +560,11 @@ public static partial class FieldCatalog
 
 	public static FieldDefinition[] GetOutfallFields()
 	{
-		return smethod_38();
+		return OutfallFields();
 	}
 
 	/// <summary>Flow divider fields, at the index of the node's Data (19 entries).</summary>
-	public static FieldDefinition[] smethod_40()
+	public static FieldDefinition[] GetDividerFields()
 	{
 		if (dividerFields == null)
 		{
@@ -572,11 +572,11 @@ public static partial class FieldCatalog
 				Length(L("1788"), "Depth"),
 				Length("Initial Depth", "InitDepth"),
 				Length("Surcharge Depth", "SurchDepth"),
-				Real("Ponded Area", "PondedArea").method_12(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"),
+				Real("Ponded Area", "PondedArea").WithUnitSuffixes(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"),
 				Text("Diverted Link", "DivLink", TEditStyle.esComboEdit),
-				Choice(smethod_26(), "Type"),
+				Choice(GetTypeCaption(), "Type"),
 				Real("Cutoff Flow", "CutoffFlow"),
-				Button(smethod_23(), "DivCurve"),
+				Button(GetCurveNameCaption(), "DivCurve"),
 				Real("Min. Flow", "MinFlow"),
 				Length("Max. Depth", "WeirDepth"),
 				Real("Coefficient", "WeirCoeff"));
@@ -585,7 +585,7 @@ public static partial class FieldCatalog
 	}
 
 	/// <summary>Storage unit fields, at the index of the node's Data (23 entries).</summary>
-	public static FieldDefinition[] smethod_42()
+	public static FieldDefinition[] GetStorageUnitFields()
 	{
 		if (storageFields == null)
 		{
@@ -593,14 +593,14 @@ public static partial class FieldCatalog
 				Length(L("1788"), "Depth"),
 				Length("Initial Depth", "InitDepth"),
 				Length("Surcharge Depth", "SurchDepth"),
-				Real("Ponded Area", "PondedArea").method_12(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"),
+				Real("Ponded Area", "PondedArea").WithUnitSuffixes(" (ft" + SquaredSymbol() + ")", " (m" + SquaredSymbol() + ")"),
 				Real("Evaporation Factor", "EvapFactor"),
-				Real("Seepage Rate", "SeepRate").method_12(" (in/hr)", " (mm/hr)"),
+				Real("Seepage Rate", "SeepRate").WithUnitSuffixes(" (in/hr)", " (mm/hr)"),
 				Choice(GetShapeTypeCaption(), "ShapeCurve"),
 				Real("Coefficient", "Coeff"),
 				Real("Exponent", "Exponent"),
 				Real("Constant", "Constant"),
-				Button(smethod_22(), "CurveName"),
+				Button(GetStorageCurveCaption(), "CurveName"),
 				Length("Major Axis Length", "MajorAxis"),
 				Length("Minor Axis Length", "MinorAxis"),
 				Real("Side Slope", "SideSlope"),
@@ -611,30 +611,30 @@ public static partial class FieldCatalog
 
 	public static FieldDefinition[] GetStorageFields()
 	{
-		return smethod_42();
+		return GetStorageUnitFields();
 	}
 
 	public static FieldDefinition[] StorageFields()
 	{
-		return smethod_42();
+		return GetStorageUnitFields();
 	}
 
 	public static FieldDefinition[] GetStandardFields()
 	{
-		return smethod_42();
+		return GetStorageUnitFields();
 	}
 
 	/// <summary>Seepage loss of a storage unit (its InfilData): suction head, conductivity, initial deficit.</summary>
-	public static FieldDefinition[] smethod_44()
+	public static FieldDefinition[] GetSeepageLossFields()
 	{
 		if (storageInfilFields == null)
 		{
-			string[] captions = smethod_45();
+			string[] captions = GetSeepageLossCaptions();
 			storageInfilFields = new FieldDefinition[3]
 			{
-				Real(captions[0], "SuctHead").method_12(" (in)", " (mm)").method_9(GetSurchargeDescriptions()[0]),
-				Real(captions[1], "Conduct").method_12(" (in/hr)", " (mm/hr)").method_9(GetSurchargeDescriptions()[1]),
-				Real(captions[2], "InitDefic").method_9(GetSurchargeDescriptions()[2])
+				Real(captions[0], "SuctHead").WithUnitSuffixes(" (in)", " (mm)").WithDescriptionText(GetSurchargeDescriptions()[0]),
+				Real(captions[1], "Conduct").WithUnitSuffixes(" (in/hr)", " (mm/hr)").WithDescriptionText(GetSurchargeDescriptions()[1]),
+				Real(captions[2], "InitDefic").WithDescriptionText(GetSurchargeDescriptions()[2])
 			};
 			Finish(storageInfilFields);
 		}
@@ -643,21 +643,21 @@ public static partial class FieldCatalog
 
 	public static FieldDefinition[] GetStorageInfilFields()
 	{
-		return smethod_44();
+		return GetSeepageLossFields();
 	}
 
 	public static FieldDefinition[] GetSurchargeFields()
 	{
-		return smethod_44();
+		return GetSeepageLossFields();
 	}
 
 	public static FieldDefinition[] StorageExtraFields()
 	{
-		return smethod_44();
+		return GetSeepageLossFields();
 	}
 
 	/// <summary>Captions of the seepage loss fields.</summary>
-	public static string[] smethod_45()
+	public static string[] GetSeepageLossCaptions()
 	{
 		return new string[3] { "Suction Head", "Conductivity", "Initial Deficit" };
 	}
@@ -683,7 +683,7 @@ public static partial class FieldCatalog
 	/// factor (0 to 3), dry weather flow average and its four patterns (4 to 8), RDII unit
 	/// hydrograph and sewershed area (9, 10).
 	/// </summary>
-	public static FieldDefinition[] smethod_32()
+	public static FieldDefinition[] GetNodeInflowFields()
 	{
 		if (inflowFields == null)
 		{
@@ -699,7 +699,7 @@ public static partial class FieldCatalog
 				Text("Hourly Pattern", "HourlyPat", TEditStyle.esComboEdit),
 				Text("Weekend Pattern", "WkEndPat", TEditStyle.esComboEdit),
 				Text("Unit Hydrograph", "UnitHyd", TEditStyle.esComboEdit),
-				Real("Sewershed Area", "IIArea").method_12(" (ac)", " (ha)")
+				Real("Sewershed Area", "IIArea").WithUnitSuffixes(" (ac)", " (ha)")
 			};
 			Finish(inflowFields);
 		}
@@ -708,17 +708,17 @@ public static partial class FieldCatalog
 
 	public static FieldDefinition[] InflowFields()
 	{
-		return smethod_32();
+		return GetNodeInflowFields();
 	}
 
 	public static FieldDefinition[] GetInflowFields()
 	{
-		return smethod_32();
+		return GetNodeInflowFields();
 	}
 
 	public static FieldDefinition[] NodeInflowFields()
 	{
-		return smethod_32();
+		return GetNodeInflowFields();
 	}
 
 	/// <summary>Headings of the node groups; entry 5 heads the inflow fields.</summary>
@@ -733,44 +733,44 @@ public static partial class FieldCatalog
 				new FieldDefinition("Divider", TEditStyle.esHeading, TGIS_FieldType.String),
 				new FieldDefinition("Storage", TEditStyle.esHeading, TGIS_FieldType.String),
 				new FieldDefinition("Treatment", TEditStyle.esHeading, TGIS_FieldType.String),
-				new FieldDefinition(smethod_19(), TEditStyle.esHeading, TGIS_FieldType.String)
+				new FieldDefinition(GetInflowsCaption(), TEditStyle.esHeading, TGIS_FieldType.String)
 			};
 		}
 		return nodeGroupHeaders;
 	}
 
 	/// <summary>Rim elevation of a node: invert elevation plus maximum depth, kept on the layer only.</summary>
-	public static FieldDefinition smethod_34()
+	public static FieldDefinition GetRimElevationDefinition()
 	{
 		if (rimElevationField == null)
 		{
-			rimElevationField = new FieldDefinition("Rim Elevation", "RimElev", TEditStyle.esReadOnly, TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption)
-				.method_9("Elevation of the rim of the {0}: its invert elevation plus its maximum depth");
+			rimElevationField = new FieldDefinition("Rim Elevation", "RimElev", TEditStyle.esReadOnly, TGIS_FieldType.Float).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption)
+				.WithDescriptionText("Elevation of the rim of the {0}: its invert elevation plus its maximum depth");
 		}
 		return rimElevationField;
 	}
 
 	public static FieldDefinition RimElevationField()
 	{
-		return smethod_34();
+		return GetRimElevationDefinition();
 	}
 
 	public static FieldDefinition GetRimElevationField()
 	{
-		return smethod_34();
+		return GetRimElevationDefinition();
 	}
 
 	/// <summary>Ponded area of a node; its description has a place for the kind of node.</summary>
 	public static FieldDefinition PondedAreaField()
 	{
-		FieldDefinition field = smethod_35()[11];
-		return new FieldDefinition(field.string_0, field.string_1, field.teditStyle_0, field.tgis_FieldType_0)
-			.method_12(field.string_5[0], field.string_5[1])
-			.method_9("Area subject to surface ponding once the water depth exceeds the maximum depth of the {0}");
+		FieldDefinition field = GetJunctionFields()[11];
+		return new FieldDefinition(field.CaptionText, field.ShortName, field.Style, field.LayerFieldType)
+			.WithUnitSuffixes(field.Suffixes[0], field.Suffixes[1])
+			.WithDescriptionText("Area subject to surface ponding once the water depth exceeds the maximum depth of the {0}");
 	}
 
 	/// <summary>Conduit fields, at the index of the link's Data (29 entries).</summary>
-	public static FieldDefinition[] smethod_47()
+	public static FieldDefinition[] ConduitFields()
 	{
 		if (conduitFields == null)
 		{
@@ -784,7 +784,7 @@ public static partial class FieldCatalog
 				Real("Entry Loss Coeff.", "EntryLoss"),
 				Real("Exit Loss Coeff.", "ExitLoss"),
 				Real("Avg. Loss Coeff.", "AvgLoss"),
-				Real(L("466"), "Seepage").method_12(" (in/hr)", " (mm/hr)"),
+				Real(L("466"), "Seepage").WithUnitSuffixes(" (in/hr)", " (mm/hr)"),
 				Choice("Flap Gate", "FlapGate"),
 				Choice("Cross-Section", "XSection"),
 				Length("Max. Depth", "Geom1"),
@@ -793,30 +793,30 @@ public static partial class FieldCatalog
 				Real("Geom4", "Geom4"),
 				Field("Barrels", "Barrels", TEditStyle.esEdit, TGIS_FieldType.Number),
 				Text("Transect", "Transect", TEditStyle.esComboEdit),
-				Button(smethod_24(), "ShapeCurve"),
+				Button(GetShapeCurveCaption(), "ShapeCurve"),
 				Button("Culvert Code", "Culvert"),
 				Choice("Inlet", "Inlet"),
 				Text("Street", "Street", TEditStyle.esComboEdit),
 				Choice("Dummy", "Dummy"),
-				Field("Slope", "Slope", TEditStyle.esReadOnly, TGIS_FieldType.Float).method_17(5));
-			conduitFields[9].method_9("Initial flow in the conduit ({0})");
-			conduitFields[10].method_9("Maximum flow allowed in the conduit ({0})");
+				Field("Slope", "Slope", TEditStyle.esReadOnly, TGIS_FieldType.Float).WithDigits(5));
+			conduitFields[9].WithDescriptionText("Initial flow in the conduit ({0})");
+			conduitFields[10].WithDescriptionText("Maximum flow allowed in the conduit ({0})");
 		}
 		return conduitFields;
 	}
 
 	public static FieldDefinition[] GetConduitFields()
 	{
-		return smethod_47();
+		return ConduitFields();
 	}
 
 	public static FieldDefinition[] GetFieldDefinitions()
 	{
-		return smethod_47();
+		return ConduitFields();
 	}
 
 	/// <summary>Pump fields, at the index of the link's Data (9 entries).</summary>
-	public static FieldDefinition[] smethod_49()
+	public static FieldDefinition[] PumpFields()
 	{
 		if (pumpFields == null)
 		{
@@ -831,39 +831,39 @@ public static partial class FieldCatalog
 
 	public static FieldDefinition[] GetPumpFields()
 	{
-		return smethod_49();
+		return PumpFields();
 	}
 
 	/// <summary>Orifice fields, at the index of the link's Data (13 entries).</summary>
-	public static FieldDefinition[] smethod_51()
+	public static FieldDefinition[] OrificeFields()
 	{
 		if (orificeFields == null)
 		{
 			orificeFields = Build(LinkCommon(),
-				Choice(smethod_26(), "Type"),
+				Choice(GetTypeCaption(), "Type"),
 				Choice("Shape", "XSection"),
 				Length("Height", "Height"),
 				Length("Width", "Width"),
 				Length("Inlet Offset", "InOffset"),
 				Real("Discharge Coeff.", "DischCoeff"),
 				Choice("Flap Gate", "FlapGate"),
-				Real("Time to Open/Close", "OpenTime").method_12(" (hrs)", " (hrs)"));
+				Real("Time to Open/Close", "OpenTime").WithUnitSuffixes(" (hrs)", " (hrs)"));
 		}
 		return orificeFields;
 	}
 
 	public static FieldDefinition[] GetOrificeFields()
 	{
-		return smethod_51();
+		return OrificeFields();
 	}
 
 	/// <summary>Weir fields, at the index of the link's Data (18 entries).</summary>
-	public static FieldDefinition[] smethod_53()
+	public static FieldDefinition[] WeirFields()
 	{
 		if (weirFields == null)
 		{
 			weirFields = Build(LinkCommon(),
-				Choice(smethod_26(), "Type"),
+				Choice(GetTypeCaption(), "Type"),
 				Length("Height", "Height"),
 				Length("Length", "WeirLength"),
 				Real("Side Slope", "SideSlope"),
@@ -873,7 +873,7 @@ public static partial class FieldCatalog
 				Field("End Contractions", "EndContr", TEditStyle.esEdit, TGIS_FieldType.Number),
 				Real("End Coeff.", "EndCoeff"),
 				Choice("Can Surcharge", "Surcharge"),
-				Button(smethod_23(), "CoeffCurve"),
+				Button(GetCurveNameCaption(), "CoeffCurve"),
 				Length("Road Width", "RoadWidth"),
 				Choice("Road Surface", "RoadSurf"));
 		}
@@ -882,17 +882,17 @@ public static partial class FieldCatalog
 
 	public static FieldDefinition[] GetWeirFields()
 	{
-		return smethod_53();
+		return WeirFields();
 	}
 
 	/// <summary>Weir fields, as the scripting objects edit them.</summary>
 	public static FieldDefinition[] ScriptEditSource()
 	{
-		return smethod_53();
+		return WeirFields();
 	}
 
 	/// <summary>Outlet fields, at the index of the link's Data (11 entries).</summary>
-	public static FieldDefinition[] smethod_55()
+	public static FieldDefinition[] OutletFields()
 	{
 		if (outletFields == null)
 		{
@@ -902,33 +902,33 @@ public static partial class FieldCatalog
 				Choice("Rating Curve", "CurveType"),
 				Real("Functional Coeff.", "Coeff"),
 				Real("Functional Exponent", "Exponent"),
-				Button(smethod_23(), "RatingCurv"));
+				Button(GetCurveNameCaption(), "RatingCurv"));
 		}
 		return outletFields;
 	}
 
 	public static FieldDefinition[] GetOutletFields()
 	{
-		return smethod_55();
+		return OutletFields();
 	}
 
 	/// <summary>Field names of each link kind; their lengths size the link's Data.</summary>
-	public static string[] ConduitFieldNames => FieldNames(smethod_47());
+	public static string[] ConduitFieldNames => FieldNames(ConduitFields());
 
-	public static string[] PumpFieldNames => FieldNames(smethod_49());
+	public static string[] PumpFieldNames => FieldNames(PumpFields());
 
-	public static string[] OrificeFieldNames => FieldNames(smethod_51());
+	public static string[] OrificeFieldNames => FieldNames(OrificeFields());
 
-	public static string[] WeirFieldNames => FieldNames(smethod_53());
+	public static string[] WeirFieldNames => FieldNames(WeirFields());
 
-	public static string[] OutletFieldNames => FieldNames(smethod_55());
+	public static string[] OutletFieldNames => FieldNames(OutletFields());
 
 	private static string[] FieldNames(FieldDefinition[] fields)
 	{
 		string[] names = new string[fields.Length];
 		for (int i = 0; i < fields.Length; i++)
 		{
-			names[i] = fields[i].string_1;
+			names[i] = fields[i].ShortName;
 		}
 		return names;
 	}
@@ -937,7 +937,7 @@ public static partial class FieldCatalog
 	/// Pollutant fields, at the index of TPollutant.Data: name, units, rain, groundwater, RDII, dry
 	/// weather and initial concentrations, decay, snow only, co-pollutant and its fraction.
 	/// </summary>
-	public static FieldDefinition[] smethod_57()
+	public static FieldDefinition[] PollutantFields()
 	{
 		if (pollutantFields == null)
 		{
@@ -950,7 +950,7 @@ public static partial class FieldCatalog
 				Real("I&I Concen.", "CRDII"),
 				Real("DWF Concen.", "CDWF"),
 				Real("Init. Concen.", "CInit"),
-				Real("Decay Coeff.", "Decay").method_12(" (1/days)", " (1/days)"),
+				Real("Decay Coeff.", "Decay").WithUnitSuffixes(" (1/days)", " (1/days)"),
 				Choice("Snow Only", "SnowOnly"),
 				Text("Co-Pollutant", "CoPollut", TEditStyle.esComboEdit),
 				Real("Co-Fraction", "CoFrac")
@@ -962,17 +962,17 @@ public static partial class FieldCatalog
 
 	public static FieldDefinition[] GetPollutantFields()
 	{
-		return smethod_57();
+		return PollutantFields();
 	}
 
-	/// <summary>Descriptions of the pollutant fields, index for index with smethod_57.</summary>
-	public static string[] smethod_58()
+	/// <summary>Descriptions of the pollutant fields, index for index with PollutantFields.</summary>
+	public static string[] GetPollutantDescriptions()
 	{
-		FieldDefinition[] fields = smethod_57();
+		FieldDefinition[] fields = PollutantFields();
 		string[] descriptions = new string[fields.Length];
 		for (int i = 0; i < fields.Length; i++)
 		{
-			descriptions[i] = fields[i].string_4 ?? fields[i].string_0;
+			descriptions[i] = fields[i].DescriptionText ?? fields[i].CaptionText;
 		}
 		return descriptions;
 	}

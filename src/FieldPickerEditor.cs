@@ -58,7 +58,7 @@ internal class FieldPickerEditor : System.Drawing.Design.UITypeEditor
             if (formControl.ShowDialog() == DialogResult.OK)
             {
                 // When no single shape is selected, selectedShape is null here.
-                result = AppHelpers.GetShapeFieldString(selectedShape, ControlRulesProperty.GetControlRulesItem().string_1);
+                result = AppHelpers.GetShapeFieldString(selectedShape, ControlRulesProperty.GetControlRulesItem().ShortName);
             }
             formControl.Dispose();
         }

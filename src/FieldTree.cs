@@ -136,7 +136,7 @@ internal class FieldTree : ProjectTreeView
     };
     // With the SWMM engine on the first layer, this one field is always placed at the top of its
     // category, ahead of any saved order.
-    if (this.formMain.IsSwmmEngine() && this.layerIndex == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.gclass38_1.string_1))
+    if (this.formMain.IsSwmmEngine() && this.layerIndex == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.InfiltrationModelField.ShortName))
       treeNode1.Nodes.Insert(0, treeNode2);
     else
       treeNode1.Nodes.Add(treeNode2);

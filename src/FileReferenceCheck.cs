@@ -21,8 +21,8 @@ internal class FileReferenceCheck : ShapeLayerOperation
 		if (Project().LeftMargin() < 51015.0)
 		{
 			currentOptionValue = AppContext.MainForm.GetProject().Options.Data[1];
-			label = FieldCatalog.gclass38_1.string_0;
-			SelectShapes(0, FieldCatalog.gclass38_1.string_1, KindOfItem.Option4, currentOptionValue);
+			label = FieldCatalog.InfiltrationModelField.CaptionText;
+			SelectShapes(0, FieldCatalog.InfiltrationModelField.ShortName, KindOfItem.Option4, currentOptionValue);
 			defaultValue = currentOptionValue;
 		}
 	}

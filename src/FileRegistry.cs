@@ -890,12 +890,12 @@ public sealed partial class FileRegistry
 				FunctionType function = fileType.Fns[i];
 				units = function.DataUnits;
 				int j;
-				for (j = 0; j < FieldCatalog.string_66.Length && !AppHelpers.EqualsIgnoreCaseTrimmed(units, FieldCatalog.string_66[j]); j++)
+				for (j = 0; j < FieldCatalog.FlowUnitLabelsLower.Length && !AppHelpers.EqualsIgnoreCaseTrimmed(units, FieldCatalog.FlowUnitLabelsLower[j]); j++)
 				{
 				}
-				if (j < FieldCatalog.string_66.Length)
+				if (j < FieldCatalog.FlowUnitLabelsLower.Length)
 				{
-					flowUnits = FieldCatalog.string_65[j];
+					flowUnits = FieldCatalog.FlowUnitValues[j];
 					unitsFound = true;
 				}
 				if (unitsFound)
@@ -913,17 +913,17 @@ public sealed partial class FileRegistry
 			{
 				FunctionType function = fileType.Fns[i];
 				int j;
-				for (j = 0; j < FieldCatalog.string_66.Length && !function.UnitsAre(FieldCatalog.string_66[j]); j++)
+				for (j = 0; j < FieldCatalog.FlowUnitLabelsLower.Length && !function.UnitsAre(FieldCatalog.FlowUnitLabelsLower[j]); j++)
 				{
 				}
 				// Another flow-unit function with different units aborts the export. Functions
 				// with non-flow units are only noted as skipped.
-				if (j < FieldCatalog.string_66.Length && !function.UnitsAre(units))
+				if (j < FieldCatalog.FlowUnitLabelsLower.Length && !function.UnitsAre(units))
 				{
 					FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("3643"), units, function.DataUnits), caption, MessageBoxIcon.Hand);
 					return false;
 				}
-				if (j >= FieldCatalog.string_66.Length)
+				if (j >= FieldCatalog.FlowUnitLabelsLower.Length)
 				{
 					showSkippedNotice = true;
 				}

@@ -45,15 +45,15 @@ internal class FlatButtonCell : DataGridViewButtonCell
         // One pen serves both the button outline and the dotted focus rectangle; its dash style is
         // switched to dotted only after the outline is drawn.
         var pen = new Pen(NUIManager.Palette.ControlBorder);
-        if (ComboCellTemplate.smethod_3(paintParts) && isSelected)
+        if (ComboCellTemplate.PaintsSelectionBackground(paintParts) && isSelected)
         {
-            solidBrush = ComboCellTemplate.smethod_2(cellStyle.SelectionBackColor, DataGridView);
+            solidBrush = ComboCellTemplate.GetCachedBrush(cellStyle.SelectionBackColor, DataGridView);
         }
         else
         {
-            solidBrush = ComboCellTemplate.smethod_2(cellStyle.BackColor, DataGridView);
+            solidBrush = ComboCellTemplate.GetCachedBrush(cellStyle.BackColor, DataGridView);
         }
-        if (paint && ComboCellTemplate.smethod_4(paintParts))
+        if (paint && ComboCellTemplate.PaintsBorder(paintParts))
         {
             PaintBorder(graphics, clipBounds, cellBounds, cellStyle, advancedBorderStyle);
         }
@@ -64,7 +64,7 @@ internal class FlatButtonCell : DataGridViewButtonCell
         rectangle.Height -= borderWidths.Bottom;
         if (rectangle.Height > 0 && rectangle.Width > 0)
         {
-            if (paint && ComboCellTemplate.smethod_1(paintParts) && solidBrush.Color.A == 255)
+            if (paint && ComboCellTemplate.PaintsBackground(paintParts) && solidBrush.Color.A == 255)
             {
                 graphics.FillRectangle(solidBrush, rectangle);
             }
@@ -108,7 +108,7 @@ internal class FlatButtonCell : DataGridViewButtonCell
                     {
                         FillButtonBackground(graphics, rectangle, InteractiveState.Normal);
                     }
-                    if (ComboCellTemplate.smethod_4(paintParts))
+                    if (ComboCellTemplate.PaintsBorder(paintParts))
                     {
                         graphics.DrawRectangle(pen, rectangle);
                     }
@@ -118,7 +118,7 @@ internal class FlatButtonCell : DataGridViewButtonCell
             {
                 if (!string.IsNullOrEmpty(errorText))
                 {
-                    value = ComboCellTemplate.smethod_7(valueBounds, rightToLeftInternal);
+                    value = ComboCellTemplate.GetErrorIconRectangle(valueBounds, rightToLeftInternal);
                 }
                 else
                 {
@@ -132,7 +132,7 @@ internal class FlatButtonCell : DataGridViewButtonCell
 
             //Paint Focus
             var showFocusCues = (bool)AppHelpers.GetPrivatePropertyValue(DataGridView, "ShowFocusCues", typeof(DataGridView));
-            if (paint && ComboCellTemplate.smethod_6(paintParts))
+            if (paint && ComboCellTemplate.PaintsFocus(paintParts))
             {
                 if (isCurrentCell && showFocusCues && DataGridView.Focused)
                 {
@@ -151,11 +151,11 @@ internal class FlatButtonCell : DataGridViewButtonCell
                 }
             }
             //Draw Text
-            if (text != null && paint && ComboCellTemplate.smethod_8(paintParts))
+            if (text != null && paint && ComboCellTemplate.PaintsContentForeground(paintParts))
             {
                 DrawButtonText(graphics, rectangle, text, buttonState, cellStyle, rightToLeftInternal);
             }
-            if (DataGridView.ShowCellErrors && paint && ComboCellTemplate.smethod_5(paintParts))
+            if (DataGridView.ShowCellErrors && paint && ComboCellTemplate.PaintsErrorIcon(paintParts))
             {
                 PaintCellErrorIcon(graphics, cellBounds, valueBounds, errorText);
             }
@@ -181,7 +181,7 @@ internal class FlatButtonCell : DataGridViewButtonCell
         }
         if (bounds.Width > 0 && bounds.Height > 0)
         {
-            var textFormatFlags = ComboCellTemplate.smethod_0(rightToLeft, cellStyle.Alignment, cellStyle.WrapMode);
+            var textFormatFlags = ComboCellTemplate.GetTextFormatFlags(rightToLeft, cellStyle.Alignment, cellStyle.WrapMode);
             // Text always uses the palette's control text colour, ignoring the cell style's fore
             // colours.
             TextRenderer.DrawText(graphics, text, cellStyle.Font, bounds, NUIManager.Palette.ControlText, textFormatFlags);

@@ -14,7 +14,7 @@ internal class FloridaStorm : RainfallStormModel
 	// The Florida modified Type II table is published regional data that is not available here, so this storm has no profile.
 	public override bool HasData()
 	{
-		this.SetTitle("The " + this.method_0() + " distribution table is not available.");
+		this.SetTitle("The " + this.GetStormName() + " distribution table is not available.");
 		return false;
 	}
 

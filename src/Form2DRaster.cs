@@ -203,13 +203,13 @@ public class Form2DRaster : HelpAwareForm {
 
         FormMain formMain = AppContext.MainForm;
         state.UnitSystem = (int)formMain.GetProject().UnitSystem;
-        string str = Localizer2.GetLocalizedString("10260") + AppConstants.WordSpacing() + MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxDepth].string_0;
-        state.Current = new RasterTypeItem(DemMaxDepthKey, str + MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxDepth].string_5[state.UnitSystem], MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxHydHead].method_7());
+        string str = Localizer2.GetLocalizedString("10260") + AppConstants.WordSpacing() + MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxDepth].CaptionText;
+        state.Current = new RasterTypeItem(DemMaxDepthKey, str + MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxDepth].Suffixes[state.UnitSystem], MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxHydHead].GetLayerFieldName());
         state.Items.Add(state.Current);
 
-        str = Localizer2.GetLocalizedString("10260") + AppConstants.WordSpacing() + MeshBuilder.NodeFields()[(int)TransectManager2.Category.WaterDepth].string_0;
+        str = Localizer2.GetLocalizedString("10260") + AppConstants.WordSpacing() + MeshBuilder.NodeFields()[(int)TransectManager2.Category.WaterDepth].CaptionText;
         // The depth entry uses the MaxDepth unit suffix, like the entry above.
-        state.Current = new RasterTypeItem(DemDepthKey, str + MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxDepth].string_5[state.UnitSystem], MeshBuilder.NodeFields()[(int)TransectManager2.Category.HydHead].method_7());
+        state.Current = new RasterTypeItem(DemDepthKey, str + MeshBuilder.NodeFields()[(int)TransectManager2.Category.MaxDepth].Suffixes[state.UnitSystem], MeshBuilder.NodeFields()[(int)TransectManager2.Category.HydHead].GetLayerFieldName());
         state.Items.Add(state.Current);
 
         AddRasterType("Elevation", MeshBuilder.NodeFields()[(int)TransectManager2.Category.InvertElev], ref state);
@@ -227,7 +227,7 @@ public class Form2DRaster : HelpAwareForm {
 
         if (formMain.method_10().gclass38_9 != null) {
             for (int i = 0; i < formMain.method_10().gclass38_9.Length; i++) {
-                string text = formMain.method_10().gclass38_9[i].string_1;
+                string text = formMain.method_10().gclass38_9[i].ShortName;
                 // Fields starting with "MM_" or "AM_" are skipped. Because of the i == 0 check, no
                 // header is set if the first field is one of them.
                 if (!text.StartsWith("MM_") && !text.StartsWith("AM_")) {
@@ -246,7 +246,7 @@ public class Form2DRaster : HelpAwareForm {
                 string aggregateStatic = Localizer2.GetLocalizedString("5305") + AppConstants.WordSpacing();
                 // This takes every second entry starting at index 3, i.e. 3, 5, 7 and so on.
                 for (int i = 3; i < formMain.MapPanel.gclass38_10.Length; i += 2) {
-                    string text = formMain.MapPanel.gclass38_10[i].string_0;
+                    string text = formMain.MapPanel.gclass38_10[i].CaptionText;
                     if (!text.StartsWith("Mass ")) {
                         AddRasterType(text + "/Max " + text, formMain.MapPanel.gclass38_10[i], ref state);
                         state.Current.DisplayText = text + "/" + aggregateStatic + text;
@@ -269,9 +269,9 @@ public class Form2DRaster : HelpAwareForm {
     private static void AddRasterType(string name, FieldCatalog.FieldDefinition field, ref RasterBuildState state) {
         // A null name falls back to the field's own name.
         if (name == null) {
-            name = field.string_0;
+            name = field.CaptionText;
         }
-        state.Current = new RasterTypeItem(name, field.string_0 + field.string_5[state.UnitSystem], field.method_7());
+        state.Current = new RasterTypeItem(name, field.CaptionText + field.Suffixes[state.UnitSystem], field.GetLayerFieldName());
         state.Items.Add(state.Current);
     }
 

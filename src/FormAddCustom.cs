@@ -252,7 +252,7 @@ public class FormAddCustom : HelpAwareForm
         TatukGIS.NDK.TGIS_LayerVector lvInputLayer = (TatukGIS.NDK.TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[cmbLayer.method_2()]);
         // The dictionary is reused across layer changes, so it is cleared before the refill.
         _aAttribs.Clear();
-        FieldCatalog.smethod_74(lvInputLayer, ref _aAttribs, true);
+        FieldCatalog.GetLayerFieldNames(lvInputLayer, ref _aAttribs, true);
          
         //Check that the user is selecting attributes for the subcatchment layer
         bool bIsSubcatchment = cmbLayer.method_2() == 0;
@@ -261,7 +261,7 @@ public class FormAddCustom : HelpAwareForm
         bool bNPPLUExist = formMain.IsLayerTypeEnabled(cmbLayer.method_2());
 
         //Remove the ID from the dictionary
-        _aAttribs.Remove(FieldCatalog.smethod_30()[0].string_0);
+        _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[0].CaptionText);
 
         TProject project = formMain.GetProject();
         string sParam;
@@ -271,43 +271,43 @@ public class FormAddCustom : HelpAwareForm
         {
             // Dictionary.Remove on a key that is not present does nothing. These removals
             // therefore need no prior check.
-            _aAttribs.Remove(FieldCatalog.smethod_30()[1].string_0);
-            _aAttribs.Remove(FieldCatalog.smethod_30()[2].string_0);
-            _aAttribs.Remove(FieldCatalog.smethod_30()[50].string_0);
-            _aAttribs.Remove(FieldCatalog.smethod_30()[51].string_0);
+            _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[1].CaptionText);
+            _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[2].CaptionText);
+            _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[50].CaptionText);
+            _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[51].CaptionText);
 
             // The fields removed depend on this option value. Values outside 0 to 4 remove nothing
             // further.
-            int iDecimation = project.Options.method_19();
+            int iDecimation = project.Options.GetInfiltrationModelIndex();
 
             //Remove the attributes that don't apply to the project option
             switch (iDecimation)
             {
                 case 2:
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[25].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[26].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[27].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[29].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[30].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[32].string_0);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[25].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[26].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[27].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[29].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[30].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[32].CaptionText);
                     break;
 
                 case 0:
                 case 3:
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[30].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[31].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[32].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[33].string_0);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[30].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[31].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[32].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[33].CaptionText);
                     break;
 
                 case 1:
                 case 4:
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[25].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[26].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[27].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[28].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[29].string_0);
-                    _aAttribs.Remove(FieldCatalog.smethod_30()[33].string_0);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[25].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[26].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[27].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[28].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[29].CaptionText);
+                    _aAttribs.Remove(FieldCatalog.GetSubcatchmentFields()[33].CaptionText);
                     break;
             }
 
@@ -316,23 +316,23 @@ public class FormAddCustom : HelpAwareForm
 
             for (int i = 0; i < utilities.Count; i++)
             {
-                if (_aAttribs.ContainsKey(utilities[i].string_0))
+                if (_aAttribs.ContainsKey(utilities[i].CaptionText))
                 {
-                    _aAttribs.Remove(utilities[i].string_0);
+                    _aAttribs.Remove(utilities[i].CaptionText);
                 }
             }
         }
         else if (cmbLayer.method_2() == 5)
         {
             // Layer 5 drops two further fields, if present.
-            sParam = FieldCatalog.smethod_47()[28].string_0;
+            sParam = FieldCatalog.ConduitFields()[28].CaptionText;
 
             if (_aAttribs.ContainsKey(sParam))
             {
                 _aAttribs.Remove(sParam);
             }
 
-            sParam = FieldCatalog.smethod_47()[27].string_0;
+            sParam = FieldCatalog.ConduitFields()[27].CaptionText;
 
             if (_aAttribs.ContainsKey(sParam))
             {
@@ -351,7 +351,7 @@ public class FormAddCustom : HelpAwareForm
 
         foreach (string sAttrib in _aAttribs.Keys)
         {
-            if ((bNPPLUExist) && (sAttrib == FieldCatalog.smethod_34().string_0))
+            if ((bNPPLUExist) && (sAttrib == FieldCatalog.GetRimElevationDefinition().CaptionText))
             {
                 // Insert at position 8 needs at least eight items already in the list when this
                 // key comes up during enumeration.

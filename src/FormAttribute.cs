@@ -480,7 +480,7 @@ public class FormAttribute : HelpAwareForm
 	/// </summary>
 	private void InitUnitDescriptions()
 	{
-		string[,] strArray = new string[,] { { "ac", Localizer2.GetLocalizedString("6490") }, { "ha", Localizer2.GetLocalizedString("6491") }, { AppConstants.CancelLabel, Localizer2.GetLocalizedString("1822") }, { AppConstants.ApplyLabel, Localizer2.GetLocalizedString("1823") }, { Localizer2.GetLocalizedString("1605"), Localizer2.GetLocalizedString("4869") }, { Localizer2.GetLocalizedString("1602"), Localizer2.GetLocalizedString("4870") }, { Localizer2.GetLocalizedString("6367"), Localizer2.GetLocalizedString("6492") }, { Localizer2.GetLocalizedString("2783"), Localizer2.GetLocalizedString("6493") }, { Localizer2.GetLocalizedString("6494"), Localizer2.GetLocalizedString("6495") }, { Localizer2.GetLocalizedString("6496"), Localizer2.GetLocalizedString("4134") }, { Localizer2.GetLocalizedString("6497"), Localizer2.GetLocalizedString("4135") }, { "ft/ft", Localizer2.GetLocalizedString("6498") }, { Localizer2.GetLocalizedString("1603"), Localizer2.GetLocalizedString("6499") }, { "hrs", Localizer2.GetLocalizedString("4296") }, { FieldCatalog.smethod_2(), Localizer2.GetLocalizedString("6500") }, { Localizer2.GetLocalizedString("6501"), Localizer2.GetLocalizedString("6502") }, { Localizer2.GetLocalizedString("6503"), Localizer2.GetLocalizedString("6504") }, { Localizer2.GetLocalizedString("6505"), Localizer2.GetLocalizedString("6506") }, { Localizer2.GetLocalizedString("3483"), Localizer2.GetLocalizedString("6507") }, { Localizer2.GetLocalizedString("6508"), Localizer2.GetLocalizedString("6509") }, { Localizer2.GetLocalizedString("6510"), Localizer2.GetLocalizedString("6511") }, { Localizer2.GetLocalizedString("2678"), Localizer2.GetLocalizedString("6512") }, { Localizer2.GetLocalizedString("2677"), Localizer2.GetLocalizedString("6513") } };
+		string[,] strArray = new string[,] { { "ac", Localizer2.GetLocalizedString("6490") }, { "ha", Localizer2.GetLocalizedString("6491") }, { AppConstants.CancelLabel, Localizer2.GetLocalizedString("1822") }, { AppConstants.ApplyLabel, Localizer2.GetLocalizedString("1823") }, { Localizer2.GetLocalizedString("1605"), Localizer2.GetLocalizedString("4869") }, { Localizer2.GetLocalizedString("1602"), Localizer2.GetLocalizedString("4870") }, { Localizer2.GetLocalizedString("6367"), Localizer2.GetLocalizedString("6492") }, { Localizer2.GetLocalizedString("2783"), Localizer2.GetLocalizedString("6493") }, { Localizer2.GetLocalizedString("6494"), Localizer2.GetLocalizedString("6495") }, { Localizer2.GetLocalizedString("6496"), Localizer2.GetLocalizedString("4134") }, { Localizer2.GetLocalizedString("6497"), Localizer2.GetLocalizedString("4135") }, { "ft/ft", Localizer2.GetLocalizedString("6498") }, { Localizer2.GetLocalizedString("1603"), Localizer2.GetLocalizedString("6499") }, { "hrs", Localizer2.GetLocalizedString("4296") }, { FieldCatalog.GetCubicMetersPerSecondLabel(), Localizer2.GetLocalizedString("6500") }, { Localizer2.GetLocalizedString("6501"), Localizer2.GetLocalizedString("6502") }, { Localizer2.GetLocalizedString("6503"), Localizer2.GetLocalizedString("6504") }, { Localizer2.GetLocalizedString("6505"), Localizer2.GetLocalizedString("6506") }, { Localizer2.GetLocalizedString("3483"), Localizer2.GetLocalizedString("6507") }, { Localizer2.GetLocalizedString("6508"), Localizer2.GetLocalizedString("6509") }, { Localizer2.GetLocalizedString("6510"), Localizer2.GetLocalizedString("6511") }, { Localizer2.GetLocalizedString("2678"), Localizer2.GetLocalizedString("6512") }, { Localizer2.GetLocalizedString("2677"), Localizer2.GetLocalizedString("6513") } };
 		this.unitDescriptions = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		int length = strArray.GetLength(0);
 		for (int i = 0; i < length; i++)
@@ -636,13 +636,13 @@ public class FormAttribute : HelpAwareForm
 	private void RenameAndMoveField(List<Nevron.UI.WinForm.Controls.NTreeNode> nodes)
 	{
 		Nevron.UI.WinForm.Controls.NTreeNode item;
-		int num = this.IndexOfNode(nodes, FieldCatalog.smethod_35()[7].string_0);
-		int num1 = this.IndexOfNode(nodes, FieldCatalog.smethod_34().string_1);
+		int num = this.IndexOfNode(nodes, FieldCatalog.GetJunctionFields()[7].CaptionText);
+		int num1 = this.IndexOfNode(nodes, FieldCatalog.GetRimElevationDefinition().ShortName);
 		// Both indices must be above 0, so a field found at position 0 is never moved.
 		if (num > 0 && num1 > 0)
 		{
 			item = nodes[num1];
-			item.Text = FieldCatalog.smethod_34().string_0;
+			item.Text = FieldCatalog.GetRimElevationDefinition().CaptionText;
 			((TimeSeriesTracker)item.Tag).SeriesName = item.Text;
 			nodes.RemoveAt(num1);
 			// Removing first is safe here only because the insertion index comes from before the
@@ -654,8 +654,8 @@ public class FormAttribute : HelpAwareForm
 	private void MoveSecondFieldAfterFirst(List<Nevron.UI.WinForm.Controls.NTreeNode> nodes)
 	{
 		Nevron.UI.WinForm.Controls.NTreeNode item;
-		int num = this.IndexOfNode(nodes, FieldCatalog.smethod_30()[8].string_0);
-		int num1 = this.IndexOfNode(nodes, FieldCatalog.smethod_30()[51].string_0);
+		int num = this.IndexOfNode(nodes, FieldCatalog.GetSubcatchmentFields()[8].CaptionText);
+		int num1 = this.IndexOfNode(nodes, FieldCatalog.GetSubcatchmentFields()[51].CaptionText);
 		if (num > 0 && num1 > 0)
 		{
 			item = nodes[num1];
@@ -707,8 +707,8 @@ public class FormAttribute : HelpAwareForm
 		fieldUnits = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		if (this.formMain.IsKnownLayerName(layer.Name))
 		{
-			FieldCatalog.smethod_74(layer, ref fieldNames, true);
-			FieldCatalog.smethod_77(this.formMain.GetLayerNameIndex(layer.Name), ref fieldUnits);
+			FieldCatalog.GetLayerFieldNames(layer, ref fieldNames, true);
+			FieldCatalog.GetFieldUnits(this.formMain.GetLayerNameIndex(layer.Name), ref fieldUnits);
 		}
 	}
 

@@ -718,7 +718,7 @@ public class FormAverageTransects : HelpAwareForm
 			Graph.PeAnnotation.Graph.Text[-1] = "0";
 			Graph.PeAnnotation.Graph.Color[-1] = Color.White;
 			GigaChart.ClearLineAnnotations(Graph);
-			FormTransect.smethod_5(Graph);
+			FormTransect.SetupCrossSectionChart(Graph);
 			Graph.PeString.XAxisLabel = Localizer2.GetLocalizedString("3217");
 			Graph.PeString.YAxisLabel = Localizer2.GetLocalizedString("495");
 			Graph.PeString.MainTitle = "";

@@ -163,15 +163,15 @@ public class FormClipPolygon : HelpAwareForm
         TGIS_CSCoordinateSystem cs = this.formMain.tgis_ViewerWnd_0.CS;
 
         TGIS_Extent visibleExtent = this.formMain.tgis_ViewerWnd_0.VisibleExtent;
-        List<TGIS_Layer> cs1 = new List<TGIS_Layer>();
+        List<TGIS_Layer> checkedLayers = new List<TGIS_Layer>();
         
-        cs1.Add((TGIS_Layer)this.selectionLayer);
+        checkedLayers.Add((TGIS_Layer)this.selectionLayer);
         try
         {
             TGIS_LayerVector ngisLayerVector = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(this.cmbClipLyr.Text);
             // The check may change the viewer's coordinate system and reports this in state. The
             // finally block uses state to restore the saved system and extent.
-            if (!this.formMain.CheckLayerCoordinateSystems(ngisLayerVector, cs1, out state))
+            if (!this.formMain.CheckLayerCoordinateSystems(ngisLayerVector, checkedLayers, out state))
                 return;
 
             this.Enabled = false;
@@ -264,17 +264,17 @@ public class FormClipPolygon : HelpAwareForm
             return;
         // When clipping the selection's own layer, the selected shapes are skipped; otherwise they
         // would be clipped by their own union.
-        bool flag = ngisLayerVector == this.selectionLayer;
-        Dictionary<long, int> dictionary = new Dictionary<long, int>();
-        if (flag)
+        bool isSelectionLayer = ngisLayerVector == this.selectionLayer;
+        Dictionary<long, int> selectedIds = new Dictionary<long, int>();
+        if (isSelectionLayer)
         {
             for (int index = 0; index < this.selectedShapeIds.Count; ++index)
-                dictionary.Add(this.selectedShapeIds[index], index);
+                selectedIds.Add(this.selectedShapeIds[index], index);
         }
         this.shapesToDelete = new List<long>();
         for (int index = 0; index < longList.Count; ++index)
         {
-            if (!flag || !dictionary.ContainsKey(longList[index]))
+            if (!isSelectionLayer || !selectedIds.ContainsKey(longList[index]))
             {
                 tgisShape = ngisLayerVector.GetShape(longList[index]);
                 tgisShape = tgisShape.MakeEditable();
@@ -287,8 +287,8 @@ public class FormClipPolygon : HelpAwareForm
     {
         // A null intersection means the shape does not overlap the clip polygon. Keep inside
         // deletes it; keep outside leaves it untouched.
-        TGIS_Shape newShape1 = this.topology.Combine((TGIS_Shape)clipPolygon, shape, TGIS_TopologyCombineType.Intersection);
-        if (newShape1 == null)
+        TGIS_Shape clipped = this.topology.Combine((TGIS_Shape)clipPolygon, shape, TGIS_TopologyCombineType.Intersection);
+        if (clipped == null)
         {
             if (this.cmbKeep.SelectedIndex() == 1)
                 this.shapesToDelete.Add(shape.Uid);
@@ -299,15 +299,15 @@ public class FormClipPolygon : HelpAwareForm
             {
                 // For keep outside, the shape minus the clip polygon replaces the geometry. A null
                 // difference means the shape lies wholly inside and is deleted.
-                newShape1 = this.topology.Combine(shape, (TGIS_Shape)clipPolygon, TGIS_TopologyCombineType.Difference);
-                if (newShape1 == null)
+                clipped = this.topology.Combine(shape, (TGIS_Shape)clipPolygon, TGIS_TopologyCombineType.Difference);
+                if (clipped == null)
                     this.shapesToDelete.Add(shape.Uid);
             }
-            if (newShape1 == null)
+            if (clipped == null)
                 return;
             // The geometry is copied into the editable shape in place, so its uid and attributes
             // are kept.
-            shape.CopyGeometry(newShape1);
+            shape.CopyGeometry(clipped);
             if (this.recalculateAreas && this.formMain.GetSettingsFlag())
                 ShapeMeasures.UpdateShapeArea(shape, null);
         }
@@ -348,11 +348,11 @@ public class FormClipPolygon : HelpAwareForm
     {
         // Only shapes whose extent meets the arc's extent are handed to the split task; with none,
         // nothing runs.
-        List<long> list = VectorLayerExtensions.GetShapeIdsInExtent(layer, arc.Extent);
-        if (list == null || list.Count == 0)
+        List<long> ids = VectorLayerExtensions.GetShapeIdsInExtent(layer, arc.Extent);
+        if (ids == null || ids.Count == 0)
             return;
 
-        ArcSplitTask arcSplitTask = new ArcSplitTask(layer, list, arc);
+        ArcSplitTask arcSplitTask = new ArcSplitTask(layer, ids, arc);
 
         arcSplitTask.Run();
     }
@@ -363,13 +363,13 @@ public class FormClipPolygon : HelpAwareForm
     /// </summary>
     private TGIS_Shape GetClipPolygon()
     {
-        TGIS_Shape shape1 = this.selectionLayer.GetShape(this.selectedShapeIds[0]);
+        TGIS_Shape clipShape = this.selectionLayer.GetShape(this.selectedShapeIds[0]);
         for (int index = 1; index < this.selectedShapeIds.Count; ++index)
         {
-            TGIS_Shape shape2 = this.selectionLayer.GetShape(this.selectedShapeIds[index]);
-            shape1 = this.topology.Combine(shape1, shape2, TGIS_TopologyCombineType.Union);
+            TGIS_Shape nextShape = this.selectionLayer.GetShape(this.selectedShapeIds[index]);
+            clipShape = this.topology.Combine(clipShape, nextShape, TGIS_TopologyCombineType.Union);
         }
-        return this.topology.FixShape(shape1, true);
+        return this.topology.FixShape(clipShape, true);
     }
 
     private bool ValidateInputs()
@@ -432,21 +432,21 @@ public class FormClipPolygon : HelpAwareForm
     {
         // Adds a second section, so index 0 styles Type 1 and index 1 styles Type 2.
         this.previewLayer.ParamsList.Add();
-        TGIS_ParamsSectionVector items1 = (TGIS_ParamsSectionVector)this.previewLayer.ParamsList[0];
-        TGIS_ParamsSectionVector items2 = (TGIS_ParamsSectionVector)this.previewLayer.ParamsList[1];
-        items1.Query = string.Format("{0}={1}", (object)"Type", (object)1);
-        items2.Query = string.Format("{0}={1}", (object)"Type", (object)2);
+        TGIS_ParamsSectionVector typeOneSection = (TGIS_ParamsSectionVector)this.previewLayer.ParamsList[0];
+        TGIS_ParamsSectionVector typeTwoSection = (TGIS_ParamsSectionVector)this.previewLayer.ParamsList[1];
+        typeOneSection.Query = string.Format("{0}={1}", (object)"Type", (object)1);
+        typeTwoSection.Query = string.Format("{0}={1}", (object)"Type", (object)2);
         // color_6 always goes to the part that will be kept: inside for keep inside, outside for
         // keep outside.
         if (this.cmbKeep.SelectedIndex() == 1)
         {
-            items1.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_6);
-            items2.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_4);
+            typeOneSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_6);
+            typeTwoSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_4);
         }
         else
         {
-            items1.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_4);
-            items2.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_6);
+            typeOneSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_4);
+            typeTwoSection.Area.Color = ConversionExtensions.ToTatukColor(this.formMain.color_6);
         }
     }
 
@@ -457,8 +457,8 @@ public class FormClipPolygon : HelpAwareForm
         TGIS_CSCoordinateSystem cs = this.formMain.tgis_ViewerWnd_0.CS;
 
         TGIS_Extent visibleExtent = this.formMain.tgis_ViewerWnd_0.VisibleExtent;
-        List<TGIS_Layer> cs1 = new List<TGIS_Layer>();
-        cs1.Add((TGIS_Layer)this.selectionLayer);
+        List<TGIS_Layer> checkedLayers = new List<TGIS_Layer>();
+        checkedLayers.Add((TGIS_Layer)this.selectionLayer);
 
         try
         {
@@ -475,7 +475,7 @@ public class FormClipPolygon : HelpAwareForm
             if (longList.Count == 0)
                 return;
 
-            if (!this.formMain.CheckLayerCoordinateSystems(ngisLayerVector, cs1, out state))
+            if (!this.formMain.CheckLayerCoordinateSystems(ngisLayerVector, checkedLayers, out state))
                 return;
 
             ((TGIS_Layer)this.selectionLayer).Active = false;

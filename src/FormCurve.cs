@@ -1016,7 +1016,7 @@ public class FormCurve : HelpAwareForm
 		}
 		curve.ID = formMain.GetActiveProject().method_13(curve.ObjType, new Func<string, bool>(nameMap.ContainsAnyName));
 		ShowCurve(curve);
-		FormTransect.smethod_19(curveLists[currentKindIndex], curve);
+		FormTransect.AddAndSelect(curveLists[currentKindIndex], curve);
 		nameMap.AddName(currentKindIndex, curve.ID);
 		listChanged[currentKindIndex] = true;
 	}
@@ -1372,7 +1372,7 @@ public class FormCurve : HelpAwareForm
 					((Control)txtName).Focus();
 					return false;
 				}
-				FormTransect.smethod_20(curveLists[currentKindIndex], originalName, text, nameMap.GetAliases(currentKindIndex), nameMap.GetFields(currentKindIndex));
+				FormTransect.RenameEntry(curveLists[currentKindIndex], originalName, text, nameMap.GetAliases(currentKindIndex), nameMap.GetFields(currentKindIndex));
 				originalName = text;
 			}
 			curve.ID = text;
@@ -1684,7 +1684,7 @@ public class FormCurve : HelpAwareForm
 	/// </summary>
 	private void btnDel_Click(object sender, EventArgs e)
 	{
-		FormTransect.smethod_22(curveLists[currentKindIndex], nameMap.GetFields(currentKindIndex), nameMap.GetAliases(currentKindIndex));
+		FormTransect.RemoveSelectedEntries(curveLists[currentKindIndex], nameMap.GetFields(currentKindIndex), nameMap.GetAliases(currentKindIndex));
 		isDirty = false;
 		lstCurve_MouseUp(null, null);
 		listChanged[currentKindIndex] = true;
@@ -2825,7 +2825,7 @@ public class FormCurve : HelpAwareForm
 		TCurve curve = (TCurve)grid.Tag;
 		if (curve != null)
 		{
-			FormTextEditor formTextEditor = new FormTextEditor(formMain, false, FieldCatalog.smethod_16() + " for " + LocalizedCurveKindNames()[currentKindIndex] + ": " + curve.ID);
+			FormTextEditor formTextEditor = new FormTextEditor(formMain, false, FieldCatalog.GetDescriptionCaption() + " for " + LocalizedCurveKindNames()[currentKindIndex] + ": " + curve.ID);
 			formTextEditor.SetEditorText(((Control)txtDesc).Text);
 			if (formTextEditor.ShowDialog() == DialogResult.OK)
 			{

@@ -379,7 +379,7 @@ public class FormDefaults : HelpAwareForm
 			{
 				if (index < 3)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FieldCatalog.string_65[index]))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FieldCatalog.FlowUnitValues[index]))
 					{
 						break;
 					}
@@ -411,15 +411,15 @@ public class FormDefaults : HelpAwareForm
 		}
 		if (e.GetPropertyItem().GetCaption() == infiltrationLabel)
 		{
-			AppContext.string_0 = FieldCatalog.string_68;
+			AppContext.string_0 = FieldCatalog.InfiltrationModelKeywords;
 		}
 		else if (e.GetPropertyItem().GetCaption() == flowUnitsLabel)
 		{
-			AppContext.string_0 = FieldCatalog.string_65;
+			AppContext.string_0 = FieldCatalog.FlowUnitValues;
 		}
 		else if (e.GetPropertyItem().GetCaption() == routingLabel)
 		{
-			AppContext.string_0 = FieldCatalog.smethod_67();
+			AppContext.string_0 = FieldCatalog.GetRoutingModelChoices();
 		}
 		else if (e.GetPropertyItem().GetCaption() == forceMainLabel)
 		{
@@ -427,7 +427,7 @@ public class FormDefaults : HelpAwareForm
 		}
 		else if (e.GetPropertyItem().GetCaption() == flowOptionLabel)
 		{
-			AppContext.string_0 = FieldCatalog.string_104;
+			AppContext.string_0 = FieldCatalog.LinkOffsetKeywords;
 		}
 		e.SetChangedValue(tabValues[currentTab][e.GetPropertyItem().GetRowIndex()]);
 	}
@@ -465,7 +465,7 @@ public class FormDefaults : HelpAwareForm
 				tabValues[tab].Add(project.DefProp[3].Data[i]);
 			}
 			tabValues[tab].Add(project.DefProp[1].Data[1]);
-			for (int j = 0; j < FieldCatalog.string_99.Length; j++)
+			for (int j = 0; j < FieldCatalog.InfiltrationDefaultsSI.Length; j++)
 			{
 				tabValues[tab].Add(project.DefInfil.Data[j]);
 			}
@@ -485,12 +485,12 @@ public class FormDefaults : HelpAwareForm
 			tabValues[tab].Add(project.DefProp[1].Data[0]);
 			tabValues[tab].Add(project.DefProp[1].Data[27]);
 			// An unknown routing code falls back to the first entry rather than failing.
-			int routingIndex = AppHelpers.FindPrefixIndex(project.DefProp[1].Data[2], FieldCatalog.string_74, 2);
+			int routingIndex = AppHelpers.FindPrefixIndex(project.DefProp[1].Data[2], FieldCatalog.RoutingModelKeywords, 2);
 			if (routingIndex < 0)
 			{
 				routingIndex = 0;
 			}
-			tabValues[tab].Add(FieldCatalog.smethod_67()[routingIndex]);
+			tabValues[tab].Add(FieldCatalog.GetRoutingModelChoices()[routingIndex]);
 			if (project.DefProp[1].Data[26] == "H-W")
 			{
 				tabValues[tab].Add(ForceMainEquations[0]);
@@ -617,12 +617,12 @@ public class FormDefaults : HelpAwareForm
 		project.DefProp[1].Data[27] = tabValues[3][1];
 		// The routing is looked up by its displayed name and stored as its code from the parallel
 		// code list. Any index outside the list's range becomes 0.
-		int routingIndex = AppHelpers.FindPrefixIndex(tabValues[3][2], FieldCatalog.smethod_67(), 2);
-		if (routingIndex < 0 || routingIndex > FieldCatalog.smethod_67().Length)
+		int routingIndex = AppHelpers.FindPrefixIndex(tabValues[3][2], FieldCatalog.GetRoutingModelChoices(), 2);
+		if (routingIndex < 0 || routingIndex > FieldCatalog.GetRoutingModelChoices().Length)
 		{
 			routingIndex = 0;
 		}
-		project.DefProp[1].Data[2] = FieldCatalog.string_74[routingIndex];
+		project.DefProp[1].Data[2] = FieldCatalog.RoutingModelKeywords[routingIndex];
 		if (tabValues[3][3] == ForceMainEquations[0])
 		{
 			project.DefProp[1].Data[26] = "H-W";
@@ -895,8 +895,8 @@ public class FormDefaults : HelpAwareForm
 		for (int i = 7; i <= 15; i++)
 		{
 			index = i - 7;
-			FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_30()[i];
-			CustomPropertyItem item = new CustomPropertyItem(definition.string_0, definition.string_1, typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[1][index], false, null, null, (int)definition.teditStyle_0, index);
+			FieldCatalog.FieldDefinition definition = FieldCatalog.GetSubcatchmentFields()[i];
+			CustomPropertyItem item = new CustomPropertyItem(definition.CaptionText, definition.ShortName, typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[1][index], false, null, null, (int)definition.Style, index);
 			// Field 8 (the width) is read-only unless the map is ready, and the flow length is
 			// read-only when it is. At any time only one of the two can be edited.
 			if (i == 8 && !formMain.IsMapReady)
@@ -906,8 +906,8 @@ public class FormDefaults : HelpAwareForm
 			properties.Properties.Add(item);
 			if (index == 1)
 			{
-				definition = FieldCatalog.smethod_30()[51];
-				item = new CustomPropertyItem(definition.string_0, definition.string_1, typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], flowLength, false, null, null, (int)definition.teditStyle_0, -1);
+				definition = FieldCatalog.GetSubcatchmentFields()[51];
+				item = new CustomPropertyItem(definition.CaptionText, definition.ShortName, typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], flowLength, false, null, null, (int)definition.Style, -1);
 				if (formMain.IsMapReady)
 				{
 					item.ChangeReadOnly(true);
@@ -921,8 +921,8 @@ public class FormDefaults : HelpAwareForm
 		for (int j = 25; j <= 33; j++)
 		{
 			index++;
-			FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_30()[j];
-			entry = new CustomPropertyItem(definition.string_0, definition.string_1, typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[1][index], false, null, null, (int)definition.teditStyle_0, index);
+			FieldCatalog.FieldDefinition definition = FieldCatalog.GetSubcatchmentFields()[j];
+			entry = new CustomPropertyItem(definition.CaptionText, definition.ShortName, typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[1][index], false, null, null, (int)definition.Style, index);
 			properties.Properties.Add(entry);
 		}
 		grid.SelectedObject = properties;
@@ -937,16 +937,16 @@ public class FormDefaults : HelpAwareForm
 		properties.Properties.Clear();
 		CustomPropertyItem item = null;
 		int index = 0;
-		FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_35()[7];
-		item = new CustomPropertyItem(Localizer2.GetLocalizedString("151"), "", typeof(double), AppConstants.DeepIndentText, Localizer2.GetLocalizedString("2864") + definition.string_5[unitIndex], tabValues[2][0], false, null, null, 0, index);
+		FieldCatalog.FieldDefinition definition = FieldCatalog.GetJunctionFields()[7];
+		item = new CustomPropertyItem(Localizer2.GetLocalizedString("151"), "", typeof(double), AppConstants.DeepIndentText, Localizer2.GetLocalizedString("2864") + definition.Suffixes[unitIndex], tabValues[2][0], false, null, null, 0, index);
 		properties.Properties.Add(item);
 		index = 1;
-		definition = FieldCatalog.smethod_35()[8];
-		item = new CustomPropertyItem(Localizer2.GetLocalizedString("152"), "", typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[2][1], false, null, null, 0, index);
+		definition = FieldCatalog.GetJunctionFields()[8];
+		item = new CustomPropertyItem(Localizer2.GetLocalizedString("152"), "", typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[2][1], false, null, null, 0, index);
 		properties.Properties.Add(item);
 		index = 2;
-		definition = FieldCatalog.smethod_35()[11];
-		item = new CustomPropertyItem(nodeSettingLabel, "", typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[2][2], false, null, null, 0, index);
+		definition = FieldCatalog.GetJunctionFields()[11];
+		item = new CustomPropertyItem(nodeSettingLabel, "", typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[2][2], false, null, null, 0, index);
 		properties.Properties.Add(item);
 		string text = Localizer2.GetLocalizedString("3248");
 		// CJK labels are joined without a space.
@@ -955,27 +955,27 @@ public class FormDefaults : HelpAwareForm
 			text += " ";
 		}
 		index++;
-		definition = FieldCatalog.smethod_47()[5];
-		item = new CustomPropertyItem(text + definition.string_0, definition.string_1, typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[2][index], false, null, null, (int)definition.teditStyle_0, index);
+		definition = FieldCatalog.ConduitFields()[5];
+		item = new CustomPropertyItem(text + definition.CaptionText, definition.ShortName, typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[2][index], false, null, null, (int)definition.Style, index);
 		properties.Properties.Add(item);
 		index++;
-		definition = FieldCatalog.smethod_47()[6];
-		item = new CustomPropertyItem(text + definition.string_0, definition.string_1, typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[2][index], false, null, null, (int)definition.teditStyle_0, index);
+		definition = FieldCatalog.ConduitFields()[6];
+		item = new CustomPropertyItem(text + definition.CaptionText, definition.ShortName, typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[2][index], false, null, null, (int)definition.Style, index);
 		properties.Properties.Add(item);
 		index++;
-		definition = FieldCatalog.smethod_47()[16];
-		item = new CustomPropertyItem(text + definition.string_0, definition.string_1, typeof(string), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[2][index], false, null, typeof(StringEditor), (int)definition.teditStyle_0, index);
+		definition = FieldCatalog.ConduitFields()[16];
+		item = new CustomPropertyItem(text + definition.CaptionText, definition.ShortName, typeof(string), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[2][index], false, null, typeof(StringEditor), (int)definition.Style, index);
 		properties.Properties.Add(item);
 		for (int i = 17; i <= 20; i++)
 		{
 			index++;
-			definition = FieldCatalog.smethod_47()[i];
-			item = new CustomPropertyItem(text + definition.string_0, definition.string_1, typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[2][index], false, null, null, (int)definition.teditStyle_0, index);
+			definition = FieldCatalog.ConduitFields()[i];
+			item = new CustomPropertyItem(text + definition.CaptionText, definition.ShortName, typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[2][index], false, null, null, (int)definition.Style, index);
 			properties.Properties.Add(item);
 		}
 		index++;
-		definition = FieldCatalog.smethod_53()[10];
-		item = new CustomPropertyItem(linkSettingLabel, "", typeof(double), AppConstants.DeepIndentText, definition.string_4 + definition.string_5[unitIndex], tabValues[2][index], false, null, null, 0, index);
+		definition = FieldCatalog.WeirFields()[10];
+		item = new CustomPropertyItem(linkSettingLabel, "", typeof(double), AppConstants.DeepIndentText, definition.DescriptionText + definition.Suffixes[unitIndex], tabValues[2][index], false, null, null, 0, index);
 		properties.Properties.Add(item);
 		grid.SelectedObject = properties;
 		layerSync.ApplyXsectRules(properties, tabValues[2][5]);

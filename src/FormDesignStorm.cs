@@ -444,9 +444,9 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 	private void FillStormTypes() {
 		lstStormType.Items.Clear();
-		for (int i = 0; i < RainfallStormModel.gclass290_0.Length; i++) {
-			NListBoxItem temp = new NListBoxItem(RainfallStormModel.gclass290_0[i]);
-			temp.Text = RainfallStormModel.gclass290_0[i].method_0();
+		for (int i = 0; i < RainfallStormModel.Storms.Length; i++) {
+			NListBoxItem temp = new NListBoxItem(RainfallStormModel.Storms[i]);
+			temp.Text = RainfallStormModel.Storms[i].GetStormName();
 			lstStormType.Items.Add(temp);
 		}
 
@@ -585,7 +585,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 			FillCombo(cmbRainFormat, FieldCatalog.DocCatFileExtension, lastRainFormatIndex);
 
-			FillCombo(cmbRainInterval, FormRaingage.string_3, lastRainIntervalIndex);
+			FillCombo(cmbRainInterval, FormRaingage.RainIntervals, lastRainIntervalIndex);
 			if (cmbRainInterval.SelectedIndex < 0) {
 				cmbRainInterval.Text = lastRainIntervalText;
 			}
@@ -813,7 +813,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 	}
 
 	private void SetUnitTexts() {
-		lblDepthUnit.Text = depthUnit = FormRaingage.smethod_9();
+		lblDepthUnit.Text = depthUnit = FormRaingage.GetRainDepthUnit();
 		lblMins.Text = lblMins2.Text = lblMins3.Text
 						= Localizer2.GetLocalizedString("4337");
 
@@ -1199,7 +1199,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 		PrepareLayout(storm);
 
 		// update sub controls
-		switch (storm.genum45_0) {
+		switch (storm.profileKind) {
 			case ProfileKind.const_0: // custom
 			ShowCustom();
 			break;
@@ -1402,13 +1402,13 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 		btnIDF.Visible = gridChicago.Visible
 						= picChicago.Visible
-							= storm.genum45_0 == ProfileKind.const_3;
+							= storm.profileKind == ProfileKind.const_3;
 
 		// Resets the layout cursor. Every AddRow moves it down one row, so the order of AddRow
 		// calls is the order on screen.
 		labelY = labelStartY;
 		controlY = controlStartY;
-		if (storm.genum45_0 == ProfileKind.const_3) {
+		if (storm.profileKind == ProfileKind.const_3) {
 			// chicago
 			pnlDS.Location = new Point(pnlDS.Location.X, gridChicago.Bounds.Bottom - 1);
 		} else {
@@ -1581,25 +1581,25 @@ public partial class FormDesignStorm : HelpAwareForm {
 		try {
 			// Clears the storm's stored message before applying the inputs, so a message from an
 			// earlier run is not shown again.
-			storm.imethod_13(null);
+			storm.SetMessage(null);
 
-			storm.imethod_1(null);
+			storm.SetSeriesName(null);
 
 			//Return false if there was an issue with input
 			if (!ApplyInputs(storm)) {
 				timeseries = null;
 			} else {
-				storm.imethod_15();
-				timeseries = storm.imethod_10();
+				storm.MakeSeries();
+				timeseries = storm.GetResultSeries();
 
-				SetStormTag(storm.imethod_6());
+				SetStormTag(storm.GetIntervalText());
 			}
 
 			if (timeseries == null) {
 				// No series: the storm's own message is shown if it has one. Otherwise a message
 				// may already have been shown while the inputs were applied.
-				if (!String.IsNullOrEmpty(storm.imethod_12())) {
-					ShowMessage(storm.imethod_12());
+				if (!String.IsNullOrEmpty(storm.GetMessage())) {
+					ShowMessage(storm.GetMessage());
 				}
 				return;
 			}
@@ -1615,7 +1615,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 			// is empty, so names the user typed survive parameter edits.
 			if (index != lastStormIndex || string.IsNullOrEmpty(txtName.Text)) {
 				if (timeseries == null) {
-					txtName.Text = storm.imethod_16();
+					txtName.Text = storm.GetStormDescription();
 				} else {
 					txtName.Text = timeseries.ID;
 				}
@@ -1632,52 +1632,52 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 		// A disabled format combo means the method fixes the format, so index 0 is always used.
 		if (cmbRainFormat.Enabled) {
-			storm.imethod_3(cmbRainFormat.SelectedIndex);
+			storm.SetRainFormat(cmbRainFormat.SelectedIndex);
 		} else {
-			storm.imethod_3(0);
+			storm.SetRainFormat(0);
 		}
 
-		switch (storm.genum45_0) {
+		switch (storm.profileKind) {
 			case ProfileKind.const_0: // custom
 			return ApplyCustomInputs(storm);
 			case ProfileKind.const_1: // SCS
-			storm.imethod_9(ScsStorm.typeNames);
+			storm.SetStormTypes(ScsStorm.typeNames);
 			depthBox = txtSCSDepth;
 			ScsStorm scsStorm = storm as ScsStorm;
 			if (scsStorm != null) {
-				scsStorm.method_11(cmbSCSType.Text);
+				scsStorm.SelectType(cmbSCSType.Text);
 
 				// duration
 				if (cmbSCSDuration.SelectedIndex == 4) {
-					scsStorm.imethod_5(48);
+					scsStorm.SetDurationHours(48);
 				} else if (cmbSCSDuration.SelectedIndex == 3) {
-					scsStorm.imethod_5(24);
+					scsStorm.SetDurationHours(24);
 				} else if (cmbSCSDuration.SelectedIndex == 2) {
-					scsStorm.imethod_5(18);
+					scsStorm.SetDurationHours(18);
 				} else if (cmbSCSDuration.SelectedIndex == 1) {
-					scsStorm.imethod_5(12);
+					scsStorm.SetDurationHours(12);
 				} else if (cmbSCSDuration.SelectedIndex == 0) {
-					scsStorm.imethod_5(6);
+					scsStorm.SetDurationHours(6);
 				}
 
 				// interval
 				if (cmbSCSInterval.SelectedIndex == 0) {
-					scsStorm.method_5(6);
+					scsStorm.SetTimeStep(6);
 				} else if (cmbSCSInterval.SelectedIndex == 1) {
-					scsStorm.method_5(15);
+					scsStorm.SetTimeStep(15);
 				} else if (cmbSCSInterval.SelectedIndex == 2 || cmbSCSDuration.SelectedIndex == 4) {
-					scsStorm.method_5(30);
+					scsStorm.SetTimeStep(30);
 				} else {
-					scsStorm.method_5(6);
+					scsStorm.SetTimeStep(6);
 				}
 			}
 			break;
 			case ProfileKind.const_2: // AES
-			storm.imethod_9(RegionalProfile.RegionNames);
+			storm.SetStormTypes(RegionalProfile.RegionNames);
 			RegionalProfile regionalProfile = storm as RegionalProfile;
 			if (regionalProfile != null) {
 				depthBox = txtAESDepth;
-				regionalProfile.method_11(cmbAESType.Text);
+				regionalProfile.SelectType(cmbAESType.Text);
 			}
 			break;
 			case ProfileKind.const_3: // Chicago
@@ -1697,11 +1697,11 @@ public partial class FormDesignStorm : HelpAwareForm {
 			}
 			break;
 			case ProfileKind.const_7: // SCS ASC
-			storm.imethod_9(SasCsStorm.string_7);
+			storm.SetStormTypes(SasCsStorm.string_7);
 			SasCsStorm sasCsStorm = storm as SasCsStorm;
 			if (sasCsStorm != null) {
 				depthBox = txtSASCSDepth;
-				sasCsStorm.method_11(cmbSASCSType.Text);
+				sasCsStorm.SelectType(cmbSASCSType.Text);
 			}
 			break;
 			case ProfileKind.const_8: // Calgary
@@ -1712,59 +1712,59 @@ public partial class FormDesignStorm : HelpAwareForm {
 				// Calgary duration 0 or 9 maps to a 1-hour storm; any other choice gives 24 hours.
 				if (cmbCalgaryDuration.SelectedIndex == 0
 					|| cmbCalgaryDuration.SelectedIndex == 9) { // Chicago or all
-					calgaryStorm.imethod_5(1);
+					calgaryStorm.SetDurationHours(1);
 				} else {
-					calgaryStorm.imethod_5(24);
+					calgaryStorm.SetDurationHours(24);
 				}
 			}
 			break;
 			case ProfileKind.const_9: // Edmonton
-			storm.imethod_9(CalgaryStorm.edmontonTypes);
+			storm.SetStormTypes(CalgaryStorm.edmontonTypes);
 			CalgaryStorm edmontonStorm = storm as CalgaryStorm;
 			if (edmontonStorm != null) {
-				edmontonStorm.method_11(cmbEdmontonType.Text);
+				edmontonStorm.SelectType(cmbEdmontonType.Text);
 				edmontonStorm.ChooseReturnPeriod(cmbEdmontonReturnPeriods.Text);
 			}
 			break;
 			case ProfileKind.const_10: // IDF
 			return ApplyIdfInputs(storm);
 			case ProfileKind.const_11: // NOAATP-30
-			storm.imethod_9(NoaaStorm.string_7);
+			storm.SetStormTypes(NoaaStorm.string_7);
 			NoaaStorm noaaStorm = storm as NoaaStorm;
 			if (noaaStorm != null) {
-				noaaStorm.method_11(cmbNOAAType.Text);
+				noaaStorm.SelectType(cmbNOAAType.Text);
 				depthBox = txtNOAADepth;
 			}
 			break;
 			case ProfileKind.const_12: // NRCC
-			storm.imethod_9(NrccStorm.string_7);
+			storm.SetStormTypes(NrccStorm.string_7);
 			NrccStorm nrccStorm = storm as NrccStorm;
 			if (nrccStorm != null) {
-				nrccStorm.method_11(cmbNRCCType.Text);
+				nrccStorm.SelectType(cmbNRCCType.Text);
 				depthBox = txtNRCCDepth;
 			}
 			break;
 			case ProfileKind.const_13: // MSE
-			storm.imethod_9(MseStorm.string_7);
+			storm.SetStormTypes(MseStorm.string_7);
 			MseStorm mseStorm = storm as MseStorm;
 			if (mseStorm != null) {
-				mseStorm.method_11(cmbMSEType.Text);
+				mseStorm.SelectType(cmbMSEType.Text);
 				depthBox = txtMSEDepth;
 			}
 			break;
 			case ProfileKind.const_14: // California
-			storm.imethod_9(CaliforniaStorm.string_7);
+			storm.SetStormTypes(CaliforniaStorm.string_7);
 			CaliforniaStorm californiaStorm = storm as CaliforniaStorm;
 			if (californiaStorm != null) {
-				californiaStorm.method_11(cmbCaliforniaType.Text);
+				californiaStorm.SelectType(cmbCaliforniaType.Text);
 				depthBox = txtCaliforniaDepth;
 			}
 			break;
 			case ProfileKind.const_15: // Nevada
-			storm.imethod_9(NevadaStorm.DistributionNames);
+			storm.SetStormTypes(NevadaStorm.DistributionNames);
 			NevadaStorm nevadaStorm = storm as NevadaStorm;
 			if (nevadaStorm != null) {
-				nevadaStorm.method_11(cmbNevadaType.Text);
+				nevadaStorm.SelectType(cmbNevadaType.Text);
 				depthBox = txtNevadaDepth;
 			}
 			break;
@@ -1780,8 +1780,8 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 		// check depth is non-zero
 		if (depthBox != null) {
-			storm.method_3(AppHelpers.ParseDoubleOrZero(depthBox.Text));
-			if (storm.method_2() <= 0) {
+			storm.SetTotalDepth(AppHelpers.ParseDoubleOrZero(depthBox.Text));
+			if (storm.GetTotalDepth() <= 0) {
 				if (!applyDefaults) {
 					ShowMessage(Localizer2.GetLocalizedString("4343"));
 					return false;
@@ -1887,13 +1887,13 @@ public partial class FormDesignStorm : HelpAwareForm {
 		//
 		CustomStorm customStorm = storm as CustomStorm;
 		if (customStorm != null) {
-			customStorm.method_3(ht);
-			customStorm.imethod_5(dp);
+			customStorm.SetTotalDepth(ht);
+			customStorm.SetDurationHours(dp);
 			customStorm.method_13(d);
 			customStorm.method_11(hp);
 			customStorm.method_15(t);
 		}
-		storm.method_5(dt);
+		storm.SetTimeStep(dt);
 
 		return true;
 	}
@@ -2013,19 +2013,19 @@ public partial class FormDesignStorm : HelpAwareForm {
 			int pos = text.IndexOf("h");
 			if (text.StartsWith(prefix) && pos >= prefix.Length) {
 				if (pos == prefix.Length) {
-					txtName.Text = storm.imethod_16();
+					txtName.Text = storm.GetStormDescription();
 					return;
 				}
 				text = text.Substring(prefix.Length, pos - prefix.Length);
 				double num;
 				if (AppHelpers.TryParseDouble(text, out num)) {
-					txtName.Text = storm.imethod_16();
+					txtName.Text = storm.GetStormDescription();
 				}
 			}
 		} else {
 			// change typical names that start with the method name
 			string text = txtName.Text;
-			string prefix = storm.method_0().Replace(
+			string prefix = storm.GetStormName().Replace(
 												' ', '_');
 
 			// A typical name is the method prefix, one separator character, a number, then the
@@ -2035,14 +2035,14 @@ public partial class FormDesignStorm : HelpAwareForm {
 				int pos = text.IndexOf(depthUnit);
 				if (pos >= 1) {
 					if (pos == 1) {
-						txtName.Text = storm.imethod_16();
+						txtName.Text = storm.GetStormDescription();
 						return;
 					}
 
 					text = text.Substring(1, pos - 1);
 					double num;
 					if (AppHelpers.TryParseDouble(text, out num)) {
-						txtName.Text = storm.imethod_16();
+						txtName.Text = storm.GetStormDescription();
 					}
 				}
 			}
@@ -2161,12 +2161,12 @@ public partial class FormDesignStorm : HelpAwareForm {
 		FillGrid();
 
 		// update graph
-		FormRaingage.smethod_11(graphStorm, GetGraphTitle(), timeseries.ID);
+		FormRaingage.SetGraphTitles(graphStorm, GetGraphTitle(), timeseries.ID);
 		bool stepGraph = UseStepGraph();
 		double[] array;
 		float[] array2;
 		ReadGraphData(stepGraph, out array, out array2);
-		FormRaingage.smethod_12(graphStorm, stepGraph, array, array2);
+		FormRaingage.PlotRainfall(graphStorm, stepGraph, array, array2);
 		AlignNameBox();
 	}
 
@@ -2514,7 +2514,7 @@ public partial class FormDesignStorm : HelpAwareForm {
 		// update duration depending on whether controls are visible
 		double duration
 			= AppHelpers.ParseDoubleOrZero(txtChicagoDuration.Text);
-		chicagoStorm.imethod_5(duration);
+		chicagoStorm.SetDurationHours(duration);
 		// The storm receives the duration in hours above; from here on, duration is in minutes so
 		// it can be compared with the interval. Example: 3 h becomes 180.
 		duration = duration * 60;
@@ -2562,9 +2562,9 @@ public partial class FormDesignStorm : HelpAwareForm {
 
 	private bool ApplyIdfInputs(RainfallStormModel storm) {
 		if (idfCurve == null) {
-			storm.imethod_13(string.Format(Localizer2.GetLocalizedString("1719"),
+			storm.SetMessage(string.Format(Localizer2.GetLocalizedString("1719"),
 										AppHelpers.StripUnitSuffix(lblIDF.Text)));
-			ShowMessage(storm.imethod_12());
+			ShowMessage(storm.GetMessage());
 			return false;
 		}
 
@@ -2573,9 +2573,9 @@ public partial class FormDesignStorm : HelpAwareForm {
 		// A positive value is not enough; it must also be one of the curve's listed return
 		// periods.
 		if (returnPeriod <= 0 || cmbReturnPeriod.SelectedIndex < 0) {
-			storm.imethod_13(string.Format(Localizer2.GetLocalizedString("8456"),
+			storm.SetMessage(string.Format(Localizer2.GetLocalizedString("8456"),
 										AppHelpers.StripUnitSuffix(lblReturnPeriod.Text), returnPeriod));
-			ShowMessage(storm.imethod_12());
+			ShowMessage(storm.GetMessage());
 			return false;
 		}
 
@@ -2585,8 +2585,8 @@ public partial class FormDesignStorm : HelpAwareForm {
 			idfStorm.ChooseReturnPeriod(returnPeriod);
 			idfStorm.UseSmoothing(chkSmooth.Checked);
 
-			if (!storm.imethod_14()) {
-				ShowMessage(storm.imethod_12());
+			if (!storm.CanMakeStorm()) {
+				ShowMessage(storm.GetMessage());
 				return false;
 			}
 			return true;
@@ -2654,9 +2654,9 @@ public partial class FormDesignStorm : HelpAwareForm {
 		if (huffStorm != null) {
 			huffStorm.set_Range(cmbHuffArea.Text);
 			huffStorm.set_Quartile(cmbHuffQuartile.Text);
-			huffStorm.method_3(depth);
-			huffStorm.method_5(interval);
-			huffStorm.imethod_5(duration / 60d);
+			huffStorm.SetTotalDepth(depth);
+			huffStorm.SetTimeStep(interval);
+			huffStorm.SetDurationHours(duration / 60d);
 			return true;
 		}
 

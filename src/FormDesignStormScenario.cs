@@ -702,7 +702,7 @@ public class FormDesignStormScenario : HelpAwareForm
     }
 
     /// <summary>
-    /// Copies FormRaingage.string_8 into Data as the starting values, then overwrites the rain
+    /// Copies FormRaingage.DefaultGageData into Data as the starting values, then overwrites the rain
     /// format, the interval and the series name.
     /// </summary>
     private TRaingage CreateRaingage(PCSWMM.TimeSeriesType series, string raingageId)
@@ -710,7 +710,7 @@ public class FormDesignStormScenario : HelpAwareForm
         TRaingage tRaingage = new TRaingage();
         tRaingage.ID = raingageId;
 
-        Array.Copy(FormRaingage.string_8, tRaingage.Data, FormRaingage.string_8.Length);
+        Array.Copy(FormRaingage.DefaultGageData, tRaingage.Data, FormRaingage.DefaultGageData.Length);
 
         tRaingage.Data[5] = GetRainFormat(series.Fn);
         tRaingage.Data[6] = GetMinimumInterval(series);
@@ -780,7 +780,7 @@ public class FormDesignStormScenario : HelpAwareForm
 
     /// <summary>
     /// Index 0 is used for rate units ending in "/hr" or "/h", index 2 for the rainfall type name,
-    /// and index 1 for anything else. The index picks from FieldCatalog.string_63.
+    /// and index 1 for anything else. The index picks from FieldCatalog.RainFormatKeywords.
     /// </summary>
     private string GetRainFormat(PCSWMM.FunctionType function)
     {
@@ -797,7 +797,7 @@ public class FormDesignStormScenario : HelpAwareForm
 		{
 			num = 1;
 		}
-		return FieldCatalog.string_63[num];
+		return FieldCatalog.RainFormatKeywords[num];
     }
 
     private Dictionary<string, string> GetHydrographRaingages()

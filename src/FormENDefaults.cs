@@ -416,7 +416,7 @@ public class FormENDefaults : Form {
         List<string> list = values[2];
         for (int i = 0; i <= 10; i++) {
             FieldCatalog.FieldDefinition tOption = ModelConstants.OptionColumnList()[i];
-            CustomPropertyItem item = new CustomPropertyItem(tOption.string_0, tOption.method_4(), AppConstants.DeepIndentText, tOption.string_4, list[i], false, tOption.method_5(), tOption.method_18(-1), (int)tOption.teditStyle_0, i);
+            CustomPropertyItem item = new CustomPropertyItem(tOption.CaptionText, tOption.GetDataType(), AppConstants.DeepIndentText, tOption.DescriptionText, list[i], false, tOption.GetEditorType(), tOption.GetTypeConverter(-1), (int)tOption.Style, i);
             properties.Properties.Add(item);
         }
     }
@@ -426,24 +426,24 @@ public class FormENDefaults : Form {
         string text = Localizer2.GetLocalizedString("5942") + AppConstants.WordSpacing();
         FieldCatalog.FieldDefinition tDesign = ModelConstants.JunctionColumnList()[5];
         // Unit suffixes are chosen by unitSystem, which was captured when the dialog opened.
-        CustomPropertyItem item = new CustomPropertyItem(text + tDesign.string_0, tDesign.string_1, typeof(double), AppConstants.DeepIndentText, tDesign.string_4 + tDesign.string_5[unitSystem], list[0], false, null, null, 0, 0);
+        CustomPropertyItem item = new CustomPropertyItem(text + tDesign.CaptionText, tDesign.ShortName, typeof(double), AppConstants.DeepIndentText, tDesign.DescriptionText + tDesign.Suffixes[unitSystem], list[0], false, null, null, 0, 0);
         properties.Properties.Add(item);
         string text2 = ModelConstants.InletLabelList()[2] + AppConstants.WordSpacing();
         tDesign = ModelConstants.TankColumnList()[9];
-        item = new CustomPropertyItem(text2 + tDesign.string_0, tDesign.string_1, typeof(double), AppConstants.DeepIndentText, tDesign.string_4 + tDesign.string_5[unitSystem], list[1], false, null, null, 0, 1);
+        item = new CustomPropertyItem(text2 + tDesign.CaptionText, tDesign.ShortName, typeof(double), AppConstants.DeepIndentText, tDesign.DescriptionText + tDesign.Suffixes[unitSystem], list[1], false, null, null, 0, 1);
         properties.Properties.Add(item);
         tDesign = ModelConstants.TankColumnList()[8];
-        item = new CustomPropertyItem(text2 + tDesign.string_0, tDesign.string_1, typeof(double), AppConstants.DeepIndentText, tDesign.string_4 + tDesign.string_5[unitSystem], list[2], false, null, null, 0, 2);
+        item = new CustomPropertyItem(text2 + tDesign.CaptionText, tDesign.ShortName, typeof(double), AppConstants.DeepIndentText, tDesign.DescriptionText + tDesign.Suffixes[unitSystem], list[2], false, null, null, 0, 2);
         properties.Properties.Add(item);
         string text3 = ModelConstants.InletLabelList()[3] + AppConstants.WordSpacing();
         tDesign = ModelConstants.PipeColumnList()[5];
-        item = new CustomPropertyItem(text3 + tDesign.string_0, tDesign.string_1, typeof(double), AppConstants.DeepIndentText, tDesign.string_4 + tDesign.string_5[unitSystem], list[3], false, null, null, (int)tDesign.teditStyle_0, 3);
+        item = new CustomPropertyItem(text3 + tDesign.CaptionText, tDesign.ShortName, typeof(double), AppConstants.DeepIndentText, tDesign.DescriptionText + tDesign.Suffixes[unitSystem], list[3], false, null, null, (int)tDesign.Style, 3);
         properties.Properties.Add(item);
         tDesign = ModelConstants.PipeColumnList()[6];
-        item = new CustomPropertyItem(text3 + tDesign.string_0, tDesign.string_1, typeof(double), AppConstants.DeepIndentText, tDesign.string_4 + tDesign.string_5[unitSystem], list[4], false, null, null, (int)tDesign.teditStyle_0, 4);
+        item = new CustomPropertyItem(text3 + tDesign.CaptionText, tDesign.ShortName, typeof(double), AppConstants.DeepIndentText, tDesign.DescriptionText + tDesign.Suffixes[unitSystem], list[4], false, null, null, (int)tDesign.Style, 4);
         properties.Properties.Add(item);
         tDesign = ModelConstants.PipeColumnList()[7];
-        item = new CustomPropertyItem(text3 + tDesign.string_0, tDesign.string_1, typeof(string), AppConstants.DeepIndentText, tDesign.string_4 + tDesign.string_5[unitSystem], list[5], false, null, null, (int)tDesign.teditStyle_0, 5);
+        item = new CustomPropertyItem(text3 + tDesign.CaptionText, tDesign.ShortName, typeof(string), AppConstants.DeepIndentText, tDesign.DescriptionText + tDesign.Suffixes[unitSystem], list[5], false, null, null, (int)tDesign.Style, 5);
         properties.Properties.Add(item);
     }
 

@@ -75,7 +75,7 @@ public class FormENDemand : HelpAwareForm, IWorkflow {
 	internal static void BuildColumns(ScrollableDataGridView gridView) {
 		// Columns 0 and 1 are typed double (row number and base value); columns 2 and 3 hold
 		// strings. Both dialogs share this layout.
-		string[] array = new string[4] { string.Empty, ModelConstants.JunctionColumnList()[6].string_0, Localizer2.GetLocalizedString("2652"), Localizer2.GetLocalizedString("3863") };
+		string[] array = new string[4] { string.Empty, ModelConstants.JunctionColumnList()[6].CaptionText, Localizer2.GetLocalizedString("2652"), Localizer2.GetLocalizedString("3863") };
 		gridView.Columns.Clear();
 		for (int i = 0; i < array.Length; i++) {
 			DataGridViewColumn dataGridViewColumn = new DataGridViewColumn();

@@ -153,14 +153,14 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 		if (junctions == null || junctions.Count <= 0) {
 			return;
 		}
-		List<ListItem> list = new List<ListItem>();
+		List<ListItem> items = new List<ListItem>();
 		foreach (JunctionDemands item in junctions) {
 			ListItem listItem = new ListItem(item);
 			listItem.SetText(item.GetJunctionId());
-			list.Add(listItem);
+			items.Add(listItem);
 		}
 		lstJunction.SuspendLayout();
-		lstJunction.Items.method_8(list.ToArray());
+		lstJunction.Items.method_8(items.ToArray());
 		lstJunction.ResumeLayout();
 		// The caller's list is emptied after its items are copied into the list control.
 		junctions.Clear();
@@ -172,13 +172,13 @@ public class FormENDemands : HelpAwareForm, IWorkflow {
 	}
 
 	private List<JunctionDemands> CollectJunctions() {
-		List<JunctionDemands> list = new List<JunctionDemands>();
+		List<JunctionDemands> demands = new List<JunctionDemands>();
 		foreach (TObject value in formMain.GetEpanetProject().Lists[0].Values) {
 			if (value is TJunc junction) {
-				list.Add(new JunctionDemands(junction));
+				demands.Add(new JunctionDemands(junction));
 			}
 		}
-		return list;
+		return demands;
 	}
 
 	private void ConfigureOwner() {

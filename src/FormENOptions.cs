@@ -255,7 +255,7 @@ public class FormENOptions : HelpAwareForm
         for (int i = 0; i < group.GetDefinitions().Length; i++)
         {
             FieldCatalog.FieldDefinition gclass = group.GetDefinitions()[i];
-            CustomPropertyItem gclass2 = new CustomPropertyItem(gclass.string_0, gclass.method_4(), str, gclass.string_4, group.GetValues()[i], false, gclass.method_5(), gclass.method_18(-1), (int)gclass.teditStyle_0, i);
+            CustomPropertyItem gclass2 = new CustomPropertyItem(gclass.CaptionText, gclass.GetDataType(), str, gclass.DescriptionText, group.GetValues()[i], false, gclass.GetEditorType(), gclass.GetTypeConverter(-1), (int)gclass.Style, i);
             // General-group rows 11 to 16 (the six values mapped to options 39 to 44) are marked
             // read-only and annotated when the version code is below 20201.
             if ((num < 20201.0) && (i >= 11) && (i <= 0x10))
@@ -282,7 +282,7 @@ public class FormENOptions : HelpAwareForm
         PCSWMM.CustomProperty customProperty = this.customProperty;
         // Index 0x378 (888) is outside every group's value range; IsExtraProperty uses it to route
         // get and set for this row.
-        CustomPropertyItem item = new CustomPropertyItem(gclass2.string_0, gclass2.method_4(), category, gclass2.string_4, this.formMain.gclass1_0.string_139, false, gclass2.method_5(), gclass2.method_18(-1), (int)gclass2.teditStyle_0, 0x378);
+        CustomPropertyItem item = new CustomPropertyItem(gclass2.CaptionText, gclass2.GetDataType(), category, gclass2.DescriptionText, this.formMain.gclass1_0.string_139, false, gclass2.GetEditorType(), gclass2.GetTypeConverter(-1), (int)gclass2.Style, 0x378);
         customProperty.Properties.Add(item);
     }
 

@@ -1261,7 +1261,7 @@ public class FormFloodTransect : HelpAwareForm
                         }
                         transectShape = transectLines.FindNext();
                     }
-                    string useFieldName = TransectManager2.TransectFields()[1].string_1;
+                    string useFieldName = TransectManager2.TransectFields()[1].ShortName;
                     for (int i = 0; i < transectIds.Count; i++)
                     {
                         transectShape = transectLines.GetShape(transectIds[i]);
@@ -2029,9 +2029,9 @@ public class FormFloodTransect : HelpAwareForm
                 }
                 SortedList<double, ChannelSection> sectionsByDistance = new SortedList<double, ChannelSection>();
                 TGIS_Topology topology = new TGIS_Topology();
-                string lengthFieldName = FieldCatalog.smethod_47()[13].string_1;
-                string outletFlagFieldName = FieldCatalog.smethod_47()[12].string_1;
-                string inletFlagFieldName = FieldCatalog.smethod_47()[11].string_1;
+                string lengthFieldName = FieldCatalog.ConduitFields()[13].ShortName;
+                string outletFlagFieldName = FieldCatalog.ConduitFields()[12].ShortName;
+                string inletFlagFieldName = FieldCatalog.ConduitFields()[11].ShortName;
                 string text;
                 foreach (string conduitName in conduitNames.Keys)
                 {

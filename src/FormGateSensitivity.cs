@@ -515,7 +515,7 @@ public class FormGateSensitivity : HelpAwareForm
 				TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_62(3, value.ID);
 				if (tGIS_Shape != null)
 				{
-					tGIS_Shape.SetField(ModelConstants.PipeColumnList()[9].method_7(), pipeStatuses[i]);
+					tGIS_Shape.SetField(ModelConstants.PipeColumnList()[9].GetLayerFieldName(), pipeStatuses[i]);
 				}
 			}
 		}
@@ -531,7 +531,7 @@ public class FormGateSensitivity : HelpAwareForm
 				TGIS_Shape tGIS_Shape = formMain.gclass27_0.method_62(3, link.ID);
 				if (tGIS_Shape != null)
 				{
-					tGIS_Shape.SetField(ModelConstants.PipeColumnList()[9].method_7(), status);
+					tGIS_Shape.SetField(ModelConstants.PipeColumnList()[9].GetLayerFieldName(), status);
 				}
 				formMain.RefreshStatusSafe(true);
 			}
@@ -956,7 +956,7 @@ public class FormGateSensitivity : HelpAwareForm
 	{
 		pipeIds = new List<string>();
 		pipeStatuses = new List<string>();
-		string statusField = ModelConstants.PipeColumnList()[9].method_7();
+		string statusField = ModelConstants.PipeColumnList()[9].GetLayerFieldName();
 		TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[3]);
 		// Finds the pipe shapes whose Tag field equals the combo text exactly. The name and status
 		// are read from each shape, not from the project lists.

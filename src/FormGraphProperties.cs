@@ -39,7 +39,7 @@ public class FormGraphProperties : UserControl
 		propertyGrid.ToolbarVisible = false;
 		Controls.Add(propertyGrid);
 		properties = new CustomProperty();
-		smethod_46(properties, chart.gclass69_0, stage);
+		AddGraphRows(properties, chart.gclass69_0, stage);
 		properties.SetValue += OnSetValue;
 	}
 
@@ -75,14 +75,14 @@ public class FormGraphProperties : UserControl
 		CustomPropertyItem item = e.GetProperty();
 		object value = e.GetValue();
 		item.SetValue(value);
-		if (smethod_47(chart.gclass69_0, item.GetCaption(), value?.ToString() ?? string.Empty, stage))
+		if (ApplyGraphRow(chart.gclass69_0, item.GetCaption(), value?.ToString() ?? string.Empty, stage))
 		{
 			chart.SaveSettings();
 			chart.RefreshView(true);
 		}
 	}
 
-	/// <summary>Names of the rows, built once; smethod_1 drops them with the other cached texts.</summary>
+	/// <summary>Names of the rows, built once; ClearCachedNames drops them with the other cached texts.</summary>
 	private static string[] Names()
 	{
 		if (cachedNames == null)
@@ -92,63 +92,63 @@ public class FormGraphProperties : UserControl
 		return cachedNames;
 	}
 
-	internal static void smethod_1()
+	internal static void ClearCachedNames()
 	{
 		cachedNames = null;
 	}
 
 	/// <summary>Category of the location style rows.</summary>
-	internal static string smethod_2()
+	internal static string GetLocationCategory()
 	{
 		return Names()[0];
 	}
 
 	/// <summary>Text appended to the descriptions of the colour and point style rows.</summary>
-	internal static string smethod_7()
+	internal static string GetDescriptionSuffix()
 	{
 		return Names()[6];
 	}
 
 	/// <summary>Name of the function type row (its choices are the graph's function types).</summary>
-	internal static string smethod_8()
+	internal static string GetFunctionTypeRowName()
 	{
 		return Names()[4];
 	}
 
 	/// <summary>Name of the function category row.</summary>
-	internal static string smethod_9()
+	internal static string GetFunctionCategoryRowName()
 	{
 		return Names()[5];
 	}
 
 	/// <summary>Name of the location row.</summary>
-	internal static string smethod_22()
+	internal static string GetLocationRowName()
 	{
 		return Names()[0];
 	}
 
 	/// <summary>Name of the line style row.</summary>
-	internal static string smethod_30()
+	internal static string GetLineStyleRowName()
 	{
 		return Names()[2];
 	}
 
 	/// <summary>Name of the colour row.</summary>
-	internal static string smethod_31()
+	internal static string GetColorRowName()
 	{
 		return Names()[1];
 	}
 
 	/// <summary>Name of the point style row.</summary>
-	internal static string smethod_32()
+	internal static string GetPointStyleRowName()
 	{
 		return Names()[3];
 	}
 
 	/// <summary>The graph settings rows of the scatter plot's grid.</summary>
-	internal static void smethod_46(CustomProperty properties, GraphStyleSet styles)
+	internal static void AddScatterGraphRows(CustomProperty properties, GraphStyleSet styles)
 	{
-		smethod_46(properties, styles, ProcessStage.Value1);
+		AddGraphRows(properties, styles, ProcessStage.Value1);
 	}
 
 	/// <summary>
@@ -156,15 +156,15 @@ public class FormGraphProperties : UserControl
 	/// 2 duration, 3 IDF), the function type and category, and the display options. Each row is
 	/// named by the key its value is saved under.
 	/// </summary>
-	internal static void smethod_46(CustomProperty properties, GraphStyleSet styles, ProcessStage stage)
+	internal static void AddGraphRows(CustomProperty properties, GraphStyleSet styles, ProcessStage stage)
 	{
 		GraphPropertiesState state = styles.Properties;
 		string category = GigaChart.GeneralGroup;
 		GetTitles(ref state, stage, out string mainTitle, out string subTitle);
 		Add(properties, GigaChart.MainTitleKey, typeof(string), category, mainTitle ?? string.Empty);
 		Add(properties, GigaChart.SubTitleKey, typeof(string), category, subTitle ?? string.Empty);
-		properties.Properties.Add(new CustomPropertyItem(smethod_8(), typeof(string), category, string.Empty, state.TypeName ?? string.Empty, false, typeof(ComboListEditor), null, 3, 0));
-		properties.Properties.Add(new CustomPropertyItem(smethod_9(), typeof(string), category, string.Empty, state.Category ?? string.Empty, false, typeof(ComboListEditor), null, 3, 0));
+		properties.Properties.Add(new CustomPropertyItem(GetFunctionTypeRowName(), typeof(string), category, string.Empty, state.TypeName ?? string.Empty, false, typeof(ComboListEditor), null, 3, 0));
+		properties.Properties.Add(new CustomPropertyItem(GetFunctionCategoryRowName(), typeof(string), category, string.Empty, state.Category ?? string.Empty, false, typeof(ComboListEditor), null, 3, 0));
 		Add(properties, GigaChart.FontSizeKey, typeof(FontSize), category, state.FontSize);
 		Add(properties, GigaChart.GridLineKey, typeof(GridLineControl), category, state.GridLines);
 		Add(properties, GigaChart.GridStyleKey, typeof(GridStyle), category, state.GridStyle);
@@ -215,7 +215,7 @@ public class FormGraphProperties : UserControl
 	/// Applies the text of a graph settings row to the settings. Returns false for a row that is
 	/// not one of the graph settings (the caller handles it), or for a choice it cannot read.
 	/// </summary>
-	internal static bool smethod_47(GraphStyleSet styles, string name, string value, ProcessStage stage)
+	internal static bool ApplyGraphRow(GraphStyleSet styles, string name, string value, ProcessStage stage)
 	{
 		try
 		{
@@ -249,12 +249,12 @@ public class FormGraphProperties : UserControl
 			}
 			return true;
 		}
-		if (name == smethod_8())
+		if (name == GetFunctionTypeRowName())
 		{
 			state.TypeName = value;
 			return true;
 		}
-		if (name == smethod_9())
+		if (name == GetFunctionCategoryRowName())
 		{
 			state.Category = value;
 			return true;
@@ -320,8 +320,8 @@ public class FormGraphProperties : UserControl
 
 	private static T Read<T>(string group, string key, T defaultValue) where T : struct
 	{
-		string text = AppHelpers.ReadRegistryString(GigaChart.GraphSection, group, key, defaultValue.ToString());
-		return Enum.TryParse(text, out T result) ? result : defaultValue;
+		string stored = AppHelpers.ReadRegistryString(GigaChart.GraphSection, group, key, defaultValue.ToString());
+		return Enum.TryParse(stored, out T result) ? result : defaultValue;
 	}
 
 	/// <summary>
@@ -365,7 +365,7 @@ public class FormGraphProperties : UserControl
 	/// Renames the function category of a category node of the graph's tree (every function under
 	/// it, and the node's own function). Returns false when the name is unchanged.
 	/// </summary>
-	internal static bool smethod_48(TreeNode node, string label)
+	internal static bool RenameFunctionCategory(TreeNode node, string label)
 	{
 		if (string.Equals(node.Text, label, StringComparison.Ordinal))
 		{

@@ -137,7 +137,7 @@ public class FormGroundwater:HelpAwareForm
 		// is the status message, 17 columns in all.
 		for (int i = 35; i <= 49; i++)
 		{
-			string name = FieldCatalog.smethod_30()[i].string_0;
+			string name = FieldCatalog.GetSubcatchmentFields()[i].CaptionText;
 			if (name.Contains(Localizer2.GetLocalizedName("1475")))
 			{
 				name = name.Replace(Localizer2.GetLocalizedName("1475"), Localizer2.GetLocalizedString("6723"));
@@ -191,7 +191,7 @@ public class FormGroundwater:HelpAwareForm
 		// Starts at 1 because column 0 is replaced by the localized name header.
 		for (int i = 1; i < FormAquifer.EditorColumns().Length; i++)
 		{
-			string name = FormAquifer.EditorColumns()[i].string_0;
+			string name = FormAquifer.EditorColumns()[i].CaptionText;
 
 			dataList.Add(name);
 
@@ -676,7 +676,7 @@ public class FormGroundwater:HelpAwareForm
         fields.Add("GrndWater");
 		for (i = 35; i <= 49; i++)
 		{
-			string name = FieldCatalog.smethod_30()[i].string_1;
+			string name = FieldCatalog.GetSubcatchmentFields()[i].ShortName;
 			fields.Add(name);
 
 		}
@@ -695,7 +695,7 @@ public class FormGroundwater:HelpAwareForm
                 formMain.SetShapeAttribute(shp, "GrndWater", "Yes", true, null, false);
 				for (int j = 35; j <= 49; j++)
 				{
-					string name = FieldCatalog.smethod_30()[j].string_1;
+					string name = FieldCatalog.GetSubcatchmentFields()[j].ShortName;
 					int num3 = j - 35 + 1;
 					if (num3 >= grid.Items[i].SubItems.Count)
 					{

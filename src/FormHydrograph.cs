@@ -48,12 +48,12 @@ public class FormHydrograph : ProjectObjectEditorForm
 		this.grid.Columns[0].ReadOnly = true;
 		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.smethod_3();
 		// The rain gage (column 1) is picked from the project's rain gages, as its combo field says.
-		System.Windows.Forms.DataGridViewComboBoxColumn gages = new System.Windows.Forms.DataGridViewComboBoxColumn { Name = definitions[1].string_0, HeaderText = definitions[1].string_0 };
+		System.Windows.Forms.DataGridViewComboBoxColumn gages = new System.Windows.Forms.DataGridViewComboBoxColumn { Name = definitions[1].CaptionText, HeaderText = definitions[1].CaptionText };
 		gages.Items.AddRange(new List<string>(this.Project.Lists[2].Keys).ToArray());
 		this.grid.Columns.Add(gages);
 		for (int i = 2; i < definitions.Length; i++)
 		{
-			this.grid.Columns.Add(definitions[i].string_0, definitions[i].string_0);
+			this.grid.Columns.Add(definitions[i].CaptionText, definitions[i].CaptionText);
 		}
 		string[] tabs = FormHydrograph.smethod_10();
 		for (int month = 0; month < tabs.Length; month++)
@@ -162,7 +162,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 		FormRaingage.Field[] result = new FormRaingage.Field[definitions.Length];
 		for (int i = 0; i < definitions.Length; i++)
 		{
-			result[i] = new FormRaingage.Field { name = definitions[i].string_0 };
+			result[i] = new FormRaingage.Field { name = definitions[i].CaptionText };
 		}
 		return result;
 	}
@@ -203,7 +203,7 @@ public class FormHydrograph : ProjectObjectEditorForm
 		FieldCatalog.FieldDefinition[] definitions = FormHydrograph.smethod_3();
 		for (int i = 2; i < definitions.Length; i++)
 		{
-			result.Add(definitions[i].string_0, i - 2);
+			result.Add(definitions[i].CaptionText, i - 2);
 		}
 		return result;
 	}

@@ -246,7 +246,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	internal void LoadFromAttributes()
 	{
-		string defaultValue = RunoffOptions.FieldDefinitions()[14].string_0;
+		string defaultValue = RunoffOptions.FieldDefinitions()[14].CaptionText;
 		string title;
 		string okText;
 		this.formMain.attrCtrl.method_107(defaultValue, out title, out okText);
@@ -1289,7 +1289,7 @@ public class FormIDF : HelpAwareForm, IWorkflow
 
 	private void graph_PeDataHotSpot(object sender, Gigasoft.ProEssentials.EventArg.DataHotSpotEventArgs e)
 	{
-		string name = IDFTab.smethod_0(this.graph.PeString.SubsetLabels[e.SubsetIndex]);
+		string name = IDFTab.GetReturnPeriodText(this.graph.PeString.SubsetLabels[e.SubsetIndex]);
 		EventsManager.SelectRowByName(this.grid, name);
 	}
 

@@ -320,9 +320,9 @@ public class FormImport : Form
 		}
 		for (int i = 0; i < definitions.Length; i++)
 		{
-			if (i == 0 || definitions[i].teditStyle_0 == FieldCatalog.TEditStyle.esComboEdit)
+			if (i == 0 || definitions[i].Style == FieldCatalog.TEditStyle.esComboEdit)
 			{
-				string name = definitions[i].method_7();
+				string name = definitions[i].GetLayerFieldName();
 				if (!string.IsNullOrEmpty(name) && !result.ContainsKey(name))
 				{
 					result.Add(name, name);

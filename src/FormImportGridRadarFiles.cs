@@ -61,16 +61,16 @@ public class FormImportGridRadarFiles : Form
 		((Control)lblSelect).Text = Localizer2.GetLocalizedString("7382");
 		((Control)this).Text = Localizer2.GetLocalizedString("7383");
 		chkIncludeSubfolder.Text = Localizer2.GetLocalizedString("7377");
-		string text = Localizer2.GetLocalizedString("7381");
-		string text2 = text;
+		string tarLabel = Localizer2.GetLocalizedString("7381");
+		string zipLabel = tarLabel;
 		// The localized label is reused for both archive boxes by swapping "tar"; if the word is
 		// absent or at index 0, the designer captions are kept.
-		if (text.IndexOf("tar") > 0)
+		if (tarLabel.IndexOf("tar") > 0)
 		{
-			text2 = text.Replace("tar", "zip");
-			text = text.Replace("tar", "gz");
-			chkZip.Text = text2;
-			chkgz.Text = text;
+			zipLabel = tarLabel.Replace("tar", "zip");
+			tarLabel = tarLabel.Replace("tar", "gz");
+			chkZip.Text = zipLabel;
+			chkgz.Text = tarLabel;
 		}
 		chkMissingOnly.Text = Localizer2.GetLocalizedString("7369");
 		chkMissingOnly.Checked = true;

@@ -55,14 +55,14 @@ public class FormImportSaved : Form
 		FormClosing += FormImportSaved_FormClosing;
 		// Widens all four buttons and the form by the shortfall of the "Select all" text. For
 		// example, text 80 wide with a gap of 10 on a 75-wide button gives 15 extra.
-		int num = AppHelpers.MeasureTextWidth(btnSelectAll.Text, btnSelectAll.Font) + LayoutHelpers.ControlGap - btnSelectAll.Width;
-		if (num > 0)
+		int extraWidth = AppHelpers.MeasureTextWidth(btnSelectAll.Text, btnSelectAll.Font) + LayoutHelpers.ControlGap - btnSelectAll.Width;
+		if (extraWidth > 0)
 		{
-			btnSelectAll.Width += num;
-			btnClearAll.Width += num;
-			btnImport.Width += num;
-			btnCancel.Width += num;
-			Width += num;
+			btnSelectAll.Width += extraWidth;
+			btnClearAll.Width += extraWidth;
+			btnImport.Width += extraWidth;
+			btnCancel.Width += extraWidth;
+			Width += extraWidth;
 		}
 	}
 

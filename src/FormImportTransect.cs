@@ -32,11 +32,11 @@ public class FormImportTransect : HelpAwareForm
     private Nevron.UI.WinForm.Controls.NButton btnCancel;
     private Nevron.UI.WinForm.Controls.NButton btnOK;
 
-    public FormImportTransect(FormMain formMain1)
+    public FormImportTransect(FormMain mainForm)
     {
         HelpTopic = 147;
-        this.formMain = formMain1;
-        Owner = formMain1;
+        this.formMain = mainForm;
+        Owner = mainForm;
         this.InitializeComponent();
 
         this.labelUnion1.Text = Localizer2.GetLocalizedString("3998");

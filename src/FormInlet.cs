@@ -189,7 +189,7 @@ public class FormInlet : HelpAwareForm
                 new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10680"), "Diversion", FieldCatalog.TEditStyle.esComboEdit, TatukGIS.NDK.TGIS_FieldType.String, false),
                 new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3061"), "Rating", FieldCatalog.TEditStyle.esComboEdit, TatukGIS.NDK.TGIS_FieldType.String, false)
             };
-            FieldCatalog.smethod_10(fieldDefinitions);
+            FieldCatalog.NumberFields(fieldDefinitions);
         }
         return fieldDefinitions;
     }
@@ -261,11 +261,11 @@ public class FormInlet : HelpAwareForm
         {
             if (i == FormInlet.CurbHeightColumn || i == FormInlet.GrateWidthColumn || i == FormInlet.GrateLengthColumn || i == FormInlet.CurbLengthColumn || i == FormInlet.DrainWidthColumn || i == FormInlet.DrainLengthColumn)
             {
-                FormInlet.GetFieldDefinitions()[i].method_13(strings);
+                FormInlet.GetFieldDefinitions()[i].WithSameUnits(strings);
             }
             else if (i == FormInlet.SplashVelocityColumn)
             {
-                FormInlet.GetFieldDefinitions()[i].method_13(strings1);
+                FormInlet.GetFieldDefinitions()[i].WithSameUnits(strings1);
             }
         }
     }
@@ -280,15 +280,15 @@ public class FormInlet : HelpAwareForm
         Dictionary<string, int> dictionaries = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         if (project != null)
         {
-            string str;
+            string inletName;
             foreach (KeyValuePair<string, TObject> entry in project.Lists[8])
             {
-                str = ((TLink)entry.Value)?.Inlet?.Data[0];
-                if (string.IsNullOrEmpty(str) || dictionaries.ContainsKey(str))
+                inletName = ((TLink)entry.Value)?.Inlet?.Data[0];
+                if (string.IsNullOrEmpty(inletName) || dictionaries.ContainsKey(inletName))
                 {
                     continue;
                 }
-                dictionaries[str] = 1;
+                dictionaries[inletName] = 1;
             }
         }
         return dictionaries;
@@ -311,34 +311,34 @@ public class FormInlet : HelpAwareForm
     {
         FormInlet.defaultInlets = new InputLine[FormInlet.InletTypeCodes.Length];
         int i;
-        string str;
-        TInlet tinlet0 = new TInlet();
-        tinlet0.Data[0] = "GENERIC";
+        string line;
+        TInlet genericInlet = new TInlet();
+        genericInlet.Data[0] = "GENERIC";
         for (int j = 0; j < (int)FormInlet.InletTypeCodes.Length; j++)
         {
-            tinlet0.InletType = j;
-            str = tinlet0.FormatLine(' ', out _);
+            genericInlet.InletType = j;
+            line = genericInlet.FormatLine(' ', out _);
             // Only the grate and drop grate types show the grate type in their line, so the
             // placeholder is swapped for the first grate option there.
             if (j == FormInlet.DropGrateTypeIndex || j == FormInlet.GrateTypeIndex)
             {
-                str = str.Replace("GENERIC", FormInlet.DefaultInletData[0]);
+                line = line.Replace("GENERIC", FormInlet.DefaultInletData[0]);
             }
-            if (str != null)
+            if (line != null)
             {
                 // Drops everything before the first space at or after index 2. For example, "ab cd
                 // 1" becomes " cd 1". Lines of two characters or fewer, or with no such space, are
                 // kept whole.
-                if (str.Length > 2)
+                if (line.Length > 2)
                 {
-                    i = str.IndexOf(' ', 2);
+                    i = line.IndexOf(' ', 2);
                     if (i > 0)
                     {
-                        str = str.Substring(i);
+                        line = line.Substring(i);
                     }
                 }
             }
-            FormInlet.defaultInlets[j] = new InputLine(str, DragState.Value0);
+            FormInlet.defaultInlets[j] = new InputLine(line, DragState.Value0);
         }
     }
     #endregion
@@ -347,17 +347,17 @@ public class FormInlet : HelpAwareForm
     /// <summary>
     /// Graph creation needs the designer bounds of pic, so it must follow InitializeComponent.
     /// </summary>
-    public FormInlet(FormMain formMain_1)
+    public FormInlet(FormMain mainForm)
     {
         this.HelpTopic = 258;
-        this.formMain = formMain_1;
+        this.formMain = mainForm;
         this.InitializeComponent();
         this.CreateGraph();
         this.pic.Visible = false;
         this.lblNoCurve.Visible = false;
         this.optDiversion.Checked = true;
         this.setText();
-        this.formMain = formMain_1;
+        this.formMain = mainForm;
         this.isAccepted = false;
         this.isLoading = true;
         // Replaces the designer's fixed row height of 22 with the shared button height, and allows
@@ -500,35 +500,35 @@ public class FormInlet : HelpAwareForm
     /// </summary>
     private void btnEditCurve_Click(object sender, EventArgs e)
     {
-        string str = this.cmbCurves.Text;
+        string curveName = this.cmbCurves.Text;
         int i = this.GetCurveListIndex();
         int j = i - 14;
-        string str1 = string.Concat(FormCurve.CurveKindNames[j], " ", Localizer2.GetLocalizedString("2655"));
+        string caption = string.Concat(FormCurve.CurveKindNames[j], " ", Localizer2.GetLocalizedString("2655"));
         string iD = (this.lstInlet.Tag as TInlet)?.ID;
         if (iD != null)
         {
-            str1 = string.Concat(str1, AppConstants.ColonSeparator(), iD);
+            caption = string.Concat(caption, AppConstants.ColonSeparator(), iD);
         }
-        FormCurve formCurve = new FormCurve(AppContext.MainForm, true, str1, iD);
+        FormCurve formCurve = new FormCurve(AppContext.MainForm, true, caption, iD);
         formCurve.CurrentObjectType = i;
-        formCurve.SelectedCurveId = str;
+        formCurve.SelectedCurveId = curveName;
         // On Cancel the text that was in the box is reselected, so the list is still refreshed
         // with any curves added in the editor.
         if (formCurve.ShowDialog() == DialogResult.OK)
         {
-            str = formCurve.SelectedCurveId;
+            curveName = formCurve.SelectedCurveId;
         }
         formCurve.Dispose();
-        if (str != null)
+        if (curveName != null)
         {
-            if (str.Length > 0)
+            if (curveName.Length > 0)
             {
                 this.cmbCurves.Items.Clear();
                 foreach (string key in this.formMain.GetProject().Lists[i].Keys)
                 {
                     this.cmbCurves.Items.Add(key);
                 }
-                this.cmbCurves.SelectMatchingItem(str);
+                this.cmbCurves.SelectMatchingItem(curveName);
             }
         }
     }
@@ -669,8 +669,8 @@ public class FormInlet : HelpAwareForm
     {
         TCurve tCurve = null;
         int i = 0;
-        string text = this.cmbCurves.Text;
-        if (!string.IsNullOrEmpty(text))
+        string curveName = this.cmbCurves.Text;
+        if (!string.IsNullOrEmpty(curveName))
         {
             string strings;
             string str;
@@ -689,28 +689,28 @@ public class FormInlet : HelpAwareForm
                 strings = Localizer2.GetLocalizedString("10686") + strings1;
                 // str is reused here: up to this point it held the length unit, and from here on
                 // it holds the graph title.
-                str = string.Concat(FormCurve.CurveKindNames[1], " ", Localizer2.GetLocalizedString("2655"), AppConstants.ColonSeparator(), text);
+                str = string.Concat(FormCurve.CurveKindNames[1], " ", Localizer2.GetLocalizedString("2655"), AppConstants.ColonSeparator(), curveName);
             }
             else
             {
                 i = 17;
                 strings = Localizer2.GetLocalizedString("10687") + str;
-                str = string.Concat(FormCurve.CurveKindNames[3], " ", Localizer2.GetLocalizedString("2655"), AppConstants.ColonSeparator(), text);
+                str = string.Concat(FormCurve.CurveKindNames[3], " ", Localizer2.GetLocalizedString("2655"), AppConstants.ColonSeparator(), curveName);
             }
             string str1 = Localizer2.GetLocalizedString("10688") + "\n" + strings1;
-            tCurve = formMain.GetProject().FindCurve(i, text);
+            tCurve = formMain.GetProject().FindCurve(i, curveName);
             FormCurve.ConfigureGraphLayout(Graph, strings, str1, str, false, formMain);
             Graph.PeGrid.Option.AxisNumberSpacing = 2;
         }
         if (tCurve == null)
         {
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(curveName))
             {
                 lblNoCurve.Text = Localizer2.GetLocalizedString("10682");
             }
             else
             {
-                lblNoCurve.Text = string.Format(Localizer2.GetLocalizedString("2874"), Localizer2.GetLocalizedString("2655"), text);
+                lblNoCurve.Text = string.Format(Localizer2.GetLocalizedString("2874"), Localizer2.GetLocalizedString("2655"), curveName);
             }
             // Centers the message in the space right of the name box. For example, with
             // txtName.Right 331, a client width of 623 and a label 66 wide, Left = 331 + (623 -
@@ -888,8 +888,8 @@ public class FormInlet : HelpAwareForm
     private void lstInlet_KeyUp(object sender, KeyEventArgs e)
     {
         // Ctrl+A selects every row, which leaves more than one selected and so disables editing.
-        bool flag = (ModifierKeys == Keys.Control);
-        if (e.KeyCode == Keys.A & flag)
+        bool ctrlDown = (ModifierKeys == Keys.Control);
+        if (e.KeyCode == Keys.A & ctrlDown)
         {
             this.lstInlet.SelectAll();
             this.lstInlet_MouseUp(this.lstInlet, null);
@@ -932,12 +932,12 @@ public class FormInlet : HelpAwareForm
         this.nameMap.Add(tInlet.ID, tInlet.ID);
         this.currentIds.Add(tInlet.ID, tInlet.ID);
         this.ShowInlet(tInlet);
-        FormTransect.smethod_19(this.lstInlet, tInlet);
+        FormTransect.AddAndSelect(this.lstInlet, tInlet);
         this.hasChanges = true;
     }
     private void btnDel_Click(object sender, EventArgs e)
     {
-        FormTransect.smethod_22(this.lstInlet, this.currentIds, this.nameMap);
+        FormTransect.RemoveSelectedEntries(this.lstInlet, this.currentIds, this.nameMap);
         // The deleted inlet's pending edits are dropped rather than stored.
         this.isDirty = false;
         this.lstInlet_MouseUp(null, null);
@@ -965,7 +965,7 @@ public class FormInlet : HelpAwareForm
     /// </summary>
     private bool SaveChanges()
     {
-        bool flag;
+        bool saved;
         try
         {
             try
@@ -973,7 +973,7 @@ public class FormInlet : HelpAwareForm
                 this.Enabled = false;
                 if (this.isDirty && !this.StoreInlet())
                 {
-                    flag = false;
+                    saved = false;
                 }
                 else
                 {
@@ -984,7 +984,7 @@ public class FormInlet : HelpAwareForm
                             return false;
                         }
                         this.ApplyRenames();
-                        FormTransect.smethod_21(this.lstInlet, 36);
+                        FormTransect.StoreListObjects(this.lstInlet, 36);
                     }
                     this.hasChanges = false;
                     return true;
@@ -993,7 +993,7 @@ public class FormInlet : HelpAwareForm
             catch (Exception exception)
             {
                 AppHelpers.ShowErrorDialog(exception, null);
-                flag = false;
+                saved = false;
             }
         }
         finally
@@ -1004,7 +1004,7 @@ public class FormInlet : HelpAwareForm
                 this.Enabled = true;
             }
         }
-        return flag;
+        return saved;
     }
     /// <summary>
     /// Each renamed inlet's references are updated from its loaded name (value) to its current name
@@ -1027,42 +1027,42 @@ public class FormInlet : HelpAwareForm
     /// </summary>
     private bool ConfirmRemovedInlets()
     {
-        string str;
+        string message;
         DlgResult dlgResult;
-        bool flag = true;
-        Dictionary<string, int> nums = FormAquifer.FindRemovedIds(36, this.currentIds, out string str1);
-        if (nums.Count == 0)
+        bool clearReferences = true;
+        Dictionary<string, int> removedIds = FormAquifer.FindRemovedIds(36, this.currentIds, out string removedId);
+        if (removedIds.Count == 0)
         {
             return true;
         }
-        if (nums.Count == 1)
+        if (removedIds.Count == 1)
         {
-            str = string.Format(Localizer2.GetLocalizedString("10689"), str1);
+            message = string.Format(Localizer2.GetLocalizedString("10689"), removedId);
         }
         else
         {
-            str = string.Format(Localizer2.GetLocalizedString("7877"), nums.Count, ProjectControl.ExportFolderLabel.ToLower());
+            message = string.Format(Localizer2.GetLocalizedString("7877"), removedIds.Count, ProjectControl.ExportFolderLabel.ToLower());
         }
-        str = str + "\r\n\r\n" + Localizer2.GetLocalizedString("10690");
-        dlgResult = FormMessage.ShowTextWithKindAndIcon(str, MessageButtons.YesNoCancel, MessageBoxIcon.Question);
+        message = message + "\r\n\r\n" + Localizer2.GetLocalizedString("10690");
+        dlgResult = FormMessage.ShowTextWithKindAndIcon(message, MessageButtons.YesNoCancel, MessageBoxIcon.Question);
         if (dlgResult == DlgResult.No)
         {
-            flag = false;
+            clearReferences = false;
         }
         else if (dlgResult == DlgResult.Cancel)
         {
             return false;
         }
-        if (flag)
+        if (clearReferences)
         {
-            int num = 0;
-            foreach (string key in nums.Keys)
+            int clearedCount = 0;
+            foreach (string key in removedIds.Keys)
             {
                 // Renaming to an empty string clears the reference. The returned counts are summed
                 // for the report shown afterwards.
-                num = num + this.formMain.GetProject().RenameInletIds(key, string.Empty);
+                clearedCount = clearedCount + this.formMain.GetProject().RenameInletIds(key, string.Empty);
             }
-            FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("5406"), num), this.Text, MessageBoxIcon.Asterisk);
+            FormMessage.ShowTextWithCaptionAndIcon(string.Format(Localizer2.GetLocalizedString("5406"), clearedCount), this.Text, MessageBoxIcon.Asterisk);
         }
         return true;
     }
@@ -1139,12 +1139,12 @@ public class FormInlet : HelpAwareForm
             {
                 return false;
             }
-            string str = this.txtName.Text.Trim();
+            string newName = this.txtName.Text.Trim();
             // The list entry and both maps are updated while originalName still holds the old ID,
             // before tag.ID is overwritten.
-            if (str != this.originalName)
+            if (newName != this.originalName)
             {
-                FormTransect.smethod_20(this.lstInlet, this.originalName, str, this.nameMap, this.currentIds);
+                FormTransect.RenameEntry(this.lstInlet, this.originalName, newName, this.nameMap, this.currentIds);
             }
             tag.ID = this.txtName.Text;
             tag.InletType = this.cmbType.SelectedIndex();
@@ -1187,12 +1187,12 @@ public class FormInlet : HelpAwareForm
     /// </summary>
     private bool ValidateName(bool showMessages)
     {
-        string str = this.txtName.Text;
-        if (str != null)
+        string name = this.txtName.Text;
+        if (name != null)
         {
-            str = str.Trim();
+            name = name.Trim();
         }
-        if (string.IsNullOrEmpty(str))
+        if (string.IsNullOrEmpty(name))
         {
             if (showMessages)
             {
@@ -1201,7 +1201,7 @@ public class FormInlet : HelpAwareForm
             this.txtName.Focus();
             return false;
         }
-        if (AppHelpers.ContainsSeparatorChars(str))
+        if (AppHelpers.ContainsSeparatorChars(name))
         {
             if (showMessages)
             {
@@ -1213,7 +1213,7 @@ public class FormInlet : HelpAwareForm
         }
         // nameMap is keyed by current names, so this also catches a clash with a name given to
         // another inlet earlier in this session.
-        if (str != this.originalName && this.nameMap.ContainsKey(str))
+        if (name != this.originalName && this.nameMap.ContainsKey(name))
         {
             if (showMessages)
             {
@@ -1227,12 +1227,12 @@ public class FormInlet : HelpAwareForm
     }
     private string GetValueOrZero(NTextBox textBox)
     {
-        string text = textBox.Text.Trim();
-        if (string.IsNullOrEmpty(text))
+        string value = textBox.Text.Trim();
+        if (string.IsNullOrEmpty(value))
         {
-            text = "0";
+            value = "0";
         }
-        return text;
+        return value;
     }
     private void CreateGraph()
     {
@@ -1251,8 +1251,8 @@ public class FormInlet : HelpAwareForm
     internal void ShowOkHint(string hintText)
     {
         this.lstInlet.SetSingleSelection(true);
-        int num = this.btnCancel.Left - 6;
-        FormPattern.smethod_5(this.btnOK, hintText, num, true);
+        int right = this.btnCancel.Left - 6;
+        FormPattern.smethod_5(this.btnOK, hintText, right, true);
         this.btnOK.MouseEnter += new EventHandler(this.btnOK_MouseEnter);
         this.btnOK.MouseLeave += new EventHandler(this.btnOK_MouseLeave);
     }

@@ -184,19 +184,19 @@ public class FormLaterals : HelpAwareForm
 		this.pnlResults.Location = new System.Drawing.Point(0, 0);
 		AppHelpers.ResizeCheckAndRadioButtons(this.pnlMain);
 		AppHelpers.ResizeCheckAndRadioButtons(this.pnlResults);
-		int num = this.chkLength.Bounds.Right;
-		if (this.chkNumLinks.Bounds.Right > num)
+		int right = this.chkLength.Bounds.Right;
+		if (this.chkNumLinks.Bounds.Right > right)
 		{
-			num = this.chkNumLinks.Bounds.Right;
+			right = this.chkNumLinks.Bounds.Right;
 		}
-		num += 2;
-		this.pic1.Location = new System.Drawing.Point(num, this.chkNumLinks.Location.Y + (this.chkNumLinks.Height - this.pic1.Height) / 2 - 1);
-		this.pic2.Location = new System.Drawing.Point(num, this.chkLength.Location.Y + (this.chkLength.Height - this.pic2.Height) / 2 - 1);
-		num = num + this.pic2.Width + 8;
-		this.txtLength.Location = new System.Drawing.Point(num, this.txtLength.Location.Y);
-		this.numLinks.Location = new System.Drawing.Point(num, this.numLinks.Location.Y);
-		num = num + this.txtLength.Width + 6;
-		this.lblUnit.Location = new System.Drawing.Point(num, this.lblUnit.Location.Y);
+		right += 2;
+		this.pic1.Location = new System.Drawing.Point(right, this.chkNumLinks.Location.Y + (this.chkNumLinks.Height - this.pic1.Height) / 2 - 1);
+		this.pic2.Location = new System.Drawing.Point(right, this.chkLength.Location.Y + (this.chkLength.Height - this.pic2.Height) / 2 - 1);
+		right = right + this.pic2.Width + 8;
+		this.txtLength.Location = new System.Drawing.Point(right, this.txtLength.Location.Y);
+		this.numLinks.Location = new System.Drawing.Point(right, this.numLinks.Location.Y);
+		right = right + this.txtLength.Width + 6;
+		this.lblUnit.Location = new System.Drawing.Point(right, this.lblUnit.Location.Y);
 		Bitmap image = new Bitmap(this.pic2.Width, this.pic2.Height);
 		System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(image);
 		graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -241,10 +241,10 @@ public class FormLaterals : HelpAwareForm
 			{
 				if (this.chkLength.Checked)
 				{
-					string text = Localizer2.GetLocalizedString("6733");
+					string message = Localizer2.GetLocalizedString("6733");
 					if (string.IsNullOrEmpty(this.txtLength.Text))
 					{
-						FormMessage.ShowTextWithIcon(text, System.Windows.Forms.MessageBoxIcon.Hand);
+						FormMessage.ShowTextWithIcon(message, System.Windows.Forms.MessageBoxIcon.Hand);
 						this.txtLength.Focus();
 						return;
 					}
@@ -252,7 +252,7 @@ public class FormLaterals : HelpAwareForm
 					// non-positive numbers are rejected by this one test.
 					if (AppHelpers.ParseDoubleOrZero(this.txtLength.Text) <= 0.0)
 					{
-						FormMessage.ShowTextWithIcon(text, System.Windows.Forms.MessageBoxIcon.Hand);
+						FormMessage.ShowTextWithIcon(message, System.Windows.Forms.MessageBoxIcon.Hand);
 						this.txtLength.Focus();
 						return;
 					}
@@ -291,8 +291,8 @@ public class FormLaterals : HelpAwareForm
 				// The form is re-centred on the primary screen because its size has just changed
 				// to fit the results.
 				num = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - base.Width) / 2;
-				int num2 = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - base.Height) / 2;
-				base.Location = new System.Drawing.Point(num, num2);
+				int top = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - base.Height) / 2;
+				base.Location = new System.Drawing.Point(num, top);
 			}
 			else
 			{
@@ -315,11 +315,11 @@ public class FormLaterals : HelpAwareForm
 	/// </summary>
 	private void FindLaterals()
 	{
-		StringBuilder stringBuilder = new StringBuilder();
-		double num = AppHelpers.ParseDoubleOrZero(this.txtLength.Text);
-		int num2 = (int)this.numLinks.Value;
+		StringBuilder log = new StringBuilder();
+		double maxLength = AppHelpers.ParseDoubleOrZero(this.txtLength.Text);
+		int maxLinks = (int)this.numLinks.Value;
 		this.formMain.gclass34_0.method_24();
-		List<TNode> list = new List<TNode>();
+		List<TNode> nodes = new List<TNode>();
 		// Only project lists 4 through 7 are scanned as node lists. Every object in them is cast
 		// to TNode, so a non-node object in those lists would throw here.
 		for (int i = 4; i <= 7; i++)
@@ -331,20 +331,20 @@ public class FormLaterals : HelpAwareForm
 				// an outfall-style terminus, not the head of a lateral.
 				if (tNode.Links.Count == 1 && tNode.ID == tNode.Links[0].Node1)
 				{
-					list.Add(tNode);
+					nodes.Add(tNode);
 				}
 			}
 		}
 		// The results list is cleared before the scan. The grid is only cleared by btnBack_Click,
 		// so it must be empty before this runs.
 		this.results.Clear();
-		this.formMain.SetProgressBar(this.Text + "...", list.Count);
-		for (int j = 0; j < list.Count; j++)
+		this.formMain.SetProgressBar(this.Text + "...", nodes.Count);
+		for (int j = 0; j < nodes.Count; j++)
 		{
-			TNode tNode2 = list[j];
+			TNode tNode2 = nodes[j];
 			TLink tLink = tNode2.Links[0];
-			double num3 = 0.0;
-			bool flag = false;
+			double totalLength = 0.0;
+			bool brokenChain = false;
 			ModelExporter @class = new ModelExporter();
 			// Each pass appends the current node and its outgoing link, so Nodes and Links stay
 			// the same length, and EndNode is kept separately. A loop of such nodes with no branch
@@ -358,16 +358,16 @@ public class FormLaterals : HelpAwareForm
 				// zero.
 				if (tLink.ObjType == 8)
 				{
-					double num4 = AppHelpers.ParseDoubleOrZero(tLink.Data[5]);
-					num3 += num4;
+					double linkLength = AppHelpers.ParseDoubleOrZero(tLink.Data[5]);
+					totalLength += linkLength;
 				}
 				tNode2 = this.formMain.GetProject().GetNodeById(tLink.Node2);
 				// When the downstream node ID cannot be resolved, the chain is dropped from the
 				// results and reported once in the log after the scan.
 				if (tNode2 == null)
 				{
-					stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("2870"), tLink.Node2, tLink.ID));
-					flag = true;
+					log.AppendLine(string.Format(Localizer2.GetLocalizedString("2870"), tLink.Node2, tLink.ID));
+					brokenChain = true;
 					break;
 				}
 				// A node with anything other than two links is a junction or a terminus, so the
@@ -393,26 +393,26 @@ public class FormLaterals : HelpAwareForm
 				}
 			}
 			this.formMain.Step(j + 1);
-			if (!flag)
+			if (!brokenChain)
 			{
 				@class.EndNode = tNode2;
-				@class.Offset = num3;
+				@class.Offset = totalLength;
 				// The filters are inclusive, so a lateral exactly at the length limit or the link
 				// limit is kept. For example, with limits of 60 and 3, a chain of 60.0 over 3
 				// links passes and 60.1 does not. An unchecked filter accepts everything.
-				if (!this.chkLength.Checked || !(@class.Offset > num))
+				if (!this.chkLength.Checked || !(@class.Offset > maxLength))
 				{
-					if (!this.chkNumLinks.Checked || @class.Links.Count <= num2)
+					if (!this.chkNumLinks.Checked || @class.Links.Count <= maxLinks)
 					{
 						this.results.Add(@class);
 					}
 				}
 			}
 		}
-		if (stringBuilder.Length > 0)
+		if (log.Length > 0)
 		{
-			this.formMain.WriteLogMessage(stringBuilder.ToString(), this.Text);
-			stringBuilder.Length = 0;
+			this.formMain.WriteLogMessage(log.ToString(), this.Text);
+			log.Length = 0;
 		}
 		this.lblResults.Text = string.Format(Localizer2.GetLocalizedString("6735"), this.results.Count);
 		for (int k = 0; k < this.results.Count; k++)
@@ -435,7 +435,7 @@ public class FormLaterals : HelpAwareForm
 
 	private void ShowResultsReport()
 	{
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder report = new StringBuilder();
 		// If that check on the main form's component is true, it takes its own action, and the
 		// report is not built.
 		if (this.formMain.method_6().method_0())
@@ -443,24 +443,24 @@ public class FormLaterals : HelpAwareForm
 			this.formMain.method_6().method_40();
 			return;
 		}
-		stringBuilder.AppendLine(AppHelpers.BuildCopyrightLine(this.Text, this.formMain.gclass1_0.string_124));
-		stringBuilder.AppendLine(this.lblResults.Text);
+		report.AppendLine(AppHelpers.BuildCopyrightLine(this.Text, this.formMain.gclass1_0.string_124));
+		report.AppendLine(this.lblResults.Text);
 		if (this.grid.Items.Count > 0)
 		{
 			// The leading spaces line up with the 10-character row-number column written below.
-			string text = string.Format("          \t{0}  \t{1}", this.columnHeaders[1], this.columnHeaders[2]);
-			stringBuilder.AppendLine(text);
+			string header = string.Format("          \t{0}  \t{1}", this.columnHeaders[1], this.columnHeaders[2]);
+			report.AppendLine(header);
 			for (int i = 0; i < this.grid.Items.Count; i++)
 			{
-				text = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text);
+				header = AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[0].Text);
 				for (int j = 1; j < this.grid.Items[i].SubItems.Count; j++)
 				{
-					text = text + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[j].Text);
+					header = header + "\t" + AppHelpers.PadWithSpaces(10, this.grid.Items[i].SubItems[j].Text);
 				}
-				stringBuilder.AppendLine(text);
+				report.AppendLine(header);
 			}
 		}
-		string defaultStr = stringBuilder.ToString();
+		string defaultStr = report.ToString();
 		FormTextEditor formTextEditor = new FormTextEditor(this, true, string.Format(Localizer2.GetLocalizedString("6736"), this.Text))
 		{
 			showActionButton = false
@@ -526,21 +526,21 @@ public class FormLaterals : HelpAwareForm
 
 	private void ArrangeButtons()
 	{
-		int num = base.ClientSize.Height - 12 - this.btnBack.Height;
-		int num2 = this.btnBack.Location.X;
-		if (num2 < this.btnSelectAll.Bounds.Right + 6)
+		int top = base.ClientSize.Height - 12 - this.btnBack.Height;
+		int left = this.btnBack.Location.X;
+		if (left < this.btnSelectAll.Bounds.Right + 6)
 		{
-			num2 = this.btnSelectAll.Bounds.Right + 6;
+			left = this.btnSelectAll.Bounds.Right + 6;
 		}
-		this.btnBack.Location = new System.Drawing.Point(num2, num);
-		num2 = num2 + this.btnBack.Width + 6;
-		this.btnSelect.Location = new System.Drawing.Point(num2, num);
-		num2 = num2 + this.btnSelect.Width + 6;
-		this.btnClose.Location = new System.Drawing.Point(num2, num);
-		num2 = this.btnClose.Bounds.Right + 12;
-		if (base.ClientSize.Width < num2)
+		this.btnBack.Location = new System.Drawing.Point(left, top);
+		left = left + this.btnBack.Width + 6;
+		this.btnSelect.Location = new System.Drawing.Point(left, top);
+		left = left + this.btnSelect.Width + 6;
+		this.btnClose.Location = new System.Drawing.Point(left, top);
+		left = this.btnClose.Bounds.Right + 12;
+		if (base.ClientSize.Width < left)
 		{
-			base.ClientSize = new System.Drawing.Size(num2, base.ClientSize.Height);
+			base.ClientSize = new System.Drawing.Size(left, base.ClientSize.Height);
 		}
 	}
 
@@ -638,44 +638,44 @@ public class FormLaterals : HelpAwareForm
 
 	private void CenterSelection()
 	{
-		bool flag = true;
+		bool currentHasSelection = true;
 		// Centring uses the current vector layer if it has a selection. Otherwise it falls back to
 		// the layer named by ObjectTypeNames[5], and then to the first other layer with selected
 		// shapes.
 		if (this.formMain.GetCurrentLayer() != null && !(this.formMain.GetCurrentLayer() is TatukGIS.NDK.TGIS_LayerPixel))
 		{
 			TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.GetCurrentLayer();
-			System.Collections.Generic.List<long> list = AppHelpers.GetSelectedShapeIds(layer);
-			if (list == null || list.Count == 0)
+			System.Collections.Generic.List<long> selectedIds = AppHelpers.GetSelectedShapeIds(layer);
+			if (selectedIds == null || selectedIds.Count == 0)
 			{
-				flag = false;
+				currentHasSelection = false;
 			}
 		}
 		else
 		{
-			flag = false;
+			currentHasSelection = false;
 		}
-		if (!flag)
+		if (!currentHasSelection)
 		{
-			TatukGIS.NDK.TGIS_LayerVector layer2 = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-			System.Collections.Generic.List<long> list2 = AppHelpers.GetSelectedShapeIds(layer2);
+			TatukGIS.NDK.TGIS_LayerVector conduitLayer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
+			System.Collections.Generic.List<long> conduitIds = AppHelpers.GetSelectedShapeIds(conduitLayer);
 			// This assumes GetSelectedShapeIds returns a non-null list for these layers, unlike
 			// the null check above.
-			if (list2.Count > 0)
+			if (conduitIds.Count > 0)
 			{
-				flag = true;
-				this.formMain.SetCurrentLayer(layer2);
+				currentHasSelection = true;
+				this.formMain.SetCurrentLayer(conduitLayer);
 			}
 		}
-		if (!flag)
+		if (!currentHasSelection)
 		{
 			for (int i = 1; i < AppConstants.ObjectTypeNames.Length; i++)
 			{
-				TatukGIS.NDK.TGIS_LayerVector layer3 = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-				System.Collections.Generic.List<long> list3 = AppHelpers.GetSelectedShapeIds(layer3);
-				if (list3.Count > 0)
+				TatukGIS.NDK.TGIS_LayerVector otherLayer = (TatukGIS.NDK.TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
+				System.Collections.Generic.List<long> otherIds = AppHelpers.GetSelectedShapeIds(otherLayer);
+				if (otherIds.Count > 0)
 				{
-					this.formMain.SetCurrentLayer(layer3);
+					this.formMain.SetCurrentLayer(otherLayer);
 					break;
 				}
 			}

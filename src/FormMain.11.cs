@@ -46,7 +46,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		// When the project unit system is const_0, a metric length is shown in feet. For example,
 		// 10 m * 3.28084 = 32.8084, which rounds to 32.81.
-		if (isMetric && IsSwmmEngine() && GetProject().UnitSystem == FieldCatalog.GEnum1.const_0)
+		if (isMetric && IsSwmmEngine() && GetProject().UnitSystem == FieldCatalog.GEnum1.US)
 		{
 			arg = AppConstants.CancelLabel;
 			length *= 3.28084;
@@ -88,7 +88,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		}
 		// A metric area under unit system const_0 is multiplied by 0.000247105 per square metre.
 		// For example, 10000 m² becomes 2.47105, shown as 2.47.
-		if (isMetric && IsSwmmEngine() && GetProject().UnitSystem == FieldCatalog.GEnum1.const_0)
+		if (isMetric && IsSwmmEngine() && GetProject().UnitSystem == FieldCatalog.GEnum1.US)
 		{
 			arg = AppConstants.SaveFailedMessage;
 			area *= 0.000247105;

@@ -738,13 +738,13 @@ public partial class FormMain {
     if (tbaseProject != null && tbaseProject.MapDimension != null &&
         tbaseProject.MapDimension.Units != units) {
       if (apply) {
-        tbaseProject.MapDimension.method_0(units);
+        tbaseProject.MapDimension.SetMapUnits(units);
         RefreshStatusSafe(false);
         DetailsPanel.SetPendingRefresh(true);
         ShapeMeasures.ConfigureMapUnits();
       }
       else if (IsEpanetEngine()) {
-        tbaseProject.MapDimension.method_0(units);
+        tbaseProject.MapDimension.SetMapUnits(units);
         ShapeMeasures.ConfigureMapUnits();
       }
     }

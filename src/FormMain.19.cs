@@ -237,7 +237,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
     Dictionary<string, string> result = new Dictionary<string, string>();
     if (this.IsKnownLayerName(layer.Name))
     {
-      FieldCatalog.smethod_74(layer, ref result, true);
+      FieldCatalog.GetLayerFieldNames(layer, ref result, true);
       foreach (KeyValuePair<string, string> pair in result)
       {
         reverseMap.Add(pair.Value, pair.Key);
@@ -271,7 +271,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
       result.Add(key, label);
       if (this.IsSwmmEngine())
       {
-        key = FieldCatalog.smethod_34().string_0;
+        key = FieldCatalog.GetRimElevationDefinition().CaptionText;
         label = "RimElev";
         result.Add(key, label);
         int index = numericFields.FindIndex(name => AppHelpers.EqualsIgnoreCaseTrimmed(name, "RimElev"));
@@ -287,9 +287,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
       for (int i = 0; i < MeshBuilder.HeadFields().Length; i++)
       {
         FieldCatalog.FieldDefinition definition = MeshBuilder.HeadFields()[i];
-        if (definition.method_3())
+        if (definition.IsReadOnlyStyle())
         {
-          hiddenFields.Add(definition.string_1, i);
+          hiddenFields.Add(definition.ShortName, i);
         }
       }
       if (this.method_10().gclass38_10 != null)
@@ -297,9 +297,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         for (int i = 0; i < this.method_10().gclass38_10.Length; i++)
         {
           FieldCatalog.FieldDefinition definition = this.method_10().gclass38_10[i];
-          if (definition.method_3())
+          if (definition.IsReadOnlyStyle())
           {
-            hiddenFields.Add(definition.string_1, i);
+            hiddenFields.Add(definition.ShortName, i);
           }
         }
       }

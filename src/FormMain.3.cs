@@ -998,11 +998,11 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 
 		if ((int)kind == (int)ProjectKind.Off)
 		{
-			text = FieldCatalog.string_104[0];
+			text = FieldCatalog.LinkOffsetKeywords[0];
 		}
 		else
 		{
-			text = FieldCatalog.string_104[1];
+			text = FieldCatalog.LinkOffsetKeywords[1];
 		}
 
 		ApplyDataOption(text, convert);
@@ -1077,10 +1077,10 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 		gclass84_3 = new TimedContextMenu();
 		gclass84_6 = new TimedContextMenu();
 
-		for (int intIdx = 0; intIdx < FieldCatalog.string_65.Length; intIdx++)
+		for (int intIdx = 0; intIdx < FieldCatalog.FlowUnitValues.Length; intIdx++)
 		{
 			NCommand nccmdSWMMFlowUnits = new NCommand();
-			nccmdSWMMFlowUnits.Properties.Text = FieldCatalog.string_65[intIdx];
+			nccmdSWMMFlowUnits.Properties.Text = FieldCatalog.FlowUnitValues[intIdx];
 
 			if (intIdx == 3)
 			{
@@ -1314,7 +1314,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			{
 				ShapeLayerOperation objEditorMapUnitsRefObj = new ShapeLayerOperation(null);
 				objEditorMapUnitsRefObj.defaultValue = value;
-				objEditorMapUnitsRefObj.SelectShapes(0, FieldCatalog.gclass38_1.string_1, KindOfItem.Option4, oldValue);
+				objEditorMapUnitsRefObj.SelectShapes(0, FieldCatalog.InfiltrationModelField.ShortName, KindOfItem.Option4, oldValue);
 				objEditorMapUnitsRefObj.Undo();
 			}
 

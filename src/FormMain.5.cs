@@ -557,7 +557,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
         {
             return true;
         }
-        bool semiAutoFixingInconsistentNamesOnProjectOpening = FieldCatalog.FieldDefinition.bool_0;
+        bool semiAutoFixingInconsistentNamesOnProjectOpening = FieldCatalog.FieldDefinition.UseShortNames;
         bool changed = false;
         // Each pollutant check opens a dialog; cancelling either one aborts the open, and the
         // input file is rewritten only when at least one dialog was accepted.

@@ -144,7 +144,7 @@ public partial class GigaChart : UserControl
                     }
                     else
                     {
-                        isModelFile = AppHelpers.EqualsIgnoreCaseTrimmed(series.Fn.TSFile.FilePath, this.mainForm.gclass1_0.method_255(series.Fn.TSFile.Format));
+                        isModelFile = AppHelpers.EqualsIgnoreCaseTrimmed(series.Fn.TSFile.FilePath, this.mainForm.gclass1_0.GetOwnFilePath(series.Fn.TSFile.Format));
                     }
                     bool isOutput = tsfile.IsOutput;
                     // If IsDirty gets set during the load, the loop stops and shows the loading
@@ -460,7 +460,7 @@ public partial class GigaChart : UserControl
         {
             for (int i = 0; i < this.mainForm.gclass1_0.list_0.Count; i++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(file.FilePath, this.mainForm.gclass1_0.list_0[i].gclass1_0.method_255(file.Format)))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(file.FilePath, this.mainForm.gclass1_0.list_0[i].gclass1_0.GetOwnFilePath(file.Format)))
                 {
                     this.Graph.PeColor.SubsetColors[index] = this.mainForm.gclass1_0.list_0[i].TabColor;
                     break;

@@ -154,7 +154,7 @@ public partial class FormMain
 		}
 		for (int i = 0; i < definitions.Length; i++)
 		{
-			if (definitions[i].bool_1)
+			if (definitions[i].IsAnalysed)
 			{
 				string name = definitions[i].GetFieldName();
 				if (!string.IsNullOrEmpty(name) && !lookups.ContainsKey(name))

@@ -936,7 +936,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormCS.ResetCache();
 			KmlExporter.InitializeStatics();
 			KMLOptions.smethod_1();
-			GalleryGroupHost.smethod_0();
+			GalleryGroupHost.ClearProjectsFolder();
 			InpReaderBase.ForgetLastFolder();
 			LidSection.ClearCaches();
 			AccessDatabase.ClearTableCache();
@@ -953,9 +953,9 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			FormHydrograph.smethod_2();
 			FormLanduse.ResetCaches();
 			FormPattern.smethod_2();
-			FormRaingage.smethod_2();
-			FormSnowPack.smethod_2();
-			FormTransect.smethod_2();
+			FormRaingage.ClearFields();
+			FormSnowPack.ClearNames();
+			FormTransect.ClearFields();
 			FormTSEditor.ResetCache();
 			FormXsect.ClearShapeCache();
 			FormReplace.ResetCachedTables();
@@ -969,7 +969,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
 			AttributesControl.smethod_0();
 			ProjectControl.InitializeStrings();
 			ExtentManager.ResetStaticCache();
-			FieldCatalog.smethod_29();
+			FieldCatalog.ClearFieldLists();
 			ProjectLayerSync.LoadTexts();
 			GISTable.ResetCachedStrings();
 			EventAnalysis2.ResetCache();

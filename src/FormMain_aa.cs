@@ -75,7 +75,7 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
             }
             // On layer 0 this field is forced to the subcatchment's LID count, whatever the user
             // typed. For example, a subcatchment with 3 LIDs stores "3".
-            if (IsSwmmEngine() && layerType == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_30()[23].string_1))
+            if (IsSwmmEngine() && layerType == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetSubcatchmentFields()[23].ShortName))
             {
                 TSubcatch subcatch = GetProject().vmethod_30(name);
                 if (subcatch != null)
@@ -230,15 +230,15 @@ public partial class FormMain : Form, IProjectProvider, IPanelHost, IProgressBar
                                 case 17:
                                 case 18:
                                     {
-                                        LyrProp.TField item7 = new LyrProp.TField(FieldCatalog.smethod_47()[19]);
+                                        LyrProp.TField item7 = new LyrProp.TField(FieldCatalog.ConduitFields()[19]);
                                         list.Add(item7);
                                         break;
                                     }
                                 case 19:
                                     {
-                                        LyrProp.TField item5 = new LyrProp.TField(FieldCatalog.smethod_47()[17]);
+                                        LyrProp.TField item5 = new LyrProp.TField(FieldCatalog.ConduitFields()[17]);
                                         list.Add(item5);
-                                        LyrProp.TField item6 = new LyrProp.TField(FieldCatalog.smethod_47()[18]);
+                                        LyrProp.TField item6 = new LyrProp.TField(FieldCatalog.ConduitFields()[18]);
                                         list.Add(item6);
                                         break;
                                     }

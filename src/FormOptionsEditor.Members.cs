@@ -141,7 +141,7 @@ public partial class FormOptionsEditor
         optGreenAmpt.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(infiltration, "GREEN_AMPT");
         optCurveNumber.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(infiltration, "CURVE_NUMBER");
         optMHorton.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(infiltration, "MODIFIED_HORTON");
-        optMGreenAmpt.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(infiltration, FieldCatalog.string_68[4]);
+        optMGreenAmpt.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(infiltration, FieldCatalog.InfiltrationModelKeywords[4]);
         optKinWave.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(data[2], "KINWAVE");
         optSteadyFlow.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(data[2], "STEADY");
         optDynWave.Checked = AppHelpers.EqualsIgnoreCaseTrimmed(data[2], "DYNWAVE");

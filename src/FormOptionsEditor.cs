@@ -310,7 +310,7 @@ public partial class FormOptionsEditor : HelpAwareForm
         }
         else if (optMGreenAmpt.Checked)
         {
-            optionText = FieldCatalog.string_68[4];
+            optionText = FieldCatalog.InfiltrationModelKeywords[4];
         }
         else
         {

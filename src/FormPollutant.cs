@@ -215,19 +215,19 @@ public class FormPollutant : HelpAwareForm
 	{
 		string category = AppConstants.DeepIndentText;
 		pollutantProperties.Properties.Clear();
-		for (int i = 0; i < FieldCatalog.smethod_57().Length; i++)
+		for (int i = 0; i < FieldCatalog.PollutantFields().Length; i++)
 		{
-			FieldCatalog.FieldDefinition field = FieldCatalog.smethod_57()[i];
-			int editStyle = (int)field.teditStyle_0;
+			FieldCatalog.FieldDefinition field = FieldCatalog.PollutantFields()[i];
+			int editStyle = (int)field.Style;
 			bool readOnly = false;
 			Type editor = null;
 			Type typeConverter = null;
-			switch (field.teditStyle_0)
+			switch (field.Style)
 			{
 			// Heading entries produce no property. They only set the category for the fields that
 			// follow.
 			case FieldCatalog.TEditStyle.esHeading:
-				category = field.string_0;
+				category = field.CaptionText;
 				continue;
 			case FieldCatalog.TEditStyle.esReadOnly:
 				readOnly = true;
@@ -239,19 +239,19 @@ public class FormPollutant : HelpAwareForm
 				editor = typeof(ComboEditEditor);
 				break;
 			}
-			Type valueType = field.method_4();
+			Type valueType = field.GetDataType();
 			string caption;
 			// Field 4's caption doubles its "&" so the grid shows a literal ampersand rather than
 			// treating it as a mnemonic prefix.
 			if (i == 4)
 			{
-				caption = field.string_0.Replace("&", "&&");
+				caption = field.CaptionText.Replace("&", "&&");
 			}
 			else
 			{
-				caption = field.string_0;
+				caption = field.CaptionText;
 			}
-			CustomPropertyItem value = i != 0 ? new CustomPropertyItem(caption, valueType, category, FieldCatalog.smethod_58()[i], pollutant.Data[i], readOnly, editor, typeConverter, editStyle, i) : new CustomPropertyItem(caption, valueType, category, FieldCatalog.smethod_58()[i], pollutant.ID, readOnly, editor, typeConverter, editStyle, i);
+			CustomPropertyItem value = i != 0 ? new CustomPropertyItem(caption, valueType, category, FieldCatalog.GetPollutantDescriptions()[i], pollutant.Data[i], readOnly, editor, typeConverter, editStyle, i) : new CustomPropertyItem(caption, valueType, category, FieldCatalog.GetPollutantDescriptions()[i], pollutant.ID, readOnly, editor, typeConverter, editStyle, i);
 			pollutantProperties.Properties.Add(value);
 		}
 		pollutantProperties.method_3();
@@ -408,11 +408,11 @@ public class FormPollutant : HelpAwareForm
 		// flagged fields sit at catalog positions 1, 3 and 4, they map to 0, 1 and 2.
 		int num = 0;
 		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-		for (int i = 0; i < FieldCatalog.smethod_57().Length; i++)
+		for (int i = 0; i < FieldCatalog.PollutantFields().Length; i++)
 		{
-			if (FieldCatalog.smethod_57()[i].bool_1)
+			if (FieldCatalog.PollutantFields()[i].IsAnalysed)
 			{
-				dictionary.Add(FieldCatalog.smethod_57()[i].string_0, num);
+				dictionary.Add(FieldCatalog.PollutantFields()[i].CaptionText, num);
 				num++;
 			}
 		}

@@ -133,7 +133,7 @@ public class FormPrefers : Form
 		{
 			foreach (FieldCatalog.FieldDefinition definition in definitions)
 			{
-				string name = definition.method_7();
+				string name = definition.GetLayerFieldName();
 				if (!string.IsNullOrEmpty(name) && !result.ContainsKey(name))
 				{
 					result.Add(name, true);

@@ -78,10 +78,10 @@ public class FormProcessTS : Form
         return !isRunning;
     }
 
-    public FormProcessTS(FormMain formMain_1)
+    public FormProcessTS(FormMain mainForm)
     {
-        this.Owner = formMain_1;
-        this.formMain = formMain_1;
+        this.Owner = mainForm;
+        this.formMain = mainForm;
         InitializeComponent();
         this.label5.Text = Localizer2.GetLocalizedString("7511");
         this.label15.Text = Localizer2.GetLocalizedString("1195");
@@ -168,27 +168,27 @@ public class FormProcessTS : Form
         }
     }
 
-    public void ReportStatus(string string_6)
+    public void ReportStatus(string status)
     {
         if (this.InvokeRequired)
         {
             StatusUpdateHandler handler = new StatusUpdateHandler(ApplyStatus);
-            this.Invoke(handler, new object[] { string_6 });
+            this.Invoke(handler, new object[] { status });
             return;
         }
-        ApplyStatus(string_6);
+        ApplyStatus(status);
     }
 
-    private void ApplyStatus(string string_6)
+    private void ApplyStatus(string status)
     {
         try
         {
             char[] chTable = new char[] { ';' };
             Monitor.Enter(this);
-            string[] arry = string_6.Split(chTable, StringSplitOptions.RemoveEmptyEntries);
+            string[] arry = status.Split(chTable, StringSplitOptions.RemoveEmptyEntries);
             if (arry.Length < 2)
             {
-                lblCheck.Text = "Error msg: " + string_6;
+                lblCheck.Text = "Error msg: " + status;
                 return;
             }
             String str = arry[0];
@@ -217,7 +217,7 @@ public class FormProcessTS : Form
 
                     //the error message comes as "{computer};-1;Error msg;-1;Error msg"
                     //so the computer name is removed
-                    string msg = string_6.Substring((arry[0]).Length + 1);
+                    string msg = status.Substring((arry[0]).Length + 1);
                     this.computers[index].messages.AppendLine(msg);
 
                     //display basic error message
@@ -237,8 +237,8 @@ public class FormProcessTS : Form
                     this.lstComputers.Refresh();
                     return;
                 }
-                string_6 = arry[2];
-                completedSeries.Add(string_6);
+                status = arry[2];
+                completedSeries.Add(status);
                 this.computers[index].finishedRuns++;
                 lblFinishedFiles.Text = completedSeries.Count.ToString();
                 if (completedSeries.Count <= barTotal.Properties.Maximum)
@@ -261,10 +261,10 @@ public class FormProcessTS : Form
                     this.lstComputers.Items[index].Label.Text = string.Format(RUN_STATUS, str, result, this.computers[index].processorCount, this.computers[index].finishedRuns);
                 }
                 this.lstComputers.Refresh();
-                TimeSpan timeSpan0 = DateTime.Now - this.timeArray;
-                this.lblTotalCompTime.Text = FormatElapsed(timeSpan0.TotalSeconds);
-                double difValue0 = timeSpan0.TotalSeconds / (this.barTotal.Properties.Value * 1.0) * (this.barTotal.Properties.Maximum - this.barTotal.Properties.Value);
-                this.lblTotalRemainTime.Text = FormatElapsed(difValue0);
+                TimeSpan elapsed = DateTime.Now - this.timeArray;
+                this.lblTotalCompTime.Text = FormatElapsed(elapsed.TotalSeconds);
+                double remainingSeconds = elapsed.TotalSeconds / (this.barTotal.Properties.Value * 1.0) * (this.barTotal.Properties.Maximum - this.barTotal.Properties.Value);
+                this.lblTotalRemainTime.Text = FormatElapsed(remainingSeconds);
                 return;
             }
             else
@@ -278,19 +278,19 @@ public class FormProcessTS : Form
         }
     }
 
-    public static string FormatElapsed(double double_0)
+    public static string FormatElapsed(double seconds)
     {
         String str = string.Empty;
-        int int0 = (int)(double_0 / 3600.0);
-        double_0 = double_0 - int0 * 3600;
-        int int1 = (int)(double_0 / 60.0);
-        double_0 = double_0 - int1 * 60;
-        if (int0 > 24)
+        int hours = (int)(seconds / 3600.0);
+        seconds = seconds - hours * 3600;
+        int minutes = (int)(seconds / 60.0);
+        seconds = seconds - minutes * 60;
+        if (hours > 24)
         {
-            str = string.Format("{0} days", int0 / 24) + " ";
-            int0 %= 24;
+            str = string.Format("{0} days", hours / 24) + " ";
+            hours %= 24;
         }
-        str = str + AppHelpers.FormatTwoDigits(int0) + ":" + AppHelpers.FormatTwoDigits(int1) + ":" + AppHelpers.FormatTwoDigits((int)double_0);
+        str = str + AppHelpers.FormatTwoDigits(hours) + ":" + AppHelpers.FormatTwoDigits(minutes) + ":" + AppHelpers.FormatTwoDigits((int)seconds);
 
         return str;
     }
@@ -298,8 +298,8 @@ public class FormProcessTS : Form
     private void Run_parallel()
     {
         int defClients = Environment.ProcessorCount; //default value
-        List<TMultiProcessingTS> list0 = new List<TMultiProcessingTS>();
-        Init_parallel(list0, defClients);
+        List<TMultiProcessingTS> tasks = new List<TMultiProcessingTS>();
+        Init_parallel(tasks, defClients);
 
         this.ipAddress = FormRunScenario.FindLocalIPv4Address();
         FormRunScenario.ComputerEntry localComputer = new FormRunScenario.ComputerEntry(this.ipAddress, this.port);
@@ -308,18 +308,18 @@ public class FormProcessTS : Form
         computers.Add(localComputer);
         Init_ListView();
 
-        int i_0 = 0;
-        for (; i_0 < list0.Count; i_0++)
+        int i = 0;
+        for (; i < tasks.Count; i++)
         {
             Thread thread = new Thread(new ParameterizedThreadStart(threadProc))
             {
                 IsBackground = true
             };
-            thread.Start(list0[i_0]);
+            thread.Start(tasks[i]);
         }
-        if (i_0 < localComputer.processorCount)
+        if (i < localComputer.processorCount)
         {
-            localComputer.activeRuns = i_0;
+            localComputer.activeRuns = i;
             this.lstComputers.Items[0].Label.Text = string.Format(RUN_STATUS, localComputer.ipAddress, localComputer.activeRuns, localComputer.processorCount, localComputer.finishedRuns);
             this.lstComputers.Refresh();
         }
@@ -327,13 +327,13 @@ public class FormProcessTS : Form
 
     private void Init_ListView()
     {
-        int w0 = lstComputers.Width - 4;
+        int itemWidth = lstComputers.Width - 4;
         if (lstComputers.Height / 30 < computers.Count)
         {
-            w0 -= 18;
+            itemWidth -= 18;
         }
-        this.lstComputers.ItemSize = new NSize(w0, 22);
-        for (int i_0 = 0; i_0 < computers.Count; i_0++)
+        this.lstComputers.ItemSize = new NSize(itemWidth, 22);
+        for (int i = 0; i < computers.Count; i++)
         {
             NGalleryItem item = new NGalleryItem();
             NLabelElement label = item.Label;
@@ -343,14 +343,14 @@ public class FormProcessTS : Form
             label.TreatAsOneEntity = false;
             label.ImageAlign = ContentAlignment.MiddleLeft;
             label.TextAlign = ContentAlignment.MiddleLeft;
-            label.Text = string.Format(RUN_STATUS, computers[i_0].ipAddress, computers[i_0].processorCount, computers[i_0].processorCount, computers[i_0].finishedRuns);
+            label.Text = string.Format(RUN_STATUS, computers[i].ipAddress, computers[i].processorCount, computers[i].processorCount, computers[i].finishedRuns);
             label.Animatable = false;
-            label.Tag = i_0;
+            label.Tag = i;
             this.lstComputers.Items.Add(item);
         }
     }
 
-    private bool Init_parallel(List<TMultiProcessingTS> list_3, int int_4)
+    private bool Init_parallel(List<TMultiProcessingTS> tasks, int maxCount)
     {
         try
         {
@@ -363,35 +363,35 @@ public class FormProcessTS : Form
             barTotal.Properties.Maximum = seriesNames.Count;
             this.lblTotalFiles.Text = string.Format(TOTAL_TS, totalSeriesCount);
 
-            int i_0;
+            int i;
             TMultiProcessingTS mscenario;
-            int num = int_4;
-            if (num > this.seriesNames.Count)
+            int taskCount = maxCount;
+            if (taskCount > this.seriesNames.Count)
             {
-                num = this.seriesNames.Count;
+                taskCount = this.seriesNames.Count;
             }
-            for (i_0 = 0; i_0 < num; i_0++)
+            for (i = 0; i < taskCount; i++)
             {
                 mscenario = new TMultiProcessingTS();
                 mscenario.SrcSQL = this.srcSQL;
                 mscenario.DstSQL = this.dstSQL;
                 mscenario.TimeStep = this.timeStep;
-                mscenario.TSName = this.seriesNames[i_0];
+                mscenario.TSName = this.seriesNames[i];
                 this.nextSeriesIndex++;
-                list_3.Add(mscenario);
+                tasks.Add(mscenario);
             }
             return true;
         }
-        catch (Exception exception0)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception0, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
         return false;
     }
 
-    private void threadProc(object object_0)
+    private void threadProc(object state)
     {
-        TMultiProcessingTS mts = (TMultiProcessingTS)object_0;
+        TMultiProcessingTS mts = (TMultiProcessingTS)state;
         MultiProcessingTSWorker _Task = new MultiProcessingTSWorker(this.formMain, mts);
         _Task.Run();
     }
@@ -400,7 +400,7 @@ public class FormProcessTS : Form
     private void Run_distribute_parallel()
     {
         int defClients = Environment.ProcessorCount;
-        List<TMultiProcessingTS> list0 = new List<TMultiProcessingTS>();
+        List<TMultiProcessingTS> tasks = new List<TMultiProcessingTS>();
         try
         {
             this.ipAddress = FormRunScenario.FindLocalIPv4Address();
@@ -427,7 +427,7 @@ public class FormProcessTS : Form
             {
                 defClients += this.computers[i].processorCount;
             }
-            Init_parallel(list0, defClients);
+            Init_parallel(tasks, defClients);
 
             FormRunScenario.ComputerEntry localComputer = new FormRunScenario.ComputerEntry(this.ipAddress, this.port);
             localComputer.processorCount = Environment.ProcessorCount;
@@ -438,15 +438,15 @@ public class FormProcessTS : Form
             i = 0;
             for (; i < maxRunsOnLocal; i++)
             {
-                if (i >= list0.Count)
+                if (i >= tasks.Count)
                 {
                     break;
                 }
-                Thread thread2 = new Thread(new ParameterizedThreadStart(threadProc))
+                Thread worker = new Thread(new ParameterizedThreadStart(threadProc))
                 {
                     IsBackground = true
                 };
-                thread2.Start(list0[i]);
+                worker.Start(tasks[i]);
             }
             if (i < maxRunsOnLocal)
             {
@@ -466,9 +466,9 @@ public class FormProcessTS : Form
                         sk = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                         sk.Connect(IPAddress.Parse(this.computers[index].ipAddress), this.computers[index].listenPort);
                     }
-                    catch (Exception exception2)
+                    catch (Exception innerEx)
                     {
-                        Console.Write(exception2.Message);
+                        Console.Write(innerEx.Message);
                         return;
                     }
                     if (sk == null || !sk.Connected)
@@ -478,29 +478,29 @@ public class FormProcessTS : Form
                     sk.ReceiveTimeout = 10000;
                     FormRunScenario.SendText(sk, ipAddress);
                     string msg = FormRunScenario.ReceiveText(sk);
-                    BinaryFormatter binaryformatter0 = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter();
                     if (msg == "OK")
                     {
                         FormRunScenario.SendText(sk, "PropTS");
                         FormRunScenario.ReceiveText(sk);
                         for (int j = 0; j < this.computers[index].processorCount; j++)
                         {
-                            if (i >= list0.Count)
+                            if (i >= tasks.Count)
                             {
                                 break;
                             }
                             FormRunScenario.SendText(sk, "OK");
                             FormRunScenario.ReceiveText(sk);
 
-                            MemoryStream serializationStream0 = new MemoryStream();
-                            binaryformatter0.Serialize(serializationStream0, list0[i]);
-                            byte[] buffer = serializationStream0.ToArray();
+                            MemoryStream stream = new MemoryStream();
+                            formatter.Serialize(stream, tasks[i]);
+                            byte[] buffer = stream.ToArray();
                             FormRunScenario.SendText(sk, buffer.Length.ToString());
                             FormRunScenario.ReceiveText(sk);
                             sk.Send(buffer, buffer.Length, SocketFlags.None);
                             FormRunScenario.ReceiveText(sk);
                             i++;
-                            if (i >= list0.Count)
+                            if (i >= tasks.Count)
                             {
                                 break;
                             }
@@ -508,24 +508,24 @@ public class FormProcessTS : Form
 
                         FormRunScenario.SendText(sk, "END");
                     }
-                    if (i >= list0.Count)
+                    if (i >= tasks.Count)
                     {
                         break;
                     }
                 }
             }
         }
-        catch (Exception exception0)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception0, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
     }
 
     private void GetAvaibleClients()
     {
         int i;
-        List<int> list0 = new List<int>();
-        StringBuilder stringBuilder0 = new StringBuilder();
+        List<int> failedIndices = new List<int>();
+        StringBuilder errors = new StringBuilder();
         computers = new List<FormRunScenario.ComputerEntry>();
         if (this.formMain.FileEntries != null)
         {
@@ -541,25 +541,25 @@ public class FormProcessTS : Form
         {
             lblCheck.Text = string.Format("Checking connection with {0}...", computers[i].ipAddress);
             this.lblCheck.Refresh();
-            if (!getClientIp(computers[i], stringBuilder0))
+            if (!getClientIp(computers[i], errors))
             {
-                list0.Add(i);
+                failedIndices.Add(i);
             }
         }
         this.lblCheck.Visible = false;
-        i = list0.Count - 1;
+        i = failedIndices.Count - 1;
         for (; i >= 0; i--)
         {
-            computers.RemoveAt(list0[i]);
+            computers.RemoveAt(failedIndices[i]);
         }
-        String strError = stringBuilder0.ToString();
+        String strError = errors.ToString();
         if (!string.IsNullOrEmpty(strError))
         {
             this.formMain.WriteLogMessage(strError, AppConstants.ApplicationTitle);
         }
     }
 
-    private bool getClientIp(FormRunScenario.ComputerEntry computer, StringBuilder stringBuilder_0)
+    private bool getClientIp(FormRunScenario.ComputerEntry computer, StringBuilder errors)
     {
         try
         {
@@ -576,18 +576,18 @@ public class FormProcessTS : Form
                 }
                 sk.Connect(IPAddress.Parse(computer.ipAddress), computer.listenPort);
             }
-            catch (Exception exception0)
+            catch (Exception innerEx)
             {
-                stringBuilder_0.AppendLine(string.Format("Failed to connect to {0} at port {1}.", computer.ipAddress, computer.listenPort));
-                Console.Write(exception0.Message);
+                errors.AppendLine(string.Format("Failed to connect to {0} at port {1}.", computer.ipAddress, computer.listenPort));
+                Console.Write(innerEx.Message);
                 return false;
             }
-            int int_1;
+            int freeCores;
             if (sk != null && sk.Connected)
             {
                 sk.ReceiveTimeout = 1000;
                 FormRunScenario.SendText(sk, "REQ");
-                int_1 = 0;
+                freeCores = 0;
                 try
                 {
                     str = FormRunScenario.ReceiveText(sk);
@@ -595,11 +595,11 @@ public class FormProcessTS : Form
                     {
                         if (str == "NO")
                         {
-                            stringBuilder_0.AppendLine(string.Format("Client {0} is not set as volunteer for SWMM runs and rejects your request.", computer.ipAddress));
+                            errors.AppendLine(string.Format("Client {0} is not set as volunteer for SWMM runs and rejects your request.", computer.ipAddress));
                         }
                         else
                         {
-                            stringBuilder_0.AppendLine(string.Format("Client {0} is not available.", computer.ipAddress));
+                            errors.AppendLine(string.Format("Client {0} is not available.", computer.ipAddress));
                         }
                         return false;
                     }
@@ -607,7 +607,7 @@ public class FormProcessTS : Form
                     str = FormRunScenario.ReceiveText(sk);
                     FormRunScenario.SendText(sk, "OK");
                     str = FormRunScenario.ReceiveText(sk);
-                    int_1 = Convert.ToInt32(str);
+                    freeCores = Convert.ToInt32(str);
                     FormRunScenario.SendText(sk, ipAddress);
                     str = FormRunScenario.ReceiveText(sk);
                     FormRunScenario.SendText(sk, port.ToString());
@@ -615,18 +615,18 @@ public class FormProcessTS : Form
                 }
                 catch
                 {
-                    stringBuilder_0.AppendLine(string.Format("Error occured while communicating with client {0}.", computer.ipAddress));
+                    errors.AppendLine(string.Format("Error occured while communicating with client {0}.", computer.ipAddress));
                     return false;
                 }
-                if (int_1 == 0)
+                if (freeCores == 0)
                 {
-                    stringBuilder_0.AppendLine(string.Format("Client {0} does not have free cores to run the scenario.", computer.ipAddress));
+                    errors.AppendLine(string.Format("Client {0} does not have free cores to run the scenario.", computer.ipAddress));
                     return false;
                 }
                 sk.Shutdown(SocketShutdown.Both);
                 sk.Close();
-                computer.processorCount = int_1;
-                computer.activeRuns = int_1;
+                computer.processorCount = freeCores;
+                computer.activeRuns = freeCores;
                 computer.messages = new StringBuilder();
                 computer.finishedRuns = 0;
                 return true;
@@ -635,7 +635,7 @@ public class FormProcessTS : Form
         }
         catch (Exception ex)
         {
-            stringBuilder_0.AppendLine(ex.Message);
+            errors.AppendLine(ex.Message);
         }
         finally
         {
@@ -662,25 +662,25 @@ public class FormProcessTS : Form
         }
     }
 
-    private void process(object object_0)
+    private void process(object state)
     {
-        Socket socket = (Socket)object_0;
+        Socket socket = (Socket)state;
         try
         {
-        String str = FormRunScenario.ReceiveText(socket);
-        if (!string.IsNullOrEmpty(str))
+        String status = FormRunScenario.ReceiveText(socket);
+        if (!string.IsNullOrEmpty(status))
         {
-            ReportStatus(str);
+            ReportStatus(status);
         }
-        if (!TryTakeNextFile(out str) || str == null)
-            str = "END";
-        FormRunScenario.SendText(socket, str);
-        if (str == "END")
+        if (!TryTakeNextFile(out status) || status == null)
+            status = "END";
+        FormRunScenario.SendText(socket, status);
+        if (status == "END")
         {
-            str = FormRunScenario.ReceiveText(socket);
-            if (!string.IsNullOrEmpty(str))
+            status = FormRunScenario.ReceiveText(socket);
+            if (!string.IsNullOrEmpty(status))
             {
-                ReportStatus(str);
+                ReportStatus(status);
             }
         }
         }
@@ -690,12 +690,12 @@ public class FormProcessTS : Form
         }
     }
 
-    public bool TryTakeNextFile(out string string_6)
+    public bool TryTakeNextFile(out string seriesName)
     {
         try
         {
             Monitor.Enter(this);
-            string_6 = null;
+            seriesName = null;
             if (IsIdle())
             {
                 return true;
@@ -704,7 +704,7 @@ public class FormProcessTS : Form
             {
                 if (nextSeriesIndex < seriesNames.Count)
                 {
-                    string_6 = seriesNames[nextSeriesIndex];
+                    seriesName = seriesNames[nextSeriesIndex];
                     nextSeriesIndex++;
                     return true;
                 }
@@ -722,59 +722,59 @@ public class FormProcessTS : Form
 
     private void btnBrowseDst_Click(object sender, EventArgs e)
     {
-        OpenFileDialog openFileDialog1 = new OpenFileDialog();
+        OpenFileDialog dialog = new OpenFileDialog();
 
         try
         {
-            string text = Localizer2.GetLocalizedString("256");
-            openFileDialog1.Filter = text;
-            openFileDialog1.InitialDirectory = formMain.method_5().method_5(37);
-            openFileDialog1.CheckFileExists = true;
-            openFileDialog1.Title = this.btnConfigDst.Text;
-            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            string filter = Localizer2.GetLocalizedString("256");
+            dialog.Filter = filter;
+            dialog.InitialDirectory = formMain.method_5().method_5(37);
+            dialog.CheckFileExists = true;
+            dialog.Title = this.btnConfigDst.Text;
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                this.txtDst.Text = openFileDialog1.FileName;
-                formMain.method_5().method_6(37, Path.GetDirectoryName(openFileDialog1.FileName));
-                dstSQL.LoadFromFile(openFileDialog1.FileName);
+                this.txtDst.Text = dialog.FileName;
+                formMain.method_5().method_6(37, Path.GetDirectoryName(dialog.FileName));
+                dstSQL.LoadFromFile(dialog.FileName);
             }
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception1, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
         finally
         {
-            openFileDialog1.Dispose();
-            openFileDialog1 = null;
+            dialog.Dispose();
+            dialog = null;
         }
     }
 
     private void btnBrowseSrc_Click(object sender, EventArgs e)
     {
-        OpenFileDialog openFileDialog1 = new OpenFileDialog();
+        OpenFileDialog dialog = new OpenFileDialog();
 
         try
         {
-            string text = Localizer2.GetLocalizedString("256");
-            openFileDialog1.Filter = text;
-            openFileDialog1.InitialDirectory = formMain.method_5().method_5(37);
-            openFileDialog1.CheckFileExists = true;
-            openFileDialog1.Title = this.btnConfigDst.Text;
-            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            string filter = Localizer2.GetLocalizedString("256");
+            dialog.Filter = filter;
+            dialog.InitialDirectory = formMain.method_5().method_5(37);
+            dialog.CheckFileExists = true;
+            dialog.Title = this.btnConfigDst.Text;
+            if (dialog.ShowDialog() == DialogResult.OK)
             {
-                this.txtSrc.Text = openFileDialog1.FileName;
-                formMain.method_5().method_6(37, Path.GetDirectoryName(openFileDialog1.FileName));
-                srcSQL.LoadFromFile(openFileDialog1.FileName);
+                this.txtSrc.Text = dialog.FileName;
+                formMain.method_5().method_6(37, Path.GetDirectoryName(dialog.FileName));
+                srcSQL.LoadFromFile(dialog.FileName);
             }
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception1, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
         finally
         {
-            openFileDialog1.Dispose();
-            openFileDialog1 = null;
+            dialog.Dispose();
+            dialog = null;
         }
     }
 
@@ -782,18 +782,18 @@ public class FormProcessTS : Form
     {
         try
         {
-            FormOpenSQL formOpenSQL0 = new FormOpenSQL(37);
-            formOpenSQL0.currentLink = dstSQL;
-            DialogResult dialogResult = formOpenSQL0.ShowDialog();
-            formOpenSQL0.Dispose();
+            FormOpenSQL sqlForm = new FormOpenSQL(37);
+            sqlForm.currentLink = dstSQL;
+            DialogResult dialogResult = sqlForm.ShowDialog();
+            sqlForm.Dispose();
             if (dialogResult == DialogResult.OK)
             {
                 this.txtDst.Text = dstSQL.FilePath;
             }
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception1, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
     }
 
@@ -801,18 +801,18 @@ public class FormProcessTS : Form
     {
         try
         {
-            FormOpenSQL formOpenSQL0 = new FormOpenSQL(37);
-            formOpenSQL0.currentLink = srcSQL;
-            DialogResult dialogResult = formOpenSQL0.ShowDialog();
-            formOpenSQL0.Dispose();
+            FormOpenSQL sqlForm = new FormOpenSQL(37);
+            sqlForm.currentLink = srcSQL;
+            DialogResult dialogResult = sqlForm.ShowDialog();
+            sqlForm.Dispose();
             if (dialogResult == DialogResult.OK)
             {
                 this.txtSrc.Text = srcSQL.FilePath;
             }
         }
-        catch (Exception exception1)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception1, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
     }
 
@@ -860,8 +860,8 @@ public class FormProcessTS : Form
                     return;
                 }
                 srcSQL.ShowMsg = true;
-                SqlConnection sqlconnection0 = srcSQL.OpenConnection();
-                if (sqlconnection0 == null)
+                SqlConnection connection = srcSQL.OpenConnection();
+                if (connection == null)
                 {
                     return;
                 }
@@ -884,16 +884,16 @@ public class FormProcessTS : Form
                     return;
                 }
 
-                SqlCommand cmd = new SqlCommand(sql, sqlconnection0);
+                SqlCommand cmd = new SqlCommand(sql, connection);
                 SqlDataAdapter ad = new SqlDataAdapter(cmd);
                 DataTable dt = new DataTable();
                 ad.Fill(dt);
                 seriesNames = new List<string>();
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    for (int index0 = 0; index0 < dt.Rows.Count; index0++)
+                    for (int rowIndex = 0; rowIndex < dt.Rows.Count; rowIndex++)
                     {
-                        String strTSName = dt.Rows[index0].ItemArray[0].ToString();
+                        String strTSName = dt.Rows[rowIndex].ItemArray[0].ToString();
                         if (!string.IsNullOrEmpty(strTSName))
                         {
                             seriesNames.Add(strTSName);
@@ -930,31 +930,31 @@ public class FormProcessTS : Form
                     Run_parallel();
                 }
                 //根据实际出现的listviewitem的数量重新分配控件的大小和位置保证重合
-                int int0 = (this.lstComputers.Items.Count + 1) * 24;
+                int heightDiff = (this.lstComputers.Items.Count + 1) * 24;
                 //List里有几项，则需要在显示一项的基础上加几个间隔
-                int0 = lstComputers.Height - int0; //原始大小与实际大小差多少
-                if (int0 > 0) //总差值大于0，即需要调整的情况下
+                heightDiff = lstComputers.Height - heightDiff; //原始大小与实际大小差多少
+                if (heightDiff > 0) //总差值大于0，即需要调整的情况下
                 {
-                    this.lstComputers.Height -= int0;//减去多余的高度,使上下重合
-                    pnlResults.Height -= int0;
+                    this.lstComputers.Height -= heightDiff;//减去多余的高度,使上下重合
+                    pnlResults.Height -= heightDiff;
                     this.btnOK.Location = new Point(this.btnOK.Location.X, pnlResults.Location.Y + pnlResults.Height + 6); //6是button的Y偏移
                     ClientSize = new System.Drawing.Size(ClientSize.Width, btnOK.Bounds.Bottom + 12); //12是窗体底部空白长度
                 }
             }
         }
-        catch (Exception exception0)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception0, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
     }
 
-    private bool CheckLinkSettingsSQL(TimeseriesLink link, bool bool_2)
+    private bool CheckLinkSettingsSQL(TimeseriesLink link, bool showMessage)
     {
         try
         {
             if (link == null)
             {
-                if (bool_2)
+                if (showMessage)
                 {
                     FormMessage.ShowTextWithIcon(@"Please setup source SQL table before continuing.", MessageBoxIcon.Hand);
                 }
@@ -964,8 +964,8 @@ public class FormProcessTS : Form
                 }
                 return false;
             }
-            SqlConnection sqlconnection0 = link.OpenConnection();
-            if (sqlconnection0 == null)
+            SqlConnection connection = link.OpenConnection();
+            if (connection == null)
             {
                 FormMessage.ShowTextWithIcon(link.ErrorMsg, MessageBoxIcon.Hand);
                 return false;
@@ -977,35 +977,35 @@ public class FormProcessTS : Form
                 return store.TestConnection(link);
             }
 
-            Dictionary<string, int> dictionary0 = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, int> columns = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
             string owner = @"dbo";
-            foreach (DataRow dataRow0 in sqlconnection0.GetSchema("Columns", new string[] { link.Database, owner, link.TableName, null }).Rows)
+            foreach (DataRow columnRow in connection.GetSchema("Columns", new string[] { link.Database, owner, link.TableName, null }).Rows)
             {
-                string str0 = dataRow0["COLUMN_NAME"].ToString();
-                dictionary0.Add(str0, 0);
+                string columnName = columnRow["COLUMN_NAME"].ToString();
+                columns.Add(columnName, 0);
             }
-            string[] list0;
+            string[] requiredFields;
             if (link.Type == TSLType.IXRARIX_SQL)
             {
-                list0 = AccessDatabase.GetReadingColumns();
+                requiredFields = AccessDatabase.GetReadingColumns();
             }
             else
             {
-                list0 = new string[3] { link.Field_ID, link.Field_Time, link.Field_Value };
+                requiredFields = new string[3] { link.Field_ID, link.Field_Time, link.Field_Value };
             }
-            for (int i0 = 0; i0 < list0.Length; i0++)
+            for (int fieldIndex = 0; fieldIndex < requiredFields.Length; fieldIndex++)
             {
-                if (!dictionary0.ContainsKey(list0[i0]))
+                if (!columns.ContainsKey(requiredFields[fieldIndex]))
                 {
-                    FormMessage.ShowTextWithIcon(string.Format(@"Field '{0}' does not exist in table '{1}' (database: {2}).", list0[i0], link.TableName, link.Database), MessageBoxIcon.Hand);
+                    FormMessage.ShowTextWithIcon(string.Format(@"Field '{0}' does not exist in table '{1}' (database: {2}).", requiredFields[fieldIndex], link.TableName, link.Database), MessageBoxIcon.Hand);
                     return false;
                 }
             }
             return true;
         }
-        catch (Exception exception0)
+        catch (Exception ex)
         {
-            AppHelpers.ShowErrorDialog(exception0, null);
+            AppHelpers.ShowErrorDialog(ex, null);
         }
         return false;
     }

@@ -156,10 +156,10 @@ public class FormRainOnGrid : HelpAwareForm
         // Each box is cleared and refilled before the restore, so opening the dialog again does
         // not add duplicates.
         cmbRainFormat.Items.Clear();
-        cmbRainFormat.Items.AddRange(FieldCatalog.smethod_65());
+        cmbRainFormat.Items.AddRange(FieldCatalog.GetRainFormatChoices());
 
         cmbRainUnits.Items.Clear();
-        cmbRainUnits.Items.AddRange(FieldCatalog.smethod_64());
+        cmbRainUnits.Items.AddRange(FieldCatalog.GetRainUnitChoices());
 
         // The series is matched by name, but format and units are restored by index. An index
         // outside the list would make the setter throw.

@@ -11,13 +11,13 @@ using TatukGIS.NDK;
 public class FormRaingage : ProjectObjectEditorForm
 {
 	/// <summary>Default values of a new rain gage, by index of TRaingage.Data.</summary>
-	internal static readonly string[] string_8 = new string[15]
+	internal static readonly string[] DefaultGageData = new string[15]
 	{
 		"", "", "", "", "", "INTENSITY", "1:00", "1.0", "TIMESERIES", "", "", "", "", "", "IN"
 	};
 
 	/// <summary>Rain intervals offered for a rain gage or a design storm.</summary>
-	internal static readonly string[] string_3 = new string[]
+	internal static readonly string[] RainIntervals = new string[]
 	{
 		"0:01", "0:05", "0:10", "0:15", "0:30", "1:00", "2:00", "6:00", "12:00", "24:00"
 	};
@@ -36,7 +36,7 @@ public class FormRaingage : ProjectObjectEditorForm
 	}
 
 	/// <summary>ID of the gage selected when the form opens.</summary>
-	internal string string_11
+	internal string SelectedGageId
 	{
 		get { return this.SelectedId; }
 		set { this.SelectedId = value; }
@@ -50,12 +50,12 @@ public class FormRaingage : ProjectObjectEditorForm
 	protected override IList<KeyValuePair<int, string>> GetRows(TObject item)
 	{
 		List<KeyValuePair<int, string>> rows = new List<KeyValuePair<int, string>>();
-		FieldCatalog.FieldDefinition[] definitions = FormRaingage.smethod_7();
+		FieldCatalog.FieldDefinition[] definitions = FormRaingage.GetGageFields();
 		for (int i = 3; i < definitions.Length && i < item.Data.Length; i++)
 		{
-			if (definitions[i].teditStyle_0 != FieldCatalog.TEditStyle.esHeading)
+			if (definitions[i].Style != FieldCatalog.TEditStyle.esHeading)
 			{
-				rows.Add(new KeyValuePair<int, string>(i, definitions[i].string_0));
+				rows.Add(new KeyValuePair<int, string>(i, definitions[i].CaptionText));
 			}
 		}
 		return rows;
@@ -64,13 +64,13 @@ public class FormRaingage : ProjectObjectEditorForm
 	/// <summary>Only the fields of numbers (the snow catch factor) are refused other text.</summary>
 	protected override bool IsNumber(int rowIndex, int columnIndex)
 	{
-		return FormRaingage.smethod_7()[(int)this.grid.Rows[rowIndex].Tag].tgis_FieldType_0 == TGIS_FieldType.Float;
+		return FormRaingage.GetGageFields()[(int)this.grid.Rows[rowIndex].Tag].LayerFieldType == TGIS_FieldType.Float;
 	}
 
 	/// <summary>
 	/// Clears the cached field definitions so they are built again (after a language change).
 	/// </summary>
-	internal static void smethod_2()
+	internal static void ClearFields()
 	{
 		FormRaingage.fields = null;
 	}
@@ -79,7 +79,7 @@ public class FormRaingage : ProjectObjectEditorForm
 	/// The rain gage fields, by index of TRaingage.Data: name, X, Y, description and tag, then
 	/// format, interval, snow catch factor, data source, time series, file, station and units.
 	/// </summary>
-	internal static FieldCatalog.FieldDefinition[] smethod_7()
+	internal static FieldCatalog.FieldDefinition[] GetGageFields()
 	{
 		if (FormRaingage.fields == null)
 		{
@@ -102,76 +102,76 @@ public class FormRaingage : ProjectObjectEditorForm
 	/// <summary>The columns of the rain gage table, named by their captions.</summary>
 	internal static Field[] GetFields()
 	{
-		FieldCatalog.FieldDefinition[] definitions = FormRaingage.smethod_7();
+		FieldCatalog.FieldDefinition[] definitions = FormRaingage.GetGageFields();
 		Field[] result = new Field[definitions.Length];
 		for (int i = 0; i < definitions.Length; i++)
 		{
-			result[i] = new Field { name = definitions[i].string_0 };
+			result[i] = new Field { name = definitions[i].CaptionText };
 		}
 		return result;
 	}
 
 	/// <summary>Caption of the rain format field.</summary>
-	internal static string smethod_3()
+	internal static string GetFormatCaption()
 	{
-		return FormRaingage.smethod_7()[TRaingage.RAIN_FORMAT_INDEX].string_0;
+		return FormRaingage.GetGageFields()[TRaingage.RAIN_FORMAT_INDEX].CaptionText;
 	}
 
 	/// <summary>Caption of the data source field.</summary>
-	internal static string smethod_5()
+	internal static string GetSourceCaption()
 	{
-		return FormRaingage.smethod_7()[TRaingage.DATA_SRC_INDEX].string_0;
+		return FormRaingage.GetGageFields()[TRaingage.DATA_SRC_INDEX].CaptionText;
 	}
 
 	/// <summary>Caption of the rain units field.</summary>
-	internal static string smethod_6()
+	internal static string GetUnitsCaption()
 	{
-		return FormRaingage.smethod_7()[TRaingage.RAIN_UNITS_INDEX].string_0;
+		return FormRaingage.GetGageFields()[TRaingage.RAIN_UNITS_INDEX].CaptionText;
 	}
 
 	internal static string GetFormatColumnName()
 	{
-		return FormRaingage.smethod_3();
+		return FormRaingage.GetFormatCaption();
 	}
 
 	internal static string GetSourceColumnName()
 	{
-		return FormRaingage.smethod_5();
+		return FormRaingage.GetSourceCaption();
 	}
 
 	internal static string GetUnitsColumnName()
 	{
-		return FormRaingage.smethod_6();
+		return FormRaingage.GetUnitsCaption();
 	}
 
 	/// <summary>Rain depth unit of the project: in or mm.</summary>
-	internal static string smethod_9()
+	internal static string GetRainDepthUnit()
 	{
 		TProject project = AppContext.MainForm.GetProject();
 		return project != null && project.UnitSystem == FieldCatalog.TUnitSystem.SI ? "mm" : "in";
 	}
 
 	/// <summary>A number of minutes as a time of day text, H:MM (90 gives 1:30).</summary>
-	internal static string smethod_10(int minutes)
+	internal static string MinutesToTimeText(int minutes)
 	{
 		return (minutes / 60).ToString(CultureInfo.InvariantCulture) + ":" + (minutes % 60).ToString("00", CultureInfo.InvariantCulture);
 	}
 
 	internal static string FormatMinutes(int minutes)
 	{
-		return FormRaingage.smethod_10(minutes);
+		return FormRaingage.MinutesToTimeText(minutes);
 	}
 
 	/// <summary>Titles of a rainfall graph.</summary>
-	internal static void smethod_11(Pesgo graph, string title, string seriesId)
+	internal static void SetGraphTitles(Pesgo graph, string title, string seriesId)
 	{
 		graph.PeString.MainTitle = title;
 		graph.PeString.SubTitle = seriesId;
-		graph.PeString.YAxisLabel = FormRaingage.smethod_9();
+		graph.PeString.YAxisLabel = FormRaingage.GetRainDepthUnit();
 	}
 
 	/// <summary>Plots rainfall values against their times (hours), as steps or as a line.</summary>
-	internal static void smethod_12(Pesgo graph, bool stepGraph, double[] times, float[] values)
+	internal static void PlotRainfall(Pesgo graph, bool stepGraph, double[] times, float[] values)
 	{
 		int count = Math.Min(times.Length, values.Length);
 		graph.PeData.Subsets = 1;
@@ -187,7 +187,7 @@ public class FormRaingage : ProjectObjectEditorForm
 	}
 
 	/// <summary>True when a subcatchment of the project takes its rain from the gage.</summary>
-	internal static bool smethod_13(TProject project, TObject raingage)
+	internal static bool IsGageUsed(TProject project, TObject raingage)
 	{
 		foreach (KeyValuePair<string, TObject> entry in project.Lists[3])
 		{
@@ -200,20 +200,20 @@ public class FormRaingage : ProjectObjectEditorForm
 	}
 
 	/// <summary>The gage's rain interval in minutes (H:MM or decimal hours); 0 when unreadable.</summary>
-	internal static int smethod_14(TObject raingage)
+	internal static int GetIntervalMinutes(TObject raingage)
 	{
-		string text = raingage.Data[TRaingage.RAIN_INTERVAL_INDEX];
-		if (string.IsNullOrEmpty(text))
+		string interval = raingage.Data[TRaingage.RAIN_INTERVAL_INDEX];
+		if (string.IsNullOrEmpty(interval))
 		{
 			return 0;
 		}
-		int colon = text.IndexOf(':');
+		int colon = interval.IndexOf(':');
 		if (colon >= 0)
 		{
-			int hours = AppHelpers.ToIntOrZero(text.Substring(0, colon));
-			int minutes = AppHelpers.ToIntOrZero(text.Substring(colon + 1));
+			int hours = AppHelpers.ToIntOrZero(interval.Substring(0, colon));
+			int minutes = AppHelpers.ToIntOrZero(interval.Substring(colon + 1));
 			return hours * 60 + minutes;
 		}
-		return (int)Math.Round(AppHelpers.ParseDoubleOrZero(text) * 60.0);
+		return (int)Math.Round(AppHelpers.ParseDoubleOrZero(interval) * 60.0);
 	}
 }

@@ -24,53 +24,53 @@ public partial class FormReplace : HelpAwareForm
         attributeSource.Items.Clear();
         // Normal mode lists layer attributes; editing mode lists model parameter names; restricted
         // mode lists fixed keywords and project IDs.
-        bool num = allowEditing == false && isRestricted == false;
+        bool showAttributes = allowEditing == false && isRestricted == false;
 
-        if (num == true)
+        if (showAttributes == true)
         {
             for (int i = 0; i < attributeItems.Count; i++)
             {
                 ColumnInfo2 item = attributeItems[i];
                 // The caption is shown in bold, and the raw name is added in braces only when it
                 // differs from the bolded caption text.
-                string text = $"<b>{item.caption}</b>";
-                if (text != item.name)
-                    text += $" {{{item.name}}}";
-                NGalleryItem nGalleryItem = new NGalleryItem();
-                nGalleryItem.Label.Text = text;
-                nGalleryItem.Label.Tag = item.name;
-                attributeSource.Items.Add(nGalleryItem);
+                string label = $"<b>{item.caption}</b>";
+                if (label != item.name)
+                    label += $" {{{item.name}}}";
+                NGalleryItem attributeItem = new NGalleryItem();
+                attributeItem.Label.Text = label;
+                attributeItem.Label.Tag = item.name;
+                attributeSource.Items.Add(attributeItem);
             }
             // Line layers also offer the computed length attribute and area layers the computed
             // area attribute; the line branch returns early, so a layer never gets both.
             if (tgis_LayerVector_0.DefaultShapeType == (TGIS_ShapeType)16)
             {
-                NGalleryItem nGalleryItem2 = new NGalleryItem();
-                nGalleryItem2.Label.Text = $"<b>{GisLengthField}</b> [{GisLengthField}]";
-                nGalleryItem2.Label.Tag = GisLengthField;
-                attributeSource.Items.Add(nGalleryItem2);
+                NGalleryItem lengthItem = new NGalleryItem();
+                lengthItem.Label.Text = $"<b>{GisLengthField}</b> [{GisLengthField}]";
+                lengthItem.Label.Tag = GisLengthField;
+                attributeSource.Items.Add(lengthItem);
                 return;
             }
             if (tgis_LayerVector_0.DefaultShapeType == (TGIS_ShapeType)32)
             {
-                NGalleryItem nGalleryItem3 = new NGalleryItem();
-                nGalleryItem3.Label.Text = $"<b>{AreaFieldName}</b> [{AreaFieldName}]";
-                nGalleryItem3.Label.Tag = AreaFieldName;
-                attributeSource.Items.Add(nGalleryItem3);
+                NGalleryItem areaItem = new NGalleryItem();
+                areaItem.Label.Text = $"<b>{AreaFieldName}</b> [{AreaFieldName}]";
+                areaItem.Label.Tag = AreaFieldName;
+                attributeSource.Items.Add(areaItem);
             }
         }
         else if (allowEditing == true)
         {
-            string[] array;
-            double num2;
+            string[] parameterNames;
+            double swmmVersion;
             if (mainForm.gclass1_0 != null)
-                num2 = SwmmVersions.GetNumber(mainForm.gclass1_0.tswmm_0);
+                swmmVersion = SwmmVersions.GetNumber(mainForm.gclass1_0.tswmm_0);
             else
-                num2 = SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4);
+                swmmVersion = SwmmVersions.GetNumber(SwmmVersions.SwmmVersion.SWMM5_2_4);
             // The version value picks which parameter names are offered: above 51007 the longest
             // list, above 51006 a middle list, otherwise three names. With no open model the
             // SWMM5_2_4 value is used.
-            array = num2 > 51007 ? new string[11]
+            parameterNames = swmmVersion > 51007 ? new string[11]
             {
                 "Hgw",
                 "Hsw",
@@ -83,33 +83,33 @@ public partial class FormReplace : HelpAwareForm
                 "FI",
                 "FU",
                 "A"
-            } : (num2 > 51006 ? new string[6] { "Hgw", "Hsw", "Hcb", "Hgs", "MC", "Ksat" } : new string[3] { "Hgw", "Hsw", "Href" });
-            for (int j = 0; j < array.Length; j++)
+            } : (swmmVersion > 51006 ? new string[6] { "Hgw", "Hsw", "Hcb", "Hgs", "MC", "Ksat" } : new string[3] { "Hgw", "Hsw", "Href" });
+            for (int j = 0; j < parameterNames.Length; j++)
             {
-                NGalleryItem nGalleryItem4 = new NGalleryItem();
-                nGalleryItem4.Label.Text = $"<b>{array[j]}</b>";
-                nGalleryItem4.Label.Tag = array[j];
-                attributeSource.Items.Add(nGalleryItem4);
+                NGalleryItem parameterItem = new NGalleryItem();
+                parameterItem.Label.Text = $"<b>{parameterNames[j]}</b>";
+                parameterItem.Label.Tag = parameterNames[j];
+                attributeSource.Items.Add(parameterItem);
             }
         }
         else
         {
-            string[] array2 = new string[7] { "R = ", "C = ", "FLOW", "DEPTH", "HRT", "DT", "AREA" };
+            string[] keywords = new string[7] { "R = ", "C = ", "FLOW", "DEPTH", "HRT", "DT", "AREA" };
             List<string> list = new List<string>();
-            list.AddRange(array2);
+            list.AddRange(keywords);
             // Each ID from project list 26 is added twice, once as-is and once with an "R_"
             // prefix, after the seven fixed keywords.
             foreach (TObject value in mainForm.GetProject().Lists[26].Values)
                 list.Add(value.ID);
-            foreach (TObject value2 in mainForm.GetProject().Lists[26].Values)
-                list.Add("R_" + value2.ID);
-            array2 = list.ToArray();
-            for (int k = 0; k < array2.Length; k++)
+            foreach (TObject entry in mainForm.GetProject().Lists[26].Values)
+                list.Add("R_" + entry.ID);
+            keywords = list.ToArray();
+            for (int k = 0; k < keywords.Length; k++)
             {
-                NGalleryItem nGalleryItem5 = new NGalleryItem();
-                nGalleryItem5.Label.Text = $"<b>{array2[k]}</b>";
-                nGalleryItem5.Label.Tag = array2[k];
-                attributeSource.Items.Add(nGalleryItem5);
+                NGalleryItem keywordItem = new NGalleryItem();
+                keywordItem.Label.Text = $"<b>{keywords[k]}</b>";
+                keywordItem.Label.Tag = keywords[k];
+                attributeSource.Items.Add(keywordItem);
             }
             // int_0 marks the last index of the whole-expression keywords "R = " and "C = "
             // (indices 0 and 1); OnGalleryItemClick replaces the expression for those.
@@ -127,45 +127,45 @@ public partial class FormReplace : HelpAwareForm
         if (galleryTabTwo.Tag is TGIS_FieldInfo currentInfo && fieldInfo.FieldType == currentInfo.FieldType)
             return;
 
-        FunctionDescriptor[] array;
+        FunctionDescriptor[] operators;
         if (allowEditing || isRestricted)
         {
-            array = GetOperators();
+            operators = GetOperators();
         }
         else if (fieldInfo != null && fieldInfo.FieldType == 0)
         {
             // String fields (field type 0) get a shorter operator set.
-            array = GetSmallOperators();
+            operators = GetSmallOperators();
         }
         else
         {
-            array = GetOperators();
+            operators = GetOperators();
         }
 
         galleryTabTwo.Items.Clear();
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < operators.Length; i++)
         {
-            NGalleryItem nGalleryItem = new NGalleryItem();
-            nGalleryItem.Label.Text = $"<font size = '11'>{HttpUtility.HtmlEncode(array[i].Caption)}</font>";
-            nGalleryItem.Label.Tag = array[i].Caption;
-            nGalleryItem.Label.Style.FontInfo = new Nevron.UI.NThemeFontInfo(this.Font.Name, this.Font.Size, 0);
-            nGalleryItem.Label.TooltipText = $"{ array[i].Name}<br/>{ array[i].Description}";
-            galleryTabTwo.Items.Add(nGalleryItem);
+            NGalleryItem operatorItem = new NGalleryItem();
+            operatorItem.Label.Text = $"<font size = '11'>{HttpUtility.HtmlEncode(operators[i].Caption)}</font>";
+            operatorItem.Label.Tag = operators[i].Caption;
+            operatorItem.Label.Style.FontInfo = new Nevron.UI.NThemeFontInfo(this.Font.Name, this.Font.Size, 0);
+            operatorItem.Label.TooltipText = $"{ operators[i].Name}<br/>{ operators[i].Description}";
+            galleryTabTwo.Items.Add(operatorItem);
         }
         if (!allowEditing && !isRestricted)
         {
             // int_0 records the last arithmetic operator index so the comparison operators
             // appended after it stay separate.
             galleryTabTwo.SeparatorIndex = galleryTabTwo.Items.Count - 1;
-            array = GetComparisonOperators();
-            for (int i = 0; i < array.Length; i++)
+            operators = GetComparisonOperators();
+            for (int i = 0; i < operators.Length; i++)
             {
-                NGalleryItem nGalleryItem2 = new NGalleryItem();
-                nGalleryItem2.Label.Text = $"<font size = '11'>{HttpUtility.HtmlEncode(array[i].Caption)}</font>";
-                nGalleryItem2.Label.Tag = array[i].Caption;
-                nGalleryItem2.Label.Style.FontInfo = new Nevron.UI.NThemeFontInfo(this.Font.Name, this.Font.Size, 0);
-                nGalleryItem2.Label.TooltipText = $"{array[i].Name}<br/>{array[i].Description}";
-                galleryTabTwo.Items.Add(nGalleryItem2);
+                NGalleryItem comparisonItem = new NGalleryItem();
+                comparisonItem.Label.Text = $"<font size = '11'>{HttpUtility.HtmlEncode(operators[i].Caption)}</font>";
+                comparisonItem.Label.Tag = operators[i].Caption;
+                comparisonItem.Label.Style.FontInfo = new Nevron.UI.NThemeFontInfo(this.Font.Name, this.Font.Size, 0);
+                comparisonItem.Label.TooltipText = $"{operators[i].Name}<br/>{operators[i].Description}";
+                galleryTabTwo.Items.Add(comparisonItem);
             }
         }
         else
@@ -187,39 +187,39 @@ public partial class FormReplace : HelpAwareForm
             && fieldInfo.FieldType == currentInfo.FieldType)
             return;
 
-        FunctionDescriptor[] array;
-        int num;
+        FunctionDescriptor[] functions;
+        int skippedIndex;
         if (allowEditing || isRestricted)
         {
-            array = GetLimitedFunctions();
+            functions = GetLimitedFunctions();
             isAggregateMode = true;
-            num = ThirdSpareCode;
+            skippedIndex = ThirdSpareCode;
         }
         else if (fieldInfo != null && fieldInfo.FieldType == 0)
         {
-            array = GetStringFunctions();
+            functions = GetStringFunctions();
             isAggregateMode = false;
-            num = 4;
+            skippedIndex = 4;
         }
         else
         {
-            array = GetMathFunctions();
+            functions = GetMathFunctions();
             isAggregateMode = true;
-            num = ThirdSpareCode;
+            skippedIndex = ThirdSpareCode;
         }
         List<string> list = new List<string>();
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < functions.Length; i++)
         {
             // When ignoreSelection is set, the entries at index num and EscapeKeyCode are left
             // out; num depends on which table was chosen.
-            if (ignoreSelection == true && (i == num || i == EscapeKeyCode))
+            if (ignoreSelection == true && (i == skippedIndex || i == EscapeKeyCode))
                 continue;
 
             // In editing or restricted mode only the first FunctionTableSize entries are offered.
             if (i == FunctionTableSize && (allowEditing || isRestricted))
                 break;
 
-            list.Add(array[i].UpperName);
+            list.Add(functions[i].UpperName);
         }
         // Names are sorted for display, so each tooltip is found again by matching the upper-case
         // name; with duplicate names the first match wins.
@@ -228,22 +228,22 @@ public partial class FormReplace : HelpAwareForm
 
         for (int i = 0; i < list.Count; i++)
         {
-            string text = list[i];
-            NGalleryItem nGalleryItem = new NGalleryItem();
-            nGalleryItem.Label.Text = text;
-            nGalleryItem.Label.Tag = text;
-            nGalleryItem.Label.Style.FontInfo = new NThemeFontInfo(this.Font.Name, this.Font.Size, 0);
-            for (int j = 0; j < array.Length; j++)
+            string name = list[i];
+            NGalleryItem functionItem = new NGalleryItem();
+            functionItem.Label.Text = name;
+            functionItem.Label.Tag = name;
+            functionItem.Label.Style.FontInfo = new NThemeFontInfo(this.Font.Name, this.Font.Size, 0);
+            for (int j = 0; j < functions.Length; j++)
             {
-                if (!(text == array[j].UpperName))
+                if (!(name == functions[j].UpperName))
                     continue;
 
-                FunctionDescriptor class2 = array[j];
-                nGalleryItem.Label.TooltipText = $"{class2.BuildSignature(-1)}<br/>{class2.Description}";
+                FunctionDescriptor function = functions[j];
+                functionItem.Label.TooltipText = $"{function.BuildSignature(-1)}<br/>{function.Description}";
 
                 break;
             }
-            galleryPanel.Items.Add(nGalleryItem);
+            galleryPanel.Items.Add(functionItem);
         }
 
         galleryPanel.Tag = fieldInfo;
@@ -259,154 +259,154 @@ public partial class FormReplace : HelpAwareForm
     {
         ((NPopup)favoritesPopup.Tag).Close();
 
-        string text;
-        int num = 0;
+        string insertText;
+        int caretBack = 0;
 
         if (allowEditing == false && isRestricted == false)
         {
             if (sender == attributeSource)
             {
-                text = "{" + e.Item.Label.Tag?.ToString() + "}";
+                insertText = "{" + e.Item.Label.Tag?.ToString() + "}";
             }
             else if (sender == galleryTabTwo)
             {
-                text = $" {e.Item.Label.Tag} ";
+                insertText = $" {e.Item.Label.Tag} ";
             }
             else
             {
                 if (sender != galleryPanel)
                     return;
 
-                text = $"{e.Item.Label.Tag}()";
-                num = 1;
+                insertText = $"{e.Item.Label.Tag}()";
+                caretBack = 1;
                 TGIS_FieldInfo fieldInfo;
                 string attributeName = FormSelect.GetSelectedAttributeName(cmbAttribute);
                 fieldInfo = FindFieldInfo(tgis_LayerVector_0, ref attributeName);
-                string text2 = (string)e.Item.Label.Tag;
-                bool flag = true;
+                string functionName = (string)e.Item.Label.Tag;
+                bool isNumeric = true;
 
                 if (fieldInfo != null && fieldInfo.FieldType == 0)
                 {
-                    flag = false;
-                    if (!(text2 == "LEFT") && !(text2 == "RIGHT"))
+                    isNumeric = false;
+                    if (!(functionName == "LEFT") && !(functionName == "RIGHT"))
                     {
-                        if (text2 == "SUBSTRING")
+                        if (functionName == "SUBSTRING")
                         {
                             // SUBSTRING is given a start of 0 and a length of 2; moving back 7
                             // puts the caret just after "(", before ", 0, 2)".
-                            text = $"{e.Item.Label.Tag}(, 0, 2)";
-                            num = 7;
+                            insertText = $"{e.Item.Label.Tag}(, 0, 2)";
+                            caretBack = 7;
                         }
-                        else if (text2 == "REPLACE")
+                        else if (functionName == "REPLACE")
                         {
                             // Moving back 8 places the caret after "(" and before the empty search
                             // and replace strings.
-                            text = $"{e.Item.Label.Tag}(,\"\", \"\")";
-                            num = 8;
+                            insertText = $"{e.Item.Label.Tag}(,\"\", \"\")";
+                            caretBack = 8;
                         }
                     }
                     else
                     {
                         // LEFT and RIGHT get a default count of 2; moving back 4 places the caret
                         // after "(" and before ", 2)".
-                        text = $"{e.Item.Label.Tag}(, 2)";
-                        num = 4;
+                        insertText = $"{e.Item.Label.Tag}(, 2)";
+                        caretBack = 4;
                     }
                 }
-                if (text2 == "IF")
+                if (functionName == "IF")
                 {
                     // Numeric fields get 1 and 0 as branch results, while string fields get quoted
                     // "true" and "false" so the result keeps the field's type; moving back 10
                     // lands the caret just after "( ".
-                    text = flag ? $"{e.Item.Label.Tag}( = , 1, 0)" : $"{e.Item.Label.Tag}( = , \"true\", \"false\")";
-                    num = 10;
+                    insertText = isNumeric ? $"{e.Item.Label.Tag}( = , 1, 0)" : $"{e.Item.Label.Tag}( = , \"true\", \"false\")";
+                    caretBack = 10;
                 }
-                else if (text2 == "CONDITION")
+                else if (functionName == "CONDITION")
                 {
                     // Uses the selected field as the switch subject so the template opens on real
                     // data; "{var}" is only a placeholder when no field matches the selected
                     // attribute.
-                    string text3 = ((!(fieldInfo == null)) ? ("{" + fieldInfo.Name + "}") : "{var}");
-                    string text4;
-                    string text5;
-                    if (flag)
+                    string subject = ((!(fieldInfo == null)) ? ("{" + fieldInfo.Name + "}") : "{var}");
+                    string firstCase;
+                    string secondCase;
+                    if (isNumeric)
                     {
-                        text4 = "1     ";
-                        text5 = "2     ";
+                        firstCase = "1     ";
+                        secondCase = "2     ";
                     }
                     else
                     {
-                        text4 = "\"test1\"";
-                        text5 = "\"test2\"";
+                        firstCase = "\"test1\"";
+                        secondCase = "\"test2\"";
                     }
-                    text = $"{e.Item.Label.Tag}({text3}\r\n          ={text4}: expr1\r\n          ={text5}: expr2\r\n          default: {text3})";
+                    insertText = $"{e.Item.Label.Tag}({subject}\r\n          ={firstCase}: expr1\r\n          ={secondCase}: expr2\r\n          default: {subject})";
                     // The caret is moved back by 14, which is the length of the closing "default:
                     // {var})" text when the name is "var"; for any other field name the caret
                     // lands elsewhere, since only the length of "default: " plus the name and ")"
                     // counts.
-                    num = text.Length - 14;
+                    caretBack = insertText.Length - 14;
                 }
-                else if (text2 == "LLOOKUP")
+                else if (functionName == "LLOOKUP")
                 {
-                    if (flag == true)
+                    if (isNumeric == true)
                     {
                         // Both branches insert the same text and differ only in caret offset: 17
                         // from the end for numeric fields and 14 for string fields.
-                        text = $"{e.Item.Label.Tag}({{}}, {{}}, {{}}, {{}}, 0)";
-                        num = 17;
+                        insertText = $"{e.Item.Label.Tag}({{}}, {{}}, {{}}, {{}}, 0)";
+                        caretBack = 17;
                     }
                     else
                     {
-                        text = $"{e.Item.Label.Tag}({{}}, {{}}, {{}}, {{}}, 0)";
-                        num = 14;
+                        insertText = $"{e.Item.Label.Tag}({{}}, {{}}, {{}}, {{}}, 0)";
+                        caretBack = 14;
                     }
                 }
-                else if (objectFunction != null && AppHelpers.EqualsIgnoreCaseTrimmed(text2, objectFunction.Name))
+                else if (objectFunction != null && AppHelpers.EqualsIgnoreCaseTrimmed(functionName, objectFunction.Name))
                 {
                     // The object function template is given an empty first argument, "Max" and 0;
                     // moving back 12 puts the caret inside the first quotes.
-                    text = string.Format("{0}(\"\", \"Max\", 0)", objectFunction.Name);
-                    num = 12;
+                    insertText = string.Format("{0}(\"\", \"Max\", 0)", objectFunction.Name);
+                    caretBack = 12;
                 }
-                else if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, "TSValue"))
+                else if (AppHelpers.EqualsIgnoreCaseTrimmed(functionName, "TSValue"))
                 {
                     // Moving back 20 puts the caret inside the first empty quotes of the TSValue
                     // template.
-                    text = string.Format("{0}(\"\", \"\", DateTime, \"\")", text2);
-                    num = 20;
+                    insertText = string.Format("{0}(\"\", \"\", DateTime, \"\")", functionName);
+                    caretBack = 20;
                 }
             }
         }
         else if (sender == galleryPanel)
         {
-            text = $"{e.Item.Label.Tag}()";
-            num = 1;
+            insertText = $"{e.Item.Label.Tag}()";
+            caretBack = 1;
         }
         else if (sender == galleryTabTwo)
         {
-            text = $" {e.Item.Label.Tag}";
+            insertText = $" {e.Item.Label.Tag}";
         }
         else
         {
-            text = $"{e.Item.Label.Tag}";
+            insertText = $"{e.Item.Label.Tag}";
             // In restricted mode the items up to int_0 are replaced as a whole expression rather
             // than inserted at the caret, and the caret is placed at the end.
             if (isRestricted && e.Item.Index <= attributeSource.SeparatorIndex)
             {
-                SetExpressionText(text);
-                txtExpression.SelectionStart = text.Length;
+                SetExpressionText(insertText);
+                txtExpression.SelectionStart = insertText.Length;
                 return;
             }
         }
 
-        FormLayerSection.InsertSnippet(txtExpression, text, false, true);
+        FormLayerSection.InsertSnippet(txtExpression, insertText, false, true);
         ColorStatements(txtExpression);
         // The caret is moved back only for functions, so it lands inside the inserted parentheses;
         // the SelectionStart check keeps it from going below zero when the insert sits at the
         // start.
-        if (sender == galleryPanel && txtExpression.SelectionStart > num)
+        if (sender == galleryPanel && txtExpression.SelectionStart > caretBack)
         {
-            txtExpression.SelectionStart -= num;
+            txtExpression.SelectionStart -= caretBack;
             ShowSuggestion(false, false);
         }
     }
@@ -417,12 +417,12 @@ public partial class FormReplace : HelpAwareForm
     /// <param name="fieldInfo"></param>
     private void RefreshFavorites(TGIS_FieldInfo fieldInfo)
     {
-        string text = null;
+        string selectedName = null;
         int num = 0;
         try
         {
             if (lstFavorites.SelectedIndex >= 0)
-                text = lstFavorites.Items[lstFavorites.SelectedIndex].Text;
+                selectedName = lstFavorites.Items[lstFavorites.SelectedIndex].Text;
 
             lstFavorites.Items.Clear();
             if (cmbAttribute.method_2() < 0)
@@ -498,11 +498,11 @@ public partial class FormReplace : HelpAwareForm
             // is selected.
             gcontrol12_0.Visible = num > 0 && favoriteExpressions.Count > 0;
             gcontrol12_0.Location = new Point(0, num * lstFavorites.ItemHeight);
-            if (text != null)
+            if (selectedName != null)
             {
                 for (int i = 0; i < lstFavorites.Items.Count; i++)
                 {
-                    if (lstFavorites.Items[i].Text == text)
+                    if (lstFavorites.Items[i].Text == selectedName)
                     {
                         lstFavorites.SelectedIndex = i;
                         break;
@@ -540,8 +540,8 @@ public partial class FormReplace : HelpAwareForm
     {
         // Keeps the dirty state from before, so an attribute switch made by code does not start
         // another mismatch check.
-        bool flag = isDirty;
-        TExpressionFavorite tExpressionFavorite = null;
+        bool wasDirty = isDirty;
+        TExpressionFavorite favorite = null;
         try
         {
             if (lstFavorites.SelectedIndex < 0)
@@ -553,18 +553,18 @@ public partial class FormReplace : HelpAwareForm
             NListBoxItem nListBoxItem = lstFavorites.Items[lstFavorites.SelectedIndex];
             if (nListBoxItem.Tag is TExpressionFavorite)
             {
-                tExpressionFavorite = (TExpressionFavorite)nListBoxItem.Tag;
-                SetExpressionText(tExpressionFavorite.Expression);
+                favorite = (TExpressionFavorite)nListBoxItem.Tag;
+                SetExpressionText(favorite.Expression);
             }
             else
             {
                 string attribute = FormSelect.GetSelectedAttributeName(cmbAttribute);
                 if (!string.IsNullOrEmpty(attribute))
                 {
-                    int num = tgis_LayerVector_0.FindField(attribute);
-                    if (num >= 0)
+                    int fieldIndex = tgis_LayerVector_0.FindField(attribute);
+                    if (fieldIndex >= 0)
                     {
-                        TGIS_FieldInfo fieldInfo = tgis_LayerVector_0.FieldInfo(num);
+                        TGIS_FieldInfo fieldInfo = tgis_LayerVector_0.FieldInfo(fieldIndex);
                         if (fieldInfo.FieldType == TGIS_FieldType.Float || fieldInfo.FieldType == TGIS_FieldType.Number)
                         {
                             flag2 = true;
@@ -647,29 +647,29 @@ public partial class FormReplace : HelpAwareForm
         finally
         {
             isDirty = false;
-            tExpressionFavorite = null;
+            favorite = null;
             if (!ignoreSelection && lstFavorites.SelectedIndex >= 0 && lstFavorites.SelectedIndex < lstFavorites.Items.Count)
             {
-                NListBoxItem nListBoxItem2 = lstFavorites.Items[lstFavorites.SelectedIndex];
-                if (nListBoxItem2.Tag is TExpressionFavorite)
+                NListBoxItem selectedItem = lstFavorites.Items[lstFavorites.SelectedIndex];
+                if (selectedItem.Tag is TExpressionFavorite)
                 {
-                    tExpressionFavorite = (TExpressionFavorite)nListBoxItem2.Tag;
+                    favorite = (TExpressionFavorite)selectedItem.Tag;
                 }
             }
-            functionCommand.Enabled = deleteCommand.Enabled = tExpressionFavorite != null;
+            functionCommand.Enabled = deleteCommand.Enabled = favorite != null;
             // When a favourite is tied to another attribute, the combo is switched to that
             // attribute if the layer has it; otherwise a warning names it.
-            if (tExpressionFavorite != null && tExpressionFavorite.SelectAttributeOnly && !flag)
+            if (favorite != null && favorite.SelectAttributeOnly && !wasDirty)
             {
                 string selectedAttribute = FormSelect.GetSelectedAttributeName(cmbAttribute);
 
-                if (tExpressionFavorite.Attribute != selectedAttribute)
+                if (favorite.Attribute != selectedAttribute)
                 {
-                    bool flag3 = false;
+                    bool attributeFound = false;
 
                     for (int i = 0; i < cmbAttribute.class232_0.method_2(); i++)
                     {
-                        if (((ColumnInfo2)cmbAttribute.class232_0.method_10(i).object_0).name == tExpressionFavorite.Attribute)
+                        if (((ColumnInfo2)cmbAttribute.class232_0.method_10(i).object_0).name == favorite.Attribute)
                         {
                             isDirty = true;
                             cmbAttribute.method_3(i);
@@ -677,14 +677,14 @@ public partial class FormReplace : HelpAwareForm
                             lblWarning2.Visible = true;
                             lblWarning.Visible = false;
                             isDirty = false;
-                            flag3 = true;
+                            attributeFound = true;
                             break;
                         }
                     }
 
-                    if (!flag3)
+                    if (!attributeFound)
                     {
-                        ShowAttributeWarning(tExpressionFavorite.Attribute);
+                        ShowAttributeWarning(favorite.Attribute);
                     }
                 }
                 else
@@ -704,23 +704,23 @@ public partial class FormReplace : HelpAwareForm
     private void ShowAttributeWarning(string attributeName)
     {
         TField tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, attributeName);
-        string text;
-        string text2;
+        string fieldName;
+        string units;
         if (tField == null)
         {
-            text = attributeName;
-            text2 = null;
+            fieldName = attributeName;
+            units = null;
         }
         else
         {
-            text = tField.Name;
-            text2 = tField.Units;
+            fieldName = tField.Name;
+            units = tField.Units;
         }
         cmbAttribute.method_15(true);
-        lblWarning.Text = string.Format(Localizer2.GetLocalizedString("2883"), text);
-        if (!string.IsNullOrEmpty(text2))
+        lblWarning.Text = string.Format(Localizer2.GetLocalizedString("2883"), fieldName);
+        if (!string.IsNullOrEmpty(units))
         {
-            lblWarning.Text += $" ({text2})";
+            lblWarning.Text += $" ({units})";
         }
         lblWarning.Visible = true;
         lblWarning2.Visible = false;
@@ -735,56 +735,56 @@ public partial class FormReplace : HelpAwareForm
         string format;
         PCSWMM.LyrProp.TField tField;
         // Collects attributes already reported, ignoring case, so each mismatch appears once.
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-        System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+        Dictionary<string, int> reported = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        System.Text.StringBuilder messages = new System.Text.StringBuilder();
         if (lstFavorites.SelectedIndex >= 0 && lstFavorites.SelectedIndex < lstFavorites.Items.Count)
         {
-            TExpressionFavorite tExpressionFavorite = lstFavorites.Items[lstFavorites.SelectedIndex].Tag as TExpressionFavorite;
-            if (tExpressionFavorite != null)
+            TExpressionFavorite favorite = lstFavorites.Items[lstFavorites.SelectedIndex].Tag as TExpressionFavorite;
+            if (favorite != null)
             {
                 string attributeName = FormSelect.GetSelectedAttributeName(cmbAttribute);
-                if (tExpressionFavorite.SelectAttributeOnly)
+                if (favorite.SelectAttributeOnly)
                 {
-                    if (tExpressionFavorite.Attribute != attributeName)
+                    if (favorite.Attribute != attributeName)
                     {
-                        ShowAttributeWarning(tExpressionFavorite.Attribute);
-                        stringBuilder.AppendLine(lblWarning.Text);
+                        ShowAttributeWarning(favorite.Attribute);
+                        messages.AppendLine(lblWarning.Text);
                     }
                     else
                     {
-                        tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, tExpressionFavorite.Attribute);
+                        tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, favorite.Attribute);
                         // A unit mismatch counts only when the units differ and at least one is
                         // not empty, so null and empty compare as equal.
-                        if (tField != null && tField.Units != tExpressionFavorite.AttrUnits && (!string.IsNullOrEmpty(tField.Units) || !string.IsNullOrEmpty(tExpressionFavorite.AttrUnits)))
+                        if (tField != null && tField.Units != favorite.AttrUnits && (!string.IsNullOrEmpty(tField.Units) || !string.IsNullOrEmpty(favorite.AttrUnits)))
                         {
-                            format = string.Format(Localizer2.GetLocalizedString("401"), tExpressionFavorite.Attribute, tExpressionFavorite.AttrUnits, tField.Units);
-                            dictionary.Add(tExpressionFavorite.Attribute, 0);
-                            stringBuilder.AppendLine(format);
+                            format = string.Format(Localizer2.GetLocalizedString("401"), favorite.Attribute, favorite.AttrUnits, tField.Units);
+                            reported.Add(favorite.Attribute, 0);
+                            messages.AppendLine(format);
                         }
                     }
                 }
-                if (tExpressionFavorite.UseUnits)
+                if (favorite.UseUnits)
                 {
-                    foreach (KeyValuePair<string, string> item in tExpressionFavorite.AttrAndUnits)
+                    foreach (KeyValuePair<string, string> item in favorite.AttrAndUnits)
                     {
                         tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, item.Key);
-                        if (tField != null && tField.Units != item.Value && (!string.IsNullOrEmpty(tField.Units) || !string.IsNullOrEmpty(item.Value)) && !dictionary.ContainsKey(item.Key))
+                        if (tField != null && tField.Units != item.Value && (!string.IsNullOrEmpty(tField.Units) || !string.IsNullOrEmpty(item.Value)) && !reported.ContainsKey(item.Key))
                         {
-                            dictionary.Add(item.Key, 0);
-                            stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("401"), item.Key, item.Value, tField.Units));
+                            reported.Add(item.Key, 0);
+                            messages.AppendLine(string.Format(Localizer2.GetLocalizedString("401"), item.Key, item.Value, tField.Units));
                         }
                     }
                 }
             }
         }
 
-        if (stringBuilder.Length > 0) {  
-            if (FormMessage.ShowTextWithKindAndIcon(stringBuilder.ToString() + "\r\n\r\n" + Localizer2.GetLocalizedString("5295") + AppConstants.QuestionMarkText(), MessageButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+        if (messages.Length > 0) {  
+            if (FormMessage.ShowTextWithKindAndIcon(messages.ToString() + "\r\n\r\n" + Localizer2.GetLocalizedString("5295") + AppConstants.QuestionMarkText(), MessageButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
             {
                 return false;
             }
             // Reports true when nothing differs or the user answers Yes.
-            stringBuilder.Length = 0;
+            messages.Length = 0;
         }
         return true;
     }
@@ -878,22 +878,22 @@ public partial class FormReplace : HelpAwareForm
             return false;
         }
 
-        string text;
-        string text2;
+        string sourceField;
+        string targetField;
 
         if (kind == LevelKind.Option1)
         {
-            text = "RimElev";
-            text2 = "Depth";
+            sourceField = "RimElev";
+            targetField = "Depth";
         }
         else
         {
-            text = "Depth";
-            text2 = "RimElev";
+            sourceField = "Depth";
+            targetField = "RimElev";
         }
-        PCSWMM.LyrProp.TField tField = null;
-        TField tField2 = null;
-        TGIS_LayerVector tGIS_LayerVector = null;
+        PCSWMM.LyrProp.TField targetInfo = null;
+        TField sourceInfo = null;
+        TGIS_LayerVector layer = null;
         bool isExpression = false;
         // Checks object types 1, 3 and 4 while skipping 2; a missing layer or field cancels the
         // whole switch.
@@ -903,23 +903,23 @@ public partial class FormReplace : HelpAwareForm
             {
                 continue;
             }
-            tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
-            if (tGIS_LayerVector == null)
+            layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[i]);
+            if (layer == null)
             {
                 return false;
             }
-            LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(tGIS_LayerVector);
+            LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
 
-            tField = config.GetFieldFromDictionary(text2);
-            tField2 = config.GetFieldFromDictionary(text);
+            targetInfo = config.GetFieldFromDictionary(targetField);
+            sourceInfo = config.GetFieldFromDictionary(sourceField);
 
-            if (tField2 == null || tField == null)
+            if (sourceInfo == null || targetInfo == null)
             {
                 return false;
             }
             // Stops at the first layer where the target field is already an expression and asks
             // for confirmation, naming that layer.
-            if (tField.IsExpression)
+            if (targetInfo.IsExpression)
             {
                 isExpression = true;
                 break;
@@ -931,11 +931,11 @@ public partial class FormReplace : HelpAwareForm
             string resultsText = Localizer2.GetLocalizedString("8758");
             string expressionText = Localizer2.GetLocalizedString("8759");
             string message = Localizer2.GetLocalizedString("8760");
-            message = string.Format(message, tField.LongName);
+            message = string.Format(message, targetInfo.LongName);
             TaskDialog dialog = new TaskDialog(formMain);
-            dialog.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(resultsText, tField2.LongName, tField.LongName));
-            dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(expressionText, tField2.LongName, tField.LongName));
-            dialog.method_10(null, message, string.Format(Localizer2.GetLocalizedString("6560"), tGIS_LayerVector.Caption), 0, 0);
+            dialog.method_8(0, PCSWMM.Properties.Resources.greenCheckMark48, Localizer2.GetLocalizedString("604"), string.Format(resultsText, sourceInfo.LongName, targetInfo.LongName));
+            dialog.method_8(1, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("32"), string.Format(expressionText, sourceInfo.LongName, targetInfo.LongName));
+            dialog.method_10(null, message, string.Format(Localizer2.GetLocalizedString("6560"), layer.Caption), 0, 0);
             // Any choice but the first (keep results) cancels.
             if (dialog.method_11() != 0)
             {

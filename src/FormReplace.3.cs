@@ -199,9 +199,9 @@ public partial class FormReplace : HelpAwareForm
 				cmbLayers.Focus();
 			}
 		}
-		catch (Exception e2)
+		catch (Exception ex)
 		{
-			AppHelpers.ShowErrorDialog(e2, null);
+			AppHelpers.ShowErrorDialog(ex, null);
 		}
 	}
 
@@ -366,7 +366,7 @@ public partial class FormReplace : HelpAwareForm
 		// the loop.
 		ExpressionParser.CurrentLayer = layer;
 		ConstantCondition.ConstantValue = shapeIds.Count;
-		ObjectEntry[] array = new ObjectEntry[shapeIds.Count];
+		ObjectEntry[] entries = new ObjectEntry[shapeIds.Count];
 
 		main.gclass34_0.method_24();
 
@@ -382,18 +382,18 @@ public partial class FormReplace : HelpAwareForm
 			if (skipTagged && ShapeExtensions.IsAny2DTag(shape))
 				continue;
 
-			array[i] = new ObjectEntry();
+			entries[i] = new ObjectEntry();
 			
 			if (onIds == true)
-				array[i].Label = AppHelpers.GetShapeFieldString(shape, idfieldname);
+				entries[i].Label = AppHelpers.GetShapeFieldString(shape, idfieldname);
 			else
-				array[i].Label = shape.Uid.ToString();
+				entries[i].Label = shape.Uid.ToString();
 
-			array[i].Handle = shape.Uid;
+			entries[i].Handle = shape.Uid;
 			// Key keeps the current value and Text starts equal to it, so an entry that fails
 			// still shows the unchanged value.
-			array[i].Key = AppHelpers.GetShapeFieldString(shape, fieldName);
-			array[i].Text = array[i].Key;
+			entries[i].Key = AppHelpers.GetShapeFieldString(shape, fieldName);
+			entries[i].Text = entries[i].Key;
 
 			parser.EvaluateShape(shape);
 
@@ -405,7 +405,7 @@ public partial class FormReplace : HelpAwareForm
 			if (parser.HasError())
 			{
 				errorCount++;
-				array[i].Tag = parser.ErrorMessage();
+				entries[i].Tag = parser.ErrorMessage();
 				continue;
 			}
 
@@ -430,34 +430,34 @@ public partial class FormReplace : HelpAwareForm
 				if (parser.HasError())
 				{
 					errorCount++;
-					array[i].Tag = parser.ErrorMessage();
+					entries[i].Tag = parser.ErrorMessage();
 					continue;
 				}
 			}
 			catch (Exception exception)
 			{
 				errorCount++;
-				array[i].Tag = exception.Message;
+				entries[i].Tag = exception.Message;
 				continue;
 			}
 
 			// Validation may rewrite str, and the rewritten value is shown even when validation
 			// fails.
-			if (!ValidateShapeValue(shape, indexes, flags, field, array[i].Label, validator, fieldName,
+			if (!ValidateShapeValue(shape, indexes, flags, field, entries[i].Label, validator, fieldName,
 							ref str, out error))
 			{
 				errorCount++;
-				array[i].Text = str;
-				array[i].Tag = error;
+				entries[i].Text = str;
+				entries[i].Tag = error;
 				continue;
 			}
 
-			array[i].Text = str;
+			entries[i].Text = str;
 		}
 
 		progress.Finish();
 
-		return array;
+		return entries;
 	}
 
 	private bool RunAnalysis(bool applyNow, out bool isRename, out int skippedCount)
@@ -597,8 +597,8 @@ public partial class FormReplace : HelpAwareForm
 			WeightFunction.UseSelection = (chkSelectedOnly.Enabled && chkSelectedOnly.Checked && !ignoreSelection);
 			
 
-			int num = tgis_LayerVector_0.FindField(fieldname);
-			var fieldInfo = tgis_LayerVector_0.FieldInfo(num);
+			int fieldIndex = tgis_LayerVector_0.FindField(fieldname);
+			var fieldInfo = tgis_LayerVector_0.FieldInfo(fieldIndex);
 
 			ExpressionParser parser;
 			bool hasSql;
@@ -625,9 +625,9 @@ public partial class FormReplace : HelpAwareForm
 
 			SetupColumns(hasSql);
 
-			ObjectEntry[] array = FormReplace.BuildResults(this.attributeIndexes, this.selectionFlags, this.tgis_LayerVector_0, shapes, fieldname, parser, out skippedCount);
+			ObjectEntry[] entries = FormReplace.BuildResults(this.attributeIndexes, this.selectionFlags, this.tgis_LayerVector_0, shapes, fieldname, parser, out skippedCount);
 
-			FillGrid(array);
+			FillGrid(entries);
 
 			ResizeColumns(3);
 
@@ -643,7 +643,7 @@ public partial class FormReplace : HelpAwareForm
 			}
 
 			// The built entries are kept on the apply button for the later apply step.
-			btnApply.Tag = array;
+			btnApply.Tag = entries;
 
 			if (applyNow)
 			{
@@ -686,40 +686,40 @@ public partial class FormReplace : HelpAwareForm
 		else
 			onIds = false;
 
-		string[] text = { Localizer2.GetLocalizedString("119"), Localizer2.GetLocalizedString("7646") + AppConstants.WordSpacing() + cmbAttribute.Text, Localizer2.GetLocalizedString("220") + AppConstants.WordSpacing() + cmbAttribute.Text, Localizer2.GetLocalizedString("182") };
+		string[] headers = { Localizer2.GetLocalizedString("119"), Localizer2.GetLocalizedString("7646") + AppConstants.WordSpacing() + cmbAttribute.Text, Localizer2.GetLocalizedString("220") + AppConstants.WordSpacing() + cmbAttribute.Text, Localizer2.GetLocalizedString("182") };
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
 			// Chinese column text inserts a possessive character after the first character;
 			// text[2] must be at least two characters long.
-			text[2] = text[2].Substring(0, 1) + PCSWMM.Properties.Resources.ofCN + text[2].Substring(2);
+			headers[2] = headers[2].Substring(0, 1) + PCSWMM.Properties.Resources.ofCN + headers[2].Substring(2);
 		}
-		SortMode[] array = new SortMode[4];
+		SortMode[] sortModes = new SortMode[4];
 
 		// Without an id field the rows are labelled by uid, so the first column is named to match.
 		if (!onIds)
-			text[0] = "GIS_UID";
+			headers[0] = "GIS_UID";
 
 		grid.Columns.Clear();
 		grid.ExtendedColumns.Clear();
-		array[0] = (array[3] = SortMode.String);
+		sortModes[0] = (sortModes[3] = SortMode.String);
 		// Numeric fields use Text sorting for the original and new value columns, text fields use
 		// String sorting.
 		if (numericValues)
 		{
-			array[1] = (array[2] = SortMode.Text);
+			sortModes[1] = (sortModes[2] = SortMode.Text);
 		}
 		else
 		{
-			array[1] = (array[2] = SortMode.String);
+			sortModes[1] = (sortModes[2] = SortMode.String);
 		}
-		for (int i = 0; i < text.Length; i++)
+		for (int i = 0; i < headers.Length; i++)
 		{
 			var columnHeader = new ColumnHeader();
 			columnHeader.Name = "col" + i.ToString();
-			columnHeader.Text = text[i];
+			columnHeader.Text = headers[i];
 			grid.Columns.Add(columnHeader);
 
-			grid.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(grid.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.TextBeforeImage, null, new NPadding(4, 2, 2, 4), true, array[i], true));
+			grid.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(grid.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ImageTextRelation.TextBeforeImage, null, new NPadding(4, 2, 2, 4), true, sortModes[i], true));
 		}
 	}
 
@@ -729,24 +729,24 @@ public partial class FormReplace : HelpAwareForm
 	/// </summary>
 	internal static string JoinExpressionLines(string[] lines)
 	{
-		StringBuilder stringBuilder = new StringBuilder();
-		foreach (string text in lines)
+		StringBuilder joined = new StringBuilder();
+		foreach (string line in lines)
 		{
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(line))
 			{
-				string text2 = text.Trim();
-				int num = text2.IndexOf(';');
-				if (num != 0)
+				string trimmed = line.Trim();
+				int commentStart = trimmed.IndexOf(';');
+				if (commentStart != 0)
 				{
-					if (num > 0)
+					if (commentStart > 0)
 					{
-						text2 = text2.Substring(0, num);
+						trimmed = trimmed.Substring(0, commentStart);
 					}
-					stringBuilder.Append(text2).Append("\r\n");
+					joined.Append(trimmed).Append("\r\n");
 				}
 			}
 		}
-		return stringBuilder.ToString().Trim();
+		return joined.ToString().Trim();
 	}
 
 	/// <summary>
@@ -878,26 +878,26 @@ public partial class FormReplace : HelpAwareForm
 				isLookupField = ModelConstants.GetColumnDictionary(layerIndex).ContainsKey(fieldName);
 				return;
 			}
-			int[] array;
+			int[] fieldIndexes;
 			if (layerIndex == 5)
 			{
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "OutletNode") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InletNode") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "InOffset") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "OutOffset") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Length"))
 				{
 					affectsConnectivity = true;
 				}
-				array = new int[] { 22, 23, 26 };
-				for (int i = 0; i < array.Length; i++)
+				fieldIndexes = new int[] { 22, 23, 26 };
+				for (int i = 0; i < fieldIndexes.Length; i++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_47()[array[i]].string_1))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.ConduitFields()[fieldIndexes[i]].ShortName))
 					{
 						isLookupField = true;
 						break;
 					}
 				}
-				array = new int[] { 1, 0 };
-				for (int j = 0; j < array.Length; j++)
+				fieldIndexes = new int[] { 1, 0 };
+				for (int j = 0; j < fieldIndexes.Length; j++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FormInletUsage.GetInletProperties()[array[j]].string_1))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FormInletUsage.GetInletProperties()[fieldIndexes[j]].ShortName))
 					{
 						isLookupField = true;
 						isModelField = true;
@@ -907,14 +907,14 @@ public partial class FormReplace : HelpAwareForm
 			}
 			else if (layerIndex == 6)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_49()[5].string_1))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.PumpFields()[5].ShortName))
 				{
 					isLookupField = true;
 				}
 			}
 			else if (layerIndex == 9)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_55()[10].string_1))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.OutletFields()[10].ShortName))
 				{
 					isLookupField = true;
 				}
@@ -943,9 +943,9 @@ public partial class FormReplace : HelpAwareForm
 				{
 					isDepth = true;
 				}
-				for (int k = 0; k < FieldCatalog.int_198.Length; k++)
+				for (int k = 0; k < FieldCatalog.ReplaceableInflowFields.Length; k++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_32()[FieldCatalog.int_198[k]].string_1))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetNodeInflowFields()[FieldCatalog.ReplaceableInflowFields[k]].ShortName))
 					{
 						isLookupField = true;
 						break;
@@ -955,10 +955,10 @@ public partial class FormReplace : HelpAwareForm
 				{
 					if (layerIndex == 2)
 					{
-						array = new int[] { 12, 13, 9 };
-						for (int l = 0; l < array.Length; l++)
+						fieldIndexes = new int[] { 12, 13, 9 };
+						for (int l = 0; l < fieldIndexes.Length; l++)
 						{
-							if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_38()[array[l]].string_1))
+							if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.OutfallFields()[fieldIndexes[l]].ShortName))
 							{
 								isLookupField = true;
 								break;
@@ -967,17 +967,17 @@ public partial class FormReplace : HelpAwareForm
 					}
 					else if (layerIndex == 3)
 					{
-						array = new int[] { 12, 15 };
-						for (int m = 0; m < array.Length; m++)
+						fieldIndexes = new int[] { 12, 15 };
+						for (int m = 0; m < fieldIndexes.Length; m++)
 						{
-							if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_40()[array[m]].string_1))
+							if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetDividerFields()[fieldIndexes[m]].ShortName))
 							{
 								isLookupField = true;
 								break;
 							}
 						}
 					}
-					else if (layerIndex == 4 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_42()[18].string_1))
+					else if (layerIndex == 4 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetStorageUnitFields()[18].ShortName))
 					{
 						isLookupField = true;
 					}
@@ -1001,9 +1001,9 @@ public partial class FormReplace : HelpAwareForm
 				{
 					isOutlet = true;
 				}
-				for (int n = 0; n < FieldCatalog.int_149.Length; n++)
+				for (int n = 0; n < FieldCatalog.ReplaceableSubcatchFields.Length; n++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_30()[FieldCatalog.int_149[n]].string_1))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetSubcatchmentFields()[FieldCatalog.ReplaceableSubcatchFields[n]].ShortName))
 					{
 						isLookupField = true;
 						break;

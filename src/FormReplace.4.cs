@@ -15,27 +15,27 @@ public partial class FormReplace : HelpAwareForm
 	/// </summary>
 	private static void ApplyShapeChange(List<int> indexes, List<bool> flags, TGIS_Shape shape, string fieldName, string value, List<PCSWMM.LyrProp.TField> expressionFields, StringBuilder log, ref bool confirmed)
 	{
-		bool flag = flags[0];
+		bool isModelLayer = flags[0];
 		FormMain formMain = AppContext.MainForm;
-		if (!flag)
+		if (!isModelLayer)
 		{
 			formMain.SetShapeAttribute(shape, fieldName, value, false, expressionFields, false);
 			return;
 		}
-		bool flag2 = flags[1];
-		bool flag3 = flags[3];
-		bool item = flags[4];
-		bool item2 = flags[5];
-		bool item3 = flags[7];
-		bool item4 = flags[15];
-		bool item5 = flags[17];
-		int num = indexes[0];
-		int item6 = indexes[2];
-		if (flag3)
+		bool isModelField = flags[1];
+		bool isChartField = flags[3];
+		bool isLidField = flags[4];
+		bool isGroundwater = flags[5];
+		bool affectsConnectivity = flags[7];
+		bool isErosion = flags[15];
+		bool isPattern = flags[17];
+		int layerIndex = indexes[0];
+		int fieldIndex = indexes[2];
+		if (isChartField)
 		{
 			formMain.SetShapeAttribute(shape, fieldName, value, false, expressionFields, false);
 		}
-		else if (item4)
+		else if (isErosion)
 		{
 			formMain.SetShapeAttribute(shape, fieldName, value, false, expressionFields, false);
 			// Extra step when a "no" value is written on this path and the model flag allows it:
@@ -51,28 +51,28 @@ public partial class FormReplace : HelpAwareForm
 			summary.Label = AppHelpers.GetShapeFieldString(shape, "Outlet");
 			formMain.method_12().method_38(summary);
 		}
-		else if (flag2)
+		else if (isModelField)
 		{
-			string text = ShapeExtensions.GetName(shape);
-			if (item)
+			string linkName = ShapeExtensions.GetName(shape);
+			if (isLidField)
 			{
 				formMain.SetShapeAttribute(shape, fieldName, value, false, expressionFields, false);
 			}
 			else
 			{
 				formMain.SetShapeAttribute(shape, fieldName, value, false, expressionFields, false);
-				if (item3)
+				if (affectsConnectivity)
 				{
-					if (num == 5)
+					if (layerIndex == 5)
 					{
 						formMain.AppendShapeSlope(shape, log);
 					}
 					else
 					{
-						formMain.ComputeLinkSlopes(text);
+						formMain.ComputeLinkSlopes(linkName);
 					}
 				}
-				else if (item2 && AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, fieldName), "no"))
+				else if (isGroundwater && AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, fieldName), "no"))
 				{
 					// The question is asked once per run. After one Yes, later shapes on this path
 					// go through without asking. After No, it is asked again for the next shape.
@@ -87,10 +87,10 @@ public partial class FormReplace : HelpAwareForm
 				}
 			}
 		}
-		else if (item5)
+		else if (isPattern)
 		{
-			string text2 = ShapeExtensions.GetName(shape);
-			SeasonalPatterns.SetPatternValue(shape, text2, fieldName, item6, value, expressionFields);
+			string shapeName = ShapeExtensions.GetName(shape);
+			SeasonalPatterns.SetPatternValue(shape, shapeName, fieldName, fieldIndex, value, expressionFields);
 		}
 		else
 		{
@@ -100,35 +100,35 @@ public partial class FormReplace : HelpAwareForm
 
 	private void ShowGridAsText()
 	{
-		StringBuilder stringBuilder = new StringBuilder();
+		StringBuilder report = new StringBuilder();
 		if (grid.Items.Count > 0)
 		{
-			stringBuilder.AppendLine(AppHelpers.BuildCopyrightLine(baseTitle, tgis_LayerVector_0.Caption));
-			string text = null;
+			report.AppendLine(AppHelpers.BuildCopyrightLine(baseTitle, tgis_LayerVector_0.Caption));
+			string line = null;
 			for (int i = 0; i < grid.Columns.Count; i++)
 			{
 				// Header cells are padded to 10 characters and tab-separated.
-				text = ((i != 0) ? (text + "\t" + AppHelpers.PadWithSpaces(10, grid.Columns[i].Text)) : AppHelpers.PadWithSpaces(10, grid.Columns[i].Text));
+				line = ((i != 0) ? (line + "\t" + AppHelpers.PadWithSpaces(10, grid.Columns[i].Text)) : AppHelpers.PadWithSpaces(10, grid.Columns[i].Text));
 			}
-			stringBuilder.AppendLine(text);
-			stringBuilder.AppendLine("----------------------------------------------------------------------");
+			report.AppendLine(line);
+			report.AppendLine("----------------------------------------------------------------------");
 			for (int j = 0; j < grid.Items.Count; j++)
 			{
 				for (int k = 0; k < grid.Items[j].SubItems.Count; k++)
 				{
 					// Column 0 restarts the row text, so text carried over from the header or
 					// previous row is dropped.
-					text = ((k != 0) ? (text + "\t" + AppHelpers.PadWithSpaces(10, grid.Items[j].SubItems[k].Text)) : AppHelpers.PadWithSpaces(10, grid.Items[j].SubItems[0].Text));
+					line = ((k != 0) ? (line + "\t" + AppHelpers.PadWithSpaces(10, grid.Items[j].SubItems[k].Text)) : AppHelpers.PadWithSpaces(10, grid.Items[j].SubItems[0].Text));
 				}
-				stringBuilder.AppendLine(text);
+				report.AppendLine(line);
 			}
-			if (stringBuilder.Length > 0)
+			if (report.Length > 0)
 			{
 				FormTextEditor formTextEditor = new FormTextEditor(mainForm, true, Text)
 				{
 					showActionButton = false
 				};
-				formTextEditor.SetEditorText(stringBuilder.ToString());
+				formTextEditor.SetEditorText(report.ToString());
 				formTextEditor.ShowDialog();
 			}
 		}
@@ -144,18 +144,18 @@ public partial class FormReplace : HelpAwareForm
 			CommitChanges();
 			return;
 		}
-		ObjectEntry[] array = null;
-		string text = FormSelect.GetSelectedAttributeName(cmbAttribute);
+		ObjectEntry[] entries = null;
+		string fieldName = FormSelect.GetSelectedAttributeName(cmbAttribute);
 		if (btnApply.Tag is ObjectEntry[])
 		{
-			array = (ObjectEntry[])btnApply.Tag;
+			entries = (ObjectEntry[])btnApply.Tag;
 		}
 		// The map viewer is locked during the bulk update and always released, even if an update
 		// throws.
 		ViewerLock viewerLock = new ViewerLock(mainForm.tgis_ViewerWnd_0);
 		try
 		{
-			ApplyToLayer(array, selectionFlags, attributeIndexes, tgis_LayerVector_0, text);
+			ApplyToLayer(entries, selectionFlags, attributeIndexes, tgis_LayerVector_0, fieldName);
 		}
 		finally
 		{
@@ -174,24 +174,24 @@ public partial class FormReplace : HelpAwareForm
 		bool confirmed = false;
 		FormMain fm = AppContext.MainForm;
 		ShapeAttributeValidator sft = new ShapeAttributeValidator(fm, layer?.Name);
-		bool item = flags[1];
-		int item2 = indexes[1];
-		int item3 = indexes[2];
-		bool num = fm.method_11().method_3(layer);
+		bool isModelField = flags[1];
+		int typeIndex = indexes[1];
+		int fieldIndex = indexes[2];
+		bool isArmLayer = fm.method_11().method_3(layer);
 		// Nothing is applied or refreshed for a null or empty entry list.
 		if (entries == null || entries.Length == 0)
 		{
 			return;
 		}
 		List<PCSWMM.LyrProp.TField> expressionFields = LayerFieldConfig.GetFieldsByAttribute(layer, fieldName);
-		bool flag = false;
+		bool ownsLog = false;
 		if (log == null)
 		{
 			log = new StringBuilder();
-			flag = true;
+			ownsLog = true;
 		}
-		int num2 = 0;
-		List<long> list = new List<long>();
+		int failedCount = 0;
+		List<long> handles = new List<long>();
 		for (int i = 0; i < entries.Length; i++)
 		{
 			ObjectEntry entry = entries[i];
@@ -203,14 +203,14 @@ public partial class FormReplace : HelpAwareForm
 			// as a failure and is not applied.
 			if (!string.IsNullOrEmpty(entry.Tag))
 			{
-				num2++;
+				failedCount++;
 				log.AppendLine(entry.Tag);
 				continue;
 			}
 			TGIS_Shape shape = layer.GetShape(entry.Handle);
 			if (shape == null)
 			{
-				num2++;
+				failedCount++;
 				log.AppendLine(string.Format(Localizer2.GetLocalizedString("2688"), entry.Key, layer.Caption, entry.Handle));
 				continue;
 			}
@@ -219,32 +219,32 @@ public partial class FormReplace : HelpAwareForm
 			shape = shape.MakeEditable();
 			// Handles of every shape reached are collected, including ones that later fail
 			// validation, for the bulk update below.
-			list.Add(entry.Handle);
-			if (item)
+			handles.Add(entry.Handle);
+			if (isModelField)
 			{
 				// The validator's error is cleared first, so a failure logs only its own message.
 				sft.lastError = string.Empty;
-				if (!sft.SetAttributeValue(item2, entry.Label, shape, item3, entry.Text))
+				if (!sft.SetAttributeValue(typeIndex, entry.Label, shape, fieldIndex, entry.Text))
 				{
-					num2++;
+					failedCount++;
 					log.AppendLine(sft.lastError);
 					continue;
 				}
 			}
-			else if (num)
+			else if (isArmLayer)
 			{
 				fm.method_11().SetFieldValue(shape, fieldName, entry.Text);
 			}
 			ApplyShapeChange(indexes, flags, shape, fieldName, entry.Text, expressionFields, log, ref confirmed);
 		}
-		int num4 = fm.GetLayerNameIndex(layer.Name);
-		if (fm.ModelBridge.class702_0.IsColumnName(num4, fieldName))
+		int layerIndex = fm.GetLayerNameIndex(layer.Name);
+		if (fm.ModelBridge.class702_0.IsColumnName(layerIndex, fieldName))
 		{
-			fm.ModelBridge.class702_0.RecalculateLayer(layer, list);
+			fm.ModelBridge.class702_0.RecalculateLayer(layer, handles);
 		}
 		RefreshAfterChange(indexes, flags, layer, fieldName, expressionFields.Count > 0);
 		// Changing X or Y moves features, so the viewer is unlocked, if needed, before redrawing.
-		if (num && (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Y")))
+		if (isArmLayer && (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Y")))
 		{
 			if (fm.tgis_ViewerWnd_0.IsLocked)
 			{
@@ -253,12 +253,12 @@ public partial class FormReplace : HelpAwareForm
 			fm.RefreshViewer();
 		}
 		fm.AddFieldExpression(layer, fieldName);
-		if (log.Length > 0 && flag)
+		if (log.Length > 0 && ownsLog)
 		{
 			// The summary reports failures out of the total entry count, nulls included.
-			string text = string.Format(Localizer2.GetLocalizedString("1119"), num2, entries.Length);
-			text = text + "\r\n\r\n" + log.ToString();
-			fm.WriteLogMessage(text, AppConstants.ApplicationTitle);
+			string message = string.Format(Localizer2.GetLocalizedString("1119"), failedCount, entries.Length);
+			message = message + "\r\n\r\n" + log.ToString();
+			fm.WriteLogMessage(message, AppConstants.ApplicationTitle);
 			log.Length = 0;
 		}
 	}
@@ -351,7 +351,7 @@ public partial class FormReplace : HelpAwareForm
 			Point mousePosition = Control.MousePosition;
 			mousePosition = txtExpression.PointToClient(mousePosition);
 			int charIndexFromPosition = txtExpression.GetCharIndexFromPosition(mousePosition);
-			string text = txtExpression.Text;
+			string expression = txtExpression.Text;
 			PCSWMM.LyrProp.TField tField = null;
 			if (charIndexFromPosition > 0)
 			{
@@ -361,11 +361,11 @@ public partial class FormReplace : HelpAwareForm
 				// either side means the mouse is not inside a bracketed name.
 				for (int i = charIndexFromPosition; i >= 0; i--)
 				{
-					if (text[i] == ' ')
+					if (expression[i] == ' ')
 					{
 						break;
 					}
-					if (text[i] == '[')
+					if (expression[i] == '[')
 					{
 						start = i + 1;
 						break;
@@ -373,13 +373,13 @@ public partial class FormReplace : HelpAwareForm
 				}
 				if (start >= 0)
 				{
-					for (int j = charIndexFromPosition; j < text.Length; j++)
+					for (int j = charIndexFromPosition; j < expression.Length; j++)
 					{
-						if (text[j] == ' ')
+						if (expression[j] == ' ')
 						{
 							break;
 						}
-						if (text[j] == ']')
+						if (expression[j] == ']')
 						{
 							end = j;
 							break;
@@ -388,8 +388,8 @@ public partial class FormReplace : HelpAwareForm
 				}
 				if (start >= 0 && end > start)
 				{
-					text = text.Substring(start, end - start);
-					tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, text);
+					expression = expression.Substring(start, end - start);
+					tField = PCSWMM.LyrProp.TField.smethod_0(tgis_LayerVector_0, expression);
 				}
 			}
 			if (tField == null)
@@ -406,22 +406,22 @@ public partial class FormReplace : HelpAwareForm
 			// Heading is "Long name [Name]", or "Name [Name]" when there is no long name. It also
 			// acts as the cache key, so the tooltip is rebuilt only when the field under the mouse
 			// changes.
-			string str = ((!string.IsNullOrEmpty(tField.LongName)) ? string.Format("{0} [{1}]", tField.LongName, tField.Name) : string.Format("{0} [{0}]", tField.Name));
-			if (tooltip.Heading.Text != str)
+			string heading = ((!string.IsNullOrEmpty(tField.LongName)) ? string.Format("{0} [{1}]", tField.LongName, tField.Name) : string.Format("{0} [{0}]", tField.Name));
+			if (tooltip.Heading.Text != heading)
 			{
-				tooltip.Heading.Text = str;
-				string text2 = tField.Description;
+				tooltip.Heading.Text = heading;
+				string description = tField.Description;
 				if (!string.IsNullOrEmpty(tField.Units))
 				{
-					string text3 = "(" + tField.Units + ")";
+					string units = "(" + tField.Units + ")";
 					// Units are appended only if the description does not already end with them.
-					if (!text2.EndsWith(text3))
+					if (!description.EndsWith(units))
 					{
-						text2 = text2 + " " + text3;
+						description = description + " " + units;
 					}
 				}
-				tooltip.Content.Text = text2;
-				if (text2 == null)
+				tooltip.Content.Text = description;
+				if (description == null)
 				{
 					tooltip.Heading.Tag = null;
 					tooltip.RemoveTooltip();
@@ -448,116 +448,116 @@ public partial class FormReplace : HelpAwareForm
 	{
 		argumentIndex = -1;
 		// Comma counters per nesting depth; a comma deeper than 87 levels stops the scan.
-		int[] array = new int[88];
-		string text = null;
-		bool flag = false;
-		string text2 = txtExpression.Text;
+		int[] commaCounts = new int[88];
+		string functionName = null;
+		bool found = false;
+		string expression = txtExpression.Text;
 		// Scanning starts one character before the caret, so a comma just typed is not yet
 		// counted.
-		int num = txtExpression.SelectionStart - 1;
-		nameStart = (callEnd = num);
-		if (string.IsNullOrEmpty(text2))
+		int openPosition = txtExpression.SelectionStart - 1;
+		nameStart = (callEnd = openPosition);
+		if (string.IsNullOrEmpty(expression))
 		{
 			return null;
 		}
-		if (num >= text2.Length)
+		if (openPosition >= expression.Length)
 		{
-			num = text2.Length - 1;
+			openPosition = expression.Length - 1;
 		}
 		// When '(' is being typed, the caret itself is the call's opening position, so no backward
 		// scan is needed.
 		if (atOpeningParenthesis)
 		{
-			flag = true;
-			num = txtExpression.SelectionStart;
+			found = true;
+			openPosition = txtExpression.SelectionStart;
 		}
 		else
 		{
-			int num2 = 0;
-			int num3 = 0;
+			int depth = 0;
+			int countDepth = 0;
 			// Walks left. A ')' moves one level deeper and its '(' moves back out. Commas count
 			// only at their own depth, so in "ROUND(MAX(a,b), |" array[0] ends as 1 and the inner
 			// comma is ignored.
-			for (int num4 = num; num4 >= 0; num4--)
+			for (int backPosition = openPosition; backPosition >= 0; backPosition--)
 			{
-				if (text2[num4] == ',')
+				if (expression[backPosition] == ',')
 				{
-					if (num3 >= 0 && num3 < array.Length)
+					if (countDepth >= 0 && countDepth < commaCounts.Length)
 					{
-						array[num3]++;
+						commaCounts[countDepth]++;
 						continue;
 					}
 					break;
 				}
-				if (text2[num4] == '(')
+				if (expression[backPosition] == '(')
 				{
-					if (num2 == 0)
+					if (depth == 0)
 					{
-						flag = true;
-						num = num4;
+						found = true;
+						openPosition = backPosition;
 						break;
 					}
-					num2--;
-					num3--;
+					depth--;
+					countDepth--;
 				}
-				else if (text2[num4] == ')')
+				else if (expression[backPosition] == ')')
 				{
-					num2++;
-					num3++;
+					depth++;
+					countDepth++;
 				}
 			}
 		}
-		if (flag)
+		if (found)
 		{
-			int num5 = 0;
+			int nameStartIndex = 0;
 			// The name is the run of letters just before '('. Digits end it, so "LOG10(" yields no
 			// letters.
-			for (int num6 = num - 1; num6 >= 0; num6--)
+			for (int namePosition = openPosition - 1; namePosition >= 0; namePosition--)
 			{
-				if (!char.IsLetter(text2[num6]))
+				if (!char.IsLetter(expression[namePosition]))
 				{
-					num5 = num6 + 1;
+					nameStartIndex = namePosition + 1;
 					break;
 				}
 			}
-			if (num > num5)
+			if (openPosition > nameStartIndex)
 			{
-				nameStart = (callEnd = num5);
-				text = text2.Substring(num5, num - num5);
+				nameStart = (callEnd = nameStartIndex);
+				functionName = expression.Substring(nameStartIndex, openPosition - nameStartIndex);
 			}
-			else if (num == num5 && num5 >= 5)
+			else if (openPosition == nameStartIndex && nameStartIndex >= 5)
 			{
-				string text3 = text2.Substring(num5 - 5, 5);
-				if (text3.ToLower() == "log10")
+				string prefix = expression.Substring(nameStartIndex - 5, 5);
+				if (prefix.ToLower() == "log10")
 				{
-					nameStart = (callEnd = num5 - 5);
-					text = text3;
+					nameStart = (callEnd = nameStartIndex - 5);
+					functionName = prefix;
 				}
 			}
-			int num7 = 0;
+			int callDepth = 0;
 			// Forward scan to the ')' that balances the call's '('. If none is found, callEnd
 			// stays at nameStart.
-			for (int num8 = num; num8 < text2.Length; num8++)
+			for (int forwardPosition = openPosition; forwardPosition < expression.Length; forwardPosition++)
 			{
-				if (text2[num8] == '(')
+				if (expression[forwardPosition] == '(')
 				{
-					num7++;
+					callDepth++;
 					continue;
 				}
-				if (text2[num8] == ')')
+				if (expression[forwardPosition] == ')')
 				{
-					num7--;
-					if (num7 == 0)
+					callDepth--;
+					if (callDepth == 0)
 					{
-						callEnd = num8;
+						callEnd = forwardPosition;
 						break;
 					}
 				}
 			}
 			// Only the outer-level count matters; deeper counts belong to nested calls.
-			argumentIndex = array[0];
+			argumentIndex = commaCounts[0];
 		}
-		return text;
+		return functionName;
 	}
 
 	private void HideSuggestion()
@@ -577,8 +577,8 @@ public partial class FormReplace : HelpAwareForm
 			int argumentIndex;
 			int nameStart;
 			int callEnd;
-			string text = GetFunctionName(atOpeningParenthesis, out argumentIndex, out nameStart, out callEnd);
-			if (text == null)
+			string functionName = GetFunctionName(atOpeningParenthesis, out argumentIndex, out nameStart, out callEnd);
+			if (functionName == null)
 			{
 				HideSuggestion();
 			}
@@ -588,41 +588,41 @@ public partial class FormReplace : HelpAwareForm
 				{
 					argumentIndex++;
 				}
-				FunctionDescriptor[] array;
+				FunctionDescriptor[] functions;
 				if (isAggregateMode)
 				{
 					// Aggregate mode offers math functions, or the limited set when restricted or
 					// editing is allowed. Otherwise only string functions apply.
-					array = ((!isRestricted && !allowEditing) ? GetMathFunctions() : GetLimitedFunctions());
+					functions = ((!isRestricted && !allowEditing) ? GetMathFunctions() : GetLimitedFunctions());
 				}
 				else
 				{
-					array = GetStringFunctions();
+					functions = GetStringFunctions();
 				}
-				text = text.ToUpper();
-				for (int i = 0; i < array.Length; i++)
+				functionName = functionName.ToUpper();
+				for (int i = 0; i < functions.Length; i++)
 				{
-					if (!(text == array[i].UpperName))
+					if (!(functionName == functions[i].UpperName))
 					{
 						continue;
 					}
-					int num = -1;
+					int shownIndex = -1;
 					object tag = suggestionPopup.HeaderLabel.Tag;
 					if (tag is int)
 					{
-						num = (int)tag;
+						shownIndex = (int)tag;
 					}
 					// Nothing changes while the same function and argument stay shown in a visible
 					// popup.
-					if (i != num || selectionAnchor != argumentIndex || !suggestionPopup.Visible)
+					if (i != shownIndex || selectionAnchor != argumentIndex || !suggestionPopup.Visible)
 					{
 						suggestionPopup.HeaderLabel.Tag = i;
 						// Same function but a different argument only rewrites the signature, so
 						// the help text and layout are kept.
-						if (i == num && selectionAnchor != argumentIndex && suggestionPopup.Visible)
+						if (i == shownIndex && selectionAnchor != argumentIndex && suggestionPopup.Visible)
 						{
 							selectionAnchor = argumentIndex;
-							suggestionPopup.HeaderLabel.Text = array[i].BuildSignature(argumentIndex);
+							suggestionPopup.HeaderLabel.Text = functions[i].BuildSignature(argumentIndex);
 							suggestionPopup.Redraw();
 						}
 						else
@@ -630,8 +630,8 @@ public partial class FormReplace : HelpAwareForm
 							// A new function, or a hidden popup, rebuilds everything and returns
 							// focus to the editor, because showing the panel can take it away.
 							selectionAnchor = argumentIndex;
-							suggestionPopup.HeaderLabel.Text = array[i].BuildSignature(argumentIndex);
-							suggestionPopup.FooterLabel.Text = array[i].BuildHelpHtml();
+							suggestionPopup.HeaderLabel.Text = functions[i].BuildSignature(argumentIndex);
+							suggestionPopup.FooterLabel.Text = functions[i].BuildHelpHtml();
 							ShowSuggestionPanel();
 							txtExpression.Focus();
 						}
@@ -660,10 +660,10 @@ public partial class FormReplace : HelpAwareForm
 		suggestionPopup.ApplyAnchoredBounds(fitSize);
 		// If the signature is wider than the editor, the form's minimum width grows by the
 		// difference. It is never shrunk back.
-		int num = suggestionPopup.ContentWidth - txtExpression.Width + 12;
-		if (num > 0)
+		int extraWidth = suggestionPopup.ContentWidth - txtExpression.Width + 12;
+		if (extraWidth > 0)
 		{
-			MinimumSize = new System.Drawing.Size(MinimumSize.Width + num, MinimumSize.Height);
+			MinimumSize = new System.Drawing.Size(MinimumSize.Width + extraWidth, MinimumSize.Height);
 		}
 	}
 
@@ -739,30 +739,30 @@ public partial class FormReplace : HelpAwareForm
 		int selectionStart = richTextBox.SelectionStart;
 		int selectionLength = richTextBox.SelectionLength;
 		string value = "\n";
-		int num = text.IndexOf(';');
+		int commentStart = text.IndexOf(';');
 		richTextBox.SelectionStart = 0;
 		richTextBox.SelectionLength = text.Length;
 		richTextBox.SelectionColor = NUIManager.Palette.ControlText;
-		while (num >= 0)
+		while (commentStart >= 0)
 		{
-			int num2 = text.IndexOf(value, num + 1);
+			int lineEnd = text.IndexOf(value, commentStart + 1);
 			// The last ';' with no following newline is colored to the end of the text.
-			if (num2 < 0 && num < text.Length)
+			if (lineEnd < 0 && commentStart < text.Length)
 			{
-				num2 = text.Length;
+				lineEnd = text.Length;
 			}
-			if (num2 <= num)
+			if (lineEnd <= commentStart)
 			{
 				break;
 			}
-			richTextBox.SelectionStart = num;
-			richTextBox.SelectionLength = num2 - num;
+			richTextBox.SelectionStart = commentStart;
+			richTextBox.SelectionLength = lineEnd - commentStart;
 			richTextBox.SelectionColor = Color.Green;
-			if (num2 >= text.Length)
+			if (lineEnd >= text.Length)
 			{
 				break;
 			}
-			num = text.IndexOf(';', num2 + 1);
+			commentStart = text.IndexOf(';', lineEnd + 1);
 		}
 		richTextBox.SelectionStart = selectionStart;
 		richTextBox.SelectionLength = selectionLength;
@@ -805,47 +805,47 @@ public partial class FormReplace : HelpAwareForm
 		{
 			return;
 		}
-		string text = FormSelect.GetSelectedAttributeName(cmbAttribute);
-		text = string.Format("[{0}]", text);
-		string text2 = txtExpression.Text;
-		int num;
-		if (string.IsNullOrEmpty(text2))
+		string fieldReference = FormSelect.GetSelectedAttributeName(cmbAttribute);
+		fieldReference = string.Format("[{0}]", fieldReference);
+		string expression = txtExpression.Text;
+		int favoriteIndex;
+		if (string.IsNullOrEmpty(expression))
 		{
-			num = -1;
+			favoriteIndex = -1;
 		}
 		else
 		{
 			// Finds the favourite whose expression equals the current text, so typing a
 			// favourite's exact text selects it. Built-in entries are rebuilt with the current
 			// attribute as "[name]".
-			num = 0;
-			while (num < lstFavorites.Items.Count)
+			favoriteIndex = 0;
+			while (favoriteIndex < lstFavorites.Items.Count)
 			{
-				NListBoxItem nListBoxItem = lstFavorites.Items[num];
-				string text3;
+				NListBoxItem nListBoxItem = lstFavorites.Items[favoriteIndex];
+				string favoriteExpression;
 				if (nListBoxItem.Text == baseTitle)
 				{
-					text3 = (isAggregateMode ? "1.0" : "\"replace text\"");
+					favoriteExpression = (isAggregateMode ? "1.0" : "\"replace text\"");
 				}
 				else if (nListBoxItem.Text == DefaultTitle)
 				{
-					text3 = $"REPLACE({text}, \"\", \"\")";
+					favoriteExpression = $"REPLACE({fieldReference}, \"\", \"\")";
 				}
 				else if (nListBoxItem.Text == addOneFavorite)
 				{
-					text3 = text + " + 1.0";
+					favoriteExpression = fieldReference + " + 1.0";
 				}
 				else if (nListBoxItem.Text == subtractOneFavorite)
 				{
-					text3 = text + " - 1.0";
+					favoriteExpression = fieldReference + " - 1.0";
 				}
 				else if (nListBoxItem.Text == multiplyOneFavorite)
 				{
-					text3 = text + " * 1.0";
+					favoriteExpression = fieldReference + " * 1.0";
 				}
 				else if (nListBoxItem.Text == divideOneFavorite)
 				{
-					text3 = text + " / 1.0";
+					favoriteExpression = fieldReference + " / 1.0";
 				}
 				else if (nListBoxItem.Text == inverseWeightFavorite)
 				{
@@ -858,7 +858,7 @@ public partial class FormReplace : HelpAwareForm
 						{
 							layerSelectedIds[cmbLayers.method_2()] = AppHelpers.GetSelectedShapeIds(tgis_LayerVector_0);
 						}
-						text3 = "1.0 / " + layerSelectedIds[cmbLayers.method_2()].Count;
+						favoriteExpression = "1.0 / " + layerSelectedIds[cmbLayers.method_2()].Count;
 					}
 					else
 					{
@@ -866,52 +866,52 @@ public partial class FormReplace : HelpAwareForm
 						{
 							allFeatureIds[cmbLayers.method_2()] = AppHelpers.GetAllShapeIds(tgis_LayerVector_0);
 						}
-						text3 = "1.0 / " + allFeatureIds[cmbLayers.method_2()].Count;
+						favoriteExpression = "1.0 / " + allFeatureIds[cmbLayers.method_2()].Count;
 					}
 				}
 				else if (nListBoxItem.Text == weightFavorite)
 				{
-					text3 = "1.0 * WEIGHT(" + text + ")";
+					favoriteExpression = "1.0 * WEIGHT(" + fieldReference + ")";
 				}
 				else if (nListBoxItem.Text == roundFavorite)
 				{
-					text3 = "Round(" + text + ", 2)";
+					favoriteExpression = "Round(" + fieldReference + ", 2)";
 				}
 				else
 				{
 					// Items that are not favourites can never match, so they are skipped.
 					if (!(nListBoxItem.Tag is PCSWMM.User_Controls.TExpressionFavorite tExpressionFavorite))
 					{
-						num++;
+						favoriteIndex++;
 						continue;
 					}
-					text3 = tExpressionFavorite.Expression;
+					favoriteExpression = tExpressionFavorite.Expression;
 				}
-				if (text3 == text2)
+				if (favoriteExpression == expression)
 				{
 					break;
 				}
-				num++;
+				favoriteIndex++;
 			}
-			if (num >= lstFavorites.Items.Count)
+			if (favoriteIndex >= lstFavorites.Items.Count)
 			{
-				num = -1;
+				favoriteIndex = -1;
 			}
 		}
-		if (lstFavorites.SelectedIndex != num)
+		if (lstFavorites.SelectedIndex != favoriteIndex)
 		{
 			bool flag = true;
-			PCSWMM.User_Controls.TExpressionFavorite tExpressionFavorite2 = null;
-			if (num >= 0 && num < lstFavorites.Items.Count && lstFavorites.Items[num].Tag is PCSWMM.User_Controls.TExpressionFavorite tExpressionFavorite3)
+			PCSWMM.User_Controls.TExpressionFavorite favorite = null;
+			if (favoriteIndex >= 0 && favoriteIndex < lstFavorites.Items.Count && lstFavorites.Items[favoriteIndex].Tag is PCSWMM.User_Controls.TExpressionFavorite taggedFavorite)
 			{
-				tExpressionFavorite2 = tExpressionFavorite3;
+				favorite = taggedFavorite;
 			}
 			// Favourites tied to one attribute are not auto-selected while a different attribute
 			// is chosen.
-			if (tExpressionFavorite2 != null && tExpressionFavorite2.SelectAttributeOnly)
+			if (favorite != null && favorite.SelectAttributeOnly)
 			{
-				string text4 = FormSelect.GetSelectedAttributeName(cmbAttribute);
-				if (tExpressionFavorite2.Attribute != text4)
+				string attributeName = FormSelect.GetSelectedAttributeName(cmbAttribute);
+				if (favorite.Attribute != attributeName)
 				{
 					flag = false;
 				}
@@ -919,7 +919,7 @@ public partial class FormReplace : HelpAwareForm
 			if (flag)
 			{
 				isDirty = true;
-				lstFavorites.SelectedIndex = num;
+				lstFavorites.SelectedIndex = favoriteIndex;
 				isDirty = false;
 			}
 		}

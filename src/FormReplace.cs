@@ -222,10 +222,10 @@ public partial class FormReplace : HelpAwareForm
 				int index = 2;
 				// Index 2 is the "+" entry. Only its label is trimmed, and a label of length 0 or
 				// 1 is left as is so Substring(1) never returns an empty name.
-				string text = operatorTable[2].Name;
-				if (text != null && text.Length > 1)
+				string plusLabel = operatorTable[2].Name;
+				if (plusLabel != null && plusLabel.Length > 1)
 				{
-					operatorTable[index].Name = text.Substring(1);
+					operatorTable[index].Name = plusLabel.Substring(1);
 				}
 			}
 		}
@@ -254,13 +254,13 @@ public partial class FormReplace : HelpAwareForm
 	{
 		if (stringFunctionTable == null)
 		{
-			string text = Localizer2.GetLocalizedString("4411");
+			string textDescription = Localizer2.GetLocalizedString("4411");
 			stringFunctionTable = new FunctionDescriptor[7]
 			{
-				new FunctionDescriptor("Left", StringTypeName(), Localizer2.GetLocalizedString("5951")).AddParameter("text", StringTypeName(), text).AddParameter("length", IntegerTypeName(), Localizer2.GetLocalizedString("4392")),
-				new FunctionDescriptor("Right", StringTypeName(), Localizer2.GetLocalizedString("4393")).AddParameter("text", StringTypeName(), text).AddParameter("length", IntegerTypeName(), Localizer2.GetLocalizedString("4392")),
-				new FunctionDescriptor("SubString", StringTypeName(), Localizer2.GetLocalizedString("3889")).AddParameter("text", StringTypeName(), text).AddParameter("startIndex", IntegerTypeName(), Localizer2.GetLocalizedString("8289")).AddOptionalParameter("length", IntegerTypeName(), Localizer2.GetLocalizedString("6435")),
-				new FunctionDescriptor("Replace", StringTypeName(), Localizer2.GetLocalizedString("6483")).AddParameter("text", StringTypeName(), text).AddParameter("oldValue", StringTypeName(), Localizer2.GetLocalizedString("3370")).AddParameter("newValue", StringTypeName(), Localizer2.GetLocalizedString("3785")),
+				new FunctionDescriptor("Left", StringTypeName(), Localizer2.GetLocalizedString("5951")).AddParameter("text", StringTypeName(), textDescription).AddParameter("length", IntegerTypeName(), Localizer2.GetLocalizedString("4392")),
+				new FunctionDescriptor("Right", StringTypeName(), Localizer2.GetLocalizedString("4393")).AddParameter("text", StringTypeName(), textDescription).AddParameter("length", IntegerTypeName(), Localizer2.GetLocalizedString("4392")),
+				new FunctionDescriptor("SubString", StringTypeName(), Localizer2.GetLocalizedString("3889")).AddParameter("text", StringTypeName(), textDescription).AddParameter("startIndex", IntegerTypeName(), Localizer2.GetLocalizedString("8289")).AddOptionalParameter("length", IntegerTypeName(), Localizer2.GetLocalizedString("6435")),
+				new FunctionDescriptor("Replace", StringTypeName(), Localizer2.GetLocalizedString("6483")).AddParameter("text", StringTypeName(), textDescription).AddParameter("oldValue", StringTypeName(), Localizer2.GetLocalizedString("3370")).AddParameter("newValue", StringTypeName(), Localizer2.GetLocalizedString("3785")),
 				FunctionDescriptor.CreateLookup(false),
 				FunctionDescriptor.CreateCondition(StringTypeName()),
 				new FunctionDescriptor("If", DoubleTypeName(), Localizer2.GetLocalizedString("5328")).AddParameter("leftvar=rightvar", "bool", HttpUtility.HtmlEncode(Localizer2.GetLocalizedString("4468"))).AddParameter("firstExpr", DoubleTypeName(), Localizer2.GetLocalizedString("169")).AddParameter("secondExpr", DoubleTypeName(), Localizer2.GetLocalizedString("7775"))
@@ -517,11 +517,11 @@ public partial class FormReplace : HelpAwareForm
 		parent.SizeChanged += delegate(object sender, EventArgs e)
 		{
 			Control control = (Control)sender;
-			foreach (Control control2 in control.Controls)
+			foreach (Control child in control.Controls)
 			{
-				if (control2 is RichTextBox)
+				if (child is RichTextBox)
 				{
-					RichTextBox richTextBox = (RichTextBox)control2;
+					RichTextBox richTextBox = (RichTextBox)child;
 					richTextBox.Width = control.Width;
 					richTextBox.Height = control.Height - 16;
 					richTextBox.RightMargin = richTextBox.Width - 8;
@@ -633,10 +633,10 @@ public partial class FormReplace : HelpAwareForm
 			this.mainToolbar.Tag = null;
 			return;
 		}
-		NPopup nPopup2 = this.editorToolbar.Tag as NPopup;
-		if (nPopup2 != null)
+		NPopup popup = this.editorToolbar.Tag as NPopup;
+		if (popup != null)
 		{
-			nPopup2.Close();
+			popup.Close();
 			this.editorToolbar.Tag = null;
 			return;
 		}
@@ -644,8 +644,8 @@ public partial class FormReplace : HelpAwareForm
 		// ignored, so a held or double-pressed Escape does not go on to close the form. The
 		// timestamp is set only when the popup is hidden; other Escape actions do not update it.
 		DateTime now = DateTime.Now;
-		TimeSpan timeSpan = now - this.lastEscapeTime;
-		if (timeSpan.TotalSeconds < 0.3)
+		TimeSpan sinceLastEscape = now - this.lastEscapeTime;
+		if (sinceLastEscape.TotalSeconds < 0.3)
 		{
 			return;
 		}

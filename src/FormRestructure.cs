@@ -381,16 +381,16 @@ public class FormRestructure : HelpAwareForm
 		this.Controls.Add(this.unitsToolbar);
 		this.onePanelCommand = new NCommand();
 		this.onePanelCommand.Properties.TooltipHeading = false;
-		this.onePanelCommand.Properties.Text = FieldCatalog.smethod_3() + FieldCatalog.smethod_4();
+		this.onePanelCommand.Properties.Text = FieldCatalog.GetLetterX() + FieldCatalog.GetSquaredText();
 		this.onePanelCommand.Properties.TooltipText = Localizer2.GetLocalizedString("2772") + AppConstants.WordSpacing() + 2.ToString();
-		this.onePanelCommand.Properties.Tag = FieldCatalog.smethod_4();
+		this.onePanelCommand.Properties.Tag = FieldCatalog.GetSquaredText();
 		this.onePanelCommand.Properties.Style = CommandStyle.Check;
 		this.onePanelCommand.Click += new CommandEventHandler(this.twoPanelCommand_Click);
 		this.unitsToolbar.Commands.Add(this.onePanelCommand);
 		this.twoPanelCommand = new NCommand();
 		this.twoPanelCommand.Properties.TooltipHeading = false;
-		this.twoPanelCommand.Properties.Text = FieldCatalog.smethod_3() + FieldCatalog.smethod_5();
-		this.twoPanelCommand.Properties.Tag = FieldCatalog.smethod_5();
+		this.twoPanelCommand.Properties.Text = FieldCatalog.GetLetterX() + FieldCatalog.GetCubedText();
+		this.twoPanelCommand.Properties.Tag = FieldCatalog.GetCubedText();
 		this.twoPanelCommand.Properties.Style = CommandStyle.Check;
 		this.twoPanelCommand.Click += new CommandEventHandler(this.twoPanelCommand_Click);
 		this.twoPanelCommand.Properties.TooltipText = Localizer2.GetLocalizedString("2772") + AppConstants.WordSpacing() + 3.ToString();
@@ -975,12 +975,12 @@ public class FormRestructure : HelpAwareForm
 					int layerIndex = this.formMain.GetLayerNameIndex(this.layer.Name);
 					if (layerIndex == 0)
 					{
-						if (field.LongName == FieldCatalog.smethod_30()[23].string_0)
+						if (field.LongName == FieldCatalog.GetSubcatchmentFields()[23].CaptionText)
 						{
 							locked = true;
 						}
 					}
-					else if (layerIndex == 5 && field.LongName == FieldCatalog.smethod_47()[28].string_0)
+					else if (layerIndex == 5 && field.LongName == FieldCatalog.ConduitFields()[28].CaptionText)
 					{
 						locked = true;
 					}
@@ -1033,18 +1033,18 @@ public class FormRestructure : HelpAwareForm
 		// description is picked by UnitSystem.
 		if (this.formMain.IsSwmmEngine() && this.formMain.gclass1_0 != null && this.formMain.GetProject() != null && this.lstFields.IsEditable && AppHelpers.EqualsIgnoreCaseTrimmed(this.layer.Name, AppConstants.ObjectTypeNames[4]) && SwmmVersions.GetNumber(this.formMain.gclass1_0.swmmVersion) > 51006.0)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.smethod_44()[0].string_1))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.GetSeepageLossFields()[0].ShortName))
 			{
-				text = FieldCatalog.smethod_45()[0] + FieldCatalog.smethod_44()[0].string_5[(int)this.formMain.GetProject().UnitSystem];
+				text = FieldCatalog.GetSeepageLossCaptions()[0] + FieldCatalog.GetSeepageLossFields()[0].Suffixes[(int)this.formMain.GetProject().UnitSystem];
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.smethod_44()[1].string_1))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.GetSeepageLossFields()[1].ShortName))
 			{
-				text = FieldCatalog.smethod_45()[1];
-				text = string.Format(text, FieldCatalog.smethod_44()[1].string_5[(int)this.formMain.GetProject().UnitSystem]);
+				text = FieldCatalog.GetSeepageLossCaptions()[1];
+				text = string.Format(text, FieldCatalog.GetSeepageLossFields()[1].Suffixes[(int)this.formMain.GetProject().UnitSystem]);
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.smethod_44()[2].string_1))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(field.Name, FieldCatalog.GetSeepageLossFields()[2].ShortName))
 			{
-				text = FieldCatalog.smethod_45()[2];
+				text = FieldCatalog.GetSeepageLossCaptions()[2];
 				units = string.Empty;
 			}
 		}

@@ -507,7 +507,7 @@ public class FormRunSWMM5Client : Form
         try
         {
             DeriveSettings settings = new DeriveSettings(null);
-            settings.LoadFromLines(project, project.method_237());
+            settings.LoadFromLines(project, project.ReadDeriveSettings());
             FileType fileType;
             bool checkResult;
             settings.RunChecks(out fileType, out checkResult);
@@ -576,8 +576,8 @@ public class FormRunSWMM5Client : Form
                 var eldoc = new ProjectInputReader(AppContext.MainForm);
                 eldoc.method_11(this.inputFile, 1, false);
                 PCSWMM.TProject engProject = eldoc.Project();
-                this.startDateTime = engProject.Options.method_23(true);
-                System.DateTime dateTime = engProject.Options.method_25(true);
+                this.startDateTime = engProject.Options.GetSimulationStart(true);
+                System.DateTime dateTime = engProject.Options.GetSimulationEnd(true);
                 TimeSpan timeSpan = dateTime - this.startDateTime;
                 this.simulationSeconds = timeSpan.TotalSeconds;
                 // A zero-length simulation would divide progress into zero-sized steps, so it is

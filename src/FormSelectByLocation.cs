@@ -171,10 +171,10 @@ public class FormSelectByLocation : HelpAwareForm
         // centred on the combo.
         if (Localizer2.GetLanguage() == Localizer2.Languages.French)
         {
-            int num = caption.IndexOf("de ");
-            if (num > 0)
+            int prefixIndex = caption.IndexOf("de ");
+            if (prefixIndex > 0)
             {
-                caption = caption.Substring(0, num) + "\r\n" + caption.Substring(num);
+                caption = caption.Substring(0, prefixIndex) + "\r\n" + caption.Substring(prefixIndex);
                 lblDstLayer.Text = caption;
                 lblDstLayer.Top = cmbDstLayer.Top - (lblDstLayer.Height - cmbDstLayer.Height) / 2;
             }

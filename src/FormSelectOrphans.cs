@@ -27,10 +27,10 @@ public class FormSelectOrphans : HelpAwareForm
     /// </summary>
     private TGIS_Shape GetShapeForItem(ListViewItem item)
     {
-        int num = (int)item.Tag;
-        if (num == -8)
+        int typeIndex = (int)item.Tag;
+        if (typeIndex == -8)
             return formMain.method_11().GetShape(item);
-        return formMain.FindShapeForItem(num, item);
+        return formMain.FindShapeForItem(typeIndex, item);
     }
     /// <summary>
     /// Returns true if at least one object was deleted, so the caller knows whether the map and
@@ -38,16 +38,16 @@ public class FormSelectOrphans : HelpAwareForm
     /// </summary>
     private bool DeleteItems(List<ListViewItem> items)
     {
-        bool flag = false;
+        bool deletedAny = false;
         PCSWMM.TBaseProject project = formMain.GetActiveProject();
         for (int i = 0; i < items.Count; i++)
         {
             int typeIndex = (int)items[i].Tag;
             string name = items[i].SubItems[0].Text;
             if (DeleteObject(project, typeIndex, name))
-                flag = true;
+                deletedAny = true;
         }
-        return flag;
+        return deletedAny;
     }
     /// <summary>
     /// When every row was chosen the list is cleared in one step. Otherwise rows are removed from
@@ -80,30 +80,30 @@ public class FormSelectOrphans : HelpAwareForm
             formMain.method_11().RemoveId(name);
             return true;
         }
-        TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerNames[typeIndex]);
-        if (tgis_LayerVector == null)
+        TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerNames[typeIndex]);
+        if (layer == null)
             return false;
-        int num = formMain.AdjustTypeIndex(typeIndex);
+        int listIndex = formMain.AdjustTypeIndex(typeIndex);
         // Project lists are indexed by the adjusted type index, while layerNames and struct37_0
         // use the raw type index. Mixing the two would remove the object from the wrong list.
-        project.Lists[num].Remove(name);
-        long num2 = formMain.struct37_0[typeIndex].method_10(name);
+        project.Lists[listIndex].Remove(name);
+        long uid = formMain.struct37_0[typeIndex].method_10(name);
         // A positive id from the name index means the shape can be deleted through GIStable.
         // Otherwise the shape is looked up by its Name attribute.
-        if (num2 > 0L)
+        if (uid > 0L)
         {
-            if (formMain.GIStable.method_91(tgis_LayerVector.Name))
-                formMain.GIStable.method_83(num2);
+            if (formMain.GIStable.method_91(layer.Name))
+                formMain.GIStable.method_83(uid);
         }
         else
         {
             // Single quotes are doubled so a name such as O'Brien stays one SQL-style string
             // literal in the FindFirst filter instead of ending it early.
             string quotedName = name == null ? name : name.Replace("'", "''");
-            var tgis_Shape = tgis_LayerVector.FindFirst(TGIS_Utils.GisWholeWorld(), "Name = '" + quotedName + "'");
-            if (tgis_Shape != null)
+            var shape = layer.FindFirst(TGIS_Utils.GisWholeWorld(), "Name = '" + quotedName + "'");
+            if (shape != null)
             {
-                tgis_LayerVector.Delete(tgis_Shape.Uid);
+                layer.Delete(shape.Uid);
             }
         }
         return true;
@@ -112,22 +112,22 @@ public class FormSelectOrphans : HelpAwareForm
     {
         try
         {
-            string text = AppConstants.ObjectTypeNames[0];
-            TGIS_LayerVector tgis_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(text);
-            if (tgis_LayerVector == null)
+            string layerName = AppConstants.ObjectTypeNames[0];
+            TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerName);
+            if (layer == null)
             {
-                report.AppendLine(string.Format(Localizer2.GetLocalizedString("1924"), text));
+                report.AppendLine(string.Format(Localizer2.GetLocalizedString("1924"), layerName));
                 return;
             }
             // The progress total comes from project list 3, while the loop walks the shape index
             // for type 0, so the bar can finish short of or past its total.
-            ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("6891"), text), formMain.GetProject().Lists[3].Count, false);
+            ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("6891"), layerName), formMain.GetProject().Lists[3].Count, false);
             // The layer header goes into the report only once, before the first orphan, so a layer
             // with no orphans adds no header.
-            bool flag = true;
-            foreach (KeyValuePair<string, NamedShapeRef> current in formMain.struct37_0[0].method_1())
+            bool isFirstOrphan = true;
+            foreach (KeyValuePair<string, NamedShapeRef> entry in formMain.struct37_0[0].method_1())
             {
-                TGIS_Shape shape = tgis_LayerVector.GetShape(current.Value.Uid);
+                TGIS_Shape shape = layer.GetShape(entry.Value.Uid);
                 if (shape != null)
                 {
                     string outlet = AppHelpers.GetShapeFieldString(shape, "Outlet");
@@ -135,10 +135,10 @@ public class FormSelectOrphans : HelpAwareForm
                     // Only when both checks fail is the subcatchment an orphan.
                     if (string.IsNullOrEmpty(outlet) || (!formMain.GetProject().vmethod_32(outlet) && !formMain.GetProject().method_36(outlet)))
                     {
-                        if (flag)
+                        if (isFirstOrphan)
                         {
-                            report.AppendLine(string.Format(layerHeaderFormat, text));
-                            flag = false;
+                            report.AppendLine(string.Format(layerHeaderFormat, layerName));
+                            isFirstOrphan = false;
                         }
                         string arg;
                         // "*" and an empty outlet share the "no outlet" reason. Any other value is
@@ -151,7 +151,7 @@ public class FormSelectOrphans : HelpAwareForm
                         {
                             arg = Localizer2.GetLocalizedString("6575");
                         }
-                        ListViewItem listViewItem = new ListViewItem(current.Key);
+                        ListViewItem listViewItem = new ListViewItem(entry.Key);
                         listViewItem.SubItems.Add(AppConstants.DisplayLabels()[0]);
                         listViewItem.SubItems.Add(arg);
                         listViewItem.Tag = 0;
@@ -159,7 +159,7 @@ public class FormSelectOrphans : HelpAwareForm
                         layerCounts[0]++;
                         // Names are padded to 20 characters and followed by a tab, so the text
                         // report lines up in two columns.
-                        report.AppendLine(string.Format("{0}\t{1}", AppHelpers.PadWithSpaces(20, current.Key), arg));
+                        report.AppendLine(string.Format("{0}\t{1}", AppHelpers.PadWithSpaces(20, entry.Key), arg));
                         ShapeExtensions.Select(shape);
                     }
                     // Only shapes that are found count toward progress. A missing shape is skipped
@@ -249,19 +249,19 @@ public class FormSelectOrphans : HelpAwareForm
     {
         // Select All gets 10 px of padding around its measured text and only ever grows, so a long
         // localized label is never clipped.
-        int num = AppHelpers.MeasureTextWidth(((Control)this.btnSelectAll).Text, ((Control)this.btnSelectAll).Font) + 10;
-        if (num > ((Control)this.btnSelectAll).Width)
+        int x = AppHelpers.MeasureTextWidth(((Control)this.btnSelectAll).Text, ((Control)this.btnSelectAll).Font) + 10;
+        if (x > ((Control)this.btnSelectAll).Width)
         {
-            ((Control)this.btnSelectAll).Width = num;
+            ((Control)this.btnSelectAll).Width = x;
         }
-        int num2 = this.lblNote.Location.X * 2 + this.lblNote.Width;
-        this.ClientSize = new Size(num2, ((Control)this.btnClose).Bounds.Bottom + 12);
-        num = num2 - 12 - ((Control)this.btnClose).Width;
-        ((Control)this.btnClose).Location = new Point(num, ((Control)this.btnClose).Location.Y);
-        num = num - 6 - ((Control)this.btnSelect).Width;
-        ((Control)this.btnSelect).Location = new Point(num, ((Control)this.btnSelect).Location.Y);
-        num = num - 6 - ((Control)this.btnBack).Width;
-        ((Control)this.btnBack).Location = new Point(num, ((Control)this.btnBack).Location.Y);
+        int clientWidth = this.lblNote.Location.X * 2 + this.lblNote.Width;
+        this.ClientSize = new Size(clientWidth, ((Control)this.btnClose).Bounds.Bottom + 12);
+        x = clientWidth - 12 - ((Control)this.btnClose).Width;
+        ((Control)this.btnClose).Location = new Point(x, ((Control)this.btnClose).Location.Y);
+        x = x - 6 - ((Control)this.btnSelect).Width;
+        ((Control)this.btnSelect).Location = new Point(x, ((Control)this.btnSelect).Location.Y);
+        x = x - 6 - ((Control)this.btnBack).Width;
+        ((Control)this.btnBack).Location = new Point(x, ((Control)this.btnBack).Location.Y);
         ((Control)this.grid).Width = this.lblNote.Width + 10;
         this.pnlResults.Width = this.lblNote.Width + this.lblNote.Location.X;
         if (this.pnlResults.Width > this.pnlMain.Width)
@@ -343,16 +343,16 @@ public class FormSelectOrphans : HelpAwareForm
         this.armCount = 0;
         try
         {
-            TGIS_LayerVector tgis_LayerVector;
-            if (this.formMain.method_11().IsEnabled() && this.formMain.method_11().imethod_10(out tgis_LayerVector))
+            TGIS_LayerVector armLayer;
+            if (this.formMain.method_11().IsEnabled() && this.formMain.method_11().imethod_10(out armLayer))
             {
-                List<long> list = AppHelpers.GetAllShapeIds(tgis_LayerVector);
-                for (int i = 0; i < list.Count; i++)
+                List<long> ids = AppHelpers.GetAllShapeIds(armLayer);
+                for (int i = 0; i < ids.Count; i++)
                 {
-                    string text = AppHelpers.GetShapeFieldString(tgis_LayerVector.GetShape(list[i]).MakeEditable(), "Outlet");
-                    if (!string.IsNullOrEmpty(text) && !(text == "*") && !this.armOutlets.ContainsKey(text))
+                    string outlet = AppHelpers.GetShapeFieldString(armLayer.GetShape(ids[i]).MakeEditable(), "Outlet");
+                    if (!string.IsNullOrEmpty(outlet) && !(outlet == "*") && !this.armOutlets.ContainsKey(outlet))
                     {
-                        this.armOutlets.Add(text, i);
+                        this.armOutlets.Add(outlet, i);
                     }
                 }
             }
@@ -440,45 +440,45 @@ public class FormSelectOrphans : HelpAwareForm
     /// </summary>
     private void FindInLayer(string layerName)
     {
-        int num = this.formMain.GetLayerNameIndex(layerName);
-        if (this.formMain.IsLayerTypeEnabled(num))
+        int layerIndex = this.formMain.GetLayerNameIndex(layerName);
+        if (this.formMain.IsLayerTypeEnabled(layerIndex))
         {
             this.FindOrphanNodes(layerName);
             return;
         }
-        if (this.formMain.IsLayerTypeExtended(num))
+        if (this.formMain.IsLayerTypeExtended(layerIndex))
         {
             this.FindOrphanLinks(layerName);
             return;
         }
-        if (this.formMain.IsSwmmEngine() && num == 0)
+        if (this.formMain.IsSwmmEngine() && layerIndex == 0)
         {
             this.FindOrphanSubcatchments();
         }
     }
     private void FindInCurrentLayer()
     {
-        string arg = Localizer2.GetLocalizedString("6881");
-        int num;
+        string emptyFormat = Localizer2.GetLocalizedString("6881");
+        int orphanCount;
         if (this.formMain.method_11().IsSubcatchmentLayer(this.formMain.GetCurrentLayer()))
         {
             this.FindOrphanArmSubcatchments();
             // Counts come from armCount for the ARM layer and from layerCounts for ordinary
             // layers.
-            num = this.armCount;
+            orphanCount = this.armCount;
         }
         else
         {
-            int num2 = this.formMain.GetLayerNameIndex(this.formMain.GetCurrentLayer().Name);
+            int layerIndex = this.formMain.GetLayerNameIndex(this.formMain.GetCurrentLayer().Name);
             this.FindInLayer(this.formMain.GetCurrentLayer().Name);
-            num = this.layerCounts[num2];
+            orphanCount = this.layerCounts[layerIndex];
         }
         if (((ListView)this.grid).Items.Count > 0)
         {
-            this.lblResultsSummary.Text = string.Format(Localizer2.GetLocalizedString("6889"), num, this.formMain.GetCurrentLayer().Caption);
+            this.lblResultsSummary.Text = string.Format(Localizer2.GetLocalizedString("6889"), orphanCount, this.formMain.GetCurrentLayer().Caption);
             return;
         }
-        this.lblResultsSummary.Text = string.Format(arg, this.formMain.GetCurrentLayer().Caption);
+        this.lblResultsSummary.Text = string.Format(emptyFormat, this.formMain.GetCurrentLayer().Caption);
     }
     /// <summary>
     /// If method_6 reports a busy state, the call is forwarded to it and the log is not written.
@@ -490,27 +490,27 @@ public class FormSelectOrphans : HelpAwareForm
             this.formMain.method_6().method_40();
             return;
         }
-        string text = this.report.ToString();
-        if (!string.IsNullOrEmpty(text))
+        string log = this.report.ToString();
+        if (!string.IsNullOrEmpty(log))
         {
-            this.formMain.WriteLogMessage(text, Localizer2.GetLocalizedString("6888"));
+            this.formMain.WriteLogMessage(log, Localizer2.GetLocalizedString("6888"));
         }
         ((Control)this.grid).Focus();
     }
     private void InsertLogHeader()
     {
-        string text = Localizer2.GetLocalizedString("6882");
-        string text2;
-        text2 = AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("6886"), this.formMain.gclass1_0.string_124);
+        string countFormat = Localizer2.GetLocalizedString("6882");
+        string header;
+        header = AppHelpers.BuildCopyrightLine(Localizer2.GetLocalizedString("6886"), this.formMain.gclass1_0.string_124);
         if (((ListView)this.grid).Items.Count > 0)
         {
-            text2 += string.Format(text, ((ListView)this.grid).Items.Count);
+            header += string.Format(countFormat, ((ListView)this.grid).Items.Count);
         }
         else
         {
-            text2 = text2 + this.noOrphansText + "\r\n\r\n";
+            header = header + this.noOrphansText + "\r\n\r\n";
         }
-        this.report.Insert(0, text2);
+        this.report.Insert(0, header);
     }
     /// <summary>
     /// Builds a summary such as "3 Junctions, 1 Conduits" from the non-zero counters, in layer
@@ -521,44 +521,44 @@ public class FormSelectOrphans : HelpAwareForm
     {
         if (((ListView)this.grid).Items.Count > 0)
         {
-            bool flag = true;
-            string text = "";
-            string text2;
+            bool isFirst = true;
+            string summary = "";
+            string itemFormat;
             if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
             {
-                text2 = "{0}" + PCSWMM.Properties.Resources.aCN + "{1}";
+                itemFormat = "{0}" + PCSWMM.Properties.Resources.aCN + "{1}";
             }
             else
             {
-                text2 = "{0} {1}";
+                itemFormat = "{0} {1}";
             }
             for (int i = 0; i < this.layerCounts.Length; i++)
             {
                 if (this.layerCounts[i] > 0)
                 {
-                    if (flag)
+                    if (isFirst)
                     {
-                        text = string.Format(text2, this.layerCounts[i], this.formMain.GetLongNameAt(i));
-                        flag = false;
+                        summary = string.Format(itemFormat, this.layerCounts[i], this.formMain.GetLongNameAt(i));
+                        isFirst = false;
                     }
                     else
                     {
-                        text = text + AppConstants.CommaSeparator() + string.Format(text2, this.layerCounts[i], this.formMain.GetLongNameAt(i));
+                        summary = summary + AppConstants.CommaSeparator() + string.Format(itemFormat, this.layerCounts[i], this.formMain.GetLongNameAt(i));
                     }
                 }
             }
             if (this.armCount > 0)
             {
-                if (flag)
+                if (isFirst)
                 {
-                    text = string.Format(text2, this.armCount, ArmLayerController.savedLayerName);
+                    summary = string.Format(itemFormat, this.armCount, ArmLayerController.savedLayerName);
                 }
                 else
                 {
-                    text = text + AppConstants.CommaSeparator() + string.Format(text2, this.armCount, ArmLayerController.savedLayerName);
+                    summary = summary + AppConstants.CommaSeparator() + string.Format(itemFormat, this.armCount, ArmLayerController.savedLayerName);
                 }
             }
-            this.lblResultsSummary.Text = string.Format(Localizer2.GetLocalizedString("6890"), ((ListView)this.grid).Items.Count) + text;
+            this.lblResultsSummary.Text = string.Format(Localizer2.GetLocalizedString("6890"), ((ListView)this.grid).Items.Count) + summary;
             return;
         }
         this.lblResultsSummary.Text = this.noOrphansText;
@@ -572,24 +572,24 @@ public class FormSelectOrphans : HelpAwareForm
     {
         this.pnlResults.BringToFront();
         this.pnlResults.Location = AppHelpers.ScalePoint(18, 18);
-        int num = ((Control)this.btnSelectAll).Bounds.Right + 6;
-        if (num < ((Control)this.btnBack).Location.X)
+        int left = ((Control)this.btnSelectAll).Bounds.Right + 6;
+        if (left < ((Control)this.btnBack).Location.X)
         {
-            num = ((Control)this.btnBack).Location.X;
+            left = ((Control)this.btnBack).Location.X;
         }
         int y = ((Control)this.btnDelete).Location.Y;
-        ((Control)this.btnBack).Location = new Point(num, y);
-        num += ((Control)this.btnBack).Width + 6;
-        ((Control)this.btnSelect).Location = new Point(num, y);
-        num += ((Control)this.btnSelect).Width + 6;
-        ((Control)this.btnClose).Location = new Point(num, y);
+        ((Control)this.btnBack).Location = new Point(left, y);
+        left += ((Control)this.btnBack).Width + 6;
+        ((Control)this.btnSelect).Location = new Point(left, y);
+        left += ((Control)this.btnSelect).Width + 6;
+        ((Control)this.btnClose).Location = new Point(left, y);
         this.ClientSize = new Size(((Control)this.btnClose).Bounds.Right + 12, ((Control)this.btnClose).Bounds.Bottom + 12);
         this.pnlResults.Visible = true;
         this.pnlResults.BringToFront();
         this.ShowResults(true);
-        num = (Screen.PrimaryScreen.WorkingArea.Width - base.Width) / 2;
+        left = (Screen.PrimaryScreen.WorkingArea.Width - base.Width) / 2;
         y = (Screen.PrimaryScreen.WorkingArea.Height - base.Height) / 2;
-        base.Location = new Point(num, y);
+        base.Location = new Point(left, y);
         this.btnSelect.Text = this.showLogText;
         this.lblNote.Visible = false;
         base.Refresh();
@@ -601,11 +601,11 @@ public class FormSelectOrphans : HelpAwareForm
     /// </summary>
     private void ResizeColumns()
     {
-        int num = ((Control)this.grid).Width / 2;
-        ((ListView)this.grid).Columns[2].Width = num;
-        num = (num - 18) / 2;
-        ((ListView)this.grid).Columns[0].Width = num;
-        ((ListView)this.grid).Columns[1].Width = num;
+        int width = ((Control)this.grid).Width / 2;
+        ((ListView)this.grid).Columns[2].Width = width;
+        width = (width - 18) / 2;
+        ((ListView)this.grid).Columns[0].Width = width;
+        ((ListView)this.grid).Columns[1].Width = width;
     }
     /// <summary>
     /// A link is an orphan when its inlet node, or failing that its outlet node, is empty or not a
@@ -711,7 +711,7 @@ public class FormSelectOrphans : HelpAwareForm
     private void FindOrphanNodes(string layerName)
     {
         PCSWMM.TBaseProject project = this.formMain.GetActiveProject();
-        string text = Localizer2.GetLocalizedString("6896");
+        string orphanLabel = Localizer2.GetLocalizedString("6896");
         try
         {
             TGIS_LayerVector layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(layerName);
@@ -720,35 +720,35 @@ public class FormSelectOrphans : HelpAwareForm
                 this.report.AppendLine(string.Format(Localizer2.GetLocalizedString("1924"), layerName));
                 return;
             }
-            int num = this.formMain.GetLayerNameIndex(layerName);
-            int num2 = this.formMain.AdjustTypeIndex(num);
-            ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("6891"), layerName), project.Lists[num2].Count, false);
-            bool flag = true;
-            foreach (KeyValuePair<string, PCSWMM.TObject> current in project.Lists[num2])
+            int layerIndex = this.formMain.GetLayerNameIndex(layerName);
+            int listIndex = this.formMain.AdjustTypeIndex(layerIndex);
+            ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("6891"), layerName), project.Lists[listIndex].Count, false);
+            bool isFirstOrphan = true;
+            foreach (KeyValuePair<string, PCSWMM.TObject> entry in project.Lists[listIndex])
             {
-                PCSWMM.TBaseNode node = (PCSWMM.TBaseNode)current.Value;
+                PCSWMM.TBaseNode node = (PCSWMM.TBaseNode)entry.Value;
                 if (node.Links.Count == 0)
                 {
-                    if (this.formMain.IsSwmmEngine() && num2 == 5 && (((PCSWMM.TNode)node).HasOutletSubs || this.armOutlets.ContainsKey(node.ID)))
+                    if (this.formMain.IsSwmmEngine() && listIndex == 5 && (((PCSWMM.TNode)node).HasOutletSubs || this.armOutlets.ContainsKey(node.ID)))
                     {
                         continue;
                     }
-                    if (flag)
+                    if (isFirstOrphan)
                     {
                         this.report.AppendLine(string.Format(this.layerHeaderFormat, layerName));
-                        flag = false;
+                        isFirstOrphan = false;
                     }
                     ListViewItem listViewItem = new ListViewItem(node.ID);
-                    listViewItem.SubItems.Add(this.formMain.GetShortNameAt(num));
-                    listViewItem.SubItems.Add(text);
-                    listViewItem.Tag = num;
+                    listViewItem.SubItems.Add(this.formMain.GetShortNameAt(layerIndex));
+                    listViewItem.SubItems.Add(orphanLabel);
+                    listViewItem.Tag = layerIndex;
                     ((ListView)this.grid).Items.Add(listViewItem);
-                    this.layerCounts[num]++;
-                    this.report.AppendLine(string.Format("{0}\t{1}", AppHelpers.PadWithSpaces(20, node.ID), text));
-                    TGIS_Shape tgis_Shape = node.GetShape();
-                    if (tgis_Shape != null)
+                    this.layerCounts[layerIndex]++;
+                    this.report.AppendLine(string.Format("{0}\t{1}", AppHelpers.PadWithSpaces(20, node.ID), orphanLabel));
+                    TGIS_Shape shape = node.GetShape();
+                    if (shape != null)
                     {
-                        ShapeExtensions.Select(tgis_Shape);
+                        ShapeExtensions.Select(shape);
                     }
                 }
                 progress.Increment(0);
@@ -772,19 +772,19 @@ public class FormSelectOrphans : HelpAwareForm
             // Resets the counter so that running this from the current-layer path does not add to
             // an earlier count.
             this.armCount = 0;
-            string text = "ARM Subcatchments";
+            string layerName = "ARM Subcatchments";
             if (this.formMain.method_11().IsEnabled())
             {
-                layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(text);
+                layer = (TGIS_LayerVector)this.formMain.tgis_ViewerWnd_0.Get(layerName);
             }
             if (layer == null)
             {
-                this.report.AppendLine(string.Format(Localizer2.GetLocalizedString("1924"), text));
+                this.report.AppendLine(string.Format(Localizer2.GetLocalizedString("1924"), layerName));
                 return;
             }
             List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
-            ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("6891"), text), shapeIds.Count, false);
-            bool flag = true;
+            ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("6891"), layerName), shapeIds.Count, false);
+            bool isFirstOrphan = true;
             for (int i = 0; i < shapeIds.Count; i++)
             {
                 TGIS_Shape shape = layer.GetShape(shapeIds[i]);
@@ -792,10 +792,10 @@ public class FormSelectOrphans : HelpAwareForm
                 string outlet = AppHelpers.GetShapeFieldString(shape, "Outlet");
                 if (string.IsNullOrEmpty(outlet) || !this.formMain.GetProject().method_36(outlet))
                 {
-                    if (flag)
+                    if (isFirstOrphan)
                     {
-                        this.report.AppendLine(string.Format(this.layerHeaderFormat, text));
-                        flag = false;
+                        this.report.AppendLine(string.Format(this.layerHeaderFormat, layerName));
+                        isFirstOrphan = false;
                     }
                     string reason;
                     if (!string.IsNullOrEmpty(outlet) && !AppHelpers.EqualsIgnoreCaseTrimmed(outlet, "*"))
@@ -834,21 +834,21 @@ public class FormSelectOrphans : HelpAwareForm
     {
         if (!this.formMain.method_6().method_0() && !this.formMain.method_6().method_1())
         {
-            List<ListViewItem> list = ShapeSelection.GetSelectedItems(this.grid);
-            if (list.Count == 0)
+            List<ListViewItem> selectedItems = ShapeSelection.GetSelectedItems(this.grid);
+            if (selectedItems.Count == 0)
             {
                 return;
             }
-            if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("6804"), list.Count), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
+            if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("6804"), selectedItems.Count), MessageButtons.YesNo, MessageBoxIcon.Question) != PCSWMM.Utility.DlgResult.Yes)
             {
                 ((Control)this.grid).Focus();
                 return;
             }
             try
             {
-                bool flag = this.DeleteItems(list);
-                this.RemoveItems(list);
-                if (flag)
+                bool deletedAny = this.DeleteItems(selectedItems);
+                this.RemoveItems(selectedItems);
+                if (deletedAny)
                 {
                     ViewerExtensions.InvalidateMapSafe(this.formMain.tgis_ViewerWnd_0);
                     this.formMain.RefreshStatusSafe(true);

@@ -491,7 +491,7 @@ public partial class FormSensitivity : Form
                 if (selectedTypes[pass])
                 {
                     nSeries = pass + 3;
-                    MainForm.class26_0.method_23(nSeries, stringBuilder);
+                    MainForm.class26_0.WritePageTable(nSeries, stringBuilder);
                 }
                 text = stringBuilder.ToString();
                 if (!string.IsNullOrEmpty(text))

@@ -126,9 +126,9 @@ public class FormSetConduitOffset : HelpAwareForm
         // Case-insensitive, so a layer field differing only in case from a catalog name is still
         // excluded.
         Dictionary<string, string> excludedFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        for (int i = 0; i < FieldCatalog.smethod_47().Length; i++)
+        for (int i = 0; i < FieldCatalog.ConduitFields().Length; i++)
         {
-            item = FieldCatalog.smethod_47()[i].method_7();
+            item = FieldCatalog.ConduitFields()[i].GetLayerFieldName();
             excludedFields.Add(item, item);
         }
         this.conduitLayer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
@@ -144,7 +144,7 @@ public class FormSetConduitOffset : HelpAwareForm
             Dictionary<string, string> mappedFields = null;
             // The loop below assumes this call leaves mappedFields non-null; otherwise the foreach
             // throws.
-            FieldCatalog.smethod_82(this.conduitLayer, ref mappedFields);
+            FieldCatalog.GetReadOnlyFieldNames(this.conduitLayer, ref mappedFields);
             foreach (KeyValuePair<string, string> pair2 in mappedFields)
             {
                 // Keys are the mapped layer field names (the pair's Value). The ContainsKey check

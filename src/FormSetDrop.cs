@@ -254,12 +254,12 @@ public class FormSetDrop : HelpAwareForm
             var row2 = new AngleRow();
             try
             {
-                row2.double_0 = Convert.ToDouble(array[0]);
-                row2.double_1 = Convert.ToDouble(array[1]);
-                row2.double_2 = Convert.ToDouble(array[2]);
-                if (row2.double_0 >= 0.0 && row2.double_0 <= 180.0 && !sortedList.ContainsKey(row2.double_0))
+                row2.Angle = Convert.ToDouble(array[0]);
+                row2.Drop = Convert.ToDouble(array[1]);
+                row2.Loss = Convert.ToDouble(array[2]);
+                if (row2.Angle >= 0.0 && row2.Angle <= 180.0 && !sortedList.ContainsKey(row2.Angle))
                 {
-                    sortedList.Add(row2.double_0, row2);
+                    sortedList.Add(row2.Angle, row2);
                 }
             }
             catch
@@ -276,9 +276,9 @@ public class FormSetDrop : HelpAwareForm
             object[] values = new object[grid.Columns.Count];
             foreach (var row3 in sortedList.Values)
             {
-                values[0] = row3.double_0;
-                values[1] = row3.double_1;
-                values[2] = row3.double_2;
+                values[0] = row3.Angle;
+                values[1] = row3.Drop;
+                values[2] = row3.Loss;
                 grid.Rows.Add(values);
             }
             num = 10 - grid.Rows.Count;
@@ -698,7 +698,7 @@ public class FormSetDrop : HelpAwareForm
     private void ApplyResults()
     {
         var errors = new StringBuilder();
-        string lossField = FieldCatalog.smethod_47()[12].string_1;
+        string lossField = FieldCatalog.ConduitFields()[12].ShortName;
         var conduitsLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
         List<TField> lossFields = LayerFieldConfig.GetFieldsByAttribute(conduitsLayer, lossField);
         List<TField> offsetFields = LayerFieldConfig.GetFieldsByAttribute(conduitsLayer, "OutOffset");
@@ -820,7 +820,7 @@ public class FormSetDrop : HelpAwareForm
             var list = new List<string>();
             if (calculateLosses)
             {
-                list.Add(FieldCatalog.smethod_47()[12].string_1);
+                list.Add(FieldCatalog.ConduitFields()[12].ShortName);
             }
             if (calculateOffsets)
             {
@@ -1288,24 +1288,24 @@ public class FormSetDrop : HelpAwareForm
         // With rows at 0, 45 and 90, a bend of 30 takes the 45 row, and a bend of 45 also takes
         // the 45 row.
         int last = angleRows.Count - 1;
-        if (angle >= angleRows[last].double_0)
+        if (angle >= angleRows[last].Angle)
         {
-            drop = angleRows[last].double_1;
-            loss = angleRows[last].double_2;
+            drop = angleRows[last].Drop;
+            loss = angleRows[last].Loss;
         }
-        else if (angle <= angleRows[0].double_0)
+        else if (angle <= angleRows[0].Angle)
         {
-            drop = angleRows[0].double_1;
-            loss = angleRows[0].double_2;
+            drop = angleRows[0].Drop;
+            loss = angleRows[0].Loss;
         }
         else
         {
             for (int i = 1; i < angleRows.Count; i++)
             {
-                if (angle > angleRows[i - 1].double_0 && !(angle > angleRows[i].double_0))
+                if (angle > angleRows[i - 1].Angle && !(angle > angleRows[i].Angle))
                 {
-                    drop = angleRows[i].double_1;
-                    loss = angleRows[i].double_2;
+                    drop = angleRows[i].Drop;
+                    loss = angleRows[i].Loss;
                     break;
                 }
             }
@@ -2119,19 +2119,19 @@ public class FormSetDrop : HelpAwareForm
             AngleRow bendAngle = new AngleRow();
             try
             {
-                bendAngle.double_0 = Convert.ToDouble(grid.Rows[i].Cells[0].Value);
-                bendAngle.double_1 = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[1].Value);
-                bendAngle.double_2 = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[2].Value);
-                if (!(bendAngle.double_0 < 0.0) && bendAngle.double_0 <= 180.0)
+                bendAngle.Angle = Convert.ToDouble(grid.Rows[i].Cells[0].Value);
+                bendAngle.Drop = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[1].Value);
+                bendAngle.Loss = AppHelpers.ToDoubleOrZero(grid.Rows[i].Cells[2].Value);
+                if (!(bendAngle.Angle < 0.0) && bendAngle.Angle <= 180.0)
                 {
-                    if (sortedList.ContainsKey(bendAngle.double_0))
+                    if (sortedList.ContainsKey(bendAngle.Angle))
                     {
                         grid.ClearSelection();
                         grid.Rows[i].Selected = true;
                         FormMessage.ShowTextWithCaptionAndIcon(Localizer2.GetLocalizedString("6958"), Text, MessageBoxIcon.Hand);
                         return false;
                     }
-                    sortedList.Add(bendAngle.double_0, bendAngle);
+                    sortedList.Add(bendAngle.Angle, bendAngle);
                 }
                 else
                 {
@@ -2160,7 +2160,7 @@ public class FormSetDrop : HelpAwareForm
         AppHelpers.DeleteRegistryKey(null, DropAnglesKey);
         for (int i = 0; i < angleRows.Count; i++)
         {
-            AppHelpers.WriteRegistryString(null, DropAnglesKey, string.Format("row{0}", i), string.Format("{0} {1} {2}", angleRows[i].double_0, angleRows[i].double_1, angleRows[i].double_2));
+            AppHelpers.WriteRegistryString(null, DropAnglesKey, string.Format("row{0}", i), string.Format("{0} {1} {2}", angleRows[i].Angle, angleRows[i].Drop, angleRows[i].Loss));
         }
         return angleRows.Count > 0;
     }

@@ -1037,15 +1037,15 @@ public class FormSetRim : HelpAwareForm
 		{
 			if (this.positiveDepthCount > 0)
 			{
-				report = string.Concat(report, string.Format(this.matchedTitleFormat, this.positiveDepthCount, FieldCatalog.smethod_34().string_0), string.Format(this.matchedHeaderFormat, this.flagSettingKey), this.positiveDepthReport.ToString());
+				report = string.Concat(report, string.Format(this.matchedTitleFormat, this.positiveDepthCount, FieldCatalog.GetRimElevationDefinition().CaptionText), string.Format(this.matchedHeaderFormat, this.flagSettingKey), this.positiveDepthReport.ToString());
 			}
 			if (this.interpolatedCount > 0)
 			{
-				report = string.Concat(report, string.Format(this.interpolatedTitleFormat, this.interpolatedCount, FieldCatalog.smethod_34().string_0), string.Format(this.interpolatedHeaderFormat, this.flagSettingKey), this.interpolatedReport.ToString());
+				report = string.Concat(report, string.Format(this.interpolatedTitleFormat, this.interpolatedCount, FieldCatalog.GetRimElevationDefinition().CaptionText), string.Format(this.interpolatedHeaderFormat, this.flagSettingKey), this.interpolatedReport.ToString());
 			}
 			if (this.negativeDepthCount > 0)
 			{
-				report = string.Concat(report, string.Format(this.negativeDepthTitleFormat, this.negativeDepthCount, FieldCatalog.smethod_34().string_0), string.Format(this.negativeDepthHeaderFormat, this.flagSettingKey), this.negativeDepthReport.ToString());
+				report = string.Concat(report, string.Format(this.negativeDepthTitleFormat, this.negativeDepthCount, FieldCatalog.GetRimElevationDefinition().CaptionText), string.Format(this.negativeDepthHeaderFormat, this.flagSettingKey), this.negativeDepthReport.ToString());
 			}
 			string errors = this.errorReport.ToString();
 			if (!string.IsNullOrEmpty(errors))

@@ -171,7 +171,7 @@ public class FormSetSlope : HelpAwareForm
         // Both maps ignore case, so a field name is skipped whatever its casing.
         var asInternalFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         var asInternalFieldNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        FieldCatalog.smethod_74(subctch, ref asInternalFields, true);
+        FieldCatalog.GetLayerFieldNames(subctch, ref asInternalFields, true);
         // The map is inverted so fields can be looked up by their value; if two keys share a
         // value, Add throws.
         foreach (KeyValuePair<string, string> forAsInternalFieldNames in asInternalFields)

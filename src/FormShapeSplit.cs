@@ -969,9 +969,9 @@ public class FormShapeSplit : UserControl
       bool first = true;
       bool addIncOutgng = false;
 
-      string f_out = FieldCatalog.smethod_47()[12].string_1;
-      string f_in = FieldCatalog.smethod_47()[11].string_1;
-      string f_meas = FieldCatalog.smethod_47()[13].string_1;
+      string f_out = FieldCatalog.ConduitFields()[12].ShortName;
+      string f_in = FieldCatalog.ConduitFields()[11].ShortName;
+      string f_meas = FieldCatalog.ConduitFields()[13].ShortName;
 
       lastOutfall = spts[0];
       c = 1;

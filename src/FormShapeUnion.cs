@@ -598,7 +598,7 @@ public class FormShapeUnion : HelpAwareForm
         // X and Y are set from the merged centroid below, so they must not be averaged.
         list.Remove("X");
         list.Remove("Y");
-        string excludedName = FieldCatalog.smethod_30()[23].method_7();
+        string excludedName = FieldCatalog.GetSubcatchmentFields()[23].GetLayerFieldName();
 
         // In a subcatchment merge, the field at catalog index 23 is left out of aggregation,
         // because ApplyLidResults sets it to the merged LID count.
@@ -620,7 +620,7 @@ public class FormShapeUnion : HelpAwareForm
         // Attributes are copied from the largest shape first, and AggregateFieldValues then
         // overwrites the numeric fields, so this order must stay.
         VectorLayerExtensions.CopyShapeAttributes(layer, tgis_Shape, newShape);
-        System.Collections.Generic.Dictionary<string, string> vf = FieldCatalog.smethod_81(layer);
+        System.Collections.Generic.Dictionary<string, string> vf = FieldCatalog.GetReadOnlyFields(layer);
         this.AggregateFieldValues(layer, list2, newShape, list);
         string str = null;
         if (bool2)
@@ -824,9 +824,9 @@ public class FormShapeUnion : HelpAwareForm
             return;
         }
 
-        var areaAreteria = FieldCatalog.smethod_30()[15].method_7();
-        var lidsKey = FieldCatalog.smethod_30()[23].method_7();
-        var trackKey = FieldCatalog.smethod_30()[24].method_7();
+        var areaAreteria = FieldCatalog.GetSubcatchmentFields()[15].GetLayerFieldName();
+        var lidsKey = FieldCatalog.GetSubcatchmentFields()[23].GetLayerFieldName();
+        var trackKey = FieldCatalog.GetSubcatchmentFields()[24].GetLayerFieldName();
         TatukGIS.NDK.TGIS_LayerVector lyrProjectSubs = formMain.GetFirstLayer();
         var totalLidArea = Math.Round(GetLIDsArea(), 2);
         var totalArea = Math.Round(ConvertAreaUnits(AppHelpers.ToDoubleOrZero(shape.GetField("Area"))), 2);
@@ -922,7 +922,7 @@ public class FormShapeUnion : HelpAwareForm
     {
         string text;
         string result = string.Empty;
-        string areaKey = FieldCatalog.smethod_30()[15].method_7();
+        string areaKey = FieldCatalog.GetSubcatchmentFields()[15].GetLayerFieldName();
         lidAreas = new List<double>();
         lidUnits = new List<LidSection.TLIDUnit>();
         impervArea = 0;
@@ -1088,7 +1088,7 @@ public class FormShapeUnion : HelpAwareForm
     /// </summary>
     private void AggregateFieldValues(TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds, TatukGIS.NDK.TGIS_Shape targetShape, System.Collections.Generic.List<string> fields)
     {
-        System.Collections.Generic.Dictionary<string, string> layerProp = FieldCatalog.smethod_81(layer);
+        System.Collections.Generic.Dictionary<string, string> layerProp = FieldCatalog.GetReadOnlyFields(layer);
         int[] numericRoundFract = FormAreaWeighting.GetDecimalsOfFields(layer, fields);
         double[] array = this.GetShapeWeights(layer, shapeIds);
         System.Collections.Generic.Dictionary<string, int> dictPct = this.GetPercentFields();
@@ -1152,14 +1152,14 @@ public class FormShapeUnion : HelpAwareForm
         System.Collections.Generic.Dictionary<string, int> dictionary = new System.Collections.Generic.Dictionary<string, int>((System.Collections.Generic.IEqualityComparer<string>)System.StringComparer.InvariantCultureIgnoreCase);
         if (mergeSubcatchments)
         {
-            string string_ = FieldCatalog.smethod_30()[9].string_1;
+            string string_ = FieldCatalog.GetSubcatchmentFields()[9].ShortName;
             int value = 0;
             dictionary.Add(string_, value);
-            string_ = FieldCatalog.smethod_30()[10].string_1;
+            string_ = FieldCatalog.GetSubcatchmentFields()[10].ShortName;
             dictionary.Add(string_, value);
-            string_ = FieldCatalog.smethod_30()[17].string_1;
+            string_ = FieldCatalog.GetSubcatchmentFields()[17].ShortName;
             dictionary.Add(string_, value);
-            string_ = FieldCatalog.smethod_30()[15].string_1;
+            string_ = FieldCatalog.GetSubcatchmentFields()[15].ShortName;
             dictionary.Add(string_, value);
         }
         return dictionary;
@@ -1288,7 +1288,7 @@ public class FormShapeUnion : HelpAwareForm
             return;
         }
         System.Collections.Generic.List<ColumnInfo2> list = this.formMain.GIStable.method_63(layer, true, true);
-        System.Collections.Generic.Dictionary<string, string> dictionary = FieldCatalog.smethod_81(layer);
+        System.Collections.Generic.Dictionary<string, string> dictionary = FieldCatalog.GetReadOnlyFields(layer);
         System.Collections.Generic.Dictionary<string, int> fieldIndexMap = FormShapeUnion.BuildFieldIndexMap();
         bool flag;
         if (flag = ((this.records.Count > 1)))
@@ -1514,7 +1514,7 @@ public class FormShapeUnion : HelpAwareForm
             return;
         }
         System.Collections.Generic.List<ColumnInfo2> list = this.formMain.GIStable.method_63(LyrProjectSubs, true, true);
-        System.Collections.Generic.Dictionary<string, string> dictionary = FieldCatalog.smethod_81(LyrProjectSubs);
+        System.Collections.Generic.Dictionary<string, string> dictionary = FieldCatalog.GetReadOnlyFields(LyrProjectSubs);
         System.Collections.Generic.Dictionary<string, int> fieldIndexMap = FormShapeUnion.BuildFieldIndexMap();
         bool flag;
         // More than one cut point means more than one merge, each shown on its own tab. With a
@@ -1633,9 +1633,9 @@ public class FormShapeUnion : HelpAwareForm
         }
 
         FormMain mainForm = AppContext.MainForm;
-        string inletKey = FieldCatalog.smethod_47()[11].method_7();
-        string outletKey = FieldCatalog.smethod_47()[12].method_7();
-        string combinedKey = FieldCatalog.smethod_47()[13].method_7();
+        string inletKey = FieldCatalog.ConduitFields()[11].GetLayerFieldName();
+        string outletKey = FieldCatalog.ConduitFields()[12].GetLayerFieldName();
+        string combinedKey = FieldCatalog.ConduitFields()[13].GetLayerFieldName();
         var baseShape = layer.GetShape(shapeIds[0]);
         baseShape = baseShape.MakeEditable();
         double length = baseShape.Length();
@@ -1800,9 +1800,9 @@ public class FormShapeUnion : HelpAwareForm
         TatukGIS.NDK.TGIS_Shape tgis_Shape;
         string text;
         double num2 = 0.0;
-        string text2 = FieldCatalog.smethod_47()[11].method_7();
-        string text3 = FieldCatalog.smethod_47()[12].method_7();
-        string text4 = FieldCatalog.smethod_47()[13].method_7();
+        string text2 = FieldCatalog.ConduitFields()[11].GetLayerFieldName();
+        string text3 = FieldCatalog.ConduitFields()[12].GetLayerFieldName();
+        string text4 = FieldCatalog.ConduitFields()[13].GetLayerFieldName();
         num = 0;
         while (num < shapeIds.Count)
         {
@@ -1961,9 +1961,9 @@ public class FormShapeUnion : HelpAwareForm
     private void FillTreeListCore(NTreeList treeList, TatukGIS.NDK.TGIS_LayerVector layer, System.Collections.Generic.List<long> shapeIds, System.Collections.Generic.List<ColumnInfo2> columns, System.Collections.Generic.Dictionary<string, string> expressionFields, System.Collections.Generic.Dictionary<string, int> usedNames)
     {
         FormMain mainForm = AppContext.MainForm;
-        string text = FieldCatalog.smethod_47()[11].method_7();
-        string text2 = FieldCatalog.smethod_47()[12].method_7();
-        string text3 = FieldCatalog.smethod_47()[13].method_7();
+        string text = FieldCatalog.ConduitFields()[11].GetLayerFieldName();
+        string text2 = FieldCatalog.ConduitFields()[12].GetLayerFieldName();
+        string text3 = FieldCatalog.ConduitFields()[13].GetLayerFieldName();
         System.Collections.Generic.List<string> list_7 = LayerUtils.GetNumericFieldNames(layer);
         TatukGIS.NDK.TGIS_Shape tgis_Shape_ = null;
         TatukGIS.NDK.TGIS_Shape tgis_Shape_2 = FormShapeUnion.UnionLinkShapes(layer, shapeIds, this.nodeSelection, list_7, usedNames, expressionFields, out tgis_Shape_);

@@ -322,7 +322,7 @@ public class FormSimplify : HelpAwareForm
 			// Columns, field map and field-to-layer index are built once here and passed to every
 			// union so merged attributes follow the same rules.
 			columns = formMain.GIStable.method_63(layer, true, true);
-			fieldMap = FieldCatalog.smethod_81(layer);
+			fieldMap = FieldCatalog.GetReadOnlyFields(layer);
 			BuildFieldLayerIndex();
 			// "Selected only" is offered only when something is selected, and is checked by
 			// default in that case.

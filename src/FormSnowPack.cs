@@ -40,12 +40,12 @@ public class FormSnowPack : ProjectObjectEditorForm
 		}
 		this.grid.Columns.Add("Parameter", "Parameter");
 		this.grid.Columns[0].ReadOnly = true;
-		string[] names = FormSnowPack.smethod_5();
+		string[] names = FormSnowPack.GetSurfaceNames();
 		for (int surface = 1; surface <= 3; surface++)
 		{
 			this.grid.Columns.Add(names[surface], names[surface]);
 		}
-		string[] rows = FormSnowPack.smethod_3();
+		string[] rows = FormSnowPack.GetSurfaceParameterNames();
 		for (int row = 0; row < rows.Length; row++)
 		{
 			this.grid.Rows.Add(rows[row], row < 6 ? pack.Data[0, row] : pack.FracPlowable, pack.Data[1, row], pack.Data[2, row]);
@@ -83,14 +83,14 @@ public class FormSnowPack : ProjectObjectEditorForm
 	/// <summary>
 	/// Clears the cached names so they are built again (after a language change).
 	/// </summary>
-	internal static void smethod_2()
+	internal static void ClearNames()
 	{
 		FormSnowPack.surfaces = null;
 		FormSnowPack.parameters = null;
 	}
 
 	/// <summary>The seven parameters of a snow pack surface.</summary>
-	internal static string[] smethod_3()
+	internal static string[] GetSurfaceParameterNames()
 	{
 		if (FormSnowPack.parameters == null)
 		{
@@ -104,7 +104,7 @@ public class FormSnowPack : ProjectObjectEditorForm
 	}
 
 	/// <summary>The snow pack heading, then its three surfaces (plowable, impervious, pervious).</summary>
-	internal static string[] smethod_5()
+	internal static string[] GetSurfaceNames()
 	{
 		if (FormSnowPack.surfaces == null)
 		{
@@ -114,7 +114,7 @@ public class FormSnowPack : ProjectObjectEditorForm
 	}
 
 	/// <summary>True when a subcatchment of the project uses the snow pack (Data[22]).</summary>
-	internal static bool smethod_6(TProject project, TObject pack)
+	internal static bool IsPackUsed(TProject project, TObject pack)
 	{
 		foreach (TObject subcatch in project.Lists[3].Values)
 		{

@@ -285,7 +285,7 @@ public class FormSourceTracingScenarios : HelpAwareForm
         }
         // The same column name is zeroed in every group layer, so each layer is expected to carry
         // that field.
-        string qualityField = ModelConstants.JunctionColumnList()[10].method_7();
+        string qualityField = ModelConstants.JunctionColumnList()[10].GetLayerFieldName();
         List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
         for (int i = 0; i < shapeIds.Count; i++)
         {

@@ -116,18 +116,18 @@ public class FormStreetEditor : HelpAwareForm
             string str2 = " (%)";
             columnDefinitions = new FieldCatalog.FieldDefinition[] { 
                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4430"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4421"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4419"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4424"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_13(str2),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4421"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4419"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4424"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithSameUnits(str2),
                new FieldCatalog.FieldDefinition(AppHelpers.StripUnitSuffix(Localizer2.GetLocalizedString("4426")), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10716"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10709"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10710"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10711"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).method_13(str2),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10716"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10709"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10710"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+               new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10711"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float).WithSameUnits(str2),
                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10712"),FieldCatalog.TEditStyle.esEdit,TatukGIS.NDK.TGIS_FieldType.Float)};
             for (int i = 1; i < columnDefinitions.Length; i++)
             {
-                columnDefinitions[i].bool_1 = true;
+                columnDefinitions[i].IsAnalysed = true;
             }
         }
         return columnDefinitions;
@@ -141,7 +141,7 @@ public class FormStreetEditor : HelpAwareForm
         if (definitions == columnDefinitions)
         {
             int index = (int)AppContext.MainForm.GetProject().UnitSystem;
-            string str = definitions[definitionIndex].string_5[index];
+            string str = definitions[definitionIndex].Suffixes[index];
             if (!string.IsNullOrEmpty(str))
             {
                 text = text + str;
@@ -442,7 +442,7 @@ public class FormStreetEditor : HelpAwareForm
                 street.ID = FormAquifer.MakeUniqueId(str, this.renameMap, this.idLookup);
                 this.renameMap.Add(street.ID, street.ID);
                 this.idLookup.Add(street.ID, street.ID);
-                FormTransect.smethod_19(this.lstStreet, street);
+                FormTransect.AddAndSelect(this.lstStreet, street);
                 this.hasChanges = true;
                 index++;
             }
@@ -647,7 +647,7 @@ public class FormStreetEditor : HelpAwareForm
 
     private void UpdateChart()
     {
-        FormTransect.smethod_5(this.pesgo1);
+        FormTransect.SetupCrossSectionChart(this.pesgo1);
         if (this.ValidateInputs(this.pesgo1))
         {
             TStreet transect = new TStreet();
@@ -1011,7 +1011,7 @@ public class FormStreetEditor : HelpAwareForm
                 // the new ID. ApplyRenames later depends on those maps to rename references.
                 if (key != this.currentStreetId)
                 {
-                    FormTransect.smethod_20(this.lstStreet, this.currentStreetId, key, this.renameMap, this.idLookup);
+                    FormTransect.RenameEntry(this.lstStreet, this.currentStreetId, key, this.renameMap, this.idLookup);
                     this.currentStreetId = key;
                 }
                 this.ReadStreetFromInputs(tag);
@@ -1121,7 +1121,7 @@ public class FormStreetEditor : HelpAwareForm
         this.renameMap.Add(street.ID, street.ID);
         this.idLookup.Add(street.ID, street.ID);
         this.ShowStreet(street);
-        FormTransect.smethod_19(this.lstStreet, street);
+        FormTransect.AddAndSelect(this.lstStreet, street);
         this.hasChanges = true;
     }
 
@@ -1250,7 +1250,7 @@ public class FormStreetEditor : HelpAwareForm
                     return false;
                 }
                 this.ApplyRenames();
-                FormTransect.smethod_21(this.lstStreet, 0x23);
+                FormTransect.StoreListObjects(this.lstStreet, 0x23);
                 if (this.formMain.GetSelectedLayerIndex() == 5)
                 {
                     this.formMain.RefreshAttributesAsync();
@@ -1298,7 +1298,7 @@ public class FormStreetEditor : HelpAwareForm
     /// </summary>
     private void btnDel_Click(object sender, EventArgs e)
     {
-        FormTransect.smethod_22(this.lstStreet, this.idLookup, this.renameMap);
+        FormTransect.RemoveSelectedEntries(this.lstStreet, this.idLookup, this.renameMap);
         this.isDirty = false;
         this.lstStreet_MouseUp(null, null);
         this.hasChanges = true;

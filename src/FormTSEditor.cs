@@ -129,7 +129,7 @@ public class FormTSEditor : ProjectObjectEditorForm
 	/// <summary>An interval in minutes as H:MM, rounded to the minute.</summary>
 	internal static string FormatMinutes(double minutes)
 	{
-		return FormRaingage.smethod_10((int)Math.Round(minutes));
+		return FormRaingage.MinutesToTimeText((int)Math.Round(minutes));
 	}
 
 	internal static string FormatInterval(double minutes)

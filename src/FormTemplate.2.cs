@@ -112,11 +112,11 @@ public partial class FormTemplate : Form, INamedLayer
         for (int index1 = 0; index1 < mainForm.GetRecentFiles().Count; ++index1)
         {
           string recentName = mainForm.GetRecentFiles()[index1];
-          int index2;
-          for (index2 = 0; index2 < fileItems.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(recentName, fileItems[index2].Name); ++index2)
+          int itemIndex;
+          for (itemIndex = 0; itemIndex < fileItems.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(recentName, fileItems[itemIndex].Name); ++itemIndex)
             ;
-          if (index2 < fileItems.Count)
-            fileItemList.Add(fileItems[index2]);
+          if (itemIndex < fileItems.Count)
+            fileItemList.Add(fileItems[itemIndex]);
         }
         for (int index = 0; index < fileItemList.Count; ++index)
         {
@@ -134,7 +134,7 @@ public partial class FormTemplate : Form, INamedLayer
     }
   }
 
-  private void gcontrol9_0_MouseEnter(object sender, EventArgs e)
+  private void pageCanvas_MouseEnter(object sender, EventArgs e)
   {
     this.ActiveControl = (Control) gcontrol9_0;
   }
@@ -145,28 +145,28 @@ public partial class FormTemplate : Form, INamedLayer
   /// </summary>
   private void galPages_MouseEnter(object sender, EventArgs e)
   {
-    bool flag = false;
-    NGalleryItem ngalleryItem = (NGalleryItem) null;
+    bool firstWasSelected = false;
+    NGalleryItem selectedItem = (NGalleryItem) null;
     if (galPages.Items.Count > 0)
     {
-      flag = galPages.Items[0].Selected;
+      firstWasSelected = galPages.Items[0].Selected;
       for (int index = 0; index < galPages.Items.Count; ++index)
       {
         if (galPages.Items[index].Selected)
         {
-          ngalleryItem = galPages.Items[index];
+          selectedItem = galPages.Items[index];
           break;
         }
       }
     }
     this.ActiveControl = (Control) galPages;
     // If nothing was selected before focus moved, every item is deselected again.
-    if (ngalleryItem == null)
+    if (selectedItem == null)
       galPages.DeselectAllButOne((NGalleryItem) null);
     // Puts back the first item's earlier selected state, but only when focus changed it.
-    if (galPages.Items.Count <= 0 || galPages.Items[0].Selected == flag)
+    if (galPages.Items.Count <= 0 || galPages.Items[0].Selected == firstWasSelected)
       return;
-    galPages.Items[0].Selected = flag;
+    galPages.Items[0].Selected = firstWasSelected;
   }
 
   /// <summary>
@@ -183,7 +183,7 @@ public partial class FormTemplate : Form, INamedLayer
     galPages.ItemSize = new NSize(width, galPages.ItemSize.Height);
   }
 
-  private void gcontrol9_0_MouseUp(object sender, MouseEventArgs e)
+  private void pageCanvas_MouseUp(object sender, MouseEventArgs e)
   {
     if (e.Button != MouseButtons.Right)
       return;
@@ -237,76 +237,76 @@ public partial class FormTemplate : Form, INamedLayer
       AppHelpers.SetDocCommentLines(this.propGrid, 4);
       // Places the filter combo 6 px after its label and stretches it to 8 px short of the left
       // panel's edge.
-      int num = this.lblFilter.Location.X + this.lblFilter.Width + 6;
-      this.cmbFilter.Location = new Point(num, this.cmbFilter.Location.Y);
-      this.cmbFilter.Width = this.pnlLeft.Width - num - 8;
+      int left = this.lblFilter.Location.X + this.lblFilter.Width + 6;
+      this.cmbFilter.Location = new Point(left, this.cmbFilter.Location.Y);
+      this.cmbFilter.Width = this.pnlLeft.Width - left - 8;
       this.gclass113_6 = new StyledToolbar();
       this.gclass113_6.ImageSize = AppHelpers.ScaleDimensions(24, 24);
       this.gclass113_6.Location = new Point(0, 0);
       this.pnlTplToolbar.Controls.Add((Control) this.gclass113_6);
-      this.SpareCommand18 = new NCommand();
-      this.SpareCommand18.Properties.ImageInfo.Image = (Image) Resources.newProject24;
-      this.SpareCommand18.Click += new CommandEventHandler(this.SpareCommand18_Click);
-      this.SpareCommand18.Properties.TooltipHeading = false;
-      this.SpareCommand18.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("220")) + Localizer2.GetLocalizedString("5657");
-      this.gclass113_6.Commands.Add(this.SpareCommand18);
-      this.SpareCommand19 = new NCommand();
-      this.SpareCommand19.Properties.ImageInfo.Image = (Image) Resources.copy24;
-      this.SpareCommand19.Click += new CommandEventHandler(this.SaveAsTemplateCommand_Click);
-      this.SpareCommand19.Properties.TooltipHeading = false;
-      this.SpareCommand19.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("4608")) + Localizer2.GetLocalizedString("5658");
-      this.gclass113_6.Commands.Add(this.SpareCommand19);
-      this.SpareCommand20 = new NCommand();
-      this.SpareCommand20.Properties.MenuOptions.Shadow = false;
-      this.SpareCommand20.Properties.ImageInfo.Image = (Image) Resources.move_up_down24;
-      this.SpareCommand20.Properties.DropDownBehavior = DropDownBehavior.AlwaysDropDown;
-      this.SpareCommand20.Properties.ShowArrowStyle = ShowArrowStyle.OnlyWhenIsDropDown;
-      this.SpareCommand20.Properties.TooltipHeading = false;
-      this.SpareCommand20.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("5659")) + Localizer2.GetLocalizedString("5660");
-      this.SpareCommand20.Popup += new CommandEventHandler(this.ncommand_20_Popup);
-      this.gclass113_6.Commands.Add(this.SpareCommand20);
-      this.SpareCommand24 = new NCommand();
-      this.SpareCommand24.Click += new CommandEventHandler(this.ncommand_24_Click);
-      this.SpareCommand24.Enabled = false;
-      this.SpareCommand24.Properties.Text = Localizer2.GetLocalizedString("1639");
-      this.SpareCommand20.Commands.Add(this.SpareCommand24);
-      this.SpareCommand25 = new NCommand();
-      this.SpareCommand25.Properties.BeginGroup = true;
-      this.SpareCommand25.Properties.ImageInfo.Image = (Image) Resources.moveUp16;
-      this.SpareCommand25.Properties.Text = Localizer2.GetLocalizedString("1397");
-      this.SpareCommand25.Click += new CommandEventHandler(this.ncommand_25_Click);
-      this.SpareCommand25.Enabled = false;
-      this.SpareCommand20.Commands.Add(this.SpareCommand25);
-      this.SpareCommand26 = new NCommand();
-      this.SpareCommand26.Properties.ImageInfo.Image = (Image) Resources.moveDown16;
-      this.SpareCommand26.Properties.Text = Localizer2.GetLocalizedString("1398");
-      this.SpareCommand26.Click += new CommandEventHandler(this.ncommand_26_Click);
-      this.SpareCommand26.Enabled = false;
-      this.SpareCommand20.Commands.Add(this.SpareCommand26);
-      this.SpareCommand27 = new NCommand();
-      this.SpareCommand27.Properties.BeginGroup = true;
-      this.SpareCommand27.Properties.Text = Localizer2.GetLocalizedString("1640");
-      this.SpareCommand27.Click += new CommandEventHandler(this.ncommand_27_Click);
-      this.SpareCommand27.Enabled = false;
-      this.SpareCommand20.Commands.Add(this.SpareCommand27);
-      this.SpareCommand21 = new NCommand();
-      this.SpareCommand21.Properties.ImageInfo.Image = (Image) Resources.renameProject24;
-      this.SpareCommand21.Click += new CommandEventHandler(this.SpareCommand21_Click);
-      this.SpareCommand21.Properties.TooltipHeading = false;
-      this.SpareCommand21.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("111")) + Localizer2.GetLocalizedString("5661");
-      this.gclass113_6.Commands.Add(this.SpareCommand21);
-      this.SpareCommand22 = new NCommand();
-      this.SpareCommand22.Properties.ImageInfo.Image = (Image) Resources.save24;
-      this.SpareCommand22.Click += new CommandEventHandler(this.SpareCommand22_Click);
-      this.SpareCommand22.Properties.TooltipHeading = false;
-      this.SpareCommand22.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("1163")) + Localizer2.GetLocalizedString("5662");
-      this.gclass113_6.Commands.Add(this.SpareCommand22);
-      this.SpareCommand23 = new NCommand();
-      this.SpareCommand23.Properties.ImageInfo.Image = (Image) Resources.deleteShape24;
-      this.SpareCommand23.Click += new CommandEventHandler(this.SpareCommand23_Click);
-      this.SpareCommand23.Properties.TooltipHeading = false;
-      this.SpareCommand23.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("35")) + Localizer2.GetLocalizedString("5663");
-      this.gclass113_6.Commands.Add(this.SpareCommand23);
+      this.NewPageCommand = new NCommand();
+      this.NewPageCommand.Properties.ImageInfo.Image = (Image) Resources.newProject24;
+      this.NewPageCommand.Click += new CommandEventHandler(this.NewPageCommand_Click);
+      this.NewPageCommand.Properties.TooltipHeading = false;
+      this.NewPageCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("220")) + Localizer2.GetLocalizedString("5657");
+      this.gclass113_6.Commands.Add(this.NewPageCommand);
+      this.SaveAsTemplateCommand = new NCommand();
+      this.SaveAsTemplateCommand.Properties.ImageInfo.Image = (Image) Resources.copy24;
+      this.SaveAsTemplateCommand.Click += new CommandEventHandler(this.SaveAsTemplateCommand_Click);
+      this.SaveAsTemplateCommand.Properties.TooltipHeading = false;
+      this.SaveAsTemplateCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("4608")) + Localizer2.GetLocalizedString("5658");
+      this.gclass113_6.Commands.Add(this.SaveAsTemplateCommand);
+      this.PageMoveCommand = new NCommand();
+      this.PageMoveCommand.Properties.MenuOptions.Shadow = false;
+      this.PageMoveCommand.Properties.ImageInfo.Image = (Image) Resources.move_up_down24;
+      this.PageMoveCommand.Properties.DropDownBehavior = DropDownBehavior.AlwaysDropDown;
+      this.PageMoveCommand.Properties.ShowArrowStyle = ShowArrowStyle.OnlyWhenIsDropDown;
+      this.PageMoveCommand.Properties.TooltipHeading = false;
+      this.PageMoveCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("5659")) + Localizer2.GetLocalizedString("5660");
+      this.PageMoveCommand.Popup += new CommandEventHandler(this.PageMoveCommand_Popup);
+      this.gclass113_6.Commands.Add(this.PageMoveCommand);
+      this.PageToTopCommand = new NCommand();
+      this.PageToTopCommand.Click += new CommandEventHandler(this.PageToTopCommand_Click);
+      this.PageToTopCommand.Enabled = false;
+      this.PageToTopCommand.Properties.Text = Localizer2.GetLocalizedString("1639");
+      this.PageMoveCommand.Commands.Add(this.PageToTopCommand);
+      this.PageUpCommand = new NCommand();
+      this.PageUpCommand.Properties.BeginGroup = true;
+      this.PageUpCommand.Properties.ImageInfo.Image = (Image) Resources.moveUp16;
+      this.PageUpCommand.Properties.Text = Localizer2.GetLocalizedString("1397");
+      this.PageUpCommand.Click += new CommandEventHandler(this.PageUpCommand_Click);
+      this.PageUpCommand.Enabled = false;
+      this.PageMoveCommand.Commands.Add(this.PageUpCommand);
+      this.PageDownCommand = new NCommand();
+      this.PageDownCommand.Properties.ImageInfo.Image = (Image) Resources.moveDown16;
+      this.PageDownCommand.Properties.Text = Localizer2.GetLocalizedString("1398");
+      this.PageDownCommand.Click += new CommandEventHandler(this.PageDownCommand_Click);
+      this.PageDownCommand.Enabled = false;
+      this.PageMoveCommand.Commands.Add(this.PageDownCommand);
+      this.PageToEndCommand = new NCommand();
+      this.PageToEndCommand.Properties.BeginGroup = true;
+      this.PageToEndCommand.Properties.Text = Localizer2.GetLocalizedString("1640");
+      this.PageToEndCommand.Click += new CommandEventHandler(this.PageToEndCommand_Click);
+      this.PageToEndCommand.Enabled = false;
+      this.PageMoveCommand.Commands.Add(this.PageToEndCommand);
+      this.RenamePageCommand = new NCommand();
+      this.RenamePageCommand.Properties.ImageInfo.Image = (Image) Resources.renameProject24;
+      this.RenamePageCommand.Click += new CommandEventHandler(this.RenamePageCommand_Click);
+      this.RenamePageCommand.Properties.TooltipHeading = false;
+      this.RenamePageCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("111")) + Localizer2.GetLocalizedString("5661");
+      this.gclass113_6.Commands.Add(this.RenamePageCommand);
+      this.SavePageCommand = new NCommand();
+      this.SavePageCommand.Properties.ImageInfo.Image = (Image) Resources.save24;
+      this.SavePageCommand.Click += new CommandEventHandler(this.SavePageCommand_Click);
+      this.SavePageCommand.Properties.TooltipHeading = false;
+      this.SavePageCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("1163")) + Localizer2.GetLocalizedString("5662");
+      this.gclass113_6.Commands.Add(this.SavePageCommand);
+      this.DeletePageCommand = new NCommand();
+      this.DeletePageCommand.Properties.ImageInfo.Image = (Image) Resources.deleteShape24;
+      this.DeletePageCommand.Click += new CommandEventHandler(this.DeletePageCommand_Click);
+      this.DeletePageCommand.Properties.TooltipHeading = false;
+      this.DeletePageCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("35")) + Localizer2.GetLocalizedString("5663");
+      this.gclass113_6.Commands.Add(this.DeletePageCommand);
       List<string> stringList = new List<string>();
       if (mainForm.Graph.HasPlottableData())
         stringList.Add(GigaChart.UnitsLabel());
@@ -340,91 +340,91 @@ public partial class FormTemplate : Form, INamedLayer
       this.gclass113_7.ImageSize = AppHelpers.ScaleDimensions(24, 24);
       this.pnlObjToolbar.Controls.Add((Control) this.gclass113_7);
       this.gclass113_7.Location = new Point(0, 0);
-      this.SpareCommand29 = new NCommand();
-      this.SpareCommand29.Properties.ImageInfo.Image = (Image) Resources.copy24;
-      this.SpareCommand29.Click += new CommandEventHandler(this.ncommand_36_Click);
-      this.SpareCommand29.Properties.TooltipHeading = false;
-      this.SpareCommand29.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("4608")) + Localizer2.GetLocalizedString("5664");
-      this.SpareCommand29.Enabled = false;
-      this.gclass113_7.Commands.Add(this.SpareCommand29);
-      this.SpareCommand30 = new NCommand();
-      this.SpareCommand30.Properties.MenuOptions.Shadow = false;
-      this.SpareCommand30.Properties.ImageInfo.Image = (Image) Resources.move_up_down24;
-      this.SpareCommand30.Properties.DropDownBehavior = DropDownBehavior.AlwaysDropDown;
-      this.SpareCommand30.Properties.ShowArrowStyle = ShowArrowStyle.OnlyWhenIsDropDown;
-      this.SpareCommand30.Properties.TooltipHeading = false;
-      this.SpareCommand30.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("5659")) + Localizer2.GetLocalizedString("5665");
-      this.gclass113_7.Commands.Add(this.SpareCommand30);
-      this.SpareCommand28 = new NCommand();
-      this.SpareCommand28.Properties.ImageInfo.Image = (Image) Resources.deleteShape24;
-      this.SpareCommand28.Click += new CommandEventHandler(this.ncommand_35_Click);
-      this.SpareCommand28.Properties.TooltipHeading = false;
-      this.SpareCommand28.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("35")) + Localizer2.GetLocalizedString("5666");
-      this.SpareCommand28.Enabled = false;
-      this.gclass113_7.Commands.Add(this.SpareCommand28);
-      this.SpareCommand33 = new NCommand();
-      this.SpareCommand33.Click += new CommandEventHandler(this.ncommand_37_Click);
-      this.SpareCommand33.Enabled = false;
-      this.SpareCommand33.Properties.Text = Localizer2.GetLocalizedString("1639");
-      this.SpareCommand30.Commands.Add(this.SpareCommand33);
-      this.SpareCommand31 = new NCommand();
-      this.SpareCommand31.Properties.BeginGroup = true;
-      this.SpareCommand31.Properties.ImageInfo.Image = (Image) Resources.moveUp16;
-      this.SpareCommand31.Properties.Text = Localizer2.GetLocalizedString("1397");
-      this.SpareCommand31.Click += new CommandEventHandler(this.ncommand_38_Click);
-      this.SpareCommand31.Enabled = false;
-      this.SpareCommand30.Commands.Add(this.SpareCommand31);
-      this.SpareCommand32 = new NCommand();
-      this.SpareCommand32.Properties.ImageInfo.Image = (Image) Resources.moveDown16;
-      this.SpareCommand32.Properties.Text = Localizer2.GetLocalizedString("1398");
-      this.SpareCommand32.Click += new CommandEventHandler(this.ncommand_39_Click);
-      this.SpareCommand32.Enabled = false;
-      this.SpareCommand30.Commands.Add(this.SpareCommand32);
-      this.SpareCommand34 = new NCommand();
-      this.SpareCommand34.Properties.BeginGroup = true;
-      this.SpareCommand34.Properties.Text = Localizer2.GetLocalizedString("1640");
-      this.SpareCommand34.Click += new CommandEventHandler(this.ncommand_40_Click);
-      this.SpareCommand34.Enabled = false;
-      this.SpareCommand30.Commands.Add(this.SpareCommand34);
+      this.DuplicateObjectCommand = new NCommand();
+      this.DuplicateObjectCommand.Properties.ImageInfo.Image = (Image) Resources.copy24;
+      this.DuplicateObjectCommand.Click += new CommandEventHandler(this.DuplicateObjectCommand_Click);
+      this.DuplicateObjectCommand.Properties.TooltipHeading = false;
+      this.DuplicateObjectCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("4608")) + Localizer2.GetLocalizedString("5664");
+      this.DuplicateObjectCommand.Enabled = false;
+      this.gclass113_7.Commands.Add(this.DuplicateObjectCommand);
+      this.ObjectMoveCommand = new NCommand();
+      this.ObjectMoveCommand.Properties.MenuOptions.Shadow = false;
+      this.ObjectMoveCommand.Properties.ImageInfo.Image = (Image) Resources.move_up_down24;
+      this.ObjectMoveCommand.Properties.DropDownBehavior = DropDownBehavior.AlwaysDropDown;
+      this.ObjectMoveCommand.Properties.ShowArrowStyle = ShowArrowStyle.OnlyWhenIsDropDown;
+      this.ObjectMoveCommand.Properties.TooltipHeading = false;
+      this.ObjectMoveCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("5659")) + Localizer2.GetLocalizedString("5665");
+      this.gclass113_7.Commands.Add(this.ObjectMoveCommand);
+      this.DeleteObjectCommand = new NCommand();
+      this.DeleteObjectCommand.Properties.ImageInfo.Image = (Image) Resources.deleteShape24;
+      this.DeleteObjectCommand.Click += new CommandEventHandler(this.DeleteObjectCommand_Click);
+      this.DeleteObjectCommand.Properties.TooltipHeading = false;
+      this.DeleteObjectCommand.Properties.TooltipText = string.Format("<b>{0}</b><br/><br/>", (object) Localizer2.GetLocalizedString("35")) + Localizer2.GetLocalizedString("5666");
+      this.DeleteObjectCommand.Enabled = false;
+      this.gclass113_7.Commands.Add(this.DeleteObjectCommand);
+      this.ObjectToFrontCommand = new NCommand();
+      this.ObjectToFrontCommand.Click += new CommandEventHandler(this.ObjectToFrontCommand_Click);
+      this.ObjectToFrontCommand.Enabled = false;
+      this.ObjectToFrontCommand.Properties.Text = Localizer2.GetLocalizedString("1639");
+      this.ObjectMoveCommand.Commands.Add(this.ObjectToFrontCommand);
+      this.ObjectUpCommand = new NCommand();
+      this.ObjectUpCommand.Properties.BeginGroup = true;
+      this.ObjectUpCommand.Properties.ImageInfo.Image = (Image) Resources.moveUp16;
+      this.ObjectUpCommand.Properties.Text = Localizer2.GetLocalizedString("1397");
+      this.ObjectUpCommand.Click += new CommandEventHandler(this.ObjectUpCommand_Click);
+      this.ObjectUpCommand.Enabled = false;
+      this.ObjectMoveCommand.Commands.Add(this.ObjectUpCommand);
+      this.ObjectDownCommand = new NCommand();
+      this.ObjectDownCommand.Properties.ImageInfo.Image = (Image) Resources.moveDown16;
+      this.ObjectDownCommand.Properties.Text = Localizer2.GetLocalizedString("1398");
+      this.ObjectDownCommand.Click += new CommandEventHandler(this.ObjectDownCommand_Click);
+      this.ObjectDownCommand.Enabled = false;
+      this.ObjectMoveCommand.Commands.Add(this.ObjectDownCommand);
+      this.ObjectToBackCommand = new NCommand();
+      this.ObjectToBackCommand.Properties.BeginGroup = true;
+      this.ObjectToBackCommand.Properties.Text = Localizer2.GetLocalizedString("1640");
+      this.ObjectToBackCommand.Click += new CommandEventHandler(this.ObjectToBackCommand_Click);
+      this.ObjectToBackCommand.Enabled = false;
+      this.ObjectMoveCommand.Commands.Add(this.ObjectToBackCommand);
       // The context-menu commands share their click handlers with the object toolbar commands, so
       // both routes act the same way.
       this.gclass84_0 = new TimedContextMenu();
-      this.SpareCommand35 = new NCommand();
-      this.SpareCommand35.Properties.ImageInfo.Image = (Image) Resources._16_deleteShape;
-      this.SpareCommand35.Properties.Text = Localizer2.GetLocalizedString("35");
-      this.SpareCommand35.Click += new CommandEventHandler(this.ncommand_35_Click);
-      this.SpareCommand35.Enabled = false;
-      this.gclass84_0.Commands.Add((NCommand) this.SpareCommand35);
-      this.SpareCommand36 = new NCommand();
-      this.SpareCommand36.Properties.ImageInfo.Image = (Image) Resources._16_copy;
-      this.SpareCommand36.Properties.Text = Localizer2.GetLocalizedString("4608");
-      this.SpareCommand36.Click += new CommandEventHandler(this.ncommand_36_Click);
-      this.SpareCommand36.Enabled = false;
-      this.gclass84_0.Commands.Add((NCommand) this.SpareCommand36);
-      this.SpareCommand37 = new NCommand();
-      this.SpareCommand37.Click += new CommandEventHandler(this.ncommand_37_Click);
-      this.SpareCommand37.Enabled = false;
-      this.SpareCommand37.Properties.BeginGroup = true;
-      this.SpareCommand37.Properties.Text = Localizer2.GetLocalizedString("1639");
-      this.gclass84_0.Commands.Add((NCommand) this.SpareCommand37);
-      this.SpareCommand38 = new NCommand();
-      this.SpareCommand38.Properties.ImageInfo.Image = (Image) Resources.moveUp16;
-      this.SpareCommand38.Properties.Text = Localizer2.GetLocalizedString("1397");
-      this.SpareCommand38.Click += new CommandEventHandler(this.ncommand_38_Click);
-      this.SpareCommand38.Enabled = false;
-      this.gclass84_0.Commands.Add((NCommand) this.SpareCommand38);
-      this.SpareCommand39 = new NCommand();
-      this.SpareCommand39.Properties.ImageInfo.Image = (Image) Resources.moveDown16;
-      this.SpareCommand39.Properties.Text = Localizer2.GetLocalizedString("1398");
-      this.SpareCommand39.Properties.BeginGroup = true;
-      this.SpareCommand39.Click += new CommandEventHandler(this.ncommand_39_Click);
-      this.SpareCommand39.Enabled = false;
-      this.gclass84_0.Commands.Add((NCommand) this.SpareCommand39);
-      this.SpareCommand40 = new NCommand();
-      this.SpareCommand40.Properties.Text = Localizer2.GetLocalizedString("1640");
-      this.SpareCommand40.Click += new CommandEventHandler(this.ncommand_40_Click);
-      this.SpareCommand40.Enabled = false;
-      this.gclass84_0.Commands.Add((NCommand) this.SpareCommand40);
+      this.MenuDeleteCommand = new NCommand();
+      this.MenuDeleteCommand.Properties.ImageInfo.Image = (Image) Resources._16_deleteShape;
+      this.MenuDeleteCommand.Properties.Text = Localizer2.GetLocalizedString("35");
+      this.MenuDeleteCommand.Click += new CommandEventHandler(this.DeleteObjectCommand_Click);
+      this.MenuDeleteCommand.Enabled = false;
+      this.gclass84_0.Commands.Add((NCommand) this.MenuDeleteCommand);
+      this.MenuDuplicateCommand = new NCommand();
+      this.MenuDuplicateCommand.Properties.ImageInfo.Image = (Image) Resources._16_copy;
+      this.MenuDuplicateCommand.Properties.Text = Localizer2.GetLocalizedString("4608");
+      this.MenuDuplicateCommand.Click += new CommandEventHandler(this.DuplicateObjectCommand_Click);
+      this.MenuDuplicateCommand.Enabled = false;
+      this.gclass84_0.Commands.Add((NCommand) this.MenuDuplicateCommand);
+      this.MenuToFrontCommand = new NCommand();
+      this.MenuToFrontCommand.Click += new CommandEventHandler(this.ObjectToFrontCommand_Click);
+      this.MenuToFrontCommand.Enabled = false;
+      this.MenuToFrontCommand.Properties.BeginGroup = true;
+      this.MenuToFrontCommand.Properties.Text = Localizer2.GetLocalizedString("1639");
+      this.gclass84_0.Commands.Add((NCommand) this.MenuToFrontCommand);
+      this.MenuUpCommand = new NCommand();
+      this.MenuUpCommand.Properties.ImageInfo.Image = (Image) Resources.moveUp16;
+      this.MenuUpCommand.Properties.Text = Localizer2.GetLocalizedString("1397");
+      this.MenuUpCommand.Click += new CommandEventHandler(this.ObjectUpCommand_Click);
+      this.MenuUpCommand.Enabled = false;
+      this.gclass84_0.Commands.Add((NCommand) this.MenuUpCommand);
+      this.MenuDownCommand = new NCommand();
+      this.MenuDownCommand.Properties.ImageInfo.Image = (Image) Resources.moveDown16;
+      this.MenuDownCommand.Properties.Text = Localizer2.GetLocalizedString("1398");
+      this.MenuDownCommand.Properties.BeginGroup = true;
+      this.MenuDownCommand.Click += new CommandEventHandler(this.ObjectDownCommand_Click);
+      this.MenuDownCommand.Enabled = false;
+      this.gclass84_0.Commands.Add((NCommand) this.MenuDownCommand);
+      this.MenuToBackCommand = new NCommand();
+      this.MenuToBackCommand.Properties.Text = Localizer2.GetLocalizedString("1640");
+      this.MenuToBackCommand.Click += new CommandEventHandler(this.ObjectToBackCommand_Click);
+      this.MenuToBackCommand.Enabled = false;
+      this.gclass84_0.Commands.Add((NCommand) this.MenuToBackCommand);
       this.gclass202_0 = new ThemedListBox();
       this.pnlObjects.Controls.Add((Control) this.gclass202_0);
       this.gclass202_0.Location = new Point(-1, this.pnlObjToolbar.Location.Y + this.pnlObjToolbar.Height - 1);
@@ -432,7 +432,7 @@ public partial class FormTemplate : Form, INamedLayer
       this.gclass202_0.Size = new Size(this.pnlObjects.Width + 2, this.pnlObjects.Height - this.gclass202_0.Location.Y);
       this.gclass202_0.SelectionMode = SelectionMode.MultiExtended;
       this.gclass202_0.ColumnOnLeft = false;
-      this.gclass202_0.SelectedIndexChanged += new EventHandler(this.gclass202_0_SelectedIndexChanged);
+      this.gclass202_0.SelectedIndexChanged += new EventHandler(this.listBox_SelectedIndexChanged);
       this.propGrid.PropertyValueChanged += new PropertyValueChangedEventHandler(this.propGrid_PropertyValueChanged);
       this.propGrid.Width = this.gclass202_0.Width;
       // The final toolbar height is set again further down to Height + 2. This earlier value only
@@ -451,11 +451,11 @@ public partial class FormTemplate : Form, INamedLayer
       this.FormTemplate_Resize((object) null, (EventArgs) null);
       // A mouse down on any toolbar ends an in-place text edit first, so that command acts on the
       // committed text.
-      this.gclass113_2.MouseDown += new MouseEventHandler(this.gclass113_6_MouseDown);
-      this.gclass113_1.MouseDown += new MouseEventHandler(this.gclass113_6_MouseDown);
-      this.gclass113_7.MouseDown += new MouseEventHandler(this.gclass113_6_MouseDown);
-      this.gclass113_0.MouseDown += new MouseEventHandler(this.gclass113_6_MouseDown);
-      this.gclass113_6.MouseDown += new MouseEventHandler(this.gclass113_6_MouseDown);
+      this.gclass113_2.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
+      this.gclass113_1.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
+      this.gclass113_7.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
+      this.gclass113_0.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
+      this.gclass113_6.MouseDown += new MouseEventHandler(this.toolbar_MouseDown);
       TPrintObject.RefreshCategories();
       this.UpdateSavedMapNames();
     }
@@ -465,14 +465,14 @@ public partial class FormTemplate : Form, INamedLayer
     }
   }
 
-  private void gcontrol9_0_Leave(object sender, EventArgs e)
+  private void pageCanvas_Leave(object sender, EventArgs e)
   {
     if (!this.gcontrol9_0.IsTextEditing)
       return;
     this.gcontrol9_0.EndTextEdit();
   }
 
-  private void gclass113_6_MouseDown(object sender, MouseEventArgs e)
+  private void toolbar_MouseDown(object sender, MouseEventArgs e)
   {
     if (this.gcontrol9_0 == null || !this.gcontrol9_0.IsTextEditing)
       return;
@@ -483,21 +483,21 @@ public partial class FormTemplate : Form, INamedLayer
   /// Reorder items are enabled only for exactly one selected page. Top and Up need it not to be
   /// first; Down and Bottom need it not to be last.
   /// </summary>
-  private void ncommand_20_Popup(object sender, CommandEventArgs e)
+  private void PageMoveCommand_Popup(object sender, CommandEventArgs e)
   {
-    bool flag1 = false;
-    bool flag2 = false;
+    bool canMoveUp = false;
+    bool canMoveDown = false;
     if (this.galPages.SelectedItems != null && this.galPages.SelectedItems.Length == 1)
     {
       int index = this.galPages.SelectedItems[0].Index;
-      flag1 = index > 0;
-      flag2 = index < this.galPages.Items.Count - 1;
+      canMoveUp = index > 0;
+      canMoveDown = index < this.galPages.Items.Count - 1;
     }
-    this.SpareCommand24.Enabled = this.SpareCommand25.Enabled = flag1;
-    this.SpareCommand26.Enabled = this.SpareCommand27.Enabled = flag2;
+    this.PageToTopCommand.Enabled = this.PageUpCommand.Enabled = canMoveUp;
+    this.PageDownCommand.Enabled = this.PageToEndCommand.Enabled = canMoveDown;
   }
 
-  private void ncommand_24_Click(object sender, CommandEventArgs e)
+  private void PageToTopCommand_Click(object sender, CommandEventArgs e)
   {
     MoveSelectedPageToTop(this.fileItems, this.galPages, this.cmbFilter, new Action<NGalleryPanel>(this.SaveGalleryOrder));
   }
@@ -517,13 +517,13 @@ public partial class FormTemplate : Form, INamedLayer
       if (gallery.SelectedItems == null || gallery.SelectedItems.Length != 1)
         return;
       NGalleryItem selectedItem = gallery.SelectedItems[0];
-      int index1 = selectedItem.Index;
+      int oldIndex = selectedItem.Index;
       // The original index is kept here because the gallery is changed before fileItems is
       // updated.
-      int index2 = index1;
-      if (index1 <= 0)
+      int originalIndex = oldIndex;
+      if (oldIndex <= 0)
         return;
-      gallery.Items.RemoveAt(index1);
+      gallery.Items.RemoveAt(oldIndex);
       // The item is deselected before it is re-inserted, and selection is then set only on it.
       TableGalleryItem.Deselect(selectedItem);
       gallery.Items.Insert(0, selectedItem);
@@ -534,8 +534,8 @@ public partial class FormTemplate : Form, INamedLayer
       // fileItems.
       if (filter.SelectedIndex == 0)
       {
-        IFileItem ifileItem = items[index2];
-        items.RemoveAt(index2);
+        IFileItem ifileItem = items[originalIndex];
+        items.RemoveAt(originalIndex);
         items.Insert(0, ifileItem);
       }
       else
@@ -553,7 +553,7 @@ public partial class FormTemplate : Form, INamedLayer
     }
   }
 
-  private void ncommand_25_Click(object sender, CommandEventArgs e)
+  private void PageUpCommand_Click(object sender, CommandEventArgs e)
   {
     FormTemplate.MovePageUp(this.fileItems, this.galPages, this.cmbFilter, new Action<NGalleryPanel>(this.SaveGalleryOrder));
   }

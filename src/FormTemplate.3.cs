@@ -77,7 +77,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_26_Click(object sender, CommandEventArgs e)
+    private void PageDownCommand_Click(object sender, CommandEventArgs e)
     {
         FormTemplate.MovePageDown(this.fileItems, this.galPages, this.cmbFilter, SaveGalleryOrder);
     }
@@ -147,7 +147,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_27_Click(object sender, CommandEventArgs e)
+    private void PageToEndCommand_Click(object sender, CommandEventArgs e)
     {
         FormTemplate.MovePageToEnd(this.fileItems, this.galPages, this.cmbFilter, SaveGalleryOrder);
     }
@@ -201,12 +201,12 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_5_Click(object sender, CommandEventArgs e)
+    private void ZoomCommand_Click(object sender, CommandEventArgs e)
     {
         ShowZoomPopup();
     }
 
-    private void ncommand_6_Click(object sender, CommandEventArgs e)
+    private void FullExtentCommand_Click(object sender, CommandEventArgs e)
     {
         RefreshCanvas();
     }
@@ -300,7 +300,7 @@ public partial class FormTemplate
 
     public void SetDeleteEnabled(bool enabled)
     {
-        this.SpareCommand22.Enabled = enabled;
+        this.SavePageCommand.Enabled = enabled;
         this.gclass113_1.Refresh();
     }
 
@@ -308,7 +308,7 @@ public partial class FormTemplate
     /// isBusy suppresses this handler while the list is being filled by code, so programmatic
     /// selection does not feed back into the objects.
     /// </summary>
-    private void gclass202_0_SelectedIndexChanged(object sender, EventArgs e)
+    private void listBox_SelectedIndexChanged(object sender, EventArgs e)
     {
         try
         {
@@ -374,7 +374,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_38_Click(object sender, CommandEventArgs e)
+    private void ObjectUpCommand_Click(object sender, CommandEventArgs e)
     {
         SendBackward();
     }
@@ -414,7 +414,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_39_Click(object sender, CommandEventArgs e)
+    private void ObjectDownCommand_Click(object sender, CommandEventArgs e)
     {
         BringForward();
     }
@@ -452,7 +452,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_37_Click(object sender, CommandEventArgs e)
+    private void ObjectToFrontCommand_Click(object sender, CommandEventArgs e)
     {
         RaiseSelectedToFront();
     }
@@ -486,7 +486,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_40_Click(object sender, CommandEventArgs e)
+    private void ObjectToBackCommand_Click(object sender, CommandEventArgs e)
     {
         LowerSelectedToBack();
     }
@@ -520,7 +520,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_36_Click(object sender, CommandEventArgs e)
+    private void DuplicateObjectCommand_Click(object sender, CommandEventArgs e)
     {
         List<PCSWMM.Print.TPrintObject> selected = this.gclass213_0.GetSelectedObjects();
         this.DuplicateObjects(selected, false);
@@ -700,7 +700,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_35_Click(object sender, CommandEventArgs e)
+    private void DeleteObjectCommand_Click(object sender, CommandEventArgs e)
     {
         this.DeleteSelectedObjects(false);
     }
@@ -809,7 +809,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_0_Click(object sender, CommandEventArgs e)
+    private void CopyCommand_Click(object sender, CommandEventArgs e)
     {
         // Renders the page at 300 DPI and crops it to the children's bounds before placing it on
         // the clipboard.
@@ -854,7 +854,7 @@ public partial class FormTemplate
         }
     }
 
-    private void ncommand_1_Click(object sender, CommandEventArgs e)
+    private void ExportCommand_Click(object sender, CommandEventArgs e)
     {
         SaveFileDialog saveFileDialog = new SaveFileDialog();
         try

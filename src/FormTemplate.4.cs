@@ -20,7 +20,7 @@ public partial class FormTemplate : Form, INamedForm
     /// </summary>
     private void ShowIconSelector(int offsetX, bool markerMode, NCommand command)
     {
-        NPopup nPopup = new NPopup();
+        NPopup popup = new NPopup();
         Cursor cursor = null;
         IconEntry iconEntry = null;
         SequenceMarker marker = null;
@@ -45,28 +45,28 @@ public partial class FormTemplate : Form, INamedForm
                 }
             }
         }
-        FormIconSelector formIconSelector = new FormIconSelector(null, nPopup, iconEntry, markerMode);
+        FormIconSelector formIconSelector = new FormIconSelector(null, popup, iconEntry, markerMode);
         formIconSelector.TopLevel = false;
-        nPopup.PlacementTarget = objectsToolbar;
-        nPopup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(offsetX, -2);
-        nPopup.HostedControl = formIconSelector;
-        nPopup.Owner = this;
+        popup.PlacementTarget = objectsToolbar;
+        popup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(offsetX, -2);
+        popup.HostedControl = formIconSelector;
+        popup.Owner = this;
         if (markerMode)
         {
-            nPopup.Size = new Nevron.GraphicsCore.NSize(formIconSelector.Size.Width - 4, formIconSelector.Size.Height - 2);
+            popup.Size = new Nevron.GraphicsCore.NSize(formIconSelector.Size.Width - 4, formIconSelector.Size.Height - 2);
         }
         else
         {
-            nPopup.Size = new Nevron.GraphicsCore.NSize(formIconSelector.Size.Width - 2, formIconSelector.Size.Height - 8);
+            popup.Size = new Nevron.GraphicsCore.NSize(formIconSelector.Size.Width - 2, formIconSelector.Size.Height - 8);
         }
-        NPopupAnimationInfo animationInfo = nPopup.AnimationInfo;
+        NPopupAnimationInfo animationInfo = popup.AnimationInfo;
         animationInfo.FadeIn = false;
         animationInfo.FadeOut = false;
-        nPopup.AnimationInfo = animationInfo;
-        nPopup.Padding = new NPadding(0);
-        nPopup.TopMost = false;
-        nPopup.ActivateOnDisplay = true;
-        nPopup.Display();
+        popup.AnimationInfo = animationInfo;
+        popup.Padding = new NPadding(0);
+        popup.TopMost = false;
+        popup.ActivateOnDisplay = true;
+        popup.Display();
         // Accepted is read right after Display, so the picker's outcome must already be set by
         // then.
         if (formIconSelector.Accepted)
@@ -127,12 +127,12 @@ public partial class FormTemplate : Form, INamedForm
             x = point.X;
             // Split button: a click left of the arrow area arms the current style, and a click on
             // the arrow opens the style picker.
-            int num = ReportCommand.VisualState.Bounds.Right - StyledToolbar.ArrowWidth;
-            if (x < num)
+            int arrowLeft = ReportCommand.VisualState.Bounds.Right - StyledToolbar.ArrowWidth;
+            if (x < arrowLeft)
             {
                 OnToolCommandClick(ReportCommand, e);
             }
-            else if (x >= num)
+            else if (x >= arrowLeft)
             {
                 ShowStyleSelector(ReportCommand.VisualState.Bounds.X);
             }
@@ -149,7 +149,7 @@ public partial class FormTemplate : Form, INamedForm
     /// </summary>
     private void ShowStyleSelector(int offsetX)
     {
-        NPopup nPopup = new NPopup();
+        NPopup popup = new NPopup();
         StyleInfo styleInfo = null;
         Cursor cursor;
         TextBoxObject textBoxObject;
@@ -175,21 +175,21 @@ public partial class FormTemplate : Form, INamedForm
                 }
             }
         }
-        FormStyleSelector formStyleSelector = new FormStyleSelector(null, nPopup, styleInfo, 7, 4);
+        FormStyleSelector formStyleSelector = new FormStyleSelector(null, popup, styleInfo, 7, 4);
         formStyleSelector.TopLevel = false;
-        nPopup.PlacementTarget = objectsToolbar;
-        nPopup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(offsetX, -2);
-        nPopup.HostedControl = formStyleSelector;
-        nPopup.Owner = this;
-        nPopup.Size = new Nevron.GraphicsCore.NSize(formStyleSelector.Size.Width - 4, formStyleSelector.Size.Height);
-        NPopupAnimationInfo animationInfo = nPopup.AnimationInfo;
+        popup.PlacementTarget = objectsToolbar;
+        popup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(offsetX, -2);
+        popup.HostedControl = formStyleSelector;
+        popup.Owner = this;
+        popup.Size = new Nevron.GraphicsCore.NSize(formStyleSelector.Size.Width - 4, formStyleSelector.Size.Height);
+        NPopupAnimationInfo animationInfo = popup.AnimationInfo;
         animationInfo.FadeIn = false;
         animationInfo.FadeOut = false;
-        nPopup.AnimationInfo = animationInfo;
-        nPopup.Padding = new NPadding(0);
-        nPopup.TopMost = false;
-        nPopup.ActivateOnDisplay = true;
-        nPopup.Display();
+        popup.AnimationInfo = animationInfo;
+        popup.Padding = new NPadding(0);
+        popup.TopMost = false;
+        popup.ActivateOnDisplay = true;
+        popup.Display();
         if (!formStyleSelector.Accepted)
         {
             return;
@@ -252,29 +252,29 @@ public partial class FormTemplate : Form, INamedForm
                 // Paper size is held in millimetres for SI pages and inches otherwise. It becomes
                 // hundredths of an inch to match System.Drawing PaperSize. Example: 210 mm / 25.4
                 // * 100 = 826.
-                float num = currentPage.PageSetup.PaperSize.Width;
-                float num2 = currentPage.PageSetup.PaperSize.Height;
+                float paperWidth = currentPage.PageSetup.PaperSize.Width;
+                float paperHeight = currentPage.PageSetup.PaperSize.Height;
                 if (currentPage.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
                 {
-                    num /= 25.4f;
-                    num2 /= 25.4f;
+                    paperWidth /= 25.4f;
+                    paperHeight /= 25.4f;
                 }
-                num *= 100f;
-                num2 *= 100f;
-                int num3 = (int)num;
-                int num4 = (int)num2;
+                paperWidth *= 100f;
+                paperHeight *= 100f;
+                int widthHundredths = (int)paperWidth;
+                int heightHundredths = (int)paperHeight;
                 // The user picked a different printer in the dialog. Find a paper of the same size
                 // there, within 3 hundredths of an inch on each side.
                 if (printer != printDocument.PrinterSettings.PrinterName)
                 {
-                    IEnumerator enumerator = printDocument.PrinterSettings.PaperSizes.GetEnumerator();
+                    IEnumerator sizes = printDocument.PrinterSettings.PaperSizes.GetEnumerator();
                     try
                     {
                         PaperSize paperSize;
-                        while (enumerator.MoveNext())
+                        while (sizes.MoveNext())
                         {
-                            paperSize = (PaperSize)enumerator.Current;
-                            if (Math.Abs(paperSize.Width - num3) < 3 && Math.Abs(paperSize.Height - num4) < 3)
+                            paperSize = (PaperSize)sizes.Current;
+                            if (Math.Abs(paperSize.Width - widthHundredths) < 3 && Math.Abs(paperSize.Height - heightHundredths) < 3)
                             {
                                 paperName = paperSize.PaperName;
                                 break;
@@ -283,7 +283,7 @@ public partial class FormTemplate : Form, INamedForm
                     }
                     finally
                     {
-                        IDisposable disposable = enumerator as IDisposable;
+                        IDisposable disposable = sizes as IDisposable;
                         if (disposable != null)
                         {
                             disposable.Dispose();
@@ -307,7 +307,7 @@ public partial class FormTemplate : Form, INamedForm
                 PaperSize defaultPaperSize = printDocument.DefaultPageSettings.PaperSize;
                 // The printer's default paper differs from the page size by more than the
                 // tolerance. Ask whether to use the page's paper or keep the printer's.
-                if (Math.Abs(defaultPaperSize.Width - num3) > 3 || Math.Abs(defaultPaperSize.Height - num4) > 3)
+                if (Math.Abs(defaultPaperSize.Width - widthHundredths) > 3 || Math.Abs(defaultPaperSize.Height - heightHundredths) > 3)
                 {
                     if (!ConfirmPaperRevert(out bool revert))
                     {
@@ -324,31 +324,31 @@ public partial class FormTemplate : Form, INamedForm
                     }
                     // Revert: choose the printer paper that matches the page size. If none exists,
                     // report it and skip printing.
-                    bool flag = false;
-                    IEnumerator enumerator2 = printDocument.PrinterSettings.PaperSizes.GetEnumerator();
+                    bool paperFound = false;
+                    IEnumerator revertSizes = printDocument.PrinterSettings.PaperSizes.GetEnumerator();
                     try
                     {
-                        PaperSize paperSize2;
-                        while (enumerator2.MoveNext())
+                        PaperSize revertSize;
+                        while (revertSizes.MoveNext())
                         {
-                            paperSize2 = (PaperSize)enumerator2.Current;
-                            if (Math.Abs(paperSize2.Width - num3) < 3 && Math.Abs(paperSize2.Height - num4) < 3)
+                            revertSize = (PaperSize)revertSizes.Current;
+                            if (Math.Abs(revertSize.Width - widthHundredths) < 3 && Math.Abs(revertSize.Height - heightHundredths) < 3)
                             {
-                                flag = true;
-                                printDocument.DefaultPageSettings.PaperSize = paperSize2;
+                                paperFound = true;
+                                printDocument.DefaultPageSettings.PaperSize = revertSize;
                                 break;
                             }
                         }
                     }
                     finally
                     {
-                        IDisposable disposable2 = enumerator2 as IDisposable;
+                        IDisposable disposable2 = revertSizes as IDisposable;
                         if (disposable2 != null)
                         {
                             disposable2.Dispose();
                         }
                     }
-                    if (!flag)
+                    if (!paperFound)
                     {
                         FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("5669"), printDocument.PrinterSettings.PrinterName, currentPage.PageSetup.Paper, currentPage.PageSetup.ToString()), MessageBoxIcon.Hand);
                         return;
@@ -385,12 +385,12 @@ public partial class FormTemplate : Form, INamedForm
             taskDialog.ConfigureDialogWithDetails(Localizer2.GetLocalizedString("5671"), Localizer2.GetLocalizedString("5672"), Localizer2.GetLocalizedString("5673"), TaskDialogButtons.Cancel, 0);
             taskDialog.AddCommandLink(1, PCSWMM.Properties.Resources.revert48, Localizer2.GetLocalizedString("5674"), string.Format(Localizer2.GetLocalizedString("5675"), currentPage.PageSetup.Paper, currentPage.PageSetup.ToString()));
             taskDialog.AddCommandLink(0, PCSWMM.Properties.Resources.refresh48, Localizer2.GetLocalizedString("5676"), Localizer2.GetLocalizedString("5677"));
-            int num = taskDialog.ShowTaskDialog();
-            if (num == 0)
+            int choice = taskDialog.ShowTaskDialog();
+            if (choice == 0)
             {
                 return true;
             }
-            if (num == 1)
+            if (choice == 1)
             {
                 revert = true;
                 return true;
@@ -411,19 +411,19 @@ public partial class FormTemplate : Form, INamedForm
     {
         Cursor cursor = CreateObjectCursor(null, image, 10, 10);
         cursor.Tag = printObject;
-        NCommand nCommand = new NCommand();
-        nCommand.Properties.ImageInfo.Image = image;
-        nCommand.Properties.Text = text;
-        nCommand.Properties.Style = CommandStyle.ImageAndText;
-        nCommand.Properties.Tag = cursor;
-        nCommand.Properties.TooltipHeading = false;
+        NCommand command = new NCommand();
+        command.Properties.ImageInfo.Image = image;
+        command.Properties.Text = text;
+        command.Properties.Style = CommandStyle.ImageAndText;
+        command.Properties.Tag = cursor;
+        command.Properties.TooltipHeading = false;
         if (attachHandler)
         {
-            nCommand.Click += OnToolCommandClick;
+            command.Click += OnToolCommandClick;
         }
-        objectsToolbar.Commands.Add(nCommand);
-        toolCommands.Add(nCommand);
-        return nCommand;
+        objectsToolbar.Commands.Add(command);
+        toolCommands.Add(command);
+        return command;
     }
 
     /// <summary>
@@ -433,29 +433,29 @@ public partial class FormTemplate : Form, INamedForm
     /// </summary>
     private void OnToolCommandClick(object sender, CommandEventArgs e)
     {
-        NCommand nCommand = (NCommand)sender;
+        NCommand command = (NCommand)sender;
         // Leaves edit mode before arming a placement tool.
         if (EditModeCommand.Checked)
         {
             SetSelectMode();
         }
         pageCanvas.Mode = ImageViewer.ViewMode2.None;
-        if (nCommand != null && nCommand.Properties.Tag is Cursor)
+        if (command != null && command.Properties.Tag is Cursor)
         {
             for (int i = 0; i < toolCommands.Count; i++)
             {
-                if (nCommand == toolCommands[i])
+                if (command == toolCommands[i])
                 {
-                    if (nCommand.Checked && e != null)
+                    if (command.Checked && e != null)
                     {
-                        nCommand.Checked = false;
+                        command.Checked = false;
                         SetCanvasCursor(Cursors.Default);
                         pageCanvas.IsDragging = false;
                     }
                     else
                     {
-                        nCommand.Checked = true;
-                        Cursor cursor = (Cursor)nCommand.Properties.Tag;
+                        command.Checked = true;
+                        Cursor cursor = (Cursor)command.Properties.Tag;
                         SetCanvasCursor(cursor);
                         pageCanvas.IsDragging = true;
                     }
@@ -470,14 +470,14 @@ public partial class FormTemplate : Form, INamedForm
 
     internal NCommand GetCheckedCommand()
     {
-        int num = 0;
-        while (num < toolCommands.Count)
+        int index = 0;
+        while (index < toolCommands.Count)
         {
-            if (toolCommands[num].Checked)
+            if (toolCommands[index].Checked)
             {
-                return toolCommands[num];
+                return toolCommands[index];
             }
-            num++;
+            index++;
         }
         return null;
     }
@@ -489,17 +489,17 @@ public partial class FormTemplate : Form, INamedForm
         SizeF sizeF = new SizeF(0f, 0f);
         // Falls back to the device DPI when the page resolution is none of the three fixed
         // settings.
-        float num = e.Graphics.DpiX;
+        float dpi = e.Graphics.DpiX;
         switch (currentPage.PrintResolution)
         {
         case TPrintResolution.Low_150dpi:
-            num = 150f;
+            dpi = 150f;
             break;
         case TPrintResolution.Medium_300dpi:
-            num = 300f;
+            dpi = 300f;
             break;
         case TPrintResolution.High_600dpi:
-            num = 600f;
+            dpi = 600f;
             break;
         }
         // The margins are changed below for the hard-margin adjustment. These copies restore them
@@ -509,8 +509,8 @@ public partial class FormTemplate : Form, INamedForm
         try
         {
             AppHelpers.ShowWaitCursor();
-            float num2;
-            float num3;
+            float printableWidth;
+            float printableHeight;
             // PrintableArea is in hundredths of an inch and always reported for portrait, so the
             // sides are swapped for landscape. The values become inches here. Mono reports no
             // printable area: there the whole paper is printable.
@@ -521,71 +521,71 @@ public partial class FormTemplate : Form, INamedForm
             }
             if (printDocument.DefaultPageSettings.Landscape)
             {
-                num2 = printable.Height / 100f;
-                num3 = printable.Width / 100f;
+                printableWidth = printable.Height / 100f;
+                printableHeight = printable.Width / 100f;
             }
             else
             {
-                num2 = printable.Width / 100f;
-                num3 = printable.Height / 100f;
+                printableWidth = printable.Width / 100f;
+                printableHeight = printable.Height / 100f;
             }
             // Bitmap size in pixels. Example: 8 in by 10.5 in printable at 300 dpi gives 2400 by
             // 3150.
-            float num4 = num2 * num;
-            float num5 = num3 * num;
+            float bitmapWidth = printableWidth * dpi;
+            float bitmapHeight = printableHeight * dpi;
             // When the device surface is not in bitmap pixels, the scale transform maps the bitmap
             // onto the visible clip so the whole page fills it. Mono's printer graphics report no
             // clip and place images in points: there the clip is the printable area in points.
             RectangleF clip = graphics.VisibleClipBounds;
             if (clip.IsEmpty)
             {
-                clip = new RectangleF(0f, 0f, num2 * 72f, num3 * 72f);
+                clip = new RectangleF(0f, 0f, printableWidth * 72f, printableHeight * 72f);
             }
-            if (clip.Width != num4)
+            if (clip.Width != bitmapWidth)
             {
                 IntPtr hdc = graphics.GetHdc();
                 graphics.ReleaseHdc(hdc);
-                graphics.ScaleTransform(clip.Width / num4, clip.Height / num5);
+                graphics.ScaleTransform(clip.Width / bitmapWidth, clip.Height / bitmapHeight);
             }
-            sizeF = new SizeF(num4, num5);
-            bitmap = new Bitmap((int)num4, (int)num5);
-            bitmap.SetResolution(num, num);
+            sizeF = new SizeF(bitmapWidth, bitmapHeight);
+            bitmap = new Bitmap((int)bitmapWidth, (int)bitmapHeight);
+            bitmap.SetResolution(dpi, dpi);
             // Hard margins apply only to real printing, never preview. They come in hundredths of
             // an inch; SI pages store margins in millimetres, hence the 25.4 factor. A margin
             // smaller than the hard margin is raised to it; otherwise the hard margin is
             // subtracted, because the device origin already sits inside it.
             if (!printDocument.PrintController.IsPreview)
             {
-                num4 = printDocument.DefaultPageSettings.HardMarginX / 100f;
+                bitmapWidth = printDocument.DefaultPageSettings.HardMarginX / 100f;
                 if (currentPage.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
                 {
-                    num4 *= 25.4f;
+                    bitmapWidth *= 25.4f;
                 }
-                if (num4 > 0f)
+                if (bitmapWidth > 0f)
                 {
-                    if (currentPage.PageSetup.Margins.Left < num4)
+                    if (currentPage.PageSetup.Margins.Left < bitmapWidth)
                     {
-                        currentPage.PageSetup.Margins.Left = num4;
+                        currentPage.PageSetup.Margins.Left = bitmapWidth;
                     }
                     else
                     {
-                        currentPage.PageSetup.Margins.Left -= num4;
+                        currentPage.PageSetup.Margins.Left -= bitmapWidth;
                     }
                 }
-                num5 = printDocument.DefaultPageSettings.HardMarginY / 100f;
+                bitmapHeight = printDocument.DefaultPageSettings.HardMarginY / 100f;
                 if (currentPage.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
                 {
-                    num5 *= 25.4f;
+                    bitmapHeight *= 25.4f;
                 }
-                if (num5 > 0f)
+                if (bitmapHeight > 0f)
                 {
-                    if (currentPage.PageSetup.Margins.Top < num5)
+                    if (currentPage.PageSetup.Margins.Top < bitmapHeight)
                     {
-                        currentPage.PageSetup.Margins.Top = num5;
+                        currentPage.PageSetup.Margins.Top = bitmapHeight;
                     }
                     else
                     {
-                        currentPage.PageSetup.Margins.Top -= num5;
+                        currentPage.PageSetup.Margins.Top -= bitmapHeight;
                     }
                 }
             }
@@ -597,7 +597,7 @@ public partial class FormTemplate : Form, INamedForm
             graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
             Rectangle rectangle = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
             graphics.FillRectangle(Brushes.White, rectangle);
-            DpiScale dpiScale = new DpiScale(num, num);
+            DpiScale dpiScale = new DpiScale(dpi, dpi);
             currentPage.PaintObjects(graphics, dpiScale);
             graphics.Dispose();
             graphics = null;
@@ -608,9 +608,9 @@ public partial class FormTemplate : Form, INamedForm
             // Cancels the job and picks a message. Above 300 dpi the resolution is named. A bitmap
             // side over 6000 px gets its own message. Any other error shows the general dialog.
             e.Cancel = true;
-            if (num > 300f)
+            if (dpi > 300f)
             {
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("5679"), num), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("5679"), dpi), MessageBoxIcon.Hand);
             }
             else if (!(sizeF.Width > 6000f) && !(sizeF.Height > 6000f))
             {
@@ -644,19 +644,19 @@ public partial class FormTemplate : Form, INamedForm
         // The page is drawn to the printer in 18 vertical strips. Every strip except the last is 8
         // px wider than the step, so neighbouring strips overlap. Example: width 5100 gives a step
         // of 283; strips are 291 px wide, and the last one is 5100 - 283*17 = 289 px.
-        int num = 18;
-        int num2 = source.Width / num;
+        int stripCount = 18;
+        int stripStep = source.Width / stripCount;
         List<ImageSnapshot> list = new List<ImageSnapshot>();
         FormMain formMain = AppContext.MainForm;
-        formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("5678"), string.Empty), num);
-        for (int i = 0; i < num; i++)
+        formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("5678"), string.Empty), stripCount);
+        for (int i = 0; i < stripCount; i++)
         {
-            Rectangle clippingRect = new Rectangle(i * num2, 0, num2, source.Height);
+            Rectangle clippingRect = new Rectangle(i * stripStep, 0, stripStep, source.Height);
             // The last strip takes the remainder so the right edge is always covered, whatever the
             // rounding of the step.
-            if (i == num - 1)
+            if (i == stripCount - 1)
             {
-                clippingRect.Width = source.Width - num2 * i;
+                clippingRect.Width = source.Width - stripStep * i;
             }
             else
             {
@@ -694,35 +694,35 @@ public partial class FormTemplate : Form, INamedForm
 
     internal static Bitmap CropBitmap(Bitmap source, Rectangle region)
     {
-        System.Drawing.Imaging.BitmapData bitmapData = null;
-        System.Drawing.Imaging.BitmapData bitmapData2 = null;
+        System.Drawing.Imaging.BitmapData sourceData = null;
+        System.Drawing.Imaging.BitmapData targetData = null;
         // The crop keeps the source pixel format and resolution, so strips drawn back in pixel
         // units line up with the full bitmap.
         Bitmap bitmap = new Bitmap(region.Width, region.Height, source.PixelFormat);
         try
         {
             bitmap.SetResolution(source.HorizontalResolution, source.VerticalResolution);
-            bitmapData = source.LockBits(new Rectangle(0, 0, source.Width, source.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, source.PixelFormat);
-            bitmapData2 = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
+            sourceData = source.LockBits(new Rectangle(0, 0, source.Width, source.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, source.PixelFormat);
+            targetData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
             unsafe
             {
-                byte* ptr = (byte*)bitmapData.Scan0.ToPointer();
-                byte* ptr2 = (byte*)bitmapData2.Scan0.ToPointer();
+                byte* sourcePtr = (byte*)sourceData.Scan0.ToPointer();
+                byte* targetPtr = (byte*)targetData.Scan0.ToPointer();
                 // Byte offset of the strip's left edge within a source row. Stride divided by
                 // width gives bytes per pixel, counting any row padding. Example: a 32bpp bitmap
                 // 100 px wide has stride 400, so region.X = 50 gives offset 200.
-                int num = region.X * bitmapData2.Stride / bitmapData2.Width;
-                int stride = bitmapData2.Stride;
-                int stride2 = bitmapData.Stride;
-                int num2 = 0;
+                int rowOffset = region.X * targetData.Stride / targetData.Width;
+                int targetStride = targetData.Stride;
+                int sourceStride = sourceData.Stride;
+                int targetIndex = 0;
                 for (int i = 0; i < bitmap.Height; i++)
                 {
-                    int num3 = i * stride2 + num;
+                    int sourceIndex = i * sourceStride + rowOffset;
                     // Copies a whole destination row, padding included, so each strip row begins
                     // exactly at the next multiple of the destination stride.
-                    for (int j = 0; j < stride; j++)
+                    for (int j = 0; j < targetStride; j++)
                     {
-                        ptr2[num2++] = ptr[num3++];
+                        targetPtr[targetIndex++] = sourcePtr[sourceIndex++];
                     }
                 }
             }
@@ -733,43 +733,43 @@ public partial class FormTemplate : Form, INamedForm
         }
         finally
         {
-            if (bitmapData != null)
+            if (sourceData != null)
             {
-                source.UnlockBits(bitmapData);
+                source.UnlockBits(sourceData);
             }
-            if (bitmapData2 != null)
+            if (targetData != null)
             {
-                bitmap.UnlockBits(bitmapData2);
+                bitmap.UnlockBits(targetData);
             }
         }
         return bitmap;
     }
 
-    private void SpareCommand18_Click(object sender, CommandEventArgs e)
+    private void NewPageCommand_Click(object sender, CommandEventArgs e)
     {
         ShowNewPagePopup();
     }
 
     private void ShowNewPagePopup()
     {
-        NPopup nPopup = new NPopup();
+        NPopup menuPopup = new NPopup();
         NewPage newPage = new NewPage(mainForm, this, currentPage);
-        nPopup.PlacementTarget = extraToolbar;
-        nPopup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(SpareCommand18.VisualState.Bounds.Left, -2);
-        nPopup.HostedControl = newPage;
-        nPopup.Owner = this;
-        newPage.popup = nPopup;
-        nPopup.Size = new Nevron.GraphicsCore.NSize(newPage.Size.Width - 2, newPage.Size.Height + 4);
-        NPopupAnimationInfo animationInfo = nPopup.AnimationInfo;
+        menuPopup.PlacementTarget = extraToolbar;
+        menuPopup.PlacementInfo.Offset = new Nevron.GraphicsCore.NPoint(NewPageCommand.VisualState.Bounds.Left, -2);
+        menuPopup.HostedControl = newPage;
+        menuPopup.Owner = this;
+        newPage.popup = menuPopup;
+        menuPopup.Size = new Nevron.GraphicsCore.NSize(newPage.Size.Width - 2, newPage.Size.Height + 4);
+        NPopupAnimationInfo animationInfo = menuPopup.AnimationInfo;
         animationInfo.FadeIn = false;
         animationInfo.FadeOut = false;
-        nPopup.AnimationInfo = animationInfo;
-        nPopup.Padding = new NPadding(0);
-        nPopup.TopMost = false;
-        nPopup.ActivateOnDisplay = true;
-        nPopup.AcceptKey = Keys.None;
-        nPopup.Displayed += OnNewPagePopupDisplayed;
-        nPopup.Display();
+        menuPopup.AnimationInfo = animationInfo;
+        menuPopup.Padding = new NPadding(0);
+        menuPopup.TopMost = false;
+        menuPopup.ActivateOnDisplay = true;
+        menuPopup.AcceptKey = Keys.None;
+        menuPopup.Displayed += OnNewPagePopupDisplayed;
+        menuPopup.Display();
     }
 
     private void OnNewPagePopupDisplayed(object sender, EventArgs e)
@@ -783,10 +783,10 @@ public partial class FormTemplate : Form, INamedForm
     /// </summary>
     private void SaveTemplate(bool confirmClose)
     {
-        string text = Localizer2.GetLocalizedString("5681");
+        string prompt = Localizer2.GetLocalizedString("5681");
         try
         {
-            if (!currentPage.PromptNewTemplateName(out string templateName, null, false, text, Localizer2.GetLocalizedString("5682")))
+            if (!currentPage.PromptNewTemplateName(out string templateName, null, false, prompt, Localizer2.GetLocalizedString("5682")))
             {
                 return;
             }
@@ -794,7 +794,7 @@ public partial class FormTemplate : Form, INamedForm
             {
                 return;
             }
-            SpareCommand22.Enabled = false;
+            SavePageCommand.Enabled = false;
             SetTitle(templateName);
             RebuildObjectList();
             SelectObject(currentPage);
@@ -811,31 +811,31 @@ public partial class FormTemplate : Form, INamedForm
                 fileItems.Insert(0, templateFile);
             }
             SyncPageGallery();
-            NGalleryItem nGalleryItem = null;
+            NGalleryItem pageItem = null;
             // The gallery may already hold the name after the sync. Only a missing item is
             // created, so no duplicate appears.
             for (int i = 0; i < galPages.Items.Count; i++)
             {
                 if (galPages.Items[i].Label.Text == templateName)
                 {
-                    nGalleryItem = galPages.Items[i];
+                    pageItem = galPages.Items[i];
                     break;
                 }
             }
-            if (nGalleryItem == null)
+            if (pageItem == null)
             {
-                nGalleryItem = CreateGalleryItem(templateFile.Icon, templateName, ConfigureGalleryLabel);
+                pageItem = CreateGalleryItem(templateFile.Icon, templateName, ConfigureGalleryLabel);
                 if (galPages.Items.Count == 0)
                 {
-                    galPages.Items.Add(nGalleryItem);
+                    galPages.Items.Add(pageItem);
                 }
                 else
                 {
-                    galPages.Items.Insert(0, nGalleryItem);
+                    galPages.Items.Insert(0, pageItem);
                 }
             }
-            galPages.DeselectAllButOne(nGalleryItem);
-            nGalleryItem.Selected = true;
+            galPages.DeselectAllButOne(pageItem);
+            pageItem.Selected = true;
             ResizePageItems();
             UpdateCommandStates();
             Refresh();
@@ -853,10 +853,10 @@ public partial class FormTemplate : Form, INamedForm
             return;
         }
         // Adds a gallery item only when the template's thumbnail file exists.
-        string text = PrintPage.GetPagesFolder() + templateName + ".thm";
-        if (File.Exists(text))
+        string thumbnailPath = PrintPage.GetPagesFolder() + templateName + ".thm";
+        if (File.Exists(thumbnailPath))
         {
-            NGalleryItem item = CreateGalleryItem(PrintPage.LoadThumbnail(text), templateName, ConfigureGalleryLabel);
+            NGalleryItem item = CreateGalleryItem(PrintPage.LoadThumbnail(thumbnailPath), templateName, ConfigureGalleryLabel);
             if (galPages.Items.Count < 1)
             {
                 galPages.Items.Add(item);
@@ -872,8 +872,8 @@ public partial class FormTemplate : Form, INamedForm
 
     private void SaveAsTemplateCommand_Click(object sender, CommandEventArgs e)
     {
-        string text = Localizer2.GetLocalizedString("5683");
-        if (TryAddTemplate(galPages, fileItems, text, currentPage.GetTemplateName(), AddPageToList, ConfigureGalleryLabel, CreateTemplateFile))
+        string prompt = Localizer2.GetLocalizedString("5683");
+        if (TryAddTemplate(galPages, fileItems, prompt, currentPage.GetTemplateName(), AddPageToList, ConfigureGalleryLabel, CreateTemplateFile))
         {
             ResizePageItems();
             UpdateCommandStates();
@@ -924,9 +924,9 @@ public partial class FormTemplate : Form, INamedForm
             }
             InsertFileItem(items, iFileItem, currentName);
             addName(currentName, iFileItem.Name);
-            NGalleryItem nGalleryItem = CreateGalleryItem(iFileItem.Icon, iFileItem.Name, configureLabel);
-            ((NUIFrameworkElement)nGalleryItem.Label).Tag = iFileItem;
-            InsertGalleryItem(galleryPanel, nGalleryItem);
+            NGalleryItem galleryItem = CreateGalleryItem(iFileItem.Icon, iFileItem.Name, configureLabel);
+            ((NUIFrameworkElement)galleryItem.Label).Tag = iFileItem;
+            InsertGalleryItem(galleryPanel, galleryItem);
             return true;
         }
         catch (Exception error)
@@ -946,15 +946,15 @@ public partial class FormTemplate : Form, INamedForm
         }
         else
         {
-            int num = 1;
+            int insertIndex = 1;
             if (galleryPanel.SelectedItems != null && galleryPanel.SelectedItems.Length == 1)
             {
-                num = galleryPanel.SelectedItems[0].Index;
+                insertIndex = galleryPanel.SelectedItems[0].Index;
             }
-            num++;
-            if (num < galleryPanel.Items.Count)
+            insertIndex++;
+            if (insertIndex < galleryPanel.Items.Count)
             {
-                galleryPanel.Items.Insert(num, galleryItem);
+                galleryPanel.Items.Insert(insertIndex, galleryItem);
             }
             else
             {

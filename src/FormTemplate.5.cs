@@ -15,7 +15,7 @@ public partial class FormTemplate : Form, INamedLayer
     /// if no single page is selected, the prompt is cancelled, the name is unchanged, or the rename
     /// fails.
     /// </summary>
-    private void SpareCommand21_Click(object sender, CommandEventArgs e)
+    private void RenamePageCommand_Click(object sender, CommandEventArgs e)
     {
       try
       {
@@ -94,7 +94,7 @@ public partial class FormTemplate : Form, INamedLayer
     /// A template with no name yet goes through the full SaveTemplate(false) path, so it is named
     /// first. Otherwise it saves in place and resyncs the gallery.
     /// </summary>
-    private void SpareCommand22_Click(object sender, CommandEventArgs e)
+    private void SavePageCommand_Click(object sender, CommandEventArgs e)
     {
       if (string.IsNullOrEmpty(this.gclass213_0.GetTemplateName()))
       {
@@ -156,7 +156,7 @@ public partial class FormTemplate : Form, INamedLayer
       }
     }
 
-    private void SpareCommand23_Click(object sender, CommandEventArgs e)
+    private void DeletePageCommand_Click(object sender, CommandEventArgs e)
     {
       FormTemplate.DeleteGalleryItem(this.galPages, this.gclass213_0.GetTemplateName(), new Func<string, bool>(this.ConfirmRemovePage), new Action<NGalleryItem>(this.SelectPage));
       this.ResizePageItems();
@@ -390,10 +390,10 @@ public partial class FormTemplate : Form, INamedLayer
       }
       else
       {
-        bool flag = Control.ModifierKeys == Keys.Control;
+        bool ctrlDown = Control.ModifierKeys == Keys.Control;
         if (printObject is PrintPage)
           this.gclass213_0.ClearSelection();
-        if (flag)
+        if (ctrlDown)
         {
           // With Ctrl held, clicking the only selected object keeps it selected rather than
           // emptying the selection.
@@ -468,8 +468,8 @@ public partial class FormTemplate : Form, INamedLayer
       else
       {
         PropertyTabGrid propGrid = this.propGrid;
-        TPrintObject[] array = tprintObjectList.ToArray();
-        propGrid.SelectedObjects = (object[]) array;
+        TPrintObject[] selected = tprintObjectList.ToArray();
+        propGrid.SelectedObjects = (object[]) selected;
         this.titleAttributes.HeaderText = string.Format(Localizer2.GetLocalizedString("5688"), (object) tprintObjectList.Count);
       }
       if (rebuildList)
@@ -481,66 +481,66 @@ public partial class FormTemplate : Form, INamedLayer
 
     public void UpdateCommandStates()
     {
-      bool flag1 = false;
-      bool flag2 = false;
-      bool flag3 = false;
-      bool flag4 = false;
-      bool flag5 = false;
-      List<TPrintObject> tprintObjectList = this.gclass213_0.GetSelectedObjects();
-      if (tprintObjectList == null)
+      bool isPage = false;
+      bool isOnlyOne = false;
+      bool canMoveForward = false;
+      bool canMoveBack = false;
+      bool pageSelected = false;
+      List<TPrintObject> selectedObjects = this.gclass213_0.GetSelectedObjects();
+      if (selectedObjects == null)
         return;
-      if (tprintObjectList.Count == 1 && tprintObjectList[0] != null)
+      if (selectedObjects.Count == 1 && selectedObjects[0] != null)
       {
-        TPrintObject tprintObject = tprintObjectList[0];
-        // Forward and back commands depend on z-order: flag3 is set when the object is not at
-        // child index 0, and flag4 when it is not at the last index.
-        flag1 = tprintObject.IsPage;
-        flag2 = tprintObject.IsOnlyOne;
-        if (!flag1)
+        TPrintObject printObject = selectedObjects[0];
+        // Forward and back commands depend on z-order: canMoveForward is set when the object is not at
+        // child index 0, and canMoveBack when it is not at the last index.
+        isPage = printObject.IsPage;
+        isOnlyOne = printObject.IsOnlyOne;
+        if (!isPage)
         {
-          Control parent = tprintObject.Parent;
-          int childIndex = parent.Controls.GetChildIndex((Control) tprintObject);
+          Control parent = printObject.Parent;
+          int childIndex = parent.Controls.GetChildIndex((Control) printObject);
           if (childIndex > 0)
-            flag3 = true;
+            canMoveForward = true;
           if (childIndex < parent.Controls.Count - 1)
-            flag4 = true;
+            canMoveBack = true;
         }
       }
       if (this.gclass213_0 != null)
-        this.SpareCommand22.Enabled = this.gclass213_0.GetIsDirty();
+        this.SavePageCommand.Enabled = this.gclass213_0.GetIsDirty();
       else
-        this.SpareCommand22.Enabled = false;
-      this.SpareCommand35.Enabled = this.SpareCommand28.Enabled = !flag1 && tprintObjectList.Count > 0;
-      this.SpareCommand36.Enabled = this.SpareCommand29.Enabled = !flag1 && !flag2 && tprintObjectList.Count > 0;
-      this.SpareCommand40.Enabled = this.SpareCommand34.Enabled = flag4;
-      this.SpareCommand39.Enabled = this.SpareCommand32.Enabled = flag4;
-      this.SpareCommand37.Enabled = this.SpareCommand33.Enabled = flag3;
-      this.SpareCommand38.Enabled = this.SpareCommand31.Enabled = flag3;
+        this.SavePageCommand.Enabled = false;
+      this.MenuDeleteCommand.Enabled = this.DeleteObjectCommand.Enabled = !isPage && selectedObjects.Count > 0;
+      this.MenuDuplicateCommand.Enabled = this.DuplicateObjectCommand.Enabled = !isPage && !isOnlyOne && selectedObjects.Count > 0;
+      this.MenuToBackCommand.Enabled = this.ObjectToBackCommand.Enabled = canMoveBack;
+      this.MenuDownCommand.Enabled = this.ObjectDownCommand.Enabled = canMoveBack;
+      this.MenuToFrontCommand.Enabled = this.ObjectToFrontCommand.Enabled = canMoveForward;
+      this.MenuUpCommand.Enabled = this.ObjectUpCommand.Enabled = canMoveForward;
       if (this.galPages.SelectedItems != null && this.galPages.SelectedItems.Length == 1)
-        flag5 = this.galPages.SelectedItems[0].Index >= 0;
-      this.SpareCommand23.Enabled = flag5;
-      this.SpareCommand21.Enabled = flag5;
+        pageSelected = this.galPages.SelectedItems[0].Index >= 0;
+      this.DeletePageCommand.Enabled = pageSelected;
+      this.RenamePageCommand.Enabled = pageSelected;
       this.CutCommand.Enabled = this.CopyEditCommand.Enabled = this.DeleteCommand.Enabled = this.gclass213_0.CanCopySelection();
       this.PasteCommand.Enabled = AppHelpers.ClipboardHasText();
     }
 
     private void UpdateMapNames()
     {
-      List<string> list = new List<string>();
+      List<string> currentMapNames = new List<string>();
       for (int index = 0; index < this.gclass213_0.Controls.Count; ++index)
       {
         if (this.gclass213_0.Controls[index] is PrintableMap control)
-          list.Add(control.Name);
+          currentMapNames.Add(control.Name);
       }
-      TPrintObject.mapNames = list.ToArray();
+      TPrintObject.mapNames = currentMapNames.ToArray();
     }
 
     private void UpdateSavedMapNames()
     {
-      List<string> list = new List<string>();
+      List<string> savedNames = new List<string>();
       foreach (string key in this.mainForm.method_25().Keys)
-        list.Add(key);
-      TPrintObject.savedMapNames = list.ToArray();
+        savedNames.Add(key);
+      TPrintObject.savedMapNames = savedNames.ToArray();
     }
 
     public void RebuildObjectList()
@@ -694,9 +694,9 @@ public partial class FormTemplate : Form, INamedLayer
       NativeMethods.GetIconInfo(hicon, ref iconInfo);
       // Replace the hotspot reported for the icon; the false flag makes CreateIconIndirect build a
       // cursor rather than an icon.
-      iconInfo.int_0 = hotspotX;
-      iconInfo.int_1 = hotspotY;
-      iconInfo.bool_0 = false;
+      iconInfo.xHotspot = hotspotX;
+      iconInfo.yHotspot = hotspotY;
+      iconInfo.fIcon = false;
       IntPtr cursorHandle = NativeMethods.CreateIconIndirect(ref iconInfo);
       return new Cursor(cursorHandle);
     }

@@ -55,34 +55,34 @@ public partial class FormTemplate : Form, INamedForm
 	private NCommand PasteCommand;
 	private NCommand DeleteCommand;
 	private StyledToolbar extraToolbar;
-	private NCommand SpareCommand18;
-	private NCommand SpareCommand19;
-	private NCommand SpareCommand20;
-	private NCommand SpareCommand21;
-	private NCommand SpareCommand22;
-	private NCommand SpareCommand23;
-	private NCommand SpareCommand24;
-	private NCommand SpareCommand25;
-	private NCommand SpareCommand26;
-	private NCommand SpareCommand27;
+	private NCommand NewPageCommand;
+	private NCommand SaveAsTemplateCommand;
+	private NCommand PageMoveCommand;
+	private NCommand RenamePageCommand;
+	private NCommand SavePageCommand;
+	private NCommand DeletePageCommand;
+	private NCommand PageToTopCommand;
+	private NCommand PageUpCommand;
+	private NCommand PageDownCommand;
+	private NCommand PageToEndCommand;
 	private bool isBusy;
 	private FormMain mainForm;
 	private StyledToolbar listToolbar;
 	private ThemedListBox listBox;
-	private NCommand SpareCommand28;
-	private NCommand SpareCommand29;
-	private NCommand SpareCommand30;
-	private NCommand SpareCommand31;
-	private NCommand SpareCommand32;
-	private NCommand SpareCommand33;
-	private NCommand SpareCommand34;
+	private NCommand DeleteObjectCommand;
+	private NCommand DuplicateObjectCommand;
+	private NCommand ObjectMoveCommand;
+	private NCommand ObjectUpCommand;
+	private NCommand ObjectDownCommand;
+	private NCommand ObjectToFrontCommand;
+	private NCommand ObjectToBackCommand;
 	private TimedContextMenu contextMenu;
-	private NCommand SpareCommand35;
-	private NCommand SpareCommand36;
-	private NCommand SpareCommand37;
-	private NCommand SpareCommand38;
-	private NCommand SpareCommand39;
-	private NCommand SpareCommand40;
+	private NCommand MenuDeleteCommand;
+	private NCommand MenuDuplicateCommand;
+	private NCommand MenuToFrontCommand;
+	private NCommand MenuUpCommand;
+	private NCommand MenuDownCommand;
+	private NCommand MenuToBackCommand;
 	private PrintPage currentPage;
 	private PageCanvas pageCanvas;
 	private List<PCSWMM.Scripts.IFileItem> fileItems;
@@ -259,14 +259,14 @@ public partial class FormTemplate : Form, INamedForm
 		CopyCommand.Properties.TooltipHeading = false;
 		CopyCommand.Properties.TooltipText = $"<b>{CopyCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5632");
 		CopyCommand.Properties.Style = (CommandStyle)3;
-		CopyCommand.Click += ncommand_0_Click;
+		CopyCommand.Click += CopyCommand_Click;
 		ExportCommand = new NCommand();
 		ExportCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.exportImg24;
 		ExportCommand.Properties.Text = Localizer2.GetLocalizedString("165");
 		ExportCommand.Properties.TooltipHeading = false;
 		ExportCommand.Properties.TooltipText = $"<b>{ExportCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5633");
 		ExportCommand.Properties.Style = (CommandStyle)3;
-		ExportCommand.Click += ncommand_1_Click;
+		ExportCommand.Click += ExportCommand_Click;
 		SelectModeCommand = new NCommand();
 		SelectModeCommand.Properties.Text = Localizer2.GetLocalizedString("1285");
 		SelectModeCommand.Properties.TooltipHeading = false;
@@ -297,7 +297,7 @@ public partial class FormTemplate : Form, INamedForm
 		ZoomCommand.Properties.TooltipText = $"<b>{ZoomCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5637");
 		ZoomCommand.Properties.ImageInfo.Image = global::PCSWMM.Properties.Resources.zoom32;
 		ZoomCommand.Properties.Style = (CommandStyle)3;
-		ZoomCommand.Click += ncommand_5_Click;
+		ZoomCommand.Click += ZoomCommand_Click;
 		FullExtentCommand = new NCommand();
 		FullExtentCommand.Properties.Text = Localizer2.GetLocalizedString("5638");
 		FullExtentCommand.Properties.TooltipHeading = false;
@@ -307,7 +307,7 @@ public partial class FormTemplate : Form, INamedForm
 		// earlier text, so tooltip heading and button label use different strings.
 		FullExtentCommand.Properties.Text = Localizer2.GetLocalizedString("84");
 		FullExtentCommand.Properties.Style = (CommandStyle)3;
-		FullExtentCommand.Click += ncommand_6_Click;
+		FullExtentCommand.Click += FullExtentCommand_Click;
 		// Toolbars and spacers are created in reverse of their on-screen order; the order of these
 		// calls decides the layout in pnlToolbar, so reordering them moves the groups.
 		objectsToolbar = MapControl.smethod_16(32, pnlToolbar);
@@ -330,27 +330,27 @@ public partial class FormTemplate : Form, INamedForm
 		((NCommandParent)objectsToolbar).CommandSize = new Size(32, 32);
 		toolCommands = new List<NCommand>();
 		((NCommandParent)modeToolbar).Commands.AddRange(new NCommand[4] { SelectModeCommand, EditModeCommand, ZoomCommand, FullExtentCommand });
-		string text = Localizer2.GetLocalizedString("5640");
-		NCommand nCommand = AddPrintCommand(new PrintableMap(null), global::PCSWMM.Properties.Resources._32_Map, Localizer2.GetLocalizedString("471"), true);
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5641") + string.Format(text, nCommand.Properties.Text.ToLower());
-		nCommand.Properties.BeginGroup = true;
+		string tooltipFormat = Localizer2.GetLocalizedString("5640");
+		NCommand mapCommand = AddPrintCommand(new PrintableMap(null), global::PCSWMM.Properties.Resources._32_Map, Localizer2.GetLocalizedString("471"), true);
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5641") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
+		mapCommand.Properties.BeginGroup = true;
 		// The profile button exists only with the SWMM engine, so ProfileCommand stays null
 		// otherwise and callers must allow for that.
 		if (mainForm.IsSwmmEngine())
 		{
-			nCommand = AddPrintCommand(new ProfileObject(null, null), global::PCSWMM.Properties.Resources._32_Profile, Localizer2.GetLocalizedString("475"), true);
-			ProfileCommand = nCommand;
+			mapCommand = AddPrintCommand(new ProfileObject(null, null), global::PCSWMM.Properties.Resources._32_Profile, Localizer2.GetLocalizedString("475"), true);
+			ProfileCommand = mapCommand;
 			// With no project loaded the profile button is added but left disabled.
 			if (mainForm.gclass1_0 == null || mainForm.GetProject() == null)
 			{
-				nCommand.Enabled = false;
+				mapCommand.Enabled = false;
 			}
-			nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5642") + string.Format(text, nCommand.Properties.Text.ToLower());
+			mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5642") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		}
-		nCommand = AddPrintCommand(new GraphObject(null, null), global::PCSWMM.Properties.Resources._32_Graph, Localizer2.GetLocalizedString("473"), true);
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5643") + string.Format(text, nCommand.Properties.Text.ToLower());
+		mapCommand = AddPrintCommand(new GraphObject(null, null), global::PCSWMM.Properties.Resources._32_Graph, Localizer2.GetLocalizedString("473"), true);
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5643") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		// Kept so the French shortening below can reach the graph button after nCommand is reused.
-		NCommand graphCommand = nCommand;
+		NCommand graphCommand = mapCommand;
 		CompassObject compassObject = new CompassObject(null);
 		compassObject.SelectedIcon = defaultCompass;
 		Image image;
@@ -367,15 +367,15 @@ public partial class FormTemplate : Form, INamedForm
 		// Compass, text, sequence and icon buttons pass false and get a drop-down arrow with their
 		// own Click handler, while the other object buttons pass true.
 		CompassCommand = AddPrintCommand(compassObject, image, Localizer2.GetLocalizedString("5644"), false);
-		nCommand = CompassCommand;
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5645") + string.Format(text, nCommand.Properties.Text.ToLower());
+		mapCommand = CompassCommand;
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5645") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		CompassCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
 		CompassCommand.Click += CompassCommand_Click;
-		nCommand = AddPrintCommand(new TScale(null, false), global::PCSWMM.Properties.Resources.scale32, Localizer2.GetLocalizedString("5646"), true);
-		ScaleCommand = nCommand;
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5647") + string.Format(text, nCommand.Properties.Text.ToLower());
-		nCommand = AddPrintCommand(new MapLegend(null), global::PCSWMM.Properties.Resources.legend32, Localizer2.GetLocalizedString("5648"), true);
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5649") + string.Format(text, nCommand.Properties.Text.ToLower());
+		mapCommand = AddPrintCommand(new TScale(null, false), global::PCSWMM.Properties.Resources.scale32, Localizer2.GetLocalizedString("5646"), true);
+		ScaleCommand = mapCommand;
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5647") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
+		mapCommand = AddPrintCommand(new MapLegend(null), global::PCSWMM.Properties.Resources.legend32, Localizer2.GetLocalizedString("5648"), true);
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5649") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		TPrintObject tPrintObject;
 		// A saved default text style supplies both the button image and the print object; if it
 		// has no print object, a new text box with that style is used, so the style can still be
@@ -398,8 +398,8 @@ public partial class FormTemplate : Form, INamedForm
 			};
 		}
 		ReportCommand = AddPrintCommand(tPrintObject, image, Localizer2.GetLocalizedString("5650"), false);
-		nCommand = ReportCommand;
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5651") + string.Format(text, nCommand.Properties.Text.ToLower());
+		mapCommand = ReportCommand;
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5651") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		ReportCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
 		ReportCommand.Click += ReportCommand_Click;
 		SequenceMarker sequenceMarker = new SequenceMarker((PrintPage)null);
@@ -424,12 +424,12 @@ public partial class FormTemplate : Form, INamedForm
 			image = global::PCSWMM.Properties.Resources.seqr1c1;
 		}
 		SequenceCommand = AddPrintCommand(sequenceMarker, image, Localizer2.GetLocalizedString("5140"), false);
-		nCommand = SequenceCommand;
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5652") + string.Format(text, nCommand.Properties.Text.ToLower());
+		mapCommand = SequenceCommand;
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5652") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		SequenceCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
 		SequenceCommand.Click += SequenceCommand_Click;
-		nCommand = AddPrintCommand(new TImage(null), global::PCSWMM.Properties.Resources.image32, Localizer2.GetLocalizedString("5653"), true);
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5654") + string.Format(text, nCommand.Properties.Text.ToLower());
+		mapCommand = AddPrintCommand(new TImage(null), global::PCSWMM.Properties.Resources.image32, Localizer2.GetLocalizedString("5653"), true);
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5654") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		IconItem iconItem = new IconItem(null);
 		iconItem.SelectedIcon = defaultIcon;
 		if (iconItem.SelectedIcon != null && iconItem.SelectedIcon.Picture != null)
@@ -441,8 +441,8 @@ public partial class FormTemplate : Form, INamedForm
 			image = global::PCSWMM.Properties.Resources.r1c1;
 		}
 		GridCommand = AddPrintCommand(iconItem, image, Localizer2.GetLocalizedString("5655"), false);
-		nCommand = GridCommand;
-		nCommand.Properties.TooltipText = $"<b>{nCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5656") + string.Format(text, nCommand.Properties.Text.ToLower());
+		mapCommand = GridCommand;
+		mapCommand.Properties.TooltipText = $"<b>{mapCommand.Properties.Text}</b><br/><br/>" + Localizer2.GetLocalizedString("5656") + string.Format(tooltipFormat, mapCommand.Properties.Text.ToLower());
 		GridCommand.Properties.ShowArrowStyle = (ShowArrowStyle)2;
 		GridCommand.Click += GridCommand_Click;
 		CutCommand = new NCommand();

@@ -26,7 +26,7 @@ public class FormTransect : ProjectObjectEditorForm
 	private bool clearing;
 
 	/// <summary>ID of the transect selected when the form opens.</summary>
-	internal string string_9
+	internal string SelectedTransectId
 	{
 		get { return this.SelectedId; }
 		set { this.SelectedId = value; }
@@ -53,10 +53,10 @@ public class FormTransect : ProjectObjectEditorForm
 	protected override IList<KeyValuePair<int, string>> GetRows(TObject item)
 	{
 		List<KeyValuePair<int, string>> rows = new List<KeyValuePair<int, string>>();
-		FieldCatalog.FieldDefinition[] definitions = FormTransect.smethod_3();
+		FieldCatalog.FieldDefinition[] definitions = FormTransect.GetTransectFields();
 		for (int i = 2; i < definitions.Length && i - 2 < item.Data.Length; i++)
 		{
-			rows.Add(new KeyValuePair<int, string>(i - 2, definitions[i].string_0));
+			rows.Add(new KeyValuePair<int, string>(i - 2, definitions[i].CaptionText));
 		}
 		return rows;
 	}
@@ -120,7 +120,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// <summary>
 	/// Clears the cached field definitions so they are built again (after a language change).
 	/// </summary>
-	internal static void smethod_2()
+	internal static void ClearFields()
 	{
 		FormTransect.fields = null;
 	}
@@ -130,7 +130,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// overbank, right overbank and channel, bank stations, and the station, elevation and
 	/// meander modifiers). bool_1 marks the six that can be varied for uncertainty.
 	/// </summary>
-	internal static FieldCatalog.FieldDefinition[] smethod_3()
+	internal static FieldCatalog.FieldDefinition[] GetTransectFields()
 	{
 		if (FormTransect.fields == null)
 		{
@@ -143,7 +143,7 @@ public class FormTransect : ProjectObjectEditorForm
 			for (int i = 0; i < captions.Length; i++)
 			{
 				result[i] = new FieldCatalog.FieldDefinition(captions[i], captions[i].Replace(" ", string.Empty), FieldCatalog.TEditStyle.esEdit, i < 2 ? TGIS_FieldType.String : TGIS_FieldType.Float);
-				result[i].bool_1 = i == 2 || i == 3 || i == 4 || i == 7 || i == 8 || i == 9;
+				result[i].IsAnalysed = i == 2 || i == 3 || i == 4 || i == 7 || i == 8 || i == 9;
 			}
 			FormTransect.fields = result;
 		}
@@ -159,7 +159,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// <summary>
 	/// The transects named by conduits of irregular section (Data[22]), with their use counts.
 	/// </summary>
-	internal static Dictionary<string, int> smethod_13(TProject project)
+	internal static Dictionary<string, int> CountTransectUses(TProject project)
 	{
 		Dictionary<string, int> result = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 		string irregular = FormXsect.GetShapeName(5);
@@ -178,7 +178,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// <summary>
 	/// Records the first index at which a value occurs; empty values are left out.
 	/// </summary>
-	internal static void smethod_14(Dictionary<string, int> values, string value, int index)
+	internal static void AddFirstIndex(Dictionary<string, int> values, string value, int index)
 	{
 		if (!string.IsNullOrEmpty(value) && !values.ContainsKey(value))
 		{
@@ -189,7 +189,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// <summary>
 	/// After a project was read: the transects' depths and overbank heights are worked out.
 	/// </summary>
-	internal static void smethod_18(TProject project)
+	internal static void UpdateTransectDepths(TProject project)
 	{
 		foreach (TObject item in project.Lists[24].Values)
 		{
@@ -200,7 +200,7 @@ public class FormTransect : ProjectObjectEditorForm
 	}
 
 	/// <summary>Adds an object to an editor's list and selects it.</summary>
-	internal static void smethod_19(ItemGrid list, TObject item)
+	internal static void AddAndSelect(ItemGrid list, TObject item)
 	{
 		list.AddItemObject(item);
 	}
@@ -208,7 +208,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// <summary>
 	/// Renames a list entry, and the key of both name maps (their values, the original names, stay).
 	/// </summary>
-	internal static void smethod_20(ItemGrid list, string oldName, string newName, Dictionary<string, string> names, Dictionary<string, string> ids)
+	internal static void RenameEntry(ItemGrid list, string oldName, string newName, Dictionary<string, string> names, Dictionary<string, string> ids)
 	{
 		FormTransect.RenameKey(names, oldName, newName);
 		FormTransect.RenameKey(ids, oldName, newName);
@@ -237,7 +237,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// <summary>
 	/// Stores the objects of an editor's list as the project's list of the given index.
 	/// </summary>
-	internal static void smethod_21(ItemGrid list, int listIndex)
+	internal static void StoreListObjects(ItemGrid list, int listIndex)
 	{
 		TProject project = AppContext.MainForm.GetProject();
 		Dictionary<string, TObject> objects = project.Lists[listIndex];
@@ -256,7 +256,7 @@ public class FormTransect : ProjectObjectEditorForm
 	/// <summary>
 	/// Removes the selected entries of an editor's list, and their names from both maps.
 	/// </summary>
-	internal static void smethod_22(ItemGrid list, Dictionary<string, string> ids, Dictionary<string, string> names)
+	internal static void RemoveSelectedEntries(ItemGrid list, Dictionary<string, string> ids, Dictionary<string, string> names)
 	{
 		List<int> selected = list.GetSelectedRowIndices();
 		if (selected == null)
@@ -273,7 +273,7 @@ public class FormTransect : ProjectObjectEditorForm
 	}
 
 	/// <summary>Axis, grid and legend settings of a cross-section chart.</summary>
-	internal static void smethod_5(Pesgo chart)
+	internal static void SetupCrossSectionChart(Pesgo chart)
 	{
 		chart.PeData.UsingXDataii = false;
 		chart.PeData.DateTimeMode = false;
@@ -288,19 +288,19 @@ public class FormTransect : ProjectObjectEditorForm
 		FormPattern.smethod_9(chart);
 	}
 
-	internal static void smethod_6(Pesgo chart)
+	internal static void ApplyChartSettings(Pesgo chart)
 	{
-		FormTransect.smethod_5(chart);
+		FormTransect.SetupCrossSectionChart(chart);
 	}
 
 	internal static void ConfigureGraph(Pesgo chart)
 	{
-		FormTransect.smethod_5(chart);
+		FormTransect.SetupCrossSectionChart(chart);
 	}
 
 	internal static void SetupTransectChart(Pesgo chart)
 	{
-		FormTransect.smethod_5(chart);
+		FormTransect.SetupCrossSectionChart(chart);
 	}
 
 	/// <summary>

@@ -163,19 +163,19 @@ public class FormTreatment : HelpAwareForm
 				}
 				TField field = null;
 				TGIS_LayerVector layer = (TGIS_LayerVector)AppContext.MainForm.GetCurrentLayer();
-				string text = grid.Rows[e.RowIndex].Cells[0].Value.ToString();
+				string pollutant = grid.Rows[e.RowIndex].Cells[0].Value.ToString();
 				// The row's pollutant name is matched case-insensitively after trimming. On a
 				// match it is replaced by method_7's result before the field lookup. Without a
 				// match the name is used as is.
 				for (int i = 0; i < formMain.gclass27_0.gclass38_2.Length; i++)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, formMain.gclass27_0.gclass38_2[i].string_3))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(pollutant, formMain.gclass27_0.gclass38_2[i].ModelObjectName))
 					{
-						text = formMain.gclass27_0.gclass38_2[i].method_7();
+						pollutant = formMain.gclass27_0.gclass38_2[i].GetLayerFieldName();
 						break;
 					}
 				}
-				field = TField.smethod_0(layer, text);
+				field = TField.smethod_0(layer, pollutant);
 				// A cell left null by ShowCommonTreatments is passed to the builder as an empty
 				// expression.
 				string oldExpression = ((grid.Rows[e.RowIndex].Cells[1].Value != null) ? grid.Rows[e.RowIndex].Cells[1].Value.ToString() : string.Empty);
@@ -184,7 +184,7 @@ public class FormTreatment : HelpAwareForm
 					isRestricted = true,
 					Expression = oldExpression,
 					selectedField = field,
-					initialAttribute = text
+					initialAttribute = pollutant
 				};
 				formReplace.ShowDialog();
 				string newExpression = formReplace.Expression;

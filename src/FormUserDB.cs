@@ -131,12 +131,12 @@ public class FormUserDB : HelpAwareForm
 
 	private void AlignTableCombos()
 	{
-		int num = lblTable.Bounds.Right + 6;
-		if (num > cmbTable.Location.X)
+		int left = lblTable.Bounds.Right + 6;
+		if (left > cmbTable.Location.X)
 		{
-			cmbTable.Location = new Point(num, cmbTable.Location.Y);
-			num += cmbTable.Width + 6;
-			cmbRadarLevel.Location = new Point(num, cmbRadarLevel.Location.Y);
+			cmbTable.Location = new Point(left, cmbTable.Location.Y);
+			left += cmbTable.Width + 6;
+			cmbRadarLevel.Location = new Point(left, cmbRadarLevel.Location.Y);
 		}
 	}
 
@@ -273,34 +273,34 @@ public class FormUserDB : HelpAwareForm
 			}
 			else
 			{
-				if (!EnsureTable(cmbTable.Text, loadData: true, out var dataTable))
+				if (!EnsureTable(cmbTable.Text, loadData: true, out var table))
 				{
 					return;
 				}
 				gridUser.Visible = true;
 				toolbar.Visible = true;
 				cmbRadarLevel.Visible = false;
-				string[] array = GetColumnNames(cmbTable.Text);
-				for (int i = 0; i < array.Length; i++)
+				string[] columnNames = GetColumnNames(cmbTable.Text);
+				for (int i = 0; i < columnNames.Length; i++)
 				{
-					gridUser.Columns.Add(array[i], array[i]);
+					gridUser.Columns.Add(columnNames[i], columnNames[i]);
 				}
 				if (cmbTable.SelectedIndex() == 0)
 				{
 					gridUser.Columns[PasswordColumn].Visible = false;
 				}
-				object[] value = new object[array.Length];
-				for (int j = 0; j < dataTable.Rows.Count; j++)
+				object[] value = new object[columnNames.Length];
+				for (int j = 0; j < table.Rows.Count; j++)
 				{
-					for (int k = 0; k < array.Length; k++)
+					for (int k = 0; k < columnNames.Length; k++)
 					{
-						if (array[k] == LevelColumn)
+						if (columnNames[k] == LevelColumn)
 						{
-							value[k] = GetLevelName(dataTable.Rows[j].ItemArray[k]);
+							value[k] = GetLevelName(table.Rows[j].ItemArray[k]);
 						}
 						else
 						{
-							value[k] = dataTable.Rows[j].ItemArray[k];
+							value[k] = table.Rows[j].ItemArray[k];
 						}
 					}
 					gridUser.Rows.Add(value);
@@ -347,20 +347,20 @@ public class FormUserDB : HelpAwareForm
 				new OleDbCommand(cmdText, oleDbConnection).ExecuteNonQuery();
 			}
 			string cmdText2 = "Select * from [" + text + "]";
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, int> existingColumns = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			OleDbCommand oleDbCommand = new OleDbCommand(cmdText2, oleDbConnection);
 			OleDbDataReader oleDbDataReader = oleDbCommand.ExecuteReader();
 			for (num = 0; num < oleDbDataReader.FieldCount; num++)
 			{
-				dictionary.Add(oleDbDataReader.GetName(num), num);
+				existingColumns.Add(oleDbDataReader.GetName(num), num);
 			}
 			oleDbDataReader.Close();
-			string[] array = GetColumnNames(text);
-			for (num = 0; num < array.Length; num++)
+			string[] columnNames = GetColumnNames(text);
+			for (num = 0; num < columnNames.Length; num++)
 			{
-				if (!dictionary.ContainsKey(array[num]))
+				if (!existingColumns.ContainsKey(columnNames[num]))
 				{
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2806"), array[num], text), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2806"), columnNames[num], text), MessageBoxIcon.Hand);
 					return 0;
 				}
 			}
@@ -395,7 +395,7 @@ public class FormUserDB : HelpAwareForm
 		dataTable = null;
 		List<string> list = new List<string>();
 		OleDbConnection oleDbConnection = null;
-		bool flag = tableName == TableNames[0];
+		bool isUserTable = tableName == TableNames[0];
 		try
 		{
 			oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
@@ -414,32 +414,32 @@ public class FormUserDB : HelpAwareForm
 			}
 			if (num >= list.Count)
 			{
-				string cmdText = (flag ? $"Create Table [{tableName}]([{"FirstName"}] TEXT(55), [{"LastName"}] TEXT(55), [{"Email"}] TEXT(100), [{LevelColumn}] Number, [{"Password"}] TEXT(20))" : $"Create Table [{tableName}]([{"Name"}] TEXT(200), [{LevelColumn}] Number)");
+				string cmdText = (isUserTable ? $"Create Table [{tableName}]([{"FirstName"}] TEXT(55), [{"LastName"}] TEXT(55), [{"Email"}] TEXT(100), [{LevelColumn}] Number, [{"Password"}] TEXT(20))" : $"Create Table [{tableName}]([{"Name"}] TEXT(200), [{LevelColumn}] Number)");
 				new OleDbCommand(cmdText, oleDbConnection).ExecuteNonQuery();
 			}
 			string cmdText2 = "Select * from [" + tableName + "]";
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, int> existingColumns = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			OleDbCommand oleDbCommand = new OleDbCommand(cmdText2, oleDbConnection);
 			OleDbDataReader oleDbDataReader = oleDbCommand.ExecuteReader();
 			for (num = 0; num < oleDbDataReader.FieldCount; num++)
 			{
-				dictionary.Add(oleDbDataReader.GetName(num), num);
+				existingColumns.Add(oleDbDataReader.GetName(num), num);
 			}
 			oleDbDataReader.Close();
-			string[] array = GetColumnNames(tableName);
-			for (num = 0; num < array.Length; num++)
+			string[] columnNames = GetColumnNames(tableName);
+			for (num = 0; num < columnNames.Length; num++)
 			{
-				if (!dictionary.ContainsKey(array[num]))
+				if (!existingColumns.ContainsKey(columnNames[num]))
 				{
-					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2806"), array[num], tableName), MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2806"), columnNames[num], tableName), MessageBoxIcon.Hand);
 					return false;
 				}
 			}
 			if (loadData)
 			{
-				string text = (flag ? $"Select [{"FirstName"}], [{"LastName"}], [{"Email"}], [{LevelColumn}], [{"Password"}] from [{tableName}]" : $"Select [{"Name"}], [{LevelColumn}] from [{tableName}]");
+				string query = (isUserTable ? $"Select [{"FirstName"}], [{"LastName"}], [{"Email"}], [{LevelColumn}], [{"Password"}] from [{tableName}]" : $"Select [{"Name"}], [{LevelColumn}] from [{tableName}]");
 				dataTable = new DataTable();
-				oleDbCommand.CommandText = text;
+				oleDbCommand.CommandText = query;
 				OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(oleDbCommand);
 				oleDbDataAdapter.Fill(dataTable);
 			}
@@ -508,7 +508,7 @@ public class FormUserDB : HelpAwareForm
 		{
 			if (gridUser.SelectedRows != null && gridUser.SelectedRows.Count != 0)
 			{
-				bool flag = cmbTable.SelectedIndex() == 0;
+				bool isUserTable = cmbTable.SelectedIndex() == 0;
 				oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
 				if (oleDbConnection == null)
 				{
@@ -517,7 +517,7 @@ public class FormUserDB : HelpAwareForm
 				OleDbCommand oleDbCommand = new OleDbCommand();
 				oleDbCommand.Connection = oleDbConnection;
 				DataGridViewSelectedRowCollection selectedRows = gridUser.SelectedRows;
-				if (flag)
+				if (isUserTable)
 				{
 					oleDbCommand.CommandText = $"DELETE FROM [{TableNames[0]}] WHERE [{"Email"}] = @email";
 					for (int i = 0; i < selectedRows.Count; i++)
@@ -534,8 +534,8 @@ public class FormUserDB : HelpAwareForm
 					for (int j = 0; j < selectedRows.Count; j++)
 					{
 						oleDbCommand.Parameters.Clear();
-						OleDbParameter value2 = new OleDbParameter("@name", selectedRows[j].Cells[0].Value);
-						oleDbCommand.Parameters.Add(value2);
+						OleDbParameter nameParameter = new OleDbParameter("@name", selectedRows[j].Cells[0].Value);
+						oleDbCommand.Parameters.Add(nameParameter);
 						oleDbCommand.ExecuteNonQuery();
 					}
 				}
@@ -637,12 +637,12 @@ public class FormUserDB : HelpAwareForm
 
 	private object[] GetSelectedRowValues()
 	{
-		object[] array = new object[gridUser.Columns.Count];
-		for (int i = 0; i < array.Length; i++)
+		object[] values = new object[gridUser.Columns.Count];
+		for (int i = 0; i < values.Length; i++)
 		{
-			array[i] = gridUser.SelectedRows[0].Cells[i].Value;
+			values[i] = gridUser.SelectedRows[0].Cells[i].Value;
 		}
-		return array;
+		return values;
 	}
 
 	private void EditUsers()
@@ -651,13 +651,13 @@ public class FormUserDB : HelpAwareForm
 		FormUser formUser = null;
 		try
 		{
-			object[] array = GetSelectedRowValues();
+			object[] values = GetSelectedRowValues();
 			DataGridViewSelectedRowCollection selectedRows = gridUser.SelectedRows;
 			formUser = new FormUser();
 			formUser.Owner = this;
 			formUser.IsExistingUser = true;
 			formUser.IsPlaceholderMode = selectedRows.Count > 1;
-			formUser.UserValues = array;
+			formUser.UserValues = values;
 			if (formUser.ShowDialog() == DialogResult.OK)
 			{
 				if (formUser.IsPlaceholderMode)
@@ -671,21 +671,21 @@ public class FormUserDB : HelpAwareForm
 					}
 					for (int j = 0; j < selectedRows.Count; j++)
 					{
-						for (i = 0; i < array.Length; i++)
+						for (i = 0; i < values.Length; i++)
 						{
-							array[i] = selectedRows[j].Cells[i].Value;
+							values[i] = selectedRows[j].Cells[i].Value;
 						}
-						array[3] = formUser.SelectedLevel;
-						if (UpdateRecord(cmbTable.Text, array))
+						values[3] = formUser.SelectedLevel;
+						if (UpdateRecord(cmbTable.Text, values))
 						{
 							selectedRows[j].Cells[3].Value = formUser.SelectedLevel;
 						}
 					}
 				}
-				else if (UpdateRecord(cmbTable.Text, array))
+				else if (UpdateRecord(cmbTable.Text, values))
 				{
-					selectedRows[0].Cells[3].Value = array[3];
-					selectedRows[0].Cells[4].Value = array[4];
+					selectedRows[0].Cells[3].Value = values[3];
+					selectedRows[0].Cells[4].Value = values[4];
 				}
 			}
 		}
@@ -706,7 +706,7 @@ public class FormUserDB : HelpAwareForm
 	private bool UpdateRecord(string tableName, object[] values)
 	{
 		OleDbConnection oleDbConnection = null;
-		bool flag = tableName == TableNames[0];
+		bool isUserTable = tableName == TableNames[0];
 		try
 		{
 			oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
@@ -717,7 +717,7 @@ public class FormUserDB : HelpAwareForm
 			OleDbCommand oleDbCommand = new OleDbCommand();
 			oleDbCommand.Connection = oleDbConnection;
 			oleDbCommand.Parameters.Clear();
-			if (flag)
+			if (isUserTable)
 			{
 				oleDbCommand.CommandText = $"Update [{tableName}] Set [{LevelColumn}]=@level, [{"Password"}]=@pass Where [{"Email"}]=@email";
 				OleDbParameter value = new OleDbParameter("@level", GetLevelIndex(values[3].ToString()));
@@ -803,26 +803,26 @@ public class FormUserDB : HelpAwareForm
 		FormOther formOther = null;
 		try
 		{
-			List<string> list = ((!startEmpty) ? GetAvailableNames() : new List<string>());
-			if (list == null)
+			List<string> names = ((!startEmpty) ? GetAvailableNames() : new List<string>());
+			if (names == null)
 			{
 				return;
 			}
-			object[] array = new object[gridUser.Columns.Count];
+			object[] values = new object[gridUser.Columns.Count];
 			formOther = new FormOther();
 			formOther.Owner = this;
 			formOther.isEdit = false;
 			formOther.Text = string.Format(Localizer2.GetLocalizedString("6176"), cmbTable.Text);
-			formOther.AddItems(list);
-			if (formOther.ShowDialog() == DialogResult.OK && array.Length > 1)
+			formOther.AddItems(names);
+			if (formOther.ShowDialog() == DialogResult.OK && values.Length > 1)
 			{
-				array[1] = formOther.selectedLevel;
+				values[1] = formOther.selectedLevel;
 				for (int i = 0; i < formOther.selectedItems.Count; i++)
 				{
-					array[0] = formOther.selectedItems[i];
-					if (InsertRecord(cmbTable.Text, array))
+					values[0] = formOther.selectedItems[i];
+					if (InsertRecord(cmbTable.Text, values))
 					{
-						gridUser.Rows.Add(array);
+						gridUser.Rows.Add(values);
 					}
 				}
 				gridUser.AutoResizeColumns();
@@ -847,14 +847,14 @@ public class FormUserDB : HelpAwareForm
 		FormUser formUser = null;
 		try
 		{
-			object[] array = new object[gridUser.Columns.Count];
+			object[] values = new object[gridUser.Columns.Count];
 			formUser = new FormUser();
 			formUser.Owner = this;
 			formUser.IsExistingUser = false;
-			formUser.UserValues = array;
-			if (formUser.ShowDialog() == DialogResult.OK && InsertRecord(cmbTable.Text, array))
+			formUser.UserValues = values;
+			if (formUser.ShowDialog() == DialogResult.OK && InsertRecord(cmbTable.Text, values))
 			{
-				gridUser.Rows.Add(array);
+				gridUser.Rows.Add(values);
 			}
 		}
 		catch (Exception exp)
@@ -873,7 +873,7 @@ public class FormUserDB : HelpAwareForm
 	private List<string> GetAvailableNames()
 	{
 		int num = 0;
-		Dictionary<string, int> dictionary = GetExistingNames();
+		Dictionary<string, int> existingNames = GetExistingNames();
 		List<string> list = new List<string>();
 		FormMain mainForm = AppContext.MainForm;
 		if (cmbTable.SelectedIndex() == 3)
@@ -883,7 +883,7 @@ public class FormUserDB : HelpAwareForm
 				if (mainForm.tgis_ViewerWnd_0.Items.get_Items(num) is TatukGIS.NDK.TGIS_LayerVector tGIS_LayerVector && !string.IsNullOrEmpty(((TatukGIS.NDK.TGIS_Layer)tGIS_LayerVector).Path))
 				{
 					string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(((TatukGIS.NDK.TGIS_Layer)tGIS_LayerVector).Path);
-					if (!dictionary.ContainsKey(fileNameWithoutExtension))
+					if (!existingNames.ContainsKey(fileNameWithoutExtension))
 					{
 						list.Insert(0, fileNameWithoutExtension);
 					}
@@ -893,15 +893,15 @@ public class FormUserDB : HelpAwareForm
 		}
 		else if (cmbTable.SelectedIndex() == 2)
 		{
-			List<ExtentThumbnail> list2 = ExtentThumbnailCache.GetThumbnailsForView(false);
-			if (list2 != null && list2.Count > 0)
+			List<ExtentThumbnail> thumbnails = ExtentThumbnailCache.GetThumbnailsForView(false);
+			if (thumbnails != null && thumbnails.Count > 0)
 			{
-				foreach (ExtentThumbnail item in list2)
+				foreach (ExtentThumbnail item in thumbnails)
 				{
-					if (!dictionary.ContainsKey(item.ThumbName))
+					if (!existingNames.ContainsKey(item.ThumbName))
 					{
 						list.Add(item.ThumbName);
-						dictionary.Add(item.ThumbName, 8);
+						existingNames.Add(item.ThumbName, 8);
 					}
 				}
 			}
@@ -920,7 +920,7 @@ public class FormUserDB : HelpAwareForm
 			}
 			foreach (string key in mainForm.method_26().Keys)
 			{
-				if (!dictionary.ContainsKey(key))
+				if (!existingNames.ContainsKey(key))
 				{
 					list.Add(key);
 				}
@@ -933,11 +933,11 @@ public class FormUserDB : HelpAwareForm
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6158"), MessageBoxIcon.Hand);
 				return null;
 			}
-			foreach (string key2 in mainForm.GetActiveProject().Profiles.Keys)
+			foreach (string profileName in mainForm.GetActiveProject().Profiles.Keys)
 			{
-				if (!dictionary.ContainsKey(key2))
+				if (!existingNames.ContainsKey(profileName))
 				{
-					list.Add(key2);
+					list.Add(profileName);
 				}
 			}
 		}
@@ -948,11 +948,11 @@ public class FormUserDB : HelpAwareForm
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("6178"), MessageBoxIcon.Hand);
 				return null;
 			}
-			foreach (string key3 in mainForm.GetDefaultSettings().Keys)
+			foreach (string settingName in mainForm.GetDefaultSettings().Keys)
 			{
-				if (!dictionary.ContainsKey(key3))
+				if (!existingNames.ContainsKey(settingName))
 				{
-					list.Add(key3);
+					list.Add(settingName);
 				}
 			}
 		}
@@ -961,25 +961,25 @@ public class FormUserDB : HelpAwareForm
 
 	private Dictionary<string, int> GetExistingNames()
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		Dictionary<string, int> names = new Dictionary<string, int>();
 		for (int i = 0; i < gridUser.Rows.Count; i++)
 		{
 			if (gridUser.Rows[i].Cells[0].Value != null)
 			{
-				string text = gridUser.Rows[i].Cells[0].Value.ToString();
-				if (!dictionary.ContainsKey(text))
+				string name = gridUser.Rows[i].Cells[0].Value.ToString();
+				if (!names.ContainsKey(name))
 				{
-					dictionary.Add(text, i);
+					names.Add(name, i);
 				}
 			}
 		}
-		return dictionary;
+		return names;
 	}
 
 	private bool InsertRecord(string tableName, object[] values)
 	{
 		OleDbConnection oleDbConnection = null;
-		bool flag = tableName == TableNames[0];
+		bool isUserTable = tableName == TableNames[0];
 		try
 		{
 			oleDbConnection = FormImport.OpenDatabaseFile(txtUser.Text);
@@ -989,7 +989,7 @@ public class FormUserDB : HelpAwareForm
 			}
 			OleDbCommand oleDbCommand = new OleDbCommand();
 			oleDbCommand.Connection = oleDbConnection;
-			if (flag)
+			if (isUserTable)
 			{
 				oleDbCommand.CommandText = $"Select * From [{tableName}] Where [{"Email"}] = @email";
 				oleDbCommand.Parameters.Add(new OleDbParameter("@email", values[2] ?? string.Empty));
@@ -1011,7 +1011,7 @@ public class FormUserDB : HelpAwareForm
 			oleDbDataReader.Close();
 			oleDbDataReader = null;
 			oleDbCommand.Parameters.Clear();
-			if (flag)
+			if (isUserTable)
 			{
 				oleDbCommand.CommandText = $"Insert Into [{tableName}] ([{"FirstName"}], [{"LastName"}], [{"Email"}], [{LevelColumn}], [{"Password"}]) Values(@first, @last, @email, @level, @pass)";
 				OleDbParameter value = new OleDbParameter("@first", values[0]);
@@ -1052,11 +1052,11 @@ public class FormUserDB : HelpAwareForm
 
 	private int GetLevelIndex(string levelName)
 	{
-		for (int num = 0; num < LevelNames.Length; num++)
+		for (int levelIndex = 0; levelIndex < LevelNames.Length; levelIndex++)
 		{
-			if (levelName == LevelNames[num])
+			if (levelName == LevelNames[levelIndex])
 			{
-				return num;
+				return levelIndex;
 			}
 		}
 		return 0;
@@ -1067,8 +1067,8 @@ public class FormUserDB : HelpAwareForm
 		string result;
 		try
 		{
-			int num = Convert.ToInt32(level);
-			result = LevelNames[num];
+			int levelIndex = Convert.ToInt32(level);
+			result = LevelNames[levelIndex];
 		}
 		catch
 		{

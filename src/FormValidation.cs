@@ -646,59 +646,59 @@ public class FormValidation : HelpAwareForm
 			default:
 				return;
 			case 0:
-				definitions = FieldCatalog.smethod_30();
+				definitions = FieldCatalog.GetSubcatchmentFields();
 				break;
 			case 1:
-				definitions = FieldCatalog.smethod_35();
+				definitions = FieldCatalog.GetJunctionFields();
 				break;
 			case 2:
-				definitions = FieldCatalog.smethod_38();
+				definitions = FieldCatalog.OutfallFields();
 				break;
 			case 3:
-				definitions = FieldCatalog.smethod_40();
+				definitions = FieldCatalog.GetDividerFields();
 				break;
 			case 4:
-				definitions = FieldCatalog.smethod_42();
+				definitions = FieldCatalog.GetStorageUnitFields();
 				break;
 			case 5:
-				definitions = FieldCatalog.smethod_47();
+				definitions = FieldCatalog.ConduitFields();
 				break;
 			case 6:
-				definitions = FieldCatalog.smethod_49();
+				definitions = FieldCatalog.PumpFields();
 				break;
 			case 7:
-				definitions = FieldCatalog.smethod_51();
+				definitions = FieldCatalog.OrificeFields();
 				break;
 			case 8:
-				definitions = FieldCatalog.smethod_53();
+				definitions = FieldCatalog.WeirFields();
 				break;
 			case 9:
-				definitions = FieldCatalog.smethod_55();
+				definitions = FieldCatalog.OutletFields();
 				break;
 			}
 			object[] rowValues = new object[4];
 			NamedRange range = null;
 			fieldNamesByType[typeIndex].Clear();
 			table.Rows.Clear();
-			int flowDefault = formMain.GetProject().Options.method_19();
+			int flowDefault = formMain.GetProject().Options.GetInfiltrationModelIndex();
 			double version = SwmmVersions.GetNumber(formMain.gclass1_0.tswmm_0);
 			int[] fieldIndexes = FieldIndexesByType[typeIndex];
 			for (int i = 0; i < fieldIndexes.Length; i++)
 			{
 				int fieldIndex = fieldIndexes[i];
 				FieldCatalog.FieldDefinition definition = definitions[fieldIndex];
-				string title = string.IsNullOrEmpty(definition.string_0) ? definition.method_7() : definition.string_0;
-				if (typeIndex == 0 && version < 50015.0 && fieldIndex >= 25 && fieldIndex <= 33 && !ChartFieldWriter.smethod_2(flowDefault, definition.string_1))
+				string title = string.IsNullOrEmpty(definition.CaptionText) ? definition.GetLayerFieldName() : definition.CaptionText;
+				if (typeIndex == 0 && version < 50015.0 && fieldIndex >= 25 && fieldIndex <= 33 && !ChartFieldWriter.smethod_2(flowDefault, definition.ShortName))
 				{
 					continue;
 				}
-				string fieldName = definition.method_7();
+				string fieldName = definition.GetLayerFieldName();
 				if (string.IsNullOrEmpty(fieldName))
 				{
 					continue;
 				}
 				rowValues[0] = title;
-				string units = NamedRange.StripParentheses(definition.string_5[unitSystem]);
+				string units = NamedRange.StripParentheses(definition.Suffixes[unitSystem]);
 				double minimum = defaultRanges[typeIndex][i, 0];
 				double maximum = defaultRanges[typeIndex][i, 1];
 				if (formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
@@ -709,8 +709,8 @@ public class FormValidation : HelpAwareForm
 					}
 					else
 					{
-						minimum = ConvertUnitValue(minimum, NamedRange.StripParentheses(definition.string_5[0]));
-						maximum = ConvertUnitValue(maximum, NamedRange.StripParentheses(definition.string_5[0]));
+						minimum = ConvertUnitValue(minimum, NamedRange.StripParentheses(definition.Suffixes[0]));
+						maximum = ConvertUnitValue(maximum, NamedRange.StripParentheses(definition.Suffixes[0]));
 					}
 				}
 				rowValues[1] = units;
@@ -1479,7 +1479,7 @@ public class FormValidation : HelpAwareForm
 	private bool IsFlowUnit(string units)
 	{
 		units = units.ToLower().Trim();
-		if (units == FieldCatalog.smethod_2())
+		if (units == FieldCatalog.GetCubicMetersPerSecondLabel())
 		{
 			return true;
 		}
@@ -1514,7 +1514,7 @@ public class FormValidation : HelpAwareForm
 			switch (fromUnits)
 			{
 			default:
-				if (fromUnits == FieldCatalog.smethod_2())
+				if (fromUnits == FieldCatalog.GetCubicMetersPerSecondLabel())
 				{
 					value *= 35.3146667;
 				}
@@ -1542,7 +1542,7 @@ public class FormValidation : HelpAwareForm
 			switch (toUnits)
 			{
 			default:
-				if (toUnits == FieldCatalog.smethod_2())
+				if (toUnits == FieldCatalog.GetCubicMetersPerSecondLabel())
 				{
 					value /= 35.3146667;
 				}

@@ -157,26 +157,26 @@ public partial class GISTable
         for (int i = 0; i < fields.Length; i++)
         {
             FieldCatalog.FieldDefinition field = fields[i];
-            if (layerColumns.ContainsKey(field.string_1))
+            if (layerColumns.ContainsKey(field.ShortName))
             {
                 // Removing matched names keeps a field from being added twice and leaves only
                 // unmatched layer fields for the last step.
-                layerColumns.Remove(field.string_1);
-                string fieldName = field.string_1;
+                layerColumns.Remove(field.ShortName);
+                string fieldName = field.ShortName;
                 string text;
                 if (appendUnits)
                 {
                     // With units the caption is the label plus the suffix for unitIndex, which
                     // must be a valid index into that field's unit array.
-                    text = field.string_0 + field.string_5[unitIndex];
+                    text = field.CaptionText + field.Suffixes[unitIndex];
                 }
                 else
                 {
-                    text = field.string_0;
+                    text = field.CaptionText;
                 }
                 string caption = text;
-                ColumnInfo2 item = new ColumnInfo2(fieldName, caption, field.tgis_FieldType_0, 3);
-                if (field.method_3())
+                ColumnInfo2 item = new ColumnInfo2(fieldName, caption, field.LayerFieldType, 3);
+                if (field.IsReadOnlyStyle())
                 {
                     item.isRequired = true;
                 }
@@ -203,7 +203,7 @@ public partial class GISTable
             for (int i = 0; i < other.Length; i++)
             {
                 FieldCatalog.FieldDefinition field = other[i];
-                string fieldName = field.string_1;
+                string fieldName = field.ShortName;
                 if (layerColumns.ContainsKey(fieldName))
                 {
                     layerColumns.Remove(fieldName);
@@ -211,17 +211,17 @@ public partial class GISTable
                     string text;
                     if (appendUnits)
                     {
-                        text = field.string_0 + field.string_5[unitIndex];
+                        text = field.CaptionText + field.Suffixes[unitIndex];
                     }
                     else
                     {
-                        text = field.string_0;
+                        text = field.CaptionText;
                     }
                     string caption = text;
                     // Columns from this set are always Number with the default 3 decimals,
                     // whatever type the catalog gives.
                     ColumnInfo2 item = new ColumnInfo2(name, caption, TGIS_FieldType.Number);
-                    if (field.method_3())
+                    if (field.IsReadOnlyStyle())
                     {
                         item.isRequired = true;
                     }

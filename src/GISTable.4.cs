@@ -583,7 +583,7 @@ public partial class GISTable : UserControl
     try
     {
       AppHelpers.ShowWaitCursor();
-      this.BuildColumnsFromDefinitions(FormRaingage.smethod_7(), true, false);
+      this.BuildColumnsFromDefinitions(FormRaingage.GetGageFields(), true, false);
       ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("7866"), this.mainForm.GetProject().Lists[2].Count, false);
       foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetProject().Lists[2])
       {
@@ -592,9 +592,9 @@ public partial class GISTable : UserControl
         // The row array size depends on the registration flag: two extra slots hold start time and
         // duration, and the status label always takes the final slot.
         if (FormMain.IsRegistrationChecked)
-          num1 = FormRaingage.smethod_7().Length + 1;
+          num1 = FormRaingage.GetGageFields().Length + 1;
         else
-          num1 = FormRaingage.smethod_7().Length - 1;
+          num1 = FormRaingage.GetGageFields().Length - 1;
         int num2 = num1;
         object[] objArray = new object[num2];
         TRaingage tobject = (TRaingage) keyValuePair.Value;
@@ -609,9 +609,9 @@ public partial class GISTable : UserControl
         // num3 advances only for editable definitions, keeping the array aligned with the columns
         // that were actually built.
         int num3 = 3;
-        for (int index = 3; index < FormRaingage.smethod_7().Length; ++index)
+        for (int index = 3; index < FormRaingage.GetGageFields().Length; ++index)
         {
-          if (FormRaingage.smethod_7()[index].teditStyle_0 != FieldCatalog.TEditStyle.esReadOnly && FormRaingage.smethod_7()[index].teditStyle_0 != FieldCatalog.TEditStyle.esHeading)
+          if (FormRaingage.GetGageFields()[index].Style != FieldCatalog.TEditStyle.esReadOnly && FormRaingage.GetGageFields()[index].Style != FieldCatalog.TEditStyle.esHeading)
           {
             // Definition 14 is filled only when the source kind in Data[8] is "FILE"; for any
             // other kind the slot is left null but still consumed so later columns stay aligned.
@@ -626,7 +626,7 @@ public partial class GISTable : UserControl
             }
             try
             {
-              switch (FormRaingage.smethod_7()[index].tgis_FieldType_0)
+              switch (FormRaingage.GetGageFields()[index].LayerFieldType)
               {
                 case TGIS_FieldType.String:
                   objArray[num3++] = (object) tobject.Data[index];
@@ -673,7 +673,7 @@ public partial class GISTable : UserControl
         }
         // The last column shows one of two labels depending on whether the gauge passes the
         // project check.
-        objArray[num3] = !FormRaingage.smethod_13(this.mainForm.GetProject(), tobject) ? (object) AppConstants.NoteLabel : (object) AppConstants.FooterLabel;
+        objArray[num3] = !FormRaingage.IsGageUsed(this.mainForm.GetProject(), tobject) ? (object) AppConstants.NoteLabel : (object) AppConstants.FooterLabel;
         this.dataTable.Rows.Add(objArray);
       }
       progress.Finish();
@@ -711,12 +711,12 @@ public partial class GISTable : UserControl
         DataGridViewColumn column = this.grid.Columns[index];
         string headerText = column.HeaderText;
         string[] strArray;
-        if (AppHelpers.EqualsIgnoreCaseTrimmed(FormRaingage.smethod_3(), headerText))
-          strArray = FieldCatalog.string_63;
-        else if (AppHelpers.EqualsIgnoreCaseTrimmed(FormRaingage.smethod_5(), headerText))
+        if (AppHelpers.EqualsIgnoreCaseTrimmed(FormRaingage.GetFormatCaption(), headerText))
+          strArray = FieldCatalog.RainFormatKeywords;
+        else if (AppHelpers.EqualsIgnoreCaseTrimmed(FormRaingage.GetSourceCaption(), headerText))
           strArray = TRaingage.RaingageDataSource;
         else
-          strArray = AppHelpers.EqualsIgnoreCaseTrimmed(FormRaingage.smethod_6(), headerText) ? FieldCatalog.string_61 : (string[]) null;
+          strArray = AppHelpers.EqualsIgnoreCaseTrimmed(FormRaingage.GetUnitsCaption(), headerText) ? FieldCatalog.RainUnitKeywords : (string[]) null;
         if (strArray != null)
         {
           DataGridViewComboBoxColumn boxColumn = CreateComboColumn(headerText, headerText, strArray);
@@ -758,21 +758,21 @@ public partial class GISTable : UserControl
       return;
     try
     {
-      this.BuildColumnsFromDefinitions(FieldCatalog.smethod_57(), false, false);
+      this.BuildColumnsFromDefinitions(FieldCatalog.PollutantFields(), false, false);
       foreach (KeyValuePair<string, TObject> keyValuePair in this.mainForm.GetProject().Lists[26])
       {
-        object[] objArray = new object[FieldCatalog.smethod_57().Length];
+        object[] objArray = new object[FieldCatalog.PollutantFields().Length];
         TPollutant tobject = (TPollutant) keyValuePair.Value;
         objArray[0] = (object) tobject.ID;
-        for (int index = 1; index < FieldCatalog.smethod_57().Length; ++index)
+        for (int index = 1; index < FieldCatalog.PollutantFields().Length; ++index)
         {
           // Non-editable or empty fields stay null; a value that fails to convert is logged and
           // its cell left null without shifting others.
-          if (FieldCatalog.smethod_57()[index].teditStyle_0 != FieldCatalog.TEditStyle.esReadOnly && !string.IsNullOrEmpty(tobject.Data[index]))
+          if (FieldCatalog.PollutantFields()[index].Style != FieldCatalog.TEditStyle.esReadOnly && !string.IsNullOrEmpty(tobject.Data[index]))
           {
             try
             {
-              switch (FieldCatalog.smethod_57()[index].tgis_FieldType_0)
+              switch (FieldCatalog.PollutantFields()[index].LayerFieldType)
               {
                 case TGIS_FieldType.String:
                   objArray[index] = (object) tobject.Data[index];
@@ -823,8 +823,8 @@ public partial class GISTable : UserControl
     bool flag = false;
     try
     {
-      string str1 = FieldCatalog.smethod_57()[1].string_0;
-      string str2 = FieldCatalog.smethod_57()[8].string_0;
+      string str1 = FieldCatalog.PollutantFields()[1].CaptionText;
+      string str2 = FieldCatalog.PollutantFields()[8].CaptionText;
       for (int index = 0; index < this.grid.Columns.Count; ++index)
       {
         DataGridViewColumn column = this.grid.Columns[index];
@@ -938,7 +938,7 @@ public partial class GISTable : UserControl
         {
           if (index1 != 0 || index2 != 6)
           {
-            string columnName2 = FormSnowPack.smethod_5()[index1 + 1] + " " + FormSnowPack.smethod_3()[index2];
+            string columnName2 = FormSnowPack.GetSurfaceNames()[index1 + 1] + " " + FormSnowPack.GetSurfaceParameterNames()[index2];
             this.dataTable.Columns.Add(columnName2, typeof (double));
             this.columnIndexByName.Add(columnName2, index1);
             this.columnIndexes.Add(columnName2, num2++);
@@ -993,7 +993,7 @@ public partial class GISTable : UserControl
             objArray[num3] = (object) System.Convert.ToDouble(tobject.Plowing[index2]);
           ++num3;
         }
-        objArray[num3] = !FormSnowPack.smethod_6(this.mainForm.GetProject(), tobject) ? (object) AppConstants.NoteLabel : (object) AppConstants.FooterLabel;
+        objArray[num3] = !FormSnowPack.IsPackUsed(this.mainForm.GetProject(), tobject) ? (object) AppConstants.NoteLabel : (object) AppConstants.FooterLabel;
         this.dataTable.Rows.Add(objArray);
       }
       this.grid.Columns.Clear();

@@ -210,7 +210,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
 
     private string GetInletColumnName()
     {
-        return FormInletUsage.GetInletProperties()[0].string_0;
+        return FormInletUsage.GetInletProperties()[0].CaptionText;
     }
 
     private TLink GetLinkAt(int rowIndex)
@@ -996,23 +996,23 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             // The first field, the name, makes the table's name column (GetTableName), whose
             // caption may be an absent text.
-            text = i == 0 ? GetTableName() : fields[i].string_0;
+            text = i == 0 ? GetTableName() : fields[i].CaptionText;
             // String fields get no column at all, so the column positions do not line up with the
             // indexes into fields.
-            if (fields[i].teditStyle_0 != FieldCatalog.TEditStyle.esHeading)
+            if (fields[i].Style != FieldCatalog.TEditStyle.esHeading)
             {
                 FormInletUsage.AppendUnitSuffix(fields, i, ref text);
                 FormStreetEditor.AppendUnitText(fields, i, ref text);
-                Type type = fields[i].method_4();
+                Type type = fields[i].GetDataType();
                 dataTable.Columns.Add(text, type);
-                if (fields[i].bool_1)
+                if (fields[i].IsAnalysed)
                 {
                     columnIndexByName.Add(text, i);
                 }
             }
         }
         // The reference comparison only matches when the same array instance is passed in.
-        if (FormMain.IsRegistrationChecked && fields == FormRaingage.smethod_7())
+        if (FormMain.IsRegistrationChecked && fields == FormRaingage.GetGageFields())
         {
             dataTable.Columns.Add(GetGroupLabel(), typeof(DateTime));
             dataTable.Columns.Add(GetMessageText(), typeof(double));
@@ -1028,7 +1028,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         cellColorPalette.Enabled = false;
         headerLabel.Enabled = false;
         SetInfoText("", -1);
-        cellColorPalette.method_25(-1);
+        cellColorPalette.SetValue(-1);
     }
 
     private void SetInfoText(string text, int index)
@@ -1044,8 +1044,8 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             headerLabel.Text = text + Localizer2.GetLocalizedString("7892");
         }
         LayoutInfoControls();
-        cellColorPalette.method_19(text);
-        cellColorPalette.method_25(index);
+        cellColorPalette.SetFieldName(text);
+        cellColorPalette.SetValue(index);
     }
 
     private void LayoutInfoControls()

@@ -120,7 +120,7 @@ public partial class GISTable : UserControl
 					return;
 				}
 				int layerIndex = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
-				this.mainForm.class344_0.method_43(layerIndex, this.grid);
+				this.mainForm.class344_0.ColorLayerCells(layerIndex, this.grid);
 				return;
 			}
 			else
@@ -138,24 +138,24 @@ public partial class GISTable : UserControl
 					// int, or the cast throws and the catch reports it.
 					if ((int)((Control)control4_0.SelectedTab).Tag == 0)
 					{
-						mainForm.class344_0.method_68(grid, null);
+						mainForm.class344_0.ColorLandUseCells(grid, null);
 					}
 					else
 					{
-						mainForm.class344_0.method_68(grid, ((Control)control4_0.SelectedTab).Text);
+						mainForm.class344_0.ColorLandUseCells(grid, ((Control)control4_0.SelectedTab).Text);
 					}
 				}
 				else if ((IsLidTabSelected()))
 				{
-					mainForm.class344_0.method_44(34, grid);
+					mainForm.class344_0.ColorTableCells(34, grid);
 				}
 				else if ((IsExtraTabSelected()))
 				{
-					mainForm.class344_0.method_44(37, grid);
+					mainForm.class344_0.ColorTableCells(37, grid);
 				}
 				else
 				{
-					this.mainForm.class344_0.method_44(this.currentTableId, this.grid);
+					this.mainForm.class344_0.ColorTableCells(this.currentTableId, this.grid);
 				}
 			}
 		}
@@ -544,9 +544,9 @@ public partial class GISTable : UserControl
 		palette.Location = new Point(324, 3);
 		palette.Size = new Size(AppHelpers.ScaleHorizontal(80), 28);
 		palette.TabIndex = 57;
-		palette.method_25(-1);
+		palette.SetValue(-1);
 		table.cellColorPalette = palette;
-		cellColorPalette.method_0(new LegendCommandInvokedHandler(this.ApplyCellColor));
+		cellColorPalette.AddValuePickedHandler(new LegendCommandInvokedHandler(this.ApplyCellColor));
 		headerLabel = new Label
 		{
 			AutoSize = true,

@@ -27,7 +27,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             if (applyLayerFields)
             {
-                FieldCatalog.smethod_71(mainForm.GetLayerNameIndex(layer.Name), fields);
+                FieldCatalog.SetColumnCaptions(mainForm.GetLayerNameIndex(layer.Name), fields);
             }
             // Fields hidden for this option and engine version are removed before any set is
             // appended, so they never become columns.
@@ -89,7 +89,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             return null;
         }
-        int option = mainForm.GetProject().Options.method_19();
+        int option = mainForm.GetProject().Options.GetInfiltrationModelIndex();
         int[] indexes = null;
         switch (option)
         {
@@ -168,7 +168,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         string[] names = new string[indexes.Length];
         for (int i = 0; i < indexes.Length; i++)
         {
-            names[i] = FieldCatalog.smethod_30()[indexes[i]].method_7();
+            names[i] = FieldCatalog.GetSubcatchmentFields()[indexes[i]].GetLayerFieldName();
         }
         return names;
     }
@@ -192,7 +192,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 return;
             }
             string projectUnit;
-            if (definitions == FieldCatalog.smethod_32() || definitions == FieldCatalog.smethod_47())
+            if (definitions == FieldCatalog.GetNodeInflowFields() || definitions == FieldCatalog.ConduitFields())
             {
                 projectUnit = ((mainForm.GetProject() != null) ? mainForm.GetProject().GetUnitSystemName() : null);
             }
@@ -203,14 +203,14 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             for (int i = 0; i < definitions.Length; i++)
             {
                 FieldCatalog.FieldDefinition definition = definitions[i];
-                string fieldName = definition.method_7();
+                string fieldName = definition.GetLayerFieldName();
                 // A field becomes a column only if the layer actually has it, and it is removed
                 // from remainingFields so later AppendColumns calls and AddUnmatchedFields never
                 // add the same field twice; the first definition set to claim a field wins.
                 if (remainingFields.ContainsKey(fieldName))
                 {
                     remainingFields.Remove(fieldName);
-                    string caption = definition.string_0;
+                    string caption = definition.CaptionText;
                     // Under the EPANET engine, entries of ScenarioChart.gclass38_0 with an empty
                     // caption are skipped entirely, though their field is still consumed from
                     // remainingFields.
@@ -230,16 +230,16 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         }
                         else
                         {
-                            unit = definition.string_5[unitSystem];
+                            unit = definition.Suffixes[unitSystem];
                         }
-                        if (definitions == FieldCatalog.smethod_32())
+                        if (definitions == FieldCatalog.GetNodeInflowFields())
                         {
                             if (i == 4 || i == 0)
                             {
                                 unit = projectUnit;
                             }
                         }
-                        else if (definitions == FieldCatalog.smethod_47())
+                        else if (definitions == FieldCatalog.ConduitFields())
                         {
                             if (i == 9 || i == 10)
                             {
@@ -269,7 +269,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         }
                         else if (isHydraulicColumns && i == 16 && version > 50018.0)
                         {
-                            if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.GetProject().Options.Data[2], FieldCatalog.string_74[2]))
+                            if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.GetProject().Options.Data[2], FieldCatalog.RoutingModelKeywords[2]))
                             {
                                 caption = Localizer2.GetLocalizedString("2676");
                                 if (mainForm.GetProject().UnitSystem == FieldCatalog.TUnitSystem.SI)
@@ -301,15 +301,15 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         string fullCaption = caption + unit;
                         // definition.method_3() can force a column to required even when the
                         // caller passed required = false.
-                        ColumnInfo2 info = new ColumnInfo2(fieldName, fullCaption, definition.tgis_FieldType_0, 3);
+                        ColumnInfo2 info = new ColumnInfo2(fieldName, fullCaption, definition.LayerFieldType, 3);
                         info.isRequired = required;
                         info.SetRawFormat(rawUnit);
                         ColumnInfo2 column = info;
-                        if (definition.method_3())
+                        if (definition.IsReadOnlyStyle())
                         {
                             column.isRequired = true;
                         }
-                        if (definitions == FieldCatalog.smethod_47() && i == 21)
+                        if (definitions == FieldCatalog.ConduitFields() && i == 21)
                         {
                             column.SetIntegerType();
                         }
@@ -327,7 +327,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         }
                         else if (definitions == mainForm.gclass27_0.gclass38_0 && i == 50)
                         {
-                            string targetName = FieldCatalog.smethod_30()[35].string_1;
+                            string targetName = FieldCatalog.GetSubcatchmentFields()[35].ShortName;
                             int j;
                             for (j = 0; j < columns.Count; j++)
                             {
@@ -356,10 +356,10 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         // After index 24 of this set, the companion gclass38_1 field is added
                         // right behind it if the layer has it, so it is not picked up later by the
                         // LID set.
-                        if (definitions == mainForm.gclass27_0.gclass38_0 && i == 24 && remainingFields.ContainsKey(FieldCatalog.gclass38_1.string_1))
+                        if (definitions == mainForm.gclass27_0.gclass38_0 && i == 24 && remainingFields.ContainsKey(FieldCatalog.InfiltrationModelField.ShortName))
                         {
-                            remainingFields.Remove(FieldCatalog.gclass38_1.string_1);
-                            column = new ColumnInfo2(FieldCatalog.gclass38_1.string_1, FieldCatalog.gclass38_1.string_0, definition.tgis_FieldType_0, 3);
+                            remainingFields.Remove(FieldCatalog.InfiltrationModelField.ShortName);
+                            column = new ColumnInfo2(FieldCatalog.InfiltrationModelField.ShortName, FieldCatalog.InfiltrationModelField.CaptionText, definition.LayerFieldType, 3);
                             columns.Add(column);
                         }
                     }
@@ -413,18 +413,18 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             if (applyLayerFields)
             {
-                FieldCatalog.smethod_71(layerType, fields);
+                FieldCatalog.SetColumnCaptions(layerType, fields);
             }
             int unitSystem = (int)mainForm.GetProject().UnitSystem;
             FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerType);
             if (definitions != null)
             {
                 AppendColumns(definitions, unitSystem, fields, columns, null, false);
-                AppendColumns(FieldCatalog.smethod_32(), unitSystem, fields, columns, null, false);
+                AppendColumns(FieldCatalog.GetNodeInflowFields(), unitSystem, fields, columns, null, false);
                 AppendColumns(mainForm.gclass27_0.gclass38_2, unitSystem, fields, columns, null, false);
-                if (definitions == FieldCatalog.smethod_42())
+                if (definitions == FieldCatalog.GetStorageUnitFields())
                 {
-                    AppendColumns(FieldCatalog.smethod_44(), unitSystem, fields, columns, null, false);
+                    AppendColumns(FieldCatalog.GetSeepageLossFields(), unitSystem, fields, columns, null, false);
                 }
                 if (mainForm.ModelBridge.class702_0.UpdateColumns(null, AppConstants.SaveMenuLabel))
                 {
@@ -530,7 +530,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
         {
             if (applyLayerFields)
             {
-                FieldCatalog.smethod_71(layerType, fields);
+                FieldCatalog.SetColumnCaptions(layerType, fields);
             }
             int unitSystem = (int)mainForm.GetProject().UnitSystem;
             FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerType);
@@ -665,7 +665,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
             List<int> columns = this.method_235();
             if (columns.Count > 0 && rows.Count > 0)
             {
-                this.mainForm.class344_0.method_129();
+                this.mainForm.class344_0.BeforeColoring();
                 int colorIndex = e.ColorIndex;
                 bool isLayer = false;
                 if (this.tgis_Layer_0 != null)
@@ -675,7 +675,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         return;
                     }
                     int layerIndex = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
-                    this.mainForm.class344_0.method_19(layerIndex, this.grid, rows, columns, colorIndex);
+                    this.mainForm.class344_0.SetLayerLevels(layerIndex, this.grid, rows, columns, colorIndex);
                     isLayer = true;
                 }
                 else if (this.mainForm.GetProject() != null && !this.mainForm.GetProject().IsMapLayerCategory(this.currentTableId))
@@ -685,24 +685,24 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                     {
                         if ((int)this.control4_0.SelectedTab.Tag == 0)
                         {
-                            this.mainForm.class344_0.method_41(this.grid, rows, columns, null, colorIndex);
+                            this.mainForm.class344_0.SetLandUseLevels(this.grid, rows, columns, null, colorIndex);
                         }
                         else
                         {
-                            this.mainForm.class344_0.method_41(this.grid, rows, columns, this.control4_0.SelectedTab.Text, colorIndex);
+                            this.mainForm.class344_0.SetLandUseLevels(this.grid, rows, columns, this.control4_0.SelectedTab.Text, colorIndex);
                         }
                     }
                     else if (this.IsLidTabSelected())
                     {
-                        this.mainForm.class344_0.method_20(34, this.grid, rows, columns, colorIndex);
+                        this.mainForm.class344_0.SetTableLevels(34, this.grid, rows, columns, colorIndex);
                     }
                     else if (this.IsExtraTabSelected())
                     {
-                        this.mainForm.class344_0.method_20(37, this.grid, rows, columns, colorIndex);
+                        this.mainForm.class344_0.SetTableLevels(37, this.grid, rows, columns, colorIndex);
                     }
                     else
                     {
-                        this.mainForm.class344_0.method_20(this.currentTableId, this.grid, rows, columns, colorIndex);
+                        this.mainForm.class344_0.SetTableLevels(this.currentTableId, this.grid, rows, columns, colorIndex);
                     }
                 }
                 else
@@ -712,7 +712,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 // One cloned style is shared by every coloured cell; colour index 0 clears the
                 // style instead of applying it.
                 DataGridViewCellStyle cellStyle = this.grid.DefaultCellStyle.Clone();
-                cellStyle.BackColor = this.cellColorPalette.method_27(colorIndex);
+                cellStyle.BackColor = this.cellColorPalette.GetValueColor(colorIndex);
                 cellStyle.Tag = colorIndex;
                 if (isLayer)
                 {
@@ -735,7 +735,7 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                         }
                     }
                 }
-                this.mainForm.class344_0.method_131(this.grid);
+                this.mainForm.class344_0.AfterColoring(this.grid);
                 this.mainForm.gclass1_0.method_115();
             }
         }
@@ -816,14 +816,14 @@ public partial class GISTable : UserControl, ITabHost, IListHost, IFavoriteStore
                 int layerIndex = this.mainForm.GetLayerNameIndex(this.tgis_Layer_0.Name);
                 if (this.mainForm.IsLayerTypeExtended(layerIndex))
                 {
-                    string caption = FieldCatalog.smethod_47()[1].string_0;
+                    string caption = FieldCatalog.ConduitFields()[1].CaptionText;
                     if (this.grid.Columns[column].HeaderText == caption)
                     {
                         message = Localizer2.GetLocalizedString("7920");
                         FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
                         return;
                     }
-                    caption = FieldCatalog.smethod_47()[2].string_0;
+                    caption = FieldCatalog.ConduitFields()[2].CaptionText;
                     if (this.grid.Columns[column].HeaderText == caption)
                     {
                         message = Localizer2.GetLocalizedString("7921");

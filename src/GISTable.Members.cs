@@ -643,7 +643,7 @@ public partial class GISTable
                 case 2 when target is TRaingage gage:
                 {
                     // The columns are the rain gage fields less the headings, named by their captions.
-                    int field = Array.FindIndex(FormRaingage.smethod_7(), definition => definition.string_0 == columnName);
+                    int field = Array.FindIndex(FormRaingage.GetGageFields(), definition => definition.CaptionText == columnName);
                     written = field > 0;
                     if (written)
                     {
@@ -661,7 +661,7 @@ public partial class GISTable
                     // values start at its third field.
                     int ordinal = this.dataTable.Columns[columnName].Ordinal;
                     int surface = ordinal < 8 ? 0 : (ordinal - 1) / 7;
-                    written = surface < 4 && SwmmFieldWriter.SetSnowpackField(snowpack, FieldCatalog.string_73[surface], ordinal == 1 ? 8 : surface == 0 ? ordinal : ordinal - 7 * surface + 1, text);
+                    written = surface < 4 && SwmmFieldWriter.SetSnowpackField(snowpack, FieldCatalog.SnowPackSurfaceKeywords[surface], ordinal == 1 ? 8 : surface == 0 ? ordinal : ordinal - 7 * surface + 1, text);
                     break;
                 }
                 case 16 when columnName == GetApplyCaption() && target is TCurve pumpCurve:
@@ -686,7 +686,7 @@ public partial class GISTable
                         int slot = this.dataTable.Columns.Contains(columnName) ? this.dataTable.Columns[columnName].Ordinal : columnIndex;
                         if (this.currentTableId == 36)
                         {
-                            slot = Array.FindIndex(FormInlet.GetFieldDefinitions(), field => field.string_0 == columnName);
+                            slot = Array.FindIndex(FormInlet.GetFieldDefinitions(), field => field.CaptionText == columnName);
                         }
                         else if (this.currentTableId == 24 || this.currentTableId == 35)
                         {
@@ -725,7 +725,7 @@ public partial class GISTable
             List<Type> types = new List<Type> { typeof(string) };
             for (int i = 1; i < fields.Length; i++)
             {
-                names.Add(fields[i].string_0);
+                names.Add(fields[i].CaptionText);
                 types.Add(typeof(string));
             }
             this.DefineColumns(names.ToArray(), types.ToArray(), false);
@@ -771,7 +771,7 @@ public partial class GISTable
     /// </summary>
     private void LoadStreetGrid()
     {
-        this.LoadObjectGrid(24, FormTransect.smethod_3(), 2, item => ((TTransect)item).Comment);
+        this.LoadObjectGrid(24, FormTransect.GetTransectFields(), 2, item => ((TTransect)item).Comment);
     }
 
     /// <summary>
@@ -796,8 +796,8 @@ public partial class GISTable
             List<Type> types = new List<Type> { typeof(string), typeof(string) };
             for (int i = first; i < fields.Length; i++)
             {
-                names.Add(fields[i].string_0);
-                types.Add(fields[i].method_4());
+                names.Add(fields[i].CaptionText);
+                types.Add(fields[i].GetDataType());
             }
             this.DefineColumns(names.ToArray(), types.ToArray(), false);
             foreach (KeyValuePair<string, TObject> item in this.mainForm.GetProject().Lists[listIndex])
@@ -857,7 +857,7 @@ public partial class GISTable
             List<Type> types = new List<Type> { usage ? typeof(TLink) : typeof(string) };
             for (int i = first; i <= last; i++)
             {
-                names.Add(fields[i].string_0);
+                names.Add(fields[i].CaptionText);
                 types.Add(typeof(string));
             }
             this.DefineColumns(names.ToArray(), types.ToArray(), false);
@@ -1154,23 +1154,23 @@ public partial class GISTable
             if (tab == 0)
             {
                 FieldCatalog.FieldDefinition[] general = FormLanduse.GetGeneralFields();
-                names.Add(general[1].string_0);
+                names.Add(general[1].CaptionText);
                 for (int i = 3; i < general.Length; i++)
                 {
-                    names.Add(general[i].string_0);
+                    names.Add(general[i].CaptionText);
                 }
             }
             else
             {
                 foreach (FieldCatalog.FieldDefinition field in FormLanduse.GetBuildupFields())
                 {
-                    names.Add(field.string_0);
+                    names.Add(field.CaptionText);
                 }
                 foreach (FieldCatalog.FieldDefinition field in FormLanduse.GetWashoffFields())
                 {
                     // A washoff caption equal to a buildup one (the function) gets a trailing
                     // no-break space, so the column name is unique but reads the same.
-                    names.Add(names.Contains(field.string_0) ? field.string_0 + "\u00A0" : field.string_0);
+                    names.Add(names.Contains(field.CaptionText) ? field.CaptionText + "\u00A0" : field.CaptionText);
                 }
             }
             Type[] types = new Type[names.Count];

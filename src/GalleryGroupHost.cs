@@ -31,17 +31,17 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	private DraggableGalleryPanel selectedPanel;
 
 	/// <summary>The project information pane that shows the selected tile.</summary>
-	internal ProjectInfo projectInfo_0;
+	internal ProjectInfo infoPane;
 
 	public GalleryGroupHost()
 	{
 		AutoScroll = true;
 		dragController = new GalleryDragController(this);
-		method_25();
+		ReloadGroups();
 	}
 
 	/// <summary>Drops the cached projects folder (it follows the settings).</summary>
-	internal static void smethod_0()
+	internal static void ClearProjectsFolder()
 	{
 		projectsFolder = null;
 	}
@@ -49,7 +49,7 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	/// <summary>The drag handler of the groups and their tiles.</summary>
 	internal IDragHandler DragManager => dragController;
 
-	internal IDragHandler class986_0 => dragController;
+	internal IDragHandler DragHandler => dragController;
 
 	/// <summary>The tile panels of the groups, in display order.</summary>
 	internal DraggableGalleryPanel[] Panels
@@ -65,16 +65,16 @@ internal class GalleryGroupHost : Panel, ProjectListController
 		}
 	}
 
-	internal DraggableGalleryPanel[] class979_0 => Panels;
+	internal DraggableGalleryPanel[] TilePanels => Panels;
 
 	/// <summary>The groups, in display order.</summary>
-	internal List<GalleryGroupControl> method_1()
+	internal List<GalleryGroupControl> GetGroups()
 	{
 		return groups;
 	}
 
 	/// <summary>The user's projects folder; files outside it are confirmed before regrouping.</summary>
-	internal string method_0()
+	internal string GetProjectsFolder()
 	{
 		if (projectsFolder == null)
 		{
@@ -84,19 +84,19 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	}
 
 	/// <summary>The host lists the recent projects (not a folder), so any file may be regrouped.</summary>
-	internal bool method_2()
+	internal bool AllowsAnyFile()
 	{
 		return true;
 	}
 
 	/// <summary>Whether the order of the groups changed since it was last saved.</summary>
-	internal bool method_11()
+	internal bool IsOrderChanged()
 	{
 		return isDirty;
 	}
 
 	/// <summary>Reloads the groups from the recent-projects list and lays them out.</summary>
-	internal void method_25()
+	internal void ReloadGroups()
 	{
 		SuspendLayout();
 		foreach (GalleryGroupControl group in groups)
@@ -123,11 +123,11 @@ internal class GalleryGroupHost : Panel, ProjectListController
 		}
 		isDirty = false;
 		ResumeLayout(false);
-		method_6();
+		LayoutGroups();
 	}
 
 	/// <summary>Lays the groups out again (after a resize or a change of texts).</summary>
-	internal void method_6()
+	internal void LayoutGroups()
 	{
 		int x = GroupSpacing - HorizontalScroll.Value;
 		int height = ClientSize.Height - SystemInformation.HorizontalScrollBarHeight;
@@ -143,7 +143,7 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	protected override void OnResize(EventArgs eventargs)
 	{
 		base.OnResize(eventargs);
-		method_6();
+		LayoutGroups();
 	}
 
 	/// <summary>Saves the order of the groups as the recent-projects list.</summary>
@@ -171,13 +171,13 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	}
 
 	/// <summary>Reloads the groups once the recent-projects list was rewritten (the backstage marks the page stale).</summary>
-	internal void method_19()
+	internal void OnRecentListChanged()
 	{
-		method_25();
+		ReloadGroups();
 	}
 
 	/// <summary>Clears the selection of every group but the given panel's (null clears all).</summary>
-	internal void method_40(DraggableGalleryPanel keep)
+	internal void ClearOtherSelections(DraggableGalleryPanel keep)
 	{
 		foreach (GalleryGroupControl group in groups)
 		{
@@ -189,13 +189,13 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	}
 
 	/// <summary>Called when a tile drag starts: no other tile stays selected.</summary>
-	internal void method_7()
+	internal void OnTileDragStarted()
 	{
-		method_40(null);
+		ClearOtherSelections(null);
 	}
 
 	/// <summary>Screen bounds of a tile panel, as far as it is visible in the host.</summary>
-	internal Rectangle method_57(DraggableGalleryPanel panel)
+	internal Rectangle GetPanelBounds(DraggableGalleryPanel panel)
 	{
 		return VisibleScreenBounds(panel);
 	}
@@ -218,13 +218,13 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	}
 
 	/// <summary>Starts dragging a tile of a project group.</summary>
-	internal void method_43(DraggableGalleryPanel panel, PackageGalleryItem item, Bitmap image)
+	internal void BeginTileDrag(DraggableGalleryPanel panel, PackageGalleryItem item, Bitmap image)
 	{
 		dragController.BeginDrag(panel, item, image);
 	}
 
 	/// <summary>Starts dragging a whole group.</summary>
-	internal void method_44(GalleryGroupControl group, Bitmap image)
+	internal void StartGroupDrag(GalleryGroupControl group, Bitmap image)
 	{
 		BeginGroupDrag(group, image);
 	}
@@ -236,11 +236,11 @@ internal class GalleryGroupHost : Panel, ProjectListController
 
 	internal void EndGroupDrag(GalleryGroupControl group)
 	{
-		method_6();
+		LayoutGroups();
 	}
 
 	/// <summary>Removes the group of a panel that has become empty.</summary>
-	internal void method_55(DraggableGalleryPanel panel)
+	internal void RemoveEmptyGroup(DraggableGalleryPanel panel)
 	{
 		GalleryGroupControl group = panel.Parent as GalleryGroupControl;
 		if (group == null || !groups.Remove(group))
@@ -250,16 +250,16 @@ internal class GalleryGroupHost : Panel, ProjectListController
 		Controls.Remove(group);
 		group.Dispose();
 		isDirty = true;
-		method_6();
+		LayoutGroups();
 	}
 
 	/// <summary>A tile dropped between groups becomes a group of its own at that place.</summary>
-	internal void method_56(PackageGalleryItem item, int index)
+	internal void InsertTileGroup(PackageGalleryItem item, int index)
 	{
 		GalleryGroupControl group = new GalleryGroupControl(this, item);
 		AddGroup(group, Math.Max(0, Math.Min(index, groups.Count)));
 		isDirty = true;
-		method_6();
+		LayoutGroups();
 	}
 
 	/// <summary>
@@ -287,7 +287,7 @@ internal class GalleryGroupHost : Panel, ProjectListController
 			Controls.SetChildIndex(groups[i], i);
 		}
 		isDirty = true;
-		method_6();
+		LayoutGroups();
 		Refresh();
 	}
 
@@ -302,14 +302,14 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	private void OnItemSelectionChanged(object sender, NGalleryItemSelectionChangedEventArgs e)
 	{
 		PackageGalleryItem item = e.Item as PackageGalleryItem;
-		if (item == null || !item.Selected || projectInfo_0 == null)
+		if (item == null || !item.Selected || infoPane == null)
 		{
 			return;
 		}
 		selectedPanel = sender as DraggableGalleryPanel;
-		method_40(selectedPanel);
+		ClearOtherSelections(selectedPanel);
 		object shown = item.Label.Tag as ProjectPackager;
-		projectInfo_0.ShowItem(shown ?? item.GetEntry()?.FilePath, false);
+		infoPane.ShowItem(shown ?? item.GetEntry()?.FilePath, false);
 	}
 
 	public void RenameProject(Backstage backstage)
@@ -372,11 +372,11 @@ internal class GalleryGroupHost : Panel, ProjectListController
 	{
 		if (selectedPanel != null && selectedPanel.Items.Count == 0)
 		{
-			method_55(selectedPanel);
+			RemoveEmptyGroup(selectedPanel);
 			selectedPanel = null;
 		}
 		SaveGroups();
-		method_6();
+		LayoutGroups();
 	}
 
 	private static List<string> ReadRecentProjects()

@@ -649,8 +649,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
                 else if (IsIdfTabSelected())
                 {
-                    idfTab.method_13();
-                    idfTab.method_33();
+                    idfTab.RateEvents();
+                    idfTab.PlotCurve();
                     redraw = false;
                 } 
                 #endregion
@@ -732,7 +732,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             if (IsIdfTabSelected())
             {
-                idfTab.method_40(e);
+                idfTab.OnCurveClicked(e);
             }
             else
             {

@@ -140,7 +140,7 @@ public partial class GigaChart : UserControl
         }
         else if (this.IsIdfTabSelected())
         {
-            title = this.idfTab.method_43();
+            title = this.idfTab.GetChartTitle();
         }
         else
         {

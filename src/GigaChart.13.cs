@@ -293,7 +293,7 @@ public partial class GigaChart
 				result = new GraphFavorite(name);
 				result.SeriesXName = gclass69_0.Properties.MainTitle3;
 				result.SeriesYName = gclass69_0.Properties.SubTitle3;
-				if (!idfTab.method_44(result))
+				if (!idfTab.SaveToFavorite(result))
 				{
 					if (showMessages)
 					{
@@ -715,7 +715,7 @@ public partial class GigaChart
 			activeTab = idfTab2;
 			gclass69_0.Properties.MainTitle3 = favorite.SeriesXName;
 			gclass69_0.Properties.SubTitle3 = favorite.SeriesYName;
-			return idfTab.method_49(favorite);
+			return idfTab.LoadFavorite(favorite);
 		}
 		catch (Exception ex)
 		{

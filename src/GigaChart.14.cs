@@ -914,7 +914,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		{
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.ScenarioManager.Scenarios[j].InputPath, mainForm.ScenarioManager.InputPath))
 			{
-				string text = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[j].projectFile.method_255(format) : mainForm.ScenarioManager.Scenarios[j].projectFile.GetScenarioTsbPath(layerPath));
+				string text = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[j].projectFile.GetOwnFilePath(format) : mainForm.ScenarioManager.Scenarios[j].projectFile.GetScenarioTsbPath(layerPath));
 				if (text != null && dictionary.ContainsKey(text))
 				{
 					dictionary.TryGetValue(text, out var value);
@@ -956,7 +956,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 				for (l = 0; l < GetProjectModel().Files.Count; l++)
 				{
 					tsFile = GetProjectModel().Files[l];
-					string path = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[k].projectFile.method_255(format) : mainForm.ScenarioManager.Scenarios[k].projectFile.GetScenarioTsbPath(layerPath));
+					string path = ((format != FileFormat.FileScenario) ? mainForm.ScenarioManager.Scenarios[k].projectFile.GetOwnFilePath(format) : mainForm.ScenarioManager.Scenarios[k].projectFile.GetScenarioTsbPath(layerPath));
 					if (path != null && AppHelpers.EqualsIgnoreCaseTrimmed(path, tsFile.FilePath))
 					{
 						break;

@@ -205,7 +205,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     private void WireProjectTreeEvents()
     {
         fileTree.KeyUp += new KeyEventHandler(class194_0_KeyUp);
-        fileTree.MouseDown += new MouseEventHandler(class194_0_MouseDown);
+        fileTree.MouseDown += new MouseEventHandler(fileTree_MouseDown);
         fileTree.NodeMouseClick += new TreeNodeMouseClickEventHandler(class194_0_NodeMouseClick);
         fileTree.BeforeLabelEdit += new NodeLabelEditEventHandler (fileTree_BeforeLabelEdit);
         fileTree.AfterLabelEdit += new NodeLabelEditEventHandler (fileTree_AfterLabelEdit);
@@ -481,7 +481,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 if (e.Node.Level == 1)
                 {
-                    if (FormGraphProperties.smethod_48(e.Node, e.Label))
+                    if (FormGraphProperties.RenameFunctionCategory(e.Node, e.Label))
                     {
                         ((FunctionType)e.Node.Tag).TSFile.HasChanged = true;
                         UpdateNodeImages();

@@ -1123,7 +1123,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
                                 nodeFunction.Expand();
                                 categoryNode.Expand();
-                                idfTab.method_12(timeSeriesType);
+                                idfTab.OnSingleSeriesLoaded(timeSeriesType);
                             }
                         }
 

@@ -139,7 +139,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
             }
             else if (IsIdfTabSelected())
             {
-                idfTab.method_33();
+                idfTab.PlotCurve();
             }
             else
             {
@@ -248,7 +248,7 @@ public partial class GigaChart : System.Windows.Forms.UserControl
 
         dgvEvents.BackColor = Nevron.UI.WinForm.Controls.NUIManager.Palette.Control;
 
-        idfTab.method_25();
+        idfTab.ApplyPalette();
 
         if (control4_0.Visible && !mainForm.isRefreshDeferred)
         {

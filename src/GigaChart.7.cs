@@ -809,7 +809,7 @@ public partial class GigaChart : UserControl
 		}
 		else
 		{
-			start = this.mainForm.GetProject().Options.method_23(true);
+			start = this.mainForm.GetProject().Options.GetSimulationStart(true);
 		}
 		series.LoadFromTTimeseries(timeseries, start);
 		series.IsSelected = true;
@@ -844,7 +844,7 @@ public partial class GigaChart : UserControl
 		{
 			// The import extension is picked by rainFormat, so the index must be valid for
 			// string_63.
-			string extension = FieldCatalog.string_63[rainFormat];
+			string extension = FieldCatalog.RainFormatKeywords[rainFormat];
 			this.ImportTimeSeries(series, extension, timeseries.Comment);
 		}
 	}

@@ -120,7 +120,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         };
         // The gauge starts from the default field values. Only the format, interval and series
         // fields are set afterwards.
-        Array.Copy(FormRaingage.string_8, tRaingage.Data, FormRaingage.string_8.Length);
+        Array.Copy(FormRaingage.DefaultGageData, tRaingage.Data, FormRaingage.DefaultGageData.Length);
         tRaingage.Data[5] = rainFormat;
         tRaingage.Data[6] = interval;
         tRaingage.Data[EventGridRightMargin] = iD;
@@ -396,7 +396,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             }
             else if (IsIdfTabSelected())
             {
-                text = idfTab.method_75();
+                text = idfTab.GetTablesText();
             }
             else
             {

@@ -96,17 +96,17 @@ public partial class GigaChart
 
 	private void CommandAddFunction_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_18_Click(sender, e); }
 	private void CommandClose_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_3_Click(sender, e); }
-	private void CommandFilter_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_30_Click(sender, e); }
-	private void CommandGroup_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_32_Click(sender, e); }
+	private void CommandFilter_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnLoadFunctionData(sender, e); }
+	private void CommandGroup_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnRemoveSelectedNode(sender, e); }
 	private void CommandHelp_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_16_Click(sender, e); }
 	private void CommandLock_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_34_Click(sender, e); }
-	private void CommandMoveDown_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_21_Click(sender, e); }
+	private void CommandMoveDown_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnRemoveLayers(sender, e); }
 	private void CommandOpen_Popup(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_0_Popup(sender, e); }
 	private void CommandOptions_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_15_Click(sender, e); }
-	private void CommandPlay_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_36_Click(sender, e); }
-	private void CommandRemoveFunction_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_19_Click(sender, e); }
+	private void CommandPlay_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnSetDataPeriod(sender, e); }
+	private void CommandRemoveFunction_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnCloseSelectedFile(sender, e); }
 	private void CommandShowAll_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_22_Click(sender, e); }
-	private void CommandSort_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_31_Click(sender, e); }
+	private void CommandSort_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { OnClearMarks(sender, e); }
 	private void CommandUngroup_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_33_Click(sender, e); }
 	private void PropertiesCommand_Click(object sender, Nevron.UI.WinForm.Controls.CommandEventArgs e) { ncommand_14_Click(sender, e); }
 

@@ -640,7 +640,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         global::EventsManager.ResetStaticCaches();
         DataTreatment.ResetStaticCaches();
         EditControl.ResetCaches();
-        FormGraphProperties.smethod_1();
+        FormGraphProperties.ClearCachedNames();
         FormEventDurationAnalysis.ResetCaches();
         ErrFunction.ResetCachedLabels();
         ChartLabels.ResetCache();
@@ -935,16 +935,16 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 
     internal bool IsIdfEnabled()
     {
-        return this.idfTab.method_1();
+        return this.idfTab.CanRateEvents();
     }
 
     internal bool IsIdfActive()
     {
-        return this.idfTab.method_23();
+        return this.idfTab.IsActive();
     }
 
     internal void SetIdfActive(bool value)
     {
-        this.idfTab.method_24(value);
+        this.idfTab.SetActive(value);
     }
 }

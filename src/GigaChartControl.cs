@@ -108,7 +108,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
             lastSelectedIndex = -1;
             if (idfTab != null)
             {
-                idfTab.method_17();
+                idfTab.ClearSelections();
             }
             if (sender != null)
             {
@@ -863,7 +863,7 @@ public partial class GigaChart : UserControl, IProjectProvider, IListHost, IFavo
     {
         if (mainForm.gclass1_0 != null)
         {
-            string stringPath = mainForm.gclass1_0.method_255(fileKind);
+            string stringPath = mainForm.gclass1_0.GetOwnFilePath(fileKind);
             return FindNodeByPath(stringPath);
         }
         return null;

@@ -15,7 +15,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// pointer, so the context-menu commands act on the clicked node rather than the previous
     /// selection.
     /// </summary>
-    private void class194_0_MouseDown(object sender, MouseEventArgs e)
+    private void fileTree_MouseDown(object sender, MouseEventArgs e)
     {
         this.zoomLevel = e.X;
         if (e.Button != MouseButtons.Right)
@@ -31,7 +31,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// location. Removing the last location of the last function, or the last function of a file,
     /// offers to close the whole file instead.
     /// </summary>
-    private void ncommand_32_Click(object sender, CommandEventArgs e)
+    private void OnRemoveSelectedNode(object sender, CommandEventArgs e)
     {
         TreeNode node = this.fileTree.SelectedNode;
         if (node == null)
@@ -124,18 +124,18 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         TreeNode treeNode = this.fileTree.SelectedNode;
         if (treeNode == null || treeNode.Level != 0 || this.fileTree.IsBusy())
             return;
-        int index1 = treeNode.Index;
-        int num1;
+        int oldIndex = treeNode.Index;
+        int newIndex;
         if (moveUp)
         {
-            num1 = index1 - 1;
-            if (num1 < 0)
+            newIndex = oldIndex - 1;
+            if (newIndex < 0)
                 return;
         }
         else
         {
-            num1 = index1 + 1;
-            if (num1 >= this.fileTree.Nodes.Count)
+            newIndex = oldIndex + 1;
+            if (newIndex >= this.fileTree.Nodes.Count)
                 return;
         }
         // The nodes are copied out, swapped and re-added because TreeNodeCollection has no swap.
@@ -143,30 +143,30 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         List<TreeNode> treeNodeList = new List<TreeNode>();
         foreach (TreeNode node in this.fileTree.Nodes)
             treeNodeList.Add(node);
-        FileType tag1 = (FileType)treeNodeList[index1].Tag;
-        FileType tag2;
-        // tag2 is the file that must follow the moved file afterwards. Moving up, that is the old
+        FileType movedFile = (FileType)treeNodeList[oldIndex].Tag;
+        FileType followingFile;
+        // followingFile is the file that must follow the moved file afterwards. Moving up, that is the old
         // upper neighbour. Moving down, it is the node after the new slot, or null when the file
         // becomes last.
         if (moveUp)
         {
-            tag2 = (FileType)treeNodeList[num1].Tag;
+            followingFile = (FileType)treeNodeList[newIndex].Tag;
         }
         else
         {
-            int num2 = num1 + 1;
+            int afterIndex = newIndex + 1;
             int count = treeNodeList.Count;
-            tag2 = num2 >= count ? (FileType)null : (FileType)treeNodeList[num1 + 1].Tag;
+            followingFile = afterIndex >= count ? (FileType)null : (FileType)treeNodeList[newIndex + 1].Tag;
         }
-        treeNodeList[index1] = treeNodeList[num1];
-        treeNodeList[num1] = treeNode;
+        treeNodeList[oldIndex] = treeNodeList[newIndex];
+        treeNodeList[newIndex] = treeNode;
         this.fileTree.Nodes.Clear();
-        for (int index2 = 0; index2 < treeNodeList.Count; ++index2)
-            this.fileTree.Nodes.Add(treeNodeList[index2]);
-        this.fileTree.SelectedNode = treeNodeList[num1];
+        for (int nodeIndex = 0; nodeIndex < treeNodeList.Count; ++nodeIndex)
+            this.fileTree.Nodes.Add(treeNodeList[nodeIndex]);
+        this.fileTree.SelectedNode = treeNodeList[newIndex];
         // The model list is reordered by identity, not index, so it stays right even if its order
         // differs from the tree's.
-        this.ReorderFileList(tag1, tag2);
+        this.ReorderFileList(movedFile, followingFile);
         this.fileTree.Focus();
     }
 
@@ -177,21 +177,21 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     private void ReorderFileList(FileType file, FileType nextFile)
     {
         int num1 = -1;
-        int num2 = -1;
-        int num3 = num1;
+        int nextIndex = -1;
+        int fileIndex = num1;
         for (int index = 0; index < this.GetProjectModel().list_0.Count; ++index)
         {
             if (this.GetProjectModel().list_0[index] == file)
             {
-                num3 = index;
+                fileIndex = index;
                 break;
             }
         }
         if (nextFile == null)
         {
-            if (num3 >= 0)
+            if (fileIndex >= 0)
             {
-                this.GetProjectModel().list_0.RemoveAt(num3);
+                this.GetProjectModel().list_0.RemoveAt(fileIndex);
                 this.GetProjectModel().list_0.Add(file);
             }
         }
@@ -201,28 +201,28 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 if (this.GetProjectModel().list_0[index] == nextFile)
                 {
-                    num2 = index;
+                    nextIndex = index;
                     break;
                 }
             }
-            if (num3 >= 0 && num2 >= 0 && num3 != num2)
+            if (fileIndex >= 0 && nextIndex >= 0 && fileIndex != nextIndex)
             {
                 // Moving toward the front shifts the entries between the two positions back by
                 // one. Example: file at 4 and nextFile at 1 gives [0,1,2,3,4] -> [0,file,1,2,3].
-                if (num2 < num3)
+                if (nextIndex < fileIndex)
                 {
-                    for (int index = num3; index > num2; --index)
+                    for (int index = fileIndex; index > nextIndex; --index)
                         this.GetProjectModel().list_0[index] = this.GetProjectModel().list_0[index - 1];
-                    this.GetProjectModel().list_0[num2] = file;
+                    this.GetProjectModel().list_0[nextIndex] = file;
                 }
-                else if (num2 > num3)
+                else if (nextIndex > fileIndex)
                 {
                     // Moving toward the back, nextFile itself slides down one, so the file lands
-                    // at num2-1. Example: file at 1 and nextFile at 4 gives [0,2,3,file,4].
-                    int num4 = num2 - 1;
-                    for (int index = num3; index < num4; ++index)
+                    // at nextIndex-1. Example: file at 1 and nextFile at 4 gives [0,2,3,file,4].
+                    int targetIndex = nextIndex - 1;
+                    for (int index = fileIndex; index < targetIndex; ++index)
                         this.GetProjectModel().list_0[index] = this.GetProjectModel().list_0[index + 1];
-                    this.GetProjectModel().list_0[num4] = file;
+                    this.GetProjectModel().list_0[targetIndex] = file;
                 }
             }
         }
@@ -231,13 +231,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         this.UpdateChart();
     }
 
-    private void ncommand_21_Click(object sender, CommandEventArgs e)
+    private void OnRemoveLayers(object sender, CommandEventArgs e)
     {
         try
         {
-            RemoveLayersDialog multiLayers1 = new RemoveLayersDialog(this.mainForm);
-            multiLayers1.ShowDialog();
-            multiLayers1.Dispose();
+            RemoveLayersDialog dialog = new RemoveLayersDialog(this.mainForm);
+            dialog.ShowDialog();
+            dialog.Dispose();
         }
         catch (Exception ex)
         {
@@ -245,7 +245,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         }
     }
 
-    private void ncommand_19_Click(object sender, CommandEventArgs e)
+    private void OnCloseSelectedFile(object sender, CommandEventArgs e)
     {
         this.SaveFile(this.GetSelectedFile());
     }
@@ -262,11 +262,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 return;
             if (file.HasChanged)
             {
-                string str = file.FilePath;
+                string displayName = file.FilePath;
                 // A file that was never saved has no path, so its display name goes in the prompt.
-                if (string.IsNullOrEmpty(str))
-                    str = file.Name;
-                if (this.ShowSaveDialog(str, 1, (TaskDialogButtons)2) != 1)
+                if (string.IsNullOrEmpty(displayName))
+                    displayName = file.Name;
+                if (this.ShowSaveDialog(displayName, 1, (TaskDialogButtons)2) != 1)
                     return;
             }
             this.RemoveFileFromList(file);
@@ -283,17 +283,17 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// </summary>
     internal int ShowSaveDialog(string fileName, int count, TaskDialogButtons buttons)
     {
-        string str1 = Localizer2.GetLocalizedString("2588");
-        string str2 = fileName;
+        string heading = Localizer2.GetLocalizedString("2588");
+        string content = fileName;
         TaskDialog dialog = new TaskDialog(null);
-        dialog.method_10(Localizer2.GetLocalizedString("2589"), str1, str2, buttons, 0);
-        string str3 = this.CommandRemoveFunction.Properties.Text.ToLower();
+        dialog.method_10(Localizer2.GetLocalizedString("2589"), heading, content, buttons, 0);
+        string removeText = this.CommandRemoveFunction.Properties.Text.ToLower();
         if (Localizer2.GetLanguage() == 0 && count > 1)
-            str3 += "s";
-        string str4 = string.Format(Localizer2.GetLocalizedString("2592"), (object)str3);
-        dialog.method_8(0, Resources.save48, Localizer2.GetLocalizedString("2589"), str4);
-        string str5 = string.Format(Localizer2.GetLocalizedString("2595"), (object)string.Empty);
-        dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), str5);
+            removeText += "s";
+        string saveNote = string.Format(Localizer2.GetLocalizedString("2592"), (object)removeText);
+        dialog.method_8(0, Resources.save48, Localizer2.GetLocalizedString("2589"), saveNote);
+        string cancelNote = string.Format(Localizer2.GetLocalizedString("2595"), (object)string.Empty);
+        dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), cancelNote);
         return dialog.method_11();
     }
 
@@ -367,7 +367,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             this.graphScatter.Visible = false;
             this.patternCreator.ClearAll();
             this.data.ClearSeries();
-            this.idfTab.method_18();
+            this.idfTab.ClearSeries();
             this.graphScatter.Refresh();
             this.cmbScatter.class232_0.method_11();
             this.dgvEvents.DataSource = (object)null;
@@ -391,10 +391,10 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// whose source type is PIServer. Selecting a file node, a function node or a single location
     /// sets all series below that node.
     /// </summary>
-    private void ncommand_36_Click(object sender, CommandEventArgs e)
+    private void OnSetDataPeriod(object sender, CommandEventArgs e)
     {
         FileType fileType = (FileType)null;
-        FunctionType functionType1 = (FunctionType)null;
+        FunctionType function = (FunctionType)null;
         PCSWMM.TimeSeriesType timeSeriesType = (PCSWMM.TimeSeriesType)null;
         try
         {
@@ -409,9 +409,9 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 // The dialog is pre-filled from the first location of the first function, if there
                 // is one.
-                if (treeNode.Tag is FileType tag1)
+                if (treeNode.Tag is FileType taggedFile)
                 {
-                    fileType = tag1;
+                    fileType = taggedFile;
                     if (fileType.Fns != null && fileType.Fns.Count > 0)
                     {
                         FunctionType fn = fileType.Fns[0];
@@ -422,19 +422,19 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             }
             else if (treeNode.Level == 3)
             {
-                if (treeNode.Tag is PCSWMM.TimeSeriesType tag2)
+                if (treeNode.Tag is PCSWMM.TimeSeriesType taggedSeries)
                 {
-                    timeSeriesType = tag2;
+                    timeSeriesType = taggedSeries;
                     if (timeSeriesType.Fn != null)
                         fileType = timeSeriesType.Fn.TSFile;
                 }
             }
-            else if (treeNode.Tag is FunctionType tag3)
+            else if (treeNode.Tag is FunctionType taggedFunction)
             {
-                functionType1 = tag3;
-                fileType = functionType1.TSFile;
-                if (functionType1.Locations != null && functionType1.Locations.Count > 0)
-                    timeSeriesType = functionType1.Locations[0];
+                function = taggedFunction;
+                fileType = function.TSFile;
+                if (function.Locations != null && function.Locations.Count > 0)
+                    timeSeriesType = function.Locations[0];
             }
             if (fileType == null || fileType.Format != FileFormat.FileTSL || fileType.TSL.Type != PCSWMM.Enums.TSLType.PIServer)
                 return;
@@ -501,12 +501,12 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     }
                 }
             }
-            else if (functionType1 != null && functionType1.Locations != null)
+            else if (function != null && function.Locations != null)
             {
                 int index = 0;
-                for (int count = functionType1.Locations.Count; index < count; ++index)
+                for (int count = function.Locations.Count; index < count; ++index)
                 {
-                    timeSeriesType = functionType1.Locations[index];
+                    timeSeriesType = function.Locations[index];
                     timeSeriesType.SetPeriod(startTime, endTime);
                 }
             }
@@ -523,7 +523,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// form when auto refresh is on. For DAILY files it imports every function that matches the
     /// selected one's category, type and units.
     /// </summary>
-    private void ncommand_30_Click(object sender, CommandEventArgs e)
+    private void OnLoadFunctionData(object sender, CommandEventArgs e)
     {
         DssImporter importer = new DssImporter(this.mainForm);
         try
@@ -534,13 +534,13 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             TreeNode selectedNode = this.fileTree.SelectedNode;
             if (selectedNode != null && selectedNode.Level == 2)
             {
-                FunctionType tag1 = (FunctionType)selectedNode.Tag;
-                FileType tsFile = tag1.TSFile;
+                FunctionType selectedFunction = (FunctionType)selectedNode.Tag;
+                FileType tsFile = selectedFunction.TSFile;
                 if (this.mainForm.gclass1_0 != null && this.IsAutoRefreshChecked() && AppHelpers.EqualsIgnoreCaseTrimmed(tsFile.FilePath, this.mainForm.gclass1_0.string_110))
                     return;
                 // Output-file functions are loaded on demand the first time they are opened.
-                if (tsFile.IsOutput && !tag1.Loaded)
-                    tag1.Load(tag1.Index);
+                if (tsFile.IsOutput && !selectedFunction.Loaded)
+                    selectedFunction.Load(selectedFunction.Index);
                 foreach (TreeNode node in selectedNode.Nodes)
                 {
                     node.ImageKey = SelectedKey;
@@ -548,32 +548,32 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 }
                 if (tsFile.Format == FileFormat.DAILY)
                 {
-                    PCSWMM.TimeSeriesType tag2 = tag1.Locations[0];
-                    string category = tag1.Category;
-                    string type = tag1.Type;
-                    string dataUnits = tag1.DataUnits;
-                    if (!tag2.IsLoaded)
+                    PCSWMM.TimeSeriesType firstLocation = selectedFunction.Locations[0];
+                    string category = selectedFunction.Category;
+                    string type = selectedFunction.Type;
+                    string dataUnits = selectedFunction.DataUnits;
+                    if (!firstLocation.IsLoaded)
                     {
-                        int num = 0;
+                        int importCount = 0;
                         // The progress total is the selected function's location count. The step
                         // counter rises once per import.
-                        this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("4525"), tag1.Locations.Count);
+                        this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("4525"), selectedFunction.Locations.Count);
                         int index = 0;
                         while (true)
                         {
                             while (index < tsFile.Fns.Count)
                             {
-                                tag1 = tsFile.Fns[index];
-                                if (tag1.CategoryIs(category) && tag1.TypeIs(type) && tag1.UnitsAre(dataUnits))
+                                selectedFunction = tsFile.Fns[index];
+                                if (selectedFunction.CategoryIs(category) && selectedFunction.TypeIs(type) && selectedFunction.UnitsAre(dataUnits))
                                     break;
                                 ++index;
                             }
                             if (index >= tsFile.Fns.Count)
                                 break;
-                            tag2 = tag1.Locations[0];
-                            importer.ImportSeriesFromDss(tag2, false);
-                            ++num;
-                            this.mainForm.imethod_16(num);
+                            firstLocation = selectedFunction.Locations[0];
+                            importer.ImportSeriesFromDss(firstLocation, false);
+                            ++importCount;
+                            this.mainForm.imethod_16(importCount);
                             ++index;
                         }
                         this.AddFileNode(this.fileTree, tsFile, true);
@@ -638,7 +638,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         {
             if (this.control4_0.SelectedTab == this.ntpEvents)
                 this.EventsManager.method_40(null, string.Empty, false);
-            else if (this.control4_0.SelectedTab == this.ntpData && (this.data.GetGrid().IsCurrentCellInEditMode || this.idfTab.method_0().IsCurrentCellInEditMode))
+            else if (this.control4_0.SelectedTab == this.ntpData && (this.data.GetGrid().IsCurrentCellInEditMode || this.idfTab.GetCurveGrid().IsCurrentCellInEditMode))
                 return;
             this.CancelSelection();
         }
@@ -662,7 +662,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             if (state == null)
                 return;
             List<LayerLinks> structList = (List<LayerLinks>)state;
-            int num1 = 0;
+            int totalSteps = 0;
             int index1 = 0;
             // First pass sizes the progress bar: selected shapes times checked entries, summed per
             // layer. Example: 3 shapes with 2 checked entries plus 4 shapes with 1 gives 10. A
@@ -672,7 +672,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                 structList[index1].ShapeIds = AppHelpers.GetSelectedShapeIds(structList[index1].Layer);
                 if (structList[index1].ShapeIds.Count != 0)
                 {
-                    int num2 = 0;
+                    int checkedCount = 0;
                     int index2 = 0;
                     for (int count2 = structList[index1].Links.Count; index2 < count2; ++index2)
                     {
@@ -681,19 +681,19 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                         for (int count3 = linkGroup.Entries.Count; index3 < count3; ++index3)
                         {
                             if (linkGroup.Entries[index3].IsChecked)
-                                ++num2;
+                                ++checkedCount;
                         }
                     }
-                    if (num2 > 0)
-                        num1 += structList[index1].ShapeIds.Count * num2;
+                    if (checkedCount > 0)
+                        totalSteps += structList[index1].ShapeIds.Count * checkedCount;
                 }
             }
-            if (num1 == 0)
+            if (totalSteps == 0)
                 return;
-            int num3 = num1;
-            this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("5196"), num1);
+            int progressTotal = totalSteps;
+            this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("5196"), totalSteps);
             this.mainForm.imethod_15(1, 1);
-            int num4 = 0;
+            int progressStart = 0;
             int matchedFunctions = 0;
             // Only the first link group that has matches expands and selects its path in the tree.
             bool expandFirst = true;
@@ -706,11 +706,11 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     for (int count4 = structList[index4].Links.Count; index5 < count4; ++index5)
                     {
                         LinkGroup linkGroup = structList[index4].Links[index5];
-                        List<string> list = linkGroup.GetLinkedValues(structList[index4].ShapeIds);
+                        List<string> linkedValues = linkGroup.GetLinkedValues(structList[index4].ShapeIds);
                         List<LinkEntry> entries = linkGroup.GetCheckedEntries();
-                        if (list.Count != 0 && entries.Count != 0)
+                        if (linkedValues.Count != 0 && entries.Count != 0)
                         {
-                            this.ApplyFunctionsToNodes(linkGroup.FileType, entries, list, num4, ref matchedFunctions, expandFirst, num3);
+                            this.ApplyFunctionsToNodes(linkGroup.FileType, entries, linkedValues, progressStart, ref matchedFunctions, expandFirst, progressTotal);
                             expandFirst = false;
                         }
                     }
@@ -774,8 +774,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
       bool expandFirst,
       int total)
     {
-        bool flag = true;
-        TreeNode node1 = (TreeNode)null;
+        bool isFirstMatch = true;
+        TreeNode nodeToSelect = (TreeNode)null;
         if (entries == null || entries.Count == 0 || names == null || names.Count == 0)
             return;
         TreeNode treeNode = this.FindOrAddTreeNode(this.fileTree, file, false);
@@ -784,47 +784,47 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
         // Maps each category, ignoring case, to its first entry index so category nodes can be
         // skipped cheaply. An empty category is written back as GeneralGroup to match the tree's
         // group name.
-        Dictionary<string, int> dictionary1 = new Dictionary<string, int>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, int> categories = new Dictionary<string, int>((IEqualityComparer<string>)StringComparer.InvariantCultureIgnoreCase);
         int index1 = 0;
         for (int count = entries.Count; index1 < count; ++index1)
         {
             FunctionType fn = file.Fns[entries[index1].FunctionIndex];
             if (string.IsNullOrEmpty(fn.Category))
                 fn.Category = GeneralGroup;
-            if (!dictionary1.ContainsKey(fn.Category))
-                dictionary1.Add(fn.Category, index1);
+            if (!categories.ContainsKey(fn.Category))
+                categories.Add(fn.Category, index1);
         }
-        foreach (TreeNode current in treeNode.Nodes)
+        foreach (TreeNode categoryNode in treeNode.Nodes)
         {
-            if (!dictionary1.ContainsKey(current.Text))
+            if (!categories.ContainsKey(categoryNode.Text))
                 continue;
-            bool flag1 = false;
-            foreach (TreeNode node2 in current.Nodes)
+            bool anyMarked = false;
+            foreach (TreeNode functionNode in categoryNode.Nodes)
             {
-                FunctionType functionType2 = (FunctionType)node2.Tag;
+                FunctionType function = (FunctionType)functionNode.Tag;
                 int index2 = 0;
-                while (index2 < entries.Count && functionType2 != file.Fns[entries[index2].FunctionIndex])
+                while (index2 < entries.Count && function != file.Fns[entries[index2].FunctionIndex])
                     ++index2;
                 if (index2 < entries.Count)
                 {
-                    int num = 0;
+                    int matchCount = 0;
                     // Function nodes are filled lazily, so an unexpanded one is expanded to create
                     // its location nodes before matching.
-                    if (node2.Nodes.Count == 0)
-                        this.ExpandNodeSafe(node2, false);
-                    foreach (TreeNode node3 in node2.Nodes)
+                    if (functionNode.Nodes.Count == 0)
+                        this.ExpandNodeSafe(functionNode, false);
+                    foreach (TreeNode locationNode in functionNode.Nodes)
                     {
                         for (int index3 = 0; index3 < names.Count; ++index3)
                         {
-                            if (!AppHelpers.EqualsIgnoreCaseTrimmed(names[index3], node3.Text))
+                            if (!AppHelpers.EqualsIgnoreCaseTrimmed(names[index3], locationNode.Text))
                                 continue;
-                            PCSWMM.TimeSeriesType timeSeriesType2 = (PCSWMM.TimeSeriesType)node3.Tag;
+                            PCSWMM.TimeSeriesType series = (PCSWMM.TimeSeriesType)locationNode.Tag;
                             // Series that cannot be loaded are skipped and neither counted nor
                             // marked.
-                            if (!timeSeriesType2.IsLoaded && !timeSeriesType2.EnsureLoaded())
+                            if (!series.IsLoaded && !series.EnsureLoaded())
                                 continue;
-                            this.SetNodeImageKey(SelectedKey, node3);
-                            flag1 = true;
+                            this.SetNodeImageKey(SelectedKey, locationNode);
+                            anyMarked = true;
                             ++this.legendPosition;
                             // The bar is reset if something else changed its maximum during the
                             // run.
@@ -832,8 +832,8 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                                 this.mainForm.SetProgressBar(Localizer2.GetLocalizedString("5196"), total);
                             ++progress;
                             this.mainForm.imethod_15(progress, 1);
-                            ++num;
-                            if (num == 1)
+                            ++matchCount;
+                            if (matchCount == 1)
                                 ++matchedFunctions;
                             if (this.isBusy)
                             {
@@ -842,25 +842,25 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                             }
                             // The first match sets the chart's type, units and name. With one name
                             // its location node is selected; with several, its function node is.
-                            if (flag)
+                            if (isFirstMatch)
                             {
-                                this.gclass69_0.Properties.TypeName = functionType2.Type;
-                                this.gclass69_0.Properties.Units = functionType2.DataUnits;
-                                this.gclass69_0.Properties.Location = node3.Text;
-                                flag = false;
+                                this.gclass69_0.Properties.TypeName = function.Type;
+                                this.gclass69_0.Properties.Units = function.DataUnits;
+                                this.gclass69_0.Properties.Location = locationNode.Text;
+                                isFirstMatch = false;
                                 if (names.Count == 1)
-                                    node1 = node3;
+                                    nodeToSelect = locationNode;
                                 else
-                                    node1 = node2;
+                                    nodeToSelect = functionNode;
                                 if (expandFirst)
-                                    this.ExpandNodePath(treeNode, current, node2, node1);
+                                    this.ExpandNodePath(treeNode, categoryNode, functionNode, nodeToSelect);
                             }
                         }
                     }
                     // Functions with 100 or more locations are not auto-expanded, so large lists
                     // stay collapsed.
-                    if (flag1 && node2.Nodes.Count < 100)
-                        this.ExpandNodePath(treeNode, current, node2, node1);
+                    if (anyMarked && functionNode.Nodes.Count < 100)
+                        this.ExpandNodePath(treeNode, categoryNode, functionNode, nodeToSelect);
                 }
                 if (matchedFunctions >= 5)
                     break;
@@ -965,16 +965,16 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
                     continue;
                 foreach (TreeNode categoryNode in fileNode.Nodes)
                 {
-                    foreach (TreeNode current2 in categoryNode.Nodes)
+                    foreach (TreeNode functionNode in categoryNode.Nodes)
                     {
-                        foreach (TreeNode current3 in current2.Nodes)
+                        foreach (TreeNode locationNode in functionNode.Nodes)
                         {
-                            current3.ImageKey = UnselectedKey;
-                            current3.SelectedImageKey = UnselectedKey;
+                            locationNode.ImageKey = UnselectedKey;
+                            locationNode.SelectedImageKey = UnselectedKey;
                         }
-                        if (current2.Nodes.Count == 0)
+                        if (functionNode.Nodes.Count == 0)
                         {
-                            FunctionType tag = (FunctionType)current2.Tag;
+                            FunctionType tag = (FunctionType)functionNode.Tag;
                             for (int index = 0; index < tag.Locations.Count; ++index)
                                 tag.Locations[index].IsSelected = false;
                         }
@@ -993,7 +993,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
     /// Clears the marks below the selected node. On a file node it clears the whole file through
     /// the main form's index lookup. Location nodes are ignored.
     /// </summary>
-    private void ncommand_31_Click(object sender, CommandEventArgs e)
+    private void OnClearMarks(object sender, CommandEventArgs e)
     {
         FileType fileType = (FileType)null;
         TreeNode treeNode = this.fileTree.SelectedNode;
@@ -1005,10 +1005,10 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
             {
                 foreach (TreeNode node in treeNode.Nodes)
                 {
-                    foreach (TreeNode node1 in node.Nodes)
+                    foreach (TreeNode child in node.Nodes)
                     {
-                        node1.ImageKey = UnselectedKey;
-                        node1.SelectedImageKey = UnselectedKey;
+                        child.ImageKey = UnselectedKey;
+                        child.SelectedImageKey = UnselectedKey;
                     }
                 }
                 fileType = (FileType)treeNode.Parent.Tag;

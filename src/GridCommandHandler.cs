@@ -246,14 +246,14 @@ internal class GridCommandHandler
     /// </summary>
     private List<int> GetSelectedRowIndexes()
     {
-        List<int> list = new List<int>();
+        List<int> rows = new List<int>();
         if (this.grid.SelectionMode == DataGridViewSelectionMode.FullRowSelect)
         {
             for (int i = 0; i < this.grid.Rows.Count; i++)
             {
                 if (this.grid.Rows[i].Selected)
                 {
-                    list.Add(i);
+                    rows.Add(i);
                 }
             }
         }
@@ -261,21 +261,21 @@ internal class GridCommandHandler
         {
             // Only the keys of the dictionary are used; it removes duplicate row indexes when
             // several cells of one row are selected.
-            Dictionary<int, int> dictionary = new Dictionary<int, int>();
+            Dictionary<int, int> rowIndexes = new Dictionary<int, int>();
             foreach (DataGridViewCell cell in this.grid.SelectedCells)
             {
-                if (!dictionary.ContainsKey(cell.RowIndex))
+                if (!rowIndexes.ContainsKey(cell.RowIndex))
                 {
-                    dictionary.Add(cell.RowIndex, 0);
+                    rowIndexes.Add(cell.RowIndex, 0);
                 }
             }
-            foreach (int rowIndex in dictionary.Keys)
+            foreach (int rowIndex in rowIndexes.Keys)
             {
-                list.Add(rowIndex);
+                rows.Add(rowIndex);
             }
-            list.Sort();
+            rows.Sort();
         }
-        return list;
+        return rows;
     }
 
     private void DeleteRows(List<int> rowIndexes)
@@ -538,36 +538,36 @@ internal class GridCommandHandler
     {
         // For headers that repeat, the first visible column wins; hidden columns are never import
         // targets.
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCulture);
+        Dictionary<string, int> columnIndexes = new Dictionary<string, int>(StringComparer.InvariantCulture);
         for (int i = 0; i < this.grid.Columns.Count; i++)
         {
             if (this.grid.Columns[i].Visible)
             {
                 string headerText = this.grid.Columns[i].HeaderText;
-                if (!dictionary.ContainsKey(headerText))
+                if (!columnIndexes.ContainsKey(headerText))
                 {
-                    dictionary.Add(headerText, i);
+                    columnIndexes.Add(headerText, i);
                 }
             }
         }
-        return dictionary;
+        return columnIndexes;
     }
 
     private Dictionary<string, int> GetRowIndexesByKey(int keyColumn)
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCulture);
+        Dictionary<string, int> rowIndexes = new Dictionary<string, int>(StringComparer.InvariantCulture);
         for (int i = 0; i < this.grid.Rows.Count; i++)
         {
             object value = this.grid.Rows[i].Cells[keyColumn].Value;
             string key = (value != null) ? value.ToString() : null;
             // Empty or null keys are left out, and for repeated keys the first row wins, so later
             // grid rows with the same key never receive values.
-            if (!(string.IsNullOrEmpty(key) || dictionary.ContainsKey(key)))
+            if (!(string.IsNullOrEmpty(key) || rowIndexes.ContainsKey(key)))
             {
-                dictionary.Add(key, i);
+                rowIndexes.Add(key, i);
             }
         }
-        return dictionary;
+        return rowIndexes;
     }
 
     private void CopyRowValues(int targetRow, DataTable table, int sourceRow, Dictionary<string, int> columnsByHeader)
@@ -762,14 +762,14 @@ internal class GridCommandHandler
 
     internal bool TryGetClipboardLines(out string[] lines)
     {
-        string text = null;
+        string clipboardText = null;
         string[] separator = new string[] { "\r\n" };
         if (AppHelpers.ClipboardHasText())
         {
-            text = Clipboard.GetText();
+            clipboardText = Clipboard.GetText();
         }
         // Only CRLF is a line break here, so text that uses bare LF arrives as a single line.
-        lines = text?.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+        lines = clipboardText?.Split(separator, StringSplitOptions.RemoveEmptyEntries);
         if ((lines != null) && (lines.Length >= 1))
         {
             return true;
@@ -914,20 +914,20 @@ internal class GridCommandHandler
     {
         // Two fields fill the last two slots and leave the first empty; any other count leaves all
         // three slots null.
-        string[] strArray = new string[3];
+        string[] values = new string[3];
         if (fields.Length == 2)
         {
-            strArray[0] = "";
-            strArray[1] = fields[0];
-            strArray[2] = fields[1];
+            values[0] = "";
+            values[1] = fields[0];
+            values[2] = fields[1];
         }
         else if (fields.Length == 3)
         {
-            strArray[0] = fields[0];
-            strArray[1] = fields[1];
-            strArray[2] = fields[2];
+            values[0] = fields[0];
+            values[1] = fields[1];
+            values[2] = fields[2];
         }
-        return strArray;
+        return values;
     }
 
     private void PasteAtSelectionCommand_Click(object sender, CommandEventArgs e)
@@ -936,12 +936,12 @@ internal class GridCommandHandler
         {
             if (this.ClipboardHasLines())
             {
-                List<int> list = this.GetSelectedRows();
+                List<int> selectedRows = this.GetSelectedRows();
                 // Every selected row after the first is deselected, so the paste that Finish
                 // starts begins at the first selected row.
-                for (int i = 1; i < list.Count; i++)
+                for (int i = 1; i < selectedRows.Count; i++)
                 {
-                    this.grid.Rows[list[i]].Selected = false;
+                    this.grid.Rows[selectedRows[i]].Selected = false;
                 }
                 this.workflow.Finish();
             }
@@ -963,9 +963,9 @@ internal class GridCommandHandler
             FormMessage.ShowTextWithIcon(messageBoxText, MessageBoxIcon.Hand);
             return false;
         }
-        string text = Clipboard.GetText();
+        string clipboardText = Clipboard.GetText();
         string[] separator = new string[] { "\r\n" };
-        if (text.Split(separator, StringSplitOptions.RemoveEmptyEntries).Length < 1)
+        if (clipboardText.Split(separator, StringSplitOptions.RemoveEmptyEntries).Length < 1)
         {
             FormMessage.ShowTextWithIcon(messageBoxText, MessageBoxIcon.Hand);
             return false;
@@ -975,15 +975,15 @@ internal class GridCommandHandler
 
     private List<int> GetSelectedRows()
     {
-        List<int> list = new List<int>();
+        List<int> rows = new List<int>();
         for (int i = 0; i < this.grid.Rows.Count; i++)
         {
             if (this.grid.Rows[i].Selected)
             {
-                list.Add(i);
+                rows.Add(i);
             }
         }
-        return list;
+        return rows;
     }
 
     private void ClearCommand_Click(object sender, CommandEventArgs e)

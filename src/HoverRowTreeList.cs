@@ -17,16 +17,16 @@ class HoverRowTreeList : Nevron.UI.WinForm.Controls.NTreeList {
 		return highlightedRow;
 	}
 
-	internal void SetHighlightedRow(int int_1) {
-		highlightedRow = int_1;
+	internal void SetHighlightedRow(int row) {
+		highlightedRow = row;
 	}
 
 	internal HoverRowTreeList() {
 		highlightedRow = -1;
 	}
 
-	protected override void OnPaint(System.Windows.Forms.PaintEventArgs paintEventArgs_0) {
-		base.OnPaint(paintEventArgs_0);
+	protected override void OnPaint(System.Windows.Forms.PaintEventArgs e) {
+		base.OnPaint(e);
 		// The index is checked against the top-level node count only.
 		if (System.Windows.Forms.Control.MouseButtons == System.Windows.Forms.MouseButtons.None && highlightedRow >= 0 && base.Nodes.Count > highlightedRow) {
 			System.Drawing.Point point = System.Windows.Forms.Control.MousePosition;
@@ -41,7 +41,7 @@ class HoverRowTreeList : Nevron.UI.WinForm.Controls.NTreeList {
 					rectangle.Height -= 3;
 					// The outline is inset by 3,1 and shrunk by 8,3 so it stays inside the cell.
 					System.Drawing.Pen pen = new System.Drawing.Pen((System.Drawing.Color)NUIManager.Palette.Border);
-					paintEventArgs_0.Graphics.DrawRectangle(pen, rectangle);
+					e.Graphics.DrawRectangle(pen, rectangle);
 				}
 			}
 		}

@@ -70,72 +70,72 @@ internal class HurricaneStorm : RainfallStormModel
         : base(name, kind)
     {
         // Defaults to a 12-hour duration and a 60-minute step, matching the 12 hourly percentages.
-        this.imethod_5(12.0);
-        this.method_5(60);
+        this.SetDurationHours(12.0);
+        this.SetTimeStep(60);
     }
 
     protected override string BuildStormName()
     {
-        if (this.genum45_0 == ProfileKind.const_5)
+        if (this.profileKind == ProfileKind.const_5)
         {
             return string.Format("Hurricane_Hazel_({0})", (this.get_Range())?.Replace(" ", string.Empty));
         }
-        if (this.genum45_0 == ProfileKind.const_6)
+        if (this.profileKind == ProfileKind.const_6)
         {
             return string.Format("Timmins Storm_({0})", (this.get_Range())?.Replace(" ", string.Empty));
         }
-        return this.imethod_16();
+        return this.GetStormDescription();
     }
 
     public override TTimeseries GenerateSeries()
     {
         FormMain formMain = AppContext.MainForm;
-        TTimeseries timeSeries = this.method_9();
-        double[] array;
-        int[] array2;
-        double num;
+        TTimeseries timeSeries = this.NewSeries();
+        double[] areaReductions;
+        int[] hourlyPercentages;
+        double totalDepth;
         // Any kind other than const_5 is treated as the Timmins storm.
-        if (this.genum45_0 == ProfileKind.const_5)
+        if (this.profileKind == ProfileKind.const_5)
         {
-            array = HurricaneStorm.HazelAreaReductions;
-            array2 = HurricaneStorm.HazelHourlyPercentages;
-            num = 211.0;
+            areaReductions = HurricaneStorm.HazelAreaReductions;
+            hourlyPercentages = HurricaneStorm.HazelHourlyPercentages;
+            totalDepth = 211.0;
         }
         else
         {
-            array = HurricaneStorm.TimminsAreaReductions;
-            array2 = HurricaneStorm.TimminsHourlyPercentages;
-            num = 193.0;
+            areaReductions = HurricaneStorm.TimminsAreaReductions;
+            hourlyPercentages = HurricaneStorm.TimminsHourlyPercentages;
+            totalDepth = 193.0;
         }
 
-        int num2 = this.GetRangeIndex();
+        int rangeIndex = this.GetRangeIndex();
         // An unmatched range label gives no series.
-        if (num2 < 0)
+        if (rangeIndex < 0)
         {
             return null;
         }
 
-        double num3 = array[num2];
+        double reduction = areaReductions[rangeIndex];
         // Area reduction, e.g. Hazel in the 26 - 45 range: 211 × 99.2 / 100 = 209.312.
-        num = num * num3 / 100.0;
+        totalDepth = totalDepth * reduction / 100.0;
         if (formMain.GetProject() == null || (int)formMain.GetProject().UnitSystem == 0)
         {
-            num /= 25.4f;
+            totalDepth /= 25.4f;
         }
 
-        this.imethod_7("1:00");
-        timeSeries.Comment = string.Format(Localizer2.GetLocalizedString("4368"), this.method_0(), this.get_Range(), Math.Round(num, 3).ToString() + " " + this.method_6(), num3, this.imethod_17());
+        this.SetIntervalText("1:00");
+        timeSeries.Comment = string.Format(Localizer2.GetLocalizedString("4368"), this.GetStormName(), this.get_Range(), Math.Round(totalDepth, 3).ToString() + " " + this.GetDepthUnit(), reduction, this.GetProfileSource());
 
-        num2 = 0;
-        while (num2 < array2.Length)
+        rangeIndex = 0;
+        while (rangeIndex < hourlyPercentages.Length)
         {
             timeSeries.Dates.Add("");
-            timeSeries.Times.Add(num2.ToString() ?? "");
-            timeSeries.Values.Add((num * (double)array2[num2] / 100.0).ToString() ?? "");
-            num2++;
+            timeSeries.Times.Add(rangeIndex.ToString() ?? "");
+            timeSeries.Values.Add((totalDepth * (double)hourlyPercentages[rangeIndex] / 100.0).ToString() ?? "");
+            rangeIndex++;
         }
         // The hourly values are increments; only mode 2 accumulates them.
-        if (this.imethod_2() == 2)
+        if (this.GetRainFormat() == 2)
         {
             timeSeries.ComputeCumulative();
         }
@@ -145,7 +145,7 @@ internal class HurricaneStorm : RainfallStormModel
 
     private int GetRangeIndex()
     {
-        if (this.genum45_0 == ProfileKind.const_5)
+        if (this.profileKind == ProfileKind.const_5)
         {
             return AppHelpers.IndexOfTrimmedMatch(this.get_Range(), HurricaneStorm.HazelRangeLabels);
         }

@@ -79,13 +79,13 @@ namespace PCSWMM
     }
 
     /// <summary>The curve table, whose cells can be edited (the plot check boxes).</summary>
-    internal ScrollableDataGridView method_0()
+    internal ScrollableDataGridView GetCurveGrid()
     {
       return curveGrid;
     }
 
     /// <summary>True when a curve and a series are set, so events can be rated.</summary>
-    internal bool method_1()
+    internal bool CanRateEvents()
     {
       return Curve != null && series != null;
     }
@@ -94,7 +94,7 @@ namespace PCSWMM
     /// Refills the list of IDF curves from the curve files. The curve shown stays selected (its
     /// table is kept); otherwise the first curve is shown.
     /// </summary>
-    internal void method_11()
+    internal void ReloadCurves()
     {
       string name = Curve?.Name;
       int index = -1;
@@ -133,7 +133,7 @@ namespace PCSWMM
     }
 
     /// <summary>The series loaded on its own (the only one of its file) becomes the tab's series.</summary>
-    internal void method_12(TimeSeriesType timeSeries)
+    internal void OnSingleSeriesLoaded(TimeSeriesType timeSeries)
     {
       SetSeries(timeSeries);
     }
@@ -142,7 +142,7 @@ namespace PCSWMM
     /// Rates the chart's events on the series against the curve and shows them in the event table.
     /// Without a curve, a series or events the table is emptied.
     /// </summary>
-    internal void method_13()
+    internal void RateEvents()
     {
       GigaChart chart = GetChart();
       List<DisaggregationEngine.StormEvent> events = chart?.EventsManager?.GetAllEvents();
@@ -160,32 +160,32 @@ namespace PCSWMM
     }
 
     /// <summary>Clears the selection in both tables.</summary>
-    internal void method_17()
+    internal void ClearSelections()
     {
       curveGrid.ClearSelection();
       eventGrid.ClearSelection();
     }
 
     /// <summary>Drops the series and its rated events; the curve stays.</summary>
-    internal void method_18()
+    internal void ClearSeries()
     {
       series = null;
       eventGrid.Rows.Clear();
       eventGrid.Columns.Clear();
     }
 
-    internal bool method_23()
+    internal bool IsActive()
     {
       return active;
     }
 
-    internal void method_24(bool value)
+    internal void SetActive(bool value)
     {
       active = value;
     }
 
     /// <summary>Applies the current palette to the tab and its tables.</summary>
-    internal void method_25()
+    internal void ApplyPalette()
     {
       AppHelpers.ApplyPaletteToGrid(curveGrid);
       AppHelpers.ApplyPaletteToGrid(eventGrid);
@@ -197,7 +197,7 @@ namespace PCSWMM
     /// Plots the checked return periods of the curve on the chart, with the IDF titles of the chart
     /// properties. Without a curve or checked rows the chart is hidden.
     /// </summary>
-    internal void method_33()
+    internal void PlotCurve()
     {
       GigaChart chart = GetChart();
       if (chart == null)
@@ -215,18 +215,18 @@ namespace PCSWMM
     }
 
     /// <summary>A click on a curve of the chart selects its return period in the curve table.</summary>
-    internal void method_40(DataHotSpotEventArgs e)
+    internal void OnCurveClicked(DataHotSpotEventArgs e)
     {
       GigaChart chart = GetChart();
       if (chart == null || e.SubsetIndex < 0)
       {
         return;
       }
-      EventsManager.SelectRowByName(curveGrid, IDFTab.smethod_0(chart.Graph.PeString.SubsetLabels[e.SubsetIndex]));
+      EventsManager.SelectRowByName(curveGrid, IDFTab.GetReturnPeriodText(chart.Graph.PeString.SubsetLabels[e.SubsetIndex]));
     }
 
     /// <summary>The title of the IDF chart: the IDF main title, else the curve's name.</summary>
-    internal string method_43()
+    internal string GetChartTitle()
     {
       GigaChart chart = GetChart();
       string title = chart?.gclass69_0.Properties.MainTitle3;
@@ -241,7 +241,7 @@ namespace PCSWMM
     /// Stores the tab in the favorite: the curve, the checked return periods and the series.
     /// False when no curve is shown.
     /// </summary>
-    internal bool method_44(GraphFavorite favorite)
+    internal bool SaveToFavorite(GraphFavorite favorite)
     {
       if (Curve == null)
       {
@@ -258,17 +258,17 @@ namespace PCSWMM
     }
 
     /// <summary>
-    /// Shows a favorite stored by method_44: its curve, checked return periods and series. False
+    /// Shows a favorite stored by SaveToFavorite: its curve, checked return periods and series. False
     /// when the favorite has no IDF settings or its curve no longer exists.
     /// </summary>
-    internal bool method_49(GraphFavorite favorite)
+    internal bool LoadFavorite(GraphFavorite favorite)
     {
       IdfPlotSettings settings = favorite.PlotGroup;
       if (settings == null)
       {
         return false;
       }
-      method_11();
+      ReloadCurves();
       int index = -1;
       for (int i = 0; i < cmbCurve.Items.Count; i++)
       {
@@ -303,7 +303,7 @@ namespace PCSWMM
     }
 
     /// <summary>The tables as tab-separated text: the curve table, then the rated events.</summary>
-    internal string method_75()
+    internal string GetTablesText()
     {
       StringBuilder builder = new StringBuilder();
       if (Curve != null)
@@ -328,8 +328,8 @@ namespace PCSWMM
     /// <summary>Rates the events again and replots the curve.</summary>
     internal void Redraw()
     {
-      method_13();
-      method_33();
+      RateEvents();
+      PlotCurve();
     }
 
     /// <summary>Selects the event's row in the event table.</summary>
@@ -341,7 +341,7 @@ namespace PCSWMM
     /// <summary>Copies the tables' text to the clipboard.</summary>
     internal void CopyTable()
     {
-      string text = method_75();
+      string text = GetTablesText();
       if (!string.IsNullOrEmpty(text))
       {
         Clipboard.SetText(text);
@@ -387,7 +387,7 @@ namespace PCSWMM
       }
       else
       {
-        method_13();
+        RateEvents();
       }
     }
 
@@ -428,7 +428,7 @@ namespace PCSWMM
         GigaChart chart = GetChart();
         if (chart != null && chart.IsIdfTabSelected())
         {
-          method_33();
+          PlotCurve();
         }
       }
       catch (Exception ex)

@@ -16,7 +16,7 @@ namespace PCSWMM
     /// The return period of a curve's subset label ("{0} y", maybe followed by " (fitted)"): the
     /// text before the first space, as the curve rows hold it in their first cell.
     /// </summary>
-    internal static string smethod_0(string label)
+    internal static string GetReturnPeriodText(string label)
     {
       if (string.IsNullOrEmpty(label))
       {

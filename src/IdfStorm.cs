@@ -82,8 +82,8 @@ internal class IdfStorm : RainfallStormModel
 		{
 			return null;
 		}
-		int step = this.method_4();
-		double hours = this.imethod_4() > 0.0 ? this.imethod_4() : DefaultDuration;
+		int step = this.GetTimeStep();
+		double hours = this.GetDurationHours() > 0.0 ? this.GetDurationHours() : DefaultDuration;
 		if (step <= 0)
 		{
 			return null;

@@ -26,7 +26,7 @@ internal class IndexSetHelper
 	}
 
 	/// <summary>Sets the uncertainty level of the selected cells of a map layer's table (level 0 clears it).</summary>
-	internal void method_19(int layerIndex, DataGridView grid, List<int> rows, List<int> columns, int level)
+	internal void SetLayerLevels(int layerIndex, DataGridView grid, List<int> rows, List<int> columns, int level)
 	{
 		for (int i = 0; i < rows.Count; i++)
 		{
@@ -47,7 +47,7 @@ internal class IndexSetHelper
 	}
 
 	/// <summary>Colours the cells of a map layer's table by the uncertainty levels of their values.</summary>
-	internal void method_43(int layerIndex, DataGridView grid)
+	internal void ColorLayerCells(int layerIndex, DataGridView grid)
 	{
 		foreach (DataGridViewRow row in grid.Rows)
 		{
@@ -62,7 +62,7 @@ internal class IndexSetHelper
 				if (level > 0)
 				{
 					DataGridViewCellStyle style = grid.DefaultCellStyle.Clone();
-					style.BackColor = palette.method_27(level);
+					style.BackColor = palette.GetValueColor(level);
 					style.Tag = level;
 					style.Alignment = DataGridViewContentAlignment.MiddleRight;
 					row.Cells[column.Index].Style = style;
@@ -72,18 +72,18 @@ internal class IndexSetHelper
 	}
 
 	/// <summary>Sets the uncertainty level of the selected cells of a non-layer table (level 0 clears it).</summary>
-	internal void method_20(int tableId, DataGridView grid, List<int> rows, List<int> columns, int level)
+	internal void SetTableLevels(int tableId, DataGridView grid, List<int> rows, List<int> columns, int level)
 	{
-		method_41(tableId, grid, rows, columns, null, level);
+		ApplyTableLevels(tableId, grid, rows, columns, null, level);
 	}
 
-	/// <summary>As method_20 for the land use table (27), whose non-general tabs keep their values under the tab's name.</summary>
-	internal void method_41(DataGridView grid, List<int> rows, List<int> columns, string tabName, int level)
+	/// <summary>As SetTableLevels for the land use table (27), whose non-general tabs keep their values under the tab's name.</summary>
+	internal void SetLandUseLevels(DataGridView grid, List<int> rows, List<int> columns, string tabName, int level)
 	{
-		method_41(27, grid, rows, columns, tabName, level);
+		ApplyTableLevels(27, grid, rows, columns, tabName, level);
 	}
 
-	private void method_41(int tableId, DataGridView grid, List<int> rows, List<int> columns, string tabName, int level)
+	private void ApplyTableLevels(int tableId, DataGridView grid, List<int> rows, List<int> columns, string tabName, int level)
 	{
 		for (int i = 0; i < rows.Count; i++)
 		{
@@ -112,18 +112,18 @@ internal class IndexSetHelper
 	}
 
 	/// <summary>Colours the cells of a non-layer table by the uncertainty levels of their values.</summary>
-	internal void method_44(int tableId, DataGridView grid)
+	internal void ColorTableCells(int tableId, DataGridView grid)
 	{
-		method_68(tableId, grid, null);
+		ColorTableTabCells(tableId, grid, null);
 	}
 
-	/// <summary>As method_44 for the land use table (27) and the given tab (null for the general tab).</summary>
-	internal void method_68(DataGridView grid, string tabName)
+	/// <summary>As ColorTableCells for the land use table (27) and the given tab (null for the general tab).</summary>
+	internal void ColorLandUseCells(DataGridView grid, string tabName)
 	{
-		method_68(27, grid, tabName);
+		ColorTableTabCells(27, grid, tabName);
 	}
 
-	private void method_68(int tableId, DataGridView grid, string tabName)
+	private void ColorTableTabCells(int tableId, DataGridView grid, string tabName)
 	{
 		foreach (DataGridViewRow row in grid.Rows)
 		{
@@ -137,7 +137,7 @@ internal class IndexSetHelper
 				if (entity.UserUncertainty.TryGetValue(TableKey(tabName, ColumnName(column)), out int level) && level > 0)
 				{
 					DataGridViewCellStyle style = grid.DefaultCellStyle.Clone();
-					style.BackColor = palette.method_27(level);
+					style.BackColor = palette.GetValueColor(level);
 					style.Tag = level;
 					row.Cells[column.Index].Style = style;
 				}
@@ -146,18 +146,18 @@ internal class IndexSetHelper
 	}
 
 	/// <summary>Called before cells are coloured; the levels are kept on the objects themselves, so nothing is to be saved first.</summary>
-	internal void method_129()
+	internal void BeforeColoring()
 	{
 	}
 
 	/// <summary>Called after cells are coloured: the levels are part of the project, which is now changed.</summary>
-	internal void method_131(DataGridView grid)
+	internal void AfterColoring(DataGridView grid)
 	{
 		mainForm.SetProjectChanged(true);
 	}
 
 	/// <summary>Called once the project settings are read; the levels come with the objects, so there is nothing to reload.</summary>
-	internal void method_96()
+	internal void ReloadLevels()
 	{
 	}
 
@@ -276,16 +276,16 @@ internal class IndexSetHelper
 			if (slot < 0 && layerIndex == 0 && entity is TSubcatch subcatch)
 			{
 				levels = subcatch.InfilUncertainData;
-				slot = Array.IndexOf(int_6, field);
+				slot = Array.IndexOf(InfiltrationValues, field);
 			}
 			return (levels != null && slot >= 0 && slot < levels.Length) ? SlotKind.Value : SlotKind.None;
 		}
 		if (layerIndex >= 1 && layerIndex <= 4)
 		{
-			int inflow = FindField(FieldCatalog.smethod_32(), fieldName);
+			int inflow = FindField(FieldCatalog.GetNodeInflowFields(), fieldName);
 			if (inflow >= 0)
 			{
-				int position = Array.IndexOf(int_16, inflow);
+				int position = Array.IndexOf(InflowValues, inflow);
 				slot = position < 0 ? -1 : LayerSets[layerIndex].Length + position;
 				return (levels != null && slot >= 0 && slot < levels.Length) ? SlotKind.Value : SlotKind.None;
 			}
@@ -308,52 +308,52 @@ internal class IndexSetHelper
 	/// <summary>The field catalogue of each map layer, by layer index (subcatchments to outlets).</summary>
 	private static readonly Func<FieldCatalog.FieldDefinition[]>[] LayerFields = new Func<FieldCatalog.FieldDefinition[]>[10]
 	{
-		FieldCatalog.smethod_30, FieldCatalog.smethod_35, FieldCatalog.smethod_38, FieldCatalog.smethod_40, FieldCatalog.smethod_42,
-		FieldCatalog.smethod_47, FieldCatalog.smethod_49, FieldCatalog.smethod_51, FieldCatalog.smethod_53, FieldCatalog.smethod_55
+		FieldCatalog.GetSubcatchmentFields, FieldCatalog.GetJunctionFields, FieldCatalog.OutfallFields, FieldCatalog.GetDividerFields, FieldCatalog.GetStorageUnitFields,
+		FieldCatalog.ConduitFields, FieldCatalog.PumpFields, FieldCatalog.OrificeFields, FieldCatalog.WeirFields, FieldCatalog.OutletFields
 	};
 
 	/// <summary>Subcatchment: area, width, slope, imperviousness, roughness, depression storage, zero-imperv., percent routed, curb length.</summary>
-	internal static readonly int[] int_2 = new int[11] { 7, 8, 9, 10, 11, 12, 13, 14, 15, 17, 18 };
+	internal static readonly int[] SubcatchmentValues = new int[11] { 7, 8, 9, 10, 11, 12, 13, 14, 15, 17, 18 };
 
 	/// <summary>All nine infiltration parameters, subcatchment fields 25 to 33 (InfilData 0 to 8).</summary>
-	internal static readonly int[] int_6 = new int[9] { 25, 26, 27, 28, 29, 30, 31, 32, 33 };
+	internal static readonly int[] InfiltrationValues = new int[9] { 25, 26, 27, 28, 29, 30, 31, 32, 33 };
 
 	/// <summary>Junction: invert, max. depth, initial depth, surcharge depth, ponded area.</summary>
-	internal static readonly int[] int_8 = new int[5] { 7, 8, 9, 10, 11 };
+	internal static readonly int[] JunctionValues = new int[5] { 7, 8, 9, 10, 11 };
 
 	/// <summary>Outfall: invert and fixed stage.</summary>
-	internal static readonly int[] int_10 = new int[2] { 7, 11 };
+	internal static readonly int[] OutfallValues = new int[2] { 7, 11 };
 
 	/// <summary>Divider: the junction values, cutoff flow, min. flow, weir depth and coefficient.</summary>
-	internal static readonly int[] int_12 = new int[9] { 7, 8, 9, 10, 11, 14, 16, 17, 18 };
+	internal static readonly int[] DividerValues = new int[9] { 7, 8, 9, 10, 11, 14, 16, 17, 18 };
 
 	/// <summary>Storage: the junction values, evaporation, seepage, functional curve and shape dimensions.</summary>
-	internal static readonly int[] int_14 = new int[14] { 7, 8, 9, 10, 11, 12, 13, 15, 16, 17, 19, 20, 21, 22 };
+	internal static readonly int[] StorageValues = new int[14] { 7, 8, 9, 10, 11, 12, 13, 15, 16, 17, 19, 20, 21, 22 };
 
-	/// <summary>Node inflows (FieldCatalog.smethod_32): baseline flow, scale factor, average dry weather flow, sewershed area. Their slots follow a node's own ones.</summary>
-	internal static readonly int[] int_16 = new int[4] { 0, 3, 4, 10 };
+	/// <summary>Node inflows (FieldCatalog.GetNodeInflowFields): baseline flow, scale factor, average dry weather flow, sewershed area. Their slots follow a node's own ones.</summary>
+	internal static readonly int[] InflowValues = new int[4] { 0, 3, 4, 10 };
 
 	/// <summary>Conduit: length to seepage, the four geometry values and barrels.</summary>
-	internal static readonly int[] int_17 = new int[15] { 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 17, 18, 19, 20, 21 };
+	internal static readonly int[] ConduitValues = new int[15] { 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 17, 18, 19, 20, 21 };
 
 	/// <summary>Pump: startup and shutoff depth.</summary>
-	internal static readonly int[] int_19 = new int[2] { 7, 8 };
+	internal static readonly int[] PumpValues = new int[2] { 7, 8 };
 
 	/// <summary>Orifice: height, width, inlet offset, discharge coefficient, open/close time.</summary>
-	internal static readonly int[] int_21 = new int[5] { 7, 8, 9, 10, 12 };
+	internal static readonly int[] OrificeValues = new int[5] { 7, 8, 9, 10, 12 };
 
 	/// <summary>Weir: height, length, side slope, inlet offset, discharge coeff., end contractions, end coeff.</summary>
-	internal static readonly int[] int_23 = new int[7] { 6, 7, 8, 9, 10, 12, 13 };
+	internal static readonly int[] WeirValues = new int[7] { 6, 7, 8, 9, 10, 12, 13 };
 
 	/// <summary>Outlet: inlet offset, functional coefficient and exponent.</summary>
-	internal static readonly int[] int_25 = new int[3] { 5, 8, 9 };
+	internal static readonly int[] OutletValues = new int[3] { 5, 8, 9 };
 
 	/// <summary>
 	/// The subcatchment fields of an infiltration model, by its index in
 	/// FieldCatalog.INFILTRATION_METHODS (Horton, Green-Ampt, curve number, modified Horton,
 	/// modified Green-Ampt); an unknown index gives all of them.
 	/// </summary>
-	internal static int[] smethod_0(int model)
+	internal static int[] GetInfiltrationModelFields(int model)
 	{
 		switch (model)
 		{
@@ -366,7 +366,7 @@ internal class IndexSetHelper
 			case 2:
 				return new int[3] { 33, 31, 28 };
 			default:
-				return int_6;
+				return InfiltrationValues;
 		}
 	}
 
@@ -374,7 +374,7 @@ internal class IndexSetHelper
 	/// The attribute names that objects of the list carry a user uncertainty for, each once, in
 	/// the order first met.
 	/// </summary>
-	internal static List<string> smethod_1(TBaseProject project, int listIndex)
+	internal static List<string> GetUserUncertaintyNames(TBaseProject project, int listIndex)
 	{
 		List<string> names = new List<string>();
 		HashSet<string> seen = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
@@ -397,5 +397,5 @@ internal class IndexSetHelper
 	}
 
 	/// <summary>The value index set of each map layer, by layer index (subcatchments to outlets).</summary>
-	private static readonly int[][] LayerSets = new int[10][] { int_2, int_8, int_10, int_12, int_14, int_17, int_19, int_21, int_23, int_25 };
+	private static readonly int[][] LayerSets = new int[10][] { SubcatchmentValues, JunctionValues, OutfallValues, DividerValues, StorageValues, ConduitValues, PumpValues, OrificeValues, WeirValues, OutletValues };
 }

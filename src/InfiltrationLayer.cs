@@ -103,9 +103,9 @@ internal class InfiltrationLayer : NodeLayer
 	{
 		// Lookups ignore case, so field names that differ only in case make Add throw.
 		InfiltrationIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-		for (int i = 0; i < FieldCatalog.smethod_44().Length; i++)
+		for (int i = 0; i < FieldCatalog.GetSeepageLossFields().Length; i++)
 		{
-			InfiltrationIndex.Add(FieldCatalog.smethod_44()[i].method_7(), i);
+			InfiltrationIndex.Add(FieldCatalog.GetSeepageLossFields()[i].GetLayerFieldName(), i);
 		}
 	}
 

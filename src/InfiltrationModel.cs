@@ -106,13 +106,13 @@ internal partial class InfiltrationModel
 
 	private static string GetMethodName(TatukGIS.NDK.TGIS_Shape sourceShape)
 	{
-		string fieldName = RunoffOptions.FieldDefinitions()[2].string_1;
+		string fieldName = RunoffOptions.FieldDefinitions()[2].ShortName;
 		return AppHelpers.GetShapeFieldString(sourceShape, fieldName);
 	}
 
 	private static string AssignDefaultMethod(TatukGIS.NDK.TGIS_Shape sourceShape)
 	{
-		string text = RunoffOptions.FieldDefinitions()[2].string_1;
+		string text = RunoffOptions.FieldDefinitions()[2].ShortName;
 		string text2 = MethodNames[1];
 		sourceShape.SetField(text, text2);
 		return text2;

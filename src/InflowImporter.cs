@@ -172,9 +172,9 @@ internal class InflowImporter
     private TGIS_LayerVector GetInflowNodeLayer()
     {
         TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
-        timeSeriesFieldName = FieldCatalog.smethod_32()[2].string_1;
-        baseFlowField = PCSWMM.LyrProp.TField.smethod_0(layer, FieldCatalog.smethod_32()[0].string_1);
-        inflowFactorField = PCSWMM.LyrProp.TField.smethod_0(layer, FieldCatalog.smethod_32()[3].string_1);
+        timeSeriesFieldName = FieldCatalog.GetNodeInflowFields()[2].ShortName;
+        baseFlowField = PCSWMM.LyrProp.TField.smethod_0(layer, FieldCatalog.GetNodeInflowFields()[0].ShortName);
+        inflowFactorField = PCSWMM.LyrProp.TField.smethod_0(layer, FieldCatalog.GetNodeInflowFields()[3].ShortName);
         fieldList = LayerFieldConfig.GetFieldsByNames(layer, new string[]
         {
             timeSeriesFieldName,

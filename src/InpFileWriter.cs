@@ -101,11 +101,11 @@ internal class InpFileWriter : ProjectTextExporter {
         // only when the value parses as a number above zero; a blank, zero or unparsable entry
         // omits the line entirely.
         if (this.versionCode >= 20201.0) {
-            float num;
-            if (AppHelpers.TryParseFloat(this.project.Options.Data[0x27], out num) && (num > 0f)) {
+            float headError;
+            if (AppHelpers.TryParseFloat(this.project.Options.Data[0x27], out headError) && (headError > 0f)) {
                 this.AddLine("HEADERROR          " + this.ColumnSeparator().ToString() + this.project.Options.Data[0x27]);
             }
-            if (AppHelpers.TryParseFloat(this.project.Options.Data[40], out num) && (num > 0f)) {
+            if (AppHelpers.TryParseFloat(this.project.Options.Data[40], out headError) && (headError > 0f)) {
                 this.AddLine("FLOWCHANGE         " + this.ColumnSeparator().ToString() + this.project.Options.Data[40]);
             }
         }
@@ -174,11 +174,11 @@ internal class InpFileWriter : ProjectTextExporter {
             if (node2.IsChanged) {
                 node2.method_3();
             }
-            string str = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
+            string line = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
             // The offset passed on is how far the padded ID ran past its 16-character field,
             // letting the next columns shrink to pull the row back into alignment.
-            str = str + this.ColumnSeparator().ToString() + FormatJunctionData(node2.Data, this.ColumnSeparator(), str.Length - 0x10) + this.ColumnSeparator().ToString() + node2.Comments;
-            this.AddLine(str);
+            line = line + this.ColumnSeparator().ToString() + FormatJunctionData(node2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + node2.Comments;
+            this.AddLine(line);
         }
         this.AddLine(string.Empty);
         this.sectionIndexes.Add(1);
@@ -189,12 +189,12 @@ internal class InpFileWriter : ProjectTextExporter {
     /// so one overlong field does not push every later column to the right.
     /// </summary>
     internal static string FormatJunctionData(string[] data, char separator, int offset = 0) {
-        string str = SwmmInputWriter.PadField(12, data[5], 0, offset);
+        string columns = SwmmInputWriter.PadField(12, data[5], 0, offset);
         // With offset 0 the second column starts at 12; if the ID overflowed by 3, the first field
         // is trimmed to compensate and the next starts at 9.
         int position = 12 - offset;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[6], position, str.Length);
-        return (str + separator.ToString() + SwmmInputWriter.PadField(0x10, data[7], 0, 0));
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[6], position, columns.Length);
+        return (columns + separator.ToString() + SwmmInputWriter.PadField(0x10, data[7], 0, 0));
     }
 
     private void WriteReservoirs() {
@@ -205,19 +205,19 @@ internal class InpFileWriter : ProjectTextExporter {
             if (node2.IsChanged) {
                 node2.method_3();
             }
-            string str = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
-            str = str + this.ColumnSeparator().ToString() + FormatReservoirData(node2.Data, this.ColumnSeparator(), str.Length - 0x10) + this.ColumnSeparator().ToString() + node2.Comments;
-            this.AddLine(str);
+            string line = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
+            line = line + this.ColumnSeparator().ToString() + FormatReservoirData(node2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + node2.Comments;
+            this.AddLine(line);
         }
         this.AddLine(string.Empty);
         this.sectionIndexes.Add(2);
     }
 
     internal static string FormatReservoirData(string[] data, char separator, int offset = 0) {
-        string str = SwmmInputWriter.PadField(12, data[5], 0, offset);
+        string columns = SwmmInputWriter.PadField(12, data[5], 0, offset);
         int position = 12 - offset;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(0x10, data[6], position, str.Length);
-        return str;
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(0x10, data[6], position, columns.Length);
+        return columns;
     }
 
     private void WriteTanks() {
@@ -233,42 +233,42 @@ internal class InpFileWriter : ProjectTextExporter {
             if (string.IsNullOrEmpty(node2.Data[10])) {
                 node2.Data[10] = "0";
             }
-            string str = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
-            str = str + this.ColumnSeparator().ToString() + FormatTankData(this.versionCode, node2.Data, this.ColumnSeparator(), str.Length - 0x10) + this.ColumnSeparator().ToString() + node2.Comments;
-            this.AddLine(str);
+            string line = SwmmInputWriter.PadField(0x10, node2.ID, 0, 0);
+            line = line + this.ColumnSeparator().ToString() + FormatTankData(this.versionCode, node2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + node2.Comments;
+            this.AddLine(line);
         }
         this.AddLine(string.Empty);
         this.sectionIndexes.Add(3);
     }
 
     internal static string FormatTankData(double engineVersion, string[] data, char separator, int offset = 0) {
-        string str = SwmmInputWriter.PadField(12, data[5], 0, offset);
+        string columns = SwmmInputWriter.PadField(12, data[5], 0, offset);
         int position = 12 - offset;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[6], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[6], position, columns.Length);
         // Each step adds 13, one field width of 12 plus the separator, so columns start at 12, 25,
         // 38, 51 and 64 when nothing overflows.
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[7], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[7], position, columns.Length);
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[8], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[8], position, columns.Length);
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[9], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[9], position, columns.Length);
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[10], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[10], position, columns.Length);
         // The overflow column is emitted only when the tank's flag reads "Yes" and the engine
         // version code is at least 20201; otherwise the row ends at the volume curve column.
         if (AppHelpers.EqualsIgnoreCaseTrimmed(data[0x13], "Yes") && (engineVersion >= 20201.0)) {
             // Overflow is positional after the volume curve, so an empty curve is written as "*"
             // to keep "Yes" in the ninth field instead of shifting it into the curve slot.
             if (data[11].Trim().Length == 0) {
-                str = str + separator.ToString() + "*               ";
+                columns = columns + separator.ToString() + "*               ";
             }
             else {
-                str = str + separator.ToString() + SwmmInputWriter.PadField(0x10, data[11], 0, 0);
+                columns = columns + separator.ToString() + SwmmInputWriter.PadField(0x10, data[11], 0, 0);
             }
-            return (str + separator.ToString() + "Yes");
+            return (columns + separator.ToString() + "Yes");
         }
-        return (str + separator.ToString() + SwmmInputWriter.PadField(0x10, data[11], 0, 0));
+        return (columns + separator.ToString() + SwmmInputWriter.PadField(0x10, data[11], 0, 0));
     }
 
     private void WritePipes() {
@@ -279,28 +279,28 @@ internal class InpFileWriter : ProjectTextExporter {
             if (link2.IsChanged) {
                 link2.method_3();
             }
-            string str = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
-            str = str + this.ColumnSeparator().ToString() + FormatPipeData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), str.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
-            this.AddLine(str);
+            string line = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
+            line = line + this.ColumnSeparator().ToString() + FormatPipeData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
+            this.AddLine(line);
         }
         this.AddLine(string.Empty);
         this.sectionIndexes.Add(4);
     }
 
     internal static string FormatPipeData(string node1, string node2, string[] data, char separator, int offset = 0) {
-        string str = SwmmInputWriter.PadField(0x10, node1, 0, offset);
+        string columns = SwmmInputWriter.PadField(0x10, node1, 0, offset);
         int position = 0x10 - offset;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(0x10, node2, position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(0x10, node2, position, columns.Length);
         // The node columns are 16 wide, so the step is 17; numeric columns then step by 13.
         position += 17;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[5], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[5], position, columns.Length);
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[6], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[6], position, columns.Length);
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[7], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[7], position, columns.Length);
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[8], position, str.Length);
-        return (str + separator.ToString() + SwmmInputWriter.PadField(6, data[9], 0, 0));
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[8], position, columns.Length);
+        return (columns + separator.ToString() + SwmmInputWriter.PadField(6, data[9], 0, 0));
     }
 
     private void WritePumps() {
@@ -311,33 +311,33 @@ internal class InpFileWriter : ProjectTextExporter {
             if (link2.IsChanged) {
                 link2.method_3();
             }
-            string str = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
-            str = str + this.ColumnSeparator().ToString() + FormatPumpData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), str.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
-            this.AddLine(str);
+            string line = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
+            line = line + this.ColumnSeparator().ToString() + FormatPumpData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
+            this.AddLine(line);
         }
         this.AddLine(string.Empty);
         this.sectionIndexes.Add(5);
     }
 
     internal static string FormatPumpData(string node1, string node2, string[] data, char separator, int offset = 0) {
-        string str = SwmmInputWriter.PadField(0x10, node1, 0, offset);
+        string columns = SwmmInputWriter.PadField(0x10, node1, 0, offset);
         int position = 0x10 - offset;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(0x10, node2, position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(0x10, node2, position, columns.Length);
         // A pump is written with HEAD and its curve when slot 5 is non-empty; otherwise it falls
         // back to POWER, even if slot 6 is empty too.
         if (!string.IsNullOrEmpty(data[5])) {
-            str = str + separator.ToString() + "HEAD " + data[5];
+            columns = columns + separator.ToString() + "HEAD " + data[5];
         }
         else {
-            str = str + separator.ToString() + "POWER " + data[6];
+            columns = columns + separator.ToString() + "POWER " + data[6];
         }
         if (!string.IsNullOrEmpty(data[7])) {
-            str = str + separator.ToString() + "SPEED " + data[7];
+            columns = columns + separator.ToString() + "SPEED " + data[7];
         }
         if (!string.IsNullOrEmpty(data[8])) {
-            str = str + separator.ToString() + "PATTERN " + data[8];
+            columns = columns + separator.ToString() + "PATTERN " + data[8];
         }
-        return str;
+        return columns;
     }
 
     private void WriteValves() {
@@ -348,26 +348,26 @@ internal class InpFileWriter : ProjectTextExporter {
             if (link2.IsChanged) {
                 link2.method_3();
             }
-            string str = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
-            str = str + this.ColumnSeparator().ToString() + FormatValveData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), str.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
-            this.AddLine(str);
+            string line = SwmmInputWriter.PadField(0x10, link2.ID, 0, 0);
+            line = line + this.ColumnSeparator().ToString() + FormatValveData(link2.Node1, link2.Node2, link2.Data, this.ColumnSeparator(), line.Length - 0x10) + this.ColumnSeparator().ToString() + link2.Comments;
+            this.AddLine(line);
         }
         this.AddLine(string.Empty);
         this.sectionIndexes.Add(6);
     }
 
     internal static string FormatValveData(string node1, string node2, string[] data, char separator, int offset = 0) {
-        string str = SwmmInputWriter.PadField(0x10, node1, 0, offset);
+        string columns = SwmmInputWriter.PadField(0x10, node1, 0, offset);
         int position = 0x10 - offset;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(0x10, node2, position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(0x10, node2, position, columns.Length);
         position += 17;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, data[5], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, data[5], position, columns.Length);
         position += 13;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(4, data[6], position, str.Length);
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(4, data[6], position, columns.Length);
         // The Type column is only 4 wide, so the step after it is 5 rather than 13.
         position += 5;
-        str = str + separator.ToString() + SwmmInputWriter.PadField(12, GetValveSetting(data), position, str.Length);
-        return (str + separator.ToString() + SwmmInputWriter.PadField(12, data[9], 0, 0));
+        columns = columns + separator.ToString() + SwmmInputWriter.PadField(12, GetValveSetting(data), position, columns.Length);
+        return (columns + separator.ToString() + SwmmInputWriter.PadField(12, data[9], 0, 0));
     }
 
     /// <summary>
@@ -405,8 +405,8 @@ internal class InpFileWriter : ProjectTextExporter {
                 junction.Demands[i].Demand = junction.Data[6];
                 junction.Demands[i].Pattern = junction.Data[7];
             }
-            string str = SwmmInputWriter.PadField(0x10, junction.ID, 0, 0) + this.ColumnSeparator().ToString() + junction.Demands[i].ToLineString(this.ColumnSeparator());
-            this.AddLine(str);
+            string line = SwmmInputWriter.PadField(0x10, junction.ID, 0, 0) + this.ColumnSeparator().ToString() + junction.Demands[i].ToLineString(this.ColumnSeparator());
+            this.AddLine(line);
         }
     }
 
@@ -417,18 +417,18 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "----------------");
         foreach (TObject pumpObject in this.project.Lists[4].Values) {
             link = (TLink2) pumpObject;
-            float num = 0f;
+            float speed = 0f;
             // A speed setting is listed only when it parses and differs from 1; unparsable or
             // blank speeds produce no line.
-            if (AppHelpers.TryParseFloat(link.Data[7], out num) && (num != 1.0)) {
-                string str = SwmmInputWriter.PadField(0x10, link.ID, 0, 0);
-                this.AddLine(str + this.ColumnSeparator().ToString() + link.Data[7]);
+            if (AppHelpers.TryParseFloat(link.Data[7], out speed) && (speed != 1.0)) {
+                string speedId = SwmmInputWriter.PadField(0x10, link.ID, 0, 0);
+                this.AddLine(speedId + this.ColumnSeparator().ToString() + link.Data[7]);
             }
             // A closed pump gets a second line, so one pump may appear twice in [STATUS], once for
             // speed and once for status.
             if (AppHelpers.EqualsIgnoreCaseTrimmed(link.Data[9], "Closed")) {
-                string str3 = SwmmInputWriter.PadField(0x10, link.ID, 0, 0);
-                this.AddLine(str3 + this.ColumnSeparator().ToString() + link.Data[9]);
+                string statusId = SwmmInputWriter.PadField(0x10, link.ID, 0, 0);
+                this.AddLine(statusId + this.ColumnSeparator().ToString() + link.Data[9]);
             }
         }
         foreach (TObject valveObject in this.project.Lists[5].Values) {
@@ -436,8 +436,8 @@ internal class InpFileWriter : ProjectTextExporter {
             // Valves with a fixed status other than "None" are listed; the comparison trims and
             // ignores case.
             if (!AppHelpers.EqualsIgnoreCaseTrimmed(link.Data[10], "None")) {
-                string str2 = SwmmInputWriter.PadField(0x10, link.ID, 0, 0);
-                this.AddLine(str2 + this.ColumnSeparator().ToString() + link.Data[10]);
+                string valveId = SwmmInputWriter.PadField(0x10, link.ID, 0, 0);
+                this.AddLine(valveId + this.ColumnSeparator().ToString() + link.Data[10]);
             }
         }
         this.AddLine(string.Empty);
@@ -452,23 +452,23 @@ internal class InpFileWriter : ProjectTextExporter {
             // Patterns with no multipliers are dropped entirely, including their comment line.
             if (pattern.Multipliers.Count != 0) {
                 this.AddLine(";" + pattern.Comment);
-                string str = string.Empty;
+                string values = string.Empty;
                 for (int i = 0; i < pattern.Multipliers.Count; i++) {
                     // Multipliers are wrapped six per line, each continuation line repeating the
                     // pattern ID; 14 multipliers give lines of 6, 6 and 2.
-                    if (((i > 0) && ((i % 6) == 0)) && !string.IsNullOrEmpty(str)) {
-                        this.AddLine(SwmmInputWriter.PadField(0x10, pattern.ID, 0, 0) + this.ColumnSeparator().ToString() + str);
-                        str = string.Empty;
+                    if (((i > 0) && ((i % 6) == 0)) && !string.IsNullOrEmpty(values)) {
+                        this.AddLine(SwmmInputWriter.PadField(0x10, pattern.ID, 0, 0) + this.ColumnSeparator().ToString() + values);
+                        values = string.Empty;
                     }
-                    if (string.IsNullOrEmpty(str)) {
-                        str = SwmmInputWriter.PadField(12, pattern.Multipliers[i], 0, 0);
+                    if (string.IsNullOrEmpty(values)) {
+                        values = SwmmInputWriter.PadField(12, pattern.Multipliers[i], 0, 0);
                     }
                     else {
-                        str = str + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(12, pattern.Multipliers[i], 0, 0);
+                        values = values + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(12, pattern.Multipliers[i], 0, 0);
                     }
                 }
-                if (!string.IsNullOrEmpty(str)) {
-                    this.AddLine(SwmmInputWriter.PadField(0x10, pattern.ID, 0, 0) + this.ColumnSeparator().ToString() + str);
+                if (!string.IsNullOrEmpty(values)) {
+                    this.AddLine(SwmmInputWriter.PadField(0x10, pattern.ID, 0, 0) + this.ColumnSeparator().ToString() + values);
                 }
             }
         }
@@ -495,21 +495,21 @@ internal class InpFileWriter : ProjectTextExporter {
     }
 
     private void WriteControls() {
-        int num;
+        int index;
         // [CONTROLS] and [RULES] are written only when they have entries, unlike most sections,
         // which always appear with their headers.
         if ((this.project.SimpleControls != null) && (this.project.SimpleControls.Count > 0)) {
             this.AddLine("[CONTROLS]");
-            for (num = 0; num < this.project.SimpleControls.Count; num++) {
-                this.AddLine(this.project.SimpleControls[num]);
+            for (index = 0; index < this.project.SimpleControls.Count; index++) {
+                this.AddLine(this.project.SimpleControls[index]);
             }
             this.AddLine(string.Empty);
             this.sectionIndexes.Add(7);
         }
         if ((this.project.ControlRules != null) && (this.project.ControlRules.Count > 0)) {
             this.AddLine("[RULES]");
-            for (num = 0; num < this.project.ControlRules.Count; num++) {
-                this.AddLine(this.project.ControlRules[num]);
+            for (index = 0; index < this.project.ControlRules.Count; index++) {
+                this.AddLine(this.project.ControlRules[index]);
             }
             this.AddLine(string.Empty);
             this.sectionIndexes.Add(8);
@@ -607,10 +607,10 @@ internal class InpFileWriter : ProjectTextExporter {
                     break;
             }
             foreach (TNode2 node2 in this.project.Lists[i].Values) {
-                float num;
+                float strength;
                 // A source is written only when its strength parses above zero; zero or negative
                 // strengths are dropped.
-                if (AppHelpers.TryParseFloat(node2.Data[index], out num) && (num > 0f)) {
+                if (AppHelpers.TryParseFloat(node2.Data[index], out strength) && (strength > 0f)) {
                     this.AddLine(SwmmInputWriter.PadField(0x10, node2.ID, 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(12, node2.Data[index + 2], 0, 0) + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(12, node2.Data[index], 0, 0) + this.ColumnSeparator().ToString() + node2.Data[index + 1]);
                 }
             }
@@ -717,19 +717,19 @@ internal class InpFileWriter : ProjectTextExporter {
     }
 
     private void WriteTags() {
-        int num;
+        int listIndex;
         this.AddLine("[TAGS]");
         // Lists 0 to 2 hold nodes and 3 to 5 hold links, matching the ranges used by the other
         // writers here.
-        for (num = 0; num <= 2; num++) {
-            foreach (TNode2 node in this.project.Lists[num].Values) {
+        for (listIndex = 0; listIndex <= 2; listIndex++) {
+            foreach (TNode2 node in this.project.Lists[listIndex].Values) {
                 if (!string.IsNullOrEmpty(node.Data[4])) {
                     this.AddLine("NODE " + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(0x10, node.ID, 0, 0) + this.ColumnSeparator().ToString() + node.Data[4]);
                 }
             }
         }
-        for (num = 3; num <= 5; num++) {
-            foreach (TLink2 link in this.project.Lists[num].Values) {
+        for (listIndex = 3; listIndex <= 5; listIndex++) {
+            foreach (TLink2 link in this.project.Lists[listIndex].Values) {
                 if (!string.IsNullOrEmpty(link.Data[4])) {
                     this.AddLine("LINK " + this.ColumnSeparator().ToString() + SwmmInputWriter.PadField(0x10, link.ID, 0, 0) + this.ColumnSeparator().ToString() + link.Data[4]);
                 }
@@ -759,9 +759,9 @@ internal class InpFileWriter : ProjectTextExporter {
         this.AddLine(";Link           " + this.ColumnSeparator().ToString() + "X-Coord         " + this.ColumnSeparator().ToString() + "Y-Coord");
         this.AddLine(";---------------" + this.ColumnSeparator().ToString() + "----------------" + this.ColumnSeparator().ToString() + "----------------");
         // The node index map is built once and reused for all three link groups.
-        Dictionary<string, int> dictionary = this.project.GetNodeIndexMap(false);
+        Dictionary<string, int> nodeIndexes = this.project.GetNodeIndexMap(false);
         for (int j = 3; j <= 5; j++) {
-            this.project.method_15(ModelConstants.ObjectGroupNames[j], j, dictionary);
+            this.project.method_15(ModelConstants.ObjectGroupNames[j], j, nodeIndexes);
             foreach (TLink2 link2 in this.project.Lists[j].Values) {
                 for (int k = 0; k < link2.VCount; k++) {
                     vertex = link2.GetVertex(k);

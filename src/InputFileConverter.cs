@@ -166,7 +166,7 @@ internal class InputFileConverter
         this.GetProject().MapDimension.UpperRight = new Vertex(x, y);
         // The stored integer is cast straight to MapUnitKind, and no range check is made here.
         int units = reader.ReadInteger();
-        this.GetProject().MapDimension.method_0((FieldCatalog.MapUnitKind)units);
+        this.GetProject().MapDimension.SetMapUnits((FieldCatalog.MapUnitKind)units);
     }
 
     private void ReadLabels(EpanetReader reader)

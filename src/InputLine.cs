@@ -689,7 +689,7 @@ internal class InputLine
 		{
 		case 1:
 		{
-			int optionIndex = AppHelpers.FindPrefixIndex(key, FieldCatalog.string_102, 17);
+			int optionIndex = AppHelpers.FindPrefixIndex(key, FieldCatalog.OptionKeywordList, 17);
 			if (optionIndex >= 0)
 			{
 				project.Options.Data[optionIndex] = value;

@@ -23,29 +23,29 @@ internal class ItemFactory
 	private static ComparisonGroup[] epanetSections;
 
 	/// <summary>Input file of the project being shown.</summary>
-	internal string string_0;
+	internal string projectInputFile;
 
 	/// <summary>Scenario index the running comparison was started for.</summary>
-	internal int int_1;
+	internal int scenarioIndex;
 
 	/// <summary>Caret position to restore after a scan.</summary>
-	internal int int_2;
+	internal int caretPosition;
 
 	private string fontName = "Courier New";
 
 	private float fontSize = 9f;
 
-	// Raised by method_40, so results of a scan started earlier are dropped.
+	// Raised by CancelScans, so results of a scan started earlier are dropped.
 	private int generation;
 
-	internal static void smethod_0()
+	internal static void ClearSectionLists()
 	{
 		swmmSections = null;
 		epanetSections = null;
 	}
 
 	/// <summary>SWMM sections, position for position with AppConstants.SectionHeaders.</summary>
-	internal static ComparisonGroup[] smethod_1()
+	internal static ComparisonGroup[] GetSwmmSections()
 	{
 		if (swmmSections == null)
 		{
@@ -62,7 +62,7 @@ internal class ItemFactory
 	}
 
 	/// <summary>EPANET sections, position for position with ModelConstants.SectionHeaders.</summary>
-	internal static ComparisonGroup[] smethod_2()
+	internal static ComparisonGroup[] GetEpanetSections()
 	{
 		if (epanetSections == null)
 		{
@@ -87,7 +87,7 @@ internal class ItemFactory
 		return index == 1 || index == 2 || (index >= 5 && index <= 7) || (index >= 10 && index <= 19) || index == 38;
 	}
 
-	internal static ItemFactory smethod_5()
+	internal static ItemFactory GetInstance()
 	{
 		if (instance == null)
 		{
@@ -102,7 +102,7 @@ internal class ItemFactory
 	/// state, with offsets as a RichTextBox counts them (one character per line break). Comment and
 	/// blank lines are not compared.
 	/// </summary>
-	internal static void smethod_3(List<ComparisonGroup> groups, List<string> lines, DragState state, List<int> tags)
+	internal static void SplitSections(List<ComparisonGroup> groups, List<string> lines, DragState state, List<int> tags)
 	{
 		groups.Clear();
 		if (lines == null)
@@ -110,7 +110,7 @@ internal class ItemFactory
 			return;
 		}
 		bool epanet = AppContext.MainForm.IsEpanetEngine();
-		ComparisonGroup[] templates = epanet ? smethod_2() : smethod_1();
+		ComparisonGroup[] templates = epanet ? GetEpanetSections() : GetSwmmSections();
 		ComparisonGroup current = null;
 		int offset = 0;
 		for (int i = 0; i < lines.Count; i++)
@@ -222,7 +222,7 @@ internal class ItemFactory
 	}
 
 	/// <summary>Compares the two texts and writes each as RTF with the differences shaded.</summary>
-	internal void method_33(Color backColor, List<InputLine> links, List<string> baseLines, List<ComparisonGroup> baseGroups, List<string> lines, List<ComparisonGroup> groups, out MemoryStream baseStream, out MemoryStream scenarioStream)
+	internal void CompareToRtf(Color backColor, List<InputLine> links, List<string> baseLines, List<ComparisonGroup> baseGroups, List<string> lines, List<ComparisonGroup> groups, out MemoryStream baseStream, out MemoryStream scenarioStream)
 	{
 		Compare(baseGroups, groups);
 		foreach (ComparisonGroup group in baseGroups)
@@ -234,7 +234,7 @@ internal class ItemFactory
 	}
 
 	/// <summary>Writes the project text alone as RTF, with lines flagged by an earlier scan shaded.</summary>
-	internal void method_37(Color backColor, List<string> lines, List<InputLine> links, List<ComparisonGroup> sections, out MemoryStream stream)
+	internal void WriteProjectRtf(Color backColor, List<string> lines, List<InputLine> links, List<ComparisonGroup> sections, out MemoryStream stream)
 	{
 		foreach (ComparisonGroup group in sections)
 		{
@@ -375,7 +375,7 @@ internal class ItemFactory
 	}
 
 	/// <summary>Single-report view: marks the sections' lines that equal the defaults, in the background.</summary>
-	internal async void method_0(RichTextBox textBox, NGalleryPanel gallery, List<InputLine> links, List<ComparisonGroup> sections, Action<bool> setEnabled)
+	internal async void MarkDefaultLinesAsync(RichTextBox textBox, NGalleryPanel gallery, List<InputLine> links, List<ComparisonGroup> sections, Action<bool> setEnabled)
 	{
 		int started = generation;
 		try
@@ -395,8 +395,8 @@ internal class ItemFactory
 					group.HighlightChangedEntries(textBox);
 				}
 				textBox.SelectionLength = 0;
-				textBox.SelectionStart = Math.Min(int_2, textBox.TextLength);
-				method_5(gallery, sections);
+				textBox.SelectionStart = Math.Min(caretPosition, textBox.TextLength);
+				ShowSectionStatuses(gallery, sections);
 			}
 		}
 		catch
@@ -412,10 +412,10 @@ internal class ItemFactory
 	/// Compares the loaded texts in the background and shades both boxes, unless another scenario
 	/// was chosen meanwhile.
 	/// </summary>
-	internal async void method_7(RichTextBox projectBox, RichTextBox scenarioBox, List<InputLine> links, List<ComparisonGroup> projectSections, List<ComparisonGroup> scenarioSections, NGalleryPanel gallery, Func<int, bool> isSelected, Action<bool> setEnabled)
+	internal async void CompareAsync(RichTextBox projectBox, RichTextBox scenarioBox, List<InputLine> links, List<ComparisonGroup> projectSections, List<ComparisonGroup> scenarioSections, NGalleryPanel gallery, Func<int, bool> isSelected, Action<bool> setEnabled)
 	{
 		int started = generation;
-		int scenario = int_1;
+		int scenario = scenarioIndex;
 		try
 		{
 			setEnabled(false);
@@ -439,7 +439,7 @@ internal class ItemFactory
 				}
 				projectBox.SelectionLength = 0;
 				scenarioBox.SelectionLength = 0;
-				method_9(gallery, projectSections, scenarioSections);
+				ShowCompareStatuses(gallery, projectSections, scenarioSections);
 			}
 		}
 		catch
@@ -452,7 +452,7 @@ internal class ItemFactory
 	}
 
 	/// <summary>Shows each section's status on its gallery item (the item's label tag is the section name).</summary>
-	internal void method_9(NGalleryPanel gallery, List<ComparisonGroup> projectSections, List<ComparisonGroup> scenarioSections)
+	internal void ShowCompareStatuses(NGalleryPanel gallery, List<ComparisonGroup> projectSections, List<ComparisonGroup> scenarioSections)
 	{
 		Dictionary<string, DragState> states = new Dictionary<string, DragState>(StringComparer.OrdinalIgnoreCase);
 		AddStates(states, projectSections);
@@ -460,7 +460,7 @@ internal class ItemFactory
 		ApplyStates(gallery, states);
 	}
 
-	internal void method_5(NGalleryPanel gallery, List<ComparisonGroup> sections)
+	internal void ShowSectionStatuses(NGalleryPanel gallery, List<ComparisonGroup> sections)
 	{
 		Dictionary<string, DragState> states = new Dictionary<string, DragState>(StringComparer.OrdinalIgnoreCase);
 		foreach (ComparisonGroup group in sections)
@@ -515,17 +515,17 @@ internal class ItemFactory
 	}
 
 	/// <summary>Drops the results of any scan still running.</summary>
-	internal void method_40(RichTextBox textBox)
+	internal void CancelScans(RichTextBox textBox)
 	{
 		Interlocked.Increment(ref generation);
 		if (textBox != null)
 		{
-			int_2 = textBox.SelectionStart;
+			caretPosition = textBox.SelectionStart;
 		}
 	}
 
 	/// <summary>Sets the box to the fixed-width font the RTF is written in.</summary>
-	internal void method_41(RichTextBox textBox, out Font font)
+	internal void ApplyFont(RichTextBox textBox, out Font font)
 	{
 		font = new Font(fontName, fontSize);
 		textBox.Font = font;
@@ -535,7 +535,7 @@ internal class ItemFactory
 	/// Shades the lines already marked in the sections. Returns true only when it formatted the
 	/// whole text itself, which it does not: headers and comments are left to the caller.
 	/// </summary>
-	internal bool method_42(RichTextBox textBox, List<ComparisonGroup> sections)
+	internal bool ShadeMarkedLines(RichTextBox textBox, List<ComparisonGroup> sections)
 	{
 		if (sections == null)
 		{

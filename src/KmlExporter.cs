@@ -347,8 +347,8 @@ public class KmlExporter
     this.WriteLabelStyle(writer, options);
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlColor(ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control), opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlColor(ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control), opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -416,14 +416,14 @@ public class KmlExporter
     this.labelParser = this.CreateLabelParser(layer);
     if (this.labelParser != null)
       return;
-    string str;
+    string labelExpression;
     if (this.formMain.IsKnownLayerName(layer.Name))
-      str = string.Format("[{0}]", (object) "Name");
+      labelExpression = string.Format("[{0}]", (object) "Name");
     else if (layer.FindFieldInternal("Name") >= 0)
-      str = string.Format("[{0}]", (object) "Name");
+      labelExpression = string.Format("[{0}]", (object) "Name");
     else
-      str = (string) null;
-    string expression = str;
+      labelExpression = (string) null;
+    string expression = labelExpression;
     if (expression == null)
       return;
     this.labelParser = new FunctionParser();
@@ -462,8 +462,8 @@ public class KmlExporter
     {
       if (position > 0)
       {
-        string text = label.Substring(0, position);
-        stringBuilder.Append(string.Format("+\"{0}\"", (object) text));
+        string literal = label.Substring(0, position);
+        stringBuilder.Append(string.Format("+\"{0}\"", (object) literal));
       }
       if (stringBuilder.Length == 0)
         stringBuilder.Append("[");
@@ -771,8 +771,8 @@ public class KmlExporter
     this.WriteLabelStyle(writer, options);
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlColor(ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control), opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlColor(ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control), opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -923,17 +923,17 @@ public class KmlExporter
         writer.WriteEndElement();
       }
       writer.WriteStartElement("coordinates");
-      StringBuilder stringBuilder = new StringBuilder();
-      stringBuilder.AppendLine();
+      StringBuilder coordinates = new StringBuilder();
+      coordinates.AppendLine();
       int partSize = shape.GetPartSize(index);
       for (int pointIndex = 0; pointIndex < partSize; ++pointIndex)
       {
         TGIS_Point point = shape.GetPoint(index, pointIndex);
         if (this.isProjected)
           point = ((TGIS_CSCoordinateSystem) this.projectedCs).ToGeocs(point);
-        stringBuilder.AppendLine(string.Format("               {0},{1},{2}", (object) point.X, (object) point.Y, (object) height));
+        coordinates.AppendLine(string.Format("               {0},{1},{2}", (object) point.X, (object) point.Y, (object) height));
       }
-      writer.WriteString(stringBuilder.ToString());
+      writer.WriteString(coordinates.ToString());
       writer.WriteEndElement();
       writer.WriteEndElement();
     }
@@ -985,8 +985,8 @@ public class KmlExporter
     this.WriteLabelStyle(writer, options);
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlColor(ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control), opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlColor(ConversionExtensions.ToTatukColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control), opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -1118,17 +1118,17 @@ public class KmlExporter
     {
       writer.WriteStartElement("Point");
       writer.WriteStartElement("coordinates");
-      StringBuilder stringBuilder = new StringBuilder();
-      stringBuilder.AppendLine();
+      StringBuilder coordinates = new StringBuilder();
+      coordinates.AppendLine();
       int partSize = shape.GetPartSize(index);
       for (int pointIndex = 0; pointIndex < partSize; ++pointIndex)
       {
         TGIS_Point point = shape.GetPoint(index, pointIndex);
         if (this.isProjected)
           point = ((TGIS_CSCoordinateSystem) this.projectedCs).ToGeocs(point);
-        stringBuilder.AppendLine(string.Format("               {0},{1},0", (object) point.X, (object) point.Y));
+        coordinates.AppendLine(string.Format("               {0},{1},0", (object) point.X, (object) point.Y));
       }
-      writer.WriteString(stringBuilder.ToString());
+      writer.WriteString(coordinates.ToString());
       writer.WriteEndElement();
       writer.WriteEndElement();
     }
@@ -1645,8 +1645,8 @@ public class KmlExporter
     if (showLabels)
     {
       writer.WriteStartElement("color");
-      string str = this.FormatKmlColor(ConversionExtensions.ToTatukColor(options.color_0), (int) byte.MaxValue);
-      writer.WriteString(str);
+      string kmlColor = this.FormatKmlColor(ConversionExtensions.ToTatukColor(options.color_0), (int) byte.MaxValue);
+      writer.WriteString(kmlColor);
       writer.WriteEndElement();
     }
     writer.WriteStartElement("scale");
@@ -1689,11 +1689,11 @@ public class KmlExporter
   {
     writer.WriteStartElement("LinearRing");
     writer.WriteStartElement("coordinates");
-    StringBuilder stringBuilder = new StringBuilder();
-    stringBuilder.AppendLine();
+    StringBuilder coordinates = new StringBuilder();
+    coordinates.AppendLine();
     for (int index = 0; index < points.Count; ++index)
-      stringBuilder.AppendLine(string.Format("               {0},{1},{2}", (object) points[index].X, (object) points[index].Y, (object) height));
-    writer.WriteString(stringBuilder.ToString());
+      coordinates.AppendLine(string.Format("               {0},{1},{2}", (object) points[index].X, (object) points[index].Y, (object) height));
+    writer.WriteString(coordinates.ToString());
     writer.WriteEndElement();
     writer.WriteEndElement();
   }
@@ -2022,7 +2022,7 @@ public class KmlExporter
         return false;
       if (log == null)
         this.kmlSettings.IsCustom = false;
-      DataTable dataTable = this.formMain.gclass309_0.LoadTable();
+      DataTable table = this.formMain.gclass309_0.LoadTable();
       if (!this.formMain.gclass309_0.KmlOptions.bool_7)
         this.formMain.tgis_ViewerWnd_0.VisibleExtent = KMLOptions.smethod_4(this.kmlSettings);
       this.CreateRadarExport(out this.radarExport);
@@ -2045,9 +2045,9 @@ public class KmlExporter
         if (radarLayer == null)
           return false;
       }
-      foreach (KeyValuePair<string, KMLOptions.KmlOptionSet> keyValuePair in this.kmlSettings.LayerOptions)
+      foreach (KeyValuePair<string, KMLOptions.KmlOptionSet> layerOption in this.kmlSettings.LayerOptions)
       {
-        KMLOptions.KmlOptionSet options = keyValuePair.Value;
+        KMLOptions.KmlOptionSet options = layerOption.Value;
         if (options.bool_6)
         {
           TGIS_LayerVector layer = (TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(options.string_0);
@@ -2096,7 +2096,7 @@ public class KmlExporter
         {
           if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grid)
             this.UpdateColorIndexMode();
-          this.formMain.ShowRadarProgress(Localizer2.GetLocalizedString("2130"), dataTable.Rows.Count);
+          this.formMain.ShowRadarProgress(Localizer2.GetLocalizedString("2130"), table.Rows.Count);
           if (this.kmlSettings.IsCustom)
           {
             path = Path.GetDirectoryName(this.formMain.gclass309_0.OutputPath);
@@ -2168,17 +2168,17 @@ public class KmlExporter
             xmlWriter.WriteEndElement();
             // For grids the camera flies to the last frame; for shapefiles it flies to the first
             // (index 0).
-            flyToIndex = dataTable.Rows.Count - 1;
+            flyToIndex = table.Rows.Count - 1;
           }
-          for (int rowIndex = 0; rowIndex < dataTable.Rows.Count; ++rowIndex)
+          for (int rowIndex = 0; rowIndex < table.Rows.Count; ++rowIndex)
           {
-            string frameName = dataTable.Rows[rowIndex].ItemArray[0].ToString();
+            string frameName = table.Rows[rowIndex].ItemArray[0].ToString();
             bool hasFrame = false;
             string imageFile = (string) null;
             if (isGrid)
             {
               hasFrame = true;
-              byte[] fromDataBaseBlob = (byte[]) dataTable.Rows[rowIndex].ItemArray[3];
+              byte[] fromDataBaseBlob = (byte[]) table.Rows[rowIndex].ItemArray[3];
               if (this.formMain.gclass309_0.RadarType == RadarDataManager.TRadarType.Grib2)
                 RadarRainfall.ApplyRainfallValues(fromDataBaseBlob, radarLayer);
               else
@@ -2221,10 +2221,10 @@ public class KmlExporter
               hasFrame = true;
             if (hasFrame)
             {
-              DateTime frameStart = (DateTime) dataTable.Rows[rowIndex].ItemArray[1];
+              DateTime frameStart = (DateTime) table.Rows[rowIndex].ItemArray[1];
               DateTime frameEnd;
-              if (rowIndex < dataTable.Rows.Count - 1)
-                frameEnd = (DateTime) dataTable.Rows[rowIndex + 1].ItemArray[1];
+              if (rowIndex < table.Rows.Count - 1)
+                frameEnd = (DateTime) table.Rows[rowIndex + 1].ItemArray[1];
               else
                 frameEnd = frameStart.AddMinutes(10.0);
               string beginText = frameStart.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
@@ -3187,8 +3187,8 @@ public class KmlExporter
     this.WriteLabelStyle(writer, options);
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, this.cellsExport.Opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, this.cellsExport.Opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -3225,8 +3225,8 @@ public class KmlExporter
     this.WriteLabelStyle(writer, options);
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, export.Opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, export.Opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -3261,8 +3261,8 @@ public class KmlExporter
     this.WriteLabelStyle(writer, options);
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, export.Opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, export.Opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -3292,8 +3292,8 @@ public class KmlExporter
     writer.WriteEndElement();
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, this.hglExport.Opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, this.hglExport.Opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -3346,8 +3346,8 @@ public class KmlExporter
     writer.WriteEndElement();
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, (int) byte.MaxValue);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, (int) byte.MaxValue);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -3382,8 +3382,8 @@ public class KmlExporter
     this.WriteLabelStyle(writer, options);
     writer.WriteStartElement("BalloonStyle");
     writer.WriteStartElement("bgColor");
-    string str = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, export.Opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlDrawingColor(Nevron.UI.WinForm.Controls.NUIManager.Palette.Control, export.Opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteStartElement("LineStyle");
@@ -3660,11 +3660,11 @@ public class KmlExporter
         if (options != null && options.bool_8 && (options.bool_4 && height > 0.0))
           this.WriteExtrudeRelative(writer);
         writer.WriteStartElement("coordinates");
-        StringBuilder stringBuilder = new StringBuilder();
-        stringBuilder.AppendLine();
+        StringBuilder coordinates = new StringBuilder();
+        coordinates.AppendLine();
         for (int pointIndex = 0; pointIndex < item.Points.Count; ++pointIndex)
-          stringBuilder.AppendLine(string.Format("               {0},{1},{2}", (object) item.Points[pointIndex].X, (object) item.Points[pointIndex].Y, (object) height));
-        writer.WriteString(stringBuilder.ToString());
+          coordinates.AppendLine(string.Format("               {0},{1},{2}", (object) item.Points[pointIndex].X, (object) item.Points[pointIndex].Y, (object) height));
+        writer.WriteString(coordinates.ToString());
         writer.WriteEndElement();
         writer.WriteEndElement();
         writer.WriteEndElement();
@@ -3930,8 +3930,8 @@ public class KmlExporter
         writer.WriteStartElement("Style");
         writer.WriteStartElement("PolyStyle");
         writer.WriteStartElement("color");
-        string str = this.FormatKmlDrawingColor(color, this.cellsExport.Opacity);
-        writer.WriteString(str);
+        string kmlColor = this.FormatKmlDrawingColor(color, this.cellsExport.Opacity);
+        writer.WriteString(kmlColor);
         writer.WriteEndElement();
         writer.WriteEndElement();
         writer.WriteEndElement();
@@ -4130,8 +4130,8 @@ public class KmlExporter
       color = this.formMain.ModelBridge.gclass313_3.MidColor;
     else
       color = this.formMain.ModelBridge.gclass313_3.EndColor;
-    string str = this.FormatKmlDrawingColor(color, this.fvaExport.Opacity);
-    writer.WriteString(str);
+    string kmlColor = this.FormatKmlDrawingColor(color, this.fvaExport.Opacity);
+    writer.WriteString(kmlColor);
     writer.WriteEndElement();
     writer.WriteEndElement();
     writer.WriteEndElement();

@@ -189,30 +189,30 @@ class LandXmlImporter : ProjectMerger
     {
         // Matching ignores case and keeps only the first pipe with a given name. Pipes with an
         // empty name are left out of the index, so nothing can reference them.
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, int> pipeIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < pipes.Count; i++)
         {
-            if (!string.IsNullOrEmpty(pipes[i].ID) && !dictionary.ContainsKey(pipes[i].ID))
+            if (!string.IsNullOrEmpty(pipes[i].ID) && !pipeIndexes.ContainsKey(pipes[i].ID))
             {
-                dictionary.Add(pipes[i].ID, i);
+                pipeIndexes.Add(pipes[i].ID, i);
             }
         }
 
-        return dictionary;
+        return pipeIndexes;
     }
 
     private Dictionary<string, int> BuildStructIndex()
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, int> structIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < structs.Count; i++)
         {
-            if (!string.IsNullOrEmpty(structs[i].ID) && !dictionary.ContainsKey(structs[i].ID))
+            if (!string.IsNullOrEmpty(structs[i].ID) && !structIndexes.ContainsKey(structs[i].ID))
             {
-                dictionary.Add(structs[i].ID, i);
+                structIndexes.Add(structs[i].ID, i);
             }
         }
 
-        return dictionary;
+        return structIndexes;
     }
 
     private void ReadFile()
@@ -693,13 +693,13 @@ class LandXmlImporter : ProjectMerger
     /// </summary>
     private Vertex ReadPoint(out bool found)
     {
-        string[] array = ReadValues();
+        string[] values = ReadValues();
         found = false;
-        if (array != null && array.Length == 2)
+        if (values != null && values.Length == 2)
         {
             Vertex result = default(Vertex);
-            result.Y = AppHelpers.ParseDoubleOrZero(array[0]);
-            result.X = AppHelpers.ParseDoubleOrZero(array[1]);
+            result.Y = AppHelpers.ParseDoubleOrZero(values[0]);
+            result.X = AppHelpers.ParseDoubleOrZero(values[1]);
             found = true;
             return result;
         }
@@ -713,22 +713,22 @@ class LandXmlImporter : ProjectMerger
     /// </summary>
     private void ReadPointList(List<Vertex> points)
     {
-        string[] array = ReadValues();
-        if (array == null || array.Length == 0)
+        string[] values = ReadValues();
+        if (values == null || values.Length == 0)
         {
             return;
         }
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < values.Length; i++)
         {
-            double y = AppHelpers.ParseDoubleOrZero(array[i]);
+            double y = AppHelpers.ParseDoubleOrZero(values[i]);
             i++;
-            if (i >= array.Length)
+            if (i >= values.Length)
             {
                 break;
             }
 
-            double x = AppHelpers.ParseDoubleOrZero(array[i]);
+            double x = AppHelpers.ParseDoubleOrZero(values[i]);
             points.Add(new Vertex(x, y));
         }
     }
@@ -739,9 +739,9 @@ class LandXmlImporter : ProjectMerger
     /// </summary>
     private string[] ReadValues()
     {
-        string text = reader.ReadElementContentAsString();
+        string content = reader.ReadElementContentAsString();
         char[] separator = new char[4] { ' ', '\t', '\r', '\n' };
-        return text?.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+        return content?.Split(separator, StringSplitOptions.RemoveEmptyEntries);
     }
 
     private void ReadParcelAttributes(ParcelItem parcel)
@@ -776,9 +776,9 @@ class LandXmlImporter : ProjectMerger
         {
             try
             {
-                double num = Convert.ToDouble(value);
-                num *= areaFactor;
-                value = num.ToString();
+                double area = Convert.ToDouble(value);
+                area *= areaFactor;
+                value = area.ToString();
             }
             catch
             {
@@ -850,11 +850,11 @@ class LandXmlImporter : ProjectMerger
 
     private void ReadCenter(StructItem structItem)
     {
-        string[] array = ReadValues();
-        if (array != null && array.Length == 2)
+        string[] values = ReadValues();
+        if (values != null && values.Length == 2)
         {
-            structItem.centerY = AppHelpers.ParseDoubleOrZero(array[0]);
-            structItem.centerX = AppHelpers.ParseDoubleOrZero(array[1]);
+            structItem.centerY = AppHelpers.ParseDoubleOrZero(values[0]);
+            structItem.centerX = AppHelpers.ParseDoubleOrZero(values[1]);
         }
     }
 
@@ -1115,20 +1115,20 @@ class LandXmlImporter : ProjectMerger
         importProject = new TProject();
         if (useDepthOffsets)
         {
-            importProject.Options.Data[27] = FieldCatalog.string_104[0];
+            importProject.Options.Data[27] = FieldCatalog.LinkOffsetKeywords[0];
         }
         else
         {
-            importProject.Options.Data[27] = FieldCatalog.string_104[1];
+            importProject.Options.Data[27] = FieldCatalog.LinkOffsetKeywords[1];
         }
 
         if (usUnits)
         {
-            importProject.Options.Data[0] = FieldCatalog.string_65[0];
+            importProject.Options.Data[0] = FieldCatalog.FlowUnitValues[0];
         }
         else
         {
-            importProject.Options.Data[0] = FieldCatalog.string_65[3];
+            importProject.Options.Data[0] = FieldCatalog.FlowUnitValues[3];
         }
 
         importProject.method_3();

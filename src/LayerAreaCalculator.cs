@@ -46,8 +46,8 @@ internal class LayerAreaCalculator
         if (maxSpreadField == null)
         {
             maxSpreadField = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3506"), "MaxSpread");
-            maxSpreadField.method_9(Localizer2.GetLocalizedString("3512"));
-            maxSpreadField.method_12(AppConstants.CancelLabel, AppConstants.ApplyLabel);
+            maxSpreadField.WithDescriptionText(Localizer2.GetLocalizedString("3512"));
+            maxSpreadField.WithUnitSuffixes(AppConstants.CancelLabel, AppConstants.ApplyLabel);
         }
         return maxSpreadField;
     }
@@ -57,8 +57,8 @@ internal class LayerAreaCalculator
         if (totalAreaField == null)
         {
             totalAreaField = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9598"), "TotConArea");
-            totalAreaField.method_9(Localizer2.GetLocalizedString("9599"));
-            totalAreaField.method_12(Localizer2.GetLocalizedString("2962"), AppConstants.InvalidInputMessage);
+            totalAreaField.WithDescriptionText(Localizer2.GetLocalizedString("9599"));
+            totalAreaField.WithUnitSuffixes(Localizer2.GetLocalizedString("2962"), AppConstants.InvalidInputMessage);
         }
         return totalAreaField;
     }
@@ -68,8 +68,8 @@ internal class LayerAreaCalculator
         if (imperviousAreaField == null)
         {
             imperviousAreaField = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9600"), "ImpConArea");
-            imperviousAreaField.method_9(Localizer2.GetLocalizedString("9601"));
-            imperviousAreaField.method_12(Localizer2.GetLocalizedString("2962"), AppConstants.InvalidInputMessage);
+            imperviousAreaField.WithDescriptionText(Localizer2.GetLocalizedString("9601"));
+            imperviousAreaField.WithUnitSuffixes(Localizer2.GetLocalizedString("2962"), AppConstants.InvalidInputMessage);
         }
         return imperviousAreaField;
     }
@@ -114,7 +114,7 @@ internal class LayerAreaCalculator
         FieldCatalog.FieldDefinition[] varsFor = LayerAreaCalculator.GetFieldDefinitions(typeIndex);
         for (int i = 0; i < varsFor.Length; i++)
         {
-            list.Add(varsFor[i].string_1);
+            list.Add(varsFor[i].ShortName);
         }
         return list;
     }
@@ -316,9 +316,9 @@ internal class LayerAreaCalculator
         }
         int part = this.formMain.AdjustTypeIndex(typeIndex);
         List<TField> list = this.Unused(layer);
-        string conservedAreaField = LayerAreaCalculator.GetTotalConservedAreaField().string_1;
-        string imperviousAreaField = LayerAreaCalculator.GetImperviousAreaField().string_1;
-        string unitFlowField = LayerAreaCalculator.GetUnitFlowField().string_1;
+        string conservedAreaField = LayerAreaCalculator.GetTotalConservedAreaField().ShortName;
+        string imperviousAreaField = LayerAreaCalculator.GetImperviousAreaField().ShortName;
+        string unitFlowField = LayerAreaCalculator.GetUnitFlowField().ShortName;
         string inflowField = this.GetInflowFieldName(typeIndex);
         List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
         ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3556"), AppConstants.ObjectTypeNames[typeIndex]), shapeIds.Count, false);
@@ -356,9 +356,9 @@ internal class LayerAreaCalculator
     {
         if (this.formMain.IsLayerTypeEnabled(typeIndex))
         {
-            return HydraulicFields.GetDefinitions()[6].method_7();
+            return HydraulicFields.GetDefinitions()[6].GetLayerFieldName();
         }
-        return SwmmReportImporter.GetNodeInflowColumns()[0].method_7();
+        return SwmmReportImporter.GetNodeInflowColumns()[0].GetLayerFieldName();
     }
     /// <summary>
     /// A missing key yields null rather than an exception.
@@ -386,8 +386,8 @@ internal class LayerAreaCalculator
                 string irregularName = "IRREGULAR".ToLower();
                 string streetName = "STREET".ToLower();
                 List<long> shapeIds = AppHelpers.GetAllShapeIds(layer);
-                string depthField = SwmmReportImporter.GetNodeInflowColumns()[4].string_1;
-                string spreadField = LayerAreaCalculator.GetMaxSpreadField().string_1;
+                string depthField = SwmmReportImporter.GetNodeInflowColumns()[4].ShortName;
+                string spreadField = LayerAreaCalculator.GetMaxSpreadField().ShortName;
                 List<TField> spreadFields = LayerFieldConfig.GetFieldsByAttribute(layer, spreadField);
                 ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("9761"), shapeIds.Count, false);
                 for (int i = 0; i < shapeIds.Count; i++)
@@ -430,11 +430,11 @@ internal class LayerAreaCalculator
     /// </summary>
     private double GetStreetWidth(TGIS_Shape shape)
     {
-        string fieldName = SpreadFields.GetDefinitions()[0].method_7();
+        string fieldName = SpreadFields.GetDefinitions()[0].GetLayerFieldName();
         double num = AppHelpers.ToDoubleOrZero(shape.GetField(fieldName));
         if (num > 0.0)
         {
-            fieldName = AppHelpers.GetShapeFieldString(shape, FieldCatalog.smethod_47()[26].method_7());
+            fieldName = AppHelpers.GetShapeFieldString(shape, FieldCatalog.ConduitFields()[26].GetLayerFieldName());
             TStreet street = this.formMain.GetProject().FindStreet(fieldName);
             if (street != null && !street.IsHalfStreet)
             {
@@ -537,9 +537,9 @@ internal class LayerAreaCalculator
         FieldCatalog.FieldDefinition[] array = LayerAreaCalculator.GetFieldDefinitions(typeIndex);
         for (int i = 0; i < array.Length; i++)
         {
-            if (fields.ContainsKey(array[i].string_0))
+            if (fields.ContainsKey(array[i].CaptionText))
             {
-                fields.Remove(array[i].string_0);
+                fields.Remove(array[i].CaptionText);
             }
         }
     }
@@ -548,7 +548,7 @@ internal class LayerAreaCalculator
     {
         foreach (FieldCatalog.FieldDefinition definition in LayerAreaCalculator.GetFieldDefinitions(typeIndex))
         {
-            definition.method_19(fields, fieldIndices);
+            definition.AddToLookups(fields, fieldIndices);
         }
     }
 
@@ -570,7 +570,7 @@ internal class LayerAreaCalculator
         for (int i = 0; i < varsFor.Length; i++)
         {
             FieldCatalog.FieldDefinition definition = varsFor[i];
-            string key = definition.method_7();
+            string key = definition.GetLayerFieldName();
             if (fieldKeys.ContainsKey(key))
             {
                 fieldKeys.Remove(key);
@@ -579,13 +579,13 @@ internal class LayerAreaCalculator
                 if (!formMain.IsEpanetEngine() || (varsFor != PcswmmResultUpdater.GetLinkColumns()) || PcswmmVectorLayer.IsFieldVisible(typeNumFromLyrName, i))
                 {
                     string fieldValue = AppHelpers.GetShapeFieldString(shape, key);
-                    string units = definition.string_5[typenum];
+                    string units = definition.Suffixes[typenum];
                     // Units are wrapped in parentheses unless the unit text already ends with one.
                     if (!String.IsNullOrEmpty(units) && units[units.Length - 1] != ')')
                     {
                         units = " (" + units + ")";
                     }
-                    CustomPropertyItem item = new CustomPropertyItem(definition.string_0 + units, key, type, text, definition.string_4 + units, fieldValue, true);
+                    CustomPropertyItem item = new CustomPropertyItem(definition.CaptionText + units, key, type, text, definition.DescriptionText + units, fieldValue, true);
                     customProperty.Properties.Add(item);
                 }
             }
@@ -613,14 +613,14 @@ internal class LayerAreaCalculator
                 list.Add(LayerAreaCalculator.GetImperviousAreaField());
                 list.Add(LayerAreaCalculator.GetUnitFlowField());
                 string text = formMain.HydraulicPanel.method_138();
-                LayerAreaCalculator.GetUnitFlowField().method_13(" (" + text + "/" + LayerAreaCalculator.GetTotalConservedAreaField().method_15(formMain.GetProject().UnitSystem) + ")");
+                LayerAreaCalculator.GetUnitFlowField().WithSameUnits(" (" + text + "/" + LayerAreaCalculator.GetTotalConservedAreaField().GetUnitName(formMain.GetProject().UnitSystem) + ")");
                 if (flag)
                 {
-                    LayerAreaCalculator.GetUnitFlowField().method_9(LayerAreaCalculator.defaultUnitFlowName);
+                    LayerAreaCalculator.GetUnitFlowField().WithDescriptionText(LayerAreaCalculator.defaultUnitFlowName);
                 }
                 else
                 {
-                    LayerAreaCalculator.GetUnitFlowField().method_9(LayerAreaCalculator.alternateUnitFlowName);
+                    LayerAreaCalculator.GetUnitFlowField().WithDescriptionText(LayerAreaCalculator.alternateUnitFlowName);
                 }
             }
         }

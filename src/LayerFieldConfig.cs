@@ -2322,7 +2322,7 @@ internal class LayerFieldConfig
     tfield.DefDigits = 3;
     tfield.FracDigits = 3;
     // The rim elevation, which AssignDefaultExpressions computes from Depth or Depth from it.
-    FieldCatalog.FieldDefinition rimField = FieldCatalog.smethod_34();
+    FieldCatalog.FieldDefinition rimField = FieldCatalog.GetRimElevationDefinition();
     units = rimField.Units[unitIndex];
     description = string.Format(rimField.Description, (object) AppConstants.DisplayLabels()[layerIndex].ToLower()) + units + ".";
     tfield = this.AddOrUpdateField(rimField.Name, rimField.LongName, description, units, category);

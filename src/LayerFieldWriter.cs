@@ -202,7 +202,7 @@ internal class LayerFieldWriter
         // get each attribute to update by index on the vectorLayer
         for (var i = 0; i < array.Length; i++)
         {
-            array[i] = new FieldBinding2 { FieldName = allFields[i].string_1, LayerField = PCSWMM.LyrProp.TField.smethod_0(vectorLayer, allFields[i].string_1) };
+            array[i] = new FieldBinding2 { FieldName = allFields[i].ShortName, LayerField = PCSWMM.LyrProp.TField.smethod_0(vectorLayer, allFields[i].ShortName) };
 
             int index;
             bool useAbs;
@@ -225,10 +225,10 @@ internal class LayerFieldWriter
     }
     private bool TryFindFunction(FieldCatalog.FieldDefinition item, string netWorkType, out int index, out bool useAbs)
     {
-        useAbs = item.method_0();
+        useAbs = item.IsAbsoluteValue();
 
         index = -1; // can't be found.
-        var value = item.string_0;
+        var value = item.CaptionText;
         if (useAbs)
         {
             // The definition's string_0 is treated as wrapped when method_0 is true: one leading

@@ -170,14 +170,14 @@ internal class LayerImportEntry
 		{
 			return;
 		}
-		List<ReportField> list = item.GetFieldMappings();
-		for (int i = 0; i < list.Count; i++)
+		List<ReportField> mappings = item.GetFieldMappings();
+		for (int i = 0; i < mappings.Count; i++)
 		{
-			string key = list[i].FieldName;
+			string key = mappings[i].FieldName;
 			if (fieldMap.ContainsKey(key))
 			{
 				fieldMap.TryGetValue(key, out var value);
-				list[i].Expression = value;
+				mappings[i].Expression = value;
 			}
 		}
 	}
@@ -220,11 +220,11 @@ internal class LayerImportEntry
 	{
 		// Field lines are numbered from 1 in dictionary order, e.g. "Field1=Name\tExpr"; the
 		// number is ignored on read.
-		int num = 1;
+		int fieldNumber = 1;
 		foreach (KeyValuePair<string, string> item in fieldMap)
 		{
-			writer.WriteLine("Field" + num + "=" + item.Key + "\t" + item.Value);
-			num++;
+			writer.WriteLine("Field" + fieldNumber + "=" + item.Key + "\t" + item.Value);
+			fieldNumber++;
 		}
 	}
 
@@ -304,17 +304,17 @@ internal class LayerImportEntry
 	/// </summary>
 	private void ReadFieldLine(string line)
 	{
-		int num = line.IndexOf('=');
-		if (num <= 0)
+		int equalsIndex = line.IndexOf('=');
+		if (equalsIndex <= 0)
 		{
 			return;
 		}
-		line = line.Substring(num + 1);
-		num = line.IndexOf('\t');
-		if (num > 0)
+		line = line.Substring(equalsIndex + 1);
+		equalsIndex = line.IndexOf('\t');
+		if (equalsIndex > 0)
 		{
-			string key = line.Substring(0, num);
-			string value = line.Substring(num + 1);
+			string key = line.Substring(0, equalsIndex);
+			string value = line.Substring(equalsIndex + 1);
 			if (!fieldMap.ContainsKey(key))
 			{
 				fieldMap.Add(key, value);
@@ -348,11 +348,11 @@ internal class LayerImportEntry
 	/// </summary>
 	internal string GetTableName()
 	{
-		string text = GetSourceLayer();
-		if (!string.IsNullOrEmpty(GetLayerPrefix()) && text.StartsWith(GetLayerPrefix()))
+		string tableName = GetSourceLayer();
+		if (!string.IsNullOrEmpty(GetLayerPrefix()) && tableName.StartsWith(GetLayerPrefix()))
 		{
-			text = text.Substring(GetLayerPrefix().Length);
+			tableName = tableName.Substring(GetLayerPrefix().Length);
 		}
-		return text;
+		return tableName;
 	}
 }

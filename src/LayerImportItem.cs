@@ -217,9 +217,9 @@ internal partial class LayerImportItem
 		}
 		else
 		{
-			FieldCatalog.smethod_74(TargetLayer, ref targetFields, false);
-			FieldCatalog.smethod_74(TargetLayer, ref modelFields, true);
-			FieldCatalog.smethod_77(GetLayerIndex(), ref fieldDescriptions);
+			FieldCatalog.GetLayerFieldNames(TargetLayer, ref targetFields, false);
+			FieldCatalog.GetLayerFieldNames(TargetLayer, ref modelFields, true);
+			FieldCatalog.GetFieldUnits(GetLayerIndex(), ref fieldDescriptions);
 		}
 		// The target's own fields (a user layer's, or one just added with "+") are offered too,
 		// except the model fields (listed above, computed, or left out below), the expression
@@ -266,21 +266,21 @@ internal partial class LayerImportItem
 	{
 		// By caption and by name: without its caption text the field goes by its name.
 		RemoveField(ControlRulesProperty.GetControlRulesItem());
-		string text;
+		string fieldName;
 		if (formMain.IsSwmmEngine() && GetLayerIndex() == 5)
 		{
-			text = FieldCatalog.smethod_47()[28].string_0;
-			if (targetFields.ContainsKey(text))
+			fieldName = FieldCatalog.ConduitFields()[28].CaptionText;
+			if (targetFields.ContainsKey(fieldName))
 			{
-				targetFields.Remove(text);
+				targetFields.Remove(fieldName);
 			}
 		}
 		if (formMain.IsEpanetEngine())
 		{
-			text = SimpleRuleManager.GetRuleInfo().string_0;
-			if (targetFields.ContainsKey(text))
+			fieldName = SimpleRuleManager.GetRuleInfo().CaptionText;
+			if (targetFields.ContainsKey(fieldName))
 			{
-				targetFields.Remove(text);
+				targetFields.Remove(fieldName);
 			}
 		}
 	}
@@ -296,28 +296,28 @@ internal partial class LayerImportItem
 		{
 			targetFields.Remove(Localizer2.GetLocalizedString("346"));
 			targetFields.Remove(Localizer2.GetLocalizedString("347"));
-			FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_35()[8];
+			FieldCatalog.FieldDefinition definition = FieldCatalog.GetJunctionFields()[8];
 			RemoveField(definition);
-			RemoveField(FieldCatalog.smethod_34());
-			Dictionary<string, string> dictionary = targetFields;
+			RemoveField(FieldCatalog.GetRimElevationDefinition());
+			Dictionary<string, string> previousFields = targetFields;
 			// A new dictionary is built because Dictionary cannot insert entries at a chosen
 			// position. Re-adding in enumeration order is the only way here to place entries after
 			// a given key.
 			targetFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-			foreach (KeyValuePair<string, string> item in dictionary)
+			foreach (KeyValuePair<string, string> item in previousFields)
 			{
 				if (!targetFields.ContainsKey(item.Key))
 				{
 					targetFields.Add(item.Key, item.Value);
 					if (AppHelpers.EqualsIgnoreCaseTrimmed(item.Value, "InvertElev"))
 					{
-						string rimField = FieldCatalog.smethod_34().string_0;
+						string rimField = FieldCatalog.GetRimElevationDefinition().CaptionText;
 						// Add throws if the key is already there. RemoveField above has just taken
 						// out both the label and the name, so the key is missing at this point.
 						targetFields.Add(rimField, "RimElev");
 						if (layerIndex != 2)
 						{
-							targetFields.Add(definition.string_0, definition.string_1);
+							targetFields.Add(definition.CaptionText, definition.ShortName);
 						}
 					}
 				}
@@ -335,13 +335,13 @@ internal partial class LayerImportItem
 	/// </summary>
 	private void RemoveField(FieldCatalog.FieldDefinition definition)
 	{
-		if (targetFields.ContainsKey(definition.string_0))
+		if (targetFields.ContainsKey(definition.CaptionText))
 		{
-			targetFields.Remove(definition.string_0);
+			targetFields.Remove(definition.CaptionText);
 		}
-		if (targetFields.ContainsKey(definition.string_1))
+		if (targetFields.ContainsKey(definition.ShortName))
 		{
-			targetFields.Remove(definition.string_1);
+			targetFields.Remove(definition.ShortName);
 		}
 	}
 
@@ -353,29 +353,29 @@ internal partial class LayerImportItem
 	private void RemoveAreaFields()
 	{
 		// X and Y go by caption, or by name where the caption text is absent.
-		RemoveField(FieldCatalog.smethod_30()[1]);
-		RemoveField(FieldCatalog.smethod_30()[2]);
+		RemoveField(FieldCatalog.GetSubcatchmentFields()[1]);
+		RemoveField(FieldCatalog.GetSubcatchmentFields()[2]);
 		if (layerIndex == 0 && formMain.IsSwmmEngine())
 		{
-			RemoveField(FieldCatalog.smethod_30()[24]);
-			RemoveField(FieldCatalog.smethod_30()[23]);
-			FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_30()[8];
+			RemoveField(FieldCatalog.GetSubcatchmentFields()[24]);
+			RemoveField(FieldCatalog.GetSubcatchmentFields()[23]);
+			FieldCatalog.FieldDefinition definition = FieldCatalog.GetSubcatchmentFields()[8];
 			RemoveField(definition);
-			RemoveField(FieldCatalog.smethod_30()[51]);
-			Dictionary<string, string> dictionary = targetFields;
+			RemoveField(FieldCatalog.GetSubcatchmentFields()[51]);
+			Dictionary<string, string> previousFields = targetFields;
 			targetFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-			foreach (KeyValuePair<string, string> item in dictionary)
+			foreach (KeyValuePair<string, string> item in previousFields)
 			{
 				if (!targetFields.ContainsKey(item.Key))
 				{
 					targetFields.Add(item.Key, item.Value);
 					if (AppHelpers.EqualsIgnoreCaseTrimmed(item.Value, "Area"))
 					{
-						targetFields.Add(definition.string_0, definition.string_1);
+						targetFields.Add(definition.CaptionText, definition.ShortName);
 						// The second definition is fetched again because definition 51 was removed
 						// before the rebuild. It is placed right after definition 8.
-						definition = FieldCatalog.smethod_30()[51];
-						targetFields.Add(definition.string_0, definition.string_1);
+						definition = FieldCatalog.GetSubcatchmentFields()[51];
+						targetFields.Add(definition.CaptionText, definition.ShortName);
 					}
 				}
 			}
@@ -390,7 +390,7 @@ internal partial class LayerImportItem
 	private void RemoveExistingFields()
 	{
 		Dictionary<string, string> excluded = null;
-		FieldCatalog.smethod_82(TargetLayer, ref excluded);
+		FieldCatalog.GetReadOnlyFieldNames(TargetLayer, ref excluded);
 		// This assumes smethod_82 always fills excluded. If it stays null, this throws, and the
 		// empty catch in BuildTargetFields skips the removals that follow.
 		foreach (string item in excluded.Keys)
@@ -399,14 +399,14 @@ internal partial class LayerImportItem
 		}
 		for (int i = 0; i < cachedFields.Count; i++)
 		{
-			string text = cachedFields[i].LongName;
-			if (string.IsNullOrEmpty(text))
+			string fieldName = cachedFields[i].LongName;
+			if (string.IsNullOrEmpty(fieldName))
 			{
-				text = cachedFields[i].Name;
+				fieldName = cachedFields[i].Name;
 			}
-			if (targetFields.ContainsKey(text))
+			if (targetFields.ContainsKey(fieldName))
 			{
-				targetFields.Remove(text);
+				targetFields.Remove(fieldName);
 			}
 		}
 	}
@@ -423,7 +423,7 @@ internal partial class LayerImportItem
 			ReportField item = CreateMapping(AppendDescription(field.Key), owner.NoMatchValue, field.Value);
 			// If no key matches, nameMappingIndex keeps its previous value, because
 			// RefreshMappings does not reset it to -1.
-			// Without its caption text the name field goes by its attribute name (FieldCatalog.smethod_74).
+			// Without its caption text the name field goes by its attribute name (FieldCatalog.GetLayerFieldNames).
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(string.IsNullOrEmpty(owner.ConfirmationText) ? "Name" : owner.ConfirmationText, field.Key))
 			{
 				nameMappingIndex = fieldMappings.Count;
@@ -476,16 +476,16 @@ internal partial class LayerImportItem
 		}
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
-			bool flag = true;
+			bool inSelection = true;
 			if (filterToSelection && selectionFilter != null && selectionFilter.Count > 0)
 			{
 				string fieldName = fieldMappings[i].FieldName;
 				if (!selectionFilter.ContainsKey(fieldName))
 				{
-					flag = false;
+					inSelection = false;
 				}
 			}
-			if (flag)
+			if (inSelection)
 			{
 				fieldMappings[i].Expression = owner.NoMatchValue;
 			}
@@ -498,14 +498,14 @@ internal partial class LayerImportItem
 	/// </summary>
 	internal void ImportRows(DataTable table, double step, StringBuilder log)
 	{
-		string text;
+		string layerName;
 		if (isProjectLayer)
 		{
-			text = formMain.GetLongNameAt(GetLayerIndex());
+			layerName = formMain.GetLongNameAt(GetLayerIndex());
 		}
 		else
 		{
-			text = ((TGIS_Layer)TargetLayer).Name;
+			layerName = ((TGIS_Layer)TargetLayer).Name;
 		}
 		if (table == null || table.Rows.Count == 0)
 		{
@@ -535,25 +535,25 @@ internal partial class LayerImportItem
 		{
 			ClearTargetLayer();
 		}
-		bool flag = HasIdColumn();
+		bool hasId = HasIdColumn();
 		// num starts as the mapping index of the name field and is replaced by its source column
 		// index. If that column is missing, flag is cleared so num is not used to index row values
 		// below.
-		int num = GetXFieldIndex();
-		if (flag)
+		int idColumn = GetXFieldIndex();
+		if (hasId)
 		{
 			if (columnIndexes.ContainsKey(idColumnName))
 			{
-				columnIndexes.TryGetValue(idColumnName, out num);
+				columnIndexes.TryGetValue(idColumnName, out idColumn);
 			}
 			else
 			{
-				Report(string.Format(Localizer2.GetLocalizedString("378"), idColumnName, text));
-				flag = false;
+				Report(string.Format(Localizer2.GetLocalizedString("378"), idColumnName, layerName));
+				hasId = false;
 			}
 		}
 		HasImported = true;
-		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("356"), text), table.Rows.Count, false);
+		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("356"), layerName), table.Rows.Count, false);
 		existingFields = FormImport.GetIdFields(TargetLayer);
 		cachedFields = LayerFieldConfig.GetCachedFields(TargetLayer);
 		BuildRowMappings();
@@ -564,36 +564,36 @@ internal partial class LayerImportItem
 			// when no ID column is mapped, is reported and does not create a shape.
 			if (Options.IsHidden)
 			{
-				if (flag)
+				if (hasId)
 				{
-					string text2 = itemArray[num].ToString();
-					text2 = text2.Trim();
+					string updateId = itemArray[idColumn].ToString();
+					updateId = updateId.Trim();
 					// Strips one leading and one trailing quote, then trims again. For example, "
 					// 'J 1' " becomes "J 1", and the separator step below then turns it into
 					// "J_1".
-					if (text2.StartsWith("'") || text2.StartsWith("\""))
+					if (updateId.StartsWith("'") || updateId.StartsWith("\""))
 					{
-						text2 = text2.Substring(1);
+						updateId = updateId.Substring(1);
 					}
-					if (text2.EndsWith("'") || text2.EndsWith("\""))
+					if (updateId.EndsWith("'") || updateId.EndsWith("\""))
 					{
-						text2 = text2.Substring(0, text2.Length - 1);
+						updateId = updateId.Substring(0, updateId.Length - 1);
 					}
-					text2 = text2.Trim();
-					if (AppHelpers.ContainsSeparatorChars(text2))
+					updateId = updateId.Trim();
+					if (AppHelpers.ContainsSeparatorChars(updateId))
 					{
-						text2 = AppHelpers.ReplaceSeparatorsWithUnderscore(text2);
+						updateId = AppHelpers.ReplaceSeparatorsWithUnderscore(updateId);
 					}
 					// A changed ID is written back into the row copy, so mappings that read the ID
 					// column pick up the cleaned value.
-					if (!AppHelpers.EqualsIgnoreCaseTrimmed(text2, itemArray[num].ToString()))
+					if (!AppHelpers.EqualsIgnoreCaseTrimmed(updateId, itemArray[idColumn].ToString()))
 					{
-						Report(string.Format(Localizer2.GetLocalizedString("379"), itemArray[num], text2));
-						itemArray[num] = text2;
+						Report(string.Format(Localizer2.GetLocalizedString("379"), itemArray[idColumn], updateId));
+						itemArray[idColumn] = updateId;
 					}
-					if (text2 != "")
+					if (updateId != "")
 					{
-						UpdateFromRow(itemArray, text2, flag);
+						UpdateFromRow(itemArray, updateId, hasId);
 					}
 					else
 					{
@@ -606,42 +606,42 @@ internal partial class LayerImportItem
 					Report(string.Format(Localizer2.GetLocalizedString("381"), SourceYColumn));
 				}
 			}
-			else if (flag)
+			else if (hasId)
 			{
-				string text2 = itemArray[num].ToString();
-				text2 = text2.Trim();
-				if (text2.StartsWith("'") || text2.StartsWith("\""))
+				string rowId = itemArray[idColumn].ToString();
+				rowId = rowId.Trim();
+				if (rowId.StartsWith("'") || rowId.StartsWith("\""))
 				{
-					text2 = text2.Substring(1);
+					rowId = rowId.Substring(1);
 				}
-				if (text2.EndsWith("'") || text2.EndsWith("\""))
+				if (rowId.EndsWith("'") || rowId.EndsWith("\""))
 				{
-					text2 = text2.Substring(0, text2.Length - 1);
+					rowId = rowId.Substring(0, rowId.Length - 1);
 				}
-				text2 = text2.Trim();
-				if (AppHelpers.ContainsSeparatorChars(text2))
+				rowId = rowId.Trim();
+				if (AppHelpers.ContainsSeparatorChars(rowId))
 				{
-					text2 = AppHelpers.ReplaceSeparatorsWithUnderscore(text2);
+					rowId = AppHelpers.ReplaceSeparatorsWithUnderscore(rowId);
 				}
-				if (!AppHelpers.EqualsIgnoreCaseTrimmed(text2, itemArray[num].ToString()))
+				if (!AppHelpers.EqualsIgnoreCaseTrimmed(rowId, itemArray[idColumn].ToString()))
 				{
-					Report(string.Format(Localizer2.GetLocalizedString("379"), itemArray[num], text2));
-					itemArray[num] = text2;
+					Report(string.Format(Localizer2.GetLocalizedString("379"), itemArray[idColumn], rowId));
+					itemArray[idColumn] = rowId;
 				}
-				if (text2 != "")
+				if (rowId != "")
 				{
-					UpdateFromRow(itemArray, text2, flag);
+					UpdateFromRow(itemArray, rowId, hasId);
 				}
 				else
 				{
 					// A row whose ID is empty after cleaning is created as a new shape, so names
 					// are assigned later by AssignDefaultNames.
-					CreateFromRow(itemArray, flag);
+					CreateFromRow(itemArray, hasId);
 				}
 			}
 			else
 			{
-				CreateFromRow(itemArray, flag);
+				CreateFromRow(itemArray, hasId);
 			}
 			progress.Increment(0);
 		}
@@ -657,10 +657,10 @@ internal partial class LayerImportItem
 	/// </summary>
 	internal bool SetSourceLayer(LayerImportEntry entry)
 	{
-		TGIS_LayerVector tGIS_LayerVector = formMain.tgis_ViewerWnd_0.Get(entry.GetSourceLayer()) as TGIS_LayerVector;
-		if (tGIS_LayerVector != null)
+		TGIS_LayerVector sourceLayer = formMain.tgis_ViewerWnd_0.Get(entry.GetSourceLayer()) as TGIS_LayerVector;
+		if (sourceLayer != null)
 		{
-			return AssignSourceLayer(tGIS_LayerVector);
+			return AssignSourceLayer(sourceLayer);
 		}
 		return SetSourceFromPath(entry.GetLayerPath(), entry.GetTableName(), true);
 	}
@@ -679,11 +679,11 @@ internal partial class LayerImportItem
 		BuildActiveMappings(errors);
 		if (SourceLayer != null && TargetLayer != null && !((TGIS_Layer)TargetLayer).CS.IsSame(((TGIS_Layer)SourceLayer).CS))
 		{
-			string text = string.Format(Localizer2.GetLocalizedString("2664"), ((TGIS_Layer)TargetLayer).Name, formMain.FormatCsStatus(((TGIS_Layer)TargetLayer).CS));
-			warnings.AppendLine(text);
-			text = Localizer2.GetLocalizedString("8990");
-			text = string.Format(text, ((TGIS_Layer)SourceLayer).Name, formMain.FormatCsStatus(((TGIS_Layer)SourceLayer).CS));
-			warnings.AppendLine(text);
+			string message = string.Format(Localizer2.GetLocalizedString("2664"), ((TGIS_Layer)TargetLayer).Name, formMain.FormatCsStatus(((TGIS_Layer)TargetLayer).CS));
+			warnings.AppendLine(message);
+			message = Localizer2.GetLocalizedString("8990");
+			message = string.Format(message, ((TGIS_Layer)SourceLayer).Name, formMain.FormatCsStatus(((TGIS_Layer)SourceLayer).CS));
+			warnings.AppendLine(message);
 			warnings.AppendLine();
 		}
 	}
@@ -727,21 +727,21 @@ internal partial class LayerImportItem
 	/// </summary>
 	private void ImportFromLayer(TGIS_LayerVector source)
 	{
-		bool flag = HasIdColumn();
-		List<long> list = AppHelpers.GetAllShapeIds(source);
-		int num = list.Count;
-		if (num == 0)
+		bool hasId = HasIdColumn();
+		List<long> ids = AppHelpers.GetAllShapeIds(source);
+		int count = ids.Count;
+		if (count == 0)
 		{
 			return;
 		}
-		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("356"), ((TGIS_Layer)TargetLayer).Name), num, false);
+		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("356"), ((TGIS_Layer)TargetLayer).Name), count, false);
 		// Must run after HasIdColumn, which sets idColumnName, the value this method compares
 		// against.
 		FindIdMapping();
 		cachedFields = LayerFieldConfig.GetCachedFields(TargetLayer);
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < ids.Count; i++)
 		{
-			TGIS_Shape shape = source.GetShape(list[i]);
+			TGIS_Shape shape = source.GetShape(ids[i]);
 			if (shape != null)
 			{
 				// The editable copy lets mappings write to the source shape's fields without an
@@ -749,12 +749,12 @@ internal partial class LayerImportItem
 				shape = shape.MakeEditable();
 				if (Options.IsHidden)
 				{
-					if (flag)
+					if (hasId)
 					{
-						string text = GetShapeId(shape);
-						if (text != "")
+						string updateId = GetShapeId(shape);
+						if (updateId != "")
 						{
-							UpdateFromShape(shape, text);
+							UpdateFromShape(shape, updateId);
 						}
 						else
 						{
@@ -766,12 +766,12 @@ internal partial class LayerImportItem
 						report.AppendLine(string.Format(Localizer2.GetLocalizedString("359"), ((TGIS_Layer)source).Name));
 					}
 				}
-				else if (flag)
+				else if (hasId)
 				{
-					string text = GetShapeId(shape);
-					if (text != "")
+					string shapeId = GetShapeId(shape);
+					if (shapeId != "")
 					{
-						UpdateFromShape(shape, text);
+						UpdateFromShape(shape, shapeId);
 					}
 					else
 					{
@@ -847,9 +847,9 @@ internal partial class LayerImportItem
 		{
 			bool isShapefile = TargetLayer is TGIS_LayerSHP;
 			Dictionary<string, int> targetIndexes = LayerUtils.GetFieldIndexMap(TargetLayer);
-			Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(SourceLayer);
+			Dictionary<string, int> sourceIndexes = LayerUtils.GetFieldIndexMap(SourceLayer);
 			LayerFieldConfig sourceConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(SourceLayer);
-			foreach (KeyValuePair<string, int> item in dictionary)
+			foreach (KeyValuePair<string, int> item in sourceIndexes)
 			{
 				if (!targetIndexes.ContainsKey(item.Key))
 				{
@@ -858,8 +858,8 @@ internal partial class LayerImportItem
 					// present.
 					if (isShapefile && item.Key.Length > 10)
 					{
-						string text = item.Key.Substring(0, 10);
-						if (targetIndexes.ContainsKey(text))
+						string shortName = item.Key.Substring(0, 10);
+						if (targetIndexes.ContainsKey(shortName))
 						{
 							continue;
 						}
@@ -927,18 +927,18 @@ internal partial class LayerImportItem
 
 	private ReportField CreateMapping(string label, string expression, string fieldName)
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool isX = false;
+		bool isY = false;
 		if (isNodeLayer)
 		{
 			// Node X and Y fields are flagged so that ApplyRowMappings moves the point when either
 			// of them changes.
-			flag = fieldName == "X";
-			flag2 = fieldName == "Y";
+			isX = fieldName == "X";
+			isY = fieldName == "Y";
 		}
 		ReportField mapping = new ReportField(label, expression, fieldName, TargetLayer);
-		mapping.IsSorted2 = flag;
-		mapping.IsGrouped2 = flag2;
+		mapping.IsSorted2 = isX;
+		mapping.IsGrouped2 = isY;
 		return mapping;
 	}
 
@@ -955,7 +955,7 @@ internal partial class LayerImportItem
 			{
 				return;
 			}
-			List<long> list = AppHelpers.GetAllShapeIds(TargetLayer);
+			List<long> ids = AppHelpers.GetAllShapeIds(TargetLayer);
 			if (isProjectLayer)
 			{
 				formMain.struct37_0[GetLayerIndex()].method_6(false);
@@ -966,9 +966,9 @@ internal partial class LayerImportItem
 			{
 				formMain.method_11().ClearShapes();
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < ids.Count; i++)
 			{
-				TargetLayer.Delete(list[i]);
+				TargetLayer.Delete(ids[i]);
 			}
 		}
 		catch (Exception exception)
@@ -1015,18 +1015,18 @@ internal partial class LayerImportItem
 	/// </summary>
 	private TGIS_LayerVector OpenSourceLayer(string path, string layerName)
 	{
-		TGIS_LayerVector tGIS_LayerVector = null;
+		TGIS_LayerVector result = null;
 		string extension = Path.GetExtension(path);
 		if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".gdb"))
 		{
 			FileGdbLayerLoader.OpenLayer(path, layerName);
 			TGIS_Layer gdbLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, layerName);
-			TGIS_LayerVector tGIS_LayerVector2 = gdbLayer as TGIS_LayerVector;
-			if (tGIS_LayerVector2 != null)
+			TGIS_LayerVector gdbVector = gdbLayer as TGIS_LayerVector;
+			if (gdbVector != null)
 			{
-				tGIS_LayerVector = tGIS_LayerVector2;
+				result = gdbVector;
 			}
-			return tGIS_LayerVector;
+			return result;
 		}
 		if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".gpkg"))
 		{
@@ -1042,29 +1042,29 @@ internal partial class LayerImportItem
 			formMain.OpenSqlLayer(path, owner);
 			return null;
 		}
-		TGIS_Layer tGIS_Layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(path), path);
+		TGIS_Layer layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(path), path);
 		// If a layer with the same name already exists, it is reused only when it comes from the
 		// same path. Otherwise the import is refused.
-		if (!formMain.ResolveLayerDuplicate(ref tGIS_Layer))
+		if (!formMain.ResolveLayerDuplicate(ref layer))
 		{
-			TGIS_LayerVector tGIS_LayerVector3 = formMain.tgis_ViewerWnd_0.Get(tGIS_Layer.Name) as TGIS_LayerVector;
-			if (tGIS_LayerVector3 != null && ((TGIS_Layer)tGIS_LayerVector3).Path == path)
+			TGIS_LayerVector existing = formMain.tgis_ViewerWnd_0.Get(layer.Name) as TGIS_LayerVector;
+			if (existing != null && ((TGIS_Layer)existing).Path == path)
 			{
-				return tGIS_LayerVector3;
+				return existing;
 			}
-			FormMain.AppendMessage(string.Format(Localizer2.GetLocalizedString("228"), tGIS_Layer.Name));
+			FormMain.AppendMessage(string.Format(Localizer2.GetLocalizedString("228"), layer.Name));
 			return null;
 		}
-		TGIS_LayerVector tGIS_LayerVector4 = tGIS_Layer as TGIS_LayerVector;
-		if (tGIS_LayerVector4 != null)
+		TGIS_LayerVector vectorLayer = layer as TGIS_LayerVector;
+		if (vectorLayer != null)
 		{
-			tGIS_LayerVector = tGIS_LayerVector4;
+			result = vectorLayer;
 		}
-		if (tGIS_LayerVector != null)
+		if (result != null)
 		{
-			formMain.AddLayerWithRefresh(tGIS_LayerVector, false);
+			formMain.AddLayerWithRefresh(result, false);
 		}
-		return tGIS_LayerVector;
+		return result;
 	}
 
 	private TGIS_LayerVector OpenGpkgSource(string path, string layerName)
@@ -1073,20 +1073,20 @@ internal partial class LayerImportItem
 		// (spaces as underscores) is chosen, and the first layer if none matches.
 		if (string.IsNullOrEmpty(layerName))
 		{
-			List<string> list = new GpkgLayerImporter(path).GetLayerNames();
-			string text = ((TGIS_Layer)TargetLayer).Name;
-			if (text.IndexOf(' ') > 0)
+			List<string> layerNames = new GpkgLayerImporter(path).GetLayerNames();
+			string targetName = ((TGIS_Layer)TargetLayer).Name;
+			if (targetName.IndexOf(' ') > 0)
 			{
-				text = text.Replace(' ', '_');
+				targetName = targetName.Replace(' ', '_');
 			}
-			if (list.Count > 0)
+			if (layerNames.Count > 0)
 			{
-				int num = list.IndexOf(text);
-				if (num < 0)
+				int layerIndex = layerNames.IndexOf(targetName);
+				if (layerIndex < 0)
 				{
-					num = 0;
+					layerIndex = 0;
 				}
-				layerName = list[num];
+				layerName = layerNames[layerIndex];
 			}
 		}
 		ArmLayerController.ReplaceSpacesInLayerName(ref layerName);
@@ -1167,24 +1167,24 @@ internal partial class LayerImportItem
 	/// </summary>
 	internal void RebindMappings()
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+		Dictionary<string, string> columns = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 		foreach (string key in columnIndexes.Keys)
 		{
-			dictionary.Add(key, key);
+			columns.Add(key, key);
 		}
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
 			ReportField mapping = fieldMappings[i];
-			string text;
-			if (dictionary.ContainsKey(mapping.FieldName))
+			string column;
+			if (columns.ContainsKey(mapping.FieldName))
 			{
-				dictionary.TryGetValue(mapping.FieldName, out text);
-				mapping.Expression = text;
+				columns.TryGetValue(mapping.FieldName, out column);
+				mapping.Expression = column;
 			}
-			else if (dictionary.ContainsKey(mapping.Label))
+			else if (columns.ContainsKey(mapping.Label))
 			{
-				dictionary.TryGetValue(mapping.Label, out text);
-				mapping.Expression = text;
+				columns.TryGetValue(mapping.Label, out column);
+				mapping.Expression = column;
 			}
 			else
 			{
@@ -1293,11 +1293,11 @@ internal partial class LayerImportItem
 		bool result = false;
 		if (GetXFieldIndex() >= 0 && GetXFieldIndex() < fieldMappings.Count)
 		{
-			string text = fieldMappings[GetXFieldIndex()].Expression;
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, owner.NoMatchValue))
+			string idColumn = fieldMappings[GetXFieldIndex()].Expression;
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(idColumn, owner.NoMatchValue))
 			{
 				result = true;
-				idColumnName = text;
+				idColumnName = idColumn;
 			}
 		}
 		return result;
@@ -1374,10 +1374,10 @@ internal partial class LayerImportItem
 			result = null;
 			// Single quotes are doubled for the query. Zero matches, or more than one, leave the
 			// result null, so an ambiguous ID creates a new shape.
-			List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(TargetLayer, string.Format("{0}='{1}'", nameFieldName, id.Replace("'", "''")));
-			if (list.Count == 1)
+			List<long> ids = VectorLayerExtensions.GetShapeIdsByExpression(TargetLayer, string.Format("{0}='{1}'", nameFieldName, id.Replace("'", "''")));
+			if (ids.Count == 1)
 			{
-				result = TargetLayer.GetShape(list[0]);
+				result = TargetLayer.GetShape(ids[0]);
 				result = result.MakeEditable();
 			}
 		}
@@ -1390,17 +1390,17 @@ internal partial class LayerImportItem
 		{
 			// Shape creation is retried with the default dimension, and then with the source's
 			// shape type.
-			TGIS_Shape tGIS_Shape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType);
-			if (tGIS_Shape == null)
+			TGIS_Shape createdShape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType);
+			if (createdShape == null)
 			{
-				tGIS_Shape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType, TargetLayer.DefaultDimension);
+				createdShape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType, TargetLayer.DefaultDimension);
 			}
-			if (tGIS_Shape == null)
+			if (createdShape == null)
 			{
-				tGIS_Shape = TargetLayer.CreateShape(sourceShape.ShapeType);
+				createdShape = TargetLayer.CreateShape(sourceShape.ShapeType);
 			}
-			formMain.gclass27_0.CopyShapeGeometry(sourceShape, ref tGIS_Shape, false);
-			TGIS_Shape newShape = tGIS_Shape.MakeEditable();
+			formMain.gclass27_0.CopyShapeGeometry(sourceShape, ref createdShape, false);
+			TGIS_Shape newShape = createdShape.MakeEditable();
 			bool reportChanges;
 			if (!isProjectLayer && !isArmLayer)
 			{
@@ -1418,18 +1418,18 @@ internal partial class LayerImportItem
 			}
 			ApplyShapeMappings(sourceShape, newShape, reportChanges, cachedFields);
 			CreatedCount++;
-			string text;
+			string newName;
 			if (nameFieldName != null)
 			{
-				text = AppHelpers.GetShapeFieldString(newShape, nameFieldName);
+				newName = AppHelpers.GetShapeFieldString(newShape, nameFieldName);
 			}
 			else
 			{
-				text = null;
+				newName = null;
 			}
-			if (text != null && text != "")
+			if (newName != null && newName != "")
 			{
-				Report(string.Format(createdFormat, text, ((TGIS_Layer)TargetLayer).Name));
+				Report(string.Format(createdFormat, newName, ((TGIS_Layer)TargetLayer).Name));
 			}
 		}
 		catch (Exception ex)
@@ -1530,52 +1530,52 @@ internal partial class LayerImportItem
 	private bool ApplyValue(TGIS_Shape shape, ReportField mapping, string value, bool reportChanges, bool hasName, string name, ref bool headerWritten)
 	{
 		bool result = false;
-		string text = mapping.FieldName;
-		string text2 = AppHelpers.GetShapeFieldString(shape, text);
+		string fieldName = mapping.FieldName;
+		string currentValue = AppHelpers.GetShapeFieldString(shape, fieldName);
 		if (mapping.IsIncluded2 && AppHelpers.ContainsSeparatorChars(value))
 		{
-			string text3 = AppHelpers.ReplaceSeparatorsWithUnderscore(value);
+			string cleanedValue = AppHelpers.ReplaceSeparatorsWithUnderscore(value);
 			if (reportChanges)
 			{
-				Report(string.Format(renamedFormat, text, value, mapping.Expression, text3));
+				Report(string.Format(renamedFormat, fieldName, value, mapping.Expression, cleanedValue));
 			}
-			value = text3;
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "Name"))
+			value = cleanedValue;
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name"))
 			{
 				name = value;
 			}
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "TAG") && AppHelpers.ContainsSeparatorChars(value))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "TAG") && AppHelpers.ContainsSeparatorChars(value))
 		{
-			string text3 = AppHelpers.ReplaceSeparatorsWithUnderscore(value);
-			value = text3;
+			string cleanedTag = AppHelpers.ReplaceSeparatorsWithUnderscore(value);
+			value = cleanedTag;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(text2, value))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(currentValue, value))
 		{
 			// Even when the value is unchanged, the style is still applied to the model object.
 			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.method_8())
 			{
-				formMain.ModelBridge.UpdatePage(GetLayerIndex(), text, name, Options.Style);
+				formMain.ModelBridge.UpdatePage(GetLayerIndex(), fieldName, name, Options.Style);
 			}
 			return false;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(text, "Name") && value == "")
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, "Name") && value == "")
 		{
 			return false;
 		}
-		bool flag = false;
+		bool failed = false;
 		try
 		{
-			shape.SetField(text, value);
+			shape.SetField(fieldName, value);
 			if (hasName && isProjectLayer && Options.Style != formMain.GIStable.method_8())
 			{
-				formMain.ModelBridge.UpdatePage(GetLayerIndex(), text, name, Options.Style);
+				formMain.ModelBridge.UpdatePage(GetLayerIndex(), fieldName, name, Options.Style);
 			}
 			result = true;
 		}
 		catch
 		{
-			flag = true;
+			failed = true;
 		}
 		if (reportChanges)
 		{
@@ -1586,10 +1586,10 @@ internal partial class LayerImportItem
 			}
 			// The field is padded to 20 characters and the old value to 5, so the change lines
 			// form columns.
-			Report(string.Format(changeLineFormat, AppHelpers.PadWithSpaces(20, text), AppHelpers.PadWithSpaces(5, text2), value));
-			if (flag)
+			Report(string.Format(changeLineFormat, AppHelpers.PadWithSpaces(20, fieldName), AppHelpers.PadWithSpaces(5, currentValue), value));
+			if (failed)
 			{
-				Report($"Error: '{value}' is invalid for field '{text}'.");
+				Report($"Error: '{value}' is invalid for field '{fieldName}'.");
 			}
 		}
 		return result;
@@ -1636,7 +1636,7 @@ internal partial class LayerImportItem
 
 	private void CreateFromRow(object[] row, bool hasId)
 	{
-		string text = "";
+		string shapeId = "";
 		try
 		{
 			if (TargetLayer == null)
@@ -1646,13 +1646,13 @@ internal partial class LayerImportItem
 			bool missingNode = false;
 			// num becomes the source column index of the ID, not the mapping index, once the
 			// column is found.
-			int num = GetXFieldIndex();
-			if (num >= 0 && num < row.Length && hasId)
+			int idColumn = GetXFieldIndex();
+			if (idColumn >= 0 && idColumn < row.Length && hasId)
 			{
 				if (columnIndexes.ContainsKey(idColumnName))
 				{
-					columnIndexes.TryGetValue(idColumnName, out num);
-					text = row[num].ToString();
+					columnIndexes.TryGetValue(idColumnName, out idColumn);
+					shapeId = row[idColumn].ToString();
 				}
 				else
 				{
@@ -1663,29 +1663,29 @@ internal partial class LayerImportItem
 			double y = 0.0;
 			if (isNodeLayer || isAreaLayer)
 			{
-				x = GetCoordinate(row, text, true);
-				y = GetCoordinate(row, text, false);
+				x = GetCoordinate(row, shapeId, true);
+				y = GetCoordinate(row, shapeId, false);
 			}
-			TGIS_Shape tGIS_Shape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType);
-			if (tGIS_Shape == null)
+			TGIS_Shape newShape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType);
+			if (newShape == null)
 			{
-				tGIS_Shape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType, TargetLayer.DefaultDimension);
+				newShape = TargetLayer.CreateShape(TargetLayer.DefaultShapeType, TargetLayer.DefaultDimension);
 			}
 			// The extent is locked while points are added, so it is recomputed once at Unlock.
-			tGIS_Shape.Lock(TGIS_Lock.Extent);
+			newShape.Lock(TGIS_Lock.Extent);
 			if (isNodeLayer)
 			{
-				AddPoint(tGIS_Shape, x, y);
+				AddPoint(newShape, x, y);
 			}
 			else if (isAreaLayer)
 			{
-				AddSquare(tGIS_Shape, x, y);
+				AddSquare(newShape, x, y);
 			}
 			else if (isLinkLayer)
 			{
-				tGIS_Shape.AddPart();
-				tGIS_Shape.AddPoint(GetNodePoint(fromNodeKey, row, ref missingNode));
-				tGIS_Shape.AddPoint(GetNodePoint(toNodeKey, row, ref missingNode));
+				newShape.AddPart();
+				newShape.AddPoint(GetNodePoint(fromNodeKey, row, ref missingNode));
+				newShape.AddPoint(GetNodePoint(toNodeKey, row, ref missingNode));
 				if (missingNode)
 				{
 					// A link with a missing end moves the fallback offset, so the next such link
@@ -1695,32 +1695,32 @@ internal partial class LayerImportItem
 			}
 			else
 			{
-				AddDefaultGeometry(tGIS_Shape, row);
+				AddDefaultGeometry(newShape, row);
 			}
-			tGIS_Shape.Unlock();
-			tGIS_Shape = tGIS_Shape.MakeEditable();
-			if (!string.IsNullOrEmpty(text))
+			newShape.Unlock();
+			newShape = newShape.MakeEditable();
+			if (!string.IsNullOrEmpty(shapeId))
 			{
-				tGIS_Shape.SetField("Name", text);
+				newShape.SetField("Name", shapeId);
 			}
 			if (!isProjectLayer && !isArmLayer)
 			{
-				ApplyRowMappings(row, tGIS_Shape, true, cachedFields);
+				ApplyRowMappings(row, newShape, true, cachedFields);
 			}
 			else
 			{
 				// Model layers get three passes. The first reports the mapped values, the second
 				// creates the model object from them, and the third applies the expression fields
 				// silently.
-				ApplyRowMappings(row, tGIS_Shape, true, null);
-				CreateProjectObject(tGIS_Shape);
-				ApplyRowMappings(row, tGIS_Shape, false, cachedFields);
+				ApplyRowMappings(row, newShape, true, null);
+				CreateProjectObject(newShape);
+				ApplyRowMappings(row, newShape, false, cachedFields);
 			}
 			CreatedCount++;
-			text = ((tGIS_Shape != null) ? ShapeExtensions.GetName(tGIS_Shape) : null);
-			if (text != "")
+			shapeId = ((newShape != null) ? ShapeExtensions.GetName(newShape) : null);
+			if (shapeId != "")
 			{
-				Report(string.Format(Localizer2.GetLocalizedString("366"), text, ((TGIS_Layer)TargetLayer).Name));
+				Report(string.Format(Localizer2.GetLocalizedString("366"), shapeId, ((TGIS_Layer)TargetLayer).Name));
 			}
 		}
 		catch (Exception ex)
@@ -1766,12 +1766,12 @@ internal partial class LayerImportItem
 	/// </summary>
 	private void AddSquare(TGIS_Shape shape, double x, double y)
 	{
-		double num = spacing / 2.0;
+		double halfSize = spacing / 2.0;
 		shape.AddPart();
-		shape.AddPoint(new TGIS_Point(x + num, y - num));
-		shape.AddPoint(new TGIS_Point(x + num, y + num));
-		shape.AddPoint(new TGIS_Point(x - num, y + num));
-		shape.AddPoint(new TGIS_Point(x - num, y - num));
+		shape.AddPoint(new TGIS_Point(x + halfSize, y - halfSize));
+		shape.AddPoint(new TGIS_Point(x + halfSize, y + halfSize));
+		shape.AddPoint(new TGIS_Point(x - halfSize, y + halfSize));
+		shape.AddPoint(new TGIS_Point(x - halfSize, y - halfSize));
 	}
 
 	/// <summary>
@@ -1798,26 +1798,26 @@ internal partial class LayerImportItem
 		}
 		if (i < fieldMappings.Count)
 		{
-			int num = -1;
+			int columnIndex = -1;
 			if (columnIndexes.ContainsKey(fieldName))
 			{
-				columnIndexes.TryGetValue(fieldName, out num);
+				columnIndexes.TryGetValue(fieldName, out columnIndex);
 			}
-			if (num < 0)
+			if (columnIndex < 0)
 			{
 				missing = true;
 			}
 			else
 			{
-				string nodeName = row[num].ToString();
-				TGIS_Shape tGIS_Shape = formMain.gclass27_0.FindShapeInAnyLayer(nodeName);
-				if (tGIS_Shape == null)
+				string nodeName = row[columnIndex].ToString();
+				TGIS_Shape nodeShape = formMain.gclass27_0.FindShapeInAnyLayer(nodeName);
+				if (nodeShape == null)
 				{
 					missing = true;
 				}
 				else
 				{
-					result = tGIS_Shape.Centroid();
+					result = nodeShape.Centroid();
 				}
 			}
 		}
@@ -1846,68 +1846,68 @@ internal partial class LayerImportItem
 	/// </summary>
 	private double GetCoordinate(object[] row, string name, bool isX)
 	{
-		double num = 0.0;
-		bool flag = true;
-		int num2 = -1;
-		string text;
+		double coordinate = 0.0;
+		bool missing = true;
+		int columnIndex = -1;
+		string columnName;
 		if (isX)
 		{
-			text = owner.ReportTitleText;
+			columnName = owner.ReportTitleText;
 			if (columnIndexes.ContainsKey(owner.ReportTitleText))
 			{
-				columnIndexes.TryGetValue(owner.ReportTitleText, out num2);
+				columnIndexes.TryGetValue(owner.ReportTitleText, out columnIndex);
 			}
 			else if (columnIndexes.ContainsKey("X"))
 			{
-				columnIndexes.TryGetValue("X", out num2);
+				columnIndexes.TryGetValue("X", out columnIndex);
 			}
 		}
 		else
 		{
-			text = owner.ReportHeaderText;
+			columnName = owner.ReportHeaderText;
 			if (columnIndexes.ContainsKey(owner.ReportHeaderText))
 			{
-				columnIndexes.TryGetValue(owner.ReportHeaderText, out num2);
+				columnIndexes.TryGetValue(owner.ReportHeaderText, out columnIndex);
 			}
 			else if (columnIndexes.ContainsKey("Y"))
 			{
-				columnIndexes.TryGetValue("Y", out num2);
+				columnIndexes.TryGetValue("Y", out columnIndex);
 			}
 		}
-		if (0 <= num2)
+		if (0 <= columnIndex)
 		{
 			try
 			{
-				num = Convert.ToDouble(row[num2]);
-				flag = false;
+				coordinate = Convert.ToDouble(row[columnIndex]);
+				missing = false;
 			}
 			catch
 			{
 				if (name != null)
 				{
-					Report(string.Format(Localizer2.GetLocalizedString("382"), name, text, row[num2]));
+					Report(string.Format(Localizer2.GetLocalizedString("382"), name, columnName, row[columnIndex]));
 				}
 			}
 		}
-		if (flag)
+		if (missing)
 		{
 			if (isAreaLayer)
 			{
-				flag = false;
-				TGIS_Point tGIS_Point = GetNodePoint(Localizer2.GetLocalizedString("384"), row, ref flag);
-				num = ((!isX) ? tGIS_Point.Y : tGIS_Point.X);
+				missing = false;
+				TGIS_Point nodePoint = GetNodePoint(Localizer2.GetLocalizedString("384"), row, ref missing);
+				coordinate = ((!isX) ? nodePoint.Y : nodePoint.X);
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(text, owner.ReportTitleText))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(columnName, owner.ReportTitleText))
 			{
-				num = 0.0;
+				coordinate = 0.0;
 			}
 			else
 			{
-				num = nextOffset;
+				coordinate = nextOffset;
 				nextOffset += spacing;
 			}
 		}
-		return num;
+		return coordinate;
 	}
 
 	private void ApplyRowMappings(object[] row, TGIS_Shape shape, bool reportChanges, List<TField> fields)
@@ -1991,10 +1991,10 @@ internal partial class LayerImportItem
 		{
 			for (int i = 0; i < reader.FieldCount; i++)
 			{
-				string text = reader.GetName(i);
-				if (!columnIndexes.ContainsKey(text))
+				string columnName = reader.GetName(i);
+				if (!columnIndexes.ContainsKey(columnName))
 				{
-					columnIndexes.Add(text, i);
+					columnIndexes.Add(columnName, i);
 				}
 			}
 		}
@@ -2047,10 +2047,10 @@ internal partial class LayerImportItem
 		}
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
-			string text = fieldMappings[i].Expression;
-			if (!list.Contains(text))
+			string column = fieldMappings[i].Expression;
+			if (!list.Contains(column))
 			{
-				list.Add(text);
+				list.Add(column);
 			}
 		}
 		return list;
@@ -2069,11 +2069,11 @@ internal partial class LayerImportItem
 		string name = ((TGIS_Layer)TargetLayer).Name;
 		for (int i = 0; i < fieldMappings.Count; i++)
 		{
-			string text = fieldMappings[i].Expression;
-			if (!string.IsNullOrEmpty(text) && !AppHelpers.EqualsIgnoreCaseTrimmed(text, owner.NoMatchValue))
+			string column = fieldMappings[i].Expression;
+			if (!string.IsNullOrEmpty(column) && !AppHelpers.EqualsIgnoreCaseTrimmed(column, owner.NoMatchValue))
 			{
-				string text2 = fieldMappings[i].FieldName;
-				SaveRegistryValue(name, text2, text);
+				string fieldName = fieldMappings[i].FieldName;
+				SaveRegistryValue(name, fieldName, column);
 			}
 		}
 	}
@@ -2106,7 +2106,7 @@ internal partial class LayerImportItem
 				registryKey.Close();
 				return;
 			}
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, int> uniqueColumns = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			for (int i = 0; i < valueNames.Length; i++)
 			{
 				// The dictionary index is only used to keep unique values; renumbering follows
@@ -2115,20 +2115,20 @@ internal partial class LayerImportItem
 				{
 					continue;
 				}
-				string text = (string)registryKey.GetValue(valueNames[i]);
-				if (!string.IsNullOrEmpty(text) && !dictionary.ContainsKey(text))
+				string savedColumn = (string)registryKey.GetValue(valueNames[i]);
+				if (!string.IsNullOrEmpty(savedColumn) && !uniqueColumns.ContainsKey(savedColumn))
 				{
-					dictionary.Add(text, i);
+					uniqueColumns.Add(savedColumn, i);
 				}
 			}
 			registryKey.SetValue("1", column);
-			int num = 2;
-			foreach (string key in dictionary.Keys)
+			int valueNumber = 2;
+			foreach (string key in uniqueColumns.Keys)
 			{
 				if (!AppHelpers.EqualsIgnoreCaseTrimmed(key, column))
 				{
-					registryKey.SetValue(num.ToString() ?? "", key);
-					num++;
+					registryKey.SetValue(valueNumber.ToString() ?? "", key);
+					valueNumber++;
 				}
 			}
 			registryKey.Close();
@@ -2157,8 +2157,8 @@ internal partial class LayerImportItem
 
 	private RegistryKey OpenRegistryKey(string layerName, string fieldName, bool create)
 	{
-		string str = "Import\\";
-		string name = "Software\\PCSWMM.NET\\" + str + layerName + "\\" + fieldName;
+		string section = "Import\\";
+		string name = "Software\\PCSWMM.NET\\" + section + layerName + "\\" + fieldName;
 		RegistryKey registryKey = Registry.CurrentUser;
 		registryKey = registryKey.OpenSubKey(name, writable: true);
 		if (registryKey == null && create)
@@ -2196,12 +2196,12 @@ internal partial class LayerImportItem
 		// placed after "InvertElev".
 		if (formMain.IsSwmmEngine() && isNodeLayer && layerIndex != 2)
 		{
-			int num = IndexOfField("InvertElev");
+			int rowIndex = IndexOfField("InvertElev");
 			// A match at index 0 gets no button.
-			if (0 < num)
+			if (0 < rowIndex)
 			{
-				num += (formMain.ShowNotes ? 1 : 2);
-				SetCellButton(grid.Rows[num].Cells[1]);
+				rowIndex += (formMain.ShowNotes ? 1 : 2);
+				SetCellButton(grid.Rows[rowIndex].Cells[1]);
 			}
 		}
 	}
@@ -2217,11 +2217,11 @@ internal partial class LayerImportItem
 	{
 		if (formMain.IsSwmmEngine() && layerIndex == 0)
 		{
-			int num = IndexOfField("Area");
-			if (0 < num)
+			int rowIndex = IndexOfField("Area");
+			if (0 < rowIndex)
 			{
-				num += (formMain.IsMapReady ? 2 : 1);
-				SetCellButton(grid.Rows[num].Cells[1]);
+				rowIndex += (formMain.IsMapReady ? 2 : 1);
+				SetCellButton(grid.Rows[rowIndex].Cells[1]);
 			}
 		}
 	}
@@ -2257,19 +2257,19 @@ internal partial class LayerImportItem
 			{
 				if (SourceLayer != null)
 				{
-					string text2 = GetSavedColumn(name, text);
-					if (text2 != null)
+					string savedColumn = GetSavedColumn(name, text);
+					if (savedColumn != null)
 					{
-						fieldMappings[i].Expression = text2;
+						fieldMappings[i].Expression = savedColumn;
 					}
 				}
 				continue;
 			}
 			text = fieldMappings[i].FieldName;
-			string text3 = GetSavedColumn(name, text);
-			if (text3 != null)
+			string savedForField = GetSavedColumn(name, text);
+			if (savedForField != null)
 			{
-				fieldMappings[i].Expression = text3;
+				fieldMappings[i].Expression = savedForField;
 				continue;
 			}
 			List<string> list = GetSavedColumns(name, text);
@@ -2354,16 +2354,16 @@ internal partial class LayerImportItem
 				{
 					return null;
 				}
-				Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+				Dictionary<string, int> uniqueColumns = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 				for (int i = 0; i < valueNames.Length; i++)
 				{
-					string text = (string)registryKey.GetValue(valueNames[i]);
-					if (!string.IsNullOrEmpty(text) && !dictionary.ContainsKey(text))
+					string savedColumn = (string)registryKey.GetValue(valueNames[i]);
+					if (!string.IsNullOrEmpty(savedColumn) && !uniqueColumns.ContainsKey(savedColumn))
 					{
-						dictionary.Add(text, i);
+						uniqueColumns.Add(savedColumn, i);
 					}
 				}
-				foreach (string key in dictionary.Keys)
+				foreach (string key in uniqueColumns.Keys)
 				{
 					list.Add(key);
 				}
@@ -2444,12 +2444,12 @@ internal partial class LayerImportItem
 				name = formMain.GetProject().vmethod_15(false);
 				shape.SetField("Name", name);
 			}
-			TGIS_Point tGIS_Point = ShapeExtensions.GetCentroidLocked(shape);
+			TGIS_Point centroid = ShapeExtensions.GetCentroidLocked(shape);
 			TSubcatch tSubcatch = new TSubcatch(formMain.GetProject())
 			{
 				ID = name,
-				X = tGIS_Point.X,
-				Y = tGIS_Point.Y
+				X = centroid.X,
+				Y = centroid.Y
 			};
 			if (!formMain.GetProject().Lists[3].ContainsKey(name))
 			{
@@ -2470,33 +2470,33 @@ internal partial class LayerImportItem
 	private void CreateLinkObject(TGIS_Shape shape)
 	{
 		PCSWMM.TBaseProject project = formMain.GetActiveProject();
-		int num = objectListIndex;
-		int layerKind = (formMain.IsEpanetEngine() ? num : (num - 3));
+		int listIndex = objectListIndex;
+		int layerKind = (formMain.IsEpanetEngine() ? listIndex : (listIndex - 3));
 		FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerKind);
 		if (definitions == null)
 		{
-			string text = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("368"), false);
-			owner.AppendReportLine(text);
+			string message = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("368"), false);
+			owner.AppendReportLine(message);
 			return;
 		}
 		shape = shape.MakeEditable();
-		string name = GetOrCreateName(shape, project, num, false);
-		AddLink(project, num, name);
+		string name = GetOrCreateName(shape, project, listIndex, false);
+		AddLink(project, listIndex, name);
 		RegisterShape(shape, layerKind, name);
 		formMain.gclass27_0.OrientLinkShape(shape);
-		ApplyDefaults(shape, name, definitions, num, project.DefProp[num].Data, report);
+		ApplyDefaults(shape, name, definitions, listIndex, project.DefProp[listIndex].Data, report);
 		if (formMain.GetSettingsFlag())
 		{
-			if (num == 8 && formMain.IsSwmmEngine())
+			if (listIndex == 8 && formMain.IsSwmmEngine())
 			{
 				ShapeMeasures.UpdateShapeLength(shape, report);
 			}
-			else if (formMain.IsEpanetEngine() && num == 3)
+			else if (formMain.IsEpanetEngine() && listIndex == 3)
 			{
 				ShapeMeasures.UpdateShapeLength(shape, report);
 			}
 		}
-		PCSWMM.TLink tLink = formMain.GetActiveProject().vmethod_13(num, name);
+		PCSWMM.TLink tLink = formMain.GetActiveProject().vmethod_13(listIndex, name);
 		tLink?.LoadFromShapeWithFields(shape, definitions);
 		if (tLink == null)
 		{
@@ -2516,39 +2516,39 @@ internal partial class LayerImportItem
 
 	private void CreateNodeObject(TGIS_Shape shape)
 	{
-		int num = objectListIndex;
+		int listIndex = objectListIndex;
 		PCSWMM.TBaseProject project = formMain.GetActiveProject();
-		int layerKind = (formMain.IsEpanetEngine() ? num : (num - 3));
+		int layerKind = (formMain.IsEpanetEngine() ? listIndex : (listIndex - 3));
 		FieldCatalog.FieldDefinition[] definitions = ProjectLayerSync.GetFieldDefinitions(layerKind);
 		if (definitions != null && project != null)
 		{
 			shape = shape.MakeEditable();
-			string name = GetOrCreateName(shape, project, num, true);
-			AddNode(project, num, name);
+			string name = GetOrCreateName(shape, project, listIndex, true);
+			AddNode(project, listIndex, name);
 			RegisterShape(shape, layerKind, name);
-			TGIS_Point tGIS_Point = ShapeExtensions.GetCentroidLocked(shape);
-			shape.SetField("X", tGIS_Point.X);
-			shape.SetField("Y", tGIS_Point.Y);
-			ApplyDefaults(shape, name, definitions, num, project.DefProp[num].Data, report);
+			TGIS_Point centroid = ShapeExtensions.GetCentroidLocked(shape);
+			shape.SetField("X", centroid.X);
+			shape.SetField("Y", centroid.Y);
+			ApplyDefaults(shape, name, definitions, listIndex, project.DefProp[listIndex].Data, report);
 			if (formMain.IsSwmmEngine())
 			{
-				string fieldName = FieldCatalog.smethod_32()[3].string_1;
+				string fieldName = FieldCatalog.GetNodeInflowFields()[3].ShortName;
 				shape.SetField(fieldName, "1.0");
-				if (num == 7)
+				if (listIndex == 7)
 				{
-					for (int i = 0; i < FieldCatalog.smethod_44().Length; i++)
+					for (int i = 0; i < FieldCatalog.GetSeepageLossFields().Length; i++)
 					{
-						fieldName = FieldCatalog.smethod_44()[i].string_1;
+						fieldName = FieldCatalog.GetSeepageLossFields()[i].ShortName;
 						shape.SetField(fieldName, "0");
 					}
 				}
 			}
-			formMain.GetActiveProject().vmethod_11(num, name)?.LoadFromShape(shape, definitions);
+			formMain.GetActiveProject().vmethod_11(listIndex, name)?.LoadFromShape(shape, definitions);
 		}
 		else
 		{
-			string text = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("369"), false);
-			owner.AppendReportLine(text);
+			string message = ModelConstants.ToLegacyTitle(Localizer2.GetLocalizedString("369"), false);
+			owner.AppendReportLine(message);
 		}
 	}
 
@@ -2596,8 +2596,8 @@ internal partial class LayerImportItem
 		// lists, definitions 23 and 28 are also left alone.
 		for (int i = 3; i < definitions.Length; i++)
 		{
-			string text = definitions[i].method_7();
-			if (text == "" || (source != null && AppHelpers.GetShapeFieldString(source, text) != ""))
+			string fieldName = definitions[i].GetLayerFieldName();
+			if (fieldName == "" || (source != null && AppHelpers.GetShapeFieldString(source, fieldName) != ""))
 			{
 				continue;
 			}
@@ -2610,25 +2610,25 @@ internal partial class LayerImportItem
 					continue;
 				}
 			}
-			string text2 = defaults[i];
-			if (text2 == null)
+			string defaultValue = defaults[i];
+			if (defaultValue == null)
 			{
 				continue;
 			}
 			// On kind-eight lists, a "*" default for definitions 7 and 8 is written as "0".
-			if (text2 == "*" && formMain.IsKindEightIndex(listIndex) && (i == 7 || i == 8))
+			if (defaultValue == "*" && formMain.IsKindEightIndex(listIndex) && (i == 7 || i == 8))
 			{
-				text2 = "0";
+				defaultValue = "0";
 			}
 			try
 			{
-				shape.SetField(text, text2);
+				shape.SetField(fieldName, defaultValue);
 			}
 			catch
 			{
 				if (report != null)
 				{
-					report.AppendLine(string.Format(Localizer2.GetLocalizedString("367"), text2, definitions[i].string_0, ((TGIS_Layer)shape.Layer).Name, name));
+					report.AppendLine(string.Format(Localizer2.GetLocalizedString("367"), defaultValue, definitions[i].CaptionText, ((TGIS_Layer)shape.Layer).Name, name));
 				}
 			}
 		}
@@ -2658,24 +2658,24 @@ internal partial class LayerImportItem
 	/// </summary>
 	private string GetOrCreateName(TGIS_Shape shape, PCSWMM.TBaseProject project, int listIndex, bool isNode)
 	{
-		string text = ShapeExtensions.GetName(shape);
-		if (AppHelpers.ContainsSeparatorChars(text))
+		string name = ShapeExtensions.GetName(shape);
+		if (AppHelpers.ContainsSeparatorChars(name))
 		{
-			text = AppHelpers.ReplaceSeparatorsWithUnderscore(text);
-			shape.SetField("Name", text);
+			name = AppHelpers.ReplaceSeparatorsWithUnderscore(name);
+			shape.SetField("Name", name);
 		}
-		if (text == "")
+		if (name == "")
 		{
 			if (isNode)
 			{
-				text = project.vmethod_16(listIndex, true);
+				name = project.vmethod_16(listIndex, true);
 			}
 			else
 			{
-				text = project.method_14(listIndex, false);
+				name = project.method_14(listIndex, false);
 			}
-			shape.SetField("Name", text);
+			shape.SetField("Name", name);
 		}
-		return text;
+		return name;
 	}
 }

@@ -544,7 +544,7 @@ public partial class LayerSettings
 			// AssignChartFieldCaptions and no values.
 			for (int i = 0; i < fields.Length && i < ChartFields.Count; i++)
 			{
-				WriteScenarioValues(layer, ChartFields[i], fields[i].string_1);
+				WriteScenarioValues(layer, ChartFields[i], fields[i].ShortName);
 			}
 		}
 	}
@@ -555,13 +555,13 @@ public partial class LayerSettings
 		{
 			if (i >= ChartFields.Count)
 			{
-				fields[i].string_0 = null;
-				fields[i].string_4 = null;
+				fields[i].CaptionText = null;
+				fields[i].DescriptionText = null;
 			}
 			else
 			{
-				fields[i].string_0 = ChartFields[i].DisplayName;
-				fields[i].string_4 = GetChartFieldCaption(ChartFields[i]);
+				fields[i].CaptionText = ChartFields[i].DisplayName;
+				fields[i].DescriptionText = GetChartFieldCaption(ChartFields[i]);
 			}
 		}
 	}
@@ -633,14 +633,14 @@ public partial class LayerSettings
 
 	private string GetScenarioLayerPath(ProjectScenario scenario)
 	{
-		string text = scenario?.gclass1_0?.string_105;
-		if (!text.EndsWith("\\"))
+		string layerDirectory = scenario?.gclass1_0?.string_105;
+		if (!layerDirectory.EndsWith("\\"))
 		{
-			text += "\\";
+			layerDirectory += "\\";
 		}
 		// The file name is taken from ObjectTypeNames at LayerIndex, for example "...\\" + name +
 		// ".shp".
-		return text + AppConstants.ObjectTypeNames[LayerIndex] + ".shp";
+		return layerDirectory + AppConstants.ObjectTypeNames[LayerIndex] + ".shp";
 	}
 
 	internal FieldCatalog.FieldDefinition[] GetChartFieldInfos()

@@ -84,16 +84,16 @@ internal class LayerSynchronizer
 		{
 			if (formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]) is TGIS_LayerVector subcatchLayer)
 			{
-				Dictionary<string, TObject> dictionary = formMain.GetProject().Lists[3];
+				Dictionary<string, TObject> subcatchments = formMain.GetProject().Lists[3];
 				TGIS_LayerVector armLayer = null;
-				List<long> list = AppHelpers.GetAllShapeIds(subcatchLayer);
+				List<long> ids = AppHelpers.GetAllShapeIds(subcatchLayer);
 				int i = 0;
-				for (int count = list.Count; i < count; i++)
+				for (int count = ids.Count; i < count; i++)
 				{
-					TGIS_Shape shape = subcatchLayer.GetShape(list[i]);
+					TGIS_Shape shape = subcatchLayer.GetShape(ids[i]);
 					shape = shape.MakeEditable();
-					string text = AppHelpers.GetShapeFieldString(shape, "Name");
-					if (dictionary.ContainsKey(text))
+					string name = AppHelpers.GetShapeFieldString(shape, "Name");
+					if (subcatchments.ContainsKey(name))
 					{
 						// Single-part shapes of known subcatchments are skipped; only multi-part
 						// shapes reload geometry.
@@ -101,7 +101,7 @@ internal class LayerSynchronizer
 						{
 							continue;
 						}
-						TSubcatch tSubcatch = formMain.GetProject().vmethod_30(text);
+						TSubcatch tSubcatch = formMain.GetProject().vmethod_30(name);
 						if (tSubcatch != null)
 						{
 							tSubcatch.LoadGeometry(shape);
@@ -130,10 +130,10 @@ internal class LayerSynchronizer
 	private void ReconnectOrphanLinks(bool changed)
 	{
 		// Refresh and temp save happen at most once, on the first change.
-		bool flag = changed;
+		bool refreshed = changed;
 		try
 		{
-			Dictionary<string, int> dictionary = formMain.GetActiveProject().vmethod_34(false);
+			Dictionary<string, int> nodeIndexes = formMain.GetActiveProject().vmethod_34(false);
 			foreach (int item in formMain.GetActiveProject().vmethod_37())
 			{
 				foreach (TObject value in formMain.GetActiveProject().Lists[item].Values)
@@ -146,20 +146,20 @@ internal class LayerSynchronizer
 					}
 					// A node counts as lost when it is unset or its name is missing from the node
 					// lookup.
-					bool flag2 = tLink.HasNoNode1() || !dictionary.ContainsKey(tLink.Node1);
-					bool flag3 = tLink.HasNoNode2() || !dictionary.ContainsKey(tLink.Node2);
-					if (flag2 || flag3)
+					bool missingInlet = tLink.HasNoNode1() || !nodeIndexes.ContainsKey(tLink.Node1);
+					bool missingOutlet = tLink.HasNoNode2() || !nodeIndexes.ContainsKey(tLink.Node2);
+					if (missingInlet || missingOutlet)
 					{
-						if (!flag)
+						if (!refreshed)
 						{
-							flag = true;
+							refreshed = true;
 							formMain.RefreshAllLayerStates();
 						}
-						tLink.LoadVerticesFromShape(tLink.GetLinkShape(), flag2, flag3);
+						tLink.LoadVerticesFromShape(tLink.GetLinkShape(), missingInlet, missingOutlet);
 					}
 				}
 			}
-			if (flag)
+			if (refreshed)
 			{
 				FormMain.SaveToTempFile(projectFile, formMain.GetActiveProject());
 				projectFile.StampLastAccess();
@@ -185,12 +185,12 @@ internal class LayerSynchronizer
 
 	private void RemoveLayers()
 	{
-		List<string> list = projectFile.GetLayerNames(false);
-		string text = Localizer2.GetLocalizedString("10469");
-		ProgressCounter progress = new ProgressCounter(string.Empty, list.Count, true);
-		foreach (string item in list)
+		List<string> layerNames = projectFile.GetLayerNames(false);
+		string captionFormat = Localizer2.GetLocalizedString("10469");
+		ProgressCounter progress = new ProgressCounter(string.Empty, layerNames.Count, true);
+		foreach (string item in layerNames)
 		{
-			formMain.SetCaption(string.Format(text, item));
+			formMain.SetCaption(string.Format(captionFormat, item));
 			progress.Increment(1);
 			formMain.DeleteLayerByName(item);
 			DeleteLayerFiles(item);
@@ -236,15 +236,15 @@ internal class LayerSynchronizer
 		{
 			return;
 		}
-		List<string> list = projectFile.GetLayerNames(false);
-		string text = Localizer2.GetLocalizedString("2228");
+		List<string> layerNames = projectFile.GetLayerNames(false);
+		string caption = Localizer2.GetLocalizedString("2228");
 		string format = Localizer2.GetLocalizedString("2581");
-		formMain.SetProgressBar(text + "...", list.Count);
-		int num = 0;
-		foreach (string item in list)
+		formMain.SetProgressBar(caption + "...", layerNames.Count);
+		int count = 0;
+		foreach (string item in layerNames)
 		{
-			num++;
-			formMain.UpdateProgressTextAndValue(string.Format(format, item), num);
+			count++;
+			formMain.UpdateProgressTextAndValue(string.Format(format, item), count);
 			string path = projectFile.LayerDirectory + "\\" + item + ".shp";
 			AddLayerFromFile(path, log);
 		}
@@ -260,15 +260,15 @@ internal class LayerSynchronizer
 			// on failure the next extension is tried.
 			for (int i = 0; i < FileType.SupportExt.Length; i++)
 			{
-				string text = projectFile.LayerDirectory + "\\" + item + FileType.SupportExt[i];
-				if (!File.Exists(text))
+				string filePath = projectFile.LayerDirectory + "\\" + item + FileType.SupportExt[i];
+				if (!File.Exists(filePath))
 				{
 					continue;
 				}
 				try
 				{
 					string destFileName = projectFile.GetOutputPath(item) + FileType.SupportExt[i];
-					File.Copy(text, destFileName, overwrite: true);
+					File.Copy(filePath, destFileName, overwrite: true);
 					break;
 				}
 				catch
@@ -287,10 +287,10 @@ internal class LayerSynchronizer
 			return;
 		}
 		// The stale .fld file is deleted before the layer opens.
-		string text = path + ".fld";
-		if (File.Exists(text))
+		string fieldFile = path + ".fld";
+		if (File.Exists(fieldFile))
 		{
-			File.Delete(text);
+			File.Delete(fieldFile);
 		}
 		TGIS_Layer layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(path), path);
 		if (layer == null)
@@ -325,16 +325,16 @@ internal class LayerSynchronizer
 			int layerIndex = formMain.GetLayerNameIndex(layer.Name);
 			// List index is the layer index, offset by 3 unless the engine is EPANET; e.g. layer 2
 			// maps to list 5 under SWMM.
-			int num = ((!formMain.IsEpanetEngine()) ? (layerIndex + 3) : layerIndex);
+			int listIndex = ((!formMain.IsEpanetEngine()) ? (layerIndex + 3) : layerIndex);
 			TBaseProject tBaseProject = formMain.GetActiveProject();
-			List<long> list = AppHelpers.GetAllShapeIds(layer);
-			for (int i = 0; i < list.Count; i++)
+			List<long> ids = AppHelpers.GetAllShapeIds(layer);
+			for (int i = 0; i < ids.Count; i++)
 			{
-				TGIS_Shape shape = layer.GetShape(list[i]);
+				TGIS_Shape shape = layer.GetShape(ids[i]);
 				shape = shape.MakeEditable();
-				string text = AppHelpers.GetShapeFieldString(shape, "Name");
+				string name = AppHelpers.GetShapeFieldString(shape, "Name");
 				// Names not found leave value null, so the shape is skipped.
-				tBaseProject.Lists[num].TryGetValue(text, out var value);
+				tBaseProject.Lists[listIndex].TryGetValue(name, out var value);
 				if (value is TLink tLink)
 				{
 					tLink.LoadVertices(shape);

@@ -19,8 +19,8 @@ internal class LegacyEntryCheck : ShapeLayerOperation
 		// Applies only when the target is below 50014.
 		if (Project().LeftMargin() < 50014.0)
 		{
-			FieldCatalog.FieldDefinition definition = FieldCatalog.smethod_47()[24];
-			SelectShapes(5, definition.method_7(), KindOfItem.Option0, null);
+			FieldCatalog.FieldDefinition definition = FieldCatalog.ConduitFields()[24];
+			SelectShapes(5, definition.GetLayerFieldName(), KindOfItem.Option0, null);
 		}
 	}
 

@@ -1537,7 +1537,7 @@ internal class LidSection
                 if (this.UncertainData[k] > 0 && columnStyleDic.ContainsKey(k))
                 {
                     columnStyleDic.TryGetValue(k, out int column);
-                    clr = styleObj.method_27(this.UncertainData[k]);
+                    clr = styleObj.GetValueColor(this.UncertainData[k]);
                     gridStyle = cStyle.Clone();
                     gridStyle.BackColor = clr;
                     gridStyle.Tag = this.UncertainData[k];
@@ -1582,7 +1582,7 @@ internal class LidSection
                     if (this.UncertainRemovals.ContainsKey(key))
                     {
                         this.UncertainRemovals.TryGetValue(key, out int level);
-                        clr = styleObj.method_27(level);
+                        clr = styleObj.GetValueColor(level);
                         gridStyle = cStyle.Clone();
                         gridStyle.BackColor = clr;
                         gridStyle.Tag = level;

@@ -1,14 +1,14 @@
 using System.Drawing;
 
 /// <summary>
-/// One laid-out line of a TextBoxObject: int_0 is the index of its first glyph, int_1 the number
-/// of glyphs, rectangleF_0 its bounds.
+/// One laid-out line of a TextBoxObject: FirstGlyph is the index of its first glyph, GlyphCount the number
+/// of glyphs, Bounds its bounds.
 /// </summary>
 public class LineInfo
 {
-	public int int_0;
+	public int FirstGlyph;
 
-	public int int_1;
+	public int GlyphCount;
 
-	public RectangleF rectangleF_0;
+	public RectangleF Bounds;
 }

@@ -86,7 +86,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 						}
 					}
 				}
-				else if (ProjectLayerSync.TryFindFieldIndex(FieldCatalog.smethod_47(), tGIS_FieldInfo.Name, out int fieldIndex))
+				else if (ProjectLayerSync.TryFindFieldIndex(FieldCatalog.ConduitFields(), tGIS_FieldInfo.Name, out int fieldIndex))
 				{
 					// A Geom1 or Geom2 edit on shape codes 11, 12 or 13 recomputes the 1-based
 					// size code in Geom3; other shapes are left alone.
@@ -357,7 +357,7 @@ internal class LinkLayer2 : TypedSwmmLayer
 		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		for (int i = 0; i < FormInletUsage.GetInletProperties().Length; i++)
 		{
-			string key = FormInletUsage.GetInletProperties()[i].method_7();
+			string key = FormInletUsage.GetInletProperties()[i].GetLayerFieldName();
 			dictionary.Add(key, i);
 		}
 		return dictionary;

@@ -33,7 +33,7 @@ public partial class MapControl
             // while its Values are enumerated.
             foreach (PCSWMM.TRaingage raingage in project.Lists[2].Values)
             {
-                if (!FormRaingage.smethod_13(project, raingage))
+                if (!FormRaingage.IsGageUsed(project, raingage))
                 {
                     list.Add(raingage.ID);
                 }
@@ -106,7 +106,7 @@ public partial class MapControl
 
             foreach (PCSWMM.TSnowpack pack in project.Lists[31].Values)
             {
-                if (!FormSnowPack.smethod_6(project, pack))
+                if (!FormSnowPack.IsPackUsed(project, pack))
                 {
                     i.Add(pack.ID);
                 }
@@ -210,7 +210,7 @@ public partial class MapControl
             string str7 = "";
 
             // The referenced transect IDs are built once, not once per transect.
-            var dictionary = FormTransect.smethod_13(project);
+            var dictionary = FormTransect.CountTransectUses(project);
 
             foreach (PCSWMM.TTransect transect in project.Lists[24].Values)
             {
@@ -752,12 +752,12 @@ public partial class MapControl
             // type 1 is on either side of the conversion.
             if (fromType == 1)
             {
-                var name = ModelConstants.ReservoirColumnList()[5].method_7();
+                var name = ModelConstants.ReservoirColumnList()[5].GetLayerFieldName();
                 newShape.SetField("Elevation", nodeShape.GetField(name));
             }
             else if (toType == 1)
             {
-                var columnName = ModelConstants.ReservoirColumnList()[5].method_7();
+                var columnName = ModelConstants.ReservoirColumnList()[5].GetLayerFieldName();
                 newShape.SetField(columnName, nodeShape.GetField("Elevation"));
             }
         }

@@ -881,18 +881,18 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         while (i < gclass38_10.Length)
         {
             FieldCatalog.FieldDefinition definition = gclass38_10[i];
-            string fieldName = definition.string_1;
+            string fieldName = definition.ShortName;
             // When the selected quantity starts with "Mass ", only definitions whose name also
             // starts with "Mass " qualify.
-            if (fieldIndex.ContainsKey(fieldName) && (!mainForm.ModelBridge.gclass313_4.string_1.StartsWith("Mass ") || definition.string_0.StartsWith("Mass ")))
+            if (fieldIndex.ContainsKey(fieldName) && (!mainForm.ModelBridge.gclass313_4.string_1.StartsWith("Mass ") || definition.CaptionText.StartsWith("Mass ")))
             {
                 fieldIndex.Remove(fieldName);
                 string fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
                 Type dataType = typeof(float);
                 string category = AppConstants.ListIndentText;
                 // Picks the unit suffix for the project's unit system.
-                string unitSuffix = definition.string_5[(int)mainForm.GetProject().UnitSystem];
-                CustomPropertyItem property = new CustomPropertyItem(definition.string_0, fieldName, dataType, category, definition.string_4 + unitSuffix, fieldValue, true);
+                string unitSuffix = definition.Suffixes[(int)mainForm.GetProject().UnitSystem];
+                CustomPropertyItem property = new CustomPropertyItem(definition.CaptionText, fieldName, dataType, category, definition.DescriptionText + unitSuffix, fieldValue, true);
                 customProperty.Properties.Add(property);
                 return;
             }

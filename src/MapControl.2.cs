@@ -275,12 +275,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 	private static FieldCatalog.FieldDefinition[] GroundwaterSeriesDefs()
 	{
 		return gclass38_0 ?? (gclass38_0 = new FieldCatalog.FieldDefinition[] {
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2176"), "TSGWElev").method_9(Localizer2.GetLocalizedString("2176")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2177"), "TSGWFlow").method_9(Localizer2.GetLocalizedString("2181")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2179"), "TSRainfall").method_9(Localizer2.GetLocalizedString("2183")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
-			new FieldCatalog.FieldDefinition(GigaChart.RateLabel(), "TSRunoff").method_9(Localizer2.GetLocalizedString("2184")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2178"), "TSLosses").method_9(Localizer2.GetLocalizedString("2182")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2180"), "TSSnow").method_9(Localizer2.GetLocalizedString("2180")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2176"), "TSGWElev").WithDescriptionText(Localizer2.GetLocalizedString("2176")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2177"), "TSGWFlow").WithDescriptionText(Localizer2.GetLocalizedString("2181")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2179"), "TSRainfall").WithDescriptionText(Localizer2.GetLocalizedString("2183")).WithUnitSuffixes(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
+			new FieldCatalog.FieldDefinition(GigaChart.RateLabel(), "TSRunoff").WithDescriptionText(Localizer2.GetLocalizedString("2184")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2178"), "TSLosses").WithDescriptionText(Localizer2.GetLocalizedString("2182")).WithUnitSuffixes(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2180"), "TSSnow").WithDescriptionText(Localizer2.GetLocalizedString("2180")).WithUnitSuffixes(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
 		});
 	}
 
@@ -313,14 +313,14 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 			string format = " ({0})";
 			gclass38_1 = new FieldCatalog.FieldDefinition[]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2176"), "TSGWElev").method_9(Localizer2.GetLocalizedString("2176")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2177"), "TSGWFlow").method_9(Localizer2.GetLocalizedString("2181")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2179"), "TSRainfall").method_9(Localizer2.GetLocalizedString("2183")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
-				new FieldCatalog.FieldDefinition(GigaChart.RateLabel(), "TSRunoff").method_9(Localizer2.GetLocalizedString("2184")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3440"), "TSEvapLoss").method_9(Localizer2.GetLocalizedString("1528")).method_12(string.Format(format, Localizer2.GetLocalizedString("3234")), string.Format(format, Localizer2.GetLocalizedString("3235"))),
-				new FieldCatalog.FieldDefinition(AppConstants.ViewLabel, "TSInfil").method_9(Localizer2.GetLocalizedString("1529")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("632"), "TSMoisture").method_9(Localizer2.GetLocalizedString("985")).method_12(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2180"), "TSSnow").method_9(Localizer2.GetLocalizedString("2180")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2176"), "TSGWElev").WithDescriptionText(Localizer2.GetLocalizedString("2176")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2177"), "TSGWFlow").WithDescriptionText(Localizer2.GetLocalizedString("2181")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2179"), "TSRainfall").WithDescriptionText(Localizer2.GetLocalizedString("2183")).WithUnitSuffixes(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
+				new FieldCatalog.FieldDefinition(GigaChart.RateLabel(), "TSRunoff").WithDescriptionText(Localizer2.GetLocalizedString("2184")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3440"), "TSEvapLoss").WithDescriptionText(Localizer2.GetLocalizedString("1528")).WithUnitSuffixes(string.Format(format, Localizer2.GetLocalizedString("3234")), string.Format(format, Localizer2.GetLocalizedString("3235"))),
+				new FieldCatalog.FieldDefinition(AppConstants.ViewLabel, "TSInfil").WithDescriptionText(Localizer2.GetLocalizedString("1529")).WithUnitSuffixes(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("632"), "TSMoisture").WithDescriptionText(Localizer2.GetLocalizedString("985")).WithUnitSuffixes(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2180"), "TSSnow").WithDescriptionText(Localizer2.GetLocalizedString("2180")).WithUnitSuffixes(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188"))
 			};
 		}
 		return gclass38_1;
@@ -341,12 +341,12 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			gclass38_5 = new FieldCatalog.FieldDefinition[]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("458"), "TSDepth").method_9(Localizer2.GetLocalizedString("2195")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("468"), "TSFlooding").method_9(Localizer2.GetLocalizedString("2196")),
-				new FieldCatalog.FieldDefinition(AppConstants.MessageTitleText, "TSHead").method_9(Localizer2.GetLocalizedString("2197")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2193"), "TSLInflow").method_9(Localizer2.GetLocalizedString("2198")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2194"), "TSTInflow").method_9(Localizer2.GetLocalizedString("2199")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("1828"), "TSVolume").method_9(Localizer2.GetLocalizedString("2200")).method_12(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("458"), "TSDepth").WithDescriptionText(Localizer2.GetLocalizedString("2195")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("468"), "TSFlooding").WithDescriptionText(Localizer2.GetLocalizedString("2196")),
+				new FieldCatalog.FieldDefinition(AppConstants.MessageTitleText, "TSHead").WithDescriptionText(Localizer2.GetLocalizedString("2197")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2193"), "TSLInflow").WithDescriptionText(Localizer2.GetLocalizedString("2198")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2194"), "TSTInflow").WithDescriptionText(Localizer2.GetLocalizedString("2199")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("1828"), "TSVolume").WithDescriptionText(Localizer2.GetLocalizedString("2200")).WithUnitSuffixes(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"))
 			};
 		}
 		return gclass38_5;
@@ -376,13 +376,13 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
 		{
 			gclass38_6 = new FieldCatalog.FieldDefinition[]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2202"), "TSCapacity").method_9(Localizer2.GetLocalizedString("2202")).method_12(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("458"), "TSDepth").method_9(Localizer2.GetLocalizedString("2203")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("905"), "TSFlow").method_9(Localizer2.GetLocalizedString("2204")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("1452"), "TSFroudeNo").method_9(Localizer2.GetLocalizedString("1452")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").method_9(Localizer2.GetLocalizedString("2206")).method_12(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10914"), "TSAbsFlow").method_9(Localizer2.GetLocalizedString("10915")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10916"), "TSAbsV").method_9(Localizer2.GetLocalizedString("10917")).method_12(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("2202"), "TSCapacity").WithDescriptionText(Localizer2.GetLocalizedString("2202")).WithUnitSuffixes(Localizer2.GetLocalizedString("2207"), Localizer2.GetLocalizedString("2207")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("458"), "TSDepth").WithDescriptionText(Localizer2.GetLocalizedString("2203")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("905"), "TSFlow").WithDescriptionText(Localizer2.GetLocalizedString("2204")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("1452"), "TSFroudeNo").WithDescriptionText(Localizer2.GetLocalizedString("1452")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").WithDescriptionText(Localizer2.GetLocalizedString("2206")).WithUnitSuffixes(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10914"), "TSAbsFlow").WithDescriptionText(Localizer2.GetLocalizedString("10915")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10916"), "TSAbsV").WithDescriptionText(Localizer2.GetLocalizedString("10917")).WithUnitSuffixes(Localizer2.GetLocalizedString("2208"), Localizer2.GetLocalizedString("2209"))
 			};
 		}
 		return gclass38_6;

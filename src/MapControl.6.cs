@@ -567,19 +567,19 @@ public partial class MapControl : UserControl, ITabHost, IListHost, IFavoriteSto
         {
             customNodeItem.DisplayName = style.SelectedFunction.Type;
 
-            customNodeItem.string_3 = style.SelectedFunction.Name;
+            customNodeItem.ModelObjectName = style.SelectedFunction.Name;
         }
         else if (style == mainForm.ModelBridge.LinkStyle)
         {
             customLinkItem.DisplayName = style.SelectedFunction.Type;
 
-            customLinkItem.string_3 = style.SelectedFunction.Name;
+            customLinkItem.ModelObjectName = style.SelectedFunction.Name;
         }
         else if (style == mainForm.ModelBridge.SubcatchmentStyle)
         {
             customSubcatchmentItem.DisplayName = style.SelectedFunction.Type;
 
-            customSubcatchmentItem.string_3 = style.SelectedFunction.Name;
+            customSubcatchmentItem.ModelObjectName = style.SelectedFunction.Name;
         }
     }
 

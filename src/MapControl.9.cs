@@ -245,7 +245,7 @@ public partial class MapControl
 		int num = 0;
 		while (num < array.Length)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(array[num].string_1, fieldName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(array[num].ShortName, fieldName))
 			{
 				return true;
 			}
@@ -453,7 +453,7 @@ public partial class MapControl
 				num = 0;
 				while (num < array.Length)
 				{
-					dictionary.Add(array[num].string_1, array[num].string_0);
+					dictionary.Add(array[num].ShortName, array[num].CaptionText);
 					num++;
 				}
 			}
@@ -482,26 +482,26 @@ public partial class MapControl
 			{
 				for (int i = 0; i < gclass38_7.Length; i++)
 				{
-					if (!dictionary.ContainsKey(gclass38_7[i].string_1))
+					if (!dictionary.ContainsKey(gclass38_7[i].ShortName))
 					{
-						dictionary.Add(gclass38_7[i].string_1, gclass38_7[i].string_0);
+						dictionary.Add(gclass38_7[i].ShortName, gclass38_7[i].CaptionText);
 					}
 				}
 			}
 			int num = 0;
 			while (num < gclass38_8.Length)
 			{
-				if (!dictionary.ContainsKey(gclass38_8[num].string_1))
+				if (!dictionary.ContainsKey(gclass38_8[num].ShortName))
 				{
-					dictionary.Add(gclass38_8[num].string_1, gclass38_8[num].string_0);
+					dictionary.Add(gclass38_8[num].ShortName, gclass38_8[num].CaptionText);
 				}
 				num++;
 			}
 			for (num = 0; num < gclass38_9.Length; num++)
 			{
-				if (!dictionary.ContainsKey(gclass38_9[num].string_1))
+				if (!dictionary.ContainsKey(gclass38_9[num].ShortName))
 				{
-					dictionary.Add(gclass38_9[num].string_1, gclass38_9[num].string_0);
+					dictionary.Add(gclass38_9[num].ShortName, gclass38_9[num].CaptionText);
 				}
 			}
 		}

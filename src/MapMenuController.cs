@@ -70,7 +70,7 @@ internal class MapMenuController
         this.panUpCommand.Properties.Text = this.onePanelCommand.Properties.Text = Localizer2.GetLocalizedString("7907") + "...";
         // The submenu header comes from field catalog entry 9, the same entry whose string_1 gives
         // the field name used by the lookup click handlers.
-        this.panDownCommand.Properties.Text = FieldCatalog.smethod_38()[9].string_0;
+        this.panDownCommand.Properties.Text = FieldCatalog.OutfallFields()[9].CaptionText;
         // Title casing is applied only when the language index is 0.
         if (Localizer2.GetLanguage() == 0)
         {
@@ -346,7 +346,7 @@ internal class MapMenuController
         TatukGIS.NDK.TGIS_LayerVector layer = this.formMain.GetCurrentLayer() as TatukGIS.NDK.TGIS_LayerVector;
         if (layer != null)
         {
-            string fieldName = FieldCatalog.smethod_38()[9].string_1;
+            string fieldName = FieldCatalog.OutfallFields()[9].ShortName;
             List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layer);
             ShapeLookupProvider lookupProvider = new ShapeLookupProvider(layer, shapeIds, fieldName);
             lookupProvider.ConfirmSelection();
@@ -360,7 +360,7 @@ internal class MapMenuController
         if (layer != null)
         {
             List<long> shapeIds = AppHelpers.GetSelectedShapeIds(layer);
-            string fieldName = FieldCatalog.smethod_38()[9].string_1;
+            string fieldName = FieldCatalog.OutfallFields()[9].ShortName;
             ShapeLookupProvider lookupProvider = new ShapeLookupProvider(layer, shapeIds, fieldName);
             lookupProvider.BeginPick();
         }

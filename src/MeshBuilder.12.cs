@@ -359,11 +359,11 @@ internal partial class MeshBuilder
         string units = this.mainForm.GetUnitsForCs(layer.CS);
         // Unit labels are written into shared field definitions before the loop, so every entry
         // built below shows the units of this layer's coordinate system.
-        SampleFields()[4].method_9(string.Format(Localizer2.GetLocalizedString("1936"), units));
+        SampleFields()[4].WithDescriptionText(string.Format(Localizer2.GetLocalizedString("1936"), units));
         units = string.Format(" ({0})", units);
-        SampleFields()[4].method_13(units);
-        SampleFields()[2].method_13(units);
-        SampleFields()[5].method_13(units);
+        SampleFields()[4].WithSameUnits(units);
+        SampleFields()[2].WithSameUnits(units);
+        SampleFields()[5].WithSameUnits(units);
         Type valueType;
         bool isReadOnly;
         Type editorType;
@@ -377,12 +377,12 @@ internal partial class MeshBuilder
         for (index = 0; index < SampleFields().Length; index++)
         {
             fieldDefinition = SampleFields()[index];
-            fieldName = fieldDefinition.string_1;
+            fieldName = fieldDefinition.ShortName;
             // Catalogued fields are taken out of the map as they are seen. What is left afterwards
             // is only the layer's extra fields, which are added after the loop.
             if (!fieldIndexes.ContainsKey(fieldName))
             {
-                layer.AddField(fieldName, fieldDefinition.tgis_FieldType_0, fieldDefinition.int_0, fieldDefinition.int_1);
+                layer.AddField(fieldName, fieldDefinition.LayerFieldType, fieldDefinition.FieldWidth, fieldDefinition.FieldDecimals);
                 this.mainForm.RefreshStatusSafe(false);
             }
             else
@@ -398,7 +398,7 @@ internal partial class MeshBuilder
                 if (index == 0)
                 {
                     fieldValue = MeshTypes()[0][0];
-                    SetDefaultFieldValues(shape, SampleFields()[2].string_5[0]);
+                    SetDefaultFieldValues(shape, SampleFields()[2].Suffixes[0]);
                 }
                 else if (index == 8)
                 {
@@ -407,8 +407,8 @@ internal partial class MeshBuilder
                     this.mainForm.RefreshStatusSafe(false);
                 }
             }
-            valueType = fieldDefinition.method_4();
-            if (fieldDefinition.teditStyle_0 == FieldCatalog.TEditStyle.esComboEdit)
+            valueType = fieldDefinition.GetDataType();
+            if (fieldDefinition.Style == FieldCatalog.TEditStyle.esComboEdit)
             {
                 editorType = typeof(ComboEditEditor);
             }
@@ -416,7 +416,7 @@ internal partial class MeshBuilder
             {
                 editorType = null;
             }
-            isReadOnly = fieldDefinition.method_3();
+            isReadOnly = fieldDefinition.IsReadOnlyStyle();
             // Expression fields are computed, so they show as read-only doubles with no combo
             // editor, whatever the catalogue says.
             if (fieldConfig.IsExpressionField(fieldName))
@@ -430,25 +430,25 @@ internal partial class MeshBuilder
             else
             {
                 isExpression = false;
-                editStyle = (int)fieldDefinition.teditStyle_0;
+                editStyle = (int)fieldDefinition.Style;
             }
             // Only field 7 picks its unit suffix by the project unit system. The others always use
             // the first suffix entry, which the coordinate-system units were written into above.
             if (index == 7)
             {
-                units = SampleFields()[index].string_5[(int)this.mainForm.GetProject().UnitSystem];
+                units = SampleFields()[index].Suffixes[(int)this.mainForm.GetProject().UnitSystem];
             }
             else
             {
-                units = SampleFields()[index].string_5[0];
+                units = SampleFields()[index].Suffixes[0];
             }
             if (index == 4)
             {
-                propertyItem = new CustomPropertyItem(fieldDefinition.string_0 + units, fieldName, valueType, category, fieldDefinition.string_4 + units, (object)fieldValue, isReadOnly, editorType, null, editStyle, index);
+                propertyItem = new CustomPropertyItem(fieldDefinition.CaptionText + units, fieldName, valueType, category, fieldDefinition.DescriptionText + units, (object)fieldValue, isReadOnly, editorType, null, editStyle, index);
             }
             else
             {
-                propertyItem = new CustomPropertyItem(fieldDefinition.string_0 + units, fieldName, valueType, category, fieldDefinition.string_4 + units, (object)fieldValue, isReadOnly, editorType, null, editStyle, index);
+                propertyItem = new CustomPropertyItem(fieldDefinition.CaptionText + units, fieldName, valueType, category, fieldDefinition.DescriptionText + units, (object)fieldValue, isReadOnly, editorType, null, editStyle, index);
             }
             if (isExpression)
             {
@@ -457,7 +457,7 @@ internal partial class MeshBuilder
             customProperty.Properties.Add(propertyItem);
         }
         LayerFieldConfig.AddPropertiesTo(ProjectLayerSync.GetFieldInfos(layer, fieldIndexes), shape, customProperty);
-        fieldName = SampleFields()[0].string_1;
+        fieldName = SampleFields()[0].ShortName;
         // Shows or hides the dependent entries to match the shape's current mesh type.
         this.SyncPropertyVisibility(layer, fieldName, customProperty, AppHelpers.GetShapeFieldString(shape, fieldName));
         AppContext.customProperty_0 = customProperty;
@@ -472,7 +472,7 @@ internal partial class MeshBuilder
     {
         try
         {
-            shape.SetField(SampleFields()[0].string_1, MeshTypes()[0][0]);
+            shape.SetField(SampleFields()[0].ShortName, MeshTypes()[0][0]);
             if (typeName.Contains(AppConstants.CancelLabel))
             {
                 shape.SetField(MeshBuilder.ResolutionField, "30");
@@ -482,10 +482,10 @@ internal partial class MeshBuilder
                 shape.SetField(MeshBuilder.ResolutionField, "10");
             }
 
-            shape.SetField(SampleFields()[6].string_1, MeshBuilder.ManningRoughness);
-            shape.SetField(SampleFields()[8].string_1, "No");
-            shape.SetField(SampleFields()[3].string_1, "3");
-            shape.SetField(SampleFields()[7].string_1, "0");
+            shape.SetField(SampleFields()[6].ShortName, MeshBuilder.ManningRoughness);
+            shape.SetField(SampleFields()[8].ShortName, "No");
+            shape.SetField(SampleFields()[3].ShortName, "3");
+            shape.SetField(SampleFields()[7].ShortName, "0");
             this.mainForm.RefreshStatusSafe(false);
         }
         catch
@@ -500,7 +500,7 @@ internal partial class MeshBuilder
     /// </summary>
     public void SyncPropertyVisibility(TGIS_LayerVector inLayer, string inPropName, CustomProperty customProperty, string typeValue)
     {
-        if (!(FormMain.HasResults && this.mainForm.IsSwmmEngine() && this.mainForm.method_10().IsEnabled && inLayer != null && inLayer.Name == this.mainForm.method_10().LayerName && AppHelpers.EqualsIgnoreCaseTrimmed(inPropName, SampleFields()[0].string_1)))
+        if (!(FormMain.HasResults && this.mainForm.IsSwmmEngine() && this.mainForm.method_10().IsEnabled && inLayer != null && inLayer.Name == this.mainForm.method_10().LayerName && AppHelpers.EqualsIgnoreCaseTrimmed(inPropName, SampleFields()[0].ShortName)))
         {
             return;
         }
@@ -520,17 +520,17 @@ internal partial class MeshBuilder
             for (; propertyIndex < customProperty.Properties.Count; propertyIndex++)
             {
                 string fieldName = customProperty.Properties[propertyIndex].GetKey();
-                if (fieldName == SampleFields()[1].string_1)
+                if (fieldName == SampleFields()[1].ShortName)
                 {
                     // Field 1 is shown only for mesh type 2. Fields 4 and 5 are hidden only for
                     // mesh type 3.
                     customProperty.Properties[propertyIndex].ChangeReadOnly(meshType == 2);
                 }
-                else if (fieldName == SampleFields()[4].string_1)
+                else if (fieldName == SampleFields()[4].ShortName)
                 {
                     customProperty.Properties[propertyIndex].ChangeReadOnly(meshType != 3);
                 }
-                else if (fieldName == SampleFields()[5].string_1)
+                else if (fieldName == SampleFields()[5].ShortName)
                 {
                     customProperty.Properties[propertyIndex].ChangeReadOnly(meshType != 3);
                 }
@@ -558,7 +558,7 @@ internal partial class MeshBuilder
         LayerFieldConfig fieldConfig;
         int unitSystem = (int)this.mainForm.GetProject().UnitSystem;
         layer = shape.Layer;
-        ReadOnlyFields()[2].method_13(string.Format(" ({0})", this.mainForm.GetUnitsForCs(layer.CS)));
+        ReadOnlyFields()[2].WithSameUnits(string.Format(" ({0})", this.mainForm.GetUnitsForCs(layer.CS)));
         Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
         fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
         fieldConfig.BuildCategoryIndex();
@@ -566,10 +566,10 @@ internal partial class MeshBuilder
         for (index = 0; index < ReadOnlyFields().Length; index++)
         {
             fieldDefinition = ReadOnlyFields()[index];
-            fieldName = fieldDefinition.string_1;
+            fieldName = fieldDefinition.ShortName;
             if (!fieldIndexes.ContainsKey(fieldName))
             {
-                layer.AddField(fieldName, fieldDefinition.tgis_FieldType_0, fieldDefinition.int_0, fieldDefinition.int_1);
+                layer.AddField(fieldName, fieldDefinition.LayerFieldType, fieldDefinition.FieldWidth, fieldDefinition.FieldDecimals);
                 this.mainForm.RefreshStatusSafe(false);
             }
             else
@@ -577,8 +577,8 @@ internal partial class MeshBuilder
                 fieldIndexes.Remove(fieldName);
             }
             fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
-            valueType = fieldDefinition.method_4();
-            isReadOnly = fieldDefinition.method_3();
+            valueType = fieldDefinition.GetDataType();
+            isReadOnly = fieldDefinition.IsReadOnlyStyle();
             if (fieldConfig.IsExpressionField(fieldName))
             {
                 isReadOnly = true;
@@ -588,10 +588,10 @@ internal partial class MeshBuilder
             }
             else
             {
-                editStyle = (int)fieldDefinition.teditStyle_0;
+                editStyle = (int)fieldDefinition.Style;
                 isExpression = false;
             }
-            propertyItem = new CustomPropertyItem(fieldDefinition.string_0 + fieldDefinition.string_5[unitSystem], fieldName, valueType, category, fieldDefinition.string_4 + fieldDefinition.string_5[unitSystem], (object)fieldValue, isReadOnly, null, null, editStyle, index);
+            propertyItem = new CustomPropertyItem(fieldDefinition.CaptionText + fieldDefinition.Suffixes[unitSystem], fieldName, valueType, category, fieldDefinition.DescriptionText + fieldDefinition.Suffixes[unitSystem], (object)fieldValue, isReadOnly, null, null, editStyle, index);
             if (isExpression)
             {
                 propertyItem.isComputed = isExpression;
@@ -628,7 +628,7 @@ internal partial class MeshBuilder
                 shape = shape.MakeEditable();
                 double cellLength;
                 double cellWidth;
-                string typeValue = AppHelpers.GetShapeFieldString(shape, SampleFields()[0].string_1);
+                string typeValue = AppHelpers.GetShapeFieldString(shape, SampleFields()[0].ShortName);
                 meshType = this.ClassifyName(typeValue);
                 // Types 0 and 3 use cells 0.866 times as wide as long, about sqrt(3)/2, which
                 // matches hexagonal spacing. Example: resolution 10 gives cell area 10*8.66 =
@@ -668,7 +668,7 @@ internal partial class MeshBuilder
     /// </summary>
     private int GetCellSubdivision(TGIS_Shape shape)
     {
-        string fieldName = SampleFields()[3].string_1;
+        string fieldName = SampleFields()[3].ShortName;
         int subdivision = AppHelpers.ToIntOrZero(shape.GetField(fieldName));
         if (subdivision < 1)
         {
@@ -693,7 +693,7 @@ internal partial class MeshBuilder
         List<long> selectedUids;
         TGIS_Shape shape;
         List<long> flaggedUids = new List<long>();
-        string flagFieldName = SampleFields()[8].string_1;
+        string flagFieldName = SampleFields()[8].ShortName;
         TGIS_LayerVector boundingLayer = this.py2DCreateMesh_0.lyrBounding;
         index = boundingLayer.FindFieldInternal(flagFieldName);
         if (index < 0)
@@ -721,7 +721,7 @@ internal partial class MeshBuilder
     internal bool IsDirectionalBoundary(TGIS_Shape shape)
     {
         int meshType;
-        string typeValue = AppHelpers.GetShapeFieldString(shape, SampleFields()[0].string_1);
+        string typeValue = AppHelpers.GetShapeFieldString(shape, SampleFields()[0].ShortName);
         meshType = this.ClassifyName(typeValue);
         if (meshType >= MeshTypes().Length)
         {
@@ -729,7 +729,7 @@ internal partial class MeshBuilder
         }
         if (meshType == 2)
         {
-            string name = SampleFields()[8].string_1;
+            string name = SampleFields()[8].ShortName;
             if (AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, name), "Yes"))
             {
                 return true;

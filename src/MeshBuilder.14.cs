@@ -20,7 +20,7 @@ internal partial class MeshBuilder
 		{
 			// The first pass only detects whether any field is missing. The user is asked once,
 			// and only the fields that are still missing are added.
-			string fieldName = fields[i].string_1;
+			string fieldName = fields[i].ShortName;
 			if (layer.FindFieldInternal(fieldName) < 0)
 			{
 				missing = true;
@@ -35,10 +35,10 @@ internal partial class MeshBuilder
 			}
 			for (int j = 0; j < fields.Length; j++)
 			{
-				string fieldName2 = fields[j].string_1;
+				string fieldName2 = fields[j].ShortName;
 				if (layer.FindFieldInternal(fieldName2) < 0)
 				{
-					layer.AddField(fieldName2, fields[j].tgis_FieldType_0, fields[j].int_0, fields[j].int_1);
+					layer.AddField(fieldName2, fields[j].LayerFieldType, fields[j].FieldWidth, fields[j].FieldDecimals);
 				}
 			}
 		}
@@ -57,17 +57,17 @@ internal partial class MeshBuilder
 		for (int i = 0; i < fields.Length; i++)
 		{
 			FieldCatalog.FieldDefinition field = fields[i];
-			if (!string.IsNullOrEmpty(field.string_6))
+			if (!string.IsNullOrEmpty(field.CategoryName))
 			{
-				category = field.string_6;
+				category = field.CategoryName;
 				fieldConfig.ResolveCategory(ref category);
 			}
-			string text = field.string_1;
+			string text = field.ShortName;
 			// Fields that already exist are removed from the map, so the map ends up holding only
 			// extra layer fields. These are added at the end as generic properties.
 			if (!dictionary.ContainsKey(text))
 			{
-				layerVector.AddField(text, field.tgis_FieldType_0, field.int_0, field.int_1);
+				layerVector.AddField(text, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
 				mainForm.RefreshStatusSafe(false);
 			}
 			else
@@ -75,8 +75,8 @@ internal partial class MeshBuilder
 				dictionary.Remove(text);
 			}
 			string fieldValue = AppHelpers.GetShapeFieldString(shape, text);
-			Type type = field.method_4();
-			bool flag = field.method_3();
+			Type type = field.GetDataType();
+			bool flag = field.IsReadOnlyStyle();
 			bool isExpression = false;
 			int editStyle;
 			// Expression fields are always shown read-only as doubles with edit style 1, whatever
@@ -90,10 +90,10 @@ internal partial class MeshBuilder
 			}
 			else
 			{
-				editStyle = (int)field.teditStyle_0;
+				editStyle = (int)field.Style;
 			}
 			Type editorType = null;
-			if (field.teditStyle_0 == FieldCatalog.TEditStyle.esComboEdit)
+			if (field.Style == FieldCatalog.TEditStyle.esComboEdit)
 			{
 				editorType = typeof(ComboEditEditor);
 			}
@@ -106,10 +106,10 @@ internal partial class MeshBuilder
 			}
 			else
 			{
-				unitsLabel = field.string_5[index];
+				unitsLabel = field.Suffixes[index];
 			}
-			CustomPropertyItem property = new CustomPropertyItem(field.string_0 + unitsLabel, text, type, category, field.string_4 + unitsLabel, fieldValue, flag, editorType, null, editStyle, i);
-			if (field.teditStyle_0 == FieldCatalog.TEditStyle.esButton && i == 2 && fields == FlowSeriesFields())
+			CustomPropertyItem property = new CustomPropertyItem(field.CaptionText + unitsLabel, text, type, category, field.DescriptionText + unitsLabel, fieldValue, flag, editorType, null, editStyle, i);
+			if (field.Style == FieldCatalog.TEditStyle.esButton && i == 2 && fields == FlowSeriesFields())
 			{
 				property.editor = typeof(ButtonEditor3);
 			}
@@ -127,10 +127,10 @@ internal partial class MeshBuilder
 				for (int j = 0; j < mainForm.method_10().gclass38_10.Length; j++)
 				{
 					FieldCatalog.FieldDefinition field = mainForm.method_10().gclass38_10[j];
-					string text = field.string_1;
+					string text = field.ShortName;
 					if (!dictionary.ContainsKey(text))
 					{
-						ProjectLayerSync.EnsureField(layerVector, text, field.tgis_FieldType_0, field.int_0, field.int_1);
+						ProjectLayerSync.EnsureField(layerVector, text, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
 						mainForm.RefreshStatusSafe(false);
 					}
 					else
@@ -138,9 +138,9 @@ internal partial class MeshBuilder
 						dictionary.Remove(text);
 					}
 					string fieldValue = AppHelpers.GetShapeFieldString(shape, text);
-					bool flag = field.method_3();
-					int editStyle = (int)field.teditStyle_0;
-					CustomPropertyItem property = new CustomPropertyItem(field.string_0 + field.string_5[index], text, type, category, field.string_4 + field.string_5[index], fieldValue, flag, null, null, editStyle, j);
+					bool flag = field.IsReadOnlyStyle();
+					int editStyle = (int)field.Style;
+					CustomPropertyItem property = new CustomPropertyItem(field.CaptionText + field.Suffixes[index], text, type, category, field.DescriptionText + field.Suffixes[index], fieldValue, flag, null, null, editStyle, j);
 					customProperty.Properties.Add(property);
 				}
 			}
@@ -340,7 +340,7 @@ internal partial class MeshBuilder
 			limit = 1.0;
 			text = AppConstants.CancelLabel;
 		}
-		text = AppConstants.WordSpacing() + text + FieldCatalog.smethod_4();
+		text = AppConstants.WordSpacing() + text + FieldCatalog.GetSquaredText();
 		double current = AppHelpers.ParseDoubleOrZero(mainForm.GetProject().Options.Data[20]);
 		// A value of 0 counts as unset, so it triggers the warning just like a value above the
 		// limit.
@@ -395,7 +395,7 @@ internal partial class MeshBuilder
 			{
 				TGIS_Shape tGIS_Shape = boundingLayer.GetShape(list[i]).MakeEditable();
 				double resolution = AppHelpers.ToDoubleOrZero(tGIS_Shape.GetField(ResolutionField));
-				string meshType = AppHelpers.GetShapeFieldString(tGIS_Shape, SampleFields()[0].string_1);
+				string meshType = AppHelpers.GetShapeFieldString(tGIS_Shape, SampleFields()[0].ShortName);
 				// ClassifyName value 3 uses the finer divisor, so it gives a larger suggested
 				// step. For example, in SI a resolution of 10 gives 5 for type 3 and 1 for the
 				// others. The smallest candidate over all shapes wins.
@@ -657,7 +657,7 @@ internal partial class MeshBuilder
 		}
 		if (layer.Name == mainForm.method_10().LayerName)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SampleFields()[0].string_1))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SampleFields()[0].ShortName))
 			{
 				// Names that ClassifyName cannot place in MeshTypes are replaced with the first
 				// mesh type.
@@ -668,7 +668,7 @@ internal partial class MeshBuilder
 				}
 				value = MeshTypes()[0][0];
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SampleFields()[3].string_1))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SampleFields()[3].ShortName))
 			{
 				int number = AppHelpers.ToIntOrZero(value);
 				// The number is clamped. Values below 1, including text that cannot be parsed,
@@ -689,7 +689,7 @@ internal partial class MeshBuilder
 			else
 			{
 				// Any value other than "Yes", ignoring case, is normalised to "No".
-				if (!AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SampleFields()[8].string_1) || AppHelpers.EqualsIgnoreCaseTrimmed(value, "Yes"))
+				if (!AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, SampleFields()[8].ShortName) || AppHelpers.EqualsIgnoreCaseTrimmed(value, "Yes"))
 				{
 					return;
 				}
@@ -698,7 +698,7 @@ internal partial class MeshBuilder
 		}
 		else
 		{
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.method_10().GetObstructionLayerName()) || !AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, OutletFields()[4].string_1))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(layer.Name, mainForm.method_10().GetObstructionLayerName()) || !AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, OutletFields()[4].ShortName))
 			{
 				return;
 			}
@@ -941,20 +941,20 @@ internal partial class MeshBuilder
 		{
 			string units = $" ({value.GetDisplayUnits()})";
 			string text = ProjectLayerSync.BuildShortFieldKey("Max", value.ID);
-			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, text).method_9(string.Format(Localizer2.GetLocalizedString("2190"), value.ID)).method_12(units, units);
+			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("2190"), value.ID)).WithUnitSuffixes(units, units);
 			text = ProjectLayerSync.BuildShortFieldKey("Avg", value.ID);
-			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, text).method_9(string.Format(Localizer2.GetLocalizedString("2191"), value.ID)).method_12(units, units);
+			gclass38_10[resultIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("2191"), value.ID)).WithUnitSuffixes(units, units);
 			text = ProjectLayerSync.BuildShortFieldKey("Max", value.ID);
-			FieldCatalog.FieldDefinition maxField = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, text).method_9(string.Format(Localizer2.GetLocalizedString("4172"), value.ID)).method_12(units, units);
+			FieldCatalog.FieldDefinition maxField = new FieldCatalog.FieldDefinition(maxPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4172"), value.ID)).WithUnitSuffixes(units, units);
 			gclass38_9[cellIndex++] = maxField;
-			maxField.string_3 = value.ID;
+			maxField.ModelObjectName = value.ID;
 			text = ProjectLayerSync.BuildShortFieldKey("Avg", value.ID);
-			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, text).method_9(string.Format(Localizer2.GetLocalizedString("4173"), value.ID)).method_12(units, units);
+			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4173"), value.ID)).WithUnitSuffixes(units, units);
 			units = $" ({value.GetUnitBase()})";
 			text = ProjectLayerSync.BuildShortFieldKey("MM_", value.ID);
-			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(maxMassPrefix + value.ID, text).method_9(string.Format(Localizer2.GetLocalizedString("4174"), value.ID)).method_12(units, units);
+			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(maxMassPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4174"), value.ID)).WithUnitSuffixes(units, units);
 			text = ProjectLayerSync.BuildShortFieldKey("AM_", value.ID);
-			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgMassPrefix + value.ID, text).method_9(string.Format(Localizer2.GetLocalizedString("4175"), value.ID)).method_12(units, units);
+			gclass38_9[cellIndex++] = new FieldCatalog.FieldDefinition(avgMassPrefix + value.ID, text).WithDescriptionText(string.Format(Localizer2.GetLocalizedString("4175"), value.ID)).WithUnitSuffixes(units, units);
 		}
 		if (applySettings)
 		{

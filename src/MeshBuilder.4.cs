@@ -145,7 +145,7 @@ partial class MeshBuilder {
                 }
             }
             TGIS_LayerVector boundingLayer = this.py2DCreateMesh_0.lyrBounding;
-            String name = SampleFields()[8].string_1;
+            String name = SampleFields()[8].ShortName;
             i = boundingLayer.FindFieldInternal(name);
             // When the directional field is missing it is added, and the bounding polygons are not
             // processed in this run because none can be marked yet.
@@ -409,7 +409,7 @@ partial class MeshBuilder {
                             piece.SetField(MeshBuilder.StyleField, style);
                             piece.SetField(MeshBuilder.ResolutionField, resolution);
                         }
-                        TGIS_Shape node = this.CreateNodeShape(junctionLayer, centroid, newName, 4, FieldCatalog.smethod_35());
+                        TGIS_Shape node = this.CreateNodeShape(junctionLayer, centroid, newName, 4, FieldCatalog.GetJunctionFields());
                         node.SetField("InvertElev", elevation);
                         node.SetField(MeshBuilder.DepthField, depth);
                         // Rim elevation is invert plus depth, rounded to 3 decimals; for example
@@ -707,8 +707,8 @@ partial class MeshBuilder {
         for (i = 0; i < longs.Count; i++) {
             item = layer.GetShape(longs[i]);
             item = item.MakeEditable();
-            roughness = AppHelpers.ToDoubleOrZero(item.GetField(SampleFields()[6].string_1));
-            seepage = AppHelpers.ToDoubleOrZero(item.GetField(SampleFields()[7].string_1));
+            roughness = AppHelpers.ToDoubleOrZero(item.GetField(SampleFields()[6].ShortName));
+            seepage = AppHelpers.ToDoubleOrZero(item.GetField(SampleFields()[7].ShortName));
             // Polygons with neither roughness nor seepage are ignored; seepage alone gets the
             // default Manning roughness.
             if (roughness <= 0) {

@@ -235,7 +235,7 @@ internal partial class MeshBuilder {
             return AddJunctionNode(text, junctionUids, point, ref elevation);
         }
         private string AddJunctionNode(string name, Dictionary<string, long> junctionUids, TGIS_Point point, ref double elevation) {
-            var tGIS_Shape = CreateNodeShape(py2DCreateMesh_0.lyrJunction, point, name, 4, FieldCatalog.smethod_35());
+            var tGIS_Shape = CreateNodeShape(py2DCreateMesh_0.lyrJunction, point, name, 4, FieldCatalog.GetJunctionFields());
             py2DCreateMesh_0.AddNodeAdded(1);
             if (py2DCreateMesh_0.UseDEMElevation) {
                 elevation = SampleRasterOrDefault(py2DCreateMesh_0.lyrDEM, point, elevation);
@@ -269,7 +269,7 @@ internal partial class MeshBuilder {
             tGIS_LayerVector.AddField("InvertElev", TGIS_FieldType.Float, 32, 5);
             tGIS_LayerVector.AddField(ResolutionField, TGIS_FieldType.Float, 32, 5);
             var fieldDefinition = SampleFields()[0];
-            tGIS_LayerVector.AddField(fieldDefinition.string_1, fieldDefinition.tgis_FieldType_0, fieldDefinition.int_0, fieldDefinition.int_1);
+            tGIS_LayerVector.AddField(fieldDefinition.ShortName, fieldDefinition.LayerFieldType, fieldDefinition.FieldWidth, fieldDefinition.FieldDecimals);
             return tGIS_LayerVector;
         }
 
@@ -520,7 +520,7 @@ internal partial class MeshBuilder {
                 for (var i = 0; i < list.Count; i++) {
                     var tGIS_Shape = py2DCreateMesh_0.lyrBounding.GetShape(list[i]);
                     tGIS_Shape = tGIS_Shape.MakeEditable();
-                    var typeName = AppHelpers.GetShapeFieldString(tGIS_Shape, SampleFields()[0].string_1);
+                    var typeName = AppHelpers.GetShapeFieldString(tGIS_Shape, SampleFields()[0].ShortName);
                     var num2 = ClassifyName(typeName);
                     if (num2 < MeshTypes().Length && num2 == 2)
                         TrimConduitsInPolygon((TGIS_ShapePolygon)tGIS_Shape, py2DCreateMesh_0.lyr2D, cells, ref num);

@@ -381,7 +381,7 @@ internal partial class MeshBuilder
 		TGIS_LayerVector lyrBounding = this.py2DCreateMesh_0.lyrBounding;
 		ShapeQuadTree shapeQuadTree = new ShapeQuadTree(this.py2DCreateMesh_0.lyr2D, 0.0);
 		List<long> list = AppHelpers.GetAllShapeIds(lyrBounding);
-		string fieldName = SampleFields()[8].string_1;
+		string fieldName = SampleFields()[8].ShortName;
 		this.CellOwnerByUid.Clear();
 		for (int i = 0; i < list.Count; i++)
 		{
@@ -603,21 +603,21 @@ internal partial class MeshBuilder
 		// Fields before index 3 are not copied from the defaults. Empty field names are skipped.
 		for (int i = 3; i < fields.Length; i++)
 		{
-			string fieldName = fields[i].string_1;
+			string fieldName = fields[i].ShortName;
 			bool flag2 = fieldName != "";
 			if (flag2)
 			{
 				tgis_Shape.SetField(fieldName, node.Data[i]);
 			}
 		}
-		string fieldName2 = FieldCatalog.smethod_32()[3].string_1;
+		string fieldName2 = FieldCatalog.GetNodeInflowFields()[3].ShortName;
 		tgis_Shape.SetField(fieldName2, "1.0");
 		return tgis_Shape;
 	}
 
 	private TGIS_Shape CreateLinkShape(TGIS_LayerVector layer, TGIS_Point startPoint, TGIS_Point endPoint, string name)
 	{
-		FieldCatalog.FieldDefinition[] array = FieldCatalog.smethod_47();
+		FieldCatalog.FieldDefinition[] array = FieldCatalog.ConduitFields();
 		string[] data = mainForm.GetProject().DefProp[8].Data;
 		TGIS_Shape tgis_Shape = layer.CreateShape((TGIS_ShapeType)ShapeTypeCode);
 		bool flag = tgis_Shape == null;
@@ -652,7 +652,7 @@ internal partial class MeshBuilder
 				bool flag2 = (num != 7 && num != 8) || !(data[i] == "*");
 				if (flag2)
 				{
-					string text = array[i].string_1;
+					string text = array[i].ShortName;
 					bool flag3 = !string.IsNullOrEmpty(text);
 					if (flag3)
 					{

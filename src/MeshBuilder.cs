@@ -178,12 +178,12 @@ internal partial class MeshBuilder
         // The static constructor reads FlowSeriesFields and BuildingFields, so those lazily built
         // arrays exist before any instance is made; the cached names follow their field order,
         // index 2 being the time series field and index 1 the base flow field.
-        TimeSeriesFieldName = FlowSeriesFields()[2].string_1;
-        BaseFlowFieldName = FlowSeriesFields()[1].string_1;
+        TimeSeriesFieldName = FlowSeriesFields()[2].ShortName;
+        BaseFlowFieldName = FlowSeriesFields()[1].ShortName;
         // Building field names are taken from positions 0 and 1; reordering BuildingFields changes
         // which field these names point to.
-        BuildingFieldName = BuildingFields()[0].string_1;
-        ElevationFieldName = BuildingFields()[1].string_1;
+        BuildingFieldName = BuildingFields()[0].ShortName;
+        ElevationFieldName = BuildingFields()[1].ShortName;
         HasInitialized = true;
         isCalculating = true;
         IsInitialized = true;
@@ -282,27 +282,27 @@ internal partial class MeshBuilder
             if (_nodeFields == null)
             {
                 _nodeFields = new FieldCatalog.FieldDefinition[17];
-                _nodeFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("1833"));
-                _nodeFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1826"), JunctionNameField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("1834"));
-                _nodeFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), ElevationField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1835")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption);
-                _nodeFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1832"), StyleField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("1844"));
-                _nodeFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1853"), ResolutionField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1859"));
-                _nodeFields[5] = new FieldCatalog.FieldDefinition(AppConstants.NameLabel, AreaField).method_9(Localizer2.GetLocalizedString("1836")).method_12(AppConstants.ConfirmCaption, AppConstants.ErrorCaption);
-                _nodeFields[6] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("458"), DepthField).method_9(Localizer2.GetLocalizedString("1837")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption);
-                _nodeFields[7] = new FieldCatalog.FieldDefinition(WseField, WseField).method_9(Localizer2.GetLocalizedString("8511")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption);
-                _nodeFields[8] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1828"), VolumeField).method_9(Localizer2.GetLocalizedString("1838")).method_12(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"));
-                _nodeFields[9] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("906"), VelocityField).method_9(Localizer2.GetLocalizedString("10262")).method_12(Localizer2.GetLocalizedString("1849"), Localizer2.GetLocalizedString("1850"));
+                _nodeFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("1833"));
+                _nodeFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1826"), JunctionNameField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("1834"));
+                _nodeFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), ElevationField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1835")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption);
+                _nodeFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1832"), StyleField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("1844"));
+                _nodeFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1853"), ResolutionField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1859"));
+                _nodeFields[5] = new FieldCatalog.FieldDefinition(AppConstants.NameLabel, AreaField).WithDescriptionText(Localizer2.GetLocalizedString("1836")).WithUnitSuffixes(AppConstants.ConfirmCaption, AppConstants.ErrorCaption);
+                _nodeFields[6] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("458"), DepthField).WithDescriptionText(Localizer2.GetLocalizedString("1837")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption);
+                _nodeFields[7] = new FieldCatalog.FieldDefinition(WseField, WseField).WithDescriptionText(Localizer2.GetLocalizedString("8511")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption);
+                _nodeFields[8] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1828"), VolumeField).WithDescriptionText(Localizer2.GetLocalizedString("1838")).WithUnitSuffixes(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"));
+                _nodeFields[9] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("906"), VelocityField).WithDescriptionText(Localizer2.GetLocalizedString("10262")).WithUnitSuffixes(Localizer2.GetLocalizedString("1849"), Localizer2.GetLocalizedString("1850"));
                 // FieldCode10 through ShapeTypeCode are used here purely as array positions 10 to
                 // 16.
-                _nodeFields[FieldCode10] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1852"), AngleField).method_9(Localizer2.GetLocalizedString("10263")).method_12(AppConstants.DeleteConfirmMessage, AppConstants.DeleteConfirmMessage);
-                _nodeFields[FieldCode11] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("910"), TimeField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 20).method_9(Localizer2.GetLocalizedString("1839"));
-                _nodeFields[BoundingFieldWidth] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1788"), MaxDepthField).method_9(Localizer2.GetLocalizedString("1840")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption);
-                _nodeFields[FieldCode13] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8510"), MaxWseField).method_9(Localizer2.GetLocalizedString("8512")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption);
-                _nodeFields[FieldCode14] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1829"), MaxVolumeField).method_9(Localizer2.GetLocalizedString("1841")).method_12(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"));
+                _nodeFields[FieldCode10] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1852"), AngleField).WithDescriptionText(Localizer2.GetLocalizedString("10263")).WithUnitSuffixes(AppConstants.DeleteConfirmMessage, AppConstants.DeleteConfirmMessage);
+                _nodeFields[FieldCode11] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("910"), TimeField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 20).WithDescriptionText(Localizer2.GetLocalizedString("1839"));
+                _nodeFields[BoundingFieldWidth] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1788"), MaxDepthField).WithDescriptionText(Localizer2.GetLocalizedString("1840")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption);
+                _nodeFields[FieldCode13] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8510"), MaxWseField).WithDescriptionText(Localizer2.GetLocalizedString("8512")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption);
+                _nodeFields[FieldCode14] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1829"), MaxVolumeField).WithDescriptionText(Localizer2.GetLocalizedString("1841")).WithUnitSuffixes(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"));
                 // This overload takes a second, longer name beside the short stored field name,
                 // which keeps the column name within ten characters.
-                _nodeFields[FieldCode15] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1830"), MaxVelocityField, "MaxVelocity", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1842")).method_12(Localizer2.GetLocalizedString("1849"), Localizer2.GetLocalizedString("1850"));
-                _nodeFields[ShapeTypeCode] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1831"), MaxAngleField).method_9(Localizer2.GetLocalizedString("1843")).method_12(AppConstants.DeleteConfirmMessage, AppConstants.DeleteConfirmMessage);
+                _nodeFields[FieldCode15] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1830"), MaxVelocityField, "MaxVelocity", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1842")).WithUnitSuffixes(Localizer2.GetLocalizedString("1849"), Localizer2.GetLocalizedString("1850"));
+                _nodeFields[ShapeTypeCode] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1831"), MaxAngleField).WithDescriptionText(Localizer2.GetLocalizedString("1843")).WithUnitSuffixes(AppConstants.DeleteConfirmMessage, AppConstants.DeleteConfirmMessage);
             }
             return _nodeFields;
         }
@@ -315,15 +315,15 @@ internal partial class MeshBuilder
             if (_sampleFields == null)
             {
                 _sampleFields = new FieldCatalog.FieldDefinition[9];
-                _sampleFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1832"), StyleField, FieldCatalog.TEditStyle.esComboEdit, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("1844"));
-                _sampleFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1852"), AngleField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1858")).method_13(AppConstants.DeleteConfirmMessage);
-                _sampleFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1853"), ResolutionField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1859"));
-                _sampleFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8270"), "Sampling", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("8291"));
+                _sampleFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1832"), StyleField, FieldCatalog.TEditStyle.esComboEdit, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("1844"));
+                _sampleFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1852"), AngleField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1858")).WithSameUnits(AppConstants.DeleteConfirmMessage);
+                _sampleFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1853"), ResolutionField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1859"));
+                _sampleFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8270"), "Sampling", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("8291"));
                 _sampleFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1854"), "DISTTOL", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float);
-                _sampleFields[5] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1855"), "ELEVTOL", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1860"));
-                _sampleFields[6] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1856"), "Roughness", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1861"));
-                _sampleFields[7] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("466"), "Seepage", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9088")).method_12(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186"));
-                _sampleFields[8] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1857"), "Edge", FieldCatalog.TEditStyle.esComboEdit, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("1862"));
+                _sampleFields[5] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1855"), "ELEVTOL", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1860"));
+                _sampleFields[6] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1856"), "Roughness", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1861"));
+                _sampleFields[7] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("466"), "Seepage", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9088")).WithUnitSuffixes(Localizer2.GetLocalizedString("2185"), Localizer2.GetLocalizedString("2186"));
+                _sampleFields[8] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1857"), "Edge", FieldCatalog.TEditStyle.esComboEdit, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("1862"));
             }
             return _sampleFields;
         }
@@ -393,9 +393,9 @@ internal partial class MeshBuilder
             if (_readOnlyFields == null)
             {
                 _readOnlyFields = new FieldCatalog.FieldDefinition[3];
-                _readOnlyFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1832"), StyleField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("1844"));
-                _readOnlyFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1853"), ResolutionField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1859"));
-                _readOnlyFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), ElevationField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1867"));
+                _readOnlyFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1832"), StyleField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("1844"));
+                _readOnlyFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1853"), ResolutionField, FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1859"));
+                _readOnlyFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), ElevationField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1867"));
             }
             return _readOnlyFields;
         }
@@ -410,11 +410,11 @@ internal partial class MeshBuilder
                 _flowFields = new FieldCatalog.FieldDefinition[5];
                 string unit = Localizer2.GetLocalizedString("1877");
                 string postfix = Localizer2.GetLocalizedString("1878");
-                _flowFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("1872"));
-                _flowFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1868"), "MaxFlow").method_9(Localizer2.GetLocalizedString("1873")).method_12(unit, postfix);
-                _flowFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1869"), "MinFLow").method_9(Localizer2.GetLocalizedString("1874")).method_12(unit, postfix);
-                _flowFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1870"), "MeanFlow").method_9(Localizer2.GetLocalizedString("1875")).method_12(unit, postfix);
-                _flowFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1871"), "TotalFlow").method_9(Localizer2.GetLocalizedString("1876")).method_12(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"));
+                _flowFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("1872"));
+                _flowFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1868"), "MaxFlow").WithDescriptionText(Localizer2.GetLocalizedString("1873")).WithUnitSuffixes(unit, postfix);
+                _flowFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1869"), "MinFLow").WithDescriptionText(Localizer2.GetLocalizedString("1874")).WithUnitSuffixes(unit, postfix);
+                _flowFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1870"), "MeanFlow").WithDescriptionText(Localizer2.GetLocalizedString("1875")).WithUnitSuffixes(unit, postfix);
+                _flowFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1871"), "TotalFlow").WithDescriptionText(Localizer2.GetLocalizedString("1876")).WithUnitSuffixes(Localizer2.GetLocalizedString("1847"), Localizer2.GetLocalizedString("1848"));
             }
             return _flowFields;
         }
@@ -437,15 +437,15 @@ internal partial class MeshBuilder
                 string velocityUnit = Localizer2.GetLocalizedString("1849");
                 velocityPostfix = Localizer2.GetLocalizedString("1850");
                 _headFields = new FieldCatalog.FieldDefinition[9];
-                _headFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("30"));
-                _headFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("6979"), "MaxHead").method_9(Localizer2.GetLocalizedString("8728")).method_12(unit, postfix);
-                _headFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2239"), "MinHead").method_9(Localizer2.GetLocalizedString("8729")).method_12(unit, postfix);
-                _headFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7947"), "MeanHead").method_9(Localizer2.GetLocalizedString("8730")).method_12(unit, postfix);
-                _headFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("5326"), "TimeMaxH", "TimeMaxHead", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("8731"));
-                _headFields[5] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("989"), MaxVelocityField, "MaxVelocity", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("8732")).method_12(velocityUnit, velocityPostfix);
-                _headFields[6] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("619"), "MinVelocit", "MinVelocity", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("8733")).method_12(velocityUnit, velocityPostfix);
-                _headFields[7] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("6230"), "MeanV").method_9(Localizer2.GetLocalizedString("8734")).method_12(velocityUnit, velocityPostfix);
-                _headFields[8] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1077"), "TimeMaxV", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("8735"));
+                _headFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("30"));
+                _headFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("6979"), "MaxHead").WithDescriptionText(Localizer2.GetLocalizedString("8728")).WithUnitSuffixes(unit, postfix);
+                _headFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2239"), "MinHead").WithDescriptionText(Localizer2.GetLocalizedString("8729")).WithUnitSuffixes(unit, postfix);
+                _headFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7947"), "MeanHead").WithDescriptionText(Localizer2.GetLocalizedString("8730")).WithUnitSuffixes(unit, postfix);
+                _headFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("5326"), "TimeMaxH", "TimeMaxHead", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("8731"));
+                _headFields[5] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("989"), MaxVelocityField, "MaxVelocity", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("8732")).WithUnitSuffixes(velocityUnit, velocityPostfix);
+                _headFields[6] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("619"), "MinVelocit", "MinVelocity", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("8733")).WithUnitSuffixes(velocityUnit, velocityPostfix);
+                _headFields[7] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("6230"), "MeanV").WithDescriptionText(Localizer2.GetLocalizedString("8734")).WithUnitSuffixes(velocityUnit, velocityPostfix);
+                _headFields[8] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1077"), "TimeMaxV", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("8735"));
             }
             // Title casing runs on every access, not only when the array is first built, so it is
             // applied again to text that was already converted; entry 0 is skipped.
@@ -454,7 +454,7 @@ internal partial class MeshBuilder
                 // Starting at 1 leaves the Name label untouched.
                 for (int i = 1; i < _headFields.Length; i++)
                 {
-                    _headFields[i].string_0 = AppHelpers.TitleCaseWords(_headFields[i].string_0);
+                    _headFields[i].CaptionText = AppHelpers.TitleCaseWords(_headFields[i].CaptionText);
                 }
             }
             return _headFields;
@@ -477,17 +477,17 @@ internal partial class MeshBuilder
                 string tab = "\t";
                 string doubleTab = "\t\t";
                 _outletFields = new FieldCatalog.FieldDefinition[6];
-                _outletFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).method_10(doubleTab + Localizer2.GetLocalizedString("998")).method_9(Localizer2.GetLocalizedString("10898"));
-                _outletFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), ElevationField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10899")).method_10(doubleTab + Localizer2.GetLocalizedString("7247")).method_12(unit, postfix);
-                _outletFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3103"), "Height", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10900")).method_12(unit, postfix);
-                _outletFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8619"), "Levels", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10901"));
-                _outletFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("384"), "Outlet", FieldCatalog.TEditStyle.esComboEdit, TGIS_FieldType.String).method_10(doubleTab + Localizer2.GetLocalizedString("6319")).method_9(Localizer2.GetLocalizedString("10902"));
-                _outletFields[5] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10903"), "FloodThres", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10904")).method_10(tab + Localizer2.GetLocalizedString("468")).method_12(unit, postfix);
+                _outletFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).WithIndentedDescription(doubleTab + Localizer2.GetLocalizedString("998")).WithDescriptionText(Localizer2.GetLocalizedString("10898"));
+                _outletFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), ElevationField, FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10899")).WithIndentedDescription(doubleTab + Localizer2.GetLocalizedString("7247")).WithUnitSuffixes(unit, postfix);
+                _outletFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3103"), "Height", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10900")).WithUnitSuffixes(unit, postfix);
+                _outletFields[3] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8619"), "Levels", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10901"));
+                _outletFields[4] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("384"), "Outlet", FieldCatalog.TEditStyle.esComboEdit, TGIS_FieldType.String).WithIndentedDescription(doubleTab + Localizer2.GetLocalizedString("6319")).WithDescriptionText(Localizer2.GetLocalizedString("10902"));
+                _outletFields[5] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10903"), "FloodThres", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10904")).WithIndentedDescription(tab + Localizer2.GetLocalizedString("468")).WithUnitSuffixes(unit, postfix);
                 // Each entry records its own position in int_2 so the index survives if the array
                 // is copied or sorted elsewhere.
                 for (int i = 0; i < _outletFields.Length; i++)
                 {
-                    _outletFields[i].int_2 = i;
+                    _outletFields[i].Position = i;
                 }
             }
             return _outletFields;
@@ -521,7 +521,7 @@ internal partial class MeshBuilder
             if (_nameFields == null)
             {
                 _nameFields = new FieldCatalog.FieldDefinition[1];
-                _nameFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).method_9(Localizer2.GetLocalizedString("10907"));
+                _nameFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64).WithDescriptionText(Localizer2.GetLocalizedString("10907"));
             }
             return _nameFields;
         }
@@ -536,9 +536,9 @@ internal partial class MeshBuilder
                 _flowSeriesFields = new FieldCatalog.FieldDefinition[3];
                 _flowSeriesFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 64);
                 // The base flow field is given a precision or width of 6 by method_17.
-                _flowSeriesFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2967"), "BaseFlow", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("2976")).method_17(6);
+                _flowSeriesFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2967"), "BaseFlow", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("2976")).WithDigits(6);
                 // DefaultLimit, 50, doubles here as the string length for the time series name.
-                _flowSeriesFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("299"), "TimeSeries", FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String, DefaultLimit).method_9(Localizer2.GetLocalizedString("2978"));
+                _flowSeriesFields[2] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("299"), "TimeSeries", FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String, DefaultLimit).WithDescriptionText(Localizer2.GetLocalizedString("2978"));
             }
             return _flowSeriesFields;
         }
@@ -551,9 +551,9 @@ internal partial class MeshBuilder
             if (_buildingFields == null)
             {
                 _buildingFields = new FieldCatalog.FieldDefinition[2];
-                _buildingFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10909"), "Building", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("10910"));
+                _buildingFields[0] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10909"), "Building", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("10910"));
                 // Same DefaultLimit length of 50 as the time series field.
-                _buildingFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "Outlet", FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String, DefaultLimit).method_9(Localizer2.GetLocalizedString("10911"));
+                _buildingFields[1] = new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "Outlet", FieldCatalog.TEditStyle.esButton, TGIS_FieldType.String, DefaultLimit).WithDescriptionText(Localizer2.GetLocalizedString("10911"));
             }
             return _buildingFields;
         }

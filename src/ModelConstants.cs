@@ -831,20 +831,20 @@ internal partial class ModelConstants
 	{
 		junctionColumns = new FieldCatalog.FieldDefinition[14]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("2993")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("269"), "X", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("2994")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("270"), "Y", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("2995")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2921")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2922")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), Elevation, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9300")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9301"), "BaseDemand", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9302")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9303"), "DemandPat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9304")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9305"), "DemandCat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9306")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9307"), "EmitCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9308")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9309"), "InitQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9310")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9311"), "SrcQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9312")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9313"), "SrcPattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9314")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9315"), "SrcType", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String, 10).method_9(Localizer2.GetLocalizedString("9316"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("2993")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("269"), "X", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("2994")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("270"), "Y", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("2995")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2921")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2922")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), Elevation, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9300")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9301"), "BaseDemand", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9302")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9303"), "DemandPat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9304")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9305"), "DemandCat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9306")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9307"), "EmitCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9308")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9309"), "InitQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9310")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9311"), "SrcQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9312")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9313"), "SrcPattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9314")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9315"), "SrcType", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String, 10).WithDescriptionText(Localizer2.GetLocalizedString("9316"))
 		};
 		// For Chinese only, the generic label text in the name, X and Y descriptions is swapped
 		// for the junction-specific resource string. When the label is null or empty, the
@@ -854,14 +854,14 @@ internal partial class ModelConstants
 			string text = AppConstants.DisplayLabels()[1];
 			if (!string.IsNullOrEmpty(text))
 			{
-				junctionColumns[0].string_4 = junctionColumns[0].string_4.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
-				junctionColumns[1].string_4 = junctionColumns[1].string_4.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
-				junctionColumns[2].string_4 = junctionColumns[2].string_4.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
+				junctionColumns[0].DescriptionText = junctionColumns[0].DescriptionText.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
+				junctionColumns[1].DescriptionText = junctionColumns[1].DescriptionText.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
+				junctionColumns[2].DescriptionText = junctionColumns[2].DescriptionText.Replace(text, PCSWMM.Properties.Resources.EPANETJunc);
 			}
 		}
 		// Applies the same int_3 setting that the flow columns in TimeSeriesColumnList receive,
 		// here to the base demand column (index 6).
-		junctionColumns[6].int_3 = 6;
+		junctionColumns[6].ShownDigits = 6;
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
@@ -891,17 +891,17 @@ internal partial class ModelConstants
 	{
 		reservoirColumns = new FieldCatalog.FieldDefinition[11]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9317")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("269"), "X", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9318")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("270"), "Y", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9319")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2921")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2922")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9320"), "TotalHead", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9321")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9322"), "HeadPat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9323")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9309"), "InitQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9324")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9311"), "SrcQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9312")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9313"), "SrcPattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9314")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9315"), "SrcType", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String, 10).method_9(Localizer2.GetLocalizedString("9316"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9317")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("269"), "X", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9318")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("270"), "Y", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9319")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2921")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2922")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9320"), "TotalHead", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9321")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9322"), "HeadPat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9323")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9309"), "InitQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9324")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9311"), "SrcQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9312")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9313"), "SrcPattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9314")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9315"), "SrcType", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String, 10).WithDescriptionText(Localizer2.GetLocalizedString("9316"))
 		};
 	}
 
@@ -927,26 +927,26 @@ internal partial class ModelConstants
 		string y = AppConstants.WarningCaption;
 		tankColumns = new FieldCatalog.FieldDefinition[20]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9325")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("269"), "X", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9326")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("270"), "Y", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9327")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2921")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2922")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), Elevation, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9328")).method_12(x, y),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9329"), "InitLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9330")).method_12(x, y),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9331"), "MinLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9332")).method_12(x, y),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9333"), "MaxLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9334")).method_12(x, y),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7172"), Diameter, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9335")).method_12(x, y),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9336"), "MinVol", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9337")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("5343")), string.Format(text, (object)Localizer2.GetLocalizedString("5342"))),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9338"), "VolCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9339")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9340"), "MixModel", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9341")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9342"), "MixFract", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9343")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9344"), "ReactCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9345") + Environment.NewLine + Localizer2.GetLocalizedString("10406")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9309"), "InitQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9346")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9311"), "SrcQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9312")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9313"), "SrcPattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9314")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9315"), "SrcType", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String, 10).method_9(Localizer2.GetLocalizedString("9316")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10279"), "OverFlow", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("10280"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9325")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("269"), "X", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9326")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("270"), "Y", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9327")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2921")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2922")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("459"), Elevation, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9328")).WithUnitSuffixes(x, y),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9329"), "InitLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9330")).WithUnitSuffixes(x, y),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9331"), "MinLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9332")).WithUnitSuffixes(x, y),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9333"), "MaxLevel", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9334")).WithUnitSuffixes(x, y),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7172"), Diameter, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9335")).WithUnitSuffixes(x, y),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9336"), "MinVol", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9337")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("5343")), string.Format(text, (object)Localizer2.GetLocalizedString("5342"))),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9338"), "VolCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9339")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9340"), "MixModel", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9341")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9342"), "MixFract", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9343")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9344"), "ReactCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9345") + Environment.NewLine + Localizer2.GetLocalizedString("10406")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9309"), "InitQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9346")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9311"), "SrcQual", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9312")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9313"), "SrcPattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9314")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9315"), "SrcType", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String, 10).WithDescriptionText(Localizer2.GetLocalizedString("9316")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10279"), "OverFlow", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("10280"))
 		};
 	}
 
@@ -968,18 +968,18 @@ internal partial class ModelConstants
 	{
 		pipeColumns = new FieldCatalog.FieldDefinition[14]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9347")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("383"), "InletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9348")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "OutletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9349")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", "Description", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2921")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2922")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1340"), "Length", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9350")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7172"), Diameter, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9351")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1856"), "Roughness", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9352")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9353"), "LossCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9354")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3093"), "InitStatus", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9355")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9356"), "BulkCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9357") + Environment.NewLine + Localizer2.GetLocalizedString("10406")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9358"), "WallCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9359") + Environment.NewLine + Localizer2.GetLocalizedString("10407")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9347")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("383"), "InletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9348")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "OutletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9349")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", "Description", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2921")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2922")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1340"), "Length", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9350")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7172"), Diameter, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9351")).WithUnitSuffixes(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1856"), "Roughness", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9352")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9353"), "LossCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9354")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3093"), "InitStatus", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9355")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9356"), "BulkCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9357") + Environment.NewLine + Localizer2.GetLocalizedString("10406")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9358"), "WallCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9359") + Environment.NewLine + Localizer2.GetLocalizedString("10407")),
 			ControlRulesProperty.GetControlRulesItem(),
 			SimpleRuleManager.GetRuleInfo()
 		};
@@ -1003,19 +1003,19 @@ internal partial class ModelConstants
 		string text = " ({0})";
 		pumpColumns = new FieldCatalog.FieldDefinition[15]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("3096")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("383"), "InletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("3097")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "OutletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("3098")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", "Description", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2921")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2922")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3059"), "PumpCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9360")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8372"), "Power", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9361")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("9362")), string.Format(text, (object)Localizer2.GetLocalizedString("9363"))),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9364"), "Speed", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9365")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2652"), "Pattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9366")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3093"), "InitStatus", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9367")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9368"), "EfficCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9369")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9370"), "EnrgyPrice", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9371")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9372"), "PricePat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9373")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("3096")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("383"), "InletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("3097")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "OutletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("3098")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", "Description", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2921")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2922")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3059"), "PumpCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9360")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("8372"), "Power", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9361")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("9362")), string.Format(text, (object)Localizer2.GetLocalizedString("9363"))),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9364"), "Speed", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9365")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2652"), "Pattern", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9366")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3093"), "InitStatus", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9367")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9368"), "EfficCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9369")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9370"), "EnrgyPrice", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9371")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9372"), "PricePat", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9373")),
 			ControlRulesProperty.GetControlRulesItem(),
 			SimpleRuleManager.GetRuleInfo()
 		};
@@ -1023,8 +1023,8 @@ internal partial class ModelConstants
 		// strings.
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
-			pumpColumns[6].string_0 = PCSWMM.Properties.Resources.strPower;
-			pumpColumns[7].string_0 = PCSWMM.Properties.Resources.speedCN;
+			pumpColumns[6].CaptionText = PCSWMM.Properties.Resources.strPower;
+			pumpColumns[7].CaptionText = PCSWMM.Properties.Resources.speedCN;
 		}
 	}
 
@@ -1046,17 +1046,17 @@ internal partial class ModelConstants
 	{
 		valveColumns = new FieldCatalog.FieldDefinition[13]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9374")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("383"), "InletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9375")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "OutletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9376")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", "Description", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2921")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).method_9(Localizer2.GetLocalizedString("2922")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7172"), Diameter, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9377")).method_12(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1158"), "Type", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9378")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3883"), "Setting", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9379")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9380"), "HLossCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9381")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9353"), "LossCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9382")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9383"), "FixStatus", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9384")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9374")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("383"), "InletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9375")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("385"), "OutletNode", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9376")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", "Description", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2921")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("2881"), "Tag", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String, 255).WithDescriptionText(Localizer2.GetLocalizedString("2922")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("7172"), Diameter, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9377")).WithUnitSuffixes(Localizer2.GetLocalizedString("2187"), Localizer2.GetLocalizedString("2188")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1158"), "Type", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9378")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3883"), "Setting", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9379")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9380"), "HLossCurve", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9381")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9353"), "LossCoef", FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9382")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9383"), "FixStatus", FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9384")),
 			ControlRulesProperty.GetControlRulesItem(),
 			SimpleRuleManager.GetRuleInfo()
 		};
@@ -1281,7 +1281,7 @@ internal partial class ModelConstants
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
-				dictionary.Add(Fields_EPANetNodeLinks[list[i]].method_7(), Fields_EPANetNodeLinks[list[i]].string_0);
+				dictionary.Add(Fields_EPANetNodeLinks[list[i]].GetLayerFieldName(), Fields_EPANetNodeLinks[list[i]].CaptionText);
 			}
 		}
 		return dictionary;
@@ -1416,26 +1416,26 @@ internal partial class ModelConstants
 	{
 		optionColumns = new FieldCatalog.FieldDefinition[20]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("125"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9394")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9395"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9396")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9397"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9398")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9399"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9400")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9401"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9402")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9403"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9404")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9405"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9406")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9407"), FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9408")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9409"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9410")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9411"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9412")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("6251"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9413")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10281"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10282")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10283"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10284")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10285"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("10286")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10287"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10288")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10289"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10290")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10291"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("10292")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9414"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(""),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9415"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(""),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9416"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9417"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("125"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9394")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9395"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9396")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9397"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9398")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9399"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9400")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9401"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9402")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9403"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9404")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9405"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9406")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9407"), FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9408")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9409"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9410")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9411"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9412")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("6251"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9413")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10281"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10282")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10283"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10284")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10285"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("10286")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10287"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10288")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10289"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10290")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("10291"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("10292")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9414"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(""),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9415"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(""),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9416"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9417"))
 		};
 	}
 
@@ -1453,11 +1453,11 @@ internal partial class ModelConstants
 	{
 		timeColumns = new FieldCatalog.FieldDefinition[5]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9418"), FieldCatalog.TEditStyle.esComboEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9419")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4016"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9420")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9421"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9422")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9423"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9424")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9425"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9426"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9418"), FieldCatalog.TEditStyle.esComboEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9419")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4016"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9420")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9421"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9422")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9423"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9424")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9425"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9426"))
 		};
 	}
 
@@ -1475,12 +1475,12 @@ internal partial class ModelConstants
 	{
 		energyColumns = new FieldCatalog.FieldDefinition[6]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9427"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9428")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9429"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9428")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9430"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9431") + Environment.NewLine + Localizer2.GetLocalizedString("9432")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9433"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9434") + Environment.NewLine + Localizer2.GetLocalizedString("9432")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9435"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9436")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9437"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9438"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9427"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9428")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9429"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9428")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9430"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9431") + Environment.NewLine + Localizer2.GetLocalizedString("9432")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9433"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9434") + Environment.NewLine + Localizer2.GetLocalizedString("9432")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9435"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9436")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9437"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9438"))
 		};
 	}
 
@@ -1502,15 +1502,15 @@ internal partial class ModelConstants
 	{
 		reportColumns = new FieldCatalog.FieldDefinition[9]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4297"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9439") + Environment.NewLine + Localizer2.GetLocalizedString("9440")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9441"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9442") + Environment.NewLine + Localizer2.GetLocalizedString("9443")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9444"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9445") + Environment.NewLine + Localizer2.GetLocalizedString("9446")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9447"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9448")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9449"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9450")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9451"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9452")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9453"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9454")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9455"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9456")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9457"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9458"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("4297"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9439") + Environment.NewLine + Localizer2.GetLocalizedString("9440")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9441"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9442") + Environment.NewLine + Localizer2.GetLocalizedString("9443")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9444"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9445") + Environment.NewLine + Localizer2.GetLocalizedString("9446")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9447"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9448")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9449"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9450")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9451"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9452")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9453"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9454")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9455"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9456")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9457"), FieldCatalog.TEditStyle.esComboList, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9458"))
 		};
 		string text = Localizer2.GetLocalizedString("1430");
 		// For English only, the label is converted to title case.
@@ -1518,7 +1518,7 @@ internal partial class ModelConstants
 		{
 			text = AppHelpers.TitleCaseWords(text);
 		}
-		EnergyUseColumn = new FieldCatalog.FieldDefinition(text, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9777"));
+		EnergyUseColumn = new FieldCatalog.FieldDefinition(text, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9777"));
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
@@ -1539,10 +1539,10 @@ internal partial class ModelConstants
 	{
 		patternColumns = new FieldCatalog.FieldDefinition[4]
 		{
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9459"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9460")).method_13("%"),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9461"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9462")),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9372"), FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("9463") + Environment.NewLine + ProjectKey()),
-			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9464"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("9465"))
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9459"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9460")).WithSameUnits("%"),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9461"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9462")),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9372"), FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("9463") + Environment.NewLine + ProjectKey()),
+			new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9464"), FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("9465"))
 		};
 	}
 
@@ -1557,10 +1557,10 @@ internal partial class ModelConstants
 		{
 			timeSeriesDemandColumns = new FieldCatalog.FieldDefinition[4]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9228"), "TSDemand").method_9(Localizer2.GetLocalizedString("9466")),
-				new FieldCatalog.FieldDefinition(AppConstants.MessageTitleText, "TSHead").method_9(Localizer2.GetLocalizedString("2197")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9229"), "TSPressure").method_9(Localizer2.GetLocalizedString("9467")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("441"), "TSQuality").method_9(Localizer2.GetLocalizedString("9468"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9228"), "TSDemand").WithDescriptionText(Localizer2.GetLocalizedString("9466")),
+				new FieldCatalog.FieldDefinition(AppConstants.MessageTitleText, "TSHead").WithDescriptionText(Localizer2.GetLocalizedString("2197")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9229"), "TSPressure").WithDescriptionText(Localizer2.GetLocalizedString("9467")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("441"), "TSQuality").WithDescriptionText(Localizer2.GetLocalizedString("9468"))
 			};
 		}
 		return timeSeriesDemandColumns;
@@ -1578,20 +1578,20 @@ internal partial class ModelConstants
 			string text = " ({0})";
 			timeSeriesColumns = new FieldCatalog.FieldDefinition[9]
 			{
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("905"), TsFlowName).method_9(Localizer2.GetLocalizedString("2204")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").method_9(Localizer2.GetLocalizedString("2206")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("1951")), string.Format(text, (object)Localizer2.GetLocalizedString("1950"))),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9230"), "TSHeadLoss").method_9(Localizer2.GetLocalizedString("9469")).method_12(string.Format(text, (object)Localizer2.GetLocalizedString("9232")), string.Format(text, (object)Localizer2.GetLocalizedString("9231"))),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("441"), "TSQuality").method_9(Localizer2.GetLocalizedString("9470")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("239"), "TSStatus").method_9(Localizer2.GetLocalizedString("9471")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3883"), "TSSetting").method_9(Localizer2.GetLocalizedString("9472")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9233"), "TSReact").method_9(Localizer2.GetLocalizedString("9233")).method_13(string.Format(text, (object)Localizer2.GetLocalizedString("9234"))),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9235"), "TSFriction").method_9(Localizer2.GetLocalizedString("9473")),
-				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10914"), "TSAbsFlow").method_9(Localizer2.GetLocalizedString("10915"))
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("905"), TsFlowName).WithDescriptionText(Localizer2.GetLocalizedString("2204")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("906"), "TSVelocity").WithDescriptionText(Localizer2.GetLocalizedString("2206")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("1951")), string.Format(text, (object)Localizer2.GetLocalizedString("1950"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9230"), "TSHeadLoss").WithDescriptionText(Localizer2.GetLocalizedString("9469")).WithUnitSuffixes(string.Format(text, (object)Localizer2.GetLocalizedString("9232")), string.Format(text, (object)Localizer2.GetLocalizedString("9231"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("441"), "TSQuality").WithDescriptionText(Localizer2.GetLocalizedString("9470")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("239"), "TSStatus").WithDescriptionText(Localizer2.GetLocalizedString("9471")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("3883"), "TSSetting").WithDescriptionText(Localizer2.GetLocalizedString("9472")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9233"), "TSReact").WithDescriptionText(Localizer2.GetLocalizedString("9233")).WithSameUnits(string.Format(text, (object)Localizer2.GetLocalizedString("9234"))),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("9235"), "TSFriction").WithDescriptionText(Localizer2.GetLocalizedString("9473")),
+				new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedName("10914"), "TSAbsFlow").WithDescriptionText(Localizer2.GetLocalizedString("10915"))
 			};
 			// Both flow series (signed and absolute) get the same int_3 setting as the junction
 			// base demand column.
-			timeSeriesColumns[0].int_3 = 6;
-			timeSeriesColumns[8].int_3 = 6;
+			timeSeriesColumns[0].ShownDigits = 6;
+			timeSeriesColumns[8].ShownDigits = 6;
 		}
 		return timeSeriesColumns;
 	}
@@ -1630,7 +1630,7 @@ internal partial class ModelConstants
 		{
 			if (groupIndex == 1)
 			{
-				return ReservoirColumnList()[5].method_7();
+				return ReservoirColumnList()[5].GetLayerFieldName();
 			}
 			return Elevation;
 		}
@@ -1669,7 +1669,7 @@ internal partial class ModelConstants
 	/// </summary>
 	internal static bool IsPumpOrValveCurve(string name)
 	{
-		if (!AppHelpers.EqualsIgnoreCaseTrimmed(name, JunctionColumnList()[6].string_1) && !AppHelpers.EqualsIgnoreCaseTrimmed(name, JunctionColumnList()[7].string_1) && !AppHelpers.EqualsIgnoreCaseTrimmed(name, JunctionColumnList()[8].string_1))
+		if (!AppHelpers.EqualsIgnoreCaseTrimmed(name, JunctionColumnList()[6].ShortName) && !AppHelpers.EqualsIgnoreCaseTrimmed(name, JunctionColumnList()[7].ShortName) && !AppHelpers.EqualsIgnoreCaseTrimmed(name, JunctionColumnList()[8].ShortName))
 		{
 			return false;
 		}

@@ -46,35 +46,35 @@ internal static class NativeMethods
 	[StructLayout(LayoutKind.Sequential)]
 	internal struct SizedNativeStruct
 	{
-		public uint uint_0;
+		public uint cbSize;
 
-		public uint uint_1;
+		public uint dwMask;
 
-		public uint uint_2;
+		public uint dwEffects;
 	}
 
 	/// <summary>BLENDFUNCTION: operation, flags, constant alpha, alpha format.</summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	internal struct BlendFunction
 	{
-		public byte byte_0;
+		public byte BlendOp;
 
-		public byte byte_1;
+		public byte BlendFlags;
 
-		public byte byte_2;
+		public byte SourceConstantAlpha;
 
-		public byte byte_3;
+		public byte AlphaFormat;
 	}
 
 	/// <summary>ICONINFO: icon (true) or cursor (false), the hotspot, and the mask and colour bitmaps.</summary>
 	[StructLayout(LayoutKind.Sequential)]
 	internal struct IconInfoData
 	{
-		public bool bool_0;
+		public bool fIcon;
 
-		public int int_0;
+		public int xHotspot;
 
-		public int int_1;
+		public int yHotspot;
 
 		public IntPtr hbmMask;
 
@@ -102,7 +102,7 @@ internal static class NativeMethods
 	/// Copies the points into unmanaged memory as pairs of ints, for the GDI+ polygon calls. The
 	/// caller frees the block with Marshal.FreeHGlobal.
 	/// </summary>
-	internal static IntPtr smethod_0(Point[] points)
+	internal static IntPtr AllocPointArray(Point[] points)
 	{
 		IntPtr block = Marshal.AllocHGlobal(points.Length * 8);
 		for (int i = 0; i < points.Length; i++)
@@ -114,7 +114,7 @@ internal static class NativeMethods
 	}
 
 	/// <summary>Sets the left and right margins of an edit control (EM_SETMARGINS).</summary>
-	internal static void smethod_2(int left, int right, IntPtr handle)
+	internal static void SetEditMargins(int left, int right, IntPtr handle)
 	{
 		SendMessage(handle, EmSetMargins, new IntPtr(LeftAndRightMargins), new IntPtr((right << 16) | (left & 0xFFFF)));
 	}
@@ -367,7 +367,7 @@ internal static class NativeMethods
 		{
 			return GetIconInfoNative(hIcon, ref piconinfo);
 		}
-		piconinfo.bool_0 = true;
+		piconinfo.fIcon = true;
 		piconinfo.hbmMask = IntPtr.Zero;
 		piconinfo.hbmColor = hIcon;
 		return true;

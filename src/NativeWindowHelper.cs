@@ -17,9 +17,9 @@ internal class NativeWindowHelper
         info = new NativeMethods.SizedNativeStruct();
         // The first field carries the structure's own size, taken from the same marshalled layout
         // used for the allocation.
-        info.uint_0 = (uint)Marshal.SizeOf<NativeMethods.SizedNativeStruct>(info);
-        info.uint_1 = InfoFlags;
-        info.uint_2 = InfoFlags;
+        info.cbSize = (uint)Marshal.SizeOf<NativeMethods.SizedNativeStruct>(info);
+        info.dwMask = InfoFlags;
+        info.dwEffects = InfoFlags;
         IntPtr wParam = new IntPtr(1);
         // Unmanaged copy for the message; freed right after SendMessage returns.
         IntPtr ptr = Marshal.AllocCoTaskMem(Marshal.SizeOf<NativeMethods.SizedNativeStruct>(info));

@@ -558,16 +558,16 @@ class NodeDelaunayBuilder
         string[] fieldNames = new string[8 + formMain.method_10().gclass38_10.Length];
         int index = 0;
         for (; index < formMain.method_10().gclass38_10.Length; ++index)
-            fieldNames[index] = formMain.method_10().gclass38_10[index].string_1;
+            fieldNames[index] = formMain.method_10().gclass38_10[index].ShortName;
 
-        fieldNames[index++] = MeshBuilder.HeadFields()[1].string_1;
-        fieldNames[index++] = MeshBuilder.HeadFields()[2].string_1;
-        fieldNames[index++] = MeshBuilder.HeadFields()[3].string_1;
-        fieldNames[index++] = MeshBuilder.HeadFields()[4].string_1;
-        fieldNames[index++] = MeshBuilder.HeadFields()[5].string_1;
-        fieldNames[index++] = MeshBuilder.HeadFields()[6].string_1;
-        fieldNames[index++] = MeshBuilder.HeadFields()[7].string_1;
-        fieldNames[index++] = MeshBuilder.HeadFields()[8].string_1;
+        fieldNames[index++] = MeshBuilder.HeadFields()[1].ShortName;
+        fieldNames[index++] = MeshBuilder.HeadFields()[2].ShortName;
+        fieldNames[index++] = MeshBuilder.HeadFields()[3].ShortName;
+        fieldNames[index++] = MeshBuilder.HeadFields()[4].ShortName;
+        fieldNames[index++] = MeshBuilder.HeadFields()[5].ShortName;
+        fieldNames[index++] = MeshBuilder.HeadFields()[6].ShortName;
+        fieldNames[index++] = MeshBuilder.HeadFields()[7].ShortName;
+        fieldNames[index++] = MeshBuilder.HeadFields()[8].ShortName;
 
         List<PCSWMM.LyrProp.TField> fieldsList = LayerFieldConfig.GetFieldsByNames(cellLayer, fieldNames);
         int index9 = 0;
@@ -577,7 +577,7 @@ class NodeDelaunayBuilder
             shape = shape.MakeEditable();
             int field = 0;
             for (; field < formMain.method_10().gclass38_10.Length; ++field)
-                shape.SetField(formMain.method_10().gclass38_10[field].string_1, (object)this.samplers[index9].ValueBuffer[field]);
+                shape.SetField(formMain.method_10().gclass38_10[field].ShortName, (object)this.samplers[index9].ValueBuffer[field]);
 
             shape.SetField(fieldNames[field++], this.samplers[index9].ValueCache[0]);
             shape.SetField(fieldNames[field++], this.samplers[index9].ValueCache[1]);

@@ -176,7 +176,7 @@ public partial class NodeElevationData : LabelLayout
     private void LoadSwmmElevation(TGIS_Shape shape)
     {
         float rimElevation;
-        string secondaryField = FieldCatalog.smethod_35()[11].method_7();
+        string secondaryField = FieldCatalog.GetJunctionFields()[11].GetLayerFieldName();
         int digits = 3;
         switch (this.Priority)
         {
@@ -228,7 +228,7 @@ public partial class NodeElevationData : LabelLayout
     {
         if (AppContext.MainForm.method_10().bool_4 && ShapeExtensions.IsIn2D(shape))
         {
-            string field = HydraulicFields.GetDefinitions()[2].string_1;
+            string field = HydraulicFields.GetDefinitions()[2].ShortName;
             this.IsOverridden = true;
             this.SurchargeElevation = (float)AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, field));
             // The surcharge elevation is raised to the invert when it is lower, so later maxima
@@ -246,7 +246,7 @@ public partial class NodeElevationData : LabelLayout
     {
         if (AppContext.MainForm.method_10().bool_4 && ShapeExtensions.IsOut2D(shape))
         {
-            string field = HydraulicFields.GetDefinitions()[2].string_1;
+            string field = HydraulicFields.GetDefinitions()[2].ShortName;
             this.IsOverridden = true;
             this.SurchargeElevation = (float)AppHelpers.ParseDoubleOrZero(AppHelpers.GetShapeFieldString(shape, field));
             if (this.SurchargeElevation < this.InvertElevation)

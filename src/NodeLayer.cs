@@ -36,8 +36,8 @@ internal class NodeLayer : TypedSwmmLayer
 			TNode node = (TNode)obj;
 			MainForm.SetShapeAttribute(shape, "RimElev", node.GetRimElevation());
 			SetFieldValue("Inflows", node.HasInflows() ? "YES" : "NO", fields);
-			// The treatment flag column name comes from entry 6 of FieldCatalog.smethod_35.
-			string treatmentField = FieldCatalog.smethod_35()[6].string_1;
+			// The treatment flag column name comes from entry 6 of FieldCatalog.GetJunctionFields.
+			string treatmentField = FieldCatalog.GetJunctionFields()[6].ShortName;
 			SetFieldValue(treatmentField, (node.Treatment.Count > 0) ? "YES" : "NO", fields);
 			SetDataFields(fields, DirectInflowIndex, GetDirectInflowValues(node));
 			SetDataFields(fields, DryWeatherInflowIndex, GetDryWeatherInflowValues(node));
@@ -76,7 +76,7 @@ internal class NodeLayer : TypedSwmmLayer
 			FieldCatalog.FieldDefinition definition = MainForm.gclass27_0.gclass38_2[i];
 			// This maps a treatment key (string_3) to its column name (method_7). Duplicate keys
 			// would make Add throw.
-			dictionary.Add(definition.string_3, definition.method_7());
+			dictionary.Add(definition.ModelObjectName, definition.GetLayerFieldName());
 		}
 		return dictionary;
 	}
@@ -130,12 +130,12 @@ internal class NodeLayer : TypedSwmmLayer
 	protected override void AddBaseFields()
 	{
 		base.AddBaseFields();
-		AddFieldDefinitions(FieldCatalog.smethod_32());
+		AddFieldDefinitions(FieldCatalog.GetNodeInflowFields());
 		AddFieldDefinitions(MainForm.gclass27_0.gclass38_2);
 		// Object type 4 also gets the infiltration columns that InfiltrationLayer indexes.
 		if (GetObjectType() == 4)
 		{
-			AddFieldDefinitions(FieldCatalog.smethod_44());
+			AddFieldDefinitions(FieldCatalog.GetSeepageLossFields());
 		}
 	}
 
@@ -261,11 +261,11 @@ internal class NodeLayer : TypedSwmmLayer
 		for (int i = 0; i < MainForm.gclass27_0.gclass38_2.Length; i++)
 		{
 			FieldCatalog.FieldDefinition definition = MainForm.gclass27_0.gclass38_2[i];
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(definition.method_7(), fieldName) || !(FindObject(shape) is TNode node))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(definition.GetLayerFieldName(), fieldName) || !(FindObject(shape) is TNode node))
 			{
 				continue;
 			}
-			node.SetTreatment(definition.string_3, AppHelpers.GetShapeFieldString(shape, fieldName));
+			node.SetTreatment(definition.ModelObjectName, AppHelpers.GetShapeFieldString(shape, fieldName));
 			// The treatment flag on the shape is refreshed after the value is set.
 			node.WriteTreatmentFlag(shape);
 			break;
@@ -285,9 +285,9 @@ internal class NodeLayer : TypedSwmmLayer
 		RdiiInflowIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		// Rows 0 to 3 are direct inflow, 4 to 8 dry weather and 9 onward RDII, each renumbered
 		// from 0. For example, row 10 gives RDII index 1, the area.
-		for (int i = 0; i < FieldCatalog.smethod_32().Length; i++)
+		for (int i = 0; i < FieldCatalog.GetNodeInflowFields().Length; i++)
 		{
-			string fieldName = FieldCatalog.smethod_32()[i].method_7();
+			string fieldName = FieldCatalog.GetNodeInflowFields()[i].GetLayerFieldName();
 			if (i < 4)
 			{
 				DirectInflowIndex.Add(fieldName, i);

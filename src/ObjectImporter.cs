@@ -112,7 +112,7 @@ internal class ObjectImporter
 			// With overwrite-all or skip-all set, no dialog is shown. Overwrite-all adds only new
 			// IDs and leaves existing ones alone; skip-all updates only existing IDs.
 			action = SelectionMode2.Value0;
-			string text = item.ID;
+			string id = item.ID;
 			TatukGIS.NDK.TGIS_Shape shape = null;
 			if (options.forceReplace)
 			{
@@ -120,14 +120,14 @@ internal class ObjectImporter
 			}
 			if (options.overwriteAll)
 			{
-				if (!ObjectExists(text))
+				if (!ObjectExists(id))
 				{
 					action = SelectionMode2.Value1;
 				}
 			}
 			else if (options.skipAll)
 			{
-				if (ObjectExists(text))
+				if (ObjectExists(id))
 				{
 					action = SelectionMode2.Value2;
 				}
@@ -138,11 +138,11 @@ internal class ObjectImporter
 				{
 					// The pending name pattern puts the original ID where '#' appears. The renamed
 					// ID is then used for the existence check and the dialog.
-					text = options.pendingName?.Replace("#", text);
-					item.ID = text;
+					id = options.pendingName?.Replace("#", id);
+					item.ID = id;
 					PrepareObject(item);
 				}
-				AskImportAction(text, ref yesToAll, out action);
+				AskImportAction(id, ref yesToAll, out action);
 			}
 			if (action == SelectionMode2.Value1)
 			{

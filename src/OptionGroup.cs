@@ -89,7 +89,7 @@ internal class OptionGroup
         }
         if (flag && AppHelpers.ContainsSeparatorChars(value))
         {
-            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3678"), this.GetName(), gclass.string_0, value), MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3678"), this.GetName(), gclass.CaptionText, value), MessageBoxIcon.Hand);
             return false;
         }
         return true;

@@ -271,7 +271,7 @@ public class POIControl : MyPopup
 		picBox.Dock = DockStyle.Fill;
 		webPOI.Dock = DockStyle.Fill;
 		txtRTF.Dock = DockStyle.Fill;
-		NativeMethods.smethod_2(6, 6, txtRTF.Handle);
+		NativeMethods.SetEditMargins(6, 6, txtRTF.Handle);
 		selectedPois = new List<PoiEntry>();
 		pnlLeft.FillInfo.FillStyle = FillStyle.Solid;
 		pnlRight.FillInfo.FillStyle = FillStyle.Solid;

@@ -99,13 +99,13 @@ internal class PackageGalleryItem : NGalleryItem
         {
             // Name parts split on underscores and commas are shown one per line; the trimmed
             // result is cached until ChangeEntry clears it.
-            string[] array = this.SplitNameParts();
-            StringBuilder stringBuilder = new StringBuilder();
-            for (int i = 0; i < array.Length; i++)
+            string[] nameParts = this.SplitNameParts();
+            StringBuilder lines = new StringBuilder();
+            for (int i = 0; i < nameParts.Length; i++)
             {
-                stringBuilder.AppendLine(array[i]);
+                lines.AppendLine(nameParts[i]);
             }
-            this.displayText = stringBuilder.ToString().Trim();
+            this.displayText = lines.ToString().Trim();
         }
         return this.displayText;
     }
@@ -142,12 +142,12 @@ internal class PackageGalleryItem : NGalleryItem
                 '_',
                 ','
             };
-            string[] array = this.GetEntry().BaseName.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < array.Length; i++)
+            string[] parts = this.GetEntry().BaseName.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < parts.Length; i++)
             {
-                array[i] = array[i].Trim();
+                parts[i] = parts[i].Trim();
             }
-            return array;
+            return parts;
         }
         return null;
     }
@@ -253,10 +253,10 @@ internal class PackageGalleryItem : NGalleryItem
     {
         SolidBrush solidBrush = new SolidBrush(Color.White);
         this.DrawIcon(graphics);
-        Color obj = this.GetEntry().TabColor;
+        Color tabColor = this.GetEntry().TabColor;
         // Relative luminance of the tab colour from linearised sRGB channels; above 0.3 the text
         // switches from white to the palette's control text so it stays readable on light tiles.
-        if (0.2126 * (double)this.ToLinear((int)obj.R) + 0.7152 * (double)this.ToLinear((int)obj.G) + 0.0722 * (double)this.ToLinear((int)obj.B) > 0.3)
+        if (0.2126 * (double)this.ToLinear((int)tabColor.R) + 0.7152 * (double)this.ToLinear((int)tabColor.G) + 0.0722 * (double)this.ToLinear((int)tabColor.B) > 0.3)
         {
             solidBrush.Color = NUIManager.Palette.ControlText;
         }
@@ -305,10 +305,10 @@ internal class PackageGalleryItem : NGalleryItem
             {
                 color = AppContext.MainForm.color_6;
             }
-            Rectangle rectangle = this.GetBounds();
-            int num = rectangle.Bottom - 6;
+            Rectangle bounds = this.GetBounds();
+            int lineY = bounds.Bottom - 6;
             Pen pen = new Pen(color, 3f);
-            graphics.DrawLine(pen, rectangle.X + 4, num, rectangle.Right - 4, num);
+            graphics.DrawLine(pen, bounds.X + 4, lineY, bounds.Right - 4, lineY);
             return true;
         }
         return false;
@@ -351,33 +351,33 @@ internal class PackageGalleryItem : NGalleryItem
             }
             if (image != null)
             {
-                Rectangle rectangle = new Rectangle(0, 0, image.Width, image.Height);
-                int num = this.MeasureTextHeight(graphics);
-                Rectangle rectangle2 = this.GetBounds();
-                rectangle2.Inflate(-3, -3);
-                num = rectangle2.Bottom - num - 3;
-                rectangle2.X += (rectangle2.Width - rectangle.Width) / 2;
-                rectangle2.Y += (rectangle2.Height - rectangle.Height) / 2;
-                rectangle2.Width = rectangle.Width;
-                rectangle2.Height = rectangle.Height;
+                Rectangle imageRect = new Rectangle(0, 0, image.Width, image.Height);
+                int textTop = this.MeasureTextHeight(graphics);
+                Rectangle targetRect = this.GetBounds();
+                targetRect.Inflate(-3, -3);
+                textTop = targetRect.Bottom - textTop - 3;
+                targetRect.X += (targetRect.Width - imageRect.Width) / 2;
+                targetRect.Y += (targetRect.Height - imageRect.Height) / 2;
+                targetRect.Width = imageRect.Width;
+                targetRect.Height = imageRect.Height;
                 // When the centred icon would overlap the text block, it is moved up to sit just
                 // above the text, and scaled down only if that pushes it past the top inset.
-                if (rectangle2.Bottom > num)
+                if (targetRect.Bottom > textTop)
                 {
-                    rectangle2.Y = num - rectangle2.Height;
-                    if (rectangle2.Y < 3 && num > 3)
+                    targetRect.Y = textTop - targetRect.Height;
+                    if (targetRect.Y < 3 && textTop > 3)
                     {
-                        rectangle2.Height = num - 3;
-                        rectangle2.Y = 3;
+                        targetRect.Height = textTop - 3;
+                        targetRect.Y = 3;
                         // The icon is shrunk keeping its aspect ratio so it fits between the top
                         // inset and the text; e.g. a 48x48 icon with 30 pixels free becomes 30x30,
                         // recentred horizontally.
-                        int width = rectangle.Width * rectangle2.Height / rectangle.Height;
-                        rectangle2.X += (rectangle2.Width - width) / 2;
-                        rectangle2.Width = width;
+                        int width = imageRect.Width * targetRect.Height / imageRect.Height;
+                        targetRect.X += (targetRect.Width - width) / 2;
+                        targetRect.Width = width;
                     }
                 }
-                graphics.DrawImage(image, rectangle2, rectangle, GraphicsUnit.Pixel);
+                graphics.DrawImage(image, targetRect, imageRect, GraphicsUnit.Pixel);
                 this.DrawHighlight(graphics, 0);
                 return;
             }
@@ -388,10 +388,10 @@ internal class PackageGalleryItem : NGalleryItem
         // drawn.
         if (image != null && !this.faded)
         {
-            Rectangle rectangle = this.GetBounds();
-            rectangle.Inflate(-4, -4);
+            Rectangle bounds = this.GetBounds();
+            bounds.Inflate(-4, -4);
             imageBottom = this.MeasureTextHeight(graphics);
-            imageBottom = rectangle.Height - imageBottom - 8;
+            imageBottom = bounds.Height - imageBottom - 8;
             if (this.HasIndicator())
             {
                 imageBottom -= 4;
@@ -401,33 +401,33 @@ internal class PackageGalleryItem : NGalleryItem
             // that is wider than the tile, the width is capped and the height recomputed from the
             // same ratio.
             int height = thumbnailSize.Width * imageBottom / thumbnailSize.Height;
-            if (height > rectangle.Width)
+            if (height > bounds.Width)
             {
-                height = rectangle.Width;
+                height = bounds.Width;
                 imageBottom = height * thumbnailSize.Height / thumbnailSize.Width;
             }
-            rectangle.X = rectangle.Right - height;
-            rectangle.Width = height;
-            rectangle.Height = imageBottom;
-            Rectangle rectangle3 = new Rectangle(0, 0, image.Width, image.Height);
-            double num2 = (double)rectangle3.Width * 1.0 / (double)rectangle3.Height;
-            double num3 = (double)rectangle.Width * 1.0 / (double)rectangle.Height;
+            bounds.X = bounds.Right - height;
+            bounds.Width = height;
+            bounds.Height = imageBottom;
+            Rectangle sourceRect = new Rectangle(0, 0, image.Width, image.Height);
+            double sourceAspect = (double)sourceRect.Width * 1.0 / (double)sourceRect.Height;
+            double targetAspect = (double)bounds.Width * 1.0 / (double)bounds.Height;
             // Crops the source image to the target aspect ratio (top/bottom when the source is
             // taller, left/right when wider) so the thumbnail fills its box without distortion.
-            if (num2 < num3)
+            if (sourceAspect < targetAspect)
             {
-                imageBottom = (int)((double)rectangle3.Width / num3);
-                imageBottom = (rectangle3.Height - imageBottom) / 2;
-                rectangle3.Inflate(0, -imageBottom);
+                imageBottom = (int)((double)sourceRect.Width / targetAspect);
+                imageBottom = (sourceRect.Height - imageBottom) / 2;
+                sourceRect.Inflate(0, -imageBottom);
             }
-            else if (num2 > num3)
+            else if (sourceAspect > targetAspect)
             {
-                height = (int)((double)rectangle3.Height * num3);
-                height = (rectangle3.Width - height) / 2;
-                rectangle3.Inflate(-height, 0);
+                height = (int)((double)sourceRect.Height * targetAspect);
+                height = (sourceRect.Width - height) / 2;
+                sourceRect.Inflate(-height, 0);
             }
-            graphics.DrawImage(image, rectangle, rectangle3, GraphicsUnit.Pixel);
-            imageBottom = rectangle.Bottom;
+            graphics.DrawImage(image, bounds, sourceRect, GraphicsUnit.Pixel);
+            imageBottom = bounds.Bottom;
         }
         this.DrawHighlight(graphics, imageBottom);
     }
@@ -443,31 +443,31 @@ internal class PackageGalleryItem : NGalleryItem
             {
                 pen.Color = NUIManager.Palette.HighlightLight;
             }
-            Rectangle rectangle = this.GetBounds();
-            rectangle.Inflate(-2, -2);
-            rectangle.Width--;
-            rectangle.Height--;
-            graphics.DrawRectangle(pen, rectangle);
+            Rectangle bounds = this.GetBounds();
+            bounds.Inflate(-2, -2);
+            bounds.Width--;
+            bounds.Height--;
+            graphics.DrawRectangle(pen, bounds);
             if (imageBottom > 0)
             {
-                Rectangle rectangle2 = rectangle;
-                rectangle2.Inflate(-2, -2);
-                rectangle2.Offset(1, 1);
-                rectangle2.Width--;
+                Rectangle innerBounds = bounds;
+                innerBounds.Inflate(-2, -2);
+                innerBounds.Offset(1, 1);
+                innerBounds.Width--;
                 // The inner frame spans from the tile top down to the thumbnail bottom, in the
                 // tile colour, so the thumbnail appears outlined.
-                rectangle2.Height = imageBottom - rectangle.Y;
+                innerBounds.Height = imageBottom - bounds.Y;
                 pen.Color = this.GetEntry().TabColor;
                 pen.Width = 2f;
-                graphics.DrawRectangle(pen, rectangle2);
+                graphics.DrawRectangle(pen, innerBounds);
             }
             if (base.State != ItemState.HighlightDrop)
             {
-                rectangle = this.GetBounds();
-                rectangle.Inflate(-1, -1);
+                bounds = this.GetBounds();
+                bounds.Inflate(-1, -1);
                 pen.Color = Color.Black;
                 pen.Width = 2f;
-                graphics.DrawRectangle(pen, rectangle);
+                graphics.DrawRectangle(pen, bounds);
             }
             pen.Dispose();
         }
@@ -475,9 +475,9 @@ internal class PackageGalleryItem : NGalleryItem
 
     private int MeasureTextHeight(Graphics graphics)
     {
-        Rectangle rectangle = this.GetBounds();
-        rectangle.Inflate(-4, -4);
-        SizeF sizeF = graphics.MeasureString(this.GetDisplayText(), this.gallery.Font, rectangle.Width);
+        Rectangle bounds = this.GetBounds();
+        bounds.Inflate(-4, -4);
+        SizeF sizeF = graphics.MeasureString(this.GetDisplayText(), this.gallery.Font, bounds.Width);
         return (int)sizeF.Height;
     }
 
@@ -485,15 +485,15 @@ internal class PackageGalleryItem : NGalleryItem
     {
         // Standard sRGB-to-linear conversion: values at or below 0.03928 are linear, the rest
         // follow the 2.4 power curve. For 128, 0.502 becomes about 0.216.
-        double num = (double)component / 255.0;
-        if (num <= 0.03928)
+        double channel = (double)component / 255.0;
+        if (channel <= 0.03928)
         {
-            num /= 12.92;
+            channel /= 12.92;
         }
         else
         {
-            num = Math.Pow((num + 0.055) / 1.055, 2.4);
+            channel = Math.Pow((channel + 0.055) / 1.055, 2.4);
         }
-        return num;
+        return channel;
     }
 }

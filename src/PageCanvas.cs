@@ -3067,9 +3067,9 @@ public partial class PageCanvas : ImageViewer
 		PointF pagePoint = this.ToPagePoint(point);
 		LineInfo line = this.editingTextBox.Lines[0];
 		int index = this.editingTextBox.Lines.Count - 1;
-		if (pagePoint.Y > line.rectangleF_0.Top && !string.IsNullOrEmpty(text2))
+		if (pagePoint.Y > line.Bounds.Top && !string.IsNullOrEmpty(text2))
 		{
-			if (pagePoint.Y >= this.editingTextBox.Lines[index].rectangleF_0.Bottom)
+			if (pagePoint.Y >= this.editingTextBox.Lines[index].Bounds.Bottom)
 			{
 				result = this.editingTextBox.GlyphBounds.Count - 1;
 			}
@@ -3079,40 +3079,40 @@ public partial class PageCanvas : ImageViewer
 				for (lineIndex = 0; lineIndex < this.editingTextBox.Lines.Count; lineIndex++)
 				{
 					line = this.editingTextBox.Lines[lineIndex];
-					if (!(line.rectangleF_0.Top > pagePoint.Y) && !(pagePoint.Y > line.rectangleF_0.Bottom))
+					if (!(line.Bounds.Top > pagePoint.Y) && !(pagePoint.Y > line.Bounds.Bottom))
 					{
 						break;
 					}
 				}
 				if (lineIndex < this.editingTextBox.Lines.Count)
 				{
-					if (pagePoint.X <= line.rectangleF_0.Left)
+					if (pagePoint.X <= line.Bounds.Left)
 					{
-						result = line.int_0;
+						result = line.FirstGlyph;
 					}
-					else if (pagePoint.X >= line.rectangleF_0.Right)
+					else if (pagePoint.X >= line.Bounds.Right)
 					{
 						this.caretAtTrailingEdge = true;
-						result = line.int_0 + line.int_1 - 1;
+						result = line.FirstGlyph + line.GlyphCount - 1;
 					}
 					else
 					{
 						int i;
-						for (i = 0; i < line.int_1; i++)
+						for (i = 0; i < line.GlyphCount; i++)
 						{
-							index = line.int_0 + i;
+							index = line.FirstGlyph + i;
 							if (this.editingTextBox.GlyphBounds[index].Left <= pagePoint.X && !(pagePoint.X > this.editingTextBox.GlyphBounds[index].Right))
 							{
 								break;
 							}
 						}
-						if (i < line.int_1)
+						if (i < line.GlyphCount)
 						{
 							if (pagePoint.X - this.editingTextBox.GlyphBounds[index].Left < this.editingTextBox.GlyphBounds[index].Right - pagePoint.X)
 							{
 								result = index;
 							}
-							else if (i == line.int_1 - 1)
+							else if (i == line.GlyphCount - 1)
 							{
 								result = index;
 								this.caretAtTrailingEdge = true;

@@ -199,7 +199,7 @@ public class PanelPOI : UserControl
         this.split.Panel1.BackColor = Color.White;
         this.split.Panel2.BackColor = Color.White;
         this.split.BackColor = Color.White;
-        this.btnClose.Text = FieldCatalog.smethod_3();
+        this.btnClose.Text = FieldCatalog.GetLetterX();
         this.btnClose.Click += this.btnClose_Click;
         this.ApplyTheme();
         this.pnlOut.Dock = DockStyle.Fill;

@@ -1541,13 +1541,13 @@ public class PatternCreator : UserControl
                 tmp_val = tst.Value[idxKnown];
                 double vb = tst.Value[idxKnown + 1];
 
-                var interval_1 = ndt1 - tst.Time[idxKnown];
-                TimeSpan interval_2 = tst.Time[idxKnown + 1] - tst.Time[idxKnown];
+                var elapsedAtStart = ndt1 - tst.Time[idxKnown];
+                TimeSpan startGap = tst.Time[idxKnown + 1] - tst.Time[idxKnown];
 
                 double precenttmp = vb - tmp_val;
                 // Linear interpolation at the window start, e.g. 2.0 at 10:00 and 4.0 at 11:00
                 // give 2.0 + 1800 * 2.0 / 3600 = 3.0 at 10:30.
-                tmp_val = tmp_val + interval_1.TotalSeconds * precenttmp / interval_2.TotalSeconds;
+                tmp_val = tmp_val + elapsedAtStart.TotalSeconds * precenttmp / startGap.TotalSeconds;
             }
             hval[0] = tmp_val;
             hdate[0] = ndt1;
@@ -1562,13 +1562,13 @@ public class PatternCreator : UserControl
                 tmp_val = tst.Value[idxNext - 1];
                 double vb = tst.Value[idxNext];
 
-                var interval_1 = ndt2 - tst.Time[idxNext - 1];
-                TimeSpan interval_2 = tst.Time[idxNext] - tst.Time[idxNext - 1];
+                var elapsedAtEnd = ndt2 - tst.Time[idxNext - 1];
+                TimeSpan endGap = tst.Time[idxNext] - tst.Time[idxNext - 1];
 
                 double precenttmp = vb - tmp_val;
                 // Same interpolation at the window end, e.g. 4.0 at 11:00 and 6.0 at 12:00 give
                 // 5.0 at 11:30.
-                tmp_val = tmp_val + interval_1.TotalSeconds * precenttmp / interval_2.TotalSeconds;
+                tmp_val = tmp_val + elapsedAtEnd.TotalSeconds * precenttmp / endGap.TotalSeconds;
             }
 
             hval[hval.Length - 1] = tmp_val;
@@ -1591,11 +1591,11 @@ public class PatternCreator : UserControl
 
             for (idx = 1; idx < hval.Length; idx++)
             {
-                var interval_1 = hdate[idx] - hdate[idx - 1];
+                var step = hdate[idx] - hdate[idx - 1];
                 // Time-weighted average by the trapezoidal rule:
                 // S = (hval[i] + hval[i-1]) / 2 * (hdate[i] - hdate[i-1]) / duration
 
-                var rsiquare = interval_1.TotalSeconds / duration;
+                var rsiquare = step.TotalSeconds / duration;
                 var rsi = (hval[idx] - hval[(idx - 1)]) / 2;
                 // rsi ends as the mean of the two neighbouring points, (hval[i] + hval[i-1]) / 2.
                 rsi = hval[idx] - rsi;
@@ -1760,13 +1760,13 @@ public class PatternCreator : UserControl
     /// </summary>
     bool FillThroughHorizontalLine(float[] vals, bool[] bIsEmpty)
     {
-        float val_1 = 0.0f;
+        float nextVal = 0.0f;
         int ii, jj;
         float new_val;
         // fill empty slots by linear interpolation between the first non-empty value
         // before and the first non-empty value after the current slots.
-        float val_3 = val_1;
-        int tti_0 = 0, ttj_0 = 0;
+        float prevVal = nextVal;
+        int prevIndex = 0, nextIndex = 0;
         for (ii = 0; ii < vals.Length; ii++)
         {
             if (!bIsEmpty[ii])
@@ -1778,8 +1778,8 @@ public class PatternCreator : UserControl
                 }
                 if (jj >= 0)
                 {
-                    val_3 = vals[jj];
-                    tti_0 = jj;
+                    prevVal = vals[jj];
+                    prevIndex = jj;
                 }
                 // look bottom
 
@@ -1792,8 +1792,8 @@ public class PatternCreator : UserControl
                     }
                     if (jj > ii)
                     {
-                        val_3 = vals[jj];
-                        tti_0 = jj;
+                        prevVal = vals[jj];
+                        prevIndex = jj;
                     }
                     if (jj <= ii)
                         return false;
@@ -1806,8 +1806,8 @@ public class PatternCreator : UserControl
                 }
                 if (jj < bIsEmpty.Length)
                 {
-                    val_1 = vals[jj];
-                    ttj_0 = jj;
+                    nextVal = vals[jj];
+                    nextIndex = jj;
                 }
                 // look bottom
                 if (jj >= bIsEmpty.Length)
@@ -1819,26 +1819,26 @@ public class PatternCreator : UserControl
                     }
                     if (jj < ii)
                     {
-                        val_1 = vals[jj];
-                        ttj_0 = jj;
+                        nextVal = vals[jj];
+                        nextIndex = jj;
                     }
                     if (jj >= ii)
                         return false;
                 }
                 // Only one filled slot exists, so there is nothing to draw a line between.
-                if (ttj_0 == tti_0)
+                if (nextIndex == prevIndex)
                     return false;
                 // A gap that wraps past the last slot lifts the far index by the length so the
                 // step count stays positive; jj is folded back below.
-                if (tti_0 > ttj_0)
-                    ttj_0 += bIsEmpty.Length;
+                if (prevIndex > nextIndex)
+                    nextIndex += bIsEmpty.Length;
 
-                float give = val_1 - val_3;
-                int tmpp = ttj_0 - tti_0;
+                float give = nextVal - prevVal;
+                int tmpp = nextIndex - prevIndex;
 
-                for (jj = tti_0 + 1; jj < ttj_0; jj++)
+                for (jj = prevIndex + 1; jj < nextIndex; jj++)
                 {
-                    new_val = val_3 + (jj - tti_0) * give / tmpp;
+                    new_val = prevVal + (jj - prevIndex) * give / tmpp;
 
                     int tmppp;
                     if (jj >= bIsEmpty.Length)

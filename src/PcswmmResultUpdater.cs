@@ -84,9 +84,9 @@ internal class PcswmmResultUpdater
         {
             new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9885"), "MaxDemand"),
             new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9887"), "TotDemandV"),
-            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1977"), "MaxHead").method_12(AppConstants.CancelLabel, AppConstants.ApplyLabel),
-            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9889"), "MaxPress").method_12(AppConstants.ExportLabel, AppConstants.ApplyLabel),
-            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9890"), "MinPress").method_12(AppConstants.ExportLabel, AppConstants.ApplyLabel),
+            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1977"), "MaxHead").WithUnitSuffixes(AppConstants.CancelLabel, AppConstants.ApplyLabel),
+            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9889"), "MaxPress").WithUnitSuffixes(AppConstants.ExportLabel, AppConstants.ApplyLabel),
+            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9890"), "MinPress").WithUnitSuffixes(AppConstants.ExportLabel, AppConstants.ApplyLabel),
             new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9891"), "MaxWQ"),
             new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9892"), "MinWQ")
         };
@@ -115,18 +115,18 @@ internal class PcswmmResultUpdater
         string text2 = AppContext.MainForm.HydraulicPanel.method_138();
         // A null short name stays null, and string.Format then inserts it as an empty string.
         text = text?.ToLower();
-        PcswmmResultUpdater.GetNodeColumns()[0].method_13(text2);
-        PcswmmResultUpdater.GetNodeColumns()[1].method_13(PcswmmResultUpdater.GetDemandUnits(text2));
-        PcswmmResultUpdater.GetNodeColumns()[0].method_9(string.Format(PcswmmResultUpdater.maxDemandFormat, text));
-        PcswmmResultUpdater.GetNodeColumns()[1].method_9(string.Format(PcswmmResultUpdater.totalDemandFormat, text));
-        PcswmmResultUpdater.GetNodeColumns()[2].method_9(string.Format(PcswmmResultUpdater.maxHeadFormat, text));
-        PcswmmResultUpdater.GetNodeColumns()[3].method_9(string.Format(PcswmmResultUpdater.maxPressureFormat, text));
-        PcswmmResultUpdater.GetNodeColumns()[4].method_9(string.Format(PcswmmResultUpdater.minPressureFormat, text));
+        PcswmmResultUpdater.GetNodeColumns()[0].WithSameUnits(text2);
+        PcswmmResultUpdater.GetNodeColumns()[1].WithSameUnits(PcswmmResultUpdater.GetDemandUnits(text2));
+        PcswmmResultUpdater.GetNodeColumns()[0].WithDescriptionText(string.Format(PcswmmResultUpdater.maxDemandFormat, text));
+        PcswmmResultUpdater.GetNodeColumns()[1].WithDescriptionText(string.Format(PcswmmResultUpdater.totalDemandFormat, text));
+        PcswmmResultUpdater.GetNodeColumns()[2].WithDescriptionText(string.Format(PcswmmResultUpdater.maxHeadFormat, text));
+        PcswmmResultUpdater.GetNodeColumns()[3].WithDescriptionText(string.Format(PcswmmResultUpdater.maxPressureFormat, text));
+        PcswmmResultUpdater.GetNodeColumns()[4].WithDescriptionText(string.Format(PcswmmResultUpdater.minPressureFormat, text));
         // The quality formats take two arguments: the quality parameter name is {0} and the short
         // name is {1}.
         string text3 = PcswmmResultUpdater.GetQualityParameter(out string item);
-        PcswmmResultUpdater.GetNodeColumns()[5].method_9(string.Format(PcswmmResultUpdater.maxQualityFormat, text3, text)).method_13(item);
-        PcswmmResultUpdater.GetNodeColumns()[6].method_9(string.Format(PcswmmResultUpdater.minQualityFormat, text3, text)).method_13(item);
+        PcswmmResultUpdater.GetNodeColumns()[5].WithDescriptionText(string.Format(PcswmmResultUpdater.maxQualityFormat, text3, text)).WithSameUnits(item);
+        PcswmmResultUpdater.GetNodeColumns()[6].WithDescriptionText(string.Format(PcswmmResultUpdater.minQualityFormat, text3, text)).WithSameUnits(item);
         return PcswmmResultUpdater.GetNodeColumns();
     }
 
@@ -209,9 +209,9 @@ internal class PcswmmResultUpdater
         PcswmmResultUpdater.linkColumns = new FieldCatalog.FieldDefinition[]
         {
             new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3501"), "MaxFlow"),
-            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3503"), "MaxVelocit").method_12(AppConstants.PrintLabel, AppConstants.ImportLabel),
-            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9898"), "MinVelocit").method_12(AppConstants.PrintLabel, AppConstants.ImportLabel),
-            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9899"), "MaxHLoss").method_9(Localizer2.GetLocalizedString("9900")).method_12(AppConstants.SettingsLabel, AppConstants.PreviewLabel)
+            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("3503"), "MaxVelocit").WithUnitSuffixes(AppConstants.PrintLabel, AppConstants.ImportLabel),
+            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9898"), "MinVelocit").WithUnitSuffixes(AppConstants.PrintLabel, AppConstants.ImportLabel),
+            new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("9899"), "MaxHLoss").WithDescriptionText(Localizer2.GetLocalizedString("9900")).WithUnitSuffixes(AppConstants.SettingsLabel, AppConstants.PreviewLabel)
         };
         PcswmmResultUpdater.maxFlowFormat = Localizer2.GetLocalizedString("9901");
         PcswmmResultUpdater.maxVelocityFormat = Localizer2.GetLocalizedString("9902");
@@ -227,15 +227,15 @@ internal class PcswmmResultUpdater
         string text = AppContext.MainForm.HydraulicPanel.method_138();
         if (index == PcswmmResultUpdater.lastLinkIndex)
         {
-            PcswmmResultUpdater.GetLinkColumns()[0].method_13(text);
+            PcswmmResultUpdater.GetLinkColumns()[0].WithSameUnits(text);
             return PcswmmResultUpdater.GetLinkColumns();
         }
         PcswmmResultUpdater.lastLinkIndex = index;
         string text2 = AppContext.MainForm.GetShortNameAt(index);
         text2 = text2?.ToLower();
-        PcswmmResultUpdater.GetLinkColumns()[0].method_9(string.Format(PcswmmResultUpdater.maxFlowFormat, text2)).method_13(text);
-        PcswmmResultUpdater.GetLinkColumns()[1].method_9(string.Format(PcswmmResultUpdater.maxVelocityFormat, text2));
-        PcswmmResultUpdater.GetLinkColumns()[2].method_9(string.Format(PcswmmResultUpdater.minVelocityFormat, text2));
+        PcswmmResultUpdater.GetLinkColumns()[0].WithDescriptionText(string.Format(PcswmmResultUpdater.maxFlowFormat, text2)).WithSameUnits(text);
+        PcswmmResultUpdater.GetLinkColumns()[1].WithDescriptionText(string.Format(PcswmmResultUpdater.maxVelocityFormat, text2));
+        PcswmmResultUpdater.GetLinkColumns()[2].WithDescriptionText(string.Format(PcswmmResultUpdater.minVelocityFormat, text2));
         return PcswmmResultUpdater.GetLinkColumns();
     }
 
@@ -284,7 +284,7 @@ internal class PcswmmResultUpdater
         Dictionary<string, string> dictionary = null;
         // The dictionary is expected to be filled with the layer's result field names. Only its
         // values are used as field names.
-        FieldCatalog.smethod_82(layer, ref dictionary);
+        FieldCatalog.GetReadOnlyFieldNames(layer, ref dictionary);
         foreach (string dataField in dictionary.Values)
         {
             this.ApplyToLayer(layer, dataField, null);
@@ -311,30 +311,30 @@ internal class PcswmmResultUpdater
         if (this.TryLoadFunction(AppConstants.SaveMenuLabel, ModelConstants.LegacyProjectKey(), out FunctionDisplayInfo computedResult))
         {
             Dictionary<string, double> values = this.GetRowValues(computedResult, 0);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[0].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[0].GetLayerFieldName(), values);
             values = this.GetRowValues(computedResult, 9);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[1].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[1].GetLayerFieldName(), values);
         }
         if (this.TryLoadFunction(AppConstants.SaveMenuLabel, AppConstants.MessageTitleText, out computedResult))
         {
             Dictionary<string, double> values = this.GetRowValues(computedResult, 0);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[2].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[2].GetLayerFieldName(), values);
         }
         if (this.TryLoadFunction(AppConstants.SaveMenuLabel, ModelConstants.ProjectKeyAlt(), out computedResult))
         {
             Dictionary<string, double> values = this.GetRowValues(computedResult, 0);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[3].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[3].GetLayerFieldName(), values);
             values = this.GetRowValues(computedResult, 1);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[4].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[4].GetLayerFieldName(), values);
         }
         // The units output is not used here. It is only needed for labelling in UpdateNodeResults.
         string text = PcswmmResultUpdater.GetQualityParameter(out string text2);
         if (this.TryLoadFunction(AppConstants.SaveMenuLabel, text, out computedResult))
         {
             Dictionary<string, double> values = this.GetRowValues(computedResult, 0);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[5].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[5].GetLayerFieldName(), values);
             values = this.GetRowValues(computedResult, 1);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[6].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetNodeColumns()[6].GetLayerFieldName(), values);
         }
     }
 
@@ -348,21 +348,21 @@ internal class PcswmmResultUpdater
         if (this.TryLoadFunction(AppConstants.PrintMenuTitle, AppConstants.AddLabel, out FunctionDisplayInfo computedResult))
         {
             Dictionary<string, double> values = this.GetExtremeValues(computedResult, true);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[0].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[0].GetLayerFieldName(), values);
         }
         if (this.TryLoadFunction(AppConstants.PrintMenuTitle, AppConstants.RemoveLabel, out computedResult))
         {
             Dictionary<string, double> values = this.GetExtremeValues(computedResult, true);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[1].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[1].GetLayerFieldName(), values);
             // Relies on this.function still holding the function loaded by the previous
             // TryLoadFunction call.
             values = this.GetLocationValues();
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[2].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[2].GetLayerFieldName(), values);
         }
         if (this.TryLoadFunction(AppConstants.PrintMenuTitle, AppConstants.CompletedMessage, out computedResult))
         {
             Dictionary<string, double> values = this.GetRowValues(computedResult, 0);
-            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[3].method_7(), values);
+            this.ApplyToLayers(list, PcswmmResultUpdater.GetLinkColumns()[3].GetLayerFieldName(), values);
         }
     }
 

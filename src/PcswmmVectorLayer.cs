@@ -400,7 +400,7 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 	internal virtual void AddObjectFields()
 	{
 		LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(this);
-		GetStorage().method_239(config, this);
+		GetStorage().LoadUserFields(config, this);
 		AddTableColumnFields(config);
 		Dictionary<string, int> dictionary = VectorLayerExtensions.GetFieldIndexMap(this);
 		for (int i = 0; i < config.fieldList.Count; i++)
@@ -495,14 +495,14 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 		for (int i = 0; i < definitions.Length; i++)
 		{
 			FieldCatalog.FieldDefinition definition = definitions[i];
-			string text = definition.method_7();
+			string text = definition.GetLayerFieldName();
 			// For the link column set, positions hidden by IsFieldVisible are skipped. The index i
 			// is the position in the definitions array, not a field index in the layer.
 			if (string.IsNullOrEmpty(text) || (definitions == PcswmmResultUpdater.GetLinkColumns() && !IsFieldVisible(type, i)))
 			{
 				continue;
 			}
-			AddField(text, definition.tgis_FieldType_0, definition.int_0, definition.int_1);
+			AddField(text, definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
 			// The extra RimElev and slot-24 fields are inserted only while adding this layer's own
 			// definitions, right after the definition at that position, so they keep their place
 			// in the field order.
@@ -516,8 +516,8 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 			}
 			if (GetIsProjectBacked() && type == 0 && i == 24)
 			{
-				definition = FieldCatalog.gclass38_1;
-				AddField(definition.string_1, definition.tgis_FieldType_0, definition.int_0, definition.int_1);
+				definition = FieldCatalog.InfiltrationModelField;
+				AddField(definition.ShortName, definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
 			}
 		}
 	}
@@ -629,7 +629,7 @@ internal class PcswmmVectorLayer : TatukGIS.NDK.TGIS_LayerVectorUDF
 
 	internal void RegisterFieldIndex(FieldCatalog.FieldDefinition[] definitions, int index)
 	{
-		string text = definitions[index].method_7();
+		string text = definitions[index].GetLayerFieldName();
 		if (!string.IsNullOrEmpty(text))
 		{
 			FieldIndexes.Add(text, index);

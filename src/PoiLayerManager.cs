@@ -170,27 +170,27 @@ public class PoiLayerManager
     internal void AddSamplePoints()
     {
         CreateLayer();
-        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, PoiLayerName);
-        TGIS_Shape tGIS_Shape = tGIS_LayerVector.CreateShape(TGIS_ShapeType.Point);
-        tGIS_Shape.Reset();
-        tGIS_Shape.Lock(TGIS_Lock.Extent);
-        tGIS_Shape.AddPart();
-        tGIS_Shape.AddPoint(new TGIS_Point(254499.67, 5014601.063));
-        tGIS_Shape.Unlock();
-        TGIS_Shape tGIS_Shape2 = tGIS_LayerVector.CreateShape(TGIS_ShapeType.Point).MakeEditable();
-        tGIS_Shape2.SetField(PoiTypeField, "1");
-        tGIS_Shape2.Reset();
-        tGIS_Shape2.Lock(TGIS_Lock.Extent);
-        tGIS_Shape2.AddPart();
+        TGIS_LayerVector poiLayer = (TGIS_LayerVector)VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, PoiLayerName);
+        TGIS_Shape firstPoint = poiLayer.CreateShape(TGIS_ShapeType.Point);
+        firstPoint.Reset();
+        firstPoint.Lock(TGIS_Lock.Extent);
+        firstPoint.AddPart();
+        firstPoint.AddPoint(new TGIS_Point(254499.67, 5014601.063));
+        firstPoint.Unlock();
+        TGIS_Shape secondPoint = poiLayer.CreateShape(TGIS_ShapeType.Point).MakeEditable();
+        secondPoint.SetField(PoiTypeField, "1");
+        secondPoint.Reset();
+        secondPoint.Lock(TGIS_Lock.Extent);
+        secondPoint.AddPart();
         TGIS_Point ptg = new TGIS_Point(254391.053, 5014822.887);
-        tGIS_Shape2.AddPoint(ptg);
-        tGIS_Shape2.Unlock();
-        tGIS_LayerVector.RecalcExtent();
-        tGIS_LayerVector.Active = true;
-        tGIS_LayerVector.PaintShapeEvent += OnPaintShape;
+        secondPoint.AddPoint(ptg);
+        secondPoint.Unlock();
+        poiLayer.RecalcExtent();
+        poiLayer.Active = true;
+        poiLayer.PaintShapeEvent += OnPaintShape;
         formMain.tgis_ViewerWnd_0.FullExtent();
         formMain.tgis_ViewerWnd_0.Mode = TGIS_ViewerMode.Select;
-        tGIS_LayerVector.Params.Marker.Symbol.AutoCenter = true;
+        poiLayer.Params.Marker.Symbol.AutoCenter = true;
     }
 
     private void OnPaintShape(object sender, TGIS_ShapeEventArgs e)
@@ -200,81 +200,81 @@ public class PoiLayerManager
         TGIS_SymbolAbstract symbol = layer.Params.Marker.Symbol;
         TGIS_ParamsMarker marker = layer.Params.Marker;
         symbol.Prepare(layer.Viewer.Ref, marker.Size, marker.Color, marker.OutlineColor, 0.0, 0, TGIS_LabelPosition.MiddleRight, true, layer.Renderer);
-        TGIS_Point point2 = shape.Centroid();
-        Point point3 = layer.Viewer.Ref.MapToScreen(point2);
-        DrawOutlinedSymbol(marker, layer.Renderer, point3.X, point3.Y);
+        TGIS_Point center = shape.Centroid();
+        Point screenPoint = layer.Viewer.Ref.MapToScreen(center);
+        DrawOutlinedSymbol(marker, layer.Renderer, screenPoint.X, screenPoint.Y);
         e.Shape.Draw();
     }
 
     private void DrawOutlinedSymbol(TGIS_ParamsMarker marker, object renderer, int x, int y)
     {
-        TGIS_RendererAbstract tGIS_RendererAbstract = renderer as TGIS_RendererAbstract;
-        tGIS_RendererAbstract.CanvasBrush.Style = TGIS_BrushStyle.Clear;
-        int num;
-        int num2;
+        TGIS_RendererAbstract canvas = renderer as TGIS_RendererAbstract;
+        canvas.CanvasBrush.Style = TGIS_BrushStyle.Clear;
+        int left;
+        int top;
         TGIS_SymbolAbstract symbol = marker.Symbol;
-        num = x - symbol.Width / 2;
-        num2 = y - symbol.Height / 2;
+        left = x - symbol.Width / 2;
+        top = y - symbol.Height / 2;
         string txt = new string(((TGIS_SymbolFont)symbol).Char, 1);
-        int ppi = tGIS_RendererAbstract.PPI;
-        int num3 = ((ppi != 96) ? (ppi / 96) : 1);
-        tGIS_RendererAbstract.CanvasFont.Color = marker.OutlineColor;
-        int num4 = num3;
-        for (int i = 1; i <= num4; i++)
+        int ppi = canvas.PPI;
+        int outlineWidth = ((ppi != 96) ? (ppi / 96) : 1);
+        canvas.CanvasFont.Color = marker.OutlineColor;
+        int outlineSteps = outlineWidth;
+        for (int i = 1; i <= outlineSteps; i++)
         {
-            Rectangle cr = global::TatukGIS.RTL.__Global.Rect(num - i, num2, num - i + symbol.Width, num2 + symbol.Height);
-            tGIS_RendererAbstract.CanvasDrawText(cr, txt);
-            cr = global::TatukGIS.RTL.__Global.Rect(num + i, num2, num + i + symbol.Width, num2 + symbol.Height);
-            tGIS_RendererAbstract.CanvasDrawText(cr, txt);
-            cr = global::TatukGIS.RTL.__Global.Rect(num, num2 - i, num + symbol.Width, num2 - i + symbol.Height);
-            tGIS_RendererAbstract.CanvasDrawText(cr, txt);
-            cr = global::TatukGIS.RTL.__Global.Rect(num, num2 + i, num + symbol.Width, num2 + i + symbol.Height);
-            tGIS_RendererAbstract.CanvasDrawText(cr, txt);
+            Rectangle cr = global::TatukGIS.RTL.__Global.Rect(left - i, top, left - i + symbol.Width, top + symbol.Height);
+            canvas.CanvasDrawText(cr, txt);
+            cr = global::TatukGIS.RTL.__Global.Rect(left + i, top, left + i + symbol.Width, top + symbol.Height);
+            canvas.CanvasDrawText(cr, txt);
+            cr = global::TatukGIS.RTL.__Global.Rect(left, top - i, left + symbol.Width, top - i + symbol.Height);
+            canvas.CanvasDrawText(cr, txt);
+            cr = global::TatukGIS.RTL.__Global.Rect(left, top + i, left + symbol.Width, top + i + symbol.Height);
+            canvas.CanvasDrawText(cr, txt);
         }
-        tGIS_RendererAbstract.CanvasFont.Color = marker.Color;
-        Rectangle cr2 = global::TatukGIS.RTL.__Global.Rect(num, num2, num + symbol.Width, num2 + symbol.Height);
-        tGIS_RendererAbstract.CanvasDrawText(cr2, txt);
+        canvas.CanvasFont.Color = marker.Color;
+        Rectangle cr2 = global::TatukGIS.RTL.__Global.Rect(left, top, left + symbol.Width, top + symbol.Height);
+        canvas.CanvasDrawText(cr2, txt);
     }
 
     public void CreateLayer()
     {
         formMain.RemoveLayerIfPresent(PoiLayerName);
-        TGIS_LayerVector tGIS_LayerVector = new TGIS_LayerVector();
-        tGIS_LayerVector.AddField(PoiTypeField, TGIS_FieldType.String, 5, 0);
-        tGIS_LayerVector.Name = PoiLayerName;
-        tGIS_LayerVector.UseConfig = false;
-        tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Point;
-        ((TGIS_Layer)tGIS_LayerVector).TagInternal = 1;
-        tGIS_LayerVector.Params.Marker.Style = TGIS_MarkerStyle.Circle;
-        tGIS_LayerVector.Active = formMain.MapPanel.method_12().Filled2;
-        tGIS_LayerVector.CS = formMain.GetCommonCoordinateSystem(out var sameSystem);
-        formMain.AddLayerWithRefresh(tGIS_LayerVector, false);
+        TGIS_LayerVector poiLayer = new TGIS_LayerVector();
+        poiLayer.AddField(PoiTypeField, TGIS_FieldType.String, 5, 0);
+        poiLayer.Name = PoiLayerName;
+        poiLayer.UseConfig = false;
+        poiLayer.DefaultShapeType = TGIS_ShapeType.Point;
+        ((TGIS_Layer)poiLayer).TagInternal = 1;
+        poiLayer.Params.Marker.Style = TGIS_MarkerStyle.Circle;
+        poiLayer.Active = formMain.MapPanel.method_12().Filled2;
+        poiLayer.CS = formMain.GetCommonCoordinateSystem(out var sameSystem);
+        formMain.AddLayerWithRefresh(poiLayer, false);
         ApplySymbology();
     }
 
     private void ApplySymbology()
     {
-        if (!(VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, PoiLayerName) is TGIS_LayerVector tGIS_LayerVector))
+        if (!(VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, PoiLayerName) is TGIS_LayerVector poiLayer))
         {
             return;
         }
-        TGIS_SymbolList tGIS_SymbolList = new TGIS_SymbolList();
-        tGIS_LayerVector.ParamsList.Add();
-        TGIS_ParamsSectionVector obj = (TGIS_ParamsSectionVector)tGIS_LayerVector.ParamsList[0];
-        obj.Query = null;
-        obj.Legend = null;
-        obj.Marker.Size = 240;
-        obj.Marker.OutlineWidth = 2;
-        obj.Marker.OutlineColor = TGIS_Color.White;
-        obj.Marker.Color = TGIS_Color.FromRGB(0, 128, 255);
-        obj.Marker.Symbol = tGIS_SymbolList.Prepare("Wingdings:113");
-        TGIS_ParamsSectionVector obj2 = (TGIS_ParamsSectionVector)tGIS_LayerVector.ParamsList[1];
-        obj2.Query = "POIType = '1'";
-        obj2.Marker.Size = 240;
-        obj2.Marker.OutlineWidth = 2;
-        obj2.Marker.OutlineColor = TGIS_Color.White;
-        obj2.Marker.Color = TGIS_Color.FromRGB(0, 128, 255);
-        obj2.Marker.Symbol = tGIS_SymbolList.Prepare("Webdings:105");
+        TGIS_SymbolList symbols = new TGIS_SymbolList();
+        poiLayer.ParamsList.Add();
+        TGIS_ParamsSectionVector defaultSection = (TGIS_ParamsSectionVector)poiLayer.ParamsList[0];
+        defaultSection.Query = null;
+        defaultSection.Legend = null;
+        defaultSection.Marker.Size = 240;
+        defaultSection.Marker.OutlineWidth = 2;
+        defaultSection.Marker.OutlineColor = TGIS_Color.White;
+        defaultSection.Marker.Color = TGIS_Color.FromRGB(0, 128, 255);
+        defaultSection.Marker.Symbol = symbols.Prepare("Wingdings:113");
+        TGIS_ParamsSectionVector typeOneSection = (TGIS_ParamsSectionVector)poiLayer.ParamsList[1];
+        typeOneSection.Query = "POIType = '1'";
+        typeOneSection.Marker.Size = 240;
+        typeOneSection.Marker.OutlineWidth = 2;
+        typeOneSection.Marker.OutlineColor = TGIS_Color.White;
+        typeOneSection.Marker.Color = TGIS_Color.FromRGB(0, 128, 255);
+        typeOneSection.Marker.Symbol = symbols.Prepare("Webdings:105");
     }
 
     private void ClearLayer(TGIS_LayerVector layer)
@@ -283,25 +283,25 @@ public class PoiLayerManager
         {
             return;
         }
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        for (int i = 0; i < list.Count; i++)
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < ids.Count; i++)
         {
-            layer.Delete(list[i]);
+            layer.Delete(ids[i]);
         }
         groups.Clear();
     }
 
     public void PlaceAllPois()
     {
-        StringBuilder stringBuilder = new StringBuilder();
-        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(PoiLayerName);
-        if (tGIS_LayerVector == null)
+        StringBuilder messages = new StringBuilder();
+        TGIS_LayerVector poiLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(PoiLayerName);
+        if (poiLayer == null)
         {
             return;
         }
         try
         {
-            ClearLayer(tGIS_LayerVector);
+            ClearLayer(poiLayer);
             for (int i = 0; i < formMain.GetPOIs().Count; i++)
             {
                 PoiEntry poi = formMain.GetPOIs()[i];
@@ -314,26 +314,26 @@ public class PoiLayerManager
                 {
                     continue;
                 }
-                TGIS_Shape tGIS_Shape = FindShapeByEntityId(poi.EntityID);
-                if (tGIS_Shape != null)
+                TGIS_Shape entityShape = FindShapeByEntityId(poi.EntityID);
+                if (entityShape != null)
                 {
-                    TGIS_Point ptg = tGIS_Shape.Centroid();
-                    if (!(tGIS_Shape.Layer.CS is TGIS_CSUnknownCoordinateSystem) && !(tGIS_LayerVector.CS is TGIS_CSUnknownCoordinateSystem) && !tGIS_Shape.Layer.CS.IsSame(tGIS_LayerVector.CS))
+                    TGIS_Point ptg = entityShape.Centroid();
+                    if (!(entityShape.Layer.CS is TGIS_CSUnknownCoordinateSystem) && !(poiLayer.CS is TGIS_CSUnknownCoordinateSystem) && !entityShape.Layer.CS.IsSame(poiLayer.CS))
                     {
-                        ptg = tGIS_Shape.Layer.CS.ToCS(tGIS_LayerVector.CS, ptg);
+                        ptg = entityShape.Layer.CS.ToCS(poiLayer.CS, ptg);
                     }
                     AddPoiToGroup(poi.EntityID, poi, ptg);
                 }
                 else
                 {
-                    stringBuilder.AppendLine(poi.Name + ": " + string.Format(Localizer2.GetLocalizedString("2874"), string.Empty, poi.EntityID));
+                    messages.AppendLine(poi.Name + ": " + string.Format(Localizer2.GetLocalizedString("2874"), string.Empty, poi.EntityID));
                 }
             }
-            tGIS_LayerVector.RecalcExtent();
-            string text = stringBuilder.ToString();
-            if (!string.IsNullOrEmpty(text))
+            poiLayer.RecalcExtent();
+            string messageText = messages.ToString();
+            if (!string.IsNullOrEmpty(messageText))
             {
-                formMain.WriteLogMessage(Localizer2.GetLocalizedString("2875") + "\r\n\r\n" + text, AppConstants.ApplicationTitle);
+                formMain.WriteLogMessage(Localizer2.GetLocalizedString("2875") + "\r\n\r\n" + messageText, AppConstants.ApplicationTitle);
             }
         }
         catch (Exception e)
@@ -344,28 +344,28 @@ public class PoiLayerManager
 
     private TGIS_Shape FindShapeByEntityId(string entityId)
     {
-        string[] array = formMain.GetLayerNames();
+        string[] layerNames = formMain.GetLayerNames();
         int i;
-        for (i = 0; i < array.Length; i++)
+        for (i = 0; i < layerNames.Length; i++)
         {
-            TGIS_Shape tGIS_Shape = formMain.FindShape(i, entityId);
-            if (tGIS_Shape != null)
+            TGIS_Shape shape = formMain.FindShape(i, entityId);
+            if (shape != null)
             {
-                return tGIS_Shape;
+                return shape;
             }
         }
         for (i = 0; i < formMain.tgis_ViewerWnd_0.Items.Count; i++)
         {
-            if (!(formMain.tgis_ViewerWnd_0.Items[i] is TGIS_LayerVector tGIS_LayerVector) || !RadarDataManager.TryFindIdField(tGIS_LayerVector, out var idField))
+            if (!(formMain.tgis_ViewerWnd_0.Items[i] is TGIS_LayerVector vectorLayer) || !RadarDataManager.TryFindIdField(vectorLayer, out var idField))
             {
                 continue;
             }
             string expression = string.Format("{0}='{1}'", idField, entityId.Replace("'", "''"));
-            TGIS_Shape tGIS_Shape2 = tGIS_LayerVector.FindFirst(TGIS_Utils.GisWholeWorld(), expression);
-            if (tGIS_Shape2 != null)
+            TGIS_Shape match = vectorLayer.FindFirst(TGIS_Utils.GisWholeWorld(), expression);
+            if (match != null)
             {
-                tGIS_Shape2 = tGIS_Shape2.MakeEditable();
-                return tGIS_Shape2;
+                match = match.MakeEditable();
+                return match;
             }
         }
         return null;
@@ -406,17 +406,17 @@ public class PoiLayerManager
 
     public void RemoveDeletedPois()
     {
-        if (!(formMain.tgis_ViewerWnd_0.Get(PoiLayerName) is TGIS_LayerVector tGIS_LayerVector))
+        if (!(formMain.tgis_ViewerWnd_0.Get(PoiLayerName) is TGIS_LayerVector poiLayer))
         {
             return;
         }
-        for (int num = formMain.GetPOIs().Count - 1; num >= 0; num--)
+        for (int index = formMain.GetPOIs().Count - 1; index >= 0; index--)
         {
-            PoiEntry poi = formMain.GetPOIs()[num];
+            PoiEntry poi = formMain.GetPOIs()[index];
             if (poi.Source == PoiEntry.PoiSource.Flickr)
             {
-                formMain.GetPOIs().RemoveAt(num);
-                tGIS_LayerVector.Delete(poi.Uid);
+                formMain.GetPOIs().RemoveAt(index);
+                poiLayer.Delete(poi.Uid);
             }
         }
         formMain.attrCtrl.method_44(null);
@@ -424,9 +424,9 @@ public class PoiLayerManager
 
     public void RemovePoiFromGroup(string key, PoiEntry poi, out bool groupRemoved)
     {
-        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(PoiLayerName);
+        TGIS_LayerVector poiLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(PoiLayerName);
         groupRemoved = false;
-        if (tGIS_LayerVector == null)
+        if (poiLayer == null)
         {
             return;
         }
@@ -451,7 +451,7 @@ public class PoiLayerManager
                 }
                 if (!value.HasPois())
                 {
-                    tGIS_LayerVector.Delete(value.Uid);
+                    poiLayer.Delete(value.Uid);
                     groups.Remove(key);
                     groupRemoved = true;
                 }
@@ -478,36 +478,36 @@ public class PoiLayerManager
             }
             else
             {
-                TGIS_Shape tGIS_Shape = tGIS_LayerVector.CreateShape(TGIS_ShapeType.Point);
-                tGIS_Shape.Reset();
-                tGIS_Shape.Lock(TGIS_Lock.Extent);
-                tGIS_Shape.AddPart();
-                tGIS_Shape.AddPoint(point);
-                tGIS_Shape.Unlock();
-                tGIS_Shape.SetField(PoiTypeField, "1");
-                poi.Uid = tGIS_Shape.Uid;
-                PoiGroup value2 = new PoiGroup(tGIS_Shape.Uid, key, poi);
-                groups.Add(key, value2);
+                TGIS_Shape shape = tGIS_LayerVector.CreateShape(TGIS_ShapeType.Point);
+                shape.Reset();
+                shape.Lock(TGIS_Lock.Extent);
+                shape.AddPart();
+                shape.AddPoint(point);
+                shape.Unlock();
+                shape.SetField(PoiTypeField, "1");
+                poi.Uid = shape.Uid;
+                PoiGroup group = new PoiGroup(shape.Uid, key, poi);
+                groups.Add(key, group);
             }
         }
     }
 
     public void PlaceCoordinatePoi(PoiEntry poi)
     {
-        if (!(formMain.tgis_ViewerWnd_0.Get(PoiLayerName) is TGIS_LayerVector tGIS_LayerVector))
+        if (!(formMain.tgis_ViewerWnd_0.Get(PoiLayerName) is TGIS_LayerVector poiLayer))
         {
             return;
         }
         if (poi != null && poi.HasCoordinate)
         {
-            TGIS_Point tGIS_Point = new TGIS_Point(poi.Longitude, poi.Latitude);
-            if (tGIS_LayerVector.CS is TGIS_CSProjectedCoordinateSystem tGIS_CSProjectedCoordinateSystem)
+            TGIS_Point location = new TGIS_Point(poi.Longitude, poi.Latitude);
+            if (poiLayer.CS is TGIS_CSProjectedCoordinateSystem projectedCs)
             {
-                tGIS_Point = tGIS_CSProjectedCoordinateSystem.FromGeocs(tGIS_Point);
+                location = projectedCs.FromGeocs(location);
             }
-            TGIS_Shape tGIS_Shape = AppHelpers.CreatePointShape(tGIS_LayerVector, tGIS_Point);
-            tGIS_Shape.SetField(PoiTypeField, "2");
-            poi.Uid = tGIS_Shape.Uid;
+            TGIS_Shape shape = AppHelpers.CreatePointShape(poiLayer, location);
+            shape.SetField(PoiTypeField, "2");
+            poi.Uid = shape.Uid;
             formMain.RefreshViewer();
         }
     }
@@ -515,7 +515,7 @@ public class PoiLayerManager
     public static void LoadPoiFile(string path)
     {
         FileStream fileStream = null;
-        StreamReader streamReader = null;
+        StreamReader reader = null;
         FormMain formMain = AppContext.MainForm;
         string empty = string.Empty;
         string entityId = empty;
@@ -537,26 +537,26 @@ public class PoiLayerManager
             try
             {
                 fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
-                streamReader = new StreamReader(fileStream);
+                reader = new StreamReader(fileStream);
                 bool sectionStarted = false;
-                string text = streamReader.ReadLine();
-                if (text == VersionLine)
+                string line = reader.ReadLine();
+                if (line == VersionLine)
                 {
-                    streamReader.Close();
-                    streamReader = null;
+                    reader.Close();
+                    reader = null;
                     fileStream = null;
                     LoadPoiCsvFile(path);
                     return;
                 }
-                for (; text != null; text = streamReader.ReadLine())
+                for (; line != null; line = reader.ReadLine())
                 {
-                    if (string.IsNullOrEmpty(text))
+                    if (string.IsNullOrEmpty(line))
                     {
                         continue;
                     }
-                    text = text.Trim();
-                    int num2 = text.IndexOf("=");
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(text, PoiSectionHeader))
+                    line = line.Trim();
+                    int equalsIndex = line.IndexOf("=");
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(line, PoiSectionHeader))
                     {
                         if (sectionStarted)
                         {
@@ -591,75 +591,75 @@ public class PoiLayerManager
                     }
                     else if (inHtml)
                     {
-                        html = html + "\r\n" + text;
+                        html = html + "\r\n" + line;
                     }
-                    else if (num2 > 0)
+                    else if (equalsIndex > 0)
                     {
-                        string text2 = text.Substring(0, num2);
-                        text = text.Substring(num2 + 1);
-                        text2 = text2.Trim();
-                        if (text2 == NameKey)
+                        string key = line.Substring(0, equalsIndex);
+                        line = line.Substring(equalsIndex + 1);
+                        key = key.Trim();
+                        if (key == NameKey)
                         {
-                            name = text;
+                            name = line;
                             continue;
                         }
-                        if (text2 == HtmlKey)
+                        if (key == HtmlKey)
                         {
-                            html = text;
+                            html = line;
                             inHtml = true;
                             continue;
                         }
-                        if (text2 == EntityIdKey)
+                        if (key == EntityIdKey)
                         {
-                            entityId = text;
+                            entityId = line;
                             hasEntity = !string.IsNullOrEmpty(entityId);
                             continue;
                         }
-                        if (text2 == LongitudeKey)
+                        if (key == LongitudeKey)
                         {
-                            longitude = AppHelpers.ParseDoubleOrZero(text);
+                            longitude = AppHelpers.ParseDoubleOrZero(line);
                             hasEntity = false;
                             continue;
                         }
-                        if (text2 == LatitudeKey)
+                        if (key == LatitudeKey)
                         {
-                            latitude = AppHelpers.ParseDoubleOrZero(text);
+                            latitude = AppHelpers.ParseDoubleOrZero(line);
                             hasEntity = false;
                             continue;
                         }
-                        if (text2 == FileKey)
+                        if (key == FileKey)
                         {
-                            fileName = text;
+                            fileName = line;
                         }
                     }
                 }
                 if (sectionStarted)
                 {
-                    PoiEntry item2;
+                    PoiEntry entry;
                     if (inHtml)
                     {
-                        item2 = (hasEntity ? new PoiEntry(name, html, entityId, true) : new PoiEntry(name, html, "", true));
+                        entry = (hasEntity ? new PoiEntry(name, html, entityId, true) : new PoiEntry(name, html, "", true));
                     }
                     else
                     {
-                        item2 = (hasEntity ? new PoiEntry(fileName, entityId, name) : new PoiEntry(fileName, latitude, longitude, name));
+                        entry = (hasEntity ? new PoiEntry(fileName, entityId, name) : new PoiEntry(fileName, latitude, longitude, name));
                     }
-                    if (item2.Latitude == 0.0 && item2.Longitude == 0.0)
+                    if (entry.Latitude == 0.0 && entry.Longitude == 0.0)
                     {
-                        item2.HasCoordinate = false;
+                        entry.HasCoordinate = false;
                     }
                     else
                     {
-                        item2.HasCoordinate = true;
+                        entry.HasCoordinate = true;
                     }
-                    formMain.GetPOIs().Add(item2);
+                    formMain.GetPOIs().Add(entry);
                 }
             }
             finally
             {
-                if (streamReader != null)
+                if (reader != null)
                 {
-                    streamReader.Close();
+                    reader.Close();
                 }
                 else if (fileStream != null)
                 {
@@ -673,7 +673,7 @@ public class PoiLayerManager
     {
         FormMain formMain = AppContext.MainForm;
         char[] separator = new char[2] { ';', ',' };
-        string[] array2;
+        string[] tags;
         try
         {
             if (formMain == null || !File.Exists(path))
@@ -682,113 +682,113 @@ public class PoiLayerManager
             }
             formMain.GetPOIs().Clear();
             formMain.SetProgressBar(Localizer2.GetLocalizedString("2876"), 100);
-            string[] array = AppHelpers.ReadTextLines(path);
-            int num = array.Length;
-            formMain.SetProgressBar(Localizer2.GetLocalizedString("2876"), num);
-            num /= 100;
-            int num2 = 0;
+            string[] lines = AppHelpers.ReadTextLines(path);
+            int stepInterval = lines.Length;
+            formMain.SetProgressBar(Localizer2.GetLocalizedString("2876"), stepInterval);
+            stepInterval /= 100;
+            int stepCounter = 0;
             PoiEntry poi = null;
-            for (int i = 3; i < array.Length; i++)
+            for (int i = 3; i < lines.Length; i++)
             {
-                num2++;
-                if (num2 > num)
+                stepCounter++;
+                if (stepCounter > stepInterval)
                 {
                     formMain.Step(i);
-                    num2 = 0;
+                    stepCounter = 0;
                 }
-                string text = array[i];
-                if (string.IsNullOrEmpty(text))
+                string line = lines[i];
+                if (string.IsNullOrEmpty(line))
                 {
                     continue;
                 }
-                if (text == NameTag)
+                if (line == NameTag)
                 {
                     poi = new PoiEntry();
                     i++;
-                    text = array[i].Trim();
-                    poi.Name = text;
-                    if (!string.IsNullOrEmpty(text))
+                    line = lines[i].Trim();
+                    poi.Name = line;
+                    if (!string.IsNullOrEmpty(line))
                     {
                         formMain.GetPOIs().Add(poi);
                     }
                 }
-                else if (text == DateTag)
+                else if (line == DateTag)
                 {
                     i++;
-                    text = array[i].Trim();
-                    double result = AppHelpers.ParseDoubleOrZero(text);
+                    line = lines[i].Trim();
+                    double result = AppHelpers.ParseDoubleOrZero(line);
                     poi.DateReceived = DateTime.FromOADate(result);
                 }
-                else if (text == EntityIdTag)
+                else if (line == EntityIdTag)
                 {
                     i++;
-                    text = array[i].Trim();
-                    poi.EntityID = text;
+                    line = lines[i].Trim();
+                    poi.EntityID = line;
                 }
-                else if (text == EntityTypeTag)
+                else if (line == EntityTypeTag)
                 {
                     i++;
-                    text = array[i];
+                    line = lines[i];
                 }
-                else if (text == FilePathTag)
+                else if (line == FilePathTag)
                 {
                     i++;
-                    poi.FilePath = array[i];
+                    poi.FilePath = lines[i];
                     poi.Source = PoiEntry.PoiSource.File;
                     poi.UpdateMediaType();
                 }
-                else if (text == LatitudeTag)
+                else if (line == LatitudeTag)
                 {
                     i++;
-                    poi.Latitude = AppHelpers.ParseDoubleOrZero(array[i]);
+                    poi.Latitude = AppHelpers.ParseDoubleOrZero(lines[i]);
                     poi.HasCoordinate = true;
                 }
-                else if (text == LongitudeTag)
+                else if (line == LongitudeTag)
                 {
                     i++;
-                    poi.Longitude = AppHelpers.ParseDoubleOrZero(array[i]);
+                    poi.Longitude = AppHelpers.ParseDoubleOrZero(lines[i]);
                     poi.HasCoordinate = true;
                 }
-                else if (text == HtmlStartTag)
+                else if (line == HtmlStartTag)
                 {
                     poi.Source = PoiEntry.PoiSource.Html;
                     poi.MediaType = PoiEntry.MediaKind.Unknown;
                     i++;
-                    poi.HTML = array[i];
+                    poi.HTML = lines[i];
                     i++;
-                    for (text = array[i]; !(text == HtmlEndTag); text = array[i])
+                    for (line = lines[i]; !(line == HtmlEndTag); line = lines[i])
                     {
                         i++;
-                        poi.HTML = poi.HTML + "\r\n" + text;
+                        poi.HTML = poi.HTML + "\r\n" + line;
                     }
                 }
-                else if (text == TagsTag)
+                else if (line == TagsTag)
                 {
                     i++;
-                    text = array[i];
-                    array2 = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-                    for (int j = 0; j < array2.Length; j++)
+                    line = lines[i];
+                    tags = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+                    for (int j = 0; j < tags.Length; j++)
                     {
-                        array2[j] = array2[j].Trim();
-                        if (!poi.Tags.ContainsKey(array2[j]))
+                        tags[j] = tags[j].Trim();
+                        if (!poi.Tags.ContainsKey(tags[j]))
                         {
-                            poi.Tags.Add(array2[j], j);
+                            poi.Tags.Add(tags[j], j);
                         }
                     }
                 }
                 else
                 {
-                    if (text != CommentsStartTag)
+                    if (line != CommentsStartTag)
                     {
                         continue;
                     }
                     i++;
-                    poi.Comments = array[i];
+                    poi.Comments = lines[i];
                     i++;
-                    for (text = array[i]; !(text == CommentsEndTag); text = array[i])
+                    for (line = lines[i]; !(line == CommentsEndTag); line = lines[i])
                     {
                         i++;
-                        poi.Comments = poi.Comments + "\r\n" + text;
+                        poi.Comments = poi.Comments + "\r\n" + line;
                     }
                 }
             }
@@ -803,7 +803,7 @@ public class PoiLayerManager
     public static void SavePoiFile(string path, bool relocateFiles, string targetFolder, Dictionary<string, int> alternateFiles = null, string alternateFolder = null)
     {
         FileStream fileStream = null;
-        StreamWriter streamWriter = null;
+        StreamWriter writer = null;
         try
         {
             FormMain formMain = AppContext.MainForm;
@@ -812,12 +812,12 @@ public class PoiLayerManager
                 return;
             }
             fileStream = new FileStream(path, FileMode.Create, FileAccess.Write);
-            streamWriter = new StreamWriter(fileStream, AppHelpers.DefaultEncoding());
+            writer = new StreamWriter(fileStream, AppHelpers.DefaultEncoding());
             DateTime now = DateTime.Now;
-            streamWriter.WriteLine(VersionLine);
-            streamWriter.WriteLine("* PCSWMM generated Point of Interest file (please do not edit)");
-            streamWriter.WriteLine("* Updated by PCSWMM on " + now);
-            streamWriter.WriteLine();
+            writer.WriteLine(VersionLine);
+            writer.WriteLine("* PCSWMM generated Point of Interest file (please do not edit)");
+            writer.WriteLine("* Updated by PCSWMM on " + now);
+            writer.WriteLine();
             if (targetFolder != null && !targetFolder.EndsWith("\\"))
             {
                 targetFolder += "\\";
@@ -833,69 +833,69 @@ public class PoiLayerManager
                 {
                     continue;
                 }
-                StringBuilder stringBuilder = new StringBuilder();
-                stringBuilder.AppendLine(NameTag);
-                stringBuilder.AppendLine(poi.Name);
+                StringBuilder record = new StringBuilder();
+                record.AppendLine(NameTag);
+                record.AppendLine(poi.Name);
                 if (!string.IsNullOrEmpty(poi.EntityID))
                 {
-                    stringBuilder.AppendLine(EntityIdTag);
-                    stringBuilder.AppendLine(poi.EntityID);
+                    record.AppendLine(EntityIdTag);
+                    record.AppendLine(poi.EntityID);
                 }
-                stringBuilder.AppendLine(DateTag);
-                stringBuilder.AppendLine(poi.DateReceived.ToOADate().ToString());
+                record.AppendLine(DateTag);
+                record.AppendLine(poi.DateReceived.ToOADate().ToString());
                 if (!string.IsNullOrEmpty(poi.FilePath))
                 {
-                    string text = poi.FilePath;
+                    string filePath = poi.FilePath;
                     if (relocateFiles && poi.IsLocalFile())
                     {
-                        if (alternateFiles != null && alternateFiles.ContainsKey(text))
+                        if (alternateFiles != null && alternateFiles.ContainsKey(filePath))
                         {
-                            text = alternateFolder + Path.GetFileName(text);
+                            filePath = alternateFolder + Path.GetFileName(filePath);
                         }
                         else
                         {
-                            text = targetFolder + Path.GetFileName(text);
+                            filePath = targetFolder + Path.GetFileName(filePath);
                         }
                     }
-                    stringBuilder.AppendLine(FilePathTag);
-                    stringBuilder.AppendLine(text);
+                    record.AppendLine(FilePathTag);
+                    record.AppendLine(filePath);
                 }
                 if (poi.Latitude != 0.0)
                 {
-                    stringBuilder.AppendLine(LatitudeTag);
-                    stringBuilder.AppendLine(poi.Latitude.ToString());
+                    record.AppendLine(LatitudeTag);
+                    record.AppendLine(poi.Latitude.ToString());
                 }
                 if (poi.Longitude != 0.0)
                 {
-                    stringBuilder.AppendLine(LongitudeTag);
-                    stringBuilder.AppendLine(poi.Longitude.ToString());
+                    record.AppendLine(LongitudeTag);
+                    record.AppendLine(poi.Longitude.ToString());
                 }
                 if (!string.IsNullOrEmpty(poi.HTML))
                 {
-                    stringBuilder.AppendLine(HtmlStartTag);
-                    stringBuilder.AppendLine(poi.HTML);
-                    stringBuilder.AppendLine(HtmlEndTag);
+                    record.AppendLine(HtmlStartTag);
+                    record.AppendLine(poi.HTML);
+                    record.AppendLine(HtmlEndTag);
                 }
                 if (poi.Tags != null && poi.Tags.Count > 0)
                 {
-                    stringBuilder.AppendLine(TagsTag);
-                    stringBuilder.AppendLine(poi.GetTagsText());
+                    record.AppendLine(TagsTag);
+                    record.AppendLine(poi.GetTagsText());
                 }
                 if (!string.IsNullOrEmpty(poi.Comments))
                 {
-                    stringBuilder.AppendLine(CommentsStartTag);
-                    stringBuilder.AppendLine(poi.Comments);
-                    stringBuilder.AppendLine(CommentsEndTag);
+                    record.AppendLine(CommentsStartTag);
+                    record.AppendLine(poi.Comments);
+                    record.AppendLine(CommentsEndTag);
                 }
-                streamWriter.WriteLine(stringBuilder.ToString());
+                writer.WriteLine(record.ToString());
             }
         }
         finally
         {
-            if (streamWriter != null)
+            if (writer != null)
             {
-                streamWriter.Close();
-                streamWriter = null;
+                writer.Close();
+                writer = null;
             }
             else if (fileStream != null)
             {

@@ -81,7 +81,7 @@ internal class PointChain
 
     internal void WritePointsTo(TGIS_Shape shape)
     {
-        TGIS_Point[] array = points.Select(lst => lst.Location).ToArray();
-        AppHelpers.SetShapePoints(shape, array);
+        TGIS_Point[] locations = points.Select(lst => lst.Location).ToArray();
+        AppHelpers.SetShapePoints(shape, locations);
     }
 }

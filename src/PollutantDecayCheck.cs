@@ -29,7 +29,7 @@ internal class PollutantDecayCheck : UpgradeStep
 		}
 		if (list.Count > 0)
 		{
-			string text = Localizer2.GetLocalizedString("4069") + AppConstants.ColonSeparator() + string.Format(Project().Footer(), FieldCatalog.smethod_57()[6].string_0, Project().Title());
+			string text = Localizer2.GetLocalizedString("4069") + AppConstants.ColonSeparator() + string.Format(Project().Footer(), FieldCatalog.PollutantFields()[6].CaptionText, Project().Title());
 			Project().AddItem(this);
 			Project().WriteTable(text, list);
 		}

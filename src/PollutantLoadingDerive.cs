@@ -311,7 +311,7 @@ internal class PollutantLoadingDerive : DeriveBase, IDisposable
     loadUnits += "/s";
     // Lower-cased so unit matching ignores case.
     flowUnits = flowUnits.ToLower();
-    if (flowUnits == FieldCatalog.smethod_2())
+    if (flowUnits == FieldCatalog.GetCubicMetersPerSecondLabel())
       conversionFactor = 1000f;
     else if (flowUnits == "ml/d" || flowUnits == "mld")
       conversionFactor = 11.574074f;

@@ -701,7 +701,7 @@ public partial class ProfileView : System.Windows.Forms.UserControl, ITabHost, I
         if (link.ObjType == 10)
         {
             string type = AppHelpers.GetShapeFieldString(shape, "Type");
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(type, FieldCatalog.string_47[1]))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(type, FieldCatalog.OrificeTypeKeywords[1]))
             {
                 level = 0.0;
             }

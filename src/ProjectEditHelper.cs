@@ -122,7 +122,7 @@ internal class ProjectEditHelper
         string nodeId;
         // On the first layer, this column's value is replaced by the junction's demand count. Any
         // typed value is therefore discarded when the junction exists.
-        if (index == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, ModelConstants.JunctionColumnList()[8].string_1))
+        if (index == 0 && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, ModelConstants.JunctionColumnList()[8].ShortName))
         {
             TJunc tjunc = AppContext.MainForm.GetEpanetProject().FindJunction(nodeId = ShapeExtensions.GetName(tgisShapeEditable));
             if (tjunc != null)
@@ -346,19 +346,19 @@ internal class ProjectEditHelper
         switch (curve.GetCurveTypeIndex())
         {
             case 0:
-                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(2), ModelConstants.TankColumnList()[11].method_7(), curve.ID))
+                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(2), ModelConstants.TankColumnList()[11].GetLayerFieldName(), curve.ID))
                     return true;
                 break;
             case 1:
-                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(4), ModelConstants.PumpColumnList()[5].method_7(), curve.ID))
+                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(4), ModelConstants.PumpColumnList()[5].GetLayerFieldName(), curve.ID))
                     return true;
                 break;
             case 2:
-                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(4), ModelConstants.PumpColumnList()[10].method_7(), curve.ID))
+                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(4), ModelConstants.PumpColumnList()[10].GetLayerFieldName(), curve.ID))
                     return true;
                 break;
             case 3:
-                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(5), ModelConstants.ValveColumnList()[8].method_7(), curve.ID))
+                if (ShapeMeasures.HasMatchingRecord(ProjectEditHelper.GetViewerLayer(5), ModelConstants.ValveColumnList()[8].GetLayerFieldName(), curve.ID))
                     return true;
                 break;
         }

@@ -116,20 +116,20 @@ public partial class ProjectFile
 
 	private static TGIS_CSCoordinateSystem BuildCoordinateSystem(Func<string, string> read)
 	{
-		string text = read(MapEpsgKey);
+		string epsgText = read(MapEpsgKey);
 		TGIS_CSCoordinateSystem coordinateSystem;
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(epsgText))
 		{
-			text = read(MapWktKey);
+			epsgText = read(MapWktKey);
 			try
 			{
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(epsgText))
 				{
 					coordinateSystem = new TGIS_CSUnknownCoordinateSystem();
 				}
 				else
 				{
-					coordinateSystem = TGIS_CSFactory.ByWKT(text);
+					coordinateSystem = TGIS_CSFactory.ByWKT(epsgText);
 				}
 			}
 			catch
@@ -139,7 +139,7 @@ public partial class ProjectFile
 		}
 		else
 		{
-			coordinateSystem = TGIS_CSFactory.ByEPSG(AppHelpers.ToIntOrZero(text));
+			coordinateSystem = TGIS_CSFactory.ByEPSG(AppHelpers.ToIntOrZero(epsgText));
 		}
 		if (coordinateSystem != null)
 		{
@@ -160,10 +160,10 @@ public partial class ProjectFile
 		{
 			foreach (TProfileFavorite profile in profiles)
 			{
-				string text = profile.ToRecord();
-				if (text != null)
+				string record = profile.ToRecord();
+				if (record != null)
 				{
-					builder.AppendLine("Location" + index.ToString() + "=" + profile.Name + "=" + text);
+					builder.AppendLine("Location" + index.ToString() + "=" + profile.Name + "=" + record);
 					index++;
 				}
 				profile.Properties.method_16(delegate(string line)
@@ -177,10 +177,10 @@ public partial class ProjectFile
 			}
 			if (builder.Length > 0)
 			{
-				StreamWriter streamWriter = new StreamWriter(new FileStream(filePath, FileMode.Append, FileAccess.Write), AppHelpers.DefaultEncoding());
-				streamWriter.WriteLine("[Saved Profiles]");
-				streamWriter.WriteLine(builder.ToString());
-				streamWriter.Close();
+				StreamWriter writer = new StreamWriter(new FileStream(filePath, FileMode.Append, FileAccess.Write), AppHelpers.DefaultEncoding());
+				writer.WriteLine("[Saved Profiles]");
+				writer.WriteLine(builder.ToString());
+				writer.Close();
 			}
 		}
 		catch (Exception ex)
@@ -253,8 +253,8 @@ public partial class ProjectFile
 		{
 			return;
 		}
-		string text = VectorLayerExtensions.GetIniFileName(layer);
-		WriteLayerPropertiesFile(layer, text);
+		string iniPath = VectorLayerExtensions.GetIniFileName(layer);
+		WriteLayerPropertiesFile(layer, iniPath);
 		if (attachFieldConfig && layer is TGIS_LayerVector vectorLayer)
 		{
 			layer.UserObject = new LayerFieldConfig(vectorLayer);
@@ -301,9 +301,9 @@ public partial class ProjectFile
 				fieldConfig?.SaveToFile(filePath);
 			}
 		}
-		catch (Exception obj)
+		catch (Exception ex)
 		{
-			Console.Write(obj);
+			Console.Write(ex);
 		}
 	}
 
@@ -320,13 +320,13 @@ public partial class ProjectFile
 		try
 		{
 			IniFile iniFile = new IniFile(IniFilePath);
-			string text = iniFile.method_5("General", "Last Report Date", "");
-			if (string.IsNullOrEmpty(text))
+			string lastReportDate = iniFile.method_5("General", "Last Report Date", "");
+			if (string.IsNullOrEmpty(lastReportDate))
 			{
 				return false;
 			}
 			date = DateTime.Now;
-			if (AppHelpers.TryParseDateTimeWithFormat(text, mainForm.dateTimeFormatInfo_0, ref date))
+			if (AppHelpers.TryParseDateTimeWithFormat(lastReportDate, mainForm.dateTimeFormatInfo_0, ref date))
 			{
 				lastImportDate = date;
 				return true;
@@ -350,12 +350,12 @@ public partial class ProjectFile
 			if (IsValidLayerPath(IniFilePath))
 			{
 				IniFile iniFile = new IniFile(IniFilePath);
-				string text = iniFile.method_5("General", "SWMM5 Version", string.Empty);
-				if (string.IsNullOrEmpty(text))
+				string versionText = iniFile.method_5("General", "SWMM5 Version", string.Empty);
+				if (string.IsNullOrEmpty(versionText))
 				{
 					return false;
 				}
-				swmmVersion = SwmmVersions.FindVersion(text, out var isValid);
+				swmmVersion = SwmmVersions.FindVersion(versionText, out var isValid);
 				return isValid;
 			}
 		}
@@ -407,22 +407,22 @@ public partial class ProjectFile
 	internal static void ShowEpanetNotice()
 	{
 		TaskDialog dialog = new TaskDialog(AppContext.MainForm);
-		string text = Localizer2.GetLocalizedString("859");
-		string text2 = Localizer2.GetLocalizedString("2147");
-		text = text.Replace("2D", "EPANET");
+		string title = Localizer2.GetLocalizedString("859");
+		string description = Localizer2.GetLocalizedString("2147");
+		title = title.Replace("2D", "EPANET");
 		if (Localizer2.GetLanguage() == Localizer2.Languages.Chinese)
 		{
-			text2 = text2.Replace(Resources.str2D, "EPANET");
+			description = description.Replace(Resources.str2D, "EPANET");
 		}
 		else
 		{
-			text2 = text2.Replace("2D", "EPANET");
+			description = description.Replace("2D", "EPANET");
 		}
-		dialog.method_8(0, Resources.logo_icon_48, text, text2);
+		dialog.method_8(0, Resources.logo_icon_48, title, description);
 		dialog.method_8(1, Resources.CancelOpen, Localizer2.GetLocalizedString("32"), Localizer2.GetLocalizedString("2572"));
-		text = Localizer2.GetLocalizedString("6409");
-		text = text.Replace("2D", "EPANET");
-		dialog.method_10(FormMessage.DefaultCaption, text, string.Empty, default(TaskDialogButtons), 0);
+		title = Localizer2.GetLocalizedString("6409");
+		title = title.Replace("2D", "EPANET");
+		dialog.method_10(FormMessage.DefaultCaption, title, string.Empty, default(TaskDialogButtons), 0);
 		if (dialog.method_11() == 0)
 		{
 			AppHelpers.OpenFileInBackground("www.modelsuite.example");
@@ -458,8 +458,8 @@ public partial class ProjectFile
 			}
 			else
 			{
-				string value2 = iniFile.method_5("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
-				swmmVersion = SwmmVersions.GetVersionOrNewest(value2);
+				string versionText = iniFile.method_5("General", "SWMM5 Version", SwmmVersions.GetName(swmmVersion));
+				swmmVersion = SwmmVersions.GetVersionOrNewest(versionText);
 				LoadSubcatchArea();
 			}
 			isDatabaseOpen = false;
@@ -485,16 +485,16 @@ public partial class ProjectFile
 					{
 						mainForm.ModelBridge.FavoriteStore.ResetSelection();
 					}
-					if (!method_215())
+					if (!LoadDatabaseSettings())
 					{
 						return false;
 					}
 					// The derive settings that the save stores (SaveGraphSettings); none stored gives the defaults.
 					string[] deriveLines = new string[0];
-					method_253(stream => deriveLines = new StreamReader(stream).ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None), SettingsFileName());
+					ReadStoredRecord(stream => deriveLines = new StreamReader(stream).ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None), SettingsFileName());
 					mainForm.ModelBridge.ReportSink.LoadFromLines(this, deriveLines);
 					// The import page's remembered settings that the save stores (SaveScriptSettings).
-					method_253(stream => (currentScenario = new ImportLayerSettings(string.Empty)).ReadFrom(new StreamReader(stream)), lastImportKey);
+					ReadStoredRecord(stream => (currentScenario = new ImportLayerSettings(string.Empty)).ReadFrom(new StreamReader(stream)), lastImportKey);
 					mainForm.ModelBridge.ExportOptions.AddColumnsToLayers();
 					if (!mainForm.method_10().bool_4 && mainForm.tgis_ViewerWnd_0.Get("2D cells") is PcswmmVectorLayer)
 					{
@@ -610,7 +610,7 @@ public partial class ProjectFile
 			mainForm.tgis_ViewerWnd_0.Lock();
 			for (int i = 0; i < scenarios.Count; i++)
 			{
-				if (!AppHelpers.EqualsIgnoreCaseTrimmed(scenarios[i].gclass1_0.InputFilePath, InputFilePath) && !method_256(scenarios[i].gclass1_0))
+				if (!AppHelpers.EqualsIgnoreCaseTrimmed(scenarios[i].gclass1_0.InputFilePath, InputFilePath) && !OpenOlderFormatProject(scenarios[i].gclass1_0))
 				{
 					result = false;
 				}
@@ -620,7 +620,7 @@ public partial class ProjectFile
 				mainForm.ModelBridge = bridge;
 				((Component)mainForm.tgis_ViewerWnd_0).Dispose();
 				mainForm.tgis_ViewerWnd_0 = viewer;
-				if (!method_256(this))
+				if (!OpenOlderFormatProject(this))
 				{
 					result = false;
 				}
@@ -645,29 +645,29 @@ public partial class ProjectFile
 
 	internal List<string> GetExistingFilePaths()
 	{
-		List<string> list = new List<string>();
+		List<string> inputPaths = new List<string>();
 		for (int i = 0; i < Scenarios.Count; i++)
 		{
-			string text = Scenarios[i].InputPath;
-			if (File.Exists(text))
+			string inputPath = Scenarios[i].InputPath;
+			if (File.Exists(inputPath))
 			{
-				list.Add(text);
+				inputPaths.Add(inputPath);
 			}
 		}
-		return list;
+		return inputPaths;
 	}
 
 	internal List<ProjectScenario> GetUnlinkedItems()
 	{
-		List<ProjectScenario> list = new List<ProjectScenario>();
+		List<ProjectScenario> unlinked = new List<ProjectScenario>();
 		for (int i = 0; i < Scenarios.Count; i++)
 		{
 			if (IsValidLayerPath(Scenarios[i].gclass1_0.IniFilePath) && !IsValidLayerPath(Scenarios[i].gclass1_0.DatabasePath))
 			{
-				list.Add(Scenarios[i]);
+				unlinked.Add(Scenarios[i]);
 			}
 		}
-		return list;
+		return unlinked;
 	}
 
 	private bool LoadProjectSetup(IniFile iniFile, out int version)
@@ -690,8 +690,8 @@ public partial class ProjectFile
 		List<string> legendLines = iniFile.method_0("Map Legend", 327670L);
 		mainForm.MapPanel.LoadLegendEntries(legendLines);
 		mainForm.method_8().Load(IniFilePath);
-		string text = iniFile.method_5("General", "Version", "2");
-		version = Convert.ToInt32(text);
+		string versionText = iniFile.method_5("General", "Version", "2");
+		version = Convert.ToInt32(versionText);
 		switch (version)
 		{
 		case 1:
@@ -703,8 +703,8 @@ public partial class ProjectFile
 			break;
 		}
 		InitializeProject(iniFile);
-		text = iniFile.method_5("General", "Profile Groups", string.Empty);
-		RefreshSelectedNames(text);
+		versionText = iniFile.method_5("General", "Profile Groups", string.Empty);
+		RefreshSelectedNames(versionText);
 		ReadScenarioSettings((string section, string key) => iniFile.method_5(section, key, string.Empty));
 		ReadOutputSettings((string section, string key) => iniFile.method_5(section, key, string.Empty));
 		MapFavorite.LoadFromSettings(iniFile, mainForm.method_25());
@@ -715,7 +715,7 @@ public partial class ProjectFile
 		if (FormMain.IsNetworkLoaded && mainForm.IsSwmmEngine())
 		{
 			mainForm.ModelBridge.FavoriteStore.ResetSelection();
-			mainForm.class344_0.method_96();
+			mainForm.class344_0.ReloadLevels();
 		}
 		if (IsValidLayerPath(mainForm.gclass1_0.ExtraLayerPath + ".ini"))
 		{
@@ -825,14 +825,14 @@ public partial class ProjectFile
 	{
 		IniFile iniFile = new IniFile(IniFilePath);
 		TGIS_Extent visibleExtent = mainForm.tgis_ViewerWnd_0.VisibleExtent;
-		string value = iniFile.method_5("GIS", "VisibleExtent.XMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMax.ToString() ?? "");
-		visibleExtent.XMax = AppHelpers.ParseDoubleOrZero(value);
-		string value2 = iniFile.method_5("GIS", "VisibleExtent.XMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMin.ToString() ?? "");
-		visibleExtent.XMin = AppHelpers.ParseDoubleOrZero(value2);
-		string value3 = iniFile.method_5("GIS", "VisibleExtent.YMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMax.ToString() ?? "");
-		visibleExtent.YMax = AppHelpers.ParseDoubleOrZero(value3);
-		string value4 = iniFile.method_5("GIS", "VisibleExtent.YMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMin.ToString() ?? "");
-		visibleExtent.YMin = AppHelpers.ParseDoubleOrZero(value4);
+		string xMax = iniFile.method_5("GIS", "VisibleExtent.XMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMax.ToString() ?? "");
+		visibleExtent.XMax = AppHelpers.ParseDoubleOrZero(xMax);
+		string xMin = iniFile.method_5("GIS", "VisibleExtent.XMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.XMin.ToString() ?? "");
+		visibleExtent.XMin = AppHelpers.ParseDoubleOrZero(xMin);
+		string yMax = iniFile.method_5("GIS", "VisibleExtent.YMax", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMax.ToString() ?? "");
+		visibleExtent.YMax = AppHelpers.ParseDoubleOrZero(yMax);
+		string yMin = iniFile.method_5("GIS", "VisibleExtent.YMin", mainForm.tgis_ViewerWnd_0.VisibleExtent.YMin.ToString() ?? "");
+		visibleExtent.YMin = AppHelpers.ParseDoubleOrZero(yMin);
 		if (visibleExtent.XMax > visibleExtent.XMin && visibleExtent.YMax > visibleExtent.YMin)
 		{
 			mainForm.tgis_ViewerWnd_0.VisibleExtent = visibleExtent;
@@ -869,11 +869,11 @@ public partial class ProjectFile
 
 	internal void LoadPointsOfInterest(IniFile iniFile)
 	{
-		string text = BaseDirectory + ProjectName + ".poi";
-		if (!File.Exists(text))
+		string poiPath = BaseDirectory + ProjectName + ".poi";
+		if (!File.Exists(poiPath))
 		{
-			text = string.Empty;
+			poiPath = string.Empty;
 		}
-		mainForm.ModelBridge.LoadGeneralSettings(iniFile, text);
+		mainForm.ModelBridge.LoadGeneralSettings(iniFile, poiPath);
 	}
 }

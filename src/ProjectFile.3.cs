@@ -21,11 +21,11 @@ public partial class ProjectFile
 		{
 			if (!AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath))
 			{
-				var flag = !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath);
+				var isOtherScenario = !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[i].InputPath, InputFilePath);
 				if (File.Exists(Scenarios[i].gclass1_0.OutputFilePath) && !fileIndex.ContainsKey(Scenarios[i].gclass1_0.OutputFilePath))
 				{
 					FileType fileType;
-					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.OutputFilePath, false, flag, out fileType);
+					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.OutputFilePath, false, isOtherScenario, out fileType);
 					// The index maps each path to its scenario index and stops the same file from
 					// being opened twice.
 					fileIndex.Add(Scenarios[i].gclass1_0.OutputFilePath, i);
@@ -33,13 +33,13 @@ public partial class ProjectFile
 				if (File.Exists(Scenarios[i].gclass1_0.ArmFilePath) && !fileIndex.ContainsKey(Scenarios[i].gclass1_0.ArmFilePath))
 				{
 					FileType fileType;
-					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.ArmFilePath, false, flag, out fileType);
+					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.ArmFilePath, false, isOtherScenario, out fileType);
 					fileIndex.Add(Scenarios[i].gclass1_0.ArmFilePath, i);
 				}
 				if (File.Exists(Scenarios[i].gclass1_0.ExtraLayerPath) && !fileIndex.ContainsKey(Scenarios[i].gclass1_0.ExtraLayerPath))
 				{
 					FileType fileType;
-					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.ExtraLayerPath, false, flag, out fileType);
+					mainForm.GetContext().OpenFile(Scenarios[i].gclass1_0.ExtraLayerPath, false, isOtherScenario, out fileType);
 					fileIndex.Add(Scenarios[i].gclass1_0.ExtraLayerPath, i);
 				}
 			}
@@ -176,18 +176,18 @@ public partial class ProjectFile
 	
 	private void LoadPackageInfo(IniFile settings)
 	{
-		var text = BaseDirectory + ProjectName + ".pcz";
-		PackagePath = settings.ReadOrDefault("General", "Package Path", text);
+		var defaultPath = BaseDirectory + ProjectName + ".pcz";
+		PackagePath = settings.ReadOrDefault("General", "Package Path", defaultPath);
 		LastModified = System.DateTime.Now;
-		var text2 = settings.ReadOrDefault("General", "Package Date", string.Empty);
-		if (!string.IsNullOrEmpty(text2))
+		var value = settings.ReadOrDefault("General", "Package Date", string.Empty);
+		if (!string.IsNullOrEmpty(value))
 		{
-			LastModified = DateTime.FromOADate(AppHelpers.ParseDoubleOrZero(text2));
+			LastModified = DateTime.FromOADate(AppHelpers.ParseDoubleOrZero(value));
 		}
-		text2 = settings.ReadOrDefault("General", "Notify Updates", string.Empty);
-		if (!string.IsNullOrEmpty(text2))
+		value = settings.ReadOrDefault("General", "Notify Updates", string.Empty);
+		if (!string.IsNullOrEmpty(value))
 		{
-			NotifyUpdates = AppHelpers.ToBoolOrFalse(text2);
+			NotifyUpdates = AppHelpers.ToBoolOrFalse(value);
 		}
 	}
 
@@ -208,7 +208,7 @@ public partial class ProjectFile
 				// rounding between the stored OLE date and the file's write time.
 				if (Math.Round((fileInfo.LastWriteTime - LastModified).TotalSeconds) > 1.0)
 				{
-					if (!ShowUpdateDialog(out var num))
+					if (!ShowUpdateDialog(out var choice))
 					{
 						// False means the dialog was closed without choosing a command link, so
 						// the caller should not go on opening the project.
@@ -216,11 +216,11 @@ public partial class ProjectFile
 					}
 					// Choice 0 imports the package, 1 opens the project as it is, and 2 also turns
 					// off further update prompts.
-					if (num == 0)
+					if (choice == 0)
 					{
 						return ImportPackage();
 					}
-					if (num == 2)
+					if (choice == 2)
 					{
 						DisableUpdateNotifications(settings);
 					}
@@ -228,11 +228,11 @@ public partial class ProjectFile
 			}
 			else
 			{
-				if (!ShowOpenPackageDialog(out var num))
+				if (!ShowOpenPackageDialog(out var openChoice))
 				{
 					return false;
 				}
-				if (num == 2)
+				if (openChoice == 2)
 				{
 					DisableUpdateNotifications(settings);
 				}
@@ -270,12 +270,12 @@ public partial class ProjectFile
 	{
 		var packager = new ProjectPackager(mainForm, PackagePath);
 		var baseDirectory = BaseDirectory;
-		string text;
-		if (!packager.TryFindModelFile(baseDirectory, PackagePath, out text))
+		string modelFile;
+		if (!packager.TryFindModelFile(baseDirectory, PackagePath, out modelFile))
 		{
 			return false;
 		}
-		var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(text);
+		var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(modelFile);
 		// A package whose model file has a different name is not imported; the user is told, and
 		// true is still returned so the project opens as it is.
 		if (!AppHelpers.EqualsIgnoreCaseTrimmed(fileNameWithoutExtension, ProjectName))
@@ -285,7 +285,7 @@ public partial class ProjectFile
 		else
 		{
 			packager.notifyMe = NotifyUpdates;
-			if (!packager.LoadProjectPackage(baseDirectory, PackagePath, text, true))
+			if (!packager.LoadProjectPackage(baseDirectory, PackagePath, modelFile, true))
 			{
 				return false;
 			}
@@ -299,11 +299,11 @@ public partial class ProjectFile
 	private bool ShowUpdateDialog(out int choice)
 	{
 		var dialog = new TaskDialog(mainForm);
-		var text = Localizer2.GetLocalizedString("2557");
-		var text2 = AppHelpers.ColorToHex(Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlText);
-		var text3 = string.Format(Localizer2.GetLocalizedString("2558"), HttpUtility.HtmlEncode(PackagePath));
-		text = string.Format("<font size='11' color='{0}'><b>{1}</b></font><br/><br/>{2}", text2, text, text3);
-		dialog.SetText(FormMain.ErrorCaption(), text, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+		var message = Localizer2.GetLocalizedString("2557");
+		var colorHex = AppHelpers.ColorToHex(Nevron.UI.WinForm.Controls.NUIManager.Palette.ControlText);
+		var detail = string.Format(Localizer2.GetLocalizedString("2558"), HttpUtility.HtmlEncode(PackagePath));
+		message = string.Format("<font size='11' color='{0}'><b>{1}</b></font><br/><br/>{2}", colorHex, message, detail);
+		dialog.SetText(FormMain.ErrorCaption(), message, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
 		dialog.AddCommandLink(0, Resources.Update, Localizer2.GetLocalizedString("2559"), string.Format(Localizer2.GetLocalizedString("2560"), LastModified));
 		dialog.AddCommandLink(1, Resources.OpenProject, Localizer2.GetLocalizedString("557"), Localizer2.GetLocalizedString("2561"));
 		dialog.AddCommandLink(2, Resources.cancel48, Localizer2.GetLocalizedString("2562"), Localizer2.GetLocalizedString("2563"));
@@ -314,14 +314,14 @@ public partial class ProjectFile
 	
 	internal void InitStartingDateTime(IniFile settings)
 	{
-		var text = GetTodayString();
+		var defaultValue = GetTodayString();
 		if (settings == null)
 		{
 			settings = new IniFile(IniFilePath);
 		}
-		StartingDate = settings.ReadOrDefault("General", "Starting Date", text);
-		text = "0:00";
-		StartingTime = settings.ReadOrDefault("General", "Starting Time", text);
+		StartingDate = settings.ReadOrDefault("General", "Starting Date", defaultValue);
+		defaultValue = "0:00";
+		StartingTime = settings.ReadOrDefault("General", "Starting Time", defaultValue);
 	}
 
 	
@@ -352,14 +352,14 @@ public partial class ProjectFile
 		{
 			source.LoadPackageSettings();
 		}
-		var text = Path.GetDirectoryName(source.PackagePath);
+		var folder = Path.GetDirectoryName(source.PackagePath);
 		// PackagePath takes the directory of the source package, with this project's name as the
 		// file name.
-		if (!text.EndsWith("\\"))
+		if (!folder.EndsWith("\\"))
 		{
-			text += "\\";
+			folder += "\\";
 		}
-		PackagePath = text + ProjectName + ".pcz";
+		PackagePath = folder + ProjectName + ".pcz";
 		var iniFile = new IniFile(IniFilePath);
 		iniFile.Write("General", "Package Path", PackagePath);
 	}
@@ -383,10 +383,10 @@ public partial class ProjectFile
 	
 	private void LoadErrorMessage()
 	{
-		SwmmVersions.TryParseVersion(SwmmReportImporter.ReadReportVersionLine(ReportFilePath, out var text), out var flag);
-		if (!flag)
+		SwmmVersions.TryParseVersion(SwmmReportImporter.ReadReportVersionLine(ReportFilePath, out var versionLine), out var parsed);
+		if (!parsed)
 		{
-			LastErrorMessage = text;
+			LastErrorMessage = versionLine;
 			return;
 		}
 		LastErrorMessage = null;
@@ -395,23 +395,23 @@ public partial class ProjectFile
 	
 	internal void ValidateRunOutputs()
 	{
-		var flag = false;
+		var isValid = false;
 		try
 		{
-			var text = ReportFilePath;
-			var text2 = OutputFilePath;
+			var reportPath = ReportFilePath;
+			var outputPath = OutputFilePath;
 			// Checks only when the report and output paths both differ from the input path and
 			// both exist; any other case leaves HasValidOutput false.
-			if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, InputFilePath) && !AppHelpers.EqualsIgnoreCaseTrimmed(text2, InputFilePath) && File.Exists(text) && File.Exists(text2))
+			if (!AppHelpers.EqualsIgnoreCaseTrimmed(reportPath, InputFilePath) && !AppHelpers.EqualsIgnoreCaseTrimmed(outputPath, InputFilePath) && File.Exists(reportPath) && File.Exists(outputPath))
 			{
 				if (mainForm.IsEpanetEngine())
 				{
-					flag = IsValidBinaryOutput(text2);
+					isValid = IsValidBinaryOutput(outputPath);
 					return;
 				}
 				// Only the SWMM branch loads the report's error message; the EPANET branch returns
 				// first, so LastErrorMessage is left unchanged there.
-				flag = IsValidSwmmOutput(text2);
+				isValid = IsValidSwmmOutput(outputPath);
 				LoadErrorMessage();
 			}
 		}
@@ -419,7 +419,7 @@ public partial class ProjectFile
 		{
 			// Set in finally so every path, including early returns and exceptions, updates
 			// HasValidOutput and IncludeStatus.
-			HasValidOutput = flag;
+			HasValidOutput = isValid;
 			IncludeStatus = true;
 			if (HasValidOutput && File.Exists(IniFilePath2))
 			{
@@ -589,10 +589,10 @@ public partial class ProjectFile
 	
 	private bool MigrateShapefiles()
 	{
-		var stringBuilder = new StringBuilder();
-		FileStream[] array = null;
-		var list = new List<string>();
-		var list2 = new List<string>();
+		var messages = new StringBuilder();
+		FileStream[] streams = null;
+		var sources = new List<string>();
+		var targets = new List<string>();
 		var rename = true;
 		try
 		{
@@ -601,27 +601,27 @@ public partial class ProjectFile
 				return true;
 			}
 			var files = Directory.GetFiles(LayerDirectory, "*.shp");
-			var dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			var existingNames = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
 			for (var i = 0; i < files.Length; i++)
 			{
 				var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(files[i]);
-				if (!dictionary.ContainsKey(fileNameWithoutExtension))
+				if (!existingNames.ContainsKey(fileNameWithoutExtension))
 				{
-					dictionary.Add(fileNameWithoutExtension, i);
+					existingNames.Add(fileNameWithoutExtension, i);
 				}
 			}
 			var keyIndex = 0;
 			// Renaming runs only if at least one layer still uses a key name. If some files
 			// already carry the new names, the user is first asked whether to delete the old ones
 			// instead of renaming.
-			while (keyIndex < AppConstants.ObjectTypeKeys.Length && !dictionary.ContainsKey(AppConstants.ObjectTypeKeys[keyIndex]))
+			while (keyIndex < AppConstants.ObjectTypeKeys.Length && !existingNames.ContainsKey(AppConstants.ObjectTypeKeys[keyIndex]))
 			{
 				keyIndex++;
 			}
 			if (keyIndex < AppConstants.ObjectTypeKeys.Length)
 			{
 				var nameIndex = 0;
-				while (nameIndex < AppConstants.ObjectTypeNames.Length && !dictionary.ContainsKey(AppConstants.ObjectTypeNames[nameIndex]))
+				while (nameIndex < AppConstants.ObjectTypeNames.Length && !existingNames.ContainsKey(AppConstants.ObjectTypeNames[nameIndex]))
 				{
 					nameIndex++;
 				}
@@ -630,11 +630,11 @@ public partial class ProjectFile
 					var dialog = new TaskDialog(mainForm);
 					dialog.AddCommandLink(1, Resources.OpenProject, Localizer2.GetLocalizedString("557"), Localizer2.GetLocalizedString("2571"));
 					dialog.AddCommandLink(0, Resources.cancel48, Localizer2.GetLocalizedString("2572"), Localizer2.GetLocalizedString("2573"));
-					var text = HttpUtility.HtmlEncode(Path.GetFileName(InputFilePath));
-					var text2 = Localizer2.GetLocalizedString("2574");
-					var text3 = "{0}<br/><br/>{1}";
-					text3 = string.Format(text3, text2, text);
-					dialog.SetContent(FormMain.ErrorCaption(), Localizer2.GetLocalizedString("2575"), text3, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+					var fileName = HttpUtility.HtmlEncode(Path.GetFileName(InputFilePath));
+					var question = Localizer2.GetLocalizedString("2574");
+					var content = "{0}<br/><br/>{1}";
+					content = string.Format(content, question, fileName);
+					dialog.SetContent(FormMain.ErrorCaption(), Localizer2.GetLocalizedString("2575"), content, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
 					if (dialog.ShowAndWait() != 1)
 					{
 						return false;
@@ -648,11 +648,11 @@ public partial class ProjectFile
 					var dialog2 = new TaskDialog(mainForm);
 					dialog2.AddCommandLink(1, Resources.OpenProject, Localizer2.GetLocalizedString("557"), Localizer2.GetLocalizedString("2576"));
 					dialog2.AddCommandLink(0, Resources.cancel48, Localizer2.GetLocalizedString("2572"), Localizer2.GetLocalizedString("2577"));
-					var text4 = HttpUtility.HtmlEncode(Path.GetFileName(InputFilePath));
-					var text5 = Localizer2.GetLocalizedString("2578");
-					var text6 = "{0}<br/><br/>{1}";
-					text6 = string.Format(text6, text5, text4);
-					dialog2.SetContent(FormMain.ErrorCaption(), Localizer2.GetLocalizedString("2579"), text6, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
+					var fileName2 = HttpUtility.HtmlEncode(Path.GetFileName(InputFilePath));
+					var question2 = Localizer2.GetLocalizedString("2578");
+					var content2 = "{0}<br/><br/>{1}";
+					content2 = string.Format(content2, question2, fileName2);
+					dialog2.SetContent(FormMain.ErrorCaption(), Localizer2.GetLocalizedString("2579"), content2, default(Nevron.UI.WinForm.Controls.TaskDialogButtons), 0);
 					if (dialog2.ShowAndWait() != 1)
 					{
 						return false;
@@ -670,28 +670,28 @@ public partial class ProjectFile
 						if (position >= 0)
 						{
 							var target = files[j].Substring(0, position) + AppConstants.ObjectTypeNames[i] + files[j].Substring(position + AppConstants.ObjectTypeKeys[i].Length);
-							list.Add(files[j]);
-							list2.Add(target);
+							sources.Add(files[j]);
+							targets.Add(target);
 						}
 					}
 				}
-				array = new FileStream[list.Count];
+				streams = new FileStream[sources.Count];
 				// All source files are opened before anything changes, so one locked file stops
 				// the whole migration and leaves every file as it was.
-				var failed = Backstage.HasLockedFiles(stringBuilder, list, array);
+				var failed = Backstage.HasLockedFiles(messages, sources, streams);
 				if (failed)
 				{
 					return false;
 				}
 				if (rename)
 				{
-					for (var i = 0; i < list2.Count; i++)
+					for (var i = 0; i < targets.Count; i++)
 					{
 						// Any existing target name aborts all renames, so a partial migration
 						// never overwrites a file.
-						if (File.Exists(list2[i]))
+						if (File.Exists(targets[i]))
 						{
-							stringBuilder.AppendLine(string.Format(FormMain.VersionLabel(), list2[i]));
+							messages.AppendLine(string.Format(FormMain.VersionLabel(), targets[i]));
 							failed = true;
 						}
 					}
@@ -700,22 +700,22 @@ public partial class ProjectFile
 						return false;
 					}
 				}
-				for (var i = 0; i < list.Count; i++)
+				for (var i = 0; i < sources.Count; i++)
 				{
-					if (array[i] != null)
+					if (streams[i] != null)
 					{
 						// A file's own lock handle is released just before it is moved or deleted;
 						// the rest stay open until the finally block.
-						array[i].Close();
-						array[i] = null;
+						streams[i].Close();
+						streams[i] = null;
 					}
 					if (rename)
 					{
-						File.Move(list[i], list2[i]);
+						File.Move(sources[i], targets[i]);
 					}
 					else
 					{
-						File.Delete(list[i]);
+						File.Delete(sources[i]);
 					}
 				}
 			}
@@ -723,25 +723,25 @@ public partial class ProjectFile
 		}
 		catch (Exception ex)
 		{
-			stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(ex));
+			messages.AppendLine(AppHelpers.GetExceptionDetails(ex));
 		}
 		finally
 		{
-			if (array != null)
+			if (streams != null)
 			{
-				for (var i = 0; i < array.Length; i++)
+				for (var i = 0; i < streams.Length; i++)
 				{
-					if (array[i] != null)
+					if (streams[i] != null)
 					{
-						array[i].Close();
-						array[i] = null;
+						streams[i].Close();
+						streams[i] = null;
 					}
 				}
 			}
-			var text7 = stringBuilder.ToString();
-			if (!string.IsNullOrEmpty(text7))
+			var messageText = messages.ToString();
+			if (!string.IsNullOrEmpty(messageText))
 			{
-				mainForm.WriteLogMessage(text7, AppConstants.ApplicationTitle);
+				mainForm.WriteLogMessage(messageText, AppConstants.ApplicationTitle);
 			}
 		}
 		// Reached only after an exception, which is logged in the finally block.
@@ -780,12 +780,12 @@ public partial class ProjectFile
 	{
 		try
 		{
-			var list = new List<string>();
-			var list2 = new List<string>();
-			CollectProjectFiles(list, true, includeResults, target, list2);
-			for (var i = 0; i < list.Count; i++)
+			var sources = new List<string>();
+			var targets = new List<string>();
+			CollectProjectFiles(sources, true, includeResults, target, targets);
+			for (var i = 0; i < sources.Count; i++)
 			{
-				File.Copy(list[i], list2[i], true);
+				File.Copy(sources[i], targets[i], true);
 			}
 			// Only the project's temporary files are removed after copying. Copy errors are
 			// written to the console and the remaining files are not copied.
@@ -844,15 +844,15 @@ public partial class ProjectFile
 		CollectProjectFiles(files, true, true, null, null);
 		// Files with the .~out and .~rpt extensions are added here but are not part of
 		// CollectProjectFiles.
-		var text = Path.ChangeExtension(OutputFilePath, ".~out");
-		if (File.Exists(text))
+		var tempOutput = Path.ChangeExtension(OutputFilePath, ".~out");
+		if (File.Exists(tempOutput))
 		{
-			files.Add(text);
+			files.Add(tempOutput);
 		}
-		text = Path.ChangeExtension(ReportFilePath, ".~rpt");
-		if (File.Exists(text))
+		tempOutput = Path.ChangeExtension(ReportFilePath, ".~rpt");
+		if (File.Exists(tempOutput))
 		{
-			files.Add(text);
+			files.Add(tempOutput);
 		}
 	}
 
@@ -889,25 +889,25 @@ public partial class ProjectFile
 			AddFilePair(ArmFilePath, target?.ArmFilePath, ref plan);
 			AddFilePair(ArmReportPath, target?.ArmReportPath, ref plan);
 		}
-		var text = ArmInterfaceExporter.GetInterfaceFilePath(this);
+		var sourcePath = ArmInterfaceExporter.GetInterfaceFilePath(this);
 		var targetPath = ArmInterfaceExporter.GetInterfaceFilePath(target);
-		AddFilePair(text, targetPath, ref plan);
-		text = Path.ChangeExtension(IniFilePath, ".tra");
+		AddFilePair(sourcePath, targetPath, ref plan);
+		sourcePath = Path.ChangeExtension(IniFilePath, ".tra");
 		var targetPath2 = target != null ? Path.ChangeExtension(target.IniFilePath, ".tra") : null;
-		AddFilePair(text, targetPath2, ref plan);
-		var list = GetLayerNames(true);
-		for (var i = 0; i < list.Count; i++)
+		AddFilePair(sourcePath, targetPath2, ref plan);
+		var layerNames = GetLayerNames(true);
+		for (var i = 0; i < layerNames.Count; i++)
 		{
 			// Layer support files are searched in the base directory by file name only, whatever
 			// directory GetOutputPath returns.
-			var basePath = Path.Combine(BaseDirectory, Path.GetFileName(GetOutputPath(list[i])));
+			var basePath = Path.Combine(BaseDirectory, Path.GetFileName(GetOutputPath(layerNames[i])));
 			for (var j = 0; j < FileType.SupportExt.Length; j++)
 			{
-				text = basePath + FileType.SupportExt[j];
-				if (File.Exists(text))
+				sourcePath = basePath + FileType.SupportExt[j];
+				if (File.Exists(sourcePath))
 				{
-					targetPath = target != null ? Path.Combine(target.BaseDirectory, Path.GetFileName(target.GetOutputPath(list[i])) + FileType.SupportExt[j]) : null;
-					AddFilePair(text, targetPath, ref plan);
+					targetPath = target != null ? Path.Combine(target.BaseDirectory, Path.GetFileName(target.GetOutputPath(layerNames[i])) + FileType.SupportExt[j]) : null;
+					AddFilePair(sourcePath, targetPath, ref plan);
 				}
 			}
 		}
@@ -942,7 +942,7 @@ public partial class ProjectFile
 	internal static bool LoadProjectLayers(IniFile settings, ProjectFile project)
 	{
 		string text = null;
-		var stringBuilder = new StringBuilder();
+		var messages = new StringBuilder();
 		var formMain = AppContext.MainForm;
 		var viewer = formMain.GisViewer;
 		var layerPaths = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
@@ -987,7 +987,7 @@ public partial class ProjectFile
 			viewer.CS = ReadCoordinateSystem(settings);
 			try
 			{
-				ReadLayerEntries(true, settings, project, layerPaths, stringBuilder, out var changed);
+				ReadLayerEntries(true, settings, project, layerPaths, messages, out var changed);
 			}
 			catch (Exception ex)
 			{
@@ -1028,7 +1028,7 @@ public partial class ProjectFile
 		}
 		catch (Exception ex2)
 		{
-			stringBuilder.AppendLine(ex2.Message);
+			messages.AppendLine(ex2.Message);
 		}
 		finally
 		{
@@ -1044,7 +1044,7 @@ public partial class ProjectFile
 			}
 		}
 		formMain.CloseBar();
-		text = stringBuilder.ToString();
+		text = messages.ToString();
 		if (!string.IsNullOrEmpty(text))
 		{
 			formMain.WriteLogMessage(text, AppConstants.ApplicationTitle);

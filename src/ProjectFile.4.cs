@@ -30,20 +30,20 @@ public partial class ProjectFile
     internal static List<LayerSource> ReadLayerEntries(bool openLayers, IniFile iniFile, ProjectFile project, Dictionary<string, string> gpkgFiles, StringBuilder errors, out bool hasFgdbLayers)
     {
         ProjectFile.LayerLoadContext2 ext;
-        ext.dictionary_0 = gpkgFiles;
+        ext.unclaimedGeoPackages = gpkgFiles;
         int separatorIndex;
         string sourcePath;
         List<LayerSource> sources = new List<LayerSource>();
         char separator = '=';
         FormMain form = AppContext.MainForm;
-        ext.tgis_ViewerWnd_0 = form.tgis_ViewerWnd_0;
+        ext.viewer = form.tgis_ViewerWnd_0;
         Dictionary<string, int> added = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         Dictionary<string, string> gpkgByLayer = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         hasFgdbLayers = false;
-        ext.gclass158_0 = new ExternalLayerParser();
+        ext.layerParser = new ExternalLayerParser();
         // This builds the reverse lookup from each value to its key. When several keys share a
         // value, only the first key is kept, because Add would throw on a duplicate.
-        foreach (KeyValuePair<string, string> entry in ext.dictionary_0)
+        foreach (KeyValuePair<string, string> entry in ext.unclaimedGeoPackages)
         {
             if (!gpkgByLayer.ContainsKey(entry.Value))
             {
@@ -82,48 +82,48 @@ public partial class ProjectFile
 
         for (int i = 0; i < entries.Count; i++)
         {
-            string str = entries[i];
+            string rawEntry = entries[i];
             try
             {
                 // Entries are read as "key=value". Only the text after the first '=' is used, and
                 // when the '=' is the first character the whole entry is kept.
-                separatorIndex = str.IndexOf(separator);
+                separatorIndex = rawEntry.IndexOf(separator);
                 if (separatorIndex > 0)
                 {
-                    str = str.Substring(separatorIndex + 1);
+                    rawEntry = rawEntry.Substring(separatorIndex + 1);
                 }
 
                 // Entries containing "<---->" are extended definitions and are parsed by
                 // ExternalLayerParser instead of being treated as file paths. Every such entry
                 // ends with continue, so it never reaches the plain-path handling below.
-                if (str.Contains("<---->"))
+                if (rawEntry.Contains("<---->"))
                 {
                     if (openLayers)
                     {
-                        string definition = str;
-                        str = null;
-                        if (ext.gclass158_0.method_3(definition))
+                        string definition = rawEntry;
+                        rawEntry = null;
+                        if (ext.layerParser.method_3(definition))
                         {
                             // An extended definition that points into a geopackage is only checked
                             // against open layers when there are geopackage files to track.
-                            if (ext.dictionary_0 != null && ext.dictionary_0.Count > 0 && ext.gclass158_0.string_7 == "GPKG")
+                            if (ext.unclaimedGeoPackages != null && ext.unclaimedGeoPackages.Count > 0 && ext.layerParser.string_7 == "GPKG")
                             {
-                                TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(ext.tgis_ViewerWnd_0, ext.gclass158_0.string_5);
-                                if (layer != null || form.IsKnownLayerName(ext.gclass158_0.string_5))
+                                TGIS_Layer layer = VectorLayerExtensions.FindLayerByName(ext.viewer, ext.layerParser.string_5);
+                                if (layer != null || form.IsKnownLayerName(ext.layerParser.string_5))
                                 {
-                                    string prefix = ext.gclass158_0.method_5();
-                                    // When smethod_71 handles the layer already in the viewer, the
+                                    string prefix = ext.layerParser.method_5();
+                                    // When ReleaseOpenLayer handles the layer already in the viewer, the
                                     // entry is skipped. Otherwise the same name with the prefix
                                     // from method_5 is tried next.
-                                    if (smethod_71(layer, ref ext))
+                                    if (ReleaseOpenLayer(layer, ref ext))
                                     {
                                         continue;
                                     }
 
                                     if (!string.IsNullOrEmpty(prefix))
                                     {
-                                        layer = VectorLayerExtensions.FindLayerByName(ext.tgis_ViewerWnd_0, prefix + ext.gclass158_0.string_5);
-                                        if (layer != null && smethod_71(layer, ref ext))
+                                        layer = VectorLayerExtensions.FindLayerByName(ext.viewer, prefix + ext.layerParser.string_5);
+                                        if (layer != null && ReleaseOpenLayer(layer, ref ext))
                                         {
                                             continue;
                                         }
@@ -131,62 +131,62 @@ public partial class ProjectFile
                                 }
                             }
 
-                            if (ext.gclass158_0.method_4() != null)
+                            if (ext.layerParser.method_4() != null)
                             {
-                                str = ext.gclass158_0.string_6;
+                                rawEntry = ext.layerParser.string_6;
                             }
                         }
 
-                        if (str != null)
+                        if (rawEntry != null)
                         {
-                            form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), str), i);
+                            form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), rawEntry), i);
                         }
                     }
-                    else if (ext.gclass158_0.method_3(str) && ext.gclass158_0.string_7 == "GPKG" && !string.IsNullOrEmpty(ext.gclass158_0.string_4) && File.Exists(ext.gclass158_0.string_4))
+                    else if (ext.layerParser.method_3(rawEntry) && ext.layerParser.string_7 == "GPKG" && !string.IsNullOrEmpty(ext.layerParser.string_4) && File.Exists(ext.layerParser.string_4))
                     {
                         // The dictionary compares keys ignoring case, so an entry repeated with
                         // different letter case is listed once, and only its first position is
                         // recorded.
-                        if (added.ContainsKey(str))
+                        if (added.ContainsKey(rawEntry))
                         {
                             continue;
                         }
 
-                        added.Add(str, i);
-                        sources.Add(new LayerSource(ext.gclass158_0.string_4, str));
+                        added.Add(rawEntry, i);
+                        sources.Add(new LayerSource(ext.layerParser.string_4, rawEntry));
                     }
 
                     continue;
                 }
 
-                if (str.StartsWith(FgdbPrefix))
+                if (rawEntry.StartsWith(FgdbPrefix))
                 {
                     hasFgdbLayers = true;
                     if (openLayers)
                     {
-                        str = ResolveFgdbLayer(str, ext.dictionary_0);
-                        if (str != null)
+                        rawEntry = ResolveFgdbLayer(rawEntry, ext.unclaimedGeoPackages);
+                        if (rawEntry != null)
                         {
-                            form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), str), i);
+                            form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), rawEntry), i);
                         }
                     }
 
                     continue;
                 }
 
-                if (str.StartsWith(GpkgPrefix))
+                if (rawEntry.StartsWith(GpkgPrefix))
                 {
                     string layerName;
                     // Relative geopackage paths are resolved against the project's base directory.
-                    SplitGpkgPath(str, project.BaseDirectory, out sourcePath, out layerName);
+                    SplitGpkgPath(rawEntry, project.BaseDirectory, out sourcePath, out layerName);
                     if (sourcePath != null)
                     {
                         if (openLayers)
                         {
                             GpkgLayerImporter.OpenGpkgLayer(sourcePath, layerName, null);
-                            if (str != null)
+                            if (rawEntry != null)
                             {
-                                form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), str), i);
+                                form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), rawEntry), i);
                             }
                         }
                         else
@@ -199,41 +199,41 @@ public partial class ProjectFile
                             // Keying on the geopackage file path means each geopackage file is
                             // listed once, even when it holds several layers.
                             added.Add(sourcePath, i);
-                            sources.Add(new LayerSource(sourcePath, str));
+                            sources.Add(new LayerSource(sourcePath, rawEntry));
                         }
                     }
 
                     continue;
                 }
 
-                if (added.ContainsKey(str))
+                if (added.ContainsKey(rawEntry))
                 {
                     continue;
                 }
 
-                added.Add(str, i);
+                added.Add(rawEntry, i);
                 // A plain path that is already a key of the geopackage dictionary is removed from
                 // it, so that file is no longer handled as a candidate for orphaned layer
                 // deletion.
-                if (ext.dictionary_0.ContainsKey(str))
+                if (ext.unclaimedGeoPackages.ContainsKey(rawEntry))
                 {
-                    ext.dictionary_0.Remove(str);
+                    ext.unclaimedGeoPackages.Remove(rawEntry);
                 }
                 else if (!openLayers)
                 {
-                    sourcePath = PrepareLayerFile(null, str, errors, project, ext.dictionary_0, gpkgByLayer);
-                    sources.Add(new LayerSource(sourcePath, str));
+                    sourcePath = PrepareLayerFile(null, rawEntry, errors, project, ext.unclaimedGeoPackages, gpkgByLayer);
+                    sources.Add(new LayerSource(sourcePath, rawEntry));
                 }
                 else
                 {
-                    PrepareLayerFile(ext.tgis_ViewerWnd_0, str, errors, project, ext.dictionary_0, gpkgByLayer);
+                    PrepareLayerFile(ext.viewer, rawEntry, errors, project, ext.unclaimedGeoPackages, gpkgByLayer);
                 }
 
                 if (openLayers)
                 {
                     // Progress is shown against i + 1 because this entry has now been fully
                     // processed.
-                    form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), Path.GetFileNameWithoutExtension(str)), i + 1);
+                    form.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), Path.GetFileNameWithoutExtension(rawEntry)), i + 1);
                 }
             }
             catch (Exception ex)
@@ -243,11 +243,11 @@ public partial class ProjectFile
                 // moves on to the next entry.
                 if (ex is UnauthorizedAccessException)
                 {
-                    ex.Source = str;
+                    ex.Source = rawEntry;
                     throw ex;
                 }
 
-                errors.AppendLine(str + "\r\n\t" + AppHelpers.GetExceptionDetails(ex) + " (Example.OpenLayers)");
+                errors.AppendLine(rawEntry + "\r\n\t" + AppHelpers.GetExceptionDetails(ex) + " (Example.OpenLayers)");
             }
         }
 
@@ -316,31 +316,31 @@ public partial class ProjectFile
     private void LoadRecentLayers(IniFile iniFile)
     {
         char[] separator = new char[1] { '=' };
-        List<string> list = iniFile.method_0("RecentLayers", 327670L);
-        if (list != null)
+        List<string> lines = iniFile.method_0("RecentLayers", 327670L);
+        if (lines != null)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < lines.Count; i++)
             {
-                string text = list[i];
-                string[] parts = text.Split(separator);
+                string entry = lines[i];
+                string[] parts = entry.Split(separator);
                 // Only entries with exactly one '=' are used. A value containing a second '=' is
                 // skipped.
                 if (parts.Length == 2)
                 {
-                    text = parts[1];
+                    entry = parts[1];
                     // Extended definitions are kept without a file check because they are not
                     // plain file paths.
-                    if (text.Contains("<---->"))
+                    if (entry.Contains("<---->"))
                     {
-                        LayerPaths.Add(text);
+                        LayerPaths.Add(entry);
                         continue;
                     }
 
                     // A plain path is added to the recent list only when it can be confirmed on
                     // disk.
-                    if (!string.IsNullOrEmpty(text) && IsValidLayerPath(text))
+                    if (!string.IsNullOrEmpty(entry) && IsValidLayerPath(entry))
                     {
-                        LayerPaths.Add(text);
+                        LayerPaths.Add(entry);
                     }
                 }
             }
@@ -457,23 +457,23 @@ public partial class ProjectFile
     /// </summary>
     private bool OpenSavedLayers()
     {
-        int num;
-        string text;
+        int keyNumber;
+        string layerPath;
         IniFile iniFile = new IniFile(IniFilePath);
         string section = "RecentLayers";
-        num = 0;
+        keyNumber = 0;
         while (true)
         {
-            num++;
+            keyNumber++;
             // Recent layer keys are read in sequence from number 1, and reading stops at the first
             // missing or empty key, so any keys after a gap are never loaded.
-            text = iniFile.method_4(section, LayerKeyPrefix + num.ToString());
-            if (text == null || text == "")
+            layerPath = iniFile.method_4(section, LayerKeyPrefix + keyNumber.ToString());
+            if (layerPath == null || layerPath == "")
             {
                 break;
             }
 
-            LayerPaths.Add(text);
+            LayerPaths.Add(layerPath);
         }
 
         // When shapefile migration fails, no layers are opened.
@@ -485,51 +485,51 @@ public partial class ProjectFile
         TGIS_Layer layer;
         List<string> missingFiles = new List<string>();
         bool missing = false;
-        num = 0;
+        keyNumber = 0;
         mainForm.SetProgressBar(Localizer2.GetLocalizedString("2228") + "...", 10);
         while (true)
         {
-            section = string.Format("Layer{0}", num + 1);
-            text = iniFile.method_5(section, "Path", "").Trim();
-            string name = Path.GetFileNameWithoutExtension(text);
+            section = string.Format("Layer{0}", keyNumber + 1);
+            layerPath = iniFile.method_5(section, "Path", "").Trim();
+            string name = Path.GetFileNameWithoutExtension(layerPath);
             for (int i = 0; i < AppConstants.ObjectTypeKeys.Length; i++)
             {
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(name, AppConstants.ObjectTypeKeys[i]))
                 {
                     // The first six characters are removed when the file name matches an object
                     // type key, which leaves the path from that point on.
-                    text = text.Substring(6);
+                    layerPath = layerPath.Substring(6);
                     break;
                 }
             }
 
             // Known object layer names are stored relative to the layer directory.
-            if (mainForm.IsKnownLayerName(Path.GetFileNameWithoutExtension(text)))
+            if (mainForm.IsKnownLayerName(Path.GetFileNameWithoutExtension(layerPath)))
             {
-                text = LayerDirectory + "\\" + text;
+                layerPath = LayerDirectory + "\\" + layerPath;
             }
 
-            if (text != null && !(text == ""))
+            if (layerPath != null && !(layerPath == ""))
             {
                 // A missing file is recorded for the message shown at the end and does not stop
                 // the remaining layers from loading.
-                if (!File.Exists(text))
+                if (!File.Exists(layerPath))
                 {
                     missing = true;
-                    missingFiles.Add(string.Format(Localizer2.GetLocalizedString("376") + "\r\n", text));
-                    num++;
+                    missingFiles.Add(string.Format(Localizer2.GetLocalizedString("376") + "\r\n", layerPath));
+                    keyNumber++;
                     continue;
                 }
 
                 try
                 {
-                    layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(text), text);
+                    layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(layerPath), layerPath);
                     layer.ReadConfig();
                     // The progress bar was set to 10 steps, so its value is capped at 10 once more
                     // than ten layers have been loaded.
-                    if (num < 10)
+                    if (keyNumber < 10)
                     {
-                        mainForm.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), layer.Name), num);
+                        mainForm.UpdateProgressTextAndValue(string.Format(Localizer2.GetLocalizedString("2581"), layer.Name), keyNumber);
                     }
                     else
                     {
@@ -554,12 +554,12 @@ public partial class ProjectFile
                     AppHelpers.ShowErrorDialog(ex, null);
                 }
 
-                num++;
+                keyNumber++;
                 continue;
             }
-            else if (num <= 10)
+            else if (keyNumber <= 10)
             {
-                num++;
+                keyNumber++;
                 continue;
             }
 
@@ -569,13 +569,13 @@ public partial class ProjectFile
         mainForm.CloseBar();
         if (missing)
         {
-            text = "";
-            for (num = 0; num < missingFiles.Count; num++)
+            layerPath = "";
+            for (keyNumber = 0; keyNumber < missingFiles.Count; keyNumber++)
             {
-                text += missingFiles[num];
+                layerPath += missingFiles[keyNumber];
             }
 
-            FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+            FormMessage.ShowTextWithIcon(layerPath, MessageBoxIcon.Hand);
         }
 
         return true;
@@ -587,19 +587,19 @@ public partial class ProjectFile
     private bool LoadSettings2()
     {
         SettingsLoader loader = new SettingsLoader();
-        loader.gclass33_0 = new IniFile(IniFilePath);
+        loader.iniFile = new IniFile(IniFilePath);
         try
         {
             if (mainForm.GetProject() != null)
             {
-                mainForm.ModelBridge.string_4 = loader.gclass33_0.method_5("Radar", "Radar Layer", "");
-                mainForm.ModelBridge.string_5 = loader.gclass33_0.method_5("Radar", "Raingage File", "");
-                loader.gclass33_0.method_9(mainForm.GetProject());
+                mainForm.ModelBridge.string_4 = loader.iniFile.method_5("Radar", "Radar Layer", "");
+                mainForm.ModelBridge.string_5 = loader.iniFile.method_5("Radar", "Raingage File", "");
+                loader.iniFile.method_9(mainForm.GetProject());
             }
             // The radar values and project options are read first, and only when a project exists;
             // the remaining settings are then read from the same file.
-            ApplySettingValues(loader.method_0);
-            LoadTableLayers(loader.gclass33_0);
+            ApplySettingValues(loader.ReadGeneralValue);
+            LoadTableLayers(loader.iniFile);
             // The profile section is read only for EPANET, while saved profiles are read for every
             // engine.
             if (mainForm.IsEpanetEngine())
@@ -608,7 +608,7 @@ public partial class ProjectFile
             }
             LoadSavedProfiles(this.IniFilePath, mainForm.GetActiveProject());
             LoadSummaryItems();
-            LoadStatusTexts(loader.method_0);
+            LoadStatusTexts(loader.ReadGeneralValue);
         }
         catch (Exception ex)
         {
@@ -687,20 +687,20 @@ public partial class ProjectFile
         FormMain form = AppContext.MainForm;
         if (form?.GetContext()?.list_0 is List<FileType> list && list.Count > 0)
         {
-            var dictionary = new System.Collections.Generic.Dictionary<string, FileType>(System.StringComparer.InvariantCultureIgnoreCase);
+            var filesByPath = new System.Collections.Generic.Dictionary<string, FileType>(System.StringComparer.InvariantCultureIgnoreCase);
             for (int i = 0; i < form.GetContext().list_0.Count; i++)
             {
                 FileType file = form.GetContext().list_0[i];
                 // Files of format const_14 are left out, and when the same path appears twice only
                 // the first file is kept.
-                if (!file.SupportScenario && file.Format != FileFormat.const_14 && !dictionary.ContainsKey(file.FilePath))
+                if (!file.SupportScenario && file.Format != FileFormat.const_14 && !filesByPath.ContainsKey(file.FilePath))
                 {
-                    dictionary.Add(file.FilePath, file);
+                    filesByPath.Add(file.FilePath, file);
                 }
             }
 
             form.GetContext().list_0.Clear();
-            return dictionary;
+            return filesByPath;
         }
 
         return new System.Collections.Generic.Dictionary<string, FileType>(System.StringComparer.InvariantCultureIgnoreCase);
@@ -788,16 +788,16 @@ public partial class ProjectFile
         choice = 2;
         try
         {
-            string str;
+            string sourcePath;
             FormMain form = AppContext.MainForm;
             string title = Localizer2.GetLocalizedString("2584");
             if (form.gclass1_0 != null && (form.IsSwmmEngine() || form.IsEpanetEngine()))
             {
-                str = form.gclass1_0.InputFilePath;
+                sourcePath = form.gclass1_0.InputFilePath;
             }
             else if (form.gclass309_0 != null && form.gclass309_0.method_8())
             {
-                str = form.gclass309_0.OutputPath;
+                sourcePath = form.gclass309_0.OutputPath;
             }
             else
             {
@@ -806,15 +806,15 @@ public partial class ProjectFile
                     return;
                 }
 
-                str = form.gclass1_0.GetProjectFilePath();
+                sourcePath = form.gclass1_0.GetProjectFilePath();
             }
 
             Color controlText = NUIManager.Palette.ControlText;
             string textColor = AppHelpers.ColorToHex(controlText);
             // File and folder names are HTML encoded because they are placed into the dialog's
             // markup text.
-            string message = HttpUtility.HtmlEncode(Path.GetFileName(str));
-            message = string.Format(TaskDialogDetailFormat, message, HttpUtility.HtmlEncode(Path.GetDirectoryName(str)), textColor, title);
+            string message = HttpUtility.HtmlEncode(Path.GetFileName(sourcePath));
+            message = string.Format(TaskDialogDetailFormat, message, HttpUtility.HtmlEncode(Path.GetDirectoryName(sourcePath)), textColor, title);
             TaskDialog dialog = new TaskDialog(form);
             dialog.method_8(0, Resources.save48, Localizer2.GetLocalizedString("2555"), Localizer2.GetLocalizedString("2585"));
             dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2586"), Localizer2.GetLocalizedString("2587"));
@@ -837,45 +837,45 @@ public partial class ProjectFile
         choice = 0;
         try
         {
-            string str = Localizer2.GetLocalizedString("2588");
-            string text = string.Empty;
+            string heading = Localizer2.GetLocalizedString("2588");
+            string fileList = string.Empty;
             // Each file is shown on its own line, and its name is used when it has no path.
             for (int i = 0; i < files.Count; i++)
             {
                 if (string.IsNullOrEmpty(files[i].FilePath))
                 {
-                    text = text + "<br/>" + files[i].Name;
+                    fileList = fileList + "<br/>" + files[i].Name;
                 }
                 else
                 {
-                    text = text + "<br/>" + files[i].FilePath;
+                    fileList = fileList + "<br/>" + files[i].FilePath;
                 }
             }
 
             TaskDialog dialog = new TaskDialog(null);
-            dialog.method_10(Localizer2.GetLocalizedString("2589"), str, text, TaskDialogButtons.Cancel, 0);
+            dialog.method_10(Localizer2.GetLocalizedString("2589"), heading, fileList, TaskDialogButtons.Cancel, 0);
             if (plural)
             {
-                str = Localizer2.GetLocalizedString("2590");
+                heading = Localizer2.GetLocalizedString("2590");
             }
             else
             {
-                str = Localizer2.GetLocalizedString("2591");
+                heading = Localizer2.GetLocalizedString("2591");
             }
 
-            str = string.Format(Localizer2.GetLocalizedString("2592"), str);
-            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2589")), str);
+            heading = string.Format(Localizer2.GetLocalizedString("2592"), heading);
+            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2589")), heading);
             if (plural)
             {
-                str = Localizer2.GetLocalizedString("2593");
+                heading = Localizer2.GetLocalizedString("2593");
             }
             else
             {
-                str = Localizer2.GetLocalizedString("2594");
+                heading = Localizer2.GetLocalizedString("2594");
             }
 
-            str = string.Format(Localizer2.GetLocalizedString("2595"), str);
-            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), str);
+            heading = string.Format(Localizer2.GetLocalizedString("2595"), heading);
+            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2596"), heading);
             choice = dialog.method_11();
         }
         catch (Exception ex)
@@ -893,31 +893,31 @@ public partial class ProjectFile
         choice = 0;
         try
         {
-            string str = Localizer2.GetLocalizedString("2597");
+            string heading = Localizer2.GetLocalizedString("2597");
             TaskDialog dialog = new TaskDialog(null);
-            dialog.method_10(Localizer2.GetLocalizedString("2598"), str, null, TaskDialogButtons.Cancel, 0);
+            dialog.method_10(Localizer2.GetLocalizedString("2598"), heading, null, TaskDialogButtons.Cancel, 0);
             if (plural)
             {
-                str = Localizer2.GetLocalizedString("2590");
+                heading = Localizer2.GetLocalizedString("2590");
             }
             else
             {
-                str = Localizer2.GetLocalizedString("2591");
+                heading = Localizer2.GetLocalizedString("2591");
             }
 
-            str = string.Format(Localizer2.GetLocalizedString("2599"), str);
-            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2598")), str);
+            heading = string.Format(Localizer2.GetLocalizedString("2599"), heading);
+            dialog.method_8(0, Resources.save48, AppHelpers.CapitalizeFirstLetter(Localizer2.GetLocalizedString("2598")), heading);
             if (plural)
             {
-                str = Localizer2.GetLocalizedString("2593");
+                heading = Localizer2.GetLocalizedString("2593");
             }
             else
             {
-                str = Localizer2.GetLocalizedString("2594");
+                heading = Localizer2.GetLocalizedString("2594");
             }
 
-            str = string.Format(Localizer2.GetLocalizedString("2600"), str);
-            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2601"), str);
+            heading = string.Format(Localizer2.GetLocalizedString("2600"), heading);
+            dialog.method_8(1, Resources.cancel48, Localizer2.GetLocalizedString("2601"), heading);
             choice = dialog.method_11();
         }
         catch (Exception ex)
@@ -938,16 +938,16 @@ public partial class ProjectFile
         try
         {
             TaskDialog dialog = new TaskDialog(null);
-            string str = Localizer2.GetLocalizedString("2602");
+            string heading = Localizer2.GetLocalizedString("2602");
             FileInfo fileInfo = new FileInfo(firstPath);
             DateTime lastWriteTime = fileInfo.LastWriteTime;
             FileInfo fileInfo2 = new FileInfo(secondPath);
             DateTime lastWriteTime2 = fileInfo2.LastWriteTime;
             string textColor = AppHelpers.ColorToHex(NUIManager.Palette.ControlText);
             string fileName = HttpUtility.HtmlEncode(Path.GetFileName(firstPath));
-            str = string.Format(TaskDialogDetailFormat, fileName, HttpUtility.HtmlEncode(Path.GetDirectoryName(firstPath)), textColor, str);
-            dialog.method_9(Localizer2.GetLocalizedString("2603"), str, TaskDialogButtons.None, 0);
-            str = string.Format(Localizer2.GetLocalizedString("2604"), lastWriteTime, textColor);
+            heading = string.Format(TaskDialogDetailFormat, fileName, HttpUtility.HtmlEncode(Path.GetDirectoryName(firstPath)), textColor, heading);
+            dialog.method_9(Localizer2.GetLocalizedString("2603"), heading, TaskDialogButtons.None, 0);
+            heading = string.Format(Localizer2.GetLocalizedString("2604"), lastWriteTime, textColor);
             // For ".rap" files one part of the text is replaced by a different label. A trailing
             // space is added except in CJK languages, where words are not separated by spaces.
             if (AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetExtension(firstPath), ".rap"))
@@ -958,12 +958,12 @@ public partial class ProjectFile
                     fileName += " ";
                 }
 
-                str = str.Replace(Localizer2.GetLocalizedName("2605"), fileName);
+                heading = heading.Replace(Localizer2.GetLocalizedName("2605"), fileName);
             }
 
-            dialog.method_7(1, Resources.OpenProject, str);
-            str = string.Format(Localizer2.GetLocalizedString("2607"), lastWriteTime2, textColor);
-            dialog.method_7(0, Resources.CancelOpen, str);
+            dialog.method_7(1, Resources.OpenProject, heading);
+            heading = string.Format(Localizer2.GetLocalizedString("2607"), lastWriteTime2, textColor);
+            dialog.method_7(0, Resources.CancelOpen, heading);
             choice = dialog.method_11();
             if (choice != 0 && choice != 1)
             {
@@ -983,20 +983,20 @@ public partial class ProjectFile
     {
         try
         {
-            int num = AppContext.MainForm.GetLayerTypeIndex(layer);
+            int typeIndex = AppContext.MainForm.GetLayerTypeIndex(layer);
             if (AppContext.MainForm.IsSwmmEngine())
             {
                 // For SWMM, type index 0 uses PrimaryShapeType, indices 1 to 4 use arcs, and 5 to
                 // 9 use SecondaryShapeType. Any other index leaves the shape type unchanged.
-                if (num == 0)
+                if (typeIndex == 0)
                 {
                     layer.DefaultShapeType = (TGIS_ShapeType)PrimaryShapeType;
                 }
-                else if (num >= 1 && num <= 4)
+                else if (typeIndex >= 1 && typeIndex <= 4)
                 {
                     layer.DefaultShapeType = TGIS_ShapeType.Arc;
                 }
-                else if (num >= 5 && num <= 9)
+                else if (typeIndex >= 5 && typeIndex <= 9)
                 {
                     layer.DefaultShapeType = (TGIS_ShapeType)SecondaryShapeType;
                 }
@@ -1006,11 +1006,11 @@ public partial class ProjectFile
 
             if (AppContext.MainForm.IsEpanetEngine())
             {
-                if (ModelConstants.IsNodeGroupIndex(num))
+                if (ModelConstants.IsNodeGroupIndex(typeIndex))
                 {
                     layer.DefaultShapeType = TGIS_ShapeType.Arc;
                 }
-                else if (ModelConstants.IsLinkGroupIndex(num))
+                else if (ModelConstants.IsLinkGroupIndex(typeIndex))
                 {
                     layer.DefaultShapeType = (TGIS_ShapeType)SecondaryShapeType;
                 }
@@ -1093,10 +1093,10 @@ public partial class ProjectFile
         ofd.Multiselect = true;
         ofd.Title = Localizer2.GetLocalizedString("8141");
         // The last folder used is reused as the starting directory when one is stored.
-        string text = mainForm.method_5().method_5(5);
-        if (!string.IsNullOrEmpty(text))
+        string lastFolder = mainForm.method_5().method_5(5);
+        if (!string.IsNullOrEmpty(lastFolder))
         {
-            ofd.InitialDirectory = text;
+            ofd.InitialDirectory = lastFolder;
         }
 
         if (ofd.ShowDialog() == DialogResult.Cancel)

@@ -19,14 +19,14 @@ public partial class ProjectFile
 	//     If true the current scenario list is cleared first.
 	internal void AddScenarioFiles(string[] fileNames, bool replaceExisting)
 	{
-		int num;
-		int num2;
-		int num3;
+		int scenarioIndex;
+		int fileIndex;
+		int countBefore;
 		string baseName;
-		string text;
+		string fileName;
 		string extension;
-		string input = Localizer2.GetLocalizedString("2619");
-		StringBuilder stringBuilder = new StringBuilder();
+		string duplicateFormat = Localizer2.GetLocalizedString("2619");
+		StringBuilder messages = new StringBuilder();
 		if (replaceExisting)
 		{
 			RemoveOutputFilesFromList();
@@ -34,65 +34,65 @@ public partial class ProjectFile
 		}
 		// The count is taken after the optional clear. The status reset and link refresh in the
 		// finally block run only if at least one scenario was actually added.
-		num3 = mainForm.gclass1_0.Scenarios.Count;
+		countBefore = mainForm.gclass1_0.Scenarios.Count;
 		try
 		{
-			bool flag = false;
-			for (num2 = 0; num2 < fileNames.Length; num2++)
+			bool directoryRecorded = false;
+			for (fileIndex = 0; fileIndex < fileNames.Length; fileIndex++)
 			{
-				text = fileNames[num2];
+				fileName = fileNames[fileIndex];
 				// The last-used directory is recorded from the first entry before that entry is
 				// validated, so a missing first file still sets it.
-				if (!flag)
+				if (!directoryRecorded)
 				{
-					mainForm.method_5().method_6(5, Path.GetDirectoryName(text));
-					flag = true;
+					mainForm.method_5().method_6(5, Path.GetDirectoryName(fileName));
+					directoryRecorded = true;
 				}
-				if (string.IsNullOrEmpty(text) || !File.Exists(text))
+				if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
 				{
-					stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("535"), text));
+					messages.AppendLine(string.Format(Localizer2.GetLocalizedString("535"), fileName));
 					continue;
 				}
-				extension = Path.GetExtension(text);
+				extension = Path.GetExtension(fileName);
 				if (!AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".chi") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".inp"))
 				{
-					stringBuilder.AppendLine(Localizer2.GetLocalizedString("615") + "\r\n\r\n" + text);
+					messages.AppendLine(Localizer2.GetLocalizedString("615") + "\r\n\r\n" + fileName);
 					continue;
 				}
 				if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".chi"))
 				{
 					// A .chi name is mapped to the .inp beside it. All later duplicate checks and
 					// the stored path use the .inp form.
-					text = Path.ChangeExtension(text, ".inp");
+					fileName = Path.ChangeExtension(fileName, ".inp");
 				}
-				baseName = Path.GetFileNameWithoutExtension(text);
+				baseName = Path.GetFileNameWithoutExtension(fileName);
 				// When appending, a file that is the open project's own input (same name and
 				// folder) is reported as a duplicate. After a replace, the main scenario is
 				// re-added by EnsureMainScenario instead.
-				if (!replaceExisting && AppHelpers.EqualsIgnoreCaseTrimmed(baseName, ProjectName) && AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetDirectoryName(text), Path.GetDirectoryName(InputFilePath)))
+				if (!replaceExisting && AppHelpers.EqualsIgnoreCaseTrimmed(baseName, ProjectName) && AppHelpers.EqualsIgnoreCaseTrimmed(Path.GetDirectoryName(fileName), Path.GetDirectoryName(InputFilePath)))
 				{
-					stringBuilder.AppendLine(string.Format(input, baseName));
+					messages.AppendLine(string.Format(duplicateFormat, baseName));
 					continue;
 				}
 				// Linear search. The list has no index, and a match is case-insensitive and
 				// trimmed.
-				for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(text, Scenarios[num].InputPath); num++)
+				for (scenarioIndex = 0; scenarioIndex < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(fileName, Scenarios[scenarioIndex].InputPath); scenarioIndex++)
 				{
 				}
-				if (num >= Scenarios.Count)
+				if (scenarioIndex >= Scenarios.Count)
 				{
-					ProjectScenario item = new ProjectScenario(text, true);
+					ProjectScenario item = new ProjectScenario(fileName, true);
 					Scenarios.Add(item);
 				}
 				else
 				{
-					stringBuilder.AppendLine(string.Format(input, baseName));
+					messages.AppendLine(string.Format(duplicateFormat, baseName));
 				}
 			}
 		}
 		catch (Exception e)
 		{
-			stringBuilder.AppendLine(AppHelpers.GetExceptionDetails(e));
+			messages.AppendLine(AppHelpers.GetExceptionDetails(e));
 		}
 		finally
 		{
@@ -101,14 +101,14 @@ public partial class ProjectFile
 			EnsureMainScenario(true);
 			RegisterOutputFiles();
 			mainForm.GetContext().method_15();
-			if (num3 < mainForm.gclass1_0.Scenarios.Count)
+			if (countBefore < mainForm.gclass1_0.Scenarios.Count)
 			{
 				mainForm.ResetStatusDetails();
 				RefreshLinkedScenarios();
 			}
-			if (stringBuilder.Length > 0)
+			if (messages.Length > 0)
 			{
-				mainForm.WriteLogMessage(stringBuilder.ToString(), AppConstants.ApplicationTitle);
+				mainForm.WriteLogMessage(messages.ToString(), AppConstants.ApplicationTitle);
 			}
 		}
 	}
@@ -198,10 +198,10 @@ public partial class ProjectFile
 		string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
 		// Text before the last dot of the file name. For example, Model.Run1.tsb gives Model.
 		// Returns null when the name has no dot or starts with one.
-		int num = fileNameWithoutExtension.LastIndexOf(".");
-		if (num > 0)
+		int dotIndex = fileNameWithoutExtension.LastIndexOf(".");
+		if (dotIndex > 0)
 		{
-			return fileNameWithoutExtension.Substring(0, num);
+			return fileNameWithoutExtension.Substring(0, dotIndex);
 		}
 		return null;
 	}
@@ -262,7 +262,7 @@ public partial class ProjectFile
 		try
 		{
 			IniFile iniFile = new IniFile(IniFilePath);
-			List<string> list = iniFile.method_0("Scenarios", 327670L);
+			List<string> lines = iniFile.method_0("Scenarios", 327670L);
 			char[] separator = new char[1] { '=' };
 			char[] separator2 = new char[1] { ',' };
 			if (Scenarios == null)
@@ -273,44 +273,44 @@ public partial class ProjectFile
 			{
 				Scenarios.Clear();
 			}
-			string[] array2;
+			string[] flagFields;
 			ProjectScenario scenario;
-			int num;
-			int num2;
-			ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("10646"), list.Count, true);
-			for (int i = 0; i < list.Count; i++)
+			int position;
+			int scenarioIndex;
+			ProgressCounter progress = new ProgressCounter(Localizer2.GetLocalizedString("10646"), lines.Count, true);
+			for (int i = 0; i < lines.Count; i++)
 			{
 				progress.Increment(1);
 				try
 				{
-					string input = list[i];
+					string input = lines[i];
 					// Unquoted lines use the form key=path,header[,footer]. They are accepted only
 					// if the path exists and at least the header flag is present.
 					if (!input.StartsWith("\""))
 					{
-						string[] array;
-						array = list[i].Split(separator);
-						if (array.Length != 2)
+						string[] parts;
+						parts = lines[i].Split(separator);
+						if (parts.Length != 2)
 						{
 							continue;
 						}
-						array = array[1].Split(separator2);
-						if (array.Length < 2 || !File.Exists(array[0]))
+						parts = parts[1].Split(separator2);
+						if (parts.Length < 2 || !File.Exists(parts[0]))
 						{
 							continue;
 						}
-						scenario = new ProjectScenario(array[0], bFromNsbFile);
+						scenario = new ProjectScenario(parts[0], bFromNsbFile);
 						// Duplicate paths keep their first occurrence. Later copies are discarded
 						// along with their flags.
-						for (num2 = 0; num2 < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, Scenarios[num2].InputPath); num2++)
+						for (scenarioIndex = 0; scenarioIndex < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, Scenarios[scenarioIndex].InputPath); scenarioIndex++)
 						{
 						}
-						if (num2 >= Scenarios.Count)
+						if (scenarioIndex >= Scenarios.Count)
 						{
-							scenario.ShowHeader = AppHelpers.ToBoolOrFalse(array[1]);
-							if (array.Length == 3)
+							scenario.ShowHeader = AppHelpers.ToBoolOrFalse(parts[1]);
+							if (parts.Length == 3)
 							{
-								scenario.ShowFooter = AppHelpers.ToBoolOrFalse(array[2]);
+								scenario.ShowFooter = AppHelpers.ToBoolOrFalse(parts[2]);
 							}
 							else
 							{
@@ -325,36 +325,36 @@ public partial class ProjectFile
 					// located in turn. A missing piece skips the line. This form does not check
 					// that the file exists.
 					input = input.Substring(1);
-					num = input.IndexOf("\"=");
-					if (num <= 0)
+					position = input.IndexOf("\"=");
+					if (position <= 0)
 					{
 						continue;
 					}
-					input = input.Substring(num + 1);
-					num = input.IndexOf("\"");
-					if (num <= 0)
+					input = input.Substring(position + 1);
+					position = input.IndexOf("\"");
+					if (position <= 0)
 					{
 						continue;
 					}
-					input = input.Substring(num + 1);
-					num = input.IndexOf("\",");
-					if (num <= 0)
+					input = input.Substring(position + 1);
+					position = input.IndexOf("\",");
+					if (position <= 0)
 					{
 						continue;
 					}
-					string scenarioPath = input.Substring(0, num);
-					input = input.Substring(num + 2);
+					string scenarioPath = input.Substring(0, position);
+					input = input.Substring(position + 2);
 					scenario = new ProjectScenario(scenarioPath, bFromNsbFile);
-					for (num2 = 0; num2 < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, Scenarios[num2].InputPath); num2++)
+					for (scenarioIndex = 0; scenarioIndex < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(scenario.InputPath, Scenarios[scenarioIndex].InputPath); scenarioIndex++)
 					{
 					}
-					if (num2 >= Scenarios.Count)
+					if (scenarioIndex >= Scenarios.Count)
 					{
-						array2 = input.Split(separator2);
-						scenario.ShowHeader = AppHelpers.ToBoolOrFalse(array2[0]);
-						if (array2.Length >= 2)
+						flagFields = input.Split(separator2);
+						scenario.ShowHeader = AppHelpers.ToBoolOrFalse(flagFields[0]);
+						if (flagFields.Length >= 2)
 						{
-							scenario.ShowFooter = AppHelpers.ToBoolOrFalse(array2[1]);
+							scenario.ShowFooter = AppHelpers.ToBoolOrFalse(flagFields[1]);
 						}
 						else
 						{
@@ -362,9 +362,9 @@ public partial class ProjectFile
 						}
 						// The optional fourth field is passed to the scenario only when present
 						// and non-empty.
-						if (array2.Length >= 3 && !string.IsNullOrEmpty(array2[2]))
+						if (flagFields.Length >= 3 && !string.IsNullOrEmpty(flagFields[2]))
 						{
-							scenario.method_5(array2[2]);
+							scenario.method_5(flagFields[2]);
 						}
 						Scenarios.Add(scenario);
 					}
@@ -387,19 +387,19 @@ public partial class ProjectFile
 
 	private void EnsureMainScenario(bool fromNsbFile)
 	{
-		int num;
-		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(InputFilePath, Scenarios[num].InputPath); num++)
+		int scenarioIndex;
+		for (scenarioIndex = 0; scenarioIndex < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(InputFilePath, Scenarios[scenarioIndex].InputPath); scenarioIndex++)
 		{
 		}
 		// A null input path adds nothing, so the list can stay empty.
-		if (num >= Scenarios.Count && InputFilePath != null)
+		if (scenarioIndex >= Scenarios.Count && InputFilePath != null)
 		{
 			Scenarios.Insert(0, new ProjectScenario(InputFilePath, fromNsbFile));
 			Scenarios[0].IsDirty = true;
 		}
-		else if (num < Scenarios.Count)
+		else if (scenarioIndex < Scenarios.Count)
 		{
-			Scenarios[num].IsDirty = true;
+			Scenarios[scenarioIndex].IsDirty = true;
 		}
 	}
 
@@ -411,15 +411,15 @@ public partial class ProjectFile
 			{
 				return;
 			}
-			List<string> list = new IniFile(path).method_0("PROFILES", 327670L);
+			List<string> lines = new IniFile(path).method_0("PROFILES", 327670L);
 			List<string> fields = new List<string>();
 			int fieldCount = 0;
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < lines.Count; i++)
 			{
-				int num = list[i].IndexOf('=');
-				if (num >= 0)
+				int equalsIndex = lines[i].IndexOf('=');
+				if (equalsIndex >= 0)
 				{
-					AppHelpers.SplitQuotedFields(list[i].Substring(num + 1).Trim(), ref fields, ref fieldCount);
+					AppHelpers.SplitQuotedFields(lines[i].Substring(equalsIndex + 1).Trim(), ref fields, ref fieldCount);
 					ProjectFile.ApplyProfileLinks(project, fields, fieldCount);
 				}
 			}
@@ -440,10 +440,10 @@ public partial class ProjectFile
 				int fieldCount = 0;
 				for (int i = 0; i < lines.Count; i++)
 				{
-					int num = lines[i].IndexOf('=');
-					if (num >= 0)
+					int equalsIndex = lines[i].IndexOf('=');
+					if (equalsIndex >= 0)
 					{
-						AppHelpers.SplitQuotedFields(lines[i].Substring(num + 1).Trim(), ref list, ref fieldCount);
+						AppHelpers.SplitQuotedFields(lines[i].Substring(equalsIndex + 1).Trim(), ref list, ref fieldCount);
 						ProjectFile.ApplyProfileLinks(project, list, fieldCount);
 					}
 				}
@@ -467,34 +467,34 @@ public partial class ProjectFile
 		{
 			return;
 		}
-		string text = fields[0].Trim();
+		string profileName = fields[0].Trim();
 		PCSWMM.User_Controls.TProfileFavorite profile;
-		if (!project.Profiles.ContainsKey(text))
+		if (!project.Profiles.ContainsKey(profileName))
 		{
-			profile = new PCSWMM.User_Controls.TProfileFavorite(text);
+			profile = new PCSWMM.User_Controls.TProfileFavorite(profileName);
 			project.Profiles.Add(profile.Name, profile);
 			// A new profile starts with no links. An existing one has the new links appended to
 			// the ones it already has.
-			text = string.Empty;
+			profileName = string.Empty;
 		}
 		else
 		{
-			project.Profiles.TryGetValue(text, out profile);
-			text = profile.ProfileLinks;
+			project.Profiles.TryGetValue(profileName, out profile);
+			profileName = profile.ProfileLinks;
 		}
 		for (int i = 1; i < fieldCount; i++)
 		{
-			if (i == 1 && string.IsNullOrEmpty(text))
+			if (i == 1 && string.IsNullOrEmpty(profileName))
 			{
-				text = fields[i];
+				profileName = fields[i];
 			}
 			else
 			{
 				// Links are stored as one string separated by carriage returns.
-				text = text + "\r" + fields[i];
+				profileName = profileName + "\r" + fields[i];
 			}
 		}
-		profile.ProfileLinks = text;
+		profile.ProfileLinks = profileName;
 	}
 
 	internal static void LoadSavedProfiles(string path, PCSWMM.TBaseProject project)
@@ -514,29 +514,29 @@ public partial class ProjectFile
 			{
 				for (int i = 0; i < lines.Count; i++)
 				{
-					int num = lines[i].IndexOf('=');
-					if (num < 0)
+					int equalsIndex = lines[i].IndexOf('=');
+					if (equalsIndex < 0)
 					{
 						continue;
 					}
-					string input = lines[i].Substring(num + 1);
-					num = input.IndexOf('=');
+					string input = lines[i].Substring(equalsIndex + 1);
+					equalsIndex = input.IndexOf('=');
 					// The value must itself hold name=properties. A line with no second '=' or
 					// nothing after it is skipped.
-					if (num < 0 || num == input.Length - 1)
+					if (equalsIndex < 0 || equalsIndex == input.Length - 1)
 					{
 						continue;
 					}
-					string text = input.Substring(0, num);
-					input = input.Substring(num + 1);
+					string profileName = input.Substring(0, equalsIndex);
+					input = input.Substring(equalsIndex + 1);
 					// Profiles named here but not yet known are created, so their properties can
 					// be applied.
-					if (!project.Profiles.ContainsKey(text))
+					if (!project.Profiles.ContainsKey(profileName))
 					{
-						PCSWMM.User_Controls.TProfileFavorite tprofileFavorite = new PCSWMM.User_Controls.TProfileFavorite(text);
+						PCSWMM.User_Controls.TProfileFavorite tprofileFavorite = new PCSWMM.User_Controls.TProfileFavorite(profileName);
 						project.Profiles.Add(tprofileFavorite.Name, tprofileFavorite);
 					}
-					project.Profiles.TryGetValue(text, out var value);
+					project.Profiles.TryGetValue(profileName, out var value);
 					value.Properties.method_15(input, value);
 				}
 			}
@@ -578,12 +578,12 @@ public partial class ProjectFile
 	private static void ParseNameList(Dictionary<string, bool> target, string names)
 	{
 		char[] separator = new char[1] { '\t' };
-		string[] array = names.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-		foreach (string text in array)
+		string[] parts = names.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+		foreach (string name in parts)
 		{
-			if (!target.ContainsKey(text))
+			if (!target.ContainsKey(name))
 			{
-				target.Add(text, value: true);
+				target.Add(name, value: true);
 			}
 		}
 	}
@@ -650,7 +650,7 @@ public partial class ProjectFile
 			}
 			// Authors are merged case-insensitively, keeping the entry with the latest time. The
 			// current user's entries are dropped here.
-			Dictionary<string, AuthorEntry> dictionary = new Dictionary<string, AuthorEntry>(StringComparer.InvariantCultureIgnoreCase);
+			Dictionary<string, AuthorEntry> latestByName = new Dictionary<string, AuthorEntry>(StringComparer.InvariantCultureIgnoreCase);
 			for (int i = 0; i < authors.Count; i++)
 			{
 				AuthorEntry author = authors[i];
@@ -658,23 +658,23 @@ public partial class ProjectFile
 				{
 					continue;
 				}
-				if (dictionary.ContainsKey(author.userName))
+				if (latestByName.ContainsKey(author.userName))
 				{
-					dictionary.TryGetValue(author.userName, out var value);
-					if (value.savedAt < author.savedAt)
+					latestByName.TryGetValue(author.userName, out var existing);
+					if (existing.savedAt < author.savedAt)
 					{
-						dictionary[author.userName] = author;
+						latestByName[author.userName] = author;
 					}
 				}
 				else
 				{
-					dictionary.Add(author.userName, author);
+					latestByName.Add(author.userName, author);
 				}
 			}
 			authors.Clear();
-			foreach (AuthorEntry value2 in dictionary.Values)
+			foreach (AuthorEntry latest in latestByName.Values)
 			{
-				authors.Add(value2);
+				authors.Add(latest);
 			}
 			// The current user is appended last with the current time. GetLastAuthor relies on
 			// this order. A blank user name adds nothing.
@@ -709,21 +709,21 @@ public partial class ProjectFile
 		{
 			authors.Clear();
 		}
-		List<string> list = iniFile.method_0("Authors", 327670L);
-		if (list == null || list.Count == 0)
+		List<string> lines = iniFile.method_0("Authors", 327670L);
+		if (lines == null || lines.Count == 0)
 		{
 			return;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < lines.Count; i++)
 		{
-			string text = list[i];
-			if (!string.IsNullOrEmpty(text))
+			string line = lines[i];
+			if (!string.IsNullOrEmpty(line))
 			{
-				int num = text.IndexOf('=');
-				if (num >= 0 && num != text.Length - 1)
+				int equalsIndex = line.IndexOf('=');
+				if (equalsIndex >= 0 && equalsIndex != line.Length - 1)
 				{
-					text = text.Substring(num + 1);
-					ParseAuthorEntry(text);
+					line = line.Substring(equalsIndex + 1);
+					ParseAuthorEntry(line);
 				}
 			}
 		}
@@ -732,19 +732,19 @@ public partial class ProjectFile
 	private void ParseAuthorEntry(string entry)
 	{
 		char[] separator = new char[1] { ',' };
-		string[] array = entry.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+		string[] parts = entry.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 		// Entries must be exactly name,OA-date. A name containing a comma, or an unparsable
 		// number, drops the entry.
-		if (array.Length != 2)
+		if (parts.Length != 2)
 		{
 			return;
 		}
 		try
 		{
-			double d = Convert.ToDouble(array[1]);
+			double d = Convert.ToDouble(parts[1]);
 			AuthorEntry item = new AuthorEntry
 			{
-				userName = array[0],
+				userName = parts[0],
 				savedAt = DateTime.FromOADate(d)
 			};
 			authors.Add(item);
@@ -782,15 +782,15 @@ public partial class ProjectFile
 		{
 			return false;
 		}
-		int num;
-		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[num].InputPath, path); num++)
+		int index;
+		for (index = 0; index < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[index].InputPath, path); index++)
 		{
 		}
-		if (num >= Scenarios.Count)
+		if (index >= Scenarios.Count)
 		{
 			return false;
 		}
-		scenario = Scenarios[num];
+		scenario = Scenarios[index];
 		return true;
 	}
 
@@ -801,25 +801,25 @@ public partial class ProjectFile
 		{
 			return false;
 		}
-		int num;
-		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[num].gclass1_0.ProjectName, name); num++)
+		int index;
+		for (index = 0; index < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[index].gclass1_0.ProjectName, name); index++)
 		{
 		}
-		if (num >= Scenarios.Count)
+		if (index >= Scenarios.Count)
 		{
 			return false;
 		}
-		scenario = Scenarios[num];
+		scenario = Scenarios[index];
 		return true;
 	}
 
 	internal void AddScenarioIfMissing(string path)
 	{
-		int num;
-		for (num = 0; num < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[num].gclass1_0.InputFilePath, path); num++)
+		int index;
+		for (index = 0; index < Scenarios.Count && !AppHelpers.EqualsIgnoreCaseTrimmed(Scenarios[index].gclass1_0.InputFilePath, path); index++)
 		{
 		}
-		if (num >= Scenarios.Count)
+		if (index >= Scenarios.Count)
 		{
 			Scenarios.Add(new ProjectScenario(path, false));
 		}
@@ -827,41 +827,41 @@ public partial class ProjectFile
 
 	private static void SaveSelectedNames(IniFile iniFile, Dictionary<string, bool> names, string key)
 	{
-		string text = string.Empty;
+		string value = string.Empty;
 		foreach (string name in names.Keys)
 		{
 			// Each name is prefixed with a tab, so the value starts with one. ParseNameList drops
 			// the resulting empty entry.
-			text = text + "\t" + name;
+			value = value + "\t" + name;
 		}
-		iniFile.method_3("General", key, text);
+		iniFile.method_3("General", key, value);
 	}
 
 	private void SaveSummaryItems()
 	{
-		int num;
+		int index;
 		if (SummaryItems.Count > 0)
 		{
-			for (num = 0; num < SummaryItems.Count; num++)
+			for (index = 0; index < SummaryItems.Count; index++)
 			{
-				string record = SummaryItems[num].ToString();
-				AddRecord(27, num.ToString(), record);
+				string record = SummaryItems[index].ToString();
+				AddRecord(27, index.ToString(), record);
 			}
 		}
 		if (SummaryFilterGroups.Values.Count <= 0)
 		{
 			return;
 		}
-		int num2 = 0;
-		foreach (PageCache value in SummaryFilterGroups.Values)
+		int recordIndex = 0;
+		foreach (PageCache group in SummaryFilterGroups.Values)
 		{
-			for (num = 0; num < value.Entries.Count; num++)
+			for (index = 0; index < group.Entries.Count; index++)
 			{
-				string record = value.Entries[num].ToString();
+				string record = group.Entries[index].ToString();
 				// Filter records use one counter across all groups, so keys stay unique within
 				// record type 28.
-				AddRecord(28, num2.ToString(), record);
-				num2++;
+				AddRecord(28, recordIndex.ToString(), record);
+				recordIndex++;
 			}
 		}
 	}
@@ -871,13 +871,13 @@ public partial class ProjectFile
 	//     Load the customized filters and stats from the project settings file.
 	internal bool LoadSummaryItems()
 	{
-		List<string> list = RealtimeRunManager.ReadSection(IniFilePath, "Custom Summary Items");
+		List<string> lines = RealtimeRunManager.ReadSection(IniFilePath, "Custom Summary Items");
 		// True if either section held any lines, even if no line parsed into an item.
-		bool result = list != null && list.Count > 0;
-		ParseSummaryItems(list);
-		list = RealtimeRunManager.ReadSection(IniFilePath, "Summary Filters");
-		ParseSummaryFilters(list);
-		if (list != null && list.Count > 0)
+		bool result = lines != null && lines.Count > 0;
+		ParseSummaryItems(lines);
+		lines = RealtimeRunManager.ReadSection(IniFilePath, "Summary Filters");
+		ParseSummaryFilters(lines);
+		if (lines != null && lines.Count > 0)
 		{
 			result = true;
 		}
@@ -893,31 +893,31 @@ public partial class ProjectFile
 		char[] separator = new char[1] { ';' };
 		for (int i = 0; i < lines.Count; i++)
 		{
-			string text = lines[i];
-			int num = text.IndexOf('=');
-			if (num <= 0 || num >= text.Length - 1)
+			string line = lines[i];
+			int equalsIndex = line.IndexOf('=');
+			if (equalsIndex <= 0 || equalsIndex >= line.Length - 1)
 			{
 				continue;
 			}
-			text = text.Substring(num + 1);
-			string[] array = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+			line = line.Substring(equalsIndex + 1);
+			string[] parts = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 			// The four-field form ignores its first field. Both forms drop entries whose layer
 			// type is not valid.
-			if (array.Length == 4)
+			if (parts.Length == 4)
 			{
-				num = AppHelpers.ToIntOrZero(array[1]);
-				if (mainForm.IsValidLayerType(num))
+				equalsIndex = AppHelpers.ToIntOrZero(parts[1]);
+				if (mainForm.IsValidLayerType(equalsIndex))
 				{
-					Entry item = new Entry(num, array[2], array[3]);
+					Entry item = new Entry(equalsIndex, parts[2], parts[3]);
 					SummaryItems.Add(item);
 				}
 			}
-			else if (array.Length == 3)
+			else if (parts.Length == 3)
 			{
-				num = AppHelpers.ToIntOrZero(array[0]);
-				if (mainForm.IsValidLayerType(num))
+				equalsIndex = AppHelpers.ToIntOrZero(parts[0]);
+				if (mainForm.IsValidLayerType(equalsIndex))
 				{
-					Entry item = new Entry(num, array[1], array[2]);
+					Entry item = new Entry(equalsIndex, parts[1], parts[2]);
 					SummaryItems.Add(item);
 				}
 			}
@@ -935,67 +935,67 @@ public partial class ProjectFile
 			char[] separator = new char[1] { ';' };
 			for (int i = 0; i < lines.Count; i++)
 			{
-				string text = lines[i];
-				int num = text.IndexOf('=');
-				if (num <= 0 || num >= text.Length - 1)
+				string line = lines[i];
+				int equalsIndex = line.IndexOf('=');
+				if (equalsIndex <= 0 || equalsIndex >= line.Length - 1)
 				{
 					continue;
 				}
-				text = text.Substring(num + 1);
-				string[] array = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+				line = line.Substring(equalsIndex + 1);
+				string[] parts = line.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 				// Three fields are group;a;b. Five fields are group;?;layer type;a;b, and those
 				// entries are also added to the summary items when no equal item exists.
-				if (array.Length == 3)
+				if (parts.Length == 3)
 				{
 					PageCache value;
-					if (SummaryFilterGroups.ContainsKey(array[0]))
+					if (SummaryFilterGroups.ContainsKey(parts[0]))
 					{
-						SummaryFilterGroups.TryGetValue(array[0], out value);
+						SummaryFilterGroups.TryGetValue(parts[0], out value);
 					}
 					else
 					{
-						value = new PageCache(array[0]);
+						value = new PageCache(parts[0]);
 						SummaryFilterGroups.Add(value.Name, value);
 					}
-					Entry item = new Entry(array[1], array[2]);
+					Entry item = new Entry(parts[1], parts[2]);
 					value.AddEntry(item);
 					continue;
 				}
-				if (array.Length == 5)
+				if (parts.Length == 5)
 				{
-					PageCache value2;
-					if (SummaryFilterGroups.ContainsKey(array[0]))
+					PageCache group;
+					if (SummaryFilterGroups.ContainsKey(parts[0]))
 					{
-						SummaryFilterGroups.TryGetValue(array[0], out value2);
+						SummaryFilterGroups.TryGetValue(parts[0], out group);
 					}
 					else
 					{
-						value2 = new PageCache(array[0]);
-						SummaryFilterGroups.Add(value2.Name, value2);
+						group = new PageCache(parts[0]);
+						SummaryFilterGroups.Add(group.Name, group);
 					}
-					num = AppHelpers.ToIntOrZero(array[2]);
-					if (mainForm.IsValidLayerType(num))
+					equalsIndex = AppHelpers.ToIntOrZero(parts[2]);
+					if (mainForm.IsValidLayerType(equalsIndex))
 					{
-						Entry entry = new Entry(num, array[3], array[4]);
-						int num2;
-						for (num2 = 0; num2 < SummaryItems.Count && !entry.IsSameAs(SummaryItems[num2]); num2++)
+						Entry entry = new Entry(equalsIndex, parts[3], parts[4]);
+						int itemIndex;
+						for (itemIndex = 0; itemIndex < SummaryItems.Count && !entry.IsSameAs(SummaryItems[itemIndex]); itemIndex++)
 						{
 						}
-						if (num2 >= SummaryItems.Count)
+						if (itemIndex >= SummaryItems.Count)
 						{
 							SummaryItems.Add(entry);
 						}
-						value2.AddEntry(entry);
+						group.AddEntry(entry);
 					}
 				}
 			}
-			foreach (PageCache value3 in SummaryFilterGroups.Values)
+			foreach (PageCache filterGroup in SummaryFilterGroups.Values)
 			{
 				// A group holding more entries than there are summary items must contain repeats,
 				// so it is deduplicated.
-				if (value3.Entries.Count > SummaryItems.Count)
+				if (filterGroup.Entries.Count > SummaryItems.Count)
 				{
-					value3.RemoveDuplicates();
+					filterGroup.RemoveDuplicates();
 				}
 			}
 		}
@@ -1072,25 +1072,25 @@ public partial class ProjectFile
 			{
 				return path;
 			}
-			string text = Path.GetFileNameWithoutExtension(path);
-			if (formMain.IsKnownLayerName(text))
+			string layerName = Path.GetFileNameWithoutExtension(path);
+			if (formMain.IsKnownLayerName(layerName))
 			{
 				if (formMain.IsEpanetEngine())
 				{
-					formMain.LayerSynchronizer.method_14(formMain.GetLayerNameIndex(text));
+					formMain.LayerSynchronizer.method_14(formMain.GetLayerNameIndex(layerName));
 				}
 				else
 				{
-					formMain.LayerSynchronizer.method_13(formMain.GetLayerNameIndex(text));
+					formMain.LayerSynchronizer.method_13(formMain.GetLayerNameIndex(layerName));
 				}
 				return path;
 			}
-			if (text == "ARM Subcatchments")
+			if (layerName == "ARM Subcatchments")
 			{
 				formMain.gclass1_0.ShowLayerSelection();
 				return path;
 			}
-			if (text == "2D cells")
+			if (layerName == "2D cells")
 			{
 				ProjectFile.ShowGridCells(project);
 				return path;
@@ -1123,47 +1123,47 @@ public partial class ProjectFile
 		{
 			return path;
 		}
-		TGIS_Layer tGIS_Layer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(path), path);
-		if (tGIS_Layer == null)
+		TGIS_Layer newLayer = TGIS_Utils.GisCreateLayer(Path.GetFileNameWithoutExtension(path), path);
+		if (newLayer == null)
 		{
 			return null;
 		}
 		// A layer already in the viewer is kept as is if its path was listed as existing.
 		// Otherwise the old copy is removed and it is loaded again.
-		if (existingLayers != null && existingLayers.Count > 0 && viewer.Get(tGIS_Layer.Name) != null)
+		if (existingLayers != null && existingLayers.Count > 0 && viewer.Get(newLayer.Name) != null)
 		{
 			if (existingLayers.ContainsKey(path))
 			{
 				existingLayers.Remove(path);
 				return path;
 			}
-			viewer.Delete(tGIS_Layer.Name);
+			viewer.Delete(newLayer.Name);
 		}
-		if (!formMain.ResolveLayerDuplicate(ref tGIS_Layer))
+		if (!formMain.ResolveLayerDuplicate(ref newLayer))
 		{
 			return path;
 		}
-		tGIS_Layer.ReadConfig();
-		formMain.AddLayerMarshalled(viewer, tGIS_Layer, false);
-		if (layerNames != null && layerNames.Count > 0 && layerNames.ContainsKey(tGIS_Layer.Name))
+		newLayer.ReadConfig();
+		formMain.AddLayerMarshalled(viewer, newLayer, false);
+		if (layerNames != null && layerNames.Count > 0 && layerNames.ContainsKey(newLayer.Name))
 		{
-			layerNames.TryGetValue(tGIS_Layer.Name, out var value);
-			layerNames.Remove(tGIS_Layer.Name);
+			layerNames.TryGetValue(newLayer.Name, out var value);
+			layerNames.Remove(newLayer.Name);
 			existingLayers.Remove(value);
 		}
-		if (string.IsNullOrEmpty(tGIS_Layer.Caption))
+		if (string.IsNullOrEmpty(newLayer.Caption))
 		{
-			tGIS_Layer.Caption = tGIS_Layer.Name;
+			newLayer.Caption = newLayer.Name;
 		}
 		// Each layer path is recorded once.
-		if (project != null && project.LayerPaths.IndexOf(tGIS_Layer.Path) < 0)
+		if (project != null && project.LayerPaths.IndexOf(newLayer.Path) < 0)
 		{
-			project.LayerPaths.Add(tGIS_Layer.Path);
+			project.LayerPaths.Add(newLayer.Path);
 		}
-		TGIS_LayerVector tGIS_LayerVector = tGIS_Layer as TGIS_LayerVector;
-		if (tGIS_LayerVector != null && project != null)
+		TGIS_LayerVector vectorLayer = newLayer as TGIS_LayerVector;
+		if (vectorLayer != null && project != null)
 		{
-			ProjectFile.ApplyDefaultShapeType(tGIS_LayerVector);
+			ProjectFile.ApplyDefaultShapeType(vectorLayer);
 		}
 		return path;
 	}
@@ -1196,10 +1196,10 @@ public partial class ProjectFile
 	internal void ShowLayerSelection()
 	{
 		SubcatchmentLayer layer = new SubcatchmentLayer(ProjectFile.GetAllLayerItems().ToArray(), this);
-		TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(AppContext.MainForm.tgis_ViewerWnd_0, AppConstants.ObjectTypeNames[0]);
-		if (tGIS_Layer != null)
+		TGIS_Layer subcatchmentLayer = VectorLayerExtensions.FindLayerByName(AppContext.MainForm.tgis_ViewerWnd_0, AppConstants.ObjectTypeNames[0]);
+		if (subcatchmentLayer != null)
 		{
-			layer.CS = tGIS_Layer.CS;
+			layer.CS = subcatchmentLayer.CS;
 		}
 		// The layer gets the converted subcatchments its table holds, which setUp adds.
 		ReadDatabaseTable(GetTableName(layer.Name), layer.LoadTable);
@@ -1208,10 +1208,10 @@ public partial class ProjectFile
 
 	internal static List<FieldCatalog.FieldDefinition> GetAllLayerItems()
 	{
-		List<FieldCatalog.FieldDefinition> list = RunoffOptions.GetSelectedFields();
-		list.AddRange(RunoffOptions.FieldDefinitions());
-		list.AddRange(RunoffOptions.TotalDefinitions());
-		return list;
+		List<FieldCatalog.FieldDefinition> selectedFields = RunoffOptions.GetSelectedFields();
+		selectedFields.AddRange(RunoffOptions.FieldDefinitions());
+		selectedFields.AddRange(RunoffOptions.TotalDefinitions());
+		return selectedFields;
 	}
 
 	internal static void ShowGridCells(ProjectFile project = null)
@@ -1225,8 +1225,8 @@ public partial class ProjectFile
 	private void LoadStatusTextsFromFile()
 	{
 		ProjectFile.StatusTextProvider provider = new ProjectFile.StatusTextProvider();
-		provider.gclass33_0 = new IniFile(IniFilePath);
-		ApplyStatusTexts(provider.method_0, provider.method_1);
+		provider.iniFile = new IniFile(IniFilePath);
+		ApplyStatusTexts(provider.ReadGeneralValue, provider.ReadKmlLayerValue);
 	}
 
 	private void ApplyStatusTexts(Func<string, string, string> readValue, Func<string, string> readList)
@@ -1270,25 +1270,25 @@ public partial class ProjectFile
 	/// </summary>
 	internal double ComputeExtentSize(TGIS_Extent extent)
 	{
-		double num = extent.XMax - extent.XMin;
-		double num2 = extent.YMax - extent.YMin;
+		double size = extent.XMax - extent.XMin;
+		double height = extent.YMax - extent.YMin;
 		// The larger of width and height is used, so tall and wide extents are sized the same way.
-		if (num < num2)
+		if (size < height)
 		{
-			num = num2;
+			size = height;
 		}
 		if (mainForm.genum0_0 == FieldCatalog.MapUnitKind.const_2 && mainForm.GetActiveProject() != null)
 		{
 			// Degree extents are scaled by the project's distance per degree. Without an active
 			// project the value stays in degrees.
-			num *= mainForm.GetActiveProject().MapDimension.XperDeg;
+			size *= mainForm.GetActiveProject().MapDimension.XperDeg;
 		}
 		else if (mainForm.genum0_0 == FieldCatalog.MapUnitKind.const_0)
 		{
 			// Feet to metres.
-			num *= 0.3048;
+			size *= 0.3048;
 		}
-		return Math.Round(num * 1.33, 1);
+		return Math.Round(size * 1.33, 1);
 	}
 
 	public void ResetDefaults()

@@ -23,17 +23,17 @@ public partial class ProjectFile
 		try
 		{
 			IniFile iniFile = new IniFile(ProjectFile.GetIniFilePath());
-			List<string> list = iniFile.ReadSection("Saved Queries", 327670L);
-			for (int i = 0; i < list.Count; i++)
+			List<string> lines = iniFile.ReadSection("Saved Queries", 327670L);
+			for (int i = 0; i < lines.Count; i++)
 			{
-				string text = list[i];
-				if (!string.IsNullOrEmpty(text))
+				string line = lines[i];
+				if (!string.IsNullOrEmpty(line))
 				{
-					int num = text.IndexOf('=');
-					if (num > 0)
+					int equalsIndex = line.IndexOf('=');
+					if (equalsIndex > 0)
 					{
-						string key = text.Substring(0, num);
-						string value = text.Substring(num + 1);
+						string key = line.Substring(0, equalsIndex);
+						string value = line.Substring(equalsIndex + 1);
 						if (!result.ContainsKey(key))
 						{
 							result.Add(key, value);
@@ -77,8 +77,8 @@ public partial class ProjectFile
 		try
 		{
 			TaskDialog dialog = new TaskDialog(this.mainForm);
-			string str = Localizer2.GetLocalizedString("2623");
-			dialog.Configure(FormMain.ErrorCaption(), str, string.Format(Localizer2.GetLocalizedString("2624"), itemName, itemDate, itemPath), default(TaskDialogButtons), 0);
+			string heading = Localizer2.GetLocalizedString("2623");
+			dialog.Configure(FormMain.ErrorCaption(), heading, string.Format(Localizer2.GetLocalizedString("2624"), itemName, itemDate, itemPath), default(TaskDialogButtons), 0);
 			dialog.AddCommandButton(0, PCSWMM.Properties.Resources.Update, Localizer2.GetLocalizedString("557"), string.Format(Localizer2.GetLocalizedString("2560"), this.LastModified));
 			dialog.AddCommandButton(1, PCSWMM.Properties.Resources.OpenProject, Localizer2.GetLocalizedString("557"), Localizer2.GetLocalizedString("2625"));
 			dialog.AddCommandButton(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2562"), Localizer2.GetLocalizedString("2563"));
@@ -175,15 +175,15 @@ public partial class ProjectFile
 	private static void CollectNonSharedLayers(IniFile iniFile)
 	{
 		FormMain formMain = AppContext.MainForm;
-		List<FavoriteTable> list = new List<FavoriteTable>();
+		List<FavoriteTable> unsharedTables = new List<FavoriteTable>();
 		foreach (FavoriteTable table in formMain.GetDefaultSettings().Values)
 		{
 			if (!table.IsShared)
 			{
-				list.Add(table);
+				unsharedTables.Add(table);
 			}
 		}
-		FavoriteTable.SaveAll(iniFile, list);
+		FavoriteTable.SaveAll(iniFile, unsharedTables);
 	}
 
 	public static void ReplaceGalleryLabelText(NGalleryPanel galleryPanel, string oldText, string newText)
@@ -203,11 +203,11 @@ public partial class ProjectFile
 		for (int i = 0; i < galleryPanel.Items.Count; i++)
 		{
 			NLabelElement label = galleryPanel.Items[i].Label;
-			string text = label.Text;
-			if (text.Contains(oldText))
+			string labelText = label.Text;
+			if (labelText.Contains(oldText))
 			{
-				text = text.Replace(oldText, newText);
-				label.Text = text;
+				labelText = labelText.Replace(oldText, newText);
+				label.Text = labelText;
 			}
 		}
 	}
@@ -225,14 +225,14 @@ public partial class ProjectFile
 		IniFile iniFile = new IniFile(path);
 		// The number advances only for non-null steps, so the written keys stay contiguous.
 		// ParseLegendEntries relies on this because it stops at the first gap.
-		int num = 0;
+		int entryIndex = 0;
 		for (int i = 0; i < steps.Count; i++)
 		{
 			AnalysisStep step = steps[i];
 			if (step != null)
 			{
-				iniFile.WriteValue(ProjectFile.riskMapKey, ProjectFile.riskKey + num.ToString(), step.ZoneName + ProjectFile.separatorToken + step.Sql + ProjectFile.separatorToken + step.Filter + ProjectFile.separatorToken + step.FillColor.ToArgb().ToString());
-				num++;
+				iniFile.WriteValue(ProjectFile.riskMapKey, ProjectFile.riskKey + entryIndex.ToString(), step.ZoneName + ProjectFile.separatorToken + step.Sql + ProjectFile.separatorToken + step.Filter + ProjectFile.separatorToken + step.FillColor.ToArgb().ToString());
+				entryIndex++;
 			}
 		}
 	}
@@ -243,14 +243,14 @@ public partial class ProjectFile
 		{
 			return;
 		}
-		int num = 0;
+		int entryIndex = 0;
 		for (int i = 0; i < steps.Count; i++)
 		{
 			AnalysisStep step = steps[i];
 			if (step != null)
 			{
-				project.AddRecord(category, ProjectFile.riskKey + num.ToString(), step.ZoneName + ProjectFile.separatorToken + step.Sql + ProjectFile.separatorToken + step.Filter + ProjectFile.separatorToken + step.FillColor.ToArgb().ToString());
-				num++;
+				project.AddRecord(category, ProjectFile.riskKey + entryIndex.ToString(), step.ZoneName + ProjectFile.separatorToken + step.Sql + ProjectFile.separatorToken + step.Filter + ProjectFile.separatorToken + step.FillColor.ToArgb().ToString());
+				entryIndex++;
 			}
 		}
 	}
@@ -274,33 +274,33 @@ public partial class ProjectFile
 	internal static void ParseLegendEntries(Func<string, string> readEntry, List<AnalysisStep> steps)
 	{
 		steps.Clear();
-		int num = 0;
+		int entryIndex = 0;
 		for (;;)
 		{
-			string key = ProjectFile.riskKey + num.ToString();
-			num++;
+			string key = ProjectFile.riskKey + entryIndex.ToString();
+			entryIndex++;
 			key = readEntry(key);
 			if (string.IsNullOrEmpty(key))
 			{
 				break;
 			}
-			string[] array = key.Split(new string[]
+			string[] parts = key.Split(new string[]
 			{
 				ProjectFile.separatorToken
 			}, StringSplitOptions.None);
-			if (array.Length >= 3)
+			if (parts.Length >= 3)
 			{
 				AnalysisStep step = new AnalysisStep();
-				step.ZoneName = array[0];
-				step.Sql = array[1];
-				step.Filter = array[2];
-				if (array.Length > 3)
+				step.ZoneName = parts[0];
+				step.Sql = parts[1];
+				step.Filter = parts[2];
+				if (parts.Length > 3)
 				{
 					// A missing or unparsable colour leaves the step's default colour rather than
 					// failing the whole entry.
 					try
 					{
-						int argb = Convert.ToInt32(array[3]);
+						int argb = Convert.ToInt32(parts[3]);
 						step.FillColor = Color.FromArgb(argb);
 					}
 					catch
@@ -342,10 +342,10 @@ public partial class ProjectFile
 		}
 		// Reads fileKey0, fileKey1, ... and stops at the first empty value. A blank path in the
 		// middle would hide every later one.
-		for (int num = 0; ; num++)
+		for (int fileIndex = 0; ; fileIndex++)
 		{
-			string text = ProjectFile.fileKey + num.ToString();
-			string item = iniFile.ReadValue(ProjectFile.designStormScenariosKey, text);
+			string key = ProjectFile.fileKey + fileIndex.ToString();
+			string item = iniFile.ReadValue(ProjectFile.designStormScenariosKey, key);
 			if (string.IsNullOrEmpty(item))
 			{
 				break;
@@ -521,9 +521,9 @@ public partial class ProjectFile
 			{
 				if (this.mainForm.GetRunoffOptions().IsEnabled())
 				{
-					List<FieldCatalog.FieldDefinition> list = RunoffOptions.GetSelectedFields();
-					list.AddRange(RunoffOptions.FieldDefinitions());
-					this.SaveNamedLayer("ARM Subcatchments", list, overrides);
+					List<FieldCatalog.FieldDefinition> selectedFields = RunoffOptions.GetSelectedFields();
+					selectedFields.AddRange(RunoffOptions.FieldDefinitions());
+					this.SaveNamedLayer("ARM Subcatchments", selectedFields, overrides);
 				}
 				else
 				{
@@ -531,14 +531,14 @@ public partial class ProjectFile
 				}
 				if (this.mainForm.GetMeshBuilder().IsEnabled)
 				{
-					List<FieldCatalog.FieldDefinition> list2 = new List<FieldCatalog.FieldDefinition>();
+					List<FieldCatalog.FieldDefinition> cellFields = new List<FieldCatalog.FieldDefinition>();
 					// Only the first three node field definitions (indexes 0 to 2) are stored for
 					// the 2D cells layer.
 					for (int i = 0; i <= 2; i++)
 					{
-						list2.Add(MeshBuilder.NodeFields()[i]);
+						cellFields.Add(MeshBuilder.NodeFields()[i]);
 					}
-					this.SaveNamedLayer("2D cells", list2, null);
+					this.SaveNamedLayer("2D cells", cellFields, null);
 				}
 				else
 				{
@@ -578,9 +578,9 @@ public partial class ProjectFile
 		{
 			this.OpenReadWrite();
 			this.columnIndexes = this.LoadTableNames();
-			List<FieldCatalog.FieldDefinition> list = RunoffOptions.GetSelectedFields();
-			list.AddRange(RunoffOptions.FieldDefinitions());
-			this.WriteLayerTable(layer, this.GetTableName(layer.Name), this.ToFieldList(list), true, null);
+			List<FieldCatalog.FieldDefinition> selectedFields = RunoffOptions.GetSelectedFields();
+			selectedFields.AddRange(RunoffOptions.FieldDefinitions());
+			this.WriteLayerTable(layer, this.GetTableName(layer.Name), this.ToFieldList(selectedFields), true, null);
 			this.SaveLayerWithOverrides(layer, null, false);
 			this.SaveLayer(layer);
 		}
@@ -641,10 +641,10 @@ public partial class ProjectFile
 				dialog.AddCommandButton(1, null, content2, sourcePath);
 				content2 = Localizer2.GetLocalizedString("10540");
 				dialog.AddCommandButton(2, null, content2, targetPath);
-				int num = dialog.ShowAndGetResult();
-				if (num != 0)
+				int choice = dialog.ShowAndGetResult();
+				if (choice != 0)
 				{
-					if (num == 1)
+					if (choice == 1)
 					{
 						openedFolder = true;
 						AppHelpers.OpenInExplorer(sourcePath);
@@ -677,20 +677,20 @@ public partial class ProjectFile
 				opened = true;
 			}
 			this.columnIndexes = this.LoadTableNames();
-			string text = this.GetTableName(layerName);
-			if (this.columnIndexes.ContainsKey(text))
+			string tableName = this.GetTableName(layerName);
+			if (this.columnIndexes.ContainsKey(tableName))
 			{
-				this.DropTable(text);
+				this.DropTable(tableName);
 			}
-			text = this.ResultsTableName(layerName);
-			if (this.columnIndexes.ContainsKey(text))
+			tableName = this.ResultsTableName(layerName);
+			if (this.columnIndexes.ContainsKey(tableName))
 			{
-				this.DropTable(text);
+				this.DropTable(tableName);
 			}
-			text = this.UserFieldsTableName(layerName);
-			if (this.columnIndexes.ContainsKey(text))
+			tableName = this.UserFieldsTableName(layerName);
+			if (this.columnIndexes.ContainsKey(tableName))
 			{
-				this.DropTable(text);
+				this.DropTable(tableName);
 			}
 		}
 		catch (Exception ex)
@@ -800,32 +800,32 @@ public partial class ProjectFile
 	/// </summary>
 	private void SaveNamedLayer(string layerName, List<FieldCatalog.FieldDefinition> definitions, Dictionary<string, LayerOverrides> overrides = null)
 	{
-		TGIS_LayerVector tgis_LayerVector = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, layerName) as TGIS_LayerVector;
-		if (tgis_LayerVector != null)
+		TGIS_LayerVector layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, layerName) as TGIS_LayerVector;
+		if (layer != null)
 		{
 			LayerOverrides value = null;
 			if (overrides != null && overrides.ContainsKey(layerName))
 			{
 				overrides.TryGetValue(layerName, out value);
 			}
-			if (tgis_LayerVector.MustSave() || value != null)
+			if (layer.MustSave() || value != null)
 			{
-				this.WriteLayerTable(tgis_LayerVector, this.GetTableName(tgis_LayerVector.Name), this.ToFieldList(definitions), true, value);
+				this.WriteLayerTable(layer, this.GetTableName(layer.Name), this.ToFieldList(definitions), true, value);
 			}
 		}
 	}
 
 	private void DropNamedLayerTables(string layerName)
 	{
-		string text = this.GetTableName(layerName);
-		if (this.columnIndexes.ContainsKey(text))
+		string tableName = this.GetTableName(layerName);
+		if (this.columnIndexes.ContainsKey(tableName))
 		{
-			this.DropTable(text);
+			this.DropTable(tableName);
 		}
-		text = this.ResultsTableName(layerName);
-		if (this.columnIndexes.ContainsKey(text))
+		tableName = this.ResultsTableName(layerName);
+		if (this.columnIndexes.ContainsKey(tableName))
 		{
-			this.DropTable(text);
+			this.DropTable(tableName);
 		}
 	}
 
@@ -836,41 +836,41 @@ public partial class ProjectFile
 	/// </summary>
 	private string GetTableName(string layerName)
 	{
-		string text = layerName.Replace(' ', '_');
-		if (text[0] == '2')
+		string tableName = layerName.Replace(' ', '_');
+		if (tableName[0] == '2')
 		{
-			text = "_" + text;
+			tableName = "_" + tableName;
 		}
-		return text;
+		return tableName;
 	}
 
 	private List<TField> ToFieldList(List<FieldCatalog.FieldDefinition> definitions)
 	{
-		List<TField> list = new List<TField>();
+		List<TField> fields = new List<TField>();
 		for (int i = 0; i < definitions.Count; i++)
 		{
 			TField item = new TField(definitions[i]);
-			list.Add(item);
+			fields.Add(item);
 		}
 		// The first definition is always dropped, so the list passed in must hold at least one
 		// entry; an empty list throws.
-		list.RemoveAt(0);
-		return list;
+		fields.RemoveAt(0);
+		return fields;
 	}
 
 	private void SaveAllLayers()
 	{
-		List<string> list = this.GetLayerNames(false);
+		List<string> layerNames = this.GetLayerNames(false);
 		string format = Localizer2.GetLocalizedString("797");
-		ProgressCounter progress = new ProgressCounter(string.Empty, list.Count, true);
-		foreach (string text in list)
+		ProgressCounter progress = new ProgressCounter(string.Empty, layerNames.Count, true);
+		foreach (string layerName in layerNames)
 		{
-			this.mainForm.SetCaption(string.Format(format, text));
+			this.mainForm.SetCaption(string.Format(format, layerName));
 			progress.Increment(1);
-			TGIS_LayerVector tgis_LayerVector = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, text) as TGIS_LayerVector;
-			if (tgis_LayerVector != null)
+			TGIS_LayerVector layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, layerName) as TGIS_LayerVector;
+			if (layer != null)
 			{
-				this.SaveLayer(tgis_LayerVector);
+				this.SaveLayer(layer);
 			}
 		}
 		progress.Finish();
@@ -878,17 +878,17 @@ public partial class ProjectFile
 
 	private void DeleteAllLayerRows()
 	{
-		foreach (string text in this.GetLayerNames(false))
+		foreach (string layerName in this.GetLayerNames(false))
 		{
-			TGIS_LayerVector tgis_LayerVector = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, text) as TGIS_LayerVector;
-			if (tgis_LayerVector != null)
+			TGIS_LayerVector layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, layerName) as TGIS_LayerVector;
+			if (layer != null)
 			{
-				string text2 = this.ResultsTableName(tgis_LayerVector.Name);
-				if (this.columnIndexes.ContainsKey(text2))
+				string tableName = this.ResultsTableName(layer.Name);
+				if (this.columnIndexes.ContainsKey(tableName))
 				{
 					// Results rows are emptied but the table is kept, so its columns remain for
 					// later writes.
-					this.ExecuteSql("DELETE from [" + text2.Replace("]", "]]") + "]");
+					this.ExecuteSql("DELETE from [" + tableName.Replace("]", "]]") + "]");
 				}
 			}
 		}
@@ -901,7 +901,7 @@ public partial class ProjectFile
 	internal List<string> GetLayerNames(bool includeAll = false)
 	{
 		List<string> list = new List<string>();
-		string[] array = this.mainForm.GetLayerNames();
+		string[] layerNames = this.mainForm.GetLayerNames();
 		if (includeAll || this.mainForm.GetRunoffOptions().IsEnabled())
 		{
 			list.Add("ARM Subcatchments");
@@ -910,28 +910,28 @@ public partial class ProjectFile
 		{
 			list.Add("2D cells");
 		}
-		list.AddRange(array);
+		list.AddRange(layerNames);
 		return list;
 	}
 
 	private void SaveAllLayersWithOverrides(Dictionary<string, LayerOverrides> overrides)
 	{
 		LayerOverrides value = null;
-		List<string> list = this.GetLayerNames(false);
+		List<string> layerNames = this.GetLayerNames(false);
 		string format = Localizer2.GetLocalizedString("797");
-		ProgressCounter progress = new ProgressCounter(string.Empty, list.Count, true);
-		foreach (string text in list)
+		ProgressCounter progress = new ProgressCounter(string.Empty, layerNames.Count, true);
+		foreach (string layerName in layerNames)
 		{
-			this.mainForm.SetCaption(string.Format(format, text));
+			this.mainForm.SetCaption(string.Format(format, layerName));
 			progress.Increment(1);
-			TGIS_LayerVector tgis_LayerVector = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, text) as TGIS_LayerVector;
-			if (tgis_LayerVector != null)
+			TGIS_LayerVector layer = VectorLayerExtensions.FindLayerByName(this.mainForm.GisViewer, layerName) as TGIS_LayerVector;
+			if (layer != null)
 			{
 				if (overrides != null)
 				{
-					overrides.TryGetValue(text, out value);
+					overrides.TryGetValue(layerName, out value);
 				}
-				this.SaveLayerWithOverrides(tgis_LayerVector, value, this.mainForm.IsEpanetEngine());
+				this.SaveLayerWithOverrides(layer, value, this.mainForm.IsEpanetEngine());
 			}
 		}
 		progress.Finish();
@@ -965,10 +965,10 @@ public partial class ProjectFile
 	private void WriteLayerTable(TGIS_LayerVector layer, string tableName, List<TField> fields, bool includeGeometry, LayerOverrides overrides = null)
 	{
 		bool failed = false;
-		string text = null;
+		string originalName = null;
 		if (this.columnIndexes.ContainsKey(tableName))
 		{
-			text = tableName;
+			originalName = tableName;
 			tableName += "_temp";
 			if (this.columnIndexes.ContainsKey(tableName))
 			{
@@ -977,40 +977,40 @@ public partial class ProjectFile
 		}
 		try
 		{
-			List<long> list = AppHelpers.GetAllShapeIds(layer);
+			List<long> ids = AppHelpers.GetAllShapeIds(layer);
 			this.ExecuteSql(this.BuildCreateTableSql(tableName, fields, includeGeometry));
 			using (SQLiteCommand sqliteCommand = new SQLiteCommand(this.databaseConnection))
 			{
 				using (SQLiteTransaction sqliteTransaction = this.databaseConnection.BeginTransaction())
 				{
-					ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("797"), layer.Name), list.Count, false);
+					ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("797"), layer.Name), ids.Count, false);
 					string commandText = this.BuildInsertSql(tableName, fields, includeGeometry);
 					sqliteCommand.CommandText = commandText;
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < ids.Count; i++)
 					{
-						TGIS_Shape tgis_Shape = layer.GetShape(list[i]);
-						tgis_Shape = tgis_Shape.MakeEditable();
+						TGIS_Shape shape = layer.GetShape(ids[i]);
+						shape = shape.MakeEditable();
 						// With overrides, shapes whose name appears in the overrides are skipped
 						// here, and the override rows are inserted after the loop instead. Each
 						// name then gets exactly one row, taken from the override.
 						if (overrides != null)
 						{
-							string text2 = ShapeExtensions.GetName(tgis_Shape);
-							if (overrides.ContainsUnselected(text2))
+							string name = ShapeExtensions.GetName(shape);
+							if (overrides.ContainsUnselected(name))
 							{
 								continue;
 							}
 						}
-						this.BindShapeParameters(sqliteCommand, tgis_Shape, fields, includeGeometry);
+						this.BindShapeParameters(sqliteCommand, shape, fields, includeGeometry);
 						sqliteCommand.ExecuteNonQuery();
 						progress.Increment(1);
 					}
 					if (overrides != null)
 					{
-						List<OverrideRow> list2 = overrides.GetShapeRecords();
-						for (int j = 0; j < list2.Count; j++)
+						List<OverrideRow> overrideRows = overrides.GetShapeRecords();
+						for (int j = 0; j < overrideRows.Count; j++)
 						{
-							this.BindOverrideParameters(sqliteCommand, list2[j], fields);
+							this.BindOverrideParameters(sqliteCommand, overrideRows[j], fields);
 							sqliteCommand.ExecuteNonQuery();
 						}
 					}
@@ -1028,12 +1028,12 @@ public partial class ProjectFile
 		{
 			// The finally block runs after the catch, so "failed" is already set when this check
 			// is made.
-			if (text != null && !failed)
+			if (originalName != null && !failed)
 			{
-				this.DropTable(text);
+				this.DropTable(originalName);
 				// Table names are bracket-quoted with "]" doubled so that a name containing "]"
 				// cannot end the identifier early.
-				string cmdText = string.Format("ALTER TABLE [{0}] RENAME TO [{1}]", tableName.Replace("]", "]]"), text.Replace("]", "]]"));
+				string cmdText = string.Format("ALTER TABLE [{0}] RENAME TO [{1}]", tableName.Replace("]", "]]"), originalName.Replace("]", "]]"));
 				this.ExecuteSql(cmdText);
 			}
 		}
@@ -1066,10 +1066,10 @@ public partial class ProjectFile
 			if (config != null)
 			{
 				string tableName = this.UserFieldsTableName(layer.Name);
-				List<TField> list = this.GetLayerFields(config, allFields);
-				if (list != null && list.Count != 0)
+				List<TField> fields = this.GetLayerFields(config, allFields);
+				if (fields != null && fields.Count != 0)
 				{
-					this.WriteLayerTable(layer, tableName, list, false, overrides);
+					this.WriteLayerTable(layer, tableName, fields, false, overrides);
 					return;
 				}
 				if (this.columnIndexes.ContainsKey(tableName))
@@ -1107,30 +1107,30 @@ public partial class ProjectFile
 
 	private List<TField> GetAllLayerFields(LayerFieldConfig config)
 	{
-		Dictionary<string, TField> dictionary = config.GetFieldDictionary();
-		List<FieldCatalog.FieldDefinition> list = this.mainForm.GetResultCatalog().GetSelectedDefinitions();
-		for (int i = 0; i < list.Count; i++)
+		Dictionary<string, TField> fields = config.GetFieldDictionary();
+		List<FieldCatalog.FieldDefinition> definitions = this.mainForm.GetResultCatalog().GetSelectedDefinitions();
+		for (int i = 0; i < definitions.Count; i++)
 		{
-			string text = list[i].GetFieldName();
-			TField tfield = config.FindFieldAny(text);
+			string fieldName = definitions[i].GetFieldName();
+			TField tfield = config.FindFieldAny(fieldName);
 			// Fields already in the dictionary are kept, and only fields the config can find are
 			// added.
-			if (tfield != null && !dictionary.ContainsKey(text))
+			if (tfield != null && !fields.ContainsKey(fieldName))
 			{
-				dictionary[text] = tfield;
+				fields[fieldName] = tfield;
 			}
 		}
-		return dictionary.Values.ToList<TField>();
+		return fields.Values.ToList<TField>();
 	}
 
 	private List<TField> GetRimFields(LayerFieldConfig config)
 	{
-		Dictionary<string, TField> dictionary = config.GetFieldDictionary();
+		Dictionary<string, TField> fields = config.GetFieldDictionary();
 		TField tfield = config.FindFieldAny("RimElev");
-		if (tfield != null && !dictionary.ContainsKey(tfield.Name))
+		if (tfield != null && !fields.ContainsKey(tfield.Name))
 		{
-			dictionary[tfield.Name] = tfield;
+			fields[tfield.Name] = tfield;
 		}
-		return dictionary.Values.ToList<TField>();
+		return fields.Values.ToList<TField>();
 	}
 }

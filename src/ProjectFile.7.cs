@@ -26,20 +26,20 @@ public partial class ProjectFile
 	{
 		// Field i is bound to parameter @f{i}. This must match the numbering used in
 		// BindShapeParameters.
-		string text = string.Format("INSERT INTO {0} ({1}", tableName, "Name");
-		string text2 = "@name";
+		string sql = string.Format("INSERT INTO {0} ({1}", tableName, "Name");
+		string values = "@name";
 		for (int i = 0; i < fields.Count; i++)
 		{
-			text = text + ", [" + fields[i].Name + "]";
-			text2 = text2 + ", @f" + i.ToString();
+			sql = sql + ", [" + fields[i].Name + "]";
+			values = values + ", @f" + i.ToString();
 		}
 		if (includeGeometry)
 		{
-			text += ", Geo_Data";
-			text2 += ", @data";
+			sql += ", Geo_Data";
+			values += ", @data";
 		}
-		text += string.Format(") VALUES ({0})", text2);
-		return text;
+		sql += string.Format(") VALUES ({0})", values);
+		return sql;
 	}
 
 	/// <summary>
@@ -52,8 +52,8 @@ public partial class ProjectFile
 		command.Parameters.AddWithValue("@name", shape.GetField("Name"));
 		for (int i = 0; i < fields.Count; i++)
 		{
-			string text = "@f" + i.ToString();
-			command.Parameters.AddWithValue(text, shape.GetField(fields[i].Name));
+			string parameterName = "@f" + i.ToString();
+			command.Parameters.AddWithValue(parameterName, shape.GetField(fields[i].Name));
 		}
 		if (includeGeometry)
 		{
@@ -68,7 +68,7 @@ public partial class ProjectFile
 	/// </summary>
 	private object SerializeGeometry(TGIS_Shape shape)
 	{
-		List<TGIS_Point>[] array = AppHelpers.GetShapeParts(shape);
+		List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
 		object result;
 		using (MemoryStream memoryStream = new MemoryStream())
 		{
@@ -76,15 +76,15 @@ public partial class ProjectFile
 			{
 				// The blob carries no part count, so a reader must read count-prefixed runs until
 				// the stream ends.
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < parts.Length; i++)
 				{
-					if (array[i] != null && array[i].Count != 0)
+					if (parts[i] != null && parts[i].Count != 0)
 					{
-						binaryWriter.Write(array[i].Count);
-						for (int j = 0; j < array[i].Count; j++)
+						binaryWriter.Write(parts[i].Count);
+						for (int j = 0; j < parts[i].Count; j++)
 						{
-							binaryWriter.Write(array[i][j].X);
-							binaryWriter.Write(array[i][j].Y);
+							binaryWriter.Write(parts[i][j].X);
+							binaryWriter.Write(parts[i][j].Y);
 						}
 					}
 				}
@@ -133,31 +133,31 @@ public partial class ProjectFile
 	/// </summary>
 	private string BuildCreateTableSql(string tableName, List<TField> fields, bool includeGeometry)
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-		string text = string.Format("Create TABLE {0}(Name TEXT", tableName);
-		dictionary.Add("Name", 8);
+		Dictionary<string, int> columnTypes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+		string sql = string.Format("Create TABLE {0}(Name TEXT", tableName);
+		columnTypes.Add("Name", 8);
 		for (int i = 0; i < fields.Count; i++)
 		{
 			// When a field name repeats, only its first occurrence becomes a column.
-			if (!dictionary.ContainsKey(fields[i].Name))
+			if (!columnTypes.ContainsKey(fields[i].Name))
 			{
-				dictionary[fields[i].Name] = i;
-				string text2 = ViewerExtensions.GetFieldTypeName(fields[i].FieldType, fields[i].NewDecimal);
+				columnTypes[fields[i].Name] = i;
+				string column = ViewerExtensions.GetFieldTypeName(fields[i].FieldType, fields[i].NewDecimal);
 				// Brackets quote the field name, so names with spaces or reserved words still work
 				// as columns.
-				text2 = string.Format(", [{0}] {1}", fields[i].Name, text2);
-				text += text2;
+				column = string.Format(", [{0}] {1}", fields[i].Name, column);
+				sql += column;
 			}
 		}
 		if (includeGeometry)
 		{
-			text += ", Geo_Data Blob)";
+			sql += ", Geo_Data Blob)";
 		}
 		else
 		{
-			text += ")";
+			sql += ")";
 		}
-		return text;
+		return sql;
 	}
 
 	private string UserFieldsTableName(string layerName)
@@ -176,7 +176,7 @@ public partial class ProjectFile
 	/// </summary>
 	private Dictionary<string, int> LoadTableNames()
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+		Dictionary<string, int> tableNames = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		string commandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
 		SQLiteCommand sqliteCommand = this.databaseConnection.CreateCommand();
 		sqliteCommand.CommandText = commandText;
@@ -184,9 +184,9 @@ public partial class ProjectFile
 		while (sqliteDataReader.Read())
 		{
 			string tableName = sqliteDataReader.GetString(0);
-			dictionary.Add(tableName, 8);
+			tableNames.Add(tableName, 8);
 		}
-		return dictionary;
+		return tableNames;
 	}
 
 	private void OpenReadWrite()
@@ -355,7 +355,7 @@ public partial class ProjectFile
 		{
 			return;
 		}
-		List<TProfileFavorite> list = new List<TProfileFavorite>();
+		List<TProfileFavorite> profiles = new List<TProfileFavorite>();
 		using (Dictionary<string, TProfileFavorite>.ValueCollection.Enumerator enumerator = project.Profiles.Values.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -365,23 +365,23 @@ public partial class ProjectFile
 				entry.profile = enumerator.Current;
 				if (!entry.profile.IsShared)
 				{
-					string text = entry.profile.ToRecord();
-					if (text != null)
+					string record = entry.profile.ToRecord();
+					if (record != null)
 					{
-						this.AddRecord(SettingIndex43, ProjectFile.LocationKey + entry.cursor.index.ToString(), entry.profile.Name + "=" + text);
-						int num = entry.cursor.index;
-						entry.cursor.index = num + 1;
+						this.AddRecord(SettingIndex43, ProjectFile.LocationKey + entry.cursor.index.ToString(), entry.profile.Name + "=" + record);
+						int nextIndex = entry.cursor.index;
+						entry.cursor.index = nextIndex + 1;
 					}
 					entry.profile.Properties.method_16(new Action<string>(entry.WriteProperty), entry.profile.ProfileLineName);
-					list.Add(entry.profile);
+					profiles.Add(entry.profile);
 				}
 			}
 		}
 		// Extra profile properties are written only for EPANET projects, and only when at least
 		// one profile was written.
-		if (AppContext.MainForm.IsEpanetEngine() && list.Count > 0)
+		if (AppContext.MainForm.IsEpanetEngine() && profiles.Count > 0)
 		{
-			this.ReadProfileProperties(list, new Action<string, string>(this.SaveProfileRecord));
+			this.ReadProfileProperties(profiles, new Action<string, string>(this.SaveProfileRecord));
 		}
 	}
 
@@ -401,9 +401,9 @@ public partial class ProjectFile
 		{
 			return;
 		}
-		foreach (KeyValuePair<string, GraphFavorite> keyValuePair in this.mainForm.GetGraphFavorites())
+		foreach (KeyValuePair<string, GraphFavorite> entry in this.mainForm.GetGraphFavorites())
 		{
-			GraphFavorite value = keyValuePair.Value;
+			GraphFavorite value = entry.Value;
 			if (value != null)
 			{
 				if (!value.IsShared)
@@ -435,12 +435,12 @@ public partial class ProjectFile
 	/// </summary>
 	private void SaveNameSet(Dictionary<string, bool> names, string key)
 	{
-		string text = string.Empty;
-		foreach (string text2 in names.Keys)
+		string value = string.Empty;
+		foreach (string name in names.Keys)
 		{
-			text = text + "\t" + text2;
+			value = value + "\t" + name;
 		}
-		this.AddRecord(0, key, text);
+		this.AddRecord(0, key, value);
 	}
 
 	private void SaveRecordSets()
@@ -449,10 +449,10 @@ public partial class ProjectFile
 		{
 			return;
 		}
-		int num = 0;
+		int index = 0;
 		foreach (MapFavorite mapFavorite in this.mainForm.GetMapFavorites().Values)
 		{
-			mapFavorite.WriteConfig(this, SettingIndex34, ref num);
+			mapFavorite.WriteConfig(this, SettingIndex34, ref index);
 		}
 	}
 
@@ -463,7 +463,7 @@ public partial class ProjectFile
 	/// </summary>
 	private void SaveItemSettings()
 	{
-		int num = 0;
+		int index = 0;
 		string record = string.Empty;
 		int category = SettingIndex35;
 		foreach (FavoriteTable table in AppContext.MainForm.GetDefaultSettings().Values)
@@ -480,19 +480,19 @@ public partial class ProjectFile
 					",",
 					table.QueryText
 				});
-				this.AddRecord(category, ProjectFile.LocationKey + num.ToString(), record);
-				num++;
+				this.AddRecord(category, ProjectFile.LocationKey + index.ToString(), record);
+				index++;
 				if (!string.IsNullOrEmpty(table.FilterText))
 				{
 					record = table.Name + "=2," + table.FilterText;
-					this.AddRecord(category, ProjectFile.LocationKey + num.ToString(), record);
-					num++;
+					this.AddRecord(category, ProjectFile.LocationKey + index.ToString(), record);
+					index++;
 				}
 				if (!string.IsNullOrEmpty(table.SortText))
 				{
 					record = table.Name + "=3," + table.SortText;
-					this.AddRecord(category, ProjectFile.LocationKey + num.ToString(), record);
-					num++;
+					this.AddRecord(category, ProjectFile.LocationKey + index.ToString(), record);
+					index++;
 				}
 				// Layout is written only for modes 0 to 4, as "mode-value".
 				if (table.LayoutMode >= 0 && table.LayoutMode <= 4)
@@ -505,45 +505,45 @@ public partial class ProjectFile
 						"-",
 						table.LayoutValue.ToString()
 					});
-					this.AddRecord(category, ProjectFile.LocationKey + num.ToString(), record);
-					num++;
+					this.AddRecord(category, ProjectFile.LocationKey + index.ToString(), record);
+					index++;
 				}
-				string text = table.ToRecord();
-				if (text != null)
+				string tableRecord = table.ToRecord();
+				if (tableRecord != null)
 				{
-					this.AddRecord(category, ProjectFile.LocationKey + num.ToString(), table.Name + "=5," + text);
-					num++;
+					this.AddRecord(category, ProjectFile.LocationKey + index.ToString(), table.Name + "=5," + tableRecord);
+					index++;
 				}
 				record = null;
-				int num2 = 0;
+				int columnCount = 0;
 				// Column names are written in chunks of 10 per record. Example: 23 columns give
 				// three "=6," records holding 10, 10 and 3 names, in dictionary key order.
-				foreach (string text2 in table.ColumnOrder.Keys)
+				foreach (string columnName in table.ColumnOrder.Keys)
 				{
 					if (record == null)
 					{
-						record = text2;
+						record = columnName;
 					}
 					else
 					{
-						record = record + "," + text2;
+						record = record + "," + columnName;
 					}
-					num2++;
-					if (num2 >= 10)
+					columnCount++;
+					if (columnCount >= 10)
 					{
 						record = table.Name + "=6," + record;
-						this.AddRecord(category, ProjectFile.LocationKey + num.ToString(), record);
-						num++;
+						this.AddRecord(category, ProjectFile.LocationKey + index.ToString(), record);
+						index++;
 						record = null;
-						num2 = 0;
+						columnCount = 0;
 					}
 				}
 				// Writes the last chunk when the column count is not a multiple of 10.
 				if (record != null)
 				{
 					record = table.Name + "=6," + record;
-					this.AddRecord(category, ProjectFile.LocationKey + num.ToString(), record);
-					num++;
+					this.AddRecord(category, ProjectFile.LocationKey + index.ToString(), record);
+					index++;
 				}
 			}
 		}
@@ -801,7 +801,7 @@ public partial class ProjectFile
 		try
 		{
 			this.OpenReadWrite();
-			string text = layer.Name + "_props";
+			string tableName = layer.Name + "_props";
 			// Table names are read again here, because this method can be called outside a full
 			// save.
 			this.columnIndexes = this.LoadTableNames();
@@ -810,7 +810,7 @@ public partial class ProjectFile
 				using (SQLiteCommand command = this.databaseConnection.CreateCommand())
 				{
 					command.CommandText = string.Format("Delete from {0} where Name=@name", blobsSection);
-					command.Parameters.Add("@name", DbType.String).Value = text;
+					command.Parameters.Add("@name", DbType.String).Value = tableName;
 					command.ExecuteNonQuery();
 				}
 			}
@@ -818,7 +818,7 @@ public partial class ProjectFile
 			{
 				this.ExecuteSql(this.CreateBlobsTableSql());
 			}
-			this.SaveBlob(text, config.ToBytes());
+			this.SaveBlob(tableName, config.ToBytes());
 		}
 		catch (Exception ex)
 		{
@@ -832,9 +832,9 @@ public partial class ProjectFile
 
 	private void SaveGraphSettings()
 	{
-		string text = this.mainForm.Graph.GetDeriveTool().GetModelSummary();
+		string summary = this.mainForm.Graph.GetDeriveTool().GetModelSummary();
 		string fileName = this.SettingsFileName();
-		this.SaveText(fileName, text);
+		this.SaveText(fileName, summary);
 	}
 
 	/// <summary>
@@ -850,9 +850,9 @@ public partial class ProjectFile
 			}
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
-				using (StreamWriter streamWriter = new StreamWriter(memoryStream))
+				using (StreamWriter writer = new StreamWriter(memoryStream))
 				{
-					this.currentScenario.WriteTo(streamWriter);
+					this.currentScenario.WriteTo(writer);
 				}
 				byte[] data = memoryStream.ToArray();
 				this.SaveBlob(ProjectFile.lastImportKey, data);
@@ -875,8 +875,8 @@ public partial class ProjectFile
 		state.source = null;
 		state.layerNames = this.mainForm.GetLayerNames();
 		state.hasSources = this.PrepareDataSources(ref state);
-		string text = MapFavorite.CreateDefault().SerializeToLines();
-		this.SaveText(ProjectFile.renderingKey, text);
+		string lines = MapFavorite.CreateDefault().SerializeToLines();
+		this.SaveText(ProjectFile.renderingKey, lines);
 		this.WriteDataSources(ref state);
 	}
 
@@ -1028,7 +1028,7 @@ public partial class ProjectFile
 	/// </summary>
 	internal bool[] LoadFeatureFlags()
 	{
-		bool[] array = new bool[4];
+		bool[] options = new bool[4];
 		try
 		{
 			if (File.Exists(this.DatabasePath))
@@ -1038,15 +1038,15 @@ public partial class ProjectFile
 				if (this.columnIndexes.ContainsKey(SettingsSectionKey))
 				{
 					this.LoadSettingsTable();
-					array[0] = AppHelpers.ToBoolOrFalse(this.LookupSetting("Alternative Runoff", "false"));
-					array[1] = AppHelpers.ToBoolOrFalse(this.LookupSetting2("2DModeling", "false"));
-					array[3] = AppHelpers.ToBoolOrFalse(this.LookupSetting3("Flooding Analysis", "false"));
+					options[0] = AppHelpers.ToBoolOrFalse(this.LookupSetting("Alternative Runoff", "false"));
+					options[1] = AppHelpers.ToBoolOrFalse(this.LookupSetting2("2DModeling", "false"));
+					options[3] = AppHelpers.ToBoolOrFalse(this.LookupSetting3("Flooding Analysis", "false"));
 				}
 			}
 			if (File.Exists(this.IniFilePath))
 			{
 				IniFile iniFile = new IniFile(this.IniFilePath);
-				array[2] = AppHelpers.ToBoolOrFalse(iniFile.ReadValue("Erosion", "ErosionOn", "false"));
+				options[2] = AppHelpers.ToBoolOrFalse(iniFile.ReadValue("Erosion", "ErosionOn", "false"));
 			}
 		}
 		catch
@@ -1056,7 +1056,7 @@ public partial class ProjectFile
 		{
 			this.CloseConnection();
 		}
-		return array;
+		return options;
 	}
 
 	internal void LoadProfiles(TBaseProject project)
@@ -1213,11 +1213,11 @@ public partial class ProjectFile
 				sqliteCommand.Parameters.Add("@cate", DbType.Int32).Value = category;
 				sqliteCommand.Parameters.Add("@name", DbType.String).Value = name;
 				SQLiteDataReader sqliteDataReader = sqliteCommand.ExecuteReader();
-				bool flag = sqliteDataReader.Read();
+				bool exists = sqliteDataReader.Read();
 				// The reader is closed before the same command is reused, because a command with
 				// an open reader cannot run another statement.
 				sqliteDataReader.Close();
-				if (flag)
+				if (exists)
 				{
 					sqliteCommand.CommandText = string.Format("UPDATE {0} SET Value = @value WHERE Category = @cate AND Name = @name", SettingsSectionKey);
 					sqliteCommand.Parameters.Clear();

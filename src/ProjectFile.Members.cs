@@ -305,7 +305,7 @@ public partial class ProjectFile
 	/// <summary>
 	/// The report names stored with the settings as Report0, Report1, ..., up to the first gap.
 	/// </summary>
-	internal List<string> method_219()
+	internal List<string> GetStoredReportNames()
 	{
 		List<string> names = new List<string>();
 		string name;
@@ -319,7 +319,7 @@ public partial class ProjectFile
 	/// <summary>
 	/// The value stored in the Reports table for a report section (Name) and key, or defaultValue.
 	/// </summary>
-	internal string method_220(string section, string key, string defaultValue)
+	internal string ReadReportValue(string section, string key, string defaultValue)
 	{
 		try
 		{
@@ -346,7 +346,7 @@ public partial class ProjectFile
 	/// The path of this project's own file of the given format (input, output or report), or an
 	/// empty string for formats the project does not produce.
 	/// </summary>
-	internal string method_255(FileFormat format)
+	internal string GetOwnFilePath(FileFormat format)
 	{
 		switch (format)
 		{
@@ -367,7 +367,7 @@ public partial class ProjectFile
 	/// the given name, to reader as a stream.
 	/// Nothing is read when the project has no database or no such record.
 	/// </summary>
-	internal void method_253(Action<Stream> reader, string name = null)
+	internal void ReadStoredRecord(Action<Stream> reader, string name = null)
 	{
 		try
 		{
@@ -437,24 +437,24 @@ public partial class ProjectFile
 	/// unclaimed, the map window and the parser of extended layer definitions.</summary>
 	internal struct LayerLoadContext2
 	{
-		internal Dictionary<string, string> dictionary_0;
-		internal TGIS_ViewerWnd tgis_ViewerWnd_0;
-		internal ExternalLayerParser gclass158_0;
+		internal Dictionary<string, string> unclaimedGeoPackages;
+		internal TGIS_ViewerWnd viewer;
+		internal ExternalLayerParser layerParser;
 	}
 
 	/// <summary>
 	/// A layer already open in the map needs no loading: its path is no longer a candidate for
 	/// orphaned-layer deletion, and the entry is skipped. No layer means nothing was handled.
 	/// </summary>
-	private static bool smethod_71(TGIS_Layer layer, ref LayerLoadContext2 ext)
+	private static bool ReleaseOpenLayer(TGIS_Layer layer, ref LayerLoadContext2 ext)
 	{
 		if (layer == null)
 		{
 			return false;
 		}
-		if (!string.IsNullOrEmpty(layer.Path) && ext.dictionary_0 != null && ext.dictionary_0.ContainsKey(layer.Path))
+		if (!string.IsNullOrEmpty(layer.Path) && ext.unclaimedGeoPackages != null && ext.unclaimedGeoPackages.ContainsKey(layer.Path))
 		{
-			ext.dictionary_0.Remove(layer.Path);
+			ext.unclaimedGeoPackages.Remove(layer.Path);
 		}
 		return true;
 	}
@@ -463,16 +463,16 @@ public partial class ProjectFile
 	/// layer options from the KML Layers section.</summary>
 	internal class StatusTextProvider
 	{
-		internal IniFile gclass33_0;
+		internal IniFile iniFile;
 
-		internal string method_0(string key, string defaultValue)
+		internal string ReadGeneralValue(string key, string defaultValue)
 		{
-			return gclass33_0.method_5(SectionGeneral, key, defaultValue);
+			return iniFile.method_5(SectionGeneral, key, defaultValue);
 		}
 
-		internal string method_1(string key)
+		internal string ReadKmlLayerValue(string key)
 		{
-			return gclass33_0.method_4(kmlLayersKey, key);
+			return iniFile.method_4(kmlLayersKey, key);
 		}
 	}
 
@@ -677,7 +677,7 @@ public partial class ProjectFile
 	/// SaveLayerWithOverrides stored in "name_User_Fields", one row per object keyed by Name, as the
 	/// layer's primary table. A connection already open is used and left open.
 	/// </summary>
-	internal void method_239(LayerFieldConfig config, TGIS_LayerVector layer)
+	internal void LoadUserFields(LayerFieldConfig config, TGIS_LayerVector layer)
 	{
 		LoadFieldSettings(config, layer.Name);
 		this.ReadDatabaseTable(this.UserFieldsTableName(layer.Name), reader => ((PcswmmVectorLayer)layer).LoadPrimaryTable(reader));
@@ -753,7 +753,7 @@ public partial class ProjectFile
 	internal void ShowDeniedMessage() { mainForm.method_6().method_40(); }
 	// The database counterpart of LoadSettings2: the settings stored in the project database,
 	// once the project's layers are open.
-	private bool method_215()
+	private bool LoadDatabaseSettings()
 	{
 		this.LoadSettings();
 		return true;
@@ -763,7 +763,7 @@ public partial class ProjectFile
 	/// Opens a project of the older file format the way choosing to open it does: its setup, then
 	/// its layers by format version.
 	/// </summary>
-	private bool method_256(ProjectFile project)
+	private bool OpenOlderFormatProject(ProjectFile project)
 	{
 		IniFile iniFile = new IniFile(project.IniFilePath);
 		int version;
@@ -771,7 +771,7 @@ public partial class ProjectFile
 	}
 	internal void SaveSettings(ProjectFile project) { project.SaveScenarios(); }
 	// The derive settings are kept next to the extra layer, as the project load reads them.
-	internal string[] method_237() { return IsValidLayerPath(ExtraLayerPath + ".ini") ? File.ReadAllLines(ExtraLayerPath + ".ini") : null; }
+	internal string[] ReadDeriveSettings() { return IsValidLayerPath(ExtraLayerPath + ".ini") ? File.ReadAllLines(ExtraLayerPath + ".ini") : null; }
 	// The scenarios, whose output files the profile view animates.
 	internal List<ProjectScenario> Files => Scenarios;
 }

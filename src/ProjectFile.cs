@@ -633,15 +633,15 @@ public partial class ProjectFile
 		mainForm = AppContext.MainForm;
 	}
 
-	internal bool TrySetStartDate(string text)
+	internal bool TrySetStartDate(string dateText)
 	{
 		// The year-1000 floor rejects the default(DateTime) that ParseDate returns on bad input,
 		// so an unparseable date never replaces StartingDate.
-		if (ProjectFile.ParseDate(text).Year < 1000)
+		if (ProjectFile.ParseDate(dateText).Year < 1000)
 		{
 			return false;
 		}
-		StartingDate = text;
+		StartingDate = dateText;
 		return true;
 	}
 
@@ -650,24 +650,24 @@ public partial class ProjectFile
 	/// to convert or build a valid date, yields default(DateTime) with year 1, which callers treat
 	/// as "no date" through their year-below-1000 checks.
 	/// </summary>
-	private static DateTime ParseDate(string text)
+	private static DateTime ParseDate(string dateText)
 	{
 		DateTime result = default(DateTime);
 		try
 		{
-			string[] array = text.Split('/');
-			if (array.Length == 3)
+			string[] parts = dateText.Split('/');
+			if (parts.Length == 3)
 			{
-				int month = Convert.ToInt32(array[0]);
-				int day = Convert.ToInt32(array[1]);
-				int num = Convert.ToInt32(array[2]);
+				int month = Convert.ToInt32(parts[0]);
+				int day = Convert.ToInt32(parts[1]);
+				int year = Convert.ToInt32(parts[2]);
 				// A year below 100 is taken as 2000 plus the value, so "3/15/24" gives 2024 and
 				// "3/15/99" gives 2099, never 1999.
-				if (num < 100)
+				if (year < 100)
 				{
-					num += 2000;
+					year += 2000;
 				}
-				result = new DateTime(num, month, day);
+				result = new DateTime(year, month, day);
 			}
 		}
 		catch
@@ -678,25 +678,25 @@ public partial class ProjectFile
 
 	internal static DateTime GetStartDateTime(ProjectFile project)
 	{
-		DateTime dateTime = ((project != null) ? ProjectFile.ParseDate(project.StartingDate) : default(DateTime));
+		DateTime start = ((project != null) ? ProjectFile.ParseDate(project.StartingDate) : default(DateTime));
 		// A missing or unparseable StartingDate falls back to today's date at midnight, so the
 		// time offset below is still applied to a real day.
-		if (dateTime.Year < 1000)
+		if (start.Year < 1000)
 		{
-			dateTime = DateTime.Now;
-			dateTime = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day);
+			start = DateTime.Now;
+			start = new DateTime(start.Year, start.Month, start.Day);
 		}
 		if (project != null)
 		{
-			double num = ProjectFile.ParseDurationHours(project.StartingTime);
+			double hours = ProjectFile.ParseDurationHours(project.StartingTime);
 			// Only a positive offset is added; a ParseDurationHours result of -1 for unreadable
 			// text, or zero, leaves the date at midnight.
-			if (num > 0.0)
+			if (hours > 0.0)
 			{
-				dateTime = dateTime.AddHours(num);
+				start = start.AddHours(hours);
 			}
 		}
-		return dateTime;
+		return start;
 	}
 
 	/// <summary>
@@ -729,80 +729,80 @@ public partial class ProjectFile
 	/// the first three colon parts are read, as hours, minutes and seconds; any further parts are
 	/// ignored.
 	/// </summary>
-	private static double ParseTimeOfDay(string text, string unit)
+	private static double ParseTimeOfDay(string timeText, string unit)
 	{
-		double[] array = new double[3];
-		string[] array2 = text.Split(':');
-		int num = Math.Min(array2.Length, array.Length);
-		for (int i = 0; i < num; i++)
+		double[] values = new double[3];
+		string[] parts = timeText.Split(':');
+		int count = Math.Min(parts.Length, values.Length);
+		for (int i = 0; i < count; i++)
 		{
-			if (!AppHelpers.TryParseDouble(array2[i], out var result))
+			if (!AppHelpers.TryParseDouble(parts[i], out var result))
 			{
 				return -1.0;
 			}
-			array[i] = result;
+			values[i] = result;
 		}
 		// A lone number takes a duration unit matched on its first three letters, so "SECONDS",
 		// "min" and "Days" all work; 90 with "SEC" gives 0.025 hours, 2 with "DAY" gives 48.
-		if (num == 1)
+		if (count == 1)
 		{
 			if (string.IsNullOrEmpty(unit))
 			{
-				return array[0];
+				return values[0];
 			}
 			if (unit.StartsWith("SEC", StringComparison.InvariantCultureIgnoreCase))
 			{
-				return array[0] / 3600.0;
+				return values[0] / 3600.0;
 			}
 			if (unit.StartsWith("MIN", StringComparison.InvariantCultureIgnoreCase))
 			{
-				return array[0] / 60.0;
+				return values[0] / 60.0;
 			}
 			if (unit.StartsWith("HOU", StringComparison.InvariantCultureIgnoreCase))
 			{
-				return array[0];
+				return values[0];
 			}
 			if (unit.StartsWith("DAY", StringComparison.InvariantCultureIgnoreCase))
 			{
-				return array[0] * 24.0;
+				return values[0] * 24.0;
 			}
 		}
-		if (num > 1)
+		if (count > 1)
 		{
 			// Folds h:m:s into decimal hours, for example 1:30:36 gives 1 + 0.5 + 0.01 = 1.51.
-			array[0] = array[0] + array[1] / 60.0 + array[2] / 3600.0;
+			values[0] = values[0] + values[1] / 60.0 + values[2] / 3600.0;
 		}
 		if (string.IsNullOrEmpty(unit))
 		{
-			return array[0];
+			return values[0];
 		}
 		// On a 12-hour clock 12 AM is midnight, so 12:15 AM becomes 0.25; hours of 13 or more are
 		// rejected.
 		if (AppHelpers.EqualsIgnoreCaseTrimmed(unit, "AM"))
 		{
-			if (array[0] >= 13.0)
+			if (values[0] >= 13.0)
 			{
 				return -1.0;
 			}
-			if (array[0] >= 12.0)
+			if (values[0] >= 12.0)
 			{
-				return array[0] - 12.0;
+				return values[0] - 12.0;
 			}
-			return array[0];
+			return values[0];
 		}
 		// 12 PM stays noon and other hours gain 12, so 1:00 PM gives 13; hours of 13 or more are
 		// rejected.
 		if (AppHelpers.EqualsIgnoreCaseTrimmed(unit, "PM"))
 		{
-			if (array[0] >= 13.0)
+			if (values[0] >= 13.0)
 			{
 				return -1.0;
 			}
-			if (array[0] >= 12.0)
+			if (values[0] >= 12.0)
 			{
-				return array[0];
+				return values[0];
 			}
-			return array[0] + 12.0;
+			return values[0] + 12.0;
 		}
 		// A lone number with an unrecognised unit also ends up here and returns -1.
 		return -1.0;
@@ -944,19 +944,19 @@ public partial class ProjectFile
 				// first free name of the form path + "1.tmp", then "2.tmp" and so on.
 				if (File.Exists(path))
 				{
-					int num = 1;
-					string text;
+					int suffix = 1;
+					string backupPath;
 					do
 					{
-						text = num + ".tmp";
-						text = path + text;
-						num++;
+						backupPath = suffix + ".tmp";
+						backupPath = path + backupPath;
+						suffix++;
 					}
-					while (File.Exists(text));
-					File.Move(path, text);
+					while (File.Exists(backupPath));
+					File.Move(path, backupPath);
 					if (showMessages)
 					{
-						FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2552"), path, text), MessageBoxIcon.Asterisk);
+						FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("2552"), path, backupPath), MessageBoxIcon.Asterisk);
 					}
 				}
 				Directory.CreateDirectory(path);
@@ -991,17 +991,17 @@ public partial class ProjectFile
 	{
 		try
 		{
-			StreamWriter streamWriter = new StreamWriter(IniFilePath, append: false, AppHelpers.DefaultEncoding());
+			StreamWriter writer = new StreamWriter(IniFilePath, append: false, AppHelpers.DefaultEncoding());
 			if (mainForm.IsEpanetEngine())
 			{
-				streamWriter.WriteLine("#EPANET project file");
+				writer.WriteLine("#EPANET project file");
 			}
 			else
 			{
-				streamWriter.WriteLine(Localizer2.GetLocalizedString("2553"));
+				writer.WriteLine(Localizer2.GetLocalizedString("2553"));
 			}
-			streamWriter.WriteLine(Localizer2.GetLocalizedString("2554"));
-			streamWriter.Close();
+			writer.WriteLine(Localizer2.GetLocalizedString("2554"));
+			writer.Close();
 			// With KeepTempFiles set, only the minimal project is written, and panel state,
 			// scenarios and the .ini result flags are left untouched.
 			if (KeepTempFiles)
@@ -1164,10 +1164,10 @@ public partial class ProjectFile
 
 	private void WriteEmptyProject()
 	{
-		StreamWriter streamWriter = new StreamWriter(IniFilePath, append: false, AppHelpers.DefaultEncoding());
-		streamWriter.WriteLine(Localizer2.GetLocalizedString("2553"));
-		streamWriter.WriteLine(Localizer2.GetLocalizedString("2554"));
-		streamWriter.Close();
+		StreamWriter writer = new StreamWriter(IniFilePath, append: false, AppHelpers.DefaultEncoding());
+		writer.WriteLine(Localizer2.GetLocalizedString("2553"));
+		writer.WriteLine(Localizer2.GetLocalizedString("2554"));
+		writer.Close();
 		IniFile iniFile = new IniFile(IniFilePath);
 		if (!string.IsNullOrEmpty(OutputFilePath) && File.Exists(OutputFilePath))
 		{
@@ -1187,12 +1187,12 @@ public partial class ProjectFile
 	/// Zero, negative or unparseable text is ignored, since a non-positive OLE date serial is taken
 	/// as unset.
 	/// </summary>
-	private void ReadLastImportDate(string text)
+	private void ReadLastImportDate(string value)
 	{
-		double num = AppHelpers.ParseDoubleOrZero(text);
-		if (num > 0.0)
+		double oaDate = AppHelpers.ParseDoubleOrZero(value);
+		if (oaDate > 0.0)
 		{
-			SetTimestamp(DateTime.FromOADate(num));
+			SetTimestamp(DateTime.FromOADate(oaDate));
 		}
 	}
 
@@ -1232,8 +1232,8 @@ public partial class ProjectFile
 			if (File.Exists(path))
 			{
 				using FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
-				using StreamReader streamReader = new StreamReader(stream, AppHelpers.DefaultEncoding());
-				if (streamReader.ReadLine() == "#EPANET project file")
+				using StreamReader reader = new StreamReader(stream, AppHelpers.DefaultEncoding());
+				if (reader.ReadLine() == "#EPANET project file")
 				{
 					result = true;
 				}
@@ -1281,7 +1281,7 @@ public partial class ProjectFile
 		try
 		{
 			((Control)formMain.tgis_ViewerWnd_0).Enabled = false;
-			StringBuilder stringBuilder = new StringBuilder();
+			StringBuilder log = new StringBuilder();
 			formMain.SetProgressBar(Localizer2.GetLocalizedString("1894"), formMain.tgis_ViewerWnd_0.Items.Count);
 			for (int i = 0; i < formMain.tgis_ViewerWnd_0.Items.Count; i++)
 			{
@@ -1290,7 +1290,7 @@ public partial class ProjectFile
 				{
 					if (exportData)
 					{
-						ProjectFile.ExportLayerData(formMain, layer, stringBuilder);
+						ProjectFile.ExportLayerData(formMain, layer, log);
 					}
 					state.iniFile.method_3("Layers", "layer" + i.ToString(), ProjectFile.GetLayerIdentifier(layer));
 				}
@@ -1305,9 +1305,9 @@ public partial class ProjectFile
 			}
 			// Layer export failures are collected and logged once at the end rather than stopping
 			// the loop.
-			if (stringBuilder.Length > 0)
+			if (log.Length > 0)
 			{
-				formMain.WriteLogMessage(stringBuilder.ToString(), Localizer2.GetLocalizedString("2555"));
+				formMain.WriteLogMessage(log.ToString(), Localizer2.GetLocalizedString("2555"));
 			}
 		}
 		finally

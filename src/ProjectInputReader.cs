@@ -392,12 +392,12 @@ public class ProjectInputReader : InpReaderBase
             }
             else
             {
-                int num = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_90, 3);
+                int num = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.HydrographMonths, 3);
                 if (num < 0)
                 {
                     return this.AddError(2, this.lineFields[1]);
                 }
-                int responseIndex = AppHelpers.FindPrefixIndex(this.lineFields[2], FieldCatalog.string_28, 3);
+                int responseIndex = AppHelpers.FindPrefixIndex(this.lineFields[2], FieldCatalog.HydrographResponses, 3);
                 // Without a recognized response keyword, the line is read as holding all three
                 // responses for the month.
                 if (responseIndex < 0)
@@ -435,7 +435,7 @@ public class ProjectInputReader : InpReaderBase
         }
         else
         {
-            int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[0], FieldCatalog.string_70, 10);
+            int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[0], FieldCatalog.TemperatureKeywords, 10);
             if (keywordIndex < 0)
             {
                 errorCode = this.AddError(2, this.lineFields[0]);
@@ -460,7 +460,7 @@ public class ProjectInputReader : InpReaderBase
                             }
                             if (this.lineFieldCount >= 4)
                             {
-                                this.Project().Climatology.TempUnitsType = AppHelpers.FindPrefixIndex(this.lineFields[3], FieldCatalog.string_71, 3);
+                                this.Project().Climatology.TempUnitsType = AppHelpers.FindPrefixIndex(this.lineFields[3], FieldCatalog.TemperatureUnitKeywords, 3);
                                 break;
                             }
                             break;
@@ -538,7 +538,7 @@ public class ProjectInputReader : InpReaderBase
     private int ParseEvaporation()
     {
         int errorCode = 0;
-        int evapType = AppHelpers.FindPrefixIndex(this.lineFields[0], FieldCatalog.string_72, 4);
+        int evapType = AppHelpers.FindPrefixIndex(this.lineFields[0], FieldCatalog.EvaporationKeywords, 4);
         if (evapType < 0)
         {
             errorCode = this.AddError(2, this.lineFields[0]);
@@ -703,10 +703,10 @@ public class ProjectInputReader : InpReaderBase
         // The last field is tried as the model keyword; if it does not match, the project's
         // default infiltration model is used.
         int lastField = this.lineFieldCount - 1;
-        int modelIndex = AppHelpers.FindPrefixIndex(this.lineFields[lastField], FieldCatalog.string_68, 10);
+        int modelIndex = AppHelpers.FindPrefixIndex(this.lineFields[lastField], FieldCatalog.InfiltrationModelKeywords, 10);
         if (modelIndex >= 0)
         {
-            subcatch.InfilModel = FieldCatalog.string_68[modelIndex];
+            subcatch.InfilModel = FieldCatalog.InfiltrationModelKeywords[modelIndex];
         }
         else
         {
@@ -852,7 +852,7 @@ public class ProjectInputReader : InpReaderBase
         }
         else
         {
-            int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_73, 7);
+            int keywordIndex = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.SnowPackSurfaceKeywords, 7);
             if (keywordIndex < 0)
             {
                 errorCode = this.AddError(2, this.lineFields[1]);
@@ -1011,7 +1011,7 @@ public class ProjectInputReader : InpReaderBase
         this.Project().method_9(tnode);
         tnode.Data[7] = this.lineFields[1];
         // An unrecognized outfall type falls back to the first type.
-        int outfallType = AppHelpers.FindPrefixIndex(this.lineFields[2], FieldCatalog.string_86, 4);
+        int outfallType = AppHelpers.FindPrefixIndex(this.lineFields[2], FieldCatalog.OutfallTypeKeywords, 4);
         if (outfallType < 0)
         {
             outfallType = 0;
@@ -1050,7 +1050,7 @@ public class ProjectInputReader : InpReaderBase
             tnode.Data[9] = this.lineFields[num];
         }
         // The type is stored as its catalog spelling, not as written in the file.
-        tnode.Data[10] = FieldCatalog.string_86[outfallType];
+        tnode.Data[10] = FieldCatalog.OutfallTypeKeywords[outfallType];
         tnode.Data[3] = this.lineComment;
         try
         {
@@ -1106,7 +1106,7 @@ public class ProjectInputReader : InpReaderBase
         // The shape keyword decides how many fields follow. num ends at 6 for the one-field shape
         // and at 8 for the others, where the optional fields start. An unrecognized shape leaves
         // num at 6.
-        int shapeIndex = SwmmInputWriter.IndexOfOption(FieldCatalog.string_40, this.lineFields[4]);
+        int shapeIndex = SwmmInputWriter.IndexOfOption(FieldCatalog.StorageShapeValues, this.lineFields[4]);
         if (shapeIndex == 1)
         {
             tnode.Data[18] = this.lineFields[5];
@@ -1305,7 +1305,7 @@ public class ProjectInputReader : InpReaderBase
         int result = this.AddLink(9, tlink);
         int num;
         // An optional keyword in field 3 shifts the remaining pump fields one place to the right.
-        if (AppHelpers.FindPrefixIndex(this.lineFields[3], FieldCatalog.string_79, 5) >= 0)
+        if (AppHelpers.FindPrefixIndex(this.lineFields[3], FieldCatalog.PumpTypeKeywords, 5) >= 0)
         {
             num = 4;
         }
@@ -2180,7 +2180,7 @@ public class ProjectInputReader : InpReaderBase
                 this.AddError(13, id);
             }
             // An invalid pattern type is reported after the pattern has already been added.
-            int patternType = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_82, 7);
+            int patternType = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.PatternTypeKeywords, 7);
             if (patternType < 0)
             {
                 return this.AddError(2, this.lineFields[1]);
@@ -2274,9 +2274,9 @@ public class ProjectInputReader : InpReaderBase
             if (baseCurve == null)
             {
                 int curveType = -1;
-                for (int i = 0; i < FieldCatalog.string_88.Length; i++)
+                for (int i = 0; i < FieldCatalog.CurveTypeNames.Length; i++)
                 {
-                    if (this.SameKeyword(this.lineFields[1], FieldCatalog.string_88[i]))
+                    if (this.SameKeyword(this.lineFields[1], FieldCatalog.CurveTypeNames[i]))
                     {
                         curveType = i;
                         break;
@@ -2655,7 +2655,7 @@ public class ProjectInputReader : InpReaderBase
         {
             return 0;
         }
-        int optionIndex = AppHelpers.FindPrefixIndex(text, FieldCatalog.string_102, 17);
+        int optionIndex = AppHelpers.FindPrefixIndex(text, FieldCatalog.OptionKeywordList, 17);
         // Seeing option 42 switches the reader to the newer layout for storage lines that follow
         // it.
         if (optionIndex == 42)
@@ -2677,13 +2677,13 @@ public class ProjectInputReader : InpReaderBase
                 if (AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[1], "NONE"))
                 {
                     this.Project().Options.Data[32] = "YES";
-                    this.Project().Options.Data[optionIndex] = FieldCatalog.string_74[1];
+                    this.Project().Options.Data[optionIndex] = FieldCatalog.RoutingModelKeywords[1];
                     return result;
                 }
-                index = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_76, 3);
+                index = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.OldRoutingModelKeywords, 3);
                 if (index >= 0)
                 {
-                    this.lineFields[1] = FieldCatalog.string_74[index];
+                    this.lineFields[1] = FieldCatalog.RoutingModelKeywords[index];
                 }
                 break;
             case 3:
@@ -2860,14 +2860,14 @@ public class ProjectInputReader : InpReaderBase
                 }
                 break;
             case 41:
-                index = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.string_92, 4);
+                index = AppHelpers.FindPrefixIndex(this.lineFields[1], FieldCatalog.SurchargeMethodKeywords, 4);
                 if (index < 0)
                 {
                     result = this.AddError(2, this.lineFields[1]);
                 }
                 else
                 {
-                    this.lineFields[1] = FieldCatalog.string_92[index];
+                    this.lineFields[1] = FieldCatalog.SurchargeMethodKeywords[index];
                 }
                 break;
             case 12:
@@ -3037,7 +3037,7 @@ public class ProjectInputReader : InpReaderBase
         int errorCode = 0;
         double[] corners = new double[4];
         string a = this.lineFields[0];
-        int keywordIndex = AppHelpers.FindPrefixIndex(a, FieldCatalog.string_83, 4);
+        int keywordIndex = AppHelpers.FindPrefixIndex(a, FieldCatalog.MapKeywords, 4);
         switch (keywordIndex)
         {
             case 0:
@@ -3077,7 +3077,7 @@ public class ProjectInputReader : InpReaderBase
                     if (hasUnits)
                     {
                         // Units are matched on the first letter only.
-                        int unitIndex = AppHelpers.FindPrefixIndex(this.lineFields[1].Substring(0, 1), FieldCatalog.string_54, 1);
+                        int unitIndex = AppHelpers.FindPrefixIndex(this.lineFields[1].Substring(0, 1), FieldCatalog.MapUnitKeywords, 1);
                         bool unknownUnit = unitIndex < 0;
                         if (unknownUnit)
                         {
@@ -3085,7 +3085,7 @@ public class ProjectInputReader : InpReaderBase
                         }
                         else
                         {
-                            this.Project().MapDimension.method_0((FieldCatalog.MapUnitKind)unitIndex);
+                            this.Project().MapDimension.SetMapUnits((FieldCatalog.MapUnitKind)unitIndex);
                         }
                     }
                     break;
@@ -3507,7 +3507,7 @@ public class ProjectInputReader : InpReaderBase
                     }
                     else
                     {
-                        bool flag8 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.string_106[0]) && this.lineFieldCount > 2;
+                        bool flag8 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.SubcatchAdjustmentKeywords[0]) && this.lineFieldCount > 2;
                         if (flag8)
                         {
                             TSubcatch vobject = this.Project().FindSubcatch(this.lineFields[1]);
@@ -3522,7 +3522,7 @@ public class ProjectInputReader : InpReaderBase
                         }
                         else
                         {
-                            bool flag9 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.string_106[1]) && this.lineFieldCount > 2;
+                            bool flag9 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.SubcatchAdjustmentKeywords[1]) && this.lineFieldCount > 2;
                             if (flag9)
                             {
                                 TSubcatch vobject = this.Project().FindSubcatch(this.lineFields[1]);
@@ -3537,7 +3537,7 @@ public class ProjectInputReader : InpReaderBase
                             }
                             else
                             {
-                                bool flag10 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.string_106[2]) && this.lineFieldCount > 2;
+                                bool flag10 = AppHelpers.EqualsIgnoreCaseTrimmed(this.lineFields[0], FieldCatalog.SubcatchAdjustmentKeywords[2]) && this.lineFieldCount > 2;
                                 if (flag10)
                                 {
                                     TSubcatch vobject = this.Project().FindSubcatch(this.lineFields[1]);
@@ -3743,7 +3743,7 @@ public class ProjectInputReader : InpReaderBase
         finally
         {
             // This runs in the finally block, so it also runs after a read error.
-            FormTransect.smethod_18(this.Project());
+            FormTransect.UpdateTransectDepths(this.Project());
             AppHelpers.ResetCursor();
             // Collected messages are shown only if reading began, the load was not cancelled, and
             // there is something to show.
@@ -3759,7 +3759,7 @@ public class ProjectInputReader : InpReaderBase
         // Option 27 gets the first catalog value when the file left it unset.
         if (this.Project().Options.Data[27] == null)
         {
-            this.Project().Options.Data[27] = FieldCatalog.string_104[0];
+            this.Project().Options.Data[27] = FieldCatalog.LinkOffsetKeywords[0];
         }
         if (this.formMain != null)
         {

@@ -52,7 +52,7 @@ public partial class ProjectLayerSync
 		int num = 0;
 		while (num < this.FieldDefinitions.Length)
 		{
-			if (this.FieldDefinitions[num] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[num].string_0, objectName))
+			if (this.FieldDefinitions[num] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[num].CaptionText, objectName))
 			{
 				break;
 			}
@@ -63,7 +63,7 @@ public partial class ProjectLayerSync
 		{
 			return false;
 		}
-		string name = this.FieldDefinitions[num].method_7();
+		string name = this.FieldDefinitions[num].GetLayerFieldName();
 		// A failed DeleteField is ignored, so the definition is still removed even if the layer
 		// field stays.
 		try
@@ -82,7 +82,7 @@ public partial class ProjectLayerSync
 			num = 0;
 			while (num < this.LidDrainDefinitions.Length)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(this.LidDrainDefinitions[num].string_3, objectName))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(this.LidDrainDefinitions[num].ModelObjectName, objectName))
 				{
 					break;
 				}
@@ -94,7 +94,7 @@ public partial class ProjectLayerSync
 			{
 				return false;
 			}
-			name = this.LidDrainDefinitions[num].method_7();
+			name = this.LidDrainDefinitions[num].GetLayerFieldName();
 			try
 			{
 				tgis_LayerVector.DeleteField(name);
@@ -236,7 +236,7 @@ public partial class ProjectLayerSync
 		int num = 0;
 		while (num < this.FieldDefinitions.Length)
 		{
-			if (this.FieldDefinitions[num] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[num].string_0, oldName) && this.FieldDefinitions[num].string_1.StartsWith(prefix))
+			if (this.FieldDefinitions[num] != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.FieldDefinitions[num].CaptionText, oldName) && this.FieldDefinitions[num].ShortName.StartsWith(prefix))
 			{
 				break;
 			}
@@ -247,7 +247,7 @@ public partial class ProjectLayerSync
 			this.EnsureLayerField(prefix, newName);
 			return;
 		}
-		string fieldName = this.FieldDefinitions[num].method_7();
+		string fieldName = this.FieldDefinitions[num].GetLayerFieldName();
 		num = tgis_LayerVector.FindFieldInternal(fieldName);
 		// When the old field is not on the layer, the new field is created with a width of 20 and
 		// 5 decimals.
@@ -294,7 +294,7 @@ public partial class ProjectLayerSync
 				int i = 0;
 				while (i < this.LidDrainDefinitions.Length)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.LidDrainDefinitions[i].string_3))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.LidDrainDefinitions[i].ModelObjectName))
 					{
 						break;
 					}
@@ -303,19 +303,19 @@ public partial class ProjectLayerSync
 				if (i < this.LidDrainDefinitions.Length)
 				{
 					definition = this.LidDrainDefinitions[i];
-					definition.string_3 = newName;
-					definition.string_0 = Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing() + newName;
+					definition.ModelObjectName = newName;
+					definition.CaptionText = Localizer2.GetLocalizedString("4735") + AppConstants.WordSpacing() + newName;
 					// Any sanitized name longer than 3 characters has something after the prefix.
 					// A name that is only the prefix gets an empty long field name.
 					if (text2 != null && text2.Length > 3)
 					{
-						definition.string_2 = ProjectLayerSync.LidDrainPrefix + text2.Substring(ProjectLayerSync.InletPrefix.Length);
+						definition.LongFieldName = ProjectLayerSync.LidDrainPrefix + text2.Substring(ProjectLayerSync.InletPrefix.Length);
 					}
 					else
 					{
-						definition.string_2 = string.Empty;
+						definition.LongFieldName = string.Empty;
 					}
-					definition.string_1 = text4;
+					definition.ShortName = text4;
 					this.LidFieldNames[i] = string.Format(ProjectLayerSync.lidFieldNameFormat, newName);
 					this.LidFieldLabels[i] = string.Format(ProjectLayerSync.lidFieldLabelFormat, newName);
 				}
@@ -334,7 +334,7 @@ public partial class ProjectLayerSync
 				num = 0;
 				while (num < this.LidButtonDefinitions.Length)
 				{
-					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.LidButtonDefinitions[num].string_3))
+					if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.LidButtonDefinitions[num].ModelObjectName))
 					{
 						break;
 					}
@@ -343,17 +343,17 @@ public partial class ProjectLayerSync
 				if (num < this.LidButtonDefinitions.Length)
 				{
 					definition = this.LidButtonDefinitions[num];
-					definition.string_3 = newName;
-					definition.string_0 = newName + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("347");
+					definition.ModelObjectName = newName;
+					definition.CaptionText = newName + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("347");
 					if (text2 != null && text2.Length > 3)
 					{
-						definition.string_2 = ProjectLayerSync.LidDrainPrefix + text2.Substring(ProjectLayerSync.InletPrefix.Length);
+						definition.LongFieldName = ProjectLayerSync.LidDrainPrefix + text2.Substring(ProjectLayerSync.InletPrefix.Length);
 					}
 					else
 					{
-						definition.string_2 = string.Empty;
+						definition.LongFieldName = string.Empty;
 					}
-					definition.string_1 = name;
+					definition.ShortName = name;
 				}
 			}
 		}
@@ -366,7 +366,7 @@ public partial class ProjectLayerSync
 		num = 0;
 		while (num < this.FieldDefinitions.Length)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.FieldDefinitions[num].string_0) && this.FieldDefinitions[num].string_1.StartsWith(prefix))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.FieldDefinitions[num].CaptionText) && this.FieldDefinitions[num].ShortName.StartsWith(prefix))
 			{
 				break;
 			}
@@ -375,19 +375,19 @@ public partial class ProjectLayerSync
 		if (num < this.FieldDefinitions.Length)
 		{
 			FieldCatalog.FieldDefinition definition2 = this.FieldDefinitions[num];
-			definition2.string_0 = newName;
-			definition2.string_2 = text2;
-			definition2.string_1 = text3;
+			definition2.CaptionText = newName;
+			definition2.LongFieldName = text2;
+			definition2.ShortName = text3;
 			// FieldDefinition appears to be a reference type, so this write stores the same object
 			// that was just changed.
 			this.FieldDefinitions.SetValue(definition2, num);
 			if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.InletPrefix))
 			{
-				definition2.method_9(string.Format(FieldCatalog.smethod_11(), newName));
+				definition2.WithDescriptionText(string.Format(FieldCatalog.GetInitialBuildupDescriptionFormat(), newName));
 			}
 			else if (AppHelpers.EqualsIgnoreCaseTrimmed(prefix, ProjectLayerSync.LidUsagePrefix))
 			{
-				definition2.method_9(string.Format(FieldCatalog.smethod_9(), newName));
+				definition2.WithDescriptionText(string.Format(FieldCatalog.GetLandUseDescriptionFormat(), newName));
 			}
 		}
 		this.formMain.RefreshStableView();
@@ -498,21 +498,21 @@ public partial class ProjectLayerSync
 		int num;
 		if (tproject == null)
 		{
-			this.FieldDefinitions = FieldCatalog.smethod_30();
-			this.FieldStates = FieldCatalog.string_32;
+			this.FieldDefinitions = FieldCatalog.GetSubcatchmentFields();
+			this.FieldStates = FieldCatalog.SubcatchmentDefaults;
 			return;
 		}
-		num = FieldCatalog.smethod_30().Length;
+		num = FieldCatalog.GetSubcatchmentFields().Length;
 		// The size is fixed before the loops run. If the 254 cap stops them early, the trailing
 		// slots stay null, which is why lookups check entries for null.
 		num = num + tproject.Lists[27].Count + tproject.Lists[26].Count;
 		this.FieldDefinitions = new FieldCatalog.FieldDefinition[num];
 		this.FieldStates = new string[num];
 		int i;
-		for (i = 0; i < FieldCatalog.smethod_30().Length; i++)
+		for (i = 0; i < FieldCatalog.GetSubcatchmentFields().Length; i++)
 		{
-			this.FieldDefinitions[i] = FieldCatalog.smethod_30()[i];
-			this.FieldStates[i] = FieldCatalog.string_32[i];
+			this.FieldDefinitions[i] = FieldCatalog.GetSubcatchmentFields()[i];
+			this.FieldStates[i] = FieldCatalog.SubcatchmentDefaults[i];
 		}
 		if (tproject.Lists[26].Count > 0)
 		{
@@ -543,7 +543,7 @@ public partial class ProjectLayerSync
 			{
 				// Under the bool_0 setting, or when the long name is empty, the 10-character short
 				// key is used as the field name.
-				if (!FieldCatalog.FieldDefinition.bool_0 && !string.IsNullOrEmpty(name))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name))
 				{
 					ProjectLayerSync.EnsureField(tgis_LayerVector, name, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
 					dictionary.Add(name, 0);
@@ -555,8 +555,8 @@ public partial class ProjectLayerSync
 				}
 			}
 			this.FieldDefinitions[i] = new FieldCatalog.FieldDefinition(current_L, value, name, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float);
-			this.FieldDefinitions[i].method_9(string.Format(FieldCatalog.smethod_9(), current_L));
-			this.FieldDefinitions[i].string_3 = current_L;
+			this.FieldDefinitions[i].WithDescriptionText(string.Format(FieldCatalog.GetLandUseDescriptionFormat(), current_L));
+			this.FieldDefinitions[i].ModelObjectName = current_L;
 			this.FieldStates[i] = "0";
 			i++;
 			// The cap is 254 definitions in total, base catalog included. The user is told and the
@@ -579,7 +579,7 @@ public partial class ProjectLayerSync
 			string value2 = ProjectLayerSync.BuildShortFieldKey(ProjectLayerSync.InletPrefix, current_Z);
 			if (!dictionary.ContainsKey(name2) && !dictionary.ContainsKey(value2) && tgis_LayerVector != null)
 			{
-				if (!FieldCatalog.FieldDefinition.bool_0 && !string.IsNullOrEmpty(name2))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name2))
 				{
 					ProjectLayerSync.EnsureField(tgis_LayerVector, name2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
 					dictionary.Add(name2, 0);
@@ -591,8 +591,8 @@ public partial class ProjectLayerSync
 				}
 			}
 			this.FieldStates[i] = "0";
-			this.FieldDefinitions[i] = new FieldCatalog.FieldDefinition(current_Z, value2, name2, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).method_12(FieldCatalog.smethod_12(), FieldCatalog.smethod_13()).method_9(string.Format(FieldCatalog.smethod_11(), current_Z));
-			this.FieldDefinitions[i].string_3 = current_Z;
+			this.FieldDefinitions[i] = new FieldCatalog.FieldDefinition(current_Z, value2, name2, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float).WithUnitSuffixes(FieldCatalog.GetBuildupUnitsUS(), FieldCatalog.GetBuildupUnitsSI()).WithDescriptionText(string.Format(FieldCatalog.GetInitialBuildupDescriptionFormat(), current_Z));
+			this.FieldDefinitions[i].ModelObjectName = current_Z;
 			i++;
 			// This derives the LD_ drain key from the IB_ key, for example "IB_Biorete" becomes
 			// "LD_Biorete". The TE_ button key is derived from that in turn.
@@ -610,22 +610,22 @@ public partial class ProjectLayerSync
 			}
 			this.LidButtonDefinitions[num2] = new FieldCatalog.FieldDefinition(current_Z + str2, name3, name4, FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String, 255)
 			{
-				string_3 = current_Z
+				ModelObjectName = current_Z
 			};
 			this.LidDrainDefinitions[num2] = new FieldCatalog.FieldDefinition(str + current_Z, value2, name2, FieldCatalog.TEditStyle.esEdit, TatukGIS.NDK.TGIS_FieldType.Float)
 			{
-				string_3 = current_Z
+				ModelObjectName = current_Z
 			};
 			// Index num2 counts only list 26 entries, so these arrays stay aligned with
 			// LidDrainDefinitions rather than with FieldDefinitions.
 			this.LidFieldNames[num2] = string.Format(ProjectLayerSync.lidFieldNameFormat, current_Z);
 			this.LidFieldLabels[num2] = string.Format(ProjectLayerSync.lidFieldLabelFormat, current_Z);
-			this.LidFieldDefaults[num2, 0] = FieldCatalog.smethod_14();
-			this.LidFieldDefaults[num2, 1] = FieldCatalog.smethod_15();
+			this.LidFieldDefaults[num2, 0] = FieldCatalog.GetLidDrainUnitsUS();
+			this.LidFieldDefaults[num2, 1] = FieldCatalog.GetLidDrainUnitsSI();
 			num2++;
 			if (!dictionary.ContainsKey(name2) && !dictionary.ContainsKey(value2) && tgis_LayerVector != null)
 			{
-				if (!FieldCatalog.FieldDefinition.bool_0 && !string.IsNullOrEmpty(name2))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name2))
 				{
 					ProjectLayerSync.EnsureField(tgis_LayerVector, name2, TatukGIS.NDK.TGIS_FieldType.Float, 32, 5);
 					dictionary.Add(name2, 0);
@@ -640,7 +640,7 @@ public partial class ProjectLayerSync
 			// there separately.
 			if (tgis_LayerVector2 != null)
 			{
-				if (!FieldCatalog.FieldDefinition.bool_0 && !string.IsNullOrEmpty(name2))
+				if (!FieldCatalog.FieldDefinition.UseShortNames && !string.IsNullOrEmpty(name2))
 				{
 					if (tgis_LayerVector2.FindFieldInternal(name2) < 0)
 					{
@@ -1114,7 +1114,7 @@ public partial class ProjectLayerSync
 		{
 			Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
 			Dictionary<string, string> dictionary2 = null;
-			FieldCatalog.smethod_82(shape.Layer, ref dictionary2);
+			FieldCatalog.GetReadOnlyFieldNames(shape.Layer, ref dictionary2);
 			foreach (KeyValuePair<string, string> keyValuePair in dictionary2)
 			{
 				dictionary.Add(keyValuePair.Value, keyValuePair.Key);
@@ -1150,7 +1150,7 @@ public partial class ProjectLayerSync
 	internal void ShowRaingageForm(string selectedId)
 	{
 		FormRaingage formRaingage = new FormRaingage(this.formMain, false);
-		formRaingage.string_11 = selectedId;
+		formRaingage.SelectedGageId = selectedId;
 		formRaingage.ShowDialog();
 		formRaingage.Dispose();
 	}
@@ -1190,7 +1190,7 @@ public partial class ProjectLayerSync
 	internal void ShowTransectForm(string selectedId)
 	{
 		FormTransect formTransect = new FormTransect(this.formMain, false, null, null);
-		formTransect.string_9 = selectedId;
+		formTransect.SelectedTransectId = selectedId;
 		formTransect.ShowDialog();
 		formTransect.Dispose();
 	}
@@ -1366,7 +1366,7 @@ public partial class ProjectLayerSync
 			int i = 0;
 			while (i < definitions.Length)
 			{
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(definitions[i].method_7(), fieldName))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(definitions[i].GetLayerFieldName(), fieldName))
 				{
 					index = i;
 					return true;
@@ -1374,7 +1374,7 @@ public partial class ProjectLayerSync
 				i++;
 			}
 		}
-		if (definitions == AppContext.MainForm.gclass27_0.FieldDefinitions && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.gclass38_1.string_1))
+		if (definitions == AppContext.MainForm.gclass27_0.FieldDefinitions && AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.InfiltrationModelField.ShortName))
 		{
 			index = 999;
 			return true;
@@ -1395,35 +1395,35 @@ public partial class ProjectLayerSync
 			result = AppContext.MainForm?.gclass27_0?.FieldDefinitions;
 			if (result == null)
 			{
-				result = FieldCatalog.smethod_30();
+				result = FieldCatalog.GetSubcatchmentFields();
 			}
 			break;
 		case 1:
-			result = FieldCatalog.smethod_35();
+			result = FieldCatalog.GetJunctionFields();
 			break;
 		case 2:
-			result = FieldCatalog.smethod_38();
+			result = FieldCatalog.OutfallFields();
 			break;
 		case 3:
-			result = FieldCatalog.smethod_40();
+			result = FieldCatalog.GetDividerFields();
 			break;
 		case 4:
-			result = FieldCatalog.smethod_42();
+			result = FieldCatalog.GetStorageUnitFields();
 			break;
 		case 5:
-			result = FieldCatalog.smethod_47();
+			result = FieldCatalog.ConduitFields();
 			break;
 		case 6:
-			result = FieldCatalog.smethod_49();
+			result = FieldCatalog.PumpFields();
 			break;
 		case 7:
-			result = FieldCatalog.smethod_51();
+			result = FieldCatalog.OrificeFields();
 			break;
 		case 8:
-			result = FieldCatalog.smethod_53();
+			result = FieldCatalog.WeirFields();
 			break;
 		case 9:
-			result = FieldCatalog.smethod_55();
+			result = FieldCatalog.OutletFields();
 			break;
 		}
 		return result;
@@ -2320,7 +2320,7 @@ public partial class ProjectLayerSync
 		int num = 0;
 		while (num < this.LidButtonDefinitions.Length)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(lidId, this.LidButtonDefinitions[num].string_3))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(lidId, this.LidButtonDefinitions[num].ModelObjectName))
 			{
 				return this.LidButtonDefinitions[num];
 			}
@@ -2333,12 +2333,12 @@ public partial class ProjectLayerSync
 	{
 		// The IB_ definitions come after the base catalog and the LU_ entries, so only that range
 		// is searched.
-		int num = FieldCatalog.smethod_30().Length + this.formMain.GetProject().Lists[27].Count;
+		int num = FieldCatalog.GetSubcatchmentFields().Length + this.formMain.GetProject().Lists[27].Count;
 		int num2 = num;
 		num2 += this.formMain.GetProject().Lists[26].Count;
 		while (num < num2)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(name, this.FieldDefinitions[num].string_0))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(name, this.FieldDefinitions[num].CaptionText))
 			{
 				return this.FieldDefinitions[num];
 			}
@@ -2349,13 +2349,13 @@ public partial class ProjectLayerSync
 
 	internal FieldCatalog.FieldDefinition FindLidUsageDefinition(string name)
 	{
-		int num = FieldCatalog.smethod_30().Length;
+		int num = FieldCatalog.GetSubcatchmentFields().Length;
 		int num2 = num;
 		num2 += this.formMain.GetProject().Lists[27].Count;
 		while (num < num2)
 		{
 			FieldCatalog.FieldDefinition result = this.FieldDefinitions[num];
-			if (name == result.string_0 && result.string_1.StartsWith(ProjectLayerSync.LidUsagePrefix))
+			if (name == result.CaptionText && result.ShortName.StartsWith(ProjectLayerSync.LidUsagePrefix))
 			{
 				return result;
 			}
@@ -2542,7 +2542,7 @@ public partial class ProjectLayerSync
 			TNode tnode = tproject.FindNodeInList(4, tid);
 			if (tnode != null)
 			{
-				tnode.LoadFromShape(shape, FieldCatalog.smethod_35());
+				tnode.LoadFromShape(shape, FieldCatalog.GetJunctionFields());
 				return;
 			}
 			break;
@@ -2552,7 +2552,7 @@ public partial class ProjectLayerSync
 			TNode tnode = tproject.FindNodeInList(5, tid);
 			if (tnode != null)
 			{
-				tnode.LoadFromShape(shape, FieldCatalog.smethod_38());
+				tnode.LoadFromShape(shape, FieldCatalog.OutfallFields());
 				return;
 			}
 			break;
@@ -2562,7 +2562,7 @@ public partial class ProjectLayerSync
 			TNode tnode = tproject.FindNodeInList(6, tid);
 			if (tnode != null)
 			{
-				tnode.LoadFromShape(shape, FieldCatalog.smethod_40());
+				tnode.LoadFromShape(shape, FieldCatalog.GetDividerFields());
 				return;
 			}
 			break;
@@ -2572,7 +2572,7 @@ public partial class ProjectLayerSync
 			TNode tnode = tproject.FindNodeInList(7, tid);
 			if (tnode != null)
 			{
-				tnode.LoadFromShape(shape, FieldCatalog.smethod_42());
+				tnode.LoadFromShape(shape, FieldCatalog.GetStorageUnitFields());
 				return;
 			}
 			break;
@@ -2582,7 +2582,7 @@ public partial class ProjectLayerSync
 			TLink tlink = tproject.FindLink(8, tid);
 			if (tlink != null)
 			{
-				tlink.LoadFromShapeWithFields(shape, FieldCatalog.smethod_47());
+				tlink.LoadFromShapeWithFields(shape, FieldCatalog.ConduitFields());
 				return;
 			}
 			break;
@@ -2592,7 +2592,7 @@ public partial class ProjectLayerSync
 			TLink tlink = tproject.FindLink(9, tid);
 			if (tlink != null)
 			{
-				tlink.LoadFromShapeWithFields(shape, FieldCatalog.smethod_49());
+				tlink.LoadFromShapeWithFields(shape, FieldCatalog.PumpFields());
 				return;
 			}
 			break;
@@ -2602,7 +2602,7 @@ public partial class ProjectLayerSync
 			TLink tlink = tproject.FindLink(10, tid);
 			if (tlink != null)
 			{
-				tlink.LoadFromShapeWithFields(shape, FieldCatalog.smethod_51());
+				tlink.LoadFromShapeWithFields(shape, FieldCatalog.OrificeFields());
 				return;
 			}
 			break;
@@ -2612,7 +2612,7 @@ public partial class ProjectLayerSync
 			TLink tlink = tproject.FindLink(11, tid);
 			if (tlink != null)
 			{
-				tlink.LoadFromShapeWithFields(shape, FieldCatalog.smethod_53());
+				tlink.LoadFromShapeWithFields(shape, FieldCatalog.WeirFields());
 				return;
 			}
 			break;
@@ -2622,7 +2622,7 @@ public partial class ProjectLayerSync
 			TLink tlink = tproject.FindLink(12, tid);
 			if (tlink != null)
 			{
-				tlink.LoadFromShapeWithFields(shape, FieldCatalog.smethod_55());
+				tlink.LoadFromShapeWithFields(shape, FieldCatalog.OutletFields());
 			}
 			break;
 		}
@@ -2742,7 +2742,7 @@ public partial class ProjectLayerSync
 				// goes to the notes, and every other index goes to the matching slot of Data.
 				for (int i = 3; i <= 22; i++)
 				{
-					string text = AppHelpers.GetShapeFieldString(shape, this.FieldDefinitions[i].method_7());
+					string text = AppHelpers.GetShapeFieldString(shape, this.FieldDefinitions[i].GetLayerFieldName());
 					// An empty value in column 5 or 6 becomes "*", so those two slots are never
 					// left blank.
 					if (string.IsNullOrEmpty(text) && (i == 5 || i == 6))
@@ -2766,7 +2766,7 @@ public partial class ProjectLayerSync
 				// Entry 23 of the base catalog holds the LID count. The count is written only when
 				// it differs from the stored text, which avoids marking an unchanged shape as
 				// edited.
-				string name = FieldCatalog.smethod_30()[23].method_7();
+				string name = FieldCatalog.GetSubcatchmentFields()[23].GetLayerFieldName();
 				string text2;
 				if (subcatch.LIDs != null && subcatch.LIDs.Count > 0)
 				{
@@ -2846,7 +2846,7 @@ public partial class ProjectLayerSync
 		shape = shape.MakeEditable();
 		for (int i = 35; i < 44; i++)
 		{
-			string text = this.FieldDefinitions[i].method_7();
+			string text = this.FieldDefinitions[i].GetLayerFieldName();
 			if (i <= 36)
 			{
 				this.formMain.SetShapeAttribute(shape, text, "", false, null, false);
@@ -2858,7 +2858,7 @@ public partial class ProjectLayerSync
 		}
 		for (int i = 44; i < 48; i++)
 		{
-			string text = this.FieldDefinitions[i].method_7();
+			string text = this.FieldDefinitions[i].GetLayerFieldName();
 			this.formMain.SetShapeAttribute(shape, text, -99, false, null, false);
 		}
 		this.formMain.SetShapeAttribute(shape, "LFEquation", string.Empty, false, null, false);
@@ -2875,8 +2875,8 @@ public partial class ProjectLayerSync
 		shape = shape.MakeEditable();
 		for (int i = 0; i < FormInletUsage.GetInletProperties().Length; i++)
 		{
-			string text = FormInletUsage.GetInletProperties()[i].method_7();
-			if (FormInletUsage.GetInletProperties()[i].tgis_FieldType_0 == TatukGIS.NDK.TGIS_FieldType.String)
+			string text = FormInletUsage.GetInletProperties()[i].GetLayerFieldName();
+			if (FormInletUsage.GetInletProperties()[i].LayerFieldType == TatukGIS.NDK.TGIS_FieldType.String)
 			{
 				this.formMain.SetShapeAttribute(shape, text, "", false, null, false);
 			}
@@ -2952,7 +2952,7 @@ public partial class ProjectLayerSync
 				// to read.
 				for (int i = 3; i < definitions.Length; i++)
 				{
-					string text = definitions[i].method_7();
+					string text = definitions[i].GetLayerFieldName();
 					if (text != "")
 					{
 						string value = AppHelpers.GetShapeFieldString(shape, text);
@@ -3010,10 +3010,10 @@ public partial class ProjectLayerSync
 			return;
 		}
 		shape = shape.MakeEditable();
-		for (int i = 0; i < FieldCatalog.smethod_32().Length; i++)
+		for (int i = 0; i < FieldCatalog.GetNodeInflowFields().Length; i++)
 		{
-			string text = FieldCatalog.smethod_32()[i].method_7();
-			string value = FieldCatalog.string_35[i];
+			string text = FieldCatalog.GetNodeInflowFields()[i].GetLayerFieldName();
+			string value = FieldCatalog.InflowDefaults[i];
 			if (text != "")
 			{
 				this.formMain.SetShapeAttribute(shape, text, value, false, null, false);

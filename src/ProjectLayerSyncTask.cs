@@ -135,12 +135,12 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 			// Replace mode empties the target list first so every source object is added as new.
 			this.ClearProjectList(targetProject);
 		}
-		List<TObject> list = this.TransferObjects(this.GetMainProject(), targetProject, dictionary, mode);
-		if (list != null && list.Count > 0)
+		List<TObject> transferred = this.TransferObjects(this.GetMainProject(), targetProject, dictionary, mode);
+		if (transferred != null && transferred.Count > 0)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < transferred.Count; i++)
 			{
-				TObject tobject = list[i];
+				TObject tobject = transferred[i];
 				// Assignment by ID overwrites any entry with the same key instead of throwing on
 				// duplicates.
 				targetProject.Lists[this.GetObjectType()][tobject.ID] = tobject;
@@ -159,10 +159,10 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 
 	protected override List<TObject> TransferObjects(TBaseProject sourceProject, TBaseProject targetProject, Dictionary<string, int> selectedNames, DrawMode2 mode)
 	{
-		List<TObject> list = new List<TObject>();
-		Dictionary<string, TObject> dictionary = sourceProject.Lists[this.GetObjectType()];
-		Dictionary<string, TObject> dictionary2 = targetProject.Lists[this.GetObjectType()];
-		foreach (TObject tobject in dictionary.Values)
+		List<TObject> transferred = new List<TObject>();
+		Dictionary<string, TObject> sourceObjects = sourceProject.Lists[this.GetObjectType()];
+		Dictionary<string, TObject> targetObjects = targetProject.Lists[this.GetObjectType()];
+		foreach (TObject sourceObject in sourceObjects.Values)
 		{
 			if (mode != DrawMode2.Value1)
 			{
@@ -170,37 +170,37 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 				{
 					if (mode == DrawMode2.Value2)
 					{
-						this.AddCopy(list, tobject);
+						this.AddCopy(transferred, sourceObject);
 					}
 				}
-				else if (selectedNames.ContainsKey(tobject.ID))
+				else if (selectedNames.ContainsKey(sourceObject.ID))
 				{
-					if (dictionary2.ContainsKey(tobject.ID))
+					if (targetObjects.ContainsKey(sourceObject.ID))
 					{
-						TObject tobject2 = dictionary2[tobject.ID];
-						this.CopyObjectData(tobject, tobject2);
+						TObject targetObject = targetObjects[sourceObject.ID];
+						this.CopyObjectData(sourceObject, targetObject);
 						// Matched IDs are removed from the target list and then stored again by
 						// ApplyChanges, so the updated object stays and each ID is counted once.
-						dictionary2.Remove(tobject.ID);
-						list.Add(tobject2);
-						this.RecordId(tobject2.ID, false);
+						targetObjects.Remove(sourceObject.ID);
+						transferred.Add(targetObject);
+						this.RecordId(targetObject.ID, false);
 					}
 					else
 					{
-						this.AddCopy(list, tobject);
+						this.AddCopy(transferred, sourceObject);
 					}
 				}
 			}
-			else if (dictionary2.ContainsKey(tobject.ID))
+			else if (targetObjects.ContainsKey(sourceObject.ID))
 			{
-				TObject tobject2 = dictionary2[tobject.ID];
-				this.CopyObjectData(tobject, tobject2);
-				dictionary2.Remove(tobject.ID);
-				list.Add(tobject2);
-				this.RecordId(tobject2.ID, false);
+				TObject matchedObject = targetObjects[sourceObject.ID];
+				this.CopyObjectData(sourceObject, matchedObject);
+				targetObjects.Remove(sourceObject.ID);
+				transferred.Add(matchedObject);
+				this.RecordId(matchedObject.ID, false);
 			}
 		}
-		return list;
+		return transferred;
 	}
 
 	private void AddCopy(List<TObject> result, TObject source)
@@ -298,42 +298,42 @@ internal class ProjectLayerSyncTask : ProjectSyncTask
 			}
 			target.Data[3] = source.Data[3];
 		}
-		TLink tlink = source as TLink;
-		if (tlink != null)
+		TLink sourceLink = source as TLink;
+		if (sourceLink != null)
 		{
-			TLink tlink2 = target as TLink;
-			if (tlink2 != null)
+			TLink targetLink = target as TLink;
+			if (targetLink != null)
 			{
 				if (this.GetCopyGeometry())
 				{
 					// The vertex list is taken from a copy of the source link so the target does
 					// not share it with the source.
-					TLink tlink3 = tlink.vmethod_0() as TLink;
-					tlink2.VList = tlink3.VList;
+					TLink linkCopy = sourceLink.vmethod_0() as TLink;
+					targetLink.VList = linkCopy.VList;
 				}
 				if (this.copyInletNode)
 				{
-					tlink2.Node1 = tlink.Node1;
+					targetLink.Node1 = sourceLink.Node1;
 				}
 				if (this.copyOutletNode)
 				{
-					tlink2.Node2 = tlink.Node2;
+					targetLink.Node2 = sourceLink.Node2;
 				}
 			}
 		}
-		TBaseNode tbaseNode = source as TBaseNode;
-		if (tbaseNode != null)
+		TBaseNode sourceNode = source as TBaseNode;
+		if (sourceNode != null)
 		{
-			TBaseNode tbaseNode2 = target as TBaseNode;
-			if (tbaseNode2 != null)
+			TBaseNode targetNode = target as TBaseNode;
+			if (targetNode != null)
 			{
 				if (this.copyX)
 				{
-					tbaseNode2.X = tbaseNode.X;
+					targetNode.X = sourceNode.X;
 				}
 				if (this.copyY)
 				{
-					tbaseNode2.Y = tbaseNode.Y;
+					targetNode.Y = sourceNode.Y;
 				}
 			}
 		}

@@ -134,7 +134,7 @@ internal class ProjectPackager
       string folderPrefix = Path.GetFileNameWithoutExtension(workPath) + "\\";
       List<string> relPaths = this.GetReferencedFiles();
       int capacity = relPaths.Count + 1;
-      int num = 0;
+      int progressStep = 0;
       this.mainForm.SetProgressBar(string.Format(Localizer2.GetLocalizedString("2807"), (object) Path.GetFileNameWithoutExtension(path)), capacity);
       report.AppendLine(Localizer2.GetLocalizedString("2808"));
       using (Package package = Package.Open(workPath, FileMode.Create))
@@ -149,7 +149,7 @@ internal class ProjectPackager
           PoiLayerManager.SavePoiFile(catalogPath, true, folderPrefix, null, null);
           if (ProjectPackager.AddFileToPackage(package, catalogPath, new Action<string>(this.AppendLog)))
             report.AppendLine(string.Format("\t{0} ({1})", (object) Path.GetFileName(catalogPath), (object) this.mainForm.GetNotes()));
-          ++num;
+          ++progressStep;
         }
         if (relPaths.Count > 0)
         {
@@ -157,8 +157,8 @@ internal class ProjectPackager
           {
             if (this.AddPackageFile(package, relPaths[index], folderPrefix, true))
               report.AppendLine("\t" + relPaths[index]);
-            ++num;
-            this.mainForm.SetRange(num, 1);
+            ++progressStep;
+            this.mainForm.SetRange(progressStep, 1);
           }
         }
       }
@@ -309,7 +309,7 @@ internal class ProjectPackager
 
   public bool LoadConfigFromPackage()
   {
-    bool flag = false;
+    bool parsed = false;
     try
     {
       if (File.Exists(this.filePath))
@@ -321,7 +321,7 @@ internal class ProjectPackager
           if (package.PartExists(partUri))
           {
             PackagePart packagePart = package.GetPart(partUri);
-            flag = this.ParseConfigPart(packagePart);
+            parsed = this.ParseConfigPart(packagePart);
           }
         }
       }
@@ -330,12 +330,12 @@ internal class ProjectPackager
     {
       this.AppendLog(AppHelpers.GetExceptionDetails(ex));
     }
-    return flag;
+    return parsed;
   }
 
   protected virtual bool ParseConfigPart(PackagePart part)
   {
-    bool flag = false;
+    bool parsed = false;
     ProjectPackager.ConfigSection section = ProjectPackager.ConfigSection.None;
     StringBuilder reason = new StringBuilder();
     this.scenarioLines = new List<string>();
@@ -344,9 +344,9 @@ internal class ProjectPackager
       using (MemoryStream memoryStream = new MemoryStream())
       {
         ProjectPackager.CopyStream(part.GetStream(), (Stream) memoryStream, new Action<string>(this.AppendLog));
-        StreamReader streamReader = new StreamReader((Stream) memoryStream, Encoding.Unicode);
-        streamReader.BaseStream.Position = 0L;
-        for (string line = streamReader.ReadLine(); line != null; line = streamReader.ReadLine())
+        StreamReader reader = new StreamReader((Stream) memoryStream, Encoding.Unicode);
+        reader.BaseStream.Position = 0L;
+        for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
         {
           if (line == ProjectPackager.GeneralSectionHeader)
             section = ProjectPackager.ConfigSection.GeneralSection;
@@ -362,11 +362,11 @@ internal class ProjectPackager
         if (reason.Length > 0)
           this.reasonText = reason.ToString();
       }
-      flag = true;
+      parsed = true;
     }
     if (string.IsNullOrEmpty(this.ProjectName))
       this.ProjectName = this.mainForm.gclass1_0?.ProjectName;
-    return flag;
+    return parsed;
   }
 
   private void ParseConfigLine(string line, ProjectPackager.ConfigSection section, StringBuilder reason)
@@ -783,7 +783,7 @@ internal class ProjectPackager
     int unit = 1024;
     FileInfo fileInfo = new FileInfo(path);
     double size = (double) fileInfo.Length;
-    string text;
+    string sizeText;
     if (size > 1024.0)
     {
       size /= (double) unit;
@@ -793,37 +793,37 @@ internal class ProjectPackager
         if (size > (double) unit)
         {
           size /= (double) unit;
-          text = string.Format(Localizer2.GetLocalizedString("2825"), (object) Math.Round(size, 1));
+          sizeText = string.Format(Localizer2.GetLocalizedString("2825"), (object) Math.Round(size, 1));
         }
         else
-          text = string.Format(Localizer2.GetLocalizedString("2826"), (object) Math.Round(size, 1));
+          sizeText = string.Format(Localizer2.GetLocalizedString("2826"), (object) Math.Round(size, 1));
       }
       else
-        text = string.Format(Localizer2.GetLocalizedString("2827"), (object) Math.Round(size, 1));
+        sizeText = string.Format(Localizer2.GetLocalizedString("2827"), (object) Math.Round(size, 1));
     }
     else
-      text = string.Format(Localizer2.GetLocalizedString("2828"), (object) size);
-    return text;
+      sizeText = string.Format(Localizer2.GetLocalizedString("2828"), (object) size);
+    return sizeText;
   }
 
   private void ShowSaveCompleted(string path, StringBuilder report, bool fromExport)
   {
-    string text;
+    string message;
     string caption;
     if (fromExport)
     {
       caption = FormMain.MessageCaption();
-      text = Localizer2.GetLocalizedString("2829");
+      message = Localizer2.GetLocalizedString("2829");
     }
     else
     {
       caption = Localizer2.GetLocalizedString("2830");
-      text = Localizer2.GetLocalizedString("2831");
+      message = Localizer2.GetLocalizedString("2831");
     }
     string size = this.FormatFileSize(path);
-    text = text + "\r\n\r\n" + string.Format("{0} ({1})", (object) Path.GetFileName(path), (object) size);
-    text = text + "\r\n" + Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator() + Path.GetDirectoryName(path);
-    FormMessage formMessage = new FormMessage(text, caption, MessageButtons.const_3, MessageBoxIcon.Hand);
+    message = message + "\r\n\r\n" + string.Format("{0} ({1})", (object) Path.GetFileName(path), (object) size);
+    message = message + "\r\n" + Localizer2.GetLocalizedString("4982") + AppConstants.ColonSeparator() + Path.GetDirectoryName(path);
+    FormMessage formMessage = new FormMessage(message, caption, MessageButtons.const_3, MessageBoxIcon.Hand);
     formMessage.SetImage(PCSWMM.Properties.Resources._32_package);
     formMessage.SetYesText(Localizer2.GetLocalizedString("2483"));
     formMessage.SetNoText(Localizer2.GetLocalizedString("66"));
@@ -833,8 +833,8 @@ internal class ProjectPackager
     formMessage.Dispose();
     if (result == PCSWMM.Utility.DlgResult.Cancel)
     {
-      text = AppHelpers.BuildCopyrightLine(caption, this.mainForm.gclass1_0.ProjectName) + "\r\n" + report.ToString();
-      this.mainForm.WriteLogMessage(text, caption);
+      message = AppHelpers.BuildCopyrightLine(caption, this.mainForm.gclass1_0.ProjectName) + "\r\n" + report.ToString();
+      this.mainForm.WriteLogMessage(message, caption);
     }
     else
     {
@@ -846,19 +846,19 @@ internal class ProjectPackager
 
   private void ShowImportCompleted(string path, StringBuilder report, bool fromExport)
   {
-    string text;
+    string message;
     string caption;
     if (fromExport)
     {
       caption = Localizer2.GetLocalizedString("2832");
-      text = Localizer2.GetLocalizedString("2833") + "\r\n\r\n" + Path.GetFileNameWithoutExtension(path);
+      message = Localizer2.GetLocalizedString("2833") + "\r\n\r\n" + Path.GetFileNameWithoutExtension(path);
     }
     else
     {
       caption = Localizer2.GetLocalizedString("2811");
-      text = Localizer2.GetLocalizedString("2834") + "\r\n\r\n" + Path.GetFileName(path);
+      message = Localizer2.GetLocalizedString("2834") + "\r\n\r\n" + Path.GetFileName(path);
     }
-    FormMessage formMessage = new FormMessage(text, caption, MessageButtons.YesNo, MessageBoxIcon.Hand);
+    FormMessage formMessage = new FormMessage(message, caption, MessageButtons.YesNo, MessageBoxIcon.Hand);
     formMessage.SetImage(PCSWMM.Properties.Resources._32_package);
     formMessage.SetYesText(Localizer2.GetLocalizedString("66"));
     formMessage.SetCancelText(Localizer2.GetLocalizedString("1291"), true);
@@ -867,8 +867,8 @@ internal class ProjectPackager
     formMessage.Dispose();
     if (result != PCSWMM.Utility.DlgResult.No)
       return;
-    text = AppHelpers.BuildCopyrightLine(caption, Path.GetFileNameWithoutExtension(path)) + "\r\n" + report.ToString();
-    this.mainForm.WriteLogMessage(text, caption);
+    message = AppHelpers.BuildCopyrightLine(caption, Path.GetFileNameWithoutExtension(path)) + "\r\n" + report.ToString();
+    this.mainForm.WriteLogMessage(message, caption);
   }
 
   internal static void CopyStream(Stream source, Stream target, Action<string> onError)
@@ -902,9 +902,9 @@ internal class ProjectPackager
 
   private void AddProjectFiles(ProjectFile project, List<string> fileNames, bool includeOutputs)
   {
-    List<string> list = project.GetFilesToCopy(includeOutputs);
-    for (int index = 0; index < list.Count; ++index)
-      this.AddExistingFileName(fileNames, list[index]);
+    List<string> files = project.GetFilesToCopy(includeOutputs);
+    for (int index = 0; index < files.Count; ++index)
+      this.AddExistingFileName(fileNames, files[index]);
   }
 
   private void AddExistingFileName(List<string> fileNames, string path)
@@ -1108,17 +1108,17 @@ internal class ProjectPackager
 
   internal static string GetMimeType(string extension)
   {
-    string str = "text/plain";
+    string contentType = "text/plain";
     if (extension != null)
       extension = extension.ToLower().Trim();
     switch (extension)
     {
       case ".tif":
       case ".tiff":
-        str = "image/TIF";
+        contentType = "image/TIF";
         break;
       case ".jpeg":
-        str = "image/JEPG";
+        contentType = "image/JEPG";
         break;
       case ".wld":
       case ".blw":
@@ -1127,51 +1127,51 @@ internal class ProjectPackager
       case ".tfw":
       case ".jgw":
       case ".pgw":
-        str = "text/Goereference";
+        contentType = "text/Goereference";
         break;
       case ".kmz":
-        str = "text/KML";
+        contentType = "text/KML";
         break;
       case ".bmp":
-        str = "image/BMP";
+        contentType = "image/BMP";
         break;
       case ".inp":
-        str = "text/SWMM5-Input";
+        contentType = "text/SWMM5-Input";
         break;
       case ".ini":
-        str = "text/Config";
+        contentType = "text/Config";
         break;
       case ".png":
-        str = "image/PNG";
+        contentType = "image/PNG";
         break;
       case ".poi":
-        str = "text/PCSWMM-POI";
+        contentType = "text/PCSWMM-POI";
         break;
       case ".rpt":
-        str = "text/SWMM5-Report";
+        contentType = "text/SWMM5-Report";
         break;
       case ".tsp":
       case ".chi":
-        str = "text/PCSWMM-Project";
+        contentType = "text/PCSWMM-Project";
         break;
       case ".out":
-        str = "binary/SWMM5-Output";
+        contentType = "binary/SWMM5-Output";
         break;
       case ".dxf":
-        str = "AutoCAD/DXF";
+        contentType = "AutoCAD/DXF";
         break;
       case ".dbf":
-        str = "arcView/DBF";
+        contentType = "arcView/DBF";
         break;
       case ".thm":
-        str = "image/thumbnail";
+        contentType = "image/thumbnail";
         break;
       case ".shp":
       case ".shx":
-        str = "arcView/Shape";
+        contentType = "arcView/Shape";
         break;
     }
-    return str;
+    return contentType;
   }
 
   public bool TryFindModelFile(string folder, string packagePath, out string modelPath)
@@ -1288,16 +1288,16 @@ internal class ProjectPackager
 
   private string GetUniqueTemplatePath(string path)
   {
-    int num = 1;
+    int suffix = 1;
     string content = File.ReadAllText(path);
     string baseName = Path.GetFileNameWithoutExtension(path);
-    path = PrintPage.GetPagesFolder() + baseName + "_" + num.ToString() + ".tpl";
+    path = PrintPage.GetPagesFolder() + baseName + "_" + suffix.ToString() + ".tpl";
     while (File.Exists(path))
     {
       if (content == File.ReadAllText(path))
         return (string) null;
-      ++num;
-      path = PrintPage.GetPagesFolder() + baseName + "_" + num.ToString() + ".tpl";
+      ++suffix;
+      path = PrintPage.GetPagesFolder() + baseName + "_" + suffix.ToString() + ".tpl";
     }
     return path;
   }
@@ -1329,10 +1329,10 @@ internal class ProjectPackager
     using (MemoryStream memoryStream = new MemoryStream())
     {
       ProjectPackager.CopyStream(part.GetStream(), (Stream) memoryStream, new Action<string>(this.AppendLog));
-      using (StreamReader streamReader = new StreamReader((Stream) memoryStream, Encoding.Unicode))
+      using (StreamReader reader = new StreamReader((Stream) memoryStream, Encoding.Unicode))
       {
-        streamReader.BaseStream.Position = 0L;
-        for (string line = streamReader.ReadLine(); line != null; line = streamReader.ReadLine())
+        reader.BaseStream.Position = 0L;
+        for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
         {
           ExtentThumbnail thumbnail = new ExtentThumbnail(extent, 0, cache);
           if (thumbnail.ParseLine(line) && !cache.ContainsExtent(thumbnail))
@@ -1408,11 +1408,11 @@ internal class ProjectPackager
         if (parts.Length == 2)
         {
           paths.CurrentPath = parts[1];
-          foreach (KeyValuePair<string, string> keyValuePair in paths.ResolvedPaths)
+          foreach (KeyValuePair<string, string> resolved in paths.ResolvedPaths)
           {
-            if (paths.CurrentPath.Contains(keyValuePair.Key))
+            if (paths.CurrentPath.Contains(resolved.Key))
             {
-              paths.CurrentPath = paths.CurrentPath.Replace(keyValuePair.Key, keyValuePair.Value);
+              paths.CurrentPath = paths.CurrentPath.Replace(resolved.Key, resolved.Value);
               ini.method_3("Saved Locations", parts[0], paths.CurrentPath);
               break;
             }
@@ -1472,7 +1472,7 @@ internal class ProjectPackager
 
   private void RemapNumberedValues(ProjectFile project, IniFile ini, Dictionary<string, string> resolvedPaths)
   {
-    bool flag = false;
+    bool changed = false;
     project.ReadNumberedValues(ini);
     if (project.layerPaths == null || project.layerPaths.Count == 0)
       return;
@@ -1480,13 +1480,13 @@ internal class ProjectPackager
     {
       if (resolvedPaths.ContainsKey(project.layerPaths[index]))
       {
-        flag = true;
+        changed = true;
         string resolved;
         resolvedPaths.TryGetValue(project.layerPaths[index], out resolved);
         project.layerPaths[index] = resolved;
       }
     }
-    if (!flag)
+    if (!changed)
       return;
     project.WriteNumberedValues(ini);
   }
@@ -1595,12 +1595,12 @@ internal class ProjectPackager
     dialog.method_8(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("2846"), Localizer2.GetLocalizedString("2847"));
     dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("2849"));
     dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("2850"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
-    int num = dialog.method_11();
-    if (num == 0)
+    int choice = dialog.method_11();
+    if (choice == 0)
       this.lookupChoice = ProjectPackager.MergeChoice.Merge;
-    else if (num == 1)
+    else if (choice == 1)
       this.lookupChoice = ProjectPackager.MergeChoice.Add;
-    else if (num == 2)
+    else if (choice == 2)
       this.lookupChoice = ProjectPackager.MergeChoice.Cancel;
   }
 
@@ -1611,12 +1611,12 @@ internal class ProjectPackager
     dialog.method_8(1, PCSWMM.Properties.Resources.addTable48, Localizer2.GetLocalizedString("9837"), Localizer2.GetLocalizedString("9838"));
     dialog.method_8(2, PCSWMM.Properties.Resources.cancel48, Localizer2.GetLocalizedString("2848"), Localizer2.GetLocalizedString("9839"));
     dialog.method_10(Localizer2.GetLocalizedString("2832"), Localizer2.GetLocalizedString("9840"), (string) null, Nevron.UI.WinForm.Controls.TaskDialogButtons.None, 1);
-    int num = dialog.method_11();
-    if (num == 0)
+    int choice = dialog.method_11();
+    if (choice == 0)
       this.idfChoice = ProjectPackager.MergeChoice.Merge;
-    else if (num == 1)
+    else if (choice == 1)
       this.idfChoice = ProjectPackager.MergeChoice.Add;
-    else if (num == 2)
+    else if (choice == 2)
       this.idfChoice = ProjectPackager.MergeChoice.Cancel;
   }
 
@@ -1810,12 +1810,12 @@ internal class ProjectPackager
     catch
     {
     }
-    bool flag = false;
+    bool scenariosWritten = false;
     if (this.includeScenarios && this.scenarioLines != null && this.scenarioLines.Count > 0)
     {
       this.WriteScenarios(ini);
       project.LoadScenarios(false);
-      flag = true;
+      scenariosWritten = true;
     }
     else
     {
@@ -1827,7 +1827,7 @@ internal class ProjectPackager
       }
     }
     this.UpdateProjectFile(project, false);
-    if (flag)
+    if (scenariosWritten)
     {
       for (int index = 0; index < project.Scenarios.Count; ++index)
       {
@@ -1946,17 +1946,17 @@ internal class ProjectPackager
   {
     if (string.IsNullOrEmpty(prefix) || string.IsNullOrEmpty(targetFolder))
       return false;
-    bool flag = false;
+    bool changed = false;
     for (int index = 0; index < this.mainForm.GetPOIs().Count; ++index)
     {
       PoiEntry poi = this.mainForm.GetPOIs()[index];
       if (poi.Source == PCSWMM.PoiEntry.PoiSource.File && poi.FilePath.StartsWith(prefix))
       {
         poi.FilePath = targetFolder + Path.GetFileName(poi.FilePath);
-        flag = true;
+        changed = true;
       }
     }
-    return flag;
+    return changed;
   }
 
   private void WriteScenarios(IniFile ini)
@@ -1997,7 +1997,7 @@ internal class ProjectPackager
     IniFile ini = new IniFile(project.IniFilePath);
     string commonFolderName = new DirectoryInfo(this.commonFilesPath).Name;
     List<string> layerLines = ini.method_0("Layers", 327670L);
-    bool flag = false;
+    bool changed = false;
     for (int index = 0; index < layerLines.Count; ++index)
     {
       string line = layerLines[index];
@@ -2008,13 +2008,13 @@ internal class ProjectPackager
         if (layerPath.StartsWith(commonFolderName))
         {
           layerLines[index] = this.destinationFolder + layerPath;
-          flag = true;
+          changed = true;
         }
         else
           layerLines[index] = layerPath;
       }
     }
-    if (!flag)
+    if (!changed)
       return;
     ini.method_2("Layers");
     for (int index = 0; index < layerLines.Count; ++index)

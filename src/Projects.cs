@@ -66,7 +66,7 @@ public class Projects : UserControl, IFlushable
         base.Controls.Add(this.galleryPanel);
         this.galleryPanel.BringToFront();
         this.projectInfo.SetController(this.galleryPanel);
-        this.galleryPanel.projectInfo_0 = this.projectInfo;
+        this.galleryPanel.infoPane = this.projectInfo;
         this.projectInfo.Visible = false;
         this.projectInfo.BringToFront();
         Point point = this.projectInfo.GetHeaderScreenLocation();
@@ -105,9 +105,9 @@ public class Projects : UserControl, IFlushable
         {
             return;
         }
-        for (int i = 0; i < this.galleryPanel.method_1().Count; i++)
+        for (int i = 0; i < this.galleryPanel.GetGroups().Count; i++)
         {
-            this.galleryPanel.method_1()[i].GalleryPanel().RefreshItemImage(scenario);
+            this.galleryPanel.GetGroups()[i].GalleryPanel().RefreshItemImage(scenario);
         }
     }
 
@@ -117,14 +117,14 @@ public class Projects : UserControl, IFlushable
         {
             return;
         }
-        this.galleryPanel.method_25();
+        this.galleryPanel.ReloadGroups();
     }
 
     internal void ReloadNews(bool reload)
     {
         this.hdrNews.Text = Localizer2.GetLocalizedString("2525");
         this.projectInfo.ApplyTexts(reload);
-        this.galleryPanel.method_6();
+        this.galleryPanel.LayoutGroups();
     }
 
     private void Projects_Resize(object sender, EventArgs e)
@@ -338,19 +338,19 @@ public class Projects : UserControl, IFlushable
 
     internal bool HasPendingChanges()
     {
-        return this.galleryPanel.method_11();
+        return this.galleryPanel.IsOrderChanged();
     }
 
     internal void ClearPanelSelection()
     {
-        this.galleryPanel.method_40(null);
+        this.galleryPanel.ClearOtherSelections(null);
     }
 
     internal void SaveIfDirty()
     {
-        if (this.galleryPanel.method_2())
+        if (this.galleryPanel.AllowsAnyFile())
         {
-            this.galleryPanel.method_19();
+            this.galleryPanel.OnRecentListChanged();
         }
     }
 

@@ -118,13 +118,13 @@ internal class QuartileRainfallSeries : RainfallStormModel
     internal QuartileRainfallSeries(string name, ProfileKind kind)
         : base(name, kind)
     {
-        this.imethod_5(1.0);
-        this.method_5(5);
+        this.SetDurationHours(1.0);
+        this.SetTimeStep(5);
     }
 
     protected override string BuildSeriesName()
     {
-        return this.method_0() + string.Format("_({0}_sq._mi.)_{1}_quartile", this.get_Range(), this.get_Quartile()) + "_" + this.method_2().ToString() + this.method_6();
+        return this.GetStormName() + string.Format("_({0}_sq._mi.)_{1}_quartile", this.get_Range(), this.get_Quartile()) + "_" + this.GetTotalDepth().ToString() + this.GetDepthUnit();
     }
 
     protected override double[] GetQuartileValues()
@@ -218,16 +218,16 @@ internal class QuartileRainfallSeries : RainfallStormModel
 
     public override TTimeseries GenerateSeries()
     {
-        TTimeseries tTimeseries = this.method_9();
+        TTimeseries tTimeseries = this.NewSeries();
         double[] array = this.GetQuartileValues();
 
-        this.imethod_7(FormRaingage.smethod_10(this.method_4()));
+        this.SetIntervalText(FormRaingage.MinutesToTimeText(this.GetTimeStep()));
 
         // Storm length in minutes; the step count is rounded up so a partial last step is still
         // emitted, e.g. 60 min at a 7-min step gives 8 steps.
-        int durationMinutes = (int)(this.imethod_4() * 60.0);
-        int stepCount = durationMinutes / this.method_4();
-        if (durationMinutes % this.method_4() > 0)
+        int durationMinutes = (int)(this.GetDurationHours() * 60.0);
+        int stepCount = durationMinutes / this.GetTimeStep();
+        if (durationMinutes % this.GetTimeStep() > 0)
         {
             stepCount++;
         }
@@ -241,7 +241,7 @@ internal class QuartileRainfallSeries : RainfallStormModel
         double sliceMinutes = (double)durationMinutes * 5.0 / 100.0;
         for (int i = 0; i < stepCount; i++)
         {
-            int stepStart = i * this.method_4();
+            int stepStart = i * this.GetTimeStep();
             int j;
             // Finds the first 5% slice whose end lies past this step's start time; j equal to the
             // table length means the step falls in the final slice.
@@ -261,24 +261,24 @@ internal class QuartileRainfallSeries : RainfallStormModel
             }
             else
             {
-                lowerDepth = array[j - 1] * this.method_2() / 100.0;
+                lowerDepth = array[j - 1] * this.GetTotalDepth() / 100.0;
             }
             double upperDepth;
             // Past the last tabulated point the upper bound is the full storm depth, i.e. the
             // implied 100%.
             if (j >= array.Length)
             {
-                upperDepth = this.method_2();
+                upperDepth = this.GetTotalDepth();
             }
             else
             {
-                upperDepth = array[j] * this.method_2() / 100.0;
+                upperDepth = array[j] * this.GetTotalDepth() / 100.0;
             }
             // Linear interpolation inside the slice, e.g. with a 60-min storm (3-min slices) and
             // the small first-quartile curve, minute 2 gives 0 + 16% of depth times 2/3.
             double value = lowerDepth + (upperDepth - lowerDepth) * ((double)stepStart - (double)j * sliceMinutes) / sliceMinutes;
             tTimeseries.Dates.Add("");
-            tTimeseries.Times.Add(FormRaingage.smethod_10(stepStart));
+            tTimeseries.Times.Add(FormRaingage.MinutesToTimeText(stepStart));
             tTimeseries.Values.Add(value.ToString() ?? "");
         }
         // Values are shifted one step earlier and the full depth appended, so each time carries
@@ -286,17 +286,17 @@ internal class QuartileRainfallSeries : RainfallStormModel
         if (tTimeseries.Values.Count > 0)
         {
             tTimeseries.Values.RemoveAt(0);
-            tTimeseries.Values.Add(this.method_2().ToString());
+            tTimeseries.Values.Add(this.GetTotalDepth().ToString());
         }
         // Mode 2 keeps cumulative depths; other modes turn them into per-step amounts, and mode 0
         // additionally rescales by the step length.
-        if (this.imethod_2() != 2)
+        if (this.GetRainFormat() != 2)
         {
             tTimeseries.ComputeDifferences();
         }
-        if (this.imethod_2() == 0)
+        if (this.GetRainFormat() == 0)
         {
-            tTimeseries.ScaleFromPerMinute(this.method_4());
+            tTimeseries.ScaleFromPerMinute(this.GetTimeStep());
         }
         tTimeseries.RoundValues();
         return tTimeseries;

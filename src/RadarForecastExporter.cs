@@ -105,7 +105,7 @@ internal class RadarForecastExporter
             shapeIds = AppHelpers.GetAllShapeIds(radarLayer);
             direction = formMain.gclass309_0.DefaultDirection;
             double speed = formMain.gclass309_0.ConeAngle;
-            bool flag = false;
+            bool windFound = false;
             detailsText = string.Empty;
             if (formMain.gclass309_0.UseCone)
             {
@@ -117,7 +117,7 @@ internal class RadarForecastExporter
                 {
                     direction = windDirection;
                     speed = windSpeed;
-                    flag = true;
+                    windFound = true;
                 }
                 else if (formMain.gclass309_0.AlwaysShift)
                 {
@@ -131,7 +131,7 @@ internal class RadarForecastExporter
             // The unrotated direction is kept for the database summary, because the cone offset
             // changes direction below.
             double baseDirection = direction;
-            if (!formMain.gclass309_0.AlwaysShift && !flag)
+            if (!formMain.gclass309_0.AlwaysShift && !windFound)
             {
                 return;
             }
@@ -170,10 +170,10 @@ internal class RadarForecastExporter
             }
             detailsTemplate = BuildDetailsTemplate(scanDate, detailsText + GetDirectionText(cone, direction));
             tempFolder = PrepareTempForecastFolder();
-            DataTable dataTable = new DataTable();
-            dataTable.Columns.Add("Name", typeof(string));
-            dataTable.Columns.Add("Date", typeof(DateTime));
-            dataTable.Columns.Add("MaxPrecip", typeof(float));
+            DataTable table = new DataTable();
+            table.Columns.Add("Name", typeof(string));
+            table.Columns.Add("Date", typeof(DateTime));
+            table.Columns.Add("MaxPrecip", typeof(float));
             formMain.ShowRadarProgress(Localizer2.GetLocalizedString("7415") + "...", stepCount);
             // Each pass shifts the same shapes again, so the offsets add up. After step n the scan
             // has moved n times the offset.
@@ -188,7 +188,7 @@ internal class RadarForecastExporter
                 // "[speed,direction]" tag. The tag keeps the Minus, Plus and None files apart.
                 string forecastFile = tempFolder + formMain.gclass309_0.StationId.ToUpper() + "_" + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Code + "_" + fileDate.ToString("yyyyMMdd") + "_" + fileDate.ToString("HHmm") + "_FC" + string.Format("[{0},{1}]", (int)speed, direction) + ".shp";
                 SaveForecastLayer(forecastFile);
-                double maxRainfall = ComputeRainfall(dataTable, scanDate, rainfallText);
+                double maxRainfall = ComputeRainfall(table, scanDate, rainfallText);
                 detailsText = string.Format(detailsTemplate, Path.GetFileName(forecastFile), scanDate, maxRainfall, DateTime.Now, i + 1, stepCount, (i + 1) * formMain.gclass309_0.ForecastInterval);
                 WriteDetailsFile(forecastFile, detailsText, rainfallText);
                 formMain.SetRadarProgressValue(i + 1);
@@ -204,11 +204,11 @@ internal class RadarForecastExporter
             AccessTableExporter exporter = new AccessTableExporter(formMain, false);
             if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.SQL)
             {
-                formMain.gclass309_0.PrimaryTimeseriesLink.WriteForecast(dataTable, cone);
+                formMain.gclass309_0.PrimaryTimeseriesLink.WriteForecast(table, cone);
             }
             else if (formMain.gclass309_0.DatabaseKind == RadarDataManager.DatabaseType.Access)
             {
-                AccessDatabase.WriteForecast(formMain.gclass309_0.AccessDatabasePath, dataTable, cone);
+                AccessDatabase.WriteForecast(formMain.gclass309_0.AccessDatabasePath, table, cone);
             }
             // Files are written to a temp folder first, then moved into the forecast folder only
             // after the database insert.
@@ -295,7 +295,7 @@ internal class RadarForecastExporter
     /// </summary>
     private void ShiftShapes(List<long> shapeIds, double offsetX, double offsetY)
     {
-        List<TGIS_Point> list = new List<TGIS_Point>();
+        List<TGIS_Point> points = new List<TGIS_Point>();
         for (int i = 0; i < shapeIds.Count; i++)
         {
             TGIS_Shape shape = radarLayer.GetShape(shapeIds[i]);
@@ -303,20 +303,20 @@ internal class RadarForecastExporter
             int numParts = shape.GetNumParts();
             if (numParts == 1)
             {
-                list.Clear();
+                points.Clear();
                 numParts = shape.GetNumPoints();
                 for (int j = 0; j < numParts; j++)
                 {
                     TGIS_Point point = shape.GetPoint(0, j);
                     point = new TGIS_Point(point.X + offsetX, point.Y + offsetY);
-                    list.Add(point);
+                    points.Add(point);
                 }
                 shape.Reset();
                 shape.Lock(TGIS_Lock.Extent);
                 shape.AddPart();
-                for (int k = 0; k < list.Count; k++)
+                for (int k = 0; k < points.Count; k++)
                 {
-                    shape.AddPoint(list[k]);
+                    shape.AddPoint(points[k]);
                 }
                 shape.Unlock();
             }
@@ -339,38 +339,38 @@ internal class RadarForecastExporter
     /// </summary>
     private string BuildDetailsTemplate(DateTime timeArray, string velocityText)
     {
-        string text = $"Forecasted {RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name}\r\n\r\n" + "File:                        \t{0}\r\nForecasted date:             \t{1}\r\n\r\nBased on:                    \t" + Path.GetFileName(radarFile) + "\r\n" + $"Scan date:                   \t{timeArray}\r\n\r\n" + "Max radar rainfall intensity:  {2}\r\n\r\nForecasting Summary (forecasted on {3})\r\n\r\n" + $"Forecasting interval:        \t{formMain.gclass309_0.ForecastInterval} minutes" + "\r\nForecasting length:          \t" + ((formMain.gclass309_0.ForecastLengthType == RadarDataManager.TForecastLength.Auto) ? "Auto" : formMain.gclass309_0.ForecastLength.ToString()) + "\r\n" + Localizer2.GetLocalizedString("3424") + (formMain.gclass309_0.ShowPcswmmVelocity ? string.Format(Localizer2.GetLocalizedString("3425"), formMain.gclass309_0.ConeAngle2) : Localizer2.GetLocalizedString("3426")) + Localizer2.GetLocalizedString("7425") + "\r\n\r\n" + velocityText;
+        string header = $"Forecasted {RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name}\r\n\r\n" + "File:                        \t{0}\r\nForecasted date:             \t{1}\r\n\r\nBased on:                    \t" + Path.GetFileName(radarFile) + "\r\n" + $"Scan date:                   \t{timeArray}\r\n\r\n" + "Max radar rainfall intensity:  {2}\r\n\r\nForecasting Summary (forecasted on {3})\r\n\r\n" + $"Forecasting interval:        \t{formMain.gclass309_0.ForecastInterval} minutes" + "\r\nForecasting length:          \t" + ((formMain.gclass309_0.ForecastLengthType == RadarDataManager.TForecastLength.Auto) ? "Auto" : formMain.gclass309_0.ForecastLength.ToString()) + "\r\n" + Localizer2.GetLocalizedString("3424") + (formMain.gclass309_0.ShowPcswmmVelocity ? string.Format(Localizer2.GetLocalizedString("3425"), formMain.gclass309_0.ConeAngle2) : Localizer2.GetLocalizedString("3426")) + Localizer2.GetLocalizedString("7425") + "\r\n\r\n" + velocityText;
         if (TryReadProcessingSummary(out velocityText))
         {
-            text += velocityText;
+            header += velocityText;
         }
-        text = text + "Real-time radar-rainfall database:\r\n\r\n" + Localizer2.GetLocalizedString("3428");
-        return text;
+        header = header + "Real-time radar-rainfall database:\r\n\r\n" + Localizer2.GetLocalizedString("3428");
+        return header;
     }
 
     private string GetDirectionText(RadarDataManager.TCone cone, double direction)
     {
-        string text;
+        string directionText;
         if (formMain.gclass309_0.ShowPcswmmVelocity)
         {
             if (cone == RadarDataManager.TCone.Plus)
             {
-                text = $"\tDirection:                {direction} degrees (+{formMain.gclass309_0.ConeAngle2} degrees from forecasted)\r\n\r\n";
+                directionText = $"\tDirection:                {direction} degrees (+{formMain.gclass309_0.ConeAngle2} degrees from forecasted)\r\n\r\n";
             }
             else if (cone == RadarDataManager.TCone.Minus)
             {
-                text = $"\tDirection:                {direction} degrees (-{formMain.gclass309_0.ConeAngle2} degrees from forecasted)\r\n\r\n";
+                directionText = $"\tDirection:                {direction} degrees (-{formMain.gclass309_0.ConeAngle2} degrees from forecasted)\r\n\r\n";
             }
             else
             {
-                text = $"\tDirection:                {direction} degrees\r\n\r\n";
+                directionText = $"\tDirection:                {direction} degrees\r\n\r\n";
             }
         }
         else
         {
-            text = $"\tDirection:                {direction} degrees\r\n\r\n";
+            directionText = $"\tDirection:                {direction} degrees\r\n\r\n";
         }
-        return text;
+        return directionText;
     }
 
     /// <summary>
@@ -383,67 +383,67 @@ internal class RadarForecastExporter
         int result;
         if (offsetX == 0.0)
         {
-            double num;
+            double gapY;
             if (offsetY > 0.0)
             {
-                num = watershedLayer.Extent.YMin - radarLayer.Extent.YMin;
+                gapY = watershedLayer.Extent.YMin - radarLayer.Extent.YMin;
             }
             else
             {
-                num = radarLayer.Extent.YMax - watershedLayer.Extent.YMax;
+                gapY = radarLayer.Extent.YMax - watershedLayer.Extent.YMax;
             }
-            result = (int)Math.Abs(num / offsetY);
+            result = (int)Math.Abs(gapY / offsetY);
         }
         else if (offsetY == 0.0)
         {
-            double num2;
+            double gapX;
             if (offsetX > 0.0)
             {
-                num2 = watershedLayer.Extent.XMin - radarLayer.Extent.XMin;
+                gapX = watershedLayer.Extent.XMin - radarLayer.Extent.XMin;
             }
             else
             {
-                num2 = radarLayer.Extent.XMax - watershedLayer.Extent.XMax;
+                gapX = radarLayer.Extent.XMax - watershedLayer.Extent.XMax;
             }
-            result = (int)Math.Abs(num2 / offsetX);
+            result = (int)Math.Abs(gapX / offsetX);
         }
         else
         {
-            double num3;
+            double diagonalGapY;
             if (offsetY > 0.0)
             {
-                num3 = watershedLayer.Extent.YMin - radarLayer.Extent.YMin;
+                diagonalGapY = watershedLayer.Extent.YMin - radarLayer.Extent.YMin;
             }
             else
             {
-                num3 = radarLayer.Extent.YMax - watershedLayer.Extent.YMax;
+                diagonalGapY = radarLayer.Extent.YMax - watershedLayer.Extent.YMax;
             }
-            int num4 = (int)Math.Abs(num3 / offsetY);
-            double num5;
+            int stepsY = (int)Math.Abs(diagonalGapY / offsetY);
+            double diagonalGapX;
             if (offsetX > 0.0)
             {
-                num5 = watershedLayer.Extent.XMin - radarLayer.Extent.XMin;
+                diagonalGapX = watershedLayer.Extent.XMin - radarLayer.Extent.XMin;
             }
             else
             {
-                num5 = radarLayer.Extent.XMax - watershedLayer.Extent.XMax;
+                diagonalGapX = radarLayer.Extent.XMax - watershedLayer.Extent.XMax;
             }
-            int num6 = (int)Math.Abs(num5 / offsetX);
-            if (num6 < num4)
+            int stepsX = (int)Math.Abs(diagonalGapX / offsetX);
+            if (stepsX < stepsY)
             {
-                num4 = num6;
+                stepsY = stepsX;
             }
-            result = num4;
+            result = stepsY;
         }
         return result;
     }
 
     private void ApplyRenderConfig(TGIS_LayerVector layer)
     {
-        string text = formMain.gclass309_0.GetRenderFolder(0);
-        if (File.Exists(text + ".ini"))
+        string renderFolder = formMain.gclass309_0.GetRenderFolder(0);
+        if (File.Exists(renderFolder + ".ini"))
         {
-            layer.ConfigName = text;
+            layer.ConfigName = renderFolder;
             layer.ReadConfig();
             if (!layer.Active)
             {
@@ -459,10 +459,10 @@ internal class RadarForecastExporter
     private void LoadSourceLayer(List<string> deactivatedLayers)
     {
         TGIS_LayerVector layer = null;
-        string text = Path.GetFileNameWithoutExtension(radarFile);
-        if (formMain.tgis_ViewerWnd_0.Get(text) != null)
+        string layerName = Path.GetFileNameWithoutExtension(radarFile);
+        if (formMain.tgis_ViewerWnd_0.Get(layerName) != null)
         {
-            radarLayer = (formMain.tgis_ViewerWnd_0.Get(text) as TGIS_LayerVector);
+            radarLayer = (formMain.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector);
             if (radarLayer.MustSave())
             {
                 radarLayer.RevertAll();
@@ -487,9 +487,9 @@ internal class RadarForecastExporter
         catch
         {
         }
-        layer = (TGIS_Utils.GisCreateLayer(text, radarFile) as TGIS_LayerVector);
+        layer = (TGIS_Utils.GisCreateLayer(layerName, radarFile) as TGIS_LayerVector);
         formMain.AddLayerWithRefresh(layer, false);
-        radarLayer = (formMain.tgis_ViewerWnd_0.Get(text) as TGIS_LayerVector);
+        radarLayer = (formMain.tgis_ViewerWnd_0.Get(layerName) as TGIS_LayerVector);
     }
 
     private double ComputeRainfall(DataTable table, DateTime timeArray, StringBuilder rainfallText)
@@ -551,14 +551,14 @@ internal class RadarForecastExporter
 
     private void WriteDetailsFile(string fileName, string header, StringBuilder rainfallText)
     {
-        string text = fileName + "_details.txt";
+        string detailsPath = fileName + "_details.txt";
         try
         {
-            FileStream fileStream = new FileStream(text, FileMode.Create, FileAccess.Write);
-            StreamWriter streamWriter = AppHelpers.CreateStreamWriter(fileStream);
-            streamWriter.Write(header);
-            streamWriter.Write(rainfallText.ToString());
-            streamWriter.Close();
+            FileStream fileStream = new FileStream(detailsPath, FileMode.Create, FileAccess.Write);
+            StreamWriter writer = AppHelpers.CreateStreamWriter(fileStream);
+            writer.Write(header);
+            writer.Write(rainfallText.ToString());
+            writer.Close();
             fileStream.Close();
         }
         catch (Exception value)
@@ -571,106 +571,106 @@ internal class RadarForecastExporter
     {
         try
         {
-            string text = PrepareForecastFolder();
+            string forecastFolder = PrepareForecastFolder();
             string[] files = Directory.GetFiles(sourceFolder, "*.*");
-            foreach (string text2 in files)
+            foreach (string file in files)
             {
-                string destFileName = text + Path.GetFileName(text2);
+                string destFileName = forecastFolder + Path.GetFileName(file);
                 try
                 {
-                    File.Move(text2, destFileName);
+                    File.Move(file, destFileName);
                 }
                 catch (Exception value)
                 {
                     Console.Write(value.Message);
                     // If the move fails, for example because the target already exists, the file
                     // is copied with overwrite instead.
-                    File.Copy(text2, destFileName, overwrite: true);
+                    File.Copy(file, destFileName, overwrite: true);
                 }
             }
         }
-        catch (Exception value2)
+        catch (Exception ex)
         {
-            Console.Write(value2);
+            Console.Write(ex);
         }
     }
 
     private string PrepareForecastFolder()
     {
-        string text = formMain.gclass309_0.GetRootFolder();
-        if (!text.EndsWith("\\"))
+        string rootFolder = formMain.gclass309_0.GetRootFolder();
+        if (!rootFolder.EndsWith("\\"))
         {
-            text += "\\";
+            rootFolder += "\\";
         }
-        string text2 = text + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name + "\\Forecast";
-        if (!Directory.Exists(text2))
+        string forecastFolder = rootFolder + RadarDataManager.GetRadarProducts()[formMain.gclass309_0.ForecastSourceIndex].Name + "\\Forecast";
+        if (!Directory.Exists(forecastFolder))
         {
             // If a plain file has the folder's name, it is renamed to the first free "<name>N.tmp"
             // so the folder can be created.
-            if (File.Exists(text2))
+            if (File.Exists(forecastFolder))
             {
-                int num = 1;
+                int suffix = 1;
                 string destFileName;
                 do
                 {
-                    destFileName = num.ToString() + ".tmp";
-                    destFileName = text2 + destFileName;
-                    num++;
+                    destFileName = suffix.ToString() + ".tmp";
+                    destFileName = forecastFolder + destFileName;
+                    suffix++;
                 }
                 while (File.Exists(destFileName));
-                File.Move(text2, destFileName);
+                File.Move(forecastFolder, destFileName);
             }
-            Directory.CreateDirectory(text2);
+            Directory.CreateDirectory(forecastFolder);
         }
         else
         {
             // Closes any open layers that show earlier forecast files, so those files can be
             // replaced.
-            string[] files = Directory.GetFiles(text2, "*.shp");
+            string[] files = Directory.GetFiles(forecastFolder, "*.shp");
             if (files != null && files.Length != 0)
             {
                 for (int i = 0; i < files.Length; i++)
                 {
-                    string text3 = Path.GetFileNameWithoutExtension(files[i]);
-                    formMain.RemoveLayerIfPresent(text3);
+                    string layerName = Path.GetFileNameWithoutExtension(files[i]);
+                    formMain.RemoveLayerIfPresent(layerName);
                 }
             }
         }
-        text2 += "\\";
-        return text2;
+        forecastFolder += "\\";
+        return forecastFolder;
     }
 
     private string PrepareTempForecastFolder()
     {
-        string text = AppHelpers.GetTempDirectory();
-        if (!text.EndsWith("\\"))
+        string tempFolder = AppHelpers.GetTempDirectory();
+        if (!tempFolder.EndsWith("\\"))
         {
-            text += "\\";
+            tempFolder += "\\";
         }
-        string text2 = text + "Forecast";
-        if (!Directory.Exists(text2))
+        string forecastFolder = tempFolder + "Forecast";
+        if (!Directory.Exists(forecastFolder))
         {
-            if (File.Exists(text2))
+            if (File.Exists(forecastFolder))
             {
-                int num = 1;
+                int suffix = 1;
                 string destFileName;
                 do
                 {
-                    destFileName = num.ToString() + ".tmp";
-                    destFileName = text2 + destFileName;
-                    num++;
+                    destFileName = suffix.ToString() + ".tmp";
+                    destFileName = forecastFolder + destFileName;
+                    suffix++;
                 }
                 while (File.Exists(destFileName));
-                File.Move(text2, destFileName);
+                File.Move(forecastFolder, destFileName);
             }
-            Directory.CreateDirectory(text2);
+            Directory.CreateDirectory(forecastFolder);
         }
         else
         {
-            AppHelpers.ClearDirectory(text2);
+            AppHelpers.ClearDirectory(forecastFolder);
         }
-        text2 += "\\";
-        return text2;
+        forecastFolder += "\\";
+        return forecastFolder;
     }
 
     /// <summary>
@@ -682,31 +682,31 @@ internal class RadarForecastExporter
         summary = null;
         try
         {
-            string text = radarFile + "_details.txt";
-            if (!File.Exists(text))
+            string detailsPath = radarFile + "_details.txt";
+            if (!File.Exists(detailsPath))
             {
                 return false;
             }
-            StringBuilder stringBuilder = new StringBuilder();
-            string[] array = AppHelpers.ReadTextLines(text);
+            StringBuilder processingSummary = new StringBuilder();
+            string[] lines = AppHelpers.ReadTextLines(detailsPath);
             int i;
-            for (i = 0; i < array.Length && !array[i].StartsWith("Processing Summary (processed"); i++)
+            for (i = 0; i < lines.Length && !lines[i].StartsWith("Processing Summary (processed"); i++)
             {
             }
-            if (i >= array.Length)
+            if (i >= lines.Length)
             {
                 return false;
             }
-            while (i < array.Length)
+            while (i < lines.Length)
             {
-                if (array[i].StartsWith("Real-time radar-rainfall database:"))
+                if (lines[i].StartsWith("Real-time radar-rainfall database:"))
                 {
                     break;
                 }
-                stringBuilder.AppendLine(array[i]);
+                processingSummary.AppendLine(lines[i]);
                 i++;
             }
-            summary = stringBuilder.ToString();
+            summary = processingSummary.ToString();
             return true;
         }
         catch

@@ -119,7 +119,7 @@ internal class RadarStation
 			}
 			else if (shapes[i].screenPoints != null && shapes[i].screenPoints.Length > 2)
 			{
-				IntPtr intPtr = NativeMethods.smethod_0(shapes[i].screenPoints);
+				IntPtr intPtr = NativeMethods.AllocPointArray(shapes[i].screenPoints);
 				NativeMethods.GdipFillPolygonI(graphics, shapes[i].brush, intPtr, shapes[i].screenPoints.Length, fillMode);
 				System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
 			}

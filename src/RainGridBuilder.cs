@@ -133,12 +133,12 @@ internal class RainGridBuilder
                 // Cell inflows have to be loaded before the confirmation step, because that step
                 // reads the current series field of each cell.
                 cellInflows = LoadCells(cellLayer);
-                timeseriesFieldName = FieldCatalog.smethod_32()[2].string_1;
+                timeseriesFieldName = FieldCatalog.GetNodeInflowFields()[2].ShortName;
                 if (ConfirmRainAssignment())
                 {
                     PrepareRainTimeseries();
                     fieldLists = new List<PCSWMM.LyrProp.TField>[AppConstants.ObjectTypeNames.Length];
-                    inflowFieldName = FieldCatalog.smethod_32()[3].string_1;
+                    inflowFieldName = FieldCatalog.GetNodeInflowFields()[3].ShortName;
                     // Object type layers 1 to 4 are prepared. Index 0 of fieldLists stays null.
                     for (int i = 1; i <= 4; i++)
                     {
@@ -321,7 +321,7 @@ internal class RainGridBuilder
                 activeTimeseriesId = RainTimeseriesId;
                 if (!context.seriesType.HasPulseChangesOnly())
                 {
-                    context.comment = "Step rainfall (" + FieldCatalog.string_61[context.unitMode].ToLower() + "/hr), Converted from " + context.sourceSeries.ID;
+                    context.comment = "Step rainfall (" + FieldCatalog.RainUnitKeywords[context.unitMode].ToLower() + "/hr), Converted from " + context.sourceSeries.ID;
                     context.convertedSeries = CreateStepTimeseries(context.seriesType, context.comment);
                 }
             }
@@ -781,15 +781,15 @@ internal class RainGridBuilder
             context.convertedSeries = context.seriesType.ToTTimeseries(true);
             // The series is stored or replaced under "<ID>_<unit>_hr". Unlike
             // CreateStepTimeseries, this path overwrites any existing entry.
-            context.convertedSeries.ID = context.sourceSeries.ID + "_" + FieldCatalog.string_61[context.unitMode].ToLower() + "_hr";
-            context.convertedSeries.Comment = "Step rainfall (" + FieldCatalog.string_61[context.unitMode].ToLower() + "/hr), Converted from " + context.sourceSeries.ID;
+            context.convertedSeries.ID = context.sourceSeries.ID + "_" + FieldCatalog.RainUnitKeywords[context.unitMode].ToLower() + "_hr";
+            context.convertedSeries.Comment = "Step rainfall (" + FieldCatalog.RainUnitKeywords[context.unitMode].ToLower() + "/hr), Converted from " + context.sourceSeries.ID;
             activeTimeseriesId = context.convertedSeries.ID;
             formMain.GetProject().Lists[22][context.convertedSeries.ID] = context.convertedSeries;
         }
         else
         {
-            context.seriesType.ID = context.sourceSeries.ID + "_" + FieldCatalog.string_61[context.unitMode].ToLower() + "_hr";
-            context.comment = "Step rainfall (" + FieldCatalog.string_61[context.unitMode].ToLower() + "/hr), Converted from " + context.sourceSeries.ID;
+            context.seriesType.ID = context.sourceSeries.ID + "_" + FieldCatalog.RainUnitKeywords[context.unitMode].ToLower() + "_hr";
+            context.comment = "Step rainfall (" + FieldCatalog.RainUnitKeywords[context.unitMode].ToLower() + "/hr), Converted from " + context.sourceSeries.ID;
             context.convertedSeries = CreateStepTimeseries(context.seriesType, context.comment);
         }
     }

@@ -13,7 +13,7 @@ internal class RainfallStormModel : ISeriesData
 	/// <summary>
 	/// The storms the design storm form lists, in its order (the order of the kinds).
 	/// </summary>
-	internal static readonly RainfallStormModel[] gclass290_0 = new RainfallStormModel[]
+	internal static readonly RainfallStormModel[] Storms = new RainfallStormModel[]
 	{
 		new CustomStorm("Custom", ProfileKind.Custom),
 		new ScsStorm("SCS", ProfileKind.Scs),
@@ -35,7 +35,7 @@ internal class RainfallStormModel : ISeriesData
 	};
 
 	/// <summary>The kind of storm.</summary>
-	internal ProfileKind genum45_0;
+	internal ProfileKind profileKind;
 
 	private readonly string stormName;
 
@@ -64,30 +64,30 @@ internal class RainfallStormModel : ISeriesData
 	internal RainfallStormModel(string name, ProfileKind kind)
 	{
 		this.stormName = name;
-		this.genum45_0 = kind;
+		this.profileKind = kind;
 	}
 
 	internal ProfileKind Kind
 	{
 		get
 		{
-			return this.genum45_0;
+			return this.profileKind;
 		}
 	}
 
 	/// <summary>The name of the storm kind, as the form lists it.</summary>
-	internal string method_0()
+	internal string GetStormName()
 	{
 		return this.stormName;
 	}
 
 	/// <summary>The total rainfall depth.</summary>
-	internal double method_2()
+	internal double GetTotalDepth()
 	{
 		return this.totalDepth;
 	}
 
-	internal void method_3(double depth)
+	internal void SetTotalDepth(double depth)
 	{
 		this.totalDepth = depth;
 	}
@@ -98,12 +98,12 @@ internal class RainfallStormModel : ISeriesData
 	}
 
 	/// <summary>The time step in minutes.</summary>
-	internal int method_4()
+	internal int GetTimeStep()
 	{
 		return this.step;
 	}
 
-	internal void method_5(int minutes)
+	internal void SetTimeStep(int minutes)
 	{
 		this.step = minutes;
 	}
@@ -114,7 +114,7 @@ internal class RainfallStormModel : ISeriesData
 	}
 
 	/// <summary>Chooses the storm type or region by its name in the columns.</summary>
-	internal void method_11(string type)
+	internal void SelectType(string type)
 	{
 		this.selectedType = type;
 	}
@@ -125,7 +125,7 @@ internal class RainfallStormModel : ISeriesData
 	}
 
 	/// <summary>The position of the chosen type or region in the columns, else the default one.</summary>
-	protected int method_12()
+	protected int GetSelectedTypeIndex()
 	{
 		int index = AppHelpers.IndexOfTrimmedMatch(this.selectedType, this.columns);
 		return index >= 0 ? index : this.GetDefaultRegionIndex();
@@ -133,7 +133,7 @@ internal class RainfallStormModel : ISeriesData
 
 
 	/// <summary>The depth unit of the project: inches for US units (and without a project), else millimetres.</summary>
-	internal string method_6()
+	internal string GetDepthUnit()
 	{
 		TProject project = AppContext.MainForm?.GetProject();
 		if (project == null || (int)project.UnitSystem == 0)
@@ -144,7 +144,7 @@ internal class RainfallStormModel : ISeriesData
 	}
 
 	/// <summary>An empty series for the storm to fill, with its rows given as time offsets.</summary>
-	internal TTimeseries method_9()
+	internal TTimeseries NewSeries()
 	{
 		TTimeseries timeseries = new TTimeseries();
 		timeseries.ID = this.GetName();
@@ -177,11 +177,11 @@ internal class RainfallStormModel : ISeriesData
 
 	private string DefaultDescription()
 	{
-		return (this.method_0() + "_" + this.method_2().ToString() + this.method_6()).Replace(' ', '_');
+		return (this.GetStormName() + "_" + this.GetTotalDepth().ToString() + this.GetDepthUnit()).Replace(' ', '_');
 	}
 
 	/// <summary>The storm profile, as the percentage or fraction table the storm kind uses.</summary>
-	protected internal virtual double[] vmethod_0()
+	protected internal virtual double[] GetStormProfile()
 	{
 		return this.GetQuartileValues();
 	}
@@ -219,21 +219,21 @@ internal class RainfallStormModel : ISeriesData
 	/// </summary>
 	protected TTimeseries BuildFromCumulative(int[] minutes, double[] cumulative)
 	{
-		TTimeseries timeseries = this.method_9();
-		this.imethod_7(FormatTime(this.method_4()));
+		TTimeseries timeseries = this.NewSeries();
+		this.SetIntervalText(FormatTime(this.GetTimeStep()));
 		for (int i = 0; i < minutes.Length; i++)
 		{
 			timeseries.Dates.Add("");
 			timeseries.Times.Add(FormatTime(minutes[i]));
 			timeseries.Values.Add(cumulative[i].ToString());
 		}
-		if (this.imethod_2() != 2)
+		if (this.GetRainFormat() != 2)
 		{
 			timeseries.ComputeDifferences();
 		}
-		if (this.imethod_2() == 0)
+		if (this.GetRainFormat() == 0)
 		{
-			timeseries.ScaleFromPerMinute(this.method_4());
+			timeseries.ScaleFromPerMinute(this.GetTimeStep());
 		}
 		timeseries.RoundValues();
 		return timeseries;
@@ -352,38 +352,38 @@ internal class RainfallStormModel : ISeriesData
 	/// <summary>Where the storm profile comes from, for the series comment: the storm kind.</summary>
 	public string GetSource()
 	{
-		return this.method_0();
+		return this.GetStormName();
 	}
 
-	internal void imethod_1(string name) => this.SetName(name);
+	internal void SetSeriesName(string name) => this.SetName(name);
 
-	internal int imethod_2() => this.GetIndex();
+	internal int GetRainFormat() => this.GetIndex();
 
-	internal void imethod_3(int index) => this.SetIndex(index);
+	internal void SetRainFormat(int index) => this.SetIndex(index);
 
-	internal double imethod_4() => this.GetFactor();
+	internal double GetDurationHours() => this.GetFactor();
 
-	internal void imethod_5(double factor) => this.SetFactor(factor);
+	internal void SetDurationHours(double factor) => this.SetFactor(factor);
 
-	internal string imethod_6() => this.GetUnits();
+	internal string GetIntervalText() => this.GetUnits();
 
-	internal void imethod_7(string units) => this.SetUnits(units);
+	internal void SetIntervalText(string units) => this.SetUnits(units);
 
-	internal string[] imethod_8() => this.GetColumns();
+	internal string[] GetStormTypes() => this.GetColumns();
 
-	internal void imethod_9(string[] columns) => this.SetColumns(columns);
+	internal void SetStormTypes(string[] columns) => this.SetColumns(columns);
 
-	internal TTimeseries imethod_10() => this.GetSeries();
+	internal TTimeseries GetResultSeries() => this.GetSeries();
 
-	internal string imethod_12() => this.GetTitle();
+	internal string GetMessage() => this.GetTitle();
 
-	internal void imethod_13(string title) => this.SetTitle(title);
+	internal void SetMessage(string title) => this.SetTitle(title);
 
-	internal bool imethod_14() => this.HasData();
+	internal bool CanMakeStorm() => this.HasData();
 
-	internal TTimeseries imethod_15() => this.Clone();
+	internal TTimeseries MakeSeries() => this.Clone();
 
-	internal string imethod_16() => this.GetDescription();
+	internal string GetStormDescription() => this.GetDescription();
 
-	internal string imethod_17() => this.GetSource();
+	internal string GetProfileSource() => this.GetSource();
 }

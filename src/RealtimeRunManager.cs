@@ -1335,7 +1335,7 @@ public partial class RealtimeRunManager
 		{
 			return false;
 		}
-		int intervalMinutes = FormRaingage.smethod_14(tRaingage);
+		int intervalMinutes = FormRaingage.GetIntervalMinutes(tRaingage);
 		if (intervalMinutes <= 0)
 		{
 			return false;
@@ -2192,7 +2192,7 @@ public partial class RealtimeRunManager
 				TRaingage tRaingage = mainForm.GetProject().vmethod_31(target.ID);
 				if (tRaingage != null)
 				{
-					index = FormRaingage.smethod_14(tRaingage);
+					index = FormRaingage.GetIntervalMinutes(tRaingage);
 					if (index > 0)
 					{
 						interval = index;

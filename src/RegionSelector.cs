@@ -213,28 +213,28 @@ internal class RegionSelector : Control, IBounds
             {
                 // Region keeps its size and is clamped fully inside the control. With Width 800
                 // and a region 200 wide, X stays within 0 to 600.
-                int num = location.X - dragStart.X;
-                int num2 = location.Y - dragStart.Y;
-                int num3 = dragOrigin.X + num;
-                if (num3 < 0)
+                int deltaX = location.X - dragStart.X;
+                int deltaY = location.Y - dragStart.Y;
+                int newX = dragOrigin.X + deltaX;
+                if (newX < 0)
                 {
-                    num3 = 0;
+                    newX = 0;
                 }
-                if (num3 > Width - region.Width)
+                if (newX > Width - region.Width)
                 {
-                    num3 = Width - region.Width;
+                    newX = Width - region.Width;
                 }
-                int num4 = dragOrigin.Y + num2;
-                if (num4 < 0)
+                int newY = dragOrigin.Y + deltaY;
+                if (newY < 0)
                 {
-                    num4 = 0;
+                    newY = 0;
                 }
-                if (num4 > Height - region.Height)
+                if (newY > Height - region.Height)
                 {
-                    num4 = Height - region.Height;
+                    newY = Height - region.Height;
                 }
-                region.X = num3;
-                region.Y = num4;
+                region.X = newX;
+                region.Y = newY;
                 Refresh();
                 regionChanged = true;
             }
@@ -267,9 +267,9 @@ internal class RegionSelector : Control, IBounds
                     }
                     // Width and height are taken from the fixed right and bottom edges, so the
                     // opposite corner does not move.
-                    int num5 = region.Right - x;
+                    int upperLeftWidth = region.Right - x;
                     int height = region.Bottom - y;
-                    region = new Rectangle(x, y, num5, height);
+                    region = new Rectangle(x, y, upperLeftWidth, height);
                     Refresh();
                     break;
                 }
@@ -304,16 +304,16 @@ internal class RegionSelector : Control, IBounds
                     int height = region.Bottom - y;
                     region.Y = y;
                     region.Height = height;
-                    int num6 = location.X - region.X;
-                    if (num6 < MinRegionSize)
+                    int upperRightWidth = location.X - region.X;
+                    if (upperRightWidth < MinRegionSize)
                     {
-                        num6 = MinRegionSize;
+                        upperRightWidth = MinRegionSize;
                     }
-                    if (num6 > Width - region.X)
+                    if (upperRightWidth > Width - region.X)
                     {
-                        num6 = Width - region.X;
+                        upperRightWidth = Width - region.X;
                     }
-                    region.Width = num6;
+                    region.Width = upperRightWidth;
                     Refresh();
                     break;
                 }
@@ -321,57 +321,57 @@ internal class RegionSelector : Control, IBounds
                 {
                     // Width follows the pointer and is kept between 20 and the distance from the
                     // region's left edge to the control's right side.
-                    int num6 = location.X - region.X;
-                    if (num6 < MinRegionSize)
+                    int rightWidth = location.X - region.X;
+                    if (rightWidth < MinRegionSize)
                     {
-                        num6 = MinRegionSize;
+                        rightWidth = MinRegionSize;
                     }
-                    if (num6 > Width - region.X)
+                    if (rightWidth > Width - region.X)
                     {
-                        num6 = Width - region.X;
+                        rightWidth = Width - region.X;
                     }
-                    region.Width = num6;
+                    region.Width = rightWidth;
                     Refresh();
                     break;
                 }
             case TResize.LowerRight:
                 {
-                    int num6 = location.X - region.X;
-                    if (num6 < MinRegionSize)
+                    int lowerRightWidth = location.X - region.X;
+                    if (lowerRightWidth < MinRegionSize)
                     {
-                        num6 = MinRegionSize;
+                        lowerRightWidth = MinRegionSize;
                     }
-                    if (num6 > Width - region.X)
+                    if (lowerRightWidth > Width - region.X)
                     {
-                        num6 = Width - region.X;
+                        lowerRightWidth = Width - region.X;
                     }
-                    region.Width = num6;
+                    region.Width = lowerRightWidth;
                     // Height is measured from the current top, so the top edge stays fixed.
-                    int num7 = location.Y - region.Top;
-                    if (num7 < MinRegionSize)
+                    int lowerRightHeight = location.Y - region.Top;
+                    if (lowerRightHeight < MinRegionSize)
                     {
-                        num7 = MinRegionSize;
+                        lowerRightHeight = MinRegionSize;
                     }
-                    if (num7 > Height - region.Top)
+                    if (lowerRightHeight > Height - region.Top)
                     {
-                        num7 = Height - region.Top;
+                        lowerRightHeight = Height - region.Top;
                     }
-                    region.Height = num7;
+                    region.Height = lowerRightHeight;
                     Refresh();
                     break;
                 }
             case TResize.Lower:
                 {
-                    int num7 = location.Y - region.Top;
-                    if (num7 < MinRegionSize)
+                    int lowerHeight = location.Y - region.Top;
+                    if (lowerHeight < MinRegionSize)
                     {
-                        num7 = MinRegionSize;
+                        lowerHeight = MinRegionSize;
                     }
-                    if (num7 > Height - region.Top)
+                    if (lowerHeight > Height - region.Top)
                     {
-                        num7 = Height - region.Top;
+                        lowerHeight = Height - region.Top;
                     }
-                    region.Height = num7;
+                    region.Height = lowerHeight;
                     Refresh();
                     break;
                 }
@@ -385,19 +385,19 @@ internal class RegionSelector : Control, IBounds
                     {
                         x = region.Right - MinRegionSize;
                     }
-                    int num5 = region.Right - x;
+                    int lowerLeftWidth = region.Right - x;
                     region.X = x;
-                    region.Width = num5;
-                    int num7 = location.Y - region.Top;
-                    if (num7 < MinRegionSize)
+                    region.Width = lowerLeftWidth;
+                    int lowerLeftHeight = location.Y - region.Top;
+                    if (lowerLeftHeight < MinRegionSize)
                     {
-                        num7 = MinRegionSize;
+                        lowerLeftHeight = MinRegionSize;
                     }
-                    if (num7 > Height - region.Top)
+                    if (lowerLeftHeight > Height - region.Top)
                     {
-                        num7 = Height - region.Top;
+                        lowerLeftHeight = Height - region.Top;
                     }
-                    region.Height = num7;
+                    region.Height = lowerLeftHeight;
                     Refresh();
                     break;
                 }
@@ -411,9 +411,9 @@ internal class RegionSelector : Control, IBounds
                     {
                         x = region.Right - MinRegionSize;
                     }
-                    int num5 = region.Right - x;
+                    int leftWidth = region.Right - x;
                     region.X = x;
-                    region.Width = num5;
+                    region.Width = leftWidth;
                     Refresh();
                     break;
                 }
@@ -427,14 +427,14 @@ internal class RegionSelector : Control, IBounds
 
     private bool HitTestDiagonalNESW(Point location)
     {
-        int num = 8;
-        RectangleF handle = new RectangleF(region.Right - num, region.Y, num, num);
+        int handleSize = 8;
+        RectangleF handle = new RectangleF(region.Right - handleSize, region.Y, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.UpperRight;
             return true;
         }
-        handle = new RectangleF(region.X, region.Bottom - num, num, num);
+        handle = new RectangleF(region.X, region.Bottom - handleSize, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.LowerLeft;
@@ -445,15 +445,15 @@ internal class RegionSelector : Control, IBounds
 
     private bool HitTestVertical(Point location)
     {
-        int num = 8;
-        float num2 = region.Width / 2 + region.Left - 4;
-        RectangleF handle = new RectangleF(num2, region.Top, num, num);
+        int handleSize = 8;
+        float handleLeft = region.Width / 2 + region.Left - 4;
+        RectangleF handle = new RectangleF(handleLeft, region.Top, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.Upper;
             return true;
         }
-        handle = new RectangleF(num2, region.Bottom - num, num, num);
+        handle = new RectangleF(handleLeft, region.Bottom - handleSize, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.Lower;
@@ -464,14 +464,14 @@ internal class RegionSelector : Control, IBounds
 
     private bool HitTestDiagonalNWSE(Point location)
     {
-        int num = 8;
-        RectangleF handle = new RectangleF(region.X, region.Y, num, num);
+        int handleSize = 8;
+        RectangleF handle = new RectangleF(region.X, region.Y, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.UpperLeft;
             return true;
         }
-        handle = new RectangleF(region.Right - num, region.Bottom - num, num, num);
+        handle = new RectangleF(region.Right - handleSize, region.Bottom - handleSize, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.LowerRight;
@@ -482,15 +482,15 @@ internal class RegionSelector : Control, IBounds
 
     private bool HitTestHorizontal(Point location)
     {
-        int num = 8;
-        float num2 = region.Height / 2 + region.Top - 4;
-        RectangleF handle = new RectangleF(region.X, num2, num, num);
+        int handleSize = 8;
+        float handleTop = region.Height / 2 + region.Top - 4;
+        RectangleF handle = new RectangleF(region.X, handleTop, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.Left;
             return true;
         }
-        handle = new RectangleF(region.Right - num, num2, num, num);
+        handle = new RectangleF(region.Right - handleSize, handleTop, handleSize, handleSize);
         if (handle.Contains(location))
         {
             resizeMode = TResize.Right;
@@ -506,15 +506,15 @@ internal class RegionSelector : Control, IBounds
     /// </summary>
     private bool HitTest(Point location, out TResize mode)
     {
-        int num = 8;
+        int handleSize = 8;
         mode = TResize.Left;
-        RectangleF handle = new RectangleF(region.Right - num, region.Top, num, num);
+        RectangleF handle = new RectangleF(region.Right - handleSize, region.Top, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.UpperRight;
             return true;
         }
-        handle = new RectangleF(region.Left, region.Bottom - num, num, num);
+        handle = new RectangleF(region.Left, region.Bottom - handleSize, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.LowerLeft;
@@ -522,39 +522,39 @@ internal class RegionSelector : Control, IBounds
         }
         // Integer division before the float conversion; num/2 is 4, the same offset DrawHandles
         // uses.
-        float num2 = region.Width / 2 + region.Left - num / 2;
-        handle = new RectangleF(num2, region.Top, num, num);
+        float handleLeft = region.Width / 2 + region.Left - handleSize / 2;
+        handle = new RectangleF(handleLeft, region.Top, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.Upper;
             return true;
         }
-        handle = new RectangleF(num2, region.Bottom - num, num, num);
+        handle = new RectangleF(handleLeft, region.Bottom - handleSize, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.Lower;
             return true;
         }
-        handle = new RectangleF(region.Left, region.Top, num, num);
+        handle = new RectangleF(region.Left, region.Top, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.UpperLeft;
             return true;
         }
-        handle = new RectangleF(region.Right - num, region.Bottom - num, num, num);
+        handle = new RectangleF(region.Right - handleSize, region.Bottom - handleSize, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.LowerRight;
             return true;
         }
-        float num3 = region.Height / 2 + region.Top - num / 2;
-        handle = new RectangleF(region.Left, num3, num, num);
+        float handleTop = region.Height / 2 + region.Top - handleSize / 2;
+        handle = new RectangleF(region.Left, handleTop, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.Left;
             return true;
         }
-        handle = new RectangleF(region.Right - num, num3, num, num);
+        handle = new RectangleF(region.Right - handleSize, handleTop, handleSize, handleSize);
         if (handle.Contains(location))
         {
             mode = TResize.Right;

@@ -155,10 +155,10 @@ internal class RegionalProfile : DesignStormTypeModel
     internal RegionalProfile(string name, ProfileKind kind)
         : base(name, kind)
     {
-        this.imethod_5(1.0);
+        this.SetDurationHours(1.0);
         // The literal 5 must agree with DefaultRegionIndex and GetDefaultRegionIndex, which also
         // use 5.
-        this.method_5(5);
+        this.SetTimeStep(5);
     }
     #endregion
 
@@ -181,7 +181,7 @@ internal class RegionalProfile : DesignStormTypeModel
     protected override double[] GetSelectedProfile()
     {
         double[] result = null;
-        switch (this.method_12())
+        switch (this.GetSelectedTypeIndex())
         {
             case 0:
                 result = RegionalProfile.AtlanticCanadaProfile;

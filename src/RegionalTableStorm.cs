@@ -13,21 +13,21 @@ internal abstract class RegionalTableStorm : DesignStormTypeModel
 		: base(name, kind)
 	{
 		this.types = types;
-		this.imethod_9(types);
-		this.imethod_5(24.0);
+		this.SetStormTypes(types);
+		this.SetDurationHours(24.0);
 	}
 
 	/// <summary>The name carries the chosen type.</summary>
 	protected override string BuildLabel()
 	{
-		int type = this.method_12();
+		int type = this.GetSelectedTypeIndex();
 		this.SeriesName = types[type >= 0 && type < types.Length ? type : 0];
 		return base.BuildLabel();
 	}
 
 	public override bool HasData()
 	{
-		this.SetTitle("The " + this.method_0() + " distribution table is not available.");
+		this.SetTitle("The " + this.GetStormName() + " distribution table is not available.");
 		return false;
 	}
 

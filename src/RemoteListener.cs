@@ -378,9 +378,9 @@ internal class RemoteListener
 		ProjectInputReader reader = new ProjectInputReader(AppContext.MainForm);
 		reader.method_11(inputPath, 1, false);
 		TProject tProject = reader.Project();
-		DateTime dateTime = tProject.Options.method_23(true);
+		DateTime dateTime = tProject.Options.GetSimulationStart(true);
 		startDate = dateTime.ToOADate();
-		TimeSpan timeSpan = tProject.Options.method_25(true) - dateTime;
+		TimeSpan timeSpan = tProject.Options.GetSimulationEnd(true) - dateTime;
 		durationSeconds = timeSpan.TotalSeconds;
 	}
 

@@ -132,13 +132,13 @@ class ReportBuilder
 	/// </summary>
 	internal void WriteTable(string caption, List<ObjectReference> objects)
 	{
-		int num = 5;
+		int perLine = 5;
 		this.text.Append(caption);
 		if (objects != null)
 		{
 			for (int i = 0; i < objects.Count; i++)
 			{
-				if (i > 0 && i % num == 0)
+				if (i > 0 && i % perLine == 0)
 				{
 					this.text.AppendLine();
 				}
@@ -171,10 +171,10 @@ class ReportBuilder
 	private DialogResult ShowReport()
 	{
 		FormMain formMain = AppContext.MainForm;
-		bool flag = formMain.IsEpanetEngine();
+		bool isEpanet = formMain.IsEpanetEngine();
 		FormLog formLog = new FormLog(formMain, Localizer2.GetLocalizedString("3623"));
 		string message = Localizer2.GetLocalizedString("3624");
-		if (flag)
+		if (isEpanet)
 		{
 			message = ModelConstants.ToShortTitle(message, false);
 		}
@@ -182,7 +182,7 @@ class ReportBuilder
 		formLog.SetLogText(message + this.text.ToString());
 		formLog.SetAcceptButtonText(Localizer2.GetLocalizedString("604"));
 		message = Localizer2.GetLocalizedString("3625");
-		if (flag)
+		if (isEpanet)
 		{
 			message = ModelConstants.ToShortTitle(message, false);
 		}
@@ -190,17 +190,17 @@ class ReportBuilder
 		formLog.SetQuestionText(message);
 		// The dialog takes 75% of the primary screen's working area, capped at 1024x700. For
 		// example, a 1920-wide area gives 1440, which is capped to 1024.
-		int num = (int)((double)Screen.PrimaryScreen.WorkingArea.Width * 0.75);
-		if (num > 1024)
+		int width = (int)((double)Screen.PrimaryScreen.WorkingArea.Width * 0.75);
+		if (width > 1024)
 		{
-			num = 1024;
+			width = 1024;
 		}
-		int num2 = (int)((double)Screen.PrimaryScreen.WorkingArea.Height * 0.75);
-		if (num2 > 700)
+		int height = (int)((double)Screen.PrimaryScreen.WorkingArea.Height * 0.75);
+		if (height > 700)
 		{
-			num2 = 700;
+			height = 700;
 		}
-		formLog.Size = new System.Drawing.Size(num, num2);
+		formLog.Size = new System.Drawing.Size(width, height);
 		DialogResult result = formLog.ShowDialog();
 		// The modal form is disposed here because ShowDialog does not dispose it on close.
 		formLog.Dispose();

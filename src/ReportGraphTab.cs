@@ -113,9 +113,9 @@ public class ReportGraphTab : System.Windows.Forms.UserControl, IReportHost
 	internal static void ShowCenteredLabel(System.Windows.Forms.Control owner, System.Windows.Forms.Label label, string text)
 	{
 		label.Text = text;
-		int num = (owner.Width - label.Width) / 2;
-		int num2 = (owner.Height - label.Height) / 2;
-		label.Location = new System.Drawing.Point(num, num2);
+		int left = (owner.Width - label.Width) / 2;
+		int top = (owner.Height - label.Height) / 2;
+		label.Location = new System.Drawing.Point(left, top);
 		label.Visible = true;
 		label.BringToFront();
 	}
@@ -249,10 +249,10 @@ public class ReportGraphTab : System.Windows.Forms.UserControl, IReportHost
 	private bool ValidateGraphSize()
 	{
 		string message = Localizer2.GetLocalizedString("6160");
-		int num;
-		if ((num = AppHelpers.ToIntOrZero(((System.Windows.Forms.Control)txtGraphWidth).Text)) >= 200 && num <= 2000)
+		int size;
+		if ((size = AppHelpers.ToIntOrZero(((System.Windows.Forms.Control)txtGraphWidth).Text)) >= 200 && size <= 2000)
 		{
-			if ((num = AppHelpers.ToIntOrZero(((System.Windows.Forms.Control)txtGraphHeight).Text)) >= 200 && num <= 2000)
+			if ((size = AppHelpers.ToIntOrZero(((System.Windows.Forms.Control)txtGraphHeight).Text)) >= 200 && size <= 2000)
 			{
 				return true;
 			}

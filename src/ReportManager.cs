@@ -114,7 +114,7 @@ public partial class ReportManager
         reportItems.Clear();
         // An empty name ends the import, which matches the gap rule used when reading settings
         // files.
-        foreach (string item in project.method_219())
+        foreach (string item in project.GetStoredReportNames())
         {
             if (string.IsNullOrEmpty(item))
                 break;
@@ -123,7 +123,7 @@ public partial class ReportManager
 
         for (int i = 0; i < reportItems.Count; i++)
         {
-            reportItems[i].LoadSettings(project.method_220, sectionKeyReportName + reportItems[i].Name);
+            reportItems[i].LoadSettings(project.ReadReportValue, sectionKeyReportName + reportItems[i].Name);
         }
     }
 

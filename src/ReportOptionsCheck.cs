@@ -89,7 +89,7 @@ internal class ReportOptionsCheck : UpgradeStep
 
 	private void CheckFirstReportOption()
 	{
-		if (!AppHelpers.EqualsIgnoreCaseTrimmed(Project().Project().Options.Data[41], FieldCatalog.smethod_70()[41]))
+		if (!AppHelpers.EqualsIgnoreCaseTrimmed(Project().Project().Options.Data[41], FieldCatalog.GetDefaultOptionValues()[41]))
 		{
 			string text = Localizer2.GetLocalizedString("4180") + AppConstants.ColonSeparator() + Localizer2.GetLocalizedString("1188") + "\r\n\t";
 			Project().WriteLine(text + string.Format(Project().Header(), Localizer2.GetLocalizedString("9872"), Project().Title()));
@@ -98,7 +98,7 @@ internal class ReportOptionsCheck : UpgradeStep
 
 	private void CheckSecondReportOption()
 	{
-		if (!AppHelpers.EqualsIgnoreCaseTrimmed(Project().Project().Options.Data[42], FieldCatalog.smethod_70()[42]))
+		if (!AppHelpers.EqualsIgnoreCaseTrimmed(Project().Project().Options.Data[42], FieldCatalog.GetDefaultOptionValues()[42]))
 		{
 			string text = Localizer2.GetLocalizedString("4180") + AppConstants.ColonSeparator() + Localizer2.GetLocalizedString("4166") + "\r\n\t";
 			Project().WriteLine(text + string.Format(Project().Header(), Localizer2.GetLocalizedString("9873"), Project().Title()));
@@ -142,7 +142,7 @@ internal class ReportOptionsCheck : UpgradeStep
 		}
 		if (Project().LeftMargin() < 52002.0 && Project().TopMargin() >= 52002.0 && AppHelpers.EqualsIgnoreCaseTrimmed(Project().Project().Options.Data[21], "NONE"))
 		{
-			Project().Project().Options.Data[21] = FieldCatalog.smethod_70()[21];
+			Project().Project().Options.Data[21] = FieldCatalog.GetDefaultOptionValues()[21];
 		}
 	}
 
@@ -151,8 +151,8 @@ internal class ReportOptionsCheck : UpgradeStep
 		PCSWMM.TProject tProject = Project().Project();
 		// Option 41 takes its reset value from smethod_70, the same source the check compares
 		// it with.
-		tProject.Options.Data[41] = FieldCatalog.smethod_70()[41];
-		tProject.Options.Data[42] = FieldCatalog.smethod_70()[42];
+		tProject.Options.Data[41] = FieldCatalog.GetDefaultOptionValues()[41];
+		tProject.Options.Data[42] = FieldCatalog.GetDefaultOptionValues()[42];
 		tProject.Options.ReportAverage = false;
 	}
 }

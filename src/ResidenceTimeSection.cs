@@ -32,7 +32,7 @@ internal class ResidenceTimeSection : DeriveBase
 		this.linkPairs.Add(item);
 	}
 
-	internal void ParseLinks(string text)
+	internal void ParseLinks(string linksText)
 	{
 		char[] separator = new char[]
 		{
@@ -40,19 +40,19 @@ internal class ResidenceTimeSection : DeriveBase
 		};
 		this.linkPairs.Clear();
 		// Empty entries are removed before pairing, so "A,,B" still pairs A with B.
-		string[] array = text.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+		string[] parts = linksText.Split(separator, StringSplitOptions.RemoveEmptyEntries);
 		// The index moves by two per pair, one step in the body and one in the header. Example:
 		// "A,B,C" gives only (A,B), and the trailing C is dropped.
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < parts.Length; i++)
 		{
-			string text1 = array[i];
+			string upstream = parts[i];
 			i++;
-			if (i >= array.Length)
+			if (i >= parts.Length)
 			{
 				break;
 			}
-			string text2 = array[i];
-			this.linkPairs.Add(new Tuple<string, string>(text1, text2));
+			string downstream = parts[i];
+			this.linkPairs.Add(new Tuple<string, string>(upstream, downstream));
 		}
 	}
 
@@ -102,8 +102,8 @@ internal class ResidenceTimeSection : DeriveBase
 		{
 			if (!this.FindWaterAgeFunction(out functionType2))
 			{
-				string text = Localizer2.GetLocalizedString("2129");
-				stringBuilder.AppendLine(string.Format(text, AppConstants.MapLabel));
+				string format = Localizer2.GetLocalizedString("2129");
+				stringBuilder.AppendLine(string.Format(format, AppConstants.MapLabel));
 			}
 			else if (this.CreateOutputFunction(functionType2, out functionType))
 			{
@@ -137,10 +137,10 @@ internal class ResidenceTimeSection : DeriveBase
 	{
 		// Rows are only ever added, never removed, so rows beyond the pair count keep their old
 		// contents.
-		int num = this.linkPairs.Count - grid.Rows.Count;
-		if (num > 0)
+		int missingRows = this.linkPairs.Count - grid.Rows.Count;
+		if (missingRows > 0)
 		{
-			grid.Rows.Add(num);
+			grid.Rows.Add(missingRows);
 		}
 		for (int i = 0; i < this.linkPairs.Count; i++)
 		{
@@ -151,49 +151,49 @@ internal class ResidenceTimeSection : DeriveBase
 
 	private void ComputeResidenceTimes(FunctionType target, FunctionType source, StringBuilder messages)
 	{
-		string text = Localizer2.GetLocalizedString("5255");
+		string missingFormat = Localizer2.GetLocalizedString("5255");
 		target.Locations.Clear();
 		for (int i = 0; i < this.linkPairs.Count; i++)
 		{
-			string item = this.linkPairs[i].Item1;
-			string item2 = this.linkPairs[i].Item2;
+			string upstream = this.linkPairs[i].Item1;
+			string downstream = this.linkPairs[i].Item2;
 			// The derived series is keyed by the downstream location, so a second pair with the
 			// same downstream location is reported and skipped instead of added twice.
-			if (target.HasLocation(item2))
+			if (target.HasLocation(downstream))
 			{
-				messages.AppendLine("\t" + string.Format(Localizer2.GetLocalizedString("4526"), item2));
+				messages.AppendLine("\t" + string.Format(Localizer2.GetLocalizedString("4526"), downstream));
 			}
 			else
 			{
-				TimeSeriesType timeSeriesType;
-				TimeSeriesType timeSeriesType2;
-				TimeSeriesType timeSeriesType3;
-				if (!source.TryGetLocation(item, out timeSeriesType))
+				TimeSeriesType upstreamSeries;
+				TimeSeriesType downstreamSeries;
+				TimeSeriesType derivedSeries;
+				if (!source.TryGetLocation(upstream, out upstreamSeries))
 				{
-					messages.AppendLine("\t" + string.Format(text, item, source.TSFile.Name, source.Type));
+					messages.AppendLine("\t" + string.Format(missingFormat, upstream, source.TSFile.Name, source.Type));
 				}
-				else if (!source.TryGetLocation(item2, out timeSeriesType2))
+				else if (!source.TryGetLocation(downstream, out downstreamSeries))
 				{
-					messages.AppendLine("\t" + string.Format(text, item2, source.TSFile.Name, source.Type));
+					messages.AppendLine("\t" + string.Format(missingFormat, downstream, source.TSFile.Name, source.Type));
 				}
-				else if (timeSeriesType.Time != null && timeSeriesType.Value != null && timeSeriesType2.Value != null && timeSeriesType.Value.Length == timeSeriesType2.Value.Length)
+				else if (upstreamSeries.Time != null && upstreamSeries.Value != null && downstreamSeries.Value != null && upstreamSeries.Value.Length == downstreamSeries.Value.Length)
 				{
-					timeSeriesType3 = new TimeSeriesType();
-					timeSeriesType3.ID = item2;
-					timeSeriesType3.Value = new float[timeSeriesType2.Value.Length];
-					timeSeriesType3.Time = source.TSFile.TimeArray;
+					derivedSeries = new TimeSeriesType();
+					derivedSeries.ID = downstream;
+					derivedSeries.Value = new float[downstreamSeries.Value.Length];
+					derivedSeries.Time = source.TSFile.TimeArray;
 					// The loop runs over the file time array and indexes both value arrays with
 					// it, so it depends on that array being no longer than the value arrays. Only
 					// the two value lengths are compared above.
-					for (int j = 0; j < timeSeriesType3.Time.Length; j++)
+					for (int j = 0; j < derivedSeries.Time.Length; j++)
 					{
 						// Residence time at a point is downstream age minus upstream age, so a
 						// pair whose upstream water is older gives a negative value here.
-						timeSeriesType3.Value[j] = timeSeriesType2.Value[j] - timeSeriesType.Value[j];
+						derivedSeries.Value[j] = downstreamSeries.Value[j] - upstreamSeries.Value[j];
 					}
-					timeSeriesType3.IsLoaded = true;
-					timeSeriesType3.Fn = target;
-					target.Locations.Add(timeSeriesType3);
+					derivedSeries.IsLoaded = true;
+					derivedSeries.Fn = target;
+					target.Locations.Add(derivedSeries);
 				}
 			}
 		}

@@ -89,7 +89,7 @@ class RoutedHydrograph : InfiltrationSubcatchment
                 Math.Round(duration, 2).ToString(),
                 " < ",
                 Math.Round(this.gclass181_0.ComputeStepMinutes(), 2).ToString(),
-                definition.string_5[0]
+                definition.Suffixes[0]
             }));
         }
         else

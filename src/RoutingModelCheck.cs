@@ -15,7 +15,7 @@ internal class RoutingModelCheck : UpgradeStep
 
 	internal override void Execute()
 	{
-		int num = Project().Project().Options.method_19();
+		int num = Project().Project().Options.GetInfiltrationModelIndex();
 		if (num == 3 && Project().LeftMargin() < 51006.0)
 		{
 			resetToFirstOption = true;
@@ -24,7 +24,7 @@ internal class RoutingModelCheck : UpgradeStep
 		if (num == 4 && Project().LeftMargin() < 51010.0)
 		{
 			resetToSecondOption = true;
-			Project().WriteLine(Localizer2.GetLocalizedString("3602") + string.Format(Project().Header(), FieldCatalog.smethod_66()[4], Project().Title()));
+			Project().WriteLine(Localizer2.GetLocalizedString("3602") + string.Format(Project().Header(), FieldCatalog.GetInfiltrationModelChoices()[4], Project().Title()));
 		}
 		if (resetToSecondOption || resetToFirstOption)
 		{
@@ -37,11 +37,11 @@ internal class RoutingModelCheck : UpgradeStep
 		// When both flags are set, the first replacement is used.
 		if (resetToFirstOption)
 		{
-			Project().Project().Options.Data[1] = FieldCatalog.string_68[0];
+			Project().Project().Options.Data[1] = FieldCatalog.InfiltrationModelKeywords[0];
 		}
 		else if (resetToSecondOption)
 		{
-			Project().Project().Options.Data[1] = FieldCatalog.string_68[1];
+			Project().Project().Options.Data[1] = FieldCatalog.InfiltrationModelKeywords[1];
 		}
 	}
 }

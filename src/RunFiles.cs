@@ -51,10 +51,10 @@ internal class RunFiles
     FormMain formMain = AppContext.MainForm;
     // Each file name is "[label,id]" plus an extension, for example "[Rain,3].out" for run 3 of a
     // run labelled Rain.
-    string str = "[" + this.run.Label + "," + this.Id.ToString() + "]";
-    this.OutputPath = formMain.gclass1_0.string_104 + formMain.gclass1_0.string_124 + (str + ".out");
-    this.ReportPath = formMain.gclass1_0.string_104 + formMain.gclass1_0.string_124 + (str + ".rpt");
-    this.InputPath = formMain.gclass1_0.string_104 + formMain.gclass1_0.string_124 + (str + ".inp");
+    string suffix = "[" + this.run.Label + "," + this.Id.ToString() + "]";
+    this.OutputPath = formMain.gclass1_0.string_104 + formMain.gclass1_0.string_124 + (suffix + ".out");
+    this.ReportPath = formMain.gclass1_0.string_104 + formMain.gclass1_0.string_124 + (suffix + ".rpt");
+    this.InputPath = formMain.gclass1_0.string_104 + formMain.gclass1_0.string_124 + (suffix + ".inp");
   }
 
   internal void ResetOutputPath() => this.OutputPath = this.ComputeOutputPath();
@@ -96,46 +96,46 @@ internal class RunFiles
 
   internal virtual void MoveOutputFile()
   {
-    string text2;
-    string str2;
+    string reportPath;
+    string outputPath;
 
     FormMain formMain = AppContext.MainForm;
-    str2 = this.OutputPath;
-    text2 = this.ReportPath;
-    if (!System.IO.File.Exists(str2))
+    outputPath = this.OutputPath;
+    reportPath = this.ReportPath;
+    if (!System.IO.File.Exists(outputPath))
     {
-      string text4 = string.Format(Localizer2.GetLocalizedString("1905"), (object) System.IO.Path.GetFileName(str2));
+      string message = string.Format(Localizer2.GetLocalizedString("1905"), (object) System.IO.Path.GetFileName(outputPath));
       // With no output file but a report present, the user may choose to see the report text in
       // the log.
-      if (System.IO.File.Exists(text2))
+      if (System.IO.File.Exists(reportPath))
       {
-        text4 += Localizer2.GetLocalizedString("6271");
-        if (FormMessage.ShowTextWithKindAndIcon(text4, MessageButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
-          formMain.WriteLogMessage(AppHelpers.ReadTextFile(text2), System.IO.Path.GetFileName(text2));
+        message += Localizer2.GetLocalizedString("6271");
+        if (FormMessage.ShowTextWithKindAndIcon(message, MessageButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == PCSWMM.Utility.DlgResult.Yes)
+          formMain.WriteLogMessage(AppHelpers.ReadTextFile(reportPath), System.IO.Path.GetFileName(reportPath));
       }
       else
-        FormMessage.ShowTextWithIcon(text4, System.Windows.Forms.MessageBoxIcon.Hand);
+        FormMessage.ShowTextWithIcon(message, System.Windows.Forms.MessageBoxIcon.Hand);
     }
     else
     {
       // The destination name keeps the file name built from the run label and id, so
       // ComputeOutputPath rebuilds the same path later.
-      string text5 = formMain.gclass1_0.string_106 + System.IO.Path.GetFileName(str2);
+      string targetPath = formMain.gclass1_0.string_106 + System.IO.Path.GetFileName(outputPath);
       // Clears any earlier copy first, because File.Move throws when the destination already
       // exists.
-      if (System.IO.File.Exists(text5))
-        System.IO.File.Delete(text5);
+      if (System.IO.File.Exists(targetPath))
+        System.IO.File.Delete(targetPath);
       try
       {
-        System.IO.File.Move(str2, text5);
+        System.IO.File.Move(outputPath, targetPath);
       }
       catch (System.Exception ex)
       {
-        AppHelpers.ShowErrorDialog(ex, "Failed moving '" + str2 + "' to '" + text5 + "'.");
+        AppHelpers.ShowErrorDialog(ex, "Failed moving '" + outputPath + "' to '" + targetPath + "'.");
       }
       // OutputPath is switched to the destination even when the move failed, so later loads look
       // only in the destination folder.
-      this.OutputPath = text5;
+      this.OutputPath = targetPath;
     }
   }
 

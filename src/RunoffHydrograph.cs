@@ -22,11 +22,11 @@ class RunoffHydrograph : RoutedHydrograph
     internal override bool ValidateInputs(Dictionary<string, RainfallWindow> rainfall)
     {
         FieldCatalog.FieldDefinition definition = RunoffOptions.FieldDefinitions()[13];
-        storageCoefficient = AppHelpers.ToDoubleOrZero(GetShape().GetField(definition.method_7()));
+        storageCoefficient = AppHelpers.ToDoubleOrZero(GetShape().GetField(definition.GetLayerFieldName()));
         // Logs an error but keeps validating, so every problem is reported in one pass.
         if (storageCoefficient <= 0.0)
         {
-            gclass181_0.LogError(this.BuildLogPrefix() + string.Format(Localizer2.GetLocalizedString("8456"), definition.string_0, this.storageCoefficient));
+            gclass181_0.LogError(this.BuildLogPrefix() + string.Format(Localizer2.GetLocalizedString("8456"), definition.CaptionText, this.storageCoefficient));
         }
         // The base validation calls PrepareInputs, so the coefficient read above must be set
         // first.

@@ -26,19 +26,19 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     // The value is passed by ref, so runoffType may be normalized here. The comparisons in
     // IsUniformRunoffType use the normalized value.
     ArmLayerController.TryFindRunoffMethod(ref runoffType, false, out runoffMethod);
-    infiltrationMethod = AppHelpers.GetShapeFieldString(shape, RunoffOptions.FieldDefinitions()[2].method_7());
+    infiltrationMethod = AppHelpers.GetShapeFieldString(shape, RunoffOptions.FieldDefinitions()[2].GetLayerFieldName());
     // This writes the default into the shape, so building the grid modifies a shape that had no
     // infiltration method.
     if (string.IsNullOrEmpty(infiltrationMethod))
     {
       infiltrationMethod = RunoffOptions.DefaultParameterValues[2];
-      shape.SetField(RunoffOptions.FieldDefinitions()[2].method_7(), infiltrationMethod);
+      shape.SetField(RunoffOptions.FieldDefinitions()[2].GetLayerFieldName(), infiltrationMethod);
     }
     hasConcentrationMethod = RunoffTypeValues.TryGetMethod(shape, out concentrationMethod);
     // The choice lists for zones and fields 21 and 22 depend on this flag, which is only set for
     // method 7.
     if (runoffMethod == 7)
-      useRevisedZones = AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, RunoffOptions.FieldDefinitions()[20].method_7()), RunoffOptions.YearVersions[1]);
+      useRevisedZones = AppHelpers.EqualsIgnoreCaseTrimmed(AppHelpers.GetShapeFieldString(shape, RunoffOptions.FieldDefinitions()[20].GetLayerFieldName()), RunoffOptions.YearVersions[1]);
   }
 
   internal override void AddProperties(CustomProperty customProperty)
@@ -108,7 +108,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
       list.Add(RunoffOptions.FieldDefinitions()[0]);
       if (hasConcentrationMethod)
       {
-        list.Add(FieldCatalog.smethod_30()[9]);
+        list.Add(FieldCatalog.GetSubcatchmentFields()[9]);
         if (concentrationMethod == 0)
           list.Add(RunoffOptions.FieldDefinitions()[5]);
         else if (concentrationMethod == 1)
@@ -146,7 +146,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     {
       indices.Remove(5);
     }
-    AddEntriesByIndex(rows, FieldCatalog.smethod_30(), indices);
+    AddEntriesByIndex(rows, FieldCatalog.GetSubcatchmentFields(), indices);
     AddPropertyRows(customProperty, rows);
   }
 
@@ -208,14 +208,14 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     }
     else if (method == 0)
     {
-      indices = IndexSetHelper.smethod_0(0);
-      source = FieldCatalog.smethod_30();
+      indices = IndexSetHelper.GetInfiltrationModelFields(0);
+      source = FieldCatalog.GetSubcatchmentFields();
       addExtras = true;
     }
     else if (method == 1)
     {
-      indices = IndexSetHelper.smethod_0(1);
-      source = FieldCatalog.smethod_30();
+      indices = IndexSetHelper.GetInfiltrationModelFields(1);
+      source = FieldCatalog.GetSubcatchmentFields();
       addExtras = true;
     }
     else if (method == 2)
@@ -259,8 +259,8 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
 
   private void AddInfiltrationExtras(List<FieldCatalog.FieldDefinition> list)
   {
-    list.Add(FieldCatalog.smethod_30()[13]);
-    list.Add(FieldCatalog.smethod_30()[14]);
+    list.Add(FieldCatalog.GetSubcatchmentFields()[13]);
+    list.Add(FieldCatalog.GetSubcatchmentFields()[14]);
   }
 
   private void AddIdfFields(List<FieldCatalog.FieldDefinition> list)
@@ -282,7 +282,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
   private string[] GetIdfDurations()
   {
     FieldCatalog.FieldDefinition field = RunoffOptions.FieldDefinitions()[14];
-    return IdfCurve.LoadByName(AppHelpers.GetShapeFieldString(shape, field.method_7()))?.GetDurationLabels();
+    return IdfCurve.LoadByName(AppHelpers.GetShapeFieldString(shape, field.GetLayerFieldName()))?.GetDurationLabels();
   }
 
   private void AddMethodSevenFields(List<FieldCatalog.FieldDefinition> list)
@@ -311,7 +311,7 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     MainForm.gclass27_0.string_20 = RunoffOptions.ReturnPeriods;
     // Methods 7 and 8 share definition 25 and relabel it in place, so the label reflects the last
     // builder that ran.
-    RunoffOptions.FieldDefinitions()[25].method_9(Localizer2.GetLocalizedString("9848"));
+    RunoffOptions.FieldDefinitions()[25].WithDescriptionText(Localizer2.GetLocalizedString("9848"));
   }
 
   private void AddMethodEightFields(List<FieldCatalog.FieldDefinition> list)
@@ -322,8 +322,8 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     indices.Add(15);
     indices.Add(26);
     AddEntriesByIndex(list, RunoffOptions.FieldDefinitions(), indices);
-    MainForm.gclass27_0.string_20 = CurveOptions.string_2;
-    RunoffOptions.FieldDefinitions()[25].method_9(Localizer2.GetLocalizedString("9849"));
+    MainForm.gclass27_0.string_20 = CurveOptions.ReturnPeriods;
+    RunoffOptions.FieldDefinitions()[25].WithDescriptionText(Localizer2.GetLocalizedString("9849"));
   }
 
   private bool IsUniformRunoffType()
@@ -349,9 +349,9 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
     for (int i = 0; i < list.Count; i++)
     {
       FieldCatalog.FieldDefinition field = list[i];
-      if (field.teditStyle_0 == FieldCatalog.TEditStyle.esHeading)
+      if (field.Style == FieldCatalog.TEditStyle.esHeading)
       {
-        category = field.string_0;
+        category = field.CaptionText;
         LayerHelper.ResolveCategory(ref category);
       }
       else
@@ -362,29 +362,29 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
           item.editor = GetRunoffEditorType(field);
           // Method 2 forces field 6 to "284" as read-only and writes it back to the shape. Method
           // 1 changes a leftover "284" to the standard value.
-          if (field.int_2 == 6 && runoffMethod == 2)
+          if (field.Position == 6 && runoffMethod == 2)
           {
             item.ChangeReadOnly(true);
             if (item.GetCurrentValue()?.ToString() != "284")
             {
               item.SetCurrentValue("284");
-              shape.SetField(field.method_7(), item.GetCurrentValue());
+              shape.SetField(field.GetLayerFieldName(), item.GetCurrentValue());
             }
           }
           else
           {
-            item.ChangeReadOnly(IsReadOnly(field.int_2));
+            item.ChangeReadOnly(IsReadOnly(field.Position));
           }
-          if (field.int_2 == 6 && runoffMethod == 1)
+          if (field.Position == 6 && runoffMethod == 1)
           {
             if (item.GetCurrentValue()?.ToString() == "284")
             {
               item.SetCurrentValue("Standard (483.4)");
-              shape.SetField(field.method_7(), item.GetCurrentValue());
+              shape.SetField(field.GetLayerFieldName(), item.GetCurrentValue());
             }
           }
-          SetChoices(item, field.int_2);
-          item.ChangeUnits(field.string_5[UnitSystemIndex]);
+          SetChoices(item, field.Position);
+          item.ChangeUnits(field.Suffixes[UnitSystemIndex]);
           customProperty.Properties.Add(item);
         }
       }
@@ -473,13 +473,13 @@ internal class RunoffPropertyBuilder : ShapePropertyBuilder2
 
   private Type GetRunoffEditorType(FieldCatalog.FieldDefinition field)
   {
-    if (field.teditStyle_0 == FieldCatalog.TEditStyle.esButton)
+    if (field.Style == FieldCatalog.TEditStyle.esButton)
     {
-      if (field.type_0 != null)
-        return field.type_0;
-      if (field.string_0.Equals(FieldCatalog.smethod_16(), StringComparison.InvariantCultureIgnoreCase))
+      if (field.EditorType != null)
+        return field.EditorType;
+      if (field.CaptionText.Equals(FieldCatalog.GetDescriptionCaption(), StringComparison.InvariantCultureIgnoreCase))
         return typeof(ButtonEditorType);
-      if (field.int_2 == 14)
+      if (field.Position == 14)
         return typeof(CustomPropertyEditor);
     }
     return null;

@@ -494,10 +494,10 @@ public class ScatterProperties : MyPopup
 		{
 			formMain = AppContext.MainForm;
 		}
-		FormGraphProperties.smethod_46(properties, formMain.Graph.gclass69_0);
+		FormGraphProperties.AddScatterGraphRows(properties, formMain.Graph.gclass69_0);
 		for (int i = 0; i < locationStyles.Count; i++)
 		{
-			string category = FormGraphProperties.smethod_2();
+			string category = FormGraphProperties.GetLocationCategory();
 			// The location key is appended to the category only when there are several locations,
 			// so that each one gets its own category in the grid.
 			if (locationStyles.Count > 1)
@@ -506,26 +506,26 @@ public class ScatterProperties : MyPopup
 			}
 			// The last argument is the location index, which OnSetPropertyValue reads back through
 			// method_13 to find the style to update. Every entry built below carries it.
-			CustomPropertyItem item = new CustomPropertyItem(FormGraphProperties.smethod_22(), typeof(string), category, Localizer2.GetLocalizedString("5034"), (object)locationStyles[i].Key, true, null, null, 0, i);
+			CustomPropertyItem item = new CustomPropertyItem(FormGraphProperties.GetLocationRowName(), typeof(string), category, Localizer2.GetLocalizedString("5034"), (object)locationStyles[i].Key, true, null, null, 0, i);
 			properties.Properties.Add(item);
-			item = new CustomPropertyItem(FormGraphProperties.smethod_31(), typeof(Color), category, Localizer2.GetLocalizedString("5325") + FormGraphProperties.smethod_7(), (object)locationStyles[i].Color, false, null, typeFromHandle, 0, i);
+			item = new CustomPropertyItem(FormGraphProperties.GetColorRowName(), typeof(Color), category, Localizer2.GetLocalizedString("5325") + FormGraphProperties.GetDescriptionSuffix(), (object)locationStyles[i].Color, false, null, typeFromHandle, 0, i);
 			properties.Properties.Add(item);
-			item = new CustomPropertyItem(FormGraphProperties.smethod_30(), typeof(LineType), category, Localizer2.GetLocalizedString("5036"), (object)locationStyles[i].LineType, false, null, null, 0, i);
+			item = new CustomPropertyItem(FormGraphProperties.GetLineStyleRowName(), typeof(LineType), category, Localizer2.GetLocalizedString("5036"), (object)locationStyles[i].LineType, false, null, null, 0, i);
 			properties.Properties.Add(item);
-			item = new CustomPropertyItem(FormGraphProperties.smethod_32(), typeof(PointType), category, Localizer2.GetLocalizedString("5037") + FormGraphProperties.smethod_7(), (object)locationStyles[i].PointType, false, null, null, 0, i);
+			item = new CustomPropertyItem(FormGraphProperties.GetPointStyleRowName(), typeof(PointType), category, Localizer2.GetLocalizedString("5037") + FormGraphProperties.GetDescriptionSuffix(), (object)locationStyles[i].PointType, false, null, null, 0, i);
 			properties.Properties.Add(item);
 		}
 	}
 
 	private void OnGetPropertyValue(object sender, PropertyEventArgs e)
 	{
-		if (e.GetPropertyItem().GetCaption() == FormGraphProperties.smethod_8())
+		if (e.GetPropertyItem().GetCaption() == FormGraphProperties.GetFunctionTypeRowName())
 		{
 			// Sets a shared list that the grid's editors read for the current property. It is
 			// reset to null for other properties so a stale list is not reused.
 			AppContext.string_0 = typeNames;
 		}
-		else if (e.GetPropertyItem().GetCaption() == FormGraphProperties.smethod_9())
+		else if (e.GetPropertyItem().GetCaption() == FormGraphProperties.GetFunctionCategoryRowName())
 		{
 			AppContext.string_0 = categoryNames;
 		}
@@ -545,21 +545,21 @@ public class ScatterProperties : MyPopup
 		int styleIndex = e.GetPropertyItem().GetRowIndex();
 		string propertyName = e.GetPropertyItem().GetCaption();
 		string value = e.GetChangedValue().ToString();
-		if (propertyName == FormGraphProperties.smethod_31())
+		if (propertyName == FormGraphProperties.GetColorRowName())
 		{
 			locationStyles[styleIndex].Color = (Color)e.GetChangedValue();
 		}
-		else if (propertyName == FormGraphProperties.smethod_32())
+		else if (propertyName == FormGraphProperties.GetPointStyleRowName())
 		{
 			// Enum values reach this point as text, so they are parsed from the value's string
 			// form.
 			locationStyles[styleIndex].PointType = (PointType)Enum.Parse(typeof(PointType), value);
 		}
-		else if (propertyName == FormGraphProperties.smethod_30())
+		else if (propertyName == FormGraphProperties.GetLineStyleRowName())
 		{
 			locationStyles[styleIndex].LineType = (LineType)Enum.Parse(typeof(LineType), value);
 		}
-		else if (FormGraphProperties.smethod_47(formMain.Graph.gclass69_0, propertyName, value, ProcessStage.Value1))
+		else if (FormGraphProperties.ApplyGraphRow(formMain.Graph.gclass69_0, propertyName, value, ProcessStage.Value1))
 		{
 			saveStyle = false;
 		}

@@ -40,9 +40,9 @@ internal class ScsStorm : DesignStormTypeModel
 	internal ScsStorm(string name, ProfileKind kind)
 		: base(name, kind)
 	{
-		this.imethod_9(typeNames);
-		this.imethod_5(24.0);
-		this.method_5(6);
+		this.SetStormTypes(typeNames);
+		this.SetDurationHours(24.0);
+		this.SetTimeStep(6);
 	}
 
 	/// <summary>Type II when no listed type is chosen.</summary>
@@ -60,7 +60,7 @@ internal class ScsStorm : DesignStormTypeModel
 
 	private int TypeIndex()
 	{
-		int type = this.method_12();
+		int type = this.GetSelectedTypeIndex();
 		return type >= 0 && type < typeNames.Length ? type : 2;
 	}
 
@@ -74,8 +74,8 @@ internal class ScsStorm : DesignStormTypeModel
 	protected override double[] GetSelectedProfile()
 	{
 		int type = this.TypeIndex();
-		double hours = this.imethod_4();
-		int step = this.method_4();
+		double hours = this.GetDurationHours();
+		int step = this.GetTimeStep();
 		if (hours <= 0.0 || step <= 0)
 		{
 			return null;

@@ -347,7 +347,7 @@ public class CustomPropertyEditor : System.Drawing.Design.UITypeEditor
 	{
 		// Entry 15 of the runoff field definitions is the duration field. Both the lookup here and
 		// ApplyDurationToSelection depend on that index.
-		string propertyName = RunoffOptions.FieldDefinitions()[15].string_0;
+		string propertyName = RunoffOptions.FieldDefinitions()[15].CaptionText;
 		CustomPropertyItem result = null;
 		for (int i = 0; i < AppContext.customProperty_0.Properties.Count; i++)
 		{
@@ -368,7 +368,7 @@ public class CustomPropertyEditor : System.Drawing.Design.UITypeEditor
 		{
 			return;
 		}
-		string durationField = RunoffOptions.FieldDefinitions()[15].method_7();
+		string durationField = RunoffOptions.FieldDefinitions()[15].GetLayerFieldName();
 		List<TField> fields = LayerFieldConfig.GetFieldsByAttribute(layerVector, durationField);
 		for (int i = 0; i < shapeIds.Count; i++)
 		{

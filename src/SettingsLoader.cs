@@ -3,11 +3,11 @@
 /// </summary>
 internal class SettingsLoader
 {
-	internal IniFile gclass33_0;
+	internal IniFile iniFile;
 
 	/// <summary>The value of key in the General section, or defaultValue when absent.</summary>
-	internal string method_0(string key, string defaultValue)
+	internal string ReadGeneralValue(string key, string defaultValue)
 	{
-		return gclass33_0.method_5("General", key, defaultValue);
+		return iniFile.method_5("General", key, defaultValue);
 	}
 }

@@ -262,7 +262,7 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.JunctionColumnList();
 		if (fieldIndex == 13)
 		{
-			return ValidateOption(ModelConstants.QualityParamNames, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.QualityParamNames, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -273,7 +273,7 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.ReservoirColumnList();
 		if (fieldIndex == 10)
 		{
-			return ValidateOption(ModelConstants.QualityParamNames, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.QualityParamNames, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -284,15 +284,15 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.TankColumnList();
 		if (fieldIndex == 12)
 		{
-			return ValidateOption(ModelConstants.MixingModelNames, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.MixingModelNames, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 18)
 		{
-			return ValidateOption(ModelConstants.QualityParamNames, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.QualityParamNames, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 19)
 		{
-			return ValidateOption(ModelConstants.YesNoValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.YesNoValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -303,15 +303,15 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.ValveColumnList();
 		if (fieldIndex == 6)
 		{
-			return ValidateOption(ModelConstants.ValveTypeCodes, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.ValveTypeCodes, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 10)
 		{
-			return ValidateOption(ModelConstants.StatusValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.StatusValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 11 || fieldIndex == 12)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -322,11 +322,11 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.PumpColumnList();
 		if (fieldIndex == 9)
 		{
-			return ValidateOption(ModelConstants.OpenClosedValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.OpenClosedValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 13 || fieldIndex == 14)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -337,11 +337,11 @@ public partial class ShapeAttributeValidator
 		FieldCatalog.FieldDefinition[] fields = ModelConstants.PipeColumnList();
 		if (fieldIndex == 9)
 		{
-			return ValidateOption(ModelConstants.PipeStatusValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(ModelConstants.PipeStatusValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 12 || fieldIndex == 13)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -349,14 +349,14 @@ public partial class ShapeAttributeValidator
 	private bool ValidateOutlet(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[9];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_55();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.OutletFields();
 		if (fieldIndex == 6 || fieldIndex == 11)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 7)
 		{
-			return ValidateOption(FieldCatalog.string_52, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.OutletRatingCurveKeywords, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -364,14 +364,14 @@ public partial class ShapeAttributeValidator
 	private bool ValidateWeir(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[8];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_53();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.WeirFields();
 		if (fieldIndex == 11 || fieldIndex == 18)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 5)
 		{
-			return ValidateOption(FieldCatalog.string_80, ref value, fields[5].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.WeirTypeKeywords, ref value, fields[5].CaptionText, label, itemId);
 		}
 		// Field 12 must be a whole number of zero or more. Text that fails to parse is treated the
 		// same as a negative value.
@@ -387,16 +387,16 @@ public partial class ShapeAttributeValidator
 			catch
 			{
 			}
-			lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[12].string_0, value, label, itemId);
+			lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[12].CaptionText, value, label, itemId);
 			return false;
 		}
 		if (fieldIndex == 17)
 		{
-			return ValidateOption(FieldCatalog.string_50, ref value, fields[17].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.RoadSurfaceKeywords, ref value, fields[17].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 14)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -404,18 +404,18 @@ public partial class ShapeAttributeValidator
 	private bool ValidateOrifice(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[7];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_51();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.OrificeFields();
 		if (fieldIndex == 11 || fieldIndex == 13)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 6)
 		{
-			return ValidateOption(FieldCatalog.string_48, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.OrificeShapeKeywords, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 5)
 		{
-			return ValidateOption(FieldCatalog.string_47, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.OrificeTypeKeywords, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -423,14 +423,14 @@ public partial class ShapeAttributeValidator
 	private bool ValidatePump(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[6];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_49();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.PumpFields();
 		if (fieldIndex == 6)
 		{
-			return ValidateOption(FieldCatalog.string_45, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PumpInitialStatusValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 9)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -438,10 +438,10 @@ public partial class ShapeAttributeValidator
 	private bool ValidateConduit(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[5];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_47();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.ConduitFields();
 		if (fieldIndex == 15 || fieldIndex == 25)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		// The section name is accepted if FormXsect recognises it, and value is replaced by the
 		// record's canonical first value.
@@ -453,7 +453,7 @@ public partial class ShapeAttributeValidator
 				value = section.values[0];
 				return true;
 			}
-			lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[16].string_0, value, label, itemId);
+			lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[16].CaptionText, value, label, itemId);
 			return false;
 		}
 		// Field 21 must be an integer of 1 or more. For example, "0" and "1.5" both fail.
@@ -469,12 +469,12 @@ public partial class ShapeAttributeValidator
 			catch
 			{
 			}
-			lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[21].string_0, value, label, itemId);
+			lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[21].CaptionText, value, label, itemId);
 			return false;
 		}
 		if (fieldIndex == 27)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value, itemId);
 	}
@@ -482,10 +482,10 @@ public partial class ShapeAttributeValidator
 	private bool ValidateStorage(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[4];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_42();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.GetStorageUnitFields();
 		if (fieldIndex == 14)
 		{
-			return ValidateOption(FieldCatalog.string_40, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.StorageShapeValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -493,10 +493,10 @@ public partial class ShapeAttributeValidator
 	private bool ValidateDivider(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[3];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_40();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.GetDividerFields();
 		if (fieldIndex == 13)
 		{
-			return ValidateOption(FieldCatalog.string_87, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.DividerTypeKeywords, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -504,14 +504,14 @@ public partial class ShapeAttributeValidator
 	private bool ValidateOutfall(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[2];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_38();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.OutfallFields();
 		if (fieldIndex == 8)
 		{
-			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 10)
 		{
-			return ValidateOption(FieldCatalog.string_86, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.OutfallTypeKeywords, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		return CheckRequired(fieldIndex, value);
 	}
@@ -519,16 +519,16 @@ public partial class ShapeAttributeValidator
 	private bool ValidateSubcatchment(int fieldIndex, string itemId, ref string value)
 	{
 		string label = AppConstants.DisplayLabels()[0];
-		FieldCatalog.FieldDefinition[] fields = FieldCatalog.smethod_30();
+		FieldCatalog.FieldDefinition[] fields = FieldCatalog.GetSubcatchmentFields();
 		if (fieldIndex == 16)
 		{
-			return ValidateOption(FieldCatalog.string_31, ref value, fields[fieldIndex].string_0, label, itemId);
+			return ValidateOption(FieldCatalog.SubareaRoutingValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 		}
 		if (fieldIndex == 17)
 		{
 			if (!IsPercentage(value))
 			{
-				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[17].string_0, value, label, itemId);
+				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[17].CaptionText, value, label, itemId);
 				return false;
 			}
 		}
@@ -536,7 +536,7 @@ public partial class ShapeAttributeValidator
 		{
 			if (!IsPercentage(value))
 			{
-				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[15].string_0, value, label, itemId);
+				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[15].CaptionText, value, label, itemId);
 				return false;
 			}
 		}
@@ -544,7 +544,7 @@ public partial class ShapeAttributeValidator
 		{
 			if (!IsPercentage(value))
 			{
-				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[10].string_0, value, label, itemId);
+				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[10].CaptionText, value, label, itemId);
 				return false;
 			}
 		}
@@ -552,7 +552,7 @@ public partial class ShapeAttributeValidator
 		{
 			if (!IsNonNegative(value))
 			{
-				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[9].string_0, value, label, itemId);
+				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[9].CaptionText, value, label, itemId);
 				return false;
 			}
 		}
@@ -562,23 +562,23 @@ public partial class ShapeAttributeValidator
 			// without the required check.
 			if (fieldIndex == 50)
 			{
-				return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].string_0, label, itemId);
+				return ValidateOption(FieldCatalog.PollutantUnitValues, ref value, fields[fieldIndex].CaptionText, label, itemId);
 			}
 			if (fieldIndex == 999)
 			{
-				return ValidateOption(FieldCatalog.string_68, ref value, FieldCatalog.gclass38_1.string_0, label, itemId);
+				return ValidateOption(FieldCatalog.InfiltrationModelKeywords, ref value, FieldCatalog.InfiltrationModelField.CaptionText, label, itemId);
 			}
 			if (fieldIndex == 32)
 			{
 				if (!IsFraction(value))
 				{
-					lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[32].string_0, value, label, itemId) + "\r\n" + string.Format(Localizer2.GetLocalizedString("10385"), fields[32].string_0);
+					lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[32].CaptionText, value, label, itemId) + "\r\n" + string.Format(Localizer2.GetLocalizedString("10385"), fields[32].CaptionText);
 					return false;
 				}
 			}
 			else if (fieldIndex == 33 && !IsBelowHundred(value))
 			{
-				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[33].string_0, value, label, itemId) + "\r\n" + string.Format(Localizer2.GetLocalizedString("10380"), fields[33].string_0);
+				lastError = string.Format(Localizer2.GetLocalizedString("3682"), fields[33].CaptionText, value, label, itemId) + "\r\n" + string.Format(Localizer2.GetLocalizedString("10380"), fields[33].CaptionText);
 				return false;
 			}
 		}
@@ -695,7 +695,7 @@ public partial class ShapeAttributeValidator
 		}
 		catch
 		{
-			lastError = string.Format(Localizer2.GetLocalizedString("3683"), FieldCatalog.smethod_44()[fieldIndex].string_0, value, itemId);
+			lastError = string.Format(Localizer2.GetLocalizedString("3683"), FieldCatalog.GetSeepageLossFields()[fieldIndex].CaptionText, value, itemId);
 			return false;
 		}
 		return true;

@@ -356,7 +356,7 @@ public partial class ShapeAttributeValidator
 		{
 			tSubcatch.Data[fieldIndex] = value;
 		}
-		else if (fieldIndex >= 3 && fieldIndex < FieldCatalog.smethod_30().Length)
+		else if (fieldIndex >= 3 && fieldIndex < FieldCatalog.GetSubcatchmentFields().Length)
 		{
 			// When the required check fails, the value is dropped and false is returned to the
 			// caller.

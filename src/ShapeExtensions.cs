@@ -1283,14 +1283,14 @@ internal static class ShapeExtensions
 		for (int i = 0; i < fields.Length; i++)
 		{
 			FieldDefinition field = fields[i];
-			string fieldName = field.string_1;
+			string fieldName = field.ShortName;
 			if (!fieldIndexMap.ContainsKey(fieldName))
 			{
 				if (!addMissing)
 				{
 					continue;
 				}
-				layer.AddField(fieldName, field.tgis_FieldType_0, field.int_0, field.int_1);
+				layer.AddField(fieldName, field.LayerFieldType, field.FieldWidth, field.FieldDecimals);
 			}
 			else
 			{
@@ -1299,8 +1299,8 @@ internal static class ShapeExtensions
 				fieldIndexMap.Remove(fieldName);
 			}
 			string fieldValue = AppHelpers.GetShapeFieldString(shape, fieldName);
-			Type valueType = field.method_4();
-			bool propertyFlag = field.method_3();
+			Type valueType = field.GetDataType();
+			bool propertyFlag = field.IsReadOnlyStyle();
 			int editStyle;
 			bool isExpression;
 			if (fieldConfig.IsExpressionField(fieldName))
@@ -1312,20 +1312,20 @@ internal static class ShapeExtensions
 			}
 			else
 			{
-				editStyle = (int)field.teditStyle_0;
+				editStyle = (int)field.Style;
 				isExpression = false;
 			}
-			string unitSuffix = field.method_14(unitSystem);
+			string unitSuffix = field.GetUnitSuffixAt(unitSystem);
 			string displayName;
 			if (!string.IsNullOrEmpty(unitSuffix))
 			{
-				displayName = field.string_0 + unitSuffix;
+				displayName = field.CaptionText + unitSuffix;
 			}
 			else
 			{
-				displayName = field.string_0;
+				displayName = field.CaptionText;
 			}
-			CustomPropertyItem item = new CustomPropertyItem(displayName, fieldName, valueType, category, field.string_4 + unitSuffix, fieldValue, propertyFlag, null, null, editStyle, i);
+			CustomPropertyItem item = new CustomPropertyItem(displayName, fieldName, valueType, category, field.DescriptionText + unitSuffix, fieldValue, propertyFlag, null, null, editStyle, i);
 			if (isExpression)
 			{
 				item.isComputed = isExpression;

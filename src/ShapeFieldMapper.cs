@@ -114,7 +114,7 @@ internal class ShapeFieldMapper
 		if (this.formMain.IsSwmmEngine() && AppHelpers.IsExcludedLayer(this.get_SourceLayer()))
 		{
 			this.FieldAliases = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-			FieldCatalog.smethod_74(this.get_SourceLayer(), ref fieldNames, false);
+			FieldCatalog.GetLayerFieldNames(this.get_SourceLayer(), ref fieldNames, false);
 			foreach (KeyValuePair<string, string> keyValuePair in fieldNames)
 			{
 				// Names are reversed so a raw field name can be looked up to find its display
@@ -168,11 +168,11 @@ internal class ShapeFieldMapper
 			int layerIndex = this.formMain.GetLayerNameIndex(this.get_TargetLayer().Name);
 			this.SetIsBusy(true);
 			this.ResultFieldNames = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-			FieldCatalog.smethod_74(this.get_TargetLayer(), ref fieldNames, false);
+			FieldCatalog.GetLayerFieldNames(this.get_TargetLayer(), ref fieldNames, false);
 			this.RemoveHiddenFields(this.get_TargetLayer(), fieldNames);
 			if (layerIndex == 0)
 			{
-				string hiddenName = FieldCatalog.smethod_30()[23].string_0;
+				string hiddenName = FieldCatalog.GetSubcatchmentFields()[23].CaptionText;
 				if (fieldNames.ContainsKey(hiddenName))
 				{
 					fieldNames.Remove(hiddenName);
@@ -183,7 +183,7 @@ internal class ShapeFieldMapper
 				fieldNames.Remove("Name");
 			}
 			Dictionary<string, string> excludedFields = null;
-			FieldCatalog.smethod_82(this.get_TargetLayer(), ref excludedFields);
+			FieldCatalog.GetReadOnlyFieldNames(this.get_TargetLayer(), ref excludedFields);
 			// smethod_82 must return a non-null dictionary here, since its keys are enumerated
 			// directly.
 			foreach (string key in excludedFields.Keys)
@@ -212,13 +212,13 @@ internal class ShapeFieldMapper
 			}
 			if (this.formMain.IsLayerTypeExtended(layerIndex))
 			{
-				if (reversedNames.ContainsKey(ControlRulesProperty.GetControlRulesItem().string_1))
+				if (reversedNames.ContainsKey(ControlRulesProperty.GetControlRulesItem().ShortName))
 				{
-					reversedNames.Remove(ControlRulesProperty.GetControlRulesItem().string_1);
+					reversedNames.Remove(ControlRulesProperty.GetControlRulesItem().ShortName);
 				}
-				if (this.formMain.IsEpanetEngine() && reversedNames.ContainsKey(SimpleRuleManager.GetRuleInfo().string_1))
+				if (this.formMain.IsEpanetEngine() && reversedNames.ContainsKey(SimpleRuleManager.GetRuleInfo().ShortName))
 				{
-					reversedNames.Remove(SimpleRuleManager.GetRuleInfo().string_1);
+					reversedNames.Remove(SimpleRuleManager.GetRuleInfo().ShortName);
 				}
 			}
 			if (layerIndex == 5 && this.formMain.IsSwmmEngine())
@@ -230,7 +230,7 @@ internal class ShapeFieldMapper
 			}
 			else if (this.formMain.IsEpanetEngine() && layerIndex == 0)
 			{
-				string text2 = ModelConstants.JunctionColumnList()[8].method_7();
+				string text2 = ModelConstants.JunctionColumnList()[8].GetLayerFieldName();
 				if (reversedNames.ContainsKey(text2))
 				{
 					reversedNames.Remove(text2);
@@ -323,10 +323,10 @@ internal class ShapeFieldMapper
 			}
 			for (int i = 0; i < definitions.Length; i++)
 			{
-				if (reversedNames.ContainsKey(definitions[i].string_1))
+				if (reversedNames.ContainsKey(definitions[i].ShortName))
 				{
 					string key;
-					reversedNames.TryGetValue(definitions[i].string_1, out key);
+					reversedNames.TryGetValue(definitions[i].ShortName, out key);
 					fieldNames.Remove(key);
 					break;
 				}

@@ -37,17 +37,17 @@ internal class ShapeInfoBuilder
         this.fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(layer);
         // Stays -1 for layers outside a SWMM or EPANET model, so index-based lookups are skipped
         // for them.
-        int num = -1;
+        int layerIndex = -1;
         this.isConduitLayer = false;
         this.isModelLayer = false;
         FormMain mainForm = AppContext.MainForm;
         if (mainForm.IsSwmmEngine() || mainForm.IsEpanetEngine())
         {
-            num = mainForm.GetLayerNameIndex(layer.Name);
+            layerIndex = mainForm.GetLayerNameIndex(layer.Name);
             // Index 5 marks a conduit only under the SWMM engine; under EPANET the same index
             // never enables cross-section labelling.
-            this.isConduitLayer = num == 5 && mainForm.IsSwmmEngine();
-            this.isModelLayer = mainForm.IsValidLayerType(num);
+            this.isConduitLayer = layerIndex == 5 && mainForm.IsSwmmEngine();
+            this.isModelLayer = mainForm.IsValidLayerType(layerIndex);
         }
         this.isRunoffLayer = mainForm.method_11().method_3(layer);
         this.fieldConfig.BuildCategoryIndex();
@@ -58,14 +58,14 @@ internal class ShapeInfoBuilder
             this.GetOrAddCategory(this.fieldConfig.categoryOrder[i]);
         }
         this.InitializeColors();
-        this.LoadFields(layer, num);
+        this.LoadFields(layer, layerIndex);
     }
 
     private void LoadFields(TGIS_LayerVector layer, int layerIndex)
     {
         FormMain mainForm = AppContext.MainForm;
         Dictionary<string, string> fields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        FieldCatalog.smethod_74(layer, ref fields, false);
+        FieldCatalog.GetLayerFieldNames(layer, ref fields, false);
         // Exactly one filter applies: radar settings win over model settings, which win over the
         // per-file balloon settings.
         if (mainForm.gclass309_0.IsRadarLayer(layer))
@@ -84,7 +84,7 @@ internal class ShapeInfoBuilder
         {
             this.RemoveExcludedFields(fields);
             // Runoff layers always drop this field, whichever filter ran before.
-            fields.Remove(RunoffOptions.FieldDefinitions()[18].string_0);
+            fields.Remove(RunoffOptions.FieldDefinitions()[18].CaptionText);
         }
         this.AddFieldsToCategories(fields);
     }
@@ -96,40 +96,40 @@ internal class ShapeInfoBuilder
             Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
             // With no stored choice for this layer, the preference defaults are written as
             // enabled, so every default field shows on first export.
-            string[] array = AppHelpers.ListRegistryValueNames("Google", layerName);
-            if (array == null)
+            string[] savedNames = AppHelpers.ListRegistryValueNames("Google", layerName);
+            if (savedNames == null)
             {
-                Dictionary<string, bool> dictionary2 = FormPrefers.GetDefaultFieldVisibility(layerIndex);
+                Dictionary<string, bool> defaults = FormPrefers.GetDefaultFieldVisibility(layerIndex);
                 List<string> list = new List<string>();
-                foreach (string item in dictionary2.Keys)
+                foreach (string item in defaults.Keys)
                 {
                     list.Add(item);
                 }
-                array = list.ToArray();
-                for (int num = 0; num < array.Length; num++)
+                savedNames = list.ToArray();
+                for (int index = 0; index < savedNames.Length; index++)
                 {
-                    AppHelpers.WriteRegistryObject("Google", layerName, array[num], true);
+                    AppHelpers.WriteRegistryObject("Google", layerName, savedNames[index], true);
                 }
             }
             // Excluded fields are removed before selection, so they stay hidden even when a stored
             // choice has them switched on.
             this.RemoveExcludedFields(fields);
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < savedNames.Length; i++)
             {
                 // A field is kept only if it exists on the layer and its stored flag is true; a
                 // missing flag counts as false.
-                if (fields.ContainsKey(array[i]) && AppHelpers.ReadRegistryBool("Google", layerName, array[i], false))
+                if (fields.ContainsKey(savedNames[i]) && AppHelpers.ReadRegistryBool("Google", layerName, savedNames[i], false))
                 {
                     string value;
-                    fields.TryGetValue(array[i], out value);
-                    dictionary.Add(array[i], value);
+                    fields.TryGetValue(savedNames[i], out value);
+                    dictionary.Add(savedNames[i], value);
                 }
             }
             // The dictionary is rebuilt in place because the caller holds the same reference.
             fields.Clear();
-            foreach (KeyValuePair<string, string> keyValuePair in dictionary)
+            foreach (KeyValuePair<string, string> field in dictionary)
             {
-                fields.Add(keyValuePair.Key, keyValuePair.Value);
+                fields.Add(field.Key, field.Value);
             }
         }
         catch (Exception ex)
@@ -141,12 +141,12 @@ internal class ShapeInfoBuilder
     private void RemoveExcludedFields(Dictionary<string, string> fields)
     {
         // Indexes 0 and 3 of the catalog list name the fields that are never shown.
-        string key = FieldCatalog.smethod_35()[0].string_0;
+        string key = FieldCatalog.GetJunctionFields()[0].CaptionText;
         if (fields.ContainsKey(key))
         {
             fields.Remove(key);
         }
-        key = FieldCatalog.smethod_35()[3].string_0;
+        key = FieldCatalog.GetJunctionFields()[3].CaptionText;
         if (fields.ContainsKey(key))
         {
             fields.Remove(key);
@@ -159,17 +159,17 @@ internal class ShapeInfoBuilder
         {
             string radarLayerName = "Radar Layer";
             List<string> list = new List<string>();
-            string[] array = AppHelpers.ListRegistryValueNames("Google", radarLayerName);
-            if (array == null)
+            string[] savedNames = AppHelpers.ListRegistryValueNames("Google", radarLayerName);
+            if (savedNames == null)
             {
                 // With no radar settings stored, all fields are kept unfiltered.
                 return;
             }
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < savedNames.Length; i++)
             {
-                if (fields.ContainsKey(array[i]) && AppHelpers.ReadRegistryBool("Google", radarLayerName, array[i], false))
+                if (fields.ContainsKey(savedNames[i]) && AppHelpers.ReadRegistryBool("Google", radarLayerName, savedNames[i], false))
                 {
-                    list.Add(array[i]);
+                    list.Add(savedNames[i]);
                 }
             }
             fields.Clear();
@@ -195,11 +195,11 @@ internal class ShapeInfoBuilder
             // disk, nothing is filtered.
             if (layer != null && File.Exists(layer.Path))
             {
-                string text = layer.Path + ".bln";
+                string blnPath = layer.Path + ".bln";
                 IniFile iniFile;
-                if (File.Exists(text))
+                if (File.Exists(blnPath))
                 {
-                    iniFile = new IniFile(text);
+                    iniFile = new IniFile(blnPath);
                     foreach (string item in fields.Keys)
                     {
                         // A field missing from the file defaults to "true", so only fields set to
@@ -253,26 +253,26 @@ internal class ShapeInfoBuilder
     /// </summary>
     private string ToHtmlColor(System.Drawing.Color color)
     {
-        StringBuilder stringBuilder = new StringBuilder();
-        string text = KmlExporter.ToHexByte((int)color.R);
-        if (text.Length == 1)
+        StringBuilder hex = new StringBuilder();
+        string component = KmlExporter.ToHexByte((int)color.R);
+        if (component.Length == 1)
         {
-            text = "0" + text;
+            component = "0" + component;
         }
-        stringBuilder.Append(text);
-        text = KmlExporter.ToHexByte((int)color.G);
-        if (text.Length == 1)
+        hex.Append(component);
+        component = KmlExporter.ToHexByte((int)color.G);
+        if (component.Length == 1)
         {
-            text = "0" + text;
+            component = "0" + component;
         }
-        stringBuilder.Append(text);
-        text = KmlExporter.ToHexByte((int)color.B);
-        if (text.Length == 1)
+        hex.Append(component);
+        component = KmlExporter.ToHexByte((int)color.B);
+        if (component.Length == 1)
         {
-            text = "0" + text;
+            component = "0" + component;
         }
-        stringBuilder.Append(text);
-        return "#" + stringBuilder.ToString();
+        hex.Append(component);
+        return "#" + hex.ToString();
     }
 
     private FieldCategory GetOrAddCategory(string name)
@@ -302,14 +302,14 @@ internal class ShapeInfoBuilder
 
     internal void AddFieldsToCategories(Dictionary<string, string> fields)
     {
-        foreach (KeyValuePair<string, string> keyValuePair in fields)
+        foreach (KeyValuePair<string, string> field in fields)
         {
             // Runoff layers show the runoff type just before the rain gage field.
-            if (this.isRunoffLayer && AppHelpers.EqualsIgnoreCaseTrimmed(keyValuePair.Value, "RainGage"))
+            if (this.isRunoffLayer && AppHelpers.EqualsIgnoreCaseTrimmed(field.Value, "RainGage"))
             {
                 this.AddField("RunoffType");
             }
-            this.AddField(keyValuePair.Value);
+            this.AddField(field.Value);
         }
     }
 
@@ -353,175 +353,175 @@ internal class ShapeInfoBuilder
         {
             return string.Empty;
         }
-        Dictionary<string, string> dictionary;
-        Dictionary<string, string> dictionary2;
+        Dictionary<string, string> geometryFields;
+        Dictionary<string, string> geometryLabels;
         // For conduits, the geometry fields listed here show only when the shape's cross-section
         // labels name them, and their labels replace the field names.
         if (this.isConduitLayer)
         {
-            dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-            dictionary.Add("Geom1", string.Empty);
-            dictionary.Add("Geom2", string.Empty);
-            dictionary.Add("Geom3", string.Empty);
-            dictionary.Add("Geom4", string.Empty);
-            dictionary.Add("Transect", string.Empty);
-            dictionary.Add("ShapeCurve", string.Empty);
-            dictionary2 = this.GetXsectionLabels(shape);
+            geometryFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            geometryFields.Add("Geom1", string.Empty);
+            geometryFields.Add("Geom2", string.Empty);
+            geometryFields.Add("Geom3", string.Empty);
+            geometryFields.Add("Geom4", string.Empty);
+            geometryFields.Add("Transect", string.Empty);
+            geometryFields.Add("ShapeCurve", string.Empty);
+            geometryLabels = this.GetXsectionLabels(shape);
         }
         else
         {
-            dictionary2 = null;
-            dictionary = null;
+            geometryLabels = null;
+            geometryFields = null;
         }
         // Values are loaded into the shared field objects, so each call overwrites the previous
         // shape's values.
         this.LoadShapeValues(shape);
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder html = new StringBuilder();
         if (!this.isModelLayer && !this.isRunoffLayer)
         {
-            stringBuilder.AppendLine("    <p><table width=260 cellspacing=0>");
+            html.AppendLine("    <p><table width=260 cellspacing=0>");
         }
         else
         {
-            string text = AppHelpers.GetShapeFieldString(shape, "Descript");
-            if (!string.IsNullOrEmpty(text))
+            string description = AppHelpers.GetShapeFieldString(shape, "Descript");
+            if (!string.IsNullOrEmpty(description))
             {
-                text = WebUtility.HtmlEncode(text);
+                description = WebUtility.HtmlEncode(description);
                 // This matches the literal backslash-r-backslash-n text stored in the description,
                 // not real line breaks.
-                if (text.Contains("\\r\\n"))
+                if (description.Contains("\\r\\n"))
                 {
-                    text = text.Replace("\\r\\n", "<br/>");
+                    description = description.Replace("\\r\\n", "<br/>");
                 }
-                stringBuilder.AppendLine(string.Format("<p><b>Description:</b><br/>{0}</p>", text));
-                stringBuilder.AppendLine("    <table width=260 cellspacing=0>");
+                html.AppendLine(string.Format("<p><b>Description:</b><br/>{0}</p>", description));
+                html.AppendLine("    <table width=260 cellspacing=0>");
             }
             else
             {
-                stringBuilder.AppendLine("    <p></p><table width=260 cellspacing=0>");
+                html.AppendLine("    <p></p><table width=260 cellspacing=0>");
             }
         }
         // The counter runs across all categories and skips hidden fields, so row colours keep
         // alternating past category headers.
-        int num = 0;
+        int rowIndex = 0;
         for (int i = 0; i < this.Categories.Count; i++)
         {
             if (this.Categories[i].Fields.Count != 0)
             {
-                stringBuilder.AppendLine(string.Format("        <tr bgcolor=\"{0}\">", this.headerColor));
-                stringBuilder.AppendLine(string.Format("            <td  colspan=2><b>{0}</b></td>", this.Categories[i].Name));
-                stringBuilder.AppendLine("        </tr>");
+                html.AppendLine(string.Format("        <tr bgcolor=\"{0}\">", this.headerColor));
+                html.AppendLine(string.Format("            <td  colspan=2><b>{0}</b></td>", this.Categories[i].Name));
+                html.AppendLine("        </tr>");
                 for (int j = 0; j < this.Categories[i].Fields.Count; j++)
                 {
                     TField field = this.Categories[i].Fields[j];
-                    string text2;
+                    string label;
                     if (string.IsNullOrEmpty(field.LongName))
                     {
-                        text2 = field.Name;
+                        label = field.Name;
                     }
                     else
                     {
-                        text2 = field.LongName;
+                        label = field.LongName;
                     }
-                    if (this.isConduitLayer && dictionary.ContainsKey(field.Name))
+                    if (this.isConduitLayer && geometryFields.ContainsKey(field.Name))
                     {
-                        if (!dictionary2.ContainsKey(field.Name))
+                        if (!geometryLabels.ContainsKey(field.Name))
                         {
                             // A geometry field that does not apply to this cross-section shape is
                             // dropped from the table.
                             continue;
                         }
-                        string text3;
-                        dictionary2.TryGetValue(field.Name, out text3);
-                        if (text3 != null && text3.Length > 0)
+                        string geometryLabel;
+                        geometryLabels.TryGetValue(field.Name, out geometryLabel);
+                        if (geometryLabel != null && geometryLabel.Length > 0)
                         {
                             // An empty label keeps the field's own name, as with ShapeCurve and
                             // Transect.
-                            text2 = text3;
+                            label = geometryLabel;
                         }
                     }
-                    if (num % 2 == 0)
+                    if (rowIndex % 2 == 0)
                     {
-                        stringBuilder.AppendLine(string.Format("        <tr bgcolor=\"{0}\">", this.evenRowColor));
+                        html.AppendLine(string.Format("        <tr bgcolor=\"{0}\">", this.evenRowColor));
                     }
                     else
                     {
-                        stringBuilder.AppendLine(string.Format("        <tr bgcolor=\"{0}\">", this.oddRowColor));
+                        html.AppendLine(string.Format("        <tr bgcolor=\"{0}\">", this.oddRowColor));
                     }
-                    stringBuilder.AppendLine(string.Format("            <td>{0}</td>", text2));
+                    html.AppendLine(string.Format("            <td>{0}</td>", label));
                     // Values are HTML-encoded, while labels, category names and units are inserted
                     // as they are.
-                    string text4 = WebUtility.HtmlEncode(field.Value);
+                    string value = WebUtility.HtmlEncode(field.Value);
                     if (!string.IsNullOrEmpty(field.Units))
                     {
-                        text4 = text4 + AppConstants.WordSpacing() + field.Units;
+                        value = value + AppConstants.WordSpacing() + field.Units;
                     }
-                    stringBuilder.AppendLine(string.Format("            <td>{0}</td>", text4));
-                    stringBuilder.AppendLine("        </tr>");
-                    num++;
+                    html.AppendLine(string.Format("            <td>{0}</td>", value));
+                    html.AppendLine("        </tr>");
+                    rowIndex++;
                 }
             }
         }
         // The closing tag has to match the opening form picked above.
         if (!this.isModelLayer && !this.isRunoffLayer)
         {
-            stringBuilder.AppendLine("</table></p>");
+            html.AppendLine("</table></p>");
         }
         else
         {
-            stringBuilder.AppendLine("</table>");
+            html.AppendLine("</table>");
         }
-        this.AppendLogo(stringBuilder, settings);
-        return stringBuilder.ToString();
+        this.AppendLogo(html, settings);
+        return html.ToString();
     }
 
     private Dictionary<string, string> GetXsectionLabels(TGIS_Shape shape)
     {
-        Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        string text = AppHelpers.GetShapeFieldString(shape, "XSection");
+        Dictionary<string, string> labels = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        string xsection = AppHelpers.GetShapeFieldString(shape, "XSection");
         // The shape named at title index 25 gets no labels, so all six geometry fields are hidden
         // for it.
-        if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.GetShapes()[25].GetTitle()))
+        if (!AppHelpers.EqualsIgnoreCaseTrimmed(xsection, FormXsect.GetShapes()[25].GetTitle()))
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.GetShapes()[24].GetTitle()))
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(xsection, FormXsect.GetShapes()[24].GetTitle()))
             {
                 string value = Localizer2.GetLocalizedString("1788");
-                dictionary.Add("Geom1", value);
-                dictionary.Add("ShapeCurve", string.Empty);
+                labels.Add("Geom1", value);
+                labels.Add("ShapeCurve", string.Empty);
             }
-            else if (AppHelpers.EqualsIgnoreCaseTrimmed(text, FormXsect.GetShapes()[5].GetTitle()))
+            else if (AppHelpers.EqualsIgnoreCaseTrimmed(xsection, FormXsect.GetShapes()[5].GetTitle()))
             {
-                dictionary.Add("Transect", string.Empty);
+                labels.Add("Transect", string.Empty);
             }
             else
             {
                 // For other shapes, the record supplies labels for Geom2 to Geom4, and an empty
                 // entry hides that parameter.
-                ImportRecord shapeRecord = FormXsect.FindShapeRecord(text);
+                ImportRecord shapeRecord = FormXsect.FindShapeRecord(xsection);
                 if (shapeRecord != null)
                 {
                     string value = Localizer2.GetLocalizedString("1788");
-                    dictionary.Add("Geom1", value);
-                    string text2;
+                    labels.Add("Geom1", value);
+                    string label;
                     if (!string.IsNullOrEmpty(shapeRecord.values[1]))
                     {
-                        text2 = shapeRecord.values[1];
-                        dictionary.Add("Geom2", text2);
+                        label = shapeRecord.values[1];
+                        labels.Add("Geom2", label);
                     }
                     if (!string.IsNullOrEmpty(shapeRecord.values[2]))
                     {
-                        text2 = shapeRecord.values[2];
-                        dictionary.Add("Geom3", text2);
+                        label = shapeRecord.values[2];
+                        labels.Add("Geom3", label);
                     }
                     if (!string.IsNullOrEmpty(shapeRecord.values[3]))
                     {
-                        text2 = shapeRecord.values[3];
-                        dictionary.Add("Geom4", text2);
+                        label = shapeRecord.values[3];
+                        labels.Add("Geom4", label);
                     }
                 }
             }
         }
-        return dictionary;
+        return labels;
     }
 
     private void AppendLogo(StringBuilder builder, KmlSettings settings)

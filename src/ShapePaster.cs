@@ -76,10 +76,10 @@ internal class ShapePaster
         formMain = AppContext.MainForm;
         project = formMain.GetActiveProject();
         renameLog = new StringBuilder();
-        TGIS_LayerVector tgis_LayerVector = formMain.GetCurrentLayer() as TGIS_LayerVector;
-        if (tgis_LayerVector != null)
+        TGIS_LayerVector currentLayer = formMain.GetCurrentLayer() as TGIS_LayerVector;
+        if (currentLayer != null)
         {
-            targetLayer = tgis_LayerVector;
+            targetLayer = currentLayer;
         }
         sourceLayer = formMain.MapPanel.method_243();
         sourceShapeIds = AppHelpers.GetAllShapeIds(sourceLayer);
@@ -96,19 +96,19 @@ internal class ShapePaster
     internal void Paste()
     {
         int i;
-        TatukGIS.NDK.TGIS_Shape tgis_Shape;
-        bool flag2;
+        TatukGIS.NDK.TGIS_Shape shape;
+        bool wasEmpty;
 
         // flag is true when lines or polygons are to be pasted as points into a point layer.
-        if (!Prepare(out bool flag))
+        if (!Prepare(out bool asPoints))
         {
             return;
         }
         // The empty state is captured before pasting, so the refresh can tell a layer that was
         // empty beforehand.
-        flag2 = VectorLayerExtensions.IsEmptyLayer(targetLayer);
+        wasEmpty = VectorLayerExtensions.IsEmptyLayer(targetLayer);
         ProgressCounter progress = new ProgressCounter((Localizer2.GetLocalizedString("689") + "..."), sourceShapeIds.Count, false);
-        bool flag3 = false;
+        bool pastedAny = false;
         fields = LayerFieldConfig.GetCachedFields(targetLayer);
         fieldConfig = VectorLayerExtensions.GetOrCreateLayerWrapper(targetLayer);
         TGIS_CSCoordinateSystem cs = sourceLayer.CS;
@@ -123,23 +123,23 @@ internal class ShapePaster
             pastedUids = new List<long>();
             for (i = 0; i < sourceShapeIds.Count; i++)
             {
-                tgis_Shape = sourceLayer.GetShape(sourceShapeIds[i]);
-                if (tgis_Shape != null)
+                shape = sourceLayer.GetShape(sourceShapeIds[i]);
+                if (shape != null)
                 {
-                    if (flag)
+                    if (asPoints)
                     {
-                        if (!PasteAsPoints(tgis_Shape))
+                        if (!PasteAsPoints(shape))
                         {
                             // A Cancel in the duplicate dialog stops the loop. Shapes already
                             // pasted remain in the layer.
                             break;
                         }
                     }
-                    else if (!PasteShape(tgis_Shape))
+                    else if (!PasteShape(shape))
                     {
                         break;
                     }
-                    flag3 = true;
+                    pastedAny = true;
                     progress.Increment(0);
                 }
             }
@@ -150,9 +150,9 @@ internal class ShapePaster
         }
         // The refresh runs only if at least one shape was pasted. Default names and the selection
         // report run in every case.
-        if (flag3)
+        if (pastedAny)
         {
-            RefreshAfterPaste(flag2);
+            RefreshAfterPaste(wasEmpty);
         }
         VectorLayerExtensions.AssignDefaultNames(targetLayer);
         VectorLayerExtensions.ReportSelectionResult(targetLayer, pastedUids);
@@ -161,117 +161,117 @@ internal class ShapePaster
 
     private bool PasteAsPoints(TatukGIS.NDK.TGIS_Shape sourceShape)
     {
-        List<TGIS_Point> list2;
+        List<TGIS_Point> points;
         // When centroids are chosen, each source shape gives exactly one point. Otherwise it gives
         // one point for each vertex.
         if (useCentroids)
         {
-            list2 = new List<TGIS_Point>
+            points = new List<TGIS_Point>
             {
                 sourceShape.Centroid()
             };
         }
         else
         {
-            list2 = AppHelpers.GetShapePoints(sourceShape);
+            points = AppHelpers.GetShapePoints(sourceShape);
         }
-        string string0 = ShapeExtensions.GetName(sourceShape);
-        string text = this.GetValidName(string0);
+        string sourceName = ShapeExtensions.GetName(sourceShape);
+        string validName = this.GetValidName(sourceName);
         // The duplicate check runs once for each shape, not once for each point.
-        PCSWMM.Utility.DlgResult dlgResult0 = this.ResolveDuplicateName(string0);
-        if (dlgResult0 == PCSWMM.Utility.DlgResult.Cancel)
+        PCSWMM.Utility.DlgResult answer = this.ResolveDuplicateName(sourceName);
+        if (answer == PCSWMM.Utility.DlgResult.Cancel)
         {
             return false;
         }
-        for (int i = 0; i < list2.Count; i++)
+        for (int i = 0; i < points.Count; i++)
         {
-            TGIS_Point point = list2[i];
+            TGIS_Point point = points[i];
             if (this.needsReprojection)
             {
                 point = this.targetLayer.CS.FromCS(this.sourceLayer.CS, point);
             }
-            TGIS_Shape tgis_Shape;
+            TGIS_Shape shape;
             // Yes keeps the source name for the first point, corrected if it has separators. Later
             // points, No or No to all give the point a freshly generated name.
-            if (i == 0 && !this.noToAll && dlgResult0 != PCSWMM.Utility.DlgResult.No)
+            if (i == 0 && !this.noToAll && answer != PCSWMM.Utility.DlgResult.No)
             {
-                tgis_Shape = this.CreatePointCopy(sourceShape, point);
-                if (text != string0)
+                shape = this.CreatePointCopy(sourceShape, point);
+                if (validName != sourceName)
                 {
-                    this.formMain.SetShapeAttribute(tgis_Shape, "Name", text, false, null, false);
+                    this.formMain.SetShapeAttribute(shape, "Name", validName, false, null, false);
                 }
             }
             else
             {
-                tgis_Shape = this.CreatePointCopy(sourceShape, point);
-                this.AssignNewName(tgis_Shape);
+                shape = this.CreatePointCopy(sourceShape, point);
+                this.AssignNewName(shape);
             }
-            this.FixFieldValues(tgis_Shape);
+            this.FixFieldValues(shape);
             if (this.isTypeEnabled)
             {
-                this.ApplyTargetDefaults(tgis_Shape, sourceShape);
-                this.formMain.gclass27_0.method_10(tgis_Shape, this.typeIndex, false, false);
+                this.ApplyTargetDefaults(shape, sourceShape);
+                this.formMain.gclass27_0.method_10(shape, this.typeIndex, false, false);
             }
-            ShapeExtensions.ApplyExpressionFields(tgis_Shape, this.fields);
+            ShapeExtensions.ApplyExpressionFields(shape, this.fields);
         }
         return true;
     }
 
     private TatukGIS.NDK.TGIS_Shape CreatePointCopy(TatukGIS.NDK.TGIS_Shape sourceShape, TGIS_Point point)
     {
-        TatukGIS.NDK.TGIS_Shape tgis_Shape = AppHelpers.CreatePointShape(targetLayer, point);
-        ShapeExtensions.Select(tgis_Shape);
-        fieldConfig?.RefreshShape(tgis_Shape, fields);
-        VectorLayerExtensions.CopyShapeAttributes(targetLayer, sourceShape, tgis_Shape);
-        return tgis_Shape;
+        TatukGIS.NDK.TGIS_Shape shape = AppHelpers.CreatePointShape(targetLayer, point);
+        ShapeExtensions.Select(shape);
+        fieldConfig?.RefreshShape(shape, fields);
+        VectorLayerExtensions.CopyShapeAttributes(targetLayer, sourceShape, shape);
+        return shape;
     }
 
     private bool PasteShape(TatukGIS.NDK.TGIS_Shape sourceShape)
     {
         PCSWMM.Utility.DlgResult dlgResult;
 
-        string text = ShapeExtensions.GetName(sourceShape);
-        dlgResult = ResolveDuplicateName(text);
+        string sourceName = ShapeExtensions.GetName(sourceShape);
+        dlgResult = ResolveDuplicateName(sourceName);
         if (dlgResult == PCSWMM.Utility.DlgResult.Cancel)
         {
             return false;
         }
-        TatukGIS.NDK.TGIS_Shape tgis_Shape;
+        TatukGIS.NDK.TGIS_Shape shape;
         if (!noToAll && dlgResult != PCSWMM.Utility.DlgResult.No)
         {
-            tgis_Shape = CopyShape(targetLayer, sourceShape, 0.0, 0.0);
-            string text2 = GetValidName(text);
-            if (text2 != text)
+            shape = CopyShape(targetLayer, sourceShape, 0.0, 0.0);
+            string validName = GetValidName(sourceName);
+            if (validName != sourceName)
             {
-                formMain.SetShapeAttribute(tgis_Shape, "Name", text2, false, null, false);
+                formMain.SetShapeAttribute(shape, "Name", validName, false, null, false);
             }
         }
         else
         {
-            tgis_Shape = CopyShape(targetLayer, sourceShape, offsetX, offsetY);
-            AssignNewName(tgis_Shape);
+            shape = CopyShape(targetLayer, sourceShape, offsetX, offsetY);
+            AssignNewName(shape);
         }
-        FixFieldValues(tgis_Shape);
+        FixFieldValues(shape);
         if (isModelLayer)
         {
-            ApplyTargetDefaults(tgis_Shape, sourceShape);
+            ApplyTargetDefaults(shape, sourceShape);
             if (isTypeExtended)
             {
-                formMain.gclass27_0.method_6(tgis_Shape, typeIndex, false, renameLog, null);
+                formMain.gclass27_0.method_6(shape, typeIndex, false, renameLog, null);
             }
             else
             {
-                formMain.gclass27_0.method_13(tgis_Shape, false, renameLog, null);
+                formMain.gclass27_0.method_13(shape, false, renameLog, null);
             }
         }
         else if (isOtherLayer)
         {
-            formMain.method_11().method_29(tgis_Shape, false, fields);
+            formMain.method_11().method_29(shape, false, fields);
         }
-        ShapeExtensions.ApplyExpressionFields(tgis_Shape, fields);
+        ShapeExtensions.ApplyExpressionFields(shape, fields);
         // Only shapes pasted through this method are recorded for the selection report.
         // PasteAsPoints never adds to pastedUids.
-        pastedUids.Add(tgis_Shape.Uid);
+        pastedUids.Add(shape.Uid);
         return true;
     }
 
@@ -282,7 +282,7 @@ internal class ShapePaster
     private PCSWMM.Utility.DlgResult ResolveDuplicateName(string shapeName)
     {
         PCSWMM.Utility.DlgResult result = DlgResult.Yes;
-        bool flag = false;
+        bool nameExists = false;
         string name = targetLayer.Name;
         if (yesToAll)
         {
@@ -290,11 +290,11 @@ internal class ShapePaster
             // handling as a Yes answer.
             if (isModelLayer && formMain.gclass27_0.method_47(targetLayer, shapeName, out name))
             {
-                flag = true;
+                nameExists = true;
             }
             else if (isOtherLayer && formMain.method_11().method_37(shapeName))
             {
-                flag = true;
+                nameExists = true;
             }
         }
         else if ((isModelLayer && formMain.gclass27_0.method_47(targetLayer, shapeName, out name) && !yesToAll && !noToAll) || (isOtherLayer && formMain.method_11().method_37(shapeName) && !yesToAll && !noToAll))
@@ -305,10 +305,10 @@ internal class ShapePaster
             ApplyDialogChoice(result);
             if (result == DlgResult.Yes || result == DlgResult.Yes2All)
             {
-                flag = true;
+                nameExists = true;
             }
         }
-        if (flag)
+        if (nameExists)
         {
             if (isOtherLayer)
             {
@@ -347,21 +347,21 @@ internal class ShapePaster
 
     private void AssignNewName(TatukGIS.NDK.TGIS_Shape shape)
     {
-        string text;
+        string newName;
         if (isTypeEnabled)
         {
             // Name sources are tried in order: type-enabled, then type-extended, then the first
             // SWMM layer, then the other layer. A layer matching none of these keeps its copied
             // name.
-            text = project.vmethod_16(typeIndex, false);
+            newName = project.vmethod_16(typeIndex, false);
         }
         else if (isTypeExtended)
         {
-            text = project.method_14(typeIndex, false);
+            newName = project.method_14(typeIndex, false);
         }
         else if (isFirstSwmmLayer)
         {
-            text = project.vmethod_15(false);
+            newName = project.vmethod_15(false);
         }
         else
         {
@@ -369,9 +369,9 @@ internal class ShapePaster
             {
                 return;
             }
-            text = formMain.method_11().method_38();
+            newName = formMain.method_11().method_38();
         }
-        formMain.SetShapeAttribute(shape, "Name", text, false, null, false);
+        formMain.SetShapeAttribute(shape, "Name", newName, false, null, false);
     }
 
     private string GetValidName(string name)
@@ -382,7 +382,7 @@ internal class ShapePaster
             // written to the log shown after the paste.
             if (AppHelpers.ContainsSeparatorChars(name))
             {
-                string text = name;
+                string originalName = name;
                 if (isTypeEnabled)
                 {
                     name = project.vmethod_16(typeIndex, false);
@@ -402,7 +402,7 @@ internal class ShapePaster
                 renameLog.AppendLine(string.Format(Localizer2.GetLocalizedString("373"), new object[]
                 {
                     "Name",
-                    text,
+                    originalName,
                     "Name",
                     name
                 }));
@@ -456,14 +456,14 @@ internal class ShapePaster
     private bool CheckShapeTypes(ref bool pasteAsPoints)
     {
         // Only the first shape's type is checked. The whole paste is assumed to share that type.
-        TatukGIS.NDK.TGIS_Shape tgis_Shape = sourceLayer.GetShape(sourceShapeIds[0]);
-        TGIS_ShapeType shapeType = tgis_Shape.ShapeType;
+        TatukGIS.NDK.TGIS_Shape firstShape = sourceLayer.GetShape(sourceShapeIds[0]);
+        TGIS_ShapeType shapeType = firstShape.ShapeType;
         if (VectorLayerExtensions.SupportsShapeType(targetLayer, shapeType))
         {
             TakeSourceStructure();
             return true;
         }
-        TGIS_ShapeType shapeType2 = tgis_Shape.ShapeType;
+        TGIS_ShapeType shapeType2 = firstShape.ShapeType;
         TGIS_ShapeType defaultShapeType = targetLayer.DefaultShapeType;
         if (shapeType2 == TGIS_ShapeType.Arc && defaultShapeType == TGIS_ShapeType.Polygon)
         {
@@ -497,10 +497,10 @@ internal class ShapePaster
         }
         else if (shapeType2 != defaultShapeType && defaultShapeType != TGIS_ShapeType.Point)
         {
-            string text = "      • ";
-            string text2 = string.Format(Localizer2.GetLocalizedString("694"), GetShapeTypeText(tgis_Shape.ShapeType), GetShapeTypeText(targetLayer.DefaultShapeType).ToLower());
-            text2 = text2 + "\r\n\r\n" + Localizer2.GetLocalizedString("10029") + "\r\n" + text + Localizer2.GetLocalizedString("10030") + "\r\n" + text + Localizer2.GetLocalizedString("10031") + "\r\n" + text + Localizer2.GetLocalizedString("10032") + "\r\n" + text + Localizer2.GetLocalizedString("10033");
-            FormMessage.ShowTextWithKindCaption(text2, Localizer2.GetLocalizedString("695"), MessageButtons.const_0, MessageBoxIcon.Hand);
+            string bullet = "      • ";
+            string message = string.Format(Localizer2.GetLocalizedString("694"), GetShapeTypeText(firstShape.ShapeType), GetShapeTypeText(targetLayer.DefaultShapeType).ToLower());
+            message = message + "\r\n\r\n" + Localizer2.GetLocalizedString("10029") + "\r\n" + bullet + Localizer2.GetLocalizedString("10030") + "\r\n" + bullet + Localizer2.GetLocalizedString("10031") + "\r\n" + bullet + Localizer2.GetLocalizedString("10032") + "\r\n" + bullet + Localizer2.GetLocalizedString("10033");
+            FormMessage.ShowTextWithKindCaption(message, Localizer2.GetLocalizedString("695"), MessageButtons.const_0, MessageBoxIcon.Hand);
             return false;
         }
         TakeSourceStructure();
@@ -522,35 +522,35 @@ internal class ShapePaster
     private string GetShapeTypeText(TGIS_ShapeType shapeType)
     {
         string result = Localizer2.GetLocalizedString("500");
-        List<string> list = new List<string>();
+        List<string> typeNames = new List<string>();
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Point))
         {
-            list.Add(Localizer2.GetLocalizedString("684"));
+            typeNames.Add(Localizer2.GetLocalizedString("684"));
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Arc))
         {
-            list.Add(Localizer2.GetLocalizedString("683"));
+            typeNames.Add(Localizer2.GetLocalizedString("683"));
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Polygon))
         {
-            list.Add(Localizer2.GetLocalizedString("685"));
+            typeNames.Add(Localizer2.GetLocalizedString("685"));
         }
         // MultiPoint uses the same label as Point, so a mixed flag value can list it twice.
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.MultiPoint))
         {
-            list.Add(Localizer2.GetLocalizedString("684"));
+            typeNames.Add(Localizer2.GetLocalizedString("684"));
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.MultiPatch))
         {
-            list.Add("MultiPatch");
+            typeNames.Add("MultiPatch");
         }
         if (VectorLayerExtensions.HasShapeTypeFlags(shapeType, TGIS_ShapeType.Complex))
         {
-            list.Add("Complex");
+            typeNames.Add("Complex");
         }
-        if (list.Count > 0)
+        if (typeNames.Count > 0)
         {
-            result = string.Join(" | ", list);
+            result = string.Join(" | ", typeNames);
         }
         return result;
     }
@@ -588,21 +588,21 @@ internal class ShapePaster
     {
         if (fieldMap != null)
         {
-            foreach (KeyValuePair<string, string> keyValuePair in fieldMap)
+            foreach (KeyValuePair<string, string> mapping in fieldMap)
             {
-                string text = AppHelpers.GetShapeFieldString(shape, keyValuePair.Key);
+                string value = AppHelpers.GetShapeFieldString(shape, mapping.Key);
                 // The value is checked for each mapped field. Separators are replaced with
                 // underscores and each change is logged.
-                if (AppHelpers.ContainsSeparatorChars(text))
+                if (AppHelpers.ContainsSeparatorChars(value))
                 {
-                    string text2 = AppHelpers.ReplaceSeparatorsWithUnderscore(text);
-                    formMain.SetShapeAttribute(shape, keyValuePair.Key, text2, false, null, false);
+                    string cleaned = AppHelpers.ReplaceSeparatorsWithUnderscore(value);
+                    formMain.SetShapeAttribute(shape, mapping.Key, cleaned, false, null, false);
                     renameLog.AppendLine(string.Format(Localizer2.GetLocalizedString("373"), new object[]
                     {
-                        keyValuePair.Key,
-                        text,
-                        keyValuePair.Key,
-                        text2
+                        mapping.Key,
+                        value,
+                        mapping.Key,
+                        cleaned
                     }));
                 }
             }
@@ -629,25 +629,25 @@ internal class ShapePaster
     /// </summary>
     private double PixelsToMapDistance(string pixelText)
     {
-        double num = AppHelpers.ParseDoubleOrZero(pixelText);
-        bool flag = num < 0.0;
+        double offset = AppHelpers.ParseDoubleOrZero(pixelText);
+        bool isNegative = offset < 0.0;
         Point point = new Point(100, 100);
-        TGIS_Point tgis_Point = formMain.tgis_ViewerWnd_0.ScreenToMap(point);
+        TGIS_Point origin = formMain.tgis_ViewerWnd_0.ScreenToMap(point);
         // A positive entry moves the sample point up and to the left. The sign is therefore saved
         // separately and put back after taking the absolute value.
-        point = new Point(100 - (int)num, 100 - (int)num);
-        TGIS_Point point2 = formMain.tgis_ViewerWnd_0.ScreenToMap(point);
+        point = new Point(100 - (int)offset, 100 - (int)offset);
+        TGIS_Point shifted = formMain.tgis_ViewerWnd_0.ScreenToMap(point);
         if (!formMain.tgis_ViewerWnd_0.CS.IsSame(targetLayer.CS))
         {
-            tgis_Point = targetLayer.CS.FromCS(formMain.tgis_ViewerWnd_0.CS, tgis_Point);
-            point2 = targetLayer.CS.FromCS(formMain.tgis_ViewerWnd_0.CS, point2);
+            origin = targetLayer.CS.FromCS(formMain.tgis_ViewerWnd_0.CS, origin);
+            shifted = targetLayer.CS.FromCS(formMain.tgis_ViewerWnd_0.CS, shifted);
         }
-        num = Math.Abs(point2.X - tgis_Point.X);
-        if (flag)
+        offset = Math.Abs(shifted.X - origin.X);
+        if (isNegative)
         {
-            return -num;
+            return -offset;
         }
-        return num;
+        return offset;
     }
 
     private TatukGIS.NDK.TGIS_Shape CopyShape(TGIS_LayerVector layer, TatukGIS.NDK.TGIS_Shape sourceShape, double dx, double dy)
@@ -655,26 +655,26 @@ internal class ShapePaster
         // Both shapes are locked for the duration of the vertex copy and unlocked before
         // attributes are copied.
         sourceShape.Lock(TGIS_Lock.Extent);
-        TatukGIS.NDK.TGIS_Shape tgis_Shape;
+        TatukGIS.NDK.TGIS_Shape shape;
         // An unsupported source type is built as the layer's default type, for example lines
         // become polygons after the user confirms.
         if (VectorLayerExtensions.SupportsShapeType(layer, sourceShape.ShapeType))
         {
-            tgis_Shape = layer.CreateShape(sourceShape.ShapeType, layer.DefaultDimension);
+            shape = layer.CreateShape(sourceShape.ShapeType, layer.DefaultDimension);
         }
         else
         {
-            tgis_Shape = layer.CreateShape(layer.DefaultShapeType, layer.DefaultDimension);
+            shape = layer.CreateShape(layer.DefaultShapeType, layer.DefaultDimension);
         }
-        tgis_Shape.Lock(TGIS_Lock.Extent);
+        shape.Lock(TGIS_Lock.Extent);
         int numParts = sourceShape.GetNumParts();
-        for (int num = 0; num < numParts; num++)
+        for (int partIndex = 0; partIndex < numParts; partIndex++)
         {
-            tgis_Shape.AddPart();
-            int partSize = sourceShape.GetPartSize(num);
-            for (int num2 = 0; num2 < partSize; num2++)
+            shape.AddPart();
+            int partSize = sourceShape.GetPartSize(partIndex);
+            for (int pointIndex = 0; pointIndex < partSize; pointIndex++)
             {
-                TGIS_Point point = sourceShape.GetPoint(num, num2);
+                TGIS_Point point = sourceShape.GetPoint(partIndex, pointIndex);
                 if (needsReprojection)
                 {
                     point = layer.CS.FromCS(sourceLayer.CS, point);
@@ -682,15 +682,15 @@ internal class ShapePaster
                 // The offset is applied after reprojection, so dx and dy are in target-layer
                 // units.
                 point = new TGIS_Point(point.X + dx, point.Y + dy);
-                tgis_Shape.AddPoint(point);
+                shape.AddPoint(point);
             }
         }
-        tgis_Shape.Unlock();
+        shape.Unlock();
         sourceShape.Unlock();
-        ShapeExtensions.Select(tgis_Shape);
-        fieldConfig?.RefreshShape(tgis_Shape, fields);
-        VectorLayerExtensions.CopyShapeAttributes(layer, sourceShape, tgis_Shape);
-        return tgis_Shape;
+        ShapeExtensions.Select(shape);
+        fieldConfig?.RefreshShape(shape, fields);
+        VectorLayerExtensions.CopyShapeAttributes(layer, sourceShape, shape);
+        return shape;
     }
 
     private bool ConfirmPolygonsAsLines()
@@ -729,8 +729,8 @@ internal class ShapePaster
         // The dialog returns 0 for vertices and 1 for centroids; both continue the paste. 2 is
         // Cancel and is also the default.
         dialog.method_10(Localizer2.GetLocalizedString("689"), Localizer2.GetLocalizedString("9999"), string.Empty, TaskDialogButtons.Cancel, 2);
-        int num = dialog.method_11();
-        useCentroids = (num == 1);
-        return num == 0 || num == 1;
+        int choice = dialog.method_11();
+        useCentroids = (choice == 1);
+        return choice == 0 || choice == 1;
     }
 }

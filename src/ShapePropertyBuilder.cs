@@ -90,15 +90,15 @@ internal class ShapePropertyBuilder
     protected bool TryAddProperty(FieldDefinition definition, string category, out CustomPropertyItem item)
     {
         item = null;
-        string text = definition.method_7();
+        string text = definition.GetLayerFieldName();
         if (!PropertyIndex.ContainsKey(text))
         {
             return false;
         }
         PropertyIndex.Remove(text);
         string pVal = AppHelpers.GetShapeFieldString(shape, text);
-        bool pbEditEnabled = definition.method_3();
-        int psPickList = (int)definition.teditStyle_0;
+        bool pbEditEnabled = definition.IsReadOnlyStyle();
+        int psPickList = (int)definition.Style;
         Type type = null;
         Type type2 = null;
         Type type3;
@@ -114,11 +114,11 @@ internal class ShapePropertyBuilder
         }
         else
         {
-            type = definition.method_18(LayerIndex);
-            type2 = definition.method_5();
-            type3 = definition.method_4();
+            type = definition.GetTypeConverter(LayerIndex);
+            type2 = definition.GetEditorType();
+            type3 = definition.GetDataType();
         }
-        item = new CustomPropertyItem(definition.string_0, text, type3, category, definition.string_4, pVal, pbEditEnabled, type2, type, psPickList, definition.int_2);
+        item = new CustomPropertyItem(definition.CaptionText, text, type3, category, definition.DescriptionText, pVal, pbEditEnabled, type2, type, psPickList, definition.Position);
         if (flag)
         {
             item.isComputed = flag;
@@ -150,7 +150,7 @@ internal class ShapePropertyBuilder
                 FieldDefinition definition = definitions[i];
                 // int_2 records the position in the array, and later checks such as
                 // IsFieldApplicable rely on it.
-                definition.int_2 = i;
+                definition.Position = i;
                 CustomPropertyItem item;
                 if (TryAddProperty(definition, category, out item))
                 {
@@ -174,7 +174,7 @@ internal class ShapePropertyBuilder
                     // TryAddProperty has already removed the field from PropertyIndex.
                     if (units != null)
                     {
-                        string text = definition.string_0;
+                        string text = definition.CaptionText;
                         string displayName;
                         if (labels != null)
                         {
@@ -182,7 +182,7 @@ internal class ShapePropertyBuilder
                         }
                         else
                         {
-                            displayName = string.Format(labelFormat, definition.string_3);
+                            displayName = string.Format(labelFormat, definition.ModelObjectName);
                         }
                         string item2 = units[i, UnitSystemIndex];
                         item2 = ProjectLayerSync.ResolveFieldName(item2, flowUnits, i, LayerIndex, definitions);
@@ -250,13 +250,13 @@ internal class ShapePropertyBuilder
             for (var i = 0; i < definitions.Length; i++)
             {
                 FieldDefinition definition = definitions[i];
-                definition.int_2 = i;
+                definition.Position = i;
                 CustomPropertyItem item;
-                if (TryAddProperty(definition, category, out item) && definition.string_5 != null)
+                if (TryAddProperty(definition, category, out item) && definition.Suffixes != null)
                 {
-                    string text = definition.string_0;
-                    string input = definition.string_4;
-                    string str = definition.string_5[UnitSystemIndex];
+                    string text = definition.CaptionText;
+                    string input = definition.DescriptionText;
+                    string str = definition.Suffixes[UnitSystemIndex];
                     // For this definition set, index 4 always shows the current flow units instead
                     // of the stored unit text.
                     if (definitions == RunoffOptions.TotalDefinitions())
@@ -274,7 +274,7 @@ internal class ShapePropertyBuilder
                     // unit depends on option 2 and on the unit system.
                     if (bInflow && i == 16 && num > 50018)
                     {
-                        if (AppHelpers.EqualsIgnoreCaseTrimmed(project.Options.Data[2], FieldCatalog.string_74[2]))
+                        if (AppHelpers.EqualsIgnoreCaseTrimmed(project.Options.Data[2], FieldCatalog.RoutingModelKeywords[2]))
                         {
                             input = Localizer2.GetLocalizedString("2675");
                             text = ProjectLayerSync.DefaultProjectTitle;
@@ -327,17 +327,17 @@ internal class ShapePropertyBuilder
             for (int i = 0; i < definitions.Length; i++)
             {
                 FieldDefinition definition = definitions[i];
-                definition.int_2 = i;
+                definition.Position = i;
                 CustomPropertyItem item;
                 if (TryAddProperty(definition, category, out item))
                 {
-                    if (definition.teditStyle_0 == FieldCatalog.TEditStyle.esComboList && definition.string_8 != null)
+                    if (definition.Style == FieldCatalog.TEditStyle.esComboList && definition.Choices != null)
                     {
-                        item.choiceList = definition.string_8;
+                        item.choiceList = definition.Choices;
                     }
-                    displayName = definition.string_0;
-                    toolTip = definition.string_4;
-                    text = definition.string_5[UnitSystemIndex];
+                    displayName = definition.CaptionText;
+                    toolTip = definition.DescriptionText;
+                    text = definition.Suffixes[UnitSystemIndex];
                     // A unit that already ends in ")" is taken as pre-formatted and skips
                     // wrapping. For the inlet set it then goes to the branch below.
                     if (!string.IsNullOrEmpty(text) && !text.EndsWith(")"))
@@ -382,7 +382,7 @@ internal class ShapePropertyBuilder
                     }
                     item.ChangeDisplayName(displayName);
                     item.ChangeDescription(toolTip);
-                    item.ChangeReadOnly(definition.method_3());
+                    item.ChangeReadOnly(definition.IsReadOnlyStyle());
                     customProperty.Properties.Add(item);
                 }
             }
@@ -429,12 +429,12 @@ internal class ShapePropertyBuilder
         for (var i = 0; i < definitions.Length; i++)
         {
             FieldDefinition definition = definitions[i];
-            definition.int_2 = i;
+            definition.Position = i;
             CustomPropertyItem item;
             if (TryAddProperty(definition, category, out item))
             {
                 var text = " (" + MainForm.HydraulicPanel.method_138() + ")";
-                string text2 = definition.string_5[UnitSystemIndex];
+                string text2 = definition.Suffixes[UnitSystemIndex];
                 text2 = MainForm.MapPanel.method_125(text2, text, i, LayerIndex, definitions);
                 item.ChangeUnits(text2);
                 item.ChangeReadOnly(true);
@@ -458,9 +458,9 @@ internal class ShapePropertyBuilder
         for (var i = 0; i < definitions.Length; i++)
         {
             FieldDefinition definition = definitions[i];
-            definition.int_2 = i;
+            definition.Position = i;
             CustomPropertyItem item;
-            if (TryAddProperty(definition, category, out item) && !string.IsNullOrEmpty(definition.string_0))
+            if (TryAddProperty(definition, category, out item) && !string.IsNullOrEmpty(definition.CaptionText))
             {
                 item.ChangeReadOnly(true);
                 customProperty.Properties.Add(item);

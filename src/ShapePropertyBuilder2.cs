@@ -69,7 +69,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       return;
     for (int i = 0; i < fields.Length; i++)
     {
-      string key = fields[i].method_7();
+      string key = fields[i].GetLayerFieldName();
       if (PropertyIndex.ContainsKey(key))
         PropertyIndex.Remove(key);
     }
@@ -99,8 +99,8 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
   {
     // The bounds are half-open, so 16 entries are added, indices 9 through 24.
     for (int i = 9; i < 25; i++)
-      list.Add(FieldCatalog.smethod_30()[i]);
-    list.Add(FieldCatalog.smethod_30()[50]);
+      list.Add(FieldCatalog.GetSubcatchmentFields()[i]);
+    list.Add(FieldCatalog.GetSubcatchmentFields()[50]);
     list.Add(MainForm.method_12().method_0(0));
     AddInfiltrationFields(list);
     AddGroundwaterFields(list);
@@ -126,12 +126,12 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       // This mutates the shared erosion field definitions, so each build resets the style to
       // esEdit unless bool_3 is set.
       if (i == 4 && MainForm.method_12().bool_3)
-        field.teditStyle_0 = FieldCatalog.TEditStyle.esReadOnly;
+        field.Style = FieldCatalog.TEditStyle.esReadOnly;
       else
-        field.teditStyle_0 = FieldCatalog.TEditStyle.esEdit;
+        field.Style = FieldCatalog.TEditStyle.esEdit;
       // When hidden, the entry is also removed from PropertyIndex, so no stale value remains.
       if (i == 2 && MainForm.method_12().bool_2)
-        PropertyIndex.Remove(field.method_7());
+        PropertyIndex.Remove(field.GetLayerFieldName());
       else
         list.Add(field);
     }
@@ -155,14 +155,14 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       field = SeasonalPatterns.Patterns()[i];
       // Every seasonal pattern field is given the ButtonEditor2 editor type, including the ones
       // that are then skipped.
-      field.type_0 = editorType;
+      field.EditorType = editorType;
       // Patterns 0 and 1 always show. Patterns 2 to 4 need preview mode and patterns 5 and up need
       // batch mode. For example, with only batch mode set, patterns 0, 1, 5, 6 and onward are
       // shown.
       bool include = i < 2 || (preview && i < 5) || (batch && i >= 5);
       if (!include)
       {
-        PropertyIndex.Remove(field.string_1);
+        PropertyIndex.Remove(field.ShortName);
         continue;
       }
       list.Add(field);
@@ -173,11 +173,11 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
   {
     if (MainForm.imethod_0().Lists[26].Count == 0)
       return;
-    FieldCatalog.FieldDefinition field = new FieldCatalog.FieldDefinition(FieldCatalog.smethod_8(), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
+    FieldCatalog.FieldDefinition field = new FieldCatalog.FieldDefinition(FieldCatalog.GetInitialBuildupHeading(), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
     list.Add(field);
     // The second extra block in allFields comes after the catalog fields and the first extra
     // block. For example, with 52 catalog fields and 3 entries in list 27, it starts at 55.
-    int start = FieldCatalog.smethod_30().Length + MainForm.imethod_0().Lists[27].Count;
+    int start = FieldCatalog.GetSubcatchmentFields().Length + MainForm.imethod_0().Lists[27].Count;
     for (int end = start + MainForm.imethod_0().Lists[26].Count, i = start; i < end; i++)
     {
       // Indices past the end of allFields are skipped rather than throwing, so a short allFields
@@ -194,11 +194,11 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
   {
     if (MainForm.imethod_0().Lists[27].Count == 0)
       return;
-    FieldCatalog.FieldDefinition field = new FieldCatalog.FieldDefinition(FieldCatalog.smethod_7(), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
+    FieldCatalog.FieldDefinition field = new FieldCatalog.FieldDefinition(FieldCatalog.GetLandUseHeading(), FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
     list.Add(field);
     // The first extra block starts right after the catalog fields and covers Lists[27].Count
     // entries.
-    for (int end = FieldCatalog.smethod_30().Length + MainForm.imethod_0().Lists[27].Count, i = FieldCatalog.smethod_30().Length; i < end; i++)
+    for (int end = FieldCatalog.GetSubcatchmentFields().Length + MainForm.imethod_0().Lists[27].Count, i = FieldCatalog.GetSubcatchmentFields().Length; i < end; i++)
     {
       if (i < allFields.Length)
       {
@@ -214,7 +214,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     {
       // Adds catalog entries 34..49, which is 16 groundwater rows.
       for (int i = 34; i < 50; i++)
-        list.Add(FieldCatalog.smethod_30()[i]);
+        list.Add(FieldCatalog.GetSubcatchmentFields()[i]);
     }
   }
 
@@ -244,9 +244,9 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     // The return value is ignored. Any out-of-range result, including a failed parse, falls back
     // to method 0.
     TOptions.TryParseUnit(method, out index);
-    if (index < 0 || index >= FieldCatalog.smethod_66().Length)
+    if (index < 0 || index >= FieldCatalog.GetInfiltrationModelChoices().Length)
       index = 0;
-    return IndexSetHelper.smethod_0(index);
+    return IndexSetHelper.GetInfiltrationModelFields(index);
   }
 
   private int[] MergeInfiltrationIndices(List<string> methods)
@@ -263,7 +263,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
         // Unlike the single-method path, the index is not range-checked. A bad value is caught
         // below and replaced with int_6.
         TOptions.TryParseUnit(method, out index);
-        result = IndexSetHelper.smethod_0(index);
+        result = IndexSetHelper.GetInfiltrationModelFields(index);
         for (int i = 0; i < result.Length; i++)
         {
           int value = result[i];
@@ -278,7 +278,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     }
     catch
     {
-      result = IndexSetHelper.int_6;
+      result = IndexSetHelper.InfiltrationValues;
     }
     return result;
   }
@@ -295,11 +295,11 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     {
       Dictionary<string, int> counts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
       // If string_68 contains a duplicate, Add throws and the empty list is returned.
-      foreach (string name in FieldCatalog.string_68)
+      foreach (string name in FieldCatalog.InfiltrationModelKeywords)
         counts.Add(name, 0);
       for (int i = 0; i < ids.Count; i++)
       {
-        string value = AppHelpers.GetShapeFieldString(layer.GetShape(ids[i]).MakeEditable(), FieldCatalog.gclass38_1.string_1);
+        string value = AppHelpers.GetShapeFieldString(layer.GetShape(ids[i]).MakeEditable(), FieldCatalog.InfiltrationModelField.ShortName);
         if (!string.IsNullOrEmpty(value) && counts.ContainsKey(value))
           counts[value] = counts[value] + 1;
         else if (defaultValue != null && counts.ContainsKey(defaultValue))
@@ -325,8 +325,8 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
       // AddPropertyRows.
       FieldCatalog.FieldDefinition header = new FieldCatalog.FieldDefinition("\t\t\t" + AppConstants.ViewLabel, FieldCatalog.TEditStyle.esHeading, TGIS_FieldType.String);
       list.Add(header);
-      list.Add(FieldCatalog.gclass38_1);
-      AddEntriesByIndexArray(list, FieldCatalog.smethod_30(), indices);
+      list.Add(FieldCatalog.InfiltrationModelField);
+      AddEntriesByIndexArray(list, FieldCatalog.GetSubcatchmentFields(), indices);
     }
   }
 
@@ -348,52 +348,52 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     string suffix = AppConstants.SentenceEnd() + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("3312");
     // Starts from the project option. From version 51015 on, it is re-evaluated per row once the
     // method row is reached, so rows after it follow that row's value.
-    bool isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(MainForm.imethod_0().Options.Data[1], FieldCatalog.string_68[2]);
+    bool isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(MainForm.imethod_0().Options.Data[1], FieldCatalog.InfiltrationModelKeywords[2]);
     bool multiSelect = AppHelpers.HasMultipleSelectedShapes(shape.Layer);
     LayerHelper.ResolveCategory(ref category);
     for (int i = 0; i < list.Count; i++)
     {
       FieldCatalog.FieldDefinition field = list[i];
       CustomPropertyItem item;
-      if (field.teditStyle_0 == FieldCatalog.TEditStyle.esHeading)
+      if (field.Style == FieldCatalog.TEditStyle.esHeading)
       {
-        category = field.string_0;
+        category = field.CaptionText;
         int tabs = CountLeadingTabs(category);
         LayerHelper.ResolveCategory(ref category);
         // If method_17 reduced the tab depth, the raw heading is restored and registered through
         // method_18 instead.
         if (CountLeadingTabs(category) < tabs)
         {
-          category = field.string_0;
+          category = field.CaptionText;
           LayerHelper.SetCategory(category);
         }
       }
       else if (TryAddProperty(field, category, out item))
       {
         item.editor = GetEditorType(field);
-        if (multiSelect && field.teditStyle_0 == FieldCatalog.TEditStyle.esEdit)
+        if (multiSelect && field.Style == FieldCatalog.TEditStyle.esEdit)
         {
           // With several shapes selected, Name and X/Y are made read-only and blanked, because one
           // value cannot apply to all of them.
-          if (AppHelpers.EqualsIgnoreCaseTrimmed(field.string_0, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(field.string_1, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(field.string_1, "Y"))
+          if (AppHelpers.EqualsIgnoreCaseTrimmed(field.CaptionText, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(field.ShortName, "X") || AppHelpers.EqualsIgnoreCaseTrimmed(field.ShortName, "Y"))
           {
             item.ChangeReadOnly(true);
             item.SetCurrentValue(string.Empty);
           }
         }
-        if (field.int_2 == 23)
+        if (field.Position == 23)
           item.propertyType = typeof(FileEditorType);
-        string unit = field.string_5[UnitSystemIndex];
+        string unit = field.Suffixes[UnitSystemIndex];
         string description;
         // Descriptions for fields 43 and 44 contain a format placeholder for the unit. Other
         // descriptions have the unit appended.
-        if (field.int_2 == 43 || field.int_2 == 44)
-          description = string.Format(field.string_4, unit);
+        if (field.Position == 43 || field.Position == 44)
+          description = string.Format(field.DescriptionText, unit);
         else
-          description = field.string_4 + unit;
-        if (swmmVersion >= 51015d && field.string_1 == FieldCatalog.gclass38_1.string_1)
-          isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(item.GetCurrentValue()?.ToString(), FieldCatalog.string_68[2]);
-        if (isSecondMethod && field.int_2 == 31)
+          description = field.DescriptionText + unit;
+        if (swmmVersion >= 51015d && field.ShortName == FieldCatalog.InfiltrationModelField.ShortName)
+          isSecondMethod = AppHelpers.EqualsIgnoreCaseTrimmed(item.GetCurrentValue()?.ToString(), FieldCatalog.InfiltrationModelKeywords[2]);
+        if (isSecondMethod && field.Position == 31)
         {
           if (swmmVersion < 50014d)
             item.ChangeReadOnly(false);
@@ -401,18 +401,18 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
             item.ChangeReadOnly(true);
           description = Localizer2.GetLocalizedString("150");
         }
-        if (field.int_2 >= 45 && field.int_2 < 48)
+        if (field.Position >= 45 && field.Position < 48)
           description += suffix;
         // Fields 45..48 are dropped entirely below version 51006. Field 49 is dropped below 51007.
-        if (field.int_2 > 44 && field.int_2 <= 48)
+        if (field.Position > 44 && field.Position <= 48)
         {
           if (swmmVersion < 51006d)
             continue;
           description += SwmmReportImporter.GetHeaderPrefix();
         }
-        if (field.int_2 == 49 && swmmVersion < 51007d)
+        if (field.Position == 49 && swmmVersion < 51007d)
           continue;
-        if (field.int_2 == 19 || field.int_2 == 20 || field.int_2 == 21)
+        if (field.Position == 19 || field.Position == 20 || field.Position == 21)
         {
           // Below version 51013, fields 19..21 are still shown but read-only, with no editor.
           if (swmmVersion < 51013d)
@@ -422,7 +422,7 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
           }
           description += SwmmReportImporter.GetSwmm5101Header();
         }
-        if (ReferenceEquals(field, FieldCatalog.gclass38_1))
+        if (ReferenceEquals(field, FieldCatalog.InfiltrationModelField))
         {
           // Below 51015 the method row is skipped through continue, so it is never added to the
           // grid.
@@ -433,13 +433,13 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
             description += SwmmReportImporter.GetSwmm5103Header();
             continue;
           }
-          item.choiceList = FieldCatalog.string_68;
+          item.choiceList = FieldCatalog.InfiltrationModelKeywords;
         }
         item.ChangeUnits(unit);
         item.ChangeDescription(description);
-        if (field.int_2 == 5)
+        if (field.Position == 5)
           item.choiceList = MainForm.imethod_0()?.GetRaingageIds();
-        else if (field.int_2 == 6)
+        else if (field.Position == 6)
           item.choiceList = MainForm.gclass27_0.string_19;
         customProperty.Properties.Add(item);
       }
@@ -469,24 +469,24 @@ internal class ShapePropertyBuilder2 : ShapePropertyBuilder
     List<FieldCatalog.FieldDefinition> rows = new List<FieldCatalog.FieldDefinition>();
     // Includes index 8. RunoffPropertyBuilder passes false to omit it.
     List<int> indices = GetBaseIndices(true);
-    AddEntriesByIndex(rows, FieldCatalog.smethod_30(), indices);
+    AddEntriesByIndex(rows, FieldCatalog.GetSubcatchmentFields(), indices);
     AddSubcatchmentFields(rows);
     return rows;
   }
 
   private Type GetEditorType(FieldCatalog.FieldDefinition field)
   {
-    if (field.teditStyle_0 == FieldCatalog.TEditStyle.esButton)
+    if (field.Style == FieldCatalog.TEditStyle.esButton)
     {
-      if (field.type_0 != null)
-        return field.type_0;
+      if (field.EditorType != null)
+        return field.EditorType;
       // The heading comparison is case-insensitive and culture-invariant. An explicit type_0 takes
       // priority over it.
-      if (field.string_0.Equals(FieldCatalog.smethod_16(), StringComparison.InvariantCultureIgnoreCase))
+      if (field.CaptionText.Equals(FieldCatalog.GetDescriptionCaption(), StringComparison.InvariantCultureIgnoreCase))
         return typeof(ButtonEditorType);
-      if (field.int_2 == 23)
+      if (field.Position == 23)
         return typeof(SelectorEditorType);
-      if (field.int_2 == 48 || field.int_2 == 49)
+      if (field.Position == 48 || field.Position == 49)
         return typeof(ListEditorType);
     }
     return null;

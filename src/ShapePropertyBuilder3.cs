@@ -76,7 +76,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 			{
 				string caption = stLocStruc.Caption;
 				// The outfall's stage series, by its field name, as the inflow series by its index.
-				if (stLocStruc.Key == FieldCatalog.smethod_38()[13].Key)
+				if (stLocStruc.Key == FieldCatalog.OutfallFields()[13].Key)
 				{
 					property.EditorType = typeof(ButtonEditor3);
 				}
@@ -100,7 +100,7 @@ internal class ShapePropertyBuilder3 : ShapePropertyBuilder
 				{
 					property.EditorType = typeof(ColorEditor);
 				}
-				else if (caption == FieldCatalog.GetCurveCaption() || caption == FieldCatalog.smethod_22())
+				else if (caption == FieldCatalog.GetCurveCaption() || caption == FieldCatalog.GetStorageCurveCaption())
 				{
 					property.EditorType = typeof(CurveEditorType);
 				}

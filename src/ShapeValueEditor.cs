@@ -48,7 +48,7 @@ internal class ShapeValueEditor : UITypeEditor
 				formSimpleControl = null;
 				if (accepted)
 				{
-					result = AppHelpers.GetShapeFieldString(shape, SimpleRuleManager.GetRuleInfo().string_1);
+					result = AppHelpers.GetShapeFieldString(shape, SimpleRuleManager.GetRuleInfo().ShortName);
 				}
 			}
 		}

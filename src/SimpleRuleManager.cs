@@ -24,9 +24,9 @@ internal class SimpleRuleManager
 		if (ruleInfo == null)
 		{
 			ruleInfo = new FieldCatalog.FieldDefinition(ProjectControl.KeySimpleControls, "SimpleRule", FieldCatalog.TEditStyle.esButton, TatukGIS.NDK.TGIS_FieldType.String);
-			ruleInfo.int_0 = 8;
-			ruleInfo.type_0 = typeof(ShapeValueEditor);
-			ruleInfo.method_9(Localizer2.GetLocalizedString("10123"));
+			ruleInfo.FieldWidth = 8;
+			ruleInfo.EditorType = typeof(ShapeValueEditor);
+			ruleInfo.WithDescriptionText(Localizer2.GetLocalizedString("10123"));
 		}
 		return ruleInfo;
 	}

@@ -149,8 +149,8 @@ internal class SimulationClient
 			ProjectInputReader reader = new ProjectInputReader(AppContext.MainForm);
 			reader.method_11(inputPath, 1, bool_4: false);
 			PCSWMM.TProject tProject = reader.Project();
-			simulationStart = tProject.Options.method_23(bool_4: true);
-			DateTime dateTime = tProject.Options.method_25(bool_4: true);
+			simulationStart = tProject.Options.GetSimulationStart(useDates: true);
+			DateTime dateTime = tProject.Options.GetSimulationEnd(useDates: true);
 			TimeSpan timeSpan = dateTime - simulationStart;
 			durationSeconds = timeSpan.TotalSeconds;
 			if (durationSeconds == 0.0)

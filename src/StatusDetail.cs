@@ -245,7 +245,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		_sMassBalanceSections = null;
 		_sArmSection = null;
 		ReportWriter.ResetLabels(null);
-		ItemFactory.smethod_0();
+		ItemFactory.ClearSectionLists();
 	}
 
 	private static string ArmSectionLabel()
@@ -511,7 +511,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			_timer.Tick += new EventHandler(timer_Tick);
 		}
 		_btnVTC = new Class763(this);
-		_btnVTC.method_0(toolbarDecorator);
+		_btnVTC.CreateLink(toolbarDecorator);
 		ApplyLocalizedText();
 		_RptImages16();
 		_rpt1Sections = new List<ComparisonGroup>();
@@ -684,7 +684,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 
 		_legend.SetBadgeText(Localizer2.GetLocalizedString("9039"));
 		lblProject_SizeChanged(null, null);
-		_btnVTC.method_2();
+		_btnVTC.UpdateText();
 
 		Update_Layout();
 	}
@@ -1637,13 +1637,13 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			{
 				ResetLinks();
 				lblProject.Focus();
-				ItemFactory factory = ItemFactory.smethod_5();
-				factory.string_0 = formMain.gclass1_0.string_108;
-				factory.int_2 = txtProject.SelectionStart;
+				ItemFactory factory = ItemFactory.GetInstance();
+				factory.projectInputFile = formMain.gclass1_0.string_108;
+				factory.caretPosition = txtProject.SelectionStart;
 				// The view commands are disabled so the layout cannot change while the background
 				// scan is filling _rpt1Links.
 				SetViewCommandsEnabled(false);
-				factory.method_0(txtProject, galSections, _rpt1Links, GetProjectSections(), new Action<bool>(SetViewCommandsEnabled));
+				factory.MarkDefaultLinesAsync(txtProject, galSections, _rpt1Links, GetProjectSections(), new Action<bool>(SetViewCommandsEnabled));
 			}
 		}
 	}
@@ -1697,10 +1697,10 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 					FormatInputText(txtScenario, iLineCount, GetScenarioSections());
 				}
 				lblProject.Focus();
-				ItemFactory factory = ItemFactory.smethod_5();
-				factory.string_0 = formMain.gclass1_0.string_108;
-				factory.int_1 = cmbScenarios.SelectedIndex;
-				factory.method_7(txtProject, txtScenario, _rpt1Links, GetProjectSections(), GetScenarioSections(), galSections,
+				ItemFactory factory = ItemFactory.GetInstance();
+				factory.projectInputFile = formMain.gclass1_0.string_108;
+				factory.scenarioIndex = cmbScenarios.SelectedIndex;
+				factory.CompareAsync(txtProject, txtScenario, _rpt1Links, GetProjectSections(), GetScenarioSections(), galSections,
 					new Func<int, bool>(IsSelectedScenario), new Action<bool>(SetViewCommandsEnabled));
 			}
 		}
@@ -1809,7 +1809,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			shapeRight = _legend.Bounds.Right;
 		else
 			shapeRight = lblProject.Bounds.Right;
-		_btnVTC.method_3(shapeRight + LayoutHelpers.FormMargin, _legend.Location.Y);
+		_btnVTC.PlaceAt(shapeRight + LayoutHelpers.FormMargin, _legend.Location.Y);
 	}
 
 	/// <summary>
@@ -1964,7 +1964,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 					{
 						formMain.bool_18 = needChange;
 					}
-					ItemFactory.smethod_3(sections, _scenarioLines, DragState.Value3, _lineTags);
+					ItemFactory.SplitSections(sections, _scenarioLines, DragState.Value3, _lineTags);
 				}
 			}
 		}
@@ -2295,7 +2295,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				return;
 			_bNeedReload = false;
 			_bLoading = true;
-			ItemFactory.smethod_5().method_40(txtProject);
+			ItemFactory.GetInstance().CancelScans(txtProject);
 			// BuildReportLines runs on a worker thread. The section gallery is rebuilt only after
 			// the await, back on the UI thread, because galSections is a control.
 			await Task.Run(new Action(BuildReportLines));
@@ -2345,12 +2345,12 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 				ResetLinks();
 				if(pnlScenario.Visible)
 				{
-					ItemFactory.smethod_5().method_33(txtProject.BackColor, _rpt1Links, _projectLines, projectSections,
+					ItemFactory.GetInstance().CompareToRtf(txtProject.BackColor, _rpt1Links, _projectLines, projectSections,
 						_scenarioLines, scenarioSections, out projectStream, out scenarioStream);
 				}
 				else
 				{
-					ItemFactory.smethod_5().method_37(txtProject.BackColor, _projectLines, _rpt1Links, projectSections, out projectStream);
+					ItemFactory.GetInstance().WriteProjectRtf(txtProject.BackColor, _projectLines, _rpt1Links, projectSections, out projectStream);
 				}
 			}
 			catch
@@ -2378,7 +2378,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 					txtScenario.LoadFile(scenarioStream, RichTextBoxStreamType.RichText);
 					formMain.SetRange(3, 1);
 					bPlainReload = false;
-					ItemFactory.smethod_5().method_9(galSections, projectSections, scenarioSections);
+					ItemFactory.GetInstance().ShowCompareStatuses(galSections, projectSections, scenarioSections);
 					if(bReselect)
 						ScrollScenarioToSection();
 				}
@@ -2388,7 +2388,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 					txtProject.LoadFile(projectStream, RichTextBoxStreamType.RichText);
 					formMain.SetRange(2, 1);
 					bPlainReload = false;
-					ItemFactory.smethod_5().method_5(galSections, projectSections);
+					ItemFactory.GetInstance().ShowSectionStatuses(galSections, projectSections);
 				}
 			}
 			catch
@@ -2494,8 +2494,8 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 		try
 		{
 			Font cfont;
-			ItemFactory.smethod_5().method_41(rtbOutput, out cfont);
-			if(ItemFactory.smethod_5().method_42(rtbOutput, sections))
+			ItemFactory.GetInstance().ApplyFont(rtbOutput, out cfont);
+			if(ItemFactory.GetInstance().ShadeMarkedLines(rtbOutput, sections))
 				return;
 
 			int textLength = rtbOutput.TextLength;
@@ -4341,7 +4341,7 @@ public partial class StatusDetail : UserControl, ITabHost, IListHost
 			_projectLines = exporter.CreateExtraLines(_btnCurrentRpt.Checked);
 			_lineTags = exporter.lineTags;
 			formMain.SetRange(2, 1);
-			ItemFactory.smethod_3(ClearProjectSections(), _projectLines, DragState.Value0, _lineTags);
+			ItemFactory.SplitSections(ClearProjectSections(), _projectLines, DragState.Value0, _lineTags);
 			formMain.SetRange(3, 1);
 			if(pnlScenario.Visible)
 			{

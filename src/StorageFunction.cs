@@ -284,7 +284,7 @@ public partial class StorageFunction : UserControl
             }
         }
         string units = function.DataUnits.ToLower();
-        if (!(units == FieldCatalog.smethod_2()))
+        if (!(units == FieldCatalog.GetCubicMetersPerSecondLabel()))
         {
             if (!(units == "cfs"))
             {

@@ -129,7 +129,7 @@ public class StyleSelectorForm : FormStyleSelector
     }
 
     /// <summary>The help page of the label styles.</summary>
-    internal int method_0()
+    internal int GetHelpPage()
     {
         return 0;
     }
@@ -146,10 +146,10 @@ public class StyleSelectorForm : FormStyleSelector
                 ProjectFile projectFile = new ProjectFile(fileName, false);
                 if (System.IO.File.Exists(projectFile.DatabasePath))
                 {
-                    List<StyleInfo> list = projectFile.LoadReports();
-                    if (list != null && list.Count != 0)
+                    List<StyleInfo> styles = projectFile.LoadReports();
+                    if (styles != null && styles.Count != 0)
                     {
-                        FormImportCustomStyle importForm = new FormImportCustomStyle(list);
+                        FormImportCustomStyle importForm = new FormImportCustomStyle(styles);
                         importForm.Owner = form;
                         if (importForm.ShowDialog() == DialogResult.OK && importForm.SelectedItems.Length != 0)
                         {
@@ -157,10 +157,10 @@ public class StyleSelectorForm : FormStyleSelector
                             // The loaded list is reused: cleared, then refilled with current
                             // styles followed by the selected imported ones, so imports are
                             // appended after existing styles.
-                            list.Clear();
-                            list.AddRange(profileView.GetStyles());
-                            list.AddRange(importForm.SelectedItems);
-                            profileView.LoadStyles(list);
+                            styles.Clear();
+                            styles.AddRange(profileView.GetStyles());
+                            styles.AddRange(importForm.SelectedItems);
+                            profileView.LoadStyles(styles);
                             method_4();
                             form.gclass1_0.RequestRefresh();
                         }
@@ -207,27 +207,27 @@ public class StyleSelectorForm : FormStyleSelector
     {
         FormMain fm = AppContext.MainForm;
         fm.gclass1_0.RequestRefresh();
-        List<StyleInfo> list = GetCustomStyles();
+        List<StyleInfo> customStyles = GetCustomStyles();
         // Built-in styles are always rebuilt first so custom styles stay at index eight and
         // beyond.
-        List<StyleInfo> list2 = CreateDefaultStyles();
-        list2.AddRange(list);
-        fm.HydraulicPanel.LoadStyles(list2);
+        List<StyleInfo> styles = CreateDefaultStyles();
+        styles.AddRange(customStyles);
+        fm.HydraulicPanel.LoadStyles(styles);
         fm.HydraulicPanel.RefreshProfilePanel();
     }
 
     private List<StyleInfo> GetCustomStyles()
     {
-        List<StyleInfo> list = new List<StyleInfo>();
+        List<StyleInfo> customStyles = new List<StyleInfo>();
         for (int i = 8; i < lstIcons.Items.Count; i++)
         {
             NGalleryItem nGalleryItem = lstIcons.Items[i];
             if (nGalleryItem != null && nGalleryItem.Label.Tag is StyleInfo item)
             {
-                list.Add(item);
+                customStyles.Add(item);
             }
         }
-        return list;
+        return customStyles;
     }
 
     private void editCommand_Click(object sender, CommandEventArgs e)
@@ -281,33 +281,33 @@ public class StyleSelectorForm : FormStyleSelector
         {
             return;
         }
-        string text;
-        Dictionary<string, string> dictionary;
+        string currentField;
+        Dictionary<string, string> fields;
         if (isNodeLabel)
         {
-            text = properties.NodeLabelStyleField;
+            currentField = properties.NodeLabelStyleField;
             // Node fields come from different layers for the EPANET engine and for other engines;
             // link fields likewise depend on whether the SWMM engine is active.
-            dictionary = ((!AppContext.MainForm.IsEpanetEngine()) ? GetStringFields(AppConstants.ObjectTypeNames[1]) : GetStringFields(ModelConstants.ObjectGroupNames[0]));
+            fields = ((!AppContext.MainForm.IsEpanetEngine()) ? GetStringFields(AppConstants.ObjectTypeNames[1]) : GetStringFields(ModelConstants.ObjectGroupNames[0]));
         }
         else
         {
-            text = properties.LinkLabelStyleField;
-            dictionary = ((!AppContext.MainForm.IsSwmmEngine()) ? GetStringFields(ModelConstants.ObjectGroupNames[3]) : GetStringFields(AppConstants.ObjectTypeNames[5]));
+            currentField = properties.LinkLabelStyleField;
+            fields = ((!AppContext.MainForm.IsSwmmEngine()) ? GetStringFields(ModelConstants.ObjectGroupNames[3]) : GetStringFields(AppConstants.ObjectTypeNames[5]));
         }
-        foreach (string key in dictionary.Keys)
+        foreach (string key in fields.Keys)
         {
             fieldComboBox.Items.Add(key);
         }
         // A stored field name selects field mode; if it is not among the listed fields the combo
         // stays unselected while field mode is still checked.
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(currentField))
         {
             fieldRadioButton.Checked = true;
             int i = 0;
             while (i < fieldComboBox.Items.Count)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldComboBox.Items[i].Text, text))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldComboBox.Items[i].Text, currentField))
                 {
                     fieldComboBox.SelectedIndex = i;
                     break;
@@ -324,31 +324,31 @@ public class StyleSelectorForm : FormStyleSelector
 
     private Dictionary<string, string> GetStringFields(string layerName)
     {
-        Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName);
-        if (tGIS_LayerVector == null)
+        Dictionary<string, string> fields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        TGIS_LayerVector layer = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName);
+        if (layer == null)
         {
-            return dictionary;
+            return fields;
         }
-        Dictionary<string, string> dictionary2 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
-        Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> catalogFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> excluded = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         // Fields named in this catalog are collected by value so they can be excluded; only the
         // remaining, undeleted string fields are offered.
-        FieldCatalog.smethod_74(tGIS_LayerVector, ref dictionary2, true);
-        foreach (KeyValuePair<string, string> item in dictionary2)
+        FieldCatalog.GetLayerFieldNames(layer, ref catalogFields, true);
+        foreach (KeyValuePair<string, string> item in catalogFields)
         {
             // Add throws if two catalog entries share a value.
-            dictionary3.Add(item.Value, item.Key);
+            excluded.Add(item.Value, item.Key);
         }
-        for (int i = 0; i < tGIS_LayerVector.Fields.Count; i++)
+        for (int i = 0; i < layer.Fields.Count; i++)
         {
-            TGIS_FieldInfo tGIS_FieldInfo = tGIS_LayerVector.FieldInfo(i);
-            if (!tGIS_FieldInfo.Deleted && tGIS_FieldInfo.FieldType == TGIS_FieldType.String && !dictionary3.ContainsKey(tGIS_FieldInfo.Name) && !dictionary.ContainsKey(tGIS_FieldInfo.Name))
+            TGIS_FieldInfo fieldInfo = layer.FieldInfo(i);
+            if (!fieldInfo.Deleted && fieldInfo.FieldType == TGIS_FieldType.String && !excluded.ContainsKey(fieldInfo.Name) && !fields.ContainsKey(fieldInfo.Name))
             {
-                dictionary.Add(tGIS_FieldInfo.Name, tGIS_FieldInfo.Name);
+                fields.Add(fieldInfo.Name, fieldInfo.Name);
             }
         }
-        return dictionary;
+        return fields;
     }
 
     private void SaveLabelField()
@@ -358,17 +358,17 @@ public class StyleSelectorForm : FormStyleSelector
         {
             return;
         }
-        string text = fieldComboBox.SelectedItem.ToString();
+        string fieldName = fieldComboBox.SelectedItem.ToString();
         ProfileProperties properties = profileProperties;
         if (properties != null)
         {
             if (isNodeLabel)
             {
-                properties.NodeLabelStyleField = text;
+                properties.NodeLabelStyleField = fieldName;
             }
             else
             {
-                properties.LinkLabelStyleField = text;
+                properties.LinkLabelStyleField = fieldName;
             }
         }
     }
@@ -403,7 +403,7 @@ public class StyleSelectorForm : FormStyleSelector
         List<StyleInfo> list = new List<StyleInfo>();
         // These parallel tables describe nine entries, but only the first eight are built because
         // the loop runs over the eight-entry back colour table; the ninth entry is never used.
-        TShape[] array = new TShape[9]
+        TShape[] shapes = new TShape[9]
         {
             TShape.None,
             TShape.ProfileLabel,
@@ -427,7 +427,7 @@ public class StyleSelectorForm : FormStyleSelector
             false,
             false
         };
-        ArrowType[] array3 = new ArrowType[9]
+        ArrowType[] arrows = new ArrowType[9]
         {
             ArrowType.None,
             ArrowType.Equilateral,
@@ -439,7 +439,7 @@ public class StyleSelectorForm : FormStyleSelector
             ArrowType.Equilateral,
             ArrowType.Equilateral
         };
-        string[] array4 = new string[9]
+        string[] names = new string[9]
         {
             Localizer2.GetLocalizedString("202"),
             Localizer2.GetLocalizedString("462"),
@@ -451,7 +451,7 @@ public class StyleSelectorForm : FormStyleSelector
             Localizer2.GetLocalizedString("10931"),
             Localizer2.GetLocalizedString("10931")
         };
-        TBorderStyle[] array5 = new TBorderStyle[9]
+        TBorderStyle[] borders = new TBorderStyle[9]
         {
             TBorderStyle.None,
             TBorderStyle.None,
@@ -464,7 +464,7 @@ public class StyleSelectorForm : FormStyleSelector
             TBorderStyle.Solid
         };
         Color windowColor = NUIManager.Palette.Window;
-        Color[] array6 = new Color[8]
+        Color[] backColors = new Color[8]
         {
             Color.Transparent,
             Color.Transparent,
@@ -488,24 +488,24 @@ public class StyleSelectorForm : FormStyleSelector
             Color.White
         };
         // Built-in names run "Style1" to "Style8", matching LabelStyleCount.
-        for (index = 0; index < array6.Length; index++)
+        for (index = 0; index < backColors.Length; index++)
         {
             StyleInfo style = new StyleInfo();
             style.key = "Style" + (index + 1);
-            style.SetName(array4[index]);
+            style.SetName(names[index]);
             style.textColor = array7[index];
             style.borderColor = Color.Black;
-            style.backColor = array6[index];
+            style.backColor = backColors[index];
             style.dropShadow = false;
-            style.SetShape(array[index]);
-            style.borderStyle = array5[index];
+            style.SetShape(shapes[index]);
+            style.borderStyle = borders[index];
             style.horizontalAlignment = HorizontalAlignment.Center;
             style.verticalAlignment = VAlign.Middle;
             style.font = new Font("Microsoft Sans Serif", 7f);
             style.transparent = false;
             style.bool_2 = true;
             style.verticalLeader = array2[index];
-            style.arrowType = array3[index];
+            style.arrowType = arrows[index];
             list.Add(style);
         }
         return list;

@@ -109,13 +109,13 @@ internal class SubcatchLayer : TypedSwmmLayer
 				SetFieldValue("DFEquation", tsubcatch.GwDeepFlowEqn, values);
 			}
 			SetFieldValue("GrndWater", tsubcatch.HasGroundWater ? "YES" : "NO", values);
-			SetFieldValue(FieldCatalog.gclass38_1.string_1, tsubcatch.InfilModel, values);
+			SetFieldValue(FieldCatalog.InfiltrationModelField.ShortName, tsubcatch.InfilModel, values);
 			tsubcatch.WriteLengthField(shape);
 			SetLoadings(tsubcatch, values);
 			SetLandUses(tsubcatch, values);
-			string attributeName = FieldCatalog.smethod_30()[24].method_7();
+			string attributeName = FieldCatalog.GetSubcatchmentFields()[24].GetLayerFieldName();
 			SetFieldValue(attributeName, PCSWMM.TSubcatch.JoinLidIds(tsubcatch.LIDs), values);
-			attributeName = FieldCatalog.smethod_30()[23].method_7();
+			attributeName = FieldCatalog.GetSubcatchmentFields()[23].GetLayerFieldName();
 			SetFieldValue(attributeName, tsubcatch.LIDs.Count, values);
 			SetSeasonPatterns(tsubcatch, values);
 		}
@@ -128,7 +128,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 			// Empty pattern slots are skipped, leaving the field at its default.
 			if (!string.IsNullOrEmpty(subcatch.SeasonPatts[i]))
 			{
-				SetFieldValue(SeasonalPatterns.Patterns()[i].string_1, subcatch.SeasonPatts[i], values);
+				SetFieldValue(SeasonalPatterns.Patterns()[i].ShortName, subcatch.SeasonPatts[i], values);
 			}
 		}
 	}
@@ -159,12 +159,12 @@ internal class SubcatchLayer : TypedSwmmLayer
 		Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		// Pollutant field definitions follow the catalog's base fields and one entry per item in
 		// list 27; this loop starts after both blocks and runs to the end.
-		for (int i = FieldCatalog.smethod_30().Length + MainForm.imethod_0().Lists[27].Count; i < MainForm.gclass27_0.gclass38_0.Length; i++)
+		for (int i = FieldCatalog.GetSubcatchmentFields().Length + MainForm.imethod_0().Lists[27].Count; i < MainForm.gclass27_0.gclass38_0.Length; i++)
 		{
 			FieldCatalog.FieldDefinition definition = MainForm.gclass27_0.gclass38_0[i];
 			// Add throws on a duplicate name; keys compare case-insensitively, so two pollutants
 			// differing only by case would fail here.
-			dictionary.Add(definition.string_3, definition.method_7());
+			dictionary.Add(definition.ModelObjectName, definition.GetLayerFieldName());
 		}
 		return dictionary;
 	}
@@ -197,15 +197,15 @@ internal class SubcatchLayer : TypedSwmmLayer
 		// in list 27, ending where pollutant fields begin.
 		int[] array = new int[]
 		{
-			FieldCatalog.smethod_30().Length + MainForm.imethod_0().Lists[27].Count,
-			FieldCatalog.smethod_30().Length
+			FieldCatalog.GetSubcatchmentFields().Length + MainForm.imethod_0().Lists[27].Count,
+			FieldCatalog.GetSubcatchmentFields().Length
 		};
 		int i = array[1];
 		int end = array[0];
 		while (i < end)
 		{
 			FieldCatalog.FieldDefinition definition = MainForm.gclass27_0.gclass38_0[i];
-			dictionary.Add(definition.string_3, definition.method_7());
+			dictionary.Add(definition.ModelObjectName, definition.GetLayerFieldName());
 			i++;
 		}
 		return dictionary;
@@ -226,17 +226,17 @@ internal class SubcatchLayer : TypedSwmmLayer
 			ApplyGwDataField(e.Shape, tGIS_FieldInfo.Name);
 			return;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, FieldCatalog.smethod_30()[50].method_7()))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, FieldCatalog.GetSubcatchmentFields()[50].GetLayerFieldName()))
 		{
 			ApplyGroundWaterFlag(e.Shape, tGIS_FieldInfo.Name);
 			return;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, FieldCatalog.smethod_30()[48].method_7()))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, FieldCatalog.GetSubcatchmentFields()[48].GetLayerFieldName()))
 		{
 			ApplyFlowEquation(e.Shape, tGIS_FieldInfo.Name, true);
 			return;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, FieldCatalog.smethod_30()[49].method_7()))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_FieldInfo.Name, FieldCatalog.GetSubcatchmentFields()[49].GetLayerFieldName()))
 		{
 			ApplyFlowEquation(e.Shape, tGIS_FieldInfo.Name, false);
 			return;
@@ -267,11 +267,11 @@ internal class SubcatchLayer : TypedSwmmLayer
 		{
 			return true;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_30()[48].method_7()))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetSubcatchmentFields()[48].GetLayerFieldName()))
 		{
 			return true;
 		}
-		if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.smethod_30()[49].method_7()))
+		if (AppHelpers.EqualsIgnoreCaseTrimmed(fieldName, FieldCatalog.GetSubcatchmentFields()[49].GetLayerFieldName()))
 		{
 			return true;
 		}
@@ -295,17 +295,17 @@ internal class SubcatchLayer : TypedSwmmLayer
 		FieldCatalog.FieldDefinition definition = null;
 		// Searches both land-use and pollutant definitions; the prefix check in the caller decides
 		// which setter is used.
-		for (int i = FieldCatalog.smethod_30().Length; i < MainForm.gclass27_0.gclass38_0.Length; i++)
+		for (int i = FieldCatalog.GetSubcatchmentFields().Length; i < MainForm.gclass27_0.gclass38_0.Length; i++)
 		{
 			FieldCatalog.FieldDefinition candidate = MainForm.gclass27_0.gclass38_0[i];
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(candidate.method_7(), fieldName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(candidate.GetLayerFieldName(), fieldName))
 			{
 				definition = candidate;
 				PCSWMM.TObject tObject = FindObject(shape);
 				PCSWMM.TSubcatch tsubcatch = tObject as PCSWMM.TSubcatch;
 				if (tsubcatch != null)
 				{
-					tsubcatch.SetLandUse(definition.string_0, shape.GetField(fieldName));
+					tsubcatch.SetLandUse(definition.CaptionText, shape.GetField(fieldName));
 					return;
 				}
 			}
@@ -315,17 +315,17 @@ internal class SubcatchLayer : TypedSwmmLayer
 	private void ApplyLoadingField(TGIS_Shape shape, string fieldName)
 	{
 		FieldCatalog.FieldDefinition definition = null;
-		for (int i = FieldCatalog.smethod_30().Length; i < MainForm.gclass27_0.gclass38_0.Length; i++)
+		for (int i = FieldCatalog.GetSubcatchmentFields().Length; i < MainForm.gclass27_0.gclass38_0.Length; i++)
 		{
 			FieldCatalog.FieldDefinition candidate = MainForm.gclass27_0.gclass38_0[i];
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(candidate.method_7(), fieldName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(candidate.GetLayerFieldName(), fieldName))
 			{
 				definition = candidate;
 				PCSWMM.TObject tObject = FindObject(shape);
 				PCSWMM.TSubcatch tsubcatch = tObject as PCSWMM.TSubcatch;
 				if (tsubcatch != null)
 				{
-					tsubcatch.SetLoading(definition.string_0, shape.GetField(fieldName));
+					tsubcatch.SetLoading(definition.CaptionText, shape.GetField(fieldName));
 					return;
 				}
 			}
@@ -401,7 +401,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 		// items.
 		for (int i = 35; i < 48; i++)
 		{
-			GwDataIndex.Add(FieldCatalog.smethod_30()[i].method_7(), i - 35);
+			GwDataIndex.Add(FieldCatalog.GetSubcatchmentFields()[i].GetLayerFieldName(), i - 35);
 		}
 	}
 
@@ -411,7 +411,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 		// Catalog entries 25 to 33 inclusive map to InfilData slots 0 to 8.
 		for (int i = 25; i <= 33; i++)
 		{
-			InfilIndex.Add(FieldCatalog.smethod_30()[i].method_7(), i - 25);
+			InfilIndex.Add(FieldCatalog.GetSubcatchmentFields()[i].GetLayerFieldName(), i - 25);
 		}
 	}
 
@@ -427,7 +427,7 @@ internal class SubcatchLayer : TypedSwmmLayer
 			{
 				continue;
 			}
-			CustomIndex.Add(list[i].method_7(), i);
+			CustomIndex.Add(list[i].GetLayerFieldName(), i);
 		}
 	}
 }

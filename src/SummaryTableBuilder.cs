@@ -606,7 +606,7 @@ internal class SummaryTableBuilder
         if (this.fieldUnits[entry.Column] == null)
         {
             this.fieldUnits[entry.Column] = new Dictionary<string, string>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
-            FieldCatalog.smethod_77(entry.Column, ref this.fieldUnits[entry.Column]);
+            FieldCatalog.GetFieldUnits(entry.Column, ref this.fieldUnits[entry.Column]);
         }
         if (this.fieldUnits[entry.Column].ContainsKey(entry.Value))
         {
@@ -1740,7 +1740,7 @@ internal class SummaryTableBuilder
         {
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[2])
             {
-                if (!FormRaingage.smethod_13(project, (TRaingage) keyValuePair.Value))
+                if (!FormRaingage.IsGageUsed(project, (TRaingage) keyValuePair.Value))
                     ++num1;
             }
             num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num1.ToString(), num2);
@@ -1764,7 +1764,7 @@ internal class SummaryTableBuilder
             int num3 = 0;
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[31])
             {
-                if (!FormSnowPack.smethod_6(project, (TSnowpack) keyValuePair.Value))
+                if (!FormSnowPack.IsPackUsed(project, (TSnowpack) keyValuePair.Value))
                     ++num3;
             }
             num2 = this.SetCellValue(column, this.unusedObjectLabels[index1++], category, num3.ToString(), num2);
@@ -1785,7 +1785,7 @@ internal class SummaryTableBuilder
             ++index1;
         if (project.Lists[24].Count > 0)
         {
-            Dictionary<string, int> transectRef = FormTransect.smethod_13(project);
+            Dictionary<string, int> transectRef = FormTransect.CountTransectUses(project);
             int num3 = 0;
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[24])
             {
@@ -2026,11 +2026,11 @@ internal class SummaryTableBuilder
             foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[2])
             {
                 TRaingage raingage = (TRaingage) keyValuePair.Value;
-                if (FormRaingage.smethod_13(project, raingage))
+                if (FormRaingage.IsGageUsed(project, raingage))
                 {
                     // Only gages for which smethod_13 returns true are considered. The text in
                     // Data[6] is shown for the gages with the smallest and largest interval.
-                    int interval = FormRaingage.smethod_14(raingage);
+                    int interval = FormRaingage.GetIntervalMinutes(raingage);
                     if (interval > maxInterval)
                     {
                         hasMax = true;
@@ -2954,9 +2954,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[3])
         {
             TSubcatch tsubcatch = (TSubcatch) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_2.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.SubcatchmentValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tsubcatch.Data[IndexSetHelper.int_2[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tsubcatch.Data[IndexSetHelper.SubcatchmentValues[index]]) != 0.0)
                     ++num1;
             }
             // From version 51014 on, each subcatchment supplies its own set of infiltration
@@ -3015,9 +3015,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[4])
         {
             TNode tnode = (TNode) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_8.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.JunctionValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.int_8[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.JunctionValues[index]]) != 0.0)
                     ++num;
             }
             num += this.CountInflowParameters(tnode);
@@ -3056,9 +3056,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[5])
         {
             TNode tnode = (TNode) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_10.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.OutfallValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.int_10[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.OutfallValues[index]]) != 0.0)
                     ++num;
             }
             num += this.CountInflowParameters(tnode);
@@ -3072,9 +3072,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[6])
         {
             TNode tnode = (TNode) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_12.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.DividerValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.int_12[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.DividerValues[index]]) != 0.0)
                     ++num;
             }
             num += this.CountInflowParameters(tnode);
@@ -3088,9 +3088,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[7])
         {
             TNode tnode = (TNode) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_14.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.StorageValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.int_14[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tnode.Data[IndexSetHelper.StorageValues[index]]) != 0.0)
                     ++num;
             }
             num += this.CountInflowParameters(tnode);
@@ -3109,9 +3109,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[8])
         {
             TLink tlink = (TLink) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_17.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.ConduitValues.Length; ++index)
             {
-                int num2 = IndexSetHelper.int_17[index];
+                int num2 = IndexSetHelper.ConduitValues[index];
                 // Values of "N/A" are skipped before parsing.
                 if (!(tlink.Data[num2] == "N/A") && AppHelpers.ParseDoubleOrZero(tlink.Data[num2]) != 0.0)
                     ++num1;
@@ -3126,9 +3126,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[9])
         {
             TLink tlink = (TLink) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_19.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.PumpValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.int_19[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.PumpValues[index]]) != 0.0)
                     ++num;
             }
         }
@@ -3141,9 +3141,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[10])
         {
             TLink tlink = (TLink) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_21.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.OrificeValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.int_21[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.OrificeValues[index]]) != 0.0)
                     ++num;
             }
         }
@@ -3156,9 +3156,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[11])
         {
             TLink tlink = (TLink) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_23.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.WeirValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.int_23[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.WeirValues[index]]) != 0.0)
                     ++num;
             }
         }
@@ -3171,9 +3171,9 @@ internal class SummaryTableBuilder
         foreach (KeyValuePair<string, TObject> keyValuePair in project.Lists[12])
         {
             TLink tlink = (TLink) keyValuePair.Value;
-            for (int index = 0; index < IndexSetHelper.int_25.Length; ++index)
+            for (int index = 0; index < IndexSetHelper.OutletValues.Length; ++index)
             {
-                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.int_25[index]]) != 0.0)
+                if (AppHelpers.ParseDoubleOrZero(tlink.Data[IndexSetHelper.OutletValues[index]]) != 0.0)
                     ++num;
             }
         }
@@ -3398,12 +3398,12 @@ internal class SummaryTableBuilder
             {
                 TatukGIS.NDK.TGIS_LayerVector tgisLayerVector = (TatukGIS.NDK.TGIS_LayerVector) this.formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[entry.Column]);
                 this.layerFieldNames[entry.Column] = new Dictionary<string, string>((IEqualityComparer<string>) StringComparer.InvariantCultureIgnoreCase);
-                FieldCatalog.smethod_74(tgisLayerVector, ref this.layerFieldNames[entry.Column], true);
+                FieldCatalog.GetLayerFieldNames(tgisLayerVector, ref this.layerFieldNames[entry.Column], true);
                 Dictionary<string, string> excludedFields = (Dictionary<string, string>) null;
-                FieldCatalog.smethod_82(tgisLayerVector, ref excludedFields);
+                FieldCatalog.GetReadOnlyFieldNames(tgisLayerVector, ref excludedFields);
                 if (this.formMain.IsSwmmEngine() && this.formMain.IsLayerTypeEnabled(entry.Column))
                 {
-                    string key = FieldCatalog.smethod_35()[8].string_0;
+                    string key = FieldCatalog.GetJunctionFields()[8].CaptionText;
                     if (excludedFields.ContainsKey(key))
                         excludedFields.Remove(key);
                 }

@@ -111,7 +111,7 @@ internal class SwmmFieldWriter
 		// Every mapped slot is positive, so the "> 0" test only rejects unmapped columns.
 		if (dataIndex > 0)
 		{
-			result = SetSubcatchField(subcatch, FieldCatalog.smethod_30()[dataIndex], dataIndex, value, -1, false);
+			result = SetSubcatchField(subcatch, FieldCatalog.GetSubcatchmentFields()[dataIndex], dataIndex, value, -1, false);
 		}
 		return result;
 	}
@@ -146,7 +146,7 @@ internal class SwmmFieldWriter
 		}
 		if (dataIndex > 0)
 		{
-			result = SetSubcatchField(subcatch, FieldCatalog.smethod_30()[dataIndex], dataIndex, value, -1, false);
+			result = SetSubcatchField(subcatch, FieldCatalog.GetSubcatchmentFields()[dataIndex], dataIndex, value, -1, false);
 		}
 		return result;
 	}
@@ -227,7 +227,7 @@ internal class SwmmFieldWriter
 		}
 		if (dataIndex > 0)
 		{
-			result = SetSubcatchField(subcatch, FieldCatalog.smethod_30()[dataIndex], dataIndex, value, column, isModelName);
+			result = SetSubcatchField(subcatch, FieldCatalog.GetSubcatchmentFields()[dataIndex], dataIndex, value, column, isModelName);
 		}
 		else if (isModelName)
 		{
@@ -242,7 +242,7 @@ internal class SwmmFieldWriter
 			}
 			// A dataIndex of -1 with isInfilModel set makes SetSubcatchField store the value in
 			// InfilModel rather than in Data.
-			result = SetSubcatchField(subcatch, FieldCatalog.gclass38_1, -1, value, -1, isModelName);
+			result = SetSubcatchField(subcatch, FieldCatalog.InfiltrationModelField, -1, value, -1, isModelName);
 		}
 		return result;
 	}
@@ -261,7 +261,7 @@ internal class SwmmFieldWriter
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3671"), subcatch.ID, AppConstants.DisplayLabels()[0]), System.Windows.Forms.MessageBoxIcon.Hand);
 			return false;
 		}
-		string fieldName = field.method_7();
+		string fieldName = field.GetLayerFieldName();
 		LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(shape.Layer);
 		LyrProp.TField tfield = config.GetFieldFromDictionary(fieldName);
 		// An expression field is rejected unless method_9 accepts it. In that case neither the
@@ -302,7 +302,7 @@ internal class SwmmFieldWriter
 			FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("3671"), node?.ID, mainForm.GetShortNameAt(layerType)), System.Windows.Forms.MessageBoxIcon.Hand);
 			return false;
 		}
-		string fieldName = field.method_7();
+		string fieldName = field.GetLayerFieldName();
 		LayerFieldConfig config = VectorLayerExtensions.GetOrCreateLayerWrapper(shape.Layer);
 		LyrProp.TField tfield = config.GetFieldFromDictionary(fieldName);
 		// Unlike the subcatchment path, tfield has no null check here.
@@ -342,7 +342,7 @@ internal class SwmmFieldWriter
 		if (link.ObjType == 8)
 		{
 			layerType = 5;
-			fields = FieldCatalog.smethod_47();
+			fields = FieldCatalog.ConduitFields();
 			int shapeCode = FormXsect.FindShapeIndex(shapeName);
 			switch (column)
 			{
@@ -392,7 +392,7 @@ internal class SwmmFieldWriter
 		else if (link.ObjType == 10)
 		{
 			layerType = 7;
-			fields = FieldCatalog.smethod_51();
+			fields = FieldCatalog.OrificeFields();
 			switch (column)
 			{
 			case 1:
@@ -409,7 +409,7 @@ internal class SwmmFieldWriter
 		else if (link.ObjType == 11)
 		{
 			layerType = 8;
-			fields = FieldCatalog.smethod_53();
+			fields = FieldCatalog.WeirFields();
 			switch (column)
 			{
 			case 1:
@@ -420,39 +420,39 @@ internal class SwmmFieldWriter
 				value = value.ToUpper();
 				// The first short form is ambiguous, so the user chooses among three full forms.
 				// Cancelling leaves dataIndex at -1, and nothing is written.
-				if (value == FieldCatalog.string_81[0])
+				if (value == FieldCatalog.WeirShapeKeywords[0])
 				{
 					TaskDialog dialog = new TaskDialog(null);
-					dialog.method_7(101, null, FieldCatalog.string_80[0]);
-					dialog.method_7(102, null, FieldCatalog.string_80[1]);
-					dialog.method_7(103, null, FieldCatalog.string_80[4]);
+					dialog.method_7(101, null, FieldCatalog.WeirTypeKeywords[0]);
+					dialog.method_7(102, null, FieldCatalog.WeirTypeKeywords[1]);
+					dialog.method_7(103, null, FieldCatalog.WeirTypeKeywords[4]);
 					dialog.method_9("Pull values", Localizer2.GetLocalizedString("3123") + AppConstants.ColonSeparator(), Nevron.UI.WinForm.Controls.TaskDialogButtons.Cancel, 101);
 					int choice = dialog.method_11();
 					if (choice == 101)
 					{
-						value = FieldCatalog.string_80[0];
+						value = FieldCatalog.WeirTypeKeywords[0];
 						dataIndex = 5;
 					}
 					else if (choice == 102)
 					{
-						value = FieldCatalog.string_80[1];
+						value = FieldCatalog.WeirTypeKeywords[1];
 						dataIndex = 5;
 					}
 					else if (choice == 103)
 					{
-						value = FieldCatalog.string_80[4];
+						value = FieldCatalog.WeirTypeKeywords[4];
 						dataIndex = 5;
 					}
 				}
 				else
 				{
-					for (int i = 0; i < FieldCatalog.string_81.Length; i++)
+					for (int i = 0; i < FieldCatalog.WeirShapeKeywords.Length; i++)
 					{
-						if (!(FieldCatalog.string_81[i] == value))
+						if (!(FieldCatalog.WeirShapeKeywords[i] == value))
 						{
 							continue;
 						}
-						value = FieldCatalog.string_80[i];
+						value = FieldCatalog.WeirTypeKeywords[i];
 						dataIndex = 5;
 						break;
 					}
@@ -496,7 +496,7 @@ internal class SwmmFieldWriter
 			FormMessage.ShowTextWithIcon(text, System.Windows.Forms.MessageBoxIcon.Hand);
 			return false;
 		}
-		string fieldName = field.method_7();
+		string fieldName = field.GetLayerFieldName();
 		LyrProp.TField tfield = VectorLayerExtensions.GetOrCreateLayerWrapper(shape.Layer).GetFieldFromDictionary(fieldName);
 		if (tfield.IsExpression && !tfield.ConfirmClearExpression(layerType))
 		{
@@ -558,7 +558,7 @@ internal class SwmmFieldWriter
 		}
 		if (dataIndex > 0)
 		{
-			result = ApplyLinkValue(5, link, FieldCatalog.smethod_47()[dataIndex], dataIndex, value, false);
+			result = ApplyLinkValue(5, link, FieldCatalog.ConduitFields()[dataIndex], dataIndex, value, false);
 		}
 		return result;
 	}
@@ -675,11 +675,11 @@ internal class SwmmFieldWriter
 		TSubcatch.TCoverage coverage;
 		FieldCatalog.FieldDefinition field = null;
 		FormMain mainForm = AppContext.MainForm;
-		end = FieldCatalog.smethod_30().Length + mainForm.GetProject().Lists[27].Count;
-		int index = FieldCatalog.smethod_30().Length;
+		end = FieldCatalog.GetSubcatchmentFields().Length + mainForm.GetProject().Lists[27].Count;
+		int index = FieldCatalog.GetSubcatchmentFields().Length;
 		while (index < end)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass27_0.gclass38_0[index].string_0, landuseName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass27_0.gclass38_0[index].CaptionText, landuseName))
 			{
 				field = mainForm.gclass27_0.gclass38_0[index];
 				break;
@@ -715,14 +715,14 @@ internal class SwmmFieldWriter
 		TSubcatch.TLoadings loadings;
 		FieldCatalog.FieldDefinition field = null;
 		FormMain mainForm = AppContext.MainForm;
-		end = FieldCatalog.smethod_30().Length + mainForm.GetProject().Lists[27].Count;
+		end = FieldCatalog.GetSubcatchmentFields().Length + mainForm.GetProject().Lists[27].Count;
 		// Pollutant fields follow the land-use block, one for each item of Lists[26]. With 50 base
 		// fields, 3 land uses and 2 pollutants, indexes 53..54 are searched.
 		index = end;
 		end += mainForm.GetProject().Lists[26].Count;
 		while (index < end)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass27_0.gclass38_0[index].string_0, pollutantName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(mainForm.gclass27_0.gclass38_0[index].CaptionText, pollutantName))
 			{
 				field = mainForm.gclass27_0.gclass38_0[index];
 				break;
@@ -754,7 +754,7 @@ internal class SwmmFieldWriter
 		int index = column - 2;
 		// Surface 0 has six Data slots and then FracPlowable at index 6 or higher. Surfaces 1 and
 		// 2 have seven slots. Surface 3 fills Plowing[0..6].
-		int surface = AppHelpers.FindPrefixIndex(surfaceName, FieldCatalog.string_73, 7);
+		int surface = AppHelpers.FindPrefixIndex(surfaceName, FieldCatalog.SnowPackSurfaceKeywords, 7);
 		if (surface < 0 || index < 0)
 		{
 			return false;
@@ -944,7 +944,7 @@ internal class SwmmFieldWriter
 		int month = column - 1;
 		// The monthly kind is checked first. When tokens[0] is not a monthly keyword, the line is
 		// treated as a subcatchment pattern and the column is ignored.
-		int kind = SwmmInputWriter.IndexOfOption(FieldCatalog.string_105, tokens[0].ToUpper());
+		int kind = SwmmInputWriter.IndexOfOption(FieldCatalog.AdjustmentKeywords, tokens[0].ToUpper());
 		if (kind < 0)
 		{
 			return SetSubcatchAdjustmentPattern(project, tokens, value);
@@ -977,7 +977,7 @@ internal class SwmmFieldWriter
 
 	private static bool SetSubcatchAdjustmentPattern(TProject project, string[] tokens, string value)
 	{
-		int index = SwmmInputWriter.IndexOfOption(FieldCatalog.string_106, tokens[0].ToUpper());
+		int index = SwmmInputWriter.IndexOfOption(FieldCatalog.SubcatchAdjustmentKeywords, tokens[0].ToUpper());
 		if (index < 0)
 		{
 			return false;
@@ -1003,7 +1003,7 @@ internal class SwmmFieldWriter
 		default:
 			return false;
 		}
-		return SetSubcatchField(subcatch, FieldCatalog.smethod_30()[index], index, value, -1, false);
+		return SetSubcatchField(subcatch, FieldCatalog.GetSubcatchmentFields()[index], index, value, -1, false);
 	}
 
 	internal static bool SetGwFlowEquation(TSubcatch subcatch, string flowKind, string value)
@@ -1022,7 +1022,7 @@ internal class SwmmFieldWriter
 		}
 		// The flow equation is passed with dataIndex -1, so Data is not written. The equation goes
 		// into its own property only after the map update succeeds.
-		if (dataIndex > 0 && (result = SetSubcatchField(subcatch, FieldCatalog.smethod_30()[dataIndex], -1, value, -1, false)))
+		if (dataIndex > 0 && (result = SetSubcatchField(subcatch, FieldCatalog.GetSubcatchmentFields()[dataIndex], -1, value, -1, false)))
 		{
 			if (isDeep)
 			{
@@ -1044,7 +1044,7 @@ internal class SwmmFieldWriter
 		index = 0;
 		while (index < SeasonalPatterns.Patterns().Length)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(SeasonalPatterns.Patterns()[index].string_1, patternName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(SeasonalPatterns.Patterns()[index].ShortName, patternName))
 			{
 				field = SeasonalPatterns.Patterns()[index];
 				break;
@@ -1071,15 +1071,15 @@ internal class SwmmFieldWriter
 			TSubcatch subcatch = obj as TSubcatch;
 			if (subcatch != null)
 			{
-				result = SetSubcatchField(subcatch, FieldCatalog.smethod_30()[dataIndex], dataIndex, value, -1, false);
+				result = SetSubcatchField(subcatch, FieldCatalog.GetSubcatchmentFields()[dataIndex], dataIndex, value, -1, false);
 			}
 			else if (obj is TBaseNode node)
 			{
-				result = SetNodeField(node.GetShapeLayerType(), node, FieldCatalog.smethod_42()[dataIndex], dataIndex, value);
+				result = SetNodeField(node.GetShapeLayerType(), node, FieldCatalog.GetStorageUnitFields()[dataIndex], dataIndex, value);
 			}
 			else if (obj is TLink link)
 			{
-				result = ApplyLinkValue(link.GetTypeIndex(), link, FieldCatalog.smethod_47()[dataIndex], dataIndex, value, false);
+				result = ApplyLinkValue(link.GetTypeIndex(), link, FieldCatalog.ConduitFields()[dataIndex], dataIndex, value, false);
 			}
 			else if (obj is TRaingage raingage)
 			{
@@ -1097,7 +1097,7 @@ internal class SwmmFieldWriter
 		int index = 0;
 		while (index < layerSync.gclass38_2.Length)
 		{
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(layerSync.gclass38_2[index].string_3, pollutantName))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(layerSync.gclass38_2[index].ModelObjectName, pollutantName))
 			{
 				field = layerSync.gclass38_2[index];
 				break;
@@ -1160,8 +1160,8 @@ internal class SwmmFieldWriter
 			{
 				return false;
 			}
-			int month = AppHelpers.FindPrefixIndex(tokens[1], FieldCatalog.string_90, 3);
-			int response = AppHelpers.FindPrefixIndex(tokens[2], FieldCatalog.string_28, 3);
+			int month = AppHelpers.FindPrefixIndex(tokens[1], FieldCatalog.HydrographMonths, 3);
+			int response = AppHelpers.FindPrefixIndex(tokens[2], FieldCatalog.HydrographResponses, 3);
 			if (response >= 0 && month >= 0)
 			{
 				if (index < 3)
@@ -1187,7 +1187,7 @@ internal class SwmmFieldWriter
 	internal static bool SetMapDimensionField(TProject project, string keyword, int column, string value)
 	{
 		bool result = false;
-		int index = AppHelpers.FindPrefixIndex(keyword, FieldCatalog.string_83, 4);
+		int index = AppHelpers.FindPrefixIndex(keyword, FieldCatalog.MapKeywords, 4);
 		if (index == 0)
 		{
 			double coordinate = AppHelpers.ParseDoubleOrZero(value);
@@ -1214,10 +1214,10 @@ internal class SwmmFieldWriter
 		else if (index == 1)
 		{
 			// Units are matched by their first letter only. An empty value throws here.
-			index = AppHelpers.FindPrefixIndex(value.Substring(0, 1), FieldCatalog.string_54, 1);
+			index = AppHelpers.FindPrefixIndex(value.Substring(0, 1), FieldCatalog.MapUnitKeywords, 1);
 			if (index >= 0)
 			{
-				project.MapDimension.method_0((FieldCatalog.MapUnitKind)index);
+				project.MapDimension.SetMapUnits((FieldCatalog.MapUnitKind)index);
 				result = true;
 			}
 		}
@@ -1262,7 +1262,7 @@ internal class SwmmFieldWriter
 			fieldIndex = 1;
 			break;
 		}
-		if (fieldIndex >= 0 && (result = SetNodeField(node.ObjType - 3, node, FieldCatalog.smethod_32()[fieldIndex], -1, value)))
+		if (fieldIndex >= 0 && (result = SetNodeField(node.ObjType - 3, node, FieldCatalog.GetNodeInflowFields()[fieldIndex], -1, value)))
 		{
 			inflow.Data[column - 1] = value;
 		}
@@ -1307,7 +1307,7 @@ internal class SwmmFieldWriter
 		if (fieldIndex >= 0)
 		{
 			StripQuotes(ref value);
-			if (result = SetNodeField(node.ObjType - 3, node, FieldCatalog.smethod_32()[fieldIndex], -1, value))
+			if (result = SetNodeField(node.ObjType - 3, node, FieldCatalog.GetNodeInflowFields()[fieldIndex], -1, value))
 			{
 				inflow.Data[column - 1] = value;
 			}
@@ -1321,7 +1321,7 @@ internal class SwmmFieldWriter
 		{
 			return false;
 		}
-		bool result = SetNodeField(node.ObjType - 3, node, FieldCatalog.smethod_32()[10], -1, value);
+		bool result = SetNodeField(node.ObjType - 3, node, FieldCatalog.GetNodeInflowFields()[10], -1, value);
 		if (result)
 		{
 			node.IIArea = AppHelpers.ParseDoubleOrZero(value);
@@ -1349,7 +1349,7 @@ internal class SwmmFieldWriter
 		{
 			// The column is passed as the Data slot, so columns 1 and 2 also move the node's
 			// shape.
-			result = SetNodeField(node.GetShapeLayerType(), node, FieldCatalog.smethod_35()[fieldIndex], column, value);
+			result = SetNodeField(node.GetShapeLayerType(), node, FieldCatalog.GetJunctionFields()[fieldIndex], column, value);
 		}
 		return result;
 	}
@@ -1357,7 +1357,7 @@ internal class SwmmFieldWriter
 	internal static bool SetClimatologyTimeseries(TClimatology climatology, List<string> tokens, int column, string value)
 	{
 		bool result = false;
-		int index = AppHelpers.FindPrefixIndex(tokens[0].ToUpper(), FieldCatalog.string_70, 10);
+		int index = AppHelpers.FindPrefixIndex(tokens[0].ToUpper(), FieldCatalog.TemperatureKeywords, 10);
 		switch (index)
 		{
 		case 0:
@@ -1421,7 +1421,7 @@ internal class SwmmFieldWriter
 		int kind;
 		int index = column - 1;
 		keyword = keyword.ToUpper();
-		kind = AppHelpers.FindPrefixIndex(keyword, FieldCatalog.string_72, 4);
+		kind = AppHelpers.FindPrefixIndex(keyword, FieldCatalog.EvaporationKeywords, 4);
 		switch (kind)
 		{
 		// Kinds 0 and 3 both write EvapData, and kind 5 is not handled.
@@ -1466,7 +1466,7 @@ internal class SwmmFieldWriter
 	{
 		bool result = false;
 		keyword = keyword.ToUpper();
-		int kind = AppHelpers.FindPrefixIndex(keyword, FieldCatalog.string_84, 4);
+		int kind = AppHelpers.FindPrefixIndex(keyword, FieldCatalog.BackdropKeywords, 4);
 		switch (kind)
 		{
 		case 1:

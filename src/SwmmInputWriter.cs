@@ -183,7 +183,7 @@ public class SwmmInputWriter : ProjectTextExporter
         this.WriteOption(0x1a, values[0x1a]);
         // Entry 0x29 is left out when it equals the first catalog choice, which also keeps it out
         // of files for versions before 51013.
-        if ((this.swmmVersionNumber >= 51013.0) && !AppHelpers.EqualsIgnoreCaseTrimmed(values[0x29], FieldCatalog.string_92[0]))
+        if ((this.swmmVersionNumber >= 51013.0) && !AppHelpers.EqualsIgnoreCaseTrimmed(values[0x29], FieldCatalog.SurchargeMethodKeywords[0]))
         {
             this.WriteOption(0x29, values[0x29]);
         }
@@ -235,7 +235,7 @@ public class SwmmInputWriter : ProjectTextExporter
     private void WriteOption(int optionIndex, string value)
     {
         // The option keyword is padded to 20 characters before the separator and value.
-        string item = AppHelpers.PadWithSpaces(20, FieldCatalog.string_102[optionIndex]) + this.ColumnSeparator().ToString() + value;
+        string item = AppHelpers.PadWithSpaces(20, FieldCatalog.OptionKeywordList[optionIndex]) + this.ColumnSeparator().ToString() + value;
         this.AddLine(item);
     }
 
@@ -356,8 +356,8 @@ public class SwmmInputWriter : ProjectTextExporter
                         if (hasData > 0)
                         {
                             item = PadField(0x10, hydrograph.ID, 0, 0);
-                            item = string.Concat(new object[] { item, this.ColumnSeparator(), PadField(0x10, FieldCatalog.string_90[i], 0, 0) });
-                            item = string.Concat(new object[] { item, this.ColumnSeparator(), PadField(8, FieldCatalog.string_28[k], 0, 0) });
+                            item = string.Concat(new object[] { item, this.ColumnSeparator(), PadField(0x10, FieldCatalog.HydrographMonths[i], 0, 0) });
+                            item = string.Concat(new object[] { item, this.ColumnSeparator(), PadField(8, FieldCatalog.HydrographResponses[k], 0, 0) });
                             for (int j = 0; j < 3; j++)
                             {
                                 string value;
@@ -433,7 +433,7 @@ public class SwmmInputWriter : ProjectTextExporter
                     if (hasData > 0)
                     {
                         item = PadField(0x10, hydrograph.ID, 0, 0);
-                        item = string.Concat(new object[] { item, this.ColumnSeparator(), PadField(0x10, FieldCatalog.string_90[i], 0, 0) });
+                        item = string.Concat(new object[] { item, this.ColumnSeparator(), PadField(0x10, FieldCatalog.HydrographMonths[i], 0, 0) });
                         for (int k = 0; k < 3; k++)
                         {
                             for (int j = 0; j < 3; j++)
@@ -500,9 +500,9 @@ public class SwmmInputWriter : ProjectTextExporter
                 }
                 // The units field is only written for 52002 and later, and only when the stored
                 // index is within the catalog array.
-                if ((this.swmmVersionNumber >= 52002.0) && (this.project.Climatology.TempUnitsType >= 0) && (this.project.Climatology.TempUnitsType < FieldCatalog.string_71.Length))
+                if ((this.swmmVersionNumber >= 52002.0) && (this.project.Climatology.TempUnitsType >= 0) && (this.project.Climatology.TempUnitsType < FieldCatalog.TemperatureUnitKeywords.Length))
                 {
-                    item = item + this.ColumnSeparator().ToString() + PadField(3, FieldCatalog.string_71[this.project.Climatology.TempUnitsType], 0, 0);
+                    item = item + this.ColumnSeparator().ToString() + PadField(3, FieldCatalog.TemperatureUnitKeywords[this.project.Climatology.TempUnitsType], 0, 0);
                 }
                 this.AddLine(item);
             }
@@ -566,16 +566,16 @@ public class SwmmInputWriter : ProjectTextExporter
         switch (this.project.Climatology.EvapType)
         {
             case 0:
-                str = PadField(0x10, FieldCatalog.string_72[0], 0, 0) + this.ColumnSeparator().ToString() + this.project.Climatology.EvapData[0];
+                str = PadField(0x10, FieldCatalog.EvaporationKeywords[0], 0, 0) + this.ColumnSeparator().ToString() + this.project.Climatology.EvapData[0];
                 break;
 
             case 1:
-                str = PadField(0x10, FieldCatalog.string_72[1], 0, 0) + this.ColumnSeparator().ToString() + this.project.Climatology.EvapTseries;
+                str = PadField(0x10, FieldCatalog.EvaporationKeywords[1], 0, 0) + this.ColumnSeparator().ToString() + this.project.Climatology.EvapTseries;
                 break;
 
             case 2:
                 {
-                    str = PadField(0x10, FieldCatalog.string_72[2], 0, 0);
+                    str = PadField(0x10, FieldCatalog.EvaporationKeywords[2], 0, 0);
                     for (int i = 0; i < this.project.Climatology.PanData.Length; i++)
                     {
                         str = str + this.ColumnSeparator() + PadField(6, this.project.Climatology.PanData[i], 0, 0);
@@ -584,7 +584,7 @@ public class SwmmInputWriter : ProjectTextExporter
                 }
             case 3:
                 {
-                    str = PadField(0x10, FieldCatalog.string_72[3], 0, 0);
+                    str = PadField(0x10, FieldCatalog.EvaporationKeywords[3], 0, 0);
                     for (int i = 0; i < this.project.Climatology.EvapData.Length; i++)
                     {
                         str = str + this.ColumnSeparator() + PadField(6, this.project.Climatology.EvapData[i], 0, 0);
@@ -592,7 +592,7 @@ public class SwmmInputWriter : ProjectTextExporter
                     break;
                 }
             case 5:
-                str = FieldCatalog.string_72[5];
+                str = FieldCatalog.EvaporationKeywords[5];
                 break;
         }
         this.AddLine(str);
@@ -726,19 +726,19 @@ public class SwmmInputWriter : ProjectTextExporter
         {
             if (!string.IsNullOrEmpty(obj.Data[0x13]))
             {
-                item = FieldCatalog.string_106[0] + "        " + this.ColumnSeparator().ToString() + PadField(0x10, obj.ID, 0, 0) + this.ColumnSeparator().ToString() + obj.Data[0x13];
+                item = FieldCatalog.SubcatchAdjustmentKeywords[0] + "        " + this.ColumnSeparator().ToString() + PadField(0x10, obj.ID, 0, 0) + this.ColumnSeparator().ToString() + obj.Data[0x13];
                 list.Add(item);
             }
             if (!string.IsNullOrEmpty(obj.Data[0x14]))
             {
                 // The condition checks field 0x14 and the value is read from field 20; both are
                 // the same index.
-                item = FieldCatalog.string_106[1] + "        " + this.ColumnSeparator().ToString() + PadField(0x10, obj.ID, 0, 0) + this.ColumnSeparator().ToString() + obj.Data[20];
+                item = FieldCatalog.SubcatchAdjustmentKeywords[1] + "        " + this.ColumnSeparator().ToString() + PadField(0x10, obj.ID, 0, 0) + this.ColumnSeparator().ToString() + obj.Data[20];
                 list.Add(item);
             }
             if (!string.IsNullOrEmpty(obj.Data[0x15]))
             {
-                item = FieldCatalog.string_106[2] + "         " + this.ColumnSeparator().ToString() + PadField(0x10, obj.ID, 0, 0) + this.ColumnSeparator().ToString() + obj.Data[0x15];
+                item = FieldCatalog.SubcatchAdjustmentKeywords[2] + "         " + this.ColumnSeparator().ToString() + PadField(0x10, obj.ID, 0, 0) + this.ColumnSeparator().ToString() + obj.Data[0x15];
                 list.Add(item);
             }
         }
@@ -917,7 +917,7 @@ public class SwmmInputWriter : ProjectTextExporter
             this.sectionIndexes.Add(7);
             // The project-wide infiltration model picks the column header. Model numbers outside 0
             // to 4 write no header row.
-            int modelID = this.project.Options.method_19();
+            int modelID = this.project.Options.GetInfiltrationModelIndex();
             // The project model's fields as InfilData slots: catalog indexes 25..33 from slot 0.
             int[] paramIndexes = Array.ConvertAll(this.project.GetProcessIndexes(), i => i - 25);
             switch (modelID)
@@ -1365,7 +1365,7 @@ public class SwmmInputWriter : ProjectTextExporter
         // The outfall type picks which data field holds the stage value. Types 2 to 5 each read
         // their own field (11 to 14). Any other type writes a blank 16-character placeholder so
         // the gated and route-to columns stay in place.
-        int outfallType = IndexOfOption(FieldCatalog.string_86, data[10]);
+        int outfallType = IndexOfOption(FieldCatalog.OutfallTypeKeywords, data[10]);
         switch (outfallType)
         {
             case 2:
@@ -1438,7 +1438,7 @@ public class SwmmInputWriter : ProjectTextExporter
         column += 12;
         // The storage shape type chooses which three data fields form the curve or coefficient
         // block. Unknown shapes (-1) fall through to the last branch, which uses fields 15 to 17.
-        int shapeType = IndexOfOption(FieldCatalog.string_40, node.Data[14]);
+        int shapeType = IndexOfOption(FieldCatalog.StorageShapeValues, node.Data[14]);
         if (shapeType == 1)
         {
             // Shape 1 writes one 16-wide name field and then an empty field between two
@@ -1558,7 +1558,7 @@ public class SwmmInputWriter : ProjectTextExporter
         string line = PadField(10, data[7], 0, 0) + separator.ToString() + PadField(0x10, data[12], 0, 0) + separator.ToString() + PadField(10, data[13], 0, 0);
         // Divider types 0 to 2 add one, one or three type-specific fields. Unlisted types add
         // none. The four fields 8 to 11 always follow, regardless of type.
-        int dividerType = IndexOfOption(FieldCatalog.string_87, data[13]);
+        int dividerType = IndexOfOption(FieldCatalog.DividerTypeKeywords, data[13]);
         switch (dividerType)
         {
             case 0:
@@ -1784,7 +1784,7 @@ public class SwmmInputWriter : ProjectTextExporter
         }
         // The two road fields are written only for weirs whose type matches catalog entry 4 on
         // versions 51010 and up, or when includeAll is set.
-        bool isRoadway = (versionNumber >= 51010.0) && (data[5] == FieldCatalog.string_80[4]);
+        bool isRoadway = (versionNumber >= 51010.0) && (data[5] == FieldCatalog.WeirTypeKeywords[4]);
         if (includeAll | isRoadway)
         {
             line = line + separator.ToString() + PadField(10, data[0x10], 0, 0) + separator.ToString() + PadField(10, data[0x11], 0, 0);
@@ -2507,7 +2507,7 @@ public class SwmmInputWriter : ProjectTextExporter
             {
                 PCSWMM.TPattern pattern = (PCSWMM.TPattern)pair.Value;
                 this.WriteComment(pattern.Comment);
-                item = PadField(0x10, pattern.ID, 0, 0) + this.ColumnSeparator().ToString() + PadField(10, FieldCatalog.string_82[pattern.PatternType], 0, 0);
+                item = PadField(0x10, pattern.ID, 0, 0) + this.ColumnSeparator().ToString() + PadField(10, FieldCatalog.PatternTypeKeywords[pattern.PatternType], 0, 0);
                 // Pattern type 1 puts 7 values per line, other types 6. The ID is repeated on
                 // continuation lines, with the type field left blank.
                 int valuesPerLine = (pattern.PatternType == 1) ? 7 : 6;
@@ -3129,7 +3129,7 @@ public class SwmmInputWriter : ProjectTextExporter
         this.AddLine("");
         this.AddLine(header);
         this.AddLine("DIMENSIONS      " + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.LowerLeft.X.ToString() ?? "", 0, 0) + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.LowerLeft.Y.ToString() ?? "", 0, 0) + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.UpperRight.X.ToString() ?? "", 0, 0) + this.ColumnSeparator().ToString() + PadField(0x10, this.project.MapDimension.UpperRight.Y.ToString() ?? "", 0, 0));
-        this.AddLine("UNITS           " + this.ColumnSeparator() + FieldCatalog.string_54[(int)this.project.MapDimension.Units]);
+        this.AddLine("UNITS           " + this.ColumnSeparator() + FieldCatalog.MapUnitKeywords[(int)this.project.MapDimension.Units]);
         this.sectionIndexes.Add(0x25);
         this.AddLine("");
         header = "[COORDINATES]";

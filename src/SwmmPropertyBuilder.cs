@@ -53,20 +53,20 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
         for (int i = 0; i < array.Length; i++)
         {
             FieldDefinition definition = array[i];
-            definition.int_2 = i;
+            definition.Position = i;
             CustomPropertyItem item;
-            if (definition.teditStyle_0 == FieldCatalog.TEditStyle.esHeading)
+            if (definition.Style == FieldCatalog.TEditStyle.esHeading)
             {
-                category = definition.string_0;
+                category = definition.CaptionText;
                 LayerHelper.ResolveCategory(ref category);
                 continue;
             }
             if (TryAddProperty(definition, category, out item))
             {
-                switch (definition.teditStyle_0)
+                switch (definition.Style)
                 {
                     case FieldCatalog.TEditStyle.esHeading:
-                        category = definition.string_0;
+                        category = definition.CaptionText;
                         LayerHelper.ResolveCategory(ref category);
                         continue;
                     case FieldCatalog.TEditStyle.esEdit:
@@ -75,7 +75,7 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                             {
                                 break;
                             }
-                            if (AppHelpers.EqualsIgnoreCaseTrimmed(definition.string_1, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(definition.string_1, "OutletNode") || AppHelpers.EqualsIgnoreCaseTrimmed(definition.string_1, "InletNode"))
+                            if (AppHelpers.EqualsIgnoreCaseTrimmed(definition.ShortName, "Name") || AppHelpers.EqualsIgnoreCaseTrimmed(definition.ShortName, "OutletNode") || AppHelpers.EqualsIgnoreCaseTrimmed(definition.ShortName, "InletNode"))
                             {
                                 item.ChangeReadOnly(true);
                                 item.SetCurrentValue(string.Empty);
@@ -86,23 +86,23 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                         {
                             // The pump curve's caption is a localized text (empty here, as the one
                             // smethod_28 gives), so its field name picks its editor.
-                            if (definition.method_7() == "PumpCurve")
+                            if (definition.GetLayerFieldName() == "PumpCurve")
                             {
                                 item.editor = typeof(CurveEditorType);
                             }
-                            else if (definition.string_0 == FieldCatalog.smethod_28())
+                            else if (definition.CaptionText == FieldCatalog.GetTimeSeriesCaption())
                             {
                                 item.editor = typeof(StringEditor);
                             }
-                            else if (definition.string_0 == FieldCatalog.smethod_16())
+                            else if (definition.CaptionText == FieldCatalog.GetDescriptionCaption())
                             {
                                 item.editor = typeof(ButtonEditorType);
                             }
-                            else if(definition.string_0 == FieldCatalog.smethod_22() || definition.string_0 == FieldCatalog.smethod_23() || definition.string_0 == FieldCatalog.smethod_24())
+                            else if(definition.CaptionText == FieldCatalog.GetStorageCurveCaption() || definition.CaptionText == FieldCatalog.GetCurveNameCaption() || definition.CaptionText == FieldCatalog.GetShapeCurveCaption())
                             {
                                 item.editor = typeof(CurveEditorType);
                             }
-                            else if(definition.string_0 == FieldCatalog.smethod_47()[24].string_0)
+                            else if(definition.CaptionText == FieldCatalog.ConduitFields()[24].CaptionText)
                             {
                                 item.editor = typeof(GClass4);
                             }
@@ -111,11 +111,11 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                     case FieldCatalog.TEditStyle.esComboEdit:
                         {
                             // The conduit's Transect and Street rows (ApplyXsectRules keeps them for those shapes).
-                            if (definition.string_0 == FieldCatalog.smethod_47()[22].string_0)
+                            if (definition.CaptionText == FieldCatalog.ConduitFields()[22].CaptionText)
                             {
                                 item.editor = typeof(ChoiceEditorType);
                             }
-                            else if (definition.string_0 == FieldCatalog.smethod_47()[26].string_0)
+                            else if (definition.CaptionText == FieldCatalog.ConduitFields()[26].CaptionText)
                             {
                                 item.editor = typeof(PatternEditorType);
                             }
@@ -124,14 +124,14 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                 }
                 // typeValue is captured when the type field is reached. Fields listed before it
                 // are always treated as applicable.
-                if (definition.string_0 == FieldCatalog.smethod_26())
+                if (definition.CaptionText == FieldCatalog.GetTypeCaption())
                 {
-                    typeValue = AppHelpers.GetShapeFieldString(shape, definition.method_7());
+                    typeValue = AppHelpers.GetShapeFieldString(shape, definition.GetLayerFieldName());
                 }
                 if (IsFieldApplicable(layerName, definition, typeValue))
                 {
-                    string text3 = definition.string_5[UnitSystemIndex];
-                    string displayName = definition.string_0;
+                    string text3 = definition.Suffixes[UnitSystemIndex];
+                    string displayName = definition.CaptionText;
                     if (!string.IsNullOrEmpty(text3))
                     {
                         displayName += text3;
@@ -141,12 +141,12 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                     // system name in their label.
                     if (isSWMM && (i == 9 || i == 10))
                     {
-                        text5 = string.Format(definition.string_4, eksWithKsLdf);
+                        text5 = string.Format(definition.DescriptionText, eksWithKsLdf);
                         displayName = displayName + " (" + eksWithKsLdf + ")";
                     }
                     else
                     {
-                        text5 = definition.string_4 + text3;
+                        text5 = definition.DescriptionText + text3;
                     }
                     if (LayerIndex == 8)
                     {
@@ -158,10 +158,10 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
                         }
                         if (i == 17 || i == 16)
                         {
-                            string text7 = AppHelpers.GetShapeFieldString(shape, FieldCatalog.smethod_53()[5].string_1);
-                            item.ChangeReadOnly(!AppHelpers.EqualsIgnoreCaseTrimmed(text7, FieldCatalog.string_80[4]));
+                            string text7 = AppHelpers.GetShapeFieldString(shape, FieldCatalog.WeirFields()[5].ShortName);
+                            item.ChangeReadOnly(!AppHelpers.EqualsIgnoreCaseTrimmed(text7, FieldCatalog.WeirTypeKeywords[4]));
                         }
-                        if (definition.int_2 == 15)
+                        if (definition.Position == 15)
                         {
                             if (swmm_version < 51013)
                             {
@@ -277,9 +277,9 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
         if (layerName == AppConstants.ObjectTypeNames[9])
         {
             var i = 0;
-            while (i < FieldCatalog.string_52.Length)
+            while (i < FieldCatalog.OutletRatingCurveKeywords.Length)
             {
-                if (typeValue == FieldCatalog.string_52[i])
+                if (typeValue == FieldCatalog.OutletRatingCurveKeywords[i])
                 {
                     break;
                 }
@@ -291,19 +291,19 @@ internal class SwmmPropertyBuilder : ShapePropertyBuilder
             switch (i)
             {
                 case 0:
-                    if (definition.int_2 == 10)
+                    if (definition.Position == 10)
                         result = false;
                     break;
                 case 1:
-                    if (definition.int_2 == 8 || definition.int_2 == 9)
+                    if (definition.Position == 8 || definition.Position == 9)
                         result = false;
                     break;
                 case 2:
-                    if (definition.int_2 == 10)
+                    if (definition.Position == 10)
                         result = false;
                     break;
                 case 3:
-                    if (definition.int_2 == 8 || definition.int_2 == 9)
+                    if (definition.Position == 8 || definition.Position == 9)
                         result = false;
                     break;
             }

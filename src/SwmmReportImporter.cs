@@ -758,7 +758,7 @@ public class SwmmReportImporter {
 		}
 		Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
 		for (int i = 0; i < definitions.Length; i++) {
-			string fieldName = definitions[i].method_7();
+			string fieldName = definitions[i].GetLayerFieldName();
 			// Definitions with an empty field name are not required.
 			if (!string.IsNullOrEmpty(fieldName) && !fieldIndexes.ContainsKey(fieldName)) {
 				return false;
@@ -1930,7 +1930,7 @@ public class SwmmReportImporter {
 			// which is set empty.
 			if (link == null) {
 				for (j = 0; j < columns.Length; j++) {
-					string fieldName = columns[j].method_7();
+					string fieldName = columns[j].GetLayerFieldName();
 					if (j == 1) {
 						formMain.SetShapeAttribute(shape, fieldName, "", false, null, false);
 					} else {
@@ -1939,13 +1939,13 @@ public class SwmmReportImporter {
 				}
 				if (formMain.gclass27_0.gclass38_1 != null && formMain.gclass27_0.gclass38_1.Length != 0) {
 					for (j = 0; j < formMain.gclass27_0.gclass38_1.Length; j++) {
-						string fieldName = formMain.gclass27_0.gclass38_1[j].method_7();
+						string fieldName = formMain.gclass27_0.gclass38_1[j].GetLayerFieldName();
 						formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 					}
 				}
 			} else {
 				for (j = 0; j < columns.Length && j < link.Values.Length; j++) {
-					string fieldName = columns[j].method_7();
+					string fieldName = columns[j].GetLayerFieldName();
 					string value = link.Values[j];
 					if (string.IsNullOrEmpty(value)) {
 						value = "0";
@@ -1959,8 +1959,8 @@ public class SwmmReportImporter {
 				}
 				if (formMain.gclass27_0.gclass38_1 != null && formMain.gclass27_0.gclass38_1.Length != 0) {
 					for (j = 0; j < formMain.gclass27_0.gclass38_1.Length; j++) {
-						string fieldName = formMain.gclass27_0.gclass38_1[j].method_7();
-						string pollutant = formMain.gclass27_0.gclass38_1[j].string_3;
+						string fieldName = formMain.gclass27_0.gclass38_1[j].GetLayerFieldName();
+						string pollutant = formMain.gclass27_0.gclass38_1[j].ModelObjectName;
 						string value = "0";
 						if (pollutantIndexes.ContainsKey(pollutant)) {
 							pollutantIndexes.TryGetValue(pollutant, out int pollutantIndex);
@@ -1980,14 +1980,14 @@ public class SwmmReportImporter {
 					for (j = 0; j < GetLinkFlowColumns().Length; j++) {
 						// Surcharge fields are written by string_1 while other groups use
 						// method_7. Values are matched to columns by position.
-						string fieldName = GetLinkFlowColumns()[j].string_1;
+						string fieldName = GetLinkFlowColumns()[j].ShortName;
 						formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 					}
 					FlowRegimeFields.ApplyZeroValues(shape, formMain);
 					SpreadFields.ApplyZeroValues(shape, formMain);
 				} else {
 					for (j = 0; j < GetLinkFlowColumns().Length; j++) {
-						string fieldName = GetLinkFlowColumns()[j].string_1;
+						string fieldName = GetLinkFlowColumns()[j].ShortName;
 						formMain.SetShapeAttribute(shape, fieldName, conduit.Values[j], false, null, false);
 					}
 					FlowRegimeFields.ApplyValues(conduit, shape, formMain);
@@ -1997,12 +1997,12 @@ public class SwmmReportImporter {
 				pumpRecords.TryGetValue(name, out PumpRecord pump);
 				if (pump == null) {
 					for (j = 0; j < GetPumpColumns().Length; j++) {
-						string fieldName = GetPumpColumns()[j].method_7();
+						string fieldName = GetPumpColumns()[j].GetLayerFieldName();
 						formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 					}
 				} else {
 					for (j = 0; j < GetPumpColumns().Length; j++) {
-						string fieldName = GetPumpColumns()[j].method_7();
+						string fieldName = GetPumpColumns()[j].GetLayerFieldName();
 						formMain.SetShapeAttribute(shape, fieldName, pump.Values[j], false, null, false);
 					}
 				}
@@ -2037,7 +2037,7 @@ public class SwmmReportImporter {
 			int j;
 			if (node == null) {
 				for (j = 0; j < HydraulicFields.GetDefinitions().Length; j++) {
-					string fieldName = HydraulicFields.GetDefinitions()[j].method_7();
+					string fieldName = HydraulicFields.GetDefinitions()[j].GetLayerFieldName();
 					// Column 3 is the time-of-maximum text, so it is blanked rather than zeroed.
 					if (j == 3) {
 						formMain.SetShapeAttribute(shape, fieldName, "", false, null, false);
@@ -2047,7 +2047,7 @@ public class SwmmReportImporter {
 				}
 			} else {
 				for (j = 0; j < HydraulicFields.GetDefinitions().Length; j++) {
-					string fieldName = HydraulicFields.GetDefinitions()[j].method_7();
+					string fieldName = HydraulicFields.GetDefinitions()[j].GetLayerFieldName();
 					formMain.SetShapeAttribute(shape, fieldName, node.Values[j], false, null, false);
 				}
 			}
@@ -2055,12 +2055,12 @@ public class SwmmReportImporter {
 				storageRecords.TryGetValue(name, out StorageRecord storage);
 				if (storage == null) {
 					for (j = 0; j < StorageReportFormat.GetFieldDefinitions().Length; j++) {
-						string fieldName = StorageReportFormat.GetFieldDefinitions()[j].method_7();
+						string fieldName = StorageReportFormat.GetFieldDefinitions()[j].GetLayerFieldName();
 						formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 					}
 				} else {
 					for (j = 0; j < StorageReportFormat.GetFieldDefinitions().Length; j++) {
-						string fieldName = StorageReportFormat.GetFieldDefinitions()[j].method_7();
+						string fieldName = StorageReportFormat.GetFieldDefinitions()[j].GetLayerFieldName();
 						formMain.SetShapeAttribute(shape, fieldName, storage.Values[j], false, null, false);
 					}
 				}
@@ -2068,24 +2068,24 @@ public class SwmmReportImporter {
 				outfallRecords.TryGetValue(name, out OutfallRecord outfall);
 				if (outfall == null) {
 					for (j = 0; j < GetRunoffColumns().Length; j++) {
-						string fieldName = GetRunoffColumns()[j].string_1;
+						string fieldName = GetRunoffColumns()[j].ShortName;
 						formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 					}
 					if (formMain.gclass27_0.gclass38_1 != null && formMain.gclass27_0.gclass38_1.Length != 0) {
 						for (j = 0; j < formMain.gclass27_0.gclass38_1.Length; j++) {
-							string fieldName = formMain.gclass27_0.gclass38_1[j].method_7();
+							string fieldName = formMain.gclass27_0.gclass38_1[j].GetLayerFieldName();
 							formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 						}
 					}
 				} else {
 					for (j = 0; j < GetRunoffColumns().Length; j++) {
-						string fieldName = GetRunoffColumns()[j].string_1;
+						string fieldName = GetRunoffColumns()[j].ShortName;
 						formMain.SetShapeAttribute(shape, fieldName, outfall.Values[j], false, null, false);
 					}
 					if (formMain.gclass27_0.gclass38_1 != null && formMain.gclass27_0.gclass38_1.Length != 0) {
 						for (j = 0; j < formMain.gclass27_0.gclass38_1.Length; j++) {
-							string fieldName = formMain.gclass27_0.gclass38_1[j].method_7();
-							string pollutant = formMain.gclass27_0.gclass38_1[j].string_3;
+							string fieldName = formMain.gclass27_0.gclass38_1[j].GetLayerFieldName();
+							string pollutant = formMain.gclass27_0.gclass38_1[j].ModelObjectName;
 							string value = "0";
 							if (pollutantIndexes.ContainsKey(pollutant)) {
 								pollutantIndexes.TryGetValue(pollutant, out int pollutantIndex);
@@ -2124,28 +2124,28 @@ public class SwmmReportImporter {
 			int j;
 			if (subcatchment == null) {
 				for (j = 0; j < RunoffReportFormat.GetFieldDefinitions().Length; j++) {
-					string fieldName = RunoffReportFormat.GetFieldDefinitions()[j].string_1;
+					string fieldName = RunoffReportFormat.GetFieldDefinitions()[j].ShortName;
 					formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 				}
 				if (formMain.gclass27_0.gclass38_1 != null && formMain.gclass27_0.gclass38_1.Length != 0) {
 					for (j = 0; j < formMain.gclass27_0.gclass38_1.Length; j++) {
-						string fieldName = formMain.gclass27_0.gclass38_1[j].method_7();
+						string fieldName = formMain.gclass27_0.gclass38_1[j].GetLayerFieldName();
 						formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 					}
 				}
 				for (j = 0; j < GroundwaterFields.GetDefinitions().Length; j++) {
-					string fieldName = GroundwaterFields.GetDefinitions()[j].method_7();
+					string fieldName = GroundwaterFields.GetDefinitions()[j].GetLayerFieldName();
 					formMain.SetShapeAttribute(shape, fieldName, "0", false, null, false);
 				}
 			} else {
 				for (j = 0; j < RunoffReportFormat.GetFieldDefinitions().Length; j++) {
-					string fieldName = RunoffReportFormat.GetFieldDefinitions()[j].string_1;
+					string fieldName = RunoffReportFormat.GetFieldDefinitions()[j].ShortName;
 					formMain.SetShapeAttribute(shape, fieldName, subcatchment.Values[j], false, null, false);
 				}
 				if (formMain.gclass27_0.gclass38_1 != null && formMain.gclass27_0.gclass38_1.Length != 0) {
 					for (j = 0; j < formMain.gclass27_0.gclass38_1.Length; j++) {
-						string fieldName = formMain.gclass27_0.gclass38_1[j].method_7();
-						string pollutant = formMain.gclass27_0.gclass38_1[j].string_3;
+						string fieldName = formMain.gclass27_0.gclass38_1[j].GetLayerFieldName();
+						string pollutant = formMain.gclass27_0.gclass38_1[j].ModelObjectName;
 						string value = "0";
 						if (pollutantIndexes.ContainsKey(pollutant)) {
 							pollutantIndexes.TryGetValue(pollutant, out int pollutantIndex);
@@ -2161,7 +2161,7 @@ public class SwmmReportImporter {
 					}
 				}
 				for (j = 0; j < GroundwaterFields.GetDefinitions().Length; j++) {
-					string fieldName = GroundwaterFields.GetDefinitions()[j].method_7();
+					string fieldName = GroundwaterFields.GetDefinitions()[j].GetLayerFieldName();
 					formMain.SetShapeAttribute(shape, fieldName, subcatchment.RunoffValues[j], false, null, false);
 				}
 			}
@@ -2175,7 +2175,7 @@ public class SwmmReportImporter {
 	private static List<string> GetFieldNames(FieldCatalog.FieldDefinition[] definitions) {
 		List<string> list = new List<string>();
 		for (int i = 0; i < definitions.Length; i++) {
-			string fieldName = definitions[i].method_7();
+			string fieldName = definitions[i].GetLayerFieldName();
 			list.Add(fieldName);
 		}
 		return list;
@@ -2186,7 +2186,7 @@ public class SwmmReportImporter {
 			return;
 		}
 		for (int i = 0; i < definitions.Length; i++) {
-			string item = definitions[i].method_7();
+			string item = definitions[i].GetLayerFieldName();
 			fieldNames.Add(item);
 		}
 	}

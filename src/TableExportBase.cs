@@ -151,34 +151,34 @@ internal abstract class TableExportBase
     private string GetRowFromDataGridView(DataGridView grid, int rowIndex, List<int> columnIds)
     {
         // Cells are joined with tabs in columnIds order, and null values become empty fields.
-        string text = null;
-        string text2 = string.Empty;
+        string cellText = null;
+        string row = string.Empty;
         for (int i = 0; i < columnIds.Count; i++)
         {
             if (grid.Rows[rowIndex].Cells[columnIds[i]].Value == null)
             {
-                text = string.Empty;
+                cellText = string.Empty;
             }
             else
             {
-                text = grid.Rows[rowIndex].Cells[columnIds[i]].Value.ToString();
+                cellText = grid.Rows[rowIndex].Cells[columnIds[i]].Value.ToString();
             }
             // The first cell starts the line, and every later cell is joined after a tab.
             if (i == 0)
             {
-                text2 = text;
+                row = cellText;
             }
             else
             {
-                text2 = text2 + "\t" + text;
+                row = row + "\t" + cellText;
             }
         }
-        return text2;
+        return row;
     }
 
     private string GetHeaderNamesFromDataGridView(DataGridView grid, List<int> columnIds)
     {
-        string text2 = string.Empty;
+        string header = string.Empty;
         for (int i = 0; i < columnIds.Count; i++)
         {
             DataGridViewColumn column = grid.Columns[columnIds[i]];
@@ -186,15 +186,15 @@ internal abstract class TableExportBase
             {
                 if (i == 0)
                 {
-                    text2 = column.HeaderText;
+                    header = column.HeaderText;
                 }
                 else
                 {
-                    text2 = text2 + "\t" + column.HeaderText;
+                    header = header + "\t" + column.HeaderText;
                 }
             }
         }
-        return text2;
+        return header;
     }
 
     protected void SetTableNames(string lines)

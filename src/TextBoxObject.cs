@@ -590,7 +590,7 @@ public class TextBoxObject : TPrintObject
 			int line;
 			for (line = 0; line < Lines.Count; line++)
 			{
-				if (Lines[line].int_0 <= selectionStart && selectionStart < Lines[line].int_0 + Lines[line].int_1)
+				if (Lines[line].FirstGlyph <= selectionStart && selectionStart < Lines[line].FirstGlyph + Lines[line].GlyphCount)
 				{
 					startLine = line;
 					break;
@@ -605,7 +605,7 @@ public class TextBoxObject : TPrintObject
 			{
 				// The end test uses "<=", so a selection that ends exactly at a line's end still
 				// belongs to that line.
-				if (Lines[line].int_0 <= selectionEnd && selectionEnd <= Lines[line].int_0 + Lines[line].int_1)
+				if (Lines[line].FirstGlyph <= selectionEnd && selectionEnd <= Lines[line].FirstGlyph + Lines[line].GlyphCount)
 				{
 					endLine = line;
 					break;
@@ -633,7 +633,7 @@ public class TextBoxObject : TPrintObject
 				}
 				return;
 			}
-			int lineEnd = Lines[startLine].int_0 + Lines[startLine].int_1 - 1;
+			int lineEnd = Lines[startLine].FirstGlyph + Lines[startLine].GlyphCount - 1;
 			highlight = GetRangeBounds(selectionStart, lineEnd);
 			if (!highlight.IsEmpty)
 			{
@@ -644,7 +644,7 @@ public class TextBoxObject : TPrintObject
 			}
 			for (line = startLine + 1; line < endLine; line++)
 			{
-				highlight = GetRangeBounds(Lines[line].int_0, Lines[line].int_0 + Lines[line].int_1 - 1);
+				highlight = GetRangeBounds(Lines[line].FirstGlyph, Lines[line].FirstGlyph + Lines[line].GlyphCount - 1);
 				if (!highlight.IsEmpty)
 				{
 					graphics.FillRectangle(highlightBrush, highlight);
@@ -653,7 +653,7 @@ public class TextBoxObject : TPrintObject
 					graphics.ResetClip();
 				}
 			}
-			highlight = GetRangeBounds(Lines[endLine].int_0, selectionStart + selectionLength - 1);
+			highlight = GetRangeBounds(Lines[endLine].FirstGlyph, selectionStart + selectionLength - 1);
 			if (!highlight.IsEmpty)
 			{
 				graphics.FillRectangle(highlightBrush, highlight);
@@ -920,9 +920,9 @@ public class TextBoxObject : TPrintObject
 				GlyphBounds.Add(glyph);
 				LineInfo item = new LineInfo
 				{
-					int_0 = 0,
-					int_1 = 1,
-					rectangleF_0 = glyph
+					FirstGlyph = 0,
+					GlyphCount = 1,
+					Bounds = glyph
 				};
 				Lines.Add(item);
 			}
@@ -1003,7 +1003,7 @@ public class TextBoxObject : TPrintObject
 				}
 				lineMiddle = glyph.Height / 2f + glyph.Top;
 				LineInfo item = new LineInfo();
-				item.int_0 = lineStart;
+				item.FirstGlyph = lineStart;
 				if (isLineFeed)
 				{
 					// For a line feed the previous line ends before the CR/LF pair, so the end is
@@ -1024,15 +1024,15 @@ public class TextBoxObject : TPrintObject
 				}
 				float right = glyph.Right;
 				glyph = ((text[lineStart] != '\r') ? GlyphBounds[lineStart] : GlyphBounds[lineStart + 1]);
-				item.rectangleF_0.Y = glyph.Top;
-				item.rectangleF_0.Height = glyph.Height;
-				item.rectangleF_0.X = glyph.Left;
-				item.rectangleF_0.Width = right - glyph.Left;
+				item.Bounds.Y = glyph.Top;
+				item.Bounds.Height = glyph.Height;
+				item.Bounds.X = glyph.Left;
+				item.Bounds.Width = right - glyph.Left;
 				// A line with no measurable right edge, such as a blank line, extends to the right
 				// edge of the layout area so it can still be hit and highlighted.
-				if (item.rectangleF_0.Width <= 0f)
+				if (item.Bounds.Width <= 0f)
 				{
-					item.rectangleF_0.Width = layoutRect.Right - glyph.Left;
+					item.Bounds.Width = layoutRect.Right - glyph.Left;
 				}
 				Lines.Add(item);
 				if (isLineFeed)
@@ -1043,7 +1043,7 @@ public class TextBoxObject : TPrintObject
 				{
 					lineStart = i;
 				}
-				item.int_1 = lineStart - item.int_0 - 1;
+				item.GlyphCount = lineStart - item.FirstGlyph - 1;
 				// A wrapped line's trailing space measures as empty. A 4-unit box is carved off
 				// the end of the preceding glyph so the caret and selection can land on that
 				// space.
@@ -1063,8 +1063,8 @@ public class TextBoxObject : TPrintObject
 			// Whatever follows the last detected break becomes the final line. That line runs from
 			// lineStart to the end of the measured glyphs.
 			LineInfo lastLine = new LineInfo();
-			lastLine.int_0 = lineStart;
-			lastLine.int_1 = i - lineStart;
+			lastLine.FirstGlyph = lineStart;
+			lastLine.GlyphCount = i - lineStart;
 			index = i - 1;
 			for (glyph = GlyphBounds[index]; glyph.IsEmpty; glyph = GlyphBounds[index])
 			{
@@ -1074,12 +1074,12 @@ public class TextBoxObject : TPrintObject
 					break;
 				}
 			}
-			lastLine.rectangleF_0.Y = glyph.Top;
-			lastLine.rectangleF_0.Height = glyph.Height;
+			lastLine.Bounds.Y = glyph.Top;
+			lastLine.Bounds.Height = glyph.Height;
 			float lastRight = glyph.Right;
 			glyph = ((text[lineStart] != '\r') ? GlyphBounds[lineStart] : GlyphBounds[lineStart + 1]);
-			lastLine.rectangleF_0.X = glyph.Left;
-			lastLine.rectangleF_0.Width = lastRight - glyph.Left;
+			lastLine.Bounds.X = glyph.Left;
+			lastLine.Bounds.Width = lastRight - glyph.Left;
 			Lines.Add(lastLine);
 		}
 		catch (Exception ex)
@@ -1242,16 +1242,16 @@ public class TextBoxObject : TPrintObject
 
 	public static string ReadTextElement(XmlReader reader)
 	{
-		string text = reader.ReadElementContentAsString();
-		if (text == null)
+		string content = reader.ReadElementContentAsString();
+		if (content == null)
 		{
-			text = string.Empty;
+			content = string.Empty;
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(content))
 		{
-			text = StringEncryptor.DecryptString(text, "set to something better");
+			content = StringEncryptor.DecryptString(content, "set to something better");
 		}
-		return text;
+		return content;
 	}
 
 	public override void ReadXml(XmlReader reader, StringBuilder errors)
@@ -1582,9 +1582,9 @@ public class TextBoxObject : TPrintObject
 		int position = selectionStart;
 		for (int i = 0; i < Lines.Count; i++)
 		{
-			if (position >= Lines[i].int_0 && position < Lines[i].int_0 + Lines[i].int_1)
+			if (position >= Lines[i].FirstGlyph && position < Lines[i].FirstGlyph + Lines[i].GlyphCount)
 			{
-				position = Lines[i].int_0;
+				position = Lines[i].FirstGlyph;
 				Canvas.CaretAtTrailingEdge = false;
 				Canvas.SetCaretIndex(position, true);
 				break;
@@ -1603,9 +1603,9 @@ public class TextBoxObject : TPrintObject
 		int position = selectionStart;
 		for (int i = 0; i < Lines.Count; i++)
 		{
-			if (position >= Lines[i].int_0 && position < Lines[i].int_0 + Lines[i].int_1)
+			if (position >= Lines[i].FirstGlyph && position < Lines[i].FirstGlyph + Lines[i].GlyphCount)
 			{
-				position = Lines[i].int_0 + Lines[i].int_1 - 1;
+				position = Lines[i].FirstGlyph + Lines[i].GlyphCount - 1;
 				Canvas.CaretAtTrailingEdge = true;
 				Canvas.SetCaretIndex(position, true);
 				break;
@@ -1803,7 +1803,7 @@ public class TextBoxObject : TPrintObject
 		{
 			for (int i = 0; i < Lines.Count; i++)
 			{
-				if (Lines[i].int_0 <= selectionStart && selectionStart < Lines[i].int_0 + Lines[i].int_1)
+				if (Lines[i].FirstGlyph <= selectionStart && selectionStart < Lines[i].FirstGlyph + Lines[i].GlyphCount)
 				{
 					line = i;
 					break;
@@ -1829,27 +1829,27 @@ public class TextBoxObject : TPrintObject
 		// scrollX is used as the remembered horizontal caret position. Up and Down pick the glyph
 		// in the target line under that x, and the nearer half decides between before and after
 		// it.
-		if (scrollX <= Lines[line].rectangleF_0.Left)
+		if (scrollX <= Lines[line].Bounds.Left)
 		{
-			position = Lines[line].int_0;
+			position = Lines[line].FirstGlyph;
 		}
-		else if (scrollX >= Lines[line].rectangleF_0.Right)
+		else if (scrollX >= Lines[line].Bounds.Right)
 		{
 			trailing = true;
-			position = Lines[line].int_0 + Lines[line].int_1 - 1;
+			position = Lines[line].FirstGlyph + Lines[line].GlyphCount - 1;
 		}
 		else
 		{
-			for (int i = 0; i < Lines[line].int_1; i++)
+			for (int i = 0; i < Lines[line].GlyphCount; i++)
 			{
-				int glyphIndex = Lines[line].int_0 + i;
+				int glyphIndex = Lines[line].FirstGlyph + i;
 				if (GlyphBounds[glyphIndex].Left <= scrollX && scrollX <= GlyphBounds[glyphIndex].Right)
 				{
 					if (scrollX - GlyphBounds[glyphIndex].Left < GlyphBounds[glyphIndex].Right - scrollX)
 					{
 						position = glyphIndex;
 					}
-					else if (i == Lines[line].int_1 - 1)
+					else if (i == Lines[line].GlyphCount - 1)
 					{
 						position = glyphIndex;
 						trailing = true;
@@ -2045,8 +2045,8 @@ public class TextBoxObject : TPrintObject
 	{
 		if (AppHelpers.ClipboardHasText())
 		{
-			string text = Clipboard.GetText();
-			InsertText(text);
+			string clipboardText = Clipboard.GetText();
+			InsertText(clipboardText);
 		}
 	}
 

@@ -314,11 +314,11 @@ public partial class TransectManager2
         {
             TransectManager2.transectFields = new FieldCatalog.FieldDefinition[]
             {
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("1978")),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1040"), "Use", FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("10017")),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1975"), "Conduit", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("1979")),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1976"), "Distance").method_9(Localizer2.GetLocalizedString("1980")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1977"), "MaxHead").method_9(Localizer2.GetLocalizedString("1981")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption)
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("1978")),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1040"), "Use", FieldCatalog.TEditStyle.esComboList, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("10017")),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1975"), "Conduit", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("1979")),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1976"), "Distance").WithDescriptionText(Localizer2.GetLocalizedString("1980")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1977"), "MaxHead").WithDescriptionText(Localizer2.GetLocalizedString("1981")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption)
             };
         }
         return TransectManager2.transectFields;
@@ -329,13 +329,13 @@ public partial class TransectManager2
         {
             TransectManager2.demFields = new FieldCatalog.FieldDefinition[]
             {
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("1985")),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("2921") + AppConstants.SentenceEnd()),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1982"), "Conduit", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).method_9(Localizer2.GetLocalizedString("1987")),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1983"), "Elevation", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).method_9(Localizer2.GetLocalizedString("1988")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("458"), "TSDepth").method_9(Localizer2.GetLocalizedString("1989")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1788"), "MaxDepth").method_9(Localizer2.GetLocalizedString("1990")).method_12(AppConstants.QuestionCaption, AppConstants.WarningCaption),
-                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1984"), "TimeMax", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 20).method_9(Localizer2.GetLocalizedString("1991"))
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("119"), "Name", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("1985")),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1811"), "Descript", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("2921") + AppConstants.SentenceEnd()),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1982"), "Conduit", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.String).WithDescriptionText(Localizer2.GetLocalizedString("1987")),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1983"), "Elevation", FieldCatalog.TEditStyle.esEdit, TGIS_FieldType.Float).WithDescriptionText(Localizer2.GetLocalizedString("1988")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("458"), "TSDepth").WithDescriptionText(Localizer2.GetLocalizedString("1989")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1788"), "MaxDepth").WithDescriptionText(Localizer2.GetLocalizedString("1990")).WithUnitSuffixes(AppConstants.QuestionCaption, AppConstants.WarningCaption),
+                new FieldCatalog.FieldDefinition(Localizer2.GetLocalizedString("1984"), "TimeMax", FieldCatalog.TEditStyle.esReadOnly, TGIS_FieldType.String, 20).WithDescriptionText(Localizer2.GetLocalizedString("1991"))
             };
         }
         return TransectManager2.demFields;
@@ -663,7 +663,7 @@ public partial class TransectManager2
             new LayerFieldConfig(layer);
             // Checked before fields are added, so that only layers just given a "Use" field have
             // all transects marked YES.
-            bool hadUseField = layer.FindFieldInternal(TransectManager2.TransectFields()[1].method_7()) >= 0;
+            bool hadUseField = layer.FindFieldInternal(TransectManager2.TransectFields()[1].GetLayerFieldName()) >= 0;
             bool fieldsReady = VectorLayerExtensions.AddMissingFieldsWithPrompt(layer, TransectManager2.TransectFields());
             if (fieldsReady && !hadUseField)
             {
@@ -710,7 +710,7 @@ public partial class TransectManager2
             int i;
             for (i = 0; i < TransectManager2.DemFields().Length; i++)
             {
-                if (!fieldIndex.ContainsKey(TransectManager2.DemFields()[i].string_1))
+                if (!fieldIndex.ContainsKey(TransectManager2.DemFields()[i].ShortName))
                 {
                     break;
                 }
@@ -724,9 +724,9 @@ public partial class TransectManager2
                 }
                 for (i = 0; i < TransectManager2.DemFields().Length; i++)
                 {
-                    if (!fieldIndex.ContainsKey(TransectManager2.DemFields()[i].string_1))
+                    if (!fieldIndex.ContainsKey(TransectManager2.DemFields()[i].ShortName))
                     {
-                        layer.AddField(TransectManager2.DemFields()[i].string_1, TransectManager2.DemFields()[i].tgis_FieldType_0, TransectManager2.DemFields()[i].int_0, TransectManager2.DemFields()[i].int_1);
+                        layer.AddField(TransectManager2.DemFields()[i].ShortName, TransectManager2.DemFields()[i].LayerFieldType, TransectManager2.DemFields()[i].FieldWidth, TransectManager2.DemFields()[i].FieldDecimals);
                     }
                 }
                 if (!interactive)
@@ -920,7 +920,7 @@ public partial class TransectManager2
                 otherSection.Legend = "Other";
             }
             // TransectFields index 1 is the "Use" field; the class queries filter on it.
-            string useField = TransectManager2.TransectFields()[1].string_1;
+            string useField = TransectManager2.TransectFields()[1].ShortName;
             TGIS_ParamsSectionVector ignoreSection = VectorLayerExtensions.ApplyColorAndQuery(layer.ParamsList.get_Items(1), ConduitProfile.DefaultColor, useField, "NO");
             ignoreSection.Line.Width = 40;
             ignoreSection.Line.OutlineWidth = 2;
@@ -1125,7 +1125,7 @@ public partial class TransectManager2
                     {
                         var sample = new TransectManager2.TransectSample(shape.Uid)
                         {
-                            Offset = Convert.ToDouble(shape.GetField(DemFields()[3].string_1)),
+                            Offset = Convert.ToDouble(shape.GetField(DemFields()[3].ShortName)),
                             Distance3 = this.GetDistanceAlongConduit(shape.Centroid(), conduit)
                         };
                         // Samples are grouped per conduit name, compared case-insensitively. The
@@ -2491,7 +2491,7 @@ public partial class TransectManager2
     private void UpdateFvaDepths(bool fromResults)
     {
         int index;
-        string timeField = HydraulicFields.GetDefinitions()[3].string_1;
+        string timeField = HydraulicFields.GetDefinitions()[3].ShortName;
         try
         {
             if (!this.Enabled)
@@ -2514,7 +2514,7 @@ public partial class TransectManager2
             {
                 index = 5;
             }
-            string depthField = TransectManager2.DemFields()[index].string_1;
+            string depthField = TransectManager2.DemFields()[index].ShortName;
             var fields = LayerFieldConfig.GetFieldsByNames(fvaLayer, new[] { depthField, "TimeMax" });
             foreach (Transect transect in this.conduitsWithSamples.Values)
             {
@@ -2581,8 +2581,8 @@ public partial class TransectManager2
             }
             // The classed style must be built on the same field that was just written, or the
             // legend would colour stale values.
-            this.formMain.ModelBridge.gclass313_3.Expression = TransectManager2.DemFields()[index].string_1;
-            this.formMain.ModelBridge.gclass313_3.LowLabel = TransectManager2.DemFields()[index].string_1;
+            this.formMain.ModelBridge.gclass313_3.Expression = TransectManager2.DemFields()[index].ShortName;
+            this.formMain.ModelBridge.gclass313_3.LowLabel = TransectManager2.DemFields()[index].ShortName;
             this.ApplyLayerParams(fvaLayer);
         }
         catch (Exception ex)
@@ -2909,13 +2909,13 @@ public partial class TransectManager2
         for (i = 0; i < definitions.Length; i++)
         {
             var definition = definitions[i];
-            units = definition.method_14(unitSystem);
-            property = config.AddOrUpdateField(definition.string_1, definition.string_0, definition.string_4 + units, units, group);
-            if (definition.method_3())
+            units = definition.GetUnitSuffixAt(unitSystem);
+            property = config.AddOrUpdateField(definition.ShortName, definition.CaptionText, definition.DescriptionText + units, units, group);
+            if (definition.IsReadOnlyStyle())
             {
                 property.IsResults = true;
             }
-            if (definition.teditStyle_0 == FieldCatalog.TEditStyle.esComboEdit || definition.teditStyle_0 == FieldCatalog.TEditStyle.esComboList)
+            if (definition.Style == FieldCatalog.TEditStyle.esComboEdit || definition.Style == FieldCatalog.TEditStyle.esComboList)
             {
                 if (!forDem)
                 {
@@ -4502,7 +4502,7 @@ public partial class TransectManager2
             AppHelpers.ShowWaitCursor();
             double upstreamHead = 0.0;
             double downstreamHead = 0.0;
-            string fieldName = TransectManager2.TransectFields()[4].string_1;
+            string fieldName = TransectManager2.TransectFields()[4].ShortName;
             var fields = LayerFieldConfig.GetFieldsByAttribute(transectLayer, fieldName);
             for (int i = 0; i < conduitChains.Count; i++)
             {

@@ -14,10 +14,10 @@ public class TreatmentCell : DataGridViewTextBoxCell
 		SeriesGridView gclass = base.DataGridView as SeriesGridView;
 		if (gclass != null && gclass.GetSeries() != null && gclass.GetSeries() is TimeSeriesTreatment)
 		{
-			object obj = gclass.GetSeries().GetValue(rowIndex, this.ColumnIndex);
-			if (obj != null)
+			object cellValue = gclass.GetSeries().GetValue(rowIndex, this.ColumnIndex);
+			if (cellValue != null)
 			{
-				string a = obj.ToString();
+				string a = cellValue.ToString();
 				if (a == DataTreatment.GetTypeBLabel())
 				{
 					inheritedStyle.BackColor = AppContext.MainForm.color_5;

@@ -958,12 +958,12 @@ internal class MultiRingShape
 	{
 		this.index = index;
 		Uid = shape.Uid;
-		Label = AppHelpers.GetShapeFieldString(shape, MeshBuilder.SampleFields()[0].string_1);
-		InvertElevation = AppHelpers.ToDoubleOrZero(shape.GetField(MeshBuilder.SampleFields()[1].string_1));
-		RimElevation = AppHelpers.ToDoubleOrZero(shape.GetField(MeshBuilder.SampleFields()[2].string_1));
-		MaxDepth = Convert.ToDouble(shape.GetField(MeshBuilder.SampleFields()[4].string_1));
-		SurfaceArea = Convert.ToDouble(shape.GetField(MeshBuilder.SampleFields()[5].string_1));
-		Kind = AppHelpers.ToIntOrZero(shape.GetField(MeshBuilder.SampleFields()[3].string_1));
+		Label = AppHelpers.GetShapeFieldString(shape, MeshBuilder.SampleFields()[0].ShortName);
+		InvertElevation = AppHelpers.ToDoubleOrZero(shape.GetField(MeshBuilder.SampleFields()[1].ShortName));
+		RimElevation = AppHelpers.ToDoubleOrZero(shape.GetField(MeshBuilder.SampleFields()[2].ShortName));
+		MaxDepth = Convert.ToDouble(shape.GetField(MeshBuilder.SampleFields()[4].ShortName));
+		SurfaceArea = Convert.ToDouble(shape.GetField(MeshBuilder.SampleFields()[5].ShortName));
+		Kind = AppHelpers.ToIntOrZero(shape.GetField(MeshBuilder.SampleFields()[3].ShortName));
 		BuildRings(shape.AsPolygon());
 	}
 

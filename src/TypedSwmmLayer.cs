@@ -65,7 +65,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 5; i <= 22; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_30(), i);
+			RegisterFieldIndex(FieldCatalog.GetSubcatchmentFields(), i);
 		}
 	}
 
@@ -73,7 +73,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 7; i <= 11; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_35(), i);
+			RegisterFieldIndex(FieldCatalog.GetJunctionFields(), i);
 		}
 	}
 
@@ -81,7 +81,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 7; i <= 14; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_38(), i);
+			RegisterFieldIndex(FieldCatalog.OutfallFields(), i);
 		}
 	}
 
@@ -89,7 +89,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 7; i <= 22; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_42(), i);
+			RegisterFieldIndex(FieldCatalog.GetStorageUnitFields(), i);
 		}
 	}
 
@@ -97,7 +97,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 7; i <= 18; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_40(), i);
+			RegisterFieldIndex(FieldCatalog.GetDividerFields(), i);
 		}
 	}
 
@@ -108,7 +108,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 			// Catalog entry 25 is left out of the conduit fields.
 			if (i != 25)
 			{
-				RegisterFieldIndex(FieldCatalog.smethod_47(), i);
+				RegisterFieldIndex(FieldCatalog.ConduitFields(), i);
 			}
 		}
 	}
@@ -117,7 +117,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 5; i <= 8; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_49(), i);
+			RegisterFieldIndex(FieldCatalog.PumpFields(), i);
 		}
 	}
 
@@ -125,7 +125,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 5; i <= 12; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_51(), i);
+			RegisterFieldIndex(FieldCatalog.OrificeFields(), i);
 		}
 	}
 
@@ -133,7 +133,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 5; i <= 17; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_53(), i);
+			RegisterFieldIndex(FieldCatalog.WeirFields(), i);
 		}
 	}
 
@@ -141,7 +141,7 @@ internal class TypedSwmmLayer : PcswmmVectorLayer
 	{
 		for (int i = 5; i <= 10; i++)
 		{
-			RegisterFieldIndex(FieldCatalog.smethod_55(), i);
+			RegisterFieldIndex(FieldCatalog.OutletFields(), i);
 		}
 	}
 }

@@ -547,7 +547,7 @@ internal class UncertaintyAdjuster
 					break;
 				}
 				num++;
-				string label = FormSnowPack.smethod_5()[i + 1] + " " + FormSnowPack.smethod_3()[j];
+				string label = FormSnowPack.GetSurfaceNames()[i + 1] + " " + FormSnowPack.GetSurfaceParameterNames()[j];
 				if (attribute == label)
 				{
 					found = true;
@@ -617,7 +617,7 @@ internal class UncertaintyAdjuster
 		int i;
 		for (i = 2; i < FormHydrograph.smethod_3().Length; i++)
 		{
-			if (FormHydrograph.smethod_3()[i].string_0 == text)
+			if (FormHydrograph.smethod_3()[i].CaptionText == text)
 			{
 				break;
 			}

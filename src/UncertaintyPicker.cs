@@ -71,7 +71,7 @@ public class UncertaintyPicker : MyPopup
 		values = valueList;
 		Title = Localizer2.GetLocalizedString("7902") + AppConstants.ColonSeparator() + name;
 		// The palette's current value is used to place the selection frame over the matching cell.
-		selectedValue = source.method_24();
+		selectedValue = source.GetValue();
 		BuildCells();
 	}
 
@@ -103,7 +103,7 @@ public class UncertaintyPicker : MyPopup
 			pnlCurrent.StrokeInfo.Rounding = 3;
 			// Loads the palette's current value into the custom box and selects it, so typing
 			// replaces it.
-			txtValue.Text = palette.method_24().ToString() ?? "";
+			txtValue.Text = palette.GetValue().ToString() ?? "";
 			txtValue.SelectAll();
 			txtValue.Focus();
 		}
@@ -188,7 +188,7 @@ public class UncertaintyPicker : MyPopup
 			// Only the label's Tag carries the value, and clicks read that Tag.
 			cell.Tag = 1;
 			cell.FillInfo.FillStyle = FillStyle.SimpleFilling;
-			cell.FillInfo.Color = palette.method_27(values[i]);
+			cell.FillInfo.Color = palette.GetValueColor(values[i]);
 			pnl.Controls.Add(cell);
 			cell.Location = new System.Drawing.Point(x, y);
 			cell.Size = new System.Drawing.Size(innerWidth, innerHeight);
@@ -240,7 +240,7 @@ public class UncertaintyPicker : MyPopup
 		// The popup is closed before the palette is updated, so any work done on the new value
 		// runs after the popup is gone.
 		ClosePopup();
-		palette.method_29(value);
+		palette.PickValue(value);
 	}
 
 	private void New_MouseLeave(object sender, EventArgs e)
@@ -298,7 +298,7 @@ public class UncertaintyPicker : MyPopup
 	private void btnApply_Click(object sender, EventArgs e)
 	{
 		// The error text is built before the try, so it is available if parsing throws.
-		string text = string.Format(Localizer2.GetLocalizedString("7630"), txtValue.Text);
+		string message = string.Format(Localizer2.GetLocalizedString("7630"), txtValue.Text);
 		try
 		{
 			// If either of the main form's states is active, the value is not applied; the form
@@ -310,17 +310,17 @@ public class UncertaintyPicker : MyPopup
 				int value = Convert.ToInt32(txtValue.Text);
 				if (value < 0)
 				{
-					FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+					FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
 					return;
 				}
 				// A value that has no cell is first added to the palette through method_30, then
 				// applied.
 				if (!values.Contains(value))
 				{
-					palette.method_30(value);
+					palette.AddKnownValue(value);
 				}
 				ClosePopup();
-				palette.method_29(value);
+				palette.PickValue(value);
 			}
 			else
 			{
@@ -330,7 +330,7 @@ public class UncertaintyPicker : MyPopup
 		}
 		catch
 		{
-			FormMessage.ShowTextWithIcon(text, MessageBoxIcon.Hand);
+			FormMessage.ShowTextWithIcon(message, MessageBoxIcon.Hand);
 		}
 	}
 

@@ -43,23 +43,23 @@ internal class UncertaintyTreeBuilder
 		formMain.Step(4);
 		AddHydrographNodes();
 		formMain.Step(5);
-		AddNodeLayerNodes(FieldCatalog.smethod_35(), IndexSetHelper.int_8, 4);
+		AddNodeLayerNodes(FieldCatalog.GetJunctionFields(), IndexSetHelper.JunctionValues, 4);
 		formMain.Step(6);
-		AddNodeLayerNodes(FieldCatalog.smethod_38(), IndexSetHelper.int_10, 5);
+		AddNodeLayerNodes(FieldCatalog.OutfallFields(), IndexSetHelper.OutfallValues, 5);
 		formMain.Step(7);
-		AddNodeLayerNodes(FieldCatalog.smethod_40(), IndexSetHelper.int_12, 6);
+		AddNodeLayerNodes(FieldCatalog.GetDividerFields(), IndexSetHelper.DividerValues, 6);
 		formMain.Step(8);
-		AddNodeLayerNodes(FieldCatalog.smethod_42(), IndexSetHelper.int_14, 7);
+		AddNodeLayerNodes(FieldCatalog.GetStorageUnitFields(), IndexSetHelper.StorageValues, 7);
 		formMain.Step(9);
-		AddLinkLayerNodes(FieldCatalog.smethod_47(), IndexSetHelper.int_17, 8);
+		AddLinkLayerNodes(FieldCatalog.ConduitFields(), IndexSetHelper.ConduitValues, 8);
 		formMain.Step(10);
-		AddLinkLayerNodes(FieldCatalog.smethod_49(), IndexSetHelper.int_19, 9);
+		AddLinkLayerNodes(FieldCatalog.PumpFields(), IndexSetHelper.PumpValues, 9);
 		formMain.Step(11);
-		AddLinkLayerNodes(FieldCatalog.smethod_51(), IndexSetHelper.int_21, 10);
+		AddLinkLayerNodes(FieldCatalog.OrificeFields(), IndexSetHelper.OrificeValues, 10);
 		formMain.Step(12);
-		AddLinkLayerNodes(FieldCatalog.smethod_53(), IndexSetHelper.int_23, 11);
+		AddLinkLayerNodes(FieldCatalog.WeirFields(), IndexSetHelper.WeirValues, 11);
 		formMain.Step(13);
-		AddLinkLayerNodes(FieldCatalog.smethod_55(), IndexSetHelper.int_25, 12);
+		AddLinkLayerNodes(FieldCatalog.OutletFields(), IndexSetHelper.OutletValues, 12);
 		formMain.Step(14);
 		AddTransectNodes();
 		formMain.Step(15);
@@ -159,7 +159,7 @@ internal class UncertaintyTreeBuilder
 				// raingage field table.
 				System.Windows.Forms.TreeNode treeNode = AddRootNode(ProjectControl.FileExtension, 2);
 				System.Windows.Forms.TreeNode treeNode2 = new System.Windows.Forms.TreeNode();
-				treeNode2.Text = FormRaingage.smethod_7()[7].string_0.Trim();
+				treeNode2.Text = FormRaingage.GetGageFields()[7].CaptionText.Trim();
 				treeNode2.Tag = 7;
 				treeNode.Nodes.Add(treeNode2);
 			}
@@ -204,10 +204,10 @@ internal class UncertaintyTreeBuilder
 
 	private void AddSubcatchmentFields(List<ParameterNode> nodes)
 	{
-		for (int i = 0; i < IndexSetHelper.int_2.Length; i++)
+		for (int i = 0; i < IndexSetHelper.SubcatchmentValues.Length; i++)
 		{
-			FieldCatalog.FieldDefinition field = FieldCatalog.smethod_30()[IndexSetHelper.int_2[i]];
-			string label = field.string_0;
+			FieldCatalog.FieldDefinition field = FieldCatalog.GetSubcatchmentFields()[IndexSetHelper.SubcatchmentValues[i]];
+			string label = field.CaptionText;
 			bool uncertain = false;
 			foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[3])
 			{
@@ -221,8 +221,8 @@ internal class UncertaintyTreeBuilder
 			}
 			if (uncertain)
 			{
-				ParameterNode node = new ParameterNode(label, IndexSetHelper.int_2[i], i, ItemState2.Option0);
-				node.LoadDecimals(fieldConfig, field.method_7(), true);
+				ParameterNode node = new ParameterNode(label, IndexSetHelper.SubcatchmentValues[i], i, ItemState2.Option0);
+				node.LoadDecimals(fieldConfig, field.GetLayerFieldName(), true);
 				nodes.Add(node);
 			}
 		}
@@ -230,7 +230,7 @@ internal class UncertaintyTreeBuilder
 
 	private void AddInfiltrationFields(List<ParameterNode> nodes)
 	{
-		AddInfiltrationFieldRange(nodes, IndexSetHelper.int_6);
+		AddInfiltrationFieldRange(nodes, IndexSetHelper.InfiltrationValues);
 	}
 
 	private void AddInfiltrationFieldRange(List<ParameterNode> nodes, int[] indexes)
@@ -241,8 +241,8 @@ internal class UncertaintyTreeBuilder
 		}
 		for (int i = 0; i < indexes.Length; i++)
 		{
-			FieldCatalog.FieldDefinition field = FieldCatalog.smethod_30()[indexes[i]];
-			string label = field.string_0;
+			FieldCatalog.FieldDefinition field = FieldCatalog.GetSubcatchmentFields()[indexes[i]];
+			string label = field.CaptionText;
 			bool uncertain = false;
 			foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[3])
 			{
@@ -259,7 +259,7 @@ internal class UncertaintyTreeBuilder
 				// position within the index set.
 				int index = indexes[i] - 25;
 				ParameterNode node = new ParameterNode(label, index, index, ItemState2.Option1);
-				node.LoadDecimals(fieldConfig, field.method_7(), true);
+				node.LoadDecimals(fieldConfig, field.GetLayerFieldName(), true);
 				nodes.Add(node);
 			}
 		}
@@ -269,8 +269,8 @@ internal class UncertaintyTreeBuilder
 	{
 		for (int i = 37; i <= 47; i++)
 		{
-			FieldCatalog.FieldDefinition field = FieldCatalog.smethod_30()[i];
-			string label = field.string_0;
+			FieldCatalog.FieldDefinition field = FieldCatalog.GetSubcatchmentFields()[i];
+			string label = field.CaptionText;
 			bool uncertain = false;
 			foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[3])
 			{
@@ -285,7 +285,7 @@ internal class UncertaintyTreeBuilder
 				// Groundwater catalog fields 37..47 map to uncertainty slots 0..10 and node
 				// indexes 2..12. For example, field 40 gives slot 3 and node index 5.
 				ParameterNode node = new ParameterNode(label, i - 35, i - 37, ItemState2.Option2);
-				node.LoadDecimals(fieldConfig, field.method_7(), true);
+				node.LoadDecimals(fieldConfig, field.GetLayerFieldName(), true);
 				nodes.Add(node);
 			}
 		}
@@ -368,7 +368,7 @@ internal class UncertaintyTreeBuilder
 		// Catalog fields whose long name already appears among the layer's configured fields are
 		// dropped first, so the same field is not listed twice.
 		RemoveLayerFieldDuplicates(nodes, layerIndex);
-		List<string> list = IndexSetHelper.smethod_1(formMain.GetProject(), listIndex);
+		List<string> list = IndexSetHelper.GetUserUncertaintyNames(formMain.GetProject(), listIndex);
 		if (list.Count <= 0)
 		{
 			return;
@@ -466,11 +466,11 @@ internal class UncertaintyTreeBuilder
 			int num = 0;
 			for (int i = 0; i < FormAquifer.EditorColumns().Length; i++)
 			{
-				if (!FormAquifer.EditorColumns()[i].bool_1)
+				if (!FormAquifer.EditorColumns()[i].IsAnalysed)
 				{
 					continue;
 				}
-				string text = FormAquifer.EditorColumns()[i].string_0.Trim();
+				string text = FormAquifer.EditorColumns()[i].CaptionText.Trim();
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[28])
 				{
 					// num counts only columns with bool_1 set, so UncertainData holds one slot per
@@ -510,9 +510,9 @@ internal class UncertaintyTreeBuilder
 			int num2 = 0;
 			for (int num = 0; num < fields.Length; num++)
 			{
-				if (fields[num].bool_1)
+				if (fields[num].IsAnalysed)
 				{
-					string text = fields[num].string_0.Trim();
+					string text = fields[num].CaptionText.Trim();
 					foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[listIndex])
 					{
 						TEntity tEntity = item.Value as TEntity;
@@ -549,9 +549,9 @@ internal class UncertaintyTreeBuilder
 			int num2 = 0;
 			for (int num = 0; num < FormInletUsage.GetInletProperties().Length; num++)
 			{
-				if (FormInletUsage.GetInletProperties()[num].bool_1)
+				if (FormInletUsage.GetInletProperties()[num].IsAnalysed)
 				{
-					string text = FormInletUsage.GetInletProperties()[num].string_0.Trim();
+					string text = FormInletUsage.GetInletProperties()[num].CaptionText.Trim();
 					// Inlet uncertainty is read from the links in list 8, while the empty check
 					// above tests list 36. The root node is tagged 37.
 					foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[8])
@@ -607,7 +607,7 @@ internal class UncertaintyTreeBuilder
 					{
 						break;
 					}
-					string item = FormSnowPack.smethod_5()[i + 1] + " " + FormSnowPack.smethod_3()[j];
+					string item = FormSnowPack.GetSurfaceNames()[i + 1] + " " + FormSnowPack.GetSurfaceParameterNames()[j];
 					labels.Add(item);
 					tags.Add(2);
 				}
@@ -700,13 +700,13 @@ internal class UncertaintyTreeBuilder
 			for (i = 0; i < indexes.Length; i++)
 			{
 				FieldCatalog.FieldDefinition field = fields[indexes[i]];
-				string label = field.string_0;
+				string label = field.CaptionText;
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[listIndex])
 				{
 					if (((TNode)item.Value).UncertainData[i] > 0)
 					{
 						ParameterNode node = new ParameterNode(label, indexes[i], i, ItemState2.Option0);
-						node.LoadDecimals(fieldConfig, field.method_7(), true);
+						node.LoadDecimals(fieldConfig, field.GetLayerFieldName(), true);
 						list.Add(node);
 						break;
 					}
@@ -717,16 +717,16 @@ internal class UncertaintyTreeBuilder
 			// layout of UncertainData.
 			int num2 = i;
 			FieldCatalog.FieldDefinition field2;
-			for (int j = 0; j < IndexSetHelper.int_16.Length; j++)
+			for (int j = 0; j < IndexSetHelper.InflowValues.Length; j++)
 			{
-				field2 = FieldCatalog.smethod_32()[IndexSetHelper.int_16[j]];
-				string label2 = field2.string_0;
+				field2 = FieldCatalog.GetNodeInflowFields()[IndexSetHelper.InflowValues[j]];
+				string label2 = field2.CaptionText;
 				foreach (KeyValuePair<string, TObject> item3 in formMain.GetProject().Lists[listIndex])
 				{
 					if (((TNode)item3.Value).UncertainData[num2] > 0)
 					{
-						ParameterNode node2 = new ParameterNode(label2, IndexSetHelper.int_16[j], num2, ItemState2.Option5);
-						node2.LoadDecimals(fieldConfig, field2.method_7(), true);
+						ParameterNode node2 = new ParameterNode(label2, IndexSetHelper.InflowValues[j], num2, ItemState2.Option5);
+						node2.LoadDecimals(fieldConfig, field2.GetLayerFieldName(), true);
 						list.Add(node2);
 						break;
 					}
@@ -737,16 +737,16 @@ internal class UncertaintyTreeBuilder
 			// group always reads list 7 whatever listIndex was passed in.
 			if (num == 4)
 			{
-				for (i = 0; i < FieldCatalog.smethod_44().Length; i++)
+				for (i = 0; i < FieldCatalog.GetSeepageLossFields().Length; i++)
 				{
-					field2 = FieldCatalog.smethod_44()[i];
-					string label3 = field2.string_0;
+					field2 = FieldCatalog.GetSeepageLossFields()[i];
+					string label3 = field2.CaptionText;
 					foreach (KeyValuePair<string, TObject> item5 in formMain.GetProject().Lists[7])
 					{
 						if (((TNode)item5.Value).UncertainData[num2] > 0)
 						{
 							ParameterNode node3 = new ParameterNode(label3, i, num2, ItemState2.Option6);
-							node3.LoadDecimals(fieldConfig, field2.method_7(), true);
+							node3.LoadDecimals(fieldConfig, field2.GetLayerFieldName(), true);
 							list.Add(node3);
 							break;
 						}
@@ -781,13 +781,13 @@ internal class UncertaintyTreeBuilder
 			for (int i = 0; i < indexes.Length; i++)
 			{
 				FieldCatalog.FieldDefinition field = fields[indexes[i]];
-				string label = field.string_0;
+				string label = field.CaptionText;
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[listIndex])
 				{
 					if (((TLink)item.Value).UncertainData[i] > 0)
 					{
 						ParameterNode node = new ParameterNode(label, indexes[i], i, ItemState2.Option0);
-						node.LoadDecimals(fieldConfig, field.method_7(), true);
+						node.LoadDecimals(fieldConfig, field.GetLayerFieldName(), true);
 						list.Add(node);
 						break;
 					}
@@ -827,13 +827,13 @@ internal class UncertaintyTreeBuilder
 			List<string> labels = new List<string>();
 			List<int> tags = new List<int>();
 			int slot = 0;
-			for (int i = 0; i < FormTransect.smethod_3().Length; i++)
+			for (int i = 0; i < FormTransect.GetTransectFields().Length; i++)
 			{
-				if (!FormTransect.smethod_3()[i].bool_1)
+				if (!FormTransect.GetTransectFields()[i].IsAnalysed)
 				{
 					continue;
 				}
-				string label = FormTransect.smethod_3()[i].string_0;
+				string label = FormTransect.GetTransectFields()[i].CaptionText;
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[24])
 				{
 					if (((TTransect)item.Value).UncertainData[slot] > 0)
@@ -870,13 +870,13 @@ internal class UncertaintyTreeBuilder
 			int num = 0;
 			List<ParameterSpec> list = new List<ParameterSpec>();
 			int i;
-			for (i = 0; i < FieldCatalog.smethod_57().Length; i++)
+			for (i = 0; i < FieldCatalog.PollutantFields().Length; i++)
 			{
-				if (!FieldCatalog.smethod_57()[i].bool_1)
+				if (!FieldCatalog.PollutantFields()[i].IsAnalysed)
 				{
 					continue;
 				}
-				string label = FieldCatalog.smethod_57()[i].string_0;
+				string label = FieldCatalog.PollutantFields()[i].CaptionText;
 				foreach (KeyValuePair<string, TObject> item in formMain.GetProject().Lists[26])
 				{
 					if (((TPollutant)item.Value).UncertainData[num] > 0)

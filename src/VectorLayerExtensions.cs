@@ -20,12 +20,12 @@ internal static class VectorLayerExtensions
 
     internal static bool HasNumericField(this TGIS_LayerVector layer, string fieldName)
     {
-        int num = layer.FindField(fieldName);
-        if (num < 0)
+        int fieldIndex = layer.FindField(fieldName);
+        if (fieldIndex < 0)
         {
             return false;
         }
-        TGIS_FieldInfo fieldInfo = layer.FieldInfo(num);
+        TGIS_FieldInfo fieldInfo = layer.FieldInfo(fieldIndex);
         if (fieldInfo.FieldType != TGIS_FieldType.Float && fieldInfo.FieldType != TGIS_FieldType.Number)
         {
             return false;
@@ -43,12 +43,12 @@ internal static class VectorLayerExtensions
         {
             return false;
         }
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        if (list.Count > 0)
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        if (ids.Count > 0)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < ids.Count; i++)
             {
-                double value = AppHelpers.GetShapeFieldDouble(layer.GetShape(list[i]).MakeEditable(), fieldName);
+                double value = AppHelpers.GetShapeFieldDouble(layer.GetShape(ids[i]).MakeEditable(), fieldName);
                 // The first shape seeds both bounds, so sentinel values never reach the result.
                 if (i == 0)
                 {
@@ -71,18 +71,18 @@ internal static class VectorLayerExtensions
 
     internal static string GetLabelText(this TGIS_ParamsSectionVector section)
     {
-        string text = section.Labels.Value;
-        if (string.IsNullOrEmpty(text))
+        string labelText = section.Labels.Value;
+        if (string.IsNullOrEmpty(labelText))
         {
-            text = section.Labels.Field;
+            labelText = section.Labels.Field;
         }
         // Literal "\n" sequences become line breaks only in label text that starts with ':'. Text
         // without that marker is returned unchanged.
-        if (text != null && text.IndexOf("\\n") >= 0 && text[0] == ':')
+        if (labelText != null && labelText.IndexOf("\\n") >= 0 && labelText[0] == ':')
         {
-            text = text.Replace("\\n", "\r\n");
+            labelText = labelText.Replace("\\n", "\r\n");
         }
-        return text;
+        return labelText;
     }
 
     internal static void ResizeParamsList(this TGIS_Layer layer, int count)
@@ -168,18 +168,18 @@ internal static class VectorLayerExtensions
 
     internal static Dictionary<string, long> BuildShapeNameIndex(this TGIS_LayerVector layer)
     {
-        Dictionary<string, long> dictionary = new Dictionary<string, long>(StringComparer.InvariantCultureIgnoreCase);
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        for (int i = 0; i < list.Count; i++)
+        Dictionary<string, long> uidsByName = new Dictionary<string, long>(StringComparer.InvariantCultureIgnoreCase);
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
-            string text = ((shape == null) ? null : ShapeExtensions.GetName(shape));
-            if (!string.IsNullOrEmpty(text) && !dictionary.ContainsKey(text))
+            TGIS_Shape shape = layer.GetShape(ids[i]).MakeEditable();
+            string name = ((shape == null) ? null : ShapeExtensions.GetName(shape));
+            if (!string.IsNullOrEmpty(name) && !uidsByName.ContainsKey(name))
             {
-                dictionary.Add(text, list[i]);
+                uidsByName.Add(name, ids[i]);
             }
         }
-        return dictionary;
+        return uidsByName;
     }
 
     internal static void AddOrMergeField(this TGIS_LayerVector layer, TField field)
@@ -291,12 +291,12 @@ internal static class VectorLayerExtensions
         supportFile = null;
         for (int i = 0; i < FileType.SupportExt.Length; i++)
         {
-            string text = Path.ChangeExtension(path, FileType.SupportExt[i]);
+            string supportPath = Path.ChangeExtension(path, FileType.SupportExt[i]);
             // The first support extension found beside the data file wins, but a file is never
             // matched against itself.
-            if (File.Exists(text) && text != path)
+            if (File.Exists(supportPath) && supportPath != path)
             {
-                supportFile = text;
+                supportFile = supportPath;
                 return true;
             }
         }
@@ -349,17 +349,17 @@ internal static class VectorLayerExtensions
     {
         try
         {
-            Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(layer);
-            string text = definition.method_7();
-            if (!dictionary.ContainsKey(text))
+            Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
+            string fieldName = definition.GetLayerFieldName();
+            if (!fieldIndexes.ContainsKey(fieldName))
             {
                 // A new field is filled with the same value on every shape. A field that already
                 // exists is left untouched.
-                layer.AddField(text, definition.tgis_FieldType_0, definition.int_0, definition.int_1);
-                List<long> list = AppHelpers.GetAllShapeIds(layer);
-                for (int i = 0; i < list.Count; i++)
+                layer.AddField(fieldName, definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
+                List<long> ids = AppHelpers.GetAllShapeIds(layer);
+                for (int i = 0; i < ids.Count; i++)
                 {
-                    layer.GetShape(list[i]).MakeEditable().SetField(text, value);
+                    layer.GetShape(ids[i]).MakeEditable().SetField(fieldName, value);
                 }
             }
         }
@@ -412,10 +412,10 @@ internal static class VectorLayerExtensions
 
     internal static void ToggleSelection(this TGIS_LayerVector layer)
     {
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        for (int i = 0; i < list.Count; i++)
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
+            TGIS_Shape shape = layer.GetShape(ids[i]).MakeEditable();
             shape.IsSelected = !shape.IsSelected;
         }
     }
@@ -457,18 +457,18 @@ internal static class VectorLayerExtensions
 
     private static List<long> GetUnflaggedShapeIds(TGIS_LayerVector layer)
     {
-        string name = TransectManager2.TransectFields()[1].string_1;
-        List<long> list = new List<long>();
+        string name = TransectManager2.TransectFields()[1].ShortName;
+        List<long> ids = new List<long>();
         List<long> allIds = AppHelpers.GetAllShapeIds(layer);
         for (int i = 0; i < allIds.Count; i++)
         {
-            string text = AppHelpers.GetShapeFieldString(layer.GetShape(allIds[i]).MakeEditable(), name);
-            if (!AppHelpers.EqualsIgnoreCaseTrimmed(text, "YES") && !AppHelpers.EqualsIgnoreCaseTrimmed(text, "NO"))
+            string value = AppHelpers.GetShapeFieldString(layer.GetShape(allIds[i]).MakeEditable(), name);
+            if (!AppHelpers.EqualsIgnoreCaseTrimmed(value, "YES") && !AppHelpers.EqualsIgnoreCaseTrimmed(value, "NO"))
             {
-                list.Add(allIds[i]);
+                ids.Add(allIds[i]);
             }
         }
-        return list;
+        return ids;
     }
 
     internal static void AssignDefaultNames(this TGIS_LayerVector layer)
@@ -489,25 +489,25 @@ internal static class VectorLayerExtensions
 
     private static void AssignMissingNames(this TGIS_LayerVector layer, string fieldName, string prefix)
     {
-        Dictionary<string, int> dictionary = layer.BuildValueCounts(fieldName);
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
+        Dictionary<string, int> valueCounts = layer.BuildValueCounts(fieldName);
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
         List<TField> fields = LayerFieldConfig.GetFieldsByAttribute(layer, fieldName);
         // When the count of distinct values equals the shape count, every shape already has a
         // unique value and nothing is renamed. A shape is renamed only when its value is missing
         // from the dictionary.
-        if (dictionary.Count == list.Count)
+        if (valueCounts.Count == ids.Count)
         {
             return;
         }
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = layer.GetShape(list[i]).MakeEditable();
-            string text = AppHelpers.GetShapeFieldString(shape, fieldName);
-            if (!dictionary.ContainsKey(text))
+            TGIS_Shape shape = layer.GetShape(ids[i]).MakeEditable();
+            string value = AppHelpers.GetShapeFieldString(shape, fieldName);
+            if (!valueCounts.ContainsKey(value))
             {
-                text = GetUniqueName(prefix, dictionary);
-                dictionary.Add(text, i);
-                shape.SetField(fieldName, text);
+                value = GetUniqueName(prefix, valueCounts);
+                valueCounts.Add(value, i);
+                shape.SetField(fieldName, value);
                 if (fields != null && fields.Count > 0)
                 {
                     ShapeExtensions.ApplyExpressionFields(shape, fields);
@@ -518,36 +518,36 @@ internal static class VectorLayerExtensions
 
     private static string GetUniqueName(string prefix, Dictionary<string, int> usedNames)
     {
-        int num = 1;
-        string text;
+        int suffix = 1;
+        string name;
         // The search starts at 1 and takes the first unused suffix. For example, with HG1 already
         // taken, the result is HG2.
-        for (text = prefix + num; usedNames.ContainsKey(text); text = prefix + num)
+        for (name = prefix + suffix; usedNames.ContainsKey(name); name = prefix + suffix)
         {
-            num++;
+            suffix++;
         }
-        return text;
+        return name;
     }
 
     internal static string GetIniFileName(this TGIS_Layer layer)
     {
-        string text;
+        string settingsName;
         if (layer.IsGpkgTableLayer())
         {
             // The settings file name is the database path plus the table name plus ".ini", so
             // tables in one file get separate settings.
-            text = $"{(layer.CustomData as TStrings).get_Strings(0)}.{layer.Name}";
+            settingsName = $"{(layer.CustomData as TStrings).get_Strings(0)}.{layer.Name}";
         }
         else
         {
-            text = layer.Path;
+            settingsName = layer.Path;
             if (layer.IsGeodatabaseLayer())
             {
-                text = text + "." + layer.Name;
+                settingsName = settingsName + "." + layer.Name;
             }
         }
-        text += ".ini";
-        return text;
+        settingsName += ".ini";
+        return settingsName;
     }
 
     internal static bool IsWebTileLayer(this TGIS_Layer layer)
@@ -815,22 +815,22 @@ internal static class VectorLayerExtensions
 
     public static void AddDefinedField(this TGIS_LayerVector layer, FieldCatalog.FieldDefinition definition)
     {
-        layer.AddField(definition.method_7(), definition.tgis_FieldType_0, definition.int_0, definition.int_1);
+        layer.AddField(definition.GetLayerFieldName(), definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
     }
 
     public static bool AddMissingFieldsWithPrompt(this TGIS_LayerVector layer, FieldCatalog.FieldDefinition[] definitions)
     {
-        Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(layer);
-        int num = 0;
+        Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
+        int index = 0;
         while (true)
         {
-            if (num < definitions.Length)
+            if (index < definitions.Length)
             {
-                if (!dictionary.ContainsKey(definitions[num].string_1))
+                if (!fieldIndexes.ContainsKey(definitions[index].ShortName))
                 {
                     break;
                 }
-                num++;
+                index++;
                 continue;
             }
             return true;
@@ -841,12 +841,12 @@ internal static class VectorLayerExtensions
         {
             return false;
         }
-        for (num = 0; num < definitions.Length; num++)
+        for (index = 0; index < definitions.Length; index++)
         {
-            if (!dictionary.ContainsKey(definitions[num].string_1))
+            if (!fieldIndexes.ContainsKey(definitions[index].ShortName))
             {
-                FieldCatalog.FieldDefinition definition = definitions[num];
-                layer.AddField(definition.string_1, definition.tgis_FieldType_0, definition.int_0, definition.int_1);
+                FieldCatalog.FieldDefinition definition = definitions[index];
+                layer.AddField(definition.ShortName, definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
             }
         }
         ProjectFile.SaveLayerSafely(layer);
@@ -855,13 +855,13 @@ internal static class VectorLayerExtensions
 
     public static void AddMissingFieldsSilently(this TGIS_LayerVector layer, FieldCatalog.FieldDefinition[] definitions)
     {
-        Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(layer);
+        Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
         for (int i = 0; i < definitions.Length; i++)
         {
-            if (!dictionary.ContainsKey(definitions[i].string_1))
+            if (!fieldIndexes.ContainsKey(definitions[i].ShortName))
             {
                 FieldCatalog.FieldDefinition definition = definitions[i];
-                layer.AddField(definition.string_1, definition.tgis_FieldType_0, definition.int_0, definition.int_1);
+                layer.AddField(definition.ShortName, definition.LayerFieldType, definition.FieldWidth, definition.FieldDecimals);
             }
         }
         // Clearing UserObject drops any cached field wrapper, so the next call to
@@ -921,22 +921,22 @@ internal static class VectorLayerExtensions
             return;
         }
         TGIS_Layer found = null;
-        int num;
-        for (num = 0; num < viewer.Items.Count; num++)
+        int index;
+        for (index = 0; index < viewer.Items.Count; index++)
         {
-            if (viewer.Items.get_Items(num) == layer)
+            if (viewer.Items.get_Items(index) == layer)
             {
-                found = (TGIS_Layer)viewer.Items.get_Items(num);
+                found = (TGIS_Layer)viewer.Items.get_Items(index);
                 break;
             }
         }
-        if (num == 0)
+        if (index == 0)
         {
             return;
         }
         // The layers below it each move up one slot, and the layer takes index 0. Nothing changes
         // if it is already first.
-        for (int i = num; i > 0; i--)
+        for (int i = index; i > 0; i--)
         {
             viewer.Items.set_Items(i, viewer.Items.get_Items(i - 1));
         }
@@ -980,10 +980,10 @@ internal static class VectorLayerExtensions
 
     internal static List<long> FindShapesWithProgress(this TGIS_LayerVector layer, TGIS_Shape shape, Action onStep = null)
     {
-        List<long> list = new List<long>();
+        List<long> ids = new List<long>();
         if (shape == null)
         {
-            return list;
+            return ids;
         }
         ProgressCounter progress = null;
         if (onStep == null)
@@ -997,12 +997,12 @@ internal static class VectorLayerExtensions
         TGIS_Shape found = layer.FindFirst(ShapeExtensions.GetDisplayExtent(shape), "", shape, "T********", true);
         while (found != null)
         {
-            list.Add(found.Uid);
+            ids.Add(found.Uid);
             found = layer.FindNext();
             onStep?.Invoke();
         }
         progress?.Finish();
-        return list;
+        return ids;
     }
 
     public static List<long> FindContainingShapes(this TGIS_LayerVector layer, TGIS_Shape shape)
@@ -1013,25 +1013,25 @@ internal static class VectorLayerExtensions
 
     public static List<long> FindRelatedShapes(this TGIS_LayerVector layer, TGIS_Shape shape, SearchScope scope, Action onStep)
     {
-        List<long> list = new List<long>();
-        list = layer.FindShapesWithProgress(shape, onStep);
+        List<long> ids = new List<long>();
+        ids = layer.FindShapesWithProgress(shape, onStep);
         // The default scope adds shapes that match the touch pattern to those that intersect,
         // skipping ids already found. Value1 then keeps only the candidates that lie inside the
         // search shape.
         if (scope == default(SearchScope))
         {
-            Dictionary<long, long> dictionary = new Dictionary<long, long>();
-            foreach (long item in list)
+            Dictionary<long, long> known = new Dictionary<long, long>();
+            foreach (long item in ids)
             {
-                dictionary.Add(item, item);
+                known.Add(item, item);
             }
             string relation = FormSelectByLocation.GetTouchRelationPattern(shape?.Layer, layer);
             List<long> touching = layer.GetShapeIdsNearShape(shape, relation);
-            foreach (long item2 in touching)
+            foreach (long touchingUid in touching)
             {
-                if (!dictionary.ContainsKey(item2))
+                if (!known.ContainsKey(touchingUid))
                 {
-                    list.Add(item2);
+                    ids.Add(touchingUid);
                 }
                 onStep?.Invoke();
             }
@@ -1039,47 +1039,47 @@ internal static class VectorLayerExtensions
         if (scope == SearchScope.Value1)
         {
             List<long> contained = new List<long>();
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < ids.Count; i++)
             {
-                TGIS_Shape candidate = layer.GetShape(list[i]);
+                TGIS_Shape candidate = layer.GetShape(ids[i]);
                 candidate = candidate.MakeEditable();
                 if (ShapeExtensions.ContainsShape(shape, candidate))
                 {
-                    contained.Add(list[i]);
+                    contained.Add(ids[i]);
                 }
             }
-            list = contained;
+            ids = contained;
         }
-        return list;
+        return ids;
     }
 
     internal static void CopyAltitudeZones(this TGIS_LayerPixel target, TGIS_LayerPixel source)
     {
-        List<string> list = new List<string>();
+        List<string> zones = new List<string>();
         if (source == null)
         {
             return;
         }
-        string text = null;
+        string zone = null;
         int lowestIndex = -1;
         double lowest = double.MaxValue;
         for (int i = 0; i < source.Params.Pixel.AltitudeMapZones.Count; i++)
         {
-            text = source.Params.Pixel.AltitudeMapZones.get_Strings(i);
-            list.Add(text);
-            int commaIndex = text.IndexOf(',');
+            zone = source.Params.Pixel.AltitudeMapZones.get_Strings(i);
+            zones.Add(zone);
+            int commaIndex = zone.IndexOf(',');
             if (commaIndex <= 0)
             {
                 continue;
             }
-            double.TryParse(text.Substring(0, commaIndex), NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
+            double.TryParse(zone.Substring(0, commaIndex), NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
             if (value < lowest)
             {
                 lowestIndex = i;
                 lowest = value;
             }
         }
-        if (list.Count <= 0 || target == null)
+        if (zones.Count <= 0 || target == null)
         {
             return;
         }
@@ -1094,10 +1094,10 @@ internal static class VectorLayerExtensions
         {
             AddAltitudeZone(target, target.MinHeight, lowest, Color.Black);
         }
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < zones.Count; i++)
         {
-            text = list[i];
-            target.Params.Pixel.AltitudeMapZones.Add(text);
+            zone = zones[i];
+            target.Params.Pixel.AltitudeMapZones.Add(zone);
         }
         target.Params.Pixel.GridShadow = source.Params.Pixel.GridShadow;
     }
@@ -1110,9 +1110,9 @@ internal static class VectorLayerExtensions
         }
         // The colour is written with the blue byte first, then green, then red, after a '$'. For
         // example, pure red (255, 0, 0) becomes "$0000FF". The entry then reads "min,max,colour".
-        string text = $"${color.B:X2}{color.G:X2}{color.R:X2}";
-        text = $"{minValue.ToString(CultureInfo.InvariantCulture)},{maxValue.ToString(CultureInfo.InvariantCulture)},{text}";
-        layer.Params.Pixel.AltitudeMapZones.Add(text);
+        string colorText = $"${color.B:X2}{color.G:X2}{color.R:X2}";
+        colorText = $"{minValue.ToString(CultureInfo.InvariantCulture)},{maxValue.ToString(CultureInfo.InvariantCulture)},{colorText}";
+        layer.Params.Pixel.AltitudeMapZones.Add(colorText);
     }
 
     internal static void DeleteAllShapes(this TGIS_LayerVector layer)
@@ -1126,47 +1126,47 @@ internal static class VectorLayerExtensions
 
     internal static Dictionary<string, int> GetFieldIndexMap(this TGIS_LayerVector layer)
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, int> fieldIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         if (layer != null && layer.Fields != null)
         {
             for (int i = 0; i < layer.Fields.Count; i++)
             {
                 TGIS_FieldInfo fieldInfo = layer.FieldInfo(i);
-                if (fieldInfo.Deleted || dictionary.ContainsKey(fieldInfo.Name))
+                if (fieldInfo.Deleted || fieldIndexes.ContainsKey(fieldInfo.Name))
                 {
                     continue;
                 }
-                dictionary.Add(fieldInfo.Name, i);
+                fieldIndexes.Add(fieldInfo.Name, i);
                 // A field that has been renamed but not yet saved can be found under both its old
                 // and its new name, and both map to the same index. Deleted fields are left out,
                 // and names are compared without regard to case.
-                if (fieldInfo.Name != fieldInfo.NewName && !dictionary.ContainsKey(fieldInfo.NewName))
+                if (fieldInfo.Name != fieldInfo.NewName && !fieldIndexes.ContainsKey(fieldInfo.NewName))
                 {
-                    dictionary.Add(fieldInfo.NewName, i);
+                    fieldIndexes.Add(fieldInfo.NewName, i);
                 }
             }
         }
-        return dictionary;
+        return fieldIndexes;
     }
 
     internal static List<FieldCatalog.FieldDefinition> GetMissingFieldDefinitions(this TGIS_LayerVector layer, FieldCatalog.FieldDefinition[] definitions)
     {
-        List<FieldCatalog.FieldDefinition> list = new List<FieldCatalog.FieldDefinition>();
-        Dictionary<string, int> dictionary = LayerUtils.GetFieldIndexMap(layer);
+        List<FieldCatalog.FieldDefinition> missing = new List<FieldCatalog.FieldDefinition>();
+        Dictionary<string, int> fieldIndexes = LayerUtils.GetFieldIndexMap(layer);
         if (definitions == null)
         {
-            return list;
+            return missing;
         }
         for (int i = 0; i < definitions.Length; i++)
         {
             FieldCatalog.FieldDefinition definition = definitions[i];
-            string text = definition.method_7();
-            if (!string.IsNullOrEmpty(text) && !dictionary.ContainsKey(text))
+            string fieldName = definition.GetLayerFieldName();
+            if (!string.IsNullOrEmpty(fieldName) && !fieldIndexes.ContainsKey(fieldName))
             {
-                list.Add(definition);
+                missing.Add(definition);
             }
         }
-        return list;
+        return missing;
     }
 
     internal static void BuildFieldLabelList(this TGIS_LayerVector layer, FieldCatalog.FieldDefinition[] definitions, ref List<ColumnInfo2> columns)
@@ -1179,7 +1179,7 @@ internal static class VectorLayerExtensions
         {
             columns = new List<ColumnInfo2>();
         }
-        Dictionary<string, ColumnInfo2> dictionary = GISTable.smethod_33(layer);
+        Dictionary<string, ColumnInfo2> columnInfos = GISTable.smethod_33(layer);
         int unitSystem = 0;
         TBaseProject project = AppContext.MainForm.GetActiveProject();
         if (project != null)
@@ -1189,29 +1189,29 @@ internal static class VectorLayerExtensions
         for (int i = 0; i < definitions.Length; i++)
         {
             FieldCatalog.FieldDefinition definition = definitions[i];
-            if (!dictionary.ContainsKey(definition.string_1))
+            if (!columnInfos.ContainsKey(definition.ShortName))
             {
                 continue;
             }
             // Each matched column is removed from the remaining set, so that AppendFieldLabels
             // adds only the columns without a definition. Units already holding '(' are used as
             // they are.
-            dictionary.Remove(definition.string_1);
-            string name = definition.string_1;
-            string text = definition.method_14(unitSystem);
-            if (!string.IsNullOrEmpty(text) && text.IndexOf('(') < 0)
+            columnInfos.Remove(definition.ShortName);
+            string name = definition.ShortName;
+            string unitSuffix = definition.GetUnitSuffixAt(unitSystem);
+            if (!string.IsNullOrEmpty(unitSuffix) && unitSuffix.IndexOf('(') < 0)
             {
-                text = " (" + text + ")";
+                unitSuffix = " (" + unitSuffix + ")";
             }
-            string caption = definition.string_0 + text;
-            ColumnInfo2 column = new ColumnInfo2(name, caption, definition.tgis_FieldType_0, 3);
-            if (definition.method_3())
+            string caption = definition.CaptionText + unitSuffix;
+            ColumnInfo2 column = new ColumnInfo2(name, caption, definition.LayerFieldType, 3);
+            if (definition.IsReadOnlyStyle())
             {
                 column.isRequired = true;
             }
             columns.Add(column);
         }
-        layer.AppendFieldLabels(columns, dictionary);
+        layer.AppendFieldLabels(columns, columnInfos);
     }
 
     internal static void AppendFieldLabels(this TGIS_LayerVector layer, List<ColumnInfo2> columns, Dictionary<string, ColumnInfo2> remaining)
@@ -1229,12 +1229,12 @@ internal static class VectorLayerExtensions
                 }
                 if (field.Units != null)
                 {
-                    string text = field.Units;
-                    value.SetRawFormat(text);
-                    if (!string.IsNullOrEmpty(text) && text.IndexOf('(') < 0)
+                    string units = field.Units;
+                    value.SetRawFormat(units);
+                    if (!string.IsNullOrEmpty(units) && units.IndexOf('(') < 0)
                     {
-                        text = " (" + text + ")";
-                        value.caption += text;
+                        units = " (" + units + ")";
+                        value.caption += units;
                     }
                 }
                 if (field.IsReadonly)
@@ -1284,7 +1284,7 @@ internal static class VectorLayerExtensions
 
     public static List<long> GetShapeIdsByExpression(this TGIS_LayerVector layer, string expression)
     {
-        List<long> list = new List<long>();
+        List<long> ids = new List<long>();
         try
         {
             if (layer != null)
@@ -1295,7 +1295,7 @@ internal static class VectorLayerExtensions
                     {
                         if (enumerator.Current is TGIS_Shape shape)
                         {
-                            list.Add(shape.Uid);
+                            ids.Add(shape.Uid);
                         }
                     }
                 }
@@ -1305,12 +1305,12 @@ internal static class VectorLayerExtensions
         {
             Console.Write(ex.Message);
         }
-        return list;
+        return ids;
     }
 
     public static List<long> GetShapeIdsInExtent(this TGIS_LayerVector layer, TGIS_Extent extent)
     {
-        List<long> list = new List<long>();
+        List<long> ids = new List<long>();
         try
         {
             if (layer != null)
@@ -1321,7 +1321,7 @@ internal static class VectorLayerExtensions
                     {
                         if (enumerator.Current is TGIS_Shape shape)
                         {
-                            list.Add(shape.Uid);
+                            ids.Add(shape.Uid);
                         }
                     }
                 }
@@ -1331,13 +1331,13 @@ internal static class VectorLayerExtensions
         {
             Console.Write(ex.Message);
         }
-        return list;
+        return ids;
     }
 
     public static List<long> GetShapeIdsFromParams(this TGIS_LayerVector layer, TGIS_Extent extent)
     {
-        List<long> list = new List<long>();
-        Dictionary<long, int> dictionary = new Dictionary<long, int>();
+        List<long> ids = new List<long>();
+        Dictionary<long, int> seen = new Dictionary<long, int>();
         for (int i = 0; i < layer.ParamsList.Count; i++)
         {
             TGIS_ParamsSectionVector section = layer.ParamsList.get_Items(i) as TGIS_ParamsSectionVector;
@@ -1348,21 +1348,21 @@ internal static class VectorLayerExtensions
             // Each visible section's query is run over the extent, and the ids are unioned through
             // the dictionary keys, so a shape matched by several sections appears once. Ordering
             // is not guaranteed.
-            list = layer.GetShapeIdsInExtentByQuery(extent, section.Query);
-            for (int j = 0; j < list.Count; j++)
+            ids = layer.GetShapeIdsInExtentByQuery(extent, section.Query);
+            for (int j = 0; j < ids.Count; j++)
             {
-                if (!dictionary.ContainsKey(list[j]))
+                if (!seen.ContainsKey(ids[j]))
                 {
-                    dictionary.Add(list[j], j);
+                    seen.Add(ids[j], j);
                 }
             }
         }
-        return dictionary.Keys.ToList();
+        return seen.Keys.ToList();
     }
 
     public static List<long> GetShapeIdsInExtentByQuery(this TGIS_LayerVector layer, TGIS_Extent extent, string query)
     {
-        List<long> list = new List<long>();
+        List<long> ids = new List<long>();
         try
         {
             if (layer != null)
@@ -1373,7 +1373,7 @@ internal static class VectorLayerExtensions
                     {
                         if (enumerator.Current is TGIS_Shape shape)
                         {
-                            list.Add(shape.Uid);
+                            ids.Add(shape.Uid);
                         }
                     }
                 }
@@ -1383,7 +1383,7 @@ internal static class VectorLayerExtensions
         {
             Console.Write(ex.Message);
         }
-        return list;
+        return ids;
     }
 
     public static List<long> GetShapeIdsNearShape(this TGIS_LayerVector layer, TGIS_Shape shape, string relation)
@@ -1397,7 +1397,7 @@ internal static class VectorLayerExtensions
 
     public static List<long> GetShapeIdsMatchingShape(this TGIS_LayerVector layer, TGIS_Extent extent, TGIS_Shape shape, string relation, string query = "")
     {
-        List<long> list = new List<long>();
+        List<long> ids = new List<long>();
         try
         {
             if (layer != null)
@@ -1408,7 +1408,7 @@ internal static class VectorLayerExtensions
                     {
                         if (enumerator.Current is TGIS_Shape found)
                         {
-                            list.Add(found.Uid);
+                            ids.Add(found.Uid);
                         }
                     }
                 }
@@ -1418,7 +1418,7 @@ internal static class VectorLayerExtensions
         {
             Console.Write(ex.Message);
         }
-        return list;
+        return ids;
     }
 
     public static bool TryGetPixelValue(this TGIS_LayerPixel layer, TGIS_Point point, out double value)
@@ -1561,26 +1561,26 @@ internal static class VectorLayerExtensions
     {
         List<TField> labelFields = layer.GetMatchingTFields("Name");
         Dictionary<string, long> usedNames = layer.BuildShapeNameIndex();
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
         // The zero padding is sized from the shape count so that generated names sort in order.
         // The prefix always ends in "_".
-        string nameFormat = AppHelpers.FormatZeroPadding(list.Count);
+        string nameFormat = AppHelpers.FormatZeroPadding(ids.Count);
         int nextIndex = 1;
         if (!prefix.EndsWith("_"))
         {
             prefix += "_";
         }
-        foreach (long item in list)
+        foreach (long item in ids)
         {
             TGIS_Shape shape = layer.GetShape(item).MakeEditable();
-            string text = shape.GetField("Name")?.ToString();
-            if (string.IsNullOrEmpty(text))
+            string shapeName = shape.GetField("Name")?.ToString();
+            if (string.IsNullOrEmpty(shapeName))
             {
-                text = AssignNextName(shape);
+                shapeName = AssignNextName(shape);
             }
-            else if (!usedNames.TryGetValue(text, out var uid) || uid != item)
+            else if (!usedNames.TryGetValue(shapeName, out var uid) || uid != item)
             {
-                text = AssignNextName(shape);
+                shapeName = AssignNextName(shape);
             }
         }
 
@@ -1717,11 +1717,11 @@ internal static class VectorLayerExtensions
             TGIS_LayerVector subLayer = compound.SubLayers.get_Items(i) as TGIS_LayerVector;
             if (subLayer != null && subLayer.Active)
             {
-                List<long> list = AppHelpers.GetSelectedShapeIds(subLayer);
-                if (list.Count > 0)
+                List<long> selectedIds = AppHelpers.GetSelectedShapeIds(subLayer);
+                if (selectedIds.Count > 0)
                 {
                     activeLayer = subLayer;
-                    return list;
+                    return selectedIds;
                 }
             }
         }
@@ -1910,29 +1910,29 @@ internal static class VectorLayerExtensions
 
     internal static Dictionary<string, int> BuildValueCounts(this TGIS_LayerVector layer, string fieldName)
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-        layer.FillValueCounts(dictionary, fieldName);
-        return dictionary;
+        Dictionary<string, int> valueCounts = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        layer.FillValueCounts(valueCounts, fieldName);
+        return valueCounts;
     }
 
     internal static Dictionary<string, int> BuildValueCountsFromIds(this TGIS_LayerVector layer, List<long> ids, string fieldName)
     {
-        Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, int> valueCounts = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < ids.Count; i++)
         {
             string value = AppHelpers.GetShapeFieldString(layer.GetShape(ids[i]).MakeEditable(), fieldName);
-            FormTransect.smethod_14(dictionary, value, i);
+            FormTransect.AddFirstIndex(valueCounts, value, i);
         }
-        return dictionary;
+        return valueCounts;
     }
 
     internal static void FillValueCounts(this TGIS_LayerVector layer, Dictionary<string, int> counts, string fieldName)
     {
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        for (int i = 0; i < list.Count; i++)
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < ids.Count; i++)
         {
-            string value = AppHelpers.GetShapeFieldString(layer.GetShape(list[i]).MakeEditable(), fieldName);
-            FormTransect.smethod_14(counts, value, i);
+            string value = AppHelpers.GetShapeFieldString(layer.GetShape(ids[i]).MakeEditable(), fieldName);
+            FormTransect.AddFirstIndex(counts, value, i);
         }
     }
 

@@ -236,7 +236,7 @@ internal class WatershedDelineator
 				List<long> outfallIds = AppHelpers.GetAllShapeIds(outfallLayer);
 				hasOutfalls = outfallIds != null && outfallIds.Count != 0;
 			}
-			string text = AppConstants.InvalidInputMessage;
+			string areaUnits = AppConstants.InvalidInputMessage;
 			if (formMain.IsSwmmEngine() && formMain.GetProject() != null)
 			{
 				if ((formMain.GetProject().Lists[4].Count > 0 && formMain.GetProject().Lists[8].Count > 0) & hasOutfalls)
@@ -245,7 +245,7 @@ internal class WatershedDelineator
 				}
 				if (formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
 				{
-					text = AppConstants.SaveFailedMessage;
+					areaUnits = AppConstants.SaveFailedMessage;
 				}
 			}
 			// Every intermediate raster and shapefile is written next to the DEM.
@@ -264,15 +264,15 @@ internal class WatershedDelineator
 				FormMessage.ShowTextWithIcon(Localizer2.GetLocalizedString("9111"), MessageBoxIcon.Hand);
 				return;
 			}
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8856")} ({formMain.gclass1_0.ProjectName})");
-			stringBuilder.AppendLine(FormMessage.DefaultCaption);
-            stringBuilder.AppendLine(Localizer2.GetLocalizedString("1207") + AppConstants.ColonSeparator() + startTime.ToString("MMM dd, yyyy H:mm tt"));
-			stringBuilder.AppendLine();
-			stringBuilder.AppendLine(Localizer2.GetLocalizedString("1708") + AppConstants.ColonSeparator() + demLayer.Name);
-			stringBuilder.AppendFormat("{2}: {0} x {1}\r\n", demGrid.Columns(), demGrid.Rows(), Localizer2.GetLocalizedString("1853"));
-			stringBuilder.AppendFormat("{2}:  {0} x {1}\r\n", cellSize, demGrid.CellHeight(), Localizer2.GetLocalizedString("6126"));
-			stringBuilder.AppendFormat("{2}: {0} {1}\r\n", drainageAreaThreshold, text, Localizer2.GetLocalizedString("8964"));
+			StringBuilder report = new StringBuilder();
+			report.AppendLine($"{Localizer2.GetLocalizedString("8856")} ({formMain.gclass1_0.ProjectName})");
+			report.AppendLine(FormMessage.DefaultCaption);
+            report.AppendLine(Localizer2.GetLocalizedString("1207") + AppConstants.ColonSeparator() + startTime.ToString("MMM dd, yyyy H:mm tt"));
+			report.AppendLine();
+			report.AppendLine(Localizer2.GetLocalizedString("1708") + AppConstants.ColonSeparator() + demLayer.Name);
+			report.AppendFormat("{2}: {0} x {1}\r\n", demGrid.Columns(), demGrid.Rows(), Localizer2.GetLocalizedString("1853"));
+			report.AppendFormat("{2}:  {0} x {1}\r\n", cellSize, demGrid.CellHeight(), Localizer2.GetLocalizedString("6126"));
+			report.AppendFormat("{2}: {0} {1}\r\n", drainageAreaThreshold, areaUnits, Localizer2.GetLocalizedString("8964"));
 			StreamMerger merger = null;
 			if (!string.IsNullOrEmpty(userChannelsLayerName))
 			{
@@ -282,13 +282,13 @@ internal class WatershedDelineator
 					burnLayer = channelLayer;
 					if (burnLayer.DefaultShapeType == TGIS_ShapeType.Arc)
 					{
-						stringBuilder.AppendLine(Localizer2.GetLocalizedString("8849") + ": " + userChannelsLayerName);
-						stringBuilder.AppendLine(Localizer2.GetLocalizedString("8855") + ": " + burnDistance);
-						stringBuilder.AppendLine();
+						report.AppendLine(Localizer2.GetLocalizedString("8849") + ": " + userChannelsLayerName);
+						report.AppendLine(Localizer2.GetLocalizedString("8855") + ": " + burnDistance);
+						report.AppendLine();
 						stepStart = DateTime.Now;
 						demGrid = InverseDistanceSampler.BuildSampleGrid(demGrid, burnLayer, burnDistance);
 						elapsed = DateTime.Now - stepStart;
-						stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8834")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+						report.AppendLine($"{Localizer2.GetLocalizedString("8834")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 						pixelLayer = GetOrCreatePixelLayer(demGrid, BurnInLayerName, outputFolder);
 						VectorLayerExtensions.CopyAltitudeZones(pixelLayer, demLayer);
 					}
@@ -300,7 +300,7 @@ internal class WatershedDelineator
 			}
 			if (burnLayer == null)
 			{
-				stringBuilder.AppendLine();
+				report.AppendLine();
 			}
 			FloatGrid sourceGrid = demGrid;
 			double areaFactor;
@@ -332,7 +332,7 @@ internal class WatershedDelineator
 			stepStart = DateTime.Now;
 			demGrid = new RasterStrip(sourceGrid).Process(merger, true);
 			elapsed = DateTime.Now - stepStart;
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8838")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+			report.AppendLine($"{Localizer2.GetLocalizedString("8838")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			pixelLayer = GetOrCreatePixelLayer(demGrid, FillPitsLayerName, outputFolder);
 			VectorLayerExtensions.CopyAltitudeZones(pixelLayer, demLayer);
 			FlowRouter router = new FlowRouter();
@@ -351,7 +351,7 @@ internal class WatershedDelineator
 			stepStart = DateTime.Now;
 			FloatGrid flowDirection = router.FillSinks(demGrid);
 			elapsed = DateTime.Now - stepStart;
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8835")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+			report.AppendLine($"{Localizer2.GetLocalizedString("8835")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			stepStart = DateTime.Now;
 			FlowAccumulator accumulator = new FlowAccumulator();
 			GridThresholder thresholder = new GridThresholder();
@@ -374,7 +374,7 @@ internal class WatershedDelineator
 			}
 			accumulation = accumulator.ComputeAccumulation(flowDirection, outfallLayerName, streams);
 			elapsed = DateTime.Now - stepStart;
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8833")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+			report.AppendLine($"{Localizer2.GetLocalizedString("8833")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			pixelLayer = GetOrCreatePixelLayer(accumulation, ContributingAreaLayerName, outputFolder);
 			ColorRamp2 ramp = CreateAreaRamp();
 			LayerWizard.FillAltitudeZones(pixelLayer.Params, ramp, 20, 0.0, 1000.0);
@@ -396,9 +396,9 @@ internal class WatershedDelineator
 			pixelLayer.Params.Pixel.GridShadow = false;
 			stepStart = DateTime.Now;
 			// This sets regionCount, which the watershed colour ramp below depends on.
-			BuildWatersheds(flowDirection, streams, accumulation, userCells, burnLayer, out watersheds, stringBuilder, 1);
+			BuildWatersheds(flowDirection, streams, accumulation, userCells, burnLayer, out watersheds, report, 1);
 			elapsed = DateTime.Now - stepStart;
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("1892")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+			report.AppendLine($"{Localizer2.GetLocalizedString("1892")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			demGrid.Release();
 			GC.Collect();
 			pixelLayer = GetOrCreatePixelLayer(watersheds, WatershedsLayerName, outputFolder);
@@ -418,15 +418,15 @@ internal class WatershedDelineator
 			}
 			LayerWizard.FillAltitudeZones(pixelLayer.Params, ramp, zoneCount, 0.0, maxValue);
 			stepStart = DateTime.Now;
-			CreateSubcatchments(watersheds, slope, outputFolder, true, stringBuilder);
+			CreateSubcatchments(watersheds, slope, outputFolder, true, report);
 			elapsed = DateTime.Now - stepStart;
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8842")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+			report.AppendLine($"{Localizer2.GetLocalizedString("8842")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			RemoveLoopLinks();
 			formMain.gclass34_0.method_24();
 			stepStart = DateTime.Now;
 			ComputeSubcatchmentDimensions(watersheds, flowDirection, accumulation);
 			elapsed = DateTime.Now - stepStart;
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8841")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+			report.AppendLine($"{Localizer2.GetLocalizedString("8841")} {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			// This must run after ComputeSubcatchmentDimensions and the other raster steps, which
 			// read the direction indices that this call overwrites.
 			EncodeFlowDirections(flowDirection);
@@ -440,7 +440,7 @@ internal class WatershedDelineator
 			{
 				// Tool conduits are connected to the existing network within 5 cells, and the
 				// divider junctions this leaves are then merged away.
-				new DemConduitConnector().ConnectDemConduits(5.0 * cellSize, stringBuilder);
+				new DemConduitConnector().ConnectDemConduits(5.0 * cellSize, report);
 				formMain.gclass34_0.method_24();
 				MergeDividerConduits(false);
 			}
@@ -450,27 +450,27 @@ internal class WatershedDelineator
 			TGIS_Point cellDimensions = new TGIS_Point(watersheds.CellWidth(), watersheds.CellHeight());
 			SmoothBoundaries((TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]), cellDimensions);
 			elapsed = DateTime.Now - stepStart;
-			stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("8853")}... {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
+			report.AppendLine($"{Localizer2.GetLocalizedString("8853")}... {Math.Round(elapsed.TotalMinutes, 3)} {minutes}");
 			if (removedNodes.Count > 0)
 			{
-				if (stringBuilder.Length > 0)
+				if (report.Length > 0)
 				{
-					stringBuilder.AppendLine();
+					report.AppendLine();
 				}
-				string text3 = Localizer2.GetLocalizedString("9072");
-				stringBuilder.AppendLine(string.Format(text3, removedNodes.Count));
+				string removedNodesFormat = Localizer2.GetLocalizedString("9072");
+				report.AppendLine(string.Format(removedNodesFormat, removedNodes.Count));
 				removedNodes.Clear();
 			}
 			if (mergedSubcatchments.Count > 0)
 			{
-				string text4 = Localizer2.GetLocalizedString("9073");
-				stringBuilder.AppendLine(string.Format(text4, mergedSubcatchments.Count));
+				string mergedFormat = Localizer2.GetLocalizedString("9073");
+				report.AppendLine(string.Format(mergedFormat, mergedSubcatchments.Count));
 				mergedSubcatchments.Clear();
 			}
 			if (unmergedSubcatchments.Count > 0)
 			{
-				string text5 = Localizer2.GetLocalizedString("9074");
-				stringBuilder.AppendLine(string.Format(text5, unmergedSubcatchments.Count));
+				string unmergedFormat = Localizer2.GetLocalizedString("9074");
+				report.AppendLine(string.Format(unmergedFormat, unmergedSubcatchments.Count));
 				unmergedSubcatchments.Clear();
 			}
 			RenumberSubcatchments();
@@ -483,25 +483,25 @@ internal class WatershedDelineator
 			{
 				restorePending = false;
 				RestoreViewState(ref state);
-				AppendSummary(stringBuilder, cellSize);
-				stringBuilder.AppendLine();
+				AppendSummary(report, cellSize);
+				report.AppendLine();
 				DateTime endTime = DateTime.Now;
 				TimeSpan totalTime = endTime - startTime;
-				stringBuilder.AppendLine(Localizer2.GetLocalizedString("1206") + ": " + endTime.ToString("MMM dd, yyyy H:mm tt"));
+				report.AppendLine(Localizer2.GetLocalizedString("1206") + ": " + endTime.ToString("MMM dd, yyyy H:mm tt"));
 				if (totalTime.TotalHours > 1.0)
 				{
-                    string text6 = Localizer2.GetLocalizedString("4296");
-					stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("4735")}: {Math.Round(totalTime.TotalHours, 2)} {text6}");
+                    string hoursLabel = Localizer2.GetLocalizedString("4296");
+					report.AppendLine($"{Localizer2.GetLocalizedString("4735")}: {Math.Round(totalTime.TotalHours, 2)} {hoursLabel}");
 				}
 				else
 				{
-					stringBuilder.AppendLine($"{Localizer2.GetLocalizedString("4735")}: {Math.Round(totalTime.TotalMinutes, 2)} {minutes}");
+					report.AppendLine($"{Localizer2.GetLocalizedString("4735")}: {Math.Round(totalTime.TotalMinutes, 2)} {minutes}");
 				}
-				if (stringBuilder.Length > 0)
+				if (report.Length > 0)
 				{
-					formMain.WriteLogMessage(stringBuilder.ToString(), string.Empty);
-					stringBuilder.Length = 0;
-					stringBuilder = null;
+					formMain.WriteLogMessage(report.ToString(), string.Empty);
+					report.Length = 0;
+					report = null;
 				}
 			}
 		}
@@ -524,11 +524,11 @@ internal class WatershedDelineator
 	/// </summary>
 	internal static void EncodeFlowDirections(FloatGrid grid)
 	{
-		int num = grid.Columns();
-		int num2 = grid.Rows();
-		for (int i = 0; i < num2; i++)
+		int columns = grid.Columns();
+		int rows = grid.Rows();
+		for (int i = 0; i < rows; i++)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < columns; j++)
 			{
 				if (grid.IsNoData(j, i))
 				{
@@ -569,20 +569,20 @@ internal class WatershedDelineator
 		{
 			return;
 		}
-		string text = folder + layerName + ".shp";
+		string shapefilePath = folder + layerName + ".shp";
 		// A channels layer held only in memory is saved to a shapefile and reloaded from it, so it
 		// persists next to the DEM.
-		if (channelLayer.Path != text)
+		if (channelLayer.Path != shapefilePath)
 		{
-			TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(layerName, text);
-			tGIS_LayerVector.Path = text;
-			tGIS_LayerVector.ImportLayer(channelLayer, TGIS_Utils.GisWholeWorld(), TGIS_ShapeType.Arc, string.Empty, false);
-			tGIS_LayerVector.Dispose();
+			TGIS_LayerVector savedLayer = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(layerName, shapefilePath);
+			savedLayer.Path = shapefilePath;
+			savedLayer.ImportLayer(channelLayer, TGIS_Utils.GisWholeWorld(), TGIS_ShapeType.Arc, string.Empty, false);
+			savedLayer.Dispose();
 			formMain.DeleteLayerByName(layerName);
-			TGIS_Layer tGIS_Layer = TGIS_Utils.GisCreateLayer(layerName, text);
-			tGIS_Layer.CS = demLayer.CS;
-			VectorLayerExtensions.ApplyProjectionFile(tGIS_Layer);
-			formMain.AddLayerWithRefresh(tGIS_Layer, false);
+			TGIS_Layer reloadedLayer = TGIS_Utils.GisCreateLayer(layerName, shapefilePath);
+			reloadedLayer.CS = demLayer.CS;
+			VectorLayerExtensions.ApplyProjectionFile(reloadedLayer);
+			formMain.AddLayerWithRefresh(reloadedLayer, false);
 			channelLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerName);
 			channelLayer.Params.Line.Color = ChannelColor();
 		}
@@ -591,22 +591,22 @@ internal class WatershedDelineator
 	private void NameChannelsByConduit()
 	{
 		TGIS_LayerVector channelLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ChannelsLayerName);
-		TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-		if (channelLayer == null || tGIS_LayerVector == null)
+		TGIS_LayerVector conduitLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
+		if (channelLayer == null || conduitLayer == null)
 		{
 			return;
 		}
-        List<TField> list = LayerFieldConfig.GetFieldsByAttribute(channelLayer, "Name");
-		List<long> list2 = AppHelpers.GetAllShapeIds(channelLayer);
-		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3415"), channelLayer.Name), list2.Count, false);
-		for (int i = 0; i < list2.Count; i++)
+        List<TField> nameFields = LayerFieldConfig.GetFieldsByAttribute(channelLayer, "Name");
+		List<long> channelIds = AppHelpers.GetAllShapeIds(channelLayer);
+		ProgressCounter progress = new ProgressCounter(string.Format(Localizer2.GetLocalizedString("3415"), channelLayer.Name), channelIds.Count, false);
+		for (int i = 0; i < channelIds.Count; i++)
 		{
-			TGIS_Shape shape = channelLayer.GetShape(list2[i]);
+			TGIS_Shape shape = channelLayer.GetShape(channelIds[i]);
 			shape = shape.MakeEditable();
-			string name = formMain.MapPanel.method_213(tGIS_LayerVector, shape);
+			string name = formMain.MapPanel.method_213(conduitLayer, shape);
 			if (!string.IsNullOrEmpty(name))
 			{
-				formMain.SetShapeAttribute(shape, "Name", name, false, list, false);
+				formMain.SetShapeAttribute(shape, "Name", name, false, nameFields, false);
 			}
 			progress.Increment(0);
 		}
@@ -616,89 +616,89 @@ internal class WatershedDelineator
     private void AppendSummary(StringBuilder log, double cellSize)
     {
         TGIS_LayerVector layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
-        string text = "TAG='WDT'";
+        string tagFilter = "TAG='WDT'";
         log.AppendLine();
-        List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(layer, text);
+        List<long> ids = VectorLayerExtensions.GetShapeIdsByExpression(layer, tagFilter);
         string msg = Localizer2.GetLocalizedString("1893").Trim();
-        log.AppendFormat(msg + "\r\n", list.Count, AppConstants.ToolbarLabels()[1]);
+        log.AppendFormat(msg + "\r\n", ids.Count, AppConstants.ToolbarLabels()[1]);
         layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-        list = VectorLayerExtensions.GetShapeIdsByExpression(layer, text);
-        bool flag = false;
-        double num = 0.0;
-        double num2 = 0.0;
-        for (int i = 0; i < list.Count; i++)
+        ids = VectorLayerExtensions.GetShapeIdsByExpression(layer, tagFilter);
+        bool hasUnits = false;
+        double totalSize = 0.0;
+        double totalPoints = 0.0;
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = layer.GetShape(list[i]);
+            TGIS_Shape shape = layer.GetShape(ids[i]);
             shape = shape.MakeEditable();
-            num += AppHelpers.GetShapeLength(shape, out flag);
-            num2 += (double)shape.GetNumPoints();
+            totalSize += AppHelpers.GetShapeLength(shape, out hasUnits);
+            totalPoints += (double)shape.GetNumPoints();
         }
-        string text2;
-        if (flag)
+        string averageSize;
+        if (hasUnits)
         {
             if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
             {
-                text2 = $"{Math.Round(num * 3.28084 / list.Count, 2)} {Localizer2.GetLocalizedString("757")}";
+                averageSize = $"{Math.Round(totalSize * 3.28084 / ids.Count, 2)} {Localizer2.GetLocalizedString("757")}";
             }
             else
             {
-                text2 = $"{Math.Round(num / list.Count, 2)} {Localizer2.GetLocalizedString("758")}";
+                averageSize = $"{Math.Round(totalSize / ids.Count, 2)} {Localizer2.GetLocalizedString("758")}";
             }
         }
         else
         {
-            text2 = $"{Math.Round(num / list.Count, 2)}";
+            averageSize = $"{Math.Round(totalSize / ids.Count, 2)}";
         }
-        string text3 = Localizer2.GetLocalizedString("7661");
-        string text4 = Localizer2.GetLocalizedString("7171");
-        string text5 = Localizer2.GetLocalizedString("7669");
-        string text6 = Localizer2.GetLocalizedString("7677");
+        string pointsLabel = Localizer2.GetLocalizedString("7661");
+        string toleranceLabel = Localizer2.GetLocalizedString("7171");
+        string lengthLabel = Localizer2.GetLocalizedString("7669");
+        string areaLabel = Localizer2.GetLocalizedString("7677");
         if (!Localizer2.IsCjkLanguage())
         {
-            text3 = text3.ToLower();
-            text4 = text4.ToLower();
-            text5 = text5.ToLower();
-            text6 = text6.ToLower();
+            pointsLabel = pointsLabel.ToLower();
+            toleranceLabel = toleranceLabel.ToLower();
+            lengthLabel = lengthLabel.ToLower();
+            areaLabel = areaLabel.ToLower();
         }
-        log.AppendFormat("{0} ({1}: {2}, {3}: {4}, {5}: {6}).\r\n", string.Format(msg, list.Count, AppConstants.ToolbarLabels()[5]), text3, Math.Round(num2 / (double)list.Count, 2), text5, text2, text4, Math.Round(GetSmoothingTolerance(layer, cellSize, true), 3));
+        log.AppendFormat("{0} ({1}: {2}, {3}: {4}, {5}: {6}).\r\n", string.Format(msg, ids.Count, AppConstants.ToolbarLabels()[5]), pointsLabel, Math.Round(totalPoints / (double)ids.Count, 2), lengthLabel, averageSize, toleranceLabel, Math.Round(GetSmoothingTolerance(layer, cellSize, true), 3));
         layer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-        list = VectorLayerExtensions.GetShapeIdsByExpression(layer, text);
-        flag = false;
-        num = 0.0;
-        num2 = 0.0;
-        formMain.SetProgressBar(Localizer2.GetLocalizedString("8836"), list.Count);
-        int num3 = 0;
-        int num4 = list.Count / 100;
-        for (int j = 0; j < list.Count; j++)
+        ids = VectorLayerExtensions.GetShapeIdsByExpression(layer, tagFilter);
+        hasUnits = false;
+        totalSize = 0.0;
+        totalPoints = 0.0;
+        formMain.SetProgressBar(Localizer2.GetLocalizedString("8836"), ids.Count);
+        int stepCounter = 0;
+        int stepInterval = ids.Count / 100;
+        for (int j = 0; j < ids.Count; j++)
         {
-            TGIS_Shape shape2 = layer.GetShape(list[j]);
-            shape2 = shape2.MakeEditable();
-            num += AppHelpers.GetShapeArea(shape2, out flag);
-            num2 += (double)shape2.GetNumPoints();
-            num3++;
-            if (num3 > num4)
+            TGIS_Shape subcatchment = layer.GetShape(ids[j]);
+            subcatchment = subcatchment.MakeEditable();
+            totalSize += AppHelpers.GetShapeArea(subcatchment, out hasUnits);
+            totalPoints += (double)subcatchment.GetNumPoints();
+            stepCounter++;
+            if (stepCounter > stepInterval)
             {
-                num3 = 0;
+                stepCounter = 0;
                 formMain.Step(j);
             }
         }
         formMain.CloseBar();
-        if (flag)
+        if (hasUnits)
         {
             if (formMain.GetProject() != null && formMain.GetProject().UnitSystem == FieldCatalog.TUnitSystem.usUS)
             {
-                text2 = $"{Math.Round(num * 2.47105 / (double)list.Count / 10000.0, 2)} {Localizer2.GetLocalizedString("7995")}";
+                averageSize = $"{Math.Round(totalSize * 2.47105 / (double)ids.Count / 10000.0, 2)} {Localizer2.GetLocalizedString("7995")}";
             }
             else
             {
-                text2 = $"{Math.Round(num / (double)list.Count / 10000.0, 2)} {Localizer2.GetLocalizedString("7996")}";
+                averageSize = $"{Math.Round(totalSize / (double)ids.Count / 10000.0, 2)} {Localizer2.GetLocalizedString("7996")}";
             }
         }
         else
         {
-            text2 = $"{Math.Round(num / (double)list.Count, 2)}";
+            averageSize = $"{Math.Round(totalSize / (double)ids.Count, 2)}";
         }
-        log.AppendFormat("{0} ({1}: {2}, {3}: {4}, {5}: {6}).\r\n", string.Format(msg, list.Count, AppConstants.ToolbarLabels()[0]), text3, Math.Round(num2 / (double)list.Count, 2), text6, text2, text4, Math.Round(GetSmoothingTolerance(layer, cellSize, false), 3));
+        log.AppendFormat("{0} ({1}: {2}, {3}: {4}, {5}: {6}).\r\n", string.Format(msg, ids.Count, AppConstants.ToolbarLabels()[0]), pointsLabel, Math.Round(totalPoints / (double)ids.Count, 2), areaLabel, averageSize, toleranceLabel, Math.Round(GetSmoothingTolerance(layer, cellSize, false), 3));
     }
 
 	private void BurnUserPoints(FloatGrid streams, FloatGrid accumulation, FloatGrid flowDirection, List<Point> userCells)
@@ -710,14 +710,14 @@ internal class WatershedDelineator
 				return;
 			}
 			TGIS_LayerVector pointLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(userPointsLayerName);
-			List<long> list = AppHelpers.GetAllShapeIds(pointLayer);
-			if (list.Count == 0)
+			List<long> pointIds = AppHelpers.GetAllShapeIds(pointLayer);
+			if (pointIds.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < pointIds.Count; i++)
 			{
-				TGIS_Shape shape = pointLayer.GetShape(list[i]);
+				TGIS_Shape shape = pointLayer.GetShape(pointIds[i]);
 				shape = shape.MakeEditable();
 				TGIS_Point location;
 				if (shape.ShapeType == TGIS_ShapeType.Polygon)
@@ -753,8 +753,8 @@ internal class WatershedDelineator
 
 	private static void TraceDownstream(Point start, FloatGrid streams, FloatGrid accumulation, FloatGrid flowDirection)
 	{
-		bool flag = false;
-		double num = 0.0;
+		bool found = false;
+		double bestAccumulation = 0.0;
 		Point next = start;
 		for (int i = 1; i < RasterStrip.DeltaX.Length; i++)
 		{
@@ -762,35 +762,35 @@ internal class WatershedDelineator
 			int y = start.Y + RasterStrip.DeltaY[i];
 			if (flowDirection.IsFlowingInto(start.X, start.Y, x, y))
 			{
-				double num2 = accumulation.GetValue(x, y);
-				if (num2 > num && !(streams.GetValue(x, y) > 0f))
+				double neighbourValue = accumulation.GetValue(x, y);
+				if (neighbourValue > bestAccumulation && !(streams.GetValue(x, y) > 0f))
 				{
 					next.X = x;
 					next.Y = y;
-					num = num2;
-					flag = true;
+					bestAccumulation = neighbourValue;
+					found = true;
 				}
 			}
 		}
-		while (flag)
+		while (found)
 		{
 			start = next;
 			streams.SetValue(start.X, start.Y, 1f);
-			flag = false;
-			num = 0.0;
+			found = false;
+			bestAccumulation = 0.0;
 			for (int i = 1; i < RasterStrip.DeltaX.Length; i++)
 			{
 				int x2 = start.X + RasterStrip.DeltaX[i];
 				int y2 = start.Y + RasterStrip.DeltaY[i];
 				if (flowDirection.IsFlowingInto(start.X, start.Y, x2, y2))
 				{
-					double num2 = accumulation.GetValue(x2, y2);
-					if (num2 > num && !(streams.GetValue(x2, y2) > 0f))
+					double cellAccumulation = accumulation.GetValue(x2, y2);
+					if (cellAccumulation > bestAccumulation && !(streams.GetValue(x2, y2) > 0f))
 					{
 						next.X = x2;
 						next.Y = y2;
-						num = num2;
-						flag = true;
+						bestAccumulation = cellAccumulation;
+						found = true;
 					}
 				}
 			}
@@ -799,17 +799,17 @@ internal class WatershedDelineator
 
 	private void RenumberSubcatchments()
 	{
-		Dictionary<string, PCSWMM.TObject> dictionary = formMain.GetProject().Lists[3];
+		Dictionary<string, PCSWMM.TObject> oldSubcatchments = formMain.GetProject().Lists[3];
 		TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-		List<long> list = AppHelpers.GetAllShapeIds(subcatchmentLayer);
+		List<long> ids = AppHelpers.GetAllShapeIds(subcatchmentLayer);
 		formMain.struct37_0[0].method_6(false);
 		formMain.GetProject().Lists[3] = new Dictionary<string, PCSWMM.TObject>(StringComparer.OrdinalIgnoreCase);
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < ids.Count; i++)
 		{
-			TGIS_Shape shape = subcatchmentLayer.GetShape(list[i]);
+			TGIS_Shape shape = subcatchmentLayer.GetShape(ids[i]);
 			shape = shape.MakeEditable();
 			string name = ShapeExtensions.GetName(shape);
-			dictionary.TryGetValue(name, out PCSWMM.TObject item);
+			oldSubcatchments.TryGetValue(name, out PCSWMM.TObject item);
 			if (i == 0)
 			{
 				name = formMain.GetProject().GenerateSubcatchId(true);
@@ -835,32 +835,32 @@ internal class WatershedDelineator
     private void RenumberConduits()
     {
         TGIS_LayerVector conduitLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-        StringBuilder stringBuilder = new StringBuilder();
-        Dictionary<string, PCSWMM.TObject> dictionary = new Dictionary<string, PCSWMM.TObject>(StringComparer.OrdinalIgnoreCase);
-        List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(conduitLayer, $"TAG='{ToolTag}'");
-        if (list.Count == 0)
+        StringBuilder log = new StringBuilder();
+        Dictionary<string, PCSWMM.TObject> oldConduits = new Dictionary<string, PCSWMM.TObject>(StringComparer.OrdinalIgnoreCase);
+        List<long> ids = VectorLayerExtensions.GetShapeIdsByExpression(conduitLayer, $"TAG='{ToolTag}'");
+        if (ids.Count == 0)
         {
             return;
         }
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = conduitLayer.GetShape(list[i]);
+            TGIS_Shape shape = conduitLayer.GetShape(ids[i]);
             shape = shape?.MakeEditable();
-            string text = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
-            formMain.GetProject().Lists[8].TryGetValue(text, out PCSWMM.TObject item);
-            if (item != null)
+            string oldName = ((shape != null) ? ShapeExtensions.GetName(shape) : null);
+            formMain.GetProject().Lists[8].TryGetValue(oldName, out PCSWMM.TObject oldConduit);
+            if (oldConduit != null)
             {
-                dictionary.Add(text, item);
+                oldConduits.Add(oldName, oldConduit);
             }
-            formMain.GetProject().Lists[8].Remove(text);
-            formMain.struct37_0[5].method_9(text);
+            formMain.GetProject().Lists[8].Remove(oldName);
+            formMain.struct37_0[5].method_9(oldName);
         }
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape2 = conduitLayer.GetShape(list[i]);
-            shape2 = shape2?.MakeEditable();
-            string name = ((shape2 != null) ? ShapeExtensions.GetName(shape2) : null);
-            dictionary.TryGetValue(name, out PCSWMM.TObject item2);
+            TGIS_Shape conduitShape = conduitLayer.GetShape(ids[i]);
+            conduitShape = conduitShape?.MakeEditable();
+            string name = ((conduitShape != null) ? ShapeExtensions.GetName(conduitShape) : null);
+            oldConduits.TryGetValue(name, out PCSWMM.TObject conduit);
             if (i == 0)
             {
                 name = formMain.GetProject().method_14(8, true);
@@ -869,18 +869,18 @@ internal class WatershedDelineator
             {
                 name = formMain.GetProject().method_14(8, false);
             }
-            shape2.SetField("Name", name);
-            if (item2 != null)
+            conduitShape.SetField("Name", name);
+            if (conduit != null)
             {
-                item2.ID = name;
-                formMain.GetProject().Lists[8].Add(name, item2);
+                conduit.ID = name;
+                formMain.GetProject().Lists[8].Add(name, conduit);
             }
             else
             {
-                formMain.gclass27_0.method_6(shape2, 8, false, stringBuilder, null);
+                formMain.gclass27_0.method_6(conduitShape, 8, false, log, null);
             }
         }
-        stringBuilder.Length = 0;
+        log.Length = 0;
         formMain.struct37_0[5].method_5(conduitLayer);
     }
 
@@ -899,23 +899,23 @@ internal class WatershedDelineator
 	{
 		ColorRamp2 ramp = CreateFlowRamp();
 		layer.Params.Pixel.GridShadow = false;
-		Color[] array = ramp.SampleColors(10);
+		Color[] colors = ramp.SampleColors(10);
 		layer.Params.Pixel.AltitudeMapZones.Clear();
-		string value = FormatZone(0.0, 1.5, array[2]);
+		string value = FormatZone(0.0, 1.5, colors[2]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
-		value = FormatZone(1.5, 2.5, array[9]);
+		value = FormatZone(1.5, 2.5, colors[9]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
-		value = FormatZone(2.5, 6.0, array[8]);
+		value = FormatZone(2.5, 6.0, colors[8]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
-		value = FormatZone(6.0, 10.0, array[7]);
+		value = FormatZone(6.0, 10.0, colors[7]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
-		value = FormatZone(10.0, 18.0, array[6]);
+		value = FormatZone(10.0, 18.0, colors[6]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
-		value = FormatZone(18.0, 38.0, array[5]);
+		value = FormatZone(18.0, 38.0, colors[5]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
-		value = FormatZone(38.0, 68.0, array[4]);
+		value = FormatZone(38.0, 68.0, colors[4]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
-		value = FormatZone(68.0, 129.0, array[3]);
+		value = FormatZone(68.0, 129.0, colors[3]);
 		layer.Params.Pixel.AltitudeMapZones.Add(value);
 	}
 
@@ -923,8 +923,8 @@ internal class WatershedDelineator
 	{
 		// The colour is written as $BBGGRR hex, with blue first, which is the order this zone
 		// string expects.
-		string text = $"${color.B:X2}{color.G:X2}{color.R:X2}";
-		return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", minimum, maximum, text);
+		string colorText = $"${color.B:X2}{color.G:X2}{color.R:X2}";
+		return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", minimum, maximum, colorText);
 	}
 
 	private static ColorRamp2 CreateFlowRamp()
@@ -1032,9 +1032,9 @@ internal class WatershedDelineator
             float direction = flowDirection.GetValue(x, y);
             if (!(direction < 0f))
             {
-                int num6 = (int)direction;
-                int downX = point.X + RasterStrip.DeltaX[num6];
-                int downY = point.Y + RasterStrip.DeltaY[num6];
+                int directionIndex = (int)direction;
+                int downX = point.X + RasterStrip.DeltaX[directionIndex];
+                int downY = point.Y + RasterStrip.DeltaY[directionIndex];
                 // A headwater cell (no labelled inflow) and a confluence (two or more inflows)
                 // each start a new segment label. A cell with a single inflow continues its
                 // upstream neighbour's label.
@@ -1078,40 +1078,40 @@ internal class WatershedDelineator
 
     private void FilterStreams(FloatGrid segments, FloatGrid streams, FloatGrid accumulation, double minimumCells, double minimumAccumulation)
     {
-        int num = segments.Columns();
-        int num2 = segments.Rows();
+        int columns = segments.Columns();
+        int rows = segments.Rows();
         // The array is sized by regionCount, so it must be called right after LabelStreamSegments
         // has set that count.
-        PointCollector[] array = new PointCollector[regionCount + 1];
-        for (int i = 0; i < num2; i++)
+        PointCollector[] segmentCells = new PointCollector[regionCount + 1];
+        for (int i = 0; i < rows; i++)
         {
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < columns; j++)
             {
                 if (!segments.IsNoData(j, i))
                 {
-                    int num3 = (int)segments.GetValue(j, i);
-                    if (num3 >= 0 && num3 < array.Length)
+                    int segmentId = (int)segments.GetValue(j, i);
+                    if (segmentId >= 0 && segmentId < segmentCells.Length)
                     {
-                        if (array[num3] == null)
+                        if (segmentCells[segmentId] == null)
                         {
-                            array[num3] = new PointCollector();
+                            segmentCells[segmentId] = new PointCollector();
                         }
-                        array[num3].AddPoint(new Point(j, i));
+                        segmentCells[segmentId].AddPoint(new Point(j, i));
                     }
                 }
             }
         }
-        for (int k = 0; k < array.Length; k++)
+        for (int k = 0; k < segmentCells.Length; k++)
         {
             // Segments shorter than minimumCells are left untouched. Only longer ones are trimmed,
             // by clearing their cells whose accumulation is below minimumAccumulation.
-            if (array[k] == null || (double)array[k].points.Count < minimumCells)
+            if (segmentCells[k] == null || (double)segmentCells[k].points.Count < minimumCells)
             {
                 continue;
             }
-            for (int l = 0; l < array[k].points.Count; l++)
+            for (int l = 0; l < segmentCells[k].points.Count; l++)
             {
-                Point point = array[k].points[l];
+                Point point = segmentCells[k].points[l];
                 if (accumulation.GetValue(point.X, point.Y) >= minimumAccumulation)
                 {
                     streams.SetValue(point.X, point.Y, 1f);
@@ -1130,19 +1130,19 @@ internal class WatershedDelineator
 	/// </summary>
 	private List<Point> GetUserPointCells(FloatGrid grid, string layerName)
 	{
-		List<Point> list = new List<Point>();
+		List<Point> cells = new List<Point>();
 		if (!string.IsNullOrEmpty(layerName))
 		{
 			TGIS_LayerVector pointLayer = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(layerName);
-			List<long> list2 = AppHelpers.GetAllShapeIds(pointLayer);
-			for (int i = 0; i < list2.Count; i++)
+			List<long> pointIds = AppHelpers.GetAllShapeIds(pointLayer);
+			for (int i = 0; i < pointIds.Count; i++)
 			{
-				TGIS_Point point = pointLayer.GetShape(list2[i]).GetPoint(0, 0);
-				Point item = grid.CoordinateToPixel(point.X, point.Y);
-				list.Add(item);
+				TGIS_Point point = pointLayer.GetShape(pointIds[i]).GetPoint(0, 0);
+				Point cell = grid.CoordinateToPixel(point.X, point.Y);
+				cells.Add(cell);
 			}
 		}
-		return list;
+		return cells;
 	}
 
 	private void MergeShortConduits(double cellSize, double thresholdArea)
@@ -1167,17 +1167,17 @@ internal class WatershedDelineator
 		{
 			maxLength = cellSize * 3.0;
 		}
-		List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(conduitLayer, $"TAG='{ToolTag}' AND [{"Length"}]<{maxLength.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
-		if (list.Count == 0)
+		List<long> shortConduitIds = VectorLayerExtensions.GetShapeIdsByExpression(conduitLayer, $"TAG='{ToolTag}' AND [{"Length"}]<{maxLength.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+		if (shortConduitIds.Count == 0)
 		{
 			return;
 		}
 		mainForm.gclass34_0.method_24();
-		Dictionary<string, int> dictionary = FormShapeUnion.BuildFieldIndexMap();
+		Dictionary<string, int> fieldIndexes = FormShapeUnion.BuildFieldIndexMap();
 		List<long> shapeIds = new List<long>();
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < shortConduitIds.Count; i++)
 		{
-			TGIS_Shape shape = ((TGIS_LayerVector)conduitLayer).GetShape(list[i]);
+			TGIS_Shape shape = ((TGIS_LayerVector)conduitLayer).GetShape(shortConduitIds[i]);
 			shape = shape.MakeEditable();
 			if (shape.IsDeleted)
 			{
@@ -1197,7 +1197,7 @@ internal class WatershedDelineator
 				try
 				{
 					conduitLayer.SuspendFieldEvents();
-					shape = FormShapeUnion.UnionLinkShapes(conduitLayer, shapeIds, null, numericFieldNames, dictionary, fieldMap, out TGIS_Shape _);
+					shape = FormShapeUnion.UnionLinkShapes(conduitLayer, shapeIds, null, numericFieldNames, fieldIndexes, fieldMap, out TGIS_Shape _);
 				}
 				finally
 				{
@@ -1240,26 +1240,26 @@ internal class WatershedDelineator
 			{
 				continue;
 			}
-			int num;
-			for (num = 0; num < inletNode.Links.Count; num++)
+			int linkIndex;
+			for (linkIndex = 0; linkIndex < inletNode.Links.Count; linkIndex++)
 			{
-				TLink other = inletNode.Links[num];
+				TLink other = inletNode.Links[linkIndex];
 				// A parallel link between the same two nodes blocks the collapse, because moving
 				// the inlet's links would create a duplicate.
-				if (inletNode.Links[num] != link && !(other.ID == link.ID) && other.Node1 == link.Node1 && other.Node2 == link.Node2)
+				if (inletNode.Links[linkIndex] != link && !(other.ID == link.ID) && other.Node1 == link.Node1 && other.Node2 == link.Node2)
 				{
 					break;
 				}
 			}
-			if (num < inletNode.Links.Count || AppHelpers.GetShapeFieldString(inletShape, "TAG") != ToolTag || inletNode == null || outletNode == null || outletNode == inletNode)
+			if (linkIndex < inletNode.Links.Count || AppHelpers.GetShapeFieldString(inletShape, "TAG") != ToolTag || inletNode == null || outletNode == null || outletNode == inletNode)
 			{
 				continue;
 			}
-			for (num = 0; num < inletNode.OutletSubcatchments.Count; num++)
+			for (linkIndex = 0; linkIndex < inletNode.OutletSubcatchments.Count; linkIndex++)
 			{
-				outletNode.AddOutletSubcatchment(inletNode.OutletSubcatchments[num]);
-				inletNode.OutletSubcatchments[num].Data[6] = outletNode.ID;
-				mainForm.gclass27_0.method_55(inletNode.OutletSubcatchments[num].ID).SetField("Outlet", outletNode.ID);
+				outletNode.AddOutletSubcatchment(inletNode.OutletSubcatchments[linkIndex]);
+				inletNode.OutletSubcatchments[linkIndex].Data[6] = outletNode.ID;
+				mainForm.gclass27_0.method_55(inletNode.OutletSubcatchments[linkIndex].ID).SetField("Outlet", outletNode.ID);
 			}
 			junctionLayer.Delete(inletShape.Uid);
 			mainForm.struct37_0[1].method_9(inletNode.ID);
@@ -1269,11 +1269,11 @@ internal class WatershedDelineator
 			mainForm.GetProject().method_60(8, name);
 			// The inlet's other links are re-pointed to the outlet node. A re-pointed link that
 			// now duplicates an existing tool link has that duplicate removed.
-			for (num = 0; num < inletNode.Links.Count; num++)
+			for (linkIndex = 0; linkIndex < inletNode.Links.Count; linkIndex++)
 			{
-				if (inletNode.Links[num] != link)
+				if (inletNode.Links[linkIndex] != link)
 				{
-					TLink other = inletNode.Links[num];
+					TLink other = inletNode.Links[linkIndex];
 					if (other.Node1 == inletNode.ID)
 					{
 						other.Node1 = outletNode.ID;
@@ -1411,7 +1411,7 @@ internal class WatershedDelineator
     private void ComputeSubcatchmentDimensions(FloatGrid watersheds, FloatGrid flowDirection, FloatGrid accumulation)
     {
         TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder log = new StringBuilder();
         TGIS_LayerPixel slopeSource = demLayer;
         TField field = TField.smethod_0(subcatchmentLayer, "Length");
         int lengthDigits;
@@ -1434,18 +1434,18 @@ internal class WatershedDelineator
             widthDigits = 3;
         }
         List<TField> cachedFields = LayerFieldConfig.GetCachedFields(subcatchmentLayer);
-        List<long> list = AppHelpers.GetAllShapeIds(subcatchmentLayer);
-        int step = list.Count;
+        List<long> ids = AppHelpers.GetAllShapeIds(subcatchmentLayer);
+        int step = ids.Count;
         int counter = 0;
         bool hasMultipart = false;
         formMain.SetProgressBar(Localizer2.GetLocalizedString("8841"), step);
         step /= 100;
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < ids.Count; i++)
         {
-            long uid = list[i];
+            long uid = ids[i];
             TGIS_Shape shape = subcatchmentLayer.GetShape(uid);
             shape = shape.MakeEditable();
-            ComputeShapeDimensions(shape, lengthDigits, widthDigits, watersheds, flowDirection, accumulation, stringBuilder, slopeSource);
+            ComputeShapeDimensions(shape, lengthDigits, widthDigits, watersheds, flowDirection, accumulation, log, slopeSource);
             ShapeExtensions.ApplyExpressionFields(shape, cachedFields);
             if (shape.GetNumParts() > 1)
             {
@@ -1463,9 +1463,9 @@ internal class WatershedDelineator
         {
             RemoveSmallParts(subcatchmentLayer, false, watersheds.CellWidth() * watersheds.CellHeight() * 2.0, watersheds.CellWidth() / 2.0);
         }
-        if (stringBuilder.Length > 0)
+        if (log.Length > 0)
         {
-            stringBuilder.Length = 0;
+            log.Length = 0;
         }
     }
 
@@ -1691,38 +1691,38 @@ internal class WatershedDelineator
 
     private TGIS_LayerVector CreateChannelsLayer()
     {
-        string text = ChannelsLayerName;
+        string layerName = ChannelsLayerName;
         formMain.tgis_ViewerWnd_0.Add(new TGIS_LayerVector
         {
-            Name = text,
+            Name = layerName,
             CS = demLayer.CS
         });
-        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(text);       
-        tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Arc;
-        tGIS_LayerVector.Params.Line.Color = ChannelColor();
-        tGIS_LayerVector.AddField("Name", TGIS_FieldType.String, 12, 0);
-        tGIS_LayerVector.AddField("TAG", TGIS_FieldType.String, 8, 0);
-        tGIS_LayerVector.AddField("L", TGIS_FieldType.Float, 20, 5);
-        tGIS_LayerVector.AddField("A", TGIS_FieldType.Float, 20, 5);
-        tGIS_LayerVector.AddField("Am", TGIS_FieldType.Float, 20, 5);
-        tGIS_LayerVector.AddField("Y", TGIS_FieldType.Float, 20, 5);
-        tGIS_LayerVector.AddField("Width", TGIS_FieldType.Float, 20, 5);
-        tGIS_LayerVector.AddField("Length", TGIS_FieldType.Float, 20, 5);
-        tGIS_LayerVector.AddField("Slope", TGIS_FieldType.Float, 20, 5);
-        return tGIS_LayerVector;
+        TGIS_LayerVector channelLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(layerName);       
+        channelLayer.DefaultShapeType = TGIS_ShapeType.Arc;
+        channelLayer.Params.Line.Color = ChannelColor();
+        channelLayer.AddField("Name", TGIS_FieldType.String, 12, 0);
+        channelLayer.AddField("TAG", TGIS_FieldType.String, 8, 0);
+        channelLayer.AddField("L", TGIS_FieldType.Float, 20, 5);
+        channelLayer.AddField("A", TGIS_FieldType.Float, 20, 5);
+        channelLayer.AddField("Am", TGIS_FieldType.Float, 20, 5);
+        channelLayer.AddField("Y", TGIS_FieldType.Float, 20, 5);
+        channelLayer.AddField("Width", TGIS_FieldType.Float, 20, 5);
+        channelLayer.AddField("Length", TGIS_FieldType.Float, 20, 5);
+        channelLayer.AddField("Slope", TGIS_FieldType.Float, 20, 5);
+        return channelLayer;
     }
 
     private void ClearChannels()
     {
-        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ChannelsLayerName);
-        if (tGIS_LayerVector == null)
+        TGIS_LayerVector channelLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(ChannelsLayerName);
+        if (channelLayer == null)
         {
             return;
         }
-        List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-        for (int i = 0; i < list.Count; i++)
+        List<long> ids = AppHelpers.GetAllShapeIds(channelLayer);
+        for (int i = 0; i < ids.Count; i++)
         {
-            tGIS_LayerVector.Delete(list[i]);
+            channelLayer.Delete(ids[i]);
         }
     }
 
@@ -1733,8 +1733,8 @@ internal class WatershedDelineator
     private TGIS_Shape BuildOutletChannel(TGIS_Shape shape, FloatGrid watersheds, FloatGrid accumulation)
     {
         Point best = default(Point);
-        string text = AppHelpers.GetShapeFieldString(shape, "Outlet");
-        TGIS_Shape outletShape = formMain.gclass27_0.method_61(text);
+        string outletId = AppHelpers.GetShapeFieldString(shape, "Outlet");
+        TGIS_Shape outletShape = formMain.gclass27_0.method_61(outletId);
         if (outletShape == null)
         {
             return null;
@@ -1785,7 +1785,7 @@ internal class WatershedDelineator
         List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
         if (parts.Length != 0 && parts[0].Count > 1)
         {
-            bool flag = false;
+            bool extended = false;
             // The loop keeps extending until the end point leaves the polygon. Zero-length last
             // segments are dropped first so the direction can still be computed.
             while (parts[0].Count >= 2)
@@ -1796,25 +1796,25 @@ internal class WatershedDelineator
                 {
                     break;
                 }
-                double num = TGIS_Utils.GisPoint2Point(last, previous);
-                if (num > 0.0)
+                double segmentLength = TGIS_Utils.GisPoint2Point(last, previous);
+                if (segmentLength > 0.0)
                 {
                     // The last segment is stretched by distance beyond its end point. For example,
                     // previous (0,0) and last (3,4) with distance 2 give 1 + 2/5 = 1.4, so the new
                     // point is (4.2, 5.6).
-                    TGIS_Point item = new TGIS_Point((1.0 + distance / num) * (last.X - previous.X) + previous.X, (1.0 + distance / num) * (last.Y - previous.Y) + previous.Y);
+                    TGIS_Point item = new TGIS_Point((1.0 + distance / segmentLength) * (last.X - previous.X) + previous.X, (1.0 + distance / segmentLength) * (last.Y - previous.Y) + previous.Y);
                     parts[0].Add(item);
-                    flag = true;
+                    extended = true;
                     continue;
                 }
-                if (num == 0.0)
+                if (segmentLength == 0.0)
                 {
                     parts[0].RemoveAt(parts[0].Count - 1);
                     continue;
                 }
                 break;
             }
-            if (flag)
+            if (extended)
             {
                 AppHelpers.SetShapeParts(shape, parts);
             }
@@ -1888,15 +1888,15 @@ internal class WatershedDelineator
         {
             return channel;
         }
-        List<TGIS_Point> list = new List<TGIS_Point>();
-        list.Add(flowDirection.CellToPoint(cell.X, cell.Y));
+        List<TGIS_Point> points = new List<TGIS_Point>();
+        points.Add(flowDirection.CellToPoint(cell.X, cell.Y));
         Point next = default(Point);
         bool reachedTop = false;
         // The trace climbs toward the upstream neighbour with the highest accumulation, staying
         // inside this watershed label, and prepends each cell centre.
         while (watersheds.GetValue(cell.X, cell.Y) == label)
         {
-            bool flag = false;
+            bool found = false;
             float best = 0f;
             for (int i = 1; i < RasterStrip.DeltaY.Length; i++)
             {
@@ -1908,55 +1908,55 @@ internal class WatershedDelineator
                     if (value > best)
                     {
                         best = value;
-                        flag = true;
+                        found = true;
                         next.X = x;
                         next.Y = y;
                     }
                 }
             }
-            if (!flag)
+            if (!found)
             {
                 reachedTop = true;
                 break;
             }
-            list.Insert(0, flowDirection.CellToPoint(next.X, next.Y));
+            points.Insert(0, flowDirection.CellToPoint(next.X, next.Y));
             cell.X = next.X;
             cell.Y = next.Y;
         }
         if (reachedTop)
         {
             bool appended = false;
-            if (list.Count == 1)
+            if (points.Count == 1)
             {
-                list.Add(channel.GetPoint(0, 1));
+                points.Add(channel.GetPoint(0, 1));
                 appended = true;
             }
-            TGIS_Point first = list[0];
-            TGIS_Point second = list[1];
+            TGIS_Point first = points[0];
+            TGIS_Point second = points[1];
             // At the top of the trace, the first segment is mirrored to add one more point beyond
             // it. For example, first (10,10) and second (12,10) give (8,10).
             point = new TGIS_Point(2.0 * first.X - second.X, 2.0 * first.Y - second.Y);
-            list.Insert(0, point);
+            points.Insert(0, point);
             if (appended)
             {
                 cell = flowDirection.CoordinateToPixel(point.X, point.Y);
             }
         }
-        if (list.Count > 1)
+        if (points.Count > 1)
         {
             if (flowDirection.IsInBounds(cell.X, cell.Y))
             {
                 point = flowDirection.CellToPoint(cell.X, cell.Y);
-                if (point.X != list[0].X || point.Y != list[0].Y)
+                if (point.X != points[0].X || point.Y != points[0].Y)
                 {
                     bool insert = true;
-                    if (list.Count > 1 && point.X == list[1].X && point.Y == list[1].Y)
+                    if (points.Count > 1 && point.X == points[1].X && point.Y == points[1].Y)
                     {
                         insert = false;
                     }
                     if (insert)
                     {
-                        list.Insert(0, point);
+                        points.Insert(0, point);
                     }
                 }
             }
@@ -1966,10 +1966,10 @@ internal class WatershedDelineator
             double distance;
             // Leading points within one cell of the boundary are dropped, so the channel does not
             // run along the polygon edge.
-            while (list.Count > 2)
+            while (points.Count > 2)
             {
-                inner = list[1];
-                outer = list[0];
+                inner = points[1];
+                outer = points[0];
                 distance = boundary.Distance(outer, 0.0);
                 if (distance > flowDirection.CellWidth())
                 {
@@ -1980,10 +1980,10 @@ internal class WatershedDelineator
                 {
                     break;
                 }
-                list.RemoveAt(0);
+                points.RemoveAt(0);
             }
-            inner = list[0];
-            int count = list.Count;
+            inner = points[0];
+            int count = points.Count;
             if (TGIS_Utils.GisIsPointInsidePolygon(inner, polygon))
             {
                 int invert = 2;
@@ -1993,23 +1993,23 @@ internal class WatershedDelineator
                 // half a cell beyond it follows, so the channel starts just outside the polygon.
                 double along = boundary.GetDistanceOnLine(inner, ref invert, ref end, ref distance);
                 outer = boundary.GetPointOnLine(along, 0.0);
-                list.Insert(0, outer);
+                points.Insert(0, outer);
                 distance = TGIS_Utils.GisPoint2Point(outer, inner);
                 if (distance > 0.0)
                 {
                     double extended = flowDirection.CellWidth() / 2.0 + distance;
                     point = new TGIS_Point(extended / distance * (outer.X - inner.X) + inner.X, extended / distance * (outer.Y - inner.Y) + inner.Y);
-                    list.Insert(0, point);
+                    points.Insert(0, point);
                 }
             }
             // If no boundary point was added, the start is pushed outward one cell at a time until
             // it leaves the polygon.
-            if (count < list.Count && TGIS_Utils.GisIsPointInsidePolygon(list[0], polygon))
+            if (count < points.Count && TGIS_Utils.GisIsPointInsidePolygon(points[0], polygon))
             {
                 while (true)
                 {
-                    inner = list[1];
-                    outer = list[0];
+                    inner = points[1];
+                    outer = points[0];
                     if (!TGIS_Utils.GisIsPointInsidePolygon(outer, polygon))
                     {
                         break;
@@ -2019,7 +2019,7 @@ internal class WatershedDelineator
                     {
                         double extended = flowDirection.CellWidth() + distance;
                         point = new TGIS_Point(extended / distance * (outer.X - inner.X) + inner.X, extended / distance * (outer.Y - inner.Y) + inner.Y);
-                        list.Insert(0, point);
+                        points.Insert(0, point);
                     }
                     else
                     {
@@ -2027,24 +2027,24 @@ internal class WatershedDelineator
                         {
                             break;
                         }
-                        list.RemoveAt(0);
+                        points.RemoveAt(0);
                     }
                 }
             }
             count = channel.GetNumPoints();
             for (int k = 0; k < count; k++)
             {
-                list.Add(channel.GetPoint(0, k));
+                points.Add(channel.GetPoint(0, k));
             }
             clipped.Reset();
             clipped.Lock(TGIS_Lock.Extent);
             clipped.AddPart();
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < points.Count; k++)
             {
-                clipped.AddPoint(list[k]);
+                clipped.AddPoint(points[k]);
             }
             clipped.Unlock();
-            point = list[list.Count - 1];
+            point = points[points.Count - 1];
             if (TGIS_Utils.GisIsPointInsidePolygon(point, polygon))
             {
                 ExtendToBoundary(clipped, polygon, flowDirection.CellWidth());
@@ -2106,31 +2106,31 @@ internal class WatershedDelineator
         {
             return null;
         }
-        string text = folder + layerName + ".flt";
-        grid.SaveAsFloatBinary(text, layerName);
+        string gridPath = folder + layerName + ".flt";
+        grid.SaveAsFloatBinary(gridPath, layerName);
         formMain = AppContext.MainForm;
-        TGIS_Layer tGIS_Layer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, layerName);
-        if (tGIS_Layer != null)
+        TGIS_Layer existingLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, layerName);
+        if (existingLayer != null)
         {
-            if (TransectManager2.IsGridLayer(tGIS_Layer) && AppHelpers.EqualsIgnoreCaseTrimmed(tGIS_Layer.Path, text))
+            if (TransectManager2.IsGridLayer(existingLayer) && AppHelpers.EqualsIgnoreCaseTrimmed(existingLayer.Path, gridPath))
             {
-                tGIS_Layer.RevertAll();
-                return (TGIS_LayerPixel)tGIS_Layer;
+                existingLayer.RevertAll();
+                return (TGIS_LayerPixel)existingLayer;
             }
-            formMain.DeleteLayerByName(tGIS_Layer.Name);
+            formMain.DeleteLayerByName(existingLayer.Name);
         }
-        tGIS_Layer = TGIS_Utils.GisCreateLayer(layerName, text);
+        existingLayer = TGIS_Utils.GisCreateLayer(layerName, gridPath);
         if (demLayer != null)
         {
-            tGIS_Layer.CS = demLayer.CS;
-            VectorLayerExtensions.ApplyProjectionFile(tGIS_Layer);
+            existingLayer.CS = demLayer.CS;
+            VectorLayerExtensions.ApplyProjectionFile(existingLayer);
         }
-        formMain.AddLayerMarshalled(formMain.tgis_ViewerWnd_0, tGIS_Layer, false);
-        tGIS_Layer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, tGIS_Layer.Name);
+        formMain.AddLayerMarshalled(formMain.tgis_ViewerWnd_0, existingLayer, false);
+        existingLayer = VectorLayerExtensions.FindLayerByName(formMain.tgis_ViewerWnd_0, existingLayer.Name);
         // New pixel layers start inactive. RestoreViewState only reactivates layers that were
         // active before the run.
-        tGIS_Layer.Active = false;
-        return (TGIS_LayerPixel)tGIS_Layer;
+        existingLayer.Active = false;
+        return (TGIS_LayerPixel)existingLayer;
     }
 
     private void RemoveDanglingNodes()
@@ -2166,41 +2166,41 @@ internal class WatershedDelineator
 
     private void RemoveLoopLinks()
     {
-        List<string> list = new List<string>();
+        List<string> loopLinks = new List<string>();
         foreach (TLink value in formMain.GetProject().Lists[8].Values)
         {
             if (value.Node1 == value.Node2)
             {
-                list.Add(value.ID);
+                loopLinks.Add(value.ID);
             }
         }
         // Self-loop links are collected first and deleted afterwards, for the same reason as
         // above.
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < loopLinks.Count; i++)
         {
-            TGIS_Shape shape = formMain.gclass27_0.method_64(list[i]);
+            TGIS_Shape shape = formMain.gclass27_0.method_64(loopLinks[i]);
             shape.Layer.Delete(shape.Uid);
-            formMain.struct37_0[5].method_9(list[i]);
-            formMain.GetProject().Lists[8].Remove(list[i]);
+            formMain.struct37_0[5].method_9(loopLinks[i]);
+            formMain.GetProject().Lists[8].Remove(loopLinks[i]);
         }
     }
 
     private TGIS_LayerVector PrepareSubcatchmentLayer(string folder, bool keepEdits, out bool layerExisted, out TGIS_LayerVector editsLayer)
     {
         editsLayer = null;
-        TGIS_LayerVector tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-        if (tGIS_LayerVector == null)
+        TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
+        if (subcatchmentLayer == null)
         {
             layerExisted = false;
-            tGIS_LayerVector = new TGIS_LayerVector
+            subcatchmentLayer = new TGIS_LayerVector
             {
                 Name = AppConstants.ObjectTypeNames[0]
             };
-            tGIS_LayerVector.AddField("Name", TGIS_FieldType.String, 18, 0);
-            formMain.RemoveLayerIfPresent(tGIS_LayerVector.Name);
-            formMain.tgis_ViewerWnd_0.Add(tGIS_LayerVector);
-            tGIS_LayerVector = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(tGIS_LayerVector.Name);
-            tGIS_LayerVector.DefaultShapeType = TGIS_ShapeType.Polygon;
+            subcatchmentLayer.AddField("Name", TGIS_FieldType.String, 18, 0);
+            formMain.RemoveLayerIfPresent(subcatchmentLayer.Name);
+            formMain.tgis_ViewerWnd_0.Add(subcatchmentLayer);
+            subcatchmentLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(subcatchmentLayer.Name);
+            subcatchmentLayer.DefaultShapeType = TGIS_ShapeType.Polygon;
         }
         else
         {
@@ -2211,36 +2211,36 @@ internal class WatershedDelineator
             if (keepEdits)
             {
                 TGIS_Shape shape;
-                List<long> list = AppHelpers.GetAllShapeIds(tGIS_LayerVector);
-                if (list.Count > 0)
+                List<long> ids = AppHelpers.GetAllShapeIds(subcatchmentLayer);
+                if (ids.Count > 0)
                 {
                     editsLayer = new TGIS_LayerVector();
-                    editsLayer.Name = Localizer2.GetLocalizedString("7646") + AppConstants.WordSpacing() + tGIS_LayerVector.Caption;
+                    editsLayer.Name = Localizer2.GetLocalizedString("7646") + AppConstants.WordSpacing() + subcatchmentLayer.Caption;
                     formMain.RemoveLayerIfPresent(editsLayer.Name);
                     formMain.tgis_ViewerWnd_0.Add(editsLayer);
                     editsLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(editsLayer.Name);
                     editsLayer.DefaultShapeType = TGIS_ShapeType.Polygon;
-                    editsLayer.ImportStructure(tGIS_LayerVector);
-                    for (int i = 0; i < list.Count; i++)
+                    editsLayer.ImportStructure(subcatchmentLayer);
+                    for (int i = 0; i < ids.Count; i++)
                     {
-                        shape = tGIS_LayerVector.GetShape(list[i]);
+                        shape = subcatchmentLayer.GetShape(ids[i]);
                         shape = shape.MakeEditable();
                         editsLayer.AddShape(shape).CopyFields(shape);
-                        tGIS_LayerVector.Delete(list[i]);
+                        subcatchmentLayer.Delete(ids[i]);
                     }
                     formMain.struct37_0[0].method_6(false);
                     formMain.GetProject().Lists[3].Clear();
-                    list.Clear();
-                    string text = folder + editsLayer.Name + ".shp";
-                    TGIS_LayerVector tGIS_LayerVector2 = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(editsLayer.Name, text);
-                    tGIS_LayerVector2.Path = text;
-                    tGIS_LayerVector2.ImportLayer(editsLayer, TGIS_Utils.GisWholeWorld(), TGIS_ShapeType.Polygon, string.Empty, false);
-                    tGIS_LayerVector2.Dispose();
+                    ids.Clear();
+                    string shapefilePath = folder + editsLayer.Name + ".shp";
+                    TGIS_LayerVector savedLayer = (TGIS_LayerVector)TGIS_Utils.GisCreateLayer(editsLayer.Name, shapefilePath);
+                    savedLayer.Path = shapefilePath;
+                    savedLayer.ImportLayer(editsLayer, TGIS_Utils.GisWholeWorld(), TGIS_ShapeType.Polygon, string.Empty, false);
+                    savedLayer.Dispose();
                     formMain.DeleteLayerByName(editsLayer.Name);
-                    TGIS_Layer tGIS_Layer = TGIS_Utils.GisCreateLayer(editsLayer.Name, text);
-                    tGIS_Layer.CS = demLayer.CS;
-                    formMain.AddLayerWithRefresh(tGIS_Layer, false);
-                    editsLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(tGIS_Layer.Name);
+                    TGIS_Layer reloadedLayer = TGIS_Utils.GisCreateLayer(editsLayer.Name, shapefilePath);
+                    reloadedLayer.CS = demLayer.CS;
+                    formMain.AddLayerWithRefresh(reloadedLayer, false);
+                    editsLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(reloadedLayer.Name);
                     editsLayer.ParamsList.Clear();
                     editsLayer.Params.Area.Pattern = TGIS_BrushStyle.Solid;
                     editsLayer.Params.Area.OutlineWidth = 20;
@@ -2251,32 +2251,32 @@ internal class WatershedDelineator
                 }
             }
         }
-        return tGIS_LayerVector;
+        return subcatchmentLayer;
     }
 
     private void CreateSubcatchments(FloatGrid watersheds, FloatGrid slope, string folder, bool keepEdits, StringBuilder log)
     {
         TGIS_LayerVector subcatchmentLayer = PrepareSubcatchmentLayer(folder, keepEdits, out bool layerExisted, out TGIS_LayerVector editsLayer);
         double halfCell = watersheds.CellWidth() / 2.0;
-        List<RegionShape> list = watersheds.BuildRegions(Localizer2.GetLocalizedString("8842"));
+        List<RegionShape> regionShapes = watersheds.BuildRegions(Localizer2.GetLocalizedString("8842"));
         int maxLevel = 0;
         List<long> ids = new List<long>();
         bool repaired = false;
         TGIS_Shape shape;
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < regionShapes.Count; i++)
         {
-            if (list[i].GetLevel() > maxLevel)
+            if (regionShapes[i].GetLevel() > maxLevel)
             {
-                maxLevel = list[i].GetLevel();
+                maxLevel = regionShapes[i].GetLevel();
             }
             // Each region polygon is repaired before it is added. Its name is the watershed label,
             // which later steps parse back with Convert.ToInt32.
-            shape = AppHelpers.SharedTopology().FixShape(list[i].GetShape(), true);
+            shape = AppHelpers.SharedTopology().FixShape(regionShapes[i].GetShape(), true);
             shape = subcatchmentLayer.AddShape(shape);
             if (shape != null)
             {
                 shape = shape.MakeEditable();
-                shape.SetField("Name", list[i].GetLevel().ToString());
+                shape.SetField("Name", regionShapes[i].GetLevel().ToString());
                 ids.Add(shape.Uid);
                 AppHelpers.SharedTopology().FixShapeEx(shape, false, true, ref repaired);
                 RoundShapeCoordinates(shape);
@@ -2401,55 +2401,55 @@ internal class WatershedDelineator
 
     private void RoundShapeCoordinates(TGIS_Shape shape)
     {
-        List<TGIS_Point>[] array = AppHelpers.GetShapeParts(shape);
-        for (int i = 0; i < array.Length; i++)
+        List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
+        for (int i = 0; i < parts.Length; i++)
         {
-            for (int j = 0; j < array[i].Count; j++)
+            for (int j = 0; j < parts[i].Count; j++)
             {
                 // Coordinates are rounded to 6 decimals so that neighbouring polygons share
                 // exactly equal vertices for the topology operations.
-                array[i][j] = new TGIS_Point(Math.Round(array[i][j].X, 6), Math.Round(array[i][j].Y, 6));
+                parts[i][j] = new TGIS_Point(Math.Round(parts[i][j].X, 6), Math.Round(parts[i][j].Y, 6));
             }
         }
-        AppHelpers.SetShapeParts(shape, array);
+        AppHelpers.SetShapeParts(shape, parts);
     }
 
     private void TransferAttributes(TGIS_LayerVector targetLayer, TGIS_LayerVector sourceLayer, StringBuilder log)
     {
         // Fields that the new delineation computes itself are excluded, so only the other numeric
         // fields are carried over from the old subcatchments.
-        Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+        Dictionary<string, string> computedFields = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         for (int i = 0; i < RunoffReportFormat.GetFieldDefinitions().Length; i++)
         {
-            dictionary.Add(RunoffReportFormat.GetFieldDefinitions()[i].method_7(), null);
+            computedFields.Add(RunoffReportFormat.GetFieldDefinitions()[i].GetLayerFieldName(), null);
         }
-        dictionary.Add("X", null);
-        dictionary.Add("Y", null);
-        dictionary.Add("Area", null);
-        dictionary.Add("Width", null);
-        dictionary.Add("Length", null);
-        dictionary.Add("Slope", null);
-        dictionary.Add(FieldCatalog.smethod_30()[23].string_1, null);
-        List<string> list = new List<string>();
+        computedFields.Add("X", null);
+        computedFields.Add("Y", null);
+        computedFields.Add("Area", null);
+        computedFields.Add("Width", null);
+        computedFields.Add("Length", null);
+        computedFields.Add("Slope", null);
+        computedFields.Add(FieldCatalog.GetSubcatchmentFields()[23].ShortName, null);
+        List<string> carriedFields = new List<string>();
         for (int i = 0; i < targetLayer.Fields.Count; i++)
         {
             TGIS_FieldInfo fieldInfo = targetLayer.Fields.get_Items(i);
-            if ((fieldInfo.FieldType == TGIS_FieldType.Float || fieldInfo.FieldType == TGIS_FieldType.Number) && !dictionary.ContainsKey(fieldInfo.Name))
+            if ((fieldInfo.FieldType == TGIS_FieldType.Float || fieldInfo.FieldType == TGIS_FieldType.Number) && !computedFields.ContainsKey(fieldInfo.Name))
             {
-                list.Add(fieldInfo.Name);
+                carriedFields.Add(fieldInfo.Name);
             }
         }
 
-        AreaBasedShape[] array = FormAreaWeighting.GetAreaShapes(targetLayer, false);
-        if (array.Length == 0)
+        AreaBasedShape[] areaShapes = FormAreaWeighting.GetAreaShapes(targetLayer, false);
+        if (areaShapes.Length == 0)
         {
             return;
         }
-        ShapeSplit[] array3 = array;
-        FormAreaWeighting.FindOverlappingSources(array3, sourceLayer, targetLayer, "Name", true, log);
-        StringBuilder stringBuilder = new StringBuilder();
-        array3 = array;
-        FormAreaWeighting.TransferWeightedValues(array3, sourceLayer, targetLayer, list, list, list, "Name", true, stringBuilder, out int _);
+        ShapeSplit[] splits = areaShapes;
+        FormAreaWeighting.FindOverlappingSources(splits, sourceLayer, targetLayer, "Name", true, log);
+        StringBuilder unusedLog = new StringBuilder();
+        splits = areaShapes;
+        FormAreaWeighting.TransferWeightedValues(splits, sourceLayer, targetLayer, carriedFields, carriedFields, carriedFields, "Name", true, unusedLog, out int _);
     }
 
     private void MergeSmallSubcatchments(double minimumSharedLength)
@@ -2457,19 +2457,19 @@ internal class WatershedDelineator
         List<long> smallIds = new List<long>();
         List<double> smallAreas = new List<double>();
         TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-        List<long> list = AppHelpers.GetAllShapeIds(subcatchmentLayer);
+        List<long> ids = AppHelpers.GetAllShapeIds(subcatchmentLayer);
         // The limit is half the drainage threshold. The Area field is compared directly, so it has
         // to be in the same units as the threshold.
-        double num = drainageAreaThreshold / 2.0;
-        for (int i = 0; i < list.Count; i++)
+        double areaLimit = drainageAreaThreshold / 2.0;
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = subcatchmentLayer.GetShape(list[i]);
+            TGIS_Shape shape = subcatchmentLayer.GetShape(ids[i]);
             shape = shape.MakeEditable();
-            double num2 = AppHelpers.ToDoubleOrZero(shape.GetField("Area"));
-            if (num2 < num)
+            double shapeArea = AppHelpers.ToDoubleOrZero(shape.GetField("Area"));
+            if (shapeArea < areaLimit)
             {
                 smallIds.Add(shape.Uid);
-                smallAreas.Add(num2);
+                smallAreas.Add(shapeArea);
             }
         }
         if (smallIds.Count == 0)
@@ -2483,12 +2483,12 @@ internal class WatershedDelineator
             {
                 if (smallAreas[j] < smallAreas[i])
                 {
-                    double num2 = smallAreas[j];
+                    double swapArea = smallAreas[j];
                     smallAreas[j] = smallAreas[i];
-                    smallAreas[i] = num2;
-                    long num3 = smallIds[j];
+                    smallAreas[i] = swapArea;
+                    long swapId = smallIds[j];
                     smallIds[j] = smallIds[i];
-                    smallIds[i] = num3;
+                    smallIds[i] = swapId;
                 }
             }
         }
@@ -2499,16 +2499,16 @@ internal class WatershedDelineator
         {
             TGIS_Shape shape = subcatchmentLayer.GetShape(smallIds[i]);
             shape = shape.MakeEditable();
-            double num2 = AppHelpers.ToDoubleOrZero(shape.GetField("Area"));
+            double currentArea = AppHelpers.ToDoubleOrZero(shape.GetField("Area"));
             // The area is read again because an earlier merge in this loop may have grown this
             // shape past the limit.
-            if (num2 < num)
+            if (currentArea < areaLimit)
             {
                 string outlet = AppHelpers.GetShapeFieldString(shape, "Outlet");
                 if (!TryMergeIntoNeighbour(shape, outlet, minimumSharedLength, areaFields, slopeFields))
                 {
-                    string item = ShapeExtensions.GetName(shape);
-                    unmergedSubcatchments.Add(item);
+                    string name = ShapeExtensions.GetName(shape);
+                    unmergedSubcatchments.Add(name);
                 }
                 formMain.Step(i);
             }
@@ -2519,12 +2519,12 @@ internal class WatershedDelineator
     internal void MergeSelectedPair()
     {
         TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-        List<long> list = AppHelpers.GetSelectedShapeIds(subcatchmentLayer);
+        List<long> selectedIds = AppHelpers.GetSelectedShapeIds(subcatchmentLayer);
         formMain = AppContext.MainForm;
         mergedSubcatchments = new List<string>();
-        if (list.Count == 1)
+        if (selectedIds.Count == 1)
         {
-            TGIS_Shape shape = subcatchmentLayer.GetShape(list[0]);
+            TGIS_Shape shape = subcatchmentLayer.GetShape(selectedIds[0]);
             shape = shape.MakeEditable();
             string outlet = AppHelpers.GetShapeFieldString(shape, "Outlet");
             TryMergeIntoNeighbour(shape, outlet, 3.0, null, null);
@@ -2536,15 +2536,15 @@ internal class WatershedDelineator
         TGIS_Shape shape = ((TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0])).GetShape(128L);
         shape = shape.MakeEditable();
         shape.IsSelected = true;  
-        TGIS_Shape shape2 = ((TGIS_LayerVector)AppContext.MainForm.GetCurrentLayer()).GetShape(11455L);
-        shape2 = shape2.MakeEditable();
-        shape2.IsSelected = true;
-        AppHelpers.SharedTopology().Combine(shape, shape2, TGIS_TopologyCombineType.Intersection, true);
+        TGIS_Shape other = ((TGIS_LayerVector)AppContext.MainForm.GetCurrentLayer()).GetShape(11455L);
+        other = other.MakeEditable();
+        other.IsSelected = true;
+        AppHelpers.SharedTopology().Combine(shape, other, TGIS_TopologyCombineType.Intersection, true);
     }
 
 	internal void BenchmarkUnion()
 	{
-		int num = 100000;
+		int iterations = 100000;
 		TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
 		List<long> selected = AppHelpers.GetSelectedShapeIds(subcatchmentLayer);
 		if (selected.Count != 2)
@@ -2556,38 +2556,38 @@ internal class WatershedDelineator
 		TGIS_Shape second = subcatchmentLayer.GetShape(selected[1]);
 		second = second.MakeEditable();
 		DateTime now = DateTime.Now;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < iterations; i++)
 		{
 			first.Union(second, true);
 		}
-		TimeSpan timeSpan = DateTime.Now - now;
-		Console.WriteLine(timeSpan.TotalSeconds);
+		TimeSpan elapsed = DateTime.Now - now;
+		Console.WriteLine(elapsed.TotalSeconds);
 		now = DateTime.Now;
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < iterations; j++)
 		{
 			ShapeExtensions.Union(first, second, null);
 		}
-		timeSpan = DateTime.Now - now;
-		Console.WriteLine(timeSpan.TotalSeconds);
+		elapsed = DateTime.Now - now;
+		Console.WriteLine(elapsed.TotalSeconds);
 	}
 
 	internal void SmoothSelectedShape()
 	{
 		TGIS_LayerVector subcatchmentLayer = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-		List<long> list = AppHelpers.GetSelectedShapeIds(subcatchmentLayer);
-		double num = 1.0;
-		if (list.Count == 1)
+		List<long> selected = AppHelpers.GetSelectedShapeIds(subcatchmentLayer);
+		double unitCellSize = 1.0;
+		if (selected.Count == 1)
 		{
-			TGIS_Shape shape = subcatchmentLayer.GetShape(list[0]);
+			TGIS_Shape shape = subcatchmentLayer.GetShape(selected[0]);
 			shape = shape.MakeEditable();
 			formMain = AppContext.MainForm;
-			double tolerance = GetSmoothingTolerance(subcatchmentLayer, num, false);
-			SmoothShape(shape, tolerance, num, num);
+			double tolerance = GetSmoothingTolerance(subcatchmentLayer, unitCellSize, false);
+			SmoothShape(shape, tolerance, unitCellSize, unitCellSize);
 			ViewerExtensions.InvalidateMapSafe(formMain.tgis_ViewerWnd_0);
 			return;
 		}
 		formMain = AppContext.MainForm;
-		TGIS_Point cellSize = new TGIS_Point(num, num);
+		TGIS_Point cellSize = new TGIS_Point(unitCellSize, unitCellSize);
 		SmoothBoundaries((TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]), cellSize);
 	}
 
@@ -2642,44 +2642,44 @@ internal class WatershedDelineator
 
     private void MergeAttributes(TGIS_Shape source, TGIS_Shape target, List<TField> areaFields, List<TField> slopeFields)
     {
-        double num = AppHelpers.ToDoubleOrZero(source.GetField("Area"));
-        double num2 = AppHelpers.ToDoubleOrZero(target.GetField("Area"));
-        double num3 = num + num2;
-        double num4 = AppHelpers.ToDoubleOrZero(source.GetField("Slope"));
-        double num5 = AppHelpers.ToDoubleOrZero(target.GetField("Slope"));
+        double sourceArea = AppHelpers.ToDoubleOrZero(source.GetField("Area"));
+        double targetArea = AppHelpers.ToDoubleOrZero(target.GetField("Area"));
+        double totalArea = sourceArea + targetArea;
+        double sourceSlope = AppHelpers.ToDoubleOrZero(source.GetField("Slope"));
+        double targetSlope = AppHelpers.ToDoubleOrZero(target.GetField("Slope"));
         // The merged slope is area-weighted. For example, 2 ha at 1% plus 6 ha at 3% gives 8 ha at
         // 2.5%.
-        double num6 = num4 * num / num3 + num5 * num2 / num3;
-        formMain.SetShapeAttribute(target, "Area", num3, false, areaFields, false);
-        formMain.SetShapeAttribute(target, "Slope", num6, true, slopeFields, false);
+        double mergedSlope = sourceSlope * sourceArea / totalArea + targetSlope * targetArea / totalArea;
+        formMain.SetShapeAttribute(target, "Area", totalArea, false, areaFields, false);
+        formMain.SetShapeAttribute(target, "Slope", mergedSlope, true, slopeFields, false);
     }
 
     private void SmoothBoundaries(TGIS_LayerVector layer, TGIS_Point cellSize)
     {
         int i;
-        double num = GetSmoothingTolerance(layer, cellSize.X, false);
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("4235"), layer.Caption), list.Count);
+        double tolerance = GetSmoothingTolerance(layer, cellSize.X, false);
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        formMain.SetProgressBar(string.Format(Localizer2.GetLocalizedString("4235"), layer.Caption), ids.Count);
         // Ids are sorted ascending only when they are out of order. SmoothShape relies on
         // ascending order to handle each shared edge once.
-        for (i = 1; i < list.Count && list[i - 1] <= list[i]; i++)
+        for (i = 1; i < ids.Count && ids[i - 1] <= ids[i]; i++)
         {
         }
-        if (i < list.Count)
+        if (i < ids.Count)
         {
-            list.Sort();
+            ids.Sort();
         }
-        int num2 = list.Count / 100;
-        int num3 = 0;
-        for (i = 0; i < list.Count; i++)
+        int stepInterval = ids.Count / 100;
+        int stepCounter = 0;
+        for (i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = layer.GetShape(list[i]);
+            TGIS_Shape shape = layer.GetShape(ids[i]);
             shape = shape.MakeEditable();
-            SmoothShape(shape, num, cellSize.X, cellSize.Y);
-            num3++;
-            if (num3 > num2)
+            SmoothShape(shape, tolerance, cellSize.X, cellSize.Y);
+            stepCounter++;
+            if (stepCounter > stepInterval)
             {
-                num3 = 0;
+                stepCounter = 0;
                 formMain.Step(i + 1);
             }
         }
@@ -2692,15 +2692,15 @@ internal class WatershedDelineator
     {
         // Shapes under a hundredth of a cell's area are merged into a neighbour, capped at 0.01
         // square units. For example, a 2 m grid gives 0.01.
-        double num = Math.Min(0.01, cellSize.X * cellSize.Y / 100.0);
+        double areaLimit = Math.Min(0.01, cellSize.X * cellSize.Y / 100.0);
         List<TField> areaFields = LayerFieldConfig.GetFieldsByAttribute(layer, "Area");
         List<TField> slopeFields = LayerFieldConfig.GetFieldsByAttribute(layer, "Slope");
-        List<long> list2 = AppHelpers.GetAllShapeIds(layer);
-        for (int i = 0; i < list2.Count; i++)
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        for (int i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = layer.GetShape(list2[i]);
+            TGIS_Shape shape = layer.GetShape(ids[i]);
             shape = shape.MakeEditable();
-            if (shape.Area() < num)
+            if (shape.Area() < areaLimit)
             {
                 MergeIntoOutletNeighbour(shape, areaFields, slopeFields);
             }
@@ -2736,33 +2736,33 @@ internal class WatershedDelineator
 
     private double GetSmoothingTolerance(TGIS_LayerVector layer, double cellSize, bool forConduits)
     {
-        double num;
-        double num2;
+        double minimumTolerance;
+        double baseTolerance;
         if (forConduits)
         {
-            num2 = 0.5;
+            baseTolerance = 0.5;
         }
         else
         {
-            num2 = 1.0;
+            baseTolerance = 1.0;
         }
         if (FormCS.GetMapUnits(layer.CS, FieldCatalog.MapUnitKind.Millimeters) == FieldCatalog.MapUnitKind.Feet)
         {
-            num2 *= 3.28084;
+            baseTolerance *= 3.28084;
         }
         // The base tolerance (0.5 for conduits, 1 otherwise, in metres or converted to feet) is
         // capped at two thirds of a cell. The result is never below a tenth or fifth of a cell.
         // For example, a 30 m cell gives max(6, 1) = 6 for polygons.
-        double num3 = Math.Min(num2, cellSize * 2.0 / 3.0);
+        double cappedTolerance = Math.Min(baseTolerance, cellSize * 2.0 / 3.0);
         if (forConduits)
         {
-            num = cellSize / 10.0;
+            minimumTolerance = cellSize / 10.0;
         }
         else
         {
-            num = cellSize / 5.0;
+            minimumTolerance = cellSize / 5.0;
         }
-        return Math.Max(num, num3);
+        return Math.Max(minimumTolerance, cappedTolerance);
     }
 
     /// <summary>
@@ -2773,12 +2773,12 @@ internal class WatershedDelineator
     {
         int i;
         int j;
-        int num;
-        List<long> list = AppHelpers.GetAllShapeIds(layer);
-        formMain.SetProgressBar(Localizer2.GetLocalizedString("8844"), list.Count);
-        for (i = 0; i < list.Count; i++)
+        int largestPartSize;
+        List<long> ids = AppHelpers.GetAllShapeIds(layer);
+        formMain.SetProgressBar(Localizer2.GetLocalizedString("8844"), ids.Count);
+        for (i = 0; i < ids.Count; i++)
         {
-            TGIS_Shape shape = layer.GetShape(list[i]);
+            TGIS_Shape shape = layer.GetShape(ids[i]);
             shape = shape.MakeEditable();
             int numParts = shape.GetNumParts();
             if (numParts > 1)
@@ -2786,40 +2786,40 @@ internal class WatershedDelineator
                 // The part with the most vertices is kept as the main part. Each other part is
                 // discarded if it is under a tenth of minimumArea, merged into a neighbour if
                 // possible, or else discarded if it is no larger than minimumArea.
-                int[] array = new int[numParts];
-                num = -1;
-                int num2 = 0;
-                for (j = 0; j < array.Length; j++)
+                int[] partSizes = new int[numParts];
+                largestPartSize = -1;
+                int mainPart = 0;
+                for (j = 0; j < partSizes.Length; j++)
                 {
-                    array[j] = shape.GetPartSize(j);
-                    if (array[j] > num)
+                    partSizes[j] = shape.GetPartSize(j);
+                    if (partSizes[j] > largestPartSize)
                     {
-                        num = array[j];
-                        num2 = j;
+                        largestPartSize = partSizes[j];
+                        mainPart = j;
                     }
                 }
-                for (j = 0; j < array.Length; j++)
+                for (j = 0; j < partSizes.Length; j++)
                 {
-                    if (j == num2)
+                    if (j == mainPart)
                     {
                         continue;
                     }
                     TGIS_Shape part = ExtractPart(shape, j);
                     if (part.Area() < minimumArea / 10.0)
                     {
-                        array[j] = 0;
+                        partSizes[j] = 0;
                         continue;
                     }
                     if (TryMergePart(layer, part, shape.Uid, skipContained, minimumSharedLength))
                     {
-                        array[j] = 0;
+                        partSizes[j] = 0;
                     }
-                    if (array[j] > 0 && part.Area() <= minimumArea)
+                    if (partSizes[j] > 0 && part.Area() <= minimumArea)
                     {
-                        array[j] = 0;
+                        partSizes[j] = 0;
                     }
                 }
-                KeepParts(shape, array);
+                KeepParts(shape, partSizes);
             }
             formMain.Step(i);
         }
@@ -2828,7 +2828,7 @@ internal class WatershedDelineator
 
     private bool TryMergePart(TGIS_LayerVector layer, TGIS_Shape part, long ownerUid, bool skipContained, double minimumSharedLength)
     {
-        long num = -1L;
+        long bestUid = -1L;
         TGIS_Shape candidate = (TGIS_Shape)layer.FindFirst(part.Extent);
         while (candidate != null)
         {
@@ -2843,7 +2843,7 @@ internal class WatershedDelineator
                 }
                 if (TryGetSharedBoundary(part, candidate, out TGIS_Shape _, out double sharedLength) && sharedLength > minimumSharedLength)
                 {
-                    num = candidate.Uid;
+                    bestUid = candidate.Uid;
                     // The running best shared length replaces the minimum, so only a longer
                     // boundary can take over.
                     minimumSharedLength = sharedLength;
@@ -2851,9 +2851,9 @@ internal class WatershedDelineator
             }
             candidate = (TGIS_Shape)layer.FindNext();
         }
-        if (num > 0)
+        if (bestUid > 0)
         {
-            candidate = layer.GetShape(num);
+            candidate = layer.GetShape(bestUid);
             candidate = candidate.MakeEditable();
             TGIS_Shape merged = ShapeExtensions.UnionWithTopology(GetTopology(), candidate, part, true);
             if (merged == null)
@@ -2868,11 +2868,11 @@ internal class WatershedDelineator
 
     private TGIS_Shape ExtractPart(TGIS_Shape shape, int partIndex)
     {
-        int num = shape.GetPartSize(partIndex);
+        int partSize = shape.GetPartSize(partIndex);
         TGIS_Shape part = new TGIS_ShapePolygon();
         part.Lock(TGIS_Lock.Projection);
         part.AddPart();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < partSize; i++)
         {
             TGIS_Point item = shape.GetPoint(partIndex, i);
             part.AddPoint(item);
@@ -2904,19 +2904,19 @@ internal class WatershedDelineator
     {
         TGIS_LayerVector layer = shape.Layer;
         TGIS_ShapeArc outerBoundary = shape.AsArc();
-        List<long> list = new List<long>();
+        List<long> neighbourIds = new List<long>();
         TGIS_Shape candidate = layer.FindFirst(shape.Extent);
         while (candidate != null)
         {
             if (candidate.Uid != shape.Uid)
             {
-                list.Add(candidate.Uid);
+                neighbourIds.Add(candidate.Uid);
             }
             candidate = layer.FindNext();
         }
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < neighbourIds.Count; i++)
         {
-            candidate = layer.GetShape(list[i]);
+            candidate = layer.GetShape(neighbourIds[i]);
             candidate = candidate.MakeEditable();
             if (shape.Uid != candidate.Uid && TryGetSharedBoundary(shape, candidate, out TGIS_Shape shared, out double sharedLength))
             {
@@ -2941,65 +2941,65 @@ internal class WatershedDelineator
 
     private TGIS_Shape DensifyArc(TGIS_Shape shape, double cellWidth, double cellHeight)
     {
-        List<TGIS_Point>[] array = AppHelpers.GetShapeParts(shape);
-        for (int i = 0; i < array.Length; i++)
+        List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shape);
+        for (int i = 0; i < parts.Length; i++)
         {
-            List<TGIS_Point> list = DensifyPoints(array[i], cellWidth, cellHeight);
-            array[i] = list;
+            List<TGIS_Point> densified = DensifyPoints(parts[i], cellWidth, cellHeight);
+            parts[i] = densified;
         }
         TGIS_ShapeArc arc = new TGIS_ShapeArc();
-        AppHelpers.SetShapeParts(arc, array);
+        AppHelpers.SetShapeParts(arc, parts);
         return arc;
     }
 
     private List<TGIS_Point> DensifyPoints(List<TGIS_Point> points, double cellWidth, double cellHeight)
     {
-        List<TGIS_Point> list = new List<TGIS_Point>();
+        List<TGIS_Point> result = new List<TGIS_Point>();
         for (int i = 1; i < points.Count; i++)
         {
-            list.Add(points[i - 1]);
+            result.Add(points[i - 1]);
             // Long axis-aligned runs get a vertex every cell so smoothing can round them. For
             // example, x = 0 to 10 with 2 m cells inserts 2, 4, 6 and 8.
             if (Math.Abs(points[i - 1].Y - points[i].Y) < cellHeight / 10.0 && Math.Abs(points[i - 1].X - points[i].X) > cellWidth * 1.8)
             {
-                double num3 = points[i].Y;
+                double rowY = points[i].Y;
                 if (points[i - 1].X < points[i].X)
                 {
-                    for (double num4 = points[i - 1].X + cellWidth; num4 < points[i].X - cellWidth / 2.0; num4 += cellWidth)
+                    for (double forwardX = points[i - 1].X + cellWidth; forwardX < points[i].X - cellWidth / 2.0; forwardX += cellWidth)
                     {
-                        list.Add(new TGIS_Point(num4, num3));
+                        result.Add(new TGIS_Point(forwardX, rowY));
                     }
                 }
                 else
                 {
-                    for (double num5 = points[i - 1].X - cellWidth; num5 > points[i].X + cellWidth / 2.0; num5 -= cellWidth)
+                    for (double backwardX = points[i - 1].X - cellWidth; backwardX > points[i].X + cellWidth / 2.0; backwardX -= cellWidth)
                     {
-                        list.Add(new TGIS_Point(num5, num3));
+                        result.Add(new TGIS_Point(backwardX, rowY));
                     }
                 }
             }
             else if (Math.Abs(points[i - 1].X - points[i].X) < cellWidth / 10.0 && Math.Abs(points[i - 1].Y - points[i].Y) > cellHeight * 1.8)
             {
-                double num3 = points[i].X;
+                double columnX = points[i].X;
                 if (points[i - 1].Y < points[i].Y)
                 {
-                    for (double num4 = points[i - 1].Y + cellHeight; num4 < points[i].Y - cellHeight / 2.0; num4 += cellHeight)
+                    for (double forwardY = points[i - 1].Y + cellHeight; forwardY < points[i].Y - cellHeight / 2.0; forwardY += cellHeight)
                     {
-                        list.Add(new TGIS_Point(num3, num4));
+                        result.Add(new TGIS_Point(columnX, forwardY));
                     }
                 }
                 else
                 {
-                    for (double num5 = points[i - 1].Y - cellHeight; num5 > points[i].Y + cellHeight / 2.0; num5 -= cellHeight)
+                    for (double backwardY = points[i - 1].Y - cellHeight; backwardY > points[i].Y + cellHeight / 2.0; backwardY -= cellHeight)
                     {
-                        list.Add(new TGIS_Point(num3, num5));
+                        result.Add(new TGIS_Point(columnX, backwardY));
                     }
                 }
             }
         }
-        int num = points.Count - 1;
-        list.Add(points[num]);
-        return list;
+        int lastIndex = points.Count - 1;
+        result.Add(points[lastIndex]);
+        return result;
     }
 
     private void SmoothOuterBoundary(TGIS_Shape shape, TGIS_Shape boundary, double tolerance, double cellWidth, double cellHeight)
@@ -3012,14 +3012,14 @@ internal class WatershedDelineator
         if (boundary.GetNumParts() > 1)
         {
             TGIS_ShapeArc arc = new TGIS_ShapeArc();
-            List<TGIS_Point>[] array = AppHelpers.GetShapeParts(boundary);
-            for (int i = 0; i < array.Length; i++)
+            List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(boundary);
+            for (int i = 0; i < parts.Length; i++)
             {
-                if (array[i].Count < 3)
+                if (parts[i].Count < 3)
                 {
                     continue;
                 }
-                AppHelpers.SetShapePoints(arc, DensifyPoints(array[i], cellWidth, cellHeight).ToArray());
+                AppHelpers.SetShapePoints(arc, DensifyPoints(parts[i], cellWidth, cellHeight).ToArray());
                 // Pieces shorter than 1.5 cells are left unsmoothed.
                 if (arc.Length() < cellWidth * 1.5)
                 {
@@ -3088,21 +3088,21 @@ internal class WatershedDelineator
         {
             return;
         }
-        bool flag = false;
+        bool removedAny = false;
         TGIS_ShapePolygon ring = new TGIS_ShapePolygon();
-        List<TGIS_Point>[] array = AppHelpers.GetShapeParts(polygon);
-        for (int i = 0; i < array.Length; i++)
+        List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(polygon);
+        for (int i = 0; i < parts.Length; i++)
         {
-            AppHelpers.SetShapePoints(ring, array[i].ToArray());
+            AppHelpers.SetShapePoints(ring, parts[i].ToArray());
             if (ring.Area() < Tolerance)
             {
-                flag = true;
-                array[i].Clear();
+                removedAny = true;
+                parts[i].Clear();
             }
         }
-        if (flag)
+        if (removedAny)
         {
-            AppHelpers.SetShapeParts(polygon, array);
+            AppHelpers.SetShapeParts(polygon, parts);
         }
     }
 
@@ -3112,14 +3112,14 @@ internal class WatershedDelineator
         if (shared.GetNumParts() > 1)
         {
             TGIS_ShapeArc arc = new TGIS_ShapeArc();
-            List<TGIS_Point>[] array = AppHelpers.GetShapeParts(shared);
-            for (int i = 0; i < array.Length; i++)
+            List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(shared);
+            for (int i = 0; i < parts.Length; i++)
             {
-                if (array[i].Count < 3)
+                if (parts[i].Count < 3)
                 {
                     continue;
                 }
-                AppHelpers.SetShapePoints(arc, DensifyPoints(array[i], cellWidth, cellHeight).ToArray());
+                AppHelpers.SetShapePoints(arc, DensifyPoints(parts[i], cellWidth, cellHeight).ToArray());
                 if (!(arc.Length() < cellWidth * 1.5))
                 {
                     TGIS_Shape smoothed = AppHelpers.SmoothShape(arc, 5, tolerance);
@@ -3148,10 +3148,10 @@ internal class WatershedDelineator
         // A straight two-point edge gets a midpoint, so the joins below have an interior vertex.
         if (smoothed.GetNumPoints() == 2)
         {
-            List<TGIS_Point> list = AppHelpers.GetShapePoints(smoothed);
-            TGIS_Point item = new TGIS_Point((list[0].X + list[1].X) / 2.0, (list[0].Y + list[1].Y) / 2.0);
-            list.Insert(1, item);
-            AppHelpers.SetShapePoints(smoothed, list.ToArray());
+            List<TGIS_Point> points = AppHelpers.GetShapePoints(smoothed);
+            TGIS_Point item = new TGIS_Point((points[0].X + points[1].X) / 2.0, (points[0].Y + points[1].Y) / 2.0);
+            points.Insert(1, item);
+            AppHelpers.SetShapePoints(smoothed, points.ToArray());
         }
         TGIS_Point smoothedStart = smoothed.GetPoint(0, 0);
         if (firstArc == null)
@@ -3228,12 +3228,12 @@ internal class WatershedDelineator
         TGIS_ShapeArc arc = shape.AsArc();
         if (arc.GetNumParts() > 1)
         {
-            List<TGIS_Point>[] array = AppHelpers.GetShapeParts(arc);
-            AppHelpers.SetShapePoints(arc, array[0].ToArray());
-            for (int i = 1; i < array.Length; i++)
+            List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(arc);
+            AppHelpers.SetShapePoints(arc, parts[0].ToArray());
+            for (int i = 1; i < parts.Length; i++)
             {
                 TGIS_ShapeArc part = new TGIS_ShapeArc();
-                AppHelpers.SetShapePoints(part, array[i].ToArray());
+                AppHelpers.SetShapePoints(part, parts[i].ToArray());
                 if (ShapeExtensions.UnionWithTopology(GetTopology(), arc, part, true) is TGIS_ShapeArc joined)
                 {
                     arc = joined;
@@ -3246,18 +3246,18 @@ internal class WatershedDelineator
     private TGIS_Shape JoinArcs(TGIS_Shape first, TGIS_Shape second)
     {
         List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(first);
-        List<TGIS_Point>[] array = AppHelpers.GetShapeParts(second);
-        if (array.Length == 1 && parts.Length == 1)
+        List<TGIS_Point>[] secondParts = AppHelpers.GetShapeParts(second);
+        if (secondParts.Length == 1 && parts.Length == 1)
         {
             int num = 0;
-            TGIS_Point item = parts[0][0];
-            TGIS_Point end = array[0][array[0].Count - 1];
+            TGIS_Point firstStart = parts[0][0];
+            TGIS_Point end = secondParts[0][secondParts[0].Count - 1];
             // Arcs are joined end to start when the endpoints are within 1e-6. Otherwise a
             // topology union is used.
-            if (TGIS_Utils.GisPoint2Point(item, end) < 1E-06)
+            if (TGIS_Utils.GisPoint2Point(firstStart, end) < 1E-06)
             {
-                array[0].AddRange(parts[num]);
-                parts[num] = array[0];
+                secondParts[0].AddRange(parts[num]);
+                parts[num] = secondParts[0];
                 AppHelpers.SetShapeParts(first, parts);
                 TGIS_Shape result;
                 if ((result = first.Simplify(0.0001, true)).GetNumPoints() < first.GetNumPoints())
@@ -3266,11 +3266,11 @@ internal class WatershedDelineator
                 }
                 return first;
             }
-            TGIS_Point item2 = parts[num][parts[num].Count - 1];
-            end = array[0][0];
-            if (TGIS_Utils.GisPoint2Point(item2, end) < 1E-06)
+            TGIS_Point firstEnd = parts[num][parts[num].Count - 1];
+            end = secondParts[0][0];
+            if (TGIS_Utils.GisPoint2Point(firstEnd, end) < 1E-06)
             {
-                parts[num].AddRange(array[0]);
+                parts[num].AddRange(secondParts[0]);
                 AppHelpers.SetShapeParts(first, parts);
                 TGIS_Shape result;
                 if ((result = first.Simplify(0.0001, true)).GetNumPoints() < first.GetNumPoints())
@@ -3397,18 +3397,18 @@ internal class WatershedDelineator
                 return false;
             }
             shared = GetTopology().Combine(shared, second.AsArc(), TGIS_TopologyCombineType.Intersection);
-            double num;
+            double length;
             if (shared != null)
             {
-                sharedLength = (num = shared.Length());
+                sharedLength = (length = shared.Length());
             }
             else
             {
-                num = 0.0;
+                length = 0.0;
             }
             // A shared boundary shorter than 1e-6, for example a single touching point, does not
             // count as shared.
-            return num > 1E-06;
+            return length > 1E-06;
         }
         return false;
     }
@@ -3846,28 +3846,28 @@ internal class WatershedDelineator
 
     private void InitializeUpstreamCounts(FloatGrid flowDirection, FloatGrid streams, FloatGrid counts, Queue<Point> queue)
     {
-        int num = streams.Columns();
-        int num2 = streams.Rows();
-        int num3 = num2 / 100;
-        int num4 = 0;
-        for (int i = 0; i < num2; i++)
+        int columns = streams.Columns();
+        int rows = streams.Rows();
+        int stepInterval = rows / 100;
+        int stepCounter = 0;
+        for (int i = 0; i < rows; i++)
         {
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < columns; j++)
             {
                 if (streams.GetValue(j, i) > 0f && !flowDirection.IsNoData(j, i))
                 {
-                    int num5 = 0;
+                    int upstreamCount = 0;
                     for (int k = 1; k <= 8; k++)
                     {
                         int x = j + RasterStrip.DeltaX[k];
                         int y = i + RasterStrip.DeltaY[k];
                         if (flowDirection.IsFlowingInto(j, i, x, y) && streams.GetValue(x, y) > 0f)
                         {
-                            num5++;
+                            upstreamCount++;
                         }
                     }
-                    counts.SetValue(j, i, num5);
-                    if (num5 == 0)
+                    counts.SetValue(j, i, upstreamCount);
+                    if (upstreamCount == 0)
                     {
                         Point point = default(Point);
                         point.X = j;
@@ -3876,10 +3876,10 @@ internal class WatershedDelineator
                     }
                 }
             }
-            num4++;
-            if (num4 > num3)
+            stepCounter++;
+            if (stepCounter > stepInterval)
             {
-                num4 = 0;
+                stepCounter = 0;
                 formMain.Step(i);
             }
         }
@@ -4021,28 +4021,28 @@ internal class WatershedDelineator
     private void ComputeFlowLengths(FloatGrid lengths, FloatGrid flowDirection, FloatGrid streams)
     {
         Queue<Point> queue = new Queue<Point>();
-        double num = streams.CellWidth();
-        double num2 = streams.CellHeight();
-        double num3 = Math.Sqrt(num * num + num2 * num2);
+        double cellWidth = streams.CellWidth();
+        double cellHeight = streams.CellHeight();
+        double diagonal = Math.Sqrt(cellWidth * cellWidth + cellHeight * cellHeight);
         FloatGrid remaining = new FloatGrid(flowDirection, NoDataValue);
-        int num4 = streams.Columns();
-        int num5 = streams.Rows();
+        int columns = streams.Columns();
+        int rows = streams.Rows();
         try
         {
-            for (int i = 0; i < num5; i++)
+            for (int i = 0; i < rows; i++)
             {
-                for (int j = 0; j < num4; j++)
+                for (int j = 0; j < columns; j++)
                 {
                     if (!streams.IsNoData(j, i) && !(streams.GetValue(j, i) <= 0f) && !flowDirection.IsNoData(j, i))
                     {
-                        int num6 = (int)flowDirection.GetValue(j, i);
+                        int cellDirection = (int)flowDirection.GetValue(j, i);
                         // A stream cell whose downstream cell is not a stream cell seeds the queue
                         // with length 0. The others wait until their downstream cell is done.
-                        if (num6 >= 0 && num6 < 9)
+                        if (cellDirection >= 0 && cellDirection < 9)
                         {
-                            int num7 = j + RasterStrip.DeltaX[num6];
-                            int num8 = i + RasterStrip.DeltaY[num6];
-                            if (!streams.IsNoData(num7, num8) && !(streams.GetValue(num7, num8) <= 0f) && !flowDirection.IsNoData(num7, num8))
+                            int downX = j + RasterStrip.DeltaX[cellDirection];
+                            int downY = i + RasterStrip.DeltaY[cellDirection];
+                            if (!streams.IsNoData(downX, downY) && !(streams.GetValue(downX, downY) <= 0f) && !flowDirection.IsNoData(downX, downY))
                             {
                                 remaining.SetValue(j, i, 1f);
                             }
@@ -4063,76 +4063,76 @@ internal class WatershedDelineator
         {
             throw ex;
         }
-        bool flag = false;
-        while (!flag)
+        bool done = false;
+        while (!done)
         {
             while (queue.Count != 0)
             {
                 Point point = queue.Dequeue();
-                int num9 = point.X;
-                int num10 = point.Y;
-                int num6 = (int)flowDirection.GetValue(num9, num10);
-                double num11 = 0.0;
-                if (num6 > 0 && num6 < RasterStrip.DeltaX.Length)
+                int x = point.X;
+                int y = point.Y;
+                int direction = (int)flowDirection.GetValue(x, y);
+                double length = 0.0;
+                if (direction > 0 && direction < RasterStrip.DeltaX.Length)
                 {
-                    int num7 = num9 + RasterStrip.DeltaX[num6];
-                    int num8 = num10 + RasterStrip.DeltaY[num6];
-                    if (!lengths.IsNoData(num7, num8))
+                    int nextX = x + RasterStrip.DeltaX[direction];
+                    int nextY = y + RasterStrip.DeltaY[direction];
+                    if (!lengths.IsNoData(nextX, nextY))
                     {
-                        num11 += lengths.GetValue(num7, num8);
+                        length += lengths.GetValue(nextX, nextY);
                         // Directions 1 and 5 add the cell width, 3 and 7 add the height, and even
                         // directions add the diagonal. For example, 2 × 2 cells give 2.828.
-                        if (num6 == 1 || num6 == 5)
+                        if (direction == 1 || direction == 5)
                         {
-                            num11 += num;
+                            length += cellWidth;
                         }
-                        if (num6 == 3 || num6 == 7)
+                        if (direction == 3 || direction == 7)
                         {
-                            num11 += num2;
+                            length += cellHeight;
                         }
-                        if (num6 % 2 == 0)
+                        if (direction % 2 == 0)
                         {
-                            num11 += num3;
+                            length += diagonal;
                         }
                     }
                 }
-                lengths.SetValue(num9, num10, (float)num11);
+                lengths.SetValue(x, y, (float)length);
                 for (int k = 1; k <= 8; k++)
                 {
-                    int num7 = num9 + RasterStrip.DeltaX[k];
-                    int num8 = num10 + RasterStrip.DeltaY[k];
-                    if (!flowDirection.IsFlowingInto(num9, num10, num7, num8) || streams.IsNoData(num7, num8) || !(streams.GetValue(num7, num8) > 0f))
+                    int upX = x + RasterStrip.DeltaX[k];
+                    int upY = y + RasterStrip.DeltaY[k];
+                    if (!flowDirection.IsFlowingInto(x, y, upX, upY) || streams.IsNoData(upX, upY) || !(streams.GetValue(upX, upY) > 0f))
                     {
                         continue;
                     }
-                    remaining.AddToCell(num7, num8, -1f);
-                    if (remaining.IsInBounds(num7, num8) && remaining.GetValue(num7, num8) == 0f)
+                    remaining.AddToCell(upX, upY, -1f);
+                    if (remaining.IsInBounds(upX, upY) && remaining.GetValue(upX, upY) == 0f)
                     {
                         Point item = default(Point);
-                        item.X = num7;
-                        item.Y = num8;
+                        item.X = upX;
+                        item.Y = upY;
                         queue.Enqueue(item);
                     }
                 }
             }
-            for (int num12 = 0; num12 < num4; num12++)
+            for (int column = 0; column < columns; column++)
             {
-                if (remaining.GetValue(num12, -1) != 0f && remaining.GetValue(num12, 0) == 0f)
+                if (remaining.GetValue(column, -1) != 0f && remaining.GetValue(column, 0) == 0f)
                 {
                     Point item = default(Point);
-                    item.X = num12;
+                    item.X = column;
                     item.Y = 0;
                     queue.Enqueue(item);
                 }
-                if (remaining.GetValue(num12, num5) != 0f && remaining.GetValue(num12, num5 - 1) == 0f)
+                if (remaining.GetValue(column, rows) != 0f && remaining.GetValue(column, rows - 1) == 0f)
                 {
                     Point item = default(Point);
-                    item.X = num12;
-                    item.Y = num5 - 1;
+                    item.X = column;
+                    item.Y = rows - 1;
                     queue.Enqueue(item);
                 }
             }
-            flag = queue.Count == 0;
+            done = queue.Count == 0;
         }
     }
 
@@ -4172,7 +4172,7 @@ internal class WatershedDelineator
     {
         // Node layers are searched in this fixed order of object types, so an earlier type wins
         // when both are within reach.
-        int[] array = new int[4] { 2, 1, 4, 3 };
+        int[] nodeTypes = new int[4] { 2, 1, 4, 3 };
         string inletId = "";
         string outletId = "";
         bool inletFound = false;
@@ -4180,12 +4180,12 @@ internal class WatershedDelineator
         TGIS_Point inletPoint = default(TGIS_Point);
         TGIS_Point outletPoint = default(TGIS_Point);
         TGIS_Shape shape;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < nodeTypes.Length; i++)
         {
-            TGIS_LayerVector nodeLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[array[i]]);
+            TGIS_LayerVector nodeLayer = (TGIS_LayerVector)formMain.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[nodeTypes[i]]);
             if (nodeLayer == null)
             {
-                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2628"), AppConstants.ObjectTypeNames[array[i]]));
+                log.AppendLine(string.Format(Localizer2.GetLocalizedString("2628"), AppConstants.ObjectTypeNames[nodeTypes[i]]));
                 continue;
             }
             if (inletId == "")
@@ -4204,7 +4204,7 @@ internal class WatershedDelineator
                 int index = conduit.GetNumPoints() - 1;
                 outletPoint = conduit.GetPoint(0, index);
                 // The outlet search on object type 2 uses twice the snap distance.
-                if (array[i] == 2)
+                if (nodeTypes[i] == 2)
                 {
                     shape = nodeLayer.Locate(outletPoint, snapDistance * 2.0, false);
                 }
@@ -4228,9 +4228,9 @@ internal class WatershedDelineator
         }
         int numPoints = conduit.GetNumPoints();
         TGIS_Point[] points = new TGIS_Point[numPoints];
-        for (int num = 0; num < numPoints; num++)
+        for (int pointIndex = 0; pointIndex < numPoints; pointIndex++)
         {
-            points[num] = conduit.GetPoint(0, num);
+            points[pointIndex] = conduit.GetPoint(0, pointIndex);
         }
         TGIS_Point start = points[0];
         TGIS_Point end = points[points.Length - 1];
@@ -4329,14 +4329,14 @@ internal class WatershedDelineator
 
     private void EnsureOutfallDownstream(TGIS_Shape conduit)
     {
-        string text = AppHelpers.GetShapeFieldString(conduit, "InletNode");
+        string inletId = AppHelpers.GetShapeFieldString(conduit, "InletNode");
         // If the inlet is in the outfall list, the node fields are swapped so the outfall becomes
         // the downstream end.
-        if (formMain.GetProject().Lists[5].ContainsKey(text))
+        if (formMain.GetProject().Lists[5].ContainsKey(inletId))
         {
-            string b = AppHelpers.GetShapeFieldString(conduit, "OutletNode");
-            formMain.SetShapeAttribute(conduit, "InletNode", b, false, null, false);
-            formMain.SetShapeAttribute(conduit, "OutletNode", text, false, null, false);
+            string outletId = AppHelpers.GetShapeFieldString(conduit, "OutletNode");
+            formMain.SetShapeAttribute(conduit, "InletNode", outletId, false, null, false);
+            formMain.SetShapeAttribute(conduit, "OutletNode", inletId, false, null, false);
         }
     }
 
@@ -4359,22 +4359,22 @@ internal class WatershedDelineator
                 extent.XMin -= snapDistance;
                 extent.YMax += snapDistance;
                 extent.YMin -= snapDistance;
-                List<long> list = VectorLayerExtensions.GetShapeIdsInExtent(userChannels, extent);
+                List<long> channelIds = VectorLayerExtensions.GetShapeIdsInExtent(userChannels, extent);
                 TGIS_Shape combined = null;
-                List<TGIS_Point>[] array;
-                List<TGIS_Shape> list2 = new List<TGIS_Shape>();
-                for (int i = 0; i < list.Count; i++)
+                List<TGIS_Point>[] parts;
+                List<TGIS_Shape> arcs = new List<TGIS_Shape>();
+                for (int i = 0; i < channelIds.Count; i++)
                 {
-                    TGIS_Shape shape = userChannels.GetShape(list[i]);
+                    TGIS_Shape shape = userChannels.GetShape(channelIds[i]);
                     shape = shape.MakeEditable();
                     if (shape.GetNumParts() > 1)
                     {
-                        array = AppHelpers.GetShapeParts(shape);
-                        for (int j = 0; j < array.Length; j++)
+                        parts = AppHelpers.GetShapeParts(shape);
+                        for (int j = 0; j < parts.Length; j++)
                         {
                             TGIS_ShapeArc arc = new TGIS_ShapeArc();
-                            AppHelpers.SetShapePoints(arc, array[j].ToArray());
-                            list2.Add(arc);
+                            AppHelpers.SetShapePoints(arc, parts[j].ToArray());
+                            arcs.Add(arc);
                             if (!IsAlongChannel(arc, conduit, snapDistance))
                             {
                                 continue;
@@ -4395,7 +4395,7 @@ internal class WatershedDelineator
                     {
                         TGIS_ShapeArc arc = new TGIS_ShapeArc();
                         arc.CopyGeometry(shape);
-                        list2.Add(arc);
+                        arcs.Add(arc);
                         if (!IsAlongChannel(arc, conduit, snapDistance))
                         {
                             continue;
@@ -4424,10 +4424,10 @@ internal class WatershedDelineator
                 }
                 // With more than two user arcs nearby, a merged network is tried as a second
                 // attempt.
-                if (list2.Count > 2)
+                if (arcs.Count > 2)
                 {
                     ShapeMerger merger = new ShapeMerger();
-                    combined = merger.Merge(list2, snapDistance, start, end);
+                    combined = merger.Merge(arcs, snapDistance, start, end);
                     return TryTraceAlongChannel(combined, conduit, snapDistance, start, end);
                 }
                 return false;
@@ -4446,14 +4446,14 @@ internal class WatershedDelineator
         {
             return false;
         }
-        List<TGIS_Point>[] array = AppHelpers.GetShapeParts(channel);
+        List<TGIS_Point>[] parts = AppHelpers.GetShapeParts(channel);
         TGIS_ShapeArc arc = new TGIS_ShapeArc();
         TGIS_Point snappedStart = default(TGIS_Point);
         TGIS_Point snappedEnd = default(TGIS_Point);
         int partIndex = -1;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < parts.Length; i++)
         {
-            AppHelpers.SetShapePoints(arc, array[i].ToArray());
+            AppHelpers.SetShapePoints(arc, parts[i].ToArray());
             snappedStart = ShapeExtensions.FindSnapPoint(arc, start, snapDistance, out bool found, out double _);
             if (!found)
             {
@@ -4475,7 +4475,7 @@ internal class WatershedDelineator
         double distance = 0.0;
         double startDistance = arc.GetDistanceOnLine(snappedStart, ref invert, ref endFlag, ref distance);
         double endDistance = arc.GetDistanceOnLine(snappedEnd, ref invert, ref endFlag, ref distance);
-        List<TGIS_Point> list = array[partIndex];
+        List<TGIS_Point> partPoints = parts[partIndex];
         // When the end lies before the start along the channel, the part is reversed and both
         // distances measured from the other end.
         if (endDistance < startDistance)
@@ -4483,36 +4483,36 @@ internal class WatershedDelineator
             distance = arc.Length();
             startDistance = distance - startDistance;
             endDistance = distance - endDistance;
-            list.Reverse();
+            partPoints.Reverse();
         }
-        TGIS_Point current = list[0];
+        TGIS_Point current = partPoints[0];
         int next = 1;
-        FormShapeSplit.SplitPolyline(list, ref current, startDistance, ref next);
+        FormShapeSplit.SplitPolyline(partPoints, ref current, startDistance, ref next);
         endDistance -= startDistance;
-        List<TGIS_Point> list2 = FormShapeSplit.SplitPolyline(list, ref current, endDistance, ref next);
-        if (list2 != null && list2.Count > 1)
+        List<TGIS_Point> section = FormShapeSplit.SplitPolyline(partPoints, ref current, endDistance, ref next);
+        if (section != null && section.Count > 1)
         {
-            distance = TGIS_Utils.GisPoint2Point(start, list2[0]);
+            distance = TGIS_Utils.GisPoint2Point(start, section[0]);
             // The traced path ends are tied to the conduit's own end points, either by replacing
             // the nearest vertex or by adding a vertex when it is farther than the snap distance.
             if (distance > snapDistance)
             {
-                list2.Insert(0, start);
+                section.Insert(0, start);
             }
             else
             {
-                list2[0] = start;
+                section[0] = start;
             }
-            distance = TGIS_Utils.GisPoint2Point(end, list2[list2.Count - 1]);
+            distance = TGIS_Utils.GisPoint2Point(end, section[section.Count - 1]);
             if (distance > snapDistance)
             {
-                list2.Add(end);
+                section.Add(end);
             }
             else
             {
-                list2[list2.Count - 1] = end;
+                section[section.Count - 1] = end;
             }
-            AppHelpers.SetShapePoints(conduit, list2.ToArray());
+            AppHelpers.SetShapePoints(conduit, section.ToArray());
             return true;
         }
         return false;
@@ -4522,88 +4522,88 @@ internal class WatershedDelineator
     {
         int num = 0;
         double distance = 0.0;
-        TGIS_Point[] array = new TGIS_Point[4];
-        array[0] = arc.GetPoint(0, 0);
+        TGIS_Point[] endPoints = new TGIS_Point[4];
+        endPoints[0] = arc.GetPoint(0, 0);
         int numPoints = arc.GetNumPoints();
-        array[1] = arc.GetPoint(0, numPoints - 1);
-        array[2] = conduit.GetPoint(0, 0);
+        endPoints[1] = arc.GetPoint(0, numPoints - 1);
+        endPoints[2] = conduit.GetPoint(0, 0);
         numPoints = conduit.GetNumPoints();
-        array[3] = conduit.GetPoint(0, numPoints - 1);
+        endPoints[3] = conduit.GetPoint(0, numPoints - 1);
         TGIS_Point point;
         // The arc counts as along the conduit if one pair of end points meet and the other end of
         // either lies on the other shape. With no meeting ends, two end points must lie strictly
         // inside the other shape's length.
-        if (TGIS_Utils.GisPoint2Point(array[0], array[2]) < snapDistance)
+        if (TGIS_Utils.GisPoint2Point(endPoints[0], endPoints[2]) < snapDistance)
         {
-            if (TGIS_Utils.GisPoint2Point(array[1], array[3]) < snapDistance)
+            if (TGIS_Utils.GisPoint2Point(endPoints[1], endPoints[3]) < snapDistance)
             {
                 return true;
             }
-            point = array[1];
+            point = endPoints[1];
             if (TryGetDistanceAlong(point, conduit, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
-            point = array[3];
+            point = endPoints[3];
             if (TryGetDistanceAlong(point, arc, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
             return false;
         }
-        if (TGIS_Utils.GisPoint2Point(array[0], array[3]) < snapDistance)
+        if (TGIS_Utils.GisPoint2Point(endPoints[0], endPoints[3]) < snapDistance)
         {
-            if (TGIS_Utils.GisPoint2Point(array[1], array[2]) < snapDistance)
+            if (TGIS_Utils.GisPoint2Point(endPoints[1], endPoints[2]) < snapDistance)
             {
                 return true;
             }
-            point = array[1];
+            point = endPoints[1];
             if (TryGetDistanceAlong(point, conduit, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
-            point = array[2];
+            point = endPoints[2];
             if (TryGetDistanceAlong(point, arc, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
             return false;
         }
-        if (TGIS_Utils.GisPoint2Point(array[1], array[3]) < snapDistance)
+        if (TGIS_Utils.GisPoint2Point(endPoints[1], endPoints[3]) < snapDistance)
         {
-            point = array[0];
+            point = endPoints[0];
             if (TryGetDistanceAlong(point, conduit, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
-            point = array[2];
+            point = endPoints[2];
             if (TryGetDistanceAlong(point, arc, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
             return false;
         }
-        if (TGIS_Utils.GisPoint2Point(array[1], array[2]) < snapDistance)
+        if (TGIS_Utils.GisPoint2Point(endPoints[1], endPoints[2]) < snapDistance)
         {
-            point = array[0];
+            point = endPoints[0];
             if (TryGetDistanceAlong(point, conduit, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
-            point = array[3];
+            point = endPoints[3];
             if (TryGetDistanceAlong(point, arc, snapDistance, out distance) && distance > 0.0)
             {
                 return true;
             }
             return false;
         }
-        point = array[0];
+        point = endPoints[0];
         double length = conduit.Length();
         if (TryGetDistanceAlong(point, conduit, snapDistance, out distance) && distance > 0.0 && distance < length)
         {
             num++;
         }
-        point = array[1];
+        point = endPoints[1];
         if (TryGetDistanceAlong(point, conduit, snapDistance, out distance) && distance > 0.0 && distance < length)
         {
             num++;
@@ -4612,7 +4612,7 @@ internal class WatershedDelineator
                 return true;
             }
         }
-        point = array[2];
+        point = endPoints[2];
         bool found = TryGetDistanceAlong(point, arc, snapDistance, out distance);
         length = arc.Length();
         if (found && distance > 0.0 && distance < length)
@@ -4623,7 +4623,7 @@ internal class WatershedDelineator
                 return true;
             }
         }
-        point = array[3];
+        point = endPoints[3];
         if (TryGetDistanceAlong(point, arc, snapDistance, out distance) && distance > 0.0 && distance < length)
         {
             num++;
@@ -4678,42 +4678,42 @@ internal class WatershedDelineator
     private TGIS_Shape CreateConduitShape(TGIS_LayerVector layer, int[] regionData, double[] xs, double[] ys, int count, out int regionId)
     {
         // A single-cell region still produces a two-vertex arc, by repeating the point.
-        int num = ((count >= 2) ? count : 2);
-        double[] array = new double[num];
-        double[] array2 = new double[num];
-        double num2 = xs[0];
-        double num3 = ys[0];
-        double num4 = 0.0;
-        double num5 = num2;
-        double num6 = num3;
+        int pointCount = ((count >= 2) ? count : 2);
+        double[] pointXs = new double[pointCount];
+        double[] pointYs = new double[pointCount];
+        double firstX = xs[0];
+        double firstY = ys[0];
+        double totalLength = 0.0;
+        double lastX = firstX;
+        double lastY = firstY;
         for (int i = 0; i < count; i++)
         {
-            double num7 = xs[i];
-            double num8 = ys[i];
+            double x = xs[i];
+            double y = ys[i];
             // The points are written in reverse and read back in reverse, so the arc keeps the
             // order in which the cells were queued.
-            int num9 = count - (i + 1);
-            array[num9] = num7;
-            array2[num9] = num8;
-            double num10 = Math.Sqrt((num7 - num5) * (num7 - num5) + (num8 - num6) * (num8 - num6));
-            if (num10 > 0.0)
+            int reversedIndex = count - (i + 1);
+            pointXs[reversedIndex] = x;
+            pointYs[reversedIndex] = y;
+            double stepLength = Math.Sqrt((x - lastX) * (x - lastX) + (y - lastY) * (y - lastY));
+            if (stepLength > 0.0)
             {
-                num4 += num10;
-                num5 = num7;
-                num6 = num8;
+                totalLength += stepLength;
+                lastX = x;
+                lastY = y;
             }
         }
         if (count < 2)
         {
-            array[1] = array[0];
-            array2[1] = array2[0];
+            pointXs[1] = pointXs[0];
+            pointYs[1] = pointYs[0];
         }
-        List<TGIS_Point> list = new List<TGIS_Point>();
-        for (int i = num - 1; i >= 0; i--)
+        List<TGIS_Point> points = new List<TGIS_Point>();
+        for (int i = pointCount - 1; i >= 0; i--)
         {
-            list.Add(new TGIS_Point(array[i], array2[i]));
+            points.Add(new TGIS_Point(pointXs[i], pointYs[i]));
         }
-        TGIS_Shape shape = AppHelpers.CreateShapeFromList(layer, list);
+        TGIS_Shape shape = AppHelpers.CreateShapeFromList(layer, points);
         regionId = regionData[0];
         shape.SetField("Name", regionId);
         return shape;
@@ -4733,40 +4733,40 @@ internal class WatershedDelineator
 
     private void FillRegionArrays(List<SearchState> regionList, int[][] regionData, double[][] coordinates, float[][] cellValues, FloatGrid grid)
     {
-        int num = 0;
-        int num2 = 0;
+        int regionIndex = 0;
+        int cellIndex = 0;
         if (regions.GetCount() == 0)
         {
             return;
         }
-        int num3 = 0;
+        int nextFirst = 0;
         foreach (SearchState item in regionList)
         {
-            regionData[num][0] = item.left;
+            regionData[regionIndex][0] = item.left;
             // Each region's cells occupy a contiguous range [first, last] in the flat coordinate
             // arrays.
-            regionData[num][1] = num3;
-            regionData[num][2] = num3 + item.stepCount - 1;
-            num3 = regionData[num][2] + 1;
-            regionData[num][3] = item.bottom;
-            regionData[num][4] = item.top;
-            regionData[num][5] = item.right;
-            regionData[num][6] = item.visitedCount;
-            regionData[num][7] = item.columnCount;
-            regionData[num][8] = item.rowCount;
-            float num4 = (float)(grid.CellWidth() * grid.CellHeight());
+            regionData[regionIndex][1] = nextFirst;
+            regionData[regionIndex][2] = nextFirst + item.stepCount - 1;
+            nextFirst = regionData[regionIndex][2] + 1;
+            regionData[regionIndex][3] = item.bottom;
+            regionData[regionIndex][4] = item.top;
+            regionData[regionIndex][5] = item.right;
+            regionData[regionIndex][6] = item.visitedCount;
+            regionData[regionIndex][7] = item.columnCount;
+            regionData[regionIndex][8] = item.rowCount;
+            float cellArea = (float)(grid.CellWidth() * grid.CellHeight());
             for (int i = 0; i < item.stepCount; i++)
             {
                 GridCell2 cell = item.pendingCells.Dequeue();
-                grid.CellCenter(cell.column, cell.row, ref coordinates[num2][0], ref coordinates[num2][1]);
-                cellValues[num2][0] = cell.weight;
-                cellValues[num2][1] = cell.cost;
+                grid.CellCenter(cell.column, cell.row, ref coordinates[cellIndex][0], ref coordinates[cellIndex][1]);
+                cellValues[cellIndex][0] = cell.weight;
+                cellValues[cellIndex][1] = cell.cost;
                 // Accumulation is stored per cell and is scaled here by the cell area into an
                 // area.
-                cellValues[num2][2] = cell.priority * num4;
-                num2++;
+                cellValues[cellIndex][2] = cell.priority * cellArea;
+                cellIndex++;
             }
-            num++;
+            regionIndex++;
         }
     }
 
@@ -4871,7 +4871,7 @@ internal class WatershedDelineator
     private void CacheFieldInfo(TGIS_LayerVector layer)
     {
         numericFieldNames = LayerUtils.GetNumericFieldNames(layer);
-        fieldMap = FieldCatalog.smethod_81(layer);
+        fieldMap = FieldCatalog.GetReadOnlyFields(layer);
     }
 
 	internal void RebuildNetwork(bool restoreEdits)
@@ -4912,14 +4912,14 @@ internal class WatershedDelineator
 		{
 			return;
 		}
-		string text = Localizer2.GetLocalizedString("7646") + AppConstants.WordSpacing() + subcatchmentLayer.Caption;
-		TGIS_LayerVector editsLayer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(text);
+		string editsLayerName = Localizer2.GetLocalizedString("7646") + AppConstants.WordSpacing() + subcatchmentLayer.Caption;
+		TGIS_LayerVector editsLayer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(editsLayerName);
 		if (editsLayer == null)
 		{
 			return;
 		}
-		List<long> list = AppHelpers.GetAllShapeIds(editsLayer);
-		if (list.Count == 0)
+		List<long> ids = AppHelpers.GetAllShapeIds(editsLayer);
+		if (ids.Count == 0)
 		{
 			return;
 		}
@@ -4927,37 +4927,37 @@ internal class WatershedDelineator
 		{
 			return;
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < ids.Count; i++)
 		{
-			TGIS_Shape shape = editsLayer.GetShape(list[i]);
+			TGIS_Shape shape = editsLayer.GetShape(ids[i]);
 			shape = shape.MakeEditable();
 			TGIS_Shape added = subcatchmentLayer.AddShape(shape);
 			VectorLayerExtensions.CopyShapeAttributes(subcatchmentLayer, shape, added);
 			mainForm.gclass27_0.method_13(added, false, null, null);
-			editsLayer.Delete(list[i]);
+			editsLayer.Delete(ids[i]);
 		}
 	}
 
 	private void RemoveToolShapes(TGIS_LayerVector layer)
 	{
 		FormMain mainForm = AppContext.MainForm;
-		List<long> list = VectorLayerExtensions.GetShapeIdsByExpression(layer, $"TAG='{ToolTag}'");
-		if (list.Count == 0)
+		List<long> ids = VectorLayerExtensions.GetShapeIdsByExpression(layer, $"TAG='{ToolTag}'");
+		if (ids.Count == 0)
 		{
 			return;
 		}
-		int num = mainForm.GetLayerNameIndex(layer.Name);
+		int layerIndex = mainForm.GetLayerNameIndex(layer.Name);
 		// The project list index is the layer index plus 3.
-		int index = 3 + num;
-		for (int i = 0; i < list.Count; i++)
+		int index = 3 + layerIndex;
+		for (int i = 0; i < ids.Count; i++)
 		{
-			TGIS_Shape shape = layer.GetShape(list[i]);
+			TGIS_Shape shape = layer.GetShape(ids[i]);
 			shape = shape.MakeEditable();
-			string text = ShapeExtensions.GetName(shape);
-			mainForm.struct37_0[num].method_9(text);
-			if (mainForm.GetProject().Lists[index].ContainsKey(text))
+			string name = ShapeExtensions.GetName(shape);
+			mainForm.struct37_0[layerIndex].method_9(name);
+			if (mainForm.GetProject().Lists[index].ContainsKey(name))
 			{
-				mainForm.GetProject().Lists[index].Remove(text);
+				mainForm.GetProject().Lists[index].Remove(name);
 			}
 			layer.Delete(shape.Uid);
 		}
@@ -4966,36 +4966,36 @@ internal class WatershedDelineator
 	private void MergeDividerConduits(bool removeOrphans)
 	{
 		FormMain mainForm = AppContext.MainForm;
-		List<string> list = new List<string>();
+		List<string> linkIds = new List<string>();
 		TGIS_LayerVector junctionLayer = (TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[1]);
-		List<long> list2 = VectorLayerExtensions.GetShapeIdsByExpression(junctionLayer, $"TAG='{ToolTag}'");
-		if (list2.Count == 0)
+		List<long> junctionIds = VectorLayerExtensions.GetShapeIdsByExpression(junctionLayer, $"TAG='{ToolTag}'");
+		if (junctionIds.Count == 0)
 		{
 			return;
 		}
 		PcswmmVectorLayer conduitLayer = (PcswmmVectorLayer)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-		Dictionary<string, int> dictionary = FormShapeUnion.BuildFieldIndexMap();
-		List<long> list3 = new List<long>();
-		for (int i = 0; i < list2.Count; i++)
+		Dictionary<string, int> fieldIndexes = FormShapeUnion.BuildFieldIndexMap();
+		List<long> shapeIds = new List<long>();
+		for (int i = 0; i < junctionIds.Count; i++)
 		{
-			TGIS_Shape shape = junctionLayer.GetShape(list2[i]);
+			TGIS_Shape shape = junctionLayer.GetShape(junctionIds[i]);
 			shape = shape.MakeEditable();
-			string text = ShapeExtensions.GetName(shape);
-			TNode node = mainForm.GetProject().FindNodeInList(4, text);
+			string junctionName = ShapeExtensions.GetName(shape);
+			TNode node = mainForm.GetProject().FindNodeInList(4, junctionName);
 			if (node == null || node.Links.Count != 2)
 			{
 				continue;
 			}
-			list3.Clear();
-			list.Clear();
-			list.Add(node.Links[0].ID);
-			list.Add(node.Links[1].ID);
+			shapeIds.Clear();
+			linkIds.Clear();
+			linkIds.Add(node.Links[0].ID);
+			linkIds.Add(node.Links[1].ID);
 			// Only link pairs that this check accepts are merged.
-			if (!FormShapeUnion.TryGetCommonPrefix(list, out string _))
+			if (!FormShapeUnion.TryGetCommonPrefix(linkIds, out string _))
 			{
 				continue;
 			}
-			if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[0].Node2, text))
+			if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[0].Node2, junctionName))
 			{
 				shape = mainForm.gclass27_0.method_64(node.Links[0].ID);
 				if (shape == null)
@@ -5004,9 +5004,9 @@ internal class WatershedDelineator
 				}
 				if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag)
 				{
-					list3.Add(shape.Uid);
+					shapeIds.Add(shape.Uid);
 				}
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[1].Node1, text))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[1].Node1, junctionName))
 				{
 					shape = mainForm.gclass27_0.method_64(node.Links[1].ID);
 					if (shape == null)
@@ -5014,13 +5014,13 @@ internal class WatershedDelineator
 						continue;
 					}
 					// The same shape is not added twice, in case both links resolve to one shape.
-					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && (list3.Count == 0 || shape.Uid != list3[0]))
+					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && (shapeIds.Count == 0 || shape.Uid != shapeIds[0]))
 					{
-						list3.Add(shape.Uid);
+						shapeIds.Add(shape.Uid);
 					}
 				}
 			}
-			else if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[1].Node2, text))
+			else if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[1].Node2, junctionName))
 			{
 				shape = mainForm.gclass27_0.method_64(node.Links[1].ID);
 				if (shape == null)
@@ -5029,29 +5029,29 @@ internal class WatershedDelineator
 				}
 				if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag)
 				{
-					list3.Add(shape.Uid);
+					shapeIds.Add(shape.Uid);
 				}
-				if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[0].Node1, text))
+				if (AppHelpers.EqualsIgnoreCaseTrimmed(node.Links[0].Node1, junctionName))
 				{
 					shape = mainForm.gclass27_0.method_64(node.Links[0].ID);
 					if (shape == null)
 					{
 						continue;
 					}
-					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && (list3.Count == 0 || shape.Uid != list3[0]))
+					if (AppHelpers.GetShapeFieldString(shape, "TAG") != ToolTag && (shapeIds.Count == 0 || shape.Uid != shapeIds[0]))
 					{
-						list3.Add(shape.Uid);
+						shapeIds.Add(shape.Uid);
 					}
 				}
 			}
-			if (list3.Count != 2)
+			if (shapeIds.Count != 2)
 			{
 				continue;
 			}
 			try
 			{
 				conduitLayer.SuspendFieldEvents();
-				shape = FormShapeUnion.UnionLinkShapes(conduitLayer, list3, null, numericFieldNames, dictionary, fieldMap, out TGIS_Shape _);
+				shape = FormShapeUnion.UnionLinkShapes(conduitLayer, shapeIds, null, numericFieldNames, fieldIndexes, fieldMap, out TGIS_Shape _);
 			}
 			finally
 			{
@@ -5059,22 +5059,22 @@ internal class WatershedDelineator
 			}
 			if (shape != null)
 			{
-				junctionLayer.Delete(list2[i]);
+				junctionLayer.Delete(junctionIds[i]);
 				mainForm.struct37_0[1].method_9(node.ID);
 				mainForm.GetProject().Lists[4].Remove(node.ID);
 				// Merged junctions are marked -1 so the orphan pass below skips them.
-				list2[i] = -1L;
+				junctionIds[i] = -1L;
 				ReassignSubcatchmentOutlets(node, mainForm.GetProject());
-				for (int j = 0; j < list3.Count; j++)
+				for (int j = 0; j < shapeIds.Count; j++)
 				{
-					TLink link = mainForm.GetProject().FindLink(8, list[j]);
+					TLink link = mainForm.GetProject().FindLink(8, linkIds[j]);
 					if (link != null)
 					{
 						link.RemoveFromNodes(mainForm.GetProject());
 					}
-					((TGIS_LayerVector)conduitLayer).Delete(list3[j]);
-					mainForm.struct37_0[5].method_9(list[j]);
-					mainForm.GetProject().Lists[8].Remove(list[j]);
+					((TGIS_LayerVector)conduitLayer).Delete(shapeIds[j]);
+					mainForm.struct37_0[5].method_9(linkIds[j]);
+					mainForm.GetProject().Lists[8].Remove(linkIds[j]);
 				}
 				shape = ((TGIS_LayerVector)conduitLayer).AddShape(shape);
 				shape = shape.MakeEditable();
@@ -5085,28 +5085,28 @@ internal class WatershedDelineator
 		{
 			return;
 		}
-		for (int i = 0; i < list2.Count; i++)
+		for (int i = 0; i < junctionIds.Count; i++)
 		{
-			if (list2[i] >= 0)
+			if (junctionIds[i] >= 0)
 			{
-				TGIS_Shape shape = junctionLayer.GetShape(list2[i]);
+				TGIS_Shape shape = junctionLayer.GetShape(junctionIds[i]);
 				shape = shape.MakeEditable();
-				string text2 = ShapeExtensions.GetName(shape);
-				TNode node2 = mainForm.GetProject().FindNodeInList(4, text2);
+				string remainingName = ShapeExtensions.GetName(shape);
+				TNode node2 = mainForm.GetProject().FindNodeInList(4, remainingName);
 				if (node2 != null)
 				{
-					int num = 0;
+					int linkIndex = 0;
 					// A remaining tagged junction is removed when all of its links are tool
 					// conduits. Its tool conduits were deleted earlier, so it would otherwise be
 					// left behind.
-					while (num < node2.Links.Count && node2.Links[num].ObjType == 8 && !(node2.Links[num].Data[4] != ToolTag))
+					while (linkIndex < node2.Links.Count && node2.Links[linkIndex].ObjType == 8 && !(node2.Links[linkIndex].Data[4] != ToolTag))
 					{
-						num++;
+						linkIndex++;
 					}
-					if (num >= node2.Links.Count)
+					if (linkIndex >= node2.Links.Count)
 					{
-						mainForm.struct37_0[1].method_9(text2);
-						mainForm.GetProject().Lists[4].Remove(text2);
+						mainForm.struct37_0[1].method_9(remainingName);
+						mainForm.GetProject().Lists[4].Remove(remainingName);
 						junctionLayer.Delete(shape.Uid);
 					}
 				}
@@ -5124,25 +5124,25 @@ internal class WatershedDelineator
         {
             return;
         }
-        int num;
+        int linkIndex;
         TNode target = null;
         // Outlet subcatchments move to the far end of the first link leaving this node.
-        for (num = 0; num < node.Links.Count && node.Links[num].Node1 != node.ID; num++)
+        for (linkIndex = 0; linkIndex < node.Links.Count && node.Links[linkIndex].Node1 != node.ID; linkIndex++)
         {
         }
-        if (num < node.Links.Count)
+        if (linkIndex < node.Links.Count)
         {
-            target = project.FindNodeById(node.Links[num].Node2);
+            target = project.FindNodeById(node.Links[linkIndex].Node2);
         }
         if (target == null)
         {
             return;
         }
-        for (num = 0; num < node.OutletSubcatchments.Count; num++)
+        for (linkIndex = 0; linkIndex < node.OutletSubcatchments.Count; linkIndex++)
         {
-            target.AddOutletSubcatchment(node.OutletSubcatchments[num]);
-            node.OutletSubcatchments[num].Data[6] = target.ID;
-            TGIS_Shape shape = formMain.gclass27_0.method_55(node.OutletSubcatchments[num].ID);
+            target.AddOutletSubcatchment(node.OutletSubcatchments[linkIndex]);
+            node.OutletSubcatchments[linkIndex].Data[6] = target.ID;
+            TGIS_Shape shape = formMain.gclass27_0.method_55(node.OutletSubcatchments[linkIndex].ID);
             if (shape != null)
             {
                 shape.SetField("Outlet", target.ID);

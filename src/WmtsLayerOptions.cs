@@ -33,29 +33,29 @@ class WmtsLayerOptions
   {
     // Options are appended as query parameters to the endpoint's base string; empty values and
     // false flags are left out.
-    string text = this.GetEndpoint().BuildUrl();
+    string url = this.GetEndpoint().BuildUrl();
     if (!string.IsNullOrEmpty(this.TileMatrixSet))
     {
-      text = text + "&TileMatrixSet=" + this.TileMatrixSet;
+      url = url + "&TileMatrixSet=" + this.TileMatrixSet;
     }
     if (!string.IsNullOrEmpty(this.Crs))
     {
-      text = text + "&CRS=" + this.Crs;
+      url = url + "&CRS=" + this.Crs;
     }
     if (!string.IsNullOrEmpty(this.ImageFormat))
     {
-      text = text + "&ImageFormat=" + this.ImageFormat;
+      url = url + "&ImageFormat=" + this.ImageFormat;
     }
     if (this.AxisOrderReversed)
     {
       // Writes "True", since this line runs only when the flag is set.
-      text = text + "&AxisOrderReversed=" + this.AxisOrderReversed.ToString();
+      url = url + "&AxisOrderReversed=" + this.AxisOrderReversed.ToString();
     }
     if (this.AxisOrderIgnored)
     {
-      text += "&AxisOrderIgnored=True";
+      url += "&AxisOrderIgnored=True";
     }
-    return text;
+    return url;
   }
 
   internal void FillLayerList(ItemGridControl control)
@@ -72,20 +72,20 @@ class WmtsLayerOptions
   {
     // The earlier selection is kept across refills when it is still in range, and is 0 when
     // nothing was selected.
-    int num = control.SelectedIndex();
+    int previousIndex = control.SelectedIndex();
     control.items.method_11();
-    foreach (string text in names)
+    foreach (string name in names)
     {
-      control.items.method_5(text);
+      control.items.method_5(name);
     }
-    if (num < 0)
+    if (previousIndex < 0)
     {
-      num = 0;
+      previousIndex = 0;
     }
     // With an empty list no selection is set.
-    if (num < control.items.method_2())
+    if (previousIndex < control.items.method_2())
     {
-      control.SelectedIndex(num);
+      control.SelectedIndex(previousIndex);
     }
   }
 }

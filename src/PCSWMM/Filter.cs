@@ -344,7 +344,7 @@ public class Filter : MyPopup
         {
             this.txtQuery.Text = null;
             ColumnListItem item;
-            string toFind = FieldCatalog.smethod_30()[3].string_0;
+            string toFind = FieldCatalog.GetSubcatchmentFields()[3].CaptionText;
             // With the SWMM engine, the column whose caption equals toFind is hidden by default.
             // For a query view this happens only when the query text is a known layer name; for
             // other views it always happens.

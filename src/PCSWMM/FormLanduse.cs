@@ -639,10 +639,10 @@ namespace PCSWMM
 				{
 					field = FormLanduse.GetWashoffFields()[i];
 				}
-				int style = (int)field.teditStyle_0;
+				int style = (int)field.Style;
 				bool readOnly = false;
 				Type editorType = null;
-				switch (field.teditStyle_0)
+				switch (field.Style)
 				{
 				case FieldCatalog.TEditStyle.esReadOnly:
 					readOnly = true;
@@ -650,7 +650,7 @@ namespace PCSWMM
 				case FieldCatalog.TEditStyle.esEdit:
 					break;
 				case FieldCatalog.TEditStyle.esHeading:
-					text = field.string_0;
+					text = field.CaptionText;
 					continue;
 				case FieldCatalog.TEditStyle.esComboList:
 					editorType = typeof(ComboListEditor);
@@ -661,15 +661,15 @@ namespace PCSWMM
 				case FieldCatalog.TEditStyle.esButton:
 					break;
 				}
-				Type valueType = field.method_4();
+				Type valueType = field.GetDataType();
 				CustomPropertyItem item;
 				if (mode == 2)
 				{
-					item = new CustomPropertyItem(field.string_0, valueType, text, FormLanduse.GetWashoffDescriptions()[i], tNonpointSource.WashoffData[i], readOnly, editorType, null, style, i);
+					item = new CustomPropertyItem(field.CaptionText, valueType, text, FormLanduse.GetWashoffDescriptions()[i], tNonpointSource.WashoffData[i], readOnly, editorType, null, style, i);
 				}
 				else
 				{
-					item = new CustomPropertyItem(field.string_0, valueType, text, descriptions[i], tNonpointSource.BuildupData[i], readOnly, editorType, null, style, i);
+					item = new CustomPropertyItem(field.CaptionText, valueType, text, descriptions[i], tNonpointSource.BuildupData[i], readOnly, editorType, null, style, i);
 				}
 				this.customProperty.Properties.Add(item);
 			}
@@ -687,11 +687,11 @@ namespace PCSWMM
 			for (int i = 0; i < FormLanduse.GetGeneralFields().Length; i++)
 			{
 				FieldCatalog.FieldDefinition field = FormLanduse.GetGeneralFields()[i];
-				int style = (int)field.teditStyle_0;
+				int style = (int)field.Style;
 				bool readOnly = false;
 				Type editorType = null;
 				Type buttonType = null;
-				switch (field.teditStyle_0)
+				switch (field.Style)
 				{
 				case FieldCatalog.TEditStyle.esReadOnly:
 					readOnly = true;
@@ -699,7 +699,7 @@ namespace PCSWMM
 				case FieldCatalog.TEditStyle.esEdit:
 					break;
 				case FieldCatalog.TEditStyle.esHeading:
-					catName = field.string_0;
+					catName = field.CaptionText;
 					continue;
 				case FieldCatalog.TEditStyle.esComboList:
 					editorType = typeof(ComboListEditor);
@@ -711,29 +711,29 @@ namespace PCSWMM
 					buttonType = typeof(ButtonEditor);
 					break;
 				}
-				Type valueType = field.method_4();
+				Type valueType = field.GetDataType();
 				CustomPropertyItem item;
-				if (field.string_0 == Localizer2.GetLocalizedName("4038"))
+				if (field.CaptionText == Localizer2.GetLocalizedName("4038"))
 				{
 					// The name row uses data index -1, which OnSetValue and OnGetValue treat as
 					// the land use ID rather than a Data slot.
-					item = new CustomPropertyItem(field.string_0, valueType, catName, FormLanduse.GetGeneralDescriptions()[i], landuse.ID, readOnly, editorType, buttonType, style, -1);
+					item = new CustomPropertyItem(field.CaptionText, valueType, catName, FormLanduse.GetGeneralDescriptions()[i], landuse.ID, readOnly, editorType, buttonType, style, -1);
 				}
 				else
 				{
-					if (field.string_0 == Localizer2.GetLocalizedName("1811"))
+					if (field.CaptionText == Localizer2.GetLocalizedName("1811"))
 					{
 						// The button field sits at grid position 1 but stores its value in
 						// Data[3]. Its description is taken from slot 1 to match its grid
 						// position.
-						item = new CustomPropertyItem(field.string_0, valueType, catName, FormLanduse.GetGeneralDescriptions()[1], landuse.Data[3], readOnly, editorType, buttonType, style, 3);
+						item = new CustomPropertyItem(field.CaptionText, valueType, catName, FormLanduse.GetGeneralDescriptions()[1], landuse.Data[3], readOnly, editorType, buttonType, style, 3);
 					}
 					else
 					{
 						// General fields after the heading map to Data by index minus 3: field 4
 						// edits Data[1], field 5 edits Data[2]. Field 1 is special-cased to
 						// Data[3], so Data[0] is never reached from this grid.
-						item = new CustomPropertyItem(field.string_0, valueType, catName, FormLanduse.GetGeneralDescriptions()[i], landuse.Data[i - 3], readOnly, editorType, buttonType, style, i - 3);
+						item = new CustomPropertyItem(field.CaptionText, valueType, catName, FormLanduse.GetGeneralDescriptions()[i], landuse.Data[i - 3], readOnly, editorType, buttonType, style, i - 3);
 					}
 				}
 				this.customProperty.Properties.Add(item);

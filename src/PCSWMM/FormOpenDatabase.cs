@@ -540,7 +540,7 @@ public class FormOpenDatabase : HelpAwareForm
             SetCellColors(gridHeader.Rows[3].Cells[column], NUIManager.Palette.WindowText, gridHeader.BackgroundColor);
             if (gridHeader.Rows[1].Cells[column] is ComboCellTemplate nameCell)
             {
-                nameCell.string_0 = Localizer2.GetLocalizedString("943");
+                nameCell.emptyText = Localizer2.GetLocalizedString("943");
             }
             SetHeaderValue(2, column, Localizer2.GetLocalizedString("944"));
             SetHeaderValue(3, column, Localizer2.GetLocalizedString("945"));
@@ -558,7 +558,7 @@ public class FormOpenDatabase : HelpAwareForm
             SetCellColors(gridHeader.Rows[3].Cells[column], NUIManager.Palette.WindowText, disabledColor);
             if (gridHeader.Rows[1].Cells[column] is ComboCellTemplate nameCell)
             {
-                nameCell.string_0 = string.Empty;
+                nameCell.emptyText = string.Empty;
                 nameCell.Value = null;
             }
             SetHeaderValue(2, column, string.Empty);
@@ -1161,8 +1161,8 @@ public class FormOpenDatabase : HelpAwareForm
             // others.
             gridHeader.Rows[1].Cells[j] = cell = new ComboCellTemplate(nameOptions);
             cell.AutoComplete = true;
-            cell.method_1(true);
-            cell.method_11(nameComboTemplate);
+            cell.SetAcceptsTypedValues(true);
+            cell.SetEditingComboBox(nameComboTemplate);
             cell.Style.SelectionBackColor = (cell.Style.BackColor = gridHeader.BackgroundColor);
             cell.Style.SelectionForeColor = (cell.Style.ForeColor = NUIManager.Palette.WindowText);
             gridHeader.Rows[1].Cells[j].ReadOnly = true;
@@ -1180,7 +1180,7 @@ public class FormOpenDatabase : HelpAwareForm
     {
         List<string> range = new List<string>
         {
-            FieldCatalog.smethod_2(),
+            FieldCatalog.GetCubicMetersPerSecondLabel(),
                 "m" + Properties.Resources.strSuper3 + "/h",
                 "cfs",
                 "m",
@@ -1223,12 +1223,12 @@ public class FormOpenDatabase : HelpAwareForm
                 gridHeader.Rows[0].Cells[col].ReadOnly = true;
                 if (hour < 25)
                 {
-                    typeCell.string_0 = valueLabel + " " + hour;
+                    typeCell.emptyText = valueLabel + " " + hour;
                     typeCell.Value = null;
                 }
                 else
                 {
-                    typeCell.string_0 = null;
+                    typeCell.emptyText = null;
                     typeCell.Value = columnTypes[0];
                 }
             }

@@ -478,9 +478,9 @@ namespace PCSWMM
                 List<int> tags = exporter.lineTags;
                 this.formMain.bool_18 = previous;
                 List<ComparisonGroup> groups = new List<ComparisonGroup>();
-                ItemFactory.smethod_3(groups, this.baseLines, DragState.Value0, tags);
+                ItemFactory.SplitSections(groups, this.baseLines, DragState.Value0, tags);
                 this.baseGroups = groups;
-                ItemFactory.smethod_5().method_40(null);
+                ItemFactory.GetInstance().CancelScans(null);
             }
             catch
             {
@@ -548,7 +548,7 @@ namespace PCSWMM
                         List<ComparisonGroup> groups = new List<ComparisonGroup>();
                         List<string> lines = new List<string>();
                         lines.AddRange(File.ReadAllLines(scenario.InputPath));
-                        ItemFactory.smethod_3(groups, lines, DragState.Value3, null);
+                        ItemFactory.SplitSections(groups, lines, DragState.Value3, null);
                         // Base statuses are reset to Value0 before every scenario, so each
                         // comparison starts from the same base statuses rather than the previous
                         // one's result.
@@ -559,7 +559,7 @@ namespace PCSWMM
                         List<InputLine> inputLines = new List<InputLine>();
                         MemoryStream baseStream;
                         MemoryStream scenarioStream;
-                        ItemFactory.smethod_5().method_33(Color.White, inputLines, this.baseLines, this.baseGroups, lines, groups, out baseStream, out scenarioStream);
+                        ItemFactory.GetInstance().CompareToRtf(Color.White, inputLines, this.baseLines, this.baseGroups, lines, groups, out baseStream, out scenarioStream);
                         // Both maps are built after method_33 has run, so they hold the statuses
                         // that call produced for this pair of files.
                         Dictionary<string, DragState> baseStates = this.BuildStateMap(this.baseGroups);
@@ -589,14 +589,14 @@ namespace PCSWMM
             }
             if (this.formMain.IsSwmmEngine())
             {
-                key = ItemFactory.smethod_1()[1].Key;
+                key = ItemFactory.GetSwmmSections()[1].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     // Copies a status under a second key, so the tree node captioned with that key
                     // gets the same colour as the section it shows.
                     dictionary[ProjectControl.KeyNone] = dictionary[key];
                 }
-                key = ItemFactory.smethod_1()[12].Key;
+                key = ItemFactory.GetSwmmSections()[12].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     dictionary[AppConstants.ToolbarLabels()[4]] = dictionary[key];
@@ -604,12 +604,12 @@ namespace PCSWMM
             }
             else if (this.formMain.IsEpanetEngine())
             {
-                key = ItemFactory.smethod_2()[8].Key;
+                key = ItemFactory.GetEpanetSections()[8].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     dictionary[ProjectControl.DataFolderPath] = dictionary[key];
                 }
-                key = ItemFactory.smethod_2()[7].Key;
+                key = ItemFactory.GetEpanetSections()[7].Key;
                 if (dictionary.ContainsKey(key))
                 {
                     dictionary[ProjectControl.KeySimpleControls] = dictionary[key];
@@ -649,32 +649,32 @@ namespace PCSWMM
         {
             if (this.formMain.IsSwmmEngine())
             {
-                PropagateState(ItemFactory.smethod_1()[6].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[7].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[9].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[52].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[27].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[32].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[40].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[51].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[58].Key, ItemFactory.smethod_1()[5].Key, states);
-                PropagateState(ItemFactory.smethod_1()[19].Key, this.linksGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[39].Key, this.linksGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[21].Key, ItemFactory.smethod_1()[14].Key, states);
-                PropagateState(ItemFactory.smethod_1()[56].Key, ItemFactory.smethod_1()[14].Key, states);
-                PropagateState(ItemFactory.smethod_1()[28].Key, this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[29].Key, this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[31].Key, this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[38].Key, this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[48].Key, this.nodesGroupText, states);
-                PropagateState(ItemFactory.smethod_1()[25].Key, ItemFactory.smethod_1()[24].Key, states);
-                PropagateState(ItemFactory.smethod_1()[26].Key, ItemFactory.smethod_1()[24].Key, states);
-                PropagateState(ItemFactory.smethod_1()[35].Key, ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[54].Key, ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[36].Key, ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[59].Key, ProjectControl.KeyNone, states);
-                PropagateState(ItemFactory.smethod_1()[53].Key, ItemFactory.smethod_1()[4].Key, states);
-                PropagateState(ItemFactory.smethod_1()[46].Key, ItemFactory.smethod_1()[4].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[6].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[7].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[9].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[52].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[27].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[32].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[40].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[51].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[58].Key, ItemFactory.GetSwmmSections()[5].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[19].Key, this.linksGroupText, states);
+                PropagateState(ItemFactory.GetSwmmSections()[39].Key, this.linksGroupText, states);
+                PropagateState(ItemFactory.GetSwmmSections()[21].Key, ItemFactory.GetSwmmSections()[14].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[56].Key, ItemFactory.GetSwmmSections()[14].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[28].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.GetSwmmSections()[29].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.GetSwmmSections()[31].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.GetSwmmSections()[38].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.GetSwmmSections()[48].Key, this.nodesGroupText, states);
+                PropagateState(ItemFactory.GetSwmmSections()[25].Key, ItemFactory.GetSwmmSections()[24].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[26].Key, ItemFactory.GetSwmmSections()[24].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[35].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.GetSwmmSections()[54].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.GetSwmmSections()[36].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.GetSwmmSections()[59].Key, ProjectControl.KeyNone, states);
+                PropagateState(ItemFactory.GetSwmmSections()[53].Key, ItemFactory.GetSwmmSections()[4].Key, states);
+                PropagateState(ItemFactory.GetSwmmSections()[46].Key, ItemFactory.GetSwmmSections()[4].Key, states);
                 return;
             }
             if (this.formMain.IsEpanetEngine())

@@ -67,20 +67,20 @@ using PCSWMM;
 			// Called directly once so the attribute list is filled for the layer already selected
 			// before Load.
 			this.OnLayerChanged(null, null);
-			string text = this.initialAttribute;
+			string attributeName = this.initialAttribute;
 			if (this.ignoreSelection && this.selectedField != null && !string.IsNullOrEmpty(this.selectedField.LongName))
 			{
-				text = this.selectedField.LongName;
+				attributeName = this.selectedField.LongName;
 			}
 			if (!string.IsNullOrEmpty(this.initialAttribute))
 			{
-				for (int num = 0; num < this.cmbAttribute.items.method_2(); num++)
+				for (int itemIndex = 0; itemIndex < this.cmbAttribute.items.method_2(); itemIndex++)
 				{
-					ColumnInfo2 column = this.cmbAttribute.items.method_10(num).Value as ColumnInfo2;
+					ColumnInfo2 column = this.cmbAttribute.items.method_10(itemIndex).Value as ColumnInfo2;
 					if (column != null && AppHelpers.EqualsIgnoreCaseTrimmed(this.initialAttribute, column.name))
 					{
-						this.cmbAttribute.SelectedIndex(num);
-						text = column.caption;
+						this.cmbAttribute.SelectedIndex(itemIndex);
+						attributeName = column.caption;
 						break;
 					}
 				}
@@ -93,10 +93,10 @@ using PCSWMM;
 					this.SetExpressionText(this.selectedField.Expression.Expression);
 					this.btnSpecial.Visible = true;
 					this.btnSpecial.Text = Localizer2.GetLocalizedString("1448");
-					int num2 = AppHelpers.MeasureTextWidth(this.btnSpecial.Text, this.btnSpecial.Font) + 12;
-					if (this.btnSpecial.Width < num2)
+					int buttonWidth = AppHelpers.MeasureTextWidth(this.btnSpecial.Text, this.btnSpecial.Font) + 12;
+					if (this.btnSpecial.Width < buttonWidth)
 					{
-						this.btnSpecial.Width = num2;
+						this.btnSpecial.Width = buttonWidth;
 					}
 					// A non-default expression kind means the value comes from a special source,
 					// so the text is shown read-only and grey with a hint and a special button
@@ -118,7 +118,7 @@ using PCSWMM;
 				{
 					this.SetExpressionText(this.Expression);
 				}
-				this.btnApply.Text = Localizer2.GetLocalizedString("4653") + AppConstants.WordSpacing() + text;
+				this.btnApply.Text = Localizer2.GetLocalizedString("4653") + AppConstants.WordSpacing() + attributeName;
 				this.btnApply.Width = AppHelpers.MeasureTextWidth(this.btnApply.Text, this.btnApply.Font) + 8;
 				this.lblFavorites.Visible = false;
 				this.lstFavorites.Visible = false;
@@ -129,17 +129,17 @@ using PCSWMM;
 				this.FillOperatorPanel(null);
 				if (!this.allowEditing && !this.isRestricted)
 				{
-					this.Text = Localizer2.GetLocalizedString("5697") + AppConstants.ColonSeparator() + this.layer.Caption + " > " + text;
+					this.Text = Localizer2.GetLocalizedString("5697") + AppConstants.ColonSeparator() + this.layer.Caption + " > " + attributeName;
 				}
 				else
 				{
 					if (this.allowEditing)
 					{
-						this.Text = text + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("4406");
+						this.Text = attributeName + AppConstants.WordSpacing() + Localizer2.GetLocalizedString("4406");
 					}
 					else
 					{
-						this.Text = Localizer2.GetLocalizedString("4487") + AppConstants.ColonSeparator() + text;
+						this.Text = Localizer2.GetLocalizedString("4487") + AppConstants.ColonSeparator() + attributeName;
 					}
 					this.txtExpression.AcceptsTab = false;
 					this.txtExpression.Multiline = false;
@@ -153,7 +153,7 @@ using PCSWMM;
 					{
 						// The attribute at catalog index 49 gets the fixed-attribute help text and
 						// topic.
-						bool isFixedAttribute = text == FieldCatalog.smethod_30()[49].string_0;
+						bool isFixedAttribute = attributeName == FieldCatalog.GetSubcatchmentFields()[49].CaptionText;
 						this.SetHelpText(isFixedAttribute);
 						if (isFixedAttribute)
 						{
@@ -205,16 +205,16 @@ using PCSWMM;
 			string headName;
 			if (version > 51006.0)
 			{
-				string text = Localizer2.GetLocalizedString("8796");
+				string firstParam = Localizer2.GetLocalizedString("8796");
 				string secondParam = Localizer2.GetLocalizedString("8797");
 				// From 51009 the first two characters of one string are replaced by THETA and the
 				// first four of the other by KS, and five extra parameters are listed.
 				if (version >= 51009.0)
 				{
-					text = "THETA" + text.Substring(2);
+					firstParam = "THETA" + firstParam.Substring(2);
 					secondParam = "KS" + secondParam.Substring(4);
 				}
-				parameterLines = string.Format(arg, Localizer2.GetLocalizedString("8795")) + string.Format(arg, text) + string.Format(arg, secondParam);
+				parameterLines = string.Format(arg, Localizer2.GetLocalizedString("8795")) + string.Format(arg, firstParam) + string.Format(arg, secondParam);
 				headName = "Hcb";
 				if (version >= 51009.0)
 				{
@@ -304,10 +304,10 @@ using PCSWMM;
 					string.Format(arg, this.selectedField.LongName, text4) + lineBreak + lineBreak + editPrefix +
 					string.Format(editFormat, this.selectedField.LongName, this.btnSpecial.Text);
 			}
-			int num = AppHelpers.MeasureTextWidth(this.btnSpecial.Text, this.btnSpecial.Font) + 12;
-			if (this.btnSpecial.Width < num)
+			int buttonWidth = AppHelpers.MeasureTextWidth(this.btnSpecial.Text, this.btnSpecial.Font) + 12;
+			if (this.btnSpecial.Width < buttonWidth)
 			{
-				this.btnSpecial.Width = num;
+				this.btnSpecial.Width = buttonWidth;
 			}
 			this.btnApply.Visible = false;
 			this.btnSpecial.Visible = true;
@@ -356,40 +356,40 @@ using PCSWMM;
 		{
 			if (layerVector != null && !string.IsNullOrEmpty(fieldName))
 			{
-				int num = layerVector.FindField(fieldName);
-				TatukGIS.NDK.TGIS_FieldInfo tgis_FieldInfo;
-				if (num >= 0)
+				int fieldIndex = layerVector.FindField(fieldName);
+				TatukGIS.NDK.TGIS_FieldInfo fieldInfo;
+				if (fieldIndex >= 0)
 				{
-					tgis_FieldInfo = layerVector.FieldInfo(num);
+					fieldInfo = layerVector.FieldInfo(fieldIndex);
 				}
 				else
 				{
-					tgis_FieldInfo = null;
+					fieldInfo = null;
 				}
-				if (tgis_FieldInfo == null)
+				if (fieldInfo == null)
 				{
-					int num2;
+					int rawIndex;
 					// Field lookup by name failed, so scan the raw field list for a non-deleted
 					// field whose stored Name matches; the caller's fieldName is rewritten to that
 					// field's NewName so later lookups use the current name.
-					for (num2 = 0; num2 < layerVector.Fields.Count; num2++)
+					for (rawIndex = 0; rawIndex < layerVector.Fields.Count; rawIndex++)
 					{
-						if (!layerVector.FieldInfo(num2).Deleted && layerVector.FieldInfo(num2).Name == fieldName)
+						if (!layerVector.FieldInfo(rawIndex).Deleted && layerVector.FieldInfo(rawIndex).Name == fieldName)
 						{
-							tgis_FieldInfo = layerVector.FieldInfo(num2);
-							fieldName = tgis_FieldInfo.NewName;
+							fieldInfo = layerVector.FieldInfo(rawIndex);
+							fieldName = fieldInfo.NewName;
 							break;
 						}
 					}
 				}
-				return tgis_FieldInfo;
+				return fieldInfo;
 			}
 			return null;
 		}
 
 		private void OnAttributeChanged(object sender, EventArgs e)
 		{
-			TatukGIS.NDK.TGIS_FieldInfo tgis_FieldInfo = null;
+			TatukGIS.NDK.TGIS_FieldInfo fieldInfo = null;
 			// The dirty flag is saved here and restored in the finally block, so nested change
 			// events raised while favorites and the expression are refilled see the caller's
 			// state, not the temporary true set below.
@@ -401,10 +401,10 @@ using PCSWMM;
 					return;
 				}
 				this.HideChangedIndicator();
-				string text = FormSelect.GetSelectedAttributeName(this.cmbAttribute);
+				string attributeName = FormSelect.GetSelectedAttributeName(this.cmbAttribute);
 				if (this.cmbLayers.Visible)
 				{
-					if (FormRestructure.IsProtectedField(this.layer.Name, text))
+					if (FormRestructure.IsProtectedField(this.layer.Name, attributeName))
 					{
 						this.btnAutoExpr.Visible = false;
 					}
@@ -413,40 +413,40 @@ using PCSWMM;
 						this.btnAutoExpr.Visible = true;
 					}
 				}
-				tgis_FieldInfo = FormReplace.FindFieldInfo(this.layer, ref text);
+				fieldInfo = FormReplace.FindFieldInfo(this.layer, ref attributeName);
 				// While attributes are being reloaded, only refresh favorites when the count of
 				// leading non-favorite items differs from what this field type expects (7 for
 				// Float, 6 for Number, 1 otherwise), which avoids rebuilding the list on every
 				// reload.
 				if (this.isDirty)
 				{
-					if (tgis_FieldInfo != null)
+					if (fieldInfo != null)
 					{
-						int num2;
-						if (tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Float)
+						int expectedCount;
+						if (fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Float)
 						{
-							num2 = 7;
+							expectedCount = 7;
 						}
-						else if (tgis_FieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Number)
+						else if (fieldInfo.FieldType == TatukGIS.NDK.TGIS_FieldType.Number)
 						{
-							num2 = 6;
+							expectedCount = 6;
 						}
 						else
 						{
-							num2 = 1;
+							expectedCount = 1;
 						}
-						int num3 = 0;
-						for (int num = 0; num < this.lstFavorites.Items.Count; num++)
+						int builtInCount = 0;
+						for (int favoriteIndex = 0; favoriteIndex < this.lstFavorites.Items.Count; favoriteIndex++)
 						{
-							if (this.lstFavorites.Items[num].Tag as TExpressionFavorite != null)
+							if (this.lstFavorites.Items[favoriteIndex].Tag as TExpressionFavorite != null)
 							{
 								break;
 							}
-							num3++;
+							builtInCount++;
 						}
-						if (num3 != num2)
+						if (builtInCount != expectedCount)
 						{
-							this.RefreshFavorites(tgis_FieldInfo);
+							this.RefreshFavorites(fieldInfo);
 						}
 					}
 					return;
@@ -454,31 +454,31 @@ using PCSWMM;
 				// A field that exists only in the pending field list (not yet on the layer) gets a
 				// temporary field info built from its new name and type, so favorites and
 				// galleries can still be offered for it.
-				if (tgis_FieldInfo == null && this.ignoreSelection && this.fieldList != null)
+				if (fieldInfo == null && this.ignoreSelection && this.fieldList != null)
 				{
-					for (int num = 0; num < this.fieldList.Count; num++)
+					for (int pendingIndex = 0; pendingIndex < this.fieldList.Count; pendingIndex++)
 					{
-						PCSWMM.LyrProp.TField tfield = this.fieldList[num];
-						if (tfield.NewName == text)
+						PCSWMM.LyrProp.TField tfield = this.fieldList[pendingIndex];
+						if (tfield.NewName == attributeName)
 						{
-							tgis_FieldInfo = new TatukGIS.NDK.TGIS_FieldInfo();
-							tgis_FieldInfo.NewName = text;
-							tgis_FieldInfo.Name = text;
-							tgis_FieldInfo.FieldType = tfield.NewType;
+							fieldInfo = new TatukGIS.NDK.TGIS_FieldInfo();
+							fieldInfo.NewName = attributeName;
+							fieldInfo.Name = attributeName;
+							fieldInfo.FieldType = tfield.NewType;
 							break;
 						}
 					}
 				}
-				if (tgis_FieldInfo == null)
+				if (fieldInfo == null)
 				{
 					this.lstFavorites.Items.Clear();
 					this.separatorLine.Visible = false;
 				}
 				else
 				{
-					string text2 = this.txtExpression.Text;
+					string expression = this.txtExpression.Text;
 					this.isDirty = true;
-					this.RefreshFavorites(tgis_FieldInfo);
+					this.RefreshFavorites(fieldInfo);
 					this.HideSuggestion();
 					TatukGIS.NDK.TGIS_FieldInfo galleryField = (this.galleryPanel.Tag as TatukGIS.NDK.TGIS_FieldInfo);
 
@@ -487,9 +487,9 @@ using PCSWMM;
 					// selected.
 					if (galleryField != null)
 					{
-						if (tgis_FieldInfo.FieldType == galleryField.FieldType)
+						if (fieldInfo.FieldType == galleryField.FieldType)
 						{
-							this.SetExpressionText(text2);
+							this.SetExpressionText(expression);
 						}
 						else if (this.lstFavorites.SelectedIndex < 0 && this.lstFavorites.Items.Count > 0)
 						{
@@ -532,8 +532,8 @@ using PCSWMM;
 			finally
 			{
 				this.isDirty = wasDirty;
-				this.FillAttributeGallery(tgis_FieldInfo);
-				this.FillOperatorPanel(tgis_FieldInfo);
+				this.FillAttributeGallery(fieldInfo);
+				this.FillOperatorPanel(fieldInfo);
 			}
 		}
 
@@ -577,35 +577,35 @@ using PCSWMM;
 		{
 			this.picChanged.Visible = true;
 			this.lblChanged.Visible = true;
-			string text;
+			string changedText;
 			if (count <= 0)
 			{
-				text = Localizer2.GetLocalizedString("1102");
+				changedText = Localizer2.GetLocalizedString("1102");
 			}
 			else if (count == 1)
 			{
-				text = Localizer2.GetLocalizedString("1103");
+				changedText = Localizer2.GetLocalizedString("1103");
 			}
 			else
 			{
-				text = string.Format(Localizer2.GetLocalizedString("1104"), count);
+				changedText = string.Format(Localizer2.GetLocalizedString("1104"), count);
 			}
-			this.lblChanged.Text = text;
-			int num = this.cmbAttribute.Bounds.Right + 6;
+			this.lblChanged.Text = changedText;
+			int left = this.cmbAttribute.Bounds.Right + 6;
 			// Centre the changed icon and label in the free space right of the attribute box;
 			// never place them left of that box. Example: box right edge 200 gives start 206; host
 			// right 500, icon 16, label 100 gives (500-206-16-100-6)/2+206 = 292.
-			int num2 = (this.editorHost.Bounds.Right - num - this.picChanged.Width - this.lblChanged.Width - 6) / 2 + num;
-			if (num < num2)
+			int centeredLeft = (this.editorHost.Bounds.Right - left - this.picChanged.Width - this.lblChanged.Width - 6) / 2 + left;
+			if (left < centeredLeft)
 			{
-				num = num2;
+				left = centeredLeft;
 			}
 			// Controls are moved only when the position changes, which avoids needless relayout.
-			if (num != this.picChanged.Location.X)
+			if (left != this.picChanged.Location.X)
 			{
-				this.picChanged.Location = new Point(num, this.picChanged.Location.Y);
-				num = num + (this.picChanged.Width + 6);
-				this.lblChanged.Location = new Point(num, this.lblChanged.Location.Y);
+				this.picChanged.Location = new Point(left, this.picChanged.Location.Y);
+				left = left + (this.picChanged.Width + 6);
+				this.lblChanged.Location = new Point(left, this.lblChanged.Location.Y);
 			}
 		}
 
@@ -655,17 +655,17 @@ using PCSWMM;
 						}
 						else
 						{
-							TatukGIS.NDK.TGIS_FieldType tgis_FieldType;
+							TatukGIS.NDK.TGIS_FieldType fieldType;
 							if (this.ignoreSelection)
 							{
-								tgis_FieldType = this.selectedField.NewType;
+								fieldType = this.selectedField.NewType;
 							}
 							else
 							{
-								tgis_FieldType = this.selectedField.FieldType;
+								fieldType = this.selectedField.FieldType;
 							}
 							ExpressionParser parser;
-							if (tgis_FieldType == TatukGIS.NDK.TGIS_FieldType.Float || tgis_FieldType == TatukGIS.NDK.TGIS_FieldType.Number)
+							if (fieldType == TatukGIS.NDK.TGIS_FieldType.Float || fieldType == TatukGIS.NDK.TGIS_FieldType.Number)
 							{
 								parser = new AttributeNode(null);
 							}
@@ -713,22 +713,22 @@ using PCSWMM;
 								this.txtExpression.Focus();
 								return;
 							}
-							StringBuilder stringBuilder = new StringBuilder();
-							foreach (string current in TExpressionFavorite.AttrAndUnits.Keys)
+							StringBuilder missing = new StringBuilder();
+							foreach (string dependency in TExpressionFavorite.AttrAndUnits.Keys)
 							{
 								// Every dependency other than area and GIS length must be an
 								// attribute listed for this layer; all missing names are reported
 								// together.
-								if (!AppHelpers.EqualsIgnoreCaseTrimmed(current, FormReplace.AreaFieldName) && !AppHelpers.EqualsIgnoreCaseTrimmed(current, FormReplace.GisLengthField) && !this.IsListedAttribute(current))
+								if (!AppHelpers.EqualsIgnoreCaseTrimmed(dependency, FormReplace.AreaFieldName) && !AppHelpers.EqualsIgnoreCaseTrimmed(dependency, FormReplace.GisLengthField) && !this.IsListedAttribute(dependency))
 								{
-									stringBuilder.AppendLine(string.Format(Localizer2.GetLocalizedString("1108"), current, this.layer.Caption));
+									missing.AppendLine(string.Format(Localizer2.GetLocalizedString("1108"), dependency, this.layer.Caption));
 								}
 							}
-							if (stringBuilder.Length > 0)
+							if (missing.Length > 0)
 							{
-								FormMessage.ShowTextWithIcon(stringBuilder.ToString(), MessageBoxIcon.Hand);
+								FormMessage.ShowTextWithIcon(missing.ToString(), MessageBoxIcon.Hand);
 								this.txtExpression.Focus();
-								stringBuilder.Length = 0;
+								missing.Length = 0;
 								return;
 							}
 							// The field is marked as calculated (entry type 2) only after every
@@ -760,15 +760,15 @@ using PCSWMM;
 				}
 				AppHelpers.ShowWaitCursor();
 				bool selectedOnly;
-				int num;
-				if (!this.RunAnalysis(true, out selectedOnly, out num))
+				int affectedCount;
+				if (!this.RunAnalysis(true, out selectedOnly, out affectedCount))
 				{
 					return;
 				}
 				// The results panel is laid out only when at least one feature was affected.
-				if (num > 0)
+				if (affectedCount > 0)
 				{
-					this.LayoutResults(selectedOnly, num);
+					this.LayoutResults(selectedOnly, affectedCount);
 				}
 			}
 			catch (Exception lastError)
@@ -804,14 +804,14 @@ using PCSWMM;
 					this.Text = this.Text + " - " + this.layer.Name;
 				}
 				this.LoadAttributes();
-				string text = this.GetLayerExpression();
-				if (!string.IsNullOrEmpty(text))
+				string layerExpression = this.GetLayerExpression();
+				if (!string.IsNullOrEmpty(layerExpression))
 				{
-					for (int num = 0; num < this.cmbAttribute.items.method_2(); num++)
+					for (int itemIndex = 0; itemIndex < this.cmbAttribute.items.method_2(); itemIndex++)
 					{
-						if (AppHelpers.EqualsIgnoreCaseTrimmed(text, this.cmbAttribute.items.method_10(num).GetText()))
+						if (AppHelpers.EqualsIgnoreCaseTrimmed(layerExpression, this.cmbAttribute.items.method_10(itemIndex).GetText()))
 						{
-							this.cmbAttribute.SelectedIndex(num);
+							this.cmbAttribute.SelectedIndex(itemIndex);
 							break;
 						}
 					}
@@ -859,16 +859,16 @@ using PCSWMM;
 				{
 					this.allFeatureIds[this.cmbLayers.SelectedIndex()] = AppHelpers.GetAllShapeIds(this.layer);
 				}
-				List<PCSWMM.LyrProp.TField> list2;
+				List<PCSWMM.LyrProp.TField> pendingFields;
 				if (this.ignoreSelection)
 				{
-					list2 = this.fieldList;
+					pendingFields = this.fieldList;
 				}
 				else
 				{
-					list2 = null;
+					pendingFields = null;
 				}
-				this.attributeItems = FormReplace.BuildAttributeList(this.layer, list2);
+				this.attributeItems = FormReplace.BuildAttributeList(this.layer, pendingFields);
 				for (int i = 0; i < this.attributeItems.Count; i++)
 				{
 					ColumnInfo2 column = this.attributeItems[i];
@@ -891,21 +891,21 @@ using PCSWMM;
 		{
 			FormMain formMain_ = AppContext.MainForm;
 			bool isKnownLayer = formMain_.IsKnownLayerName(layerVector.Name);
-			List<ColumnInfo2> list = formMain_.GIStable.method_63(layerVector, true, true);
-			Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
-			int num;
+			List<ColumnInfo2> columns = formMain_.GIStable.method_63(layerVector, true, true);
+			Dictionary<string, int> columnIndexes = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
+			int index;
 			// Extra pending fields are added only when their new name is not already a layer
 			// column, compared without case; a field with no long name uses its new name as
 			// caption.
 			if (extraFields != null)
 			{
-				for (num = 0; num < list.Count; num++)
+				for (index = 0; index < columns.Count; index++)
 				{
-					dictionary.Add(list[num].name, num);
+					columnIndexes.Add(columns[index].name, index);
 				}
-				for (num = 0; num < extraFields.Count; num++)
+				for (index = 0; index < extraFields.Count; index++)
 				{
-					PCSWMM.LyrProp.TField tfield = extraFields[num];
+					PCSWMM.LyrProp.TField tfield = extraFields[index];
 					string caption;
 					if (tfield.LongName == null)
 					{
@@ -915,35 +915,35 @@ using PCSWMM;
 					{
 						caption = tfield.LongName;
 					}
-					if (!dictionary.ContainsKey(tfield.NewName))
+					if (!columnIndexes.ContainsKey(tfield.NewName))
 					{
 						ColumnInfo2 item = new ColumnInfo2(tfield.NewName, caption, tfield.FieldType, 3);
-						list.Add(item);
+						columns.Add(item);
 					}
 				}
 			}
-			int num2 = formMain_.GetLayerNameIndex(layerVector.Name);
+			int layerIndex = formMain_.GetLayerNameIndex(layerVector.Name);
 			// For extended layer types, InletNode and OutletNode are marked required; the loop
 			// stops once both are found.
-			if (isKnownLayer && formMain_.IsLayerTypeExtended(num2))
+			if (isKnownLayer && formMain_.IsLayerTypeExtended(layerIndex))
 			{
-				dictionary.Clear();
-				dictionary.Add("InletNode", 0);
-				dictionary.Add("OutletNode", 0);
-				for (num = 0; num < list.Count; num++)
+				columnIndexes.Clear();
+				columnIndexes.Add("InletNode", 0);
+				columnIndexes.Add("OutletNode", 0);
+				for (index = 0; index < columns.Count; index++)
 				{
-					if (dictionary.ContainsKey(list[num].name))
+					if (columnIndexes.ContainsKey(columns[index].name))
 					{
-						list[num].isRequired = true;
-						dictionary.Remove(list[num].name);
-						if (dictionary.Count == 0)
+						columns[index].isRequired = true;
+						columnIndexes.Remove(columns[index].name);
+						if (columnIndexes.Count == 0)
 						{
 							break;
 						}
 					}
 				}
 			}
-			return list;
+			return columns;
 		}
 
 

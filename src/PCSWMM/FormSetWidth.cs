@@ -355,7 +355,7 @@ namespace PCSWMM
             {
                 if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("6090"), "Name", this.cmbLayer.Text) + "\r\n\r\n" + Localizer2.GetLocalizedString("2302"), MessageButtons.YesNo, MessageBoxIcon.Question) != Utility.DlgResult.Yes)
                     return false;
-                VectorLayerExtensions.AddDefinedField(this.flowpathLayer, FieldCatalog.smethod_35()[0]);
+                VectorLayerExtensions.AddDefinedField(this.flowpathLayer, FieldCatalog.GetJunctionFields()[0]);
                 this.RefreshShapes(this.flowpathLayer);
                 // Tells the caller the shapes were already refreshed so it can skip a second pass.
                 fieldAdded = true;

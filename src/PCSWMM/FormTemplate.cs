@@ -249,22 +249,22 @@ using PCSWMM;
 			if (this.separatorTop != null)
 			{
 				this.separatorBottom.Height = (this.separatorTop.Height = this.editBar.Height - 9);
-				int num = this.editBar.Location.X - this.separatorTop.Width;
-				if (num != this.separatorTop.Location.X)
+				int separatorLeft = this.editBar.Location.X - this.separatorTop.Width;
+				if (separatorLeft != this.separatorTop.Location.X)
 				{
-					this.separatorTop.Location = new Point(num, 4);
+					this.separatorTop.Location = new Point(separatorLeft, 4);
 				}
 				if (this.deleteBar.Visible)
 				{
-					num = this.deleteBar.Location.X - this.separatorBottom.Width;
+					separatorLeft = this.deleteBar.Location.X - this.separatorBottom.Width;
 				}
 				else
 				{
-					num = this.clipboardBar.Location.X - this.separatorBottom.Width;
+					separatorLeft = this.clipboardBar.Location.X - this.separatorBottom.Width;
 				}
-				if (num != this.separatorBottom.Location.X)
+				if (separatorLeft != this.separatorBottom.Location.X)
 				{
-					this.separatorBottom.Location = new Point(num, 4);
+					this.separatorBottom.Location = new Point(separatorLeft, 4);
 				}
 			}
 		}
@@ -329,7 +329,7 @@ using PCSWMM;
 			}
 			// Arrow keys nudge the selected objects by one screen pixel. Up and Left move toward
 			// smaller coordinates, Down and Right toward larger ones.
-			float num = (keyData == Keys.Up || keyData == Keys.Left) ? -1f : 1f;
+			float step = (keyData == Keys.Up || keyData == Keys.Left) ? -1f : 1f;
 			if (this.pageCanvas.IsTextEditing)
 			{
 				return false;
@@ -338,47 +338,47 @@ using PCSWMM;
 			{
 				return false;
 			}
-			List<TPrintObject> list = this.printPage.GetSelectedObjects();
+			List<TPrintObject> selected = this.printPage.GetSelectedObjects();
 			// One screen pixel is converted to page units: view pixels to page pixels, then to
 			// inches, then to millimetres for SI. With SourceRect.Height 1100, ViewRect.Height 550
 			// and DPI 100, a step is 1 × 1100 / 550 / 100 = 0.02 in. Under SI that becomes 0.508
 			// mm. The step therefore stays one screen pixel at any zoom.
-			num = num * this.pageCanvas.SourceRect.Height / (float)this.pageCanvas.ViewRect.Height;
-			num /= (float)this.printPage.DPI;
+			step = step * this.pageCanvas.SourceRect.Height / (float)this.pageCanvas.ViewRect.Height;
+			step /= (float)this.printPage.DPI;
 			if (this.printPage.GetUnitSystem() == FieldCatalog.TUnitSystem.SI)
 			{
-				num *= 25.4f;
+				step *= 25.4f;
 			}
 			// The grid, page image and dirty flag are only touched if at least one non-null
 			// selected object actually moved.
-			bool flag = false;
+			bool moved = false;
 			if (keyData == Keys.Up || keyData == Keys.Down)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < selected.Count; i++)
 				{
-					TPrintObject tprintObject = list[i];
+					TPrintObject tprintObject = selected[i];
 					if (tprintObject != null)
 					{
-						tprintObject.SetRealLoc = new FloatPoint(tprintObject.RealLocation.X, tprintObject.RealLocation.Y + num);
+						tprintObject.SetRealLoc = new FloatPoint(tprintObject.RealLocation.X, tprintObject.RealLocation.Y + step);
 						tprintObject.UpdateBounds();
-						flag = true;
+						moved = true;
 					}
 				}
 			}
 			else
 			{
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < selected.Count; j++)
 				{
-					TPrintObject tprintObject2 = list[j];
+					TPrintObject tprintObject2 = selected[j];
 					if (tprintObject2 != null)
 					{
-						tprintObject2.SetRealLoc = new FloatPoint(tprintObject2.RealLocation.X + num, tprintObject2.RealLocation.Y);
+						tprintObject2.SetRealLoc = new FloatPoint(tprintObject2.RealLocation.X + step, tprintObject2.RealLocation.Y);
 						tprintObject2.UpdateBounds();
-						flag = true;
+						moved = true;
 					}
 				}
 			}
-			if (flag)
+			if (moved)
 			{
 				this.propGrid.Refresh();
 				this.pageCanvas.InvalidatePageImage();
@@ -423,10 +423,10 @@ using PCSWMM;
 				}
 				// The gallery order is written even when closing is cancelled above.
 				FormTemplate.WriteFileNames(this.fileItems, new Func<string>(this.GetOrderFilePath));
-				List<string> list = FormTemplate.GetOpenedFilePaths();
-				for (int i = 0; i < list.Count; i++)
+				List<string> openedPaths = FormTemplate.GetOpenedFilePaths();
+				for (int i = 0; i < openedPaths.Count; i++)
 				{
-					IniFile iniFile = new IniFile(list[i]);
+					IniFile iniFile = new IniFile(openedPaths[i]);
 					iniFile.method_2(FormTemplate.templatesFolder);
 					for (int j = 0; j < this.mainForm.GetRecentFiles().Count; j++)
 					{
@@ -536,22 +536,22 @@ using PCSWMM;
 		/// </summary>
 		private static void ReadConfigSection(IniFile iniFile, string section, List<string> values)
 		{
-			List<string> list = iniFile.method_0(section, 327670L);
-			if (list == null || list.Count == 0)
+			List<string> lines = iniFile.method_0(section, 327670L);
+			if (lines == null || lines.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < lines.Count; i++)
 			{
-				if (!string.IsNullOrEmpty(list[i]))
+				if (!string.IsNullOrEmpty(lines[i]))
 				{
-					int num = list[i].IndexOf('=');
-					if (num > 0)
+					int equalsIndex = lines[i].IndexOf('=');
+					if (equalsIndex > 0)
 					{
-						string text = list[i].Substring(num + 1);
-						if (!string.IsNullOrEmpty(text))
+						string value = lines[i].Substring(equalsIndex + 1);
+						if (!string.IsNullOrEmpty(value))
 						{
-							values.Add(text);
+							values.Add(value);
 						}
 					}
 				}
@@ -691,16 +691,16 @@ using PCSWMM;
 			{
 				// The main panel takes whatever width the left panel, both splitters and the
 				// attributes panel's minimum width leave.
-				int num = base.ClientSize.Width - this.pnlLeft.Width - this.spltLeft.Width - this.spltRight.Width - this.pnlAttributes.MinimumSize.Width;
-				this.pnlMain.Width = num;
-				int num2 = this.pnlMain.Height - this.objectsHeight;
+				int mainWidth = base.ClientSize.Width - this.pnlLeft.Width - this.spltLeft.Width - this.spltRight.Width - this.pnlAttributes.MinimumSize.Width;
+				this.pnlMain.Width = mainWidth;
+				int maxAttributesHeight = this.pnlMain.Height - this.objectsHeight;
 				this.pnlAttributes.Height = this.pnlMain.Height - this.pnlObjects.Height;
 				this.galPages.Height = this.pnlLeft.Height - this.galPages.Location.Y;
 				// The attributes panel is capped twice: so the objects list keeps objectsHeight,
 				// and at attributesHeight. The objects list absorbs the rest.
-				if (this.pnlAttributes.Height > num2)
+				if (this.pnlAttributes.Height > maxAttributesHeight)
 				{
-					this.pnlAttributes.Height = num2;
+					this.pnlAttributes.Height = maxAttributesHeight;
 					this.pnlObjects.Height = this.objectsHeight;
 				}
 				if (this.pnlAttributes.Height > this.attributesHeight)
@@ -888,12 +888,12 @@ using PCSWMM;
 				this.pageCanvas.BackColor = Color.White;
 				this.pageCanvas.BringToFront();
 				this.pageCanvas.Dock = DockStyle.Fill;
-				this.pageCanvas.MouseUp += new MouseEventHandler(this.gcontrol9_0_MouseUp);
+				this.pageCanvas.MouseUp += new MouseEventHandler(this.pageCanvas_MouseUp);
 				this.pageCanvas.Mode = ImageViewer.ViewMode2.None;
 				this.EditModeCommand.Checked = false;
 				this.SelectModeCommand.Checked = true;
 				this.pnlPage.Dock = DockStyle.Fill;
-				this.pageCanvas.Leave += new EventHandler(this.gcontrol9_0_Leave);
+				this.pageCanvas.Leave += new EventHandler(this.pageCanvas_Leave);
 				this.pageCanvas.UseGradientBackground = false;
 				this.pageCanvas.BackColor = NUIManager.Palette.Control;
 				this.pageCanvas.PanCursor = Cursors.Default;
@@ -927,7 +927,7 @@ using PCSWMM;
 				this.SelectObject(this.printPage);
 				this.propGrid.Location = new Point(this.propGrid.Location.X, this.titleAttributes.Bounds.Bottom - 1);
 				this.galPages.MouseEnter += new EventHandler(this.galPages_MouseEnter);
-				this.pageCanvas.MouseEnter += new EventHandler(this.gcontrol9_0_MouseEnter);
+				this.pageCanvas.MouseEnter += new EventHandler(this.pageCanvas_MouseEnter);
 				this.UpdateToolbarLayout(true);
 			}
 			catch (Exception ex)
@@ -1017,15 +1017,15 @@ using PCSWMM;
 						break;
 					}
 				}
-				int num = (int)(this.galPages.ItemSize.Height * i);
-				if (num < this.galPages.ScrollAmount.Height)
+				int itemTop = (int)(this.galPages.ItemSize.Height * i);
+				if (itemTop < this.galPages.ScrollAmount.Height)
 				{
-					this.galPages.ScrollAmount = new NSize(0f, (float)num);
+					this.galPages.ScrollAmount = new NSize(0f, (float)itemTop);
 				}
-				num = (int)((i + 1) * this.galPages.ItemSize.Height);
-				if (num - this.galPages.ScrollAmount.Height > this.galPages.Height)
+				itemTop = (int)((i + 1) * this.galPages.ItemSize.Height);
+				if (itemTop - this.galPages.ScrollAmount.Height > this.galPages.Height)
 				{
-					this.galPages.ScrollAmount = new NSize(0f, (float)(num - this.galPages.Height));
+					this.galPages.ScrollAmount = new NSize(0f, (float)(itemTop - this.galPages.Height));
 				}
 			}
 		}
@@ -1036,27 +1036,27 @@ using PCSWMM;
 		/// </summary>
 		internal static List<IFileItem> LoadTemplateItems(string folder, string orderFilePath, string extension)
 		{
-			List<ScriptFile> list = FormTemplate.ScanTemplateFiles(folder, extension);
-			List<IFileItem> list2 = FormTemplate.ExtractOrderedItems(orderFilePath, list);
-			if (list.Count > 0)
+			List<ScriptFile> scripts = FormTemplate.ScanTemplateFiles(folder, extension);
+			List<IFileItem> orderedItems = FormTemplate.ExtractOrderedItems(orderFilePath, scripts);
+			if (scripts.Count > 0)
 			{
-				FormTemplate.SortByLastModified(list);
-				list2.AddRange(list);
+				FormTemplate.SortByLastModified(scripts);
+				orderedItems.AddRange(scripts);
 			}
-			return list2;
+			return orderedItems;
 		}
 
 		private static List<ScriptFile> ScanTemplateFiles(string folder, string extension)
 		{
 			// Only the top folder is searched. A missing folder throws here.
 			string[] files = Directory.GetFiles(folder, "*" + extension, SearchOption.TopDirectoryOnly);
-			List<ScriptFile> list = new List<ScriptFile>();
+			List<ScriptFile> scripts = new List<ScriptFile>();
 			for (int i = 0; i < files.Length; i++)
 			{
 				ScriptFile item = new ScriptFile(files[i], null);
-				list.Add(item);
+				scripts.Add(item);
 			}
-			return list;
+			return scripts;
 		}
 	}
 

@@ -55,12 +55,12 @@ namespace PCSWMM
 				Point sourcePoint = new Point(0, 0);
 				Point topPos = new Point(Left, Top);
 				NativeMethods.BlendFunction blend = default(NativeMethods.BlendFunction);
-				blend.byte_0 = 0;
-				blend.byte_1 = 0;
-				blend.byte_2 = opacity;
+				blend.BlendOp = 0;
+				blend.BlendFlags = 0;
+				blend.SourceConstantAlpha = opacity;
 				// Blend fields: op 0, flags 0, the given constant opacity, and format 1 so the
 				// bitmap's own alpha is used per pixel.
-				blend.byte_3 = 1;
+				blend.AlphaFormat = 1;
 				// Final flag 2 tells Windows to blend with per-pixel alpha rather than a colour
 				// key.
 				NativeMethods.UpdateLayeredWindow(Handle, screenDc, ref topPos, ref size, memoryDc, ref sourcePoint, 0, ref blend, 2);

@@ -660,7 +660,7 @@ public partial class GigaChart : UserControl, ITabHost, IListHost, IFavoriteStor
 		FillScatterOptions(list);
 		data.LoadSeries(list);
 		exceedancePlot.PopulateSeriesChoices(list);
-		idfTab.method_11();
+		idfTab.ReloadCurves();
 	}
 
 	internal void ApplyGraphSettings(Gigasoft.ProEssentials.Pesgo pesgo_1)

@@ -91,10 +91,10 @@ namespace PCSWMM
             lblTableList.Text = Localizer2.GetLocalizedString("10040") + AppConstants.ColonSeparator();
             lblDest.Text = Localizer2.GetLocalizedString("6140") + AppConstants.ColonSeparator();
 
-            int num = AppHelpers.GetControlTextWidth(btnSetupTable);
-            if (num > btnSetupTable.Width)
+            int textWidth = AppHelpers.GetControlTextWidth(btnSetupTable);
+            if (textWidth > btnSetupTable.Width)
             {
-                btnSetupTable.Width = num;
+                btnSetupTable.Width = textWidth;
             }
         }
 
@@ -169,12 +169,12 @@ namespace PCSWMM
 
         private void btnBrowseTable_Click(object sender, EventArgs e)
         {
-            string text = ReportTableTab.BrowseForTableFile();
-            if (text != null)
+            string path = ReportTableTab.BrowseForTableFile();
+            if (path != null)
             {
                 // The chosen path is stored on the report at once, so switching destinations and
                 // back restores it through ShowFileDestination.
-                txtTablePath.Text = (m_report.MapSection.outputPath = text);
+                txtTablePath.Text = (m_report.MapSection.outputPath = path);
             }
         }
 
@@ -264,19 +264,19 @@ namespace PCSWMM
             m_report = report;
             m_oFormReporting = formReporting;
 
-            int num = 0;
+            int checkedCount = 0;
             lstTable.Items.Clear();
             // The list is built from the default settings keys. A table name saved on the report
             // but absent from those keys is dropped and lost when Hide rewrites the list.
-            foreach (string text in formMain.GetDefaultSettings().Keys)
+            foreach (string tableName in formMain.GetDefaultSettings().Keys)
             {
-                lstTable.Items.Add(text);
+                lstTable.Items.Add(tableName);
                 for (int i = 0; i < report.MapSection.tableNames.Count; i++)
                 {
-                    if (report.MapSection.tableNames[i] == text)
+                    if (report.MapSection.tableNames[i] == tableName)
                     {
                         lstTable.Items[lstTable.Items.Count - 1].Checked = true;
-                        num++;
+                        checkedCount++;
                         break;
                     }
                 }
@@ -284,7 +284,7 @@ namespace PCSWMM
             updatingList = true;
             // The select-all box is checked only when every table is checked; an empty list leaves
             // it unchecked.
-            chkAllTable.Checked = (num > 0 && num == lstTable.Items.Count);
+            chkAllTable.Checked = (checkedCount > 0 && checkedCount == lstTable.Items.Count);
             updatingList = false;
 
             // Formats other than SQL and MDB, including TEXT, are shown as the text destination.
@@ -351,17 +351,17 @@ namespace PCSWMM
                     m_oFormReporting.ShowValidationError(Localizer2.GetLocalizedString("6169"), GetTabId(), txtTablePath);
                     return false;
                 }
-                string text = txtTablePath.Text;
-                string extension = Path.GetExtension(text);
+                string tablePath = txtTablePath.Text;
+                string extension = Path.GetExtension(tablePath);
                 // A bare file name with no folder gets the general "table" location text put in
                 // front of it, and the box is updated to match.
-                if (string.IsNullOrEmpty(Path.GetDirectoryName(text)))
+                if (string.IsNullOrEmpty(Path.GetDirectoryName(tablePath)))
                 {
-                    text = (txtTablePath.Text = m_oFormReporting.TranslateGeneralText("table") + text);
+                    tablePath = (txtTablePath.Text = m_oFormReporting.TranslateGeneralText("table") + tablePath);
                 }
                 // When the file is missing it is created now. Access extensions go through
                 // EnsureDatabaseFile. Anything else becomes a spreadsheet with a "Report" sheet.
-                if (!File.Exists(text))
+                if (!File.Exists(tablePath))
                 {
                     if (!AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".accdb") && !AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".mdb"))
                     {
@@ -369,20 +369,20 @@ namespace PCSWMM
                         // For example, "out.csv" becomes "out.csv.xls".
                         if (AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".xlsx"))
                         {
-                            text = Path.ChangeExtension(text, ".xls");
-                            txtTablePath.Text = text;
+                            tablePath = Path.ChangeExtension(tablePath, ".xls");
+                            txtTablePath.Text = tablePath;
                             extension = ".xls";
                         }
                         if (!AppHelpers.EqualsIgnoreCaseTrimmed(extension, ".xls"))
                         {
-                            text += ".xls";
-                            txtTablePath.Text = text;
+                            tablePath += ".xls";
+                            txtTablePath.Text = tablePath;
                         }
-                        FormImport.CreateWorkbook(text, "Report");
+                        FormImport.CreateWorkbook(tablePath, "Report");
                     }
                     else
                     {
-                        AppHelpers.EnsureDatabaseFile(text);
+                        AppHelpers.EnsureDatabaseFile(tablePath);
                     }
                 }
             }
@@ -411,11 +411,11 @@ namespace PCSWMM
             // The table list is rebuilt from scratch, so unchecked names are removed. Checked
             // names are kept in list order.
             m_report.MapSection.tableNames.Clear();
-            for (int num = 0; num < lstTable.Items.Count; num++)
+            for (int itemIndex = 0; itemIndex < lstTable.Items.Count; itemIndex++)
             {
-                if (lstTable.Items[num].Checked)
+                if (lstTable.Items[itemIndex].Checked)
                 {
-                    m_report.MapSection.tableNames.Add(lstTable.Items[num].Text);
+                    m_report.MapSection.tableNames.Add(lstTable.Items[itemIndex].Text);
                 }
             }
         }

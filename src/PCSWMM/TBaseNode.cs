@@ -244,7 +244,7 @@ namespace PCSWMM
 			if (position >= 0 && isInfilField && this is TNode tNode)
 			{
 				tNode.InfilData[position] = value;
-				result = SwmmFieldWriter.SetNodeField(4, this, FieldCatalog.smethod_44()[position], -1, value);
+				result = SwmmFieldWriter.SetNodeField(4, this, FieldCatalog.GetSeepageLossFields()[position], -1, value);
 			}
 			return result;
 		}
@@ -317,7 +317,7 @@ namespace PCSWMM
 			int gatePosition = 4;
 			// The outfall type is read from token 2. An unmatched type falls back to 0, so the
 			// entry is then mapped as if it had no type-specific value.
-			int outfallType = AppHelpers.FindPrefixIndex(tokens[2], FieldCatalog.string_86, 4);
+			int outfallType = AppHelpers.FindPrefixIndex(tokens[2], FieldCatalog.OutfallTypeKeywords, 4);
 			if (outfallType < 0)
 			{
 				outfallType = 0;
@@ -559,13 +559,13 @@ namespace PCSWMM
 			switch (ObjType)
 			{
 			case 4:
-				result = SwmmFieldWriter.SetNodeField(1, this, FieldCatalog.smethod_35()[fieldIndex], fieldIndex, value);
+				result = SwmmFieldWriter.SetNodeField(1, this, FieldCatalog.GetJunctionFields()[fieldIndex], fieldIndex, value);
 				break;
 			case 5:
-				result = SwmmFieldWriter.SetNodeField(2, this, FieldCatalog.smethod_38()[fieldIndex], fieldIndex, value);
+				result = SwmmFieldWriter.SetNodeField(2, this, FieldCatalog.OutfallFields()[fieldIndex], fieldIndex, value);
 				break;
 			case 6:
-				result = SwmmFieldWriter.SetNodeField(3, this, FieldCatalog.smethod_40()[fieldIndex], fieldIndex, value);
+				result = SwmmFieldWriter.SetNodeField(3, this, FieldCatalog.GetDividerFields()[fieldIndex], fieldIndex, value);
 				break;
 			case 7:
 				// On engine version 51013 or later, field 11 of a storage node is written to slot
@@ -574,7 +574,7 @@ namespace PCSWMM
 				{
 					fieldIndex = 10;
 				}
-				result = SwmmFieldWriter.SetNodeField(4, this, FieldCatalog.smethod_42()[fieldIndex], fieldIndex, value);
+				result = SwmmFieldWriter.SetNodeField(4, this, FieldCatalog.GetStorageUnitFields()[fieldIndex], fieldIndex, value);
 				break;
 			}
 			return result;
@@ -701,7 +701,7 @@ namespace PCSWMM
 			// from GeneralNotes. Values are cut to 254 characters.
 			for (int i = 3; i < fields.Length; i++)
 			{
-				string fieldName = fields[i].method_7();
+				string fieldName = fields[i].GetLayerFieldName();
 				if (string.IsNullOrEmpty(fieldName))
 				{
 					continue;
@@ -858,7 +858,7 @@ namespace PCSWMM
 				FormMain mainForm = AppContext.MainForm;
 				for (int i = 3; i < fields.Length; i++)
 				{
-					string fieldName = fields[i].method_7();
+					string fieldName = fields[i].GetLayerFieldName();
 					if (fieldName == "")
 					{
 						continue;

@@ -146,7 +146,7 @@ namespace PCSWMM
 
 		internal void SetTempUnitsFromName(string name)
 		{
-			int num = AppHelpers.FindPrefixIndex(name, FieldCatalog.string_71, 4);
+			int num = AppHelpers.FindPrefixIndex(name, FieldCatalog.TemperatureUnitKeywords, 4);
 			if (num > 0)
 			{
 				this.TempUnitsType = num;
@@ -164,19 +164,19 @@ namespace PCSWMM
 			switch (this.EvapType)
 			{
 			case 0:
-				result = FieldCatalog.string_72[0];
+				result = FieldCatalog.EvaporationKeywords[0];
 				break;
 			case 1:
-				result = FieldCatalog.string_72[1];
+				result = FieldCatalog.EvaporationKeywords[1];
 				break;
 			case 2:
-				result = FieldCatalog.string_72[2];
+				result = FieldCatalog.EvaporationKeywords[2];
 				break;
 			case 3:
-				result = FieldCatalog.string_72[3];
+				result = FieldCatalog.EvaporationKeywords[3];
 				break;
 			case 5:
-				result = FieldCatalog.string_72[5];
+				result = FieldCatalog.EvaporationKeywords[5];
 				break;
 			}
 			return result;
@@ -184,7 +184,7 @@ namespace PCSWMM
 
 		internal void SetEvapTypeFromName(string name)
 		{
-			int evapType = AppHelpers.FindPrefixIndex(name, FieldCatalog.string_72, 4);
+			int evapType = AppHelpers.FindPrefixIndex(name, FieldCatalog.EvaporationKeywords, 4);
 			// A result of 4 or 6 leaves EvapType unchanged. Every other result, including a failed
 			// lookup, is stored.
 			if (evapType != 4 && evapType != 6)

@@ -359,7 +359,7 @@ namespace PCSWMM
 
             // fieldIndex addresses both fields and Data, so the two must be in the same order.
             // Data stores whatever validation returns, not the raw input.
-            var headerName = fields[fieldIndex].string_1;
+            var headerName = fields[fieldIndex].ShortName;
 
             var text = PyValidate.SetField(vmethod_2(), headerName, inputText);
 
@@ -408,7 +408,7 @@ namespace PCSWMM
 
 
 
-                    var color = GIForm.method_27(this.UncertainData[ii]);
+                    var color = GIForm.GetValueColor(this.UncertainData[ii]);
 
 
 
@@ -467,7 +467,7 @@ namespace PCSWMM
 
                     {
 
-                        var color = GIForm.method_27(this.UncertainData[kvp.Value]);
+                        var color = GIForm.GetValueColor(this.UncertainData[kvp.Value]);
 
 
 

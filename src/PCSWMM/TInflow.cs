@@ -107,28 +107,28 @@ namespace PCSWMM
 			{
 				return;
 			}
-			double num;
-			tpattern = this.BuildMergedPattern(source, tpattern, out num);
-			string text = this.project.MakeUniquePatternName("Merged_" + name);
-			tpattern.ID = text;
+			double average;
+			tpattern = this.BuildMergedPattern(source, tpattern, out average);
+			string patternName = this.project.MakeUniquePatternName("Merged_" + name);
+			tpattern.ID = patternName;
 			// The new pattern is added to the project's list 23, the same object type that
 			// TPattern() assigns by default.
-			this.project.Lists[23].Add(text, tpattern);
+			this.project.Lists[23].Add(patternName, tpattern);
 			this.ClearPatternFields();
 			// The average is rounded to 6 places before it is stored as text.
-			this.Data[1] = Math.Round(num, 6).ToString();
+			this.Data[1] = Math.Round(average, 6).ToString();
 			this.Data[2] = tpattern.ID;
 			this.chainedInflow = null;
 		}
 
 		private List<TInflow> GetChain()
 		{
-			List<TInflow> list = new List<TInflow>();
+			List<TInflow> chain = new List<TInflow>();
 			for (TInflow tinflow = this; tinflow != null; tinflow = tinflow.chainedInflow)
 			{
-				list.Add(tinflow);
+				chain.Add(tinflow);
 			}
-			return list;
+			return chain;
 		}
 
 		/// <summary>
@@ -176,9 +176,9 @@ namespace PCSWMM
 		{
 			TPattern tpattern = null;
 			this.isSinglePattern = false;
-			int num = 6;
+			int patternFieldEnd = 6;
 			this.AvgValue = AppHelpers.ParseDoubleOrZero(this.Data[1]);
-			for (int i = 2; i < num; i++)
+			for (int i = 2; i < patternFieldEnd; i++)
 			{
 				if (!string.IsNullOrEmpty(this.Data[i]))
 				{
@@ -206,20 +206,20 @@ namespace PCSWMM
 		private TPattern BuildMergedPattern(List<TInflow> chain, TPattern basePattern, out double average)
 		{
 			TPattern tpattern = (TPattern)basePattern.vmethod_0();
-			double num = 0.0;
-			double[] array = this.SumPeriodValues(chain, basePattern);
-			for (int i = 0; i < array.Length; i++)
+			double total = 0.0;
+			double[] periodSums = this.SumPeriodValues(chain, basePattern);
+			for (int i = 0; i < periodSums.Length; i++)
 			{
-				num += array[i];
+				total += periodSums[i];
 			}
-			if (num > 0.0)
+			if (total > 0.0)
 			{
-				for (int j = 0; j < array.Length; j++)
+				for (int j = 0; j < periodSums.Length; j++)
 				{
-					tpattern.Data[j] = Math.Round(array[j] * (double)array.Length / num, 6).ToString();
+					tpattern.Data[j] = Math.Round(periodSums[j] * (double)periodSums.Length / total, 6).ToString();
 				}
 			}
-			average = num / (double)array.Length;
+			average = total / (double)periodSums.Length;
 			return tpattern;
 		}
 
@@ -229,22 +229,22 @@ namespace PCSWMM
 		/// </summary>
 		private double[] SumPeriodValues(List<TInflow> chain, TPattern basePattern)
 		{
-			int num = basePattern.GetPeriodCount();
-			double[] array = new double[num];
-			for (int i = 0; i < num; i++)
+			int periodCount = basePattern.GetPeriodCount();
+			double[] sums = new double[periodCount];
+			for (int i = 0; i < periodCount; i++)
 			{
-				array[i] = 0.0;
+				sums[i] = 0.0;
 				for (int j = 0; j < chain.Count; j++)
 				{
-					double num2 = chain[j].AvgValue;
+					double contribution = chain[j].AvgValue;
 					if (chain[j].resolvedPattern != null)
 					{
-						num2 *= AppHelpers.ParseDoubleOrZero(chain[j].resolvedPattern.Data[i]);
+						contribution *= AppHelpers.ParseDoubleOrZero(chain[j].resolvedPattern.Data[i]);
 					}
-					array[i] += num2;
+					sums[i] += contribution;
 				}
 			}
-			return array;
+			return sums;
 		}
 
 		private void ClearPatternFields()

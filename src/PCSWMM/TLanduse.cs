@@ -11,7 +11,7 @@ namespace PCSWMM
 			this.ObjType = 27;
 			this.Data = new string[4];
 			this.ID = "";
-			AppHelpers.CopyStringArray(FieldCatalog.string_95, this.Data);
+			AppHelpers.CopyStringArray(FieldCatalog.LandUseDefaults, this.Data);
 			this.NonpointSources = new List<TNonpointSource>();
 			this.UncertainData = new int[3];
 			this.UncertainNonData = new int[7];

@@ -36,7 +36,7 @@ namespace PCSWMM
 		}
 
 		/// <summary>Sets the map units, see SetUnits.</summary>
-		internal void method_0(FieldCatalog.MapUnitKind value)
+		internal void SetMapUnits(FieldCatalog.MapUnitKind value)
 		{
 			this.SetUnits(value);
 		}

@@ -133,7 +133,7 @@ namespace PCSWMM
             IIGroup = string.Empty;
             IIArea = 0;
             // Storage infiltration always has three entries, one per field in
-            // FieldCatalog.smethod_44, and each starts as "0". Writing and loading index this
+            // FieldCatalog.GetSeepageLossFields, and each starts as "0". Writing and loading index this
             // array by that field list, so the two lengths must stay equal.
             InfilData = new string[3];
             for (int i = 0; i < InfilData.Length; i++)
@@ -229,16 +229,16 @@ namespace PCSWMM
                     break;
 
                 case ObjectType.Junction:
-                    result = FieldCatalog.smethod_35();
+                    result = FieldCatalog.GetJunctionFields();
                     break;
                 case ObjectType.Outfall:
-                    result = FieldCatalog.smethod_38();
+                    result = FieldCatalog.OutfallFields();
                     break;
                 case ObjectType.Divider:
-                    result = FieldCatalog.smethod_40();
+                    result = FieldCatalog.GetDividerFields();
                     break;
                 case ObjectType.Storage:
-                    result = FieldCatalog.smethod_42();
+                    result = FieldCatalog.GetStorageUnitFields();
                     break;
             }
 
@@ -258,16 +258,16 @@ namespace PCSWMM
                     result = -1;
                     break;
                 case ObjectType.Junction:
-                    result = FieldCatalog.smethod_35().Length;
+                    result = FieldCatalog.GetJunctionFields().Length;
                     break;
                 case ObjectType.Outfall:
-                    result = FieldCatalog.smethod_38().Length;
+                    result = FieldCatalog.OutfallFields().Length;
                     break;
                 case ObjectType.Divider:
-                    result = FieldCatalog.smethod_40().Length;
+                    result = FieldCatalog.GetDividerFields().Length;
                     break;
                 case ObjectType.Storage:
-                    result = FieldCatalog.smethod_42().Length;
+                    result = FieldCatalog.GetStorageUnitFields().Length;
                     break;
             }
 
@@ -498,9 +498,9 @@ namespace PCSWMM
                 this.WriteTreatmentFields(shape, null, list);
                 if (this.ObjType == ObjectType.Storage)
                 {
-                    for (int i = 0; i < FieldCatalog.smethod_44().Length; i++)
+                    for (int i = 0; i < FieldCatalog.GetSeepageLossFields().Length; i++)
                     {
-                        string fieldName = FieldCatalog.smethod_44()[i].string_1;
+                        string fieldName = FieldCatalog.GetSeepageLossFields()[i].ShortName;
                         // Fields with an empty name are skipped, but the index still advances, so
                         // InfilData stays matched to the catalog position.
                         if (fieldName != "")
@@ -601,8 +601,8 @@ namespace PCSWMM
 
                     for (int i = 0; i < frm.gclass27_0.gclass38_2.Length; i++)
                     {
-                        key = frm.gclass27_0.gclass38_2[i].string_3;
-                        name = frm.gclass27_0.gclass38_2[i].method_7();
+                        key = frm.gclass27_0.gclass38_2[i].ModelObjectName;
+                        name = frm.gclass27_0.gclass38_2[i].GetLayerFieldName();
                         if (this.Treatment != null && this.Treatment.ContainsKey(key))
                         {
                             this.Treatment.TryGetValue(key, out value);
@@ -643,12 +643,12 @@ namespace PCSWMM
             List<string> list = new List<string>();
             for (int i = 0; i < frm.gclass27_0.gclass38_2.Length; i++)
             {
-                string key = frm.gclass27_0.gclass38_2[i].method_7();
+                string key = frm.gclass27_0.gclass38_2[i].GetLayerFieldName();
                 list.Add(key);
             }
             // The treatment flag field, entry 6 of the junction field list, is resolved together
             // with the pollutant fields. This list is used for every node type.
-            string key2 = FieldCatalog.smethod_35()[6].string_1;
+            string key2 = FieldCatalog.GetJunctionFields()[6].ShortName;
             list.Add(key2);
             return LayerFieldConfig.GetFieldsByNames((TatukGIS.NDK.TGIS_LayerVector)layer, list.ToArray());
         }
@@ -659,9 +659,9 @@ namespace PCSWMM
 
             string fieldValue;
             float baseline;
-            string name = FieldCatalog.smethod_32()[2].string_1;
+            string name = FieldCatalog.GetNodeInflowFields()[2].ShortName;
             fieldValue = AppHelpers.GetShapeFieldString(shape, name);
-            name = FieldCatalog.smethod_32()[0].method_7();
+            name = FieldCatalog.GetNodeInflowFields()[0].GetLayerFieldName();
             baseline = AppHelpers.ToFloatOrZero((object)shape.GetField(name));
             // Any existing FLOW direct inflow is dropped first, so a shape with no time series and
             // a zero baseline leaves the node without one.
@@ -673,7 +673,7 @@ namespace PCSWMM
             {
                 return false;
             }
-            name = FieldCatalog.smethod_32()[3].string_1;
+            name = FieldCatalog.GetNodeInflowFields()[3].ShortName;
             float scaleFactor = AppHelpers.ParseFloatOrZero(AppHelpers.GetShapeFieldString(shape, name));
             TInflow tInflow = new TInflow(true);
             tInflow.Data[0] = "FLOW";
@@ -684,7 +684,7 @@ namespace PCSWMM
             tInflow.Data[3] = "1.0";
             tInflow.Data[4] = scaleFactor.ToString() ?? "";
             tInflow.Data[5] = baseline.ToString() ?? "";
-            tInflow.Data[6] = AppHelpers.GetShapeFieldString(shape, FieldCatalog.smethod_32()[1].string_1);
+            tInflow.Data[6] = AppHelpers.GetShapeFieldString(shape, FieldCatalog.GetNodeInflowFields()[1].ShortName);
             this.DXInflow.Add("FLOW", tInflow);
             return true;
         }
@@ -699,9 +699,9 @@ namespace PCSWMM
             ReadTreatment(shape);
             if (this.ObjType == ObjectType.Storage)
             {
-                for (int i = 0; i < FieldCatalog.smethod_44().Length; i++)
+                for (int i = 0; i < FieldCatalog.GetSeepageLossFields().Length; i++)
                 {
-                    string name = FieldCatalog.smethod_44()[i].string_1;
+                    string name = FieldCatalog.GetSeepageLossFields()[i].ShortName;
                     this.InfilData[i] = AppHelpers.GetShapeFieldString(shape, name);
                 }
             }
@@ -722,8 +722,8 @@ namespace PCSWMM
                     this.Treatment.Clear();
                     for (int i = 0; i < frm.gclass27_0.gclass38_2.Length; i++)
                     {
-                            name = frm.gclass27_0.gclass38_2[i].method_7();
-                            key = frm.gclass27_0.gclass38_2[i].string_3;
+                            name = frm.gclass27_0.gclass38_2[i].GetLayerFieldName();
+                            key = frm.gclass27_0.gclass38_2[i].ModelObjectName;
                             value = AppHelpers.GetShapeFieldString(shape, name);
                             if (!string.IsNullOrEmpty(value))
                             {
@@ -743,7 +743,7 @@ namespace PCSWMM
         internal void WriteTreatmentFlag(TatukGIS.NDK.TGIS_Shape shape, List<LyrProp.TField> fields = null)
         {
             FormMain frm = AppContext.MainForm;
-            string fieldName = FieldCatalog.smethod_35()[6].string_1;
+            string fieldName = FieldCatalog.GetJunctionFields()[6].ShortName;
 
             if (fields == null)
             {
@@ -764,7 +764,7 @@ namespace PCSWMM
         bool ReadDryWeatherInflow(TatukGIS.NDK.TGIS_Shape shape)
         {
 
-            string name = FieldCatalog.smethod_32()[4].string_1;
+            string name = FieldCatalog.GetNodeInflowFields()[4].ShortName;
             string inflowBaseValue = AppHelpers.GetShapeFieldString(shape, name);
             // A dry weather inflow is created only for a non-zero baseline. An unparseable or zero
             // base value removes any existing FLOW entry.
@@ -775,13 +775,13 @@ namespace PCSWMM
             }
             if (DWInflowBase != 0f)
             {
-                name = FieldCatalog.smethod_32()[5].string_1;
+                name = FieldCatalog.GetNodeInflowFields()[5].ShortName;
                 string pattern1 = AppHelpers.GetShapeFieldString(shape, name);
-                name = FieldCatalog.smethod_32()[6].string_1;
+                name = FieldCatalog.GetNodeInflowFields()[6].ShortName;
                 string pattern2 = AppHelpers.GetShapeFieldString(shape, name);
-                name = FieldCatalog.smethod_32()[7].string_1;
+                name = FieldCatalog.GetNodeInflowFields()[7].ShortName;
                 string pattern3 = AppHelpers.GetShapeFieldString(shape, name);
-                name = FieldCatalog.smethod_32()[8].string_1;
+                name = FieldCatalog.GetNodeInflowFields()[8].ShortName;
                 string pattern4 = AppHelpers.GetShapeFieldString(shape, name);
                 TInflow tInflow = new TInflow(false);
                 tInflow.Data[0] = "FLOW";
@@ -816,7 +816,7 @@ namespace PCSWMM
             {
                 hasInflows = true;
             }
-            fieldName = FieldCatalog.smethod_32()[9].string_1;
+            fieldName = FieldCatalog.GetNodeInflowFields()[9].ShortName;
             groupName = AppHelpers.GetShapeFieldString(shape, fieldName);
             if (!string.IsNullOrEmpty(groupName))
             {
@@ -832,7 +832,7 @@ namespace PCSWMM
                 // both as no group.
                 this.IIGroup = null;
             }
-            fieldName = FieldCatalog.smethod_32()[10].method_7();
+            fieldName = FieldCatalog.GetNodeInflowFields()[10].GetLayerFieldName();
             fieldText = AppHelpers.GetShapeFieldString(shape, fieldName);
 
             this.IIArea = AppHelpers.ParseDoubleOrZero(fieldText);
@@ -929,7 +929,7 @@ namespace PCSWMM
                             }
                             value = timflowDX.Data[4];
                         }
-                        name = FieldCatalog.smethod_32()[index].method_7();
+                        name = FieldCatalog.GetNodeInflowFields()[index].GetLayerFieldName();
                         if (value == null)
                         {
                             value = "";
@@ -954,7 +954,7 @@ namespace PCSWMM
                     // empty text for the other fields.
                     for (index = 0; index <= 3; index++)
                     {
-                        name = FieldCatalog.smethod_32()[index].method_7();
+                        name = FieldCatalog.GetNodeInflowFields()[index].GetLayerFieldName();
                         if (name != "")
                         {
                             if (index == 3)
@@ -977,7 +977,7 @@ namespace PCSWMM
                 {
                     for (index = 4; index <= 8; index++)
                     {
-                        name = FieldCatalog.smethod_32()[index].method_7();
+                        name = FieldCatalog.GetNodeInflowFields()[index].GetLayerFieldName();
                         // Catalog index 4 maps to Data[1] and index 8 maps to Data[5], which
                         // mirrors ReadDryWeatherInflow.
                         value = timflowDW.Data[(index - 4) + 1];
@@ -1000,7 +1000,7 @@ namespace PCSWMM
                 {
                     for (index = 4; index <= 8; index++)
                     {
-                        name = FieldCatalog.smethod_32()[index].method_7();
+                        name = FieldCatalog.GetNodeInflowFields()[index].GetLayerFieldName();
                         if (name != "")
                         {
                             if (index == 4)
@@ -1014,9 +1014,9 @@ namespace PCSWMM
                         }
                     }
                 }
-                name = FieldCatalog.smethod_32()[9].method_7();
+                name = FieldCatalog.GetNodeInflowFields()[9].GetLayerFieldName();
                 frm.SetShapeAttribute(shape, name, this.IIGroup, false, null, false);
-                name = FieldCatalog.smethod_32()[10].method_7();
+                name = FieldCatalog.GetNodeInflowFields()[10].GetLayerFieldName();
                 // IIArea is passed as a double, not as text.
                 frm.SetShapeAttribute(shape, name, this.IIArea, false, null, false);
                 if (this.HasRDII)

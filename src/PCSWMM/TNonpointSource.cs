@@ -10,8 +10,8 @@ namespace PCSWMM
 			this.ID = "";
 			this.BuildupData = new string[5];
 			this.WashoffData = new string[5];
-			AppHelpers.CopyStringArray(FieldCatalog.string_96, this.BuildupData);
-			AppHelpers.CopyStringArray(FieldCatalog.string_97, this.WashoffData);
+			AppHelpers.CopyStringArray(FieldCatalog.BuildupDefaults, this.BuildupData);
+			AppHelpers.CopyStringArray(FieldCatalog.WashoffDefaults, this.WashoffData);
 		}
 
 		/// <summary>

@@ -224,21 +224,21 @@ namespace PCSWMM
         }
 
         /// <summary>The infiltration model index of the options, see GetUnitIndex.</summary>
-        internal int method_19()
+        internal int GetInfiltrationModelIndex()
         {
             return this.GetUnitIndex();
         }
 
         /// <summary>The start of the simulation, see GetStartDateTime.</summary>
-        internal DateTime method_23(bool bool_4)
+        internal DateTime GetSimulationStart(bool useDates)
         {
-            return this.GetStartDateTime(bool_4);
+            return this.GetStartDateTime(useDates);
         }
 
         /// <summary>The end of the simulation, see GetTimeStamp.</summary>
-        internal DateTime method_25(bool bool_4)
+        internal DateTime GetSimulationEnd(bool useDates)
         {
-            return this.GetTimeStamp(bool_4);
+            return this.GetTimeStamp(useDates);
         }
 
         internal DateTime GetEndDateTime()
@@ -300,16 +300,16 @@ namespace PCSWMM
         {
             DateTime start;
             DateTime end;
-            string text = this.Data[3] + " " + this.Data[4];
-            if (!AppHelpers.TryParseUsDateOut(text, out start))
+            string dateTimeText = this.Data[3] + " " + this.Data[4];
+            if (!AppHelpers.TryParseUsDateOut(dateTimeText, out start))
             {
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1249"), text), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1249"), dateTimeText), MessageBoxIcon.Hand);
                 return 0.0;
             }
-            text = this.Data[7] + " " + this.Data[8];
-            if (!AppHelpers.TryParseUsDateOut(text, out end))
+            dateTimeText = this.Data[7] + " " + this.Data[8];
+            if (!AppHelpers.TryParseUsDateOut(dateTimeText, out end))
             {
-                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1250"), text), MessageBoxIcon.Hand);
+                FormMessage.ShowTextWithIcon(string.Format(Localizer2.GetLocalizedString("1250"), dateTimeText), MessageBoxIcon.Hand);
                 return 0.0;
             }
             TimeSpan span = end - start;
@@ -324,14 +324,14 @@ namespace PCSWMM
         private double GetEpanetDurationSeconds()
         {
             double hours = 0.0;
-            string text = this.Data[0x17];
-            if (string.IsNullOrEmpty(text))
+            string durationText = this.Data[0x17];
+            if (string.IsNullOrEmpty(durationText))
             {
                 return 0.0;
             }
             List<string> fields = new List<string>();
             int count = 0;
-            AppHelpers.SplitQuotedFields(text, ref fields, ref count);
+            AppHelpers.SplitQuotedFields(durationText, ref fields, ref count);
             count--;
             if (count < 0)
             {

@@ -10,7 +10,7 @@ namespace PCSWMM
 			this.ObjType = 26;
 			this.Data = new string[11];
 			this.ID = string.Empty;
-			AppHelpers.CopyStringArray(FieldCatalog.string_57, this.Data);
+			AppHelpers.CopyStringArray(FieldCatalog.PollutantDefaults, this.Data);
 			this.UncertainData = new int[7];
 		}
 

@@ -29,7 +29,7 @@ namespace PCSWMM
         private double SWMM5VersionNum;
         internal bool IsSpecialOptionSet()
         {
-            return AppHelpers.EqualsIgnoreCaseTrimmed(Options.Data[27], FieldCatalog.string_104[0]);
+            return AppHelpers.EqualsIgnoreCaseTrimmed(Options.Data[27], FieldCatalog.LinkOffsetKeywords[0]);
         }
         public SwmmVersions.SwmmVersion SWMM5Version { get; private set; }
         internal override bool IsSWMM52OrLater()
@@ -156,7 +156,7 @@ namespace PCSWMM
             bool isCleared = newName == "";
             try
             {
-                fieldName = FieldCatalog.smethod_30()[35].string_1;
+                fieldName = FieldCatalog.GetSubcatchmentFields()[35].ShortName;
                 foreach (KeyValuePair<string, TObject> entry in Lists[3])
                 {
                     subcatch = (TSubcatch)entry.Value;
@@ -188,7 +188,7 @@ namespace PCSWMM
                 if (IsCurrentProject)
                 {
                     layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[0]);
-                    fieldName = FieldCatalog.smethod_30()[22].string_1;
+                    fieldName = FieldCatalog.GetSubcatchmentFields()[22].ShortName;
                     return method_50(layer, fieldName, oldName, newName);
                 }
                 else return method_51(3, 22, oldName, newName);
@@ -213,8 +213,8 @@ namespace PCSWMM
             isCleared = newName == "";
             try
             {
-                fieldName = FieldCatalog.smethod_32()[9].string_1;
-                _ = FieldCatalog.smethod_35()[5].string_1;
+                fieldName = FieldCatalog.GetNodeInflowFields()[9].ShortName;
+                _ = FieldCatalog.GetJunctionFields()[5].ShortName;
                 for (listIndex = 4; listIndex <= 7; listIndex++)
                 {
                     foreach (KeyValuePair<string, TObject> entry in Lists[listIndex])
@@ -596,7 +596,7 @@ namespace PCSWMM
                         if (!String.IsNullOrEmpty(subcatch.SeasonPatts[seasonIndex]) && AppHelpers.EqualsIgnoreCaseTrimmed(subcatch.SeasonPatts[seasonIndex], oldName))
                         {
                             subcatch.SeasonPatts[seasonIndex] = newName;
-                            if (isCurrent) shape?.SetField(SeasonalPatterns.Patterns()[seasonIndex].string_1, newName);
+                            if (isCurrent) shape?.SetField(SeasonalPatterns.Patterns()[seasonIndex].ShortName, newName);
                         }
                     }
                 }
@@ -626,7 +626,7 @@ namespace PCSWMM
                         if (IsCurrentProject)
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[3]);
-                            fieldName = FieldCatalog.smethod_40()[15].string_1;
+                            fieldName = FieldCatalog.GetDividerFields()[15].ShortName;
                             method_50(layer, fieldName, oldName, newName);
                         }
                         else
@@ -640,7 +640,7 @@ namespace PCSWMM
                         if (IsCurrentProject)
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[6]);
-                            fieldName = FieldCatalog.smethod_49()[5].string_1;
+                            fieldName = FieldCatalog.PumpFields()[5].ShortName;
                             method_50(layer, fieldName, oldName, newName);
                         }
                         else
@@ -654,7 +654,7 @@ namespace PCSWMM
                         if (IsCurrentProject)
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[9]);
-                            fieldName = FieldCatalog.smethod_55()[10].string_1;
+                            fieldName = FieldCatalog.OutletFields()[10].ShortName;
                             method_50(layer, fieldName, oldName, newName);
                         }
                         else
@@ -668,7 +668,7 @@ namespace PCSWMM
                         if (IsCurrentProject)
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-                            fieldName = FieldCatalog.smethod_47()[23].string_1;
+                            fieldName = FieldCatalog.ConduitFields()[23].ShortName;
                             method_50(layer, fieldName, oldName, newName);
                         }
                         else
@@ -682,7 +682,7 @@ namespace PCSWMM
                         if (IsCurrentProject)
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[4]);
-                            fieldName = FieldCatalog.smethod_42()[18].string_1;
+                            fieldName = FieldCatalog.GetStorageUnitFields()[18].ShortName;
                             method_50(layer, fieldName, oldName, newName);
                         }
                         else
@@ -696,7 +696,7 @@ namespace PCSWMM
                         if (IsCurrentProject)
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
-                            fieldName = FieldCatalog.smethod_38()[12].string_1;
+                            fieldName = FieldCatalog.OutfallFields()[12].ShortName;
                             method_50(layer, fieldName, oldName, newName);
                         }
                         else
@@ -710,7 +710,7 @@ namespace PCSWMM
                         if (IsCurrentProject)
                         {
                             layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[8]);
-                            fieldName = FieldCatalog.smethod_53()[15].string_1;
+                            fieldName = FieldCatalog.WeirFields()[15].ShortName;
                             method_50(layer, fieldName, oldName, newName);
                         }
                         else
@@ -756,9 +756,9 @@ namespace PCSWMM
                 if (updateShapes)
                 {
                     layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[2]);
-                    fieldName = FieldCatalog.smethod_38()[13].string_1;
+                    fieldName = FieldCatalog.OutfallFields()[13].ShortName;
                     method_50(layer, fieldName, oldName, newName);
-                    fieldName = FieldCatalog.smethod_32()[2].string_1;
+                    fieldName = FieldCatalog.GetNodeInflowFields()[2].ShortName;
                     for (int listIndex = 4; listIndex <= 7; listIndex++)
                     {
                         layer = (TatukGIS.NDK.TGIS_LayerVector)mainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[listIndex - 3]);
@@ -799,7 +799,7 @@ namespace PCSWMM
                 if (IsCurrentProject)
                 {
                     TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-                    string fieldName = FieldCatalog.smethod_47()[22].string_1;
+                    string fieldName = FieldCatalog.ConduitFields()[22].ShortName;
                     return method_50(layer, fieldName, oldName, newName);
                 }
                 else return method_51(8, 22, oldName, newName);
@@ -814,7 +814,7 @@ namespace PCSWMM
                 if (IsCurrentProject)
                 {
                     TatukGIS.NDK.TGIS_LayerVector layer = (TatukGIS.NDK.TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(AppConstants.ObjectTypeNames[5]);
-                    string fieldName = FieldCatalog.smethod_47()[26].string_1;
+                    string fieldName = FieldCatalog.ConduitFields()[26].ShortName;
                     method_50(layer, fieldName, oldName, newName);
                 }
                 else method_51(8, 26, oldName, newName);
@@ -941,7 +941,7 @@ namespace PCSWMM
             string name;
 
             bool isCurrent = IsCurrentProject;
-            string fieldName = FieldCatalog.smethod_38()[9].method_7();
+            string fieldName = FieldCatalog.OutfallFields()[9].GetLayerFieldName();
             TatukGIS.NDK.TGIS_Shape shape;
             List<PCSWMM.LyrProp.TField> fields = null;
 
@@ -1094,7 +1094,7 @@ namespace PCSWMM
             try
             {
                 bool isCurrent = IsCurrentProject;
-                string fieldName = FormInletUsage.GetInletProperties()[1].method_7();
+                string fieldName = FormInletUsage.GetInletProperties()[1].GetLayerFieldName();
                 foreach (KeyValuePair<string, TObject> entry in Lists[8])
                 {
                     link = entry.Value as TLink;
@@ -1133,7 +1133,7 @@ namespace PCSWMM
             try
             {
                 bool isCurrent = IsCurrentProject;
-                string fieldName = FieldCatalog.smethod_40()[12].method_7();
+                string fieldName = FieldCatalog.GetDividerFields()[12].GetLayerFieldName();
                 List<PCSWMM.LyrProp.TField> fields = null;
                 foreach (KeyValuePair<string, TObject> entry in Lists[6])
                 {
@@ -1276,13 +1276,13 @@ namespace PCSWMM
         internal override DateTime GetStartDateTime()
         {
             DateTime now = DateTime.Now;
-            if (Options != null) return Options.method_23(true);
+            if (Options != null) return Options.GetSimulationStart(true);
             return now;
         }
         internal override DateTime GetEndDateTime()
         {
             DateTime now = DateTime.Now;
-            if (Options != null) return Options.method_25(true);
+            if (Options != null) return Options.GetSimulationEnd(true);
             return now;
         }
         internal override double GetDurationHours()
@@ -1366,19 +1366,19 @@ namespace PCSWMM
         {
             try
             {
-                DefProp[2].SetData(FormRaingage.string_8);
-                DefProp[3].SetData(FieldCatalog.string_32);
-                DefProp[4].SetData(FieldCatalog.string_36);
-                DefProp[5].SetData(FieldCatalog.string_37);
-                DefProp[6].SetData(FieldCatalog.string_38);
-                DefProp[7].SetData(FieldCatalog.string_41);
-                DefProp[8].SetData(FieldCatalog.string_44);
-                DefProp[9].SetData(FieldCatalog.string_46);
-                DefProp[10].SetData(FieldCatalog.string_49);
-                DefProp[11].SetData(FieldCatalog.string_51);
-                DefProp[12].SetData(FieldCatalog.string_53);
-                DefProp[26].SetData(FieldCatalog.string_57);
-                DefProp[1].SetData(FieldCatalog.smethod_70());
+                DefProp[2].SetData(FormRaingage.DefaultGageData);
+                DefProp[3].SetData(FieldCatalog.SubcatchmentDefaults);
+                DefProp[4].SetData(FieldCatalog.JunctionDefaults);
+                DefProp[5].SetData(FieldCatalog.OutfallDefaults);
+                DefProp[6].SetData(FieldCatalog.DividerDefaults);
+                DefProp[7].SetData(FieldCatalog.StorageDefaults);
+                DefProp[8].SetData(FieldCatalog.ConduitDefaults);
+                DefProp[9].SetData(FieldCatalog.PumpDefaults);
+                DefProp[10].SetData(FieldCatalog.OrificeDefaults);
+                DefProp[11].SetData(FieldCatalog.WeirDefaults);
+                DefProp[12].SetData(FieldCatalog.OutletDefaults);
+                DefProp[26].SetData(FieldCatalog.PollutantDefaults);
+                DefProp[1].SetData(FieldCatalog.GetDefaultOptionValues());
                 ApplyInfiltrationDefaults();
                 if (File.Exists(ProjectFile.GetIniFilePath()))
                 {
@@ -1545,11 +1545,11 @@ namespace PCSWMM
         public override string GetUnitSystemName()
         {
             string units = Options.Data[0];
-            for (int index = 0; index < FieldCatalog.string_65.Length; index++)
+            for (int index = 0; index < FieldCatalog.FlowUnitValues.Length; index++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(units, FieldCatalog.string_65[index]))
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(units, FieldCatalog.FlowUnitValues[index]))
                 {
-                    units = FieldCatalog.string_66[index];
+                    units = FieldCatalog.FlowUnitLabelsLower[index];
                     break;
                 }
             }
@@ -1558,9 +1558,9 @@ namespace PCSWMM
         public int GetUnitSystemIndex()
         {
             string units = Options.Data[0];
-            for (int index = 0; index < FieldCatalog.string_65.Length; index++)
+            for (int index = 0; index < FieldCatalog.FlowUnitValues.Length; index++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(units, FieldCatalog.string_65[index])) return index;
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(units, FieldCatalog.FlowUnitValues[index])) return index;
             }
             return -1;
         }
@@ -1577,7 +1577,7 @@ namespace PCSWMM
         {
             for (int index = 0; index < 3; index++)
             {
-                if (AppHelpers.EqualsIgnoreCaseTrimmed(FieldCatalog.string_65[index], units)) return true;
+                if (AppHelpers.EqualsIgnoreCaseTrimmed(FieldCatalog.FlowUnitValues[index], units)) return true;
             }
             return false;
         }
@@ -1776,8 +1776,8 @@ namespace PCSWMM
         }
         internal string[] GetDefaultUnitsList()
         {
-            if (UnitSystem == FieldCatalog.TUnitSystem.SI) return FieldCatalog.string_99;
-            return FieldCatalog.string_98;
+            if (UnitSystem == FieldCatalog.TUnitSystem.SI) return FieldCatalog.InfiltrationDefaultsSI;
+            return FieldCatalog.InfiltrationDefaultsUS;
         }
         internal void ApplyInfiltrationDefaults()
         {
@@ -1812,11 +1812,11 @@ namespace PCSWMM
         }
         private bool IsSameInfilFamily(string firstModel, string secondModel)
         {
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(firstModel, FieldCatalog.string_68[3])) firstModel = FieldCatalog.string_68[0];
-            else if (AppHelpers.EqualsIgnoreCaseTrimmed(firstModel, FieldCatalog.string_68[4])) firstModel = FieldCatalog.string_68[1];
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(firstModel, FieldCatalog.InfiltrationModelKeywords[3])) firstModel = FieldCatalog.InfiltrationModelKeywords[0];
+            else if (AppHelpers.EqualsIgnoreCaseTrimmed(firstModel, FieldCatalog.InfiltrationModelKeywords[4])) firstModel = FieldCatalog.InfiltrationModelKeywords[1];
 
-            if (AppHelpers.EqualsIgnoreCaseTrimmed(secondModel, FieldCatalog.string_68[3])) secondModel = FieldCatalog.string_68[0];
-            else if (AppHelpers.EqualsIgnoreCaseTrimmed(secondModel, FieldCatalog.string_68[4])) secondModel = FieldCatalog.string_68[1];
+            if (AppHelpers.EqualsIgnoreCaseTrimmed(secondModel, FieldCatalog.InfiltrationModelKeywords[3])) secondModel = FieldCatalog.InfiltrationModelKeywords[0];
+            else if (AppHelpers.EqualsIgnoreCaseTrimmed(secondModel, FieldCatalog.InfiltrationModelKeywords[4])) secondModel = FieldCatalog.InfiltrationModelKeywords[1];
 
             return AppHelpers.EqualsIgnoreCaseTrimmed(firstModel, secondModel);
         }
@@ -1950,14 +1950,14 @@ namespace PCSWMM
             string units = GetUnitSystemText()?.ToUpper();
             if (UnitSystem == FieldCatalog.TUnitSystem.SI)
             {
-                if (units == FieldCatalog.string_65[4]) factor = 1000f;
-                else if (units == FieldCatalog.string_65[5]) factor = 86.4f;
+                if (units == FieldCatalog.FlowUnitValues[4]) factor = 1000f;
+                else if (units == FieldCatalog.FlowUnitValues[5]) factor = 86.4f;
                 else factor = 1f;
             }
             else
             {
-                if (units == FieldCatalog.string_65[1]) factor = 448.8312f;
-                else if (units == FieldCatalog.string_65[2]) factor = 0.6463f;
+                if (units == FieldCatalog.FlowUnitValues[1]) factor = 448.8312f;
+                else if (units == FieldCatalog.FlowUnitValues[2]) factor = 0.6463f;
                 else factor = 1f;
             }
             return factor;
@@ -2221,7 +2221,7 @@ namespace PCSWMM
         {
             string result;
             char separator = ' ';
-            int infilModel = Options.method_19();
+            int infilModel = Options.GetInfiltrationModelIndex();
             int valueCount = 3;
             if (infilModel == 0 || infilModel == 3) valueCount = 5;
 
@@ -2804,7 +2804,7 @@ namespace PCSWMM
         }
         internal int[] GetProcessIndexes()
         {
-            return IndexSetHelper.smethod_0(Options.method_19());
+            return IndexSetHelper.GetInfiltrationModelFields(Options.GetInfiltrationModelIndex());
         }
         internal string[] GetRaingageIds()
         {
@@ -2988,15 +2988,15 @@ namespace PCSWMM
             Options.Data[8] = "00:00:00";
             if (FormMain.IsRefreshing)
             {
-                Options.Data[0] = FieldCatalog.string_65[0];
+                Options.Data[0] = FieldCatalog.FlowUnitValues[0];
                 UnitSystem = FieldCatalog.TUnitSystem.usUS;
-                MapDimension.method_0(FieldCatalog.MapUnitKind.const_0);
+                MapDimension.SetMapUnits(FieldCatalog.MapUnitKind.const_0);
             }
             else
             {
-                Options.Data[0] = FieldCatalog.string_65[3];
+                Options.Data[0] = FieldCatalog.FlowUnitValues[3];
                 UnitSystem = FieldCatalog.TUnitSystem.SI;
-                MapDimension.method_0(FieldCatalog.MapUnitKind.const_1);
+                MapDimension.SetMapUnits(FieldCatalog.MapUnitKind.const_1);
             }
         }
         /// <summary>

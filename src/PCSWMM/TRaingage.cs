@@ -11,7 +11,7 @@ namespace PCSWMM
 			this.ObjType = 2;
 			this.Data = new string[15];
 			this.ID = "";
-			AppHelpers.CopyStringArray(FormRaingage.string_8, this.Data);
+			AppHelpers.CopyStringArray(FormRaingage.DefaultGageData, this.Data);
 			this.StartTime = DateTime.Now;
 			this.Duration = 0.0;
 			this.UncertainData = new int[1];

@@ -25,11 +25,11 @@ namespace PCSWMM
 			string[] array;
 			if (usUnits)
 			{
-				array = FieldCatalog.string_109;
+				array = FieldCatalog.SnowSurfaceDefaultsUS;
 			}
 			else
 			{
-				array = FieldCatalog.string_110;
+				array = FieldCatalog.SnowSurfaceDefaultsSI;
 			}
 			this.ID = "";
 			this.Data = new string[3, 7];
@@ -42,7 +42,7 @@ namespace PCSWMM
 					this.Data[i, j] = array[j];
 				}
 			}
-			Array.Copy(FieldCatalog.string_111, this.Plowing, this.Plowing.Length);
+			Array.Copy(FieldCatalog.SnowRemovalDefaults, this.Plowing, this.Plowing.Length);
 			if (!usUnits)
 			{
 				// The first plowing value gets its own non-US default.

@@ -1013,7 +1013,7 @@ namespace PCSWMM
         {
             var m = ResolveInfilModel(InfilModel, d);
             // smethod_0 gives the catalog fields (25..33); InfilData holds them from slot 0.
-            return Array.ConvertAll(IndexSetHelper.smethod_0(m), i => i - 25);
+            return Array.ConvertAll(IndexSetHelper.GetInfiltrationModelFields(m), i => i - 25);
         }
 
         internal override void ReadShape(TGIS_Shape shape, List<LyrProp.TField> fields)

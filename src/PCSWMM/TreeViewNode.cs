@@ -455,7 +455,7 @@ namespace PCSWMM
         {
             if (string.IsNullOrEmpty(this.Author))
             {
-                return FieldCatalog.smethod_16();
+                return FieldCatalog.GetDescriptionCaption();
             }
             return base.BuildHeader();
         }

@@ -83,7 +83,7 @@ public class GisShapeTests
             // O2's tidal curve row, J2's inflow time series row, O3's stage series row and S1's
             // infiltration pattern row: their "..." editor, opened as the grid does, shows the curve,
             // series or pattern editor on the current one; the one picked is the value, and saved.
-            foreach (var (layer, name, field, choice) in new[] { (2, "O2", "TidalCurve", "TC2"), (1, "J2", "TimeSeries", "TS2"), (2, "O3", FieldCatalog.smethod_38()[13].Key, "TS2"), (0, "S1", "InfilPat", "MP2") })
+            foreach (var (layer, name, field, choice) in new[] { (2, "O2", "TidalCurve", "TC2"), (1, "J2", "TimeSeries", "TS2"), (2, "O3", FieldCatalog.OutfallFields()[13].Key, "TS2"), (0, "S1", "InfilPat", "MP2") })
             {
                 TGIS_Shape node = main.LayerSync.FindShapeInLayer(layer, name);
                 main.SetCurrentLayer(node.Layer);

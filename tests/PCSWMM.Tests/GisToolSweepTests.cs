@@ -121,12 +121,12 @@ public class GisToolSweepTests
                 errors += (int)MainWindow.Field(InflowImporter.GetInstance(), "errorCount");
             }
             var project = main.GetProject();
-            sharedFlow = Convert.ToDouble(main.gclass27_0.FindShapeInLayer(1, "J129_inflow")?.GetField(FieldCatalog.smethod_32()[0].string_1) ?? 0.0);
+            sharedFlow = Convert.ToDouble(main.gclass27_0.FindShapeInLayer(1, "J129_inflow")?.GetField(FieldCatalog.GetNodeInflowFields()[0].ShortName) ?? 0.0);
             foreach (PCSWMM.TNode node in project.Lists[4].Values.OfType<PCSWMM.TNode>().Where(n => n.ID.EndsWith("_inflow")))
             {
                 TGIS_Shape shape = node.GetShape();
                 inflows.Add(string.Join(" ", node.Links.Count, node.Links.Select(l => l.Data?[4] + " " + (main.gclass27_0.FindShapeInLayer(5, l.ID) != null)).FirstOrDefault(),
-                    shape?.GetField(MeshBuilder.TimeSeriesFieldName), Convert.ToDouble(shape?.GetField(FieldCatalog.smethod_32()[0].string_1) ?? 0.0) > 0));
+                    shape?.GetField(MeshBuilder.TimeSeriesFieldName), Convert.ToDouble(shape?.GetField(FieldCatalog.GetNodeInflowFields()[0].ShortName) ?? 0.0) > 0));
             }
             inflowLinks = project.Lists[8].Values.Count(l => l.Data?[4] == "2D_In");
 

@@ -43,8 +43,8 @@ public class ImportTests
             main.ImportFrom(ImportSourceType.SWMM5);
             TProject project = main.GetProject();
             TLink conduit = project.FindLink(8, "C2");
-            seen = new[] { project.FindNode(4, "J2")?.Data[Index(FieldCatalog.JunctionFields(), "InvertElev")], conduit?.Data[Index(FieldCatalog.smethod_47(), "Roughness")],
-                conduit?.Data[Index(FieldCatalog.smethod_47(), "Length")], Convert.ToString(main.gclass27_0.FindShapeInLayer(5, "C2")?.GetField("Roughness"), System.Globalization.CultureInfo.InvariantCulture),
+            seen = new[] { project.FindNode(4, "J2")?.Data[Index(FieldCatalog.JunctionFields(), "InvertElev")], conduit?.Data[Index(FieldCatalog.ConduitFields(), "Roughness")],
+                conduit?.Data[Index(FieldCatalog.ConduitFields(), "Length")], Convert.ToString(main.gclass27_0.FindShapeInLayer(5, "C2")?.GetField("Roughness"), System.Globalization.CultureInfo.InvariantCulture),
                 string.Join(" ", project.FindTimeseries("TS2")?.Values ?? new List<string>()), string.Join("|", project.NotesObj.Lines) };
             main.CloseProjectInternal(false, false, false, false, true, null);
             // Into a water-distribution project, with every item of its merge tree ticked.
@@ -255,7 +255,7 @@ public class ImportTests
         string.Concat(values.Select(v => v.ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(width)));
 
     /// <summary>The position of a field in the object's Data.</summary>
-    private static int Index(FieldCatalog.FieldDefinition[] fields, string name) => Array.FindIndex(fields, f => f.string_1 == name);
+    private static int Index(FieldCatalog.FieldDefinition[] fields, string name) => Array.FindIndex(fields, f => f.ShortName == name);
 
     /// <summary>
     /// In the import window: ticks the named items of the merge tree and presses OK; in the file

@@ -244,7 +244,7 @@ public class ProjectPanelTests
             // RG3's snow catch factor cleared (its cell left empty, the columns after it in place);
             // the rain gage table (no map layer) and the drop-downs of the gages, the pollutants
             // and a conduit layer.
-            main.GetProject().Lists[2]["RG3"].Data[Array.FindIndex(FormRaingage.smethod_7(), d => d.string_1 == "SCF")] = "";
+            main.GetProject().Lists[2]["RG3"].Data[Array.FindIndex(FormRaingage.GetGageFields(), d => d.ShortName == "SCF")] = "";
             Edit(2, 0, 6, "0:15");
             sources = string.Join(",", main.GIStable.grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[8].Value));
             Edit(2, 0, 7, "1.2");

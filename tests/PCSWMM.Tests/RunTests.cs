@@ -83,7 +83,7 @@ public class RunTests
             // Sensitivity on the conduits' roughness, 10 % uncertain (the level a coloured table cell sets):
             // ticked, Next, slider +50, Run, then Save results as a project.
             foreach (string id in new[] { "C1", "C2" })
-                ((TLink)main.GetProject().FindAnyLink(id)).UncertainData[Array.IndexOf(IndexSetHelper.int_17, 6)] = 10;
+                ((TLink)main.GetProject().FindAnyLink(id)).UncertainData[Array.IndexOf(IndexSetHelper.ConduitValues, 6)] = 10;
             main.ShowSensitivityDialog();
         }, null, dialog =>
         {

@@ -205,9 +205,9 @@ namespace PCSWMM.EPANET
             var shape = GetShape();
             if (shape != null)
             {
-                string field = ModelConstants.JunctionColumnList()[7].method_7();
-                string lField = ModelConstants.JunctionColumnList()[6].method_7();
-                string numTanksFld = ModelConstants.JunctionColumnList()[8].method_7();
+                string field = ModelConstants.JunctionColumnList()[7].GetLayerFieldName();
+                string lField = ModelConstants.JunctionColumnList()[6].GetLayerFieldName();
+                string numTanksFld = ModelConstants.JunctionColumnList()[8].GetLayerFieldName();
                 List<TField> fieldList = LayerFieldConfig.GetFieldsByNames(shape.Layer, new[]
                 {
                     field,

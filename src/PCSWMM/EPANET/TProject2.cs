@@ -52,14 +52,14 @@ namespace PCSWMM.EPANET
                 //US units.
                 Options.Data[0] = ModelConstants.FlowUnitNames[1];
                 UnitSystem = FieldCatalog.TUnitSystem.usUS;
-                MapDimension.method_0(FieldCatalog.MapUnitKind.const_0);
+                MapDimension.SetMapUnits(FieldCatalog.MapUnitKind.const_0);
             }
             else
             {
                 //SI units.
                 Options.Data[0] = ModelConstants.FlowUnitNames[5];
                 UnitSystem = FieldCatalog.TUnitSystem.SI;
-                MapDimension.method_0(FieldCatalog.MapUnitKind.const_1);
+                MapDimension.SetMapUnits(FieldCatalog.MapUnitKind.const_1);
             }
 
             LoadDefaults();
@@ -134,12 +134,12 @@ namespace PCSWMM.EPANET
 
                 //Regular demand patterns.
                 var propertyInfo_ = ModelConstants.JunctionColumnList()[7];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
 
                 //Pressure dependent demand patterns.
                 propertyInfo_ = ModelConstants.JunctionColumnList()[12];
-                sDataColumn = propertyInfo_.method_7();
+                sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
 
                 #endregion
@@ -186,11 +186,11 @@ namespace PCSWMM.EPANET
                 TGIS_LayerVector layerVector_ = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[1]);
 
                 var propertyInfo_ = ModelConstants.ReservoirColumnList()[6];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
 
                 propertyInfo_ = ModelConstants.ReservoirColumnList()[9];
-                sDataColumn = propertyInfo_.method_7();
+                sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
             }
             else
@@ -208,7 +208,7 @@ namespace PCSWMM.EPANET
                 TGIS_LayerVector layerVector_ = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[2]);
 
                 var propertyInfo_ = ModelConstants.TankColumnList()[17];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
             }
             else
@@ -222,11 +222,11 @@ namespace PCSWMM.EPANET
                 TGIS_LayerVector layerVector_ = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[4]);
 
                 var propertyInfo_ = ModelConstants.PumpColumnList()[8];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
 
                 propertyInfo_ = ModelConstants.PumpColumnList()[12];
-                sDataColumn = propertyInfo_.method_7();
+                sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
             }
             else
@@ -299,7 +299,7 @@ namespace PCSWMM.EPANET
                 TGIS_LayerVector layerVector_ = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[2]);
 
                 var propertyInfo_ = ModelConstants.TankColumnList()[11];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
             }
             else
@@ -313,7 +313,7 @@ namespace PCSWMM.EPANET
                 TGIS_LayerVector layerVector_ = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[4]);
 
                 var propertyInfo_ = ModelConstants.PumpColumnList()[5];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
             }
             else
@@ -327,7 +327,7 @@ namespace PCSWMM.EPANET
                 TGIS_LayerVector layerVector_ = (TGIS_LayerVector)AppContext.MainForm.tgis_ViewerWnd_0.Get(ModelConstants.ObjectGroupNames[4]);
 
                 var propertyInfo_ = ModelConstants.PumpColumnList()[10];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
             }
             else
@@ -342,7 +342,7 @@ namespace PCSWMM.EPANET
 
                 //Valve head loss curve.
                 var propertyInfo_ = ModelConstants.ValveColumnList()[8];
-                string sDataColumn = propertyInfo_.method_7();
+                string sDataColumn = propertyInfo_.GetLayerFieldName();
                 method_50(layerVector_, sDataColumn, oldName, newName);
             }
             else

@@ -342,19 +342,19 @@ namespace PCSWMM.Scripts
         }
         static DateTime getTime(object time)
         {
-            if (time is DateTime dateTime1)
-                return dateTime1;
+            if (time is DateTime dateTime)
+                return dateTime;
 
             else if (time is PythonDateTime.datetime)
             {
-                PythonDateTime.datetime dateTime2 = time as PythonDateTime.datetime;
+                PythonDateTime.datetime pyDateTime = time as PythonDateTime.datetime;
                 // Fractions of a second and time zone information of the Python value are dropped.
-                return new DateTime(dateTime2.year, dateTime2.month, dateTime2.day, dateTime2.hour, dateTime2.minute, dateTime2.second);
+                return new DateTime(pyDateTime.year, pyDateTime.month, pyDateTime.day, pyDateTime.hour, pyDateTime.minute, pyDateTime.second);
             }
             else if (time is PythonDateTime.date)
             {
-                PythonDateTime.date dateTime3 = time as PythonDateTime.date;
-                return new DateTime(dateTime3.year, dateTime3.month, dateTime3.day);
+                PythonDateTime.date pyDate = time as PythonDateTime.date;
+                return new DateTime(pyDate.year, pyDate.month, pyDate.day);
             }
             else if (time is PythonDateTime.time)
             {
@@ -633,8 +633,8 @@ namespace PCSWMM.Scripts
                 throw new Exception("Invalid project file path: " + input_file);
 
             // For "C:\a\b.inp" the companion file checked is "C:\a\b.chi".
-            string text = Path.ChangeExtension(input_file, ".chi");
-            if (File.Exists(input_file) || File.Exists(text))
+            string chiFile = Path.ChangeExtension(input_file, ".chi");
+            if (File.Exists(input_file) || File.Exists(chiFile))
                 throw new Exception(string.Format(StringTable.GetLocalizedString("896"), input_file));
             
         }

@@ -53,8 +53,8 @@ namespace PCSWMM.Scripts
 				// The split cursor and handler are attached only when the assigned host can split.
 				// Assigning a host again adds another MouseDown subscription, and clearing the
 				// host never removes one.
-				bool flag = this.host != null && this.host.CanSplit;
-				if (flag)
+				bool canSplit = this.host != null && this.host.CanSplit;
+				if (canSplit)
 				{
 					this.lblOutputHeader.Cursor = Cursors.HSplit;
 					this.lblOutputHeader.MouseDown += this.lblOutputHeader_MouseDown;
@@ -78,8 +78,8 @@ namespace PCSWMM.Scripts
 			this.attachEventHandlers();
 			this.IsHide = false;
 			this.lblOutputHeader.ForeColor = FormMain.HeaderForeColor;
-			int num = LayoutHelpers.ControlGap / 2;
-			RichTextBoxHelper.SetInnerMargins(this.txtOutput, num, num, num, num);
+			int margin = LayoutHelpers.ControlGap / 2;
+			RichTextBoxHelper.SetInnerMargins(this.txtOutput, margin, margin, margin, margin);
 			LayoutHelpers.AlignAboveRight(this.barOutputHeader, this.txtOutput);
 		}
 
@@ -191,8 +191,8 @@ namespace PCSWMM.Scripts
 		private void lblOutputHeader_MouseDown(object sender, MouseEventArgs e)
 		{
 			// Double-clicks are excluded, so only a single left press starts a split.
-			bool flag = e.Button == MouseButtons.Left && e.Clicks == 1;
-			if (flag)
+			bool isSingleLeftClick = e.Button == MouseButtons.Left && e.Clicks == 1;
+			if (isSingleLeftClick)
 			{
 				this.Host.StartSplit();
 			}
@@ -220,12 +220,12 @@ namespace PCSWMM.Scripts
 
 		private void cmdClearOutput_Click(object sender, CommandEventArgs e)
 		{
-			bool flag = string.IsNullOrEmpty(this.txtOutput.Text);
+			bool isEmpty = string.IsNullOrEmpty(this.txtOutput.Text);
 			// Clearing an empty box skips the confirmation prompt entirely.
-			if (!flag)
+			if (!isEmpty)
 			{
-				bool flag2 = FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("10762"), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes;
-				if (!flag2)
+				bool declined = FormMessage.ShowTextWithKindAndIcon(Localizer2.GetLocalizedString("10762"), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes;
+				if (!declined)
 				{
 					// Only a Yes answer clears the text.
 					this.txtOutput.Text = null;
@@ -237,19 +237,19 @@ namespace PCSWMM.Scripts
 		{
 			try
 			{
-				string text = this.txtOutput.Text;
+				string outputText = this.txtOutput.Text;
 				// Converts bare LF line endings to CRLF for the clipboard, but only when the text
 				// contains a newline and has no CRLF already. Text that mixes both endings is
 				// copied unchanged.
-				text = ((text.IndexOf('\n') < 0 || text.IndexOf("\r\n") >= 0) ? text : text.Replace("\n", "\r\n"));
-				bool flag = string.IsNullOrEmpty(text);
-				if (flag)
+				outputText = ((outputText.IndexOf('\n') < 0 || outputText.IndexOf("\r\n") >= 0) ? outputText : outputText.Replace("\n", "\r\n"));
+				bool isEmpty = string.IsNullOrEmpty(outputText);
+				if (isEmpty)
 				{
 					Clipboard.Clear();
 				}
 				else
 				{
-					Clipboard.SetText(text);
+					Clipboard.SetText(outputText);
 				}
 			}
 			catch (Exception ex)
@@ -258,27 +258,27 @@ namespace PCSWMM.Scripts
 			}
 		}
 
-		internal void ShowOutput(string string_0)
+		internal void ShowOutput(string text)
 		{
-			PanelOutput.ShowOutput(this.txtOutput, string_0);
+			PanelOutput.ShowOutput(this.txtOutput, text);
 		}
 
-		internal static void ShowOutput(TextBoxBase txtOutput, string string_0)
+		internal static void ShowOutput(TextBoxBase txtOutput, string text)
 		{
-			bool flag = string.IsNullOrEmpty(string_0);
-			bool flag2 = !flag;
-			if (flag2)
+			bool isEmpty = string.IsNullOrEmpty(text);
+			bool hasText = !isEmpty;
+			if (hasText)
 			{
 				try
 				{
-					// The lambda ignores its argument and appends the captured string_0. It is
+					// The lambda ignores its argument and appends the captured text. It is
 					// passed through BeginInvoke anyway, to match the Action<string> signature.
-					Action<string> action = delegate(string string_1)
+					Action<string> action = delegate(string ignored)
 					{
 						TextBoxBase textBoxBase = txtOutput;
 						// Every entry, including the first, is prefixed with CRLF, so the box
 						// starts with an empty line.
-						textBoxBase.Text = textBoxBase.Text + "\r\n" + string_0;
+						textBoxBase.Text = textBoxBase.Text + "\r\n" + text;
 						txtOutput.SelectionStart = txtOutput.Text.Length;
 						txtOutput.ScrollToCaret();
 					};
@@ -286,8 +286,8 @@ namespace PCSWMM.Scripts
 					// append text. When txtOutput is null or not yet parented to a form, nothing
 					// is appended, and exceptions are swallowed.
 					Control control = txtOutput?.TopLevelControl;
-					bool flag3 = control != null;
-					if (flag3)
+					bool hasForm = control != null;
+					if (hasForm)
 					{
 						bool invokeRequired = control.InvokeRequired;
 						if (invokeRequired)
@@ -296,12 +296,12 @@ namespace PCSWMM.Scripts
 							// the text appears. Appends still run in the order they were queued.
 							control.BeginInvoke(action, new object[]
 							{
-								string_0
+								text
 							});
 						}
 						else
 						{
-							action(string_0);
+							action(text);
 						}
 					}
 				}

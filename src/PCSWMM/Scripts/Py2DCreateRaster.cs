@@ -682,8 +682,8 @@ namespace PCSWMM.Scripts
             name = name.Substring(0, index);
             for (index = 0; index < mainForm.method_10().gclass38_9.Length; index++)
             {
-                fieldName = mainForm.method_10().gclass38_9[index].string_1;
-                if (fieldName.StartsWith("Max") && mainForm.method_10().gclass38_9[index].string_3 == name)
+                fieldName = mainForm.method_10().gclass38_9[index].ShortName;
+                if (fieldName.StartsWith("Max") && mainForm.method_10().gclass38_9[index].ModelObjectName == name)
                 {
                     break;
                 }

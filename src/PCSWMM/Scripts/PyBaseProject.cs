@@ -49,9 +49,9 @@ namespace PCSWMM.Scripts
         { 
             get { return project?.UnitSystem == FieldCatalog.TUnitSystem.SI?"Metric":"Imperial"; } 
         }
-        internal PyBaseProject(TBaseProject tbaseProject_0)
+        internal PyBaseProject(TBaseProject baseProject)
         {
-            project = tbaseProject_0;
+            project = baseProject;
             // Null project is tolerated here and by the null-conditional members below.
             project?.PrepareForScript();
         }
@@ -255,13 +255,13 @@ namespace PCSWMM.Scripts
             }
         }
 
-        protected void deleteEntity(TatukGIS.NDK.TGIS_Shape tgis_Shape_0)
+        protected void deleteEntity(TatukGIS.NDK.TGIS_Shape shape)
         {
             if (IsCurrentProject)
             {
                 FormMain _main = AppContext.MainForm;
-                List<Int64> _lstUids = new List<long>() { tgis_Shape_0.Uid };
-                _main.DeleteShapesSafe(tgis_Shape_0.Layer, _lstUids);
+                List<Int64> _lstUids = new List<long>() { shape.Uid };
+                _main.DeleteShapesSafe(shape.Layer, _lstUids);
                 _main.RefreshStatusSafe(true);
             }
         }

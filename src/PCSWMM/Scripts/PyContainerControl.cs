@@ -122,9 +122,9 @@ namespace PCSWMM.Scripts
                             }
                         }
 
-                        var obj = func(pydict);
-                        if (obj != null && obj is bool){
-                            var cont = (bool)obj;
+                        var result = func(pydict);
+                        if (result != null && result is bool){
+                            var cont = (bool)result;
                             e.Cancel = !cont;
                         }
                     }
@@ -164,10 +164,10 @@ namespace PCSWMM.Scripts
                             }
                         }
 
-                        var obj = func(pydict);
-                        if (obj != null && obj is bool)
+                        var result = func(pydict);
+                        if (result != null && result is bool)
                         {
-                            var cont = (bool)obj;
+                            var cont = (bool)result;
                             e.Cancel = !cont;
                         }
                     }
@@ -413,9 +413,9 @@ namespace PCSWMM.Scripts
             {
                 foreach (var l in labels)
                 {
-                    var c = l as Control;
-                    if (c != null)
-                        controls.Add(c);
+                    var control = l as Control;
+                    if (control != null)
+                        controls.Add(control);
                     else
                         controls.Add(this[l.ToString()]);
                 }
@@ -711,16 +711,16 @@ namespace PCSWMM.Scripts
 
         public NCheckBox add_checkbox(string label, bool markChecked = false)
         {
-            NCheckBox ch = new NCheckBox();
-            ch.Name = get_ctrl_name(label);
-            ch.ButtonProperties.BorderOffset = 2;
-            ch.Location = new System.Drawing.Point(currentX, YPosition);
-            ch.Size = new System.Drawing.Size(TextRenderer.MeasureText(label, ch.Font).Width + 20, defY);
-            ch.Text = label;
-            ch.Checked = markChecked;
+            NCheckBox checkBox = new NCheckBox();
+            checkBox.Name = get_ctrl_name(label);
+            checkBox.ButtonProperties.BorderOffset = 2;
+            checkBox.Location = new System.Drawing.Point(currentX, YPosition);
+            checkBox.Size = new System.Drawing.Size(TextRenderer.MeasureText(label, checkBox.Font).Width + 20, defY);
+            checkBox.Text = label;
+            checkBox.Checked = markChecked;
 
-            addToForm(ch);
-            return ch;
+            addToForm(checkBox);
+            return checkBox;
         }
 
         public NTreeView add_treeview(string label, int height = 200)
@@ -741,15 +741,15 @@ namespace PCSWMM.Scripts
 
         public NRadioButton add_radiobutton(string label, bool markChecked = false)
         {
-            NRadioButton ch = new NRadioButton();
-            ch.Name = get_ctrl_name(label);
-            ch.ButtonProperties.BorderOffset = 2;
-            ch.Location = new System.Drawing.Point(currentX, YPosition);
-            ch.Size = new System.Drawing.Size(TextRenderer.MeasureText(label, ch.Font).Width + 20, defY);
-            ch.Text = label;
-            ch.Checked = markChecked;
-            addToForm(ch);
-            return ch;
+            NRadioButton radioButton = new NRadioButton();
+            radioButton.Name = get_ctrl_name(label);
+            radioButton.ButtonProperties.BorderOffset = 2;
+            radioButton.Location = new System.Drawing.Point(currentX, YPosition);
+            radioButton.Size = new System.Drawing.Size(TextRenderer.MeasureText(label, radioButton.Font).Width + 20, defY);
+            radioButton.Text = label;
+            radioButton.Checked = markChecked;
+            addToForm(radioButton);
+            return radioButton;
         }
 
         internal static Image ResolveIconImage(string imageName)
@@ -914,10 +914,10 @@ namespace PCSWMM.Scripts
             // Requires the marker after the first character and a closing ")" at the end. For
             // "Shape (*.shp)" with "(*." the extension becomes "*.shp"; with "(." and "Shape
             // (.shp)" it becomes ".shp", which the caller then prefixes with "*".
-            int num = item.IndexOf(marker);
-            if (num > 0 && item.EndsWith(")"))
+            int markerIndex = item.IndexOf(marker);
+            if (markerIndex > 0 && item.EndsWith(")"))
             {
-                statement = item.Substring(num + 1);
+                statement = item.Substring(markerIndex + 1);
                 extension = statement.Substring(0, statement.Length - 1);
                 statement = item;
                 return true;

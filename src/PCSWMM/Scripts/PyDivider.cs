@@ -18,50 +18,50 @@ namespace PCSWMM.Scripts {
         /// </summary>
         public Object Depth {
             get { return AppHelpers.ToNumberObject(TheNode.Data[8]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 8, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 8, value); }
         }
         public Object InitialDepth {
             get { return AppHelpers.ToNumberObject(TheNode.Data[9]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 9, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 9, value); }
         }
         public Object SurchargeDepth {
             get { return AppHelpers.ToNumberObject(TheNode.Data[10]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 10, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 10, value); }
         }
         public Object PondedArea {
             get { return AppHelpers.ToNumberObject(TheNode.Data[11]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 11, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 11, value); }
         }
         public string DivertedLink {
             get { return TheNode.Data[12]; }
             // The diverted link is stored as a name through SetNameField, the same way as Curve.
-            set { SetNameField(FieldCatalog.smethod_40(), 12, value); }
+            set { SetNameField(FieldCatalog.GetDividerFields(), 12, value); }
         }
         public string Type {
             get { return TheNode.Data[13]; }
             // Type must be one of ModelConstants.DividerTypeChoices, and any other value is
             // rejected by SetListField.
-            set { SetListField(FieldCatalog.smethod_40(), 13, FieldCatalog.string_87, value); }
+            set { SetListField(FieldCatalog.GetDividerFields(), 13, FieldCatalog.DividerTypeKeywords, value); }
         }
         public Object CutoffFlow {
             get { return AppHelpers.ToNumberObject(TheNode.Data[14]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 14, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 14, value); }
         }
         public string Curve {
             get { return TheNode.Data[15]; }
-            set { SetNameField(FieldCatalog.smethod_40(), 15, value); }
+            set { SetNameField(FieldCatalog.GetDividerFields(), 15, value); }
         }
         public Object WeirMinFlow {
             get { return AppHelpers.ToNumberObject(TheNode.Data[16]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 16, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 16, value); }
         }
         public Object WeirMaxFlowDepth {
             get { return AppHelpers.ToNumberObject(TheNode.Data[17]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 17, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 17, value); }
         }
         public Object WeirCoeff {
             get { return AppHelpers.ToNumberObject(TheNode.Data[18]); }
-            set { SetValueField(FieldCatalog.smethod_40(), 18, value); }
+            set { SetValueField(FieldCatalog.GetDividerFields(), 18, value); }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace PCSWMM.Scripts
         }
 
         #endregion
-        internal PyLink(TLink aLink, TBaseProject tbaseProject_0):base(aLink, tbaseProject_0)
+        internal PyLink(TLink aLink, TBaseProject baseProject):base(aLink, baseProject)
         {
             TheLink = aLink;
         }

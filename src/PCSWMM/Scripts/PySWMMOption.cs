@@ -135,7 +135,7 @@ namespace PCSWMM.Scripts
 
             set
             {
-                string new_flow_unit = PyValidate.CheckList(FieldCatalog.string_65, value);
+                string new_flow_unit = PyValidate.CheckList(FieldCatalog.FlowUnitValues, value);
 
                 // For the open project, the unit change runs on the UI thread through
                 // SwitchProject and is skipped when the unit is unchanged ignoring case. It does
@@ -183,7 +183,7 @@ namespace PCSWMM.Scripts
 
             set
             {
-                string newString = PyValidate.CheckList(FieldCatalog.string_74, value);
+                string newString = PyValidate.CheckList(FieldCatalog.RoutingModelKeywords, value);
                 setOption(2, newString);
             }
         }
@@ -674,7 +674,7 @@ namespace PCSWMM.Scripts
 
             set
             {
-                setOption(41, PyValidate.CheckList(FieldCatalog.string_92, value));
+                setOption(41, PyValidate.CheckList(FieldCatalog.SurchargeMethodKeywords, value));
             }
         }
 
@@ -1030,7 +1030,7 @@ namespace PCSWMM.Scripts
             set
             {
                 bool updateValues = value;
-                type = PyValidate.CheckList(FieldCatalog.string_104, type);
+                type = PyValidate.CheckList(FieldCatalog.LinkOffsetKeywords, type);
                 if (isCurrentProject)
                 {
                     FormMain formMain = AppContext.MainForm;
@@ -1065,7 +1065,7 @@ namespace PCSWMM.Scripts
                 return;
             }
 
-            new_model = PyValidate.CheckList(FieldCatalog.string_68, new_model);
+            new_model = PyValidate.CheckList(FieldCatalog.InfiltrationModelKeywords, new_model);
             if (isCurrentProject)
             {
                 FormMain formMain = AppContext.MainForm;

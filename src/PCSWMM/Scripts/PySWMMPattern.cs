@@ -36,16 +36,16 @@ namespace PCSWMM.Scripts
             {
                 // PatternType is used directly as an index into the name list, so an out-of-range
                 // type throws here.
-                return FieldCatalog.string_82[pattern.PatternType];
+                return FieldCatalog.PatternTypeKeywords[pattern.PatternType];
             }
 
             set
             {
-                PyValidate.CheckList(FieldCatalog.string_82, value);
+                PyValidate.CheckList(FieldCatalog.PatternTypeKeywords, value);
 
                 // The list check runs before the lookup, so FindPrefixIndex sees only an accepted
                 // name. A short prefix matches on up to its first four characters.
-                pattern.PatternType = AppHelpers.FindPrefixIndex(value, FieldCatalog.string_82, 4);
+                pattern.PatternType = AppHelpers.FindPrefixIndex(value, FieldCatalog.PatternTypeKeywords, 4);
 
                 Changed();
             }

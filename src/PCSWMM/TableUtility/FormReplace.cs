@@ -83,11 +83,11 @@ using Properties = PCSWMM.Properties;
         /// </summary>
         Dictionary<string, int> BuildNameIndex(TGIS_LayerVector layer) {
             Dictionary<string, int> names = new Dictionary<string, int>();
-            List<long> list = AppHelpers.GetAllShapeIds(layer);
-            for (int index = 0; index < list.Count; ++index) {
-                string text = ShapeExtensions.GetName(layer.GetShape(list[index]).MakeEditable());
-                if (!string.IsNullOrEmpty(text) && !names.ContainsKey(text)) {
-                    names.Add(text, index);
+            List<long> ids = AppHelpers.GetAllShapeIds(layer);
+            for (int index = 0; index < ids.Count; ++index) {
+                string name = ShapeExtensions.GetName(layer.GetShape(ids[index]).MakeEditable());
+                if (!string.IsNullOrEmpty(name) && !names.ContainsKey(name)) {
+                    names.Add(name, index);
                 }
             }
             return names;
@@ -104,7 +104,7 @@ using Properties = PCSWMM.Properties;
             string message = null;
             ShapeAttributeValidator validator = new ShapeAttributeValidator(mainForm, layer.Name);
             int layerIndex = mainForm.GetLayerNameIndex(layer.Name);
-            bool flag = mainForm.method_11().method_3(layer);
+            bool isArmLayer = mainForm.method_11().method_3(layer);
             int errorCount = 0;
             for (int row = 0; row < rows.Length; ++row) {
                 // Parses the shape, not the row. Each row is looked up again by its Handle.
@@ -119,7 +119,7 @@ using Properties = PCSWMM.Properties;
                     // Text is set before validation, so a row that fails still shows the name the
                     // expression produced.
                     rows[row].Text = newName;
-                    if (flag && !mainForm.method_11().ValidateFieldValue(shape, "Name", ref newName, out message)) {
+                    if (isArmLayer && !mainForm.method_11().ValidateFieldValue(shape, "Name", ref newName, out message)) {
                         errorCount++;
                         rows[row].Tag = message;
                     } else if (!validator.ValidateAttribute(layerIndex, rows[row].Key, "Name", 0, ref newName, true)) {
@@ -151,18 +151,18 @@ using Properties = PCSWMM.Properties;
         /// that another selected shape is giving up.
         /// </summary>
         ObjectEntry[] CreateRows(TGIS_LayerVector layer, List<long> shapeIds, Dictionary<string, int> names) {
-            string text;
-            ObjectEntry[] array = new ObjectEntry[shapeIds.Count];
+            string name;
+            ObjectEntry[] entries = new ObjectEntry[shapeIds.Count];
             for (int loop = 0; loop < shapeIds.Count; ++loop) {
-                text = ShapeExtensions.GetName(layer.GetShape(shapeIds[loop]).MakeEditable());
-                if (names.ContainsKey(text)) {
-                    names.Remove(text);
+                name = ShapeExtensions.GetName(layer.GetShape(shapeIds[loop]).MakeEditable());
+                if (names.ContainsKey(name)) {
+                    names.Remove(name);
                 }
-                array[loop] = new ObjectEntry();
-                array[loop].Key = text;
-                array[loop].Handle = shapeIds[loop];
+                entries[loop] = new ObjectEntry();
+                entries[loop].Key = name;
+                entries[loop].Handle = shapeIds[loop];
             }
-            return array;
+            return entries;
         }
         /// <summary>
         /// Returns the project's existing names for the layer's type. When no branch matches, the
@@ -170,22 +170,22 @@ using Properties = PCSWMM.Properties;
         /// </summary>
         Dictionary<string, int> LoadExistingNames(TGIS_LayerVector layer) {
             int layerType;
-            Dictionary<string, int> dictionary = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, int> names = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             if (mainForm.method_11().method_3(layer)) {
                 foreach (string key in mainForm.method_11().GetShapeIds().Keys) {
-                    dictionary.Add(key, -1);
+                    names.Add(key, -1);
                 }
             } else {
                 layerType = mainForm.GetLayerTypeIndex(layer);
                 if (mainForm.IsLayerTypeExtended(layerType)) {
-                    dictionary = mainForm.GetActiveProject().vmethod_33(false);
+                    names = mainForm.GetActiveProject().vmethod_33(false);
                 } else if (mainForm.IsLayerTypeEnabled(layerType)) {
-                    dictionary = mainForm.GetActiveProject().vmethod_34(false);
+                    names = mainForm.GetActiveProject().vmethod_34(false);
                 } else if (mainForm.IsSwmmEngine() && layerType == 0) {
-                    dictionary = mainForm.GetProject().vmethod_35();
+                    names = mainForm.GetProject().vmethod_35();
                 }
             }
-            return dictionary;
+            return names;
         }
         /// <summary>
         /// Attaches the project object to each row whose name really changes. The comparison
@@ -215,13 +215,13 @@ using Properties = PCSWMM.Properties;
         void SetupColumns() {
             grid.Columns.Clear();
             grid.ExtendedColumns.Clear();
-            string[] strArray = new string[3]{
+            string[] headers = new string[3]{
                 Localizer2.GetLocalizedString("1125"),
                 Localizer2.GetLocalizedString("65"),
                 Localizer2.GetLocalizedString("182")
             };
-            for (int i = 0; i < strArray.Length; ++i) {
-                grid.Columns.Add("col" + i.ToString(), strArray[i]);
+            for (int i = 0; i < headers.Length; ++i) {
+                grid.Columns.Add("col" + i.ToString(), headers[i]);
                 // Every column sorts as a string.
                 grid.ExtendedColumns.Add(new NHeaderColumnExtendedInfo(grid.Columns[i], ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, ContentAlignment.MiddleCenter, Nevron.UI.ImageTextRelation.TextBeforeImage, null, new Nevron.UI.NPadding(4, 2, 2, 4), true, Nevron.UI.WinForm.Controls.SortMode.String, true));
             }
@@ -388,17 +388,17 @@ using Properties = PCSWMM.Properties;
         /// Returns true and shows the errors when any row has a non-empty Tag.
         /// </summary>
         bool ReportInvalidRows(ObjectEntry[] rows) {
-            StringBuilder stringBuilder = new StringBuilder();
+            StringBuilder errors = new StringBuilder();
             int index;
             int invalidCount = 0;
             for (index = 0; index < rows.Length; index++) {
                 if (!string.IsNullOrEmpty(rows[index].Tag)) {
-                    stringBuilder.AppendLine(rows[index].Tag);
+                    errors.AppendLine(rows[index].Tag);
                     invalidCount++;
                 }
             }
             if (invalidCount > 0) {
-                ShowErrorsDialog(invalidCount, stringBuilder);
+                ShowErrorsDialog(invalidCount, errors);
                 return true;
             }
             return false;
@@ -585,9 +585,9 @@ using Properties = PCSWMM.Properties;
                     selectedFavorite = (TExpressionFavorite)tag;
                 }
             }
-            string text = FormSelect.GetSelectedAttributeName(cmbAttribute);
+            string attributeName = FormSelect.GetSelectedAttributeName(cmbAttribute);
             NPopup popupMenu = mainForm.CreatePopup(this);
-            FavoriteExpression favoriteExpression = new FavoriteExpression(text, txtExpression.Text, tgis_LayerVector_0, forRename);
+            FavoriteExpression favoriteExpression = new FavoriteExpression(attributeName, txtExpression.Text, tgis_LayerVector_0, forRename);
             favoriteExpression.ShowFavorite(popupMenu, selectedFavorite);
             if (!forRename) {
                 // The saved callback is hooked up only when adding, not when renaming.
@@ -610,7 +610,7 @@ using Properties = PCSWMM.Properties;
 
             MyPopup.lastClickTime = DateTime.Now;
             // SelectedName is read before the editor is disposed.
-            string str = favoriteExpression.SelectedName;
+            string selectedName = favoriteExpression.SelectedName;
             favoriteExpression.Dispose();
             favoriteExpression = null;
             popupMenu.Dispose();
@@ -618,7 +618,7 @@ using Properties = PCSWMM.Properties;
             gclass113_0.Tag = null;
             // The time is recorded after the popup closes, alongside MyPopup.lastClickTime.
             lastEscapeTime = DateTime.Now;
-            return str;
+            return selectedName;
         }
         void functionCommand_Click(object sender, CommandEventArgs e) {
             try {
@@ -627,20 +627,20 @@ using Properties = PCSWMM.Properties;
                     return;
                 }
                 string oldName = lstFavorites.Items[lstFavorites.SelectedIndex].Text;
-                string str = ShowExpressionPopup(true);
-                if (str != null) {
+                string newName = ShowExpressionPopup(true);
+                if (newName != null) {
                     // A name that differs only in case or spaces is treated as unchanged.
-                    if (AppHelpers.EqualsIgnoreCaseTrimmed(str, oldName)) {
+                    if (AppHelpers.EqualsIgnoreCaseTrimmed(newName, oldName)) {
                         return;
                     }
-                    str = str.Trim();
-                    if (string.IsNullOrEmpty(str)) {
+                    newName = newName.Trim();
+                    if (string.IsNullOrEmpty(newName)) {
                         return;
                     }
                     // The list and the Tag are updated only when the stored favorite was renamed.
-                    if (FavoriteExpression.RenameFavorite(oldName, str)) {
-                        lstFavorites.Items[lstFavorites.SelectedIndex].Text = str;
-                        ((TExpressionFavorite)lstFavorites.Items[lstFavorites.SelectedIndex].Tag).Name = str;
+                    if (FavoriteExpression.RenameFavorite(oldName, newName)) {
+                        lstFavorites.Items[lstFavorites.SelectedIndex].Text = newName;
+                        ((TExpressionFavorite)lstFavorites.Items[lstFavorites.SelectedIndex].Tag).Name = newName;
                         lstFavorites.Refresh();
                     }
                 }
@@ -656,15 +656,15 @@ using Properties = PCSWMM.Properties;
                     return;
                 }
                 int selectedIndex = lstFavorites.SelectedIndex;
-                string text = lstFavorites.Items[selectedIndex].Text;
-                if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("1303"), text), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes) {
+                string favoriteName = lstFavorites.Items[selectedIndex].Text;
+                if (FormMessage.ShowTextWithKindAndIcon(string.Format(Localizer2.GetLocalizedString("1303"), favoriteName), MessageButtons.YesNo, MessageBoxIcon.Question) != DlgResult.Yes) {
                     return;
                 }
-                if (FavoriteExpression.DeleteFavorite(text)) {
+                if (FavoriteExpression.DeleteFavorite(favoriteName)) {
                     //also remove from favoriteExpressions
                     for (int i = 0; i < favoriteExpressions.Count; i++) {
                         // Removes only the first favorite with this exact name.
-                        if (favoriteExpressions[i].Name == text) {
+                        if (favoriteExpressions[i].Name == favoriteName) {
                             favoriteExpressions.RemoveAt(i);
                             break;
                         }
